@@ -1,0 +1,107 @@
+using Allocation;
+using AllocationModel;
+using App.Inventory;
+using Calendars;
+using Constraints;
+using DataTable2;
+using Descriptors;
+using Experimentation;
+using Expressions2;
+using Localization;
+using LogExpressions;
+using Properties;
+using Resources2;
+using Dorvetec.DorvetecEnums;
+using Storage;
+using Visuals;
+
+namespace AddInLoading
+{
+  /// <summary>
+  /// Runtime side of the add-stock step: processes each stock addition row in order.
+  /// </summary>
+  internal class AddStockInstance : SeededDefinitionBase<AddStockDefinition>
+  {
+    private RepeatGroup stockAdditions;
+    private ConnectionArgument saveStockQuantReference;
+
+    public AddStockInstance(string suffixGuid, ServiceContainer projectContext)
+      : base(suffixGuid, projectContext)
+    {
+    }
+
+    protected override void BindToPropertyInstances()
+    {
+      this.SetStockAdditions((RepeatGroup) (object) this.propertyGroup.A(p => p.Name == "StockAdditions", FactoryFlag.Flag0));
+      this.SetSaveStockQuantReference((ConnectionArgument) (object) this.propertyGroup.A(p => p.Name == "SaveStockQuantReference", FactoryFlag.Flag0));
+      base.BindToPropertyInstances();
+    }
+
+    public RepeatGroup StockAdditions() => this.stockAdditions;
+
+    private void SetStockAdditions(RepeatGroup value) => this.stockAdditions = value;
+
+    public ConnectionArgument SaveStockQuantReference() => this.saveStockQuantReference;
+
+    private void SetSaveStockQuantReference(ConnectionArgument value) => this.saveStockQuantReference = value;
+
+    public override void Execute(TokenRunSpace2 ec)
+    {
+      int num1 = this.StockAdditions().A((ExecutionContext) ec, ec.ParentRunSpace, (ElementRunSpace) null);
+      for (int num2 = 0; num2 < num1; ++num2)
+      {
+        using (ResolutionScope ir = this.StockAdditions().A(num2, (ExecutionContext) ec, ec.ParentRunSpace, (ElementRunSpace) null, StatisticsOption.Option0))
+        {
+          ElementHandle<NumericExpression> skipCondition = ir.CreateHandle<NumericExpression>(6);
+          // A skip condition above zero skips only this row; the other rows still run.
+          if ((double) skipCondition.Resolve((ExecutionContext) ec, ec.ParentRunSpace, num2) > 0.0)
+            continue;
+          ElementHandle<EnumGridProperty> index1 = ir.CreateHandle<EnumGridProperty>(0);
+          if ((StockAdditionType) index1.ResolveEnum(ec, ec.ParentRunSpace, num2) == StockAdditionType.StorageBin)
+          {
+            StorageRunSpaceBase storageBin = ElementResolver.ResolveSpecificElementByProperty<StorageRunSpaceBase, ElementPropertyInstance>((ExecutionContext) ec, ir.CreateHandle<ElementPropertyInstance>(1), num2, false, false);
+            InventoryRunSpace material = ElementResolver.ResolveSpecificElementByProperty<InventoryRunSpace, ElementPropertyInstance>((ExecutionContext) ec, ir.CreateHandle<ElementPropertyInstance>(2), num2, false, false);
+            ElementHandle<NumericExpression> index2 = ir.CreateHandle<NumericExpression>(3);
+            double num5 = (double) index2.Resolve((ExecutionContext) ec, ec.ParentRunSpace, num2);
+            ElementHandle<NumericExpression> index3 = ir.CreateHandle<NumericExpression>(4);
+            // When either the bin or the material fails to resolve, the row adds nothing and
+            // raises no error.
+            if (storageBin != null && material != null)
+              storageBin.PutawayStock(ec, material, num5, index3, num2);
+          }
+          else
+          {
+            ElementHandle<StockReference> index4 = ir.CreateHandle<StockReference>(5);
+            StockReservation reservation = index4.ResolveTable(ec, ec.ParentRunSpace, num2);
+            if (reservation != null)
+            {
+              // Only reservations whose B() is zero are processed; any other kind is reported as
+              // an error.
+              if ((int) reservation.B() == 0)
+                reservation.c().aB().A(ec, reservation);
+              else
+                ErrorReporter.ReportPropertyError((ExecutionContext) ec, index4.GetTarget(), string.Format(ResourceStrings.ErrorAddStockStepInvalidStockReservationType(), (object) reservation.A()));
+            }
+          }
+        }
+      }
+      StepCompletion.A(ec, true);
+    }
+
+    /// <summary>
+    /// Stores the saved entity into the configured state, then completes the pending operation when
+    /// bn() holds.
+    /// </summary>
+    internal void FinalizeExecution(TokenRunSpace2 ec, ExecutionArgs saveEntity)
+    {
+      VariableBinding jzSaveSpecification = ElementResolver.ResolveStateOfType((ExecutionContext) ec, this.SaveStockQuantReference(), ElementResolver.StateValueDataType.ObjectOrElementReference);
+      // The assignment runs only when the state reference resolved with status zero.
+      if ((int) jzSaveSpecification.GetStatus() == 0)
+        StateAssignmentHelper.AssignStateVariable(ec, new ElementHandle<ConnectionArgument>(this.SaveStockQuantReference()), jzSaveSpecification, (ExpressionValue) (ElementRunSpace) saveEntity);
+      if (!OperationCompleter.bn())
+        return;
+      TokenRunSpace2 param = ec.GetOwner().A(ec, (ModelStep) this, ec.ParentOverride, ec.DataSourceParent, ec.GetPendingTransfer(), ec.eLS, ec.tableRowReferences);
+      OperationCompleter.A(param, true);
+    }
+  }
+}

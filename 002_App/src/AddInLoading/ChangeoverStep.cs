@@ -1,0 +1,100 @@
+using Dorvetec;
+using Dorvetec.DorvetecEnums;
+using Dorvetec.Containers;
+using Localization;
+using Resources2;
+using Constraints;
+using Hosting;
+using ModelElements;
+using Storage;
+using Properties2;
+using Bindings;
+using App.Inventory;
+
+namespace AddInLoading
+{
+    /// <summary>
+    /// Design-time definition of the Changeover step: it declares the properties that
+    /// ChangeoverStepInstance binds to by name.
+    /// </summary>
+    [StepCategory("Regular")]
+    internal class ChangeoverStep : SingletonStepDefinition<ChangeoverStep>
+    {
+        public ChangeoverStep(ServiceContainer stepSchema)
+          : base("Changeover", stepSchema, null)
+        {
+            SetDescription(ResourceStrings.StepDescriptionChangeover());
+            // The resource, logic and entity references all default to empty and are not required.
+            // At run time a reference that does not resolve makes the step complete with no delay.
+            ObjectReferenceProperty resourceName = new ObjectReferenceProperty("ResourceName")
+            {
+                DisplayName = ResourceStrings.ChangeoverResourceNameDisplayName(),
+                Description = ResourceStrings.ChangeoverResourceNameDescription(),
+                CategoryName = ResourceStrings.cs(),
+                DefaultString = string.Empty,
+                RequiredValue = false,
+                FilterToResources = true
+            };
+            ElementReferenceProperty changeoverLogicName = new ElementReferenceProperty("ChangeoverLogicName", typeof(ChangeoverElementInstance))
+            {
+                DisplayName = ResourceStrings.dH(),
+                Description = ResourceStrings.dg(),
+                CategoryName = ResourceStrings.cs(),
+                DefaultString = string.Empty,
+                RequiredValue = false
+            };
+            EnumProperty entityTypeDefinition = new EnumProperty("EntityType", typeof(ChangeoverEntityType))
+            {
+                DisplayName = ResourceStrings.ChangeoverEntityTypeDisplayName(),
+                Description = ResourceStrings.ChangeoverEntityTypeDescription(),
+                CategoryName = ResourceStrings.cP(),
+                DefaultString = ChangeoverEntityType.Token.ToString()
+            };
+            ObjectReferenceProperty entityObject = new ObjectReferenceProperty("EntityObject")
+            {
+                DisplayName = ResourceStrings.dJ(),
+                Description = ResourceStrings.di(),
+                CategoryName = ResourceStrings.cP(),
+                DefaultString = string.Empty,
+                RequiredValue = false
+            };
+            ((PropertyDefinition)entityObject).ejg = (NumericProperty)entityTypeDefinition;
+            entityObject.d(2d);
+            // The default of 1.0 leaves the computed changeover time unchanged. A value of 0 skips
+            // the delay.
+            ExpressionProperty delayMultiplierDefinition = new ExpressionProperty("DelayMultiplier")
+            {
+                DisplayName = ResourceStrings.dI(),
+                Description = ResourceStrings.dh(),
+                CategoryName = ResourceStrings.cP(),
+                DefaultString = "1.0"
+            };
+            // An optional state that receives the setup time actually incurred. It must be
+            // assignable, because the instance writes to it.
+            StateReferenceProperty stateVariableReference = new StateReferenceProperty("SaveSetupTime")
+            {
+                DisplayName = ResourceStrings.ChangeoverSaveSetupTimeDisplayName(),
+                Description = ResourceStrings.ChangeoverSaveSetupTimeDescription(),
+                CategoryName = ResourceStrings.cP()
+            };
+            stateVariableReference.SetReferenceType(StateReferenceType.Object);
+            stateVariableReference.DefaultString = string.Empty;
+            stateVariableReference.RequiredValue = false;
+            stateVariableReference.SetIsAssignable(true);
+
+            // These names must match the strings used in
+            // ChangeoverStepInstance.BindToPropertyInstances. A renamed property binds to null.
+            GetRootPropertyGroup().Add(resourceName);
+            GetRootPropertyGroup().Add(changeoverLogicName);
+            GetRootPropertyGroup().Add(entityTypeDefinition);
+            GetRootPropertyGroup().Add(entityObject);
+            GetRootPropertyGroup().Add(delayMultiplierDefinition);
+            GetRootPropertyGroup().Add(stateVariableReference);
+        }
+
+        public override ObjectInstance CreateInstance(string name)
+        {
+            return new ChangeoverStepInstance(name, Context);
+        }
+    }
+}

@@ -1,0 +1,146 @@
+using Dorvetec;
+using Dorvetec.DorvetecEnums;
+using Localization;
+using Properties;
+using Dorvetec.Containers;
+using Resources2;
+using Constraints;
+using Hosting;
+using ModelElements;
+using Storage;
+using Properties2;
+using Bindings;
+using Calendars;
+using AllocationModel;
+using DataTable2;
+using Xml;
+using ComponentExtensions;
+using Descriptors;
+
+namespace AddInLoading
+{
+    /// <summary>
+    /// Definition of the ClearStatistics step: it clears either the whole model's statistics or
+    /// those of the listed objects or elements.
+    /// </summary>
+    [StepCategory("Regular")]
+    internal class ClearStatisticsStep : SingletonStepDefinition<ClearStatisticsStep>
+    {
+        public ClearStatisticsStep(ServiceContainer stepSchema)
+            : base("ClearStatistics", stepSchema, null)
+        {
+            SetDescription(ResourceStrings.StepDescriptionClearStatistics());
+            EnumProperty enumProperty = new EnumProperty("ClearStatisticsType", typeof(ClearStatisticsType))
+            {
+                DisplayName = ResourceStrings.ClearStatisticsClearStatisticsTypeDisplayName(),
+                Description = ResourceStrings.ClearStatisticsClearStatisticsTypeDescription(),
+                CategoryName = ResourceStrings.cs(),
+                DefaultString = ClearStatisticsType.ObjectsAndElements.ToString()
+            };
+            // The repeating list of objects and elements applies only when the ClearStatisticsType
+            // enum equals the value 1.
+            RepeatingPropertyDefinition value = new RepeatingPropertyDefinition("ObjectsOrElements", this)
+            {
+                DisplayName = ResourceStrings.ClearStatisticsObjectsOrElementsDisplayName(),
+                Description = ResourceStrings.ClearStatisticsObjectsOrElementsDescription(),
+                CategoryName = ResourceStrings.cs(),
+                RequiredValue = false
+            };
+            ((PropertyDefinition)value).ejg = (NumericProperty)enumProperty;
+            // The condition uses equality, so only that exact enum value shows the list.
+            value.SwitchNumericCondition = SwitchNumericConditions.Equal;
+            value.d(1d);
+            ElementReferenceProperty elementReference = new ElementReferenceProperty("ObjectsOrElementsObjectOrElement")
+            {
+                DisplayName = ResourceStrings.ClearStatisticsObjectOrElementDisplayName(),
+                Description = ResourceStrings.ClearStatisticsObjectOrElementDescription(),
+                CategoryName = ResourceStrings.cs(),
+                DefaultString = string.Empty,
+                RequiredValue = false
+            };
+            // Elements as well as object instances may be picked here.
+            elementReference.DisplayJustObjectInstanceSelections(false);
+            value.Definitions.Add(elementReference);
+            GetRootPropertyGroup().Add(enumProperty);
+            GetRootPropertyGroup().Add(value);
+        }
+
+        public override ObjectInstance CreateInstance(string name)
+        {
+            return new ClearStatisticsStepInstance(name, Context);
+        }
+    }
+
+    /// <summary>
+    /// Run-time ClearStatistics step. Each reset calls Initialize(false, true) on the target.
+    /// </summary>
+    internal class ClearStatisticsStepInstance : SeededDefinitionBase<ClearStatisticsStep>
+    {
+        private EnumGridProperty clearStatisticsTypeProperty;
+        private RepeatGroup objectsOrElementsProperty;
+        public ClearStatisticsStepInstance(string name, ServiceContainer stepSchema) : base(name, stepSchema)
+        {
+        }
+
+        protected override void BindToPropertyInstances()
+        {
+            this.clearStatisticsTypeProperty = (object)propertyGroup.A(property => property.Name == "ClearStatisticsType", FactoryFlag.Flag0) as EnumGridProperty;
+            this.objectsOrElementsProperty = (object)propertyGroup.A(property => property.Name == "ObjectsOrElements", FactoryFlag.Flag0) as RepeatGroup;
+            base.BindToPropertyInstances();
+        }
+
+        public EnumGridProperty GetClearStatisticsTypeProperty() => this.clearStatisticsTypeProperty;
+
+        public RepeatGroup GetObjectsOrElementsProperty() => this.objectsOrElementsProperty;
+
+        /// <summary>
+        /// Older files (read version below 123) stored the single reference as
+        /// "RepeatingObjectOrElement". It loads into the first column of the last row of the repeat
+        /// group.
+        /// </summary>
+        public override PropertyInstance GetPropertyForLoad(string variableName, XmlReadContext reader) => reader.L() < 123 && StringExtensions.IsSameIgnoreCaseAlt(variableName, "RepeatingObjectOrElement") ? (PropertyInstance)this.GetObjectsOrElementsProperty().DRl[this.GetObjectsOrElementsProperty().DRl.Count - 1][0] : base.GetPropertyForLoad(variableName, reader);
+
+        public override void Execute(TokenRunSpace2 parent)
+        {
+            // The ObjectsAndElements choice clears statistics of the object returned by the run
+            // context's O(), and the list is ignored.
+            if ((ClearStatisticsType)(object)this.GetClearStatisticsTypeProperty().GetEnumValue((ExecutionContext)parent, parent.ParentRunSpace) == ClearStatisticsType.ObjectsAndElements)
+            {
+                if (parent.TraceFlag)
+                {
+                    string str = string.Format(ResourceStrings.TraceClearStatisticsStepClearingStatistics(), (object)((ElementRunSpace)parent).GetRunContext().O().HierarchicalName);
+                    parent.traceMethod(parent, ScopeKind.Scope0, str);
+                }
+                ((ElementRunSpace)parent).GetRunContext().O().Initialize(false, true);
+            }
+            else
+            {
+                // Each row is resolved inside its own scope, and the scope is disposed after that
+                // row is cleared.
+                int num = this.GetObjectsOrElementsProperty().A((ExecutionContext)parent, parent.ParentRunSpace, (ElementRunSpace)null);
+                for (int index = 0; index < num; ++index)
+                {
+                    using (ResolutionScope scope = this.GetObjectsOrElementsProperty().A(index, (ExecutionContext)parent, parent.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0))
+                        this.ClearObjectOrElementStatistics(parent, scope.CreateHandle<ElementPropertyInstance>(0), index);
+                }
+            }
+            // The token always completes, whether or not any target resolved.
+            StepCompletion.A(parent, false);
+        }
+
+        private void ClearObjectOrElementStatistics(TokenRunSpace2 parent, ElementHandle<ElementPropertyInstance> objectOrElementPropertyInstance, int index)
+        {
+            // A row whose reference does not resolve is skipped without error. The rest of the
+            // rows are still cleared.
+            ElementRunSpace element = ElementResolver.ResolveSpecificElementByProperty<ElementRunSpace, ElementPropertyInstance>((ExecutionContext)parent, objectOrElementPropertyInstance, index, true, false);
+            if (element == null)
+                return;
+            if (parent.TraceFlag)
+            {
+                string str = string.Format(ResourceStrings.TraceClearStatisticsStepClearingStatistics(), (object)element.HierarchicalName);
+                parent.traceMethod(parent, ScopeKind.Scope0, str);
+            }
+            element.Initialize(false, true);
+        }
+    }
+}

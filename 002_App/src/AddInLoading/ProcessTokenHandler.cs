@@ -1,0 +1,99 @@
+using Dorvetec;
+using Localization;
+using Resources2;
+using Constraints;
+using Hosting;
+
+namespace AddInLoading
+{
+    /// <summary>
+    /// Step that starts a suspended process: a token whose owner is the root waits on a scheduled
+    /// event before the process starts, and any other token goes straight on.
+    /// </summary>
+    internal class ProcessTokenHandler : SeededDefinitionBase<BeginStep>
+    {
+        private readonly TableRowHandler processResumedHandler;
+
+        public ProcessTokenHandler(string name, ServiceContainer stepSchema) : base(name, stepSchema)
+        {
+            processResumedHandler = new TableRowHandler(OnProcessResumed);
+        }
+
+        public override void Execute(TokenRunSpace2 token)
+        {
+            // Only a root-owned token is held back, and it returns early here. For any other token
+            // the process starts at once, in this same call.
+            if (token.GetOwner().IsRoot())
+            {
+                CalendarEvent startEvent;
+                if (token.TraceFlag)
+                {
+                    string message = string.Format(ResourceStrings.TraceBeginStepWaitingToStartExecutionOfSuspendedProcess(), token.GetOwner().HierarchicalName);
+                    token.traceMethod(token, ScopeKind.Scope0, message);
+                }
+                // Any pending transfer on the token is dealt with before the start event is
+                // scheduled.
+                token.GetPendingTransfer()?.k();
+                startEvent = ((ElementRunSpace)token).GetRunContext().Z().A();
+                startEvent.SetCallback(processResumedHandler);
+                // The token rides on the event as its payload, so OnProcessResumed can find it
+                // again with no other state.
+                startEvent.SetPayload(token);
+                startEvent.SetPriority(0d);
+                token.A(startEvent);
+                return;
+            }
+            if (token.TraceFlag)
+            {
+                string message = string.Format(ResourceStrings.TraceBeginStepProcessExecutionStarted(), token.GetOwner().HierarchicalName);
+                token.traceMethod(token, ScopeKind.Scope0, message);
+            }
+            StepCompletion.A(token, false);
+        }
+
+        /// <summary>
+        /// Runs when the start event fires. It detaches the event from the token before completing,
+        /// and it passes true to StepCompletion where Execute passes false.
+        /// </summary>
+        private void OnProcessResumed(CalendarEvent calendarEvent)
+        {
+            // The cast with 'as' yields null for a payload of any other type, and the next line
+            // would then throw, so only a token may be set as the payload.
+            TokenRunSpace2 token = calendarEvent.Payload() as TokenRunSpace2;
+            token.a(calendarEvent);
+            if (token.TraceFlag)
+            {
+                string message = string.Format(ResourceStrings.TraceBeginStepProcessExecutionStarted(), token.GetOwner().HierarchicalName);
+                token.traceMethod(token, ScopeKind.Scope0, message);
+            }
+            StepCompletion.A(token, true);
+        }
+
+        public override string TraceName
+        {
+            get
+            {
+                return string.Format("[{0}]", definition.Name);
+            }
+        }
+
+        public override bool IsWorthProfiling
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Returns true for every instance, unlike the two false answers above.
+        /// </summary>
+        public override bool IsImplicitlyRooted
+        {
+            get
+            {
+                return true;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace App.Geometry
+{
+    internal interface ISelectionMoveRule
+    {
+        bool CanMoveUnderSelectionSet(Decorations.ItemSet settings);
+    }
+}

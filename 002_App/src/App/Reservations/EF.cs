@@ -1,0 +1,339 @@
+using Dorvetec.Containers;
+using Dorvetec.DorvetecEnums;
+using App.Inventory;
+using Allocation;
+using AllocationModel;
+using Bindings;
+using Constraints;
+using Localization;
+using LogExpressions;
+using ModelElements;
+using Nodes;
+using Properties;
+using Properties2;
+using Resources2;
+using Storage;
+using Tables;
+
+namespace App.Reservations
+{
+	/// <summary>
+	/// Step definition for reserving storage bins. The exit connector is renamed "Original", and
+	/// the alternate exit "Reserved" carries a copy of the token for each reservation.
+	/// </summary>
+	[StepCategory("Regular")]
+	class ReserveBinsStep : SingletonStepDefinition<ReserveBinsStep>
+	{
+		public ReserveBinsStep(ServiceContainer services)
+			: base("ReserveBins", services, ("Reserved", "", ""))
+		{
+			this.SetDescription(ResourceStrings.StepDescriptionReserveBins());
+			this.GetExitConnector().Name = "Original";
+			var selectionRules = new RepeatingPropertyDefinition("SelectionRules", this)
+			{
+				DisplayName = ResourceStrings.aFJ(),
+				Description = ResourceStrings.aFi(),
+				CategoryName = ResourceStrings.cs(),
+				RequiredValue = false
+			};
+			var generalGroup = new PropertyGroup() { Name = ResourceStrings.Dv(), Description = ResourceStrings.Dv(), InitiallyExpanded = true };
+			selectionRules.Definitions.A(generalGroup);
+			var advancedGroup = new PropertyGroup() { Name = ResourceStrings.cP(), Description = ResourceStrings.cP(), InitiallyExpanded = false };
+			selectionRules.Definitions.A(advancedGroup);
+			var phaseNumber = new ExpressionProperty("PhaseNumber")
+			{
+				DisplayName = ResourceStrings.ReserveBinsPhaseNumberDisplayName(),
+				Description = ResourceStrings.ReserveBinsPhaseNumberDescription(),
+				CategoryName = generalGroup.Name,
+				DefaultString = "1"
+			};
+			var startingStorageAreaName = new ElementReferenceProperty("StartingStorageAreaName", typeof(StorageAreaInstance))
+			{
+				DisplayName = ResourceStrings.aFN(),
+				Description = ResourceStrings.aFm(),
+				CategoryName = generalGroup.Name,
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			var ruleType = new EnumProperty("RuleType", typeof(StockSelectionRuleType))
+			{
+				DisplayName = ResourceStrings.aFE(),
+				Description = ResourceStrings.ReserveBinsRuleTypeDescription(),
+				CategoryName = generalGroup.Name,
+				DefaultString = StockSelectionRuleType.FirstInFirstOut.ToString()
+			};
+			var subRuleType = new EnumProperty("SubRuleType", typeof(StockSelectionSubRuleType))
+			{
+				DisplayName = ResourceStrings.aFP(),
+				Description = ResourceStrings.aFo(),
+				CategoryName = generalGroup.Name,
+				DefaultString = StockSelectionSubRuleType.Both.ToString()
+			};
+			var selectionCondition = new ExpressionProperty("SelectionCondition")
+			{
+				DisplayName = ResourceStrings.aFI(),
+				Description = ResourceStrings.aFh(),
+				CategoryName = generalGroup.Name,
+				DefaultString = string.Empty,
+				RequiredValue = false
+				,
+				SupportForeignStates = true
+			};
+			// The selection condition is shown only when SubRuleType equals 0.
+			selectionCondition.ejg = subRuleType;
+			selectionCondition.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			selectionCondition.d(0d);
+			var sortValueExpression = new ExpressionProperty("SortValueExpression")
+			{
+				DisplayName = ResourceStrings.aFM(),
+				Description = ResourceStrings.aFl(),
+				CategoryName = generalGroup.Name,
+				DefaultString = "0.0",
+				RequiredValue = false
+				,
+				SupportForeignStates = true
+			};
+			// The sort value expression and the sort order below are shown only when SubRuleType
+			// equals 1.
+			sortValueExpression.ejg = subRuleType;
+			sortValueExpression.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			sortValueExpression.d(1d);
+			var sortOrder = new EnumProperty("SortOrder", typeof(SortOrder))
+			{
+				DisplayName = ResourceStrings.aFL(),
+				Description = ResourceStrings.aFk(),
+				CategoryName = generalGroup.Name,
+				DefaultString = SortOrder.Ascending.ToString()
+			};
+			sortOrder.ejg = subRuleType;
+			sortOrder.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			sortOrder.d(1d);
+			var skipSelectionRuleCondition = new ExpressionProperty("SkipSelectionRuleCondition")
+			{
+				DisplayName = ResourceStrings.aFK(),
+				Description = ResourceStrings.aFj(),
+				CategoryName = advancedGroup.Name,
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			var stockRequirementCondition = new ExpressionProperty("StockRequirementCondition")
+			{
+				DisplayName = ResourceStrings.aFO(),
+				Description = ResourceStrings.aFn(),
+				CategoryName = advancedGroup.Name,
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			var parentStorageAreaCondition = new ExpressionProperty("ParentStorageAreaCondition")
+			{
+				DisplayName = ResourceStrings.ReserveBinsParentStorageAreaConditionDisplayName(),
+				Description = ResourceStrings.ReserveBinsParentStorageAreaConditionDescription(),
+				CategoryName = advancedGroup.Name,
+				DefaultString = string.Empty,
+				RequiredValue = false
+			,
+				SupportForeignStates = true
+			};
+			selectionRules.Definitions.Add(phaseNumber);
+			selectionRules.Definitions.Add(startingStorageAreaName);
+			selectionRules.Definitions.Add(ruleType);
+			selectionRules.Definitions.Add(subRuleType);
+			selectionRules.Definitions.Add(selectionCondition);
+			selectionRules.Definitions.Add(sortValueExpression);
+			selectionRules.Definitions.Add(sortOrder);
+			selectionRules.Definitions.Add(skipSelectionRuleCondition);
+			selectionRules.Definitions.Add(stockRequirementCondition);
+			selectionRules.Definitions.Add(parentStorageAreaCondition);
+			var saveStockReservationReference = new StateReferenceProperty("SaveStockReservationReference")
+			{
+				DisplayName = ResourceStrings.aFH(),
+				Description = ResourceStrings.aFg(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			saveStockReservationReference.SetReferenceType(StateReferenceType.StorageStockReservationReference);
+			saveStockReservationReference.SetIsAssignable(true);
+			var savePhaseNumber = new StateReferenceProperty("SavePhaseNumber")
+			{
+				DisplayName = ResourceStrings.aFX(),
+				Description = ResourceStrings.aFw(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			savePhaseNumber.SetReferenceType(StateReferenceType.Real);
+			savePhaseNumber.SetIsAssignable(true);
+			var saveStartingStorageAreaReference = new StateReferenceProperty("SaveStartingStorageAreaReference")
+			{
+				DisplayName = ResourceStrings.aFG(),
+				Description = ResourceStrings.aFf(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			saveStartingStorageAreaReference.SetReferenceType(StateReferenceType.Element);
+			saveStartingStorageAreaReference.SetIsAssignable(true);
+			var minimumStockReservationQuantity = new ExpressionProperty("MinimumStockReservationQuantity")
+			{
+				DisplayName = ResourceStrings.ReserveBinsMinimumStockReservationQuantityDisplayName(),
+				Description = ResourceStrings.ReserveBinsMinimumStockReservationQuantityDescription(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = "0"
+			};
+			var maximumStockReservationQuantity = new ExpressionProperty("MaximumStockReservationQuantity")
+			{
+				DisplayName = ResourceStrings.ReserveBinsMaximumStockReservationQuantityDisplayName(),
+				Description = ResourceStrings.ReserveBinsMaximumStockReservationQuantityDescription(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = "Infinity"
+			};
+			var entityType = new EnumProperty("EntityType", typeof(StockEntityType))
+			{
+				DisplayName = ResourceStrings.ReserveBinsEntityTypeDisplayName(),
+				Description = ResourceStrings.ReserveBinsEntityTypeDescription(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = StockEntityType.EntityObjectContainer.ToString()
+			};
+			var entityObject = new ElementReferenceProperty("EntityObject")
+			{
+				DisplayName = ResourceStrings.ReserveBinsEntityObjectDisplayName(),
+				Description = ResourceStrings.ReserveBinsEntityObjectDescription(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			// The entity object is shown only when EntityType equals 2.
+			entityObject.ejg = entityType;
+			entityObject.d(2d);
+			this.GetRootPropertyGroup().Add(selectionRules);
+			this.GetRootPropertyGroup().Add(saveStockReservationReference);
+			this.GetRootPropertyGroup().Add(savePhaseNumber);
+			this.GetRootPropertyGroup().Add(saveStartingStorageAreaReference);
+			this.GetRootPropertyGroup().Add(minimumStockReservationQuantity);
+			this.GetRootPropertyGroup().Add(maximumStockReservationQuantity);
+			this.GetRootPropertyGroup().Add(entityType);
+			this.GetRootPropertyGroup().Add(entityObject);
+		}
+		public override ObjectInstance CreateInstance(string name) { return new ReserveBinsInstance(name, this.Context); }
+	}
+
+    /// <summary>
+    /// Runtime instance: resolves the entity, reserves against its stock entries one by one, saves
+    /// each reservation and sends a token copy out through the alternate exit.
+    /// </summary>
+    class ReserveBinsInstance : SeededDefinitionBase<ReserveBinsStep>
+    {
+        private RepeatGroup selectionRules;
+        private ConnectionArgument saveStockReservationReference;
+        private ConnectionArgument savePhaseNumber;
+        private ConnectionArgument saveStartingStorageAreaReference;
+        private NumericExpression minimumStockReservationQuantity;
+        private NumericExpression maximumStockReservationQuantity;
+        private EnumGridProperty entityType;
+        private ElementPropertyInstance entityObject;
+        public ReserveBinsInstance(string name, ServiceContainer services) : base(name, services) { }
+        protected override void BindToPropertyInstances()
+        {
+            this.SelectionRules = (RepeatGroup)PropertyFinder.A(property => property.Name == "SelectionRules", FactoryFlag.Flag0);
+            this.SaveStockReservationReference = (ConnectionArgument)PropertyFinder.A(property => property.Name == "SaveStockReservationReference", FactoryFlag.Flag0);
+            this.SavePhaseNumber = (ConnectionArgument)PropertyFinder.A(property => property.Name == "SavePhaseNumber", FactoryFlag.Flag0);
+            this.SaveStartingStorageAreaReference = (ConnectionArgument)PropertyFinder.A(property => property.Name == "SaveStartingStorageAreaReference", FactoryFlag.Flag0);
+            this.MinimumStockReservationQuantity = (NumericExpression)PropertyFinder.A(property => property.Name == "MinimumStockReservationQuantity", FactoryFlag.Flag0);
+            this.MaximumStockReservationQuantity = (NumericExpression)PropertyFinder.A(property => property.Name == "MaximumStockReservationQuantity", FactoryFlag.Flag0);
+            this.EntityType = (EnumGridProperty)PropertyFinder.A(property => property.Name == "EntityType", FactoryFlag.Flag0);
+            this.EntityObject = (ElementPropertyInstance)PropertyFinder.A(property => property.Name == "EntityObject", FactoryFlag.Flag0);
+            base.BindToPropertyInstances();
+        }
+        public RepeatGroup SelectionRules
+        {
+            get { return this.selectionRules; }
+            private set { this.selectionRules = value; }
+        }
+        public ConnectionArgument SaveStockReservationReference
+        {
+            get { return this.saveStockReservationReference; }
+            private set { this.saveStockReservationReference = value; }
+        }
+        public ConnectionArgument SavePhaseNumber
+        {
+            get { return this.savePhaseNumber; }
+            private set { this.savePhaseNumber = value; }
+        }
+        public ConnectionArgument SaveStartingStorageAreaReference
+        {
+            get { return this.saveStartingStorageAreaReference; }
+            private set { this.saveStartingStorageAreaReference = value; }
+        }
+        public NumericExpression MinimumStockReservationQuantity
+        {
+            get { return this.minimumStockReservationQuantity; }
+            private set { this.minimumStockReservationQuantity = value; }
+        }
+        public NumericExpression MaximumStockReservationQuantity
+        {
+            get { return this.maximumStockReservationQuantity; }
+            private set { this.maximumStockReservationQuantity = value; }
+        }
+        public EnumGridProperty EntityType
+        {
+            get { return this.entityType; }
+            private set { this.entityType = value; }
+        }
+        public ElementPropertyInstance EntityObject
+        {
+            get { return this.entityObject; }
+            private set { this.entityObject = value; }
+        }
+        public override void Execute(TokenRunSpace2 context)
+        {
+            TravelingEntity entity = ElementResolver.ResolveElementFromPropertyValue<TravelingEntity>(context, this.EntityType, this.EntityObject, false, false);
+            // Without an entity, or one with no element slot, nothing is reserved, but the token
+            // still leaves by the primary exit.
+            if (entity?.ElementSlot != null)
+            {
+                StockReservationRequest request = ((ElementRunSpace)context).GetRunContext().aW().A(entity, context, this.SelectionRules);
+                int index = 0;
+                // The loop stops once the request no longer has this entity as its source. This
+                // also covers a source changed by saving a reservation or by a token sent from the
+                // alternate exit.
+                while (entity == request.Source && index < entity.ElementSlot.a().Count)
+                {
+                    StockReservation reservation;
+                    // Entries whose value is zero or less are passed over. The null check on
+                    // reservation lets TryReserve succeed without handing back a reservation, and
+                    // that case counts as a miss.
+                    if (entity.ElementSlot.a()[index].c() > 0d && request.TryReserve(entity.ElementSlot.a()[index], this.SavePhaseNumber, this.SaveStartingStorageAreaReference, this.MinimumStockReservationQuantity, this.MaximumStockReservationQuantity, out reservation) && reservation != null)
+                    {
+                        this.SaveReservation(context, reservation);
+                        // After a successful reservation the scan restarts at the first entry,
+                        // because reserving can change the list or the quantities. The loop ends
+                        // only when a full pass reserves nothing or the source changes. For
+                        // example, with entries A, B, C, a reservation on B restarts at A, and the
+                        // loop ends only after A, B and C all miss.
+                        index = 0;
+                    }
+                    else { index++; }
+                }
+                ((ElementRunSpace)context).GetRunContext().aW().A(request);
+            }
+            // The original token always leaves by the primary exit, after any copies have gone out
+            // through the alternate exit.
+            PrimaryExit.A(context, true);
+        }
+        /// <summary>
+        /// Stores the reservation in the configured state, then sends a copy of the token out
+        /// through the alternate exit when it is connected.
+        /// </summary>
+        private void SaveReservation(TokenRunSpace2 context, StockReservation reservation)
+        {
+            var binding = ElementResolver.ResolveStateOfType(context, this.SaveStockReservationReference, ElementResolver.StateValueDataType.StorageStockReservationReference);
+            // The reservation is stored only when the state resolves with status 0; otherwise the
+            // assignment is skipped, but the copy is still sent.
+            if (binding.GetStatus() == 0) { StateAssignmentHelper.AssignStateVariable(context, new ElementHandle<ConnectionArgument>(this.SaveStockReservationReference), binding, reservation); }
+            // One new token is created per reservation, carrying the parent, data source, pending
+            // transfer and table row references of this context.
+            if (AlternateExit.bn()) { TokenRunSpace2 created = context.GetOwner().A(context, this, context.ParentOverride, context.DataSourceParent, context.GetPendingTransfer(), context.eLS, context.tableRowReferences); AlternateExit.A(created, true); }
+        }
+    }
+}

@@ -1,0 +1,294 @@
+using System;
+using AllocationModel;
+using Bindings;
+using Calendars;
+using ComponentExtensions;
+using Constraints;
+using DataTable2;
+using Expressions2;
+using Localization;
+using LogExpressions;
+using ModelElements;
+using Properties;
+using Properties2;
+using ReplicationRunner;
+using Resources2;
+using Storage;
+using Xml;
+
+namespace App.Reservations
+{
+    /// <summary>
+    /// Step modeling element that removes an object from a queue 
+    /// </summary>
+    [Dorvetec.Containers.StepCategory("Regular")]
+    internal class RemoveFromQueueStep : SingletonStepDefinition<RemoveFromQueueStep>
+    {
+        //2) Constructor with provided context
+        /// <summary>
+        /// Constructor for the Remove Step
+        /// </summary>
+        public RemoveFromQueueStep(ServiceContainer context)
+            : base("Remove", context, ("Removed",
+            ResourceStrings.RemoveRemovedExitDisplayName(),
+            ResourceStrings.RemoveRemovedExitDescription()))
+        {
+            // Step Options 
+            this.SetDescription(ResourceStrings.StepDescriptionRemove());
+
+            // Original exit  
+            this.GetExitConnector().Name = "Original";
+            // The default exit is renamed "Original". The token that ran the step always continues
+            // here, while the "Removed" exit from the base constructor carries a token for the
+            // removed object.
+            this.GetExitConnector().DisplayName = ResourceStrings.RemoveOriginalExitDisplayName();
+            this.GetExitConnector().Description = ResourceStrings.RemoveOriginalExitDescription();
+
+            //////////////////
+            // Properties In Order  
+            //////////////////
+
+            // (1) Queue Name Property ( OPTIONAL )     
+            StateReferenceProperty queueStateProperty = new StateReferenceProperty("QueueStateName");
+            queueStateProperty.DisplayName = ResourceStrings.RemoveQueueStateNameDisplayName();
+            queueStateProperty.Description = ResourceStrings.RemoveQueueStateNameDescription();
+            queueStateProperty.CategoryName = ResourceStrings.cs();
+            // The queue is optional. When it is empty or unresolved, Execute removes nothing,
+            // leaves SaveNumberRemoved unassigned and passes straight through the primary exit.
+            queueStateProperty.DefaultString = string.Empty;
+            queueStateProperty.SetReferenceType((Dorvetec.DorvetecEnums.StateReferenceType)7);
+            queueStateProperty.RequiredValue = false;
+            StateReferenceProperty queueState = queueStateProperty;
+
+            // (2) Remove Object Type
+            EnumProperty   objectTypeProperty = new EnumProperty("ObjectType", typeof(Dorvetec.DorvetecEnums.RemoveObjectType));
+            objectTypeProperty.DisplayName = ResourceStrings.RemoveObjectTypeDisplayName();
+            objectTypeProperty.Description = ResourceStrings.RemoveObjectTypeDescription();
+            objectTypeProperty.CategoryName = ResourceStrings.cP();
+            // Any value other than ByRankIndex removes a specific object resolved from the Object
+            // property.
+            objectTypeProperty.DefaultString = Dorvetec.DorvetecEnums.RemoveObjectType.ByForeignObject.ToString();
+
+            // (3) Object to remove ( OPTIONAL )       
+            ElementReferenceProperty objectProperty = new ElementReferenceProperty("Object");
+            objectProperty.DisplayName = ResourceStrings.RemoveObjectDisplayName();
+            objectProperty.Description = ResourceStrings.RemoveObjectDescription();
+            objectProperty.CategoryName = ResourceStrings.cP();
+            objectProperty.DefaultString = string.Empty;
+            objectProperty.RequiredValue = false;
+            ((PropertyDefinition)objectProperty).ejg = objectTypeProperty;
+            objectProperty.d(2d);
+
+            // (4) Rank Index 
+            ExpressionProperty integerProperty = new ExpressionProperty("RankIndex");
+            integerProperty.DisplayName = ResourceStrings.RemoveRankIndexDisplayName();
+            integerProperty.Description = ResourceStrings.RemoveRankIndexDescription();
+            integerProperty.CategoryName = ResourceStrings.cP();
+            // The default rank of 1 addresses the first entry in the queue.
+            integerProperty.DefaultString = "1";
+            ((PropertyDefinition)integerProperty).ejg = objectTypeProperty;
+            integerProperty.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
+            ((PropertyDefinition)integerProperty).d(3d);
+            ExpressionProperty rankIndexProperty = integerProperty;
+
+            // (6) Token Wait Action 
+            EnumProperty   tokenWaitActionProperty = new EnumProperty("TokenWaitAction", typeof(Dorvetec.DorvetecEnums.RemoveTokenWaitAction));
+            tokenWaitActionProperty.DisplayName = ResourceStrings.RemoveTokenWaitActionDisplayName();
+            tokenWaitActionProperty.Description = ResourceStrings.RemoveTokenWaitActionDescription();
+            tokenWaitActionProperty.CategoryName = ResourceStrings.cP();
+            // With this default, the token for the removed object goes out through the "Removed"
+            // exit together with its flow time.
+            tokenWaitActionProperty.DefaultString = Dorvetec.DorvetecEnums.RemoveTokenWaitAction.PassWithFlowTime.ToString();
+
+            // (5) Number Removed Save Option 
+            StateReferenceProperty saveNumberRemovedProperty = new StateReferenceProperty("SaveNumberRemoved");
+            saveNumberRemovedProperty.DisplayName = ResourceStrings.SearchSaveNumberRemovedDisplayName();
+            saveNumberRemovedProperty.Description = ResourceStrings.SearchSaveNumberRemovedDescription();
+            saveNumberRemovedProperty.CategoryName = ResourceStrings.cP();
+            saveNumberRemovedProperty.DefaultString = string.Empty;
+            // The state receives a unitless count of 0 or 1, since at most one object is removed
+            // per execution.
+            saveNumberRemovedProperty.SetReferenceType((Dorvetec.DorvetecEnums.StateReferenceType)1);
+            saveNumberRemovedProperty.RequiredValue = false;
+            saveNumberRemovedProperty.SetIsAssignable(true);
+
+            //////////////////
+            // Add them in order as defined above  
+            //////////////////
+            GetRootPropertyGroup().Add((PropertyDefinition)queueState);
+            GetRootPropertyGroup().Add((PropertyDefinition)objectTypeProperty);
+            GetRootPropertyGroup().Add((PropertyDefinition)objectProperty);
+            GetRootPropertyGroup().Add((PropertyDefinition)rankIndexProperty);
+            GetRootPropertyGroup().Add((PropertyDefinition)tokenWaitActionProperty);
+            GetRootPropertyGroup().Add((PropertyDefinition)saveNumberRemovedProperty);
+            
+        } // Constructor 
+
+        // 6 ) Create an instance of this step 
+        public override ObjectInstance CreateInstance(string name)
+        {
+            return new RemoveFromQueueInstance(name, Context);
+        }
+    } // Remove Step 
+
+    internal class RemoveFromQueueInstance : SeededDefinitionBase<RemoveFromQueueStep>
+    {
+        public RemoveFromQueueInstance(string name, ServiceContainer context)
+            : base(name, context)
+        {
+        }
+
+        //3) Bind properties - assigns properties to the pointers 
+        protected override void BindToPropertyInstances()
+        {
+            this.QueueStateProperty = (object)propertyGroup.A(p => p.Name == "QueueStateName", FactoryFlag.Flag0) as ConnectionArgument;            
+            this.ObjectTypeProperty = (object)propertyGroup.A(p => p.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty;
+            this.ObjectProperty = (object)propertyGroup.A(p => p.Name == "Object", FactoryFlag.Flag0) as ElementPropertyInstance;
+            this.RankIndexProperty = (object)propertyGroup.A(p => p.Name == "RankIndex", FactoryFlag.Flag0) as NumericExpression;
+            this.TokenWaitActionProperty = (object)propertyGroup.A(p => p.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty;
+            this.SaveNumberRemovedProperty = (object)propertyGroup.A(p => p.Name == "SaveNumberRemoved", FactoryFlag.Flag0) as ConnectionArgument;
+
+            base.BindToPropertyInstances();
+        }
+        #region Properties
+
+        //4) Property accessors 
+        public ConnectionArgument QueueStateProperty { get; private set; }
+        public EnumGridProperty ObjectTypeProperty { get; private set; }
+        public ElementPropertyInstance ObjectProperty { get; private set; }
+        public NumericExpression RankIndexProperty { get; private set; }
+        public EnumGridProperty TokenWaitActionProperty { get; private set; }
+        public ConnectionArgument SaveNumberRemovedProperty { get; private set; }
+        #endregion
+
+        public override PropertyInstance GetPropertyForLoad(string name, XmlReadContext context)
+        {
+            // Files saved with a format number below 78 stored ObjectType under the name
+            // "RemovalType". That name is redirected here so older models still load their
+            // setting.
+            if (context.L() < 78 && StringExtensions.IsSameIgnoreCaseAlt(name, "RemovalType"))  
+                return this.ObjectTypeProperty;
+            
+            return base.GetPropertyForLoad(name, context);
+        }
+
+
+        //4) Run Time execution Method for the Step
+        public override void Execute(TokenRunSpace2 c)
+        {
+            // This counts removals in this execution. It stays 0 or 1 and is written to
+            // SaveNumberRemoved even when it is 0.
+            int removedToken = 0;
+
+            EntityKind queue = ElementResolver.ResolveTyped((ExecutionContext)c, this.QueueStateProperty);
+            if (queue != null) 
+            {
+                if (queue.get_CanRemove())
+                {
+                    var type = (Dorvetec.DorvetecEnums.RemoveObjectType)this.ObjectTypeProperty.GetEnumValue((ExecutionContext)c, c.ParentRunSpace);
+                    ObjectRunSpace queueItem = null; 
+                    // All object types except ByRankIndex remove one specific, resolved object.
+                    if (type != Dorvetec.DorvetecEnums.RemoveObjectType.ByRankIndex)
+                    {
+                        // Get the runtime object to remove 
+                        ObjectRunSpace t = ElementResolver.ResolveElementFromPropertyValue<ObjectRunSpace>((ExecutionContext)c, this.ObjectTypeProperty, (PropertyInstance)this.ObjectProperty, false, false);
+                        // An unresolved object is not an error. Nothing is removed and the count
+                        // stays 0.
+                        if (t != null)
+                        {
+                            if (c.get_TraceFlag())
+                                c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepRemovingObjectFromQueue(), (object)t.get_HierarchicalName(), (object)queue.V()));
+
+                            // A false result means the object was not in this queue. That case is
+                            // only traced, with no error, so the step still completes normally.
+                            if (!queue.RemoveQueueItem((ExecutionContext)c, t, true))
+                            {
+                                if (c.get_TraceFlag())
+                                    c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepObjectNotFoundInQueue(), (object)t.get_HierarchicalName(), (object)queue.V()));
+                            }
+                            else
+                            {
+                                queueItem = t;
+                                removedToken++;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // Remove the object based on the rank index 
+                        var rankIndex = (int)(double)this.RankIndexProperty.F(c, c.ParentRunSpace);
+                        if (c.get_TraceFlag())
+                            c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepRemovingObjectAtRankIndexFromQueue(), (object)rankIndex.ToString(), (object)queue.V()));
+
+                        queueItem = queue.RemoveQueueItem((ExecutionContext)c, rankIndex, true); // Removes the entry at index 
+                        if (queueItem == null)
+                        {
+                            // An out-of-range rank gives one of two messages: one that states the
+                            // valid range size, such as rank 5 against 3 entries, or a separate
+                            // one for an empty queue.
+                            if (queue.get_NumberInQueue() > 0)
+                                ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.RankIndexProperty, string.Format(ResourceStrings.ErrorRemoveStepRankIndexIsNotInValidRange(), (object)rankIndex.ToString(), (object)queue.V(), (object)queue.get_NumberInQueue()));
+                            else
+                                ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.RankIndexProperty, string.Format(ResourceStrings.ErrorRemoveStepRankIndexIsNotInValidRangeEmptyQueue(), (object)rankIndex.ToString(), (object)queue.V()));
+                        }
+                        else
+                        {
+                            removedToken++;
+                        }
+                    }
+
+                    VariableBinding stateValueData = 
+                        ElementResolver.ResolveStateOfType((ExecutionContext)c, this.SaveNumberRemovedProperty, ElementResolver.StateValueDataType.UnitlessNumber);
+                    // The count is assigned only when the state reference resolved with status 0.
+                    // An empty or unresolved SaveNumberRemoved is skipped without error.
+                    if ((int)stateValueData.GetStatus() == 0)
+                        StateAssignmentHelper.AssignStateVariable(c, new ElementHandle<ConnectionArgument>(this.SaveNumberRemovedProperty), stateValueData, (ExpressionValue)(double)removedToken);
+
+                    // A second token is created only when an object was actually removed and the
+                    // AlternateExit.bn() check passes.
+                    if (queueItem != null && AlternateExit.bn())
+                    {
+                        // Schedule a token for the removed object at the removed exit            
+                        var WaitForRemoved = (Dorvetec.DorvetecEnums.RemoveTokenWaitAction)this.TokenWaitActionProperty.GetEnumValue((ExecutionContext)c, c.ParentRunSpace);
+                        // The new token carries the removed object and copies the parent override,
+                        // the pending transfer and the table row references from the current
+                        // token.
+                        TokenRunSpace2 waitForTokenExitProc = c.GetOwner().A(c, (ModelStep)this, queueItem, c.ParentOverride, c.GetPendingTransfer(), c.eLS, c.tableRowReferences);
+                        switch (WaitForRemoved)
+                        {
+                            // The new token is started through the "Removed" exit without flow
+                            // time, and that start is traced.
+                            case Dorvetec.DorvetecEnums.RemoveTokenWaitAction.PassWithoutFlowTime:
+                                if (c.get_TraceFlag())
+                                {
+                                    string traceMsg = string.Format(ResourceStrings.RemoveStepSchedulingExecutionOfNewToken(), (object)waitForTokenExitProc.get_HierarchicalName(), (object)queueItem.get_HierarchicalName());
+                                    c.traceMethod(c, ScopeKind.Scope0, traceMsg);
+                                }                                
+                                AlternateExit.A(waitForTokenExitProc);
+                                break;
+                            case Dorvetec.DorvetecEnums.RemoveTokenWaitAction.PassWithFlowTime:  
+                                AlternateExit.A(waitForTokenExitProc, true);
+                                break;
+                            case Dorvetec.DorvetecEnums.RemoveTokenWaitAction.PassWithFlowTimeCancelQueueWait:
+                                // The current token is also registered as waiting on the new token
+                                // before it is sent with flow time.
+                                c.AddWaiter(waitForTokenExitProc, (EventHandler<RunSpaceEventArgs>)null);
+                                AlternateExit.A(waitForTokenExitProc, true);
+                                break;
+                        }
+                    }
+                }
+                else
+                {
+                    // If the queue does not allow removals, an error is reported, nothing is
+                    // removed and SaveNumberRemoved is left unassigned.
+                    ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.QueueStateProperty, string.Format(ResourceStrings.ErrorRemoveStepCannotRemoveFromNonRemoveableQueue(), (object)queue.V()));
+                }
+            } // Queue is not null 
+
+            //// Yield to the next step in the activity logic            
+            PrimaryExit.A(c, false);
+        } // Execute Method 
+
+    } // Step Behavior Class 
+} // Namespace 

@@ -1,0 +1,439 @@
+using Allocation;
+using AllocationModel;
+using App.Inventory;
+using Bindings;
+using Calendars;
+using Constraints;
+using Definitions;
+using Localization;
+using LogExpressions;
+using ModelElements;
+using Nodes;
+using Properties;
+using Properties2;
+using Storage;
+using Tables;
+using Dorvetec.Containers;
+using Dorvetec.DorvetecEnums;
+using System;
+
+namespace App.Reservations
+{
+	/// <summary>
+	/// Definition of the ReserveStock step. It builds the property layout once, and each placed
+	/// step gets a ReserveStockInstance from CreateInstance.
+	/// </summary>
+	[StepCategory("Regular")]
+	internal class ReserveStockStep : SingletonStepDefinition<ReserveStockStep>
+	{
+		public ReserveStockStep(ServiceContainer container) : base("ReserveStock", container, new Nullable<ValueTuple<string, string, string>>(new ValueTuple<string, string, string>("Reserved", "", "")))
+		{
+			n(ResourceStrings.StepDescriptionReserveStock());
+			bw().Name = "Original";
+			// Each row of this repeating group is one selection rule. Its ten fields are created
+			// below and added to the group's Definitions.
+			RepeatingPropertyDefinition selectionRules = new RepeatingPropertyDefinition("SelectionRules", this)
+			{
+				DisplayName = ResourceStrings.afB(),
+				Description = ResourceStrings.afa(),
+				CategoryName = ResourceStrings.cs(),
+				RequiredValue = false
+			};
+			PropertyGroup primaryGroupSetup = new PropertyGroup();
+			primaryGroupSetup.Name = ResourceStrings.Dv();
+			primaryGroupSetup.Description = ResourceStrings.Dv();
+			primaryGroupSetup.InitiallyExpanded = true;
+			PropertyGroup primaryGroup = primaryGroupSetup;
+			selectionRules.Definitions.A(primaryGroup);
+			PropertyGroup advancedGroupSetup = new PropertyGroup();
+			advancedGroupSetup.Name = ResourceStrings.cP();
+			advancedGroupSetup.Description = ResourceStrings.cP();
+			advancedGroupSetup.InitiallyExpanded = false;
+			PropertyGroup advancedGroup = advancedGroupSetup;
+			selectionRules.Definitions.A(advancedGroup);
+			// The phase number defaults to 1, so a rule row that is left untouched gets phase 1.
+			ExpressionProperty phaseNumber = new ExpressionProperty("PhaseNumber")
+			{
+				DisplayName = ResourceStrings.aFV(),
+				Description = ResourceStrings.aFu(),
+				CategoryName = primaryGroup.Name,
+				DefaultString = "1"
+			};
+			ElementReferenceProperty startingStorageAreaName = new ElementReferenceProperty("StartingStorageAreaName", typeof(StorageAreaInstance))
+			{
+				DisplayName = ResourceStrings.afF(),
+				Description = ResourceStrings.afe(),
+				CategoryName = primaryGroup.Name,
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			// New rows start with AggregateAllOneReservation as the rule type and OneAtATime as
+			// the sub-rule type.
+			EnumProperty ruleType = new EnumProperty("RuleType", typeof(StockSelectionRuleType))
+			{
+				DisplayName = ResourceStrings.aFW(),
+				Description = ResourceStrings.aFv(),
+				CategoryName = primaryGroup.Name,
+				DefaultString = StockSelectionRuleType.AggregateAllOneReservation.ToString()
+			};
+			EnumProperty subRuleType = new EnumProperty("SubRuleType", typeof(StockSelectionSubRuleType))
+			{
+				DisplayName = ResourceStrings.afH(),
+				Description = ResourceStrings.afg(),
+				CategoryName = primaryGroup.Name,
+				DefaultString = StockSelectionSubRuleType.OneAtATime.ToString()
+			};
+			ExpressionProperty selectionConditionSetup = new ExpressionProperty("SelectionCondition")
+			{
+				DisplayName = ResourceStrings.afA(),
+				Description = ResourceStrings.aFz(),
+				CategoryName = primaryGroup.Name,
+				DefaultString = string.Empty,
+				RequiredValue = false,
+				SupportForeignStates = true
+			};
+			// SelectionCondition, SortValueExpression and SortOrder all use subRuleType as ejg
+			// with an Equal comparison. SelectionCondition passes 0 to d, and the two sort fields
+			// pass 1, which keeps the sort fields paired with each other and apart from the
+			// condition. Change the d argument of both sort fields together.
+			selectionConditionSetup.ejg = subRuleType;
+			selectionConditionSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			selectionConditionSetup.d(0);
+			ExpressionProperty selectionCondition = selectionConditionSetup;
+			ExpressionProperty sortValueExpressionSetup = new ExpressionProperty("SortValueExpression")
+			{
+				DisplayName = ResourceStrings.afE(),
+				Description = ResourceStrings.afd(),
+				CategoryName = primaryGroup.Name,
+				DefaultString = "0.0",
+				RequiredValue = false,
+				SupportForeignStates = true
+			};
+			sortValueExpressionSetup.ejg = subRuleType;
+			sortValueExpressionSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			sortValueExpressionSetup.d(1);
+			ExpressionProperty sortValueExpression = sortValueExpressionSetup;
+			EnumProperty sortOrderSetup = new EnumProperty("SortOrder", typeof(SortOrder))
+			{
+				DisplayName = ResourceStrings.afD(),
+				Description = ResourceStrings.afc(),
+				CategoryName = primaryGroup.Name,
+				DefaultString = SortOrder.Ascending.ToString()
+			};
+			sortOrderSetup.ejg = subRuleType;
+			sortOrderSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			sortOrderSetup.d(1);
+			EnumProperty sortOrder = sortOrderSetup;
+			// The skip, requirement and parent-area conditions go in the advanced group, which
+			// starts collapsed. Blank defaults leave these conditions unset.
+			ExpressionProperty skipSelectionRuleCondition = new ExpressionProperty("SkipSelectionRuleCondition")
+			{
+				DisplayName = ResourceStrings.aFK(),
+				Description = ResourceStrings.aFj(),
+				CategoryName = advancedGroup.Name,
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			ExpressionProperty stockRequirementCondition = new ExpressionProperty("StockRequirementCondition")
+			{
+				DisplayName = ResourceStrings.afG(),
+				Description = ResourceStrings.aff(),
+				CategoryName = advancedGroup.Name,
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			ExpressionProperty parentStorageAreaCondition = new ExpressionProperty("ParentStorageAreaCondition")
+			{
+				DisplayName = ResourceStrings.aFU(),
+				Description = ResourceStrings.aFt(),
+				CategoryName = advancedGroup.Name,
+				DefaultString = string.Empty,
+				RequiredValue = false,
+				SupportForeignStates = true
+			};
+			selectionRules.Definitions.Add(phaseNumber);
+			selectionRules.Definitions.Add(startingStorageAreaName);
+			selectionRules.Definitions.Add(ruleType);
+			selectionRules.Definitions.Add(subRuleType);
+			selectionRules.Definitions.Add(selectionCondition);
+			selectionRules.Definitions.Add(sortValueExpression);
+			selectionRules.Definitions.Add(sortOrder);
+			selectionRules.Definitions.Add(skipSelectionRuleCondition);
+			selectionRules.Definitions.Add(stockRequirementCondition);
+			selectionRules.Definitions.Add(parentStorageAreaCondition);
+			// The property names given to these constructors are looked up by exact string in
+			// ReserveStockInstance.BindToPropertyInstances. A rename here needs the same rename
+			// there.
+			StateReferenceProperty saveStockReservationReferenceSetup = new StateReferenceProperty("SaveStockReservationReference")
+			{
+				DisplayName = ResourceStrings.aFZ(),
+				Description = ResourceStrings.aFy(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			// This reference type has to match the StorageStockReservationReference data type that
+			// SaveReservation resolves, otherwise the stored value and the binding disagree.
+			saveStockReservationReferenceSetup.SetReferenceType(StateReferenceType.StorageStockReservationReference);
+			saveStockReservationReferenceSetup.SetIsAssignable(true);
+			StateReferenceProperty saveStockReservationReference = saveStockReservationReferenceSetup;
+			StateReferenceProperty savePhaseNumberSetup = new StateReferenceProperty("SavePhaseNumber")
+			{
+				DisplayName = ResourceStrings.aFX(),
+				Description = ResourceStrings.aFw(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			savePhaseNumberSetup.SetReferenceType(StateReferenceType.Numeric);
+			savePhaseNumberSetup.SetIsAssignable(true);
+			StateReferenceProperty savePhaseNumber = savePhaseNumberSetup;
+			StateReferenceProperty saveStartingStorageAreaReferenceSetup = new StateReferenceProperty("SaveStartingStorageAreaReference")
+			{
+				DisplayName = ResourceStrings.aFG(),
+				Description = ResourceStrings.aFf(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			saveStartingStorageAreaReferenceSetup.SetReferenceType(StateReferenceType.StorageArea);
+			saveStartingStorageAreaReferenceSetup.SetIsAssignable(true);
+			StateReferenceProperty saveStartingStorageAreaReference = saveStartingStorageAreaReferenceSetup;
+			// By default the quantity limits run from 0 to Infinity. Both are expression strings
+			// evaluated per run, not constants.
+			ExpressionProperty minimumStockReservationQuantity = new ExpressionProperty("MinimumStockReservationQuantity")
+			{
+				DisplayName = ResourceStrings.aFT(),
+				Description = ResourceStrings.aFs(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = "0"
+			};
+			ExpressionProperty maximumStockReservationQuantity = new ExpressionProperty("MaximumStockReservationQuantity")
+			{
+				DisplayName = ResourceStrings.aFS(),
+				Description = ResourceStrings.aFr(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = "Infinity"
+			};
+			EnumProperty entityType = new EnumProperty("EntityType", typeof(StockEntityType))
+			{
+				DisplayName = ResourceStrings.aFR(),
+				Description = ResourceStrings.aFq(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = StockEntityType.EntityObject.ToString()
+			};
+			// EntityObject is tied to EntityType through ejg with d(2). EntityType and
+			// EntityObject are the same pair that Execute resolves to find the entity.
+			ElementReferenceProperty entityObjectSetup = new ElementReferenceProperty("EntityObject")
+			{
+				DisplayName = ResourceStrings.aFQ(),
+				Description = ResourceStrings.aFp(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			entityObjectSetup.ejg = entityType;
+			entityObjectSetup.d(2);
+			ElementReferenceProperty entityObject = entityObjectSetup;
+			BV().Add(selectionRules);
+			BV().Add(saveStockReservationReference);
+			BV().Add(savePhaseNumber);
+			BV().Add(saveStartingStorageAreaReference);
+			BV().Add(minimumStockReservationQuantity);
+			BV().Add(maximumStockReservationQuantity);
+			BV().Add(entityType);
+			BV().Add(entityObject);
+		}
+
+		public override ObjectInstance CreateInstance(string name)
+		{
+			return new ReserveStockInstance(name, eju);
+		}
+	}
+	/// <summary>
+	/// Run-time side of ReserveStock. It holds the bound property values and performs the
+	/// reservation when a token executes the step.
+	/// </summary>
+	internal class ReserveStockInstance : SeededDefinitionBase<ReserveStockStep>
+	{
+		private RepeatGroup selectionRules;
+
+		private ConnectionArgument saveStockReservationReference;
+
+		private ConnectionArgument savePhaseNumber;
+
+		private ConnectionArgument saveStartingStorageAreaReference;
+
+		private NumericExpression minimumStockReservationQuantity;
+
+		private NumericExpression maximumStockReservationQuantity;
+
+		private EnumGridProperty entityType;
+
+		private ElementPropertyInstance entityObject;
+
+		public RepeatGroup GetSelectionRules()
+		{
+			return selectionRules;
+		}
+
+		private void SetSelectionRules(RepeatGroup value)
+		{
+			selectionRules = value;
+		}
+
+		public ConnectionArgument GetSaveStockReservationReference()
+		{
+			return saveStockReservationReference;
+		}
+
+		private void SetSaveStockReservationReference(ConnectionArgument value)
+		{
+			saveStockReservationReference = value;
+		}
+
+		public ConnectionArgument GetSavePhaseNumber()
+		{
+			return savePhaseNumber;
+		}
+
+		private void SetSavePhaseNumber(ConnectionArgument value)
+		{
+			savePhaseNumber = value;
+		}
+
+		public ConnectionArgument GetSaveStartingStorageAreaReference()
+		{
+			return saveStartingStorageAreaReference;
+		}
+
+		private void SetSaveStartingStorageAreaReference(ConnectionArgument value)
+		{
+			saveStartingStorageAreaReference = value;
+		}
+
+		public NumericExpression GetMinimumStockReservationQuantity()
+		{
+			return minimumStockReservationQuantity;
+		}
+
+		private void SetMinimumStockReservationQuantity(NumericExpression value)
+		{
+			minimumStockReservationQuantity = value;
+		}
+
+		public NumericExpression GetMaximumStockReservationQuantity()
+		{
+			return maximumStockReservationQuantity;
+		}
+
+		private void SetMaximumStockReservationQuantity(NumericExpression value)
+		{
+			maximumStockReservationQuantity = value;
+		}
+
+		public EnumGridProperty GetEntityType()
+		{
+			return entityType;
+		}
+
+		private void SetEntityType(EnumGridProperty value)
+		{
+			entityType = value;
+		}
+
+		public ElementPropertyInstance GetEntityObject()
+		{
+			return entityObject;
+		}
+
+		private void SetEntityObject(ElementPropertyInstance value)
+		{
+			entityObject = value;
+		}
+
+		public ReserveStockInstance(string name, ServiceContainer container) : base(name, container)
+		{
+		}
+
+		/// <summary>
+		/// Each lookup casts by property name. The names and the cast types must match the
+		/// definitions built in ReserveStockStep.
+		/// </summary>
+		protected override void BindToPropertyInstances()
+		{
+			SetSelectionRules((RepeatGroup)propertyGroup.A(property => property.Name == "SelectionRules", FactoryFlag.Flag0));
+			SetSaveStockReservationReference((ConnectionArgument)propertyGroup.A(property => property.Name == "SaveStockReservationReference", FactoryFlag.Flag0));
+			SetSavePhaseNumber((ConnectionArgument)propertyGroup.A(property => property.Name == "SavePhaseNumber", FactoryFlag.Flag0));
+			SetSaveStartingStorageAreaReference((ConnectionArgument)propertyGroup.A(property => property.Name == "SaveStartingStorageAreaReference", FactoryFlag.Flag0));
+			SetMinimumStockReservationQuantity((NumericExpression)propertyGroup.A(property => property.Name == "MinimumStockReservationQuantity", FactoryFlag.Flag0));
+			SetMaximumStockReservationQuantity((NumericExpression)propertyGroup.A(property => property.Name == "MaximumStockReservationQuantity", FactoryFlag.Flag0));
+			SetEntityType((EnumGridProperty)propertyGroup.A(property => property.Name == "EntityType", FactoryFlag.Flag0));
+			SetEntityObject((ElementPropertyInstance)propertyGroup.A(property => property.Name == "EntityObject", FactoryFlag.Flag0));
+			base.BindToPropertyInstances();
+		}
+
+		/// <summary>
+		/// Reserves stock for the resolved entity, one reservation at a time, until a full pass
+		/// over the entity's slot items reserves nothing.
+		/// </summary>
+		public override void Execute(TokenRunSpace2 executionContext)
+		{
+			TravelingEntity entity = ElementResolver.ResolveElementFromPropertyValue<TravelingEntity>((ExecutionContext)executionContext, GetEntityType(), GetEntityObject(), false, false);
+			// If there is no entity, or it has no ElementSlot, nothing is reserved, but the token
+			// still leaves through the primary exit below.
+			if (entity != null && entity.ElementSlot != null)
+			{
+				StockReservationRequest request = ((ElementRunSpace)executionContext).GetRunContext().aW().A(entity, executionContext, GetSelectionRules());
+				int i = 0;
+				// The loop also stops as soon as request.Source is no longer this entity, even
+				// partway through a pass.
+				while (entity == request.Source && i < entity.ElementSlot.a().Count)
+				{
+					// c() > 0 is tested first, so TryReserve is never called for an item where c()
+					// is zero or negative. A successful TryReserve still counts only when it
+					// returns a non-null reservation.
+					if (entity.ElementSlot.a()[i].c() > 0 && request.TryReserve(entity.ElementSlot.a()[i], GetSavePhaseNumber(), GetSaveStartingStorageAreaReference(), GetMinimumStockReservationQuantity(), GetMaximumStockReservationQuantity(), out StockReservation reservation) && reservation != null)
+					{
+						SaveReservation(executionContext, reservation);
+						// After every reservation the scan starts again from item 0, so earlier
+						// items get another try. With three items where only item 2 reserves once,
+						// the order is 0, 1, 2 (reserve), then 0, 1, 2 (no reserve), then exit.
+						i = 0;
+					}
+					else
+					{
+						++i;
+					}
+				}
+				((ElementRunSpace)executionContext).GetRunContext().aW().A(request);
+			}
+			// The token always leaves through the primary exit with passed true, whether or not
+			// anything was reserved.
+			PrimaryExit.A(executionContext, passed: true);
+		}
+
+		/// <summary>
+		/// Called once for every reservation made in Execute. Three reservations in one Execute
+		/// save three times and can send three copies.
+		/// </summary>
+		private void SaveReservation(TokenRunSpace2 executionContext, StockReservation itemStockReservation)
+		{
+			VariableBinding binding = ElementResolver.ResolveStateOfType((ExecutionContext)executionContext, GetSaveStockReservationReference(), ElementResolver.StateValueDataType.StorageStockReservationReference);
+			// The reservation is written to the state only when the binding status is the default
+			// value. Otherwise it is not saved, but the copy below can still be sent.
+			if (binding.GetStatus() == default)
+			{
+				StateAssignmentHelper.AssignStateVariable(executionContext, new ElementHandle<ConnectionArgument>(GetSaveStockReservationReference()), binding, itemStockReservation);
+			}
+			if (AlternateExit.bn())
+			{
+				// The copy carries the original's parent override, data source parent, pending
+				// transfer, eLS and table row references. The original token keeps looping in
+				// Execute.
+				TokenRunSpace2 rerunExecutionContext = executionContext.GetOwner().A(executionContext, this, executionContext.ParentOverride, executionContext.DataSourceParent, executionContext.GetPendingTransfer(), executionContext.eLS, executionContext.tableRowReferences);
+				AlternateExit.A(rerunExecutionContext, passed: true);
+			}
+		}
+	}
+}

@@ -1,0 +1,77 @@
+namespace App.Reservations
+{
+	using App.Experiments;
+	using Bindings;
+	using Constraints;
+	using Definitions;
+	using Localization;
+	using LogExpressions;
+	using Dorvetec.Containers;
+	using Dorvetec.DorvetecEnums;
+
+	/// <summary>
+	/// RestartRun step. It defines no properties, so the instance's BindToPropertyInstances only
+	/// defers to the base.
+	/// </summary>
+	[StepCategory("Regular")]
+	internal class RestartRunStep : SingletonStepDefinition<RestartRunStep>
+	{
+		public RestartRunStep(ServiceContainer div) : base("RestartRun", div, null)
+		{
+			n(ResourceStrings.StepDescriptionRestartRun());
+		}
+
+		public override ObjectInstance CreateInstance(string instanceName)
+		{
+			return new RestartRunInstance(instanceName, eju);
+		}
+	}
+
+	internal class RestartRunInstance : SeededDefinitionBase<RestartRunStep>
+	{
+		public RestartRunInstance(string instanceName, ServiceContainer div) : base(instanceName, div)
+		{
+		}
+
+		protected override void BindToPropertyInstances()
+		{
+			base.BindToPropertyInstances();
+		}
+
+		/// <summary>
+		/// Restarts the current run when BT() allows it and otherwise raises a warning. Either way
+		/// the token leaves the primary exit with passed false.
+		/// </summary>
+		public override void Execute(TokenRunSpace2 executionContext)
+		{
+			// A false BT() is reported as not licensed to use this step. No restart calls are made
+			// in that case.
+			if (((ElementRunSpace)executionContext).GetRunContext().BT())
+			{
+				if (executionContext.TraceFlag)
+				{
+					// The trace shows BL() + 1, so a BL() of 0 appears as 2 is not possible; it
+					// appears as 1.
+					string message = string.Format(ResourceStrings.RestartRunStepRestartingRun(), ((ElementRunSpace)executionContext).GetRunContext().A(executionContext.GetModelContext().d(), UnitType.Time).ToString(), ((ElementRunSpace)executionContext).GetRunContext().A(UnitType.Time),
+						(((ElementRunSpace)executionContext).GetRunContext().BL() + 1).ToString());
+					executionContext.traceMethod(executionContext, ScopeKind.Scope0, message);
+
+					if (((ElementRunSpace)executionContext).GetRunContext().Bl() == ModelSession.RunMode.InteractiveMode)
+					{
+						executionContext.traceMethod(executionContext, ScopeKind.Scope0, ResourceStrings.RestartRunStepRestartingRunInteractiveMode());
+					}
+				}
+				executionContext.GetModelContext().a(executionContext.GetModelContext().d());
+				executionContext.GetModelContext().A(false);
+				((ElementRunSpace)executionContext).GetRunContext().B(true);
+			}
+			else
+			{
+				// A warning, not an exception, so the run continues after an unlicensed use.
+				executionContext.runtimeWarningHandler(executionContext.ParentRunSpace, new RuntimeWarning("NotLicensedToUseRestartRunStep"), executionContext,
+					ResourceStrings.WarningNotLicensedToUseRestartRunStepHeading(), ResourceStrings.WarningNotLicensedToUseRestartRunStepContent(), null);
+			}
+			PrimaryExit.A(executionContext, passed: false);
+		}
+	}
+}

@@ -1,0 +1,251 @@
+namespace App.Reservations
+{
+	using App.Inventory;
+	using Bindings;
+	using Constraints;
+	using Definitions;
+	using Localization;
+	using LogExpressions;
+	using ModelElements;
+	using Properties2;
+	using Storage;
+	using Dorvetec.Containers;
+	using Dorvetec.DorvetecEnums;
+
+	/// <summary>
+	/// Resume step definition. A single top-level resume target comes first, followed by a
+	/// repeating ResumeActions group that holds more targets with the same layout.
+	/// </summary>
+	[StepCategory("Regular")]
+	internal class ResumeStep : SingletonStepDefinition<ResumeStep>
+	{
+		public ResumeStep(ServiceContainer div) : base("Resume", div, null)
+		{
+			n(ResourceStrings.StepDescriptionResume());
+			// ResumeType is required and selects which of the target fields apply. ProcessName and
+			// TokenMatchCondition use d(0), ObjectType uses d(1), FlowRegulatorName uses d(2) and
+			// BatchLogicName uses d(3), all with Equal against this property.
+			EnumProperty resumeType = new EnumProperty("ResumeType", typeof(SuspendResumeType))
+			{
+				DisplayName = ResourceStrings.afY(),
+				Description = ResourceStrings.afx(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = SuspendResumeType.ProcessActions.ToString(),
+				RequiredValue = true
+			};
+			// The process chosen here can be referenced without process input arguments or return
+			// values.
+			ElementReferenceProperty processNameSetup = new ElementReferenceProperty("ProcessName", typeof(ProcessElement))
+			{
+				DisplayName = ResourceStrings.afW(),
+				Description = ResourceStrings.afv(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((PropertyDefinition)processNameSetup).A(PropertyValueListFilterType.None);
+			((PropertyDefinition)processNameSetup).ejg = resumeType;
+			processNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			processNameSetup.d(0);
+			processNameSetup.allowProcessInputArguments = false;
+			processNameSetup.allowProcessReturnValues = false;
+			ElementReferenceProperty processName = processNameSetup;
+			ExpressionProperty tokenMatchConditionSetup = new ExpressionProperty("TokenMatchCondition")
+			{
+				DisplayName = ResourceStrings.aGA(),
+				Description = ResourceStrings.afz(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false,
+				SupportForeignStates = true
+			};
+			tokenMatchConditionSetup.ejg = resumeType;
+			tokenMatchConditionSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			tokenMatchConditionSetup.d(0);
+			ExpressionProperty tokenMatchCondition = tokenMatchConditionSetup;
+			EnumProperty objectTypeSetup = new EnumProperty("ObjectType", typeof(SuspendResumeObjectType))
+			{
+				DisplayName = ResourceStrings.afV(),
+				Description = ResourceStrings.afu(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = SuspendResumeObjectType.FlowRegulator.ToString()
+			};
+			objectTypeSetup.ejg = resumeType;
+			objectTypeSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			objectTypeSetup.d(1);
+			EnumProperty objectType = objectTypeSetup;
+			ElementReferenceProperty resumeObjectSetup = new ElementReferenceProperty("Object")
+			{
+				DisplayName = ResourceStrings.afU(),
+				Description = ResourceStrings.aft(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			// Object is tied to ObjectType, not to ResumeType, so it depends on the chosen object
+			// type. No SwitchNumericCondition is set on it.
+			resumeObjectSetup.ejg = objectType;
+			resumeObjectSetup.d(2);
+			ElementReferenceProperty resumeObject = resumeObjectSetup;
+			ElementReferenceProperty flowRegulatorNameSetup = new ElementReferenceProperty("FlowRegulatorName", typeof(RegulatorElement2))
+			{
+				DisplayName = ResourceStrings.afT(),
+				Description = ResourceStrings.afs(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			flowRegulatorNameSetup.ejg = resumeType;
+			flowRegulatorNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			flowRegulatorNameSetup.d(2);
+			ElementReferenceProperty flowRegulatorName = flowRegulatorNameSetup;
+			ElementReferenceProperty batchLogicNameSetup = new ElementReferenceProperty("BatchLogicName", typeof(QueueBlockElement))
+			{
+				DisplayName = ResourceStrings.afS(),
+				Description = ResourceStrings.afr(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			batchLogicNameSetup.ejg = resumeType;
+			batchLogicNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			batchLogicNameSetup.d(3);
+			ElementReferenceProperty batchLogicName = batchLogicNameSetup;
+			// Each row in ResumeActions mirrors the top-level fields under names prefixed
+			// ResumeActions. Changes to the top-level layout need the same change in the row
+			// layout.
+			RepeatingPropertyDefinition resumeActions = new RepeatingPropertyDefinition("ResumeActions", this)
+			{
+				DisplayName = ResourceStrings.afX(),
+				Description = ResourceStrings.afw(),
+				CategoryName = ResourceStrings.cs(),
+				RequiredValue = false
+			};
+			PropertyGroup basicGroupSetup = new PropertyGroup();
+			basicGroupSetup.Name = ResourceStrings.cs();
+			basicGroupSetup.Description = ResourceStrings.cs();
+			basicGroupSetup.InitiallyExpanded = true;
+			PropertyGroup basicGroup = basicGroupSetup;
+			PropertyGroup advancedGroupSetup = new PropertyGroup();
+			advancedGroupSetup.Name = ResourceStrings.cP();
+			advancedGroupSetup.Description = ResourceStrings.cP();
+			advancedGroupSetup.InitiallyExpanded = false;
+			PropertyGroup advancedGroup = advancedGroupSetup;
+			resumeActions.Definitions.A(basicGroup);
+			resumeActions.Definitions.A(advancedGroup);
+			EnumProperty actionResumeType = new EnumProperty("ResumeActionsResumeType", typeof(SuspendResumeType))
+			{
+				DisplayName = ResourceStrings.afY(),
+				Description = ResourceStrings.afx(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = SuspendResumeType.ProcessActions.ToString(),
+				RequiredValue = true
+			};
+			ElementReferenceProperty actionProcessNameSetup = new ElementReferenceProperty("ResumeActionsProcessName", typeof(ProcessElement))
+			{
+				DisplayName = ResourceStrings.afW(),
+				Description = ResourceStrings.afv(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((PropertyDefinition)actionProcessNameSetup).A(PropertyValueListFilterType.None);
+			((PropertyDefinition)actionProcessNameSetup).ejg = actionResumeType;
+			actionProcessNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			actionProcessNameSetup.d(0);
+			actionProcessNameSetup.allowProcessInputArguments = false;
+			actionProcessNameSetup.allowProcessReturnValues = false;
+			ElementReferenceProperty actionProcessName = actionProcessNameSetup;
+			ExpressionProperty actionTokenMatchConditionSetup = new ExpressionProperty("ResumeActionsTokenMatchCondition")
+			{
+				DisplayName = ResourceStrings.aGA(),
+				Description = ResourceStrings.afz(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false,
+				SupportForeignStates = true
+			};
+			actionTokenMatchConditionSetup.ejg = actionResumeType;
+			actionTokenMatchConditionSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			actionTokenMatchConditionSetup.d(0);
+			ExpressionProperty actionTokenMatchCondition = actionTokenMatchConditionSetup;
+			EnumProperty actionObjectTypeSetup = new EnumProperty("ResumeActionsObjectType", typeof(SuspendResumeObjectType))
+			{
+				DisplayName = ResourceStrings.afV(),
+				Description = ResourceStrings.afu(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = SuspendResumeObjectType.FlowRegulator.ToString()
+			};
+			actionObjectTypeSetup.ejg = actionResumeType;
+			actionObjectTypeSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			actionObjectTypeSetup.d(1);
+			EnumProperty actionObjectType = actionObjectTypeSetup;
+			ElementReferenceProperty actionObjectSetup = new ElementReferenceProperty("ResumeActionsObject")
+			{
+				DisplayName = ResourceStrings.afU(),
+				Description = ResourceStrings.aft(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			actionObjectSetup.ejg = actionObjectType;
+			actionObjectSetup.d(2);
+			ElementReferenceProperty actionObject = actionObjectSetup;
+			ElementReferenceProperty actionFlowRegulatorNameSetup = new ElementReferenceProperty("ResumeActionsFlowRegulatorName", typeof(RegulatorElement2))
+			{
+				DisplayName = ResourceStrings.afT(),
+				Description = ResourceStrings.afs(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			actionFlowRegulatorNameSetup.ejg = actionResumeType;
+			actionFlowRegulatorNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			actionFlowRegulatorNameSetup.d(2);
+			ElementReferenceProperty actionFlowRegulatorName = actionFlowRegulatorNameSetup;
+			ElementReferenceProperty actionBatchLogicNameSetup = new ElementReferenceProperty("BatchLogicName", typeof(QueueBlockElement))
+			{
+				DisplayName = ResourceStrings.afS(),
+				Description = ResourceStrings.afr(),
+				CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			actionBatchLogicNameSetup.ejg = actionResumeType;
+			actionBatchLogicNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			actionBatchLogicNameSetup.d(3);
+			ElementReferenceProperty actionBatchLogicName = actionBatchLogicNameSetup;
+			// The skip condition exists only on rows, in the collapsed advanced group. The
+			// top-level target has no skip condition.
+			ExpressionProperty actionSkipResumeCondition = new ExpressionProperty("ResumeActionsSkipResumeCondition")
+			{
+				DisplayName = ResourceStrings.afZ(),
+				Description = ResourceStrings.afy(),
+				CategoryName = ResourceStrings.cP(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			resumeActions.Definitions.Add(actionResumeType);
+			resumeActions.Definitions.Add(actionProcessName);
+			resumeActions.Definitions.Add(actionTokenMatchCondition);
+			resumeActions.Definitions.Add(actionObjectType);
+			resumeActions.Definitions.Add(actionObject);
+			resumeActions.Definitions.Add(actionFlowRegulatorName);
+			resumeActions.Definitions.Add(actionBatchLogicName);
+			resumeActions.Definitions.Add(actionSkipResumeCondition);
+			BV().Add(resumeType);
+			BV().Add(processName);
+			BV().Add(tokenMatchCondition);
+			BV().Add(objectType);
+			BV().Add(resumeObject);
+			BV().Add(flowRegulatorName);
+			BV().Add(batchLogicName);
+			BV().Add(resumeActions);
+		}
+
+		public override ObjectInstance CreateInstance(string instanceName)
+		{
+			return new ResumeStep2(instanceName, eju);
+		}
+	}
+}

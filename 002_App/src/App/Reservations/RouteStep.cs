@@ -1,0 +1,565 @@
+namespace App.Reservations
+{
+	/// <summary>
+	/// Definition of the Route step.
+	/// </summary>
+    [Dorvetec.Containers.StepCategory("Node")]
+
+    internal class RouteStep : global::Resources2.SingletonStepDefinition<RouteStep>
+	{
+        /// <summary>
+        /// Constructor for step definition.
+        /// </summary>
+        /// <param name="projectRepository">Repository containing definition.</param>
+        public RouteStep(global::Constraints.ServiceContainer projectRepository)
+                : base("Route", projectRepository)
+        {
+			this.SetDescription(global::Localization.ResourceStrings.StepDescriptionRoute());
+
+			// EntityType chooses where the moving entity comes from. The EntityObject property
+			// below keys its visibility off this enum by numeric value, so reordering the enum
+			// members would change which choice reveals it.
+			global::Storage.EnumProperty entityTypeListValueProp = new global::Storage.EnumProperty("EntityType", typeof(Dorvetec.DorvetecEnums.SetValueObjectType))
+			{
+				DisplayName = global::Localization.ResourceStrings.RouteEntityTypeDisplayName(),
+				Description = global::Localization.ResourceStrings.RouteEntityTypeDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
+                DefaultString = Dorvetec.DorvetecEnums.SetValueObjectType.UseEntity.ToString(),
+            };
+			global::LogExpressions.ElementReferenceProperty entityObjectProp = new global::LogExpressions.ElementReferenceProperty("EntityObject")
+			{
+				DisplayName = global::Localization.ResourceStrings.RouteEntityObjectDisplayName(),
+				Description = global::Localization.ResourceStrings.RouteEntityObjectDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
+                DefaultString = string.Empty,
+                RequiredValue = false,
+                SwitchNumericProperty = entityTypeListValueProp,
+            };
+            // EntityObject is shown only while EntityType holds switch value 2; with the default
+            // UseEntity the reference stays hidden and the step acts on the token's own entity.
+            entityObjectProp.SetSwitchNumericValue(2);
+			global::LogExpressions.ElementReferenceProperty routingGroupProp = new global::LogExpressions.ElementReferenceProperty("RoutingGroupName", typeof(global::App.Inventory.RoutingGroupElement))
+			{
+				DisplayName = global::Localization.ResourceStrings.RouteRoutingGroupNameDisplayName(),
+				Description = global::Localization.ResourceStrings.RouteRoutingGroupNameDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DefaultString = string.Empty,
+                RequiredValue = false,
+            };
+            global::Storage.EnumProperty selectionGoalProp = new global::Storage.EnumProperty("SelectionGoal", typeof(Dorvetec.DorvetecEnums.NodeSelectionGoal))
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteSelectionGoalDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteSelectionGoalDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DefaultString = Dorvetec.DorvetecEnums.NodeSelectionGoal.SelectRandomly.ToString(),
+            };
+            // The selection value expression appears only when SelectionGoal equals Minimize or
+            // BasedOnValue; for every other goal it stays hidden and keeps its default text.
+            global::Storage.ExpressionProperty selectionValueExpressionProp = new global::Storage.ExpressionProperty("SelectionValueExpression")
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteSelectionValueExpressionDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteSelectionValueExpressionDescription(),
+                ParentProperty = selectionGoalProp,
+                DefaultString = "Candidate.Node.AssociatedStationOverload",
+                RequiredValue = false,
+                SupportForeignStates = true,
+                SwitchNumericProperty = selectionGoalProp,
+                SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo,
+                AllowableValues = Dorvetec.DorvetecEnums.NodeSelectionGoal.Minimize + "," + Dorvetec.DorvetecEnums.NodeSelectionGoal.BasedOnValue,
+            };
+            // SourceNode is offered only for BasedOnEstimates and SelectQuickest, the goals that
+            // need a starting point to compare candidate nodes against.
+            global::Resources2.NodePropertyDefinition sourceNodeProp = new global::Resources2.NodePropertyDefinition("SourceNode")
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteSourceNodeDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteSourceNodeDescription(),
+                ParentProperty = selectionGoalProp,
+                DefaultString = string.Empty,
+                RequiredValue = false,
+                SwitchNumericProperty = selectionGoalProp,
+                SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo,
+                AllowableValues = Dorvetec.DorvetecEnums.NodeSelectionGoal.BasedOnEstimates + "," + Dorvetec.DorvetecEnums.NodeSelectionGoal.SelectQuickest,
+            };
+            global::Storage.EnumProperty blockedDestinationRuleProp = new global::Storage.EnumProperty("BlockedDestinationRule", typeof(Dorvetec.DorvetecEnums.BlockedRoutingRule))
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteBlockedDestinationRuleDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteBlockedDestinationRuleDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DefaultString = Dorvetec.DorvetecEnums.BlockedRoutingRule.Wait.ToString(),
+            };
+            global::Storage.ExpressionProperty selectionConditionProp = new global::Storage.ExpressionProperty("SelectionCondition")
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteSelectionConditionDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteSelectionConditionDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
+                DefaultString = string.Empty,
+                RequiredValue = false,
+                SupportForeignStates = true,
+            };
+            // The selection condition is read as a true-or-false filter on candidates, so an
+            // infinite value is rejected here rather than treated as true.
+            selectionConditionProp.SetInfinityAllowed(false);
+            global::ModelElements.RepeatingPropertyDefinition routeConstraintLogicListProp = new global::ModelElements.RepeatingPropertyDefinition("RouteConstraintLogic", this)
+			{
+				DisplayName = global::Localization.ResourceStrings.RouteConstraintLogicDisplayName(),
+				Description = global::Localization.ResourceStrings.RouteConstraintLogicDescription(),
+				CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
+				RequiredValue = false,
+            };
+            global::LogExpressions.ElementReferenceProperty constraintLogicNameProp = new global::LogExpressions.ElementReferenceProperty("ConstraintLogicName", typeof(global::App.Inventory.ConstraintLogicElement))
+			{
+				DisplayName = global::Localization.ResourceStrings.RouteConstraintLogicNameDisplayName(),
+				Description = global::Localization.ResourceStrings.RouteConstraintLogicNameDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryConstraintLogic(),
+                DefaultString = string.Empty,
+                RequiredValue = false,
+            };
+            routeConstraintLogicListProp.Definitions.Add(constraintLogicNameProp);
+            global::Storage.ExpressionProperty randomNumberStreamProp = new global::Storage.ExpressionProperty("RandomNumberStream")
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteRandomNumberStreamDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteRandomNumberStreamDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
+                DefaultString = "0",
+                SwitchNumericProperty = selectionGoalProp,
+            };
+            // The random stream is shown only while SelectionGoal holds switch value 4; with other
+            // goals it is ignored and its default of 0 applies.
+            randomNumberStreamProp.SetSwitchNumericValue(4);
+            global::ModelElements.RepeatingPropertyDefinition requiredMaterialsListProp = new global::ModelElements.RepeatingPropertyDefinition("RequiredMaterials", this)
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialsDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteRequiredMaterialsDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryMaterialRequirements(),
+                RequiredValue = false,
+            };
+            requiredMaterialsListProp.SetExpandedByDefault(true);
+            global::Storage.EnumProperty requiredMaterialActionListProp = new global::Storage.EnumProperty("RequiredMaterialConsumptionType", typeof(Dorvetec.DorvetecEnums.BOMActionRules))
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialConsumptionTypeDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteRequiredMaterialConsumptionTypeDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DefaultString = Dorvetec.DorvetecEnums.BOMActionRules.DoNotConsumeDoNotReturn.ToString(),
+            };
+            // Only the first two consumption rules are offered in the editor; the other two stay
+            // in the enum but are hidden from this step.
+            requiredMaterialActionListProp.SetVisibleValues(new[] { true, true, false, false });
+            global::LogExpressions.ElementReferenceProperty requiredMaterialNameProp = new global::LogExpressions.ElementReferenceProperty("RequiredMaterialName", typeof(global::App.Inventory.InventoryElement2))
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialNameDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteRequiredMaterialNameDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DefaultString = string.Empty,
+                RequiredValue = false,
+            };
+            global::Storage.EnumProperty inventorySiteTypeListProp = new global::Storage.EnumProperty("RequiredMaterialInventorySiteType", typeof(Dorvetec.DorvetecEnums.InventorySiteType))
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialInventorySiteTypeDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteRequiredMaterialInventorySiteTypeDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DefaultString = Dorvetec.DorvetecEnums.InventorySiteType.Repository.ToString(),
+                SwitchNumericProperty = requiredMaterialActionListProp,
+                SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualTo,
+            };
+            // Site type, quantity and lot ID are hidden when the consumption rule equals switch
+            // value 2 (NotEqualTo), so every other rule shows them.
+            inventorySiteTypeListProp.SetSwitchNumericValue(2);
+            global::ModelElements.ObjectReferenceProperty inventorySiteProp = new global::ModelElements.ObjectReferenceProperty("RequiredMaterialSiteObjectName")
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialSiteObjectNameDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteRequiredMaterialSiteObjectNameDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DefaultString = string.Empty,
+                RequiredValue = false,
+                SwitchNumericProperty = inventorySiteTypeListProp,
+                SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo,
+            };
+            // The site object reference is shown only when the site type equals switch value 3,
+            // one level below the consumption rule check.
+            inventorySiteProp.SetSwitchNumericValue(3);
+            global::Storage.ExpressionProperty requiredMaterialQuantityProp = new global::Storage.ExpressionProperty("RequiredMaterialQuantity")
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialQuantityDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteRequiredMaterialQuantityDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DefaultString = "1.0",
+                SwitchNumericProperty = requiredMaterialActionListProp,
+                SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualTo,
+            };
+            requiredMaterialQuantityProp.SetSwitchNumericValue(2);
+            global::Storage.ExpressionProperty requiredMaterialLotProp = new global::Storage.ExpressionProperty("RequiredMaterialLotID")
+            {
+                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialLotIDDisplayName(),
+                Description = global::Localization.ResourceStrings.RouteRequiredMaterialLotIDDescription(),
+                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DefaultString = string.Empty,
+                RequiredValue = false,
+                SwitchNumericProperty = requiredMaterialActionListProp,
+                SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualTo,
+            };
+            requiredMaterialLotProp.SetSwitchNumericValue(2);
+            // Children are added to the repeat group in this order, which sets the order of
+            // columns in each required-materials row.
+            requiredMaterialsListProp.Definitions.Add(requiredMaterialActionListProp);
+            requiredMaterialsListProp.Definitions.Add(requiredMaterialNameProp);
+            requiredMaterialsListProp.Definitions.Add(inventorySiteTypeListProp);
+            requiredMaterialsListProp.Definitions.Add(inventorySiteProp);
+            requiredMaterialsListProp.Definitions.Add(requiredMaterialQuantityProp);
+            requiredMaterialsListProp.Definitions.Add(requiredMaterialLotProp);
+            // Properties are added to the root group in this order, which sets their order in the
+            // editor. Each name must match the lookup in
+            // RouteStepInstance.BindToPropertyInstances, or the bound field ends up null.
+            this.GetRootPropertyGroup().Add(entityTypeListValueProp);
+            this.GetRootPropertyGroup().Add(entityObjectProp);
+            this.GetRootPropertyGroup().Add(routingGroupProp);
+            this.GetRootPropertyGroup().Add(selectionGoalProp);
+            this.GetRootPropertyGroup().Add(selectionValueExpressionProp);
+            this.GetRootPropertyGroup().Add(sourceNodeProp);
+            this.GetRootPropertyGroup().Add(blockedDestinationRuleProp);
+            this.GetRootPropertyGroup().Add(selectionConditionProp);
+            this.GetRootPropertyGroup().Add(routeConstraintLogicListProp);
+            this.GetRootPropertyGroup().Add(randomNumberStreamProp);
+            this.GetRootPropertyGroup().Add(requiredMaterialsListProp);
+		}
+
+        /// <summary>
+        /// Creates an instance using this definition-as-a-template.
+        /// </summary>
+        /// <param name="name">The name of the new instance.</param>
+        /// <returns>The newly created instance.</returns>
+        public override global::Bindings.ObjectInstance CreateInstance(string name)
+		{
+			return new RouteStepInstance(name, this.Context);
+		}
+	}
+
+    /// <summary>
+	/// Custom step instance, containing actual definition, property values, and the logic.
+	/// </summary>
+	internal class RouteStepInstance : global::Resources2.SeededDefinitionBase<RouteStep>
+	{
+        #region Instance bindings to step definition properties. Used to speed up execution.
+		private global::Storage.EnumGridProperty entityType;
+		private global::LogExpressions.ElementPropertyInstance entityObject;
+		private global::LogExpressions.ElementPropertyInstance routingGroupName;
+		private global::Storage.EnumGridProperty selectionGoal;
+		private global::Storage.NumericExpression selectionValueExpression;
+		private global::Resources2.ItemSelectionValue sourceNode;
+		private global::Storage.EnumGridProperty blockedDestinationRule;
+		private global::Storage.NumericExpression selectionCondition;
+		private global::DataTable2.RepeatGroup routeConstraintLogic;
+		private global::Storage.NumericExpression randomNumberStream;
+		private global::DataTable2.RepeatGroup requiredMaterials;
+        #endregion
+
+		public RouteStepInstance(string name, global::Constraints.ServiceContainer projectRepository)
+			: base(name, projectRepository)
+		{
+        }
+
+		/// <summary>
+		/// Looks up properties by name, binding to them to optimize future use.
+		/// </summary>
+		protected override void BindToPropertyInstances()
+        {
+			// Each lookup uses "as", so a property renamed in RouteStep binds null here without
+			// any error. The names must stay in step with the definition.
+			this.SetEntityType(this.propertyGroup.Find(x => x.Name == "EntityType", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.EnumGridProperty);
+			this.SetEntityObject(this.propertyGroup.Find(x => x.Name == "EntityObject", global::AllocationModel.FactoryFlag.Flag0) as global::LogExpressions.ElementPropertyInstance);
+			this.SetRoutingGroupName(this.propertyGroup.Find(x => x.Name == "RoutingGroupName", global::AllocationModel.FactoryFlag.Flag0) as global::LogExpressions.ElementPropertyInstance);
+			this.SetSelectionGoal(this.propertyGroup.Find(x => x.Name == "SelectionGoal", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.EnumGridProperty);
+			this.SetSelectionValueExpression(this.propertyGroup.Find(x => x.Name == "SelectionValueExpression", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.NumericExpression);
+			this.SetSourceNode(this.propertyGroup.Find(x => x.Name == "SourceNode", global::AllocationModel.FactoryFlag.Flag0) as global::Resources2.ItemSelectionValue);
+			this.SetBlockedDestinationRule(this.propertyGroup.Find(x => x.Name == "BlockedDestinationRule", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.EnumGridProperty);
+			this.SetSelectionCondition(this.propertyGroup.Find(x => x.Name == "SelectionCondition", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.NumericExpression);
+			this.SetRouteConstraintLogic(this.propertyGroup.Find(x => x.Name == "RouteConstraintLogic", global::AllocationModel.FactoryFlag.Flag0) as global::DataTable2.RepeatGroup);
+			this.SetRandomNumberStream(this.propertyGroup.Find(x => x.Name == "RandomNumberStream", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.NumericExpression);
+			this.SetRequiredMaterials(this.propertyGroup.Find(x => x.Name == "RequiredMaterials", global::AllocationModel.FactoryFlag.Flag0) as global::DataTable2.RepeatGroup);
+			// The base binding runs last, after this class's own fields are set.
+			base.BindToPropertyInstances();
+		}
+
+		/// <summary>
+		/// Gets the EntityType value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		public global::Storage.EnumGridProperty EntityType()
+		{
+			return this.entityType;
+		}
+
+		/// <summary>
+		/// Sets the EntityType value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		private void SetEntityType(global::Storage.EnumGridProperty value)
+		{
+			this.entityType = value;
+		}
+
+		/// <summary>
+		/// Gets the EntityObject value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		public global::LogExpressions.ElementPropertyInstance EntityObject()
+		{
+			return this.entityObject;
+		}
+
+		/// <summary>
+		/// Sets the EntityObject value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		private void SetEntityObject(global::LogExpressions.ElementPropertyInstance value)
+		{
+			this.entityObject = value;
+		}
+
+		/// <summary>
+		/// Gets the RoutingGroupName value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		public global::LogExpressions.ElementPropertyInstance RoutingGroupName()
+		{
+			return this.routingGroupName;
+		}
+
+		/// <summary>
+		/// Sets the RoutingGroupName value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		private void SetRoutingGroupName(global::LogExpressions.ElementPropertyInstance value)
+		{
+			this.routingGroupName = value;
+		}
+
+		/// <summary>
+		/// Gets the SelectionGoal value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		public global::Storage.EnumGridProperty SelectionGoal()
+		{
+			return this.selectionGoal;
+		}
+
+		/// <summary>
+		/// Sets the SelectionGoal value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		private void SetSelectionGoal(global::Storage.EnumGridProperty value)
+		{
+			this.selectionGoal = value;
+		}
+
+		/// <summary>
+		/// Gets the SelectionValueExpression value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		public global::Storage.NumericExpression SelectionValueExpression()
+		{
+			return this.selectionValueExpression;
+		}
+
+		/// <summary>
+		/// Sets the SelectionValueExpression value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		private void SetSelectionValueExpression(global::Storage.NumericExpression value)
+		{
+			this.selectionValueExpression = value;
+		}
+
+		/// <summary>
+		/// Gets the SourceNode value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		public global::Resources2.ItemSelectionValue SourceNode()
+		{
+			return this.sourceNode;
+		}
+
+		/// <summary>
+		/// Sets the SourceNode value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		private void SetSourceNode(global::Resources2.ItemSelectionValue value)
+		{
+			this.sourceNode = value;
+		}
+
+		/// <summary>
+		/// Gets the BlockedDestinationRule value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		public global::Storage.EnumGridProperty BlockedDestinationRule()
+		{
+			return this.blockedDestinationRule;
+		}
+
+		/// <summary>
+		/// Sets the BlockedDestinationRule value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		private void SetBlockedDestinationRule(global::Storage.EnumGridProperty value)
+		{
+			this.blockedDestinationRule = value;
+		}
+
+		/// <summary>
+		/// Gets the SelectionCondition value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		public global::Storage.NumericExpression SelectionCondition()
+		{
+			return this.selectionCondition;
+		}
+
+		/// <summary>
+		/// Sets the SelectionCondition value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		private void SetSelectionCondition(global::Storage.NumericExpression value)
+		{
+			this.selectionCondition = value;
+		}
+
+		/// <summary>
+		/// Gets the RouteConstraintLogic value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		public global::DataTable2.RepeatGroup RouteConstraintLogic()
+		{
+			return this.routeConstraintLogic;
+		}
+
+		/// <summary>
+		/// Sets the RouteConstraintLogic value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		private void SetRouteConstraintLogic(global::DataTable2.RepeatGroup value)
+		{
+			this.routeConstraintLogic = value;
+		}
+
+		/// <summary>
+		/// Gets the RandomNumberStream value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		public global::Storage.NumericExpression RandomNumberStream()
+		{
+			return this.randomNumberStream;
+		}
+
+		/// <summary>
+		/// Sets the RandomNumberStream value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		private void SetRandomNumberStream(global::Storage.NumericExpression value)
+		{
+			this.randomNumberStream = value;
+		}
+
+		/// <summary>
+		/// Gets the RequiredMaterials value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		public global::DataTable2.RepeatGroup RequiredMaterials()
+		{
+			return this.requiredMaterials;
+		}
+
+		/// <summary>
+		/// Sets the RequiredMaterials value.
+		/// </summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		private void SetRequiredMaterials(global::DataTable2.RepeatGroup value)
+		{
+			this.requiredMaterials = value;
+		}
+
+		/// <summary>
+		/// Executes when the step needs to run.
+		/// </summary>
+		/// <param name="executionContext">The process execution context.</param>
+		public override void Execute(global::Resources2.TokenRunSpace2 executionContext)
+		{
+            // Both lookups are non-throwing. A missing entity or routing group ends the step with
+            // the token moving on, and nothing is routed.
+            global::Nodes.TravelingEntity entityToMove = global::Properties.ElementResolver.ResolveElementFromPropertyValue<global::Nodes.TravelingEntity>(executionContext, this.EntityType(), this.EntityObject(), false, false);
+            global::App.Inventory.RoutingGroupRunSpace routingGroup = global::Properties.ElementResolver.ResolveSpecificElement<global::App.Inventory.RoutingGroupRunSpace>(executionContext, this.RoutingGroupName(), false, false);
+            if (entityToMove == null || routingGroup == null)
+            {
+                global::StepCompletion.Complete(executionContext, false);
+                return;
+            }
+
+            // The selector is pooled. Every exit after this point must either dispose it or hand
+            // it on to the transfer request.
+            global::Steps2.NodeSelector nodeSelector = executionContext.GetRunContext().NodeSelectorPool().Acquire(executionContext, entityToMove, routingGroup, this.SelectionGoal(), this.SelectionValueExpression(), this.SourceNode(), this.RandomNumberStream(), this.SelectionCondition(), this.BlockedDestinationRule());
+            // No node qualified. The selector goes back to the pool before the token leaves, so it
+            // is not lost.
+            if (nodeSelector.GetCandidatesView().Count == 0)
+            {
+                nodeSelector.Dispose();
+                global::StepCompletion.Complete(executionContext, false);
+                return;
+            }
+
+            // From here on the transfer request holds the selector, so only the request is
+            // disposed below.
+            global::App.Experiments.TransferRequest transferRequest = entityToMove.GetRunContext().TransferRequestPool().Acquire(nodeSelector, this.RequiredMaterials(), this.RouteConstraintLogic());
+            // A transfer that succeeds at once completes the step. Otherwise the request stays
+            // alive and the token waits until its blocker wakes it.
+            if (transferRequest.TryTransfer(null))
+            {
+                transferRequest.Dispose();
+                global::StepCompletion.Complete(executionContext, false);
+                return;
+            }
+
+            // The transfer request is not disposed on this path, because it must outlive the call
+            // while the entity waits. Blocker may be null, so the notify call is conditional.
+            transferRequest.Blocker()?.Notify();
+		}
+
+        /// <inheritdoc />
+        public override void LoadOldDefaultValuesForLoadFrom(global::Xml.XmlReadContext loader)
+        {
+            // This runs before the base load so the older default is in place when the saved
+            // values are read. A file that omitted the property then keeps its old Follow
+            // behaviour.
+            if (loader.GetFileVersion() <= 33)
+            {
+                // Up to version 33, the default value for "BlockedDestinationRule" was "Follow", but now it is "Wait".
+                // We need to set this value so that existing models that upgrade maintain the previous behavior.
+                this.BlockedDestinationRule().DefaultValueString = Dorvetec.DorvetecEnums.BlockedRoutingRule.Follow.ToString();
+            }
+
+            base.LoadOldDefaultValuesForLoadFrom(loader);
+        }
+
+        /// <inheritdoc />
+        public override global::Properties2.PropertyInstance GetPropertyForLoad(string propName, global::Xml.XmlReadContext loader)
+        {
+            // These are name remaps for older file versions: BlockedRoutingRule before 48,
+            // ObjectType before 78, and SelectionExpression before 217. Each one maps onto its
+            // current property.
+            if (loader.GetFileVersion() < 48 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propName, "BlockedRoutingRule"))
+            {
+                return this.BlockedDestinationRule();
+            }
+
+            if (loader.GetFileVersion() < 78 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propName, "ObjectType"))
+            {
+                return this.EntityType();
+            }
+
+            if (loader.GetFileVersion() < 217 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propName, "SelectionExpression"))
+            {
+                return this.SelectionValueExpression();
+            }
+
+            return base.GetPropertyForLoad(propName, loader);
+        }
+	}
+}

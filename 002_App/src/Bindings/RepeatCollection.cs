@@ -1,0 +1,388 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+namespace Bindings
+{
+    /// <summary>
+    /// Adapts one repeat group to the property grid, forwarding row, name, schema and
+    /// owner-lifetime changes as grid events; the owner and experiment fields are fixed at
+    /// construction and may each be null.
+    /// </summary>
+    internal class RepeatCollection : PropertyGrid2.IGridObjectCollection, IEnumerable<PropertyGrid2.IGridObject>, IEnumerable, PropertyGrid2.ISchemaNotifier
+    {
+        private readonly Tables.RepeatGroup repeatGroup;
+        private readonly Storage.ObjectDefinition objectDefinition;
+        private readonly Experimentation.ScenarioInstance scenario;
+        private readonly Experimentation.Experiment2 experiment;
+        private readonly App.Experiments.ModelSession session;
+        private event EventHandler nameChanged;
+        private event EventHandler deleted;
+        private event EventHandler<PropertyGrid2.RowInsertedEventArgs> rowInserted;
+        private event EventHandler<PropertyGrid2.RowRemovedEventArgs> rowRemoved;
+        private event EventHandler schemaChanged;
+        private event EventHandler rowsCleared;
+        /// <summary>
+        /// Each derived field is null when its source is absent or of another type, so a group not
+        /// owned by a scenario has no experiment or session.
+        /// </summary>
+        public RepeatCollection(Tables.RepeatGroup group)
+        {
+            repeatGroup = group;
+            objectDefinition = repeatGroup.ejq?.Parent;
+            scenario = repeatGroup.ejq as Experimentation.ScenarioInstance;
+            experiment = scenario?.definition as Experimentation.Experiment2;
+            session = experiment?.bT();
+        }
+        public PropertyGrid2.IGridObject AddNew()
+        {
+            return repeatGroup.ejT.AddNew();
+        }
+        public object Remove(PropertyGrid2.IGridObject item, object state)
+        {
+            if (item is TableRow row)
+            {
+                // The owner is notified before and after the row leaves the list; its post-removal
+                // result is what the grid gets back, and it is null when there is no owner.
+                var owner = repeatGroup.ejq;
+                owner?.NotifyRemovingFromRepeatGroup(repeatGroup, row, state);
+                repeatGroup.ejT.Remove(row);
+                // Raised directly as well as from the list's ItemDeleted handler, so a subscriber
+                // can see two removals for one call; only this one carries the removed item.
+                rowRemoved?.Invoke(this, new PropertyGrid2.RowRemovedEventArgs(item));
+                // Non-row items are ignored and yield null.
+                return owner?.NotifyRemovedFromRepeatGroup(repeatGroup);
+            }
+            return null;
+        }
+        public object Insert(int index, PropertyGrid2.IGridObject item, object state)
+        {
+            if (item is TableRow row)
+            {
+                // Same before-and-after notification as Remove, but no RowInserted is raised here;
+                // that comes from the row list's ItemAdded change.
+                var owner = repeatGroup.ejq;
+                owner?.NotifyInsertingIntoRepeatGroup(repeatGroup, state);
+                repeatGroup.ejT.Insert(index, row);
+                return owner?.NotifyInsertedIntoRepeatGroup(repeatGroup);
+            }
+            return null;
+        }
+        public void Swap(int first, int second)
+        {
+            // Swap has no list change to hook, so RowsSwapped is raised only from here and after
+            // the owner has been told the swap is done.
+            var owner = repeatGroup.ejq;
+            owner?.NotifySwappingInRepeatGroup(repeatGroup, first, second);
+            repeatGroup.A(first, second);
+            owner?.NotifySwappedInRepeatGroup(repeatGroup);
+            RowsSwapped?.Invoke(this, new PropertyGrid2.RowsSwappedEventArgs(first, second));
+        }
+        public int Count
+        {
+            get
+            {
+                return repeatGroup.ejT.Count;
+            }
+        }
+        /// <summary>
+        /// A format string for the grid: "{0}" stays as a placeholder for the row number, while the
+        /// doubled braces in the interpolated case escape to a literal "{0}". For example, step
+        /// "Seize1" in process "P" with setting "Rules" gives "Seize1 - Rules {0} (P)".
+        /// </summary>
+        public string CollectionNameFormat
+        {
+            get
+            {
+                // Falls back to the definition's Name when the display name is null or empty.
+                string text = repeatGroup.BU().GetDisplayName(repeatGroup.BU().CYE);
+                if (string.IsNullOrEmpty(text))
+                {
+                    text = repeatGroup.BU().Name;
+                }
+                var to = repeatGroup.ejq as Tables.ModelStep;
+                if (to != null)
+                {
+                    return $"{to.InstanceName} - {text} {{0}} ({to.Container.Name})";
+                }
+                // Unlike the step branch, this one reads the owner without a null check.
+                if (!string.IsNullOrWhiteSpace(repeatGroup.ejq.InstanceName))
+                {
+                    return repeatGroup.ejq.InstanceName + " - " + text + " {0}";
+                }
+                return text + " {0}";
+            }
+        }
+        /// <summary>
+        /// Adding a handler also subscribes to the definition and owner; every add attaches another
+        /// copy, so each add needs a matching remove to keep the rename notification from
+        /// repeating.
+        /// </summary>
+        public event EventHandler CollectionNameChanged
+        {
+            add
+            {
+                repeatGroup.BU().PropertyChanged += OnDefinitionPropertyChanged;
+                if (repeatGroup.ejq != null)
+                {
+                    repeatGroup.ejq.PropertyChanged += OnOwnerPropertyChanged;
+                }
+                nameChanged += value;
+            }
+            remove
+            {
+                repeatGroup.BU().PropertyChanged -= OnDefinitionPropertyChanged;
+                if (repeatGroup.ejq != null)
+                {
+                    repeatGroup.ejq.PropertyChanged -= OnOwnerPropertyChanged;
+                }
+                nameChanged -= value;
+            }
+        }
+        /// <summary>
+        /// Only a "Name" change on the owner or definition changes the collection title.
+        /// </summary>
+        private void OnOwnerPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Name")
+            {
+                nameChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+        private void OnDefinitionPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Name")
+            {
+                nameChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+        public PropertyGrid2.IGridObject this[int index]
+        {
+            get
+            {
+                return repeatGroup.ejT[index];
+            }
+        }
+        public void FinishEdits()
+        {
+            // Commits any pending edits in the group.
+            repeatGroup.H(repeatGroup.bW());
+        }
+        /// <summary>
+        /// A referenced group is read-only, so rows can be neither added nor removed.
+        /// </summary>
+        public bool CanAdd
+        {
+            get
+            {
+                return !repeatGroup.IsAReference();
+            }
+        }
+        public bool CanRemove
+        {
+            get
+            {
+                return !repeatGroup.IsAReference();
+            }
+        }
+        public object KeyObject
+        {
+            get
+            {
+                return repeatGroup;
+            }
+        }
+        /// <summary>
+        /// How "owner gone" is detected depends on the context: experiment list changes for
+        /// scenario-owned groups, or element and process events on the object definition otherwise.
+        /// Removing the repeating property ends the collection in either case.
+        /// </summary>
+        public event EventHandler Deleted
+        {
+            add
+            {
+                if (experiment != null)
+                {
+                    experiment.ListChanged += OnExperimentListChanged;
+                    session?.AddExperimentInsertedHandler(OnSessionExperimentChanged);
+                }
+                else if (objectDefinition != null)
+                {
+                    // Casing matters: A and B subscribe, while a and b in the remove accessor
+                    // unsubscribe, and each must mirror the other.
+                    objectDefinition.A(OnElementAdded);
+                    objectDefinition.B(OnElementRemoved);
+                    objectDefinition.B(OnProcessAdded);
+                }
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).PropertyRemoved += OnPropertyRemoved;
+                deleted += value;
+            }
+            remove
+            {
+                if (experiment != null)
+                {
+                    experiment.ListChanged -= OnExperimentListChanged;
+                    session?.RemoveExperimentInsertedHandler(OnSessionExperimentChanged);
+                }
+                else if (objectDefinition != null)
+                {
+                    objectDefinition.a(OnElementAdded);
+                    objectDefinition.b(OnElementRemoved);
+                    objectDefinition.b(OnProcessAdded);
+                }
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).PropertyRemoved -= OnPropertyRemoved;
+                deleted -= value;
+            }
+        }
+        private void OnSessionExperimentChanged(Experimentation.Experiment2 changed)
+        {
+            if (changed == experiment)
+            {
+                deleted?.Invoke(this, EventArgs.Empty);
+            }
+        }
+        private void OnExperimentListChanged(object sender, ListChangedEventArgs e)
+        {
+            // Any deletion in the experiment list is checked, but Deleted fires only once this
+            // scenario is no longer present.
+            if (e.ListChangedType == ListChangedType.ItemDeleted && !experiment.Bv().Contains(scenario))
+            {
+                deleted?.Invoke(this, EventArgs.Empty);
+            }
+        }
+        private void OnElementRemoved(object sender, Storage.ObjectDefinition.ElementRemovedEventArgs e)
+        {
+            NotifyIfOwner(e.A());
+        }
+        private void OnElementAdded(object sender, Storage.ObjectDefinition.ElementAddedEventArgs e)
+        {
+            NotifyIfOwner(((Storage.ObjectDefinition.ElementInfoBase)e).A());
+        }
+        private void OnProcessAdded(object sender, Storage.ObjectDefinition.ProcessAddedEventArgs e)
+        {
+            NotifyIfOwner(e.A());
+            // A step-owned group also ends when its containing process is the subject of the
+            // event.
+            if (repeatGroup.ejq is Tables.ModelStep step && step.Container == e.A())
+            {
+                deleted?.Invoke(this, EventArgs.Empty);
+            }
+        }
+        private void NotifyIfOwner(ObjectInstance instance)
+        {
+            if (instance == repeatGroup.ejq)
+            {
+                deleted?.Invoke(this, EventArgs.Empty);
+            }
+        }
+        private void OnPropertyRemoved(object sender, EventArgs e)
+        {
+            deleted?.Invoke(this, EventArgs.Empty);
+        }
+        public event EventHandler<PropertyGrid2.RowInsertedEventArgs> RowInserted
+        {
+            add
+            {
+                repeatGroup.ejT.ListChanged += OnRowsListChangedForInsert;
+                rowInserted += value;
+            }
+            remove
+            {
+                repeatGroup.ejT.ListChanged -= OnRowsListChangedForInsert;
+                rowInserted -= value;
+            }
+        }
+        /// <summary>
+        /// Reads the new row back at its index so the grid receives the actual object that was
+        /// added.
+        /// </summary>
+        private void OnRowsListChangedForInsert(object sender, ListChangedEventArgs e)
+        {
+            if (e.ListChangedType == ListChangedType.ItemAdded)
+            {
+                rowInserted?.Invoke(this, new PropertyGrid2.RowInsertedEventArgs(repeatGroup.ejT[e.NewIndex], e.NewIndex));
+            }
+        }
+        public event EventHandler<PropertyGrid2.RowRemovedEventArgs> RowRemoved
+        {
+            add
+            {
+                repeatGroup.ejT.ListChanged += OnRowsListChangedForRemove;
+                rowRemoved += value;
+            }
+            remove
+            {
+                repeatGroup.ejT.ListChanged -= OnRowsListChangedForRemove;
+                rowRemoved -= value;
+            }
+        }
+        private void OnRowsListChangedForRemove(object sender, ListChangedEventArgs e)
+        {
+            if (e.ListChangedType == ListChangedType.ItemDeleted)
+            {
+                // The list event no longer has the row, so a null item is passed.
+                rowRemoved?.Invoke(this, new PropertyGrid2.RowRemovedEventArgs(null));
+            }
+        }
+        public event EventHandler<PropertyGrid2.RowsSwappedEventArgs> RowsSwapped;
+        public event EventHandler SchemaChanged
+        {
+            add
+            {
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.ListChanged += OnDefinitionsListChanged;
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.A(OnDefinitionsSchemaChanged);
+                schemaChanged += value;
+            }
+            remove
+            {
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.ListChanged -= OnDefinitionsListChanged;
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.a(OnDefinitionsSchemaChanged);
+                schemaChanged -= value;
+            }
+        }
+        private void OnDefinitionsListChanged(object sender, ListChangedEventArgs e)
+        {
+            if (e.ListChangedType == ListChangedType.ItemChanged)
+            {
+                schemaChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+        private void OnDefinitionsSchemaChanged(object sender, EventArgs e)
+        {
+            schemaChanged?.Invoke(this, EventArgs.Empty);
+        }
+        public event EventHandler RowsCleared
+        {
+            add
+            {
+                repeatGroup.ejT.ListChanged += OnRowsListChangedForClear;
+                rowsCleared += value;
+            }
+            remove
+            {
+                repeatGroup.ejT.ListChanged -= OnRowsListChangedForClear;
+                rowsCleared -= value;
+            }
+        }
+        private void OnRowsListChangedForClear(object sender, ListChangedEventArgs e)
+        {
+            // A Reset is taken as a clear only when the list ends up empty, so a reset that leaves
+            // rows in place raises nothing.
+            if (e.ListChangedType == ListChangedType.Reset && repeatGroup.ejT.Count == 0)
+            {
+                rowsCleared?.Invoke(this, EventArgs.Empty);
+            }
+        }
+        /// <summary>
+        /// Exposes the rows cast to grid objects without copying the list.
+        /// </summary>
+        public IEnumerator<PropertyGrid2.IGridObject> GetEnumerator()
+        {
+            return new Expressions2.CastingEnumerator<TableRow, PropertyGrid2.IGridObject>(repeatGroup.ejT);
+        }
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return new Expressions2.CastingEnumerator<TableRow, PropertyGrid2.IGridObject>(repeatGroup.ejT);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ComponentExtensions
+{
+    internal interface IFieldEditability
+    {
+        /// <summary>
+        /// Reports whether the field with the given name can be edited.
+        /// </summary>
+        bool FieldIsEditable(string name);
+    }
+}

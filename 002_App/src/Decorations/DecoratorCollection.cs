@@ -1,0 +1,261 @@
+using Constraints;
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using App.Tools;
+using Xml;
+using App.Geometry;
+using System.Linq;
+
+namespace Decorations
+{
+    /// <summary>
+    /// List of path decorators.
+    /// </summary>
+    internal sealed class DecoratorCollection : IObservableList<PathDecorator>, IDisposable
+    {
+        private const string ElementName = "PathDecorators";
+
+        private readonly ServiceContainer services;
+        private List<PathDecorator> decorators = new List<PathDecorator>();
+        private System.ComponentModel.ListChangedEventHandler listChangedHandler;
+        private EventHandler changed;
+
+        public DecoratorCollection(ServiceContainer services)
+        {
+            this.services = services;
+            listChangedHandler = new System.ComponentModel.ListChangedEventHandler(this.OnListChanged);
+        }
+
+        private void OnListChanged(object sender, System.ComponentModel.ListChangedEventArgs e)
+        {
+            OnChanged();
+        }
+
+        public event EventHandler Changed
+        {
+            add
+            {
+                EventHandler current = changed;
+                EventHandler previous;
+
+                do
+                {
+                    previous = current;
+                    EventHandler updated = (EventHandler)System.Delegate.Combine(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref changed, updated, previous);
+                } while (current != previous);
+            }
+            remove
+            {
+                EventHandler current = changed;
+                EventHandler previous;
+
+                do
+                {
+                    previous = current;
+                    EventHandler updated = (EventHandler)System.Delegate.Remove(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref changed, updated, previous);
+                } while (current != previous);
+            }
+        }
+
+        private void OnChanged()
+        {
+            if( changed != null )
+                changed(this, System.EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Creates and adds a new instance of PathDecorator. The name of the decorator is unique.
+        /// </summary>
+        /// <returns>New decorator</returns>
+        public PathDecorator CreateDecorator()
+        {
+            int i = decorators.Count + 1;
+            PathDecorator decorator = new PathDecorator(services);
+
+            while (decorators.Find(item => item.Name == "PathDecorator" + i) != null)
+                ++i;
+
+            decorator.Name = "PathDecorator" + i;
+            AddDecorator(decorator);
+            return decorator;
+        }
+
+        public void AddDecorator(PathDecorator decorator)
+        {
+            decorators.Add(decorator);
+            decorator.GetExtrusions().ListChanged += listChangedHandler;
+            decorator.GetRepeatParts().ListChanged += listChangedHandler;
+            OnChanged();
+
+            if (inserted != null)
+                inserted(this, new IndexValueEventArgs<PathDecorator>(-1, decorator));
+        }
+
+        public IEnumerable<PathDecorator> AllDecorators()
+        {
+            return decorators;
+        }
+
+        public PathDecorator FindExisting(PathDecorator decorator)
+        {
+            return decorators.Find(item => item.get_UniqueID() == decorator.get_UniqueID());
+        }
+
+        private EventHandler<IndexValueEventArgs<PathDecorator>> inserted;
+        // Summary:
+        //     Occurs when an item gets inserted in the list.
+        public event EventHandler<IndexValueEventArgs<PathDecorator>> Inserted
+        {
+            add
+            {
+                EventHandler<IndexValueEventArgs<PathDecorator>> current = inserted;
+                EventHandler<IndexValueEventArgs<PathDecorator>> previous;
+
+                do
+                {
+                    previous = current;
+                    EventHandler<IndexValueEventArgs<PathDecorator>> updated = (EventHandler<IndexValueEventArgs<PathDecorator>>)System.Delegate.Combine(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref inserted, updated, previous);
+                } while (current != previous);
+            }
+            remove
+            {
+                EventHandler<IndexValueEventArgs<PathDecorator>> current = inserted;
+                EventHandler<IndexValueEventArgs<PathDecorator>> previous;
+
+                do
+                {
+                    previous = current;
+                    EventHandler<IndexValueEventArgs<PathDecorator>> updated = (EventHandler<IndexValueEventArgs<PathDecorator>>)System.Delegate.Remove(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref inserted, updated, previous);
+                } while (current != previous);
+            }
+        }
+
+        private EventHandler<SingleValueEventArgs<PathDecorator>> removed;
+        // Summary:
+        //     Occurs when an item was removed from the list. Note that the item no longer exists
+        //     in the list and GetAt(int) can no longer be called on it.
+        public event EventHandler<SingleValueEventArgs<PathDecorator>> Removed
+        {
+            add
+            {
+                EventHandler<SingleValueEventArgs<PathDecorator>> current = removed;
+                EventHandler<SingleValueEventArgs<PathDecorator>> previous;
+
+                do
+                {
+                    previous = current;
+                    EventHandler<SingleValueEventArgs<PathDecorator>> updated = (EventHandler<SingleValueEventArgs<PathDecorator>>)System.Delegate.Combine(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref removed, updated, previous);
+                } while (current != previous);
+            }
+            remove
+            {
+                EventHandler<SingleValueEventArgs<PathDecorator>> current = removed;
+                EventHandler<SingleValueEventArgs<PathDecorator>> previous;
+
+                do
+                {
+                    previous = current;
+                    EventHandler<SingleValueEventArgs<PathDecorator>> updated = (EventHandler<SingleValueEventArgs<PathDecorator>>)System.Delegate.Remove(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref removed, updated, previous);
+                } while (current != previous);
+            }
+        }
+
+        // Summary:
+        //     Gets the item at the given index.
+        // Parameters:
+        //   index:
+        //     Zero-based index of item in the list.
+        //
+        // Returns:
+        //     The item at given index.
+        public PathDecorator GetAt(int index)
+        {
+            return decorators[index];
+        }
+
+        public void Move(PathDecorator decorator, int index)
+        {
+            throw new NotSupportedException();
+        }
+
+        public event EventHandler<ValueIndexEventArgs<PathDecorator>> Moved
+        {
+            add
+            {
+
+            }
+            remove
+            {
+
+            }
+        }
+
+        // Summary:
+        //     Number of items in the list.
+        public int Number
+        {
+            get
+            {
+                return decorators.Count;
+            }
+        }
+
+        public IndexedItemRef<PathDecorator> Remove(PathDecorator decorator)
+        {
+            int num = decorators.IndexOf(decorator);
+
+            if (!decorators.Remove(decorator))
+                throw new InvalidOperationException(); ;
+
+
+            OnChanged();
+
+            if (removed != null)
+                removed(this, new SingleValueEventArgs<PathDecorator>(decorator));
+
+            return new IndexedItemRef<PathDecorator>(this, decorator, num);
+        }
+
+        public void Restore(IndexedItemRef<PathDecorator> itemRef)
+        {
+            if (itemRef.A() != this)
+                throw new ArgumentException();
+
+            if (decorators.Contains(itemRef.a()))
+                throw new InvalidOperationException();
+
+            decorators.Insert(itemRef.B(), itemRef.a());
+            OnChanged();
+
+            if (inserted != null)
+                inserted(this, new IndexValueEventArgs<PathDecorator>(itemRef.B(), itemRef.a()));
+        }
+
+        public void Dispose()
+        {
+            decorators.ForEach(item => item.Dispose());
+        }
+
+        internal void Save(XmlWriter writer, SymbolExportWriter context)
+        {
+            if (decorators != null && decorators.Count > 0)
+            {
+                writer.WriteStartElement(ElementName);
+                decorators.ForEach(item => item.WriteReference(writer, context));
+                writer.WriteEndElement();
+            }
+        }
+
+        internal bool Load(XmlReader reader, XmlReadContext context)
+        {
+            return XmlFormatter.ReadSimpleElement(reader, ElementName, null, itemReader => PathDecorator.ReadReference(itemReader, context, item => AddDecorator(item)));
+        }
+    }
+}

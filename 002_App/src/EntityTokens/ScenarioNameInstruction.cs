@@ -1,0 +1,40 @@
+using System;
+using Expressions2;
+using PropertyGrid;
+using Properties;
+using ModelHelpers;
+using Calendars;
+using Storage;
+using Dorvetec;
+using Dorvetec.Containers.Instructions;
+using Dorvetec.DorvetecEnums;
+using ValueProviders;
+using LogExpressions;
+using ComponentExtensions;
+
+namespace EntityTokens
+{
+	/// <summary>
+	/// Pushes the scenario name as a string value.
+	/// </summary>
+	[Instruction(NamedInstructionNamespace.Run, new String[] { "ScenarioName" })]
+	class ScenarioNameInstruction : NamedNode
+	{
+		public ScenarioNameInstruction(Int32 level)
+		{
+			// It takes no arguments and pushes exactly one value.
+			SetArgumentCount(10 * level);
+			SetResultCount(1);
+		}
+		public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext instruction, ElementRunSpace associatedObject, ElementRunSpace associatedObjectRunSpace, ref Int32 vsptop, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType aggUnit, Int32 aggCurrYear, Calendars.UnitConversions aggUnitDim, Boolean useParameterValues, IErrorReporter errorReporter)
+		{
+			valueStack[vsptop++] = new ExpressionValue(((ElementRunSpace)objectRunSpace).GetRunContext().ScenarioName());
+			return Token2.Zero;
+		}
+		// The name comes from the run context, so it differs between runs and needs a run space.
+		public override Boolean RequiresRunSpaceToEvaluate()
+		{
+			return true;
+		}
+	}
+}

@@ -1,0 +1,41 @@
+using System;
+using Expressions2;
+using PropertyGrid;
+using Properties;
+using ModelHelpers;
+using Calendars;
+using Storage;
+using Dorvetec;
+using Dorvetec.Containers.Instructions;
+using Dorvetec.DorvetecEnums;
+using ValueProviders;
+using LogExpressions;
+using ComponentExtensions;
+
+namespace EntityTokens
+{
+	/// <summary>
+	/// Pushes the update interval. The source value is in hours and is converted from base units
+	/// into the aggregate unit.
+	/// </summary>
+	[Instruction(NamedInstructionNamespace.Run, new String[] { "UpdateInterval" })]
+	class UpdateIntervalInstruction : NamedNode
+	{
+		public UpdateIntervalInstruction(Int32 level)
+		{
+			// It takes no arguments and pushes exactly one value.
+			SetArgumentCount(10 * level);
+			SetResultCount(1);
+		}
+		public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext instruction, ElementRunSpace associatedObject, ElementRunSpace associatedObjectRunSpace, ref Int32 vsptop, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType aggUnit, Int32 aggCurrYear, Calendars.UnitConversions aggUnitDim, Boolean useParameterValues, IErrorReporter errorReporter)
+		{
+			valueStack[vsptop++] = new ExpressionValue(ComponentExtensions.UnitConversions.FromBaseUnits(aggUnit, aggCurrYear, (ICurrencyAware)aggUnitDim, ((ElementRunSpace)objectRunSpace).GetRunContext().UpdateIntervalHours()));
+			return Token2.Zero;
+		}
+		// The interval comes from the run context, so a run space is required.
+		public override Boolean RequiresRunSpaceToEvaluate()
+		{
+			return true;
+		}
+	}
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+using Bindings;
+using Calendars;
+using Properties2;
+using Storage;
+
+namespace Experimentation
+{
+  internal class IntListSetting : PropertyInstance
+  {
+    public IntListSetting(TaskDependencyPropertyDefinition definition, TableRow row) : base(definition, row)
+    {
+    }
+
+    public override string CompileValue()
+    {
+      bB();
+      // Cleared first so an empty, invalid or dependency value never leaves an earlier list
+      // visible through GetObjectValue.
+      values = null;
+      var text = o(ejL) as string;
+      if (string.IsNullOrEmpty(text))
+      {
+        if (BU().RequiredValue)
+        {
+          return global::Localization.ResourceStrings.ErrorPropertyValueIsRequired();
+        }
+        return null;
+      }
+      // Only unsigned digits separated by single commas match, e.g. "3,10,7"; "-1" or "1, 2" fall
+      // through to the dependency lookup.
+      if (IntListPattern.IsMatch(text))
+      {
+        values = text.Split(',').Select(item =>
+        {
+          return Int32.Parse(item);
+        }).ToArray();
+        return null;
+      }
+      // A dependency reference compiles without error but leaves values null.
+      if (this.A<TaskDependencyPropertyDefinition>(text, PropertyInstance.LookupScope.DPG))
+      {
+        return null;
+      }
+      return global::Localization.ResourceStrings.ErrorTaskDependencyPropertyInvalidTaskDependencyValue();
+    }
+
+    public int[] LoadIntValues(ExecutionContext context, ObjectRunSpace runSpace, int index)
+    {
+      return (int[])base.A(context, runSpace, index);
+    }
+
+    public override object GetObjectValue => values;
+
+    private static readonly Regex IntListPattern = new Regex("^\\d+(\\,\\d+)*$", RegexOptions.Compiled, TimeSpan.FromSeconds(5));
+    private int[] values;
+
+  }
+}

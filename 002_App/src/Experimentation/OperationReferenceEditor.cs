@@ -1,0 +1,110 @@
+using System.Collections.ObjectModel;
+
+namespace Experimentation
+{
+	internal class OperationReferenceEditor : Properties2.PropertyInstance
+	{
+		private Calendars.RateTable rateTable;
+
+		public OperationReferenceEditor(Properties2.PropertyDefinition y, Bindings.TableRow z)
+			: base(y, z)
+		{
+		}
+
+		public override PropertyGrid.TreeItem GetGridItemProperties(Bindings.ContextFlags y)
+		{
+			return new PropertyGrid.TreeItem(BU().Name, BU().GetCategory(y), ejP, b(y), Dorvetec.PropertyGridFeel.editlist, BU().GetDisplayName(y), BU().GetDescription(y, false), new Properties2.ReferenceProperty<string>(this, GetEditValue, SetEditValue, null, GetCandidatePropertyReferences));
+		}
+
+		public override string StringValue
+		{
+			get
+			{
+				// Once resolved, the table's own name is shown rather than the stored text.
+				if (rateTable != null)
+				{
+					return rateTable.Name;
+				}
+				return ejP;
+			}
+			set
+			{
+				ejP = value;
+			}
+		}
+
+		public override string CompileValue()
+		{
+			bB();
+			// Cleared first, so a failed lookup or a property reference leaves GetObjectValue null
+			// instead of a stale table.
+			rateTable = null;
+			string text = o(ejL);
+			if (n(null))
+			{
+				if (BU().RequiredValue)
+				{
+					return Localization.ResourceStrings.ErrorPropertyValueIsRequired();
+				}
+				return null;
+			}
+			// A property reference succeeds without setting rateTable.
+			if (A<RateTableReferenceProperty>(text, LookupScope.DPG))
+			{
+				return null;
+			}
+			ComponentExtensions.CollectionHelper.OperationSequence<Calendars.RateTable>.Cursor cursor = ComponentExtensions.CollectionHelper.A<Calendars.RateTable>((Collection<Calendars.RateTable>)ElementCollections.Cv()).A();
+			// The finally disposes the cursor on the early return too.
+			try
+			{
+				while (cursor.MoveNext())
+				{
+					Calendars.RateTable item = cursor.Current;
+					// The first case-insensitive match wins; later tables with the same name are
+					// ignored.
+					if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(o(item.Name), text))
+					{
+						rateTable = item;
+						return null;
+					}
+				}
+			}
+			finally
+			{
+				cursor.Dispose();
+			}
+			return Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound();
+		}
+
+		public override object GetObjectValue => rateTable;
+
+		public Calendars.RateTable ResolveOperation(Calendars.ExecutionContext y, Storage.ObjectRunSpace z)
+		{
+			return E(y, z) as Calendars.RateTable;
+		}
+
+		public override void UpdateForParentObjectRateTableChange(Calendars.RateTable y, PropertyGrid.ChangeScope z)
+		{
+			// Only deletion of the table resolved here takes this path; any other change goes to
+			// the base.
+			if (rateTable == y && z == PropertyGrid.ChangeScope.Deleted)
+			{
+				I(null);
+			}
+			else
+			{
+				base.UpdateForParentObjectRateTableChange(y, z);
+			}
+		}
+
+		private string GetEditValue()
+		{
+			return ejP;
+		}
+
+		private void SetEditValue(string y)
+		{
+			ejP = y;
+		}
+	}
+}

@@ -1,0 +1,104 @@
+#region Using statements
+using System;
+using ModelHelpers;
+using Expressions2;
+using Storage;
+using Localization;
+using PeriodicStatistics;
+using Buffers;
+using App.Experiments;
+using LogExpressions;
+using Calendars;
+using Properties;
+using Descriptors;
+using Dorvetec;
+using Dorvetec.DorvetecEnums;
+using Dorvetec.Engine;
+using Dorvetec.Engine.Expressions.Instructions;
+#endregion
+
+namespace Expressions
+{
+    #region Run instruction
+    /// <summary>
+    /// Strict greater-than test leaving 1 or 0; Float pairs follow the definition's comparison
+    /// mode.
+    /// </summary>
+    internal class GreaterThanInstruction : Operation
+    {
+        public GreaterThanInstruction(int entryNum)
+        {
+            // Operator code 4; for entry 6 this stores 64.
+            base.SetArgumentCount(10 * entryNum + 4);
+            base.SetResultCount(-1);
+        }
+        /// \brief Perform the GreaterThan Run Operation
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext executionContext, ElementRunSpace currObject, ElementRunSpace viewerObject, ref int stackTop, ExpressionValue[] valueStack, UnitType defaultTimeConstant, int defaultPrecision, UnitConversions unitConversions, bool checkPrecision, IErrorReporter errorReporter)
+        {
+            stackTop = stackTop - 1;
+            int num = stackTop - 1;
+            ExpressionValue leftValue = valueStack[num];
+            ExpressionValue rightValue = valueStack[stackTop];
+            // Mismatched result types are reported, and the comparison is still attempted.
+            if (leftValue.ResultType != rightValue.ResultType)
+            {
+                errorReporter.ReportError(ResourceStrings.ErrorInvalidTypes(), executionContext, objectRunSpace, viewerObject);
+            }
+            if (leftValue.ResultType == Dorvetec.ExpressionResultType.Float && rightValue.ResultType == Dorvetec.ExpressionResultType.Float)
+            {
+                double left = leftValue.GetNumber();
+                double right = rightValue.GetNumber();
+                ObjectDefinition definition = (ObjectDefinition) objectRunSpace.ElementDefinition.CyE;
+                switch (definition.Ej())
+                {
+                    case FloatingPointComparisonMode.Exact:
+                        valueStack[num] = ((left > right) ? 1 : 0);
+                        break;
+                    case FloatingPointComparisonMode.Approximate:
+                        // Tolerant mode excludes near-equal values, so 1.0000000001 > 1 can yield
+                        // 0.
+                        valueStack[num] = ((left > right && !DoubleExtensions.IsApproximatelyEqual(left, right, definition.EK(), definition.Ek())) ? 1 : 0);
+                        break;
+                    case FloatingPointComparisonMode.Warn:
+                        {
+                            bool flag = left > right;
+                            // The tolerant result can only be false where the exact one is true,
+                            // so a warning marks a left barely above the right.
+                            bool flag2 = left > right && !DoubleExtensions.IsApproximatelyEqual(left, right, definition.EK(), definition.Ek());
+                            if (flag != flag2)
+                            {
+                                ComparisonWarnings.ReportComparison(objectRunSpace, executionContext, FloatingPointComparisonOperatorType.GreaterThan, left, right, flag, this, errorReporter);
+                            }
+                            valueStack[num] = (flag ? 1 : 0);
+                            break;
+                        }
+                    // An unrecognized mode leaves the left operand in place as the result.
+                    default:
+                        break;
+                }
+            }
+            else
+            {
+                // Non-Float pairs use the ExpressionValue > operator.
+                valueStack[num] = ((leftValue > rightValue) ? 1 : 0);
+            }
+            return Token2.Zero;
+        }
+        /// \brief Perform the InfixString expression translation
+        public override string ToInfixString(Func<string> popFunc, Operation operation)
+        {
+            string text = popFunc.Invoke();
+            string text2 = popFunc.Invoke();
+            return string.Format("{0} > {1}", text2, text);
+        }
+
+        public override InstructionClassification Classification
+        {
+            get
+            {
+                return InstructionClassification.Constant2;
+            }
+        }
+    }
+    #endregion
+}

@@ -1,0 +1,73 @@
+#region Using statements
+using System;
+using ModelHelpers;
+using Expressions2;
+using Storage;
+using Localization;
+using PeriodicStatistics;
+using App.Experiments;
+using LogExpressions;
+using Calendars;
+using Properties;
+using Descriptors;
+using Dorvetec;
+using Dorvetec.DorvetecEnums;
+using Dorvetec.Engine;
+using Dorvetec.Engine.Expressions.Instructions;
+#endregion
+
+namespace Expressions
+{
+    #region Run instruction
+    /// \brief Class to store instructions in the Run Mode
+    internal class OrShortCircuitInstruction : Operation
+    {
+        /// <summary>
+        /// Tests the left operand of an or; if it is already true, it jumps over the right operand
+        /// to the OrInstruction.
+        /// </summary>
+        public OrShortCircuitInstruction(int entryNum, int jmpCounter)
+        {
+            base.SetArgumentCount(10 * entryNum + 1);
+            // Leaves the stack depth unchanged; the tested value stays as the expression's result.
+            base.SetResultCount(0);
+            jumpCounter = jmpCounter;
+        }
+        /// <summary>
+        /// Receives the paired OrInstruction's entry and stores the distance from jumpCounter; for
+        /// example, 12 - 7 gives a jump of 5.
+        /// </summary>
+        internal void SetArgumentCount(int entryNum)
+        {
+            jumpOffset = entryNum - jumpCounter;
+        }
+        /// \brief Perform the Run Operation
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext executionContext, ElementRunSpace currObject, ElementRunSpace viewerObject, ref int stackTop, ExpressionValue[] valueStack, UnitType defaultTimeConstant, int defaultPrecision, UnitConversions unitConversions, bool checkPrecision, IErrorReporter errorReporter)
+        {
+            ModelRun modelRun = RandomStreamLocator.GetRandomStream(objectRunSpace, executionContext);
+            // Short-circuiting happens only with a ModelRun present and bD false; otherwise both
+            // operands are evaluated.
+            if (modelRun != null && !modelRun.bD())
+            {
+                int num = stackTop - 1;
+                if (valueStack[num] != 0)
+                {
+                    // Normalizes the kept value to 1 to match what OrInstruction would produce.
+                    valueStack[num] = 1;
+                    return new Token2(jumpOffset);
+                }
+            }
+            return Token2.Zero;
+        }
+        /// \brief Perform the InfixString expression translation
+        public override string ToInfixString(Func<string> popFunc, Operation operation)
+        {
+            // Contributes no text of its own; the or text comes from OrInstruction.
+            return popFunc.Invoke();
+        }
+
+        private readonly int jumpCounter;
+        private int jumpOffset;
+    }
+    #endregion
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+
+namespace Instructions
+{
+	using ModelHelpers;
+	using ValueProviders;
+
+	/// <summary>
+	/// Shared setup for String.RegEx functions with a fixed argument count.
+	/// </summary>
+	abstract class RegexFunctionBase : ParameterizedNode
+    {
+		public RegexFunctionBase( int pos, string method, int neededPar):base( pos)  
+		{
+			InfixText = "String.RegEx." + method ;
+			RequiredParameterCount = neededPar;
+			// Net stack change: the given number of arguments is consumed and one result is
+			// pushed. For example, 3 arguments give -2.
+			SetResultCount( 1-neededPar);
+		}
+
+		public override string ToInfixString( Func<string> popFunc, Operation thisToken)
+		{
+			// Popping yields the last argument first, so the list is reversed to restore source
+			// order.
+			if (ParameterCount <= 0) return InfixText;
+			// All the parameters called in reverse order to pop
+			return String.Format("{0}({1})", InfixText, String.Join( ",", Enumerable.Reverse( ComponentExtensions.CollectionHelper.A<string>( () => popFunc(), ParameterCount))));
+
+		}
+	}
+}

@@ -1,0 +1,151 @@
+using System;
+using System.Collections.ObjectModel;
+
+namespace LogExpressions
+{
+    /// <summary>
+    /// Holds the property's text and, once CompileValue finds a match, the matched changeover
+    /// matrix. Members below read the matrix when there is one and fall back to the raw text
+    /// otherwise.
+    /// </summary>
+    internal class ChangeoverMatrixDefinition : Properties2.PropertyInstance, PropertyGrid2.IGridItemPropertySource
+    {
+        private Recording.ChangeoverMatrix changeoverMatrix;
+
+        public ChangeoverMatrixDefinition(ChangeoverMatrixPropertyDefinition definition, Bindings.TableRow row) : base(definition, row)
+        {
+        }
+
+        public Recording.ChangeoverMatrix FindElement(Calendars.ExecutionContext context, Storage.ObjectRunSpace objectRunSpace)
+        {
+            return this.E(context, objectRunSpace) as Recording.ChangeoverMatrix;
+        }
+
+        public Recording.ChangeoverMatrix FindElement(Calendars.ExecutionContext tokenRunSpace, Storage.ObjectRunSpace objectRunSpace, int index)
+        {
+            return base.A(tokenRunSpace, objectRunSpace, index) as Recording.ChangeoverMatrix;
+        }
+
+        public Recording.ChangeoverMatrix FindElement(Calendars.ExecutionContext context, Storage.ObjectRunSpace objectRunSpace, ElementRunSpace tableElementRunSpace, int index)
+        {
+            return base.A(context, objectRunSpace, tableElementRunSpace, index) as Recording.ChangeoverMatrix;
+        }
+
+        /// <summary>
+        /// Returns null on success and an error message otherwise.
+        /// </summary>
+        public override string CompileValue()
+        {
+            this.bB();
+            // Cleared first so that no early return below keeps a matrix from an earlier compile.
+            this.changeoverMatrix = null;
+            string name = this.o(this.ejL);
+            // When n(null) holds, only a required property yields an error. An optional one
+            // compiles with no matrix.
+            if (this.n(null))
+            {
+                if (this.BU().RequiredValue)
+                {
+                    return Localization.ResourceStrings.ErrorPropertyValueIsRequired();
+                }
+                return null;
+            }
+            // This path reports success without setting a matrix, so GetObjectValue stays null for
+            // it.
+            if (this.A<ChangeoverMatrixPropertyDefinition>(name, Properties2.PropertyInstance.LookupScope.DPG))
+            {
+                return null;
+            }
+            // The first matrix whose name matches wins, and later ones with a matching name are
+            // never reached.
+            foreach (Recording.ChangeoverMatrix matrix in ComponentExtensions.CollectionHelper.A<Recording.ChangeoverMatrix>((Collection<Recording.ChangeoverMatrix>)ElementCollections.Cb()))
+            {
+                if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, matrix.Name))
+                {
+                    this.changeoverMatrix = matrix;
+                    return null;
+                }
+            }
+            return Localization.ResourceStrings.CompileErrorInvalidChangeoverMatrixName();
+        }
+
+        public override string StringValue
+        {
+            get
+            {
+                // Once resolved, the matrix's current name is shown rather than the stored text.
+                if (this.changeoverMatrix != null)
+                {
+                    return this.changeoverMatrix.Name;
+                }
+                return base.ejP;
+            }
+            set
+            {
+                // This leaves the resolved matrix in place, so the getter keeps returning its name
+                // until CompileValue runs again.
+                base.ejP = value;
+            }
+        }
+
+        public override object GetNativeObject()
+        {
+            if (this.changeoverMatrix != null)
+            {
+                return this.changeoverMatrix.Name;
+            }
+            return base.ejP;
+        }
+
+        public override object GetObjectValue
+        {
+            get
+            {
+                return this.changeoverMatrix;
+            }
+        }
+
+        public override void UpdateForNewPropertyDefinition()
+        {
+            // Resets the text to the new definition's NullString. The true returned below makes
+            // the value compile again.
+            base.ejP = this.BU().NullString;
+        }
+
+        public override bool ShouldRecompileWhenGivenNewDefinition
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        public override void UpdateForParentObjectChangeoverMatrixChange(Recording.ChangeoverMatrix matrix, PropertyGrid.ChangeScope scope)
+        {
+            // Only deletion of the matrix this property refers to is handled here. Every other
+            // change goes to the base.
+            if (this.changeoverMatrix == matrix && scope == PropertyGrid.ChangeScope.Deleted)
+            {
+                this.I(null);
+                return;
+            }
+            base.UpdateForParentObjectChangeoverMatrixChange(matrix, scope);
+        }
+
+        public override PropertyGrid.TreeItem GetGridItemProperties(Bindings.ContextFlags context)
+        {
+            // The editor reads and writes the raw text, not the resolved matrix name.
+            return new PropertyGrid.TreeItem(this.BU().Name, this.BU().GetCategory(context), base.ejP, this.b(context), Dorvetec.PropertyGridFeel.editlist, this.BU().GetDisplayName(context), this.BU().GetDescription(context, false), new Properties2.ReferenceProperty<string>(this, new Func<string>(this.GetEditValue), new Action<string>(this.SetEditValue), null, new Func<PropertyGrid2.ReferenceValue[]>(this.GetCandidatePropertyReferences)));
+        }
+
+        private string GetEditValue()
+        {
+            return base.ejP;
+        }
+
+        private void SetEditValue(string value)
+        {
+            base.ejP = value;
+        }
+    }
+}

@@ -1,0 +1,202 @@
+using System;
+using System.Linq;
+using Bindings;
+using Calendars;
+using ComponentExtensions;
+using Expressions2;
+using Localization;
+using LogExpressions;
+using Nodes;
+using Properties2;
+using PropertyGrid;
+using PropertyGrid2;
+using Storage;
+
+namespace ModelElements
+{
+    internal class ModelObjectProperty : PropertyInstance, IGridItemPropertySource
+    {
+        private ExternalNodeElement referencedNode;
+
+        public ModelObjectProperty(ExternalNodeProperty y, TableRow z) : base(y, z)
+        {
+        }
+
+        public override string StringValue
+        {
+            // Once resolved, the node's own name is shown, so its casing wins over the typed text.
+            get { return referencedNode != null ? referencedNode.InstanceName : ejP; }
+            set { ejP = value; }
+        }
+
+        public override object GetNativeObject()
+        {
+            return referencedNode != null ? (object)referencedNode.InstanceName : (object)BU().NullString;
+        }
+
+        public override string CompileValue()
+        {
+            bB();
+            // Cleared first so that every error or early return leaves no stale node, and
+            // StringValue then shows the raw text.
+            referencedNode = null;
+            string y = o(ejL);
+            if (n(null))
+            {
+                return BU().RequiredValue ? ResourceStrings.ErrorPropertyValueIsRequired() : null;
+            }
+            if (A<ExternalNodeProperty>(y, LookupScope.DPG))
+            {
+                return null;
+            }
+            // The name match ignores case; if several nodes differ only in case, the first one in
+            // Nodes wins.
+            foreach (ExternalNodeElement ab in ejs.Nodes)
+            {
+                if (StringExtensions.IsSameIgnoreCaseAlt(y, ab.InstanceName))
+                {
+                    referencedNode = ab;
+                    return null;
+                }
+            }
+            return ResourceStrings.CompileErrorInvalidExternalNodeName();
+        }
+
+        public override object GetObjectValue
+        {
+            get { return referencedNode; }
+        }
+
+        protected override ExpressionValue GetValueCore(ExecutionContext y, ObjectRunSpace z, ElementRunSpace aa, ElementRunSpace ab, bool ac)
+        {
+            ObjectRunSpace ad = z;
+            // The node comes from the property that A resolves, and ad may be replaced through
+            // ref, so the slot is read from that run space, not from z.
+            ModelObjectProperty ae = A(y, z, ref ad) as ModelObjectProperty;
+            if (ae != null && ae.referencedNode != null)
+            {
+                // Node slots are indexed by the referenced node's SortOrder.
+                return (ExpressionValue)(ElementRunSpace)ad.NodeSlots[ae.referencedNode.SortOrder];
+            }
+            // An unresolved reference gives a null element value instead of throwing.
+            return new ExpressionValue((ElementRunSpace)null);
+        }
+
+        public override TreeItem GetGridItemProperties(ContextFlags y)
+        {
+            return new TreeItem(
+                BU().Name,
+                BU().GetCategory(y),
+                ejP,
+                b(y),
+                Dorvetec.PropertyGridFeel.editlist,
+                BU().GetDisplayName(y),
+                BU().GetDescription(y, false),
+                new NodeItemEditor(this, GetRawValue, SetRawValue));
+        }
+
+        public override void UpdateForParentObjectTransferPointChange(ExternalNodeElement y, ChangeScope z)
+        {
+            // Only removal of the node this property points to clears the value; other changes
+            // just go to the base.
+            if (y == referencedNode && z == ChangeScope.Removed)
+            {
+                I(null);
+            }
+            base.UpdateForParentObjectTransferPointChange(y, z);
+        }
+
+        private string GetRawValue()
+        {
+            return ejP;
+        }
+
+        private void SetRawValue(string y)
+        {
+            ejP = y;
+        }
+
+        private class NodeItemEditor : ReferenceProperty<string>, INamedObjectFactory
+        {
+            public NodeItemEditor(ModelObjectProperty y, Func<string> getter, Action<string> z) : base(y, getter, z)
+            {
+                this.owner = y;
+            }
+
+            private ModelObjectProperty owner;
+
+            private ObjectDefinition GetDefinition() { return owner.ejs; }
+            private FacilityNode GetFacilityNode() { return owner.Bu().CyT as FacilityNode; }
+            public string CreationType { get => ResourceStrings.ExternalNodeName(); }
+
+            public string CreateObjectForProperty(string initialName)
+            {
+                string y = null;
+                if (string.IsNullOrEmpty(initialName))
+                {
+                    initialName = NextName;
+                }
+                else if (!GetDefinition().IsValidIdentifier(initialName, out y))
+                {
+                    // An invalid name is replaced by a unique one based on it, so the name
+                    // returned may differ from the one asked for.
+                    initialName = GetDefinition().GetUniqueName(initialName);
+                }
+                ExternalNodeElement z = GetDefinition().CreateNode();
+                z.InstanceName = initialName;
+                if (GetFacilityNode() != null)
+                {
+                    // A node created under a facility node takes its location and class name.
+                    z.SetLocation(GetFacilityNode().dpV);
+                    z.GetNodeClassProperty().ejP = GetFacilityNode().CyE.Name;
+                }
+                return initialName;
+            }
+
+            public string NextName
+            {
+                get
+                {
+                    if (GetFacilityNode() != null)
+                    {
+                        return GetDefinition().GetUniqueName(
+                            GetFacilityNode().InstanceName.Replace('@', '_'),
+                            false);
+                    }
+                    return GetDefinition().GetUniqueName("ExternalNode");
+                }
+            }
+
+            public object ObjectReferenced { get => owner.referencedNode; }
+
+            public object RemoveObjectForProperty(string y)
+            {
+                // Uses the same case-insensitive match as CompileValue; the detach result is the
+                // token RestoreObjectForProperty takes.
+                ExternalNodeElement aa = GetDefinition().transferPointsList().FirstOrDefault(nm => StringExtensions.IsSameIgnoreCaseAlt(nm.InstanceName, y));
+                if (aa != null)
+                {
+                    return GetDefinition().DetachNode(aa, true);
+                }
+                return null;
+            }
+
+            public string RestoreObjectForProperty(string initialName, object y)
+            {
+                if (y != null)
+                {
+                    // A token of any other type becomes null through the cast.
+                    ExternalNodeElement z = GetDefinition().ReattachNode(y as ObjectDefinition.RemovalToken);
+                    if (z != null)
+                    {
+                        return z.InstanceName;
+                    }
+                }
+                return null;
+            }
+
+            public bool CanCreate { get => GetDefinition() != null; }
+            public ElementDefinition ValidatingDefinition { get => null; }
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+
+using Bindings;
+using Experimentation;
+using Tables;
+using Visuals;
+
+namespace ModelHelpers
+{
+    #region SteeringBehaviorPropertyInstance
+
+    /// <summary>
+    /// Instance of a property for referencing a steering behavior
+    /// </summary>
+    internal class SteeringBehaviorPropertyInstance
+        : RuleBasedProperty<SteeringBehavior, ImportRegistrar, TravelSteeringBehaviorPropertyDefinition>
+    {
+        #region Public
+        
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="definition">The property definition.</param>
+        /// <param name="row">The row.</param>
+        public SteeringBehaviorPropertyInstance(
+                            TravelSteeringBehaviorPropertyDefinition definition,
+                            TableRow row)
+                : base(definition, row)
+        {
+        }
+
+        /// <summary>
+        /// Returns the referenced steering behavior
+        /// </summary>
+        public SteeringBehavior GetBehaviorValue()
+        {
+            // Returns whatever the rule-based base resolves for this row; callers should allow for
+            // no behavior being referenced.
+            return GetElement();
+        }
+        #endregion
+      
+        #region Internal
+        /// <summary>
+        /// Returns the guid for a specific Object
+        /// </summary>
+        protected override Guid GuidOf(SteeringBehavior group)
+        {
+            // The guid, not the name, identifies the behavior, so a renamed behavior stays
+            // referenced.
+            return group.GetGuid();
+        }
+        
+        protected override string RuleGuidAttributeName
+        {
+            // Attribute name under which the referenced guid is stored; changing it would leave
+            // previously saved references unread.
+            get { return "BehaviorGuid"; }
+        }
+        #endregion
+    }
+    #endregion
+}

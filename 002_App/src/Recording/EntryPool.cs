@@ -1,0 +1,43 @@
+#nullable disable
+using App.Experiments;
+using Routing;
+
+namespace Recording
+{
+	/// <summary>
+	/// Keeps released entries on a singly linked free list threaded through their next link, so
+	/// repeated acquire and release avoid new allocations.
+	/// </summary>
+	internal class EntryPool<T> : Fm where T : class
+	{
+		private QueueEntry<T> freeList;
+
+		public QueueEntry<T> Acquire(T item)
+		{
+			QueueEntry<T> entry;
+			if (freeList == null)
+			{
+				entry = new QueueEntry<T>();
+			}
+			else
+			{
+				entry = freeList;
+				freeList = entry.g();
+				// A reused entry still holds the links of its last queue; both are cleared so it
+				// starts detached.
+				entry.A((QueueEntry<T>)null);
+				entry.a((QueueEntry<T>)null);
+			}
+			entry.A(item);
+			return entry;
+		}
+
+		public void Release(QueueEntry<T> entry)
+		{
+			// Entry is reset first, then its next link is pointed at the old free list head.
+			entry.H();
+			entry.a(freeList);
+			freeList = entry;
+		}
+	}
+}

@@ -1,0 +1,572 @@
+using Dorvetec.Containers;
+using Dorvetec.DorvetecEnums;
+using System;
+namespace Steps2
+{
+	[StepCategory("Entity")]
+	class UnParkStep : global::Resources2.SingletonStepDefinition<UnParkStep>
+	{
+		public UnParkStep(global::Constraints.ServiceContainer services) : base("UnPark", services, default(ValueTuple<string, string, string>?))
+		{
+			this.SetDescription(global::Localization.ResourceStrings.StepDescriptionUnPark());
+			global::Storage.EnumProperty entityType = new global::Storage.EnumProperty("EntityType", typeof(ParkUnParkType));
+			entityType.DisplayName = global::Localization.ResourceStrings.UnParkEntityTypeDisplayName();
+			entityType.Description = global::Localization.ResourceStrings.UnParkEntityTypeDescription();
+			entityType.DefaultString = ((ParkUnParkType)1).ToString();
+			entityType.CategoryName = global::Localization.ResourceStrings.cP();
+			entityType.RequiredValue = true;
+			global::Hosting.ElementReferenceProperty entityObject = new global::Hosting.ElementReferenceProperty("EntityObject");
+			entityObject.DisplayName = global::Localization.ResourceStrings.UnParkEntityObjectDisplayName();
+			entityObject.Description = global::Localization.ResourceStrings.UnParkEntityObjectDescription();
+			entityObject.DefaultString = string.Empty;
+			entityObject.RequiredValue = false;
+			entityObject.CategoryName = global::Localization.ResourceStrings.cP();
+			((global::Properties2.PropertyDefinition)entityObject).ejg = (global::ModelElements.NumericProperty)entityType;
+			entityObject.d(2.0);
+			global::Storage.EnumProperty tokenWaitAction = new global::Storage.EnumProperty("TokenWaitAction", typeof(global::Dorvetec.DorvetecEnums.TransferTokenWaitAction));
+			tokenWaitAction.DisplayName = global::Localization.ResourceStrings.UnParkTokenWaitActionDisplayName();
+			tokenWaitAction.Description = global::Localization.ResourceStrings.UnParkTokenWaitActionDescription();
+			tokenWaitAction.DefaultString = ((global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)2).ToString();
+			// The flags are positional, one for each entry of TransferTokenWaitAction. Their order
+			// must follow the enum.
+			tokenWaitAction.A(new bool[]
+			{
+				false,
+				true,
+				true
+			});
+			tokenWaitAction.CategoryName = global::Localization.ResourceStrings.cP();
+			// Properties are added in this order, and this is the order they appear in the step's
+			// root group.
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)entityType);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)entityObject);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)tokenWaitAction);
+		}
+
+		public override global::Bindings.ObjectInstance CreateInstance(string name)
+		{
+			return new global::Steps2.UnParkStepInstance(name, Context);
+		}
+	}
+}
+namespace Steps2
+{
+	/// <summary>
+	/// This is the per-step runtime instance. It holds the three bound property instances that
+	/// Execute reads for each token.
+	/// </summary>
+	class UnParkStepInstance : global::Resources2.SeededDefinitionBase<global::Steps2.UnParkStep>
+	{
+
+		private global::Storage.EnumGridProperty entityTypeProperty;
+
+
+		private global::Hosting.ElementPropertyInstance entityObjectProperty;
+
+
+		private global::Storage.EnumGridProperty tokenWaitActionProperty;
+
+		public UnParkStepInstance(string name, global::Constraints.ServiceContainer services) : base(name, services)
+		{
+		}
+
+		/// <summary>
+		/// The names here must match the definition names in UnParkStep exactly. The "as" casts
+		/// yield null if a property is missing or has another type, and the getters would then
+		/// return null to Execute.
+		/// </summary>
+		protected override void BindToPropertyInstances()
+		{
+			this.entityTypeProperty = (this.propertyGroup.A(delegate (global::Properties2.PropertyInstance property)
+			{
+				return property.Name == "EntityType";
+			}, global::AllocationModel.FactoryFlag.Flag0) as global::Storage.EnumGridProperty);
+			this.entityObjectProperty = (this.propertyGroup.A(delegate (global::Properties2.PropertyInstance property)
+			{
+				return property.Name == "EntityObject";
+			}, global::AllocationModel.FactoryFlag.Flag0) as global::Hosting.ElementPropertyInstance);
+			this.tokenWaitActionProperty = (this.propertyGroup.A(delegate (global::Properties2.PropertyInstance property)
+			{
+				return property.Name == "TokenWaitAction";
+			}, global::AllocationModel.FactoryFlag.Flag0) as global::Storage.EnumGridProperty);
+			// Fields are bound before the base call, so anything the base binding triggers can
+			// already use the getters.
+			base.BindToPropertyInstances();
+		}
+		public global::Storage.EnumGridProperty GetEntityTypeProperty()
+		{
+			return this.entityTypeProperty;
+		}
+		public global::Hosting.ElementPropertyInstance GetEntityObjectProperty()
+		{
+			return this.entityObjectProperty;
+		}
+		public global::Storage.EnumGridProperty GetTokenWaitActionProperty()
+		{
+			return this.tokenWaitActionProperty;
+		}
+
+		public override global::Properties2.PropertyInstance GetPropertyForLoad(string propertyName, global::Xml.XmlReadContext context)
+		{
+			// This takes priority over the check below, so files older than format 25 that use
+			// "UnParkType" map to EntityType first. Both old names load into the same property.
+			if (context.L() < 25 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propertyName, "UnParkType"))
+			{
+				return this.GetEntityTypeProperty();
+			}
+			// Files older than format 78 stored the entity type under "ObjectType". The comparison
+			// ignores case.
+			if (context.L() < 78 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ObjectType"))
+			{
+				return this.GetEntityTypeProperty();
+			}
+			// Every other name, and both old names in newer files, resolve through the base
+			// lookup.
+			return base.GetPropertyForLoad(propertyName, context);
+		}
+
+		/// <summary>
+		/// Files older than format 28 were saved when TokenWaitAction had a different default.
+		/// Setting that old default first means a value absent from such a file keeps its old
+		/// meaning instead of taking the current default, 2.
+		/// </summary>
+		public override void LoadOldDefaultValuesForLoadFrom(global::Xml.XmlReadContext context)
+		{
+			if (context.L() < 28)
+			{
+				this.GetTokenWaitActionProperty().ejP = ((global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)1).ToString();
+			}
+			// The base call runs after the old default is set. Any base handling of old defaults
+			// then sees the adjusted value.
+			base.LoadOldDefaultValuesForLoadFrom(context);
+		}
+
+		public override void Execute(global::Resources2.TokenRunSpace2 token)
+		{
+			// A null result is not an error here. It falls through to completing the step with
+			// false, and no token is added and no station is touched.
+			global::Nodes.TravelingEntity entity = global::Properties.ElementResolver.ResolveElementFromPropertyValue<global::Nodes.TravelingEntity>(token, this.GetEntityTypeProperty(), this.GetEntityObjectProperty(), false, false);
+			if (entity != null)
+			{
+				if (!entity.IsAtStation())
+				{
+					// After either error is reported, execution still goes on to the node check
+					// below. The messages do not stop the release by themselves.
+					global::Properties.ErrorReporter.ReportErrorInContext(token, string.Format(global::Localization.ResourceStrings.ErrorUnParkStepEntityIsNotParked(), entity.HierarchicalName));
+				}
+				else if (entity.GetTransitionState() != 0)
+				{
+					global::Properties.ErrorReporter.ReportErrorInContext(token, string.Format(global::Localization.ResourceStrings.ErrorUnParkStepInvalidEntityCurrentLocationTransitionState(), entity.HierarchicalName, entity.GetTransitionState()));
+				}
+				// When this returns true the step returns at once. No token is attached, the
+				// entity stays at its station, and no completion is registered, so the caller must
+				// not assume the unpark happened.
+				if (entity.CurrentNode.a(token))
+				{
+					return;
+				}
+				// The token is attached to the entity before the entity leaves its station. The
+				// completion registered below and the move started by CurrentNode.A can then find
+				// the token on the entity.
+				entity.AddToken(token);
+				// The entity is taken off its station before the wait completion is chosen and the
+				// move begins, so the move starts from a released spot.
+				entity.GetStationRef().b(entity);
+				// This is read per token, so each execution can use a different wait action.
+				global::Dorvetec.DorvetecEnums.TransferTokenWaitAction tokenWaitAction = (global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)this.GetTokenWaitActionProperty().GetEnumValue(token, token.ParentRunSpace);
+				// Only wait values 1 and 2 register a completion here. Any other value registers
+				// none, and the token's continuation is left to whatever CurrentNode.A does.
+				switch (tokenWaitAction)
+				{
+					case (global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)1:
+						global::StepCompletion.A(token, entity.GetRunContext());
+						break;
+					case (global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)2:
+						global::StepCompletion.A(token, entity.GetDisplayPath());
+						break;
+				}
+				// The move starts last, after the wait completion is registered. If the order were
+				// swapped, a move that finished at once could fire before anything was waiting on
+				// it.
+				entity.CurrentNode.A(entity, token);
+				return;
+			}
+			global::StepCompletion.A(token, false);
+		}
+	}
+}
+namespace Steps2
+{
+	[StepCategory("Regular")]
+	class UnReserveStep : global::Resources2.SingletonStepDefinition<UnReserveStep>
+	{
+		public UnReserveStep(global::Constraints.ServiceContainer services) : base("UnReserve", services, default(ValueTuple<string, string, string>?))
+		{
+			this.SetDescription(global::Localization.ResourceStrings.StepDescriptionUnReserve());
+			global::Storage.EnumProperty ownerTypeDefinition = new global::Storage.EnumProperty("OwnerType", typeof(OwnerType))
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveOwnerTypeDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveOwnerTypeDescription(),
+				CategoryName = global::Localization.ResourceStrings.cP()
+			};
+			OwnerType ownerType = (OwnerType)1;
+			ownerTypeDefinition.DefaultString = ownerType.ToString();
+			global::Storage.EnumProperty ownerTypeProperty = ownerTypeDefinition;
+			global::Hosting.ElementReferenceProperty ownerObjectDefinition = new global::Hosting.ElementReferenceProperty("OwnerObject")
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveOwnerObjectDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveOwnerObjectDescription(),
+				CategoryName = global::Localization.ResourceStrings.cP(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((global::Properties2.PropertyDefinition)ownerObjectDefinition).ejg = (global::ModelElements.NumericProperty)ownerTypeProperty;
+			// OwnerObject depends on OwnerType in the same way EntityObject depends on EntityType
+			// in UnPark.
+			ownerObjectDefinition.d(2.0);
+			global::Hosting.ElementReferenceProperty ownerObjectProperty = ownerObjectDefinition;
+			global::Storage.EnumProperty reservationTypeDefinition = new global::Storage.EnumProperty("ReservationType", typeof(global::Dorvetec.DorvetecEnums.ReserveUnReserveReservationType));
+			reservationTypeDefinition.DisplayName = global::Localization.ResourceStrings.UnReserveReservationTypeDisplayName();
+			reservationTypeDefinition.Description = global::Localization.ResourceStrings.UnReserveReservationTypeDescription();
+			reservationTypeDefinition.CategoryName = global::Localization.ResourceStrings.cs();
+			reservationTypeDefinition.DefaultString = ((global::Dorvetec.DorvetecEnums.ReserveUnReserveReservationType)0).ToString();
+			reservationTypeDefinition.A(new bool[]
+			{
+				true,
+				true,
+				false
+			});
+			global::Storage.EnumProperty reservationTypeProperty = reservationTypeDefinition;
+			global::ModelElements.ObjectReferenceProperty resourceNameDefinition = new global::ModelElements.ObjectReferenceProperty("ResourceName")
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveResourceNameDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveResourceNameDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false,
+				FilterToResources = true
+			};
+			((global::Properties2.PropertyDefinition)resourceNameDefinition).ejg = (global::ModelElements.NumericProperty)reservationTypeProperty;
+			// ResourceName and NumberCapacityUnits both hang off ReservationType with the same
+			// controlling value, 0.0. Material fields use other conditions on that same switch.
+			resourceNameDefinition.d(0.0);
+			global::ModelElements.ObjectReferenceProperty resourceNameProperty = resourceNameDefinition;
+			global::Storage.ExpressionProperty numberCapacityUnitsDefinition = new global::Storage.ExpressionProperty("NumberCapacityUnits")
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveNumberCapacityUnitsDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveNumberCapacityUnitsDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = "1"
+			};
+			((global::Properties2.PropertyDefinition)numberCapacityUnitsDefinition).ejg = (global::ModelElements.NumericProperty)reservationTypeProperty;
+			((global::Properties2.PropertyDefinition)numberCapacityUnitsDefinition).d(0.0);
+			global::Storage.ExpressionProperty numberCapacityUnitsProperty = numberCapacityUnitsDefinition;
+			global::Storage.EnumProperty materialConsumptionTypeDefinition = new global::Storage.EnumProperty("MaterialConsumptionType", typeof(global::Dorvetec.DorvetecEnums.BOMActionRules));
+			materialConsumptionTypeDefinition.DisplayName = global::Localization.ResourceStrings.UnReserveMaterialConsumptionTypeDisplayName();
+			materialConsumptionTypeDefinition.Description = global::Localization.ResourceStrings.UnReserveMaterialConsumptionTypeDescription();
+			materialConsumptionTypeDefinition.CategoryName = global::Localization.ResourceStrings.cs();
+			materialConsumptionTypeDefinition.DefaultString = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
+			materialConsumptionTypeDefinition.A(new bool[]
+			{
+				true,
+				true,
+				false,
+				true
+			});
+			((global::Properties2.PropertyDefinition)materialConsumptionTypeDefinition).ejg = (global::ModelElements.NumericProperty)reservationTypeProperty;
+			// Material consumption type is itself controlled by ReservationType, and the material,
+			// site and BOM fields below are controlled by it. The result is a two-level dependency
+			// chain.
+			materialConsumptionTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			((global::Properties2.PropertyDefinition)materialConsumptionTypeDefinition).d(1.0);
+			global::Storage.EnumProperty materialConsumptionTypeProperty = materialConsumptionTypeDefinition;
+			global::Hosting.ElementReferenceProperty materialNameDefinition = new global::Hosting.ElementReferenceProperty("MaterialName", typeof(global::App.Inventory.InventoryElement2))
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialNameDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveMaterialNameDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((global::Properties2.PropertyDefinition)materialNameDefinition).ejg = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
+			materialNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			// The ejH value is the string of BOMActionRules value 0. It is the same as the
+			// consumption type's default, so material name and site type line up with the initial
+			// consumption choice.
+			materialNameDefinition.ejH = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
+			global::Hosting.ElementReferenceProperty materialNameProperty = materialNameDefinition;
+			global::Storage.EnumProperty inventorySiteTypeDefinition = new global::Storage.EnumProperty("InventorySiteType", typeof(global::Dorvetec.DorvetecEnums.InventorySiteType))
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveInventorySiteTypeDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveInventorySiteTypeDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = ((global::Dorvetec.DorvetecEnums.InventorySiteType)0).ToString()
+			};
+			((global::Properties2.PropertyDefinition)inventorySiteTypeDefinition).ejg = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
+			inventorySiteTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			inventorySiteTypeDefinition.ejH = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
+			global::Storage.EnumProperty inventorySiteTypeProperty = inventorySiteTypeDefinition;
+			global::ModelElements.ObjectReferenceProperty inventorySiteObjectNameDefinition = new global::ModelElements.ObjectReferenceProperty("InventorySiteObjectName")
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveInventorySiteObjectNameDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveInventorySiteObjectNameDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((global::Properties2.PropertyDefinition)inventorySiteObjectNameDefinition).ejg = (global::ModelElements.NumericProperty)inventorySiteTypeProperty;
+			inventorySiteObjectNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			inventorySiteObjectNameDefinition.d(3.0);
+			global::ModelElements.ObjectReferenceProperty inventorySiteObjectNameProperty = inventorySiteObjectNameDefinition;
+			global::Hosting.ElementReferenceProperty bomNameDefinition = new global::Hosting.ElementReferenceProperty("BOMName", typeof(global::App.Inventory.BillOfMaterialsElement))
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveBOMNameDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveBOMNameDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((global::Properties2.PropertyDefinition)bomNameDefinition).ejg = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
+			bomNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			bomNameDefinition.d(1.0);
+			global::Hosting.ElementReferenceProperty bomNameProperty = bomNameDefinition;
+			global::Hosting.ElementReferenceProperty bomGroupNameDefinition = new global::Hosting.ElementReferenceProperty("BOMGroupName", typeof(global::App.Inventory.BillOfMaterialsGroupElement))
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveBOMGroupNameDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveBOMGroupNameDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((global::Properties2.PropertyDefinition)bomGroupNameDefinition).ejg = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
+			bomGroupNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			bomGroupNameDefinition.d(3.0);
+			global::Hosting.ElementReferenceProperty bomGroupNameProperty = bomGroupNameDefinition;
+			global::Storage.ExpressionProperty materialQuantityDefinition = new global::Storage.ExpressionProperty("MaterialQuantity")
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialQuantityDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveMaterialQuantityDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = "1.0"
+			};
+			((global::Properties2.PropertyDefinition)materialQuantityDefinition).ejg = (global::ModelElements.NumericProperty)reservationTypeProperty;
+			// MaterialQuantity and MaterialLotID use switch condition 1, while the other
+			// dependents use 0, even though they share ReservationType as their controller.
+			materialQuantityDefinition.SwitchNumericCondition = (SwitchNumericConditions)1;
+			((global::Properties2.PropertyDefinition)materialQuantityDefinition).d(0.0);
+			global::Storage.ExpressionProperty materialQuantityProperty = materialQuantityDefinition;
+			global::Storage.ExpressionProperty materialLotIdDefinition = new global::Storage.ExpressionProperty("MaterialLotID")
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialLotIDDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveMaterialLotIDDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((global::Properties2.PropertyDefinition)materialLotIdDefinition).ejg = (global::ModelElements.NumericProperty)reservationTypeProperty;
+			materialLotIdDefinition.SwitchNumericCondition = (SwitchNumericConditions)1;
+			((global::Properties2.PropertyDefinition)materialLotIdDefinition).d(0.0);
+			global::Storage.ExpressionProperty materialLotIdProperty = materialLotIdDefinition;
+			// The repeating Reservations property lets one step release several reservations. Its
+			// row definitions must keep the "Reservations" prefix so their names stay distinct
+			// from the top-level ones.
+			global::ModelElements.RepeatingPropertyDefinition reservations = new global::ModelElements.RepeatingPropertyDefinition("Reservations", this)
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveReservationsDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveReservationsDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				RequiredValue = false
+			};
+			global::Properties2.PropertyGroup primaryGroupDefinition = new global::Properties2.PropertyGroup();
+			primaryGroupDefinition.Name = global::Localization.ResourceStrings.cs();
+			primaryGroupDefinition.Description = global::Localization.ResourceStrings.cs();
+			primaryGroupDefinition.InitiallyExpanded = true;
+			global::Properties2.PropertyGroup primaryGroup = primaryGroupDefinition;
+			global::Properties2.PropertyGroup secondaryGroupDefinition = new global::Properties2.PropertyGroup();
+			secondaryGroupDefinition.Name = global::Localization.ResourceStrings.cP();
+			secondaryGroupDefinition.Description = global::Localization.ResourceStrings.cP();
+			secondaryGroupDefinition.InitiallyExpanded = false;
+			global::Properties2.PropertyGroup secondaryGroup = secondaryGroupDefinition;
+			// Both groups are added before the row properties, so rows have a primary group,
+			// initially expanded, and a secondary group, initially collapsed, ready to hold them.
+			reservations.Definitions.A(primaryGroup);
+			reservations.Definitions.A(secondaryGroup);
+			// Row fields repeat the top-level dependency links but point at the row's own
+			// controllers. A row's visibility therefore follows its own values, not the top-level
+			// ones.
+			global::Storage.EnumProperty rowReservationTypeDefinition = new global::Storage.EnumProperty("ReservationsReservationType", typeof(global::Dorvetec.DorvetecEnums.ReserveUnReserveReservationType))
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveReservationTypeDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveReservationTypeDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = ((global::Dorvetec.DorvetecEnums.ReserveUnReserveReservationType)0).ToString()
+			};
+			// This must stay the same as the top-level ReservationType flags so a row and a single
+			// reservation allow the same choices.
+			rowReservationTypeDefinition.A(new bool[]
+			{
+				true,
+				true,
+				false
+			});
+			global::Storage.EnumProperty rowReservationTypeProperty = rowReservationTypeDefinition;
+			global::ModelElements.ObjectReferenceProperty rowResourceNameDefinition = new global::ModelElements.ObjectReferenceProperty("ReservationsResourceName")
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveResourceNameDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveResourceNameDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false,
+				FilterToResources = true
+			};
+			((global::Properties2.PropertyDefinition)rowResourceNameDefinition).ejg = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
+			rowResourceNameDefinition.d(0.0);
+			global::ModelElements.ObjectReferenceProperty rowResourceNameProperty = rowResourceNameDefinition;
+			global::Storage.ExpressionProperty rowNumberCapacityUnitsDefinition = new global::Storage.ExpressionProperty("ReservationsNumberCapacityUnits")
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveNumberCapacityUnitsDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveNumberCapacityUnitsDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = "1"
+			};
+			((global::Properties2.PropertyDefinition)rowNumberCapacityUnitsDefinition).ejg = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
+			((global::Properties2.PropertyDefinition)rowNumberCapacityUnitsDefinition).d(0.0);
+			global::Storage.ExpressionProperty rowNumberCapacityUnitsProperty = rowNumberCapacityUnitsDefinition;
+			global::Storage.EnumProperty rowMaterialConsumptionTypeDefinition = new global::Storage.EnumProperty("ReservationsMaterialConsumptionType", typeof(global::Dorvetec.DorvetecEnums.BOMActionRules));
+			rowMaterialConsumptionTypeDefinition.DisplayName = global::Localization.ResourceStrings.UnReserveMaterialConsumptionTypeDisplayName();
+			rowMaterialConsumptionTypeDefinition.Description = global::Localization.ResourceStrings.UnReserveMaterialConsumptionTypeDescription();
+			rowMaterialConsumptionTypeDefinition.CategoryName = global::Localization.ResourceStrings.cs();
+			rowMaterialConsumptionTypeDefinition.DefaultString = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
+			rowMaterialConsumptionTypeDefinition.A(new bool[]
+			{
+				true,
+				true,
+				false,
+				true
+			});
+			((global::Properties2.PropertyDefinition)rowMaterialConsumptionTypeDefinition).ejg = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
+			rowMaterialConsumptionTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			((global::Properties2.PropertyDefinition)rowMaterialConsumptionTypeDefinition).d(1.0);
+			global::Storage.EnumProperty rowMaterialConsumptionTypeProperty = rowMaterialConsumptionTypeDefinition;
+			global::Hosting.ElementReferenceProperty rowMaterialNameDefinition = new global::Hosting.ElementReferenceProperty("ReservationsMaterialName", typeof(global::App.Inventory.InventoryElement2))
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialNameDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveMaterialNameDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((global::Properties2.PropertyDefinition)rowMaterialNameDefinition).ejg = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
+			rowMaterialNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			rowMaterialNameDefinition.ejH = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
+			global::Hosting.ElementReferenceProperty rowMaterialNameProperty = rowMaterialNameDefinition;
+			global::Storage.EnumProperty rowInventorySiteTypeDefinition = new global::Storage.EnumProperty("ReservationsInventorySiteType", typeof(global::Dorvetec.DorvetecEnums.InventorySiteType))
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveInventorySiteTypeDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveInventorySiteTypeDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = ((global::Dorvetec.DorvetecEnums.InventorySiteType)0).ToString()
+			};
+			((global::Properties2.PropertyDefinition)rowInventorySiteTypeDefinition).ejg = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
+			rowInventorySiteTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			rowInventorySiteTypeDefinition.ejH = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
+			global::Storage.EnumProperty rowInventorySiteTypeProperty = rowInventorySiteTypeDefinition;
+			global::ModelElements.ObjectReferenceProperty rowInventorySiteObjectNameDefinition = new global::ModelElements.ObjectReferenceProperty("ReservationsInventorySiteObjectName")
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveInventorySiteObjectNameDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveInventorySiteObjectNameDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((global::Properties2.PropertyDefinition)rowInventorySiteObjectNameDefinition).ejg = (global::ModelElements.NumericProperty)rowInventorySiteTypeProperty;
+			rowInventorySiteObjectNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			rowInventorySiteObjectNameDefinition.d(3.0);
+			global::ModelElements.ObjectReferenceProperty rowInventorySiteObjectNameProperty = rowInventorySiteObjectNameDefinition;
+			global::Hosting.ElementReferenceProperty rowBomNameDefinition = new global::Hosting.ElementReferenceProperty("ReservationsBOMName", typeof(global::App.Inventory.BillOfMaterialsElement))
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveBOMNameDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveBOMNameDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((global::Properties2.PropertyDefinition)rowBomNameDefinition).ejg = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
+			rowBomNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			rowBomNameDefinition.d(1.0);
+			global::Hosting.ElementReferenceProperty rowBomNameProperty = rowBomNameDefinition;
+			global::Hosting.ElementReferenceProperty rowBomGroupNameDefinition = new global::Hosting.ElementReferenceProperty("ReservationsBOMGroupName", typeof(global::App.Inventory.BillOfMaterialsGroupElement))
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveBOMGroupNameDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveBOMGroupNameDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((global::Properties2.PropertyDefinition)rowBomGroupNameDefinition).ejg = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
+			rowBomGroupNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			rowBomGroupNameDefinition.d(3.0);
+			global::Hosting.ElementReferenceProperty rowBomGroupNameProperty = rowBomGroupNameDefinition;
+			global::Storage.ExpressionProperty rowMaterialQuantityDefinition = new global::Storage.ExpressionProperty("ReservationsMaterialQuantity")
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialQuantityDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveMaterialQuantityDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = "1.0"
+			};
+			((global::Properties2.PropertyDefinition)rowMaterialQuantityDefinition).ejg = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
+			rowMaterialQuantityDefinition.SwitchNumericCondition = (SwitchNumericConditions)1;
+			((global::Properties2.PropertyDefinition)rowMaterialQuantityDefinition).d(0.0);
+			global::Storage.ExpressionProperty rowMaterialQuantityProperty = rowMaterialQuantityDefinition;
+			global::Storage.ExpressionProperty rowMaterialLotIdDefinition = new global::Storage.ExpressionProperty("ReservationsMaterialLotID")
+			{
+				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialLotIDDisplayName(),
+				Description = global::Localization.ResourceStrings.UnReserveMaterialLotIDDescription(),
+				CategoryName = global::Localization.ResourceStrings.cs(),
+				DefaultString = string.Empty,
+				RequiredValue = false
+			};
+			((global::Properties2.PropertyDefinition)rowMaterialLotIdDefinition).ejg = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
+			rowMaterialLotIdDefinition.SwitchNumericCondition = (SwitchNumericConditions)1;
+			((global::Properties2.PropertyDefinition)rowMaterialLotIdDefinition).d(0.0);
+			global::Storage.ExpressionProperty rowMaterialLotIdProperty = rowMaterialLotIdDefinition;
+			// Row properties are added in the same order as the top-level ones, and that order is
+			// the display order in each row.
+			reservations.Definitions.Add((global::Properties2.PropertyDefinition)rowReservationTypeProperty);
+			reservations.Definitions.Add((global::Properties2.PropertyDefinition)rowResourceNameProperty);
+			reservations.Definitions.Add((global::Properties2.PropertyDefinition)rowNumberCapacityUnitsProperty);
+			reservations.Definitions.Add((global::Properties2.PropertyDefinition)rowMaterialConsumptionTypeProperty);
+			reservations.Definitions.Add((global::Properties2.PropertyDefinition)rowMaterialNameProperty);
+			reservations.Definitions.Add((global::Properties2.PropertyDefinition)rowInventorySiteTypeProperty);
+			reservations.Definitions.Add((global::Properties2.PropertyDefinition)rowInventorySiteObjectNameProperty);
+			reservations.Definitions.Add((global::Properties2.PropertyDefinition)rowBomNameProperty);
+			reservations.Definitions.Add((global::Properties2.PropertyDefinition)rowBomGroupNameProperty);
+			reservations.Definitions.Add((global::Properties2.PropertyDefinition)rowMaterialQuantityProperty);
+			reservations.Definitions.Add((global::Properties2.PropertyDefinition)rowMaterialLotIdProperty);
+			// Reservations is added last, after the single reservation fields.
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)ownerTypeProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)ownerObjectProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)reservationTypeProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)resourceNameProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)numberCapacityUnitsProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)materialConsumptionTypeProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)materialNameProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)inventorySiteTypeProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)inventorySiteObjectNameProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)bomNameProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)bomGroupNameProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)materialQuantityProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)materialLotIdProperty);
+			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)reservations);
+		}
+
+		/// <summary>
+		/// The instance type is shared with the reserve side, so property names declared here must
+		/// match what that element binds to.
+		/// </summary>
+		public override global::Bindings.ObjectInstance CreateInstance(string name)
+		{
+			return new global::Steps2.ReserveUnReserveElement(name, Context);
+		}
+	}
+}

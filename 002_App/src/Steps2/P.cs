@@ -1,0 +1,681 @@
+using System;
+using System.Diagnostics;
+using AllocationModel;
+using App.Inventory;
+using App.Reservations;
+using Bindings;
+using ComponentExtensions;
+using Constraints;
+using DataTable2;
+using Descriptors;
+using Localization;
+using LogExpressions;
+using ModelElements;
+using PeriodicStatistics;
+using Properties;
+using Properties2;
+using Resources2;
+using Dorvetec.DorvetecEnums;
+using Storage;
+using Xml;
+
+namespace Steps2
+{
+	// --- SUBSCRIBE ---
+	[global::Dorvetec.Containers.StepCategory("Regular")]
+	internal class SubscribeStep : SingletonStepDefinition<SubscribeStep>
+	{
+		public SubscribeStep(ServiceContainer services) : base("Subscribe", services)
+		{
+			SetDescription(ResourceStrings.StepDescriptionSubscribe());
+			StringProperty eventName = new("EventName");
+			eventName.DisplayName = ResourceStrings.SubscribeEventNameDisplayName();
+			eventName.Description = ResourceStrings.SubscribeEventNameDescription();
+			eventName.CategoryName = ResourceStrings.cs();
+			eventName.DefaultString = string.Empty;
+			eventName.RequiredValue = false;
+			ExpressionProperty eventCondition = new("EventCondition");
+			eventCondition.DisplayName = ResourceStrings.SubscribeEventConditionDisplayName();
+			eventCondition.Description = ResourceStrings.SubscribeEventConditionDescription();
+			eventCondition.CategoryName = ResourceStrings.cs();
+			eventCondition.DefaultString = string.Empty;
+			eventCondition.RequiredValue = false;
+			ElementReferenceProperty processName = new("ProcessName", typeof(ProcessElement));
+			processName.DisplayName = ResourceStrings.SubscribeProcessNameDisplayName();
+			processName.Description = ResourceStrings.SubscribeProcessNameDescription();
+			processName.CategoryName = ResourceStrings.cs();
+			processName.DefaultString = string.Empty;
+			processName.RequiredValue = false;
+			// Processes named here are started by events, so input arguments and return values are
+			// not offered for them.
+			processName.allowProcessInputArguments = false;
+			processName.allowProcessReturnValues = false;
+			// Each Events row repeats the three top-level properties under its own names. The
+			// top-level set and the rows are all processed at run time.
+			RepeatingPropertyDefinition events = new("Events", this);
+			events.DisplayName = ResourceStrings.SubscribeEventsDisplayName();
+			events.Description = ResourceStrings.SubscribeEventsDescription();
+			events.CategoryName = ResourceStrings.cs();
+			events.RequiredValue = false;
+			StringProperty eventsEventName = new("EventsEventName");
+			eventsEventName.DisplayName = ResourceStrings.SubscribeEventNameDisplayName();
+			eventsEventName.Description = ResourceStrings.SubscribeEventNameDescription();
+			eventsEventName.CategoryName = ResourceStrings.cs();
+			eventsEventName.DefaultString = string.Empty;
+			eventsEventName.RequiredValue = false;
+			ExpressionProperty eventsEventCondition = new("EventsEventCondition");
+			eventsEventCondition.DisplayName = ResourceStrings.SubscribeEventConditionDisplayName();
+			eventsEventCondition.Description = ResourceStrings.SubscribeEventConditionDescription();
+			eventsEventCondition.CategoryName = ResourceStrings.cs();
+			eventsEventCondition.DefaultString = string.Empty;
+			eventsEventCondition.RequiredValue = false;
+			ElementReferenceProperty eventsProcessName = new("EventsProcessName", typeof(ProcessElement));
+			eventsProcessName.DisplayName = ResourceStrings.SubscribeProcessNameDisplayName();
+			eventsProcessName.Description = ResourceStrings.SubscribeProcessNameDescription();
+			eventsProcessName.CategoryName = ResourceStrings.cs();
+			eventsProcessName.DefaultString = string.Empty;
+			eventsProcessName.RequiredValue = false;
+			eventsProcessName.allowProcessInputArguments = false;
+			eventsProcessName.allowProcessReturnValues = false;
+			// This Add order fixes the handle indices used in SubscribeStepInstance.Execute.
+			events.Definitions.Add(eventsEventName);
+			events.Definitions.Add(eventsEventCondition);
+			events.Definitions.Add(eventsProcessName);
+			GetRootPropertyGroup().Add(eventName);
+			GetRootPropertyGroup().Add(eventCondition);
+			GetRootPropertyGroup().Add(processName);
+			GetRootPropertyGroup().Add(events);
+		}
+
+		public override ObjectInstance CreateInstance(string name)
+		{
+			return new SubscribeStepInstance(name, Context);
+		}
+	}
+	/// <summary>
+	/// Runtime side of the Subscribe step. It registers event-to-process triggers from one optional
+	/// top-level entry plus any number of repeat rows.
+	/// </summary>
+	internal class SubscribeStepInstance : SeededDefinitionBase<SubscribeStep>
+	{
+		private EventDefinition eventName;
+
+		private NumericExpression eventCondition;
+
+		private ElementPropertyInstance processName;
+
+		private RepeatGroup events;
+
+		public SubscribeStepInstance(string name, ServiceContainer typeForThis)
+			: base(name, typeForThis)
+		{
+		}
+
+		protected override void BindToPropertyInstances()
+		{
+			// Properties are found by the same names given in the SubscribeStep constructor. If a
+			// name or type does not match, the "as" cast leaves the field null.
+			SetEventNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "EventName", FactoryFlag.Flag0) as EventDefinition);
+			SetEventConditionInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "EventCondition", FactoryFlag.Flag0) as NumericExpression);
+			SetProcessNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "ProcessName", FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetEventsInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "Events", FactoryFlag.Flag0) as RepeatGroup);
+			base.BindToPropertyInstances();
+		}
+		public EventDefinition GetEventNameInstance()
+		{
+			return eventName;
+		}
+		private void SetEventNameInstance(EventDefinition value)
+		{
+			eventName = value;
+		}
+		public NumericExpression GetEventConditionInstance()
+		{
+			return eventCondition;
+		}
+		private void SetEventConditionInstance(NumericExpression value)
+		{
+			eventCondition = value;
+		}
+		public ElementPropertyInstance GetProcessNameInstance()
+		{
+			return processName;
+		}
+		private void SetProcessNameInstance(ElementPropertyInstance value)
+		{
+			processName = value;
+		}
+		public RepeatGroup GetEventsInstance()
+		{
+			return events;
+		}
+		private void SetEventsInstance(RepeatGroup value)
+		{
+			events = value;
+		}
+		public override void Execute(TokenRunSpace2 token)
+		{
+			// The single top-level subscription is added first, then one subscription for each
+			// Events row.
+			AddSubscription(token, GetEventNameInstance(), GetEventConditionInstance(), GetProcessNameInstance());
+			// The row reference is resolved once and shared by every row's subscription. Each
+			// subscription still keeps its own index.
+			ItemReference rowReference = ElementResolver.ResolveAssignment(token, GetEventsInstance());
+			int count = GetEventsInstance().A(token, token.ParentRunSpace, null);
+			for (int i = 0; i < count; i++)
+			{
+				using ResolutionScope scope = GetEventsInstance().A(i, token, token.ParentRunSpace, null, StatisticsOption.Option0);
+				// Handle indices 0, 1 and 2 follow the order of the Definitions.Add calls for
+				// Events in SubscribeStep. Reordering either side breaks the mapping.
+				AddSubscription(token, scope.CreateHandle<EventDefinition>(0), scope.CreateHandle<NumericExpression>(1), scope.CreateHandle<ElementPropertyInstance>(2), rowReference, i);
+			}
+			// The token leaves by the primary exit right away; subscribing never holds it.
+			PrimaryExit.A(token, suspendForExecuteComplete: false);
+		}
+		private void AddSubscription(TokenRunSpace2 token, EventDefinition eventNameProperty, NumericExpression eventConditionProperty, ElementPropertyInstance processNameProperty)
+		{
+			// A subscription built from the single top-level properties has no table row, so it
+			// carries ItemReference.Empty and index -1. The repeat rows pass a real row reference
+			// and their own index instead.
+			AddSubscription(token, new ElementHandle<EventDefinition>(eventNameProperty), new ElementHandle<NumericExpression>(eventConditionProperty), new ElementHandle<ElementPropertyInstance>(processNameProperty), ItemReference.Empty, -1);
+		}
+		private void AddSubscription(TokenRunSpace2 token, ElementHandle<EventDefinition> eventNamePropertyInstance, ElementHandle<NumericExpression> eventConditionPropertyInstance, ElementHandle<ElementPropertyInstance> processNamePropertyInstance, ItemReference rowReference, int index)
+		{
+			// Both the event source and the process are resolved per row index. If either one is
+			// missing, no subscription is added and no error is reported.
+			EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty(token, eventNamePropertyInstance, index);
+			StepSequence process = ElementResolver.ResolveSpecificElementByProperty<StepSequence, ElementPropertyInstance>(token, processNamePropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
+			if (eventSource != null && process != null)
+			{
+				if (token.get_TraceFlag())
+				{
+					string message = string.Format(ResourceStrings.TraceSubscribeStepAddingTriggeringEvent(), eventSource.GetHierarchicalName(), process.get_HierarchicalName());
+					token.traceMethod(token, ScopeKind.Scope0, message);
+				}
+				// A flagged condition registers the event together with the condition so it can be
+				// checked when the event fires. Otherwise the event triggers the process
+				// unconditionally.
+				if (eventConditionPropertyInstance.ResolveFlag(token, token.ParentRunSpace, index))
+				{
+					process.AddEventFull(eventSource, eventConditionPropertyInstance, token.ParentRunSpace, rowReference, index);
+				}
+				else
+				{
+					process.AddEventWithPriority(eventSource, rowReference, index);
+				}
+			}
+		}
+
+		protected internal override StaticExitRouting GetStaticExitRoutingFor(ObjectRunSpace processForRouting)
+		{
+			try
+			{
+				// Routing is fixed to Primary2 only when the process name check passes and there
+				// are no Events rows.
+				if (((PropertyInstance)GetProcessNameInstance()).A(processForRouting) && GetEventsInstance().A(null, processForRouting, null) == 0)
+				{
+					return StaticExitRouting.Primary2;
+				}
+			}
+			catch (GalteZa.DorvetecRuntimeException)
+			{
+			}
+			return base.GetStaticExitRoutingFor(processForRouting);
+		}
+	}
+
+	// --- SUSPEND ---
+	[global::Dorvetec.Containers.StepCategory("Regular", typeof(ResumeStep))]
+	internal class SuspendStep : SingletonStepDefinition<SuspendStep>
+	{
+		public SuspendStep(ServiceContainer services)
+			: base("Suspend", services)
+		{
+			SetDescription(ResourceStrings.StepDescriptionSuspend());
+			// The suspend type is required and defaults to Process. Every other property except
+			// SuspendActions is linked back to it through ejg.
+			EnumProperty suspendTypePropertyDefinition = new("SuspendType", typeof(global::Dorvetec.DorvetecEnums.SuspendResumeType))
+			{
+				DisplayName = ResourceStrings.SuspendSuspendTypeDisplayName(), Description = ResourceStrings.SuspendSuspendTypeDescription(),
+				CategoryName = ResourceStrings.cs(), DefaultString = SuspendResumeType.Process.ToString(), RequiredValue = true
+			};
+			ElementReferenceProperty processNamePropertyDefinition = new("ProcessName", typeof(ProcessElement))
+			{
+				DisplayName = ResourceStrings.SuspendProcessNameDisplayName(), Description = ResourceStrings.SuspendProcessNameDescription(),
+				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false
+			};
+			((PropertyDefinition)processNamePropertyDefinition).A(default(PropertyValueListFilterType));
+			((PropertyDefinition)processNamePropertyDefinition).ejg = suspendTypePropertyDefinition;
+			processNamePropertyDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			processNamePropertyDefinition.d(0d);
+			processNamePropertyDefinition.allowProcessInputArguments = false;
+			processNamePropertyDefinition.allowProcessReturnValues = false;
+			ExpressionProperty tokenMatchConditionPropertyInstance = new("TokenMatchCondition")
+			{
+				DisplayName = ResourceStrings.SuspendTokenMatchConditionDisplayName(), Description = ResourceStrings.SuspendTokenMatchConditionDescription(),
+				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false, SupportForeignStates = true
+			};
+			((PropertyDefinition)tokenMatchConditionPropertyInstance).ejg = suspendTypePropertyDefinition;
+			tokenMatchConditionPropertyInstance.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			((PropertyDefinition)tokenMatchConditionPropertyInstance).d(0d);
+			EnumProperty objectTypePropertyDefinition = new("ObjectType", typeof(global::Dorvetec.DorvetecEnums.SuspendResumeObjectType))
+			{
+				DisplayName = ResourceStrings.SuspendObjectTypeDisplayName(), Description = ResourceStrings.SuspendObjectTypeDescription(),
+				CategoryName = ResourceStrings.cs(), DefaultString = SuspendResumeObjectType.AssociatedObject.ToString()
+			};
+			((PropertyDefinition)objectTypePropertyDefinition).ejg = suspendTypePropertyDefinition;
+			objectTypePropertyDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			((PropertyDefinition)objectTypePropertyDefinition).d(1d);
+			// Object is linked to ObjectType rather than to SuspendType. It therefore depends on
+			// the chosen object type.
+			ElementReferenceProperty objectPropertyInstance = new("Object")
+			{
+				DisplayName = ResourceStrings.SuspendObjectDisplayName(), Description = ResourceStrings.SuspendObjectDescription(),
+				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false
+			};
+			((PropertyDefinition)objectPropertyInstance).ejg = objectTypePropertyDefinition;
+			((PropertyDefinition)objectPropertyInstance).d(2d);
+			ElementReferenceProperty flowRegulatorNamePropertyInstance = new("FlowRegulatorName", typeof(RegulatorElement2))
+			{
+				DisplayName = ResourceStrings.SuspendFlowRegulatorNameDisplayName(), Description = ResourceStrings.SuspendFlowRegulatorNameDescription(),
+				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false
+			};
+			((PropertyDefinition)flowRegulatorNamePropertyInstance).ejg = suspendTypePropertyDefinition;
+			flowRegulatorNamePropertyInstance.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			flowRegulatorNamePropertyInstance.d(2d);
+			ElementReferenceProperty batchLogicNamePropertyInstance = new("BatchLogicName", typeof(QueueBlockElement))
+			{
+				DisplayName = ResourceStrings.SuspendBatchLogicNameDisplayName(), Description = ResourceStrings.SuspendBatchLogicNameDescription(),
+				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false
+			};
+			((PropertyDefinition)batchLogicNamePropertyInstance).ejg = suspendTypePropertyDefinition;
+			batchLogicNamePropertyInstance.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			batchLogicNamePropertyInstance.d(3d);
+			RepeatingPropertyDefinition suspendActions = new("SuspendActions", this)
+			{
+				DisplayName = ResourceStrings.SuspendSuspendActionsDisplayName(), Description = ResourceStrings.SuspendSuspendActionsDescription(), CategoryName = ResourceStrings.cs(), RequiredValue = false
+			};
+			PropertyGroup primaryGroup = new()
+			{
+				Name = ResourceStrings.cs(), Description = ResourceStrings.cs(), InitiallyExpanded = true
+			};
+			PropertyGroup secondaryGroup = new()
+			{
+				Name = ResourceStrings.cP(), Description = ResourceStrings.cP(), InitiallyExpanded = false
+			};
+			// Two groups are set up for the repeat rows. Only the skip condition uses the cP
+			// category, so it is kept apart from the main settings.
+			suspendActions.Definitions.A(primaryGroup);
+			suspendActions.Definitions.A(secondaryGroup);
+			EnumProperty suspendActionsSuspendType = new("SuspendActionsSuspendType", typeof(global::Dorvetec.DorvetecEnums.SuspendResumeType))
+			{
+				DisplayName = ResourceStrings.SuspendSuspendTypeDisplayName(), Description = ResourceStrings.SuspendSuspendTypeDescription(), CategoryName = ResourceStrings.cs(),
+				DefaultString = SuspendResumeType.Process.ToString(), RequiredValue = true
+			};
+			ElementReferenceProperty suspendActionsProcessName = new("SuspendActionsProcessName", typeof(ProcessElement))
+			{
+				DisplayName = ResourceStrings.SuspendProcessNameDisplayName(), Description = ResourceStrings.SuspendProcessNameDescription(), CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty, RequiredValue = false
+			};
+			((PropertyDefinition)suspendActionsProcessName).ejg = suspendActionsSuspendType;
+			suspendActionsProcessName.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			suspendActionsProcessName.d(0d);
+			((PropertyDefinition)suspendActionsProcessName).A(default(PropertyValueListFilterType));
+			suspendActionsProcessName.allowProcessInputArguments = false;
+			suspendActionsProcessName.allowProcessReturnValues = false;
+			ExpressionProperty suspendActionsTokenMatchCondition = new("SuspendActionsTokenMatchCondition")
+			{
+				DisplayName = ResourceStrings.SuspendTokenMatchConditionDisplayName(), Description = ResourceStrings.SuspendTokenMatchConditionDescription(), CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty, RequiredValue = false, SupportForeignStates = true
+			};
+			((PropertyDefinition)suspendActionsTokenMatchCondition).ejg = suspendActionsSuspendType;
+			suspendActionsTokenMatchCondition.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			((PropertyDefinition)suspendActionsTokenMatchCondition).d(0d);
+			EnumProperty suspendActionsObjectType = new("SuspendActionsObjectType", typeof(global::Dorvetec.DorvetecEnums.SuspendResumeObjectType))
+			{
+				DisplayName = ResourceStrings.SuspendObjectTypeDisplayName(), Description = ResourceStrings.SuspendObjectTypeDescription(), CategoryName = ResourceStrings.cs(),
+				DefaultString = SuspendResumeObjectType.AssociatedObject.ToString()
+			};
+			((PropertyDefinition)suspendActionsObjectType).ejg = suspendActionsSuspendType;
+			suspendActionsObjectType.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			((PropertyDefinition)suspendActionsObjectType).d(1d);
+			ElementReferenceProperty suspendActionsObject = new("SuspendActionsObject")
+			{
+				DisplayName = ResourceStrings.SuspendObjectDisplayName(), Description = ResourceStrings.SuspendObjectDescription(), CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty, RequiredValue = false
+			};
+			((PropertyDefinition)suspendActionsObject).ejg = suspendActionsObjectType;
+			suspendActionsObject.d(2d);
+			ElementReferenceProperty suspendActionsFlowRegulatorName = new("SuspendActionsFlowRegulatorName", typeof(RegulatorElement2))
+			{
+				DisplayName = ResourceStrings.SuspendFlowRegulatorNameDisplayName(), Description = ResourceStrings.SuspendFlowRegulatorNameDescription(), CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty, RequiredValue = false
+			};
+			((PropertyDefinition)suspendActionsFlowRegulatorName).ejg = suspendActionsSuspendType;
+			suspendActionsFlowRegulatorName.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			suspendActionsFlowRegulatorName.d(2d);
+			ElementReferenceProperty suspendActionsBatchLogicName = new("SuspendActionsBatchLogicName", typeof(QueueBlockElement))
+			{
+				DisplayName = ResourceStrings.SuspendBatchLogicNameDisplayName(), Description = ResourceStrings.SuspendBatchLogicNameDescription(), CategoryName = ResourceStrings.cs(),
+				DefaultString = string.Empty, RequiredValue = false
+			};
+			((PropertyDefinition)suspendActionsBatchLogicName).ejg = suspendActionsSuspendType;
+			suspendActionsBatchLogicName.SwitchNumericCondition = SwitchNumericConditions.Equal;
+			suspendActionsBatchLogicName.d(3d);
+			// Only the repeat rows have a skip condition; there is no top-level equivalent.
+			ExpressionProperty suspendActionsSkipSuspendCondition = new("SuspendActionsSkipSuspendCondition")
+			{
+				DisplayName = ResourceStrings.SuspendSkipSuspendConditionDisplayName(), Description = ResourceStrings.SuspendSkipSuspendConditionDescription(), CategoryName = ResourceStrings.cP(), DefaultString = string.Empty, RequiredValue = false
+			};
+			// This Add order fixes the handle indices used in SuspendStepInstance.Execute.
+			suspendActions.Definitions.Add(suspendActionsSuspendType);
+			suspendActions.Definitions.Add(suspendActionsProcessName);
+			suspendActions.Definitions.Add(suspendActionsTokenMatchCondition);
+			suspendActions.Definitions.Add(suspendActionsObjectType);
+			suspendActions.Definitions.Add(suspendActionsObject);
+			suspendActions.Definitions.Add(suspendActionsFlowRegulatorName);
+			suspendActions.Definitions.Add(suspendActionsBatchLogicName);
+			suspendActions.Definitions.Add(suspendActionsSkipSuspendCondition);
+			GetRootPropertyGroup().Add(suspendTypePropertyDefinition);
+			GetRootPropertyGroup().Add(processNamePropertyDefinition);
+			GetRootPropertyGroup().Add(tokenMatchConditionPropertyInstance);
+			GetRootPropertyGroup().Add(objectTypePropertyDefinition);
+			GetRootPropertyGroup().Add(objectPropertyInstance);
+			GetRootPropertyGroup().Add(flowRegulatorNamePropertyInstance);
+			GetRootPropertyGroup().Add(batchLogicNamePropertyInstance);
+			GetRootPropertyGroup().Add(suspendActions);
+		}
+
+		public override ObjectInstance CreateInstance(string name)
+		{
+			return new SuspendStepInstance(name, Context);
+		}
+	}
+	/// <summary>
+	/// Runtime side of the Suspend step. It applies one top-level suspend action, then each
+	/// SuspendActions row in order.
+	/// </summary>
+	internal class SuspendStepInstance : SeededDefinitionBase<SuspendStep>
+	{
+		private EnumGridProperty suspendType;
+
+		private ElementPropertyInstance processName;
+
+		private NumericExpression tokenMatchCondition;
+
+		private EnumGridProperty objectType;
+
+		private ElementPropertyInstance objectProperty;
+
+		private ElementPropertyInstance flowRegulatorName;
+
+		private ElementPropertyInstance batchLogicName;
+
+		private RepeatGroup suspendActions;
+
+		public SuspendStepInstance(string name, ServiceContainer typeForThis)
+			: base(name, typeForThis)
+		{
+		}
+
+		protected override void BindToPropertyInstances()
+		{
+			// These names must match the strings used in the SuspendStep constructor. A mismatch
+			// leaves the field null without any error here.
+			SetSuspendTypeInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "SuspendType", FactoryFlag.Flag0) as EnumGridProperty);
+			SetProcessNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "ProcessName", FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetTokenMatchConditionInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "TokenMatchCondition", FactoryFlag.Flag0) as NumericExpression);
+			SetObjectTypeInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty);
+			SetObjectInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "Object", FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetFlowRegulatorNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "FlowRegulatorName", FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetBatchLogicNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "BatchLogicName", FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetSuspendActionsInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "SuspendActions", FactoryFlag.Flag0) as RepeatGroup);
+			base.BindToPropertyInstances();
+		}
+		public EnumGridProperty GetSuspendTypeInstance()
+		{
+			return suspendType;
+		}
+		private void SetSuspendTypeInstance(EnumGridProperty value)
+		{
+			suspendType = value;
+		}
+		public ElementPropertyInstance GetProcessNameInstance()
+		{
+			return processName;
+		}
+		private void SetProcessNameInstance(ElementPropertyInstance value)
+		{
+			processName = value;
+		}
+		public NumericExpression GetTokenMatchConditionInstance()
+		{
+			return tokenMatchCondition;
+		}
+		private void SetTokenMatchConditionInstance(NumericExpression value)
+		{
+			tokenMatchCondition = value;
+		}
+		public EnumGridProperty GetObjectTypeInstance()
+		{
+			return objectType;
+		}
+		private void SetObjectTypeInstance(EnumGridProperty value)
+		{
+			objectType = value;
+		}
+		public ElementPropertyInstance GetObjectInstance()
+		{
+			return objectProperty;
+		}
+		private void SetObjectInstance(ElementPropertyInstance value)
+		{
+			objectProperty = value;
+		}
+		public ElementPropertyInstance GetFlowRegulatorNameInstance()
+		{
+			return flowRegulatorName;
+		}
+		private void SetFlowRegulatorNameInstance(ElementPropertyInstance value)
+		{
+			flowRegulatorName = value;
+		}
+		public ElementPropertyInstance GetBatchLogicNameInstance()
+		{
+			return batchLogicName;
+		}
+		private void SetBatchLogicNameInstance(ElementPropertyInstance value)
+		{
+			batchLogicName = value;
+		}
+		public RepeatGroup GetSuspendActionsInstance()
+		{
+			return suspendActions;
+		}
+		private void SetSuspendActionsInstance(RepeatGroup value)
+		{
+			suspendActions = value;
+		}
+		public override void DoVersionUpgrade(XmlReadContext context)
+		{
+			// Files saved with a format number below 56 may still hold the older suspend type
+			// names. Those names are split here into the Objects type plus an object type.
+			if (context.L() < 56)
+			{
+				try
+				{
+					// The comparison ignores case, so stored values differing only in case are
+					// also upgraded. Any other value is kept as it stands.
+					if (StringExtensions.IsSameIgnoreCase(GetSuspendTypeInstance().ejL, "AssociatedObjectMovement"))
+					{
+						GetSuspendTypeInstance().ejP = SuspendResumeType.Objects.ToString();
+						GetObjectTypeInstance().ejP = SuspendResumeObjectType.AssociatedObject.ToString();
+					}
+					else if (StringExtensions.IsSameIgnoreCase(GetSuspendTypeInstance().ejL, "ParentObjectMovement"))
+					{
+						GetSuspendTypeInstance().ejP = SuspendResumeType.Objects.ToString();
+						GetObjectTypeInstance().ejP = SuspendResumeObjectType.ParentObject.ToString();
+					}
+				}
+				catch (Exception ex)
+				{
+					// A failed upgrade is traced and loading goes on. The stored values are then
+					// left as read.
+					Trace.TraceError("Exception doing version upgrade for suspend step. Message " + ex.Message + ", Stack trace: " + ex.StackTrace);
+				}
+			}
+			// The base upgrade always runs, whether or not the local mapping applied or threw.
+			base.DoVersionUpgrade(context);
+		}
+		public override void Execute(TokenRunSpace2 token)
+		{
+			// The top-level settings never have a skip condition, so an empty handle is passed and
+			// that check is never true here. Index -1 marks this call as not coming from a repeat
+			// row.
+			ExecuteSuspend(token, new ElementHandle<EnumGridProperty>(GetSuspendTypeInstance()), new ElementHandle<ElementPropertyInstance>(GetProcessNameInstance()), new ElementHandle<NumericExpression>(GetTokenMatchConditionInstance()), new ElementHandle<EnumGridProperty>(GetObjectTypeInstance()), new ElementHandle<ElementPropertyInstance>(GetObjectInstance()), new ElementHandle<ElementPropertyInstance>(GetFlowRegulatorNameInstance()), new ElementHandle<ElementPropertyInstance>(GetBatchLogicNameInstance()), ElementHandle<NumericExpression>.Empty, -1);
+			int count = GetSuspendActionsInstance().A(token, token.ParentRunSpace, null);
+			for (int i = 0; i < count; i++)
+			{
+				using (ResolutionScope scope = GetSuspendActionsInstance().A(i, token, token.ParentRunSpace, null, StatisticsOption.Option0))
+				{
+					// Handle indices 0 to 7 follow the order in which SuspendStep adds definitions
+					// to SuspendActions. Reordering those Add calls without changing these indices
+					// would resolve the wrong property for each slot.
+					ExecuteSuspend(token, scope.CreateHandle<EnumGridProperty>(0), scope.CreateHandle<ElementPropertyInstance>(1), scope.CreateHandle<NumericExpression>(2), scope.CreateHandle<EnumGridProperty>(3), scope.CreateHandle<ElementPropertyInstance>(4), scope.CreateHandle<ElementPropertyInstance>(5), scope.CreateHandle<ElementPropertyInstance>(6), scope.CreateHandle<NumericExpression>(7), i);
+				}
+			}
+			// Suspending never blocks the executing token. It always continues through the primary
+			// exit after every action has been applied.
+			PrimaryExit.A(token, suspendForExecuteComplete: false);
+		}
+		private void ExecuteSuspend(TokenRunSpace2 token, ElementHandle<EnumGridProperty> suspendTypePropertyInstance, ElementHandle<ElementPropertyInstance> processNamePropertyInstance, ElementHandle<NumericExpression> tokenMatchConditionPropertyInstance, ElementHandle<EnumGridProperty> objectTypePropertyInstance, ElementHandle<ElementPropertyInstance> objectPropertyInstance, ElementHandle<ElementPropertyInstance> flowRegulatorNamePropertyInstance, ElementHandle<ElementPropertyInstance> batchLogicNamePropertyInstance, ElementHandle<NumericExpression> skipSuspendConditionPropertyInstance, int index)
+		{
+			// Only repeat rows can be skipped. A row is left out when its skip condition resolves
+			// above zero, so 0 or a negative value still suspends.
+			if (skipSuspendConditionPropertyInstance.HasTarget() && skipSuspendConditionPropertyInstance.Resolve(token, token.ParentRunSpace, index) > 0.0)
+			{
+				return;
+			}
+			// Any suspend type not handled below returns without suspending anything.
+			SuspendResumeType suspendResumeType = (SuspendResumeType)(object)suspendTypePropertyInstance.ResolveEnum(token, token.ParentRunSpace, index);
+			switch (suspendResumeType)
+			{
+			default:
+				return;
+			case SuspendResumeType.Process:
+			{
+				StepSequence process = ElementResolver.ResolveSpecificElementByProperty<StepSequence, ElementPropertyInstance>(token, processNamePropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
+				if (process == null)
+				{
+					break;
+				}
+				// When ResolveFlag reports false for the match condition, the whole process is
+				// suspended at once. Otherwise only tokens that pass the condition are suspended.
+				if (!tokenMatchConditionPropertyInstance.ResolveFlag(token, token.ParentRunSpace, index))
+				{
+					if (token.get_TraceFlag())
+					{
+						// The trace adds one to the current value so the message shows the state
+						// after this suspension.
+						string message = string.Format(ResourceStrings.TraceSuspendStepSuspendingProcess(), process.get_HierarchicalName(), (process.GetQualifiedName() + 1).ToString());
+						token.traceMethod(token, ScopeKind.Scope0, message);
+					}
+					process.GetElementData();
+					break;
+				}
+				// This count is used only for the trace summary once the loop ends.
+				int suspendedCount = 0;
+				using (StepSequence.TokenEnumerator tokens = process.GetNameWithDisplay())
+				{
+					while (tokens.MoveNext())
+					{
+						TokenRunSpace2 current = tokens.get_Current();
+						// A token is suspended when the condition, evaluated against that token,
+						// is above zero. Each match raises its wait count by one, so repeated
+						// suspends stack rather than replace each other.
+						if (tokenMatchConditionPropertyInstance.Resolve(token, token.ParentRunSpace, (ElementRunSpace)current, index) > 0.0)
+						{
+							if (token.get_TraceFlag())
+							{
+								// Like the other trace messages, this reports the wait count as it
+								// will be after IncrementWaitCount, for example 0 before becomes
+								// 1.
+								string tokenMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendingTokenInProcess(), current.get_HierarchicalName(), process.get_HierarchicalName(), (current.GetWaitCount() + 1).ToString());
+								token.traceMethod(token, ScopeKind.Scope0, tokenMessage);
+							}
+							current.IncrementWaitCount();
+							suspendedCount++;
+						}
+					}
+				}
+				if (token.get_TraceFlag())
+				{
+					string countMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendedTokenInProcessCount(), suspendedCount.ToString(), process.get_HierarchicalName());
+					token.traceMethod(token, ScopeKind.Scope0, countMessage);
+				}
+				break;
+			}
+			case SuspendResumeType.Objects:
+			{
+				// The object is resolved from both the object type and the object property. When
+				// nothing resolves, the action is silently skipped.
+				ObjectRunSpace target = ElementResolver.ResolveElementByProperty<ObjectRunSpace, ElementPropertyInstance>(token, objectTypePropertyInstance, objectPropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
+				if (target != null)
+				{
+					// Only objects with movement characteristics can have movement suspended. Any
+					// other object raises a property error on the object type and is left
+					// unchanged.
+					if (target.get_HasMovementCharacteristics())
+					{
+						if (token.get_TraceFlag())
+						{
+							// Adding one shows the suspension count this call produces, for
+							// example 2 existing suspensions are reported as 3.
+							string objectMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendingObjectMovement(), target.get_HierarchicalName(), (target.get_CurrentNumberMovementSuspensions() + 1).ToString());
+							token.traceMethod(token, ScopeKind.Scope0, objectMessage);
+						}
+						target.SuspendMovement();
+					}
+					else
+					{
+						ErrorReporter.ReportPropertyError(token, objectTypePropertyInstance.GetTarget(), string.Format(ResourceStrings.mP(), target.get_HierarchicalName()));
+					}
+				}
+				break;
+			}
+			case SuspendResumeType.FlowRegulators:
+			{
+				// A flow regulator that does not resolve is ignored without error. Each successful
+				// call begins one more flow suspension.
+				RegulatorNode regulator = ElementResolver.ResolveSpecificElementByProperty<RegulatorNode, ElementPropertyInstance>(token, flowRegulatorNamePropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
+				if (regulator != null)
+				{
+					if (token.get_TraceFlag())
+					{
+						string regulatorMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendingRegulatorFlow(), regulator.get_HierarchicalName(), (regulator.SuspensionCount() + 1).ToString());
+						token.traceMethod(token, ScopeKind.Scope0, regulatorMessage);
+					}
+					regulator.BeginFlowSuspension();
+				}
+				break;
+			}
+			case SuspendResumeType.Batches:
+			{
+				// Batch logic that does not resolve is ignored without error. Each successful call
+				// begins one more queue hold.
+				QueueBlockRunSpace batchLogic = ElementResolver.ResolveSpecificElementByProperty<QueueBlockRunSpace, ElementPropertyInstance>(token, batchLogicNamePropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
+				if (batchLogic != null)
+				{
+					if (token.get_TraceFlag())
+					{
+						string batchMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendingBatchLogic(), batchLogic.get_HierarchicalName(), (batchLogic.GetActiveCount() + 1).ToString());
+						token.traceMethod(token, ScopeKind.Scope0, batchMessage);
+					}
+					batchLogic.BeginQueueHold();
+				}
+				break;
+			}
+			}
+		}
+	}
+}

@@ -1,0 +1,218 @@
+using AllocationModel;
+using Bindings;
+using Breakpoints;
+using Calendars;
+using ComponentExtensions;
+using Constraints;
+using DataTable2;
+using Descriptors;
+using Hosting;
+using ModelElements;
+using Properties;
+using Resources2;
+using Storage;
+using Xml;
+using c = Dorvetec.Containers;
+using e = Dorvetec.DorvetecEnums;
+
+namespace Steps2
+{
+ /// <summary>
+ /// Step that holds a token until any or all of the listed events fire, each with an optional
+ /// condition.
+ /// </summary>
+ [c.StepCategory("Common Steps")]
+ internal class WaitStep : SingletonStepDefinition<WaitStep> 	 {
+  public WaitStep(ServiceContainer y) : base("Wait", y, null) 
+  {
+   this.SetDescription(global::Localization.ResourceStrings.StepDescriptionWait());
+   StringProperty aa = new StringProperty("EventName")
+	{
+	 DisplayName = global::Localization.ResourceStrings.WaitEventNameDisplayName(),
+	 Description = global::Localization.ResourceStrings.WaitEventNameDescription(),
+	 CategoryName = global::Localization.ResourceStrings.cs(),
+	 DefaultString = string.Empty,
+	 RequiredValue = false
+	};
+   ExpressionProperty ab = new ExpressionProperty("EventCondition")
+	{
+	 DisplayName = global::Localization.ResourceStrings.WaitEventConditionDisplayName(),
+	 Description = global::Localization.ResourceStrings.WaitEventConditionDescription(),
+	 CategoryName = global::Localization.ResourceStrings.cs(),
+	 DefaultString = string.Empty,
+	 RequiredValue = false
+	};
+   RepeatingPropertyDefinition ac = new RepeatingPropertyDefinition("Events", this)
+	{
+	 DisplayName = global::Localization.ResourceStrings.WaitEventsDisplayName(),
+	 Description = global::Localization.ResourceStrings.WaitEventsDescription(),
+	 CategoryName = global::Localization.ResourceStrings.cs(),
+	 RequiredValue = false
+	};
+   StringProperty ad = new StringProperty("EventsEventName")
+	{
+	 DisplayName = global::Localization.ResourceStrings.WaitEventNameDisplayName(),
+	 Description = global::Localization.ResourceStrings.WaitEventNameDescription(),
+	 CategoryName = global::Localization.ResourceStrings.cs(),
+	 DefaultString = string.Empty,
+	 RequiredValue = false
+	};
+   ExpressionProperty ae = new ExpressionProperty("EventsEventCondition")
+	{
+	 DisplayName = global::Localization.ResourceStrings.WaitEventConditionDisplayName(),
+	 Description = global::Localization.ResourceStrings.WaitEventConditionDescription(),
+	 CategoryName = global::Localization.ResourceStrings.cs(),
+	 DefaultString = string.Empty,
+	 RequiredValue = false
+	};
+   ac.Definitions.Add(ad);
+   ac.Definitions.Add(ae);
+   // AnyEvent is the default; AllEvents holds the token until every subscription has fired.
+   EnumProperty af = new EnumProperty("TokenWaitAction", typeof(e.WaitTokenWaitAction))
+	{
+	 DisplayName = global::Localization.ResourceStrings.WaitTokenWaitActionDisplayName(),
+	 Description = global::Localization.ResourceStrings.WaitTokenWaitActionDescription(),
+	 CategoryName = global::Localization.ResourceStrings.cP(),
+	 DefaultString = e.WaitTokenWaitAction.AnyEvent.ToString()
+	};
+   GetRootPropertyGroup().Add(aa);
+   GetRootPropertyGroup().Add(ab);
+   GetRootPropertyGroup().Add(ac);
+   GetRootPropertyGroup().Add(af);
+  }
+
+  public override ObjectInstance CreateInstance(string y)
+  {
+   return new WaitInstance(y, Context);
+  }
+
+ }
+
+ internal class WaitInstance : SeededDefinitionBase<WaitStep> 	 {
+  private EventDefinition eventName;
+  private NumericExpression eventCondition;
+  private RepeatGroup events;
+  private EnumGridProperty tokenWaitAction;
+  public WaitInstance(string y, ServiceContainer z) : base(y, z) 
+  {
+  }
+
+  protected override void BindToPropertyInstances()
+  {
+   this.SetEventNameProperty(propertyGroup.A((PropertyInstance y) => y.Name == "EventName", FactoryFlag.Flag0) as EventDefinition);
+   this.SetEventConditionProperty(propertyGroup.A((PropertyInstance y) => y.Name == "EventCondition", FactoryFlag.Flag0) as NumericExpression);
+   this.SetEventsProperty(propertyGroup.A((PropertyInstance y) => y.Name == "Events", FactoryFlag.Flag0) as RepeatGroup);
+   this.SetTokenWaitActionProperty(propertyGroup.A((PropertyInstance y) => y.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty);
+   base.BindToPropertyInstances();
+  }
+
+  public EventDefinition EventNameProperty()
+  {
+   return eventName;
+  }
+
+  private void SetEventNameProperty(EventDefinition y)
+  {
+   eventName = y;
+  }
+
+  public NumericExpression EventConditionProperty()
+  {
+   return eventCondition;
+  }
+
+  private void SetEventConditionProperty(NumericExpression y)
+  {
+   eventCondition = y;
+  }
+
+  public RepeatGroup EventsProperty()
+  {
+   return events;
+  }
+
+  private void SetEventsProperty(RepeatGroup y)
+  {
+   events = y;
+  }
+
+  public EnumGridProperty TokenWaitActionProperty()
+  {
+   return tokenWaitAction;
+  }
+
+  private void SetTokenWaitActionProperty(EnumGridProperty y)
+  {
+   tokenWaitAction = y;
+  }
+
+  public override string GetSummary()
+  {
+   return this.EventNameProperty().ejP;
+  }
+
+  /// <summary>
+  /// Subscriptions are taken from the run context's pool; the token stays in the step until the
+  /// subscription releases it through the primary exit.
+  /// </summary>
+  public override void Execute(TokenRunSpace2 y)
+  {
+   WaitSubscription z = ((ElementRunSpace) y).GetRunContext().aM().Acquire(y, (e.WaitTokenWaitAction) this.TokenWaitActionProperty().GetEnumValue(y, y.ParentRunSpace));
+   z.Subscribe(new ElementHandle<EventDefinition>(this.EventNameProperty()), new ElementHandle<NumericExpression>(this.EventConditionProperty()));
+   int aa = this.EventsProperty().A((ExecutionContext)y, y.ParentRunSpace, null);
+   // The assignment target is resolved once and shared by every row subscription.
+   if (aa > 0)
+   {
+	Descriptors.ItemReference ab = ElementResolver.ResolveAssignment(y, this.EventsProperty());
+	for (int ac = 0; ac < aa; ac++)
+	{
+	 using (ResolutionScope ad = this.EventsProperty().A(ac, (ExecutionContext)y, y.ParentRunSpace, null, StatisticsOption.Option0))
+	 {
+	  ElementHandle<EventDefinition> ae = ad.CreateHandle<EventDefinition>(0);
+	  ElementHandle<NumericExpression> af = ad.CreateHandle<NumericExpression>(1);
+	  z.SubscribeEvent(ae, af, ab, ac);
+	 }
+	}
+   }
+   // When nothing was subscribed, because names did not resolve or the waits could be skipped, the
+   // subscription goes back to the pool and the token continues at once.
+   if (z.Subscriptions().Count == 0)
+   {
+	z.Dispose();
+	StepCompletion.A(y, false);
+	return;
+   }
+   if (y.TraceFlag)
+   {
+	string ag = string.Format(z.WaitAction() == e.WaitTokenWaitAction.AllEvents ? global::Localization.ResourceStrings.TraceWaitStepWaitingUntilAllEvents() : global::Localization.ResourceStrings.TraceWaitStepWaitingUntilAnyEvent(), z.Subscriptions().Count.ToString());
+	y.traceMethod(y, global::Localization.ScopeKind.Scope0, ag);
+   }
+  }
+
+  public override PropertyInstance GetPropertyForLoad(string y, XmlReadContext z)
+  {
+   // Files older than version 47 stored the condition under the name ReleaseCondition, which is
+   // mapped to EventCondition here.
+   if (z.L() < 47 && StringExtensions.IsSameIgnoreCaseAlt(y, "ReleaseCondition"))
+   {
+	return this.EventConditionProperty();
+   }
+   return base.GetPropertyForLoad(y, z);
+  }
+
+  protected internal override ModelStep.StaticExitRouting GetStaticExitRoutingFor(ObjectRunSpace y)
+  {
+   try
+   {
+	if (((PropertyInstance) this.EventNameProperty()).A(y) && this.EventsProperty().A((ExecutionContext)null, y, (ElementRunSpace)null) == 0)
+	{
+	 return ModelStep.StaticExitRouting.Primary2;
+	}
+   }
+   catch (GalteZa.DorvetecRuntimeException)
+   {
+   }
+   return base.GetStaticExitRoutingFor(y);
+  }
+ }
+}

@@ -1,0 +1,43 @@
+using System;
+using GalteZa;
+using GalteZa.Extensions;
+
+namespace Storage
+{
+    class NodeListProperty : ModelElements.ListPropertyBase
+    {
+        public NodeListProperty(Constraints.ServiceContainer context)
+            : base("NodeList", context)
+        {
+
+        }
+
+        /// <summary>
+        /// A cached factory used by GetOrCreate.
+        /// </summary>
+        static readonly Func<Constraints.ServiceContainer, NodeListProperty> NewNodeListProperty = context => new NodeListProperty(context);
+
+        protected override Properties2.PropertyDefinition CreatePropertyDefinition()
+        {
+            Resources2.NodePropertyDefinition property = new Resources2.NodePropertyDefinition("Node");
+            property.E(false);
+            return property;
+        }
+
+        public override Bindings.ObjectInstance CreateInstance(string owningObject)
+        {
+            return new Wy(this, owningObject);
+        }
+
+
+        /// <summary>
+        /// There is one node list definition per container, kept in Slot11.
+        /// </summary>
+        public static NodeListProperty GetOrCreate(Constraints.ServiceContainer context)
+        {
+            return context.GetOrCreateSlot<NodeListProperty>(Constraints.ServiceContainer.ServiceSlot.Slot11, NewNodeListProperty);
+        }
+
+
+    }
+}

@@ -1,0 +1,1308 @@
+#nullable disable
+
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Text;
+
+namespace Storage
+{
+    internal partial class ObjectDefinition : global::LogExpressions.ElementDefinition, GalteZa.IModel, GalteZa.IElementObjects, GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>, GalteZa.IDorvetecCollection<GalteZa.IElementObject>, System.Collections.Generic.IEnumerable<GalteZa.IElementObject>, System.Collections.IEnumerable, GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>, GalteZa.IFacility, GalteZa.IIntelligentObjects, GalteZa.INamedDorvetecCollection<GalteZa.IIntelligentObject>, GalteZa.IDorvetecCollection<GalteZa.IIntelligentObject>, System.Collections.Generic.IEnumerable<GalteZa.IIntelligentObject>, GalteZa.IExperiments, GalteZa.INamedDorvetecCollection<GalteZa.IExperiment>, GalteZa.IDorvetecCollection<GalteZa.IExperiment>, System.Collections.Generic.IEnumerable<GalteZa.IExperiment>, GalteZa.INamedMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IRunSetup, GalteZa.Extensions.IGenericQuery
+    {
+        private partial class ModelAutoCompleteObject : global::Expressions2.IAutoCompleteProvider
+        {
+            public global::Expressions2.IAutoCompleteProvider GetAutoCompleteObject(string text, global::Expressions2.AutoCompleteOptions report, ObjectDefinition currObject)
+            {
+                global::Expressions2.IAutoCompleteProvider result = null;
+                global::Expressions2.IAutoCompleteProvider result2 = null;
+                // Every distinct name under prefix is compared with the typed text. When several
+                // match, the last one in enumeration order wins, because result is overwritten
+                // each time.
+                foreach (string text2 in facility.GetDistinctNames(prefix))
+                {
+                    if (global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(text, text2))
+                    {
+                        // The child provider's prefix is the full matched name, so the next level
+                        // resolves names beneath it.
+                        result = new ObjectDefinition.ModelAutoCompleteObject(facility, prefix + text2);
+                    }
+                }
+                // Everything from the first '(' onward is cut before the function lookup, so
+                // "Foo(2)" looks up prefix + "Foo". Text with no '(' is used whole.
+                string text3 = text;
+                int num = text3.IndexOf('(');
+                if (num != -1)
+                {
+                    text3 = text3.Substring(0, num);
+                }
+                global::Properties2.ExpressionFunction function = facility.GetHierarchyHelper().FindByName(prefix + text3);
+                // Only functions whose result type is ElementReference or Any get an element
+                // provider.
+                if (function != null && (function.GetResultType() == Dorvetec.ExpressionResultType.ElementReference || function.GetResultType() == Dorvetec.ExpressionResultType.Any))
+                {
+                    result2 = new ObjectDefinition.ElementAutoComplete(function);
+                }
+                // When both a name and a function match, the two providers are combined. Otherwise
+                // whichever one exists is returned, or null when neither does.
+                if (result != null && result2 != null)
+                {
+                    return new global::Support.CompositeAutoCompleteProvider(new global::Expressions2.IAutoCompleteProvider[]
+                    {
+                        result,
+                        result2
+                    });
+                }
+                if (result != null)
+                {
+                    return result;
+                }
+                if (result2 != null)
+                {
+                    return result2;
+                }
+                return null;
+            }
+
+            private sealed class PrefixMatcher
+            {
+                internal bool MatchesAutoCompleteName(global::Expressions2.AutoCompleteChoice choice)
+                {
+                    // A choice matches when its label equals Prefix under IsSameIgnoreCaseAlt.
+                    return global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(choice.GetLabel(), Prefix);
+                }
+
+                public string Prefix;
+            }
+        }
+
+        private class ElementAutoComplete : global::Expressions2.IAutoCompleteProvider
+        {
+            public void GetAutoCompleteChoices(List<global::Expressions2.AutoCompleteChoice> list, global::Expressions2.AutoCompleteOptions report, ObjectDefinition currObject)
+            {
+                global::Expressions2.CompletionHelper.AddChoices(null, list, report, currObject, true);
+            }
+
+            public global::Expressions2.IAutoCompleteProvider GetAutoCompleteObject(string text, global::Expressions2.AutoCompleteOptions report, ObjectDefinition currObject)
+            {
+                return global::Expressions2.CompletionHelper.FindObject(null, text, report, currObject, true);
+            }
+
+            public ElementAutoComplete(global::Properties2.ExpressionFunction property)
+            {
+                element = property;
+            }
+
+            private readonly global::Properties2.ExpressionFunction element;
+        }
+
+        private class FacilityComparer : IEqualityComparer<ObjectDefinition>
+        {
+            public bool Equals(ObjectDefinition x, ObjectDefinition y)
+            {
+                // Equality is by model id and nesting depth, not by reference. Both arguments are
+                // dereferenced without a check, so neither may be null.
+                return x.GetModelId() == y.GetModelId() && x.GetNestingDepth() == y.GetNestingDepth();
+            }
+
+            public int GetHashCode(ObjectDefinition obj)
+            {
+                // The hash uses the same two values that Equals compares, so equal definitions
+                // always hash alike: (17 * 23 + hash(id)) * 23 + hash(depth).
+                int num = 17;
+                num = num * 23 + obj.GetModelId().GetHashCode();
+                return num * 23 + obj.GetNestingDepth().GetHashCode();
+            }
+        }
+
+        private class ReferencedObjectCollector : global::PropertyGrid.IReferenceCollector
+        {
+            public void ObjectReferenced(ObjectDefinition obj)
+            {
+                // Skips null, root definitions, and any definition with the same model id and
+                // nesting depth as the starting definition.
+                if (obj != null && !obj.IsRoot() && !comparer.Equals(facility, obj))
+                {
+                    referencedObjects.Add(obj);
+                }
+            }
+
+            public IEnumerable<ObjectDefinition> GetReferencedObjects()
+            {
+                List<ObjectDefinition> list = new List<ObjectDefinition>(referencedObjects);
+                if (list.Count > 0)
+                {
+                    // Walks backwards so RemoveAt(i) only shifts entries that were already
+                    // visited. An entry is dropped when another entry has the same model id and a
+                    // greater nesting depth, so each model id keeps only its deepest entry. That
+                    // deepest entry is never removed itself, so every shallower one still finds
+                    // it. Example: (A,1), (A,3), (B,2) becomes (A,3), (B,2). The cost is quadratic
+                    // in the number of collected definitions.
+                    for (int i = list.Count - 1; i >= 0; i--)
+                    {
+                        ObjectDefinition.ReferencedObjectCollector.DuplicateFilter filter = new ObjectDefinition.ReferencedObjectCollector.DuplicateFilter();
+                        filter.reference = list[i];
+                        if (list.FindIndex(new Predicate<ObjectDefinition>(filter.IsLaterDuplicate)) != -1)
+                        {
+                            list.RemoveAt(i);
+                        }
+                    }
+                    // Orders by model id, then by nesting depth. The comparison delegate is built
+                    // on the first call, stored in SharedComparison and reused by later calls.
+                    list.Sort(ObjectDefinition.ReferencedObjectCollector.ObjectOrderComparer.SharedComparison ?? (ObjectDefinition.ReferencedObjectCollector.ObjectOrderComparer.SharedComparison = new Comparison<ObjectDefinition>(ObjectDefinition.ReferencedObjectCollector.ObjectOrderComparer.Instance.Compare)));
+                    return list;
+                }
+                // Nothing collected gives null, not an empty sequence, so callers must test for
+                // null before enumerating.
+                return null;
+            }
+
+            public ReferencedObjectCollector(ObjectDefinition start)
+            {
+                facility = start;
+                comparer = new ObjectDefinition.FacilityComparer();
+                // The set uses the id-and-depth comparer, so distinct definitions with equal id
+                // and depth collapse into one entry. Add keeps the first one added and ignores the
+                // rest.
+                referencedObjects = new HashSet<ObjectDefinition>(comparer);
+            }
+
+            private ObjectDefinition facility;
+
+            private IEqualityComparer<ObjectDefinition> comparer;
+
+            private HashSet<ObjectDefinition> referencedObjects;
+
+            private sealed class DuplicateFilter
+            {
+                internal bool IsLaterDuplicate(ObjectDefinition candidate)
+                {
+                    // True when the candidate shares the reference's model id and is nested
+                    // strictly deeper. Equal depth does not count, so an entry never matches
+                    // itself.
+                    return candidate.GetModelId() == reference.GetModelId() && candidate.GetNestingDepth() > reference.GetNestingDepth();
+                }
+
+                public ObjectDefinition reference;
+            }
+
+            /// <summary>
+            /// Stateless; the one shared Instance serves every sort.
+            /// </summary>
+            [Serializable]
+            private sealed class ObjectOrderComparer
+            {
+                internal int Compare(ObjectDefinition x, ObjectDefinition y)
+                {
+                    // Model id decides first; nesting depth only breaks ties.
+                    int num = x.GetModelId().CompareTo(y.GetModelId());
+                    if (num == 0)
+                    {
+                        num = x.GetNestingDepth().CompareTo(y.GetNestingDepth());
+                    }
+                    return num;
+                }
+
+                public static Comparison<ObjectDefinition> SharedComparison;
+
+                public static readonly ObjectDefinition.ReferencedObjectCollector.ObjectOrderComparer Instance = new ObjectDefinition.ReferencedObjectCollector.ObjectOrderComparer();
+            }
+        }
+
+        private class BuiltInFunctionGridObject : global::PropertyGrid2.IGridObject
+        {
+            public string GetGridObjectClassName()
+            {
+                // The class name is fixed; description, instance name and property list all return
+                // null.
+                return "Built-in Function";
+            }
+
+            public string GetGridObjectDescription()
+            {
+                return null;
+            }
+
+            public string GetGridObjectInstanceName()
+            {
+                return null;
+            }
+
+            public global::PropertyGrid.TreeItemList GetGridPropertyItemList(global::PropertyGrid.TreeItemList currentList, global::Bindings.ObjectDefinition grid)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Scoped state used while binding copied elements. Writes go to this scope's own state.
+        /// Reads come from the parent state, which is the object an enclosing scope returned from
+        /// GetState.
+        /// </summary>
+        public class ContextScope : IDisposable
+        {
+            public ContextScope(ObjectDefinition owner, global::LogExpressions.ModelElement element, object parent)
+            {
+                model = owner;
+                context = element;
+                // A parent that is null, or is not a ScopeState, leaves parentState null and makes
+                // this the outermost scope.
+                parentState = parent as ObjectDefinition.ContextScope.ScopeState;
+                // The flag is true only when there is a parent whose flag is false, so it
+                // alternates with nesting: outermost false, child true, grandchild false, and so
+                // on.
+                state.SetFlag(parentState?.GetFlag() == false);
+                // This scope stays the model's deferredBinding until Dispose sets that field to
+                // null.
+                model.deferredBinding = this;
+            }
+
+            public IDisposable GetDisposable()
+            {
+                return disposables.CreateScope();
+            }
+
+            public void AddItem(IExportContext2 item)
+            {
+                items.Add(item);
+            }
+
+            /// <summary>
+            /// The result is what a nested scope should receive as its parent argument.
+            /// </summary>
+            public object GetState()
+            {
+                return state;
+            }
+
+            /// <summary>
+            /// Returns null for any element other than the one this scope was built for, compared
+            /// by reference. For that element the result equals this scope's own flag.
+            /// </summary>
+            public bool? GetInvertedFlag(global::LogExpressions.ModelElement element)
+            {
+                if (!ReferenceEquals(context, element))
+                {
+                    return null;
+                }
+                return parentState?.GetFlag() == false;
+            }
+
+            /// <summary>
+            /// Returns null for any other element. For this scope's element it returns the parent's
+            /// flag, or false at the outermost scope.
+            /// </summary>
+            public bool? GetFlag(global::LogExpressions.ModelElement element)
+            {
+                if (!ReferenceEquals(context, element))
+                {
+                    return null;
+                }
+                return parentState?.GetFlag() ?? false;
+            }
+
+            /// <summary>
+            /// Items written here are not visible through this scope's GetItem. They are read back
+            /// by a child scope built from this scope's GetState.
+            /// </summary>
+            public void SetItem(global::ModelElements.CollectionArgument key, IExportContext2 value)
+            {
+                state.GetItems()[key] = value;
+            }
+
+            public IExportContext2 GetItem(global::ModelElements.CollectionArgument key)
+            {
+                IExportContext2 value = null;
+                // Without a parent state this returns null, the same as for a missing key.
+                if (parentState?.GetItems().TryGetValue(key, out value) ?? false)
+                {
+                    return value;
+                }
+                return null;
+            }
+
+            /// <summary>
+            /// Like SetItem, this writes to the own state and is read back only by a child scope.
+            /// </summary>
+            public void SetValue(global::ModelElements.CollectionArgument key, object value)
+            {
+                state.GetValues()[key] = value;
+            }
+
+            public object GetValue(global::ModelElements.CollectionArgument key)
+            {
+                object value;
+                // Only valid in a scope with a parent state, because parentState is dereferenced
+                // without a null check. A missing key gives null, the same as a stored null value.
+                if (parentState.GetValues().TryGetValue(key, out value))
+                {
+                    return value;
+                }
+                return null;
+            }
+
+            public void Dispose()
+            {
+                model.deferredBinding = null;
+            }
+
+            private readonly ObjectDefinition model;
+
+            private readonly global::LogExpressions.ModelElement context;
+
+            private readonly ObjectDefinition.ContextScope.ScopeState parentState;
+
+            private readonly ObjectDefinition.ContextScope.ScopeState state = new ObjectDefinition.ContextScope.ScopeState();
+
+            private readonly global::Support.NestingCounter disposables = new global::Support.NestingCounter(null);
+
+            private readonly List<IExportContext2> items = new List<IExportContext2>();
+
+            private class ScopeState
+            {
+                public bool GetFlag()
+                {
+                    return flag;
+                }
+
+                public void SetFlag(bool value)
+                {
+                    flag = value;
+                }
+
+                public Dictionary<global::ModelElements.CollectionArgument, IExportContext2> GetItems()
+                {
+                    return items;
+                }
+
+                public Dictionary<global::ModelElements.CollectionArgument, object> GetValues()
+                {
+                    return values;
+                }
+
+                private bool flag;
+
+                private readonly Dictionary<global::ModelElements.CollectionArgument, IExportContext2> items = new Dictionary<global::ModelElements.CollectionArgument, IExportContext2>();
+
+                private readonly Dictionary<global::ModelElements.CollectionArgument, object> values = new Dictionary<global::ModelElements.CollectionArgument, object>();
+            }
+        }
+
+        /// <summary>
+        /// This and the event argument types below only carry the values given to their
+        /// constructors. None of them checks for null.
+        /// </summary>
+        public class PayloadEventArgs : EventArgs
+        {
+            public PayloadEventArgs(global::Properties2.PropertyInstance results)
+            {
+                payload = results;
+            }
+
+            public global::Properties2.PropertyInstance GetPayload()
+            {
+                return payload;
+            }
+
+            private global::Properties2.PropertyInstance payload;
+        }
+
+        /// <summary>
+        /// Suspends model updates for its lifetime. Create it in a using block so ResumeUpdates
+        /// runs even if the body throws. Dispose each instance exactly once, because every Dispose
+        /// calls ResumeUpdates.
+        /// </summary>
+        private class ModelUpdateScope : IDisposable
+        {
+            public ModelUpdateScope(ObjectDefinition dataModel)
+            {
+                model = dataModel;
+                model.SuspendUpdates2();
+            }
+
+            public void Dispose()
+            {
+                model.ResumeUpdates();
+            }
+
+            private ObjectDefinition model;
+        }
+
+        public class NamedObjectEventArgs : EventArgs
+        {
+            public NamedObjectEventArgs(global::PropertyGrid2.IGridObject gridObject, string gridName)
+            {
+                this.gridObject = gridObject;
+                name = gridName;
+            }
+
+            public global::PropertyGrid2.IGridObject GetGridObject()
+            {
+                return gridObject;
+            }
+
+            public string GetName()
+            {
+                return name;
+            }
+
+            private global::PropertyGrid2.IGridObject gridObject;
+
+            private string name;
+        }
+
+        public class ResultEventArgs : EventArgs
+        {
+            public ResultEventArgs(global::Bindings.TableRow gridData)
+            {
+                result = gridData;
+            }
+
+            public global::Bindings.TableRow GetResult()
+            {
+                return result;
+            }
+
+            private global::Bindings.TableRow result;
+        }
+
+        public class ItemEventArgs : EventArgs
+        {
+            public ItemEventArgs(global::Properties2.RowBindingList loader)
+            {
+                item = loader;
+            }
+
+            public global::Properties2.RowBindingList GetItem()
+            {
+                return item;
+            }
+
+            private global::Properties2.RowBindingList item;
+        }
+
+        public class GridObjectEventArgs : EventArgs
+        {
+            public GridObjectEventArgs(global::PropertyGrid2.IGridObject gridObject)
+            {
+                this.gridObject = gridObject;
+            }
+
+            public global::PropertyGrid2.IGridObject GetGridObject()
+            {
+                return gridObject;
+            }
+
+            private global::PropertyGrid2.IGridObject gridObject;
+        }
+
+        /// <summary>
+        /// Result with an error message and a warning message, either of which may be null,
+        /// compared by value. Equality also compares ElementType2, so a derived instance with the
+        /// same messages is unequal to a base instance.
+        /// </summary>
+        public class PublishingResult : IEquatable<PublishingResult>
+        {
+            /// <summary>
+            /// Lets callers write var (error, warning) = result.
+            /// </summary>
+            public void Deconstruct(out string errorMessage, out string warningMessage)
+            {
+                errorMessage = GetErrorMessage();
+                warningMessage = GetWarningMessage();
+            }
+
+            public PublishingResult(string errorMessage, string warningMessage)
+            {
+                this.errorMessage = errorMessage;
+                this.warningMessage = warningMessage;
+            }
+
+            /// <summary>
+            /// A derived type overrides this with its own type. Equals and GetHashCode both include
+            /// it.
+            /// </summary>
+            protected virtual Type ElementType2
+            {
+                get
+                {
+                    return typeof(PublishingResult);
+                }
+            }
+
+            public string GetErrorMessage()
+            {
+                return errorMessage;
+            }
+
+            public void SetErrorMessage(string value)
+            {
+                errorMessage = value;
+            }
+
+            public string GetWarningMessage()
+            {
+                return warningMessage;
+            }
+
+            public void SetWarningMessage(string value)
+            {
+                warningMessage = value;
+            }
+
+            /// <summary>
+            /// For messages "E" and null the output is "NotifyPublishingResult { ErrorMessage = E,
+            /// WarningMessage =  }", because appending a null string adds nothing.
+            /// </summary>
+            public override string ToString()
+            {
+                StringBuilder stringBuilder = new StringBuilder();
+                stringBuilder.Append("NotifyPublishingResult");
+                stringBuilder.Append(" { ");
+                // When AppendFields returns true, a space goes before the closing brace.
+                if (AppendFields(stringBuilder))
+                {
+                    stringBuilder.Append(' ');
+                }
+                stringBuilder.Append('}');
+                return stringBuilder.ToString();
+            }
+
+            protected virtual bool AppendFields(StringBuilder builder)
+            {
+                // Throws InsufficientExecutionStackException rather than overflowing the stack if
+                // overrides in derived types recurse deeply.
+                RuntimeHelpers.EnsureSufficientExecutionStack();
+                builder.Append("ErrorMessage = ");
+                builder.Append(GetErrorMessage());
+                builder.Append(", WarningMessage = ");
+                builder.Append(GetWarningMessage());
+                return true;
+            }
+
+            public static bool operator !=(PublishingResult left, PublishingResult right)
+            {
+                return !(left == right);
+            }
+
+            public static bool operator ==(PublishingResult left, PublishingResult right)
+            {
+                // Two nulls are equal. A null left side is unequal to any non-null right side, and
+                // Equals is never called on null.
+                return ReferenceEquals(left, right) || (!ReferenceEquals(left, null) && left.Equals(right));
+            }
+
+            public override int GetHashCode()
+            {
+                // Combines the type and both messages with the multiplier -1521134295, in the same
+                // order Equals compares them; a null message contributes 0. A setter call changes
+                // this hash, so an instance must not be mutated while it is a key in a hash-based
+                // collection.
+                return (EqualityComparer<Type>.Default.GetHashCode(ElementType2) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(errorMessage)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(warningMessage);
+            }
+
+            public override bool Equals(object obj)
+            {
+                // Anything that is not a PublishingResult becomes null here and compares unequal.
+                return Equals(obj as PublishingResult);
+            }
+
+            public virtual bool Equals(PublishingResult other)
+            {
+                // Matching references short-circuit. Otherwise the types must match exactly, and
+                // both messages are compared ordinally, with null equal only to null.
+                return ReferenceEquals(this, other) || (!ReferenceEquals(other, null) && ElementType2 == other.ElementType2 && EqualityComparer<string>.Default.Equals(errorMessage, other.errorMessage) && EqualityComparer<string>.Default.Equals(warningMessage, other.warningMessage));
+            }
+
+            /// <summary>
+            /// A derived type overrides this so the copy goes through its own protected copy
+            /// constructor and keeps its type.
+            /// </summary>
+            public virtual PublishingResult Clone()
+            {
+                return new PublishingResult(this);
+            }
+
+            /// <summary>
+            /// Copies both message references. Strings are immutable, so the copy shares no mutable
+            /// state with the original.
+            /// </summary>
+            protected PublishingResult(PublishingResult original)
+            {
+                errorMessage = original.errorMessage;
+                warningMessage = original.warningMessage;
+            }
+
+            private string errorMessage;
+
+            private string warningMessage;
+        }
+
+        /// <summary>
+        /// Yields every entry of ModelObjects first, then every node of Nodes3. Current is null
+        /// before the first MoveNext and keeps the last item after MoveNext returns false. Dispose
+        /// drops both inner enumerators, so the enumerator cannot be used after it.
+        /// </summary>
+        private class IntelligentObjectEnumerator : IEnumerator<GalteZa.IIntelligentObject>, IEnumerator, IDisposable
+        {
+            public void Dispose()
+            {
+                // The null checks make a second Dispose do nothing.
+                if (intelligentEnumerator != null)
+                {
+                    intelligentEnumerator.Dispose();
+                    intelligentEnumerator = null;
+                }
+                if (fixedEnumerator != null)
+                {
+                    fixedEnumerator.Dispose();
+                    fixedEnumerator = null;
+                }
+            }
+
+            public IntelligentObjectEnumerator(ObjectDefinition that)
+            {
+                facility = that;
+                intelligentEnumerator = facility.ModelObjects.GetEnumerator();
+                fixedEnumerator = facility.Nodes3.GetEnumerator();
+            }
+
+            public GalteZa.IIntelligentObject Current
+            {
+                get
+                {
+                    return current;
+                }
+            }
+
+            object System.Collections.IEnumerator.Current
+            {
+                get
+                {
+                    return current;
+                }
+            }
+
+            public bool MoveNext()
+            {
+                if (intelligentEnumerator.MoveNext())
+                {
+                    current = intelligentEnumerator.Current;
+                    // Model objects whose definition has the Fixed object class are replaced by
+                    // their fixed object. The casts assume the definition is an ObjectDefinition
+                    // and the entry is a FixedObjectInstance; otherwise they throw. If
+                    // GetFixedObject returns something that is not an IIntelligentObject, Current
+                    // becomes null.
+                    if (((ObjectDefinition)(intelligentEnumerator.Current).definition).MyObjectClass == Dorvetec.ObjectClass.Fixed)
+                    {
+                        current = (((intelligentEnumerator.Current) as global::Textures.FixedObjectInstance).GetFixedObject() as GalteZa.IIntelligentObject);
+                    }
+
+                    return true;
+                }
+                // Reached on every call once the model objects are exhausted. This relies on an
+                // exhausted enumerator's MoveNext continuing to return false.
+                if (fixedEnumerator.MoveNext())
+                {
+                    current = fixedEnumerator.Current;
+                    return true;
+                }
+                return false;
+            }
+
+            public void Reset()
+            {
+                // Rewinds both inner enumerators, so the next pass starts again with the model
+                // objects.
+                current = null;
+                intelligentEnumerator.Reset();
+                fixedEnumerator.Reset();
+            }
+
+            private ObjectDefinition facility;
+
+            private IEnumerator<IExportContext2> intelligentEnumerator;
+
+            private IEnumerator<global::Nodes.FacilityNode> fixedEnumerator;
+
+            private GalteZa.IIntelligentObject current;
+        }
+
+        [Serializable]
+        private sealed partial class DelegateCache
+        {
+            /// <summary>
+            /// Turns a dictionary entry into a Tuple with the same key and value. GetScKey reads
+            /// only the key.
+            /// </summary>
+            internal Tuple<string, global::Tables.ResourceLogExpression> CreateScTuple(KeyValuePair<string, global::Tables.ResourceLogExpression> entry)
+            {
+                return Tuple.Create<string, global::Tables.ResourceLogExpression>(entry.Key, entry.Value);
+            }
+
+            internal string GetScKey(KeyValuePair<string, global::Tables.ResourceLogExpression> i)
+            {
+                return i.Key;
+            }
+
+            internal Tuple<string, global::LogExpressions.TaskLogExpression> CreateScTuple(KeyValuePair<string, global::LogExpressions.TaskLogExpression> entry)
+            {
+                return Tuple.Create<string, global::LogExpressions.TaskLogExpression>(entry.Key, entry.Value);
+            }
+
+            internal string GetScKey(KeyValuePair<string, global::LogExpressions.TaskLogExpression> i)
+            {
+                return i.Key;
+            }
+
+            /// <summary>
+            /// Each Select method maps a definition to one of its collections, in a shape a
+            /// selector delegate can wrap.
+            /// </summary>
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceLogExpression> SelectTcItems(ObjectDefinition p)
+            {
+                return p.getAnimationSettings();
+            }
+
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceStateLogExpression> SelectTbItems(ObjectDefinition p)
+            {
+                return p.getTagCollection();
+            }
+
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceCapacityLogExpression> SelectTaItems(ObjectDefinition p)
+            {
+                return p.getDataCollection();
+            }
+
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TaskLogExpression> SelectScItems(ObjectDefinition p)
+            {
+                return p.getStateCollection();
+            }
+
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.IExpressionColumn> SelectSdItems(ObjectDefinition p)
+            {
+                return p.getStatisticsSettings();
+            }
+
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceInfoLogExpression> SelectTBItems(ObjectDefinition p)
+            {
+                return p.getSourceCollection();
+            }
+
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.ConstraintExpression> SelectSyItems(ObjectDefinition p)
+            {
+                return p.getExpressionStore();
+            }
+
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.TransporterLogExpression> SelectTYItems(ObjectDefinition p)
+            {
+                return p.getResourceSettings();
+            }
+
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.MaterialUsageLogExpression> SelectSzItems(ObjectDefinition p)
+            {
+                return p.getViewSettings();
+            }
+
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.InventoryReviewLogExpression> SelectSZItems(ObjectDefinition p)
+            {
+                return p.getTaskSettings();
+            }
+
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.StateObservationExpression> SelectSbItems(ObjectDefinition p)
+            {
+                return p.GetResourceCollection();
+            }
+
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TallyLogExpression> SelectSCItems(ObjectDefinition p)
+            {
+                return p.GetNodeCollection();
+            }
+
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicOutputStatisticLogExpression> SelectSAItems(ObjectDefinition p)
+            {
+                return p.GetLinkCollection();
+            }
+
+            /// <summary>
+            /// Shared target for the instance methods above. The static delegate fields below start
+            /// null. Code that fills one on first use, as ReferencedObjectCollector does with
+            /// SharedComparison, reuses it on later calls.
+            /// </summary>
+            public static readonly ObjectDefinition.DelegateCache Instance = new ObjectDefinition.DelegateCache();
+
+            public static Func<KeyValuePair<string, global::Tables.ResourceLogExpression>, Tuple<string, global::Tables.ResourceLogExpression>> TcEntryTupleSelector;
+
+            public static Func<KeyValuePair<string, global::Tables.ResourceLogExpression>, string> TcEntryKeySelector;
+
+            public static Func<KeyValuePair<string, global::LogExpressions.TaskLogExpression>, Tuple<string, global::LogExpressions.TaskLogExpression>> ScEntryTupleSelector;
+
+            public static Func<KeyValuePair<string, global::LogExpressions.TaskLogExpression>, string> ScEntryKeySelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceLogExpression>> TcItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceStateLogExpression>> TbItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceCapacityLogExpression>> TaItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TaskLogExpression>> ScItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.IExpressionColumn>> SdItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceInfoLogExpression>> TBItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.ConstraintExpression>> SyItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.TransporterLogExpression>> TYItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.MaterialUsageLogExpression>> SzItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.InventoryReviewLogExpression>> SZItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.StateObservationExpression>> SbItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TallyLogExpression>> SCItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicOutputStatisticLogExpression>> SAItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicStateStatisticLogExpression>> SaItemsSelector;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicTallyLogExpression>> SBItemsSelector;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector1;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector1;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector2;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector2;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector3;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector3;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector4;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector4;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector5;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector5;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector6;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector6;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector7;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector7;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector8;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector8;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector9;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector9;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector10;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector10;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector11;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector11;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector12;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector12;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector13;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector13;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector14;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector14;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector15;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector15;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceLogExpression>> TcItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceStateLogExpression>> TbItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceCapacityLogExpression>> TaItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TaskLogExpression>> ScItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.IExpressionColumn>> SdItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceInfoLogExpression>> TBItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.ConstraintExpression>> SyItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.TransporterLogExpression>> TYItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.MaterialUsageLogExpression>> SzItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.InventoryReviewLogExpression>> SZItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.StateObservationExpression>> SbItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TallyLogExpression>> SCItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicOutputStatisticLogExpression>> SAItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicStateStatisticLogExpression>> SaItemsSelectorB;
+
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicTallyLogExpression>> SBItemsSelectorB;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector16;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector16;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector17;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector17;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector18;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector18;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector19;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector19;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector20;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector20;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector21;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector21;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector22;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector22;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector23;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector23;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector24;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector24;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector25;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector25;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector26;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector26;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector27;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector27;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector28;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector28;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector29;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector29;
+
+            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector30;
+
+            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector30;
+
+            public static Action<global::App.Experiments.ModelSession> OcCollectionAction;
+
+            public static Action<ObjectDefinition> FacilityAction;
+
+            public static Func<List<global::Properties2.PropertyGroup>, int> PeListCountSelector;
+
+            public static Func<List<global::Properties2.PropertyGroup>, int, global::Properties2.PropertyGroup> PeListItemSelector;
+
+            public static Comparison<global::Properties2.PropertyGroup> PeComparison;
+
+            public static Action<List<global::Properties2.PropertyGroup>> PeListAction;
+
+            public static Func<ObjectDefinition, IDisposable> FacilityDisposableSelector;
+
+            public static Func<global::Bindings.ContextFlags, int> QDCountSelector;
+
+            public static Func<global::Bindings.ContextFlags, int, global::Properties2.PropertyDefinition> QDSelector;
+
+            public static Comparison<global::Properties2.PropertyDefinition> PyComparison;
+
+            public static Action<global::Bindings.ContextFlags> QDAction;
+
+            public static Func<global::Properties2.NamedListCollection, int> PRCountSelector;
+
+            public static Func<global::Properties2.NamedListCollection, int, global::ModelElements.ObjectList> TmSelector;
+
+            public static Comparison<global::ModelElements.ObjectList> TmComparison;
+
+            public static Action<global::Properties2.NamedListCollection> PRAction;
+
+            public static Func<ObjectDefinition, IDisposable> FacilityDisposableSelectorB;
+
+            public static Func<global::Bindings.StateCollection, int> QuCountSelector;
+
+            public static Func<global::Bindings.StateCollection, int, global::Bindings.StateVariableDefinition> QTSelector;
+
+            public static Comparison<global::Bindings.StateVariableDefinition> QTComparison;
+
+            public static Action<global::Bindings.StateCollection> QuAction;
+
+            public static Func<ObjectDefinition, IDisposable> FacilityDisposableSelectorC;
+
+            public static Func<global::App.Collections.EventCollection, int> HmCountSelector;
+
+            public static Func<global::App.Collections.EventCollection, int, global::Recording.EventDefinition> PuSelector;
+
+            public static Comparison<global::Recording.EventDefinition> PuComparison;
+
+            public static Action<global::App.Collections.EventCollection> HmAction;
+
+            public static Func<global::App.Collections.ExpressionFunctionList, int> HnCountSelector;
+
+            public static Func<global::App.Collections.ExpressionFunctionList, int, global::Properties2.ExpressionFunction> PiSelector;
+
+            public static Comparison<global::Properties2.ExpressionFunction> PiComparison;
+
+            public static Action<global::App.Collections.ExpressionFunctionList> HnAction;
+
+            public static Func<global::PropertyGrid.InputParameterList, int> IjCountSelector;
+
+            public static Func<global::PropertyGrid.InputParameterList, int, global::Properties2.InputParameter> PpSelector;
+
+            public static Comparison<global::Properties2.InputParameter> PpComparison;
+
+            public static Action<global::PropertyGrid.InputParameterList> IjAction;
+
+            public static Func<global::Schedules.RateTableCollection, int> BjCountSelector;
+
+            public static Func<global::Schedules.RateTableCollection, int, global::Calendars.RateTable> OpSelector;
+
+            public static Comparison<global::Calendars.RateTable> OpComparison;
+
+            public static Action<global::Schedules.RateTableCollection> BjAction;
+
+            public static Func<global::Allocation.NeuralNetworkModelCollection, int> FaCountSelector;
+
+            public static Func<global::Allocation.NeuralNetworkModelCollection, int, global::Recording.NeuralNetworkModel> PbSelector;
+
+            public static Comparison<global::Recording.NeuralNetworkModel> PbComparison;
+
+            public static Action<global::Allocation.NeuralNetworkModelCollection> FaAction;
+
+            public static Func<global::Xml.bb, int> BbCountSelector;
+
+            public static Func<global::Xml.bb, int, global::Definitions.TokenDefinition> WtSelector;
+
+            public static Comparison<global::Definitions.TokenDefinition> WtComparison;
+
+            public static Action<global::Xml.bb> BbAction;
+
+            public static Func<BindingList<global::LogExpressions.ModelElement>, int> BindingCountSelector;
+
+            public static Func<BindingList<global::LogExpressions.ModelElement>, int, global::LogExpressions.ModelElement> SvSelector;
+
+            public static Comparison<global::LogExpressions.ModelElement> SvComparison;
+
+            public static Func<IList<global::Nodes.FacilityNode>, int> XoListCountSelector;
+
+            public static Func<IList<global::Nodes.FacilityNode>, int, global::Nodes.FacilityNode> XoSelector;
+
+            public static Comparison<global::Nodes.FacilityNode> XoComparison;
+
+            public static Func<IList<IExportContext2>, int> WvListCountSelector;
+
+            public static Func<IList<IExportContext2>, int, IExportContext2> WvSelector;
+
+            public static Comparison<IExportContext2> WvComparison;
+
+            public static Func<IList<global::ModelElements.ExternalNodeElement>, int> TcListCountSelector;
+
+            public static Func<IList<global::ModelElements.ExternalNodeElement>, int, global::ModelElements.ExternalNodeElement> TcSelector;
+
+            public static Comparison<global::ModelElements.ExternalNodeElement> TcComparison;
+
+            public static Func<List<global::Definitions.ProcessElement>, int> WgListCountSelector;
+
+            public static Func<List<global::Definitions.ProcessElement>, int, global::Definitions.ProcessElement> WgSelector;
+
+            public static Comparison<global::Definitions.ProcessElement> WgComparison;
+
+            public static Func<global::Schedules.FunctionTableCollection, int> BcCountSelector;
+
+            public static Func<global::Schedules.FunctionTableCollection, int, global::Calendars.LookupTable> OmSelector;
+
+            public static Comparison<global::Calendars.LookupTable> OmComparison;
+
+            public static Action<global::Schedules.FunctionTableCollection> BcAction;
+
+            public static Func<global::Descriptors.TableCollection, int> JzCountSelector;
+
+            public static Func<global::Descriptors.TableCollection, int, global::Tables.BoundTable> TnSelector;
+
+            public static Comparison<global::Tables.BoundTable> TnComparison;
+
+            public static Action<global::Descriptors.TableCollection> JzAction;
+
+            public static Func<global::Constraints.ChangeoverMatrixCollection, int> GhCountSelector;
+
+            public static Func<global::Constraints.ChangeoverMatrixCollection, int, global::Recording.ChangeoverMatrix> PzSelector;
+
+            public static Comparison<global::Recording.ChangeoverMatrix> PzComparison;
+
+            public static Action<global::Constraints.ChangeoverMatrixCollection> GhAction;
+
+            public static Func<global::Schedules.Br, int> BrCountSelector;
+
+            public static Func<global::Schedules.Br, int, global::Calendars.DayPattern2> OtSelector;
+
+            public static Comparison<global::Calendars.DayPattern2> OtComparison;
+
+            public static Action<global::Schedules.Br> BrAction;
+
+            public static Func<global::Schedules.TableScheduleList, int> BpCountSelector;
+
+            public static Func<global::Schedules.TableScheduleList, int, global::Experimentation.TableSchedule> SoSelector;
+
+            public static Comparison<global::Experimentation.TableSchedule> SoComparison;
+
+            public static Action<global::Schedules.TableScheduleList> BpAction;
+
+            public static Func<global::Bindings.ObjectInstance, ObjectDefinition> QbToFacilitySelector;
+
+            public static Func<ObjectDefinition, IDisposable> FacilityDisposableSelectorD;
+
+            public static Func<global::Schedules.LocationData?, bool> NullableBbPredicate;
+
+            public static Func<global::Properties2.PropertyRowCollection, bool> PPredicate;
+
+            public static ConnectorAction FwiCache;
+
+            public static ConnectorAction FwiCacheB;
+
+            public static Func<global::Nodes.FacilityNode, bool> XoPredicate;
+
+            public static Func<global::ModelElements.ExternalNodeElement, bool> TcPredicate;
+
+            public static Func<global::ModelElements.ExternalNodeElement, bool> TcPredicateB;
+
+            public static Func<global::Nodes.FacilityNode, global::ModelElements.ExternalNodeElement> XoToTcSelector;
+
+            public static Func<global::Nodes.FacilityNode, global::ModelElements.ExternalNodeElement> XoToTcSelectorB;
+
+            public static Func<IExportContext2, bool> WvPredicate;
+
+            public static Func<IExportContext2, int> WvKeySelector;
+
+            public static Action<global::PropertyGrid.IParentChangeListener> IcAction;
+
+            public static Converter<global::AllocationModel.ChangeDescription, string> IeToStringConverter;
+
+            public static Func<global::LogExpressions.ElementRunSpace, bool> SvPredicateB;
+
+            public static Func<global::LogExpressions.ElementRunSpace, IReadOnlyList<global::Routing.TimedHold>> SvFfListSelector;
+
+            public static Func<global::Routing.TimedHold, global::Expressions2.ExpressionValue> FfToAmSelector;
+
+            public static Func<global::LogExpressions.ElementRunSpace, bool> SvPredicateC;
+
+            public static Func<global::LogExpressions.ElementRunSpace, IReadOnlyList<global::Routing.SeizeRecord>> SvFiListSelector;
+
+            public static Func<global::Routing.SeizeRecord, global::Expressions2.ExpressionValue> FiToAmSelector;
+
+            public static Func<global::LogExpressions.ElementRunSpace, bool> SvPredicateD;
+
+            public static Func<global::LogExpressions.ElementRunSpace, IReadOnlyList<global::Routing.SeizeRecord>> SvFiListSelectorB;
+
+            public static Func<global::Routing.SeizeRecord, global::Expressions2.ExpressionValue> FiToAmSelectorB;
+
+            public static Func<global::Definitions.ProcessElement, bool> WgPredicate;
+
+            public static Func<ObjectDefinition, string> FacilityStringSelector;
+
+            public static Func<global::Properties2.ExpressionFunction, bool> PiPredicate;
+
+            public static Func<global::Properties2.ExpressionFunction, string> PiStringSelector;
+
+            public static Func<string, bool> StringPredicate;
+
+            public static Func<string, bool> StringPredicateB;
+
+            public static Func<string, string> StringSelector;
+
+            public static Func<global::Definitions.ProcessElement, bool> WgPredicateB;
+
+            public static Func<global::Definitions.ProcessElement, int> WgKeySelector;
+
+            public static Func<global::Definitions.ProcessElement, string> WgStringSelector;
+
+            public static Func<global::Tables.ResourceLogExpression, bool> TcPredicateC;
+
+            public static Func<global::PropertyGrid.ITransactionContext, bool> IhPredicate;
+
+            public static Func<global::PropertyGrid.ITransactionContext, IDisposable> IhDisposableSelector;
+
+            public static Action<ObjectDefinition> FacilityAction2;
+
+            public static Action<global::PropertyGrid.IParentChangeListener> IcAction2;
+
+            public static Func<ObjectDefinition, IDisposable> FacilityDisposableSelectorE;
+
+            public static Action<global::Bindings.ObjectInstance> QbAction;
+
+            public static Func<global::Experimentation.ImportScript, bool> SpPredicate;
+
+            public static Func<global::Tables.BoundTable, bool> TnPredicate;
+
+            public static Func<global::Properties2.ITableBindingManager, bool> PoPredicate;
+
+            public static Action<global::Properties2.PropertyDefinition> PyAction;
+
+            public static Func<global::Tables.BoundTable, IDisposable> TnDisposableSelector;
+
+            public static Func<global::LogExpressions.ModelElement, bool> SvPredicateE;
+
+            public static Func<IExportContext2, GalteZa.IIntelligentObject> WvToIoSelector;
+
+            public static Func<global::ModelElements.ObjectList, bool> TmPredicate;
+
+            public static Func<global::ModelElements.ObjectList, string> TmStringSelector;
+
+            public static Func<string, string> StringSelectorB;
+
+            public static Func<IExportContext2, ObjectDefinition> WvToFacilitySelector;
+
+            public static Func<ObjectDefinition, bool> FacilityPredicate;
+
+            public static Func<IExportContext2, string> WvStringSelector;
+
+            public static Func<global::App.Inventory.RoutingGroupElement, string> SortKeySelector;
+
+            public static Func<IExportContext2, IEnumerable<string>> WvStringsSelector;
+
+            public static Func<global::App.Inventory.RoutingGroupElement, string> VwStringSelectorB;
+
+            public static Func<global::App.Inventory.RoutingGroupElement, string> VwStringSelectorC;
+
+            public static Func<Dorvetec.Containers.StatisticsReturnValue, GalteZa.IScenarioResult> StatsToScenarioResultSelector;
+
+            public static Func<Dorvetec.Containers.StatisticsReturnValue, GalteZa.IScenarioResult> StatsToScenarioResultSelectorB;
+
+            public static global::Localization.TokenValueHandler CpInstance;
+
+            public static Func<global::Constraints.ServiceContainer, global::Experimentation.DirectoryResolver> GsToSlSelector;
+        }
+    }
+}

@@ -1,0 +1,1153 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Dorvetec;
+using Dorvetec.Containers;
+using Dorvetec.DorvetecEnums;
+using GalteZa;
+using GalteZa.Extensions;
+using Allocation;
+using AllocationModel;
+using App.Collections;
+using App.Experiments;
+using App.Inventory;
+using Bindings;
+using Calendars;
+using ComponentExtensions;
+using Constraints;
+using Descriptors;
+using Experimentation;
+using Expressions2;
+using Localization;
+using LogExpressions;
+using ModelElements;
+using Nodes;
+using Properties2;
+using PropertyGrid;
+using PropertyGrid2;
+using Recording;
+using ReplicationRunner;
+using Resources2;
+using Routing;
+using Schedules;
+using Tables;
+using Textures;
+using Xml;
+namespace Storage;
+
+internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObjects, INamedDorvetecCollection<IElementObject>, IDorvetecCollection<IElementObject>, IEnumerable<IElementObject>, System.Collections.IEnumerable, IMutableDorvetecCollection<IElementObject>, IFacility, IIntelligentObjects, INamedDorvetecCollection<IIntelligentObject>, IDorvetecCollection<IIntelligentObject>, IEnumerable<IIntelligentObject>, IExperiments, INamedDorvetecCollection<IExperiment>, IDorvetecCollection<IExperiment>, IEnumerable<IExperiment>, INamedMutableDorvetecCollection<IExperiment>, IMutableDorvetecCollection<IExperiment>, IRunSetup, IGenericQuery {
+    private sealed partial class DelegateCache {
+        /// <summary>
+        /// Count, Item, Compare and Clear members come in groups, one group per list kind, and each
+        /// group reads its list by index.
+        /// </summary>
+        internal LogExpressionCollectionBase<PeriodicStateStatisticLogExpression> GetElementSetS(ObjectDefinition definition) {
+            return definition.GetRouteCollection();
+        }
+        internal LogExpressionCollectionBase<PeriodicTallyLogExpression> GetObjectSetS(ObjectDefinition definition) {
+            return definition.GetPathCollection();
+        }
+        /// <summary>
+        /// Each Cu method reads a log from the manager, and the Ci method with the same ordinal
+        /// reads a report block.
+        /// </summary>
+        internal object ProjectCuFirst(ResourceLogManager manager) {
+            return manager.GetResourceUsageLog();
+        }
+        internal object ProjectCiFirst(ReportModel report) {
+            return report.SummaryBlock();
+        }
+        internal object ProjectCuSecond(ResourceLogManager manager) {
+            return manager.GetResourceStateLog();
+        }
+        internal object ProjectCiSecond(ReportModel report) {
+            return report.ChartBlock();
+        }
+        internal object ProjectCuThird(ResourceLogManager manager) {
+            return manager.GetResourceCapacityLog();
+        }
+        internal object ProjectCiThird(ReportModel report) {
+            return report.LegendBlock();
+        }
+        internal object ProjectCuFourth(ResourceLogManager manager) {
+            return manager.GetTaskLog();
+        }
+        internal object ProjectCiFourth(ReportModel report) {
+            return report.GridRowBlock();
+        }
+        internal object ProjectCuFifth(ResourceLogManager manager) {
+            return manager.GetTaskStateLog();
+        }
+        internal object ProjectCiFifth(ReportModel report) {
+            return report.GridColumnBlock();
+        }
+        internal object ProjectCuSixth(ResourceLogManager manager) {
+            return manager.GetResourceInfoLog();
+        }
+        internal object ProjectCiSixth(ReportModel report) {
+            return report.IndexBlock();
+        }
+        internal object ProjectCuSeventh(ResourceLogManager manager) {
+            return manager.GetConstraintLog();
+        }
+        internal object ProjectCiSeventh(ReportModel report) {
+            return report.DetailBlock();
+        }
+        internal object ProjectCuEighth(ResourceLogManager manager) {
+            return manager.GetTransporterUsageLog();
+        }
+        internal object ProjectCiEighth(ReportModel report) {
+            return report.ValueBlock();
+        }
+        internal object ProjectCuNinth(ResourceLogManager manager) {
+            return manager.GetMaterialUsageLog();
+        }
+        internal object ProjectCiNinth(ReportModel report) {
+            return report.GridCellBlock();
+        }
+        internal object ProjectCuTenth(ResourceLogManager manager) {
+            return manager.GetInventoryReviewLog();
+        }
+        internal object ProjectCiTenth(ReportModel report) {
+            return report.FooterBlock();
+        }
+        internal object ProjectCuEleventh(ResourceLogManager manager) {
+            return manager.GetStateObservationLog();
+        }
+        internal object ProjectCiEleventh(ReportModel report) {
+            return report.GridLayoutBlock();
+        }
+        internal object ProjectCuTwelfth(ResourceLogManager manager) {
+            return manager.GetTallyObservationLog();
+        }
+        internal object ProjectCiTwelfth(ReportModel report) {
+            return report.GridPanelBlock();
+        }
+        internal object ProjectCuThirteenth(ResourceLogManager manager) {
+            return manager.GetPeriodicOutputStatisticLog();
+        }
+        internal object ProjectCiThirteenth(ReportModel report) {
+            return report.GroupBoxBlock();
+        }
+        internal object ProjectCuFourteenth(ResourceLogManager manager) {
+            return manager.GetPeriodicStateStatisticLog();
+        }
+        internal object ProjectCiFourteenth(ReportModel report) {
+            return report.GroupLayoutBlock();
+        }
+        internal object ProjectCuFifteenth(ResourceLogManager manager) {
+            return manager.GetPeriodicTallyStatisticLog();
+        }
+        internal object ProjectCiFifteenth(ReportModel report) {
+            return report.GroupHeaderBlock();
+        }
+        internal LogExpressionCollectionBase<ResourceLogExpression> GetTypeSetH(ObjectDefinition definition) {
+            return definition.getAnimationSettings();
+        }
+        internal LogExpressionCollectionBase<ResourceStateLogExpression> GetTypeSetI(ObjectDefinition definition) {
+            return definition.getTagCollection();
+        }
+        internal LogExpressionCollectionBase<ResourceCapacityLogExpression> GetTypeSetJ(ObjectDefinition definition) {
+            return definition.getDataCollection();
+        }
+        internal LogExpressionCollectionBase<TaskLogExpression> GetSortSetJ(ObjectDefinition definition) {
+            return definition.getStateCollection();
+        }
+        internal LogExpressionCollectionBase<IExpressionColumn> GetSortSetK(ObjectDefinition definition) {
+            return definition.getStatisticsSettings();
+        }
+        internal LogExpressionCollectionBase<ResourceInfoLogExpression> GetTypeSetK(ObjectDefinition definition) {
+            return definition.getSourceCollection();
+        }
+        internal LogExpressionCollectionBase<ConstraintExpression> GetDorvetecSetK(ObjectDefinition definition) {
+            return definition.getExpressionStore();
+        }
+        internal LogExpressionCollectionBase<TransporterLogExpression> GetTypeSetL(ObjectDefinition definition) {
+            return definition.getResourceSettings();
+        }
+        internal LogExpressionCollectionBase<MaterialUsageLogExpression> GetDorvetecSetL(ObjectDefinition definition) {
+            return definition.getViewSettings();
+        }
+        internal LogExpressionCollectionBase<InventoryReviewLogExpression> GetDorvetecSetM(ObjectDefinition definition) {
+            return definition.getTaskSettings();
+        }
+        internal LogExpressionCollectionBase<StateObservationExpression> GetSortSetM(ObjectDefinition definition) {
+            return definition.GetResourceCollection();
+        }
+        internal LogExpressionCollectionBase<TallyLogExpression> GetSortSetN(ObjectDefinition definition) {
+            return definition.GetNodeCollection();
+        }
+        internal LogExpressionCollectionBase<PeriodicOutputStatisticLogExpression> GetSortSetO(ObjectDefinition definition) {
+            return definition.GetLinkCollection();
+        }
+        internal LogExpressionCollectionBase<PeriodicStateStatisticLogExpression> GetElementSetO(ObjectDefinition definition) {
+            return definition.GetRouteCollection();
+        }
+        internal LogExpressionCollectionBase<PeriodicTallyLogExpression> GetObjectSetO(ObjectDefinition definition) {
+            return definition.GetPathCollection();
+        }
+        /// <summary>
+        /// Sixteenth through Thirtieth return the same calls, in the same order, as First through
+        /// Fifteenth.
+        /// </summary>
+        internal object ProjectCuSixteenth(ResourceLogManager manager) {
+            return manager.GetResourceUsageLog();
+        }
+        internal object ProjectCiSixteenth(ReportModel report) {
+            return report.SummaryBlock();
+        }
+        internal object ProjectCuSeventeenth(ResourceLogManager manager) {
+            return manager.GetResourceStateLog();
+        }
+        internal object ProjectCiSeventeenth(ReportModel report) {
+            return report.ChartBlock();
+        }
+        internal object ProjectCuEighteenth(ResourceLogManager manager) {
+            return manager.GetResourceCapacityLog();
+        }
+        internal object ProjectCiEighteenth(ReportModel report) {
+            return report.LegendBlock();
+        }
+        internal object ProjectCuNineteenth(ResourceLogManager manager) {
+            return manager.GetTaskLog();
+        }
+        internal object ProjectCiNineteenth(ReportModel report) {
+            return report.GridRowBlock();
+        }
+        internal object ProjectCuTwentieth(ResourceLogManager manager) {
+            return manager.GetTaskStateLog();
+        }
+        internal object ProjectCiTwentieth(ReportModel report) {
+            return report.GridColumnBlock();
+        }
+        internal object ProjectCuTwentyFirst(ResourceLogManager manager) {
+            return manager.GetResourceInfoLog();
+        }
+        internal object ProjectCiTwentyFirst(ReportModel report) {
+            return report.IndexBlock();
+        }
+        internal object ProjectCuTwentySecond(ResourceLogManager manager) {
+            return manager.GetConstraintLog();
+        }
+        internal object ProjectCiTwentySecond(ReportModel report) {
+            return report.DetailBlock();
+        }
+        internal object ProjectCuTwentyThird(ResourceLogManager manager) {
+            return manager.GetTransporterUsageLog();
+        }
+        internal object ProjectCiTwentyThird(ReportModel report) {
+            return report.ValueBlock();
+        }
+        internal object ProjectCuTwentyFourth(ResourceLogManager manager) {
+            return manager.GetMaterialUsageLog();
+        }
+        internal object ProjectCiTwentyFourth(ReportModel report) {
+            return report.GridCellBlock();
+        }
+        internal object ProjectCuTwentyFifth(ResourceLogManager manager) {
+            return manager.GetInventoryReviewLog();
+        }
+        internal object ProjectCiTwentyFifth(ReportModel report) {
+            return report.FooterBlock();
+        }
+        internal object ProjectCuTwentySixth(ResourceLogManager manager) {
+            return manager.GetStateObservationLog();
+        }
+        internal object ProjectCiTwentySixth(ReportModel report) {
+            return report.GridLayoutBlock();
+        }
+        internal object ProjectCuTwentySeventh(ResourceLogManager manager) {
+            return manager.GetTallyObservationLog();
+        }
+        internal object ProjectCiTwentySeventh(ReportModel report) {
+            return report.GridPanelBlock();
+        }
+        internal object ProjectCuTwentyEighth(ResourceLogManager manager) {
+            return manager.GetPeriodicOutputStatisticLog();
+        }
+        internal object ProjectCiTwentyEighth(ReportModel report) {
+            return report.GroupBoxBlock();
+        }
+        internal object ProjectCuTwentyNinth(ResourceLogManager manager) {
+            return manager.GetPeriodicStateStatisticLog();
+        }
+        internal object ProjectCiTwentyNinth(ReportModel report) {
+            return report.GroupLayoutBlock();
+        }
+        internal object ProjectCuThirtieth(ResourceLogManager manager) {
+            return manager.GetPeriodicTallyStatisticLog();
+        }
+        internal object ProjectCiThirtieth(ReportModel report) {
+            return report.GroupHeaderBlock();
+        }
+        internal ObjectDefinition CreateObjectDefinition(ServiceContainer services) {
+            // The definition is created with no session.
+            return new ObjectDefinition(ReservedName, (ModelSession)null, BaseTypeId, services);
+        }
+        internal Dictionary<Type, Type> CreateSymbolMap(ServiceContainer services) {
+            return new Dictionary<Type, Type>();
+        }
+        internal void ApplyStyleIfPresent(ModelSession session) {
+            // The active element is checked for null before the cast, so a definition with no
+            // active element is skipped.
+            if (session.GetObjectDefinition().ActiveElement != null) {
+                session.ObjectErrors().A((IGridObject)session.GetObjectDefinition().ActiveElement, true, true);
+            }
+        }
+        internal void ClearFacilityState(ObjectDefinition definition) {
+            definition.ApplyChangesInternal(ChangeFlags.None, false);
+        }
+        internal int CountPEList(List<PropertyGroup> list) {
+            return list.Count;
+        }
+        internal PropertyGroup ItemPEList(List<PropertyGroup> list, int index) {
+            return list[index];
+        }
+        /// <summary>
+        /// String.CompareTo is culture-sensitive, and a null Name on the left side throws
+        /// NullReferenceException.
+        /// </summary>
+        internal int ComparePEByName(PropertyGroup left, PropertyGroup right) {
+            return left.Name.CompareTo(right.Name);
+        }
+        internal void ClearPEList(List<PropertyGroup> list) {
+        }
+        internal IDisposable BeginTransactionP(ObjectDefinition definition) {
+            return definition.BV().i();
+        }
+        internal int CountQDList(ContextFlags list) {
+            return list.Count;
+        }
+        internal PropertyDefinition ItemQDList(ContextFlags list, int index) {
+            return list[index];
+        }
+        internal int CompareNamedPy(PropertyDefinition left, PropertyDefinition right) {
+            // Items of different runtime types always give -1, whichever side is passed first, so
+            // a subclass never matches its base under this compare.
+            if (left.GetType() == right.GetType()) {
+                return left.Name.CompareTo(right.Name);
+            }
+            return -1;
+        }
+        internal void ClearQDList(ContextFlags list) {
+            list.j();
+        }
+        internal int CountPRList(NamedListCollection list) {
+            return list.Count;
+        }
+        internal ObjectList ItemPRList(NamedListCollection list, int index) {
+            return list[index];
+        }
+        internal int CompareInstanceNames(ObjectList left, ObjectList right) {
+            if (left.GetType() == right.GetType()) {
+                return left.InstanceName.CompareTo(right.InstanceName);
+            }
+            return -1;
+        }
+        internal void ClearPRList(NamedListCollection list) {
+        }
+        internal IDisposable BeginTransactionQ(ObjectDefinition definition) {
+            return definition.GetStates().BeginBulkUpdate();
+        }
+        internal int CountQuList(StateCollection list) {
+            return list.Count;
+        }
+        internal StateVariableDefinition ItemQuList(StateCollection list, int index) {
+            return list.GetStateAt(index);
+        }
+        internal int CompareQTByName(StateVariableDefinition left, StateVariableDefinition right) {
+            if (left.GetType() == right.GetType()) {
+                return left.Name.CompareTo(right.Name);
+            }
+            return -1;
+        }
+        internal void ClearQuList(StateCollection list) {
+            // Clearing here renumbers the states rather than emptying the list.
+            list.RenumberStates();
+        }
+        internal IDisposable BeginTransactionq(ObjectDefinition definition) {
+            return definition.GetEvents().a();
+        }
+        internal int CountHMList(EventCollection list) {
+            return list.Count;
+        }
+        internal EventDefinition ItemHMList(EventCollection list, int index) {
+            return list.A(index);
+        }
+        internal int ComparePUByName(EventDefinition left, EventDefinition right) {
+            return left.Name.CompareTo(right.Name);
+        }
+        internal void ClearHMList(EventCollection list) {
+            list.C();
+        }
+        internal int CountHNList(ExpressionFunctionList list) {
+            return list.Count;
+        }
+        internal ExpressionFunction ItemHNList(ExpressionFunctionList list, int index) {
+            return list[index];
+        }
+        internal int ComparePiByName(ExpressionFunction left, ExpressionFunction right) {
+            return left.Name.CompareTo(right.Name);
+        }
+        internal void ClearHNList(ExpressionFunctionList list) {
+        }
+        internal int CountIjList(InputParameterList list) {
+            return list.Count;
+        }
+        internal InputParameter ItemIjList(InputParameterList list, int index) {
+            return list[index];
+        }
+        internal int ComparePpByName(InputParameter left, InputParameter right) {
+            if (left.GetType() == right.GetType()) {
+                return left.Name.CompareTo(right.Name);
+            }
+            return -1;
+        }
+        internal void ClearIjList(InputParameterList list) {
+            // Clearing here rebuilds parameter indices rather than emptying the list.
+            list.UpdateIndices();
+        }
+        internal int CountBjList(RateTableCollection list) {
+            return list.Count;
+        }
+        internal RateTable ItemBjList(RateTableCollection list, int index) {
+            return list[index];
+        }
+        internal int CompareOpByName(RateTable left, RateTable right) {
+            return left.Name.CompareTo(right.Name);
+        }
+        internal void ClearBjList(RateTableCollection list) {
+        }
+        internal int CountFaList(NeuralNetworkModelCollection list) {
+            return list.Count;
+        }
+        internal NeuralNetworkModel ItemFaList(NeuralNetworkModelCollection list, int index) {
+            return list[index];
+        }
+        internal int ComparePbByName(NeuralNetworkModel left, NeuralNetworkModel right) {
+            return left.Name.CompareTo(right.Name);
+        }
+        internal void ClearFaList(NeuralNetworkModelCollection list) {
+        }
+        internal int CountBbList(bb list) {
+            return list.Count;
+        }
+        internal TokenDefinition ItemBbList(bb list, int index) {
+            return list[index];
+        }
+        internal int CompareWtByName(TokenDefinition left, TokenDefinition right) {
+            return left.Name.CompareTo(right.Name);
+        }
+        internal void ClearBbList(bb list) {
+        }
+        internal int CountSvBindingList(BindingList<ModelElement> list) {
+            return list.Count;
+        }
+        internal ModelElement ItemSvBindingList(BindingList<ModelElement> list, int index) {
+            return list[index];
+        }
+        internal int CompareSvByName(ModelElement left, ModelElement right) {
+            if (left.GetType() == right.GetType()) {
+                return left.Name.CompareTo(right.Name);
+            }
+            return -1;
+        }
+        internal int CountTcList(IList<FacilityNode> list) {
+            return list.Count;
+        }
+        internal FacilityNode ItemTcList(IList<FacilityNode> list, int index) {
+            return list[index];
+        }
+        internal int CompareXoByName(FacilityNode left, FacilityNode right) {
+            // b() is tested before the names, so two nodes with equal names still give -1 when b()
+            // is false.
+            if (!left.b(right)) {
+                return -1;
+            }
+            return left.Name.CompareTo(right.Name);
+        }
+        internal int CountTcList(IList<IExportContext2> list) {
+            return list.Count;
+        }
+        internal IExportContext2 ItemTcList(IList<IExportContext2> list, int index) {
+            return list[index];
+        }
+        /// <summary>
+        /// Yields only 0 or -1, so it can pair items that match but cannot order them. Name
+        /// equality is decided first, but for links a mismatch of either endpoint's name or of b()
+        /// returns -1 even when the link names agree.
+        /// </summary>
+        internal int CompareWvHierarchy(IExportContext2 left, IExportContext2 right) {
+            if (!left.b(right)) {
+                return -1;
+            }
+            bool sameName = left.Name.CompareTo(right.Name) == 0;
+            // The right side is cast the same way as the left, so for links both endpoints on both
+            // sides are dereferenced.
+            if (left is RouteLink) {
+                RouteLink leftLink = left as RouteLink;
+                RouteLink rightLink = right as RouteLink;
+                if (leftLink.startNode.Name.CompareTo(rightLink.startNode.Name) != 0 || !leftLink.startNode.b(rightLink.startNode)) {
+                    return -1;
+                }
+                if (leftLink.endNode.Name.CompareTo(rightLink.endNode.Name) != 0 || !leftLink.endNode.b(rightLink.endNode)) {
+                    return -1;
+                }
+            }
+            if (sameName) {
+                return 0;
+            }
+            return -1;
+        }
+        internal int CountTcList(IList<ExternalNodeElement> list) {
+            return list.Count;
+        }
+        internal ExternalNodeElement ItemTcList(IList<ExternalNodeElement> list, int index) {
+            return list[index];
+        }
+        /// <summary>
+        /// Elements are matched by id, not by name, so a renamed element still pairs with its
+        /// counterpart.
+        /// </summary>
+        internal int CompareTcByUnit(ExternalNodeElement left, ExternalNodeElement right) {
+            return left.GetId().CompareTo(right.GetId());
+        }
+        internal int CountPEList(List<ProcessElement> list) {
+            return list.Count;
+        }
+        internal ProcessElement ItemPEList(List<ProcessElement> list, int index) {
+            return list[index];
+        }
+        /// <summary>
+        /// This compare has a side effect. When both items are the same interface process (index
+        /// not -1, equal index, same object class), left takes right's InstanceName before the
+        /// names are compared. For example, with index 2 on both sides and names "A" and "B", left
+        /// is renamed "B". The return value still compares Name, not InstanceName.
+        /// </summary>
+        internal int CompareWgAndSyncName(ProcessElement left, ProcessElement right) {
+            if (left.interfaceProcessIndex != -1 && left.interfaceProcessIndex == right.interfaceProcessIndex && left.objectClass == right.objectClass && left.InstanceName != right.InstanceName) {
+                left.InstanceName = right.InstanceName;
+            }
+            return left.Name.CompareTo(right.Name);
+        }
+        internal int CountBcList(FunctionTableCollection list) {
+            return list.Count;
+        }
+        internal LookupTable ItemBcList(FunctionTableCollection list, int index) {
+            return list[index];
+        }
+        internal int CompareOmByName(LookupTable left, LookupTable right) {
+            return left.Name.CompareTo(right.Name);
+        }
+        internal void ClearBcList(FunctionTableCollection list) {
+        }
+        internal int CountJzList(TableCollection list) {
+            return list.Count;
+        }
+        internal BoundTable ItemJzList(TableCollection list, int index) {
+            return list[index];
+        }
+        internal int CompareTnByName(BoundTable left, BoundTable right) {
+            return left.Name.CompareTo(right.Name);
+        }
+        internal void ClearJzList(TableCollection list) {
+            // Clearing here renumbers the tables rather than emptying the list.
+            list.RenumberTables();
+        }
+        internal int CountGhList(ChangeoverMatrixCollection list) {
+            return list.Count;
+        }
+        internal ChangeoverMatrix ItemGhList(ChangeoverMatrixCollection list, int index) {
+            return list[index];
+        }
+        internal int ComparePzByName(ChangeoverMatrix left, ChangeoverMatrix right) {
+            return left.Name.CompareTo(right.Name);
+        }
+        internal void ClearGhList(ChangeoverMatrixCollection list) {
+        }
+        internal int CountBrList(Br list) {
+            return list.Count;
+        }
+        internal DayPattern2 ItemBrList(Br list, int index) {
+            return list[index];
+        }
+        internal int CompareOtByName(DayPattern2 left, DayPattern2 right) {
+            return left.Name.CompareTo(right.Name);
+        }
+        internal void ClearBrList(Br list) {
+        }
+        internal int CountOrList(ScheduleCollection list) {
+            return list.Count;
+        }
+        internal WorkSchedule ItemOrList(ScheduleCollection list, int index) {
+            return list[index];
+        }
+        internal int CompareSoByName(WorkSchedule left, WorkSchedule right) {
+            return left.Name.CompareTo(right.Name);
+        }
+        internal void ClearOrList(ScheduleCollection list) {
+        }
+        internal int CountBpList(TableScheduleList list) {
+            return list.Count;
+        }
+        internal TableSchedule ItemBpList(TableScheduleList list, int index) {
+            return list[index];
+        }
+        internal int CompareSoLowerByName(TableSchedule left, TableSchedule right) {
+            return left.Name.CompareTo(right.Name);
+        }
+        internal void ClearBpList(TableScheduleList list) {
+        }
+        internal ObjectDefinition GetOwnerModel(ObjectInstance instance) {
+            return instance.Parent;
+        }
+        internal IDisposable BeginTransactionR(ObjectDefinition definition) {
+            // A null definition yields null. A non-null query result must implement IDisposable or
+            // the cast throws.
+            return (IDisposable)definition?.GetQueryResult();
+        }
+        internal bool HasValueBb(LocationData? location) {
+            return location.HasValue;
+        }
+        internal bool IsNotNullPp(PropertyRowCollection rows) {
+            return rows != null;
+        }
+        /// <summary>
+        /// The end node is set before the link joins the node's inbound list, and RefreshLinks runs
+        /// last so it sees both sides.
+        /// </summary>
+        internal void LinkXnToXoA(RouteLink link, FacilityNode node) {
+            link.endNode = node;
+            node.InboundLinkList.Add(link);
+            link.RefreshLinks();
+        }
+        /// <summary>
+        /// Mirror of LinkXnToXoA for the start node and the outbound list.
+        /// </summary>
+        internal void LinkXnToXoB(RouteLink link, FacilityNode node) {
+            link.startNode = node;
+            node.OutboundLinkList.Add(link);
+            link.RefreshLinks();
+        }
+        internal bool HasXoChildren(FacilityNode node) {
+            return node.CountAllLinks() > 0;
+        }
+        /// <summary>
+        /// Compares against the enum's default member, whichever value that is.
+        /// </summary>
+        internal bool HasNonZeroTc(ExternalNodeElement element) {
+            return element.GetInputLogicType() != default(NodeInputLogicType);
+        }
+        internal bool IsTcEqualToZero(ExternalNodeElement element) {
+            return element.GetInputLogicType() == default(NodeInputLogicType);
+        }
+        internal ExternalNodeElement GetXoTcFirst(FacilityNode node) {
+            return node.ReferencedObject;
+        }
+        internal ExternalNodeElement GetXoTcSecond(FacilityNode node) {
+            return node.ReferencedObject;
+        }
+        internal bool IsNotXo(IExportContext2 context) {
+            return !(context is FacilityNode);
+        }
+        internal int CountXnSign(IExportContext2 context) {
+            // Links count 0 and every other context counts 1, so a sum of this value counts only
+            // non-link items.
+            return context is RouteLink ? 0 : 1;
+        }
+        internal void RefreshWithBuH(IParentChangeListener listener) {
+            listener.Refresh(RefreshReason.Partial);
+        }
+        internal string GetIeName(ChangeDescription change) {
+            return change.GetDescription();
+        }
+        /// <summary>
+        /// Agents that are a static parent of a population are excluded first. Any other run space
+        /// is cast to ObjectRunSpace, so a run space of another type throws InvalidCastException
+        /// rather than returning false.
+        /// </summary>
+        internal bool HasStaticParentBE(ElementRunSpace runSpace) {
+            PopulationAgent agent = runSpace as PopulationAgent;
+            if (agent != null && agent.IsAgentPopulationStaticParent) {
+                return false;
+            }
+            return ((ObjectRunSpace)runSpace).ResourceState() != null;
+        }
+        /// <summary>
+        /// ResourceState() is dereferenced without a null check. HasStaticParentBE is the test that
+        /// makes this call non-null.
+        /// </summary>
+        internal IReadOnlyList<TimedHold> GetBEAAList(ElementRunSpace runSpace) {
+            return ((ObjectRunSpace)runSpace).ResourceState().aA();
+        }
+        internal ExpressionValue CastFfToAM(TimedHold hold) {
+            // The hold node is cast to ElementRunSpace first, then to ExpressionValue. Both casts
+            // must succeed or the projection throws.
+            return (ExpressionValue)(ElementRunSpace)hold.GetHoldNode();
+        }
+        internal bool HasStaticParentBEU(ElementRunSpace runSpace) {
+            PopulationAgent agent = runSpace as PopulationAgent;
+            if (agent != null && agent.IsAgentPopulationStaticParent) {
+                return false;
+            }
+            return ((ObjectRunSpace)runSpace).ResourceState() != null;
+        }
+        /// <summary>
+        /// Same precondition as GetBEAAList. HasStaticParentBEU checks ResourceState() for null.
+        /// </summary>
+        internal IReadOnlyList<SeizeRecord> GetBEUList(ElementRunSpace runSpace) {
+            return ((ObjectRunSpace)runSpace).ResourceState().U();
+        }
+        /// <summary>
+        /// Projects the seizing entity; CastFiToAMAlt projects the record's origin instead.
+        /// </summary>
+        internal ExpressionValue CastFiToAM(SeizeRecord record) {
+            return (ExpressionValue)(ElementRunSpace)record.GetEntity();
+        }
+        /// <summary>
+        /// Unlike HasStaticParentBE, this does not require ResourceState(), because GetDQqList
+        /// reads ActiveSeizures instead.
+        /// </summary>
+        internal bool IsNotStaticParent(ElementRunSpace runSpace) {
+            PopulationAgent agent = runSpace as PopulationAgent;
+            if (agent != null && agent.IsAgentPopulationStaticParent) {
+                return false;
+            }
+            return true;
+        }
+        /// <summary>
+        /// The cast throws InvalidCastException for a run space that is not an ObjectRunSpace.
+        /// </summary>
+        internal IReadOnlyList<SeizeRecord> GetDQqList(ElementRunSpace runSpace) {
+            return ((ObjectRunSpace)runSpace).ActiveSeizures;
+        }
+        internal ExpressionValue CastFiToAMAlt(SeizeRecord record) {
+            return (ExpressionValue)(ElementRunSpace)record.GetOrigin();
+        }
+        internal bool IsNotCiNorCM(ProcessElement process) {
+            return !process.IsExcludedFromLimits() && !process.IsInUse();
+        }
+        internal string GetModelName(ObjectDefinition definition) {
+            return definition.Name;
+        }
+        internal bool IsNotPiDotted(ExpressionFunction function) {
+            return !function.IsDeprecated();
+        }
+        internal string GetPiName(ExpressionFunction function) {
+            return function.Name;
+        }
+        /// <summary>
+        /// Contains(string) is an ordinal test, so culture does not affect which names count as
+        /// dotted.
+        /// </summary>
+        internal bool IsNotDotted(string text) {
+            return !text.Contains(".");
+        }
+        /// <summary>
+        /// Use this before TrimAfterDot, which needs a dot to be present.
+        /// </summary>
+        internal bool IsDotted(string text) {
+            return text.Contains(".");
+        }
+        /// <summary>
+        /// The text must contain a dot; with none, IndexOf returns -1 and Remove throws
+        /// ArgumentOutOfRangeException. For example, "Obj.Prop" gives "Obj", and "A.B.C" gives "A",
+        /// because it cuts at the first dot.
+        /// </summary>
+        internal string TrimAfterDot(string text) {
+            return text.Remove(text.IndexOf('.'));
+        }
+        /// <summary>
+        /// int.MaxValue marks a process with no begin step.
+        /// </summary>
+        internal bool HasNonMaxCh(ProcessElement process) {
+            return process.GetBeginStepIndex() != int.MaxValue;
+        }
+        internal int GetChValue(ProcessElement process) {
+            return process.GetBeginStepIndex();
+        }
+        internal string GetWgName(ProcessElement process) {
+            return process.Name;
+        }
+        internal bool HasExpressionFormat6(ResourceLogExpression expression) {
+            return expression.DataFormat == (ExpressionDataFormat)6;
+        }
+        internal bool IsNotNullIh(ITransactionContext context) {
+            return context != null;
+        }
+        internal IDisposable LoadTransactionIh(ITransactionContext context) {
+            return context.LoadTransaction();
+        }
+        internal void ApplyPendingChanges(ObjectDefinition definition) {
+            definition.RefreshAndUpdate();
+        }
+        internal void RefreshWithBug(IParentChangeListener listener) {
+            listener.Refresh(RefreshReason.Full);
+        }
+        internal IDisposable BeginCombinedTransaction(ObjectDefinition definition) {
+            // Either entry is null when Coordinator or ObjectErrors() is null. Both transactions
+            // are opened in order c() then b().
+            return new DisposableGroup(new IDisposable[] {
+                definition.Coordinator?.ObjectErrors()?.c(),
+                definition.Coordinator?.ObjectErrors()?.b()
+            });
+        }
+        internal void ResetOwnerModel(ObjectInstance instance) {
+            instance.Br();
+        }
+        internal bool IsNotDailyRunFrequency(ImportScript script) {
+            return script.GetRunFrequency() != (RunFrequency)1;
+        }
+        internal bool CanCallCB(BoundTable table) {
+            return table.ShouldAutoImport();
+        }
+        internal bool IsNotTn(ITableBindingManager manager) {
+            return !(manager is BoundTable);
+        }
+        internal void ClearTtCollection(PropertyDefinition property) {
+            ObjectReferenceProperty reference = property as ObjectReferenceProperty;
+            // Only references in Event1 mode are cleared; other properties pass through untouched.
+            if (reference != null && reference.GetReferenceMode() == TableEventKind.Event1) {
+                reference.CYE.A(reference);
+            }
+        }
+        internal IDisposable BeginTransactionTn(BoundTable table) {
+            return table.GetTableInfo().c();
+        }
+        internal bool IsPlainSv(ModelElement element) {
+            // A plain element is anything that is not a process, a token instance or an export
+            // context.
+            return !(element is ProcessElement) && !(element is TokenInstance) && !(element is IExportContext2);
+        }
+        internal IIntelligentObject ResolveIntelligentObject(IExportContext2 context) {
+            // Fixed-class definitions hand back the wrapped fixed object rather than the instance
+            // itself. All other classes return the context unchanged.
+            if ((context.definition as ObjectDefinition).MyObjectClass == ObjectClass.Fixed) {
+                return (context as FixedObjectInstance).GetFixedObject();
+            }
+            return context;
+        }
+        internal bool IsNodeListType(ObjectList list) {
+            return list.ListType == ListType.Node;
+        }
+        internal string GetTmInstanceName(ObjectList list) {
+            return list.InstanceName;
+        }
+        internal string IdentityString(string text) {
+            return text;
+        }
+        internal ObjectDefinition CastToModel(IExportContext2 context) {
+            return context.definition as ObjectDefinition;
+        }
+        internal bool HasAnyVw(ObjectDefinition definition) {
+            return definition.Elements2.OfType<RoutingGroupElement>().Any();
+        }
+        internal string GetWvInstanceName(IExportContext2 context) {
+            return context.InstanceName;
+        }
+        /// <summary>
+        /// The groups are ordered by InstanceName with the default, culture-sensitive string
+        /// comparer. The key selector is created once and reused. The query is lazy, so names are
+        /// produced only when the result is enumerated.
+        /// </summary>
+        internal IEnumerable<string> GetSortedVwNames(IExportContext2 context) {
+            InstanceNameFormatter formatter = new InstanceNameFormatter();
+            // The formatter needs its owner before Select runs; FormatName reads it for every
+            // group.
+            formatter.Owner = context;
+            IEnumerable<RoutingGroupElement> groups = (formatter.Owner.definition as ObjectDefinition).Elements2.OfType<RoutingGroupElement>();
+            return groups
+                .OrderBy(SortKeySelector ?? (SortKeySelector = new Func<RoutingGroupElement, string>(Instance.GetVwInstanceNameA)))
+                .Select(new Func<RoutingGroupElement, string>(formatter.FormatName));
+        }
+        internal string GetVwInstanceNameA(RoutingGroupElement group) {
+            return group.InstanceName;
+        }
+        internal string GetVwInstanceNameB(RoutingGroupElement group) {
+            return group.InstanceName;
+        }
+        internal string GetVwInstanceNameC(RoutingGroupElement group) {
+            return group.InstanceName;
+        }
+        internal IScenarioResult ToScenarioResultA(StatisticsReturnValue value) {
+            return value;
+        }
+        internal IScenarioResult ToScenarioResultB(StatisticsReturnValue value) {
+            return value;
+        }
+        /// <summary>
+        /// Writes one trace line to both Trace and Console. The time uses G17 so the double
+        /// round-trips exactly; 12.5 prints as "12.5". With a token the line reads like "12.5 :
+        /// Entity 3 @ 'Server1' running 'Proc' with token 7 at step 'Delay' : msg".
+        /// </summary>
+        internal void WriteTraceLine(double time, TokenRunSpace2 tokenRunSpace, ScopeKind scope, string message) {
+            string timeText = time.ToString("G17");
+            string line;
+            if (tokenRunSpace != null) {
+                ModelStep step = tokenRunSpace.traceInfo;
+                ProcessElement process = tokenRunSpace.GetOwner()?.ElementDefinition as ProcessElement;
+                TravelingEntity entity = tokenRunSpace.ParentOverride as TravelingEntity;
+                IExportContext2 owner = tokenRunSpace.GetOwner()?.ParentRunSpace?.ElementDefinition as IExportContext2;
+                string entityNumber = null;
+                if (entity != null) {
+                    entityNumber = ((ObjectRunSpace)entity).ShouldReportStatistics().ToString();
+                }
+                // Without a traveling entity on the token, the line says "No Entity" in place of a
+                // number.
+                string entityText = entityNumber == null ? "No Entity" : string.Format("Entity {0}", entityNumber);
+                string ownerName = owner?.InstanceName;
+                string processName = process?.InstanceName;
+                string stepName = step != null ? step.InstanceName : null;
+                // A null step name formats as empty text, so the line shows '' for the step.
+                // Missing object and process names print placeholders instead.
+                line = string.Format("{0} : {1} @ '{2}' running '{3}' with token {4} at step '{5}' : {6}",
+                    timeText,
+                    entityText,
+                    ownerName ?? "[No object]",
+                    processName ?? "[No process]",
+                    tokenRunSpace.TokenNumber().ToString(),
+                    stepName,
+                    message);
+            } else {
+                // Without a token only the time and message appear, followed by a trailing space.
+                line = string.Format("{0} : {1} ", timeText, message);
+            }
+            // Both sinks get the same text, so console runs and trace listeners see identical
+            // lines.
+            Trace.WriteLine(line);
+            Console.WriteLine(line);
+        }
+        internal DirectoryResolver GetPythonScriptsSet(ServiceContainer services) {
+            return DirectoryResolver.A("PythonScripts", null);
+        }
+    }
+    /// <summary>
+    /// Static fields on a generic type are separate for each closed type, so every T and TOther
+    /// pair has its own caches and its own Instance.
+    /// </summary>
+    [Serializable]
+    private sealed class ListAccessorCache<T, TOther> {
+        public static ItemRanker<IList<T>> SortableListCache;
+        public static ItemLocator<T, IList<T>> ListItemCache;
+        public static readonly ListAccessorCache<T, TOther> Instance = new ListAccessorCache<T, TOther>();
+        public ListAccessorCache() {
+        }
+        internal int CountListT0(IList<T> list) {
+            return list.Count;
+        }
+        internal T ItemListT0(IList<T> list, int index) {
+            return list[index];
+        }
+    }
+    private sealed class ChangeClosure {
+        public BoundTable Node;
+        public ChangeClosure() {
+        }
+        /// <summary>
+        /// Node is captured when the closure is built and raised for whichever definition is passed
+        /// later.
+        /// </summary>
+        internal void InvokeNodeCallback(ObjectDefinition definition) {
+            definition.RaiseStateChanged(Node);
+        }
+    }
+    private sealed class OtherModelFilter {
+        public ObjectDefinition Model;
+        public OtherModelFilter() {
+        }
+        internal bool IsOtherModelInState(ObjectDefinition definition) {
+            // Selects other definitions in the Gamma relation to Model; Model itself is always
+            // excluded.
+            return definition.GetInheritanceRelation(Model) == DefinitionRelation.Gamma && definition != Model;
+        }
+    }
+    private sealed class ExpressionNameFilter {
+        public string Prefix;
+        public ExpressionNameFilter() {
+        }
+        internal bool StartsWithPrefix(string text) {
+            // The match ignores case, and RemovePrefix then drops Prefix.Length characters without
+            // looking at case. For example, prefix "abc" on "ABCdef" gives "def".
+            return text.StartsWith(Prefix, StringComparison.InvariantCultureIgnoreCase);
+        }
+        /// <summary>
+        /// Call only on text that StartsWithPrefix accepted; shorter text makes Remove throw
+        /// ArgumentOutOfRangeException.
+        /// </summary>
+        internal string RemovePrefix(string text) {
+            return text.Remove(0, Prefix.Length);
+        }
+    }
+    private sealed class NameMatchFilter {
+        public string Pattern;
+        public NameMatchFilter() {
+        }
+        internal bool MatchesPattern(AutoCompleteChoice choice) {
+            return StringExtensions.IsSameIgnoreCaseAlt(choice.GetLabel(), Pattern);
+        }
+    }
+    private sealed class ReferenceCollector {
+        public ReferencedObjectCollector Collector;
+        public ReferenceCollector() {
+        }
+        internal void CollectReferences(IParentChangeListener listener) {
+            listener.CollectReferencedObjects(Collector);
+        }
+    }
+    private sealed class ModelXmlWriter {
+        public XmlWriter Writer;
+        public ObjectDefinition Model;
+        public ModelXmlWriter() {
+        }
+        internal void WriteIe(ChangeDescription change) {
+            change.WriteXml(Writer);
+        }
+        internal void WriteIF(StringReplacementChange change) {
+            change.WriteXml(Writer);
+        }
+        internal void WriteModelStream(Stream stream) {
+            Model.pathManager.WriteTo(stream);
+        }
+    }
+    private sealed class ProcessXmlWriter {
+        public ProcessElement Owner;
+        public ProcessXmlWriter() {
+        }
+        internal void WriteOwnerElement(XmlWriter writer, ItemsDocumentWriter documentWriter) {
+            Owner.WriteProcessXml(writer, documentWriter);
+        }
+    }
+    private sealed partial class ElementLoadState {
+        /// <summary>
+        /// These fields must be set before any read callback runs; the handlers read Reader, Model
+        /// and Parser instead of taking them as arguments.
+        /// </summary>
+        public XmlReader Reader;
+        public ObjectDefinition Model;
+        public XmlReadContext Parser;
+        public string Name7;
+        public Action<Image> ImageCallback;
+        public Action<bool> BoolCallbackA;
+        public Action<bool> BoolCallbackB;
+        public Action<bool> BoolCallbackC;
+        public Action<bool> BoolCallbackD;
+        public Action<bool> BoolCallbackE;
+        public XmlFormatter.ReadAttributesHandler ReaderCallbackA;
+        public Action<bool> BoolCallbackF;
+        public Action<string> StringCallback;
+        public Func<XmlReader, XmlReadContext, bool> ReaderParseCallback;
+        public XmlReadContext.esl ParserCallback;
+        public XmlFormatter.ReadBodyHandler ParseCallbackA;
+        public XmlFormatter.ReadAttributesHandler ReaderCallbackB;
+        public XmlFormatter.ReadBodyHandler ParseCallbackB;
+        public XmlFormatter.ReadBodyHandler ParseCallbackC;
+        public Action<string, Stream> StreamCallback;
+        public ElementLoadState() {
+        }
+        internal void ReadChallenge(XmlReader reader) {
+            // A missing or empty Challenge attribute leaves the stored value unchanged.
+            string challenge = Reader.GetAttribute("Challenge");
+            if (!string.IsNullOrEmpty(challenge)) {
+                Model.author2 = challenge;
+            }
+        }
+        /// <summary>
+        /// Replaces the author name with the element's text and always reports the element as
+        /// consumed.
+        /// </summary>
+        internal bool ReadContentString(XmlReader reader) {
+            Model.authorName = reader.ReadContentAsString();
+            return true;
+        }
+        internal bool ReadImageData(XmlReader reader) {
+            byte[] imageBytes;
+            bool result = XmlFormatter.ReadImageBytes(reader, Parser, out imageBytes, ImageCallback ?? (ImageCallback = new Action<Image>(this.SetImage)));
+            // IconData is overwritten only when bytes were read, so a missing image keeps the old
+            // bytes. The Image itself arrives through SetImage.
+            if (imageBytes != null) {
+                Model.IconData = imageBytes;
+            }
+            return result;
+        }
+        internal void SetImage(Image image) {
+            Model.Icon = image;
+        }
+        internal void ReadFlags(XmlReader reader) {
+            // Each delegate is created on first use and cached in a field, so one load state
+            // allocates each callback only once.
+            XmlFormatter.ReadBoolAttribute(reader, "ParseElementFunctionsInExpressionsLast", BoolCallbackA ?? (BoolCallbackA = new Action<bool>(this.SetFlagA)));
+            XmlFormatter.ReadBoolAttribute(reader, "ParseNonEntityAssociatedObjectForPropertyReference", BoolCallbackB ?? (BoolCallbackB = new Action<bool>(this.SetFlagB)));
+            XmlFormatter.ReadBoolAttribute(reader, "AllowInteractiveEntryOfNonStandardElementNames", BoolCallbackC ?? (BoolCallbackC = new Action<bool>(this.SetFlagC)));
+            XmlFormatter.ReadBoolAttribute(reader, "ParsePropertiesForObjectTypeForAutoCreatedObjectsFirst", BoolCallbackD ?? (BoolCallbackD = new Action<bool>(this.SetFlagD)));
+            XmlFormatter.ReadBoolAttribute(reader, "ParseParentObjectWithFallbackToExpressionParent", BoolCallbackE ?? (BoolCallbackE = new Action<bool>(this.SetFlagE)));
+        }
+        internal void SetFlagA(bool value) {
+            Model.SetImported(value);
+        }
+        internal void SetFlagB(bool value) {
+            Model.SetValidated(value);
+        }
+        internal void SetFlagC(bool value) {
+            Model.SetLocked(value);
+        }
+        internal void SetFlagD(bool value) {
+            Model.SetMigrated(value);
+        }
+        internal void SetFlagE(bool value) {
+            Model.SetArchived(value);
+        }
+        /// <summary>
+        /// Changes are appended in document order. A null from ReadChange returns false and adds
+        /// nothing.
+        /// </summary>
+        internal bool ReadIeElement(XmlReader reader) {
+            ChangeDescription change = ChangeDescription.ReadChange(Reader);
+            if (change != null) {
+                Model.changeDescriptions.Add(change);
+                return true;
+            }
+            return false;
+        }
+        /// <summary>
+        /// Deferred replacements are kept in document order, the same way as change history.
+        /// </summary>
+        internal bool ReadIFElement(XmlReader reader) {
+            StringReplacementChange change = StringReplacementChange.ReadChange(Reader);
+            if (change != null) {
+                Model.deferredAssignments.Add(change);
+                return true;
+            }
+            return false;
+        }
+        internal bool ReadDotElement(XmlReader reader) {
+            return XmlFormatter.ReadSimpleElement(reader, dot, ReaderCallbackA ?? (ReaderCallbackA = new XmlFormatter.ReadAttributesHandler(this.ReadSelectionElement)), (XmlFormatter.ReadBodyHandler)null);
+        }
+        /// <summary>
+        /// The flag holder starts false, so a missing ExplicitSelection attribute reads as not
+        /// explicit.
+        /// </summary>
+        internal void ReadSelectionElement(XmlReader reader) {
+            FlagHolder holder = new FlagHolder();
+            string name = reader.GetAttribute("Name");
+            holder.EJB = false;
+            XmlFormatter.ReadBoolAttribute(reader, "ExplicitSelection", new Action<bool>(holder.A));
+            ObjectDefinition definition = Parser.A(name, Parser, (ProjectInfo)null, false, true);
+            // A definition is used only when the name resolves and no element with its id is
+            // already in the model. This keeps a type from being added twice.
+            if (definition != null && Model.FindById(definition.GetModelId()) == null) {
+                // Only explicit selections are recorded in explicitlySelectedObjects, but every
+                // resolved, new definition is passed to B.
+                if (holder.EJB) {
+                    Model.explicitlySelectedObjects.Add(definition);
+                }
+                Model.GetQueryHelper().B(definition);
+            }
+        }
+    }
+}

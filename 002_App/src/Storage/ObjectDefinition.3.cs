@@ -1,0 +1,451 @@
+using System;
+using System.Collections.Generic;
+using PropertyGrid;
+
+using ElementDefinition = LogExpressions.ElementDefinition;
+using ResourceLogExpression = Tables.ResourceLogExpression;
+using ResourceStateLogExpression = Tables.ResourceStateLogExpression;
+using ResourceCapacityLogExpression = Tables.ResourceCapacityLogExpression;
+using ResourceInfoLogExpression = Tables.ResourceInfoLogExpression;
+using TransporterLogExpression = Tables.TransporterLogExpression;
+using TaskLogExpression = LogExpressions.TaskLogExpression;
+using IExpressionColumn = LogExpressions.IExpressionColumn;
+using StateObservationExpression = LogExpressions.StateObservationExpression;
+using TallyLogExpression = LogExpressions.TallyLogExpression;
+using PeriodicOutputStatisticLogExpression = LogExpressions.PeriodicOutputStatisticLogExpression;
+using PeriodicStateStatisticLogExpression = LogExpressions.PeriodicStateStatisticLogExpression;
+using PeriodicTallyLogExpression = LogExpressions.PeriodicTallyLogExpression;
+using ConstraintExpression = Experimentation.ConstraintExpression;
+using MaterialUsageLogExpression = Experimentation.MaterialUsageLogExpression;
+using InventoryReviewLogExpression = Experimentation.InventoryReviewLogExpression;
+
+using NestingCounter = Support.NestingCounter;
+using ServiceContainer = Constraints.ServiceContainer;
+using ModelSession = App.Experiments.ModelSession;
+using ResourceLogManager = Localization.ResourceLogManager;
+using ReportModel = ReplicationRunner.ReportModel;
+using LocationData = Schedules.LocationData;
+using PropertyRowCollection = Properties2.PropertyRowCollection;
+using StringReplacementChange = AllocationModel.StringReplacementChange;
+using ChangeDescription = AllocationModel.ChangeDescription;
+using CallbackSource = Calendars.CallbackSource;
+using ModelHelperAddInManager = ModelHelpers.ModelHelperAddInManager;
+using PlanAdapter = AllocationModel.PlanAdapter;
+using ComparisonWarningTable = PeriodicStatistics.ComparisonWarningTable;
+using ResultsWriter = Xml.ResultsWriter;
+using StatisticsSettings = Xml.StatisticsSettings;
+using ScriptContentBuilder = Xml.ScriptContentBuilder;
+using ExternalNodeCollection = App.Collections.ExternalNodeCollection;
+using ModelElementList = App.Collections.ModelElementList;
+using NetworkElement = App.Inventory.NetworkElement;
+using NetworkDefinition = App.Inventory.NetworkDefinition;
+using ResourceStrings = Localization.ResourceStrings;
+using FacilityNode = Nodes.FacilityNode;
+using RouteLink = Nodes.RouteLink;
+using ProcessElement = Definitions.ProcessElement;
+using TokenInstance = Definitions.TokenInstance;
+using ChangeoverMatrixCollection = Constraints.ChangeoverMatrixCollection;
+using FunctionTableCollection = Schedules.FunctionTableCollection;
+using ExpressionPickupLog = Properties.ExpressionPickupLog;
+using ResourceStateLogExpressionList = Properties.ResourceStateLogExpressionList;
+using ResourceCapacityLogExpressionList = AllocationModel.ResourceCapacityLogExpressionList;
+using ResourceInfoLogExpressionList = AllocationModel.ResourceInfoLogExpressionList;
+using TaskLogExpressionCollection = PeriodicStatistics.TaskLogExpressionCollection;
+using MapHeaderBlock = PeriodicStatistics.MapHeaderBlock;
+using ConstraintExpressionList = Allocation.ConstraintExpressionList;
+using TransporterLogExpressions = ModelHelpers.TransporterLogExpressions;
+using MaterialUsageLogExpressions = PeriodicStatistics.MaterialUsageLogExpressions;
+using InventoryReviewLogExpressions = Allocation.InventoryReviewLogExpressions;
+using StateObservationExpressions = PeriodicStatistics.StateObservationExpressions;
+using TallyLogExpressionCollection = PeriodicStatistics.TallyLogExpressionCollection;
+using PeriodicOutputStatisticLogExpressions = PeriodicStatistics.PeriodicOutputStatisticLogExpressions;
+using PeriodicStateStatisticLogExpressions = PeriodicStatistics.PeriodicStateStatisticLogExpressions;
+using PeriodicTallyLogExpressions = PeriodicStatistics.PeriodicTallyLogExpressions;
+using PropertyBagDefinition = Bindings.ObjectDefinition;
+using ElementScope = Dorvetec.DorvetecEnums.ElementScope;
+using NetworkLinksType = Dorvetec.DorvetecEnums.NetworkLinksType;
+
+namespace Storage
+{
+    internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, GalteZa.IElementObjects, GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>, GalteZa.IDorvetecCollection<GalteZa.IElementObject>, IEnumerable<GalteZa.IElementObject>, System.Collections.IEnumerable, GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>, GalteZa.IFacility, GalteZa.IIntelligentObjects, GalteZa.INamedDorvetecCollection<GalteZa.IIntelligentObject>, GalteZa.IDorvetecCollection<GalteZa.IIntelligentObject>, IEnumerable<GalteZa.IIntelligentObject>, GalteZa.IExperiments, GalteZa.INamedDorvetecCollection<GalteZa.IExperiment>, GalteZa.IDorvetecCollection<GalteZa.IExperiment>, IEnumerable<GalteZa.IExperiment>, GalteZa.INamedMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IRunSetup, GalteZa.Extensions.IGenericQuery
+    {
+        private string author = string.Empty;
+        private readonly Dictionary<string, ResourceLogExpression> tagDictionary = new Dictionary<string, ResourceLogExpression>();
+        private readonly Dictionary<string, TaskLogExpression> stateDictionary = new Dictionary<string, TaskLogExpression>();
+        public readonly List<ChildDefinition> Subdefinitions = new List<ChildDefinition>();
+
+        private Guid definitionGuid = Guid.Empty;
+
+        /// <summary>
+        /// Define any custom code for returning the class definition
+        /// </summary>
+        public virtual ObjectDefinition CreateNewBaseClassDefinition()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// These two counters have no exit action, unlike the counters the constructors create with
+        /// handlers.
+        /// </summary>
+        private readonly NestingCounter eventHub = new NestingCounter(null);
+        public readonly NestingCounter PendingEvents = new NestingCounter(null);
+        private readonly System.Collections.Generic.HashSet<ObjectDefinition> explicitlySelectedObjects = new System.Collections.Generic.HashSet<ObjectDefinition>();
+        private readonly System.Collections.Generic.List<LocationData?> nodeTimes=new System.Collections.Generic.List<LocationData?>();
+        private readonly System.Collections.Generic.List<PropertyRowCollection> initialValuesOverrides=new System.Collections.Generic.List<PropertyRowCollection>();
+        private readonly System.Collections.Generic.Stack<ObjectDefinition> definitionStack=new System.Collections.Generic.Stack<ObjectDefinition>();
+        private string categoryName = string.Empty;
+        private string description = string.Empty;
+        private readonly Dictionary<string, object> cache = new Dictionary<string, object>();
+        private List<StringReplacementChange> deferredAssignments = new List<StringReplacementChange>();
+        private List<ChangeDescription> changeDescriptions = new List<ChangeDescription>();
+        /// <summary>
+        /// Starts at 1, not 0.
+        /// </summary>
+        private int instanceCounter = 1;
+        private bool automaticBoundTableLogExporting = true;
+        private int availableForExpressRevision = -1;
+        private bool isPublished = true;
+        private bool isImported = true;
+        private bool isExportable = true;
+        private bool isDefault = true;
+        private double comparisonTolerance = 1e-09;
+        private double pivotY = 1e-12;
+        private readonly object folderLock = new object();
+        private readonly object archiveLock = new object();
+        private string savedName = "";
+
+        /// <summary>
+        /// Builds the root definition with a caller-supplied id. Order matters: the guards and
+        /// publishers come first, then InitializeDefinition creates the log collections, then the
+        /// tables are bound, then the global network is added, then the schema is defined. Moving
+        /// DefineSchema or the network above the tables would run them before the logs exist.
+        /// </summary>
+        protected ObjectDefinition(string definitionName, ModelSession session, Guid definitionId, ServiceContainer appContext = null)
+            : base(definitionName, appContext ?? session.GetAppContext())
+        {
+            BusyGuard = new NestingCounter(new Action(OnBusyGuardExit));
+            classRegistry = new CallbackSource(this);
+            constraintSettings = new NestingCounter(new Action(OnConstraintSettingsExit));
+            listChangeGuard = new NestingCounter(new Action(OnListChangeGuardExit));
+            cacheGuard = new NestingCounter(new Action(OnCacheGuardExit));
+            animationLayout = new ModelHelperAddInManager(this);
+            randomStreams = new PlanAdapter(this);
+            graphicsSettings = new ComparisonWarningTable(this);
+            conveyorSettings = new ResultsWriter(this);
+            portSettings = new StatisticsSettings(this);
+            libraryWriter = new ScriptContentBuilder(this);
+            // Each `??=` fills a static DelegateCache slot only while it is null. The first
+            // construction creates the selector delegate, and every later definition reuses that
+            // same instance. Only the resource usage and task publishers (A and D) get capture and
+            // restore callbacks; the others pass null for both.
+            elementPublisherA = new LogExpressionEventSource<ResourceLogExpression>(this, getAnimationSettings(), DelegateCache.TcItemsSelector ??= DelegateCache.Instance.SelectTcItems, CaptureResourceLogValue, RestoreResourceLogValue);
+            elementPublisherB = new LogExpressionEventSource<ResourceStateLogExpression>(this, getTagCollection(), DelegateCache.TbItemsSelector ??= DelegateCache.Instance.SelectTbItems, null, null);
+            elementPublisherC = new LogExpressionEventSource<ResourceCapacityLogExpression>(this, getDataCollection(), DelegateCache.TaItemsSelector ??= DelegateCache.Instance.SelectTaItems, null, null);
+            elementPublisherD = new LogExpressionEventSource<TaskLogExpression>(this, getStateCollection(), DelegateCache.ScItemsSelector ??= DelegateCache.Instance.SelectScItems, CaptureTaskLogValue, RestoreTaskLogValue);
+            elementPublisherE = new LogExpressionEventSource<IExpressionColumn>(this, getStatisticsSettings(), DelegateCache.SdItemsSelector ??= DelegateCache.Instance.SelectSdItems, null, null);
+            elementPublisherF = new LogExpressionEventSource<ResourceInfoLogExpression>(this, getSourceCollection(), DelegateCache.TBItemsSelector ??= DelegateCache.Instance.SelectTBItems, null, null);
+            elementPublisherG = new LogExpressionEventSource<ConstraintExpression>(this, getExpressionStore(), DelegateCache.SyItemsSelector ??= DelegateCache.Instance.SelectSyItems, null, null);
+            elementPublisherH = new LogExpressionEventSource<TransporterLogExpression>(this, getResourceSettings(), DelegateCache.TYItemsSelector ??= DelegateCache.Instance.SelectTYItems, null, null);
+            elementPublisherI = new LogExpressionEventSource<MaterialUsageLogExpression>(this, getViewSettings(), DelegateCache.SzItemsSelector ??= DelegateCache.Instance.SelectSzItems, null, null);
+            elementPublisherJ = new LogExpressionEventSource<InventoryReviewLogExpression>(this, getTaskSettings(), DelegateCache.SZItemsSelector ??= DelegateCache.Instance.SelectSZItems, null, null);
+            elementPublisherK = new LogExpressionEventSource<StateObservationExpression>(this, GetResourceCollection(), DelegateCache.SbItemsSelector ??= DelegateCache.Instance.SelectSbItems, null, null);
+            elementPublisherL = new LogExpressionEventSource<TallyLogExpression>(this, GetNodeCollection(), DelegateCache.SCItemsSelector ??= DelegateCache.Instance.SelectSCItems, null, null);
+            elementPublisherM = new LogExpressionEventSource<PeriodicOutputStatisticLogExpression>(this, GetLinkCollection(), DelegateCache.SAItemsSelector ??= DelegateCache.Instance.SelectSAItems, null, null);
+            elementPublisherN = new LogExpressionEventSource<PeriodicStateStatisticLogExpression>(this, GetRouteCollection(), DelegateCache.SaItemsSelector ??= DelegateCache.Instance.GetElementSetS, null, null);
+            elementPublisherO = new LogExpressionEventSource<PeriodicTallyLogExpression>(this, GetPathCollection(), DelegateCache.SBItemsSelector ??= DelegateCache.Instance.GetObjectSetS, null, null);
+            Nodes = new ExternalNodeCollection(this);
+            // The root passes true for initialized and has no parent. The derived constructor
+            // passes false and a parent.
+            InitializeDefinition(session, definitionId, true, null);
+            // The tables are built after InitializeDefinition because it creates the collection
+            // objects that each table is paired with. Each table is also paired with the publisher
+            // of the same element type built above, so the two lists must stay in step: table N
+            // uses collection N and publisherN.
+            statisticsTable = new ElementListBinding<ResourceLogExpression>("Resource Usage Log", this, DelegateCache.CuObjectSelector1 ??= DelegateCache.Instance.ProjectCuFirst, getAnimationSettings(), elementPublisherA, DelegateCache.CiObjectSelector1 ??= DelegateCache.Instance.ProjectCiFirst);
+            eventTable = new ElementListBinding<ResourceStateLogExpression>("Resource State Log", this, DelegateCache.CuObjectSelector2 ??= DelegateCache.Instance.ProjectCuSecond, getTagCollection(), elementPublisherB, DelegateCache.CiObjectSelector2 ??= DelegateCache.Instance.ProjectCiSecond);
+            stateTable = new ElementListBinding<ResourceCapacityLogExpression>("Resource Capacity Log", this, DelegateCache.CuObjectSelector3 ??= DelegateCache.Instance.ProjectCuThird, getDataCollection(), elementPublisherC, DelegateCache.CiObjectSelector3 ??= DelegateCache.Instance.ProjectCiThird);
+            counterTable = new ElementListBinding<TaskLogExpression>("Task Log", this, DelegateCache.CuObjectSelector4 ??= DelegateCache.Instance.ProjectCuFourth, getStateCollection(), elementPublisherD, DelegateCache.CiObjectSelector4 ??= DelegateCache.Instance.ProjectCiFourth);
+            timerTable = new ElementListBinding<IExpressionColumn>("Task State Log", this, DelegateCache.CuObjectSelector5 ??= DelegateCache.Instance.ProjectCuFifth, getStatisticsSettings(), elementPublisherE, DelegateCache.CiObjectSelector5 ??= DelegateCache.Instance.ProjectCiFifth);
+            queueTable = new ElementListBinding<ResourceInfoLogExpression>("Resource Info Log", this, DelegateCache.CuObjectSelector6 ??= DelegateCache.Instance.ProjectCuSixth, getSourceCollection(), elementPublisherF, DelegateCache.CiObjectSelector6 ??= DelegateCache.Instance.ProjectCiSixth);
+            resourceTable = new ElementListBinding<ConstraintExpression>("Constraint Log", this, DelegateCache.CuObjectSelector7 ??= DelegateCache.Instance.ProjectCuSeventh, getExpressionStore(), elementPublisherG, DelegateCache.CiObjectSelector7 ??= DelegateCache.Instance.ProjectCiSeventh);
+            entityTable = new ElementListBinding<TransporterLogExpression>("Transporter Usage Log", this, DelegateCache.CuObjectSelector8 ??= DelegateCache.Instance.ProjectCuEighth, getResourceSettings(), elementPublisherH, DelegateCache.CiObjectSelector8 ??= DelegateCache.Instance.ProjectCiEighth);
+            routeTable = new ElementListBinding<MaterialUsageLogExpression>("Material Usage Log", this, DelegateCache.CuObjectSelector9 ??= DelegateCache.Instance.ProjectCuNinth, getViewSettings(), elementPublisherI, DelegateCache.CiObjectSelector9 ??= DelegateCache.Instance.ProjectCiNinth);
+            valueTable = new ElementListBinding<InventoryReviewLogExpression>("Inventory Review Log", this, DelegateCache.CuObjectSelector10 ??= DelegateCache.Instance.ProjectCuTenth, getTaskSettings(), elementPublisherJ, DelegateCache.CiObjectSelector10 ??= DelegateCache.Instance.ProjectCiTenth);
+            flagTable = new ElementListBinding<StateObservationExpression>("State Observation Log", this, DelegateCache.CuObjectSelector11 ??= DelegateCache.Instance.ProjectCuEleventh, GetResourceCollection(), elementPublisherK, DelegateCache.CiObjectSelector11 ??= DelegateCache.Instance.ProjectCiEleventh);
+            summaryTable = new ElementListBinding<TallyLogExpression>("Tally Observation Log", this, DelegateCache.CuObjectSelector12 ??= DelegateCache.Instance.ProjectCuTwelfth, GetNodeCollection(), elementPublisherL, DelegateCache.CiObjectSelector12 ??= DelegateCache.Instance.ProjectCiTwelfth);
+            logTable = new ElementListBinding<PeriodicOutputStatisticLogExpression>("Periodic Output Statistic Log", this, DelegateCache.CuObjectSelector13 ??= DelegateCache.Instance.ProjectCuThirteenth, GetLinkCollection(), elementPublisherM, DelegateCache.CiObjectSelector13 ??= DelegateCache.Instance.ProjectCiThirteenth);
+            metricTable = new ElementListBinding<PeriodicStateStatisticLogExpression>("Periodic State Statistic Log", this, DelegateCache.CuObjectSelector14 ??= DelegateCache.Instance.ProjectCuFourteenth, GetRouteCollection(), elementPublisherN, DelegateCache.CiObjectSelector14 ??= DelegateCache.Instance.ProjectCiFourteenth);
+            historyTable = new ElementListBinding<PeriodicTallyLogExpression>("Periodic Tally Statistic Log", this, DelegateCache.CuObjectSelector15 ??= DelegateCache.Instance.ProjectCuFifteenth, GetPathCollection(), elementPublisherO, DelegateCache.CiObjectSelector15 ??= DelegateCache.Instance.ProjectCiFifteenth);
+            // Every root definition gets a public global network. It uses the shared global-scope
+            // network definition found through this definition's Context.
+            NetworkElement globalNetwork = AddElement<NetworkElement>(NetworkDefinition.FindDefinition(NetworkDefinition.GlobalScope, Context), ElementScope.Public);
+            globalNetwork.Description = ResourceStrings.DescriptionForGlobal();
+            // The links type is stored as the enum's string form, so this assigns the text of
+            // AllLinks rather than the enum value.
+            globalNetwork.LinksType().ValueString = NetworkLinksType.AllLinks.ToString();
+            // Schema definition runs under a suspension scope. Any notifications it would raise
+            // are held until the scope is disposed at the closing brace.
+            using (BeginSuspension())
+            {
+                DefineSchema();
+            }
+            // Records creation time as the current UTC time from the default author's clock. It
+            // runs after the schema exists, as the last step.
+            TryDefer(ResolveDefaultAuthor().GetClock().RightNowUTC);
+        }
+
+        /// <summary>
+        /// Builds a definition derived from parentClass. Unlike the root constructor, the whole
+        /// body runs inside one suspension scope, so nothing set up here is announced piecemeal. It
+        /// always gets a fresh Guid, so two definitions derived from the same parent never share an
+        /// id.
+        /// </summary>
+        public ObjectDefinition(string name, ModelSession session, ObjectDefinition parentClass, ServiceContainer appContext = null)
+            : base(name, appContext ?? session.GetAppContext())
+        {
+            using (BeginSuspension())
+            {
+                // The derived form registers its own exit handlers for BusyGuard, listChangeGuard
+                // and cacheGuard. constraintSettings uses the same handler as the root.
+                BusyGuard = new NestingCounter(new Action(OnDerivedBusyGuardExit));
+                classRegistry = new CallbackSource(this);
+                constraintSettings = new NestingCounter(new Action(OnConstraintSettingsExit));
+                listChangeGuard = new NestingCounter(new Action(OnDerivedListChangeGuardExit));
+                cacheGuard = new NestingCounter(new Action(OnDerivedCacheGuardExit));
+                animationLayout = new ModelHelperAddInManager(this);
+                randomStreams = new PlanAdapter(this);
+                graphicsSettings = new ComparisonWarningTable(this);
+                conveyorSettings = new ResultsWriter(this);
+                portSettings = new StatisticsSettings(this);
+                libraryWriter = new ScriptContentBuilder(this);
+                // Same shape as the root constructor, but every publisher takes a separate set of
+                // cached selectors (the ...B slots). The resource usage and task publishers use
+                // the Derived capture and restore callbacks.
+                elementPublisherA = new LogExpressionEventSource<ResourceLogExpression>(this, getAnimationSettings(), DelegateCache.TcItemsSelectorB ??= DelegateCache.Instance.GetTypeSetH, CaptureDerivedResourceLogValue, RestoreDerivedResourceLogValue);
+                elementPublisherB = new LogExpressionEventSource<ResourceStateLogExpression>(this, getTagCollection(), DelegateCache.TbItemsSelectorB ??= DelegateCache.Instance.GetTypeSetI, null, null);
+                elementPublisherC = new LogExpressionEventSource<ResourceCapacityLogExpression>(this, getDataCollection(), DelegateCache.TaItemsSelectorB ??= DelegateCache.Instance.GetTypeSetJ, null, null);
+                elementPublisherD = new LogExpressionEventSource<TaskLogExpression>(this, getStateCollection(), DelegateCache.ScItemsSelectorB ??= DelegateCache.Instance.GetSortSetJ, CaptureDerivedTaskLogValue, RestoreDerivedTaskLogValue);
+                elementPublisherE = new LogExpressionEventSource<IExpressionColumn>(this, getStatisticsSettings(), DelegateCache.SdItemsSelectorB ??= DelegateCache.Instance.GetSortSetK, null, null);
+                elementPublisherF = new LogExpressionEventSource<ResourceInfoLogExpression>(this, getSourceCollection(), DelegateCache.TBItemsSelectorB ??= DelegateCache.Instance.GetTypeSetK, null, null);
+                elementPublisherG = new LogExpressionEventSource<ConstraintExpression>(this, getExpressionStore(), DelegateCache.SyItemsSelectorB ??= DelegateCache.Instance.GetDorvetecSetK, null, null);
+                elementPublisherH = new LogExpressionEventSource<TransporterLogExpression>(this, getResourceSettings(), DelegateCache.TYItemsSelectorB ??= DelegateCache.Instance.GetTypeSetL, null, null);
+                elementPublisherI = new LogExpressionEventSource<MaterialUsageLogExpression>(this, getViewSettings(), DelegateCache.SzItemsSelectorB ??= DelegateCache.Instance.GetDorvetecSetL, null, null);
+                elementPublisherJ = new LogExpressionEventSource<InventoryReviewLogExpression>(this, getTaskSettings(), DelegateCache.SZItemsSelectorB ??= DelegateCache.Instance.GetDorvetecSetM, null, null);
+                elementPublisherK = new LogExpressionEventSource<StateObservationExpression>(this, GetResourceCollection(), DelegateCache.SbItemsSelectorB ??= DelegateCache.Instance.GetSortSetM, null, null);
+                elementPublisherL = new LogExpressionEventSource<TallyLogExpression>(this, GetNodeCollection(), DelegateCache.SCItemsSelectorB ??= DelegateCache.Instance.GetSortSetN, null, null);
+                elementPublisherM = new LogExpressionEventSource<PeriodicOutputStatisticLogExpression>(this, GetLinkCollection(), DelegateCache.SAItemsSelectorB ??= DelegateCache.Instance.GetSortSetO, null, null);
+                elementPublisherN = new LogExpressionEventSource<PeriodicStateStatisticLogExpression>(this, GetRouteCollection(), DelegateCache.SaItemsSelectorB ??= DelegateCache.Instance.GetElementSetO, null, null);
+                elementPublisherO = new LogExpressionEventSource<PeriodicTallyLogExpression>(this, GetPathCollection(), DelegateCache.SBItemsSelectorB ??= DelegateCache.Instance.GetObjectSetO, null, null);
+                // When no parent is given, CreateNewBaseClassDefinition is asked for one. Its base
+                // version returns null, so only an override can supply a parent here.
+                if (parentClass == null)
+                {
+                    parentClass = CreateNewBaseClassDefinition();
+                }
+                Nodes = new ExternalNodeCollection(this);
+                // The derived definition is never marked initialized here, and its ParentFacility
+                // becomes parentClass.
+                InitializeDefinition(session, Guid.NewGuid(), false, parentClass);
+                // The same fifteen log tables are created as in the root constructor, with their
+                // own cached projection delegates (slots 16 to 30). They are created before
+                // CopyFrom, so copied content has tables to land in.
+                statisticsTable = new ElementListBinding<ResourceLogExpression>("Resource Usage Log", this, DelegateCache.CuObjectSelector16 ??= DelegateCache.Instance.ProjectCuSixteenth, getAnimationSettings(), elementPublisherA, DelegateCache.CiObjectSelector16 ??= DelegateCache.Instance.ProjectCiSixteenth);
+                eventTable = new ElementListBinding<ResourceStateLogExpression>("Resource State Log", this, DelegateCache.CuObjectSelector17 ??= DelegateCache.Instance.ProjectCuSeventeenth, getTagCollection(), elementPublisherB, DelegateCache.CiObjectSelector17 ??= DelegateCache.Instance.ProjectCiSeventeenth);
+                stateTable = new ElementListBinding<ResourceCapacityLogExpression>("Resource Capacity Log", this, DelegateCache.CuObjectSelector18 ??= DelegateCache.Instance.ProjectCuEighteenth, getDataCollection(), elementPublisherC, DelegateCache.CiObjectSelector18 ??= DelegateCache.Instance.ProjectCiEighteenth);
+                counterTable = new ElementListBinding<TaskLogExpression>("Task Log", this, DelegateCache.CuObjectSelector19 ??= DelegateCache.Instance.ProjectCuNineteenth, getStateCollection(), elementPublisherD, DelegateCache.CiObjectSelector19 ??= DelegateCache.Instance.ProjectCiNineteenth);
+                timerTable = new ElementListBinding<IExpressionColumn>("Task State Log", this, DelegateCache.CuObjectSelector20 ??= DelegateCache.Instance.ProjectCuTwentieth, getStatisticsSettings(), elementPublisherE, DelegateCache.CiObjectSelector20 ??= DelegateCache.Instance.ProjectCiTwentieth);
+                queueTable = new ElementListBinding<ResourceInfoLogExpression>("Resource Info Log", this, DelegateCache.CuObjectSelector21 ??= DelegateCache.Instance.ProjectCuTwentyFirst, getSourceCollection(), elementPublisherF, DelegateCache.CiObjectSelector21 ??= DelegateCache.Instance.ProjectCiTwentyFirst);
+                resourceTable = new ElementListBinding<ConstraintExpression>("Constraint Log", this, DelegateCache.CuObjectSelector22 ??= DelegateCache.Instance.ProjectCuTwentySecond, getExpressionStore(), elementPublisherG, DelegateCache.CiObjectSelector22 ??= DelegateCache.Instance.ProjectCiTwentySecond);
+                entityTable = new ElementListBinding<TransporterLogExpression>("Transporter Usage Log", this, DelegateCache.CuObjectSelector23 ??= DelegateCache.Instance.ProjectCuTwentyThird, getResourceSettings(), elementPublisherH, DelegateCache.CiObjectSelector23 ??= DelegateCache.Instance.ProjectCiTwentyThird);
+                routeTable = new ElementListBinding<MaterialUsageLogExpression>("Material Usage Log", this, DelegateCache.CuObjectSelector24 ??= DelegateCache.Instance.ProjectCuTwentyFourth, getViewSettings(), elementPublisherI, DelegateCache.CiObjectSelector24 ??= DelegateCache.Instance.ProjectCiTwentyFourth);
+                valueTable = new ElementListBinding<InventoryReviewLogExpression>("Inventory Review Log", this, DelegateCache.CuObjectSelector25 ??= DelegateCache.Instance.ProjectCuTwentyFifth, getTaskSettings(), elementPublisherJ, DelegateCache.CiObjectSelector25 ??= DelegateCache.Instance.ProjectCiTwentyFifth);
+                flagTable = new ElementListBinding<StateObservationExpression>("State Observation Log", this, DelegateCache.CuObjectSelector26 ??= DelegateCache.Instance.ProjectCuTwentySixth, GetResourceCollection(), elementPublisherK, DelegateCache.CiObjectSelector26 ??= DelegateCache.Instance.ProjectCiTwentySixth);
+                summaryTable = new ElementListBinding<TallyLogExpression>("Tally Observation Log", this, DelegateCache.CuObjectSelector27 ??= DelegateCache.Instance.ProjectCuTwentySeventh, GetNodeCollection(), elementPublisherL, DelegateCache.CiObjectSelector27 ??= DelegateCache.Instance.ProjectCiTwentySeventh);
+                logTable = new ElementListBinding<PeriodicOutputStatisticLogExpression>("Periodic Output Statistic Log", this, DelegateCache.CuObjectSelector28 ??= DelegateCache.Instance.ProjectCuTwentyEighth, GetLinkCollection(), elementPublisherM, DelegateCache.CiObjectSelector28 ??= DelegateCache.Instance.ProjectCiTwentyEighth);
+                metricTable = new ElementListBinding<PeriodicStateStatisticLogExpression>("Periodic State Statistic Log", this, DelegateCache.CuObjectSelector29 ??= DelegateCache.Instance.ProjectCuTwentyNinth, GetRouteCollection(), elementPublisherN, DelegateCache.CiObjectSelector29 ??= DelegateCache.Instance.ProjectCiTwentyNinth);
+                historyTable = new ElementListBinding<PeriodicTallyLogExpression>("Periodic Tally Statistic Log", this, DelegateCache.CuObjectSelector30 ??= DelegateCache.Instance.ProjectCuThirtieth, GetPathCollection(), elementPublisherO, DelegateCache.CiObjectSelector30 ??= DelegateCache.Instance.ProjectCiThirtieth);
+                // Only a non-root parent lists this definition among its Children. A root parent
+                // does not track what derives from it.
+                if (!parentClass.IsRoot())
+                {
+                    parentClass.Children.Add(this);
+                }
+                // Copying from the parent happens after this definition has been registered with a
+                // non-root parent and all tables exist.
+                CopyFrom(parentClass);
+                // ResourceLogic is taken directly from the parent only when the parent is the
+                // root.
+                if (parentClass != null && parentClass.IsRoot())
+                {
+                    ResourceLogic = parentClass.ResourceLogic;
+                }
+                // Stamps the creation time as the last step, still inside the suspension scope.
+                TryDefer(ResolveDefaultAuthor().GetClock().RightNowUTC);
+            }
+        }
+
+        /// <summary>
+        /// Creates the root definition itself, using the fixed ReservedName and BaseTypeId.
+        /// </summary>
+        internal ObjectDefinition(ModelSession session, ServiceContainer appContext)
+            : this(ReservedName, session, BaseTypeId, appContext)
+        {
+        }
+
+        /// <summary>
+        /// Sets up the shared identity data once per process. The Guid sets are fixed literals, so
+        /// every run sees the same values. processCounts is built last, after all three sets have
+        /// been assigned.
+        /// </summary>
+        static ObjectDefinition()
+        {
+            BaseTypeId = new Guid("{9990707F-BF75-4dd6-A150-A814B74A0EB0}");
+            ReservedName = "IntelligentObject";
+            // Factories used for lazy per-context creation. instanceFactory is what GetDefinition
+            // passes to the service container.
+            instanceFactory = new Func<ServiceContainer, ObjectDefinition>(DelegateCache.Instance.CreateDefaultObjectDefinition);
+            typeCacheFactory = new Func<ServiceContainer, Dictionary<Type, Type>>(DelegateCache.Instance.CreateSymbolMap);
+            FirstIdSet = new Guid[]
+            {
+                new Guid("{585953CA-C744-444b-92D9-8AF032F3E9A1}"),
+                new Guid("{0D40FBF0-8206-443f-B771-65F85633A2F6}"),
+                new Guid("{1D0CCF22-61F9-4fc0-9B3C-01D17E71402D}"),
+                new Guid("{5F44138F-A5F7-40d1-AB9A-EEA7C5F0254E}"),
+                new Guid("{1BC342DC-9D96-49f2-AE4A-AF8F05416564}"),
+                new Guid("{35BA214C-D634-4a12-BA95-572F131B3BAB}"),
+                new Guid("{6DF5A963-685F-49fb-901C-3683E5D8C754}"),
+                new Guid("{91316EC9-4805-41e3-A4FF-DBEFFE5BC1EE}"),
+                new Guid("{4AD0D0CE-2B18-4968-BC54-562ED46AC8A5}"),
+                new Guid("{840E1952-0A07-4fce-AE96-9D4DDAA9E1EF}"),
+                new Guid("{5F89278E-BFE6-4867-97C5-3C24C83C5DA7}"),
+                new Guid("{078E9330-0F90-4770-A474-3CB06FAE1DB5}"),
+                new Guid("{93D39DA5-5BA1-4ae1-A526-15BDB27D48E4}"),
+                new Guid("{FF39356C-A4F9-412c-BB3D-14BAF4DC5D11}"),
+                new Guid("{205487E1-5E9E-4b70-B80B-A6C333F7F872}")
+            };
+            SecondIdSet = new Guid[]
+            {
+                new Guid("{61B3CF47-28E9-4D9B-8405-6ED671E44AB0}"),
+                new Guid("{4F421110-A261-458B-852C-02D74E2647A8}"),
+                new Guid("{739855FE-A2A5-45B1-84EB-0A33E2385D2E}"),
+                new Guid("{33612660-55EE-45BF-AD65-85B5124C9C04}"),
+                new Guid("{A2FCF176-D85E-4C19-BE9B-AC4C53021D0F}"),
+                new Guid("{B6D12DBB-F320-4352-A596-5977D4B1E80D}"),
+                new Guid("{C444ADD7-FB57-4511-84E9-B12C2111AB57}"),
+                new Guid("{6CD8D676-FCAF-461E-BB3D-21584FBDB368}"),
+                new Guid("{4282A743-03DC-4D26-9934-C697BF232435}"),
+                new Guid("{0BCE0296-AA3F-43DE-8186-AC134A46588F}"),
+                new Guid("{684860AE-DAE1-4F44-B182-41F2895B984E}")
+            };
+            ThirdIdSet = new Guid[]
+            {
+                new Guid("{9f03c63a-37fc-40c7-b19e-cacc916f9ee9}"),
+                new Guid("{d272f7ff-9ecf-4b3f-b6ec-e43e0537dd71}"),
+                new Guid("{55492d1b-cd92-46c9-befa-10b08a814ba4}"),
+                new Guid("{ac31d50b-5446-4aa4-a841-6bd126b5e36d}"),
+                new Guid("{aa60368f-1cf6-4647-9bdc-2e10673cd7ef}"),
+                new Guid("{b9e4bb45-cf87-4cc3-a9f6-1574a9a0e63a}"),
+                new Guid("{deb828dc-8422-43ac-b0ac-b131bc42c9fd}"),
+                new Guid("{ff5f61d2-1816-48b1-a579-702b40d08642}"),
+                new Guid("{255a2fd2-c57a-488e-b929-9f369d2faf92}"),
+                new Guid("{53e4406f-c22f-4a9e-86bf-394b98dbf078}"),
+                new Guid("{e0294ed6-c94a-4f5f-8cbb-6a3a2447153d}"),
+                new Guid("{0442830b-eec1-491c-8fc8-8ac8afe6a38a}"),
+                new Guid("{f46cd2a7-297b-4dfa-9b98-1ac430ecc75f}"),
+                new Guid("{db8a2da6-d9f3-4d28-9d8b-b23f2cc12d64}"),
+                new Guid("{85637e2e-6833-4505-b4ec-1acbcf60a0d4}"),
+                new Guid("{d5b56f09-fef9-461c-80c3-c99e869d4086}"),
+                new Guid("{7ed0b2e4-6781-4e13-b65a-46c3a90b38a4}")
+            };
+            processCounts = BuildProcessCounts();
+        }
+
+        /// <summary>
+        /// One definition per ServiceContainer. Slot18 is filled through instanceFactory on first
+        /// request, and later calls return the stored object.
+        /// </summary>
+        public static ObjectDefinition GetDefinition(ServiceContainer appContext)
+        {
+            return appContext.GetOrCreateSlot<ObjectDefinition>(ServiceContainer.ServiceSlot.Slot18, instanceFactory);
+        }
+
+        /// <summary>
+        /// Writes Flag0 on the given container. HarvestAllDefinitions reads the same flag, so a
+        /// value set here is what it returns for that container.
+        /// </summary>
+        public static void SetGlobalFlag(ServiceContainer appContext, bool prevent)
+        {
+            appContext.SetFlag(ServiceContainer.ServiceFlag.Flag0, prevent);
+        }
+
+        /// <summary>
+        /// Reads the Flag0 value stored by SetGlobalFlag for this container.
+        /// </summary>
+        public static bool HarvestAllDefinitions(ServiceContainer appContext)
+        {
+            return appContext.GetFlag(ServiceContainer.ServiceFlag.Flag0);
+        }
+
+        /// <summary>
+        /// DefineSchema is not run by the base constructor. Both constructors must first build
+        /// their guards, publishers, collections and tables, so the root constructor calls
+        /// DefineSchema itself near its end.
+        /// </summary>
+        protected override bool DefineSchemaInConstructor => false;
+
+
+        public virtual bool DefaultRunnable => false;
+
+        public virtual bool DefaultResourceLogic => false;
+
+        /// <summary>
+        /// Define any custom code for returning additional properties.
+        /// </summary>
+        public virtual void GetAdditionalProperties(TreeItemList entity, PropertyBagDefinition propertyBagDefinition)
+        {
+        }
+
+
+        /// <summary>
+        /// Called by both constructors to replace every per-definition list and log collection with
+        /// a fresh one bound to this definition. Children, Processes and transferPointList start
+        /// with capacity 2. isInitialized is assigned last, after every collection exists.
+        /// </summary>
+        private void InitializeDefinition(ModelSession session, Guid definitionId, bool initialized, ObjectDefinition parent)
+        {
+            Coordinator = session;
+            definitionGuid = definitionId;
+            ModelObjects = new List<IExportContext2>();
+            Nodes3 = new List<FacilityNode>();
+            Nodes2 = new List<RouteLink>();
+            Elements2 = new ModelElementList();
+            // Filled only for non-root parents, by the derived constructor.
+            Children = new List<ObjectDefinition>(2);
+            Processes = new List<ProcessElement>(2);
+            transferPointList = new List<TokenInstance>(2);
+            ParentFacility = parent;
+            Connectors = new List<NetworkElement>();
+            runSetup = new ChangeoverMatrixCollection(this);
+            objectCollection = new FunctionTableCollection(this);
+            animationSettings = new ExpressionPickupLog(this);
+            tagCollection = new ResourceStateLogExpressionList(this);
+            dataCollection = new ResourceCapacityLogExpressionList(this);
+            stateCollection2 = new TaskLogExpressionCollection(this);
+            statisticsSettings = new MapHeaderBlock(this);
+            sourceCollection = new ResourceInfoLogExpressionList(this);
+            expressionStore = new ConstraintExpressionList(this);
+            resourceSettings = new TransporterLogExpressions(this);
+            viewSettings = new MaterialUsageLogExpressions(this);
+            taskSettings = new InventoryReviewLogExpressions(this);
+            displaySettings = new StateObservationExpressions(this);
+            dataTableSettings = new TallyLogExpressionCollection(this);
+            chartSettings = new PeriodicOutputStatisticLogExpressions(this);
+            eventSettings = new PeriodicStateStatisticLogExpressions(this);
+            pathCollection = new PeriodicTallyLogExpressions(this);
+            isInitialized = initialized;
+        }
+
+    }
+
+}

@@ -1,0 +1,1056 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using App.Inventory;
+using Bindings;
+using ComponentExtensions;
+using DataTable2;
+using Hosting;
+using ModelElements;
+using Nodes;
+using Properties2;
+using PropertyGrid;
+using PropertyGrid2;
+using Resources2;
+using Schedules;
+using GalteZa;
+using GalteZa.Extensions;
+using Textures;
+
+namespace Storage
+{
+	internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObjects, INamedDorvetecCollection<IElementObject>, IDorvetecCollection<IElementObject>, IEnumerable<IElementObject>, IEnumerable, IMutableDorvetecCollection<IElementObject>, IFacility, IIntelligentObjects, INamedDorvetecCollection<IIntelligentObject>, IDorvetecCollection<IIntelligentObject>, IEnumerable<IIntelligentObject>, IExperiments, INamedDorvetecCollection<IExperiment>, IDorvetecCollection<IExperiment>, IEnumerable<IExperiment>, INamedMutableDorvetecCollection<IExperiment>, IMutableDorvetecCollection<IExperiment>, IRunSetup, IGenericQuery
+	{
+		/// <summary>
+		/// Rebuilds a facility element in the target definition, moves its node connections over,
+		/// and removes the source. If not every node can be matched, it returns EfI and changes
+		/// nothing.
+		/// </summary>
+		private CopyResult CopyElement(IExportContext2 source, ObjectDefinition target, bool keepValues = false)
+		{
+			UnmappedEntityFilter filter = new UnmappedEntityFilter();
+			if (!MatchAllNodes(source, target, out filter.Map))
+			{
+				return CopyResult.EfI;
+			}
+			IExportContext2 copy = AddFacilityElement(target, source.GetScope(), source.dpV, null);
+			// The source's name is carried over only when the validator rejects it for its
+			// definition or the object was auto-created. Otherwise the copy keeps the name it was
+			// given on creation.
+			string instanceName = null;
+			if (!global::Xml.NameValidator.A(source.DefinitionName, source.InstanceName) || source.AutoCreated)
+			{
+				instanceName = source.InstanceName;
+			}
+			copy.dpR.ToDictionary(new Func<FacilityNode, ExternalNodeElement>(DelegateCache.Instance.GetXoTcFirst));
+			List<Tuple<FacilityNode, FacilityNode>> list = new List<Tuple<FacilityNode, FacilityNode>>();
+			// For each matched pair, connectors move from the source node to the copy's node. The
+			// pair is recorded so Paste can move them back.
+			foreach (KeyValuePair<FacilityNode, ExternalNodeElement> pair in filter.Map)
+			{
+				ValueMatchFilterA match = new ValueMatchFilterA();
+				match.Pair = pair;
+				FacilityNode sourceNode = match.Pair.Key;
+				FacilityNode targetNode = copy.dpR.FirstOrDefault(new Func<FacilityNode, bool>(match.A));
+				if (sourceNode != null && targetNode != null)
+				{
+					RebindConnectors(sourceNode, targetNode);
+					list.Add(Tuple.Create(sourceNode, targetNode));
+					UpdatePathNames(sourceNode, targetNode);
+				}
+			}
+			// Nodes outside the first match only get their path names updated. Their connectors
+			// are not rebound and they are not recorded for Paste.
+			Dictionary<FacilityNode, ExternalNodeElement> dictionary2 = new Dictionary<FacilityNode, ExternalNodeElement>();
+			MatchLinkNodes(dictionary2, source.dpR.Where(new Func<FacilityNode, bool>(filter.A)).ToArray(), copy.dpR.Where(new Func<FacilityNode, bool>(filter.a)).Select(new Func<FacilityNode, ExternalNodeElement>(DelegateCache.Instance.GetXoTcSecond)).ToArray());
+			foreach (KeyValuePair<FacilityNode, ExternalNodeElement> item in dictionary2)
+			{
+				ValueMatchFilterB match = new ValueMatchFilterB();
+				match.Pair = item;
+				FacilityNode sourceNode = match.Pair.Key;
+				FacilityNode targetNode = copy.dpR.FirstOrDefault(new Func<FacilityNode, bool>(match.A));
+				if (sourceNode != null && targetNode != null)
+				{
+					UpdatePathNames(sourceNode, targetNode);
+				}
+			}
+			UpdatePathNames(source, copy);
+			NotifyObjectConnection(source, copy, keepValues);
+			if (keepValues)
+			{
+				// The copy's values are cleared first, so with keepValues it ends up holding only
+				// the source's values.
+				copy.CQ().Clear();
+				foreach (PlacedValue value in source.CQ())
+				{
+					copy.CQ().Add(value);
+				}
+			}
+			InstanceRemovalRecord removal = RemoveObjectInstance(source);
+			// The kept name is assigned only after the source has been removed, so the source and
+			// the copy never hold it at the same time.
+			if (instanceName != null)
+			{
+				copy.InstanceName = instanceName;
+			}
+			if (source.CU() != null)
+			{
+				source.CU().b(copy);
+			}
+			// The removal record and the copy let Paste restore the source; the pair list lets it
+			// undo the rebinding.
+			return new CopyResult
+			{
+				EfH = copy,
+				Efh = new CopyState
+				{
+					EYT = removal,
+					EYt = copy,
+					EYU = list
+				}
+			};
+		}
+
+		private CopyResult CopyProcess(FacilityNode source, NodeObject target)
+		{
+			FacilityNode copy = (FacilityNode)(object)AddFacilityElement((ObjectDefinition)(object)target, source.GetScope(), source.dpV, null);
+			string instanceName = null;
+			if (!global::Xml.NameValidator.A(source.DefinitionName, source.InstanceName) || source.AutoCreated)
+			{
+				instanceName = source.InstanceName;
+			}
+			RebindConnectors(source, copy);
+			ObjectDefinition common = ((ObjectDefinition)(object)source.definition).FindCommonAncestor((ObjectDefinition)(object)copy.definition);
+			// The copy is placed after the common ancestor's Cya entries, or at -1 when there is
+			// no common ancestor.
+			source.AddInstanceToGroupAt(copy, common == null ? -1 : common.Cya.Count, false, null);
+			InstanceRemovalRecord removal = RemoveObjectInstance(source);
+			if (instanceName != null)
+			{
+				copy.InstanceName = instanceName;
+			}
+			if (source.CU() != null)
+			{
+				source.CU().b(copy);
+			}
+			return new CopyResult
+			{
+				EfH = copy,
+				Efh = new CopyState
+				{
+					EYT = removal,
+					EYt = copy
+				}
+			};
+		}
+
+		private CopyResult CopyNode(RouteLink source, LinkElement target)
+		{
+			RouteLink copy = AddConnector(target, source.startNode, source.endNode, source.GetScope(), null);
+			string instanceName = null;
+			if (!global::Xml.NameValidator.A(source.DefinitionName, source.InstanceName) || source.AutoCreated)
+			{
+				instanceName = source.InstanceName;
+			}
+			copy.SetVertices(source.vertices);
+			LinkElement sourceDefinition = (object)source.definition as LinkElement;
+			// The size is copied only when the source is not a LinkElement or differs from the
+			// definition's defaults. Default-sized links keep whatever defaults the copy has.
+			if (sourceDefinition == null || ((IExportContext2)source).Cl().u() != sourceDefinition.GetDefaultWidth() || ((IExportContext2)source).Cl().V() != sourceDefinition.GetDefaultHeight())
+			{
+				((IExportContext2)copy).Cl().a(((IExportContext2)source).Cl().u());
+				((IExportContext2)copy).Cl().B(((IExportContext2)source).Cl().V());
+			}
+			ObjectDefinition common = ((ObjectDefinition)(object)source.definition).FindCommonAncestor((ObjectDefinition)(object)copy.definition);
+			((ObjectInstance)source).AddInstanceToGroupAt(copy, common == null ? -1 : common.Cya.Count, false, null);
+			// The loop walks a snapshot of the networks, so it is unaffected if HandleLinkAdded
+			// changes the source's set.
+			foreach (NetworkElement item in new List<NetworkElement>(source.f(true)))
+			{
+				item.HandleLinkAdded(copy);
+			}
+			InstanceRemovalRecord removal = RemoveObjectInstance(source);
+			if (instanceName != null)
+			{
+				copy.InstanceName = instanceName;
+			}
+			if (source.CU() != null)
+			{
+				source.CU().b(copy);
+			}
+			return new CopyResult
+			{
+				EfH = copy,
+				Efh = new CopyState
+				{
+					EYT = removal,
+					EYt = copy
+				}
+			};
+		}
+
+		/// <summary>
+		/// Reverses a copy. It restores the removed object from the removal record and removes the
+		/// object that replaced it. It returns a state of the same shape, so Paste can be applied
+		/// to its own result. ea must be a CopyState; any other value throws on the first member
+		/// access.
+		/// </summary>
+		public CopyResult Paste(object ea)
+		{
+			CopyState state = ea as CopyState;
+			IExportContext2 restored = RestoreObject(state.EYT);
+			List<Tuple<FacilityNode, FacilityNode>> list = new List<Tuple<FacilityNode, FacilityNode>>();
+			// A node copy holds no pair list. Its connectors are moved from the copy back onto the
+			// restored node before the copy is removed in the initializer below.
+			if (state.EYt is FacilityNode)
+			{
+				RebindConnectors(state.EYt as FacilityNode, restored as FacilityNode);
+			}
+			else if (state.EYU?.Count > 0)
+			{
+				using CollectionHelper.SequenceWrapper<Tuple<FacilityNode, FacilityNode>>.SequenceCursor cursor = CollectionHelper.A(state.EYU).A();
+				while (cursor.MoveNext())
+				{
+					Tuple<FacilityNode, FacilityNode> current = cursor.Current;
+					FacilityNode item = current.Item2;
+					FacilityNode item2 = current.Item1;
+					RebindConnectors(item, item2);
+					list.Add(Tuple.Create(item, item2));
+				}
+			}
+			return new CopyResult
+			{
+				EfH = restored,
+				Efh = new CopyState
+				{
+					EYT = RemoveObjectInstance(state.EYt),
+					EYt = restored,
+					EYU = list
+				}
+			};
+		}
+
+		/// <summary>
+		/// False when there is no Coordinator.
+		/// </summary>
+		public bool HasSimulationData()
+		{
+			if (Coordinator != null)
+			{
+				return Coordinator.HasActiveRun();
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Runs the action on this definition's active run, then on each facility's. Definitions
+		/// with no active run are skipped.
+		/// </summary>
+		private void ForEachRunSpace(Action<ObjectRunSpace> action)
+		{
+			if (HasSimulationData())
+			{
+				action((ObjectRunSpace)(object)Coordinator.currentRun.O());
+			}
+			foreach (ObjectDefinition current in EnumerateFacilities())
+			{
+				if (current.HasSimulationData())
+				{
+					action((ObjectRunSpace)(object)current.Coordinator.currentRun.O());
+				}
+			}
+		}
+
+		private void NotifyElementAdded(ModelElement element)
+		{
+			ElementAddAction action = new ElementAddAction();
+			action.Element = element;
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+		}
+
+		private void NotifyElementRemoved(ModelElement element)
+		{
+			ElementAddFirstAction action = new ElementAddFirstAction();
+			action.Element = element;
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+		}
+
+		private void NotifyNodeAdded(RouteLink link)
+		{
+			ElementSetAction action = new ElementSetAction();
+			action.Value = link;
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+		}
+
+		private void NotifyConnectorAdded(NetworkElement network)
+		{
+			VnAddAction action = new VnAddAction();
+			action.Value = network;
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+		}
+
+		private void NotifyNodeRemoved(RouteLink link)
+		{
+			ElementSetFirstAction action = new ElementSetFirstAction();
+			action.Value = link;
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+		}
+
+		private void NotifyModelObjectRemoved(IExportContext2 modelObject)
+		{
+			UnitAddAction action = new UnitAddAction();
+			action.Unit = modelObject;
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+		}
+
+		private void NotifyModelItemAdded(FixedObjectInstance item)
+		{
+			XrAddAction action = new XrAddAction();
+			action.Value = item;
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+		}
+
+		/// <summary>
+		/// RunSpaceIndex is set from the count before Add, so it equals the element's position.
+		/// NetworkElements are also tracked in Connectors.
+		/// </summary>
+		private void AddElement(ModelElement element)
+		{
+			element.RunSpaceIndex = Elements2.Count;
+			element.Parent = this;
+			Elements2.Add(element);
+			if (element is NetworkElement item)
+			{
+				Connectors.Add(item);
+			}
+			GetNameScope().a(element.InstanceName, (object)element);
+			element.propertyGroup.BS();
+			NotifyElementAdded(element);
+		}
+
+		private void AddTransporter(ProcessElement process)
+		{
+			// An existing process is not added twice.
+			if (!Processes.Contains(process))
+			{
+				process.RunSpaceIndex = Processes.Count;
+				Processes.Add(process);
+				process.objectClass = MyObjectClass;
+				((ObjectInstance)process).Parent = this;
+				GetNameScope().a(process.InstanceName, (object)process);
+				process.propertyGroup.BS();
+				NotifyElementAdded((ModelElement)process);
+			}
+		}
+
+		/// <summary>
+		/// An index of -1 appends and sets only the new index. An insert renumbers the whole list:
+		/// inserting x at 1 into [a,b] gives a=0, x=1, b=2. With refresh false, the property
+		/// refresh is skipped but running simulations are still notified.
+		/// </summary>
+		private void InsertModelObject(IExportContext2 modelObject, bool refresh, int index = -1)
+		{
+			if (index == -1)
+			{
+				modelObject.RunSpaceIndex = ModelObjects.Count;
+				ModelObjects.Add(modelObject);
+			}
+			else
+			{
+				ModelObjects.Insert(index, modelObject);
+				int num = 0;
+				foreach (IExportContext2 item in ModelObjects)
+				{
+					item.RunSpaceIndex = num;
+					num++;
+				}
+			}
+			((ObjectInstance)modelObject).Parent = this;
+			GetNameScope().a(modelObject.InstanceName, (object)modelObject);
+			if (refresh)
+			{
+				modelObject.propertyGroup.BS();
+			}
+			NotifyElementAdded((ModelElement)modelObject);
+		}
+
+		private void InsertNode(IExportContext2 modelObject, int index)
+		{
+			elementsList().Insert(index, modelObject);
+			RouteLink link = modelObject as RouteLink;
+			if (link != null)
+			{
+				Nodes2.Add(link);
+			}
+			// Items before index keep their positions, so renumbering starts at index.
+			for (int i = index; i < elementsList().Count; i++)
+			{
+				elementsList()[i].RunSpaceIndex = i;
+			}
+			OnObjectInserted(modelObject, index);
+		}
+
+		private void RemoveNode(IExportContext2 modelObject)
+		{
+			NotifyElementChanged((ModelElement)modelObject);
+			elementsList().Remove(modelObject);
+			RouteLink link = modelObject as RouteLink;
+			if (link != null && Nodes2.Contains(link))
+			{
+				Nodes2.Remove(link);
+			}
+			// The removed item's position is not known after removal by value, so every index is
+			// renumbered.
+			for (int i = 0; i < elementsList().Count; i++)
+			{
+				elementsList()[i].RunSpaceIndex = i;
+			}
+			OnObjectRemoved(modelObject);
+		}
+
+		/// <summary>
+		/// Does nothing when the same instance is already at index. Otherwise the old name is
+		/// dropped before the new one is registered.
+		/// </summary>
+		private void ReplaceNode(int index, IExportContext2 replacement)
+		{
+			UnitMoveNotifier notifier = new UnitMoveNotifier();
+			notifier.Index = index;
+			notifier.Unit2 = replacement;
+			notifier.Unit = elementsList()[notifier.Index];
+			if ((object)notifier.Unit != notifier.Unit2)
+			{
+				elementsList()[notifier.Index] = notifier.Unit2;
+				RemoveName(notifier.Unit.InstanceName, (object)notifier.Unit);
+				RegisterName(notifier.Unit2.InstanceName, (object)notifier.Unit2);
+				// Networks that referenced the old link are pointed at the new one only when both
+				// entries are RouteLinks.
+				if (notifier.Unit2 is RouteLink newLink)
+				{
+					if (notifier.Unit is RouteLink oldLink)
+					{
+						foreach (NetworkElement item in oldLink.f(true))
+						{
+							item.ReplaceLink(oldLink, newLink);
+						}
+					}
+				}
+				UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+				RefreshAndUpdate();
+				A(new Action<ObjectDefinition>(notifier.A));
+			}
+		}
+
+		private void OnObjectInserted(IExportContext2 modelObject, int index)
+		{
+			UnitInsertAction action = new UnitInsertAction();
+			action.Unit = modelObject;
+			action.Index = index;
+			RegisterName(action.Unit.InstanceName, (object)action.Unit);
+			A(new Action<ObjectDefinition>(action.A));
+			RefreshAndUpdate();
+			ApplyChanges(ChangeFlags.All);
+		}
+
+		private void OnObjectRemoved(IExportContext2 modelObject)
+		{
+			UnitRemoveAction action = new UnitRemoveAction();
+			action.Unit = modelObject;
+			RemoveName(action.Unit.InstanceName, (object)action.Unit);
+			A(new Action<ObjectDefinition>(action.A));
+			RefreshAndUpdate();
+			ApplyChanges(ChangeFlags.All);
+			action.Unit.definition.BV().g();
+		}
+
+		/// <summary>
+		/// To is an index into the list after From has been removed. Moving 0 to 2 in [a,b,c] gives
+		/// [b,c,a].
+		/// </summary>
+		private void MoveNode(int from, int to)
+		{
+			IndexRangeAction action = new IndexRangeAction();
+			action.From = from;
+			action.To = to;
+			IExportContext2 modelObject = elementsList()[action.From];
+			elementsList().RemoveAt(action.From);
+			elementsList().Insert(action.To, modelObject);
+			for (int i = 0; i < elementsList().Count; i++)
+			{
+				elementsList()[i].RunSpaceIndex = i;
+			}
+			A(new Action<ObjectDefinition>(action.A));
+		}
+
+		private IExportContext2 FindModelObjectByName(string name)
+		{
+			return GetNameScope().C(name).OfType<IExportContext2>().Where(new Func<IExportContext2, bool>(DelegateCache.Instance.IsNotXo))
+				.FirstOrDefault();
+		}
+
+		public IExportContext2 FindFirstModelObject(string name)
+		{
+			return GetNameScope().C(name).OfType<IExportContext2>().FirstOrDefault();
+		}
+
+		public IEnumerable<IExportContext2> FindModelObjects(string name)
+		{
+			return GetNameScope().C(name).OfType<IExportContext2>();
+		}
+
+		/// <summary>
+		/// The node is kept in both ModelObjects and Nodes2. Its properties are not refreshed here.
+		/// </summary>
+		private void AddNode(RouteLink link)
+		{
+			link.RunSpaceIndex = ModelObjects.Count;
+			ModelObjects.Add(link);
+			Nodes2.Add(link);
+			((ObjectInstance)link).Parent = this;
+			GetNameScope().a(link.InstanceName, (object)link);
+			NotifyElementAdded((ModelElement)link);
+		}
+
+		public RouteLink FindNodeByName(string name)
+		{
+			return GetNameScope().C(name).OfType<RouteLink>().FirstOrDefault();
+		}
+
+		private void InsertProcess(FacilityNode node, bool refresh, int index = -1)
+		{
+			if (index == -1)
+			{
+				node.RunSpaceIndex = Nodes3.Count;
+				Nodes3.Add(node);
+			}
+			else
+			{
+				Nodes3.Insert(index, node);
+				int num = 0;
+				foreach (FacilityNode item in Nodes3)
+				{
+					item.RunSpaceIndex = num;
+					num++;
+				}
+			}
+			((ObjectInstance)node).Parent = this;
+			GetNameScope().a(node.InstanceName, (object)node);
+			if (refresh)
+			{
+				node.propertyGroup.BS();
+			}
+			NotifyElementAdded((ModelElement)node);
+		}
+
+		private void InsertProcessAt(FacilityNode node, int index)
+		{
+			objectsList().Insert(index, node);
+			for (int i = index; i < objectsList().Count; i++)
+			{
+				objectsList()[i].RunSpaceIndex = i;
+			}
+			NotifyProcessInserted(node, index);
+		}
+
+		private void RemoveProcess(FacilityNode node)
+		{
+			NotifyElementChanged((ModelElement)node);
+			objectsList().Remove(node);
+			for (int i = 0; i < objectsList().Count; i++)
+			{
+				objectsList()[i].RunSpaceIndex = i;
+			}
+			NotifyProcessRemoved(node);
+		}
+
+		private void ReplaceProcess(int index, FacilityNode replacement)
+		{
+			EntityMoveNotifier notifier = new EntityMoveNotifier();
+			notifier.Index = index;
+			notifier.Entity2 = replacement;
+			notifier.Entity = objectsList()[notifier.Index];
+			if ((object)notifier.Entity != notifier.Entity2)
+			{
+				objectsList()[notifier.Index] = notifier.Entity2;
+				RemoveName(notifier.Entity.InstanceName, (object)notifier.Entity);
+				RegisterName(notifier.Entity2.InstanceName, (object)notifier.Entity2);
+				UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+				RefreshAndUpdate();
+				A(new Action<ObjectDefinition>(notifier.A));
+			}
+		}
+
+		private void NotifyProcessInserted(FacilityNode node, int index)
+		{
+			EntityInsertAction action = new EntityInsertAction();
+			action.Entity = node;
+			action.Index = index;
+			RegisterName(action.Entity.InstanceName, (object)action.Entity);
+			A(new Action<ObjectDefinition>(action.A));
+			RefreshAndUpdate();
+			ApplyChanges(ChangeFlags.All);
+		}
+
+		/// <summary>
+		/// Unlike OnObjectRemoved, this path does not call RefreshAndUpdate.
+		/// </summary>
+		private void NotifyProcessRemoved(FacilityNode node)
+		{
+			EntityRemoveAction action = new EntityRemoveAction();
+			action.Entity = node;
+			RemoveName(action.Entity.InstanceName, (object)action.Entity);
+			A(new Action<ObjectDefinition>(action.A));
+			ApplyChanges(ChangeFlags.All);
+		}
+
+		public void DeleteProcess(FacilityNode node)
+		{
+			NotifyProcessDeleted(node);
+		}
+
+		private void NotifyProcessDeleted(FacilityNode node)
+		{
+			EntityRemoveNotifier notifier = new EntityRemoveNotifier();
+			notifier.Entity = node;
+			UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			elementUpdatedHandler?.Invoke(this, new ElementInfoBase(notifier.Entity));
+			A(new Action<ObjectDefinition>(notifier.A));
+			ApplyChanges(ChangeFlags.All);
+		}
+
+		public void ReleaseProcess(FacilityNode node)
+		{
+			EntityUpdateNotifier notifier = new EntityUpdateNotifier();
+			notifier.Entity = node;
+			UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			A(new Action<ObjectDefinition>(notifier.A));
+			ApplyChanges(ChangeFlags.All);
+		}
+
+		private void MoveProcess(int from, int to)
+		{
+			IndexSwapPairAction action = new IndexSwapPairAction();
+			action.From = from;
+			action.To = to;
+			FacilityNode node = objectsList()[action.From];
+			objectsList().RemoveAt(action.From);
+			objectsList().Insert(action.To, node);
+			for (int i = 0; i < objectsList().Count; i++)
+			{
+				objectsList()[i].RunSpaceIndex = i;
+			}
+			A(new Action<ObjectDefinition>(action.A));
+		}
+
+		public FacilityNode FindProcessByName(string name)
+		{
+			return GetNameScope().C(name).OfType<FacilityNode>().FirstOrDefault();
+		}
+
+		/// <summary>
+		/// Adds to the lists and name scope only. It does not set RunSpaceIndex or Parent, refresh
+		/// properties, or notify running simulations.
+		/// </summary>
+		private void AddElementSilently(ModelElement element)
+		{
+			Elements2.Add(element);
+			if (element is NetworkElement item)
+			{
+				Connectors.Add(item);
+			}
+			RegisterName(element.InstanceName, (object)element);
+		}
+
+		private void InsertElement(ModelElement element, int index)
+		{
+			Elements2.Insert(index, element);
+			if (element is NetworkElement item)
+			{
+				Connectors.Add(item);
+			}
+			// The event fires before the indices are renumbered. Handlers see stale RunSpaceIndex
+			// values for elements after the insert point.
+			elementAdded?.Invoke(this, new ProcessAddedEventArgs(element));
+			for (int i = index; i < Elements2.Count; i++)
+			{
+				Elements2[i].RunSpaceIndex = i;
+			}
+			OnElementInserted(element, index);
+		}
+
+		private void RemoveElement(ModelElement element)
+		{
+			// The position is read while the element is still in Elements2.
+			int index = A(Elements2, element);
+			if (element is NetworkElement item)
+			{
+				Connectors.Remove(item);
+			}
+			NotifyElementChanged(element);
+			A(Elements2, index);
+			RemoveElementInternal(element);
+		}
+
+		private void ReplaceElement(int index, ModelElement replacement)
+		{
+			ElementMoveNotifier notifier = new ElementMoveNotifier();
+			notifier.Index = index;
+			notifier.Element2 = replacement;
+			notifier.Element = Elements2[notifier.Index];
+			if ((object)notifier.Element != notifier.Element2)
+			{
+				Elements2[notifier.Index] = notifier.Element2;
+				RemoveName(notifier.Element.InstanceName, (object)notifier.Element);
+				RegisterName(notifier.Element2.InstanceName, (object)notifier.Element2);
+				UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+				RefreshAndUpdate();
+				A(new Action<ObjectDefinition>(notifier.A));
+			}
+		}
+
+		/// <summary>
+		/// A null process is still inserted, but elementAdded is not raised for it.
+		/// </summary>
+		public void InsertTransporter(ProcessElement process, int index)
+		{
+			Processes.Insert(index, process);
+			if (elementAdded != null && process != null)
+			{
+				elementAdded(this, new ProcessAddedEventArgs(process));
+			}
+			IndexNodes();
+			OnElementInserted(process, index);
+		}
+
+		/// <summary>
+		/// Gathers names from every schedule table and from each repeating property that is visible
+		/// for BV().
+		/// </summary>
+		public IEnumerable<string> CollectNames(Predicate<PropertyDefinition> filter)
+		{
+			PropertyFilterContext context = new PropertyFilterContext();
+			context.Filter = filter;
+			context.Names = new List<string>();
+			using (IEnumerator<BoundTable> enumerator = GetScheduleHelper().GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					PropertyNameCollector collector = new PropertyNameCollector();
+					collector.Context = context;
+					collector.Owner = enumerator.Current;
+					collector.Owner.GetModel().A(new Action<PropertyDefinition>(collector.A));
+				}
+			}
+			foreach (PropertyDefinition item in BV().a())
+			{
+				VisiblePropertyCollector collector = new VisiblePropertyCollector();
+				collector.Context = context;
+				collector.Owner = item as RepeatingPropertyDefinition;
+				if (collector.Owner != null && collector.Owner.GetVisiblitySetting(BV()))
+				{
+					collector.Owner.Definitions.A(new Action<PropertyDefinition>(collector.A));
+				}
+			}
+			return context.Names;
+		}
+
+		/// <summary>
+		/// path must have exactly two dot-separated parts, as in "Table1.Column". An empty path,
+		/// "A" or "A.B.C" returns null.
+		/// </summary>
+		public PropertyDefinition FindObjectByPath(string path, Predicate<PropertyDefinition> match = null)
+		{
+			PropertyFinder finder = new PropertyFinder();
+			if (string.IsNullOrWhiteSpace(path))
+			{
+				return null;
+			}
+			string[] array = path.Split('.');
+			finder.Found = null;
+			if (array.Length == 2)
+			{
+				finder.Name2 = array[0];
+				finder.Name10 = array[1];
+				BoundTable table = GetScheduleHelper().A(finder.Name2);
+				if (table != null)
+				{
+					table.GetModel().A(new Action<PropertyDefinition>(finder.A));
+				}
+				// Repeating properties are searched only when the schedule table gave no match.
+				if (finder.Found == null)
+				{
+					RepeatingPropertyDefinition repeating = BV().OfType<RepeatingPropertyDefinition>().FirstOrDefault(new Func<RepeatingPropertyDefinition, bool>(finder.A));
+					if (repeating != null)
+					{
+						repeating.Definitions.A(new Action<PropertyDefinition>(finder.a));
+					}
+				}
+			}
+			else
+			{
+				return null;
+			}
+			if (finder.Found == null)
+			{
+				return null;
+			}
+			// A property found but rejected by match also yields null.
+			if (match != null && !match(finder.Found))
+			{
+				return null;
+			}
+			return finder.Found;
+		}
+
+		/// <summary>
+		/// Gives the list this definition as parent and registers it with the process helper.
+		/// </summary>
+		private T Adopt<T>(T list) where T : ObjectList
+		{
+			list.Parent = this;
+			GetProcessHelper().Add(list);
+			return list;
+		}
+
+		/// <summary>
+		/// Without a name, a unique one based on "StringList" is generated.
+		/// </summary>
+		public ListObject CreateStringList(string name = null)
+		{
+			return Adopt((ListObject)(object)StringListProperty.GetOrCreate(eju).CreateInstance(name ?? GetUniqueName("StringList")));
+		}
+
+		public Wz CreateObjectList(string name = null)
+		{
+			return Adopt((Wz)(object)ObjectListProperty.GetOrCreate(eju).CreateInstance(name ?? GetUniqueName("ObjectList")));
+		}
+
+		public TransporterList CreateTransporterList(string name = null)
+		{
+			return Adopt((TransporterList)(object)TransporterListProperty.GetOrCreate(eju).CreateInstance(name ?? GetUniqueName("TransporterList")));
+		}
+
+		public Wy CreateNodeList(string name = null)
+		{
+			return Adopt((Wy)(object)NodeListProperty.GetOrCreate(eju).CreateInstance(name ?? GetUniqueName("NodeList")));
+		}
+
+		public ObjectList FindElement(string name, bool includeInherited = false)
+		{
+			ObjectOwnerFilter filter = new ObjectOwnerFilter();
+			filter.Filter = includeInherited;
+			filter.Owner = this;
+			return GetProcessHelper().E(name).Where(new Func<ObjectList, bool>(filter.A)).FirstOrDefault();
+		}
+
+		public ObjectList FindElementInModel(string name, ObjectDefinition owner)
+		{
+			ObjectOwnerMatcher matcher = new ObjectOwnerMatcher();
+			matcher.Owner = owner;
+			return GetProcessHelper().E(name).Where(new Func<ObjectList, bool>(matcher.A)).FirstOrDefault();
+		}
+
+		/// <summary>
+		/// Only lists whose Parent is this definition are destroyed. Any other list is left
+		/// untouched and false is returned.
+		/// </summary>
+		public bool DestroyElement(ObjectList list)
+		{
+			if ((object)list.Parent == this)
+			{
+				list.DestroyInstance();
+				list.definition.DestroyInstance(list);
+				GetProcessHelper().Remove(list);
+				((ObjectInstance)list).Parent = null;
+				return true;
+			}
+			return false;
+		}
+
+		internal void AddRestoredElement(ObjectList list, int index)
+		{
+			ObjectInsertAction action = new ObjectInsertAction();
+			action.Index = index;
+			action.Object = list;
+			RegisterName(action.Object.InstanceName, (object)action.Object);
+			A(new Action<ObjectDefinition>(action.A));
+			RefreshAndUpdate();
+			// Changes are applied only when the list is owned by this definition.
+			if (action.Object.IsOwnedBy(this))
+			{
+				ApplyChanges(ChangeFlags.All);
+			}
+			RaiseCountChanged(action.Object);
+		}
+
+		internal void RestoreListItems(ObjectList list, int index, Dictionary<IListRestorer, object> restoreHandles)
+		{
+			foreach (KeyValuePair<IListRestorer, object> item in restoreHandles)
+			{
+				item.Key.ListRestored(list, item.Value);
+			}
+		}
+
+		internal void RestoreElementHandles(ObjectList list, Dictionary<IListRestorer, object> restoreHandles)
+		{
+			ObjectHandleSaver saver = new ObjectHandleSaver();
+			saver.Object = list;
+			saver.Handles = restoreHandles;
+			UpdateAll(new Action<IParentChangeListener>(saver.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			A(new Action<ObjectDefinition>(saver.A));
+		}
+
+		internal void RemoveOwnedElement(ObjectList list)
+		{
+			ObjectRemoveNotifier notifier = new ObjectRemoveNotifier();
+			notifier.Object = list;
+			if (notifier.Object.IsOwnedBy(this))
+			{
+				ApplyChanges(ChangeFlags.All);
+			}
+			RemoveName(notifier.Object.InstanceName, (object)notifier.Object);
+			UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			foreach (IGridObject current in notifier.Object.ListData)
+			{
+				Coordinator.ObjectErrors().a(current);
+			}
+			A(new Action<ObjectDefinition>(notifier.A));
+			RaiseUsageChanged(notifier.Object);
+		}
+
+		internal void ReplaceElementAt(int index, ObjectList oldList, ObjectList newList)
+		{
+			ObjectMoveNotifier notifier = new ObjectMoveNotifier();
+			notifier.Object = oldList;
+			notifier.Index = index;
+			notifier.Object2 = newList;
+			// The old name is dropped before the new one is registered, so both lists may share a
+			// name.
+			RemoveName(notifier.Object.InstanceName, (object)notifier.Object);
+			foreach (IGridObject current in notifier.Object.ListData)
+			{
+				Coordinator.ObjectErrors().a(current);
+			}
+			RegisterName(notifier.Object2.InstanceName, (object)notifier.Object2);
+			UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			RefreshAndUpdate();
+			A(new Action<ObjectDefinition>(notifier.A));
+			RaiseUsageChanged(notifier.Object);
+			RaiseCountChanged(notifier.Object2);
+		}
+
+		internal void RestoreListItemAt(ObjectList list, TableRow row, int index, Dictionary<IListRestorer, object> restoreHandles)
+		{
+			ObjectListRestorer restorer = new ObjectListRestorer();
+			restorer.Object = list;
+			restorer.Tuple = row;
+			restorer.Index = index;
+			restorer.END = restoreHandles;
+			RefreshAndUpdate();
+			if (restorer.Object.IsOwnedBy(this))
+			{
+				ApplyChanges(ChangeFlags.All);
+			}
+			if (restorer.END != null)
+			{
+				foreach (KeyValuePair<IListRestorer, object> item in restorer.END)
+				{
+					item.Key.ListItemRestored(restorer.Object, restorer.Index, restorer.Tuple, item.Value);
+				}
+			}
+			RaiseLimitChanged(restorer.Object);
+			A(new Action<ObjectDefinition>(restorer.A));
+		}
+
+		internal void NotifyItemRestored(ObjectList list, TableRow row, Dictionary<IListRestorer, object> restoreHandles)
+		{
+			ObjectItemRemover remover = new ObjectItemRemover();
+			remover.Object = list;
+			remover.Tuple = row;
+			remover.Handles = restoreHandles;
+			UpdateAll(new Action<IParentChangeListener>(remover.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			A(new Action<ObjectDefinition>(remover.A));
+		}
+
+		internal void UnlinkItem(ObjectList list, TableRow row)
+		{
+			ObjectTupleNotifier notifier = new ObjectTupleNotifier();
+			notifier.Object = list;
+			notifier.Tuple = row;
+			UpdateAll(new Action<IParentChangeListener>(notifier.NotifyTupleChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			A(new Action<ObjectDefinition>(notifier.RegisterTupleChange));
+			if (notifier.Object.IsOwnedBy(this))
+			{
+				ApplyChanges(ChangeFlags.All);
+			}
+			RaiseLimitChanged(notifier.Object);
+		}
+
+		internal void RemoveItem(ObjectList list, TableRow row)
+		{
+			TupleRemovalRelay relay = new TupleRemovalRelay();
+			relay.TupleKey = list;
+			relay.TupleOwner = row;
+			// When HarvestAllDefinitions returns true, the whole update is skipped.
+			if (!HarvestAllDefinitions(eju))
+			{
+				// Listeners are updated only while not suspended. The refresh and the
+				// per-definition step run either way.
+				if (IsNotSuspended())
+				{
+					UpdateAll(new Action<IParentChangeListener>(relay.NotifyTupleRemoved), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+				}
+				RefreshAndUpdate();
+				A(new Action<ObjectDefinition>(relay.ApplyTupleRemoval));
+				RaiseLimitChanged(relay.TupleKey);
+			}
+		}
+
+		/// <summary>
+		/// True only when the parent belongs to a different model and its relation to this
+		/// definition is Gamma.
+		/// </summary>
+		public bool IsForeignElement(ModelElement element)
+		{
+			if (element.Parent.GetModelId() != GetModelId() && GetInheritanceRelation(element.Parent) == DefinitionRelation.Gamma)
+			{
+				return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Elements owned by another definition are ignored. Processes are handed to DestroyNode
+		/// and skip everything below.
+		/// </summary>
+		public void DeleteElement(ModelElement element, bool notify = true)
+		{
+			if ((object)element.Parent == this)
+			{
+				if (element is ProcessElement process)
+				{
+					DestroyNode(process);
+					return;
+				}
+				element.DestroyInstance();
+				// Running simulations are told before the element leaves Elements2 and its name
+				// scope.
+				NotifyElementRemoved(element);
+				int index = A(Elements2, element);
+				element.definition.DestroyInstance(element);
+				((ObjectInstance)element).Parent = null;
+				GetNameScope().B(element.InstanceName, (object)element);
+				A(Elements2, index);
+				// With notify false, NotifyElementChanged is skipped, but elementRemoved is still
+				// raised.
+				if (notify)
+				{
+					NotifyElementChanged(element);
+				}
+				RemoveElementInternal(element);
+				elementRemoved?.Invoke(this, new ProcessAddedEventArgs(element));
+			}
+		}
+	}
+}

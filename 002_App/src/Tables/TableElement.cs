@@ -1,0 +1,213 @@
+using System;
+using System.Linq;
+using Dorvetec;
+using Bindings;
+using Calendars;
+using ComponentExtensions;
+using Experimentation;
+using LogExpressions;
+using PropertyGrid;
+using PropertyGrid2;
+using Properties2;
+using Storage;
+
+namespace Tables
+{
+    /// <summary>
+    /// Property whose value refers to a work schedule or a table schedule by name
+    /// </summary>
+    internal partial class TableElement : PropertyInstance, IGridItemPropertySource
+    {// class
+
+        //Schedule that the property value resolved to
+        private CalendarDefinition schedule;
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public TableElement(SchedulePropertyDefinition definition, TableRow row) : base(definition, row)
+        {
+        }//constructor
+
+        /// <summary>
+        /// Property override.
+        /// </summary>
+        public override object GetObjectValue { get { return schedule; } }
+
+        /// <summary>
+        /// Yields null when the lookup result is not a CalendarDefinition.
+        /// </summary>
+        public CalendarDefinition FindEntry(ExecutionContext context, ObjectRunSpace runSpace)
+        {
+            return this.E(context, runSpace) as CalendarDefinition;
+        }
+
+        /// <summary>
+        /// Same as FindEntry, but resolved within the given scope and index; yields null for any
+        /// other result type.
+        /// </summary>
+        public CalendarDefinition FindEntryInScope(ExecutionContext context, ObjectRunSpace runSpace, ElementRunSpace scope, int index)
+        {
+            return base.A(context, runSpace, scope, index) as CalendarDefinition;
+        }
+
+        public override void UpdateForNewPropertyDefinition()
+        {
+            // Stored text is reset whenever the property gets a new definition, so text entered
+            // under the old definition is not kept.
+            ejP = BU().NullString;
+        }
+
+        /// <summary>
+        /// Property override. 
+        /// </summary>
+        public override bool ShouldRecompileWhenGivenNewDefinition { get { return true; } }
+
+        /// <summary>
+        /// Resolves the property value to a schedule
+        /// </summary>
+        /// <returns>The error message, or null when the value is valid</returns>
+        public override string CompileValue()
+        {
+            NameMatchState nameMatch = new NameMatchState();
+            bB();
+
+            // Cleared before any early return, so an empty, failed or redirected value never keeps
+            // a schedule from an earlier compile.
+            schedule = null;
+
+            nameMatch.targetName = this.o(ejL);
+            if (this.n(null))
+            {
+                // An empty value is an error only when the definition requires a value; otherwise
+                // it compiles as valid with no schedule.
+                return BU().RequiredValue ? global::Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
+            }
+
+            // When this check passes, the value counts as valid but schedule stays null.
+            if (this.A<SchedulePropertyDefinition>(nameMatch.targetName, LookupScope.DPG))
+            {
+                return null;
+            }
+
+            ScheduleType scheduleType = ((SchedulePropertyDefinition)(object)BU()).TypeOfSchedule;
+
+            var collections = ElementCollections;
+            if (collections != null)
+            {
+                SearchState search = new SearchState();
+                search.matcher = nameMatch;
+                // Both searches always run; the work schedule match is held in the search state in
+                // case no table schedule matches.
+                search.dUb = CollectionHelper.A<WorkSchedule>(collections.getExperimentSetup().A()).FirstOrDefault(search.matcher.MatchesName);
+                CalendarDefinition foundSchedule = CollectionHelper.A<TableSchedule>(collections.getExperimentSetup().B()).FirstOrDefault(search.A);
+                // A table schedule found by the second search takes precedence over the work
+                // schedule.
+                if (foundSchedule == null)
+                {
+                    foundSchedule = search.dUb;
+                }
+
+                // A match is accepted only for the default schedule type; any other type, or no
+                // match, gives the invalid reference error.
+                if (scheduleType == default(ScheduleType) && foundSchedule != null)
+                {
+                    schedule = foundSchedule;
+                    return null;
+                }
+
+                return global::Localization.ResourceStrings.CompileErrorInvalidScheduleReference();
+            }
+
+            // Without element collections nothing can be looked up, so the name is reported
+            // invalid.
+            return global::Localization.ResourceStrings.CompileErrorInvalidScheduleName();
+        }
+
+        /// <summary>
+        /// Builds the grid item for the property
+        /// </summary>
+        /// <returns>The Grid Cell Value</returns>
+        public override TreeItem GetGridItemProperties(ContextFlags r)
+        {
+            // The grid shows and edits the raw stored text, not the resolved schedule name.
+            return new TreeItem(
+                this.BU().Name,
+                this.BU().GetCategory(r),
+                this.ejP,
+                this.b(r),
+                PropertyGridFeel.editlist,
+                this.BU().GetDisplayName(r), 
+                this.BU().GetDescription(r, false), 
+                new ReferenceProperty<string>(
+                this,
+                () =>this.Value(),
+                element => this.Value(element),
+                null,
+                () =>this.GetCandidatePropertyReferences()));
+        }//method
+
+        /// <summary>
+        /// Property override for String
+        /// </summary>
+        public override string StringValue
+        {
+            get 
+            {
+                // Once compiled, the resolved schedule's name is shown; before that, the raw text
+                // is.
+                if (schedule != null)
+                {
+                    return schedule.GetName();
+                }
+                return this.ejP;
+            }//get
+
+            set 
+            {
+                // Setting does not clear schedule, so the getter keeps returning the resolved name
+                // until CompileValue runs again.
+                this.ejP = value;
+            }//set
+        }//property
+
+        public override void UpdateForParentObjectWorkScheduleChange(CalendarDefinition scheduledParentObject, ChangeScope s)
+        {
+            // Only a change to the schedule this property resolved to, at the default scope, is
+            // handled here; the base handler is then skipped.
+            if (scheduledParentObject == this.schedule && s == default(ChangeScope))
+            {
+                this.I(null);
+                return;
+            }
+            base.UpdateForParentObjectWorkScheduleChange(scheduledParentObject, s);
+        }
+
+        private string Value()
+        {
+            return this.ejP;
+        }
+        private void Value(string value)
+        {
+            this.ejP = value;
+        }
+
+        /// <summary>
+        /// Carries the target name into the work schedule search predicate.
+        /// </summary>
+        private sealed class NameMatchState
+        {
+            public string targetName;
+
+            internal bool MatchesName(WorkSchedule candidate)
+            {
+                return StringExtensions.IsSameIgnoreCaseAlt(targetName, candidate.Name);
+            }
+        }
+
+        private sealed partial class SearchState
+        {
+            public NameMatchState matcher;
+        }
+    }//class
+}//namespace

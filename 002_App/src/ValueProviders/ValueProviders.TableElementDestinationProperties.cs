@@ -1,0 +1,103 @@
+using System;
+using Dorvetec;
+using Dorvetec.DorvetecEnums;
+using GalteZa;
+
+namespace ValueProviders
+{
+
+   /// <summary>
+   /// Current row of the time-indexed table referenced by a table property
+   /// </summary>
+   class TableIndexInstruction : ModelHelpers.Operation
+   {
+      private readonly DataTable2.TableDefinition2 m_tableProperty;
+
+      /// <summary>
+      /// Argument count is ten per binder level plus nine, the same scheme as the other table
+      /// instructions.
+      /// </summary>
+      public TableIndexInstruction(DataTable2.TableDefinition2 tablePropertyName, int binderLevel)
+      {
+         m_tableProperty = tablePropertyName;
+
+         base.SetArgumentCount((10 * binderLevel) + 9);
+
+         base.SetResultCount(0);
+      }
+
+      public override ModelHelpers.Token2 Evaluate(Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, Hosting.ElementRunSpace tableElementRunSpace, Hosting.ElementRunSpace tableElementRunSpaceAtDifferentScope, ref int instructionPointer, Expressions2.ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int mIndex, Calendars.UnitConversions udm, bool errorAtDifferentScope, Properties.IErrorReporter errorReporter)
+      {
+         int posVariableTable = instructionPointer - 1; // This is where the variable should be positioned NOW (it should be the first object on the Stack)
+
+         //Mark my position to use to place the result
+         int posStand = posVariableTable;
+
+         // The stack slot holds an element whose table property is resolved to find the
+         // time-indexed table.
+         Hosting.ElementRunSpace runSpace = valueStack[posVariableTable].GetElement();
+         if (runSpace != null)
+         {
+            // The table property is read at the column index of the table definition, and the
+            // choice argument is resolved against the current token and object.
+            Descriptors.ItemReference tableReference = ((DataTable2.ChoiceArgument)runSpace.ElementDefinition.PropertyValues[m_tableProperty.TableColIndex]).Resolve(tokenRunSpace, objectRunSpace);
+            if (tableReference.Group != null)
+            {
+               if (!tableReference.Group.TimeIndexed)
+               {
+                  errorReporter.ReportError(String.Format(Localization.ResourceStrings.ErrorInvalidTimeIndexedTableFunction(), tableReference.Group.Name, Expressions2.ReferenceNames.TimeIndexedRowKeyword), tokenRunSpace, objectRunSpace, tableElementRunSpaceAtDifferentScope);
+                  // A table that is not time-indexed pushes 0 and advances the pointer, leaving
+                  // the element in its slot.
+                  valueStack[instructionPointer++] = new Expressions2.ExpressionValue(0d);
+                  return ModelHelpers.Token2.Zero;
+               }
+               
+               int index = tableReference.Group.GetCurrentRowIndex(objectRunSpace, tokenRunSpace, tableElementRunSpace, udm);
+
+               // During placement or selection only, a missing current row (-1) counts as the
+               // first row.
+               if (objectRunSpace != null && ((Hosting.ElementRunSpace)objectRunSpace).GetRunContext()?.ForPlacementOrSelectionOnly() == true && tableReference.Group.TimeIndexed && index == -1)
+               {
+                  index = 0;
+               }
+
+               //Store the return index and DON'T increment the instr pointer
+               valueStack[posStand] = (Expressions2.ExpressionValue)(double)(index + 1);
+            }
+            else
+            {
+               //The resolved reference does NOT have a valid table
+               errorReporter.ReportError("Invalid table reference", tokenRunSpace, objectRunSpace, tableElementRunSpaceAtDifferentScope);
+            }
+         }
+         else
+         {
+            // could not resolve
+            errorReporter.ReportError(Localization.ResourceStrings.ErrorRuntimeReferenceNullElementReferenceException(), tokenRunSpace, objectRunSpace, tableElementRunSpaceAtDifferentScope);
+         }
+
+         return ModelHelpers.Token2.Zero;
+      }
+
+      /// <summary>
+      /// Always requires RunSpace for evaluation
+      /// </summary>
+      public override bool RequiresRunSpaceToEvaluate()
+      {
+         return true;
+      }
+
+      /// <summary>
+      /// GET INFIX STRING
+      /// </summary>
+      public override string ToInfixString(Func<String> popFunc, ModelHelpers.Operation pe)
+      {
+         return this.JoinNames(popFunc, () => GetInfixString());
+      }
+
+      private string GetInfixString()
+      {
+         return String.Format("{0}.{1}", m_tableProperty.Name, Expressions2.ReferenceNames.TimeIndexedRowKeyword);
+      }
+   }
+}

@@ -1,0 +1,95 @@
+using System;
+using App.Collections;
+using Bindings;
+using Expressions2;
+using Localization;
+using LogExpressions;
+using Nodes;
+
+namespace ValueProviders;
+/// <summary>
+/// Weight counterpart of Quantity: the stored value may go negative, but readers always see zero or
+/// more.
+/// </summary>
+class WeightRunSpace : CostValues {
+    public WeightRunSpace(StateVariable2 definition, ElementRunSpace owner) : base(definition, owner) {
+    }
+
+    public override ExpressionValue ExpressionValue {
+        get {
+            var current = StateStore.ValueAt(GetRunSpace()!.GetModelContext().d());
+            if (current < 0) {
+                return 0;
+            }
+
+            return current;
+        }
+        set {
+            // A negative assignment is reported through the run-space error handler, then the
+            // value is still passed to the base setter.
+            if (value < 0) {
+                GetRunSpace()!.runtimeErrorHandler(GetRunSpace()!.GetModelContext().d(), null, (ObjectInstance)GetRunSpace()!.ElementDefinition, null,
+                    String.Format(ResourceStrings.ErrorWeightStateAssigningNegativeValue(), value, Name), null);
+            }
+
+            base.ExpressionValue = value;
+        }
+    }
+
+    /// <summary>
+    /// The visible weight never drops below zero, so a negative threshold returns -1. A negative
+    /// stored value is restarted at zero now with the same slope: stored -5, slope 2, threshold 4
+    /// gives 2 units.
+    /// </summary>
+    public override double GetTimeUntilCross(int index, double threshold, Dorvetec.DorvetecEnums.CrossDirection direction) {
+        if (index == -1) {
+            if (threshold < 0) {
+                return -1;
+            }
+
+            var now = GetRunSpace()!.GetModelContext().d();
+            if (StateStore.ValueAt(now) < 0) {
+                RampValue projected = StateStore;
+
+                projected.Advance(0, now);
+                projected.ShiftSegment(StateStore.GetSlope(), now);
+                return projected.TimeToCross(threshold, direction, Owner.r().d());
+            }
+        }
+
+        return base.GetTimeUntilCross(index, threshold, direction);
+    }
+
+    /// <summary>
+    /// Index 0 is the rate; the rate change must pass ValidateWeightRateChange, and an unchanged
+    /// rate skips validation.
+    /// </summary>
+    protected override bool AssignParameterCore(int index, double value) {
+        if (index == 0 && value != StateStore.GetSlope()) {
+            if (!GetRunSpace()!.ValidateWeightRateChange(value)) {
+                return false;
+            }
+
+            var now = GetRunSpace()!.GetModelContext().d();
+
+            // Restarting from zero makes the new rate climb from the visible value rather than
+            // from the hidden negative one.
+            if (StateStore.ValueAt(now) < 0) {
+                StateStore.Advance(0, now);
+            }
+
+            StateStore.ShiftSegment(value, now);
+            return true;
+        }
+
+        return base.AssignParameterCore(index, value);
+    }
+
+    protected override void NotifyRunSpaceSubscribersOfChangeCore(StateInstance.ChangeKind kind, int index, StateInstance.NotificationScope scope) {
+        // The cast expects the owner to be a TravelingEntity; any other owner throws.
+        if (kind == 0) {
+            (((object)GetRunSpace()! as TravelingEntity)!).A(this, index);
+        }
+        base.NotifyRunSpaceSubscribersOfChangeCore(kind, index, scope);
+    }
+}
