@@ -15,6 +15,7 @@ namespace RunPelmeTor
         private static IDravoTra _dravoTra;
         private static string _eventPathAndFile;
         private static string _projectPathAndFile;
+        private static FileSystemWatcher _watcher;
 
         private static void Main(string[] args)
         {
@@ -72,9 +73,9 @@ namespace RunPelmeTor
 
 
              // Create a new FileSystemWatcher and set its properties.
-            var watcher = new FileSystemWatcher();
-            // The watcher lives only in this local; if it is collected, events stop. The event
-            // file setting must include a directory.
+            var watcher = _watcher = new FileSystemWatcher();
+            // The static field keeps the watcher alive. The event file setting must include a
+            // directory.
             watcher.Path = Path.GetDirectoryName(_eventPathAndFile);
 
             // Only watch the event file.
@@ -244,10 +245,9 @@ namespace RunPelmeTor
                                     // string before the model parses it.
                                     newRow.Properties[0].Value = Convert.ToDateTime(dr[1]).ToString();  // StartTime
                                     newRow.Properties[1].Value =Convert.ToDateTime(dr[2]).ToString();  // EndTime
-                                                // Index 3 is written here while start and end use 0
-                                                // and 1, so the description goes to the fourth
-                                                // property of the exception row.
-                                                newRow.Properties[3].Value =dr[3].ToString();  // Description
+                                                // Index 5: type, value and cost multiplier stand
+                                                // between the end time and the description.
+                                                newRow.Properties[5].Value =dr[3].ToString();  // Description
                                     
                                 count++;
 

@@ -20,6 +20,8 @@ using Scheduling;
 using Storage;
 using Tables;
 using Textures;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace AddInLoading
 {

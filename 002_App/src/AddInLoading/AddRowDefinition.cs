@@ -15,7 +15,7 @@ namespace AddInLoading
   /// Step that adds a row to an output table, for the running token or for a chosen object or
   /// element.
   /// </summary>
-  internal class AddRowDefinition : SingletonStepDefinition<AddRowDefinition>
+  internal class AddRowDefinition : Definitions.SingletonStepDefinition<AddRowDefinition>
   {
     public AddRowDefinition(ServiceContainer projectContext)
       : base("AddRow", projectContext, default((string, string, string)?))
@@ -36,8 +36,8 @@ namespace AddInLoading
         DefaultString = string.Empty,
         RequiredValue = false
       };
-      ((PropertyDefinition) objectOrElement).ejg = (NumericProperty) objectType;
-      objectOrElement.d(3.0);
+      ((PropertyDefinition) objectOrElement).SwitchProperty = (NumericProperty) objectType;
+      objectOrElement.SetSwitchValue(3.0);
       TableDefinition2 tableName = new TableDefinition2("TableName")
       {
         DisplayName = ResourceStrings.AddRowTableNameDisplayName(),

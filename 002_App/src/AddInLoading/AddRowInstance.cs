@@ -21,11 +21,11 @@ namespace AddInLoading
   /// <summary>
   /// Runtime side of the add-row step, bound to the properties its definition declares.
   /// </summary>
-  internal class AddRowInstance : SeededDefinitionBase<AddRowDefinition>
+  internal class AddRowInstance : Definitions.SeededDefinitionBase<AddRowDefinition>
   {
     private EnumGridProperty objectType;
     private ElementPropertyInstance objectOrElement;
-    private ChoiceArgument tableName;
+    private Tables.ChoiceArgument tableName;
     private NumericExpression keyColumnValue;
     private NumericExpression addRowCondition;
 
@@ -50,13 +50,13 @@ namespace AddInLoading
 
     public ElementPropertyInstance ObjectOrElementProperty() => this.objectOrElement;
 
-    public ChoiceArgument TableNameProperty() => this.tableName;
+    public Tables.ChoiceArgument TableNameProperty() => this.tableName;
 
     public NumericExpression KeyColumnValueProperty() => this.keyColumnValue;
 
     public NumericExpression AddRowConditionProperty() => this.addRowCondition;
 
-    public override TreeItemList GetGridPropertyItemList(TreeItemList properties, ObjectDefinition owningControl)
+    public override TreeItemList GetGridPropertyItemList(TreeItemList properties, Bindings.ObjectDefinition owningControl)
     {
       TreeItemList properties1 = base.GetGridPropertyItemList(properties, owningControl);
       // Without the licence check passing, the key column value field is hidden from the grid.
@@ -69,7 +69,7 @@ namespace AddInLoading
       return properties1;
     }
 
-    public override void Execute(TokenRunSpace2 ec)
+    public override void Execute(Definitions.TokenRunSpace2 ec)
     {
       ItemReference jwTable = ElementResolver.ResolveTarget((ExecutionContext) ec, this.TableNameProperty(), (ObjectRunSpace) null);
       // The step ends without adding a row when the target is not a table, or when a condition is
@@ -90,7 +90,7 @@ namespace AddInLoading
         if (jwTable.Group == null || jwTable.Group.GetModel().ar())
           ErrorReporter.ReportPropertyError((ExecutionContext) ec, (PropertyInstance) this.TableNameProperty(), string.Format(ResourceStrings.ErrorAddRowStepInvalidOutputTableReference(), (object) str));
         StateVariableDefinition keyColumn = jwTable.Group.GetModel().az();
-        PropertyInstance.ExpressionValue gkxVar = this.KeyColumnValueProperty().F(ec, ec.ParentRunSpace);
+        Expressions2.ExpressionValue gkxVar = this.KeyColumnValueProperty().F(ec, ec.ParentRunSpace);
         // A table with a key column needs a key value; an empty or Any value is an error.
         if (keyColumn != null && (gkxVar.DPI.IsEmpty() || gkxVar.DPI == ExpressionValue.Any))
           ErrorReporter.ReportPropertyError((ExecutionContext) ec, (PropertyInstance) this.KeyColumnValueProperty(), string.Format(ResourceStrings.ErrorAddRowStepKeyColumnValueNotProvided(), (object) str));

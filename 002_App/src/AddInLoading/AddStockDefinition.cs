@@ -16,7 +16,7 @@ namespace AddInLoading
   /// Step that adds stock either to a storage bin for a material, or through a stock reservation.
   /// </summary>
   [Dorvetec.Containers.StepCategory("Regular")]
-  internal class AddStockDefinition : SingletonStepDefinition<AddStockDefinition>
+  internal class AddStockDefinition : Definitions.SingletonStepDefinition<AddStockDefinition>
   {
     public AddStockDefinition(ServiceContainer projectContext)
       : base("AddStock", projectContext, ("Added", "", ""))
@@ -52,11 +52,11 @@ namespace AddInLoading
         DefaultString = string.Empty,
         RequiredValue = false
       };
-      ((PropertyDefinition) sWstorageBin).ejg = (NumericProperty) wp;
+      ((PropertyDefinition) sWstorageBin).SwitchProperty = (NumericProperty) wp;
       // The storage bin, material, quantity and selection condition fields depend on
       // StockAdditionType with switch value 0.0, which is the StorageBin choice.
       sWstorageBin.SwitchNumericCondition = SwitchNumericConditions.None;
-      sWstorageBin.d(0.0);
+      sWstorageBin.SetSwitchValue(0.0);
       ElementReferenceProperty sWmaterial = new ElementReferenceProperty("MaterialName", typeof (InventoryElement2))
       {
         DisplayName = ResourceStrings.AddStockMaterialNameDisplayName(),
@@ -65,9 +65,9 @@ namespace AddInLoading
         DefaultString = string.Empty,
         RequiredValue = false
       };
-      ((PropertyDefinition) sWmaterial).ejg = (NumericProperty) wp;
+      ((PropertyDefinition) sWmaterial).SwitchProperty = (NumericProperty) wp;
       sWmaterial.SwitchNumericCondition = SwitchNumericConditions.None;
-      sWmaterial.d(0.0);
+      sWmaterial.SetSwitchValue(0.0);
       ExpressionProperty wr = new ExpressionProperty("Quantity")
       {
         DisplayName = ResourceStrings.AddStockQuantityDisplayName(),
@@ -75,9 +75,9 @@ namespace AddInLoading
         CategoryName = pe2.Name,
         DefaultString = "1.0"
       };
-      ((PropertyDefinition) wr).ejg = (NumericProperty) wp;
+      ((PropertyDefinition) wr).SwitchProperty = (NumericProperty) wp;
       wr.SwitchNumericCondition = SwitchNumericConditions.None;
-      ((PropertyDefinition) wr).d(0.0);
+      ((PropertyDefinition) wr).SetSwitchValue(0.0);
       ExpressionProperty quantSelCond = new ExpressionProperty("StockQuantSelectionCondition")
       {
         DisplayName = ResourceStrings.AddStockStockQuantSelectionConditionDisplayName(),
@@ -87,9 +87,9 @@ namespace AddInLoading
         RequiredValue = false,
         SupportForeignStates = true
       };
-      ((PropertyDefinition) quantSelCond).ejg = (NumericProperty) wp;
+      ((PropertyDefinition) quantSelCond).SwitchProperty = (NumericProperty) wp;
       quantSelCond.SwitchNumericCondition = SwitchNumericConditions.None;
-      ((PropertyDefinition) quantSelCond).d(0.0);
+      ((PropertyDefinition) quantSelCond).SetSwitchValue(0.0);
       // The reservation field depends on StockAdditionType with switch value 1.0.
       StockReservationProperty sw1 = new StockReservationProperty("StockReservationReference")
       {
@@ -101,7 +101,7 @@ namespace AddInLoading
         ejg = (NumericProperty) wp,
         SwitchNumericCondition = SwitchNumericConditions.None
       };
-      sw1.d(1.0);
+      sw1.SetSwitchValue(1.0);
       ExpressionProperty wr2 = new ExpressionProperty("SkipStockAdditionCondition")
       {
         DisplayName = ResourceStrings.AddStockSkipStockAdditionConditionDisplayName(),

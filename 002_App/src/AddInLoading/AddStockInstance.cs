@@ -20,10 +20,10 @@ namespace AddInLoading
   /// <summary>
   /// Runtime side of the add-stock step: processes each stock addition row in order.
   /// </summary>
-  internal class AddStockInstance : SeededDefinitionBase<AddStockDefinition>
+  internal class AddStockInstance : Definitions.SeededDefinitionBase<AddStockDefinition>
   {
-    private RepeatGroup stockAdditions;
-    private ConnectionArgument saveStockQuantReference;
+    private Tables.RepeatGroup stockAdditions;
+    private ModelElements.ConnectionArgument saveStockQuantReference;
 
     public AddStockInstance(string suffixGuid, ServiceContainer projectContext)
       : base(suffixGuid, projectContext)
@@ -37,15 +37,15 @@ namespace AddInLoading
       base.BindToPropertyInstances();
     }
 
-    public RepeatGroup StockAdditions() => this.stockAdditions;
+    public Tables.RepeatGroup StockAdditions() => this.stockAdditions;
 
-    private void SetStockAdditions(RepeatGroup value) => this.stockAdditions = value;
+    private void SetStockAdditions(Tables.RepeatGroup value) => this.stockAdditions = value;
 
-    public ConnectionArgument SaveStockQuantReference() => this.saveStockQuantReference;
+    public ModelElements.ConnectionArgument SaveStockQuantReference() => this.saveStockQuantReference;
 
-    private void SetSaveStockQuantReference(ConnectionArgument value) => this.saveStockQuantReference = value;
+    private void SetSaveStockQuantReference(ModelElements.ConnectionArgument value) => this.saveStockQuantReference = value;
 
-    public override void Execute(TokenRunSpace2 ec)
+    public override void Execute(Definitions.TokenRunSpace2 ec)
     {
       int num1 = this.StockAdditions().A((ExecutionContext) ec, ec.ParentRunSpace, (ElementRunSpace) null);
       for (int num2 = 0; num2 < num1; ++num2)
@@ -92,7 +92,7 @@ namespace AddInLoading
     /// Stores the saved entity into the configured state, then completes the pending operation when
     /// bn() holds.
     /// </summary>
-    internal void FinalizeExecution(TokenRunSpace2 ec, ExecutionArgs saveEntity)
+    internal void FinalizeExecution(Definitions.TokenRunSpace2 ec, ExecutionArgs saveEntity)
     {
       VariableBinding jzSaveSpecification = ElementResolver.ResolveStateOfType((ExecutionContext) ec, this.SaveStockQuantReference(), ElementResolver.StateValueDataType.ObjectOrElementReference);
       // The assignment runs only when the state reference resolved with status zero.

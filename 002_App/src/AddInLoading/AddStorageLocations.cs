@@ -23,7 +23,7 @@ namespace AddInLoading
 	/// area; each row of the repeating group is one attachment.
 	/// </summary>
 	[StepCategory("Regular")]
-	internal class AddStorageLocationsStep : SingletonStepDefinition<AddStorageLocationsStep>
+	internal class AddStorageLocationsStep : Definitions.SingletonStepDefinition<AddStorageLocationsStep>
     {
         public AddStorageLocationsStep(ServiceContainer services) : base("AddStorageLocations", services, default(ValueTuple<string, string, string>?))
         {
@@ -74,11 +74,11 @@ namespace AddInLoading
 					RequiredValue = false
 				};
             
-			((PropertyDefinition)childStorageAreaNameProp).ejg = (NumericProperty)childStorageLocationTypeProp;
+			((PropertyDefinition)childStorageAreaNameProp).SwitchProperty = (NumericProperty)childStorageLocationTypeProp;
 			// The area-name field is shown only while the type switch equals 0, and the bin-name
 			// field only while it equals 1, so one row shows one child field.
 			childStorageAreaNameProp.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
-			childStorageAreaNameProp.d(0d);
+			childStorageAreaNameProp.SetSwitchValue(0d);
 
 			var childStorageBinNameProp = new ElementReferenceProperty("ChildStorageBinName", typeof(StorageBinElement))
 				{
@@ -89,9 +89,9 @@ namespace AddInLoading
 				RequiredValue = false
 				};
             
-			((PropertyDefinition)childStorageBinNameProp).ejg = (NumericProperty)childStorageLocationTypeProp;
+			((PropertyDefinition)childStorageBinNameProp).SwitchProperty = (NumericProperty)childStorageLocationTypeProp;
 			childStorageBinNameProp.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
-			childStorageBinNameProp.d(1d);
+			childStorageBinNameProp.SetSwitchValue(1d);
 
 			// Any value above zero skips the row; an empty expression leaves the row active.
 			var skipAssignmentConditionProp = new ExpressionProperty("SkipStorageLocationAdditionCondition")
@@ -125,7 +125,7 @@ namespace AddInLoading
 	/// Run-time side of AddStorageLocations; it walks the rows in order and links each resolved
 	/// child to its parent.
 	/// </summary>
-	internal class AddStorageLocationsInstance : SeededDefinitionBase<AddStorageLocationsStep>
+	internal class AddStorageLocationsInstance : Definitions.SeededDefinitionBase<AddStorageLocationsStep>
     {
         private RepeatGroup assignmentsGroupProperty;
 
@@ -150,7 +150,7 @@ namespace AddInLoading
         /// Rows that fail to resolve are skipped without error, and the token always leaves by the
         /// primary exit once all rows are done.
         /// </summary>
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             for (int count = GetStorageLocationsProperty().A(token, token.ParentRunSpace, (ElementRunSpace)null), i = 0; i < count; i++)
             {
@@ -167,7 +167,7 @@ namespace AddInLoading
                     }
 
                     ElementHandle<ElementPropertyInstance> parentStorageAreaNameProperty = counterpartContext.CreateHandle<ElementPropertyInstance>(0);
-                    PropertyInstance.ExpressionValue parentStorageAreaValue = parentStorageAreaNameProperty.Resolve(token, token.ParentRunSpace, i);
+                    Expressions2.ExpressionValue parentStorageAreaValue = parentStorageAreaNameProperty.Resolve(token, token.ParentRunSpace, i);
 
                     // A parent that is missing or not a storage group gives null here and the row
                     // is skipped.
@@ -219,7 +219,7 @@ namespace AddInLoading
 				}
 			}
 
-			PrimaryExit.A(token, false);
+			PrimaryExit.Execute(token, false);
         }
     }
 	#endregion

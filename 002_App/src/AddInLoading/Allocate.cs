@@ -22,7 +22,7 @@ namespace AddInLoading
     /// allocated.
     /// </summary>
     [StepCategory("Regular")]
-    internal class AllocateStep : SingletonStepDefinition<AllocateStep>
+    internal class AllocateStep : Definitions.SingletonStepDefinition<AllocateStep>
     {
         public AllocateStep(ServiceContainer services) : base("Allocate", services, ("Failed", ResourceStrings.AllocateFailedExitDisplayName(), ResourceStrings.AllocateFailedExitDescription()))
         {
@@ -45,9 +45,9 @@ namespace AddInLoading
             propResourceObject.CategoryName = ResourceStrings.cs();
             propResourceObject.DefaultString = string.Empty;
             propResourceObject.RequiredValue = false;
-            ((PropertyDefinition)propResourceObject).ejg = (NumericProperty)propResourceType;
+            ((PropertyDefinition)propResourceObject).SwitchProperty = (NumericProperty)propResourceType;
             // The object reference is shown only while the resource type switch equals 2.
-            propResourceObject.d(2d);
+            propResourceObject.SetSwitchValue(2d);
 
 			// Stored as an enum with a "False" default; Execute treats any value above zero as
 			// true.
@@ -73,7 +73,7 @@ namespace AddInLoading
     /// <summary>
     /// Run-time side of Allocate.
     /// </summary>
-    internal class AllocateInstance : SeededDefinitionBase<AllocateStep>
+    internal class AllocateInstance : Definitions.SeededDefinitionBase<AllocateStep>
     {
         private EnumGridProperty resourceTypeProperty;
         private ElementPropertyInstance resourceObjectProperty;
@@ -112,7 +112,7 @@ namespace AddInLoading
 		/// </summary>
 		public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext readContext)
 		{
-			if (readContext.L() < 38)
+			if (readContext.GetFileVersion() < 38)
 			{
 				GetResourceTypeProperty().ejP = ResourceType.Worker.ToString();
 			}
@@ -124,13 +124,13 @@ namespace AddInLoading
         /// If the resource does not resolve, the token leaves by OK rather than Failed, with no
         /// trace.
         /// </summary>
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             var resource = ElementResolver.ResolveObjectFromPropertyValue<ObjectRunSpace>(token, GetResourceTypeProperty(), GetResourceObjectProperty(), false);
 
             if (resource == null)
             {
-                PrimaryExit.A(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
 
@@ -162,7 +162,7 @@ namespace AddInLoading
 					token.traceMethod(token, ScopeKind.Scope0, traceInfo);
 				}
 
-				PrimaryExit.A(token, false);
+				PrimaryExit.Execute(token, false);
             } 
 			else 
 			{
@@ -172,7 +172,7 @@ namespace AddInLoading
 					token.traceMethod(token, ScopeKind.Scope0, traceInfo);
 				}
 
-				AlternateExit.A(token, false);
+				AlternateExit.Execute(token, false);
             }
         }
     }

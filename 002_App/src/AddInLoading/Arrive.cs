@@ -28,7 +28,7 @@ namespace AddInLoading
     /// that node.
     /// </summary>
     [StepCategory("Entity")]
-    internal class ArriveStep : SingletonStepDefinition<ArriveStep>
+    internal class ArriveStep : Definitions.SingletonStepDefinition<ArriveStep>
     {
         public ArriveStep(ServiceContainer services) : base("Arrive", services, default(ValueTuple<string, string, string>?))
         {
@@ -50,9 +50,9 @@ namespace AddInLoading
                 DefaultString = string.Empty,
                 RequiredValue = false,
             };
-            ((PropertyDefinition)entityObjectProp).ejg = (NumericProperty)entityTypeProp;
+            ((PropertyDefinition)entityObjectProp).SwitchProperty = (NumericProperty)entityTypeProp;
             // The object reference is shown only while the entity type switch equals 2.
-            entityObjectProp.d(2d);
+            entityObjectProp.SetSwitchValue(2d);
 
             GetRootPropertyGroup().Add(entityTypeProp);
             GetRootPropertyGroup().Add(entityObjectProp);
@@ -68,7 +68,7 @@ namespace AddInLoading
     /// <summary>
     /// Run-time side of Arrive.
     /// </summary>
-    internal class ArriveInstance : SeededDefinitionBase<ArriveStep>
+    internal class ArriveInstance : Definitions.SeededDefinitionBase<ArriveStep>
     {
         private EnumGridProperty entityTypeProp;
         private ElementPropertyInstance entityObjectProp;
@@ -100,7 +100,7 @@ namespace AddInLoading
 		/// </summary>
 		public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext readContext)
 		{
-			if (readContext.L() < 39)
+			if (readContext.GetFileVersion() < 39)
 			{
 				GetEntityTypeProperty().ejP = ArriveObjectType.ToEntity.ToString();
 			}
@@ -114,7 +114,7 @@ namespace AddInLoading
         /// </summary>
         public override PropertyInstance GetPropertyForLoad(string propName, XmlReadContext readContext)
         {
-            if (readContext.L() < 78 && StringExtensions.IsSameIgnoreCaseAlt(propName, "ObjectType"))
+            if (readContext.GetFileVersion() < 78 && StringExtensions.IsSameIgnoreCaseAlt(propName, "ObjectType"))
             {
                 return GetEntityTypeProperty();
             }
@@ -125,7 +125,7 @@ namespace AddInLoading
         /// An entity that does not resolve or is not at a node does nothing, and the token always
         /// leaves by the primary exit.
         /// </summary>
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             var entity = ElementResolver.ResolveElementFromPropertyValue<TravelingEntity>(token, GetEntityTypeProperty(), GetEntityObjectProperty(), false, false);
             if (entity?.CurrentNode != null)
@@ -153,7 +153,7 @@ namespace AddInLoading
                 }
             }
 
-			PrimaryExit.A(token, false);
+			PrimaryExit.Execute(token, false);
         }
     }
     #endregion

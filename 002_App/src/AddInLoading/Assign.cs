@@ -24,7 +24,7 @@ namespace AddInLoading
     /// Assignments group in order.
     /// </summary>
     [StepCategory("Common Steps")]
-    internal class AssignStep : SingletonStepDefinition<AssignStep>
+    internal class AssignStep : Definitions.SingletonStepDefinition<AssignStep>
     {
         public AssignStep(ServiceContainer services) : base("Assign", services, default(ValueTuple<string, string, string>?))
         {
@@ -118,7 +118,7 @@ namespace AddInLoading
     /// <summary>
     /// Run-time side of Assign.
     /// </summary>
-    internal class AssignInstance : SeededDefinitionBase<AssignStep>
+    internal class AssignInstance : Definitions.SeededDefinitionBase<AssignStep>
     {
         private ConnectionArgument stateVariableNamePropertyInstance;
         private NumericExpression newValuePropertyInstance;
@@ -155,7 +155,7 @@ namespace AddInLoading
             return assignmentsPropertyInstance;
         }
 
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
 			// The top-level pair has no skip condition and uses index -1 to mark it as outside the
 			// rows.
@@ -192,14 +192,14 @@ namespace AddInLoading
 				}
             }
 
-			PrimaryExit.A(token, false);
+			PrimaryExit.Execute(token, false);
         }
 
         /// <summary>
         /// Handles one assignment; it returns without assigning when the row is skipped or the
         /// state reference does not resolve.
         /// </summary>
-        private void Execute(TokenRunSpace2 token, ElementHandle<ConnectionArgument> stateVariableNamePropertyInstance, ElementHandle<NumericExpression> newValuePropertyInstance, ElementHandle<NumericExpression> skipAssignmentConditionPropertyInstance, int index)
+        private void Execute(Definitions.TokenRunSpace2 token, ElementHandle<ConnectionArgument> stateVariableNamePropertyInstance, ElementHandle<NumericExpression> newValuePropertyInstance, ElementHandle<NumericExpression> skipAssignmentConditionPropertyInstance, int index)
         {
             // A missing skip condition never skips; a present one skips when above zero.
             if (skipAssignmentConditionPropertyInstance.HasTarget() && (double)skipAssignmentConditionPropertyInstance.Resolve(token, token.ParentRunSpace, index) > 0d)
@@ -214,7 +214,7 @@ namespace AddInLoading
 				return;
             }
 
-            PropertyInstance.ExpressionValue newValue = newValuePropertyInstance.Resolve(token, token.ParentRunSpace, index);
+            Expressions2.ExpressionValue newValue = newValuePropertyInstance.Resolve(token, token.ParentRunSpace, index);
 			StateAssignmentHelper.AssignStateVariable(token, stateVariableNamePropertyInstance, stateVariableNameVal, (ExpressionValue)newValue);
         }
 

@@ -25,7 +25,7 @@ namespace AddInLoading
     /// Hands an entity to a batching logic element, either as a member or as a parent.
     /// </summary>
     [StepCategory("Regular", typeof(ei))]
-    internal class BatchStep : SingletonStepDefinition<BatchStep>
+    internal class BatchStep : Definitions.SingletonStepDefinition<BatchStep>
     {
         public BatchStep(ServiceContainer services) : base("Batch", services, default(ValueTuple<string, string, string>?))
         {
@@ -47,9 +47,9 @@ namespace AddInLoading
                 DefaultString = string.Empty,
 				RequiredValue = false,
             };
-            ((PropertyDefinition)entityObjectProp).ejg = (NumericProperty)entityTypeProp;
+            ((PropertyDefinition)entityObjectProp).SwitchProperty = (NumericProperty)entityTypeProp;
             // The object reference is shown only while the entity type switch equals 2.
-            entityObjectProp.d(2d);
+            entityObjectProp.SetSwitchValue(2d);
 
 			var propBatchLogicName = new ElementReferenceProperty("BatchLogicName", typeof(QueueBlockElement))
 			{
@@ -84,7 +84,7 @@ namespace AddInLoading
     /// <summary>
     /// Run-time side of Batch.
     /// </summary>
-    internal class BatchInstance : SeededDefinitionBase<BatchStep>
+    internal class BatchInstance : Definitions.SeededDefinitionBase<BatchStep>
     {
         private EnumGridProperty entityTypePropertyInstance;
         private ElementPropertyInstance entityObjectPropertyInstance;
@@ -130,14 +130,14 @@ namespace AddInLoading
 		/// </summary>
 		public override PropertyInstance GetPropertyForLoad(string propName, XmlReadContext readContext)
 		{
-			if (readContext.L() < 172 && StringExtensions.IsSameIgnoreCaseAlt(propName, "Category"))
+			if (readContext.GetFileVersion() < 172 && StringExtensions.IsSameIgnoreCaseAlt(propName, "Category"))
 			{
 				return GetBatchQueueTypeProperty();
 			}			
 			return base.GetPropertyForLoad(propName, readContext);
 		}
 
-		public override void Execute(TokenRunSpace2 token)
+		public override void Execute(Definitions.TokenRunSpace2 token)
         {
 			var entityToBatch = ElementResolver.ResolveElementFromPropertyValue<TravelingEntity>(token, GetBatchEntityTypeProperty(), GetBatchEntityObjectProperty(), false, false);
 			var batchLogicObject = ElementResolver.ResolveSpecificElement<QueueBlockRunSpace>(token, GetBatchLogicNameProperty(), false, false);
@@ -146,7 +146,7 @@ namespace AddInLoading
 			// primary exit.
 			if (entityToBatch == null || batchLogicObject == null)
 			{
-				PrimaryExit.A(token, false);
+				PrimaryExit.Execute(token, false);
 				return;
 			}
 

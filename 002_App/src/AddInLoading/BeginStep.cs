@@ -10,7 +10,7 @@ namespace AddInLoading
     /// <summary>
     /// Begin has no properties; its instances are process token handlers.
     /// </summary>
-    internal class BeginStep : SingletonStepDefinition<BeginStep>
+    internal class BeginStep : Definitions.SingletonStepDefinition<BeginStep>
     {
         public BeginStep(ServiceContainer services) : base("Begin", services, default(ValueTuple<string, string, string>?))
         {

@@ -18,7 +18,7 @@ namespace AddInLoading
     /// ChangeoverStepInstance binds to by name.
     /// </summary>
     [StepCategory("Regular")]
-    internal class ChangeoverStep : SingletonStepDefinition<ChangeoverStep>
+    internal class ChangeoverStep : Definitions.SingletonStepDefinition<ChangeoverStep>
     {
         public ChangeoverStep(ServiceContainer stepSchema)
           : base("Changeover", stepSchema, null)
@@ -58,8 +58,8 @@ namespace AddInLoading
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
-            ((PropertyDefinition)entityObject).ejg = (NumericProperty)entityTypeDefinition;
-            entityObject.d(2d);
+            ((PropertyDefinition)entityObject).SwitchProperty = (NumericProperty)entityTypeDefinition;
+            entityObject.SetSwitchValue(2d);
             // The default of 1.0 leaves the computed changeover time unchanged. A value of 0 skips
             // the delay.
             ExpressionProperty delayMultiplierDefinition = new ExpressionProperty("DelayMultiplier")

@@ -19,10 +19,10 @@ namespace AddInLoading
     /// Run-time Changeover step. It delays the token for changeover time × multiplier, lets the
     /// delay be paused and resumed, and can save the elapsed setup time to a state.
     /// </summary>
-    internal class ChangeoverStepInstance : SeededDefinitionBase<ChangeoverStep>
+    internal class ChangeoverStepInstance : Definitions.SeededDefinitionBase<ChangeoverStep>
     {
         private CollectionArgument resourceProperty;
-        private ElementPropertyInstance changeoverLogicProperty;
+        private LogExpressions.ElementPropertyInstance changeoverLogicProperty;
         private EnumGridProperty entityTypeProperty;
         private CollectionArgument entityObjectProperty;
         private NumericExpression delayMultiplierProperty;
@@ -59,9 +59,9 @@ namespace AddInLoading
 
         private void SetResourceProperty(CollectionArgument value) => this.resourceProperty = value;
 
-        public ElementPropertyInstance GetChangeoverLogicProperty() => this.changeoverLogicProperty;
+        public LogExpressions.ElementPropertyInstance GetChangeoverLogicProperty() => this.changeoverLogicProperty;
 
-        private void SetChangeoverLogicProperty(ElementPropertyInstance value) => this.changeoverLogicProperty = value;
+        private void SetChangeoverLogicProperty(LogExpressions.ElementPropertyInstance value) => this.changeoverLogicProperty = value;
 
         public EnumGridProperty GetEntityTypeProperty() => this.entityTypeProperty;
 
@@ -79,7 +79,7 @@ namespace AddInLoading
 
         private void SetSaveSetupTimeProperty(ConnectionArgument value) => this.saveSetupTimeProperty = value;
 
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             // If the resource, logic or entity does not resolve, the token completes at once.
             // Nothing is saved to the SaveSetupTime state.
@@ -247,7 +247,7 @@ namespace AddInLoading
         /// Writes the setup time only when the binding status is 0. Otherwise, including when no
         /// state is set, nothing is written.
         /// </summary>
-        private static void SaveSetupTime(TokenRunSpace2 token, ConnectionArgument saveSetupTimeProperty, double setupTime)
+        private static void SaveSetupTime(Definitions.TokenRunSpace2 token, ConnectionArgument saveSetupTimeProperty, double setupTime)
         {
             VariableBinding binding = ElementResolver.ResolveStateOfType((ExecutionContext)token, saveSetupTimeProperty, ElementResolver.StateValueDataType.DateTime);
             if ((int)binding.GetStatus() == 0)

@@ -24,7 +24,7 @@ namespace AddInLoading
     /// those of the listed objects or elements.
     /// </summary>
     [StepCategory("Regular")]
-    internal class ClearStatisticsStep : SingletonStepDefinition<ClearStatisticsStep>
+    internal class ClearStatisticsStep : Definitions.SingletonStepDefinition<ClearStatisticsStep>
     {
         public ClearStatisticsStep(ServiceContainer stepSchema)
             : base("ClearStatistics", stepSchema, null)
@@ -46,10 +46,10 @@ namespace AddInLoading
                 CategoryName = ResourceStrings.cs(),
                 RequiredValue = false
             };
-            ((PropertyDefinition)value).ejg = (NumericProperty)enumProperty;
+            ((PropertyDefinition)value).SwitchProperty = (NumericProperty)enumProperty;
             // The condition uses equality, so only that exact enum value shows the list.
             value.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            value.d(1d);
+            value.SetSwitchValue(1d);
             ElementReferenceProperty elementReference = new ElementReferenceProperty("ObjectsOrElementsObjectOrElement")
             {
                 DisplayName = ResourceStrings.ClearStatisticsObjectOrElementDisplayName(),
@@ -74,10 +74,10 @@ namespace AddInLoading
     /// <summary>
     /// Run-time ClearStatistics step. Each reset calls Initialize(false, true) on the target.
     /// </summary>
-    internal class ClearStatisticsStepInstance : SeededDefinitionBase<ClearStatisticsStep>
+    internal class ClearStatisticsStepInstance : Definitions.SeededDefinitionBase<ClearStatisticsStep>
     {
         private EnumGridProperty clearStatisticsTypeProperty;
-        private RepeatGroup objectsOrElementsProperty;
+        private Tables.RepeatGroup objectsOrElementsProperty;
         public ClearStatisticsStepInstance(string name, ServiceContainer stepSchema) : base(name, stepSchema)
         {
         }
@@ -91,16 +91,16 @@ namespace AddInLoading
 
         public EnumGridProperty GetClearStatisticsTypeProperty() => this.clearStatisticsTypeProperty;
 
-        public RepeatGroup GetObjectsOrElementsProperty() => this.objectsOrElementsProperty;
+        public Tables.RepeatGroup GetObjectsOrElementsProperty() => this.objectsOrElementsProperty;
 
         /// <summary>
         /// Older files (read version below 123) stored the single reference as
         /// "RepeatingObjectOrElement". It loads into the first column of the last row of the repeat
         /// group.
         /// </summary>
-        public override PropertyInstance GetPropertyForLoad(string variableName, XmlReadContext reader) => reader.L() < 123 && StringExtensions.IsSameIgnoreCaseAlt(variableName, "RepeatingObjectOrElement") ? (PropertyInstance)this.GetObjectsOrElementsProperty().DRl[this.GetObjectsOrElementsProperty().DRl.Count - 1][0] : base.GetPropertyForLoad(variableName, reader);
+        public override PropertyInstance GetPropertyForLoad(string variableName, XmlReadContext reader) => reader.GetFileVersion() < 123 && StringExtensions.IsSameIgnoreCaseAlt(variableName, "RepeatingObjectOrElement") ? (PropertyInstance)this.GetObjectsOrElementsProperty().DRl[this.GetObjectsOrElementsProperty().DRl.Count - 1][0] : base.GetPropertyForLoad(variableName, reader);
 
-        public override void Execute(TokenRunSpace2 parent)
+        public override void Execute(Definitions.TokenRunSpace2 parent)
         {
             // The ObjectsAndElements choice clears statistics of the object returned by the run
             // context's O(), and the list is ignored.
@@ -128,7 +128,7 @@ namespace AddInLoading
             StepCompletion.A(parent, false);
         }
 
-        private void ClearObjectOrElementStatistics(TokenRunSpace2 parent, ElementHandle<ElementPropertyInstance> objectOrElementPropertyInstance, int index)
+        private void ClearObjectOrElementStatistics(Definitions.TokenRunSpace2 parent, ElementHandle<LogExpressions.ElementPropertyInstance> objectOrElementPropertyInstance, int index)
         {
             // A row whose reference does not resolve is skipped without error. The rest of the
             // rows are still cleared.

@@ -29,8 +29,8 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeOwnerObjectDisplayName(), Description=global::Localization.ResourceStrings.ConsumeOwnerObjectDescription(), CategoryName=global::Localization.ResourceStrings.cP(), DefaultString=string.Empty, RequiredValue=false
             }
             ;
-            ((Properties2.PropertyDefinition)ab).ejg = aa;
-            ab.d(2);
+            ((Properties2.PropertyDefinition)ab).SwitchProperty = aa;
+            ab.SetSwitchValue(2);
             Storage.EnumProperty ac;
             ac = new(
             "ConsumptionType",
@@ -51,7 +51,7 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeMaterialNameDisplayName(),Description=global::Localization.ResourceStrings.ConsumeMaterialNameDescription(),CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal,ejH=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
-            ((Properties2.PropertyDefinition)ad).ejg = ac;
+            ((Properties2.PropertyDefinition)ad).SwitchProperty = ac;
             Storage.EnumProperty ae;
             ae = new(
             "InventorySiteType",
@@ -60,7 +60,7 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDisplayName(), Description=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDescription(), CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=Dorvetec.DorvetecEnums.InventorySiteType.DefaultProcessSite.ToString(), SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal, ejH=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
-            ((Properties2.PropertyDefinition)ae).ejg = ac;
+            ((Properties2.PropertyDefinition)ae).SwitchProperty = ac;
             ModelElements.ObjectReferenceProperty af;
             af = new(
             "SiteObjectName")
@@ -68,8 +68,8 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeSiteObjectNameDisplayName(), Description=global::Localization.ResourceStrings.ConsumeSiteObjectNameDescription(), CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=string.Empty, RequiredValue=false, SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
             }
             ;
-            ((Properties2.PropertyDefinition)af).ejg = ae;
-            af.d(3);
+            ((Properties2.PropertyDefinition)af).SwitchProperty = ae;
+            af.SetSwitchValue(3);
             LogExpressions.ElementReferenceProperty ag;
             ag = new(
             "BOMName",
@@ -78,11 +78,11 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeBOMNameDisplayName(),Description=global::Localization.ResourceStrings.ConsumeBOMNameDescription(),CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
             }
             ;
-            ((Properties2.PropertyDefinition)ag).ejg = ac;
+            ((Properties2.PropertyDefinition)ag).SwitchProperty = ac;
             // The BOM name uses d(1) and the BOM group uses d(3). These numbers appear to be the
             // condition values each dependent compares against ConsumptionType, so two dependents
             // given the same number would switch together.
-            ag.d(1);
+            ag.SetSwitchValue(1);
             LogExpressions.ElementReferenceProperty ah;
             ah = new(
             "BOMGroupName",
@@ -91,8 +91,8 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeBOMGroupNameDisplayName(),Description=global::Localization.ResourceStrings.ConsumeBOMGroupNameDescription(),CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
             }
             ;
-            ((Properties2.PropertyDefinition)ah).ejg = ac;
-            ah.d(3);
+            ((Properties2.PropertyDefinition)ah).SwitchProperty = ac;
+            ah.SetSwitchValue(3);
             Storage.ExpressionProperty ai;
             ai = new(
             "Quantity")
@@ -100,12 +100,12 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeQuantityDisplayName(), Description=global::Localization.ResourceStrings.ConsumeQuantityDescription(), CategoryName=global::Localization.ResourceStrings.cs(), DefaultString="1.0"
             }
             ;
-            ((Properties2.PropertyDefinition)ai).ejg = ac;
+            ((Properties2.PropertyDefinition)ai).SwitchProperty = ac;
             // Quantity uses NotEqual where the other dependents use Equal, so its visibility is
             // the inverse of theirs for the same ConsumptionType. Its condition value comes from
             // d(2), set on the next line.
             ai.SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqual;
-            ((Properties2.PropertyDefinition)ai).d(2);
+            ((Properties2.PropertyDefinition)ai).SetSwitchValue(2);
             Storage.ExpressionProperty aj;
             aj = new(
             "LotID")
@@ -164,7 +164,7 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeMaterialNameDisplayName(),Description=global::Localization.ResourceStrings.ConsumeMaterialNameDescription(),CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal,ejH=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
-            ((Properties2.PropertyDefinition)aq).ejg = ap;
+            ((Properties2.PropertyDefinition)aq).SwitchProperty = ap;
             Storage.EnumProperty ar;
             ar = new(
             "MaterialsInventorySiteType",
@@ -173,7 +173,7 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDisplayName(), Description=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDescription(), CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=Dorvetec.DorvetecEnums.InventorySiteType.DefaultProcessSite.ToString(), SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal, ejH=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
-            ((Properties2.PropertyDefinition)ar).ejg = ap;
+            ((Properties2.PropertyDefinition)ar).SwitchProperty = ap;
             ModelElements.ObjectReferenceProperty @as;
             @as = new(
             "MaterialsSiteObjectName")
@@ -181,8 +181,8 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeSiteObjectNameDisplayName(), Description=global::Localization.ResourceStrings.ConsumeSiteObjectNameDescription(), CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=string.Empty, RequiredValue=false, SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
             }
             ;
-            ((Properties2.PropertyDefinition)@as).ejg = ar;
-            @as.d(3);
+            ((Properties2.PropertyDefinition)@as).SwitchProperty = ar;
+            @as.SetSwitchValue(3);
             LogExpressions.ElementReferenceProperty at;
             at = new(
             "MaterialsBOMName",
@@ -191,8 +191,8 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeBOMNameDisplayName(),Description=global::Localization.ResourceStrings.ConsumeBOMNameDescription(),CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
             }
             ;
-            ((Properties2.PropertyDefinition)at).ejg = ap;
-            at.d(1);
+            ((Properties2.PropertyDefinition)at).SwitchProperty = ap;
+            at.SetSwitchValue(1);
             LogExpressions.ElementReferenceProperty au;
             au = new(
             "MaterialsBOMGroupName",
@@ -201,8 +201,8 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeBOMGroupNameDisplayName(),Description=global::Localization.ResourceStrings.ConsumeBOMGroupNameDescription(),CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
             }
             ;
-            ((Properties2.PropertyDefinition)au).ejg = ap;
-            au.d(3);
+            ((Properties2.PropertyDefinition)au).SwitchProperty = ap;
+            au.SetSwitchValue(3);
             Storage.ExpressionProperty av;
             av = new(
             "MaterialsQuantity")
@@ -210,9 +210,9 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeQuantityDisplayName(), Description=global::Localization.ResourceStrings.ConsumeQuantityDescription(), CategoryName=global::Localization.ResourceStrings.cs(), DefaultString="1.0"
             }
             ;
-            ((Properties2.PropertyDefinition)av).ejg = ap;
+            ((Properties2.PropertyDefinition)av).SwitchProperty = ap;
             av.SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqual;
-            ((Properties2.PropertyDefinition)av).d(2);
+            ((Properties2.PropertyDefinition)av).SetSwitchValue(2);
             Storage.ExpressionProperty aw;
             aw = new(
             "MaterialsLotID")

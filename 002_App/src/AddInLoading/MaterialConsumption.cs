@@ -241,11 +241,11 @@ namespace AddInLoading
         public override Properties2.PropertyInstance GetPropertyForLoad(string name, Xml.XmlReadContext context)
         {
             // Before 42, the owner was stored under the name "Owner". It now loads into OwnerType.
-            if (context.L() < 42 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "Owner"))
+            if (context.GetFileVersion() < 42 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "Owner"))
             {
                 return this.GetOwnerType();
             }
-            if (context.L() < 137)
+            if (context.GetFileVersion() < 137)
             {
                 // Before 137, cost recording was saved as "AccrueMaterialCosts".
                 if (global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "AccrueMaterialCosts"))
@@ -269,12 +269,12 @@ namespace AddInLoading
         /// </summary>
         public override void LoadOldDefaultValuesForLoadFrom(Xml.XmlReadContext context)
         {
-            if (context.L() < 93)
+            if (context.GetFileVersion() < 93)
             {
                 // Files before 93 default to consuming a BOM.
                 this.GetConsumptionType().ejP = Dorvetec.DorvetecEnums.BOMActionRules.ConsumeBOM.ToString();
             }
-            if (context.L() < 235)
+            if (context.GetFileVersion() < 235)
             {
                 // Files before 235 default to not trying to consume immediately.
                 this.GetImmediatelyTryConsume().ejP = "False";

@@ -10,7 +10,7 @@ namespace AddInLoading
     /// Step that starts a suspended process: a token whose owner is the root waits on a scheduled
     /// event before the process starts, and any other token goes straight on.
     /// </summary>
-    internal class ProcessTokenHandler : SeededDefinitionBase<BeginStep>
+    internal class ProcessTokenHandler : Definitions.SeededDefinitionBase<BeginStep>
     {
         private readonly TableRowHandler processResumedHandler;
 
@@ -19,7 +19,7 @@ namespace AddInLoading
             processResumedHandler = new TableRowHandler(OnProcessResumed);
         }
 
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             // Only a root-owned token is held back, and it returns early here. For any other token
             // the process starts at once, in this same call.

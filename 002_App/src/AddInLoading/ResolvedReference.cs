@@ -9,6 +9,7 @@ using Schedules;
 using Storage;
 using Tables;
 using Xml;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace AddInLoading
 {

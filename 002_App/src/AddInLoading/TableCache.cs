@@ -9,6 +9,7 @@ using Descriptors;
 using LogExpressions;
 using Support;
 using ValueProviders;
+using BoundTable = Tables.BoundTable;
 
 namespace AddInLoading
 {
@@ -119,7 +120,7 @@ namespace AddInLoading
       this.rowCount = new int?(0);
     }
 
-    public void ResetColumnValues(TableModel model, bool checkKeepOption = true)
+    public void ResetColumnValues(Tables.TableModel model, bool checkKeepOption = true)
     {
       BoundTable boundTable = model.au();
       // For an editable model, a nonzero keep-values option leaves stored values untouched.
@@ -312,7 +313,7 @@ namespace AddInLoading
       this.rowCount = new int?(Math.Max(this.RowCount(), row + 1));
     }
 
-    public bool AddOrUpdateRows2(RunSpaceCollection runSpaces, TableModel model, ModelSession session)
+    public bool AddOrUpdateRows2(RunSpaceCollection runSpaces, Tables.TableModel model, ModelSession session)
     {
       bool anyValueWritten = false;
       List<StateVariableDefinition> list = this.Table().GetModel().be().OrderBy<StateVariableDefinition, int>(qt => qt.SortOrder).ToList<StateVariableDefinition>();

@@ -22,6 +22,8 @@ using Routing;
 using Scheduling;
 using Storage;
 using Tables;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ErrorReporter = Properties.ErrorReporter;
 
     namespace AddInLoading
     {

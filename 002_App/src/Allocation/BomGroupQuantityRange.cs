@@ -8,6 +8,7 @@ using LogExpressions;
 using Storage;
 using System;
 using Tables;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Allocation
 {

@@ -10,6 +10,7 @@ using Storage;
 using System;
 using Tables;
 using Textures;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Allocation
 {

@@ -248,12 +248,12 @@ namespace Allocation
 
         public IDataExportResult ExportForInteractive()
         {
-            return _parentEntity.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.VisualIndividual, (IAddInDataCache)null, (Storage.IExportContext2)null);
+            return _parentEntity.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.Interactive, (IAddInDataCache)null, (Storage.IExportContext2)null);
         }
 
         public IDataExportResult ExportForPlan()
         {
-            return _parentEntity.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.VisualPlanning, (IAddInDataCache)null, (Storage.IExportContext2)null);
+            return _parentEntity.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.Plan, (IAddInDataCache)null, (Storage.IExportContext2)null);
         }
         //------------------end DevExpress overrides------------------------
 

@@ -23,6 +23,8 @@ using GalteZa.Extensions;
 using Storage;
 using Tables;
 using Textures;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Allocation
 {
@@ -335,7 +337,7 @@ namespace Allocation
 				double cost;
 				using (PooledRunSpace context = modelRun.an().A(ownerObject, ObjectSpace, element.ParentRunSpace, tokenRunSpace != null ? tokenRunSpace.tableRowReferences : null))
 				{
-					PropertyInstance.ExpressionValue value = unitCostExpression.A(context, element.ParentRunSpace, element, null);
+					Expressions2.ExpressionValue value = unitCostExpression.A(context, element.ParentRunSpace, element, null);
 					if ((double)value < 0.0)
 						ErrorReporter.ReportPropertyError(element, unitCostExpression, string.Format(ResourceStrings.ErrorNegativeCostParameterException(), value, unitCostExpression.bb()));
 					cost = (double)value;
@@ -911,7 +913,7 @@ namespace Allocation
 			{
 				if (backorderLeadTimeExpression != null)
 				{
-					PropertyInstance.ExpressionValue value = backorderLeadTimeExpression.A(context, element.ParentRunSpace, element, null);
+					Expressions2.ExpressionValue value = backorderLeadTimeExpression.A(context, element.ParentRunSpace, element, null);
 					if ((double)value < 0.0)
 					{
 						TokenRunSpace2 token = requirement.Requirement;

@@ -89,7 +89,7 @@ namespace Allocation
 				}
 				if (name.Length == 0)
 				{
-					throw (new ArgumentException(NameValidator.aTf, "name"));
+					throw (new ArgumentException(NameValidator.EmptyNameMessage, "name"));
 				}
 
 				// Look up the model by name. Comparison is case-insensitive.

@@ -17,7 +17,7 @@ namespace Allocation
     {
         private readonly Dictionary<int, SlotHandler> slotHandlers = new Dictionary<int, SlotHandler>();
 
-        public ReservationTable(ModelContext context, ElementRunSpace runSpace)
+        public ReservationTable(StateVariable2 context, ElementRunSpace runSpace)
             : base(context, runSpace)
         {
         }

@@ -49,7 +49,7 @@ internal sealed class StockReservation2
 
     internal void Initialize(
         InventoryTracker owner,
-        Resources2.TokenRunSpace2 tokenRunSpace,
+        Definitions.TokenRunSpace2 tokenRunSpace,
         Storage.ObjectRunSpace entity,
         App.Inventory.BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace,
         App.Inventory.BillOfMaterialsRunSpace billOfMaterialsRunSpace,
@@ -206,7 +206,7 @@ internal sealed class StockReservation2
     /// Takes at most the reserved amount: with 5 reserved and 8 requested, it returns 5 and the
     /// reservation empties. A request of 0 or less changes nothing.
     /// </summary>
-    internal double Consume(double openMaterialQuantity, Resources2.TokenRunSpace2 tokenRunSpace = null)
+    internal double Consume(double openMaterialQuantity, Definitions.TokenRunSpace2 tokenRunSpace = null)
     {
         if (openMaterialQuantity <= 0.0)
         {
@@ -254,7 +254,7 @@ internal sealed class StockReservation2
     /// Same clamping as Consume, but it cancels rather than consumes. It differs only in the trace
     /// message and the true flag passed to ReceiveItem.
     /// </summary>
-    internal double ReleaseQuantity(double openMaterialQuantity, Resources2.TokenRunSpace2 tokenRunSpace = null)
+    internal double ReleaseQuantity(double openMaterialQuantity, Definitions.TokenRunSpace2 tokenRunSpace = null)
     {
         if (openMaterialQuantity <= 0.0)
         {

@@ -24,7 +24,7 @@ internal sealed class StockReservationPool
     /// </summary>
     internal StockReservation2 Rent(
         InventoryTracker owner,
-        Resources2.TokenRunSpace2 tokenRunSpace,
+        Definitions.TokenRunSpace2 tokenRunSpace,
         Storage.ObjectRunSpace entity,
         App.Inventory.BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace,
         App.Inventory.BillOfMaterialsRunSpace billOfMaterialsRunSpace,

@@ -16,6 +16,7 @@ using Textures;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Allocation
 {
@@ -217,7 +218,7 @@ namespace Allocation
 		/// <param name="quantityToUseExpression">The expression for the quantity to use.</param>
 		/// <param name="reservation">An out parameter which contains a reference to a StockReservation object if a selector returns true.</param>
 		/// <returns>A Boolean value indicating the request was found and reserved if true.</returns>
-		internal bool TryReserve(StockRequest stock, ConnectionArgument quantityState, ConnectionArgument destinationState, NumericExpression quantityToRequestExpression, NumericExpression quantityToUseExpression, out StockReservation reservation)
+		internal bool TryReserve(StockRequest stock, ModelElements.ConnectionArgument quantityState, ModelElements.ConnectionArgument destinationState, NumericExpression quantityToRequestExpression, NumericExpression quantityToUseExpression, out StockReservation reservation)
 		{
 			// Set the stock selection context, so that the stock selection functions can
 			// determine the context.

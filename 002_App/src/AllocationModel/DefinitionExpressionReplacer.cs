@@ -190,7 +190,7 @@ namespace AllocationModel
             // The exclusion expression is rewritten as well as the step's property values.
             step.ExclusionExpression = ReplaceAll( step.ExclusionExpression, operations );
         }
-        private static void ReplaceInProcess( Resources2.ProcessElement process, List<StringReplacementChange> regExOperations )
+        private static void ReplaceInProcess( Definitions.ProcessElement process, List<StringReplacementChange> regExOperations )
         {
             foreach ( Tables.ModelStep step in process.GetSteps() )
             {
@@ -199,7 +199,7 @@ namespace AllocationModel
         }
         internal static void ApplyToModel( Storage.ObjectDefinition model, List<StringReplacementChange> regExOperations )
         {
-            foreach ( Resources2.ProcessElement process in model.dmw )
+            foreach ( Definitions.ProcessElement process in model.dmw )
             {
                 // Only processes owned by this model are rewritten.
                 if ( process.IsOwnedBy( model ) )

@@ -51,7 +51,7 @@ namespace AllocationModel
             counter = 0;
             flags = null;
         }
-        internal void Initialize( App.Inventory.SeizeRunSpace seize, Resources2.TokenRunSpace2 token, Nodes.TravelingEntity traveler )
+        internal void Initialize( App.Inventory.SeizeRunSpace seize, Definitions.TokenRunSpace2 token, Nodes.TravelingEntity traveler )
         {
             runSpace = seize;
             seizeElement = seize.ElementDefinition as App.Inventory.SeizeElement;
@@ -83,7 +83,7 @@ namespace AllocationModel
 
             segmentsUsed = segmentsUsed + 1;
         }
-        public void Begin( Resources2.TokenRunSpace2 token )
+        public void Begin( Definitions.TokenRunSpace2 token )
         {
             startTime = runSpace.GetModelContext().d();
             initialIndex = runSpace.EstimateMakespan( token, false );
@@ -100,7 +100,7 @@ namespace AllocationModel
         /// Segments run one at a time, in order; nothing starts before Begin, while one is active,
         /// or after all have completed.
         /// </summary>
-        public void StartSegment( Resources2.TokenRunSpace2 token )
+        public void StartSegment( Definitions.TokenRunSpace2 token )
         {
             if ( !IsStarted() || activeSegment > 0 || completedSegments == segmentsUsed )
             {
@@ -323,7 +323,7 @@ namespace AllocationModel
     internal class RunTrackerPool
     {
         private RunTracker free;
-        public RunTracker Rent( App.Inventory.SeizeRunSpace seize, Resources2.TokenRunSpace2 token, Nodes.TravelingEntity traveler )
+        public RunTracker Rent( App.Inventory.SeizeRunSpace seize, Definitions.TokenRunSpace2 token, Nodes.TravelingEntity traveler )
         {
             RunTracker tracker;
             if ( free == null )
@@ -385,7 +385,7 @@ namespace AllocationModel
             tracker = context;
             this.activity = activity;
         }
-        internal void Start( Resources2.TokenRunSpace2 token )
+        internal void Start( Definitions.TokenRunSpace2 token )
         {
             startTime = activity.GetModelContext().d();
             batchSize = activity.ResolveBatchSize( token, this, false );

@@ -13,7 +13,7 @@ namespace AllocationModel
     /// </summary>
     abstract class ExpressionParameterBase<T, T1> : ExpressionStateBase<T, T1> where T1 : IExpressionValueConverter<T>, new()
     {
-        public ExpressionParameterBase(StateVariable2 state, ElementRunSpace runSpace) : base(state, runSpace) { }
+        public ExpressionParameterBase(StateVariable2 state, LogExpressions.ElementRunSpace runSpace) : base(state, runSpace) { }
 
         protected virtual bool InitializeParameters => true;
 

@@ -202,7 +202,7 @@ namespace AllocationModel
 		public IDataExportResult ExportForInteractive()
 		{
 			// This ignores the ExportBindings licence check and calls the bindings directly.
-			return this.model.GetObjectDefinition().GetDataExportBindings().CreateExportResult(TableExportReason.Iteractive, null, null);
+			return this.model.GetObjectDefinition().GetDataExportBindings().CreateExportResult(TableExportReason.Interactive, null, null);
 		}
 
 		/// <summary>
@@ -362,14 +362,14 @@ namespace Tables
 	class ResourceStateLogExpression : LogExpressionBase
 	{
 		const string XmlElementName = "ResourceStateLogExpression";
-		public ResourceStateLogExpression(ObjectDefinition process) : base(process) { }
+		public ResourceStateLogExpression(Storage.ObjectDefinition process) : base(process) { }
 
-		protected override int GetLogExpressionCount(ObjectDefinition process)
+		protected override int GetLogExpressionCount(Storage.ObjectDefinition process)
 		{
 			return process.GetResourceStateLogExpressions().Count;
 		}
 
-		protected override bool HasNamedExpression(ObjectDefinition process, string expName)
+		protected override bool HasNamedExpression(Storage.ObjectDefinition process, string expName)
 		{
 			return process.GetResourceStateLogExpressions().Find(expression => expression.GetExpressionName() == expName) != null;
 		}
@@ -380,7 +380,7 @@ namespace Tables
 		protected override string ExpressionPropertyDescription { get { return ResourceStrings.ResourceStateLogExpressionPropertyDescription(); } }
 		protected override string LogExpressionXmlElement { get { return ResourceStateLogExpression.XmlElementName; } }
 
-		internal static ResourceStateLogExpression Read(XmlReader reader, XmlReadContext context, ObjectDefinition process)
+		internal static ResourceStateLogExpression Read(XmlReader reader, XmlReadContext context, Storage.ObjectDefinition process)
 		{
 			// This returns null unless the reader is positioned on this expression's element, and
 			// in that case it leaves the reader where it is.
@@ -399,7 +399,7 @@ namespace Properties
 {
 	class ResourceStateLogExpressionList : LogExpressionCollectionBase<ResourceStateLogExpression>
 	{
-		public ResourceStateLogExpressionList(ObjectDefinition ruSh) : base(ruSh) { }
+		public ResourceStateLogExpressionList(Storage.ObjectDefinition ruSh) : base(ruSh) { }
 
 		protected override string LogExpressionsXmlElement { get { return "ResourceStateLogExpressions"; } }
 
@@ -408,7 +408,7 @@ namespace Properties
 			return ResourceStateLogExpression.Read(reader, context, this.GetContext());
 		}
 
-		protected override ResourceStateLogExpression CreateLogExpression(ObjectDefinition ruSh)
+		protected override ResourceStateLogExpression CreateLogExpression(Storage.ObjectDefinition ruSh)
 		{
 			return new ResourceStateLogExpression(ruSh);
 		}

@@ -67,24 +67,24 @@ namespace AllocationModel
             return (this.gridObjCastObject as RowResolver)?.GetReference();
         }
 
-        public PropertyInstance.ExpressionValue Resolve(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
+        public Expressions2.ExpressionValue Resolve(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             // When no contextFlag is given, it comes from the run context of objectRunSpace, and
             // is false when objectRunSpace is null.
             return Resolve(tokenRunSpace, objectRunSpace, null, objectRunSpace != null && objectRunSpace.GetRunContext().y(), index);
         }
 
-        public PropertyInstance.ExpressionValue Resolve(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, int index)
+        public Expressions2.ExpressionValue Resolve(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, int index)
         {
             return Resolve(tokenRunSpace, objectRunSpace, elementRunSpace, objectRunSpace != null && objectRunSpace.GetRunContext().y(), index);
         }
 
-        public PropertyInstance.ExpressionValue Resolve(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, ColumnValue columnValue, int index)
+        public Expressions2.ExpressionValue Resolve(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, ColumnValue columnValue, int index)
         {
             return ResolveCore(tokenRunSpace, objectRunSpace, elementRunSpace, columnValue, objectRunSpace != null && objectRunSpace.GetRunContext().y(), index);
         }
 
-        public PropertyInstance.ExpressionValue Resolve(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, bool contextFlag, int index)
+        public Expressions2.ExpressionValue Resolve(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, bool contextFlag, int index)
         {
             return ResolveCore(tokenRunSpace, objectRunSpace, elementRunSpace, ColumnValue.Empty, contextFlag, index);
         }
@@ -117,7 +117,7 @@ namespace AllocationModel
         /// This method restores grid object values within the context of rgValueDefiningContext (tRow) and SubgroupOrTableGridObject (tableGridObject or tableRow).
         /// Returns .NET value of the object property.
         /// </summary>
-        public PropertyInstance.ExpressionValue ResolveCore(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, ColumnValue columnValue, bool contextFlag, int index)
+        public Expressions2.ExpressionValue ResolveCore(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, ColumnValue columnValue, bool contextFlag, int index)
         {
             // The scope stays open only during the evaluation and is disposed before the value is
             // used by the caller.
@@ -140,7 +140,7 @@ namespace AllocationModel
         public EventSource ResolveEntity(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as EventDefinition).A(tokenRunSpace, objectRunSpace, index);
+                return (this.obj as LogExpressions.EventDefinition).A(tokenRunSpace, objectRunSpace, index);
         }
 
         public StockReservation ResolveTable(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
@@ -246,7 +246,7 @@ namespace AllocationModel
             // Returns true only when the handle is bound to a table and the resolved target is a
             // CollectionReference whose ekM is that very table instance.
             if (this.gridObjCastObject is RowResolver over && over.GetReference() != null)
-                return ReferenceEquals(over.GetReference(), (ownerDcObj as CollectionReference)?.ekM);
+                return ReferenceEquals(over.GetReference(), (ownerDcObj as CollectionReference)?.ReferencedTable);
 
             return false;
         }

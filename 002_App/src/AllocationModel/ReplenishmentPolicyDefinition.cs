@@ -18,7 +18,7 @@ namespace AllocationModel
             NullString = "None";
             DefaultString = NullString;
             // Shown as a pick list whose entries come from ValueProvider.
-            CYd = DataFormat.List;
+            DataFormat = DataFormat.List;
         }
         public override Properties2.PropertyInstance CreateInstance(TableRow row)
         {

@@ -6,12 +6,11 @@ using Dorvetec;
 using System.Xml;
 using Dorvetec.DorvetecEnums;
 using System;
-using Dorvetec.Support;
 using System.ComponentModel;
 
 namespace AllocationModel
 {
-    internal class ResourceCapacityLogExpressionList : PropertyGrid.LogExpressionCollectionBase<DataTable2.ResourceCapacityLogExpression>
+    internal class ResourceCapacityLogExpressionList : PropertyGrid.LogExpressionCollectionBase<Tables.ResourceCapacityLogExpression>
     {
         public ResourceCapacityLogExpressionList(Storage.ObjectDefinition model)
             : base(model)
@@ -23,33 +22,33 @@ namespace AllocationModel
             get { return "ResourceCapacityLogExpressions"; }
         }
 
-        protected override DataTable2.ResourceCapacityLogExpression CreateFromXml(XmlReader reader, Xml.XmlReadContext modelLoader)
+        protected override Tables.ResourceCapacityLogExpression CreateFromXml(XmlReader reader, Xml.XmlReadContext modelLoader)
         {
-            return DataTable2.ResourceCapacityLogExpression.ReadExpression(reader, modelLoader, GetContext());
+            return Tables.ResourceCapacityLogExpression.ReadExpression(reader, modelLoader, GetContext());
         }
 
-        protected override DataTable2.ResourceCapacityLogExpression CreateLogExpression(Storage.ObjectDefinition WvParent)
+        protected override Tables.ResourceCapacityLogExpression CreateLogExpression(Storage.ObjectDefinition WvParent)
         {
-            return new DataTable2.ResourceCapacityLogExpression(WvParent);
+            return new Tables.ResourceCapacityLogExpression(WvParent);
         }
 
         /// <summary>
         /// Same forwarding as the resource info list, against the capacity expression event source;
         /// with no context, events are skipped.
         /// </summary>
-        protected override void NotifyLogExpressionChanged(DataTable2.ResourceCapacityLogExpression LogExpression, int index)
+        protected override void NotifyLogExpressionChanged(Tables.ResourceCapacityLogExpression LogExpression, int index)
         {
             var col = GetContext()?.ResourceCapacityLogExpressionEvents;
             col?.RemoveItem(LogExpression, index);
         }
 
-        protected override void NotifyLogExpressionInserted(DataTable2.ResourceCapacityLogExpression LogExpression, int index, object recordObj)
+        protected override void NotifyLogExpressionInserted(Tables.ResourceCapacityLogExpression LogExpression, int index, object recordObj)
         {
             var col = GetContext()?.ResourceCapacityLogExpressionEvents;
             col?.InsertItem(LogExpression, index, recordObj);
         }
 
-        protected override object NotifyLogExpressionRemoved(DataTable2.ResourceCapacityLogExpression LogExpression)
+        protected override object NotifyLogExpressionRemoved(Tables.ResourceCapacityLogExpression LogExpression)
         {
             var col = GetContext()?.ResourceCapacityLogExpressionEvents;
             return col?.RemoveAndCollectValue(LogExpression);
@@ -174,7 +173,7 @@ namespace Bindings
             string displayCategory = string.Empty;
             // The scope is held only around the category evaluation; the log expressions below are
             // evaluated outside it.
-            using (((Hosting.ElementRunSpace)resource).GetRunContext().CreateScope())
+            using (((LogExpressions.ElementRunSpace)resource).GetRunContext().CreateScope())
             {
                 try
                 {
@@ -194,10 +193,10 @@ namespace Bindings
                 }
             }
 
-            AllocationModel.ResourceInfoRecord record = new AllocationModel.ResourceInfoRecord(resource.HierarchicalName, ((Hosting.ElementRunSpace)resource).GetDisplayPath(), displayCategory);
+            AllocationModel.ResourceInfoRecord record = new AllocationModel.ResourceInfoRecord(resource.HierarchicalName, ((LogExpressions.ElementRunSpace)resource).GetDisplayPath(), displayCategory);
             // All log expressions are evaluated for end of replication before the record enters
             // the list, so bound grids never show it half filled.
-            record.LogExpressions.EvaluateAll(LogExpressionEvaluationType.EndOfReplication, expressionList, ((Hosting.ElementRunSpace)resource).GetRunContext().GetModelRunSpace(), resource, null, null, null);
+            record.LogExpressions.EvaluateAll(LogExpressionEvaluationType.EndOfReplication, expressionList, ((LogExpressions.ElementRunSpace)resource).GetRunContext().GetModelRunSpace(), resource, null, null, null);
             records.Add(record);
         }
 
@@ -400,12 +399,12 @@ namespace AllocationModel
 
         public IDataExportResult ExportForInteractive()
         {
-            return model.GetObjectDefinition().GetExportBindings().Export(TableExportReason.ModelInteractive, null, null);
+            return model.GetObjectDefinition().GetExportBindings().Export(TableExportReason.Interactive, null, null);
         }
 
         public IDataExportResult ExportForPlan()
         {
-            return model.GetObjectDefinition().GetExportBindings().Export(TableExportReason.ScenarioPlanning, null, null);
+            return model.GetObjectDefinition().GetExportBindings().Export(TableExportReason.Plan, null, null);
         }
 
         /// <summary>

@@ -211,7 +211,7 @@ namespace Behaviors
             if (runSpace != null && attachable.AttachedObject != null && (runSpace as Textures.PopulationAgent) == null)
             {
                 // We need to find the workspace that contains the attached object.
-                runSpace = ((Hosting.ModelElement)attachable.AttachedObject).FindRunSpace(runSpace) as Storage.ObjectRunSpace;
+                runSpace = ((LogExpressions.ModelElement)attachable.AttachedObject).FindRunSpace(runSpace) as Storage.ObjectRunSpace;
                 // A found run space that is a PopulationAgent whose IsAgentPopulationStaticParent
                 // is true also gives zero.
                 if (!((runSpace as Textures.PopulationAgent)?.IsAgentPopulationStaticParent ?? false) && runSpace != null)

@@ -62,14 +62,14 @@ namespace Behaviors
                     writer.WriteStartElement("Point");
                     // Each point is written as one Location attribute; ReadPointAttribute parses
                     // it back with the matching overload of the same formatter.
-                    Xml.XmlFormatter.WriteAttribute(writer, "Location", App.Geometry.PointFormatter.a(point));
+                    Xml.XmlFormatter.WriteAttribute(writer, "Location", App.Geometry.PointFormatter.Format(point));
                     writer.WriteEndElement();
                 }
                 writer.WriteEndElement();
                 writer.WriteEndElement();
             }
             
-            internal void ReadXml(System.Xml.XmlReader reader, App.Tools.XmlReadContext readContext)
+            internal void ReadXml(System.Xml.XmlReader reader, Xml.XmlReadContext readContext)
             {
                 // The context holds the reader and target list so the nested handlers can reach
                 // them without closures.
@@ -83,7 +83,7 @@ namespace Behaviors
             /// Returns null and leaves the list untouched when the reader is not on a Surface
             /// element, so callers can use the result as a "handled" flag.
             /// </summary>
-            internal static Extrusion.Surface ReadSurface(System.Xml.XmlReader reader, App.Tools.XmlReadContext readContext, System.Collections.Generic.IList<Extrusion.Surface> surfaces)
+            internal static Extrusion.Surface ReadSurface(System.Xml.XmlReader reader, Xml.XmlReadContext readContext, System.Collections.Generic.IList<Extrusion.Surface> surfaces)
             {
                 if (reader.Name == "Surface")
                 {
@@ -131,7 +131,7 @@ namespace Behaviors
                     // added as a default point.
                     if (!string.IsNullOrEmpty(location))
                     {
-                        System.Drawing.PointF point = App.Geometry.PointFormatter.a(location);
+                        System.Drawing.PointF point = App.Geometry.PointFormatter.ParsePoint(location);
                         owner.Add(point);
                     }
                 }
@@ -179,7 +179,7 @@ namespace Behaviors
         {
             public System.Xml.XmlReader reader;
             public Extrusion owner;
-            public App.Tools.XmlReadContext readContext;
+            public Xml.XmlReadContext readContext;
             public System.Action<System.Drawing.Color> colorAction;
             public Xml.XmlFormatter.ReadBodyHandler surfacesPredicate;
 
@@ -266,7 +266,7 @@ namespace Behaviors
             writer.WriteEndElement();
         }
         
-        internal void ReadXml(System.Xml.XmlReader reader, App.Tools.XmlReadContext readContext)
+        internal void ReadXml(System.Xml.XmlReader reader, Xml.XmlReadContext readContext)
         {
             Extrusion.ColorReadContext context = new Extrusion.ColorReadContext();
             context.reader = reader;
@@ -279,7 +279,7 @@ namespace Behaviors
         /// Only Extrusion elements are handled; anything else returns null and adds nothing to the
         /// decorator.
         /// </summary>
-        internal static Extrusion ReadExtrusion(System.Xml.XmlReader reader, App.Tools.XmlReadContext readContext, App.Tools.PathDecorator decorator)
+        internal static Extrusion ReadExtrusion(System.Xml.XmlReader reader, Xml.XmlReadContext readContext, App.Tools.PathDecorator decorator)
         {
             if (reader.Name == "Extrusion")
             {

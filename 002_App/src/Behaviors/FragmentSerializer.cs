@@ -11,14 +11,14 @@ namespace Behaviors
             using (System.IO.StringWriter stringWriter = new System.IO.StringWriter())
             {
                 FragmentSerializer.FragmentHolder holder = new FragmentSerializer.FragmentHolder();
-                using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(stringWriter, Xml.XmlSettings.aTI))
+                using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(stringWriter, Xml.XmlSettings.WriterSettings))
                 {
                     WriteFragment(material, writer);
                 }
                 // Stays null if the fragment holds no readable material, and the method then
                 // returns null.
                 holder.material = null;
-                App.Tools.XmlReadContext readContext = new App.Tools.XmlReadContext(services);
+                Xml.XmlReadContext readContext = new Xml.XmlReadContext(services);
                 // Uses a fresh read context, so the clone's materials resolve only among those in
                 // the fragment.
                 ReadFragment(stringWriter.ToString(), readContext, holder.SetMaterial);
@@ -37,14 +37,14 @@ namespace Behaviors
             writer.WriteEndElement();
         }
 
-        public static void ReadFragment(string xml, App.Tools.XmlReadContext readContext, System.Action<App.Tools.MaterialBase> callback)
+        public static void ReadFragment(string xml, Xml.XmlReadContext readContext, System.Action<App.Tools.MaterialBase> callback)
         {
             FragmentSerializer.FragmentReadContext context = new FragmentSerializer.FragmentReadContext();
             context.context = readContext;
             context.callback = callback;
             using (System.IO.StringReader stringReader = new System.IO.StringReader(xml))
             {
-                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(stringReader, Xml.XmlSettings.aTh))
+                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(stringReader, Xml.XmlSettings.ReaderSettings))
                 {
                     // A first pass over the whole fragment runs before the second pass reads the
                     // materials; the string is parsed twice for this reason.
@@ -53,7 +53,7 @@ namespace Behaviors
             }
             using (System.IO.StringReader fragmentStringReader = new System.IO.StringReader(xml))
             {
-                using (System.Xml.XmlReader fragmentReader = System.Xml.XmlReader.Create(fragmentStringReader, Xml.XmlSettings.aTh))
+                using (System.Xml.XmlReader fragmentReader = System.Xml.XmlReader.Create(fragmentStringReader, Xml.XmlSettings.ReaderSettings))
                 {
                     // ReadSimpleElement expects to be on the Fragment element, so leading
                     // declarations and whitespace are skipped first.
@@ -76,7 +76,7 @@ namespace Behaviors
         
         private sealed class FragmentReadContext
         {
-            public App.Tools.XmlReadContext context;
+            public Xml.XmlReadContext context;
             public System.Action<App.Tools.MaterialBase> callback;
             public FragmentReadContext() {}
             

@@ -21,7 +21,7 @@ namespace Bindings {
 		/// <summary>
 		/// Constructor
 		/// </summary>
-		public AllocationDependencyList(ObjectDefinition model)
+		public AllocationDependencyList(Storage.ObjectDefinition model)
 		{
 			_model = model;
 			this.AllowEdit = true;
@@ -29,11 +29,11 @@ namespace Bindings {
 			this.AllowRemove = true;
 			// Each handler subscribed here has a matching removal in Dispose; keep the two lists
 			// in step.
-			_model.A(new EventHandler<ObjectDefinition.ElementInfoBase>(OnBehaviorClassChanged));
-			_model.A(new EventHandler<ObjectDefinition.ElementAddedEventArgs>(OnResourceRenamed));
-			_model.A(new EventHandler<ObjectDefinition.fxa>(OnResourceCreated));
-			_model.G(new EventHandler<ObjectDefinition.ElementInfoBase>(OnResourceRemoved));
-			_model.A(new EventHandler<ObjectDefinition.SourceChangedArgs>(OnBehaviorClassMightImport));
+			_model.A(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnBehaviorClassChanged));
+			_model.A(new EventHandler<Storage.ObjectDefinition.ElementAddedEventArgs>(OnResourceRenamed));
+			_model.A(new EventHandler<Storage.ObjectDefinition.fxa>(OnResourceCreated));
+			_model.G(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnResourceRemoved));
+			_model.A(new EventHandler<Storage.ObjectDefinition.SourceChangedArgs>(OnBehaviorClassMightImport));
 			_model.A(new Action<Action<IParentChangeListener>>(OnPropertyProviderChanged));
 		}
 
@@ -48,7 +48,7 @@ namespace Bindings {
 				e.ListChangedType == ListChangedType.ItemDeleted ||
 				e.ListChangedType == ListChangedType.ItemMoved)
 			{
-				_model.A(ObjectDefinition.ChangeFlags.Entities | ObjectDefinition.ChangeFlags.NodeLists);
+				_model.A(Storage.ObjectDefinition.ChangeFlags.Entities | Storage.ObjectDefinition.ChangeFlags.NodeLists);
 			}
 
 			base.OnListChanged(e);
@@ -186,7 +186,7 @@ namespace Bindings {
 		/// <summary>
 		/// Called when a behavior class changes
 		/// </summary>
-		private void OnBehaviorClassChanged(object sender, ObjectDefinition.ElementInfoBase e)
+		private void OnBehaviorClassChanged(object sender, Storage.ObjectDefinition.ElementInfoBase e)
 		{
 			// Re-resolve unresolved resources.
 			foreach (var r in this)
@@ -198,18 +198,18 @@ namespace Bindings {
 		/// <summary>
 		/// Called when a resource changes somewhere in the model
 		/// </summary>
-		private void OnResourceRenamed(object sender, ObjectDefinition.ElementAddedEventArgs e)
+		private void OnResourceRenamed(object sender, Storage.ObjectDefinition.ElementAddedEventArgs e)
 		{
 			// Just forward the notification to each dependency.
 			foreach (var req in this) {
-				req.OnResourceChanged(e.A());
+				req.OnResourceChanged(e.Element());
 			}
 		}
 
 		/// <summary>
 		/// Called when a resource is renamed somewhere in the model
 		/// </summary>
-		private void OnResourceCreated(object sender, ObjectDefinition.fxa e)
+		private void OnResourceCreated(object sender, Storage.ObjectDefinition.fxa e)
 		{
 			// Just forward the notification to each dependency.
 			foreach (var r in this) {
@@ -220,19 +220,19 @@ namespace Bindings {
 		/// <summary>
 		/// Called when a resource or list in the model is added or removed
 		/// </summary>
-		private void OnResourceRemoved(object sender, ObjectDefinition.ElementInfoBase e)
+		private void OnResourceRemoved(object sender, Storage.ObjectDefinition.ElementInfoBase e)
 		{
 			// Just forward the notification to each dependency.
 			foreach (var r in this)
 			{
-				r.OnResourceAdded(e.A());
+				r.OnResourceAdded(e.Element());
 			}
 		}
 
 		/// <summary>
 		/// Called when a source of the model changes
 		/// </summary>
-		private void OnBehaviorClassMightImport(object sender, ObjectDefinition.SourceChangedArgs e)
+		private void OnBehaviorClassMightImport(object sender, Storage.ObjectDefinition.SourceChangedArgs e)
 		{
 			foreach (var r in this) {
 				r.RefreshAfterRemoval();
@@ -278,11 +278,11 @@ namespace Bindings {
 		/// </summary>
 		public void Dispose()
 		{
-			_model.a(new EventHandler<ObjectDefinition.ElementInfoBase>(OnBehaviorClassChanged));
-			_model.a(new EventHandler<ObjectDefinition.ElementAddedEventArgs>(OnResourceRenamed));
-			_model.a(new EventHandler<ObjectDefinition.fxa>(OnResourceCreated));
-			_model.g(new EventHandler<ObjectDefinition.ElementInfoBase>(OnResourceRemoved));
-			_model.a(new EventHandler<ObjectDefinition.SourceChangedArgs>(OnBehaviorClassMightImport));
+			_model.a(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnBehaviorClassChanged));
+			_model.a(new EventHandler<Storage.ObjectDefinition.ElementAddedEventArgs>(OnResourceRenamed));
+			_model.a(new EventHandler<Storage.ObjectDefinition.fxa>(OnResourceCreated));
+			_model.g(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnResourceRemoved));
+			_model.a(new EventHandler<Storage.ObjectDefinition.SourceChangedArgs>(OnBehaviorClassMightImport));
 			_model.a(new Action<Action<IParentChangeListener>>(OnPropertyProviderChanged));
 		}
 
@@ -340,7 +340,7 @@ namespace Bindings {
 		
 		private const string PropertyResourceOrListName = nameof(AllocationDependency.ResourceOrListName);
 
-		readonly ObjectDefinition _model;
+		readonly Storage.ObjectDefinition _model;
 
         #endregion
 

@@ -19,6 +19,8 @@ using Support;
 using Tables;
 using Textures;
 using Xml;
+using ElementDefinition = Hosting.ElementDefinition;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 /// <summary>
 /// Keeps the state definitions of one model element and applies every insert, move, remove and
@@ -379,7 +381,7 @@ internal class StateCollection : IEnumerable<StateVariableDefinition>, IEnumerab
             if (name == null)
                 throw new ArgumentNullException(nameof(name));
             if (name.Length == 0)
-                throw new ArgumentException(NameValidator.aTf, nameof(name));
+                throw new ArgumentException(NameValidator.EmptyNameMessage, nameof(name));
             foreach (var state in States)
             {
                 if (StringExtensions.IsSameIgnoreCaseAlt(state.Name, name))
@@ -427,13 +429,13 @@ internal class StateCollection : IEnumerable<StateVariableDefinition>, IEnumerab
 
     public bool IsValidIdentifier(string candidateName, ref string whyNot)
     {
-        return NameValidator.A(candidateName, ref whyNot, new Func<string, IGridObject>(FindState));
+        return NameValidator.IsValidIdentifier(candidateName, ref whyNot, new Func<string, IGridObject>(FindState));
     }
 
     /// <summary>
     /// FindState also matches binding states, so those names count as taken.
     /// </summary>
-    public string GetUniqueName(string baseName) => NameValidator.A(baseName, IsNameTaken);
+    public string GetUniqueName(string baseName) => NameValidator.GetUniqueName(baseName, IsNameTaken);
 
     internal void RenumberStates()
     {

@@ -15,6 +15,7 @@ namespace Bindings
     using PropertyGrid2;
     using Storage;
     using Xml;
+    using EnumProperty = Storage.EnumProperty;
 
     /// <summary>
     /// A single tuple of repeat row values that are used as non-calculated defaults for new tuples.

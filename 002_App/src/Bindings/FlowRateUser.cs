@@ -13,6 +13,7 @@ using Routing;
 using Storage;
 using Support;
 using Textures;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Bindings {
     /// <summary>
@@ -188,7 +189,7 @@ namespace Bindings {
             if (this.m_entity != null) {
                 this.m_entity.RegisterCallback(this, s_unbindCallback);
                 this.m_entity.GetDisplayPath().A(this.ScheduledObserver);
-                this.m_entity.AddSeizedHandler(this.LinkEnteredObserver);
+                this.m_entity.AddLinkEnteredHandler(this.LinkEnteredObserver);
                 this.m_entity.AddInlet(this);
                 this.m_currentLink = this.m_entity.GetTailLink();
             }
@@ -308,7 +309,7 @@ namespace Bindings {
             if (this.m_entity != null) {
                 this.m_entity.UnregisterCallback(this);
                 this.m_entity.GetDisplayPath().a(this.ScheduledObserver);
-                this.m_entity.RemoveSeizedHandler(this.LinkEnteredObserver);
+                this.m_entity.RemoveLinkEnteredHandler(this.LinkEnteredObserver);
                 this.m_entity.RemoveInlet(this);
             }
 

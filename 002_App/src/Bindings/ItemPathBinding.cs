@@ -19,7 +19,7 @@ namespace Bindings
 			return null;
 		}
 
-		protected override object FindByName(LogExpressions.ElementDefinition definition, string name)
+		protected override object FindByName(Hosting.ElementDefinition definition, string name)
 		{
 			// Only a path that ends at the process itself binds; any trailing name fails. In that
 			// case the bound object is the resolved target and not the process.

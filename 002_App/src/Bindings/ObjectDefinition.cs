@@ -230,7 +230,7 @@ namespace Bindings
         {
         }
         
-        public virtual void NotifyPropertyReplaced(ContextFlags groupDefinition, int index, PropertyDefinition oldProp, PropertyDefinition newProp, PropertyDefinition.gkf propInstancesAndRows)
+        public virtual void NotifyPropertyReplaced(ContextFlags groupDefinition, int index, PropertyDefinition oldProp, PropertyDefinition newProp, PropertyDefinition.PropertyChangeKind propInstancesAndRows)
         {
         }
 

@@ -178,7 +178,7 @@ namespace Bindings
         /// </summary>
         protected bool ValidateName( string name, bool useimpliclmencspec, ref string message )
         {
-            if( !NameValidator.A( name, useimpliclmencspec, ref message, false ) )
+            if( !NameValidator.IsValidName( name, useimpliclmencspec, ref message, false ) )
             {
                 return false;
             }
@@ -216,7 +216,7 @@ namespace Bindings
                 return null;
 
             var message = string.Empty;
-            if( ! NameValidator.A( InstanceName, ref message ) )
+            if( ! NameValidator.IsValidName( InstanceName, ref message ) )
                 return message;
 
             if( _parent != null )

@@ -17,7 +17,7 @@ namespace Bindings
         /// so it stays at the top. For example, {"Min","Base"} with "None" gives
         /// ["None","Base","Min"].
         /// </summary>
-        public string[] GetValuesUnder(ObjectDefinition definition)
+        public string[] GetValuesUnder(Storage.ObjectDefinition definition)
         {
             var list = ExportRegistrar.b(services);
             list.Sort();

@@ -256,7 +256,7 @@ namespace Bindings
         }
         private void OnElementAdded(object sender, Storage.ObjectDefinition.ElementAddedEventArgs e)
         {
-            NotifyIfOwner(((Storage.ObjectDefinition.ElementInfoBase)e).A());
+            NotifyIfOwner(((Storage.ObjectDefinition.ElementInfoBase)e).Element() as ObjectInstance);
         }
         private void OnProcessAdded(object sender, Storage.ObjectDefinition.ProcessAddedEventArgs e)
         {

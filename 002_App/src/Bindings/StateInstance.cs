@@ -9,6 +9,8 @@ using LogExpressions;
 using Properties;
 using Properties2;
 using Storage;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Bindings {
     /// <summary>

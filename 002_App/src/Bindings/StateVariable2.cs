@@ -289,11 +289,11 @@ namespace Bindings {
         }
     #endregion
 
-        public IAutoCompleteProvider GetAutoCompleteObject(string text, AutoCompleteOptions options, ObjectDefinition definition) {
+        public IAutoCompleteProvider GetAutoCompleteObject(string text, AutoCompleteOptions options, Storage.ObjectDefinition definition) {
             return Definition.GetAutoCompleteObject(text, options, definition);
         }
 
-        public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions options, ObjectDefinition definition) {
+        public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions options, Storage.ObjectDefinition definition) {
             Definition.GetAutoCompleteChoices(choices, options, definition);
         }
     }

@@ -31,6 +31,10 @@ using Support;
 using Tables;
 using Textures;
 using Xml;
+using ElementDefinition = Hosting.ElementDefinition;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using EventDefinition = Recording.EventDefinition;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace Bindings
 {

@@ -14,7 +14,7 @@ namespace Bindings
 			return ((StateVariableDefinition)item).Name;
 		}
 
-		protected override object FindByName(LogExpressions.ElementDefinition definition, string name)
+		protected override object FindByName(Hosting.ElementDefinition definition, string name)
 		{
 			return definition.GetStates().Find(name) as T;
 		}

@@ -15,7 +15,7 @@ namespace Bindings
 			return string.Empty;
 		}
 
-		protected override object FindByName(LogExpressions.ElementDefinition definition, string name)
+		protected override object FindByName(Hosting.ElementDefinition definition, string name)
 		{
 			if (string.IsNullOrWhiteSpace(name) && this.PossibleValues().GetTarget().Item is T)
 			{

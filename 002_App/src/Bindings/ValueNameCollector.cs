@@ -10,12 +10,12 @@ namespace Bindings {
 	/// </summary>
 	class ValueNameCollector: AllocationModel.IValueLookup {
 		private readonly bool _VariablesOnly, _SortNames;
-		private readonly Resources2.ProcessElement _SearchFilterModel;
+		private readonly Definitions.ProcessElement _SearchFilterModel;
 		private readonly Dorvetec.DorvetecEnums.StateReferenceType _StateType;
 		private string _CompletionFilter;
 
 
-		public ValueNameCollector(string completionFilter, bool variablesOnly, bool sortNames, Dorvetec.DorvetecEnums.StateReferenceType searchFilter, Resources2.ProcessElement filterModel) {
+		public ValueNameCollector(string completionFilter, bool variablesOnly, bool sortNames, Dorvetec.DorvetecEnums.StateReferenceType searchFilter, Definitions.ProcessElement filterModel) {
 			_CompletionFilter = completionFilter;
 			_VariablesOnly = variablesOnly;
 			_SortNames = sortNames;
@@ -133,14 +133,14 @@ namespace Bindings {
 		/// </summary>
 		private string quoteName(string input) {
 			string error = null;
-			if (Xml.NameValidator.CheckValidVariableName(input, false, ref error, false)) {
+			if (Xml.NameValidator.IsValidName(input, false, ref error, false)) {
 				return input;
 			}
 
 			string[] substring = input.Split('@');
 			if (substring.Length == 2 &&
-				Xml.NameValidator.CheckValidVariableName(substring[0], false, ref error, false) &&
-				Xml.NameValidator.CheckValidVariableName(substring[1], false, ref error, false)) {
+				Xml.NameValidator.IsValidName(substring[0], false, ref error, false) &&
+				Xml.NameValidator.IsValidName(substring[1], false, ref error, false)) {
 				return input;
 			}
 
@@ -249,7 +249,7 @@ namespace Bindings {
 			HashSet<string> exposedReferences = new HashSet<string>();
 
 			if (_SearchFilterModel != null) {
-				Resources2.TokenDefinition token = _SearchFilterModel.GetTokenTemplate();
+				Definitions.TokenDefinition token = _SearchFilterModel.GetTokenTemplate();
 				if (token != null) {
 					this.addTokenStates(token, exposedReferences);
 				}
@@ -268,7 +268,7 @@ namespace Bindings {
 			foreach (Storage.IExportContext2 node in file.FacilityNodes) {
 				this.addObject(exposedReferences, node, "");
 			}
-			foreach (DataTable2.BoundTable table in file.GetTables()) {
+			foreach (Tables.BoundTable table in file.GetTables()) {
 				table.GetModel().ForEachState(state => this.addItem(exposedReferences, table.Name, state));
 			}
 
@@ -304,8 +304,8 @@ namespace Bindings {
 						}
 					}
 				}
-				this.addTokenStates(Resources2.TokenDefinition.GetDefinition(file.Context), exposedReferences);
-				foreach (Resources2.TokenDefinition token in file.GetTokenDefinitions()) {
+				this.addTokenStates(Definitions.TokenDefinition.GetDefinition(file.Context), exposedReferences);
+				foreach (Definitions.TokenDefinition token in file.GetTokenDefinitions()) {
 					this.addTokenStates(token, exposedReferences);
 				}
 			}
@@ -323,7 +323,7 @@ namespace Bindings {
 			}
 			return output.ToArray();
 		}
-		private void addTokenStates(Resources2.TokenDefinition token, HashSet<string> exposedReferences) {
+		private void addTokenStates(Definitions.TokenDefinition token, HashSet<string> exposedReferences) {
 			foreach (StateVariableDefinition state in token.GetStates()) {
 				this.addItem(exposedReferences, this.quoteName(token.Name), state);
 			}

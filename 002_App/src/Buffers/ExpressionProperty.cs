@@ -19,6 +19,9 @@ using PropertyGrid2;
 using Storage;
 using ValueProviders;
 using Visuals;
+using ExecutionContext = Calendars.ExecutionContext;
+using ObjectDefinition = Storage.ObjectDefinition;
+using ReferenceResolver = Properties2.ReferenceResolver;
 
 namespace Buffers
 {

@@ -9,6 +9,9 @@ using Properties2;
 using PropertyGrid;
 using PropertyGrid2;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
+using ReferenceResolver = Properties2.ReferenceResolver;
+using ExpressionValueMode = Dorvetec.DorvetecEnums.ExpressionValueMode;
 
 namespace Buffers
 {

@@ -408,7 +408,7 @@ namespace Calendars
             // then fail.
             CompletionHelper.AddChoices(functionInfo.typeInfo?.GetDefinition(), choices, options, owner,
                 functionInfo.typeInfo?.GetDefinition() is ObjectDefinition && !functionInfo.isDeprecated ||
-                functionInfo.typeInfo?.GetDefinition() is Resources2.TokenDefinition);
+                functionInfo.typeInfo?.GetDefinition() is Definitions.TokenDefinition);
         }
 
         public IAutoCompleteProvider GetAutoCompleteObject(string text,
@@ -421,7 +421,7 @@ namespace Calendars
 
             return CompletionHelper.FindObject(functionInfo.typeInfo?.GetDefinition(), text, options, owner,
                 functionInfo.typeInfo?.GetDefinition() is ObjectDefinition && !functionInfo.isDeprecated ||
-                functionInfo.typeInfo?.GetDefinition() is Resources2.TokenDefinition);
+                functionInfo.typeInfo?.GetDefinition() is Definitions.TokenDefinition);
         }
     }
 
@@ -670,9 +670,9 @@ namespace Calendars
                 {
                     object_set = Nodes.TransporterDefinition.GetOrAddDefinition(owner.Context);
                 }
-                else if (definitionType == typeof(Resources2.TokenDefinition))
+                else if (definitionType == typeof(Definitions.TokenDefinition))
                 {
-                    object_set = Resources2.TokenDefinition.GetDefinition(owner.Context);
+                    object_set = Definitions.TokenDefinition.GetDefinition(owner.Context);
                 }
             }
 

@@ -263,7 +263,7 @@ namespace Calendars
         public bool CanRenameTo(string newName, ref string failureReason)
         {
             // First check if it is a valid identifier
-            if (!NameValidator.A(newName, ref failureReason))
+            if (!NameValidator.IsValidName(newName, ref failureReason))
                 return false;
 
             // Renaming to the same name in a different case skips the owner conflict check,
@@ -389,7 +389,7 @@ namespace Calendars
                     // setter would otherwise drop a name that is already taken.
                     if (!string.IsNullOrEmpty(name) && !StringExtensions.IsSameIgnoreCaseAlt(name, Name))
                     {
-                        if (GetOwner() != null && context.d() == XmlReadContext.ImportMode.btC)
+                        if (GetOwner() != null && context.GetImportMode() == XmlReadContext.ImportMode.btC)
                             Name = GetOwner().GetUniqueName(name, false);
                         else
                             Name = name;

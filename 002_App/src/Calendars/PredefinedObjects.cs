@@ -170,7 +170,7 @@ namespace Calendars
 
                 // Only object-reference properties are listed, because only they can refer to an
                 // object to test against.
-                foreach (PropertyDefinition property in scope.GetProperties().OfType<ObjectReferenceProperty>())
+                foreach (PropertyDefinition property in scope.GetProperties().OfType<ModelElements.ObjectReferenceProperty>())
                 {
                     var choice = new AutoCompleteChoice(property.Name, AutoCompleteChoiceType.Property, 0, property.Description, null);
                     choice.SetPreferred(true);

@@ -119,7 +119,7 @@ namespace Calendars
                 // Cached in base time units so sampling avoids converting on every call. Example:
                 // size 15 in a minutes unit with hours as the base gives 0.25, and 24 intervals
                 // give a cycle of 6.
-                this.intervalLength = UnitConversions.ToBaseUnits(UnitType.Time, this.intervalUnit, null, this.intervalSize);
+                this.intervalLength = ComponentExtensions.UnitConversions.ToBaseUnits(UnitType.Time, this.intervalUnit, null, this.intervalSize);
                 this.cycleLength = this.intervalLength * this.numberOfIntervals;
                 this.OnPropertyChanged("IntervalSize");
                 this.ResetBindings();
@@ -138,7 +138,7 @@ namespace Calendars
                 // Any unit id is accepted without checking; the base-unit length is recomputed as
                 // for IntervalSize.
                 this.intervalUnit = value;
-                this.intervalLength = UnitConversions.ToBaseUnits(UnitType.Time, this.intervalUnit, null, this.intervalSize);
+                this.intervalLength = ComponentExtensions.UnitConversions.ToBaseUnits(UnitType.Time, this.intervalUnit, null, this.intervalSize);
                 this.cycleLength = this.intervalLength * this.numberOfIntervals;
                 // The event name here differs from the property name.
                 this.OnPropertyChanged("IntervalUnitSubType");
@@ -404,7 +404,7 @@ namespace Calendars
         {
             // Changing only the case of the current name skips the owner's identifier check;
             // NameValidator runs first either way.
-            return NameValidator.A(newName, ref error) && (StringExtensions.IsSameIgnoreCaseAlt(this.Name, newName) || this.owner.IsValidIdentifier(newName, ref error));
+            return NameValidator.IsValidName(newName, ref error) && (StringExtensions.IsSameIgnoreCaseAlt(this.Name, newName) || this.owner.IsValidIdentifier(newName, ref error));
         }
 
         public IBindingList ListData
@@ -449,7 +449,7 @@ namespace Calendars
             TreeItem intervalSizeItem = new TreeItem(ResourceStrings.RateTableIntervalSize(), rateTableCategory, this.IntervalSize, 1, Dorvetec.PropertyGridFeel.none, ResourceStrings.RateTableIntervalSizeDesc(), new DelegatedProperty<double>(new Func<double>(this.GetIntervalSizeValue), new Action<double>(this.SetIntervalSizeValue), null, null, null, null, null, null, null));
             items.Add(intervalSizeItem);
             // Units is nested under the interval size item, not under the category.
-            TreeItem unitsItem = new TreeItem(ResourceStrings.Units(), intervalSizeItem, UnitConversions.UnitName(UnitType.Time, this.IntervalUnitType), UnitConversions.UnitName(UnitType.Time, 0), Dorvetec.PropertyGridFeel.list, ResourceStrings.UnitsDescription(), new DelegatedProperty<string>(new Func<string>(this.GetUnitName), new Action<string>(this.SetUnitName), new Func<string[]>(this.GetUnitNames)));
+            TreeItem unitsItem = new TreeItem(ResourceStrings.Units(), intervalSizeItem, ComponentExtensions.UnitConversions.UnitName(UnitType.Time, this.IntervalUnitType), ComponentExtensions.UnitConversions.UnitName(UnitType.Time, 0), Dorvetec.PropertyGridFeel.list, ResourceStrings.UnitsDescription(), new DelegatedProperty<string>(new Func<string>(this.GetUnitName), new Action<string>(this.SetUnitName), new Func<string[]>(this.GetUnitNames)));
             items.Add(unitsItem);
             // Uses the restorable property so undo can bring back intervals removed by shrinking.
             items.Add(new TreeItem(ResourceStrings.RateTableNumberOfIntervals(), rateTableCategory, this.NumberOfIntervals, DefaultNumberOfIntervals, Dorvetec.PropertyGridFeel.none, ResourceStrings.RateTableNumberOfIntervalsDesc(), new RateTable.NumberOfIntervalsProperty(this)));
@@ -486,7 +486,7 @@ namespace Calendars
             // Invariant culture so files read the same under any locale.
             XmlFormatter.WriteAttribute(writer, "IntervalSize", this.IntervalSize.ToString(CultureInfo.InvariantCulture));
             // The unit is stored by name, not id, and read back with FindUnitId.
-            XmlFormatter.WriteAttribute(writer, "IntervalType", UnitConversions.UnitName(UnitType.Time, this.IntervalUnitType));
+            XmlFormatter.WriteAttribute(writer, "IntervalType", ComponentExtensions.UnitConversions.UnitName(UnitType.Time, this.IntervalUnitType));
             XmlFormatter.WriteAttribute(writer, "NumberIntervals", this.NumberOfIntervals.ToString(CultureInfo.InvariantCulture));
             foreach (RateInterval interval in this)
             {
@@ -509,7 +509,7 @@ namespace Calendars
                 {
                     // In this import mode the name is made unique within the owner instead of
                     // being taken as is.
-                    if ((context.d() == XmlReadContext.ImportMode.btC) && (this.GetOwner() != null))
+                    if ((context.GetImportMode() == XmlReadContext.ImportMode.btC) && (this.GetOwner() != null))
                     {
                         this.Name = this.GetOwner().GetUniqueName(nameAttribute, false);
                     }
@@ -524,7 +524,7 @@ namespace Calendars
                 {
                     // The unit is applied before size and count so intervalLength and cycleLength
                     // are computed with the stored unit.
-                    this.IntervalUnitType = UnitConversions.FindUnitId(UnitType.Time, intervalTypeAttribute, false);
+                    this.IntervalUnitType = ComponentExtensions.UnitConversions.FindUnitId(UnitType.Time, intervalTypeAttribute, false);
                 }
                 string intervalSizeAttribute = attributes.GetAttribute("IntervalSize");
                 if (!string.IsNullOrEmpty(intervalSizeAttribute))
@@ -748,17 +748,17 @@ namespace Calendars
 
         private string GetUnitName()
         {
-            return UnitConversions.UnitName(UnitType.Time, this.IntervalUnitType);
+            return ComponentExtensions.UnitConversions.UnitName(UnitType.Time, this.IntervalUnitType);
         }
 
         private void SetUnitName(string value)
         {
-            this.IntervalUnitType = UnitConversions.FindUnitId(UnitType.Time, value, false);
+            this.IntervalUnitType = ComponentExtensions.UnitConversions.FindUnitId(UnitType.Time, value, false);
         }
 
         private string[] GetUnitNames()
         {
-            return UnitConversions.UnitNames(UnitType.Time, (ICurrencyFilterProvider) this.GetOwner().Eb(), UnitConversions.UnitNameStyle.Default);
+            return ComponentExtensions.UnitConversions.UnitNames(UnitType.Time, (ICurrencyFilterProvider) this.GetOwner().Eb(), ComponentExtensions.UnitConversions.UnitNameStyle.Default);
         }
 
         private const int DefaultIntervalSize = 1;

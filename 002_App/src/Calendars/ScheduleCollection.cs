@@ -350,7 +350,7 @@ internal class ScheduleCollection : BindingList<Experimentation.WorkSchedule>, I
     {
         get
         {
-            ArgumentNullException.ThrowIfNull(name);
+            if (name == null) throw new System.ArgumentNullException(nameof(name));
             // Names are matched ignoring case; an empty name is rejected, not looked up.
             if (name.Length == 0)
             {
@@ -388,7 +388,7 @@ internal class ScheduleCollection : BindingList<Experimentation.WorkSchedule>, I
         if (!string.IsNullOrEmpty(name))
         {
             var msg = string.Empty;
-            if (!Xml.NameValidator.CanSetName(name, ref msg))
+            if (!Xml.NameValidator.IsValidName(name, ref msg))
             {
                 throw new ArgumentException(msg);
             }
@@ -420,7 +420,7 @@ internal class ScheduleCollection : BindingList<Experimentation.WorkSchedule>, I
     /// </summary>
     public bool Remove(IWorkSchedule workSchedule)
     {
-        ArgumentNullException.ThrowIfNull(workSchedule);
+        if (workSchedule == null) throw new System.ArgumentNullException(nameof(workSchedule));
 
         if (workSchedule is Experimentation.WorkSchedule item)
         {

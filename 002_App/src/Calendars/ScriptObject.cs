@@ -41,7 +41,7 @@ namespace Calendars
             if (parent != null)
             {
                 messageLogger = ScriptHostSetup.ResolveLogger(parent.Context);
-                SetContext(ScriptContext.Acquire(parent.Context));
+                SetContext(ScriptContext.ForExtension(parent.Context));
             }
         }
 
@@ -266,7 +266,7 @@ namespace Calendars
 
         public bool CanRenameTo(string newName, ref string error)
         {
-            if (!NameValidator.A(newName, ref error))
+            if (!NameValidator.IsValidName(newName, ref error))
             {
                 return false;
             }

@@ -88,13 +88,13 @@ namespace Calendars
         {
             // The found unit is stored even if the lookup fails, and the callback is told about
             // every new code.
-            this.unitCode = UnitConversions.FindUnitId(unitType, text, false);
+            this.unitCode = ComponentExtensions.UnitConversions.FindUnitId(unitType, text, false);
             this.unitTypeSetAction?.Invoke(this.unitCode);
         }
 
         public string FormatUnit(UnitType unitType)
         {
-            return UnitConversions.UnitName(unitType, this.unitCode);
+            return ComponentExtensions.UnitConversions.UnitName(unitType, this.unitCode);
         }
 
         internal void ResetUnitDefault()
@@ -229,7 +229,7 @@ namespace Calendars
             {
                 return;
             }
-            items.Add(new TreeItem(unitsName, item, this.FormatUnit(this.getUnitType.Invoke()), UnitConversions.UnitName(this.getUnitType.Invoke(), 0), PropertyGridFeel.list, unitsDescription, new DelegatedProperty<string>(new Func<string>(this.GetUnitName), new Action<string>(this.SetUnitName), (NameValidatorHandler<string>)null, new Func<string[]>(this.GetUnitNames), (Func<string>)null, new Func<bool>(this.HasUnitType), (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<Color>)null)));
+            items.Add(new TreeItem(unitsName, item, this.FormatUnit(this.getUnitType.Invoke()), ComponentExtensions.UnitConversions.UnitName(this.getUnitType.Invoke(), 0), PropertyGridFeel.list, unitsDescription, new DelegatedProperty<string>(new Func<string>(this.GetUnitName), new Action<string>(this.SetUnitName), (NameValidatorHandler<string>)null, new Func<string[]>(this.GetUnitNames), (Func<string>)null, new Func<bool>(this.HasUnitType), (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<Color>)null)));
         }
 
         private ReferenceValue[] GetReferenceValues()
@@ -257,7 +257,7 @@ namespace Calendars
                 // attribute.
                 if (unitType != 0)
                 {
-                    XmlFormatter.WriteAttributeIfNotEmpty(writer, "Units", UnitConversions.UnitName(unitType, this.GetUnitCode()));
+                    XmlFormatter.WriteAttributeIfNotEmpty(writer, "Units", ComponentExtensions.UnitConversions.UnitName(unitType, this.GetUnitCode()));
                 }
 
                 writer.WriteString(this.ExpressionText);
@@ -352,7 +352,7 @@ namespace Calendars
 
         private string[] GetUnitNames()
         {
-            return UnitConversions.UnitNames(this.getUnitType.Invoke(), (ICurrencyFilterProvider)this.objectDefinition.Eb(), UnitConversions.UnitNameStyle.Default);
+            return ComponentExtensions.UnitConversions.UnitNames(this.getUnitType.Invoke(), (ICurrencyFilterProvider)this.objectDefinition.Eb(), ComponentExtensions.UnitConversions.UnitNameStyle.Default);
         }
 
         private bool HasUnitType()

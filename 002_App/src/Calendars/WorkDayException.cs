@@ -74,7 +74,7 @@ namespace Calendars
             {
                 // Change handling and validation run only when the reference reports the name was
                 // accepted as a change.
-                if (dayPatternReference.A(value))
+                if (dayPatternReference.SetDayPatternName(value))
                 {
                     OnPropertyChanged("DayPatternName", true);
                 }
@@ -86,11 +86,11 @@ namespace Calendars
         {
             get
             {
-                return dayPatternReference.egS;
+                return dayPatternReference.DayPattern;
             }
             internal set
             {
-                dayPatternReference.egS = value;
+                dayPatternReference.DayPattern = value;
             }
         }
 
@@ -119,7 +119,7 @@ namespace Calendars
         {
             target.date = date;
             target.description = description;
-            dayPatternReference.A(target.dayPatternReference);
+            dayPatternReference.CopyTo(target.dayPatternReference);
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace Calendars
         {
             // Owned means the reference's definition is this exact definition; a reference with no
             // definition is owned only by a null argument.
-            return definition == dayPatternReference.B();
+            return definition == dayPatternReference.GetDefinition();
         }
 
         private void OnPropertyChanged(string propertyName, bool validate = false)
@@ -171,9 +171,9 @@ namespace Calendars
 
             // The definition is marked changed on every property change, not only on validated
             // ones.
-            if (dayPatternReference.B() != null)
+            if (dayPatternReference.GetDefinition() != null)
             {
-                dayPatternReference.B().A(Storage.ObjectDefinition.ChangeFlags.EFw);
+                dayPatternReference.GetDefinition().A(Storage.ObjectDefinition.ChangeFlags.EFw);
             }
 
             // An empty or whitespace error text marks the property as valid, any other text as an
@@ -182,11 +182,11 @@ namespace Calendars
             {
                 if (string.IsNullOrWhiteSpace(((IDataErrorInfo)this)[propertyName]))
                 {
-                    dayPatternReference.B().b(this, propertyName);
+                    dayPatternReference.GetDefinition().b(this, propertyName);
                 }
                 else
                 {
-                    dayPatternReference.B().B(this, propertyName);
+                    dayPatternReference.GetDefinition().B(this, propertyName);
                 }
             }
         }
@@ -215,7 +215,7 @@ namespace Calendars
                 // Only DayPatternName is validated; every other column reports no error.
                 if (StringExtensions.IsSameIgnoreCase(columnName, nameof(DayPatternName)))
                 {
-                    return dayPatternReference.a();
+                    return dayPatternReference.GetErrorText();
                 }
                 return null;
             }
@@ -282,7 +282,7 @@ namespace Calendars
         }
         private string GetDayPatternError()
         {
-            return dayPatternReference.a();
+            return dayPatternReference.GetErrorText();
         }
         #endregion
     }

@@ -20,6 +20,7 @@ using GalteZa;
 using Storage;
 using Support;
 using Xml;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace Calendars
 {

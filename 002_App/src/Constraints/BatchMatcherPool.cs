@@ -28,7 +28,7 @@ namespace Constraints
         /// <returns>
         /// A <see cref="BatchMatcher"></see> ready for use from this pool.
         /// </returns>
-        public BatchMatcher Acquire(TokenRunSpace2 flowToken, TravelingEntity en, QueueBlockRunSpace es)
+        public BatchMatcher Acquire(Definitions.TokenRunSpace2 flowToken, TravelingEntity en, QueueBlockRunSpace es)
         {
             BatchMatcher result;
             if (this.pooled == null)

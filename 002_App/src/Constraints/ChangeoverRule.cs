@@ -5,6 +5,7 @@ using LogExpressions;
 using Properties;
 using Storage;
 using UnitType = Dorvetec.DorvetecEnums.UnitType;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Constraints;
 

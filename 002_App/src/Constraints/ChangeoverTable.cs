@@ -13,6 +13,8 @@ using Tables;
 using ChangeoverFromValueType = Dorvetec.DorvetecEnums.ChangeoverFromValueType;
 using ChangeoverToValueType = Dorvetec.DorvetecEnums.ChangeoverToValueType;
 using UnitType = Dorvetec.DorvetecEnums.UnitType;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Constraints;
 

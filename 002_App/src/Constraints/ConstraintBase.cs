@@ -13,6 +13,7 @@ using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using System;
 using System.Collections.Generic;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Constraints {
     /// <summary>
@@ -26,7 +27,7 @@ namespace Constraints {
         private ConstraintScope constraintScope;
         private int repeatGroupRowIndex;
         private EventHandler completed;
-        private PooledRunSpace pooledRunSpace;
+        private DataTable2.PooledRunSpace pooledRunSpace;
         /// <summary>
         /// Starts true so that the first failing check counts as a transition and opens a wait
         /// record.
@@ -180,10 +181,10 @@ namespace Constraints {
                 } while(current != previous);
             }
         }
-        protected PooledRunSpace GetTokenRunSpace() {
+        protected DataTable2.PooledRunSpace GetTokenRunSpace() {
             return this.pooledRunSpace;
         }
-        private void SetPooledRunSpace(PooledRunSpace value) {
+        private void SetPooledRunSpace(DataTable2.PooledRunSpace value) {
             this.pooledRunSpace = value;
         }
         /// <summary>

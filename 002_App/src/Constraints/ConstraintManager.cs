@@ -25,6 +25,7 @@ using ConstraintType = Dorvetec.DorvetecEnums.ConstraintType;
 using BOMActionRules = Dorvetec.DorvetecEnums.BOMActionRules;
 using InventorySiteType = Dorvetec.DorvetecEnums.InventorySiteType;
 using ComponentQuantityType = Dorvetec.DorvetecEnums.ComponentQuantityType;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Constraints
 {
@@ -36,7 +37,7 @@ namespace Constraints
     internal sealed class ConstraintManager
     {
         private readonly ModelRun modelRun;
-        private TokenRunSpace2 objectContext;
+        private Definitions.TokenRunSpace2 objectContext;
         private readonly ReadOnlyListView<ConstraintBase> allConstraintsView;
         private readonly ReadOnlyListView<ConstraintBase> eventConstraintsView;
         private readonly ReadOnlyListView<ConstraintBase> requestConstraintsView;
@@ -66,7 +67,7 @@ namespace Constraints
             requestConstraintsView = ReadOnlyListExtensions.AsReadOnly<ConstraintBase>(requestConstraints);
         }
 
-        internal static ConstraintManager CreateConstraintManager(TokenRunSpace2 token, ObjectRunSpace constrainedObject, RepeatGroup constraintLogicRepeatGroup, RepeatGroup materialAvailabilityConstraintsRepeatingPropertyInstance = null)
+        internal static ConstraintManager CreateConstraintManager(Definitions.TokenRunSpace2 token, ObjectRunSpace constrainedObject, RepeatGroup constraintLogicRepeatGroup, RepeatGroup materialAvailabilityConstraintsRepeatingPropertyInstance = null)
         {
             List<ConstraintLogicRunSpace> newConstraintLogicRunSpaces = null;
             int cnt = constraintLogicRepeatGroup.GetRowCount(token, token.ParentRunSpace, (ElementRunSpace)null);
@@ -104,7 +105,7 @@ namespace Constraints
             return modelRun;
         }
 
-        internal void InitializeConstraints(TokenRunSpace2 token, ObjectRunSpace constrainedObject, List<ConstraintLogicRunSpace> constraintLogicRunSpaces, RepeatGroup materialAvailabilityConstraintsRepeatingPropertyInstance)
+        internal void InitializeConstraints(Definitions.TokenRunSpace2 token, ObjectRunSpace constrainedObject, List<ConstraintLogicRunSpace> constraintLogicRunSpaces, RepeatGroup materialAvailabilityConstraintsRepeatingPropertyInstance)
         {
             // The context must be set first, because the later steps read it for table row
             // references and for resolving the material rows.
@@ -149,12 +150,12 @@ namespace Constraints
             }
         }
 
-        public TokenRunSpace2 GetObjectContext()
+        public Definitions.TokenRunSpace2 GetObjectContext()
         {
             return objectContext;
         }
 
-        private void SetObjectContext(TokenRunSpace2 token)
+        private void SetObjectContext(Definitions.TokenRunSpace2 token)
         {
             objectContext = token;
         }
@@ -288,7 +289,7 @@ namespace Constraints
             while (handler != assumed);
         }
 
-        internal AllocationGroup CreateComponentGroup(int runIndex, TokenRunSpace2 token, ObjectRunSpace parentObject, BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string lotID)
+        internal AllocationGroup CreateComponentGroup(int runIndex, Definitions.TokenRunSpace2 token, ObjectRunSpace parentObject, BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string lotID)
         {
             AllocationGroup bomGroupRun = GetContext().GetAllocationGroups().Acquire(token, parentObject, billOfMaterialsGroupRunSpace, lotID);
             componentGroups.Add(runIndex, bomGroupRun);
@@ -416,7 +417,7 @@ namespace Constraints
                         ElementHandle<NumericExpression> unitsPerResourcePropertyInstance = rowScope.CreateHandle<NumericExpression>(15);
                         ElementHandle<NumericExpression> resourceSelectionConditionPropertyInstance = rowScope.CreateHandle<NumericExpression>(16);
                         ElementHandle<NumericExpression> conditionExpressionPropertyInstance = rowScope.CreateHandle<NumericExpression>(17);
-                        ElementHandle<EventDefinition> monitoringEventNamePropertyInstance = rowScope.CreateHandle<EventDefinition>(18);
+                        ElementHandle<LogExpressions.EventDefinition> monitoringEventNamePropertyInstance = rowScope.CreateHandle<LogExpressions.EventDefinition>(18);
                         ElementHandle<NumericExpression> loggingConstraintTypePropertyInstance = rowScope.CreateHandle<NumericExpression>(19);
                         ElementHandle<NumericExpression> loggingConstraintItemPropertyInstance = rowScope.CreateHandle<NumericExpression>(20);
                         ElementHandle<NumericExpression> loggingConstraintDescriptionPropertyInstance = rowScope.CreateHandle<NumericExpression>(21);
@@ -429,7 +430,7 @@ namespace Constraints
             }
         }
 
-        private void AddConstraint(ExecutionContext context, ConstraintLogicRunSpace constraintLogicRunSpace, ObjectRunSpace constrainedObject, ElementHandle<EnumGridProperty> constraintTypePropertyInstance, ElementHandle<EnumGridProperty> materialConsumptionTypePropertyInstance, ElementHandle<ElementPropertyInstance> materialNamePropertyInstance, ElementHandle<EnumGridProperty> inventorySiteTypePropertyInstance, ElementHandle<CollectionArgument> inventorySiteObjectNamePropertyInstance, ElementHandle<ElementPropertyInstance> bomNamePropertyInstance, ElementHandle<ElementPropertyInstance> bomGroupNamePropertyInstance, ElementHandle<NumericExpression> materialQuantityPropertyInstance, ElementHandle<NumericExpression> materialLotIDPropertyInstance, ElementHandle<EnumGridProperty> resourceTypePropertyInstance, ElementHandle<CollectionArgument> resourceNamePropertyInstance, ElementHandle<CollectionReference> resourceListNamePropertyInstance, ElementHandle<EnumGridProperty> resourceSelectionGoalPropertyInstance, ElementHandle<NumericExpression> resourceSelectionValueExpressionPropertyInstance, ElementHandle<NumericExpression> numberOfResourcesPropertyInstance, ElementHandle<NumericExpression> unitsPerResourcePropertyInstance, ElementHandle<NumericExpression> resourceSelectionConditionPropertyInstance, ElementHandle<NumericExpression> conditionExpressionPropertyInstance, ElementHandle<EventDefinition> monitoringEventNamePropertyInstance, ElementHandle<NumericExpression> loggingConstraintTypePropertyInstance, ElementHandle<NumericExpression> loggingConstraintItemPropertyInstance, ElementHandle<NumericExpression> loggingConstraintDescriptionPropertyInstance, ElementHandle<EnumGridProperty> constraintScopePropertyInstance, ElementHandle<NumericExpression> requestedItemConditionPropertyInstance, ElementHandle<NumericExpression> skipConstraintConditionPropertyInstance, int runIndex)
+        private void AddConstraint(ExecutionContext context, ConstraintLogicRunSpace constraintLogicRunSpace, ObjectRunSpace constrainedObject, ElementHandle<EnumGridProperty> constraintTypePropertyInstance, ElementHandle<EnumGridProperty> materialConsumptionTypePropertyInstance, ElementHandle<ElementPropertyInstance> materialNamePropertyInstance, ElementHandle<EnumGridProperty> inventorySiteTypePropertyInstance, ElementHandle<CollectionArgument> inventorySiteObjectNamePropertyInstance, ElementHandle<ElementPropertyInstance> bomNamePropertyInstance, ElementHandle<ElementPropertyInstance> bomGroupNamePropertyInstance, ElementHandle<NumericExpression> materialQuantityPropertyInstance, ElementHandle<NumericExpression> materialLotIDPropertyInstance, ElementHandle<EnumGridProperty> resourceTypePropertyInstance, ElementHandle<CollectionArgument> resourceNamePropertyInstance, ElementHandle<PropertyGrid.CollectionReference> resourceListNamePropertyInstance, ElementHandle<EnumGridProperty> resourceSelectionGoalPropertyInstance, ElementHandle<NumericExpression> resourceSelectionValueExpressionPropertyInstance, ElementHandle<NumericExpression> numberOfResourcesPropertyInstance, ElementHandle<NumericExpression> unitsPerResourcePropertyInstance, ElementHandle<NumericExpression> resourceSelectionConditionPropertyInstance, ElementHandle<NumericExpression> conditionExpressionPropertyInstance, ElementHandle<LogExpressions.EventDefinition> monitoringEventNamePropertyInstance, ElementHandle<NumericExpression> loggingConstraintTypePropertyInstance, ElementHandle<NumericExpression> loggingConstraintItemPropertyInstance, ElementHandle<NumericExpression> loggingConstraintDescriptionPropertyInstance, ElementHandle<EnumGridProperty> constraintScopePropertyInstance, ElementHandle<NumericExpression> requestedItemConditionPropertyInstance, ElementHandle<NumericExpression> skipConstraintConditionPropertyInstance, int runIndex)
         {
             // A skip condition that resolves above zero drops the whole row before its type is
             // read.
@@ -644,7 +645,7 @@ namespace Constraints
             return null;
         }
 
-        private void AddResourceConstraint(ConstraintLogicRunSpace constraintLogicRunSpace, ObjectRunSpace constrainedObject, ElementHandle<EnumGridProperty> resourceTypePropertyInstance, ElementHandle<CollectionArgument> resourceNamePropertyInstance, ElementHandle<CollectionReference> resourceListNamePropertyInstance, ElementHandle<EnumGridProperty> selectionGoalPropertyInstance, ElementHandle<NumericExpression> selectionValueExpressionPropertyInstance, ElementHandle<NumericExpression> numberOfResourcesPropertyInstance, ElementHandle<NumericExpression> unitsPerResourcePropertyInstance, ElementHandle<NumericExpression> selectionConditionPropertyInstance, ElementHandle<NumericExpression> loggingConstraintTypePropertyInstance, ElementHandle<NumericExpression> loggingConstraintItemPropertyInstance, ElementHandle<NumericExpression> loggingConstraintDescriptionPropertyInstance, ElementHandle<EnumGridProperty> constraintScopePropertyInstance, ElementHandle<NumericExpression> requestedItemConditionPropertyInstance, int runIndex)
+        private void AddResourceConstraint(ConstraintLogicRunSpace constraintLogicRunSpace, ObjectRunSpace constrainedObject, ElementHandle<EnumGridProperty> resourceTypePropertyInstance, ElementHandle<CollectionArgument> resourceNamePropertyInstance, ElementHandle<PropertyGrid.CollectionReference> resourceListNamePropertyInstance, ElementHandle<EnumGridProperty> selectionGoalPropertyInstance, ElementHandle<NumericExpression> selectionValueExpressionPropertyInstance, ElementHandle<NumericExpression> numberOfResourcesPropertyInstance, ElementHandle<NumericExpression> unitsPerResourcePropertyInstance, ElementHandle<NumericExpression> selectionConditionPropertyInstance, ElementHandle<NumericExpression> loggingConstraintTypePropertyInstance, ElementHandle<NumericExpression> loggingConstraintItemPropertyInstance, ElementHandle<NumericExpression> loggingConstraintDescriptionPropertyInstance, ElementHandle<EnumGridProperty> constraintScopePropertyInstance, ElementHandle<NumericExpression> requestedItemConditionPropertyInstance, int runIndex)
         {
             // A single seize request is shared by every resource row and created on first use.
             // Each successful row adds one entry, and the latest entry is the one taken below.
@@ -676,7 +677,7 @@ namespace Constraints
             requestConstraints.Add(resourceCheckRun);
         }
 
-        private void AddExpressionConstraint(ExecutionContext context, ConstraintLogicRunSpace constraintLogicRunSpace, ObjectRunSpace constrainedObject, ElementHandle<NumericExpression> conditionExpressionPropertyInstance, ElementHandle<EventDefinition> monitoringEventNamePropertyInstance, ElementHandle<NumericExpression> loggingConstraintTypePropertyInstance, ElementHandle<NumericExpression> loggingConstraintItemPropertyInstance, ElementHandle<NumericExpression> loggingConstraintDescriptionPropertyInstance, ElementHandle<EnumGridProperty> constraintScopePropertyInstance, ElementHandle<NumericExpression> requestedItemConditionPropertyInstance, int runIndex)
+        private void AddExpressionConstraint(ExecutionContext context, ConstraintLogicRunSpace constraintLogicRunSpace, ObjectRunSpace constrainedObject, ElementHandle<NumericExpression> conditionExpressionPropertyInstance, ElementHandle<LogExpressions.EventDefinition> monitoringEventNamePropertyInstance, ElementHandle<NumericExpression> loggingConstraintTypePropertyInstance, ElementHandle<NumericExpression> loggingConstraintItemPropertyInstance, ElementHandle<NumericExpression> loggingConstraintDescriptionPropertyInstance, ElementHandle<EnumGridProperty> constraintScopePropertyInstance, ElementHandle<NumericExpression> requestedItemConditionPropertyInstance, int runIndex)
         {
             // A condition with empty text adds no constraint, and the condition's pool counter
             // does not advance.

@@ -32,7 +32,7 @@ namespace Constraints
         /// <returns>
         /// A <see cref="QueueingMember"></see> ready for use from this pool.
         /// </returns>
-        public QueueingMember Acquire(TokenRunSpace2 flowToken, TravelingEntity en, QueueBlockRunSpace es)
+        public QueueingMember Acquire(Definitions.TokenRunSpace2 flowToken, TravelingEntity en, QueueBlockRunSpace es)
         {
             QueueingMember result;
             // An empty pool means a fresh record is built; otherwise the head of the free list is

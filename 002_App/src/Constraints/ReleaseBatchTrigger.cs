@@ -10,6 +10,7 @@ using Properties;
 using Properties2;
 using Storage;
 using Tables;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Constraints
 {
@@ -44,7 +45,7 @@ namespace Constraints
     internal void Configure(
       ElementHandle<EnumGridProperty> triggerTypePropertyInstance,
       ElementHandle<NumericExpression> waitDurationPropertyInstance,
-      ElementHandle<EventDefinition> triggeringEventNamePropertyInstance,
+      ElementHandle<LogExpressions.EventDefinition> triggeringEventNamePropertyInstance,
       ElementHandle<EnumGridProperty> releaseDecisionTypePropertyInstance,
       ElementHandle<NumericExpression> releaseConditionOrProbabilityPropertyInstance,
       int tokenIndex)
@@ -195,7 +196,7 @@ namespace Constraints
     {
       using (PooledRunSpace context = this.run.RunSpacePool().Acquire((ObjectRunSpace) this.batchMatcher.CurrentLocation, (ElementRunSpace) this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences()))
       {
-        PropertyInstance.ExpressionValue value = this.conditionOrProbability.Resolve((ExecutionContext) context, this.batchMatcher.ParentEntity().ParentRunSpace, this.tokenIndex);
+        Expressions2.ExpressionValue value = this.conditionOrProbability.Resolve((ExecutionContext) context, this.batchMatcher.ParentEntity().ParentRunSpace, this.tokenIndex);
         // Any positive value counts as true, so 0.5 releases and 0 or -1 do not.
         return value.AsDouble() > 0.0;
       }

@@ -9,6 +9,7 @@ using Hosting;
 using Microsoft.Data.Sqlite;
 using ReplicationRunner;
 using Support;
+using SqliteFileStore = LogExpressions.SqliteFileStore;
 
 namespace Constraints
 {

@@ -29,7 +29,7 @@ namespace Constraints
         /// before it is returned, so no state from its earlier use leaks through.
         /// </summary>
         public ConstraintManager Acquire(
-            TokenRunSpace2 tokenRunSpace,
+            Definitions.TokenRunSpace2 tokenRunSpace,
             ObjectRunSpace objectRunSpace,
             List<ConstraintLogicRunSpace> constraintLogicRunSpaces,
             RepeatGroup materialAvailabilityConstraintsRepeatingPropertyInstance)

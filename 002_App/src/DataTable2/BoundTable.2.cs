@@ -31,8 +31,10 @@ using GalteZa.Extensions;
 using Storage;
 using ValueProviders;
 using Xml;
+using DataTable2;
+using ExportColumnInfo = ModelElements.GridDataExporter.ExportColumnInfo;
 
-namespace DataTable2
+namespace Tables
 {
     internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGridObject, INotifyPropertyChanged, ITable, ITableImportBindings, INamedDorvetecCollection<ITableImportBinding>, IDorvetecCollection<ITableImportBinding>, IEnumerable<ITableImportBinding>, IEnumerable, IDataExportBindings, INamedDorvetecCollection<IDataExportBinding>, IDorvetecCollection<IDataExportBinding>, IEnumerable<IDataExportBinding>, ISearchableItem, IOwnedByBag, IParentChangeListener, ITableBindingManager, ITableExporter
     {
@@ -382,8 +384,8 @@ namespace DataTable2
             public static Action<StateVariableDefinition> NotifyStateRemoved;
             public static Action<PropertyDefinition> NotifyPropertyInserted;
             public static Action<StateVariableDefinition> NotifyStateInserted;
-            public static Action<ModelRun, TokenRunSpace2, ScopeKind, string> TraceRemoved;
-            public static Action<ModelRun, TokenRunSpace2, ScopeKind, string> TraceInserted;
+            public static Action<ModelRun, Definitions.TokenRunSpace2, ScopeKind, string> TraceRemoved;
+            public static Action<ModelRun, Definitions.TokenRunSpace2, ScopeKind, string> TraceInserted;
             public static Func<int, bool> IsNoIndex2;
             public static Func<Experiment2, IEnumerable<ScenarioInstance>> ListRecordItems;
             public static Func<Experiment2, IEnumerable<ScenarioInstance>> ListRecordItemsCopy;
@@ -451,13 +453,13 @@ namespace DataTable2
                 state.NotifyStateInserted();
             }
 
-            internal void TraceRemoval(ModelRun run, TokenRunSpace2 token, ScopeKind scope, string text)
+            internal void TraceRemoval(ModelRun run, Definitions.TokenRunSpace2 token, ScopeKind scope, string text)
             {
                 // A null run means tracing is off, so the call is skipped.
                 run?.traceMethod(token, scope, text);
             }
 
-            internal void TraceInsertion(ModelRun run, TokenRunSpace2 token, ScopeKind scope, string text)
+            internal void TraceInsertion(ModelRun run, Definitions.TokenRunSpace2 token, ScopeKind scope, string text)
             {
                 run?.traceMethod(token, scope, text);
             }
@@ -527,7 +529,7 @@ namespace DataTable2
             /// Matches the trace delegate's signature so trace output can be captured. Only the
             /// text is kept; run, token and scope are ignored.
             /// </summary>
-            internal void WriteLine(ModelRun run, TokenRunSpace2 token, ScopeKind scope, string text)
+            internal void WriteLine(ModelRun run, Definitions.TokenRunSpace2 token, ScopeKind scope, string text)
             {
                 Output.AppendLine(text);
             }

@@ -28,8 +28,9 @@ using GalteZa.Extensions;
 using Storage;
 using Textures;
 using ValueProviders;
+using DataTable2;
 
-namespace DataTable2
+namespace Tables
 {
 	internal partial class BoundTable : IAutoCompleteProvider, Dorvetec.IItemDescriptor, IGridObject, INotifyPropertyChanged, ITable, ITableImportBindings, INamedDorvetecCollection<ITableImportBinding>, IDorvetecCollection<ITableImportBinding>, IEnumerable<ITableImportBinding>, System.Collections.IEnumerable, IDataExportBindings, INamedDorvetecCollection<IDataExportBinding>, IDorvetecCollection<IDataExportBinding>, IEnumerable<IDataExportBinding>, ISearchableItem, IOwnedByBag, IParentChangeListener, ITableBindingManager, ITableExporter
 	{
@@ -97,7 +98,7 @@ namespace DataTable2
 				{
 					// Without a positive interval the loop below would never reach zero, so a past
 					// start time with a zero or negative interval is an error instead.
-					double interval = UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, TimeIndexedIntervalUnitSubType, (ICurrencyAware)scenario.UnitConversions(), TimeIndexedIntervalSize);
+					double interval = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, TimeIndexedIntervalUnitSubType, (ICurrencyAware)scenario.UnitConversions(), TimeIndexedIntervalSize);
 					if (interval > 0.0)
 					{
 						while (delay < 0.0)
@@ -142,7 +143,7 @@ namespace DataTable2
 				stepSequence?.ExecuteEntity((ObjectRunSpace)context.Tracer.SiteObjectsRunSpace(), null, null, null, null, default(ColumnValue), false, false);
 				// The interval is converted to base units on every tick, so the unit and size in
 				// effect at that tick are used.
-				calendarEvent.SetPriority(context.Tracer.Clock().d() + UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, context.Table.TimeIndexedIntervalUnitSubType, (ICurrencyAware)context.Tracer.UnitConversions(), context.Table.TimeIndexedIntervalSize));
+				calendarEvent.SetPriority(context.Tracer.Clock().d() + ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, context.Table.TimeIndexedIntervalUnitSubType, (ICurrencyAware)context.Tracer.UnitConversions(), context.Table.TimeIndexedIntervalSize));
 				context.Tracer.Clock().b(calendarEvent);
 			}
 		}
@@ -561,7 +562,7 @@ namespace DataTable2
 		{
 		}
 
-		public void UpdateForParentObjectMemberElementChange(ModelElement element, ChangeScope scope)
+		public void UpdateForParentObjectMemberElementChange(LogExpressions.ModelElement element, ChangeScope scope)
 		{
 			if (TimeIndexed)
 			{
@@ -613,7 +614,7 @@ namespace DataTable2
 		{
 		}
 
-		public void UpdateForParentObjectTokenDefinitionChange(TokenDefinition tokenDefinition, ChangeScope scope)
+		public void UpdateForParentObjectTokenDefinitionChange(Definitions.TokenDefinition tokenDefinition, ChangeScope scope)
 		{
 		}
 
@@ -839,17 +840,17 @@ namespace DataTable2
 
 		private string GetIntervalUnitName()
 		{
-			return UnitConversions.UnitName(Dorvetec.DorvetecEnums.UnitType.Time, TimeIndexedIntervalUnitSubType);
+			return ComponentExtensions.UnitConversions.UnitName(Dorvetec.DorvetecEnums.UnitType.Time, TimeIndexedIntervalUnitSubType);
 		}
 
 		private void SetIntervalUnitName(string value)
 		{
-			TimeIndexedIntervalUnitSubType = UnitConversions.FindUnitId(Dorvetec.DorvetecEnums.UnitType.Time, value, false);
+			TimeIndexedIntervalUnitSubType = ComponentExtensions.UnitConversions.FindUnitId(Dorvetec.DorvetecEnums.UnitType.Time, value, false);
 		}
 
 		private string[] GetIntervalUnitChoices()
 		{
-			return UnitConversions.UnitNames(Dorvetec.DorvetecEnums.UnitType.Time, (ICurrencyFilterProvider)Parent.Eb(), UnitConversions.UnitNameStyle.Default);
+			return ComponentExtensions.UnitConversions.UnitNames(Dorvetec.DorvetecEnums.UnitType.Time, (ICurrencyFilterProvider)Parent.Eb(), ComponentExtensions.UnitConversions.UnitNameStyle.Default);
 		}
 
 		private string GetIntervalProcessName()

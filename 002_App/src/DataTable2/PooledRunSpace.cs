@@ -9,6 +9,7 @@ using Localization;
 using Properties2;
 using Storage;
 using System;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace DataTable2
 {
@@ -25,7 +26,7 @@ namespace DataTable2
             tableRowReferences = new RunSpaceTableCache(modelRun, null);
         }
 
-        public void Initialize(ObjectRunSpace associatedObjectRunSpace, ElementRunSpace contextElementRunSpace, ObjectRunSpace parentObjectRunSpace, RunSpaceTableCache rowReferences)
+        public void Initialize(ObjectRunSpace associatedObjectRunSpace, LogExpressions.ElementRunSpace contextElementRunSpace, ObjectRunSpace parentObjectRunSpace, RunSpaceTableCache rowReferences)
         {
             AssociatedObjectRunSpace = associatedObjectRunSpace;
             ContextRunSpace = contextElementRunSpace;
@@ -65,11 +66,15 @@ namespace DataTable2
             return ContextRunSpace as ObjectRunSpace;
         }
 
-        public ElementRunSpace ContextRunSpace { get; private set; }
+        public LogExpressions.ElementRunSpace ContextRunSpace { get; private set; }
 
         public ObjectRunSpace ParentRunSpace { get; private set; }
 
-        public ModelElement MyElementInstance
+        public LogExpressions.ElementRunSpace ContextElementRunSpace => ContextRunSpace;
+
+        public ObjectRunSpace ParentObjectRunSpace => ParentRunSpace;
+
+        public LogExpressions.ModelElement MyElementInstance
         {
             get { return AssociatedObjectRunSpace?.ElementDefinition; }
         }
@@ -112,12 +117,12 @@ namespace DataTable2
             TraceTarget()?.runtimeWarningHandler(runSpace, warning, time, token, message, detail, source);
         }
 
-        public void runtimeErrorHandler(ExecutionContext context, ObjectInstance instance, PropertyInstance property, String message, ElementRunSpace foreignElementRunSpace)
+        public void runtimeErrorHandler(ExecutionContext context, ObjectInstance instance, PropertyInstance property, String message, LogExpressions.ElementRunSpace foreignElementRunSpace)
         {
             TraceTarget()?.runtimeErrorHandler(context, instance, property, message, foreignElementRunSpace);
         }
 
-        public void runtimeErrorHandler(Double time, ExecutionContext context, ObjectInstance instance, PropertyInstance property, String message, ElementRunSpace foreignElementRunSpace)
+        public void runtimeErrorHandler(Double time, ExecutionContext context, ObjectInstance instance, PropertyInstance property, String message, LogExpressions.ElementRunSpace foreignElementRunSpace)
         {
             TraceTarget()?.runtimeErrorHandler(time, context, instance, property, message, foreignElementRunSpace);
         }

@@ -15,13 +15,13 @@ namespace DataTable2
         public TokenClassPropertyDefinition(String name) : base(name)
         {
             // The default names the standard token class, which the value provider lists first.
-            DefaultValueText = "Token";
-            ValueFormat = DataFormat.List;
+            DefaultString = "Token";
+            DataFormat = DataFormat.List;
         }
 
         public override PropertyInstance CreateInstance(TableRow row)
         {
-            return new TokenInstance(this, row);
+            return new TokenDefinitionProperty(this, row);
         }
 
         public override String GetGridObjectClassName()

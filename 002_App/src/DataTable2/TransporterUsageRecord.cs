@@ -27,6 +27,8 @@ using Storage;
 using Support;
 using ValueProviders;
 using Xml;
+using TransporterLogExpression = Tables.TransporterLogExpression;
+using StringExtensions = Support.StringExtensions;
 
 namespace DataTable2
 {

@@ -144,7 +144,7 @@ namespace Decorations
                 DisplayHost v = GetOrCreateDisplay(elementEntity, insertedEntity, objectIndexMap, context as NetworkModelView, renderRotation);
                 if (v.GetPrimaryDisplay() != null)
                 {
-                    ((IVisualTransform)v.GetPrimaryDisplay()).A(bounds.Value.GetPosition() / scale);
+                    ((IVisualTransform)v.GetPrimaryDisplay()).MoveTo(bounds.Value.GetPosition() / scale);
 
                     Quaternion? custom = null;
                     if (orientationFunc != null)
@@ -173,7 +173,7 @@ namespace Decorations
                         // rotation applies unchanged.
                         Quaternion mount = renderRotation != null ? renderRotation.LinkEndpoint() : Quaternion.IDENTITY;
                         Quaternion unmount = mount.Inverse();
-                        v.GetPrimaryDisplay().A(unmount * custom.Value);
+                        v.GetPrimaryDisplay().SetOrientation(unmount * custom.Value);
                     }
                     else
                     {
@@ -181,10 +181,10 @@ namespace Decorations
                         switch (alignmentType)
                         {
                             case ActiveVisual.AlignmentType.None:
-                                v.GetPrimaryDisplay().A(Quaternion.UprightOrientationFromDirection(Vector3.UNIT_X));
+                                v.GetPrimaryDisplay().SetOrientation(Quaternion.UprightOrientationFromDirection(Vector3.UNIT_X));
                                 break;
                             case ActiveVisual.AlignmentType.Inline:
-                                v.GetPrimaryDisplay().A(bounds.Value.GetOrientation());
+                                v.GetPrimaryDisplay().SetOrientation(bounds.Value.GetOrientation());
                                 break;
                             default:
                                 break;
@@ -192,7 +192,7 @@ namespace Decorations
                     }
                 }
 
-                v.UpdateDisplay(context.eIg, context, scale, null, renderRotation, elementEntity, objectRenderer);
+                v.UpdateDisplay(context.Display, context, scale, null, renderRotation, elementEntity, objectRenderer);
 
                 // Marks one display of this entity as used, so it is not released at the end of
                 // the pass.
@@ -204,7 +204,7 @@ namespace Decorations
             Vector3 scale, ObjectRunSpace insertedEntity, DisplayGroup renderRotation,
             Func<ObjectRunSpace, Direction3D, Quaternion?> orientationFunc)
         {
-            ((IVisualTransform)v.GetPrimaryDisplay()).A(position / scale);
+            ((IVisualTransform)v.GetPrimaryDisplay()).MoveTo(position / scale);
 
             Vector3 facingDirection = Vector3.ZERO;
             switch (alignmentType)
@@ -247,7 +247,7 @@ namespace Decorations
                     custom = unmount * custom.Value;
                 }
             }
-            v.GetPrimaryDisplay().A(custom ?? Quaternion.UprightOrientationFromDirection(facingDirection));
+            v.GetPrimaryDisplay().SetOrientation(custom ?? Quaternion.UprightOrientationFromDirection(facingDirection));
         }
 
         private void AlignedPointsForceOrientationToKeepObjectsInPosition(
@@ -293,7 +293,7 @@ namespace Decorations
                     PlaceAtPoint(v, alignmentType, position, cameraOffsets, index, scale, insertedEntity, renderRotation, orientationFunc);
                 }
 
-                v.UpdateDisplay(context.eIg, context, scale, null, renderRotation, elementEntity, objectRenderer);
+                v.UpdateDisplay(context.Display, context, scale, null, renderRotation, elementEntity, objectRenderer);
 
                 toIndex++;
                 visibleObjectList.Remove(insertedEntity);
@@ -346,7 +346,7 @@ namespace Decorations
                             {
                                 PlaceAtPoint(v, alignmentType, labelOffsets[i], cameraOffsets, i, scale, entityObject, renderRotation, orientationFunc);
                             }
-                            v.UpdateDisplay(context.eIg, context, scale, null, renderRotation, elementEntity, objectRenderer);
+                            v.UpdateDisplay(context.Display, context, scale, null, renderRotation, elementEntity, objectRenderer);
                             visibleObjectList.Remove(entityObject);
                             queueSlots[i] = entityObject;
                         }
@@ -372,7 +372,7 @@ namespace Decorations
                     int index = Array.FindIndex(queueSlots, e => e == null);
                     if (v.GetPrimaryDisplay() != null)
                     {
-                        ((IVisualTransform)v.GetPrimaryDisplay()).A(labelOffsets[index] / scale);
+                        ((IVisualTransform)v.GetPrimaryDisplay()).MoveTo(labelOffsets[index] / scale);
 
                         Quaternion? custom = null;
                         if (orientationFunc != null)
@@ -403,7 +403,7 @@ namespace Decorations
                         {
                             Quaternion mount = renderRotation != null ? renderRotation.LinkEndpoint() : Quaternion.IDENTITY;
                             Quaternion unmount = mount.Inverse();
-                            v.GetPrimaryDisplay().A(unmount * custom.Value);
+                            v.GetPrimaryDisplay().SetOrientation(unmount * custom.Value);
                         }
                         else
                         {
@@ -415,13 +415,13 @@ namespace Decorations
                                 case ActiveVisual.AlignmentType.Point:
                                     if (cameraOffsets != null && cameraOffsets.Count > 0)
                                     {
-                                        v.GetPrimaryDisplay().A(Quaternion.UprightOrientationFromDirection(cameraOffsets[0].NormalisedCopy));
+                                        v.GetPrimaryDisplay().SetOrientation(Quaternion.UprightOrientationFromDirection(cameraOffsets[0].NormalisedCopy));
                                     }
                                     break;
                                 case ActiveVisual.AlignmentType.OrientedPoint:
                                     if (cameraOffsets != null && index < cameraOffsets.Count)
                                     {
-                                        v.GetPrimaryDisplay().A(Quaternion.UprightOrientationFromDirection(cameraOffsets[index].NormalisedCopy));
+                                        v.GetPrimaryDisplay().SetOrientation(Quaternion.UprightOrientationFromDirection(cameraOffsets[index].NormalisedCopy));
                                         
                                     }
                                     break;
@@ -431,7 +431,7 @@ namespace Decorations
                         }
                     }
 
-                    v.UpdateDisplay(context.eIg, context, scale, null, renderRotation, elementEntity, objectRenderer);
+                    v.UpdateDisplay(context.Display, context, scale, null, renderRotation, elementEntity, objectRenderer);
 
                     visibleObjectList.Remove(entityObject);
                     queueSlots[index] = entityObject;
@@ -461,7 +461,7 @@ namespace Decorations
             DisplayHost v = null;
             if (inserterObjectList.Count == objectIndex)
             {
-                v = new DisplayHost (insertedEntity.ElementDefinition as IExportContext2, context.eIg, context, insertedEntity, renderRotation, null, context.ResolveView, false);
+                v = new DisplayHost (insertedEntity.ElementDefinition as IExportContext2, context.Display, context, insertedEntity, renderRotation, null, context.ResolveView, false);
                 inserterObjectList.Add (v);
             }
             else

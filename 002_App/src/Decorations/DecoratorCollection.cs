@@ -12,12 +12,12 @@ namespace Decorations
     /// <summary>
     /// List of path decorators.
     /// </summary>
-    internal sealed class DecoratorCollection : IObservableList<PathDecorator>, IDisposable
+    internal sealed class DecoratorCollection : IObservableList<App.Tools.PathDecorator>, IDisposable
     {
         private const string ElementName = "PathDecorators";
 
         private readonly ServiceContainer services;
-        private List<PathDecorator> decorators = new List<PathDecorator>();
+        private List<App.Tools.PathDecorator> decorators = new List<App.Tools.PathDecorator>();
         private System.ComponentModel.ListChangedEventHandler listChangedHandler;
         private EventHandler changed;
 
@@ -70,10 +70,10 @@ namespace Decorations
         /// Creates and adds a new instance of PathDecorator. The name of the decorator is unique.
         /// </summary>
         /// <returns>New decorator</returns>
-        public PathDecorator CreateDecorator()
+        public App.Tools.PathDecorator CreateDecorator()
         {
             int i = decorators.Count + 1;
-            PathDecorator decorator = new PathDecorator(services);
+            App.Tools.PathDecorator decorator = new App.Tools.PathDecorator(services);
 
             while (decorators.Find(item => item.Name == "PathDecorator" + i) != null)
                 ++i;
@@ -83,7 +83,7 @@ namespace Decorations
             return decorator;
         }
 
-        public void AddDecorator(PathDecorator decorator)
+        public void AddDecorator(App.Tools.PathDecorator decorator)
         {
             decorators.Add(decorator);
             decorator.GetExtrusions().ListChanged += listChangedHandler;
@@ -91,77 +91,77 @@ namespace Decorations
             OnChanged();
 
             if (inserted != null)
-                inserted(this, new IndexValueEventArgs<PathDecorator>(-1, decorator));
+                inserted(this, new IndexValueEventArgs<App.Tools.PathDecorator>(-1, decorator));
         }
 
-        public IEnumerable<PathDecorator> AllDecorators()
+        public IEnumerable<App.Tools.PathDecorator> AllDecorators()
         {
             return decorators;
         }
 
-        public PathDecorator FindExisting(PathDecorator decorator)
+        public App.Tools.PathDecorator FindExisting(App.Tools.PathDecorator decorator)
         {
             return decorators.Find(item => item.get_UniqueID() == decorator.get_UniqueID());
         }
 
-        private EventHandler<IndexValueEventArgs<PathDecorator>> inserted;
+        private EventHandler<IndexValueEventArgs<App.Tools.PathDecorator>> inserted;
         // Summary:
         //     Occurs when an item gets inserted in the list.
-        public event EventHandler<IndexValueEventArgs<PathDecorator>> Inserted
+        public event EventHandler<IndexValueEventArgs<App.Tools.PathDecorator>> Inserted
         {
             add
             {
-                EventHandler<IndexValueEventArgs<PathDecorator>> current = inserted;
-                EventHandler<IndexValueEventArgs<PathDecorator>> previous;
+                EventHandler<IndexValueEventArgs<App.Tools.PathDecorator>> current = inserted;
+                EventHandler<IndexValueEventArgs<App.Tools.PathDecorator>> previous;
 
                 do
                 {
                     previous = current;
-                    EventHandler<IndexValueEventArgs<PathDecorator>> updated = (EventHandler<IndexValueEventArgs<PathDecorator>>)System.Delegate.Combine(previous, value);
+                    EventHandler<IndexValueEventArgs<App.Tools.PathDecorator>> updated = (EventHandler<IndexValueEventArgs<App.Tools.PathDecorator>>)System.Delegate.Combine(previous, value);
                     current = System.Threading.Interlocked.CompareExchange(ref inserted, updated, previous);
                 } while (current != previous);
             }
             remove
             {
-                EventHandler<IndexValueEventArgs<PathDecorator>> current = inserted;
-                EventHandler<IndexValueEventArgs<PathDecorator>> previous;
+                EventHandler<IndexValueEventArgs<App.Tools.PathDecorator>> current = inserted;
+                EventHandler<IndexValueEventArgs<App.Tools.PathDecorator>> previous;
 
                 do
                 {
                     previous = current;
-                    EventHandler<IndexValueEventArgs<PathDecorator>> updated = (EventHandler<IndexValueEventArgs<PathDecorator>>)System.Delegate.Remove(previous, value);
+                    EventHandler<IndexValueEventArgs<App.Tools.PathDecorator>> updated = (EventHandler<IndexValueEventArgs<App.Tools.PathDecorator>>)System.Delegate.Remove(previous, value);
                     current = System.Threading.Interlocked.CompareExchange(ref inserted, updated, previous);
                 } while (current != previous);
             }
         }
 
-        private EventHandler<SingleValueEventArgs<PathDecorator>> removed;
+        private EventHandler<SingleValueEventArgs<App.Tools.PathDecorator>> removed;
         // Summary:
         //     Occurs when an item was removed from the list. Note that the item no longer exists
         //     in the list and GetAt(int) can no longer be called on it.
-        public event EventHandler<SingleValueEventArgs<PathDecorator>> Removed
+        public event EventHandler<SingleValueEventArgs<App.Tools.PathDecorator>> Removed
         {
             add
             {
-                EventHandler<SingleValueEventArgs<PathDecorator>> current = removed;
-                EventHandler<SingleValueEventArgs<PathDecorator>> previous;
+                EventHandler<SingleValueEventArgs<App.Tools.PathDecorator>> current = removed;
+                EventHandler<SingleValueEventArgs<App.Tools.PathDecorator>> previous;
 
                 do
                 {
                     previous = current;
-                    EventHandler<SingleValueEventArgs<PathDecorator>> updated = (EventHandler<SingleValueEventArgs<PathDecorator>>)System.Delegate.Combine(previous, value);
+                    EventHandler<SingleValueEventArgs<App.Tools.PathDecorator>> updated = (EventHandler<SingleValueEventArgs<App.Tools.PathDecorator>>)System.Delegate.Combine(previous, value);
                     current = System.Threading.Interlocked.CompareExchange(ref removed, updated, previous);
                 } while (current != previous);
             }
             remove
             {
-                EventHandler<SingleValueEventArgs<PathDecorator>> current = removed;
-                EventHandler<SingleValueEventArgs<PathDecorator>> previous;
+                EventHandler<SingleValueEventArgs<App.Tools.PathDecorator>> current = removed;
+                EventHandler<SingleValueEventArgs<App.Tools.PathDecorator>> previous;
 
                 do
                 {
                     previous = current;
-                    EventHandler<SingleValueEventArgs<PathDecorator>> updated = (EventHandler<SingleValueEventArgs<PathDecorator>>)System.Delegate.Remove(previous, value);
+                    EventHandler<SingleValueEventArgs<App.Tools.PathDecorator>> updated = (EventHandler<SingleValueEventArgs<App.Tools.PathDecorator>>)System.Delegate.Remove(previous, value);
                     current = System.Threading.Interlocked.CompareExchange(ref removed, updated, previous);
                 } while (current != previous);
             }
@@ -175,17 +175,17 @@ namespace Decorations
         //
         // Returns:
         //     The item at given index.
-        public PathDecorator GetAt(int index)
+        public App.Tools.PathDecorator GetAt(int index)
         {
             return decorators[index];
         }
 
-        public void Move(PathDecorator decorator, int index)
+        public void Move(App.Tools.PathDecorator decorator, int index)
         {
             throw new NotSupportedException();
         }
 
-        public event EventHandler<ValueIndexEventArgs<PathDecorator>> Moved
+        public event EventHandler<ValueIndexEventArgs<App.Tools.PathDecorator>> Moved
         {
             add
             {
@@ -207,7 +207,7 @@ namespace Decorations
             }
         }
 
-        public IndexedItemRef<PathDecorator> Remove(PathDecorator decorator)
+        public IndexedItemRef<App.Tools.PathDecorator> Remove(App.Tools.PathDecorator decorator)
         {
             int num = decorators.IndexOf(decorator);
 
@@ -218,12 +218,12 @@ namespace Decorations
             OnChanged();
 
             if (removed != null)
-                removed(this, new SingleValueEventArgs<PathDecorator>(decorator));
+                removed(this, new SingleValueEventArgs<App.Tools.PathDecorator>(decorator));
 
-            return new IndexedItemRef<PathDecorator>(this, decorator, num);
+            return new IndexedItemRef<App.Tools.PathDecorator>(this, decorator, num);
         }
 
-        public void Restore(IndexedItemRef<PathDecorator> itemRef)
+        public void Restore(IndexedItemRef<App.Tools.PathDecorator> itemRef)
         {
             if (itemRef.A() != this)
                 throw new ArgumentException();
@@ -235,7 +235,7 @@ namespace Decorations
             OnChanged();
 
             if (inserted != null)
-                inserted(this, new IndexValueEventArgs<PathDecorator>(itemRef.B(), itemRef.a()));
+                inserted(this, new IndexValueEventArgs<App.Tools.PathDecorator>(itemRef.B(), itemRef.a()));
         }
 
         public void Dispose()
@@ -255,7 +255,7 @@ namespace Decorations
 
         internal bool Load(XmlReader reader, XmlReadContext context)
         {
-            return XmlFormatter.ReadSimpleElement(reader, ElementName, null, itemReader => PathDecorator.ReadReference(itemReader, context, item => AddDecorator(item)));
+            return XmlFormatter.ReadSimpleElement(reader, ElementName, null, itemReader => App.Tools.PathDecorator.ReadReference(itemReader, context, item => AddDecorator(item)));
         }
     }
 }

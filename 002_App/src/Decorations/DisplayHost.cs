@@ -133,7 +133,7 @@ namespace Decorations
         // must be added to it by hand.
         this.ryGroup = ryGroup;
         foreach (IVisualTransform sel in _displayObject.TopLevelDisplays)
-          this.ryGroup.A(sel);
+          this.ryGroup.AddChild(sel);
       }
 
       #endregion
@@ -182,13 +182,13 @@ namespace Decorations
 
       if (ryGroup != null)
         foreach (IVisualTransform sel in _displayObject.TopLevelDisplays)
-          ryGroup.A(sel);
+          ryGroup.AddChild(sel);
     }
     public IVisualTransform FindDisplayForAgent(PopulationAgent agent)
     {
       // Searches every nested display depth-first and returns the first one that has a display for
       // the agent, or null if none does.
-      foreach (IAgentDisplayProvider dxent in CollectionHelper.A<DisplayInstance>(_displayObject.eIi, child => child.eIi).OfType<IAgentDisplayProvider>())
+      foreach (IAgentDisplayProvider dxent in CollectionHelper.A<DisplayInstance>(_displayObject.ChildDisplays, child => child.ChildDisplays).OfType<IAgentDisplayProvider>())
       {
         var dent = dxent.DisplayForAgent(agent);
         if (dent != null)

@@ -17,14 +17,14 @@ namespace Decorations{
         /// <param name="original">The original path decorator</param>
         /// <param name="services">The services used when reading the copy back.</param>
         /// <returns>A path decorator that is a deep-copy of the original.</returns>
-        public static PathDecorator Transform(PathDecorator original, ServiceContainer services)
+        public static App.Tools.PathDecorator Transform(App.Tools.PathDecorator original, ServiceContainer services)
         {
             // Write the decorator to xml, then read back from string.
             using (var sw = new StringWriter())
             {  
                 // The writer must be disposed before sw.ToString() is called, so that all of its
                 // output is flushed into the string.
-                using (var xw = XmlWriter.Create(sw, XmlSettings.aTI))
+                using (var xw = XmlWriter.Create(sw, XmlSettings.WriterSettings))
                 {
                     WriteFragment(original, xw);
                 }
@@ -41,7 +41,7 @@ namespace Decorations{
         /// <summary>
         /// Writes a path decorator without a container element.
         /// </summary>
-        public static void WriteFragment(PathDecorator decorator, XmlWriter writer)
+        public static void WriteFragment(App.Tools.PathDecorator decorator, XmlWriter writer)
         {
             // This element name must match the "Fragment" element that ReadFragments expects.
             writer.WriteStartElement("Fragment");
@@ -56,7 +56,7 @@ namespace Decorations{
         /// <summary>
         /// Reads the path decorators of a fragment, invoking action for each one.
         /// </summary>
-        public static void ReadFragments(string xml, XmlReadContext readContext, Action<PathDecorator> action)
+        public static void ReadFragments(string xml, XmlReadContext readContext, Action<App.Tools.PathDecorator> action)
         {
             var w = new FragmentReader();
             w.OnFragment = action;
@@ -64,7 +64,7 @@ namespace Decorations{
 
             using (var sr = new StringReader(xml))
             {
-                using (var xreader = XmlReader.Create(sr, XmlSettings.aTh))
+                using (var xreader = XmlReader.Create(sr, XmlSettings.ReaderSettings))
                 {
                     w.Context.C(xreader);
                 }
@@ -74,7 +74,7 @@ namespace Decorations{
             // already let the context load shared data, so decorators read here can use it.
             using (var sr = new StringReader(xml))
             {
-                using (var xreader = XmlReader.Create(sr, XmlSettings.aTh))
+                using (var xreader = XmlReader.Create(sr, XmlSettings.ReaderSettings))
                 {
                     xreader.MoveToContent();
                     XmlFormatter.ReadSimpleElement(xreader, "Fragment", null, w.TryReadNode);
@@ -86,9 +86,9 @@ namespace Decorations{
 
         private sealed class ResultHolder
         {
-            public PathDecorator Result;
+            public App.Tools.PathDecorator Result;
 
-            internal void SetResult(PathDecorator decorator)
+            internal void SetResult(App.Tools.PathDecorator decorator)
             {
                 Result = decorator;
             }
@@ -97,11 +97,11 @@ namespace Decorations{
         private sealed class FragmentReader
         {
             public XmlReadContext Context;
-            public Action<PathDecorator> OnFragment;
+            public Action<App.Tools.PathDecorator> OnFragment;
 
             internal bool TryReadNode(XmlReader reader)
             {
-                PathDecorator decorator = PathDecorator.FromXml(reader, Context);
+                App.Tools.PathDecorator decorator = App.Tools.PathDecorator.FromXml(reader, Context);
                 if (decorator != null)
                 {
                     // The action is invoked once per decorator, in document order.
@@ -110,7 +110,7 @@ namespace Decorations{
                 }
                 // Nodes that are not decorators are offered to the context. Returning false means
                 // neither the decorator reader nor the context handled the node.
-                if (Context.c(reader))
+                if (Context.TryReadItem(reader))
                 {
                     return true;
                 }

@@ -126,7 +126,7 @@ namespace Decorations
                }
                // The resolver's Scale is taken as the distance from the value to the segment and
                // Offset as the nearest point on it.
-               ScaledVector projection = resolver.A(value, segment.Start, segment.End);
+               ScaledVector projection = resolver.ProjectOntoSegment(value, segment.Start, segment.End);
                double distance = projection.Scale;
                if (distance <= nearestSegmentDistance)
                {

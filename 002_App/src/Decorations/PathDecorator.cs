@@ -104,7 +104,7 @@ namespace Decorations {
 		private void HandleChildInvalidated (App.Tools.PathDecorator child) {
 			OnInvalidated ();
 			// Callers are told first, then the owner is marked dirty for repeat changes.
-			mContextRep.SetDirty (mOwner, ChangeTracker.ChangeKind.OnRepeat, true);
+			mContextRep.NotifyChanged (mOwner, ChangeTracker.ChangeKind.OnRepeat, true);
         }
 
 		public IList<Extrusion> GetLayers () {
@@ -159,7 +159,7 @@ namespace Decorations {
 		}
 
 
-		public void ReadXml (XmlReader reader, XmlReadContext spc, IDisplayContainer owner, IEnumerable<DorvetecTypes.Vector3> points, ChangeTracker contextRep, bool forceUniqueInstances, Func<int, Tuple<bool, int>> onRepeatChangeAction) {
+		public void ReadXml (XmlReader reader, Xml.XmlReadContext spc, IDisplayContainer owner, IEnumerable<DorvetecTypes.Vector3> points, ChangeTracker contextRep, bool forceUniqueInstances, Func<int, Tuple<bool, int>> onRepeatChangeAction) {
 			global::Xml.XmlFormatter.ReadSimpleElement (reader, PathDecoratorUsage, null, element => {
 				// The reference must be read first, because SetPath creates the display that the
 				// RepeatUsages element is read into.

@@ -12,7 +12,7 @@ internal class PolygonPointCollector : PointCollector2<ChartContext>
 	{
 	}
 
-	public override Rw CreatePolygonObject(IDisplayNode y)
+	public override CollisionShape CreatePolygonObject(IDisplayNode y)
 	{
 		return y.GetCollisionShape();
 	}
@@ -20,6 +20,6 @@ internal class PolygonPointCollector : PointCollector2<ChartContext>
 	public override IDisplayContainer CreateObject(ChartContext y)
 	{
 		// Gives the collected points to the context, which builds the polygon element.
-		return y.a(points);
+		return y.AddPolygon(points);
 	}
 }

@@ -18,7 +18,7 @@ namespace Decorations
         /// </summary>
         protected override void MoveTo(IVisualTransform rectangle, Vector3 position)
         {
-            rectangle.SetPosition(position);
+            rectangle.MoveTo(position);
         }
 
         /// <summary>

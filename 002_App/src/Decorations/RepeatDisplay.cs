@@ -20,7 +20,7 @@ namespace Decorations
 
 	internal sealed class RepeatDisplay : IDisposable, INotifyPropertyChanging, INotifyPropertyChanged
 	{
-		private PathDecorator pathDecorator;
+		private App.Tools.PathDecorator pathDecorator;
 
 		private bool repeatFlag;
 
@@ -58,12 +58,12 @@ namespace Decorations
 			this.pathDecorator.GetExtrusions().ListChanged += this.extrusionsChangedHandler;
 		}
 
-		public RepeatDisplay(PathDecorator decorator, bool flag)
+		public RepeatDisplay(App.Tools.PathDecorator decorator, bool flag)
 		{
 			this.pathDecorator = decorator;
 			this.repeatFlag = flag;
 
-			foreach (PathDecorator.RepeatPart part in this.pathDecorator.GetRepeatParts())
+			foreach (App.Tools.PathDecorator.RepeatPart part in this.pathDecorator.GetRepeatParts())
 			{
 				this.Usages.Add(new RepeatUsage(this, part));
 			}
@@ -82,7 +82,7 @@ namespace Decorations
 			this.Changed = null;
 		}
 
-		public PathDecorator RepeatPart
+		public App.Tools.PathDecorator RepeatPart
 		{
 			get
 			{
@@ -98,7 +98,7 @@ namespace Decorations
 			}
 		}
 
-		public event Action<PathDecorator> Changed;
+		public event Action<App.Tools.PathDecorator> Changed;
 
 		private void OnRepeatPartsChanged(object sender, ListChangedEventArgs e)
 		{
@@ -107,7 +107,7 @@ namespace Decorations
 				case ListChangedType.ItemAdded:
 					// The new usage is appended, so the indices only stay in step when the
 					// repeat-part list also adds at its end.
-					this.Usages.Add(new RepeatUsage(this, ((IList<PathDecorator.RepeatPart>)sender)[e.NewIndex]));
+					this.Usages.Add(new RepeatUsage(this, ((IList<App.Tools.PathDecorator.RepeatPart>)sender)[e.NewIndex]));
 					this.usagesVersion++;
 					break;
 
@@ -201,7 +201,7 @@ namespace Decorations
 				using (IDisplayNode node = library.GetDisplayFor(MaterialChannel.Channel1))
 				{
 					IShapeRenderer renderer = node.GetMaterialSet();
-					((IDrawable)renderer).A(this.vertices.ToList<Vector3>());
+					((IDrawable)renderer).SetPoints(this.vertices.ToList<Vector3>());
 					renderer.DrawPolyline(
 						1.0,
 						EvlaRex.LineStyle.Solid,
@@ -240,7 +240,7 @@ namespace Decorations
 			IDisplayContainer first = parts[0];
 			foreach (RepeatUsage usage in this.Usages)
 			{
-				if (usage.Usage.GetContent().M()
+				if (usage.Usage.GetContent().Items()
 					.Contains(first))
 				{
 					return usage.ReplaceLink(parts, surface, decoration);
@@ -315,13 +315,13 @@ namespace Decorations
 		{
 			private RepeatDisplay owner;
 
-			private PathDecorator.RepeatPart part;
+			private App.Tools.PathDecorator.RepeatPart part;
 
 			private List<SurfacePathDecoration> links = new List<SurfacePathDecoration>();
 
 			private const string UsageElementName = "RepeatUsage";
 
-			public PathDecorator.RepeatPart Usage
+			public App.Tools.PathDecorator.RepeatPart Usage
 			{
 				get
 				{
@@ -329,7 +329,7 @@ namespace Decorations
 				}
 			}
 
-			public RepeatUsage(RepeatDisplay owner, PathDecorator.RepeatPart part)
+			public RepeatUsage(RepeatDisplay owner, App.Tools.PathDecorator.RepeatPart part)
 			{
 				this.owner = owner;
 				this.part = part;
@@ -396,7 +396,7 @@ namespace Decorations
 				foreach (IDisplayContainer part in parts)
 				{
 					IDisplayContainer item = part;
-					DisplayInstance child = display.eIi.FirstOrDefault((DisplayInstance candidate) => candidate.Source == item);
+					DisplayInstance child = display.ChildDisplays.FirstOrDefault((DisplayInstance candidate) => candidate.Source == item);
 					if (child != null)
 					{
 						yield return child.TopLevelDisplays.FirstOrDefault<IVisualTransform>();
@@ -487,7 +487,7 @@ namespace Decorations
 			{
 				get
 				{
-					return this.part.GetContent().M()
+					return this.part.GetContent().Items()
 						.Count > 0;
 				}
 			}
@@ -541,7 +541,7 @@ namespace Decorations
 					// a repeated same session leaves it as is.
 					if (!ReferenceEquals(this.currentSession, session))
 					{
-						this.graphicsTarget.A(session);
+						this.graphicsTarget.SetContent(session);
 						this.currentSession = session;
 					}
 
@@ -562,10 +562,10 @@ namespace Decorations
 								.ToList<Vector3>();
 						}
 
-						this.graphicsTarget.A(source.ToList<Vector3>());
+						this.graphicsTarget.SetPoints(source.ToList<Vector3>());
 					}
 
-					this.graphicsTarget.A(
+					this.graphicsTarget.SetRepeat(
 						this.usage.Usage
 							.GetSpaceBetween(),
 						this.usage.owner.repeatFlag,
@@ -583,7 +583,7 @@ namespace Decorations
 					{
 						if (group != null)
 						{
-							group.a(this.graphicsTarget);
+							group.RemoveChild(this.graphicsTarget);
 						}
 						else
 						{
@@ -644,7 +644,7 @@ namespace Decorations
 						return (from link in this.usage.links
 							select link.nestedDecoration.GetMaterial(null)).Where<IMaterial>((IMaterial material) => material != null)
 						.Concat(from display in this.usage.Displays
-							from material in display.eIJ ?? Enumerable.Empty<IMaterial>()
+							from material in display.AppliedMaterials ?? Enumerable.Empty<IMaterial>()
 							select material);
 					}
 				}
@@ -720,7 +720,7 @@ namespace Decorations
 						{
 							foreach (IVisualTransform topLevel in added.TopLevelDisplays)
 							{
-								group.A(topLevel);
+								group.AddChild(topLevel);
 							}
 						}
 					}
@@ -778,7 +778,7 @@ namespace Decorations
 			{
 				get
 				{
-					return this.displays.Values.SelectMany((DisplayInstance display) => display.eIi);
+					return this.displays.Values.SelectMany((DisplayInstance display) => display.ChildDisplays);
 				}
 			}
 
@@ -794,7 +794,7 @@ namespace Decorations
 			{
 				get
 				{
-					return this.displays.Values.SelectMany<DisplayInstance, IMaterial>((DisplayInstance display) => display.eIJ);
+					return this.displays.Values.SelectMany<DisplayInstance, IMaterial>((DisplayInstance display) => display.AppliedMaterials);
 				}
 			}
 		}

@@ -39,7 +39,7 @@ namespace Decorations {
 
 			App.Tools.PathDecorator.RepeatPart conv = new App.Tools.PathDecorator.RepeatPart (null);
 			// Zero line width draws the box without an outline.
-			conv.GetContent ().AddBox (new Vector3(-10, 0, -10), new Vector3(10, 0, 10)).LineWidth = 0;
+			conv.GetContent ().AddRectangle (new Vector3(-10, 0, -10), new Vector3(10, 0, 10)).LineWidth = 0;
 			conv.SetSpaceBetween (30f);
 
 			App.Tools.PathDecorator stairs = new App.Tools.PathDecorator (i_sp);

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using GalteZa;
-using GalteZa.ExtensionSupport;
 
 namespace Decorations
 {

@@ -15,14 +15,14 @@ namespace Decorations
         private string[] boneNames;
 
         private DorvetecTypes.SkeletonBonePosition[] bindingPositions;
-        private lV[] animations;
-        private Dictionary<string, lV> animationsByName;
+        private AnimationClip[] animations;
+        private Dictionary<string, AnimationClip> animationsByName;
 
         private SkeletonData()
         {
         }
 
-        public SkeletonData(ushort[] parentIds, string[] boneNames, DorvetecTypes.SkeletonBonePosition[] bindingPositions, lV[] animations)
+        public SkeletonData(ushort[] parentIds, string[] boneNames, DorvetecTypes.SkeletonBonePosition[] bindingPositions, AnimationClip[] animations)
         {
             this.parentIds = parentIds;
             this.boneNames = boneNames;
@@ -54,7 +54,7 @@ namespace Decorations
             }
         }
 
-        public lV[] Animations
+        public AnimationClip[] Animations
         {
             get
             {
@@ -62,13 +62,13 @@ namespace Decorations
             }
         }
 
-        public void AddAnimation(lV animation, DorvetecTypes.SkeletonBonePosition[] sourceBindingPositions)
+        public void AddAnimation(AnimationClip animation, DorvetecTypes.SkeletonBonePosition[] sourceBindingPositions)
         {
-            animation.A(sourceBindingPositions, BindingPositions);
+            animation.Retarget(sourceBindingPositions, BindingPositions);
             var list = this.animations.ToList();
             var suffix = 1;
             var baseName = animation.Name;
-            while (list.Any((lV existing) => existing.Name == animation.Name))
+            while (list.Any((AnimationClip existing) => existing.Name == animation.Name))
             {
                 animation.Name = baseName + "_" + suffix;
                 suffix++;
@@ -78,7 +78,7 @@ namespace Decorations
             this.animationsByName = null;
         }
 
-        public void RemoveAnimation(lV animation)
+        public void RemoveAnimation(AnimationClip animation)
         {
             var list = this.animations.ToList();
             list.Remove(animation);
@@ -89,10 +89,10 @@ namespace Decorations
         public void ReorderAnimations(string[] names)
         {
             var remaining = this.animations.ToList();
-            List<lV> ordered = new List<lV>();
+            List<AnimationClip> ordered = new List<AnimationClip>();
             foreach (var name in names)
             {
-                var match = remaining.FirstOrDefault((lV candidate) => candidate.Name == name);
+                var match = remaining.FirstOrDefault((AnimationClip candidate) => candidate.Name == name);
                 if (match != null)
                 {
                     remaining.Remove(match);
@@ -160,16 +160,16 @@ namespace Decorations
         {
             foreach (var animation in Animations)
             {
-                animation.A(BindingPositions, newBindingPositions);
+                animation.Retarget(BindingPositions, newBindingPositions);
             }
         }
 
         internal SkeletonData CreateSubset(HashSet<ushort> keptBones, out Dictionary<ushort, ushort> indexMap)
         {
             var sortedBones = keptBones.OrderBy((ushort bone) => bone).ToArray();
-            var newIndexByOld = sortedBones.Select((ushort bone, int index) => new hch<ushort, ushort>(
-            bone, (ushort)index)).ToDictionary((hch<ushort, ushort> entry) => entry.OldIndex,
-            (hch<ushort, ushort> entry) => entry.NewIndex);
+            var newIndexByOld = sortedBones.Select((ushort bone, int index) => new IndexMapping<ushort, ushort>(
+            bone, (ushort)index)).ToDictionary((IndexMapping<ushort, ushort> entry) => entry.OldIndex,
+            (IndexMapping<ushort, ushort> entry) => entry.NewIndex);
             indexMap = newIndexByOld;
             var oldIndexByNew = new ushort[newIndexByOld.Count];
             foreach (var pair in newIndexByOld)
@@ -198,27 +198,27 @@ namespace Decorations
                 }
                 return position / keptGlobalPositions[parent];
             }).ToArray();
-            var newAnimations = this.animations.Select((lV animation) => animation.A(
+            var newAnimations = this.animations.Select((AnimationClip animation) => animation.CreateSubset(
             oldIndexByNew, this.ParentIds, newParentIds)).ToArray();
             return new SkeletonData(newParentIds, newBoneNames, newBindingPositions, newAnimations);
         }
 
-        public lV FindAnimation(string name)
+        public AnimationClip FindAnimation(string name)
         {
             if (animationsByName == null)
             {
-                animationsByName = new Dictionary<string, lV>();
+                animationsByName = new Dictionary<string, AnimationClip>();
                 foreach (var animation in animations)
                 {
                     animationsByName[animation.Name] = animation;
                 }
             }
-            var found = default(lV);
+            var found = default(AnimationClip);
             if (animationsByName.TryGetValue(name, out found))
             {
                 return found;
             }
-            return default(lV);
+            return default(AnimationClip);
         }
 
         public void WriteXml(string basePath, System.Xml.XmlWriter writer, SymbolExportWriter context)
@@ -236,9 +236,9 @@ namespace Decorations
                 }
                 XmlFormatter.WriteIntAttributeIfChanged(writer, "ParentId", parentIds[bone], -100);
                 writer.WriteStartElement("BindingLocation");
-                XmlFormatter.WriteAttributeIfNotEmpty(writer, "Position", PointFormatter.b(bindingPositions[bone].Position));
-                XmlFormatter.WriteAttributeIfNotEmpty(writer, "Orientation", PointFormatter.A(bindingPositions[bone].Orientation));
-                XmlFormatter.WriteAttributeIfNotEmpty(writer, "Scale", PointFormatter.b(bindingPositions[bone].Scale));
+                XmlFormatter.WriteAttributeIfNotEmpty(writer, "Position", PointFormatter.Format(bindingPositions[bone].Position));
+                XmlFormatter.WriteAttributeIfNotEmpty(writer, "Orientation", PointFormatter.Format(bindingPositions[bone].Orientation));
+                XmlFormatter.WriteAttributeIfNotEmpty(writer, "Scale", PointFormatter.Format(bindingPositions[bone].Scale));
                 writer.WriteEndElement();
                 writer.WriteEndElement();
             }
@@ -249,7 +249,7 @@ namespace Decorations
                 writer.WriteStartElement("SkeletonAnimations");
                 foreach (var animation in animations)
                 {
-                    animation.A(basePath, writer, context);
+                    animation.WriteXml(basePath, writer, context);
                 }
                 writer.WriteEndElement();
             }
@@ -272,7 +272,7 @@ namespace Decorations
             var parents = new List<ushort>();
             var names = new List<string>();
             var positions = new List<DorvetecTypes.SkeletonBonePosition>();
-            var loadedAnimations = new List<lV>();
+            var loadedAnimations = new List<AnimationClip>();
             bool result = XmlFormatter.ReadSimpleElement(reader, "SkeletonData", null, (System.Xml.XmlReader dataReader) =>
             {
                 if (XmlFormatter.ReadSimpleElement(dataReader, "Skeleton", null, (System.Xml.XmlReader skeletonReader) =>
@@ -303,10 +303,10 @@ namespace Decorations
                             {
                                 DorvetecTypes.Vector3 position = DorvetecTypes.Vector3.ZERO;
                                 DorvetecTypes.Quaternion orientation = DorvetecTypes.Quaternion.IDENTITY;
-                                XmlFormatter.ReadBoolAttribute(reader, "Position", (string value) => position = PointFormatter.A(value));
-                                XmlFormatter.ReadBoolAttribute(reader, "Orientation", (string value) => orientation = PointFormatter.B(value));
+                                XmlFormatter.ReadBoolAttribute(reader, "Position", (string value) => position = PointFormatter.Parse(value));
+                                XmlFormatter.ReadBoolAttribute(reader, "Orientation", (string value) => orientation = PointFormatter.ParseQuaternion(value));
                                 DorvetecTypes.Vector3 scale = DorvetecTypes.Vector3.UNIT_SCALE;
-                                XmlFormatter.ReadBoolAttribute(reader, "Scale", (string value) => scale = PointFormatter.A(value));
+                                XmlFormatter.ReadBoolAttribute(reader, "Scale", (string value) => scale = PointFormatter.Parse(value));
                                 while (positions.Count < boneId + 1)
                                 {
                                     positions.Add(default(DorvetecTypes.SkeletonBonePosition));
@@ -324,7 +324,7 @@ namespace Decorations
                 }
                 if (XmlFormatter.ReadSimpleElement(dataReader, "SkeletonAnimations", null, (System.Xml.XmlReader animationsReader) =>
                 {
-                    lV animation = lV.A(reader, context);
+                    AnimationClip animation = AnimationClip.Read(reader, context);
                     if (animation != null)
                     {
                         loadedAnimations.Add(animation);

@@ -100,7 +100,7 @@ namespace Decorations
                         int position = -1;
                         if (currentContext != null)
                         {
-                            position = currentContext.M().IndexOf(part);
+                            position = currentContext.Items().IndexOf(part);
                         }
 
                         // Parts that follow a data source are looked up first in the object-level
@@ -113,7 +113,7 @@ namespace Decorations
                             ExternalInfoProvider externalProvider = objectDefinition.cK() as ExternalInfoProvider;
                             if (networkView != null)
                             {
-                                position = networkView.M().IndexOf(part);
+                                position = networkView.Items().IndexOf(part);
                             }
 
                             if (position != -1)
@@ -122,7 +122,7 @@ namespace Decorations
                             }
                             else if (externalProvider != null)
                             {
-                                position = externalProvider.M().IndexOf(part);
+                                position = externalProvider.Items().IndexOf(part);
                                 if (position != -1)
                                 {
                                     list.Add(ModelLevelCode);
@@ -143,8 +143,8 @@ namespace Decorations
                             // part is written, and that repeat part becomes the new context.
                             for (int partIndex = 0; partIndex < polyline.Decorator.GetRepeatParts().Count; partIndex++)
                             {
-                                PathDecorator.RepeatPart repeatPart = polyline.Decorator.GetRepeatParts()[partIndex];
-                                if (repeatPart.GetContent().M().Contains(subparts[index + 1]))
+                                App.Tools.PathDecorator.RepeatPart repeatPart = polyline.Decorator.GetRepeatParts()[partIndex];
+                                if (repeatPart.GetContent().Items().Contains(subparts[index + 1]))
                                 {
                                     list.Add(partIndex);
                                     currentContext = repeatPart.GetContent();

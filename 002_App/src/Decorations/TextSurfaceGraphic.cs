@@ -17,10 +17,10 @@ namespace Decorations
         public TextSurfaceGraphic(IPositionable statusObject, IDisplayNode host)
         {
             group = host.GetStyle();
-            ((IVisualTransform)group).A(statusObject);
+            ((IVisualTransform)group).SetEndpoint(statusObject);
             border = host.GetLocalTransform();
-            ((IVisualTransform)border).A(statusObject);
-            group.A(border);
+            ((IVisualTransform)border).SetEndpoint(statusObject);
+            group.AddChild(border);
         }
 
         public void Layout(List<ExpressionValue[]> rows, double width, double height, IDisplayNode host, IPositionable statusObject, System.Drawing.Color borderColor, System.Drawing.Color backColor, System.Drawing.Color textColor, System.Drawing.Color headerBackColor, System.Drawing.Color headerTextColor)
@@ -62,11 +62,11 @@ namespace Decorations
                 }
             }
 
-            group.A(orientation);
-            ((IVisualTransform)group).A(position);
+            group.SetOrientation(orientation);
+            ((IVisualTransform)group).MoveTo(position);
 
-            border.A(width, height, (uint)borderColor.ToArgb(), 0.0, spacing, EvlaRex.LineStyle.Solid, (uint)borderColor.ToArgb(), 0.0, false);
-            ((IVisualTransform)border).A(new DorvetecTypes.Vector3(0.0, -0.001, 0.0));
+            border.SetShape(width, height, (uint)borderColor.ToArgb(), 0.0, spacing, EvlaRex.LineStyle.Solid, (uint)borderColor.ToArgb(), 0.0, false);
+            ((IVisualTransform)border).MoveTo(new DorvetecTypes.Vector3(0.0, -0.001, 0.0));
             int labelIndex = 0;
             for (int column = 0; column < columnCount; column++)
             {
@@ -100,9 +100,9 @@ namespace Decorations
                     while (labels.Count - 1 < labelIndex)
                     {
                         IBoxDisplay newLabel = host.GetTextureInfo();
-                        ((IVisualTransform)newLabel).A(statusObject);
+                        ((IVisualTransform)newLabel).SetEndpoint(statusObject);
                         labels.Add(newLabel);
-                        group.A(newLabel);
+                        group.AddChild(newLabel);
                     }
 
                     System.Drawing.Color color = backColor;
@@ -115,7 +115,7 @@ namespace Decorations
 
                     IBoxDisplay label = labels[labelIndex];
                     DorvetecTypes.Vector3 vector2 = new DorvetecTypes.Vector3(x, 0.0, z);
-                    ((IVisualTransform)label).A(vector2);
+                    ((IVisualTransform)label).MoveTo(vector2);
                     label.SetBoxLayout(labelWidth, rowHeight, 0.0, (uint)color.ToArgb(), (uint)color2.ToArgb(), 0.0);
                     label.SetBoxTexture(cellText);
                     labelIndex++;
@@ -134,13 +134,13 @@ namespace Decorations
         public void SetOrientation(DorvetecTypes.Quaternion quaternion)
         {
             orientation = quaternion;
-            group?.A(quaternion);
+            group?.SetOrientation(quaternion);
         }
 
         public void SetPosition(DorvetecTypes.Vector3 y)
         {
             position = y;
-            ((IVisualTransform)group)?.A(y);
+            ((IVisualTransform)group)?.MoveTo(y);
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace Decorations
         {
             if (parentGroup != null)
             {
-                parentGroup.a(y);
+                parentGroup.RemoveChild(y);
                 return;
             }
 

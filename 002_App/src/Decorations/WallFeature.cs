@@ -28,7 +28,7 @@ namespace Decorations
         using (XmlWriter writer = XmlWriter.Create(stringWriter, Xml.XmlSettings.WriterSettings))
           FragmentXml2.WriteFragment(symbol, writer);
         holder.Result = (Symbol) null;
-        XmlReadContext context = new XmlReadContext(services);
+        Xml.XmlReadContext context = new Xml.XmlReadContext(services);
         context.SetFragmentMode(true);
         // If the text holds several symbols, the callback runs once for each and the last one read
         // is returned.
@@ -52,7 +52,7 @@ namespace Decorations
     /// Parses the same text twice. The first pass lets the context prescan the whole document
     /// before any symbol is built.
     /// </summary>
-    public static void ReadFragments(string xml, XmlReadContext context, Action<Symbol> onFragment)
+    public static void ReadFragments(string xml, Xml.XmlReadContext context, Action<Symbol> onFragment)
     {
       FragmentReaderState state = new FragmentReaderState();
       state.Context = context;
@@ -60,7 +60,7 @@ namespace Decorations
       using (StringReader input = new StringReader(xml))
       {
         using (XmlReader xmlReader = XmlReader.Create((TextReader) input, Xml.XmlSettings.ReaderSettings))
-          state.Context.Prescan(xmlReader);
+          state.Context.Prepare(xmlReader);
       }
       using (StringReader input = new StringReader(xml))
       {
@@ -82,7 +82,7 @@ namespace Decorations
     private sealed class FragmentReaderState
     {
       public Action<Symbol> OnFragment;
-      public XmlReadContext Context;
+      public Xml.XmlReadContext Context;
 
       /// <summary>
       /// A child element that is not a symbol goes to the context. The result tells the reader
@@ -96,7 +96,7 @@ namespace Decorations
           OnFragment(symbol);
           return true;
         }
-        return Context.TryReadOther(reader);
+        return Context.TryReadItem(reader);
       }
 
     }

@@ -164,7 +164,7 @@ namespace Decorations
       writer.WriteEndElement();
     }
 
-    private bool ReadXml(XmlReader reader, XmlReadContext context)
+    private bool ReadXml(XmlReader reader, Xml.XmlReadContext context)
     {
       LookLoadState state = new LookLoadState();
       state.Reader = reader;
@@ -184,7 +184,7 @@ namespace Decorations
     /// <summary>
     /// Returns null and leaves the reader where it is when the current element is not a SymbolLook.
     /// </summary>
-    public static SymbolLook ReadSymbolLook(XmlReader reader, XmlReadContext context, Symbol symbol)
+    public static SymbolLook ReadSymbolLook(XmlReader reader, Xml.XmlReadContext context, Symbol symbol)
     {
       if (reader.Name == ElementName)
       {
@@ -203,7 +203,7 @@ namespace Decorations
     {
       public XmlReader Reader;
       public SymbolLook Owner;
-      public XmlReadContext ReadContext;
+      public Xml.XmlReadContext ReadContext;
       public Image Thumbnail;
       public Action<string> NameSetter;
       public Func<ChangeTracker> HostProvider;

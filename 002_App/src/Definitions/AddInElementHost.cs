@@ -11,6 +11,7 @@ using Localization;
 using LogExpressions;
 using Properties;
 using Storage;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Definitions
 {
@@ -20,7 +21,7 @@ namespace Definitions
     /// on the newly created addin element.  The referenced addin element is shutdown when
     /// this element is cleared, and initialized when this element is initialized.
     /// </summary>
-    internal class AddInElementHost : ElementRunSpace
+    internal class AddInElementHost : LogExpressions.ElementRunSpace
     {
         /// <summary>
         /// Null until create() succeeds, and it stays null when the referenced definition supplies

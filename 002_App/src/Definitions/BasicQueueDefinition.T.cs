@@ -134,26 +134,26 @@ internal class QueueStateDefinition<T> : QueueStateBase
         return (state as QueueState<T>).AverageTimeWaitingStatistic();
     }
 
-    [DorvetecContainers.StateFunction("FirstItem", ElementReferenceReturnType = typeof(ObjectDefinition))]
+    [DorvetecContainers.StateFunction("FirstItem", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
     public static ExpressionValue FirstItem(StateInstance state)
     {
         var instance = state as QueueState<T>;
         // An empty queue yields the empty element value rather than failing on a missing head.
         if (instance.NumberInQueue > 0)
-            return (ExpressionValue)(ElementRunSpace)instance.GetItemQueue().Head().AssociatedObjectRunSpace;
+            return (ExpressionValue)(LogExpressions.ElementRunSpace)instance.GetItemQueue().Head().AssociatedObjectRunSpace;
         return ExpressionValue.ElementValue;
     }
 
-    [DorvetecContainers.StateFunction("LastItem", ElementReferenceReturnType = typeof(ObjectDefinition))]
+    [DorvetecContainers.StateFunction("LastItem", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
     public static ExpressionValue LastItem(StateInstance state)
     {
         var instance = state as QueueState<T>;
         if (instance.NumberInQueue > 0)
-            return (ExpressionValue)(ElementRunSpace)instance.GetItemQueue().Tail().AssociatedObjectRunSpace;
+            return (ExpressionValue)(LogExpressions.ElementRunSpace)instance.GetItemQueue().Tail().AssociatedObjectRunSpace;
         return ExpressionValue.ElementValue;
     }
 
-    [DorvetecContainers.StateFunction("ItemAtIndex", new string[] {"index"}, ElementReferenceReturnType = typeof(ObjectDefinition))]
+    [DorvetecContainers.StateFunction("ItemAtIndex", new string[] {"index"}, ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
     public static ExpressionValue ItemAtIndex(StateInstance state, ExpressionValue[] args)
     {
         var instance = state as QueueState<T>;
@@ -162,7 +162,7 @@ internal class QueueStateDefinition<T> : QueueStateBase
         int x = (int)args[0].GetNumber();
         var item = instance.GetItemQueue().GetAt(x - 1);
         if (item != null)
-            return (ExpressionValue)(ElementRunSpace)item.AssociatedObjectRunSpace;
+            return (ExpressionValue)(LogExpressions.ElementRunSpace)item.AssociatedObjectRunSpace;
 
         // An out-of-range index throws only when the run context asks for function exceptions;
         // otherwise it quietly returns the empty element.

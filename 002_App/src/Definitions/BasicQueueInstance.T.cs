@@ -14,6 +14,8 @@ using Schedules;
 using Storage;
 using DorvetecEnums = Dorvetec.DorvetecEnums;
 using DorvetecContainers = Dorvetec.Containers;
+using ExecutionContext = Calendars.ExecutionContext;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Definitions;
 
@@ -32,7 +34,7 @@ internal class QueueState<X> : EntityKind
     private EventHandler<ResourceEventArgs> queueItemRemoved;
     private QueueStatistics<X> statistics;
 
-    public QueueState(QueueStateInstance<X> def, ElementRunSpace processSpace)
+    public QueueState(QueueStateInstance<X> def, LogExpressions.ElementRunSpace processSpace)
         : base(def, processSpace)
     {
         queueX = new EntryQueue<X>(this);

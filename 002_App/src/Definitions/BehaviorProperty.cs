@@ -26,7 +26,7 @@ namespace Definitions
 
       public BehaviorProperty(string name, ModelElements.ObjectList listNameRef) : base(name, Dorvetec.DorvetecEnums.NumericDataType.None)
       {
-         DefaultValue = NullString;
+         DefaultString = NullString;
          Format = Dorvetec.DataFormat.List;
          _referenceToList = listNameRef;
          // The name is kept separately so ListName can still report it if the reference is later

@@ -29,7 +29,7 @@ namespace Definitions
         /// </summary>
         /// <param name="runSpace"></param>
         /// <returns></returns>
-        public override StateInstance CreateStateRunSpace(ElementRunSpace runSpace)
+        public override StateInstance CreateStateRunSpace(LogExpressions.ElementRunSpace runSpace)
         {
             return new BoxSizeValue(this, runSpace);
         }

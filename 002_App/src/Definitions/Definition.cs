@@ -89,7 +89,7 @@ namespace Tables
 		/// </summary>
 		protected override int LastPropertyNumber => base.LastPropertyNumber - 1;
 
-		public override TreeItemList GetGridPropertyItemList(TreeItemList list, ObjectDefinition definition)
+		public override TreeItemList GetGridPropertyItemList(TreeItemList list, Bindings.ObjectDefinition definition)
 		{
 			base.GetGridPropertyItemList(list, definition);
 			TreeItem parentItem = list.FindOrAdd(ResourceStrings.df());

@@ -139,6 +139,16 @@ namespace Definitions
 			return new ElementInstance3(this, name, Dorvetec.DorvetecEnums.ElementScope.Public);
 		}
 
+		public override Type ElementType
+		{
+			get { return typeof(ElementInstance3); }
+		}
+
+		public override Type RunSpaceType
+		{
+			get { return typeof(AddInElementHost); }
+		}
+
 
 		public override ReadOnlyDictionary<string, App.Collections.FunctionInfo> NameToFunctionHashmap
 		{
@@ -178,9 +188,9 @@ namespace Definitions
 
 				// The wrapped add-in function. It is called with no arguments when an expression
 				// is evaluated.
-				Expressions2.ExpressionValue funcHandler(Hosting.ElementRunSpace rsRaw, Calendars.ExecutionContext specificRunSpaceContext)
+				Expressions2.ExpressionValue funcHandler(LogExpressions.ElementRunSpace rsRaw, Calendars.ExecutionContext specificRunSpaceContext)
 				{
-					ElementRunSpaceImpl runSpace = rsRaw as ElementRunSpaceImpl;
+					AddInElementHost runSpace = rsRaw as AddInElementHost;
 
 					try
 					{

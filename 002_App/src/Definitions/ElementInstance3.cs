@@ -3,7 +3,7 @@ using Dorvetec.DorvetecEnums;
 
 namespace Definitions
 {
-	internal class ElementInstance3 : Hosting.ModelElement
+	internal class ElementInstance3 : LogExpressions.ModelElement
 	{
 
 		public ElementInstance3(ElementDefinition definition, string name, Dorvetec.DorvetecEnums.ElementScope scope)
@@ -16,9 +16,9 @@ namespace Definitions
 		/// <summary>
 		/// Each run gets its own run space that is bound to this element.
 		/// </summary>
-		public override Hosting.ElementRunSpace CreateElementRunSpace(Storage.ObjectRunSpace parentRunSpace, App.Experiments.ModelRun modelRun)
+		public override LogExpressions.ElementRunSpace CreateElementRunSpace(Storage.ObjectRunSpace parentRunSpace, App.Experiments.ModelRun modelRun)
 		{
-			return new ElementRunSpaceImpl(parentRunSpace, modelRun, this);
+			return new AddInElementHost(parentRunSpace, modelRun, this);
 		}
 
 		public override int IconIndex

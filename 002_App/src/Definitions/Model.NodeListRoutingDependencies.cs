@@ -52,7 +52,7 @@ namespace Definitions
             return ResourceStrings.NodePropertyClassDescription();
         }
 
-        protected override ElementDefinition ElementReferenceValueTypeCore
+        protected override Hosting.ElementDefinition ElementReferenceValueTypeCore
         {
             get
             {

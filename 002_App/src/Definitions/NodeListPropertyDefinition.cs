@@ -20,8 +20,8 @@ internal class NodeListPropertyDefinition : ListTypedPropertyBase, INodeInstance
 		: base(name)
 	{
 		// Starts with no default value and list formatting.
-		Cxv = NullString;
-		CYd = DataFormat.List;
+		DefaultString = NullString;
+		DataFormat = DataFormat.List;
 	}
 
 	public override ListType ListType => ListType.Node;

@@ -27,12 +27,12 @@ namespace Definitions
 {
     internal class ProcessElement : ModelElement
     {
-        private EventDefinition runSpaceHost;
-        public EventDefinition GetRunSpaceHost()
+        private LogExpressions.EventDefinition runSpaceHost;
+        public LogExpressions.EventDefinition GetRunSpaceHost()
         {
             return this.runSpaceHost;
         }
-        private void SetRunSpaceHost(EventDefinition value)
+        private void SetRunSpaceHost(LogExpressions.EventDefinition value)
         {
             this.runSpaceHost = value;
         }
@@ -177,7 +177,7 @@ namespace Definitions
         {
             index = base.BindPropertyInstanceReferences(index);
 
-            this.SetRunSpaceHost((EventDefinition)this.propertyGroup[index++]);
+            this.SetRunSpaceHost((LogExpressions.EventDefinition)this.propertyGroup[index++]);
             this.SetInputCollection((NumericExpression)this.propertyGroup[index++]);
             this.SetSourceTable((tw)this.propertyGroup[index++]);
             this.SetFirstRepeatGroup((RepeatGroup)this.propertyGroup[index++]);
@@ -194,7 +194,7 @@ namespace Definitions
         /// <summary>
         /// Creates the run space of this process for the given owner run space.
         /// </summary>
-        public override ElementRunSpace CreateElementRunSpace(ObjectRunSpace owner, ModelRun run)
+        public override LogExpressions.ElementRunSpace CreateElementRunSpace(ObjectRunSpace owner, ModelRun run)
         {
             return new StepSequence(owner, run, this);
         }
@@ -349,7 +349,7 @@ namespace Definitions
             }
         }
 
-        protected override ElementRunSpace GetRunSpaceOutOfParent(ObjectRunSpace owner)
+        protected override LogExpressions.ElementRunSpace GetRunSpaceOutOfParent(ObjectRunSpace owner)
         {
             return owner.ProcessRunSpaces[this.RunSpaceIndex];
         }
@@ -390,7 +390,7 @@ namespace Definitions
         {
             // The run space is placed at RunSpaceIndex so that positions in ProcessRunSpaces line
             // up with the process indices used by GetRunSpaceOutOfParent.
-            var runSpace = (StepSequence)this.CreateElementRunSpace(owner, ((ElementRunSpace)owner).GetRunContext());
+            var runSpace = (StepSequence)this.CreateElementRunSpace(owner, ((LogExpressions.ElementRunSpace)owner).GetRunContext());
             if (owner.ProcessRunSpaces != null)
             {
                 owner.ProcessRunSpaces = ModelElement.Insert<StepSequence>(owner.ProcessRunSpaces, runSpace, this.RunSpaceIndex);
@@ -506,7 +506,7 @@ namespace Definitions
                     break;
             }
 
-            connection.Exit.A(newStep);
+            connection.Exit.Connect(newStep);
 
             this.NotifyChanged();
             return connection;
@@ -522,13 +522,13 @@ namespace Definitions
             connection.Exit = this.SelectBestExit(beforeStep.Routing.entries);
 
             // make the new step exit to the selected (before) step
-            connection.Exit.A(newStep);
+            connection.Exit.Connect(newStep);
 
             // Make the input of the next step equal to the output of the new step
             connection.Step = beforeStep.Routing;
 
             // make the normal exit of the new step be the input to the next step
-            newStep.PrimaryExit.A(connection.Step);
+            newStep.PrimaryExit.Connect(connection.Step);
 
             this.NotifyChanged();
             return connection;
@@ -563,7 +563,7 @@ namespace Definitions
             }
 
             connection.Exit = exit;
-            connection.Exit.A(newStep);
+            connection.Exit.Connect(newStep);
 
             this.NotifyChanged();
             return connection;
@@ -582,7 +582,7 @@ namespace Definitions
             connection.Exit = this.SelectBestExit(beforeStep.Routing.entries);
 
             // make the new step exit to the selected (before) step
-            connection.Exit.A(newStep);
+            connection.Exit.Connect(newStep);
 
             // Make the input of the next step equal to the output of the new step
             connection.Step = beforeStep.Routing;
@@ -604,7 +604,7 @@ namespace Definitions
                     throw new ArgumentException();
             }
 
-            exit.A(connection.Step);
+            exit.Connect(connection.Step);
 
             this.NotifyChanged();
             return connection;
@@ -620,16 +620,16 @@ namespace Definitions
         /// </summary>
         public void DetachStepConnections(ModelStep step)
         {
-            var next = step.PrimaryExit.DkL;
+            var next = step.PrimaryExit.Target;
             if (next != null)
             {
                 next.entries.Remove(step.PrimaryExit);
-                step.PrimaryExit.DkL = null;
+                step.PrimaryExit.Target = null;
             }
 
             foreach (var input in step.Routing.entries)
             {
-                input.DkL = next;
+                input.Target = next;
                 if (next != null)
                 {
                     next.entries.Add(input);
@@ -645,18 +645,18 @@ namespace Definitions
 
         private void DisconnectExit(Connector exit, Boolean cascade, ConnectionMode mode, List<StepSnapshot> snapshots)
         {
-            if (exit != null && exit.DkL != null)
+            if (exit != null && exit.Target != null)
             {
-                exit.DkL.entries.Remove(exit); // remove incoming connection from step that inputs to this step
+                exit.Target.entries.Remove(exit); // remove incoming connection from step that inputs to this step
                 // With cascade set, a target left with no inputs is removed as well, recursively.
                 // This is how a branch reached only through this step is deleted.
-                if (cascade && exit.DkL.entries.Count == 0)
+                if (cascade && exit.Target.entries.Count == 0)
                 {
                     // The recursive removal adds its own snapshots to the same list, so one undo
                     // restores the whole cascade.
-                    this.RemoveStepInternal(exit.DkL.entryPoint, cascade, mode, snapshots);
+                    this.RemoveStepInternal(exit.Target.entryPoint, cascade, mode, snapshots);
                 }
-                exit.DkL = null;
+                exit.Target = null;
             }
         }
 
@@ -675,11 +675,11 @@ namespace Definitions
             else
             {
                 // keep the output of this step, store it aside
-                tempOutput = step.PrimaryExit.DkL;
+                tempOutput = step.PrimaryExit.Target;
                 if (tempOutput != null)
                 {
                     tempOutput.entries.Remove(step.PrimaryExit);
-                    step.PrimaryExit.DkL = null;
+                    step.PrimaryExit.Target = null;
                     // A step that exits to itself must not pass itself on to its inputs, so the
                     // bridge target is dropped.
                     if (tempOutput.entryPoint == step)
@@ -694,7 +694,7 @@ namespace Definitions
             // left dangling.
             foreach (Connector input in step.Routing.entries)
             {
-                input.DkL = tempOutput;
+                input.Target = tempOutput;
                 if (tempOutput != null)
                 {
                     tempOutput.entries.Add(input);
@@ -776,7 +776,7 @@ namespace Definitions
             // First throws if every input of seedStep comes from one of the moved steps; at least
             // one outside input is required.
             Connector nextSuccessorChoice = System.Linq.Enumerable.First(seedStep.Routing.entries, new Func<Connector, bool>(filter.IsNotExcluded));
-            ModelStep candidate = nextSuccessorChoice.DkO;
+            ModelStep candidate = nextSuccessorChoice.Owner;
             var successorStep2 = this.ConnectExitToStepWith(candidate, nextSuccessorChoice, successorStep);
 
             // The exit being rewired must have been pointing at seedStep, which confirms the graph
@@ -831,15 +831,15 @@ namespace Definitions
             ExitConnection connection = default(ExitConnection);
 
             // keep track of inputs to remove instance
-            connection.Step = step2Remove.PrimaryExit.DkL;
+            connection.Step = step2Remove.PrimaryExit.Target;
 
             // remove the step
-            step2Remove.PrimaryExit.bh();
+            step2Remove.PrimaryExit.Disconnect();
 
             // step2Remove must still have at least one incoming exit for the selector to work
             // with.
             connection.Exit = this.SelectBestExit(step2Remove.Routing.entries);
-            connection.Exit.A(connection.Step);
+            connection.Exit.Connect(connection.Step);
 
             return connection;
         }
@@ -903,14 +903,14 @@ namespace Definitions
 
             if (successorSlot != null)
             {
-                if (successorSlot.DkL != null)
+                if (successorSlot.Target != null)
                 {
-                    successorStep = successorSlot.DkL.entryPoint;
+                    successorStep = successorSlot.Target.entryPoint;
                 }
 
                 // Passing null as the successor disconnects the slot. The previous target is
                 // returned so the caller can undo.
-                successorSlot.A(alternativeSuccessorStep);
+                successorSlot.Connect(alternativeSuccessorStep);
             }
 
             this.NotifyChanged();
@@ -1080,12 +1080,12 @@ namespace Definitions
         {
             // Files of format version 8 or lower default to Defer, and versions 9 to 76 default to
             // Repeat; later versions keep the current default.
-            if (context.L() <= 8)
+            if (context.GetFileVersion() <= 8)
             {
                 this.GetPrimaryProperty().ejP = Dorvetec.DorvetecEnums.TokenProcessingAction.Defer.ToString();
             }
 
-            if (context.L() > 8 && context.L() < 77)
+            if (context.GetFileVersion() > 8 && context.GetFileVersion() < 77)
             {
                 this.GetPrimaryProperty().ejP = Dorvetec.DorvetecEnums.TokenProcessingAction.Repeat.ToString();
             }
@@ -1133,9 +1133,9 @@ namespace Definitions
 
             // The begin step must exist. Its first successor is saved as an index into the step
             // list, with the begin and end steps counted in that index.
-            if (this.GetBeginStep().PrimaryExit.DkL != null)
+            if (this.GetBeginStep().PrimaryExit.Target != null)
             {
-                XmlFormatter.WriteAttribute(writer, "BeginStepID", this.GetSteps().IndexOf(this.GetBeginStep().PrimaryExit.DkL.entryPoint).ToString());
+                XmlFormatter.WriteAttribute(writer, "BeginStepID", this.GetSteps().IndexOf(this.GetBeginStep().PrimaryExit.Target.entryPoint).ToString());
             }
 
             if (this.GetScope() == Dorvetec.DorvetecEnums.ElementScope.Public)
@@ -1305,13 +1305,13 @@ namespace Definitions
             {
                 visitor(step);
                 visited.Add(step);
-                if (step.PrimaryExit != null && step.PrimaryExit.DkL != null)
+                if (step.PrimaryExit != null && step.PrimaryExit.Target != null)
                 {
-                    this.VisitReachableStepsFrom(step.PrimaryExit.DkL.entryPoint, visitor, visited);
+                    this.VisitReachableStepsFrom(step.PrimaryExit.Target.entryPoint, visitor, visited);
                 }
-                if (step.AlternateExit != null && step.AlternateExit.DkL != null)
+                if (step.AlternateExit != null && step.AlternateExit.Target != null)
                 {
-                    this.VisitReachableStepsFrom(step.AlternateExit.DkL.entryPoint, visitor, visited);
+                    this.VisitReachableStepsFrom(step.AlternateExit.Target.entryPoint, visitor, visited);
                 }
             }
         }
@@ -1410,7 +1410,7 @@ namespace Definitions
                 {
                     throw;
                 }
-                catch (Exception exc) when (context.K())
+                catch (Exception exc) when (context.IsFragmentMode())
                 {
                     System.Diagnostics.Trace.TraceError("Problem pasting process. Message: " + exc.Message);
                     if (process != null)
@@ -1726,8 +1726,8 @@ namespace Definitions
                 {
                     // An exit counts as an alternate when it is either of its source step's two
                     // non-primary exits.
-                    return (this.GetExitElement().DkO.AlternateExit == this.GetExitElement()) ||
-                           (this.GetExitElement().DkO.SecondAlternateExit == this.GetExitElement());
+                    return (this.GetExitElement().Owner.AlternateExit == this.GetExitElement()) ||
+                           (this.GetExitElement().Owner.SecondAlternateExit == this.GetExitElement());
                 }
             }
 
@@ -1743,7 +1743,7 @@ namespace Definitions
             {
                 get
                 {
-                    return this.GetExitElement().DkO.Routing.entries.Count;
+                    return this.GetExitElement().Owner.Routing.entries.Count;
                 }
             }
 
@@ -1751,7 +1751,7 @@ namespace Definitions
             {
                 get
                 {
-                    return this.GetExitElement().DkO.GetType() == typeof(ProcessTokenHandler);
+                    return this.GetExitElement().Owner.GetType() == typeof(ProcessTokenHandler);
                 }
             }
 
@@ -1760,7 +1760,7 @@ namespace Definitions
                 get
                 {
                     // True when the exit loops straight back into its own source step.
-                    return this.GetExitElement().DkO.Routing.entries.Contains(this.GetExitElement());
+                    return this.GetExitElement().Owner.Routing.entries.Contains(this.GetExitElement());
                 }
             }
 
@@ -1768,7 +1768,7 @@ namespace Definitions
             {
                 get
                 {
-                    return this.GetExitElement().DkO.Routing.entries.ConvertAll(ConverterCache.Converter ?? (ConverterCache.Converter = new Converter<Connector, IFlowSegment>(ConverterCache.Instance.CreateAdapter)));
+                    return this.GetExitElement().Owner.Routing.entries.ConvertAll(ConverterCache.Converter ?? (ConverterCache.Converter = new Converter<Connector, IFlowSegment>(ConverterCache.Instance.CreateAdapter)));
                 }
             }
 
@@ -1812,14 +1812,14 @@ namespace Definitions
             {
                 this.step = step;
                 this.process = process;
-                this.primaryTarget = this.step.PrimaryExit.DkL;
+                this.primaryTarget = this.step.PrimaryExit.Target;
                 if (this.step.AlternateExit != null)
                 {
-                    this.alternateTarget = this.step.AlternateExit.DkL;
+                    this.alternateTarget = this.step.AlternateExit.Target;
                 }
                 if (this.step.SecondAlternateExit != null)
                 {
-                    this.secondAlternateTarget = this.step.SecondAlternateExit.DkL;
+                    this.secondAlternateTarget = this.step.SecondAlternateExit.Target;
                 }
                 // The inputs are copied because removal clears the live list afterward.
                 this.inputs = new List<Connector>(this.step.Routing.entries);
@@ -1833,21 +1833,21 @@ namespace Definitions
                 }
 
                 this.restored = true;
-                this.step.PrimaryExit.A(this.primaryTarget); // reconnect step to after step
+                this.step.PrimaryExit.Connect(this.primaryTarget); // reconnect step to after step
 
                 if (this.alternateTarget != null)
                 {
-                    this.step.AlternateExit.A(this.alternateTarget); // reconnect step to alternative after step
+                    this.step.AlternateExit.Connect(this.alternateTarget); // reconnect step to alternative after step
                 }
 
                 if (this.secondAlternateTarget != null)
                 {
-                    this.step.SecondAlternateExit.A(this.secondAlternateTarget); // reconnect step to second alternative after step
+                    this.step.SecondAlternateExit.Connect(this.secondAlternateTarget); // reconnect step to second alternative after step
                 }
 
                 foreach (var i in this.inputs)
                 {
-                    i.A(this.step.Routing); // reconnect step input to before step
+                    i.Connect(this.step.Routing); // reconnect step input to before step
                 }
 
                 // re-add to step collection
@@ -1942,11 +1942,11 @@ namespace Definitions
                 // Undoes the insertion first, then the detach: the insert exit gets its old target
                 // back, the removing exit again points at the step, and the step's primary exit
                 // gets its old successor back.
-                this.insertConnection.Exit.A(this.insertConnection.Step); // reconnect the old structure as it was before the first remove
-                this.removeConnection.Exit.A(this.step);
+                this.insertConnection.Exit.Connect(this.insertConnection.Step); // reconnect the old structure as it was before the first remove
+                this.removeConnection.Exit.Connect(this.step);
 
                 // Restore inputs to beginning of removed action
-                this.step.PrimaryExit.A(this.removeConnection.Step);
+                this.step.PrimaryExit.Connect(this.removeConnection.Step);
             }
         }
 
@@ -1986,7 +1986,7 @@ namespace Definitions
 
             internal bool IsNotExcluded(Connector candidateChoice)
             {
-                return !System.Linq.Enumerable.Contains(this.Excluded, candidateChoice.DkO);
+                return !System.Linq.Enumerable.Contains(this.Excluded, candidateChoice.Owner);
             }
         }
 
@@ -2146,7 +2146,7 @@ namespace Definitions
                             ModelStep step = this.Process.GetSteps()[index];
                             if (step != null)
                             {
-                                pending.Connection.A(step);
+                                pending.Connection.Connect(step);
                             }
                         }
                     }

@@ -16,10 +16,11 @@ using Tables;
 using Xml;
 using System;
 using System.Collections.Generic;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Definitions
 {
-    class ProcessElement2 : ElementDefinition
+    class ProcessElement2 : Hosting.ElementDefinition
     {
         /// <summary>
         /// Schema name of the input argument's state reference property, kept as a constant so
@@ -251,19 +252,19 @@ namespace Definitions
         /// </summary>
         [FunctionNamespace("TokensInProcess", 16)]
         [ElementFunction("TokensInProcess")]
-        public static double GetTokensInProcess(ElementRunSpace element, ExecutionContext generalInfo) => GetNumberItems(element, generalInfo);
+        public static double GetTokensInProcess(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo) => GetNumberItems(element, generalInfo);
         [ElementFunction("TokensInProcess.NumberItems")]
-        public static double GetNumberItems(ElementRunSpace element, ExecutionContext generalInfo) => (element as StepSequence).TokenCount();
+        public static double GetNumberItems(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo) => (element as StepSequence).TokenCount();
         [ElementFunction("TokensInProcess.FirstItem", ElementReferenceReturnType = typeof(TokenDefinition))]
-        public static ExpressionValue GetFirstItem(ElementRunSpace element, ExecutionContext generalInfo) => (ExpressionValue)(ElementRunSpace)(element as StepSequence).FirstToken();
+        public static ExpressionValue GetFirstItem(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo) => (ExpressionValue)(LogExpressions.ElementRunSpace)(element as StepSequence).FirstToken();
         [ElementFunction("TokensInProcess.LastItem", ElementReferenceReturnType = typeof(TokenDefinition))]
-        public static ExpressionValue GetLastItem(ElementRunSpace element, ExecutionContext generalInfo) => (ExpressionValue)(ElementRunSpace)(element as StepSequence).LastToken();
+        public static ExpressionValue GetLastItem(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo) => (ExpressionValue)(LogExpressions.ElementRunSpace)(element as StepSequence).LastToken();
         /// <summary>
         /// The index is 1-based and truncated toward zero, so 2.9 reads as 2. Out of range returns
         /// an empty element reference unless strict reference mode is on, in which case it throws.
         /// </summary>
         [ElementFunction("TokensInProcess.ItemAtIndex", new string[] { "index" }, ElementReferenceReturnType = typeof(TokenDefinition))]
-        public static ExpressionValue GetItemAtIndex(ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
+        public static ExpressionValue GetItemAtIndex(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
         {
             var list = element as StepSequence;
             int num = (int)parameters[0].GetNumber();
@@ -271,28 +272,28 @@ namespace Definitions
             // Valid range is 1..TokenCount, so an empty process always fails this check.
             if (list.TokenCount() < num || num < 1)
             {
-                if (!(list as ElementRunSpace).GetRunContext().IsStrictReferenceMode())
+                if (!(list as LogExpressions.ElementRunSpace).GetRunContext().IsStrictReferenceMode())
                     return ExpressionValue.ElementValue;
 
                 throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), list.HierarchicalName + ".TokensInProcess.ItemAtIndex"));
             }
 
             // Converts the 1-based index to the 0-based storage position.
-            return (ExpressionValue)(ElementRunSpace)list.GetTokenAt(num - 1);
+            return (ExpressionValue)(LogExpressions.ElementRunSpace)list.GetTokenAt(num - 1);
         }
         /// <summary>
         /// Returns the 1-based position, or 0 when the argument is not a token. A token not in the
         /// process yields IndexOfToken + 1, which is 0 if IndexOfToken returns -1.
         /// </summary>
         [ElementFunction("TokensInProcess.IndexOfItem", new string[] { "token" })]
-        public static double GetIndexOfItem(ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
+        public static double GetIndexOfItem(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
         {
             var token = parameters[0].GetElement() as TokenRunSpace2;
 
             return token != null ? (element as StepSequence).IndexOfToken(token) + 1 : 0;
         }
         [ElementFunction("TokensInProcess.Contains", new string[] { "token" })]
-        public static double ContainsToken(ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
+        public static double ContainsToken(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
         {
             var token = parameters[0].GetElement() as TokenRunSpace2;
 
@@ -304,7 +305,7 @@ namespace Definitions
         /// A token counts as blocked when at least one waiter is queued on it.
         /// </summary>
         [ElementFunction("TokensInProcess.NumberBlocked")]
-        public static double GetNumberBlocked(ElementRunSpace element, ExecutionContext generalInfo)
+        public static double GetNumberBlocked(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo)
         {
             var list = element as StepSequence;
             int num = 0;
@@ -325,7 +326,7 @@ namespace Definitions
         /// ItemAtIndex, a bad startIndex always throws, even outside strict mode.
         /// </summary>
         [ElementFunction("TokensInProcess.FirstItemFor", new string[] { "object", "task", "startIndex" }, ElementReferenceReturnType = typeof(TokenDefinition))]
-        public static ExpressionValue GetFirstItemFor(ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
+        public static ExpressionValue GetFirstItemFor(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
         {
             var list = element as StepSequence;
             var itemToMatch = parameters[0].GetElement() as ObjectRunSpace;
@@ -344,14 +345,14 @@ namespace Definitions
                 token = token.NextToken();
             }
 
-            return (ExpressionValue)(ElementRunSpace)token;
+            return (ExpressionValue)(LogExpressions.ElementRunSpace)token;
         }
         /// <summary>
         /// Scans backward from startIndex toward the first token. Pass TokenCount as startIndex to
         /// search the whole list.
         /// </summary>
         [ElementFunction("TokensInProcess.LastItemFor", new string[] { "object", "task", "startIndex" }, ElementReferenceReturnType = typeof(TokenDefinition))]
-        public static ExpressionValue GetLastItemFor(ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
+        public static ExpressionValue GetLastItemFor(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
         {
             var list = element as StepSequence;
             var itemToMatch = parameters[0].GetElement() as ObjectRunSpace;
@@ -368,7 +369,7 @@ namespace Definitions
                 token = token.PreviousToken();
             }
 
-            return (ExpressionValue)(ElementRunSpace)token;
+            return (ExpressionValue)(LogExpressions.ElementRunSpace)token;
         }
 
         protected override IEnumerable<ITableSource> BuildExpressionResultCollectionProviders()
@@ -381,9 +382,9 @@ namespace Definitions
         /// TokensInProcess.NumberItems.
         /// </summary>
         [DeprecatedElementFunction("NumberTokensInProcess")]
-        public static double CountTokensInProcess(ElementRunSpace element, ExecutionContext generalInfo) => (element as StepSequence).TokenCount();
+        public static double CountTokensInProcess(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo) => (element as StepSequence).TokenCount();
         [DeprecatedElementFunction("TokensInProcess.NumberLinkedToTask", new string[] { "task" })]
-        public static double CountLinkedToTask(ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
+        public static double CountLinkedToTask(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
         {
             var list = element as StepSequence;
             var taskToMatch = parameters[0].GetTask();
@@ -404,7 +405,7 @@ namespace Definitions
         /// with a pending transfer are excluded.
         /// </summary>
         [DeprecatedElementFunction("TokensInProcess.NumberLinkedToObject", new string[] { "object", "includeTasks" })]
-        public static double CountLinkedToObject(ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
+        public static double CountLinkedToObject(LogExpressions.ElementRunSpace element, ExecutionContext generalInfo, ExpressionValue[] parameters)
         {
             var list = element as StepSequence;
             var itemToMatch = parameters[0].GetElement() as ObjectRunSpace;

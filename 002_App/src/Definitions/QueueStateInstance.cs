@@ -12,7 +12,7 @@ internal class QueueStateInstance<T> : QueueStateInstanceBase
     {
     }
 
-    public override StateInstance CreateStateRunSpace(ElementRunSpace runSpace)
+    public override StateInstance CreateStateRunSpace(LogExpressions.ElementRunSpace runSpace)
     {
         return new QueueState<T>(this, runSpace);
     }

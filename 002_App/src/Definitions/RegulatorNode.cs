@@ -21,9 +21,13 @@ using Storage;
 using Support;
 using Tables;
 using Textures;
+using TransferRequest = Bindings.TransferRequest;
+using RegulatorElement2 = Resources2.RegulatorElement2;
+using ExecutionContext = Calendars.ExecutionContext;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Definitions {
-    internal class RegulatorNode : ElementRunSpace {
+    internal class RegulatorNode : LogExpressions.ElementRunSpace {
         private RegulatorElement2 regulatorDefinition;
         private bool isResettingFlows;
         private CalendarEvent allocationUpdateEvent;
@@ -2181,7 +2185,7 @@ namespace Definitions {
                 mergeAllocationRule = (Dorvetec.DorvetecEnums.RegulatorMergeAllocationRule)regulatorDefinition.GetFlowMergeAllocationRule().A((ExecutionContext)this, ParentRunSpace);
                 MaxFlowRateInput().SetValue((double)regulatorDefinition.GetInitialMaximumFlowRate().F(this, ParentRunSpace));
                 OutputYieldInput().SetValue((double)regulatorDefinition.GetInitialOutputYieldFactor().F(this, ParentRunSpace));
-                ExpressionValueInput().ExpressionValue = (ExpressionValue)(ElementRunSpace)ElementResolver.ResolveSpecificElement<TravelingEntity>((ExecutionContext)this, (PropertyInstance)regulatorDefinition.GetInitialDesiredOutputEntityType(), true, false);
+                ExpressionValueInput().ExpressionValue = (ExpressionValue)(LogExpressions.ElementRunSpace)ElementResolver.ResolveSpecificElement<TravelingEntity>((ExecutionContext)this, (PropertyInstance)regulatorDefinition.GetInitialDesiredOutputEntityType(), true, false);
                 EnabledInput().SetValue(regulatorDefinition.GetInitiallyEnabled().F(this, ParentRunSpace).A() > 0d);
             }
             if (resetStatistics) {

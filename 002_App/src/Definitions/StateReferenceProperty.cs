@@ -22,7 +22,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
         SetIndexDefaults(new Bindings.DefaultIndexCollection(this));
         referenceType = Dorvetec.DorvetecEnums.StateReferenceType.None;
         // A new property starts with no state chosen and picks its value from a list.
-        DefaultValueText = NullString;
+        DefaultString = NullString;
         DataFormat = Dorvetec.DataFormat.List;
         isAssignable = false;
     }

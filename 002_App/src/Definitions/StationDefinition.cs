@@ -5,7 +5,7 @@ namespace Definitions
 	/// which properties and states are added is relied on by index elsewhere, both here and in
 	/// StationElement.
 	/// </summary>
-	class StationDefinition : LogExpressions.ElementDefinition
+	class StationDefinition : Hosting.ElementDefinition
 	{
 		/// <summary>
 		/// Name of the contents queue state. StateForBinding also reaches this state by its
@@ -23,46 +23,46 @@ namespace Definitions
 			// stays hidden until the rule is changed.
 			Storage.EnumProperty entryRankingRule = new Storage.EnumProperty("EntryRankingRule", typeof(Dorvetec.DorvetecEnums.QueueRanking)) { DisplayName = global::Localization.ResourceStrings.StationEntryRankingRuleDisplayName(), Description = global::Localization.ResourceStrings.StationEntryRankingRuleDescription(), CategoryName = global::Localization.ResourceStrings.ProcessLogicCategory(), DefaultString = Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut.ToString() };
 			Storage.ExpressionProperty entryRankingExpression = new Storage.ExpressionProperty("EntryRankingExpression") { DisplayName = global::Localization.ResourceStrings.StationEntryRankingExpressionDisplayName(), Description = global::Localization.ResourceStrings.StationEntryRankingExpressionDescription(), ParentProperty = entryRankingRule, DefaultString = "Entity.Priority" };
-			entryRankingExpression.SwitchNumericProperty = entryRankingRule;
+			entryRankingExpression.SwitchProperty = entryRankingRule;
 			entryRankingExpression.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.GreaterThan;
 			// entryRankingExpression is shown only while the entry ranking rule's numeric value is
 			// greater than 1. If the enum members are reordered, this threshold must move with
 			// them.
-			entryRankingExpression.SetSwitchNumericValue(1d);
+			entryRankingExpression.SetSwitchValue(1d);
 			Properties.SelectionRuleProperty entryDynamicSelectionRule = new Properties.SelectionRuleProperty("EntryDynamicSelectionRule") { DisplayName = global::Localization.ResourceStrings.StationEntryDynamicSelectionRuleDisplayName(), Description = global::Localization.ResourceStrings.StationEntryDynamicSelectionRuleDescription(), CategoryName = global::Localization.ResourceStrings.ProcessLogicCategory() };
 			Storage.EnumProperty balkEnteringDecisionType = new Storage.EnumProperty("BalkEnteringDecisionType", typeof(Dorvetec.DorvetecEnums.BalkEnteringDecisionType)) { DisplayName = global::Localization.ResourceStrings.StationBalkEnteringDecisionTypeDisplayName(), Description = global::Localization.ResourceStrings.StationBalkEnteringDecisionTypeDescription(), CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategory(), DefaultString = Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Never.ToString() };
 			Storage.ExpressionProperty balkConditionOrProbability = new Storage.ExpressionProperty("BalkConditionOrProbability") { DisplayName = global::Localization.ResourceStrings.StationBalkConditionOrProbabilityDisplayName(), Description = global::Localization.ResourceStrings.StationBalkConditionOrProbabilityDescription(), ParentProperty = balkEnteringDecisionType, DefaultString = "0.0" };
-			balkConditionOrProbability.SwitchNumericProperty = balkEnteringDecisionType;
+			balkConditionOrProbability.SwitchProperty = balkEnteringDecisionType;
 			balkConditionOrProbability.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.GreaterThan;
 			// balkConditionOrProbability is shown only while the balk decision type's numeric
 			// value is greater than 1.
-			balkConditionOrProbability.SetSwitchNumericValue(1d);
+			balkConditionOrProbability.SetSwitchValue(1d);
 			LogExpressions.ElementReferenceProperty onBalkedEnteringProcess = new LogExpressions.ElementReferenceProperty("OnBalkedEnteringProcess", typeof(ProcessElement)) { DisplayName = global::Localization.ResourceStrings.StationOnBalkedEnteringProcessDisplayName(), Description = global::Localization.ResourceStrings.StationOnBalkedEnteringProcessDescription(), ParentProperty = balkEnteringDecisionType, DefaultString = string.Empty, RequiredValue = false };
-			onBalkedEnteringProcess.SwitchNumericProperty = balkEnteringDecisionType;
+			onBalkedEnteringProcess.SwitchProperty = balkEnteringDecisionType;
 			onBalkedEnteringProcess.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqual;
 			// The balk process is offered for every balk decision type whose numeric value is not
 			// 0.
-			onBalkedEnteringProcess.SetSwitchNumericValue(0d);
+			onBalkedEnteringProcess.SetSwitchValue(0d);
 			// The balk process is run without input arguments or return values, so the process
 			// picker must not offer them.
 			onBalkedEnteringProcess.allowProcessInputArguments = false;
 			onBalkedEnteringProcess.allowProcessReturnValues = false;
 			Storage.EnumProperty redirectLocationType = new Storage.EnumProperty("RedirectLocationType", typeof(Dorvetec.DorvetecEnums.StationRedirectLocationType)) { DisplayName = global::Localization.ResourceStrings.StationRedirectLocationTypeDisplayName(), Description = global::Localization.ResourceStrings.StationRedirectLocationTypeDescription(), CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategory(), DefaultString = Dorvetec.DorvetecEnums.StationRedirectLocationType.None.ToString() };
 			LogExpressions.ElementReferenceProperty redirectStationName = new LogExpressions.ElementReferenceProperty("RedirectStationName", typeof(StationElement)) { DisplayName = global::Localization.ResourceStrings.StationRedirectStationNameDisplayName(), Description = global::Localization.ResourceStrings.StationRedirectStationNameDescription(), ParentProperty = redirectLocationType, DefaultString = string.Empty, RequiredValue = false };
-			redirectStationName.SwitchNumericProperty = redirectLocationType;
+			redirectStationName.SwitchProperty = redirectLocationType;
 			redirectStationName.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
 			// The redirect station reference is shown only when the redirect type's numeric value
 			// equals 1. The external node reference below uses 2.
-			redirectStationName.SetSwitchNumericValue(1d);
-			ModelElements.ExternalNodeProperty redirectExternalNodeName = new ModelElements.ExternalNodeProperty("RedirectExternalNodeName") { DisplayName = global::Localization.ResourceStrings.StationRedirectExternalNodeNameDisplayName(), Description = global::Localization.ResourceStrings.StationRedirectExternalNodeNameDescription(), ParentProperty = redirectLocationType, DefaultString = string.Empty, RequiredValue = false, SwitchNumericProperty = redirectLocationType, SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal };
-			redirectExternalNodeName.SetSwitchNumericValue(2d);
+			redirectStationName.SetSwitchValue(1d);
+			ModelElements.ExternalNodeProperty redirectExternalNodeName = new ModelElements.ExternalNodeProperty("RedirectExternalNodeName") { DisplayName = global::Localization.ResourceStrings.StationRedirectExternalNodeNameDisplayName(), Description = global::Localization.ResourceStrings.StationRedirectExternalNodeNameDescription(), ParentProperty = redirectLocationType, DefaultString = string.Empty, RequiredValue = false, SwitchProperty = redirectLocationType, SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal };
+			redirectExternalNodeName.SetSwitchValue(2d);
 			Storage.EnumProperty contentsRankingRule = new Storage.EnumProperty("ContentsRankingRule", typeof(Dorvetec.DorvetecEnums.QueueRanking)) { DisplayName = global::Localization.ResourceStrings.StationContentsRankingRuleDisplayName(), Description = global::Localization.ResourceStrings.StationContentsRankingRuleDescription(), CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategory(), DefaultString = Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut.ToString() };
 			Storage.ExpressionProperty contentsRankingExpression = new Storage.ExpressionProperty("ContentsRankingExpression") { DisplayName = global::Localization.ResourceStrings.StationContentsRankingExpressionDisplayName(), Description = global::Localization.ResourceStrings.StationContentsRankingExpressionDescription(), ParentProperty = contentsRankingRule, DefaultString = "Entity.Priority" };
-			contentsRankingExpression.SwitchNumericProperty = contentsRankingRule;
+			contentsRankingExpression.SwitchProperty = contentsRankingRule;
 			contentsRankingExpression.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.GreaterThan;
 			// The contents ranking expression follows the same "greater than 1" rule as the entry
 			// ranking expression.
-			contentsRankingExpression.SetSwitchNumericValue(1d);
+			contentsRankingExpression.SetSwitchValue(1d);
 			// Each row of this repeating group is one renege trigger, and its child properties are
 			// defined below.
 			ModelElements.RepeatingPropertyDefinition renegeTriggers = new ModelElements.RepeatingPropertyDefinition("RenegeTriggers", this) { DisplayName = global::Localization.ResourceStrings.StationRenegeTriggersDisplayName(), Description = global::Localization.ResourceStrings.StationRenegeTriggersDescription(), CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategory(), RequiredValue = false };
@@ -83,20 +83,20 @@ namespace Definitions
 			renegeWaitDuration.SetUnitType(ModelElements.NumericProperty.NumericPropertyUnitType.Time);
 			// Sub-type 0 is the default time unit for the renege wait duration.
 			renegeWaitDuration.SetDefaultUnitSubType(0);
-			renegeWaitDuration.SwitchNumericProperty = renegeTriggerType;
+			renegeWaitDuration.SwitchProperty = renegeTriggerType;
 			renegeWaitDuration.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
 			// The wait duration applies only when the trigger type's numeric value is 0, which is
 			// the OnWaitDuration default. The event name below applies only at value 1.
-			renegeWaitDuration.SetSwitchNumericValue(0d);
-			LogExpressions.StringProperty renegeTriggeringEventName = new LogExpressions.StringProperty("RenegeTriggeringEventName") { DisplayName = global::Localization.ResourceStrings.StationRenegeTriggeringEventNameDisplayName(), Description = global::Localization.ResourceStrings.StationRenegeTriggeringEventNameDescription(), CategoryName = basicGroup.Name, DefaultString = string.Empty, RequiredValue = false, SwitchNumericProperty = renegeTriggerType, SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal };
-			renegeTriggeringEventName.SetSwitchNumericValue(1d);
+			renegeWaitDuration.SetSwitchValue(0d);
+			LogExpressions.StringProperty renegeTriggeringEventName = new LogExpressions.StringProperty("RenegeTriggeringEventName") { DisplayName = global::Localization.ResourceStrings.StationRenegeTriggeringEventNameDisplayName(), Description = global::Localization.ResourceStrings.StationRenegeTriggeringEventNameDescription(), CategoryName = basicGroup.Name, DefaultString = string.Empty, RequiredValue = false, SwitchProperty = renegeTriggerType, SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal };
+			renegeTriggeringEventName.SetSwitchValue(1d);
 			Storage.EnumProperty renegeDecisionType = new Storage.EnumProperty("RenegeDecisionType", typeof(Dorvetec.DorvetecEnums.RenegeDecisionType)) { DisplayName = global::Localization.ResourceStrings.StationRenegeDecisionTypeDisplayName(), Description = global::Localization.ResourceStrings.StationRenegeDecisionTypeDescription(), CategoryName = basicGroup.Name, DefaultString = Dorvetec.DorvetecEnums.RenegeDecisionType.Always.ToString() };
 			Storage.ExpressionProperty renegeConditionOrProbability = new Storage.ExpressionProperty("RenegeConditionOrProbability") { DisplayName = global::Localization.ResourceStrings.StationRenegeConditionOrProbabilityDisplayName(), Description = global::Localization.ResourceStrings.StationRenegeConditionOrProbabilityDescription(), ParentProperty = renegeDecisionType, DefaultString = "0.0" };
-			renegeConditionOrProbability.SwitchNumericProperty = renegeDecisionType;
+			renegeConditionOrProbability.SwitchProperty = renegeDecisionType;
 			renegeConditionOrProbability.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqual;
 			// The renege condition or probability is shown only when the renege decision type's
 			// numeric value is not 0.
-			renegeConditionOrProbability.SetSwitchNumericValue(0d);
+			renegeConditionOrProbability.SetSwitchValue(0d);
 			LogExpressions.ElementReferenceProperty onRenegedProcess = new LogExpressions.ElementReferenceProperty("OnRenegedProcess", typeof(ProcessElement)) { DisplayName = global::Localization.ResourceStrings.StationOnRenegedProcessDisplayName(), Description = global::Localization.ResourceStrings.StationOnRenegedProcessDescription(), CategoryName = basicGroup.Name, DefaultString = string.Empty, RequiredValue = false, allowProcessInputArguments = false, allowProcessReturnValues = false };
 			Storage.EnumProperty renegeTriggerStartBoundary = new Storage.EnumProperty("RenegeTriggerStartBoundary", typeof(Dorvetec.DorvetecEnums.RenegeTriggerStartBoundary)) { DisplayName = global::Localization.ResourceStrings.StationRenegeTriggerStartBoundaryDisplayName(), Description = global::Localization.ResourceStrings.StationRenegeTriggerStartBoundaryDescription(), CategoryName = advancedGroup.Name, DefaultString = Dorvetec.DorvetecEnums.RenegeTriggerStartBoundary.WhenEnteringContents.ToString() };
 			renegeTriggers.Definitions.Add(renegeTriggerType);
@@ -175,7 +175,7 @@ namespace Definitions
 		/// </summary>
 		public static StationElement FindDefinition(string name, Constraints.ServiceContainer services)
 		{
-			return (StationElement)LogExpressions.ElementDefinition.GetCachedDefinition(typeof(StationDefinition), services).CreateInstance(name);
+			return (StationElement)Hosting.ElementDefinition.GetCachedDefinition(typeof(StationDefinition), services).CreateInstance(name);
 		}
 
 		//-----------------

@@ -136,7 +136,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             LogExpressions.EntryPointPropertyInstance entryPoint;
             if (step.PrimaryExit != null)
             {
-                entryPoint = step.PrimaryExit.GetEntryPoint();
+                entryPoint = step.PrimaryExit.Target;
                 if (entryPoint != null)
                 {
                     this.exitRoutes[i].primaryExit = entryPoint.entryPoint;
@@ -145,7 +145,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
 
             if (step.AlternateExit != null)
             {
-                entryPoint = step.AlternateExit.GetEntryPoint();
+                entryPoint = step.AlternateExit.Target;
                 if (entryPoint != null)
                 {
                     this.exitRoutes[i].alternateExit = entryPoint.entryPoint;
@@ -829,7 +829,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         var result = new Expressions2.ExpressionValue[rows.Count];
         for (int i = 0; i < result.Length; i++)
         {
-            Properties2.PropertyInstance.ExpressionValue value = rows[i][2].Evaluate(token, token.ParentRunSpace);
+            Expressions2.ExpressionValue value = rows[i][2].Evaluate(token, token.ParentRunSpace);
             result[i] = value.Value;
         }
 

@@ -12,27 +12,27 @@ namespace Definitions
     /// <summary>
     /// StatesDefinition class, defines table states.
     /// </summary>
-    internal class TableStateDefinition : ElementDefinition
+    internal class TableStateDefinition : Hosting.ElementDefinition
     {
         /// <summary>
         /// Shared by all table-state definitions in the process, so each gets a distinct suffix
         /// such as TableStatesDefinition0, TableStatesDefinition1. The increment is not atomic.
         /// </summary>
         private static int instanceCounter = 0;
-        private TableModel table;
+        private Tables.TableModel table;
 
         private static int NextInstanceNumber()
         {
             return instanceCounter++;
         }
 
-        public TableStateDefinition(TableModel y)
+        public TableStateDefinition(Tables.TableModel y)
             : base("TableStatesDefinition" + NextInstanceNumber().ToString(), y.au().Parent.Context)
         {
             this.table = y;
         }
 
-        internal TableModel GetParentElement()
+        internal Tables.TableModel GetParentElement()
         {
             return this.table;
         }
@@ -53,7 +53,7 @@ namespace Definitions
             get { return typeof(ElementRunSpace); }
         }
 
-        public override ElementDefinition DefaultDefinition
+        public override Hosting.ElementDefinition DefaultDefinition
         {
             // A table-state definition is its own default; no separate definition is looked up.
             get { return this; }

@@ -20,6 +20,7 @@ using System.Drawing;
 using System.Xml;
 using Storage;
 using Xml;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Definitions
 {
@@ -27,7 +28,7 @@ namespace Definitions
     /// Token kind owned by an object definition; one shared default per service container is
     /// reached through GetDefinition, and named tokens are made with Create.
     /// </summary>
-    internal class TokenDefinition : ElementDefinition, IItemDescriptor, IHasListData, IOwnedByBag, INotifyPropertyChanged, ISearchableItem
+    internal class TokenDefinition : Hosting.ElementDefinition, IItemDescriptor, IHasListData, IOwnedByBag, INotifyPropertyChanged, ISearchableItem
     {
         public static readonly string DefaultTokenTypeName = "Token";
         public static readonly Guid DefaultTokenId = new Guid("08106CA5-0813-4514-AD74-104AAA9F3088");
@@ -40,7 +41,7 @@ namespace Definitions
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public override ElementDefinition DefaultDefinition
+        public override Hosting.ElementDefinition DefaultDefinition
         {
             get
             {
@@ -126,13 +127,13 @@ namespace Definitions
         /// the token is created, not from the model clock.
         /// </summary>
         [ElementFunction("TimeCreated", UnitType = Dorvetec.DorvetecEnums.UnitType.Time)]
-        public static double GetTimeCreated(ElementRunSpace element, ExecutionContext context)
+        public static double GetTimeCreated(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             return ((TokenRunSpace2)element).GetCurrentTime();
         }
 
         [ElementFunction("TimeInProcess", UnitType = Dorvetec.DorvetecEnums.UnitType.Time)]
-        public static double GetTimeInProcess(ElementRunSpace element, ExecutionContext context)
+        public static double GetTimeInProcess(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             // Elapsed time since creation: a token created at 3.0 and read at 10.5 gives 7.5, in
@@ -141,26 +142,26 @@ namespace Definitions
         }
 
         [ElementFunction("AssociatedObject", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
-        public static ExpressionValue GetAssociatedObject(ElementRunSpace element, ExecutionContext context)
+        public static ExpressionValue GetAssociatedObject(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             return ((TokenRunSpace2)element).ParentOverride;
         }
 
         [ElementFunction("ContextObject", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
-        public static ExpressionValue GetContextObject(ElementRunSpace element, ExecutionContext context)
+        public static ExpressionValue GetContextObject(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             return ((TokenRunSpace2)element).DataSourceParent;
         }
 
         [FunctionNamespace("SeizedResources", 7)]
         [ElementFunction("SeizedResources")]
-        public static double GetSeizedResources(ElementRunSpace element, ExecutionContext context)
+        public static double GetSeizedResources(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             return GetSeizedResourceCount(element, context);
         }
 
         [ElementFunction("SeizedResources.NumberItems")]
-        public static double GetSeizedResourceCount(ElementRunSpace element, ExecutionContext context)
+        public static double GetSeizedResourceCount(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             var items = ((TokenRunSpace2)element).GetRunContext();
             // A null seize list counts as zero items rather than an error.
@@ -168,7 +169,7 @@ namespace Definitions
         }
 
         [ElementFunction("SeizedResources.FirstItem", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
-        public static ExpressionValue GetFirstSeizedResource(ElementRunSpace element, ExecutionContext context)
+        public static ExpressionValue GetFirstSeizedResource(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             var items = ((TokenRunSpace2)element).GetRunContext();
             // First and last item return null for an empty or missing list, so expressions receive
@@ -177,7 +178,7 @@ namespace Definitions
         }
 
         [ElementFunction("SeizedResources.LastItem", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
-        public static ExpressionValue GetLastSeizedResource(ElementRunSpace element, ExecutionContext context)
+        public static ExpressionValue GetLastSeizedResource(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             var items = ((TokenRunSpace2)element).GetRunContext();
             return items != null && items.Count > 0 ? items[items.Count - 1].GetOrigin() : null;
@@ -187,7 +188,7 @@ namespace Definitions
         {
             "index"
         }, ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
-        public static ExpressionValue GetSeizedResourceAtIndex(ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
+        public static ExpressionValue GetSeizedResourceAtIndex(LogExpressions.ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             // The index is one-based and the cast to int truncates toward zero, so 2.9 reads item
@@ -200,7 +201,7 @@ namespace Definitions
             {
                 // Whether a bad index throws or quietly returns an empty element value depends on
                 // the run's error-reporting setting.
-                if (((ElementRunSpace)token).GetRunContext().ShouldReportRuntimeErrors())
+                if (((LogExpressions.ElementRunSpace)token).GetRunContext().ShouldReportRuntimeErrors())
                 {
                     throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "SeizedResources.ItemAtIndex"));
                 }
@@ -216,7 +217,7 @@ namespace Definitions
         {
             "resource"
         })]
-        public static double GetSeizedResourceIndex(ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
+        public static double GetSeizedResourceIndex(LogExpressions.ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             ObjectRunSpace resource = arguments[0].GetElement() as ObjectRunSpace;
@@ -239,7 +240,7 @@ namespace Definitions
         {
             "resource"
         })]
-        public static double ContainsSeizedResource(ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
+        public static double ContainsSeizedResource(LogExpressions.ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             ObjectRunSpace resource = arguments[0].GetElement() as ObjectRunSpace;
@@ -251,7 +252,7 @@ namespace Definitions
         {
             "resource"
         })]
-        public static double GetCapacitySeizedOf(ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
+        public static double GetCapacitySeizedOf(LogExpressions.ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             ObjectRunSpace resource = arguments[0].GetElement() as ObjectRunSpace;
@@ -273,7 +274,7 @@ namespace Definitions
         {
             "type"
         })]
-        public static double GetAggregateEfficiency(ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
+        public static double GetAggregateEfficiency(LogExpressions.ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             // The numeric argument is truncated and cast straight to the enum; a value outside its
@@ -283,38 +284,38 @@ namespace Definitions
         }
 
         [ElementFunction("Task", ExpressionResultTypeHint = Dorvetec.ExpressionResultType.TaskReference)]
-        public static ExpressionValue GetTask(ElementRunSpace element, ExecutionContext context)
+        public static ExpressionValue GetTask(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             return ((TokenRunSpace2)element).GetPendingTransfer();
         }
 
         [ElementFunction("MaterialOrderDetail", ExpressionResultTypeHint = Dorvetec.ExpressionResultType.StockReplenishmentOrderReference)]
-        public static ExpressionValue GetMaterialOrderDetail(ElementRunSpace element, ExecutionContext context)
+        public static ExpressionValue GetMaterialOrderDetail(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             return ((TokenRunSpace2)element).MaterialOrderDetail;
         }
 
         [DeprecatedElementFunction("TableRow")]
-        public static double GetTableRow(ElementRunSpace element, ExecutionContext context)
+        public static double GetTableRow(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             // The row index is stored zero-based and shown one-based, so the first row reads as 1.
             return ((TokenRunSpace2)element).tableRowReferences.GetCurrentRowIndex() + 1;
         }
 
         [DeprecatedElementFunction("TableRowCount")]
-        public static double GetTableRowCount(ElementRunSpace element, ExecutionContext context)
+        public static double GetTableRowCount(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             return ((TokenRunSpace2)element).tableRowReferences.GetRowCount();
         }
 
         [DeprecatedElementFunction("HasAssociatedObject")]
-        public static double HasAssociatedObject(ElementRunSpace element, ExecutionContext context)
+        public static double HasAssociatedObject(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             return ((TokenRunSpace2)element).ParentOverride == null ? 0 : 1;
         }
 
         [DeprecatedElementFunction("TaskInfo.Name")]
-        public static ExpressionValue GetTaskName(ElementRunSpace element, ExecutionContext context)
+        public static ExpressionValue GetTaskName(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             // Without a pending task the name is empty and the ID number below is -1, so
@@ -323,20 +324,20 @@ namespace Definitions
         }
 
         [DeprecatedElementFunction("TaskInfo.IDNumber")]
-        public static double GetTaskIdNumber(ElementRunSpace element, ExecutionContext context)
+        public static double GetTaskIdNumber(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             return (token.GetPendingTransfer() != null) ? token.GetPendingTransfer().GetIdNumber() : -1;
         }
 
         [DeprecatedElementFunction("TaskInfo.AssociatedObject", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
-        public static ExpressionValue GetTaskAssociatedObject(ElementRunSpace element, ExecutionContext context)
+        public static ExpressionValue GetTaskAssociatedObject(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             return ((TokenRunSpace2)element).GetPendingTransfer()?.GetOwnerInfo().GetAssociatedObject();
         }
 
         [DeprecatedElementFunction("TaskInfo.TimeStarted", UnitType = Dorvetec.DorvetecEnums.UnitType.Time)]
-        public static double GetTaskTimeStarted(ElementRunSpace element, ExecutionContext context)
+        public static double GetTaskTimeStarted(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             if (token.GetPendingTransfer() == null)
@@ -348,13 +349,13 @@ namespace Definitions
         }
 
         [DeprecatedElementFunction("TaskInfo.SeizedResources")]
-        public static double GetTaskSeizedResources(ElementRunSpace element, ExecutionContext context)
+        public static double GetTaskSeizedResources(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             return GetTaskSeizedResourceCount(element, context);
         }
 
         [DeprecatedElementFunction("TaskInfo.SeizedResources.NumberItems")]
-        public static double GetTaskSeizedResourceCount(ElementRunSpace element, ExecutionContext context)
+        public static double GetTaskSeizedResourceCount(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             // The task variants mirror the token-level seize functions but read the pending task's
             // seize list; a missing task behaves like an empty list.
@@ -363,14 +364,14 @@ namespace Definitions
         }
 
         [DeprecatedElementFunction("TaskInfo.SeizedResources.FirstItem", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
-        public static ExpressionValue GetTaskFirstSeizedResource(ElementRunSpace element, ExecutionContext context)
+        public static ExpressionValue GetTaskFirstSeizedResource(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             var items = ((TokenRunSpace2)element).GetPendingTransfer()?.GetSeizedResources();
             return items != null && items.Count > 0 ? items[0].GetOrigin() : null;
         }
 
         [DeprecatedElementFunction("TaskInfo.SeizedResources.LastItem", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
-        public static ExpressionValue GetTaskLastSeizedResource(ElementRunSpace element, ExecutionContext context)
+        public static ExpressionValue GetTaskLastSeizedResource(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             var items = ((TokenRunSpace2)element).GetPendingTransfer()?.GetSeizedResources();
             return items != null && items.Count > 0 ? items[items.Count - 1].GetOrigin() : null;
@@ -380,7 +381,7 @@ namespace Definitions
         {
             "index"
         }, ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
-        public static ExpressionValue GetTaskSeizedResourceAtIndex(ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
+        public static ExpressionValue GetTaskSeizedResourceAtIndex(LogExpressions.ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             int index = (int)arguments[0].GetNumber();
@@ -388,7 +389,7 @@ namespace Definitions
             // Same one-based rule and error-reporting choice as SeizedResources.ItemAtIndex.
             if (resources == null || resources.Count < index || index < 1)
             {
-                if (((ElementRunSpace)token).GetRunContext().ShouldReportRuntimeErrors())
+                if (((LogExpressions.ElementRunSpace)token).GetRunContext().ShouldReportRuntimeErrors())
                 {
                     throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "TaskInfo.SeizedResources.ItemAtIndex"));
                 }
@@ -404,7 +405,7 @@ namespace Definitions
         {
             "resource"
         })]
-        public static double GetTaskSeizedResourceIndex(ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
+        public static double GetTaskSeizedResourceIndex(LogExpressions.ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             ObjectRunSpace resource = arguments[0].GetElement() as ObjectRunSpace;
@@ -417,7 +418,7 @@ namespace Definitions
         {
             "resource"
         })]
-        public static double TaskSeizedResourceContains(ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
+        public static double TaskSeizedResourceContains(LogExpressions.ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             ObjectRunSpace resource = arguments[0].GetElement() as ObjectRunSpace;
@@ -428,7 +429,7 @@ namespace Definitions
         {
             "resource"
         })]
-        public static double GetTaskCapacitySeizedOf(ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
+        public static double GetTaskCapacitySeizedOf(LogExpressions.ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             ObjectRunSpace resource = arguments[0].GetElement() as ObjectRunSpace;

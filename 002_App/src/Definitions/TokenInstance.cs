@@ -5,13 +5,13 @@ using Dorvetec.DorvetecEnums;
 
 namespace Definitions
 {
-    internal class TokenInstance : ModelElement
+    internal class TokenInstance : LogExpressions.ModelElement
     {
         public TokenInstance(TokenDefinition tokenDefinition, string name, ElementScope scope) : base(tokenDefinition, name, scope)
         {
         }
 
-        public override Hosting.ElementRunSpace CreateElementRunSpace(Storage.ObjectRunSpace parent, ModelRun run)
+        public override LogExpressions.ElementRunSpace CreateElementRunSpace(Storage.ObjectRunSpace parent, ModelRun run)
         {
             return new TokenRunSpace2(parent, run, this);
         }

@@ -19,13 +19,14 @@ using Textures;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Definitions
 {
     /// <summary>
     /// Represents a token.
     /// </summary>
-    internal class TokenRunSpace2 : ElementRunSpace, ITokenRunContext
+    internal class TokenRunSpace2 : LogExpressions.ElementRunSpace, ITokenRunContext
     {
         /// <summary>
         /// Fixed at construction from the run context's token number sequence, so Name stays the
@@ -41,7 +42,7 @@ namespace Definitions
         private readonly EventHandler<RunSpaceEventArgs> parentCompletedHandler;
         private StepSequence owner;
         /// <summary>The step with which this token is associated.</summary>
-        public ModelStep traceInfo;
+        public Tables.ModelStep traceInfo;
         private TaskNode pendingTask;
         private LotAllocation allocation;
         public readonly ReadOnlyListView<CalendarEvent> TokenView;
@@ -600,6 +601,16 @@ namespace Definitions
             }
         }
 
+        /// <summary>
+        /// The object set at activation, read without the free-list check of AssociatedObjectRunSpace;
+        /// setting it goes through AssociatedObjectRunSpace so the object's token list stays in step.
+        /// </summary>
+        public override ObjectRunSpace ParentOverride
+        {
+            get { return associatedObject; }
+            set { AssociatedObjectRunSpace = value; }
+        }
+
         public override ObjectRunSpace ContextObjectRunSpace
         {
             get
@@ -617,7 +628,7 @@ namespace Definitions
             }
         }
 
-        public override ModelElement MyElementInstance
+        public override LogExpressions.ModelElement MyElementInstance
         {
             get { return ElementDefinition; }
         }

@@ -9,8 +9,8 @@ namespace Definitions
 		public TransporterListDefinition(string name) : base(name)
 		{
 			// The default value is the null string and the value is shown as a list.
-			Cxv = NullString;
-			CYd = Dorvetec.DataFormat.List;
+			DefaultString = NullString;
+			DataFormat = Dorvetec.DataFormat.List;
 		}
 
 		#region IListPropertyDefinition Members

@@ -283,7 +283,7 @@ namespace Descriptors
                 // The path is recorded even when the archive entry cannot be opened; the report
                 // itself is added only when a stream comes back.
                 this.dataPaths[name] = dataPath;
-                using (Stream stream = context.b().OpenReadStream(dataPath))
+                using (Stream stream = context.Archive().OpenReadStream(dataPath))
                 {
                     if (stream != null)
                     {

@@ -10,6 +10,7 @@ using Properties;
 using Scheduling;
 using Storage;
 using Tables;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Descriptors
 {

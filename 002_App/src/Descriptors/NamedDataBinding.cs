@@ -16,6 +16,7 @@ using System.Linq;
 using System.Xml;
 using Tables;
 using Xml;
+using ObjectDefinition = Storage.ObjectDefinition;
 
 namespace Descriptors
 {

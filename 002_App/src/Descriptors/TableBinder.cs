@@ -19,6 +19,7 @@ using Tables;
 using ValueProviders;
 using Xml;
 using App.Experiments;
+using LicenseManager = Schedules.LicenseManager;
 
     /// <summary>
     /// Runtime instance of the Table object

@@ -15,6 +15,8 @@ using Xml;
 using GalteZa;
 using System.Collections;
 using System.ComponentModel;
+using BoundTable = Tables.BoundTable;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace Descriptors {
     internal class TableCollection : BindingList<BoundTable>, ITables, INamedDorvetecCollection<ITable>, IDorvetecCollection<ITable>, IEnumerable<ITable>, IEnumerable, INamedMutableDorvetecCollection<ITable>, IMutableDorvetecCollection<ITable> {
@@ -138,7 +140,7 @@ namespace Descriptors {
         /// </summary>
         public BoundTable CreateSequenceTable() {
             BoundTable table = CreateTable(definition.GetUniqueName("SequenceTable"), true);
-            table.GetModel().G(new DestinationPropertyDefinition("Sequence"));
+            table.GetModel().AddProperty(new DestinationPropertyDefinition("Sequence"));
             return table;
         }
 
@@ -464,7 +466,7 @@ namespace Descriptors {
         public ITable CreateOutputTable(string name) {
             if (!string.IsNullOrWhiteSpace(name)) {
                 string error = null;
-                if (!NameValidator.A(name, ref error)) {
+                if (!NameValidator.IsValidName(name, ref error)) {
                     throw new ArgumentException(error, "name");
                 }
                 if (this[name] != null) {
@@ -485,7 +487,7 @@ namespace Descriptors {
                     throw new ArgumentNullException("name");
                 }
                 if (name.Length == 0) {
-                    throw new ArgumentException(NameValidator.aTf, "name");
+                    throw new ArgumentException(NameValidator.EmptyNameMessage, "name");
                 }
                 foreach (BoundTable table in this) {
                     if (StringExtensions.IsSameIgnoreCaseAlt(table.Name, name)) {
@@ -512,7 +514,7 @@ namespace Descriptors {
         public ITable Create(string name) {
             if (!string.IsNullOrWhiteSpace(name)) {
                 string error = null;
-                if (!NameValidator.A(name, ref error)) {
+                if (!NameValidator.IsValidName(name, ref error)) {
                     throw new ArgumentException(error, "name");
                 }
                 if (this[name] != null) {

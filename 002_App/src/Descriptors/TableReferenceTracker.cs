@@ -10,6 +10,7 @@ using System.Buffers;
 using System.Collections.Generic;
 using System.Linq;
 using Tables;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Descriptors
 {

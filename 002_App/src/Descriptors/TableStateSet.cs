@@ -18,6 +18,8 @@ using Storage;
 using Tables;
 using ValueProviders;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ObjectDefinition = Storage.ObjectDefinition;
 
 namespace Descriptors
 {

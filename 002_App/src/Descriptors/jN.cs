@@ -8,6 +8,8 @@ using Nodes;
 using Storage;
 using Tables;
 using Textures;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Descriptors
 {

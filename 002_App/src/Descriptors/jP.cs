@@ -7,6 +7,7 @@ using LogExpressions;
 using Storage;
 using Tables;
 using static Descriptors.TableReferenceTracker;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Descriptors
 {

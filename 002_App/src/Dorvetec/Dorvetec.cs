@@ -980,6 +980,6 @@ namespace Visuals
     }
     internal interface IRenderableItem : global::App.Tools.IRestorable, global::App.Geometry.IPositionable, global::System.IEquatable<IRenderableItem>
     {
-        global::App.Tools.IDisplayContainer Shape { get; }
+        global::App.Tools.IDisplayContainer Parent { get; }
     }
 }

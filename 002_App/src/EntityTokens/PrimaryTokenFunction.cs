@@ -11,6 +11,7 @@ using Expressions2;
 using LogExpressions;
 using Resources2;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 
 
 /// <summary>

@@ -12,6 +12,7 @@ using ValueProviders;
 using LogExpressions;
 using Constraints;
 using ComponentExtensions;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace EntityTokens
 {

@@ -11,6 +11,7 @@ using Dorvetec.DorvetecEnums;
 using ValueProviders;
 using LogExpressions;
 using ComponentExtensions;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace EntityTokens
 {

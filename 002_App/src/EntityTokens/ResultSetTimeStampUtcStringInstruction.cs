@@ -12,6 +12,7 @@ using System.Globalization;
 using ValueProviders;
 using LogExpressions;
 using ComponentExtensions;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace EntityTokens
 {

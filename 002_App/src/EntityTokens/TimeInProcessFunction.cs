@@ -10,6 +10,7 @@ using Storage;
 using Expressions2;
 using LogExpressions;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 using UnitConversions = Calendars.UnitConversions;
 
 

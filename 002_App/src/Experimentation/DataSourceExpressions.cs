@@ -14,6 +14,9 @@ using PropertyGrid2;
 using EvlaRex.StatusObjects.DataSource;
 using Storage;
 using Xml;
+using ExpressionProperty = Buffers.ExpressionProperty;
+using ExecutionContext = Calendars.ExecutionContext;
+using ExpressionValueMode = Dorvetec.DorvetecEnums.ExpressionValueMode;
 
 #endregion
 

@@ -16,10 +16,11 @@ using System.Threading;
 using Tables;
 using Dorvetec;
 using RalnoNor;
+using Observation = ReplicationRunner.Observation;
 
 namespace Experimentation
 {
-    internal sealed partial class Experiment2 : ExperimentBase, IBindingList, ICollection, IEnumerable, IList, ITypedList, ICancelAddNew, IItemDescriptor, INotifyPropertyChanged, IBindingSource, IExperiment, IRunSetup, IExperimentControls, INamedDorvetecCollection<IExperimentControl>, IDorvetecCollection<IExperimentControl>, IEnumerable<IExperimentControl>, IExperimentResponses, INamedDorvetecCollection<IExperimentResponse>, IDorvetecCollection<IExperimentResponse>, IEnumerable<IExperimentResponse>, INamedMutableDorvetecCollection<IExperimentResponse>, IMutableDorvetecCollection<IExperimentResponse>, IExperimentConstraints, INamedDorvetecCollection<IExperimentConstraint>, IDorvetecCollection<IExperimentConstraint>, IEnumerable<IExperimentConstraint>, IScenarios, INamedDorvetecCollection<IScenario>, IDorvetecCollection<IScenario>, IEnumerable<IScenario>, INamedMutableDorvetecCollection<IScenario>, IMutableDorvetecCollection<IScenario>, IExperimentParameters, INamedDorvetecCollection<IExperimentParameter>, IDorvetecCollection<IExperimentParameter>, IEnumerable<IExperimentParameter>, IStatisticsSettings, IDisposable, ICollectionProvider, IEditableObject
+    internal sealed partial class Experiment2 : Bindings.ObjectDefinition, IBindingList, ICollection, IEnumerable, IList, ITypedList, ICancelAddNew, IItemDescriptor, INotifyPropertyChanged, IBindingSource, IExperiment, IRunSetup, IExperimentControls, INamedDorvetecCollection<IExperimentControl>, IDorvetecCollection<IExperimentControl>, IEnumerable<IExperimentControl>, IExperimentResponses, INamedDorvetecCollection<IExperimentResponse>, IDorvetecCollection<IExperimentResponse>, IEnumerable<IExperimentResponse>, INamedMutableDorvetecCollection<IExperimentResponse>, IMutableDorvetecCollection<IExperimentResponse>, IExperimentConstraints, INamedDorvetecCollection<IExperimentConstraint>, IDorvetecCollection<IExperimentConstraint>, IEnumerable<IExperimentConstraint>, IScenarios, INamedDorvetecCollection<IScenario>, IDorvetecCollection<IScenario>, IEnumerable<IScenario>, INamedMutableDorvetecCollection<IScenario>, IMutableDorvetecCollection<IScenario>, IExperimentParameters, INamedDorvetecCollection<IExperimentParameter>, IDorvetecCollection<IExperimentParameter>, IEnumerable<IExperimentParameter>, IStatisticsSettings, IDisposable, ICollectionProvider, IEditableObject
     {
         private void HandleRunCompleted(object sender, RunCompletedEventArgs e)
         {
@@ -156,7 +157,7 @@ namespace Experimentation
             {
                 foreach (RunReplicationResponseResult responseResult in result.GetResponseResults())
                 {
-                    this.GetOrAddResponse(scenario, responseResult.Name).AddObservation(responseResult.Value, result.GetReplication());
+                    this.GetOrAddResponse(scenario, responseResult.Name).AddObservation(responseResult.Value, result.ReplicationNumber);
                 }
             }
             this.OnScenarioResultsChanged(scenario);
@@ -168,7 +169,7 @@ namespace Experimentation
             {
                 foreach (RunReplicationInputParameterResult parameterResult in result.GetInputParameterResults())
                 {
-                    this.GetOrAddParameter(scenario, parameterResult.Name).AddObservation(parameterResult.Value, result.GetReplication());
+                    this.GetOrAddParameter(scenario, parameterResult.Name).AddObservation(parameterResult.Value, result.ReplicationNumber);
                 }
             }
         }
@@ -181,10 +182,10 @@ namespace Experimentation
                 // Bootstrap numbers are 1-based. Zero, negative or past-the-end numbers are
                 // ignored, so results from outside bootstrapping add nothing here. For example,
                 // with 5 entries, number 3 goes to entry index 2 and number 6 is dropped.
-                if (result.GetBootstrapNumber() > 0 && result.GetBootstrapNumber() <= uncertainty.GetBootstrapEntries().Count)
+                if (result.GetInputParameterSamplesIndex() > 0 && result.GetInputParameterSamplesIndex() <= uncertainty.GetBootstrapEntries().Count)
                 {
                     // Subtract one to turn the 1-based bootstrap number into a list index.
-                    BootstrapEntry entry = uncertainty.GetBootstrapEntries()[result.GetBootstrapNumber() - 1];
+                    BootstrapEntry entry = uncertainty.GetBootstrapEntries()[result.GetInputParameterSamplesIndex() - 1];
                     foreach (RunReplicationResponseResult responseResult in result.GetResponseResults())
                     {
                         entry.AddResponseValue(responseResult.Name, responseResult.Value);

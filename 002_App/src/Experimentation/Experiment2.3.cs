@@ -53,11 +53,11 @@ namespace Experimentation
 		{
 			get
 			{
-				return this.experimentSettings.GetRunSettings().RunEndType;
+				return (GalteZa.RunEndingTimeType)this.experimentSettings.GetRunSettings().RunEndType;
 			}
 			set
 			{
-				this.experimentSettings.GetRunSettings().RunEndType = value;
+				this.experimentSettings.GetRunSettings().RunEndType = (Dorvetec.RunEndType)value;
 			}
 		}
 		public System.DateTime EndingTime

@@ -24,6 +24,7 @@ using ReplicationRunner;
 using Steps2;
 using Tables;
 using Xml;
+using Observation = ReplicationRunner.Observation;
 
 #nullable disable
 
@@ -169,7 +170,7 @@ namespace Experimentation
 			// The results are written to a separate archive entry named
 			// "Results\<model>\<experiment> ...", and only a FileRef to it goes inline. This
 			// happens only when the writer is not hidden and at least one entry has results.
-			if( context.DocumentWriter.IsNotHidden() && experimentControls != null && experimentControls.Count > 0 && experimentControls.FirstOrDefault( ResponseFilters.Instance.HasResults ) != null )
+			if( context.DocumentWriter.IsNotHidden && experimentControls != null && experimentControls.Count > 0 && experimentControls.FirstOrDefault( ResponseFilters.Instance.HasResults ) != null )
 			{
 				context.Writer.WriteStartElement( ResponseResultsElement );
 				IArchiveEntry entry = context.DocumentWriter.Archive().CreateEntry( string.Format( "Results\\{0}\\{1} ResponseResults.xml", (object)experimentSettings.Name, (object)Name ) );
@@ -187,7 +188,7 @@ namespace Experimentation
 			}
 			#endregion
 			#region Input Parameter Results
-			if( context.DocumentWriter.IsNotHidden() && inputParameterResults != null && inputParameterResults.Count > 0 && inputParameterResults.FirstOrDefault( ResponseFilters.Instance.HasResults ) != null )
+			if( context.DocumentWriter.IsNotHidden && inputParameterResults != null && inputParameterResults.Count > 0 && inputParameterResults.FirstOrDefault( ResponseFilters.Instance.HasResults ) != null )
 			{
 				context.Writer.WriteStartElement( InputParameterResultsElement );
 				IArchiveEntry entry = context.DocumentWriter.Archive().CreateEntry( string.Format( "Results\\{0}\\{1} InputParameterResults.xml", (object)experimentSettings.Name, (object)Name ) );
@@ -205,7 +206,7 @@ namespace Experimentation
 			}
 			#endregion
 			#region Uncertainty Analysis Results
-			if( context.DocumentWriter.IsNotHidden() && uncertaintyResults != null && uncertaintyResults.Count > 0 && uncertaintyResults.FirstOrDefault( ResponseFilters.Instance.HasResults ) != null )
+			if( context.DocumentWriter.IsNotHidden && uncertaintyResults != null && uncertaintyResults.Count > 0 && uncertaintyResults.FirstOrDefault( ResponseFilters.Instance.HasResults ) != null )
 			{
 				context.Writer.WriteStartElement( InputUncertaintyElementName );
 				IArchiveEntry entry = context.DocumentWriter.Archive().CreateEntry( string.Format( "Results\\{0}\\{1} InputUncertaintyAnalysisResults.xml", (object)experimentSettings.Name, (object)Name ) );

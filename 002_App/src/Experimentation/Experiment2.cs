@@ -19,6 +19,7 @@ using Scheduling;
 using Support;
 using Tables;
 using Visuals;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace Experimentation
 {
@@ -840,7 +841,7 @@ namespace Experimentation
         // failure, error holds the message.
         internal bool TryValidateResponseName(string name, ref string error)
         {
-            if (!global::Xml.NameValidator.TryValidate(name, ref error))
+            if (!global::Xml.NameValidator.IsValidName(name, ref error))
             {
                 return false;
             }

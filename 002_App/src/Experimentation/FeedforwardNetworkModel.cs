@@ -343,7 +343,7 @@ namespace Experimentation
                     x => XmlFormatter.ReadSimpleElement(x, "FileRef", r =>
                     {
                         var fileName = r.GetAttribute("Name");
-                        using (var blobReadStream = id.Assets.OpenReadStream(fileName))
+                        using (var blobReadStream = id.Archive().OpenReadStream(fileName))
                         {
                             using (var blobReader = new BinaryReader(blobReadStream))
                             {

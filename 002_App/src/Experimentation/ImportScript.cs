@@ -1,4 +1,5 @@
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 using System;
 using System.Collections.Generic;
 using System.Xml;

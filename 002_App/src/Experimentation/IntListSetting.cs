@@ -6,6 +6,7 @@ using Bindings;
 using Calendars;
 using Properties2;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Experimentation
 {

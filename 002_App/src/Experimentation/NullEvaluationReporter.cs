@@ -3,6 +3,7 @@ using Expressions2;
 using LogExpressions;
 using Properties;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Experimentation
 {

@@ -134,7 +134,7 @@ namespace Experimentation
 							string attribute = xmlReader.GetAttribute("Name");
 							// The stream is stored unread; it is consumed later by GetModelBytes
 							// or WriteXmlBody.
-							modelStream = context.b().OpenReadStream(attribute);
+							modelStream = context.Archive().OpenReadStream(attribute);
 						}, null)))
 			{
 				return true;

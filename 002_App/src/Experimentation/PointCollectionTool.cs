@@ -2,7 +2,7 @@ using Behaviors;
 
 namespace Experimentation
 {
-	internal class PointCollectionTool : IPointCollector, Lr
+	internal class PointCollectionTool : IPointCollector, ISnapPointCollector
 	{
 		private App.Geometry.IVisualTransform marker;
 
@@ -84,11 +84,11 @@ namespace Experimentation
 			}
 			if (marker == null)
 			{
-				marker = context.eIg.a(vector);
+				marker = context.Display.GetNearestDisplay(vector);
 			}
 			else
 			{
-				marker.A(vector);
+				marker.MoveTo(vector);
 			}
 			// The direction marker is dropped when there is no hit or the direction changed, so it
 			// is rebuilt with the new direction below.
@@ -105,7 +105,7 @@ namespace Experimentation
 			{
 				if (directionMarker == null)
 				{
-					directionMarker = context.eIg.A(hit.Direction);
+					directionMarker = context.Display.GetPointAt(hit.Direction);
 				}
 				directionMarker.A(hit.Point);
 			}

@@ -39,7 +39,7 @@ namespace Experimentation
 			set { _propertyGroup = value; }
 		}
 
-		public NamedTarget[] ResolveArguments(TokenRunSpace2 token, ObjectRunSpace runSpace)
+		public NamedTarget[] ResolveArguments(Definitions.TokenRunSpace2 token, ObjectRunSpace runSpace)
 		{
 			// With no properties this returns null, not an empty array, so callers must check for
 			// null.

@@ -17,7 +17,7 @@ namespace Experimentation
         /// </summary>
         public RateTableReferenceProperty(string name) : base(name)
         {
-            this.CYd = Dorvetec.DataFormat.List;
+            this.DataFormat = Dorvetec.DataFormat.List;
         }
 
         public override string GetGridObjectClassName()
@@ -32,7 +32,7 @@ namespace Experimentation
 
         public override PropertyInstance CreateInstance(TableRow row)
         {
-            return new Sn(this, row);
+            return new RateTableProperty(this, row);
         }
 
         internal override IValueLookup ValueProvider

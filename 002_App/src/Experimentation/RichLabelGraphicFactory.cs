@@ -51,7 +51,7 @@ namespace Experimentation
         {
             if (dataSource == null)
             {
-                return editorPoint.B(points[0], points[1]);
+                return editorPoint.AddRichLabel(points[0], points[1]);
             }
             else
             {

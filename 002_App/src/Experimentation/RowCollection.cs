@@ -32,7 +32,7 @@ namespace Experimentation
             expressions.Add(expression);
             // Every structural change marks the owning chart as modified so the edit is saved and
             // redrawn.
-            changeTracker.MarkChanged(dataSource.GetOwner() as IDisplayContainer, ChangeTracker.ChangeKind.Modified, true);
+            changeTracker.NotifyChanged(dataSource.GetOwner() as IDisplayContainer, ChangeTracker.ChangeKind.Modified, true);
             EventHandler<RowInsertedEventArgs>? eventHandler = RowInserted;
             // The new row is last, so its index is Count minus one after the add.
             eventHandler?.Invoke(this, new RowInsertedEventArgs(expression, expressions.Count - 1));
@@ -45,7 +45,7 @@ namespace Experimentation
             if (item is DataSourceExpressions expression)
             {
                 expressions.Insert(index, expression);
-                changeTracker.MarkChanged(dataSource.GetOwner() as IDisplayContainer, ChangeTracker.ChangeKind.Modified, true);
+                changeTracker.NotifyChanged(dataSource.GetOwner() as IDisplayContainer, ChangeTracker.ChangeKind.Modified, true);
                 EventHandler<RowInsertedEventArgs>? eventHandler = RowInserted;
                 eventHandler?.Invoke(this, new RowInsertedEventArgs(item, index));
                 return null;
@@ -58,7 +58,7 @@ namespace Experimentation
             if (item is DataSourceExpressions expression)
             {
                 expressions.Remove(expression);
-                changeTracker.MarkChanged(dataSource.GetOwner() as IDisplayContainer, ChangeTracker.ChangeKind.Modified, true);
+                changeTracker.NotifyChanged(dataSource.GetOwner() as IDisplayContainer, ChangeTracker.ChangeKind.Modified, true);
                 EventHandler<RowRemovedEventArgs>? eventHandler = RowRemoved;
                 eventHandler?.Invoke(this, new RowRemovedEventArgs(item));
                 return null;
@@ -74,7 +74,7 @@ namespace Experimentation
             DataSourceExpressions temp = expressions[first];
             expressions[first] = expressions[second];
             expressions[second] = temp;
-            changeTracker.MarkChanged(dataSource.GetOwner() as IDisplayContainer, ChangeTracker.ChangeKind.Modified, true);
+            changeTracker.NotifyChanged(dataSource.GetOwner() as IDisplayContainer, ChangeTracker.ChangeKind.Modified, true);
             EventHandler<RowsSwappedEventArgs>? eventHandler = RowsSwapped;
             eventHandler?.Invoke(this, new RowsSwappedEventArgs(first, second));
         }

@@ -35,6 +35,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Threading;
 using System.Xml;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace Experimentation
 {
@@ -60,7 +61,7 @@ namespace Experimentation
     private object replicationResultsLock = new object();
     
     public ScenarioInstance(Experiment2 experiment, string name)
-      : base((ObjectDefinition) experiment, name)
+      : base((Bindings.ObjectDefinition) experiment, name)
     {
       this.replicationsRequired = experiment.DefaultReplicationsRequired;
       // Prefers the context held by the experiment's service container and falls back to the
@@ -180,7 +181,7 @@ namespace Experimentation
       }
     }
 
-    public override bool IsOwnedBy(ObjectDefinition owner)
+    public override bool IsOwnedBy(Bindings.ObjectDefinition owner)
     {
       return (object) (this.definition as Experiment2).bT().aT() == (object) owner;
     }
@@ -349,7 +350,7 @@ namespace Experimentation
           if (replicationResult != null)
           {
             // Response names are matched case-insensitively, and the first match wins.
-            RunReplicationResponseResult replicationResponseResult = replicationResult.I().Find((Predicate<RunReplicationResponseResult>) (result => StringExtensions.IsSameIgnoreCaseAlt(result.Name, response.Name)));
+            RunReplicationResponseResult replicationResponseResult = replicationResult.GetResponseResults().Find((Predicate<RunReplicationResponseResult>) (result => StringExtensions.IsSameIgnoreCaseAlt(result.Name, response.Name)));
             if (replicationResponseResult != null)
             {
               value = replicationResponseResult.Value;
@@ -535,14 +536,14 @@ namespace Experimentation
     {
       // The archive is handed to the experiment's observations and then detached from the result
       // with null. The result therefore keeps no reference to it after this call.
-      if (result.A() != null)
-        result.A().SetScenario(this);
+      if (result.GetStatistics() != null)
+        result.GetStatistics().SetScenario(this);
       // The results map is shared with the run threads, so every access goes through
       // replicationResultsLock. Storing a result for an existing number replaces the old one.
       lock (this.replicationResultsLock)
         this.replicationResults[replicationNumber] = result;
-      ((Experiment2) this.definition).AddObservation(result.A());
-      result.A((IStatisticsArchive) null);
+      ((Experiment2) this.definition).AddObservation(result.GetStatistics());
+      result.SetStatistics((IStatisticsArchive) null);
       ((Experiment2) this.definition).A(this);
     }
 
@@ -789,8 +790,8 @@ namespace Experimentation
         foreach (KeyValuePair<int, ReplicationResult> keyValuePair in this.replicationResults)
         {
           KeyValuePair<int, ReplicationResult> entry = keyValuePair;
-          if (entry.Value != null && entry.Value.I() != null)
-            entry.Value.I().ForEach((Action<RunReplicationResponseResult>) (result => action(entry.Value.g(), result)));
+          if (entry.Value != null && entry.Value.GetResponseResults() != null)
+            entry.Value.GetResponseResults().ForEach((Action<RunReplicationResponseResult>) (result => action(entry.Value.ReplicationNumber, result)));
         }
       }
     }
@@ -820,7 +821,7 @@ namespace Experimentation
 
     public override TreeItemList GetGridPropertyItemList(
       TreeItemList items,
-      ObjectDefinition owner)
+      Bindings.ObjectDefinition owner)
     {
       TreeItem scenarioCategory = items.FindOrAdd(ResourceStrings.DE());
       items.Add(new TreeItem(ResourceStrings.ExperimentScenarioNamePropertyName(), scenarioCategory, (object) this.Name, (object) null, PropertyGridFeel.none, ResourceStrings.ExperimentScenarioNamePropertyDescription(), (IGridPropertyItem) new DelegatedProperty<string>(new Func<string>(this.GetName), (Action<string>) (value => this.SetName(value)), new NameValidatorHandler<string>(this.IsNameAvailable), (Func<string[]>) null, new Func<string>(this.GetNameErrorText), (Func<bool>) null, (Func<bool>) null, (Func<IGridObjectCollection>) null, (Func<System.Drawing.Color>) null)));

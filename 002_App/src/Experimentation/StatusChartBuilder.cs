@@ -2,7 +2,6 @@ namespace Experimentation
 {
     using Dorvetec;
     using Dorvetec.DorvetecEnums;
-    using Dorvetec.UserControls;
     using GalteZa;
     using GalteZa.Extensions;
 

@@ -230,11 +230,11 @@ namespace Experimentation
 
         public DorvetecTypes.Vector3 Offset { get; set; }
 
-        public IEnumerable<DisplayInstance> SubDisplays => null;
+        public IEnumerable<DisplayInstance> ChildDisplays => null;
 
         public IDisplayContainer Source => tableObject;
 
-        public IEnumerable<DorvetecTypes.IMaterial> Materials => null;
+        public IEnumerable<DorvetecTypes.IMaterial> AppliedMaterials => null;
 
         /// <summary>
         /// The side faces come from these rotations: HalfTurn gives the back face, the quarter

@@ -25,7 +25,9 @@ namespace Experimentation
    using Textures;
    using Visuals;
    using Xml;
-   using ReadContext = App.Tools.XmlReadContext;
+   using ReadContext = Xml.XmlReadContext;
+   using PathDecorator = App.Tools.PathDecorator;
+   using StringExtensions = ComponentExtensions.StringExtensions;
 
    internal sealed class Symbol : IGridObject, IDescribedItem, System.ComponentModel.INotifyPropertyChanged, IDisposable, Dorvetec.IItemDescriptor
    {
@@ -68,12 +70,12 @@ namespace Experimentation
 
       private void InitializeWrapper()
       {
-         ((ChangeTracker)_symbolHost).A(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnModelChanged));
+         ((ChangeTracker)_symbolHost).AddModelEntityChangedHandler(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnModelChanged));
       }
 
       private void FinalizeWrapper()
       {
-         _symbolHost.a(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnModelChanged));
+         _symbolHost.RemoveModelEntityChangedHandler(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnModelChanged));
       }
 
       private void OnModelChanged(System.Object sender, ChangeTracker.ModelEntityChangedArgs e)
@@ -308,7 +310,7 @@ namespace Experimentation
          if (_boundingBox == null)
          {
             _boundingBox = new AxisAlignedBox();
-            foreach (IDisplayContainer child in _symbolHost.M())
+            foreach (IDisplayContainer child in _symbolHost.Items())
             {
                if (!GetPadBoundingBox())
                {
@@ -382,7 +384,7 @@ namespace Experimentation
 
          if ( session != null )
          {
-            return session.A() as List<DisplayInstance>;
+            return session.GetTag() as List<DisplayInstance>;
          }
          return System.Linq.Enumerable.Empty<DisplayInstance>();
       }
@@ -404,13 +406,13 @@ namespace Experimentation
             if ((_sharedSession == null) || ( rootNode == null ) )
             {
                rootNode = graphics.GetSourceInfo();
-               rootNode.A(GetCenter());
+               rootNode.MoveTo(GetCenter());
 
                _sharedSession = new WeakReference(rootNode);
                List<DisplayInstance> children = new List<DisplayInstance>();
-               rootNode.A((object)children);
+               rootNode.SetTag((object)children);
 
-               foreach (IDisplayContainer child in _symbolHost.M())
+               foreach (IDisplayContainer child in _symbolHost.Items())
                {
                   var staticDisplay = child as Lk;
                   // Only static parts, plus containers flagged to include static content, go into
@@ -432,8 +434,8 @@ namespace Experimentation
 
                      foreach (IVisualTransform graphic in childGraphics.TopLevelDisplays)
                      {
-                        graphic.A((IPositionable)child);
-                        rootNode.A(graphic);
+                        graphic.SetEndpoint((IPositionable)child);
+                        rootNode.Attach(graphic);
                      }
 
                      children.Add(childGraphics);
@@ -452,7 +454,7 @@ namespace Experimentation
          if (!_animates.HasValue)
          {
             _animates = false;
-            foreach (IDisplayContainer child in _symbolHost.M())
+            foreach (IDisplayContainer child in _symbolHost.Items())
             {
                if (IsAnimated(child))
                {
@@ -467,7 +469,7 @@ namespace Experimentation
 
       public IEnumerable<IDisplayContainer> EnumerateNonSymbolObjects()
       {
-         foreach (IDisplayContainer child in _symbolHost.M())
+         foreach (IDisplayContainer child in _symbolHost.Items())
          {
             if (!IsStaticObject(child))
             {
@@ -499,7 +501,7 @@ namespace Experimentation
             return true;
          }
 
-         foreach (IDisplayContainer child in GetModel().M())
+         foreach (IDisplayContainer child in GetModel().Items())
          {
             LF flow = child as LF;
             if (flow != null)
@@ -524,7 +526,7 @@ namespace Experimentation
 
       public bool ReferencesPathDecorator(PathDecorator path)
       {
-         foreach (IDisplayContainer child in GetModel().M())
+         foreach (IDisplayContainer child in GetModel().Items())
          {
             LF flow = child as LF;
             if (flow != null)
@@ -595,7 +597,7 @@ namespace Experimentation
 
       public static void ConfigureFlow(ChartContext parentGroup)
       {
-         PolygonElement ribbon = parentGroup.a(new List<Vector3>()
+         PolygonElement ribbon = parentGroup.AddPolygon(new List<Vector3>()
          {
             new Vector3(-0.25, 0, 0.25)
             , new Vector3(-0.25, 0, -0.25)
@@ -614,7 +616,7 @@ namespace Experimentation
 
       public static void ConfigureGrid(ChartContext group)
       {
-         RectangleShape unitLine = group.A( new Vector3(-0.5,0,-0.5), new Vector3(0.5,0,0.5) );
+         RectangleShape unitLine = group.AddRectangle( new Vector3(-0.5,0,-0.5), new Vector3(0.5,0,0.5) );
          unitLine.SetHeight(1.0);
          unitLine.LineWidth = 0;
          unitLine.SetFillColor((uint)System.Drawing.Color.Gray.ToArgb());
@@ -953,7 +955,7 @@ namespace Experimentation
 
       private bool HasChildren()
       {
-         return _symbolHost.M().Count > 0;
+         return _symbolHost.Items().Count > 0;
       }
 
       private bool ReadContent(XmlReader xmlReader, ReadContext reader, bool skipContent = false)
@@ -1136,7 +1138,7 @@ namespace Experimentation
             {
                using ( StreamWriter textWriter = new StreamWriter(xmlStream) )
                {
-                  using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(textWriter, XmlSettings.aTi))
+                  using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(textWriter, XmlSettings.WriterSettings))
                   {
                      SymbolExportWriter referencemapper = new SymbolExportWriter();
                      referencemapper.Archive(stx.StreamStore);
@@ -1182,7 +1184,7 @@ namespace Experimentation
                // the second pass.
                using ( StreamReader textReader = new StreamReader(mainStream, System.Text.Encoding.UTF8, true, 1024, true))
                {
-                  using (XmlReader reader = XmlReader.Create(textReader, XmlSettings.aTh))
+                  using (XmlReader reader = XmlReader.Create(textReader, XmlSettings.ReaderSettings))
                   {
                      reader.MoveToContent();
                      referencemapper.C(reader);
@@ -1193,7 +1195,7 @@ namespace Experimentation
                mainStream.Position = 0;
                using (StreamReader textReader = new StreamReader(mainStream, System.Text.Encoding.UTF8, true, 1024, true))
                {
-                  using (XmlReader reader = XmlReader.Create(textReader, XmlSettings.aTh))
+                  using (XmlReader reader = XmlReader.Create(textReader, XmlSettings.ReaderSettings))
                   {
                      reader.MoveToContent();
 

@@ -25,6 +25,10 @@ using System.Reflection;
 using System.Xml;
 using Tables;
 using Xml;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using EventDefinition = Recording.EventDefinition;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace Experimentation
 {
@@ -394,7 +398,7 @@ namespace Experimentation
 			// Only changes the unit when it differs. Example: setting the code already in use does
 			// nothing.
 			if (repeatingIntervalExpressionDefinition.GetUnitCode() != value)
-				repeatingIntervalExpressionDefinition.SetUnitFromText(UnitConversions.UnitName(UnitType.Time, value), UnitType.Time);
+				repeatingIntervalExpressionDefinition.SetUnitFromText(ComponentExtensions.UnitConversions.UnitName(UnitType.Time, value), UnitType.Time);
 		}
 
 		/// <summary>
@@ -610,7 +614,7 @@ namespace Experimentation
 			// non-repeating schedule. Both fall back to a one-day cycle. Example: an interval of 8
 			// in hours gives an eight-hour cycle.
 			if (IsRepeating() && intervalSize > 0)
-				return TimeConversion.HoursToTimeSpan(UnitConversions.ToBaseUnits(UnitType.Time, GetRepeatingIntervalType(), null, intervalSize));
+				return TimeConversion.HoursToTimeSpan(ComponentExtensions.UnitConversions.ToBaseUnits(UnitType.Time, GetRepeatingIntervalType(), null, intervalSize));
 			else
 				return TimeSpan.FromDays(1);
 		}
@@ -723,7 +727,7 @@ namespace Experimentation
 			if (tokenRunSpace.AssociatedObjectRunSpace != null && table.GetModel().HasForeignKeys())
 			{
 				var nullForeignKeyColumns = table.GetModel().GetKeyColumns()
-					.Where(c => c.KeyColumn is ObjectReferenceProperty)
+					.Where(c => c.KeyColumn is ModelElements.ObjectReferenceProperty)
 					.Select(c => new ForeignKeyEntry<string, BoundTable, RunSpaceTableCache>(c.Name ?? "", c.KeyTable,
 						FenceLookup.FindFenceOut(c.KeyTable, elementRunSpace, tokenRunSpace, null, ((ElementRunSpace)elementRunSpace)?.GetRunContext(), StatisticsLevel.Level0, "GetPeriodsFromTable")))
 					.Where(fk => fk.Ref == null || !fk.Ref.ContainsTable(fk.Table, elementRunSpace, StatisticsLevel.Level0));
@@ -1468,7 +1472,7 @@ namespace Experimentation
 
 				XmlFormatter.ReadBoolAttribute(reader, "Repeating", (bool v) => SetRepeating(v));
 				XmlFormatter.ReadBoolAttribute(reader, "RepeatingIntervalSize", (string v) => RepeatingIntervalSize = v);
-				XmlFormatter.ReadBoolAttribute(reader, "RepeatingIntervalType", (int v) => repeatingIntervalExpressionDefinition.SetUnitFromText(UnitConversions.UnitName(UnitType.Time, v), UnitType.Time));
+				XmlFormatter.ReadBoolAttribute(reader, "RepeatingIntervalType", (int v) => repeatingIntervalExpressionDefinition.SetUnitFromText(ComponentExtensions.UnitConversions.UnitName(UnitType.Time, v), UnitType.Time));
 				XmlFormatter.ReadBoolAttribute<RepeatStartType>(reader, "RepeatingStartType", (v) => SetRepeatStartType(v));
 				XmlFormatter.ReadBoolAttribute(reader, "RepeatingStartOffsetHours", (double v) => SetRepeatStartOffsetHours(v));
 				XmlFormatter.ReadBoolAttribute(reader, "RepeatingStartDateTime", (DateTime v) => SetRepeatStartDateTime(v));

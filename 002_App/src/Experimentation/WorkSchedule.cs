@@ -19,6 +19,8 @@ using ModelElements;
 using Tables;
 using Definitions;
 using galteZa = global::GalteZa;
+using ExecutionContext = Calendars.ExecutionContext;
+using EventDefinition = Recording.EventDefinition;
 using global::Xml;
 using global::System.Linq;
 using global::System.ComponentModel;
@@ -459,7 +461,7 @@ namespace Experimentation
 		
 		bool Dorvetec.IItemDescriptor.CanRenameTo(string newName, ref string errorText)
 		{
-			if (!NameValidator.Validate(newName, ref errorText))
+			if (!NameValidator.IsValidName(newName, ref errorText))
 			{
 				return false;
 			}

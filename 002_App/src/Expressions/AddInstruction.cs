@@ -14,6 +14,7 @@ using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.Engine;
 using Dorvetec.Engine.Expressions.Instructions;
+using ExecutionContext = Calendars.ExecutionContext;
 #endregion
 
 namespace Expressions
@@ -86,7 +87,7 @@ namespace Expressions
             return string.Format("{0} + {1}", text2, text);
         }
 
-        public override InstructionClassification Classification => InstructionClassification.Constant2;
+        public override ModelHelpers.InstructionClassification Classification => InstructionClassification.Constant2;
     }
     #endregion
 }

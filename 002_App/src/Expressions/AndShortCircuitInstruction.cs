@@ -14,6 +14,7 @@ using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.Engine;
 using Dorvetec.Engine.Expressions.Instructions;
+using ExecutionContext = Calendars.ExecutionContext;
 #endregion
 
 namespace Expressions

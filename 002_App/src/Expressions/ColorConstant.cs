@@ -49,6 +49,6 @@ namespace Expressions
 		/// <summary>
 		/// Constant, so the value does not change at run time.
 		/// </summary>
-		public override InstructionClassification Classification => InstructionClassification.Constant2;
+		public override ModelHelpers.InstructionClassification Classification => InstructionClassification.Constant2;
     }
 }

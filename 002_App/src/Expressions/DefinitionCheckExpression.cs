@@ -7,6 +7,7 @@ using ModelHelpers;
 using Properties;
 using PropertyGrid;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Expressions
 {
@@ -29,7 +30,7 @@ namespace Expressions
             SetResultCount(0);
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace entityRunSpace, ElementRunSpace callerRunSpace, ref int stackSize, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions, bool evaluationFlag, IErrorReporter errorReporter)
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace entityRunSpace, LogExpressions.ElementRunSpace callerRunSpace, ref int stackSize, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions, bool evaluationFlag, IErrorReporter errorReporter)
         {
             int top = stackSize - 1;
             ElementRunSpace element = valueStack[top].GetElement();

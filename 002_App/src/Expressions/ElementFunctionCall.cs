@@ -9,6 +9,7 @@ using Localization;
 using ModelHelpers;
 using Properties;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Expressions
 {
@@ -63,7 +64,7 @@ namespace Expressions
             }
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace entityRunSpace, ElementRunSpace callerRunSpace, ref int stackSize, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions, bool evaluationFlag, IErrorReporter errorReporter)
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace entityRunSpace, LogExpressions.ElementRunSpace callerRunSpace, ref int stackSize, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions, bool evaluationFlag, IErrorReporter errorReporter)
         {
             // An unknown function is reported, and the stack is then left untouched.
             if (this.GetNoArgsFunction() == null && this.GetArgsFunction() == null)
@@ -128,12 +129,12 @@ namespace Expressions
         /// Conversion applies when the function has a fixed unit type, or when it supports units
         /// and the element has dynamic units.
         /// </summary>
-        private bool UsesUnits(ElementRunSpace element)
+        private bool UsesUnits(LogExpressions.ElementRunSpace element)
         {
             return this.unitType != Dorvetec.DorvetecEnums.UnitType.None || (this.supportsUnits && element.DynamicUnits != Dorvetec.DorvetecEnums.UnitType.None);
         }
 
-        private ExpressionValue ConvertUnits(ElementRunSpace element, ExpressionValue value, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions)
+        private ExpressionValue ConvertUnits(LogExpressions.ElementRunSpace element, ExpressionValue value, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions)
         {
             if (value.ResultType == Dorvetec.ExpressionResultType.Number && this.UsesUnits(element))
             {

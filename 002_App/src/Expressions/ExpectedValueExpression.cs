@@ -11,6 +11,7 @@ using Calendars;
 using Storage;
 using LogExpressions;
 using ComponentExtensions;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Expressions
 {
@@ -50,7 +51,7 @@ namespace Expressions
 				return new List<IExpressionNode> { input };
 			}
 		}
-		public override InstructionClassification Classification
+		public override ModelHelpers.InstructionClassification Classification
 		{
 			get { return InstructionClassification.Constant2; }
 		}

@@ -7,6 +7,7 @@ using ModelHelpers;
 using Properties;
 using Properties2;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Expressions
 {
@@ -26,7 +27,7 @@ namespace Expressions
             this.functionName = functionName;
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace entityRunSpace, ElementRunSpace callerRunSpace, ref int stackSize, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions, bool evaluationFlag, IErrorReporter errorReporter)
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace entityRunSpace, LogExpressions.ElementRunSpace callerRunSpace, ref int stackSize, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions, bool evaluationFlag, IErrorReporter errorReporter)
         {
             int top = stackSize - 1;
             ElementRunSpace element = valueStack[top].GetElement();

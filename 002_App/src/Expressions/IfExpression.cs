@@ -12,6 +12,7 @@ using Calendars;
 using Storage;
 using LogExpressions;
 using ComponentExtensions;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Expressions
 {
@@ -86,7 +87,7 @@ namespace Expressions
 			// the inputs never went onto the stack.
 			return string.Format("Math.If({0})", string.Join(",", (from input in inputs select input.ToStringWithHighlightedInstructions(ins))));
 		}
-		public override InstructionClassification Classification
+		public override ModelHelpers.InstructionClassification Classification
 		{
 			get { return InstructionClassification.Constant2; }
 		}

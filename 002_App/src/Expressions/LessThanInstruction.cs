@@ -15,6 +15,7 @@ using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.Engine;
 using Dorvetec.Engine.Expressions.Instructions;
+using ExecutionContext = Calendars.ExecutionContext;
 #endregion
 
 namespace Expressions
@@ -91,7 +92,7 @@ namespace Expressions
             return string.Format("{0} < {1}", text2, text);
         }
 
-        public override InstructionClassification Classification
+        public override ModelHelpers.InstructionClassification Classification
         {
             get
             {

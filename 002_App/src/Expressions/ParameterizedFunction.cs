@@ -67,7 +67,7 @@ internal abstract class ParameterizedFunction : Operation, IParameterCountable
         return this.JoinNames(popFunc, () => this.ParameterCount == 0 ? this.FunctionName : $"{this.FunctionName}({string.Join(",", Enumerable.Reverse(CollectionHelper.Repeat(() => popFunc(), this.ParameterCount)))})");
     }
 
-    public override InstructionClassification Classification => InstructionClassification.Constant2;
+    public override ModelHelpers.InstructionClassification Classification => InstructionClassification.Constant2;
 
     protected abstract ExpressionValue GetValue(TaskNode taskNode, ExpressionValue parentData, ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, UnitType unitBase, int unitSubType, UnitConversions unitConversions, IErrorReporter errorReporter);
 

@@ -11,6 +11,8 @@ using Storage;
 using Textures;
 using UnitProperties;
 using Xml;
+using NumericProperty = ModelElements.NumericProperty;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Expressions
 {
@@ -36,7 +38,7 @@ namespace Expressions
             this.SetResultCount(0);
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace entityRunSpace, ElementRunSpace callerRunSpace, ref int stackSize, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions, bool evaluationFlag, IErrorReporter errorReporter)
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace entityRunSpace, LogExpressions.ElementRunSpace callerRunSpace, ref int stackSize, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions, bool evaluationFlag, IErrorReporter errorReporter)
         {
             int top = stackSize - 1;
             // Any agent index lies above the base value, so the base sits parameterCount slots
@@ -199,7 +201,7 @@ namespace Expressions
             { 
                 string name = this.property.Name;
                 string error = string.Empty;
-                if (!NameValidator.A(SpaceStripper.StripSpaces(name), false, ref error, false))
+                if (!NameValidator.IsValidName(SpaceStripper.StripSpaces(name), false, ref error, false))
                 {
                     name = Support.StringExtensions.WrapInBackticks(name);
                 }

@@ -12,6 +12,7 @@ namespace Expressions
 	using Storage;
 	using ModelHelpers;
 	using Schedules;
+	using Token2 = ModelHelpers.Token2;
 
 	/// <summary>
 	/// Base for schedule queries: the schedule sits below its NumberRequiredParameters arguments,
@@ -90,7 +91,7 @@ namespace Expressions
 			});
 		}
 
-		public override InstructionClassification Classification => InstructionClassification.Constant2;
+		public override ModelHelpers.InstructionClassification Classification => InstructionClassification.Constant2;
 		/// <summary>
 		/// More arguments than NumberRequiredParameters are rejected; fewer are not checked here.
 		/// </summary>

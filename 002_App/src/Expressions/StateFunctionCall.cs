@@ -9,6 +9,7 @@ using Localization;
 using ModelHelpers;
 using Properties;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Expressions
 {
@@ -72,7 +73,7 @@ namespace Expressions
             }
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace entityRunSpace, ElementRunSpace callerRunSpace, ref int stackSize, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions, bool evaluationFlag, IErrorReporter errorReporter)
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace entityRunSpace, LogExpressions.ElementRunSpace callerRunSpace, ref int stackSize, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions, bool evaluationFlag, IErrorReporter errorReporter)
         {
             // An unknown function is reported, but evaluation continues; with both callbacks null
             // neither branch below runs and the stack is left as is.

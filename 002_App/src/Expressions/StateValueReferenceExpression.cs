@@ -10,6 +10,7 @@ using Properties;
 using Storage;
 using Textures;
 using UnitProperties;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Expressions
 {
@@ -42,7 +43,7 @@ namespace Expressions
             }
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace entityRunSpace, ElementRunSpace callerRunSpace, ref int stackSize, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions, bool evaluationFlag, IErrorReporter errorReporter)
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace entityRunSpace, LogExpressions.ElementRunSpace callerRunSpace, ref int stackSize, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType targetUnitType, int targetUnit, UnitConversions unitConversions, bool evaluationFlag, IErrorReporter errorReporter)
         {
             int top = stackSize - 1;
             // With dimensions, the element lies below the index arguments; a scalar state finds it

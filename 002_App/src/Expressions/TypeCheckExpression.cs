@@ -11,6 +11,8 @@ using Storage;
 using LogExpressions;
 using Constraints;
 using ComponentExtensions;
+using ElementDefinition = Hosting.ElementDefinition;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Expressions
 {

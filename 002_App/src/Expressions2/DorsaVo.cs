@@ -86,7 +86,7 @@ namespace Expressions2
         bool MakesPropertyReference(string propertyName, System.Type propertyType);
         bool MakesStateReference(Bindings.StateVariableDefinition state);
         bool MakesListReference(ModelElements.ObjectList list);
-        bool MakesTableReference(DataTable2.BoundTable table);
+        bool MakesTableReference(Tables.BoundTable table);
         bool MakesLookupTableReference(Calendars.LookupTable lookupTable);
         bool MakesChangeoverMatrixReference(Recording.ChangeoverMatrix matrix);
         bool MakesTokenDefinitionReference(Definitions.TokenDefinition tokenDefinition);
@@ -110,7 +110,7 @@ namespace Expressions2
         {
             get;
         }
-        DataTable2.BoundTable ReferencedTable
+        Tables.BoundTable ReferencedTable
         {
             get;
         }
@@ -127,7 +127,7 @@ namespace Expressions2
         /// property kind chosen at compile time.
         /// </summary>
         bool IsSimpleParentPropertyReference<TProperty>() where TProperty : Properties2.PropertyDefinition;
-        bool IsSimpleTablePropertyReference<T>(DataTable2.BoundTable table) where T : Properties2.PropertyDefinition;
+        bool IsSimpleTablePropertyReference<T>(Tables.BoundTable table) where T : Properties2.PropertyDefinition;
     }
     internal enum ReferenceKind
     {
@@ -457,13 +457,9 @@ namespace ReplicationRunner
             get;
         }
         /// <summary>
-        /// add_Message and remove_Message are ordinary methods to C# callers, not an event. A
-        /// handler attached with add_Message stays attached until it is passed to remove_Message.
+        /// A handler stays attached until it is removed.
         /// </summary>
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_Message(System.Action<string> handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_Message(System.Action<string> handler);
+        event System.Action<string> Message;
     }
     internal delegate void ReplicationMessageHandler(Storage.ObjectRunSpace runSpace, object message);
     internal interface IReplicationContext
@@ -721,10 +717,7 @@ namespace Allocation
         {
             get;
         }
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_QuantityAllocatedChanged(System.EventHandler<QuantityEventArgs> value);
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_QuantityAllocatedChanged(System.EventHandler<QuantityEventArgs> value);
+        event System.EventHandler<QuantityEventArgs> QuantityAllocatedChanged;
         double QuantityRemaining
         {
             get;
@@ -776,10 +769,7 @@ namespace Allocation
         {
             get;
         }
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_Completed(System.EventHandler handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_Completed(System.EventHandler handler);
+        event System.EventHandler Completed;
         int RepeatGroupRowIndex
         {
             get;
@@ -939,19 +929,13 @@ namespace Constraints
 }
 namespace PropertyGrid2
 {
-    /// <summary>
-    /// DefaultMember names Item, but C# sees no indexer because none is declared. C# callers must
-    /// call get_Item(index) directly rather than use list[index].
-    /// </summary>
-    [System.Reflection.DefaultMember("Item")]
     internal interface IGridDataProviderList
     {
         int Count
         {
             get;
         }
-        [System.Runtime.CompilerServices.SpecialName]
-        GalteZa.Extensions.IGridDataProvider get_Item(int index);
+        GalteZa.Extensions.IGridDataProvider this[int index] { get; }
         GalteZa.Extensions.IGridDataProvider GetGridDataProviderFor(System.Guid id);
     }
     internal static class GridColumnNames
@@ -972,14 +956,8 @@ namespace PropertyGrid2
     }
     internal interface ISchemaNotifier
     {
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_SchemaChanged(System.EventHandler handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_SchemaChanged(System.EventHandler handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_RowsCleared(System.EventHandler handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_RowsCleared(System.EventHandler handler);
+        event System.EventHandler SchemaChanged;
+        event System.EventHandler RowsCleared;
     }
     internal interface IGridPropertyItem
     {
@@ -1036,7 +1014,7 @@ namespace PropertyGrid2
         {
             get;
         }
-        LogExpressions.ElementDefinition ValidatingDefinition
+        Hosting.ElementDefinition ValidatingDefinition
         {
             get;
         }
@@ -1084,34 +1062,27 @@ namespace PropertyGrid2
         }
         ReferenceValue[] ReferenceValuesNeeded();
     }
-    [System.Reflection.DefaultMember("Item")]
     internal interface IGridDataExporterList
     {
         int Count
         {
             get;
         }
-        [System.Runtime.CompilerServices.SpecialName]
-        GalteZa.Extensions.IGridDataExporterDefinition get_Item(int index);
+        GalteZa.Extensions.IGridDataExporterDefinition this[int index] { get; }
         GalteZa.Extensions.IGridDataExporterDefinition GetGridDataExporterFor(System.Guid id);
     }
-    [System.Reflection.DefaultMember("Item")]
     internal interface IGridDataImporterList
     {
         int Count
         {
             get;
         }
-        [System.Runtime.CompilerServices.SpecialName]
-        GalteZa.Extensions.IGridDataImporterDefinition get_Item(int index);
+        GalteZa.Extensions.IGridDataImporterDefinition this[int index] { get; }
         GalteZa.Extensions.IGridDataImporterDefinition GetGridDataImporterFor(System.Guid id);
     }
     internal interface IReselectNotifier
     {
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_Reselect(System.Action<IGridObject> handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_Reselect(System.Action<IGridObject> handler);
+        event System.Action<IGridObject> Reselect;
     }
     internal interface IGridItemPropertySource
     {
@@ -1119,12 +1090,6 @@ namespace PropertyGrid2
         void AlternateGetGridItemProperties(Bindings.ContextFlags flags, PropertyGrid.TreeItemList items);
         string[] GetListValues();
     }
-    /// <summary>
-    /// As with the other lists, C# callers reach items through get_Item. The add_/remove_ methods
-    /// marked SpecialName are plain methods to C#, so handlers are attached by calling them, not
-    /// with += or -=.
-    /// </summary>
-    [System.Reflection.DefaultMember("Item")]
     internal interface IGridObjectCollection : System.Collections.Generic.IEnumerable<IGridObject>, System.Collections.IEnumerable
     {
         IGridObject AddNew();
@@ -1146,12 +1111,8 @@ namespace PropertyGrid2
         {
             get;
         }
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_CollectionNameChanged(System.EventHandler handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_CollectionNameChanged(System.EventHandler handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        IGridObject get_Item(int index);
+        event System.EventHandler CollectionNameChanged;
+        IGridObject this[int index] { get; }
         void FinishEdits();
         bool CanAdd
         {
@@ -1165,22 +1126,10 @@ namespace PropertyGrid2
         {
             get;
         }
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_Deleted(System.EventHandler handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_Deleted(System.EventHandler handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_RowInserted(System.EventHandler<RowInsertedEventArgs> handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_RowInserted(System.EventHandler<RowInsertedEventArgs> handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_RowRemoved(System.EventHandler<RowRemovedEventArgs> handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_RowRemoved(System.EventHandler<RowRemovedEventArgs> handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_RowsSwapped(System.EventHandler<RowsSwappedEventArgs> handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_RowsSwapped(System.EventHandler<RowsSwappedEventArgs> handler);
+        event System.EventHandler Deleted;
+        event System.EventHandler<RowInsertedEventArgs> RowInserted;
+        event System.EventHandler<RowRemovedEventArgs> RowRemoved;
+        event System.EventHandler<RowsSwappedEventArgs> RowsSwapped;
     }
     internal static class GridRowFlags
     {
@@ -1518,10 +1467,7 @@ namespace App.Geometry
     }
     internal interface IVisualEvents
     {
-        [System.Runtime.CompilerServices.SpecialName]
-        void add_VisualChanged(System.EventHandler handler);
-        [System.Runtime.CompilerServices.SpecialName]
-        void remove_VisualChanged(System.EventHandler handler);
+        event System.EventHandler VisualChanged;
     }
     internal interface IVisualSession : System.IDisposable
     {

@@ -4,23 +4,23 @@ using System.Linq;
 
 namespace Expressions2 {
     internal class ExpressionCompiler {
-        public static IExpressionNode Compile(string expression, Quantities.ObjectDefinition definition, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
+        public static IExpressionNode Compile(string expression, Storage.ObjectDefinition definition, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
             return CompileCached(expression, definition, null, null, allowForeignReferences, allowTokenReferences, allowLocalReferences, out error);
         }
 
-        public static IExpressionNode Compile(string expression, Quantities.ObjectDefinition definition, Properties2.PropertyInstance propertyInstance, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
-            return CompileCached(expression, definition, null, propertyInstance?.Owner?.definition as Quantities.ObjectDefinition, allowForeignReferences, allowTokenReferences, allowLocalReferences, out error);
+        public static IExpressionNode Compile(string expression, Storage.ObjectDefinition definition, Properties2.PropertyInstance propertyInstance, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
+            return CompileCached(expression, definition, null, propertyInstance?.Owner?.definition as Storage.ObjectDefinition, allowForeignReferences, allowTokenReferences, allowLocalReferences, out error);
         }
 
-        public static IExpressionNode Compile(string expression, Quantities.ObjectDefinition definition, Quantities.ObjectDefinition additionalClassReference, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
+        public static IExpressionNode Compile(string expression, Storage.ObjectDefinition definition, Storage.ObjectDefinition additionalClassReference, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
             return CompileCached(expression, definition, null, additionalClassReference, allowForeignReferences, allowTokenReferences, allowLocalReferences, out error);
         }
 
-        public static IExpressionNode Compile(string expression, Quantities.ObjectDefinition definition, Properties2.ReferenceResolver classReferences, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
+        public static IExpressionNode Compile(string expression, Storage.ObjectDefinition definition, Properties2.ReferenceResolver classReferences, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
             return CompileCached(expression, definition, classReferences, null, allowForeignReferences, allowTokenReferences, allowLocalReferences, out error);
         }
 
-        private static IExpressionNode CompileCached(string expression, Quantities.ObjectDefinition definition, Properties2.ReferenceResolver classReferences, Quantities.ObjectDefinition additionalClassReference, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
+        private static IExpressionNode CompileCached(string expression, Storage.ObjectDefinition definition, Properties2.ReferenceResolver classReferences, Storage.ObjectDefinition additionalClassReference, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
             PeriodicStatistics.ComparisonWarningTable cache = definition?.GetCompilationCache();
             PeriodicStatistics.ComparisonWarningTable.ComparisonKey key = PeriodicStatistics.ComparisonWarningTable.ComparisonKey.Empty;
             IExpressionNode compiled;
@@ -42,7 +42,7 @@ namespace Expressions2 {
             return compiled;
         }
 
-        internal static IExpressionNode CompileWithParse(string expression, Quantities.ObjectDefinition definition, Properties2.ReferenceResolver classReferences, Quantities.ObjectDefinition additionalClassReference, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
+        internal static IExpressionNode CompileWithParse(string expression, Storage.ObjectDefinition definition, Properties2.ReferenceResolver classReferences, Storage.ObjectDefinition additionalClassReference, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
             global::Xml.ExpressionParser.ParseResult parsed = global::Xml.ExpressionParser.Parse(expression, (List<global::Schedules.Token2>)null);
             if (parsed.GetError() != null) {
                 error = parsed.GetError();
@@ -54,11 +54,11 @@ namespace Expressions2 {
             }
         }
 
-        public static IExpressionNode CompileTokens(global::Schedules.Token2[] tokens, int first, int last, Quantities.ObjectDefinition definition, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
+        public static IExpressionNode CompileTokens(global::Schedules.Token2[] tokens, int first, int last, Storage.ObjectDefinition definition, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
             return CompileTokensWithScope(tokens, first, last, definition, null, null, allowForeignReferences, allowTokenReferences, allowLocalReferences, out error);
         }
 
-        public static IExpressionNode CompileTokensWithScope(global::Schedules.Token2[] tokens, int first, int last, Quantities.ObjectDefinition definition, global::Constraints.IDefinitionLookup lookup, Quantities.ObjectDefinition additionalDefinition, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
+        public static IExpressionNode CompileTokensWithScope(global::Schedules.Token2[] tokens, int first, int last, Storage.ObjectDefinition definition, global::Constraints.IDefinitionLookup lookup, Storage.ObjectDefinition additionalDefinition, bool allowForeignReferences, bool allowTokenReferences, bool allowLocalReferences, out string error) {
             error = null;
             if (tokens == null || tokens.Length == 0) {
                 return null;
@@ -83,13 +83,13 @@ namespace Expressions2 {
             private readonly bool allowTokenReferences;
             private readonly bool allowLocalReferences;
             private readonly global::Constraints.ServiceContainer context;
-            private readonly Quantities.ObjectDefinition additionalDefinition;
+            private readonly Storage.ObjectDefinition additionalDefinition;
             private int stackDepth;
             private int maxStackDepth;
             private List<ModelHelpers.Operation> output = new List<ModelHelpers.Operation>(128);
             private List<ModelHelpers.Operation> operators = new List<ModelHelpers.Operation>(128);
 
-            public InstructionCompiler(bool allowForeign, bool allowTokens, bool allowLocal, Quantities.ObjectDefinition additional, global::Constraints.ServiceContainer serviceContext) {
+            public InstructionCompiler(bool allowForeign, bool allowTokens, bool allowLocal, Storage.ObjectDefinition additional, global::Constraints.ServiceContainer serviceContext) {
                 allowForeignReferences = allowForeign;
                 allowTokenReferences = allowTokens;
                 allowLocalReferences = allowLocal;
@@ -97,7 +97,7 @@ namespace Expressions2 {
                 context = serviceContext;
             }
 
-            public CompileResult TranslateTokens(global::Schedules.Token2[] tokens, int first, int last, Quantities.ObjectDefinition definition, global::Constraints.IDefinitionLookup lookup) {
+            public CompileResult TranslateTokens(global::Schedules.Token2[] tokens, int first, int last, Storage.ObjectDefinition definition, global::Constraints.IDefinitionLookup lookup) {
                 int parenDepth = 0, bracketDepth = 0;
                 bool hasOperand = false;
 
@@ -163,7 +163,7 @@ namespace Expressions2 {
                             case global::Xml.ArchiveEntryKind.Entry5:
                                 Emit(new ValueProviders.ParentObjectReference(token.Text, definition.Context, parenDepth + bracketDepth));
 
-                                scope = Operand.FromSource(Quantities.ObjectDefinition.GetDefinition(definition.Context));
+                                scope = Operand.FromSource(Storage.ObjectDefinition.GetDefinition(definition.Context));
                                 hasOperand = true;
                                 break;
                             case global::Xml.ArchiveEntryKind.Entry6:
@@ -358,16 +358,16 @@ namespace Expressions2 {
             /// the WorkSchedule alias is attempted, and that error is returned only if these also
             /// fail.
             /// </summary>
-            private ResolveResult ResolveIdentifier(Operand scope, Quantities.ObjectDefinition rootDefinition, global::Constraints.IDefinitionLookup lookup, global::Schedules.Token2[] tokens, int index, int depth, bool isFirst, bool allowForeign, bool allowTokens, bool allowLocal) {
+            private ResolveResult ResolveIdentifier(Operand scope, Storage.ObjectDefinition rootDefinition, global::Constraints.IDefinitionLookup lookup, global::Schedules.Token2[] tokens, int index, int depth, bool isFirst, bool allowForeign, bool allowTokens, bool allowLocal) {
                 Hosting.ElementDefinition source = scope.AsSource();
                 ResolveResult result;
                 result = default(ResolveResult);
                 string bestError = null;
                 int bestPriority = 0;
 
-                foreach (Hosting.ElementDefinition definition in ComponentExtensions.CollectionHelper.EnumerateChain<Hosting.ElementDefinition>(source, current => (current as Quantities.ObjectDefinition)?.BaseDefinition, current => current != null)) {
+                foreach (Hosting.ElementDefinition definition in ComponentExtensions.CollectionHelper.EnumerateChain<Hosting.ElementDefinition>(source, current => (current as Storage.ObjectDefinition)?.BaseDefinition, current => current != null)) {
                     Operand candidateScope = scope;
-                    if (source is Quantities.ObjectDefinition) {
+                    if (source is Storage.ObjectDefinition) {
                         candidateScope = Operand.WithSource(scope, definition);
                     }
 
@@ -390,9 +390,9 @@ namespace Expressions2 {
                     }
                     // WorkSchedule on an object is resolved as the InitialWorkSchedule property of
                     // the base object definition.
-                    if (scope.AsSource() is Quantities.ObjectDefinition && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(tokens[index].Text, "WorkSchedule")) {
+                    if (scope.AsSource() is Storage.ObjectDefinition && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(tokens[index].Text, "WorkSchedule")) {
                         global::Xml.ExpressionParser.TokenSegment segment = global::Xml.ExpressionParser.GetSegment(tokens, index);
-                        if (TryResolveProperty(Quantities.ObjectDefinition.GetDefinition(context).GetRootPropertyGroup(), (Bindings.ObjectDefinition)Quantities.ObjectDefinition.GetDefinition(context), segment.Start, segment, tokens, isFirst, rootDefinition, default(Operand), depth, allowForeign, allowTokens, allowLocal, out result, "InitialWorkSchedule")) {
+                        if (TryResolveProperty(Storage.ObjectDefinition.GetDefinition(context).GetRootPropertyGroup(), (Bindings.ObjectDefinition)Storage.ObjectDefinition.GetDefinition(context), segment.Start, segment, tokens, isFirst, rootDefinition, default(Operand), depth, allowForeign, allowTokens, allowLocal, out result, "InitialWorkSchedule")) {
                             return result;
                         }
                     }
@@ -407,9 +407,9 @@ namespace Expressions2 {
             /// then elements and lists. Moving a step changes which meaning a clashing name
             /// receives.
             /// </summary>
-            private ResolveResult ResolveIdentifierInScope(Operand scope, Quantities.ObjectDefinition rootDefinition, global::Constraints.IDefinitionLookup lookup, global::Schedules.Token2[] tokens, int index, int depth, bool isFirst, bool allowForeign, bool allowTokens, bool allowLocal) {
+            private ResolveResult ResolveIdentifierInScope(Operand scope, Storage.ObjectDefinition rootDefinition, global::Constraints.IDefinitionLookup lookup, global::Schedules.Token2[] tokens, int index, int depth, bool isFirst, bool allowForeign, bool allowTokens, bool allowLocal) {
                 Hosting.ElementDefinition source = scope.AsSource();
-                Quantities.ObjectDefinition scopeDefinition = source as Quantities.ObjectDefinition;
+                Storage.ObjectDefinition scopeDefinition = source as Storage.ObjectDefinition;
                 if (lookup == null) {
                     lookup = rootDefinition.GetDefinitionLookup();
                 }
@@ -543,7 +543,7 @@ namespace Expressions2 {
                         return result;
                     }
                 }
-                return new ResolveResult(source is Quantities.ObjectDefinition ? string.Format(global::Localization.ResourceStrings.ErrorUnknownObjectIdentifier(), tokens[start].Text, source.ExpressionIdentifier) : string.Format(global::Localization.ResourceStrings.ErrorUnknownElementIdentifier(), tokens[start].Text, source.ExpressionIdentifier));
+                return new ResolveResult(source is Storage.ObjectDefinition ? string.Format(global::Localization.ResourceStrings.ErrorUnknownObjectIdentifier(), tokens[start].Text, source.ExpressionIdentifier) : string.Format(global::Localization.ResourceStrings.ErrorUnknownElementIdentifier(), tokens[start].Text, source.ExpressionIdentifier));
             }
 
             /// <summary>
@@ -552,7 +552,7 @@ namespace Expressions2 {
             /// to that definition. Casts between unrelated element kinds, and from an object to an
             /// element, are rejected.
             /// </summary>
-            private ResolveResult ResolveCast(Operand scope, Quantities.ObjectDefinition rootDefinition, global::Constraints.IDefinitionLookup lookup, global::Schedules.Token2[] tokens, int index, int depth, bool isFirst, bool allowForeign, bool allowTokens, bool allowLocal) {
+            private ResolveResult ResolveCast(Operand scope, Storage.ObjectDefinition rootDefinition, global::Constraints.IDefinitionLookup lookup, global::Schedules.Token2[] tokens, int index, int depth, bool isFirst, bool allowForeign, bool allowTokens, bool allowLocal) {
                 if (lookup == null) {
                     lookup = rootDefinition.GetDefinitionLookup();
                 }
@@ -566,9 +566,9 @@ namespace Expressions2 {
                     return new ResolveResult("Cannot cast a table state row reference to an element or object");
                 }
                 if (!isFirst && rootDefinition != null) {
-                    Quantities.ObjectDefinition target = lookup.GetDefinitionByName(targetName);
+                    Storage.ObjectDefinition target = lookup.GetDefinitionByName(targetName);
                     if (target != null) {
-                        if (scope.Kind != ReferenceKind.Kind2 && scope.AsSource() != null && !(scope.AsSource() is Quantities.ObjectDefinition) && scope.AsSource().GetType().IsSubclassOf(typeof(Hosting.ElementDefinition))) {
+                        if (scope.Kind != ReferenceKind.Kind2 && scope.AsSource() != null && !(scope.AsSource() is Storage.ObjectDefinition) && scope.AsSource().GetType().IsSubclassOf(typeof(Hosting.ElementDefinition))) {
                             return new ResolveResult(string.Format("Cannot cast {0} to {1}", scope.AsSource().Name, targetName));
                         }
                         Emit(new Expressions.DefinitionCheckExpression(target, lookup, depth));
@@ -579,7 +579,7 @@ namespace Expressions2 {
                     Hosting.ElementDefinition element = Hosting.ElementDefinition.GetAllDefinitions(context).Find(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, targetName));
                     if (element != null) {
                         if (scope.AsSource() != null) {
-                            if (scope.AsSource().GetType() == typeof(Quantities.ObjectDefinition) || scope.AsSource().GetType().IsSubclassOf(typeof(Quantities.ObjectDefinition))) {
+                            if (scope.AsSource().GetType() == typeof(Storage.ObjectDefinition) || scope.AsSource().GetType().IsSubclassOf(typeof(Storage.ObjectDefinition))) {
                                 return new ResolveResult(string.Format("Cannot cast {0} to {1}", scope.AsSource().Name, targetName));
                             }
                         }
@@ -594,7 +594,7 @@ namespace Expressions2 {
                         for (int i = 0; i < loader.Count; i++) {
                             if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(loader[i].Descriptor.Name, targetName)) {
                                 if (scope.AsSource() != null) {
-                                    if (scope.AsSource().GetType() == typeof(Quantities.ObjectDefinition) || scope.AsSource().GetType().IsSubclassOf(typeof(Quantities.ObjectDefinition))) {
+                                    if (scope.AsSource().GetType() == typeof(Storage.ObjectDefinition) || scope.AsSource().GetType().IsSubclassOf(typeof(Storage.ObjectDefinition))) {
                                         return new ResolveResult(string.Format("Cannot cast {0} to {1}", scope.AsSource().Name, targetName));
                                     }
                                 }
@@ -606,7 +606,7 @@ namespace Expressions2 {
                             }
                         }
                     }
-                    Resources2.TokenDefinition token = rootDefinition.GetTokenDefinitions().Named(targetName).Where(candidate => candidate.GetOwner() == rootDefinition || candidate == Resources2.TokenDefinition.GetDefinition(context)).FirstOrDefault();
+                    Definitions.TokenDefinition token = rootDefinition.GetTokenDefinitions().Named(targetName).Where(candidate => candidate.GetOwner() == rootDefinition || candidate == Definitions.TokenDefinition.GetDefinition(context)).FirstOrDefault();
                     if (token != null) {
                         Emit(new Expressions.DefinitionCheckExpression(token, null, depth));
                         return new ResolveResult(start + 1, Operand.FromSource(token));
@@ -623,7 +623,7 @@ namespace Expressions2 {
                 return group?.FindPropertiesNamed(name).FirstOrDefault(property => property.IsGlobal() || property.Group?.Owner is DataTable2.TableDefinition || property.Group?.Owner == owner);
             }
 
-            private Calendars.CalendarDefinition FindSchedule(Quantities.ObjectDefinition definition, string name) {
+            private Calendars.CalendarDefinition FindSchedule(Storage.ObjectDefinition definition, string name) {
                 if (definition != null) {
                     Calendars.CalendarDefinition schedule = definition.GetSchedules().WorkSchedules().Find(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, name));
                     if (schedule == null) {
@@ -634,7 +634,7 @@ namespace Expressions2 {
                 return null;
             }
 
-            private DataTable2.BoundTable FindTable(Quantities.ObjectDefinition definition, string name) {
+            private Tables.BoundTable FindTable(Storage.ObjectDefinition definition, string name) {
                 return definition?.GetTables().Named(name).ResolveFor(definition);
             }
 
@@ -680,7 +680,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            private PropertyLookupResult FindExpressionFunction(Quantities.ObjectDefinition definition, global::Schedules.Token2[] tokens, int first, int last) {
+            private PropertyLookupResult FindExpressionFunction(Storage.ObjectDefinition definition, global::Schedules.Token2[] tokens, int first, int last) {
                 if (definition != null) {
                     foreach (ReferenceResolver.PathSegment path in ReferenceResolver.ResolvePathSegments(tokens, first, last)) {
                         Properties2.ExpressionFunction function = definition.GetExpressionFunctions().Find(path.Text);
@@ -702,7 +702,7 @@ namespace Expressions2 {
             /// four; only the four-token form searches a foreign definition, without inherited
             /// lists.
             /// </summary>
-            private bool TryResolveListItem(global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Quantities.ObjectDefinition definition, global::Constraints.IDefinitionLookup lookup, int depth, out ResolveResult result) {
+            private bool TryResolveListItem(global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Storage.ObjectDefinition definition, global::Constraints.IDefinitionLookup lookup, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (segment.NameCount() == 3) {
                     string keyword = tokens[segment.Start].Text;
@@ -718,7 +718,7 @@ namespace Expressions2 {
                     string listName = tokens[segment.Start + 2].Text;
                     string itemName = tokens[segment.Start + 3].Text;
                     if (lookup != null) {
-                        Quantities.ObjectDefinition target = lookup.GetDefinitionByName(definitionName);
+                        Storage.ObjectDefinition target = lookup.GetDefinitionByName(definitionName);
                         if (target != null && TryResolveListItemIn(target, segment, keyword, listName, itemName, false, lookup, depth, out result)) {
                             return true;
                         }
@@ -727,7 +727,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveListItemIn(Quantities.ObjectDefinition definition, global::Xml.ExpressionParser.TokenSegment segment, string keyword, string listName, string itemName, bool includeInherited, global::Constraints.IDefinitionLookup lookup, int depth, out ResolveResult result) {
+            private bool TryResolveListItemIn(Storage.ObjectDefinition definition, global::Xml.ExpressionParser.TokenSegment segment, string keyword, string listName, string itemName, bool includeInherited, global::Constraints.IDefinitionLookup lookup, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, ReferenceNames.ListKeyword) && allowLocalReferences && definition != null) {
                     ModelElements.ObjectList list = definition.FindList(listName, includeInherited);
@@ -760,7 +760,7 @@ namespace Expressions2 {
             /// result is returned when the opener is missing, an argument fails, or isValidCount
             /// rejects the count.
             /// </summary>
-            private ResolveResult? CompileArguments(global::Schedules.Token2[] tokens, string countError, int start, Quantities.ObjectDefinition definition, bool allowForeign, bool allowTokens, bool allowLocal, global::Xml.ArchiveEntryKind openKind, global::Xml.ArchiveEntryKind closeKind, Func<int, bool> isValidCount, Action<List<IExpressionNode>> emitInstruction) {
+            private ResolveResult? CompileArguments(global::Schedules.Token2[] tokens, string countError, int start, Storage.ObjectDefinition definition, bool allowForeign, bool allowTokens, bool allowLocal, global::Xml.ArchiveEntryKind openKind, global::Xml.ArchiveEntryKind closeKind, Func<int, bool> isValidCount, Action<List<IExpressionNode>> emitInstruction) {
                 if (start >= tokens.Length || tokens[start].GetKind() != openKind) {
                     return new ResolveResult(countError);
                 }
@@ -768,7 +768,7 @@ namespace Expressions2 {
                 List<IExpressionNode> compiled = new List<IExpressionNode>(arguments.Length);
                 // A segment holding only a comma is an empty slot and is skipped, so it does not
                 // count as an argument.
-                foreach (global::Xml.ExpressionParser.TokenSegment argument in arguments.Where(candidate => candidate.Start != candidate.End || !(tokens[candidate.Start].GetKind() == global::Xml.ArchiveEntryKind.Entry12))) {
+                foreach (global::Xml.ExpressionParser.TokenSegment argument in arguments.Where(candidate => candidate.Start <= candidate.End && (candidate.Start != candidate.End || !(tokens[candidate.Start].GetKind() == global::Xml.ArchiveEntryKind.Entry12)))) {
                     string error = null;
                     IExpressionNode node = ExpressionCompiler.CompileTokensWithScope(tokens, argument.Start, argument.End, definition, null, additionalDefinition, allowForeign, allowTokens, allowLocal, out error);
                     if (error != null) {
@@ -791,7 +791,7 @@ namespace Expressions2 {
                 return new ResolveResult(next);
             }
 
-            private bool TryResolveNamespacedFunction(global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, int depth, Quantities.ObjectDefinition scopeDefinition, Quantities.ObjectDefinition rootDefinition, bool allowForeign, bool allowTokens, bool allowLocal, out ResolveResult result) {
+            private bool TryResolveNamespacedFunction(global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, int depth, Storage.ObjectDefinition scopeDefinition, Storage.ObjectDefinition rootDefinition, bool allowForeign, bool allowTokens, bool allowLocal, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (segment.NameCount() >= 2) {
                     string first = tokens[segment.Start].Text;
@@ -910,14 +910,14 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveTable(global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Quantities.ObjectDefinition definition, bool emitRunSpace, int depth, out ResolveResult result) {
+            private bool TryResolveTable(global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Storage.ObjectDefinition definition, bool emitRunSpace, int depth, out ResolveResult result) {
                 object target = null;
                 int consumed = 1;
                 // The special prefix form names a foreign table one token later; RandomRow and
                 // RandomValue are not allowed on it.
                 if (ReferenceResolver.IsSpecialName(tokens[segment.Start].Text) && segment.NameCount() >= 2) {
                     string tableName = tokens[segment.Start + 1].Text;
-                    DataTable2.BoundTable foreignTable = FindTable(definition, tableName);
+                    Tables.BoundTable foreignTable = FindTable(definition, tableName);
                     if (foreignTable != null) {
                         if (segment.Start + 2 < tokens.Length && tokens[segment.Start + 2].GetKind() == global::Xml.ArchiveEntryKind.Entry6) {
                             result = new ResolveResult(global::Localization.ResourceStrings.ErrorExpressionCompilationTableIndexUsingBrackets());
@@ -941,7 +941,7 @@ namespace Expressions2 {
                     }
                 }
                 string name = tokens[segment.Start].Text;
-                DataTable2.BoundTable table = FindTable(definition, name);
+                Tables.BoundTable table = FindTable(definition, name);
                 if (table != null) {
                     if (segment.Start + 1 < tokens.Length && tokens[segment.Start + 1].GetKind() == global::Xml.ArchiveEntryKind.Entry6) {
                         result = new ResolveResult(global::Localization.ResourceStrings.ErrorExpressionCompilationTableIndexUsingBrackets());
@@ -997,7 +997,7 @@ namespace Expressions2 {
             private bool TryResolveTableKeyword(global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Operand scope, int depth, out ResolveResult result) {
                 string keyword = tokens[segment.Start].Text;
                 if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, ReferenceNames.AvailableRowCountKeyword)) {
-                    if (scope.Source is DataTable2.BoundTable) {
+                    if (scope.Source is Tables.BoundTable) {
                         Emit(new DataTable2.ReferenceEvaluator(depth));
                         result = new ResolveResult(segment.Start + 1);
                         return true;
@@ -1008,13 +1008,13 @@ namespace Expressions2 {
                         return true;
                     }
                 } else {
-                    if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, ReferenceNames.ColumnForNameKeyword) && scope.Source is DataTable2.BoundTable) {
+                    if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, ReferenceNames.ColumnForNameKeyword) && scope.Source is Tables.BoundTable) {
                         Emit(new Instructions.LookupByNameInstruction(depth));
                         result = new ResolveResult(segment.NameEnd + 1);
                         return true;
                     }
                     if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, ReferenceNames.TimeIndexedRowKeyword)) {
-                        DataTable2.BoundTable table = scope.Source as DataTable2.BoundTable;
+                        Tables.BoundTable table = scope.Source as Tables.BoundTable;
                         if (table != null) {
                             if (table.TimeIndexed) {
                                 Emit(new Instructions.TimeIndexFunction(depth));
@@ -1026,7 +1026,7 @@ namespace Expressions2 {
                         }
                     }
                     if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, ReferenceNames.TimeIndexedOffsetKeyword)) {
-                        DataTable2.BoundTable table = scope.Source as DataTable2.BoundTable;
+                        Tables.BoundTable table = scope.Source as Tables.BoundTable;
                         if (table != null) {
                             if (table.TimeIndexed) {
                                 Emit(new Instructions.TimeIndexedStartHoursFunction(depth));
@@ -1038,7 +1038,7 @@ namespace Expressions2 {
                         }
                     }
                     if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, ReferenceNames.TimeIndexedIntervalKeyword)) {
-                        DataTable2.BoundTable table = scope.Source as DataTable2.BoundTable;
+                        Tables.BoundTable table = scope.Source as Tables.BoundTable;
                         if (table != null) {
                             if (table.TimeIndexed) {
                                 Emit(new Instructions.TimeIndexedIntervalFunction(depth));
@@ -1067,7 +1067,7 @@ namespace Expressions2 {
                 }
                 ModelElements.NumericProperty numeric = property as ModelElements.NumericProperty;
                 if (numeric != null && next <= segment.End && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.RandomRowKeyword)) {
-                    DataTable2.BoundTable table = scope.Source as DataTable2.BoundTable;
+                    Tables.BoundTable table = scope.Source as Tables.BoundTable;
                     if (table != null) {
                         if (table.GetModel().IsIterative()) {
                             Emit(new Nodes.IterativeRandomRowFunction(numeric, depth));
@@ -1084,7 +1084,7 @@ namespace Expressions2 {
                     }
                 } else {
                     if (numeric != null && next <= segment.End && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, "Sum")) {
-                        DataTable2.BoundTable table = scope.Source as DataTable2.BoundTable;
+                        Tables.BoundTable table = scope.Source as Tables.BoundTable;
                         if (table != null) {
                             ResolveResult? sumResult = CompileArguments(tokens, global::Localization.ResourceStrings.ErrorInvalidNumberOfParameters(), next + 1, table.Parent, allowForeign, allowTokens, allowLocal, global::Xml.ArchiveEntryKind.Entry6, global::Xml.ArchiveEntryKind.Entry7, count => count == 2 || count == 3, arguments => Emit(new ValueProviders.TableSumInstruction(numeric, arguments, depth)));
                             if (sumResult.HasValue) {
@@ -1093,7 +1093,7 @@ namespace Expressions2 {
                             }
                         }
                     } else if (next <= segment.End && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.RowForKeyKeyword)) {
-                        DataTable2.BoundTable table = scope.Source as DataTable2.BoundTable;
+                        Tables.BoundTable table = scope.Source as Tables.BoundTable;
                         if (table != null) {
                             if (!table.GetModel().IsKeyProperty(property)) {
                                 result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorRowForKeyNonKeyColumn(), ReferenceNames.RowForKeyKeyword));
@@ -1104,7 +1104,7 @@ namespace Expressions2 {
                             return true;
                         }
                     } else if (next <= segment.End && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.TimeIndexedValueKeyword)) {
-                        DataTable2.BoundTable table = scope.Source as DataTable2.BoundTable;
+                        Tables.BoundTable table = scope.Source as Tables.BoundTable;
                         if (table != null) {
                             if (!table.TimeIndexed) {
                                 result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorTimeIndexedFunctionUnavailable(), table.Name, ReferenceNames.TimeIndexedValueKeyword));
@@ -1126,7 +1126,7 @@ namespace Expressions2 {
                             return true;
                         }
                     } else if (next <= segment.End && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.RandomValueKeyword)) {
-                        DataTable2.BoundTable table = scope.Source as DataTable2.BoundTable;
+                        Tables.BoundTable table = scope.Source as Tables.BoundTable;
                         if (table != null) {
                             if (table.GetModel().IsIterative()) {
                                 Emit(new Instructions.TableIterativeAverageFunction(property, depth));
@@ -1141,7 +1141,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveMy(string name, int index, Quantities.ObjectDefinition definition, int depth, out ResolveResult result) {
+            private bool TryResolveMy(string name, int index, Storage.ObjectDefinition definition, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 // My is only valid when local references are allowed.
                 if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(name, "My") && allowLocalReferences) {
@@ -1157,7 +1157,7 @@ namespace Expressions2 {
                 if (allowForeignReferences && IsForeignOrCandidateOrOwner(name)) {
                     index++;
                     if (index <= segment.NameEnd && tokens[index].GetKind() == global::Xml.ArchiveEntryKind.Entry1) {
-                        Quantities.ObjectDefinition target = lookup.GetDefinitionByName(tokens[index].Text);
+                        Storage.ObjectDefinition target = lookup.GetDefinitionByName(tokens[index].Text);
                         if (target != null) {
                             Emit(new ValueProviders.ObjectReferenceInstruction(target, name, lookup, depth));
                             result = new ResolveResult(index + 1, Operand.FromSource(target));
@@ -1168,12 +1168,12 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveForeignToken(string name, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Quantities.ObjectDefinition definition, int depth, out ResolveResult result) {
+            private bool TryResolveForeignToken(string name, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Storage.ObjectDefinition definition, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (allowForeignReferences && IsForeignOrCandidateOrOwner(name)) {
                     index++;
                     if (index <= segment.NameEnd && tokens[index].GetKind() == global::Xml.ArchiveEntryKind.Entry1) {
-                        Resources2.TokenDefinition token = definition.GetTokenDefinitions().Named(tokens[index].Text).Where(candidate => candidate.GetOwner() == definition || candidate == Resources2.TokenDefinition.GetDefinition(context)).FirstOrDefault();
+                        Definitions.TokenDefinition token = definition.GetTokenDefinitions().Named(tokens[index].Text).Where(candidate => candidate.GetOwner() == definition || candidate == Definitions.TokenDefinition.GetDefinition(context)).FirstOrDefault();
                         if (token != null) {
                             Emit(new Recording.NamedParameterInstruction(token, name, depth));
                             result = new ResolveResult(index + 1, Operand.FromSource(token));
@@ -1195,7 +1195,7 @@ namespace Expressions2 {
                 if (allowForeignReferences && IsForeignOrCandidateOrOwner(name)) {
                     index++;
                     if (index <= segment.NameEnd && tokens[index].GetKind() == global::Xml.ArchiveEntryKind.Entry1 && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[index].Text, ReferenceNames.IsKeyword)) {
-                        Quantities.ObjectDefinition target = Quantities.ObjectDefinition.GetDefinition(context);
+                        Storage.ObjectDefinition target = Storage.ObjectDefinition.GetDefinition(context);
                         Emit(new ValueProviders.ObjectReferenceInstruction(target, name, lookup, depth));
                         // Is is not consumed here: the next token reprocesses it as the Is
                         // operator.
@@ -1206,10 +1206,10 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveTokenDefinition(string name, int index, Quantities.ObjectDefinition definition, int depth, out ResolveResult result) {
+            private bool TryResolveTokenDefinition(string name, int index, Storage.ObjectDefinition definition, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (allowTokenReferences && definition != null) {
-                    Resources2.TokenDefinition token = definition.GetTokenDefinitions().Named(name).Where(candidate => candidate.GetOwner() == definition || candidate == Resources2.TokenDefinition.GetDefinition(context)).FirstOrDefault();
+                    Definitions.TokenDefinition token = definition.GetTokenDefinitions().Named(name).Where(candidate => candidate.GetOwner() == definition || candidate == Definitions.TokenDefinition.GetDefinition(context)).FirstOrDefault();
                     if (token != null) {
                         Emit(new ValueProviders.TokenReferenceInstruction(token, depth));
                         result = new ResolveResult(index + 1, Operand.FromSource(token));
@@ -1219,16 +1219,16 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveIsOperator(string name, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, global::Constraints.IDefinitionLookup lookup, bool emitContext, int depth, Quantities.ObjectDefinition rootDefinition, out ResolveResult result) {
+            private bool TryResolveIsOperator(string name, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, global::Constraints.IDefinitionLookup lookup, bool emitContext, int depth, Storage.ObjectDefinition rootDefinition, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(name, ReferenceNames.IsKeyword) && rootDefinition != null) {
                     int nameIndex = index + 1;
                     if (nameIndex <= segment.NameEnd && tokens[nameIndex].GetKind() == global::Xml.ArchiveEntryKind.Entry1) {
                         string typeName = tokens[nameIndex].Text;
-                        Quantities.ObjectDefinition target = lookup.GetDefinitionByName(typeName);
+                        Storage.ObjectDefinition target = lookup.GetDefinitionByName(typeName);
                         if (target != null) {
                             if (emitContext) {
-                                Emit(new ValueProviders.ContextObjectInstruction(Quantities.ObjectDefinition.GetDefinition(context), lookup, depth, true));
+                                Emit(new ValueProviders.ContextObjectInstruction(Storage.ObjectDefinition.GetDefinition(context), lookup, depth, true));
                             }
                             Emit(new Expressions.TypeCheckExpression(target, depth, lookup));
                             result = new ResolveResult(nameIndex + 1);
@@ -1240,10 +1240,10 @@ namespace Expressions2 {
                             result = new ResolveResult(nameIndex + 1);
                             return true;
                         }
-                        Hosting.ModelElement modelElement = rootDefinition.FindElement(typeName, null);
+                        LogExpressions.ModelElement modelElement = rootDefinition.FindElement(typeName, null);
                         if (modelElement != null) {
                             if (emitContext && modelElement is Quantities.IExportContext2) {
-                                Emit(new ValueProviders.ContextObjectInstruction(Quantities.ObjectDefinition.GetDefinition(context), lookup, depth, true));
+                                Emit(new ValueProviders.ContextObjectInstruction(Storage.ObjectDefinition.GetDefinition(context), lookup, depth, true));
                             }
                             Emit(new Expressions.ElementIdentityOperator(modelElement, depth));
                             result = new ResolveResult(nameIndex + 1);
@@ -1252,7 +1252,7 @@ namespace Expressions2 {
                         ModelElements.ObjectReferenceProperty property = rootDefinition.GetRootPropertyGroup().FindPropertyOfType<ModelElements.ObjectReferenceProperty>(typeName);
                         if (property != null) {
                             if (emitContext) {
-                                Emit(new ValueProviders.ContextObjectInstruction(Quantities.ObjectDefinition.GetDefinition(context), lookup, depth, true));
+                                Emit(new ValueProviders.ContextObjectInstruction(Storage.ObjectDefinition.GetDefinition(context), lookup, depth, true));
                             }
                             Emit(new Expressions.PropertyIdentityOperator(property, depth));
                             result = new ResolveResult(nameIndex + 1);
@@ -1267,7 +1267,7 @@ namespace Expressions2 {
 
             private bool TryResolveDefinitionName(string name, int index, global::Constraints.IDefinitionLookup lookup, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
-                Quantities.ObjectDefinition target = lookup.GetDefinitionByName(name);
+                Storage.ObjectDefinition target = lookup.GetDefinitionByName(name);
                 if (target != null) {
                     Emit(new ValueProviders.ContextObjectInstruction(target, lookup, depth, false));
                     result = new ResolveResult(index + 1, Operand.FromSource(target));
@@ -1276,7 +1276,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveLookupTable(string name, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Quantities.ObjectDefinition definition, int depth, out ResolveResult result) {
+            private bool TryResolveLookupTable(string name, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Storage.ObjectDefinition definition, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (definition != null) {
                     Calendars.LookupTable table = definition.GetLookupTables().Named(name).Where(candidate => candidate.GetOwner() == definition).FirstOrDefault();
@@ -1293,7 +1293,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveInputParameter(string name, int index, Quantities.ObjectDefinition definition, int depth, out ResolveResult result) {
+            private bool TryResolveInputParameter(string name, int index, Storage.ObjectDefinition definition, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (definition != null) {
                     Properties2.InputParameter parameter = definition.GetInputParameters().Named(name).Where(candidate => candidate.GetOwner() == definition).FirstOrDefault();
@@ -1306,7 +1306,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveChangeoverMatrix(string name, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Quantities.ObjectDefinition definition, Quantities.ObjectDefinition rootDefinition, int depth, bool allowForeign, bool allowTokens, bool allowLocal, out ResolveResult result) {
+            private bool TryResolveChangeoverMatrix(string name, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Storage.ObjectDefinition definition, Storage.ObjectDefinition rootDefinition, int depth, bool allowForeign, bool allowTokens, bool allowLocal, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (definition != null) {
                     Recording.ChangeoverMatrix matrix = definition.GetChangeoverMatrices().Find(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, name));
@@ -1323,7 +1323,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveProperty(Bindings.ContextFlags group, Bindings.ObjectDefinition owner, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, bool emitRunSpace, Quantities.ObjectDefinition rootDefinition, Operand scope, int depth, bool allowForeign, bool allowTokens, bool allowLocal, out ResolveResult result, string propertyName = null) {
+            private bool TryResolveProperty(Bindings.ContextFlags group, Bindings.ObjectDefinition owner, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, bool emitRunSpace, Storage.ObjectDefinition rootDefinition, Operand scope, int depth, bool allowForeign, bool allowTokens, bool allowLocal, out ResolveResult result, string propertyName = null) {
                 result = default(ResolveResult);
                 int next = index;
                 global::Schedules.Token2 token = tokens[next++];
@@ -1371,12 +1371,12 @@ namespace Expressions2 {
                         result = new ResolveResult(next);
                         return true;
                     }
-                    if (property is DataTable2.TableDefinition2 && next <= segment.End) {
+                    if (property is Tables.TableDefinition2 && next <= segment.End) {
                         if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.AvailableRowCountKeyword)) {
                             if (emitRunSpace) {
                                 Emit(new ValueProviders.RunSpaceInstruction(rootDefinition, depth, null));
                             }
-                            Emit(new ValueProviders.TableColumnReference(property as DataTable2.TableDefinition2, depth));
+                            Emit(new ValueProviders.TableColumnReference(property as Tables.TableDefinition2, depth));
                             next = index + 2;
                             result = new ResolveResult(Math.Min(next, segment.End + 1));
                             return true;
@@ -1385,7 +1385,7 @@ namespace Expressions2 {
                             if (emitRunSpace) {
                                 Emit(new ValueProviders.RunSpaceInstruction(rootDefinition, depth, null));
                             }
-                            Emit(new ValueProviders.TableIndexInstruction(property as DataTable2.TableDefinition2, depth));
+                            Emit(new ValueProviders.TableIndexInstruction(property as Tables.TableDefinition2, depth));
                             next = index + 2;
                             result = new ResolveResult(Math.Min(next, segment.End + 1));
                             return true;
@@ -1394,7 +1394,7 @@ namespace Expressions2 {
                             if (emitRunSpace) {
                                 Emit(new ValueProviders.RunSpaceInstruction(rootDefinition, depth, null));
                             }
-                            Emit(new ValueProviders.TableLookupNode(property as DataTable2.TableDefinition2, depth));
+                            Emit(new ValueProviders.TableLookupNode(property as Tables.TableDefinition2, depth));
                             result = new ResolveResult(next);
                             return true;
                         }
@@ -1424,7 +1424,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveElementFunction(Hosting.ElementDefinition definition, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, bool emitRunSpace, Quantities.ObjectDefinition rootDefinition, int depth, Operand scope, out ResolveResult result) {
+            private bool TryResolveElementFunction(Hosting.ElementDefinition definition, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, bool emitRunSpace, Storage.ObjectDefinition rootDefinition, int depth, Operand scope, out ResolveResult result) {
                 result = default(ResolveResult);
                 int next;
                 bool anyScope = scope.Kind == ReferenceKind.Kind1;
@@ -1479,7 +1479,7 @@ namespace Expressions2 {
                 return scope;
             }
 
-            private bool TryResolveState(Hosting.ElementDefinition definition, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, bool emitRunSpace, Quantities.ObjectDefinition rootDefinition, int depth, Operand scope, out ResolveResult result) {
+            private bool TryResolveState(Hosting.ElementDefinition definition, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, bool emitRunSpace, Storage.ObjectDefinition rootDefinition, int depth, Operand scope, out ResolveResult result) {
                 result = default(ResolveResult);
                 int next = index;
                 global::Schedules.Token2 token = tokens[next++];
@@ -1514,7 +1514,7 @@ namespace Expressions2 {
                                 result = new ResolveResult(Math.Min(next, segment.End + 1), Operand.FromSource(returned));
                                 return true;
                             } else if (scope.Kind == ReferenceKind.Kind10) {
-                                DataTable2.BoundTable table = scope.Source as DataTable2.BoundTable;
+                                Tables.BoundTable table = scope.Source as Tables.BoundTable;
                                 if (table != null) {
                                     if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.RandomRowKeyword)) {
                                         if (state.SupportsRandomFunctions()) {
@@ -1598,7 +1598,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveName(Hosting.ElementDefinition definition, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, bool emitRunSpace, Quantities.ObjectDefinition rootDefinition, int depth, out ResolveResult result) {
+            private bool TryResolveName(Hosting.ElementDefinition definition, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, bool emitRunSpace, Storage.ObjectDefinition rootDefinition, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 int next = index;
                 global::Schedules.Token2 token = tokens[next++];
@@ -1613,12 +1613,12 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveExpressionFunction(Hosting.ElementDefinition definition, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, bool emitRunSpace, Quantities.ObjectDefinition rootDefinition, int depth, out ResolveResult result) {
+            private bool TryResolveExpressionFunction(Hosting.ElementDefinition definition, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, bool emitRunSpace, Storage.ObjectDefinition rootDefinition, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 int next = index;
                 global::Schedules.Token2 token = tokens[next++];
 
-                PropertyLookupResult found = FindExpressionFunction(definition as Quantities.ObjectDefinition, tokens, next - 1, segment.End);
+                PropertyLookupResult found = FindExpressionFunction(definition as Storage.ObjectDefinition, tokens, next - 1, segment.End);
                 if (found.PropertyMatch != null) {
                     if (emitRunSpace || found.PropertyMatch.IsPublic()) {
                         if (emitRunSpace) {
@@ -1663,12 +1663,12 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveElement(string name, int index, global::Schedules.Token2[] tokens, Quantities.ObjectDefinition scopeDefinition, Quantities.ObjectDefinition rootDefinition, bool emitRunSpace, int depth, Operand scope, out ResolveResult result) {
+            private bool TryResolveElement(string name, int index, global::Schedules.Token2[] tokens, Storage.ObjectDefinition scopeDefinition, Storage.ObjectDefinition rootDefinition, bool emitRunSpace, int depth, Operand scope, out ResolveResult result) {
                 result = default(ResolveResult);
-                Hosting.ModelElement element = scopeDefinition.FindElementsNamed(name).Where(candidate => candidate.Parent == scopeDefinition).FirstOrDefault();
+                LogExpressions.ModelElement element = scopeDefinition.FindElementsNamed(name).Where(candidate => candidate.Parent == scopeDefinition).FirstOrDefault();
                 if (element != null) {
                     // Process elements cannot be reached through a reference of unknown type.
-                    if (scope.Kind != ReferenceKind.Kind1 || !(element is Resources2.ProcessElement)) {
+                    if (scope.Kind != ReferenceKind.Kind1 || !(element is Definitions.ProcessElement)) {
                         if (emitRunSpace) {
                             Emit(new ValueProviders.RunSpaceInstruction(rootDefinition, depth, null));
                         }
@@ -1686,7 +1686,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveTransferPoint(string name, int index, Quantities.ObjectDefinition definition, Quantities.ObjectDefinition rootDefinition, bool emitRunSpace, int depth, out ResolveResult result) {
+            private bool TryResolveTransferPoint(string name, int index, Storage.ObjectDefinition definition, Storage.ObjectDefinition rootDefinition, bool emitRunSpace, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 ModelElements.ExternalNodeElement point = definition.GetTransferPoints().FirstOrDefault(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.InstanceName, name) && candidate.Parent == definition);
                 if (point != null) {
@@ -1747,11 +1747,11 @@ namespace Expressions2 {
                     string keyword = tokens[segment.Start].Text;
                     if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(keyword, "PrimaryToken")) {
                         Emit(new EntityTokens.PrimaryTokenFunction(depth, context));
-                        result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Resources2.TokenDefinition.GetDefinition(context)));
+                        result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Definitions.TokenDefinition.GetDefinition(context)));
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(keyword, "AssociatedObject")) {
                         Emit(new EntityTokens.AssociatedObjectFunction(depth, context));
-                        result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Quantities.ObjectDefinition.GetDefinition(context)));
+                        result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Storage.ObjectDefinition.GetDefinition(context)));
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(keyword, "SequenceNumber")) {
                         Emit(new EntityTokens.SequenceNumberFunction(depth));
@@ -1787,11 +1787,11 @@ namespace Expressions2 {
                                 return true;
                             } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(keyword, "FirstItem")) {
                                 Emit(new Visuals.SeizedResourcesFirstItemFunction(depth, context));
-                                result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Quantities.ObjectDefinition.GetDefinition(context)));
+                                result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Storage.ObjectDefinition.GetDefinition(context)));
                                 return true;
                             } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(keyword, "LastItem")) {
                                 Emit(new Visuals.SeizedResourcesLastItemFunction(depth, context));
-                                result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Quantities.ObjectDefinition.GetDefinition(context)));
+                                result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Storage.ObjectDefinition.GetDefinition(context)));
                                 return true;
                             } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(keyword, "IndexOfItem")) {
                                 Emit(new Visuals.SeizedResourcesIndexOfItemFunction(depth));
@@ -1799,7 +1799,7 @@ namespace Expressions2 {
                                 return true;
                             } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(keyword, "ItemAtIndex")) {
                                 Emit(new Visuals.SeizedResourcesItemAtIndexFunction(depth, context));
-                                result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Quantities.ObjectDefinition.GetDefinition(context)));
+                                result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Storage.ObjectDefinition.GetDefinition(context)));
                                 return true;
                             } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(keyword, "Contains")) {
                                 Emit(new Visuals.SeizedResourcesContainsFunction(depth));
@@ -1861,7 +1861,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveList(string name, int index, Quantities.ObjectDefinition definition, Quantities.ObjectDefinition rootDefinition, bool emitRunSpace, int depth, out ResolveResult result) {
+            private bool TryResolveList(string name, int index, Storage.ObjectDefinition definition, Storage.ObjectDefinition rootDefinition, bool emitRunSpace, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 ModelElements.ObjectList list = definition.FindList(name, definition);
                 if (list != null) {
@@ -1875,7 +1875,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            private bool TryResolveSchedule(string name, int index, Quantities.ObjectDefinition definition, Quantities.ObjectDefinition rootDefinition, bool emitRunSpace, int depth, out ResolveResult result) {
+            private bool TryResolveSchedule(string name, int index, Storage.ObjectDefinition definition, Storage.ObjectDefinition rootDefinition, bool emitRunSpace, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 Calendars.CalendarDefinition schedule = FindSchedule(definition, name);
                 if (schedule != null) {
@@ -1925,7 +1925,7 @@ namespace Expressions2 {
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "Entity")) {
                         Emit(new Hosting.EntityArrayStoreFunction(depth, context));
-                        result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Quantities.ObjectDefinition.GetDefinition(context)));
+                        result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Storage.ObjectDefinition.GetDefinition(context)));
                         return true;
                     }
                 }
@@ -2167,15 +2167,15 @@ namespace Expressions2 {
                 return string.Empty;
             }
 
-            public ExpressionValue GetExpressionValue(Calendars.ExecutionContext context, Quantities.ObjectRunSpace objectRunSpace, Hosting.ElementRunSpace accessVariables, Dorvetec.DorvetecEnums.UnitType unitType, int unit, Calendars.UnitConversions conversions, bool joinEnforcedInInterface, global::Properties.IErrorReporter errorReporter) {
+            public ExpressionValue GetExpressionValue(Calendars.ExecutionContext context, Storage.ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace accessVariables, Dorvetec.DorvetecEnums.UnitType unitType, int unit, Calendars.UnitConversions conversions, bool joinEnforcedInInterface, global::Properties.IErrorReporter errorReporter) {
                 return Evaluate(context, objectRunSpace, accessVariables, null, unitType, unit, conversions, joinEnforcedInInterface, errorReporter);
             }
 
-            public ExpressionValue GetForeignExpressionValue(Calendars.ExecutionContext context, Quantities.ObjectRunSpace objectRunSpace, Hosting.ElementRunSpace accessVariables, Hosting.ElementRunSpace foreignModelAccessVariables, Dorvetec.DorvetecEnums.UnitType unitType, int unit, Calendars.UnitConversions conversions, bool joinEnforcedInInterface, global::Properties.IErrorReporter errorReporter) {
+            public ExpressionValue GetForeignExpressionValue(Calendars.ExecutionContext context, Storage.ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace accessVariables, LogExpressions.ElementRunSpace foreignModelAccessVariables, Dorvetec.DorvetecEnums.UnitType unitType, int unit, Calendars.UnitConversions conversions, bool joinEnforcedInInterface, global::Properties.IErrorReporter errorReporter) {
                 return Evaluate(context, objectRunSpace, accessVariables, foreignModelAccessVariables, unitType, unit, conversions, joinEnforcedInInterface, errorReporter);
             }
 
-            private ExpressionValue Evaluate(Calendars.ExecutionContext context, Quantities.ObjectRunSpace objectRunSpace, Hosting.ElementRunSpace accessVariables, Hosting.ElementRunSpace foreignModelAccessVariables, Dorvetec.DorvetecEnums.UnitType unitType, int unit, Calendars.UnitConversions conversions, bool joinEnforcedInInterface, global::Properties.IErrorReporter errorReporter) {
+            private ExpressionValue Evaluate(Calendars.ExecutionContext context, Storage.ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace accessVariables, LogExpressions.ElementRunSpace foreignModelAccessVariables, Dorvetec.DorvetecEnums.UnitType unitType, int unit, Calendars.UnitConversions conversions, bool joinEnforcedInInterface, global::Properties.IErrorReporter errorReporter) {
                 if (instructions == null) {
                     return new ExpressionValue(0d);
                 }
@@ -2228,7 +2228,7 @@ namespace Expressions2 {
                 return stack[0];
             }
 
-            public bool MakesElementReference(Hosting.ModelElement element) {
+            public bool MakesElementReference(LogExpressions.ModelElement element) {
                 return instructions != null && instructions.Any(instruction => instruction.MakesElementReference(element) || instruction.Expressions.Any(argument => argument.MakesElementReference(element)));
             }
 
@@ -2248,7 +2248,7 @@ namespace Expressions2 {
                 return instructions != null && instructions.Any(instruction => instruction.MakesListReference(list) || instruction.Expressions.Any(argument => argument.MakesListReference(list)));
             }
 
-            public bool MakesTableReference(DataTable2.BoundTable table) {
+            public bool MakesTableReference(Tables.BoundTable table) {
                 return instructions != null && instructions.Any(instruction => instruction.MakesTableReference(table) || instruction.Expressions.Any(argument => argument.MakesTableReference(table)));
             }
 
@@ -2260,11 +2260,11 @@ namespace Expressions2 {
                 return instructions != null && instructions.Any(instruction => instruction.MakesChangeoverMatrixReference(matrix) || instruction.Expressions.Any(argument => argument.MakesChangeoverMatrixReference(matrix)));
             }
 
-            public bool MakesTokenDefinitionReference(Resources2.TokenDefinition token) {
+            public bool MakesTokenDefinitionReference(Definitions.TokenDefinition token) {
                 return instructions != null && instructions.Any(instruction => instruction.MakesTokenDefinitionReference(token) || instruction.Expressions.Any(argument => argument.MakesTokenDefinitionReference(token)));
             }
 
-            public bool MakesObjectDefinitionReference(Quantities.ObjectDefinition definition) {
+            public bool MakesObjectDefinitionReference(Storage.ObjectDefinition definition) {
                 return instructions != null && instructions.Any(instruction => instruction.MakesObjectDefinitionReference(definition) || instruction.Expressions.Any(argument => argument.MakesObjectDefinitionReference(definition)));
             }
 
@@ -2314,7 +2314,7 @@ namespace Expressions2 {
                 }
             }
 
-            private ExpressionValue GetStaticValue(Quantities.ObjectRunSpace runSpace) {
+            private ExpressionValue GetStaticValue(Storage.ObjectRunSpace runSpace) {
                 if (staticValue.ResultType == Dorvetec.ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference) {
                     // A constant table reference is cloned before it is bound, so the shared
                     // static value is never bound to any particular run space.
@@ -2346,9 +2346,9 @@ namespace Expressions2 {
                     ModelHelpers.Operation instruction = compiled[0];
                     ModelHelpers.Operation instruction2 = compiled[1];
                     if (instruction is ValueProviders.RunSpaceInstruction && instruction2 is Visuals.NamedTableRowSet) {
-                        DataTable2.BoundTable table = (instruction2 as Visuals.NamedTableRowSet).TableWithoutKeyword;
+                        Tables.BoundTable table = (instruction2 as Visuals.NamedTableRowSet).TableWithoutKeyword;
                         if (table != null) {
-                            return new ExpressionValue(new global::Localization.ResolvedReference(table, (ModelElements.RepeatingPropertyDefinition)null, (Quantities.ObjectRunSpace)null, (Hosting.ElementRunSpace)null));
+                            return new ExpressionValue(new global::Localization.ResolvedReference(table, (ModelElements.RepeatingPropertyDefinition)null, (Storage.ObjectRunSpace)null, (LogExpressions.ElementRunSpace)null));
                         }
                     }
                 } else if (compiled.Length == 4) {
@@ -2396,7 +2396,7 @@ namespace Expressions2 {
                 }
             }
 
-            public DataTable2.BoundTable StaticTableValue {
+            public Tables.BoundTable StaticTableValue {
                 get {
                     ExpressionValue value = GetStaticValue(null);
                     if (value.ResultType == Dorvetec.ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference) {
@@ -2440,7 +2440,7 @@ namespace Expressions2 {
                 return false;
             }
 
-            public bool IsSimpleTablePropertyReference<T>(DataTable2.BoundTable table) where T : Properties2.PropertyDefinition {
+            public bool IsSimpleTablePropertyReference<T>(Tables.BoundTable table) where T : Properties2.PropertyDefinition {
                 if (instructions != null && instructions.Length == 3 && instructions[0].GetType() == typeof(ValueProviders.RunSpaceInstruction) && instructions[1].GetType() == typeof(Visuals.NamedTableRowSet) && instructions[2] is Expressions.PropertyReferenceExpression reference && Properties2.PropertyInstance.IsOfType<T>(reference.GetProperty())) {
                     return true;
                 }

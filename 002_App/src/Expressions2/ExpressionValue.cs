@@ -14,6 +14,8 @@ using Calendars;
 using LogExpressions;
 using Dorvetec;
 using Storage;
+using ResolvedReference = Localization.ResolvedReference;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Expressions2 {
     /// <summary>

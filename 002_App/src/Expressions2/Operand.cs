@@ -2,6 +2,7 @@ using Bindings;
 using ModelElements;
 using LogExpressions;
 using Tables;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace Expressions2 {
 	//-----------------------------------------------------------------------------------------------

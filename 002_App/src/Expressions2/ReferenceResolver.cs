@@ -107,7 +107,7 @@ namespace Expressions2
                     
                 Token2 token = tokens[index];
 
-                var name = token.egV;
+                var name = token.Text;
 
                 var element = objectDefinition.A(name, null);
 
@@ -126,7 +126,7 @@ namespace Expressions2
                     {
                         token = tokens[index];
 
-                        if (token.B() == ArchiveEntryKind.Entry22)
+                        if (token.GetKind() == ArchiveEntryKind.Entry22)
                         {
                             if (elementDefinition is NestedCollection)
                             {
@@ -151,7 +151,7 @@ namespace Expressions2
 
         public static IndexResolution ResolveIndex(ObjectDefinition objectDefinition, ResolveOptions options, Token2[] tokens, ref int index)
         {
-            ExpressionParser.B[] subscripts = ExpressionParser.A(tokens, index, ArchiveEntryKind.Entry22);
+            ExpressionParser.TokenSegment[] subscripts = ExpressionParser.SplitArguments(tokens, index, ArchiveEntryKind.Entry22);
 
             // Zero subscripts and comma-separated subscripts are both rejected. A population index
             // is a single expression.
@@ -161,10 +161,10 @@ namespace Expressions2
             }
 
             System.String error = null;
-            ExpressionParser.B subscript = subscripts[0];
+            ExpressionParser.TokenSegment subscript = subscripts[0];
             // The compiler takes three booleans, not the flags. Either AllowParent or
             // AllowDefinitionLookup turns on the parent lookup argument.
-            IExpressionNode expression = ExpressionCompiler.CompileTokens(tokens, subscript.bsf, subscript.bsG, objectDefinition, (options & ResolveOptions.AllowForeign) == ResolveOptions.AllowForeign, (options & ResolveOptions.AllowDefinitionLookup) == ResolveOptions.AllowDefinitionLookup || (options & ResolveOptions.AllowParent) == ResolveOptions.AllowParent, (options & ResolveOptions.AllowMy) == ResolveOptions.AllowMy, out error);
+            IExpressionNode expression = ExpressionCompiler.CompileTokens(tokens, subscript.Start, subscript.End, objectDefinition, (options & ResolveOptions.AllowForeign) == ResolveOptions.AllowForeign, (options & ResolveOptions.AllowDefinitionLookup) == ResolveOptions.AllowDefinitionLookup || (options & ResolveOptions.AllowParent) == ResolveOptions.AllowParent, (options & ResolveOptions.AllowMy) == ResolveOptions.AllowMy, out error);
 
             if (expression == null)
             {
@@ -173,7 +173,7 @@ namespace Expressions2
 
             // The caller's index moves past the subscript's last token and its closing bracket, so
             // it lands on the token after "]". On failure the index is left where it was.
-            index = subscript.bsG + 2;
+            index = subscript.End + 2;
 
             return new IndexResolution{Subscript = expression};
         }
@@ -234,7 +234,7 @@ namespace Expressions2
             if (tokens.Length == 0)
                 return new ObjectResolution(reference, index, null);
 
-            var name = tokens[index].egV;
+            var name = tokens[index].Text;
 
             // "My" is recognised only when AllowMy is set. Otherwise it is treated as an ordinary
             // name below.
@@ -257,7 +257,7 @@ namespace Expressions2
                     {
                         return new ObjectResolution(reference, index, System.String.Format(ResourceStrings.ErrorUnableToResolveKeyword(), name));
                     }
-                    name = tokens[index].egV;
+                    name = tokens[index].Text;
                 }
 
                 // Parent-scope elements are looked up before tables, so an element hides a table
@@ -380,23 +380,23 @@ namespace Expressions2
             
             // The end of the whole reference expression is found first. It bounds the keyword
             // check and decides whether anything follows the name.
-            var tableReferenceSubscriptEnd = ExpressionParser.A(tokens, start);
+            var tableReferenceSubscriptEnd = ExpressionParser.GetSegment(tokens, start);
 
             var token = tokens[index];
 
-            if (IsSpecialName(token.egV))
+            if (IsSpecialName(token.Text))
             {
                 call.aPQ = true;
-                call.aPq = token.egV;
+                call.aPq = token.Text;
                 ++index;
-                if (index > tableReferenceSubscriptEnd.bsG)
+                if (index > tableReferenceSubscriptEnd.End)
                 {
                     return new TableResolution(call, index, "Must specify something after a foreign/candidate specifier", false);
                 }
                 token = tokens[index];
             }
             
-            var name = token.egV;
+            var name = token.Text;
 
             if (parentObjectDefinition != null)
             {
@@ -417,19 +417,19 @@ namespace Expressions2
             ++index;
 
             // A bare table name with no subscript or property is rejected below.
-            if (tableReferenceSubscriptEnd.A() > 1)
+            if (tableReferenceSubscriptEnd.NameCount() > 1)
             {
                 bool propertyExpected = true;
                 
                 var next = tokens[index];
 
-                if (next.B() == ArchiveEntryKind.Entry6)
+                if (next.GetKind() == ArchiveEntryKind.Entry6)
                 {
                     return new TableResolution(call, index, "Table indexing must be done using brackets [], not parentheses ()", true);
                 }
-                else if (next.B() == ArchiveEntryKind.Entry22)
+                else if (next.GetKind() == ArchiveEntryKind.Entry22)
                 {
-                    var subscripts = ExpressionParser.A(tokens, index, ArchiveEntryKind.Entry22);
+                    var subscripts = ExpressionParser.SplitArguments(tokens, index, ArchiveEntryKind.Entry22);
 
                     // One subscript selects a row and two select a row and a column. A column
                     // gives a single cell, so no property name may follow.
@@ -444,7 +444,7 @@ namespace Expressions2
                         if (rowSubscript.A() >= 1)
                         {
                             System.String rowError = null;
-                            IExpressionNode row = ExpressionCompiler.CompileTokens(tokens, rowSubscript.bsf, rowSubscript.bsG, parentObjectDefinition, allowForeign, allowParent, allowMy, out rowError);
+                            IExpressionNode row = ExpressionCompiler.CompileTokens(tokens, rowSubscript.Start, rowSubscript.End, parentObjectDefinition, allowForeign, allowParent, allowMy, out rowError);
 
                             if (row == null)
                             {
@@ -460,7 +460,7 @@ namespace Expressions2
 
                         // The same skip as in ResolveIndex: past the subscript's last token and
                         // the closing bracket or comma.
-                        index = rowSubscript.bsG + 2;
+                        index = rowSubscript.End + 2;
                     }
 
                     if (subscripts.Length > 1)
@@ -469,7 +469,7 @@ namespace Expressions2
                         if (columnSubscript.A() >= 1)
                         {
                             System.String columnError = null;
-                            IExpressionNode column = ExpressionCompiler.CompileTokens(tokens, columnSubscript.bsf, columnSubscript.bsG, parentObjectDefinition, allowForeign, allowParent, allowMy, out columnError);
+                            IExpressionNode column = ExpressionCompiler.CompileTokens(tokens, columnSubscript.Start, columnSubscript.End, parentObjectDefinition, allowForeign, allowParent, allowMy, out columnError);
 
                             if (column == null)
                             {
@@ -483,7 +483,7 @@ namespace Expressions2
                             return new TableResolution(call, index, "Bad column subscript", true);
                         }
 
-                        index = columnSubscript.bsG + 2;
+                        index = columnSubscript.End + 2;
                         propertyExpected = false;
                     }
 
@@ -498,7 +498,7 @@ namespace Expressions2
                     }
                 }
 
-                if (propertyExpected && next.B() == ArchiveEntryKind.Entry1)
+                if (propertyExpected && next.GetKind() == ArchiveEntryKind.Entry1)
                 {
                     PropertyDefinition property = null;
 
@@ -506,11 +506,11 @@ namespace Expressions2
                     {
                         // Property names come from the table's model when a table was found. The
                         // repeat group's definitions are used only when no table was found.
-                        property = call.aPm.GetModel().G(next.egV);
+                        property = call.aPm.GetModel().G(next.Text);
                     }
                     else if (call.aPn != null)
                     {
-                        property = call.aPn.Definitions.A(next.egV, FactoryFlag.Flag0);
+                        property = call.aPn.Definitions.A(next.Text, FactoryFlag.Flag0);
                     }
 
                     index++;
@@ -537,7 +537,7 @@ namespace Expressions2
                             if (allowMy)
                                 options |= ResolveOptions.AllowMy;
 
-                            if (index < tokens.Length && tokens[index].B() == ArchiveEntryKind.Entry22)
+                            if (index < tokens.Length && tokens[index].GetKind() == ArchiveEntryKind.Entry22)
                             {
                                 IndexResolution result = ResolveIndex(parentObjectDefinition, options, tokens, ref subscriptIndex);
 
@@ -551,7 +551,7 @@ namespace Expressions2
                     }
                     else
                     {
-                        return new TableResolution(call, index, $"Cannot find table or repeat group property '{next.egV}'", false);
+                        return new TableResolution(call, index, $"Cannot find table or repeat group property '{next.Text}'", false);
                     }
                 }
             }
@@ -571,11 +571,11 @@ namespace Expressions2
         {
             // TakeWhile stops at the first token that is not Entry1, or once the position passes
             // end - start, whichever comes first.
-            int count = CollectionHelper.A(tokens, start).TakeWhile((token, position) => token.B() == ArchiveEntryKind.Entry1 && position < end - start + 1).Count();
+            int count = CollectionHelper.A(tokens, start).TakeWhile((token, position) => token.GetKind() == ArchiveEntryKind.Entry1 && position < end - start + 1).Count();
             return Enumerable.Range(start, count).Reverse()
                 .Select(last => new PathSegment
                 {
-                    Index = last, Text = string.Join(".", CollectionHelper.A(tokens, start).Take(last - start + 1).Select(t => t.egV))
+                    Index = last, Text = string.Join(".", CollectionHelper.A(tokens, start).Take(last - start + 1).Select(t => t.Text))
                 });
         }
     }

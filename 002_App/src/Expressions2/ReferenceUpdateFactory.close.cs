@@ -9,6 +9,7 @@ using Tables;
 using Calendars;
 using Storage;
 using Definitions;
+using EventDefinition = Recording.EventDefinition;
 
 namespace Expressions2
 {

@@ -16,6 +16,7 @@ using Recording;
 using Storage;
 using Support;
 using Xml;
+using StateCollection = Bindings.StateCollection;
 
 namespace Hosting
 {
@@ -366,7 +367,7 @@ namespace Hosting
             // Each type is created twice: once here to reach DefaultDefinition, and once again
             // inside the cache when DefaultDefinition asks for it. The list holds the cached
             // instance, not the throwaway one.
-            AssemblyTracker.A<ElementDefinition>(delegate (Type et)
+            AssemblyTracker.ForEachDerivedType<ElementDefinition>(delegate (Type et)
             {
                 // These particular types, and everything derived from Storage.ObjectDefinition,
                 // are skipped outright and never appear in the list returned by GetAllDefinitions.
@@ -374,7 +375,7 @@ namespace Hosting
                     // Always ignore these element types
                     (et != typeof(Resources2.ElementDefinition)) &&
                     (et != typeof(Resources2.ElementDefinition2)) &&
-                    (et != typeof(Resources2.TokenDefinition)) &&
+                    (et != typeof(Definitions.TokenDefinition)) &&
                     (et != typeof(Resources2.TableStateDefinition)) &&
                     (et != typeof(Storage.ObjectDefinition)) &&
                     (!et.IsSubclassOf(typeof(Storage.ObjectDefinition))))

@@ -14,6 +14,7 @@ using ValueProviders;
 using Hosting;
 using Instructions;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 // ReSharper disable once CheckNamespace
 namespace Instructions
@@ -74,7 +75,7 @@ namespace Instructions
             return true;
         }
 
-        public override InstructionClassification Classification => InstructionClassification.Distribution;
+        public override ModelHelpers.InstructionClassification Classification => InstructionClassification.Distribution;
     }
 
     #endregion
@@ -96,8 +97,8 @@ namespace Resources2
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Exponential"])]
     internal class ExponentialInstruction(int id) : DistributionInstructionBase(id, 1)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             // Stream 0 is used when no stream argument is given.
@@ -155,8 +156,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Poisson"])]
     internal class PoissonInstruction(int id) : DistributionInstructionBase(id, 1)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -202,8 +203,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Geometric"])]
     internal class GeometricInstruction(int id) : DistributionInstructionBase(id, 1)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -249,8 +250,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["LogLogistic"])]
     internal class LogLogisticInstruction(int id) : DistributionInstructionBase(id, 2)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -299,8 +300,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Binomial"])]
     internal class BinomialInstruction(int id) : DistributionInstructionBase(id, 2)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -348,8 +349,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["NegativeBinomial"])]
     internal class NegativeBinomialInstruction(int id) : DistributionInstructionBase(id, 2)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -399,8 +400,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["PearsonVI"])]
     internal class PearsonVIInstruction(int id) : DistributionInstructionBase(id, 3)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -449,8 +450,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Uniform"])]
     internal class UniformInstruction(int id) : DistributionInstructionBase(id, 2)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -497,8 +498,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Gamma"])]
     internal class GammaInstruction(int id) : DistributionInstructionBase(id, 2)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -546,8 +547,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Normal"])]
     internal class NormalInstruction(int id) : DistributionInstructionBase(id, 2)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -596,8 +597,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["LogNormal"])]
     internal class LogNormalInstruction(int id) : DistributionInstructionBase(id, 2)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -646,8 +647,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Weibull"])]
     internal class WeibullInstruction(int id) : DistributionInstructionBase(id, 2)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -695,8 +696,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Beta"])]
     internal class BetaInstruction(int id) : DistributionInstructionBase(id, 2)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -744,8 +745,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Erlang"])]
     internal class ErlangInstruction(int id) : DistributionInstructionBase(id, 2)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -795,8 +796,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Triangular"])]
     internal class TriangularInstruction(int id) : DistributionInstructionBase(id, 3)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -846,8 +847,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Pert"])]
     internal class PertInstruction(int id) : DistributionInstructionBase(id, 3)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -897,8 +898,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["JohnsonSB"])]
     internal class JohnsonSBInstruction(int id) : DistributionInstructionBase(id, 4)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -949,8 +950,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["JohnsonSU"])]
     internal class JohnsonSUInstruction(int id) : DistributionInstructionBase(id, 4)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -998,8 +999,8 @@ namespace Textures
     [InstructionAttribute(NamedInstructionNamespace.Random, ["Bernoulli", "Boolean"])]
     internal class BernoulliInstruction(int id) : DistributionInstructionBase(id, 1)
     {
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int streamNumber = 0;
@@ -1066,8 +1067,8 @@ namespace Textures
             return null;
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int size = 0;
@@ -1184,8 +1185,8 @@ namespace Textures
             return null;
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int size = 0;
@@ -1251,8 +1252,8 @@ namespace Instructions
             SetResultCount(0);
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             int index = stackIndex - 1;
@@ -1280,8 +1281,8 @@ namespace Instructions
             SetResultCount(-1);
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             // The search text is popped first; the text being searched lies just below it and
@@ -1311,8 +1312,8 @@ namespace Instructions
             SetResultCount(-1);
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace,
-            ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace elementRunSpace,
+            LogExpressions.ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int unitIndex,
             UnitConversions unitConversions, bool disableRandomness, IErrorReporter errorReporter)
         {
             // The search text is popped first; the text being searched lies just below it and

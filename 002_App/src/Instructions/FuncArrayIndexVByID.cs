@@ -11,8 +11,10 @@ using Storage;
 using Bindings;
 using ComponentExtensions;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 using System;
 using System.Linq;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Instructions
 {
@@ -54,8 +56,8 @@ namespace Instructions
     public override Token2 Evaluate(
       ObjectRunSpace objectRunSpace,
       ExecutionContext context,
-      ElementRunSpace processRunSpace,
-      ElementRunSpace elementRunSpace,
+      LogExpressions.ElementRunSpace processRunSpace,
+      LogExpressions.ElementRunSpace elementRunSpace,
       ref int stackIndex,
       ExpressionValue[] valueStack,
       DorvetecEnums.UnitType unitType,
@@ -171,8 +173,8 @@ namespace Instructions
     public override Token2 Evaluate(
       ObjectRunSpace objectRunSpace,
       ExecutionContext context,
-      ElementRunSpace processRunSpace,
-      ElementRunSpace elementRunSpace,
+      LogExpressions.ElementRunSpace processRunSpace,
+      LogExpressions.ElementRunSpace elementRunSpace,
       ref int stackIndex,
       ExpressionValue[] valueStack,
       DorvetecEnums.UnitType unitType,

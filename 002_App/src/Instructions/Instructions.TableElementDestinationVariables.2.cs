@@ -50,7 +50,7 @@ namespace Instructions
       /// <summary>
       /// Evaluate method, will associate the property name to the bound value on the stack
       /// </summary>
-      public override ModelHelpers.Token2 Evaluate(Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, Hosting.ElementRunSpace tableElementRunSpace, Hosting.ElementRunSpace tableElementRunSpaceAtDifferentScope, ref int instructionPointer, Expressions2.ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int mIndex, Calendars.UnitConversions udm, bool errorAtDifferentScope, Properties.IErrorReporter errorReporter)
+      public override ModelHelpers.Token2 Evaluate(Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, LogExpressions.ElementRunSpace tableElementRunSpaceAtDifferentScope, ref int instructionPointer, Expressions2.ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int mIndex, Calendars.UnitConversions udm, bool errorAtDifferentScope, Properties.IErrorReporter errorReporter)
       {
          int streamIndex = 0;
          if (ParameterCount == 1)
@@ -84,7 +84,7 @@ namespace Instructions
 
          // Sampling over (0, rowCount] and taking the ceiling gives a one-based row; for example,
          // 2.3 picks row 3 of 5.
-         int rowToUse = (int)Math.Ceiling(((Hosting.ElementRunSpace)objectRunSpace).GetRunContext().GetRandomGenerator().GetStream(streamIndex).Sample(0d, (double)rowCount, errorAtDifferentScope));
+         int rowToUse = (int)Math.Ceiling(((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetRandomGenerator().GetStream(streamIndex).Sample(0d, (double)rowCount, errorAtDifferentScope));
 
          Expressions2.ExpressionValue returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableData().GetRows()[rowToUse - 1][m_property.TableColIndex].GetValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
          // Averaging divides by every row, e.g. values 2, 4 and 9 give 5.

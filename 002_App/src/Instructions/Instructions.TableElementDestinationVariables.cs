@@ -20,7 +20,7 @@ namespace Instructions
       #endregion
 
       #region Override Interface In Paramters
-      public override ModelHelpers.Token2 Evaluate(Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, Hosting.ElementRunSpace tableElementRunSpace, Hosting.ElementRunSpace tableElementRunSpaceAtDifferentScope, ref int instructionPointer, Expressions2.ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int mIndex, Calendars.UnitConversions udm, bool errorAtDifferentScope, Properties.IErrorReporter errorReporter)
+      public override ModelHelpers.Token2 Evaluate(Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, LogExpressions.ElementRunSpace tableElementRunSpaceAtDifferentScope, ref int instructionPointer, Expressions2.ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int mIndex, Calendars.UnitConversions udm, bool errorAtDifferentScope, Properties.IErrorReporter errorReporter)
       {
          int posVariableTable = instructionPointer - 1; // This is where the variable should be positioned NOW (it should be the first object on the Stack)
          Localization.ResolvedReference tableInfo = valueStack[posVariableTable].GetTableRow();
@@ -44,7 +44,7 @@ namespace Instructions
 
          // During placement or selection only, a missing current row (-1) is treated as the first
          // row, giving 1 rather than 0.
-         if (objectRunSpace != null && ((Hosting.ElementRunSpace)objectRunSpace).GetRunContext()?.ForPlacementOrSelectionOnly() == true && tableInfo.GetTable().TimeIndexed && index == -1)
+         if (objectRunSpace != null && ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext()?.ForPlacementOrSelectionOnly() == true && tableInfo.GetTable().TimeIndexed && index == -1)
          {
             index = 0;
          }

@@ -44,7 +44,7 @@ namespace Instructions
       /// <summary>
       /// Evaluate method, will associate the property name to the bound value on the stack
       /// </summary>
-      public override ModelHelpers.Token2 Evaluate(Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, Hosting.ElementRunSpace tableElementRunSpace, Hosting.ElementRunSpace tableElementRunSpaceAtDifferentScope, ref int instructionPointer, Expressions2.ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int mIndex, Calendars.UnitConversions udm, bool errorAtDifferentScope, Properties.IErrorReporter errorReporter)
+      public override ModelHelpers.Token2 Evaluate(Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, LogExpressions.ElementRunSpace tableElementRunSpaceAtDifferentScope, ref int instructionPointer, Expressions2.ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int mIndex, Calendars.UnitConversions udm, bool errorAtDifferentScope, Properties.IErrorReporter errorReporter)
       {
          int streamIndex = 0;
          if (ParameterCount == 1)
@@ -77,17 +77,17 @@ namespace Instructions
 
          // A ceiling over (0, n] gives a one-based row; the token passed to EnterRow is
          // zero-based.
-         int rowToUse = (int)Math.Ceiling(((Hosting.ElementRunSpace)objectRunSpace).GetRunContext().GetRandomGenerator().GetStream(streamIndex).Sample(0d, (double)rowListCount, errorAtDifferentScope));
+         int rowToUse = (int)Math.Ceiling(((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetRandomGenerator().GetStream(streamIndex).Sample(0d, (double)rowListCount, errorAtDifferentScope));
 
-         Hosting.ElementRunSpace tableElementRunSpaceToUse = null;
+         LogExpressions.ElementRunSpace tableElementRunSpaceToUse = null;
          // The element run space is passed only at list-looping levels, as in
          // TableColumnReference.
-         if (((Hosting.ElementRunSpace)objectRunSpace).GetRunContext().IsListLoopingLevel())
+         if (((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().IsListLoopingLevel())
          {
             tableElementRunSpaceToUse = tableElementRunSpace;
          }
          Expressions2.ExpressionValue returnValue;
-         using (Descriptors.RowSetFence resetKeys = ((Hosting.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
+         using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
          {
             // The row is read through the fence's current index, so the token is mapped to the
             // actual data row.
@@ -100,7 +100,7 @@ namespace Instructions
             // is entered.
             for (rowToUse = 1; rowToUse <= rowListCount; rowToUse++)
             {
-               using (Descriptors.RowSetFence resetKeys = ((Hosting.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
+               using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
                {
                   Properties2.PropertyInstance tableColumnTextToUse = tableInfo.GetTable().GetTableData().GetRows()[resetKeys.CurrentIndex()][m_property.TableColIndex];
                   thisSum += (double)tableColumnTextToUse.GetValue(tokenRunSpace, tableInfo.GetOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);

@@ -12,6 +12,7 @@ using ValueProviders;
 using LogExpressions;
 using ComponentExtensions;
 using Instructions;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Instructions
 {
@@ -40,7 +41,7 @@ namespace Instructions
 			return Token2.Zero;
 		}
 
-		public override InstructionClassification Classification
+		public override ModelHelpers.InstructionClassification Classification
 		{
 			get { return InstructionClassification.Constant2; }
 		}

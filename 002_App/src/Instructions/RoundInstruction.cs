@@ -13,6 +13,7 @@ using LogExpressions;
 using ComponentExtensions;
 using Instructions;
 using Localization;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Instructions
 {
@@ -83,7 +84,7 @@ namespace Instructions
 			return Token2.Zero;
 		}
 
-		public override InstructionClassification Classification
+		public override ModelHelpers.InstructionClassification Classification
 		{
 			get { return InstructionClassification.Constant2; }
 		}

@@ -15,6 +15,7 @@ using Dorvetec.DorvetecEnums;
 using Dorvetec.Engine;
 using Dorvetec.Engine.Expressions.Instructions;
 using Dorvetec;
+using ExecutionContext = Calendars.ExecutionContext;
 #endregion
 namespace Instructions
 {
@@ -40,7 +41,7 @@ namespace Instructions
             valueStack[num] = Math.Sin(valueStack[num]);
             return Token2.Zero;
         }
-        public override InstructionClassification Classification
+        public override ModelHelpers.InstructionClassification Classification
         {
             get
             {

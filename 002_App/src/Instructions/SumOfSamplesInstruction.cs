@@ -14,6 +14,7 @@ using ValueProviders;
 using LogExpressions;
 using ComponentExtensions;
 using Instructions;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Instructions
 {
@@ -73,7 +74,7 @@ namespace Instructions
 			return String.Format("Math.SumOfSamples({0})", String.Join(",", Enumerable.Reverse(CollectionHelper.Repeat(popFunc, ParameterCount))));
 		}
 
-		public override InstructionClassification Classification
+		public override ModelHelpers.InstructionClassification Classification
 		{
 			get { return InstructionClassification.Constant2; }
 		}

@@ -17,12 +17,12 @@ internal abstract class TableFunction : ParameterizedNode {
     /// <summary>
     /// Gets the number of rows of the referenced table.
     /// </summary>
-    protected abstract int RowCount(ResolvedReference reference, ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace tableElementRunSpace, bool requiresRunSpaceArgument);
+    protected abstract int RowCount(ResolvedReference reference, ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, bool requiresRunSpaceArgument);
 
     /// <summary>
     /// Passes the column value of each row of the referenced table to <paramref name="addValue"/>.
     /// </summary>
-    protected abstract void ForEachRow(Action<double> addValue, ResolvedReference reference, ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace tableElementRunSpace, bool requiresRunSpaceArgument);
+    protected abstract void ForEachRow(Action<double> addValue, ResolvedReference reference, ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, bool requiresRunSpaceArgument);
 
     /// <summary>
     /// Gets the name of the referenced table.
@@ -67,7 +67,7 @@ internal abstract class TableFunction : ParameterizedNode {
     /// <summary>
     /// Picks a random row and places its one-based index in the value stack.
     /// </summary>
-    public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, ElementRunSpace tableElementRunSpace, ElementRunSpace parentRunSpace, ref Int32 valueStackIndex, ExpressionValue[] valueStack,
+    public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, LogExpressions.ElementRunSpace parentRunSpace, ref Int32 valueStackIndex, ExpressionValue[] valueStack,
         Dorvetec.DorvetecEnums.UnitType defaultBaseUnitType, Int32 defaultBaseDisplayType,
         Calendars.UnitConversions facilityElement, Boolean requiresRunSpaceArgument, IErrorReporter errorReporter)
     {

@@ -8,6 +8,7 @@ using Localization;
 using ComponentExtensions;
 using Support;
 using QlmLicenseLib;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace Licensing
 {

@@ -20,9 +20,9 @@ namespace Localization
 		// these binding lists are created on demand
 		private readonly DeferredLogList<Properties.ResourceUsageLog, Tables.ResourceUsageRecord>		resourceUsageLog;
 		private readonly DeferredLogList<AllocationModel.ResourceStateLog, Bindings.ResourceStateRecord>		resourceStateLog;
-		private readonly DeferredLogList<AllocationModel.ResourceCapacityLog, Bindings.ResourceCapacityRecord>		resourceCapacityLog;
+		private readonly DeferredLogList<AllocationModel.ResourceCapacityLog, Q.ResourceCapacityRecord>		resourceCapacityLog;
 		private readonly DeferredLogList<Allocation.ConstraintLog, Recording.ConstraintRecord>		constraintLog;
-		private readonly DeferredLogList<ModelHelpers.UsageLog, Tables.TransporterUsageRecord>		transporterUsageLog;
+		private readonly DeferredLogList<ModelHelpers.UsageLog, DataTable2.TransporterUsageRecord>		transporterUsageLog;
 		private readonly DeferredLogList<PeriodicStatistics.ObservationLog, PeriodicStatistics.ObservationRecord>		stateObservationLog;
 		private readonly DeferredLogList<PeriodicStatistics.TallyObservationLog, PeriodicStatistics.TallyObservationRecord>		tallyObservationLog;
 		private readonly DeferredLogList<PeriodicStatistics.MaterialUsageLog, PeriodicStatistics.MaterialUsageRecord>		materialUsageLog;
@@ -40,8 +40,8 @@ namespace Localization
 			resourceUsageLog = new DeferredLogList<Properties.ResourceUsageLog, Tables.ResourceUsageRecord>(CreateResourceUsageLog, ReadLog, log => log.RefreshBindings(), "{0}ResourceUsage.log", WriteLog, "ResourceUsageLog");
 			constraintLog = new DeferredLogList<Allocation.ConstraintLog, Recording.ConstraintRecord>(CreateConstraintLog, ReadLog, log => log.RefreshBindings(), "{0}Constraint.log", WriteLog, "ConstraintLog");
 			resourceStateLog = new DeferredLogList<AllocationModel.ResourceStateLog, Bindings.ResourceStateRecord>(CreateResourceStateLog, ReadLog, log => log.RefreshBindings(), "{0}ResourceState.log", WriteLog, "ResourceStateLog");
-			resourceCapacityLog = new DeferredLogList<AllocationModel.ResourceCapacityLog, Bindings.ResourceCapacityRecord>(CreateResourceCapacityLog, ReadLog, log => log.RefreshBindings(), "{0}ResourceCapacity.log", WriteLog, "ResourceCapacityLog");
-			transporterUsageLog = new DeferredLogList<ModelHelpers.UsageLog, Tables.TransporterUsageRecord>(CreateTransporterUsageLog, ReadLog, log => log.RefreshBindings(), "{0}TransporterUsage.log", WriteLog, "TransporterUsageLog");
+			resourceCapacityLog = new DeferredLogList<AllocationModel.ResourceCapacityLog, Q.ResourceCapacityRecord>(CreateResourceCapacityLog, ReadLog, log => log.RefreshBindings(), "{0}ResourceCapacity.log", WriteLog, "ResourceCapacityLog");
+			transporterUsageLog = new DeferredLogList<ModelHelpers.UsageLog, DataTable2.TransporterUsageRecord>(CreateTransporterUsageLog, ReadLog, log => log.RefreshBindings(), "{0}TransporterUsage.log", WriteLog, "TransporterUsageLog");
 			stateObservationLog = new DeferredLogList<PeriodicStatistics.ObservationLog, PeriodicStatistics.ObservationRecord>(CreateStateObservationLog, ReadLog, log => log.RefreshBindings(), "{0}StateObservation.log", WriteLog, "StateObservationLog");
 			tallyObservationLog = new DeferredLogList<PeriodicStatistics.TallyObservationLog, PeriodicStatistics.TallyObservationRecord>(CreateTallyObservationLog, ReadLog, log => log.RefreshBindings(), "{0}TallyObservation.log", WriteLog, "TallyObservationLog");
 			materialUsageLog = new DeferredLogList<PeriodicStatistics.MaterialUsageLog, PeriodicStatistics.MaterialUsageRecord>(CreateMaterialUsageLog, ReadLog, log => log.RefreshBindings(), "{0}MaterialUsage.log", WriteLog, "MaterialUsageLog");
@@ -506,7 +506,7 @@ namespace Localization
 		internal void WriteLogs(XmlWriter writer, Xml.ItemsDocumentWriter zipArchive, string suffix)
 		{
 			// Nothing at all is written when the archive writer reports itself hidden.
-			if (!zipArchive.IsNotHidden())
+			if (!zipArchive.IsNotHidden)
 				return;
 			// save each of the logs
 			foreach (var item in logs)
@@ -627,7 +627,7 @@ namespace Localization
 				if (HasLogData) {
 					// The entry name is fileNameFormat with the suffix substituted at {0}, so the
 					// suffix "_v2" turns "{0}Task.log" into "_v2Task.log".
-					var entry = zipArchive.Archive().CreateEntry(string.Format(fileNameFormat, suffix));
+					var entry = zipArchive.Archive.CreateEntry(string.Format(fileNameFormat, suffix));
 					using (var stream = entry.OpenWriteStream()) {
 						using (var writer2 = new BinaryWriter(stream)) {
 							// The list is materialised through GetList, so a log still held as an

@@ -26,14 +26,14 @@ namespace Localization
     {
         internal const string ImportScriptsElementName = "ImportScripts";
 
-        private readonly ObjectDefinition parent;
+        private readonly Storage.ObjectDefinition parent;
 
-        public ImportScriptCollection( ObjectDefinition _parent )
+        public ImportScriptCollection( Storage.ObjectDefinition _parent )
         {
             this.parent = _parent;
         }
 
-        public ObjectDefinition GetOwner()
+        public Storage.ObjectDefinition GetOwner()
         {
             return this.parent;
         }
@@ -51,7 +51,7 @@ namespace Localization
             return null;
         }
 
-        internal string ImportAll( string tableName, ObjectDefinition parent, TableImportReason reason, ObjectInstance expt, string dataFolder, Action<string> logFn, ScriptRunnerCache modelContext = null )
+        internal string ImportAll( string tableName, Storage.ObjectDefinition parent, TableImportReason reason, ObjectInstance expt, string dataFolder, Action<string> logFn, ScriptRunnerCache modelContext = null )
         {
             // PriorToAllTables scripts always run. PriorToEachTable scripts run only when the
             // reason is 1 or 5.
@@ -177,7 +177,7 @@ namespace Localization
                 }
                 else if( name.Length == 0 )
                 {
-                    throw new ArgumentException( NameValidator.InvalidEmptyStringArgument, "name" );
+                    throw new ArgumentException( NameValidator.EmptyNameMessage, "name" );
                 }
 
                 foreach( ImportScript act in this.Items )

@@ -9,6 +9,9 @@ using Quantities;
 using Routing;
 using Scheduling;
 using Dorvetec.DorvetecEnums;
+using EnumGridProperty = Storage.EnumGridProperty;
+using OutboundLinkProperty = Storage.OutboundLinkProperty;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Localization
 {
@@ -203,7 +206,7 @@ namespace Localization
             return BuildCriteria(reason, (ExecutionContext)entity, node.ParentRunSpace, facility.GetProbabilityValue(), facility.GetCostValue(), facility.GetPropertyTable(), facility.GetInputReference(), linkRule);
         }
 
-        public static SelectionCriteria BuildCriteria(SelectionReason reason, ExecutionContext context, ObjectRunSpace runSpace, EnumGridProperty preferenceProperty, EnumGridProperty ruleProperty, OutboundLinkProperty linkProperty, NumericExpression streamExpression, TransferNode linkRule)
+        public static SelectionCriteria BuildCriteria(SelectionReason reason, ExecutionContext context, Storage.ObjectRunSpace runSpace, EnumGridProperty preferenceProperty, EnumGridProperty ruleProperty, OutboundLinkProperty linkProperty, Storage.NumericExpression streamExpression, TransferNode linkRule)
         {
             SelectionPreference preference = SelectionPreference.Any;
             LinkSelectionPreference linkPreference = (LinkSelectionPreference)preferenceProperty.GetEnumValue(context, runSpace);

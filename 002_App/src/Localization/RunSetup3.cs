@@ -14,6 +14,7 @@ using Support;
 using Tables;
 using Xml;
 using UnitConversions = ComponentExtensions.UnitConversions;
+using LicenseManager = Schedules.LicenseManager;
 
 namespace Localization
 {

@@ -821,7 +821,7 @@ namespace Localization
             // Disposing the StreamWriter also disposes the output stream it wraps.
             using (System.IO.StreamWriter writer = new StreamWriter(output))
             {
-                System.Xml.XmlWriter xw = XmlWriter.Create(writer, XmlSettings.GeneralSettingsWriter);
+                System.Xml.XmlWriter xw = XmlWriter.Create(writer, XmlSettings.WriterSettings);
                 try
                 {
                     ItemsDocumentWriter pWriteContext = new ItemsDocumentWriter();
@@ -862,7 +862,7 @@ namespace Localization
             {
                 // Disposing the reader also disposes the input stream. The caller's
                 // CloseBatchStream then disposes it again.
-                using (XmlReader xr = XmlReader.Create(reader, XmlSettings.GeneralSettingsReader))
+                using (XmlReader xr = XmlReader.Create(reader, XmlSettings.ReaderSettings))
                 {
                     xr.MoveToContent();
 

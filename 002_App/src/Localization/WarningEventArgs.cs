@@ -133,7 +133,7 @@ namespace Localization
 
             try
             {
-                using (XmlReader xmlReader = XmlReader.Create(new StringReader(xml), XmlSettings.XmlReaderSettingsDefault))
+                using (XmlReader xmlReader = XmlReader.Create(new StringReader(xml), XmlSettings.ReaderSettings))
                 {
                     xmlReader.MoveToContent();
                     if (!XmlFormatter.ReadSimpleElement(xmlReader, "Warning",
@@ -166,7 +166,7 @@ namespace Localization
         public string ToXml()
         {
             StringBuilder sb = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(sb, XmlSettings.XmlWriterSettingsIndent))
+            using (XmlWriter writer = XmlWriter.Create(sb, XmlSettings.WriterSettings))
             {
                 writer.WriteStartElement("Warning");
                 // Time is written as an attribute; Parse reads it back through the same attribute

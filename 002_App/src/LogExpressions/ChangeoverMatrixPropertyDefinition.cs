@@ -21,8 +21,8 @@ internal class ChangeoverMatrixPropertyDefinition : PropertyDefinition, GalteZa.
 	/// </summary>
 	public ChangeoverMatrixPropertyDefinition(string name): base(name)
     {
-        CYd = Dorvetec.DataFormat.List;
-        Cxv = NullString;
+        DataFormat = Dorvetec.DataFormat.List;
+        DefaultString = NullString;
     }
 
 	public override PropertyInstance CreateInstance(TableRow propertyInstanceState)
@@ -48,7 +48,7 @@ internal class ChangeoverMatrixPropertyDefinition : PropertyDefinition, GalteZa.
 		return ResourceStrings.ChangeoverMatrixPropertyLongDescription();
 	}
 
-	public override void GetAutoCompleteChoices(List<AutoCompleteChoice> options, AutoCompleteOptions valueOptions, ObjectDefinition accessor)
+	public override void GetAutoCompleteChoices(List<AutoCompleteChoice> options, AutoCompleteOptions valueOptions, Storage.ObjectDefinition accessor)
 	{
 		// The keyword entries are offered only when tables are not requested. The base choices are
 		// appended in both cases, after these entries.
@@ -67,7 +67,7 @@ internal class ChangeoverMatrixPropertyDefinition : PropertyDefinition, GalteZa.
 		base.GetAutoCompleteChoices(options, valueOptions, accessor);
 	}
 
-    public override IAutoCompleteProvider GetAutoCompleteObject(string text, AutoCompleteOptions valueOptions, ObjectDefinition accessor)
+    public override IAutoCompleteProvider GetAutoCompleteObject(string text, AutoCompleteOptions valueOptions, Storage.ObjectDefinition accessor)
 	{
 		// Only the named-root keyword opens a nested provider. Any other text returns null, so
 		// there is no further completion.

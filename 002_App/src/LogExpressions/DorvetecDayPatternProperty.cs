@@ -18,8 +18,8 @@ namespace LogExpressions
             : base(name)
         {
             // The list starts at the null entry, meaning no day pattern is selected.
-            Cxv = NullString;
-            CYd = Dorvetec.DataFormat.List;
+            DefaultString = NullString;
+            DataFormat = Dorvetec.DataFormat.List;
         }
 
         /// <summary>

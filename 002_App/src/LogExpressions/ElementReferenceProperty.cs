@@ -22,6 +22,7 @@ namespace LogExpressions
   using Dorvetec;
   using Dorvetec.Containers;
   using GalteZa;
+  using ElementDefinition = Hosting.ElementDefinition;
 
   [PropertyDefinitionFactory(typeof (ElementPropertyCatalog))]
   [PropertyDefinitionName("ElementProperty")]
@@ -64,8 +65,8 @@ namespace LogExpressions
     public ElementReferenceProperty(string name, Type elementClassType)
       : base(name)
     {
-      this.Cxv = NullString;
-      this.CYd = Dorvetec.DataFormat.List;
+      this.DefaultString = NullString;
+      this.DataFormat = Dorvetec.DataFormat.List;
       this.elementClassType = elementClassType;
       // The PassAway list filter is applied only when constructed for ProcessElement. Setting
       // ElementClassType later does not apply it.

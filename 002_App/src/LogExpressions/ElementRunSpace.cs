@@ -193,7 +193,7 @@ namespace LogExpressions
 			ActiveEventIndex = -1;
 		}
 
-		public virtual bool CanSkipWaitingForEvent(TokenRunSpace2 y, EventSource aa)
+		public virtual bool CanSkipWaitingForEvent(Definitions.TokenRunSpace2 y, EventSource aa)
 		{
 			return false;
 		}
@@ -272,22 +272,22 @@ namespace LogExpressions
 
 		public virtual bool TraceFlag => GetRunContext().TraceFlag;
 
-		public void traceMethod(TokenRunSpace2 tokenRunSpace, ScopeKind y, string aa)
+		public void traceMethod(Definitions.TokenRunSpace2 tokenRunSpace, ScopeKind y, string aa)
 		{
 			traceMethod(GetModelContext().CurrentHours(), tokenRunSpace, y, aa);
 		}
 
-		public void traceMethod(double y, TokenRunSpace2 tokenRunSpace, ScopeKind aa, string ab)
+		public void traceMethod(double y, Definitions.TokenRunSpace2 tokenRunSpace, ScopeKind aa, string ab)
 		{
 			GetRunContext().traceMethod(y, tokenRunSpace, aa, ab);
 		}
 
-		public void runtimeWarningHandler(Storage.ObjectRunSpace objectRunSpace, RuntimeWarning y, TokenRunSpace2 tokenRunSpace, string aa, string ab, string details)
+		public void runtimeWarningHandler(Storage.ObjectRunSpace objectRunSpace, RuntimeWarning y, Definitions.TokenRunSpace2 tokenRunSpace, string aa, string ab, string details)
 		{
 			runtimeWarningHandler(objectRunSpace, y, GetModelContext().CurrentHours(), tokenRunSpace, aa, ab, details);
 		}
 
-		public void runtimeWarningHandler(Storage.ObjectRunSpace objectRunSpace, RuntimeWarning y, double aa, TokenRunSpace2 tokenRunSpace, string ab, string ac, string details)
+		public void runtimeWarningHandler(Storage.ObjectRunSpace objectRunSpace, RuntimeWarning y, double aa, Definitions.TokenRunSpace2 tokenRunSpace, string ab, string ac, string details)
 		{
 			GetRunContext().runtimeWarningHandler(objectRunSpace, y, aa, tokenRunSpace, ab, ac, details);
 		}
@@ -397,6 +397,27 @@ namespace LogExpressions
 		}
 
 		public virtual Storage.ObjectRunSpace ParentRunSpace => parentRunSpace;
+
+		/// <summary>
+		/// The object this run space acts for; by default the one set through ParentOverride.
+		/// </summary>
+		public virtual Storage.ObjectRunSpace AssociatedObjectRunSpace
+		{
+			get
+			{
+				return ParentOverride;
+			}
+			set
+			{
+				ParentOverride = value;
+			}
+		}
+
+		public virtual Storage.ObjectRunSpace ContextObjectRunSpace => ParentRunSpace;
+
+		public ElementRunSpace ContextElementRunSpace => ContextObjectRunSpace;
+
+		public virtual Storage.ObjectRunSpace ParentObjectRunSpace => ParentRunSpace;
 
 		public virtual ModelElement MyElementInstance => ElementDefinition;
 

@@ -13,6 +13,7 @@ using Properties;
 using PropertyGrid;
 using Resources2;
 using Xml;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace LogExpressions
 {

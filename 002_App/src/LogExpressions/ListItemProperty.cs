@@ -8,6 +8,7 @@ using PropertyGrid;
 using PropertyGrid2;
 using Dorvetec;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace LogExpressions
 {

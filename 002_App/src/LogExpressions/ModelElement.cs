@@ -14,6 +14,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Xml;
 using Xml;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace LogExpressions
 {

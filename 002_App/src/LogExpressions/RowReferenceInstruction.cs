@@ -11,6 +11,7 @@ using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using Storage;
 using ValueProviders;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace LogExpressions
 {
@@ -62,7 +63,7 @@ namespace LogExpressions
             return null;
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace scopeRunSpace, ElementRunSpace elementRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int depth, UnitConversions unitConversions, bool strictValueTypes, IErrorReporter errorReporter)
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace scopeRunSpace, ElementRunSpace elementRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int depth, Calendars.UnitConversions unitConversions, bool strictValueTypes, IErrorReporter errorReporter)
         {
             if (this.ParameterCount == 0)
             {

@@ -15,8 +15,8 @@ namespace ModelElements
         public ObjectTypePropertyDefinition( string name ) : base( name )
         {
             // Starts with an empty value and a list data format.
-            Cxv = string.Empty;
-            CYd = Dorvetec.DataFormat.List;
+            DefaultString = string.Empty;
+            DataFormat = Dorvetec.DataFormat.List;
             this.e( false );
         }
 

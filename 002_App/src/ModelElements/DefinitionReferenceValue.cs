@@ -6,13 +6,14 @@ using PropertyGrid2;
 using Dorvetec;
 using Storage;
 using System;
+using ObjectDefinition = Storage.ObjectDefinition;
 
 namespace ModelElements
 {
 	#region Column Editors
 	internal class DefinitionReferenceValue : PropertyInstance, IGridItemPropertySource
 	{
-		private ObjectDefinition m_variableDefinition = null;
+		private Storage.ObjectDefinition m_variableDefinition = null;
 
 		public DefinitionReferenceValue(ObjectTypePropertyDefinition definition, TableRow row)
 			: base(definition, row)
@@ -97,7 +98,7 @@ namespace ModelElements
 			return null;
 		}
 
-		public ObjectDefinition GetDefinition()
+		public Storage.ObjectDefinition GetDefinition()
 		{
 			return m_variableDefinition;
 		}

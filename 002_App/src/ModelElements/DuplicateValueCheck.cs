@@ -23,7 +23,7 @@ namespace ModelElements
 
             // Name validation runs before the duplicate scan, and its message is returned
             // unchanged.
-            if (!NameValidator.A(ejL, ref value))
+            if (!NameValidator.IsValidName(ejL, ref value))
             {
                 return value;
             }

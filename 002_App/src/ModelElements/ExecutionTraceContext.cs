@@ -8,6 +8,8 @@ using Storage;
 using Definitions;
 
 using Expressions2;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace ModelElements
 {

@@ -20,8 +20,8 @@ namespace ModelElements
             base(name)
         {
             // The null string is the first choice offered in the value list.
-            Cxv = NullString;
-            CYd = Dorvetec.DataFormat.List;
+            DefaultString = NullString;
+            DataFormat = Dorvetec.DataFormat.List;
         }
 
         ///<summary>

@@ -8,6 +8,8 @@ using Localization;
 using Properties2;
 using PropertyGrid;
 using Storage;
+using BoundTable = Tables.BoundTable;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace ModelElements
 {
@@ -142,7 +144,7 @@ namespace ModelElements
             base.UpdateForParentObjectTableKeyChange(table, row, keyProperty, scope);
         }
 
-        protected override ExpressionValue GetValueCore(ExecutionContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace callerElement, bool evaluateExpression)
+        protected override ExpressionValue GetValueCore(ExecutionContext context, ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace element, LogExpressions.ElementRunSpace callerElement, bool evaluateExpression)
         {
             TableKeyProperty definition = GetDefinition() as TableKeyProperty;
             if (definition != null && definition.KeyTable != null && definition.KeyColumn != null)

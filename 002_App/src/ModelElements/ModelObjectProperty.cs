@@ -11,6 +11,9 @@ using Properties2;
 using PropertyGrid;
 using PropertyGrid2;
 using Storage;
+using ElementDefinition = Hosting.ElementDefinition;
+using ExecutionContext = Calendars.ExecutionContext;
+using ObjectDefinition = Storage.ObjectDefinition;
 
 namespace ModelElements
 {
@@ -125,7 +128,7 @@ namespace ModelElements
 
             private ModelObjectProperty owner;
 
-            private ObjectDefinition GetDefinition() { return owner.ejs; }
+            private Storage.ObjectDefinition GetDefinition() { return owner.ejs; }
             private FacilityNode GetFacilityNode() { return owner.Bu().CyT as FacilityNode; }
             public string CreationType { get => ResourceStrings.ExternalNodeName(); }
 

@@ -13,8 +13,8 @@ internal class NodeClassPropertyDefinition : Properties2.PropertyDefinition
 	public NodeClassPropertyDefinition(string name)
 		: base(name)
 	{
-		Cxv = "Node";
-		CYd = DataFormat.List;
+		DefaultString = "Node";
+		DataFormat = DataFormat.List;
 	}
 
 	public override PropertyInstance CreateInstance(TableRow row)

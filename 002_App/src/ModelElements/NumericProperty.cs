@@ -25,6 +25,7 @@ using UnitConversions = ComponentExtensions.UnitConversions;
 
 namespace ModelElements {
     using TM = ModelElements.NumericProperty.NumericPropertyUnitType;
+    using EnumProperty = Storage.EnumProperty;
 
     /// <summary>
     /// Defines an integer or real valued property.

@@ -26,6 +26,8 @@ using Storage;
 using Textures;
 using Xml;
 using ValidObjectType = Dorvetec.DorvetecEnums.ValidObjectType;
+using BoundTable = Tables.BoundTable;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace ModelElements;
 
@@ -1070,7 +1072,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         }
         // When several definitions name the same node, DistinctBy keeps the first occurrence.
         // Definitions earlier in the collection therefore win.
-        return results.SelectMany(nodeResults => nodeResults).DistinctBy(result => result.GetNodeName()).ToArray();
+        return results.SelectMany(nodeResults => nodeResults).GroupBy(result => result.GetNodeName()).Select(group => group.First()).ToArray();
     }
 
     public (NumericProperty association_x, NumericProperty association_y, NumericProperty association_z) GetNodeValueProperties(BoundTable table)

@@ -7,6 +7,7 @@ using Properties2;
 using PropertyGrid;
 using PropertyGrid2;
 using Storage;
+using ObjectDefinition = Storage.ObjectDefinition;
 
 namespace ModelElements
 {
@@ -91,7 +92,7 @@ namespace ModelElements
         {
             return _cachedElementReference;
         }
-        public override void UpdateForParentObjectLibraryDefinitionChange(ObjectDefinition changedObject, ChangeScope source)
+        public override void UpdateForParentObjectLibraryDefinitionChange(Storage.ObjectDefinition changedObject, ChangeScope source)
         {
             if (source == ChangeScope.Parent && changedObject == _cachedElementReference)
             {

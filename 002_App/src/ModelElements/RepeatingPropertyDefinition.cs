@@ -23,6 +23,7 @@ using Calendars;
 using Support;
 using Constraints;
 using PropertyGrid;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace ModelElements
 {

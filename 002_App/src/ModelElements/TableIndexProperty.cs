@@ -11,7 +11,7 @@ namespace ModelElements {
 /// </summary>
 internal class TableIndexProperty : global::Bindings.StateVariableDefinition {
 private string tableKeyText;
-private global::DataTable2.BoundTable keyTable;
+private global::Tables.BoundTable keyTable;
 private global::Properties2.PropertyDefinition keyColumn;
 public TableIndexProperty(string name, bool flag) : base(name, true, flag, global::Dorvetec.DorvetecEnums.NumericDataType.Integer) {
 }
@@ -33,7 +33,7 @@ get { return typeof(global::App.Collections.TableRowKey); }
 public override global::Bindings.StateVariable2 CreateInstance(global::Properties.StateTableList list) {
 return new global::TableIndexPropertyInstance(this, list);
 }
-internal global::DataTable2.BoundTable KeyTable {
+internal global::Tables.BoundTable KeyTable {
 get { return this.keyTable; }
 }
 internal global::Properties2.PropertyDefinition KeyColumn {
@@ -132,7 +132,7 @@ set {
 this.tableKeyText = value;
 // Resolution is done relative to the owning table's parent object. Without an owner, both context
 // arguments are null.
-Tuple<global::DataTable2.BoundTable, global::Properties2.PropertyDefinition> resolved = global::DataTable2.BoundTable.ResolveTableReference(this.tableKeyText, this.GetParentObject(), this.GetOwner());
+Tuple<global::Tables.BoundTable, global::Properties2.PropertyDefinition> resolved = global::Tables.BoundTable.ResolveTableReference(this.tableKeyText, this.GetParentObject(), this.GetOwner());
 if (!ReferenceEquals(resolved.Item1, this.keyTable) || !ReferenceEquals(resolved.Item2, this.keyColumn))
 {
 if (!ReferenceEquals(this.keyTable, null))
@@ -173,7 +173,7 @@ return this.GetOwner().get_Parent();
 /// The owning table is reached through OwnerReference, its table state definition and that
 /// definition's parent element. If any link is missing, the result is null.
 /// </summary>
-public global::DataTable2.BoundTable GetOwner() {
+public global::Tables.BoundTable GetOwner() {
 if(this.OwnerReference != null)
 {
 global::Resources2.TableStateDefinition tableState = this.OwnerReference.cbC as global::Resources2.TableStateDefinition;
@@ -199,7 +199,7 @@ List<string> choices = new List<string>();
 global::Storage.ObjectDefinition parent = this.GetParentObject();
 if (parent != null)
 {
-foreach (global::DataTable2.BoundTable table in parent.CX())
+foreach (global::Tables.BoundTable table in parent.CX())
 {
 if (!table.C(this.GetOwner()))
 {
@@ -243,14 +243,14 @@ this.TableKey = this.TableKey;
 }
 base.Refresh(reason);
 }
-public override void UpdateForParentObjectTableChange(global::DataTable2.BoundTable table, global::PropertyGrid.ChangeScope scope) {
+public override void UpdateForParentObjectTableChange(global::Tables.BoundTable table, global::PropertyGrid.ChangeScope scope) {
 if (ReferenceEquals(this.keyTable, table) && scope == default(global::PropertyGrid.ChangeScope))
 {
 this.TableKey = this.TableKey;
 }
 base.UpdateForParentObjectTableChange(table, scope);
 }
-public override void UpdateForParentObjectTableColumnChange(global::DataTable2.BoundTable table, global::Properties2.PropertyDefinition column, global::PropertyGrid.ChangeScope scope) {
+public override void UpdateForParentObjectTableColumnChange(global::Tables.BoundTable table, global::Properties2.PropertyDefinition column, global::PropertyGrid.ChangeScope scope) {
 if (ReferenceEquals(this.keyTable, table) && ReferenceEquals(this.keyColumn, column))
 {
 if (scope == default(global::PropertyGrid.ChangeScope) || scope == global::PropertyGrid.ChangeScope.Scope2)

@@ -14,15 +14,15 @@ namespace ModelElements {
 [global::Dorvetec.Containers.PropertyDefinitionName("ForeignKeyProperty")]
 internal class TableKeyProperty : global::Properties2.PropertyDefinition {
 private string tableKeyText;
-private global::DataTable2.BoundTable keyTable;
+private global::Tables.BoundTable keyTable;
 private global::Properties2.PropertyDefinition keyColumn;
 public TableKeyProperty(string name) : base(name) {
-this.CYd = global::Dorvetec.DataFormat.List;
+this.DataFormat = global::Dorvetec.DataFormat.List;
 }
 public override global::Properties2.PropertyInstance CreateInstance(global::Bindings.TableRow row) {
 return new global::ForeignKeyPropertyInstance(this, row);
 }
-public global::DataTable2.BoundTable KeyTable {
+public global::Tables.BoundTable KeyTable {
 get { return this.keyTable; }
 }
 public global::Properties2.PropertyDefinition KeyColumn {
@@ -47,12 +47,12 @@ set {
 this.tableKeyText = value;
 // The raw text is always stored first, so a key that fails to resolve is kept and reported as an
 // error.
-Tuple<global::DataTable2.BoundTable, global::Properties2.PropertyDefinition> resolved = global::DataTable2.BoundTable.ResolveTableReference(this.tableKeyText, this.ejJ, this.ejh);
+Tuple<global::Tables.BoundTable, global::Properties2.PropertyDefinition> resolved = global::Tables.BoundTable.ResolveTableReference(this.tableKeyText, this.ejJ, this.ejh);
 // Column registration only changes when the table or column reference actually changes.
 // Reassigning the same key therefore only rechecks the error state.
 if (!ReferenceEquals(resolved.Item1, this.keyTable) || !ReferenceEquals(resolved.Item2, this.keyColumn))
 {
-global::DataTable2.BoundTable previousTable = this.keyTable;
+global::Tables.BoundTable previousTable = this.keyTable;
 this.keyTable = resolved.Item1;
 this.keyColumn = resolved.Item2;
 if (this.ejh != null)
@@ -107,7 +107,7 @@ List<string> choices = new List<string>();
 global::Storage.ObjectDefinition parent = this.ejJ;
 if (parent != null)
 {
-foreach (global::DataTable2.BoundTable table in parent.CX())
+foreach (global::Tables.BoundTable table in parent.CX())
 {
 if (!table.C(this.ejh))
 {
@@ -164,14 +164,14 @@ this.TableKey = this.TableKey;
 }
 base.Refresh(reason);
 }
-public override void UpdateForParentObjectTableChange(global::DataTable2.BoundTable table, global::PropertyGrid.ChangeScope scope) {
+public override void UpdateForParentObjectTableChange(global::Tables.BoundTable table, global::PropertyGrid.ChangeScope scope) {
 if (ReferenceEquals(this.keyTable, table) && scope == default(global::PropertyGrid.ChangeScope))
 {
 this.TableKey = this.TableKey;
 }
 base.UpdateForParentObjectTableChange(table, scope);
 }
-public override void UpdateForParentObjectTableColumnChange(global::DataTable2.BoundTable table, global::Properties2.PropertyDefinition column, global::PropertyGrid.ChangeScope scope) {
+public override void UpdateForParentObjectTableColumnChange(global::Tables.BoundTable table, global::Properties2.PropertyDefinition column, global::PropertyGrid.ChangeScope scope) {
 if (ReferenceEquals(this.keyTable, table) && ReferenceEquals(this.keyColumn, column))
 {
 if (scope == default(global::PropertyGrid.ChangeScope) || scope == global::PropertyGrid.ChangeScope.Scope2)

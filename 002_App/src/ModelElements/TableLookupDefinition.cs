@@ -14,7 +14,7 @@ namespace ModelElements
         /// <summary>
         /// Each run space gets an IndexedValue, which holds a row index of the key table.
         /// </summary>
-        public override StateInstance CreateStateRunSpace(ElementRunSpace runSpace)
+        public override StateInstance CreateStateRunSpace(LogExpressions.ElementRunSpace runSpace)
         {
             return new IndexedValue(this, runSpace);
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Routing;
 using Calendars;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace ModelElements
 {

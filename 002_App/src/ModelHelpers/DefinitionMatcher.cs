@@ -18,7 +18,7 @@ namespace ModelHelpers
         /// Convenience overload that only answers yes or no; no message is built because reporting
         /// is off.
         /// </summary>
-        public static bool IsDefinitionMatch(ElementRunSpace runspace, ElementDefinition definition)
+        public static bool IsDefinitionMatch(LogExpressions.ElementRunSpace runspace, ElementDefinition definition)
         {
             bool report = false;
             string message = null;
@@ -28,7 +28,7 @@ namespace ModelHelpers
         /// <summary>
         /// Same check as CheckDefinitionMatch, discarding the revision-mismatch flag.
         /// </summary>
-        public static bool IsDefinitionMatchWithReport(ElementRunSpace runSpace, ElementDefinition expectedDefinition, bool report, ref string message)
+        public static bool IsDefinitionMatchWithReport(LogExpressions.ElementRunSpace runSpace, ElementDefinition expectedDefinition, bool report, ref string message)
         {
             bool revisionMismatch = false;
             return CheckDefinitionMatch(runSpace, expectedDefinition, report, ref message, out revisionMismatch);
@@ -39,7 +39,7 @@ namespace ModelHelpers
         /// definition, or a differing element or token definition type. The message is written only
         /// when report is true; revisionMismatch is true only for the EGb relation.
         /// </summary>
-        public static bool CheckDefinitionMatch(ElementRunSpace runSpace, ElementDefinition expectedDefinition, bool report, ref string message, out bool revisionMismatch)
+        public static bool CheckDefinitionMatch(LogExpressions.ElementRunSpace runSpace, ElementDefinition expectedDefinition, bool report, ref string message, out bool revisionMismatch)
         {
             // Captured for use in the predicate below
             ObjectDefinition targetDefinition = expectedDefinition as ObjectDefinition;

@@ -18,6 +18,7 @@ using Storage;
 using Tables;
 using ValueProviders;
 using Xml;
+using IFileDialogSettings = PropertyGrid2.IFileDialogSettings;
 
 namespace ModelHelpers
 {
@@ -26,7 +27,7 @@ namespace ModelHelpers
 		#region private variables
 
 		private readonly AddInPropertyCollection _definitionForThis;
-		private readonly ObjectDefinition _objectDefinition;
+		private readonly Storage.ObjectDefinition _objectDefinition;
 		private readonly ProjectInfo _project;
 		private readonly IAddInDataCache _entityDataCache;
 		private readonly Dictionary<string, object> _propertyValues;
@@ -42,7 +43,7 @@ namespace ModelHelpers
 		public PropertyValueStore(
 			AddInPropertyCollection definitionForThis,
 			IAddInDataCache entityDataCache,
-			ObjectDefinition objectDefinition,
+			Storage.ObjectDefinition objectDefinition,
 			ProjectInfo project,
 			bool fillWithDefaultPropertyValues )
 		{
@@ -71,7 +72,7 @@ namespace ModelHelpers
 		}
 
 		private AddInPropertyCollection Definition => _definitionForThis;
-		private ObjectDefinition ObjectDefinition => _objectDefinition;
+		private Storage.ObjectDefinition ObjectDefinition => _objectDefinition;
 		private ProjectInfo Project => _project;
 		public bool HasStringReference() {
 			foreach (var pv in this.GetValues().Values)
@@ -110,13 +111,13 @@ namespace ModelHelpers
 			private readonly INamedDorvetecCollection<IAddInPropertyValue>[] _hierarchicalProperties;
 			private readonly bool _encrypted;
 			private readonly IAddInDataCache _entityDataCache;
-			private readonly ObjectDefinition _objectDefinition;
+			private readonly Storage.ObjectDefinition _objectDefinition;
 			private readonly ProjectInfo _project;
 			private readonly Func<BoundTable.RowProvider> _getTargetXSDFunc;
 
 			public PropertyEditorAdapter( AddInPropertyBase definition, Dictionary<string, object> propertyValues, Dictionary<string, object> defaultPropertyValues, PropertyValueStore owner,
 				INamedDorvetecCollection<IAddInPropertyValue> thisPropVals, INamedDorvetecCollection<IAddInPropertyValue>[] hierarchicalProperties, IAddInDataCache entityDataCache,
-				ObjectDefinition objectDefinition, ProjectInfo project, Func<BoundTable.RowProvider> getTargetXSDFunc )
+				Storage.ObjectDefinition objectDefinition, ProjectInfo project, Func<BoundTable.RowProvider> getTargetXSDFunc )
 			{
 				_definition = definition;
 				_propertyType = definition.GetValueType();
@@ -490,7 +491,7 @@ namespace ModelHelpers
 			return XmlFormatter.ReadSimpleElement( r, AddInPropertyValueCollectionXMLString, null, this.ReadXmlInternal );
 		}
 
-		public static PropertyValueStore FromXml( System.Xml.XmlReader r, AddInPropertyCollection definitionForThis, bool fillWithDefaultPropertyValues, IAddInDataCache entityDataCache, ObjectDefinition objectDefinition, ProjectInfo project )
+		public static PropertyValueStore FromXml( System.Xml.XmlReader r, AddInPropertyCollection definitionForThis, bool fillWithDefaultPropertyValues, IAddInDataCache entityDataCache, Storage.ObjectDefinition objectDefinition, ProjectInfo project )
 		{
 			// The reader must already be positioned on the collection element. Otherwise null is
 			// returned and the reader is not advanced.

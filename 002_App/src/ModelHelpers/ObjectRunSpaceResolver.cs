@@ -21,7 +21,7 @@ internal static class ObjectRunSpaceResolver {
     /// </param>
     /// <param name="z">An optional element whose run space is retrieved from the found object run space.</param>
     /// <returns>The run space found, or null.</returns>
-    public static ElementRunSpace ResolveObjectRunSpace(ExecutionContext y, ObjectDefinition referencedIntelligentObjectDefinition, List<IExportContext2> objectInstancePath, ModelElement z) {
+    public static LogExpressions.ElementRunSpace ResolveObjectRunSpace(ExecutionContext y, ObjectDefinition referencedIntelligentObjectDefinition, List<IExportContext2> objectInstancePath, LogExpressions.ModelElement z) {
         // With a null context there is nothing to search from, and the result is null.
         if (y != null) {
             // First try to treat the sender object run space's associated object
@@ -59,7 +59,7 @@ internal static class ObjectRunSpaceResolver {
     /// <param name="objectInstancePath">A sequence of containing object instances to the ObjectRunSpace to retrieve.</param>
     /// <param name="y">An optional element whose run space is retrieved from the found object run space.</param>
     /// <returns>A run space found in the specified context.</returns>
-    private static ElementRunSpace FollowInstancePath(ObjectRunSpace objectRunSpace, List<IExportContext2> objectInstancePath, ModelElement y) {
+    private static LogExpressions.ElementRunSpace FollowInstancePath(ObjectRunSpace objectRunSpace, List<IExportContext2> objectInstancePath, LogExpressions.ModelElement y) {
         if (objectInstancePath != null) {
             foreach (IExportContext2 nextObject in objectInstancePath) {
                 // Each step goes one level into a contained object. The walk stops at the first

@@ -14,6 +14,8 @@ using PropertyGrid;
 using Recording;
 using Resources2;
 using Storage;
+using BoundTable = Tables.BoundTable;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace ModelHelpers
 {
@@ -27,7 +29,7 @@ namespace ModelHelpers
 		/// Runs one operation against the value stack; index is passed by reference so an operation
 		/// can move the instruction position.
 		/// </summary>
-		public abstract Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace element, ElementRunSpace callerElement, ref int index, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int count, UnitConversions conversions, bool flag, IErrorReporter errorReporter);
+		public abstract Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, LogExpressions.ElementRunSpace element, LogExpressions.ElementRunSpace callerElement, ref int index, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int count, UnitConversions conversions, bool flag, IErrorReporter errorReporter);
 
 		public int ArgumentCount
 		{
@@ -63,7 +65,7 @@ namespace ModelHelpers
 		/// The Makes...Reference checks all default to false; an operation overrides only the kinds
 		/// it actually refers to.
 		/// </summary>
-		public virtual bool MakesElementReference(ModelElement element)
+		public virtual bool MakesElementReference(LogExpressions.ModelElement element)
 		{
 			return false;
 		}
@@ -103,7 +105,7 @@ namespace ModelHelpers
 			return false;
 		}
 
-		public virtual bool MakesTokenDefinitionReference(TokenDefinition token)
+		public virtual bool MakesTokenDefinitionReference(Definitions.TokenDefinition token)
 		{
 			return false;
 		}
@@ -167,7 +169,7 @@ namespace ModelHelpers
 			}
 		}
 
-		public virtual InstructionClassification Classification
+		public virtual ModelHelpers.InstructionClassification Classification
 		{
 			get
 			{

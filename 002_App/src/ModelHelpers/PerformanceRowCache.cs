@@ -10,6 +10,7 @@ using Dorvetec.Containers;
 using Storage;
 using ValueProviders;
 using Xml;
+using BoundTable = Tables.BoundTable;
 
 namespace ModelHelpers
 {

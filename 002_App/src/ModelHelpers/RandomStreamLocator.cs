@@ -6,6 +6,7 @@ using Calendars;
 using Hosting;
 using Resources2;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace ModelHelpers;
 

@@ -14,6 +14,7 @@ using Localization;
 
 using Dorvetec.DorvetecEnums;
 using System.Globalization;
+using BoundTable = Tables.BoundTable;
 
 namespace ModelHelpers
 {

@@ -7,6 +7,7 @@ using DataTable2;
 using ModelElements;
 using Storage;
 using ValueProviders;
+using BoundTable = Tables.BoundTable;
 
 namespace ModelHelpers
 {
@@ -16,7 +17,7 @@ namespace ModelHelpers
   /// </summary>
   class TargetRowBindingList : BindingList<TableRow>, ITypedList
   {
-    public TargetRowBindingList(ObjectDefinition submodel)
+    public TargetRowBindingList(Storage.ObjectDefinition submodel)
     {
       _submodel = submodel;
       _submodel.AddTargetAddedHandler(_submodel_TargetAdded);
@@ -230,7 +231,7 @@ namespace ModelHelpers
       return null;
     }
 
-    ObjectDefinition _submodel;
+    Storage.ObjectDefinition _submodel;
     BoundTable _table = null;
 
   }

@@ -20,7 +20,7 @@ namespace ModelHelpers
             modelRun = run;
         }
 
-        public PooledRunSpace Acquire(ObjectRunSpace associatedObjectRunSpace, ElementRunSpace contextRunSpace, ObjectRunSpace parentRunSpace, RunSpaceTableCache rowReferences = null)
+        public PooledRunSpace Acquire(ObjectRunSpace associatedObjectRunSpace, LogExpressions.ElementRunSpace contextRunSpace, ObjectRunSpace parentRunSpace, RunSpaceTableCache rowReferences = null)
         {
             PooledRunSpace runSpace;
             // The pool never fails to give a context: it makes a new one when the free list is

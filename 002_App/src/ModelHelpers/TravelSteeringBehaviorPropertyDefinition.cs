@@ -16,7 +16,7 @@ namespace ModelHelpers
     /// </summary>
     [Dorvetec.Containers.PropertyDefinitionName("TravelSteeringBehaviorProperty")]
     internal class TravelSteeringBehaviorPropertyDefinition
-        : PropertyDefinitionBase<ImportRegistrar>, ISteeringBehaviorReferencePropertyDefinition, IPropertyDefinition
+        : Definitions.PropertyDefinitionBase<ImportRegistrar>, ISteeringBehaviorReferencePropertyDefinition, IPropertyDefinition
     {
         #region Public
 

@@ -18,6 +18,7 @@ using GalteZa;
 using GalteZa.Extensions;
 using Tables;
 using Xml;
+using TransporterUsageRecord = DataTable2.TransporterUsageRecord;
 
 namespace ModelHelpers
 {
@@ -101,12 +102,12 @@ namespace ModelHelpers
 
         public IDataExportResult ExportForInteractive()
         {
-            return host.GetObjectDefinition().GetTransporterUsageLogTable().ExportData(TableExportReason.PreferencesQuery, null, null);
+            return host.GetObjectDefinition().GetTransporterUsageLogTable().ExportData(TableExportReason.Interactive, null, null);
         }
 
         public IDataExportResult ExportForPlan()
         {
-            return host.GetObjectDefinition().GetTransporterUsageLogTable().ExportData(TableExportReason.PlanningExpressions, null, null);
+            return host.GetObjectDefinition().GetTransporterUsageLogTable().ExportData(TableExportReason.Plan, null, null);
         }
 
         #endregion IRuntimeLog Implementation

@@ -24,6 +24,8 @@ using Storage;
 using Textures;
 using Visuals;
 using Xml;
+using BoundTable = Tables.BoundTable;
+using ReferenceResolver = Properties2.ReferenceResolver;
 
 namespace Nodes
 {
@@ -381,7 +383,7 @@ namespace Nodes
 			this.NotifyExpressionReferences(listener => listener.UpdateForParentObjectEventChange(eventDefinition, scope));
 		}
 
-		public void UpdateForParentObjectMemberElementChange(ModelElement element, ChangeScope scope)
+		public void UpdateForParentObjectMemberElementChange(LogExpressions.ModelElement element, ChangeScope scope)
 		{
 			// Only a change to the object this gauge rides on forces a recompile here; every
 			// change is still passed on to the expression's references.
@@ -447,7 +449,7 @@ namespace Nodes
 			this.NotifyExpressionReferences(listener => listener.UpdateForParentObjectNeuralNetworkModelChange(model, scope));
 		}
 
-		public void UpdateForParentObjectTokenDefinitionChange(TokenDefinition token, ChangeScope scope)
+		public void UpdateForParentObjectTokenDefinitionChange(Definitions.TokenDefinition token, ChangeScope scope)
 		{
 			this.NotifyExpressionReferences(listener => listener.UpdateForParentObjectTokenDefinitionChange(token, scope));
 		}
@@ -491,7 +493,7 @@ namespace Nodes
 				// The gauge visual comes from the node and is bound to this gauge before the first
 				// layout pass.
 				this.display = node.GetOpacity();
-				((IVisualTransform)this.display).AttachTo(this.owner);
+				((IVisualTransform)this.display).SetEndpoint(this.owner);
 				this.UpdateGraphics(UpdateReason.Immediate, node, tracker, DorvetecTypes.Vector3.UNIT_SCALE, null, null, null);
 			}
 
@@ -505,7 +507,7 @@ namespace Nodes
 				// gauge; positions and sizes are divided by the group scale so the parent's
 				// scaling is not applied twice.
 				DorvetecTypes.Vector3 offset = this.Offset + LocationExtensions.RelativeLocation(this.owner, runSpace);
-				((IVisualTransform)this.display).SetPosition((this.owner.GetCenter() + offset) / scale);
+				((IVisualTransform)this.display).MoveTo((this.owner.GetCenter() + offset) / scale);
 				this.display.SetCylinderLayout(this.owner.GetWidth() / scale.x, this.owner.GetLength() / scale.z, this.owner.Rotation, (double)this.owner.MinimumValue, (double)this.owner.MaximumValue, this.owner.Ticks, this.owner.LookIndex, this.owner.GetYHeight() / scale.y);
 				// In the editor there is no run space, so only layout is refreshed and the
 				// expression is never evaluated there.
@@ -552,7 +554,7 @@ namespace Nodes
 					{
 						// Inside a group the group removes the display; otherwise it is unlinked
 						// directly. The field is then cleared, so a second call does nothing.
-						group.RemoveDisplay(this.display);
+						group.RemoveChild(this.display);
 					}
 					else
 					{

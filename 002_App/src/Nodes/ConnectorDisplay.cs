@@ -18,7 +18,7 @@ namespace Nodes
     {
       this.runSpace = runSpace;
       CreateAdditionalGraphics(display2d, display);
-      (this.displayGroup as IVisualTransform).A((IPositionable)new ObjectMarker(runSpace));
+      (this.displayGroup as IVisualTransform).SetEndpoint((IPositionable)new ObjectMarker(runSpace));
     }
 
     protected override bool UseLabel { get { return false; } }

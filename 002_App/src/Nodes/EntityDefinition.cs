@@ -58,7 +58,7 @@ namespace Nodes
             transferringEvent.Description = global::Localization.ResourceStrings.EntityTransferringEventDescription();
             Recording.EventDefinition transferredEvent = new(@"Transferred", false);
             transferredEvent.Description = global::Localization.ResourceStrings.EntityTransferredEventDescription();
-            this.GetEvents().AddItem(engagedEvent); this.GetEvents().AddItem(transferringEvent); this.GetEvents().AddItem(transferredEvent);
+            this.GetEvents().AddEvent(engagedEvent); this.GetEvents().AddEvent(transferringEvent); this.GetEvents().AddEvent(transferredEvent);
             // The entity object class is set once the schema has been built.
             this.SetObjectClass(Dorvetec.ObjectClass.Entity);
         }

@@ -296,11 +296,11 @@ namespace Nodes
             runSpace.Initialize(true, true);
         }
 
-        public Resources2.QueueStateInstance<Bindings.TransporterPickupRequest> GetOutputCollection()
+        public Definitions.QueueStateInstance<Bindings.TransporterPickupRequest> GetOutputCollection()
         {
             // The output queue is assumed to be the fifth state of this node's definition;
             // reordering the states breaks this cast.
-            return (Resources2.QueueStateInstance<Bindings.TransporterPickupRequest>)this.States[4];
+            return (Definitions.QueueStateInstance<Bindings.TransporterPickupRequest>)this.States[4];
         }
 
         public override LogExpressions.ElementRunSpace CreateElementRunSpace(Storage.ObjectRunSpace parent, App.Experiments.ModelRun modelRun)
@@ -356,7 +356,7 @@ namespace Nodes
                 get
                 {
                     if (name == null) throw new ArgumentNullException("name");
-                    if (name.Length == 0) throw new ArgumentException(Xml.NameValidator.aTf, "name");
+                    if (name.Length == 0) throw new ArgumentException(Xml.NameValidator.EmptyNameMessage, "name");
                     // Link lookup by name ignores case and returns null when no link matches.
                     return this.links.Find(tmp => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(tmp.Name, name));
                 }
@@ -471,7 +471,7 @@ namespace Nodes
         {
             // Files older than format 83 predate this setting, so nodes loaded from them are given
             // FirstAvailable as their old default before the base loader runs.
-            if ( ss.L() < 83 )
+            if ( ss.GetFileVersion() < 83 )
             {
                 GetFixedObject().ejP = NodeSplitAllocationRule.FirstAvailable.ToString();
             }

@@ -12,6 +12,8 @@ using ModelHelpers;
 using ComponentExtensions;
 using Tables;
 using Definitions;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Nodes
 {

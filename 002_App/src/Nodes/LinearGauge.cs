@@ -26,6 +26,7 @@ using Tables;
 using Textures;
 using Visuals;
 using Xml;
+using ReferenceResolver = Properties2.ReferenceResolver;
 
 namespace Nodes;
 
@@ -346,7 +347,7 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
         NotifyExpressionReferences(listener => listener.UpdateForParentObjectEventChange(parentEvent, change));
     }
 
-    public void UpdateForParentObjectMemberElementChange(ModelElement element, ChangeScope change)
+    public void UpdateForParentObjectMemberElementChange(LogExpressions.ModelElement element, ChangeScope change)
     {
         // A Scope2 change on the attached element itself forces a recompile before the change is
         // forwarded.
@@ -476,7 +477,7 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
             this.owner = owner;
             Offset = offset;
             display = node.GetDisplayBounds();
-            display.SetSource(owner);
+            display.SetEndpoint(owner);
             UpdateGraphics(UpdateReason.Immediate, node, tracker, Vector3.UNIT_SCALE, null, null, null);
         }
 
@@ -491,7 +492,7 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
             Vector3 offset = Offset + LocationExtensions.RelativeLocation(owner, runSpace);
             // Position, width, length and height are divided by the node's scale, so e.g. a width
             // of 4 under a scale of 2 is laid out as 2.
-            display.SetPosition((owner.GetCenter() + offset) / scale);
+            display.MoveTo((owner.GetCenter() + offset) / scale);
             display.SetGaugeLayout(owner.GetWidth() / scale.x, owner.GetLength() / scale.z, owner.Rotation, owner.MinimumValue, owner.MaximumValue, owner.Ticks, owner.LookIndex, owner.GetOrientation(), owner.GetHeight() / scale.y);
             if (runSpace != null && owner.compiledExpression != null)
             {
@@ -532,7 +533,7 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
             {
                 if (group != null)
                 {
-                    group.RemoveDisplay(display);
+                    group.RemoveChild(display);
                 }
                 else
                 {

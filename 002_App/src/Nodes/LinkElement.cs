@@ -26,6 +26,7 @@ namespace Nodes
     using Storage;
     using Textures;
     using Xml;
+    using ElementRunSpace = LogExpressions.ElementRunSpace;
 
     /// <summary>
     /// Implements the 'Link' element base class definition.

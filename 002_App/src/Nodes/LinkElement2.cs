@@ -21,6 +21,11 @@ using Storage;
 using Support;
 using Tables;
 using Textures;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementDefinition = Hosting.ElementDefinition;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ErrorReporter = Properties.ErrorReporter;
+using ObjectDefinition = Storage.ObjectDefinition;
 
 namespace Nodes
 {

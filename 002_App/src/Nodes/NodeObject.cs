@@ -21,6 +21,9 @@ using Scheduling;
 using Storage;
 using Textures;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
+using EnumProperty = Storage.EnumProperty;
 
 namespace Nodes
 {
@@ -146,7 +149,7 @@ namespace Nodes
 			// The split allocation rule is switched on only while the output flow mode's numeric
 			// value equals 1.
 			outputFlowSplitAllocationRuleProperty.SwitchProperty = outputFlowStrategyProperty;
-			outputFlowSplitAllocationRuleProperty.SwitchNumericCondition = SwitchNumericConditions.Equals;
+			outputFlowSplitAllocationRuleProperty.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			outputFlowSplitAllocationRuleProperty.SetSwitchValue(1.0);
 
 			// Advanced routing properties
@@ -178,7 +181,7 @@ namespace Nodes
 			outboundLinkRuleProperty.DefaultString = "Shortest Path";
 			outboundLinkRuleProperty.SetAllowedValues(new string[] { "Shortest Path", "By Link Weight" });
 			outboundLinkRuleProperty.SwitchProperty = outboundLinkPreferenceProperty;
-			outboundLinkRuleProperty.SwitchNumericCondition = SwitchNumericConditions.Equals;
+			outboundLinkRuleProperty.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			// The link rule is shown only while the preference equals one of the listed values.
 			outboundLinkRuleProperty.SwitchValueList = $"{LinkSelectionPreference.Distance}," +
 							 $"{LinkSelectionPreference.Free}," +
@@ -192,7 +195,7 @@ namespace Nodes
 			outboundLinkNameProperty.DefaultString = string.Empty;
 			// The link name is shown only when the preference equals 3.
 			outboundLinkNameProperty.SwitchProperty = outboundLinkPreferenceProperty;
-			outboundLinkNameProperty.SwitchNumericCondition = SwitchNumericConditions.Equals;
+			outboundLinkNameProperty.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			outboundLinkNameProperty.SetSwitchValue(3.0);
 
 			// Random number stream for tie breaking
@@ -1287,7 +1290,7 @@ namespace Nodes
 			// These checks are independent, not else-if. A file older than version 61 therefore
 			// passes through every rename test below, and each old property name maps to its
 			// current name.
-			if (readContext.CompatibilityVersion() < 61)
+			if (readContext.GetFileVersion() < 61)
 			{
 				if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "OutputFlowStrategy") ||
 					StringExtensions.IsSameIgnoreCaseAlt(propertyName, "OutputFlowControlStrategy"))
@@ -1297,14 +1300,14 @@ namespace Nodes
 			}
 
 			// Files older than version 63 stored the split rule under its older property name.
-			if (readContext.CompatibilityVersion() < 63)
+			if (readContext.GetFileVersion() < 63)
 			{
 				if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "OutputFlowSplitAllocationRule"))
 					return GetRootPropertyGroup().FindProperty("FlowSplitAllocationRule", FactoryFlag.Flag0);
 			}
 
 			// Both older stream names map onto the single OutboundLinkRandomNumberStream property.
-			if (readContext.CompatibilityVersion() < 131)
+			if (readContext.GetFileVersion() < 131)
 			{
 				if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "RandomNumberStream") ||
 				   StringExtensions.IsSameIgnoreCaseAlt(propertyName, "BranchingRandomNumberStream"))

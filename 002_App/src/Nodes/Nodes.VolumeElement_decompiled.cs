@@ -23,7 +23,7 @@ internal class VolumeElement : ElementBase
 {
 	private EnumGridProperty travelModeLink;
 
-	private ElementPropertyInstance elementState;
+	private LogExpressions.ElementPropertyInstance elementState;
 
 	private EnumGridProperty entityLink;
 
@@ -53,7 +53,7 @@ internal class VolumeElement : ElementBase
 	}
 
 	[System.Runtime.CompilerServices.SpecialName]
-	public ElementPropertyInstance GetElementState()
+	public LogExpressions.ElementPropertyInstance GetElementState()
 	{
 		return elementState;
 	}
@@ -128,7 +128,7 @@ internal class VolumeElement : ElementBase
 		return index;
 	}
 
-	public override ElementRunSpace CreateElementRunSpace(ObjectRunSpace parent, ModelRun modelRun)
+	public override LogExpressions.ElementRunSpace CreateElementRunSpace(ObjectRunSpace parent, ModelRun modelRun)
 	{
 		// Both factories build the same run-space type. Only the dynamic one passes a pool; the
 		// static one passes null.
@@ -283,7 +283,7 @@ internal class VolumeElement : ElementBase
 	{
 		// Files saved below format 126 get the Oriented travel mode as their default. This is set
 		// before the base loads its own old defaults.
-		if (context.L() < 126)
+		if (context.GetFileVersion() < 126)
 		{
 			GetTravelModeLink().ejP = EntityTravelMode.Oriented.ToString();
 		}

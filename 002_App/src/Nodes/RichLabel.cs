@@ -31,6 +31,8 @@ using Xml;
 
 using DorvetecTypes;
 using EvlaRex;
+using ReferenceResolver = Properties2.ReferenceResolver;
+using EventDefinition = Recording.EventDefinition;
 
 #endregion
 
@@ -623,7 +625,7 @@ namespace Nodes
         {
             // The copy is built from this label's corners, then centered, rotated and offset to
             // match.
-            RichLabel geoPoint = ((ChartContext)editor).A(GetMinCorner(), GetMaxCorner(), false);
+            RichLabel geoPoint = ((ChartContext)editor).AddRichLabel(GetMinCorner(), GetMaxCorner(), false);
             geoPoint.SetCenter(GetCenter());
             // The field is set directly, before SetText, so the text parses only once and against
             // the target's definition.
@@ -1031,7 +1033,7 @@ namespace Nodes
                 // Offset is set before UpdateGraphics, which adds it to the label center.
                 Offset = offset;
                 _display = geometryCreationUtilities.GetIconInfo();
-                ((IVisualTransform)_display).A((IPositionable)_source);
+                ((IVisualTransform)_display).SetEndpoint((IPositionable)_source);
                 // The first draw has no run space, so expressions show as 0.
                 UpdateGraphics(UpdateReason.Immediate, geometryCreationUtilities, globalOptions, Vector3.UNIT_SCALE, null, null, null);
             }
@@ -1053,7 +1055,7 @@ namespace Nodes
                 // The display position is the label center plus offset and relative location,
                 // divided by the view scaling.
                 var finalOffset = Offset + LocationExtensions.RelativeLocation(_source, context);
-                ((IVisualTransform)_display).A((_source.GetCenter() + finalOffset) / viewScaling);
+                ((IVisualTransform)_display).MoveTo((_source.GetCenter() + finalOffset) / viewScaling);
                 // The zero-filled text is the fallback when no run space is given.
                 var formattedText = _source.FormatText(null);
                 if (context != null)
@@ -1087,7 +1089,7 @@ namespace Nodes
             {
                 if (_display != null)
                 {
-                    if (receiver != null) receiver.a(_display);
+                    if (receiver != null) receiver.RemoveChild(_display);
                     else ((IVisualTransform)_display).LinkEndpoint();
                     // Clearing the field makes a second call do nothing and stops later updates.
                     _display = null;

@@ -26,6 +26,9 @@ using Tables;
 using Textures;
 using Visuals;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using EventDefinition = Recording.EventDefinition;
+using ReferenceResolver = Properties2.ReferenceResolver;
 
 namespace Nodes {
    internal class StackedBarObject : RotationAwareRectangle, IChartDisplayOwner, IGridObject, IAnimatedObject, AttachableObject, IParentChangeListener, System.ComponentModel.INotifyPropertyChanged {
@@ -371,7 +374,7 @@ namespace Nodes {
             this.owner = z;
             this.Offset = ac;
             this.display = aa.GetAnchor();
-            this.display.AttachTo(this.owner);
+            this.display.SetEndpoint(this.owner);
             this.UpdateGraphics(UpdateReason.Immediate, aa, ab, DorvetecTypes.Vector3.UNIT_SCALE, null, null, null);
          }
          /// <summary>
@@ -401,7 +404,7 @@ namespace Nodes {
             bool useLevelTwo = false;
             double volumeScale = 0d;
             DorvetecTypes.Vector3 ah = this.Offset + LocationExtensions.RelativeLocation(this.owner, ae);
-            this.display.SetPosition((this.owner.GetCenter() + ah) / ac);
+            this.display.MoveTo((this.owner.GetCenter() + ah) / ac);
             this.display.SetStackedBarLayout(this.owner.GetWidth() / ac.x, this.owner.GetLength() / ac.z, this.owner.Rotation, this.owner.Shape(), this.owner.ScaleType(), this.owner.FloorDisplayType());
             this.owner.ApplyDecorations(this.display, aa);
             if(ae != null) {
@@ -607,7 +610,7 @@ namespace Nodes {
             // With a group the display is removed from it; without one it is only unlinked.
             if(this.display != null) {
                if(z != null) {
-                  z.RemoveDisplay(this.display);
+                  z.RemoveChild(this.display);
                } else {
                   this.display.LinkEndpoint();
                }

@@ -176,7 +176,7 @@ namespace Nodes
 				this.bar = bar;
 				Offset = offset;
 				statusChart = viewManager.GetMaterialInfo();
-				((IVisualTransform)statusChart).A((IPositionable)bar);
+				((IVisualTransform)statusChart).SetEndpoint((IPositionable)bar);
 				UpdateGraphics(UpdateReason.Immediate, viewManager, state, Vector3.UNIT_SCALE, null, null, null);
 			}
 
@@ -200,7 +200,7 @@ namespace Nodes
 				// the run space and is divided by the scale so it stays correct inside scaled
 				// parents.
 				Vector3 location = Offset + LocationExtensions.RelativeLocation(bar, runSpace);
-				((IVisualTransform)statusChart).A((bar.GetCenter() + location) / scale);
+				((IVisualTransform)statusChart).MoveTo((bar.GetCenter() + location) / scale);
 
 				// A nonzero aggregation switches the chart to a DateTime argument axis anchored at
 				// the run start time; this needs an object definition from the change tracker, so
@@ -284,7 +284,7 @@ namespace Nodes
 				if (statusChart != null)
 				{
 					if (displayGroup != null)
-						displayGroup.a(statusChart);
+						displayGroup.RemoveChild(statusChart);
 					else
 						((IVisualTransform)statusChart).LinkEndpoint();
 					// Clearing the chart and resetting the count lets a later update skip drawing
@@ -558,7 +558,7 @@ namespace Nodes
 		/// A Scope2 change to the attached object itself forces a refresh in addition to the
 		/// expression listeners.
 		/// </summary>
-		public void UpdateForParentObjectMemberElementChange(ModelElement member, ChangeScope refreshReason)
+		public void UpdateForParentObjectMemberElementChange(LogExpressions.ModelElement member, ChangeScope refreshReason)
 		{
 			if ((object)member == AssociatedObjectInstance && refreshReason == ChangeScope.Scope2)
 				this.RefreshSeries(true);

@@ -26,6 +26,7 @@ using Tables;
 using Textures;
 using Visuals;
 using Xml;
+using EventDefinition = Recording.EventDefinition;
 
 namespace Nodes
 {
@@ -332,12 +333,12 @@ namespace Nodes
             // Files written before format 208 get a text scale of 0.5 (and before 5, 1 then
             // overwritten by 0.5), since they may carry no TextScale attribute; an attribute
             // present in the file still wins because it is read afterwards.
-            if (readContext.L() < 5)
+            if (readContext.GetFileVersion() < 5)
             {
                 SetTextScale(1f);
             }
 
-            if (readContext.L() < 208)
+            if (readContext.GetFileVersion() < 208)
             {
                 SetTextScale(0.5f);
             }
@@ -462,7 +463,7 @@ namespace Nodes
 
                 chartDisplay = displayNode.GetMaterialInfo();
 
-                ((IVisualTransform)chartDisplay).A(owner);
+                ((IVisualTransform)chartDisplay).SetEndpoint(owner);
 
                 UpdateGraphics(UpdateReason.Immediate, displayNode, tracker, DorvetecTypes.Vector3.UNIT_SCALE, null, null, null);
             }
@@ -497,7 +498,7 @@ namespace Nodes
 
                 DorvetecTypes.Vector3 location = Offset + LocationExtensions.RelativeLocation(owner, runSpace);
 
-                ((IVisualTransform)chartDisplay).A((owner.GetCenter() + location) / scale);
+                ((IVisualTransform)chartDisplay).MoveTo((owner.GetCenter() + location) / scale);
 
                 if (owner.GetAggregationType() != EvlaRex.Aggregation.None)
                 {
@@ -594,7 +595,7 @@ namespace Nodes
                 {
                     if (group != null)
                     {
-                        group.a(chartDisplay);
+                        group.RemoveChild(chartDisplay);
                     }
                     else
                     {

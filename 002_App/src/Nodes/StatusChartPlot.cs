@@ -177,7 +177,7 @@ namespace Nodes
 		{
 			base.WriteBodyToXml(y, z);
 			y.WriteStartElement("Range");
-			XmlFormatter.WriteAttribute(y, "Type", UnitConversions.UnitName(Dorvetec.DorvetecEnums.UnitType.Time, GetRangeUnit()));
+			XmlFormatter.WriteAttribute(y, "Type", ComponentExtensions.UnitConversions.UnitName(Dorvetec.DorvetecEnums.UnitType.Time, GetRangeUnit()));
 			y.WriteValue(GetRange());
 			y.WriteEndElement();
 			GetPropertyManager().WriteXml(y);
@@ -228,7 +228,7 @@ namespace Nodes
 				var aa = x.GetAttribute("Type");
 				if (!string.IsNullOrEmpty(aa))
 				{
-					this.SetRangeUnit(UnitConversions.FindUnitId(Dorvetec.DorvetecEnums.UnitType.Time, aa, false));
+					this.SetRangeUnit(ComponentExtensions.UnitConversions.FindUnitId(Dorvetec.DorvetecEnums.UnitType.Time, aa, false));
 				}
 			}, (XmlReader x) => XmlFormatter.ReadElementText(y, delegate(string text)
 			{
@@ -598,7 +598,7 @@ namespace Nodes
 			this.NotifyExpressionListeners(x => x.UpdateForParentObjectEventChange(y, z));
 		}
 
-		public void UpdateForParentObjectMemberElementChange(ModelElement y, ChangeScope z)
+		public void UpdateForParentObjectMemberElementChange(LogExpressions.ModelElement y, ChangeScope z)
 		{
 			// This recompiles when the attached instance itself changes at scope Scope2.
 			if (y == this.AssociatedObjectInstance && z == ChangeScope.Scope2)
@@ -793,7 +793,7 @@ namespace Nodes
 				this.plot = y;
 				this.Offset = ab;
 				this.statusChartDisplay = z.GetMaterialInfo();
-				((IVisualTransform)this.statusChartDisplay).AttachTo(this.plot);
+				((IVisualTransform)this.statusChartDisplay).SetEndpoint(this.plot);
 				this.networkView = aa as NetworkModelView;
 				this.UpdateGraphics(UpdateReason.Immediate, z, aa, Vector3.UNIT_SCALE, null, null, null);
 			}
@@ -1014,11 +1014,11 @@ namespace Nodes
 				if (this.timeSeriesDisplay == null)
 				{
 					this.timeSeriesDisplay = z.GetBoundingRegion();
-					((IVisualTransform)this.timeSeriesDisplay).AttachTo(this.plot);
+					((IVisualTransform)this.timeSeriesDisplay).SetEndpoint(this.plot);
 					flag = true;
 				}
 
-				((IVisualTransform)this.timeSeriesDisplay).SetPosition((this.plot.GetCenter() + ad) / aa);
+				((IVisualTransform)this.timeSeriesDisplay).MoveTo((this.plot.GetCenter() + ad) / aa);
 				// With aggregation on, the start time is read from the parent model's run setup.
 				// This cast needs the tracker to be a NetworkModelView.
 				if (this.plot.GetAggregation() != EvlaRex.Aggregation.None)
@@ -1113,7 +1113,7 @@ namespace Nodes
 				if (this.statusChartDisplay == null)
 				{
 					this.statusChartDisplay = z.GetMaterialInfo();
-					((IVisualTransform)this.statusChartDisplay).AttachTo(this.plot);
+					((IVisualTransform)this.statusChartDisplay).SetEndpoint(this.plot);
 				}
 
 				DateTime? dateTime = new DateTime?(this.plot.GetStartTime());
@@ -1151,7 +1151,7 @@ namespace Nodes
 					}
 				}
 
-				((IVisualTransform)this.statusChartDisplay).SetPosition((this.plot.GetCenter() + ad) / aa);
+				((IVisualTransform)this.statusChartDisplay).MoveTo((this.plot.GetCenter() + ad) / aa);
 				this.statusChartDisplay.SetStatusChartLayout(this.plot.GetWidth() / aa.x, this.plot.GetLength() / aa.z, this.plot.Rotation, this.plot.GetTitle(), this.plot.GetLook(), true, true, (double) this.plot.GetTextScale(), this.plot.GetYHeight() / aa.y, (EvlaRex.StatusChartType) this.plot.GetPlotType(), EvlaRex.StatusChartArgumentType.DateTime, dateTime, new int?(this.plot.GetRange()), new int?(this.plot.GetRangeUnit()), this.plot.GetXAxisLabel(), this.plot.GetYAxisLabel(), this.plot.GetSummarization(), this.plot.GetAggregation());
 				// Existing slots are overwritten by position, extra points are appended, and the
 				// trailing loop trims any surplus, so the display count ends equal to the list
@@ -1182,7 +1182,7 @@ namespace Nodes
 				{
 					if (y != null)
 					{
-						y.RemoveDisplay(this.timeSeriesDisplay);
+						y.RemoveChild(this.timeSeriesDisplay);
 					}
 					else
 					{
@@ -1200,7 +1200,7 @@ namespace Nodes
 				{
 					if (y != null)
 					{
-						y.RemoveDisplay(this.statusChartDisplay);
+						y.RemoveChild(this.statusChartDisplay);
 					}
 					else
 					{

@@ -26,6 +26,9 @@ using System.Xml;
 using Textures;
 using Visuals;
 using Xml;
+using ReferenceResolver = Properties2.ReferenceResolver;
+using BoundTable = Tables.BoundTable;
+using StringExtensions = ComponentExtensions.StringExtensions;
 namespace Nodes
 {
     /// <summary>
@@ -49,7 +52,7 @@ namespace Nodes
                 this.owner = label;
                 this.Offset = initialOffset;
                 this.boxDisplay = displayNode.GetTextureInfo();
-                this.boxDisplay.A(this.owner);
+                this.boxDisplay.SetEndpoint(this.owner);
                 // The first update has no run space, so the label starts out showing its static
                 // text.
                 this.UpdateGraphics(UpdateReason.Immediate, displayNode, changeTracker, DorvetecTypes.Vector3.UNIT_SCALE, null, null, null);
@@ -64,7 +67,7 @@ namespace Nodes
                 DorvetecTypes.Vector3 displayOffset = this.Offset + LocationExtensions.RelativeLocation(this.owner, runSpace);
                 // Position and sizes are divided by the display scale, so the box keeps its model
                 // size inside a scaled parent. With UNIT_SCALE they pass through unchanged.
-                this.boxDisplay.A((this.owner.GetCenter() + displayOffset) / scale);
+                this.boxDisplay.MoveTo((this.owner.GetCenter() + displayOffset) / scale);
                 this.boxDisplay.SetBoxLayout(this.owner.GetWidth() / scale.x, this.owner.GetLength() / scale.z, this.owner.Rotation, this.owner.GetBackColorArgb(), this.owner.GetTextColorArgb(), this.owner.GetYHeight() / scale.y);
                 string text = this.owner.GetDisplayValue();
                 // Live evaluation needs both a run space and a compiled expression. Without
@@ -127,7 +130,7 @@ namespace Nodes
                     // only once.
                     if (displayGroup != null)
                     {
-                        displayGroup.a(this.boxDisplay);
+                        displayGroup.RemoveChild(this.boxDisplay);
                     }
                     else
                     {
@@ -590,7 +593,7 @@ namespace Nodes
             this.NotifyExpressionListeners(notify);
         }
 
-        public void UpdateForParentObjectMemberElementChange(ModelElement element, ChangeScope scope)
+        public void UpdateForParentObjectMemberElementChange(LogExpressions.ModelElement element, ChangeScope scope)
         {
             // A change to the object this label is attached to in this scope forces a recompile
             // before listeners are notified.
@@ -704,7 +707,7 @@ namespace Nodes
             this.NotifyExpressionListeners(notify);
         }
 
-        public void UpdateForParentObjectTokenDefinitionChange(TokenDefinition tokenDefinition, ChangeScope scope)
+        public void UpdateForParentObjectTokenDefinitionChange(Definitions.TokenDefinition tokenDefinition, ChangeScope scope)
         {
             Action<IParentChangeListener> notify = delegate(IParentChangeListener listener)
             {

@@ -12,6 +12,8 @@ using ComponentExtensions;
 using LogExpressions;
 using Tables;
 using Definitions;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Nodes
 {

@@ -23,6 +23,10 @@ using GalteZa;
 using Storage;
 using Tables;
 using Textures;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementDefinition = Hosting.ElementDefinition;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Nodes;
 

@@ -19,6 +19,8 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Xml;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Nodes
 {

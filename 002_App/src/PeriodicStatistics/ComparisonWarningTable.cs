@@ -5,6 +5,7 @@ using Expressions2;
 using Properties2;
 using PropertyGrid;
 using Storage;
+using ReferenceResolver = Properties2.ReferenceResolver;
 
 namespace PeriodicStatistics
 {

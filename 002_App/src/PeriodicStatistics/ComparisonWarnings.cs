@@ -8,6 +8,7 @@ using Resources2;
 using Dorvetec.Engine.Expressions.Instructions;
 using Storage;
 using Support;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace PeriodicStatistics
 {

@@ -9,6 +9,7 @@ namespace PeriodicStatistics {
     using LogExpressions;
     using Storage;
     using Tables;
+    using ElementRunSpace = LogExpressions.ElementRunSpace;
 
     internal class ScheduledEventArgs : System.EventArgs {
         private readonly EventSource notifier;
@@ -73,14 +74,14 @@ namespace PeriodicStatistics {
         /// <summary>
         /// The element that owns this event.
         /// </summary>
-        public LogicOwner Context;
+        public LogExpressions.ModelElement Context;
 
         /// <summary>
         /// Constructor for <c>EventDefinitionBinding</c> objects.
         /// </summary>
         /// <param name="EventDef">The specific event this binding refers to</param>
         /// <param name="OwnerLogic">The element that owns this event</param>
-        public EventDefinitionBinding(Recording.EventDefinition EventDef, LogicOwner OwnerLogic) {
+        public EventDefinitionBinding(Recording.EventDefinition EventDef, LogExpressions.ModelElement OwnerLogic) {
             this.Definition = EventDef;
             this.Context = OwnerLogic;
         }

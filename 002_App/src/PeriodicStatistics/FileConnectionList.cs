@@ -37,7 +37,7 @@ namespace PeriodicStatistics
             string uniqueName
                 = new[] { result.ConnectorDefinition?.Name ?? "FileConnection" }
                     .Select(
-                        x => Xml.NameValidator.A(x,
+                        x => Xml.NameValidator.GetUniqueName(x,
                                         Predicate))
                     .First();
             result.Name = uniqueName;

@@ -73,7 +73,7 @@ namespace PeriodicStatistics
 		/// Runtime constructor: builds the record from run-space objects, then evaluates every log
 		/// expression against the event context.
 		/// </summary>
-		internal MaterialUsageRecord(ObjectRunSpace objectRunSpace, DateTime time, TokenRunSpace2 tokenRunSpace, ObjectRunSpace associatedObject, InventoryRunSpace inventoryRunSpace, FixedObjectRunSpace siteObjectRunSpace, ElementRunSpace element,
+		internal MaterialUsageRecord(ObjectRunSpace objectRunSpace, DateTime time, Definitions.TokenRunSpace2 tokenRunSpace, ObjectRunSpace associatedObject, InventoryRunSpace inventoryRunSpace, FixedObjectRunSpace siteObjectRunSpace, ElementRunSpace element,
 			string lotId, string entityId, string entityName, int taskId,
 			string bomGroupName, string bomName, string componentId, double quantity, double stockLevel, double lotStockLevel,
 			MaterialUsageLogExpressions expressions, ConversionContext context) : this(time,

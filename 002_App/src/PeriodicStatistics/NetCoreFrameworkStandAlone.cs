@@ -417,7 +417,7 @@ namespace PeriodicStatistics
 
 		public GalteZa.IDataExportResult ExportForInteractive()
 		{
-			return session.GetObjectDefinition().GetPeriodicLogExportBindings().CreateExport(TableExportReason.Export, null, null);
+			return session.GetObjectDefinition().GetPeriodicLogExportBindings().CreateExport(TableExportReason.Interactive, null, null);
 		}
 
 		public GalteZa.IDataExportResult ExportForPlan()

@@ -285,8 +285,8 @@ namespace PeriodicStatistics
             get { return Schedules.LicenseManager.Create(session.GetAppContext()).AllowsDataExport() ? session.GetObjectDefinition().GetDataExportBindings() : null; }
         }
 
-        public IDataExportResult ExportForInteractive() => session.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.InteractivePreview, null, null);
+        public IDataExportResult ExportForInteractive() => session.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.Interactive, null, null);
 
-        public IDataExportResult ExportForPlan() => session.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.PlanTableFromProject, null, null);
+        public IDataExportResult ExportForPlan() => session.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.Plan, null, null);
     }
 }

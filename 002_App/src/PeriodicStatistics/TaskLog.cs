@@ -236,7 +236,7 @@ namespace PeriodicStatistics
 
         public IDataExportResult ExportForPlan()
         {
-            return _session.GetObjectDefinition().GetExportBindings().Export(TableExportReason.Experiment, null, null);
+            return _session.GetObjectDefinition().GetExportBindings().Export(TableExportReason.Plan, null, null);
         }
         #endregion
 

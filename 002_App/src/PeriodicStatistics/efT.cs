@@ -519,12 +519,12 @@ namespace PeriodicStatistics
 
 		public IDataExportResult ExportForInteractive()
 		{
-			return _session.GetObjectDefinition().CV().A(TableExportReason.EndOfInteractiveRun, (IAddInDataCache)null, (IExportContext2)null);
+			return _session.GetObjectDefinition().CV().A(TableExportReason.Interactive, (IAddInDataCache)null, (IExportContext2)null);
 		}
 
 		public IDataExportResult ExportForPlan()
 		{
-			return _session.GetObjectDefinition().CV().A(TableExportReason.EndOfPlanRun, (IAddInDataCache)null, (IExportContext2)null);
+			return _session.GetObjectDefinition().CV().A(TableExportReason.Plan, (IAddInDataCache)null, (IExportContext2)null);
 		}
 
 		public ILogExpressions RuntimeLogExpressions => _session.GetObjectDefinition().CM();

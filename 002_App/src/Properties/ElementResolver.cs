@@ -18,6 +18,9 @@ using Recording;
 using Storage;
 using Tables;
 using Textures;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace Properties
 {
@@ -334,14 +337,14 @@ namespace Properties
 
       #region ResolveEvent
 
-      public static EventSource ResolveEvent(ExecutionContext runSpaceElement, EventDefinition eventProperty) {
-         return ElementResolver.ResolveEventByProperty(runSpaceElement, new ElementHandle<EventDefinition>(eventProperty), -1);
+      public static EventSource ResolveEvent(ExecutionContext runSpaceElement, LogExpressions.EventDefinition eventProperty) {
+         return ElementResolver.ResolveEventByProperty(runSpaceElement, new ElementHandle<LogExpressions.EventDefinition>(eventProperty), -1);
       }
       /// <summary>
       /// A null event is reported only when ResolveFlag holds; the null is always returned to the
       /// caller.
       /// </summary>
-      public static EventSource ResolveEventByProperty(ExecutionContext runSpaceElement, ElementHandle<EventDefinition> eventPropertyInstance, int sessionIndex) {
+      public static EventSource ResolveEventByProperty(ExecutionContext runSpaceElement, ElementHandle<LogExpressions.EventDefinition> eventPropertyInstance, int sessionIndex) {
          EventSource result = eventPropertyInstance.ResolveEntity(runSpaceElement, runSpaceElement.ParentObjectRunSpace, sessionIndex);
          if ( result == null && eventPropertyInstance.ResolveFlag(runSpaceElement, runSpaceElement.ParentObjectRunSpace, sessionIndex) ) {
             ErrorReporter.ReportPropertyError(runSpaceElement, eventPropertyInstance.GetTarget(), String.Format(ResourceStrings.ErrorRuntimeReferenceNullOrUndefinedReferenceException(), eventPropertyInstance.ResolveText(runSpaceElement, runSpaceElement.ParentObjectRunSpace, sessionIndex, true, false), eventPropertyInstance.GetTarget().GetName()));
@@ -375,7 +378,7 @@ namespace Properties
       /// <summary>
       /// A null parent means the executing element's own parent object is used.
       /// </summary>
-      public static ItemReference ResolveTarget(ExecutionContext runSpaceElement, ChoiceArgument choiceProperty, ObjectRunSpace parentObjectRunSpaceElement = null) {
+      public static ItemReference ResolveTarget(ExecutionContext runSpaceElement, Tables.ChoiceArgument choiceProperty, ObjectRunSpace parentObjectRunSpaceElement = null) {
          parentObjectRunSpaceElement = parentObjectRunSpaceElement ?? runSpaceElement.ParentObjectRunSpace;
          ItemReference result = choiceProperty.ResolveItem(runSpaceElement, parentObjectRunSpaceElement);
          // A definition mode of exactly 1 is the only case in which a non-table result is
@@ -415,7 +418,7 @@ namespace Properties
       public static ListReference2 ResolveListInRunSpace(ExecutionContext runSpaceElement, PropertyInstance listProperty, ObjectRunSpace parentObjectRunSpaceElement, Dorvetec.ListType expectedListType) {
          return ResolveListCore<PropertyInstance>(runSpaceElement, new ElementHandle<PropertyInstance>(listProperty), -1, parentObjectRunSpaceElement, expectedListType);
       }
-      public static ListReference2 ResolveListByProperty(ExecutionContext runSpaceElement, ElementHandle<CollectionReference> listPropertyInstance, int sessionIndex, Dorvetec.ListType expectedListType) {
+      public static ListReference2 ResolveListByProperty(ExecutionContext runSpaceElement, ElementHandle<PropertyGrid.CollectionReference> listPropertyInstance, int sessionIndex, Dorvetec.ListType expectedListType) {
          return ResolveListCore<CollectionReference>(runSpaceElement, listPropertyInstance, sessionIndex, runSpaceElement.ParentObjectRunSpace, expectedListType);
       }
 
@@ -429,7 +432,7 @@ namespace Properties
          if ( listPropertyInstance.IsSameTarget(runSpaceElement, parentObjectRunSpaceElement, sessionIndex) ) {
             ErrorReporter.ReportPropertyError(runSpaceElement, listPropertyInstance.GetTarget(), String.Format(ResourceStrings.ErrorRuntimeReferenceUndefinedListException(), listPropertyInstance.GetReference().Name, listPropertyInstance.GetTarget().GetName()));
          }
-         PropertyInstance.ExpressionValue result = listPropertyInstance.Resolve(runSpaceElement, parentObjectRunSpaceElement, sessionIndex);
+         Expressions2.ExpressionValue result = listPropertyInstance.Resolve(runSpaceElement, parentObjectRunSpaceElement, sessionIndex);
          // The list type is read before the result type is checked, so GetListReference is called
          // even for a result that is not a list reference.
          Dorvetec.ListType? resultingListType = result.Result.GetListReference().GetListType();
@@ -586,7 +589,7 @@ namespace Properties
       /// Reads the referenced definition directly, so the run context is used only to read the
       /// definition mode and the text for the error message.
       /// </summary>
-      public static TokenDefinition ResolveTw(ExecutionContext runSpaceElement, TokenDefinitionProperty tokenProperty) {
+      public static TokenDefinition ResolveTw(ExecutionContext runSpaceElement, DataTable2.TokenDefinitionProperty tokenProperty) {
          TokenDefinition result = tokenProperty.GetReferencedDefinition() as TokenDefinition;
          if ( result == null && tokenProperty.GetDefinitionMode(runSpaceElement, runSpaceElement.ParentObjectRunSpace) == 1d ) {
             ErrorReporter.ReportPropertyError(runSpaceElement, tokenProperty, String.Format(ResourceStrings.ErrorRuntimeReferenceNullOrUndefinedReferenceException(), tokenProperty.GetExpressionText(runSpaceElement, runSpaceElement.ParentObjectRunSpace), tokenProperty.GetName()));

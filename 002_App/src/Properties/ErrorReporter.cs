@@ -10,6 +10,8 @@ using Nodes;
 using Properties2;
 using Support;
 using Tables;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Properties
 {

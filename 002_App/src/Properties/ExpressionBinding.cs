@@ -10,7 +10,7 @@ namespace Properties {
 		private readonly Expressions2.IExpressionNode _StateExpression;
 		private readonly string expressionError;
 
-		public ExpressionBinding(string expText, Storage.ObjectDefinition definition, Resources2.ConnectionArgument searchModel) {
+		public ExpressionBinding(string expText, Storage.ObjectDefinition definition, ModelElements.ConnectionArgument searchModel) {
 			this.expressionText = expText;
 			this.expressionError = null;
 			this._StateExpression = null;

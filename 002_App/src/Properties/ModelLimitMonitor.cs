@@ -12,6 +12,8 @@ using Storage;
 using Support;
 using Tables;
 using ValueProviders;
+using LicenseManager = Schedules.LicenseManager;
+using ObjectDefinition = Storage.ObjectDefinition;
 
 namespace Properties
 {

@@ -26,7 +26,7 @@ namespace Properties
 		private EventHandler changed;
 		protected abstract string GetName(object item);
 
-		protected abstract object FindByName(LogExpressions.ElementDefinition definition, string name);
+		protected abstract object FindByName(Hosting.ElementDefinition definition, string name);
 
 		protected abstract NameHarvester ReferenceHarvester { get; }
 

@@ -62,7 +62,7 @@ internal class BooleanValueConverter : IExpressionValueConverter<bool>, IEqualit
 
 internal class BooleanColumn : ExpressionStateBase<bool, BooleanValueConverter>
 {
-    public BooleanColumn(StateVariable2 stateVariable, ElementRunSpace runSpace)
+    public BooleanColumn(StateVariable2 stateVariable, LogExpressions.ElementRunSpace runSpace)
         : base(stateVariable, runSpace)
     {
     }
@@ -91,7 +91,7 @@ internal class BooleanColumn : ExpressionStateBase<bool, BooleanValueConverter>
 
 internal class BooleanArrayInitializer : ArrayStateBase<bool, BooleanValueConverter>
 {
-    public BooleanArrayInitializer(StateVariable2 stateVariable, ElementRunSpace runSpace)
+    public BooleanArrayInitializer(StateVariable2 stateVariable, LogExpressions.ElementRunSpace runSpace)
         : base(stateVariable, runSpace)
     {
     }

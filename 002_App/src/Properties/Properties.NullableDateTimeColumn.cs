@@ -97,7 +97,7 @@ internal class NullableDateTimeValueConverter : IExpressionValueConverter<DateTi
 
 internal class NullableDateTimeColumn : ExpressionStateBase<DateTime?, NullableDateTimeValueConverter>
 {
-    public NullableDateTimeColumn(StateVariable2 stateVariable, ElementRunSpace runSpace)
+    public NullableDateTimeColumn(StateVariable2 stateVariable, LogExpressions.ElementRunSpace runSpace)
         : base(stateVariable, runSpace)
     {
     }
@@ -126,7 +126,7 @@ internal class NullableDateTimeColumn : ExpressionStateBase<DateTime?, NullableD
 
 internal class NullableDateTimeArrayInitializer : ArrayStateBase<DateTime?, NullableDateTimeValueConverter>
 {
-    public NullableDateTimeArrayInitializer(StateVariable2 stateVariable, ElementRunSpace runSpace)
+    public NullableDateTimeArrayInitializer(StateVariable2 stateVariable, LogExpressions.ElementRunSpace runSpace)
         : base(stateVariable, runSpace)
     {
     }

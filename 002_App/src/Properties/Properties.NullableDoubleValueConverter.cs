@@ -92,7 +92,7 @@ internal class NullableDoubleValueConverter : IExpressionValueConverter<double?>
 
 internal class NullableDoubleColumn : ExpressionStateBase<double?, NullableDoubleValueConverter>
 {
-    public NullableDoubleColumn(StateVariable2 stateVariable, ElementRunSpace runSpace)
+    public NullableDoubleColumn(StateVariable2 stateVariable, LogExpressions.ElementRunSpace runSpace)
         : base(stateVariable, runSpace)
     {
     }
@@ -143,7 +143,7 @@ internal class NullableDoubleColumn : ExpressionStateBase<double?, NullableDoubl
 
 internal class NullableDoubleArrayInitializer : ArrayStateBase<double?, NullableDoubleValueConverter>
 {
-    public NullableDoubleArrayInitializer(StateVariable2 stateVariable, ElementRunSpace runSpace)
+    public NullableDoubleArrayInitializer(StateVariable2 stateVariable, LogExpressions.ElementRunSpace runSpace)
         : base(stateVariable, runSpace)
     {
     }

@@ -7,9 +7,9 @@ using Scheduling;
 
 internal class StateTableList : List<StateVariable2>
 {
-    public ModelElement Source;
+    public LogExpressions.ModelElement Source;
 
-    public StateTableList(ModelElement element)
+    public StateTableList(LogExpressions.ModelElement element)
     {
         Source = element;
         foreach (var state in ((ElementDefinition) element.definition).GetStates())

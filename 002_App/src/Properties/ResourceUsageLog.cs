@@ -236,12 +236,12 @@ namespace Properties
         public IDataExportBindings ExportBindings => (Schedules.LicenseManager.Create(_session.GetAppContext()).Bk() ? _session.GetObjectDefinition().CO() : null);
         public IDataExportResult ExportForInteractive()
         {
-            return _session.GetObjectDefinition().CO().A(TableExportReason.InteractiveRun, null, null);
+            return _session.GetObjectDefinition().CO().A(TableExportReason.Interactive, null, null);
         }
 
         public IDataExportResult ExportForPlan()
         {
-            return _session.GetObjectDefinition().CO().A(TableExportReason.AddInOptimizeReplicationData, null, null);
+            return _session.GetObjectDefinition().CO().A(TableExportReason.Plan, null, null);
         }
 
         #endregion

@@ -23,7 +23,7 @@ namespace Properties
       DefaultString = NullString;
       // List format matches the value provider, which offers the defined selection rules as
       // choices.
-      DefaultDataFormat = Dorvetec.DataFormat.List;
+      DataFormat = Dorvetec.DataFormat.List;
     }
 
     public override PropertyInstance CreateInstance( TableRow propertyDefinitions )

@@ -8,6 +8,7 @@ using LogExpressions;
 using ModelHelpers;
 using Properties2;
 using Textures;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Properties
 {
@@ -26,7 +27,7 @@ namespace Properties
         /// <param name="value">the value being assigned</param>
         public static void AssignStateVariable(
             TokenRunSpace2 token,
-            ElementHandle<ConnectionArgument> statePropertyInstance,
+            ElementHandle<ModelElements.ConnectionArgument> statePropertyInstance,
             VariableBinding variable,
             ExpressionValue value)
         {

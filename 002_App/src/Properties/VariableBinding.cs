@@ -14,7 +14,7 @@ namespace Properties {
 
 		public static readonly VariableBinding Empty;
 
-		public VariableBinding(Resources2.ConnectionArgument model, Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, int timeDimension, LogExpressions.ElementRunSpace searchModel) {
+		public VariableBinding(ModelElements.ConnectionArgument model, Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, int timeDimension, LogExpressions.ElementRunSpace searchModel) {
 			this._Parameter = model.GetParameterIndex();
 
 			Storage.ObjectRunSpace boundElement;
@@ -349,7 +349,7 @@ namespace Properties {
 			}
 		}
 
-		public LogExpressions.ElementDefinition StateDefinition {
+		public Hosting.ElementDefinition StateDefinition {
 			get {
 				if (this._StateSpace != null) {
 					LogExpressions.ElementTypeGridItem lromInterface = this._StateSpace.GetStateVariable().Definition as LogExpressions.ElementTypeGridItem;

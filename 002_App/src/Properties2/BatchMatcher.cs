@@ -27,7 +27,7 @@ namespace Properties2
         /// kept across reuse and only overwritten, with requirementCount and triggerCount marking
         /// how many are live.
         /// </summary>
-        private TokenRunSpace2 runSpace;
+        private Definitions.TokenRunSpace2 runSpace;
         private QueueBlockRunSpace parentEntity;
 
         private QueueEntry<BatchMatcher> memberHandle;
@@ -90,7 +90,7 @@ namespace Properties2
         /// <param name="flowToken">The flow token.</param>
         /// <param name="en">The waiting entity.</param>
         /// <param name="es">The queue block run space.</param>
-        internal void Enter(TokenRunSpace2 flowToken, TravelingEntity en, QueueBlockRunSpace es)
+        internal void Enter(Definitions.TokenRunSpace2 flowToken, TravelingEntity en, QueueBlockRunSpace es)
         {
             this.SetRunSpace(flowToken);
             this.CurrentLocation = en;
@@ -132,7 +132,7 @@ namespace Properties2
                         {
                             ElementHandle<EnumGridProperty> triggerType = association.CreateHandle<EnumGridProperty>(0);
                             ElementHandle<NumericExpression> waitDuration = association.CreateHandle<NumericExpression>(1);
-                            ElementHandle<EventDefinition> triggeringEventName = association.CreateHandle<EventDefinition>(2);
+                            ElementHandle<LogExpressions.EventDefinition> triggeringEventName = association.CreateHandle<LogExpressions.EventDefinition>(2);
                             ElementHandle<EnumGridProperty> releaseDecisionType = association.CreateHandle<EnumGridProperty>(3);
                             ElementHandle<NumericExpression> releaseConditionOrProbability = association.CreateHandle<NumericExpression>(4);
                             this.AddTrigger(triggerType, waitDuration, triggeringEventName, releaseDecisionType, releaseConditionOrProbability, i);
@@ -167,12 +167,12 @@ namespace Properties2
             }
         }
 
-        internal TokenRunSpace2 RunSpace()
+        internal Definitions.TokenRunSpace2 RunSpace()
         {
             return runSpace;
         }
 
-        private void SetRunSpace(TokenRunSpace2 value)
+        private void SetRunSpace(Definitions.TokenRunSpace2 value)
         {
             runSpace = value;
         }
@@ -433,7 +433,7 @@ namespace Properties2
 
         #region ITokenRunContext
 
-        TokenRunSpace2 ITokenRunContext.TokenRunSpace => this.RunSpace();
+        Definitions.TokenRunSpace2 ITokenRunContext.TokenRunSpace => this.RunSpace();
 
         ObjectRunSpace ITokenRunContext.AssociatedObjectRunSpace => this.CurrentLocation;
 
@@ -488,7 +488,7 @@ namespace Properties2
         /// <param name="releaseDecisionTypePropertyInstance">The release decision type property instance.</param>
         /// <param name="releaseConditionOrProbabilityPropertyInstance">The release condition or probability property instance.</param>
         /// <param name="order">The order.</param>
-        private void AddTrigger(ElementHandle<EnumGridProperty> triggerTypePropertyInstance, ElementHandle<NumericExpression> waitDurationPropertyInstance, ElementHandle<EventDefinition> triggeringEventNamePropertyInstance, ElementHandle<EnumGridProperty> releaseDecisionTypePropertyInstance, ElementHandle<NumericExpression> releaseConditionOrProbabilityPropertyInstance, int order)
+        private void AddTrigger(ElementHandle<EnumGridProperty> triggerTypePropertyInstance, ElementHandle<NumericExpression> waitDurationPropertyInstance, ElementHandle<LogExpressions.EventDefinition> triggeringEventNamePropertyInstance, ElementHandle<EnumGridProperty> releaseDecisionTypePropertyInstance, ElementHandle<NumericExpression> releaseConditionOrProbabilityPropertyInstance, int order)
         {
             ReleaseBatchTrigger desc;
             // Reuses a stored trigger when one is free, the same way as requirements.

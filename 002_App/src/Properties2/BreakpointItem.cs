@@ -445,7 +445,7 @@ namespace Properties2
             // A reader that is not on a Breakpoint element gives null instead of a breakpoint.
             if (reader.Name == "Breakpoint")
             {
-                var breakpoint = new BreakpointItem(owner, readContext.C());
+                var breakpoint = new BreakpointItem(owner, readContext.GetContext());
                 breakpoint.ReadXml(reader, readContext);
                 return breakpoint;
             }

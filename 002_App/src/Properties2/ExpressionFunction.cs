@@ -342,7 +342,7 @@ namespace Properties2
 			string segmentError = null;
 			// Each dot-separated segment must be a valid name on its own; the first failing
 			// segment's message is reported.
-			if (name.Split('.').Any(node => !NameValidator.Validate(node, ref segmentError)))
+			if (name.Split('.').Any(node => !NameValidator.IsValidName(node, ref segmentError)))
 			{
 				proposedMessageToUser = segmentError;
 				return false;

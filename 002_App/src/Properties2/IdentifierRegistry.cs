@@ -235,7 +235,7 @@ namespace Properties2
             {
                 return proposedName;
             }
-            return Xml.NameValidator.MakeUniqueName(proposedName, this.AllIdentifiers.ContainsKey);
+            return Xml.NameValidator.GetUniqueName(proposedName, this.AllIdentifiers.ContainsKey);
         }
 
 

@@ -11,7 +11,7 @@ namespace Properties2
 {
     internal class IndexedValue : IntegerCell
     {
-        public IndexedValue(TableLookupDefinition definition, ElementRunSpace runSpace) : base(definition, runSpace)
+        public IndexedValue(TableLookupDefinition definition, LogExpressions.ElementRunSpace runSpace) : base(definition, runSpace)
         {
         }
 

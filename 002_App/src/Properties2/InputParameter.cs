@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Reflection;
 using System.Xml;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 using App.Experiments;
 using Calendars;
 using ComponentExtensions;
@@ -18,6 +19,7 @@ using Routing;
 using Schedules;
 using Storage;
 using Xml;
+using ExecutionContext = Calendars.ExecutionContext;
 
 #pragma warning disable 108
 
@@ -314,7 +316,7 @@ namespace Properties2
       public bool CanRenameTo(string newName, ref string message)
       {
          string errorMessage = null;
-         if (!NameValidator.A(newName, ref errorMessage))
+         if (!NameValidator.IsValidName(newName, ref errorMessage))
          {
             message = errorMessage;
             return false;
@@ -427,7 +429,7 @@ namespace Properties2
       {
          // Files from before format 104 turn the sample-size flag off by default; an attribute
          // read below can still set it again.
-         if (context.L() < 104)
+         if (context.GetFileVersion() < 104)
          {
             SetIncludedInUncertainty(false);
          }
@@ -444,7 +446,7 @@ namespace Properties2
             {
                // During this import mode the loaded name may clash with existing ones, so a unique
                // variant is taken instead.
-               if (context.d() == XmlReadContext.ImportMode.btC && GetOwner() != null)
+               if (context.GetImportMode() == XmlReadContext.ImportMode.btC && GetOwner() != null)
                {
                   Name = GetOwner().GetUniqueName(value, false);
                }

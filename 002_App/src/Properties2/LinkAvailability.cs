@@ -9,7 +9,7 @@ namespace Properties2
     /// </summary>
     class LinkAvailability : Routing.ITokenRunContext
     {
-        internal void Initialize(Resources2.TokenRunSpace2 transporter, Nodes.TravelingEntity link, Nodes.LinkElement2 startingNode)
+        internal void Initialize(Definitions.TokenRunSpace2 transporter, Nodes.TravelingEntity link, Nodes.LinkElement2 startingNode)
         {
             this._token = transporter;
             _associatedObject = link;
@@ -21,7 +21,7 @@ namespace Properties2
             {
                 _token.GetPendingTransfer().l();
             }
-            var runContext = ((Hosting.ElementRunSpace)_token).GetRunContext();
+            var runContext = ((LogExpressions.ElementRunSpace)_token).GetRunContext();
             // A constraint record is made only when the run context says so. Otherwise _record
             // stays null and Release passes null on.
             if (runContext.W())
@@ -31,7 +31,7 @@ namespace Properties2
             }
         }
 
-        public Resources2.TokenRunSpace2 GetToken() { return _token; }
+        public Definitions.TokenRunSpace2 GetToken() { return _token; }
         public Nodes.TravelingEntity GetAssociatedObject() { return _associatedObject; }
         public Dorvetec.DorvetecEnums.TrafficDirection GetDirection() { return _direction; }
         public LinkAvailability GetNextFree() { return _nextFree; }
@@ -49,7 +49,7 @@ namespace Properties2
             {
                 _token.GetPendingTransfer().M();
             }
-            var runContext = ((Hosting.ElementRunSpace)_token).GetRunContext();
+            var runContext = ((LogExpressions.ElementRunSpace)_token).GetRunContext();
             runContext.A(_record);
             runContext.aH().A(this);
         }
@@ -65,11 +65,11 @@ namespace Properties2
             _record = null;
         }
 
-        Resources2.TokenRunSpace2 Routing.ITokenRunContext.TokenRunSpace { get { return _token; } }
+        Definitions.TokenRunSpace2 Routing.ITokenRunContext.TokenRunSpace { get { return _token; } }
         Storage.ObjectRunSpace Routing.ITokenRunContext.AssociatedObjectRunSpace { get { return _associatedObject; } }
 
         Recording.ConstraintRecord _record;
-        Resources2.TokenRunSpace2 _token;
+        Definitions.TokenRunSpace2 _token;
         Nodes.TravelingEntity _associatedObject;
         Dorvetec.DorvetecEnums.TrafficDirection _direction;
         LinkAvailability _nextFree;

@@ -16,6 +16,8 @@ using Schedules;
 using Dorvetec;
 using Tables;
 using Xml;
+using EventDefinition = Recording.EventDefinition;
+using ResolvedReference = AddInLoading.ResolvedReference;
 
 namespace Properties2
 {
@@ -111,7 +113,7 @@ namespace Properties2
                 return null;
             }
 
-            if (ResolvedReference.TryResolveTableReference(ExpressionParser.A(name, (List<Token2>)null), tableElement, default(ReferenceKind?), 2, out IExpressionNode result, out Operand? referencedObject, out Token2? token, out string _))
+            if (ResolvedReference.TryResolveTableReference(ExpressionParser.Parse(name, (List<Token2>)null), tableElement, default(ReferenceKind?), 2, out IExpressionNode result, out Operand? referencedObject, out Token2? token, out string _))
             {
                 // Columns are tried before states; only a column of an incompatible type reports
                 // an error.

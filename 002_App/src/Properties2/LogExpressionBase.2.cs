@@ -15,6 +15,8 @@ using Resources2;
 using Dorvetec.DorvetecEnums;
 using GalteZa;
 using Support;
+using BoundTable = Tables.BoundTable;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace Properties2;
 
@@ -151,7 +153,7 @@ internal abstract partial class LogExpressionBase
             new DelegatedProperty<string>(() => GetUnitsText(),
                                           value => SetUnitsText(value),
                                           null,
-                                          () => UnitConversions.UnitNames(GetUnitType(), (ICurrencyFilterProvider)GetDefinition().Eb(), UnitConversions.UnitNameStyle.Default),
+                                          () => ComponentExtensions.UnitConversions.UnitNames(GetUnitType(), (ICurrencyFilterProvider)GetDefinition().Eb(), ComponentExtensions.UnitConversions.UnitNameStyle.Default),
                                           null,
                                           () => GetUnitType() != UnitType.None,
                                           null, null, null)));
@@ -383,7 +385,7 @@ internal abstract partial class LogExpressionBase
     /// </summary>
     /// <param name="parentElement">The member causing the update</param>
     /// <param name="parentProperty">The property on the member that has changed</param>
-    public void UpdateForParentObjectMemberElementChange(ModelElement parentElement, ChangeScope parentProperty)
+    public void UpdateForParentObjectMemberElementChange(LogExpressions.ModelElement parentElement, ChangeScope parentProperty)
     {
         ApplyToExpression(a => a.UpdateForParentObjectMemberElementChange(parentElement, parentProperty));
     }
@@ -519,7 +521,7 @@ internal abstract partial class LogExpressionBase
     /// </summary>
     /// <param name="parentTokenDef">The token definition causing the update</param>
     /// <param name="parentProperty">The property on the token definition that has changed</param>
-    public void UpdateForParentObjectTokenDefinitionChange(TokenDefinition parentTokenDef, ChangeScope parentProperty)
+    public void UpdateForParentObjectTokenDefinitionChange(Definitions.TokenDefinition parentTokenDef, ChangeScope parentProperty)
     {
         ApplyToExpression(a => a.UpdateForParentObjectTokenDefinitionChange(parentTokenDef, parentProperty));
     }

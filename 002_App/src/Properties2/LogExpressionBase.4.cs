@@ -97,7 +97,7 @@ internal abstract partial class LogExpressionBase
                 XmlFormatter.ReadBoolAttribute<GalteZa.LogExpressionItemTextType>(reader, "GanttItemTextType", value => GanttItemTextType = value);
                 // Files at or above this format level store both flags; older files default both
                 // to true.
-                if (context.L() >= 179)
+                if (context.GetFileVersion() >= 179)
                 {
                     XmlFormatter.ReadBoolAttribute(reader, "ShowInTooltips", (bool v) => SetShowInTooltips(v));
                     XmlFormatter.ReadBoolAttribute(reader, "ShowInDropdowns", (bool v) => SetShowInDropdowns(v));

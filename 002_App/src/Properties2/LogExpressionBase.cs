@@ -13,6 +13,7 @@ using Dorvetec.DorvetecEnums;
 using GalteZa;
 using Storage;
 using Support;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Properties2;
 
@@ -134,7 +135,7 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
     /// <returns>The formatted name (e.g. "Name (units)")</returns>
     public string GetDisplayName(IStatisticsSettings u) =>
         HasRelevantUnits() && _unitType != UnitType.None
-            ? $"{GetExpressionName()} ({UnitConversions.UnitName(_unitType, (u?.GetUnitsFor(_unitType) ?? 0))})"
+            ? $"{GetExpressionName()} ({ComponentExtensions.UnitConversions.UnitName(_unitType, (u?.GetUnitsFor(_unitType) ?? 0))})"
             : GetExpressionName();
 
     internal void NotifyNameChanged()
@@ -224,11 +225,11 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
     public string GetUnitsText() =>
         // Based on the unit type of the data collection, get the unit string that the
         // user has specified based on the current unit index
-        UnitConversions.UnitName(_unitType, GetUnitsValue());
+        ComponentExtensions.UnitConversions.UnitName(_unitType, GetUnitsValue());
 
     /// <summary>Sets the units index from a string representation of the units.</summary>
     /// <param name="value"></param>
-    public void SetUnitsText(string value) => SetUnitsValue(UnitConversions.FindUnitId(_unitType, value, false));
+    public void SetUnitsText(string value) => SetUnitsValue(ComponentExtensions.UnitConversions.FindUnitId(_unitType, value, false));
 
     /// <summary>
     /// Gets the units (as a string) for this statistic, based on the global units.
@@ -244,7 +245,7 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
             return null;
         }
 
-        return UnitConversions.UnitName(GetUnitType(), globalUnits.GetUnitsFor(GetUnitType()));
+        return ComponentExtensions.UnitConversions.UnitName(GetUnitType(), globalUnits.GetUnitsFor(GetUnitType()));
     }
 
     /// <summary>Gets the data format for this log expression</summary>
@@ -431,7 +432,7 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
     /// <returns>
     /// A typed value which could be stored. If null, no value should be assigned.
     /// </returns>
-    public IExpressionValue EvaluateValue(ObjectRunSpace parentRunSpace, ObjectRunSpace associatedObjectRunSpace, ObjectRunSpace expressionContextRunSpace, ExecutionContext contextObj, ElementRunSpace rE)
+    public IExpressionValue EvaluateValue(ObjectRunSpace parentRunSpace, ObjectRunSpace associatedObjectRunSpace, ObjectRunSpace expressionContextRunSpace, ExecutionContext contextObj, LogExpressions.ElementRunSpace rE)
     {
         // An expression that never compiled evaluates to null, which tells the caller to assign
         // nothing.

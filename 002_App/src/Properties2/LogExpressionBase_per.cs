@@ -6,6 +6,7 @@ using Hosting;
 using Localization;
 using Resources2;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Properties2
 {
@@ -38,7 +39,7 @@ namespace Properties2
             }
 
             /// <summary>Gets the evaluation runspace (of parent)</summary>
-            public ElementRunSpace ContextElementRunSpace => _parentRS;
+            public LogExpressions.ElementRunSpace ContextElementRunSpace => _parentRS;
 
             /// <summary>Gets the runspace which this expression is associated with</summary>
             public ObjectRunSpace AssociatedObjectRunSpace => _expressionObjectRS;
@@ -49,7 +50,7 @@ namespace Properties2
             /// No typed element instance or table rows are available in this context, so references
             /// that need them cannot resolve.
             /// </summary>
-            public ModelElement MyElementInstance => null;
+            public LogExpressions.ModelElement MyElementInstance => null;
 
             public RunSpaceTableCache GetTableRowReferences() => null;
 
@@ -60,14 +61,14 @@ namespace Properties2
             /// <param name="elementName">Method name</param>
             /// <param name="phase">Method phase</param>
             /// <param name="text">Trace messages</param>
-            public void traceMethod(TokenRunSpace2 elementName, ScopeKind phase, string text) => traceMethod(_expressionObjectRS.GetModelContext().d(), elementName, phase, text);
+            public void traceMethod(Definitions.TokenRunSpace2 elementName, ScopeKind phase, string text) => traceMethod(_expressionObjectRS.GetModelContext().d(), elementName, phase, text);
 
             /// <summary>Trace a method call</summary>
             /// <param name="scheduledTime">The time the event was raised</param>
             /// <param name="elementName">Method name</param>
             /// <param name="phase">Method phase</param>
             /// <param name="text">Trace messages</param>
-            public void traceMethod(double scheduledTime, TokenRunSpace2 elementName, ScopeKind phase, string text) => _expressionObjectRS.traceMethod(scheduledTime, elementName, phase, text);
+            public void traceMethod(double scheduledTime, Definitions.TokenRunSpace2 elementName, ScopeKind phase, string text) => _expressionObjectRS.traceMethod(scheduledTime, elementName, phase, text);
 
             /// <summary>Runtime warning reporting</summary>
             /// <param name="caller">The calling runspace</param>
@@ -76,7 +77,7 @@ namespace Properties2
             /// <param name="warning">Warning heading</param>
             /// <param name="description">Warning description</param>
             /// <param name="message">Message posted</param>
-            public void runtimeWarningHandler(ObjectRunSpace caller, RuntimeWarning warningType, TokenRunSpace2 elementName, string warning, string description, string message) => runtimeWarningHandler(caller, warningType, _expressionObjectRS.GetModelContext().d(), elementName, warning, description, message);
+            public void runtimeWarningHandler(ObjectRunSpace caller, RuntimeWarning warningType, Definitions.TokenRunSpace2 elementName, string warning, string description, string message) => runtimeWarningHandler(caller, warningType, _expressionObjectRS.GetModelContext().d(), elementName, warning, description, message);
 
             /// <summary>Runtime warning reporting</summary>
             /// <param name="caller">The calling runspace</param>
@@ -86,7 +87,7 @@ namespace Properties2
             /// <param name="warning">Warning heading</param>
             /// <param name="description">Warning description</param>
             /// <param name="message">Message posted</param>
-            public void runtimeWarningHandler(ObjectRunSpace caller, RuntimeWarning warningType, double scheduledTime, TokenRunSpace2 elementName, string warning, string description, string message) => _expressionObjectRS.runtimeWarningHandler(caller, warningType, scheduledTime, elementName, warning, description, message);
+            public void runtimeWarningHandler(ObjectRunSpace caller, RuntimeWarning warningType, double scheduledTime, Definitions.TokenRunSpace2 elementName, string warning, string description, string message) => _expressionObjectRS.runtimeWarningHandler(caller, warningType, scheduledTime, elementName, warning, description, message);
 
             /// <summary>Runtime error reporting</summary>
             /// <param name="sender">The expression, table or connector spawning the error</param>
@@ -94,7 +95,7 @@ namespace Properties2
             /// <param name="exceptionKind">Runtime error code</param>
             /// <param name="message">Exception message</param>
             /// <param name="foreignElementRunSpace">Runspace to assume</param>
-            public void runtimeErrorHandler(ExecutionContext sender, ObjectInstance element, PropertyInstance exceptionKind, string message, ElementRunSpace foreignElementRunSpace) => runtimeErrorHandler(_expressionObjectRS.GetModelContext().d(), sender, element, exceptionKind, message, foreignElementRunSpace);
+            public void runtimeErrorHandler(ExecutionContext sender, ObjectInstance element, PropertyInstance exceptionKind, string message, LogExpressions.ElementRunSpace foreignElementRunSpace) => runtimeErrorHandler(_expressionObjectRS.GetModelContext().d(), sender, element, exceptionKind, message, foreignElementRunSpace);
 
             /// <summary>Runtime error reporting</summary>
             /// <param name="scheduledTime">The time the event was raised</param>
@@ -103,7 +104,7 @@ namespace Properties2
             /// <param name="exceptionKind">Runtime error code</param>
             /// <param name="message">Exception message</param>
             /// <param name="foreignElementRunSpace">Runspace to assume</param>
-            public void runtimeErrorHandler(double scheduledTime, ExecutionContext sender, ObjectInstance element, PropertyInstance exceptionKind, string message, ElementRunSpace foreignElementRunSpace) => _expressionObjectRS.runtimeErrorHandler(scheduledTime, sender, element, exceptionKind, message, foreignElementRunSpace);
+            public void runtimeErrorHandler(double scheduledTime, ExecutionContext sender, ObjectInstance element, PropertyInstance exceptionKind, string message, LogExpressions.ElementRunSpace foreignElementRunSpace) => _expressionObjectRS.runtimeErrorHandler(scheduledTime, sender, element, exceptionKind, message, foreignElementRunSpace);
         }
 
         #endregion Contextual value evaluation class

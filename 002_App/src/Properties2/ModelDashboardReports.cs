@@ -90,11 +90,11 @@ namespace Properties2
                 tableNameToDataSource["Resource State Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<AllocationModel.ResourceStateLog>(this.GetInteractiveResourceStateLog, this.GetResourceStateLog);
                 global::Recording.TimeBucketConstraintSet<AllocationModel.ResourceStateLog, Bindings.QK>.AddBuckets(tableNameToDataSource, "Resource State Log");
                 tableNameToDataSource["Resource Capacity Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<AllocationModel.ResourceCapacityLog>(this.GetInteractiveResourceCapacityLog, this.GetResourceCapacityLog);
-                global::Recording.TimeBucketConstraintSet<AllocationModel.ResourceCapacityLog, Bindings.ResourceCapacityRecord>.AddBuckets(tableNameToDataSource, "Resource Capacity Log");
+                global::Recording.TimeBucketConstraintSet<AllocationModel.ResourceCapacityLog, Q.ResourceCapacityRecord>.AddBuckets(tableNameToDataSource, "Resource Capacity Log");
                 tableNameToDataSource["Constraint Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<Allocation.ConstraintLog>(this.GetInteractiveConstraintLog, this.GetConstraintLog);
                 global::Recording.TimeBucketConstraintSet<Allocation.ConstraintLog, Recording.ConstraintRecord>.AddBuckets(tableNameToDataSource, "Constraint Log");
                 tableNameToDataSource["Transporter Usage Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<ModelHelpers.UsageLog>(this.GetInteractiveTransporterUsageLog, this.GetTransporterUsageLog);
-                global::Recording.TimeBucketConstraintSet<ModelHelpers.UsageLog, Tables.TransporterUsageRecord>.AddBuckets(tableNameToDataSource, "Transporter Usage Log");
+                global::Recording.TimeBucketConstraintSet<ModelHelpers.UsageLog, DataTable2.TransporterUsageRecord>.AddBuckets(tableNameToDataSource, "Transporter Usage Log");
                 // Like the resource information log below, the inventory review log is added
                 // without time buckets.
                 tableNameToDataSource["Inventory Review Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<Allocation.InventoryReviewLog>(this.GetInteractiveInventoryReviewLog, this.GetInventoryReviewLog);

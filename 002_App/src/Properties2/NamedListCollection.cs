@@ -250,7 +250,7 @@ namespace Properties2
                 // An empty name throws, while a name that matches nothing returns null.
                 if (name.Length == 0)
                 {
-                    throw new ArgumentException(Xml.NameValidator.aTf, "name");
+                    throw new ArgumentException(Xml.NameValidator.EmptyNameMessage, "name");
                 }
 
                 // We are going to directly loop the items.

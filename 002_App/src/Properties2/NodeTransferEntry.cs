@@ -4,6 +4,7 @@ using Nodes;
 using Recording;
 using Routing;
 using Storage;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Properties2;
 

@@ -137,7 +137,7 @@ namespace Properties2
 				}
 				if (name.Length == 0)
 				{
-					throw new ArgumentException(NameValidator.NameMustNotBeEmptyString, "name");
+					throw new ArgumentException(NameValidator.EmptyNameMessage, "name");
 				}
 				// The first name that matches while ignoring case is returned; a missing name
 				// returns null instead of throwing.

@@ -21,7 +21,7 @@ namespace Properties2
         /// Waiting record for an entity bound for a batch members queue; instances are recycled
         /// through MemberRunPool, so every field set in Enter must be cleared in Reset.
         /// </summary>
-        private TokenRunSpace2 runSpace;
+        private Definitions.TokenRunSpace2 runSpace;
         private QueueBlockRunSpace parentEntity;
 
         private QueueEntry<QueueingMember> memberHandle;
@@ -67,7 +67,7 @@ namespace Properties2
         /// <param name="flowToken">Token that is waiting.</param>
         /// <param name="en">The waiting entity.</param>
         /// <param name="es">The queue block run space.</param>
-        internal void Enter(TokenRunSpace2 flowToken, TravelingEntity en, QueueBlockRunSpace es)
+        internal void Enter(Definitions.TokenRunSpace2 flowToken, TravelingEntity en, QueueBlockRunSpace es)
         {
             // The run space and location must be set before tracing, since the trace reads both.
             this.SetRunSpace(flowToken);
@@ -89,12 +89,12 @@ namespace Properties2
             this.ParentEntity().ForwardFirstQueueEntity(this.MemberHandle());
         }
 
-        internal TokenRunSpace2 RunSpace()
+        internal Definitions.TokenRunSpace2 RunSpace()
         {
             return runSpace;
         }
 
-        private void SetRunSpace(TokenRunSpace2 value)
+        private void SetRunSpace(Definitions.TokenRunSpace2 value)
         {
             runSpace = value;
         }
@@ -260,7 +260,7 @@ namespace Properties2
 
         #region ITokenRunContext
 
-        TokenRunSpace2 ITokenRunContext.TokenRunSpace => this.RunSpace();
+        Definitions.TokenRunSpace2 ITokenRunContext.TokenRunSpace => this.RunSpace();
 
         ObjectRunSpace ITokenRunContext.AssociatedObjectRunSpace => this.CurrentLocation;
 

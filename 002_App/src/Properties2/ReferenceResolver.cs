@@ -13,6 +13,8 @@ using Storage;
 using Support;
 using Textures;
 using Xml;
+using ObjectDefinition = Storage.ObjectDefinition;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace Properties2
 {
@@ -439,15 +441,15 @@ namespace Properties2
         }
         private void OnDefinitionNameChanged(object sender, ObjectDefinition.NameChangedArgs args)
         {
-            ReferenceEntry entry = internalReferences.Find((ReferenceEntry r) => r.Definition() == args.EFZ);
+            ReferenceEntry entry = internalReferences.Find((ReferenceEntry r) => r.Definition() == args.Definition);
             if (entry != null)
             {
-                entry.SetName(args.EFZ.Name);
+                entry.SetName(args.Definition.Name);
                 internalIndexValid = false;
             }
             if (owner != null)
             {
-                owner.a(args.EFZ, args.EFz);
+                owner.a(args.Definition, args.OldName);
             }
         }
         private void OnDefinitionChanged(object sender, EventArgs e)

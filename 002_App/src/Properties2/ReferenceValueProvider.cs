@@ -121,7 +121,7 @@ namespace Properties2
                 return Enumerable.Empty<string>();
             }
         }
-        private IEnumerable<string> GetTokenElementNames( Resources2.TokenDefinition token )
+        private IEnumerable<string> GetTokenElementNames( Definitions.TokenDefinition token )
         {
             return token.bJ().OfType<LogExpressions.ElementTypeGridItem>().Where( HasValidTokenElementType ).Select( o =>
             {

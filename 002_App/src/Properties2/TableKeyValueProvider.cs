@@ -4,9 +4,9 @@ using Dorvetec;
 
 namespace Properties2 {
 internal class TableKeyValueProvider : global::AllocationModel.IValueLookup {
-private global::DataTable2.BoundTable table;
+private global::Tables.BoundTable table;
 private global::Properties2.PropertyDefinition keyColumn;
-public TableKeyValueProvider(global::DataTable2.BoundTable table, global::Properties2.PropertyDefinition keyColumn) {
+public TableKeyValueProvider(global::Tables.BoundTable table, global::Properties2.PropertyDefinition keyColumn) {
 this.table = table;
 this.keyColumn = keyColumn;
 }

@@ -164,7 +164,7 @@ namespace Properties2
                     : Enumerable.Empty<string>();
         }
 
-        private IEnumerable<string> StateNamesOf(TokenDefinition obj)
+        private IEnumerable<string> StateNamesOf(Definitions.TokenDefinition obj)
         {
             return obj.bJ().OfType<ElementTypeGridItem>().Where(MatchesType).Select(item => obj.Name + "." + item.Name);
         }

@@ -1103,7 +1103,7 @@ namespace Bindings
         {
             var attribArray = new List<Attribute>();
             attribArray.Add(new DisplayNameAttribute(useFormattedName ? property.FormattedDisplayName : property.DisplayName));
-            switch (property.CYd)
+            switch (property.DataFormat)
             {
                 case Dorvetec.DataFormat.List:
                     if (((property as ObjectReferenceProperty)?.GetReferenceMode() != TableEventKind.Event1))

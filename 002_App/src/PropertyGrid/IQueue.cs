@@ -13,6 +13,7 @@ using AddInLoading;
 using Definitions;
 using Properties;
 using Storage;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace PropertyGrid
 {

@@ -7,6 +7,7 @@ using GalteZa;
 using Constraints;
 using LogExpressions;
 using Definitions;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace PropertyGrid
 {

@@ -10,6 +10,7 @@ using Properties2;
 using Recording;
 using Storage;
 using Tables;
+using EventDefinition = Recording.EventDefinition;
 
 /// <summary>
 /// No underlying type is given, so this enum is int-based.
@@ -53,7 +54,7 @@ internal interface IParentChangeListener
     /// Unlike the other updates, this one receives only the parent's name and no ChangeScope.
     /// </summary>
     void UpdateForParentElementFunctionHasDuplicateName(string parentName);
-    void UpdateForParentObjectLibraryDefinitionChange(ObjectDefinition definition, ChangeScope status);
+    void UpdateForParentObjectLibraryDefinitionChange(Storage.ObjectDefinition definition, ChangeScope status);
     void CollectReferencedObjects(IReferenceCollector collector);
 }
 
@@ -103,7 +104,7 @@ internal interface IDefaultsProvider
 
 internal interface IReferenceCollector
 {
-    void ObjectReferenced(ObjectDefinition definition);
+    void ObjectReferenced(Storage.ObjectDefinition definition);
 }
 
 /// <summary>

@@ -10,7 +10,7 @@ namespace PropertyGrid
     /// </summary>
     class LinkAvailabilityPool
     {
-        public Properties2.LinkAvailability Acquire(Resources2.TokenRunSpace2 transporter, Nodes.TravelingEntity link, Nodes.LinkElement2 startingNode)
+        public Properties2.LinkAvailability Acquire(Definitions.TokenRunSpace2 transporter, Nodes.TravelingEntity link, Nodes.LinkElement2 startingNode)
         {
             Properties2.LinkAvailability availability;
             if (_firstFree == null)

@@ -13,6 +13,7 @@ using Scheduling;
 using Dorvetec;
 using Storage;
 using Tables;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace PropertyGrid
 {

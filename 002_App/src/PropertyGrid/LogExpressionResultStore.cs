@@ -9,6 +9,7 @@ using LogExpressions;
 using Properties2;
 using GalteZa;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace PropertyGrid
 {

@@ -10,7 +10,7 @@ namespace PropertyGrid
     /// Common base for placeholder steps. It keeps the original type names and the Properties XML
     /// so that saving reproduces them.
     /// </summary>
-    abstract class StepDefinitionBase<TDefinition>: SeededDefinitionBase<TDefinition> where TDefinition: SingletonStepDefinition<TDefinition>
+    abstract class StepDefinitionBase<TDefinition>: Definitions.SeededDefinitionBase<TDefinition> where TDefinition: Definitions.SingletonStepDefinition<TDefinition>
 	{
         private string propertiesXml;
         private string typeName;

@@ -9,7 +9,7 @@ namespace PropertyGrid
     /// Placeholder for an unknown step type with a single exit.
     /// </summary>
     [StepNotUsed]
-    class DefaultStepDefinition: SingletonStepDefinition<DefaultStepDefinition>
+    class DefaultStepDefinition: Definitions.SingletonStepDefinition<DefaultStepDefinition>
 	{
         public DefaultStepDefinition(ServiceContainer model): base("Missing", model)
         { }
@@ -28,7 +28,7 @@ namespace PropertyGrid
         /// <summary>
         /// Completes at once, so a token passes through an unknown step without any effect.
         /// </summary>
-        public override void Execute(TokenRunSpace2 context)
+        public override void Execute(Definitions.TokenRunSpace2 context)
         {
             StepCompletion.Complete(context, false);
         }

@@ -9,7 +9,7 @@ namespace PropertyGrid
     /// Placeholder for unknown steps that have a second exit named Exit2.
     /// </summary>
     [StepNotUsed]
-    class BranchedStepDefinition: SingletonStepDefinition<BranchedStepDefinition>
+    class BranchedStepDefinition: Definitions.SingletonStepDefinition<BranchedStepDefinition>
 	{
         public BranchedStepDefinition(ServiceContainer model): base("MissingBranched", model, ("Exit2", "", ""))
         { }
@@ -33,7 +33,7 @@ namespace PropertyGrid
         /// <summary>
         /// Always completes through the normal exit and never through Exit2.
         /// </summary>
-        public override void Execute(TokenRunSpace2 context)
+        public override void Execute(Definitions.TokenRunSpace2 context)
         {
             StepCompletion.Complete(context, false);
         }

@@ -30,7 +30,7 @@ internal class ExportDataConnectorCollection : BindingList<GridDataExporter>, IE
       GridDataExporter exporter = new GridDataExporter( uniqueId,this._owner,this._owner.eju );
       // The definition name is the base for the unique name, falling back to "Exporter" when the
       // definition cannot be found; NameExists is the collision check.
-      string name = global::Xml.NameValidator.A( exporter.GetDefinition()?.ExporterName ?? "Exporter",( string candidate ) => this.NameExists( candidate ) );
+      string name = global::Xml.NameValidator.GetUniqueName( exporter.GetDefinition()?.ExporterName ?? "Exporter",( string candidate ) => this.NameExists( candidate ) );
       exporter.Name = name;
       // Goes through InsertItem, so the owner is notified.
       base.Add( exporter );

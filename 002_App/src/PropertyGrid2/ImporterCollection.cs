@@ -32,7 +32,7 @@ namespace PropertyGrid2
             string name = importer.Definition()?.DefinitionName() ?? "Importer";
             // Makes the name unique against existing entries; the check in NameExists is
             // case-sensitive, unlike the string indexer.
-            name = NameValidator.A( name, NameExists );
+            name = NameValidator.GetUniqueName( name, NameExists );
             importer.Name = name;
             this.Add( importer );
             return importer;

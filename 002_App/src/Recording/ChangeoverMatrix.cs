@@ -26,6 +26,8 @@ using Dorvetec;
 using GalteZa;
 using Xml;
 using UnitType = Dorvetec.DorvetecEnums.UnitType;
+using BoundTable = Tables.BoundTable;
+using ErrorReporter = Properties.ErrorReporter;
 
 internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHasListData, IGridObject, INotifyPropertyChanged, IOwnedByBag, IParentChangeListener, IListRestorer, ISearchableItem, IDisposable
 {
@@ -245,7 +247,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		y.Add(new TreeItem(ResourceStrings.InstanceDescriptionPropertyName(), iProperty, this.Description, string.Empty, PropertyGridFeel.multilineedit, ResourceStrings.InstanceDescriptionPropertyDescription(), new DelegatedProperty<string>(this.GetDescriptionForGrid, this.SetDescriptionFromGrid, null, null, null, null, null, null, null)));
 		TreeItem iProperty2 = y.FindOrAdd(ResourceStrings.LogicCategoryName());
 		y.Add(new TreeItem(ResourceStrings.ChangeoverMatrixPropertyNameStringListName(), iProperty2, this.StringListName, string.Empty, PropertyGridFeel.list, ResourceStrings.ChangeoverMatrixPropertyDescriptionStringListName(), new StringListPropertyItem(this)));
-		y.Add(new TreeItem(ResourceStrings.ChangeoverMatrixPropertyNameTimeUnits(), iProperty2, UnitConversions.UnitName(UnitType.Time, this.GetTimeUnit()), UnitConversions.UnitName(UnitType.Time, 0), PropertyGridFeel.list, ResourceStrings.ChangeoverMatrixPropertyDescriptionTimeUnits(), new DelegatedProperty<string>(this.GetTimeUnitName, this.SetTimeUnitName, this.GetTimeUnitNames)));
+		y.Add(new TreeItem(ResourceStrings.ChangeoverMatrixPropertyNameTimeUnits(), iProperty2, ComponentExtensions.UnitConversions.UnitName(UnitType.Time, this.GetTimeUnit()), ComponentExtensions.UnitConversions.UnitName(UnitType.Time, 0), PropertyGridFeel.list, ResourceStrings.ChangeoverMatrixPropertyDescriptionTimeUnits(), new DelegatedProperty<string>(this.GetTimeUnitName, this.SetTimeUnitName, this.GetTimeUnitNames)));
 		return y;
 	}
 
@@ -308,11 +310,11 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		// Stored values are in the matrix's own time unit. They are converted to base units here;
 		// for example, 2 stored in a minute-based unit becomes the base-unit equivalent of 2
 		// minutes.
-		double num2 = UnitConversions.ToBaseUnits(UnitType.Time, this.GetTimeUnit(), null, this.values.GetItem(z, aa));
+		double num2 = ComponentExtensions.UnitConversions.ToBaseUnits(UnitType.Time, this.GetTimeUnit(), null, this.values.GetItem(z, aa));
 		// A negative setup time is reported but still returned to the caller.
 		if (num2 < 0.0)
 		{
-			ErrorReporter.ReportErrorInContext(y, string.Format(ResourceStrings.ErrorChangeoverMatrixNegativeValueException(), new object[] { this.GetMatrixValue(z, aa), UnitConversions.UnitName(UnitType.Time, this.GetTimeUnit()), this.Name, z.ToString(), aa.ToString() }));
+			ErrorReporter.ReportErrorInContext(y, string.Format(ResourceStrings.ErrorChangeoverMatrixNegativeValueException(), new object[] { this.GetMatrixValue(z, aa), ComponentExtensions.UnitConversions.UnitName(UnitType.Time, this.GetTimeUnit()), this.Name, z.ToString(), aa.ToString() }));
 		}
 		return num2;
 	}
@@ -386,7 +388,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 	{
 	}
 
-	public void UpdateForParentObjectMemberElementChange(ModelElement y, ChangeScope z)
+	public void UpdateForParentObjectMemberElementChange(LogExpressions.ModelElement y, ChangeScope z)
 	{
 	}
 
@@ -442,7 +444,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 	{
 	}
 
-	public void UpdateForParentObjectTokenDefinitionChange(TokenDefinition y, ChangeScope z)
+	public void UpdateForParentObjectTokenDefinitionChange(Definitions.TokenDefinition y, ChangeScope z)
 	{
 	}
 
@@ -735,17 +737,17 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 
 	private string GetTimeUnitName()
 	{
-		return UnitConversions.UnitName(UnitType.Time, this.GetTimeUnit());
+		return ComponentExtensions.UnitConversions.UnitName(UnitType.Time, this.GetTimeUnit());
 	}
 
 	private void SetTimeUnitName(string y)
 	{
-		this.SetTimeUnit(UnitConversions.FindUnitId(UnitType.Time, y, false));
+		this.SetTimeUnit(ComponentExtensions.UnitConversions.FindUnitId(UnitType.Time, y, false));
 	}
 
 	private string[] GetTimeUnitNames()
 	{
-		return UnitConversions.UnitNames(UnitType.Time, (ICurrencyFilterProvider)this.GetOwner().GetCurrencyFilterProvider(), UnitConversions.UnitNameStyle.Default);
+		return ComponentExtensions.UnitConversions.UnitNames(UnitType.Time, (ICurrencyFilterProvider)this.GetOwner().GetCurrencyFilterProvider(), ComponentExtensions.UnitConversions.UnitNameStyle.Default);
 	}
 
 	private class ChangeoverValues
@@ -1151,7 +1153,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 			{
 				// A missing TimeUnits attribute leaves the unit as it is; WriteXml omits the
 				// attribute when the unit is 0.
-				this.owner.SetTimeUnit(UnitConversions.FindUnitId(UnitType.Time, attribute3, false));
+				this.owner.SetTimeUnit(ComponentExtensions.UnitConversions.FindUnitId(UnitType.Time, attribute3, false));
 			}
 		}
 
@@ -1349,7 +1351,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		}
 		if (this.GetTimeUnit() != 0)
 		{
-			XmlFormatter.WriteAttribute(y, "TimeUnits", UnitConversions.UnitName(UnitType.Time, this.GetTimeUnit()));
+			XmlFormatter.WriteAttribute(y, "TimeUnits", ComponentExtensions.UnitConversions.UnitName(UnitType.Time, this.GetTimeUnit()));
 		}
 		if (this.GetStringList() != null)
 		{

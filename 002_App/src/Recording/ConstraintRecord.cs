@@ -26,6 +26,8 @@ using Storage;
 using Support;
 using Tables;
 using UnitType = Dorvetec.DorvetecEnums.UnitType;
+using StringExtensions = Support.StringExtensions;
+using ConstraintType = Dorvetec.DorvetecEnums.ConstraintType;
 
 namespace Recording
 {

@@ -68,7 +68,7 @@ namespace Recording
         /// The order matters: model and entity are bound before the path check, so Fail can trace
         /// and restore the entity's state; the request is queued only when a path exists.
         /// </summary>
-        internal void Start(PathPlannerRunSpace token, TokenRunSpace2 ts, TravelingEntity sourceObject)
+        internal void Start(PathPlannerRunSpace token, Definitions.TokenRunSpace2 ts, TravelingEntity sourceObject)
         {
             SetExecutionContext(token);
             SetModel(ts);
@@ -103,9 +103,9 @@ namespace Recording
         #endregion Initialization
         #region Model / Entity / CurrentFacility / CurrentNode / NextNode
 
-        private TokenRunSpace2 _model;
+        private Definitions.TokenRunSpace2 _model;
 
-        internal TokenRunSpace2 GetModel()
+        internal Definitions.TokenRunSpace2 GetModel()
         {
             return _model;
         }
@@ -113,7 +113,7 @@ namespace Recording
         /// Keeps the model's pending-transfer counter balanced: the old model is decremented and
         /// the new one incremented, so assigning null in Reset leaves each count back where it was.
         /// </summary>
-        private void SetModel(TokenRunSpace2 value)
+        private void SetModel(Definitions.TokenRunSpace2 value)
         {
             if (!ReferenceEquals(value, _model))
             {
@@ -192,10 +192,10 @@ namespace Recording
         #endregion Model / Entity / CurrentFacility / CurrentNode / NextNode
         #region BlockingLink / BlockingNode
 
-        private ReadOnlyListView<LinkElement2> _candidateLinks;
+        private Scheduling.ReadOnlyListView<LinkElement2> _candidateLinks;
 
-        internal ReadOnlyListView<LinkElement2> GetCandidateLinks() { return _candidateLinks; }
-        private void SetCandidateLinks(ReadOnlyListView<LinkElement2> value) { _candidateLinks = value; }
+        internal Scheduling.ReadOnlyListView<LinkElement2> GetCandidateLinks() { return _candidateLinks; }
+        private void SetCandidateLinks(Scheduling.ReadOnlyListView<LinkElement2> value) { _candidateLinks = value; }
 
         private LinkElement2 _blockingLink;
 
@@ -335,7 +335,7 @@ namespace Recording
         #endregion TryEnter / TryComplete
         #region ITokenRunContext / Change handlers / Blocking checks
 
-        TokenRunSpace2 ITokenRunContext.TokenRunSpace
+        Definitions.TokenRunSpace2 ITokenRunContext.TokenRunSpace
         {
             get { return GetModel(); }
         }
@@ -604,13 +604,13 @@ namespace Recording
         #endregion Fail
         #region Scheduling
 
-        private CalendarEvent _retryEvent;
+        private Constraints.CalendarEvent _retryEvent;
 
         /// <summary>
         /// A null _retryEvent allows a new retry to be scheduled; nothing is attempted once the
         /// scan has finished.
         /// </summary>
-        private void OnRetry(CalendarEvent calendarEvent)
+        private void OnRetry(Constraints.CalendarEvent calendarEvent)
         {
             _retryEvent = null;
             if (GetExecutionContext().IsScanFinished())
@@ -640,7 +640,7 @@ namespace Recording
         /// <summary>
         /// A pending retry is cancelled first so it cannot fire on a pooled, reset object.
         /// </summary>
-        private void OnRelease(CalendarEvent calendarEvent)
+        private void OnRelease(Constraints.CalendarEvent calendarEvent)
         {
             if (_retryEvent != null)
             {
@@ -652,7 +652,7 @@ namespace Recording
             _run.GetTransferPool().Release(this);
         }
 
-        private CalendarEvent _releaseEvent;
+        private Constraints.CalendarEvent _releaseEvent;
 
         /// <summary>
         /// Guards against scheduling release twice when several handlers finish the request.

@@ -19,6 +19,7 @@ namespace Recording {
     using Xml;
     using Dorvetec;
     using GalteZa;
+    using ElementDefinition = Hosting.ElementDefinition;
 
     internal class EventDefinition : IGridObject, IOwnedByBag, INotifyPropertyChanged, IItemDescriptor, IEventDefinition, ISearchableItem {
         private string name;
@@ -74,7 +75,7 @@ namespace Recording {
 
        
 
-        public EventDefinitionBinding CreateBinding(LogicOwner owner) {
+        public EventDefinitionBinding CreateBinding(LogExpressions.ModelElement owner) {
             return new EventDefinitionBinding(this, owner);
         }
 
@@ -330,7 +331,7 @@ namespace Recording {
                 // The placeholder name lasts only until LoadFromXml runs. The event is added to
                 // the collection first so that the owner is set when the real name is assigned.
                 evt = new EventDefinition("__TEMP_EVENT___", false);
-                ns.GetEvents().Add(evt);
+                ns.GetEvents().AddEvent(evt);
                 evt.LoadFromXml(reader, context);
 
             }

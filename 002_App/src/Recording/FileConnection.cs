@@ -168,14 +168,14 @@ namespace Recording
         {
             if (!ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(Name, newName))
             {
-                if (!Xml.NameValidator.A(newName, ref errorMessage))
+                if (!Xml.NameValidator.IsValidName(newName, ref errorMessage))
                 {
                     return false;
                 }
 
                 // The second check compares the new name, ignoring case, against the items
                 // returned by cA on the model host.
-                if (!Xml.NameValidator.A(newName, ref errorMessage, candidate => GetModelHost().cA()
+                if (!Xml.NameValidator.IsValidIdentifier(newName, ref errorMessage, candidate => GetModelHost().cA()
                         .FirstOrDefault(x => x.Name.Equals(newName, StringComparison.OrdinalIgnoreCase))))
                 {
                     return false;

@@ -29,7 +29,7 @@ namespace Recording
 			this.settings = settings;
 		}
 
-		public void Record(ObjectRunSpace objectRunSpace, DateTime time, TokenRunSpace2 tokenRunSpace, ObjectRunSpace associatedObject, InventoryRunSpace inventoryRunSpace, FixedObjectRunSpace siteObjectRunSpace, ElementRunSpace element,
+		public void Record(ObjectRunSpace objectRunSpace, DateTime time, Definitions.TokenRunSpace2 tokenRunSpace, ObjectRunSpace associatedObject, InventoryRunSpace inventoryRunSpace, FixedObjectRunSpace siteObjectRunSpace, ElementRunSpace element,
 			string lotId, string entityId, string entityName, int taskId, string bomGroupName, string bomName, string componentId, double quantity, double stockLevel, double lotStockLevel, ConversionContext context)
 		{
 			// Adding through the log sets the record's owner via InsertItem.

@@ -6,6 +6,8 @@ using LogExpressions;
 using ModelHelpers;
 using Properties;
 using Storage;
+using ElementDefinition = Hosting.ElementDefinition;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Recording
 {

@@ -315,7 +315,7 @@ internal class ProjectLibrary : Recording.ProjectLibraryBase
   
   protected override IEnumerable<ObjectInfo> GetObjectInfos()
   {
-    return project.Models.Select(model =>
+    return project.Sessions.Select(model =>
     {
       ObjectInfo info = new ObjectInfo();
       info.SetName(model.Name);
@@ -331,7 +331,7 @@ internal class ProjectLibrary : Recording.ProjectLibraryBase
 
   protected internal override ObjectDefinition ResolveToObject(Guid id)
   {
-    foreach (ModelSession model in project.Models)
+    foreach (ModelSession model in project.Sessions)
     {
       if (model.GetObjectDefinition().GetUniqueId() == id)
         return model.GetObjectDefinition();

@@ -8,6 +8,7 @@ using ComponentExtensions;
 using PeriodicStatistics;
 using Support;
 using GalteZa.Extensions;
+using StringExtensions = Support.StringExtensions;
 
 internal class S3FileStoreDefinition : IFileConnectorDefinition
 {

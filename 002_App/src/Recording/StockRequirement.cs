@@ -12,6 +12,7 @@ namespace Recording {
     using Properties;
     using S = Dorvetec.DorvetecEnums;
     using Storage;
+    using UnitConversions = Calendars.UnitConversions;
 
     /// <summary>
     /// Base class for functions that read a value from a referenced stock reservation.
@@ -29,7 +30,7 @@ namespace Recording {
         /// <summary>
         /// Get the value for the function.
         /// </summary>
-        protected abstract ExpressionValue GetValue(StockReservation reservation, ExpressionValue[] arguments, ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, S.UnitType unitType, int decimals, UnitConversions unitConversions, IErrorReporter errorReporter);
+        protected abstract ExpressionValue GetValue(StockReservation reservation, ExpressionValue[] arguments, ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, S.UnitType unitType, int decimals, Calendars.UnitConversions unitConversions, IErrorReporter errorReporter);
 
         /// <summary>
         /// The number of parameters required by the function.
@@ -47,7 +48,7 @@ namespace Recording {
             this.SetResultCount(-NumberRequiredParameters);
         }
 
-        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace, ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, S.UnitType unitType, int decimals, UnitConversions unitConversions, bool checkOnly, IErrorReporter errorReporter) {
+        public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext context, ElementRunSpace elementRunSpace, ElementRunSpace ownerRunSpace, ref int stackIndex, ExpressionValue[] valueStack, S.UnitType unitType, int decimals, Calendars.UnitConversions unitConversions, bool checkOnly, IErrorReporter errorReporter) {
             // The reservation operand sits below the function's own arguments on the stack. With 2
             // required parameters and stackIndex 10, it is read from slot 7 and the arguments from
             // slots 8 and 9.
@@ -93,7 +94,7 @@ namespace Recording {
             });
         }
 
-        public override InstructionClassification Classification {
+        public override ModelHelpers.InstructionClassification Classification {
             get {
                 return InstructionClassification.Constant2;
             }

@@ -18,7 +18,7 @@ namespace Recording
 	/// </summary>
 	internal class TaskRecord : ITaskRecord, IRuntimeLogRecord, Localization.IEntityNamed, PropertyGrid.IExpressionEvaluator<LogExpressions.TaskLogExpression>, Allocation.ITimeSpan<TaskRecord>
 	{
-		public TaskRecord(int taskId, Nodes.TravelingEntity constraint, Storage.ObjectRunSpace facilityLocation, Resources2.Station2 station, Storage.IModelScope taskSequence, string task, DateTime startTime, Descriptors.IStatisticsSettings dravoTra, ComponentExtensions.ConversionContext names)
+		public TaskRecord(int taskId, Nodes.TravelingEntity constraint, Storage.ObjectRunSpace facilityLocation, Definitions.Station2 station, Storage.IModelScope taskSequence, string task, DateTime startTime, Descriptors.IStatisticsSettings dravoTra, ComponentExtensions.ConversionContext names)
 		{
 			this.taskId = taskId;
 			entityId = Support.StringExtensions.ApplyTransform((constraint != null) ? constraint.HierarchicalName : null, names);

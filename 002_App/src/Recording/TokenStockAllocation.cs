@@ -12,6 +12,7 @@ using App.Experiments;
 using LogExpressions;
 using App.Inventory;
 using Definitions;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Recording;
 

@@ -4,6 +4,7 @@ using Definitions;
 using Expressions2;
 using Hosting;
 using Routing;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Recording
 {

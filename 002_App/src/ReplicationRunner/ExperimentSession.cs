@@ -60,9 +60,9 @@ namespace ReplicationRunner
 				ProjectInfo currentFileInfo = dorvetecExperiment.GetModel().Project;
 				// The output directory changes only when the project has a file path; an unsaved
 				// project keeps the documents folder.
-				if (!string.IsNullOrEmpty(currentFileInfo.FilePath))
+				if (!string.IsNullOrEmpty(currentFileInfo.FileName))
 				{
-					this.outputDirectory = Path.GetDirectoryName(currentFileInfo.FilePath);
+					this.outputDirectory = Path.GetDirectoryName(currentFileInfo.FileName);
 				}
 				this.modelName = currentFileInfo.Name;
 			}

@@ -225,7 +225,7 @@ namespace ReplicationRunner
                     if (TryMakeCallbackWhileRunningOrCancelting(externalCancellationToken, callback, request)) return;
                     TraceInfo($"Running one replication for scenario '{request.ScenarioName}' replication {request.ReplicationNumber}");
                     TraceInfo($"workitem startingtime {wI.StartingTime} hours {wI.EndingTimeHours} , s {wI.Model.GetObjectDefinition().StartingTime}, e {wI.Model.GetObjectDefinition().EndingTime}");
-                    var runResult = it.RunReplication(
+                    var runResult = it.Run(
                         wI,
                         requestCancellationToken,
                         externalCancellationToken,
@@ -288,23 +288,23 @@ namespace ReplicationRunner
                             }
                         });
                     TraceInfo($"Sending return value for scenario '{request.ScenarioName}' replication {request.ReplicationNumber}");
-                    switch (runResult.C())
+                    switch (runResult.Status)
                     {
                         case ExperimentationStatus.Complete:
                             {
-                                var postResults = PostResults(runResult.A(), runResult.eiT, runResult.eit);
+                                var postResults = PostResults(runResult.GetStatistics(), runResult.PlanResults, runResult.TableTargetResults);
                                 var replicationResponse = new DorvetecReplicationRunnerContracts.RunReplicationResult
                                 {
                                     RequestID = request.ID,
-                                    Responses = runResult.I().ToArray(),
-                                    InputParameters = runResult.i().ToArray(),
-                                    WrittenFiles = runResult.CDJ?.ToArray(),
-                                    EndSimulationTime = runResult.e(),
+                                    Responses = runResult.GetResponseResults().ToArray(),
+                                    InputParameters = runResult.GetInputParameterResults().ToArray(),
+                                    WrittenFiles = runResult.WrittenFiles?.ToArray(),
+                                    EndSimulationTime = runResult.GetEndSimulationTime(),
                                     StatisticsID = postResults.StatisticsID,
                                     PlanResultsID = postResults.PlanResultsID,
                                     TableTargetResultsID = postResults.TableTargetResultsID,
                                     StatisticsRepositoryAddress = postResults.StatisticsRepositoryAddress,
-                                    InputParameterSamplesIndex = runResult.h(),
+                                    InputParameterSamplesIndex = runResult.GetInputParameterSamplesIndex(),
                                 };
                                 TraceInfo($"Replication ended for scenario '{request.ScenarioName}' replication {request.ReplicationNumber}");
                                 if (!TryMakeCallback(() => { callback.ReplicationEnded(replicationResponse); })) return;
@@ -320,8 +320,8 @@ namespace ReplicationRunner
                         case ExperimentationStatus.ModelTerminatedEarly:
                         default:
                             TraceInfo($"Replication failed for scenario '{request.ScenarioName}' replication {request.ReplicationNumber}");
-                            TraceInfo($"Exception message: {runResult.eiU}");
-                            if (!TryMakeCallback(() => { callback.ReplicationFailed(request.ID, runResult.eiU); })) return;
+                            TraceInfo($"Exception message: {runResult.ErrorMessage}");
+                            if (!TryMakeCallback(() => { callback.ReplicationFailed(request.ID, runResult.ErrorMessage); })) return;
                             TraceInfo($"Sent 'ReplicationFailed' notification for scenario '{request.ScenarioName}' replication {request.ReplicationNumber}");
                             break;
                     }

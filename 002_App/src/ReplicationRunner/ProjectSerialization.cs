@@ -47,7 +47,7 @@ internal static class ProjectSerialization {
     var project = new ProjectInfo(container);
     var source = UnwrapGzip(openStream);
     project.Load(() => StreamTransforms.OpenBuffered(source), true, filePath != null ? Path.GetDirectoryName(filePath) : null, default(ModelAddInEnvironment));
-    project.FilePath = filePath;
+    project.FileName = filePath;
     var session = project.GetModel(modelName);
     session.SetTraceEnabled(false);
     session.isInteractiveRun = false;

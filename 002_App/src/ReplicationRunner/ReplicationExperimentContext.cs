@@ -27,6 +27,7 @@ using Properties2;
 using Support;
 using Tables;
 using Xml;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace ReplicationRunner
 {

@@ -27,6 +27,7 @@ using Tables;
 using ValueProviders;
 
 using I = DorvetecReplicationRunnerContracts;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace ReplicationRunner
 {
@@ -396,8 +397,8 @@ namespace ReplicationRunner
 				{
 					DataExportResult exportResults = this.run.GetObjectDefinition().ProcessTableData(
 						TableExportReason.PlanRunExperiment,
-						tableDefinition => this.CreateTableReadModel(tableDefinition, result.ReplicationInputTableDataStore.RecordStore, result.ReplicationOutputValues),
-						exportLog => this.CreateExportLogReadModel(exportLog, result.ReplicationInputTableDataStore),
+						tableDefinition => this.CreateTableReadModel(tableDefinition, result.PlanResults.RecordStore, result.TableTargetResults),
+						exportLog => this.CreateExportLogReadModel(exportLog, result.PlanResults),
 						settings.Workspace,
 						null, null, null, null,
 						progressAction,
@@ -421,10 +422,10 @@ namespace ReplicationRunner
 				{
 					DataExportResult exportResults = this.run.GetObjectDefinition().ProcessTableData(
 						TableExportReason.EndOfReplication,
-						tableDefinition => this.CreateTableReadModel(tableDefinition, includeChangedTables ? result.ReplicationInputTableDataStore.RecordStore : result.GetTableStore(), result.ReplicationOutputValues),
-						exportLog => this.CreateExportLogReadModel(exportLog, result.ReplicationInputTableDataStore),
+						tableDefinition => this.CreateTableReadModel(tableDefinition, includeChangedTables ? result.PlanResults.RecordStore : result.GetTableStore(), result.TableTargetResults),
+						exportLog => this.CreateExportLogReadModel(exportLog, result.PlanResults),
 						settings.Workspace,
-						result.ReplicationNumber, result.ExperimentName, result.ReplicationName,
+						result.ReplicationNumber, result.ExperimentName, result.ScenarioName,
 						settings,
 						progressAction,
 						exportReasonFinishedAction,
@@ -482,7 +483,7 @@ namespace ReplicationRunner
 
 			try
 			{
-				result.ReplicationStartTime = DateTime.Now;
+				result.SetStartTime(DateTime.Now);
 				bool isStarted = false;
 				DateTime lastReportTime = DateTime.UtcNow;
 				ReportModel readModel = null;
@@ -667,7 +668,7 @@ namespace ReplicationRunner
 							if (settings.GetGenerateTableTargetData() | forceCellChangeExport)
 							{
 								// all possible inquiries
-								result.ReplicationOutputValues = new GroupStore();
+								result.TableTargetResults = new GroupStore();
 								foreach (BoundTable archiveEntity in this.run.GetObjectDefinition().GetTables())
 								{
 									// Editable tables can grow during the run, so the row count is
@@ -688,7 +689,7 @@ namespace ReplicationRunner
 										{
 											rowValues[row] = target.ComputeResult(archiveEntity, row, (ObjectRunSpace)modelRun.SiteObjectsRunSpace);
 										}
-										result.ReplicationOutputValues.SetGroup(archiveEntity.Name, target.Name, rowValues);
+										result.TableTargetResults.SetGroup(archiveEntity.Name, target.Name, rowValues);
 									});
 								}
 							}
@@ -713,15 +714,15 @@ namespace ReplicationRunner
 								}
 							}
 
-							result.RunReplicationArchive = archiveReplication;
+							result.SetStatistics(archiveReplication);
 						}
 
-						result.ReplicationInputTableDataStore = readModel;
+						result.PlanResults = readModel;
 
 						if (settings.GetResponses() != null)
 						{
 							IEnumerable<I.RunReplicationResponseResult> reportedStatisticResults = settings.GetResponses().Select(responseRequest => this.EvaluateResponse(responseRequest, modelRun));
-							result.ExecutionReportedStatisticResults.AddRange(reportedStatisticResults);
+							result.GetResponseResults().AddRange(reportedStatisticResults);
 						}
 
 						inputParameterArray = modelRun.SiteObjectsRunSpace.Bindings;
@@ -731,7 +732,7 @@ namespace ReplicationRunner
 							{
 								if (inputParameter.IsParameterIncluded())
 								{
-									result.ReplicationInputParameterValues.Add(new I.RunReplicationInputParameterResult()
+									result.GetInputParameterResults().Add(new I.RunReplicationInputParameterResult()
 									{
 										Name = inputParameter.GetParameter().Name,
 										Value = inputParameter.GetAverage()
@@ -781,22 +782,22 @@ namespace ReplicationRunner
 			catch (Exception ex)
 			{
 				result.SetStatus(GalteZa.ExperimentationStatus.RunTimeException);
-				result.ReplicationMessages = ex.Message;
+				result.ErrorMessage = ex.Message;
 				// Runtime errors raised by the model, including those thrown by the trace
 				// callback, are reported by message only. Any other exception also gets its stack
 				// trace appended.
 				if (!(ex is GalteZa.DorvetecRuntimeException))
 				{
-					result.ReplicationMessages = result.ReplicationMessages + "\nStack trace:\n" + ex.StackTrace;
+					result.ErrorMessage = result.ErrorMessage + "\nStack trace:\n" + ex.StackTrace;
 				}
 			}
 			finally
 			{
-				result.SetTime(DateTime.Now);
+				result.SetEndTime(DateTime.Now);
 				// The simulated end time is recorded before disposal, because the clock belongs to
 				// the model run.
 				if (modelRun != null)
-					result.SetReplicationTime(modelRun.Clock.CurrentHours);
+					result.SetEndSimulationTime(modelRun.Clock.CurrentHours);
 				modelRun?.Dispose();
 			}
 			return result;
@@ -875,7 +876,7 @@ namespace ReplicationRunner
 			public IEnumerable<NamedDataBinding> ExportBindings { get => this.GetWrapped().ExportBindings; }
 			public NamedDataBinding ActiveExportBinding { get => this.GetWrapped().ActiveExportBinding; }
 			public NamedDataBinding ActiveImportBinding { get => this.GetWrapped().ActiveImportBinding; }
-			public ObjectDefinition Parent { get => this.GetWrapped().Parent; }
+			public Storage.ObjectDefinition Parent { get => this.GetWrapped().Parent; }
 			public string Name { get => this.GetWrapped().Name; }
 			public NamedDataBinding AddBinding(ImporterItem model) => this.GetWrapped().AddBinding(model);
 			public bool IsExportCandidate(TableExportReason reason) => throw new NotSupportedException();

@@ -64,11 +64,11 @@ namespace ReplicationRunner
             {
                 return;
             }
-            IExternalReplicationRunnerNode node = notification.Node;
+            IExternalReplicationRunnerNode node = notification.Proxy;
             // The callback client was created before the handle existed, so it is given the handle
             // here to know which runner to return slots to.
             RunnerNodeClient client = notification.Client as RunnerNodeClient;
-            ExternalNodeHandle handle = new ExternalNodeHandle(node, notification.Address);
+            ExternalNodeHandle handle = new ExternalNodeHandle(node, notification.Name);
             if (client != null)
             {
                 client.Runner = handle;

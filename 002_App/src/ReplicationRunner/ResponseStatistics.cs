@@ -11,6 +11,7 @@ using Experimentation;
 using Scheduling;
 using Support;
 using Xml;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 #pragma warning disable IDE0060
 

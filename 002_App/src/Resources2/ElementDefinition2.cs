@@ -3,6 +3,7 @@ using Bindings;
 using Constraints;
 using LogExpressions;
 using Dorvetec.DorvetecEnums;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace Resources2
 {

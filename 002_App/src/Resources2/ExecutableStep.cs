@@ -11,7 +11,7 @@ namespace Resources2;
 /// token leaving by the matching exit.
 /// </summary>
 abstract class ExecutableStep : ModelStep {
-    protected abstract GalteZa.ExitType DoExecute(TokenRunSpace2 token, StepContext context);
+    protected abstract GalteZa.ExitType DoExecute(Definitions.TokenRunSpace2 token, StepContext context);
 
     protected ExecutableStep(StepDefinition definition, string name) : base(definition, name) {
     }
@@ -20,7 +20,7 @@ abstract class ExecutableStep : ModelStep {
     /// Any exception other than DorvetecRuntimeException is rewrapped with the step's instance name,
     /// message and stack trace, so the run reports which step failed.
     /// </summary>
-    public override void Execute(TokenRunSpace2 token) {
+    public override void Execute(Definitions.TokenRunSpace2 token) {
         var exitType = GalteZa.ExitType.FirstExit;
         var context = new StepContext(token, this);
         try {
@@ -43,7 +43,7 @@ abstract class ExecutableStep : ModelStep {
     /// <summary>
     /// Wait leaves the token on the step, so it can proceed later through StepContext.ProceedOut.
     /// </summary>
-    internal void HandleExit(GalteZa.ExitType exitType, TokenRunSpace2 token, StepContext context, ExitMode mode) {
+    internal void HandleExit(GalteZa.ExitType exitType, Definitions.TokenRunSpace2 token, StepContext context, ExitMode mode) {
         switch (exitType) {
             case GalteZa.ExitType.Wait:
                 break;
@@ -65,14 +65,14 @@ abstract class ExecutableStep : ModelStep {
 
                 switch (exitType) {
                     case GalteZa.ExitType.FirstExit:
-                        PrimaryExit.A(token, false);
+                        PrimaryExit.Execute(token, false);
                         break;
                     case GalteZa.ExitType.AlternateExit:
                         if (AlternateExit is null) {
                             throw new GalteZa.DorvetecRuntimeException(string.Format(ResourceStrings.ErrorUserStepAlternateExitButOnlyOneDefined(), InstanceName));
                         }
 
-                        AlternateExit.A(token, false);
+                        AlternateExit.Execute(token, false);
                         break;
                 }
 

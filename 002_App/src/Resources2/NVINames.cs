@@ -10,7 +10,7 @@ using ModelHelpers;
 
 namespace Resources2
 {
-	internal partial class StepDefinition : DataTable2.StepDefinition
+	internal partial class StepDefinition : Tables.StepDefinition
 	{
 		IStepDefinition pstepDefinition;
 		Guid pUniqueID;
@@ -45,7 +45,7 @@ namespace Resources2
 		/// Returns one cached wrapper per step id, shared across callers of the same services
 		/// container.
 		/// </summary>
-		public override DataTable2.StepDefinition Parent
+		public override Tables.StepDefinition Parent
 		{
 			get
 			{
@@ -142,12 +142,12 @@ namespace Textures
 		/// <summary>
 		/// With no user step the token leaves by the alternate exit instead of failing.
 		/// </summary>
-		protected override ExitType DoExecute(Resources2.TokenRunSpace2 tokenRunSpace, ValueProviders.StepExecutionContext context)
+		protected override ExitType DoExecute(Definitions.TokenRunSpace2 tokenRunSpace, ValueProviders.StepExecutionContext context)
 		{
 			if (this.step != null)
 			{
 				// Profiling is optional; a null profiler makes the using block a no-op.
-				using (((Hosting.ElementRunSpace)tokenRunSpace).GetRunContext().GetProfiler()?.BeginScope("[User Code (IStep.Execute)]", this))
+				using (((LogExpressions.ElementRunSpace)tokenRunSpace).GetRunContext().GetProfiler()?.BeginScope("[User Code (IStep.Execute)]", this))
 				{
 					return this.step.Execute((IStepExecutionContext)context);
 				}

@@ -14,6 +14,8 @@ using ComponentExtensions;
 using AllocationModel;
 using Expressions2;
 using Calendars;
+using ElementDefinition = Hosting.ElementDefinition;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Resources2
 {
@@ -70,9 +72,9 @@ namespace Resources2
 			// The ranking expression is shown under the ranking rule and only applies when the
 			// rule's numeric value is greater than 1.
 			propRequestRankingExpr.ParentProperty = propRequestRankingRule;
-			propRequestRankingExpr.SwitchNumericProperty = propRequestRankingRule;
+			propRequestRankingExpr.SwitchProperty = propRequestRankingRule;
 			propRequestRankingExpr.SwitchNumericCondition = SwitchNumericConditions.GreaterThan;
-			propRequestRankingExpr.AddSwitchNumericValue(1d);
+			propRequestRankingExpr.SetSwitchValue(1d);
 			propRequestRankingExpr.RequiredValue = false;
 			
 			EnumProperty propInputFlowStrategy = new EnumProperty("InputFlowControlMode", typeof(RegulatorInputFlowStrategy));
@@ -88,18 +90,18 @@ namespace Resources2
 			// Matching and allocation rules only apply when the input flow control mode has the
 			// numeric value 1; any other mode hides them.
 			propMergeMatchingRule.ParentProperty = propInputFlowStrategy;
-			propMergeMatchingRule.SwitchNumericProperty = propInputFlowStrategy;
+			propMergeMatchingRule.SwitchProperty = propInputFlowStrategy;
 			propMergeMatchingRule.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			propMergeMatchingRule.AddSwitchNumericValue(1d);
+			propMergeMatchingRule.SetSwitchValue(1d);
 			
 			EnumProperty propMergeAllocationRule = new EnumProperty("FlowMergeAllocationRule", typeof(RegulatorMergeAllocationRule));
 			propMergeAllocationRule.DisplayName = ResourceStrings.RegulatorFlowMergeAllocationRuleDisplayName();
 			propMergeAllocationRule.Description = ResourceStrings.RegulatorFlowMergeAllocationRuleDescription();
 			propMergeAllocationRule.DefaultString = RegulatorMergeAllocationRule.BestMatching.ToString();
 			propMergeAllocationRule.ParentProperty = propInputFlowStrategy;
-			propMergeAllocationRule.SwitchNumericProperty = propInputFlowStrategy;
+			propMergeAllocationRule.SwitchProperty = propInputFlowStrategy;
 			propMergeAllocationRule.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			propMergeAllocationRule.AddSwitchNumericValue(1d);
+			propMergeAllocationRule.SetSwitchValue(1d);
 			
 			ExpressionProperty propMergeProportional = new ExpressionProperty("FlowMergeProportionExpression");
 			propMergeProportional.DisplayName = ResourceStrings.RegulatorFlowMergeProportionExpressionDisplayName();
@@ -110,9 +112,9 @@ namespace Resources2
 			// itself has the numeric value 2, so it depends on the allocation rule rather than
 			// directly on the mode.
 			propMergeProportional.ParentProperty = propInputFlowStrategy;
-			propMergeProportional.SwitchNumericProperty = propMergeAllocationRule;
+			propMergeProportional.SwitchProperty = propMergeAllocationRule;
 			propMergeProportional.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			propMergeProportional.AddSwitchNumericValue(2d);
+			propMergeProportional.SetSwitchValue(2d);
 			
 			EnumProperty propRegulatorInitiallyEnabled = new EnumProperty("InitiallyEnabled", typeof(BooleanType));
 			propRegulatorInitiallyEnabled.DisplayName = ResourceStrings.RegulatorInitiallyEnabledDisplayName();

@@ -32,7 +32,7 @@ namespace Resources2
          return m_tableColumn.Name;
       }
 
-      protected override int RowCount(Localization.ResolvedReference tableInfo, Calendars.ExecutionContext tokenRunSpace, Storage.ObjectRunSpace objectRunSpace, Hosting.ElementRunSpace tableElementRunSpace, bool errorAtDifferentScope)
+      protected override int RowCount(Localization.ResolvedReference tableInfo, Calendars.ExecutionContext tokenRunSpace, Storage.ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, bool errorAtDifferentScope)
       {
          return tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetOwnerRunSpace());
       }
@@ -42,16 +42,16 @@ namespace Resources2
       /// column to the action; non-numeric cells are skipped, so an action that counts calls sees
       /// only the numeric rows.
       /// </summary>
-      protected override void ForEachRow(Action<double> action, Localization.ResolvedReference tableInfo, Calendars.ExecutionContext tokenRunSpace, Storage.ObjectRunSpace objectRunSpace, Hosting.ElementRunSpace tableElementRunSpace, bool errorAtDifferentScope)
+      protected override void ForEachRow(Action<double> action, Localization.ResolvedReference tableInfo, Calendars.ExecutionContext tokenRunSpace, Storage.ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, bool errorAtDifferentScope)
       {
          int rowCount = tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetOwnerRunSpace());
          // The run-space collection for this table is found by the table's position among its
          // parent's tables, so that order has to match the owner's behavior order.
          Descriptors.RunSpaceCollection tableBinding = tableInfo.GetOwnerRunSpace().Behaviors[tableInfo.GetTable().Parent.GetTables().IndexOf(tableInfo.GetTable())];
-         Hosting.ElementRunSpace tableElementRunSpaceToUse = null;
+         LogExpressions.ElementRunSpace tableElementRunSpaceToUse = null;
          // The element run space is handed on only at a list-looping level; elsewhere null is
          // passed when entering the row.
-         if (((Hosting.ElementRunSpace)objectRunSpace).GetRunContext().IsListLoopingLevel()) 
+         if (((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().IsListLoopingLevel()) 
          {
             tableElementRunSpaceToUse = tableElementRunSpace;
          }
@@ -59,7 +59,7 @@ namespace Resources2
          {
             // Row tokens are zero-based while the loop is one-based; disposing the fence at the
             // end of each pass leaves the row before the next one is entered.
-            using (Descriptors.RowSetFence resetKeys = ((Hosting.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
+            using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
             {
                // The value is read through the row index reported by the fence rather than the
                // loop counter, so a reordered or filtered row view is honoured.

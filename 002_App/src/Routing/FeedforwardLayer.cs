@@ -229,7 +229,7 @@ namespace Routing
             {
                 // Files below version 253 stored values as doubles, and these are narrowed to
                 // float on load.
-                weightValues.Add(context.FileVersion < 253 ? (float)reader.ReadDouble() : reader.ReadSingle());
+                weightValues.Add(context.GetFileVersion() < 253 ? (float)reader.ReadDouble() : reader.ReadSingle());
             }
             var biasesCount = reader.ReadInt32();
             if (biasesCount != nodesOut)
@@ -239,7 +239,7 @@ namespace Routing
             var biasValues = new List<float>();
             for (int j = 0; j < biasesCount; ++j)
             {
-                biasValues.Add(context.FileVersion < 253 ? (float)reader.ReadDouble() : reader.ReadSingle());
+                biasValues.Add(context.GetFileVersion() < 253 ? (float)reader.ReadDouble() : reader.ReadSingle());
             }
             var l = new FeedforwardLayer(model, nodesIn, nodesOut, activationFunction);
             var weights = new float[weightMatrix, totalNodes];

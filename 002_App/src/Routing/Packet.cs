@@ -10,6 +10,7 @@ using Nodes;
 using ReplicationRunner;
 using Descriptors;
 using LogExpressions;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Routing
 {
@@ -22,7 +23,7 @@ namespace Routing
         private ObjectRunSpace pEntity;
         private ObjectRunSpace pOrigin;
         private TokenRunSpace2 pProcess;
-        private PooledRunSpace pRequestTag;
+        private DataTable2.PooledRunSpace pRequestTag;
         private TaskNode pAllocation;
         private int pSequence;
         private double pAccruedCost;
@@ -96,11 +97,11 @@ namespace Routing
         {
             this.pProcess = value;
         }
-        public PooledRunSpace GetRequestTag()
+        public DataTable2.PooledRunSpace GetRequestTag()
         {
             return this.pRequestTag;
         }
-        private void SetRequestTag(PooledRunSpace value)
+        private void SetRequestTag(DataTable2.PooledRunSpace value)
         {
             this.pRequestTag = value;
         }

@@ -31,6 +31,10 @@ using Scheduling;
 using Storage;
 using Tables;
 using Visuals;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ErrorReporter = Properties.ErrorReporter;
+using ObjectDefinition = Storage.ObjectDefinition;
 
 namespace Routing {
 	internal class ResourceCapacity
@@ -1788,7 +1792,7 @@ namespace Routing {
 			return 0;
 		}
 
-		internal double GetPerUseCost (PooledRunSpace context)
+		internal double GetPerUseCost (DataTable2.PooledRunSpace context)
 		{
 			if (hasCostPerUse)
 			{
@@ -1811,7 +1815,7 @@ namespace Routing {
 			return 0;
 		}
 
-		internal double GetUsageCostRate (PooledRunSpace context)
+		internal double GetUsageCostRate (DataTable2.PooledRunSpace context)
 		{
 			double rate = 0;
 
@@ -1991,6 +1995,7 @@ namespace Routing {
 			if (CurrentAllocation () != null) {
 				CurrentAllocation ().RemoveStartChanged (new EventHandler (this.OnAllocationCapacityChanged));
 				CurrentAllocation ().RemoveFinishChanged (new EventHandler (this.OnAllocationStateChanged));
+				CurrentAllocation ().Detach ();
 			}
 
 			// Handlers are detached from the old schedule before it is replaced, so it no longer

@@ -18,6 +18,9 @@ using Textures;
 using SM = Dorvetec.DorvetecEnums;
 using SR = Dorvetec.Engine.Resources;
 using A = GalteZa;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Routing
 {
@@ -73,7 +76,7 @@ namespace Routing
 			ConstraintLogicRunSpace seizingEntity,
 			ElementHandle<EnumGridProperty> resourceTypePropertyInstance,
 			ElementHandle<CollectionArgument> resourceNamePropertyInstance,
-			ElementHandle<CollectionReference> resourceListNamePropertyInstance,
+			ElementHandle<PropertyGrid.CollectionReference> resourceListNamePropertyInstance,
 			ElementHandle<EnumGridProperty> quantityTypePropertyInstance,
 			ElementHandle<NumericExpression> numberOfResourcesPropertyInstance,
 			ElementHandle<NumericExpression> unitsPerResourcePropertyInstance,
@@ -252,7 +255,7 @@ namespace Routing
 		internal void InitializeFromRecord(
 			ConstraintLogicRunSpace seizingEntity,
 			SM.ObjectSeizeType objectSeizeType, ObjectRunSpace ownerObject,
-			ElementHandle<CollectionReference> resourceListNamePropertyInstance,
+			ElementHandle<PropertyGrid.CollectionReference> resourceListNamePropertyInstance,
 			SR.QuantityType quantityType,
 			ElementHandle<NumericExpression> numberOfResourcesPropertyInstance,
 			ElementHandle<NumericExpression> unitsPerResourcePropertyInstance,
@@ -394,7 +397,7 @@ namespace Routing
 
 		public ReadOnlyListView<ColumnValue> ResourceCollection { get; }
 
-		private bool IsValidResource(ColumnValue resourceSpecifier, ElementHandle<CollectionReference> resourceListNamePropertyInstance)
+		private bool IsValidResource(ColumnValue resourceSpecifier, ElementHandle<PropertyGrid.CollectionReference> resourceListNamePropertyInstance)
 		{
 			ObjectRunSpace resource = resourceSpecifier.GetValue();
 			// Null entries are skipped silently. Non-resources and population members of the

@@ -8,6 +8,7 @@ using LogExpressions;
 using PropertyGrid;
 using Scheduling;
 using Storage;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Routing
 {

@@ -17,6 +17,7 @@ using Scheduling;
 using Dorvetec.Engine.Resources;
 using Dorvetec.DorvetecEnums;
 using Storage;
+using ItemSelectionValue = Definitions.ItemSelectionValue;
 namespace Routing
 {
     /// <summary>
@@ -26,7 +27,7 @@ namespace Routing
     class SeizeRequest : IDisposable
     {
         private ModelRun modelRun;
-        private TokenRunSpace2 seizer;
+        private Definitions.TokenRunSpace2 seizer;
         private ObjectRunSpace seizeNode;
         public readonly ReadOnlyListView<ResourceRequirement> RequestView;
         /// <summary>
@@ -41,7 +42,7 @@ namespace Routing
         /// </summary>
         private int selectionItemId = -1;
         private ResourcesFilterType filterType;
-        private TokenRunSpace2 observedEntity;
+        private Definitions.TokenRunSpace2 observedEntity;
         private TaskNode selectionItem;
         private bool requestPending;
         /// <summary>
@@ -61,7 +62,7 @@ namespace Routing
             RequestView = ReadOnlyListExtensions.AsReadOnly<ResourceRequirement>(requirements);
             runSpaceDestroyedHandler = OnRunSpaceDestroyed;
         }
-        internal void Initialize(TokenRunSpace2 y,
+        internal void Initialize(Definitions.TokenRunSpace2 y,
                                  ObjectRunSpace z,
                                  EnumGridProperty aa,
                                  NumericExpression ab,
@@ -97,8 +98,8 @@ namespace Routing
             // reach the pool.
             modelRun = ((ElementRunSpace)GetSeizer()).GetRunContext();
         }
-        public TokenRunSpace2 GetSeizer() => seizer;
-        private void SetSeizer(TokenRunSpace2 y) => seizer = y;
+        public Definitions.TokenRunSpace2 GetSeizer() => seizer;
+        private void SetSeizer(Definitions.TokenRunSpace2 y) => seizer = y;
         public ObjectRunSpace GetSeizeNode() => seizeNode;
         private void SetSeizeNode(ObjectRunSpace y) => seizeNode = y;
 
@@ -109,7 +110,7 @@ namespace Routing
         public bool TrySeizeWithProperties(ConstraintLogicRunSpace y,
                       ElementHandle<EnumGridProperty> resourceTypePropertyInstance,
                       ElementHandle<CollectionArgument> resourceNamePropertyInstance,
-                      ElementHandle<CollectionReference> resourceListNamePropertyInstance,
+                      ElementHandle<PropertyGrid.CollectionReference> resourceListNamePropertyInstance,
                       ElementHandle<EnumGridProperty> quantityTypePropertyInstance,
                       ElementHandle<NumericExpression> numberOfResourcesPropertyInstance,
                       ElementHandle<NumericExpression> unitsPerResourcePropertyInstance,
@@ -120,15 +121,15 @@ namespace Routing
                       ElementHandle<EnumGridProperty> moveOrReleaseOrderPropertyInstance,
                       ElementHandle<NumericExpression> keepReservedConditionPropertyInstance,
                       ElementHandle<NumericExpression> reservationTimeoutPropertyInstance,
-                      ElementHandle<ElementPropertyInstance> onSeizedProcessPropertyInstance,
-                      ElementHandle<ElementPropertyInstance> onReleasedProcessPropertyInstance,
+                      ElementHandle<LogExpressions.ElementPropertyInstance> onSeizedProcessPropertyInstance,
+                      ElementHandle<LogExpressions.ElementPropertyInstance> onReleasedProcessPropertyInstance,
                       ElementHandle<EnumGridProperty> requestMovePropertyInstance,
                       ElementHandle<ItemSelectionValue> destinationNodePropertyInstance,
                       ElementHandle<NumericExpression> movePriorityPropertyInstance,
                       ElementHandle<EnumGridProperty> recordResourceCostPropertyInstance,
                       ElementHandle<EnumGridProperty> perUseCostAccrualMethodPropertyInstance,
                       ElementHandle<NumericExpression> randomNumberStreamPropertyInstance,
-                      ElementHandle<ElementPropertyInstance> onCapacityChangedProcessPropertyInstance,
+                      ElementHandle<LogExpressions.ElementPropertyInstance> onCapacityChangedProcessPropertyInstance,
                       ElementHandle<NumericExpression> skipRequirementConditionPropertyInstance,
                       int z,
                       bool aa = false)
@@ -187,7 +188,7 @@ namespace Routing
         public bool TrySeizeByType(ConstraintLogicRunSpace y,
                       ObjectSeizeType z,
                       ObjectRunSpace aa,
-                      ElementHandle<CollectionReference> resourceListNamePropertyInstance,
+                      ElementHandle<PropertyGrid.CollectionReference> resourceListNamePropertyInstance,
                       QuantityType ab,
                       ElementHandle<NumericExpression> numberOfResourcesPropertyInstance,
                       ElementHandle<NumericExpression> unitsPerResourcePropertyInstance,
@@ -198,15 +199,15 @@ namespace Routing
                       ObjectReleaseOrder ad,
                       ElementHandle<NumericExpression> keepReservedConditionPropertyInstance,
                       ElementHandle<NumericExpression> reservationTimeoutPropertyInstance,
-                      StepSequence? ae,
-                      StepSequence? af,
+                      Definitions.StepSequence? ae,
+                      Definitions.StepSequence? af,
                       SeizeRequestVisitType ag,
                       TransferNode? ah,
                       ElementHandle<NumericExpression> movePriorityPropertyInstance,
                       bool ai,
                       SeizePerUseCostAccrualMethod aj,
                       int ak,
-                      StepSequence? al,
+                      Definitions.StepSequence? al,
                       ElementHandle<NumericExpression> skipRequirementConditionPropertyInstance,
                       bool am = false)
         {
@@ -340,8 +341,8 @@ namespace Routing
         }
         public ResourcesFilterType GetFilterType() => filterType;
         private void SetFilterType(ResourcesFilterType y) => filterType = y;
-        public TokenRunSpace2 GetObservedEntity() => observedEntity;
-        private void SetObservedEntity(TokenRunSpace2 y) => observedEntity = y;
+        public Definitions.TokenRunSpace2 GetObservedEntity() => observedEntity;
+        private void SetObservedEntity(Definitions.TokenRunSpace2 y) => observedEntity = y;
         /// <summary>
         /// Returns null once the node's instance id no longer matches the id captured at
         /// initialization, for example after the node is reused for another instance.

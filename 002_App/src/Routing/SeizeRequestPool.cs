@@ -9,7 +9,7 @@ namespace Routing
     class SeizeRequestPool
     {
         private SeizeRequest head;
-        public SeizeRequest Rent(TokenRunSpace2 y,
+        public SeizeRequest Rent(Definitions.TokenRunSpace2 y,
                     ObjectRunSpace z,
                     EnumGridProperty? aa = null,
                     NumericExpression? ab = null,

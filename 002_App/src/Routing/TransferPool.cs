@@ -19,7 +19,7 @@ namespace Routing
             _run = runSpace;
         }
 
-        internal EntityTransfer Acquire(PathPlannerRunSpace token, TokenRunSpace2 ts, TravelingEntity sourceObject)
+        internal EntityTransfer Acquire(PathPlannerRunSpace token, Definitions.TokenRunSpace2 ts, TravelingEntity sourceObject)
         {
             EntityTransfer tt;
             if (_firstFree == null)

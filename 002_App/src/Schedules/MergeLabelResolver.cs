@@ -102,7 +102,7 @@ namespace Schedules
                 {
                     throw new Exception(string.Format("Could not find merge label: {0}", label));
                 }
-                pnList.ForEach(mergePoint => mergePoint.A(origNode));
+                pnList.ForEach(mergePoint => mergePoint.Connect(origNode));
 
                 i++;
             }

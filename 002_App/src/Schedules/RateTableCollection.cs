@@ -118,7 +118,7 @@ namespace Schedules
                 }
                 if (y.Length == 0)
                 {
-                    throw new ArgumentException(NameValidator.aTf, "name");
+                    throw new ArgumentException(NameValidator.EmptyNameMessage, "name");
                 }
                 using (IEnumerator<RateTable> enumerator = this.Items.GetEnumerator())
                 {

@@ -17,7 +17,7 @@ namespace Scheduling {
         // Otherwise, and on other machines, returns the ProcessorCount.
         private static int computePhysicalCoreCount() {
             try {
-                if (!OperatingSystem.IsWindows())
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
                     return Environment.ProcessorCount;
                 var cores = 0; // Total core counter
                 foreach (var item in new ManagementObjectSearcher("Select NumberOfCores from Win32_Processor").Get()) {

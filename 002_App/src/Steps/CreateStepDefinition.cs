@@ -27,7 +27,7 @@ namespace Steps
     /// Registers the step under "Common Steps", listed alongside the Destroy step definition type.
     /// </summary>
     [Dorvetec.Containers.StepCategory("Common Steps", typeof(DestroyStepDefinition))]
-    internal class CreateStepDefinition : SingletonStepDefinition<CreateStepDefinition>
+    internal class CreateStepDefinition : Definitions.SingletonStepDefinition<CreateStepDefinition>
     {
         /// <summary>
         /// The base constructor adds a second exit named "Created"; the default exit is renamed
@@ -273,7 +273,7 @@ namespace Steps
     /// <summary>
     /// Create step implementation.
     /// </summary>
-    internal class CreateStepInstance : SeededDefinitionBase<CreateStepDefinition>
+    internal class CreateStepInstance : Definitions.SeededDefinitionBase<CreateStepDefinition>
     {
         #region Constructors
 
@@ -292,7 +292,7 @@ namespace Steps
             get; private set;
         }
 
-        public ElementPropertyInstance OriginalEntityObjectProperty
+        public LogExpressions.ElementPropertyInstance OriginalEntityObjectProperty
         {
             get; private set;
         }
@@ -317,7 +317,7 @@ namespace Steps
             get; private set;
         }
 
-        public RepeatGroup StockRequirementsProperty
+        public Tables.RepeatGroup StockRequirementsProperty
         {
             get; private set;
         }
@@ -360,7 +360,7 @@ namespace Steps
         /// </summary>
         public override void DoVersionUpgrade(XmlReadContext drw)
         {
-            if (drw.GetRunVersion() < 33)
+            if (drw.GetFileVersion() < 33)
             {
                 // An upgrade failure is only traced, so loading the model continues.
                 try
@@ -385,14 +385,14 @@ namespace Steps
         /// </summary>
         public override PropertyInstance GetPropertyForLoad(string name, XmlReadContext drw)
         {
-            if (drw.GetRunVersion() < 102)
+            if (drw.GetFileVersion() < 102)
             {
                 if (StringExtensions.IsSameIgnoreCaseAlt(name, "ObjectInstanceName"))
                 {
                     return EntityTypeProperty;
                 }
             }
-            if (drw.GetRunVersion() < 191)
+            if (drw.GetFileVersion() < 191)
             {
                 if (StringExtensions.IsSameIgnoreCaseAlt(name, "SourceEntityObject"))
                 {
@@ -407,7 +407,7 @@ namespace Steps
             return base.GetPropertyForLoad(name, drw);
         }
 
-        public override void Execute(TokenRunSpace2 ec)
+        public override void Execute(Definitions.TokenRunSpace2 ec)
         {
             // Evaluated per execution, because the value can be a reference resolved in this
             // token's context. Values not listed in the switch do nothing, and the token then
@@ -433,7 +433,7 @@ namespace Steps
         /// sends a token for each created object out the "Created" exit, if that exit is connected,
         /// and always ends by sending the original token out the "Original" exit.
         /// </summary>
-        private void DoCreateChildObject(TokenRunSpace2 ec, CreateType createType)
+        private void DoCreateChildObject(Definitions.TokenRunSpace2 ec, CreateType createType)
         {
             PopulationAgent sourceObject = null;
 
@@ -672,7 +672,7 @@ namespace Steps
         /// skipped, have no material, or have a quantity that is NaN or not above zero are left
         /// out.
         /// </summary>
-        private void SetStockRequirementBillOfMaterialTable(TokenRunSpace2 ec, TravelingEntity sendingElement)
+        private void SetStockRequirementBillOfMaterialTable(Definitions.TokenRunSpace2 ec, TravelingEntity sendingElement)
         {
             int totalRows = StockRequirementsProperty.GetRowCount(ec, ec.ParentRunSpace, null);
             for (int rowIndex = 0; rowIndex < totalRows; ++rowIndex)
@@ -744,7 +744,7 @@ namespace Steps
         /// <summary>
         /// Create new tokens with an associated object and a context object.
         /// </summary>
-        private void DoCreateWithStockRequirements(TokenRunSpace2 ec)
+        private void DoCreateWithStockRequirements(Definitions.TokenRunSpace2 ec)
         {
             // A token created in this mode falls back to the parent override for its associated
             // object and to the data source parent for its context object.

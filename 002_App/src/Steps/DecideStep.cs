@@ -16,7 +16,7 @@ namespace Steps
     /// Runtime instance of the Decide step: routes each token to the primary exit when a condition
     /// holds or a random draw succeeds, otherwise to the alternate exit.
     /// </summary>
-    class DecideStep : SeededDefinitionBase<DecideStepDefinition>
+    class DecideStep : Definitions.SeededDefinitionBase<DecideStepDefinition>
     {
         public DecideStep(string name, ServiceContainer context)
             : base(name, context)
@@ -108,7 +108,7 @@ namespace Steps
             return false;
         }
 
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             if ((DecideType)this.GetDecideType().GetEnumValue(token, token.ParentRunSpace) == DecideType.ProbabilityBased)
             {
@@ -148,7 +148,7 @@ namespace Steps
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
 
-                    PrimaryExit.A(token, false);
+                    PrimaryExit.Execute(token, false);
                 }
                 else
                 {
@@ -158,7 +158,7 @@ namespace Steps
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
 
-                    AlternateExit.A(token, false);
+                    AlternateExit.Execute(token, false);
                 }
             }
             else
@@ -180,7 +180,7 @@ namespace Steps
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
 
-                    PrimaryExit.A(token, false);
+                    PrimaryExit.Execute(token, false);
                 }
                 else
                 {
@@ -190,7 +190,7 @@ namespace Steps
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
 
-                    AlternateExit.A(token, false);
+                    AlternateExit.Execute(token, false);
                 }
             }
         }

@@ -8,7 +8,7 @@ using Dorvetec.DorvetecEnums;
 namespace Steps
 {
     [Dorvetec.Containers.StepCategory("Common Steps")]
-    internal class DecideStepDefinition : SingletonStepDefinition<DecideStepDefinition>
+    internal class DecideStepDefinition : Definitions.SingletonStepDefinition<DecideStepDefinition>
     {
         /// <summary>
         /// The base constructor adds the "False" exit; the default exit is renamed "True", so a

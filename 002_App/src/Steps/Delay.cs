@@ -20,7 +20,7 @@ namespace Steps
     /// delay can be interrupted.
     /// </summary>
     [StepCategory("Common Steps")]
-    class DelayStepDefinition : SingletonStepDefinition<DelayStepDefinition>
+    class DelayStepDefinition : Definitions.SingletonStepDefinition<DelayStepDefinition>
     {
         public DelayStepDefinition(ServiceContainer context) : base("Delay", context, null)
         {
@@ -38,8 +38,8 @@ namespace Steps
             typex.CategoryName = ResourceStrings.cs();
             typex.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
             typex.DefaultString = "0.0";
-            ((PropertyDefinition)typex).ejg = merged;
-            ((PropertyDefinition)typex).d(0);
+            ((PropertyDefinition)typex).SwitchProperty = merged;
+            ((PropertyDefinition)typex).SetSwitchValue(0);
 
             ExpressionProperty typey = new ExpressionProperty("DelayEndTime");
             typey.DisplayName = ResourceStrings.DelayDelayEndTimeDisplayName();
@@ -49,8 +49,8 @@ namespace Steps
             // The default end time is the current time, so an unchanged ByEndTime delay waits zero
             // time.
             typey.DefaultString = "Run.TimeNow";
-            ((PropertyDefinition)typey).ejg = merged;
-            ((PropertyDefinition)typey).d(1);
+            ((PropertyDefinition)typey).SwitchProperty = merged;
+            ((PropertyDefinition)typey).SetSwitchValue(1);
 
             ExpressionProperty typez = new ExpressionProperty("DelayMultiplier");
             typez.DisplayName = ResourceStrings.DelayDelayMultiplierDisplayName();
@@ -81,7 +81,7 @@ namespace Steps
     /// Runtime Delay step: holds a token on the event calendar until the computed completion time,
     /// then sends it out the primary exit.
     /// </summary>
-    class DelayStep : SeededDefinitionBase<DelayStepDefinition>
+    class DelayStep : Definitions.SeededDefinitionBase<DelayStepDefinition>
     {
         public DelayStep(string name, ServiceContainer context)
             : base(name, context)
@@ -170,7 +170,7 @@ namespace Steps
             }
         }
 
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             double delay;
             double completionTime;
@@ -221,7 +221,7 @@ namespace Steps
                 // scheduled time.
                 state.SetPriority(completionTime);
                 state.SetPayload(token);
-                state.SetCallback(PrimaryExit.bo());
+                state.SetCallback(PrimaryExit.CreateResumeHandler());
                 // The DelayFactor keeps the delegate so the multiplier can be evaluated again for
                 // this token while the event is pending.
                 state.SetDelayScale(new DelayFactor(multiplier, this.delayTimeFunction));
@@ -264,7 +264,7 @@ namespace Steps
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
 
-                PrimaryExit.A(token, false);
+                PrimaryExit.Execute(token, false);
             }
         }
 
@@ -272,7 +272,7 @@ namespace Steps
         /// If the delay is by duration and the delay time is a constant 0, every token leaves by
         /// the primary exit, so that routing can be stated statically.
         /// </summary>
-        protected internal override ModelStep.StaticExitRouting GetStaticExitRoutingFor(ObjectRunSpace exitLink)
+        protected internal override Tables.ModelStep.StaticExitRouting GetStaticExitRoutingFor(ObjectRunSpace exitLink)
         {
             // Any exception while evaluating without a token drops back to the base routing rather
             // than failing.
@@ -305,7 +305,7 @@ namespace Steps
             return double.NaN;
         }
 
-        private double EvaluateDelayMultiplier(TokenRunSpace2 token)
+        private double EvaluateDelayMultiplier(Definitions.TokenRunSpace2 token)
         {
             double multiplier = (double)this.GetDelayMultiplier().F(token, token.ParentRunSpace);
             // A negative multiplier is reported but still returned and used.

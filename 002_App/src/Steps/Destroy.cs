@@ -17,7 +17,7 @@ namespace Steps
     /// Defines Destroy: OK exit on success and a Failed exit for objects that cannot be destroyed.
     /// </summary>
     [StepCategory("Common Steps")]
-    class DestroyStepDefinition : SingletonStepDefinition<DestroyStepDefinition>
+    class DestroyStepDefinition : Definitions.SingletonStepDefinition<DestroyStepDefinition>
     {
         /// <summary>
         /// The tuple supplies the alternate exit as name, display name and description, in that
@@ -44,8 +44,8 @@ namespace Steps
             entityObject.CategoryName = ResourceStrings.cs();
             entityObject.DefaultString = string.Empty;
             entityObject.RequiredValue = false;
-            ((PropertyDefinition)entityObject).ejg = merged;
-            entityObject.d(2);
+            ((PropertyDefinition)entityObject).SwitchProperty = merged;
+            entityObject.SetSwitchValue(2);
 
             EnumProperty recordEntityStatistics = new EnumProperty("RecordEntityStatistics", typeof(BooleanType));
             recordEntityStatistics.DisplayName = ResourceStrings.DestroyRecordEntityStatisticsDisplayName();
@@ -67,7 +67,7 @@ namespace Steps
     /// <summary>
     /// Runtime Destroy step: removes the resolved entity and, if chosen, records its statistics.
     /// </summary>
-    class DestroyStep : SeededDefinitionBase<DestroyStepDefinition>
+    class DestroyStep : Definitions.SeededDefinitionBase<DestroyStepDefinition>
     {
         public DestroyStep(string name, ServiceContainer context)
             : base(name, context)
@@ -75,7 +75,7 @@ namespace Steps
         }
 
         private EnumGridProperty pDestroyType;
-        private ElementPropertyInstance pEntityObject;
+        private LogExpressions.ElementPropertyInstance pEntityObject;
         private EnumGridProperty pRecordEntityStatistics;
 
         protected override void BindToPropertyInstances()
@@ -96,12 +96,12 @@ namespace Steps
             pDestroyType = value;
         }
 
-        public ElementPropertyInstance GetEntityObject()
+        public LogExpressions.ElementPropertyInstance GetEntityObject()
         {
             return pEntityObject;
         }
 
-        private void SetEntityObject(ElementPropertyInstance value)
+        private void SetEntityObject(LogExpressions.ElementPropertyInstance value)
         {
             pEntityObject = value;
         }
@@ -116,7 +116,7 @@ namespace Steps
             pRecordEntityStatistics = value;
         }
 
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             PopulationAgent entity = ElementResolver.ResolveElementFromPropertyValue<PopulationAgent>(token, this.GetDestroyType(), this.GetEntityObject(), false, false);
             // When no entity resolves, nothing is destroyed, yet the token still takes the OK
@@ -133,7 +133,7 @@ namespace Steps
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
 
-                    AlternateExit.A(token, false);
+                    AlternateExit.Execute(token, false);
                     return;
                 }
                 else
@@ -151,7 +151,7 @@ namespace Steps
                 }
             }
 
-            PrimaryExit.A(token, false);
+            PrimaryExit.Execute(token, false);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Steps
     /// link.
     /// </summary>
     [StepCategory("Link")]
-    class DisengageStepDefinition : SingletonStepDefinition<DisengageStepDefinition>
+    class DisengageStepDefinition : Definitions.SingletonStepDefinition<DisengageStepDefinition>
     {
         public DisengageStepDefinition(ServiceContainer context)
             : base("Disengage", context, null)
@@ -46,7 +46,7 @@ namespace Steps
     /// <summary>
     /// Runtime Disengage step: detaches the associated traveling entity from the parent link.
     /// </summary>
-    class DisengageStep : SeededDefinitionBase<DisengageStepDefinition>
+    class DisengageStep : Definitions.SeededDefinitionBase<DisengageStepDefinition>
     {
         public DisengageStep(string name, ServiceContainer context)
             : base(name, context)
@@ -66,7 +66,7 @@ namespace Steps
             return pEntityMovementRate;
         }
 
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             TravelingEntity transporter = ElementResolver.ResolveElement<TravelingEntity>(token, ElementResolver.ObjectType.AssociatedObject, null, false, false);
             LinkElement2 parent = ElementResolver.ResolveElement<LinkElement2>(token, ElementResolver.ObjectType.ParentObject, null, false, false);
@@ -102,7 +102,7 @@ namespace Steps
 
                 // The early return stops the token from reaching the second PrimaryExit call
                 // below.
-                PrimaryExit.A(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
             else
@@ -138,7 +138,7 @@ namespace Steps
                 }
             }
 
-            PrimaryExit.A(token, false);
+            PrimaryExit.Execute(token, false);
         }
     }
 }

@@ -13,20 +13,21 @@ using Resources2;
 using Storage;
 using ValueProviders;
 using Xml;
+using ItemSelectionValue = Definitions.ItemSelectionValue;
 
 namespace Steps
 {
     /// <summary>
     /// Represents an instance of a step that drops off a rider from a transporter at a node.
     /// </summary>
-    internal class DropoffInstance : SeededDefinitionBase<DropoffStepDefinition>
+    internal class DropoffInstance : Definitions.SeededDefinitionBase<DropoffStepDefinition>
     {
         /// <summary>
         /// Transporter type and object together pick the transporter; the object is consulted only
         /// for the type that names a specific element.
         /// </summary>
         private EnumGridProperty _transporterType;
-        private ElementPropertyInstance _transporterObject;
+        private LogExpressions.ElementPropertyInstance _transporterObject;
         private ItemSelectionValue _nodeName;
         private NumericExpression _unloadTime;
         private EnumGridProperty _failIfBlocked;
@@ -58,7 +59,7 @@ namespace Steps
             return _transporterType;
         }
 
-        public ElementPropertyInstance GetTransporterObject()
+        public LogExpressions.ElementPropertyInstance GetTransporterObject()
         {
             return _transporterObject;
         }
@@ -84,9 +85,9 @@ namespace Steps
         /// </summary>
         public override PropertyInstance GetPropertyForLoad(string name, XmlReadContext loader)
         {
-            if (loader.FileVersion() < 26 && StringExtensions.IsSameIgnoreCaseAlt(name, "BlockedAction"))
+            if (loader.GetFileVersion() < 26 && StringExtensions.IsSameIgnoreCaseAlt(name, "BlockedAction"))
                 return GetFailIfBlocked();
-            if (loader.FileVersion() < 30 && StringExtensions.IsSameIgnoreCaseAlt(name, "FailConditionType"))
+            if (loader.GetFileVersion() < 30 && StringExtensions.IsSameIgnoreCaseAlt(name, "FailConditionType"))
                 return GetFailIfBlocked();
             return base.GetPropertyForLoad(name, loader);
         }
@@ -99,7 +100,7 @@ namespace Steps
         {
             // The version checks run newest-threshold last, so a file below 26 takes only the
             // first branch and returns, skipping the base upgrade.
-            if (version.FileVersion() < 26)
+            if (version.GetFileVersion() < 26)
             {
                 try
                 {
@@ -121,7 +122,7 @@ namespace Steps
             }
             // Files from version 26 up to 29 used TRANSFERBLOCKED for the same meaning and are
             // mapped to True the same way.
-            if (version.FileVersion() < 30)
+            if (version.GetFileVersion() < 30)
             {
                 try
                 {
@@ -144,7 +145,7 @@ namespace Steps
         {
             // Files before version 72 had no saved transporter type, so the old default of the
             // parent object is applied before the base loads values.
-            if (loader.FileVersion() < 72)
+            if (loader.GetFileVersion() < 72)
             {
                 GetTransporterType().Expression = ResourceType.ParentObject.ToString();
             }
@@ -155,7 +156,7 @@ namespace Steps
         /// Drops off a rider of the transporter at the given node, or at the transporter's current node.
         /// </summary>
         /// <param name="token"></param>
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             // A null transporter skips all drop-off logic and the token leaves by the normal exit.
             var transporter = ElementResolver.ResolveElementFromPropertyValue<TransporterRunSpace>(token, GetTransporterType(), GetTransporterObject(), false, false);

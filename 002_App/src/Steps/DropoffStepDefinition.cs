@@ -15,7 +15,7 @@ namespace Steps
     /// Defines the Dropoff step's properties; the runtime instance is DropoffInstance.
     /// </summary>
     [StepCategory("Transporter")]
-    class DropoffStepDefinition : SingletonStepDefinition<DropoffStepDefinition>
+    class DropoffStepDefinition : Definitions.SingletonStepDefinition<DropoffStepDefinition>
     {
         /// <summary>
         /// Unlike Destroy, the failed-exit tuple here passes description before display name.
@@ -39,8 +39,8 @@ namespace Steps
             sWx.DefaultString = string.Empty;
             sWx.RequiredValue = false;
             sWx.CategoryName = ResourceStrings.cP();
-            ((PropertyDefinition)sWx).ejg = typex;
-            sWx.d(2);
+            ((PropertyDefinition)sWx).SwitchProperty = typex;
+            sWx.SetSwitchValue(2);
 
             var typey = new NodePropertyDefinition("NodeName");
             typey.DisplayName = ResourceStrings.DropoffNodeNameDisplayName();

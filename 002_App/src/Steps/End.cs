@@ -8,7 +8,7 @@ namespace Steps
     /// <summary>
     /// Represents a step that ends the process execution of a token.
     /// </summary>
-    internal class EndStep : SingletonStepDefinition<EndStep>
+    internal class EndStep : Definitions.SingletonStepDefinition<EndStep>
     {
         public EndStep(ServiceContainer services) : base("End", services, null)
         {
@@ -24,13 +24,13 @@ namespace Steps
     /// Terminal step: disposes the token, so no exit is taken and nothing runs for the token
     /// afterwards.
     /// </summary>
-    internal class EndInstance : SeededDefinitionBase<EndStep>
+    internal class EndInstance : Definitions.SeededDefinitionBase<EndStep>
     {
         public EndInstance(string elementName, ServiceContainer services)
             : base(elementName, services)
         {}
 
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             if (token.TraceFlag)
             {

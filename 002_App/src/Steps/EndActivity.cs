@@ -15,7 +15,7 @@ namespace Steps
     /// </summary>
     [Deprecated]
     [StepCategory("Regular")]
-    internal class EndActivityStep : SingletonStepDefinition<EndActivityStep>
+    internal class EndActivityStep : Definitions.SingletonStepDefinition<EndActivityStep>
     {
         public EndActivityStep(ServiceContainer services) : base("EndActivity", services,
             ("NextBatch", ResourceStrings.EndActivityNextBatchExitDescription(), ResourceStrings.EndActivityNextBatchExitDisplayName()))
@@ -35,7 +35,7 @@ namespace Steps
     /// <summary>
     /// Represents an instance of the end activity step.
     /// </summary>
-    internal class EndActivityInstance : SeededDefinitionBase<EndActivityStep>
+    internal class EndActivityInstance : Definitions.SeededDefinitionBase<EndActivityStep>
     {
         /// <summary>
         /// Constructor for the EndActivityInstance.
@@ -51,7 +51,7 @@ namespace Steps
         /// next batch exit while further segments remain active.
         /// </summary>
         /// <param name="token"></param>
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             // Deprecated step: ends one segment of the entity's tracker per execution.
             var entity = ElementResolver.ResolveElement<TravelingEntity>(token, ElementResolver.ObjectType.AssociatedObject, null, false, false);

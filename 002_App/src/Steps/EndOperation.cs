@@ -17,7 +17,7 @@ namespace Steps
     /// </summary>
     [Deprecated]
     [StepCategory("Regular")]
-    internal class EndOperationStep : SingletonStepDefinition<EndOperationStep>
+    internal class EndOperationStep : Definitions.SingletonStepDefinition<EndOperationStep>
     {
         public EndOperationStep(ServiceContainer services) : base("EndOperation", services,
             ("Bad", ResourceStrings.EndOperationBadExitDescription(), ResourceStrings.EndOperationBadExitDisplayName()))
@@ -39,7 +39,7 @@ namespace Steps
     /// <summary>
     /// Represents an instance of an End Operation step which ends a timed operation.
     /// </summary>
-    internal class EndOperationInstance : SeededDefinitionBase<EndOperationStep>
+    internal class EndOperationInstance : Definitions.SeededDefinitionBase<EndOperationStep>
     {
         /// <summary>
         /// Constructor for the EndOperationInstance class.
@@ -55,7 +55,7 @@ namespace Steps
         /// when the operation took longer than expected.
         /// </summary>
         /// <param name="token"></param>
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             var entity = ElementResolver.ResolveElement<TravelingEntity>(token, ElementResolver.ObjectType.AssociatedObject, null, false, false);
             var tracker = entity.UsesDefaultCostCenter();

@@ -12,7 +12,7 @@ namespace Steps
     /// Represents a step that ends a run.
     /// </summary>
     [StepCategory("Regular")]
-    internal class EndRunStep : SingletonStepDefinition<EndRunStep>
+    internal class EndRunStep : Definitions.SingletonStepDefinition<EndRunStep>
     {
         public EndRunStep(ServiceContainer services) : base("EndRun", services, null)
         {
@@ -28,7 +28,7 @@ namespace Steps
     /// <summary>
     /// Represents an instance of an EndRun step which stops the run (Model Execution) when instructed.
     /// </summary>
-    internal class EndRunInstance : SeededDefinitionBase<EndRunStep>
+    internal class EndRunInstance : Definitions.SeededDefinitionBase<EndRunStep>
     {
         /// <summary>
         /// Constructs the EndRunInstance.
@@ -52,7 +52,7 @@ namespace Steps
         /// and direct the simulation to end at the next available opportunity.
         /// </summary>
         /// <param name="token"></param>
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             if (token.TraceFlag)
             {

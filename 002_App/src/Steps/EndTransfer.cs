@@ -21,7 +21,7 @@ namespace Steps
     /// Represents a step which signals the underlying logic that arrival to a destination has completed.
     /// </summary>
     [StepCategory("Common Steps")]
-    internal class EndTransferStep : SingletonStepDefinition<EndTransferStep>
+    internal class EndTransferStep : Definitions.SingletonStepDefinition<EndTransferStep>
     {
         public EndTransferStep(ServiceContainer services) : base("EndTransfer", services, null)
         {
@@ -59,10 +59,10 @@ namespace Steps
     /// <summary>
     /// Represents an end transfer step instance which notifies the engine that transfer to a station or link is complete.
     /// </summary>
-    internal class EndTransferInstance : SeededDefinitionBase<EndTransferStep>
+    internal class EndTransferInstance : Definitions.SeededDefinitionBase<EndTransferStep>
     {
         private EnumGridProperty _entityType;
-        private ElementPropertyInstance _entityObject;
+        private LogExpressions.ElementPropertyInstance _entityObject;
 
         /// <summary>
         /// Constructor for the EndTransferInstance object.
@@ -94,12 +94,12 @@ namespace Steps
             _entityType = value;
         }
 
-        public ElementPropertyInstance GetEntityObject()
+        public LogExpressions.ElementPropertyInstance GetEntityObject()
         {
             return _entityObject;
         }
 
-        private void SetEntityObject(ElementPropertyInstance value)
+        private void SetEntityObject(LogExpressions.ElementPropertyInstance value)
         {
             _entityObject = value;
         }
@@ -107,12 +107,12 @@ namespace Steps
         public override PropertyInstance GetPropertyForLoad(string name, XmlReadContext loader)
         {
             // Files before version 78 named the entity type property ObjectType.
-            if (loader.FileVersion() < 78 && StringExtensions.IsSameIgnoreCaseAlt(name, "ObjectType"))
+            if (loader.GetFileVersion() < 78 && StringExtensions.IsSameIgnoreCaseAlt(name, "ObjectType"))
                 return GetEntityType();
             return base.GetPropertyForLoad(name, loader);
         }
 
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             var transferObject = ElementResolver.ResolveElementFromPropertyValue<TravelingEntity>(token, GetEntityType(), GetEntityObject(), false, false);
             if (transferObject != null)
@@ -171,7 +171,7 @@ namespace Steps
             StepCompletion.Complete(token, false);
         }
 
-        private void TraceToken(TokenRunSpace2 token, TravelingEntity transferObject)
+        private void TraceToken(Definitions.TokenRunSpace2 token, TravelingEntity transferObject)
         {
             if (token.TraceFlag)
             {
@@ -191,7 +191,7 @@ namespace Steps
             transferObject.GetDisplayPath().NotifyArrived(transferObject);
         }
 
-        private void TransferDone(TokenRunSpace2 token, TravelingEntity transferObject)
+        private void TransferDone(Definitions.TokenRunSpace2 token, TravelingEntity transferObject)
         {
             // Only the station's pending entity completes a station transfer; any other entity
             // falls back to the general transfer events.
@@ -217,7 +217,7 @@ namespace Steps
             TraceToken(token, transferObject);
         }
 
-        private void TransferToClear(TokenRunSpace2 token, TravelingEntity transferObject)
+        private void TransferToClear(Definitions.TokenRunSpace2 token, TravelingEntity transferObject)
         {
             LinkElement2 linkFlowingOnto = null;
             // A link that is both blocked by this entity and owns the token is preferred;

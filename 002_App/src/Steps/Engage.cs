@@ -18,7 +18,7 @@ namespace Steps
     /// Represents a step that engages an entity on a link.
     /// </summary>
     [StepCategory("Link", typeof(DisengageStepDefinition))]
-    internal class EngageStep : SingletonStepDefinition<EngageStep>
+    internal class EngageStep : Definitions.SingletonStepDefinition<EngageStep>
     {
         public EngageStep(ServiceContainer services) : base("Engage", services, null)
         {
@@ -45,7 +45,7 @@ namespace Steps
     /// Represents an instance of the <see cref="EngageStep"/> step which engages an entity
     /// on a link after a certain number of cells along the link.
     /// </summary>
-    internal class EngageInstance : SeededDefinitionBase<EngageStep>
+    internal class EngageInstance : Definitions.SeededDefinitionBase<EngageStep>
     {
         /// <summary>
         /// Within 0.001 of a cell boundary counts as on the boundary, avoiding a near-zero or
@@ -71,7 +71,7 @@ namespace Steps
         }
 
         [SuppressMessage("ReSharper", "CompareOfFloatsByEqualityOperator")]
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             var entity = ElementResolver.ResolveElement<TravelingEntity>(token, ElementResolver.ObjectType.AssociatedObject, null, false, false);
             var link = ElementResolver.ResolveElement<LinkElement2>(token, ElementResolver.ObjectType.ParentObject, null, false, false);

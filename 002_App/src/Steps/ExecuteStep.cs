@@ -15,7 +15,7 @@ namespace Steps
     /// The parent token can wait until the started process has completed or continue right away.
     /// </summary>
     [StepCategory("Common Steps")]
-    internal class ExecuteStep : SingletonStepDefinition<ExecuteStep>
+    internal class ExecuteStep : Definitions.SingletonStepDefinition<ExecuteStep>
     {
         public ExecuteStep(ServiceContainer services) : base("Execute", services, null)
         {

@@ -59,7 +59,7 @@ namespace Steps
 			base.BindToPropertyInstances();
 		}
 
-		public ElementPropertyInstance FailureName { get; private set; }
+		public LogExpressions.ElementPropertyInstance FailureName { get; private set; }
 
 		public EnumGridProperty TokenWaitAction { get; private set; }
 

@@ -149,7 +149,7 @@ namespace Steps
 
 		public NumericExpression EndingIndex { get; private set; }
 
-		public RepeatGroup IndexVariables { get; private set; }
+		public Tables.RepeatGroup IndexVariables { get; private set; }
 
 		public EnumGridProperty SearchType { get; private set; }
 
@@ -159,11 +159,11 @@ namespace Steps
 		{
 			// Older files named the repeating group and its columns differently; columns 0, 1 and
 			// 2 map to name, start and end in the last row.
-			if (context.ScenarioFileVersion < 102 && StringExtensions.IsSameIgnoreCaseAlt(name, "RepeatingIndexVariables"))
+			if (context.GetFileVersion() < 102 && StringExtensions.IsSameIgnoreCaseAlt(name, "RepeatingIndexVariables"))
 			{
 				return this.IndexVariables;
 			}
-			if (context.ScenarioFileVersion < 123)
+			if (context.GetFileVersion() < 123)
 			{
 				if (StringExtensions.IsSameIgnoreCaseAlt(name, "RepeatingIndexVariableName"))
 				{

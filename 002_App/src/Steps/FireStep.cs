@@ -45,11 +45,11 @@ namespace Steps
 
 		protected override void BindToPropertyInstances()
 		{
-			this.EventName = this.propertyGroup.Find(pi => pi.Name == "EventName", FactoryFlag.Flag0) as EventDefinition;
+			this.EventName = this.propertyGroup.Find(pi => pi.Name == "EventName", FactoryFlag.Flag0) as LogExpressions.EventDefinition;
 			base.BindToPropertyInstances();
 		}
 
-		public EventDefinition EventName { get; private set; }
+		public LogExpressions.EventDefinition EventName { get; private set; }
 
 		public override string GetSummary()
 		{

@@ -20,6 +20,7 @@ using Dorvetec.DorvetecEnums;
 using Storage;
 using Tables;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Steps
 {

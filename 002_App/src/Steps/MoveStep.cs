@@ -19,6 +19,7 @@ using Dorvetec.DorvetecEnums;
 using Storage;
 using Tables;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Steps
 {
@@ -49,9 +50,9 @@ namespace Steps
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((PropertyDefinition)ownerObject).ejg = (NumericProperty)ownerType;
+			((PropertyDefinition)ownerObject).SwitchProperty = (NumericProperty)ownerType;
 			// OwnerObject is shown only when OwnerType has the value 2.
-			ownerObject.d(2d);
+			ownerObject.SetSwitchValue(2d);
 
 			RepeatingPropertyDefinition resourceMoveRequests = new RepeatingPropertyDefinition("ResourceMoveRequests", this)
 			{
@@ -89,10 +90,10 @@ namespace Steps
 				CategoryName = basicGroup.Name,
 				DefaultString = string.Empty
 			};
-			((PropertyDefinition)resourceName).ejg = (NumericProperty)resourceType;
+			((PropertyDefinition)resourceName).SwitchProperty = (NumericProperty)resourceType;
 			// ResourceName is shown for ResourceType 0, ResourceListName for 1, and the advanced
 			// fields for 2.
-			resourceName.d(0d);
+			resourceName.SetSwitchValue(0d);
 			resourceName.RequiredValue = false;
 			resourceName.FilterToResources = true;
 
@@ -103,8 +104,8 @@ namespace Steps
 				CategoryName = basicGroup.Name,
 				DefaultString = string.Empty
 			};
-			((PropertyDefinition)resourceListName).ejg = (NumericProperty)resourceType;
-			resourceListName.d(1d);
+			((PropertyDefinition)resourceListName).SwitchProperty = (NumericProperty)resourceType;
+			resourceListName.SetSwitchValue(1d);
 			resourceListName.RequiredValue = false;
 
 			NodePropertyDefinition destinationNode = new NodePropertyDefinition("DestinationNode")
@@ -123,8 +124,8 @@ namespace Steps
 				CategoryName = advancedGroup.Name,
 				DefaultString = "1"
 			};
-			((PropertyDefinition)numberOfResources).ejg = (NumericProperty)resourceType;
-			((PropertyDefinition)numberOfResources).d(2d);
+			((PropertyDefinition)numberOfResources).SwitchProperty = (NumericProperty)resourceType;
+			((PropertyDefinition)numberOfResources).SetSwitchValue(2d);
 			numberOfResources.SwitchNumericCondition = (SwitchNumericConditions)1;
 
 			ExpressionProperty movePriority = new ExpressionProperty("MovePriority")
@@ -143,8 +144,8 @@ namespace Steps
 				CategoryName = advancedGroup.Name,
 				DefaultString = ((ObjectReleaseOrder)1).ToString()
 			};
-			((PropertyDefinition)moveRequestOrder).ejg = (NumericProperty)resourceType;
-			((PropertyDefinition)moveRequestOrder).d(2d);
+			((PropertyDefinition)moveRequestOrder).SwitchProperty = (NumericProperty)resourceType;
+			((PropertyDefinition)moveRequestOrder).SetSwitchValue(2d);
 			moveRequestOrder.SwitchNumericCondition = (SwitchNumericConditions)1;
 
 			ExpressionProperty selectionCondition = new ExpressionProperty("SelectionCondition")
@@ -159,8 +160,8 @@ namespace Steps
 			// The selection condition is evaluated against each candidate resource. It can refer
 			// to that resource's states, so it is not evaluated only in the token's context.
 			selectionCondition.e(false);
-			((PropertyDefinition)selectionCondition).ejg = (NumericProperty)resourceType;
-			((PropertyDefinition)selectionCondition).d(2d);
+			((PropertyDefinition)selectionCondition).SwitchProperty = (NumericProperty)resourceType;
+			((PropertyDefinition)selectionCondition).SetSwitchValue(2d);
 			selectionCondition.SwitchNumericCondition = (SwitchNumericConditions)1;
 
 			ExpressionProperty skipMoveCondition = new ExpressionProperty("SkipMoveCondition")

@@ -23,7 +23,7 @@ namespace Steps
     /// property group, and instances are made by CreateInstance.
     /// </summary>
     [StepCategory("Regular")]
-    class NotifyConstraintDefinition : SingletonStepDefinition<NotifyConstraintDefinition>
+    class NotifyConstraintDefinition : Definitions.SingletonStepDefinition<NotifyConstraintDefinition>
     {
         public NotifyConstraintDefinition(ServiceContainer p_Factory)
             : base("NotifyConstraint", p_Factory, null)
@@ -101,7 +101,7 @@ namespace Steps
     /// Runtime step that records the start or end of a named constraint between an entity and a
     /// constraining object or element. It always leaves through the primary exit.
     /// </summary>
-    class NotifyConstraintStep : SeededDefinitionBase<NotifyConstraintDefinition>
+    class NotifyConstraintStep : Definitions.SeededDefinitionBase<NotifyConstraintDefinition>
     {
         EnumGridProperty notificationType;
         NumericExpression constraintType;
@@ -153,7 +153,7 @@ namespace Steps
             return entityObject;
         }
 
-        public override void Execute(TokenRunSpace2 executionContext)
+        public override void Execute(Definitions.TokenRunSpace2 executionContext)
         {
             // The entity may resolve to null, for example when no entity object is set for the
             // chosen entity type. The null check below then skips logging.
@@ -207,7 +207,7 @@ namespace Steps
             }
 
             // Always exit immediately.
-            PrimaryExit.Complete(executionContext, false);
+            PrimaryExit.Execute(executionContext, false);
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace Steps
     /// depending on NotificationType.
     /// </summary>
     [StepCategory("Regular")]
-    class NotifyDefinition : SingletonStepDefinition<NotifyDefinition>
+    class NotifyDefinition : Definitions.SingletonStepDefinition<NotifyDefinition>
     {
         public NotifyDefinition(ServiceContainer p_Factory)
             : base("Notify", p_Factory, null)
@@ -87,7 +87,7 @@ namespace Steps
     /// Runtime Notify step. Whatever the notification type or condition, the token always continues
     /// on the primary exit.
     /// </summary>
-    class NotifyStep : SeededDefinitionBase<NotifyDefinition>
+    class NotifyStep : Definitions.SeededDefinitionBase<NotifyDefinition>
     {
         EnumGridProperty failure;
         NumericExpression messageHeading;
@@ -137,7 +137,7 @@ namespace Steps
             return notifyCondition;
         }
 
-        public override void Execute(TokenRunSpace2 executionContext)
+        public override void Execute(Definitions.TokenRunSpace2 executionContext)
         {
             // We support optional condition of notification because of composite steps that call this step and need
             // to only notifiy under specific circumstances.
@@ -192,7 +192,7 @@ namespace Steps
                 }
             }
 
-            PrimaryExit.Complete(executionContext, false);
+            PrimaryExit.Execute(executionContext, false);
         }
 
         /// <summary>

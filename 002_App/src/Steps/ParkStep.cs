@@ -14,6 +14,7 @@ using Properties2;
 using Resources2;
 using Storage;
 using Xml;
+using ItemSelectionValue = Definitions.ItemSelectionValue;
 
 namespace Steps
 {
@@ -22,7 +23,7 @@ namespace Steps
     /// renamed "OK".
     /// </summary>
     [StepCategory("Entity", typeof(Steps2.UnParkStep))]
-    class ParkDefinition : SingletonStepDefinition<ParkDefinition>
+    class ParkDefinition : Definitions.SingletonStepDefinition<ParkDefinition>
     {
         public ParkDefinition(ServiceContainer p_Factory)
             : base("Park", p_Factory, ("Failed", ResourceStrings.ParkFailedExitDescription(), ResourceStrings.ParkFailedExitDisplayName()))
@@ -92,7 +93,7 @@ namespace Steps
     /// Runtime Park step. It moves the resolved entity into the parked set of a node, and falls
     /// back to the current node or the facility's first node when no node is set.
     /// </summary>
-    class ParkStep : SeededDefinitionBase<ParkDefinition>
+    class ParkStep : Definitions.SeededDefinitionBase<ParkDefinition>
     {
         EnumGridProperty parkType;
         ElementPropertyInstance entity;
@@ -161,7 +162,7 @@ namespace Steps
             base.LoadOldDefaultValuesForLoadFrom(p_Loader);
         }
 
-        public override void Execute(TokenRunSpace2 executionContext)
+        public override void Execute(Definitions.TokenRunSpace2 executionContext)
         {
             // Pick up the referenced entity.
             TravelingEntity obj = ElementResolver.ResolveElementFromPropertyValue<TravelingEntity>(executionContext, parkType, entity, false, false);
@@ -206,7 +207,7 @@ namespace Steps
                         }
                         // With no node found, the token leaves through the Failed exit and the
                         // entity is not parked.
-                        AlternateExit.Complete(executionContext, false);
+                        AlternateExit.Execute(executionContext, false);
                         return;
                     }
                 }
@@ -226,7 +227,7 @@ namespace Steps
                 return;
             }
 
-            PrimaryExit.Complete(executionContext, false);
+            PrimaryExit.Execute(executionContext, false);
         }
     }
 }

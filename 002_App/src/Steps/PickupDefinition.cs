@@ -16,7 +16,7 @@ namespace Steps
     /// extra "Failed" exit.
     /// </summary>
     [StepCategory("Transporter", typeof(DropoffStepDefinition))]
-    class PickupDefinition : SingletonStepDefinition<PickupDefinition>
+    class PickupDefinition : Definitions.SingletonStepDefinition<PickupDefinition>
     {
         public PickupDefinition(ServiceContainer p_Factory)
             : base("Pickup", p_Factory, ("Failed", ResourceStrings.PickupFailedExitDescription(), ResourceStrings.PickupFailedExitDisplayName()))

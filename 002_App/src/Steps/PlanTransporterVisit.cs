@@ -20,18 +20,19 @@ namespace Steps
     using Xml;
 
     using static Localization.ResourceStrings;
+    using ItemSelectionValue = Definitions.ItemSelectionValue;
 
     /// <summary>
     /// Step instance that, at a transfer node, picks one waiting pickup request for a transporter,
     /// marks it completed and starts a boarding transfer that lasts the evaluated load time.
     /// </summary>
-    internal class PlanTransporterVisit : SeededDefinitionBase<PickupDefinition>
+    internal class PlanTransporterVisit : Definitions.SeededDefinitionBase<PickupDefinition>
     {
         // Associated with property "TransporterType".
         EnumGridProperty _TransporterType;
         
         // Associated with property "TransporterObject".
-        ElementPropertyInstance _TransporterObject;
+        LogExpressions.ElementPropertyInstance _TransporterObject;
         
         // Associated with property "NodeName".
         ItemSelectionValue _NodeName;
@@ -65,7 +66,7 @@ namespace Steps
             return _TransporterType;
         }
 
-        public ElementPropertyInstance GetTransporterObjectProperty()
+        public LogExpressions.ElementPropertyInstance GetTransporterObjectProperty()
         {
             return _TransporterObject;
         }
@@ -90,12 +91,12 @@ namespace Steps
         {
             // Files saved before version 72 get "Specific" as the transporter type default, so
             // older models keep resolving the transporter the way they did when saved.
-            if (r.FileVersion() < 72) GetTransporterTypeProperty().DefaultString = ResourceType.Specific.ToString();
+            if (r.GetFileVersion() < 72) GetTransporterTypeProperty().DefaultString = ResourceType.Specific.ToString();
             base.LoadOldDefaultValuesForLoadFrom(r);
         }
 
         // Defines the runtime logic for the step.
-        override public void Execute(TokenRunSpace2 token)
+        override public void Execute(Definitions.TokenRunSpace2 token)
         {
             // A transporter that cannot be resolved is not an error here; the token leaves through
             // the primary exit with no pickup.
@@ -115,7 +116,7 @@ namespace Steps
                     else
                     {
                         if (token.TraceFlag) token.traceMethod(token, ScopeKind.Scope0, string.Format(PickupStepPickupFailedUnableToDetermineNodeLocation(), transporter.HierarchicalName));
-                        AlternateExit.Send(token, false);
+                        AlternateExit.Execute(token, false);
                         return;
                     }
                 }
@@ -123,7 +124,7 @@ namespace Steps
                 if (transporter.ShouldReportStatistics().RideCapacity() - transporter.GetRunContext() < 1d)
                 {
                     if (token.TraceFlag) token.traceMethod(token, ScopeKind.Scope0, string.Format(PickupStepPickupFailedAlreadyLoadedToRideCapacity(), transporter.HierarchicalName, node.HierarchicalName));
-                    AlternateExit.Send(token, false);
+                    AlternateExit.Execute(token, false);
                     return;
                 }
                 TripSelectionGoal selectionGoal = (TripSelectionGoal)GetSelectionGoalProperty().GetEnumValue(token, token.ParentRunSpace);
@@ -214,7 +215,7 @@ namespace Steps
                 if (bestCandidate == null)
                 {
                     if (token.TraceFlag) token.traceMethod(token, ScopeKind.Scope0, string.Format(PickupStepPickupFailedNoEligiblePickupRequests(), transporter.HierarchicalName, node.HierarchicalName));
-                    AlternateExit.Send(token, false);
+                    AlternateExit.Execute(token, false);
                     return;
                 }
                 TravelingEntity entity = bestCandidate.GetOwner();
@@ -247,7 +248,7 @@ namespace Steps
             }
             else
             {
-                PrimaryExit.Send(token, false);
+                PrimaryExit.Execute(token, false);
             }
         }
 
@@ -255,7 +256,7 @@ namespace Steps
         /// Updates the running best when v can be picked up and its metric is strictly lower; on a
         /// tie the earlier request in queue order is kept.
         /// </summary>
-        private void ChooseBestVisitRequest(TransporterPickupRequest v, TransporterRunSpace transporter, TokenRunSpace2 token, TripSelectionGoal selectionGoal, ref TransporterPickupRequest bestCandidate, ref double bestMetric)
+        private void ChooseBestVisitRequest(TransporterPickupRequest v, TransporterRunSpace transporter, Definitions.TokenRunSpace2 token, TripSelectionGoal selectionGoal, ref TransporterPickupRequest bestCandidate, ref double bestMetric)
         {
             // Break early if the request cannot be picked up.
             if (!v.CanAcceptPickup(transporter, token, true)) return;

@@ -22,7 +22,7 @@ using Xml;
 
 namespace Steps
 {
-    internal class ProduceElement : SeededDefinitionBase<ProduceStep>
+    internal class ProduceElement : Definitions.SeededDefinitionBase<ProduceStep>
     {
         /// <summary>
         /// One tracker is shared by every Produce call of this step. It is cleared before each BOM
@@ -93,7 +93,7 @@ namespace Steps
             return MaterialName.ejP;
         }
 
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             ObjectRunSpace ownerObjectRunSpace = ElementResolver.ResolveElementFromPropertyValue<ObjectRunSpace>(token, OwnerType, OwnerObject, false, false);
 
@@ -101,7 +101,7 @@ namespace Steps
             // leaves by the primary exit.
             if (ownerObjectRunSpace == null)
             {
-                PrimaryExit.A(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
 
@@ -162,14 +162,14 @@ namespace Steps
             }
 
             // The token always leaves by the primary exit, whether or not anything was produced.
-            PrimaryExit.A(token, false);
+            PrimaryExit.Execute(token, false);
         }
 
         public override PropertyInstance GetPropertyForLoad(string propertyName, XmlReadContext context)
         {
             // Files saved before format 42 stored the owner type under "Owner", so that name is
             // mapped to OwnerType.
-            if (context.L() < 42 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "Owner"))
+            if (context.GetFileVersion() < 42 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "Owner"))
             {
                 return OwnerType;
             }
@@ -182,13 +182,13 @@ namespace Steps
         public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext context)
         {
             // Files older than format 93 default the production type to FromAssociatedBOM.
-            if (context.L() < 93)
+            if (context.GetFileVersion() < 93)
             {
                 ProductionType.ejP = DorvetecEnums.BOMActionRules.FromAssociatedBOM.ToString();
             }
 
             // Files older than format 235 default ImmediatelyTryAllocate to False.
-            if (context.L() < 235)
+            if (context.GetFileVersion() < 235)
             {
                 ImmediatelyTryAllocate.ejP = "False";
             }
@@ -196,7 +196,7 @@ namespace Steps
             base.LoadOldDefaultValuesForLoadFrom(context);
         }
 
-        private static void Produce(TokenRunSpace2 tokenRunSpace, ObjectRunSpace ownerObjectRunSpace, ElementHandle<EnumGridProperty> productionTypePropertyInstance, ElementHandle<ElementPropertyInstance> materialNamePropertyInstance, ElementHandle<EnumGridProperty> inventorySiteTypePropertyInstance,
+        private static void Produce(Definitions.TokenRunSpace2 tokenRunSpace, ObjectRunSpace ownerObjectRunSpace, ElementHandle<EnumGridProperty> productionTypePropertyInstance, ElementHandle<ElementPropertyInstance> materialNamePropertyInstance, ElementHandle<EnumGridProperty> inventorySiteTypePropertyInstance,
             ElementHandle<CollectionArgument> siteObjectNamePropertyInstance, ElementHandle<ElementPropertyInstance> bomNamePropertyInstance, ElementHandle<ElementPropertyInstance> bomGroupNamePropertyInstance, ElementHandle<NumericExpression> quantityPropertyInstance, ElementHandle<NumericExpression> lotIDPropertyInstance,
             ElementHandle<NumericExpression> productionDelayTimePropertyInstance, ElementHandle<NumericExpression> recordAsOrderReceivedConditionPropertyInstance, ElementHandle<ElementPropertyInstance> onProducedProcessPropertyInstance,
             ElementHandle<NumericExpression> skipProductionConditionPropertyInstance, int index, bool immediatelyTryAllocate, HashSet<string> instanceTracker)
@@ -368,7 +368,7 @@ namespace Steps
             }
         }
 
-        private static void ProduceMaterial(TokenRunSpace2 tokenRunSpace, ObjectRunSpace ownerObjectRunSpace, InventoryRunSpace material, FixedObjectRunSpace site, BillOfMaterialsGroupRunSpace bomGroup, BillOfMaterialsRunSpace bom, string componentID, string lotID, double quantity, double productionDelayTime, bool recordAllocation, StepSequence onProducedProcess, NamedTarget[] onProducedProcessVariables, bool immediatelyTryAllocate)
+        private static void ProduceMaterial(Definitions.TokenRunSpace2 tokenRunSpace, ObjectRunSpace ownerObjectRunSpace, InventoryRunSpace material, FixedObjectRunSpace site, BillOfMaterialsGroupRunSpace bomGroup, BillOfMaterialsRunSpace bom, string componentID, string lotID, double quantity, double productionDelayTime, bool recordAllocation, Definitions.StepSequence onProducedProcess, NamedTarget[] onProducedProcessVariables, bool immediatelyTryAllocate)
         {
             if (quantity <= 0d)
             {

@@ -24,7 +24,7 @@ namespace Steps
     /// of materials or a group), where, how many and after what delay.
     /// </summary>
     [StepCategory("Regular", typeof(ConsumeStep))]
-    internal class ProduceStep : SingletonStepDefinition<ProduceStep>
+    internal class ProduceStep : Definitions.SingletonStepDefinition<ProduceStep>
     {
         /// <summary>
         /// The default tuple gives the step no alternate exit, so every token leaves through the

@@ -9,6 +9,7 @@ using Properties;
 using Properties2;
 using Routing;
 using Storage;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Steps
 {

@@ -17,7 +17,7 @@ using System.Xml.XPath;
 namespace Steps
 {
     [StepCategory("Common Steps")]
-    internal class ReleaseStep : SingletonStepDefinition<ReleaseStep>
+    internal class ReleaseStep : Definitions.SingletonStepDefinition<ReleaseStep>
     {
         public ReleaseStep(ServiceContainer services) : base("Release", services, null)
         {

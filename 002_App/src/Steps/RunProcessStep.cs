@@ -38,7 +38,7 @@ namespace Steps
 			base.BindToPropertyInstances();
 		}
 
-		public ElementPropertyInstance ProcessReference { get; private set; }
+		public LogExpressions.ElementPropertyInstance ProcessReference { get; private set; }
 
 		public EnumGridProperty TokenWaitSelector { get; private set; }
 
@@ -134,7 +134,7 @@ namespace Steps
 		/// A constant process reference makes the routing always primary; any failure while
 		/// checking falls back to the base rule.
 		/// </summary>
-		protected internal override ModelStep.StaticExitRouting GetStaticExitRoutingFor(ObjectRunSpace runSpace)
+		protected internal override Tables.ModelStep.StaticExitRouting GetStaticExitRoutingFor(ObjectRunSpace runSpace)
 		{
 			try
 			{
@@ -152,7 +152,7 @@ namespace Steps
 		public override PropertyInstance GetPropertyForLoad(string name, XmlReadContext context)
 		{
 			// Older scenario files stored this property under the name "Action".
-			if (context.ScenarioFileVersion < 24 && StringExtensions.IsSameIgnoreCaseAlt(name, "Action"))
+			if (context.GetFileVersion() < 24 && StringExtensions.IsSameIgnoreCaseAlt(name, "Action"))
 			{
 				return this.TokenWaitSelector;
 			}

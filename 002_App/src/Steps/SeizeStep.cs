@@ -130,7 +130,7 @@ namespace Steps
             Storage.ObjectRunSpace owner = Properties.ElementResolver.ResolveElementFromPropertyValue<Storage.ObjectRunSpace>((Calendars.ExecutionContext)token, (this.GetOwnerType()), (Properties2.PropertyInstance)this.GetOwnerObject(), false, false);
             if (owner == null)
             {
-                PrimaryExit.A(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
             // One request collects every release row. The strict list referencing flag is
@@ -289,7 +289,7 @@ namespace Steps
             // Releases happen only after every requirement has been gathered, from both the table
             // rows and the activity rows.
             this.ReleaseRequests(token, owner, request, (this.GetImmediatelyTryAllocate().A(token, token.ParentRunSpace)));
-            PrimaryExit.A(token, false);
+            PrimaryExit.Execute(token, false);
         }
         /// <summary>
         /// Releases every requirement in the request and then disposes it. A null request does
@@ -485,7 +485,7 @@ namespace Steps
         /// </summary>
         public override void DoVersionUpgrade(Xml.XmlReadContext context)
         {
-            if ((context.L() < 190) && (string.Equals((this.GetSeizedResourcesFilterType().ejL), "Token", System.StringComparison.OrdinalIgnoreCase)))
+            if ((context.GetFileVersion() < 190) && (string.Equals((this.GetSeizedResourcesFilterType().ejL), "Token", System.StringComparison.OrdinalIgnoreCase)))
             {
                 this.GetSeizedResourcesFilterToken().ejP = "Token";
             }
@@ -498,15 +498,15 @@ namespace Steps
         /// </summary>
         public override Properties2.PropertyInstance GetPropertyForLoad(string name, Xml.XmlReadContext context)
         {
-            if ((context.L() < 42) && (global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "Owner")))
+            if ((context.GetFileVersion() < 42) && (global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "Owner")))
             {
                 return (this.GetOwnerType());
             }
-            if ((context.L() < 46) && (global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "Releases")))
+            if ((context.GetFileVersion() < 46) && (global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "Releases")))
             {
                 return (this.GetResourceReleases());
             }
-            if (context.L() < 190)
+            if (context.GetFileVersion() < 190)
             {
                 if ((global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "SeizedResourcesFilter")))
                 {
@@ -518,12 +518,12 @@ namespace Steps
                     return (this.GetResourceReleases().DRl[lastRow][3]);
                 }
             }
-            if ((context.L() < 201) && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "ReleaseCondition"))
+            if ((context.GetFileVersion() < 201) && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "ReleaseCondition"))
             {
                 int lastRow = (this.GetResourceReleases().DRl.Count - 1);
                 return (this.GetResourceReleases().DRl[lastRow][7]);
             }
-            if (context.L() < 215)
+            if (context.GetFileVersion() < 215)
             {
                 if ((global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "ObjectType")))
                 {
@@ -596,7 +596,7 @@ namespace Steps
                 Storage.ObjectRunSpace owner = Properties.ElementResolver.ResolveElementFromPropertyValue<Storage.ObjectRunSpace>((Calendars.ExecutionContext)token, (step.GetOwnerType()), (Properties2.PropertyInstance)(step.GetOwnerObject()), false, false);
                 if (owner == null)
                 {
-                    step.PrimaryExit.A(token, false);
+                    step.PrimaryExit.Execute(token, false);
                     return;
                 }
                 // The task filter and strict flag are used as captured. Unlike the general path,
@@ -606,7 +606,7 @@ namespace Steps
                 // CreateStepRunSpace.
                 request.TrySeizeByType((App.Inventory.ConstraintLogicRunSpace)null, objectSeizeType, specificObject, resourceListName, quantityType, numberOfResources, unitsPerResource, (Dorvetec.DorvetecEnums.SeizeSelectionGoal)2, AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, selectionCondition, AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, releaseOrder, keepReservedCondition, reservationTimeout, (Definitions.StepSequence)null, onReleasedProcess, (Dorvetec.DorvetecEnums.SeizeRequestVisitType)0, (Nodes.TransferNode)null, AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, false, (Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod)0, 0, (Definitions.StepSequence)null, skipReleaseCondition, true);
                 step.ReleaseRequests(token, owner, request, immediatelyTryAllocate);
-                step.PrimaryExit.A(token, false);
+                step.PrimaryExit.Execute(token, false);
             }
         }
     }

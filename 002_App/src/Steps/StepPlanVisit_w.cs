@@ -28,7 +28,7 @@ namespace Steps
     /// queue and accepts one request, leaving through "OK" or "Failed".
     /// </summary>
     [StepCategory("Entity")]
-    internal class PlanVisitStep : SingletonStepDefinition<PlanVisitStep>
+    internal class PlanVisitStep : Definitions.SingletonStepDefinition<PlanVisitStep>
     {
         public PlanVisitStep(ServiceContainer esv) : base("PlanVisit", esv, ("Failed", PlanVisitFailedExitDescription(), PlanVisitFailedExitDisplayName()))
         {
@@ -76,13 +76,13 @@ namespace Steps
     /// Step instance that lets the resolved entity accept one eligible visit request, chosen first
     /// in queue order or by distance or priority.
     /// </summary>
-    internal class EntityPlanVisit : SeededDefinitionBase<PlanVisitStep>
+    internal class EntityPlanVisit : Definitions.SeededDefinitionBase<PlanVisitStep>
     {
         // Associated with property "EntityType".
         EnumGridProperty _EntityType;
 
         // Associated with property "EntityObject".
-        ElementPropertyInstance _EntityObject;
+        LogExpressions.ElementPropertyInstance _EntityObject;
 
         // Associated with property "SelectionGoal".
         EnumGridProperty _SelectionGoal;
@@ -106,7 +106,7 @@ namespace Steps
             return _EntityType;
         }
 
-        public ElementPropertyInstance GetEntityObjectProperty()
+        public LogExpressions.ElementPropertyInstance GetEntityObjectProperty()
         {
             return _EntityObject;
         }
@@ -121,12 +121,12 @@ namespace Steps
         {
             // Files saved before version 73 get "Specific" as the entity type default, so older
             // models keep their saved behaviour.
-            if (r.FileVersion() < 73) GetEntityTypeProperty().DefaultString = ResourceType.Specific.ToString();
+            if (r.GetFileVersion() < 73) GetEntityTypeProperty().DefaultString = ResourceType.Specific.ToString();
             base.LoadOldDefaultValuesForLoadFrom(r);
         }
 
         // Defines the runtime logic for the step.
-        override public void Execute(TokenRunSpace2 token)
+        override public void Execute(Definitions.TokenRunSpace2 token)
         {
             // If no entity resolves, the search is skipped and the token still leaves through the
             // primary exit.
@@ -208,14 +208,14 @@ namespace Steps
                 if (iBest == null)
                 {
                     if (token.TraceFlag) token.traceMethod(token, ScopeKind.Scope0, string.Format(PlanVisitStepFailedToPlanVisit(), entityObject.HierarchicalName));
-                    AlternateExit.Send(token, false);
+                    AlternateExit.Execute(token, false);
                     return;
                 }
 
                 // Now we have the best candidate, stop searching. Call acceptance method for this requested visit.
                 iBest.NotifyVisitRequestAccepted(token, entityObject);
             }
-            PrimaryExit.Send(token, false);
+            PrimaryExit.Execute(token, false);
         }
     }
 }

@@ -4,7 +4,7 @@ using System;
 namespace Steps2
 {
 	[StepCategory("Entity")]
-	class UnParkStep : global::Resources2.SingletonStepDefinition<UnParkStep>
+	class UnParkStep : global::Definitions.SingletonStepDefinition<UnParkStep>
 	{
 		public UnParkStep(global::Constraints.ServiceContainer services) : base("UnPark", services, default(ValueTuple<string, string, string>?))
 		{
@@ -21,15 +21,15 @@ namespace Steps2
 			entityObject.DefaultString = string.Empty;
 			entityObject.RequiredValue = false;
 			entityObject.CategoryName = global::Localization.ResourceStrings.cP();
-			((global::Properties2.PropertyDefinition)entityObject).ejg = (global::ModelElements.NumericProperty)entityType;
-			entityObject.d(2.0);
+			((global::Properties2.PropertyDefinition)entityObject).SwitchProperty = (global::ModelElements.NumericProperty)entityType;
+			entityObject.SetSwitchValue(2.0);
 			global::Storage.EnumProperty tokenWaitAction = new global::Storage.EnumProperty("TokenWaitAction", typeof(global::Dorvetec.DorvetecEnums.TransferTokenWaitAction));
 			tokenWaitAction.DisplayName = global::Localization.ResourceStrings.UnParkTokenWaitActionDisplayName();
 			tokenWaitAction.Description = global::Localization.ResourceStrings.UnParkTokenWaitActionDescription();
 			tokenWaitAction.DefaultString = ((global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)2).ToString();
 			// The flags are positional, one for each entry of TransferTokenWaitAction. Their order
 			// must follow the enum.
-			tokenWaitAction.A(new bool[]
+			tokenWaitAction.SetAllowedValues(new bool[]
 			{
 				false,
 				true,
@@ -55,13 +55,13 @@ namespace Steps2
 	/// This is the per-step runtime instance. It holds the three bound property instances that
 	/// Execute reads for each token.
 	/// </summary>
-	class UnParkStepInstance : global::Resources2.SeededDefinitionBase<global::Steps2.UnParkStep>
+	class UnParkStepInstance : global::Definitions.SeededDefinitionBase<global::Steps2.UnParkStep>
 	{
 
 		private global::Storage.EnumGridProperty entityTypeProperty;
 
 
-		private global::Hosting.ElementPropertyInstance entityObjectProperty;
+		private global::LogExpressions.ElementPropertyInstance entityObjectProperty;
 
 
 		private global::Storage.EnumGridProperty tokenWaitActionProperty;
@@ -84,7 +84,7 @@ namespace Steps2
 			this.entityObjectProperty = (this.propertyGroup.A(delegate (global::Properties2.PropertyInstance property)
 			{
 				return property.Name == "EntityObject";
-			}, global::AllocationModel.FactoryFlag.Flag0) as global::Hosting.ElementPropertyInstance);
+			}, global::AllocationModel.FactoryFlag.Flag0) as global::LogExpressions.ElementPropertyInstance);
 			this.tokenWaitActionProperty = (this.propertyGroup.A(delegate (global::Properties2.PropertyInstance property)
 			{
 				return property.Name == "TokenWaitAction";
@@ -97,7 +97,7 @@ namespace Steps2
 		{
 			return this.entityTypeProperty;
 		}
-		public global::Hosting.ElementPropertyInstance GetEntityObjectProperty()
+		public global::LogExpressions.ElementPropertyInstance GetEntityObjectProperty()
 		{
 			return this.entityObjectProperty;
 		}
@@ -110,13 +110,13 @@ namespace Steps2
 		{
 			// This takes priority over the check below, so files older than format 25 that use
 			// "UnParkType" map to EntityType first. Both old names load into the same property.
-			if (context.L() < 25 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propertyName, "UnParkType"))
+			if (context.GetFileVersion() < 25 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propertyName, "UnParkType"))
 			{
 				return this.GetEntityTypeProperty();
 			}
 			// Files older than format 78 stored the entity type under "ObjectType". The comparison
 			// ignores case.
-			if (context.L() < 78 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ObjectType"))
+			if (context.GetFileVersion() < 78 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ObjectType"))
 			{
 				return this.GetEntityTypeProperty();
 			}
@@ -132,7 +132,7 @@ namespace Steps2
 		/// </summary>
 		public override void LoadOldDefaultValuesForLoadFrom(global::Xml.XmlReadContext context)
 		{
-			if (context.L() < 28)
+			if (context.GetFileVersion() < 28)
 			{
 				this.GetTokenWaitActionProperty().ejP = ((global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)1).ToString();
 			}
@@ -141,7 +141,7 @@ namespace Steps2
 			base.LoadOldDefaultValuesForLoadFrom(context);
 		}
 
-		public override void Execute(global::Resources2.TokenRunSpace2 token)
+		public override void Execute(global::Definitions.TokenRunSpace2 token)
 		{
 			// A null result is not an error here. It falls through to completing the step with
 			// false, and no token is added and no station is touched.
@@ -198,7 +198,7 @@ namespace Steps2
 namespace Steps2
 {
 	[StepCategory("Regular")]
-	class UnReserveStep : global::Resources2.SingletonStepDefinition<UnReserveStep>
+	class UnReserveStep : global::Definitions.SingletonStepDefinition<UnReserveStep>
 	{
 		public UnReserveStep(global::Constraints.ServiceContainer services) : base("UnReserve", services, default(ValueTuple<string, string, string>?))
 		{
@@ -220,17 +220,17 @@ namespace Steps2
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((global::Properties2.PropertyDefinition)ownerObjectDefinition).ejg = (global::ModelElements.NumericProperty)ownerTypeProperty;
+			((global::Properties2.PropertyDefinition)ownerObjectDefinition).SwitchProperty = (global::ModelElements.NumericProperty)ownerTypeProperty;
 			// OwnerObject depends on OwnerType in the same way EntityObject depends on EntityType
 			// in UnPark.
-			ownerObjectDefinition.d(2.0);
+			ownerObjectDefinition.SetSwitchValue(2.0);
 			global::Hosting.ElementReferenceProperty ownerObjectProperty = ownerObjectDefinition;
 			global::Storage.EnumProperty reservationTypeDefinition = new global::Storage.EnumProperty("ReservationType", typeof(global::Dorvetec.DorvetecEnums.ReserveUnReserveReservationType));
 			reservationTypeDefinition.DisplayName = global::Localization.ResourceStrings.UnReserveReservationTypeDisplayName();
 			reservationTypeDefinition.Description = global::Localization.ResourceStrings.UnReserveReservationTypeDescription();
 			reservationTypeDefinition.CategoryName = global::Localization.ResourceStrings.cs();
 			reservationTypeDefinition.DefaultString = ((global::Dorvetec.DorvetecEnums.ReserveUnReserveReservationType)0).ToString();
-			reservationTypeDefinition.A(new bool[]
+			reservationTypeDefinition.SetAllowedValues(new bool[]
 			{
 				true,
 				true,
@@ -246,10 +246,10 @@ namespace Steps2
 				RequiredValue = false,
 				FilterToResources = true
 			};
-			((global::Properties2.PropertyDefinition)resourceNameDefinition).ejg = (global::ModelElements.NumericProperty)reservationTypeProperty;
+			((global::Properties2.PropertyDefinition)resourceNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)reservationTypeProperty;
 			// ResourceName and NumberCapacityUnits both hang off ReservationType with the same
 			// controlling value, 0.0. Material fields use other conditions on that same switch.
-			resourceNameDefinition.d(0.0);
+			resourceNameDefinition.SetSwitchValue(0.0);
 			global::ModelElements.ObjectReferenceProperty resourceNameProperty = resourceNameDefinition;
 			global::Storage.ExpressionProperty numberCapacityUnitsDefinition = new global::Storage.ExpressionProperty("NumberCapacityUnits")
 			{
@@ -258,27 +258,27 @@ namespace Steps2
 				CategoryName = global::Localization.ResourceStrings.cs(),
 				DefaultString = "1"
 			};
-			((global::Properties2.PropertyDefinition)numberCapacityUnitsDefinition).ejg = (global::ModelElements.NumericProperty)reservationTypeProperty;
-			((global::Properties2.PropertyDefinition)numberCapacityUnitsDefinition).d(0.0);
+			((global::Properties2.PropertyDefinition)numberCapacityUnitsDefinition).SwitchProperty = (global::ModelElements.NumericProperty)reservationTypeProperty;
+			((global::Properties2.PropertyDefinition)numberCapacityUnitsDefinition).SetSwitchValue(0.0);
 			global::Storage.ExpressionProperty numberCapacityUnitsProperty = numberCapacityUnitsDefinition;
 			global::Storage.EnumProperty materialConsumptionTypeDefinition = new global::Storage.EnumProperty("MaterialConsumptionType", typeof(global::Dorvetec.DorvetecEnums.BOMActionRules));
 			materialConsumptionTypeDefinition.DisplayName = global::Localization.ResourceStrings.UnReserveMaterialConsumptionTypeDisplayName();
 			materialConsumptionTypeDefinition.Description = global::Localization.ResourceStrings.UnReserveMaterialConsumptionTypeDescription();
 			materialConsumptionTypeDefinition.CategoryName = global::Localization.ResourceStrings.cs();
 			materialConsumptionTypeDefinition.DefaultString = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
-			materialConsumptionTypeDefinition.A(new bool[]
+			materialConsumptionTypeDefinition.SetAllowedValues(new bool[]
 			{
 				true,
 				true,
 				false,
 				true
 			});
-			((global::Properties2.PropertyDefinition)materialConsumptionTypeDefinition).ejg = (global::ModelElements.NumericProperty)reservationTypeProperty;
+			((global::Properties2.PropertyDefinition)materialConsumptionTypeDefinition).SwitchProperty = (global::ModelElements.NumericProperty)reservationTypeProperty;
 			// Material consumption type is itself controlled by ReservationType, and the material,
 			// site and BOM fields below are controlled by it. The result is a two-level dependency
 			// chain.
 			materialConsumptionTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
-			((global::Properties2.PropertyDefinition)materialConsumptionTypeDefinition).d(1.0);
+			((global::Properties2.PropertyDefinition)materialConsumptionTypeDefinition).SetSwitchValue(1.0);
 			global::Storage.EnumProperty materialConsumptionTypeProperty = materialConsumptionTypeDefinition;
 			global::Hosting.ElementReferenceProperty materialNameDefinition = new global::Hosting.ElementReferenceProperty("MaterialName", typeof(global::App.Inventory.InventoryElement2))
 			{
@@ -288,12 +288,12 @@ namespace Steps2
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((global::Properties2.PropertyDefinition)materialNameDefinition).ejg = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
+			((global::Properties2.PropertyDefinition)materialNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
 			materialNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
 			// The ejH value is the string of BOMActionRules value 0. It is the same as the
 			// consumption type's default, so material name and site type line up with the initial
 			// consumption choice.
-			materialNameDefinition.ejH = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
+			materialNameDefinition.SwitchValue = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
 			global::Hosting.ElementReferenceProperty materialNameProperty = materialNameDefinition;
 			global::Storage.EnumProperty inventorySiteTypeDefinition = new global::Storage.EnumProperty("InventorySiteType", typeof(global::Dorvetec.DorvetecEnums.InventorySiteType))
 			{
@@ -302,9 +302,9 @@ namespace Steps2
 				CategoryName = global::Localization.ResourceStrings.cs(),
 				DefaultString = ((global::Dorvetec.DorvetecEnums.InventorySiteType)0).ToString()
 			};
-			((global::Properties2.PropertyDefinition)inventorySiteTypeDefinition).ejg = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
+			((global::Properties2.PropertyDefinition)inventorySiteTypeDefinition).SwitchProperty = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
 			inventorySiteTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
-			inventorySiteTypeDefinition.ejH = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
+			inventorySiteTypeDefinition.SwitchValue = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
 			global::Storage.EnumProperty inventorySiteTypeProperty = inventorySiteTypeDefinition;
 			global::ModelElements.ObjectReferenceProperty inventorySiteObjectNameDefinition = new global::ModelElements.ObjectReferenceProperty("InventorySiteObjectName")
 			{
@@ -314,9 +314,9 @@ namespace Steps2
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((global::Properties2.PropertyDefinition)inventorySiteObjectNameDefinition).ejg = (global::ModelElements.NumericProperty)inventorySiteTypeProperty;
+			((global::Properties2.PropertyDefinition)inventorySiteObjectNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)inventorySiteTypeProperty;
 			inventorySiteObjectNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
-			inventorySiteObjectNameDefinition.d(3.0);
+			inventorySiteObjectNameDefinition.SetSwitchValue(3.0);
 			global::ModelElements.ObjectReferenceProperty inventorySiteObjectNameProperty = inventorySiteObjectNameDefinition;
 			global::Hosting.ElementReferenceProperty bomNameDefinition = new global::Hosting.ElementReferenceProperty("BOMName", typeof(global::App.Inventory.BillOfMaterialsElement))
 			{
@@ -326,9 +326,9 @@ namespace Steps2
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((global::Properties2.PropertyDefinition)bomNameDefinition).ejg = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
+			((global::Properties2.PropertyDefinition)bomNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
 			bomNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
-			bomNameDefinition.d(1.0);
+			bomNameDefinition.SetSwitchValue(1.0);
 			global::Hosting.ElementReferenceProperty bomNameProperty = bomNameDefinition;
 			global::Hosting.ElementReferenceProperty bomGroupNameDefinition = new global::Hosting.ElementReferenceProperty("BOMGroupName", typeof(global::App.Inventory.BillOfMaterialsGroupElement))
 			{
@@ -338,9 +338,9 @@ namespace Steps2
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((global::Properties2.PropertyDefinition)bomGroupNameDefinition).ejg = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
+			((global::Properties2.PropertyDefinition)bomGroupNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
 			bomGroupNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
-			bomGroupNameDefinition.d(3.0);
+			bomGroupNameDefinition.SetSwitchValue(3.0);
 			global::Hosting.ElementReferenceProperty bomGroupNameProperty = bomGroupNameDefinition;
 			global::Storage.ExpressionProperty materialQuantityDefinition = new global::Storage.ExpressionProperty("MaterialQuantity")
 			{
@@ -349,11 +349,11 @@ namespace Steps2
 				CategoryName = global::Localization.ResourceStrings.cs(),
 				DefaultString = "1.0"
 			};
-			((global::Properties2.PropertyDefinition)materialQuantityDefinition).ejg = (global::ModelElements.NumericProperty)reservationTypeProperty;
+			((global::Properties2.PropertyDefinition)materialQuantityDefinition).SwitchProperty = (global::ModelElements.NumericProperty)reservationTypeProperty;
 			// MaterialQuantity and MaterialLotID use switch condition 1, while the other
 			// dependents use 0, even though they share ReservationType as their controller.
 			materialQuantityDefinition.SwitchNumericCondition = (SwitchNumericConditions)1;
-			((global::Properties2.PropertyDefinition)materialQuantityDefinition).d(0.0);
+			((global::Properties2.PropertyDefinition)materialQuantityDefinition).SetSwitchValue(0.0);
 			global::Storage.ExpressionProperty materialQuantityProperty = materialQuantityDefinition;
 			global::Storage.ExpressionProperty materialLotIdDefinition = new global::Storage.ExpressionProperty("MaterialLotID")
 			{
@@ -363,9 +363,9 @@ namespace Steps2
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((global::Properties2.PropertyDefinition)materialLotIdDefinition).ejg = (global::ModelElements.NumericProperty)reservationTypeProperty;
+			((global::Properties2.PropertyDefinition)materialLotIdDefinition).SwitchProperty = (global::ModelElements.NumericProperty)reservationTypeProperty;
 			materialLotIdDefinition.SwitchNumericCondition = (SwitchNumericConditions)1;
-			((global::Properties2.PropertyDefinition)materialLotIdDefinition).d(0.0);
+			((global::Properties2.PropertyDefinition)materialLotIdDefinition).SetSwitchValue(0.0);
 			global::Storage.ExpressionProperty materialLotIdProperty = materialLotIdDefinition;
 			// The repeating Reservations property lets one step release several reservations. Its
 			// row definitions must keep the "Reservations" prefix so their names stay distinct
@@ -403,7 +403,7 @@ namespace Steps2
 			};
 			// This must stay the same as the top-level ReservationType flags so a row and a single
 			// reservation allow the same choices.
-			rowReservationTypeDefinition.A(new bool[]
+			rowReservationTypeDefinition.SetAllowedValues(new bool[]
 			{
 				true,
 				true,
@@ -419,8 +419,8 @@ namespace Steps2
 				RequiredValue = false,
 				FilterToResources = true
 			};
-			((global::Properties2.PropertyDefinition)rowResourceNameDefinition).ejg = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
-			rowResourceNameDefinition.d(0.0);
+			((global::Properties2.PropertyDefinition)rowResourceNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
+			rowResourceNameDefinition.SetSwitchValue(0.0);
 			global::ModelElements.ObjectReferenceProperty rowResourceNameProperty = rowResourceNameDefinition;
 			global::Storage.ExpressionProperty rowNumberCapacityUnitsDefinition = new global::Storage.ExpressionProperty("ReservationsNumberCapacityUnits")
 			{
@@ -429,24 +429,24 @@ namespace Steps2
 				CategoryName = global::Localization.ResourceStrings.cs(),
 				DefaultString = "1"
 			};
-			((global::Properties2.PropertyDefinition)rowNumberCapacityUnitsDefinition).ejg = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
-			((global::Properties2.PropertyDefinition)rowNumberCapacityUnitsDefinition).d(0.0);
+			((global::Properties2.PropertyDefinition)rowNumberCapacityUnitsDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
+			((global::Properties2.PropertyDefinition)rowNumberCapacityUnitsDefinition).SetSwitchValue(0.0);
 			global::Storage.ExpressionProperty rowNumberCapacityUnitsProperty = rowNumberCapacityUnitsDefinition;
 			global::Storage.EnumProperty rowMaterialConsumptionTypeDefinition = new global::Storage.EnumProperty("ReservationsMaterialConsumptionType", typeof(global::Dorvetec.DorvetecEnums.BOMActionRules));
 			rowMaterialConsumptionTypeDefinition.DisplayName = global::Localization.ResourceStrings.UnReserveMaterialConsumptionTypeDisplayName();
 			rowMaterialConsumptionTypeDefinition.Description = global::Localization.ResourceStrings.UnReserveMaterialConsumptionTypeDescription();
 			rowMaterialConsumptionTypeDefinition.CategoryName = global::Localization.ResourceStrings.cs();
 			rowMaterialConsumptionTypeDefinition.DefaultString = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
-			rowMaterialConsumptionTypeDefinition.A(new bool[]
+			rowMaterialConsumptionTypeDefinition.SetAllowedValues(new bool[]
 			{
 				true,
 				true,
 				false,
 				true
 			});
-			((global::Properties2.PropertyDefinition)rowMaterialConsumptionTypeDefinition).ejg = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
+			((global::Properties2.PropertyDefinition)rowMaterialConsumptionTypeDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
 			rowMaterialConsumptionTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
-			((global::Properties2.PropertyDefinition)rowMaterialConsumptionTypeDefinition).d(1.0);
+			((global::Properties2.PropertyDefinition)rowMaterialConsumptionTypeDefinition).SetSwitchValue(1.0);
 			global::Storage.EnumProperty rowMaterialConsumptionTypeProperty = rowMaterialConsumptionTypeDefinition;
 			global::Hosting.ElementReferenceProperty rowMaterialNameDefinition = new global::Hosting.ElementReferenceProperty("ReservationsMaterialName", typeof(global::App.Inventory.InventoryElement2))
 			{
@@ -456,9 +456,9 @@ namespace Steps2
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((global::Properties2.PropertyDefinition)rowMaterialNameDefinition).ejg = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
+			((global::Properties2.PropertyDefinition)rowMaterialNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
 			rowMaterialNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
-			rowMaterialNameDefinition.ejH = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
+			rowMaterialNameDefinition.SwitchValue = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
 			global::Hosting.ElementReferenceProperty rowMaterialNameProperty = rowMaterialNameDefinition;
 			global::Storage.EnumProperty rowInventorySiteTypeDefinition = new global::Storage.EnumProperty("ReservationsInventorySiteType", typeof(global::Dorvetec.DorvetecEnums.InventorySiteType))
 			{
@@ -467,9 +467,9 @@ namespace Steps2
 				CategoryName = global::Localization.ResourceStrings.cs(),
 				DefaultString = ((global::Dorvetec.DorvetecEnums.InventorySiteType)0).ToString()
 			};
-			((global::Properties2.PropertyDefinition)rowInventorySiteTypeDefinition).ejg = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
+			((global::Properties2.PropertyDefinition)rowInventorySiteTypeDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
 			rowInventorySiteTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
-			rowInventorySiteTypeDefinition.ejH = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
+			rowInventorySiteTypeDefinition.SwitchValue = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
 			global::Storage.EnumProperty rowInventorySiteTypeProperty = rowInventorySiteTypeDefinition;
 			global::ModelElements.ObjectReferenceProperty rowInventorySiteObjectNameDefinition = new global::ModelElements.ObjectReferenceProperty("ReservationsInventorySiteObjectName")
 			{
@@ -479,9 +479,9 @@ namespace Steps2
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((global::Properties2.PropertyDefinition)rowInventorySiteObjectNameDefinition).ejg = (global::ModelElements.NumericProperty)rowInventorySiteTypeProperty;
+			((global::Properties2.PropertyDefinition)rowInventorySiteObjectNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowInventorySiteTypeProperty;
 			rowInventorySiteObjectNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
-			rowInventorySiteObjectNameDefinition.d(3.0);
+			rowInventorySiteObjectNameDefinition.SetSwitchValue(3.0);
 			global::ModelElements.ObjectReferenceProperty rowInventorySiteObjectNameProperty = rowInventorySiteObjectNameDefinition;
 			global::Hosting.ElementReferenceProperty rowBomNameDefinition = new global::Hosting.ElementReferenceProperty("ReservationsBOMName", typeof(global::App.Inventory.BillOfMaterialsElement))
 			{
@@ -491,9 +491,9 @@ namespace Steps2
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((global::Properties2.PropertyDefinition)rowBomNameDefinition).ejg = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
+			((global::Properties2.PropertyDefinition)rowBomNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
 			rowBomNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
-			rowBomNameDefinition.d(1.0);
+			rowBomNameDefinition.SetSwitchValue(1.0);
 			global::Hosting.ElementReferenceProperty rowBomNameProperty = rowBomNameDefinition;
 			global::Hosting.ElementReferenceProperty rowBomGroupNameDefinition = new global::Hosting.ElementReferenceProperty("ReservationsBOMGroupName", typeof(global::App.Inventory.BillOfMaterialsGroupElement))
 			{
@@ -503,9 +503,9 @@ namespace Steps2
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((global::Properties2.PropertyDefinition)rowBomGroupNameDefinition).ejg = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
+			((global::Properties2.PropertyDefinition)rowBomGroupNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
 			rowBomGroupNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
-			rowBomGroupNameDefinition.d(3.0);
+			rowBomGroupNameDefinition.SetSwitchValue(3.0);
 			global::Hosting.ElementReferenceProperty rowBomGroupNameProperty = rowBomGroupNameDefinition;
 			global::Storage.ExpressionProperty rowMaterialQuantityDefinition = new global::Storage.ExpressionProperty("ReservationsMaterialQuantity")
 			{
@@ -514,9 +514,9 @@ namespace Steps2
 				CategoryName = global::Localization.ResourceStrings.cs(),
 				DefaultString = "1.0"
 			};
-			((global::Properties2.PropertyDefinition)rowMaterialQuantityDefinition).ejg = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
+			((global::Properties2.PropertyDefinition)rowMaterialQuantityDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
 			rowMaterialQuantityDefinition.SwitchNumericCondition = (SwitchNumericConditions)1;
-			((global::Properties2.PropertyDefinition)rowMaterialQuantityDefinition).d(0.0);
+			((global::Properties2.PropertyDefinition)rowMaterialQuantityDefinition).SetSwitchValue(0.0);
 			global::Storage.ExpressionProperty rowMaterialQuantityProperty = rowMaterialQuantityDefinition;
 			global::Storage.ExpressionProperty rowMaterialLotIdDefinition = new global::Storage.ExpressionProperty("ReservationsMaterialLotID")
 			{
@@ -526,9 +526,9 @@ namespace Steps2
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((global::Properties2.PropertyDefinition)rowMaterialLotIdDefinition).ejg = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
+			((global::Properties2.PropertyDefinition)rowMaterialLotIdDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
 			rowMaterialLotIdDefinition.SwitchNumericCondition = (SwitchNumericConditions)1;
-			((global::Properties2.PropertyDefinition)rowMaterialLotIdDefinition).d(0.0);
+			((global::Properties2.PropertyDefinition)rowMaterialLotIdDefinition).SetSwitchValue(0.0);
 			global::Storage.ExpressionProperty rowMaterialLotIdProperty = rowMaterialLotIdDefinition;
 			// Row properties are added in the same order as the top-level ones, and that order is
 			// the display order in each row.

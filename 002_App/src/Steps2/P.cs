@@ -23,7 +23,7 @@ namespace Steps2
 {
 	// --- SUBSCRIBE ---
 	[global::Dorvetec.Containers.StepCategory("Regular")]
-	internal class SubscribeStep : SingletonStepDefinition<SubscribeStep>
+	internal class SubscribeStep : Definitions.SingletonStepDefinition<SubscribeStep>
 	{
 		public SubscribeStep(ServiceContainer services) : base("Subscribe", services)
 		{
@@ -96,15 +96,15 @@ namespace Steps2
 	/// Runtime side of the Subscribe step. It registers event-to-process triggers from one optional
 	/// top-level entry plus any number of repeat rows.
 	/// </summary>
-	internal class SubscribeStepInstance : SeededDefinitionBase<SubscribeStep>
+	internal class SubscribeStepInstance : Definitions.SeededDefinitionBase<SubscribeStep>
 	{
-		private EventDefinition eventName;
+		private LogExpressions.EventDefinition eventName;
 
 		private NumericExpression eventCondition;
 
 		private ElementPropertyInstance processName;
 
-		private RepeatGroup events;
+		private Tables.RepeatGroup events;
 
 		public SubscribeStepInstance(string name, ServiceContainer typeForThis)
 			: base(name, typeForThis)
@@ -115,17 +115,17 @@ namespace Steps2
 		{
 			// Properties are found by the same names given in the SubscribeStep constructor. If a
 			// name or type does not match, the "as" cast leaves the field null.
-			SetEventNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "EventName", FactoryFlag.Flag0) as EventDefinition);
+			SetEventNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "EventName", FactoryFlag.Flag0) as LogExpressions.EventDefinition);
 			SetEventConditionInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "EventCondition", FactoryFlag.Flag0) as NumericExpression);
 			SetProcessNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "ProcessName", FactoryFlag.Flag0) as ElementPropertyInstance);
 			SetEventsInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "Events", FactoryFlag.Flag0) as RepeatGroup);
 			base.BindToPropertyInstances();
 		}
-		public EventDefinition GetEventNameInstance()
+		public LogExpressions.EventDefinition GetEventNameInstance()
 		{
 			return eventName;
 		}
-		private void SetEventNameInstance(EventDefinition value)
+		private void SetEventNameInstance(LogExpressions.EventDefinition value)
 		{
 			eventName = value;
 		}
@@ -145,15 +145,15 @@ namespace Steps2
 		{
 			processName = value;
 		}
-		public RepeatGroup GetEventsInstance()
+		public Tables.RepeatGroup GetEventsInstance()
 		{
 			return events;
 		}
-		private void SetEventsInstance(RepeatGroup value)
+		private void SetEventsInstance(Tables.RepeatGroup value)
 		{
 			events = value;
 		}
-		public override void Execute(TokenRunSpace2 token)
+		public override void Execute(Definitions.TokenRunSpace2 token)
 		{
 			// The single top-level subscription is added first, then one subscription for each
 			// Events row.
@@ -167,19 +167,19 @@ namespace Steps2
 				using ResolutionScope scope = GetEventsInstance().A(i, token, token.ParentRunSpace, null, StatisticsOption.Option0);
 				// Handle indices 0, 1 and 2 follow the order of the Definitions.Add calls for
 				// Events in SubscribeStep. Reordering either side breaks the mapping.
-				AddSubscription(token, scope.CreateHandle<EventDefinition>(0), scope.CreateHandle<NumericExpression>(1), scope.CreateHandle<ElementPropertyInstance>(2), rowReference, i);
+				AddSubscription(token, scope.CreateHandle<LogExpressions.EventDefinition>(0), scope.CreateHandle<NumericExpression>(1), scope.CreateHandle<ElementPropertyInstance>(2), rowReference, i);
 			}
 			// The token leaves by the primary exit right away; subscribing never holds it.
-			PrimaryExit.A(token, suspendForExecuteComplete: false);
+			PrimaryExit.Execute(token, suspendForExecuteComplete: false);
 		}
-		private void AddSubscription(TokenRunSpace2 token, EventDefinition eventNameProperty, NumericExpression eventConditionProperty, ElementPropertyInstance processNameProperty)
+		private void AddSubscription(Definitions.TokenRunSpace2 token, LogExpressions.EventDefinition eventNameProperty, NumericExpression eventConditionProperty, ElementPropertyInstance processNameProperty)
 		{
 			// A subscription built from the single top-level properties has no table row, so it
 			// carries ItemReference.Empty and index -1. The repeat rows pass a real row reference
 			// and their own index instead.
-			AddSubscription(token, new ElementHandle<EventDefinition>(eventNameProperty), new ElementHandle<NumericExpression>(eventConditionProperty), new ElementHandle<ElementPropertyInstance>(processNameProperty), ItemReference.Empty, -1);
+			AddSubscription(token, new ElementHandle<LogExpressions.EventDefinition>(eventNameProperty), new ElementHandle<NumericExpression>(eventConditionProperty), new ElementHandle<ElementPropertyInstance>(processNameProperty), ItemReference.Empty, -1);
 		}
-		private void AddSubscription(TokenRunSpace2 token, ElementHandle<EventDefinition> eventNamePropertyInstance, ElementHandle<NumericExpression> eventConditionPropertyInstance, ElementHandle<ElementPropertyInstance> processNamePropertyInstance, ItemReference rowReference, int index)
+		private void AddSubscription(Definitions.TokenRunSpace2 token, ElementHandle<LogExpressions.EventDefinition> eventNamePropertyInstance, ElementHandle<NumericExpression> eventConditionPropertyInstance, ElementHandle<ElementPropertyInstance> processNamePropertyInstance, ItemReference rowReference, int index)
 		{
 			// Both the event source and the process are resolved per row index. If either one is
 			// missing, no subscription is added and no error is reported.
@@ -226,7 +226,7 @@ namespace Steps2
 
 	// --- SUSPEND ---
 	[global::Dorvetec.Containers.StepCategory("Regular", typeof(ResumeStep))]
-	internal class SuspendStep : SingletonStepDefinition<SuspendStep>
+	internal class SuspendStep : Definitions.SingletonStepDefinition<SuspendStep>
 	{
 		public SuspendStep(ServiceContainer services)
 			: base("Suspend", services)
@@ -245,9 +245,9 @@ namespace Steps2
 				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false
 			};
 			((PropertyDefinition)processNamePropertyDefinition).A(default(PropertyValueListFilterType));
-			((PropertyDefinition)processNamePropertyDefinition).ejg = suspendTypePropertyDefinition;
+			((PropertyDefinition)processNamePropertyDefinition).SwitchProperty = suspendTypePropertyDefinition;
 			processNamePropertyDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			processNamePropertyDefinition.d(0d);
+			processNamePropertyDefinition.SetSwitchValue(0d);
 			processNamePropertyDefinition.allowProcessInputArguments = false;
 			processNamePropertyDefinition.allowProcessReturnValues = false;
 			ExpressionProperty tokenMatchConditionPropertyInstance = new("TokenMatchCondition")
@@ -255,17 +255,17 @@ namespace Steps2
 				DisplayName = ResourceStrings.SuspendTokenMatchConditionDisplayName(), Description = ResourceStrings.SuspendTokenMatchConditionDescription(),
 				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false, SupportForeignStates = true
 			};
-			((PropertyDefinition)tokenMatchConditionPropertyInstance).ejg = suspendTypePropertyDefinition;
+			((PropertyDefinition)tokenMatchConditionPropertyInstance).SwitchProperty = suspendTypePropertyDefinition;
 			tokenMatchConditionPropertyInstance.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			((PropertyDefinition)tokenMatchConditionPropertyInstance).d(0d);
+			((PropertyDefinition)tokenMatchConditionPropertyInstance).SetSwitchValue(0d);
 			EnumProperty objectTypePropertyDefinition = new("ObjectType", typeof(global::Dorvetec.DorvetecEnums.SuspendResumeObjectType))
 			{
 				DisplayName = ResourceStrings.SuspendObjectTypeDisplayName(), Description = ResourceStrings.SuspendObjectTypeDescription(),
 				CategoryName = ResourceStrings.cs(), DefaultString = SuspendResumeObjectType.AssociatedObject.ToString()
 			};
-			((PropertyDefinition)objectTypePropertyDefinition).ejg = suspendTypePropertyDefinition;
+			((PropertyDefinition)objectTypePropertyDefinition).SwitchProperty = suspendTypePropertyDefinition;
 			objectTypePropertyDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			((PropertyDefinition)objectTypePropertyDefinition).d(1d);
+			((PropertyDefinition)objectTypePropertyDefinition).SetSwitchValue(1d);
 			// Object is linked to ObjectType rather than to SuspendType. It therefore depends on
 			// the chosen object type.
 			ElementReferenceProperty objectPropertyInstance = new("Object")
@@ -273,24 +273,24 @@ namespace Steps2
 				DisplayName = ResourceStrings.SuspendObjectDisplayName(), Description = ResourceStrings.SuspendObjectDescription(),
 				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false
 			};
-			((PropertyDefinition)objectPropertyInstance).ejg = objectTypePropertyDefinition;
-			((PropertyDefinition)objectPropertyInstance).d(2d);
+			((PropertyDefinition)objectPropertyInstance).SwitchProperty = objectTypePropertyDefinition;
+			((PropertyDefinition)objectPropertyInstance).SetSwitchValue(2d);
 			ElementReferenceProperty flowRegulatorNamePropertyInstance = new("FlowRegulatorName", typeof(RegulatorElement2))
 			{
 				DisplayName = ResourceStrings.SuspendFlowRegulatorNameDisplayName(), Description = ResourceStrings.SuspendFlowRegulatorNameDescription(),
 				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false
 			};
-			((PropertyDefinition)flowRegulatorNamePropertyInstance).ejg = suspendTypePropertyDefinition;
+			((PropertyDefinition)flowRegulatorNamePropertyInstance).SwitchProperty = suspendTypePropertyDefinition;
 			flowRegulatorNamePropertyInstance.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			flowRegulatorNamePropertyInstance.d(2d);
+			flowRegulatorNamePropertyInstance.SetSwitchValue(2d);
 			ElementReferenceProperty batchLogicNamePropertyInstance = new("BatchLogicName", typeof(QueueBlockElement))
 			{
 				DisplayName = ResourceStrings.SuspendBatchLogicNameDisplayName(), Description = ResourceStrings.SuspendBatchLogicNameDescription(),
 				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false
 			};
-			((PropertyDefinition)batchLogicNamePropertyInstance).ejg = suspendTypePropertyDefinition;
+			((PropertyDefinition)batchLogicNamePropertyInstance).SwitchProperty = suspendTypePropertyDefinition;
 			batchLogicNamePropertyInstance.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			batchLogicNamePropertyInstance.d(3d);
+			batchLogicNamePropertyInstance.SetSwitchValue(3d);
 			RepeatingPropertyDefinition suspendActions = new("SuspendActions", this)
 			{
 				DisplayName = ResourceStrings.SuspendSuspendActionsDisplayName(), Description = ResourceStrings.SuspendSuspendActionsDescription(), CategoryName = ResourceStrings.cs(), RequiredValue = false
@@ -317,9 +317,9 @@ namespace Steps2
 				DisplayName = ResourceStrings.SuspendProcessNameDisplayName(), Description = ResourceStrings.SuspendProcessNameDescription(), CategoryName = ResourceStrings.cs(),
 				DefaultString = string.Empty, RequiredValue = false
 			};
-			((PropertyDefinition)suspendActionsProcessName).ejg = suspendActionsSuspendType;
+			((PropertyDefinition)suspendActionsProcessName).SwitchProperty = suspendActionsSuspendType;
 			suspendActionsProcessName.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			suspendActionsProcessName.d(0d);
+			suspendActionsProcessName.SetSwitchValue(0d);
 			((PropertyDefinition)suspendActionsProcessName).A(default(PropertyValueListFilterType));
 			suspendActionsProcessName.allowProcessInputArguments = false;
 			suspendActionsProcessName.allowProcessReturnValues = false;
@@ -328,40 +328,40 @@ namespace Steps2
 				DisplayName = ResourceStrings.SuspendTokenMatchConditionDisplayName(), Description = ResourceStrings.SuspendTokenMatchConditionDescription(), CategoryName = ResourceStrings.cs(),
 				DefaultString = string.Empty, RequiredValue = false, SupportForeignStates = true
 			};
-			((PropertyDefinition)suspendActionsTokenMatchCondition).ejg = suspendActionsSuspendType;
+			((PropertyDefinition)suspendActionsTokenMatchCondition).SwitchProperty = suspendActionsSuspendType;
 			suspendActionsTokenMatchCondition.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			((PropertyDefinition)suspendActionsTokenMatchCondition).d(0d);
+			((PropertyDefinition)suspendActionsTokenMatchCondition).SetSwitchValue(0d);
 			EnumProperty suspendActionsObjectType = new("SuspendActionsObjectType", typeof(global::Dorvetec.DorvetecEnums.SuspendResumeObjectType))
 			{
 				DisplayName = ResourceStrings.SuspendObjectTypeDisplayName(), Description = ResourceStrings.SuspendObjectTypeDescription(), CategoryName = ResourceStrings.cs(),
 				DefaultString = SuspendResumeObjectType.AssociatedObject.ToString()
 			};
-			((PropertyDefinition)suspendActionsObjectType).ejg = suspendActionsSuspendType;
+			((PropertyDefinition)suspendActionsObjectType).SwitchProperty = suspendActionsSuspendType;
 			suspendActionsObjectType.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			((PropertyDefinition)suspendActionsObjectType).d(1d);
+			((PropertyDefinition)suspendActionsObjectType).SetSwitchValue(1d);
 			ElementReferenceProperty suspendActionsObject = new("SuspendActionsObject")
 			{
 				DisplayName = ResourceStrings.SuspendObjectDisplayName(), Description = ResourceStrings.SuspendObjectDescription(), CategoryName = ResourceStrings.cs(),
 				DefaultString = string.Empty, RequiredValue = false
 			};
-			((PropertyDefinition)suspendActionsObject).ejg = suspendActionsObjectType;
-			suspendActionsObject.d(2d);
+			((PropertyDefinition)suspendActionsObject).SwitchProperty = suspendActionsObjectType;
+			suspendActionsObject.SetSwitchValue(2d);
 			ElementReferenceProperty suspendActionsFlowRegulatorName = new("SuspendActionsFlowRegulatorName", typeof(RegulatorElement2))
 			{
 				DisplayName = ResourceStrings.SuspendFlowRegulatorNameDisplayName(), Description = ResourceStrings.SuspendFlowRegulatorNameDescription(), CategoryName = ResourceStrings.cs(),
 				DefaultString = string.Empty, RequiredValue = false
 			};
-			((PropertyDefinition)suspendActionsFlowRegulatorName).ejg = suspendActionsSuspendType;
+			((PropertyDefinition)suspendActionsFlowRegulatorName).SwitchProperty = suspendActionsSuspendType;
 			suspendActionsFlowRegulatorName.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			suspendActionsFlowRegulatorName.d(2d);
+			suspendActionsFlowRegulatorName.SetSwitchValue(2d);
 			ElementReferenceProperty suspendActionsBatchLogicName = new("SuspendActionsBatchLogicName", typeof(QueueBlockElement))
 			{
 				DisplayName = ResourceStrings.SuspendBatchLogicNameDisplayName(), Description = ResourceStrings.SuspendBatchLogicNameDescription(), CategoryName = ResourceStrings.cs(),
 				DefaultString = string.Empty, RequiredValue = false
 			};
-			((PropertyDefinition)suspendActionsBatchLogicName).ejg = suspendActionsSuspendType;
+			((PropertyDefinition)suspendActionsBatchLogicName).SwitchProperty = suspendActionsSuspendType;
 			suspendActionsBatchLogicName.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			suspendActionsBatchLogicName.d(3d);
+			suspendActionsBatchLogicName.SetSwitchValue(3d);
 			// Only the repeat rows have a skip condition; there is no top-level equivalent.
 			ExpressionProperty suspendActionsSkipSuspendCondition = new("SuspendActionsSkipSuspendCondition")
 			{
@@ -395,7 +395,7 @@ namespace Steps2
 	/// Runtime side of the Suspend step. It applies one top-level suspend action, then each
 	/// SuspendActions row in order.
 	/// </summary>
-	internal class SuspendStepInstance : SeededDefinitionBase<SuspendStep>
+	internal class SuspendStepInstance : Definitions.SeededDefinitionBase<SuspendStep>
 	{
 		private EnumGridProperty suspendType;
 
@@ -411,7 +411,7 @@ namespace Steps2
 
 		private ElementPropertyInstance batchLogicName;
 
-		private RepeatGroup suspendActions;
+		private Tables.RepeatGroup suspendActions;
 
 		public SuspendStepInstance(string name, ServiceContainer typeForThis)
 			: base(name, typeForThis)
@@ -488,11 +488,11 @@ namespace Steps2
 		{
 			batchLogicName = value;
 		}
-		public RepeatGroup GetSuspendActionsInstance()
+		public Tables.RepeatGroup GetSuspendActionsInstance()
 		{
 			return suspendActions;
 		}
-		private void SetSuspendActionsInstance(RepeatGroup value)
+		private void SetSuspendActionsInstance(Tables.RepeatGroup value)
 		{
 			suspendActions = value;
 		}
@@ -500,7 +500,7 @@ namespace Steps2
 		{
 			// Files saved with a format number below 56 may still hold the older suspend type
 			// names. Those names are split here into the Objects type plus an object type.
-			if (context.L() < 56)
+			if (context.GetFileVersion() < 56)
 			{
 				try
 				{
@@ -527,7 +527,7 @@ namespace Steps2
 			// The base upgrade always runs, whether or not the local mapping applied or threw.
 			base.DoVersionUpgrade(context);
 		}
-		public override void Execute(TokenRunSpace2 token)
+		public override void Execute(Definitions.TokenRunSpace2 token)
 		{
 			// The top-level settings never have a skip condition, so an empty handle is passed and
 			// that check is never true here. Index -1 marks this call as not coming from a repeat
@@ -546,9 +546,9 @@ namespace Steps2
 			}
 			// Suspending never blocks the executing token. It always continues through the primary
 			// exit after every action has been applied.
-			PrimaryExit.A(token, suspendForExecuteComplete: false);
+			PrimaryExit.Execute(token, suspendForExecuteComplete: false);
 		}
-		private void ExecuteSuspend(TokenRunSpace2 token, ElementHandle<EnumGridProperty> suspendTypePropertyInstance, ElementHandle<ElementPropertyInstance> processNamePropertyInstance, ElementHandle<NumericExpression> tokenMatchConditionPropertyInstance, ElementHandle<EnumGridProperty> objectTypePropertyInstance, ElementHandle<ElementPropertyInstance> objectPropertyInstance, ElementHandle<ElementPropertyInstance> flowRegulatorNamePropertyInstance, ElementHandle<ElementPropertyInstance> batchLogicNamePropertyInstance, ElementHandle<NumericExpression> skipSuspendConditionPropertyInstance, int index)
+		private void ExecuteSuspend(Definitions.TokenRunSpace2 token, ElementHandle<EnumGridProperty> suspendTypePropertyInstance, ElementHandle<ElementPropertyInstance> processNamePropertyInstance, ElementHandle<NumericExpression> tokenMatchConditionPropertyInstance, ElementHandle<EnumGridProperty> objectTypePropertyInstance, ElementHandle<ElementPropertyInstance> objectPropertyInstance, ElementHandle<ElementPropertyInstance> flowRegulatorNamePropertyInstance, ElementHandle<ElementPropertyInstance> batchLogicNamePropertyInstance, ElementHandle<NumericExpression> skipSuspendConditionPropertyInstance, int index)
 		{
 			// Only repeat rows can be skipped. A row is left out when its skip condition resolves
 			// above zero, so 0 or a negative value still suspends.

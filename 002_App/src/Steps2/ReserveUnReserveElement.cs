@@ -37,7 +37,7 @@ namespace Steps2
         private ElementPropertyInstance bomGroupName;
         private NumericExpression materialQuantity;
         private NumericExpression materialLotId;
-        private RepeatGroup reservations;
+        private Tables.RepeatGroup reservations;
 
         public ReserveUnReserveElement(string name, ServiceContainer services)
             : base(name, services)
@@ -197,12 +197,12 @@ namespace Steps2
             this.materialLotId = value;
         }
 
-        public RepeatGroup GetReservations()
+        public Tables.RepeatGroup GetReservations()
         {
             return this.reservations;
         }
 
-        private void SetReservations(RepeatGroup value)
+        private void SetReservations(Tables.RepeatGroup value)
         {
             this.reservations = value;
         }
@@ -248,7 +248,7 @@ namespace Steps2
         /// </summary>
         public override PropertyInstance GetPropertyForLoad(string name, XmlReadContext context)
         {
-            if (context.L() < 209)
+            if (context.GetFileVersion() < 209)
             {
                 if (StringExtensions.IsSameIgnoreCaseAlt(name, "SiteObjectName"))
                 {

@@ -88,7 +88,7 @@ namespace Steps2
 
             // The token always leaves through the primary exit, whether or not anything was
             // recorded.
-            PrimaryExit.Proceed(executionContext, false);
+            PrimaryExit.Execute(executionContext, false);
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace Steps2
         {
             // Files saved before version 221 store the value expressions under older names, and
             // these are mapped to the current properties here.
-            if (versionChangeRecord.GetVersion() < 221)
+            if (versionChangeRecord.GetFileVersion() < 221)
             {
                 if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propertyName, "Value")) return valueExpressionPropertyInstance;
 
@@ -239,7 +239,7 @@ namespace Steps2
             // For files older than version 8, a step using TimeBetweenArrivals has its referenced
             // statistic switched to time units, so the unit check in Execute does not report an
             // error on models that loaded before.
-            if (versionChangeRecord.GetVersion() < 8)
+            if (versionChangeRecord.GetFileVersion() < 8)
             {
                 try
                 {

@@ -42,7 +42,7 @@ namespace Steps2
             // other value type the recorded value comes from the current time and the statistic's
             // last value, not from this expression.
             valueExpressionPropertyDefinition.SwitchProperty = valueTypePropertyDefinition;
-            ((Properties2.PropertyDefinition)(valueExpressionPropertyDefinition)).SetSwitchNumericValue(0d);
+            ((Properties2.PropertyDefinition)(valueExpressionPropertyDefinition)).SetSwitchValue(0d);
             // Units for the value expression are taken from the statistic picked in
             // TallyStatisticName, so the statistic property must be created before this line.
             valueExpressionPropertyDefinition.SetUnitSourceProperty(tallyStatisticNamePropertyDefinition);
@@ -105,7 +105,7 @@ namespace Steps2
             lamTalliesValueExpressionPropertyDefinition.CategoryName = basicGroup.Name;
             lamTalliesValueExpressionPropertyDefinition.DefaultString = "0.0";
             lamTalliesValueExpressionPropertyDefinition.SwitchProperty = lamTalliesValueTypePropertyDefinition;
-            ((Properties2.PropertyDefinition)(lamTalliesValueExpressionPropertyDefinition)).SetSwitchNumericValue(0d);
+            ((Properties2.PropertyDefinition)(lamTalliesValueExpressionPropertyDefinition)).SetSwitchValue(0d);
             // Each row's value expression takes its units from that row's own statistic, not from
             // the root statistic.
             lamTalliesValueExpressionPropertyDefinition.SetUnitSourceProperty(lamTalliesTallyStatisticNamePropertyDefinition);

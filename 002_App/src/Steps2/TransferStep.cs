@@ -37,7 +37,7 @@ namespace Steps2
             lapEntityPropertyPropertyDefinition.RequiredValue = false;
             // The entity object is shown only when EntityType has the numeric value 2.
             lapEntityPropertyPropertyDefinition.SwitchProperty = entityTypePropertyDefinition;
-            ((Properties2.PropertyDefinition)(lapEntityPropertyPropertyDefinition)).SetSwitchNumericValue(2d);
+            ((Properties2.PropertyDefinition)(lapEntityPropertyPropertyDefinition)).SetSwitchValue(2d);
 
             Storage.EnumProperty laFromTypePropertyDefinition = new Storage.EnumProperty("FromType", typeof(TransferFromType));
             laFromTypePropertyDefinition.DisplayName = Localization.ResourceStrings.TransferFromTypeDisplayName();
@@ -54,7 +54,7 @@ namespace Steps2
             // for every other value.
             laToTypePropertyDefinition.SwitchProperty = laFromTypePropertyDefinition;
             laToTypePropertyDefinition.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
-            ((Properties2.PropertyDefinition)(laToTypePropertyDefinition)).SetSwitchNumericValue(3d);
+            ((Properties2.PropertyDefinition)(laToTypePropertyDefinition)).SetSwitchValue(3d);
 
             Definitions.NodePropertyDefinition laNodeNamePropertyDefinition = new Definitions.NodePropertyDefinition("NodeName");
             laNodeNamePropertyDefinition.DisplayName = Localization.ResourceStrings.TransferNodeNameDisplayName();
@@ -65,7 +65,7 @@ namespace Steps2
             // one matching the chosen destination is shown. The values used are 0, 1, 2, 3, 5 and
             // 6, and the flow regulator property uses names instead.
             laNodeNamePropertyDefinition.SwitchProperty = laToTypePropertyDefinition;
-            ((Properties2.PropertyDefinition)(laNodeNamePropertyDefinition)).SetSwitchNumericValue(2d);
+            ((Properties2.PropertyDefinition)(laNodeNamePropertyDefinition)).SetSwitchValue(2d);
             laNodeNamePropertyDefinition.RequiredValue = false;
 
             ModelElements.ExternalNodeProperty laExternalNodeNamePropertyDefinition = new ModelElements.ExternalNodeProperty("ExternalNodeName");
@@ -74,7 +74,7 @@ namespace Steps2
             laExternalNodeNamePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
             laExternalNodeNamePropertyDefinition.DefaultString = string.Empty;
             laExternalNodeNamePropertyDefinition.SwitchProperty = laToTypePropertyDefinition;
-            ((Properties2.PropertyDefinition)(laExternalNodeNamePropertyDefinition)).SetSwitchNumericValue(3d);
+            ((Properties2.PropertyDefinition)(laExternalNodeNamePropertyDefinition)).SetSwitchValue(3d);
             laExternalNodeNamePropertyDefinition.RequiredValue = false;
 
             LogExpressions.ElementReferenceProperty laStationNamePropertyDefinition = new LogExpressions.ElementReferenceProperty("StationName", typeof(Definitions.StationElement));
@@ -83,7 +83,7 @@ namespace Steps2
             laStationNamePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
             laStationNamePropertyDefinition.DefaultString = string.Empty;
             laStationNamePropertyDefinition.SwitchProperty = laToTypePropertyDefinition;
-            ((Properties2.PropertyDefinition)(laStationNamePropertyDefinition)).SetSwitchNumericValue(1d);
+            ((Properties2.PropertyDefinition)(laStationNamePropertyDefinition)).SetSwitchValue(1d);
             laStationNamePropertyDefinition.RequiredValue = false;
 
             LogExpressions.ElementReferenceProperty laTransferBatchContainer = new LogExpressions.ElementReferenceProperty("ContainerName", typeof(Storage.ContainerDefinition));
@@ -92,7 +92,7 @@ namespace Steps2
             laTransferBatchContainer.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
             laTransferBatchContainer.DefaultString = string.Empty;
             laTransferBatchContainer.SwitchProperty = laToTypePropertyDefinition;
-            ((Properties2.PropertyDefinition)(laTransferBatchContainer)).SetSwitchNumericValue(6d);
+            ((Properties2.PropertyDefinition)(laTransferBatchContainer)).SetSwitchValue(6d);
             laTransferBatchContainer.RequiredValue = false;
 
             ModelElements.ObjectReferenceProperty laFacilityPropertyDefinition = new ModelElements.ObjectReferenceProperty("FacilityName");
@@ -101,7 +101,7 @@ namespace Steps2
             laFacilityPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
             laFacilityPropertyDefinition.DefaultString = string.Empty;
             laFacilityPropertyDefinition.SwitchProperty = laToTypePropertyDefinition;
-            ((Properties2.PropertyDefinition)(laFacilityPropertyDefinition)).SetSwitchNumericValue(0d);
+            ((Properties2.PropertyDefinition)(laFacilityPropertyDefinition)).SetSwitchValue(0d);
             laFacilityPropertyDefinition.RequiredValue = false;
 
             Storage.EnumProperty laOutboundLinkPreferencePropertyDefinition = new Storage.EnumProperty("OutboundLinkPreference", typeof(LinkSelectionPreference));
@@ -112,7 +112,7 @@ namespace Steps2
             // as the member's string name.
             laOutboundLinkPreferencePropertyDefinition.DefaultString = LinkSelectionPreference.BestSLack.ToString();
             laOutboundLinkPreferencePropertyDefinition.SwitchProperty = laToTypePropertyDefinition;
-            ((Properties2.PropertyDefinition)(laOutboundLinkPreferencePropertyDefinition)).SetSwitchNumericValue(5d);
+            ((Properties2.PropertyDefinition)(laOutboundLinkPreferencePropertyDefinition)).SetSwitchValue(5d);
 
             Storage.EnumProperty laOutboundLinkRulePropertyDefinition = new Storage.EnumProperty("OutboundLinkRule", typeof(LinkSelectionRule));
             laOutboundLinkRulePropertyDefinition.DisplayName = Localization.ResourceStrings.TransferOutboundLinkRuleDisplayName();
@@ -134,7 +134,7 @@ namespace Steps2
             // Both this property and the preference depend on ToType being 5.
             laOutboundLinkPropertyDefinition.SwitchProperty = laOutboundLinkPreferencePropertyDefinition;
             laOutboundLinkPropertyDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            ((Properties2.PropertyDefinition)(laOutboundLinkPropertyDefinition)).SetSwitchNumericValue(3d);
+            ((Properties2.PropertyDefinition)(laOutboundLinkPropertyDefinition)).SetSwitchValue(3d);
             laOutboundLinkPropertyDefinition.RequiredValue = false;
 
             LogExpressions.ElementReferenceProperty laFlowRegulatorName = new LogExpressions.ElementReferenceProperty("FlowRegulatorName", typeof(Definitions.RegulatorElement2));
@@ -157,7 +157,7 @@ namespace Steps2
             laPathPlannerPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
             laPathPlannerPropertyDefinition.DefaultString = string.Empty;
             laPathPlannerPropertyDefinition.SwitchProperty = laToTypePropertyDefinition;
-            ((Properties2.PropertyDefinition)(laPathPlannerPropertyDefinition)).SetSwitchNumericValue(5d);
+            ((Properties2.PropertyDefinition)(laPathPlannerPropertyDefinition)).SetSwitchValue(5d);
             laPathPlannerPropertyDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
             laPathPlannerPropertyDefinition.RequiredValue = false;
 

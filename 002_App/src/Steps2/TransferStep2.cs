@@ -13,9 +13,11 @@ using Properties;
 using Properties2;
 using Schedules;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 using Storage;
 using Textures;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Steps2
 {
@@ -305,7 +307,7 @@ namespace Steps2
                 return;
             }
             // When no entity resolves, nothing moves and the token continues by the primary exit.
-            PrimaryExit.Proceed(token, false);
+            PrimaryExit.Execute(token, false);
         }
 
         private void ValidateEntityLocation(DorvetecEnums.TransferFromType fromType, TravelingEntity entity, TokenRunSpace2 token)
@@ -426,7 +428,7 @@ namespace Steps2
                             string message = string.Format(ResourceStrings.TraceTransferStepNetworkOnlyTravelModeFreeSpaceTransferIgnored(), entity.HierarchicalName, entity.CurrentLocationDescriptionString);
                             token.traceMethod(token, ScopeKind.Scope0, message);
                         }
-                        AlternateExit.Proceed(token, false);
+                        AlternateExit.Execute(token, false);
                         return;
                     }
                     TransferToFreeSpace(DorvetecEnums.TransferFromType.CurrentNode, token, entity);
@@ -527,7 +529,7 @@ namespace Steps2
                     string message = string.Format(ResourceStrings.TraceTransferStepIgnoringTransferToFreeSpace(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, facility.HierarchicalName);
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
-                PrimaryExit.Proceed(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
             // The entity's coordinates are kept only when its logical-location object belongs to
@@ -610,7 +612,7 @@ namespace Steps2
                                 string message = string.Format(ResourceStrings.TraceTransferStepNoParentExternalNode(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, GetExternalNodeNameProperty().GetStringValue(token, token.ParentRunSpace));
                                 token.traceMethod(token, ScopeKind.Scope0, message);
                             }
-                            AlternateExit.Proceed(token, false);
+                            AlternateExit.Execute(token, false);
                             return;
                         }
                         node = ElementResolver.ResolveSpecificElement<TransferNode>(token, GetExternalNodeNameProperty(), false, false);
@@ -623,7 +625,7 @@ namespace Steps2
             }
             if (node == null)
             {
-                PrimaryExit.Proceed(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
             TransferToNode(fromType, toType, token, entity, node);
@@ -651,12 +653,12 @@ namespace Steps2
                     message = string.Format(ResourceStrings.TraceTransferStepTransferFailedToParentExternalNode(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, node.HierarchicalName);
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             if (IsNodeBlocked(node, token, entity))
             {
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             // When leaving from the end of a link, the tail link is recorded as queued before the
@@ -685,7 +687,7 @@ namespace Steps2
             Station2 station = ElementResolver.ResolveSpecificElement<Station2>(token, GetStationNameProperty(), false, false);
             if (station == null)
             {
-                PrimaryExit.Proceed(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
             // A balking entity is not moved. The wait action is applied and the station's pending
@@ -721,7 +723,7 @@ namespace Steps2
             if (IsStationBlocked(station, token, entity))
             {
                 station.CompleteTransferIn(entity);
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             ExitCurrentLocation(fromType, entity, token);
@@ -734,7 +736,7 @@ namespace Steps2
             ContainerRunSpace container = ElementResolver.ResolveSpecificElement<ContainerRunSpace>(token, GetContainerNameProperty(), false, false);
             if (container == null)
             {
-                PrimaryExit.Proceed(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
             if (container.ParentRunSpace != null && container.ParentRunSpace.IsAgentPopulationStaticParent)
@@ -749,7 +751,7 @@ namespace Steps2
             {
                 if (IsContainerBlocked(container, token, entity))
                 {
-                    AlternateExit.Proceed(token, false);
+                    AlternateExit.Execute(token, false);
                     return;
                 }
             }
@@ -780,7 +782,7 @@ namespace Steps2
                     string message = string.Format(ResourceStrings.TraceTransferStepFreeSpaceOnlyTravelModeOutboundLinkTransferIgnored(), entity.HierarchicalName, entity.CurrentLocationDescriptionString);
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             if (entity.RaiseInitialized() == null)
@@ -790,7 +792,7 @@ namespace Steps2
                     string message = string.Format(ResourceStrings.TraceTransferStepNoNetworkForOutboundLinkTransfer(), entity.HierarchicalName, entity.CurrentLocationDescriptionString);
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             RegulatorNode regulator = ElementResolver.ResolveSpecificElement<RegulatorNode>(token, GetFlowRegulatorNameProperty(), false, false);
@@ -855,7 +857,7 @@ namespace Steps2
                     {
                         if (criteria.SpecificLink == null)
                         {
-                            PrimaryExit.Proceed(token, false);
+                            PrimaryExit.Execute(token, false);
                             return;
                         }
                         ErrorReporter.ReportPropertyError(token, GetOutboundLinkNameProperty(), string.Format(ResourceStrings.ErrorTransferStepSpecificOutboundLinkNotFound(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, criteria.SpecificLink.HierarchicalName, entity.RaiseInitialized().HierarchicalName));
@@ -868,7 +870,7 @@ namespace Steps2
                         message = string.Format(ResourceStrings.TraceTransferStepTransferFailedFromNodeToOutboundLink(), entity.HierarchicalName, entity.CurrentLocationDescriptionString);
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
-                    AlternateExit.Proceed(token, false);
+                    AlternateExit.Execute(token, false);
                     return;
                 }
                 if (regulator == null)
@@ -891,7 +893,7 @@ namespace Steps2
             TransferNode node = entity.CurrentNode == link.StartNode() ? link.EndNode() : link.StartNode();
             if (IsNodeBlocked(node, token, entity))
             {
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             // The node may take the token first. The link is offered the token only when the node
@@ -922,7 +924,7 @@ namespace Steps2
                     string message = string.Format(ResourceStrings.TraceTransferStepNodeHasNoAssociatedObject(), entity.HierarchicalName, entity.CurrentLocationDescriptionString);
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             // A balking entity is handled as in a station transfer: the token is released by its
@@ -955,7 +957,7 @@ namespace Steps2
                     message = string.Format(ResourceStrings.TraceTransferStepTransferFailedIntoNodeAssociatedObject(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, associatedObject.HierarchicalName);
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             regulator = ElementResolver.ResolveSpecificElement<RegulatorNode>(token, GetFlowRegulatorNameProperty(), false, false);
@@ -968,7 +970,7 @@ namespace Steps2
                     station = entity.CurrentNode.IsLogResourceUsage().GetProcessStation();
                     station.CompleteTransferIn(entity);
                 }
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             // If the associated object takes the token, the entity stays at the node in this call.
@@ -1037,7 +1039,7 @@ namespace Steps2
             // is checked for every entity in the regulator path.
             if (entity.IsTracked() && IsLinkWithoutCapacity(null, link, token, entity))
             {
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             // Turning back onto the link just travelled counts as reversing only on bidirectional
@@ -1067,7 +1069,7 @@ namespace Steps2
                 // On failure the ridden flag is cleared, so an attempt that was refused does not
                 // leave the entity marked as reversing.
                 entity.SetRidden(false);
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             if (((FixedObjectRunSpace)link).AddToken(token))
@@ -1083,7 +1085,7 @@ namespace Steps2
         {
             if (IsLinkWithoutCapacity(regulator, link, token, entity))
             {
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             if (IsLinkBlocked(link, token, entity))
@@ -1091,7 +1093,7 @@ namespace Steps2
                 // This path never sets the ridden flag, but it is still cleared on failure so the
                 // state matches the non-regulator path.
                 entity.SetRidden(false);
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             if (((FixedObjectRunSpace)link).AddToken(token))
@@ -1112,7 +1114,7 @@ namespace Steps2
                     string message = string.Format(ResourceStrings.TraceTransferStepNoOutboundLinksForSplitFlow(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, entity.RaiseInitialized().HierarchicalName);
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
-                AlternateExit.Proceed(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             // Every split link must have capacity. One link without capacity fails the whole
@@ -1121,7 +1123,7 @@ namespace Steps2
             {
                 if (IsLinkWithoutCapacity(regulator, weightedLink.Link, token, entity))
                 {
-                    AlternateExit.Proceed(token, false);
+                    AlternateExit.Execute(token, false);
                     return;
                 }
             }

@@ -36,8 +36,8 @@ namespace Steps2
 
             // The TableNames list depends on the TableType choice. The numeric argument here and
             // on ObjectOrElement is passed as it stands.
-            tableNamesProperty.ejg = tableTypeProperty;
-            tableNamesProperty.d(1d);
+            tableNamesProperty.SwitchProperty = tableTypeProperty;
+            tableNamesProperty.SetSwitchValue(1d);
             tableNamesProperty.RequiredValue = false;
             TableDefinition2 tableNameProperty = new TableDefinition2("TableName")
             {
@@ -68,8 +68,8 @@ namespace Steps2
                 RequiredValue = false
             };
 
-            objectOrElementProperty.ejg = objectTypeProperty;
-            objectOrElementProperty.d(3d);
+            objectOrElementProperty.SwitchProperty = objectTypeProperty;
+            objectOrElementProperty.SetSwitchValue(3d);
             ExpressionProperty conditionProperty = new ExpressionProperty("UnSetRowCondition")
             {
                 DisplayName = ResourceStrings.UnSetRowUnSetRowConditionDisplayName(),

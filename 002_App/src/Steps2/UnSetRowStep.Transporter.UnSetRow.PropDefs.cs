@@ -17,11 +17,11 @@ namespace Steps2
  /// Step that removes table row references from the executing token or from a resolved object or
  /// element, for all tables or for each named table.
  /// </summary>
- internal class UnSetRowStep : SeededDefinitionBase<UnSetRowElement> 	 {
+ internal class UnSetRowStep : Definitions.SeededDefinitionBase<UnSetRowElement> 	 {
   private EnumGridProperty tableType;
-  private RepeatGroup tableNames;
+  private Tables.RepeatGroup tableNames;
   private EnumGridProperty objectType;
-  private ElementPropertyInstance objectOrElement;
+  private LogExpressions.ElementPropertyInstance objectOrElement;
   private NumericExpression unSetRowCondition;
   public UnSetRowStep(string y, ServiceContainer z) : base(y, z) 
   {
@@ -46,7 +46,7 @@ namespace Steps2
    return tableType;
   }
 
-  public RepeatGroup TableNamesProperty()
+  public Tables.RepeatGroup TableNamesProperty()
   {
    return tableNames;
   }
@@ -56,7 +56,7 @@ namespace Steps2
    return objectType;
   }
 
-  public ElementPropertyInstance ObjectOrElementProperty()
+  public LogExpressions.ElementPropertyInstance ObjectOrElementProperty()
   {
    return objectOrElement;
   }
@@ -66,7 +66,7 @@ namespace Steps2
    return unSetRowCondition;
   }
 
-  public override void Execute(TokenRunSpace2 y)
+  public override void Execute(Definitions.TokenRunSpace2 y)
   {
    // The condition is evaluated only when it is set; a zero or negative result skips the step and
    // the token leaves by the primary exit with nothing changed.

@@ -22,7 +22,7 @@ namespace Steps2
  /// entry or through repeated Events rows.
  /// </summary>
  [c.StepCategory("Regular")]
- internal class UnSubscribeStep : SingletonStepDefinition<UnSubscribeStep> 	 {
+ internal class UnSubscribeStep : Definitions.SingletonStepDefinition<UnSubscribeStep> 	 {
   public UnSubscribeStep(ServiceContainer y) : base("UnSubscribe", y, null) 
   {
    this.SetDescription(global::Localization.ResourceStrings.StepDescriptionUnSubscribe());
@@ -37,8 +37,8 @@ namespace Steps2
    ab.CategoryName = global::Localization.ResourceStrings.cs();
    ab.DefaultString = string.Empty;
    // Links the event name to the event type selector, so the name belongs with the type selection.
-   ab.ejg = aa;
-   ab.d(1d);
+   ab.SwitchProperty = aa;
+   ab.SetSwitchValue(1d);
    ab.RequiredValue = false;
    ElementReferenceProperty ac = new ElementReferenceProperty("ProcessName", typeof(ProcessElement));
    ac.DisplayName = global::Localization.ResourceStrings.UnSubscribeProcessNameDisplayName();
@@ -64,8 +64,8 @@ namespace Steps2
    af.Description = global::Localization.ResourceStrings.UnSubscribeEventNameDescription();
    af.CategoryName = global::Localization.ResourceStrings.cs();
    af.DefaultString = string.Empty;
-   af.ejg = ae;
-   af.d(1d);
+   af.SwitchProperty = ae;
+   af.SetSwitchValue(1d);
    af.RequiredValue = false;
    ElementReferenceProperty ag = new ElementReferenceProperty("EventsProcessName", typeof(ProcessElement));
    ag.DisplayName = global::Localization.ResourceStrings.UnSubscribeProcessNameDisplayName();
@@ -94,11 +94,11 @@ namespace Steps2
  /// <summary>
  /// Runtime instance; the top-level entry is handled first, then each Events row in order.
  /// </summary>
- internal class UnSubscribeInstance : SeededDefinitionBase<UnSubscribeStep> 	 {
+ internal class UnSubscribeInstance : Definitions.SeededDefinitionBase<UnSubscribeStep> 	 {
   private EnumGridProperty eventType;
-  private EventDefinition eventName;
-  private ElementPropertyInstance processName;
-  private RepeatGroup events;
+  private LogExpressions.EventDefinition eventName;
+  private LogExpressions.ElementPropertyInstance processName;
+  private Tables.RepeatGroup events;
   public UnSubscribeInstance(string y, ServiceContainer z) : base(y, z) 
   {
   }
@@ -106,7 +106,7 @@ namespace Steps2
   protected override void BindToPropertyInstances()
   {
    this.SetEventTypeProperty(propertyGroup.A((PropertyInstance y) => y.Name == "EventType", FactoryFlag.Flag0) as EnumGridProperty);
-   this.SetEventNameProperty(propertyGroup.A((PropertyInstance y) => y.Name == "EventName", FactoryFlag.Flag0) as EventDefinition);
+   this.SetEventNameProperty(propertyGroup.A((PropertyInstance y) => y.Name == "EventName", FactoryFlag.Flag0) as LogExpressions.EventDefinition);
    this.SetProcessNameProperty(propertyGroup.A((PropertyInstance y) => y.Name == "ProcessName", FactoryFlag.Flag0) as ElementPropertyInstance);
    this.SetEventsProperty(propertyGroup.A((PropertyInstance y) => y.Name == "Events", FactoryFlag.Flag0) as RepeatGroup);
    base.BindToPropertyInstances();
@@ -122,47 +122,47 @@ namespace Steps2
    eventType = y;
   }
 
-  public EventDefinition EventNameProperty()
+  public LogExpressions.EventDefinition EventNameProperty()
   {
    return eventName;
   }
 
-  private void SetEventNameProperty(EventDefinition y)
+  private void SetEventNameProperty(LogExpressions.EventDefinition y)
   {
    eventName = y;
   }
 
-  public ElementPropertyInstance ProcessNameProperty()
+  public LogExpressions.ElementPropertyInstance ProcessNameProperty()
   {
    return processName;
   }
 
-  private void SetProcessNameProperty(ElementPropertyInstance y)
+  private void SetProcessNameProperty(LogExpressions.ElementPropertyInstance y)
   {
    processName = y;
   }
 
-  public RepeatGroup EventsProperty()
+  public Tables.RepeatGroup EventsProperty()
   {
    return events;
   }
 
-  private void SetEventsProperty(RepeatGroup y)
+  private void SetEventsProperty(Tables.RepeatGroup y)
   {
    events = y;
   }
 
-  public override void Execute(TokenRunSpace2 y)
+  public override void Execute(Definitions.TokenRunSpace2 y)
   {
    // Index -1 marks the top-level properties, as opposed to a repeat row index.
-   this.UnSubscribeEvents(y, new ElementHandle<EnumGridProperty>(this.EventTypeProperty()), new ElementHandle<EventDefinition>(this.EventNameProperty()), new ElementHandle<ElementPropertyInstance>(this.ProcessNameProperty()), -1);
+   this.UnSubscribeEvents(y, new ElementHandle<EnumGridProperty>(this.EventTypeProperty()), new ElementHandle<LogExpressions.EventDefinition>(this.EventNameProperty()), new ElementHandle<ElementPropertyInstance>(this.ProcessNameProperty()), -1);
    for (int z = this.EventsProperty().A((ExecutionContext)y, y.ParentRunSpace, null), aa = 0; aa < z; aa++)
    {
 	using (ResolutionScope ab = this.EventsProperty().A(aa, (ExecutionContext)y, y.ParentRunSpace, null, StatisticsOption.Option0))
 	{
 	 // Handle slots 0, 1 and 2 follow the order in which the row definitions were added: type,
 	 // name, process.
-	 this.UnSubscribeEvents(y, ab.CreateHandle<EnumGridProperty>(0), ab.CreateHandle<EventDefinition>(1), ab.CreateHandle<ElementPropertyInstance>(2), aa);
+	 this.UnSubscribeEvents(y, ab.CreateHandle<EnumGridProperty>(0), ab.CreateHandle<LogExpressions.EventDefinition>(1), ab.CreateHandle<ElementPropertyInstance>(2), aa);
 	}
    }
    StepCompletion.A(y, false);
@@ -172,7 +172,7 @@ namespace Steps2
   /// An unresolved process does nothing. All clears every triggering event of the process;
   /// otherwise only the resolved named event is removed, and an unresolved name is ignored.
   /// </summary>
-  private void UnSubscribeEvents(TokenRunSpace2 y, ElementHandle<EnumGridProperty> eventTypePropertyInstance, ElementHandle<EventDefinition> eventNamePropertyInstance, ElementHandle<ElementPropertyInstance> processNamePropertyInstance, int z)
+  private void UnSubscribeEvents(Definitions.TokenRunSpace2 y, ElementHandle<EnumGridProperty> eventTypePropertyInstance, ElementHandle<LogExpressions.EventDefinition> eventNamePropertyInstance, ElementHandle<LogExpressions.ElementPropertyInstance> processNamePropertyInstance, int z)
   {
    e.UnSubscribeEventType aa = (e.UnSubscribeEventType) eventTypePropertyInstance.ResolveEnum(y, y.ParentRunSpace, z);
    StepSequence ab = ElementResolver.ResolveSpecificElementByProperty<StepSequence, ElementPropertyInstance>(y, processNamePropertyInstance, z, false, false);
@@ -208,7 +208,7 @@ namespace Steps2
   /// Reports the Primary2 exit routing when the process name check passes and there are no Events
   /// rows. Runtime errors while checking are swallowed so the base routing applies.
   /// </summary>
-  protected internal override ModelStep.StaticExitRouting GetStaticExitRoutingFor(ObjectRunSpace y)
+  protected internal override Tables.ModelStep.StaticExitRouting GetStaticExitRoutingFor(ObjectRunSpace y)
   {
    try
    {

@@ -12,7 +12,7 @@ namespace Steps2
  /// Step that runs the arriving entity's on-visit process at the node that owns this step.
  /// </summary>
  [c.StepCategory("Transporter")]
- internal class VisitNodeStep : SingletonStepDefinition<VisitNodeStep> 	 {
+ internal class VisitNodeStep : Definitions.SingletonStepDefinition<VisitNodeStep> 	 {
   public VisitNodeStep(ServiceContainer y) : base("VisitNode", y, null) 
   {
    this.SetDescription(global::Localization.ResourceStrings.StepDescriptionVisitNode());
@@ -25,12 +25,12 @@ namespace Steps2
 
  }
 
- internal class VisitNodeInstance : SeededDefinitionBase<VisitNodeStep> 	 {
+ internal class VisitNodeInstance : Definitions.SeededDefinitionBase<VisitNodeStep> 	 {
   public VisitNodeInstance(string y, ServiceContainer z) : base(y, z) 
   {
   }
 
-  public override void Execute(TokenRunSpace2 y)
+  public override void Execute(Definitions.TokenRunSpace2 y)
   {
    TravelingEntity z = ElementResolver.ResolveElement<TravelingEntity>(y, ElementResolver.ObjectType.AssociatedObject, null, false, false);
    TransferNode aa = ElementResolver.ResolveElement<TransferNode>(y, ElementResolver.ObjectType.ParentObject, null, false, false);

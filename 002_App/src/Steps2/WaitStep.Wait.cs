@@ -22,7 +22,7 @@ namespace Steps2
  /// condition.
  /// </summary>
  [c.StepCategory("Common Steps")]
- internal class WaitStep : SingletonStepDefinition<WaitStep> 	 {
+ internal class WaitStep : Definitions.SingletonStepDefinition<WaitStep> 	 {
   public WaitStep(ServiceContainer y) : base("Wait", y, null) 
   {
    this.SetDescription(global::Localization.ResourceStrings.StepDescriptionWait());
@@ -88,10 +88,10 @@ namespace Steps2
 
  }
 
- internal class WaitInstance : SeededDefinitionBase<WaitStep> 	 {
-  private EventDefinition eventName;
+ internal class WaitInstance : Definitions.SeededDefinitionBase<WaitStep> 	 {
+  private LogExpressions.EventDefinition eventName;
   private NumericExpression eventCondition;
-  private RepeatGroup events;
+  private Tables.RepeatGroup events;
   private EnumGridProperty tokenWaitAction;
   public WaitInstance(string y, ServiceContainer z) : base(y, z) 
   {
@@ -99,19 +99,19 @@ namespace Steps2
 
   protected override void BindToPropertyInstances()
   {
-   this.SetEventNameProperty(propertyGroup.A((PropertyInstance y) => y.Name == "EventName", FactoryFlag.Flag0) as EventDefinition);
+   this.SetEventNameProperty(propertyGroup.A((PropertyInstance y) => y.Name == "EventName", FactoryFlag.Flag0) as LogExpressions.EventDefinition);
    this.SetEventConditionProperty(propertyGroup.A((PropertyInstance y) => y.Name == "EventCondition", FactoryFlag.Flag0) as NumericExpression);
    this.SetEventsProperty(propertyGroup.A((PropertyInstance y) => y.Name == "Events", FactoryFlag.Flag0) as RepeatGroup);
    this.SetTokenWaitActionProperty(propertyGroup.A((PropertyInstance y) => y.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty);
    base.BindToPropertyInstances();
   }
 
-  public EventDefinition EventNameProperty()
+  public LogExpressions.EventDefinition EventNameProperty()
   {
    return eventName;
   }
 
-  private void SetEventNameProperty(EventDefinition y)
+  private void SetEventNameProperty(LogExpressions.EventDefinition y)
   {
    eventName = y;
   }
@@ -126,12 +126,12 @@ namespace Steps2
    eventCondition = y;
   }
 
-  public RepeatGroup EventsProperty()
+  public Tables.RepeatGroup EventsProperty()
   {
    return events;
   }
 
-  private void SetEventsProperty(RepeatGroup y)
+  private void SetEventsProperty(Tables.RepeatGroup y)
   {
    events = y;
   }
@@ -155,10 +155,10 @@ namespace Steps2
   /// Subscriptions are taken from the run context's pool; the token stays in the step until the
   /// subscription releases it through the primary exit.
   /// </summary>
-  public override void Execute(TokenRunSpace2 y)
+  public override void Execute(Definitions.TokenRunSpace2 y)
   {
    WaitSubscription z = ((ElementRunSpace) y).GetRunContext().aM().Acquire(y, (e.WaitTokenWaitAction) this.TokenWaitActionProperty().GetEnumValue(y, y.ParentRunSpace));
-   z.Subscribe(new ElementHandle<EventDefinition>(this.EventNameProperty()), new ElementHandle<NumericExpression>(this.EventConditionProperty()));
+   z.Subscribe(new ElementHandle<LogExpressions.EventDefinition>(this.EventNameProperty()), new ElementHandle<NumericExpression>(this.EventConditionProperty()));
    int aa = this.EventsProperty().A((ExecutionContext)y, y.ParentRunSpace, null);
    // The assignment target is resolved once and shared by every row subscription.
    if (aa > 0)
@@ -168,7 +168,7 @@ namespace Steps2
 	{
 	 using (ResolutionScope ad = this.EventsProperty().A(ac, (ExecutionContext)y, y.ParentRunSpace, null, StatisticsOption.Option0))
 	 {
-	  ElementHandle<EventDefinition> ae = ad.CreateHandle<EventDefinition>(0);
+	  ElementHandle<LogExpressions.EventDefinition> ae = ad.CreateHandle<LogExpressions.EventDefinition>(0);
 	  ElementHandle<NumericExpression> af = ad.CreateHandle<NumericExpression>(1);
 	  z.SubscribeEvent(ae, af, ab, ac);
 	 }
@@ -189,7 +189,7 @@ namespace Steps2
    }
   }
 
-  public override PropertyInstance GetPropertyForLoad(string y, XmlReadContext z)
+  public override Properties2.PropertyInstance GetPropertyForLoad(string y, XmlReadContext z)
   {
    // Files older than version 47 stored the condition under the name ReleaseCondition, which is
    // mapped to EventCondition here.
@@ -200,7 +200,7 @@ namespace Steps2
    return base.GetPropertyForLoad(y, z);
   }
 
-  protected internal override ModelStep.StaticExitRouting GetStaticExitRoutingFor(ObjectRunSpace y)
+  protected internal override Tables.ModelStep.StaticExitRouting GetStaticExitRoutingFor(ObjectRunSpace y)
   {
    try
    {

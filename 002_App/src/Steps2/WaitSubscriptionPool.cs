@@ -17,7 +17,7 @@ namespace Steps2
  /// </summary>
  internal class WaitSubscription : IDisposable
  {
-  private TokenRunSpace2 token;
+  private Definitions.TokenRunSpace2 token;
   private e.WaitTokenWaitAction waitAction;
   private readonly Scheduling.ReadOnlyListView<ScheduledEvent> subscriptionsView;
   private readonly System.Collections.Generic.List<ScheduledEvent> subscriptions = new System.Collections.Generic.List<ScheduledEvent>();
@@ -40,7 +40,7 @@ namespace Steps2
   /// the others watch initialization. In either case the wait ends only if the token is still
   /// blocked.
   /// </summary>
-  internal void Begin(TokenRunSpace2 y, e.WaitTokenWaitAction z)
+  internal void Begin(Definitions.TokenRunSpace2 y, e.WaitTokenWaitAction z)
   {
    this.SetToken(y);
    this.SetWaitAction(z);
@@ -65,12 +65,12 @@ namespace Steps2
    }
   }
 
-  public TokenRunSpace2 Token()
+  public Definitions.TokenRunSpace2 Token()
   {
    return token;
   }
 
-  private void SetToken(TokenRunSpace2 y)
+  private void SetToken(Definitions.TokenRunSpace2 y)
   {
    token = y;
   }
@@ -85,12 +85,12 @@ namespace Steps2
    waitAction = y;
   }
 
-  public void Subscribe(ElementHandle<EventDefinition> eventNamePropertyInstance, ElementHandle<NumericExpression> eventConditionPropertyInstance)
+  public void Subscribe(ElementHandle<LogExpressions.EventDefinition> eventNamePropertyInstance, ElementHandle<NumericExpression> eventConditionPropertyInstance)
   {
    this.SubscribeEvent(eventNamePropertyInstance, eventConditionPropertyInstance, Descriptors.ItemReference.Empty, -1);
   }
 
-  public void SubscribeEvent(ElementHandle<EventDefinition> eventNamePropertyInstance, ElementHandle<NumericExpression> eventConditionPropertyInstance, Descriptors.ItemReference y, int z)
+  public void SubscribeEvent(ElementHandle<LogExpressions.EventDefinition> eventNamePropertyInstance, ElementHandle<NumericExpression> eventConditionPropertyInstance, Descriptors.ItemReference y, int z)
   {
    EventSource aa = ElementResolver.ResolveChangeoverMatrixByProperty(this.Token(), eventNamePropertyInstance, z);
    if (aa != null)
@@ -133,7 +133,7 @@ namespace Steps2
 	}
 	// The token leaves by the primary exit before Dispose returns the object to the pool, which
 	// clears the token reference.
-	this.Token().traceInfo.PrimaryExit.A(this.Token());
+	this.Token().traceInfo.PrimaryExit.Execute(this.Token());
 	Dispose();
    }
   }
@@ -217,7 +217,7 @@ namespace Steps2
   public WaitSubscriptionPool()
   {}
 
-  public WaitSubscription Acquire(TokenRunSpace2 y, e.WaitTokenWaitAction z)
+  public WaitSubscription Acquire(Definitions.TokenRunSpace2 y, e.WaitTokenWaitAction z)
   {
    WaitSubscription aa;
    if (free == null)

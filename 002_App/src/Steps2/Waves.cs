@@ -18,6 +18,8 @@ using Dorvetec.DorvetecEnums;
 using Storage;
 using Steps2;
 using Tables;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Steps2
 {

@@ -7,6 +7,7 @@ using ComponentExtensions;
 using Localization;
 using Properties2;
 using Dorvetec;
+using ExecutionContext = Calendars.ExecutionContext;
 
 
 namespace Storage

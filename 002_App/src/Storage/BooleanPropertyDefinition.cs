@@ -16,8 +16,8 @@ namespace Storage
           : base(propertyName, global::Dorvetec.DorvetecEnums.NumericDataType.None)
         {
             // The default is the text "False" until it is changed.
-            this.Cxv = "False";
-            CYd = global::Dorvetec.DataFormat.Bool;
+            this.DefaultString = "False";
+            DataFormat = global::Dorvetec.DataFormat.Bool;
         }
 
         public override global::Properties2.PropertyInstance CreateInstance(global::Bindings.TableRow row) => new global::BooleanPropertyInstance(this, row);
@@ -35,10 +35,10 @@ namespace Storage
         public bool DefaultBooleanValue
         {
             // Any text other than "True", compared ignoring case, reads as false.
-            get => global::ComponentExtensions.StringExtensions.IsSameIgnoreCase(this.Cxv, "True");
+            get => global::ComponentExtensions.StringExtensions.IsSameIgnoreCase(this.DefaultString, "True");
             set
             {
-                this.Cxv = value ? "True" : "False";
+                this.DefaultString = value ? "True" : "False";
                 // Raises a change notice for the DefaultBooleanValue property after the stored
                 // text is updated.
                 this.A("DefaultBooleanValue", (global::Bindings.ContextFlags)null);

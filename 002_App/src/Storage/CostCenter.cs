@@ -10,6 +10,7 @@ using LogExpressions;
 using Properties;
 using Schedules;
 using Dorvetec.DorvetecEnums;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Storage
 {

@@ -32,8 +32,8 @@ namespace Storage
         {
             // The default display text is built from a fixed date in the current culture, so the
             // saved text differs from one culture to another.
-            this.Cxv = DefaultDateText;
-            this.CYd = Dorvetec.DataFormat.DateTime;
+            this.DefaultString = DefaultDateText;
+            this.DataFormat = Dorvetec.DataFormat.DateTime;
             // DateTime.MinValue is the default until SetDefaultValue is called.
             this.defaultValue = DateTime.MinValue;
             // The unit type is Time so the property keeps the numeric time handling inherited from
@@ -232,7 +232,7 @@ namespace Storage
             // Only files at stored version 230 or later are treated as holding invariant text. For
             // those files, a value that reads differently in the local culture is converted back
             // to local text.
-            if (readContext.L() >= 230)
+            if (readContext.GetFileVersion() >= 230)
             {
                 DateTime dt;
                 if (DateTime.TryParse(loaded, CultureInfo.InvariantCulture.DateTimeFormat, System.Globalization.DateTimeStyles.None, out dt))

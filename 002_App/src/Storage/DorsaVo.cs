@@ -832,7 +832,7 @@ namespace Storage {
     /// rate in the main group, and data binding properties in the advanced group. It also adds a
     /// Cost rate state that resets when statistics are cleared.
     /// </summary>
-    internal class CostCenterDefinition : LogExpressions.ElementDefinition {
+    internal class CostCenterDefinition : Hosting.ElementDefinition {
         public CostCenterDefinition(Constraints.ServiceContainer services)
             : base("CostCenter", services) {
                 this.SetDescription(Localization.ResourceStrings.ElementDescriptionCostCenter());
@@ -906,7 +906,7 @@ namespace Storage {
         }
 
         public static CostCenterElement FindDefinition(string name, Constraints.ServiceContainer services) {
-            return (CostCenterElement)LogExpressions.ElementDefinition.GetCachedDefinition(typeof(CostCenterDefinition), services).CreateInstance(name);
+            return (CostCenterElement)Hosting.ElementDefinition.GetCachedDefinition(typeof(CostCenterDefinition), services).CreateInstance(name);
         }
 
         public override System.Type ElementType {
@@ -921,7 +921,7 @@ namespace Storage {
         }
 
         public static CostCenterDefinition GetDefinition(Constraints.ServiceContainer services) {
-            return LogExpressions.ElementDefinition.GetDefinition<CostCenterDefinition>(services);
+            return Hosting.ElementDefinition.GetDefinition<CostCenterDefinition>(services);
         }
     }
 

@@ -21,7 +21,7 @@ namespace Storage
           : base(name, Dorvetec.DorvetecEnums.NumericDataType.Real)
 		{
 			// set a traditional default value of "0.0"
-			this.DefaultValue = "0.0";
+			this.DefaultString = "0.0";
 
 			// set the default format
 			this.DataFormat = Dorvetec.DataFormat.String;

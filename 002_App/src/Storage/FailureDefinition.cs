@@ -13,7 +13,7 @@ namespace Storage
     /// Defines the Failure element with optional processes run when a failure starts and when it is
     /// repaired, plus the downtime statistic functions.
     /// </summary>
-    class FailureDefinition : LogExpressions.ElementDefinition
+    class FailureDefinition : Hosting.ElementDefinition
     {
         public FailureDefinition(Constraints.ServiceContainer services) :
             base("Failure", services)
@@ -52,7 +52,7 @@ namespace Storage
 
         new public static FailureElement FindDefinition(string name, Constraints.ServiceContainer services)
         {
-            return (FailureElement)LogExpressions.ElementDefinition.GetCachedDefinition(typeof(FailureDefinition), services).CreateInstance(name);
+            return (FailureElement)Hosting.ElementDefinition.GetCachedDefinition(typeof(FailureDefinition), services).CreateInstance(name);
         }
 
         public override System.Type ElementType

@@ -109,7 +109,7 @@ namespace Storage
                 }
                 onFailedProcess.ProcessToken(processToken);
             }
-            token.traceInfo.PrimaryExit.A(token, resumed);
+            token.traceInfo.PrimaryExit.Execute(token, resumed);
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace Storage
                     }
                     onRepairedProcess.ProcessToken(processToken);
                 }
-                token.traceInfo.PrimaryExit.A(token, false);
+                token.traceInfo.PrimaryExit.Execute(token, false);
                 return;
             }
             if (token.TraceFlag)
@@ -179,7 +179,7 @@ namespace Storage
                 string ignoreMessage = string.Format(Localization.ResourceStrings.TraceFailureElementIgnoringAttemptToEndFailureOccurrence(), HierarchicalName);
                 token.traceMethod(token, Localization.ScopeKind.Scope0, ignoreMessage);
             }
-            token.traceInfo.PrimaryExit.A(token, false);
+            token.traceInfo.PrimaryExit.Execute(token, false);
         }
 
         ///<summary>

@@ -17,10 +17,13 @@ using PropertyGrid;
 using Recording;
 using Schedules;
 using Tables;
+using ElementDefinition = Hosting.ElementDefinition;
+using EventDefinition = Recording.EventDefinition;
+using ObjectReferenceProperty = ModelElements.ObjectReferenceProperty;
 
 namespace Storage
 {
-    internal partial class ObjectDefinition : ElementDefinition
+    internal partial class ObjectDefinition : Hosting.ElementDefinition
     {
         /// <summary>
         /// Removes the object from the active collections.

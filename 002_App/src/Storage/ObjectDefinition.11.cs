@@ -13,6 +13,7 @@ using Nodes;
 using Properties;
 using Support;
 using Tables;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace Storage
 {
@@ -464,12 +465,12 @@ namespace Storage
 
 		public void AddArrived(EventHandler<ExperimentRemovedArgs> handler)
 		{
-			NameChanged += handler;
+			objectRenamedHandlers += handler;
 		}
 
 		public void RemoveArrived(EventHandler<ExperimentRemovedArgs> handler)
 		{
-			NameChanged -= handler;
+			objectRenamedHandlers -= handler;
 		}
 
 		public void AddArrived(EventHandler<ExperimentChangedArgs> handler)

@@ -16,7 +16,7 @@ namespace Storage
         /// callback. Local subscribers therefore always run before any dependent model sees the
         /// change.
         /// </summary>
-        internal void ApplyAllocation(global::DataTable2.BoundTable table, int oldState, int newState)
+        internal void ApplyAllocation(global::Tables.BoundTable table, int oldState, int newState)
         {
             // A fresh closure per call keeps the values of overlapping calls apart.
             AllocationClosure closure = new AllocationClosure();
@@ -26,20 +26,20 @@ namespace Storage
             RaiseResized(closure.Source, closure.Start, closure.End2);
             ForEachDependentModel(closure.ApplyRange);
         }
-        public void AddAllocationChanged(System.Action<global::Descriptors.NamedDataBinding, global::DataTable2.BoundTable, string> action)
+        public void AddAllocationChanged(System.Action<global::Descriptors.NamedDataBinding, global::Tables.BoundTable, string> action)
         {
             // Delegate.Combine treats a null list as empty, so the first subscription needs no
             // special case. Adding the same handler twice makes it run twice per notification.
-            allocationChanged = (System.Action<global::Descriptors.NamedDataBinding, global::DataTable2.BoundTable, string>)System.Delegate.Combine(allocationChanged, action);
+            allocationChanged = (System.Action<global::Descriptors.NamedDataBinding, global::Tables.BoundTable, string>)System.Delegate.Combine(allocationChanged, action);
         }
-        public void RemoveAllocationChanged(System.Action<global::Descriptors.NamedDataBinding, global::DataTable2.BoundTable, string> action)
+        public void RemoveAllocationChanged(System.Action<global::Descriptors.NamedDataBinding, global::Tables.BoundTable, string> action)
         {
             // Delegate.Remove drops only the last matching occurrence. Removing a handler that was
             // never added leaves the list unchanged, and removing the only handler sets the field
             // back to null.
-            allocationChanged = (System.Action<global::Descriptors.NamedDataBinding, global::DataTable2.BoundTable, string>)System.Delegate.Remove(allocationChanged, action);
+            allocationChanged = (System.Action<global::Descriptors.NamedDataBinding, global::Tables.BoundTable, string>)System.Delegate.Remove(allocationChanged, action);
         }
-        private void RaiseAllocationChanged(global::Descriptors.NamedDataBinding binding, global::DataTable2.BoundTable table, string state)
+        private void RaiseAllocationChanged(global::Descriptors.NamedDataBinding binding, global::Tables.BoundTable table, string state)
         {
             // The null-conditional reads the field once, so with no subscribers this does nothing.
             allocationChanged?.Invoke(binding, table, state);
@@ -72,15 +72,15 @@ namespace Storage
             RaiseUnitAllocated(applier.Source, applier.Start, applier.End3);
             ForEachDependentModel(applier.ApplyIndexedRange);
         }
-        public void AddStateChanged(System.Action<global::DataTable2.BoundTable> action)
+        public void AddStateChanged(System.Action<global::Tables.BoundTable> action)
         {
-            elementRemoveAction = (System.Action<global::DataTable2.BoundTable>)System.Delegate.Combine(elementRemoveAction, action);
+            elementRemoveAction = (System.Action<global::Tables.BoundTable>)System.Delegate.Combine(elementRemoveAction, action);
         }
-        public void RemoveStateChanged(System.Action<global::DataTable2.BoundTable> action)
+        public void RemoveStateChanged(System.Action<global::Tables.BoundTable> action)
         {
-            elementRemoveAction = (System.Action<global::DataTable2.BoundTable>)System.Delegate.Remove(elementRemoveAction, action);
+            elementRemoveAction = (System.Action<global::Tables.BoundTable>)System.Delegate.Remove(elementRemoveAction, action);
         }
-        private void RaiseStateChanged(global::DataTable2.BoundTable server)
+        private void RaiseStateChanged(global::Tables.BoundTable server)
         {
             elementRemoveAction?.Invoke(server);
         }
@@ -88,7 +88,7 @@ namespace Storage
         /// Local StateChanged subscribers run before the table is passed on to each dependent
         /// model.
         /// </summary>
-        internal void ApplyStateChange(global::DataTable2.BoundTable server)
+        internal void ApplyStateChange(global::Tables.BoundTable server)
         {
             ChangeClosure closure = new ChangeClosure();
             closure.Node = server;
@@ -334,7 +334,7 @@ namespace Storage
         /// </summary>
         [FunctionNamespace("Capacity", 42)]
         [ElementFunction("Capacity", IsResourceFunction = true)]
-        public static double GetCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             // The cast throws InvalidCastException if this is called with any other kind of run
             // space.
@@ -349,7 +349,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Initial", IsResourceFunction = true)]
-        public static double GetInitialCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetInitialCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -360,7 +360,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Previous", IsResourceFunction = true)]
-        public static double GetPreviousCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetPreviousCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -371,7 +371,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Next", IsResourceFunction = true)]
-        public static double GetNextCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetNextCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -386,7 +386,7 @@ namespace Storage
         /// resource state over the run rather than the current level.
         /// </summary>
         [ElementFunction("Capacity.Average", IsResourceFunction = true, IsStatisticFunction = true)]
-        public static double GetAverageCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetAverageCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -397,7 +397,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Minimum", IsResourceFunction = true, IsStatisticFunction = true)]
-        public static double GetMinimumCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetMinimumCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -408,7 +408,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Maximum", IsResourceFunction = true, IsStatisticFunction = true)]
-        public static double GetMaximumCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetMaximumCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -423,7 +423,7 @@ namespace Storage
         /// functions below report the figures kept over the run.
         /// </summary>
         [ElementFunction("Capacity.Allocated", IsResourceFunction = true)]
-        public static double GetAllocatedCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetAllocatedCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -438,7 +438,7 @@ namespace Storage
         /// resource's units held by that owner's active seizures.
         /// </summary>
         [ElementFunction("Capacity.AllocatedTo", new string[] { "owner" }, IsResourceFunction = true)]
-        public static double GetCapacityAllocatedTo(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] argumentList)
+        public static double GetCapacityAllocatedTo(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] argumentList)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             // The "as" cast turns an argument that is not an object run space into null, which
@@ -457,7 +457,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Allocated.Average", IsResourceFunction = true, IsStatisticFunction = true)]
-        public static double GetAverageAllocatedCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetAverageAllocatedCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -468,7 +468,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Allocated.Minimum", IsResourceFunction = true, IsStatisticFunction = true)]
-        public static double GetMinimumAllocatedCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetMinimumAllocatedCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -479,7 +479,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Allocated.Maximum", IsResourceFunction = true, IsStatisticFunction = true)]
-        public static double GetMaximumAllocatedCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetMaximumAllocatedCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -490,7 +490,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Allocated.Total", IsResourceFunction = true, IsStatisticFunction = true)]
-        public static double GetTotalAllocatedCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetTotalAllocatedCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -505,7 +505,7 @@ namespace Storage
         /// done here.
         /// </summary>
         [ElementFunction("Capacity.Remaining", IsResourceFunction = true)]
-        public static double GetRemainingCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetRemainingCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -516,7 +516,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Utilized", IsResourceFunction = true)]
-        public static double GetUtilizedCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetUtilizedCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -527,7 +527,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Utilized.Average", IsResourceFunction = true, IsStatisticFunction = true)]
-        public static double GetAverageUtilizedCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetAverageUtilizedCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -538,7 +538,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Utilized.Minimum", IsResourceFunction = true, IsStatisticFunction = true)]
-        public static double GetMinimumUtilizedCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetMinimumUtilizedCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -549,7 +549,7 @@ namespace Storage
         }
 
         [ElementFunction("Capacity.Utilized.Maximum", IsResourceFunction = true, IsStatisticFunction = true)]
-        public static double GetMaximumUtilizedCapacity(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetMaximumUtilizedCapacity(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -564,7 +564,7 @@ namespace Storage
         /// not by itself mean the resource sat idle.
         /// </summary>
         [ElementFunction("Capacity.ScheduledUtilization", IsResourceFunction = true, IsStatisticFunction = true)]
-        public static double GetScheduledUtilization(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetScheduledUtilization(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -579,7 +579,7 @@ namespace Storage
         /// plain number.
         /// </summary>
         [ElementFunction("Capacity.IdleCost", IsResourceFunction = true, IsStatisticFunction = true, UnitType = UnitType.Currency)]
-        public static double GetIdleCost(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetIdleCost(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -594,7 +594,7 @@ namespace Storage
         /// charged.
         /// </summary>
         [ElementFunction("Capacity.UsageCostCharged", IsResourceFunction = true, IsStatisticFunction = true, UnitType = UnitType.Currency)]
-        public static double GetUsageCostCharged(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetUsageCostCharged(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)
@@ -610,7 +610,7 @@ namespace Storage
         /// the run.
         /// </summary>
         [ElementFunction("Capacity.TimeOfLastChange", IsResourceFunction = true, UnitType = UnitType.Time)]
-        public static double GetTimeOfLastCapacityChange(global::Hosting.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
+        public static double GetTimeOfLastCapacityChange(global::LogExpressions.ElementRunSpace runSpace, global::Calendars.ExecutionContext context)
         {
             ObjectRunSpace resource = (ObjectRunSpace)runSpace;
             if (resource.ResourceState() == null)

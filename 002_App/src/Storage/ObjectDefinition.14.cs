@@ -17,6 +17,8 @@ using Nodes;
 using App.Experiments;
 using Schedules;
 using LogExpressions;
+using ElementDefinition = Hosting.ElementDefinition;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Storage
 {
@@ -452,7 +454,7 @@ namespace Storage
 			return (ExpressionValue)SeizeRecordQueries.FindTrace(resource, runSpace.ActiveSeizures);
 		}
 
-		[ElementFunction("SeizedResources.TokenFor", new string[] { "resource" }, ElementReferenceReturnType = typeof(TokenDefinition))]
+		[ElementFunction("SeizedResources.TokenFor", new string[] { "resource" }, ElementReferenceReturnType = typeof(Definitions.TokenDefinition))]
 		public static ExpressionValue SeizedTokenFor(ElementRunSpace element, ExecutionContext context, ExpressionValue[] args)
 		{
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;

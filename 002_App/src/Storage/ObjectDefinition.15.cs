@@ -19,6 +19,11 @@ namespace Storage
     using Recording;
     using Support;
     using Textures;
+    using ElementRunSpace = LogExpressions.ElementRunSpace;
+    using ElementDefinition = Hosting.ElementDefinition;
+    using StringExtensions = ComponentExtensions.StringExtensions;
+    using ObjectReferenceProperty = ModelElements.ObjectReferenceProperty;
+    using ReferenceResolver = Properties2.ReferenceResolver;
 
     internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, GalteZa.IElementObjects, GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>, GalteZa.IDorvetecCollection<GalteZa.IElementObject>, IEnumerable<GalteZa.IElementObject>, System.Collections.IEnumerable, GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>, GalteZa.IFacility, GalteZa.IIntelligentObjects, GalteZa.INamedDorvetecCollection<GalteZa.IIntelligentObject>, GalteZa.IDorvetecCollection<GalteZa.IIntelligentObject>, IEnumerable<GalteZa.IIntelligentObject>, GalteZa.IExperiments, GalteZa.INamedDorvetecCollection<GalteZa.IExperiment>, GalteZa.IDorvetecCollection<GalteZa.IExperiment>, IEnumerable<GalteZa.IExperiment>, GalteZa.INamedMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IRunSetup, GalteZa.Extensions.IGenericQuery
     {
@@ -126,7 +131,7 @@ namespace Storage
             {
                 return false;
             }
-            else if (GetEvents().Count > 0 && GetEvents().A(GetEvents().Count - 1).Crl == GetEvents())
+            else if (GetEvents().Count > 0 && GetEvents().GetEventAt(GetEvents().Count - 1).Crl == GetEvents())
             {
                 return false;
             }

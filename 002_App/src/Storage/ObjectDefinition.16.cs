@@ -19,6 +19,8 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Xml;
 using Xml;
+using ElementDefinition = Hosting.ElementDefinition;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace Storage {
     internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObjects, INamedDorvetecCollection<IElementObject>, IDorvetecCollection<IElementObject>, IEnumerable<IElementObject>, System.Collections.IEnumerable, IMutableDorvetecCollection<IElementObject>, IFacility, IIntelligentObjects, INamedDorvetecCollection<IIntelligentObject>, IDorvetecCollection<IIntelligentObject>, IEnumerable<IIntelligentObject>, IExperiments, INamedDorvetecCollection<IExperiment>, IDorvetecCollection<IExperiment>, IEnumerable<IExperiment>, INamedMutableDorvetecCollection<IExperiment>, IMutableDorvetecCollection<IExperiment>, IRunSetup, IGenericQuery {
@@ -354,7 +356,7 @@ namespace Storage {
             if (HasPendingName()) {
                 ea.WriteStartElement("ProtectedContent");
                 var ed = String.Format(System.Globalization.CultureInfo.InvariantCulture, "Models\\{0}\\{0}.{1}.v{2}.protected", Name, GetModelId(), GetNestingDepth());
-                var ef = eb.Archive().CreateEntry(ed);
+                var ef = eb.Archive.CreateEntry(ed);
                 if (ef != null) {
                     using (var eg = ef.OpenWriteStream()) {
                         if (eg != null) {
@@ -362,7 +364,7 @@ namespace Storage {
                                 using (var ek = CreateProtectionEncryptor(ei)) {
                                     using (var em = new CryptoStream(eg, ek, CryptoStreamMode.Write)) {
                                         using (var eo = new StreamWriter(em)) {
-                                            using (var eq = XmlWriter.Create(eo, XmlSettings.aTI)) {
+                                            using (var eq = XmlWriter.Create(eo, XmlSettings.WriterSettings)) {
                                                 eq.WriteStartElement("Fragment");
                                                 WriteModelContent(eq, eb);
                                                 eq.WriteEndElement();
@@ -434,7 +436,7 @@ namespace Storage {
             GetProcessHelper().A(ec.Writer);
             BV().A(ec.Writer, eb, null, false);
             GetStates().A(ec.Writer, eb);
-            GetEvents().A(ec.Writer);
+            GetEvents().WriteXml(ec.Writer);
             GetHierarchyHelper().A(ec.Writer, eb);
             GetIndexHelper().A(ec.Writer, eb);
             GetHostHelper().A(ec.Writer, eb);
@@ -463,7 +465,7 @@ namespace Storage {
             if (Elements2.Count > 0) {
                 ec.Writer.WriteStartElement(ElementsTag);
                 foreach (var el in Elements2) {
-                    if (eb.PreserveExternal2() && el.AutoCreated && eb.IsPublished()) {
+                    if (eb.PreserveExternal2 && el.AutoCreated && eb.IsPublished) {
                         continue;
                     }
                     if (el.IsOwnedBy(this)) {
@@ -484,7 +486,7 @@ namespace Storage {
                 foreach (var eo in Processes) {
                     var eq = new ProcessXmlWriter();
                     eq.Owner = eo;
-                    if (eb.PreserveExternal2() && (eb.IsDeprecated() || eb.IsPublished() && eq.Owner.AutoCreated)) {
+                    if (eb.PreserveExternal2 && (eb.IsDeprecated || eb.IsPublished && eq.Owner.AutoCreated)) {
                         continue;
                     }
                     if (eq.Owner.IsOwnedBy(this)) {
@@ -496,15 +498,15 @@ namespace Storage {
             if (ModelObjects.Count > 0 || Nodes3.Count > 0) {
                 ec.Writer.WriteStartElement(ObjectsTag);
                 foreach (var es in ModelObjects) {
-                    if (eb.PreserveExternal2() && eb.IsExpanded() && es.AutoCreated) {
+                    if (eb.PreserveExternal2 && eb.IsExpanded && es.AutoCreated) {
                         continue;
                     }
                     if (es.IsOwnedBy(this) && !(es is RouteLink)) {
-                        es.e(ec.Writer, eb);
+                        es.WriteInstanceXml(ec.Writer, eb);
                     }
                 }
                 foreach (var eu in Nodes3) {
-                    if (eb.PreserveExternal2() && eb.IsExpanded() && eu.AutoCreated) {
+                    if (eb.PreserveExternal2 && eb.IsExpanded && eu.AutoCreated) {
                         continue;
                     }
                     if (eu.IsOwnedBy(this) && eu.ParentObject == null) {
@@ -512,7 +514,7 @@ namespace Storage {
                     }
                 }
                 foreach (var ew in Nodes2) {
-                    if (eb.PreserveExternal2() && eb.IsExpanded() && ew.AutoCreated) {
+                    if (eb.PreserveExternal2 && eb.IsExpanded && ew.AutoCreated) {
                         continue;
                     }
                     if (ew.IsOwnedBy(this) && ew != null) {
@@ -562,7 +564,7 @@ namespace Storage {
                 eb.WriteAdditionalInformationForExternal(ec.Writer, this);
                 ec.Writer.WriteEndElement();
             }
-            if (pathManager != null && ResolveDefaultAuthor().n() && eb.IsNotHidden()) {
+            if (pathManager != null && ResolveDefaultAuthor().n() && eb.IsNotHidden) {
                 ec.Writer.WriteStartElement(TableStatesDbStoreTag);
                 XmlFormatter.WriteFragmentEntry(ec.Writer, eb, $@"Results\{Name}\TableStates{StoreExtensions.GetStore(eju).PreferredFileExtension}", ec.WriteModelStream);
                 ec.Writer.WriteEndElement();

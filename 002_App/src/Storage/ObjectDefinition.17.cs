@@ -30,6 +30,8 @@ using Xml;
 using ObjectClass = Dorvetec.ObjectClass;
 using LibraryVisibility = Dorvetec.Containers.LibraryVisibility;
 using FloatingPointComparisonMode = Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode;
+using ElementDefinition = Hosting.ElementDefinition;
+using EventDefinition = Recording.EventDefinition;
 
 namespace Storage
 {

@@ -23,6 +23,8 @@ using PropertyGrid2;
 using Resources2;
 using Schedules;
 using Xml;
+using BoundTable = Tables.BoundTable;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace Storage
 {
@@ -72,7 +74,7 @@ namespace Storage
             AddAllocationChanged(new Action<ObjectDefinition>(notifier.Apply));
         }
 
-        public void RaiseWtChange(TokenDefinition token, string newName)
+        public void RaiseWtChange(Definitions.TokenDefinition token, string newName)
         {
             TokenDefinitionChangeNotifier notifier = new TokenDefinitionChangeNotifier();
             notifier.token = token;
@@ -535,7 +537,7 @@ namespace Storage
             }
         }
 
-        public event EventHandler<NamedObjectEventArgs> NameChanged
+        public event EventHandler<NamedObjectEventArgs> ItemNameChanged
         {
             add { SubscribeHandler(ref relinkHandler, value); }
             remove { UnsubscribeHandler(ref relinkHandler, value); }

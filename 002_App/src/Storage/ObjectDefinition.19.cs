@@ -9,7 +9,7 @@ using System.Text;
 
 namespace Storage
 {
-    internal partial class ObjectDefinition : global::LogExpressions.ElementDefinition, GalteZa.IModel, GalteZa.IElementObjects, GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>, GalteZa.IDorvetecCollection<GalteZa.IElementObject>, System.Collections.Generic.IEnumerable<GalteZa.IElementObject>, System.Collections.IEnumerable, GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>, GalteZa.IFacility, GalteZa.IIntelligentObjects, GalteZa.INamedDorvetecCollection<GalteZa.IIntelligentObject>, GalteZa.IDorvetecCollection<GalteZa.IIntelligentObject>, System.Collections.Generic.IEnumerable<GalteZa.IIntelligentObject>, GalteZa.IExperiments, GalteZa.INamedDorvetecCollection<GalteZa.IExperiment>, GalteZa.IDorvetecCollection<GalteZa.IExperiment>, System.Collections.Generic.IEnumerable<GalteZa.IExperiment>, GalteZa.INamedMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IRunSetup, GalteZa.Extensions.IGenericQuery
+    internal partial class ObjectDefinition : global::Hosting.ElementDefinition, GalteZa.IModel, GalteZa.IElementObjects, GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>, GalteZa.IDorvetecCollection<GalteZa.IElementObject>, System.Collections.Generic.IEnumerable<GalteZa.IElementObject>, System.Collections.IEnumerable, GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>, GalteZa.IFacility, GalteZa.IIntelligentObjects, GalteZa.INamedDorvetecCollection<GalteZa.IIntelligentObject>, GalteZa.IDorvetecCollection<GalteZa.IIntelligentObject>, System.Collections.Generic.IEnumerable<GalteZa.IIntelligentObject>, GalteZa.IExperiments, GalteZa.INamedDorvetecCollection<GalteZa.IExperiment>, GalteZa.IDorvetecCollection<GalteZa.IExperiment>, System.Collections.Generic.IEnumerable<GalteZa.IExperiment>, GalteZa.INamedMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IRunSetup, GalteZa.Extensions.IGenericQuery
     {
         private partial class ModelAutoCompleteObject : global::Expressions2.IAutoCompleteProvider
         {
@@ -785,7 +785,7 @@ namespace Storage
                 return p.getStatisticsSettings();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceInfoLogExpression> SelectTBItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::DataTable2.ResourceInfoLogExpression> SelectTBItems(ObjectDefinition p)
             {
                 return p.getSourceCollection();
             }
@@ -850,7 +850,7 @@ namespace Storage
 
             public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.IExpressionColumn>> SdItemsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceInfoLogExpression>> TBItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::DataTable2.ResourceInfoLogExpression>> TBItemsSelector;
 
             public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.ConstraintExpression>> SyItemsSelector;
 
@@ -940,7 +940,7 @@ namespace Storage
 
             public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.IExpressionColumn>> SdItemsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceInfoLogExpression>> TBItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::DataTable2.ResourceInfoLogExpression>> TBItemsSelectorB;
 
             public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.ConstraintExpression>> SyItemsSelectorB;
 

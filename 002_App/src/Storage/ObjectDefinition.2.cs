@@ -25,6 +25,8 @@ using PropertyGrid2;
 using Support;
 using Hosting;
 using DataTable2;
+using ReferenceResolver = Properties2.ReferenceResolver;
+using ElementDefinition = Hosting.ElementDefinition;
 
 internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, GalteZa.IElementObjects, GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>, GalteZa.IDorvetecCollection<GalteZa.IElementObject>, IEnumerable<GalteZa.IElementObject>, System.Collections.IEnumerable, GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>, GalteZa.IFacility, GalteZa.IIntelligentObjects, GalteZa.INamedDorvetecCollection<GalteZa.IIntelligentObject>, GalteZa.IDorvetecCollection<GalteZa.IIntelligentObject>, IEnumerable<GalteZa.IIntelligentObject>, GalteZa.IExperiments, GalteZa.INamedDorvetecCollection<GalteZa.IExperiment>, GalteZa.IDorvetecCollection<GalteZa.IExperiment>, IEnumerable<GalteZa.IExperiment>, GalteZa.INamedMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IRunSetup, GalteZa.Extensions.IGenericQuery
 {
@@ -254,7 +256,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
     public FileConnectionItem CreateFileConnection(System.Guid id)
     {
         FileConnectionItem connection = new FileConnectionItem(id, this, this.Context);
-        connection.Name = NameValidator.A("FileConnection", new Predicate<string>(this.aF));
+        connection.Name = NameValidator.GetUniqueName("FileConnection", new Predicate<string>(this.aF));
         this.GetCollectionHelper().Add(connection);
         return connection;
     }
@@ -756,8 +758,8 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         displayCategory.RequiredValue = false;
         // DisplayCategory, DisplayColor and IncludeInPlanResourceConstraints all switch on
         // LogResourceUsage with the value 1 and AnyNonZero.
-        displayCategory.ejg = (NumericProperty)logResourceUsage;
-        displayCategory.d(1d);
+        displayCategory.SwitchProperty = (NumericProperty)logResourceUsage;
+        displayCategory.SetSwitchValue(1d);
         displayCategory.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.AnyNonZero;
         this.GetRootPropertyGroup().Add(displayCategory);
         ColorProperty displayColor = new ColorProperty("DisplayColor");
@@ -766,8 +768,8 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         displayColor.CategoryName = ResourceStrings.cP();
         displayColor.DefaultString = string.Empty;
         displayColor.RequiredValue = false;
-        ((PropertyDefinition)displayColor).ejg = (NumericProperty)logResourceUsage;
-        ((PropertyDefinition)displayColor).d(1d);
+        ((PropertyDefinition)displayColor).SwitchProperty = (NumericProperty)logResourceUsage;
+        ((PropertyDefinition)displayColor).SetSwitchValue(1d);
         displayColor.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.AnyNonZero;
         this.GetRootPropertyGroup().Add((PropertyDefinition)displayColor);
         BooleanPropertyDefinition includeInPlan = new BooleanPropertyDefinition("IncludeInPlanResourceConstraints");
@@ -777,8 +779,8 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         includeInPlan.DefaultString = "True";
         includeInPlan.RequiredValue = false;
         ((PropertyDefinition)includeInPlan).e(false);
-        ((PropertyDefinition)includeInPlan).ejg = (NumericProperty)logResourceUsage;
-        ((PropertyDefinition)includeInPlan).d(1d);
+        ((PropertyDefinition)includeInPlan).SwitchProperty = (NumericProperty)logResourceUsage;
+        ((PropertyDefinition)includeInPlan).SetSwitchValue(1d);
         includeInPlan.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.AnyNonZero;
         this.GetRootPropertyGroup().Add((PropertyDefinition)includeInPlan);
         EnumProperty capacityType = new EnumProperty("CapacityType", typeof(Dorvetec.DorvetecEnums.CapacityType));
@@ -795,8 +797,8 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         initialWorkSchedule.CategoryName = ResourceStrings.DP();
         initialWorkSchedule.DefaultString = string.Empty;
         initialWorkSchedule.RequiredValue = false;
-        ((PropertyDefinition)initialWorkSchedule).ejg = (NumericProperty)capacityType;
-        initialWorkSchedule.d(1d);
+        ((PropertyDefinition)initialWorkSchedule).SwitchProperty = (NumericProperty)capacityType;
+        initialWorkSchedule.SetSwitchValue(1d);
         initialWorkSchedule.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.AnyNonZero;
         this.GetRootPropertyGroup().Add((PropertyDefinition)initialWorkSchedule);
         RepeatingPropertyDefinition workDayExceptions = new RepeatingPropertyDefinition("WorkDayExceptions", this);
@@ -856,11 +858,11 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         exceptionValue.RequiredValue = true;
         exceptionValue.CategoryName = ResourceStrings.cZ();
         exceptionValue.ParentProperty = exceptionType;
-        ((PropertyDefinition)exceptionValue).ejg = (NumericProperty)exceptionType;
+        ((PropertyDefinition)exceptionValue).SwitchProperty = (NumericProperty)exceptionType;
         exceptionValue.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.AnyNonZero;
         // Value and cost multiplier both switch on the exception type, are compared against
         // FixedCapacity's name, and keep the type as their parent property.
-        exceptionValue.ejH = Dorvetec.DorvetecEnums.WorkPeriodExceptionType.FixedCapacity.ToString();
+        exceptionValue.SwitchValue = Dorvetec.DorvetecEnums.WorkPeriodExceptionType.FixedCapacity.ToString();
         NumericProperty costMultiplier = new ExpressionProperty("WorkPeriodExceptionsCostMultiplier");
         // Defaults to 1.0, while the other numeric defaults here are 0.0.
         costMultiplier.DefaultString = "1.0";
@@ -869,9 +871,9 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         costMultiplier.RequiredValue = true;
         costMultiplier.CategoryName = ResourceStrings.cZ();
         costMultiplier.ParentProperty = exceptionType;
-        ((PropertyDefinition)costMultiplier).ejg = (NumericProperty)exceptionType;
+        ((PropertyDefinition)costMultiplier).SwitchProperty = (NumericProperty)exceptionType;
         costMultiplier.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.AnyNonZero;
-        costMultiplier.ejH = Dorvetec.DorvetecEnums.WorkPeriodExceptionType.FixedCapacity.ToString();
+        costMultiplier.SwitchValue = Dorvetec.DorvetecEnums.WorkPeriodExceptionType.FixedCapacity.ToString();
         PropertyDefinition workPeriodDescription = new PropertyDefinition("WorkPeriodExceptionsDescription");
         workPeriodDescription.DisplayName = ResourceStrings.rq();
         workPeriodDescription.Description = ResourceStrings.rQ();
@@ -888,8 +890,8 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         initialCapacity.DisplayName = ResourceStrings.IntelligentObjectInitialCapacityDisplayName();
         initialCapacity.CategoryName = ResourceStrings.DP();
         initialCapacity.DefaultString = "1";
-        ((PropertyDefinition)initialCapacity).ejg = (NumericProperty)capacityType;
-        ((PropertyDefinition)initialCapacity).d(0d);
+        ((PropertyDefinition)initialCapacity).SwitchProperty = (NumericProperty)capacityType;
+        ((PropertyDefinition)initialCapacity).SetSwitchValue(0d);
         initialCapacity.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.AnyNonZero;
         this.GetRootPropertyGroup().Add((PropertyDefinition)initialCapacity);
         EnumProperty rankingRule = new EnumProperty("RankingRule", typeof(Dorvetec.DorvetecEnums.QueueRanking));
@@ -898,7 +900,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         rankingRule.CategoryName = ResourceStrings.DP();
         // The default set below is the first of these four strings, and it has to stay one of
         // them.
-        rankingRule.A(new string[]{"First In First Out", "Last In First Out", "Smallest Value First", "Largest Value First"});
+        rankingRule.SetValueDisplayNames(new string[]{"First In First Out", "Last In First Out", "Smallest Value First", "Largest Value First"});
         rankingRule.DefaultString = "First In First Out";
         this.GetRootPropertyGroup().Add((PropertyDefinition)rankingRule);
         ExpressionProperty rankingExpression = new ExpressionProperty("RankingExpression");
@@ -906,8 +908,8 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         rankingExpression.DisplayName = ResourceStrings.IntelligentObjectRankingExpressionDisplayName();
         rankingExpression.ParentProperty = rankingRule;
         rankingExpression.CategoryName = ResourceStrings.DP();
-        ((PropertyDefinition)rankingExpression).ejg = (NumericProperty)rankingRule;
-        ((PropertyDefinition)rankingExpression).d(1d);
+        ((PropertyDefinition)rankingExpression).SwitchProperty = (NumericProperty)rankingRule;
+        ((PropertyDefinition)rankingExpression).SetSwitchValue(1d);
         // Uses NotEqualToZero, where the other switched properties use AnyNonZero.
         rankingExpression.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualToZero;
         rankingExpression.RequiredValue = false;
@@ -951,7 +953,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         this.GetStates().b(cost);
         EventDefinition capacityChanged = new EventDefinition("CapacityChanged", false);
         capacityChanged.Description = ResourceStrings.IntelligentObjectCapacityChangedEventDescription();
-        this.GetEvents().B(capacityChanged);
+        this.GetEvents().AddEvent(capacityChanged);
         // Object processes are created only after all the properties, states and the
         // CapacityChanged event above are defined.
         this.DefineObjectClassElements(Dorvetec.ObjectClass.Object);

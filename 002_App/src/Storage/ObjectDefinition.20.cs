@@ -39,6 +39,11 @@ using Schedules;
 using Tables;
 using Textures;
 using Xml;
+using StateCollection = Bindings.StateCollection;
+using ElementDefinition = Hosting.ElementDefinition;
+using ResourceInfoLogExpression = DataTable2.ResourceInfoLogExpression;
+using EventDefinition = Recording.EventDefinition;
+using ObjectReferenceProperty = ModelElements.ObjectReferenceProperty;
 namespace Storage;
 
 internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObjects, INamedDorvetecCollection<IElementObject>, IDorvetecCollection<IElementObject>, IEnumerable<IElementObject>, System.Collections.IEnumerable, IMutableDorvetecCollection<IElementObject>, IFacility, IIntelligentObjects, INamedDorvetecCollection<IIntelligentObject>, IDorvetecCollection<IIntelligentObject>, IEnumerable<IIntelligentObject>, IExperiments, INamedDorvetecCollection<IExperiment>, IDorvetecCollection<IExperiment>, IEnumerable<IExperiment>, INamedMutableDorvetecCollection<IExperiment>, IMutableDorvetecCollection<IExperiment>, IRunSetup, IGenericQuery {
@@ -372,19 +377,19 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             list.RenumberStates();
         }
         internal IDisposable BeginTransactionq(ObjectDefinition definition) {
-            return definition.GetEvents().a();
+            return definition.GetEvents().BeginBulkUpdate();
         }
         internal int CountHMList(EventCollection list) {
             return list.Count;
         }
         internal EventDefinition ItemHMList(EventCollection list, int index) {
-            return list.A(index);
+            return list.GetEventAt(index);
         }
         internal int ComparePUByName(EventDefinition left, EventDefinition right) {
             return left.Name.CompareTo(right.Name);
         }
         internal void ClearHMList(EventCollection list) {
-            list.C();
+            list.Clear();
         }
         internal int CountHNList(ExpressionFunctionList list) {
             return list.Count;
@@ -438,10 +443,10 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal int CountBbList(bb list) {
             return list.Count;
         }
-        internal TokenDefinition ItemBbList(bb list, int index) {
+        internal Definitions.TokenDefinition ItemBbList(bb list, int index) {
             return list[index];
         }
-        internal int CompareWtByName(TokenDefinition left, TokenDefinition right) {
+        internal int CompareWtByName(Definitions.TokenDefinition left, Definitions.TokenDefinition right) {
             return left.Name.CompareTo(right.Name);
         }
         internal void ClearBbList(bb list) {
@@ -518,10 +523,10 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal int CompareTcByUnit(ExternalNodeElement left, ExternalNodeElement right) {
             return left.GetId().CompareTo(right.GetId());
         }
-        internal int CountPEList(List<ProcessElement> list) {
+        internal int CountPEList(List<Definitions.ProcessElement> list) {
             return list.Count;
         }
-        internal ProcessElement ItemPEList(List<ProcessElement> list, int index) {
+        internal Definitions.ProcessElement ItemPEList(List<Definitions.ProcessElement> list, int index) {
             return list[index];
         }
         /// <summary>
@@ -530,7 +535,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// names are compared. For example, with index 2 on both sides and names "A" and "B", left
         /// is renamed "B". The return value still compares Name, not InstanceName.
         /// </summary>
-        internal int CompareWgAndSyncName(ProcessElement left, ProcessElement right) {
+        internal int CompareWgAndSyncName(Definitions.ProcessElement left, Definitions.ProcessElement right) {
             if (left.interfaceProcessIndex != -1 && left.interfaceProcessIndex == right.interfaceProcessIndex && left.objectClass == right.objectClass && left.InstanceName != right.InstanceName) {
                 left.InstanceName = right.InstanceName;
             }
@@ -730,7 +735,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal ExpressionValue CastFiToAMAlt(SeizeRecord record) {
             return (ExpressionValue)(ElementRunSpace)record.GetOrigin();
         }
-        internal bool IsNotCiNorCM(ProcessElement process) {
+        internal bool IsNotCiNorCM(Definitions.ProcessElement process) {
             return !process.IsExcludedFromLimits() && !process.IsInUse();
         }
         internal string GetModelName(ObjectDefinition definition) {
@@ -766,13 +771,13 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// <summary>
         /// int.MaxValue marks a process with no begin step.
         /// </summary>
-        internal bool HasNonMaxCh(ProcessElement process) {
+        internal bool HasNonMaxCh(Definitions.ProcessElement process) {
             return process.GetBeginStepIndex() != int.MaxValue;
         }
-        internal int GetChValue(ProcessElement process) {
+        internal int GetChValue(Definitions.ProcessElement process) {
             return process.GetBeginStepIndex();
         }
-        internal string GetWgName(ProcessElement process) {
+        internal string GetWgName(Definitions.ProcessElement process) {
             return process.Name;
         }
         internal bool HasExpressionFormat6(ResourceLogExpression expression) {
@@ -886,7 +891,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// round-trips exactly; 12.5 prints as "12.5". With a token the line reads like "12.5 :
         /// Entity 3 @ 'Server1' running 'Proc' with token 7 at step 'Delay' : msg".
         /// </summary>
-        internal void WriteTraceLine(double time, TokenRunSpace2 tokenRunSpace, ScopeKind scope, string message) {
+        internal void WriteTraceLine(double time, Definitions.TokenRunSpace2 tokenRunSpace, ScopeKind scope, string message) {
             string timeText = time.ToString("G17");
             string line;
             if (tokenRunSpace != null) {
@@ -1016,7 +1021,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         }
     }
     private sealed class ProcessXmlWriter {
-        public ProcessElement Owner;
+        public Definitions.ProcessElement Owner;
         public ProcessXmlWriter() {
         }
         internal void WriteOwnerElement(XmlWriter writer, ItemsDocumentWriter documentWriter) {
@@ -1042,7 +1047,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         public Action<bool> BoolCallbackF;
         public Action<string> StringCallback;
         public Func<XmlReader, XmlReadContext, bool> ReaderParseCallback;
-        public XmlReadContext.esl ParserCallback;
+        public XmlFormatter.ReadBodyHandler ParserCallback;
         public XmlFormatter.ReadBodyHandler ParseCallbackA;
         public XmlFormatter.ReadAttributesHandler ReaderCallbackB;
         public XmlFormatter.ReadBodyHandler ParseCallbackB;

@@ -22,6 +22,7 @@ namespace Storage
 	using System.Xml;
 	using Tables;
 	using Xml;
+	using EventDefinition = Recording.EventDefinition;
 
 	internal partial class ObjectDefinition
 	{
@@ -79,16 +80,16 @@ namespace Storage
 			{
 				// An inline model object is tried first. Only when that yields nothing is the
 				// element handed to the parser with ReadModelObjectEntry as the callback.
-				if (IExportContext2.A(Reader, Parser, Model) != null)
+				if (IExportContext2.ReadInstance(Reader, Parser, Model) != null)
 				{
 					return true;
 				}
-				return Parser.A(Reader, new XmlReadContext.esl(ReadModelObjectEntry));
+				return XmlFormatter.ReadFragmentEntry(Reader, Parser, (entryReader, entryContext) => ReadModelObjectEntry(entryReader));
 			}
 
 			internal bool ReadModelObjectEntry(XmlReader ea)
 			{
-				return IExportContext2.A(ea, Parser, Model) != null;
+				return IExportContext2.ReadInstance(ea, Parser, Model) != null;
 			}
 
 			internal void ApplyDocumentComponents(XmlReader ea)
@@ -285,7 +286,7 @@ namespace Storage
 				string fileName = outerReader.GetAttribute("Name");
 				if (!string.IsNullOrEmpty(fileName))
 				{
-					using (Stream stream = context.b().OpenReadStream(fileName))
+					using (Stream stream = context.Archive().OpenReadStream(fileName))
 					{
 						if (stream != null)
 						{
@@ -301,7 +302,7 @@ namespace Storage
 										{
 											FragmentReader fragmentReader = new FragmentReader();
 											fragmentReader.loader = this;
-											fragmentReader.innerReader = XmlReader.Create(streamReader, XmlSettings.aTh);
+											fragmentReader.innerReader = XmlReader.Create(streamReader, XmlSettings.ReaderSettings);
 											try
 											{
 												// MoveToContent skips the declaration and any

@@ -21,6 +21,9 @@ using Tables;
 using Textures;
 using Visuals;
 using Xml;
+using ObjectReferenceProperty = ModelElements.ObjectReferenceProperty;
+using ElementDefinition = Hosting.ElementDefinition;
+using EventDefinition = Recording.EventDefinition;
 
 namespace Storage
 {

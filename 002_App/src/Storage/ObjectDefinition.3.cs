@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using PropertyGrid;
 
-using ElementDefinition = LogExpressions.ElementDefinition;
+using ElementDefinition = Hosting.ElementDefinition;
 using ResourceLogExpression = Tables.ResourceLogExpression;
 using ResourceStateLogExpression = Tables.ResourceStateLogExpression;
 using ResourceCapacityLogExpression = Tables.ResourceCapacityLogExpression;
-using ResourceInfoLogExpression = Tables.ResourceInfoLogExpression;
+using ResourceInfoLogExpression = DataTable2.ResourceInfoLogExpression;
 using TransporterLogExpression = Tables.TransporterLogExpression;
 using TaskLogExpression = LogExpressions.TaskLogExpression;
 using IExpressionColumn = LogExpressions.IExpressionColumn;

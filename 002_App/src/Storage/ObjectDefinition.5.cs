@@ -24,6 +24,8 @@ using System.Reflection;
 using Tables;
 using Textures;
 using Xml;
+using ElementDefinition = Hosting.ElementDefinition;
+using ResourceInfoLogExpression = DataTable2.ResourceInfoLogExpression;
 
 namespace Storage {
     internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObjects, INamedDorvetecCollection<IElementObject>,
@@ -478,7 +480,7 @@ namespace Storage {
             ApplyChanges(ChangeFlags.All);
             // The old name comes from the caller and the new one is read from InstanceName, so the
             // object must already carry its new name when this is called.
-            NameChanged?.Invoke(this, new ExperimentRemovedArgs(setter.Element, setter.Name8, setter.Element.InstanceName));
+            objectRenamedHandlers?.Invoke(this, new ExperimentRemovedArgs(setter.Element, setter.Name8, setter.Element.InstanceName));
             AddAllocationChanged(new Action<ObjectDefinition>(setter.Apply));
         }
 

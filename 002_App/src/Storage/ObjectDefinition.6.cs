@@ -21,6 +21,11 @@ using Scheduling;
 using Tables;
 using Visuals;
 using Xml;
+using StateCollection = Bindings.StateCollection;
+using ElementDefinition = Hosting.ElementDefinition;
+using TableColumnValue = UnitProperties.TableColumnValue;
+using ExpressionElement = UnitProperties.ExpressionElement;
+using EventDefinition = Recording.EventDefinition;
 
 namespace Storage
 {
@@ -425,7 +430,7 @@ namespace Storage
             RegisterNameAlias(oldName, exporter.Name, exporter);
         }
 
-        internal void InsertTokenDefinition(TokenDefinition definition, int index)
+        internal void InsertTokenDefinition(Definitions.TokenDefinition definition, int index)
         {
             TokenDefinitionInserter inserter = new TokenDefinitionInserter();
             inserter.Index = index;
@@ -436,7 +441,7 @@ namespace Storage
             ApplyChanges(ChangeFlags.All);
         }
 
-        internal void RemoveTokenDefinition(TokenDefinition definition)
+        internal void RemoveTokenDefinition(Definitions.TokenDefinition definition)
         {
             TokenDefinitionRemover remover = new TokenDefinitionRemover();
             remover.Definition = definition;
@@ -446,7 +451,7 @@ namespace Storage
             ApplyChanges(ChangeFlags.All);
         }
 
-        internal void ReplaceTokenDefinition(int index, TokenDefinition oldDefinition, TokenDefinition newDefinition)
+        internal void ReplaceTokenDefinition(int index, Definitions.TokenDefinition oldDefinition, Definitions.TokenDefinition newDefinition)
         {
             TokenDefinitionReplacer replacer = new TokenDefinitionReplacer();
             replacer.OldDefinition = oldDefinition;
@@ -472,7 +477,7 @@ namespace Storage
             ApplyChanges(ChangeFlags.All);
         }
 
-        internal void OnTokenDefinitionStateChanged(TokenDefinition definition, StateCollection states, StateVariableDefinition state)
+        internal void OnTokenDefinitionStateChanged(Definitions.TokenDefinition definition, StateCollection states, StateVariableDefinition state)
         {
             RefreshAndUpdate();
             // A null collection skips ApplyChanges. Changes apply only when the collection's model

@@ -34,6 +34,7 @@ namespace Storage
     using Textures;
     using Visuals;
     using Xml;
+    using ElementDefinition = Hosting.ElementDefinition;
 
     internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObjects, IFacility, IIntelligentObjects, IExperiments, IRunSetup, IGenericQuery
     {
@@ -810,7 +811,7 @@ namespace Storage
             StringBuilder sb = new StringBuilder();
             // Copies by writing currentProcess to an XML string and reading that string into
             // newProcess.
-            using (var w = XmlWriter.Create(sb, XmlSettings.aTI))
+            using (var w = XmlWriter.Create(sb, XmlSettings.WriterSettings))
             {
                 currentProcess.WriteProcessXml(w, new ItemsDocumentWriter());
             }
@@ -819,7 +820,7 @@ namespace Storage
             {
                 XmlReadContext context = new XmlReadContext(eju, XmlReadContext.ImportMode.btB);
 
-                using (var xr = XmlReader.Create(r, XmlSettings.aTh))
+                using (var xr = XmlReader.Create(r, XmlSettings.ReaderSettings))
                 {
                     newProcess.ReadProcessXml(xr, context);
                 }

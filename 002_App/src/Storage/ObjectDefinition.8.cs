@@ -7,12 +7,12 @@ using Dorvetec.DorvetecEnums;
 using GalteZa;
 
 namespace Storage {
-    internal partial class ObjectDefinition: global::LogExpressions.ElementDefinition, GalteZa.IModel, GalteZa.IElementObjects, GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>, GalteZa.IDorvetecCollection<GalteZa.IElementObject>, System.Collections.Generic.IEnumerable<GalteZa.IElementObject>, System.Collections.IEnumerable, GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>, GalteZa.IFacility, GalteZa.IIntelligentObjects, GalteZa.INamedDorvetecCollection<GalteZa.IIntelligentObject>, GalteZa.IDorvetecCollection<GalteZa.IIntelligentObject>, System.Collections.Generic.IEnumerable<GalteZa.IIntelligentObject>, GalteZa.IExperiments, GalteZa.INamedDorvetecCollection<GalteZa.IExperiment>, GalteZa.IDorvetecCollection<GalteZa.IExperiment>, System.Collections.Generic.IEnumerable<GalteZa.IExperiment>, GalteZa.INamedMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IRunSetup, GalteZa.Extensions.IGenericQuery {
+    internal partial class ObjectDefinition: global::Hosting.ElementDefinition, GalteZa.IModel, GalteZa.IElementObjects, GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>, GalteZa.IDorvetecCollection<GalteZa.IElementObject>, System.Collections.Generic.IEnumerable<GalteZa.IElementObject>, System.Collections.IEnumerable, GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>, GalteZa.IFacility, GalteZa.IIntelligentObjects, GalteZa.INamedDorvetecCollection<GalteZa.IIntelligentObject>, GalteZa.IDorvetecCollection<GalteZa.IIntelligentObject>, System.Collections.Generic.IEnumerable<GalteZa.IIntelligentObject>, GalteZa.IExperiments, GalteZa.INamedDorvetecCollection<GalteZa.IExperiment>, GalteZa.IDorvetecCollection<GalteZa.IExperiment>, System.Collections.Generic.IEnumerable<GalteZa.IExperiment>, GalteZa.INamedMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IRunSetup, GalteZa.Extensions.IGenericQuery {
         /// <summary>
         /// Swaps the old process for the new one in name registration and notifications. The old
         /// process's changed notification is skipped when GetGlobalFlag2 is set.
         /// </summary>
-        internal void RebindModels(global::Resources2.ProcessElement oldProcess, global::Resources2.ProcessElement newProcess) {
+        internal void RebindModels(global::Definitions.ProcessElement oldProcess, global::Definitions.ProcessElement newProcess) {
             ObjectDefinition.BindScope scope = new ObjectDefinition.BindScope();
             scope.First = oldProcess;
             scope.Second = newProcess;
@@ -29,7 +29,7 @@ namespace Storage {
             this.RaiseRouted(scope.First, scope.Second);
         }
 
-        private void ApplyModelNodes(global::Resources2.ProcessElement process) {
+        private void ApplyModelNodes(global::Definitions.ProcessElement process) {
             process.GetSteps().ForEach(new System.Action<global::Tables.ModelStep>(this.RegisterStep));
             this.Validate((global::PropertyGrid2.IGridObject)process);
         }
@@ -38,7 +38,7 @@ namespace Storage {
         /// Counterpart of ApplyModelNodes: it unregisters every step and removes the process's
         /// recorded object errors.
         /// </summary>
-        private void RegisterModelNodes(global::Resources2.ProcessElement process) {
+        private void RegisterModelNodes(global::Definitions.ProcessElement process) {
             process.GetSteps().ForEach(new System.Action<global::Tables.ModelStep>(this.UnregisterStep));
             Coordinator.ObjectErrors().RemoveFor((global::PropertyGrid2.IGridObject)process);
         }

@@ -17,6 +17,8 @@ using Schedules;
 using GalteZa;
 using GalteZa.Extensions;
 using Textures;
+using ElementDefinition = Hosting.ElementDefinition;
+using TransporterList = Definitions.TransporterList;
 
 namespace Storage
 {
@@ -39,7 +41,7 @@ namespace Storage
 			// definition or the object was auto-created. Otherwise the copy keeps the name it was
 			// given on creation.
 			string instanceName = null;
-			if (!global::Xml.NameValidator.A(source.DefinitionName, source.InstanceName) || source.AutoCreated)
+			if (!global::Xml.NameValidator.IsDefaultInstanceName(source.DefinitionName, source.InstanceName) || source.AutoCreated)
 			{
 				instanceName = source.InstanceName;
 			}
@@ -116,7 +118,7 @@ namespace Storage
 		{
 			FacilityNode copy = (FacilityNode)(object)AddFacilityElement((ObjectDefinition)(object)target, source.GetScope(), source.dpV, null);
 			string instanceName = null;
-			if (!global::Xml.NameValidator.A(source.DefinitionName, source.InstanceName) || source.AutoCreated)
+			if (!global::Xml.NameValidator.IsDefaultInstanceName(source.DefinitionName, source.InstanceName) || source.AutoCreated)
 			{
 				instanceName = source.InstanceName;
 			}
@@ -149,7 +151,7 @@ namespace Storage
 		{
 			RouteLink copy = AddConnector(target, source.startNode, source.endNode, source.GetScope(), null);
 			string instanceName = null;
-			if (!global::Xml.NameValidator.A(source.DefinitionName, source.InstanceName) || source.AutoCreated)
+			if (!global::Xml.NameValidator.IsDefaultInstanceName(source.DefinitionName, source.InstanceName) || source.AutoCreated)
 			{
 				instanceName = source.InstanceName;
 			}
@@ -262,14 +264,14 @@ namespace Storage
 			}
 		}
 
-		private void NotifyElementAdded(ModelElement element)
+		private void NotifyElementAdded(LogExpressions.ModelElement element)
 		{
 			ElementAddAction action = new ElementAddAction();
 			action.Element = element;
 			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
 		}
 
-		private void NotifyElementRemoved(ModelElement element)
+		private void NotifyElementRemoved(LogExpressions.ModelElement element)
 		{
 			ElementAddFirstAction action = new ElementAddFirstAction();
 			action.Element = element;
@@ -315,7 +317,7 @@ namespace Storage
 		/// RunSpaceIndex is set from the count before Add, so it equals the element's position.
 		/// NetworkElements are also tracked in Connectors.
 		/// </summary>
-		private void AddElement(ModelElement element)
+		private void AddElement(LogExpressions.ModelElement element)
 		{
 			element.RunSpaceIndex = Elements2.Count;
 			element.Parent = this;
@@ -329,7 +331,7 @@ namespace Storage
 			NotifyElementAdded(element);
 		}
 
-		private void AddTransporter(ProcessElement process)
+		private void AddTransporter(Definitions.ProcessElement process)
 		{
 			// An existing process is not added twice.
 			if (!Processes.Contains(process))
@@ -652,7 +654,7 @@ namespace Storage
 		/// Adds to the lists and name scope only. It does not set RunSpaceIndex or Parent, refresh
 		/// properties, or notify running simulations.
 		/// </summary>
-		private void AddElementSilently(ModelElement element)
+		private void AddElementSilently(LogExpressions.ModelElement element)
 		{
 			Elements2.Add(element);
 			if (element is NetworkElement item)
@@ -662,7 +664,7 @@ namespace Storage
 			RegisterName(element.InstanceName, (object)element);
 		}
 
-		private void InsertElement(ModelElement element, int index)
+		private void InsertElement(LogExpressions.ModelElement element, int index)
 		{
 			Elements2.Insert(index, element);
 			if (element is NetworkElement item)
@@ -679,7 +681,7 @@ namespace Storage
 			OnElementInserted(element, index);
 		}
 
-		private void RemoveElement(ModelElement element)
+		private void RemoveElement(LogExpressions.ModelElement element)
 		{
 			// The position is read while the element is still in Elements2.
 			int index = A(Elements2, element);
@@ -692,7 +694,7 @@ namespace Storage
 			RemoveElementInternal(element);
 		}
 
-		private void ReplaceElement(int index, ModelElement replacement)
+		private void ReplaceElement(int index, LogExpressions.ModelElement replacement)
 		{
 			ElementMoveNotifier notifier = new ElementMoveNotifier();
 			notifier.Index = index;
@@ -712,7 +714,7 @@ namespace Storage
 		/// <summary>
 		/// A null process is still inserted, but elementAdded is not raised for it.
 		/// </summary>
-		public void InsertTransporter(ProcessElement process, int index)
+		public void InsertTransporter(Definitions.ProcessElement process, int index)
 		{
 			Processes.Insert(index, process);
 			if (elementAdded != null && process != null)
@@ -1011,7 +1013,7 @@ namespace Storage
 		/// True only when the parent belongs to a different model and its relation to this
 		/// definition is Gamma.
 		/// </summary>
-		public bool IsForeignElement(ModelElement element)
+		public bool IsForeignElement(LogExpressions.ModelElement element)
 		{
 			if (element.Parent.GetModelId() != GetModelId() && GetInheritanceRelation(element.Parent) == DefinitionRelation.Gamma)
 			{
@@ -1024,7 +1026,7 @@ namespace Storage
 		/// Elements owned by another definition are ignored. Processes are handed to DestroyNode
 		/// and skip everything below.
 		/// </summary>
-		public void DeleteElement(ModelElement element, bool notify = true)
+		public void DeleteElement(LogExpressions.ModelElement element, bool notify = true)
 		{
 			if ((object)element.Parent == this)
 			{

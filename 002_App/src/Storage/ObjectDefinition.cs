@@ -12,8 +12,8 @@ namespace Storage
     {
         public global::App.Collections.ModelElementList Elements2;
         public global::System.Collections.Generic.List<global::Storage.IExportContext2> ModelObjects;
-        public global::System.Collections.Generic.List<global::Resources2.ProcessElement> Processes;
-        public global::System.Collections.Generic.List<global::Resources2.TokenInstance> transferPointList;
+        public global::System.Collections.Generic.List<global::Definitions.ProcessElement> Processes;
+        public global::System.Collections.Generic.List<global::Definitions.TokenInstance> transferPointList;
         public global::System.Collections.Generic.List<global::Nodes.FacilityNode> Nodes3;
         public global::System.Collections.Generic.List<global::Nodes.RouteLink> Nodes2;
         public global::System.Collections.Generic.List<global::Storage.ObjectDefinition> Children;
@@ -31,13 +31,13 @@ namespace Storage
         private global::System.Nullable<global::System.DateTime> startTime;
         private global::Properties.ExpressionPickupLog animationSettings;
         private readonly global::AllocationModel.PlanAdapter randomStreams;
-        private global::System.Action<string, global::DataTable2.ResourceLogExpression> nameChanged;
-        private global::DataTable2.ResourceLogExpression selectedElement;
+        private global::System.Action<string, global::Tables.ResourceLogExpression> nameChanged;
+        private global::Tables.ResourceLogExpression selectedElement;
         private global::Properties.ResourceStateLogExpressionList tagCollection;
         private global::AllocationModel.ResourceCapacityLogExpressionList dataCollection;
         private global::PeriodicStatistics.TaskLogExpressionCollection stateCollection2;
-        private global::System.Action<string, global::Hosting.TaskLogExpression> tagChanged;
-        private global::System.Action<global::DataTable2.ResourceLogExpression> selectedElementChanged;
+        private global::System.Action<string, global::LogExpressions.TaskLogExpression> tagChanged;
+        private global::System.Action<global::Tables.ResourceLogExpression> selectedElementChanged;
         private global::PeriodicStatistics.MapHeaderBlock statisticsSettings;
         private global::AllocationModel.ResourceInfoLogExpressionList sourceCollection;
         private global::Allocation.ConstraintExpressionList expressionStore;
@@ -49,21 +49,21 @@ namespace Storage
         private global::PeriodicStatistics.PeriodicOutputStatisticLogExpressions chartSettings;
         private global::PeriodicStatistics.PeriodicStateStatisticLogExpressions eventSettings;
         private global::PeriodicStatistics.PeriodicTallyLogExpressions pathCollection;
-        private readonly global::UnitProperties.ExportLogBase statisticsTable;
-        private readonly global::UnitProperties.ExportLogBase eventTable;
-        private readonly global::UnitProperties.ExportLogBase stateTable;
-        private readonly global::UnitProperties.ExportLogBase counterTable;
-        private readonly global::UnitProperties.ExportLogBase timerTable;
-        private readonly global::UnitProperties.ExportLogBase queueTable;
-        private readonly global::UnitProperties.ExportLogBase resourceTable;
-        private readonly global::UnitProperties.ExportLogBase entityTable;
-        private readonly global::UnitProperties.ExportLogBase routeTable;
-        private readonly global::UnitProperties.ExportLogBase valueTable;
-        private readonly global::UnitProperties.ExportLogBase flagTable;
-        private readonly global::UnitProperties.ExportLogBase summaryTable;
-        private readonly global::UnitProperties.ExportLogBase logTable;
-        private readonly global::UnitProperties.ExportLogBase metricTable;
-        private readonly global::UnitProperties.ExportLogBase historyTable;
+        private readonly global::ModelElements.ExportLogBase statisticsTable;
+        private readonly global::ModelElements.ExportLogBase eventTable;
+        private readonly global::ModelElements.ExportLogBase stateTable;
+        private readonly global::ModelElements.ExportLogBase counterTable;
+        private readonly global::ModelElements.ExportLogBase timerTable;
+        private readonly global::ModelElements.ExportLogBase queueTable;
+        private readonly global::ModelElements.ExportLogBase resourceTable;
+        private readonly global::ModelElements.ExportLogBase entityTable;
+        private readonly global::ModelElements.ExportLogBase routeTable;
+        private readonly global::ModelElements.ExportLogBase valueTable;
+        private readonly global::ModelElements.ExportLogBase flagTable;
+        private readonly global::ModelElements.ExportLogBase summaryTable;
+        private readonly global::ModelElements.ExportLogBase logTable;
+        private readonly global::ModelElements.ExportLogBase metricTable;
+        private readonly global::ModelElements.ExportLogBase historyTable;
         private global::Schedules.RateTableCollection behaviorHelper;
         private global::Allocation.NeuralNetworkModelCollection facilityHelper;
         private global::Properties2.NamedListCollection pathSettings;
@@ -107,23 +107,23 @@ namespace Storage
         private global::System.Action<global::Properties2.PropertyDefinition, int, global::System.Collections.Generic.Dictionary<global::Bindings.TableRow, global::PropertyGrid.IStringValueSource>> PropertyInsertedHandler;
         private global::System.Action<global::Properties2.PropertyDefinition, int, global::System.Collections.Generic.Dictionary<global::Bindings.TableRow, global::PropertyGrid.IStringValueSource>> PropertyRemovedHandler;
         private global::System.Action<global::Bindings.ContextFlags, int, int> PropertyMovedHandler;
-        private global::System.Action<global::UnitProperties.ObjectReferenceProperty> ObjectTypeChangedHandler;
+        private global::System.Action<global::ModelElements.ObjectReferenceProperty> ObjectTypeChangedHandler;
         private global::System.Action<global::System.Collections.Generic.List<global::System.IDisposable>> SessionCleanupHandler;
-        public readonly global::PropertyGrid.LogExpressionEventSource<global::DataTable2.ResourceLogExpression> elementPublisherA;
-        public readonly global::PropertyGrid.LogExpressionEventSource<global::DataTable2.ResourceStateLogExpression> elementPublisherB;
-        public readonly global::PropertyGrid.LogExpressionEventSource<global::DataTable2.ResourceCapacityLogExpression> elementPublisherC;
-        public readonly global::PropertyGrid.LogExpressionEventSource<global::Hosting.TaskLogExpression> elementPublisherD;
+        public readonly global::PropertyGrid.LogExpressionEventSource<global::Tables.ResourceLogExpression> elementPublisherA;
+        public readonly global::PropertyGrid.LogExpressionEventSource<global::Tables.ResourceStateLogExpression> elementPublisherB;
+        public readonly global::PropertyGrid.LogExpressionEventSource<global::Tables.ResourceCapacityLogExpression> elementPublisherC;
+        public readonly global::PropertyGrid.LogExpressionEventSource<global::LogExpressions.TaskLogExpression> elementPublisherD;
         public readonly global::PropertyGrid.LogExpressionEventSource<global::Hosting.IExpressionColumn> elementPublisherE;
         public readonly global::PropertyGrid.LogExpressionEventSource<global::DataTable2.ResourceInfoLogExpression> elementPublisherF;
         public readonly global::PropertyGrid.LogExpressionEventSource<global::Experimentation.ConstraintExpression> elementPublisherG;
-        public readonly global::PropertyGrid.LogExpressionEventSource<global::DataTable2.TransporterLogExpression> elementPublisherH;
+        public readonly global::PropertyGrid.LogExpressionEventSource<global::Tables.TransporterLogExpression> elementPublisherH;
         public readonly global::PropertyGrid.LogExpressionEventSource<global::Experimentation.MaterialUsageLogExpression> elementPublisherI;
         public readonly global::PropertyGrid.LogExpressionEventSource<global::Experimentation.InventoryReviewLogExpression> elementPublisherJ;
-        public readonly global::PropertyGrid.LogExpressionEventSource<global::Hosting.StateObservationExpression> elementPublisherK;
-        public readonly global::PropertyGrid.LogExpressionEventSource<global::Hosting.TallyLogExpression> elementPublisherL;
-        public readonly global::PropertyGrid.LogExpressionEventSource<global::Hosting.PeriodicOutputStatisticLogExpression> elementPublisherM;
-        public readonly global::PropertyGrid.LogExpressionEventSource<global::Hosting.PeriodicStateStatisticLogExpression> elementPublisherN;
-        public readonly global::PropertyGrid.LogExpressionEventSource<global::Hosting.PeriodicTallyLogExpression> elementPublisherO;
+        public readonly global::PropertyGrid.LogExpressionEventSource<global::LogExpressions.StateObservationExpression> elementPublisherK;
+        public readonly global::PropertyGrid.LogExpressionEventSource<global::LogExpressions.TallyLogExpression> elementPublisherL;
+        public readonly global::PropertyGrid.LogExpressionEventSource<global::LogExpressions.PeriodicOutputStatisticLogExpression> elementPublisherM;
+        public readonly global::PropertyGrid.LogExpressionEventSource<global::LogExpressions.PeriodicStateStatisticLogExpression> elementPublisherN;
+        public readonly global::PropertyGrid.LogExpressionEventSource<global::LogExpressions.PeriodicTallyLogExpression> elementPublisherO;
         public const string ObjectIdentifier = "Object";
         private global::System.EventHandler Emptied;
         private global::System.EventHandler<global::Storage.ObjectDefinition.NameChangedArgs> NameChanged2;
@@ -150,7 +150,7 @@ namespace Storage
         private global::System.EventHandler<global::Storage.ObjectDefinition.IntelligentObjectArgs> NodeChanged;
         private global::System.EventHandler<global::Storage.ObjectDefinition.IntelligentObjectArgs> ModelChanged;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ExperimentAddedArgs> ValueChanged;
-        private global::System.EventHandler<global::Storage.ObjectDefinition.ExperimentRemovedArgs> NameChanged;
+        private global::System.EventHandler<global::Storage.ObjectDefinition.ExperimentRemovedArgs> objectRenamedHandlers;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ExperimentChangedArgs> NodeAdded;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ElementInfoBase> NodeRemoved;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ResetArgs> LinkAdded;
@@ -168,22 +168,22 @@ namespace Storage
         private global::System.EventHandler<global::Storage.ObjectDefinition.ProcessSwapEventArgs> routedHandlers;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ElementRemovedEventArgs> itemAddedHandlers;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ElementRemovedEventArgs> itemRemovedHandlers;
-        private global::System.Action<global::DataTable2.BoundTable> elementAction;
-        private global::System.Action<global::DataTable2.BoundTable> elementActionAlt;
-        private global::System.Action<global::DataTable2.BoundTable, string> labelledHandlers;
-        private global::System.Action<global::Properties2.PropertyDefinition, global::DataTable2.BoundTable, int> priorityAction;
-        private global::System.Action<global::Properties2.PropertyDefinition, global::DataTable2.BoundTable> elementMoveAction;
-        private global::System.Action<global::Properties2.PropertyDefinition, global::DataTable2.BoundTable, string> elementRenameAction;
-        private global::System.Action<global::DataTable2.BoundTable, string, string> elementPairAction;
-        private global::System.Action<global::DataTable2.BoundTable, int, int> resizedAction;
-        private global::System.Action<global::Descriptors.NamedDataBinding, global::DataTable2.BoundTable, string> allocationChanged;
-        private global::System.Action<global::UnitProperties.GridDataImporter, int, int> pointAction;
-        private global::System.Action<global::DataTable2.BoundTable> elementRemoveAction;
+        private global::System.Action<global::Tables.BoundTable> elementAction;
+        private global::System.Action<global::Tables.BoundTable> elementActionAlt;
+        private global::System.Action<global::Tables.BoundTable, string> labelledHandlers;
+        private global::System.Action<global::Properties2.PropertyDefinition, global::Tables.BoundTable, int> priorityAction;
+        private global::System.Action<global::Properties2.PropertyDefinition, global::Tables.BoundTable> elementMoveAction;
+        private global::System.Action<global::Properties2.PropertyDefinition, global::Tables.BoundTable, string> elementRenameAction;
+        private global::System.Action<global::Tables.BoundTable, string, string> elementPairAction;
+        private global::System.Action<global::Tables.BoundTable, int, int> resizedAction;
+        private global::System.Action<global::Descriptors.NamedDataBinding, global::Tables.BoundTable, string> allocationChanged;
+        private global::System.Action<global::ModelElements.GridDataImporter, int, int> pointAction;
+        private global::System.Action<global::Tables.BoundTable> elementRemoveAction;
         private global::System.Action<global::ValueProviders.TableTarget> connectorAction;
         private global::System.Action<global::ValueProviders.TableTarget> connectorRemoveAction;
-        private global::System.Action<global::UnitProperties.GridDataImporter> entryStarted;
-        private global::System.Action<global::UnitProperties.GridDataImporter, string> pointRenameAction;
-        private global::System.Action<global::UnitProperties.GridDataImporter> entryCompleted;
+        private global::System.Action<global::ModelElements.GridDataImporter> entryStarted;
+        private global::System.Action<global::ModelElements.GridDataImporter, string> pointRenameAction;
+        private global::System.Action<global::ModelElements.GridDataImporter> entryCompleted;
         private global::System.Action<global::App.Collections.ImporterConfiguration, global::Properties2.ImporterItem, string> eventAction;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ResourceChangedArgs> capacityChanged;
         private global::System.EventHandler<global::Storage.ObjectDefinition.QueueChangedArgs> eventHandlerB;
@@ -296,7 +296,7 @@ namespace Storage
         /// Exposes the readonly Nodes collection itself as an IList, so callers can modify its
         /// contents.
         /// </summary>
-        public global::System.Collections.Generic.IList<global::UnitProperties.ExternalNodeElement> transferPointsList()
+        public global::System.Collections.Generic.IList<global::ModelElements.ExternalNodeElement> transferPointsList()
         {
             return Nodes;
         }
@@ -333,6 +333,44 @@ namespace Storage
         {
             return randomStreams;
         }
+        // The model is its own facility; its tables and plan are the collections it already holds.
+        global::GalteZa.ITables global::GalteZa.IModel.Tables => GetScheduleHelper();
+        global::GalteZa.IFacility global::GalteZa.IModel.Facility => this;
+        global::GalteZa.IPlan global::GalteZa.IModel.Plan => getRandomStreams();
+        global::GalteZa.IIntelligentObjects global::GalteZa.IFacility.IntelligentObjects => this;
+
+        // The intelligent objects are the model objects (fixed ones through their fixed object)
+        // followed by the facility nodes, in the order IntelligentObjectEnumerator yields them.
+        int global::GalteZa.IDorvetecCollection<global::GalteZa.IIntelligentObject>.Count => ModelObjects.Count + Nodes3.Count;
+
+        global::System.Collections.Generic.IEnumerator<global::GalteZa.IIntelligentObject> global::System.Collections.Generic.IEnumerable<global::GalteZa.IIntelligentObject>.GetEnumerator() => new IntelligentObjectEnumerator(this);
+
+        global::GalteZa.IIntelligentObject global::GalteZa.IDorvetecCollection<global::GalteZa.IIntelligentObject>.this[int index]
+            => index < ModelObjects.Count ? ResolveIntelligentObject(ModelObjects[index]) : Nodes3[index - ModelObjects.Count];
+
+        global::GalteZa.IIntelligentObject global::GalteZa.INamedDorvetecCollection<global::GalteZa.IIntelligentObject>.this[string name]
+        {
+            get
+            {
+                if (name == null)
+                {
+                    throw new global::System.ArgumentNullException("name");
+                }
+                if (name.Length == 0)
+                {
+                    throw new global::System.ArgumentException("name");
+                }
+                // Names match case-insensitively; the first match wins and a missing name gives null.
+                foreach (global::GalteZa.IIntelligentObject intelligentObject in (global::System.Collections.Generic.IEnumerable<global::GalteZa.IIntelligentObject>)this)
+                {
+                    if (intelligentObject != null && string.Compare(intelligentObject.ObjectName, name, true) == 0)
+                    {
+                        return intelligentObject;
+                    }
+                }
+                return null;
+            }
+        }
         public global::System.Nullable<global::System.DateTime> getStartTime()
         {
             return startTime;
@@ -353,26 +391,26 @@ namespace Storage
         /// returns that newer value and the combine is retried on it, so neither subscription is
         /// lost.
         /// </summary>
-        public void AddAllocationChanged(global::System.Action<string, global::DataTable2.ResourceLogExpression> ea) {
-            global::System.Action<string, global::DataTable2.ResourceLogExpression> eb = this.nameChanged;
-            global::System.Action<string, global::DataTable2.ResourceLogExpression> ec;
+        public void AddAllocationChanged(global::System.Action<string, global::Tables.ResourceLogExpression> ea) {
+            global::System.Action<string, global::Tables.ResourceLogExpression> eb = this.nameChanged;
+            global::System.Action<string, global::Tables.ResourceLogExpression> ec;
             do {
                 ec = eb;
-                global::System.Action<string, global::DataTable2.ResourceLogExpression> ed = (global::System.Action<string, global::DataTable2.ResourceLogExpression>)global::System.Delegate.Combine(ec, ea);
-                eb = global::System.Threading.Interlocked.CompareExchange<global::System.Action<string, global::DataTable2.ResourceLogExpression>>(ref this.nameChanged, ed, ec);
+                global::System.Action<string, global::Tables.ResourceLogExpression> ed = (global::System.Action<string, global::Tables.ResourceLogExpression>)global::System.Delegate.Combine(ec, ea);
+                eb = global::System.Threading.Interlocked.CompareExchange<global::System.Action<string, global::Tables.ResourceLogExpression>>(ref this.nameChanged, ed, ec);
             } while (eb != ec);
         }
         /// <summary>
         /// Same retry loop as the add. Removing a handler that was never added leaves the delegate
         /// unchanged, and removing the last one sets the field to null.
         /// </summary>
-        public void RemoveAllocationChanged(global::System.Action<string, global::DataTable2.ResourceLogExpression> ea) {
-            global::System.Action<string, global::DataTable2.ResourceLogExpression> eb = this.nameChanged;
-            global::System.Action<string, global::DataTable2.ResourceLogExpression> ec;
+        public void RemoveAllocationChanged(global::System.Action<string, global::Tables.ResourceLogExpression> ea) {
+            global::System.Action<string, global::Tables.ResourceLogExpression> eb = this.nameChanged;
+            global::System.Action<string, global::Tables.ResourceLogExpression> ec;
             do {
                 ec = eb;
-                global::System.Action<string, global::DataTable2.ResourceLogExpression> ed = (global::System.Action<string, global::DataTable2.ResourceLogExpression>)global::System.Delegate.Remove(ec, ea);
-                eb = global::System.Threading.Interlocked.CompareExchange<global::System.Action<string, global::DataTable2.ResourceLogExpression>>(ref this.nameChanged, ed, ec);
+                global::System.Action<string, global::Tables.ResourceLogExpression> ed = (global::System.Action<string, global::Tables.ResourceLogExpression>)global::System.Delegate.Remove(ec, ea);
+                eb = global::System.Threading.Interlocked.CompareExchange<global::System.Action<string, global::Tables.ResourceLogExpression>>(ref this.nameChanged, ed, ec);
             } while (eb != ec);
         }
         /// <summary>
@@ -380,7 +418,7 @@ namespace Storage
         /// output never see a null value. nameChanged is raised in both cases, with null as the
         /// argument on removal, and even when nothing changed.
         /// </summary>
-        public void setTag(string ea, global::DataTable2.ResourceLogExpression eb) {
+        public void setTag(string ea, global::Tables.ResourceLogExpression eb) {
             if (eb == null) {
                 tagDictionary.Remove(ea);
             } else {
@@ -391,8 +429,8 @@ namespace Storage
         /// <summary>
         /// Returns null for a purpose that has no active expression, so callers must check for it.
         /// </summary>
-        public global::DataTable2.ResourceLogExpression findTag(string ea) {
-            global::DataTable2.ResourceLogExpression eb;
+        public global::Tables.ResourceLogExpression findTag(string ea) {
+            global::Tables.ResourceLogExpression eb;
             if (this.tagDictionary.TryGetValue(ea, out eb)) {
                 return eb;
             }
@@ -402,8 +440,8 @@ namespace Storage
         /// The projection is lazy. It reads tagDictionary when it is enumerated, not when this is
         /// called, so it is a live view rather than a copy.
         /// </summary>
-        public global::System.Collections.Generic.IEnumerable<global::System.Tuple<string, global::DataTable2.ResourceLogExpression>> getTagPairs() {
-            return global::System.Linq.Enumerable.Select<global::System.Collections.Generic.KeyValuePair<string, global::DataTable2.ResourceLogExpression>, global::System.Tuple<string, global::DataTable2.ResourceLogExpression>>(this.tagDictionary, (ec) => System.Tuple.Create(ec.Key, ec.Value));
+        public global::System.Collections.Generic.IEnumerable<global::System.Tuple<string, global::Tables.ResourceLogExpression>> getTagPairs() {
+            return global::System.Linq.Enumerable.Select<global::System.Collections.Generic.KeyValuePair<string, global::Tables.ResourceLogExpression>, global::System.Tuple<string, global::Tables.ResourceLogExpression>>(this.tagDictionary, (ec) => System.Tuple.Create(ec.Key, ec.Value));
         }
         /// <summary>
         /// Writes nothing when no purposes are set, so a missing ActiveResourceUsageLogExpressions
@@ -432,14 +470,14 @@ namespace Storage
             eb.Owner = this;
             return global::Xml.XmlFormatter.ReadSimpleElement(eb.Reader, ActiveResourceUsageLogExpressionsTag, null, new global::Xml.XmlFormatter.ReadBodyHandler(eb.A));
         }
-        public global::DataTable2.ResourceLogExpression getSelectedElement() {
+        public global::Tables.ResourceLogExpression getSelectedElement() {
             return selectedElement;
         }
         /// <summary>
         /// Raises selectedElementChanged on every call, even when the same expression or null is
         /// set again.
         /// </summary>
-        public void setSelectedElement(global::DataTable2.ResourceLogExpression ea) {
+        public void setSelectedElement(global::Tables.ResourceLogExpression ea) {
             selectedElement = ea;
             if (selectedElementChanged != null) {
                 selectedElementChanged(ea);
@@ -450,22 +488,22 @@ namespace Storage
         /// subscribes to selectedElementChanged, which setSelectedElement raises, using the same
         /// lock-free retry as above.
         /// </summary>
-        public void AddAllocationChanged(global::System.Action<global::DataTable2.ResourceLogExpression> ea) {
-            global::System.Action<global::DataTable2.ResourceLogExpression> eb = this.selectedElementChanged;
-            global::System.Action<global::DataTable2.ResourceLogExpression> ec;
+        public void AddAllocationChanged(global::System.Action<global::Tables.ResourceLogExpression> ea) {
+            global::System.Action<global::Tables.ResourceLogExpression> eb = this.selectedElementChanged;
+            global::System.Action<global::Tables.ResourceLogExpression> ec;
             do {
                 ec = eb;
-                global::System.Action<global::DataTable2.ResourceLogExpression> ed = (global::System.Action<global::DataTable2.ResourceLogExpression>)global::System.Delegate.Combine(ec, ea);
-                eb = global::System.Threading.Interlocked.CompareExchange<global::System.Action<global::DataTable2.ResourceLogExpression>>(ref this.selectedElementChanged, ed, ec);
+                global::System.Action<global::Tables.ResourceLogExpression> ed = (global::System.Action<global::Tables.ResourceLogExpression>)global::System.Delegate.Combine(ec, ea);
+                eb = global::System.Threading.Interlocked.CompareExchange<global::System.Action<global::Tables.ResourceLogExpression>>(ref this.selectedElementChanged, ed, ec);
             } while (eb != ec);
         }
-        public void RemoveAllocationChanged(global::System.Action<global::DataTable2.ResourceLogExpression> ea) {
-            global::System.Action<global::DataTable2.ResourceLogExpression> eb = this.selectedElementChanged;
-            global::System.Action<global::DataTable2.ResourceLogExpression> ec;
+        public void RemoveAllocationChanged(global::System.Action<global::Tables.ResourceLogExpression> ea) {
+            global::System.Action<global::Tables.ResourceLogExpression> eb = this.selectedElementChanged;
+            global::System.Action<global::Tables.ResourceLogExpression> ec;
             do {
                 ec = eb;
-                global::System.Action<global::DataTable2.ResourceLogExpression> ed = (global::System.Action<global::DataTable2.ResourceLogExpression>)global::System.Delegate.Remove(ec, ea);
-                eb = global::System.Threading.Interlocked.CompareExchange<global::System.Action<global::DataTable2.ResourceLogExpression>>(ref this.selectedElementChanged, ed, ec);
+                global::System.Action<global::Tables.ResourceLogExpression> ed = (global::System.Action<global::Tables.ResourceLogExpression>)global::System.Delegate.Remove(ec, ea);
+                eb = global::System.Threading.Interlocked.CompareExchange<global::System.Action<global::Tables.ResourceLogExpression>>(ref this.selectedElementChanged, ed, ec);
             } while (eb != ec);
         }
         /// <summary>
@@ -476,10 +514,10 @@ namespace Storage
         /// selectedElementChanged with null, but the purpose removals bypass setTag, so nameChanged
         /// is not raised.
         /// </summary>
-        internal object detachElement(global::DataTable2.ResourceLogExpression ea) {
+        internal object detachElement(global::Tables.ResourceLogExpression ea) {
             bool eb = this.selectedElement == ea;
             if (this.selectedElement == ea) {
-                setSelectedElement(default(global::DataTable2.ResourceLogExpression));
+                setSelectedElement(default(global::Tables.ResourceLogExpression));
             }
             var ec = new System.Collections.Generic.List<string>();
             // ToArray copies the matching keys first, because removing entries while still
@@ -497,7 +535,7 @@ namespace Storage
         /// dereferenced without a check. Purposes are overwritten even if they were reassigned in
         /// the meantime, and, like the detach, this does not raise nameChanged.
         /// </summary>
-        internal void restoreElement(global::DataTable2.ResourceLogExpression ea, object eb) {
+        internal void restoreElement(global::Tables.ResourceLogExpression ea, object eb) {
             if (eb == null) {
                 return;
             }
@@ -522,29 +560,29 @@ namespace Storage
         /// Subscribes to tagChanged, which setState raises for active task log expressions. It uses
         /// the same lock-free retry as the resource-usage overloads.
         /// </summary>
-        public void AddAllocationChanged(global::System.Action<string, global::Hosting.TaskLogExpression> ea) {
-            global::System.Action<string, global::Hosting.TaskLogExpression> eb = this.tagChanged;
-            global::System.Action<string, global::Hosting.TaskLogExpression> ec;
+        public void AddAllocationChanged(global::System.Action<string, global::LogExpressions.TaskLogExpression> ea) {
+            global::System.Action<string, global::LogExpressions.TaskLogExpression> eb = this.tagChanged;
+            global::System.Action<string, global::LogExpressions.TaskLogExpression> ec;
             do {
                 ec = eb;
-                global::System.Action<string, global::Hosting.TaskLogExpression> ed = (global::System.Action<string, global::Hosting.TaskLogExpression>)global::System.Delegate.Combine(ec, ea);
-                eb = global::System.Threading.Interlocked.CompareExchange<global::System.Action<string, global::Hosting.TaskLogExpression>>(ref this.tagChanged, ed, ec);
+                global::System.Action<string, global::LogExpressions.TaskLogExpression> ed = (global::System.Action<string, global::LogExpressions.TaskLogExpression>)global::System.Delegate.Combine(ec, ea);
+                eb = global::System.Threading.Interlocked.CompareExchange<global::System.Action<string, global::LogExpressions.TaskLogExpression>>(ref this.tagChanged, ed, ec);
             } while (eb != ec);
         }
-        public void RemoveAllocationChanged(global::System.Action<string, global::Hosting.TaskLogExpression> ea) {
-            global::System.Action<string, global::Hosting.TaskLogExpression> eb = this.tagChanged;
-            global::System.Action<string, global::Hosting.TaskLogExpression> ec;
+        public void RemoveAllocationChanged(global::System.Action<string, global::LogExpressions.TaskLogExpression> ea) {
+            global::System.Action<string, global::LogExpressions.TaskLogExpression> eb = this.tagChanged;
+            global::System.Action<string, global::LogExpressions.TaskLogExpression> ec;
             do {
                 ec = eb;
-                global::System.Action<string, global::Hosting.TaskLogExpression> ed = (global::System.Action<string, global::Hosting.TaskLogExpression>)global::System.Delegate.Remove(ec, ea);
-                eb = global::System.Threading.Interlocked.CompareExchange<global::System.Action<string, global::Hosting.TaskLogExpression>>(ref this.tagChanged, ed, ec);
+                global::System.Action<string, global::LogExpressions.TaskLogExpression> ed = (global::System.Action<string, global::LogExpressions.TaskLogExpression>)global::System.Delegate.Remove(ec, ea);
+                eb = global::System.Threading.Interlocked.CompareExchange<global::System.Action<string, global::LogExpressions.TaskLogExpression>>(ref this.tagChanged, ed, ec);
             } while (eb != ec);
         }
         /// <summary>
         /// Mirrors setTag for task log expressions: a null expression removes the purpose, and
         /// tagChanged is raised in both cases.
         /// </summary>
-        public void setState(string ea, global::Hosting.TaskLogExpression eb) {
+        public void setState(string ea, global::LogExpressions.TaskLogExpression eb) {
             if (eb == null) {
                 stateDictionary.Remove(ea);
             } else {
@@ -555,8 +593,8 @@ namespace Storage
         /// <summary>
         /// Returns null when the purpose has no active task expression.
         /// </summary>
-        public global::Hosting.TaskLogExpression findState(string ea) {
-            global::Hosting.TaskLogExpression eb;
+        public global::LogExpressions.TaskLogExpression findState(string ea) {
+            global::LogExpressions.TaskLogExpression eb;
             if (this.stateDictionary.TryGetValue(ea, out eb)) {
                 return eb;
             }
@@ -565,15 +603,15 @@ namespace Storage
         /// <summary>
         /// Like getTagPairs, this is a lazy view of stateDictionary and not a snapshot.
         /// </summary>
-        public global::System.Collections.Generic.IEnumerable<global::System.Tuple<string, global::Hosting.TaskLogExpression>> getStatePairs() {
-            return global::System.Linq.Enumerable.Select<global::System.Collections.Generic.KeyValuePair<string, global::Hosting.TaskLogExpression>, global::System.Tuple<string, global::Hosting.TaskLogExpression>>(this.stateDictionary, (ec) => System.Tuple.Create(ec.Key, ec.Value));
+        public global::System.Collections.Generic.IEnumerable<global::System.Tuple<string, global::LogExpressions.TaskLogExpression>> getStatePairs() {
+            return global::System.Linq.Enumerable.Select<global::System.Collections.Generic.KeyValuePair<string, global::LogExpressions.TaskLogExpression>, global::System.Tuple<string, global::LogExpressions.TaskLogExpression>>(this.stateDictionary, (ec) => System.Tuple.Create(ec.Key, ec.Value));
         }
         /// <summary>
         /// Task counterpart of detachElement. There is no selection to clear, so the token is just
         /// the List&lt;string&gt; of purposes that pointed at the expression. The keys are copied
         /// before removal for the same reason, and tagChanged is not raised.
         /// </summary>
-        internal object detachState(global::Hosting.TaskLogExpression ea) {
+        internal object detachState(global::LogExpressions.TaskLogExpression ea) {
             var ec = new System.Collections.Generic.List<string>();
             foreach (string eb in (from ef in this.stateDictionary where ef.Value == ea select ef.Key).ToArray()) {
                 ec.Add(eb);
@@ -585,7 +623,7 @@ namespace Storage
         /// Reapplies a token from detachState. Null does nothing, and any other object that is not
         /// a List&lt;string&gt; fails when it is enumerated.
         /// </summary>
-        internal void restoreState(global::Hosting.TaskLogExpression ea, object eb) {
+        internal void restoreState(global::LogExpressions.TaskLogExpression ea, object eb) {
             if (eb == null) {
                 return;
             }

@@ -24,6 +24,8 @@ using Schedules;
 using Support;
 using Tables;
 using Textures;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Storage
 {

@@ -13,6 +13,8 @@ using PropertyGrid;
 using PropertyGrid2;
 using Dorvetec;
 using Support;
+using ExecutionContext = Calendars.ExecutionContext;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace Storage
 {

@@ -13,7 +13,7 @@ namespace Storage
     /// them in StatisticRunSpace.Initialize and keeps the observed values there.
     /// </summary>
     [Dorvetec.Containers.HasUnits]
-    internal class StatisticElement : ModelElement
+    internal class StatisticElement : LogExpressions.ModelElement
     {
 	    private EnumGridProperty m_unitTypeProp;
 	    private PropertyInstance m_resultsDataSourceProp;
@@ -128,7 +128,7 @@ namespace Storage
 		    return index;
 	    }
 
-	    public override ElementRunSpace CreateElementRunSpace(ObjectRunSpace parent, ModelRun run)
+	    public override LogExpressions.ElementRunSpace CreateElementRunSpace(ObjectRunSpace parent, ModelRun run)
 	    {
 		    // Every call returns a new run space, so observations live per run and not on this
 		    // shared element.

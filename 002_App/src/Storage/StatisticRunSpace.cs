@@ -18,7 +18,7 @@ namespace Storage
     /// Per-run state of a tally statistic. It owns the tally, forwards each value to registered
     /// child statistics, can log each observation, and can stop the run.
     /// </summary>
-    internal class StatisticRunSpace : ElementRunSpace, IResultsDescriptor
+    internal class StatisticRunSpace : LogExpressions.ElementRunSpace, IResultsDescriptor
     {
 	    /// <summary>
 	    /// Confidence type meaning "defer to the run's confidence level". Initialize only honours
@@ -41,7 +41,7 @@ namespace Storage
 	    private string m_dataItem;
 	    private bool m_defaultedTheDataItem;
 
-	    public StatisticRunSpace(ObjectRunSpace parent, ModelRun run, ModelElement element) : base(parent, run, element)
+	    public StatisticRunSpace(ObjectRunSpace parent, ModelRun run, LogExpressions.ModelElement element) : base(parent, run, element)
 	    {
 			    m_elementDefinition = ElementDefinition as StatisticElement;
 	    }
@@ -76,7 +76,7 @@ namespace Storage
 		    private set { m_isRecording = value; }
 	    }
 
-		public void RecordObservation(TokenRunSpace2 token, double value)
+		public void RecordObservation(Definitions.TokenRunSpace2 token, double value)
 	    {
 			// Before Initialize or after Clear there is no tally, and the value is dropped without
 			// reaching child statistics either.

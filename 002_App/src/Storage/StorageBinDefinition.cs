@@ -18,6 +18,8 @@ using Dorvetec.DorvetecEnums;
 using System;
 using System.Collections.Generic;
 using Allocation;
+using ElementDefinition = Hosting.ElementDefinition;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Storage;
 

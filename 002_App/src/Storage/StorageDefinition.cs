@@ -6,6 +6,7 @@ namespace Storage
 	using Definitions;
 	using Localization;
 	using LogExpressions;
+	using ElementDefinition = Hosting.ElementDefinition;
 
 	/// <summary>
 	/// Definition class that represents Storage.

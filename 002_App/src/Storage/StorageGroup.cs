@@ -12,6 +12,7 @@ using Properties;
 using Routing;
 using Scheduling;
 using Visuals;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Storage
 {

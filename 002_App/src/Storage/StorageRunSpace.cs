@@ -1,6 +1,5 @@
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
-using Dorvetec.Programming;
 using System.Collections.Generic;
 
 namespace Storage

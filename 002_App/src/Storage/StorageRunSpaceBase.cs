@@ -19,6 +19,8 @@ namespace Storage
 	using Routing;
 	using Scheduling;
 	using Visuals;
+	using ElementRunSpace = LogExpressions.ElementRunSpace;
+	using ErrorReporter = Properties.ErrorReporter;
 
 	/// <summary>
 	/// Runtime instance of an Element that represents Storage.

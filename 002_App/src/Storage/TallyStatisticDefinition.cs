@@ -7,6 +7,7 @@ namespace Storage
 	using Localization;
 	using LogExpressions;
 	using Properties2;
+	using ElementDefinition = Hosting.ElementDefinition;
 
 	/// <summary>
 	/// Definition class that represents TallyStatistic.

@@ -59,9 +59,9 @@ namespace Storage
             taskID.Description = ResourceStrings.TaskSequenceTaskIDNumberDescription();
             taskID.CategoryName = tasksRepeatGroupHeader.Name;
             taskID.DefaultString = "1";
-            taskID.ejg = taskPrecedenceDef;
+            taskID.SwitchProperty = taskPrecedenceDef;
             taskID.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
-            taskID.d(0d);
+            taskID.SetSwitchValue(0d);
             SequenceNumberPropertyDefinition taskSequence = new SequenceNumberPropertyDefinition("TaskSequenceNumber");
             taskSequence.DisplayName = ResourceStrings.TaskSequenceTaskSequenceNumberDisplayName();
             taskSequence.Description = ResourceStrings.TaskSequenceTaskSequenceNumberDescription();
@@ -69,9 +69,9 @@ namespace Storage
             // Sequence numbers apply only when the precedence method is its zero value, the same
             // value where IDs do not apply.
             taskSequence.DefaultString = "10";
-            taskSequence.ejg = taskPrecedenceDef;
+            taskSequence.SwitchProperty = taskPrecedenceDef;
             taskSequence.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            taskSequence.d(0d);
+            taskSequence.SetSwitchValue(0d);
             PropertyDefinition taskName = new PropertyDefinition("TaskName");
             taskName.DisplayName = ResourceStrings.TaskSequenceTaskNameDisplayName();
             taskName.Description = ResourceStrings.TaskSequenceTaskNameDescription();
@@ -90,9 +90,9 @@ namespace Storage
             // This column is switched on the branch type, not the precedence method. It applies
             // only when the branch type is not its zero value, so with the default branch type it
             // is off.
-            branch.ejg = branchType;
+            branch.SwitchProperty = branchType;
             branch.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
-            branch.d(0d);
+            branch.SetSwitchValue(0d);
             // Default "0.0", so a row whose branch type enables this column but has no value set
             // starts from zero.
             branch.DefaultString = "0.0";
@@ -114,18 +114,18 @@ namespace Storage
             taskPredecessors.CategoryName = tasksRepeatGroupHeader.Name;
             taskPredecessors.DefaultString = string.Empty;
             taskPredecessors.RequiredValue = false;
-            taskPredecessors.ejg = taskPrecedenceDef;
+            taskPredecessors.SwitchProperty = taskPrecedenceDef;
             taskPredecessors.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            taskPredecessors.d(1d);
+            taskPredecessors.SetSwitchValue(1d);
             TaskDependencyPropertyDefinition taskSuccessors = new TaskDependencyPropertyDefinition("TaskImmediateSuccessors");
             taskSuccessors.DisplayName = ResourceStrings.TaskSequenceTaskImmediateSuccessorsDisplayName();
             taskSuccessors.Description = ResourceStrings.TaskSequenceTaskImmediateSuccessorsDescription();
             taskSuccessors.CategoryName = tasksRepeatGroupHeader.Name;
             taskSuccessors.DefaultString = string.Empty;
             taskSuccessors.RequiredValue = false;
-            taskSuccessors.ejg = taskPrecedenceDef;
+            taskSuccessors.SwitchProperty = taskPrecedenceDef;
             taskSuccessors.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            taskSuccessors.d(2d);
+            taskSuccessors.SetSwitchValue(2d);
             EnumProperty taskAutoCancel = new EnumProperty("TaskAutoCancelTrigger", typeof(TaskAutoCancelTrigger));
             taskAutoCancel.DisplayName = ResourceStrings.TaskSequenceTaskAutoCancelTriggerDisplayName();
             taskAutoCancel.Description = ResourceStrings.TaskSequenceTaskAutoCancelTriggerDescription();
@@ -164,36 +164,36 @@ namespace Storage
             lpFromTaskID.DefaultString = "1";
             // Not required, so a loopback row can leave unused endpoint columns empty.
             lpFromTaskID.RequiredValue = false;
-            lpFromTaskID.ejg = taskPrecedenceDef;
+            lpFromTaskID.SwitchProperty = taskPrecedenceDef;
             lpFromTaskID.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
-            lpFromTaskID.d(0d);
+            lpFromTaskID.SetSwitchValue(0d);
             NumericProperty lpToTaskID = new NumericProperty("LoopbackToTaskIDNumber", NumericDataType.Integer);
             lpToTaskID.DisplayName = ResourceStrings.TaskSequenceLoopbackToTaskIDNumberDisplayName();
             lpToTaskID.Description = ResourceStrings.TaskSequenceLoopbackToTaskIDNumberDescription();
             lpToTaskID.CategoryName = loopbackRepeatGroupHeader.Name;
             lpToTaskID.DefaultString = "1";
             lpToTaskID.RequiredValue = false;
-            lpToTaskID.ejg = taskPrecedenceDef;
+            lpToTaskID.SwitchProperty = taskPrecedenceDef;
             lpToTaskID.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
-            lpToTaskID.d(0d);
+            lpToTaskID.SetSwitchValue(0d);
             SequenceNumberPropertyDefinition lpFromTaskSequence = new SequenceNumberPropertyDefinition("LoopbackFromTaskSequenceNumber");
             lpFromTaskSequence.DisplayName = ResourceStrings.TaskSequenceLoopbackFromTaskSequenceNumberDisplayName();
             lpFromTaskSequence.Description = ResourceStrings.TaskSequenceLoopbackFromTaskSequenceNumberDescription();
             lpFromTaskSequence.CategoryName = loopbackRepeatGroupHeader.Name;
             lpFromTaskSequence.DefaultString = "10";
             lpFromTaskSequence.RequiredValue = false;
-            lpFromTaskSequence.ejg = taskPrecedenceDef;
+            lpFromTaskSequence.SwitchProperty = taskPrecedenceDef;
             lpFromTaskSequence.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            lpFromTaskSequence.d(0d);
+            lpFromTaskSequence.SetSwitchValue(0d);
             SequenceNumberPropertyDefinition lpToTaskSequence = new SequenceNumberPropertyDefinition("LoopbackToTaskSequenceNumber");
             lpToTaskSequence.DisplayName = ResourceStrings.TaskSequenceLoopbackToTaskSequenceNumberDisplayName();
             lpToTaskSequence.Description = ResourceStrings.TaskSequenceLoopbackToTaskSequenceNumberDescription();
             lpToTaskSequence.CategoryName = loopbackRepeatGroupHeader.Name;
             lpToTaskSequence.DefaultString = "10";
             lpToTaskSequence.RequiredValue = false;
-            lpToTaskSequence.ejg = taskPrecedenceDef;
+            lpToTaskSequence.SwitchProperty = taskPrecedenceDef;
             lpToTaskSequence.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            lpToTaskSequence.d(0d);
+            lpToTaskSequence.SetSwitchValue(0d);
             EnumProperty lpBranchTypeDef = new EnumProperty("LoopbackBranchType", typeof(LoopbackBranchType));
             lpBranchTypeDef.DisplayName = ResourceStrings.TaskSequenceLoopbackBranchTypeDisplayName();
             lpBranchTypeDef.Description = ResourceStrings.TaskSequenceLoopbackBranchTypeDescription();
@@ -269,11 +269,11 @@ namespace Storage
     /// Design-time TaskSequence element holding the bound property instances. Runs get an
     /// IModelScope run space.
     /// </summary>
-    internal class TaskSequenceElement : ModelElement
+    internal class TaskSequenceElement : LogExpressions.ModelElement
     {
 	    private EnumGridProperty m_unitTypeProp;
-	    private RepeatGroup m_tasksProp;
-	    private RepeatGroup m_loopbackBranchesProp;
+	    private Tables.RepeatGroup m_tasksProp;
+	    private Tables.RepeatGroup m_loopbackBranchesProp;
 	    private BoolExpression m_traceProp;
 	    private EnumGridProperty m_taskNotificationTypeProp;
 
@@ -289,7 +289,7 @@ namespace Storage
 	        }
 	    }
 
-	    public RepeatGroup TasksTable
+	    public Tables.RepeatGroup TasksTable
 	    {
 		    get
             {
@@ -301,7 +301,7 @@ namespace Storage
 	        }
         }
 
-	    public RepeatGroup BranchesTable
+	    public Tables.RepeatGroup BranchesTable
 	    {
 		    get
             {
@@ -355,7 +355,7 @@ namespace Storage
 		    return index;
 	    }
 
-	    public override ElementRunSpace CreateElementRunSpace(ObjectRunSpace parent, ModelRun run)
+	    public override LogExpressions.ElementRunSpace CreateElementRunSpace(ObjectRunSpace parent, ModelRun run)
 	    {
 		    return new IModelScope(parent, run, this);
 	    }
@@ -370,7 +370,7 @@ namespace Storage
 	    {
 		    // For models read from versions below 154, ejP on the LogTasks property is set to True
 		    // before the base class loads its own old defaults.
-		    if (context.L() < 154)
+		    if (context.GetFileVersion() < 154)
 		    {
 			    StartScopeProperty.ejP = BooleanType.True.ToString();
 		    }

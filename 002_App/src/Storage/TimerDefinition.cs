@@ -12,8 +12,12 @@ using LogExpressions;
 using ModelElements;
 using Properties2;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 using Tables;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementDefinition = Hosting.ElementDefinition;
 namespace Storage
 {
     class TimerDefinition : ElementDefinition
@@ -149,7 +153,7 @@ namespace Storage
         void DefineEvents()
         {
             Recording.EventDefinition timerEvent = new Recording.EventDefinition("Event", false) { Description = ResourceStrings.TimerEventDescription() };
-            base.GetEvents().Register(timerEvent);
+            base.GetEvents().AddEvent(timerEvent);
         }
         public override ObjectInstance CreateInstance(string name)
         {
@@ -239,7 +243,7 @@ namespace Storage
         NumericExpression stateValue;
         RateTableReferenceInstance rateTable;
         NumericExpression rateScaleFactor;
-        EventDefinition triggeringEventName;
+        LogExpressions.EventDefinition triggeringEventName;
         NumericExpression triggeringEventCount;
         TableAndColumnPropertyInstance arrivalTimeProperty;
         NumericExpression arrivalEventsPerTimeSlot;
@@ -249,7 +253,7 @@ namespace Storage
         NumericExpression maximumEvents;
         NumericExpression maximumTime;
         NumericExpression randomNumberStream;
-        EventDefinition resetEventName;
+        LogExpressions.EventDefinition resetEventName;
         EnumGridProperty initiallyEnabled;
         public EnumGridProperty GetIntervalType()
         {
@@ -307,11 +311,11 @@ namespace Storage
         {
             rateScaleFactor = value;
         }
-        public EventDefinition GetTriggeringEventName()
+        public LogExpressions.EventDefinition GetTriggeringEventName()
         {
             return triggeringEventName;
         }
-        void SetTriggeringEventName(EventDefinition value)
+        void SetTriggeringEventName(LogExpressions.EventDefinition value)
         {
             triggeringEventName = value;
         }
@@ -387,11 +391,11 @@ namespace Storage
         {
             randomNumberStream = value;
         }
-        public EventDefinition GetResetEventName()
+        public LogExpressions.EventDefinition GetResetEventName()
         {
             return resetEventName;
         }
-        void SetResetEventName(EventDefinition value)
+        void SetResetEventName(LogExpressions.EventDefinition value)
         {
             resetEventName = value;
         }
@@ -422,7 +426,7 @@ namespace Storage
             SetStateValue((NumericExpression)propertyGroup[index++]);
             SetRateTable((RateTableReferenceInstance)propertyGroup[index++]);
             SetRateScaleFactor((NumericExpression)propertyGroup[index++]);
-            SetTriggeringEventName((EventDefinition)propertyGroup[index++]);
+            SetTriggeringEventName((LogExpressions.EventDefinition)propertyGroup[index++]);
             SetTriggeringEventCount((NumericExpression)propertyGroup[index++]);
             SetArrivalTimeProperty((TableAndColumnPropertyInstance)propertyGroup[index++]);
             SetArrivalEventsPerTimeSlot((NumericExpression)propertyGroup[index++]);
@@ -432,7 +436,7 @@ namespace Storage
             SetMaximumEvents((NumericExpression)propertyGroup[index++]);
             SetMaximumTime((NumericExpression)propertyGroup[index++]);
             SetRandomNumberStream((NumericExpression)propertyGroup[index++]);
-            SetResetEventName((EventDefinition)propertyGroup[index++]);
+            SetResetEventName((LogExpressions.EventDefinition)propertyGroup[index++]);
             SetInitiallyEnabled((EnumGridProperty)propertyGroup[index++]);
             return index;
         }

@@ -15,6 +15,7 @@ using Tables;
 using CrossDirection = Dorvetec.DorvetecEnums.CrossDirection;
 using TimerIntervalType = Dorvetec.DorvetecEnums.TimerIntervalType;
 using UnitType = Dorvetec.DorvetecEnums.UnitType;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Storage;
 

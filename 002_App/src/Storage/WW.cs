@@ -17,6 +17,8 @@ using Tables;
 using Localization;
 using AllocationModel;
 using ComponentExtensions;
+using TransporterListProperty = Resources2.TransporterListProperty;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Storage
 {

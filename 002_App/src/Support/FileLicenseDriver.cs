@@ -102,11 +102,11 @@ namespace Support
                     }
                     if (this.dbFormat == FileXmlFormat)
                     {
-                        this.floatingManager = new QlmFloatingLicenseMgr(Environment.MachineName, base.LicenseManager.d());
+                        this.floatingManager = new QlmFloatingLicenseMgr(Environment.MachineName, base.LicenseManager.GetQlmLicense());
                     }
                     else
                     {
-                        this.floatingManager = new QlmFloatingLicenseMgrDb(Environment.MachineName, base.LicenseManager.d());
+                        this.floatingManager = new QlmFloatingLicenseMgrDb(Environment.MachineName, base.LicenseManager.GetQlmLicense());
                     }
                 }
                 catch (QlmExceptionDebugger)
@@ -179,7 +179,7 @@ namespace Support
                         }
                         string pingMessage;
                         DateTime serverDate;
-                        bool serverReachable = base.LicenseManager.d().PingEx(string.Empty, out pingMessage, out serverDate);
+                        bool serverReachable = base.LicenseManager.GetQlmLicense().PingEx(string.Empty, out pingMessage, out serverDate);
                         if (serverReachable && base.RefreshFromServer())
                         {
                             this.WriteAdditionalLicenseInfo();
@@ -286,7 +286,7 @@ namespace Support
                 this.ReadAdditionalLicenseInfo();
                 base.SaveCookies();
             }
-            this.licenseStatus = base.LicenseManager.d().GetStatus();
+            this.licenseStatus = base.LicenseManager.GetQlmLicense().GetStatus();
             return status;
         }
 
@@ -299,7 +299,7 @@ namespace Support
                 this.ClearLicenseInfo();
             }
             string deleteMessage;
-            base.LicenseManager.d().DeleteKeysEx(true, true, false, false, out deleteMessage);
+            base.LicenseManager.GetQlmLicense().DeleteKeysEx(true, true, false, false, out deleteMessage);
             this.floatingManager.QlmLicenseObject.ValidateLicenseEx(string.Empty, Environment.MachineName);
             this.licenseStatus = this.floatingManager.QlmLicenseObject.GetStatus();
         }
@@ -551,7 +551,7 @@ namespace Support
                     this.dbFormat = FileXmlFormat;
                     if (this.floatingManager == null)
                     {
-                        this.floatingManager = new QlmFloatingLicenseMgr(Environment.MachineName, base.LicenseManager.d());
+                        this.floatingManager = new QlmFloatingLicenseMgr(Environment.MachineName, base.LicenseManager.GetQlmLicense());
                     }
                 }
                 else
@@ -564,7 +564,7 @@ namespace Support
                     this.dbFormat = AccessFileFormat;
                     if (this.floatingManager == null)
                     {
-                        this.floatingManager = new QlmFloatingLicenseMgrDb(Environment.MachineName, base.LicenseManager.d());
+                        this.floatingManager = new QlmFloatingLicenseMgrDb(Environment.MachineName, base.LicenseManager.GetQlmLicense());
                     }
                 }
                 string storedLocation = null;

@@ -96,7 +96,7 @@ namespace Support
             // Names match case-insensitively, and the first match wins if two types differ only in
             // case. Unlike the loop above, this lambda does not skip null entries, so a null in
             // AllEnumTypes would throw here.
-            var type = DorvetecDefaultEnums.AllEnumTypes.FirstOrDefault(t => StringExtensions.IsSameIgnoreCase(objectName, t.Name));
+            var type = DorvetecDefaultEnums.AllEnumTypes.FirstOrDefault(t => ComponentExtensions.StringExtensions.IsSameIgnoreCase(objectName, t.Name));
             if (type != null)
             {
                 // A new provider is built on each lookup and is bound to the single enum type that

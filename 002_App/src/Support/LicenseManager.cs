@@ -194,7 +194,7 @@ namespace Support
             SettingsFile settings = new SettingsFile();
             string driver = settings.GetValue("Driver");
             string roamedLicense = settings.GetValue("RoamedLicense");
-            bool isRoaming = StringExtensions.IsSameIgnoreCase(driver, "R") && !string.IsNullOrWhiteSpace(roamedLicense);
+            bool isRoaming = ComponentExtensions.StringExtensions.IsSameIgnoreCase(driver, "R") && !string.IsNullOrWhiteSpace(roamedLicense);
             // -1 means no status was produced, either because the native open threw or was never
             // reached; the report below then shows failureSummary instead of an RLM message.
             int status = -1;
@@ -1592,7 +1592,7 @@ namespace Support
             string defaultLicense = settings.GetValue("DefaultLicense");
             // A missing or unmatched DefaultLicense gives a negative index, which Math.Max turns
             // into 0, the "[Default]" entry.
-            selectedIndex = CollectionHelper.A(this.featureOptions, option => StringExtensions.IsSameIgnoreCase(option.Key, defaultLicense));
+            selectedIndex = CollectionHelper.A(this.featureOptions, option => ComponentExtensions.StringExtensions.IsSameIgnoreCase(option.Key, defaultLicense));
             selectedIndex = Math.Max(0, selectedIndex);
             return this.featureOptions;
         }
@@ -1623,7 +1623,7 @@ namespace Support
                 var item = this.products.Find(product => product.Code == code);
                 // Matches the checked-out license name case-insensitively against editionPrefix +
                 // "-" + Key. An unknown code gives false.
-                result = item == null ? false : StringExtensions.IsSameIgnoreCase(RlmNative.aY(RlmNative.S(this.licenseHandle)), this.editionPrefix + "-" + item.Key);
+                result = item == null ? false : ComponentExtensions.StringExtensions.IsSameIgnoreCase(RlmNative.aY(RlmNative.S(this.licenseHandle)), this.editionPrefix + "-" + item.Key);
             }
 
             return result;

@@ -29,7 +29,7 @@ internal sealed class LicenseSource : ILicenseManager, ILicenseSettings, IDispos
     LicenseSource.ILicenseSelector licenseSelector,
     LicenseManager.ILicenseHost host,
     ActivationLicense.ILicenseHandler handler,
-    FileLicenseDriver.IFileLicenseHost fileHost,
+    FileLicenseDriver.ILicenseLocationHandler fileHost,
     string licenseFolder,
     bool throwOnError = false,
     Func<string> keyProvider = null,
@@ -73,11 +73,11 @@ internal sealed class LicenseSource : ILicenseManager, ILicenseSettings, IDispos
   {
     SettingsFile settings = new SettingsFile();
     string str = settings.GetValue("Driver") ?? defaultDriver;
-    if (StringExtensions.IsSameIgnoreCase(str, "R") && this.licenseManager != null)
+    if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(str, "R") && this.licenseManager != null)
       return this.licenseManager;
-    if (StringExtensions.IsSameIgnoreCase(str, "QN"))
+    if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(str, "QN"))
       return this.activationLicense;
-    if (StringExtensions.IsSameIgnoreCase(str, "QF"))
+    if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(str, "QF"))
       return this.fileLicense;
     string path1 = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
     return System.IO.File.Exists(System.IO.Path.Combine(System.IO.Path.Combine(path1, "Dorvetec"), "Server.lic")) && this.licenseManager != null ? this.licenseManager : null;

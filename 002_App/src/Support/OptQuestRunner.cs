@@ -291,9 +291,9 @@ namespace Support
             }
             // Any other Objective Type value leaves all three flags false, so responses become
             // objectives that are never added to the multi-objective.
-            this.isSingleObjective = StringExtensions.IsSameIgnoreCaseAlt(objectiveTypeParameter.Value, "Single Objective");
-            this.isWeightedObjective = StringExtensions.IsSameIgnoreCaseAlt(objectiveTypeParameter.Value, "Multi-Objective Weighted");
-            this.isPatternFrontier = StringExtensions.IsSameIgnoreCaseAlt(objectiveTypeParameter.Value, "Pattern Frontier");
+            this.isSingleObjective = ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(objectiveTypeParameter.Value, "Single Objective");
+            this.isWeightedObjective = ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(objectiveTypeParameter.Value, "Multi-Objective Weighted");
+            this.isPatternFrontier = ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(objectiveTypeParameter.Value, "Pattern Frontier");
             multiObjective = null;
             if (this.isPatternFrontier)
             {

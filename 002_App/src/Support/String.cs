@@ -153,11 +153,11 @@ internal sealed class StringCompletionProvider : IAutoCompleteProvider
 	/// </summary>
 	public IAutoCompleteProvider GetAutoCompleteObject(string name, AutoCompleteOptions options, ObjectDefinition definition)
 	{
-		if (StringExtensions.IsSameIgnoreCase(RegExCompletionProvider.GetInstance().Name(), name))
+		if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(RegExCompletionProvider.GetInstance().Name(), name))
 		{
 			return RegExCompletionProvider.GetInstance();
 		}
-		if (StringExtensions.IsSameIgnoreCase(JsonCompletionProvider.GetInstance().Name(), name))
+		if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(JsonCompletionProvider.GetInstance().Name(), name))
 		{
 			return JsonCompletionProvider.GetInstance();
 		}

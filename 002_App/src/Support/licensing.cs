@@ -42,9 +42,9 @@ namespace Support
                 hardware = new QlmLicenseLib.QlmHardware();
                 System.Diagnostics.Trace.WriteLine("QLM reports " + hardware.RunningOnVM().ToString() + ": " + hardware.RunningOnHyperV().ToString() + "," + hardware.RunningOnVirtualBox().ToString() + "," + hardware.RunningOnVMWare().ToString());
 
-                connected = LicenseManager.d().PingEx(String.Empty, out message, out serverTime);
-                LicenseManager.d().ValidateOnServer = connected;
-                QlmLicenseLib.QlmLicense lr = LicenseManager.d();
+                connected = LicenseManager.GetQlmLicense().PingEx(String.Empty, out message, out serverTime);
+                LicenseManager.GetQlmLicense().ValidateOnServer = connected;
+                QlmLicenseLib.QlmLicense lr = LicenseManager.GetQlmLicense();
                 lr.ApplicationVersion = GetType().Assembly.GetName().Version.ToString() + " (" + (System.Environment.Is64BitProcess ? "64" : System.Environment.Is64BitOperatingSystem ? "64/32" : "32") + ")";
                 this.FailureReason = null;
                 String reason = null;
@@ -56,19 +56,19 @@ namespace Support
                     String activationKey;
                     if (this.ReadStoredKeys(out activationKey, out computerKey) && !String.IsNullOrWhiteSpace(activationKey) && String.IsNullOrWhiteSpace(computerKey))
                     {
-                        String computerId = LicenseManager.d().GetComputerID(LicenseBinding);
+                        String computerId = LicenseManager.GetQlmLicense().GetComputerID(LicenseBinding);
                         // The ComputerID for the configured binding ties the seat to this
                         // hardware; the message returned by the server is parsed next to decide
                         // success.
-                        LicenseManager.d().ActivateLicense(String.Empty, activationKey, computerId, System.Environment.MachineName, "6.0.00", String.Empty, out message);
+                        LicenseManager.GetQlmLicense().ActivateLicense(String.Empty, activationKey, computerId, System.Environment.MachineName, "6.0.00", String.Empty, out message);
                         licenseInfo = new QlmLicenseLib.LicenseInfo();
-                        this.HasValidLicense = LicenseManager.d().ParseResults(message, ref licenseInfo, ref reason);
+                        this.HasValidLicense = LicenseManager.GetQlmLicense().ParseResults(message, ref licenseInfo, ref reason);
                         if (this.HasValidLicense)
                         {
                             // On success the new computer key is stored and validated at once so
                             // later startup checks find a local license.
-                            LicenseManager.d().StoreKeys(activationKey, licenseInfo.ComputerKey);
-                            LicenseManager.d().ValidateLicenseEx(licenseInfo.ComputerKey, computerId);
+                            LicenseManager.GetQlmLicense().StoreKeys(activationKey, licenseInfo.ComputerKey);
+                            LicenseManager.GetQlmLicense().ValidateLicenseEx(licenseInfo.ComputerKey, computerId);
                         }
                         else
                         {
@@ -101,13 +101,13 @@ namespace Support
                         this.LoadLicenseFile();
                         // A MinValue expiry means no expiry was set, so the kill date is pushed to
                         // MaxValue.
-                        if (LicenseManager.d().ExpiryDate == DateTime.MinValue)
+                        if (LicenseManager.GetQlmLicense().ExpiryDate == DateTime.MinValue)
                         {
                             this.KillDate = DateTime.MaxValue;
                         }
                         else
                         {
-                            this.KillDate = LicenseManager.d().ExpiryDate;
+                            this.KillDate = LicenseManager.GetQlmLicense().ExpiryDate;
                         }
                     }
                 }
@@ -129,7 +129,7 @@ namespace Support
             ReasonInUseStr = null;
             String ReadString = null;
             System.String ReasonInUse;
-            LicenseManager.d().GetActivationLog(String.Empty, PackageFile, ref ReadString, out ReasonInUse);
+            LicenseManager.GetQlmLicense().GetActivationLog(String.Empty, PackageFile, ref ReadString, out ReasonInUse);
             if (!String.IsNullOrWhiteSpace(ReadString))
             {
                 System.Data.DataSet ds = new System.Data.DataSet();
@@ -275,7 +275,7 @@ namespace Support
                     System.String strMessage;
                     System.DateTime serverTime;
 
-                    computerConnected = LicenseManager.d().PingEx(String.Empty, out strMessage, out serverTime);
+                    computerConnected = LicenseManager.GetQlmLicense().PingEx(String.Empty, out strMessage, out serverTime);
                     this.RevalidateLicense(computerConnected);
                 }
                 return isLicensed;
@@ -293,7 +293,7 @@ namespace Support
                 // Success here does not set KillDate on the online path; RefreshFromServer is
                 // relied on for that.
                 this.HasValidLicense = LicenseManager.A(activationKey, computerKey, ref serial, LicenseBinding, ref activated, ref strMsgNetStart);
-                LicenseManager.d().GetStatus();
+                LicenseManager.GetQlmLicense().GetStatus();
                 if (this.HasValidLicense)
                 {
                     this.CreateLicensePipe();
@@ -305,13 +305,13 @@ namespace Support
                     {
                         this.LoadCookies();
                         this.LoadLicenseFile();
-                        if (LicenseManager.d().ExpiryDate == DateTime.MinValue)
+                        if (LicenseManager.GetQlmLicense().ExpiryDate == DateTime.MinValue)
                         {
                             this.KillDate = DateTime.MaxValue;
                         }
                         else
                         {
-                            this.KillDate = LicenseManager.d().ExpiryDate;
+                            this.KillDate = LicenseManager.GetQlmLicense().ExpiryDate;
                         }
                     }
                 }
@@ -335,14 +335,14 @@ namespace Support
             ReducedSeats = -1;
 
             System.Boolean computerConnected;
-            computerConnected = LicenseManager.d().PingEx(String.Empty, out InfoMsg, out var serverTime);
+            computerConnected = LicenseManager.GetQlmLicense().PingEx(String.Empty, out InfoMsg, out var serverTime);
             // Activation needs the server; without a connection nothing is changed.
             if (!computerConnected)
             {
                 return false;
             }
-            LicenseManager.d().ValidateOnServer = computerConnected;
-            QlmLicenseLib.QlmLicense lr = LicenseManager.d();
+            LicenseManager.GetQlmLicense().ValidateOnServer = computerConnected;
+            QlmLicenseLib.QlmLicense lr = LicenseManager.GetQlmLicense();
             lr.ApplicationVersion = GetType().Assembly.GetName().Version.ToString() + " (" + (System.Environment.Is64BitProcess ? "64" : System.Environment.Is64BitOperatingSystem ? "64/32" : "32") + ")";
             Boolean activatedHere = false;
             HasValidLicense = LicenseManager.ValidateLicenseAtStartup(System.Environment.MachineName, LicenseBinding, ref activatedHere, ref InfoMsg);
@@ -373,13 +373,13 @@ namespace Support
             if (activatedHere || LicenseManager.E() || LicenseManager.c())
             {
                 System.String strMessage;
-                LicenseManager.d().ActivateLicense(String.Empty, uniqueActivationCode, serverName, System.Environment.MachineName, "6.0.00", String.Empty, out strMessage);
+                LicenseManager.GetQlmLicense().ActivateLicense(String.Empty, uniqueActivationCode, serverName, System.Environment.MachineName, "6.0.00", String.Empty, out strMessage);
                 QlmLicenseLib.ILicenseInfo informationFromActivation = new QlmLicenseLib.LicenseInfo();
-                HasValidLicense = LicenseManager.d().ParseResults(strMessage, ref informationFromActivation, ref InfoMsg);
+                HasValidLicense = LicenseManager.GetQlmLicense().ParseResults(strMessage, ref informationFromActivation, ref InfoMsg);
                 if (HasValidLicense)
                 {
-                    LicenseManager.d().StoreKeys(uniqueActivationCode, informationFromActivation.ComputerKey);
-                    LicenseManager.d().ValidateLicenseEx(informationFromActivation.ComputerKey, serverName);
+                    LicenseManager.GetQlmLicense().StoreKeys(uniqueActivationCode, informationFromActivation.ComputerKey);
+                    LicenseManager.GetQlmLicense().ValidateLicenseEx(informationFromActivation.ComputerKey, serverName);
                     ReducedSeats = 0;
                     return true;                    
                 }
@@ -435,7 +435,7 @@ namespace Support
 
         private void ReleaseLicense()
         {
-            QlmLicenseLib.QlmLicense ql = LicenseManager.d();
+            QlmLicenseLib.QlmLicense ql = LicenseManager.GetQlmLicense();
             try
             {
                 System.String str;
@@ -475,7 +475,7 @@ namespace Support
         {
             System.String key = null;
             System.String str2 = null;
-            QlmLicenseLib.QlmLicense ql = LicenseManager.d();
+            QlmLicenseLib.QlmLicense ql = LicenseManager.GetQlmLicense();
             if (ql.ReadKeys(ref key, ref str2))
             {
                 try
@@ -502,19 +502,19 @@ namespace Support
                 return false;
 
             string strMessage;
-            if (LicenseManager.d().PingEx(String.Empty, out strMessage, out var dateTime))
+            if (LicenseManager.GetQlmLicense().PingEx(String.Empty, out strMessage, out var dateTime))
             {
-                var informationFromActivation = LicenseManager.d().GetLicenseInfo(LicenseManager.d().DefaultWebServiceUrl, PackageFile, false, out var serial, out strMessage);
+                var informationFromActivation = LicenseManager.GetQlmLicense().GetLicenseInfo(LicenseManager.GetQlmLicense().DefaultWebServiceUrl, PackageFile, false, out var serial, out strMessage);
                 if (informationFromActivation == null)
                 {
                     return false;
                 }
-                var status = LicenseManager.d().GetStatus();
+                var status = LicenseManager.GetQlmLicense().GetStatus();
                 if (!status.HasFlag(StatusValid) && !status.HasFlag(StatusCommuter))
                 {
                     return false;
                 }
-                if (LicenseManager.d().ProductID == 2)
+                if (LicenseManager.GetQlmLicense().ProductID == 2)
                 {
                     return true;
                 }

@@ -25,6 +25,8 @@ using Support;
 using Textures;
 using ValueProviders;
 using Xml;
+using ExecutionContext = Calendars.ExecutionContext;
+using LicenseManager = Schedules.LicenseManager;
 
 namespace Tables
 {
@@ -140,7 +142,7 @@ namespace Tables
         /// when the row limit stops the add. The key is validated and checked for uniqueness before
         /// the scheduler scope opens, so a rejected key throws without a row being created.
         /// </summary>
-        public int AddOutputRow(TokenRunSpace2 token, ElementRunSpace propertyParent, ItemReference reference, ExpressionValue keyValue)
+        public int AddOutputRow(Definitions.TokenRunSpace2 token, LogExpressions.ElementRunSpace propertyParent, ItemReference reference, ExpressionValue keyValue)
         {
             ObjectRunSpace owner = reference.Parent;
             // The ordering is the only resolution guarantee here: the table's own property-parent
@@ -173,7 +175,7 @@ namespace Tables
         /// add. For example, with a limit of 100, the 101st add warns and returns -2, and later
         /// adds return -2 silently.
         /// </summary>
-        internal int PrepareOutputRow(RunSpaceCollection runSpaces, ObjectRunSpace owner, out ElementRunSpace row) 
+        internal int PrepareOutputRow(RunSpaceCollection runSpaces, ObjectRunSpace owner, out LogExpressions.ElementRunSpace row) 
         {
             row = null;
             ModelRun run = ((ElementRunSpace)owner)?.GetRunContext();
@@ -241,7 +243,7 @@ namespace Tables
             int existingIndex = runSpaces.FindValueIndex(keyState, keyValue);
             if (existingIndex >= 0) { throw new GalteZa.DorvetecRuntimeException("Attempting to add row to output table '" + reference.FullName + "', Key '" + keyValue.ToString() + "' already exists at row " + (existingIndex + 1) + "."); }
         }
-        private static void UpdateKeyState(ElementRunSpace row, RunSpaceCollection runSpaces, TokenRunSpace2 token, ItemReference reference, ExpressionValue keyValue)
+        private static void UpdateKeyState(LogExpressions.ElementRunSpace row, RunSpaceCollection runSpaces, Definitions.TokenRunSpace2 token, ItemReference reference, ExpressionValue keyValue)
         {
             StateVariableDefinition keyState =  reference.Group.GetModel().az();
             if (keyState == null) return;
@@ -258,7 +260,7 @@ namespace Tables
         /// to line up with state slot i of the row. The collection is invalidated only when at
         /// least one value was assigned.
         /// </summary>
-        private static void SetStateValues(ElementRunSpace row, RunSpaceCollection runSpaces, TokenRunSpace2 token, ElementRunSpace tableRowReferencesElementParent, ObjectRunSpace owner)
+        private static void SetStateValues(LogExpressions.ElementRunSpace row, RunSpaceCollection runSpaces, Definitions.TokenRunSpace2 token, LogExpressions.ElementRunSpace tableRowReferencesElementParent, ObjectRunSpace owner)
         {
             OwnerLookup lookup = new OwnerLookup();
             lookup.Scope = owner;
@@ -280,7 +282,7 @@ namespace Tables
         /// Assigns keyIndex to the state when one was found and returns true. Otherwise the state
         /// is left unchanged and only a trace line is written. Trace text shows indices one-based.
         /// </summary>
-        private static bool ApplyStateValue(TokenRunSpace2 token, ElementRunSpace parent, IndexedValue stateRunSpace, int? keyIndex)
+        private static bool ApplyStateValue(Definitions.TokenRunSpace2 token, LogExpressions.ElementRunSpace parent, IndexedValue stateRunSpace, int? keyIndex)
         {
             bool applied = false;
             if (keyIndex.HasValue)
@@ -302,10 +304,10 @@ namespace Tables
         public void SetRowKey(ObjectRunSpace owner, int index) { owner.Behaviors[GetBuildState()].RemoveRunSpace(index); }
         public void ResetRowKey(ObjectRunSpace owner) { owner.Behaviors[GetBuildState()].Clear(); }
         public int GetRowCount(ObjectRunSpace owner) { return owner.Behaviors[GetBuildState()].GetCount(); }
-        public ElementRunSpace GetRowState(ObjectRunSpace owner, int index) { return owner.Behaviors[GetBuildState()].GetRunSpace(index); }
+        public LogExpressions.ElementRunSpace GetRowState(ObjectRunSpace owner, int index) { return owner.Behaviors[GetBuildState()].GetRunSpace(index); }
         #endregion
         #region Row referencing expressions
-        public static void TraceReferences(RunSpaceTableCache references, string containerName, TokenRunSpace2 token, ModelRun run, System.Action<ModelRun, TokenRunSpace2, ScopeKind, string> traceAction = null)
+        public static void TraceReferences(RunSpaceTableCache references, string containerName, Definitions.TokenRunSpace2 token, ModelRun run, System.Action<ModelRun, Definitions.TokenRunSpace2, ScopeKind, string> traceAction = null)
         {
             // With no action given, a single cached delegate is created lazily and reused for
             // every later call.
@@ -322,11 +324,11 @@ namespace Tables
         /// Tracing runs only when the context's trace flag is set, or the run's flag when there is
         /// no context, so untraced runs skip building any trace strings.
         /// </summary>
-        internal static void TraceResolution(ExecutionContext context, ElementRunSpace propertyParentRunSpace, ModelRun run, string resolvingForTableName, bool multipleRows = false, [global::System.Runtime.CompilerServices.CallerMemberName] string callerName = "")
+        internal static void TraceResolution(ExecutionContext context, LogExpressions.ElementRunSpace propertyParentRunSpace, ModelRun run, string resolvingForTableName, bool multipleRows = false, [global::System.Runtime.CompilerServices.CallerMemberName] string callerName = "")
         {
             if (context != null ? context.TraceFlag : run?.TraceFlag == true) { TraceResolutionDetails(context, propertyParentRunSpace, run, resolvingForTableName, multipleRows, callerName); }
         }
-        private static void TraceResolutionDetails(ExecutionContext token, ElementRunSpace propertyParentRunSpace, ModelRun run, string tableName, bool multipleRows, string callerName)
+        private static void TraceResolutionDetails(ExecutionContext token, LogExpressions.ElementRunSpace propertyParentRunSpace, ModelRun run, string tableName, bool multipleRows, string callerName)
         {
             // The two IsActive checks keep this from re-entering while a trace scope is already
             // open, because the scope created below marks one of them active.
@@ -344,7 +346,7 @@ namespace Tables
         /// Collects the same reference chain that tracing prints, but writes it into a string
         /// instead of the trace output. It always runs, whatever the trace flags say.
         /// </summary>
-        internal static string BuildResolutionTrace(ExecutionContext context, ElementRunSpace propertyParentRunSpace, ModelRun run)
+        internal static string BuildResolutionTrace(ExecutionContext context, LogExpressions.ElementRunSpace propertyParentRunSpace, ModelRun run)
         {
             using (NestingCounter.CounterScope scope = run.Bi().CreateScope())
             {
@@ -354,7 +356,7 @@ namespace Tables
                 return storeElementReferences.Output.ToString();
             }
         }
-        private static void TraceTokenChain(ExecutionContext context, ElementRunSpace propertyParentRunSpace, ModelRun run, System.Action<ModelRun, TokenRunSpace2, ScopeKind, string> traceAction = null)
+        private static void TraceTokenChain(ExecutionContext context, LogExpressions.ElementRunSpace propertyParentRunSpace, ModelRun run, System.Action<ModelRun, Definitions.TokenRunSpace2, ScopeKind, string> traceAction = null)
         {
             TraceReferences(context?.GetTableRowReferences(), "Token", context as TokenRunSpace2, run, traceAction);
             TraceReferences(context?.AssociatedObjectRunSpace?.tableRowReferences, "Associated object (" + ((context?.AssociatedObjectRunSpace)?.HierarchicalName ?? "[None]") + ")", context as TokenRunSpace2, run, traceAction);
@@ -370,7 +372,7 @@ namespace Tables
         /// yields Missing. Otherwise the search order depends on run flags, and Missing is returned
         /// when no source supplies a row.
         /// </summary>
-        public LookupResult ResolveRow(ExecutionContext context, ObjectRunSpace owner, ElementRunSpace propertyParent, ElementRunSpace referenceParent, bool useReferenceParent, ModelRun run, IErrorReporter errorReporter, [global::System.Runtime.CompilerServices.CallerMemberName] string callerName = "")
+        public LookupResult ResolveRow(ExecutionContext context, ObjectRunSpace owner, LogExpressions.ElementRunSpace propertyParent, LogExpressions.ElementRunSpace referenceParent, bool useReferenceParent, ModelRun run, IErrorReporter errorReporter, [global::System.Runtime.CompilerServices.CallerMemberName] string callerName = "")
         {
             TraceResolution(context, propertyParent, run, this.Name, false, callerName);
             if (useReferenceParent)
@@ -469,7 +471,7 @@ namespace Tables
         /// the same order as ResolveRow. When no source contains the table, or the model check or
         /// context fails, it falls back to the table's own row count.
         /// </summary>
-        public int LocateRow(ExecutionContext context, ElementRunSpace propertyParent, ObjectRunSpace owner)
+        public int LocateRow(ExecutionContext context, LogExpressions.ElementRunSpace propertyParent, ObjectRunSpace owner)
         {
             if (this.GetModel().aU() && context != null)
             {
@@ -532,7 +534,7 @@ namespace Tables
             int behaviorIndex = GetBuildState();
             return owner.Behaviors[behaviorIndex].GetVersion();
         }
-        public string DescribeRow(ObjectRunSpace owner, ElementRunSpace row)
+        public string DescribeRow(ObjectRunSpace owner, LogExpressions.ElementRunSpace row)
         {
             int behaviorIndex = GetBuildState();
             RunSpaceCollection runSpaces = null;

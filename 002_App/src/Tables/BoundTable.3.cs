@@ -24,6 +24,7 @@ using GalteZa;
 using GalteZa.Extensions;
 using Storage;
 using Xml;
+using ObjectDefinition = Storage.ObjectDefinition;
 
 namespace Tables
 {
@@ -34,7 +35,7 @@ namespace Tables
 		: IAutoCompleteProvider, IItemDescriptor, IGridObject, INotifyPropertyChanged, ITable, ITableImportBindings, IDataExportBindings,
 		  ISearchableItem, IOwnedByBag, IParentChangeListener, ITableBindingManager, ITableExporter
 	{
-		public void                                   GetAutoCompleteChoices( List<AutoCompleteChoice> choices, AutoCompleteOptions autoCompleteOptions, ObjectDefinition context )
+		public void                                   GetAutoCompleteChoices( List<AutoCompleteChoice> choices, AutoCompleteOptions autoCompleteOptions, Storage.ObjectDefinition context )
 		{
 			AutoCompleteCollector helper = new AutoCompleteCollector();
 			helper.Choices = choices;
@@ -75,7 +76,7 @@ namespace Tables
 		/// <summary>
 		/// The given autocompletion string was chosen, so return the appropriate object.
 		/// </summary>
-		public IAutoCompleteProvider GetAutoCompleteObject( string startingString, AutoCompleteOptions autoCompleteOptions, ObjectDefinition context )
+		public IAutoCompleteProvider GetAutoCompleteObject( string startingString, AutoCompleteOptions autoCompleteOptions, Storage.ObjectDefinition context )
 		{
 			PropertyDefinition completable = GetModel().FindProperty( startingString );
 

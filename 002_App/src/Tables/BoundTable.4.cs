@@ -28,6 +28,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
+using ExecutionContext = Calendars.ExecutionContext;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Tables
 {
@@ -850,7 +852,7 @@ namespace Tables
             }
         }
 
-        internal StepSequence GetProcessEntry(ObjectRunSpace runSpace)
+        internal Definitions.StepSequence GetProcessEntry(ObjectRunSpace runSpace)
         {
             try
             {

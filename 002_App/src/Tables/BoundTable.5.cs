@@ -18,6 +18,7 @@ using Schedules;
 using Dorvetec;
 using GalteZa;
 using ValueProviders;
+using ObjectReferenceProperty = ModelElements.ObjectReferenceProperty;
 
 namespace Tables;
 

@@ -159,9 +159,9 @@ namespace Tables
 				// mode get a deferred step queued on the context. It runs CheckBindingsChanged
 				// after reading, not inline, so the bindings read later in the same element are
 				// already present.
-				if (Context.L() < 231 && Table.ImportMode == TableImportMode.Manual)
+				if (Context.GetFileVersion() < 231 && Table.ImportMode == TableImportMode.Manual)
 				{
-					Context.A(ManualFenceAction ?? (ManualFenceAction = ApplyManualFence));
+					Context.AddPostReadAction(ManualFenceAction ?? (ManualFenceAction = ApplyManualFence));
 				}
 			}
 

@@ -18,6 +18,7 @@ using Schedules;
 using Dorvetec.Engine.Tables;
 using Support;
 using ValueProviders;
+using NameEventArgs = Descriptors.NameEventArgs;
 
 namespace Tables
 {
@@ -237,6 +238,51 @@ namespace Tables
 		public TableStateSet GetChangeTracker()
 		{
 			return changeTracker;
+		}
+
+		// The ITable views are what the table already holds: its binder's rows, its model's state
+		// columns and its state value set.
+		public GalteZa.IRows Rows => tableInfo.Rows;
+
+		GalteZa.ITableStateColumns GalteZa.ITable.StateColumns => new TableStateColumnsWrapper(model);
+
+		GalteZa.ITableStateValueRows GalteZa.ITable.StateRows => changeTracker;
+
+		// The binding collections of the API are the table's own import and export binding lists.
+		GalteZa.IDataExportBinding GalteZa.IDataExportBindings.ActiveExportBinding
+		{
+			get => ActiveExportBinding;
+			set => SetActiveExportBinding(value as NamedDataBinding);
+		}
+
+		int GalteZa.IDorvetecCollection<GalteZa.ITableImportBinding>.Count => importBindingList.Count;
+
+		GalteZa.ITableImportBinding GalteZa.IDorvetecCollection<GalteZa.ITableImportBinding>.this[int index] => importBindingList[index];
+
+		GalteZa.ITableImportBinding GalteZa.INamedDorvetecCollection<GalteZa.ITableImportBinding>.this[string name] => FindBinding(importBindingList, name);
+
+		IEnumerator<GalteZa.ITableImportBinding> IEnumerable<GalteZa.ITableImportBinding>.GetEnumerator() => importBindingList.Cast<GalteZa.ITableImportBinding>().GetEnumerator();
+
+		IEnumerator IEnumerable.GetEnumerator() => ((IEnumerable<GalteZa.ITableImportBinding>)this).GetEnumerator();
+
+		int GalteZa.IDorvetecCollection<GalteZa.IDataExportBinding>.Count => exportBindingList.Count;
+
+		GalteZa.IDataExportBinding GalteZa.IDorvetecCollection<GalteZa.IDataExportBinding>.this[int index] => exportBindingList[index];
+
+		GalteZa.IDataExportBinding GalteZa.INamedDorvetecCollection<GalteZa.IDataExportBinding>.this[string name] => FindBinding(exportBindingList, name);
+
+		IEnumerator<GalteZa.IDataExportBinding> IEnumerable<GalteZa.IDataExportBinding>.GetEnumerator() => exportBindingList.Cast<GalteZa.IDataExportBinding>().GetEnumerator();
+
+		/// <summary>
+		/// Looks a binding up by name, ignoring case; a null or empty name is an argument error.
+		/// </summary>
+		private static NamedDataBinding FindBinding(List<NamedDataBinding> bindings, string name)
+		{
+			if (name == null)
+				throw new ArgumentNullException("name");
+			if (name.Length == 0)
+				throw new ArgumentException("name");
+			return bindings.FirstOrDefault(binding => string.Compare(binding.Name, name, true) == 0);
 		}
 
 

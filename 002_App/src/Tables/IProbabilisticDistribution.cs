@@ -17,14 +17,14 @@ namespace Tables
 		{
 
 			this.DefaultString = NullString;
-			this.CYd = Dorvetec.DataFormat.List;
+			this.DataFormat = Dorvetec.DataFormat.List;
 
 		}
 
 		public override PropertyInstance CreateInstance(TableRow context)
 		{
 
-			return new tO(this, context);
+			return new TableColumnReference(this, context);
 		}
 
 		public override string GetGridObjectClassName()
@@ -75,7 +75,7 @@ namespace ValueProviders
 		private readonly string _nullString;
 
 		public TableColumnValueProvider(string nullString) => _nullString = nullString;
-		public string[] GetValuesUnder(ObjectDefinition element)
+		public string[] GetValuesUnder(Storage.ObjectDefinition element)
 		{
 			List<string> foundValues = new List<string>();
 			// A null element yields null, not an empty array; callers must handle both.

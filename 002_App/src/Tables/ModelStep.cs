@@ -33,6 +33,7 @@ using Dorvetec.Containers;
 using Steps;
 using Storage;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 #endregion
 
@@ -556,7 +557,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
     public BreakpointItem Breakpoint => this.breakpoint;
 
 
-    string IBreakpointHost.GetDescriptiveName()
+    string IBreakpointHost.GetDisplayName()
     {
         if (this.Container != null)
         {
@@ -566,7 +567,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
     }
 
 
-    ModelSession IBreakpointHost.GetSession()
+    ModelSession IBreakpointHost.GetModelSession()
     {
         if (Parent != null)
         {

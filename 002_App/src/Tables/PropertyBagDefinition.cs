@@ -28,7 +28,7 @@ namespace Tables
         {
             // Walks up from the node for this context and returns the first non-empty list. If
             // none is found, it uses the definition's defaults.
-            for (var Rule = FindNode(Nodes, RunContext); Rule != null; Rule = Rule.GetParent())
+            for (var Rule = FindPropertyNode(propertyKey, RunContext); Rule != null; Rule = Rule.GetParent())
             {
                 if (Rule.GetValues() != null && Rule.GetValues().Count > 0)
                     return Rule.GetValues();
@@ -44,7 +44,7 @@ namespace Tables
             if (RunContext == DefaultContext)
                 return GetDefaultValues();
 
-            var rule = FindNode(Nodes, RunContext);
+            var rule = FindPropertyNode(propertyKey, RunContext);
             return rule != null ? rule.GetValues() : GetDefaultValues();
         }
 

@@ -39,7 +39,7 @@ internal class ReferenceEvaluator : ParameterizedNode {
     /// <param name="valueStack">The stack of expression values.</param>
     /// <param name="defaultBaseUnitType">The base unit type used by default if no type is specified by the property.</param>
     /// <param name="defaultBaseDisplayType">The default base display type which defaults to default base unit type.</param>
-    public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, ElementRunSpace tableElementRunSpace, ElementRunSpace parentRunSpace, ref Int32 valueStackIndex, ExpressionValue[] valueStack,
+    public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, LogExpressions.ElementRunSpace parentRunSpace, ref Int32 valueStackIndex, ExpressionValue[] valueStack,
 		Dorvetec.DorvetecEnums.UnitType defaultBaseUnitType, Int32 defaultBaseDisplayType,
 		Calendars.UnitConversions facilityElement, Boolean requiresRunSpaceArgument, IErrorReporter errorReporter)
     {

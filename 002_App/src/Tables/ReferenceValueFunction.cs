@@ -33,7 +33,7 @@ internal class ReferenceValueFunction : ParameterizedNode {
     /// <param name="parentRunSpace">The RunSpace of the owning parent.</param>
     /// <param name="valueStackIndex">The pointer to the top element in the value stack.</param>
     /// <param name="valueStack">The stack of expression values.</param>
-    public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, ElementRunSpace tableElementRunSpace, ElementRunSpace parentRunSpace, ref Int32 valueStackIndex, ExpressionValue[] valueStack,
+    public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, LogExpressions.ElementRunSpace parentRunSpace, ref Int32 valueStackIndex, ExpressionValue[] valueStack,
 		Dorvetec.DorvetecEnums.UnitType defaultBaseUnitType, Int32 defaultBaseDisplayType,
 		Calendars.UnitConversions facilityElement, Boolean requiresRunSpaceArgument, IErrorReporter errorReporter)
     {

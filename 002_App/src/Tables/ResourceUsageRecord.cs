@@ -30,6 +30,8 @@ using Support;
 using Textures;
 using Xml;
 using UnitType = Dorvetec.DorvetecEnums.UnitType;
+using StringExtensions = Support.StringExtensions;
+using LicenseManager = Schedules.LicenseManager;
 
 namespace Tables
 {
@@ -75,7 +77,7 @@ namespace Tables
 
         public ResourceUsageRecord(ObjectRunSpace myFixedResourceOwner, ObjectRunSpace myMovableResource, int taskId, int numberOfUnitsOwned, DateTime time,
             ExpressionPickupLog logExprColConfig, ObjectRunSpace startObj, IStatisticsSettings model, ListReference2 logExprGanttColorConfig,
-            ListReference2 logExprGanttTextConfig, ElementRunSpace logExprTo, ObjectRunSpace seizeLocation, ConversionContext smartObjIdMgr)
+            ListReference2 logExprGanttTextConfig, LogExpressions.ElementRunSpace logExprTo, ObjectRunSpace seizeLocation, ConversionContext smartObjIdMgr)
         {
             resourceId = StringExtensions.ApplyTransform(myFixedResourceOwner.HierarchicalName, smartObjIdMgr);
             resourceName = StringExtensions.ApplyTransform(((ElementRunSpace)myFixedResourceOwner).GetDisplayPath(), smartObjIdMgr);
@@ -1316,7 +1318,7 @@ namespace Tables
             }
         }
 
-        public bool ReferencesObject(TableRow nodeDefinition)
+        public bool ReferencesObject(Bindings.TableRow nodeDefinition)
         {
             if (tableRows != null)
             {

@@ -34,8 +34,8 @@ namespace Tables
         /// </summary>
         public SchedulePropertyDefinition(string name, ScheduleType sceduleType) : base(name)
         {
-            CYd = DataFormat.List;
-            Cxv = NullString;
+            DataFormat = DataFormat.List;
+            DefaultString = NullString;
             ScheduleTypeValueHolder = sceduleType;
         }
 
@@ -128,7 +128,7 @@ namespace Tables
         /// <param name="z"></param>
         /// <param name="aa"></param>
         public override void GetAutoCompleteChoices(
-            List<AutoCompleteChoice> y, AutoCompleteOptions z, ObjectDefinition aa)
+            List<AutoCompleteChoice> y, AutoCompleteOptions z, Storage.ObjectDefinition aa)
         {
             // The date-time keyword is offered only when tables are not requested. It is added
             // before the base choices, so it comes first and is marked.
@@ -148,7 +148,7 @@ namespace Tables
         }
 
         public override IAutoCompleteProvider GetAutoCompleteObject(
-            string y, AutoCompleteOptions z, ObjectDefinition aa)
+            string y, AutoCompleteOptions z, Storage.ObjectDefinition aa)
         {
             // The keyword is matched case-insensitively. Any other text returns null, and the base
             // class is not consulted.

@@ -1,7 +1,6 @@
 using System;
 
 
-using Dorvetec.DorvetecTypes;
 using GalteZa;
 using GalteZa.Extensions;
 using Bindings;
@@ -16,14 +15,14 @@ namespace Tables
 {
     internal class TableColumnReference : PropertyInstance
     {
-        private ObjectTable table=null;
+        private BoundTable table=null;
 
-        private ObjectTable GetTable()
+        private BoundTable GetTable()
         {
             return this.table;
         }
 
-        private TableColumn column=null;
+        private PropertyDefinition column=null;
         public TableColumnReference(TableAndColumnPropertyDefinition y, TableRow z) : base(y, z) { }
 
         public override string StringValue
@@ -75,10 +74,10 @@ namespace Tables
             {
                 return ResourceStrings.ErrorInvalidSyntax();
             }
-            ObjectTable aa = ElementCollections.GetObjectTables().Find(z[0]);
+            BoundTable aa = ElementCollections.GetObjectTables().Find(z[0]);
             if (aa != null)
             {
-                TableColumn ab = aa.GetModel().FindColumn(z[1]);
+                PropertyDefinition ab = aa.GetModel().FindProperty(z[1]);
                 if (ab != null)
                 {
                     this.table = aa;
@@ -110,7 +109,7 @@ namespace Tables
             TableColumnReference ab = this.ResolveReferencedProperty(y, z, ref aa, -1) as TableColumnReference;
             return new NodeBinding(ab.GetTable(), aa, ab.column);
         }
-        public override void UpdateForParentObjectTableChange(ObjectTable y, ChangeScope z)
+        public override void UpdateForParentObjectTableChange(BoundTable y, ChangeScope z)
         {
             // Only removing the exact bound table clears the value; other changes go to the base.
             if ((((this.GetTable() != null) && (this.GetTable() == y)) && (z == ChangeScope.Removed)))
@@ -122,7 +121,7 @@ namespace Tables
                 base.UpdateForParentObjectTableChange(y, z);
             }
         }
-        public override void UpdateForParentObjectTableColumnChange(ObjectTable y, TableColumn z, ChangeScope aa)
+        public override void UpdateForParentObjectTableColumnChange(BoundTable y, PropertyDefinition z, ChangeScope aa)
         {
             if (((((this.GetTable() != null) && (this.GetTable() == y)) && ((this.column != null) && (this.column == z))) && (aa == ChangeScope.Removed)))
             {

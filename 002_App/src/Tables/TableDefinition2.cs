@@ -19,12 +19,12 @@ namespace Tables
             // The default starts as NullString, so a new property refers to no table until one is
             // picked.
             DefaultString = NullString;
-            CYd = Dorvetec.DataFormat.List;
+            DataFormat = Dorvetec.DataFormat.List;
         }
 
         public override PropertyInstance CreateInstance(TableRow context)
         {
-            return new TablePropertyInstance(this, context);
+            return new ChoiceArgument(this, context);
         }
 
         public override string GetGridObjectClassName()

@@ -10,6 +10,7 @@ using PropertyGrid;
 using PropertyGrid2;
 using Properties2;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace Tables
 {

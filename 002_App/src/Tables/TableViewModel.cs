@@ -9,6 +9,7 @@ using ModelElements;
 using Properties2;
 using Support;
 using ValueProviders;
+using StringExtensions = ComponentExtensions.StringExtensions;
 
 namespace Tables
 {

@@ -10,6 +10,7 @@ namespace Tables
     using Properties2;
     using Definitions;
     using Storage;
+    using ElementRunSpace = LogExpressions.ElementRunSpace;
 
     /// <summary>
     /// A pooled context for one execution; Dispose hands it back to the run's pool rather than

@@ -7,6 +7,8 @@ using Properties2;
 using PropertyGrid;
 using PropertyGrid2;
 using Dorvetec;
+using TokenClassPropertyDefinition = DataTable2.TokenClassPropertyDefinition;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace Tables
 {

@@ -17,6 +17,7 @@ namespace TaskSteps
     using Dorvetec.DorvetecEnums;
     using Storage;
     using System;
+    using ElementRunSpace = LogExpressions.ElementRunSpace;
 
     /// <summary>
     /// Step definition that launches a task sequence on an object. A chosen wait action decides
@@ -340,7 +341,7 @@ namespace TaskSteps
 
         private ItemSelectionValue requiredNodeProperty;
 
-        private CollectionReference resourceListProperty;
+        private PropertyGrid.CollectionReference resourceListProperty;
 
         private CollectionArgument requiredResourceProperty;
 
@@ -413,7 +414,7 @@ namespace TaskSteps
             return this.requiredNodeProperty;
         }
 
-        public CollectionReference ResourceListProperty()
+        public PropertyGrid.CollectionReference ResourceListProperty()
         {
             return this.resourceListProperty;
         }

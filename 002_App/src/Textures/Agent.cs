@@ -19,6 +19,11 @@ using GalteZa;
 using DorvetecTypes;
 using Steps2;
 using Storage;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ElementRuntimeData = Properties2.ElementRuntimeData;
+using ElementDefinition = Hosting.ElementDefinition;
+using ErrorReporter = Properties.ErrorReporter;
+using ObjectDefinition = Storage.ObjectDefinition;
 
 namespace Textures
 {

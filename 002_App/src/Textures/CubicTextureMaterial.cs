@@ -285,7 +285,7 @@ namespace Textures
 			global::Xml.XmlFormatter.ReadBoolAttribute(reader, "LinearColorSpace", new System.Action<bool>(SetLinearColorSpace));
 		}
 
-		internal override bool ReadBodyFromXml(XmlReader reader, App.Tools.XmlReadContext context)
+		internal override bool ReadBodyFromXml(XmlReader reader, Xml.XmlReadContext context)
 		{
 			if (base.ReadBodyFromXml(reader, context))
 			{

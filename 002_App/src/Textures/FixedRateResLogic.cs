@@ -22,6 +22,9 @@ using Schedules;
 using Storage;
 using Tables;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ElementDefinition = Hosting.ElementDefinition;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace Textures
 {
@@ -49,7 +52,7 @@ namespace Textures
       transferInConstraintsType.DefaultString = TransferConstraintsType.Default.ToString();
       // The order of these names sets the enum option indices; index 2, "Custom Condition", is the
       // one the condition property below is matched against.
-      transferInConstraintsType.A(new string[] { "Disable", "Default", "Custom Condition" });
+      transferInConstraintsType.SetValueDisplayNames(new string[] { "Disable", "Default", "Custom Condition" });
 
       ExpressionProperty transferInCondition = new ExpressionProperty("TransferInCondition");
       transferInCondition.DisplayName = ResourceStrings.FixedObjectTransferInConditionDisplayName();
@@ -58,18 +61,18 @@ namespace Textures
       transferInCondition.DefaultString = string.Empty;
       transferInCondition.CategoryName = ResourceStrings.cP();
       transferInCondition.RequiredValue = false;
-      transferInCondition.ejg = transferInConstraintsType;
+      transferInCondition.SwitchProperty = transferInConstraintsType;
       transferInCondition.SwitchNumericCondition = SwitchNumericConditions.Equal;
       // The condition property is tied to its constraints type with an Equal test against 2,
       // matching the option order set above.
-      transferInCondition.d(2d);
+      transferInCondition.SetSwitchValue(2d);
 
       EnumProperty transferOutConstraintsType = new EnumProperty("TransferOutConstraintsType", typeof(TransferConstraintsType));
       transferOutConstraintsType.DisplayName = ResourceStrings.FixedObjectTransferOutConstraintsTypeDisplayName();
       transferOutConstraintsType.Description = ResourceStrings.FixedObjectTransferOutConstraintsTypeDescription();
       transferOutConstraintsType.CategoryName = ResourceStrings.cP();
       transferOutConstraintsType.DefaultString = TransferConstraintsType.Default.ToString();
-      transferOutConstraintsType.A(new string[] { "Disable", "Default", "Custom Condition" });
+      transferOutConstraintsType.SetValueDisplayNames(new string[] { "Disable", "Default", "Custom Condition" });
 
       ExpressionProperty transferOutCondition = new ExpressionProperty("TransferOutCondition");
       transferOutCondition.DisplayName = ResourceStrings.FixedObjectTransferOutConditionDisplayName();
@@ -78,10 +81,10 @@ namespace Textures
       transferOutCondition.DefaultString = string.Empty;
       transferOutCondition.ParentProperty = transferOutConstraintsType;
       transferOutCondition.RequiredValue = false;
-      transferOutCondition.ejg = transferOutConstraintsType;
+      transferOutCondition.SwitchProperty = transferOutConstraintsType;
       transferOutCondition.SwitchNumericCondition = SwitchNumericConditions.Equal;
       // Same switch as the transfer-in condition: tied to option 2 of the transfer-out type.
-      transferOutCondition.d(2d);
+      transferOutCondition.SetSwitchValue(2d);
 
       ExpressionProperty expectedSetupTime = new ExpressionProperty("ExpectedSetupTimeExpression");
       expectedSetupTime.DisplayName = ResourceStrings.FixedObjectExpectedSetupTimeExpressionDisplayName();
@@ -471,9 +474,9 @@ namespace Textures
 
     /// Interface used by Fixed Object breakpoints.
     [System.Runtime.CompilerServices.SpecialName]
-    string IBreakpointHost.A() { return InstanceName; }
+    string IBreakpointHost.GetDisplayName() { return InstanceName; }
     [System.Runtime.CompilerServices.SpecialName]
-    ModelSession IBreakpointHost.a() { return (Parent != null) ? Parent.dnk : null; }
+    ModelSession IBreakpointHost.GetModelSession() { return (Parent != null) ? Parent.dnk : null; }
 
     public bool CheckBreakpoint(TokenRunSpace2 token, ObjectRunSpace runSpace)
     {

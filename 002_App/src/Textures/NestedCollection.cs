@@ -21,12 +21,14 @@ namespace Textures
 	using Recording;
 	using Storage;
 	using Xml;
+	using EventDefinition = Recording.EventDefinition;
+	using ObjectDefinition = Storage.ObjectDefinition;
 
 	/// <summary>
 	/// Object definition for the "Agent" class: declares its properties, states and event, and
 	/// hosts the expression functions that agent instances and their population expose.
 	/// </summary>
-	internal class NestedCollection : ObjectDefinition
+	internal class NestedCollection : Storage.ObjectDefinition
 	{
 		/// <summary>
 		/// Fixed identity of the built-in Agent definition; saved models refer to it, so changing
@@ -121,7 +123,7 @@ namespace Textures
 		{
 		}
 
-		public override ObjectDefinition CreateNewBaseClassDefinition()
+		public override Storage.ObjectDefinition CreateNewBaseClassDefinition()
 		{
 			// A derived definition's base class is the shared Agent definition for the same
 			// container.
@@ -140,12 +142,12 @@ namespace Textures
 			return appContext.GetOrCreateSlot<NestedCollection>(ServiceContainer.ServiceSlot.Slot21, DefinitionFactory);
 		}
 
-		public NestedCollection(string name, ModelSession modelObject, ObjectDefinition parentClass, ServiceContainer appContext = null)
+		public NestedCollection(string name, ModelSession modelObject, Storage.ObjectDefinition parentClass, ServiceContainer appContext = null)
 			: base(name, modelObject, parentClass, appContext)
 		{
 		}
 
-		protected override ObjectDefinition ImplicitBaseClassCore => ObjectDefinition.a(eju);
+		protected override Storage.ObjectDefinition ImplicitBaseClassCore => ObjectDefinition.a(eju);
 
 		public override ObjectInstance CreateInstance(string instanceName)
 		{

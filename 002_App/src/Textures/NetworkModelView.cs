@@ -1946,7 +1946,7 @@ namespace Textures
 		#endregion
 
 		#region Xml support
-		protected override IDeletable CreateReaderFromName(string nodeName, XmlReader reader, global::App.Tools.XmlReadContext context)
+		protected override IDeletable CreateReaderFromName(string nodeName, XmlReader reader, global::Xml.XmlReadContext context)
 		{
 			IExportContext2 element = IExportContext2.ReadInstance(reader, (global::Xml.XmlReadContext) context, base.Definition());
 			if ( element != null )
@@ -2023,7 +2023,7 @@ namespace Textures
 		}
 
 		//=====================================================================
-		internal System.Boolean ReadObjectXml(System.Xml.XmlReader reader, global::App.Tools.XmlReadContext context, IExportContext2 element)
+		internal System.Boolean ReadObjectXml(System.Xml.XmlReader reader, global::Xml.XmlReadContext context, IExportContext2 element)
 		{
 			if ( element is RouteLink )
 			{
@@ -2130,19 +2130,19 @@ namespace Textures
 		}
 
 		//=====================================================================
-		protected override void ReadAttributesFromXml(System.Xml.XmlReader reader, global::App.Tools.XmlReadContext context)
+		protected override void ReadAttributesFromXml(System.Xml.XmlReader reader, global::Xml.XmlReadContext context)
 		{
 			base.ReadAttributesFromXml(reader, context);
 
 			// Older files predate these settings, so their old behaviour is set here;
 			// AnimationSetup in the body can still override it.
-			if ( context.FileVersion() < 67 )
+			if ( context.GetFileVersion() < 67 )
 			{
 				// Before 67, smooth animation was off.
 				m_smoothAnimation = false;
 			}
 
-			if ( context.FileVersion() < 90 )
+			if ( context.GetFileVersion() < 90 )
 			{
 				// Before 90, agent instances were shown while running.
 				SetShowAgentInstances(true);
@@ -2150,7 +2150,7 @@ namespace Textures
 		}
 
 		//=====================================================================
-		protected override System.Boolean ReadBodyFromXml(System.Xml.XmlReader reader, global::App.Tools.XmlReadContext context)
+		protected override System.Boolean ReadBodyFromXml(System.Xml.XmlReader reader, global::Xml.XmlReadContext context)
 		{
 			if ( base.ReadBodyFromXml(reader, context) )
 			{

@@ -19,6 +19,7 @@ namespace Textures
     using DorvetecTypes;
     using Storage;
     using Visuals;
+    using ElementRunSpace = LogExpressions.ElementRunSpace;
 
     internal class NodeGraphicsDisplay : SymbolGraphics, IAgentDisplayProvider, DisplayInstance
     {

@@ -61,7 +61,7 @@ internal class PbrTextureMaterial : ImageAsset
 			y.WriteEndElement();
 		}
 
-		internal bool ReadXml(System.Xml.XmlReader y, XmlReadContext z)
+		internal bool ReadXml(System.Xml.XmlReader y, Xml.XmlReadContext z)
 		{
 			return XmlFormatter.ReadSimpleElement(y, GetSlotName(), null, delegate(System.Xml.XmlReader reader)
 			{
@@ -152,7 +152,7 @@ internal class PbrTextureMaterial : ImageAsset
 		y.WriteEndElement();
 	}
 
-	internal override bool ReadBodyFromXml(System.Xml.XmlReader y, XmlReadContext z)
+	internal override bool ReadBodyFromXml(System.Xml.XmlReader y, Xml.XmlReadContext z)
 	{
 		// Base elements are consumed first; only elements not taken by the base are tried as
 		// Images.

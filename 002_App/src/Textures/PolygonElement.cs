@@ -23,7 +23,7 @@ internal class PolygonElement : PolylineObject
 		{
 		}
 
-		protected override Rw CreateGraphic(IDisplayNode y)
+		protected override CollisionShape CreateGraphic(IDisplayNode y)
 		{
 			return y.GetCollisionShape();
 		}

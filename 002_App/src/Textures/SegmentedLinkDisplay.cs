@@ -35,9 +35,9 @@ namespace Textures
             this.runSpace = runSpace;
             this.isPStat = isPStat;
             this.childGroup = display2d.GetStyle();
-            base.displayGroup.A((IVisualTransform)this.childGroup);
+            base.displayGroup.AddChild((IVisualTransform)this.childGroup);
             this.CreateAdditionalGraphics(display2d, display);
-            (this.displayGroup as IVisualTransform).A((IPositionable)new ObjectMarker(runSpace));
+            (this.displayGroup as IVisualTransform).SetEndpoint((IPositionable)new ObjectMarker(runSpace));
         }
 
         protected override bool UseLabel
@@ -77,7 +77,7 @@ namespace Textures
             get
             {
                 // The negated offset moves children back into the symbol's local origin.
-                return -PointFormatter.A(this.owner.Ch().dpV);
+                return -PointFormatter.ToVector(this.owner.Ch().dpV);
             }
         }
 
@@ -89,7 +89,7 @@ namespace Textures
             this.childDisplays[container] = element;
             foreach (IVisualTransform kb in element.TopLevelDisplays)
             {
-                this.childGroup.A(kb);
+                this.childGroup.AddChild(kb);
             }
         }
 
@@ -214,7 +214,7 @@ namespace Textures
             if (this.childGroup != null)
             {
                 // Cancels the parent scale so the children keep their own size.
-                this.childGroup.A(Vector3.UNIT_SCALE / this.currentScale);
+                this.childGroup.SetScale(Vector3.UNIT_SCALE / this.currentScale);
             }
             if (this.owner != null)
             {
@@ -267,13 +267,13 @@ namespace Textures
                     if (this.labelNode == null)
                     {
                         this.labelNode = display2d.GetChildDisplays();
-                        base.displayGroup.A((IVisualTransform)this.labelNode);
+                        base.displayGroup.AddChild((IVisualTransform)this.labelNode);
                     }
-                    this.labelNode.A(str);
+                    this.labelNode.SetText(str);
                 }
                 else if (this.labelNode != null)
                 {
-                    base.displayGroup.a(this.labelNode);
+                    base.displayGroup.RemoveChild(this.labelNode);
                     this.labelNode = null;
                 }
             }
@@ -290,12 +290,12 @@ namespace Textures
             this.childDisplays.Clear();
             if (this.childGroup != null)
             {
-                base.displayGroup.a(this.childGroup);
+                base.displayGroup.RemoveChild(this.childGroup);
                 this.childGroup = null;
             }
             if (this.labelNode != null)
             {
-                base.displayGroup.a(this.labelNode);
+                base.displayGroup.RemoveChild(this.labelNode);
                 this.labelNode = null;
             }
             base.DestroyGraphics(oldRyGroup);
@@ -305,7 +305,7 @@ namespace Textures
         {
             get
             {
-                return base.ChildGraphics.Concat<DisplayInstance>(this.childDisplays.Values);
+                return base.ChildDisplays.Concat<DisplayInstance>(this.childDisplays.Values);
             }
         }
     }

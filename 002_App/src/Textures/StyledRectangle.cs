@@ -238,7 +238,7 @@ namespace Textures
                 // The graphic must exist before the first update below, which positions and shapes
                 // it.
                 this.graphic = this.CreateGraphic(node);
-                ((IVisualTransform)this.graphic).AttachSource(this.owner);
+                ((IVisualTransform)this.graphic).SetEndpoint(this.owner);
                 UpdateGraphics(UpdateReason.Immediate, node, tracker, Vector3.UNIT_SCALE, null, null, null);
             }
 
@@ -247,7 +247,7 @@ namespace Textures
             /// <summary> Indicates that the object graphics should be updated such as when object properties have changed.  </summary>
             public void UpdateGraphics(UpdateReason reason, IDisplayNode node, ChangeTracker tracker, Vector3 scale, DisplayGroup group, ObjectRunSpace runSpace, ContextStack contextStack)
             {
-                ((IVisualTransform)this.graphic).SetPosition(((RectangleBase)this.owner).GetCenter() + this.Offset);
+                ((IVisualTransform)this.graphic).MoveTo(((RectangleBase)this.owner).GetCenter() + this.Offset);
                 // The casts pick the real center, width and length from RectangleBase; the uncast
                 // calls on the owner give fill color, line color and height.
                 this.graphic.SetShape(((RectangleBase)this.owner).GetWidth(), ((RectangleBase)this.owner).GetLength(), this.owner.GetCenter(), this.owner.Rotation, this.owner.LineWidth, this.owner.LineStyle, this.owner.GetWidth(), this.owner.GetLength(), this.owner.TileTexture);
@@ -264,7 +264,7 @@ namespace Textures
                     // unlinked directly.
                     if (group != null)
                     {
-                        group.ReleaseDisplay(this.graphic);
+                        group.RemoveChild(this.graphic);
                     }
                     else
                     {

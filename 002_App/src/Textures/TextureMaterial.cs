@@ -184,7 +184,7 @@ namespace Textures
       writer.WriteEndElement();
     }
 
-    internal override bool ReadBodyFromXml(XmlReader reader, XmlReadContext context)
+    internal override bool ReadBodyFromXml(XmlReader reader, Xml.XmlReadContext context)
     {
       BodyReadState state = new BodyReadState();
       state.Context = context;
@@ -210,7 +210,7 @@ namespace Textures
 
     private sealed class BodyReadState
     {
-      public XmlReadContext Context;
+      public Xml.XmlReadContext Context;
       public TextureMaterial Owner;
       public Action<Tuple<Stream, string>> StreamHandler;
 

@@ -17,6 +17,7 @@ using Properties;
 using Hosting;
 using ObjectDefinition = Storage.ObjectDefinition;
 using UnitConversions = ComponentExtensions.UnitConversions;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace UnitProperties
 {
@@ -141,7 +142,7 @@ namespace UnitProperties
         /// <summary>
         /// With no compiled expression the result is ExpressionValue.Any rather than an error.
         /// </summary>
-        protected override ExpressionValue GetSampleValueCore(ExecutionContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, ElementRunSpace parentElement, bool useMean, Calendars.UnitConversions conversions, IErrorReporter errorReporter)
+        protected override ExpressionValue GetSampleValueCore(ExecutionContext context, ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace element, LogExpressions.ElementRunSpace parentElement, bool useMean, Calendars.UnitConversions conversions, IErrorReporter errorReporter)
         {
             if (compiledExpression != null)
             {

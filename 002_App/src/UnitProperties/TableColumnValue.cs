@@ -26,6 +26,10 @@ using Recording;
 using Definitions;
 using ObjectDefinition = Storage.ObjectDefinition;
 using UnitConversions = ComponentExtensions.UnitConversions;
+using ObjectList = ModelElements.ObjectList;
+using ExternalNodeElement = ModelElements.ExternalNodeElement;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace UnitProperties
 {
@@ -901,7 +905,7 @@ namespace UnitProperties
             {
             }
 
-            public void UpdateForParentObjectMemberElementChange(ModelElement element, ChangeScope scope)
+            public void UpdateForParentObjectMemberElementChange(LogExpressions.ModelElement element, ChangeScope scope)
             {
             }
 

@@ -50,7 +50,7 @@ internal class NumberLiteral : Operation {
     /// <param name="defaultBaseDisplayType">The default base display type which defaults to default base unit type.</param>
     public override Token2 Evaluate(
 		ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, 
-		ElementRunSpace tableElementRunSpace, ElementRunSpace parentRunSpace, ref Int32 valueStackIndex, ExpressionValue[] valueStack,
+		LogExpressions.ElementRunSpace tableElementRunSpace, LogExpressions.ElementRunSpace parentRunSpace, ref Int32 valueStackIndex, ExpressionValue[] valueStack,
 		Dorvetec.DorvetecEnums.UnitType defaultBaseUnitType, Int32 defaultBaseDisplayType,
 		Calendars.UnitConversions facilityElement, Boolean requiresRunSpaceArgument, IErrorReporter errorReporter)
     {
@@ -77,7 +77,7 @@ internal class NumberLiteral : Operation {
         return text ?? numericValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 
-	public override InstructionClassification Classification
+	public override ModelHelpers.InstructionClassification Classification
 	{
 		get
 		{

@@ -62,7 +62,7 @@ internal class ObjectPropertyReference : Operation {
     /// <param name="valueStack">The stack of expression values.</param>
     /// <param name="defaultBaseUnitType">The base unit type used by default if no type is specified by the property.</param>
     /// <param name="defaultBaseDisplayType">The default base display type which defaults to default base unit type.</param>
-	public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, ElementRunSpace tableElementRunSpace, ElementRunSpace parentRunSpace, ref Int32 valueStackIndex, ExpressionValue[] valueStack,
+	public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, LogExpressions.ElementRunSpace parentRunSpace, ref Int32 valueStackIndex, ExpressionValue[] valueStack,
 		Dorvetec.DorvetecEnums.UnitType defaultBaseUnitType, Int32 defaultBaseDisplayType,
 		Calendars.UnitConversions facilityElement, Boolean requiresRunSpaceArgument, IErrorReporter errorReporter)
     {
@@ -116,7 +116,7 @@ internal class ObjectPropertyReference : Operation {
         var needsEscape = String.Empty;
         // A name that does not pass the name check is wrapped in backticks so that it still parses
         // when read back.
-        if (refName != null && !NameValidator.A(SpaceStripper.StripSpaces(refName), false, ref needsEscape, false))
+        if (refName != null && !NameValidator.IsValidName(SpaceStripper.StripSpaces(refName), false, ref needsEscape, false))
             refName = StringExtensions.WrapInBackticks(refName);
 
         // The owning definition's reference name is added in front only when both the definition

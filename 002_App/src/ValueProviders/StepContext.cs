@@ -28,7 +28,7 @@ namespace ValueProviders {
         public StepContext(ExecutionContextBase context, ObjectRunSpace candidate) : base(context, candidate) {
         }
 
-        public StepContext(TokenRunSpace2 token, ExecutableStep step) : base((ExecutionContext)token, token.ParentRunSpace, (ObjectInstance)step, (IRuntimeEventHandler)token) {
+        public StepContext(Definitions.TokenRunSpace2 token, ExecutableStep step) : base((ExecutionContext)token, token.ParentRunSpace, (ObjectInstance)step, (IRuntimeEventHandler)token) {
         }
 
         protected override ExecutionContextBase CreateExecutionContextWithCandidate(ExecutionContextBase context, ObjectRunSpace candidate) => new StepContext(context, candidate);

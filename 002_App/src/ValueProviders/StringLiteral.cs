@@ -44,8 +44,8 @@ internal class StringLiteral : Operation {
     public override Token2 Evaluate(
 		ObjectRunSpace objectRunSpace, 
 		ExecutionContext tokenRunSpace, 
-		ElementRunSpace tableElementRunSpace, 
-		ElementRunSpace parentRunSpace, 
+		LogExpressions.ElementRunSpace tableElementRunSpace, 
+		LogExpressions.ElementRunSpace parentRunSpace, 
 		ref Int32 valueStackIndex,
 		ExpressionValue[] valueStack, 
 		Dorvetec.DorvetecEnums.UnitType defaultBaseUnitType, Int32 defaultBaseDisplayType,
@@ -74,7 +74,7 @@ internal class StringLiteral : Operation {
         return String.Format("\"{0}\"", text.Replace("\"", "\"\""));
     }
 
-	public override InstructionClassification Classification
+	public override ModelHelpers.InstructionClassification Classification
 	{
 		get
 		{

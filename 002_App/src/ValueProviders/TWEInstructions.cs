@@ -22,7 +22,11 @@ using App.Experiments;
 using Support;
 using Schedules;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 using Dorvetec.DorvetecEnums;
+using BoundTable = Tables.BoundTable;
+using ExecutionContext = Calendars.ExecutionContext;
+using Token2 = ModelHelpers.Token2;
 
 namespace ValueProviders
 {
@@ -47,8 +51,8 @@ namespace ValueProviders
     public override Token2 Evaluate(
       ObjectRunSpace objectRunSpace,
       ExecutionContext context,
-      ElementRunSpace processRunSpace,
-      ElementRunSpace elementRunSpace,
+      LogExpressions.ElementRunSpace processRunSpace,
+      LogExpressions.ElementRunSpace elementRunSpace,
       ref int stackIndex,
       ExpressionValue[] valueStack,
       DorvetecEnums.UnitType unitType,
@@ -143,8 +147,8 @@ namespace ValueProviders
     public override Token2 Evaluate(
       ObjectRunSpace objectRunSpace,
       ExecutionContext context,
-      ElementRunSpace processRunSpace,
-      ElementRunSpace elementRunSpace,
+      LogExpressions.ElementRunSpace processRunSpace,
+      LogExpressions.ElementRunSpace elementRunSpace,
       ref int stackIndex,
       ExpressionValue[] valueStack,
       DorvetecEnums.UnitType unitType,
@@ -218,9 +222,9 @@ namespace ValueProviders
   /// </summary>
   internal class TokenReferenceInstruction : Operation
   {
-    private readonly TokenDefinition tokenDefinition;
+    private readonly Definitions.TokenDefinition tokenDefinition;
 
-    public TokenReferenceInstruction(TokenDefinition tokenDefinition, int argumentCount)
+    public TokenReferenceInstruction(Definitions.TokenDefinition tokenDefinition, int argumentCount)
     {
       this.tokenDefinition = tokenDefinition;
       this.SetArgumentCount(10 * argumentCount);
@@ -230,8 +234,8 @@ namespace ValueProviders
     public override Token2 Evaluate(
       ObjectRunSpace objectRunSpace,
       ExecutionContext context,
-      ElementRunSpace processRunSpace,
-      ElementRunSpace elementRunSpace,
+      LogExpressions.ElementRunSpace processRunSpace,
+      LogExpressions.ElementRunSpace elementRunSpace,
       ref int stackIndex,
       ExpressionValue[] valueStack,
       DorvetecEnums.UnitType unitType,
@@ -249,7 +253,7 @@ namespace ValueProviders
       return Token2.Zero;
     }
 
-    public override bool MakesTokenDefinitionReference(TokenDefinition definition) => this.tokenDefinition == definition;
+    public override bool MakesTokenDefinitionReference(Definitions.TokenDefinition definition) => this.tokenDefinition == definition;
 
     public override bool RequiresRunSpaceToEvaluate() => true;
 
@@ -279,8 +283,8 @@ namespace ValueProviders
     public override Token2 Evaluate(
       ObjectRunSpace objectRunSpace,
       ExecutionContext context,
-      ElementRunSpace processRunSpace,
-      ElementRunSpace elementRunSpace,
+      LogExpressions.ElementRunSpace processRunSpace,
+      LogExpressions.ElementRunSpace elementRunSpace,
       ref int stackIndex,
       ExpressionValue[] valueStack,
       DorvetecEnums.UnitType unitType,
@@ -407,8 +411,8 @@ namespace ValueProviders
     public override Token2 Evaluate(
       ObjectRunSpace objectRunSpace,
       ExecutionContext context,
-      ElementRunSpace processRunSpace,
-      ElementRunSpace elementRunSpace,
+      LogExpressions.ElementRunSpace processRunSpace,
+      LogExpressions.ElementRunSpace elementRunSpace,
       ref int stackIndex,
       ExpressionValue[] valueStack,
       DorvetecEnums.UnitType unitType,
@@ -501,8 +505,8 @@ namespace ValueProviders
     public override Token2 Evaluate(
       ObjectRunSpace objectRunSpace,
       ExecutionContext context,
-      ElementRunSpace processRunSpace,
-      ElementRunSpace elementRunSpace,
+      LogExpressions.ElementRunSpace processRunSpace,
+      LogExpressions.ElementRunSpace elementRunSpace,
       ref int stackIndex,
       ExpressionValue[] valueStack,
       DorvetecEnums.UnitType unitType,
@@ -519,7 +523,7 @@ namespace ValueProviders
 
     public override string ToInfixString(System.Func<string> popFunc, Operation operation) => this.identifier ?? string.Empty;
 
-    public override InstructionClassification Classification => InstructionClassification.Reference;
+    public override ModelHelpers.InstructionClassification Classification => InstructionClassification.Reference;
   }
 
   /// <summary>
@@ -539,8 +543,8 @@ namespace ValueProviders
     public override Token2 Evaluate(
       ObjectRunSpace objectRunSpace,
       ExecutionContext context,
-      ElementRunSpace processRunSpace,
-      ElementRunSpace elementRunSpace,
+      LogExpressions.ElementRunSpace processRunSpace,
+      LogExpressions.ElementRunSpace elementRunSpace,
       ref int stackIndex,
       ExpressionValue[] valueStack,
       DorvetecEnums.UnitType unitType,
@@ -590,8 +594,8 @@ namespace ValueProviders
     public override Token2 Evaluate(
       ObjectRunSpace objectRunSpace,
       ExecutionContext context,
-      ElementRunSpace processRunSpace,
-      ElementRunSpace elementRunSpace,
+      LogExpressions.ElementRunSpace processRunSpace,
+      LogExpressions.ElementRunSpace elementRunSpace,
       ref int stackIndex,
       ExpressionValue[] valueStack,
       DorvetecEnums.UnitType unitType,
@@ -633,8 +637,8 @@ namespace ValueProviders
     public override Token2 Evaluate(
       ObjectRunSpace objectRunSpace,
       ExecutionContext context,
-      ElementRunSpace processRunSpace,
-      ElementRunSpace elementRunSpace,
+      LogExpressions.ElementRunSpace processRunSpace,
+      LogExpressions.ElementRunSpace elementRunSpace,
       ref int stackIndex,
       ExpressionValue[] valueStack,
       DorvetecEnums.UnitType unitType,
@@ -670,12 +674,12 @@ namespace Expressions
   /// </summary>
   internal class ElementReferenceInstruction : Operation, IParameterCountable
   {
-    private readonly ModelElement element;
+    private readonly LogExpressions.ModelElement element;
     private readonly bool quoteOnMatch;
     private readonly string reservedName;
     private int parameterCount;
 
-    public ElementReferenceInstruction(ModelElement element, int argumentCount, bool quoteOnMatch, string reservedName)
+    public ElementReferenceInstruction(LogExpressions.ModelElement element, int argumentCount, bool quoteOnMatch, string reservedName)
     {
       this.element = element;
       this.quoteOnMatch = quoteOnMatch;
@@ -687,8 +691,8 @@ namespace Expressions
     public override Token2 Evaluate(
       ObjectRunSpace objectRunSpace,
       ExecutionContext context,
-      ElementRunSpace processRunSpace,
-      ElementRunSpace elementRunSpace,
+      LogExpressions.ElementRunSpace processRunSpace,
+      LogExpressions.ElementRunSpace elementRunSpace,
       ref int stackIndex,
       ExpressionValue[] valueStack,
       DorvetecEnums.UnitType unitType,
@@ -738,7 +742,7 @@ namespace Expressions
       return Token2.Zero;
     }
 
-    public override bool MakesElementReference(ModelElement element) => (object) this.element == element;
+    public override bool MakesElementReference(LogExpressions.ModelElement element) => (object) this.element == element;
 
     public override bool RequiresRunSpaceToEvaluate() => true;
 
@@ -752,13 +756,13 @@ namespace Expressions
         string assignedName = string.Empty;
         // Names that are not valid identifiers are wrapped in backticks. The exception is a name
         // of two valid parts joined by a single "@".
-        if (!NameValidator.A(name, false, ref assignedName, false))
+        if (!NameValidator.IsValidName(name, false, ref assignedName, false))
         {
           bool flag = true;
           if (name.Contains("@"))
           {
             string[] strArray = name.Split('@');
-            if (strArray.Length == 2 && NameValidator.A(strArray[0], false, ref assignedName, false) && NameValidator.A(strArray[1], false, ref assignedName, false))
+            if (strArray.Length == 2 && NameValidator.IsValidName(strArray[0], false, ref assignedName, false) && NameValidator.IsValidName(strArray[1], false, ref assignedName, false))
               flag = false;
           }
           if (flag)
@@ -770,7 +774,7 @@ namespace Expressions
       }));
     }
 
-    public override InstructionClassification Classification => InstructionClassification.Reference;
+    public override ModelHelpers.InstructionClassification Classification => InstructionClassification.Reference;
 
     public string IncrementParameterCount()
     {

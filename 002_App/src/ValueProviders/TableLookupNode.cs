@@ -52,7 +52,7 @@ internal class TableLookupNode : Operation, IParameterCountable {
     /// <param name="parentRunSpace">The RunSpace of the the owning parent.</param>
     /// <param name="valueStack">The stack of expression values.</param>
     /// <param name="valueStackIndex">The pointer to the top element in the value stack.</param>
-    public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, ElementRunSpace tableElementRunSpace, ElementRunSpace parentRunSpace, ref Int32 valueStackIndex, ExpressionValue[] valueStack,
+    public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, LogExpressions.ElementRunSpace parentRunSpace, ref Int32 valueStackIndex, ExpressionValue[] valueStack,
 		Dorvetec.DorvetecEnums.UnitType defaultBaseUnitType, Int32 defaultBaseDisplayType,
 		Calendars.UnitConversions facilityElement, Boolean requiresRunSpaceArgument, IErrorReporter errorReporter)
     {

@@ -28,6 +28,10 @@ using Storage;
 using Support;
 using Tables;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using EventDefinition = Recording.EventDefinition;
+using StringExtensions = ComponentExtensions.StringExtensions;
+using LicenseManager = Schedules.LicenseManager;
 
 internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITableTarget, IOwnedByBag
 {
@@ -756,7 +760,7 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 	/// </summary>
 	public bool ValidateName(string newName, ref string error)
 	{
-		if (!NameValidator.Validate(newName, ref error))
+		if (!NameValidator.IsValidName(newName, ref error))
 		{
 			return false;
 		}
@@ -999,7 +1003,7 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 			}
 			if (string.IsNullOrWhiteSpace(value))
 			{
-				throw new ArgumentException(NameValidator.EmptyNameError);
+				throw new ArgumentException(NameValidator.EmptyNameMessage);
 			}
 			string error = null;
 			if (!GetOwner().GetModel().GetIdentifierScope().IsValidIdentifier(value, ref error))

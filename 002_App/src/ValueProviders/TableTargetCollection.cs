@@ -8,7 +8,7 @@ internal class TableTargetCollection : System.Collections.Generic.IEnumerable<Ta
     Xml.INameValidator, 
     GalteZa.ITableTargets
 {
-    private TableModel model;
+    private Tables.TableModel model;
     private const string TargetsElementName = "Targets";
 
     /// <summary>
@@ -21,7 +21,7 @@ internal class TableTargetCollection : System.Collections.Generic.IEnumerable<Ta
     /// The model is what Create and the API removal methods delegate to, so targets added through
     /// the API are created and removed by the model rather than by this list directly.
     /// </summary>
-    public TableTargetCollection(TableModel tableModel) {
+    public TableTargetCollection(Tables.TableModel tableModel) {
         this.model = tableModel;
     }
 

@@ -9,6 +9,7 @@ using Nodes;
 using PropertyGrid;
 using Storage;
 using Tables;
+using TransporterUsageRecord = DataTable2.TransporterUsageRecord;
 
 namespace ValueProviders
 {

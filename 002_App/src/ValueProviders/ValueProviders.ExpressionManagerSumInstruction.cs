@@ -33,7 +33,7 @@ namespace ValueProviders
          base.SetResultCount(0);
       }
 
-      public override ModelHelpers.Token2 Evaluate(Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, Hosting.ElementRunSpace tableElementRunSpace, Hosting.ElementRunSpace tableElementRunSpaceAtDifferentScope, ref int instructionPointer, Expressions2.ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int mIndex, Calendars.UnitConversions udm, bool errorAtDifferentScope, Properties.IErrorReporter errorReporter)
+      public override ModelHelpers.Token2 Evaluate(Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, LogExpressions.ElementRunSpace tableElementRunSpaceAtDifferentScope, ref int instructionPointer, Expressions2.ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int mIndex, Calendars.UnitConversions udm, bool errorAtDifferentScope, Properties.IErrorReporter errorReporter)
       {
          // The table reference sits just below the instruction pointer, and the sum is written
          // back into that same slot.
@@ -74,14 +74,14 @@ namespace ValueProviders
          for (curLoopIndex = actualStart; curLoopIndex <= actualEnd; curLoopIndex++)
          {
             // When there is no token context, the object run space is used to enter the row.
-            using (Descriptors.RowSetFence resetKeys = ((Hosting.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace ?? objectRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpace, (Descriptors.FenceToken)(curLoopIndex - 1)))
+            using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace ?? objectRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpace, (Descriptors.FenceToken)(curLoopIndex - 1)))
             {
                // With only two expressions every row counts; otherwise the condition is evaluated
                // after the row has been entered, so it sees that row.
                if (m_rowExpressions.Count == 2 || m_rowExpressions[2].GetForeignExpressionValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, tableElementRunSpaceAtDifferentScope, unitType, mIndex, udm, errorAtDifferentScope, errorReporter).GetNumber() > 0)
                {
                   ModelElements.UnitizedNumericProperty tableColumnTextToUse = (ModelElements.UnitizedNumericProperty)tableInfo.GetTable().GetTableData().GetRows()[resetKeys.CurrentIndex()][m_tableColumn.TableColIndex];
-                  thisSum += (double)tableColumnTextToUse.GetValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, (Hosting.ElementRunSpace)null, errorAtDifferentScope, -1);
+                  thisSum += (double)tableColumnTextToUse.GetValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, (LogExpressions.ElementRunSpace)null, errorAtDifferentScope, -1);
                }
             }
          } // end for row loop

@@ -11,13 +11,13 @@ namespace ValueProviders
    /// </summary>
    class TableIndexInstruction : ModelHelpers.Operation
    {
-      private readonly DataTable2.TableDefinition2 m_tableProperty;
+      private readonly Tables.TableDefinition2 m_tableProperty;
 
       /// <summary>
       /// Argument count is ten per binder level plus nine, the same scheme as the other table
       /// instructions.
       /// </summary>
-      public TableIndexInstruction(DataTable2.TableDefinition2 tablePropertyName, int binderLevel)
+      public TableIndexInstruction(Tables.TableDefinition2 tablePropertyName, int binderLevel)
       {
          m_tableProperty = tablePropertyName;
 
@@ -26,7 +26,7 @@ namespace ValueProviders
          base.SetResultCount(0);
       }
 
-      public override ModelHelpers.Token2 Evaluate(Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, Hosting.ElementRunSpace tableElementRunSpace, Hosting.ElementRunSpace tableElementRunSpaceAtDifferentScope, ref int instructionPointer, Expressions2.ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int mIndex, Calendars.UnitConversions udm, bool errorAtDifferentScope, Properties.IErrorReporter errorReporter)
+      public override ModelHelpers.Token2 Evaluate(Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, LogExpressions.ElementRunSpace tableElementRunSpaceAtDifferentScope, ref int instructionPointer, Expressions2.ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType unitType, int mIndex, Calendars.UnitConversions udm, bool errorAtDifferentScope, Properties.IErrorReporter errorReporter)
       {
          int posVariableTable = instructionPointer - 1; // This is where the variable should be positioned NOW (it should be the first object on the Stack)
 
@@ -35,7 +35,7 @@ namespace ValueProviders
 
          // The stack slot holds an element whose table property is resolved to find the
          // time-indexed table.
-         Hosting.ElementRunSpace runSpace = valueStack[posVariableTable].GetElement();
+         LogExpressions.ElementRunSpace runSpace = valueStack[posVariableTable].GetElement();
          if (runSpace != null)
          {
             // The table property is read at the column index of the table definition, and the
@@ -56,7 +56,7 @@ namespace ValueProviders
 
                // During placement or selection only, a missing current row (-1) counts as the
                // first row.
-               if (objectRunSpace != null && ((Hosting.ElementRunSpace)objectRunSpace).GetRunContext()?.ForPlacementOrSelectionOnly() == true && tableReference.Group.TimeIndexed && index == -1)
+               if (objectRunSpace != null && ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext()?.ForPlacementOrSelectionOnly() == true && tableReference.Group.TimeIndexed && index == -1)
                {
                   index = 0;
                }

@@ -12,7 +12,7 @@ namespace Visuals
 	/// the two lists must change together.
 	/// </summary>
 	[Dorvetec.Utils.Deprecated]
-	class BatchActivityDefinition : global::LogExpressions.ElementDefinition
+	class BatchActivityDefinition : global::Hosting.ElementDefinition
 	{
 		public BatchActivityDefinition(global::Constraints.ServiceContainer h) : base("Activity", h)
 		{
@@ -35,8 +35,8 @@ namespace Visuals
 				CategoryName = global::Localization.ResourceStrings.cs(),
 				DefaultString = "0.0"
 			};
-			((global::Properties2.PropertyDefinition)durationProperty).ejg = ActivityTypeEnumAP;
-			((global::Properties2.PropertyDefinition)durationProperty).d(0d);
+			((global::Properties2.PropertyDefinition)durationProperty).SwitchProperty = ActivityTypeEnumAP;
+			((global::Properties2.PropertyDefinition)durationProperty).SetSwitchValue(0d);
 			durationProperty.SetUnitType(global::ModelElements.NumericProperty.NumericPropertyUnitType.Time);
 
 			var comparisonExpressionProperty = new ExpressionProperty("ComparisonExpression")
@@ -47,8 +47,8 @@ namespace Visuals
 				DefaultString = "0.0",
 				SwitchNumericCondition = SwitchNumericConditions.NA
 			};
-			((global::Properties2.PropertyDefinition)comparisonExpressionProperty).ejg = ActivityTypeEnumAP;
-			((global::Properties2.PropertyDefinition)comparisonExpressionProperty).d(0d);
+			((global::Properties2.PropertyDefinition)comparisonExpressionProperty).SwitchProperty = ActivityTypeEnumAP;
+			((global::Properties2.PropertyDefinition)comparisonExpressionProperty).SetSwitchValue(0d);
 
 			var durationIfSameProperty = new ExpressionProperty("DurationIfSame")
 			{
@@ -57,8 +57,8 @@ namespace Visuals
 				CategoryName = global::Localization.ResourceStrings.cs(),
 				DefaultString = "0.0" 
 			};
-			((global::Properties2.PropertyDefinition)durationIfSameProperty).ejg = ActivityTypeEnumAP;
-			((global::Properties2.PropertyDefinition)durationIfSameProperty).d(1d);
+			((global::Properties2.PropertyDefinition)durationIfSameProperty).SwitchProperty = ActivityTypeEnumAP;
+			((global::Properties2.PropertyDefinition)durationIfSameProperty).SetSwitchValue(1d);
 			durationIfSameProperty.SetUnitType(global::ModelElements.NumericProperty.NumericPropertyUnitType.Time);
 
 			var durationIfDifferentProperty = new ExpressionProperty("DurationIfDifferent")
@@ -68,8 +68,8 @@ namespace Visuals
 				CategoryName = global::Localization.ResourceStrings.cs(),
 				DefaultString = "0.0"
 			};
-			((global::Properties2.PropertyDefinition)durationIfDifferentProperty).ejg = ActivityTypeEnumAP;
-			((global::Properties2.PropertyDefinition)durationIfDifferentProperty).d(1d);
+			((global::Properties2.PropertyDefinition)durationIfDifferentProperty).SwitchProperty = ActivityTypeEnumAP;
+			((global::Properties2.PropertyDefinition)durationIfDifferentProperty).SetSwitchValue(1d);
 			durationIfDifferentProperty.SetUnitType(global::ModelElements.NumericProperty.NumericPropertyUnitType.Time);
 
 			var changeoverMatrixProperty = new global::LogExpressions.ChangeoverMatrixPropertyDefinition("ChangeoverMatrix")
@@ -80,10 +80,10 @@ namespace Visuals
 				DefaultString = "",
 				RequiredValue = false
 			};
-			changeoverMatrixProperty.ejg = ActivityTypeEnumAP;
+			changeoverMatrixProperty.SwitchProperty = ActivityTypeEnumAP;
 			// The changeover matrix applies to switch value 2. It is optional, with an empty
 			// default.
-			changeoverMatrixProperty.d(2d);
+			changeoverMatrixProperty.SetSwitchValue(2d);
 
 			// An empty BatchSize is allowed. At run time a value of 0 makes ResolveBatchSize fall
 			// back to the tracker.
@@ -115,8 +115,8 @@ namespace Visuals
 				DefaultString = "",
 				SwitchNumericCondition = SwitchNumericConditions.NA
 			};
-			((global::Properties2.PropertyDefinition)consumedMaterialNameProperty).ejg = materialConsumptionTypeProperty;
-			consumedMaterialNameProperty.d(0d);
+			((global::Properties2.PropertyDefinition)consumedMaterialNameProperty).SwitchProperty = materialConsumptionTypeProperty;
+			consumedMaterialNameProperty.SetSwitchValue(0d);
 
 			var consumedMaterialQuantityProperty = new ExpressionProperty("ConsumedMaterialQuantity")
 			{
@@ -127,8 +127,8 @@ namespace Visuals
 				DefaultString = "1.0",
 				SwitchNumericCondition = SwitchNumericConditions.NA
 			};
-			((global::Properties2.PropertyDefinition)consumedMaterialQuantityProperty).ejg = materialConsumptionTypeProperty;
-			((global::Properties2.PropertyDefinition)consumedMaterialQuantityProperty).d(0d);
+			((global::Properties2.PropertyDefinition)consumedMaterialQuantityProperty).SwitchProperty = materialConsumptionTypeProperty;
+			((global::Properties2.PropertyDefinition)consumedMaterialQuantityProperty).SetSwitchValue(0d);
 
 			var materialProductionTypeProperty = new EnumProperty("MaterialProductionType", (System.Type)typeof(Dorvetec.DorvetecEnums.MaterialOptions))
 			{
@@ -147,8 +147,8 @@ namespace Visuals
 				DefaultString = "",
 				SwitchNumericCondition = SwitchNumericConditions.NA
 			};
-			((global::Properties2.PropertyDefinition)producedMaterialNameProperty).ejg = materialProductionTypeProperty;
-			producedMaterialNameProperty.d(0d);
+			((global::Properties2.PropertyDefinition)producedMaterialNameProperty).SwitchProperty = materialProductionTypeProperty;
+			producedMaterialNameProperty.SetSwitchValue(0d);
 
 			var producedMaterialQuantityProperty = new ExpressionProperty("ProducedMaterialQuantity")
 			{
@@ -159,8 +159,8 @@ namespace Visuals
 				DefaultString = "1.0",
 				SwitchNumericCondition = SwitchNumericConditions.NA
 			};
-			((global::Properties2.PropertyDefinition)producedMaterialQuantityProperty).ejg = materialProductionTypeProperty;
-			((global::Properties2.PropertyDefinition)producedMaterialQuantityProperty).d(0d);
+			((global::Properties2.PropertyDefinition)producedMaterialQuantityProperty).SwitchProperty = materialProductionTypeProperty;
+			((global::Properties2.PropertyDefinition)producedMaterialQuantityProperty).SetSwitchValue(0d);
 
 			var resourceUsageCostRateProperty = new ExpressionProperty("ResourceUsageCostRate")
 			{
@@ -209,7 +209,7 @@ namespace Visuals
 		/// </summary>
 		public override global::Properties2.PropertyDefinition GetPropertyForLoad(string propertyName, global::Xml.XmlReadContext count)
 		{
-			if(count.L() < 51)
+			if(count.GetFileVersion() < 51)
 			{
 				if (global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ConsumedQuantity"))
 				{
@@ -306,7 +306,7 @@ namespace Visuals
 			return double.NaN;
 		}
 
-		[DeprecatedElementFunctionAttribute("BatchesRequiredFor", new string[]
+		[DeprecatedElementFunction("BatchesRequiredFor", new string[]
 		{"entity"})]
 		public static double BatchesRequiredFor(global::LogExpressions.ElementRunSpace eventParent, global::Calendars.ExecutionContext entity, global::Expressions2.ExpressionValue[] arguments)
 		{
@@ -314,7 +314,7 @@ namespace Visuals
 			return NumberBatchesRequiredFor(eventParent, entity, arguments);
 		}
 
-		[DeprecatedElementFunctionAttribute("ActualDurationFor",new string[]
+		[DeprecatedElementFunction("ActualDurationFor",new string[]
 		{"entity"}, UnitType = UnitType.Time)]
 		public static double ActualDurationFor(global::LogExpressions.ElementRunSpace eventParent, global::Calendars.ExecutionContext entity, global::Expressions2.ExpressionValue[] arguments)
 		{

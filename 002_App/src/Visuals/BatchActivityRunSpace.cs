@@ -49,7 +49,7 @@ namespace Visuals
 			return 0;
 		}
 
-		public double ComputeResourceCost(global::Nodes.TravelingEntity Entity, PooledRunSpace ExecutionContext)
+		public double ComputeResourceCost(global::Nodes.TravelingEntity Entity, DataTable2.PooledRunSpace ExecutionContext)
 		{
 			if (chargesResourceUsageCost)
 			{

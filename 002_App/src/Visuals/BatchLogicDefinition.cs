@@ -13,7 +13,7 @@ namespace Visuals
 	/// Property sheet for batch forming. Its instances are QueueBlockElement, not a type declared
 	/// here, and it adds a parent queue and a member queue as states.
 	/// </summary>
-	class BatchLogicDefinition : global::LogExpressions.ElementDefinition
+	class BatchLogicDefinition : global::Hosting.ElementDefinition
 	{
 		public BatchLogicDefinition(global::Constraints.ServiceContainer host) : base("BatchLogic", host)
 		{
@@ -41,8 +41,8 @@ namespace Visuals
 				RequiredValue = false,
 				SwitchNumericCondition = SwitchNumericConditions.NA
 			};
-			((PropertyDefinition)memberMatchExpression).ejg = matchingRuleProperty;
-			((PropertyDefinition)memberMatchExpression).d(0d);
+			((PropertyDefinition)memberMatchExpression).SwitchProperty = matchingRuleProperty;
+			((PropertyDefinition)memberMatchExpression).SetSwitchValue(0d);
 			var parentMatchExpression = new ExpressionProperty("ParentMatchExpression")
 			{
 				DisplayName = global::Localization.ResourceStrings.Cg(),
@@ -51,8 +51,8 @@ namespace Visuals
 				DefaultString = "0.0",
 				RequiredValue = false
 			};
-			((PropertyDefinition)parentMatchExpression).ejg = matchingRuleProperty;
-			((PropertyDefinition)parentMatchExpression).d(2d);
+			((PropertyDefinition)parentMatchExpression).SwitchProperty = matchingRuleProperty;
+			((PropertyDefinition)parentMatchExpression).SetSwitchValue(2d);
 			// A repeating group that uses the same four fields as the single-quantity properties
 			// above, with prefixed names.
 			var BatchQuantitiesPP = new RepeatingPropertyDefinition("BatchQuantities", this)
@@ -85,8 +85,8 @@ namespace Visuals
 				RequiredValue = false,
 				SwitchNumericCondition = SwitchNumericConditions.NA
 			};
-			((PropertyDefinition)batchQuantitiesMemberMatchExpression).ejg = BatchQuantitiesMatchingRuleAP;
-			((PropertyDefinition)batchQuantitiesMemberMatchExpression).d(0d);
+			((PropertyDefinition)batchQuantitiesMemberMatchExpression).SwitchProperty = BatchQuantitiesMatchingRuleAP;
+			((PropertyDefinition)batchQuantitiesMemberMatchExpression).SetSwitchValue(0d);
 			var batchQuantitiesParentMatchExpression = new ExpressionProperty("BatchQuantitiesParentMatchExpression")
 			{
 				DisplayName = global::Localization.ResourceStrings.Cg(),
@@ -95,8 +95,8 @@ namespace Visuals
 				DefaultString = "0.0",
 				RequiredValue = false
 			};
-			((PropertyDefinition)batchQuantitiesParentMatchExpression).ejg = BatchQuantitiesMatchingRuleAP;
-			((PropertyDefinition)batchQuantitiesParentMatchExpression).d(2d);
+			((PropertyDefinition)batchQuantitiesParentMatchExpression).SwitchProperty = BatchQuantitiesMatchingRuleAP;
+			((PropertyDefinition)batchQuantitiesParentMatchExpression).SetSwitchValue(2d);
 			BatchQuantitiesPP.Definitions.Add(batchQuantitiesBatchQuantity);
 			BatchQuantitiesPP.Definitions.Add(BatchQuantitiesMatchingRuleAP);
 			BatchQuantitiesPP.Definitions.Add(batchQuantitiesMemberMatchExpression);
@@ -117,8 +117,8 @@ namespace Visuals
 				DefaultString = "Entity.Priority",
 				SwitchNumericCondition = SwitchNumericConditions.Priority
 			};
-			((PropertyDefinition)parentRankingExpression).ejg = MultipleBatchingPropertyType;
-			((PropertyDefinition)parentRankingExpression).d(1d);
+			((PropertyDefinition)parentRankingExpression).SwitchProperty = MultipleBatchingPropertyType;
+			((PropertyDefinition)parentRankingExpression).SetSwitchValue(1d);
 			var MemberRankingRulePropertyType = new EnumProperty("MemberRankingRule", (Type)typeof(QueueRanking))
 			{
 				DisplayName = global::Localization.ResourceStrings.Ce(),
@@ -134,8 +134,8 @@ namespace Visuals
 				DefaultString = "Entity.Priority",
 				SwitchNumericCondition = SwitchNumericConditions.Priority
 			};
-			((PropertyDefinition)memberRankingExpression).ejg = MemberRankingRulePropertyType;
-			((PropertyDefinition)memberRankingExpression).d(1d);
+			((PropertyDefinition)memberRankingExpression).SwitchProperty = MemberRankingRulePropertyType;
+			((PropertyDefinition)memberRankingExpression).SetSwitchValue(1d);
 
 			var MustSimultaneouslyBatchPropertyType = new BooleanPropertyDefinition("MustSimultaneouslyBatch")
 			{
@@ -180,8 +180,8 @@ namespace Visuals
 			ReleaseBatchEarlyTriggerWaitDuration.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
 			// The wait duration applies at trigger value 0. The event name applies at value 1.
 			ReleaseBatchEarlyTriggerWaitDuration.SetDefaultUnitSubType(0);
-			((PropertyDefinition)ReleaseBatchEarlyTriggerWaitDuration).ejg = ReleaseBatchEarlyTriggerType;
-			((PropertyDefinition)ReleaseBatchEarlyTriggerWaitDuration).d(0d);
+			((PropertyDefinition)ReleaseBatchEarlyTriggerWaitDuration).SwitchProperty = ReleaseBatchEarlyTriggerType;
+			((PropertyDefinition)ReleaseBatchEarlyTriggerWaitDuration).SetSwitchValue(0d);
 			var ReleaseBatchEarlyTriggeringEventName = new global::LogExpressions.StringProperty("ReleaseBatchEarlyTriggeringEventName")
 			{
 				DisplayName = global::Localization.ResourceStrings.CM(),
@@ -192,7 +192,7 @@ namespace Visuals
 				ejg = ReleaseBatchEarlyTriggerType,
 				SwitchNumericCondition = default(SwitchNumericConditions)
 			};
-			ReleaseBatchEarlyTriggeringEventName.d(1d);
+			ReleaseBatchEarlyTriggeringEventName.SetSwitchValue(1d);
 			var ReleaseBatchEarlyDecisionType = new EnumProperty("ReleaseBatchEarlyDecisionType", (Type)typeof(Dorvetec.DorvetecEnums.ReleaseBatchEarlyDecisionType))
 			{
 				DisplayName = global::Localization.ResourceStrings.CL(),
@@ -209,8 +209,8 @@ namespace Visuals
 				DefaultString = "0.0",
 				SwitchNumericCondition = SwitchNumericConditions.NA
 			};
-			((PropertyDefinition)releaseBatchEarlyConditionOrProbability).ejg = ReleaseBatchEarlyDecisionType;
-			((PropertyDefinition)releaseBatchEarlyConditionOrProbability).d(0d);
+			((PropertyDefinition)releaseBatchEarlyConditionOrProbability).SwitchProperty = ReleaseBatchEarlyDecisionType;
+			((PropertyDefinition)releaseBatchEarlyConditionOrProbability).SetSwitchValue(0d);
 			ReleaseBatchEarlyTriggersPP.Definitions.Add(ReleaseBatchEarlyTriggerType);
 			ReleaseBatchEarlyTriggersPP.Definitions.Add(ReleaseBatchEarlyTriggerWaitDuration);
 			ReleaseBatchEarlyTriggersPP.Definitions.Add(ReleaseBatchEarlyTriggeringEventName);

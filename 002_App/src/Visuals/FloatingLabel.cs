@@ -161,7 +161,7 @@ namespace Visuals
             // Center is always written. Layer and Locked are written only when set, and Text only
             // when non-empty, so an empty label reloads with DefaultText.
             Xml.XmlFormatter.WriteAttribute(xmlWriter, "Center", App.Geometry.PointFormatter.Format(this.GetPosition()));
-            Xml.XmlFormatter.WriteAttributeIfNotEmpty(xmlWriter, "Layer", changeTracker.GetLayer(this));
+            Xml.XmlFormatter.WriteAttributeIfNotEmpty(xmlWriter, "Layer", changeTracker.GetLayerName(this));
             Xml.XmlFormatter.WriteBoolAttributeIfTrue(xmlWriter, "Locked", this.EditsLocked);
             if (!string.IsNullOrEmpty(this.GetText()))
             {
@@ -170,7 +170,7 @@ namespace Visuals
             xmlWriter.WriteEndElement();
         }
 
-        public void ReadFromXml(System.Xml.XmlReader xmlReader, App.Tools.XmlReadContext streams)
+        public void ReadFromXml(System.Xml.XmlReader xmlReader, Xml.XmlReadContext streams)
         {
             // Attributes are read first, then each child element.
             Xml.XmlFormatter.ReadSimpleElement(xmlReader, FloatingLabelElement, ReadAttributes, ReadChildElement);
@@ -240,7 +240,7 @@ namespace Visuals
                 this.label = source;
                 this.Offset = offset;
                 node = container.GetFaceList();
-                ((App.Geometry.IVisualTransform)node).Attach(label);
+                ((App.Geometry.IVisualTransform)node).SetEndpoint(label);
                 // Sets the text and position straight away so the node never shows stale values.
                 UpdateGraphics(App.Geometry.UpdateReason.Immediate, container, coordinator, Vector3.UNIT_SCALE, null, null, null);
             }
@@ -248,7 +248,7 @@ namespace Visuals
             public void UpdateGraphics(App.Geometry.UpdateReason showConnectors, App.Geometry.IDisplayNode container, App.Geometry.ChangeTracker coordinator, Vector3 scaleChange, Expressions.DisplayGroup flowchartDisplays, Storage.ObjectRunSpace navigatorObjects, Behaviors.ContextStack editorObjects)
             {
                 node.SetText(label.GetText());
-                ((App.Geometry.IVisualTransform)node).SetPosition(label.GetPosition() + this.Offset);
+                ((App.Geometry.IVisualTransform)node).MoveTo(label.GetPosition() + this.Offset);
             }
 
             public void DestroyGraphics(Expressions.DisplayGroup removeFrom)
@@ -260,7 +260,7 @@ namespace Visuals
                     {
                         // Removed from the group when one is given; otherwise it is detached on
                         // its own.
-                        removeFrom.Remove(node);
+                        removeFrom.RemoveChild(node);
                     }
                     else
                     {

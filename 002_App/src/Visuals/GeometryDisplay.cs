@@ -24,7 +24,7 @@ namespace Visuals
                 this.owner = owner;
                 Offset = offset;
                 display = node.GetMeshInfo();
-                display.SetPositionSource(this.owner);
+                display.SetEndpoint(this.owner);
                 UpdateGraphics(App.Geometry.UpdateReason.Immediate, node, tracker, Vector3.UNIT_SCALE, null, null, null);
             }
 
@@ -43,7 +43,7 @@ namespace Visuals
                 {
                     display.SetLinkEndpoint(owner.model.AcquireHandle(node));
                 }
-                display.SetPosition(owner.position + Offset);
+                display.MoveTo(owner.position + Offset);
                 display.SetLinkPoints(owner.scale, owner.rotation);
                 AnimationSelection selection = AnimationSelection.None;
                 Textures.PopulationAgent agent = runSpace as Textures.PopulationAgent;
@@ -96,9 +96,9 @@ namespace Visuals
                     if (index.HasValue)
                     {
                         int n = index.GetValueOrDefault();
-                        if (n >= 0 && n < owner.model.Data.GetAnimations().Length)
+                        if (n >= 0 && n < owner.model.Data.Animations.Length)
                         {
-                            requested = owner.model.Data.GetAnimations()[n];
+                            requested = owner.model.Data.Animations[n];
                         }
                     }
                     // A key, when present, overrides the index. It is looked up by name first.
@@ -110,9 +110,9 @@ namespace Visuals
                         if (requested == null && binding.Key.Length > 0 && char.IsDigit(binding.Key[0]))
                         {
                             int n2 = 0;
-                            if (int.TryParse(binding.Key, out n2) && n2 >= 0 && n2 < owner.model.Data.GetAnimations().Length)
+                            if (int.TryParse(binding.Key, out n2) && n2 >= 0 && n2 < owner.model.Data.Animations.Length)
                             {
-                                requested = owner.model.Data.GetAnimations()[n2];
+                                requested = owner.model.Data.Animations[n2];
                             }
                         }
                     }
@@ -204,7 +204,7 @@ namespace Visuals
                         for (double num2 = owner.GetAnimation().LengthInSeconds * 2.0; num2 > 0.0 && num > num2; num -= num2)
                         {
                         }
-                        display.SetPosition(owner.position + Offset + Vector3.UNIT_X * (num * owner.GetAnimation().MovementSpeed()));
+                        display.MoveTo(owner.position + Offset + Vector3.UNIT_X * (num * owner.GetAnimation().MovementSpeed()));
                     }
                 }
                 return selection;
@@ -295,7 +295,7 @@ namespace Visuals
                     // LinkEndpoint. It is then nulled so a second call does nothing.
                     if (group != null)
                     {
-                        group.RemoveDisplay(display);
+                        group.RemoveChild(display);
                     }
                     else
                     {
@@ -833,7 +833,7 @@ namespace Visuals
             writer.WriteEndElement();
         }
 
-        public void ReadFromXml(XmlReader reader, App.Tools.XmlReadContext readContext)
+        public void ReadFromXml(XmlReader reader, Xml.XmlReadContext readContext)
         {
             Xml.XmlFormatter.ReadSimpleElement(reader, "Geometry", delegate (XmlReader element)
             {

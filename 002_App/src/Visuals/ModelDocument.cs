@@ -29,6 +29,8 @@ namespace Visuals
     using Tables;
     using Textures;
     using Xml;
+    using PathDecorator = App.Tools.PathDecorator;
+    using ExpressionProperty = Storage.ExpressionProperty;
 
     /// <summary>
     /// Project document that owns the symbol, material, sky box material and path decorator
@@ -141,7 +143,7 @@ namespace Visuals
                     }
                     string fragment = builder.ToString();
 
-                    App.Tools.XmlReadContext readingContext = new App.Tools.XmlReadContext(GetServices());
+                    Xml.XmlReadContext readingContext = new Xml.XmlReadContext(GetServices());
                     // The fragment is read twice: the first pass lets the reading context prepare
                     // from the whole fragment, and the second pass builds the content.
                     using (XmlReader xmlReader = XmlReader.Create(new StringReader(fragment), XmlSettings.ReaderSettings))
@@ -476,7 +478,7 @@ namespace Visuals
 
         public void ApplyEnvironment(GalteZa.Extensions.ModelAddInEnvironment modelAddInEnvironment)
         {
-            foreach (ModelSession section in Sections)
+            foreach (ModelSession section in Sessions)
             {
                 section.SetAddInEnvironment(modelAddInEnvironment);
             }
@@ -560,20 +562,20 @@ namespace Visuals
             using (Stream fileStream = FileStreamOpener.OpenForRead(fileName))
             {
                 // Plain file reads pass no add-in environment and turn off every optional flag.
-                return ReadFromXml(fileStream, factory, null, null, false, false, false, default(GalteZa.Extensions.ModelAddInEnvironment));
+                return Read(fileStream, factory, null, null, false, false, false, default(GalteZa.Extensions.ModelAddInEnvironment));
             }
         }
 
         public override Xml.XmlReadContext CreateReadingContext()
         {
-            return new App.Tools.XmlReadContext(GetServices());
+            return new Xml.XmlReadContext(GetServices());
         }
 
         public override void FinishedReading(Xml.XmlReadContext readingContext, GalteZa.Extensions.ModelAddInEnvironment modelAddInEnvironment)
         {
             // Read items are recorded only when the context is this project's own type, which is
             // the type CreateReadingContext returns.
-            if (readingContext is App.Tools.XmlReadContext udrc)
+            if (readingContext is Xml.XmlReadContext udrc)
             {
                 unsavedSymbols.AddRange(udrc.Symbols);
                 unsavedMaterials.AddRange(udrc.Materials);
@@ -608,7 +610,7 @@ namespace Visuals
                 return true;
             // The cast yields null for a foreign context type, and that null is passed to every
             // library loader.
-            var myReadingContext = readingContext as App.Tools.XmlReadContext;
+            var myReadingContext = readingContext as Xml.XmlReadContext;
             if (symbols.Load(xmlReader, myReadingContext))
             {
                 return true;

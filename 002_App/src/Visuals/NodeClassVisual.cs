@@ -71,7 +71,7 @@ namespace Visuals
             if (this.nodeClassProvider != null)
             {
                 ((ChangeTracker)this.nodeClassProvider).AddChangedHandler(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnProviderChanged));
-                this.symbol = this.nodeClassProvider.GetSymbol();
+                this.symbol = this.nodeClassProvider.GetExternalSymbol();
             }
             if (notify)
             {
@@ -84,7 +84,7 @@ namespace Visuals
         /// </summary>
         private void OnProviderChanged(object sender, ChangeTracker.ModelEntityChangedArgs e)
         {
-            this.symbol = this.nodeClassProvider.GetSymbol();
+            this.symbol = this.nodeClassProvider.GetExternalSymbol();
             ((ChangeTracker)this.provider).NotifyChanged((IDisplayContainer)this, ChangeTracker.ChangeKind.Graphics, true);
         }
 
@@ -195,7 +195,7 @@ namespace Visuals
             this.GetNodeObject().WriteXml2(writer, context);
         }
 
-        public void ReadFromXml(XmlReader reader, XmlReadContext context)
+        public void ReadFromXml(XmlReader reader, Xml.XmlReadContext context)
         {
             // Loads with the UniqueNames load mode.
             this.GetNodeObject().ReadXml(reader, (global::Xml.XmlReadContext)context, ExternalNodeElement.LoadMode.UniqueNames);
@@ -286,7 +286,7 @@ namespace Visuals
                 {
                     this.shape = host.GetOutline();
                 }
-                ((IVisualTransform)this.shape).SetTarget((IPositionable)this.owner);
+                ((IVisualTransform)this.shape).SetEndpoint((IPositionable)this.owner);
             }
 
             public void UpdateGraphics(UpdateReason reason, IDisplayNode host, ChangeTracker context, Vector3 scale, DisplayGroup group, ObjectRunSpace runSpace, ContextStack contextStack)
@@ -314,7 +314,7 @@ namespace Visuals
                     this.shape.SetColor(NodeObject.DefaultColor);
                 }
                 LocationData location = ((ModelContext)this.owner.provider).GetObjectDefinition().GetNodeTime(this.owner.node);
-                ((IVisualTransform)this.shape).SetPosition(PointFormatter.ToVector(location) + this.Offset);
+                ((IVisualTransform)this.shape).MoveTo(PointFormatter.ToVector(location) + this.Offset);
                 ExternalInfoProvider nodeProvider = this.owner.GetNodeObject().NodeReference?.GetExternalInfo() as ExternalInfoProvider;
                 // With no provider or no symbols, an existing symbol display is destroyed and the
                 // update ends there.

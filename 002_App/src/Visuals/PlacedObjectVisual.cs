@@ -16,6 +16,7 @@ namespace Visuals
     using Schedules;
     using DorvetecTypes;
     using Textures;
+    using ObjectReferenceProperty = ModelElements.ObjectReferenceProperty;
 
     /// <summary>
     /// Visual for an object reference property, placed by the property's initial object offset and
@@ -40,7 +41,7 @@ namespace Visuals
             if (this.symbolProvider != null)
             {
                 ((ChangeTracker)this.symbolProvider).AddChangedHandler(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnProviderChanged));
-                this.symbol = this.symbolProvider.GetDefaultSymbol();
+                this.symbol = this.symbolProvider.GetExternalSymbol();
             }
         }
 
@@ -50,7 +51,7 @@ namespace Visuals
         /// </summary>
         private void OnProviderChanged(object sender, ChangeTracker.ModelEntityChangedArgs e)
         {
-            this.symbol = this.symbolProvider.GetDefaultSymbol();
+            this.symbol = this.symbolProvider.GetExternalSymbol();
             ((ChangeTracker)this.GetProvider()).NotifyChanged((IDisplayContainer)this, ChangeTracker.ChangeKind.Graphics, true);
         }
 

@@ -86,7 +86,7 @@ namespace Visuals
         public void SetLineColor(uint value)
         {
             this.lineColor = value;
-            this.host.OnTracingPropertyChanged(this, ChangeKind.Graphics, true);
+            this.host.NotifyChanged(this, ChangeKind.Graphics, true);
         }
 
         public EvlaRex.LineStyle LineStyle
@@ -95,7 +95,7 @@ namespace Visuals
             set
             {
                 this.lineStyle = value;
-                this.host.OnTracingPropertyChanged(this, ChangeKind.Graphics, true);
+                this.host.NotifyChanged(this, ChangeKind.Graphics, true);
             }
         }
 
@@ -120,7 +120,7 @@ namespace Visuals
                 this.decorator.SetLineWidth(this.decoratorScale);
             }
 
-            this.host.OnTracingPropertyChanged(this, ChangeKind.Graphics, true);
+            this.host.NotifyChanged(this, ChangeKind.Graphics, true);
         }
 
         double ILineDisplay.LineWidth
@@ -137,7 +137,7 @@ namespace Visuals
                 this.height = value;
                 this.decoratorHeight = -1;
                 this.boundingBoxValid = false;
-                this.host.OnTracingPropertyChanged(this, ChangeKind.Graphics, true);
+                this.host.NotifyChanged(this, ChangeKind.Graphics, true);
             }
         }
 
@@ -233,7 +233,7 @@ namespace Visuals
                 if (!loading)
                 {
                     this.ClearDecorationMaterials();
-                    host.OnTracingPropertyChanged(this, ChangeKind.Graphics, true);
+                    host.NotifyChanged(this, ChangeKind.Graphics, true);
                 }
             }
         }
@@ -343,7 +343,7 @@ namespace Visuals
                 points[i] += v;
             center += v;
             boundingBoxValid = false;
-            this.host.OnTracingPropertyChanged(this, ChangeKind.Graphics, true);
+            this.host.NotifyChanged(this, ChangeKind.Graphics, true);
         }
 
         // The average of all the points.
@@ -391,7 +391,7 @@ namespace Visuals
                 {
                     GetPoints()[i] = q * (GetPoints()[i] - center) + center;
                 }
-                host.OnTracingPropertyChanged(this, ChangeKind.Graphics, true);
+                host.NotifyChanged(this, ChangeKind.Graphics, true);
             }
         }
 
@@ -430,7 +430,7 @@ namespace Visuals
                 this.decorations.Add(new Decorations.SurfacePathDecoration { surfaceId = slot, nestedDecoration = (MaterialBase)material });
             }
 
-            this.host.OnTracingPropertyChanged(this, ChangeKind.Graphics, true);
+            this.host.NotifyChanged(this, ChangeKind.Graphics, true);
             return (ResultWrapper)previous;
         }
 
@@ -687,7 +687,7 @@ namespace Visuals
         public int InsertPoint(int location, DorvetecTypes.Vector3 newPoint)
         {
             int what = 0;
-            this.host.OnTracingPropertyChanged(this, delegate (IDisplayContainer o)
+            this.host.NotifyChanged(this, delegate (IDisplayContainer o)
             {
                 if (location < 0)
                 {
@@ -705,7 +705,7 @@ namespace Visuals
                     what = location + 1;
                 }
             });
-            this.host.OnTracingPropertyChanged(this, ChangeKind.Graphics, true);
+            this.host.NotifyChanged(this, ChangeKind.Graphics, true);
 
             return what;
         }
@@ -729,8 +729,8 @@ namespace Visuals
             // -1, which is the center handle.
             int newActiveIndex = removalIndex - 1;
 
-            this.host.OnTracingPropertyChanged(this, delegate (IDisplayContainer o) { this.points.RemoveAt(removalIndex); });
-            this.host.OnTracingPropertyChanged(this, ChangeKind.Graphics, true);
+            this.host.NotifyChanged(this, delegate (IDisplayContainer o) { this.points.RemoveAt(removalIndex); });
+            this.host.NotifyChanged(this, ChangeKind.Graphics, true);
             return new IndexedPoint(newActiveIndex, oldPoint);
         }
 
@@ -811,7 +811,7 @@ namespace Visuals
                 }
                 // Make the boundary box dirty and repaint
                 this.owner.boundingBoxValid = false;
-                this.owner.host.OnTracingPropertyChanged(this.owner, ChangeKind.Graphics, true);
+                this.owner.host.NotifyChanged(this.owner, ChangeKind.Graphics, true);
             }
 
             public bool EditsLocked
@@ -868,14 +868,14 @@ namespace Visuals
                 this.alignment = alignment;
                 this.Offset = offset;
                 this.graphic = this.CreateGraphic(node);
-                ((IVisualTransform)this.graphic).SetSource((IPositionable)this.owner);
+                ((IVisualTransform)this.graphic).SetEndpoint((IPositionable)this.owner);
                 this.currentDecorator = this.owner.decorator.GetPath();
                 this.decoratorDisplay = this.owner.decorator.GetPointAt(node, tracker, alignment, offset);
                 if (this.decoratorDisplay != null)
                 {
                     foreach (IVisualTransform r in this.decoratorDisplay.TopLevelDisplays)
                     {
-                        r.SetSource(this.owner);
+                        r.SetEndpoint(this.owner);
                     }
                 }
                 UpdateGraphics(UpdateReason.Initial, node, tracker, DorvetecTypes.Vector3.UNIT_SCALE, null, null, null);
@@ -900,7 +900,7 @@ namespace Visuals
                     {
                         foreach (IVisualTransform x in this.decoratorDisplay.TopLevelDisplays)
                         {
-                            x.SetSource(this.owner);
+                            x.SetEndpoint(this.owner);
                         }
                     }
                 }
@@ -916,7 +916,7 @@ namespace Visuals
                 {
                     // Without a group the graphic is unlinked directly.
                     if (group != null)
-                        group.RemoveDisplay(this.graphic);
+                        group.RemoveChild(this.graphic);
                     else
                         ((IVisualTransform)this.graphic).LinkEndpoint();
                     this.graphic = null;
@@ -1036,7 +1036,7 @@ namespace Visuals
             set
             {
                 this.useInExternalView = value;
-                this.host.OnTracingPropertyChanged(this, ChangeKind.ExternalView, true);
+                this.host.NotifyChanged(this, ChangeKind.ExternalView, true);
             }
         }
 

@@ -279,7 +279,7 @@ namespace Visuals {
 
         public void WriteToXml(XmlWriter writer, SymbolExportWriter exportWriter) {
             writer.WriteStartElement(XmlElementName);
-            XmlFormatter.WriteAttribute(writer, "Center", PointFormatter.b(center));
+            XmlFormatter.WriteAttribute(writer, "Center", PointFormatter.Format(center));
             // Colours equal to the defaults are left out of the XML. Reading then keeps the
             // field's default when the attribute is missing.
             if (GetColor() != DefaultColor) {
@@ -299,12 +299,12 @@ namespace Visuals {
 
             XmlFormatter.WriteDoubleAttribute(writer, "YHeight", Height, 0.0);
             XmlFormatter.WriteBoolAttributeIfTrue(writer, "Locked", EditsLocked);
-            XmlFormatter.WriteAttributeIfNotEmpty(writer, "Layer", Owner.E(this));
+            XmlFormatter.WriteAttributeIfNotEmpty(writer, "Layer", Owner.GetLayerName(this));
             XmlFormatter.WriteBoolAttributeIfTrue(writer, "ExternallyVisible", UseInExternalView);
             writer.WriteStartElement("Points");
             foreach (Vector3 point in points) {
                 writer.WriteStartElement("Point");
-                XmlFormatter.WriteAttribute(writer, "Location", PointFormatter.b(point));
+                XmlFormatter.WriteAttribute(writer, "Location", PointFormatter.Format(point));
                 writer.WriteEndElement();
             }
 
@@ -326,7 +326,7 @@ namespace Visuals {
             {
                 string centerText = elementReader.GetAttribute("Center");
                 if (!string.IsNullOrEmpty(centerText)) {
-                    Vector3 parsedCenter = PointFormatter.A(centerText);
+                    Vector3 parsedCenter = PointFormatter.Parse(centerText);
                     center = parsedCenter;
                 }
 
@@ -370,7 +370,7 @@ namespace Visuals {
 
             void ReadPointLocation(XmlReader pointReader)
             {
-                Vector3 location = PointFormatter.A(pointReader.GetAttribute("Location"));
+                Vector3 location = PointFormatter.Parse(pointReader.GetAttribute("Location"));
                 points.Add(location.ToRationalVector());
             }
 
@@ -421,7 +421,7 @@ namespace Visuals {
             }
         }
 
-        public bool IsOwnedBy(ObjectDefinition definition) {
+        public bool IsOwnedBy(Bindings.ObjectDefinition definition) {
             return Owner.IsAssociatedWith(definition);
         }
 
@@ -431,7 +431,7 @@ namespace Visuals {
 
             private PolylineObject polyline;
 
-            private Rw graphic;
+            private CollisionShape graphic;
 
             private Vector3 offset;
 
@@ -439,11 +439,11 @@ namespace Visuals {
                 this.polyline = polyline;
                 Offset = offset;
                 graphic = CreateGraphic(node);
-                ((IVisualTransform)graphic).A((IPositionable)this.polyline);
+                ((IVisualTransform)graphic).SetEndpoint((IPositionable)this.polyline);
                 UpdateGraphics(UpdateReason.Immediate, node, tracker, Vector3.UNIT_SCALE, null, null, null);
             }
 
-            protected abstract Rw CreateGraphic(IDisplayNode node);
+            protected abstract CollisionShape CreateGraphic(IDisplayNode node);
 
             public void UpdateGraphics(UpdateReason reason, IDisplayNode node, ChangeTracker tracker, Vector3 scale, DisplayGroup group, ObjectRunSpace runSpace, ContextStack contextStack) {
                 List<Vector3> points = polyline.GetPoints();
@@ -453,14 +453,14 @@ namespace Visuals {
                     points = points.ConvertAll(ApplyOffset);
                 }
 
-                graphic.A(points, polyline.GetColor(), polyline.LineWidth, polyline.LineStyle, polyline.GetLineColor(), polyline.Height);
+                graphic.SetPolyline(points, polyline.GetColor(), polyline.LineWidth, polyline.LineStyle, polyline.GetLineColor(), polyline.Height);
                 polyline.UpdateDecorations((IVisualTransform)graphic, node);
             }
 
             public void DestroyGraphics(DisplayGroup group) {
                 if (graphic != null) {
                     if (group != null) {
-                        group.a(graphic);
+                        group.RemoveChild(graphic);
                     }
                     else {
                         ((IVisualTransform)graphic).LinkEndpoint();

@@ -13,6 +13,7 @@ using Quantities;
 using Resources2;
 using Support;
 using Textures;
+using ObjectReferenceProperty = ModelElements.ObjectReferenceProperty;
 
 namespace Visuals
 {
@@ -23,9 +24,9 @@ namespace Visuals
     /// </summary>
     internal class ReferenceDefinitionFactory : ListDefinitionSynchronizer
     {
-        private readonly ProcessElement owner;
+        private readonly Definitions.ProcessElement owner;
 
-        public ReferenceDefinitionFactory(ProcessElement process, RepeatGroup group, ServiceContainer services)
+        public ReferenceDefinitionFactory(Definitions.ProcessElement process, Tables.RepeatGroup group, ServiceContainer services)
             : base(process.Name, group, services)
         {
             this.owner = process;
@@ -70,7 +71,7 @@ namespace Visuals
                     {
                         definition = new DynamicObjectReferenceProperty(row[0].Name);
                     }
-                    else if (elementItem.ElementType is Quantities.ObjectDefinition)
+                    else if (elementItem.ElementType is Storage.ObjectDefinition)
                     {
                         definition = new ObjectReferenceProperty(row[0].Name);
                     }
@@ -169,7 +170,7 @@ namespace Visuals
                     {
                         return !(definition is DynamicObjectReferenceProperty);
                     }
-                    if (elementItem.ElementType is Quantities.ObjectDefinition)
+                    if (elementItem.ElementType is Storage.ObjectDefinition)
                     {
                         return !(definition is ObjectReferenceProperty);
                     }
@@ -198,7 +199,7 @@ namespace Visuals
             return false;
         }
 
-        internal ProcessElement GetDefinitionOwner()
+        internal Definitions.ProcessElement GetDefinitionOwner()
         {
             return owner;
         }

@@ -13,6 +13,7 @@ using Storage;
 using Expressions2;
 using LogExpressions;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 using System.Collections.Generic;
 
 

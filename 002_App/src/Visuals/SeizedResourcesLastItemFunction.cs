@@ -11,6 +11,7 @@ using Storage;
 using Expressions2;
 using LogExpressions;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 using System.Collections.Generic;
 
 

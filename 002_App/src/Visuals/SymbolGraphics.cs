@@ -150,7 +150,7 @@ namespace Visuals
 					// Highlight is taken only when the owner belongs to the context being drawn.
 					if (this.owner.Context == context)
 					{
-						((IVisualTransform)this.displayGroup)?.SetHighlight( context.GetHighlight( this.owner ) );
+						((IVisualTransform)this.displayGroup)?.SetHighlighted( context.GetHighlight( this.owner ) );
 					}
 				}
 			}
@@ -175,7 +175,7 @@ namespace Visuals
 					if (this.flowEllipse == null)
 					{
 						this.flowEllipse = host.GetRenderState();
-						((IVisualTransform)this.flowEllipse).BindPositionable( new EllipseMaterialTarget( this.owner ) );
+						((IVisualTransform)this.flowEllipse).SetEndpoint( new EllipseMaterialTarget( this.owner ) );
 					}
 				}
 				else
@@ -188,10 +188,10 @@ namespace Visuals
 				}
 				if (this.flowEllipse != null)
 				{
-					((IVisualTransform)this.flowEllipse).SetPosition( PointFormatter.Convert( this.GetLocation( reason, runSpace ) ) + this.Offset);
+					((IVisualTransform)this.flowEllipse).MoveTo( PointFormatter.ToVector( this.GetLocation( reason, runSpace ) ) + this.Offset);
 					// Line width is 5% of the smaller side: length 4, width 2 gives 0.1.
 					double val = Math.Min( this.owner.GetInstance().GetSize().GetLength(), this.owner.GetInstance().GetSize().GetWidth() );
-					this.flowEllipse.Configure( this.owner.GetInstance().GetSize().GetLength() * FlowEllipseScale, this.owner.GetInstance().GetSize().GetWidth() * FlowEllipseScale, 4294967295u, 0.0, val * 0.05, LineStyle.Solid, 0u, 0.0, true );
+					this.flowEllipse.SetShape( this.owner.GetInstance().GetSize().GetLength() * FlowEllipseScale, this.owner.GetInstance().GetSize().GetWidth() * FlowEllipseScale, 4294967295u, 0.0, val * 0.05, LineStyle.Solid, 0u, 0.0, true );
 					if (this.flowEllipse is ISubpartMaterialApplier applier && this.owner.FlowSymbol != null)
 					{
 						if (this.owner.FlowSymbol.FlowDecoration != null)
@@ -370,7 +370,7 @@ namespace Visuals
 			this.textIndicator = null;
 			base.DestroyGraphics( parentGroup );
 		}
-		public override IEnumerable<DisplayInstance> ChildGraphics
+		public override IEnumerable<DisplayInstance> ChildDisplays
 		{
 			get
 			{
@@ -393,7 +393,7 @@ namespace Visuals
 					return this.symbolInstance.GetCenterPoint();
 				}
 			}
-			public List<Vector3> Vertices
+			public List<Vector3> LinearLayoutVertices
 			{
 				get
 				{
@@ -435,7 +435,7 @@ namespace Visuals
 					return this.symbolInstance.IsAnimated;
 				}
 			}
-			public Symbol ScaleSource
+			public Symbol Symbol
 			{
 				get
 				{

@@ -18,6 +18,7 @@ using DorvetecTypes;
 using Storage;
 using Textures;
 using Xml;
+using PathDecorator = App.Tools.PathDecorator;
 
 namespace Visuals
 {
@@ -330,7 +331,7 @@ namespace Visuals
 
         public void Delete(ChangeTracker tracker)
         {
-            tracker.RecordDeletion(this, ChangeTracker.DeleteKind.Removed);
+            tracker.NotifyDeleted(this, ChangeTracker.DeleteKind.Removed);
         }
 
         #endregion
@@ -884,9 +885,9 @@ namespace Visuals
                     {
                         c = displayInstances?.FirstOrDefault(i => i.Source == target);
                     }
-                    else if (currentInstance.ChildInstances != null)
+                    else if (currentInstance.ChildDisplays != null)
                     {
-                        c = currentInstance.ChildInstances.FirstOrDefault(i => i.Source == target);
+                        c = currentInstance.ChildDisplays.FirstOrDefault(i => i.Source == target);
                     }
 
                     if (c == null) break;
@@ -932,14 +933,14 @@ namespace Visuals
                 // yielded, and only the first match is used.
                 if (found) continue;
 
-                IEnumerable<DisplayInstance> siblings = currentInstance == null ? displayInstances : currentInstance.ChildInstances;
+                IEnumerable<DisplayInstance> siblings = currentInstance == null ? displayInstances : currentInstance.ChildDisplays;
                 if (siblings == null) continue;
 
                 foreach (DisplayInstance sibling in siblings)
                 {
-                    if (sibling.ChildInstances == null) continue;
+                    if (sibling.ChildDisplays == null) continue;
 
-                    DisplayInstance d = sibling.ChildInstances.FirstOrDefault(i => i.Source == target);
+                    DisplayInstance d = sibling.ChildDisplays.FirstOrDefault(i => i.Source == target);
                     if (d == null) continue;
 
                     IVisualTransform siblingDisplay = sibling.TopLevelDisplays.FirstOrDefault();
@@ -1230,7 +1231,7 @@ namespace Visuals
             }
         }
 
-        public bool IsOwnedBy(ObjectDefinition definition)
+        public bool IsOwnedBy(Bindings.ObjectDefinition definition)
         {
             return context.IsAssociatedWith(definition);
         }
@@ -1312,10 +1313,10 @@ namespace Visuals
                 this.linearGroupSource = linearGroupSource;
                 Offset = displayOffset;
 
-                if (handler.PathPoints == null)
+                if (handler.LinearLayoutVertices == null)
                 {
                     builder = host.GetBoundaryGroup();
-                    ((IVisualTransform)builder).SetSource(Source);
+                    ((IVisualTransform)builder).SetEndpoint(Source);
                 }
 
                 if (handler.UseLocalParameters)
@@ -1324,10 +1325,10 @@ namespace Visuals
                     // objects to parent. Otherwise children attach to the parent group passed in.
                     if (handler.IsAnimated || GetChildObjects().Any())
                     {
-                        if (handler.PathPoints == null)
+                        if (handler.LinearLayoutVertices == null)
                         {
                             localGroup = host.GetStyle();
-                            ((IVisualTransform)localGroup).SetSource(Source);
+                            ((IVisualTransform)localGroup).SetEndpoint(Source);
                         }
                     }
                 }
@@ -1336,7 +1337,7 @@ namespace Visuals
                 {
                     // Centring moves the symbol so that its centre sits at the instance location.
                     symbolOffset = -handler.Symbol.GetCenter();
-                    if (handler.PathPoints != null)
+                    if (handler.LinearLayoutVertices != null)
                     {
                         foreach (IDisplayContainer i in GetPathObjects())
                         {
@@ -1388,7 +1389,7 @@ namespace Visuals
                 {
                     foreach (IVisualTransform t in instance.TopLevelDisplays)
                     {
-                        parentGroup.Add(t);
+                        parentGroup.AddChild(t);
                     }
                 }
             }
@@ -1404,7 +1405,7 @@ namespace Visuals
             IEnumerable<IDisplayContainer> GetChildObjects()
             {
                 if (handler.Symbol == null) return Enumerable.Empty<IDisplayContainer>();
-                if (handler.PathPoints != null) return handler.Symbol.EnumerateNonSymbolObjects().Where(i => Experimentation.Symbol.IsAnimated(i));
+                if (handler.LinearLayoutVertices != null) return handler.Symbol.EnumerateNonSymbolObjects().Where(i => Experimentation.Symbol.IsAnimated(i));
                 return handler.Symbol.EnumerateNonSymbolObjects();
             }
 
@@ -1419,10 +1420,10 @@ namespace Visuals
 
                 DisplayInstance instance = item.CreateDisplayInstance(host, tracker, alignment, new Vector3(x, y, z));
                 DisplayGroup group = host.GetStyle();
-                ((IVisualTransform)group).SetSource(GetGroupSource());
+                ((IVisualTransform)group).SetEndpoint(GetGroupSource());
                 foreach (IVisualTransform i in instance.TopLevelDisplays)
                 {
-                    group.Add(i);
+                    group.AddChild(i);
                 }
                 pathChildren[item] = new ChildDisplayPair(instance, group);
             }
@@ -1437,7 +1438,7 @@ namespace Visuals
 
             IEnumerable<IDisplayContainer> GetPathObjects()
             {
-                if (handler.PathPoints != null && handler.Symbol != null)
+                if (handler.LinearLayoutVertices != null && handler.Symbol != null)
                 {
                     return handler.Symbol.GetModel().GetObjects();
                 }
@@ -1495,7 +1496,7 @@ namespace Visuals
             void UpdatePathChildren(UpdateReason reason, IDisplayNode host, ChangeTracker tracker, Vector3 scale, ObjectRunSpace runSpace, ContextStack animationContext)
             {
                 if (pathChildren.Count == 0) return;
-                var pathPoints = handler.PathPoints;
+                var pathPoints = handler.LinearLayoutVertices;
                 foreach (var i in pathChildren)
                 {
                     var pair = i.Value;
@@ -1531,7 +1532,7 @@ namespace Visuals
                             // face from the far edge toward the near edge. On a curved path, each
                             // piece therefore follows the local chord.
                             Vector3 middle = farthest.Value.GetPosition() + direction * 0.5;
-                            ((IVisualTransform)pair.Group()).SetPosition(middle);
+                            ((IVisualTransform)pair.Group()).MoveTo(middle);
                             pair.Group().SetOrientation(Quaternion.UprightOrientationFromDirection(direction));
                             pair.Group().SetScale(handler.SymbolScale);
                         }
@@ -1577,7 +1578,7 @@ namespace Visuals
                     }
                 }
 
-                ((IVisualTransform)builder)?.SetPosition(handler.Location + Offset);
+                ((IVisualTransform)builder)?.MoveTo(handler.Location + Offset);
 
                 if (handler.UseLocalParameters)
                 {
@@ -1588,7 +1589,7 @@ namespace Visuals
 
                     if (localGroup != null)
                     {
-                        ((IVisualTransform)localGroup).SetPosition(handler.Location + Offset);
+                        ((IVisualTransform)localGroup).MoveTo(handler.Location + Offset);
                         localGroup.SetOrientation(handler.RotationOrientation);
                         localGroup.SetScale(symbolScale);
                     }
@@ -1623,12 +1624,12 @@ namespace Visuals
                 {
                     if (builder != null)
                     {
-                        parentGroup.Remove(builder);
+                        parentGroup.RemoveChild(builder);
                     }
 
                     if (localGroup != null)
                     {
-                        parentGroup.Remove(localGroup);
+                        parentGroup.RemoveChild(localGroup);
                     }
                 }
                 else
@@ -1691,7 +1692,7 @@ namespace Visuals
             {
                 get
                 {
-                    if (handler.PathPoints != null) return pathChildren.Values.Select(i => i.Instance());
+                    if (handler.LinearLayoutVertices != null) return pathChildren.Values.Select(i => i.Instance());
                     else return childInstances.Values.Concat(handler.Symbol?.GetDisplays() ?? Enumerable.Empty<DisplayInstance>());
                 }
             }
@@ -1712,8 +1713,8 @@ namespace Visuals
                 get
                 {
                     IEnumerable<IMaterial> i = handler.SurfaceMaterials.Where(i1 => i1.nestedDecoration != null).Select(i1 => i1.nestedDecoration.GetMaterial(null)).Where(j => j != null);
-                    if (handler.PathPoints != null) return i.Concat(pathChildren.Values.Select(j => j.Instance()).SelectMany(j => j.Materials ?? Enumerable.Empty<IMaterial> ()));
-                    return i.Concat(handler.Symbol?.GetDisplays().SelectMany(j => j.Materials ?? Enumerable.Empty<IMaterial>()) ?? Enumerable.Empty<IMaterial>()).Concat(childInstances.Values.SelectMany(j => j.Materials ?? Enumerable.Empty<IMaterial>()));
+                    if (handler.LinearLayoutVertices != null) return i.Concat(pathChildren.Values.Select(j => j.Instance()).SelectMany(j => j.AppliedMaterials ?? Enumerable.Empty<IMaterial> ()));
+                    return i.Concat(handler.Symbol?.GetDisplays().SelectMany(j => j.AppliedMaterials ?? Enumerable.Empty<IMaterial>()) ?? Enumerable.Empty<IMaterial>()).Concat(childInstances.Values.SelectMany(j => j.AppliedMaterials ?? Enumerable.Empty<IMaterial>()));
                 }
             }
 
@@ -1765,7 +1766,7 @@ namespace Visuals
                 get { return owner.GetCenterPoint(); }
             }
 
-            public List<Vector3> PathPoints
+            public List<Vector3> LinearLayoutVertices
             {
                 get { return null; }
             }
@@ -1851,7 +1852,7 @@ namespace Visuals
                 get;
             }
 
-            List<Vector3> PathPoints
+            List<Vector3> LinearLayoutVertices
             {
                 get;
             }

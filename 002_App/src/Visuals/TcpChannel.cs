@@ -41,9 +41,9 @@ internal class TcpChannel : Experimentation.StreamMessageTransport, IDisposable
         }
     }
 
-    protected override Stream InStream => NetStream;
+    protected override Stream ReadStream => NetStream;
 
-    protected override Stream OutStream => NetStream;
+    protected override Stream WriteStream => NetStream;
 
     public int LocalPort => ((IPEndPoint)_socket.LocalEndPoint!).Port;
 

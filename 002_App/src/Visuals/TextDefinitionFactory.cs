@@ -15,8 +15,8 @@ namespace Visuals
     /// </summary>
     internal class TextDefinitionFactory : ListDefinitionSynchronizer
     {
-        private readonly ProcessElement owner;
-        public TextDefinitionFactory(ProcessElement process, RepeatGroup group) : base(process.Name, group, process.definition.Context)
+        private readonly Definitions.ProcessElement owner;
+        public TextDefinitionFactory(Definitions.ProcessElement process, Tables.RepeatGroup group) : base(process.Name, group, process.definition.Context)
         {
             owner = process;
         }
@@ -46,7 +46,7 @@ namespace Visuals
         {
             return false;
         }
-        internal ProcessElement GetDefinitionOwner() { return owner; }
+        internal Definitions.ProcessElement GetDefinitionOwner() { return owner; }
         public override ObjectInstance CreateInstance(string name)
         {
             return new UDDParameterTypeInstance(this, name);

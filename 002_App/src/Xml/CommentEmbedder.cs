@@ -24,7 +24,7 @@ namespace Xml
         /// </summary>
         public static void AppendMarker(ref string text, byte[] hash, ItemsDocumentWriter writer)
         {
-            if (!writer.WriteDefinitions())
+            if (!writer.WriteDefinitions)
             {
                 return;
             }
@@ -35,7 +35,7 @@ namespace Xml
 
         public static void WriteMarker(TextWriter output, byte[] hash, ItemsDocumentWriter writer)
         {
-            if (!writer.WriteDefinitions())
+            if (!writer.WriteDefinitions)
             {
                 return;
             }

@@ -20,7 +20,7 @@ internal static class EmbeddedPythonInfo
 
     internal static string GetPythonExecutable()
     {
-        if (OperatingSystem.IsWindows())
+        if (System.Environment.OSVersion.Platform == System.PlatformID.Win32NT)
             return "python.exe";
         // Non-Windows systems use the versioned name so 3.12 is chosen over any other python3 on
         // the path.

@@ -184,7 +184,7 @@ namespace Xml
                 }
                 else if( name.Length == 0 )
                 {
-                    throw new ArgumentException( NameValidator.InvalidEmptyStringArgument, "name" );
+                    throw new ArgumentException( NameValidator.EmptyNameMessage, "name" );
                 }
 
                 foreach( ExportScript act in this.Items )

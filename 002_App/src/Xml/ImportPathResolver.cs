@@ -19,7 +19,7 @@ namespace Xml
         readonly Dictionary<List<Dictionary<string, string>>, TempDirectory> scriptLookup;
         readonly Dictionary<IScenario, TempDirectory> scenarioLookup = new Dictionary<IScenario, TempDirectory>();
 
-        public ImportPathResolver( ObjectDefinition parentOwner )
+        public ImportPathResolver( Storage.ObjectDefinition parentOwner )
         {
             var lookup = new ParameterListComparer();
 

@@ -216,36 +216,36 @@ internal class ItemsDocumentWriter
 			{
 				writer.WriteStartElement("Definitions");
 				List<ObjectDefinition> obj = new List<ObjectDefinition>(definitions.GetRange(num, definitions.Count - num));
-				// A definition goes first when the other's i returns true for it. Otherwise the
-				// order is by Name, then ca(), then cJ(), so the output is the same whatever the
-				// order of registration.
+				// A definition goes first when the other holds objects of it or derives from it.
+				// Otherwise the order is by Name, then id, then revision, so the output is the
+				// same whatever the order of registration.
 				obj.Sort(delegate(ObjectDefinition first, ObjectDefinition second)
 				{
-					if (second.i(first))
+					if (second.HasDescendant(first) || second.ParentFacility == first)
 					{
 						return -1;
 					}
-					if (first.i(second))
+					if (first.HasDescendant(second) || first.ParentFacility == second)
 					{
 						return 1;
 					}
 					if (first.Name == second.Name)
 					{
-						if (first.ca() == second.ca())
+						if (first.GetModelId() == second.GetModelId())
 						{
-							return first.cJ().CompareTo(second.cJ());
+							return first.GetNestingDepth().CompareTo(second.GetNestingDepth());
 						}
-						return first.ca().CompareTo(second.ca());
+						return first.GetModelId().CompareTo(second.GetModelId());
 					}
 					return first.Name.CompareTo(second.Name);
 				});
 				obj.ForEach(delegate(ObjectDefinition definition)
 				{
-					// Definitions for which Du() is true are counted as written but produce no
-					// element.
-					if (!definition.Du())
+					// Definitions without a session are the built-in ones every build has; they are
+					// counted as written but produce no element.
+					if (definition.Coordinator != null)
 					{
-						definition.E(writer, this);
+						definition.WriteModelXml(writer, this);
 					}
 					num++;
 				});
@@ -269,10 +269,10 @@ internal class ItemsDocumentWriter
 			DefinitionRef definitionRef = definitionRefs[i];
 			writer.WriteStartElement("DefinitionRef");
 			writer.WriteAttributeString("Name", definitionRef.Name);
-			// The reference carries only the ca() and cJ() pair, which RegisterDefinition also
+			// The reference carries only the id and revision pair, which RegisterDefinition also
 			// uses to tell definitions apart.
-			writer.WriteElementString("Id", definitionRef.Definition.ca().ToString());
-			writer.WriteElementString("Revision", definitionRef.Definition.cJ().ToString(CultureInfo.InvariantCulture));
+			writer.WriteElementString("Id", definitionRef.Definition.GetModelId().ToString());
+			writer.WriteElementString("Revision", definitionRef.Definition.GetNestingDepth().ToString(CultureInfo.InvariantCulture));
 			writer.WriteEndElement();
 			num2++;
 		}
@@ -298,9 +298,9 @@ internal class ItemsDocumentWriter
 
 	public string RegisterDefinition(ObjectDefinition definition)
 	{
-		// A definition with the same ca() and cJ() as one already registered gets the name it
+		// A definition with the same id and revision as one already registered gets the name it
 		// received before, so repeated calls never add a second reference.
-		DefinitionRef definitionRef = definitionRefs.Find((DefinitionRef existing) => existing.Definition.ca() == definition.ca() && existing.Definition.cJ() == definition.cJ());
+		DefinitionRef definitionRef = definitionRefs.Find((DefinitionRef existing) => existing.Definition.GetModelId() == definition.GetModelId() && existing.Definition.GetNestingDepth() == definition.GetNestingDepth());
 		if (definitionRef == null)
 		{
 			string text = definition.Name;
@@ -314,8 +314,8 @@ internal class ItemsDocumentWriter
 			}
 			usedNames.Add(text);
 			definitionRefs.Add(new DefinitionRef(definition, text));
-			// This check keeps one definition per ca() and cJ() pair in the definitions list.
-			if (definitions.Find((ObjectDefinition s) => s.ca() == definition.ca() && s.cJ() == definition.cJ()) == null)
+			// This check keeps one definition per id and revision pair in the definitions list.
+			if (definitions.Find((ObjectDefinition s) => s.GetModelId() == definition.GetModelId() && s.GetNestingDepth() == definition.GetNestingDepth()) == null)
 			{
 				definitions.Add(definition);
 			}

@@ -169,7 +169,7 @@ internal class PythonVenv : IDisposable
         {
             if (PlatformInfo.IsWindowsAppContainerSupported)
             {
-                ProcessLauncher.GrantAccess("DorvetecPipInstaller3", (scriptHostExecutionContext.shouldLog() ? GetLogger() : null), new[] { (GetBaseDirectory(), true) });
+                ProcessLauncher.GrantAccess("DorvetecPipInstaller3", (scriptHostExecutionContext.GetDebugLogging() ? GetLogger() : null), new[] { (GetBaseDirectory(), true) });
             }
 
             GetInstallRegistry().Add("DorvetecPipInstaller3", new SearchLocation(GetBaseDirectory(), true));
@@ -180,7 +180,7 @@ internal class PythonVenv : IDisposable
         scriptHostTempDir = TempFolder.Default.CreateScope(null);
         if (PlatformInfo.IsWindowsAppContainerSupported)
         {
-            ProcessLauncher.GrantAccess("DorvetecScriptHost4", (scriptHostExecutionContext.shouldLog() ? GetLogger() : null), new[] { (GetTempScope().FolderPath, true) });
+            ProcessLauncher.GrantAccess("DorvetecScriptHost4", (scriptHostExecutionContext.GetDebugLogging() ? GetLogger() : null), new[] { (GetTempScope().FolderPath, true) });
         }
 
         GetInstallRegistry().Add("DorvetecScriptHost4", new SearchLocation(GetTempScope().FolderPath, true));
@@ -263,7 +263,7 @@ internal class PythonVenv : IDisposable
                      "request": "attach",
                      "connect": {
                        "host": "localhost",
-                       "port": {{proj.ScriptHostDebugPort}}
+                       "port": {{proj.GetDebugPort()}}
                      },
                      "justMyCode": false,
                      "pathMappings": [
@@ -412,7 +412,7 @@ internal class PythonVenv : IDisposable
         // process.
         if (scriptHostExecutionContext.UseAppContainer())
         {
-            if (scriptHostExecutionContext.shouldLog())
+            if (scriptHostExecutionContext.GetDebugLogging())
             {
                 Console.WriteLine("===sys.path start (AC)===");
                 if (PlatformInfo.IsWindowsAppContainerSupported)
@@ -439,7 +439,7 @@ internal class PythonVenv : IDisposable
 
             if (PlatformInfo.IsWindowsAppContainerSupported)
             {
-                using (ProcessLauncher.AppContainerProcess val3 = ProcessLauncher.StartInAppContainer(text2, "\"" + text2 + "\" " + text, false, val2, scriptHostExecutionContext.shouldLog() ? GetLogger() : null, "DorvetecPipInstaller3", true))
+                using (ProcessLauncher.AppContainerProcess val3 = ProcessLauncher.StartInAppContainer(text2, "\"" + text2 + "\" " + text, false, val2, scriptHostExecutionContext.GetDebugLogging() ? GetLogger() : null, "DorvetecPipInstaller3", true))
                 {
                     // Pip gets five minutes; running past that raises instead of hanging the
                     // caller.
@@ -473,7 +473,7 @@ internal class PythonVenv : IDisposable
         }
         else
         {
-            if (scriptHostExecutionContext.shouldLog())
+            if (scriptHostExecutionContext.GetDebugLogging())
             {
                 Console.WriteLine("===sys.path start===");
                 try
@@ -526,7 +526,7 @@ internal class PythonVenv : IDisposable
             return runner;
         }
 
-        string? processPath = Environment.ProcessPath;
+        string? processPath = System.Diagnostics.Process.GetCurrentProcess().MainModule?.FileName;
         string? processDir = Path.GetDirectoryName(processPath);
         if (processDir == null)
         {
@@ -538,7 +538,7 @@ internal class PythonVenv : IDisposable
         Action runnerOptions = () => PythonBootstrap.AddSitePackages();
         // The debug port is passed only when the project has debugging enabled; otherwise -1 is
         // passed.
-        Action runnerHostOptions = () => PythonBootstrap.InitializeEngine(hostExePath, GetVenvRoot(), (Project?.IsDebuggingEnabled() ?? false) ? scriptHostExecutionContext.ScriptHostDebugPort : -1, true);
+        Action runnerHostOptions = () => PythonBootstrap.InitializeEngine(hostExePath, GetVenvRoot(), (Project?.IsDebuggingEnabled() ?? false) ? scriptHostExecutionContext.GetDebugPort() : -1, true);
         return new PythonScriptRunner(runnerHostOptions, runnerOptions, null);
     }
 

@@ -36,6 +36,10 @@ namespace Xml
         [GeneratedRegex(@"^#package\s+([^\s]+)", RegexOptions.IgnoreCase | RegexOptions.Multiline, "")]
         private static partial Regex scriptedObjectRequireRegex();
 
+        // No regex source generator here: the generated part, built from the attribute's pattern.
+        private static readonly Regex scriptedObjectRequireRegexInstance = new Regex(@"^#package\s+([^\s]+)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+        private static partial Regex scriptedObjectRequireRegex() => scriptedObjectRequireRegexInstance;
+
         private static void SaveRequiredDependenciesFromScript(string executeScript, HashSet<string> requiredDependencies)
         {
             if (string.IsNullOrWhiteSpace(executeScript))

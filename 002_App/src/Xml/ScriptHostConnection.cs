@@ -71,7 +71,7 @@ namespace Xml
             // and AppContainer paths later replace it with a socket id or a fully qualified pipe
             // path.
             pipeName = Guid.NewGuid().ToString();
-            if (options.GetAppContainerMode())
+            if (options.UseAppContainer())
             {
                 var scriptHostDirectory = scriptHost.GetScriptHostDirectory();
                 if (!Directory.Exists(scriptHostDirectory))
@@ -306,7 +306,7 @@ namespace Xml
             // Set up accept logic only in AppContainer
             if (waitForDebugger &&
                 options.GetDebugRelayEnabled() &&
-                options.GetAppContainerMode() &&
+                options.UseAppContainer() &&
                 RuntimeInformation.IsOSPlatform(OSPlatform.Windows) &&
                 appContainerProcess != null)
             {

@@ -50,7 +50,7 @@ internal class ScriptHostSetup : IDisposable
     {
         sharedFolderLogger = sharedFolderProcessLogger;
         executionContext = processContext;
-        string? processPath = Environment.ProcessPath;
+        string? processPath = System.Diagnostics.Process.GetCurrentProcess().MainModule?.FileName;
         string? directoryName = Path.GetDirectoryName(processPath);
         if (directoryName == null)
         {
@@ -162,8 +162,8 @@ internal class ScriptHostSetup : IDisposable
         {
             if (PlatformInfo.IsWindowsAppContainerSupported)
             {
-                ProcessLauncher.GrantAccess("DorvetecPipInstaller3", (processContext.shouldLog() ? sharedFolderProcessLogger : null), new[] { (GetScriptHostDirectory(), false) });
-                ProcessLauncher.GrantAccess("DorvetecScriptHost4", (processContext.shouldLog() ? sharedFolderProcessLogger : null), new[] { (GetScriptHostDirectory(), false) });
+                ProcessLauncher.GrantAccess("DorvetecPipInstaller3", (processContext.GetDebugLogging() ? sharedFolderProcessLogger : null), new[] { (GetScriptHostDirectory(), false) });
+                ProcessLauncher.GrantAccess("DorvetecScriptHost4", (processContext.GetDebugLogging() ? sharedFolderProcessLogger : null), new[] { (GetScriptHostDirectory(), false) });
             }
 
             GetInstallRegistry().Add("DorvetecPipInstaller3", new SearchLocation(GetScriptHostDirectory(), false));
@@ -187,7 +187,7 @@ internal class ScriptHostSetup : IDisposable
     public static ILogSink ResolveLogger(ServiceContainer executionContext)
     {
         // The logger is created once per container slot and reused after that.
-        return executionContext.GetOrCreateSlot<ILogSink>(ServiceContainer.ServiceSlot.Slot54, container => new TraceLogger("[PYTHON] ", ScriptContext.ForExtension(container).shouldLog()));
+        return executionContext.GetOrCreateSlot<ILogSink>(ServiceContainer.ServiceSlot.Slot54, container => new TraceLogger("[PYTHON] ", ScriptContext.ForExtension(container).GetDebugLogging()));
     }
 
     /// <summary>
@@ -396,13 +396,13 @@ internal class ScriptHostSetup : IDisposable
             return;
         }
 
-        if (executionContext.shouldLog())
+        if (executionContext.GetDebugLogging())
         {
             GetLogger().LogMessage("Deleting script host path at '" + scriptHostDirectory + "'...");
         }
 
         bool flag = DeleteDirSmart(scriptHostDirectory);
-        if (executionContext.shouldLog())
+        if (executionContext.GetDebugLogging())
         {
             if (flag)
             {

@@ -2,6 +2,7 @@ using Buffers;
 using Scheduling;
 using System.Runtime.Versioning;
 using System.Text;
+using System.Threading;
 using Visuals;
 
 namespace Xml;
@@ -41,7 +42,7 @@ class VmHostManager : IDisposable
 
     void Trace(string message)
     {
-        if (Configuration.GetOptions().IsTraceOutputEnabled())
+        if (Configuration.GetOptions().GetDebugLogging())
         {
             global::System.Diagnostics.Trace.WriteLine(message);
         }
@@ -181,7 +182,7 @@ class VmHostManager : IDisposable
         scriptHostProbes.Add("DorvetecScriptHost4", new SearchLocation(baseDirectory, true));
 
         string arguments = $"virtio_control:sandbox.data \"{hostConfig.GetScriptHost().GetDataPath()}\" \"{hostConfig.GetVenvRoot()}\" -1 --noAppContainer";
-        if (options.IsTraceOutputEnabled())
+        if (options.GetDebugLogging())
         {
             arguments += " --debugLogging";
         }
@@ -203,7 +204,7 @@ class VmHostManager : IDisposable
             "DorvetecScriptHost4",
             vmKernelPath,
             null,
-            options.IsTraceOutputEnabled(),
+            options.GetDebugLogging(),
             ["/usr/share/Dorvetec", "/usr/share/Dorvetec LLC", "/var/lib/Dorvetec", "/var/lib/Dorvetec LLC"],
             Environment.ProcessorCount,
             allowNetworkAccess,

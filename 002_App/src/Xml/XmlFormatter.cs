@@ -769,7 +769,7 @@ namespace Xml
         {
             // When not embedding, the content is written inline with no FileRef wrapper.
             // ReadFragmentEntry expects a FileRef, so it will not match such output.
-            if (!context.IsEmbedded())
+            if (!context.IsEmbedded)
             {
                 writeContent(writer, context);
                 return;
@@ -778,7 +778,7 @@ namespace Xml
             // Nothing else is written to this writer until the Name attribute, so the attribute
             // can still be added after the entry has been written.
             writer.WriteStartElement("FileRef");
-            var entry = context.Archive().CreateEntry(fileName);
+            var entry = context.Archive.CreateEntry(fileName);
             using (var stream = entry.OpenWriteStream())
             {
                 using (var sw = new System.IO.StreamWriter(stream))
@@ -787,7 +787,7 @@ namespace Xml
                     {
                         // The inner XML writer is disposed before the captured text is read, so
                         // all of its output has been flushed into the capturing writer.
-                        using (var xmlWrite = System.Xml.XmlWriter.Create(strw, XmlSettings.aTI))
+                        using (var xmlWrite = System.Xml.XmlWriter.Create(strw, XmlSettings.WriterSettings))
                         {
                             xmlWrite.WriteStartElement("Fragment");
                             writeContent(xmlWrite, context);
@@ -825,7 +825,7 @@ namespace Xml
                     {
                         // The entry is opened twice. The first stream is used up by this check,
                         // and the parse below needs a fresh stream from the start.
-                        using (var stream = context.b().OpenReadStream(str))
+                        using (var stream = context.Archive().OpenReadStream(str))
                         {
                             if (stream == null)
                             {
@@ -839,21 +839,21 @@ namespace Xml
                                 // which case only a warning is traced and the element is skipped.
                                 throw new ProbeException(string.Format(global::Localization.ResourceStrings.ErrorCannotFindFileToOpenForLoad(), str ?? "[None]"));
                             }
-                            if (global::App.Experiments.ProjectInfo.A(stream, context.C()) != 0)
+                            if (global::App.Experiments.ProjectInfo.CheckContentMarker(stream, context.GetContext()) != 0)
                             {
-                                context.D();
+                                context.MarkFlaggedContent();
                             }
                         }
 
                         // If this second open returns null, the fragment is skipped without an
                         // error.
-                        using (var stream = context.b().OpenReadStream(str))
+                        using (var stream = context.Archive().OpenReadStream(str))
                         {
                             if (stream != null)
                             {
                                 using (var sr = new System.IO.StreamReader(stream))
                                 {
-                                    using (System.Xml.XmlReader fragengine = System.Xml.XmlReader.Create(sr, XmlSettings.aTh))
+                                    using (System.Xml.XmlReader fragengine = System.Xml.XmlReader.Create(sr, XmlSettings.ReaderSettings))
                                     {
                                         fragengine.MoveToContent();
                                         // The fragment's root must be a "Fragment" element. Its
@@ -865,7 +865,7 @@ namespace Xml
                             }
                         }
                     }
-                    catch (Exception ex) when (context.F())
+                    catch (Exception ex) when (context.IsFragmentMode())
                     {
                         // An exception is traced and swallowed only when the filter call returns
                         // true. Otherwise it propagates to the caller.
@@ -919,10 +919,10 @@ namespace Xml
                 // The cache is keyed by the Image object. The same instance written twice shares
                 // one archive entry. Calls with only a file path are never cached, so each creates
                 // a new entry.
-                if (image == null || !context.ImageNames().TryGetValue(image, out name))
+                if (image == null || !context.ImageNames.TryGetValue(image, out name))
                 {
                     name = AddDataEntryToContextFile(context, sourceFileName, image, embedName, theDefaultExtension).Name;
-                    if (image != null) context.ImageNames()[image] = name;
+                    if (image != null) context.ImageNames[image] = name;
                 }
                 writer.WriteAttributeString("Name", name);
             }
@@ -968,7 +968,7 @@ namespace Xml
             // Clean the name and append extension
             string processedEmbedName = string.Join("\\", embedName.Split('\\').Select(w => global::ComponentExtensions.DirectoryCopier.A(w)));
             string documentName = "Data\\" + processedEmbedName + (ext == null ? theDefaultExtension : ext);
-            var entry = context.Archive().CreateEntry(documentName);
+            var entry = context.Archive.CreateEntry(documentName);
 
             using (var stream = entry.OpenWriteStream())
             {
@@ -1084,7 +1084,7 @@ namespace Xml
                         string str = element.GetAttribute("Name");
                         if (string.IsNullOrEmpty(str)) return;
 
-                        System.IO.Stream stream = context.b().OpenReadStream(str);
+                        System.IO.Stream stream = context.Archive().OpenReadStream(str);
                         if (stream == null) return;
 
                         // Use a MemoryStream to read as bytes
@@ -1115,7 +1115,7 @@ namespace Xml
 
             // The stream is kept open because Image.FromStream requires it to stay open for as
             // long as the image is in use.
-            return ReadStreamEntry(reader, context.b(), true, t =>
+            return ReadStreamEntry(reader, context.Archive(), true, t =>
             {
                 var img = (System.Drawing.Image)null;
                 var stream = t.Item1;
@@ -1137,7 +1137,7 @@ namespace Xml
                 if (img == null)
                 {
                     // A failure is reported through the context, and assignAction is not called.
-                    context.a(string.Format(global::Localization.ResourceStrings.LoadWarningCouldNotLoadImageFile(), t.Item2), null);
+                    context.AddWarning(string.Format(global::Localization.ResourceStrings.LoadWarningCouldNotLoadImageFile(), t.Item2), null);
                     return;
                 }
 
@@ -1163,7 +1163,7 @@ namespace Xml
 
             // Text entries always go under "Data\". The path is used as given, without the name
             // cleaning applied to images.
-            var entry = context.Archive().CreateEntry("Data\\" + filePath);
+            var entry = context.Archive.CreateEntry("Data\\" + filePath);
 
             using (var stream = entry.OpenWriteStream())
             {
@@ -1198,7 +1198,7 @@ namespace Xml
                 });
                 if (name != null)
                 {
-                    var stream = context.b().OpenReadStream(name);
+                    var stream = context.Archive().OpenReadStream(name);
                     if (stream != null)
                     {
                         // StreamReader detects a byte order mark if present and otherwise reads
@@ -1231,7 +1231,7 @@ namespace Xml
             writer.WriteStartElement("FileRef");
 
             // Unlike text entries, no "Data\" prefix is added; filePath is the full entry name.
-            var entry = context.Archive().CreateEntry(filePath);
+            var entry = context.Archive.CreateEntry(filePath);
 
             using (var stream = entry.OpenWriteStream())
             {
@@ -1260,7 +1260,7 @@ namespace Xml
                 });
                 if (name != null)
                 {
-                    var stream = context.b().OpenReadStream(name);
+                    var stream = context.Archive().OpenReadStream(name);
                     if (stream != null)
                     {
                         // The stream is closed once assignAction returns, so the action must

@@ -588,7 +588,7 @@ namespace App.Collections
 						// The file name is recorded before the archive is opened, so it is kept
 						// even when the stream is missing and no data is loaded.
 						dataFileNames[dashboardName] = dataFileName;
-						using (Stream stream = context.GetArchive().OpenReadStream(dataFileName))
+						using (Stream stream = context.Archive().OpenReadStream(dataFileName))
 						{
 							if (stream != null)
 							{

@@ -80,7 +80,7 @@ namespace App.Collections
     /// signals a size change, the handler clears the slot, so no slot keeps a reference to a
     /// destroyed agent.
     /// </summary>
-    class ElementReferenceArray : ArrayStateBase<ElementRunSpace, ElementValueHandler>
+    class ElementReferenceArray : Tables.ArrayStateBase<ElementRunSpace, ElementValueHandler>
     {
         private readonly Dictionary<Int32, ReferenceReleaseHandler> releaseHandlers = new Dictionary<Int32, ReferenceReleaseHandler>();
         #region Overrides of ArrayStateBase<ElementRunSpace, ElementValueHandler>

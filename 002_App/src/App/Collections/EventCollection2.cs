@@ -29,7 +29,7 @@ namespace App.Collections
                 }
                 if (name.Length == 0)
                 {
-                    throw new ArgumentException(global::Xml.NameValidator.aTf, "name");
+                    throw new ArgumentException(global::Xml.NameValidator.EmptyNameMessage, "name");
                 }
 
                 // Linear scan in definition order, so with duplicate names differing only by case,

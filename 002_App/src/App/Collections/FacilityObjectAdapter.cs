@@ -68,7 +68,7 @@ throw new global::System.ArgumentNullException("name");
 }
 else if (name.Length == 0)
 {
-throw new global::System.ArgumentException(global::Xml.NameValidator.aTf, "name");
+throw new global::System.ArgumentException(global::Xml.NameValidator.EmptyNameMessage, "name");
 }
 else
 {

@@ -17,7 +17,7 @@ namespace App.Collections
         /// <param name="definition"></param>
         /// <param name="functionName"></param>
         /// <returns></returns>
-        public static FunctionInfo GetFunction(LogExpressions.ElementDefinition definition, string functionName)
+        public static FunctionInfo GetFunction(Hosting.ElementDefinition definition, string functionName)
         {
             // The context comes from the definition itself, so a caller cannot look up a function
             // against a different container.
@@ -57,7 +57,7 @@ namespace App.Collections
                     // attached.
                     if (typeInfo?.GetElementDefinition() == null)
                     {
-                        LogExpressions.ElementDefinition definition = null;
+                        Hosting.ElementDefinition definition = null;
                         System.Type type = typeInfo.GetElementType();
                         // Only these element types can be resolved here. Any other return type
                         // keeps a null definition, and the lookup still returns the function.
@@ -104,7 +104,7 @@ namespace App.Collections
             return result;
         }
 
-        public static ChoiceInfo FindFunctionMatch(LogExpressions.ElementDefinition definition, string functionName)
+        public static ChoiceInfo FindFunctionMatch(Hosting.ElementDefinition definition, string functionName)
         {
             return FindFunctionMatch(definition.NameToFunctionHashmap, functionName);
         }
@@ -149,7 +149,7 @@ namespace App.Collections
             return result;
         }
 
-        public static List<string> ListFunctionNames(LogExpressions.ElementDefinition definition, string startingFunctionNamespace = null, bool bIncludeNormalFunctions = true, bool bIncludeStatisticFunctions = true, bool bIncludeRelationalFunctions = true, bool bIncludeElementFunctions = true, bool bIncludePopulationFunctions = true, bool bIncludeExpressionFunctions = true)
+        public static List<string> ListFunctionNames(Hosting.ElementDefinition definition, string startingFunctionNamespace = null, bool bIncludeNormalFunctions = true, bool bIncludeStatisticFunctions = true, bool bIncludeRelationalFunctions = true, bool bIncludeElementFunctions = true, bool bIncludePopulationFunctions = true, bool bIncludeExpressionFunctions = true)
         {
             return ListFunctionNames(definition.NameToFunctionHashmap, startingFunctionNamespace, bIncludeNormalFunctions, bIncludeStatisticFunctions, bIncludeRelationalFunctions, bIncludeElementFunctions, bIncludePopulationFunctions, bIncludeExpressionFunctions);
         }
@@ -219,7 +219,7 @@ namespace App.Collections
         /// </summary>
         /// <param name="functionNamespace"></param>
         /// <returns></returns>
-        public static ICollection<string> GetFunctionNames(LogExpressions.ElementDefinition definition, string functionNamespace = null, bool bIncludeNormalFunctions = true, bool bIncludeStatisticFunctions = true, bool bIncludeRelationalFunctions = true, bool bIncludeElementFunctions = true, bool bIncludePopulationFunctions = true, bool bIncludeExpressionFunctions = true)
+        public static ICollection<string> GetFunctionNames(Hosting.ElementDefinition definition, string functionNamespace = null, bool bIncludeNormalFunctions = true, bool bIncludeStatisticFunctions = true, bool bIncludeRelationalFunctions = true, bool bIncludeElementFunctions = true, bool bIncludePopulationFunctions = true, bool bIncludeExpressionFunctions = true)
         {
             return GetFunctionNames(definition, null, functionNamespace, bIncludeNormalFunctions, bIncludeStatisticFunctions, bIncludeRelationalFunctions, bIncludeElementFunctions, bIncludePopulationFunctions, bIncludeExpressionFunctions);
         }
@@ -239,7 +239,7 @@ namespace App.Collections
         /// Exactly one of definition and stateDefinition is expected to be non-null. When
         /// definition is null, the state path runs with stateDefinition as given.
         /// </summary>
-        private static ICollection<string> GetFunctionNames(LogExpressions.ElementDefinition definition, Bindings.StateVariableDefinition stateDefinition, string functionNamespace, bool bIncludeNormalFunctions, bool bIncludeStatisticFunctions, bool bIncludeRelationalFunctions, bool bIncludeElementFunctions, bool bIncludePopulationFunctions, bool bIncludeExpressionFunctions)
+        private static ICollection<string> GetFunctionNames(Hosting.ElementDefinition definition, Bindings.StateVariableDefinition stateDefinition, string functionNamespace, bool bIncludeNormalFunctions, bool bIncludeStatisticFunctions, bool bIncludeRelationalFunctions, bool bIncludeElementFunctions, bool bIncludePopulationFunctions, bool bIncludeExpressionFunctions)
         {
             List<string> result;
             if (definition != null)
@@ -268,7 +268,7 @@ namespace App.Collections
         /// <param name="bIncludePopulationFunctions"></param>
         /// <param name="bIncludeExpressionFunctions"></param>
         /// <returns></returns>
-        public static ICollection<string> GetUniqueFunctionNames(LogExpressions.ElementDefinition definition, string functionNamespace = null, bool bIncludeNormalFunctions = true, bool bIncludeStatisticFunctions = true, bool bIncludeRelationalFunctions = true, bool bIncludeElementFunctions = true, bool bIncludePopulationFunctions = true, bool bIncludeExpressionFunctions = true)
+        public static ICollection<string> GetUniqueFunctionNames(Hosting.ElementDefinition definition, string functionNamespace = null, bool bIncludeNormalFunctions = true, bool bIncludeStatisticFunctions = true, bool bIncludeRelationalFunctions = true, bool bIncludeElementFunctions = true, bool bIncludePopulationFunctions = true, bool bIncludeExpressionFunctions = true)
         {
             return GetUniqueFunctionNames(definition, null, functionNamespace, bIncludeNormalFunctions, bIncludeStatisticFunctions, bIncludeRelationalFunctions, bIncludeElementFunctions, bIncludePopulationFunctions, bIncludeExpressionFunctions);
         }
@@ -292,7 +292,7 @@ namespace App.Collections
         /// Returns the first segment of each nested name, without duplicates, in sorted order
         /// because the list arrives sorted. For example, "X.f", "X.g" and "Y.Z.h" give "X" and "Y".
         /// </summary>
-        private static ICollection<string> GetUniqueFunctionNames(LogExpressions.ElementDefinition definition, Bindings.StateVariableDefinition stateDefinition, string functionNamespace, bool bIncludeNormalFunctions, bool bIncludeStatisticFunctions, bool bIncludeRelationalFunctions, bool bIncludeElementFunctions, bool bIncludePopulationFunctions, bool bIncludeExpressionFunctions)
+        private static ICollection<string> GetUniqueFunctionNames(Hosting.ElementDefinition definition, Bindings.StateVariableDefinition stateDefinition, string functionNamespace, bool bIncludeNormalFunctions, bool bIncludeStatisticFunctions, bool bIncludeRelationalFunctions, bool bIncludeElementFunctions, bool bIncludePopulationFunctions, bool bIncludeExpressionFunctions)
         {
             // local variables
             List<string> functionNames = null;
@@ -334,7 +334,7 @@ namespace App.Collections
         public static string BuildDescriptionKey(Type type, string functionName, Constraints.ServiceContainer context)
         {
             // local variables
-            LogExpressions.ElementDefinition function = LogExpressions.ElementDefinition.GetAllDefinitions(context).Find(x => { return x.GetType() == type; });
+            Hosting.ElementDefinition function = Hosting.ElementDefinition.GetAllDefinitions(context).Find(x => { return x.GetType() == type; });
 
             // These types are created on demand, so the registered-definitions list can miss them.
             if (function == null)

@@ -98,7 +98,7 @@ namespace App.Collections
 
         Nodes.TravelingEntity RuntimeEntity;
         Tables.BoundTable Route;
-        Quantities.ObjectRunSpace Network;
+        Storage.ObjectRunSpace Network;
         double[] Times;
     }
 }

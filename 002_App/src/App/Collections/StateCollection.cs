@@ -52,7 +52,7 @@ namespace App.Collections {
                     throw new ArgumentNullException("name");
                 }
                 if (name.Length == 0) {
-                    throw new ArgumentException(global::Xml.NameValidator.aTf, "name");
+                    throw new ArgumentException(global::Xml.NameValidator.EmptyNameMessage, "name");
                 }
 
                 // Argument checks run before the attachment check, so a null or empty name reports

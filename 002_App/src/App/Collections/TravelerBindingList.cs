@@ -40,7 +40,7 @@ namespace App.Collections
         /// </summary>
         /// <param name="elementDef"></param>
         /// <param name="network"></param>
-        public void LoadFromModel(Textures.NestedCollection elementDef, IEnumerable<Quantities.ObjectRunSpace> network)
+        public void LoadFromModel(Textures.NestedCollection elementDef, IEnumerable<Storage.ObjectRunSpace> network)
         {
             // Reset first so descriptors and rows from an earlier load never mix with the new
             // ones.

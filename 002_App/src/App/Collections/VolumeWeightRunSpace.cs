@@ -1,6 +1,7 @@
 using System;
 
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 
 namespace App.Collections
 {
@@ -11,7 +12,7 @@ namespace App.Collections
     /// Runtime value of the volume/weight queue state. Totals are cached and rebuilt lazily when
     /// Valid is false.
     /// </summary>
-    internal class VolumeWeightRunSpace : Resources2.QueueState<Nodes.TravelingEntity>
+    internal class VolumeWeightRunSpace : Definitions.QueueState<Nodes.TravelingEntity>
     {
         public VolumeWeightRunSpace(VolumeWeightStateInstance parent, LogExpressions.ElementRunSpace runSpace)
             : base(parent, runSpace)

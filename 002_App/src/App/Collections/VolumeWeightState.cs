@@ -1,4 +1,5 @@
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 using Dorvetec.Containers;
 using Localization;
 
@@ -8,7 +9,7 @@ namespace App.Collections
     /// Queue state definition exposing four read-only values: Volume, Volume.Rate, Weight and
     /// Weight.Rate.
     /// </summary>
-    internal class VolumeWeightState : Resources2.QueueStateDefinition<Nodes.TravelingEntity>
+    internal class VolumeWeightState : Definitions.QueueStateDefinition<Nodes.TravelingEntity>
     {
         public VolumeWeightState(string name, QueueStateType queueStateType = QueueStateType.Undefined)
             : base(name, queueStateType)

@@ -9,7 +9,7 @@ namespace App.Collections
     /// Per-table instance of the volume/weight state that creates one run space per element run
     /// space.
     /// </summary>
-    internal class VolumeWeightStateInstance : Resources2.QueueStateInstance<Nodes.TravelingEntity>
+    internal class VolumeWeightStateInstance : Definitions.QueueStateInstance<Nodes.TravelingEntity>
     {
         public VolumeWeightStateInstance(VolumeWeightState parent, Properties.StateTableList container)
             : base(parent, container)

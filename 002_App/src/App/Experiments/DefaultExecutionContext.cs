@@ -4,6 +4,7 @@ using App.Experiments;
 using Bindings;
 using LogExpressions;
 using Storage;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace App.Experiments
 {

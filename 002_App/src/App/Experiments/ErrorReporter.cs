@@ -3,6 +3,7 @@ using Expressions2;
 using Storage;
 using Calendars;
 using LogExpressions;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace App.Experiments
 {

@@ -17,6 +17,7 @@ using PropertyGrid2;
 using Recording;
 using Tables;
 using Xml;
+using EventDefinition = Recording.EventDefinition;
 
 namespace App.Experiments
 {

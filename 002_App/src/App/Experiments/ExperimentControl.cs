@@ -21,6 +21,7 @@ using PropertyGrid;
 using PropertyGrid2;
 using Storage;
 using Xml;
+using EnumProperty = Storage.EnumProperty;
 
 namespace App.Experiments
 {
@@ -232,7 +233,7 @@ namespace App.Experiments
             get
             {
                 if (name == null) { throw new System.ArgumentNullException(nameof(name)); }
-                if (name.Length == 0) { throw new System.ArgumentException(NameValidator.NameCannotBeEmpty, nameof(name)); }
+                if (name.Length == 0) { throw new System.ArgumentException(NameValidator.EmptyNameMessage, nameof(name)); }
                 return this.GetParameterList().Find(x => { return StringExtensions.IsSameIgnoreCaseAlt(x.Name, name); });
             }
         }
@@ -293,7 +294,7 @@ namespace App.Experiments
         /// properties a hidden units row. Add-in parameters are listed only when the experiment has
         /// an add-in.
         /// </summary>
-        public TreeItemList GetGridPropertyItemList(TreeItemList list, ObjectDefinition context)
+        public TreeItemList GetGridPropertyItemList(TreeItemList list, Bindings.ObjectDefinition context)
         {
             //create a element for the control
             if (m_property != null)

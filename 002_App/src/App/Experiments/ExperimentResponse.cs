@@ -30,6 +30,7 @@ using Xml;
 using static ComponentExtensions.StringExtensions;
 using static ComponentExtensions.UnitConversions;
 using static Support.StringExtensions;
+using EventDefinition = Recording.EventDefinition;
 
 
 namespace App.Experiments
@@ -828,7 +829,7 @@ namespace App.Experiments
 
                 if (name.Length == 0)
                 {
-                    throw new ArgumentException(NameValidator.aTf, "name");
+                    throw new ArgumentException(NameValidator.EmptyNameMessage, "name");
                 }
 
                 // Matching ignores case, in line with how names are compared elsewhere in this

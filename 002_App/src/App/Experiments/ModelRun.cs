@@ -38,6 +38,13 @@ using ValueProviders;
 using Visuals;
 using Xml;
 using Sys = System;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using LicenseManager = Schedules.LicenseManager;
+using RunSpacePool = Descriptors.RunSpacePool;
+using StatisticRunSpace = Storage.StatisticRunSpace;
+using ResourceCapacityRecordTracker = Q.ResourceCapacityRecordTracker;
+using ExecutionContext = Calendars.ExecutionContext;
+using ObjectDefinition = Storage.ObjectDefinition;
 
 namespace App.Experiments;
 
@@ -2701,7 +2708,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 		{
 			try
 			{
-				result = Sys.IO.Path.GetDirectoryName(Model().Project.FilePath);
+				result = Sys.IO.Path.GetDirectoryName(Model().Project.FileName);
 			}
 			catch
 			{
@@ -2885,7 +2892,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 		if (processDepth >= MaxProcessDepth)
 		{
 			IEnumerable<StepSequence> values = CollectionHelper.AsReadonlySegment(processStack, processDepth - 1).Take(10);
-			ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorProcessStackOverflow(), string.Join(Sys.Environment.NewLine, values.Select((StepSequence item) => item.HierarchicalName))));
+			Properties.ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorProcessStackOverflow(), string.Join(Sys.Environment.NewLine, values.Select((StepSequence item) => item.HierarchicalName))));
 		}
 	}
 

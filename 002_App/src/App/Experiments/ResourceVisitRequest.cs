@@ -8,6 +8,7 @@ using PropertyGrid;
 using Recording;
 using Routing;
 using Storage;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace App.Experiments
 {
@@ -49,14 +50,14 @@ namespace App.Experiments
             this.SetAssociatedObject(resource as TravelingEntity);
             if (this.GetAssociatedObject() == null)
             {
-                ErrorReporter.ReportErrorInContext((ExecutionContext)this.GetBatch().GetToken(), string.Format(ResourceStrings.ResourceMoveRequestObjectNotEntity(), resource.HierarchicalName));
+                Properties.ErrorReporter.ReportErrorInContext((ExecutionContext)this.GetBatch().GetToken(), string.Format(ResourceStrings.ResourceMoveRequestObjectNotEntity(), resource.HierarchicalName));
             }
             this.SetReason(reason);
             this.m_requirement = requirement;
             // This property reads the requirement, so it is only valid after the assignment above.
             if (this.DestinationNodeRunSpace == null)
             {
-                ErrorReporter.ReportErrorInContext((ExecutionContext)this.GetBatch().GetToken(), string.Format(ResourceStrings.ResourceMoveRequestDestinationNodeMissing()));
+                Properties.ErrorReporter.ReportErrorInContext((ExecutionContext)this.GetBatch().GetToken(), string.Format(ResourceStrings.ResourceMoveRequestDestinationNodeMissing()));
             }
             ((ObjectRunSpace)this.GetAssociatedObject()).ResourceState().AddVisitRequest(this);
             // This is paired with EndResourceVisit in both the completed and the cancelled

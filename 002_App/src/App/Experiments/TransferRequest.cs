@@ -16,6 +16,8 @@ using Steps2;
 using Storage;
 using Tables;
 using DorvetecEnums = Dorvetec.DorvetecEnums;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace App.Experiments
 {
@@ -142,7 +144,7 @@ namespace App.Experiments
 			// still in force; the error is reported and the transfer source is left alone.
 			if (AssociatedObject().RunOnRunEndingProcess() != null)
 			{
-				ErrorReporter.ReportErrorInContext(TokenSpace(), string.Format(ResourceStrings.ErrorRouteRequestPriorRouteRequestStillPendingException(), AssociatedObject().HierarchicalName, AssociatedObject().RunOnRunEndingProcess().HierarchicalName));
+				Properties.ErrorReporter.ReportErrorInContext(TokenSpace(), string.Format(ResourceStrings.ErrorRouteRequestPriorRouteRequestStillPendingException(), AssociatedObject().HierarchicalName, AssociatedObject().RunOnRunEndingProcess().HierarchicalName));
 			}
 			else
 			{

@@ -110,7 +110,7 @@ namespace App.Geometry
         /// Reads into locals and copies them back only when the whole element reads successfully.
         /// On failure the instance keeps its previous values.
         /// </summary>
-        private bool ReadXml(System.Xml.XmlReader xmlReader, App.Tools.XmlReadContext streams)
+        private bool ReadXml(System.Xml.XmlReader xmlReader, Xml.XmlReadContext streams)
         {
             string name = Name;
             string description = Description;
@@ -224,8 +224,8 @@ namespace App.Geometry
                         throw new ApplicationException("Unable to get XML contents");
                     }
 
-                    var streams = new App.Tools.XmlReadContext(services);
-                    ((Xml.XmlReadContext)streams).AttachStore(container.StreamStore);
+                    var streams = new Xml.XmlReadContext(services);
+                    streams.AttachStore(container.StreamStore);
                     // The main stream is read twice. The first pass only loads the stream table
                     // that the document read depends on.
                     mainStream.Position = 0;
@@ -238,7 +238,7 @@ namespace App.Geometry
                             streamsXmlReader.MoveToContent();
 
                             // We need to read whether the streams have been found before we can read the actual document
-                            streams.ReadStreams(streamsXmlReader);
+                            streams.Prepare(streamsXmlReader);
                         }
                     }
 

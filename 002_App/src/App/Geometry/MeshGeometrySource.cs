@@ -98,7 +98,7 @@ namespace App.Geometry {
 			using (StringReader val = new StringReader(stringBuilder.ToString())) {
 				using (XmlReader xmlReader = XmlReader.Create(val, XmlSettings.ReaderSettings)) {
 					xmlReader.MoveToContent();
-					context.Prescan(xmlReader);
+					context.Prepare(xmlReader);
 				}
 			}
 
@@ -113,7 +113,7 @@ namespace App.Geometry {
 							return true;
 						}
 
-						if (context.TryReadElement(fragmentReader)) {
+						if (context.TryReadItem(fragmentReader)) {
 							return true;
 						}
 
@@ -250,7 +250,7 @@ namespace App.Geometry {
 			xmlWriter.WriteEndElement();
 		}
 
-		public int BoneCount() => data?.GetBoneHierarchy()?.Length ?? 0;
+		public int BoneCount() => data?.ParentIds?.Length ?? 0;
 
 		public HashSet<ushort> CollectSkinnedBoneIndices() {
 			HashSet<ushort> hashSet = new();
@@ -283,7 +283,7 @@ namespace App.Geometry {
 				return;
 			}
 
-			data = data.PruneBones(CollectSkinnedBoneIndices(), out Dictionary<ushort, ushort> dictionary);
+			data = data.CreateSubset(CollectSkinnedBoneIndices(), out Dictionary<ushort, ushort> dictionary);
 			if (PieceList == null) {
 				return;
 			}
@@ -358,15 +358,15 @@ namespace App.Geometry {
 			// Cast to ushort this becomes ushort.MaxValue, which the hierarchy uses to mark a bone
 			// with no parent.
 			int value = -1;
-			List<ushort> list = [.. data.GetBoneHierarchy(), (ushort)value];
+			List<ushort> list = [.. data.ParentIds, (ushort)value];
 			int num = list.Count - 1;
 			List<string> list2 = [.. data.BoneNames, null];
-			List<SkeletonBonePosition> list3 = [.. data.GetBindingPose(), new SkeletonBonePosition {
+			List<SkeletonBonePosition> list3 = [.. data.BindingPositions, new SkeletonBonePosition {
 				Orientation = Quaternion.IDENTITY,
 				Scale = Vector3.UNIT_SCALE,
 				Position = Vector3.ZERO
 			}];
-			data = new SkeletonData(list.ToArray(), list2.ToArray(), list3.ToArray(), data.GetAnimationTracks());
+			data = new SkeletonData(list.ToArray(), list2.ToArray(), list3.ToArray(), data.Animations);
 			if (PieceList == null) {
 				return;
 			}
@@ -394,7 +394,7 @@ namespace App.Geometry {
 		/// is zeroed instead, and weights are then renormalised. Unknown names are ignored.
 		/// </summary>
 		public void DetachBones(params string[] boneNames) {
-			if (data == null || data.GetBindingPose() == null) {
+			if (data == null || data.BindingPositions == null) {
 				return;
 			}
 
@@ -422,7 +422,7 @@ namespace App.Geometry {
 								continue;
 							}
 
-							ushort num = data.GetBoneHierarchy()[i2];
+							ushort num = data.ParentIds[i2];
 							if (num != ushort.MaxValue) {
 								value.SetIndex(k, num);
 							}
@@ -446,7 +446,7 @@ namespace App.Geometry {
 		/// re-skins the mesh with the result. Names that are not found are skipped.
 		/// </summary>
 		public void ApplyBoneAdjustments(Tuple<string, Quaternion>[] adjustments) {
-			if (data == null || data.GetBindingPose() == null) {
+			if (data == null || data.BindingPositions == null) {
 				return;
 			}
 
@@ -455,7 +455,7 @@ namespace App.Geometry {
 											 orderby pair.Index descending
 											 select pair];
 			// Copy, so the binding pose is changed only through SetBonePoses.
-			SkeletonBonePosition[] array2 = [.. data.GetBindingPose()];
+			SkeletonBonePosition[] array2 = [.. data.BindingPositions];
 			foreach (IndexedAdjustment<int, Quaternion> adjustment in array) {
 				SkeletonBonePosition skeletonBonePosition = array2[adjustment.Index];
 				skeletonBonePosition.Orientation = adjustment.Adjustment * skeletonBonePosition.Orientation;
@@ -467,9 +467,9 @@ namespace App.Geometry {
 
 		public int PieceCount() => pieces?.Count ?? 0;
 		public IEnumerable<IGeometryPieceSource> Pieces => (IEnumerable<IGeometryPieceSource>)pieces ?? [];
-		public IEnumerable<IGeometryAnimationSource> Animations => data?.GetAnimationSources();
-		public ushort[] BoneHierarchy => data?.GetBoneHierarchy();
-		public SkeletonBonePosition[] BoneBindingPose => data?.GetBindingPose();
+		public IEnumerable<IGeometryAnimationSource> Animations => data?.AnimationSources;
+		public ushort[] BoneHierarchy => data?.ParentIds;
+		public SkeletonBonePosition[] BoneBindingPose => data?.BindingPositions;
 
 		private int revision;
 
@@ -526,9 +526,9 @@ namespace App.Geometry {
 			playableAnimations = null;
 		}
 
-		public void ApplyAnimation(AnimationTrack animation) {
-			if (Data != null && Data.GetBindingPose() != null) {
-				SkeletonBonePosition[] poses = animation.ApplyTo(Data.GetBindingPose());
+		public void ApplyAnimation(AnimationClip animation) {
+			if (Data != null && Data.BindingPositions != null) {
+				SkeletonBonePosition[] poses = animation.ApplyTo(Data.BindingPositions);
 				this.SetBonePoses(poses);
 			}
 		}
@@ -539,14 +539,14 @@ namespace App.Geometry {
 		/// committed afterwards.
 		/// </summary>
 		public void SetBonePoses(SkeletonBonePosition[] skeletonBonePositions) {
-			if (Data != null && Data.GetBindingPose() != null) {
-				if (skeletonBonePositions.Length != Data.GetBindingPose().Length) {
+			if (Data != null && Data.BindingPositions != null) {
+				if (skeletonBonePositions.Length != Data.BindingPositions.Length) {
 					return;
 				}
 
 				Data.PrepareBoneTransforms(skeletonBonePositions);
 				this.ApplySkinning(skeletonBonePositions);
-				Data.CommitBonePoses(skeletonBonePositions);
+				Data.SetBindingPositions(skeletonBonePositions);
 			}
 		}
 
@@ -559,7 +559,7 @@ namespace App.Geometry {
 				return;
 			}
 
-			Matrix4[] array = Data.GetBoneMatrices(skeletonBonePositions);
+			Matrix4[] array = Data.ComputeSkinningMatrices(skeletonBonePositions);
 			for (int i = 0; i < PieceList.Count; i++) {
 				DynamicPieceSource editable = GetEditablePiece(i);
 				if (editable != null) {
@@ -635,9 +635,9 @@ namespace App.Geometry {
 
 		private List<BoneKeyframe> keyframes;
 
-		private AnimationTrack[] playableAnimations;
+		private AnimationClip[] playableAnimations;
 
-		public bool HasBones() => data != null && data.GetAnimationTracks() != null && data.GetAnimationTracks().Length != 0;
+		public bool HasBones() => data != null && data.Animations != null && data.Animations.Length != 0;
 
 		/// <summary>
 		/// Keyframes are built lazily from keyframed tracks with positive hour time and sorted by
@@ -648,9 +648,9 @@ namespace App.Geometry {
 		internal BoneKeyframe FindNearestKeyframe(double time) {
 			if (keyframes == null) {
 				keyframes = [];
-				if (data != null && data.GetAnimationTracks() != null && data.GetAnimationTracks().Length != 0) {
-					AnimationTrack[] array = data.GetAnimationTracks();
-					foreach (AnimationTrack track in array) {
+				if (data != null && data.Animations != null && data.Animations.Length != 0) {
+					AnimationClip[] array = data.Animations;
+					foreach (AnimationClip track in array) {
 						if (track.GetTimeInHours() > 0.0 && track.IsKeyframed()) {
 							keyframes.Add(new BoneKeyframe(track));
 						}
@@ -689,13 +689,13 @@ namespace App.Geometry {
 			return new BoneKeyframe(0.0, null);
 		}
 
-		internal AnimationTrack PickRandomAnimation(Random random) {
+		internal AnimationClip PickRandomAnimation(Random random) {
 			if (playableAnimations == null) {
-				if (data != null && data.GetAnimationTracks() != null) {
-					List<AnimationTrack> list = [];
+				if (data != null && data.Animations != null) {
+					List<AnimationClip> list = [];
 					// Collection stops right after the first zero-length playable track, so it is
 					// the last candidate and later tracks are never picked.
-					foreach (AnimationTrack item in data.GetAnimationTracks().Where(track => track.IsPlayable())) {
+					foreach (AnimationClip item in data.Animations.Where(track => track.IsPlayable())) {
 						list.Add(item);
 						if (item.LengthInSeconds == 0.0) {
 							break;
@@ -768,13 +768,13 @@ namespace App.Geometry {
 			if (data != null) {
 				// Parentless bones, marked by ushort.MaxValue; child bones follow through their
 				// parents.
-				int[] array = [.. data.GetBoneHierarchy().Select((parent, index) => new IndexedParent<int, ushort>(index, parent)).Where(pair => pair.Parent == ushort.MaxValue).Select(pair => pair.Index)];
+				int[] array = [.. data.ParentIds.Select((parent, index) => new IndexedParent<int, ushort>(index, parent)).Where(pair => pair.Parent == ushort.MaxValue).Select(pair => pair.Index)];
 				int[] array2 = array;
 				foreach (int num3 in array2) {
-					SkeletonBonePosition skeletonBonePosition = data.GetBindingPose()[num3];
+					SkeletonBonePosition skeletonBonePosition = data.BindingPositions[num3];
 					skeletonBonePosition.Position = mat * skeletonBonePosition.Position;
 					skeletonBonePosition.Orientation = quaternion * skeletonBonePosition.Orientation;
-					data.GetBindingPose()[num3] = skeletonBonePosition;
+					data.BindingPositions[num3] = skeletonBonePosition;
 				}
 			}
 
@@ -791,14 +791,14 @@ namespace App.Geometry {
 		internal readonly struct BoneKeyframe {
 			public readonly double Time;
 
-			public readonly AnimationTrack Animation;
+			public readonly AnimationClip Animation;
 
-			public BoneKeyframe(double time, AnimationTrack keyframes) {
+			public BoneKeyframe(double time, AnimationClip keyframes) {
 				Time = time;
 				Animation = keyframes;
 			}
 
-			public BoneKeyframe(AnimationTrack keyframes) {
+			public BoneKeyframe(AnimationClip keyframes) {
 				// Keyframe time is stored in seconds; 0.5 hours becomes 1800.
 				Time = keyframes.GetTimeInHours() * 3600.0;
 				Animation = keyframes;

@@ -21,6 +21,8 @@ using Tables;
 using Textures;
 using Visuals;
 using Xml;
+using ElementDefinition = Hosting.ElementDefinition;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace App.Inventory
 {
@@ -214,9 +216,9 @@ namespace App.Inventory
         /// Slot 0 is the parent queue and slot 1 the member queue. The state order in the
         /// definition must keep this layout or these casts fail.
         /// </summary>
-        public QueueState<BatchMatcher> GetFirstQueue() => (QueueState<BatchMatcher>) this.StateRunSpaces[0];
+        public Definitions.QueueState<BatchMatcher> GetFirstQueue() => (Definitions.QueueState<BatchMatcher>) this.StateRunSpaces[0];
 
-        public QueueState<QueueingMember> GetSecondQueue() => (QueueState<QueueingMember>) this.StateRunSpaces[1];
+        public Definitions.QueueState<QueueingMember> GetSecondQueue() => (Definitions.QueueState<QueueingMember>) this.StateRunSpaces[1];
 
         internal void RemoveQueueWatcher()
         {
@@ -409,9 +411,9 @@ namespace App.Inventory
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
-            ((PropertyDefinition) siteObjectNameProperty).ejg = (NumericProperty) inventorySiteType;
+            ((PropertyDefinition) siteObjectNameProperty).SwitchProperty = (NumericProperty) inventorySiteType;
             siteObjectNameProperty.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            siteObjectNameProperty.d(3.0);
+            siteObjectNameProperty.SetSwitchValue(3.0);
             ObjectReferenceProperty siteObjectName = siteObjectNameProperty;
             // Quantity is a real number, and both the constructor and DefaultString give 1.0 as
             // the default.

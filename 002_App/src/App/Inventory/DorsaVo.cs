@@ -26,6 +26,10 @@ using Steps2;
 using Storage;
 using Tables;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using TransferRequest = App.Experiments.TransferRequest;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace App.Inventory
 {
@@ -65,7 +69,7 @@ namespace App.Inventory
 			// greater than 1. Rules at 0 or 1 do not use an expression.
 			expressionProperty.switchNumericProperty = rankingRuleProperty;
 			expressionProperty.SwitchNumericCondition = SwitchNumericConditions.GreaterThan;
-			expressionProperty.SetSwitchNumericValue(1d);
+			expressionProperty.SetSwitchValue(1d);
 			expressionProperty.RequiredValue = false;
 
 			SelectionRuleProperty dynamicSelectionRuleProperty = new SelectionRuleProperty("RouteRequestDynamicSelectionRule")
@@ -196,7 +200,7 @@ namespace App.Inventory
 			{
 				Description = ResourceStrings.RoutingGroupAssigningDestinationEventDescription()
 			};
-			this.GetEvents().AddDefinition(assigningDestinationProcessTrigger);
+			this.GetEvents().AddEvent(assigningDestinationProcessTrigger);
 		}
 
 		public override ObjectInstance CreateInstance(string name)

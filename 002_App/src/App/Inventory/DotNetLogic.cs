@@ -15,6 +15,9 @@ using System;
 using System.Runtime.CompilerServices;
 using Tables;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace App.Inventory
 {
@@ -100,7 +103,7 @@ namespace App.Inventory
             // material column below switches off this column, so they all disappear with it.
             inputControl_MaterialConsumptionColumnDefinition.SwitchProperty = constraintControl_ConstraintTypeColumnDefinition;
             inputControl_MaterialConsumptionColumnDefinition.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            inputControl_MaterialConsumptionColumnDefinition.SetSwitchNumericValue(0d);
+            inputControl_MaterialConsumptionColumnDefinition.SetSwitchValue(0d);
 
             ElementReferenceProperty constraintControl_MaterialName =
                 new ElementReferenceProperty("MaterialName", typeof(InventoryElement2))
@@ -144,7 +147,7 @@ namespace App.Inventory
             // the site type, then the site type's numeric value 3 to show itself.
             constraintControl_InventorySiteObjectName.SwitchProperty = constraintControl_InventorySiteType;
             constraintControl_InventorySiteObjectName.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            constraintControl_InventorySiteObjectName.SetSwitchNumericValue(3d);
+            constraintControl_InventorySiteObjectName.SetSwitchValue(3d);
 
             ElementReferenceProperty constraintControl_BOMName =
                 new ElementReferenceProperty("BOMName", typeof(BillOfMaterialsElement))
@@ -159,7 +162,7 @@ namespace App.Inventory
             // and 3, so at most one is visible per row.
             constraintControl_BOMName.SwitchProperty = inputControl_MaterialConsumptionColumnDefinition;
             constraintControl_BOMName.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            constraintControl_BOMName.SetSwitchNumericValue(1d);
+            constraintControl_BOMName.SetSwitchValue(1d);
 
             ElementReferenceProperty constraintControl_BOMGroupSelection =
                 new ElementReferenceProperty("BOMGroupName", typeof(BillOfMaterialsGroupElement))
@@ -172,7 +175,7 @@ namespace App.Inventory
                 };
             constraintControl_BOMGroupSelection.SwitchProperty = inputControl_MaterialConsumptionColumnDefinition;
             constraintControl_BOMGroupSelection.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            constraintControl_BOMGroupSelection.SetSwitchNumericValue(3d);
+            constraintControl_BOMGroupSelection.SetSwitchValue(3d);
 
             // The default "1.0" gives a row one unit when the quantity is left untouched.
             ExpressionProperty constraintControl_MaterialQuantityColumnDefinition =
@@ -187,7 +190,7 @@ namespace App.Inventory
             // NotInList inverts the test. Quantity is shown for every consumption value except 2,
             // which is the value hidden at 92.
             constraintControl_MaterialQuantityColumnDefinition.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsNotInList;
-            constraintControl_MaterialQuantityColumnDefinition.SetSwitchNumericValue(2d);
+            constraintControl_MaterialQuantityColumnDefinition.SetSwitchValue(2d);
 
             ExpressionProperty constraintControl_MaterialLotIDColumnDefinition =
                 new ExpressionProperty("MaterialLotID")
@@ -202,7 +205,7 @@ namespace App.Inventory
             // vanish together.
             constraintControl_MaterialLotIDColumnDefinition.SwitchProperty = inputControl_MaterialConsumptionColumnDefinition;
             constraintControl_MaterialLotIDColumnDefinition.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsNotInList;
-            constraintControl_MaterialLotIDColumnDefinition.SetSwitchNumericValue(2d);
+            constraintControl_MaterialLotIDColumnDefinition.SetSwitchValue(2d);
 
             EnumProperty constraintControl_ResourceType =
                 new EnumProperty("ResourceType", typeof(ObjectSeizeType))
@@ -216,7 +219,7 @@ namespace App.Inventory
             // the material columns gated on 0.
             constraintControl_ResourceType.SwitchProperty = constraintControl_ConstraintTypeColumnDefinition;
             constraintControl_ResourceType.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            constraintControl_ResourceType.SetSwitchNumericValue(1d);
+            constraintControl_ResourceType.SetSwitchValue(1d);
 
             ObjectReferenceProperty constraintControl_ResourceName =
                 new ObjectReferenceProperty("ResourceName")
@@ -229,7 +232,7 @@ namespace App.Inventory
             // No SwitchNumericCondition is set here or at 219, so the property's default condition
             // decides visibility against ResourceType 0 and 1.
             constraintControl_ResourceName.SwitchProperty = constraintControl_ResourceType;
-            constraintControl_ResourceName.SetSwitchNumericValue(0d);
+            constraintControl_ResourceName.SetSwitchValue(0d);
             constraintControl_ResourceName.RequiredValue = false;
             // The object picker is restricted to resource objects, so non-resource objects cannot
             // be chosen.
@@ -244,7 +247,7 @@ namespace App.Inventory
                     DefaultString = string.Empty,
                 };
             constraintControl_ResourceListName.SwitchProperty = constraintControl_ResourceType;
-            constraintControl_ResourceListName.SetSwitchNumericValue(1d);
+            constraintControl_ResourceListName.SetSwitchValue(1d);
             constraintControl_ResourceListName.RequiredValue = false;
 
             EnumProperty constraintControl_ResourceSelectionGoal =
@@ -258,7 +261,7 @@ namespace App.Inventory
             // The selection goal is shown for every ResourceType except value 2.
             constraintControl_ResourceSelectionGoal.SwitchProperty = constraintControl_ResourceType;
             constraintControl_ResourceSelectionGoal.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsNotInList;
-            constraintControl_ResourceSelectionGoal.SetSwitchNumericValue(2d);
+            constraintControl_ResourceSelectionGoal.SetSwitchValue(2d);
 
             ExpressionProperty constraintControl_ResourceSelectionExpressionColumnDefinition =
                 new ExpressionProperty("ResourceSelectionValueExpression")
@@ -294,7 +297,7 @@ namespace App.Inventory
                 };
             constraintControl_NumberOfResourcesColumnDefinition.SwitchProperty = constraintControl_ConstraintTypeColumnDefinition;
             constraintControl_NumberOfResourcesColumnDefinition.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            constraintControl_NumberOfResourcesColumnDefinition.SetSwitchNumericValue(1d);
+            constraintControl_NumberOfResourcesColumnDefinition.SetSwitchValue(1d);
 
             // Foreign states are allowed so the units expression can read states of other objects.
             ExpressionProperty constraintControl_UnitsPerResourceNameColumnDefinition =
@@ -308,7 +311,7 @@ namespace App.Inventory
                 };
             constraintControl_UnitsPerResourceNameColumnDefinition.SwitchProperty = constraintControl_ConstraintTypeColumnDefinition;
             constraintControl_UnitsPerResourceNameColumnDefinition.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            constraintControl_UnitsPerResourceNameColumnDefinition.SetSwitchNumericValue(1d);
+            constraintControl_UnitsPerResourceNameColumnDefinition.SetSwitchValue(1d);
 
             // The filter condition is evaluated per candidate, so foreign states are enabled.
             // Infinity is disabled at 286.
@@ -325,7 +328,7 @@ namespace App.Inventory
             constraintControl_ResourceFilterNameColumnDefinition.SetInfinityAllowed(false);
             constraintControl_ResourceFilterNameColumnDefinition.SwitchProperty = constraintControl_ConstraintTypeColumnDefinition;
             constraintControl_ResourceFilterNameColumnDefinition.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            constraintControl_ResourceFilterNameColumnDefinition.SetSwitchNumericValue(1d);
+            constraintControl_ResourceFilterNameColumnDefinition.SetSwitchValue(1d);
 
             // The condition and monitoring event columns both key off ConstraintType value 2.
             // Material, resource and condition columns therefore never show on the same row.
@@ -341,7 +344,7 @@ namespace App.Inventory
             constraintControl_AdditionalRow_ConditionExpressionColumnDefinition.SetInfinityAllowed(false);
             constraintControl_AdditionalRow_ConditionExpressionColumnDefinition.SwitchProperty = constraintControl_ConstraintTypeColumnDefinition;
             constraintControl_AdditionalRow_ConditionExpressionColumnDefinition.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            constraintControl_AdditionalRow_ConditionExpressionColumnDefinition.SetSwitchNumericValue(2d);
+            constraintControl_AdditionalRow_ConditionExpressionColumnDefinition.SetSwitchValue(2d);
 
             StringProperty constraintControl_MonitoringEventNameColumnDefinition =
                 new StringProperty("MonitoringEventName")
@@ -354,7 +357,7 @@ namespace App.Inventory
                     SwitchProperty = constraintControl_ConstraintTypeColumnDefinition,
                     SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList
                 };
-            constraintControl_MonitoringEventNameColumnDefinition.SetSwitchNumericValue(2d);
+            constraintControl_MonitoringEventNameColumnDefinition.SetSwitchValue(2d);
 
             // Additional Functional Controls
             ExpressionProperty logControl_ConstraintTypeDefinition =
@@ -416,7 +419,7 @@ namespace App.Inventory
             ownershipControl_Requested_ItemColumnDefiniton.SetInfinityAllowed(false);
             ownershipControl_Requested_ItemColumnDefiniton.SwitchProperty = ownershipControl_ConstraintScopeTypeDefinitionColumnDefinition;
             ownershipControl_Requested_ItemColumnDefiniton.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            ownershipControl_Requested_ItemColumnDefiniton.SetSwitchNumericValue(1d);
+            ownershipControl_Requested_ItemColumnDefiniton.SetSwitchValue(1d);
 
             // The skip condition has no switch, so any row can be bypassed whatever its type or
             // scope.
@@ -480,7 +483,7 @@ namespace App.Inventory
                 };
             constraintControl_OwnerObjectNameDefinition.SwitchProperty = constraintControl_OwnerTypeDefinition;
             // The owner object picker appears only when OwnerType has numeric value 2.
-            constraintControl_OwnerObjectNameDefinition.SetSwitchNumericValue(2d);
+            constraintControl_OwnerObjectNameDefinition.SetSwitchValue(2d);
 
             // Add these properties to the element.
             this.GetRootPropertyGroup().Add(columnsCategory);
@@ -624,7 +627,7 @@ namespace App.Inventory
         public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext reader)
         {
             // UPGRADE 218
-            if ((reader.DorvetecBuildVersion() < 218) && (GetDefinition().PropertyRows.Count > 0))
+            if ((reader.GetFileVersion() < 218) && (GetDefinition().PropertyRows.Count > 0))
             {
                 // Only the final row is adjusted. The row-count check before it keeps an empty
                 // table from indexing at -1.
@@ -687,7 +690,7 @@ namespace App.Inventory
             state.SetReferenceType(StateReferenceType.QueueState);
             state.SwitchProperty = counterType;
             state.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            state.SetSwitchNumericValue(0d);
+            state.SetSwitchValue(0d);
             GetRootPropertyGroup().Add(state);
 
             NodePropertyDefinition node =
@@ -703,7 +706,7 @@ namespace App.Inventory
             // never visible together.
             node.SwitchProperty = counterType;
             node.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            node.SetSwitchNumericValue(1d);
+            node.SetSwitchValue(1d);
             GetRootPropertyGroup().Add(node);
 
             // The key expression is optional with an empty default. Counts are then tracked under

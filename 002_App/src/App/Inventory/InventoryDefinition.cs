@@ -15,6 +15,9 @@ using LogExpressions;
 using ModelElements;
 using Recording;
 using Storage;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace App.Inventory
 {
@@ -97,9 +100,9 @@ namespace App.Inventory
             };
             // The review timer is shown only when the review period property meets this condition
             // against the value 2.
-            reviewTimerName.SwitchNumericProperty = reviewPeriod;
+            reviewTimerName.SwitchProperty = reviewPeriod;
             reviewTimerName.SwitchNumericCondition = ReviewTimerCondition;
-            reviewTimerName.SetSwitchNumericValue(2.0);
+            reviewTimerName.SetSwitchValue(2.0);
 
             var replenishmentPolicy = new ReplenishmentPolicyDefinition("ReplenishmentPolicy")
             {
@@ -109,9 +112,9 @@ namespace App.Inventory
             };
             // The replenishment settings, review logging and the replenishment order process all
             // share the same switch: the review period compared to 0.
-            replenishmentPolicy.SwitchNumericProperty = reviewPeriod;
+            replenishmentPolicy.SwitchProperty = reviewPeriod;
             replenishmentPolicy.SwitchNumericCondition = ReviewEnabledCondition;
-            replenishmentPolicy.SetSwitchNumericValue(0.0);
+            replenishmentPolicy.SetSwitchValue(0.0);
 
             var logInventoryReviews = new BooleanPropertyDefinition("LogInventoryReviews")
             {
@@ -120,9 +123,9 @@ namespace App.Inventory
                 CategoryName = ResourceStrings.CategoryConfiguration(),
                 DefaultString = "False"
             };
-            logInventoryReviews.SwitchNumericProperty = reviewPeriod;
+            logInventoryReviews.SwitchProperty = reviewPeriod;
             logInventoryReviews.SwitchNumericCondition = ReviewEnabledCondition;
-            logInventoryReviews.SetSwitchNumericValue(0.0);
+            logInventoryReviews.SetSwitchValue(0.0);
 
             var onReplenishmentOrderProcess = new ElementReferenceProperty("OnReplenishmentOrderProcess", typeof(ProcessElement))
             {
@@ -132,9 +135,9 @@ namespace App.Inventory
                 DefaultString = String.Empty,
                 RequiredValue = false
             };
-            onReplenishmentOrderProcess.SwitchNumericProperty = reviewPeriod;
+            onReplenishmentOrderProcess.SwitchProperty = reviewPeriod;
             onReplenishmentOrderProcess.SwitchNumericCondition = ReviewEnabledCondition;
-            onReplenishmentOrderProcess.SetSwitchNumericValue(0.0);
+            onReplenishmentOrderProcess.SetSwitchValue(0.0);
             // The replenishment order process cannot return values to the caller.
             onReplenishmentOrderProcess.allowProcessReturnValues = false;
 
@@ -156,9 +159,9 @@ namespace App.Inventory
             };
             // The ranking expression is enabled only when the ranking rule meets the switch
             // condition against 1.
-            allocationRankingExpression.SwitchNumericProperty = allocationRankingRule;
+            allocationRankingExpression.SwitchProperty = allocationRankingRule;
             allocationRankingExpression.SwitchNumericCondition = RankingExpressionCondition;
-            allocationRankingExpression.SetSwitchNumericValue(1.0);
+            allocationRankingExpression.SetSwitchValue(1.0);
 
             var assumeInfiniteAvailabilityCondition = new ExpressionProperty("AssumeInfiniteAvailabilityCondition")
             {
@@ -193,7 +196,7 @@ namespace App.Inventory
                 ParentProperty = allowBackorderPolicy,
                 DefaultString = "0.0"
             };
-            balkConditionOrProbability.SwitchNumericProperty = allowBackorderPolicy;
+            balkConditionOrProbability.SwitchProperty = allowBackorderPolicy;
             // The balk condition applies only to the two balk-based backorder policies.
             balkConditionOrProbability.ParentPropertyValues = BackorderWithBalkCondition.ToString() + "," + BackorderWithBalkConditionOnPartial.ToString();
 
@@ -205,7 +208,7 @@ namespace App.Inventory
                 DefaultString = String.Empty,
                 RequiredValue = false
             };
-            onBalkedAtBackorderProcess.SwitchNumericProperty = allowBackorderPolicy;
+            onBalkedAtBackorderProcess.SwitchProperty = allowBackorderPolicy;
             // The balk process is shown for every backorder policy except plain Allowed, because
             // only those policies can turn demand away.
             onBalkedAtBackorderProcess.ParentPropertyValues = BackorderNotAllowed.ToString() + "," + BackorderWithBalkCondition.ToString() + "," + BackorderWithBalkConditionOnPartial.ToString();
@@ -220,7 +223,7 @@ namespace App.Inventory
             backorderMaxWaitTime.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
             // Infinity as the default means a backorder never reneges unless a limit is set.
             backorderMaxWaitTime.DefaultString = "Infinity";
-            backorderMaxWaitTime.SwitchNumericProperty = allowBackorderPolicy;
+            backorderMaxWaitTime.SwitchProperty = allowBackorderPolicy;
             // Wait time and reneging apply only to policies that allow backorders. Not Allowed is
             // left out.
             backorderMaxWaitTime.ParentPropertyValues = BackorderAllowed.ToString() + "," + BackorderWithBalkCondition.ToString() + "," + BackorderWithBalkConditionOnPartial.ToString();
@@ -233,7 +236,7 @@ namespace App.Inventory
                 DefaultString = String.Empty,
                 RequiredValue = false
             };
-            onRenegedBackorderProcess.SwitchNumericProperty = allowBackorderPolicy;
+            onRenegedBackorderProcess.SwitchProperty = allowBackorderPolicy;
             onRenegedBackorderProcess.ParentPropertyValues = BackorderAllowed.ToString() + "," + BackorderWithBalkCondition.ToString() + "," + BackorderWithBalkConditionOnPartial.ToString();
             onRenegedBackorderProcess.allowProcessReturnValues = false;
 

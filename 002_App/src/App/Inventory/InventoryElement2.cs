@@ -99,7 +99,7 @@ namespace App.Inventory
             // For files created with a version earlier than 184, ReviewCycle's default is set to
             // True. This happens before the base call, so the default is in place during the rest
             // of the load.
-            if (reader.VersionCreatedWith() < 184)
+            if (reader.GetFileVersion() < 184)
             {
                 ReviewCycle.DefaultValue = BooleanType.True.ToString();
             }

@@ -17,6 +17,10 @@ using Scheduling;
 using Schedules;
 using Storage;
 using Textures;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementDefinition = Hosting.ElementDefinition;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace App.Inventory
 {

@@ -37,6 +37,9 @@ using AllocationModel;
 using Definitions;
 
 using Allocation;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace App.Inventory
 {

@@ -11,6 +11,8 @@ using Recording;
 using ModelElements;
 using Xml;
 using System;
+using ElementDefinition = Hosting.ElementDefinition;
+using EventDefinition = Recording.EventDefinition;
 
 namespace App.Inventory
 {
@@ -228,7 +230,7 @@ namespace App.Inventory
             {
                 Description = ResourceStrings.MonitorEventDescription(),
             };
-            GetEvents().AddDefinition(eventEvent_);
+            GetEvents().AddEvent(eventEvent_);
         }
 
         public override ObjectInstance CreateInstance(string name)
@@ -272,13 +274,13 @@ namespace App.Inventory
         /// </summary>
         public override PropertyDefinition GetPropertyForLoad(String propertyName, XmlReadContext formatVersion)
         {
-            if (formatVersion.GetVersion() < 43
+            if (formatVersion.GetFileVersion() < 43
                 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ThresholdValue"))
             {
                 return this.GetRootPropertyGroup().Find(
                     "InitialThresholdValue", FactoryFlag.Flag0);
             }
-            else if (formatVersion.GetVersion() < 89
+            else if (formatVersion.GetFileVersion() < 89
                 && (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "OnEventProcess")
                     || StringExtensions.IsSameIgnoreCaseAlt(propertyName, "OnChangeDetectedProcess")))
             {

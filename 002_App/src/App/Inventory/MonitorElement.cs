@@ -3,6 +3,7 @@ using LogExpressions;
 using Storage;
 using Tables;
 using Definitions;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace App.Inventory
 {
@@ -12,7 +13,7 @@ namespace App.Inventory
     /// </summary>
     class MonitorElement : ModelElement
     {
-        private ConnectionArgument statesVariableName;
+        private ModelElements.ConnectionArgument statesVariableName;
         private EnumGridProperty monitorType;
         private EnumGridProperty crossingDirection;
         private NumericExpression initialThresholdValue;
@@ -20,11 +21,11 @@ namespace App.Inventory
         private NumericExpression triggerCondition;
         private ElementPropertyInstance triggeredProcessName;
         private EnumGridProperty initiallyEnabled;
-        public ConnectionArgument StateVariableNameProperty()
+        public ModelElements.ConnectionArgument StateVariableNameProperty()
         {
             return statesVariableName;
         }
-        private void SetStateVariableNameProperty(ConnectionArgument value)
+        private void SetStateVariableNameProperty(ModelElements.ConnectionArgument value)
         {
             statesVariableName = value;
         }

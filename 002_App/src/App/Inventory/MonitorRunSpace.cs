@@ -13,6 +13,8 @@ using PeriodicStatistics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace App.Inventory
 {
@@ -171,10 +173,10 @@ namespace App.Inventory
         /// resolve with the default status is skipped silently, so an empty name adds nothing.
         /// </summary>
         private void ResolveMonitoredStateVariable(
-            ElementHandle<ConnectionArgument> stateVariableNamePropertyInstance,
+            ElementHandle<ModelElements.ConnectionArgument> stateVariableNamePropertyInstance,
             ElementHandle<EnumGridProperty> monitorTypePropertyInstance,
             ElementHandle<EnumGridProperty> crossingDirectionPropertyInstance,
-            ElementHandle<ConnectionArgument> thresholdStateVariableNamePropertyInstance,
+            ElementHandle<ModelElements.ConnectionArgument> thresholdStateVariableNamePropertyInstance,
             ElementHandle<NumericExpression> initialThresholdValuePropertyInstance,
             int index)
         {

@@ -1,6 +1,6 @@
 namespace App.Inventory;
 
-internal class NetworkDefinition : LogExpressions.ElementDefinition {
+internal class NetworkDefinition : Hosting.ElementDefinition {
     public static readonly string GlobalScope = "Global";
     public NetworkDefinition(Constraints.ServiceContainer services) : base("Network", services) {
         this.SetDescription(global::Localization.ResourceStrings.ElementDescriptionNetwork());
@@ -23,7 +23,7 @@ internal class NetworkDefinition : LogExpressions.ElementDefinition {
         };
         // The member link list is shown only while LinksType stores 0; any other links type hides
         // it.
-        memberLinks.SetSwitchNumericValue(0d);
+        memberLinks.SetSwitchValue(0d);
         memberLinks.Definitions.Add(new Storage.LinkPropertyDefinition("MemberLinkName") {
             DisplayName = global::Localization.ResourceStrings.NetworkMemberLinkNameDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkMemberLinkNameDescription(),
@@ -100,7 +100,7 @@ internal class NetworkDefinition : LogExpressions.ElementDefinition {
         };
         // Auto update is offered only when the graph type stores a value above 0, so the first
         // graph type hides it.
-        autoUpdate.SetSwitchNumericValue(0d);
+        autoUpdate.SetSwitchValue(0d);
         autoUpdate.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.GreaterThan;
 
         Storage.EnumProperty turnaroundMethod = new Storage.EnumProperty("TurnaroundMethod", typeof(Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)) {
@@ -122,7 +122,7 @@ internal class NetworkDefinition : LogExpressions.ElementDefinition {
         };
         // The update event is shown only while AutoUpdate stores 0 (false); turning auto update on
         // hides the manual event.
-        updateEvent.SetSwitchNumericValue(0d);
+        updateEvent.SetSwitchValue(0d);
         updateEvent.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
         updateEvent.RequiredValue = false;
         // Marks the string as a reference to an event, so its value names an event rather than
@@ -159,7 +159,7 @@ internal class NetworkDefinition : LogExpressions.ElementDefinition {
     /// name give two distinct elements.
     /// </summary>
     public static NetworkElement FindDefinition(string name, Constraints.ServiceContainer services) {
-        return (NetworkElement)LogExpressions.ElementDefinition.GetCachedDefinition(typeof(NetworkDefinition), services).CreateInstance(name);
+        return (NetworkElement)Hosting.ElementDefinition.GetCachedDefinition(typeof(NetworkDefinition), services).CreateInstance(name);
     }
     public override System.Type ElementType {
         get {
@@ -173,7 +173,7 @@ internal class NetworkDefinition : LogExpressions.ElementDefinition {
     }
     public static readonly string NoNetworkLabel = "No Network";
     public static NetworkDefinition GetDefinition(Constraints.ServiceContainer services) {
-        return LogExpressions.ElementDefinition.GetDefinition<NetworkDefinition>(services);
+        return Hosting.ElementDefinition.GetDefinition<NetworkDefinition>(services);
     }
     public override Properties2.PropertyDefinition GetPropertyForLoad(string propertyName, Xml.XmlReadContext context) {
         // Files saved before format 57 used the names AutomaticUpdates and UpdateEvent; they are

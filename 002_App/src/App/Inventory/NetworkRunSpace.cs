@@ -20,6 +20,10 @@ using Dorvetec.DorvetecEnums;
 using GalteZa;
 using Storage;
 using Textures;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementDefinition = Hosting.ElementDefinition;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace App.Inventory
 {
@@ -446,7 +450,7 @@ namespace App.Inventory
         {
           using (ResolutionScope scope = network.UpdateTriggers.OpenRow(index, this, ParentRunSpace, this, StatisticsOption.Option0))
           {
-            EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty(this, scope.CreateHandle<EventDefinition>(0), index);
+            EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty(this, scope.CreateHandle<LogExpressions.EventDefinition>(0), index);
             // Rows whose event cannot be resolved create no subscription.
             if (eventSource == null)
             {

@@ -12,6 +12,8 @@ using Routing;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
 using Storage;
+using ElementDefinition = Hosting.ElementDefinition;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace App.Inventory
 {

@@ -16,6 +16,8 @@ using Resources2;
 using Routing;
 using Storage;
 using Tables;
+using ExecutionContext = Calendars.ExecutionContext;
+using ErrorReporter = Properties.ErrorReporter;
 #endregion
 
 namespace App.Inventory
@@ -274,7 +276,7 @@ namespace App.Inventory
             {
                 using ( ResolutionScope scope = this.element.LinkCostExpression().A( i, this, this.ParentRunSpace, this, StatisticsOption.Option0 ) )
                 {
-                    EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty( this, scope.CreateHandle<EventDefinition>( 0 ), i );
+                    EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty( this, scope.CreateHandle<LogExpressions.EventDefinition>( 0 ), i );
                     ElementHandle<NumericExpression> condition = scope.CreateHandle<NumericExpression>( 1 );
                     ScheduledEvent subscription = eventSource == null ? null : eventSource.Subscribe( this, condition, ItemReference.Empty, i, this.OnInputsRecorded, false );
                     if( null != subscription )
@@ -288,7 +290,7 @@ namespace App.Inventory
             {
                 using ( ResolutionScope scope = this.element.FixedCostExpression().A( i, this, this.ParentRunSpace, this, StatisticsOption.Option0 ) )
                 {
-                    EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty( this, scope.CreateHandle<EventDefinition>( 0 ), i );
+                    EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty( this, scope.CreateHandle<LogExpressions.EventDefinition>( 0 ), i );
                     ElementHandle<NumericExpression> condition = scope.CreateHandle<NumericExpression>( 1 );
                     ScheduledEvent subscription = eventSource == null ? null : eventSource.Subscribe( this, condition, ItemReference.Empty, i, this.OnActualRecorded, false );
                     if( null != subscription )

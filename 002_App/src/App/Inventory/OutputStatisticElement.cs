@@ -9,6 +9,7 @@ namespace App.Inventory
 	using Properties2;
 	using Dorvetec.DorvetecEnums;
 	using Storage;
+	using ElementDefinition = Hosting.ElementDefinition;
 	/// <summary>
 	/// Defines the OutputStatistic element and the five properties it exposes. Each instance binds
 	/// these properties by position, so their order matters.

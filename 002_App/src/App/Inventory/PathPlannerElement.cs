@@ -9,6 +9,7 @@ namespace App.Inventory
 	using Resources2;
 	using Dorvetec.DorvetecEnums;
 	using Storage;
+	using ElementDefinition = Hosting.ElementDefinition;
 	/// <summary>
 	/// Defines the PathPlanner element. It has a plan-path condition, a ranking rule with an
 	/// optional ranking expression, and a request queue.

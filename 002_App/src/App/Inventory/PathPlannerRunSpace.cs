@@ -44,7 +44,7 @@ namespace App.Inventory
 			}
 		}
 
-		internal bool CanPlanPath(TokenRunSpace2 token, TravelingEntity entity)
+		internal bool CanPlanPath(Definitions.TokenRunSpace2 token, TravelingEntity entity)
 		{
 			if (token.TraceFlag)
 			{
@@ -100,10 +100,10 @@ namespace App.Inventory
 			ScheduleDispatch();
 		}
 
-		internal QueueState<EntityTransfer> RequestQueue()
+		internal Definitions.QueueState<EntityTransfer> RequestQueue()
 		{
 			// The request queue is the first and only state defined by PathPlannerElement.
-			return (QueueState<EntityTransfer>)StateRunSpaces[0];
+			return (Definitions.QueueState<EntityTransfer>)StateRunSpaces[0];
 		}
 
 		internal bool IsScanFinished()

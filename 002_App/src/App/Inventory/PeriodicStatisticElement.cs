@@ -11,6 +11,7 @@ namespace App.Inventory
 	using Properties2;
 	using Dorvetec.DorvetecEnums;
 	using Storage;
+	using ElementDefinition = Hosting.ElementDefinition;
 	/// <summary>
 	/// Defines the PeriodicStatistic element. It splits one source statistic (output, state or
 	/// tally) into periods and exposes per-period and overall functions.

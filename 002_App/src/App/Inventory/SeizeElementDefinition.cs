@@ -18,6 +18,8 @@ using Resources2;
 using Storage;
 using Visuals;
 using Xml;
+using ElementDefinition = Hosting.ElementDefinition;
+using ExecutionContext = Calendars.ExecutionContext;
 #endregion
 
 namespace App.Inventory
@@ -84,8 +86,8 @@ namespace App.Inventory
             objectName.Description = ResourceStrings.OperationObjectNameDescription();
             objectName.DisplayName = ResourceStrings.OperationObjectNameDisplayName();
             objectName.DefaultString = string.Empty;
-            ((PropertyDefinition)objectName).ejg = objectType;
-            objectName.d(0.0);
+            ((PropertyDefinition)objectName).SwitchProperty = objectType;
+            objectName.SetSwitchValue(0.0);
             objectName.RequiredValue = false;
             objectName.CategoryName = basicCategory.Name;
             ListProperty objectListName = new ListProperty("ObjectListName", ListType.Object);
@@ -93,16 +95,16 @@ namespace App.Inventory
             objectListName.DisplayName = ResourceStrings.OperationObjectListNameDisplayName();
             objectListName.DefaultString = string.Empty;
             objectListName.CategoryName = basicCategory.Name;
-            ((PropertyDefinition)objectListName).ejg = objectType;
-            objectListName.d(1.0);
+            ((PropertyDefinition)objectListName).SwitchProperty = objectType;
+            objectListName.SetSwitchValue(1.0);
             objectListName.RequiredValue = false;
             ExpressionProperty numberOfObjects = new ExpressionProperty("NumberOfObjects");
             numberOfObjects.DisplayName = ResourceStrings.OperationNumberOfObjectsDisplayName();
             numberOfObjects.Description = ResourceStrings.OperationNumberOfObjectsDescription();
             numberOfObjects.DefaultString = "1";
             numberOfObjects.CategoryName = advancedCategory.Name;
-            ((PropertyDefinition)numberOfObjects).ejg = objectType;
-            ((PropertyDefinition)numberOfObjects).d(2.0);
+            ((PropertyDefinition)numberOfObjects).SwitchProperty = objectType;
+            ((PropertyDefinition)numberOfObjects).SetSwitchValue(2.0);
             numberOfObjects.SwitchNumericCondition = SwitchNumericConditions.NotZero;
             ExpressionProperty unitsPerObject = new ExpressionProperty("UnitsPerObject");
             unitsPerObject.DisplayName = ResourceStrings.OperationUnitsPerObjectDisplayName();
@@ -114,8 +116,8 @@ namespace App.Inventory
             selectionGoal.Description = ResourceStrings.OperationSelectionGoalDescription();
             selectionGoal.DefaultString = SeizeSelectionGoal.Order.ToString();
             selectionGoal.CategoryName = basicCategory.Name;
-            ((PropertyDefinition)selectionGoal).ejg = objectType;
-            ((PropertyDefinition)selectionGoal).d(2.0);
+            ((PropertyDefinition)selectionGoal).SwitchProperty = objectType;
+            ((PropertyDefinition)selectionGoal).SetSwitchValue(2.0);
             selectionGoal.SwitchNumericCondition = SwitchNumericConditions.NotZero;
             ExpressionProperty selectionExpression = new ExpressionProperty("SelectionExpression");
             selectionExpression.Description = ResourceStrings.OperationSelectionExpressionDescription();
@@ -125,10 +127,10 @@ namespace App.Inventory
             selectionExpression.SupportForeignStates = true;
             selectionExpression.RequiredValue = false;
             selectionExpression.e(false);
-            ((PropertyDefinition)selectionExpression).ejg = selectionGoal;
+            ((PropertyDefinition)selectionExpression).SwitchProperty = selectionGoal;
             // The selection expression applies only when the goal is Largest or Smallest, the
             // goals that need a value to compare.
-            selectionExpression.ejH = SeizeSelectionGoal.Largest + "," + SeizeSelectionGoal.Smallest;
+            selectionExpression.SwitchValue = SeizeSelectionGoal.Largest + "," + SeizeSelectionGoal.Smallest;
             selectionExpression.SwitchNumericCondition = SwitchNumericConditions.False;
             ExpressionProperty selectionCondition = new ExpressionProperty("SelectionCondition");
             selectionCondition.Description = ResourceStrings.OperationSelectionConditionDescription();
@@ -164,8 +166,8 @@ namespace App.Inventory
             activityIndex.Description = ResourceStrings.OperationActivityIndexDescription();
             activityIndex.DefaultString = "1";
             activityIndex.ParentProperty = activityRange;
-            ((PropertyDefinition)activityIndex).ejg = activityRange;
-            ((PropertyDefinition)activityIndex).d(0.0);
+            ((PropertyDefinition)activityIndex).SwitchProperty = activityRange;
+            ((PropertyDefinition)activityIndex).SetSwitchValue(0.0);
             activityIndex.SwitchNumericCondition = SwitchNumericConditions.NotZero;
             EnumProperty requestMove = new EnumProperty("RequestMove", typeof(SeizeRequestVisitType));
             requestMove.DisplayName = ResourceStrings.OperationRequestMoveDisplayName();
@@ -177,16 +179,16 @@ namespace App.Inventory
             destinationNode.Description = ResourceStrings.OperationDestinationNodeDescription();
             destinationNode.DefaultString = string.Empty;
             destinationNode.ParentProperty = requestMove;
-            ((PropertyDefinition)destinationNode).ejg = requestMove;
-            destinationNode.d(1.0);
+            ((PropertyDefinition)destinationNode).SwitchProperty = requestMove;
+            destinationNode.SetSwitchValue(1.0);
             destinationNode.RequiredValue = false;
             ExpressionProperty movePriority = new ExpressionProperty("MovePriority");
             movePriority.DisplayName = ResourceStrings.OperationMovePriorityDisplayName();
             movePriority.Description = ResourceStrings.OperationMovePriorityDescription();
             movePriority.DefaultString = string.Empty;
             movePriority.ParentProperty = requestMove;
-            ((PropertyDefinition)movePriority).ejg = requestMove;
-            ((PropertyDefinition)movePriority).d(0.0);
+            ((PropertyDefinition)movePriority).SwitchProperty = requestMove;
+            ((PropertyDefinition)movePriority).SetSwitchValue(0.0);
             movePriority.SwitchNumericCondition = SwitchNumericConditions.NotZero;
             movePriority.RequiredValue = false;
             EnumProperty recordResourceCost = new EnumProperty("RecordResourceCost", typeof(BooleanType));
@@ -199,8 +201,8 @@ namespace App.Inventory
             perUseCostAccrualMethod.Description = ResourceStrings.OperationPerUseCostAccrualMethodDescription();
             perUseCostAccrualMethod.DefaultString = SeizePerUseCostAccrualMethod.StartWaiting.ToString();
             perUseCostAccrualMethod.ParentProperty = recordResourceCost;
-            ((PropertyDefinition)perUseCostAccrualMethod).ejg = recordResourceCost;
-            ((PropertyDefinition)perUseCostAccrualMethod).d(1.0);
+            ((PropertyDefinition)perUseCostAccrualMethod).SwitchProperty = recordResourceCost;
+            ((PropertyDefinition)perUseCostAccrualMethod).SetSwitchValue(1.0);
             perUseCostAccrualMethod.SwitchNumericCondition = SwitchNumericConditions.False;
             // The order of these Add calls fixes the definition order of the repeating group.
             // Saved data and bound instances may depend on it, so new entries should be appended.

@@ -13,6 +13,8 @@ using Resources2;
 using Storage;
 using Nodes;
 using Visuals;
+using ExecutionContext = Calendars.ExecutionContext;
+using ErrorReporter = Properties.ErrorReporter;
 #endregion
 
 namespace App.Inventory

@@ -15,6 +15,9 @@ using Dorvetec.Containers;
 using Dorvetec.Engine;
 using Dorvetec.Engine.Statistics;
 using Dorvetec.DorvetecEnums;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace App.Inventory
 {
@@ -93,7 +96,7 @@ namespace App.Inventory
             };
             // Display category is shown only when the log-observations switch it depends on reads
             // 1 (true), so it stays hidden unless logging is turned on.
-            displayCategory.SetSwitchNumericValue(1d);
+            displayCategory.SetSwitchValue(1d);
             displayCategory.SwitchNumericCondition = SwitchNumericConditions.Equal;
 
             EnumProperty confidenceLevel = new EnumProperty("ConfidenceLevel", typeof(StatisticConfidenceIntervalType))

@@ -4,6 +4,7 @@ using Definitions;
 using LogExpressions;
 using Properties2;
 using Storage;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace App.Inventory
 {
@@ -16,14 +17,14 @@ namespace App.Inventory
         /// Property values bound from the definition's property group; each is set once in
         /// BindPropertyInstanceReferences.
         /// </summary>
-        private ConnectionArgument stateVariableName;
+        private ModelElements.ConnectionArgument stateVariableName;
 
-        public ConnectionArgument GetStateVariableName()
+        public ModelElements.ConnectionArgument GetStateVariableName()
         {
             return stateVariableName;
         }
 
-        private void SetStateVariableName(ConnectionArgument value)
+        private void SetStateVariableName(ModelElements.ConnectionArgument value)
         {
 
             stateVariableName = value;

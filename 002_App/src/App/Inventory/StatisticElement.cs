@@ -47,11 +47,11 @@ namespace App.Inventory {
         private void SetAnchorTimeExpr(Storage.RealExpression value) {
             anchorTimeExpr = value;
         }
-        private DataTable2.RepeatGroup observationCountSource;
-        public DataTable2.RepeatGroup GetObservationCountSource() {
+        private Tables.RepeatGroup observationCountSource;
+        public Tables.RepeatGroup GetObservationCountSource() {
             return observationCountSource;
         }
-        private void SetObservationCountSource(DataTable2.RepeatGroup value) {
+        private void SetObservationCountSource(Tables.RepeatGroup value) {
             observationCountSource = value;
         }
         private Storage.BoolExpression usePeriodicSnapshotsExpr;

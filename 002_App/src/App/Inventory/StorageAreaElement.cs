@@ -17,12 +17,15 @@ using Xml;
 using ComponentExtensions;
 using DataTable2;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 using Dorvetec.Containers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalteZa;
 using GalteZa.Extensions;
+using ElementDefinition = Hosting.ElementDefinition;
+using ExecutionContext = Calendars.ExecutionContext;
 
 namespace App.Inventory;
 
@@ -69,7 +72,7 @@ internal class StorageAreaElement : ElementDefinition
 		// The area reference is shown only while the location type switch equals 0, and the bin
 		// reference only while it equals 1, so a row edits exactly one of the two references.
 		newAreaName.SwitchNumericCondition = default(DorvetecEnums.SwitchNumericConditions);
-		newAreaName.SetSwitchNumericValue(0.0);
+		newAreaName.SetSwitchValue(0.0);
 		ElementReferenceProperty areaNameProperty = newAreaName;
 		ElementReferenceProperty newBinName = new ElementReferenceProperty("ChildStorageBinName", typeof(StorageBinElement))
 		{
@@ -81,7 +84,7 @@ internal class StorageAreaElement : ElementDefinition
 		};
 		((PropertyDefinition)newBinName).SwitchProperty = (NumericProperty)(object)locationTypeProperty;
 		newBinName.SwitchNumericCondition = default(DorvetecEnums.SwitchNumericConditions);
-		newBinName.SetSwitchNumericValue(1.0);
+		newBinName.SetSwitchValue(1.0);
 		ElementReferenceProperty binNameProperty = newBinName;
 		// Order of addition fixes the order of the row's fields in the property grid.
 		childLocations.Definitions.Add((PropertyDefinition)locationTypeProperty);
@@ -115,7 +118,7 @@ internal class StorageAreaElement : ElementDefinition
 	{
 		// The renames apply only to files saved before format 254; newer files carry the current
 		// names and go straight to the base lookup.
-		if (version.FileVersion() < 254)
+		if (version.GetFileVersion() < 254)
 		{
 			if (StringExtensions.IsSameIgnoreCaseAlt(property_name, "StorageLocationType") || StringExtensions.IsSameIgnoreCaseAlt(property_name, "ChildStorageLocations.StorageLocationType"))
 			{
@@ -345,19 +348,19 @@ internal class StorageAreaElement : ElementDefinition
 }
 internal class StorageAreaInstance : ModelElement
 {
-	private RepeatGroup instanceReference;
+	private Tables.RepeatGroup instanceReference;
 
 	public StorageAreaInstance(StorageAreaElement definition, string name, DorvetecEnums.ElementScope scope)
 		: base(definition, name, scope)
 	{
 	}
 
-	public RepeatGroup GetInstanceReference()
+	public Tables.RepeatGroup GetInstanceReference()
 	{
 		return instanceReference;
 	}
 
-	private void SetInstanceReference(RepeatGroup value)
+	private void SetInstanceReference(Tables.RepeatGroup value)
 	{
 		instanceReference = value;
 	}

@@ -20,6 +20,10 @@ using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
 using Storage;
 using Tables;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
+using ElementDefinition = Hosting.ElementDefinition;
+using ErrorReporter = Properties.ErrorReporter;
 
 namespace App.Inventory
 {
@@ -84,7 +88,7 @@ namespace App.Inventory
 			};
 			// The matrix name is shown only when UseChangeoverMatrix is true (1). The from/to
 			// types and setup time are shown only when it is false (0).
-			changeoverMatrixName.SetSwitchNumericValue(1d);
+			changeoverMatrixName.SetSwitchValue(1d);
 
 			var fromValueType = new EnumProperty("FromValueType", typeof(ChangeoverFromValueType))
 			{
@@ -95,7 +99,7 @@ namespace App.Inventory
 				SwitchProperty = useChangeoverMatrix,
 				SwitchNumericCondition = SwitchNumericConditions.Equal
 			};
-			fromValueType.SetSwitchNumericValue(0d);
+			fromValueType.SetSwitchValue(0d);
 
 			var fromValue = new ExpressionProperty("FromValue")
 			{
@@ -110,7 +114,7 @@ namespace App.Inventory
 			};
 			// FromValueType switch values: 1 shows the single value and 2 shows the range bounds.
 			// Any other value shows neither.
-			fromValue.SetSwitchNumericValue(1d);
+			fromValue.SetSwitchValue(1d);
 
 			var fromRangeStart = new ExpressionProperty("FromRangeStart")
 			{
@@ -122,7 +126,7 @@ namespace App.Inventory
 				SwitchProperty = fromValueType,
 				SwitchNumericCondition = SwitchNumericConditions.Equal
 			};
-			fromRangeStart.SetSwitchNumericValue(2d);
+			fromRangeStart.SetSwitchValue(2d);
 
 			var fromRangeEnd = new ExpressionProperty("FromRangeEnd")
 			{
@@ -134,7 +138,7 @@ namespace App.Inventory
 				SwitchProperty = fromValueType,
 				SwitchNumericCondition = SwitchNumericConditions.Equal
 			};
-			fromRangeEnd.SetSwitchNumericValue(2d);
+			fromRangeEnd.SetSwitchValue(2d);
 
 			var toValueType = new EnumProperty("ToValueType", typeof(ChangeoverToValueType))
 			{
@@ -145,7 +149,7 @@ namespace App.Inventory
 				SwitchProperty = useChangeoverMatrix,
 				SwitchNumericCondition = SwitchNumericConditions.Equal
 			};
-			toValueType.SetSwitchNumericValue(0d);
+			toValueType.SetSwitchValue(0d);
 
 			var toValue = new ExpressionProperty("ToValue")
 			{
@@ -158,7 +162,7 @@ namespace App.Inventory
 				SwitchProperty = toValueType,
 				SwitchNumericCondition = SwitchNumericConditions.Equal
 			};
-			toValue.SetSwitchNumericValue(1d);
+			toValue.SetSwitchValue(1d);
 
 			var toRangeStart = new ExpressionProperty("ToRangeStart")
 			{
@@ -170,7 +174,7 @@ namespace App.Inventory
 				SwitchProperty = toValueType,
 				SwitchNumericCondition = SwitchNumericConditions.Equal
 			};
-			toRangeStart.SetSwitchNumericValue(2d);
+			toRangeStart.SetSwitchValue(2d);
 
 			var toRangeEnd = new ExpressionProperty("ToRangeEnd")
 			{
@@ -182,7 +186,7 @@ namespace App.Inventory
 				SwitchProperty = toValueType,
 				SwitchNumericCondition = SwitchNumericConditions.Equal
 			};
-			toRangeEnd.SetSwitchNumericValue(2d);
+			toRangeEnd.SetSwitchValue(2d);
 
 			var setupTime = new ExpressionProperty("SetupTime")
 			{
@@ -196,7 +200,7 @@ namespace App.Inventory
 			setupTime.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			// SetupTime belongs to the non-matrix form. With a matrix, the times come from the
 			// matrix itself.
-			setupTime.SetSwitchNumericValue(0d);
+			setupTime.SetSwitchValue(0d);
 
 			setupTransitions.Definitions.Add(operationAttribute);
 			setupTransitions.Definitions.Add(useChangeoverMatrix);

@@ -16,7 +16,7 @@ namespace App.Reservations
     /// waits.
     /// </summary>
     [StepCategory("Regular")]
-    class RepairStep : SingletonStepDefinition<RepairStep>
+    class RepairStep : Definitions.SingletonStepDefinition<RepairStep>
     {
         public RepairStep(ServiceContainer services)
             : base("Repair", services, null)
@@ -47,7 +47,7 @@ namespace App.Reservations
     /// <summary>
     /// Runtime instance of the repair step.
     /// </summary>
-    class RepairInstance : SeededDefinitionBase<RepairStep>
+    class RepairInstance : Definitions.SeededDefinitionBase<RepairStep>
     {
         private ElementPropertyInstance failureName;
         private EnumGridProperty tokenWaitAction;
@@ -72,12 +72,12 @@ namespace App.Reservations
         /// The summary is taken from the failure name property.
         /// </summary>
         public override string GetSummary() { return this.FailureName.ejP; }
-        public override void Execute(TokenRunSpace2 context)
+        public override void Execute(Definitions.TokenRunSpace2 context)
         {
             FailureRunSpace failure = ElementResolver.ResolveSpecificElement<FailureRunSpace>(context, this.FailureName, false, false);
             // An unresolved failure sends the token on through the primary exit at once, so it
             // never waits.
-            if (failure == null) { PrimaryExit.A(context, false); return; }
+            if (failure == null) { PrimaryExit.Execute(context, false); return; }
             var action = (RepairTokenWaitAction)this.TokenWaitAction.GetEnumValue(context, context.ParentRunSpace);
             // The failure handles the token from here on; this method calls no exit on this path.
             failure.HandleRepairToken(context, action);

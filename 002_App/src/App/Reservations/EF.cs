@@ -22,7 +22,7 @@ namespace App.Reservations
 	/// the alternate exit "Reserved" carries a copy of the token for each reservation.
 	/// </summary>
 	[StepCategory("Regular")]
-	class ReserveBinsStep : SingletonStepDefinition<ReserveBinsStep>
+	class ReserveBinsStep : Definitions.SingletonStepDefinition<ReserveBinsStep>
 	{
 		public ReserveBinsStep(ServiceContainer services)
 			: base("ReserveBins", services, ("Reserved", "", ""))
@@ -80,9 +80,9 @@ namespace App.Reservations
 				SupportForeignStates = true
 			};
 			// The selection condition is shown only when SubRuleType equals 0.
-			selectionCondition.ejg = subRuleType;
+			selectionCondition.SwitchProperty = subRuleType;
 			selectionCondition.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			selectionCondition.d(0d);
+			selectionCondition.SetSwitchValue(0d);
 			var sortValueExpression = new ExpressionProperty("SortValueExpression")
 			{
 				DisplayName = ResourceStrings.aFM(),
@@ -95,9 +95,9 @@ namespace App.Reservations
 			};
 			// The sort value expression and the sort order below are shown only when SubRuleType
 			// equals 1.
-			sortValueExpression.ejg = subRuleType;
+			sortValueExpression.SwitchProperty = subRuleType;
 			sortValueExpression.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			sortValueExpression.d(1d);
+			sortValueExpression.SetSwitchValue(1d);
 			var sortOrder = new EnumProperty("SortOrder", typeof(SortOrder))
 			{
 				DisplayName = ResourceStrings.aFL(),
@@ -105,9 +105,9 @@ namespace App.Reservations
 				CategoryName = generalGroup.Name,
 				DefaultString = SortOrder.Ascending.ToString()
 			};
-			sortOrder.ejg = subRuleType;
+			sortOrder.SwitchProperty = subRuleType;
 			sortOrder.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			sortOrder.d(1d);
+			sortOrder.SetSwitchValue(1d);
 			var skipSelectionRuleCondition = new ExpressionProperty("SkipSelectionRuleCondition")
 			{
 				DisplayName = ResourceStrings.aFK(),
@@ -204,8 +204,8 @@ namespace App.Reservations
 				RequiredValue = false
 			};
 			// The entity object is shown only when EntityType equals 2.
-			entityObject.ejg = entityType;
-			entityObject.d(2d);
+			entityObject.SwitchProperty = entityType;
+			entityObject.SetSwitchValue(2d);
 			this.GetRootPropertyGroup().Add(selectionRules);
 			this.GetRootPropertyGroup().Add(saveStockReservationReference);
 			this.GetRootPropertyGroup().Add(savePhaseNumber);
@@ -222,7 +222,7 @@ namespace App.Reservations
     /// Runtime instance: resolves the entity, reserves against its stock entries one by one, saves
     /// each reservation and sends a token copy out through the alternate exit.
     /// </summary>
-    class ReserveBinsInstance : SeededDefinitionBase<ReserveBinsStep>
+    class ReserveBinsInstance : Definitions.SeededDefinitionBase<ReserveBinsStep>
     {
         private RepeatGroup selectionRules;
         private ConnectionArgument saveStockReservationReference;
@@ -285,7 +285,7 @@ namespace App.Reservations
             get { return this.entityObject; }
             private set { this.entityObject = value; }
         }
-        public override void Execute(TokenRunSpace2 context)
+        public override void Execute(Definitions.TokenRunSpace2 context)
         {
             TravelingEntity entity = ElementResolver.ResolveElementFromPropertyValue<TravelingEntity>(context, this.EntityType, this.EntityObject, false, false);
             // Without an entity, or one with no element slot, nothing is reserved, but the token
@@ -319,13 +319,13 @@ namespace App.Reservations
             }
             // The original token always leaves by the primary exit, after any copies have gone out
             // through the alternate exit.
-            PrimaryExit.A(context, true);
+            PrimaryExit.Execute(context, true);
         }
         /// <summary>
         /// Stores the reservation in the configured state, then sends a copy of the token out
         /// through the alternate exit when it is connected.
         /// </summary>
-        private void SaveReservation(TokenRunSpace2 context, StockReservation reservation)
+        private void SaveReservation(Definitions.TokenRunSpace2 context, StockReservation reservation)
         {
             var binding = ElementResolver.ResolveStateOfType(context, this.SaveStockReservationReference, ElementResolver.StateValueDataType.StorageStockReservationReference);
             // The reservation is stored only when the state resolves with status 0; otherwise the
@@ -333,7 +333,7 @@ namespace App.Reservations
             if (binding.GetStatus() == 0) { StateAssignmentHelper.AssignStateVariable(context, new ElementHandle<ConnectionArgument>(this.SaveStockReservationReference), binding, reservation); }
             // One new token is created per reservation, carrying the parent, data source, pending
             // transfer and table row references of this context.
-            if (AlternateExit.bn()) { TokenRunSpace2 created = context.GetOwner().A(context, this, context.ParentOverride, context.DataSourceParent, context.GetPendingTransfer(), context.eLS, context.tableRowReferences); AlternateExit.A(created, true); }
+            if (AlternateExit.HasDestination()) { TokenRunSpace2 created = context.GetOwner().A(context, this, context.ParentOverride, context.DataSourceParent, context.GetPendingTransfer(), context.eLS, context.tableRowReferences); AlternateExit.Execute(created, true); }
         }
     }
 }

@@ -12,6 +12,7 @@ namespace App.Reservations
     using Dorvetec.Containers;
     using Dorvetec.Utils;
     using Steps;
+    using ElementRunSpace = LogExpressions.ElementRunSpace;
 
     /// <summary>
     /// Instance logic that starts the next activity of the operation the associated entity is

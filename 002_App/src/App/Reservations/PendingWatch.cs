@@ -9,7 +9,7 @@ namespace App.Reservations
     internal class PendingWatch
     {
         // Unique fields stored for each waiter - reused with pooling
-        private global::Resources2.TokenRunSpace2 token;
+        private global::Definitions.TokenRunSpace2 token;
         private global::Storage.NumericExpression condition;
 
         // Constant for each instance - delegate created once when "item" is created
@@ -28,7 +28,7 @@ namespace App.Reservations
         /// Start must be paired with Release. Otherwise the completed handler stays attached to the
         /// token and keeps this instance reachable.
         /// </summary>
-        internal void Start(global::Resources2.TokenRunSpace2 token, global::Storage.NumericExpression condition)
+        internal void Start(global::Definitions.TokenRunSpace2 token, global::Storage.NumericExpression condition)
         {
             this.SetUnit(token);
             this.condition = condition;
@@ -36,13 +36,13 @@ namespace App.Reservations
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public global::Resources2.TokenRunSpace2 GetUnit()
+        public global::Definitions.TokenRunSpace2 GetUnit()
         {
             return this.token;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        private void SetUnit(global::Resources2.TokenRunSpace2 value)
+        private void SetUnit(global::Definitions.TokenRunSpace2 value)
         {
             this.token = value;
         }

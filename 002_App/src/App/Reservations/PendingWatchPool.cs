@@ -13,7 +13,7 @@ namespace App.Reservations
         {
         }
 
-        public PendingWatch Acquire(global::Resources2.TokenRunSpace2 token, global::Storage.NumericExpression condition)
+        public PendingWatch Acquire(global::Definitions.TokenRunSpace2 token, global::Storage.NumericExpression condition)
         {
             PendingWatch watch;
 

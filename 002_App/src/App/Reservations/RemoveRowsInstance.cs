@@ -15,10 +15,10 @@ namespace App.Reservations
     /// <summary>
     /// Instance of Step that can be used to remove rows from a table
     /// </summary>
-    internal class RemoveRowsInstance : SeededDefinitionBase<RemoveRowsStep>
+    internal class RemoveRowsInstance : Definitions.SeededDefinitionBase<RemoveRowsStep>
     {
         //1) Declare Property Pointers 
-        private ChoiceArgument tableNameProperty; 
+        private Tables.ChoiceArgument tableNameProperty; 
         private EnumGridProperty removalTypeProperty; 
         private EnumGridProperty objectTypeProperty; 
         private ElementPropertyInstance objectOrElementProperty; 
@@ -42,14 +42,14 @@ namespace App.Reservations
         #region Properties
 
         //4) Property accessors 
-        public ChoiceArgument TableNameProperty => tableNameProperty;
+        public Tables.ChoiceArgument TableNameProperty => tableNameProperty;
         public EnumGridProperty RemovalTypeProperty => removalTypeProperty;
         public EnumGridProperty ObjectTypeProperty => objectTypeProperty;
         public ElementPropertyInstance ObjectOrElementProperty => objectOrElementProperty;
         #endregion 
 
         //5) Run Time execution Method for the Step
-        public override void Execute(TokenRunSpace2 c)
+        public override void Execute(Definitions.TokenRunSpace2 c)
         {
             // Get the table to remove rows from 
             ItemReference dataTable = ElementResolver.ResolveTarget((ExecutionContext)c, this.TableNameProperty, (ObjectRunSpace)null);
@@ -58,7 +58,7 @@ namespace App.Reservations
             if (!dataTable.IsTable())
             {
                 // Not a table - return and do nothing
-                PrimaryExit.A(c, false);
+                PrimaryExit.Execute(c, false);
                 return;
             }
 
@@ -118,7 +118,7 @@ namespace App.Reservations
                         // through the primary exit and no row is removed.
                         if (objMy == null)
                         {
-                            PrimaryExit.A(c, false);
+                            PrimaryExit.Execute(c, false);
                             return;
                         }
                     }
@@ -152,7 +152,7 @@ namespace App.Reservations
             }
 
             //// Yield to the next step in the activity logic   
-            PrimaryExit.A(c, false);
+            PrimaryExit.Execute(c, false);
         }
 
     } 

@@ -28,16 +28,16 @@ namespace App.Reservations
             objectType.Description = global::Localization.ResourceStrings.RemoveRowsObjectTypeDescription();
             objectType.CategoryName = global::Localization.ResourceStrings.cP();
             objectType.DefaultString = (((Dorvetec.DorvetecEnums.RemoveRowsObjectType)1).ToString());
-            ((Properties2.PropertyDefinition)objectType).ejg = (ModelElements.NumericProperty)removalType;
-            ((Properties2.PropertyDefinition)objectType).d(1d);
+            ((Properties2.PropertyDefinition)objectType).SwitchProperty = (ModelElements.NumericProperty)removalType;
+            ((Properties2.PropertyDefinition)objectType).SetSwitchValue(1d);
             LogExpressions.ElementReferenceProperty objectOrElement = new LogExpressions.ElementReferenceProperty("ObjectOrElement");
             objectOrElement.DisplayName = global::Localization.ResourceStrings.RemoveRowsObjectOrElementDisplayName();
             objectOrElement.Description = global::Localization.ResourceStrings.RemoveRowsObjectOrElementDescription();
             objectOrElement.CategoryName = global::Localization.ResourceStrings.cP();
             objectOrElement.DefaultString = (string.Empty);
             objectOrElement.RequiredValue = false;
-            ((Properties2.PropertyDefinition)objectOrElement).ejg = (ModelElements.NumericProperty)objectType;
-            objectOrElement.d(3d);
+            ((Properties2.PropertyDefinition)objectOrElement).SwitchProperty = (ModelElements.NumericProperty)objectType;
+            objectOrElement.SetSwitchValue(3d);
             // Properties are added to the root group in the same order in which they depend on one
             // another.
             GetRootPropertyGroup().Add(tableName);

@@ -22,7 +22,7 @@ namespace App.Reservations
     /// Step modeling element that removes an object from a queue 
     /// </summary>
     [Dorvetec.Containers.StepCategory("Regular")]
-    internal class RemoveFromQueueStep : SingletonStepDefinition<RemoveFromQueueStep>
+    internal class RemoveFromQueueStep : Definitions.SingletonStepDefinition<RemoveFromQueueStep>
     {
         //2) Constructor with provided context
         /// <summary>
@@ -76,8 +76,8 @@ namespace App.Reservations
             objectProperty.CategoryName = ResourceStrings.cP();
             objectProperty.DefaultString = string.Empty;
             objectProperty.RequiredValue = false;
-            ((PropertyDefinition)objectProperty).ejg = objectTypeProperty;
-            objectProperty.d(2d);
+            ((PropertyDefinition)objectProperty).SwitchProperty = objectTypeProperty;
+            objectProperty.SetSwitchValue(2d);
 
             // (4) Rank Index 
             ExpressionProperty integerProperty = new ExpressionProperty("RankIndex");
@@ -86,9 +86,9 @@ namespace App.Reservations
             integerProperty.CategoryName = ResourceStrings.cP();
             // The default rank of 1 addresses the first entry in the queue.
             integerProperty.DefaultString = "1";
-            ((PropertyDefinition)integerProperty).ejg = objectTypeProperty;
+            ((PropertyDefinition)integerProperty).SwitchProperty = objectTypeProperty;
             integerProperty.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
-            ((PropertyDefinition)integerProperty).d(3d);
+            ((PropertyDefinition)integerProperty).SetSwitchValue(3d);
             ExpressionProperty rankIndexProperty = integerProperty;
 
             // (6) Token Wait Action 
@@ -131,7 +131,7 @@ namespace App.Reservations
         }
     } // Remove Step 
 
-    internal class RemoveFromQueueInstance : SeededDefinitionBase<RemoveFromQueueStep>
+    internal class RemoveFromQueueInstance : Definitions.SeededDefinitionBase<RemoveFromQueueStep>
     {
         public RemoveFromQueueInstance(string name, ServiceContainer context)
             : base(name, context)
@@ -174,7 +174,7 @@ namespace App.Reservations
 
 
         //4) Run Time execution Method for the Step
-        public override void Execute(TokenRunSpace2 c)
+        public override void Execute(Definitions.TokenRunSpace2 c)
         {
             // This counts removals in this execution. It stays 0 or 1 and is written to
             // SaveNumberRemoved even when it is 0.
@@ -245,8 +245,8 @@ namespace App.Reservations
                         StateAssignmentHelper.AssignStateVariable(c, new ElementHandle<ConnectionArgument>(this.SaveNumberRemovedProperty), stateValueData, (ExpressionValue)(double)removedToken);
 
                     // A second token is created only when an object was actually removed and the
-                    // AlternateExit.bn() check passes.
-                    if (queueItem != null && AlternateExit.bn())
+                    // AlternateExit.HasDestination() check passes.
+                    if (queueItem != null && AlternateExit.HasDestination())
                     {
                         // Schedule a token for the removed object at the removed exit            
                         var WaitForRemoved = (Dorvetec.DorvetecEnums.RemoveTokenWaitAction)this.TokenWaitActionProperty.GetEnumValue((ExecutionContext)c, c.ParentRunSpace);
@@ -264,16 +264,16 @@ namespace App.Reservations
                                     string traceMsg = string.Format(ResourceStrings.RemoveStepSchedulingExecutionOfNewToken(), (object)waitForTokenExitProc.get_HierarchicalName(), (object)queueItem.get_HierarchicalName());
                                     c.traceMethod(c, ScopeKind.Scope0, traceMsg);
                                 }                                
-                                AlternateExit.A(waitForTokenExitProc);
+                                AlternateExit.Execute(waitForTokenExitProc);
                                 break;
                             case Dorvetec.DorvetecEnums.RemoveTokenWaitAction.PassWithFlowTime:  
-                                AlternateExit.A(waitForTokenExitProc, true);
+                                AlternateExit.Execute(waitForTokenExitProc, true);
                                 break;
                             case Dorvetec.DorvetecEnums.RemoveTokenWaitAction.PassWithFlowTimeCancelQueueWait:
                                 // The current token is also registered as waiting on the new token
                                 // before it is sent with flow time.
                                 c.AddWaiter(waitForTokenExitProc, (EventHandler<RunSpaceEventArgs>)null);
-                                AlternateExit.A(waitForTokenExitProc, true);
+                                AlternateExit.Execute(waitForTokenExitProc, true);
                                 break;
                         }
                     }
@@ -287,7 +287,7 @@ namespace App.Reservations
             } // Queue is not null 
 
             //// Yield to the next step in the activity logic            
-            PrimaryExit.A(c, false);
+            PrimaryExit.Execute(c, false);
         } // Execute Method 
 
     } // Step Behavior Class 

@@ -24,7 +24,7 @@ namespace App.Reservations
     /// Step for removing stock from storage bins or through removal reservations  
     /// </summary>
     [Dorvetec.Containers.StepCategory("Regular")]
-    internal class RemoveStockStep : SingletonStepDefinition<RemoveStockStep>
+    internal class RemoveStockStep : Definitions.SingletonStepDefinition<RemoveStockStep>
     {
         //2) Constructor with provided context
         /// <summary>
@@ -83,12 +83,12 @@ namespace App.Reservations
             stringProperty1.CategoryName = categoryGeneral;
             stringProperty1.DefaultString = string.Empty;
             stringProperty1.RequiredValue = false;
-            ((PropertyDefinition)stringProperty1).ejg = enumStockRemovalType;
+            ((PropertyDefinition)stringProperty1).SwitchProperty = enumStockRemovalType;
             stringProperty1.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.Equal;
             // Bin, material, quantity and selection condition all switch on StockRemovalType with
             // the same value as one another. The reservation reference uses a different value, so
             // the two sets of fields are mutually exclusive.
-            stringProperty1.d(0d);
+            stringProperty1.SetSwitchValue(0d);
             // (2) Material  
             ElementReferenceProperty stringProperty2 = new ElementReferenceProperty("MaterialName", typeof(InventoryElement2));
             stringProperty2.DisplayName = ResourceStrings.RemoveStockMaterialNameDisplayName();
@@ -96,9 +96,9 @@ namespace App.Reservations
             stringProperty2.CategoryName = categoryGeneral;
             stringProperty2.DefaultString = string.Empty;
             stringProperty2.RequiredValue = false;
-            ((PropertyDefinition)stringProperty2).ejg = enumStockRemovalType;
+            ((PropertyDefinition)stringProperty2).SwitchProperty = enumStockRemovalType;
             stringProperty2.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.Equal;
-            stringProperty2.d(0d);
+            stringProperty2.SetSwitchValue(0d);
             // (2) Quantity  
             ExpressionProperty integerProperty1 = new ExpressionProperty("Quantity");
             integerProperty1.DisplayName = ResourceStrings.RemoveStockQuantityDisplayName();
@@ -107,9 +107,9 @@ namespace App.Reservations
             // The default quantity is one unit and is evaluated per row as a double, so fractional
             // quantities pass through unchanged.
             integerProperty1.DefaultString = "1.0";
-            ((PropertyDefinition)integerProperty1).ejg = enumStockRemovalType;
+            ((PropertyDefinition)integerProperty1).SwitchProperty = enumStockRemovalType;
             integerProperty1.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.Equal;
-            ((PropertyDefinition)integerProperty1).d(0d);
+            ((PropertyDefinition)integerProperty1).SetSwitchValue(0d);
             // (2) Stock Quantity Selection Condition  
             ExpressionProperty integerProperty2 = new ExpressionProperty("StockQuantSelectionCondition");
             integerProperty2.DisplayName = ResourceStrings.RemoveStockStockQuantSelectionConditionDisplayName();
@@ -120,9 +120,9 @@ namespace App.Reservations
             // The selection condition may refer to foreign states, so it can be evaluated against
             // candidate stock rather than only the running token.
             integerProperty2.SupportForeignStates = true;
-            ((PropertyDefinition)integerProperty2).ejg = enumStockRemovalType;
+            ((PropertyDefinition)integerProperty2).SwitchProperty = enumStockRemovalType;
             integerProperty2.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.Equal;
-            ((PropertyDefinition)integerProperty2).d(0d);
+            ((PropertyDefinition)integerProperty2).SetSwitchValue(0d);
             // (2) Stock reservation reference  
             StockReservationProperty objectProperty = new StockReservationProperty("StockReservationReference");
             objectProperty.DisplayName = ResourceStrings.RemoveStockStockReservationReferenceDisplayName();
@@ -130,9 +130,9 @@ namespace App.Reservations
             objectProperty.CategoryName = categoryGeneral;
             objectProperty.DefaultString = string.Empty;
             objectProperty.RequiredValue = false;
-            objectProperty.ejg = enumStockRemovalType;
+            objectProperty.SwitchProperty = enumStockRemovalType;
             objectProperty.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.Equal;
-            objectProperty.d(1d);
+            objectProperty.SetSwitchValue(1d);
             // (3) Skip Stock Removal Condition  
             ExpressionProperty integerProperty3 = new ExpressionProperty("SkipStockRemovalCondition");
             integerProperty3.DisplayName = ResourceStrings.RemoveStockSkipStockRemovalConditionDisplayName();
@@ -178,7 +178,7 @@ namespace App.Reservations
 
     } // Step 
 
-    internal class RemoveStockInstance : SeededDefinitionBase<RemoveStockStep>
+    internal class RemoveStockInstance : Definitions.SeededDefinitionBase<RemoveStockStep>
     {
         public RemoveStockInstance(string name, ServiceContainer context)
             : base(name, context)
@@ -196,13 +196,13 @@ namespace App.Reservations
         #region Properties
 
         //4) Property accessors 
-        public RepeatGroup StockRemovalsProperty { get; private set; }
+        public Tables.RepeatGroup StockRemovalsProperty { get; private set; }
         public ConnectionArgument SaveStockQuantReferenceProperty { get; private set; }
 
         #endregion
 
         //5) Run Time execution Method for the Step
-        public override void Execute(TokenRunSpace2 c)
+        public override void Execute(Definitions.TokenRunSpace2 c)
         {
             // This is the number of stock removal rows. When it is 0, the loop does nothing and
             // the token exits at once.
@@ -258,7 +258,7 @@ namespace App.Reservations
             }
 
             //// Yield to the next step in the activity logic            
-            PrimaryExit.A(c, true);
+            PrimaryExit.Execute(c, true);
 
         } // Execute 
 
@@ -266,7 +266,7 @@ namespace App.Reservations
         /// This stores args as an element reference in SaveStockQuantReference, when that state
         /// resolves, and then may send a new token out through the "Removed" exit.
         /// </summary>
-        internal void SaveStockQuantity(TokenRunSpace2 token, ExecutionArgs args)
+        internal void SaveStockQuantity(Definitions.TokenRunSpace2 token, ExecutionArgs args)
         {
             VariableBinding binding = ElementResolver.ResolveStateOfType((ExecutionContext)token, this.SaveStockQuantReferenceProperty, ElementResolver.StateValueDataType.ObjectOrElementReference);
             if ((int)binding.GetStatus() == 0)
@@ -274,11 +274,11 @@ namespace App.Reservations
 
             // The new token copies the owner context, pending transfer and table row references of
             // the given token, and is released with flow time.
-            if (AlternateExit.bn())
+            if (AlternateExit.HasDestination())
             {
                 TokenRunSpace2 succeededProcess = token.GetOwner().A(token, (ModelStep)this, token.ParentOverride, token.DataSourceParent, token.GetPendingTransfer(), token.eLS, token.tableRowReferences);
 
-                AlternateExit.A(succeededProcess, true);
+                AlternateExit.Execute(succeededProcess, true);
             }
         }
     } // Step Behavior 

@@ -15,7 +15,7 @@ namespace App.Reservations
     /// Step for removing one or more storage locations from the system 
     /// </summary>
     [Dorvetec.Containers.StepCategory("Regular")]
-    internal class RemoveStorageLocationsStep : SingletonStepDefinition<RemoveStorageLocationsStep>
+    internal class RemoveStorageLocationsStep : Definitions.SingletonStepDefinition<RemoveStorageLocationsStep>
     {
         /// <summary>
         /// Constructor for the Remove Storage Locations Step
@@ -74,11 +74,11 @@ namespace App.Reservations
             stringProperty2.CategoryName = rowBasedCommonCategoryNameGeneral;
             stringProperty2.DefaultString = string.Empty;
             stringProperty2.RequiredValue = false;
-            ((PropertyDefinition)stringProperty2).ejg = enumProperty;
+            ((PropertyDefinition)stringProperty2).SwitchProperty = enumProperty;
             stringProperty2.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.Equal;
             // The child area applies when ChildStorageLocationType matches 0, and the child bin
             // when it matches 1. Only one child field is relevant per row.
-            stringProperty2.d(0d);            
+            stringProperty2.SetSwitchValue(0d);            
             
             // (2) Child storage bin name
             ElementReferenceProperty stringProperty3 = new ElementReferenceProperty("ChildStorageBinName", typeof(StorageBinElement));
@@ -87,9 +87,9 @@ namespace App.Reservations
             stringProperty3.CategoryName = rowBasedCommonCategoryNameGeneral;
             stringProperty3.DefaultString = string.Empty;
             stringProperty3.RequiredValue = false;
-            ((PropertyDefinition)stringProperty3).ejg = enumProperty;
+            ((PropertyDefinition)stringProperty3).SwitchProperty = enumProperty;
             stringProperty3.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.Equal;
-            stringProperty3.d(1d);    
+            stringProperty3.SetSwitchValue(1d);    
 
             // (2) Skip storage location condition
             ExpressionProperty integerProperty = new ExpressionProperty("SkipStorageLocationRemovalCondition");

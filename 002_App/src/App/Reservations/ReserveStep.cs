@@ -117,7 +117,7 @@ namespace App.Reservations {
             // This visibility rule compares against the enum name as a string, not a numeric
             // switch value. Renaming the Material member still compiles but changes the string
             // this property is matched against.
-            materialName.SwitchValueString = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
+            materialName.SwitchValue = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
             inventorySiteType = new EnumProperty("InventorySiteType", typeof(Dorvetec.DorvetecEnums.InventorySiteType)) {
                 DisplayName = ResourceStrings.ReserveInventorySiteTypeDisplayName(),
                 Description = ResourceStrings.ReserveInventorySiteTypeDescription(),
@@ -129,7 +129,7 @@ namespace App.Reservations {
             // The site choice depends on the consumption type as a string, the same way
             // materialName does. Both therefore appear and disappear together when Material is
             // selected.
-            inventorySiteType.SwitchValueString = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
+            inventorySiteType.SwitchValue = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
             inventorySiteObjectName = new ObjectReferenceProperty("InventorySiteObjectName") {
                 DisplayName = ResourceStrings.ReserveInventorySiteObjectNameDisplayName(),
                 Description = ResourceStrings.ReserveInventorySiteObjectNameDescription(),
@@ -275,7 +275,7 @@ namespace App.Reservations {
             rowMaterialName.SwitchProperty = rowMaterialConsumptionType;
             rowMaterialName.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
             // The row copy uses the same string match on Material as the top-level materialName.
-            rowMaterialName.SwitchValueString = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
+            rowMaterialName.SwitchValue = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
             rowInventorySiteType = new EnumProperty("ReservationsInventorySiteType", typeof(Dorvetec.DorvetecEnums.InventorySiteType)) {
                 DisplayName = ResourceStrings.ReserveInventorySiteTypeDisplayName(),
                 Description = ResourceStrings.ReserveInventorySiteTypeDescription(),
@@ -284,7 +284,7 @@ namespace App.Reservations {
             };
             rowInventorySiteType.SwitchProperty = rowMaterialConsumptionType;
             rowInventorySiteType.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
-            rowInventorySiteType.SwitchValueString = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
+            rowInventorySiteType.SwitchValue = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString();
             rowInventorySiteObjectName = new ObjectReferenceProperty("ReservationsInventorySiteObjectName") {
                 DisplayName = ResourceStrings.ReserveInventorySiteObjectNameDisplayName(),
                 Description = ResourceStrings.ReserveInventorySiteObjectNameDescription(),

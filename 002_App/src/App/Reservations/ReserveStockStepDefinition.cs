@@ -16,6 +16,7 @@ using Tables;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
 using System;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace App.Reservations
 {
@@ -96,9 +97,9 @@ namespace App.Reservations
 			// with an Equal comparison. SelectionCondition passes 0 to d, and the two sort fields
 			// pass 1, which keeps the sort fields paired with each other and apart from the
 			// condition. Change the d argument of both sort fields together.
-			selectionConditionSetup.ejg = subRuleType;
+			selectionConditionSetup.SwitchProperty = subRuleType;
 			selectionConditionSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			selectionConditionSetup.d(0);
+			selectionConditionSetup.SetSwitchValue(0);
 			ExpressionProperty selectionCondition = selectionConditionSetup;
 			ExpressionProperty sortValueExpressionSetup = new ExpressionProperty("SortValueExpression")
 			{
@@ -109,9 +110,9 @@ namespace App.Reservations
 				RequiredValue = false,
 				SupportForeignStates = true
 			};
-			sortValueExpressionSetup.ejg = subRuleType;
+			sortValueExpressionSetup.SwitchProperty = subRuleType;
 			sortValueExpressionSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			sortValueExpressionSetup.d(1);
+			sortValueExpressionSetup.SetSwitchValue(1);
 			ExpressionProperty sortValueExpression = sortValueExpressionSetup;
 			EnumProperty sortOrderSetup = new EnumProperty("SortOrder", typeof(SortOrder))
 			{
@@ -120,9 +121,9 @@ namespace App.Reservations
 				CategoryName = primaryGroup.Name,
 				DefaultString = SortOrder.Ascending.ToString()
 			};
-			sortOrderSetup.ejg = subRuleType;
+			sortOrderSetup.SwitchProperty = subRuleType;
 			sortOrderSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			sortOrderSetup.d(1);
+			sortOrderSetup.SetSwitchValue(1);
 			EnumProperty sortOrder = sortOrderSetup;
 			// The skip, requirement and parent-area conditions go in the advanced group, which
 			// starts collapsed. Blank defaults leave these conditions unset.
@@ -232,8 +233,8 @@ namespace App.Reservations
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			entityObjectSetup.ejg = entityType;
-			entityObjectSetup.d(2);
+			entityObjectSetup.SwitchProperty = entityType;
+			entityObjectSetup.SetSwitchValue(2);
 			ElementReferenceProperty entityObject = entityObjectSetup;
 			BV().Add(selectionRules);
 			BV().Add(saveStockReservationReference);
@@ -410,7 +411,7 @@ namespace App.Reservations
 			}
 			// The token always leaves through the primary exit with passed true, whether or not
 			// anything was reserved.
-			PrimaryExit.A(executionContext, passed: true);
+			PrimaryExit.Execute(executionContext, passed: true);
 		}
 
 		/// <summary>
@@ -426,13 +427,13 @@ namespace App.Reservations
 			{
 				StateAssignmentHelper.AssignStateVariable(executionContext, new ElementHandle<ConnectionArgument>(GetSaveStockReservationReference()), binding, itemStockReservation);
 			}
-			if (AlternateExit.bn())
+			if (AlternateExit.HasDestination())
 			{
 				// The copy carries the original's parent override, data source parent, pending
 				// transfer, eLS and table row references. The original token keeps looping in
 				// Execute.
 				TokenRunSpace2 rerunExecutionContext = executionContext.GetOwner().A(executionContext, this, executionContext.ParentOverride, executionContext.DataSourceParent, executionContext.GetPendingTransfer(), executionContext.eLS, executionContext.tableRowReferences);
-				AlternateExit.A(rerunExecutionContext, passed: true);
+				AlternateExit.Execute(rerunExecutionContext, passed: true);
 			}
 		}
 	}

@@ -15,6 +15,7 @@ using Properties2;
 using PropertyGrid;
 using Scheduling;
 using Dorvetec;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 using Storage;
 using Tables;
 using Textures;
@@ -153,7 +154,7 @@ namespace App.Reservations
         {
             // Files older than major version 209 stored some of these properties under other
             // names. Those names are redirected to the current properties.
-            if (context.GetMajorVersion() < 209)
+            if (context.GetFileVersion() < 209)
             {
                 if (StringExtensions.IsSameIgnoreCaseAlt(propName, "SiteObjectName"))
                 {

@@ -8,6 +8,7 @@ namespace App.Reservations
 	using LogExpressions;
 	using Dorvetec.Containers;
 	using Dorvetec.DorvetecEnums;
+	using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 	/// <summary>
 	/// RestartRun step. It defines no properties, so the instance's BindToPropertyInstances only
@@ -71,7 +72,7 @@ namespace App.Reservations
 				executionContext.runtimeWarningHandler(executionContext.ParentRunSpace, new RuntimeWarning("NotLicensedToUseRestartRunStep"), executionContext,
 					ResourceStrings.WarningNotLicensedToUseRestartRunStepHeading(), ResourceStrings.WarningNotLicensedToUseRestartRunStepContent(), null);
 			}
-			PrimaryExit.A(executionContext, passed: false);
+			PrimaryExit.Execute(executionContext, passed: false);
 		}
 	}
 }

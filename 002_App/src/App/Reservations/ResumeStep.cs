@@ -44,9 +44,9 @@ namespace App.Reservations
 				RequiredValue = false
 			};
 			((PropertyDefinition)processNameSetup).A(PropertyValueListFilterType.None);
-			((PropertyDefinition)processNameSetup).ejg = resumeType;
+			((PropertyDefinition)processNameSetup).SwitchProperty = resumeType;
 			processNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			processNameSetup.d(0);
+			processNameSetup.SetSwitchValue(0);
 			processNameSetup.allowProcessInputArguments = false;
 			processNameSetup.allowProcessReturnValues = false;
 			ElementReferenceProperty processName = processNameSetup;
@@ -59,9 +59,9 @@ namespace App.Reservations
 				RequiredValue = false,
 				SupportForeignStates = true
 			};
-			tokenMatchConditionSetup.ejg = resumeType;
+			tokenMatchConditionSetup.SwitchProperty = resumeType;
 			tokenMatchConditionSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			tokenMatchConditionSetup.d(0);
+			tokenMatchConditionSetup.SetSwitchValue(0);
 			ExpressionProperty tokenMatchCondition = tokenMatchConditionSetup;
 			EnumProperty objectTypeSetup = new EnumProperty("ObjectType", typeof(SuspendResumeObjectType))
 			{
@@ -70,9 +70,9 @@ namespace App.Reservations
 				CategoryName = ResourceStrings.cs(),
 				DefaultString = SuspendResumeObjectType.FlowRegulator.ToString()
 			};
-			objectTypeSetup.ejg = resumeType;
+			objectTypeSetup.SwitchProperty = resumeType;
 			objectTypeSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			objectTypeSetup.d(1);
+			objectTypeSetup.SetSwitchValue(1);
 			EnumProperty objectType = objectTypeSetup;
 			ElementReferenceProperty resumeObjectSetup = new ElementReferenceProperty("Object")
 			{
@@ -84,8 +84,8 @@ namespace App.Reservations
 			};
 			// Object is tied to ObjectType, not to ResumeType, so it depends on the chosen object
 			// type. No SwitchNumericCondition is set on it.
-			resumeObjectSetup.ejg = objectType;
-			resumeObjectSetup.d(2);
+			resumeObjectSetup.SwitchProperty = objectType;
+			resumeObjectSetup.SetSwitchValue(2);
 			ElementReferenceProperty resumeObject = resumeObjectSetup;
 			ElementReferenceProperty flowRegulatorNameSetup = new ElementReferenceProperty("FlowRegulatorName", typeof(RegulatorElement2))
 			{
@@ -95,9 +95,9 @@ namespace App.Reservations
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			flowRegulatorNameSetup.ejg = resumeType;
+			flowRegulatorNameSetup.SwitchProperty = resumeType;
 			flowRegulatorNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			flowRegulatorNameSetup.d(2);
+			flowRegulatorNameSetup.SetSwitchValue(2);
 			ElementReferenceProperty flowRegulatorName = flowRegulatorNameSetup;
 			ElementReferenceProperty batchLogicNameSetup = new ElementReferenceProperty("BatchLogicName", typeof(QueueBlockElement))
 			{
@@ -107,9 +107,9 @@ namespace App.Reservations
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			batchLogicNameSetup.ejg = resumeType;
+			batchLogicNameSetup.SwitchProperty = resumeType;
 			batchLogicNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			batchLogicNameSetup.d(3);
+			batchLogicNameSetup.SetSwitchValue(3);
 			ElementReferenceProperty batchLogicName = batchLogicNameSetup;
 			// Each row in ResumeActions mirrors the top-level fields under names prefixed
 			// ResumeActions. Changes to the top-level layout need the same change in the row
@@ -150,9 +150,9 @@ namespace App.Reservations
 				RequiredValue = false
 			};
 			((PropertyDefinition)actionProcessNameSetup).A(PropertyValueListFilterType.None);
-			((PropertyDefinition)actionProcessNameSetup).ejg = actionResumeType;
+			((PropertyDefinition)actionProcessNameSetup).SwitchProperty = actionResumeType;
 			actionProcessNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			actionProcessNameSetup.d(0);
+			actionProcessNameSetup.SetSwitchValue(0);
 			actionProcessNameSetup.allowProcessInputArguments = false;
 			actionProcessNameSetup.allowProcessReturnValues = false;
 			ElementReferenceProperty actionProcessName = actionProcessNameSetup;
@@ -165,9 +165,9 @@ namespace App.Reservations
 				RequiredValue = false,
 				SupportForeignStates = true
 			};
-			actionTokenMatchConditionSetup.ejg = actionResumeType;
+			actionTokenMatchConditionSetup.SwitchProperty = actionResumeType;
 			actionTokenMatchConditionSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			actionTokenMatchConditionSetup.d(0);
+			actionTokenMatchConditionSetup.SetSwitchValue(0);
 			ExpressionProperty actionTokenMatchCondition = actionTokenMatchConditionSetup;
 			EnumProperty actionObjectTypeSetup = new EnumProperty("ResumeActionsObjectType", typeof(SuspendResumeObjectType))
 			{
@@ -176,9 +176,9 @@ namespace App.Reservations
 				CategoryName = ResourceStrings.cs(),
 				DefaultString = SuspendResumeObjectType.FlowRegulator.ToString()
 			};
-			actionObjectTypeSetup.ejg = actionResumeType;
+			actionObjectTypeSetup.SwitchProperty = actionResumeType;
 			actionObjectTypeSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			actionObjectTypeSetup.d(1);
+			actionObjectTypeSetup.SetSwitchValue(1);
 			EnumProperty actionObjectType = actionObjectTypeSetup;
 			ElementReferenceProperty actionObjectSetup = new ElementReferenceProperty("ResumeActionsObject")
 			{
@@ -188,8 +188,8 @@ namespace App.Reservations
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			actionObjectSetup.ejg = actionObjectType;
-			actionObjectSetup.d(2);
+			actionObjectSetup.SwitchProperty = actionObjectType;
+			actionObjectSetup.SetSwitchValue(2);
 			ElementReferenceProperty actionObject = actionObjectSetup;
 			ElementReferenceProperty actionFlowRegulatorNameSetup = new ElementReferenceProperty("ResumeActionsFlowRegulatorName", typeof(RegulatorElement2))
 			{
@@ -199,9 +199,9 @@ namespace App.Reservations
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			actionFlowRegulatorNameSetup.ejg = actionResumeType;
+			actionFlowRegulatorNameSetup.SwitchProperty = actionResumeType;
 			actionFlowRegulatorNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			actionFlowRegulatorNameSetup.d(2);
+			actionFlowRegulatorNameSetup.SetSwitchValue(2);
 			ElementReferenceProperty actionFlowRegulatorName = actionFlowRegulatorNameSetup;
 			ElementReferenceProperty actionBatchLogicNameSetup = new ElementReferenceProperty("BatchLogicName", typeof(QueueBlockElement))
 			{
@@ -211,9 +211,9 @@ namespace App.Reservations
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			actionBatchLogicNameSetup.ejg = actionResumeType;
+			actionBatchLogicNameSetup.SwitchProperty = actionResumeType;
 			actionBatchLogicNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
-			actionBatchLogicNameSetup.d(3);
+			actionBatchLogicNameSetup.SetSwitchValue(3);
 			ElementReferenceProperty actionBatchLogicName = actionBatchLogicNameSetup;
 			// The skip condition exists only on rows, in the collapsed advanced group. The
 			// top-level target has no skip condition.

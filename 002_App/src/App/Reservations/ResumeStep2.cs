@@ -24,6 +24,7 @@ using Storage;
 using Tables;
 using Textures;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace App.Reservations {
 	/// <summary>
@@ -103,7 +104,7 @@ namespace App.Reservations {
 		public override void DoVersionUpgrade(XmlReadContext context) {
 			// Files saved before format 56 stored the object inside the resume type. This splits
 			// the old value into the Movement type plus the matching object type.
-			if (context.L() < 56) {
+			if (context.GetFileVersion() < 56) {
 				try {
 					if (StringExtensions.IsSameIgnoreCase(ResumeTypeProperty().ejL, "AssociatedObjectMovement")) {
 						ResumeTypeProperty().ejP = SuspendResumeType.Movement.ToString();
@@ -247,8 +248,8 @@ namespace App.Reservations {
 				Description = ResourceStrings.aGg(),
 				CategoryName = ResourceStrings.cs()
 			};
-			((PropertyDefinition)transporterNameProperty).ejg = transporterTypeProperty;
-			((PropertyDefinition)transporterNameProperty).d(0.0);
+			((PropertyDefinition)transporterNameProperty).SwitchProperty = transporterTypeProperty;
+			((PropertyDefinition)transporterNameProperty).SetSwitchValue(0.0);
 			// The transporter name may be left blank. A Specific type that does not resolve just
 			// lets the token continue at the start of Execute.
 			transporterNameProperty.DefaultString = string.Empty;
@@ -260,7 +261,7 @@ namespace App.Reservations {
 				DefaultString = string.Empty,
 				ejg = transporterTypeProperty
 			};
-			transporterListNameProperty.d(1.0);
+			transporterListNameProperty.SetSwitchValue(1.0);
 			transporterListNameProperty.RequiredValue = false;
 			EnumProperty reservationMethodProperty = new EnumProperty("ReservationMethod", typeof(ReservationMethod)) {
 				DisplayName = ResourceStrings.aGB(),
@@ -283,8 +284,8 @@ namespace App.Reservations {
 				RequiredValue = true
 			};
 			selectionValueExpressionProperty.e(false);
-			((PropertyDefinition)selectionValueExpressionProperty).ejg = selectionGoalProperty;
-			((PropertyDefinition)selectionValueExpressionProperty).d(0.0);
+			((PropertyDefinition)selectionValueExpressionProperty).SwitchProperty = selectionGoalProperty;
+			((PropertyDefinition)selectionValueExpressionProperty).SetSwitchValue(0.0);
 			selectionValueExpressionProperty.SwitchNumericCondition = SwitchNumericConditions.Maximum;
 			ExpressionProperty selectionConditionProperty = new ExpressionProperty("SelectionCondition") {
 				DisplayName = ResourceStrings.aGC(),
@@ -606,7 +607,7 @@ namespace App.Reservations {
 			return value;
 		}
 		public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext context) {
-			if (context.L() < 114) {
+			if (context.GetFileVersion() < 114) {
 				// Models from before format 114 keep their old default token wait action.
 				TokenWaitActionProperty().ejP = TransferTokenWaitAction.SelectThenWaitOutputQueue.ToString();
 			}
@@ -615,7 +616,7 @@ namespace App.Reservations {
 		public override PropertyInstance GetPropertyForLoad(string loadPropertyName, XmlReadContext context) {
 			// Older files named this property SelectionExpression. It now loads into
 			// SelectionValueExpression.
-			if (context.L() < 233 && StringExtensions.IsSameIgnoreCaseAlt(loadPropertyName, "SelectionExpression")) {
+			if (context.GetFileVersion() < 233 && StringExtensions.IsSameIgnoreCaseAlt(loadPropertyName, "SelectionExpression")) {
 				return (PropertyInstance)SelectionValueExpressionProperty();
 			}
 			return base.GetPropertyForLoad(loadPropertyName, context);

@@ -5,7 +5,7 @@ namespace App.Reservations
 	/// </summary>
     [Dorvetec.Containers.StepCategory("Node")]
 
-    internal class RouteStep : global::Resources2.SingletonStepDefinition<RouteStep>
+    internal class RouteStep : global::Definitions.SingletonStepDefinition<RouteStep>
 	{
         /// <summary>
         /// Constructor for step definition.
@@ -33,11 +33,11 @@ namespace App.Reservations
                 CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
                 DefaultString = string.Empty,
                 RequiredValue = false,
-                SwitchNumericProperty = entityTypeListValueProp,
+                SwitchProperty = entityTypeListValueProp,
             };
             // EntityObject is shown only while EntityType holds switch value 2; with the default
             // UseEntity the reference stays hidden and the step acts on the token's own entity.
-            entityObjectProp.SetSwitchNumericValue(2);
+            entityObjectProp.SetSwitchValue(2);
 			global::LogExpressions.ElementReferenceProperty routingGroupProp = new global::LogExpressions.ElementReferenceProperty("RoutingGroupName", typeof(global::App.Inventory.RoutingGroupElement))
 			{
 				DisplayName = global::Localization.ResourceStrings.RouteRoutingGroupNameDisplayName(),
@@ -63,7 +63,7 @@ namespace App.Reservations
                 DefaultString = "Candidate.Node.AssociatedStationOverload",
                 RequiredValue = false,
                 SupportForeignStates = true,
-                SwitchNumericProperty = selectionGoalProp,
+                SwitchProperty = selectionGoalProp,
                 SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo,
                 AllowableValues = Dorvetec.DorvetecEnums.NodeSelectionGoal.Minimize + "," + Dorvetec.DorvetecEnums.NodeSelectionGoal.BasedOnValue,
             };
@@ -76,7 +76,7 @@ namespace App.Reservations
                 ParentProperty = selectionGoalProp,
                 DefaultString = string.Empty,
                 RequiredValue = false,
-                SwitchNumericProperty = selectionGoalProp,
+                SwitchProperty = selectionGoalProp,
                 SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo,
                 AllowableValues = Dorvetec.DorvetecEnums.NodeSelectionGoal.BasedOnEstimates + "," + Dorvetec.DorvetecEnums.NodeSelectionGoal.SelectQuickest,
             };
@@ -121,11 +121,11 @@ namespace App.Reservations
                 Description = global::Localization.ResourceStrings.RouteRandomNumberStreamDescription(),
                 CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
                 DefaultString = "0",
-                SwitchNumericProperty = selectionGoalProp,
+                SwitchProperty = selectionGoalProp,
             };
             // The random stream is shown only while SelectionGoal holds switch value 4; with other
             // goals it is ignored and its default of 0 applies.
-            randomNumberStreamProp.SetSwitchNumericValue(4);
+            randomNumberStreamProp.SetSwitchValue(4);
             global::ModelElements.RepeatingPropertyDefinition requiredMaterialsListProp = new global::ModelElements.RepeatingPropertyDefinition("RequiredMaterials", this)
             {
                 DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialsDisplayName(),
@@ -158,12 +158,12 @@ namespace App.Reservations
                 Description = global::Localization.ResourceStrings.RouteRequiredMaterialInventorySiteTypeDescription(),
                 CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
                 DefaultString = Dorvetec.DorvetecEnums.InventorySiteType.Repository.ToString(),
-                SwitchNumericProperty = requiredMaterialActionListProp,
+                SwitchProperty = requiredMaterialActionListProp,
                 SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualTo,
             };
             // Site type, quantity and lot ID are hidden when the consumption rule equals switch
             // value 2 (NotEqualTo), so every other rule shows them.
-            inventorySiteTypeListProp.SetSwitchNumericValue(2);
+            inventorySiteTypeListProp.SetSwitchValue(2);
             global::ModelElements.ObjectReferenceProperty inventorySiteProp = new global::ModelElements.ObjectReferenceProperty("RequiredMaterialSiteObjectName")
             {
                 DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialSiteObjectNameDisplayName(),
@@ -171,22 +171,22 @@ namespace App.Reservations
                 CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
                 DefaultString = string.Empty,
                 RequiredValue = false,
-                SwitchNumericProperty = inventorySiteTypeListProp,
+                SwitchProperty = inventorySiteTypeListProp,
                 SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo,
             };
             // The site object reference is shown only when the site type equals switch value 3,
             // one level below the consumption rule check.
-            inventorySiteProp.SetSwitchNumericValue(3);
+            inventorySiteProp.SetSwitchValue(3);
             global::Storage.ExpressionProperty requiredMaterialQuantityProp = new global::Storage.ExpressionProperty("RequiredMaterialQuantity")
             {
                 DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialQuantityDisplayName(),
                 Description = global::Localization.ResourceStrings.RouteRequiredMaterialQuantityDescription(),
                 CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
                 DefaultString = "1.0",
-                SwitchNumericProperty = requiredMaterialActionListProp,
+                SwitchProperty = requiredMaterialActionListProp,
                 SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualTo,
             };
-            requiredMaterialQuantityProp.SetSwitchNumericValue(2);
+            requiredMaterialQuantityProp.SetSwitchValue(2);
             global::Storage.ExpressionProperty requiredMaterialLotProp = new global::Storage.ExpressionProperty("RequiredMaterialLotID")
             {
                 DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialLotIDDisplayName(),
@@ -194,10 +194,10 @@ namespace App.Reservations
                 CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
                 DefaultString = string.Empty,
                 RequiredValue = false,
-                SwitchNumericProperty = requiredMaterialActionListProp,
+                SwitchProperty = requiredMaterialActionListProp,
                 SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualTo,
             };
-            requiredMaterialLotProp.SetSwitchNumericValue(2);
+            requiredMaterialLotProp.SetSwitchValue(2);
             // Children are added to the repeat group in this order, which sets the order of
             // columns in each required-materials row.
             requiredMaterialsListProp.Definitions.Add(requiredMaterialActionListProp);
@@ -236,7 +236,7 @@ namespace App.Reservations
     /// <summary>
 	/// Custom step instance, containing actual definition, property values, and the logic.
 	/// </summary>
-	internal class RouteStepInstance : global::Resources2.SeededDefinitionBase<RouteStep>
+	internal class RouteStepInstance : global::Definitions.SeededDefinitionBase<RouteStep>
 	{
         #region Instance bindings to step definition properties. Used to speed up execution.
 		private global::Storage.EnumGridProperty entityType;
@@ -244,12 +244,12 @@ namespace App.Reservations
 		private global::LogExpressions.ElementPropertyInstance routingGroupName;
 		private global::Storage.EnumGridProperty selectionGoal;
 		private global::Storage.NumericExpression selectionValueExpression;
-		private global::Resources2.ItemSelectionValue sourceNode;
+		private global::Definitions.ItemSelectionValue sourceNode;
 		private global::Storage.EnumGridProperty blockedDestinationRule;
 		private global::Storage.NumericExpression selectionCondition;
-		private global::DataTable2.RepeatGroup routeConstraintLogic;
+		private global::Tables.RepeatGroup routeConstraintLogic;
 		private global::Storage.NumericExpression randomNumberStream;
-		private global::DataTable2.RepeatGroup requiredMaterials;
+		private global::Tables.RepeatGroup requiredMaterials;
         #endregion
 
 		public RouteStepInstance(string name, global::Constraints.ServiceContainer projectRepository)
@@ -269,7 +269,7 @@ namespace App.Reservations
 			this.SetRoutingGroupName(this.propertyGroup.Find(x => x.Name == "RoutingGroupName", global::AllocationModel.FactoryFlag.Flag0) as global::LogExpressions.ElementPropertyInstance);
 			this.SetSelectionGoal(this.propertyGroup.Find(x => x.Name == "SelectionGoal", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.EnumGridProperty);
 			this.SetSelectionValueExpression(this.propertyGroup.Find(x => x.Name == "SelectionValueExpression", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.NumericExpression);
-			this.SetSourceNode(this.propertyGroup.Find(x => x.Name == "SourceNode", global::AllocationModel.FactoryFlag.Flag0) as global::Resources2.ItemSelectionValue);
+			this.SetSourceNode(this.propertyGroup.Find(x => x.Name == "SourceNode", global::AllocationModel.FactoryFlag.Flag0) as global::Definitions.ItemSelectionValue);
 			this.SetBlockedDestinationRule(this.propertyGroup.Find(x => x.Name == "BlockedDestinationRule", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.EnumGridProperty);
 			this.SetSelectionCondition(this.propertyGroup.Find(x => x.Name == "SelectionCondition", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.NumericExpression);
 			this.SetRouteConstraintLogic(this.propertyGroup.Find(x => x.Name == "RouteConstraintLogic", global::AllocationModel.FactoryFlag.Flag0) as global::DataTable2.RepeatGroup);
@@ -373,7 +373,7 @@ namespace App.Reservations
 		/// Gets the SourceNode value.
 		/// </summary>
 		[System.Runtime.CompilerServices.SpecialName]
-		public global::Resources2.ItemSelectionValue SourceNode()
+		public global::Definitions.ItemSelectionValue SourceNode()
 		{
 			return this.sourceNode;
 		}
@@ -382,7 +382,7 @@ namespace App.Reservations
 		/// Sets the SourceNode value.
 		/// </summary>
 		[System.Runtime.CompilerServices.SpecialName]
-		private void SetSourceNode(global::Resources2.ItemSelectionValue value)
+		private void SetSourceNode(global::Definitions.ItemSelectionValue value)
 		{
 			this.sourceNode = value;
 		}
@@ -427,7 +427,7 @@ namespace App.Reservations
 		/// Gets the RouteConstraintLogic value.
 		/// </summary>
 		[System.Runtime.CompilerServices.SpecialName]
-		public global::DataTable2.RepeatGroup RouteConstraintLogic()
+		public global::Tables.RepeatGroup RouteConstraintLogic()
 		{
 			return this.routeConstraintLogic;
 		}
@@ -436,7 +436,7 @@ namespace App.Reservations
 		/// Sets the RouteConstraintLogic value.
 		/// </summary>
 		[System.Runtime.CompilerServices.SpecialName]
-		private void SetRouteConstraintLogic(global::DataTable2.RepeatGroup value)
+		private void SetRouteConstraintLogic(global::Tables.RepeatGroup value)
 		{
 			this.routeConstraintLogic = value;
 		}
@@ -463,7 +463,7 @@ namespace App.Reservations
 		/// Gets the RequiredMaterials value.
 		/// </summary>
 		[System.Runtime.CompilerServices.SpecialName]
-		public global::DataTable2.RepeatGroup RequiredMaterials()
+		public global::Tables.RepeatGroup RequiredMaterials()
 		{
 			return this.requiredMaterials;
 		}
@@ -472,7 +472,7 @@ namespace App.Reservations
 		/// Sets the RequiredMaterials value.
 		/// </summary>
 		[System.Runtime.CompilerServices.SpecialName]
-		private void SetRequiredMaterials(global::DataTable2.RepeatGroup value)
+		private void SetRequiredMaterials(global::Tables.RepeatGroup value)
 		{
 			this.requiredMaterials = value;
 		}
@@ -481,7 +481,7 @@ namespace App.Reservations
 		/// Executes when the step needs to run.
 		/// </summary>
 		/// <param name="executionContext">The process execution context.</param>
-		public override void Execute(global::Resources2.TokenRunSpace2 executionContext)
+		public override void Execute(global::Definitions.TokenRunSpace2 executionContext)
 		{
             // Both lookups are non-throwing. A missing entity or routing group ends the step with
             // the token moving on, and nothing is routed.

@@ -10,6 +10,7 @@ using Properties;
 using Descriptors;
 using PropertyGrid;
 using LogExpressions;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace App.Reservations
 {
@@ -208,7 +209,7 @@ namespace App.Reservations
 		{
 			if (TrySelectDestination())
 			{
-				ExecutionContext.traceInfo.PrimaryExit.Follow(ExecutionContext);
+				ExecutionContext.traceInfo.PrimaryExit.Execute(ExecutionContext);
 				Dispose();
 			}
 		}

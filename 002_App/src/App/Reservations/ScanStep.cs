@@ -5,7 +5,7 @@ namespace App.Reservations
 	/// </summary>
     [Dorvetec.Containers.StepCategory("Common Steps")]
 
-    internal class ScanStep : global::Resources2.SingletonStepDefinition<ScanStep>
+    internal class ScanStep : global::Definitions.SingletonStepDefinition<ScanStep>
 	{
         /// <summary>
         /// Constructor for step definition.
@@ -43,7 +43,7 @@ namespace App.Reservations
     /// <summary>
 	/// Custom step instance, containing actual definition, property values, and the logic.
 	/// </summary>
-	internal class ScanStepInstance : global::Resources2.SeededDefinitionBase<ScanStep>
+	internal class ScanStepInstance : global::Definitions.SeededDefinitionBase<ScanStep>
 	{
         #region Instance bindings to step definition properties. Used to speed up execution.
 		private global::Storage.NumericExpression condition;
@@ -87,7 +87,7 @@ namespace App.Reservations
 		/// Executes when the step needs to run.
 		/// </summary>
 		/// <param name="executionContext">The process execution context.</param>
-		public override void Execute(global::Resources2.TokenRunSpace2 executionContext)
+		public override void Execute(global::Definitions.TokenRunSpace2 executionContext)
 		{
             if (executionContext.get_TraceFlag())
             {

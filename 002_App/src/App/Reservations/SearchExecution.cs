@@ -19,6 +19,7 @@ using Scheduling;
 using Storage;
 using Tables;
 using Textures;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace App.Reservations
 {
@@ -64,7 +65,7 @@ namespace App.Reservations
 		/// Collection type, search type, match-condition presence and the copy-row flag are fixed
 		/// here, but index range and max items are read again on every Execute.
 		/// </summary>
-		internal void Initialize(TokenRunSpace2 token, EnumGridProperty collectionTypeProperty, EnumGridProperty searchTypeProperty, NumericExpression matchConditionProperty, NumericExpression searchExpressionProperty, ConnectionArgument searchExpressionSumStateProperty, NumericExpression startingIndexProperty, NumericExpression endingIndexProperty, NumericExpression maxItemsProperty, ConnectionArgument savedIndexStateProperty, ConnectionArgument savedCountStateProperty, BoolExpression copyRowReferencesProperty, EntityProperty objectInstance, CollectionArgument objectReference, CollectionReference objectList, EnumGridProperty seizingObjectType, ElementPropertyInstance seizingObject, ConnectionArgument queueState, ChoiceArgument tableName, EnumGridProperty restrictRows, EnumGridProperty rowConflictResolution, NodeListPropertyInstance nodeList, TransporterListInstance transporterList, ItemSelectionValue node, ElementPropertyInstance network, EnumGridProperty resourceType, ElementPropertyInstance resource)
+		internal void Initialize(TokenRunSpace2 token, EnumGridProperty collectionTypeProperty, EnumGridProperty searchTypeProperty, NumericExpression matchConditionProperty, NumericExpression searchExpressionProperty, ConnectionArgument searchExpressionSumStateProperty, NumericExpression startingIndexProperty, NumericExpression endingIndexProperty, NumericExpression maxItemsProperty, ConnectionArgument savedIndexStateProperty, ConnectionArgument savedCountStateProperty, BoolExpression copyRowReferencesProperty, EntityProperty objectInstance, CollectionArgument objectReference, PropertyGrid.CollectionReference objectList, EnumGridProperty seizingObjectType, ElementPropertyInstance seizingObject, ConnectionArgument queueState, Tables.ChoiceArgument tableName, EnumGridProperty restrictRows, EnumGridProperty rowConflictResolution, NodeListPropertyInstance nodeList, TransporterListInstance transporterList, ItemSelectionValue node, ElementPropertyInstance network, EnumGridProperty resourceType, ElementPropertyInstance resource)
 		{
 			this.Context = token;
 			this.collectionType = (SearchCollectionType)collectionTypeProperty.GetEnumValue(token, token.ParentRunSpace);
@@ -91,7 +92,7 @@ namespace App.Reservations
 		/// collection type. Returns false when the source cannot be resolved or a list is empty. A
 		/// source that resolves but holds no items still returns true with an itemCount of zero.
 		/// </summary>
-		private bool PrepareCollection(EntityProperty objectInstance, CollectionArgument objectReference, CollectionReference objectList, EnumGridProperty seizingObjectType, ElementPropertyInstance seizingObject, ConnectionArgument queueState, ChoiceArgument tableName, EnumGridProperty restrictRows, EnumGridProperty rowConflictResolution, NodeListPropertyInstance nodeList, TransporterListInstance transporterList, ItemSelectionValue node, ElementPropertyInstance network, EnumGridProperty resourceType, ElementPropertyInstance resource)
+		private bool PrepareCollection(EntityProperty objectInstance, CollectionArgument objectReference, PropertyGrid.CollectionReference objectList, EnumGridProperty seizingObjectType, ElementPropertyInstance seizingObject, ConnectionArgument queueState, Tables.ChoiceArgument tableName, EnumGridProperty restrictRows, EnumGridProperty rowConflictResolution, NodeListPropertyInstance nodeList, TransporterListInstance transporterList, ItemSelectionValue node, ElementPropertyInstance network, EnumGridProperty resourceType, ElementPropertyInstance resource)
 		{
 			SearchCollectionType type = this.collectionType;
 			if (type == SearchCollectionType.ObjectInstance)

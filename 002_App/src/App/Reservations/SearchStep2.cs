@@ -13,6 +13,7 @@ using Storage;
 using System;
 using Tables;
 using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace App.Reservations
 {
@@ -28,9 +29,9 @@ namespace App.Reservations
         private EnumGridProperty collectionType;
         private EntityProperty entityType;
         private CollectionArgument objectInstanceName;
-        private CollectionReference objectListName;
+        private PropertyGrid.CollectionReference objectListName;
         private ConnectionArgument queueStateName;
-        private ChoiceArgument tableName;
+        private Tables.ChoiceArgument tableName;
         private EnumGridProperty searchRelatedRowsOnly;
         private EnumGridProperty ownerType;
         private ElementPropertyInstance ownerObject;
@@ -138,13 +139,13 @@ namespace App.Reservations
         }
 
 
-        public CollectionReference ObjectListName()
+        public PropertyGrid.CollectionReference ObjectListName()
         {
             return this.objectListName;
         }
 
 
-        private void ObjectListName( CollectionReference value )
+        private void ObjectListName( PropertyGrid.CollectionReference value )
         {
             this.objectListName = value;
         }
@@ -162,13 +163,13 @@ namespace App.Reservations
         }
 
 
-        public ChoiceArgument TableName()
+        public Tables.ChoiceArgument TableName()
         {
             return this.tableName;
         }
 
 
-        private void TableName( ChoiceArgument value )
+        private void TableName( Tables.ChoiceArgument value )
         {
             this.tableName = value;
         }
@@ -524,7 +525,7 @@ namespace App.Reservations
             // into ObjectsSeizedByResource, and the owner kind they implied moves into OwnerType.
             // For example, "ObjectsSeizedByParentObject" becomes ObjectsSeizedByResource with
             // owner DiscreteEventController.
-            if( context.L() < 18 )
+            if( context.GetFileVersion() < 18 )
             {
                 // The stored value is read from ejL and the new value is written to ejP. The
                 // comparison ignores case, so "objectsseizedbyassociatedobject" also matches.
@@ -541,7 +542,7 @@ namespace App.Reservations
             }
             // For files saved before version 68, a maximize or minimize search has its starting
             // index cleared to the empty string, so the stored value is not carried over.
-            if( context.L() < 68 )
+            if( context.GetFileVersion() < 68 )
             {
                 if(
                     String.Equals( this.SearchType().ejL, "MaximizeExpression", StringComparison.OrdinalIgnoreCase ) ||
@@ -552,7 +553,7 @@ namespace App.Reservations
             }
             // For files saved before version 169, table-row searches get copying of table row
             // references set to false.
-            if( context.L() < 169 )
+            if( context.GetFileVersion() < 169 )
             {
                 if(
                     String.Equals( this.CollectionType().ejL, "TableRows", StringComparison.OrdinalIgnoreCase ) )
@@ -575,22 +576,22 @@ namespace App.Reservations
             // Maps old property names to their current properties. Each mapping applies only to
             // files older than the version in which the rename happened, so a newer file that uses
             // the same name is not redirected.
-            if( context.L() < 42 && StringExtensions.IsSameIgnoreCaseAlt( propertyName, "Owner" ) )
+            if( context.GetFileVersion() < 42 && StringExtensions.IsSameIgnoreCaseAlt( propertyName, "Owner" ) )
             {
                 // "Owner" from files older than 42 is loaded into OwnerType.
                 return this.OwnerType();
             }
-            if( context.L() < 78 && StringExtensions.IsSameIgnoreCaseAlt( propertyName, "ReturnValue" ) )
+            if( context.GetFileVersion() < 78 && StringExtensions.IsSameIgnoreCaseAlt( propertyName, "ReturnValue" ) )
             {
                 // "ReturnValue" from files older than 78 is loaded into SearchExpression.
                 return this.SearchExpression();
             }
-            if( context.L() < 102 && StringExtensions.IsSameIgnoreCaseAlt( propertyName, "PopulationName" ) )
+            if( context.GetFileVersion() < 102 && StringExtensions.IsSameIgnoreCaseAlt( propertyName, "PopulationName" ) )
             {
                 // "PopulationName" from files older than 102 is loaded into EntityType.
                 return this.EntityType();
             }
-            if( context.L() < 205 && StringExtensions.IsSameIgnoreCaseAlt( propertyName, "CopyTokenTableRowReferences" ) )
+            if( context.GetFileVersion() < 205 && StringExtensions.IsSameIgnoreCaseAlt( propertyName, "CopyTokenTableRowReferences" ) )
             {
                 // "CopyTokenTableRowReferences" from files older than 205 is loaded into
                 // CopyOverTableRowReferences.
@@ -608,18 +609,18 @@ namespace App.Reservations
         {
             // Before version 69 the default collection was TableRows. Setting it here means an old
             // file that stored no value still loads as a table-row search.
-            if( context.L() < 69 )
+            if( context.GetFileVersion() < 69 )
             {
                 this.CollectionType().ejP = Dorvetec.DorvetecEnums.SearchCollectionType.TableRows.ToString();
             }
             // Before version 170 the default search type was SearchForFirstMatchingIndex.
-            if( context.L() < 170 )
+            if( context.GetFileVersion() < 170 )
             {
                 this.SearchType().ejP = Dorvetec.DorvetecEnums.SearchType.SearchForFirstMatchingIndex.ToString();
             }
             // Before version 205 the default conflict resolution was UseFirstMatch. This is the
             // same version that renamed the table-row reference property.
-            if( context.L() < 205 )
+            if( context.GetFileVersion() < 205 )
             {
                 this.SetTableRowConflictResolution().ejP = Dorvetec.DorvetecEnums.SetTableRowConflictResolution.UseFirstMatch.ToString();
             }

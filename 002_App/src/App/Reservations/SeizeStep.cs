@@ -42,8 +42,8 @@ namespace App.Reservations
 				RequiredValue = false
 			};
 			// OwnerObject is tied to OwnerType through ejg, with switch value 2.0.
-			ownerObjectDefinition.ejg = ownerType;
-			ownerObjectDefinition.d(2.0);
+			ownerObjectDefinition.SwitchProperty = ownerType;
+			ownerObjectDefinition.SetSwitchValue(2.0);
 			LogExpressions.ElementReferenceProperty ownerObject = ownerObjectDefinition;
 			ModelElements.RepeatingPropertyDefinition resourceSeizes = new ModelElements.RepeatingPropertyDefinition("ResourceSeizes", this)
 			{
@@ -87,8 +87,8 @@ namespace App.Reservations
 			// ResourceName is tied to ResourceType with switch value 0.0, and ResourceListName
 			// (below) with 1.0. Reordering ObjectSeizeType would change which one is tied to which
 			// value.
-			resourceNameDefinition.ejg = resourceType;
-			resourceNameDefinition.d(0.0);
+			resourceNameDefinition.SwitchProperty = resourceType;
+			resourceNameDefinition.SetSwitchValue(0.0);
 			resourceNameDefinition.RequiredValue = false;
 			// Limits the object picker to resources.
 			resourceNameDefinition.FilterToResources = true;
@@ -100,8 +100,8 @@ namespace App.Reservations
 				CategoryName = basicGroup.Name,
 				DefaultString = string.Empty
 			};
-			resourceListNameDefinition.ejg = resourceType;
-			resourceListNameDefinition.d(1.0);
+			resourceListNameDefinition.SwitchProperty = resourceType;
+			resourceListNameDefinition.SetSwitchValue(1.0);
 			resourceListNameDefinition.RequiredValue = false;
 			Definitions.ListProperty resourceListName = resourceListNameDefinition;
 			Storage.EnumProperty quantityTypeDefinition = new Storage.EnumProperty("QuantityType", typeof(Dorvetec.DorvetecEnums.SeizeQuantityType))
@@ -143,9 +143,9 @@ namespace App.Reservations
 			selectionGoalDefinition.DefaultString = goal.ToString();
 			// SelectionGoal uses NotEqual with 2.0, the opposite condition from OwnerObject's 2.0
 			// tie to OwnerType.
-			selectionGoalDefinition.ejg = resourceType;
+			selectionGoalDefinition.SwitchProperty = resourceType;
 			selectionGoalDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqual;
-			selectionGoalDefinition.d(2.0);
+			selectionGoalDefinition.SetSwitchValue(2.0);
 			Storage.EnumProperty selectionGoal = selectionGoalDefinition;
 			// The default ranks candidates by remaining capacity.
 			Storage.ExpressionProperty selectionValueExpressionDefinition = new Storage.ExpressionProperty("SelectionValueExpression")
@@ -160,7 +160,7 @@ namespace App.Reservations
 			// e(false) is applied to the optional selection expressions: SelectionValueExpression
 			// here, and SelectionCondition and ResourceEfficiency below.
 			selectionValueExpressionDefinition.e(false);
-			selectionValueExpressionDefinition.ejg = selectionGoal;
+			selectionValueExpressionDefinition.SwitchProperty = selectionGoal;
 			selectionValueExpressionDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
 			// goal is reused as a scratch variable to build the names of the switch values.
 			goal = Dorvetec.DorvetecEnums.SeizeSelectionGoal.LargestValue;
@@ -170,7 +170,7 @@ namespace App.Reservations
 			goal = Dorvetec.DorvetecEnums.SeizeSelectionGoal.SmallestValue;
 			// ejH gets "LargestValue,SmallestValue": a comma list of the SelectionGoal names that
 			// go with SelectionValueExpression. The separator must stay a comma, with no spaces.
-			selectionValueTarget.ejH = largestValue + separator + goal.ToString();
+			selectionValueTarget.SwitchValue = largestValue + separator + goal.ToString();
 			Storage.ExpressionProperty selectionValueExpression = selectionValueExpressionDefinition;
 			Storage.ExpressionProperty selectionConditionDefinition = new Storage.ExpressionProperty("SelectionCondition")
 			{
@@ -212,8 +212,8 @@ namespace App.Reservations
 			};
 			// DestinationNode uses switch value 1.0. MovePriority uses NotEqual 0.0, so it applies
 			// to every move type except the one at 0.
-			destinationNodeDefinition.ejg = requestMove;
-			destinationNodeDefinition.d(1.0);
+			destinationNodeDefinition.SwitchProperty = requestMove;
+			destinationNodeDefinition.SetSwitchValue(1.0);
 			destinationNodeDefinition.RequiredValue = false;
 			Definitions.NodePropertyDefinition destinationNode = destinationNodeDefinition;
 			Storage.ExpressionProperty movePriorityDefinition = new Storage.ExpressionProperty("MovePriority")
@@ -223,9 +223,9 @@ namespace App.Reservations
 				DefaultString = string.Empty,
 				ParentProperty = requestMove
 			};
-			movePriorityDefinition.ejg = requestMove;
+			movePriorityDefinition.SwitchProperty = requestMove;
 			movePriorityDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqual;
-			movePriorityDefinition.d(0.0);
+			movePriorityDefinition.SetSwitchValue(0.0);
 			movePriorityDefinition.RequiredValue = false;
 			Storage.ExpressionProperty movePriority = movePriorityDefinition;
 			Storage.EnumProperty recordResourceCost = new Storage.EnumProperty("RecordResourceCost", typeof(Dorvetec.DorvetecEnums.BooleanType))
@@ -243,9 +243,9 @@ namespace App.Reservations
 				ParentProperty = recordResourceCost
 			};
 			// Tied to RecordResourceCost with Equal 1.0.
-			perUseCostAccrualMethodDefinition.ejg = recordResourceCost;
+			perUseCostAccrualMethodDefinition.SwitchProperty = recordResourceCost;
 			perUseCostAccrualMethodDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
-			perUseCostAccrualMethodDefinition.d(1.0);
+			perUseCostAccrualMethodDefinition.SetSwitchValue(1.0);
 			Storage.EnumProperty perUseCostAccrualMethod = perUseCostAccrualMethodDefinition;
 			Storage.ExpressionProperty randomNumberStreamDefinition = new Storage.ExpressionProperty("RandomNumberStream")
 			{
@@ -256,9 +256,9 @@ namespace App.Reservations
 			};
 			// RandomNumberStream is tied to SelectionGoal at 5.0 rather than to a cost or move
 			// setting. It defaults to stream "0".
-			randomNumberStreamDefinition.ejg = selectionGoal;
+			randomNumberStreamDefinition.SwitchProperty = selectionGoal;
 			randomNumberStreamDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
-			randomNumberStreamDefinition.d(5.0);
+			randomNumberStreamDefinition.SetSwitchValue(5.0);
 			Storage.ExpressionProperty randomNumberStream = randomNumberStreamDefinition;
 			// Processes named here take no input arguments and return no values.
 			LogExpressions.ElementReferenceProperty onSeizedProcess = new LogExpressions.ElementReferenceProperty("OnSeizedProcess", typeof(Definitions.ProcessElement))
@@ -333,9 +333,9 @@ namespace App.Reservations
 			};
 			// SeizedResourcesFilterToken uses switch value 1.0 and SeizedResourcesFilterTask uses
 			// 2.0, both on SeizedResourcesFilterType. The default None shows neither.
-			filterTokenDefinition.ejg = seizedResourcesFilterType;
+			filterTokenDefinition.SwitchProperty = seizedResourcesFilterType;
 			filterTokenDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
-			filterTokenDefinition.d(1.0);
+			filterTokenDefinition.SetSwitchValue(1.0);
 			Storage.ExpressionProperty seizedResourcesFilterToken = filterTokenDefinition;
 			Storage.ExpressionProperty filterTaskDefinition = new Storage.ExpressionProperty("SeizedResourcesFilterTask")
 			{
@@ -345,9 +345,9 @@ namespace App.Reservations
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			filterTaskDefinition.ejg = seizedResourcesFilterType;
+			filterTaskDefinition.SwitchProperty = seizedResourcesFilterType;
 			filterTaskDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
-			filterTaskDefinition.d(2.0);
+			filterTaskDefinition.SetSwitchValue(2.0);
 			Storage.ExpressionProperty seizedResourcesFilterTask = filterTaskDefinition;
 			Storage.BooleanPropertyDefinition useStrictListReferencing = new Storage.BooleanPropertyDefinition("UseStrictListReferencing")
 			{

@@ -16,7 +16,6 @@ using Routing;
 using Dorvetec;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
-using Dorvetec.UserControls;
 using GalteZa;
 using GalteZa.Extensions;
 using Storage;
@@ -29,17 +28,17 @@ namespace App.Reservations
 	/// <summary>
 	/// Seizes resources.
 	/// </summary>
-	class SeizeStep2 : SeededDefinitionBase<SeizeStep>
+	class SeizeStep2 : Definitions.SeededDefinitionBase<SeizeStep>
 	{
 		EnumGridProperty ownerType;
-		ElementPropertyInstance ownerObject;
-		RepeatGroup resourceSeizes;
+		LogExpressions.ElementPropertyInstance ownerObject;
+		Tables.RepeatGroup resourceSeizes;
 		BoolExpression mustSimultaneouslySeize;
 		EnumGridProperty seizedResourcesFilterType;
 		NumericExpression seizedResourcesFilterToken;
 		NumericExpression seizedResourcesFilterTask;
 		BoolExpression useStrictListReferencing;
-		RepeatGroup seizeConstraintLogic;
+		Tables.RepeatGroup seizeConstraintLogic;
 		BoolExpression immediatelyTrySeize;
 		EnumGridProperty seizeOperationResources;
 
@@ -71,11 +70,11 @@ namespace App.Reservations
 		public EnumGridProperty GetOwnerType() => ownerType;
 		void SetOwnerType( EnumGridProperty value ) => ownerType = value;
 
-		public ElementPropertyInstance GetOwnerObject() => ownerObject;
-		void SetOwnerObject( ElementPropertyInstance value ) => ownerObject = value;
+		public LogExpressions.ElementPropertyInstance GetOwnerObject() => ownerObject;
+		void SetOwnerObject( LogExpressions.ElementPropertyInstance value ) => ownerObject = value;
 
-		public RepeatGroup GetResourceSeizes() => resourceSeizes;
-		void SetResourceSeizes( RepeatGroup value ) => resourceSeizes = value;
+		public Tables.RepeatGroup GetResourceSeizes() => resourceSeizes;
+		void SetResourceSeizes( Tables.RepeatGroup value ) => resourceSeizes = value;
 
 		public BoolExpression GetMustSimultaneouslySeize() => mustSimultaneouslySeize;
 		void SetMustSimultaneouslySeize( BoolExpression value ) => mustSimultaneouslySeize = value;
@@ -92,8 +91,8 @@ namespace App.Reservations
 		public BoolExpression GetUseStrictListReferencing() => useStrictListReferencing;
 		void SetUseStrictListReferencing( BoolExpression value ) => useStrictListReferencing = value;
 
-		public RepeatGroup GetSeizeConstraintLogic() => seizeConstraintLogic;
-		void SetSeizeConstraintLogic( RepeatGroup value ) => seizeConstraintLogic = value;
+		public Tables.RepeatGroup GetSeizeConstraintLogic() => seizeConstraintLogic;
+		void SetSeizeConstraintLogic( Tables.RepeatGroup value ) => seizeConstraintLogic = value;
 
 		public BoolExpression GetImmediatelyTrySeize() => immediatelyTrySeize;
 		void SetImmediatelyTrySeize( BoolExpression value ) => immediatelyTrySeize = value;
@@ -106,14 +105,14 @@ namespace App.Reservations
 		/// adds seizes from the entity's active operation activity, and then hands the request to
 		/// ProcessRequest.
 		/// </summary>
-		public override void Execute( TokenRunSpace2 context )
+		public override void Execute( Definitions.TokenRunSpace2 context )
 		{
 			ObjectRunSpace requestParentObject = ElementResolver.ResolveElementFromPropertyValue<ObjectRunSpace>( (ExecutionContext)context, GetOwnerType(), (PropertyInstance)GetOwnerObject(), false, false );
 			// With no owner object there is nothing to seize for, so the token leaves by the
 			// primary exit straight away.
 			if( requestParentObject == null )
 			{
-				PrimaryExit.A( context, false );
+				PrimaryExit.Execute( context, false );
 				return;
 			}
 
@@ -351,7 +350,7 @@ namespace App.Reservations
 			// The request moves on to the primary exit only when ProcessRequest reports that the
 			// token does not have to wait.
 			if( ProcessRequest( requestParentObject, requestObject, GetMustSimultaneouslySeize().A( context, context.ParentRunSpace ), GetImmediatelyTrySeize().A( context, context.ParentRunSpace ) ) )
-				PrimaryExit.A( context, false );
+				PrimaryExit.Execute( context, false );
 		}
 
 		/// <summary>
@@ -399,7 +398,7 @@ namespace App.Reservations
 		/// resolve, or a negative goal number. Expressions kept as handles are still evaluated per
 		/// token.
 		/// </summary>
-		public override DefinitionExecutor CreateStepRunSpace( StepSequence context )
+		public override DefinitionExecutor CreateStepRunSpace( Definitions.StepSequence context )
 		{
 			// A true result from bB() also disables the fast path.
 			if( propertyGroup.bB() )
@@ -570,7 +569,7 @@ namespace App.Reservations
 			private readonly bool immediatelyTrySeize;
 			private readonly ObjectSeizeType objectSeizeType;
 			private readonly ObjectRunSpace staticResourceObject;
-			private readonly ElementHandle<CollectionReference> staticResourceListName;
+			private readonly ElementHandle<PropertyGrid.CollectionReference> staticResourceListName;
 			private readonly QuantityType staticQuantityType;
 			private readonly ElementHandle<NumericExpression> staticNumberOfResources;
 			private readonly ElementHandle<NumericExpression> staticUnitsPerResource;
@@ -584,8 +583,8 @@ namespace App.Reservations
 			private readonly bool accrueUsageCosts;
 			private readonly SeizePerUseCostAccrualMethod staticSeizePerUseCostAccrualMethod;
 			private readonly int staticGoalNumber;
-			private readonly StepSequence staticSeizedProcess;
-			private readonly StepSequence staticSecondaryProcess;
+			private readonly Definitions.StepSequence staticSeizedProcess;
+			private readonly Definitions.StepSequence staticSecondaryProcess;
 			private readonly ElementHandle<NumericExpression> staticSkipSeizeCondition;
 
 			public SeizeStepRunSpace(
@@ -595,7 +594,7 @@ namespace App.Reservations
 				bool immediatelyTrySeize,
 				ObjectSeizeType objectSeizeType,
 				ObjectRunSpace staticResourceObject,
-				ElementHandle<CollectionReference> resourceListNamePropertyInstance,
+				ElementHandle<PropertyGrid.CollectionReference> resourceListNamePropertyInstance,
 				QuantityType staticQuantityType,
 				ElementHandle<NumericExpression> numberOfResourcesPropertyInstance,
 				ElementHandle<NumericExpression> unitsPerResourcePropertyInstance,
@@ -609,8 +608,8 @@ namespace App.Reservations
 				bool accrueUsageCosts,
 				SeizePerUseCostAccrualMethod staticSeizePerUseCostAccrualMethod,
 				int staticGoalNumber,
-				StepSequence staticSeizedProcess,
-				StepSequence staticSecondaryProcess,
+				Definitions.StepSequence staticSeizedProcess,
+				Definitions.StepSequence staticSecondaryProcess,
 				ElementHandle<NumericExpression> skipSeizeConditionPropertyInstance )
 				: base( step )
 			{
@@ -638,14 +637,14 @@ namespace App.Reservations
 				staticSkipSeizeCondition = skipSeizeConditionPropertyInstance;
 			}
 
-			public override void Execute( TokenRunSpace2 context )
+			public override void Execute( Definitions.TokenRunSpace2 context )
 			{
 				SeizeStep2 step = Definition as SeizeStep2;
 
 				ObjectRunSpace requestParentObject = ElementResolver.ResolveElementFromPropertyValue<ObjectRunSpace>( (ExecutionContext)context, step.GetOwnerType(), (PropertyInstance)step.GetOwnerObject(), false, false );
 				if( requestParentObject == null )
 				{
-					step.PrimaryExit.A( context, false );
+					step.PrimaryExit.Execute( context, false );
 					return;
 				}
 
@@ -681,7 +680,7 @@ namespace App.Reservations
 					false );
 
 				if( step.ProcessRequest( requestParentObject, requestObject, mustSimultaneouslySeize, immediatelyTrySeize ) )
-					step.PrimaryExit.A( context, false );
+					step.PrimaryExit.Execute( context, false );
 			}
 		}
 
@@ -690,7 +689,7 @@ namespace App.Reservations
 		/// "FALSE". If the evaluation throws a runtime exception, routing is left to the base
 		/// class.
 		/// </summary>
-		protected internal override ModelStep.StaticExitRouting GetStaticExitRoutingFor( ObjectRunSpace context )
+		protected internal override Tables.ModelStep.StaticExitRouting GetStaticExitRoutingFor( ObjectRunSpace context )
 		{
 			try
 			{
@@ -711,7 +710,7 @@ namespace App.Reservations
 		/// </summary>
 		public override PropertyInstance GetPropertyForLoad( string propertyName, XmlReadContext propertyValue )
 		{
-			if( propertyValue.L() < 17 )
+			if( propertyValue.GetFileVersion() < 17 )
 			{
 				if( ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "RequestVisit" ) )
 				{
@@ -726,28 +725,28 @@ namespace App.Reservations
 					return GetResourceSeizes().DRl[row][12];
 				}
 			}
-			if( propertyValue.L() < 20 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "NodeName" ) )
+			if( propertyValue.GetFileVersion() < 20 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "NodeName" ) )
 			{
 				int row = GetResourceSeizes().DRl.Count - 1;
 				return GetResourceSeizes().DRl[row][11];
 			}
 			// Older files store the owner type under the name "Owner", and older files store
 			// ResourceSeizes under "Seizes".
-			if( propertyValue.L() < 42 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "Owner" ) )
+			if( propertyValue.GetFileVersion() < 42 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "Owner" ) )
 				return GetOwnerType();
-			if( propertyValue.L() < 46 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "Seizes" ) )
+			if( propertyValue.GetFileVersion() < 46 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "Seizes" ) )
 				return GetResourceSeizes();
-			if( propertyValue.L() < 138 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "AccrueUsageCosts" ) )
+			if( propertyValue.GetFileVersion() < 138 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "AccrueUsageCosts" ) )
 			{
 				int row = GetResourceSeizes().DRl.Count - 1;
 				return GetResourceSeizes().DRl[row][13];
 			}
-			if( propertyValue.L() < 210 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "SelectionExpression" ) )
+			if( propertyValue.GetFileVersion() < 210 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "SelectionExpression" ) )
 			{
 				int row = GetResourceSeizes().DRl.Count - 1;
 				return GetResourceSeizes().DRl[row][7];
 			}
-			if( propertyValue.L() < 215 )
+			if( propertyValue.GetFileVersion() < 215 )
 			{
 				if( ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "ObjectType" ) )
 				{

@@ -5,9 +5,7 @@ using Localization;
 using Resources2;
 using Dorvetec;
 using Dorvetec.Containers;
-using Dorvetec.Runs;
 using Dorvetec.DorvetecEnums;
-using Dorvetec.UserControls;
 using GalteZa;
 using GalteZa.Extensions;
 using Storage;
@@ -19,7 +17,7 @@ namespace App.Reservations
 	/// Defines step that selects a dropoff location for a trip.
 	/// </summary>
 	[StepCategory( "Transporter" )]
-	class SelectDropoffStep : SingletonStepDefinition<SelectDropoffStep>
+	class SelectDropoffStep : Definitions.SingletonStepDefinition<SelectDropoffStep>
 	{
 		public SelectDropoffStep( ServiceContainer steps )
 			: base( "SelectDropoff", steps, ("Failed", ResourceStrings.SelectDropoffFailedExitDescription(), ResourceStrings.SelectDropoffFailedExitDisplayName()) )
@@ -46,8 +44,8 @@ namespace App.Reservations
 			transporterObjectDef.CategoryName = ResourceStrings.cP();
 			// TransporterObject is linked to TransporterTypeDef, and it is not required, with an
 			// empty default.
-			transporterObjectDef.ejg = transporterTypeDef;
-			transporterObjectDef.d( 2d );
+			transporterObjectDef.SwitchProperty = transporterTypeDef;
+			transporterObjectDef.SetSwitchValue( 2d );
 
 			EnumProperty selectionGoal = new EnumProperty( "SelectionGoal", typeof( TripSelectionGoal ) );
 			selectionGoal.Description = ResourceStrings.SelectDropoffSelectionGoalDescription();

@@ -17,7 +17,7 @@ namespace App.Reservations
     /// <summary>
     /// Selects, among the riders carried by a transporter, the one whose destination node the transporter heads for next.
     /// </summary>
-    internal class SelectTransporterInstance : SeededDefinitionBase<SelectDropoffStep>
+    internal class SelectTransporterInstance : Definitions.SeededDefinitionBase<SelectDropoffStep>
     {
         #region Properties
 
@@ -58,7 +58,7 @@ namespace App.Reservations
 
         public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext context)
         {
-            if (context.L() < 72)
+            if (context.GetFileVersion() < 72)
             {
                 GetTransporterType().ejP = ResourceType.Location.ToString();
             }
@@ -69,7 +69,7 @@ namespace App.Reservations
         /// Executes the step
         /// </summary>
         /// <param name="token">The token that executes the step.</param>
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             // Resolves the transporter from the type and object properties; when nothing resolves,
             // the step leaves by the primary exit without choosing a rider and without touching
@@ -77,7 +77,7 @@ namespace App.Reservations
             TransporterRunSpace transporter = ElementResolver.ResolveElementFromPropertyValue<TransporterRunSpace>(token, GetTransporterType(), GetTransporterObject(), false, false);
             if (transporter == null)
             {
-                PrimaryExit.A(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
 
@@ -174,7 +174,7 @@ namespace App.Reservations
 
                 // The alternate exit is taken when the queue is empty or every rider was skipped
                 // as ineligible.
-                AlternateExit.A(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
 
@@ -188,14 +188,14 @@ namespace App.Reservations
             // The chosen rider's destination may be null, in which case the transporter's
             // destination is set to null (traced as "Nothing").
             transporter.DestinationNode = bestRider.DestinationNode;
-            PrimaryExit.A(token, false);
+            PrimaryExit.Execute(token, false);
         }
 
         /// <summary>
         /// A rider is skipped when it is reversed, or when it has a destination node that the
         /// transporter's check rejects; a rider with no destination passes.
         /// </summary>
-        private bool IsEligibleRider(TransporterRunSpace transporter, TravelingEntity rider, TokenRunSpace2 token)
+        private bool IsEligibleRider(TransporterRunSpace transporter, TravelingEntity rider, Definitions.TokenRunSpace2 token)
         {
             if (rider.IsReversed())
             {

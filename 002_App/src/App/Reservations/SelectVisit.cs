@@ -21,7 +21,7 @@ namespace App.Reservations
     /// Defines the "Select Visit" step and its properties.
     /// </summary>
     [StepCategory("Entity")]
-    internal class SelectVisitStep : SingletonStepDefinition<SelectVisitStep>
+    internal class SelectVisitStep : Definitions.SingletonStepDefinition<SelectVisitStep>
     {
         /// <summary>
         /// Builds the step with an extra "Failed" exit beside the primary exit, which is renamed
@@ -47,8 +47,8 @@ namespace App.Reservations
             entityObject.DefaultString = string.Empty;
             entityObject.RequiredValue = false;
             entityObject.CategoryName = ResourceStrings.cP();
-            ((PropertyDefinition)entityObject).ejg = entityType;
-            entityObject.d(2d);
+            ((PropertyDefinition)entityObject).SwitchProperty = entityType;
+            entityObject.SetSwitchValue(2d);
 
             EnumProperty selectionGoal = new EnumProperty("SelectionGoal", typeof(TripSelectionGoal));
             selectionGoal.Description = ResourceStrings.SelectVisitSelectionGoalDescription();
@@ -76,7 +76,7 @@ namespace App.Reservations
     /// <summary>
     /// Selects a visit request for an entity using a visit selection goal.
     /// </summary>
-    internal class SelectVisitInstance : SeededDefinitionBase<SelectVisitStep>
+    internal class SelectVisitInstance : Definitions.SeededDefinitionBase<SelectVisitStep>
     {
         #region Properties
 
@@ -119,7 +119,7 @@ namespace App.Reservations
         {
             // Files older than schema 73 get the old default for the entity type before the base
             // loader reads stored values, so stored values still take precedence.
-            if (context.L() < 73)
+            if (context.GetFileVersion() < 73)
             {
                 GetEntityType().ejP = ResourceType.Location.ToString();
             }
@@ -130,14 +130,14 @@ namespace App.Reservations
         /// Executes the step
         /// </summary>
         /// <param name="token">The token that executes the step.</param>
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             // An unresolved entity sends the token out the primary "OK" exit, not "Failed";
             // nothing is selected or assigned.
             TravelingEntity entity = ElementResolver.ResolveElementFromPropertyValue<TravelingEntity>(token, GetEntityType(), GetEntityObject(), false, false);
             if (entity == null)
             {
-                PrimaryExit.A(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
 
@@ -227,7 +227,7 @@ namespace App.Reservations
                 }
 
                 // Taken when the request queue is empty or no request is eligible.
-                AlternateExit.A(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
 
@@ -240,7 +240,7 @@ namespace App.Reservations
 
             // Only the destination node is set; the chosen request is left in the queue.
             entity.DestinationNode = bestRequest.VisitExpression;
-            PrimaryExit.A(token, false);
+            PrimaryExit.Execute(token, false);
         }
 
         #endregion

@@ -22,7 +22,7 @@ namespace App.Reservations
     /// Defines the "Set Network" step and its properties.
     /// </summary>
     [StepCategory("Entity")]
-    internal class SetNetworkStep : SingletonStepDefinition<SetNetworkStep>
+    internal class SetNetworkStep : Definitions.SingletonStepDefinition<SetNetworkStep>
     {
         /// <summary>
         /// No extra exit is declared; the step always leaves by the primary exit.
@@ -44,8 +44,8 @@ namespace App.Reservations
             entityObject.DefaultString = string.Empty;
             entityObject.RequiredValue = false;
             entityObject.CategoryName = ResourceStrings.cP();
-            ((PropertyDefinition)entityObject).ejg = entityType;
-            entityObject.d(2d);
+            ((PropertyDefinition)entityObject).SwitchProperty = entityType;
+            entityObject.SetSwitchValue(2d);
 
             ElementReferenceProperty newNetworkName = new ElementReferenceProperty("NewNetworkName", typeof(NetworkElement));
             newNetworkName.DisplayName = ResourceStrings.SetNetworkNewNetworkNameDisplayName();
@@ -75,7 +75,7 @@ namespace App.Reservations
     /// <summary>
     /// Changes the network an entity travels on.
     /// </summary>
-    internal class SetNetworkInstance : SeededDefinitionBase<SetNetworkStep>
+    internal class SetNetworkInstance : Definitions.SeededDefinitionBase<SetNetworkStep>
     {
         #region Properties
 
@@ -116,7 +116,7 @@ namespace App.Reservations
 
         public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext context)
         {
-            if (context.L() < 53)
+            if (context.GetFileVersion() < 53)
             {
                 // Files older than schema 53 default the new network to the entity's current
                 // network, so an old step that never set the value leaves the network unchanged.
@@ -129,7 +129,7 @@ namespace App.Reservations
         {
             // Before schema 78 the entity type was stored as "ObjectType"; that name is redirected
             // to the current property.
-            if (context.L() < 78 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ObjectType"))
+            if (context.GetFileVersion() < 78 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ObjectType"))
             {
                 return GetEntityType();
             }
@@ -137,7 +137,7 @@ namespace App.Reservations
             return base.GetPropertyForLoad(propertyName, context);
         }
 
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             TravelingEntity entity = ElementResolver.ResolveElementFromPropertyValue<TravelingEntity>(token, GetEntityType(), GetEntityObject(), false, false);
 
@@ -157,7 +157,7 @@ namespace App.Reservations
             }
 
             // The primary exit is reached whether or not an entity resolved.
-            PrimaryExit.A(token, false);
+            PrimaryExit.Execute(token, false);
         }
 
         #endregion

@@ -15,6 +15,7 @@ using Dorvetec.DorvetecEnums;
 using Storage;
 using Tables;
 using Xml;
+using ItemSelectionValue = Definitions.ItemSelectionValue;
 
 namespace App.Reservations
 {
@@ -24,7 +25,7 @@ namespace App.Reservations
     /// Defines the "Set Node" step and its properties.
     /// </summary>
     [StepCategory("Common Steps")]
-    internal class SetNodeStep : SingletonStepDefinition<SetNodeStep>
+    internal class SetNodeStep : Definitions.SingletonStepDefinition<SetNodeStep>
     {
         public SetNodeStep(ServiceContainer services)
             : base("SetNode", services, null)
@@ -47,8 +48,8 @@ namespace App.Reservations
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
-            ((PropertyDefinition)entityObject).ejg = entityType;
-            entityObject.d(2d);
+            ((PropertyDefinition)entityObject).SwitchProperty = entityType;
+            entityObject.SetSwitchValue(2d);
 
             // The destination type chooses which of the node name, ID number and match condition
             // properties applies.
@@ -68,10 +69,10 @@ namespace App.Reservations
                 NullString = NodeObject.NoDestination,
                 DefaultString = NodeObject.NoDestination
             };
-            ((PropertyDefinition)nodeName).ejg = destinationType;
+            ((PropertyDefinition)nodeName).SwitchProperty = destinationType;
             // Each mode-specific property is tied to the destination type through the link set
             // just above.
-            nodeName.d(0d);
+            nodeName.SetSwitchValue(0d);
             nodeName.RequiredValue = false;
 
             ExpressionProperty nodeIdNumber = new ExpressionProperty("NodeIDNumber")
@@ -81,8 +82,8 @@ namespace App.Reservations
                 CategoryName = ResourceStrings.cs(),
                 DefaultString = string.Empty
             };
-            ((PropertyDefinition)nodeIdNumber).ejg = destinationType;
-            ((PropertyDefinition)nodeIdNumber).d(3d);
+            ((PropertyDefinition)nodeIdNumber).SwitchProperty = destinationType;
+            ((PropertyDefinition)nodeIdNumber).SetSwitchValue(3d);
             nodeIdNumber.RequiredValue = false;
 
             ExpressionProperty matchCondition = new ExpressionProperty("MatchCondition")
@@ -92,8 +93,8 @@ namespace App.Reservations
                 CategoryName = ResourceStrings.cs(),
                 DefaultString = string.Empty
             };
-            ((PropertyDefinition)matchCondition).ejg = destinationType;
-            ((PropertyDefinition)matchCondition).d(2d);
+            ((PropertyDefinition)matchCondition).SwitchProperty = destinationType;
+            ((PropertyDefinition)matchCondition).SetSwitchValue(2d);
             matchCondition.RequiredValue = false;
             // Lets the match condition read states that belong to other objects, as the flag's
             // name states.
@@ -150,7 +151,7 @@ namespace App.Reservations
     /// <summary>
     /// Sets the destination node of an entity.
     /// </summary>
-    internal class SetNodeInstance : SeededDefinitionBase<SetNodeStep>
+    internal class SetNodeInstance : Definitions.SeededDefinitionBase<SetNodeStep>
     {
         #region Properties
 
@@ -240,12 +241,12 @@ namespace App.Reservations
             return base.GetSummary();
         }
 
-        public override void Execute(TokenRunSpace2 token)
+        public override void Execute(Definitions.TokenRunSpace2 token)
         {
             TravelingEntity entity = ElementResolver.ResolveElementFromPropertyValue<TravelingEntity>(token, GetEntityType(), GetEntityObject(), false, false);
             if (entity == null)
             {
-                PrimaryExit.A(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
 
@@ -257,7 +258,7 @@ namespace App.Reservations
             if (handler.TrySelectDestination())
             {
                 handler.Dispose();
-                PrimaryExit.A(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
 
@@ -270,15 +271,15 @@ namespace App.Reservations
         {
             // Older files stored renamed properties under former names; each check maps a former
             // name to its current property only below the schema version where the rename applies.
-            if (context.L() < 55 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "Expression"))
+            if (context.GetFileVersion() < 55 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "Expression"))
             {
                 return GetNodeIdNumber();
             }
-            if (context.L() < 78 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ObjectType"))
+            if (context.GetFileVersion() < 78 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ObjectType"))
             {
                 return GetEntityType();
             }
-            if (context.L() < 236 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "SearchExpression"))
+            if (context.GetFileVersion() < 236 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "SearchExpression"))
             {
                 return GetMatchCondition();
             }

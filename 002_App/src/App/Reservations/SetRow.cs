@@ -15,6 +15,7 @@ using Tables;
 using AllocationModel;
 using Xml;
 using ComponentExtensions;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace App.Reservations
 {
@@ -94,7 +95,7 @@ namespace App.Reservations
     class SetRowStepInstance : SeededDefinitionBase<SetRowStep>
 	{
 		#region Bound Properties
-		private ChoiceArgument Prop_TableName;
+		private Tables.ChoiceArgument Prop_TableName;
 		private NumericExpression Prop_RowNumber;
 		private EnumGridProperty Prop_ObjectType;
 		private ElementPropertyInstance Prop_ObjectOrElement;
@@ -121,7 +122,7 @@ namespace App.Reservations
 			base.BindToPropertyInstances();
 		}
 
-		public ChoiceArgument TableName { get { return Prop_TableName; } }
+		public Tables.ChoiceArgument TableName { get { return Prop_TableName; } }
 
 		public NumericExpression RowNumber { get { return Prop_RowNumber; } }
 
@@ -142,7 +143,7 @@ namespace App.Reservations
             if (Prop_SetRowCondition.EvaluateAsDouble(token, token.ParentRunSpace) != 0.0 &&
                 Prop_SetRowCondition.EvaluateAsReal(token, token.ParentRunSpace) <= 0.0)
             {
-                PrimaryExit.Follow(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
 
@@ -159,7 +160,7 @@ namespace App.Reservations
 			}
             if (objectOrElement == null ) 
 			{
-                PrimaryExit.Follow(token, false);
+                PrimaryExit.Execute(token, false);
 				return;
 			}
 
@@ -185,7 +186,7 @@ namespace App.Reservations
             ItemReference tableExp = ElementResolver.ResolveTarget(token, Prop_TableName, null);
 			if (!tableExp.IsTable)
 			{
-				PrimaryExit.Follow(token, false);
+				PrimaryExit.Execute(token, false);
 				return;
 			}
 
@@ -359,7 +360,7 @@ namespace App.Reservations
                 }
             }
 
-			PrimaryExit.Follow(token, false);
+			PrimaryExit.Execute(token, false);
 		}
 
 		/// <summary>
@@ -369,7 +370,7 @@ namespace App.Reservations
 		{
 			// Models saved with major versions 3 to 6 used Token as the default object type, so
 			// that default is restored before the base load.
-			if ( loadContext.VersionMajor >= 3 && loadContext.VersionMajor <= 6)
+			if ( loadContext.GetFileVersion() >= 3 && loadContext.GetFileVersion() <= 6)
 				Prop_ObjectType.DefaultString = SetTableObjectType.Token.ToString();
 
 			base.LoadOldDefaultValuesForLoadFrom(loadContext);
@@ -381,12 +382,12 @@ namespace App.Reservations
 		public override PropertyInstance GetPropertyForLoad(string propertyName, XmlReadContext loadContext)
 		{
 			// Major versions before 40 stored the object reference under the name ElementName.
-			if (loadContext.VersionMajor < 40 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ElementName"))
+			if (loadContext.GetFileVersion() < 40 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ElementName"))
 				return Prop_ObjectOrElement;
 
 			// Always match the names, and only upper bound on the version, since version numbers
 			// between major releases can differ.
-			if ( loadContext.VersionMajor < 237 )
+			if ( loadContext.GetFileVersion() < 237 )
 			if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ClearAllTableReferences") ||
 				StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ClearAllTableReferencesFirst"))
 					return Prop_UnsetAllRowsFirst;

@@ -136,7 +136,7 @@ namespace App.Reservations
             }
 			// The token always leaves by the primary exit, including when no resource was
 			// resolved.
-			PrimaryExit.Follow(token, false);
+			PrimaryExit.Execute(token, false);
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace App.Reservations
 	/// time; rows that cannot be resolved or that name an unlinked child are skipped, never treated
 	/// as errors.
 	/// </summary>
-	class StorageLocationRemovalStep : SeededDefinitionBase<RemoveStorageLocationsStep>
+	class StorageLocationRemovalStep : Definitions.SeededDefinitionBase<RemoveStorageLocationsStep>
 	{
 		private RepeatGroup removals;
 		public StorageLocationRemovalStep(string name, ServiceContainer services)
@@ -32,7 +32,7 @@ namespace App.Reservations
 			get { return this.removals; }
 			private set { this.removals = value; }
 		}
-		public override void Execute(TokenRunSpace2 context)
+		public override void Execute(Definitions.TokenRunSpace2 context)
 		{
 			// The row count is read once, before the loop, so the rows iterated are those present
 			// when the step starts.
@@ -45,7 +45,7 @@ namespace App.Reservations
 					// processes it.
 					if ((double)skipCondition.Resolve(context, context.ParentRunSpace, index) > 0d) { continue; }
 					ElementHandle<ElementPropertyInstance> parentHandle = scope.CreateHandle<ElementPropertyInstance>(0);
-					PropertyInstance.ExpressionValue parentValue = parentHandle.Resolve(context, context.ParentRunSpace, index);
+					Expressions2.ExpressionValue parentValue = parentHandle.Resolve(context, context.ParentRunSpace, index);
 					StorageGroup parent = parentValue.B() as StorageGroup;
 					// A parent that does not resolve to a StorageGroup leaves nothing to detach
 					// from, so the row is skipped.
@@ -85,7 +85,7 @@ namespace App.Reservations
 				}
 			}
 			// Leaves by the primary exit whether or not any row removed something.
-			PrimaryExit.A(context, false);
+			PrimaryExit.Execute(context, false);
 		}
 	}
 }

@@ -36,7 +36,7 @@ namespace App.Tools
                 previewNode.SetText(Visuals.FloatingLabel.DefaultText);
             }
 
-            ((App.Geometry.IVisualTransform)previewNode).SetPosition(where);
+            ((App.Geometry.IVisualTransform)previewNode).MoveTo(where);
         }
 
         /// <summary>

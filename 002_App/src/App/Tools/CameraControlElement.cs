@@ -21,6 +21,7 @@ using DorvetecTypes;
 using Storage;
 using Textures;
 using Xml;
+using BoundTable = Tables.BoundTable;
 
 namespace App.Tools
 {
@@ -285,7 +286,7 @@ namespace App.Tools
 			});
 		}
 
-		public void UpdateForParentObjectMemberElementChange(ModelElement memberElement, ChangeScope scope)
+		public void UpdateForParentObjectMemberElementChange(LogExpressions.ModelElement memberElement, ChangeScope scope)
 		{
 			this.ForEachReference(delegate(IParentChangeListener listener)
 			{
@@ -381,7 +382,7 @@ namespace App.Tools
 			});
 		}
 
-		public void UpdateForParentObjectTokenDefinitionChange(TokenDefinition tokenDefinition, ChangeScope scope)
+		public void UpdateForParentObjectTokenDefinitionChange(Definitions.TokenDefinition tokenDefinition, ChangeScope scope)
 		{
 			this.ForEachReference(delegate(IParentChangeListener listener)
 			{

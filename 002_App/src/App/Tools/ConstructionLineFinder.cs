@@ -39,14 +39,14 @@ namespace App.Tools
                 return new Behaviors.VectorRange(vector, vector2);
             }
             // Only x and z of the returned pair are used as the area corners.
-            Tuple<DorvetecTypes.Vector3, DorvetecTypes.Vector3> tuple = state.B();
+            Tuple<DorvetecTypes.Vector3, DorvetecTypes.Vector3> tuple = state.GetVisibleArea();
             // This must run before the searches because it fills pointsByX and pointsByZ.
             UpdateBounds(tuple.Item1, tuple.Item2);
             int indexX = Array.BinarySearch<DorvetecTypes.Vector3>(pointsByX, point, new XAxisComparer());
             int indexZ = Array.BinarySearch<DorvetecTypes.Vector3>(pointsByZ, point, new ZAxisComparer());
             // The distance limit is strict. For example, 1.5 gives 15, so a point exactly 15 away
             // along the axis is rejected.
-            double maxDistance = state.a() * 10.0;
+            double maxDistance = state.GetPixelSize() * 10.0;
             // Result one is the nearest point sharing or close to the query's x, ranked on z.
             // Result two is the same with the axes swapped.
             DorvetecTypes.Vector3? vector3 = FindNearest(point, pointsByX, indexX, maxDistance, (DorvetecTypes.Vector3 s) => s.x, (DorvetecTypes.Vector3 s) => s.z);

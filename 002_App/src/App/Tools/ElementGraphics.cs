@@ -33,7 +33,7 @@ namespace App.Tools
             this.Offset = offset;
             this.displayMode=displayMode;
             this.displayGroup = host.GetStyle();
-            ((IVisualTransform)this.displayGroup).BindPositionable( this.owner );
+            ((IVisualTransform)this.displayGroup).SetEndpoint( this.owner );
             // With createGraphics false no children are built and no first update runs, so the
             // group stays empty until a later update.
             if(createGraphics)
@@ -129,7 +129,7 @@ namespace App.Tools
             // update.
             if (this.DoStaticLocationUpdates)
             {
-                ((IVisualTransform)this.displayGroup)?.SetPosition( PointFormatter.Convert( this.GetLocation( reason, runSpace ) ) + this.Offset );
+                ((IVisualTransform)this.displayGroup)?.MoveTo( PointFormatter.ToVector( this.GetLocation( reason, runSpace ) ) + this.Offset );
             }
         }
         protected LocationData GetLocation(UpdateReason reason, ObjectRunSpace runSpace)
@@ -172,7 +172,7 @@ namespace App.Tools
                 this.breakpointIndicator = null;
             }
         }
-        public IEnumerable<IVisualTransform> ChildDisplays2
+        public IEnumerable<IVisualTransform> TopLevelDisplays
         {
             get
             {
@@ -193,18 +193,18 @@ namespace App.Tools
                 this.offset = value;
             }
         }
-        public virtual IEnumerable<DisplayInstance> ChildGraphics
+        public virtual IEnumerable<DisplayInstance> ChildDisplays
         {
             get
             {
                 return null;
             }
         }
-        public IDisplayContainer OwnerObject
+        public IDisplayContainer Source
         {
             get { return this.owner; }
         }
-        public IEnumerable<IMaterial> Materials
+        public IEnumerable<IMaterial> AppliedMaterials
         {
             get
             {

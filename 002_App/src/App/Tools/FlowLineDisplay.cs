@@ -36,7 +36,7 @@ namespace App.Tools
       this.runSpace = runSpace;
       this.itemStyle = NetworkModelView.FindView(this.runSpace.ElementDefinition as IExportContext2);
       this.drawing = display2d.GetMaterialSet();
-      (drawing as IVisualTransform).A((IPositionable)new ObjectMarker(runSpace));
+      (drawing as IVisualTransform).SetEndpoint((IPositionable)new ObjectMarker(runSpace));
     }
     private static Color ApplyMask(Color drawnColor, Color maskingColor)
     {
@@ -158,9 +158,9 @@ namespace App.Tools
       foreach (var pt in owner.GetPathVertices())
       {
         // A small upward lift keeps the outline from z-fighting with the ground plane.
-        pts0.Add(PointFormatter.A(pt) + new Vector3(0, 0.001, 0));
+        pts0.Add(PointFormatter.ToVector(pt) + new Vector3(0, 0.001, 0));
       }
-      ((IDrawable)this.drawing).A(pts0);
+      ((IDrawable)this.drawing).SetPoints(pts0);
     }
     /// <summary>The path points last drawn.</summary>
     private List<Extrusion> lastPathPoints;
@@ -171,7 +171,7 @@ namespace App.Tools
       if (drawing != null)
       {
         if (ry != null)
-          ry.a(drawing as IVisualTransform);
+          ry.RemoveChild(drawing as IVisualTransform);
         else
           (drawing as IVisualTransform).LinkEndpoint();
         drawing = null;

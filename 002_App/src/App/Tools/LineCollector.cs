@@ -30,7 +30,7 @@ namespace App.Tools {
                 // AdjustLastPoint moves only that cursor point.
                 List<Vector3> previewPoints = new List<Vector3>(collectedPoints);
                 previewPoints.Add(point);
-                ((IDrawable)lineObject).A(previewPoints);
+                ((IDrawable)lineObject).SetPoints(previewPoints);
                 lineObject.DrawPolyline(Visuals.PolylineObject.DefaultLineWidth, Visuals.PolylineObject.DefaultLineStyle, Visuals.PolylineObject.DefaultLineColor, null, 1.0, VisualKind.Kind0, Visuals.PolylineObject.DefaultHeight, 0.0, true);
             }
         }
@@ -39,7 +39,7 @@ namespace App.Tools {
             // The preview graphic is created with the first point and released in
             // CancelCollection.
             if (collectedPoints.Count == 0) {
-                lineObject = CreateLineObject(owner.eIg);
+                lineObject = CreateLineObject(owner.Display);
             }
 
             collectedPoints.Add(point);

@@ -262,12 +262,12 @@ namespace App.Tools
             
         }
 
-        internal virtual bool ReadBodyFromXml(System.Xml.XmlReader reader, XmlReadContext readContext)
+        internal virtual bool ReadBodyFromXml(System.Xml.XmlReader reader, Xml.XmlReadContext readContext)
         {
             return false;
         }
 
-        public void ReadXml(XmlReader reader, XmlReadContext readContext)
+        public void ReadXml(XmlReader reader, Xml.XmlReadContext readContext)
         {
             MaterialBase.MaterialReadContext context = new MaterialBase.MaterialReadContext();
             context.owner = this;
@@ -282,7 +282,7 @@ namespace App.Tools
             global::Xml.XmlFormatter.ReadSimpleElement(reader, reader.Name, new global::Xml.XmlFormatter.ReadAttributesHandler(context.ReadHeader), new global::Xml.XmlFormatter.ReadBodyHandler(context.ReadBody));
         }
 
-        public static bool ReadReference(XmlReader reader, XmlReadContext readContext, System.Action<MaterialBase> onResolved)
+        public static bool ReadReference(XmlReader reader, Xml.XmlReadContext readContext, System.Action<MaterialBase> onResolved)
         {
             MaterialBase.MaterialReferenceContext context = new MaterialBase.MaterialReferenceContext();
             context.library = readContext;
@@ -301,7 +301,7 @@ namespace App.Tools
                    name == "PBRTextureMaterial";
         }
 
-        public static MaterialBase ReadMaterial(XmlReader reader, XmlReadContext readContext)
+        public static MaterialBase ReadMaterial(XmlReader reader, Xml.XmlReadContext readContext)
         {
             MaterialBase material = null;
             if (reader.Name == "ColorMaterial")
@@ -333,7 +333,7 @@ namespace App.Tools
         private sealed class MaterialReadContext
         {
             public MaterialBase owner;
-            public XmlReadContext readContext;
+            public Xml.XmlReadContext readContext;
 
             public MaterialReadContext()
             {
@@ -359,7 +359,7 @@ namespace App.Tools
         private sealed class MaterialReferenceContext
         {
             public MaterialBase resolved;
-            public XmlReadContext library;
+            public Xml.XmlReadContext library;
 
             public MaterialReferenceContext()
             {

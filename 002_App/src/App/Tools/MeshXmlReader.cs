@@ -155,7 +155,7 @@ namespace App.Tools
             {
                 return true;
             }
-            SkeletonData skeleton = SkeletonData.A(reader, context);
+            SkeletonData skeleton = SkeletonData.Read(reader, context);
             if (skeleton != null)
             {
                 bdZ = skeleton;
@@ -214,7 +214,7 @@ namespace App.Tools
                 }
                 else
                 {
-                    context.a(string.Format(Messages.x(), fileName), null);
+                    context.AddWarning(string.Format(Messages.x(), fileName), null);
                 }
             }
         }

@@ -7,7 +7,7 @@ namespace App.Tools
     using System.Collections;
     using GalteZa;
     using DorvetecTypes;
-    using DorvetecEnums;
+    using Dorvetec.DorvetecEnums;
 
     /// <summary>
     /// Collects two clicks: the first sets a corner, the second places a symbol scaled to fill the
@@ -63,10 +63,10 @@ namespace App.Tools
                     // 2 by 4 with side 8 gives scale 2.
                     System.Double scale = size / System.Math.Max(bounds.x, bounds.z);
                     Experimentation.Symbol symbol = this.symbols.CreateSymbol();
-                    symbol.GetModel().A(DorvetecTypes.Vector3.ZERO, scale, geometry);
+                    symbol.GetModel().AddGeometry(DorvetecTypes.Vector3.ZERO, scale, geometry);
                     // The symbol is centred halfway along the diagonal, for example start (0,0,0)
                     // and offset (8,0,-8) give centre (4,0,-4).
-                    created = this.chartContext.A(this.startPoint + offset / 2d, symbol);
+                    created = this.chartContext.AddSymbol(this.startPoint + offset / 2d, symbol);
                 }
 
                 // The value setter is disposed whether or not geometry was found; an exception
@@ -118,7 +118,7 @@ namespace App.Tools
             {
                 if (this.connectorDisplay == null)
                 {
-                    this.connectorDisplay = this.chartContext.eIg.L();
+                    this.connectorDisplay = this.chartContext.Display.GetSubpartInfo();
                 }
 
                 DorvetecTypes.Vector3 offset = this.GetSquareOffset(point);

@@ -99,7 +99,7 @@ namespace App.Tools
             }
             foreach (RepeatPart repeatPart in repeatParts)
             {
-                foreach (IDisplayContainer container in repeatPart.GetContent().M())
+                foreach (IDisplayContainer container in repeatPart.GetContent().Items())
                 {
                     max = Math.Max(max, container.BoundingBox.Maximum.y);
                 }
@@ -127,7 +127,7 @@ namespace App.Tools
             }
             foreach (RepeatPart repeatPart in repeatParts)
             {
-                foreach (IDisplayContainer container in repeatPart.GetContent().M())
+                foreach (IDisplayContainer container in repeatPart.GetContent().Items())
                 {
                     halfWidth = Math.Max(halfWidth, Math.Abs(container.BoundingBox.Maximum.z));
                     halfWidth = Math.Max(halfWidth, Math.Abs(container.BoundingBox.Minimum.z));
@@ -146,7 +146,7 @@ namespace App.Tools
             {
                 foreach (RepeatPart repeatPart in repeatParts)
                 {
-                    foreach (IDisplayContainer container in repeatPart.GetContent().M())
+                    foreach (IDisplayContainer container in repeatPart.GetContent().Items())
                     {
                         LF referencing = (object)container as LF;
                         if (referencing != null)
@@ -336,7 +336,7 @@ namespace App.Tools
             capture.symbol = symbol;
             foreach (RepeatPart repeatPart in repeatParts)
             {
-                foreach (IDisplayContainer container in repeatPart.GetContent().M())
+                foreach (IDisplayContainer container in repeatPart.GetContent().Items())
                 {
                     LF referencing = (object)container as LF;
                     if (referencing != null)
@@ -370,7 +370,7 @@ namespace App.Tools
             }
             foreach (RepeatPart repeatPart in repeatParts)
             {
-                foreach (IDisplayContainer container in repeatPart.GetContent().M())
+                foreach (IDisplayContainer container in repeatPart.GetContent().Items())
                 {
                     LF referencing = (object)container as LF;
                     if (referencing != null)
@@ -638,7 +638,7 @@ namespace App.Tools
                 {
                     using (StreamWriter streamWriter = new StreamWriter(mainStream))
                     {
-                        using (XmlWriter xmlWriter = XmlWriter.Create((TextWriter)streamWriter, XmlSettings.aTi))
+                        using (XmlWriter xmlWriter = XmlWriter.Create((TextWriter)streamWriter, XmlSettings.WriterSettings))
                         {
                             SymbolExportWriter exportWriter = new SymbolExportWriter();
                             // Images written during export go into the container's stream store,
@@ -673,7 +673,7 @@ namespace App.Tools
                     content.context = new XmlReadContext(services);
                     ((global::Xml.XmlReadContext)content.context).A(container.StreamStore);
                     StreamReader streamReader = new StreamReader(mainStream);
-                    using (XmlReader xmlReader = XmlReader.Create((TextReader)streamReader, XmlSettings.aTh))
+                    using (XmlReader xmlReader = XmlReader.Create((TextReader)streamReader, XmlSettings.ReaderSettings))
                     {
                         xmlReader.MoveToContent();
                         content.context.C(xmlReader);
@@ -685,7 +685,7 @@ namespace App.Tools
                     streamReader = new StreamReader(mainStream);
                     ContainerReadState containerState = new ContainerReadState();
                     containerState.state = content;
-                    containerState.reader = XmlReader.Create((TextReader)streamReader, XmlSettings.aTh);
+                    containerState.reader = XmlReader.Create((TextReader)streamReader, XmlSettings.ReaderSettings);
                     using (containerState.reader)
                     {
                         containerState.reader.MoveToContent();
@@ -745,7 +745,7 @@ namespace App.Tools
                 // Any change to the part's model drops the cached display session and raises a
                 // property change, so views rebuild from the new content.
                 model = new ChartContext(null, owner);
-                ((ChangeTracker)model).A(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnModelChanged));
+                ((ChangeTracker)model).AddModelEntityChangedHandler(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnModelChanged));
                 // A new part starts at the widest spacing, 100.
                 this.SetSpaceBetween(MaxSpacing);
             }
@@ -788,7 +788,7 @@ namespace App.Tools
             {
                 get
                 {
-                    return string.Format("{0} Objects", model.M().Count);
+                    return string.Format("{0} Objects", model.Items().Count);
                 }
             }
 
@@ -814,7 +814,7 @@ namespace App.Tools
                 {
                     displaySession = node.GetSourceInfo();
                     displayInstances.Clear();
-                    foreach (IDisplayContainer container in model.M())
+                    foreach (IDisplayContainer container in model.Items())
                     {
                         if (displays == null)
                         {
@@ -825,8 +825,8 @@ namespace App.Tools
                         {
                             // Each top-level transform follows its container's position. The map
                             // keeps the last transform made for each container.
-                            transform.A((IPositionable)container);
-                            displaySession.A(transform);
+                            transform.SetEndpoint((IPositionable)container);
+                            displaySession.Attach(transform);
                             displays[container] = transform;
                         }
                         displayInstances.Add(instance);
@@ -979,7 +979,7 @@ namespace App.Tools
             {
                 writer.WriteStartElement(RepeatPartElementName);
                 XmlFormatter.WriteFloatAttribute(writer, "Spacing", GetSpaceBetween());
-                GetContent().a(writer, context);
+                GetContent().WriteFragment(writer, context);
                 writer.WriteEndElement();
             }
 
@@ -1039,7 +1039,7 @@ namespace App.Tools
 
                 internal bool ReadRepeatPartContent(XmlReader reader)
                 {
-                    return repeatPart.GetContent().B(reader, readContext);
+                    return repeatPart.GetContent().ReadFragment(reader, readContext);
                 }
             }
         }

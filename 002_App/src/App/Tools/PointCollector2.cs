@@ -10,7 +10,7 @@ namespace App.Tools;
 
 internal abstract class PointCollector2<T> : IPointCollector where T : ChangeTracker
 {
-	private Rw preview;
+	private CollisionShape preview;
 
 	protected T source;
 
@@ -59,7 +59,7 @@ internal abstract class PointCollector2<T> : IPointCollector where T : ChangeTra
 				list.Add(y);
 			}
 			list.Add(y);
-			preview.A(list, GetLineColor(), GetLineWidth(), GetLineStyle(), GetFillColor(), GetLineAlpha());
+			preview.SetPolyline(list, GetLineColor(), GetLineWidth(), GetLineStyle(), GetFillColor(), GetLineAlpha());
 		}
 	}
 
@@ -67,7 +67,7 @@ internal abstract class PointCollector2<T> : IPointCollector where T : ChangeTra
 	{
 		if (points.Count == 0)
 		{
-			preview = CreatePolygonObject(source.eIg);
+			preview = CreatePolygonObject(source.Display);
 		}
 		points.Add(y);
 		UpdatePreview(y);
@@ -107,7 +107,7 @@ internal abstract class PointCollector2<T> : IPointCollector where T : ChangeTra
 		points = new List<Vector3>();
 	}
 
-	public abstract Rw CreatePolygonObject(IDisplayNode p0);
+	public abstract CollisionShape CreatePolygonObject(IDisplayNode p0);
 
 	public abstract IDisplayContainer CreateObject(T p0);
 }

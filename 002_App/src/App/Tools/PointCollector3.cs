@@ -32,7 +32,7 @@ namespace App.Tools
         public PointCollectionResult CollectPoint(Vector3 rmp, IDisplayContainer rSnapResults, CollectionState eAction)
         {
             if (_vecPoints.Count == 0)
-                _pSequence = _oContext.eIg.A(rmp);
+                _pSequence = _oContext.Display.GetPointAt(rmp);
             else
             {
                 _pSequence.A(rmp);

@@ -90,7 +90,7 @@ namespace App.Tools
             {
                 return PointCollectionResult.Success;
             }
-            transfer.MoveTo( ExternalInfoProvider.CreateLocation( this.objectDefinition, PointFormatter.Convert( location ) ), ToggleKind.Off );
+            transfer.MoveTo( ExternalInfoProvider.CreateLocation( this.objectDefinition, PointFormatter.ToVector( location ) ), ToggleKind.Off );
             DataSourceInfo view = this.modelView.GetViewFor( transfer );
             // Changes are committed before the view is selected, so the selection refers to a
             // stored object.
@@ -123,7 +123,7 @@ namespace App.Tools
 		}
 		public void AdjustLastPoint( Vector3 location, CollectionState state )
 		{
-			this.GetOrCreateObject()?.MoveTo( ExternalInfoProvider.CreateLocation( this.objectDefinition, PointFormatter.Convert( location ) ), ToggleKind.Off );
+			this.GetOrCreateObject()?.MoveTo( ExternalInfoProvider.CreateLocation( this.objectDefinition, PointFormatter.ToVector( location ) ), ToggleKind.Off );
 		}
 		/// <summary>
 		/// Despite its name, this adds to the creating handlers, not the placed ones.

@@ -38,7 +38,7 @@ internal class ProcessSelection : ITransactionContext
 
     private event EventHandler<TypedEventArgs> stepSelected;
 
-    private event Func<IEnumerable<ProcessElement>> processProvider;
+    private event Func<IEnumerable<Definitions.ProcessElement>> processProvider;
 
     private StepDefinition pendingStep;
 
@@ -51,17 +51,17 @@ internal class ProcessSelection : ITransactionContext
 
     private Dorvetec.Containers.StepTraceLevel pendingTraceLevel;
 
-    private readonly HashSet<ProcessElement> selectedProcesses = new();
+    private readonly HashSet<Definitions.ProcessElement> selectedProcesses = new();
 
     private Dorvetec.Containers.StepExitType lastExitType;
 
     private bool isExtendedSelection;
 
-    private ProcessElement anchorProcess;
+    private Definitions.ProcessElement anchorProcess;
 
     private Color pendingColor = Color.Empty;
 
-    private readonly HashSet<ModelStep> selectedSteps = new();
+    private readonly HashSet<Tables.ModelStep> selectedSteps = new();
 
     public ProcessSelection(ObjectDefinition model, IVisualAssigner assigner)
     {
@@ -81,7 +81,7 @@ internal class ProcessSelection : ITransactionContext
         }
     }
 
-    public RouteGraph FindEntry(ProcessElement process)
+    public RouteGraph FindEntry(Definitions.ProcessElement process)
     {
         return entries.Find((RouteGraph entry) => entry.IsElement(process));
     }
@@ -105,7 +105,7 @@ internal class ProcessSelection : ITransactionContext
         }
     }
 
-    private RouteGraph CreateEntry(ProcessElement process)
+    private RouteGraph CreateEntry(Definitions.ProcessElement process)
     {
         RouteGraph entry = new(process, this);
         OnEntryAdded(entry);
@@ -245,7 +245,7 @@ internal class ProcessSelection : ITransactionContext
         stepSelected -= handler;
     }
 
-    private void OnStepSelected(RouteGraph entry, ModelStep step)
+    private void OnStepSelected(RouteGraph entry, Tables.ModelStep step)
     {
         if (stepSelected != null)
         {
@@ -253,12 +253,12 @@ internal class ProcessSelection : ITransactionContext
         }
     }
 
-    public void AddProcessProvider(Func<IEnumerable<ProcessElement>> provider)
+    public void AddProcessProvider(Func<IEnumerable<Definitions.ProcessElement>> provider)
     {
         processProvider += provider;
     }
 
-    public void RemoveProcessProvider(Func<IEnumerable<ProcessElement>> provider)
+    public void RemoveProcessProvider(Func<IEnumerable<Definitions.ProcessElement>> provider)
     {
         processProvider -= provider;
     }
@@ -267,7 +267,7 @@ internal class ProcessSelection : ITransactionContext
     /// Returns an empty sequence when no provider is attached. With several providers attached, the
     /// multicast delegate returns only the last provider's result.
     /// </summary>
-    private IEnumerable<ProcessElement> GetProviderProcesses()
+    private IEnumerable<Definitions.ProcessElement> GetProviderProcesses()
     {
         if (this.processProvider != null)
         {
@@ -276,12 +276,12 @@ internal class ProcessSelection : ITransactionContext
         return Enumerable.Empty<ProcessElement>();
     }
 
-    public IEnumerable<ProcessElement> GetProcessesByCategory(string category)
+    public IEnumerable<Definitions.ProcessElement> GetProcessesByCategory(string category)
     {
         return from process in this.GetProviderProcesses() where process.ProcessCategory == category select process;
     }
 
-    public ProcessElement GetFirstModelProcess()
+    public Definitions.ProcessElement GetFirstModelProcess()
     {
         return this.Model.DD();
     }
@@ -391,7 +391,7 @@ internal class ProcessSelection : ITransactionContext
             try
             {
                 using StringReader input = new StringReader(text);
-                using XmlReader xmlReader = XmlReader.Create(input, XmlSettings.aTh);
+                using XmlReader xmlReader = XmlReader.Create(input, XmlSettings.ReaderSettings);
                 xmlReader.MoveToContent();
                 if (xmlReader.Name == "Process")
                 {
@@ -450,7 +450,7 @@ internal class ProcessSelection : ITransactionContext
         using StringReader stringReader = new StringReader(text);
         try
         {
-            using XmlReader reader = XmlReader.Create(stringReader, XmlSettings.aTh);
+            using XmlReader reader = XmlReader.Create(stringReader, XmlSettings.ReaderSettings);
             reader.MoveToContent();
             if (reader.Name == "Step")
             {
@@ -499,7 +499,7 @@ internal class ProcessSelection : ITransactionContext
         using StringReader input = new StringReader(text);
         try
         {
-            using XmlReader xmlReader = XmlReader.Create(input, XmlSettings.aTh);
+            using XmlReader xmlReader = XmlReader.Create(input, XmlSettings.ReaderSettings);
             xmlReader.MoveToContent();
             if (xmlReader.Name == "Steps")
             {
@@ -529,12 +529,12 @@ internal class ProcessSelection : ITransactionContext
     /// description, non-default trace level or non-empty color overrides it. A description made
     /// only of whitespace is ignored.
     /// </summary>
-    internal void ApplyPendingStep(ModelStep step)
+    internal void ApplyPendingStep(Tables.ModelStep step)
     {
         if (pendingStepXml != null)
         {
             using StringReader stringReader = new StringReader(pendingStepXml);
-            using XmlReader reader = XmlReader.Create(stringReader, XmlSettings.aTh);
+            using XmlReader reader = XmlReader.Create(stringReader, XmlSettings.ReaderSettings);
             XmlReadContext readContext = new XmlReadContext(this.Model.Context, XmlReadContext.ImportMode.btB);
             reader.MoveToContent();
             XmlFormatter.ReadSimpleElement(reader, "Step", null, (XmlReader _) => step.ReadXml(reader, readContext));
@@ -566,14 +566,14 @@ internal class ProcessSelection : ITransactionContext
     /// ProcessElement.ReadStepsXml reports false. Exceptions are swallowed so that a failed paste
     /// simply produces nothing.
     /// </summary>
-    internal StepReadResult ReadStepForProcess(ProcessElement process)
+    internal StepReadResult ReadStepForProcess(Definitions.ProcessElement process)
     {
         if (this.pendingStepXml != null)
         {
             using StringReader stringReader = new StringReader(this.pendingStepXml);
             try
             {
-                using XmlReader xmlReader = XmlReader.Create(stringReader, XmlSettings.aTh);
+                using XmlReader xmlReader = XmlReader.Create(stringReader, XmlSettings.ReaderSettings);
                 XmlReadContext idMapper = new XmlReadContext(this.Model.Context, XmlReadContext.ImportMode.btB);
                 List<ProcessElement.PendingConnection> modified = new List<ProcessElement.PendingConnection>();
                 bool updateNotes = false;
@@ -623,7 +623,7 @@ internal class ProcessSelection : ITransactionContext
         if (this.GetSingleSelectedStep() != null)
         {
             using StringWriter stringWriter = new StringWriter();
-            using (XmlWriter xmlWriter = XmlWriter.Create(stringWriter, XmlSettings.aTI))
+            using (XmlWriter xmlWriter = XmlWriter.Create(stringWriter, XmlSettings.WriterSettings))
             {
                 // Writes the step in Reference mode, together with the selection set. A range copy
                 // (618) uses Full mode instead.
@@ -740,7 +740,7 @@ internal class ProcessSelection : ITransactionContext
         return false;
     }
 
-    private ProcessElement PasteProcess(IValueSource source)
+    private Definitions.ProcessElement PasteProcess(IValueSource source)
     {
         if (source != null)
         {
@@ -752,7 +752,7 @@ internal class ProcessSelection : ITransactionContext
             if (text != null)
             {
                 using StringReader stringReader = new StringReader(text);
-                using XmlReader reader = XmlReader.Create(stringReader, XmlSettings.aTh);
+                using XmlReader reader = XmlReader.Create(stringReader, XmlSettings.ReaderSettings);
                 XmlReadContext readContext = new XmlReadContext(this.Model.Context, XmlReadContext.ImportMode.btB);
                 // The import mode is changed from the one passed to the constructor before
                 // reading. PasteProcesses does the same.
@@ -767,7 +767,7 @@ internal class ProcessSelection : ITransactionContext
         return null;
     }
 
-    private List<ProcessElement> PasteProcesses(IValueSource source)
+    private List<Definitions.ProcessElement> PasteProcesses(IValueSource source)
     {
         List<ProcessElement> list = null;
         if (source != null)
@@ -780,7 +780,7 @@ internal class ProcessSelection : ITransactionContext
             if (text != null)
             {
                 using StringReader stringReader = new StringReader(text);
-                using XmlReader reader = XmlReader.Create(stringReader, XmlSettings.aTh);
+                using XmlReader reader = XmlReader.Create(stringReader, XmlSettings.ReaderSettings);
                 XmlReadContext readContext = new XmlReadContext(this.Model.Context, XmlReadContext.ImportMode.btB);
                 readContext.A(XmlReadContext.ImportMode.btC);
                 reader.MoveToContent();
@@ -806,7 +806,7 @@ internal class ProcessSelection : ITransactionContext
         return list;
     }
 
-    public ProcessElement GetSingleSelectedProcess()
+    public Definitions.ProcessElement GetSingleSelectedProcess()
     {
         if (this.selectedProcesses.Count != 1)
         {
@@ -815,17 +815,17 @@ internal class ProcessSelection : ITransactionContext
         return this.selectedProcesses.First();
     }
 
-    public IEnumerable<ProcessElement> GetSelectedProcesses()
+    public IEnumerable<Definitions.ProcessElement> GetSelectedProcesses()
     {
         return this.selectedProcesses;
     }
 
-    public bool IsProcessSelected(ProcessElement process)
+    public bool IsProcessSelected(Definitions.ProcessElement process)
     {
         return this.selectedProcesses.Contains(process);
     }
 
-    public ModelStep GetSingleSelectedStep()
+    public Tables.ModelStep GetSingleSelectedStep()
     {
         if (this.selectedSteps.Count != 1)
         {
@@ -834,7 +834,7 @@ internal class ProcessSelection : ITransactionContext
         return this.selectedSteps.First();
     }
 
-    public IEnumerable<ModelStep> GetSelectedSteps()
+    public IEnumerable<Tables.ModelStep> GetSelectedSteps()
     {
         return this.selectedSteps;
     }
@@ -844,7 +844,7 @@ internal class ProcessSelection : ITransactionContext
         return this.selectedSteps.Count > 1;
     }
 
-    public bool IsStepSelected(ModelStep step)
+    public bool IsStepSelected(Tables.ModelStep step)
     {
         return this.selectedSteps.Contains(step);
     }
@@ -903,7 +903,7 @@ internal class ProcessSelection : ITransactionContext
     /// process. Exactly one of the two actions receives a non-null value, or both receive null when
     /// process and step are both null.
     /// </summary>
-    private static void DistributeSelection(ProcessElement process, ModelStep step, Action<ProcessElement> processAction, Action<ModelStep> stepAction)
+    private static void DistributeSelection(Definitions.ProcessElement process, Tables.ModelStep step, Action<Definitions.ProcessElement> processAction, Action<Tables.ModelStep> stepAction)
     {
         // The exact type is compared, so subclasses of EndInstance stay selectable as steps.
         // IsSingleStepCopyable, by contrast, uses an "is" check.
@@ -928,7 +928,7 @@ internal class ProcessSelection : ITransactionContext
     /// reloaded afterward only if something changed, including the exit type. The process passed in
     /// becomes the new anchor for the next range selection.
     /// </summary>
-    public void SetSelection(ProcessElement process, ModelStep step, Dorvetec.Containers.StepExitType exitType, bool isExtended, bool notifyStep = false, bool addToSelection = false, bool extendRange = false)
+    public void SetSelection(Definitions.ProcessElement process, Tables.ModelStep step, Dorvetec.Containers.StepExitType exitType, bool isExtended, bool notifyStep = false, bool addToSelection = false, bool extendRange = false)
     {
         bool needsPropertyReload = false;
         if (exitType != lastExitType)
@@ -1103,7 +1103,7 @@ internal class ProcessSelection : ITransactionContext
     /// and target are the same process, only that process is returned. If only one of them is
     /// found, the list runs to the end of the sequence.
     /// </summary>
-    private IEnumerable<ProcessElement> GetProcessRange(IEnumerable<ProcessElement> processes, ProcessElement target)
+    private IEnumerable<Definitions.ProcessElement> GetProcessRange(IEnumerable<Definitions.ProcessElement> processes, Definitions.ProcessElement target)
     {
         List<ProcessElement> list = new List<ProcessElement>();
         ProcessElement rangeEnd = null;
@@ -1208,7 +1208,7 @@ internal class ProcessSelection : ITransactionContext
     /// Selects the chosen process if it has an entry. The process is returned only for an interface
     /// item whose lookup reports success. A plain process item always yields null.
     /// </summary>
-    public ProcessElement GetProcessForItem(IProcessInfo item, bool openProcess)
+    public Definitions.ProcessElement GetProcessForItem(IProcessInfo item, bool openProcess)
     {
         ProcessElement result = null;
         ProcessElement process = null;
@@ -1250,12 +1250,12 @@ internal class ProcessSelection : ITransactionContext
     {
     }
 
-    private bool IsProcessEditable(ProcessElement process)
+    private bool IsProcessEditable(Definitions.ProcessElement process)
     {
         return !process.IsDescendantOfRoot(this.Model).EPf;
     }
 
-    private bool IsStepEditable(ModelStep step)
+    private bool IsStepEditable(Tables.ModelStep step)
     {
         return !step.Container.IsDescendantOfRoot(this.Model).EPf;
     }
@@ -1282,11 +1282,11 @@ internal class ProcessSelection : ITransactionContext
 
     public class StepReadResult
     {
-        public IEnumerable<ModelStep> Steps;
+        public IEnumerable<Tables.ModelStep> Steps;
 
-        public ModelStep FirstStep;
+        public Tables.ModelStep FirstStep;
 
-        public ModelStep LastStep;
+        public Tables.ModelStep LastStep;
 
         public Dorvetec.Containers.StepExitType LastExitType;
     }
@@ -1310,9 +1310,9 @@ internal class ProcessSelection : ITransactionContext
 
     private class ProcessItem : IProcessInfo
     {
-        public readonly ProcessElement Process;
+        public readonly Definitions.ProcessElement Process;
 
-        public ProcessItem(ProcessElement process)
+        public ProcessItem(Definitions.ProcessElement process)
         {
             Process = process;
         }

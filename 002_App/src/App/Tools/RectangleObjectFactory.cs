@@ -18,7 +18,7 @@ namespace App.Tools {
         /// solid black style stay fixed.
         /// </summary>
         override protected void SetRectangleParams(App.Geometry.IVisualTransform y, double z, double aa, double ab) {
-            ((Expressions.Ellipse)(object)y).A(1d, 1d, 4288675840u, ab, 0.02d, EvlaRex.LineStyle.Solid, 4278190080u, 0d, false);
+            ((Expressions.Ellipse)(object)y).SetShape(1d, 1d, 4288675840u, ab, 0.02d, EvlaRex.LineStyle.Solid, 4278190080u, 0d, false);
         }
 
 	}

@@ -78,7 +78,7 @@ namespace App.Tools
             // resize it instead of creating another.
             if (this.points.Count == 0)
             {
-                this.rectangle = this.CreateRectangle(this.context.DisplayRoot);
+                this.rectangle = this.CreateRectangle(this.context.Display);
                 this.MoveTo(this.rectangle, ptSelected);
                 this.SetRectangleParams(this.rectangle, 0.0, 0.0, 0.0);
             }

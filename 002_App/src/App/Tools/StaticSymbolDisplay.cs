@@ -23,7 +23,7 @@ namespace App.Tools
     {
       this.key = key;
       drawing = display2d.GetStyle();
-      (drawing as IVisualTransform).A((IPositionable)new ObjectMarker(key));
+      (drawing as IVisualTransform).SetEndpoint((IPositionable)new ObjectMarker(key));
       DisplayBuilder group = display2d.GetBoundaryGroup();
       if (display is NetworkModelView)
       {
@@ -33,10 +33,10 @@ namespace App.Tools
         if (fmc != null)
         {
           this.flowMaterialCategory = fmc;
-          group.A(fmc.BuildDisplay(display2d));
+          group.SetContent(fmc.BuildDisplay(display2d));
         }
       }
-      drawing.A((IVisualTransform)group);
+      drawing.AddChild((IVisualTransform)group);
     }
     public void UpdateGraphics(UpdateReason reason, IDisplayNode display2d, ChangeTracker display, Vector3 scale, DisplayGroup ry, ObjectRunSpace k, ContextStack f)
     {
@@ -49,7 +49,7 @@ namespace App.Tools
       if (newScale != this.scale)
       {
         this.scale = newScale;
-        drawing.A(this.scale);
+        drawing.SetScale(this.scale);
       }
     }
     public void DestroyGraphics(DisplayGroup ry)
@@ -58,7 +58,7 @@ namespace App.Tools
       if (drawing != null)
       {
         if (ry != null)
-          ry.a(drawing as IVisualTransform);
+          ry.RemoveChild(drawing as IVisualTransform);
         else
           (drawing as IVisualTransform).LinkEndpoint();
         drawing = null;

@@ -25,7 +25,7 @@ namespace App.Tools
         }
         public PointCollectionResult CollectPoint(DorvetecTypes.Vector3 position, IDisplayContainer container, CollectionState state)
         {
-            SymbolInstance instance = this.context.A(position, this.symbol);
+            SymbolInstance instance = this.context.AddSymbol(position, this.symbol);
             if (this.lookName != default)
             {
                 SymbolLook look = this.symbol.FindLook(this.lookName);
@@ -40,36 +40,36 @@ namespace App.Tools
 
         public void AdjustLastPoint(DorvetecTypes.Vector3 position, CollectionState state)
         {
-            if (previewBuilder == null && context.eIg != null)
+            if (previewBuilder == null && context.Display != null)
             {
-                previewGroup = context.eIg.i();
-                previewBuilder = context.eIg.j();
-                previewBuilder.A(symbol.BuildDisplay(context.eIg));
-                previewGroup.A(previewBuilder);
+                previewGroup = context.Display.GetStyle();
+                previewBuilder = context.Display.GetBoundaryGroup();
+                previewBuilder.SetContent(symbol.BuildDisplay(context.Display));
+                previewGroup.AddChild(previewBuilder);
                 previewDisplays = symbol.EnumerateNonSymbolObjects().Select(CreatePreviewDisplay).ToList();
                 List<SurfacePathDecoration> decorations = new List<SurfacePathDecoration>();
                 SymbolInstance.CollectSpecializedDecorations(symbol, decorations);
                 if (decorations.Count > 0)
                 {
-                    SymbolInstance.ApplyMaterialsTo(previewBuilder, context.eIg, default(DisplayInstance), this.previewDisplays.Concat(this.symbol.GetDisplays()), decorations);
+                    SymbolInstance.ApplyMaterialsTo(previewBuilder, context.Display, default(DisplayInstance), this.previewDisplays.Concat(this.symbol.GetDisplays()), decorations);
                 }
                 if (lookName != default)
                 {
                     SymbolLook look = symbol.FindLook(lookName);
                     if (look != default)
                     {
-                        SymbolInstance.ApplyMaterialsTo(previewBuilder, context.eIg, default(DisplayInstance), this.previewDisplays.Concat(this.symbol.GetDisplays()), look.Materials());
+                        SymbolInstance.ApplyMaterialsTo(previewBuilder, context.Display, default(DisplayInstance), this.previewDisplays.Concat(this.symbol.GetDisplays()), look.Materials());
                     }
                 }
                 foreach (DisplayInstance display in this.previewDisplays)
                 {
                     foreach (IVisualTransform topLevel in display.TopLevelDisplays)
                     {
-                        this.previewGroup.A(topLevel);
+                        this.previewGroup.AddChild(topLevel);
                     }
                 }
             }
-            ((IVisualTransform)previewGroup)?.A(position);
+            ((IVisualTransform)previewGroup)?.MoveTo(position);
         }
 
         public PointResult FinishCollection(ChangeTracker tracker, DorvetecTypes.Vector3 position)
@@ -90,7 +90,7 @@ namespace App.Tools
             }
             if (this.previewBuilder != default)
             {
-                this.previewGroup?.a(this.previewBuilder);
+                this.previewGroup?.RemoveChild(this.previewBuilder);
                 this.previewBuilder = default;
             }
             if (this.previewGroup != default)
@@ -101,7 +101,7 @@ namespace App.Tools
         }
         private DisplayInstance CreatePreviewDisplay(IDisplayContainer container)
         {
-            return container.CreateDisplayInstance(this.context.eIg, this.context, VisualAlignment.Alignment0, DorvetecTypes.Vector3.ZERO);
+            return container.CreateDisplayInstance(this.context.Display, this.context, VisualAlignment.Alignment0, DorvetecTypes.Vector3.ZERO);
         }
     }
 }

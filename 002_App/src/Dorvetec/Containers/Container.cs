@@ -889,7 +889,16 @@ namespace Definitions
         protected SingletonStepDefinition(System.String name, Constraints.ServiceContainer type, (System.String, System.String, System.String)? altExit = null) : base(name, type, altExit)
         {
         }
-        public static T LoadStepList(Constraints.ServiceContainer type)
+        /// <summary>
+        /// Loads the container's step list (every step type, built once and cached in Slot3) and
+        /// returns the shared instance of T from it.
+        /// </summary>
+        public static new T LoadStepList(Constraints.ServiceContainer type)
+        {
+            Tables.StepDefinition.LoadStepList(type);
+            return GetSharedInstance(type);
+        }
+        private static T GetSharedInstance(Constraints.ServiceContainer type)
         {
             // There is one instance per step type in each service container, cached in Slot14. The
             // lock keeps concurrent callers from creating two instances.
@@ -908,8 +917,9 @@ namespace Definitions
         }
         /// <summary>
         /// Parent resolves to the cached singleton, so every instance of T reports the same parent.
+        /// It does not load the step list, which lists steps through Parent.
         /// </summary>
-        public override Tables.StepDefinition Parent => (Tables.StepDefinition)LoadStepList(Context);
+        public override Tables.StepDefinition Parent => (Tables.StepDefinition)GetSharedInstance(Context);
         private static readonly System.Func<Constraints.ServiceContainer, System.Collections.Generic.Dictionary<System.Type, Tables.StepDefinition>> CacheFactory = serviceContainer => new System.Collections.Generic.Dictionary<System.Type, Tables.StepDefinition>();
     }
 }

@@ -9,6 +9,7 @@ using Xml;
 using System.ComponentModel;
 using System.Xml;
 using System.Reflection;
+using BoundTable = Tables.BoundTable;
 
 namespace Dorvetec.Containers
 {

@@ -1,0 +1,608 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml;
+using Bindings;
+using Calendars;
+using Constraints;
+using Experimentation;
+using Expressions2;
+using Localization;
+using Properties2;
+using Storage;
+using Tables;
+using Xml;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ExecutionContext = Calendars.ExecutionContext;
+
+namespace App.Experiments
+{
+    /// <summary>
+    /// The session of one model in a project: its definition, run settings, experiments, errors
+    /// and run logs, and the runs made on it (the plan, the risk analysis and interactive runs).
+    /// </summary>
+    internal class ModelSession : IDisposable
+    {
+        #region Nested types
+
+        public enum RunMode
+        {
+            None = 0,
+            InteractiveMode = 1,
+            ExperimentMode = 2,
+            OperationalPlanningMode = 3,
+            OperationalPlanningModeWithAnimation = 4,
+            GenerateNeuralNetworkTrainingData = 5,
+        }
+
+        /// <summary>
+        /// What a run of the session is doing, as profiled.
+        /// </summary>
+        public enum RunRequest
+        {
+            None = 0,
+            InteractiveRunning = 1,
+            PlanRunning = 2,
+            ReplicationRunning = 3,
+        }
+
+        /// <summary>
+        /// Thrown when the model is asked for work it cannot do at the moment, such as a run while
+        /// another is active.
+        /// </summary>
+        public class ModelBusyException : InvalidOperationException
+        {
+            public ModelBusyException(string message)
+                : base(message)
+            {
+            }
+        }
+
+        public delegate void TraceCallback(double time, ExecutionContext context, ObjectInstance instance, PropertyInstance property, string message, ElementRunSpace foreignElementRunSpace);
+
+        /// <summary>
+        /// Asks the listeners of a session for their own stand-in of a model object; a listener
+        /// that answers cancels the request and sets the replacement.
+        /// </summary>
+        public class ExperimentResolveEventArgs : EventArgs
+        {
+            private readonly object target;
+            private bool cancelled;
+
+            public ExperimentResolveEventArgs(object target)
+            {
+                this.target = target;
+            }
+
+            public object GetTarget()
+            {
+                return target;
+            }
+
+            public bool IsCancelled()
+            {
+                return cancelled;
+            }
+
+            public void SetCancelled(bool value)
+            {
+                cancelled = value;
+            }
+
+            public PropertyGrid2.IGridObject Replacement { get; set; }
+        }
+
+        #endregion
+
+        #region Fields
+
+        private static readonly byte[] EncryptionSalt = Encoding.UTF8.GetBytes("SALT_PLACEHOLDER");
+        private const string DefaultEncryptionKey = "PROTECTION_PASSWORD_PLACEHOLDER";
+
+        private readonly global::Storage.ObjectDefinition definition;
+        private readonly ServiceContainer services;
+        private ProjectInfo project;
+        private readonly List<object> modelTables = new List<object>();
+        private readonly List<Experiment2> experiments = new List<Experiment2>();
+        private readonly RunSetup3 runSettings;
+        private readonly ResourceLogManager statisticsCollector;
+        private readonly ResourceLogManager interactiveStatisticsCollector;
+        private readonly GridErrorList objectErrors;
+        private GalteZa.Extensions.ModelAddInEnvironment addInEnvironment;
+        private RunMode lastRunMode;
+        private bool traceEnabled;
+        private bool riskResultCurrent;
+        private bool planResultCurrent;
+        private bool disposed;
+        public bool isInteractiveRun = true;
+        public ModelRun currentRun;
+        private EventHandler experimentAdded;
+        private CancelEventHandler runStarting;
+        private EventHandler runEnded;
+        private EventHandler runFinished;
+        private EventHandler runUpdated;
+        private EventHandler<ExperimentResolveEventArgs> experimentResolve;
+
+        #endregion
+
+        #region Constructors
+
+        public ModelSession(global::Storage.ObjectDefinition definition, ServiceContainer services)
+        {
+            this.definition = definition;
+            this.services = services;
+            objectErrors = new GridErrorList(this);
+            // The run settings register themselves in the model tables, so the list exists first.
+            runSettings = new RunSetup3(this);
+            statisticsCollector = new ResourceLogManager(this);
+            interactiveStatisticsCollector = new ResourceLogManager(this);
+        }
+
+        #endregion
+
+        #region Properties
+
+        public global::Storage.ObjectDefinition GetObjectDefinition()
+        {
+            return definition;
+        }
+
+        public bool HasNoObjectDefinition()
+        {
+            return definition == null;
+        }
+
+        public bool IsObjectDefinition(global::Storage.ObjectDefinition candidate)
+        {
+            return candidate != null && candidate == definition;
+        }
+
+        public ProjectInfo Project
+        {
+            get { return project; }
+            set { project = value; }
+        }
+
+        public string Name => definition?.Name ?? string.Empty;
+
+        public ServiceContainer GetAppContext()
+        {
+            return services;
+        }
+
+        public RunSetup3 GetRunSettings()
+        {
+            return runSettings;
+        }
+
+        /// <summary>
+        /// The logs of the plan and risk analysis runs.
+        /// </summary>
+        public ResourceLogManager GetStatisticsCollector()
+        {
+            return statisticsCollector;
+        }
+
+        /// <summary>
+        /// The logs of interactive runs, kept apart from the plan's.
+        /// </summary>
+        public ResourceLogManager GetInteractiveStatisticsCollector()
+        {
+            return interactiveStatisticsCollector;
+        }
+
+        public GridErrorList ObjectErrors()
+        {
+            return objectErrors;
+        }
+
+        public List<object> GetModelTables()
+        {
+            return modelTables;
+        }
+
+        public IList<Experiment2> GetExperiments()
+        {
+            return experiments;
+        }
+
+        public GalteZa.Extensions.ModelAddInEnvironment GetAddInEnvironment()
+        {
+            return addInEnvironment;
+        }
+
+        public RunMode GetLastRunMode()
+        {
+            return lastRunMode;
+        }
+
+        public void NotifyRunMode(RunMode runMode)
+        {
+            lastRunMode = runMode;
+        }
+
+        public bool IsTraceEnabled()
+        {
+            return traceEnabled;
+        }
+
+        public void SetTraceEnabled(bool value)
+        {
+            traceEnabled = value;
+        }
+
+        public bool HasActiveRun()
+        {
+            return currentRun != null;
+        }
+
+        /// <summary>
+        /// True once a risk analysis has run on the current plan and nothing has changed since.
+        /// </summary>
+        public bool IsRiskResultCurrent()
+        {
+            return riskResultCurrent && planResultCurrent;
+        }
+
+        public bool IsPlanResultCurrent()
+        {
+            return planResultCurrent;
+        }
+
+        /// <summary>
+        /// A change to the model makes its plan and risk results stale.
+        /// </summary>
+        public void MarkResultsStale()
+        {
+            planResultCurrent = false;
+            riskResultCurrent = false;
+        }
+
+        #endregion
+
+        #region Events
+
+        public void AddExperimentAddedHandler(EventHandler handler)
+        {
+            experimentAdded += handler;
+        }
+
+        public void RemoveExperimentAddedHandler(EventHandler handler)
+        {
+            experimentAdded -= handler;
+        }
+
+        public void AddRunStartingHandler(CancelEventHandler handler)
+        {
+            runStarting += handler;
+        }
+
+        public void AddRunEndedHandler(EventHandler handler)
+        {
+            runEnded += handler;
+        }
+
+        public void AddRunFinishedHandler(EventHandler handler)
+        {
+            runFinished += handler;
+        }
+
+        public void AddRunUpdatedHandler(EventHandler handler)
+        {
+            runUpdated += handler;
+        }
+
+        public void AddExperimentResolveHandler(EventHandler<ExperimentResolveEventArgs> handler)
+        {
+            experimentResolve += handler;
+        }
+
+        /// <summary>
+        /// The first listener that cancels the request answers it; null when none does.
+        /// </summary>
+        public PropertyGrid2.IGridObject ResolveForView(object target)
+        {
+            if (experimentResolve == null)
+            {
+                return null;
+            }
+            foreach (EventHandler<ExperimentResolveEventArgs> handler in experimentResolve.GetInvocationList())
+            {
+                ExperimentResolveEventArgs args = new ExperimentResolveEventArgs(target);
+                handler(this, args);
+                if (args.IsCancelled())
+                {
+                    return args.Replacement;
+                }
+            }
+            return null;
+        }
+
+        #endregion
+
+        #region Model
+
+        /// <summary>
+        /// Makes sure the model has the root instance that runs place in the facility.
+        /// </summary>
+        public void EnsureRunnableInstance()
+        {
+            Textures.FixedObjectDefinition fixedDefinition = definition as Textures.FixedObjectDefinition;
+            if (fixedDefinition != null && fixedDefinition.RootInstance == null)
+            {
+                fixedDefinition.RootInstance = new Textures.FixedObjectInstance(fixedDefinition, fixedDefinition.Name, Dorvetec.DorvetecEnums.ElementScope.Public);
+            }
+        }
+
+        public Experiment2 AddExperiment()
+        {
+            // Experiments are named after the experiment keyword and their position, such as
+            // "Experiment1"; a name already taken moves on to the next number.
+            int number = experiments.Count + 1;
+            while (experiments.Any(existing => existing.Name == ResourceStrings.ExperimentName() + number))
+            {
+                number++;
+            }
+            Experiment2 experiment = new Experiment2(ResourceStrings.ExperimentName() + number, this);
+            experiments.Add(experiment);
+            project?.RaiseModelChanged(this);
+            experimentAdded?.Invoke(this, EventArgs.Empty);
+            return experiment;
+        }
+
+        public bool RemoveExperiment(Experiment2 experiment)
+        {
+            if (!experiments.Remove(experiment))
+            {
+                return false;
+            }
+            project?.RaiseModelChanged(this);
+            return true;
+        }
+
+        /// <summary>
+        /// The model's add-ins load for the environment; add-ins that cannot be found are
+        /// reported as warnings of the reading context.
+        /// </summary>
+        public void SetAddInEnvironment(GalteZa.Extensions.ModelAddInEnvironment environment, XmlReadContext readingContext = null)
+        {
+            addInEnvironment = environment;
+            definition?.GetAddInManager().CheckAddInsForEnvironment(environment, readingContext ?? new XmlReadContext(services));
+        }
+
+        public void RefreshDisplayUnits()
+        {
+            statisticsCollector.NotifyAllStatusDisplayUnitsChanged();
+            interactiveStatisticsCollector.NotifyAllStatusDisplayUnitsChanged();
+        }
+
+        public global::PropertyGrid.ListOperationKind ImportTables(BoundTable.FlagState mode, int replicationNumber = 1, RunMode? runMode = null, bool clearExisting = true, Action<BoundTable> onTableImportStarted = null, Action<BoundTable, global::PropertyGrid.ListOperationKind> onTableImportCompleted = null)
+        {
+            return definition.ImportTables(mode, replicationNumber, runMode, clearExisting, onTableImportStarted, onTableImportCompleted);
+        }
+
+        #endregion
+
+        #region Runs
+
+        private void ThrowIfBusy()
+        {
+            if (disposed)
+            {
+                throw new ObjectDisposedException(GetType().Name);
+            }
+            if (HasActiveRun())
+            {
+                throw new ModelBusyException(string.Format("The model '{0}' is already running.", Name));
+            }
+        }
+
+        /// <summary>
+        /// Runs the plan: one run without randomness in operational planning mode, whose logs
+        /// become the plan's results. Any earlier risk results no longer apply.
+        /// </summary>
+        public void RunPlan(Action<string> reportWarning, GalteZa.RunPlanOptions runOptions)
+        {
+            ThrowIfBusy();
+            if (runOptions != null && !runOptions.AllowDesignErrors && objectErrors.Count > 0)
+            {
+                throw new InvalidOperationException(string.Format("The model '{0}' has {1} design errors.", Name, objectErrors.Count));
+            }
+            CancelEventArgs starting = new CancelEventArgs();
+            runStarting?.Invoke(this, starting);
+            if (starting.Cancel)
+            {
+                return;
+            }
+            MarkResultsStale();
+            NotifyRunMode(RunMode.OperationalPlanningMode);
+            ImportTables(BoundTable.FlagState.Unset, 1, RunMode.OperationalPlanningMode, true, null, null);
+            statisticsCollector.ClearAllLogs();
+            project?.RaiseRunStarted(this);
+            ModelRun run = new ModelRun(this, runSettings, 1, null, null, 1, RunMode.OperationalPlanningMode);
+            currentRun = run;
+            try
+            {
+                run.InitializeRun();
+                run.Clock().Run();
+                runEnded?.Invoke(this, EventArgs.Empty);
+            }
+            finally
+            {
+                currentRun = null;
+                run.Dispose();
+            }
+            statisticsCollector.ResetAllBindings();
+            planResultCurrent = true;
+            runUpdated?.Invoke(this, EventArgs.Empty);
+            runFinished?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Runs the replications of the risk analysis against the current plan, with the
+        /// replication count of the run settings; the plan must have been run first.
+        /// </summary>
+        public void RunRiskAnalysis(Action<string> reportWarning, Experiment2.ReplicationRunType runType)
+        {
+            ThrowIfBusy();
+            if (!planResultCurrent)
+            {
+                throw new InvalidOperationException(string.Format("Run the plan of the model '{0}' before its risk analysis.", Name));
+            }
+            Experiment2 experiment = GetRiskAnalysisExperiment();
+            experiment.SetReplicationRunType(runType);
+            experiment.SetReplicationCount(Math.Max(1, runSettings.GetRiskReplications()));
+            NotifyRunMode(RunMode.ExperimentMode);
+            experiment.RunExperiment(reportWarning, true);
+            riskResultCurrent = true;
+            runUpdated?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The risk analysis runs as the model's first experiment, which is added when the model
+        /// has none.
+        /// </summary>
+        private Experiment2 GetRiskAnalysisExperiment()
+        {
+            if (experiments.Count == 0)
+            {
+                return AddExperiment();
+            }
+            return experiments[0];
+        }
+
+        #endregion
+
+        #region Xml
+
+        /// <summary>
+        /// Writes the content of the session's Model element: the definition, the run settings,
+        /// the experiments and, with results, the run logs.
+        /// </summary>
+        public void WriteXml(XmlWriter writer, ItemsDocumentWriter documentWriter, ProjectInfo.ExperimentWriteDelegate writeExperiment, bool includeResults)
+        {
+            definition.WriteModelXml(writer, documentWriter);
+            runSettings.WriteSettingsXml(writer, documentWriter);
+            foreach (Experiment2 experiment in experiments)
+            {
+                experiment.WriteXml(writer, documentWriter, writeExperiment);
+            }
+            if (includeResults)
+            {
+                writer.WriteStartElement("Results");
+                XmlFormatter.WriteBoolAttributeIfTrue(writer, "PlanCurrent", planResultCurrent);
+                XmlFormatter.WriteBoolAttributeIfTrue(writer, "RiskCurrent", riskResultCurrent);
+                statisticsCollector.WriteLogs(writer, documentWriter, "_v2");
+                writer.WriteEndElement();
+            }
+        }
+
+        /// <summary>
+        /// Reads one element of the Model element after the definition; false for elements the
+        /// session does not know.
+        /// </summary>
+        public bool ReadBodyXml(XmlReader reader, XmlReadContext readingContext, ProjectInfo.ExperimentReadDelegate readExperiment, bool skipResults)
+        {
+            if (runSettings.ReadSettingsXml(reader, readingContext))
+            {
+                return true;
+            }
+            if (Experiment2.ReadExperiment(reader, readingContext, this, readExperiment) != null)
+            {
+                return true;
+            }
+            if (skipResults)
+            {
+                return false;
+            }
+            return XmlFormatter.ReadSimpleElement(reader, "Results", attributes =>
+            {
+                XmlFormatter.ReadBoolAttribute(attributes, "PlanCurrent", (bool value) => planResultCurrent = value);
+                XmlFormatter.ReadBoolAttribute(attributes, "RiskCurrent", (bool value) => riskResultCurrent = value);
+            }, logReader => statisticsCollector.ReadLogs(logReader, readingContext));
+        }
+
+        #endregion
+
+        #region Encryption
+
+        /// <summary>
+        /// Encrypts text with a key derived from the given key, or from the built-in one when it
+        /// is null; the result is base 64.
+        /// </summary>
+        public static string Encrypt(string text, string key)
+        {
+            if (text == null)
+            {
+                return null;
+            }
+            using (Aes aes = Aes.Create())
+            {
+                using (Rfc2898DeriveBytes derived = new Rfc2898DeriveBytes(key ?? DefaultEncryptionKey, EncryptionSalt, 1000))
+                {
+                    aes.Key = derived.GetBytes(32);
+                    aes.IV = derived.GetBytes(16);
+                }
+                using (ICryptoTransform encryptor = aes.CreateEncryptor())
+                {
+                    byte[] plain = Encoding.UTF8.GetBytes(text);
+                    byte[] cipher = encryptor.TransformFinalBlock(plain, 0, plain.Length);
+                    return Convert.ToBase64String(cipher);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reverses Encrypt with the same key; a wrong key or damaged text throws.
+        /// </summary>
+        public static string Decrypt(string text, string key)
+        {
+            if (text == null)
+            {
+                return null;
+            }
+            using (Aes aes = Aes.Create())
+            {
+                using (Rfc2898DeriveBytes derived = new Rfc2898DeriveBytes(key ?? DefaultEncryptionKey, EncryptionSalt, 1000))
+                {
+                    aes.Key = derived.GetBytes(32);
+                    aes.IV = derived.GetBytes(16);
+                }
+                using (ICryptoTransform decryptor = aes.CreateDecryptor())
+                {
+                    byte[] cipher = Convert.FromBase64String(text);
+                    byte[] plain = decryptor.TransformFinalBlock(cipher, 0, cipher.Length);
+                    return Encoding.UTF8.GetString(plain);
+                }
+            }
+        }
+
+        #endregion
+
+        #region IDisposable
+
+        public void Dispose()
+        {
+            if (disposed)
+            {
+                return;
+            }
+            disposed = true;
+            currentRun?.Dispose();
+            currentRun = null;
+            foreach (Experiment2 experiment in experiments.ToArray())
+            {
+                experiment.Dispose();
+            }
+            experiments.Clear();
+            statisticsCollector.ClearAllLogs();
+            interactiveStatisticsCollector.ClearAllLogs();
+        }
+
+        #endregion
+    }
+}

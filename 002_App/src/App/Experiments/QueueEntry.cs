@@ -1,0 +1,155 @@
+#nullable disable
+using Definitions;
+using ModelElements;
+using Routing;
+using Storage;
+
+namespace App.Experiments
+{
+	/// <summary>
+	/// A pooled link of an EntryQueue: the queued item, its neighbours, the time it entered and the
+	/// rank that ranked queues order by. Entries come from an EntryPool and go back to it on removal.
+	/// </summary>
+	internal class QueueEntry<T> : QueueItemLink where T : class
+	{
+		private T item;
+
+		private EntryQueue<T> owner;
+
+		private QueueEntry<T> previous;
+
+		private QueueEntry<T> next;
+
+		private double entryTime;
+
+		private double rank;
+
+		public QueueEntry()
+		{
+		}
+
+		/// <summary>Gets the queued item.</summary>
+		public T E()
+		{
+			return item;
+		}
+
+		/// <summary>Gets the queued item; the same as E().</summary>
+		public T GetItem()
+		{
+			return item;
+		}
+
+		public void A(T value)
+		{
+			item = value;
+		}
+
+		/// <summary>Sets the queue the entry is linked into; null once it is removed.</summary>
+		public void A(EntryQueue<T> value)
+		{
+			owner = value;
+		}
+
+		/// <summary>Gets the previous entry, toward the head.</summary>
+		public QueueEntry<T> G()
+		{
+			return previous;
+		}
+
+		public void A(QueueEntry<T> value)
+		{
+			previous = value;
+		}
+
+		/// <summary>Gets the next entry, toward the tail.</summary>
+		public QueueEntry<T> g()
+		{
+			return next;
+		}
+
+		public QueueEntry<T> GetNext()
+		{
+			return next;
+		}
+
+		public void a(QueueEntry<T> value)
+		{
+			next = value;
+		}
+
+		/// <summary>Gets the time the entry was inserted.</summary>
+		public double e()
+		{
+			return entryTime;
+		}
+
+		public void a(double time)
+		{
+			entryTime = time;
+		}
+
+		/// <summary>Gets the rank that value-ranked queues order by.</summary>
+		public double F()
+		{
+			return rank;
+		}
+
+		public override double GetRank()
+		{
+			return rank;
+		}
+
+		public override void SetRank(double value)
+		{
+			rank = value;
+		}
+
+		/// <summary>
+		/// Clears everything the entry held so a pooled entry keeps no item or queue alive.
+		/// </summary>
+		public void H()
+		{
+			item = null;
+			owner = null;
+			previous = null;
+			next = null;
+			entryTime = 0.0;
+			rank = 0.0;
+			AssociatedObjectQueueItemListIndex = -1;
+			CostValue = 0.0;
+		}
+
+		/// <summary>
+		/// The item itself when it is an object run space, otherwise the object it acts for.
+		/// </summary>
+		public override ObjectRunSpace AssociatedObjectRunSpace
+		{
+			get
+			{
+				return (item as ITokenRunContext)?.AssociatedObjectRunSpace;
+			}
+		}
+
+		public override TokenRunSpace2 TokenRunSpace
+		{
+			get
+			{
+				return (item as ITokenRunContext)?.TokenRunSpace;
+			}
+		}
+
+		public override EntityKind ParentQueueStateRunSpace
+		{
+			get
+			{
+				return owner?.Simulation;
+			}
+		}
+
+		public override void RemoveFromParentQueueState(bool invokeScript)
+		{
+			owner?.Simulation?.RemoveItemOptionalCallback(this, invokeScript);
+		}
+	}
+}

@@ -1,0 +1,442 @@
+namespace Bindings
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Xml;
+    using AllocationModel;
+    using Dorvetec;
+    using Dorvetec.Containers;
+    using Expressions2;
+    using ModelElements;
+    using Properties2;
+    using Xml;
+
+    /// <summary>
+    /// Ordered group of property definitions owned by an object definition, or by a repeating
+    /// property whose rows it describes, together with the display categories of its properties.
+    /// </summary>
+    internal class ContextFlags : GalteZa.IPropertyDefinitions
+    {
+        private readonly List<PropertyDefinition> definitions = new List<PropertyDefinition>();
+        private readonly List<PropertyGroup> categories = new List<PropertyGroup>();
+        private readonly Dictionary<PropertyDefinition, PropertyBagNode> nodes = new Dictionary<PropertyDefinition, PropertyBagNode>();
+        private ContextFlags parentGroup;
+        private readonly RepeatingPropertyDefinition parentProperty;
+        private ObjectDefinition owner;
+
+        public ContextFlags(ObjectDefinition owner, RepeatingPropertyDefinition parentProperty)
+        {
+            this.owner = owner;
+            this.parentProperty = parentProperty;
+        }
+
+        #region Owner
+        public ObjectDefinition Owner => owner;
+
+        /// <summary>
+        /// The definition that declared this group; changes are applied there.
+        /// </summary>
+        public ObjectDefinition Cyl => owner;
+
+        public void SetOwner(ObjectDefinition value) => owner = value;
+
+        /// <summary>
+        /// The group of the definition this one derives from; settings not made here are taken
+        /// from it.
+        /// </summary>
+        public ContextFlags ParentGroup => parentGroup;
+
+        public void SetParentGroup(ContextFlags value)
+        {
+            for (var group = value; group != null; group = group.parentGroup)
+            {
+                if (group == this)
+                    throw new ArgumentException("A group can't derive from itself.", nameof(value));
+            }
+            parentGroup = value;
+        }
+
+        /// <summary>
+        /// The repeating property whose rows this group describes; null for an object's root group.
+        /// </summary>
+        public RepeatingPropertyDefinition ParentProperty => parentProperty;
+
+        public PropertyGroupClass GroupKey => parentProperty == null ? PropertyGroupClass.Main : PropertyGroupClass.DataSet;
+
+        /// <summary>
+        /// Whether a change of this group reaches the definitions derived from its owner.
+        /// </summary>
+        public bool H() => owner is Hosting.ElementDefinition;
+
+        /// <summary>
+        /// Closes a change of the group: the views of the group are told once the owner and its
+        /// children have been updated.
+        /// </summary>
+        public void K()
+        {
+            Changed?.Invoke(this, EventArgs.Empty);
+        }
+
+        public event EventHandler Changed;
+        #endregion
+
+        #region Definitions
+        public int Count => definitions.Count;
+
+        public PropertyDefinition this[int index] => definitions[index];
+
+        /// <summary>
+        /// Walks the definitions in order; callers use it in foreach, as a List enumerator, or as
+        /// a disposable cursor.
+        /// </summary>
+        public DefinitionCursor a() => new DefinitionCursor(definitions);
+
+        public List<PropertyDefinition> GetPropertyList() => definitions;
+
+        public IEnumerable<PropertyDefinition> GetProperties() => definitions;
+
+        public List<PropertyDefinition>.Enumerator GetDefinitionEnumerator() => definitions.GetEnumerator();
+
+        public void ForEachDefinition(Action<PropertyDefinition> action)
+        {
+            foreach (var definition in definitions.ToArray())
+                action(definition);
+        }
+
+        public int IndexOf(PropertyDefinition definition) => definitions.IndexOf(definition);
+
+        public void Add(PropertyDefinition definition) => Insert(definitions.Count, definition);
+
+        /// <summary>
+        /// Inserts the definition, renumbers the ones after it and tells the owner.
+        /// </summary>
+        public void Insert(int index, PropertyDefinition definition)
+        {
+            definitions.Insert(index, definition);
+            Renumber(index);
+            if (owner != null)
+                owner.NotifyPropertyInserted(this, definition, index, null);
+            // Model definitions end the change themselves; for any other owner it ends here.
+            if (!(owner is Storage.ObjectDefinition))
+                K();
+            definition.NotifyPropertyInserted();
+        }
+
+        public void RemoveAt(int index)
+        {
+            var definition = definitions[index];
+            definitions.RemoveAt(index);
+            Renumber(index);
+            definition.SetGroup(null, -1);
+            if (owner != null)
+                owner.NotifyPropertyRemoved(this, definition, index, null);
+            // Model definitions end the change themselves; for any other owner it ends here.
+            if (!(owner is Storage.ObjectDefinition))
+                K();
+            definition.NotifyPropertyRemoved();
+        }
+
+        public bool Remove(PropertyDefinition definition)
+        {
+            var index = definitions.IndexOf(definition);
+            if (index < 0)
+                return false;
+            RemoveAt(index);
+            return true;
+        }
+
+        /// <summary>
+        /// Puts a new definition in the place of the one at index; values is the map of rows to
+        /// the values they held, or null.
+        /// </summary>
+        public void Replace(int index, PropertyDefinition definition, Dictionary<TableRow, PropertyGrid.IStringValueSource> values)
+        {
+            var old = definitions[index];
+            definitions[index] = definition;
+            definition.SetGroup(this, index);
+            old.SetGroup(null, -1);
+            if (owner != null)
+                owner.NotifyPropertyReplaced(this, index, old, definition, new PropertyDefinition.PropertyChangeKind(values));
+            // Model definitions end the change themselves; for any other owner it ends here.
+            if (!(owner is Storage.ObjectDefinition))
+                K();
+        }
+
+        public void Move(int fromIndex, int toIndex)
+        {
+            var definition = definitions[fromIndex];
+            definitions.RemoveAt(fromIndex);
+            definitions.Insert(toIndex, definition);
+            Renumber(Math.Min(fromIndex, toIndex));
+            owner?.NotifyPropertyMoved(this, fromIndex, toIndex);
+        }
+
+        private void Renumber(int from)
+        {
+            for (int i = from; i < definitions.Count; i++)
+                definitions[i].SetGroup(this, i);
+        }
+
+        public PropertyDefinition A(string name, FactoryFlag flag) => FindProperty(name, flag);
+
+        /// <summary>
+        /// Finds a definition by name, ignoring case; Flag1 also looks in the groups of repeating
+        /// properties.
+        /// </summary>
+        public PropertyDefinition FindProperty(string name, FactoryFlag flag)
+        {
+            return A(definition => string.Equals(definition.Name, name, StringComparison.OrdinalIgnoreCase), flag);
+        }
+
+        public PropertyDefinition A(Predicate<PropertyDefinition> match, FactoryFlag flag)
+        {
+            foreach (var definition in definitions)
+            {
+                if (match(definition))
+                    return definition;
+            }
+            if (flag == FactoryFlag.Flag1)
+            {
+                foreach (var repeating in definitions.OfType<RepeatingPropertyDefinition>())
+                {
+                    var found = repeating.Definitions.A(match, flag);
+                    if (found != null)
+                        return found;
+                }
+            }
+            return null;
+        }
+
+        public IEnumerable<PropertyDefinition> FindPropertiesNamed(string name)
+        {
+            foreach (var definition in definitions)
+            {
+                if (string.Equals(definition.Name, name, StringComparison.OrdinalIgnoreCase))
+                    yield return definition;
+                if (definition is RepeatingPropertyDefinition repeating)
+                {
+                    foreach (var inner in repeating.Definitions.FindPropertiesNamed(name))
+                        yield return inner;
+                }
+            }
+        }
+
+        public IEnumerable<PropertyDefinition> D(string name) => FindPropertiesNamed(name);
+
+        public IAutoCompleteProvider FindAutoCompleteObject(string name, FactoryFlag flag) => FindProperty(name, flag);
+
+        public void OnDefaultUnitSubTypeChanged(NumericProperty property, ContextFlags group, int oldSubType, int newSubType)
+        {
+            owner?.NotifyNumericPropertyDefaultUnitSubTypeChanged(property, group, newSubType, oldSubType);
+        }
+        #endregion
+
+        /// <summary>
+        /// Cursor over a list of definitions that is also enumerable and converts to the list's
+        /// own enumerator.
+        /// </summary>
+        public sealed class DefinitionCursor : IEnumerator<PropertyDefinition>, IEnumerable<PropertyDefinition>
+        {
+            private readonly List<PropertyDefinition> list;
+            private int position = -1;
+
+            public DefinitionCursor(List<PropertyDefinition> list)
+            {
+                this.list = list;
+            }
+
+            public PropertyDefinition Current => position >= 0 && position < list.Count ? list[position] : null;
+
+            object System.Collections.IEnumerator.Current => Current;
+
+            public bool MoveNext() => ++position < list.Count;
+
+            public void Reset() => position = -1;
+
+            public void Dispose()
+            {
+            }
+
+            public IEnumerator<PropertyDefinition> GetEnumerator() => new DefinitionCursor(list);
+
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+
+            public static implicit operator List<PropertyDefinition>.Enumerator(DefinitionCursor cursor) => cursor.list.GetEnumerator();
+        }
+
+        #region Property nodes
+        /// <summary>
+        /// Per-property settings of this group, made on first use.
+        /// </summary>
+        public NodeTable PropertyNodes => new NodeTable(this);
+
+        public PropertyBagNode FindNode(PropertyDefinition property)
+        {
+            return property != null && nodes.TryGetValue(property, out var node) ? node : null;
+        }
+
+        public PropertyBagNode GetOrCreateNode(PropertyDefinition property)
+        {
+            if (!nodes.TryGetValue(property, out var node))
+            {
+                node = new PropertyBagNode(this, property);
+                nodes[property] = node;
+            }
+            return node;
+        }
+
+        /// <summary>
+        /// Indexer view over the nodes of a group.
+        /// </summary>
+        public readonly struct NodeTable
+        {
+            private readonly ContextFlags group;
+
+            public NodeTable(ContextFlags group)
+            {
+                this.group = group;
+            }
+
+            public PropertyBagNode this[PropertyDefinition property] => group.GetOrCreateNode(property);
+        }
+        #endregion
+
+        #region API
+        GalteZa.IPropertyDefinition GalteZa.IPropertyDefinitions.AddExpressionProperty(string name, string defaultValue)
+        {
+            var property = new Storage.ExpressionProperty(name) { DefaultString = defaultValue ?? string.Empty };
+            Add(property);
+            return property;
+        }
+
+        GalteZa.IEnumPropertyDefinition GalteZa.IPropertyDefinitions.AddEnumProperty(string name, Type enumType)
+        {
+            var property = new Storage.EnumProperty(name, enumType);
+            Add(property);
+            return property;
+        }
+
+        GalteZa.IPropertyDefinition GalteZa.IPropertyDefinitions.AddObjectInstanceReferenceProperty(string name)
+        {
+            var property = new ObjectReferenceProperty(name);
+            Add(property);
+            return property;
+        }
+        #endregion
+
+        #region Categories
+        public IEnumerable<PropertyGroup> A() => categories;
+
+        public void A(PropertyGroup category) => AddGroup(category);
+
+        public void AddGroup(PropertyGroup category)
+        {
+            if (!categories.Contains(category))
+                categories.Add(category);
+        }
+        #endregion
+
+        #region Xml
+        /// <summary>
+        /// Writes the definitions that pass the filter; ownedOnly skips those another definition
+        /// declared.
+        /// </summary>
+        public void WriteXml(XmlWriter writer, ItemsDocumentWriter documentWriter, Func<PropertyDefinition, bool> filter, bool ownedOnly)
+        {
+            writer.WriteStartElement("Properties");
+            foreach (var definition in definitions)
+            {
+                if (filter != null && !filter(definition))
+                    continue;
+                if (ownedOnly && !definition.IsOwnedBy(owner))
+                    continue;
+                definition.WriteToXml(writer, documentWriter, this);
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Reads a Properties element; each child element names the kind of definition through
+        /// its PropertyDefinitionName attribute or its class name. Returns false when the reader
+        /// does not stand on a Properties element.
+        /// </summary>
+        public bool ReadXml(XmlReader reader, XmlReadContext readContext, INameValidator nameValidator, bool replaceExisting)
+        {
+            if (reader.NodeType != XmlNodeType.Element || reader.Name != "Properties")
+                return false;
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return true;
+            }
+            reader.Read();
+            while (reader.NodeType != XmlNodeType.EndElement && !reader.EOF)
+            {
+                if (reader.NodeType != XmlNodeType.Element)
+                {
+                    reader.Read();
+                    continue;
+                }
+                var name = reader.GetAttribute("Name");
+                var existing = name != null ? FindProperty(name, FactoryFlag.Flag0) : null;
+                var type = FindDefinitionType(reader.Name);
+                if (type == null)
+                {
+                    reader.Skip();
+                    continue;
+                }
+                if (existing != null && existing.GetType() == type)
+                {
+                    existing.ReadXml(reader, readContext, this, nameValidator);
+                    continue;
+                }
+                var definition = CreateDefinition(type, name);
+                if (definition == null)
+                {
+                    reader.Skip();
+                    continue;
+                }
+                definition.ReadXml(reader, readContext, this, nameValidator);
+                if (existing != null && replaceExisting)
+                {
+                    Replace(definitions.IndexOf(existing), definition, null);
+                }
+                else
+                {
+                    Add(definition);
+                }
+            }
+            reader.ReadEndElement();
+            return true;
+        }
+
+        private static Dictionary<string, Type> definitionTypes;
+
+        private static Type FindDefinitionType(string xmlName)
+        {
+            var types = definitionTypes;
+            if (types == null)
+            {
+                types = new Dictionary<string, Type>(StringComparer.Ordinal);
+                foreach (var type in typeof(PropertyDefinition).Assembly.GetTypes())
+                {
+                    if (type.IsAbstract || !typeof(PropertyDefinition).IsAssignableFrom(type))
+                        continue;
+                    var attribute = (PropertyDefinitionNameAttribute)Attribute.GetCustomAttribute(type, typeof(PropertyDefinitionNameAttribute), false);
+                    types[attribute != null ? attribute.Name : type.Name] = type;
+                }
+                definitionTypes = types;
+            }
+            types.TryGetValue(xmlName, out var found);
+            return found;
+        }
+
+        private static PropertyDefinition CreateDefinition(Type type, string name)
+        {
+            var constructor = type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(string) }, null);
+            return constructor?.Invoke(new object[] { name }) as PropertyDefinition;
+        }
+        #endregion
+    }
+}

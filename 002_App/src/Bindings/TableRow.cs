@@ -1,0 +1,333 @@
+namespace Bindings
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Xml;
+    using AllocationModel;
+    using Properties2;
+    using Tables;
+
+    /// <summary>
+    /// One row of property values: an instance for each definition of its group, owned by an
+    /// object instance or by a row of a repeat group.
+    /// </summary>
+    internal class TableRow : GalteZa.IProperties, PropertyGrid2.IGridObject
+    {
+        /// <summary>
+        /// Visitor over the instances of a row; a struct visitor avoids a delegate per call.
+        /// </summary>
+        public interface gmj
+        {
+            void Visit(PropertyInstance property);
+        }
+
+        /// <summary>
+        /// Why values are being applied to a row.
+        /// </summary>
+        public enum ContextReason
+        {
+            Default = 0,
+            Dqb = 1,
+        }
+
+        private readonly ContextFlags definitions;
+        private readonly object owner;
+        private readonly RepeatGroup parentGroup;
+        private readonly List<PropertyInstance> instances = new List<PropertyInstance>();
+        private readonly Dictionary<PropertyInstance, string> errors = new Dictionary<PropertyInstance, string>();
+        private int rowIndex;
+        private bool initialized;
+
+        public TableRow(ContextFlags definitions, object owner, RepeatGroup parentGroup, int rowIndex)
+        {
+            this.definitions = definitions;
+            this.owner = owner;
+            this.parentGroup = parentGroup;
+            this.rowIndex = rowIndex;
+            EnsurePropertiesInitialized();
+        }
+
+        #region Shape
+        /// <summary>
+        /// The definitions the instances of this row were built from.
+        /// </summary>
+        public ContextFlags CyU => definitions;
+
+        public ContextFlags Accessor => definitions;
+
+        /// <summary>
+        /// The object or step that owns the row.
+        /// </summary>
+        public object CyT => owner;
+
+        /// <summary>
+        /// The repeat group the row belongs to; null for an object's own row.
+        /// </summary>
+        public RepeatGroup Cyt => parentGroup;
+
+        public RepeatGroup ParentGroup => parentGroup;
+
+        public int Cyu => rowIndex;
+
+        public int RowIndex => rowIndex;
+
+        internal void SetRowIndex(int index) => rowIndex = index;
+
+        public object ViewModel => parentGroup?.ViewModel;
+
+        public int Count => instances.Count;
+
+        public PropertyInstance this[int index] => instances[index];
+
+        public IEnumerable<PropertyInstance> Bq() => instances;
+
+        public IEnumerable<PropertyInstance> VisibleProperties() => instances.Where(instance => instance.GetDefinition().IsVisibleIn(definitions));
+
+        /// <summary>
+        /// Builds an instance for every definition that has none yet, keeping the order of the
+        /// definitions.
+        /// </summary>
+        public void EnsurePropertiesInitialized()
+        {
+            if (definitions == null)
+                return;
+            for (int i = 0; i < definitions.Count; i++)
+            {
+                if (i < instances.Count && instances[i].GetDefinition() == definitions[i])
+                    continue;
+                instances.Insert(i, definitions[i].CreateInstance(this));
+            }
+            if (instances.Count > definitions.Count)
+                instances.RemoveRange(definitions.Count, instances.Count - definitions.Count);
+            initialized = true;
+        }
+
+        public bool IsInitialized => initialized;
+
+        public void Add(PropertyInstance instance) => instances.Add(instance);
+
+        public void Insert(int index, PropertyInstance instance) => instances.Insert(index, instance);
+
+        public void RemoveAt(int index) => instances.RemoveAt(index);
+
+        public void Refresh()
+        {
+            EnsurePropertiesInitialized();
+            foreach (var instance in instances)
+                instance.UpdateForNewPropertyDefinition();
+        }
+        #endregion
+
+        #region API
+        GalteZa.IProperty GalteZa.IDorvetecCollection<GalteZa.IProperty>.this[int index] => instances[index];
+
+        GalteZa.IProperty GalteZa.INamedDorvetecCollection<GalteZa.IProperty>.this[string name] => A(name, true);
+
+        IEnumerator<GalteZa.IProperty> IEnumerable<GalteZa.IProperty>.GetEnumerator() => instances.Cast<GalteZa.IProperty>().GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => instances.GetEnumerator();
+        #endregion
+
+        #region Grid
+        /// <summary>
+        /// A row of a repeat group shows as the repeating property; an object's own row as the
+        /// object.
+        /// </summary>
+        public string GetGridObjectClassName()
+        {
+            if (parentGroup != null)
+                return parentGroup.DisplayName;
+            return (owner as PropertyGrid2.IGridObject)?.GetGridObjectClassName() ?? string.Empty;
+        }
+
+        public string GetGridObjectDescription()
+        {
+            if (parentGroup != null)
+                return parentGroup.Description;
+            return (owner as PropertyGrid2.IGridObject)?.GetGridObjectDescription() ?? string.Empty;
+        }
+
+        public string GetGridObjectInstanceName()
+        {
+            if (parentGroup != null)
+                return parentGroup.Name + "[" + (rowIndex + 1) + "]";
+            return (owner as PropertyGrid2.IGridObject)?.GetGridObjectInstanceName() ?? string.Empty;
+        }
+
+        /// <summary>
+        /// One grid row for each visible value of the row.
+        /// </summary>
+        public PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList items, ObjectDefinition definition)
+        {
+            foreach (var instance in VisibleProperties())
+            {
+                var item = instance.GetGridItemProperties(definitions);
+                if (item == null)
+                    continue;
+                item.SetParent(items.FindOrAdd(item.SourceKey()));
+                items.Add(item);
+            }
+            return items;
+        }
+        #endregion
+
+        #region Finding
+        public PropertyInstance A(Predicate<PropertyInstance> match, FactoryFlag flag)
+        {
+            foreach (var instance in instances)
+            {
+                if (match(instance))
+                    return instance;
+            }
+            if (flag == FactoryFlag.Flag1)
+            {
+                foreach (var group in instances.OfType<RepeatGroup>())
+                {
+                    foreach (var row in group.Rows)
+                    {
+                        var found = row.A(match, flag);
+                        if (found != null)
+                            return found;
+                    }
+                }
+            }
+            return null;
+        }
+
+        public PropertyInstance Find(Predicate<PropertyInstance> match, FactoryFlag flag) => A(match, flag);
+
+        public PropertyInstance FindProperty(Predicate<PropertyInstance> match, FactoryFlag flag) => A(match, flag);
+
+        public PropertyInstance A(string name, bool ignoreCase)
+        {
+            var comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+            return A(instance => string.Equals(instance.Name, name, comparison), FactoryFlag.Flag0);
+        }
+
+        public PropertyInstance FindItem(string name, FactoryFlag flag, Func<PropertyInstance, bool> filter)
+        {
+            return A(instance => string.Equals(instance.Name, name, StringComparison.OrdinalIgnoreCase) && (filter == null || filter(instance)), flag);
+        }
+
+        /// <summary>
+        /// The text of the named property, or null when the row has no such property.
+        /// </summary>
+        public string O(string name) => A(name, true)?.StringValue;
+
+        public void A(string name, string value)
+        {
+            var instance = A(name, true);
+            if (instance != null)
+                instance.StringValue = value;
+        }
+
+        public void A<TVisitor>(TVisitor visitor) where TVisitor : gmj
+        {
+            foreach (var instance in instances)
+                visitor.Visit(instance);
+        }
+        #endregion
+
+        #region Copying
+        /// <summary>
+        /// Copies the values of another row built from the same definitions.
+        /// </summary>
+        public void B(TableRow source)
+        {
+            int count = Math.Min(instances.Count, source.instances.Count);
+            for (int i = 0; i < count; i++)
+                instances[i].CopyFrom(source.instances[i]);
+        }
+        #endregion
+
+        #region Values and errors
+        /// <summary>
+        /// Raised after a value of the row changed: the instance, whether it compiled, and whether
+        /// the change was made automatically.
+        /// </summary>
+        public event Action<PropertyInstance, bool, bool> ValueChanged;
+
+        /// <summary>
+        /// A value of the row changed; its old error is dropped and, when notify is set,
+        /// listeners are told.
+        /// </summary>
+        public void A(PropertyInstance instance, bool compiled, object state, PropertyInstance.PropertyKindHelper kind, bool notify)
+        {
+            if (compiled)
+                errors.Remove(instance);
+            if (notify)
+                ValueChanged?.Invoke(instance, compiled, kind.IsAutomatic);
+        }
+
+        internal void ClearError(PropertyInstance instance) => errors.Remove(instance);
+
+        internal void ReportError(PropertyInstance instance, string message)
+        {
+            errors[instance] = message;
+        }
+
+        public string GetError(PropertyInstance instance) => errors.TryGetValue(instance, out var message) ? message : null;
+
+        public bool IsAReferenceProperty(string name) => A(name, true)?.GetCandidatePropertyReferences() != null;
+
+        public string[] ReferencePropertyChoicesFor(string name) => A(name, true)?.GetListValues();
+
+        public string GetReferenceStringValueFor(string name) => O(name);
+
+        public bool IsAMultilineProperty(string name) => (A(name, true)?.StringValue ?? string.Empty).Contains("\n");
+
+        public string GetDefaultValueFor(string name) => A(name, true)?.DefaultString;
+        #endregion
+
+        #region Xml
+        public void WriteXml(XmlWriter writer, Xml.ItemsDocumentWriter documentWriter)
+        {
+            writer.WriteStartElement("Properties");
+            foreach (var instance in instances)
+            {
+                if (instance.ShouldWriteOutToXMLUnder(definitions, documentWriter))
+                    instance.WriteToXml(writer, documentWriter, null);
+            }
+            writer.WriteEndElement();
+        }
+
+        public void C(XmlWriter writer, Xml.ItemsDocumentWriter documentWriter) => WriteXml(writer, documentWriter);
+
+        /// <summary>
+        /// Reads the values written by WriteXml; returns false when the reader does not stand on a
+        /// Properties element.
+        /// </summary>
+        public bool ReadXml(XmlReader reader, Xml.XmlReadContext readContext)
+        {
+            if (reader.NodeType != XmlNodeType.Element || reader.Name != "Properties")
+                return false;
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return true;
+            }
+            reader.Read();
+            while (reader.NodeType != XmlNodeType.EndElement && !reader.EOF)
+            {
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    var instance = A(reader.GetAttribute("Name") ?? string.Empty, true);
+                    if (instance != null)
+                        instance.ReadFromXml(reader, readContext);
+                    else
+                        reader.Skip();
+                }
+                else
+                {
+                    reader.Read();
+                }
+            }
+            reader.ReadEndElement();
+            return true;
+        }
+
+        public bool c(XmlReader reader, Xml.XmlReadContext readContext) => ReadXml(reader, readContext);
+        #endregion
+    }
+}

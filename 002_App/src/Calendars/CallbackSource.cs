@@ -1,0 +1,43 @@
+using ComponentExtensions;
+using Storage;
+
+namespace Calendars
+{
+    /// <summary>
+    /// The currency settings of one object definition: its default currency, offered as the unit
+    /// filter of currency values. A change of currency is reported back to the owning definition.
+    /// </summary>
+    internal class CallbackSource : ICurrencyFilterProvider
+    {
+        private readonly ObjectDefinition owner;
+
+        private readonly CurrencyFilter currencyFilter;
+
+        public CallbackSource(ObjectDefinition owner)
+        {
+            this.owner = owner;
+            currencyFilter = new CurrencyFilter(this);
+        }
+
+        public ObjectDefinition GetOwner()
+        {
+            return owner;
+        }
+
+        public Buffers.CurrencySettings CurrencyFilter
+        {
+            get
+            {
+                return currencyFilter;
+            }
+        }
+
+        /// <summary>
+        /// Tells the owner its settings changed, so tables and dependants refresh their units.
+        /// </summary>
+        public void NotifyChanged()
+        {
+            owner?.ApplyChanges();
+        }
+    }
+}

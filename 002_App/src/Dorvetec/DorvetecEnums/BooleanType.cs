@@ -1,0 +1,8 @@
+namespace Dorvetec.DorvetecEnums
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum BooleanType
+    {
+        False = 0,
+        True = 1,
+    }
+}

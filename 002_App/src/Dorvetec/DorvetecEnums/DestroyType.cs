@@ -1,0 +1,10 @@
+namespace Dorvetec.DorvetecEnums
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum DestroyType
+    {
+        This = 0,
+        Parent,
+        AssociatedObject,
+        Expression,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dorvetec.DorvetecEnums
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum ExtendedSelectionGoal
+    {
+        PreferredOrder = 0,
+        LargestValue,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dorvetec.DorvetecEnums
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum LinkAutoAlignCellsOption
+    {
+        DoNotAutoAlign = 0,
+        AutoAlign = 1,
+    }
+}

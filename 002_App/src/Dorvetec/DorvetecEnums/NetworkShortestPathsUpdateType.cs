@@ -1,0 +1,10 @@
+namespace Dorvetec.DorvetecEnums
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum NetworkShortestPathsUpdateType
+    {
+        Immediate = 0,
+        Deferred,
+        Incremental,
+        All,
+    }
+}

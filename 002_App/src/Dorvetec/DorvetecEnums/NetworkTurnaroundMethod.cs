@@ -1,0 +1,8 @@
+namespace Dorvetec.DorvetecEnums
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum NetworkTurnaroundMethod
+    {
+        Reverse = 0,
+        RotateInPlace = 1,
+    }
+}

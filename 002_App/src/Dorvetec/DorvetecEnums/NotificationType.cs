@@ -1,0 +1,10 @@
+namespace Dorvetec.DorvetecEnums
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum NotificationType
+    {
+        Warning = 0,
+        Error,
+        Text,
+        DebugTrace,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Dorvetec.DorvetecEnums
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum RegulatorMergeAllocationRule
+    {
+        EqualShare = 0,
+        FIFOFairShare,
+        LimitPerUpstreamLink,
+        BestMatching,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dorvetec.DorvetecEnums
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum RemoveTokenWaitAction
+    {
+        PassWithFlowTime = 0,
+        PassWithoutFlowTime,
+        PassWithFlowTimeCancelQueueWait,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dorvetec.DorvetecEnums
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum SeizeQuantityType
+    {
+        Deficient = 0,
+        Specific = 1,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dorvetec.DorvetecEnums
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum ViewNetworksMode
+    {
+        None = 0,
+    }
+}

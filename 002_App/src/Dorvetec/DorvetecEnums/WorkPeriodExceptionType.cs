@@ -1,0 +1,8 @@
+namespace Dorvetec.DorvetecEnums
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum WorkPeriodExceptionType
+    {
+        FixedCapacity = 0,
+        Closed,
+    }
+}

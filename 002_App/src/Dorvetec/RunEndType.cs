@@ -1,0 +1,11 @@
+namespace Dorvetec
+{
+    [System.Reflection.Obfuscation(Exclude = true)] enum RunEndType
+    {
+        Infinite = 0,
+        Time,
+        Length,
+        Manual,
+        Terminating,
+    }
+}

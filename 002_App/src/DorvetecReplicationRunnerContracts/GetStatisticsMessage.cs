@@ -1,0 +1,11 @@
+using System.ServiceModel;
+
+namespace DorvetecReplicationRunnerContracts
+{
+    [MessageContract]
+    public class GetStatisticsMessage
+    {
+        [MessageHeader(MustUnderstand = true)]
+        public string StatisticsID;
+    }
+}

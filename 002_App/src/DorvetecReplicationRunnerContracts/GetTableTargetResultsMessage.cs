@@ -1,0 +1,11 @@
+using System.ServiceModel;
+
+namespace DorvetecReplicationRunnerContracts
+{
+    [MessageContract]
+    public class GetTableTargetResultsMessage
+    {
+        [MessageHeader(MustUnderstand = true)]
+        public string TableTargetResultsID;
+    }
+}

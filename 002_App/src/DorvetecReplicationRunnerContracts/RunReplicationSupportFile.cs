@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace DorvetecReplicationRunnerContracts
+{
+    [DataContract]
+    public class RunReplicationSupportFile
+    {
+        [DataMember]
+        public string SupportFilePath { get; set; }
+    }
+}

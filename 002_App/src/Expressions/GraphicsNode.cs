@@ -1,0 +1,12 @@
+using App.Geometry;
+
+namespace Expressions
+{
+    /// <summary>
+    /// A renderer's text node (labels). Supplied by IDisplayNode.
+    /// </summary>
+    internal interface GraphicsNode : IVisualTransform
+    {
+        void SetText(string text);
+    }
+}

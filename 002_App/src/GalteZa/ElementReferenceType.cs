@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    public enum ElementReferenceType
+    {
+        Create,
+        ObjectClass,
+        ObjectInstance,
+    }
+}

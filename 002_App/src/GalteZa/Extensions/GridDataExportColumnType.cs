@@ -1,0 +1,8 @@
+namespace GalteZa.Extensions
+{
+    public enum GridDataExportColumnType
+    {
+        TableColumn = 0,
+        String = 1,
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalteZa.Extensions
+{
+    public enum GridDataExportType
+    {
+        FileWrite,
+        OpenConnection,
+        Snapshot,
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalteZa.Extensions
+{
+    public interface IAddInPropertyValue
+    {
+        object Value { get; }
+        string Name { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa.Extensions
+{
+    public interface ICredentialAddInProperty : IAddInProperty
+    {
+        bool ValueShouldBeEncrypted { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa.Extensions
+{
+    public interface IExperimentRunner
+    {
+        void Run(IExperimentationContext context);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace GalteZa.Extensions
+{
+    public interface IGridDataExportRecords : IEnumerable<IGridDataExportRecord>
+    {
+        IEnumerable<IGridDataExportColumnInfo> Columns { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalteZa.Extensions
+{
+    public interface IGridDataModelPropertyValue
+    {
+        string Name { get; }
+        string StringValue { get; }
+    }
+}

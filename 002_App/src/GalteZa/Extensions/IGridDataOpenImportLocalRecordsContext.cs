@@ -1,0 +1,7 @@
+namespace GalteZa.Extensions
+{
+    public interface IGridDataOpenImportLocalRecordsContext
+    {
+        IGridDataExportRecords Records { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa.Extensions
+{
+    public interface IGridDataRecord
+    {
+        string this[int columnIndex] { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace GalteZa.Extensions
+{
+    public interface IListAddInProperty : IAddInProperty
+    {
+        event EventHandler<ListAddInPropertyGetValuesEventArgs> GetValues;
+    }
+}

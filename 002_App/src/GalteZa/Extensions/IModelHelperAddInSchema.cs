@@ -1,0 +1,7 @@
+namespace GalteZa.Extensions
+{
+    public interface IModelHelperAddInSchema
+    {
+        IAddInProperties Properties { get; }
+    }
+}

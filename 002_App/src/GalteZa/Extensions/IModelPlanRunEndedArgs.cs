@@ -1,0 +1,8 @@
+namespace GalteZa.Extensions
+{
+    public interface IModelPlanRunEndedArgs
+    {
+        IDravoTra Project { get; }
+        IModel Model { get; }
+    }
+}

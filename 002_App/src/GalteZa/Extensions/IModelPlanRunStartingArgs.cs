@@ -1,0 +1,10 @@
+namespace GalteZa.Extensions
+{
+    public interface IModelPlanRunStartingArgs
+    {
+        bool Cancelled { get; set; }
+        IDravoTra Project { get; }
+        IModel Model { get; }
+        string CancellationReason { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace GalteZa.Extensions
+{
+    public interface ISelectionRuleDefinition
+    {
+    }
+}

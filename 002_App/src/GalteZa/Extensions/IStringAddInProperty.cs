@@ -1,0 +1,7 @@
+namespace GalteZa.Extensions
+{
+    public interface IStringAddInProperty : IAddInProperty
+    {
+        bool IsMultiLine { get; set; }
+    }
+}

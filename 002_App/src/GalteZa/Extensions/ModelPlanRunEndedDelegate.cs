@@ -1,0 +1,7 @@
+namespace GalteZa.Extensions
+{
+    /// <summary>
+    /// Handles the ModelPlanRunEnded notification of a model helper context.
+    /// </summary>
+    public delegate void ModelPlanRunEndedDelegate(IModelPlanRunEndedArgs args);
+}

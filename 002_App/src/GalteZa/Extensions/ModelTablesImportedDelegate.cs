@@ -1,0 +1,7 @@
+namespace GalteZa.Extensions
+{
+    /// <summary>
+    /// Handles the ModelTablesImported notification of a model helper context.
+    /// </summary>
+    public delegate void ModelTablesImportedDelegate(IModelTablesImportedArgs args);
+}

@@ -1,0 +1,8 @@
+namespace GalteZa.Extensions
+{
+    public enum SelectionRuleNotificationReason
+    {
+        CandidateSelected,
+        Selected,
+    }
+}

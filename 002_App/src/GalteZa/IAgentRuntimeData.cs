@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    public interface IAgentRuntimeData : IIntelligentObjectRuntimeData
+    {
+        double Acceleration { get; }
+        double DesiredVelocity { get; }
+        double Velocity { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IBooleanPropertyDefinition : IPropertyDefinition
+    {
+        bool DefaultBooleanValue { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface ICalendar
+    {
+        double TimeNow { get; }
+    }
+}

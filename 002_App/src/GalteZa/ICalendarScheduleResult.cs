@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface ICalendarScheduleResult
+    {
+        bool WasScheduled { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IConstraintValues
+    {
+        double this[string constraintName] { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IControlValues
+    {
+        string this[string controlName] { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface ICurrencyPerTimeUnit : IUnitBase
+    {
+        string CurrencyPerTimeUnit { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface ICurrencyUnit : IUnitBase
+    {
+        string Currency { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IDataConnectorConfigurationValues
+    {
+        string this[string addInName] { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalteZa
+{
+    public interface IDataExportBinding
+    {
+        IExportDataConnector DataConnector { get; }
+        string Name { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IDataExportBindings : INamedDorvetecCollection<IDataExportBinding>
+    {
+        IDataExportBinding ActiveExportBinding { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GalteZa
+{
+    public interface IDataExportResult
+    {
+        bool Cancelled { get; }
+        bool Complete { get; }
+        bool Retryable();
+        string Message { get; }
+    }
+}

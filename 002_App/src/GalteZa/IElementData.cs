@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IElementData
+    {
+        IStates States { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IEntityRuntimeData : IAgentRuntimeData
+    {
+        INetworkRuntimeData CurrentNetwork { get; }
+    }
+}

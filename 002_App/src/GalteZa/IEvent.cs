@@ -1,0 +1,8 @@
+namespace GalteZa
+{
+    public interface IEvent
+    {
+        string Name { get; }
+        void Fire();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IEventDefinition
+    {
+        string Description { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// Context of an export script.
+    /// </summary>
+    public interface IExportContext
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IExpressionPropertyDefinition : IUnitizedPropertyDefinition
+    {
+        IUnitBase GetDefaultUnit(IPropertyDefinitions nodeDefinitions);
+    }
+}

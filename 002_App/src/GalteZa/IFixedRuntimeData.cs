@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace GalteZa
+{
+    public interface IFixedRuntimeData : IIntelligentObjectRuntimeData
+    {
+        IEnumerable<INodeRuntimeData> AssociatedNodes { get; }
+    }
+}

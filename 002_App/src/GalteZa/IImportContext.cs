@@ -1,0 +1,10 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// Context of an import script.
+    /// </summary>
+    public interface IImportContext
+    {
+        string TableName { get; }
+    }
+}

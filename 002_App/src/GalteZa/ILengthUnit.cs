@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface ILengthUnit : IUnitBase
+    {
+        LengthUnit Length { get; set; }
+    }
+}

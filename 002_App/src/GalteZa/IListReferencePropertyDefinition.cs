@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IListReferencePropertyDefinition : IPropertyDefinition
+    {
+        string ListName { get; set; }
+    }
+}

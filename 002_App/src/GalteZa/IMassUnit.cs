@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IMassUnit : IUnitBase
+    {
+        MassUnit Mass { get; set; }
+    }
+}

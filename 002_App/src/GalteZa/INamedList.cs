@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface INamedList
+    {
+        IRows Rows { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface INetworkElementObject : IElementObject
+    {
+        INetworkLinks Links { get; }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace GalteZa
+{
+    public interface INetworkLinks : ICollection<ILinkObject>
+    {
+    }
+}

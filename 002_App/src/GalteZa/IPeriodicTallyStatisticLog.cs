@@ -1,0 +1,6 @@
+namespace GalteZa
+{
+    public interface IPeriodicTallyStatisticLog : IDorvetecCollection<IPeriodicTallyStatisticRecord>, IExportableLog
+    {
+    }
+}

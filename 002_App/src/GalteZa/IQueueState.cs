@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    public interface IQueueState : IState
+    {
+        int NumberInQueue { get; }
+        double TimeWaiting(IExecutionContext context);
+        int IndexOf(IExecutionContext context);
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IRandom
+    {
+        double GetRandomSample(int streamId);
+    }
+}

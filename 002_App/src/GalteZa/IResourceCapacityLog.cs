@@ -1,0 +1,6 @@
+namespace GalteZa
+{
+    public interface IResourceCapacityLog : IDorvetecCollection<IResourceCapacityRecord>, IExportableLog
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IResponseValues
+    {
+        double this[string responseName] { get; }
+    }
+}

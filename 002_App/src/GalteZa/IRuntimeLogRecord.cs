@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IRuntimeLogRecord
+    {
+        object GetLogExpressionValue(string logExpressionName);
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalteZa
+{
+    public interface IShortestPathInformation
+    {
+        ILinkRuntimeData Link { get; }
+        INodeRuntimeData EndingNode { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IState
+    {
+        double StateValue { get; set; }
+    }
+}

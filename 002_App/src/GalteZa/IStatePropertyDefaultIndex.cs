@@ -1,0 +1,8 @@
+namespace GalteZa
+{
+    public interface IStatePropertyDefaultIndex
+    {
+        int Dimension { get; }
+        string DefaultIndexValue { get; set; }
+    }
+}

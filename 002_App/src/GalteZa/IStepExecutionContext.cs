@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// Context in which an add-in step executes.
+    /// </summary>
+    public interface IStepExecutionContext : IExecutionContext
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalteZa
+{
+    public interface IStringState : IState
+    {
+        string Name { get; }
+        string Value { get; set; }
+    }
+}

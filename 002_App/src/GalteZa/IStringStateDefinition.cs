@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IStringStateDefinition : IStateDefinition
+    {
+        string InitialValue { get; set; }
+    }
+}

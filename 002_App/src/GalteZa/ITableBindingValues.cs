@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface ITableBindingValues
+    {
+        string this[string tableName] { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// The property columns of a table.
+    /// </summary>
+    public interface ITableColumns : INamedDorvetecCollection<ITableColumn>
+    {
+    }
+}

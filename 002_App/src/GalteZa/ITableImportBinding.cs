@@ -1,0 +1,8 @@
+namespace GalteZa
+{
+    public interface ITableImportBinding
+    {
+        IImportDataConnector DataConnector { get; }
+        string Name { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface ITimeUnit : IUnitBase
+    {
+        TimeUnit Time { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface ITravelRateUnit : IUnitBase
+    {
+        TravelRateUnit TravelRate { get; set; }
+    }
+}

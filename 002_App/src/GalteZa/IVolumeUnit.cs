@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IVolumeUnit : IUnitBase
+    {
+        VolumeUnit Volume { get; set; }
+    }
+}

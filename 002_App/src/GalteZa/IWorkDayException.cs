@@ -1,0 +1,7 @@
+namespace GalteZa
+{
+    public interface IWorkDayException
+    {
+        IDayPattern DayPattern { get; set; }
+    }
+}

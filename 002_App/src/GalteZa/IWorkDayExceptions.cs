@@ -1,0 +1,6 @@
+namespace GalteZa
+{
+    public interface IWorkDayExceptions : IMutableDorvetecCollection<IWorkDayException>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace GalteZa
+{
+    public enum LogExpressionGanttColorType
+    {
+        Background,
+        Border,
+        Numeric,
+        SingleColor,
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalteZa
+{
+    public enum LogExpressionItemTextType
+    {
+        ObjectName,
+        UserDefined,
+    }
+}

@@ -1,0 +1,10 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// Options for a plan run.
+    /// </summary>
+    public class RunPlanOptions
+    {
+        public bool AllowDesignErrors { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace GalteZa
+{
+    public enum TargetType
+    {
+        Boolean,
+        DateTime,
+        Integer,
+        Standard,
+    }
+}

@@ -1,0 +1,489 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Xml;
+using Bindings;
+using Dorvetec;
+using Expressions2;
+using PropertyGrid;
+using PropertyGrid2;
+using Xml;
+using AllocationModel;
+using ComponentExtensions;
+
+namespace Properties2
+{
+    /// <summary>
+    /// Value of one property definition in one row: the typed text and what was compiled from it.
+    /// </summary>
+    internal abstract class PropertyInstance : GalteZa.IProperty
+    {
+        /// <summary>
+        /// Where a name given to TryResolveReference is looked up.
+        /// </summary>
+        public enum LookupScope
+        {
+            Default = 0,
+            Owner = 1,
+            Tables = 2,
+            All = 3,
+            DPG = 4,
+            DisallowSubScripts = 8,
+        }
+
+        /// <summary>
+        /// How LoadInitialPropertyValue picks the value when none is given.
+        /// </summary>
+        public enum InstanceDefaults
+        {
+            Default = 0,
+            DPk = 1,
+            DPL = 2,
+        }
+
+        /// <summary>
+        /// Where a value change comes from. DPC marks text written in another culture, which the
+        /// definition converts before it is stored.
+        /// </summary>
+        public enum ValueChangeKind
+        {
+            User = 0,
+            Automatic = 1,
+            DPC = 2,
+        }
+
+        /// <summary>
+        /// Says where a value change came from and, for text in another culture, which culture.
+        /// </summary>
+        public readonly struct PropertyKindHelper
+        {
+            public readonly ValueChangeKind DPD;
+            public readonly CultureInfo DPd;
+
+            private PropertyKindHelper(ValueChangeKind kind, CultureInfo culture)
+            {
+                DPD = kind;
+                DPd = culture;
+            }
+
+            public bool IsAutomatic => DPD != ValueChangeKind.User;
+
+            public static PropertyKindHelper Automatic() => new PropertyKindHelper(ValueChangeKind.Automatic, null);
+
+            public static PropertyKindHelper a() => Automatic();
+
+            public static PropertyKindHelper A() => new PropertyKindHelper(ValueChangeKind.User, null);
+
+            public static PropertyKindHelper FromCulture(CultureInfo culture) => new PropertyKindHelper(ValueChangeKind.DPC, culture);
+        }
+
+        private readonly PropertyDefinition definition;
+        private readonly TableRow row;
+        protected string stringValue;
+        /// <summary>
+        /// What the text compiled to; null until it is compiled or when the text is blank.
+        /// </summary>
+        public object ejo;
+
+        protected PropertyInstance(PropertyDefinition definition, TableRow row)
+        {
+            this.definition = definition;
+            this.row = row;
+            stringValue = definition?.DefaultString;
+        }
+
+        #region Definition and row
+        public PropertyDefinition BU() => definition;
+
+        public PropertyDefinition GetDefinition() => definition;
+
+        public PropertyDefinition PropertyDefinition => definition;
+
+        public TableRow Bu() => row;
+
+        public TableRow OwningRow => row;
+
+        public string Name => definition.Name;
+
+        public string GetName() => Name;
+
+        public string DisplayName => definition.DisplayName;
+
+        public string Description => definition.Description;
+
+        public string CategoryName => definition.CategoryName;
+
+        public string DefaultString => definition.DefaultString;
+
+        public bool RequiredValue => definition.RequiredValue;
+
+        public int CxV => definition.CxV;
+
+        /// <summary>
+        /// The model definition the owner of this value belongs to; null when the row has no
+        /// owner placed in a model.
+        /// </summary>
+        public Storage.ObjectDefinition GetOwningModel()
+        {
+            var owner = row?.CyT as ObjectInstance;
+            if (owner == null)
+                return null;
+            if (owner.Parent != null)
+                return owner.Parent;
+            return (owner as Tables.ModelStep)?.Container?.Parent;
+        }
+
+        /// <summary>
+        /// True when the definition is of type T (and not null).
+        /// </summary>
+        public static bool IsOfType<T>(PropertyDefinition property) where T : PropertyDefinition => property is T;
+        #endregion
+
+        #region Value
+        /// <summary>
+        /// The raw text, set without compiling or notifying.
+        /// </summary>
+        protected string ejL
+        {
+            get { return stringValue; }
+            set { stringValue = value; }
+        }
+
+        public string ejP
+        {
+            get { return stringValue; }
+            set { SetStringValue(value, null, PropertyKindHelper.A()); }
+        }
+
+        public virtual string StringValue
+        {
+            get { return stringValue; }
+            set { SetStringValue(value, null, PropertyKindHelper.A()); }
+        }
+
+        public virtual string ValueText => stringValue;
+
+        /// <summary>
+        /// The value as an expression text; setting it counts as a user edit.
+        /// </summary>
+        public string Expression
+        {
+            get { return stringValue; }
+            set { SetStringValue(value, null, PropertyKindHelper.A()); }
+        }
+
+        /// <summary>
+        /// The text as stored: trimmed, and empty for null.
+        /// </summary>
+        public virtual string NormalizeValue(string value) => value?.Trim() ?? string.Empty;
+
+        public string GetStringValue() => StringValue;
+
+        public void SetStringValue(string value) => StringValue = value;
+
+        /// <summary>
+        /// Stores the text and recompiles it; the row is told of the change. Returns the message
+        /// of a compile error, or null.
+        /// </summary>
+        public virtual object SetStringValue(string value, object state, PropertyKindHelper kind)
+        {
+            if (stringValue == value)
+                return null;
+            var old = stringValue;
+            stringValue = value;
+            ejo = null;
+            var error = CompileValue();
+            row?.A(this, ejo != null, state, kind, true);
+            return error;
+        }
+
+        /// <summary>
+        /// Replaces the compiled value; null drops it, so the reference is resolved again.
+        /// </summary>
+        public void I(object compiled)
+        {
+            ejo = compiled;
+        }
+
+        /// <summary>
+        /// Compiles the current text again (after something it refers to changed) and tells the row.
+        /// </summary>
+        protected void A(PropertyKindHelper? kind, object state)
+        {
+            bB();
+            var error = CompileValue();
+            H(error);
+            row?.A(this, ejo != null, state, kind ?? PropertyKindHelper.Automatic(), true);
+        }
+
+        /// <summary>
+        /// Sets the error shown for this value; null or empty clears it.
+        /// </summary>
+        public void H(string error)
+        {
+            if (row == null)
+                return;
+            if (string.IsNullOrEmpty(error))
+                row.ClearError(this);
+            else
+                row.ReportError(this, error);
+        }
+
+        /// <summary>
+        /// Drops the compiled value and the error before the text is compiled again.
+        /// </summary>
+        protected void bB()
+        {
+            ejo = null;
+            H(null);
+        }
+
+        /// <summary>
+        /// The text without blanks and without a leading qualifier naming the value's type
+        /// (so "DelayType.ByDuration" gives "ByDuration").
+        /// </summary>
+        protected string o(string text)
+        {
+            if (text == null)
+                return string.Empty;
+            text = text.Trim();
+            var typeName = definition.NativeObjectType?.Name;
+            if (!string.IsNullOrEmpty(typeName) && text.StartsWith(typeName + ".", StringComparison.OrdinalIgnoreCase))
+                return text.Substring(typeName.Length + 1);
+            return text;
+        }
+
+        public virtual void SetCultureInvariantStringValue(string value, PropertyKindHelper kind) => SetStringValue(value, null, kind);
+
+        public bool HasEquivalentStringValueToDefaultString() => HasEquivalentStringValueToDefaultString(stringValue);
+
+        public virtual bool HasEquivalentStringValueToDefaultString(string value) => string.Equals(value ?? string.Empty, definition.DefaultString ?? string.Empty, StringComparison.Ordinal);
+
+        public virtual string GetCultureInvariantStringValue() => stringValue;
+
+        public virtual void SetImportValue(string value, bool useDefault = false) => SetStringValue(useDefault && string.IsNullOrEmpty(value) ? definition.DefaultString : value, null, PropertyKindHelper.Automatic());
+
+        public virtual bool SetNativeObject(object value)
+        {
+            var text = Convert.ToString(value, CultureInfo.InvariantCulture);
+            SetStringValue(text, null, PropertyKindHelper.Automatic());
+            return true;
+        }
+
+        public virtual string TooltipText => definition.Description;
+
+        public virtual GalteZa.IUnitBase Unit => null;
+
+        protected virtual bool HasDynamicReferencesCore => false;
+
+        public bool HasDynamicReferences => HasDynamicReferencesCore;
+
+        public virtual bool IsEquivalentForCopyTo(PropertyInstance other) => other != null && other.GetType() == GetType() && other.stringValue == stringValue;
+
+        public virtual void NotifyObjectParentChanged(Storage.ObjectDefinition parent) { }
+
+        /// <summary>
+        /// A sibling in the row was set by the user; returns what is needed to undo this
+        /// instance's reaction, or null.
+        /// </summary>
+        internal virtual object NotifySiblingPropertySetToNewValueByUser(PropertyInstance sibling, object value) => null;
+
+        public bool IsBlank() => string.IsNullOrWhiteSpace(stringValue);
+
+        /// <summary>
+        /// 1 when the property must resolve to something (its definition requires a value), else 0.
+        /// </summary>
+        public double GetDefinitionMode(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace) => definition.RequiredValue ? 1.0 : 0.0;
+
+        /// <summary>
+        /// The text as typed, for messages about it.
+        /// </summary>
+        public string GetExpressionText(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace) => stringValue ?? string.Empty;
+
+        /// <summary>
+        /// Compiles the text; returns an error message, or null when it compiled.
+        /// </summary>
+        public virtual string CompileValue()
+        {
+            ejo = stringValue;
+            return null;
+        }
+
+        public virtual object GetNativeObject() => stringValue;
+
+        public virtual object GetObjectValue => GetNativeObject();
+
+        public virtual double GetDoubleValue(GalteZa.IExecutionContext context)
+        {
+            return double.TryParse(stringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var value) ? value : 0.0;
+        }
+
+        public virtual bool CanChangeValueDueToDefaultChange => HasEquivalentStringValueToDefaultString();
+
+        public virtual bool ShouldRecompileWhenGivenNewDefinition => false;
+
+        public virtual void UpdateForNewPropertyDefinition()
+        {
+            if (ShouldRecompileWhenGivenNewDefinition)
+                CompileValue();
+        }
+
+        internal virtual void CopyFrom(PropertyInstance instance)
+        {
+            stringValue = instance.stringValue;
+            ejo = null;
+            CompileValue();
+        }
+
+        /// <summary>
+        /// Sets the value a new instance starts with: the given text, else the value the
+        /// collection holds for this name, else the definition's default. The value taken is
+        /// recorded in the collection.
+        /// </summary>
+        public virtual void LoadInitialPropertyValue(PropertyRowCollection values, string initialValue, InstanceDefaults defaults)
+        {
+            string value = initialValue;
+            if (value == null && values != null)
+                value = values.GetValueByName(Name);
+            if (value == null || (defaults == InstanceDefaults.DPL && value.Length == 0))
+                value = definition.DefaultString;
+            stringValue = value;
+            ejo = null;
+            CompileValue();
+            values?.SetValueByName(Name, value);
+        }
+
+        /// <summary>
+        /// Records this instance's default value in the collection under the prefixed name.
+        /// </summary>
+        public virtual void GetDefaultInitialPropertyValue(PropertyRowCollection values, string prefix)
+        {
+            values.SetValueByName(prefix + Name, definition.DefaultString);
+        }
+
+        /// <summary>
+        /// Takes the value of an initial-value row meant for this instance.
+        /// </summary>
+        public virtual void ApplyInitialPropertyValue(PropertyRow row, string prefix, TableRow.ContextReason reason)
+        {
+            if (row.GetName() == prefix + Name)
+                SetStringValue(row.CellValue, null, PropertyKindHelper.Automatic());
+        }
+
+        /// <summary>
+        /// Evaluates the value for a run. The base returns the text.
+        /// </summary>
+        protected virtual ExpressionValue GetValueCore(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace elementRunSpace, LogExpressions.ElementRunSpace callerRunSpace, bool evaluateExpression)
+        {
+            return new ExpressionValue(stringValue);
+        }
+
+        public ExpressionValue GetValue(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace elementRunSpace)
+        {
+            return GetValueCore(context, runSpace, elementRunSpace, elementRunSpace, true);
+        }
+
+        public void ReportError(string message, Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace elementRunSpace)
+        {
+            row?.ReportError(this, message);
+        }
+
+        /// <summary>
+        /// True when the name stands for a property of type T in the given scope.
+        /// </summary>
+        protected bool A<T>(string name, LookupScope scope) where T : PropertyDefinition
+        {
+            if (string.IsNullOrEmpty(name) || row == null)
+                return false;
+            var found = row.CyU?.FindProperty(name, AllocationModel.FactoryFlag.Flag0);
+            if (found == null && scope != LookupScope.Owner && scope != LookupScope.DisallowSubScripts)
+                found = row.CyU?.FindProperty(name, AllocationModel.FactoryFlag.Flag1);
+            return found is T;
+        }
+
+        protected bool TryResolveReference<T>(string name, LookupScope scope) where T : PropertyDefinition => A<T>(name, scope);
+
+        string GalteZa.IProperty.Value
+        {
+            get { return StringValue; }
+            set { StringValue = value; }
+        }
+
+        public override string ToString() => Name + " = " + stringValue;
+        #endregion
+
+        #region Grid
+        protected virtual PropertyGridFeel DefaultFeelName => PropertyGridFeel.none;
+
+        public virtual string GetDisplayValue(ContextFlags context) => stringValue;
+
+        public virtual TreeItem GetGridItemProperties(ContextFlags context)
+        {
+            return new TreeItem(Name, definition.GetCategory(context), DefaultString, GetDisplayValue(context), DefaultFeelName, definition.GetDisplayName(context), definition.GetDescription(context, false),
+                new ReferenceProperty<string>(this, GetStringValue, SetStringValue));
+        }
+
+        public virtual void AlternateGetGridItemProperties(ContextFlags context, TreeItemList items) { }
+
+        public virtual ReferenceValue[] GetCandidatePropertyReferences() => null;
+
+        public virtual string[] GetListValues() => null;
+
+        public virtual void CollectReferencedObjects(IReferenceCollector collector) { }
+
+        public virtual void UpdateForParentObjectLibraryDefinitionChange(Storage.ObjectDefinition definition, ChangeScope scope) { }
+
+        public virtual void UpdateForParentObjectPropertyChange(PropertyDefinition property, ChangeScope scope) { }
+
+        public virtual void UpdateForParentObjectTableChange(Tables.BoundTable table, ChangeScope scope) { }
+
+        public virtual void UpdateForParentObjectTableColumnChange(Tables.BoundTable table, PropertyDefinition column, ChangeScope scope) { }
+
+        public virtual void UpdateForParentObjectTableKeyChange(Tables.BoundTable table, TableRow row, PropertyInstance keyProperty, ChangeScope scope) { }
+
+        public virtual void UpdateForParentObjectTokenDefinitionChange(Definitions.TokenDefinition tokenDefinition, ChangeScope scope) { }
+
+        public virtual void UpdateForParentObjectTransferPointChange(ModelElements.ExternalNodeElement node, ChangeScope scope) { }
+
+        public virtual void UpdateForParentObjectWorkScheduleChange(Calendars.CalendarDefinition schedule, ChangeScope scope) { }
+
+        public virtual void UpdateForParentObjectDayPatternChange(Calendars.DayPattern2 dayPattern, ChangeScope scope) { }
+        #endregion
+
+        #region Xml
+        /// <summary>
+        /// An instance is written only when its text differs from the default.
+        /// </summary>
+        public virtual bool ShouldWriteOutToXMLUnder(ContextFlags context, ItemsDocumentWriter documentWriter) => !HasEquivalentStringValueToDefaultString();
+
+        public void WriteToXml(XmlWriter writer, ItemsDocumentWriter documentWriter) => WriteToXml(writer, documentWriter, null);
+
+        public virtual void WriteToXml(XmlWriter writer, ItemsDocumentWriter documentWriter, HashSet<string> elementsWithoutXmlns)
+        {
+            writer.WriteStartElement("Property");
+            writer.WriteAttributeString("Name", Name);
+            WriteAttributesToXML(writer);
+            writer.WriteString(stringValue ?? string.Empty);
+            writer.WriteEndElement();
+        }
+
+        protected virtual void WriteAttributesToXML(XmlWriter writer) { }
+
+        protected virtual void ReadAttributesFromXML(XmlReader reader) { }
+
+        public virtual void ReadFromXml(XmlReader reader, XmlReadContext readContext)
+        {
+            ReadAttributesFromXML(reader);
+            var value = reader.IsEmptyElement ? string.Empty : null;
+            if (value == null)
+                value = reader.ReadElementContentAsString();
+            else
+                reader.Read();
+            value = definition.GetPropertyValueFixup(readContext, value);
+            stringValue = value;
+            ejo = null;
+            CompileValue();
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,361 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Xml;
+using Bindings;
+using Definitions;
+using Descriptors;
+using Dorvetec;
+using Dorvetec.Engine.Tables;
+using ModelElements;
+using Properties2;
+using ValueProviders;
+using Xml;
+
+namespace Tables
+{
+    /// <summary>
+    /// Schema of a bound table: its columns (the definitions of the table definition's repeating
+    /// property), its states (held by a table-state definition), its targets, and the per-column
+    /// and per-state options for planning, Gantt and keeping values between runs.
+    /// </summary>
+    internal class TableModel
+    {
+        private readonly bool isInputTable;
+        private BoundTable table;
+        private TableDefinition definition;
+        private TableStateDefinition stateDefinition;
+        private readonly List<TableTarget> targets = new List<TableTarget>();
+
+        private readonly HashSet<PropertyDefinition> hiddenInPlanning = new HashSet<PropertyDefinition>();
+        private readonly HashSet<PropertyDefinition> editableInPlanning = new HashSet<PropertyDefinition>();
+        private readonly HashSet<PropertyDefinition> visibleInGantt = new HashSet<PropertyDefinition>();
+        private readonly HashSet<PropertyDefinition> editableInGantt = new HashSet<PropertyDefinition>();
+        private readonly HashSet<PropertyDefinition> visibleInTargetReport = new HashSet<PropertyDefinition>();
+        private readonly HashSet<PropertyDefinition> autoSetRowReference = new HashSet<PropertyDefinition>();
+        private readonly Dictionary<PropertyDefinition, string> ganttCategories = new Dictionary<PropertyDefinition, string>();
+        private readonly HashSet<StateVariableDefinition> statesHiddenInPlanning = new HashSet<StateVariableDefinition>();
+        private readonly Dictionary<StateVariableDefinition, KeepValuesBetweenRunsOption> keepValues = new Dictionary<StateVariableDefinition, KeepValuesBetweenRunsOption>();
+
+        private Action<PropertyDescriptor, bool, bool> visibilityChanged;
+        private Action<PropertyDescriptor, bool, bool> editableChanged;
+
+        /// <summary>
+        /// An input table holds rows defined in the model; an output table gets its rows from runs.
+        /// </summary>
+        public TableModel(bool isInputTable, BoundTable table)
+        {
+            this.isInputTable = isInputTable;
+            this.table = table;
+        }
+
+        #region Table and definitions
+        /// <summary>
+        /// Binds the model to its table and builds the table definition whose rows hold the
+        /// column values.
+        /// </summary>
+        public void A(BoundTable owner)
+        {
+            table = owner;
+            if (definition == null)
+            {
+                definition = new TableDefinition(owner.Parent.Context);
+                definition.DataSource = this;
+            }
+        }
+
+        public BoundTable au() => table;
+
+        public BoundTable GetOutputTable() => table;
+
+        public TableDefinition af() => definition;
+
+        /// <summary>
+        /// The definition that creates the run spaces holding the table's state values.
+        /// </summary>
+        public TableStateDefinition GetInstanceFactory()
+        {
+            if (stateDefinition == null)
+                stateDefinition = new TableStateDefinition(this);
+            return stateDefinition;
+        }
+
+        public bool IsInputTable() => isInputTable;
+
+        /// <summary>
+        /// Rows of an input table come from the model's row list and are not resized by runs.
+        /// </summary>
+        public bool ar() => isInputTable;
+
+        public bool IsReadOnly() => isInputTable;
+
+        /// <summary>
+        /// Rows of an output table come from the run context.
+        /// </summary>
+        public bool aU() => !isInputTable;
+        #endregion
+
+        #region Columns
+        /// <summary>
+        /// The column definitions.
+        /// </summary>
+        public ContextFlags aG() => definition.RowGroup;
+
+        public List<PropertyDefinition> GetProperties() => aG().GetPropertyList();
+
+        public List<PropertyDefinition> GetColumnList() => aG().GetPropertyList();
+
+        public IEnumerable<PropertyDefinition> bD() => aG().GetPropertyList();
+
+        public int GetColumnCount() => aG().Count;
+
+        public PropertyDefinition GetColumn(int index) => aG()[index];
+
+        public PropertyDefinition FindProperty(string name) => aG().FindProperty(name, AllocationModel.FactoryFlag.Flag0);
+
+        public void AddProperty(PropertyDefinition column) => aG().Add(column);
+
+        public void ForEachProperty(Action<PropertyDefinition> action)
+        {
+            foreach (var column in aG().GetPropertyList().ToArray())
+                action(column);
+        }
+
+        public void A(Action<PropertyDefinition> action) => ForEachProperty(action);
+
+        public void A(Action<TableKeyProperty> action)
+        {
+            foreach (var column in aG().GetPropertyList().OfType<TableKeyProperty>().ToArray())
+                action(column);
+        }
+
+        /// <summary>
+        /// True for a key column of this table; rows are placed by their key value.
+        /// </summary>
+        public bool J(PropertyDefinition column) => column is TableKeyProperty && aG().IndexOf(column) >= 0;
+
+        internal void OnFieldRemoved(PropertyDefinition column)
+        {
+            ForgetColumn(column);
+            table?.OnFieldRemoved(column);
+        }
+
+        internal void OnFieldInserted(PropertyDefinition column, int index) => table?.OnFieldInserted(column, index);
+
+        internal void OnFieldAdded(PropertyDefinition column) => table?.OnFieldAdded(column);
+
+        internal void OnFieldRenamed(PropertyDefinition column, string oldName) => table?.OnFieldRenamed(column, oldName);
+
+        internal void OnFieldReset(PropertyDefinition column) => table?.OnFieldReset(column);
+
+        internal void RaiseLoaded(PropertyDefinition column) => table?.RaiseLoaded(column);
+
+        internal void OnFieldChanging(PropertyDefinition column) => table?.OnFieldReset(column);
+
+        private void ForgetColumn(PropertyDefinition column)
+        {
+            hiddenInPlanning.Remove(column);
+            editableInPlanning.Remove(column);
+            visibleInGantt.Remove(column);
+            editableInGantt.Remove(column);
+            visibleInTargetReport.Remove(column);
+            autoSetRowReference.Remove(column);
+            ganttCategories.Remove(column);
+        }
+        #endregion
+
+        #region Column options
+        public bool m(PropertyDefinition column) => hiddenInPlanning.Contains(column);
+
+        public void A(PropertyDefinition column, bool hidden)
+        {
+            if (Set(hiddenInPlanning, column, hidden))
+                visibilityChanged?.Invoke(new RowPropertyDescriptor(column), !hidden, N(column));
+        }
+
+        public bool N(PropertyDefinition column) => editableInPlanning.Contains(column);
+
+        public void a(PropertyDefinition column, bool editable)
+        {
+            if (Set(editableInPlanning, column, editable))
+                editableChanged?.Invoke(new RowPropertyDescriptor(column), !m(column), editable);
+        }
+
+        public bool O(PropertyDefinition column) => visibleInGantt.Contains(column);
+
+        public void b(PropertyDefinition column, bool visible) => Set(visibleInGantt, column, visible);
+
+        public bool o(PropertyDefinition column) => editableInGantt.Contains(column);
+
+        public void C(PropertyDefinition column, bool editable) => Set(editableInGantt, column, editable);
+
+        public string P(PropertyDefinition column) => ganttCategories.TryGetValue(column, out var category) ? category : string.Empty;
+
+        public void B(PropertyDefinition column, string category)
+        {
+            if (string.IsNullOrEmpty(category))
+                ganttCategories.Remove(column);
+            else
+                ganttCategories[column] = category;
+        }
+
+        public bool n(PropertyDefinition column) => visibleInTargetReport.Contains(column);
+
+        public void B(PropertyDefinition column, bool visible) => Set(visibleInTargetReport, column, visible);
+
+        /// <summary>
+        /// Whether the column's row reference is set automatically from the row being processed.
+        /// </summary>
+        public bool k(PropertyDefinition column) => autoSetRowReference.Contains(column);
+
+        public void j(PropertyDefinition column) => autoSetRowReference.Add(column);
+
+        public void K(PropertyDefinition column) => autoSetRowReference.Remove(column);
+
+        private static bool Set<T>(HashSet<T> set, T item, bool value) => value ? set.Add(item) : set.Remove(item);
+
+        public void A(Action<PropertyDescriptor, bool, bool> handler) => visibilityChanged += handler;
+
+        public void a(Action<PropertyDescriptor, bool, bool> handler) => visibilityChanged -= handler;
+
+        public void B(Action<PropertyDescriptor, bool, bool> handler) => editableChanged += handler;
+
+        public void b(Action<PropertyDescriptor, bool, bool> handler) => editableChanged -= handler;
+        #endregion
+
+        #region States
+        public IEnumerable<StateVariableDefinition> be() => GetInstanceFactory().GetStates();
+
+        public IEnumerable<StateVariableDefinition> GetStates() => be();
+
+        public int GetStateCount() => GetInstanceFactory().GetStates().Count;
+
+        public int bF() => GetStateCount();
+
+        public StateVariableDefinition FindState(string name) => GetInstanceFactory().GetStates().FindState(name);
+
+        public void ForEachState(Action<StateVariableDefinition> action)
+        {
+            foreach (var state in be().ToArray())
+                action(state);
+        }
+
+        public void A(Action<StateVariableDefinition> action) => ForEachState(action);
+
+        public void A(Action<TableIndexProperty> action)
+        {
+            foreach (var state in be().OfType<TableIndexProperty>().ToArray())
+                action(state);
+        }
+
+        /// <summary>
+        /// Position of the index state among the states, or -1 when the table has none.
+        /// </summary>
+        public int GetIndexPosition()
+        {
+            int position = 0;
+            foreach (var state in be())
+            {
+                if (state is TableIndexProperty)
+                    return position;
+                position++;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The index state that keys the rows, or null.
+        /// </summary>
+        public StateVariableDefinition az() => be().OfType<TableIndexProperty>().FirstOrDefault();
+
+        public bool e(StateVariableDefinition state) => statesHiddenInPlanning.Contains(state);
+
+        public void A(StateVariableDefinition state, bool hidden) => Set(statesHiddenInPlanning, state, hidden);
+
+        public KeepValuesBetweenRunsOption d(StateVariableDefinition state) => keepValues.TryGetValue(state, out var option) ? option : KeepValuesBetweenRunsOption.Never;
+
+        public void A(StateVariableDefinition state, KeepValuesBetweenRunsOption option)
+        {
+            if (option == KeepValuesBetweenRunsOption.Never)
+                keepValues.Remove(state);
+            else
+                keepValues[state] = option;
+        }
+
+        /// <summary>
+        /// True when some state keeps its values with the given option.
+        /// </summary>
+        public bool A(KeepValuesBetweenRunsOption option) => be().Any(state => d(state) == option);
+
+        /// <summary>
+        /// True when some state keeps its values between runs.
+        /// </summary>
+        public bool bf() => be().Any(state => d(state) != KeepValuesBetweenRunsOption.Never);
+
+        /// <summary>
+        /// A state of the table was renamed; its options follow it and the table refreshes.
+        /// </summary>
+        public void A(StateVariableDefinition state, string oldName)
+        {
+            table?.OnFieldReset(null);
+        }
+
+        /// <summary>
+        /// Adds the columns that show a state: its interactive value and its plan value.
+        /// </summary>
+        public static void A(StateVariableDefinition state, IStatisticsSettings settings, Action<PropertyDescriptor> add)
+        {
+            add(new DefaultValueDescriptor(state, settings));
+            add(new PlanValueDescriptor(state, settings));
+        }
+        #endregion
+
+        #region Targets
+        public IList<TableTarget> bG() => targets;
+
+        public void ForEachTarget(Action<TableTarget> action)
+        {
+            foreach (var target in targets.ToArray())
+                action(target);
+        }
+
+        public void A(Action<TableTarget> action) => ForEachTarget(action);
+
+        public TableTarget CreateTarget(string name)
+        {
+            var target = new TableTarget(name ?? UniqueTargetName(), table);
+            targets.Add(target);
+            return target;
+        }
+
+        /// <summary>
+        /// Removes the target; returns it, or null when it was not a target of this table.
+        /// </summary>
+        public TableTarget RemoveTarget(TableTarget target)
+        {
+            return targets.Remove(target) ? target : null;
+        }
+
+        private string UniqueTargetName()
+        {
+            int number = targets.Count + 1;
+            while (targets.Any(target => target.Name == "Target" + number))
+                number++;
+            return "Target" + number;
+        }
+
+        /// <summary>
+        /// Reads a target written inside the table; false when the reader stands on anything else.
+        /// </summary>
+        public bool a(XmlReader reader, XmlReadContext context)
+        {
+            var target = TableTarget.ReadTargetFromXml(reader, context, table);
+            if (target == null)
+                return false;
+            targets.Add(target);
+            return true;
+        }
+        #endregion
+    }
+}

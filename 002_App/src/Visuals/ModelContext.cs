@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using App.Experiments;
+using App.Geometry;
+using App.Tools;
+using Experimentation;
+using Storage;
+using ST = DorvetecTypes;
+
+namespace Visuals
+{
+    /// <summary>
+    /// The drawing of a model definition: besides the shapes of a chart context it makes the
+    /// charts, gauges and queues drawn on a model, knows the model and its session, and groups
+    /// edits so that listeners hear of them once.
+    /// </summary>
+    internal class ModelContext : ChartContext
+    {
+        private readonly ObjectDefinition definition;
+        private readonly IVisualAssigner assigner;
+        private ModelSession session;
+        private Symbol currentSymbol;
+        private int editingDepth;
+        private bool changedWhileEditing;
+        private int minimumIdleFrames;
+
+        public ModelContext(ObjectDefinition definition, IVisualAssigner assigner)
+            : base(null, definition?.Context)
+        {
+            this.definition = definition;
+            this.assigner = assigner;
+        }
+
+        #region Model
+
+        /// <summary>
+        /// The model definition this drawing belongs to.
+        /// </summary>
+        public ObjectDefinition Definition()
+        {
+            return definition;
+        }
+
+        public IVisualAssigner GetAssigner()
+        {
+            return assigner;
+        }
+
+        /// <summary>
+        /// The session of the model, once one is attached; a drawing made for a definition alone
+        /// has none.
+        /// </summary>
+        public void AttachSession(ModelSession modelSession)
+        {
+            session = modelSession;
+        }
+
+        public ModelSession GetSession()
+        {
+            return session ?? definition?.Coordinator;
+        }
+
+        public override bool IsAssociatedWith(ObjectDefinition other)
+        {
+            return other != null && ReferenceEquals(other, definition) || base.IsAssociatedWith(other);
+        }
+
+        /// <summary>
+        /// Frames an idle animation waits before it is shown; 0 shows it at once.
+        /// </summary>
+        public int MinimumNumberOfFramesToDisplayIdleAnimation => minimumIdleFrames;
+
+        public void SetMinimumIdleFrames(int frames)
+        {
+            minimumIdleFrames = Math.Max(0, frames);
+        }
+
+        #endregion
+
+        #region Items
+
+        /// <summary>
+        /// A key for the item that stays the same while the item is in the drawing: its kind and
+        /// its place among the items of that kind.
+        /// </summary>
+        public string GetObjectKey(IDisplayContainer item)
+        {
+            int index = 0;
+            foreach (IDisplayContainer existing in Items())
+            {
+                if (ReferenceEquals(existing, item))
+                {
+                    return string.Format(CultureInfo.InvariantCulture, "{0}:{1}", item.GetType().Name, index);
+                }
+                if (existing.GetType() == item.GetType())
+                {
+                    index++;
+                }
+            }
+            return null;
+        }
+
+        public bool Remove(IDisplayContainer item)
+        {
+            return NotifyDeleted(item, DeleteKind.Removed);
+        }
+
+        public RectangleBase CreateStatusChart(ST.Vector3 corner1, ST.Vector3 corner2)
+        {
+            return AddItem<Nodes.StatusChartDisplay>(new Nodes.StatusChartDisplay(corner1, corner2, this), true);
+        }
+
+        public RectangleBase CreateLinearGauge(ST.Vector3 corner1, ST.Vector3 corner2)
+        {
+            return AddItem<Nodes.LinearGauge>(new Nodes.LinearGauge(corner1, corner2, this), true);
+        }
+
+        public RectangleBase CreateCircleGauge(ST.Vector3 corner1, ST.Vector3 corner2)
+        {
+            return AddItem<Nodes.CircleGauge>(new Nodes.CircleGauge(corner1, corner2, this), true);
+        }
+
+        /// <summary>
+        /// A queue line through the points; select makes it the selection.
+        /// </summary>
+        public virtual ActiveVisual CreateQueue(List<ST.Vector3> points, bool select)
+        {
+            return AddItem<ActiveVisual>(new ActiveVisual(points, this), select);
+        }
+
+        #endregion
+
+        #region Editing
+
+        /// <summary>
+        /// Edits made until the matching EndEditing are told to listeners once, at the end.
+        /// </summary>
+        public void BeginEditing()
+        {
+            editingDepth++;
+        }
+
+        public void EndEditing()
+        {
+            if (editingDepth == 0)
+            {
+                return;
+            }
+            editingDepth--;
+            if (editingDepth == 0 && changedWhileEditing)
+            {
+                changedWhileEditing = false;
+                NotifyChanged(null, ChangeKind.Modified, true);
+            }
+        }
+
+        /// <summary>
+        /// The layout of the drawing must be worked out again; while editing this waits for the
+        /// end of the edit.
+        /// </summary>
+        public void InvalidateLayout()
+        {
+            if (editingDepth > 0)
+            {
+                changedWhileEditing = true;
+                return;
+            }
+            NotifyChanged(null, ChangeKind.Redraw, true);
+        }
+
+        #endregion
+
+        #region Symbol
+
+        /// <summary>
+        /// The symbol built from the drawing for showing the model elsewhere; it is built again
+        /// after the drawing changes.
+        /// </summary>
+        public Symbol CurrentSymbol()
+        {
+            if (currentSymbol == null)
+            {
+                BuildSymbol(ref currentSymbol, SymbolKind.External);
+            }
+            return currentSymbol;
+        }
+
+        protected override void InvalidateSymbol()
+        {
+            currentSymbol = null;
+            base.InvalidateSymbol();
+        }
+
+        #endregion
+    }
+}
