@@ -77,6 +77,13 @@ namespace QlmLicenseLib
             return null;
         }
 
+        /// <summary>No server holds an activation log, so none is read.</summary>
+        public void GetActivationLog(string webServiceUrl, string activationKey, ref string activationLog, out string message)
+        {
+            activationLog = null;
+            message = NoServerMessage;
+        }
+
         public bool ValidateSignature(string signedXml, string rsaPublicKey, out string errorMessage)
         {
             errorMessage = "The signature cannot be verified: no licence key is available.";

@@ -16,7 +16,7 @@ namespace AddInLoading
             App.Experiments.GridProviderCollection gridProviders = new App.Experiments.GridProviderCollection(paths, reporter, globalSettings);
             Resources2.StepDefinition.WriteStepData(globalSettings, gridProviders);
             App.Experiments.ElementDefinitions elementDefinitions = new App.Experiments.ElementDefinitions(paths, reporter, globalSettings);
-            Resources2.ElementDefinition.SetDefinitionLoader(globalSettings, (ModelHelpers.DefinitionLookup)elementDefinitions);
+            Definitions.ElementDefinition.SetDefinitionLoader(globalSettings, (ModelHelpers.DefinitionLookup)elementDefinitions);
             App.Experiments.ScheduleProviderCollection scheduleProviders = new App.Experiments.ScheduleProviderCollection(paths, reporter, globalSettings);
             Experimentation.ScheduleRegistrar.Register(globalSettings, (ISelectionRuleDefinitions)scheduleProviders);
             App.Experiments.ImportProviderCollection importProviders = new App.Experiments.ImportProviderCollection(paths, reporter, globalSettings);

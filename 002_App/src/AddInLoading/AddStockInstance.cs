@@ -77,10 +77,10 @@ namespace AddInLoading
             {
               // Only reservations whose B() is zero are processed; any other kind is reported as
               // an error.
-              if ((int) reservation.B() == 0)
-                reservation.c().aB().A(ec, reservation);
+              if ((int) reservation.GetStockType() == 0)
+                reservation.GetStockQuant().StorageBin().PutawayRequest(ec, reservation);
               else
-                ErrorReporter.ReportPropertyError((ExecutionContext) ec, index4.GetTarget(), string.Format(ResourceStrings.ErrorAddStockStepInvalidStockReservationType(), (object) reservation.A()));
+                ErrorReporter.ReportPropertyError((ExecutionContext) ec, index4.GetTarget(), string.Format(ResourceStrings.ErrorAddStockStepInvalidStockReservationType(), (object) reservation.GetStockType()));
             }
           }
         }

@@ -28,8 +28,8 @@ namespace AddInLoading
             // At run time a reference that does not resolve makes the step complete with no delay.
             ObjectReferenceProperty resourceName = new ObjectReferenceProperty("ResourceName")
             {
-                DisplayName = ResourceStrings.ChangeoverResourceNameDisplayName(),
-                Description = ResourceStrings.ChangeoverResourceNameDescription(),
+                DisplayName = ResourceStrings.ChangeoverResourceNameDisplayName,
+                Description = ResourceStrings.ChangeoverResourceNameDescription,
                 CategoryName = ResourceStrings.cs(),
                 DefaultString = string.Empty,
                 RequiredValue = false,
@@ -45,8 +45,8 @@ namespace AddInLoading
             };
             EnumProperty entityTypeDefinition = new EnumProperty("EntityType", typeof(ChangeoverEntityType))
             {
-                DisplayName = ResourceStrings.ChangeoverEntityTypeDisplayName(),
-                Description = ResourceStrings.ChangeoverEntityTypeDescription(),
+                DisplayName = ResourceStrings.ChangeoverEntityTypeDisplayName,
+                Description = ResourceStrings.ChangeoverEntityTypeDescription,
                 CategoryName = ResourceStrings.cP(),
                 DefaultString = ChangeoverEntityType.Token.ToString()
             };
@@ -73,8 +73,8 @@ namespace AddInLoading
             // assignable, because the instance writes to it.
             StateReferenceProperty stateVariableReference = new StateReferenceProperty("SaveSetupTime")
             {
-                DisplayName = ResourceStrings.ChangeoverSaveSetupTimeDisplayName(),
-                Description = ResourceStrings.ChangeoverSaveSetupTimeDescription(),
+                DisplayName = ResourceStrings.ChangeoverSaveSetupTimeDisplayName,
+                Description = ResourceStrings.ChangeoverSaveSetupTimeDescription,
                 CategoryName = ResourceStrings.cP()
             };
             stateVariableReference.SetReferenceType(StateReferenceType.Object);

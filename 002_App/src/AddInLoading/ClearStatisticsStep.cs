@@ -32,8 +32,8 @@ namespace AddInLoading
             SetDescription(ResourceStrings.StepDescriptionClearStatistics());
             EnumProperty enumProperty = new EnumProperty("ClearStatisticsType", typeof(ClearStatisticsType))
             {
-                DisplayName = ResourceStrings.ClearStatisticsClearStatisticsTypeDisplayName(),
-                Description = ResourceStrings.ClearStatisticsClearStatisticsTypeDescription(),
+                DisplayName = ResourceStrings.ClearStatisticsClearStatisticsTypeDisplayName,
+                Description = ResourceStrings.ClearStatisticsClearStatisticsTypeDescription,
                 CategoryName = ResourceStrings.cs(),
                 DefaultString = ClearStatisticsType.ObjectsAndElements.ToString()
             };
@@ -41,8 +41,8 @@ namespace AddInLoading
             // enum equals the value 1.
             RepeatingPropertyDefinition value = new RepeatingPropertyDefinition("ObjectsOrElements", this)
             {
-                DisplayName = ResourceStrings.ClearStatisticsObjectsOrElementsDisplayName(),
-                Description = ResourceStrings.ClearStatisticsObjectsOrElementsDescription(),
+                DisplayName = ResourceStrings.ClearStatisticsObjectsOrElementsDisplayName,
+                Description = ResourceStrings.ClearStatisticsObjectsOrElementsDescription,
                 CategoryName = ResourceStrings.cs(),
                 RequiredValue = false
             };
@@ -52,8 +52,8 @@ namespace AddInLoading
             value.SetSwitchValue(1d);
             ElementReferenceProperty elementReference = new ElementReferenceProperty("ObjectsOrElementsObjectOrElement")
             {
-                DisplayName = ResourceStrings.ClearStatisticsObjectOrElementDisplayName(),
-                Description = ResourceStrings.ClearStatisticsObjectOrElementDescription(),
+                DisplayName = ResourceStrings.ClearStatisticsObjectOrElementDisplayName,
+                Description = ResourceStrings.ClearStatisticsObjectOrElementDescription,
                 CategoryName = ResourceStrings.cs(),
                 DefaultString = string.Empty,
                 RequiredValue = false

@@ -85,7 +85,7 @@ namespace Allocation
                 {
                     if (traceEnabled)
                     {
-                        traceManager.traceMethod(traceManager, ScopeKind.Scope0, string.Format(ResourceStrings.ProjectedStockAllocationPartialAllocationRejected(), entityNameStr, newProjectedStockAllocation, entityMaterialStr,sourceNameStr,sourceMaterialStr,originNameStr,originMaterialStr,bomNameStr));
+                        traceManager.traceMethod(traceManager, ScopeKind.Scope0, string.Format(ResourceStrings.ProjectedStockAllocationPartialAllocationConditionNotSatisfied(), entityNameStr, newProjectedStockAllocation, entityMaterialStr,sourceNameStr,sourceMaterialStr,originNameStr,originMaterialStr,bomNameStr));
                     }
 
                     newProjectedStockAllocation = 0.0;

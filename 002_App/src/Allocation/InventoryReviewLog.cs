@@ -146,9 +146,9 @@ namespace Allocation
 		/// <summary>
 		/// Null when the license does not allow runtime log expressions.
 		/// </summary>
-		public ILogExpressions RuntimeLogExpressions => !LicenseManager.Create(session.GetAppContext()).Bj() ? null : session.GetObjectDefinition().Cj();
+		public ILogExpressions RuntimeLogExpressions => !LicenseManager.Create(session.GetAppContext()).AllowsRuntimeLogExpressions() ? null : session.GetObjectDefinition().Cj();
 
-		public IDataExportBindings ExportBindings => !LicenseManager.Create(session.GetAppContext()).Bk() ? null : session.GetObjectDefinition().Cs();
+		public IDataExportBindings ExportBindings => !LicenseManager.Create(session.GetAppContext()).AllowsExport() ? null : session.GetObjectDefinition().Cs();
 		public IDataExportResult ExportForInteractive() => session.GetObjectDefinition().Cs().A(TableExportReason.Interactive, null, null);
 		public IDataExportResult ExportForPlan() => session.GetObjectDefinition().Cs().A(TableExportReason.Plan, null, null);
 

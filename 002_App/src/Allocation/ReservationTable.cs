@@ -136,7 +136,7 @@ namespace Allocation
                 {
                     // Detaching uses the handler recorded for this index. Without the map, the
                     // delegate subscribed earlier could not be matched and would stay attached.
-                    DsX.A(index).a(oldHandler.OnSlotReleased);
+                    DsX.A(index).RemoveReleasedHandler(oldHandler.OnSlotReleased);
                 }
                 DsX.A(index, reservation);
                 if (DsX.A(index) != null)
@@ -144,7 +144,7 @@ namespace Allocation
                     // Each assignment gets a fresh handler bound to this index, so a release
                     // clears exactly the slot that held the reservation.
                     SlotHandler newHandler = new SlotHandler(index, this);
-                    DsX.A(index).A(newHandler.OnSlotReleased);
+                    DsX.A(index).AddReleasedHandler(newHandler.OnSlotReleased);
                     slotHandlers[index] = newHandler;
                 }
             }

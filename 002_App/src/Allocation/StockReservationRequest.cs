@@ -218,7 +218,7 @@ namespace Allocation
 		/// <param name="quantityToUseExpression">The expression for the quantity to use.</param>
 		/// <param name="reservation">An out parameter which contains a reference to a StockReservation object if a selector returns true.</param>
 		/// <returns>A Boolean value indicating the request was found and reserved if true.</returns>
-		internal bool TryReserve(StockRequest stock, ModelElements.ConnectionArgument quantityState, ModelElements.ConnectionArgument destinationState, NumericExpression quantityToRequestExpression, NumericExpression quantityToUseExpression, out StockReservation reservation)
+		internal bool TryReserve(StockRequirement stock, ModelElements.ConnectionArgument quantityState, ModelElements.ConnectionArgument destinationState, NumericExpression quantityToRequestExpression, NumericExpression quantityToUseExpression, out StockReservation reservation)
 		{
 			// Set the stock selection context, so that the stock selection functions can
 			// determine the context.
@@ -231,10 +231,10 @@ namespace Allocation
 				string traceData = GetReservationType() == StockReservationType.Putaway ? ResourceStrings.StockSelectionRulesListEvaluatingStockPutawayRequirement() : ResourceStrings.StockSelectionRulesListEvaluatingStockRemovalRequirement();
 
 				string traceInfo = string.Format(traceData, new object[] { 
-								stock.GetOriginatingPropertyInstance().GetProcessElement().HierarchicalName,
-								stock.GetProductIndex(),
-								stock.GetStickyQuantity(),
-								stock.GetStorageArea().HierarchicalName});
+								stock.GetEntity().HierarchicalName,
+								stock.GetIdNumber(),
+								stock.GetUnreservedQuantity(),
+								stock.GetMaterial().HierarchicalName});
 
 				((ElementRunSpace)GetOwner()).GetRunContext().traceMethod(GetOwner(), ScopeKind.Scope0, traceInfo);
 			}
@@ -254,13 +254,13 @@ namespace Allocation
 
 				if (GetOwner().TraceFlag == true)
 				{
-					string traceData = GetReservationType() == StockReservationType.Putaway ? ResourceStrings.StockSelectionRulesListNoPutawayRules() : ResourceStrings.StockSelectionRulesListNoRemovalRules();
+					string traceData = GetReservationType() == StockReservationType.Putaway ? ResourceStrings.StockSelectionRulesListStockPutawayRequirementEvaluationFailedNoResolvedRules() : ResourceStrings.StockSelectionRulesListStockRemovalRequirementEvaluationFailedNoResolvedRules();
 
 					string traceInfo = string.Format(traceData, new object[] { 
-								stock.GetOriginatingPropertyInstance().GetProcessElement().HierarchicalName,
-								stock.GetProductIndex(),
-								stock.GetStickyQuantity(),
-								stock.GetStorageArea().HierarchicalName});
+								stock.GetEntity().HierarchicalName,
+								stock.GetIdNumber(),
+								stock.GetUnreservedQuantity(),
+								stock.GetMaterial().HierarchicalName});
 
 					((ElementRunSpace)GetOwner()).GetRunContext().traceMethod(GetOwner(), ScopeKind.Scope0, traceInfo);
 				}
@@ -343,7 +343,7 @@ namespace Allocation
 		/// Rules whose condition is zero or less are left out for this stock request. Example: rows
 		/// in phases 1, 1 and 2, all with the same area, give two selectors.
 		/// </summary>
-		private void build(StockRequest stock)
+		private void build(StockRequirement stock)
 		{
 			cleanup();
 
@@ -400,15 +400,15 @@ namespace Allocation
 
 			if (GetOwner().TraceFlag == true)
 			{
-				string traceData = GetReservationType() == StockReservationType.Putaway ? ResourceStrings.StockSelectionRulesListPutawayPoolsPrepared() : ResourceStrings.StockSelectionRulesListRemovalPoolsPrepared();
+				string traceData = GetReservationType() == StockReservationType.Putaway ? ResourceStrings.StockSelectionRulesListEvaluatingStockPutawayRequirementResolvedRules() : ResourceStrings.StockSelectionRulesListEvaluatingStockRemovalRequirementResolvedRules();
 
 				string traceInfo = string.Format(traceData, new object[]
 							{
-								stock.GetOriginatingPropertyInstance().GetProcessElement().HierarchicalName,
+								stock.GetEntity().HierarchicalName,
 								exactMatchRuleCount + underRuleCount + overRuleCount,
-								stock.GetProductIndex(),
-								stock.GetStickyQuantity(),
-								stock.GetStorageArea().HierarchicalName,
+								stock.GetIdNumber(),
+								stock.GetUnreservedQuantity(),
+								stock.GetMaterial().HierarchicalName,
 								exactMatchRuleCount,
 								underRuleCount,
 								overRuleCount

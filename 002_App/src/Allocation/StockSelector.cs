@@ -88,12 +88,12 @@ namespace Allocation
 			rules.Add(new SelectionRule2(repeatGroupRowIndex, ruleType, subRuleType, hasSelectionCondition, selectionConditionPropertyInstance, sortValueExpressionPropertyInstance, sortOrder, hasParentStorageAreaCondition, parentStorageAreaConditionPropertyInstance));
 		}
 
-		internal bool TryReserve(StockRequest request, double minimumAmount, double maximumAmount, out StockReservation reservation)
+		internal bool TryReserve(StockRequirement request, double minimumAmount, double maximumAmount, out StockReservation reservation)
 		{
 			if (GetScope().GetOwner().TraceFlag)
 			{
-				string format = ( ( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirement() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirement());
-				string traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)GetArea().HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName);
+				string format = ( ( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirement() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirement());
+				string traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)GetArea().HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 				((ElementRunSpace)GetScope().GetOwner()).GetRunContext().traceMethod(GetScope().GetOwner(), ScopeKind.Scope0, traceString);
 			}
 			reservation = null;
@@ -127,7 +127,7 @@ namespace Allocation
 							// When a parent is chosen, `continue` moves the walk up to that
 							// parent. When none is chosen, `parentStorageArea` is set to null, so
 							// the walk ends after this pass unless a reservation is made below.
-							if (TrySelect(request, currentArea.LinkedGroups(), minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() ? StorageAreaFilter : AreaWithQuantityFilter) : AreaWithinFilter), out parentStorageArea, true))
+							if (TrySelect(request, currentArea.LinkedGroups(), minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() ? StorageAreaFilter : AreaWithQuantityFilter) : AreaWithinFilter), out parentStorageArea, true))
 							{
 								// This skips local selection at this level, so the parent's rules
 								// are resolved and tried next.
@@ -136,14 +136,14 @@ namespace Allocation
 							// Storage areas are only tried after the parent step has failed. At
 							// that point `parentStorageArea` is already null, so a failure here
 							// ends the walk.
-							if (!TrySelect(request, currentArea.ChildUnits(), minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() ? StorageLocationFilter : LocationWithQuantityFilter) : LocationWithinFilter), out storageArea, false) || storageArea is null)
+							if (!TrySelect(request, currentArea.ChildUnits(), minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() ? StorageLocationFilter : LocationWithQuantityFilter) : LocationWithinFilter), out storageArea, false) || storageArea is null)
 							{
 								continue;
 							}
 							// The quant selection result is combined with `CJ()` here, so the
 							// reservation attempt still runs under the conditions this expression
 							// admits.
-							if (!TrySelect(request, new StockCandidates(((StorageRunSpaceBase)storageArea).Quantities(), storageArea, null), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, false) && !((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
+							if (!TrySelect(request, new StockCandidates(((StorageRunSpaceBase)storageArea).Quantities(), storageArea, null), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, false) && !((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
 							{
 								continue;
 							}
@@ -152,11 +152,11 @@ namespace Allocation
 						else
 						{
 							// With no quant rules, the filters below do not depend on `CJ()`.
-							if (TrySelect(request, currentArea.LinkedGroups(), minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? StorageAreaFilter : AreaWithinFilter), out parentStorageArea, true))
+							if (TrySelect(request, currentArea.LinkedGroups(), minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? StorageAreaFilter : AreaWithinFilter), out parentStorageArea, true))
 							{
 								continue;
 							}
-							if (!TrySelect(request, currentArea.ChildUnits(), minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? StorageLocationFilter : LocationWithinFilter), out storageArea, false) || storageArea is null || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, null, minimumAmount, maximumAmount, out reservation))
+							if (!TrySelect(request, currentArea.ChildUnits(), minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? StorageLocationFilter : LocationWithinFilter), out storageArea, false) || storageArea is null || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, null, minimumAmount, maximumAmount, out reservation))
 							{
 								continue;
 							}
@@ -167,14 +167,14 @@ namespace Allocation
 					{
 						if (hasSelectChildren)
 						{
-							if (TrySelect(request, currentArea.LinkedGroups(), minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() ? StorageAreaFilter : AreaWithQuantityFilter) : AreaWithinFilter), out parentStorageArea, true))
+							if (TrySelect(request, currentArea.LinkedGroups(), minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() ? StorageAreaFilter : AreaWithQuantityFilter) : AreaWithinFilter), out parentStorageArea, true))
 							{
 								continue;
 							}
 							// Only contents of units linked to `currentArea` are offered, through
 							// `RunSpaceAreaFilter`. The reservation is made in the area that owns
 							// the chosen quant (`aB()`).
-							if (!TrySelect(request, new StockCandidates(currentArea.Contents(), currentArea, RunSpaceAreaFilter), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, false) || selectedStockQuantRunSpace is null || !TryCreateReservation(request, ((ExecutionArgs)selectedStockQuantRunSpace).aB(), selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
+							if (!TrySelect(request, new StockCandidates(currentArea.Contents(), currentArea, RunSpaceAreaFilter), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, false) || selectedStockQuantRunSpace is null || !TryCreateReservation(request, ((ExecutionArgs)selectedStockQuantRunSpace).StorageBin(), selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
 							{
 								continue;
 							}
@@ -185,7 +185,7 @@ namespace Allocation
 							// With only parent rules, this level never reserves; it only selects
 							// the next area up. The result is used through `parentStorageArea`
 							// alone.
-							TrySelect(request, currentArea.LinkedGroups(), minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? StorageAreaFilter : AreaWithinFilter), out parentStorageArea, true);
+							TrySelect(request, currentArea.LinkedGroups(), minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? StorageAreaFilter : AreaWithinFilter), out parentStorageArea, true);
 						}
 					}
 				}
@@ -197,11 +197,11 @@ namespace Allocation
 						{
 							// The last argument (`true`) makes `currentArea` itself pass the area
 							// filter before any of its exclusive units are considered.
-							if (!TrySelect(request, currentArea.ExclusiveUnits(), minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() ? StorageLocationFilter : LocationWithQuantityFilter) : LocationWithinFilter), out storageArea, true) || storageArea is null)
+							if (!TrySelect(request, currentArea.ExclusiveUnits(), minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() ? StorageLocationFilter : LocationWithQuantityFilter) : LocationWithinFilter), out storageArea, true) || storageArea is null)
 							{
 								continue;
 							}
-							if (!TrySelect(request, new StockCandidates(((StorageRunSpaceBase)storageArea).Quantities(), storageArea, null), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, false) && !((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
+							if (!TrySelect(request, new StockCandidates(((StorageRunSpaceBase)storageArea).Quantities(), storageArea, null), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, false) && !((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
 							{
 								continue;
 							}
@@ -209,7 +209,7 @@ namespace Allocation
 						}
 						else
 						{
-							if (!TrySelect(request, currentArea.ExclusiveUnits(), minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? StorageLocationFilter : LocationWithinFilter), out storageArea, true) || storageArea is null || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, null, minimumAmount, maximumAmount, out reservation))
+							if (!TrySelect(request, currentArea.ExclusiveUnits(), minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? StorageLocationFilter : LocationWithinFilter), out storageArea, true) || storageArea is null || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, null, minimumAmount, maximumAmount, out reservation))
 							{
 								continue;
 							}
@@ -220,7 +220,7 @@ namespace Allocation
 					{
 						// Contents are not narrowed by unit here, unlike the branch that also has
 						// parent rules.
-						if (!TrySelect(request, new StockCandidates(currentArea.Contents(), currentArea, null), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, true) || selectedStockQuantRunSpace is null || !TryCreateReservation(request, ((ExecutionArgs)selectedStockQuantRunSpace).aB(), selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
+						if (!TrySelect(request, new StockCandidates(currentArea.Contents(), currentArea, null), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, true) || selectedStockQuantRunSpace is null || !TryCreateReservation(request, ((ExecutionArgs)selectedStockQuantRunSpace).StorageBin(), selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
 						{
 							continue;
 						}
@@ -233,10 +233,10 @@ namespace Allocation
 			{
 				// This is the final failure trace. It uses the rule counts of the last area
 				// resolved and the last `storageArea` selected, not those of the starting area.
-				if ((((GetScope().GetReservationType() == StockReservationType.AdditionToStorage) && storageAreaRuleCount == 0) && stockQuantRuleCount == 0) || (((GetScope().GetReservationType() == StockReservationType.Removal) && (storageAreaRuleCount == 0 || storageArea is not null)) && stockQuantRuleCount == 0))
+				if ((((GetScope().GetReservationType() == StockReservationType.Putaway) && storageAreaRuleCount == 0) && stockQuantRuleCount == 0) || (((GetScope().GetReservationType() == StockReservationType.Removal) && (storageAreaRuleCount == 0 || storageArea is not null)) && stockQuantRuleCount == 0))
 				{
-					string format = ( ( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.auo() : ResourceStrings.auP());
-					string traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName);
+					string format = ( ( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.auo() : ResourceStrings.auP());
+					string traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 					((ElementRunSpace)GetScope().GetOwner()).GetRunContext().traceMethod(GetScope().GetOwner(), ScopeKind.Scope0, traceString);
 				}
 			}
@@ -277,7 +277,7 @@ namespace Allocation
 		/// This rebuilds the resolved rules and the per-type counts for `currentArea`. Rule order
 		/// is kept, and the sort comparison in `TrySelect` depends on that order.
 		/// </summary>
-		private void ResolveRules(StockRequest request)
+		private void ResolveRules(StockRequirement request)
 		{
 			ClearResolvedRules();
 
@@ -313,8 +313,8 @@ namespace Allocation
 
 			if (GetScope().GetOwner().TraceFlag)
 			{
-				string format = ( ( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.aUZ() : ResourceStrings.auK());
-				string traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)currentArea.HierarchicalName, (object)(parentAreaRuleCount + storageAreaRuleCount + stockQuantRuleCount), (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName, (object)parentAreaRuleCount, (object)storageAreaRuleCount, (object)stockQuantRuleCount);
+				string format = ( ( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUZ() : ResourceStrings.auK());
+				string traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)(parentAreaRuleCount + storageAreaRuleCount + stockQuantRuleCount), (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)parentAreaRuleCount, (object)storageAreaRuleCount, (object)stockQuantRuleCount);
 				((ElementRunSpace)GetScope().GetOwner()).GetRunContext().traceMethod(GetScope().GetOwner(), ScopeKind.Scope0, traceString);
 			}
 		}
@@ -337,7 +337,7 @@ namespace Allocation
 		/// taken. The result is null when no candidate passes, and the method returns false in that
 		/// case.
 		/// </summary>
-		private bool TrySelect(StockRequest request, IEnumerable<ElementRunSpace> candidates, double minimumAmount, StockSelectionRuleType ruleType, Func<StockRequest, ElementRunSpace, double, bool>? filter, out ElementRunSpace? selection, bool requireCurrentAreaFit = false)
+		private bool TrySelect(StockRequirement request, IEnumerable<ElementRunSpace> candidates, double minimumAmount, StockSelectionRuleType ruleType, Func<StockRequirement, ElementRunSpace, double, bool>? filter, out ElementRunSpace? selection, bool requireCurrentAreaFit = false)
 		{
 			selection = null;
 
@@ -353,8 +353,8 @@ namespace Allocation
 					case StockSelectionRuleType.SelectParentStorageArea:
 						if (hasSelectParentWithCondition)
 						{
-							format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.aUS() : ResourceStrings.auD());
-							traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName);
+							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUS() : ResourceStrings.auD());
+							traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 						}
 						else
 						{
@@ -364,13 +364,13 @@ namespace Allocation
 					case StockSelectionRuleType.SelectStorageArea:
 						if (hasSelectParentWithCondition && hasSelectParentWithoutCondition)
 						{
-							format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.aUT() : ResourceStrings.auE());
-							traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName);
+							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUT() : ResourceStrings.auE());
+							traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 						}
 						else if (hasSelectParentWithoutCondition)
 						{
-							format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.aUu() : ResourceStrings.auf());
-							traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName);
+							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUu() : ResourceStrings.auf());
+							traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 						}
 						else
 						{
@@ -380,18 +380,18 @@ namespace Allocation
 					case StockSelectionRuleType.SelectStockQuantRunSpace:
 						if (hasSelectChild && hasSelectParentWithoutCondition)
 						{
-							format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.aUs() : ResourceStrings.aUU()) : (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.aud() : ResourceStrings.auF()));
-							traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)((StockCandidates)candidates).Candidate.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName);
+							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.aUs() : ResourceStrings.aUU()) : (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.aud() : ResourceStrings.auF()));
+							traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)((StockCandidates)candidates).Candidate.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 						}
 						else if (hasSelectChild && hasSelectParentWithCondition)
 						{
-							format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.aUt() : ResourceStrings.aue());
-							traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName);
+							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUt() : ResourceStrings.aue());
+							traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 						}
 						else if (hasSelectChild)
 						{
-							format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.aUV() : ResourceStrings.auG());
-							traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName);
+							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUV() : ResourceStrings.auG());
+							traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 						}
 						else
 						{
@@ -407,7 +407,7 @@ namespace Allocation
 
 			// With `requireCurrentAreaFit`, `currentArea` must itself pass the area filter for the
 			// reservation type. If it fails, no candidate is examined and the result is null.
-			if (!requireCurrentAreaFit || (GetScope().GetReservationType() == StockReservationType.AdditionToStorage && StorageAreaFilter(request, currentArea, minimumAmount)) || GetScope().GetReservationType() == StockReservationType.Removal && AreaWithinFilter(request, currentArea, minimumAmount))
+			if (!requireCurrentAreaFit || (GetScope().GetReservationType() == StockReservationType.Putaway && StorageAreaFilter(request, currentArea, minimumAmount)) || GetScope().GetReservationType() == StockReservationType.Removal && AreaWithinFilter(request, currentArea, minimumAmount))
 			{
 				bool hasRankProperty = HasRankProperty(ruleType);
 				bool hasSortValueExpression = HasSortValueExpression(ruleType);
@@ -490,8 +490,8 @@ namespace Allocation
 						case StockSelectionRuleType.SelectParentStorageArea:
 							if (parentAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.aUv() : ResourceStrings.aug());
-								traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName, (object)message);
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUv() : ResourceStrings.aug());
+								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)message);
 							}
 							else
 							{
@@ -501,13 +501,13 @@ namespace Allocation
 						case StockSelectionRuleType.SelectStorageArea:
 							if (parentAreaRuleCount > 0 && storageAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.aUw() : ResourceStrings.auh());
-								traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName, (object)message);
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUw() : ResourceStrings.auh());
+								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)message);
 							}
 							else if (storageAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.aUY() : ResourceStrings.auJ());
-								traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName, (object)message);
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUY() : ResourceStrings.auJ());
+								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)message);
 							}
 							else
 							{
@@ -517,18 +517,18 @@ namespace Allocation
 						case StockSelectionRuleType.SelectStockQuantRunSpace:
 							if (stockQuantRuleCount > 0 && storageAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.aUW() : ResourceStrings.aUx()) : (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.auH() : ResourceStrings.aui()));
-								traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)((StockCandidates)candidates).Candidate.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName, (object)message);
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.aUW() : ResourceStrings.aUx()) : (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.auH() : ResourceStrings.aui()));
+								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)((StockCandidates)candidates).Candidate.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)message);
 							}
 							else if (stockQuantRuleCount > 0 && parentAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.aUX() : ResourceStrings.auI());
-								traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName, (object)message);
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUX() : ResourceStrings.auI());
+								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)message);
 							}
 							else if (stockQuantRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.aUy() : ResourceStrings.auj());
-								traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName, (object)message);
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUy() : ResourceStrings.auj());
+								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)message);
 							}
 							else
 							{
@@ -547,8 +547,8 @@ namespace Allocation
 						case StockSelectionRuleType.SelectParentStorageArea:
 							if (parentAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.aUz() : ResourceStrings.auk());
-								traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)selection.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName);
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUz() : ResourceStrings.auk());
+								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)selection.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 							}
 							else
 							{
@@ -558,13 +558,13 @@ namespace Allocation
 						case StockSelectionRuleType.SelectStorageArea:
 							if (parentAreaRuleCount > 0 && storageAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.auA() : ResourceStrings.auL());
-								traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)selection.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName);
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.auA() : ResourceStrings.auL());
+								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)selection.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 							}
 							else if (storageAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? (currentArea.IsLinkedUnit((StorageRunSpaceBase)selection) ? ResourceStrings.auA() : ResourceStrings.auB()) : (currentArea.IsLinkedUnit((StorageRunSpaceBase)selection) ? ResourceStrings.auL() : ResourceStrings.auM()));
-								traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)selection.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName);
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? (currentArea.IsLinkedUnit((StorageRunSpaceBase)selection) ? ResourceStrings.auA() : ResourceStrings.auB()) : (currentArea.IsLinkedUnit((StorageRunSpaceBase)selection) ? ResourceStrings.auL() : ResourceStrings.auM()));
+								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)selection.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 							}
 							else
 							{
@@ -574,8 +574,8 @@ namespace Allocation
 						case StockSelectionRuleType.SelectStockQuantRunSpace:
 							if (stockQuantRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? (currentArea.IsLinkedUnit(((ExecutionArgs)selection).aB()) ? ResourceStrings.aua() : ResourceStrings.aub()) : (currentArea.IsLinkedUnit(((ExecutionArgs)selection).aB()) ? ResourceStrings.aul() : ResourceStrings.aum())) ;
-								traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)((ExecutionArgs)selection).aa(), (object)((ExecutionArgs)selection).aB().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.a(), (object)request.c(), (object)request.b().HierarchicalName);
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? (currentArea.IsLinkedUnit(((ExecutionArgs)selection).StorageBin()) ? ResourceStrings.aua() : ResourceStrings.aub()) : (currentArea.IsLinkedUnit(((ExecutionArgs)selection).StorageBin()) ? ResourceStrings.aul() : ResourceStrings.aum())) ;
+								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)((ExecutionArgs)selection).Identifier(), (object)((ExecutionArgs)selection).StorageBin().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 							}
 							else
 							{
@@ -649,21 +649,21 @@ namespace Allocation
 		/// These are shared delegates over one stateless instance, so no delegate is allocated per
 		/// call.
 		/// </summary>
-		private static readonly Func<StockRequest, ElementRunSpace, double, bool> StorageAreaFilter = new Func<StockRequest, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesStorageArea);
+		private static readonly Func<StockRequirement, ElementRunSpace, double, bool> StorageAreaFilter = new Func<StockRequirement, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesStorageArea);
 
-		private static readonly Func<StockRequest, ElementRunSpace, double, bool> StorageLocationFilter = new Func<StockRequest, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesStorageLocation);
+		private static readonly Func<StockRequirement, ElementRunSpace, double, bool> StorageLocationFilter = new Func<StockRequirement, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesStorageLocation);
 
-		private static readonly Func<StockRequest, ElementRunSpace, double, bool> RunSpaceOwnerAreaFilter = new Func<StockRequest, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesRunSpaceOwnerArea);
+		private static readonly Func<StockRequirement, ElementRunSpace, double, bool> RunSpaceOwnerAreaFilter = new Func<StockRequirement, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesRunSpaceOwnerArea);
 
-		private static readonly Func<StockRequest, ElementRunSpace, double, bool> AreaWithQuantityFilter = new Func<StockRequest, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesAreaWithQuantity);
+		private static readonly Func<StockRequirement, ElementRunSpace, double, bool> AreaWithQuantityFilter = new Func<StockRequirement, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesAreaWithQuantity);
 
-		private static readonly Func<StockRequest, ElementRunSpace, double, bool> LocationWithQuantityFilter = new Func<StockRequest, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesLocationWithQuantity);
+		private static readonly Func<StockRequirement, ElementRunSpace, double, bool> LocationWithQuantityFilter = new Func<StockRequirement, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesLocationWithQuantity);
 
-		private static readonly Func<StockRequest, ElementRunSpace, double, bool> AreaWithinFilter = new Func<StockRequest, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesAreaWithin);
+		private static readonly Func<StockRequirement, ElementRunSpace, double, bool> AreaWithinFilter = new Func<StockRequirement, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesAreaWithin);
 
-		private static readonly Func<StockRequest, ElementRunSpace, double, bool> LocationWithinFilter = new Func<StockRequest, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesLocationWithin);
+		private static readonly Func<StockRequirement, ElementRunSpace, double, bool> LocationWithinFilter = new Func<StockRequirement, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesLocationWithin);
 
-		private static readonly Func<StockRequest, ElementRunSpace, double, bool> RunSpaceWithQuantityFilter = new Func<StockRequest, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesRunSpaceWithQuantity);
+		private static readonly Func<StockRequirement, ElementRunSpace, double, bool> RunSpaceWithQuantityFilter = new Func<StockRequirement, ElementRunSpace, double, bool>(SelectionFilters.Instance.MatchesRunSpaceWithQuantity);
 
 		private static readonly Func<ExecutionArgs, ElementRunSpace, bool> RunSpaceAreaFilter = new Func<ExecutionArgs, ElementRunSpace, bool>(SelectionFilters.Instance.MatchesRunSpaceArea);
 
@@ -672,7 +672,7 @@ namespace Allocation
 		/// `minimumAmount`, allowing a small tolerance. On failure it returns false with a null
 		/// reservation.
 		/// </summary>
-		private bool TryCreateReservation(StockRequest request, StorageRunSpaceBase storageArea, ExecutionArgs? stockQuantRunSpace, double minimumAmount, double maximumAmount, out StockReservation reservation)
+		private bool TryCreateReservation(StockRequirement request, StorageRunSpaceBase storageArea, ExecutionArgs? stockQuantRunSpace, double minimumAmount, double maximumAmount, out StockReservation reservation)
 		{
 			reservation = null;
 
@@ -688,21 +688,21 @@ namespace Allocation
 			// example, if the area cannot take 10, the expansion is 4 and the maximum is 6, then 4
 			// is used. For a removal, the amount is the smallest of `c()`, the quant's `aD()` and
 			// the maximum.
-			double adjustedAmount = Math.Min(GetScope().GetReservationType() == StockReservationType.AdditionToStorage ? (storageArea.CanFulfill(request.b(), request.c(), out double runSpaceExpansion) ? request.c() : runSpaceExpansion) : Math.Min(request.c(), stockQuantRunSpace?.aD() ?? double.PositiveInfinity), maximumAmount);
+			double adjustedAmount = Math.Min(GetScope().GetReservationType() == StockReservationType.Putaway ? (storageArea.CanFulfill(request.GetMaterial(), request.GetUnreservedQuantity(), out double runSpaceExpansion) ? request.GetUnreservedQuantity() : runSpaceExpansion) : Math.Min(request.GetUnreservedQuantity(), stockQuantRunSpace?.AvailableQuantity() ?? double.PositiveInfinity), maximumAmount);
 			// The approximate comparison lets an amount that misses the minimum only by rounding
 			// still pass. An amount of zero or below never passes.
 			if (adjustedAmount > 0 && (adjustedAmount > minimumAmount || DoubleExtensions.IsApproximatelyEqual(adjustedAmount, minimumAmount, 1e-09, 1e-12)))
 			{
 				// When adding without a chosen quant, a new one is created in the storage area for
 				// the requested item.
-				stockQuantRunSpace ??= storageArea.CreateToken(GetScope().GetOwner(), request.b());
-				reservation = ((ElementRunSpace)GetScope().GetOwner()).GetRunContext().av().A(GetScope().GetOwner(), GetScope().GetReservationType(), adjustedAmount, request, stockQuantRunSpace);
+				stockQuantRunSpace ??= storageArea.CreateToken(GetScope().GetOwner(), request.GetMaterial());
+				reservation = ((ElementRunSpace)GetScope().GetOwner()).GetRunContext().StockFactory().CreateReservation(GetScope().GetOwner(), GetScope().GetReservationType(), adjustedAmount, request, stockQuantRunSpace);
 				return true;
 			}
 			if (GetScope().GetOwner().TraceFlag)
 			{
-				string format = (( GetScope().GetReservationType() == StockReservationType.AdditionToStorage) ? ResourceStrings.auC() : ResourceStrings.auN());
-				string traceString = string.Format(format, (object)request.A().A().HierarchicalName, (object)request.a(), (object)adjustedAmount, (object)request.b().HierarchicalName, (object)(stockQuantRunSpace?.aa().ToString() ?? "<unspecified>"), (object)storageArea.HierarchicalName);
+				string format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.auC() : ResourceStrings.auN());
+				string traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)request.GetIdNumber(), (object)adjustedAmount, (object)request.GetMaterial().HierarchicalName, (object)(stockQuantRunSpace?.Identifier().ToString() ?? "<unspecified>"), (object)storageArea.HierarchicalName);
 				((ElementRunSpace)GetScope().GetOwner()).GetRunContext().traceMethod(GetScope().GetOwner(), ScopeKind.Scope0, traceString);
 			}
 			return false;
@@ -1197,61 +1197,61 @@ namespace Allocation
 		{
 			public static readonly SelectionFilters Instance = new SelectionFilters();
 
-			internal bool MatchesStorageArea(StockRequest request, ElementRunSpace candidate, double amount)
+			internal bool MatchesStorageArea(StockRequirement request, ElementRunSpace candidate, double amount)
 			{
 				// `Math.Max` with `double.Epsilon` makes a zero minimum still require room for a
 				// positive amount. The same holds in the filters below.
-				return ((StorageGroup)candidate).CanTake(request.b(), Math.Max(amount, double.Epsilon), out double runSpaceExpansion);
+				return ((StorageGroup)candidate).CanTake(request.GetMaterial(), Math.Max(amount, double.Epsilon), out double runSpaceExpansion);
 			}
 
-			internal bool MatchesStorageLocation(StockRequest request, ElementRunSpace candidate, double amount)
+			internal bool MatchesStorageLocation(StockRequirement request, ElementRunSpace candidate, double amount)
 			{
-				return ((StorageRunSpaceBase)candidate).CanFulfill(request.b(), Math.Max(amount, double.Epsilon), out double runSpaceExpansion);
+				return ((StorageRunSpaceBase)candidate).CanFulfill(request.GetMaterial(), Math.Max(amount, double.Epsilon), out double runSpaceExpansion);
 			}
 
-			internal bool MatchesRunSpaceOwnerArea(StockRequest request, ElementRunSpace candidate, double amount)
+			internal bool MatchesRunSpaceOwnerArea(StockRequirement request, ElementRunSpace candidate, double amount)
 			{
 				ExecutionArgs candidateRunSpace = (ExecutionArgs)candidate;
-				return ReferenceEquals(candidateRunSpace.ab(), request.b()) && candidateRunSpace.aB().CanFulfill(request.b(), Math.Max(amount, double.Epsilon), out double runSpaceExpansion);
+				return ReferenceEquals(candidateRunSpace.MaterialType(), request.GetMaterial()) && candidateRunSpace.StorageBin().CanFulfill(request.GetMaterial(), Math.Max(amount, double.Epsilon), out double runSpaceExpansion);
 			}
 
-			internal bool MatchesAreaWithQuantity(StockRequest request, ElementRunSpace candidate, double amount)
+			internal bool MatchesAreaWithQuantity(StockRequirement request, ElementRunSpace candidate, double amount)
 			{
 				StorageGroup parentStorageArea = (StorageGroup)candidate;
 				// The area must be able to take the amount and must already hold some primary
 				// amount of the requested item.
-				return parentStorageArea.CanTake(request.b(), Math.Max(amount, double.Epsilon), out double sourceStorageAreaCapacity) && parentStorageArea.GetPrimaryAmount(request.b()) > 0;
+				return parentStorageArea.CanTake(request.GetMaterial(), Math.Max(amount, double.Epsilon), out double sourceStorageAreaCapacity) && parentStorageArea.GetPrimaryAmount(request.GetMaterial()) > 0;
 			}
 
-			internal bool MatchesLocationWithQuantity(StockRequest request, ElementRunSpace candidate, double amount)
+			internal bool MatchesLocationWithQuantity(StockRequirement request, ElementRunSpace candidate, double amount)
 			{
 				StorageRunSpaceBase storageArea = (StorageRunSpaceBase)candidate;
-				return storageArea.CanFulfill(request.b(), Math.Max(amount, double.Epsilon), out double runSpaceExpansion) && storageArea.GetInflow(request.b()) > 0;
+				return storageArea.CanFulfill(request.GetMaterial(), Math.Max(amount, double.Epsilon), out double runSpaceExpansion) && storageArea.GetInflow(request.GetMaterial()) > 0;
 			}
 
-			internal bool MatchesAreaWithin(StockRequest request, ElementRunSpace candidate, double amount)
+			internal bool MatchesAreaWithin(StockRequirement request, ElementRunSpace candidate, double amount)
 			{
-				return ((StorageGroup)candidate).CanTakeUpTo(request.b(), Math.Max(amount, double.Epsilon), out double sourceStorageAreaCapacity);
+				return ((StorageGroup)candidate).CanTakeUpTo(request.GetMaterial(), Math.Max(amount, double.Epsilon), out double sourceStorageAreaCapacity);
 			}
 
-			internal bool MatchesLocationWithin(StockRequest request, ElementRunSpace candidate, double amount)
+			internal bool MatchesLocationWithin(StockRequirement request, ElementRunSpace candidate, double amount)
 			{
-				return ((StorageRunSpaceBase)candidate).CanFulfillReserved(request.b(), Math.Max(amount, double.Epsilon), out double destinationStorageAreaCapacity);
+				return ((StorageRunSpaceBase)candidate).CanFulfillReserved(request.GetMaterial(), Math.Max(amount, double.Epsilon), out double destinationStorageAreaCapacity);
 			}
 
-			internal bool MatchesRunSpaceWithQuantity(StockRequest request, ElementRunSpace candidate, double amount)
+			internal bool MatchesRunSpaceWithQuantity(StockRequirement request, ElementRunSpace candidate, double amount)
 			{
 				ExecutionArgs runSpace = (ExecutionArgs)candidate;
 				// The quant must be for the requested item (`b()`), must have a positive `aD()`,
 				// and that `aD()` must meet the amount within tolerance.
-				return ReferenceEquals(runSpace.ab(), request.b()) && runSpace.aD() > 0 && (runSpace.aD() > amount || DoubleExtensions.IsApproximatelyEqual(runSpace.aD(), amount, 1e-09, 1e-12));
+				return ReferenceEquals(runSpace.MaterialType(), request.GetMaterial()) && runSpace.AvailableQuantity() > 0 && (runSpace.AvailableQuantity() > amount || DoubleExtensions.IsApproximatelyEqual(runSpace.AvailableQuantity(), amount, 1e-09, 1e-12));
 			}
 
 			internal bool MatchesRunSpaceArea(ExecutionArgs runSpace, ElementRunSpace candidateParent)
 			{
 				// This keeps only entries whose owning area (`aB()`) is a linked unit of the
 				// candidate parent.
-				return ((StorageGroup)candidateParent).IsLinkedUnit(runSpace.aB());
+				return ((StorageGroup)candidateParent).IsLinkedUnit(runSpace.StorageBin());
 			}
 		}
 	}

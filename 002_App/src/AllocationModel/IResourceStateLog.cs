@@ -189,7 +189,7 @@ namespace AllocationModel
 		/// <summary>
 		/// Gets the collection of log expressions for this log.
 		/// </summary>
-		public ILogExpressions RuntimeLogExpressions { get { return Schedules.LicenseManager.Create(this.model.GetAppContext()).IsRuntimeLogExpressionsEnabled() ? this.model.GetObjectDefinition().GetResourceStateLogExpressions() : null; } }
+		public ILogExpressions RuntimeLogExpressions { get { return Schedules.LicenseManager.Create(this.model.GetAppContext()).AllowsRuntimeLogExpressions() ? this.model.GetObjectDefinition().GetResourceStateLogExpressions() : null; } }
 
 		/// <summary>
 		/// Gets a reference to the interface to use for binding the contents of this log for exporting. Returns null if data export is not enabled.
@@ -377,7 +377,7 @@ namespace Tables
 		protected override string WarningNomenPrefix { get { return "ResourceStateLogExpression_"; } }
 		protected override string WarningHeading { get { return ResourceStrings.ResourceStateLogExpressionWarningHeading(); } }
 		protected override string WarningContent { get { return string.Format(ResourceStrings.ResourceStateLogExpressionWarningContent(), this.GetExpressionName()); } }
-		protected override string ExpressionPropertyDescription { get { return ResourceStrings.ResourceStateLogExpressionPropertyDescription(); } }
+		protected override string ExpressionPropertyDescription { get { return ResourceStrings.ResourceStateLogExpression_PropertyDescription_Expression; } }
 		protected override string LogExpressionXmlElement { get { return ResourceStateLogExpression.XmlElementName; } }
 
 		internal static ResourceStateLogExpression Read(XmlReader reader, XmlReadContext context, Storage.ObjectDefinition process)

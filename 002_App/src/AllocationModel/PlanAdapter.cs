@@ -28,7 +28,7 @@ namespace AllocationModel
             _xlObject = mxo;
         }
 
-        private ModelSession IRun() => XLObject().MRun;
+        private ModelSession IRun() => XLObject().Coordinator;
 
         public void RunPlan()
         {
@@ -48,7 +48,7 @@ namespace AllocationModel
             }
             // Elements must be loaded before a run; otherwise this throws a localized runtime
             // error instead of starting the plan.
-            if (!XLObject().MRun.Project.AreElementsLoaded())
+            if (!XLObject().Coordinator.Project.AreElementsLoaded())
             {
                 throw new DorvetecRuntimeException(ResourceStrings.ErrorRunPlanWrongLicenseOrBlownLimits());
             }
@@ -65,7 +65,7 @@ namespace AllocationModel
                 throw new System.InvalidOperationException();
             }
             // Same loaded-elements guard as RunPlan, but with the risk-analysis error text.
-            if (!XLObject().MRun.Project.AreElementsLoaded())
+            if (!XLObject().Coordinator.Project.AreElementsLoaded())
             {
                 throw new DorvetecRuntimeException(ResourceStrings.ErrorRunRiskAnalysisWrongLicenseOrBlownLimits());
             }

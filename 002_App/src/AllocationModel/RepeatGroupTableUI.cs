@@ -362,7 +362,7 @@ namespace AllocationModel
             // Reference groups have no row of their own; GetRows and CreateHandle then fall back
             // to row 0 of ejT.
             if (!this.definingContext.IsAReference())
-                this.repeatRow = this.definingContext.ejT[rowIndex];
+                this.repeatRow = this.definingContext.DRl[rowIndex];
             this.tableRunSpace = null;
             // Also fills tableRunSpace, tableElementRunSpace and the label through ref and out
             // parameters; a null table means the subgroup path below.
@@ -405,7 +405,7 @@ namespace AllocationModel
         {
             if (repeatRow != null)
                 return repeatRow;
-            return definingContext?.ejT[0];
+            return definingContext?.DRl[0];
         }
 
         public ElementHandle<TProperty> CreateHandle<TProperty>(int rowIndex) where TProperty : PropertyInstance
@@ -417,7 +417,7 @@ namespace AllocationModel
             if (this.repeatRow != null)
                 return new ElementHandle<TProperty>(this.repeatRow[rowIndex] as TProperty, this.table, this.subgroup, this.tableRunSpace, this.tableElementRunSpace, effectiveIndex, this.cache, this.fullPropertyNameTokenRepresentation);
             else
-                return new ElementHandle<TProperty>(this.definingContext.ejT[0][rowIndex] as TProperty, this.table, this.subgroup, this.tableRunSpace, this.tableElementRunSpace, effectiveIndex, this.cache, this.fullPropertyNameTokenRepresentation);
+                return new ElementHandle<TProperty>(this.definingContext.DRl[0][rowIndex] as TProperty, this.table, this.subgroup, this.tableRunSpace, this.tableElementRunSpace, effectiveIndex, this.cache, this.fullPropertyNameTokenRepresentation);
         }
 
         public void Dispose()

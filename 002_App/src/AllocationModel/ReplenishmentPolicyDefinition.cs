@@ -40,7 +40,7 @@ namespace AllocationModel
         {
             get
             {
-                return new PolicyValueProvider(NullString, ejE);
+                return new PolicyValueProvider(NullString, Services);
             }
         }
         /// <summary>
@@ -48,7 +48,7 @@ namespace AllocationModel
         /// </summary>
         internal override Experimentation.ExportRegistrar FindByName(string name)
         {
-            return Experimentation.ExportRegistrar.A(name, ejE);
+            return Experimentation.ExportRegistrar.FindByName(name, Services);
         }
     }
 }

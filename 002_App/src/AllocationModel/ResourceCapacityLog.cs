@@ -186,7 +186,7 @@ namespace AllocationModel
 		{
 			get
 			{
-				if (Schedules.LicenseManager.Create(_DravoTraManager.GetAppContext()).Bj())
+				if (Schedules.LicenseManager.Create(_DravoTraManager.GetAppContext()).AllowsRuntimeLogExpressions())
 				{
 					return _DravoTraManager.GetObjectDefinition().Cf();
 				}
@@ -198,7 +198,7 @@ namespace AllocationModel
 		{
 			get
 			{
-				if (Schedules.LicenseManager.Create(_DravoTraManager.GetAppContext()).Bk())
+				if (Schedules.LicenseManager.Create(_DravoTraManager.GetAppContext()).AllowsExport())
 				{
 					return _DravoTraManager.GetObjectDefinition().CP();
 				}

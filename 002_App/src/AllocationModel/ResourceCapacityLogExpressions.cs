@@ -388,7 +388,7 @@ namespace AllocationModel
         {
             get
             {
-                if (Schedules.LicenseManager.Create(model.GetAppContext()).AllowsExportBindings())
+                if (Schedules.LicenseManager.Create(model.GetAppContext()).AllowsExport())
                 {
                     return model.GetObjectDefinition().GetExportBindings();
                 }
@@ -541,7 +541,7 @@ namespace DataTable2
         protected override string WarningNomenPrefix => "ResourceInfoLogExpression_";
         protected override string WarningHeading => global::Localization.ResourceStrings.ResourceInfoLogExpressionWarningHeading();
         protected override string WarningContent => string.Format(global::Localization.ResourceStrings.ResourceInfoLogExpressionWarningContent(), GetExpressionName());
-        protected override string ExpressionPropertyDescription => global::Localization.ResourceStrings.ResourceInfoLogExpressionPropertyDescription();
+        protected override string ExpressionPropertyDescription => global::Localization.ResourceStrings.ResourceInfoLogExpression_PropertyDescription_Expression;
         protected override string LogExpressionXmlElement => XmlElementName;
         /// <summary>
         /// Returns null when the reader is not on this element, letting the caller try other

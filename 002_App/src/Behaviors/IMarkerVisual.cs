@@ -1,10 +1,9 @@
 namespace Behaviors
 {
     /// <summary>
-    /// A renderer's small marker shown at the cursor while a tool picks points.
+    /// A renderer's small coloured marker shown at the cursor while a tool picks points.
     /// </summary>
-    internal interface IMarkerVisual
+    internal interface IMarkerVisual : Expressions.IColorable
     {
-        void SetColor(System.Drawing.Color color);
     }
 }

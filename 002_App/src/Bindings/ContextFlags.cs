@@ -16,7 +16,7 @@ namespace Bindings
     /// Ordered group of property definitions owned by an object definition, or by a repeating
     /// property whose rows it describes, together with the display categories of its properties.
     /// </summary>
-    internal class ContextFlags : GalteZa.IPropertyDefinitions
+    internal class ContextFlags : GalteZa.IPropertyDefinitions, GalteZa.ITableColumns
     {
         private readonly List<PropertyDefinition> definitions = new List<PropertyDefinition>();
         private readonly List<PropertyGroup> categories = new List<PropertyGroup>();
@@ -323,6 +323,14 @@ namespace Bindings
             Add(property);
             return property;
         }
+
+        GalteZa.ITableColumn GalteZa.IDorvetecCollection<GalteZa.ITableColumn>.this[int index] => definitions[index];
+
+        GalteZa.ITableColumn GalteZa.INamedDorvetecCollection<GalteZa.ITableColumn>.this[string name] => FindProperty(name, FactoryFlag.Flag0);
+
+        IEnumerator<GalteZa.ITableColumn> IEnumerable<GalteZa.ITableColumn>.GetEnumerator() => definitions.Cast<GalteZa.ITableColumn>().GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => definitions.GetEnumerator();
         #endregion
 
         #region Categories

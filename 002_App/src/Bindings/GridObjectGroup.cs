@@ -133,9 +133,9 @@ namespace Bindings
                     if (categoryName != null)
                     {
                         // A composite whose objects report different property types yields a null
-                        // PropertyType3 and is dropped, because one editor cannot serve several
+                        // PropertyType and is dropped, because one editor cannot serve several
                         // types.
-                        if (property == null || property.PropertyType3 != null)
+                        if (property == null || property.PropertyType != null)
                         {
                             TreeItem parent = null;
                             if (categoryName != NoCategoryKey)
@@ -276,7 +276,7 @@ namespace Bindings
                         return true;
                 return false;
             }
-            public Type PropertyType3 { get { return SequenceHelper.SingleValueOrDefault<Type, IGridPropertyItem>(properties, property => property.PropertyType3); } }
+            public Type PropertyType { get { return SequenceHelper.SingleValueOrDefault<Type, IGridPropertyItem>(properties, property => property.PropertyType); } }
             public bool IsVisible()
             {
                 foreach (IGridPropertyItem property in properties)

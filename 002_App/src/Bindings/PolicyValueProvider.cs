@@ -19,7 +19,7 @@ namespace Bindings
         /// </summary>
         public string[] GetValuesUnder(Storage.ObjectDefinition definition)
         {
-            var list = ExportRegistrar.b(services);
+            var list = ExportRegistrar.GetNames(services);
             list.Sort();
             // A null nullText means no "none" entry is offered.
             if (nullText != null)

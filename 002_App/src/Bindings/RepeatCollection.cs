@@ -29,14 +29,14 @@ namespace Bindings
         public RepeatCollection(Tables.RepeatGroup group)
         {
             repeatGroup = group;
-            objectDefinition = repeatGroup.ejq?.Parent;
-            scenario = repeatGroup.ejq as Experimentation.ScenarioInstance;
+            objectDefinition = repeatGroup.Owner?.Parent;
+            scenario = repeatGroup.Owner as Experimentation.ScenarioInstance;
             experiment = scenario?.definition as Experimentation.Experiment2;
             session = experiment?.bT();
         }
         public PropertyGrid2.IGridObject AddNew()
         {
-            return repeatGroup.ejT.AddNew();
+            return repeatGroup.DRl.AddNew();
         }
         public object Remove(PropertyGrid2.IGridObject item, object state)
         {
@@ -44,9 +44,9 @@ namespace Bindings
             {
                 // The owner is notified before and after the row leaves the list; its post-removal
                 // result is what the grid gets back, and it is null when there is no owner.
-                var owner = repeatGroup.ejq;
+                var owner = repeatGroup.Owner;
                 owner?.NotifyRemovingFromRepeatGroup(repeatGroup, row, state);
-                repeatGroup.ejT.Remove(row);
+                repeatGroup.DRl.Remove(row);
                 // Raised directly as well as from the list's ItemDeleted handler, so a subscriber
                 // can see two removals for one call; only this one carries the removed item.
                 rowRemoved?.Invoke(this, new PropertyGrid2.RowRemovedEventArgs(item));
@@ -61,9 +61,9 @@ namespace Bindings
             {
                 // Same before-and-after notification as Remove, but no RowInserted is raised here;
                 // that comes from the row list's ItemAdded change.
-                var owner = repeatGroup.ejq;
+                var owner = repeatGroup.Owner;
                 owner?.NotifyInsertingIntoRepeatGroup(repeatGroup, state);
-                repeatGroup.ejT.Insert(index, row);
+                repeatGroup.DRl.Insert(index, row);
                 return owner?.NotifyInsertedIntoRepeatGroup(repeatGroup);
             }
             return null;
@@ -72,7 +72,7 @@ namespace Bindings
         {
             // Swap has no list change to hook, so RowsSwapped is raised only from here and after
             // the owner has been told the swap is done.
-            var owner = repeatGroup.ejq;
+            var owner = repeatGroup.Owner;
             owner?.NotifySwappingInRepeatGroup(repeatGroup, first, second);
             repeatGroup.A(first, second);
             owner?.NotifySwappedInRepeatGroup(repeatGroup);
@@ -82,7 +82,7 @@ namespace Bindings
         {
             get
             {
-                return repeatGroup.ejT.Count;
+                return repeatGroup.DRl.Count;
             }
         }
         /// <summary>
@@ -100,15 +100,15 @@ namespace Bindings
                 {
                     text = repeatGroup.BU().Name;
                 }
-                var to = repeatGroup.ejq as Tables.ModelStep;
+                var to = repeatGroup.Owner as Tables.ModelStep;
                 if (to != null)
                 {
                     return $"{to.InstanceName} - {text} {{0}} ({to.Container.Name})";
                 }
                 // Unlike the step branch, this one reads the owner without a null check.
-                if (!string.IsNullOrWhiteSpace(repeatGroup.ejq.InstanceName))
+                if (!string.IsNullOrWhiteSpace(repeatGroup.Owner.InstanceName))
                 {
-                    return repeatGroup.ejq.InstanceName + " - " + text + " {0}";
+                    return repeatGroup.Owner.InstanceName + " - " + text + " {0}";
                 }
                 return text + " {0}";
             }
@@ -123,18 +123,18 @@ namespace Bindings
             add
             {
                 repeatGroup.BU().PropertyChanged += OnDefinitionPropertyChanged;
-                if (repeatGroup.ejq != null)
+                if (repeatGroup.Owner != null)
                 {
-                    repeatGroup.ejq.PropertyChanged += OnOwnerPropertyChanged;
+                    repeatGroup.Owner.PropertyChanged += OnOwnerPropertyChanged;
                 }
                 nameChanged += value;
             }
             remove
             {
                 repeatGroup.BU().PropertyChanged -= OnDefinitionPropertyChanged;
-                if (repeatGroup.ejq != null)
+                if (repeatGroup.Owner != null)
                 {
-                    repeatGroup.ejq.PropertyChanged -= OnOwnerPropertyChanged;
+                    repeatGroup.Owner.PropertyChanged -= OnOwnerPropertyChanged;
                 }
                 nameChanged -= value;
             }
@@ -160,7 +160,7 @@ namespace Bindings
         {
             get
             {
-                return repeatGroup.ejT[index];
+                return repeatGroup.DRl[index];
             }
         }
         public void FinishEdits()
@@ -263,14 +263,14 @@ namespace Bindings
             NotifyIfOwner(e.A());
             // A step-owned group also ends when its containing process is the subject of the
             // event.
-            if (repeatGroup.ejq is Tables.ModelStep step && step.Container == e.A())
+            if (repeatGroup.Owner is Tables.ModelStep step && step.Container == e.A())
             {
                 deleted?.Invoke(this, EventArgs.Empty);
             }
         }
         private void NotifyIfOwner(ObjectInstance instance)
         {
-            if (instance == repeatGroup.ejq)
+            if (instance == repeatGroup.Owner)
             {
                 deleted?.Invoke(this, EventArgs.Empty);
             }
@@ -283,12 +283,12 @@ namespace Bindings
         {
             add
             {
-                repeatGroup.ejT.ListChanged += OnRowsListChangedForInsert;
+                repeatGroup.DRl.ListChanged += OnRowsListChangedForInsert;
                 rowInserted += value;
             }
             remove
             {
-                repeatGroup.ejT.ListChanged -= OnRowsListChangedForInsert;
+                repeatGroup.DRl.ListChanged -= OnRowsListChangedForInsert;
                 rowInserted -= value;
             }
         }
@@ -300,19 +300,19 @@ namespace Bindings
         {
             if (e.ListChangedType == ListChangedType.ItemAdded)
             {
-                rowInserted?.Invoke(this, new PropertyGrid2.RowInsertedEventArgs(repeatGroup.ejT[e.NewIndex], e.NewIndex));
+                rowInserted?.Invoke(this, new PropertyGrid2.RowInsertedEventArgs(repeatGroup.DRl[e.NewIndex], e.NewIndex));
             }
         }
         public event EventHandler<PropertyGrid2.RowRemovedEventArgs> RowRemoved
         {
             add
             {
-                repeatGroup.ejT.ListChanged += OnRowsListChangedForRemove;
+                repeatGroup.DRl.ListChanged += OnRowsListChangedForRemove;
                 rowRemoved += value;
             }
             remove
             {
-                repeatGroup.ejT.ListChanged -= OnRowsListChangedForRemove;
+                repeatGroup.DRl.ListChanged -= OnRowsListChangedForRemove;
                 rowRemoved -= value;
             }
         }
@@ -355,12 +355,12 @@ namespace Bindings
         {
             add
             {
-                repeatGroup.ejT.ListChanged += OnRowsListChangedForClear;
+                repeatGroup.DRl.ListChanged += OnRowsListChangedForClear;
                 rowsCleared += value;
             }
             remove
             {
-                repeatGroup.ejT.ListChanged -= OnRowsListChangedForClear;
+                repeatGroup.DRl.ListChanged -= OnRowsListChangedForClear;
                 rowsCleared -= value;
             }
         }
@@ -368,7 +368,7 @@ namespace Bindings
         {
             // A Reset is taken as a clear only when the list ends up empty, so a reset that leaves
             // rows in place raises nothing.
-            if (e.ListChangedType == ListChangedType.Reset && repeatGroup.ejT.Count == 0)
+            if (e.ListChangedType == ListChangedType.Reset && repeatGroup.DRl.Count == 0)
             {
                 rowsCleared?.Invoke(this, EventArgs.Empty);
             }
@@ -378,11 +378,11 @@ namespace Bindings
         /// </summary>
         public IEnumerator<PropertyGrid2.IGridObject> GetEnumerator()
         {
-            return new Expressions2.CastingEnumerator<TableRow, PropertyGrid2.IGridObject>(repeatGroup.ejT);
+            return new Expressions2.CastingEnumerator<TableRow, PropertyGrid2.IGridObject>(repeatGroup.DRl);
         }
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return new Expressions2.CastingEnumerator<TableRow, PropertyGrid2.IGridObject>(repeatGroup.ejT);
+            return new Expressions2.CastingEnumerator<TableRow, PropertyGrid2.IGridObject>(repeatGroup.DRl);
         }
     }
 }

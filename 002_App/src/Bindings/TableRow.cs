@@ -12,7 +12,7 @@ namespace Bindings
     /// One row of property values: an instance for each definition of its group, owned by an
     /// object instance or by a row of a repeat group.
     /// </summary>
-    internal class TableRow : GalteZa.IProperties, PropertyGrid2.IGridObject
+    internal class TableRow : GalteZa.IProperties, GalteZa.IRow, PropertyGrid2.IGridObject
     {
         /// <summary>
         /// Visitor over the instances of a row; a struct visitor avoids a delegate per call.
@@ -32,14 +32,13 @@ namespace Bindings
         }
 
         private readonly ContextFlags definitions;
-        private readonly object owner;
+        private readonly ObjectInstance owner;
         private readonly RepeatGroup parentGroup;
         private readonly List<PropertyInstance> instances = new List<PropertyInstance>();
-        private readonly Dictionary<PropertyInstance, string> errors = new Dictionary<PropertyInstance, string>();
         private int rowIndex;
         private bool initialized;
 
-        public TableRow(ContextFlags definitions, object owner, RepeatGroup parentGroup, int rowIndex)
+        public TableRow(ContextFlags definitions, ObjectInstance owner, RepeatGroup parentGroup, int rowIndex)
         {
             this.definitions = definitions;
             this.owner = owner;
@@ -59,7 +58,7 @@ namespace Bindings
         /// <summary>
         /// The object or step that owns the row.
         /// </summary>
-        public object CyT => owner;
+        public ObjectInstance CyT => owner;
 
         /// <summary>
         /// The repeat group the row belongs to; null for an object's own row.
@@ -68,13 +67,23 @@ namespace Bindings
 
         public RepeatGroup ParentGroup => parentGroup;
 
-        public int Cyu => rowIndex;
+        /// <summary>
+        /// Position of the row in its group; the group's list keeps it current.
+        /// </summary>
+        public int Cyu
+        {
+            get { return rowIndex; }
+            set { rowIndex = value; }
+        }
 
         public int RowIndex => rowIndex;
 
-        internal void SetRowIndex(int index) => rowIndex = index;
-
         public object ViewModel => parentGroup?.ViewModel;
+
+        /// <summary>
+        /// The object that shows the row; for a table's rows, the table's view model.
+        /// </summary>
+        public object View => parentGroup?.ViewModel ?? owner;
 
         public int Count => instances.Count;
 
@@ -105,6 +114,30 @@ namespace Bindings
 
         public bool IsInitialized => initialized;
 
+        private bool attached;
+
+        /// <summary>
+        /// True while the row is part of its group's list.
+        /// </summary>
+        public bool IsAttached => attached;
+
+        /// <summary>
+        /// The row was put into its group's list: its values are made complete.
+        /// </summary>
+        public void Bt()
+        {
+            EnsurePropertiesInitialized();
+            attached = true;
+        }
+
+        /// <summary>
+        /// The row was taken out of its group's list.
+        /// </summary>
+        public void Bw()
+        {
+            attached = false;
+        }
+
         public void Add(PropertyInstance instance) => instances.Add(instance);
 
         public void Insert(int index, PropertyInstance instance) => instances.Insert(index, instance);
@@ -120,6 +153,8 @@ namespace Bindings
         #endregion
 
         #region API
+        GalteZa.IProperties GalteZa.IRow.Properties => this;
+
         GalteZa.IProperty GalteZa.IDorvetecCollection<GalteZa.IProperty>.this[int index] => instances[index];
 
         GalteZa.IProperty GalteZa.INamedDorvetecCollection<GalteZa.IProperty>.this[string name] => A(name, true);
@@ -243,31 +278,26 @@ namespace Bindings
 
         #region Values and errors
         /// <summary>
-        /// Raised after a value of the row changed: the instance, whether it compiled, and whether
-        /// the change was made automatically.
+        /// Raised after a value of the row changed: the instance, whether it has an error, and
+        /// whether the change was made automatically.
         /// </summary>
         public event Action<PropertyInstance, bool, bool> ValueChanged;
 
         /// <summary>
-        /// A value of the row changed; its old error is dropped and, when notify is set,
-        /// listeners are told.
+        /// A value of the row changed; when notify is set, listeners are told.
         /// </summary>
-        public void A(PropertyInstance instance, bool compiled, object state, PropertyInstance.PropertyKindHelper kind, bool notify)
+        public void A(PropertyInstance instance, bool hasError, object state, PropertyInstance.PropertyKindHelper kind, bool notify)
         {
-            if (compiled)
-                errors.Remove(instance);
             if (notify)
-                ValueChanged?.Invoke(instance, compiled, kind.IsAutomatic);
+                ValueChanged?.Invoke(instance, hasError, kind.IsAutomatic);
         }
 
-        internal void ClearError(PropertyInstance instance) => errors.Remove(instance);
+        public string GetError(PropertyInstance instance) => string.IsNullOrEmpty(instance?.ejo) ? null : instance.ejo;
 
-        internal void ReportError(PropertyInstance instance, string message)
-        {
-            errors[instance] = message;
-        }
-
-        public string GetError(PropertyInstance instance) => errors.TryGetValue(instance, out var message) ? message : null;
+        /// <summary>
+        /// True when a value of the row has an error.
+        /// </summary>
+        public bool HasErrors() => instances.Exists(instance => !string.IsNullOrEmpty(instance.ejo));
 
         public bool IsAReferenceProperty(string name) => A(name, true)?.GetCandidatePropertyReferences() != null;
 

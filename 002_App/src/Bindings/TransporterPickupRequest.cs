@@ -229,6 +229,11 @@ namespace Bindings
         }
 
         /// <summary>
+        /// The node to visit for a pickup is where the entity waits.
+        /// </summary>
+        Nodes.TransferNode PropertyGrid.IVisitRequest.VisitExpression => OwnerStation;
+
+        /// <summary>
         /// Same checks as CanAcceptPickup for plan-visit selection, with three more: the
         /// transporter must be where the entity is under FirstAvailableAtLocation, it must be able
         /// to reach the pickup node, and it evaluates a rider reservation rather than a pickup.

@@ -139,7 +139,7 @@ namespace Bindings
                 if (ql.StartTime == ql.EndTime)
                 {
                     // hmm. Never made it through a time tick for this record; kill it dead.
-                    var index = ComponentExtensions.CollectionHelper.A<Tables.ResourceUsageRecord>(_log, u => u == ql);
+                    var index = ComponentExtensions.CollectionHelper.FindIndex<Tables.ResourceUsageRecord>(_log, u => u == ql);
                     if (index != -1)
                     {
                         _log.RemoveAt(index);

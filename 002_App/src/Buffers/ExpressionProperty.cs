@@ -19,9 +19,12 @@ using PropertyGrid2;
 using Storage;
 using ValueProviders;
 using Visuals;
+using Localization;
+using Tables;
 using ExecutionContext = Calendars.ExecutionContext;
 using ObjectDefinition = Storage.ObjectDefinition;
 using ReferenceResolver = Properties2.ReferenceResolver;
+using PropertyKind = Decorations.PropertyKind;
 
 namespace Buffers
 {

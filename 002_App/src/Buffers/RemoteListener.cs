@@ -490,6 +490,25 @@ namespace Buffers
             return (int)(2 + 4 + strLen * 2);
         }
 
+        /// <summary>
+        /// Writes the 2-byte type code and then the value's own bytes, e.g. a type code and 4
+        /// bytes for an int. Returns the bytes written.
+        /// </summary>
+        private static int PutIntIntoBuffer<T>(
+            Span<byte> destination,
+            UInt16 typeCode,
+            T value) where T : unmanaged
+        {
+            var typeCodeSpan = MemoryMarshal.Cast<byte, UInt16>(destination);
+            destination = destination.Slice(2);
+            typeCodeSpan[0] = typeCode;
+
+            var valueSpan = MemoryMarshal.Cast<byte, T>(destination);
+            valueSpan[0] = value;
+
+            return 2 + MemoryMarshal.AsBytes(valueSpan.Slice(0, 1)).Length;
+        }
+
         private int PutValueIntoBuffer(
             Span<byte> destination,
             object? value, /* actual value */

@@ -325,7 +325,7 @@ namespace Calendars
             }
             else if (StringExtensions.IsSameIgnoreCaseAlt(text, "StockQuant"))
             {
-                return new TypedObjectAutoComplete(typeof(Visuals.ReferenceResolver));
+                return new TypedObjectAutoComplete(typeof(Allocation.StockQuantDefinition));
             }
 
             return null;

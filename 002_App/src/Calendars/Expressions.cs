@@ -5,6 +5,7 @@ using Localization;
 using Resources2;
 using Dorvetec;
 using Storage;
+using Definitions;
 
 namespace Calendars
 {

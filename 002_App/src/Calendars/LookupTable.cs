@@ -307,7 +307,7 @@ namespace Calendars
         /// <inheritdoc/>
         public TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition owner)
         {
-            TreeItem categoryItem = items.FindOrAdd(ResourceStrings.DE());
+            TreeItem categoryItem = items.FindOrAdd(ResourceStrings.CategoryName_General);
 
             items.Add(new TreeItem(ResourceStrings.InstanceNamePropertyName(), categoryItem, Name, null,
                 Dorvetec.PropertyGridFeel.none, ResourceStrings.InstanceNamePropertyDescription(),
@@ -464,7 +464,7 @@ namespace Calendars
         /// <inheritdoc/>
         public string ProjectItemName()
         {
-            return ownerDefinition.dnk.Name;
+            return ownerDefinition.Coordinator.Name;
         }
 
         /// <inheritdoc/>

@@ -12,6 +12,10 @@ using Resources2;
 using Dorvetec;
 using Storage;
 using Textures;
+using Definitions;
+using LogExpressions;
+using Tables;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace Calendars
 {

@@ -98,7 +98,7 @@ namespace Calendars
 
         internal DateTime GetModelStartTime()
         {
-            return this.owner.dnk.GetRunSettings().StartTime;
+            return this.owner.Coordinator.GetRunSettings().StartTime;
         }
 
         [DefaultValue(1)]
@@ -440,8 +440,8 @@ namespace Calendars
 
         public TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition definition)
         {
-            TreeItem generalCategory = items.FindOrAdd(ResourceStrings.DE());
-            TreeItem rateTableCategory = items.FindOrAdd(ResourceStrings.cs());
+            TreeItem generalCategory = items.FindOrAdd(ResourceStrings.CategoryName_General);
+            TreeItem rateTableCategory = items.FindOrAdd(ResourceStrings.CategoryName_BasicLogic);
             // Name and description go under the general category; interval settings go under the
             // rate-table category.
             items.Add(new TreeItem(ResourceStrings.InstanceNamePropertyName(), generalCategory, this.Name, null, Dorvetec.PropertyGridFeel.none, ResourceStrings.InstanceNamePropertyDescription(), new DelegatedProperty<string>(new Func<string>(this.GetNameValue), new Action<string>(this.SetNameValue), new NameValidatorHandler<string>(this.CanRenameTo), null, null, null, null, null, null)));
@@ -618,7 +618,7 @@ namespace Calendars
 
         public string ProjectItemName()
         {
-            return this.owner.dnk.Name;
+            return this.owner.Coordinator.Name;
         }
 
         public string ItemName()

@@ -131,12 +131,12 @@ namespace Calendars
             return GetParameterValues(propertyBagInstance?.propertyGroup != null
                 ? propertyName => propertyBagInstance.propertyGroup.A(property => StringExtensions.IsSameIgnoreCaseAlt(property.Name, propertyName), FactoryFlag.Flag0)?.ejp
                 : null,
-                ParentObjDef?.dnk?.Bk().b());
+                ParentObjDef?.Coordinator?.Bk().b());
         }
 
         // IItemDescriptor
 
-        public string ProjectItemName() => ParentObjDef.dnk.Name;
+        public string ProjectItemName() => ParentObjDef.Coordinator.Name;
         public string ItemName() => Name;
         public string ItemTypeName() => GetGridObjectClassName();
 
@@ -183,7 +183,7 @@ namespace Calendars
 
         public TreeItemList GetGridPropertyItemList(TreeItemList list, Bindings.ObjectDefinition propertyBagDefinition)
         {
-            TreeItem generalItem = list.FindOrAdd(ResourceStrings.DE());
+            TreeItem generalItem = list.FindOrAdd(ResourceStrings.CategoryName_General);
             list.Add(new TreeItem(ResourceStrings.InstanceNamePropertyName(), generalItem, Name, null, PropertyGridFeel.none, ResourceStrings.InstanceNamePropertyDescription(),
                 new DelegatedProperty<string>(GetNameValue, SetNameValue, CanRenameTo)));
             list.Add(new TreeItem(ResourceStrings.InstanceDescriptionPropertyName(), generalItem, Description, string.Empty, PropertyGridFeel.multilineedit, ResourceStrings.InstanceDescriptionPropertyDescription(),

@@ -42,7 +42,7 @@ internal partial class WorkDayExceptions : BindingList<WorkDayException>, IWorkD
         base.InsertItem(index, item);
 
         // hook the item's changed event to ours
-        objectDefinition.A(item);
+        objectDefinition.OnWorkDayExceptionAdded(item);
     }
 
     protected override void RemoveItem(int index)
@@ -52,7 +52,7 @@ internal partial class WorkDayExceptions : BindingList<WorkDayException>, IWorkD
         base.RemoveItem(index);
 
         // unhook the item's changed event
-        objectDefinition.a(g);
+        objectDefinition.OnWorkDayExceptionRemoved(g);
     }
 
     protected override void ClearItems()
@@ -61,7 +61,7 @@ internal partial class WorkDayExceptions : BindingList<WorkDayException>, IWorkD
         var a = Items.ToArray();
         base.ClearItems();
         foreach (var b in a) {
-            objectDefinition.a(b);
+            objectDefinition.OnWorkDayExceptionRemoved(b);
         }
     }
 

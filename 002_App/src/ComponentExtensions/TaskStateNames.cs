@@ -60,13 +60,13 @@ namespace ComponentExtensions
         /// </summary>
         public static void AddAllStateNames(ConversionContext context)
         {
-            context.A(InactiveName());
-            context.A(NotReadyName());
-            context.A(ExecutingName());
-            context.A(SuspendedName());
-            context.A(ConstrainedName());
-            context.A(FinishedName());
-            context.A(CancelledName());
+            context.Intern(InactiveName());
+            context.Intern(NotReadyName());
+            context.Intern(ExecutingName());
+            context.Intern(SuspendedName());
+            context.Intern(ConstrainedName());
+            context.Intern(FinishedName());
+            context.Intern(CancelledName());
         }
 
         private static readonly string inactiveName = Dorvetec.Engine.TaskSequences.TaskState.Inactive.ToString();

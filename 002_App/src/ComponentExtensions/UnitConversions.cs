@@ -148,7 +148,7 @@ namespace ComponentExtensions
                 {
                     // In strict mode, an unknown currency code yields -1 instead of whatever
                     // ResolveCurrencyId returns for it.
-                    if (CurrencyCatalog.FindCurrency(name).A() == null) return -1;
+                    if (CurrencyCatalog.FindCurrency(name).Name() == null) return -1;
                 }
                 return CurrencyCatalog.ResolveCurrencyId(name);
             }
@@ -345,13 +345,13 @@ namespace ComponentExtensions
         public static int ParseCompoundUnitId(string text, Pix baseType, bool squared=false, bool strict=false)
         {
             var words = text.Split((char[]) null, StringSplitOptions.RemoveEmptyEntries);
-            int perIndex = CollectionHelper.A(words, word => StringExtensions.IsSameIgnoreCase(word, "PER"));
+            int perIndex = CollectionHelper.FindIndex(words, word => StringExtensions.IsSameIgnoreCase(word, "PER"));
             if (perIndex != -1)
             {
-                var rest = CollectionHelper.A(words, perIndex + 1).Take(words.Length - perIndex - 1).ToArray();
+                var rest = CollectionHelper.StartingAt(words, perIndex + 1).Take(words.Length - perIndex - 1).ToArray();
                 var unitPart = string.Join(" ", words.Take(perIndex));
                 var timePart = string.Join(" ", rest);
-                int squaredIndex = CollectionHelper.A(rest, word => StringExtensions.IsSameIgnoreCase(word, "SQUARED"));
+                int squaredIndex = CollectionHelper.FindIndex(rest, word => StringExtensions.IsSameIgnoreCase(word, "SQUARED"));
                 if (squaredIndex != -1)
                 {
                     if (!squared) return -1;

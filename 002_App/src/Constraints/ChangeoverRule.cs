@@ -35,7 +35,7 @@ internal struct ChangeoverRule
         // returned to the caller.
         if (num < 0.0)
         {
-            ErrorReporter.ReportErrorInContext(expressionOwner, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)currentValueAccessor).GetRunContext().A(num, UnitType.Time).ToString(), ((ElementRunSpace)currentValueAccessor).GetRunContext().A(UnitType.Time) + " ", expression.GetTarget().bb()));
+            ErrorReporter.ReportErrorInContext(expressionOwner, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)currentValueAccessor).GetRunContext().ScaleToDisplayUnits(num, UnitType.Time).ToString(), ((ElementRunSpace)currentValueAccessor).GetRunContext().GetDisplayUnitName(UnitType.Time) + " ", expression.GetTarget().bb()));
         }
 
         return num;

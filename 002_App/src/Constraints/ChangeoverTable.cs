@@ -10,6 +10,7 @@ using LogExpressions;
 using Recording;
 using Storage;
 using Tables;
+using DataTable2;
 using ChangeoverFromValueType = Dorvetec.DorvetecEnums.ChangeoverFromValueType;
 using ChangeoverToValueType = Dorvetec.DorvetecEnums.ChangeoverToValueType;
 using UnitType = Dorvetec.DorvetecEnums.UnitType;
@@ -168,8 +169,8 @@ internal class ChangeoverTable
                 if (values[i] > 0d)
                 {
                     string message = string.Format(ResourceStrings.TraceChangeoverLogicSetupTransition(),
-                        ((ElementRunSpace)entity).GetRunContext().A(values[i], UnitType.Time).ToString(),
-                        ((ElementRunSpace)entity).GetRunContext().A(UnitType.Time),
+                        ((ElementRunSpace)entity).GetRunContext().ScaleToDisplayUnits(values[i], UnitType.Time).ToString(),
+                        ((ElementRunSpace)entity).GetRunContext().GetDisplayUnitName(UnitType.Time),
                         owner.HierarchicalName,
                         target.HierarchicalName,
                         operationAttributeName,
@@ -203,7 +204,7 @@ internal class ChangeoverTable
         }
         else
         {
-            evaluationContext = runSpace.GetRunContext().an().A(owner, (ElementRunSpace)target, runSpace.ParentRunSpace, context.GetTableRowReferences());
+            evaluationContext = runSpace.GetRunContext().GetTokenRunSpacePool().Acquire(owner, (ElementRunSpace)target, runSpace.ParentRunSpace, context.GetTableRowReferences());
         }
 
         // Matrix and range modes need a number, so the attribute is converted to numeric.
@@ -330,7 +331,7 @@ internal class ChangeoverTable
         PooledRunSpace pooled = evaluationContext as PooledRunSpace;
         if (pooled != null)
         {
-            runSpace.GetRunContext().an().A(pooled);
+            runSpace.GetRunContext().GetTokenRunSpacePool().Release(pooled);
         }
     }
 

@@ -195,15 +195,15 @@ namespace Constraints {
             if(this.IsCompleted) {
                 return true;
             }
-            ProfilerHost profiler = this.GetOwner().GetContext().GetProfiler();
+            ProfilerHost profiler = this.GetOwner().GetContext().ExpressionObserverAccessor();
             using(ProfilerHost.ProfilerScope? logicScope = profiler?.BeginScope("Check Constraint Logic (" + this.LogicRunSpace?.HierarchicalName + ")", this.LogicRunSpace?.ElementDefinition)) {
-                using(ProfilerHost.ProfilerScope? checkScope = this.GetOwner().GetContext().GetProfiler()?.BeginScope("Check " + StringExtensions.SplitCamelCase(this.GetConstraintType().ToString()) + " Constraint", this.LogicRunSpace?.ElementDefinition)) {
+                using(ProfilerHost.ProfilerScope? checkScope = this.GetOwner().GetContext().ExpressionObserverAccessor()?.BeginScope("Check " + StringExtensions.SplitCamelCase(this.GetConstraintType().ToString()) + " Constraint", this.LogicRunSpace?.ElementDefinition)) {
                     bool previousResult = this.GetLastResult();
                     this.SetLastResult(this.CheckConstraintCore());
                     if(previousResult && !this.GetLastResult()) {
                         this.TokenRunSpace.GetPendingTransfer()?.BeginConstraintWait();
                         // A pending transfer id of 0 is logged when there is no pending transfer.
-                        this.constraintRecord = this.GetOwner().GetContext().StartConstraintRecord(this.OwnerObjectRunSpace, this.TokenRunSpace.GetPendingTransfer()?.GetId() ?? 0, this.GetLoggedConstraintType(), this.GetConstraintLabel(), this.GetLoggedConstraintItem(), this.GetLoggedConstraintDescription());
+                        this.constraintRecord = this.GetOwner().GetContext().CreateConstraintRecord(this.OwnerObjectRunSpace, this.TokenRunSpace.GetPendingTransfer()?.GetId() ?? 0, this.GetLoggedConstraintType(), this.GetConstraintLabel(), this.GetLoggedConstraintItem(), this.GetLoggedConstraintDescription());
                     } else if(!previousResult && this.GetLastResult()) {
                         this.TokenRunSpace.GetPendingTransfer()?.EndConstraintWait();
                         this.GetOwner().GetContext().EndConstraintRecord(this.constraintRecord);

@@ -20,12 +20,15 @@ using Scheduling;
 using Storage;
 using Tables;
 using Textures;
+using DataTable2;
+using Definitions;
 using ConstraintScope = Dorvetec.DorvetecEnums.ConstraintScope;
 using ConstraintType = Dorvetec.DorvetecEnums.ConstraintType;
 using BOMActionRules = Dorvetec.DorvetecEnums.BOMActionRules;
 using InventorySiteType = Dorvetec.DorvetecEnums.InventorySiteType;
 using ComponentQuantityType = Dorvetec.DorvetecEnums.ComponentQuantityType;
 using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Constraints
 {
@@ -114,7 +117,7 @@ namespace Constraints
             {
                 for (int i = 0; i < constraintLogicRunSpaces.Count; i++)
                 {
-                    using (PooledRunSpace context = GetContext().GetPooledRunSpaces().Acquire(constrainedObject, (ElementRunSpace)constrainedObject.CurrentLocationParent, constraintLogicRunSpaces[i].ParentRunSpace, GetObjectContext().tableRowReferences))
+                    using (PooledRunSpace context = GetContext().GetTokenRunSpacePool().Acquire(constrainedObject, (ElementRunSpace)constrainedObject.CurrentLocationParent, constraintLogicRunSpaces[i].ParentRunSpace, GetObjectContext().tableRowReferences))
                     {
                         ConstraintLogicElement constraintLogicElement = (ConstraintLogicElement)constraintLogicRunSpaces[i].ElementDefinition;
                         // The logic's own object is resolved within a pooled context built around
@@ -291,7 +294,7 @@ namespace Constraints
 
         internal AllocationGroup CreateComponentGroup(int runIndex, Definitions.TokenRunSpace2 token, ObjectRunSpace parentObject, BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string lotID)
         {
-            AllocationGroup bomGroupRun = GetContext().GetAllocationGroups().Acquire(token, parentObject, billOfMaterialsGroupRunSpace, lotID);
+            AllocationGroup bomGroupRun = GetContext().GetAllocationGroupPool().Acquire(token, parentObject, billOfMaterialsGroupRunSpace, lotID);
             componentGroups.Add(runIndex, bomGroupRun);
             return bomGroupRun;
         }
@@ -383,7 +386,7 @@ namespace Constraints
             // cleared, so none are held beyond this run.
             foreach (AllocationGroup bomGroupRun in componentGroups.Values)
             {
-                GetContext().GetAllocationGroups().Release(bomGroupRun);
+                GetContext().GetAllocationGroupPool().Release(bomGroupRun);
             }
             componentGroups.Clear();
             SetObjectContext(null);
@@ -392,7 +395,7 @@ namespace Constraints
 
         private void AddConstraintsFromLogic(ConstraintLogicRunSpace constraintLogicRunSpace, ObjectRunSpace constrainedObject)
         {
-            using (PooledRunSpace context = GetContext().GetPooledRunSpaces().Acquire(constrainedObject, (ElementRunSpace)constrainedObject.CurrentLocationParent, constraintLogicRunSpace.ParentRunSpace, GetObjectContext().tableRowReferences))
+            using (PooledRunSpace context = GetContext().GetTokenRunSpacePool().Acquire(constrainedObject, (ElementRunSpace)constrainedObject.CurrentLocationParent, constraintLogicRunSpace.ParentRunSpace, GetObjectContext().tableRowReferences))
             {
                 ConstraintLogicElement constraintLogicElement = (ConstraintLogicElement)constraintLogicRunSpace.ElementDefinition;
                 for (int count = constraintLogicElement.GetDefinition().GetRowCount(context, context.ParentRunSpace, constraintLogicRunSpace), i = 0; i < count; i++)

@@ -53,7 +53,7 @@ namespace Constraints
 
             // The initial count, maximum count and flags are evaluated inside this run context,
             // which is disposed once setup is finished.
-            using (global::Tables.PooledRunSpace context = ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext().an().A((global::Storage.ObjectRunSpace)agentOwner, (global::LogExpressions.ElementRunSpace)agentOwner.ParentRunSpace, agentOwner.ParentRunSpace, objectDefinition.CX().A(agentOwner.Name, ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext(), agentOwner.ParentRunSpace)))
+            using (global::Tables.PooledRunSpace context = ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext().GetTokenRunSpacePool().Acquire((global::Storage.ObjectRunSpace)agentOwner, (global::LogExpressions.ElementRunSpace)agentOwner.ParentRunSpace, agentOwner.ParentRunSpace, objectDefinition.CX().A(agentOwner.Name, ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext(), agentOwner.ParentRunSpace)))
             {
                 initialCount = (double)elementDefinition.GetElementState().A((global::Calendars.ExecutionContext)context, context.ParentRunSpace, (global::LogExpressions.ElementRunSpace)owner, (global::LogExpressions.ElementRunSpace)null);
                 // The initial count is a double, so a fractional value such as 2.5 creates 3
@@ -69,7 +69,7 @@ namespace Constraints
                     // they never come from the free list and are not counted as entries here.
                     agent.NotifyCreated(global::Dorvetec.ObjectCreationReason.RunInitialization, owner.ParentRunSpace, null);
                     if (((global::LogExpressions.ElementRunSpace)owner).GetRunContext() != null)
-                        ((global::LogExpressions.ElementRunSpace)owner).GetRunContext().Bc();
+                        ((global::LogExpressions.ElementRunSpace)owner).GetRunContext().CheckMemoryPressure();
                 }
                 // The maximum is read after the initial agents exist, so the check that follows
                 // also covers an initial count above the limit.
@@ -107,7 +107,7 @@ namespace Constraints
             {
                 // Iterates over a copy, because DestroyObject reorders and shrinks the list while
                 // this loop runs.
-                using (global::ComponentExtensions.CollectionHelper.SequenceWrapper<global::Textures.PopulationAgent>.SequenceCursor cursor = global::ComponentExtensions.CollectionHelper.A<global::Textures.PopulationAgent>(new global::System.Collections.Generic.List<global::Textures.PopulationAgent>((global::System.Collections.Generic.IEnumerable<global::Textures.PopulationAgent>)this.objects)).A())
+                using (global::ComponentExtensions.CollectionHelper.SequenceWrapper<global::Textures.PopulationAgent>.SequenceCursor cursor = global::ComponentExtensions.CollectionHelper.Wrap<global::Textures.PopulationAgent>(new global::System.Collections.Generic.List<global::Textures.PopulationAgent>((global::System.Collections.Generic.IEnumerable<global::Textures.PopulationAgent>)this.objects)).GetEnumerator())
                 {
                     while (cursor.MoveNext())
                     {
@@ -177,7 +177,7 @@ namespace Constraints
             agent.NotifyCreated(reason, location, tableCache);
             statistics.RecordEntry(agent);
             if (((global::LogExpressions.ElementRunSpace)owner).GetRunContext() != null)
-                ((global::LogExpressions.ElementRunSpace)owner).GetRunContext().Bc();
+                ((global::LogExpressions.ElementRunSpace)owner).GetRunContext().CheckMemoryPressure();
             // Location is set only after initialization, so the initialization cannot overwrite
             // it.
             agent.Initialize(true, true);

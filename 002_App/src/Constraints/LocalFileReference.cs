@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using ComponentExtensions;
 using GalteZa;
+using Steps2;
 
 namespace Constraints
 {

@@ -78,7 +78,7 @@ namespace Constraints
         internal void Configure(ElementHandle<NumericExpression> batchQuantityPropertyInstance, ElementHandle<EnumGridProperty> matchingRulePropertyInstance, ElementHandle<NumericExpression> memberMatchExpressionPropertyInstance, ElementHandle<NumericExpression> parentMatchExpressionPropertyInstance, int order)
         {
             using PooledRunSpace execution =
-                this.modelRun.an().A(this.batchMatcher.CurrentLocation, this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences());
+                this.modelRun.GetTokenRunSpacePool().Acquire(this.batchMatcher.CurrentLocation, this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences());
 
             // The quantity is floored and clamped to the int range; for example 3.7 gives 3 and
             // 1e12 gives int.MaxValue.
@@ -168,8 +168,8 @@ namespace Constraints
         private ExpressionValue GetMemberAssociation(QueueingMember indicator)
         {
             using PooledRunSpace execution =
-                this.modelRun.an()
-                    .A(indicator.CurrentLocation, indicator.CurrentLocation.CurrentLocationParent, indicator.ParentEntity().ParentRunSpace, indicator.RunSpace().GetTableRowReferences());
+                this.modelRun.GetTokenRunSpacePool()
+                    .Acquire(indicator.CurrentLocation, indicator.CurrentLocation.CurrentLocationParent, indicator.ParentEntity().ParentRunSpace, indicator.RunSpace().GetTableRowReferences());
 
             // Evaluated in the member's own context, so each member can yield a different
             // association.
@@ -183,8 +183,8 @@ namespace Constraints
         private ExpressionValue GetParentAssociation()
         {
             using PooledRunSpace execution =
-                this.modelRun.an()
-                    .A(this.batchMatcher.CurrentLocation, this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences());
+                this.modelRun.GetTokenRunSpacePool()
+                    .Acquire(this.batchMatcher.CurrentLocation, this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences());
 
             return this.parentMatchExpression.Resolve(execution, this.batchMatcher.ParentEntity().ParentRunSpace, this.order).DPI;
         }

@@ -363,7 +363,7 @@ namespace Constraints
         [global::System.Runtime.CompilerServices.SpecialName]
         private double CurrentTime()
         {
-            return pool.Owner().GetModelContext().d();
+            return pool.Owner().GetModelContext().CurrentHours();
         }
 
         public void ClearResetTime()

@@ -10,6 +10,7 @@ using Properties;
 using Properties2;
 using Storage;
 using Tables;
+using DataTable2;
 using ErrorReporter = Properties.ErrorReporter;
 
 namespace Constraints
@@ -52,7 +53,7 @@ namespace Constraints
     {
       // The pooled run space is disposed at the end of the block, so resolved values are copied
       // into fields here and not kept as references to the context.
-      using (PooledRunSpace context = this.run.RunSpacePool().Acquire((ObjectRunSpace) this.batchMatcher.CurrentLocation, (ElementRunSpace) this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences()))
+      using (PooledRunSpace context = this.run.GetTokenRunSpacePool().Acquire((ObjectRunSpace) this.batchMatcher.CurrentLocation, (ElementRunSpace) this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences()))
       {
         this.triggerType = (ReleaseBatchEarlyTriggerType) triggerTypePropertyInstance.ResolveEnum(context, this.batchMatcher.ParentEntity().ParentRunSpace, tokenIndex);
         switch (this.triggerType)
@@ -62,8 +63,8 @@ namespace Constraints
             // A negative wait is reported but still used, so the timer then fires at once through
             // ScheduleNow.
             if (this.waitDuration < 0.0)
-              ErrorReporter.ReportPropertyError((ExecutionContext) this.batchMatcher.ParentEntity(), waitDurationPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), (object) this.run.ToDisplayUnits(this.waitDuration, UnitType.Time).ToString(), (object) (this.run.DisplayUnitName(UnitType.Time) + " "), (object) waitDurationPropertyInstance.GetTarget().GetDisplayName()));
-            this.timer = this.run.CalendarEventPool().Acquire();
+              ErrorReporter.ReportPropertyError((ExecutionContext) this.batchMatcher.ParentEntity(), waitDurationPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), (object) this.run.ScaleToDisplayUnits(this.waitDuration, UnitType.Time).ToString(), (object) (this.run.GetDisplayUnitName(UnitType.Time) + " "), (object) waitDurationPropertyInstance.GetTarget().GetDisplayName()));
+            this.timer = this.run.GetEventPool().Rent();
             this.timer.SetCallback(this.timerCallback);
             // Waits at or below double.Epsilon, including zero, are scheduled for now instead of
             // being placed on the clock at the current time.
@@ -73,7 +74,7 @@ namespace Constraints
               this.run.Clock().Schedule(this.timer);
             }
             else
-              this.run.Clock().ScheduleNow(this.timer);
+              this.run.Clock().ScheduleNormalNow(this.timer);
             break;
           case ReleaseBatchEarlyTriggerType.Event:
             this.eventSource = ElementResolver.ResolveChangeoverMatrixByProperty((ExecutionContext) context, triggeringEventNamePropertyInstance, tokenIndex);
@@ -160,8 +161,8 @@ namespace Constraints
       {
         // The timer is cancelled before it goes back to the pool, so a pooled event is never left
         // scheduled.
-        this.run.Clock().Cancel(this.timer);
-        this.run.CalendarEventPool().Release(this.timer);
+        this.run.Clock().Unschedule(this.timer);
+        this.run.GetEventPool().Return(this.timer);
       }
       if (this.eventSource != null && this.subscription != null)
         this.eventSource.Unsubscribe(this.subscription);
@@ -194,7 +195,7 @@ namespace Constraints
 
     private bool EvaluateCondition()
     {
-      using (PooledRunSpace context = this.run.RunSpacePool().Acquire((ObjectRunSpace) this.batchMatcher.CurrentLocation, (ElementRunSpace) this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences()))
+      using (PooledRunSpace context = this.run.GetTokenRunSpacePool().Acquire((ObjectRunSpace) this.batchMatcher.CurrentLocation, (ElementRunSpace) this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences()))
       {
         Expressions2.ExpressionValue value = this.conditionOrProbability.Resolve((ExecutionContext) context, this.batchMatcher.ParentEntity().ParentRunSpace, this.tokenIndex);
         // Any positive value counts as true, so 0.5 releases and 0 or -1 do not.
@@ -204,7 +205,7 @@ namespace Constraints
 
     private double EvaluateProbability()
     {
-      using (PooledRunSpace context = this.run.RunSpacePool().Acquire((ObjectRunSpace) this.batchMatcher.CurrentLocation, (ElementRunSpace) this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences()))
+      using (PooledRunSpace context = this.run.GetTokenRunSpacePool().Acquire((ObjectRunSpace) this.batchMatcher.CurrentLocation, (ElementRunSpace) this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences()))
       {
         double num = this.conditionOrProbability.Resolve((ExecutionContext) context, this.batchMatcher.ParentEntity().ParentRunSpace, this.tokenIndex).AsDouble();
         // An out-of-range probability is reported, but the raw value is still returned and
@@ -232,7 +233,7 @@ namespace Constraints
       switch (this.triggerType)
       {
         case ReleaseBatchEarlyTriggerType.Time:
-          str = str + this.run.ToDisplayUnits(this.waitDuration, UnitType.Time).ToString() + " " + this.run.DisplayUnitName(UnitType.Time);
+          str = str + this.run.ScaleToDisplayUnits(this.waitDuration, UnitType.Time).ToString() + " " + this.run.GetDisplayUnitName(UnitType.Time);
           break;
         case ReleaseBatchEarlyTriggerType.Event:
           str += this.eventSource?.GetHierarchicalName();

@@ -188,7 +188,7 @@ namespace Decorations
     {
       // Searches every nested display depth-first and returns the first one that has a display for
       // the agent, or null if none does.
-      foreach (IAgentDisplayProvider dxent in CollectionHelper.A<DisplayInstance>(_displayObject.ChildDisplays, child => child.ChildDisplays).OfType<IAgentDisplayProvider>())
+      foreach (IAgentDisplayProvider dxent in CollectionHelper.Flatten<DisplayInstance>(_displayObject.ChildDisplays, child => child.ChildDisplays).OfType<IAgentDisplayProvider>())
       {
         var dent = dxent.DisplayForAgent(agent);
         if (dent != null)

@@ -310,7 +310,7 @@ namespace Decorations
 					}
 				}
 			}
-			return ExitSpan.None;
+			return ExitSpan.Origin;
 		}
 
 		private bool IsInBounds(int row, int column)
@@ -358,12 +358,12 @@ namespace Decorations
 			// call's outcome end in at most one Changed.
 			bool notify = this.ClearPendingRoute(false);
 			this.hasPendingRoute = false;
-			if (this.IsInBounds(cell.Row, cell.Column))
+			if (this.IsInBounds(cell.X(), cell.Y()))
 			{
 				// Cell (0,0) holds the begin step, and nothing may be placed there.
-				if (cell.Row != 0 || cell.Column != 0)
+				if (cell.X() != 0 || cell.Y() != 0)
 				{
-					StepExitHost host = this.cells[cell.Row, cell.Column];
+					StepExitHost host = this.cells[cell.X(), cell.Y()];
 					if (host != null)
 					{
 						if (action == RouteAction.Commit)
@@ -454,9 +454,9 @@ namespace Decorations
 					// read from a layout where the step is gone.
 					FlowNode detached = FlowNode.DetachNode(root, step);
 					this.Rebuild(root, false);
-					if (this.IsInBounds(cell.Row, cell.Column) && (cell.Row != 0 || cell.Column != 0))
+					if (this.IsInBounds(cell.X(), cell.Y()) && (cell.X() != 0 || cell.Y() != 0))
 					{
-						StepExitHost host = this.cells[cell.Row, cell.Column];
+						StepExitHost host = this.cells[cell.X(), cell.Y()];
 						if (host != null)
 						{
 							if (action == RouteAction.Commit)
@@ -496,9 +496,9 @@ namespace Decorations
 		{
 			this.Rebuild(this.CreateRootNode(), false);
 			Tables.ModelStep target = null;
-			if (this.IsInBounds(cell.Row, cell.Column) && (cell.Row != 0 || cell.Column != 0))
+			if (this.IsInBounds(cell.X(), cell.Y()) && (cell.X() != 0 || cell.Y() != 0))
 			{
-				StepExitHost host = this.cells[cell.Row, cell.Column];
+				StepExitHost host = this.cells[cell.X(), cell.Y()];
 				if (host != null)
 				{
 					target = host.Layout.Node.Element;

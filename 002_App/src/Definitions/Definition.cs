@@ -22,7 +22,6 @@ using Properties;
 using Properties2;
 using PropertyGrid;
 using Scheduling;
-using StepTypes;
 using Storage;
 using Support;
 using Tables;

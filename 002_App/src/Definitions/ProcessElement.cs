@@ -47,12 +47,12 @@ namespace Definitions
             this.inputCollection = value;
         }
 
-        private tw sourceTable;
-        public tw GetSourceTable()
+        private DataTable2.TokenDefinitionProperty sourceTable;
+        public DataTable2.TokenDefinitionProperty GetSourceTable()
         {
             return this.sourceTable;
         }
-        private void SetSourceTable(tw value)
+        private void SetSourceTable(DataTable2.TokenDefinitionProperty value)
         {
             this.sourceTable = value;
         }
@@ -179,7 +179,7 @@ namespace Definitions
 
             this.SetRunSpaceHost((LogExpressions.EventDefinition)this.propertyGroup[index++]);
             this.SetInputCollection((NumericExpression)this.propertyGroup[index++]);
-            this.SetSourceTable((tw)this.propertyGroup[index++]);
+            this.SetSourceTable((DataTable2.TokenDefinitionProperty)this.propertyGroup[index++]);
             this.SetFirstRepeatGroup((RepeatGroup)this.propertyGroup[index++]);
             this.SetSecondRepeatGroup((RepeatGroup)this.propertyGroup[index++]);
 
@@ -203,7 +203,7 @@ namespace Definitions
         {
             // Falls back to the context's generic token definition when the source table gives no
             // TokenDefinition.
-            var tokenDefinition = this.GetSourceTable().bU() as TokenDefinition;
+            var tokenDefinition = this.GetSourceTable().GetReferencedDefinition() as TokenDefinition;
             if (tokenDefinition == null)
             {
                 tokenDefinition = TokenDefinition.GetDefinition(this.Parent.Context);
@@ -945,7 +945,7 @@ namespace Definitions
             {
                 if (property.ejP != null && property.ejP != "")
                 {
-                    this.cachedTokenDefinition = (TokenDefinition)this.GetSourceTable().bU();
+                    this.cachedTokenDefinition = (TokenDefinition)this.GetSourceTable().GetReferencedDefinition();
                     this.cachedTokenInstance = this.cachedTokenDefinition.CreateInstance(TokenInstanceName) as TokenInstance;
                 }
                 else
@@ -994,7 +994,7 @@ namespace Definitions
             if (repeatGroup != null)
             {
                 var columnIndex = property.BU().CxV;
-                foreach (TableRow row in repeatGroup.ejT)
+                foreach (TableRow row in repeatGroup.DRl)
                 {
                     var reference = row[columnIndex] as TJ;
                     if (reference != null && reference != property)

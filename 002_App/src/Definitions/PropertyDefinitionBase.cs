@@ -37,7 +37,7 @@ namespace Definitions
     public override TreeItemList GetGridPropertyItemList( TreeItemList gridItems, ObjectDefinition additionalBag )
     {
       // Get the top level one
-      TreeItemList theList = GetPropertyBagGridItems( gridItems, additionalBag );
+      TreeItemList theList = BuildGridPropertyItemList( gridItems, additionalBag );
       ContextFlags categoryNeeded = null;
       if (additionalBag != null)
       {

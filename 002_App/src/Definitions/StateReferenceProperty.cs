@@ -168,7 +168,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
 
         // The default-indices row is placed directly after the default value row. If no such row
         // is found, IndexOf is expected to return -1, and the row is then inserted at the top.
-        int indx = ComponentExtensions.CollectionHelper.IndexOf(itemList, (PropertyGrid.TreeItem item) => item.DisplayName == Localization.ResourceStrings.PropertyDefaultValueName());
+        int indx = ComponentExtensions.CollectionHelper.FindIndex(itemList, (PropertyGrid.TreeItem item) => item.DisplayName == Localization.ResourceStrings.PropertyDefaultValueName());
 
         itemList.Insert(indx + 1, indexDefaultDimPF);
         return itemList;

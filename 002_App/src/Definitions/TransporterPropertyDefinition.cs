@@ -29,7 +29,7 @@ namespace Definitions
 		/// <summary>
 		/// The value type is the transporter definition, made on first use if missing.
 		/// </summary>
-		protected override Hosting.ElementDefinition ElementReferenceValueTypeCore => Nodes.TransporterDefinition.GetOrAddDefinition(ejE);
+		protected override Hosting.ElementDefinition ElementReferenceValueTypeCore => Nodes.TransporterDefinition.GetOrAddDefinition(Services);
 		public override bool ElementReferenceValueIsIndexed
 		{
 			get { return true; }

@@ -312,7 +312,7 @@ using LicenseManager = Schedules.LicenseManager;
             { 
                 get 
                 { 
-                    return this.inner.PropertyType3; 
+                    return this.inner.PropertyType; 
                 } 
             }
             public bool IsVisible()
@@ -538,7 +538,7 @@ using LicenseManager = Schedules.LicenseManager;
                 if( matcher.property == null )
                     return;
 
-                string category = propDef.GetCategoryCore( this.propertyContainer != null ? this.propertyContainer.GetRootPropertyGroup() : null );
+                string category = propDef.GetCategory( this.propertyContainer != null ? this.propertyContainer.GetRootPropertyGroup() : null );
                 if( string.IsNullOrWhiteSpace( category ) )
                 {
                     // Set the default category for all properties, just so we have at least something
@@ -884,7 +884,7 @@ using LicenseManager = Schedules.LicenseManager;
 
                 // Only non-blank categories are collected. The blank-name defaults used by
                 // PropertyItemBuilder are not added here.
-                string category = propDef.GetCategoryCore(this.propertyContainer != null ? this.propertyContainer.GetRootPropertyGroup() : null);
+                string category = propDef.GetCategory(this.propertyContainer != null ? this.propertyContainer.GetRootPropertyGroup() : null);
 
                 if(!string.IsNullOrWhiteSpace(category))
                 {

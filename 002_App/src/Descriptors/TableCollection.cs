@@ -338,7 +338,7 @@ namespace Descriptors {
             HashSet<BoundTable> inputTables = new HashSet<BoundTable>(tables);
             // Each table's key tables are passed to CollectionHelper.a only when they are
             // themselves in the input set.
-            BoundTable[] sorted = CollectionHelper.a<BoundTable>(tables, table =>
+            BoundTable[] sorted = CollectionHelper.SortByDependencies<BoundTable>(tables, table =>
                 from calculatedTable in table.GetModel().aV().Select(key => key.KeyTable)
                 where calculatedTable != null && inputTables.Contains(calculatedTable)
                 select calculatedTable).ToArray();

@@ -23,7 +23,6 @@ using ObjectDefinition = Storage.ObjectDefinition;
 
 namespace Descriptors
 {
-    [DefaultMember("Item")]
     internal class TableStateSet : ITableStateValueRows, IDorvetecCollection<ITableStateValueRow>, IEnumerable<ITableStateValueRow>, IEnumerable
     {
         internal static string StateResultsElement = "StateResults";
@@ -565,7 +564,6 @@ namespace Descriptors
             }
         }
 
-        [DefaultMember("Item")]
         private class TableStateRow : ITableStateValueRow, ITableStateValues, INamedDorvetecCollection<ITableStateValue>, IDorvetecCollection<ITableStateValue>, IEnumerable<ITableStateValue>, IEnumerable
         {
             private readonly TableModel model;

@@ -35,7 +35,7 @@ namespace EntityTokens
 			// model context for a calendar date.
 			double ticks = ComponentExtensions.UnitConversions.ToBaseUnits(unitContext, unitContextTopIndex, unitConversions, valueStack[i].GetNumber());
 			DateTime result;
-			if (objectRunSpace.GetModelContext().TryGetDateTime(ticks, out result))
+			if (objectRunSpace.GetModelContext().TryHoursToDateTime(ticks, out result))
 				valueStack[i] = new ExpressionValue((double)((int)(result.DayOfWeek) + 1));
 			else
 				errorReporter.ReportError(string.Format(ResourceStrings.RuntimeErrorInvalidDateTimeArgumentPassedToFunction(), "DateTime.DayOfWeek"), attachedExecutionEngine,

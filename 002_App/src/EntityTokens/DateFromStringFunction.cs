@@ -71,7 +71,7 @@ namespace EntityTokens
 				return Token2.Zero;
 			}
 			// A date earlier than the model start gives a negative time.
-			var parsedTime = parsedDateTime - objectRunSpace.GetModelContext().GetStartDateTime();
+			var parsedTime = parsedDateTime - objectRunSpace.GetModelContext().StartTime();
 			// The difference is turned into hours, then into the caller's unit.
 			valueStack[i] = ComponentExtensions.UnitConversions.FromBaseUnits(unitContext, unitContextTopIndex, unitConversions, TimeConversion.TimeSpanToHours(parsedTime));
 			return Token2.Zero;

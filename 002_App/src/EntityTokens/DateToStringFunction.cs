@@ -73,7 +73,7 @@ namespace EntityTokens
 			int i = base1 - 1;
 			double ticks = ComponentExtensions.UnitConversions.ToBaseUnits(unitContext, unitContextTopIndex, unitConversions, valueStack[i].GetNumber());
 			DateTime result;
-			if (objectRunSpace.GetModelContext().TryGetDateTime(ticks, out result))
+			if (objectRunSpace.GetModelContext().TryHoursToDateTime(ticks, out result))
 				try
 				{
 					valueStack[i] = new ExpressionValue(result.ToString(format, culture));

@@ -30,13 +30,13 @@ namespace EntityTokens
 		{
 			// An infinite ending time is pushed as Double.MaxValue without unit conversion, so any
 			// comparison against it stays finite.
-			if (objectRunSpace.GetModelContext().IsEndingTimeInfinite())
+			if (objectRunSpace.GetModelContext().IsHeld())
 			{
 				valueStack[vsptop++] = new ExpressionValue(Double.MaxValue);
 			}
 			else
 			{
-				valueStack[vsptop++] = new ExpressionValue(ComponentExtensions.UnitConversions.FromBaseUnits(aggUnit, aggCurrYear, (ICurrencyAware)aggUnitDim, objectRunSpace.GetModelContext().EndingTime()));
+				valueStack[vsptop++] = new ExpressionValue(ComponentExtensions.UnitConversions.FromBaseUnits(aggUnit, aggCurrYear, (ICurrencyAware)aggUnitDim, objectRunSpace.GetModelContext().DurationHours()));
 			}
 			return Token2.Zero;
 		}

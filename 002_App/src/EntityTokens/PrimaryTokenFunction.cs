@@ -1,3 +1,4 @@
+using Definitions;
 namespace EntityTokens;
 
 using AddInLoading;

@@ -30,7 +30,7 @@ namespace EntityTokens
 		}
 		public override Token2 Evaluate(ObjectRunSpace objectRunSpace, ExecutionContext instruction, ElementRunSpace associatedObject, ElementRunSpace associatedObjectRunSpace, ref Int32 vsptop, ExpressionValue[] valueStack, Dorvetec.DorvetecEnums.UnitType aggUnit, Int32 aggCurrYear, Calendars.UnitConversions aggUnitDim, Boolean useParameterValues, IErrorReporter errorReporter)
 		{
-			valueStack[vsptop++] = new ExpressionValue(((ElementRunSpace)objectRunSpace).GetRunContext().Clock().Mode()== TableOption.Option1 ? 1 : 0);
+			valueStack[vsptop++] = new ExpressionValue(((ElementRunSpace)objectRunSpace).GetRunContext().Clock().CurrentClockState()== TableOption.Option1 ? 1 : 0);
 			return Token2.Zero;
 		}
 		// The clock comes from the run context, so a run space is required.

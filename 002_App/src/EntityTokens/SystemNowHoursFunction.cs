@@ -34,7 +34,7 @@ namespace EntityTokens
 			try
 			{
 				// The result is negative when the clock is earlier than the model start.
-				valueStack[base1++] = (System.DateTime.Now - objectRunSpace.GetModelContext().GetStartDateTime()).TotalHours;
+				valueStack[base1++] = (System.DateTime.Now - objectRunSpace.GetModelContext().StartTime()).TotalHours;
 			}
 			catch (Exception ex) when (!(ex is OperationCanceledException))
 			{

@@ -34,7 +34,7 @@ namespace EntityTokens
 			{
 				// UTC is subtracted from the start date as is, so the result differs from
 				// SystemNow by the local time zone offset.
-				valueStack[base1++] = (System.DateTime.UtcNow - objectRunSpace.GetModelContext().GetStartDateTime()).TotalHours;
+				valueStack[base1++] = (System.DateTime.UtcNow - objectRunSpace.GetModelContext().StartTime()).TotalHours;
 			}
 			catch (Exception ex) when (!(ex is OperationCanceledException))
 			{

@@ -31,10 +31,10 @@ namespace EntityTokens
 		{
 			var run = RandomStreamLocator.GetRandomStream(objectRunSpace, instruction);
 			// The simulation time is in hours, so the offset is subtracted in hours below.
-			var datetime = objectRunSpace.GetModelContext().TimeNow();
+			var datetime = objectRunSpace.GetModelContext().CurrentHours();
 			// The offset is taken at the current simulated date, so daylight-saving changes are
 			// reflected. A time of 10 with an offset of +2 hours gives 8.
-			var utcOffset = run.TimeZone().GetUtcOffset(objectRunSpace.GetModelContext().DateTimeNow());
+			var utcOffset = run.TimeZone().GetUtcOffset(objectRunSpace.GetModelContext().CurrentTime());
 			valueStack[vsptop++] = new ExpressionValue(ComponentExtensions.UnitConversions.FromBaseUnits(aggUnit, aggCurrYear, (ICurrencyAware)aggUnitDim, (datetime - utcOffset.TotalHours)));
 			return Token2.Zero;
 		}

@@ -32,7 +32,7 @@ namespace EntityTokens
 			var model = RandomStreamLocator.GetRandomStream(objectRunSpace, instruction);
 			// The offset is taken at the current simulated date, so it follows daylight-saving
 			// changes. A +02:00 zone gives 2 hours.
-			var utcOffset = model.TimeZone().GetUtcOffset(objectRunSpace.GetModelContext().DateTimeNow());
+			var utcOffset = model.TimeZone().GetUtcOffset(objectRunSpace.GetModelContext().CurrentTime());
 			valueStack[vsptop++] = new ExpressionValue(ComponentExtensions.UnitConversions.FromBaseUnits(aggUnit, aggCurrYear, (ICurrencyAware)aggUnitDim, utcOffset.TotalHours));
 			return Token2.Zero;
 		}

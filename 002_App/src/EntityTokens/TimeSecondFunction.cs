@@ -37,7 +37,7 @@ namespace EntityTokens
 			double ticks = ComponentExtensions.UnitConversions.ToBaseUnits(unitContext, unitContextTopIndex, unitConversions, valueStack[i].GetNumber());
 			DateTime result;
 			// On failure the argument stays on the stack unchanged and only an error is reported.
-			if (objectRunSpace.GetModelContext().TryGetDateTime(ticks, out result))
+			if (objectRunSpace.GetModelContext().TryHoursToDateTime(ticks, out result))
 				valueStack[i] = new ExpressionValue((double)result.Second);
 			else
 				errorReporter.ReportError(string.Format(ResourceStrings.RuntimeErrorInvalidDateTimeArgumentPassedToFunction(), "DateTime.Second"), attachedExecutionEngine,

@@ -860,7 +860,7 @@ namespace Experimentation
             {
                 if (reportWarning != null)
                 {
-                    reportWarning(ResourceStrings.WarningRunExperimentWithUpdateAndAppendTableBindings());
+                    reportWarning(ResourceStrings.WarningRunExperimentWithUpdateAndAppendTableBindings);
                 }
             }
 

@@ -45,17 +45,17 @@ namespace Experimentation
 
         protected override string WarningHeading
         {
-            get { return ResourceStrings.ConstraintLogExpressionWarningHeading(); }
+            get { return ResourceStrings.ConstraintLogExpressionWarningHeading; }
         }
 
         protected override string WarningContent
         {
-            get { return string.Format(ResourceStrings.ConstraintLogExpressionWarningContent(), GetExpressionName()); }
+            get { return string.Format(ResourceStrings.ConstraintLogExpressionWarningContent, GetExpressionName()); }
         }
 
         protected override string ExpressionPropertyDescription
         {
-            get { return ResourceStrings.ConstraintLogExpressionPropertyDescriptionExpression(); }
+            get { return ResourceStrings.ConstraintLogExpressionPropertyDescriptionExpression; }
         }
 
         protected override string LogExpressionXmlElement

@@ -53,7 +53,7 @@ namespace Experimentation
 			{
 				return null;
 			}
-			ComponentExtensions.CollectionHelper.OperationSequence<Calendars.RateTable>.Cursor cursor = ComponentExtensions.CollectionHelper.A<Calendars.RateTable>((Collection<Calendars.RateTable>)ElementCollections.Cv()).A();
+			ComponentExtensions.CollectionHelper.SequenceWrapper<Calendars.RateTable>.SequenceCursor cursor = ComponentExtensions.CollectionHelper.Wrap<Calendars.RateTable>((Collection<Calendars.RateTable>)ElementCollections.Cv()).GetEnumerator();
 			// The finally disposes the cursor on the early return too.
 			try
 			{

@@ -107,7 +107,7 @@ namespace Experimentation
 				{
 					directionMarker = context.Display.GetPointAt(hit.Direction);
 				}
-				directionMarker.A(hit.Point);
+				directionMarker.MoveBy(hit.Point);
 			}
 			// Saved even when there is no hit, for comparison on the next move.
 			lastDirection = hit.Direction;

@@ -928,7 +928,7 @@ namespace Experimentation
                }
                writer.WriteEndElement(); // Thumbnail
             }
-            GetModel().a(writer, referencemapper);
+            GetModel().WriteFragment(writer, referencemapper);
 
             if (_looks.Count > 0)
             {
@@ -1010,7 +1010,7 @@ namespace Experimentation
                {
                   return true;
                }
-               if (!skipContent && _symbolHost.B(xmlReader, reader))
+               if (!skipContent && _symbolHost.ReadFragment(xmlReader, reader))
                {
                   return true;
                }
@@ -1068,7 +1068,7 @@ namespace Experimentation
       {
          if (xmlReader.Name == SymbolElement)
          {
-            Symbol symbol = new Symbol(((global::Xml.XmlReadContext) reader).C());
+            Symbol symbol = new Symbol(((global::Xml.XmlReadContext) reader).GetContext());
             symbol.ReadContent(xmlReader, reader, false);
             return symbol;
          }
@@ -1118,7 +1118,7 @@ namespace Experimentation
             }
 
             Guid guid = new Guid(id);
-            ssRef = reader.B(guid);
+            ssRef = reader.FindSymbol(guid);
 
          }, null);
          // The callback runs only when a symbol was resolved; an unknown Guid still returns the
@@ -1179,7 +1179,7 @@ namespace Experimentation
                // the symbol.
 
                ReadContext referencemapper = new ReadContext(model);
-               ((global::Xml.XmlReadContext)referencemapper).A(stx.StreamStore);
+               ((global::Xml.XmlReadContext)referencemapper).AttachStore(stx.StreamStore);
                // leaveOpen is true so that disposing this reader does not close mainStream before
                // the second pass.
                using ( StreamReader textReader = new StreamReader(mainStream, System.Text.Encoding.UTF8, true, 1024, true))

@@ -734,11 +734,11 @@ namespace Experimentation
 
 				if (nullForeignKeyColumns.Any())
 				{
-					string fkString = ResourceStrings.WarningTableScheduleForeignKeyNoRefContent();
+					string fkString = ResourceStrings.WarningTableScheduleForeignKeyNoRefContent;
 					// The warning id carries the schedule name, so each schedule's warning is
 					// raised on its own.
 					string warnString = string.Format(fkString, table.Name, name, ((ElementRunSpace)tokenRunSpace.AssociatedObjectRunSpace).GetDisplayPath(), string.Join(Environment.NewLine, nullForeignKeyColumns.Select(fk => fk.FKName)));
-					((ElementRunSpace)tokenRunSpace.AssociatedObjectRunSpace).GetRunContext().runtimeWarningHandler(tokenRunSpace.AssociatedObjectRunSpace, new RuntimeWarning("WARN_TABLE_SCHEDULE_FOREIGN_KEY_" + name), tokenRunSpace as TokenRunSpace2, ResourceStrings.WarningTableScheduleForeignKeyNoRefTitle(), warnString, string.Empty);
+					((ElementRunSpace)tokenRunSpace.AssociatedObjectRunSpace).GetRunContext().runtimeWarningHandler(tokenRunSpace.AssociatedObjectRunSpace, new RuntimeWarning("WARN_TABLE_SCHEDULE_FOREIGN_KEY_" + name), tokenRunSpace as TokenRunSpace2, ResourceStrings.WarningTableScheduleForeignKeyNoRefTitle, warnString, string.Empty);
 				}
 			}
 

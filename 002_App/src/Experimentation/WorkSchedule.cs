@@ -383,7 +383,7 @@ namespace Experimentation
 		{
 			get
 			{
-				return ResourceStrings.WorkScheduleClassNamePluralForm();
+				return ResourceStrings.WorkScheduleClassNamePluralForm;
 			}
 		}
 		
@@ -407,7 +407,7 @@ namespace Experimentation
 		{
 			get
 			{
-				return ResourceStrings.WorkScheduleClassName();
+				return ResourceStrings.WorkScheduleClassName;
 			}
 		}
 		
@@ -744,12 +744,12 @@ namespace Experimentation
 		
 		string IGridObject.GetGridObjectClassName()
 		{
-			return ResourceStrings.WorkScheduleClassName();
+			return ResourceStrings.WorkScheduleClassName;
 		}
 		
 		string IGridObject.GetGridObjectDescription()
 		{
-			return ResourceStrings.WorkScheduleClassDescription();
+			return ResourceStrings.WorkScheduleClassDescription;
 		}
 		
 		string IGridObject.GetGridObjectInstanceName()
@@ -924,7 +924,7 @@ namespace Experimentation
 		
 		public string ItemTypeName()
 		{
-			return ResourceStrings.WorkScheduleClassName();
+			return ResourceStrings.WorkScheduleClassName;
 		}
 		
 		public string GetNameForKey(object key)

@@ -18,7 +18,7 @@ using UnitConversions = Calendars.UnitConversions;
 /// Indexes a directly named changeover matrix with a from-state and a to-state id, replacing those
 /// two operands with a single value.
 /// </summary>
-internal class ChangeoverMatrixFunction : Operation, IParameterCountable, ITooFewParametersMessage
+internal class ChangeoverMatrixFunction : Operation, IParameterCountable, IParameterMessageSource
 {
     private readonly ChangeoverMatrix changeoverMatrix;
     private int parameterCount;
@@ -73,6 +73,6 @@ internal class ChangeoverMatrixFunction : Operation, IParameterCountable, ITooFe
     {
         // Operands are popped last-first and then reversed, so the text shows them in source
         // order.
-        return $"{changeoverMatrix.Name}[{string.Join(",", Enumerable.Reverse(CollectionHelper.Repeat(() => popFunc(), this.ParameterCount)))}]";
+        return $"{changeoverMatrix.Name}[{string.Join(",", Enumerable.Reverse(CollectionHelper.Generate(() => popFunc(), this.ParameterCount)))}]";
     }
 }

@@ -165,7 +165,7 @@ namespace Expressions
         }
         public override string ToInfixString(Func<string> popFunc, Operation operation)
         {
-            return JoinNames(popFunc, () => this.GetArgumentCount() > 0 ? string.Format("{0}({1})", this.functionName, string.Join(",", ComponentExtensions.CollectionHelper.A<string>(popFunc, this.GetArgumentCount()).Reverse())): this.functionName);
+            return JoinNames(popFunc, () => this.GetArgumentCount() > 0 ? string.Format("{0}({1})", this.functionName, string.Join(",", ComponentExtensions.CollectionHelper.Generate<string>(popFunc, this.GetArgumentCount()).Reverse())): this.functionName);
         }
 
         public override bool MakesElementFunctionReference(string name)

@@ -64,7 +64,7 @@ internal abstract class ParameterizedFunction : Operation, IParameterCountable
     public override string ToInfixString(Func<string> popFunc, Operation nextToken)
     {
         // With no arguments the function is written without parentheses, such as "Name".
-        return this.JoinNames(popFunc, () => this.ParameterCount == 0 ? this.FunctionName : $"{this.FunctionName}({string.Join(",", Enumerable.Reverse(CollectionHelper.Repeat(() => popFunc(), this.ParameterCount)))})");
+        return this.JoinNames(popFunc, () => this.ParameterCount == 0 ? this.FunctionName : $"{this.FunctionName}({string.Join(",", Enumerable.Reverse(CollectionHelper.Generate(() => popFunc(), this.ParameterCount)))})");
     }
 
     public override ModelHelpers.InstructionClassification Classification => InstructionClassification.Constant2;

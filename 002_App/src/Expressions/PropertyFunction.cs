@@ -19,7 +19,7 @@ using UnitConversions = Calendars.UnitConversions;
 /// Same matrix lookup as ChangeoverMatrixFunction, except the matrix comes from an object's
 /// property, so it takes three operands: object, from-state id and to-state id.
 /// </summary>
-internal class PropertyFunction : Operation, IParameterCountable, ITooFewParametersMessage
+internal class PropertyFunction : Operation, IParameterCountable, IParameterMessageSource
 {
     private readonly ChangeoverMatrixPropertyDefinition matrixProperty;
     private int parameterCount;
@@ -103,6 +103,6 @@ internal class PropertyFunction : Operation, IParameterCountable, ITooFewParamet
 
     public override string ToInfixString(Func<string> popFunc, Operation nextToken)
     {
-        return this.JoinNames(popFunc, () => $"{matrixProperty.Name}.{ReferenceNames.MatrixKeyword}[{string.Join(",", Enumerable.Reverse(CollectionHelper.Repeat(() => popFunc(), ParameterCount)))}]");
+        return this.JoinNames(popFunc, () => $"{matrixProperty.Name}.{ReferenceNames.MatrixKeyword}[{string.Join(",", Enumerable.Reverse(CollectionHelper.Generate(() => popFunc(), ParameterCount)))}]");
     }
 }

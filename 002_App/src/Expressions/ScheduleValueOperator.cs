@@ -87,7 +87,7 @@ namespace Expressions
 				// The arguments are popped in reverse order, so they are reversed again to be
 				// shown left to right.
 				return
-				$"{Keyword}({string.Join(",", CollectionHelper.Repeat(() => popFunc(), ParameterCount).Reverse())})";
+				$"{Keyword}({string.Join(",", CollectionHelper.Generate(() => popFunc(), ParameterCount).Reverse())})";
 			});
 		}
 

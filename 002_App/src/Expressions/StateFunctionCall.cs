@@ -172,7 +172,7 @@ namespace Expressions
         {
             // Arguments are popped in reverse order, so they are reversed again to print in call
             // order.
-            return this.JoinNames(popFunc, () => (this.GetNoArgsFunction() != null ) ? string.Format("{0}.{1}", this.stateDefinition.Name, this.functionName) : string.Format("{0}.{1}({2})", this.stateDefinition.Name, this.functionName, string.Join(",", ComponentExtensions.CollectionHelper.A<string>(popFunc, this.GetArgumentCount()).Reverse())));
+            return this.JoinNames(popFunc, () => (this.GetNoArgsFunction() != null ) ? string.Format("{0}.{1}", this.stateDefinition.Name, this.functionName) : string.Format("{0}.{1}({2})", this.stateDefinition.Name, this.functionName, string.Join(",", ComponentExtensions.CollectionHelper.Generate<string>(popFunc, this.GetArgumentCount()).Reverse())));
         }
 
         /// <summary>

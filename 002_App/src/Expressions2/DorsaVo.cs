@@ -968,7 +968,7 @@ namespace PropertyGrid2
         /// </summary>
         bool ValidateProperty(object value, ref string errorMessage);
         bool HasValidator();
-        System.Type PropertyType3
+        System.Type PropertyType
         {
             get;
         }

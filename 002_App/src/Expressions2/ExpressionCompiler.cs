@@ -1849,7 +1849,7 @@ namespace Expressions2 {
                         result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Textures.FixedObjectDefinition.GetOrCreate(context)));
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "Quantity")) {
-                        Emit(new Hosting.QuantityFunction2(depth));
+                        Emit(new LogExpressions.QuantityFunction2(depth));
                         result = new ResolveResult(segment.NameEnd + 1);
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "LotID")) {
@@ -1937,23 +1937,23 @@ namespace Expressions2 {
                 if (segment.Start < tokens.Length) {
                     string keyword = tokens[segment.Start].Text;
                     if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "IDNumber")) {
-                        Emit(new Hosting.IdNumberFunction2(depth));
+                        Emit(new LogExpressions.IdNumberFunction2(depth));
                         result = new ResolveResult(segment.NameEnd + 1);
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "Type")) {
-                        Emit(new Hosting.TypeFunction(depth));
+                        Emit(new LogExpressions.TypeFunction(depth));
                         result = new ResolveResult(segment.NameEnd + 1);
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "Quantity")) {
-                        Emit(new Hosting.QuantityFunction(depth));
+                        Emit(new LogExpressions.QuantityFunction(depth));
                         result = new ResolveResult(segment.NameEnd + 1);
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "StockQuant")) {
-                        Emit(new Hosting.StockQuantFunction(depth, context));
-                        result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Hosting.ElementDefinition.GetAllDefinitions(context).Find(candidate => candidate.GetType() == typeof(Visuals.ReferenceResolver))));
+                        Emit(new LogExpressions.StockQuantFunction(depth, context));
+                        result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Hosting.ElementDefinition.GetAllDefinitions(context).Find(candidate => candidate.GetType() == typeof(Allocation.StockQuantDefinition))));
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "StockRequirement")) {
-                        Emit(new Hosting.StockRequirementFunction(depth));
+                        Emit(new LogExpressions.StockRequirementFunction(depth));
                         result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.BlockedState);
                         return true;
                     }

@@ -571,11 +571,11 @@ namespace Expressions2
         {
             // TakeWhile stops at the first token that is not Entry1, or once the position passes
             // end - start, whichever comes first.
-            int count = CollectionHelper.A(tokens, start).TakeWhile((token, position) => token.GetKind() == ArchiveEntryKind.Entry1 && position < end - start + 1).Count();
+            int count = CollectionHelper.StartingAt(tokens, start).TakeWhile((token, position) => token.GetKind() == ArchiveEntryKind.Entry1 && position < end - start + 1).Count();
             return Enumerable.Range(start, count).Reverse()
                 .Select(last => new PathSegment
                 {
-                    Index = last, Text = string.Join(".", CollectionHelper.A(tokens, start).Take(last - start + 1).Select(t => t.Text))
+                    Index = last, Text = string.Join(".", CollectionHelper.StartingAt(tokens, start).Take(last - start + 1).Select(t => t.Text))
                 });
         }
     }

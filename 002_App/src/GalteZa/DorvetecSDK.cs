@@ -78,7 +78,7 @@ namespace Licensing
 
             if (string.Compare(traceSetting, "true", true) == 0)
             {
-                Xml.AssemblyTracker.SetTraceEnabled(true);
+                Xml.AssemblyTracker.SetTraceDiscovery(true);
             }
 
 
@@ -135,7 +135,7 @@ namespace Licensing
         {
             ThrowIfShutdown();
 
-            return (Schedules.LicenseManager.Create(services).GetEdition() != Schedules.LicenseEdition.None);
+            return Schedules.LicenseManager.Create(services).HasEditionAssigned();
         }
 
         public GalteZa.IDravoTra LoadProject2(string fileName, out string[] warnings)
@@ -320,7 +320,7 @@ namespace Licensing
                 throw new System.ArgumentException("File name not provided", "fileName");
             }
 
-            if (Schedules.LicenseManager.Create(services).GetEdition() == Schedules.LicenseEdition.None)
+            if (!Schedules.LicenseManager.Create(services).HasEditionAssigned())
             {
                 throw new System.InvalidOperationException("A valid license for Dorvetec was not found.");
             }

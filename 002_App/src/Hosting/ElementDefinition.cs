@@ -16,7 +16,9 @@ using Recording;
 using Storage;
 using Support;
 using Xml;
+using LogExpressions;
 using StateCollection = Bindings.StateCollection;
+using EventDefinition = Recording.EventDefinition;
 
 namespace Hosting
 {
@@ -53,7 +55,7 @@ namespace Hosting
         {
             PropertyGroup generalPropertyCategory = new PropertyGroup
             {
-                Name = ResourceStrings.cs(),
+                Name = ResourceStrings.CategoryName_BasicLogic,
                 InitiallyExpanded = true
             };
             PropertyGroup guiPropertyCategory = new PropertyGroup
@@ -174,8 +176,8 @@ namespace Hosting
             };
             PropertyGroup libraryCategory = new PropertyGroup
             {
-                Name = ResourceStrings.cP(),
-                Description = ResourceStrings.cP(),
+                Name = ResourceStrings.CategoryName_AdvancedOptions,
+                Description = ResourceStrings.CategoryName_AdvancedOptions,
                 InitiallyExpanded = false
             };
             this.propertyGroup.A(generalPropertyCategory);
@@ -206,7 +208,7 @@ namespace Hosting
         {
             string label = ResourceStrings.ElementReportStatisticsDisplayName();
             string detailedDescription = ResourceStrings.ElementReportStatisticsDescription();
-            string category = ResourceStrings.DE();
+            string category = ResourceStrings.CategoryName_General;
             string defaultString = "True";
             return new BooleanPropertyDefinition("ReportStatistics")
             {
@@ -272,27 +274,27 @@ namespace Hosting
         /// <summary>
         /// Called when a new event is added to this element definition.
         /// </summary>
-        public virtual void NotifyEventAdded(EventCollection eventDefinitions, EventDefinition _event, int eventIndex) { }
+        public virtual void NotifyEventAdded(EventCollection eventDefinitions, Recording.EventDefinition _event, int eventIndex) { }
 
         /// <summary>
         /// Called when an event has been removed from this element definition.
         /// </summary>
-        public virtual void NotifyEventRemoved(EventCollection eventDefinitions, EventDefinition _event) { }
+        public virtual void NotifyEventRemoved(EventCollection eventDefinitions, Recording.EventDefinition _event) { }
 
         /// <summary>
         /// Called when an event has been moved.
         /// </summary>
-        public virtual void NotifyEventMoved(EventCollection eventDefinitions, EventDefinition _event, int oldIndex, int newIndex) { }
+        public virtual void NotifyEventMoved(EventCollection eventDefinitions, Recording.EventDefinition _event, int oldIndex, int newIndex) { }
 
         /// <summary>
         /// Called when an event has been replaced with a new event definition.
         /// </summary>
-        public virtual void NotifyEventReplaced(EventCollection eventDefinitions, int index, EventDefinition oldEvent, EventDefinition newEvent) { }
+        public virtual void NotifyEventReplaced(EventCollection eventDefinitions, int index, Recording.EventDefinition oldEvent, Recording.EventDefinition newEvent) { }
 
         /// <summary>
         /// Called when the name of the given event has been changed.
         /// </summary>
-        public virtual void NotifyEventDefinitionRenamed(EventDefinition _event, string oldName) { }
+        public virtual void NotifyEventDefinitionRenamed(Recording.EventDefinition _event, string oldName) { }
 
         /// <summary>
         /// Returns the definition of this type of element that the GUI would use should it need to create an
@@ -526,7 +528,7 @@ namespace Hosting
         /// Returns the event given the binding string for a configurable property's event token.
         /// </summary>
         /// <returns>Returns null if the token could not be resolved.</returns>
-        public virtual EventDefinition HasAdditionalProperty(string binding)
+        public virtual Recording.EventDefinition HasAdditionalProperty(string binding)
         {
             return null;
         }
@@ -787,7 +789,7 @@ namespace Hosting
         /// <summary>
         /// Overwrite this to disable a custom event (ex, Initialized, Selected, BeforeRunExecution) from appearing as dynamically updatable.
         /// </summary>
-        public virtual bool CanShowInEventNameLists(EventDefinition _event) { return true; }
+        public virtual bool CanShowInEventNameLists(Recording.EventDefinition _event) { return true; }
 
         /// <summary>
         /// Returns true if this element has state variables or statistics

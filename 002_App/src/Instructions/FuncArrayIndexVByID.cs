@@ -152,7 +152,7 @@ namespace Instructions
       {
         this.InfixText = string.Format("{0}.{1}", (object) this.stateVariable.Name, (object) ReferenceNames.RandomValueKeyword);
         // Parameters are popped last-first, then reversed back into source order.
-        return this.ParameterCount <= 0 ? this.InfixText : string.Format("{0}({1})", (object) this.InfixText, (object) string.Join(",", ((System.Collections.Generic.IEnumerable<string>) CollectionHelper.A<string>((System.Func<string>) (() => popFunc()), this.ParameterCount)).Reverse<string>()));
+        return this.ParameterCount <= 0 ? this.InfixText : string.Format("{0}({1})", (object) this.InfixText, (object) string.Join(",", ((System.Collections.Generic.IEnumerable<string>) CollectionHelper.Generate<string>((System.Func<string>) (() => popFunc()), this.ParameterCount)).Reverse<string>()));
       }));
     }
   }

@@ -91,7 +91,7 @@ namespace Instructions
          {
             // The row is read through the fence's current index, so the token is mapped to the
             // actual data row.
-            returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableData().GetRows()[resetKeys.CurrentIndex()][m_property.TableColIndex].GetValue(tokenRunSpace, tableInfo.GetOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
+            returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableData().GetRows()[resetKeys.CurrentIndex()][m_property.ColumnIndex].GetValue(tokenRunSpace, tableInfo.GetOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
          }
          if (errorAtDifferentScope && returnValue.ResultType == ExpressionResultType.Number)
          {
@@ -102,7 +102,7 @@ namespace Instructions
             {
                using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
                {
-                  Properties2.PropertyInstance tableColumnTextToUse = tableInfo.GetTable().GetTableData().GetRows()[resetKeys.CurrentIndex()][m_property.TableColIndex];
+                  Properties2.PropertyInstance tableColumnTextToUse = tableInfo.GetTable().GetTableData().GetRows()[resetKeys.CurrentIndex()][m_property.ColumnIndex];
                   thisSum += (double)tableColumnTextToUse.GetValue(tokenRunSpace, tableInfo.GetOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
                }
             }

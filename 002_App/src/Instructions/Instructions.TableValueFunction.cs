@@ -82,7 +82,7 @@ namespace Instructions
 
          // The cell is evaluated with the owner run space, so its expression sees the table's
          // owner.
-         Expressions2.ExpressionValue returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableData().GetRows()[rowIndex][m_property.TableColIndex].GetValue(tokenRunSpace, tableInfo.GetOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
+         Expressions2.ExpressionValue returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableData().GetRows()[rowIndex][m_property.ColumnIndex].GetValue(tokenRunSpace, tableInfo.GetOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
 
          ModelElements.NumericProperty tableColumn = m_property as ModelElements.NumericProperty;
          if (tableColumn != null && tableColumn.GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Unspecified)

@@ -28,7 +28,7 @@ namespace Instructions
 			// order.
 			if (ParameterCount <= 0) return InfixText;
 			// All the parameters called in reverse order to pop
-			return String.Format("{0}({1})", InfixText, String.Join( ",", Enumerable.Reverse( ComponentExtensions.CollectionHelper.A<string>( () => popFunc(), ParameterCount))));
+			return String.Format("{0}({1})", InfixText, String.Join( ",", Enumerable.Reverse( ComponentExtensions.CollectionHelper.Generate<string>( () => popFunc(), ParameterCount))));
 
 		}
     }

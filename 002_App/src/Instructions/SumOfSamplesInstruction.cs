@@ -71,7 +71,7 @@ namespace Instructions
 		{
 			// The popped strings arrive last argument first, so they are reversed to restore
 			// argument order.
-			return String.Format("Math.SumOfSamples({0})", String.Join(",", Enumerable.Reverse(CollectionHelper.Repeat(popFunc, ParameterCount))));
+			return String.Format("Math.SumOfSamples({0})", String.Join(",", Enumerable.Reverse(CollectionHelper.Generate(popFunc, ParameterCount))));
 		}
 
 		public override ModelHelpers.InstructionClassification Classification

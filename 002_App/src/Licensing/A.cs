@@ -79,12 +79,12 @@ namespace Licensing
 
         public static unsafe explicit operator NativeHandle(nint aa)
         {
-            return new NativeHandle(aa.ToPointer());
+            return new NativeHandle((void*)aa);
         }
 
         public static unsafe explicit operator NativeHandle(nuint aa)
         {
-            return new NativeHandle(aa.ToPointer());
+            return new NativeHandle((void*)aa);
         }
     }
 
@@ -239,12 +239,12 @@ namespace Licensing
 
         public static unsafe explicit operator NativePointer(nint aa)
         {
-            return new NativePointer(aa.ToPointer());
+            return new NativePointer((void*)aa);
         }
 
         public static unsafe explicit operator NativePointer(nuint aa)
         {
-            return new NativePointer(aa.ToPointer());
+            return new NativePointer((void*)aa);
         }
     }
 
@@ -327,12 +327,12 @@ namespace Licensing
 
         public static unsafe explicit operator OpaqueHandle(nint aa)
         {
-            return new OpaqueHandle(aa.ToPointer());
+            return new OpaqueHandle((void*)aa);
         }
 
         public static unsafe explicit operator OpaqueHandle(nuint aa)
         {
-            return new OpaqueHandle(aa.ToPointer());
+            return new OpaqueHandle((void*)aa);
         }
     }
 
@@ -415,12 +415,12 @@ namespace Licensing
 
         public static unsafe explicit operator OpaqueReference(nint aa)
         {
-            return new OpaqueReference(aa.ToPointer());
+            return new OpaqueReference((void*)aa);
         }
 
         public static unsafe explicit operator OpaqueReference(nuint aa)
         {
-            return new OpaqueReference(aa.ToPointer());
+            return new OpaqueReference((void*)aa);
         }
     }
 }

@@ -164,9 +164,9 @@ internal enum NotifyKind : int
 internal struct ResourceRecord
 {
     internal uint Length;
-    internal P Primary;
-    internal P Secondary;
-    internal P Tertiary;
+    internal OpaqueHandle Primary;
+    internal OpaqueHandle Secondary;
+    internal OpaqueHandle Tertiary;
     internal uint Reserved;
     internal uint Attributes;
     internal uint Offset;
@@ -174,13 +174,13 @@ internal struct ResourceRecord
     internal uint Status;
     internal uint Extra;
     internal uint Count;
-    internal J Owner;
+    internal OpenModeFlags Owner;
     internal ushort Major;
     internal ushort Minor;
     internal unsafe byte* Buffer;
-    internal m Target;
-    internal m Source;
-    internal m Destination;
+    internal NativePointer Target;
+    internal NativePointer Source;
+    internal NativePointer Destination;
 }
 
 /// <summary>

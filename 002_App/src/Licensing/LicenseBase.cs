@@ -464,7 +464,7 @@ namespace Licensing
              && EndMaintenanceDate == DateTime.MinValue)
             {
                 // May need to re-create deployable key and reinstall!
-                FailureReason = MessageCatalog.GetReinstallReason();
+                FailureReason = MessageCatalog.ReinstallReason;
                 HasValidLicense = false;
             }
             // Maintenance is compared with the build's release date when one is set, so a build
@@ -889,7 +889,7 @@ namespace Licensing
         /// <returns></returns>
         public LicenseSource.LicenseEntry GetLicenseEntry(string productId)
         {
-            return LicenseSource.GetEntry(productId);
+            return LicenseSource.ClassifyLicense(productId);
         }
 
         public ELicenseStatus GetLicenseStatus()

@@ -255,12 +255,12 @@ namespace Localization
 
 		private void ReadLog(PeriodicStatistics.GridColumnBlock log, BinaryReader reader)
 		{
-			log.ReadBinary(reader, session, session.GetObjectDefinition().GetTaskStateLogSchema(), false);
+			log.ReadBinary(reader, session, session.GetObjectDefinition().getStatisticsSettings(), false);
 		}
 
 		private void WriteLog(PeriodicStatistics.GridColumnBlock log, BinaryWriter writer)
 		{
-			log.WriteBinary(writer, session.GetObjectDefinition().GetTaskStateLogSchema());
+			log.WriteBinary(writer, session.GetObjectDefinition().getStatisticsSettings());
 		}
 
 		private AllocationModel.ResourceInfoLog CreateResourceInfoLog()

@@ -168,7 +168,7 @@ namespace Localization
                     {
                         // avoid simultaneous modifications caused by output statistics accessed by UI while we're updating them
                         List<StatisticsReturnValueSummary> mergedStatistics = CollectionHelper
-                            .A<StatisticsReturnValueSummary>(this._outputStatistics, statistics, Comparer<StatisticsReturnValueSummary>.Default)
+                            .MergeSorted<StatisticsReturnValueSummary>(this._outputStatistics, statistics, Comparer<StatisticsReturnValueSummary>.Default)
                             .ToList();
 
                         // Events are muted while the list is cleared and refilled, so bound

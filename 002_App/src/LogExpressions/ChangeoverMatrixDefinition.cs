@@ -58,7 +58,7 @@ namespace LogExpressions
             }
             // The first matrix whose name matches wins, and later ones with a matching name are
             // never reached.
-            foreach (Recording.ChangeoverMatrix matrix in ComponentExtensions.CollectionHelper.A<Recording.ChangeoverMatrix>((Collection<Recording.ChangeoverMatrix>)ElementCollections.Cb()))
+            foreach (Recording.ChangeoverMatrix matrix in ComponentExtensions.CollectionHelper.Wrap<Recording.ChangeoverMatrix>((Collection<Recording.ChangeoverMatrix>)ElementCollections.Cb()))
             {
                 if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, matrix.Name))
                 {
@@ -66,7 +66,7 @@ namespace LogExpressions
                     return null;
                 }
             }
-            return Localization.ResourceStrings.CompileErrorInvalidChangeoverMatrixName();
+            return Localization.ResourceStrings.CompileErrorInvalidChangeoverMatrixName;
         }
 
         public override string StringValue

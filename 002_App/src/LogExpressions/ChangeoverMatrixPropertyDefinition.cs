@@ -40,12 +40,12 @@ internal class ChangeoverMatrixPropertyDefinition : PropertyDefinition, GalteZa.
 
 	public override string GetGridObjectClassName()
 	{
-		return ResourceStrings.ChangeoverMatrixPropertyClassName();
+		return ResourceStrings.ChangeoverMatrixPropertyClassName;
 	}
 
 	public override string GetGridObjectDescription()
 	{
-		return ResourceStrings.ChangeoverMatrixPropertyLongDescription();
+		return ResourceStrings.ChangeoverMatrixPropertyLongDescription;
 	}
 
 	public override void GetAutoCompleteChoices(List<AutoCompleteChoice> options, AutoCompleteOptions valueOptions, Storage.ObjectDefinition accessor)

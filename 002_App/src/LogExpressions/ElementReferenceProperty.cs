@@ -153,7 +153,7 @@ namespace LogExpressions
     {
       // A set reference GUID takes precedence over the class-type definition.
       if (this.referenceGuid != Guid.Empty)
-        return new Definitions.ElementDefinition(Definitions.ElementDefinition.GetDefinitionLoader(ejE).GetDefinitionFor(this.referenceGuid), ejE).DefaultDefinition;
+        return new Definitions.ElementDefinition(Definitions.ElementDefinition.GetDefinitionLoader(Services).GetDefinitionFor(this.referenceGuid), Services).DefaultDefinition;
       return this.GetElementDefinition();
     }
 
@@ -232,13 +232,13 @@ namespace LogExpressions
         if ((object) definition != null)
           format = definition.Name;
       }
-      return string.Format(ResourceStrings.ElementPropertyClassName(), (object) Support.StringExtensions.SplitCamelCase(format));
+      return string.Format(ResourceStrings.ElementPropertyClassName, (object) Support.StringExtensions.SplitCamelCase(format));
     }
 
     /// <summary>Object class description for autocomplete</summary>
     public override string GetGridObjectDescription()
     {
-      return ResourceStrings.ElementPropertyLongDescription();
+      return ResourceStrings.ElementPropertyLongDescription;
     }
 
     /// <summary>Internal referenced element definition for either this type object or the GUID</summary>
@@ -248,12 +248,12 @@ namespace LogExpressions
       // back to the definition held by the base.
       if (this.ReferenceGuid != Guid.Empty)
       {
-        DefinitionLookup lookup = Definitions.ElementDefinition.GetDefinitionLoader(ejE);
+        DefinitionLookup lookup = Definitions.ElementDefinition.GetDefinitionLoader(Services);
         if (lookup != null)
         {
           DefinitionResult result = lookup.GetDefinitionFor(this.ReferenceGuid);
           if ((object) result.bat != null)
-            return new Definitions.ElementDefinition(result, ejE).DefaultDefinition;
+            return new Definitions.ElementDefinition(result, Services).DefaultDefinition;
         }
       }
       return this.ejK;
@@ -288,14 +288,14 @@ namespace LogExpressions
     {
       base.GetGridPropertyItemList(items, context);
       TreeItem id1 = items.FindOrAdd(ResourceStrings.df());
-      items.Add(new TreeItem(ResourceStrings.ElementPropertyAllowProcessInputArgumentsName(), id1, (object) this.allowProcessInputArguments, (object) true, PropertyGridFeel.none, ResourceStrings.ElementPropertyAllowProcessInputArgumentsDescription(), (IGridPropertyItem) new DelegatedProperty<bool>(new Func<bool>(this.GetAllowProcessInputArguments), new Action<bool>(this.SetAllowProcessInputArguments), (NameValidatorHandler<bool>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsInputArgumentsEnabled), new Func<bool>(this.IsInputArgumentsVisible), (Func<IGridObjectCollection>) null, (Func<Color>) null)));
-      items.Add(new TreeItem(ResourceStrings.ElementPropertyAllowProcessReturnValuesName(), id1, (object) this.allowProcessReturnValues, (object) true, PropertyGridFeel.none, ResourceStrings.ElementPropertyAllowProcessReturnValuesDescription(), (IGridPropertyItem) new DelegatedProperty<bool>(new Func<bool>(this.GetAllowProcessReturnValues), new Action<bool>(this.SetAllowProcessReturnValues), (NameValidatorHandler<bool>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsReturnValuesEnabled), new Func<bool>(this.IsReturnValuesVisible), (Func<IGridObjectCollection>) null, (Func<Color>) null)));
+      items.Add(new TreeItem(ResourceStrings.ElementPropertyAllowProcessInputArgumentsName, id1, (object) this.allowProcessInputArguments, (object) true, PropertyGridFeel.none, ResourceStrings.ElementPropertyAllowProcessInputArgumentsDescription, (IGridPropertyItem) new DelegatedProperty<bool>(new Func<bool>(this.GetAllowProcessInputArguments), new Action<bool>(this.SetAllowProcessInputArguments), (NameValidatorHandler<bool>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsInputArgumentsEnabled), new Func<bool>(this.IsInputArgumentsVisible), (Func<IGridObjectCollection>) null, (Func<Color>) null)));
+      items.Add(new TreeItem(ResourceStrings.ElementPropertyAllowProcessReturnValuesName, id1, (object) this.allowProcessReturnValues, (object) true, PropertyGridFeel.none, ResourceStrings.ElementPropertyAllowProcessReturnValuesDescription, (IGridPropertyItem) new DelegatedProperty<bool>(new Func<bool>(this.GetAllowProcessReturnValues), new Action<bool>(this.SetAllowProcessReturnValues), (NameValidatorHandler<bool>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsReturnValuesEnabled), new Func<bool>(this.IsReturnValuesVisible), (Func<IGridObjectCollection>) null, (Func<Color>) null)));
       TreeItem id2 = items.FindOrAdd(ResourceStrings.cP());
-      items.Add(new TreeItem(ResourceStrings.ElementPropertyReferenceTypeName(), id2, (object) this.ReferenceType, (object) ElementReferenceType.ObjectClass, PropertyGridFeel.list, ResourceStrings.ElementPropertyReferenceTypeDescription(), (IGridPropertyItem) new ElementReferenceProperty.ReferenceTypeGridItem(this)));
+      items.Add(new TreeItem(ResourceStrings.ElementPropertyReferenceTypeName, id2, (object) this.ReferenceType, (object) ElementReferenceType.ObjectClass, PropertyGridFeel.list, ResourceStrings.ElementPropertyReferenceTypeDescription, (IGridPropertyItem) new ElementReferenceProperty.ReferenceTypeGridItem(this)));
       // The initial-values row is edited through its collection button, so its string setter is a
       // shared no-op, created once and cached in ActionHolder.
-      items.Add(new TreeItem(ResourceStrings.ElementPropertyInitialPropertyValuesName(), id2, (object) this.GetInitialValuesSummary(), (object) this.GetInitialValuesSummary(), PropertyGridFeel.button, ResourceStrings.ElementPropertyInitialPropertyValuesDescription(), (IGridPropertyItem) new DelegatedProperty<string>(new Func<string>(this.GetInitialValuesText), ElementReferenceProperty.ActionHolder.sharedAction ?? (ElementReferenceProperty.ActionHolder.sharedAction = new Action<string>(ElementReferenceProperty.ActionHolder.Instance.DoNothing)), (NameValidatorHandler<string>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsInitialValuesEnabled), (Func<bool>) null, new Func<IGridObjectCollection>(this.GetInitialValuesCollection), (Func<Color>) null)));
-      items.Add(new TreeItem(ResourceStrings.ElementPropertyDisplayJustObjectInstanceSelections(), id2, (object) this.DisplayJustObjectInstanceSelections, (object) this.DisplayJustObjectInstanceSelections, PropertyGridFeel.list, ResourceStrings.JF(), (IGridPropertyItem) new DelegatedProperty<bool>(new Func<bool>(this.GetDisplayJustInstances), new Action<bool>(this.SetDisplayJustInstances), (NameValidatorHandler<bool>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsDisplayJustInstancesEnabled), new Func<bool>(this.IsDisplayJustInstancesVisible), (Func<IGridObjectCollection>) null, (Func<Color>) null)));
+      items.Add(new TreeItem(ResourceStrings.ElementPropertyInitialPropertyValuesName, id2, (object) this.GetInitialValuesSummary(), (object) this.GetInitialValuesSummary(), PropertyGridFeel.button, ResourceStrings.ElementPropertyInitialPropertyValuesDescription, (IGridPropertyItem) new DelegatedProperty<string>(new Func<string>(this.GetInitialValuesText), ElementReferenceProperty.ActionHolder.sharedAction ?? (ElementReferenceProperty.ActionHolder.sharedAction = new Action<string>(ElementReferenceProperty.ActionHolder.Instance.DoNothing)), (NameValidatorHandler<string>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsInitialValuesEnabled), (Func<bool>) null, new Func<IGridObjectCollection>(this.GetInitialValuesCollection), (Func<Color>) null)));
+      items.Add(new TreeItem(ResourceStrings.ElementPropertyDisplayJustObjectInstanceSelections, id2, (object) this.DisplayJustObjectInstanceSelections, (object) this.DisplayJustObjectInstanceSelections, PropertyGridFeel.list, ResourceStrings.JF(), (IGridPropertyItem) new DelegatedProperty<bool>(new Func<bool>(this.GetDisplayJustInstances), new Action<bool>(this.SetDisplayJustInstances), (NameValidatorHandler<bool>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsDisplayJustInstancesEnabled), new Func<bool>(this.IsDisplayJustInstancesVisible), (Func<IGridObjectCollection>) null, (Func<Color>) null)));
       return items;
     }
 

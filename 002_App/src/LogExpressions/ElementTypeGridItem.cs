@@ -106,10 +106,10 @@ namespace LogExpressions
         {
             return this.elementDefinition != null
                         ? string.Format(ResourceStrings.TypedElementReferenceStateClassName(), this.elementDefinition.ExpressionIdentifier)
-                        : ResourceStrings.ElementReferenceStateClassName();
+                        : ResourceStrings.ElementReferenceStateClassName;
         }
 
-        public override string GetGridObjectDescription() => ResourceStrings.ElementReferenceStateClassDescription();
+        public override string GetGridObjectDescription() => ResourceStrings.ElementReferenceStateClassDescription;
 
         protected override Boolean SupportsDimensions => true;
 

@@ -58,7 +58,7 @@ namespace LogExpressions
             if (text.Contains("."))
                 return ResourceStrings.ErrorInvalidSyntax();
 
-            var cursor = CollectionHelper.A<DayPattern2>((Collection<DayPattern2>)ElementCollections.CB().a()).A();
+            var cursor = CollectionHelper.Wrap<DayPattern2>((Collection<DayPattern2>)ElementCollections.CB().a()).GetEnumerator();
             // Case-insensitive match, and the first hit wins. The finally disposes the cursor on
             // the early return too.
             try

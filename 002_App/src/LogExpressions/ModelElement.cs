@@ -321,7 +321,7 @@ namespace LogExpressions
 		{
 			get
 			{
-				string text = string.Format(ResourceStrings.ElementDefinitionClassNamePluralForm(), Support.StringExtensions.SplitCamelCase(definition.Name));
+				string text = string.Format(ResourceStrings.ElementDefinitionClassNamePluralForm, Support.StringExtensions.SplitCamelCase(definition.Name));
 				if (AutoCreated)
 				{
 					return string.Format(ResourceStrings.AutoCreatedElementGroupLabel(), (object)text);

@@ -1334,7 +1334,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                 objectTypeError = "Could not find definition";
             XmlFormatter.ReadBoolAttribute(reader, "ObjectTypeDefinitionHint", (string value) =>
             {
-                objectDefinition = context.ResolveDefinition(value, context, (ProjectInfo)null, false, true);
+                objectDefinition = context.FindDefinition(value, context, (ProjectInfo)null, false, true);
                 if (objectDefinition == null)
                     return;
                 objectTypeError = null;

@@ -75,10 +75,10 @@ namespace ModelHelpers
                         {
                             // Walks the dmZ chain from the actual definition, stopping where Du()
                             // holds, so the addendum can name the path that leads to the target.
-                            ObjectDefinition[] ancestors = CollectionHelper.A<ObjectDefinition>(actualDefinition, c => c.dmZ, c => !c.Du()).ToArray();
+                            ObjectDefinition[] ancestors = CollectionHelper.EnumerateChain<ObjectDefinition>(actualDefinition, c => c.dmZ, c => !c.Du()).ToArray();
                             // lastIndex is the last ancestor for which H holds against the target;
                             // -1 means none does and no addendum is added.
-                            int lastIndex = CollectionHelper.A<ObjectDefinition>(ancestors, c => c.H(targetDefinition));
+                            int lastIndex = CollectionHelper.FindIndex<ObjectDefinition>(ancestors, c => c.H(targetDefinition));
 
                             if (lastIndex != -1)
                             {

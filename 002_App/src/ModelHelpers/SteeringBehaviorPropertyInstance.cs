@@ -13,7 +13,7 @@ namespace ModelHelpers
     /// Instance of a property for referencing a steering behavior
     /// </summary>
     internal class SteeringBehaviorPropertyInstance
-        : RuleBasedProperty<SteeringBehavior, ImportRegistrar, TravelSteeringBehaviorPropertyDefinition>
+        : RuleBasedProperty<TravelSteeringAdapter, ImportRegistrar, TravelSteeringBehaviorPropertyDefinition>
     {
         #region Public
         
@@ -32,7 +32,7 @@ namespace ModelHelpers
         /// <summary>
         /// Returns the referenced steering behavior
         /// </summary>
-        public SteeringBehavior GetBehaviorValue()
+        public TravelSteeringAdapter GetBehaviorValue()
         {
             // Returns whatever the rule-based base resolves for this row; callers should allow for
             // no behavior being referenced.
@@ -44,11 +44,11 @@ namespace ModelHelpers
         /// <summary>
         /// Returns the guid for a specific Object
         /// </summary>
-        protected override Guid GuidOf(SteeringBehavior group)
+        protected override Guid GuidOf(TravelSteeringAdapter group)
         {
             // The guid, not the name, identifies the behavior, so a renamed behavior stays
             // referenced.
-            return group.GetGuid();
+            return group.GetBehaviorId();
         }
         
         protected override string RuleGuidAttributeName

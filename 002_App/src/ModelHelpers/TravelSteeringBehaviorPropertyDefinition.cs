@@ -77,7 +77,7 @@ namespace ModelHelpers
         {
             // A new provider is built on each read, so the list reflects behaviors registered
             // since the last call.
-            get { return new SteeringBehaviorValueProvider(NullString, I18Ns); }
+            get { return new SteeringBehaviorValueProvider(NullString, Services); }
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace ModelHelpers
         {
             // Name lookup goes through the registrar with this definition's services, the same
             // source the value provider lists from.
-            return ImportRegistrar.FindByName(name, I18Ns);
+            return ImportRegistrar.FindByName(name, Services);
         }
 
         #endregion

@@ -24,8 +24,11 @@ using Storage;
 using Textures;
 using Visuals;
 using Xml;
+using LogExpressions;
 using BoundTable = Tables.BoundTable;
 using ReferenceResolver = Properties2.ReferenceResolver;
+using EventDefinition = Recording.EventDefinition;
+using ExpressionContext = Visuals.ExpressionContext;
 
 namespace Nodes
 {
@@ -247,7 +250,7 @@ namespace Nodes
 
 		public TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition definition)
 		{
-			TreeItem category = items.FindOrAdd(ResourceStrings.AnimationCategoryName());
+			TreeItem category = items.FindOrAdd(ResourceStrings.CategoryName_Animation);
 			if (this.AttachedTarget != null)
 			{
 				TreeItem attachedItem = new TreeItem(Messages.AttachedObjectDisplayName(), category, this.AttachedTarget.InstanceName, null, Dorvetec.PropertyGridFeel.edit, Messages.AttachedObjectDescription(), new DelegatedProperty<string>(() => this.AttachedTarget.InstanceName, null, null, null, null, null, null, null, null));
@@ -378,7 +381,7 @@ namespace Nodes
 			this.NotifyExpressionReferences(listener => listener.UpdateForParentObjectStateChange(state, scope));
 		}
 
-		public void UpdateForParentObjectEventChange(EventDefinition eventDefinition, ChangeScope scope)
+		public void UpdateForParentObjectEventChange(Recording.EventDefinition eventDefinition, ChangeScope scope)
 		{
 			this.NotifyExpressionReferences(listener => listener.UpdateForParentObjectEventChange(eventDefinition, scope));
 		}

@@ -41,7 +41,7 @@ namespace Nodes
                 }
                 // The popped parameters are joined in reverse; popped as c, b, a, the text ends
                 // "(a,b,c)".
-                return string.Format("{0}({1})", this.InfixText, string.Join(",", Enumerable.Reverse(ComponentExtensions.CollectionHelper.A(popFunc, this.ParameterCount))));
+                return string.Format("{0}({1})", this.InfixText, string.Join(",", Enumerable.Reverse(ComponentExtensions.CollectionHelper.Generate(popFunc, this.ParameterCount))));
             });
         }
     }

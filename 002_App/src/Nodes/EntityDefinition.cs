@@ -14,26 +14,26 @@ namespace Nodes
             base.DefineSchema();
             Storage.EnumProperty travelModeProperty = new("InitialTravelMode", typeof(Dorvetec.DorvetecEnums.EntityTravelMode));
             // The display names are given in the order of the enum's values.
-            travelModeProperty.DisplayName = global::Localization.ResourceStrings.EntityInitialTravelModeDisplayName(); travelModeProperty.Description = global::Localization.ResourceStrings.EntityInitialTravelModeDescription(); travelModeProperty.CategoryName = global::Localization.ResourceStrings.TravelLogicCategory(); travelModeProperty.DefaultString = "Network If Possible"; travelModeProperty.SetValueDisplayNames(new[] { "Free Space Only", "Network Only", "Network If Possible" });
+            travelModeProperty.DisplayName = global::Localization.ResourceStrings.EntityInitialTravelModeDisplayName(); travelModeProperty.Description = global::Localization.ResourceStrings.EntityInitialTravelModeDescription(); travelModeProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_TravelLogic; travelModeProperty.DefaultString = "Network If Possible"; travelModeProperty.SetValueDisplayNames(new[] { "Free Space Only", "Network Only", "Network If Possible" });
             LogExpressions.ElementReferenceProperty networkProperty = new("InitialNetwork", typeof(App.Inventory.NetworkElement));
-            networkProperty.DisplayName = global::Localization.ResourceStrings.EntityInitialNetworkDisplayName(); networkProperty.Description = global::Localization.ResourceStrings.EntityInitialNetworkDescription(); networkProperty.CategoryName = global::Localization.ResourceStrings.TravelLogicCategory(); networkProperty.NullString = global::App.Inventory.NetworkDefinition.NoNetworkLabel; networkProperty.DefaultString = global::App.Inventory.NetworkDefinition.GlobalScope; networkProperty.RequiredValue = false;
+            networkProperty.DisplayName = global::Localization.ResourceStrings.EntityInitialNetworkDisplayName(); networkProperty.Description = global::Localization.ResourceStrings.EntityInitialNetworkDescription(); networkProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_TravelLogic; networkProperty.NullString = global::App.Inventory.NetworkDefinition.NoNetworkLabel; networkProperty.DefaultString = global::App.Inventory.NetworkDefinition.GlobalScope; networkProperty.RequiredValue = false;
             Storage.EnumProperty turnaroundProperty = new("NetworkTurnaroundMethod", typeof(Dorvetec.DorvetecEnums.NetworkTurnaroundMethod));
             // The first value, "Default", is hidden from the value list, so users can pick only
             // the three concrete turnaround methods.
-            turnaroundProperty.DisplayName = global::Localization.ResourceStrings.EntityNetworkTurnaroundMethodDisplayName(); turnaroundProperty.Description = global::Localization.ResourceStrings.EntityNetworkTurnaroundMethodDescription(); turnaroundProperty.CategoryName = global::Localization.ResourceStrings.TravelLogicCategory(); turnaroundProperty.DefaultString = "Exit & Re-enter"; turnaroundProperty.SetValueVisibility(new[] { false, true, true, true }); turnaroundProperty.SetValueDisplayNames(new[] { "Default", "Exit & Re-enter", "Rotate In Place", "Reverse" });
+            turnaroundProperty.DisplayName = global::Localization.ResourceStrings.EntityNetworkTurnaroundMethodDisplayName(); turnaroundProperty.Description = global::Localization.ResourceStrings.EntityNetworkTurnaroundMethodDescription(); turnaroundProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_TravelLogic; turnaroundProperty.DefaultString = "Exit & Re-enter"; turnaroundProperty.SetValueVisibility(new[] { false, true, true, true }); turnaroundProperty.SetValueDisplayNames(new[] { "Default", "Exit & Re-enter", "Rotate In Place", "Reverse" });
             Storage.ExpressionProperty priorityProperty = new("InitialPriority");
-            priorityProperty.DisplayName = global::Localization.ResourceStrings.EntityInitialPriorityDisplayName(); priorityProperty.Description = global::Localization.ResourceStrings.EntityInitialPriorityDescription(); priorityProperty.CategoryName = global::Localization.ResourceStrings.RoutingLogicCategory(); priorityProperty.DefaultString = "1.0";
+            priorityProperty.DisplayName = global::Localization.ResourceStrings.EntityInitialPriorityDisplayName(); priorityProperty.Description = global::Localization.ResourceStrings.EntityInitialPriorityDescription(); priorityProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_RoutingLogic; priorityProperty.DefaultString = "1.0";
             Tables.SequencePropertyDefinition sequenceProperty = new("InitialSequence");
-            sequenceProperty.DisplayName = global::Localization.ResourceStrings.EntityInitialSequenceDisplayName(); sequenceProperty.Description = global::Localization.ResourceStrings.EntityInitialSequenceDescription(); sequenceProperty.CategoryName = global::Localization.ResourceStrings.RoutingLogicCategory(); sequenceProperty.DefaultString = string.Empty; sequenceProperty.RequiredValue = false;
+            sequenceProperty.DisplayName = global::Localization.ResourceStrings.EntityInitialSequenceDisplayName(); sequenceProperty.Description = global::Localization.ResourceStrings.EntityInitialSequenceDescription(); sequenceProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_RoutingLogic; sequenceProperty.DefaultString = string.Empty; sequenceProperty.RequiredValue = false;
             Storage.BooleanPropertyDefinition CanEnterObjects = new("CanTransferInAndOutOfObjects");
-            CanEnterObjects.DisplayName = global::Localization.ResourceStrings.EntityCanTransferInAndOutOfObjectsDisplayName(); CanEnterObjects.Description = global::Localization.ResourceStrings.EntityCanTransferInAndOutOfObjectsDescription(); CanEnterObjects.CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategory(); CanEnterObjects.DefaultString = "True";
+            CanEnterObjects.DisplayName = global::Localization.ResourceStrings.EntityCanTransferInAndOutOfObjectsDisplayName(); CanEnterObjects.Description = global::Localization.ResourceStrings.EntityCanTransferInAndOutOfObjectsDescription(); CanEnterObjects.CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions; CanEnterObjects.DefaultString = "True";
             Storage.ExpressionProperty dueDateProperty = new("DueDateExpression");
             // The default of Infinity means an entity has no due date unless one is set. The value
             // is read as a time.
-            dueDateProperty.DisplayName = global::Localization.ResourceStrings.EntityDueDateExpressionDisplayName(); dueDateProperty.Description = global::Localization.ResourceStrings.EntityDueDateExpressionDescription(); dueDateProperty.CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategory(); dueDateProperty.DefaultString = "Infinity"; dueDateProperty.SetUnitType(global::ModelElements.NumericProperty.NumericPropertyUnitType.Time); dueDateProperty.SetDefaultUnitSubType(0);
+            dueDateProperty.DisplayName = global::Localization.ResourceStrings.EntityDueDateExpressionDisplayName(); dueDateProperty.Description = global::Localization.ResourceStrings.EntityDueDateExpressionDescription(); dueDateProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions; dueDateProperty.DefaultString = "Infinity"; dueDateProperty.SetUnitType(global::ModelElements.NumericProperty.NumericPropertyUnitType.Time); dueDateProperty.SetDefaultUnitSubType(0);
             Storage.ExpressionProperty ganttVisibilityProperty = new("GanttVisibilityExpression");
             // This expression is treated as a boolean, not a number.
-            ganttVisibilityProperty.DisplayName = global::Localization.ResourceStrings.EntityGanttVisibilityExpressionDisplayName(); ganttVisibilityProperty.Description = global::Localization.ResourceStrings.EntityGanttVisibilityExpressionDescription(); ganttVisibilityProperty.CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategory(); ganttVisibilityProperty.DefaultString = "True"; ganttVisibilityProperty.SetIsNumeric(false);
+            ganttVisibilityProperty.DisplayName = global::Localization.ResourceStrings.EntityGanttVisibilityExpressionDisplayName(); ganttVisibilityProperty.Description = global::Localization.ResourceStrings.EntityGanttVisibilityExpressionDescription(); ganttVisibilityProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions; ganttVisibilityProperty.DefaultString = "True"; ganttVisibilityProperty.SetIsNumeric(false);
             this.GetRootPropertyGroup().Add(travelModeProperty); this.GetRootPropertyGroup().Add(networkProperty); this.GetRootPropertyGroup().Add(turnaroundProperty); this.GetRootPropertyGroup().Add(priorityProperty); this.GetRootPropertyGroup().Add(sequenceProperty); this.GetRootPropertyGroup().Add(CanEnterObjects); this.GetRootPropertyGroup().Add(dueDateProperty); this.GetRootPropertyGroup().Add(ganttVisibilityProperty);
             Bindings.StateVariableDefinition priorityState = new(@"Priority", false, false);
             priorityState.Description = global::Localization.ResourceStrings.EntityPriorityDescription(); priorityState.CurrentValue = 0.0;
@@ -212,7 +212,7 @@ namespace Nodes
             // A null result from this call means there is no current link to report, so null is
             // returned instead of calling GetTailLink.
             if (entity.IsInitialized() is null)
-                return global::Expressions2.ExpressionValue.NullValue;
+                return global::Expressions2.ExpressionValue.NothingValue;
             return entity.GetTailLink();
         }
         [Dorvetec.Containers.ElementFunction("TrailingLink", ElementReferenceReturnType = typeof(LinkElement))]
@@ -220,7 +220,7 @@ namespace Nodes
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.FlushPendingTransfers() is null)
-                return global::Expressions2.ExpressionValue.NullValue;
+                return global::Expressions2.ExpressionValue.NothingValue;
             return entity.GetHeadLink();
         }
         [Dorvetec.Containers.ElementFunction("CurrentConnectorLink", ElementReferenceReturnType = typeof(LinkElement))]
@@ -244,7 +244,7 @@ namespace Nodes
             // A batch parent exists only while the entity sits in a batch members queue. The
             // parent runspace is read only in that state.
             if (entity.CurrentLocationType != Dorvetec.EntityLocationType.BatchMembersQueue)
-                return global::Expressions2.ExpressionValue.NullValue;
+                return global::Expressions2.ExpressionValue.NothingValue;
             return entity.CurrentParentObjectRunSpace!;
         }
         [Dorvetec.Containers.ElementFunction("ReservedTransporter", ElementReferenceReturnType = typeof(TransporterDefinition))]
@@ -271,7 +271,7 @@ namespace Nodes
             {
                 return entity.FacilityRef.Links[0];
             }
-            return global::Expressions2.ExpressionValue.NullValue;
+            return global::Expressions2.ExpressionValue.NothingValue;
         }
         [Dorvetec.Containers.ElementFunction("PlannedPath.Links.LastItem", ElementReferenceReturnType = typeof(LinkElement))]
         public static global::Expressions2.ExpressionValue GetLastPlannedLink(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
@@ -281,7 +281,7 @@ namespace Nodes
             {
                 return entity.FacilityRef.Links[entity.FacilityRef.Links.Count - 1];
             }
-            return global::Expressions2.ExpressionValue.NullValue;
+            return global::Expressions2.ExpressionValue.NothingValue;
         }
         [Dorvetec.Containers.ElementFunction("PlannedPath.Links.ItemAtIndex", "index", ElementReferenceReturnType = typeof(LinkElement))]
         public static global::Expressions2.ExpressionValue GetPlannedLinkAtIndex(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] args)
@@ -300,7 +300,7 @@ namespace Nodes
                 }
                 else
                 {
-                    return global::Expressions2.ExpressionValue.NullValue;
+                    return global::Expressions2.ExpressionValue.NothingValue;
                 }
             }
             else
@@ -362,7 +362,7 @@ namespace Nodes
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.tableRowReferences.GetTable() is null)
-                return global::Expressions2.ExpressionValue.NullValue;
+                return global::Expressions2.ExpressionValue.NothingValue;
             return entity.ResolveNodeAt(0);
         }
         [Dorvetec.Containers.ElementFunction("Sequence.DestinationNodes.LastItem", ElementReferenceReturnType = typeof(NodeObject))]
@@ -374,7 +374,7 @@ namespace Nodes
                 int count = entity.tableRowReferences.CountRows(entity.tableRowReferences.GetTable(), entity.tableRowReferences.GetRow());
                 return entity.ResolveNodeAt(count - 1);
             }
-            return global::Expressions2.ExpressionValue.NullValue;
+            return global::Expressions2.ExpressionValue.NothingValue;
         }
         [Dorvetec.Containers.ElementFunction("Sequence.DestinationNodes.ItemAtIndex", "index", ElementReferenceReturnType = typeof(NodeObject))]
         public static global::Expressions2.ExpressionValue GetDestinationNodeAtIndex(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] args)
@@ -395,7 +395,7 @@ namespace Nodes
             }
             else
             {
-                return global::Expressions2.ExpressionValue.NullValue;
+                return global::Expressions2.ExpressionValue.NothingValue;
             }
         }
         [Dorvetec.Containers.ElementFunction("Sequence.DestinationNodes.IndexOfItem", "node")]
@@ -878,7 +878,7 @@ namespace Nodes
             {
                 return tracker.GetRunContext();
             }
-            return global::Expressions2.ExpressionValue.NullValue;
+            return global::Expressions2.ExpressionValue.NothingValue;
         }
         [Dorvetec.Containers.DeprecatedElementFunction("CurrentActivity", ElementReferenceReturnType = typeof(Visuals.BatchActivityDefinition))]
         public static global::Expressions2.ExpressionValue GetCurrentActivity(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
@@ -894,7 +894,7 @@ namespace Nodes
                     return tracker.GetRunContext().Activities()[tracker.GetActiveSegment() - 1];
                 }
             }
-            return global::Expressions2.ExpressionValue.NullValue;
+            return global::Expressions2.ExpressionValue.NothingValue;
         }
     }
 }

@@ -105,7 +105,7 @@ namespace Nodes
                 {
                     return this.InfixText;
                 }
-                return string.Format("{0}({1})", this.InfixText, string.Join(",", Enumerable.Reverse(CollectionHelper.A(popFunc, this.ParameterCount))));
+                return string.Format("{0}({1})", this.InfixText, string.Join(",", Enumerable.Reverse(CollectionHelper.Generate(popFunc, this.ParameterCount))));
             });
         }
     }

@@ -26,7 +26,10 @@ using Tables;
 using Textures;
 using Visuals;
 using Xml;
+using LogExpressions;
 using ReferenceResolver = Properties2.ReferenceResolver;
+using EventDefinition = Recording.EventDefinition;
+using ExpressionContext = Visuals.ExpressionContext;
 
 namespace Nodes;
 
@@ -210,12 +213,12 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
         expressionError = null;
         // By default names resolve in the parent model; once attached, they resolve in the
         // attached object's definition, and the parent model's resolver is passed along.
-        Storage.ObjectDefinition scope = ((ModelContext)Context).ParentModel();
+        Storage.ObjectDefinition scope = ((ModelContext)Context).Definition();
         ReferenceResolver resolver = null;
         if (AttachedTarget != null)
         {
             scope = AttachedTarget.definition as Storage.ObjectDefinition;
-            resolver = ((ModelContext)Context).ParentModel().GetReferenceResolver();
+            resolver = ((ModelContext)Context).Definition().GetReferenceResolver();
         }
         // expressionError is cleared above and then set from this call, so it always describes the
         // latest compile only.
@@ -240,7 +243,7 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
 
     public TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition definition)
     {
-        TreeItem category = items.FindOrAdd(ResourceStrings.CategoryValue());
+        TreeItem category = items.FindOrAdd(ResourceStrings.CategoryName_Value);
         if (AttachedTarget != null)
         {
             // The attached-object row is added but hidden, so it shows in no grid yet stays in the
@@ -342,7 +345,7 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
         NotifyExpressionReferences(listener => listener.UpdateForParentObjectStateChange(state, change));
     }
 
-    public void UpdateForParentObjectEventChange(EventDefinition parentEvent, ChangeScope change)
+    public void UpdateForParentObjectEventChange(Recording.EventDefinition parentEvent, ChangeScope change)
     {
         NotifyExpressionReferences(listener => listener.UpdateForParentObjectEventChange(parentEvent, change));
     }

@@ -67,7 +67,7 @@ namespace Nodes
             {
                 DisplayName = ResourceStrings.LinkTypeDisplayName(),
                 Description = ResourceStrings.LinkTypeDescription(),
-                CategoryName = ResourceStrings.CategoryTravelLogic(),
+                CategoryName = ResourceStrings.CategoryName_TravelLogic,
                 DefaultString = LinkType.Unidirectional.ToString()
             };
 
@@ -75,7 +75,7 @@ namespace Nodes
             {
                 Description = ResourceStrings.LinkInitialTravelerCapacityDescription(),
                 DisplayName = ResourceStrings.LinkInitialTravelerCapacityDisplayName(),
-                CategoryName = ResourceStrings.CategoryTravelLogic(),
+                CategoryName = ResourceStrings.CategoryName_TravelLogic,
                 DefaultString = "Infinity"
             };
 
@@ -109,7 +109,7 @@ namespace Nodes
             {
                 Description = ResourceStrings.LinkEntryRankingRuleDescription(),
                 DisplayName = ResourceStrings.LinkEntryRankingRuleDisplayName(),
-                CategoryName = ResourceStrings.CategoryTravelLogic(),
+                CategoryName = ResourceStrings.CategoryName_TravelLogic,
                 DefaultString = "First In First Out"
             };
             // Name order follows the QueueRanking values. The GreaterThan 1 switch below depends
@@ -134,7 +134,7 @@ namespace Nodes
             {
                 DisplayName = ResourceStrings.LinkInitialDesiredSpeedDisplayName(),
                 Description = ResourceStrings.LinkInitialDesiredSpeedDescription(),
-                CategoryName = ResourceStrings.CategoryTravelLogic(),
+                CategoryName = ResourceStrings.CategoryName_TravelLogic,
                 DefaultString = "2.0"
             };
             initialDesiredSpeed.SetUnitType(NumericProperty.NumericPropertyUnitType.TravelRate);
@@ -146,7 +146,7 @@ namespace Nodes
             {
                 DisplayName = ResourceStrings.LinkEntityAlignmentDisplayName(),
                 Description = ResourceStrings.LinkEntityAlignmentDescription(),
-                CategoryName = ResourceStrings.CategoryTravelLogic(),
+                CategoryName = ResourceStrings.CategoryName_TravelLogic,
                 DefaultString = "Any Location",
                 RequiredValue = true
             };
@@ -209,7 +209,7 @@ namespace Nodes
             {
                 DisplayName = ResourceStrings.LinkSelectionWeightDisplayName(),
                 Description = ResourceStrings.LinkSelectionWeightDescription(),
-                CategoryName = ResourceStrings.CategoryRoutingLogic(),
+                CategoryName = ResourceStrings.CategoryName_RoutingLogic,
                 DefaultString = "1.0"
             };
 
@@ -217,7 +217,7 @@ namespace Nodes
             {
                 DisplayName = ResourceStrings.LinkDrawnToScaleDisplayName(),
                 Description = ResourceStrings.LinkDrawnToScaleDescription(),
-                CategoryName = ResourceStrings.CategoryTravelLogic(),
+                CategoryName = ResourceStrings.CategoryName_TravelLogic,
                 DefaultString = "True"
             };
 
@@ -225,7 +225,7 @@ namespace Nodes
             {
                 DisplayName = ResourceStrings.LinkLogicalLengthDisplayName(),
                 Description = ResourceStrings.LinkLogicalLengthDescription(),
-                CategoryName = ResourceStrings.CategoryTravelLogic(),
+                CategoryName = ResourceStrings.CategoryName_TravelLogic,
                 DefaultString = "10.0"
             };
             logicalLength.SetUnitType(NumericProperty.NumericPropertyUnitType.Length);
@@ -239,7 +239,7 @@ namespace Nodes
             {
                 DisplayName = ResourceStrings.LinkCrossSectionShapeDisplayName(),
                 Description = ResourceStrings.LinkCrossSectionShapeDescription(),
-                CategoryName = ResourceStrings.CategoryPhysicalCharacteristics(),
+                CategoryName = ResourceStrings.CategoryName_PhysicalCharacteristics,
                 DefaultString = LinkCrossSectionShape.Rectangle.ToString()
             };
 
@@ -247,7 +247,7 @@ namespace Nodes
             {
                 DisplayName = ResourceStrings.LinkCrossSectionTrapezoidRatioDisplayName(),
                 Description = ResourceStrings.LinkCrossSectionTrapezoidRatioDescription(),
-                CategoryName = ResourceStrings.CategoryPhysicalCharacteristics(),
+                CategoryName = ResourceStrings.CategoryName_PhysicalCharacteristics,
                 DefaultString = "0.5"
             };
             crossSectionTrapezoidRatio.SwitchProperty = crossSectionShape;
@@ -507,7 +507,7 @@ namespace Nodes
         {
             base.GetAdditionalProperties(items, definition);
 
-            TreeItem category = items.FindOrAdd(ResourceStrings.CategoryGeneral());
+            TreeItem category = items.FindOrAdd(ResourceStrings.CategoryName_General);
             items.Add(new TreeItem(ResourceStrings.PropertyLinkDefaultWidth(), category, GetDefaultWidth(), 0d, PropertyGridFeel.none,
                 ResourceStrings.PropertyLinkDefaultWidthDescription(),
                 new DelegatedProperty<double>(() => GetDefaultWidth(), value => SetDefaultWidth(value), null, null, null, null, null, null, null)));
@@ -809,7 +809,7 @@ namespace Nodes
             {
                 // When debugging, an out-of-range index stops the run with a report. Otherwise it
                 // quietly yields an empty location so the expression can keep evaluating.
-                if (context.GetRunContext().IsDebugging())
+                if (context.GetRunContext().IsDebugFlag())
                 {
                     throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "Vertices.LocationOfItemAtIndex"));
                 }

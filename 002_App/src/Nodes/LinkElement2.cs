@@ -21,6 +21,7 @@ using Storage;
 using Support;
 using Tables;
 using Textures;
+using DataTable2;
 using ExecutionContext = Calendars.ExecutionContext;
 using ElementDefinition = Hosting.ElementDefinition;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
@@ -103,7 +104,7 @@ namespace Nodes
 
             // The hold event starts inactive. AcquireMovementHold schedules it, and when it fires
             // it sets the movement rate to zero.
-            movementHoldEvent = ((ElementRunSpace)this).GetRunContext().Z().A();
+            movementHoldEvent = ((ElementRunSpace)this).GetRunContext().GetEventPool().Rent();
             movementHoldEvent.SetActive(false);
             movementHoldEvent.SetCallback(new TableRowHandler(this.OnMovementHoldEvent));
 
@@ -347,7 +348,7 @@ namespace Nodes
         /// </summary>
         public double UpdateLogResourceUsage()
         {
-            double timeNow = this.GetModelContext().d();
+            double timeNow = this.GetModelContext().CurrentHours();
             // At the start time the elapsed time is zero, so the current count is returned to
             // avoid dividing by zero.
             if (timeNow == statisticsStartTime) {
@@ -361,7 +362,7 @@ namespace Nodes
         {
             // The stored area is extended to now at the current count. For example, a stored 10, a
             // count of 2 and 3 time units give 16.
-            return weightedTravelerTime + RunOnRunWarmUpEndingProcess() * (this.GetModelContext().d() - lastTravelerCountChangeTime);
+            return weightedTravelerTime + RunOnRunWarmUpEndingProcess() * (this.GetModelContext().CurrentHours() - lastTravelerCountChangeTime);
         }
 
         /// <summary>
@@ -477,7 +478,7 @@ namespace Nodes
         {
             int count = Activate();
             this.SetEnteredCount(count + 1);
-            IsLogResourceUsage().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().bYz.A(entity), this.GetModelContext().d());
+            IsLogResourceUsage().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().bYz.A(entity), this.GetModelContext().CurrentHours());
 
             // An entity with a facility reference was counted in the queued count. Entering turns
             // its reservation into occupancy.
@@ -532,7 +533,7 @@ namespace Nodes
             if (maxTravelerCount < RunOnRunWarmUpEndingProcess()) {
                 maxTravelerCount = RunOnRunWarmUpEndingProcess();
             }
-            lastTravelerCountChangeTime = this.GetModelContext().d();
+            lastTravelerCountChangeTime = this.GetModelContext().CurrentHours();
         }
 
         public void DecrementArea()
@@ -543,7 +544,7 @@ namespace Nodes
             if (minTravelerCount > RunOnRunWarmUpEndingProcess()) {
                 minTravelerCount = RunOnRunWarmUpEndingProcess();
             }
-            lastTravelerCountChangeTime = this.GetModelContext().d();
+            lastTravelerCountChangeTime = this.GetModelContext().CurrentHours();
         }
 
         public void QueueTraveler(Dorvetec.DorvetecEnums.TrafficDirection direction)
@@ -652,7 +653,7 @@ namespace Nodes
 
             // The capacity expression is evaluated in a pooled context for this entity and is
             // disposed on exit. Negative results are treated as zero.
-            using (PooledRunSpace transientObject = ((ElementRunSpace)this).GetRunContext().an().A((ObjectRunSpace)entity, (ElementRunSpace)this, ParentRunSpace, (RunSpaceTableCache)null)) {
+            using (PooledRunSpace transientObject = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (ElementRunSpace)this, ParentRunSpace, (RunSpaceTableCache)null)) {
                 double linkCapacity = (double)routeLink.GetRefI().F(transientObject, ParentRunSpace);
                 if (double.IsNaN(linkCapacity)) {
                     ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), linkCapacity, routeLink.GetRefI().bb()));
@@ -839,7 +840,7 @@ namespace Nodes
 
                         case (Dorvetec.DorvetecEnums.QueueRanking)2:
                         case (Dorvetec.DorvetecEnums.QueueRanking)3:
-                            using (PooledRunSpace transientObject = ((ElementRunSpace)this).GetRunContext().an().A((ObjectRunSpace)entity, (ElementRunSpace)this, ParentRunSpace, (RunSpaceTableCache)null)) {
+                            using (PooledRunSpace transientObject = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (ElementRunSpace)this, ParentRunSpace, (RunSpaceTableCache)null)) {
                                 double fValue = (double)routeLink.GetOperationTimeExpression().F(transientObject, ParentRunSpace);
                                 double pValue = GetNameWithDisplay().GetItemQueue().Head().F();
                                 // Ranking 2 admits a newcomer whose ranking value is smaller than
@@ -927,12 +928,12 @@ namespace Nodes
                 entity.CurrentFacilityRunSpace.B((PopulationAgent)entity);
                 // When the model context requires deferral, the rest of the transfer runs as a
                 // calendar event at the current time, with the blocked flag computed now.
-                if (this.GetModelContext().s()) {
-                    CalendarEvent transferEvent = this.GetModelContext().a().A();
-                    transferEvent.SetPriority(this.GetModelContext().d());
+                if (this.GetModelContext().GetDispatchMode() == Constraints.Calendar.DispatchMode.Deferred) {
+                    CalendarEvent transferEvent = this.GetModelContext().Pool().Rent();
+                    transferEvent.SetPriority(this.GetModelContext().CurrentHours());
                     transferEvent.SetPayload(System.Tuple.Create(entity, runSpace, stillBlocked));
                     transferEvent.SetCallback(new TableRowHandler(this.OnTransferEvent));
-                    this.GetModelContext().e(transferEvent);
+                    this.GetModelContext().EnqueueReady(transferEvent);
                     return;
                 }
             }
@@ -961,7 +962,7 @@ namespace Nodes
                 LinkAvailability traveler = ((ElementRunSpace)runSpace).GetRunContext().aH().A(runSpace, entity, this);
                 // A ridden entity may be admitted at once, ahead of earlier waiters, by the
                 // ridden-first pass in TryAdvanceQueue.
-                GetNameWithDisplay().InsertItemWithRank(((ElementRunSpace)runSpace).GetRunContext().byc.A(traveler), runSpace.GetModelContext().d());
+                GetNameWithDisplay().InsertItemWithRank(((ElementRunSpace)runSpace).GetRunContext().byc.A(traveler), runSpace.GetModelContext().CurrentHours());
                 if (entity.IsRidden()) {
                     TryAdvanceQueue();
                 }
@@ -1022,7 +1023,7 @@ namespace Nodes
 
             // The entity is inserted into the flow queue before the flow totals and the direction
             // are updated, because both read the queue.
-            QueueObjects().Insert(entity.IsInitialized(), this.GetModelContext().d());
+            QueueObjects().Insert(entity.IsInitialized(), this.GetModelContext().CurrentHours());
 
             entity.SetEntering(false);
             entity.SetRefreshesCostCenter(false);
@@ -1355,7 +1356,7 @@ namespace Nodes
             }
             if (edge.Entity().HasVolumeSource()
                 && (object)edge.Entity().GetTailLink() == (object)this
-                && edge.Entity().GetProfileDuration() > this.GetModelContext().d()) {
+                && edge.Entity().GetProfileDuration() > this.GetModelContext().CurrentHours()) {
                 edge.Entity().MovementState().A(0d);
             }
             if (edge.Entity().HasVolumeSource()
@@ -1449,12 +1450,12 @@ namespace Nodes
 
             // As in BeginTransfer, the rest of the arrival runs as an event at the current time
             // when the model context asks for deferral.
-            if (this.GetModelContext().s()) {
-                CalendarEvent continueEvent = this.GetModelContext().a().A();
-                continueEvent.SetPriority(this.GetModelContext().d());
+            if (this.GetModelContext().GetDispatchMode() == Constraints.Calendar.DispatchMode.Deferred) {
+                CalendarEvent continueEvent = this.GetModelContext().Pool().Rent();
+                continueEvent.SetPriority(this.GetModelContext().CurrentHours());
                 continueEvent.SetPayload(System.Tuple.Create(entity, travelSpeed));
                 continueEvent.SetCallback(new TableRowHandler(this.OnContinueEvent));
-                this.GetModelContext().e(continueEvent);
+                this.GetModelContext().EnqueueReady(continueEvent);
                 return;
             }
 
@@ -1505,12 +1506,12 @@ namespace Nodes
                 // The wait is scheduled only for a release time that is positive and not in the
                 // past. Otherwise the entity continues at once.
                 if (releaseTime > 0d
-                    && releaseTime >= this.GetModelContext().d()) {
-                    CalendarEvent redirectEvent = this.GetModelContext().a().A();
+                    && releaseTime >= this.GetModelContext().CurrentHours()) {
+                    CalendarEvent redirectEvent = this.GetModelContext().Pool().Rent();
                     redirectEvent.SetPriority(releaseTime);
                     redirectEvent.SetPayload(System.Tuple.Create(entity, travelSpeed));
                     redirectEvent.SetCallback(new TableRowHandler(this.OnRedirectEvent));
-                    this.GetModelContext().A(redirectEvent);
+                    this.GetModelContext().Schedule(redirectEvent);
                     // The entity is recorded after its event is scheduled, and ContinueOnLink
                     // clears the record, so AcceptTraveler ignores it in between.
                     this.AddRedirectedEntity(entity);
@@ -1754,8 +1755,8 @@ namespace Nodes
                     (ExecutionContext)this,
                     string.Format(
                         ResourceStrings.ErrorLinkInvalidMovementRateAssignment(),
-                        ((ElementRunSpace)this).GetRunContext().A(GetDisplayPath().K(), (Dorvetec.DorvetecEnums.UnitType)2).ToString(),
-                        ((ElementRunSpace)this).GetRunContext().A((Dorvetec.DorvetecEnums.UnitType)2),
+                        ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(GetDisplayPath().K(), (Dorvetec.DorvetecEnums.UnitType)2).ToString(),
+                        ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)2),
                         HierarchicalName));
             }
 
@@ -1892,7 +1893,7 @@ namespace Nodes
                 else {
                     this.SetCellSize((double)routeLink.GetRefG().F(this, ParentRunSpace));
                     if (CellSize() <= 0d) {
-                        ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetRefG(), string.Format(ResourceStrings.ErrorLinkInvalidCellSizeValue(), ((ElementRunSpace)this).GetRunContext().A(CellSize(), (Dorvetec.DorvetecEnums.UnitType)3).ToString(), ((ElementRunSpace)this).GetRunContext().A((Dorvetec.DorvetecEnums.UnitType)3), HierarchicalName));
+                        ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetRefG(), string.Format(ResourceStrings.ErrorLinkInvalidCellSizeValue(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(CellSize(), (Dorvetec.DorvetecEnums.UnitType)3).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)3), HierarchicalName));
                     }
                     // Only whole cells count. For example, a length of 10 and a cell size of 3
                     // give 3 cells.
@@ -1945,7 +1946,7 @@ namespace Nodes
             // The hold event is scheduled only when the first hold is taken and it is not already
             // pending.
             if (previousCount == 0 && !movementHoldEvent.IsScheduled()) {
-                this.GetModelContext().D(movementHoldEvent);
+                this.GetModelContext().ScheduleNormalNow(movementHoldEvent);
             }
         }
 
@@ -1957,7 +1958,7 @@ namespace Nodes
             // speed is restored.
             if (remainingCount == 0) {
                 if (movementHoldEvent.IsScheduled()) {
-                    this.GetModelContext().F(movementHoldEvent);
+                    this.GetModelContext().Unschedule(movementHoldEvent);
                 }
                 GetDisplayPath().a(GetRunContext().GetValue());
             }
@@ -2089,25 +2090,25 @@ namespace Nodes
 
             ObjectDefinition definition = ElementDefinition.definition as ObjectDefinition;
 
-            ProcessElement process = definition.A(Dorvetec.Containers.LinkInterfaceProcess.OnEntered);
+            ProcessElement process = definition.GetInterfaceProcess(Dorvetec.Containers.LinkInterfaceProcess.OnEntered);
             onEnteredProcess = (object)((ModelElement)process)?.FindRunSpace(this) as StepSequence;
 
-            process = definition.A(Dorvetec.Containers.LinkInterfaceProcess.OnExited);
+            process = definition.GetInterfaceProcess(Dorvetec.Containers.LinkInterfaceProcess.OnExited);
             onExitedProcess = (object)((ModelElement)process)?.FindRunSpace(this) as StepSequence;
 
-            process = definition.A(Dorvetec.Containers.LinkInterfaceProcess.OnReachedEnd);
+            process = definition.GetInterfaceProcess(Dorvetec.Containers.LinkInterfaceProcess.OnReachedEnd);
             onReachedEndProcess = (object)((ModelElement)process)?.FindRunSpace(this) as StepSequence;
 
-            process = definition.A(Dorvetec.Containers.LinkInterfaceProcess.OnCollided);
+            process = definition.GetInterfaceProcess(Dorvetec.Containers.LinkInterfaceProcess.OnCollided);
             onCollidedProcess = (object)((ModelElement)process)?.FindRunSpace(this) as StepSequence;
 
-            process = definition.A(Dorvetec.Containers.LinkInterfaceProcess.OnCollisionCleared);
+            process = definition.GetInterfaceProcess(Dorvetec.Containers.LinkInterfaceProcess.OnCollisionCleared);
             onCollisionClearedProcess = (object)((ModelElement)process)?.FindRunSpace(this) as StepSequence;
 
-            process = definition.A(Dorvetec.Containers.LinkInterfaceProcess.OnTrailingEdgeEntered);
+            process = definition.GetInterfaceProcess(Dorvetec.Containers.LinkInterfaceProcess.OnTrailingEdgeEntered);
             onTrailingEdgeEnteredProcess = (object)((ModelElement)process)?.FindRunSpace(this) as StepSequence;
 
-            process = definition.A(Dorvetec.Containers.LinkInterfaceProcess.OnTurnedAround);
+            process = definition.GetInterfaceProcess(Dorvetec.Containers.LinkInterfaceProcess.OnTurnedAround);
             onTurnedAroundProcess = (object)((ModelElement)process)?.FindRunSpace(this) as StepSequence;
         }
 
@@ -2244,12 +2245,12 @@ namespace Nodes
                 minTravelerCount = RunOnRunWarmUpEndingProcess();
                 maxTravelerCount = RunOnRunWarmUpEndingProcess();
                 weightedTravelerTime = 0d;
-                lastTravelerCountChangeTime = this.GetModelContext().d();
+                lastTravelerCountChangeTime = this.GetModelContext().CurrentHours();
                 volumeFlowInBaseline = MovementState().j();
                 volumeFlowOutBaseline = CreationTime().j();
                 weightFlowInBaseline = ResetRecursively().j();
                 weightFlowOutBaseline = GetExpressionHolder().j();
-                statisticsStartTime = this.GetModelContext().d();
+                statisticsStartTime = this.GetModelContext().CurrentHours();
             }
         }
 

@@ -156,14 +156,14 @@ namespace Nodes
 			EnumProperty outboundTravelModeProperty = new EnumProperty("OutboundTravelMode", typeof(NodeOutboundTravelMode));
 			outboundTravelModeProperty.DisplayName = ResourceStrings.NodeOutboundTravelModeDisplayName();
 			outboundTravelModeProperty.Description = ResourceStrings.NodeOutboundTravelModeDescription();
-			outboundTravelModeProperty.CategoryName = ResourceStrings.CategoryRouting();
+			outboundTravelModeProperty.CategoryName = ResourceStrings.CategoryName_RoutingLogic;
 			outboundTravelModeProperty.DefaultString = "Continue";
 			outboundTravelModeProperty.SetAllowedValues(new string[] { "Continue", "Free Space Only", "Network Only", "Network If Possible" });
 
 			EnumProperty outboundLinkPreferenceProperty = new EnumProperty("OutboundLinkPreference", typeof(LinkSelectionPreference));
 			outboundLinkPreferenceProperty.DisplayName = ResourceStrings.NodeOutboundLinkPreferenceDisplayName();
 			outboundLinkPreferenceProperty.Description = ResourceStrings.NodeOutboundLinkPreferenceDescription();
-			outboundLinkPreferenceProperty.CategoryName = ResourceStrings.CategoryRouting();
+			outboundLinkPreferenceProperty.CategoryName = ResourceStrings.CategoryName_RoutingLogic;
 			outboundLinkPreferenceProperty.DefaultString = LinkSelectionPreference.Free.ToString();
 			// This mask is in the same order as the enum values. It blocks the first value and
 			// allows the other three.
@@ -177,7 +177,7 @@ namespace Nodes
 			EnumProperty outboundLinkRuleProperty = new EnumProperty("OutboundLinkRule", typeof(LinkSelectionRule));
 			outboundLinkRuleProperty.DisplayName = ResourceStrings.NodeOutboundLinkRuleDisplayName();
 			outboundLinkRuleProperty.Description = ResourceStrings.NodeOutboundLinkRuleDescription();
-			outboundLinkRuleProperty.CategoryName = ResourceStrings.CategoryRouting();
+			outboundLinkRuleProperty.CategoryName = ResourceStrings.CategoryName_RoutingLogic;
 			outboundLinkRuleProperty.DefaultString = "Shortest Path";
 			outboundLinkRuleProperty.SetAllowedValues(new string[] { "Shortest Path", "By Link Weight" });
 			outboundLinkRuleProperty.SwitchProperty = outboundLinkPreferenceProperty;
@@ -191,7 +191,7 @@ namespace Nodes
 			LinkPropertyDefinition outboundLinkNameProperty = new LinkPropertyDefinition("OutboundLinkName");
 			outboundLinkNameProperty.DisplayName = ResourceStrings.NodeOutboundLinkNameDisplayName();
 			outboundLinkNameProperty.Description = ResourceStrings.NodeOutboundLinkNameDescription();
-			outboundLinkNameProperty.CategoryName = ResourceStrings.CategoryRouting();
+			outboundLinkNameProperty.CategoryName = ResourceStrings.CategoryName_RoutingLogic;
 			outboundLinkNameProperty.DefaultString = string.Empty;
 			// The link name is shown only when the preference equals 3.
 			outboundLinkNameProperty.SwitchProperty = outboundLinkPreferenceProperty;
@@ -202,7 +202,7 @@ namespace Nodes
 			ExpressionProperty randomNumberStreamProperty = new ExpressionProperty("OutboundLinkRandomNumberStream");
 			randomNumberStreamProperty.DisplayName = ResourceStrings.NodeOutboundLinkRandomNumberStreamDisplayName();
 			randomNumberStreamProperty.Description = ResourceStrings.NodeOutboundLinkRandomNumberStreamDescription();
-			randomNumberStreamProperty.CategoryName = ResourceStrings.CategoryAdvanced();
+			randomNumberStreamProperty.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 			randomNumberStreamProperty.DefaultString = "0";
 			// The tie-breaking stream is shown only when the preference is not 3. This makes it
 			// the exact opposite of the link name condition, so at most one of the two is ever
@@ -215,7 +215,7 @@ namespace Nodes
 			ExpressionProperty sequenceExpectedOperationTimeProperty = new ExpressionProperty("SequenceExpectedOperationTime");
 			sequenceExpectedOperationTimeProperty.DisplayName = ResourceStrings.NodeSequenceExpectedOperationTimeDisplayName();
 			sequenceExpectedOperationTimeProperty.Description = ResourceStrings.NodeSequenceExpectedOperationTimeDescription();
-			sequenceExpectedOperationTimeProperty.CategoryName = ResourceStrings.CategoryAdvanced();
+			sequenceExpectedOperationTimeProperty.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 			sequenceExpectedOperationTimeProperty.DefaultString = "0.0";
 			// The operation time is a time value, and its default unit is sub-type 0.
 			sequenceExpectedOperationTimeProperty.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
@@ -412,7 +412,7 @@ namespace Nodes
 		{
 			base.GetAdditionalProperties(properties, definition);
 
-			TreeItem displayCategory = properties.FindOrAdd(ResourceStrings.CategoryAppearance());
+			TreeItem displayCategory = properties.FindOrAdd(ResourceStrings.CategoryName_Appearance);
 
 			// The grid reads and writes color through the same getter and setter, so edits there
 			// also trigger instance redraws.
@@ -756,7 +756,7 @@ namespace Nodes
 			// An empty list or a null owner returns the null value instead of indexing.
 			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().InboundLinks().Count > 0)
 				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().InboundLinks()[0];
-			return ExpressionValue.NullValue;
+			return ExpressionValue.NothingValue;
 		}
 
 		/// <summary>
@@ -772,7 +772,7 @@ namespace Nodes
 			TransferNode rt = (TransferNode)context;
 			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().InboundLinks().Count > 0)
 				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().InboundLinks()[rt.GetQualifiedName().InboundLinks().Count - 1];
-			return ExpressionValue.NullValue;
+			return ExpressionValue.NothingValue;
 		}
 
 		/// <summary>
@@ -798,7 +798,7 @@ namespace Nodes
 				// Otherwise the caller gets a null value.
 				if (((ElementRunSpace)rt).GetRunContext().IsExecutiveFunctionTraced())
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "InboundLinks.ItemAtIndex"));
-				return ExpressionValue.NullValue;
+				return ExpressionValue.NothingValue;
 			}
 			// The one-based index becomes a zero-based list position, so index 1 returns item 0.
 			return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().InboundLinks()[index - 1];
@@ -893,7 +893,7 @@ namespace Nodes
 			// An empty list or a null owner returns the null value.
 			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().OutboundLinks().Count > 0)
 				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().OutboundLinks()[0];
-			return ExpressionValue.NullValue;
+			return ExpressionValue.NothingValue;
 		}
 
 		/// <summary>
@@ -909,7 +909,7 @@ namespace Nodes
 			TransferNode rt = (TransferNode)context;
 			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().OutboundLinks().Count > 0)
 				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().OutboundLinks()[rt.GetQualifiedName().OutboundLinks().Count - 1];
-			return ExpressionValue.NullValue;
+			return ExpressionValue.NothingValue;
 		}
 
 		/// <summary>
@@ -931,7 +931,7 @@ namespace Nodes
 			{
 				if (((ElementRunSpace)rt).GetRunContext().IsExecutiveFunctionTraced())
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "OutboundLinks.ItemAtIndex"));
-				return ExpressionValue.NullValue;
+				return ExpressionValue.NothingValue;
 			}
 			// Index 1 maps to list position 0.
 			return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().OutboundLinks()[index - 1];
@@ -1021,7 +1021,7 @@ namespace Nodes
 			}
 
 			// Any argument that is not a traveling entity yields no link.
-			return ExpressionValue.NullValue;
+			return ExpressionValue.NothingValue;
 		}
 		#endregion
 

@@ -16,6 +16,7 @@ using Textures;
 using Xml;
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
+using LogExpressions;
 
 namespace Nodes;
 

@@ -6,6 +6,7 @@ using Expressions;
 using App.Tools;
 using Textures;
 using Buffers;
+using Localization;
 
 namespace Nodes
 {

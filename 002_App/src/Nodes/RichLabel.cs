@@ -33,6 +33,7 @@ using DorvetecTypes;
 using EvlaRex;
 using ReferenceResolver = Properties2.ReferenceResolver;
 using EventDefinition = Recording.EventDefinition;
+using ExpressionContext = Visuals.ExpressionContext;
 
 #endregion
 
@@ -76,7 +77,7 @@ namespace Nodes
         {
             _backColor = value;
             // Every change is reported to the drawing context so the label gets redrawn.
-            drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         private uint _backColor = DefaultBackColor;
@@ -122,7 +123,7 @@ namespace Nodes
             _formattedText = FormatText(null);
             if (selDepChanged)
             {
-                drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+                drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
             }
         }
 
@@ -428,7 +429,7 @@ namespace Nodes
         {
             // The value is clamped to at least 5, so 3 or a negative value becomes 5.
             _charsPerLine = Math.Max(RichLabel.minCharsPerLine, value);
-            drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         /// <summary>
@@ -462,7 +463,7 @@ namespace Nodes
         public void SetYHeight(double value)
         {
             labelHeight = value;
-            drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         /// <summary>
@@ -491,7 +492,7 @@ namespace Nodes
         public void SetDefaultFont(RichLabelDefaultFont value)
         {
             _defaultFont = value;
-            drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         /// <summary>

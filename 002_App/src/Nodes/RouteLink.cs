@@ -22,6 +22,8 @@ using Schedules;
 using Storage;
 using Textures;
 using Xml;
+using Definitions;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Nodes
 {
@@ -320,9 +322,9 @@ namespace Nodes
 
             if (useRunSpace)
             {
-                if (Parent?.dnk?.bwj != null && Parent.DG())
+                if (Parent?.Coordinator?.bwj != null && Parent.DG())
                 {
-                    link = FindRunSpace(Parent.dnk.bwj.O()) as LinkElement2;
+                    link = FindRunSpace(Parent.Coordinator.bwj.O()) as LinkElement2;
                 }
             }
 
@@ -355,9 +357,9 @@ namespace Nodes
         /// </summary>
         public void RefreshVehicleSpacing(ObjectDefinition definition)
         {
-            if (definition.dnk != null && definition.DG())
+            if (definition.Coordinator != null && definition.DG())
             {
-                ObjectRunSpace runSpace = definition.dnk.bwj.O();
+                ObjectRunSpace runSpace = definition.Coordinator.bwj.O();
                 if (runSpace != null)
                 {
                     UpdateVehicleSpacing(runSpace);
@@ -371,9 +373,9 @@ namespace Nodes
         {
             LinkElement2 link = null;
 
-            if (Parent?.dnk != null && Parent.DG())
+            if (Parent?.Coordinator != null && Parent.DG())
             {
-                link = FindRunSpace(Parent.dnk.bwj.O()) as LinkElement2;
+                link = FindRunSpace(Parent.Coordinator.bwj.O()) as LinkElement2;
             }
 
             UpdateGeometry(link, true);

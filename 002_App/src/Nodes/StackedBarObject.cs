@@ -29,6 +29,7 @@ using Xml;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
 using EventDefinition = Recording.EventDefinition;
 using ReferenceResolver = Properties2.ReferenceResolver;
+using ExpressionContext = Visuals.ExpressionContext;
 
 namespace Nodes {
    internal class StackedBarObject : RotationAwareRectangle, IChartDisplayOwner, IGridObject, IAnimatedObject, AttachableObject, IParentChangeListener, System.ComponentModel.INotifyPropertyChanged {
@@ -55,10 +56,10 @@ namespace Nodes {
       private readonly TypedRootPathBinding<StorageBinElement> storageBinBinding = new TypedRootPathBinding<StorageBinElement>();
       private readonly TypedRootPathBinding<StorageAreaInstance> storageAreaBinding = new TypedRootPathBinding<StorageAreaInstance>();
       public StackedBarObject(DorvetecTypes.Vector3 z, DorvetecTypes.Vector3 aa, ChartContext ab) : base(z, aa, ab) {
-         this.queueBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).ParentModel());
-         this.containerBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).ParentModel());
-         this.storageBinBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).ParentModel());
-         this.storageAreaBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).ParentModel());
+         this.queueBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).Definition());
+         this.containerBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).Definition());
+         this.storageBinBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).Definition());
+         this.storageAreaBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).Definition());
       }
       public EvlaRex.StackedBarShape Shape()    { return this.shape;}
       public void SetShape(EvlaRex.StackedBarShape z)  {
@@ -139,7 +140,7 @@ namespace Nodes {
          this.expressionError = null;
          // Expressions compile against the attached object's definition when attached, otherwise
          // against the parent model.
-         Storage.ObjectDefinition ab = ((Visuals.ModelContext)this.Context).ParentModel();
+         Storage.ObjectDefinition ab = ((Visuals.ModelContext)this.Context).Definition();
          if(this.AttachedTo() != null) {
             ab = this.AttachedTo().definition as Storage.ObjectDefinition;
          }
@@ -162,7 +163,7 @@ namespace Nodes {
          bool ac = this.totalExpressionText != z;
          this.totalExpressionText = z;
          this.totalExpressionError = null;
-         Storage.ObjectDefinition ab = ((Visuals.ModelContext)this.Context).ParentModel();
+         Storage.ObjectDefinition ab = ((Visuals.ModelContext)this.Context).Definition();
          if(this.AttachedTo() != null) {
             ab = this.AttachedTo().definition as Storage.ObjectDefinition;
          }
@@ -267,7 +268,7 @@ namespace Nodes {
       public string GetGridObjectDescription() {return Messages.StackedBarDescription();}
       public string GetGridObjectInstanceName() {return this.QueueName() + " : " + this.Expression();}
       public TreeItemList GetGridPropertyItemList(TreeItemList z, Bindings.ObjectDefinition aa) {
-         TreeItem ab = z.FindOrAdd(ResourceStrings.GeneralCategory());
+         TreeItem ab = z.FindOrAdd(ResourceStrings.CategoryName_General);
          if(this.AttachedTo() != null) {
             TreeItem ac = new TreeItem(Messages.AttachedToDisplayName(), ab, this.AttachedTo().InstanceName, null, Dorvetec.PropertyGridFeel.edit, Messages.AttachedToDescription(), new DelegatedProperty<string>(
             ()    => this.AttachedTo().InstanceName,
@@ -661,13 +662,13 @@ namespace Nodes {
                bool ad = this.expressionText != z;
                this.expressionText = z;
                this.expressionError = null;
-               Storage.ObjectDefinition ab = ((Visuals.ModelContext)this.owner.Context).ParentModel();
+               Storage.ObjectDefinition ab = ((Visuals.ModelContext)this.owner.Context).Definition();
                ReferenceResolver ac = null;
                if(this.owner.AttachedTo() != null) {
                   ab = (this.owner.AttachedTo().definition as Storage.ObjectDefinition);
                   // A reference resolver from the parent model is passed only when attached, in
                   // addition to the attached definition.
-                  ac = ((Visuals.ModelContext)this.owner.Context).ParentModel().GetReferenceResolver();
+                  ac = ((Visuals.ModelContext)this.owner.Context).Definition().GetReferenceResolver();
                }
                this.compiledExpression = ExpressionCompiler.Compile(this.expressionText, ab, ac, false, false, true, out this.expressionError);
                (this.owner.Context as Visuals.ModelContext).UpdateReferences(this.owner);
@@ -695,7 +696,7 @@ namespace Nodes {
          public string GetGridObjectDescription() {return null;}
          public string GetGridObjectInstanceName() {return this.expressionText;}
          public TreeItemList GetGridPropertyItemList(TreeItemList z, Bindings.ObjectDefinition aa) {
-            TreeItem ab = z.FindOrAdd(ResourceStrings.GeneralCategory());
+            TreeItem ab = z.FindOrAdd(ResourceStrings.CategoryName_General);
             z.Add(new TreeItem(Messages.ValueExpressionDisplayName(), ab, this.Expression(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, Messages.ValueExpressionDescription(), new DelegatedProperty<string>(
             ()    => this.Expression(),
             value => { this.SetExpression(value); },
@@ -1021,10 +1022,10 @@ namespace Nodes {
          // Detaching roots the bindings at the parent model again; attaching resolves them
          // relative to the attached object.
          if(this.attachedObject == null) {
-            this.queueBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).ParentModel());
-            this.containerBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).ParentModel());
-            this.storageBinBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).ParentModel());
-            this.storageAreaBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).ParentModel());
+            this.queueBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).Definition());
+            this.containerBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).Definition());
+            this.storageBinBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).Definition());
+            this.storageAreaBinding.SetRoot(((Visuals.ModelContext)this.drawingContext).Definition());
          } else {
             this.queueBinding.SetParent(this.attachedObject);
             this.containerBinding.SetParent(this.attachedObject);

@@ -29,6 +29,8 @@ using Recording;
 using Expressions;
 using Hosting;
 using Support;
+using LogExpressions;
+using EventDefinition = Recording.EventDefinition;
 
 namespace Nodes
 {
@@ -208,7 +210,7 @@ namespace Nodes
 				// path.
 				if (bar.AggregationType != 0)
 				{
-					statusChart.SetStatusChartLayout(bar.GetWidth() / scale.x, bar.GetLength() / scale.z, bar.Rotation, bar.Title, bar.Look, bar.ShowLegend, false, bar.TextScale, bar.YHeight / scale.y, (StatusChartType)bar.BarType, StatusChartArgumentType.DateTime, GetObjectDefinition(source).dnk.RuntimeData().StartTime, null, null, bar.XAxisLabel, bar.YAxisLabel, bar.SummarizationFunction, bar.AggregationType);
+					statusChart.SetStatusChartLayout(bar.GetWidth() / scale.x, bar.GetLength() / scale.z, bar.Rotation, bar.Title, bar.Look, bar.ShowLegend, false, bar.TextScale, bar.YHeight / scale.y, (StatusChartType)bar.BarType, StatusChartArgumentType.DateTime, GetObjectDefinition(source).Coordinator.RuntimeData().StartTime, null, null, bar.XAxisLabel, bar.YAxisLabel, bar.SummarizationFunction, bar.AggregationType);
 				}
 				else
 				{
@@ -249,7 +251,7 @@ namespace Nodes
 							var numHours = item.Argument as double?;
 							if (numHours != null)
 							{
-								item.Argument = this.GetObjectDefinition(source).dnk.RuntimeData().StartTime + TimeSpan.FromHours(numHours.Value);
+								item.Argument = this.GetObjectDefinition(source).Coordinator.RuntimeData().StartTime + TimeSpan.FromHours(numHours.Value);
 							}
 						}
 				}
@@ -490,7 +492,7 @@ namespace Nodes
 
 		public void NotifyDataSourceUpdated(bool forceRecalc = true)
 		{
-			this.Context.A((IDisplayContainer)this, ChangeTracker.ChangeKind.cii, forceRecalc);
+			this.Context.NotifyChanged((IDisplayContainer)this, ChangeTracker.ChangeKind.Modified, forceRecalc);
 		}
 
 		public string elL => null;
@@ -510,7 +512,7 @@ namespace Nodes
 
 		private void NotifyModified()
 		{
-			drawingContext.A((IDisplayContainer)this, ChangeTracker.ChangeKind.cii, true);
+			drawingContext.NotifyChanged((IDisplayContainer)this, ChangeTracker.ChangeKind.Modified, true);
 		}
 
 		/// <summary>
@@ -549,7 +551,7 @@ namespace Nodes
 			this.ForEachListener(listener => listener.UpdateForParentObjectStateChange(stateDefinition, refreshReason));
 		}
 
-		public void UpdateForParentObjectEventChange(EventDefinition eventDefinition, ChangeScope refreshReason)
+		public void UpdateForParentObjectEventChange(Recording.EventDefinition eventDefinition, ChangeScope refreshReason)
 		{
 			this.ForEachListener(listener => listener.UpdateForParentObjectEventChange(eventDefinition, refreshReason));
 		}

@@ -104,7 +104,7 @@ namespace Nodes
             // through the setters and so notifies too.
             pieType = value;
 
-            drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         public string GetTitle()
@@ -116,7 +116,7 @@ namespace Nodes
         {
             title = value;
 
-            drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         public string GetLook()
@@ -128,7 +128,7 @@ namespace Nodes
         {
             look = value;
 
-            drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace Nodes
         {
             hideLegend = !value;
 
-            drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         public bool GetHideZeroValuesInLegend()
@@ -155,7 +155,7 @@ namespace Nodes
         {
             hideZeroValuesInLegend = value;
 
-            drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace Nodes
             {
                 textScale = value;
 
-                drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+                drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
             }
         }
 
@@ -193,7 +193,7 @@ namespace Nodes
         {
             yHeight = value;
 
-            drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         double IHasHeight.Height
@@ -217,7 +217,7 @@ namespace Nodes
         {
             aggregationType = value;
 
-            drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace Nodes
         {
             summarizationFunction = value;
 
-            drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         public override DisplayInstance CreateDisplayInstance(IDisplayNode displayNode, ChangeTracker tracker, VisualAlignment alignment, DorvetecTypes.Vector3 offset)
@@ -505,7 +505,7 @@ namespace Nodes
                     // When aggregating, the chart uses a DateTime argument axis anchored at the
                     // run's start time, and a summarization of None is sent as Average so
                     // aggregated buckets still get a summary function.
-                    chartDisplay.SetStatusChartLayout(owner.GetWidth() / scale.x, owner.GetLength() / scale.z, owner.Rotation, owner.GetTitle(), owner.GetLook(), owner.GetShowLegend(), owner.GetHideZeroValuesInLegend(), owner.GetTextScale(), owner.GetYHeight() / scale.y, (EvlaRex.StatusChartType)owner.GetPieType(), EvlaRex.StatusChartArgumentType.DateTime, GetObjectDefinition(tracker).dnk.RuntimeData().StartTime, null, null, null, null, owner.GetSummarizationFunction() == EvlaRex.Summarization.None && owner.GetAggregationType() != EvlaRex.Aggregation.None ? EvlaRex.Summarization.Average : owner.GetSummarizationFunction(), owner.GetAggregationType());
+                    chartDisplay.SetStatusChartLayout(owner.GetWidth() / scale.x, owner.GetLength() / scale.z, owner.Rotation, owner.GetTitle(), owner.GetLook(), owner.GetShowLegend(), owner.GetHideZeroValuesInLegend(), owner.GetTextScale(), owner.GetYHeight() / scale.y, (EvlaRex.StatusChartType)owner.GetPieType(), EvlaRex.StatusChartArgumentType.DateTime, GetObjectDefinition(tracker).Coordinator.RuntimeData().StartTime, null, null, null, null, owner.GetSummarizationFunction() == EvlaRex.Summarization.None && owner.GetAggregationType() != EvlaRex.Aggregation.None ? EvlaRex.Summarization.Average : owner.GetSummarizationFunction(), owner.GetAggregationType());
                 }
                 else
                 {
@@ -553,7 +553,7 @@ namespace Nodes
                             // A numeric argument is taken as hours since the run's start time; for
                             // example 2.5 with a start of midnight becomes 02:30 on the start
                             // date.
-                            dataPoint.Argument = GetObjectDefinition(tracker).dnk.RuntimeData().StartTime + System.TimeSpan.FromHours(hours);
+                            dataPoint.Argument = GetObjectDefinition(tracker).Coordinator.RuntimeData().StartTime + System.TimeSpan.FromHours(hours);
                         }
                     }
                 }
@@ -663,7 +663,7 @@ namespace Nodes
 
         public void NotifyDataSourceUpdated(bool notify = true)
         {
-            Context.A(this, ChangeTracker.ChangeKind.cii, notify);
+            Context.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, notify);
         }
 
         public string Caption

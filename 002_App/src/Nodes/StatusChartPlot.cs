@@ -36,6 +36,8 @@ using Tables;
 using Textures;
 using Visuals;
 using Xml;
+using LogExpressions;
+using EventDefinition = Recording.EventDefinition;
 
 namespace Nodes
 {
@@ -475,7 +477,7 @@ namespace Nodes
 			var y = this.Context as ModelContext;
 			if (y != null)
 			{
-				return y.ParentModel().RunSetup.GetTimeSettings().StartTime;
+				return y.Definition().RunSetup.GetTimeSettings().StartTime;
 			}
 
 			var z = this.Context as IRunSpaceOwner;
@@ -593,7 +595,7 @@ namespace Nodes
 			this.NotifyExpressionListeners(x => x.UpdateForParentObjectStateChange(y, z));
 		}
 
-		public void UpdateForParentObjectEventChange(EventDefinition y, ChangeScope z)
+		public void UpdateForParentObjectEventChange(Recording.EventDefinition y, ChangeScope z)
 		{
 			this.NotifyExpressionListeners(x => x.UpdateForParentObjectEventChange(y, z));
 		}
@@ -862,7 +864,7 @@ namespace Nodes
 				ModelContext vl = y as ModelContext;
 				if (vl != null)
 				{
-					return vl.ParentModel();
+					return vl.Definition();
 				}
 
 				IRunSpaceOwner ls = y as IRunSpaceOwner;
@@ -944,7 +946,7 @@ namespace Nodes
 					// simulation time. Without a run space it gets the start time instead.
 					if (this.plot.GetPropertyManager().ArgumentExpression == null)
 					{
-						dataPoint2.Argument = ((runSpace != null) ? runSpace.GetModelContext().GetCurrentDateTime() : this.plot.GetStartTime());
+						dataPoint2.Argument = ((runSpace != null) ? runSpace.GetModelContext().CurrentTime() : this.plot.GetStartTime());
 					}
 					else if (dataPoint2.Argument is string)
 					{
@@ -1023,7 +1025,7 @@ namespace Nodes
 				// This cast needs the tracker to be a NetworkModelView.
 				if (this.plot.GetAggregation() != EvlaRex.Aggregation.None)
 				{
-					this.timeSeriesDisplay.SetTimeSeriesLayout(this.plot.GetWidth() / aa.x, this.plot.GetLength() / aa.z, this.plot.Rotation, this.plot.GetTitle(), this.plot.GetXAxisLabel(), this.plot.GetYAxisLabel(), this.plot.GetRange(), this.plot.GetRangeUnit(), ((ModelContext)(NetworkModelView)af).ParentModel().RunSetup.GetTimeSettings().StartTime, this.plot.GetLook(), (double) this.plot.GetTextScale(), this.plot.GetSummarization(), this.plot.GetAggregation());
+					this.timeSeriesDisplay.SetTimeSeriesLayout(this.plot.GetWidth() / aa.x, this.plot.GetLength() / aa.z, this.plot.Rotation, this.plot.GetTitle(), this.plot.GetXAxisLabel(), this.plot.GetYAxisLabel(), this.plot.GetRange(), this.plot.GetRangeUnit(), ((ModelContext)(NetworkModelView)af).Definition().RunSetup.GetTimeSettings().StartTime, this.plot.GetLook(), (double) this.plot.GetTextScale(), this.plot.GetSummarization(), this.plot.GetAggregation());
 				}
 				else
 				{
@@ -1100,7 +1102,7 @@ namespace Nodes
 						// start.
 						if (y != null)
 						{
-							ke.AddPoint((dataPoint.ArgumentDateTime - y.GetModelContext().GetStartDateTime()).TotalHours, dataPoint.Value);
+							ke.AddPoint((dataPoint.ArgumentDateTime - y.GetModelContext().StartTime()).TotalHours, dataPoint.Value);
 							this.timeSeriesPointCount++;
 						}
 					}

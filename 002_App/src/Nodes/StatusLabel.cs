@@ -26,9 +26,12 @@ using System.Xml;
 using Textures;
 using Visuals;
 using Xml;
+using LogExpressions;
 using ReferenceResolver = Properties2.ReferenceResolver;
 using BoundTable = Tables.BoundTable;
 using StringExtensions = ComponentExtensions.StringExtensions;
+using EventDefinition = Recording.EventDefinition;
+using ExpressionContext = Visuals.ExpressionContext;
 namespace Nodes
 {
     /// <summary>
@@ -273,7 +276,7 @@ namespace Nodes
         {
             this.backColorArgb = argb;
             // Each appearance change tells the drawing context that this object needs redrawing.
-            this.drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         public uint GetTextColorArgb()
@@ -284,7 +287,7 @@ namespace Nodes
         public void SetTextColorArgb(uint argb)
         {
             this.textColorArgb = argb;
-            this.drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         public double GetYHeight()
@@ -295,7 +298,7 @@ namespace Nodes
         public void SetYHeight(double height)
         {
             this.yHeight = height;
-            this.drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+            this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         public override DisplayInstance CreateDisplayInstance(IDisplayNode displayNode, ChangeTracker changeTracker, VisualAlignment alignment, DorvetecTypes.Vector3 offset)
@@ -437,7 +440,7 @@ namespace Nodes
                 // that compiles again raises no change.
                 if (textChanged || (this.expression == null && !wasUncompiled) || (this.expression != null && wasUncompiled))
                 {
-                    this.Context.A(this, ChangeTracker.ChangeKind.cii, true);
+                    this.Context.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
                 }
                 (this.Context as ModelContext).b(this);
             }
@@ -534,7 +537,7 @@ namespace Nodes
             set
             {
                 this.yHeight = value;
-                this.drawingContext.A(this, ChangeTracker.ChangeKind.cii, true);
+                this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
             }
         }
 
@@ -584,7 +587,7 @@ namespace Nodes
             this.NotifyExpressionListeners(notify);
         }
 
-        public void UpdateForParentObjectEventChange(EventDefinition eventDefinition, ChangeScope scope)
+        public void UpdateForParentObjectEventChange(Recording.EventDefinition eventDefinition, ChangeScope scope)
         {
             Action<IParentChangeListener> notify = delegate(IParentChangeListener listener)
             {

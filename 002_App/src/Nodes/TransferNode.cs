@@ -23,6 +23,7 @@ using GalteZa;
 using Storage;
 using Tables;
 using Textures;
+using DataTable2;
 using ExecutionContext = Calendars.ExecutionContext;
 using ElementDefinition = Hosting.ElementDefinition;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
@@ -86,7 +87,7 @@ internal class TransferNode : FixedObjectRunSpace
 		GetNameWithDisplay().AddSubscription(new RuleVisitor(OnTravelerCapacityChanged), default(StateInstance.NotificationScope?));
 		// A single recheck event is reused; it starts inactive and is scheduled only when an exit
 		// may have freed room.
-		queueRecheckEvent = run.Z().A();
+		queueRecheckEvent = run.GetEventPool().Rent();
 		queueRecheckEvent.SetActive(false);
 		queueRecheckEvent.SetCallback(new TableRowHandler(OnQueueRecheck));
 	}
@@ -154,7 +155,7 @@ internal class TransferNode : FixedObjectRunSpace
 		// Entries come from a pool and must be handed back through Release once the entity leaves
 		// the queue.
 		NodeTransferEntry entry = ((ElementRunSpace)this).GetRunContext().aK().Acquire(token, entity, this);
-		GetDisplayPath().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().byF.A(entry), GetModelContext().d());
+		GetDisplayPath().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().byF.A(entry), GetModelContext().CurrentHours());
 	}
 
 	private bool TryEnterNode(TravelingEntity entity, TokenRunSpace2 token)
@@ -169,7 +170,7 @@ internal class TransferNode : FixedObjectRunSpace
 
 	private bool TryEnterNode(TravelingEntity entity, TokenRunSpace2 token, QueueEntry<NodeTransferEntry> queueEntry)
 	{
-		using (PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().an().A(entity, this, ParentRunSpace, null))
+		using (PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null))
 		{
 			// An entity counts as idle when the setup time expression gives a positive value; idle
 			// entities bypass the capacity check below.
@@ -269,7 +270,7 @@ internal class TransferNode : FixedObjectRunSpace
 		case (Dorvetec.DorvetecEnums.QueueRanking)2:
 		case (Dorvetec.DorvetecEnums.QueueRanking)3:
 			{
-				using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().an().A(entity, this, ParentRunSpace, null);
+				using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
 				double num = nodeDefinition.GetTransferOutCondition().F(runSpace, ParentRunSpace);
 				double num2 = GetDisplayPath().GetItemQueue().B().F();
 				// Rankings 2 and 3 compare the newcomer's ranking value with the head's: 2 admits
@@ -310,7 +311,7 @@ internal class TransferNode : FixedObjectRunSpace
 		// Several exits at the same time share one recheck rather than scheduling duplicates.
 		if (!queueRecheckEvent.IsScheduled())
 		{
-			GetModelContext().D(queueRecheckEvent);
+			GetModelContext().ScheduleNormalNow(queueRecheckEvent);
 		}
 	}
 
@@ -439,19 +440,19 @@ internal class TransferNode : FixedObjectRunSpace
 
 	public Dorvetec.DorvetecEnums.NodeOutboundTravelMode GetOutboundTravelMode(TravelingEntity entity)
 	{
-		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().an().A(entity, this, ParentRunSpace, null);
+		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
 		return (Dorvetec.DorvetecEnums.NodeOutboundTravelMode)(object)nodeDefinition.GetStatisticValue().A(runSpace, ParentRunSpace);
 	}
 
 	public Dorvetec.DorvetecEnums.NodeOutputFlowStrategy GetOutputFlowStrategy(TravelingEntity entity)
 	{
-		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().an().A(entity, this, ParentRunSpace, null);
+		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
 		return (Dorvetec.DorvetecEnums.NodeOutputFlowStrategy)(object)nodeDefinition.GetOperationTimeExpression().A(runSpace, ParentRunSpace);
 	}
 
 	public Dorvetec.DorvetecEnums.NodeSplitAllocationRule GetSplitAllocationRule(TravelingEntity entity)
 	{
-		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().an().A(entity, this, ParentRunSpace, null);
+		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
 		return (Dorvetec.DorvetecEnums.NodeSplitAllocationRule)(object)nodeDefinition.GetFixedObject().A(runSpace, ParentRunSpace);
 	}
 
@@ -509,12 +510,12 @@ internal class TransferNode : FixedObjectRunSpace
 
 	internal double ComputeFlowLimit(TravelingEntity entity)
 	{
-		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().an().A(entity, this, ParentRunSpace, null);
+		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
 		double num = (double)nodeDefinition.GetOutputReference().A(runSpace, runSpace.ParentRunSpace, true);
 		// A negative limit is reported but still returned.
 		if (num < 0.0)
 		{
-			ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().A(num, (Dorvetec.DorvetecEnums.UnitType)1).ToString(), ((ElementRunSpace)this).GetRunContext().A((Dorvetec.DorvetecEnums.UnitType)1) + " ", nodeDefinition.GetOutputReference().bb()));
+			ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(num, (Dorvetec.DorvetecEnums.UnitType)1).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)1) + " ", nodeDefinition.GetOutputReference().bb()));
 		}
 		return num;
 	}
@@ -577,17 +578,17 @@ internal class TransferNode : FixedObjectRunSpace
 	{
 		base.CacheInterfaceProcessRunSpaces();
 		Storage.ObjectDefinition objectDefinition = ElementDefinition.definition as Storage.ObjectDefinition;
-		ProcessElement onEntered = objectDefinition.A(Dorvetec.Containers.NodeInterfaceProcess.OnEntered);
+		ProcessElement onEntered = objectDefinition.GetInterfaceProcess(Dorvetec.Containers.NodeInterfaceProcess.OnEntered);
 		onEnteredProcess = ((ModelElement)onEntered)?.FindRunSpace(this) as StepSequence;
-		ProcessElement onExited = objectDefinition.A(Dorvetec.Containers.NodeInterfaceProcess.OnExited);
+		ProcessElement onExited = objectDefinition.GetInterfaceProcess(Dorvetec.Containers.NodeInterfaceProcess.OnExited);
 		onExitedProcess = ((ModelElement)onExited)?.FindRunSpace(this) as StepSequence;
-		ProcessElement onEnteredToAssociated = objectDefinition.A(Dorvetec.Containers.NodeInterfaceProcess.OnEnteredToAssociatedObject);
+		ProcessElement onEnteredToAssociated = objectDefinition.GetInterfaceProcess(Dorvetec.Containers.NodeInterfaceProcess.OnEnteredToAssociatedObject);
 		onEnteredToAssociatedProcess = ((ModelElement)onEnteredToAssociated)?.FindRunSpace(this) as StepSequence;
-		ProcessElement onEnteredFromAssociated = objectDefinition.A(Dorvetec.Containers.NodeInterfaceProcess.OnEnteredFromAssociatedObject);
+		ProcessElement onEnteredFromAssociated = objectDefinition.GetInterfaceProcess(Dorvetec.Containers.NodeInterfaceProcess.OnEnteredFromAssociatedObject);
 		onEnteredFromAssociatedProcess = ((ModelElement)onEnteredFromAssociated)?.FindRunSpace(this) as StepSequence;
-		ProcessElement onEnteredParking = objectDefinition.A(Dorvetec.Containers.NodeInterfaceProcess.OnEnteredParking);
+		ProcessElement onEnteredParking = objectDefinition.GetInterfaceProcess(Dorvetec.Containers.NodeInterfaceProcess.OnEnteredParking);
 		onEnteredParkingProcess = ((ModelElement)onEnteredParking)?.FindRunSpace(this) as StepSequence;
-		ProcessElement onExitedParking = objectDefinition.A(Dorvetec.Containers.NodeInterfaceProcess.OnExitedParking);
+		ProcessElement onExitedParking = objectDefinition.GetInterfaceProcess(Dorvetec.Containers.NodeInterfaceProcess.OnExitedParking);
 		onExitedParkingProcess = ((ModelElement)onExitedParking)?.FindRunSpace(this) as StepSequence;
 	}
 
@@ -774,7 +775,7 @@ internal class TransferNode : FixedObjectRunSpace
 		// up.
 		if (mode != DisplayMode.Mode3 || mode != default(DisplayMode))
 		{
-			((ElementRunSpace)this).GetRunContext().o().F(queueRecheckEvent);
+			((ElementRunSpace)this).GetRunContext().Clock().Unschedule(queueRecheckEvent);
 			IsLogResourceUsage()?.StopListening();
 		}
 		base.Clear(mode);

@@ -44,7 +44,7 @@ namespace Nodes
             {
                 Description = ResourceStrings.TransporterInitialRideCapacityDescription(),
                 DisplayName = ResourceStrings.TransporterInitialRideCapacityDisplayName(),
-                CategoryName = ResourceStrings.TransportLogicCategory(),
+                CategoryName = ResourceStrings.CategoryName_TransportLogic,
                 DefaultString = "1",
             };
 
@@ -53,7 +53,7 @@ namespace Nodes
                 DisplayName = ResourceStrings.TransporterTransportCostPerRiderDisplayName(),
                 Description = ResourceStrings.TransporterTransportCostPerRiderDescription(),
                 DefaultString = "0.0",
-                CategoryName = ResourceStrings.FinancialsCategory(),
+                CategoryName = ResourceStrings.CategoryName_Financials,
             };
             transportCostPerRider.SetUnitType(NumericProperty.NumericPropertyUnitType.Currency);
 
@@ -62,7 +62,7 @@ namespace Nodes
                 DisplayName = ResourceStrings.TransporterTransportCostRateDisplayName(),
                 Description = ResourceStrings.TransporterTransportCostRateDescription(),
                 DefaultString = "0.0",
-                CategoryName = ResourceStrings.FinancialsCategory(),
+                CategoryName = ResourceStrings.CategoryName_Financials,
             };
             transportCostRate.SetUnitType(NumericProperty.NumericPropertyUnitType.CurrencyPerTimeUnit);
 

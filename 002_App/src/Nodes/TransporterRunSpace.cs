@@ -27,7 +27,7 @@ namespace Nodes
 			_stationEnteredListener = new Constraints.TableRowHandler(StationEntered_StartProcess);
 			// The loaded listener is subscribed only when the OnRiderLoaded process does not
 			// already resolve to this station's entry events.
-			if ((object)(ElementDefinition.definition as Storage.ObjectDefinition).A(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderLoaded).GetRunSpaceHost().A((Calendars.ExecutionContext)null, (Storage.ObjectRunSpace)this) != (object)ShouldReportStatistics().EntryEvents())
+			if ((object)(ElementDefinition.definition as Storage.ObjectDefinition).GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderLoaded).GetRunSpaceHost().A((Calendars.ExecutionContext)null, (Storage.ObjectRunSpace)this) != (object)ShouldReportStatistics().EntryEvents())
 			{
 				ShouldReportStatistics().EntryEvents().A(new EventHandler<PeriodicStatistics.ScheduledEventArgs>(StationEntered_StartProcess));
 			}
@@ -61,12 +61,12 @@ namespace Nodes
 			assignment.GetEntity().SetPinned(true);
 			assignment.GetEntity().SetOccupiedSegment(this);
 			_numTransportersAssigned++;
-			((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().A(this, assignment.GetEntity(), request.GetPendingTransfer()?.C() ?? 0);
+			((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().OpenTransporterUsage(this, assignment.GetEntity(), request.GetPendingTransfer()?.C() ?? 0);
 			this.FireRiderLoading(assignment.GetEntity());
 			// A delay of zero or less goes straight to the station with no calendar event.
 			if (assignment.GetTransferDelay() > 0d)
 			{
-				Constraints.CalendarEvent evt = ((LogExpressions.ElementRunSpace)this).GetRunContext().Z().A();
+				Constraints.CalendarEvent evt = ((LogExpressions.ElementRunSpace)this).GetRunContext().GetEventPool().Rent();
 				evt.SetCallback(_stationEnteredListener);
 				evt.SetPayload(assignment);
 				assignment.GetTransporter().A(evt);
@@ -74,11 +74,11 @@ namespace Nodes
 				// current time rather than at now plus delay.
 				if (assignment.GetTransferDelay() > double.Epsilon)
 				{
-					evt.SetPriority(this.GetModelContext().d() + assignment.GetTransferDelay());
-					this.GetModelContext().A(evt);
+					evt.SetPriority(this.GetModelContext().CurrentHours() + assignment.GetTransferDelay());
+					this.GetModelContext().Schedule(evt);
 					return;
 				}
-				this.GetModelContext().D(evt);
+				this.GetModelContext().ScheduleNormalNow(evt);
 				return;
 			}
 			this.OnStationReachedForTransfer(assignment);
@@ -125,7 +125,7 @@ namespace Nodes
 					entity.SetPinned(false);
 					_numTransportersAssigned--;
 				}
-				((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().A(this, entity);
+				((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().CompleteTransporterUsage(this, entity);
 			}
 		}
 
@@ -152,11 +152,11 @@ namespace Nodes
 			assignment.GetEntity().SetTransitionState(Dorvetec.EntityLocationTransitionState.WaitingToTransferToNode);
 			assignment.GetEntity().SetReversed(true);
 			_numTransportersWaitingTransfer++;
-			((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().B(this, assignment.GetEntity());
+			((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().MarkRideEnd(this, assignment.GetEntity());
 			this.FireRiderUnloading(assignment.GetEntity());
 			if (assignment.GetTransferDelay() > 0d)
 			{
-				Constraints.CalendarEvent evt = ((LogExpressions.ElementRunSpace)this).GetRunContext().Z().A();
+				Constraints.CalendarEvent evt = ((LogExpressions.ElementRunSpace)this).GetRunContext().GetEventPool().Rent();
 				evt.SetCallback(_stationExitedListener);
 				evt.SetPayload(assignment);
 				assignment.GetTransporter().A(evt);
@@ -164,11 +164,11 @@ namespace Nodes
 				// current time.
 				if (assignment.GetTransferDelay() > double.Epsilon)
 				{
-					evt.SetPriority(this.GetModelContext().d() + assignment.GetTransferDelay());
-					this.GetModelContext().A(evt);
+					evt.SetPriority(this.GetModelContext().CurrentHours() + assignment.GetTransferDelay());
+					this.GetModelContext().Schedule(evt);
 					return;
 				}
-				this.GetModelContext().D(evt);
+				this.GetModelContext().ScheduleNormalNow(evt);
 				return;
 			}
 			OnStationReachedForTransferOut(assignment);
@@ -188,7 +188,7 @@ namespace Nodes
 
 		private void OnStationReachedForTransferOut(ValueProviders.TransporterToken assignment)
 		{
-			((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().a(this, assignment.GetEntity());
+			((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().SetTransporterUsageContext(this, assignment.GetEntity());
 			// The callback removes itself once it fires, so the unloaded hook runs once per
 			// transfer.
 			assignment.GetEntity().GetDisplayPath().A(_onTransferInCompleteCallback);
@@ -242,7 +242,7 @@ namespace Nodes
 			if (entity.HasLocation())
 			{
 				// The pooled context is disposed when the search ends, including on early return.
-				using (Tables.PooledRunSpace context = ((LogExpressions.ElementRunSpace)this).GetRunContext().an().A(transporter, (LogExpressions.ElementRunSpace)transporter.CurrentParentObjectRunSpace, ParentRunSpace, (Descriptors.RunSpaceTableCache)null))
+				using (Tables.PooledRunSpace context = ((LogExpressions.ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(transporter, (LogExpressions.ElementRunSpace)transporter.CurrentParentObjectRunSpace, ParentRunSpace, (Descriptors.RunSpaceTableCache)null))
 				{
 					PropertyGrid.ListReference2 location = entity.GetLocation();
 					PropertyGrid.ListReference2.ColumnValueEnumerator enumerator1 = location.EnumerateColumnInfos(context, entity.GetLocation().GetValue()).A();
@@ -281,7 +281,7 @@ namespace Nodes
 				{
 					entity.SetPinned(false);
 					_numTransportersAssigned--;
-					((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().A(this, entity);
+					((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().CompleteTransporterUsage(this, entity);
 				}
 				if (entity.IsReversed())
 				{
@@ -298,19 +298,19 @@ namespace Nodes
 		{
 			base.CacheInterfaceProcessRunSpaces();
 			Storage.ObjectDefinition process = ElementDefinition.definition as Storage.ObjectDefinition;
-			Definitions.ProcessElement process2 = process.A(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderReservationAccepted);
+			Definitions.ProcessElement process2 = process.GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderReservationAccepted);
 			this._onRiderReservationAccepted = process2?.FindRunSpace(this) as Definitions.StepSequence;
-			Definitions.ProcessElement process3 = process.A(Dorvetec.Containers.TransporterInterfaceProcess.OnEvaluatingRiderReservation);
+			Definitions.ProcessElement process3 = process.GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnEvaluatingRiderReservation);
 			this._onEvaluatingRiderReservation = process3?.FindRunSpace(this) as Definitions.StepSequence;
-			Definitions.ProcessElement process4 = process.A(Dorvetec.Containers.TransporterInterfaceProcess.OnEvaluatingRiderAtPickup);
+			Definitions.ProcessElement process4 = process.GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnEvaluatingRiderAtPickup);
 			this._onEvaluatingRiderAtPickup = process4?.FindRunSpace(this) as Definitions.StepSequence;
-			Definitions.ProcessElement process5 = process.A(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderLoading);
+			Definitions.ProcessElement process5 = process.GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderLoading);
 			this._onRiderLoading = process5?.FindRunSpace(this) as Definitions.StepSequence;
-			Definitions.ProcessElement process6 = process.A(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderUnloading);
+			Definitions.ProcessElement process6 = process.GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderUnloading);
 			this._onRiderUnloading = process6?.FindRunSpace(this) as Definitions.StepSequence;
-			Definitions.ProcessElement process7 = process.A(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderLoaded);
+			Definitions.ProcessElement process7 = process.GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderLoaded);
 			this._onRiderLoaded = process7?.FindRunSpace(this) as Definitions.StepSequence;
-			Definitions.ProcessElement process8 = process.A(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderUnloaded);
+			Definitions.ProcessElement process8 = process.GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderUnloaded);
 			this._onRiderUnloaded = process8?.FindRunSpace(this) as Definitions.StepSequence;
 		}
 

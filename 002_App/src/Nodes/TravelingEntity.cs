@@ -29,6 +29,11 @@ namespace Nodes
 
 		private TravelFlags travelFlags;
 
+		/// <summary>
+		/// The entity's stock requirements; null until a Create step gives it one.
+		/// </summary>
+		public Allocation.StockRequirements ElementSlot;
+
 		private Dorvetec.EntityLocationTransitionState transitionState;
 
 		private TransferNode previousNode;

@@ -339,7 +339,7 @@ namespace PeriodicStatistics
 		/// </summary>
 		public ILogExpressions RuntimeLogExpressions => session.GetObjectDefinition().CJ();
 
-		public IDataExportBindings ExportBindings => !LicenseManager.Create(session.GetAppContext()).Bk() ? null : session.GetObjectDefinition().CS();
+		public IDataExportBindings ExportBindings => !LicenseManager.Create(session.GetAppContext()).AllowsExport() ? null : session.GetObjectDefinition().CS();
 		public IDataExportResult ExportForInteractive() => session.GetObjectDefinition().CS().A(TableExportReason.Interactive, null, null);
 		public IDataExportResult ExportForPlan() => session.GetObjectDefinition().CS().A(TableExportReason.Plan, null, null);
 	}

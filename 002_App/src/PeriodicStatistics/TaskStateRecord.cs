@@ -226,7 +226,7 @@ namespace PeriodicStatistics
 
             // Matches column names ignoring case against the state log expressions. It throws if
             // there is no owner.
-            var expression = _owner.HostContext().GetObjectDefinition().GetStateLogExpressions().Find(e => String.Compare(e.GetExpressionName(), columnName, true) == 0);
+            var expression = _owner.HostContext().GetObjectDefinition().getStatisticsSettings().Find(e => String.Compare(e.GetExpressionName(), columnName, true) == 0);
             if (expression == null)
                 return null;
 

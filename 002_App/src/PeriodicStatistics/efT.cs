@@ -509,7 +509,7 @@ namespace PeriodicStatistics
 			{
 				// Export bindings are only offered when the license check passes; otherwise
 				// callers get null.
-				if (Schedules.LicenseManager.Create(_session.GetAppContext()).Bk())
+				if (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsExport())
 				{
 					return _session.GetObjectDefinition().CV();
 				}

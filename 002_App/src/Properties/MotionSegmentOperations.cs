@@ -66,20 +66,20 @@ namespace Properties
             }
         }
 
-        public string FormattedValue(Formatting.IStatisticsSettings Format, MotionSegment VariableValue, int IntendedResultType, Bindings.StateInstance AssignTo)
+        public string FormattedValue(Descriptors.IStatisticsSettings Format, MotionSegment VariableValue, int IntendedResultType, Bindings.StateInstance AssignTo)
         {
             switch (IntendedResultType)
             {
                 case -1:
-                    return Formatting.UnitTypeHelper.FormatValue(VariableValue.PositionAt(AssignTo.GetRunSpace().GetModelContext().GetCurrentTime()), Format, AssignTo.GetStateVariable().GetUnitType());
+                    return Descriptors.UnitTypeHelper.FormatValue(VariableValue.PositionAt(AssignTo.GetRunSpace().GetModelContext().GetCurrentTime()), Format, AssignTo.GetStateVariable().GetUnitType());
                 case 0:
                     // The rate unit comes from mapping the state's value unit; acceleration uses
                     // the special unit, and duration always uses Time.
-                    return Formatting.UnitTypeHelper.FormatValue(VariableValue.RateAt(AssignTo.GetRunSpace().GetModelContext().GetCurrentTime()), Format, Formatting.UnitTypeHelper.MapUnitType(AssignTo.GetStateVariable().GetUnitType()));
+                    return Descriptors.UnitTypeHelper.FormatValue(VariableValue.RateAt(AssignTo.GetRunSpace().GetModelContext().GetCurrentTime()), Format, Descriptors.UnitTypeHelper.MapUnitType(AssignTo.GetStateVariable().GetUnitType()));
                 case 1:
-                    return Formatting.UnitTypeHelper.FormatValue(VariableValue.Acceleration, Format, Formatting.UnitTypeHelper.GetSpecialUnit(AssignTo.GetStateVariable().GetUnitType()));
+                    return Descriptors.UnitTypeHelper.FormatValue(VariableValue.Acceleration, Format, Descriptors.UnitTypeHelper.GetSpecialUnit(AssignTo.GetStateVariable().GetUnitType()));
                 case 2:
-                    return Formatting.UnitTypeHelper.FormatValue(VariableValue.Duration, Format, Dorvetec.DorvetecEnums.UnitType.Time);
+                    return Descriptors.UnitTypeHelper.FormatValue(VariableValue.Duration, Format, Dorvetec.DorvetecEnums.UnitType.Time);
             }
             // A result type that is not known gives null, while ToExpressionResult gives Any.
             return null;

@@ -232,8 +232,8 @@ namespace Properties
         /// Runtime log expressions and export bindings are exposed only when the license check
         /// passes; otherwise they are null.
         /// </summary>
-        public ILogExpressions RuntimeLogExpressions => (Schedules.LicenseManager.Create(_session.GetAppContext()).Bj() ? _session.GetObjectDefinition().Cd() : null);
-        public IDataExportBindings ExportBindings => (Schedules.LicenseManager.Create(_session.GetAppContext()).Bk() ? _session.GetObjectDefinition().CO() : null);
+        public ILogExpressions RuntimeLogExpressions => (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsRuntimeLogExpressions() ? _session.GetObjectDefinition().Cd() : null);
+        public IDataExportBindings ExportBindings => (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsExport() ? _session.GetObjectDefinition().CO() : null);
         public IDataExportResult ExportForInteractive()
         {
             return _session.GetObjectDefinition().CO().A(TableExportReason.Interactive, null, null);

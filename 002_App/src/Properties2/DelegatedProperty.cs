@@ -116,7 +116,7 @@ namespace Properties2
             return this.Validator != null;
         }
 
-        public virtual Type PropertyType2
+        public virtual Type PropertyType
         {
             get
             {

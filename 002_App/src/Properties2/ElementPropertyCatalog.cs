@@ -8,6 +8,8 @@ namespace Properties2
     class ElementPropertyCatalog : IFactoryList
     {
         #region Implementation of IFactoryList
+        List<FactoryEntry> IFactoryList.Factories => ElementProperties;
+
         /// <summary>
         /// A new list is built on every read, so callers may change it freely. Both entries create
         /// ElementReferenceProperty, and the network entry limits it to NetworkElement.

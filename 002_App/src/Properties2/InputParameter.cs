@@ -596,7 +596,7 @@ namespace Properties2
          return 0;
       }
 
-      public virtual ExpressionValue GetBootstrapSample(Bindings.ObjectInstance model, FL rng)
+      public virtual ExpressionValue GetBootstrapSample(Bindings.ObjectInstance model, ITokenRunContext rng)
       {
          return ExpressionValue.Any;
       }

@@ -42,7 +42,7 @@ namespace Properties2
 
         public System.Collections.Generic.IEnumerable<ModelElements.ObjectList> FilterByName(string name)
         {
-            return ComponentExtensions.CollectionHelper.A<ModelElements.ObjectList>(this).Where(list => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, list.Name));
+            return ComponentExtensions.CollectionHelper.Wrap<ModelElements.ObjectList>(this).Where(list => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, list.Name));
         }
 
 

@@ -11,6 +11,8 @@ namespace Properties2
     /// </summary>
     internal class NumericPropertyDefinitions : IFactoryList
     {
+        List<FactoryEntry> IFactoryList.Factories => PropertyDefinitions;
+
         #region PropertyDefinitions
         public List<FactoryEntry> PropertyDefinitions
         {

@@ -18,7 +18,7 @@ namespace Properties2
     /// Definition of one property of an object definition: its name, texts, default value, switch
     /// (conditional visibility) and the factory for the instances that hold the values per row.
     /// </summary>
-    internal abstract class PropertyDefinition : IGridObject, IOwnedByBag, IAutoCompleteProvider, GalteZa.IPropertyDefinition
+    internal class PropertyDefinition : IGridObject, IOwnedByBag, IAutoCompleteProvider, GalteZa.IPropertyDefinition, GalteZa.ITableColumn
     {
         /// <summary>
         /// Describes a replacement of a definition in its group: the value each row held for the
@@ -39,7 +39,7 @@ namespace Properties2
         private string name;
         private string displayName;
         private string description = string.Empty;
-        private string categoryName = string.Empty;
+        private string categoryName;
         protected string defaultString = string.Empty;
         protected Dorvetec.DataFormat dataFormat;
         private bool requiredValue = true;
@@ -56,15 +56,22 @@ namespace Properties2
         /// </summary>
         public int CxV => index;
 
-        protected PropertyDefinition(string name)
+        /// <summary>
+        /// A plain text property; derived definitions give other kinds of values.
+        /// </summary>
+        public PropertyDefinition(string name)
         {
             this.name = name;
         }
 
         /// <summary>
-        /// Builds the instance that holds this property's value in the given row.
+        /// Builds the instance that holds this property's value in the given row; a plain
+        /// property holds its text.
         /// </summary>
-        public abstract PropertyInstance CreateInstance(TableRow row);
+        public virtual PropertyInstance CreateInstance(TableRow row)
+        {
+            return new PropertyInstance(this, row);
+        }
 
         #region Naming and texts
         public virtual string Name
@@ -109,12 +116,15 @@ namespace Properties2
             }
         }
 
+        /// <summary>
+        /// Display category; null until one is given.
+        /// </summary>
         public string CategoryName
         {
             get { return categoryName; }
             set
             {
-                categoryName = value ?? string.Empty;
+                categoryName = value;
                 Changed("CategoryName", null);
             }
         }
@@ -123,7 +133,7 @@ namespace Properties2
 
         public virtual string GetDescription(ContextFlags context, bool forToolTip) => Description;
 
-        public virtual string GetCategory(ContextFlags context) => CategoryName;
+        public virtual string GetCategory(ContextFlags context) => CategoryName ?? string.Empty;
 
         public virtual string XmlTypeName => GetType().Name;
 
@@ -207,6 +217,19 @@ namespace Properties2
             Changed("DefaultValues", null);
             if (group != null)
                 ChangeNotifier?.NotifyPropertyDefaultChanged(group, this, defaultString, defaultString);
+        }
+
+        private bool locked;
+
+        /// <summary>
+        /// A locked property is shown but can't be edited in the grid.
+        /// </summary>
+        public bool IsLocked() => locked;
+
+        public void SetLocked(bool value)
+        {
+            locked = value;
+            Changed("Locked", null);
         }
 
         public bool RequiredValue
@@ -363,6 +386,18 @@ namespace Properties2
 
         public bool IsVisibleIn(ContextFlags context) => localVisible ?? true;
 
+        public bool Visible => localVisible ?? true;
+
+        /// <summary>
+        /// Property whose value decides whether this one needs a value.
+        /// </summary>
+        public PropertyDefinition RequiredProperty { get; set; }
+
+        /// <summary>
+        /// Property whose changes make this one's choices or value change.
+        /// </summary>
+        public PropertyDefinition DependsOnProperty { get; set; }
+
         public virtual bool CanDisplayInPropertyGrid => true;
 
         public PropertyDefinition ParentProperty
@@ -399,6 +434,11 @@ namespace Properties2
         /// definitions.
         /// </summary>
         protected Storage.ObjectDefinition OwningModel => group?.Owner as Storage.ObjectDefinition;
+
+        /// <summary>
+        /// Services of the definition that holds this property; null before it joins a group.
+        /// </summary>
+        protected Constraints.ServiceContainer Services => group?.Owner?.Context;
 
         /// <summary>
         /// Key of this property's nodes in the groups of derived definitions.
@@ -485,6 +525,15 @@ namespace Properties2
 
         public virtual bool QualifyAsValidReference(PropertyDefinition other) => IsSamePropertyType(other);
 
+        /// <summary>
+        /// Takes the value of an instance as this definition's default.
+        /// </summary>
+        public virtual void CopyFrom(PropertyInstance other)
+        {
+            if (other != null)
+                DefaultString = other.StringValue;
+        }
+
         public virtual void CopyFrom(PropertyDefinition other)
         {
             displayName = other.displayName;
@@ -554,7 +603,7 @@ namespace Properties2
             AddDefinitionRow(items, category, "Name", "Name", () => Name, value => Name = value);
             AddDefinitionRow(items, category, "DisplayName", "Display Name", () => DisplayName, value => DisplayName = value);
             AddDefinitionRow(items, category, "Description", "Description", () => Description, value => Description = value);
-            AddDefinitionRow(items, category, "CategoryName", "Category", () => CategoryName, value => CategoryName = value);
+            AddDefinitionRow(items, category, "CategoryName", "Category", () => CategoryName ?? string.Empty, value => CategoryName = value);
             AddDefinitionRow(items, category, "DefaultString", Localization.ResourceStrings.PropertyDefaultValueName(), () => DefaultString, value => DefaultString = value);
             return items;
         }
@@ -610,7 +659,7 @@ namespace Properties2
             name = reader.GetAttribute("Name") ?? name;
             displayName = reader.GetAttribute("DisplayName");
             description = reader.GetAttribute("Description") ?? string.Empty;
-            categoryName = reader.GetAttribute("Category") ?? string.Empty;
+            categoryName = reader.GetAttribute("Category");
             var loadedDefault = reader.GetAttribute("DefaultValue");
             if (loadedDefault != null)
                 defaultString = TransformLoadedDefaultValue(loadedDefault, readContext);

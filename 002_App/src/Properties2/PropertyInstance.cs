@@ -16,7 +16,7 @@ namespace Properties2
     /// <summary>
     /// Value of one property definition in one row: the typed text and what was compiled from it.
     /// </summary>
-    internal abstract class PropertyInstance : GalteZa.IProperty
+    internal class PropertyInstance : GalteZa.IProperty
     {
         /// <summary>
         /// Where a name given to TryResolveReference is looked up.
@@ -81,11 +81,11 @@ namespace Properties2
         private readonly TableRow row;
         protected string stringValue;
         /// <summary>
-        /// What the text compiled to; null until it is compiled or when the text is blank.
+        /// Error text of the value; null or empty when it has none.
         /// </summary>
-        public object ejo;
+        public string ejo;
 
-        protected PropertyInstance(PropertyDefinition definition, TableRow row)
+        public PropertyInstance(PropertyDefinition definition, TableRow row)
         {
             this.definition = definition;
             this.row = row;
@@ -108,6 +108,18 @@ namespace Properties2
         public string GetName() => Name;
 
         public string DisplayName => definition.DisplayName;
+
+        public string GetDisplayName() => definition.DisplayName;
+
+        /// <summary>
+        /// Name of the definition's kind, as saved models name it (for messages).
+        /// </summary>
+        public string PropertyDefinitionName => definition.XmlTypeName;
+
+        /// <summary>
+        /// The object instance that owns the row of this value; null for rows without one.
+        /// </summary>
+        public ObjectInstance Owner => row?.CyT as ObjectInstance;
 
         public string Description => definition.Description;
 
@@ -189,20 +201,20 @@ namespace Properties2
         {
             if (stringValue == value)
                 return null;
-            var old = stringValue;
             stringValue = value;
-            ejo = null;
+            bB();
             var error = CompileValue();
-            row?.A(this, ejo != null, state, kind, true);
+            H(error);
+            row?.A(this, !string.IsNullOrEmpty(ejo), state, kind, true);
             return error;
         }
 
         /// <summary>
-        /// Replaces the compiled value; null drops it, so the reference is resolved again.
+        /// Replaces the error text without compiling; null clears it.
         /// </summary>
-        public void I(object compiled)
+        public void I(string error)
         {
-            ejo = compiled;
+            ejo = error;
         }
 
         /// <summary>
@@ -213,7 +225,7 @@ namespace Properties2
             bB();
             var error = CompileValue();
             H(error);
-            row?.A(this, ejo != null, state, kind ?? PropertyKindHelper.Automatic(), true);
+            row?.A(this, !string.IsNullOrEmpty(ejo), state, kind ?? PropertyKindHelper.Automatic(), true);
         }
 
         /// <summary>
@@ -221,21 +233,15 @@ namespace Properties2
         /// </summary>
         public void H(string error)
         {
-            if (row == null)
-                return;
-            if (string.IsNullOrEmpty(error))
-                row.ClearError(this);
-            else
-                row.ReportError(this, error);
+            ejo = error;
         }
 
         /// <summary>
-        /// Drops the compiled value and the error before the text is compiled again.
+        /// Drops the error before the text is compiled again.
         /// </summary>
         protected void bB()
         {
             ejo = null;
-            H(null);
         }
 
         /// <summary>
@@ -305,7 +311,6 @@ namespace Properties2
         /// </summary>
         public virtual string CompileValue()
         {
-            ejo = stringValue;
             return null;
         }
 
@@ -331,8 +336,8 @@ namespace Properties2
         internal virtual void CopyFrom(PropertyInstance instance)
         {
             stringValue = instance.stringValue;
-            ejo = null;
-            CompileValue();
+            bB();
+            H(CompileValue());
         }
 
         /// <summary>
@@ -348,9 +353,17 @@ namespace Properties2
             if (value == null || (defaults == InstanceDefaults.DPL && value.Length == 0))
                 value = definition.DefaultString;
             stringValue = value;
-            ejo = null;
-            CompileValue();
+            bB();
+            H(CompileValue());
             values?.SetValueByName(Name, value);
+        }
+
+        /// <summary>
+        /// Records a value under the prefixed name (such as "Speed.Units") in the collection.
+        /// </summary>
+        public static void A(PropertyRowCollection values, string prefix, string name, string value)
+        {
+            values?.SetValueByName((prefix ?? string.Empty) + name, value);
         }
 
         /// <summary>
@@ -383,31 +396,60 @@ namespace Properties2
             return GetValueCore(context, runSpace, elementRunSpace, elementRunSpace, true);
         }
 
-        public void ReportError(string message, Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace elementRunSpace)
+        /// <summary>
+        /// Evaluates the value for the run space (the context may be null outside a run).
+        /// </summary>
+        public ExpressionValue F(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace)
         {
-            row?.ReportError(this, message);
+            return GetValueCore(context, runSpace, null, null, true);
         }
 
         /// <summary>
-        /// True when the name stands for a property of type T in the given scope.
+        /// Reports an error met while evaluating the value in a run.
+        /// </summary>
+        public void ReportError(string message, Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace elementRunSpace)
+        {
+            global::Properties.ErrorReporter.ReportPropertyError(context, this, message);
+        }
+
+        /// <summary>
+        /// True when the name stands for a property of type T: with Owner scope a property of
+        /// this value's own group, otherwise first a property of the model that owns the value.
         /// </summary>
         protected bool A<T>(string name, LookupScope scope) where T : PropertyDefinition
         {
-            if (string.IsNullOrEmpty(name) || row == null)
+            if (string.IsNullOrEmpty(name))
                 return false;
-            var found = row.CyU?.FindProperty(name, AllocationModel.FactoryFlag.Flag0);
-            if (found == null && scope != LookupScope.Owner && scope != LookupScope.DisallowSubScripts)
-                found = row.CyU?.FindProperty(name, AllocationModel.FactoryFlag.Flag1);
-            return found is T;
+            PropertyDefinition found = null;
+            if (scope != LookupScope.Owner)
+                found = GetOwningModel()?.GetRootPropertyGroup().FindProperty(name, AllocationModel.FactoryFlag.Flag0);
+            if (found == null && row?.CyU != null)
+                found = row.CyU.FindProperty(name, scope == LookupScope.DisallowSubScripts || scope == LookupScope.Owner ? AllocationModel.FactoryFlag.Flag0 : AllocationModel.FactoryFlag.Flag1);
+            return found is T && found != definition;
         }
+
+        protected bool IsPropertyReference<T>(string name, LookupScope scope) where T : PropertyDefinition => A<T>(name, scope);
+
+        /// <summary>
+        /// True when the text names another property instead of giving a value.
+        /// </summary>
+        public bool IsAReference() => !IsBlank() && A<PropertyDefinition>(o(stringValue), LookupScope.Default);
 
         protected bool TryResolveReference<T>(string name, LookupScope scope) where T : PropertyDefinition => A<T>(name, scope);
 
-        string GalteZa.IProperty.Value
+        /// <summary>
+        /// The value text; the API reads and writes it through IProperty.Value.
+        /// </summary>
+        public string Value
         {
             get { return StringValue; }
             set { StringValue = value; }
         }
+
+        /// <summary>
+        /// True when the value has text.
+        /// </summary>
+        public bool HasValue() => !IsBlank();
 
         public override string ToString() => Name + " = " + stringValue;
         #endregion
@@ -447,6 +489,8 @@ namespace Properties2
 
         public virtual void UpdateForParentObjectWorkScheduleChange(Calendars.CalendarDefinition schedule, ChangeScope scope) { }
 
+        public virtual void UpdateForParentObjectChangeoverMatrixChange(Recording.ChangeoverMatrix matrix, ChangeScope scope) { }
+
         public virtual void UpdateForParentObjectDayPatternChange(Calendars.DayPattern2 dayPattern, ChangeScope scope) { }
         #endregion
 
@@ -481,8 +525,8 @@ namespace Properties2
                 reader.Read();
             value = definition.GetPropertyValueFixup(readContext, value);
             stringValue = value;
-            ejo = null;
-            CompileValue();
+            bB();
+            H(CompileValue());
         }
         #endregion
     }

@@ -112,7 +112,7 @@ namespace Properties2
         private void RebuildInternalIndex()
         {
             internalIndex.Clear();
-            var cursor = CollectionHelper.A(internalReferences).A();
+            var cursor = CollectionHelper.Wrap(internalReferences).GetEnumerator();
             try
             {
                 while (cursor.MoveNext())
@@ -144,7 +144,7 @@ namespace Properties2
         private void RebuildExternalIndex()
         {
             externalIndex.Clear();
-            var cursor = CollectionHelper.A(externalReferences).A();
+            var cursor = CollectionHelper.Wrap(externalReferences).GetEnumerator();
             try
             {
                 while (cursor.MoveNext())
@@ -245,7 +245,7 @@ namespace Properties2
             sessionIndex.Clear();
             if (ModelSessions() != null)
             {
-                var cursor = CollectionHelper.A(ModelSessions()).A();
+                var cursor = CollectionHelper.Wrap(ModelSessions()).GetEnumerator();
                 try
                 {
                     while (cursor.MoveNext())

@@ -66,7 +66,7 @@ namespace Properties2
 
         private void SubscribeToDefinitionChanges()
         {
-            if (repeatGroup.ejq?.definition is TableDefinition tableDefinition)
+            if (repeatGroup.Owner?.definition is TableDefinition tableDefinition)
             {
                 tableDefinition.RowGroup().ListChanged += OnDefinitionsListChanged;
             }
@@ -176,9 +176,9 @@ namespace Properties2
 
                 // Table view models are left out of the error-status updates here, as they are in
                 // RemoveItem and FlushPendingRows.
-                if (repeatGroup?.ejq is not TableViewModel)
+                if (repeatGroup?.Owner is not TableViewModel)
                 {
-                    if (row.BT())
+                    if (row.HasErrors())
                     {
                         repeatGroup?.H(ResourceStrings.ErrorRepeatGroupContainsErrors());
                     }
@@ -213,10 +213,10 @@ namespace Properties2
 
             if (repeatGroup != null)
             {
-                if (repeatGroup.ejq != null)
+                if (repeatGroup.Owner != null)
                 {
-                    repeatGroup.ejq.NotifyRepeatGroupRowInserted(repeatGroup, row, row.Cyu, restoreHandle);
-                    repeatGroup.ejq.PropertyUpdated(repeatGroup, false);
+                    repeatGroup.Owner.NotifyRepeatGroupRowInserted(repeatGroup, row, row.Cyu, restoreHandle);
+                    repeatGroup.Owner.PropertyUpdated(repeatGroup, false);
                 }
             }
         }
@@ -242,10 +242,10 @@ namespace Properties2
 
             bool hadErrors = false;
 
-            if (repeatGroup?.ejq is not TableViewModel)
+            if (repeatGroup?.Owner is not TableViewModel)
             {
 
-                hadErrors = row.BT();
+                hadErrors = row.HasErrors();
             }
             RaiseRowRemoved(row);
             base.RemoveItem(index);
@@ -255,14 +255,14 @@ namespace Properties2
 
             if (repeatGroup != null)
             {
-                if (repeatGroup.ejq != null)
+                if (repeatGroup.Owner != null)
                 {
-                    repeatGroup.ejq.NotifyRepeatGroupRowRemoved(repeatGroup, row);
-                    repeatGroup.ejq.PropertyUpdated(repeatGroup, false);
+                    repeatGroup.Owner.NotifyRepeatGroupRowRemoved(repeatGroup, row);
+                    repeatGroup.Owner.PropertyUpdated(repeatGroup, false);
                 }
             }
 
-            if (repeatGroup?.ejq is not TableViewModel)
+            if (repeatGroup?.Owner is not TableViewModel)
             {
                 // The status is recomputed when a row that had errors leaves while a status
                 // message is shown, or when the group becomes empty.
@@ -293,16 +293,16 @@ namespace Properties2
             {
                 Clearing = true;
 
-                TableRow[] rows = CollectionHelper.A(this).ToArray();
+                TableRow[] rows = CollectionHelper.Wrap<TableRow>(this).ToArray();
                 foreach (TableRow row in rows)
                 {
                     row.Bw();
                 }
                 if (repeatGroup != null)
                 {
-                    if (repeatGroup.ejq != null)
+                    if (repeatGroup.Owner != null)
                     {
-                        repeatGroup.ejq.NotifyRepeatGroupClearing(repeatGroup);
+                        repeatGroup.Owner.NotifyRepeatGroupClearing(repeatGroup);
                     }
                 }
 
@@ -312,13 +312,13 @@ namespace Properties2
 
                 foreach (TableRow row in rows)
                 {
-                    repeatGroup?.ejq?.NotifyRepeatGroupRowRemoved(repeatGroup, row);
+                    repeatGroup?.Owner?.NotifyRepeatGroupRowRemoved(repeatGroup, row);
                 }
                 if (repeatGroup != null)
                 {
-                    if (repeatGroup.ejq != null)
+                    if (repeatGroup.Owner != null)
                     {
-                        repeatGroup.ejq.NotifyRepeatGroupCleared(repeatGroup);
+                        repeatGroup.Owner.NotifyRepeatGroupCleared(repeatGroup);
                     }
                 }
                 repeatGroup?.H(repeatGroup.bW());
@@ -386,7 +386,7 @@ namespace Properties2
         /// </summary>
         internal void SyncRowTracking()
         {
-            if (repeatGroup.ejq?.definition is TableDefinition tableDefinition && tableDefinition.DataSource().@as())
+            if (repeatGroup.Owner?.definition is TableDefinition tableDefinition && tableDefinition.DataSource().@as())
             {
                 BoundTable target = tableDefinition.DataSource().au();
                 tableDefinition.DataSource().A(delegate (TableKeyProperty row) { if (row.KeyTable != null) row.KeyTable.NotifyCousinTablesChanged(target); });
@@ -428,7 +428,7 @@ namespace Properties2
             {
                 NotifyRowInserted(row, null);
 
-                if (!hadErrors && row.BT())
+                if (!hadErrors && row.HasErrors())
                 {
                     hadErrors = true;
                 }
@@ -436,7 +436,7 @@ namespace Properties2
 
             pendingRows.Clear();
 
-            if (repeatGroup?.ejq is not TableViewModel)
+            if (repeatGroup?.Owner is not TableViewModel)
             {
                 if (hadErrors)
                 {
@@ -469,9 +469,9 @@ namespace Properties2
                 }
             }
 
-            if (repeatGroup.ejq != null)
+            if (repeatGroup.Owner != null)
             {
-                repeatGroup.ejq.GetAdditionalItemProperties(properties, this);
+                repeatGroup.Owner.GetAdditionalItemProperties(properties, this);
             }
 
             return properties;
@@ -659,7 +659,7 @@ namespace Properties2
         public object GetRestoreHandleForRemovalOfItemAt(int index)
         {
             var item = this[index];
-            return repeatGroup?.ejq?.NotifyRepeatGroupRowRemoving(repeatGroup, item);
+            return repeatGroup?.Owner?.NotifyRepeatGroupRowRemoving(repeatGroup, item);
         }
 
         public void RestoreItemAt(int index, object item, object restoreHandle)
@@ -999,9 +999,9 @@ namespace AllocationModel
 
         public static void AddCategoryAttribute(Properties2.PropertyDefinition prop, List<Attribute> attribs, bool useDefaultCategory)
         {
-            if (prop.ejj != null)
+            if (prop.CategoryName != null)
             {
-                attribs.Add(new CategoryAttribute(prop.ejj));
+                attribs.Add(new CategoryAttribute(prop.CategoryName));
             }
             else if (useDefaultCategory)
             {
@@ -1040,7 +1040,7 @@ namespace Bindings
             : base(name, BuildAttributes(property, includeCategory, useFormattedName, useDefaultCategory))
         {
             source = property;
-            converter = source.ejk;
+            converter = source.NativeObjectTypeConverter;
 
             // If the property is not a string, adding a comparer to sort the underlying type
             if (source.get_NativeObjectType() != typeof(string))
@@ -1129,7 +1129,7 @@ namespace Bindings
                 attribArray.Add(new Dorvetec.Containers.ClassificationAttribute(FactoryOption.Option0));
             }
 
-            if (property.ejk != null)
+            if (property.NativeObjectTypeConverter != null)
             {
                 attribArray.Add(new Dorvetec.Containers.UseTypeDescriptorForStringDisplayAttribute());
             }

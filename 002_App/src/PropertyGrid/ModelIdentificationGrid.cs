@@ -100,7 +100,7 @@ namespace PropertyGrid
             this.Name = itemName;
             if (hPropDef != null)
             {
-                ItemType = hPropDef.PropertyType3;
+                ItemType = hPropDef.PropertyType;
             }
             this.DefaultValue = requiredValue;
             this.CurrentValue = originalValue;

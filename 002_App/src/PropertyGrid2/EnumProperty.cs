@@ -19,7 +19,7 @@ namespace PropertyGrid2
         /// Reports the concrete enum type rather than System.Enum, so the grid sees the actual
         /// type.
         /// </summary>
-        public override Type PropertyType2
+        public override Type PropertyType
         {
             get
             {

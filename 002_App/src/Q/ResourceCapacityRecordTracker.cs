@@ -66,7 +66,7 @@ namespace Q
 						record.PreviousRecord.CapacityUtilized == currentCapacityUtilized)
 					{
 						//not really a split, reset to the original record
-						CollectionHelper.A(_log, record);
+						CollectionHelper.RemoveByReference<ResourceCapacityRecord>(_log, record);
 						// The earlier record becomes the open one again, keeping its original
 						// source resource.
 						_openRecordsMap[resource] = new Tuple<ResourceCapacityRecord, ObjectRunSpace>(record.PreviousRecord, curRecord.Item2);

@@ -242,7 +242,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 
 	public TreeItemList GetGridPropertyItemList(TreeItemList y, Bindings.ObjectDefinition z)
 	{
-		TreeItem iProperty = y.FindOrAdd(ResourceStrings.GeneralCategoryName());
+		TreeItem iProperty = y.FindOrAdd(ResourceStrings.CategoryName_General);
 		y.Add(new TreeItem(ResourceStrings.InstanceNamePropertyName(), iProperty, this.Name, null, PropertyGridFeel.none, ResourceStrings.InstanceNamePropertyDescription(), new DelegatedProperty<string>(this.GetNameForGrid, this.SetNameFromGrid, this.CanRenameTo, null, null, null, null, null, null)));
 		y.Add(new TreeItem(ResourceStrings.InstanceDescriptionPropertyName(), iProperty, this.Description, string.Empty, PropertyGridFeel.multilineedit, ResourceStrings.InstanceDescriptionPropertyDescription(), new DelegatedProperty<string>(this.GetDescriptionForGrid, this.SetDescriptionFromGrid, null, null, null, null, null, null, null)));
 		TreeItem iProperty2 = y.FindOrAdd(ResourceStrings.LogicCategoryName());

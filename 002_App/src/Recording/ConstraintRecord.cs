@@ -95,7 +95,7 @@ namespace Recording
 
             // Start-time expression columns are evaluated against the model object of the
             // location's run context, not against the location itself.
-            m_derivedStartColumns.EvaluateAll(LogExpressionEvaluationType.AtStart, logExpressions, (ObjectRunSpace)((ElementRunSpace)location).GetRunContext().GetModelObject(), entity, null, null, null);
+            m_derivedStartColumns.EvaluateAll(LogExpressionEvaluationType.AtStart, logExpressions, (ObjectRunSpace)((ElementRunSpace)location).GetRunContext().SiteObjectsRunSpace(), entity, null, null, null);
         }
 
         public ConstraintRecord(string constrainedEntityId,
@@ -161,7 +161,7 @@ namespace Recording
             {
                 m_endTime = currentTime;
                 // End-time expressions are evaluated only when the record actually ends.
-                m_derivedStartColumns.EvaluateAll(LogExpressionEvaluationType.AtEnd, logExpressions, (ObjectRunSpace)((ElementRunSpace)locationFacilityObject).GetRunContext().GetModelObject(), constrainedEntity, null, null, null);
+                m_derivedStartColumns.EvaluateAll(LogExpressionEvaluationType.AtEnd, logExpressions, (ObjectRunSpace)((ElementRunSpace)locationFacilityObject).GetRunContext().SiteObjectsRunSpace(), constrainedEntity, null, null, null);
                 return true;
             }
         }

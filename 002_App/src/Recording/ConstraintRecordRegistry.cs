@@ -63,7 +63,7 @@ namespace Recording
                 // compared by value.
                 if (!constraintRecord.TrySetEndTime(endTime, m_logExpressions, locations.parent, locations.source))
                 {
-                    var realIndex = CollectionHelper.FindIndex(m_constraintRecords, o => ReferenceEquals(o, constraintRecord));
+                    var realIndex = CollectionHelper.FindIndex<ConstraintRecord>(m_constraintRecords, o => ReferenceEquals(o, constraintRecord));
                     if (realIndex != -1)
                     {
                         m_constraintRecords.RemoveAt(realIndex);

@@ -61,7 +61,7 @@ namespace Recording
             {
                 // The argument array comes from the run context and is handed back after use, so
                 // it must not be kept past GetValue.
-                var args = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().A(NumberRequiredParameters, context, objectRunSpace, errorReporter);
+                var args = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().RentExpressionStack(NumberRequiredParameters, context, objectRunSpace, errorReporter);
                 for (var i = 0; i < NumberRequiredParameters; i++)
                 {
                     // Copied bottom to top, so args[0] is the first argument as written.
@@ -73,7 +73,7 @@ namespace Recording
                 // The requirement slot keeps the result once the arguments are dropped.
                 stackIndex -= NumberRequiredParameters; // back up by argCount.
 
-                ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().A(args);
+                ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetDisplayUnitName(args);
             }
             else
             {
@@ -95,7 +95,7 @@ namespace Recording
                 if (ParameterCount == 0)
                     return FunctionName; // no parentheses needed
 
-                return string.Format("{0}({1})", FunctionName, string.Join(",", ComponentExtensions.CollectionHelper.A(() => popFunc(), ParameterCount).Reverse()));
+                return string.Format("{0}({1})", FunctionName, string.Join(",", ComponentExtensions.CollectionHelper.Generate(() => popFunc(), ParameterCount).Reverse()));
             }
             );
         }

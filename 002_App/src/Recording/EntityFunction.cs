@@ -107,7 +107,7 @@ namespace Recording
 
                 // Arguments are popped in reverse order and reversed back so they print in source
                 // order.
-                return string.Format("{0}({1})", FunctionName, string.Join(",", ComponentExtensions.CollectionHelper.A(() => popFunc(), ParameterCount).Reverse()));
+                return string.Format("{0}({1})", FunctionName, string.Join(",", ComponentExtensions.CollectionHelper.Generate(() => popFunc(), ParameterCount).Reverse()));
             }
             );
         }

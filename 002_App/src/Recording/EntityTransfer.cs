@@ -15,6 +15,8 @@ using Storage;
 using Textures;
 using System;
 using System.Collections.Generic;
+using Constraints;
+using Scheduling;
 
 namespace Recording
 {
@@ -631,7 +633,7 @@ namespace Recording
         {
             if (_retryEvent == null)
             {
-                _retryEvent = _run.GetCalendarEventPool().Rent();
+                _retryEvent = _run.GetEventPool().Rent();
                 _retryEvent.SetCallback(_retryCallback);
                 _run.Clock().Schedule(_retryEvent);
             }
@@ -644,7 +646,7 @@ namespace Recording
         {
             if (_retryEvent != null)
             {
-                _run.Clock().Cancel(_retryEvent);
+                _run.Clock().Unschedule(_retryEvent);
                 _retryEvent = null;
             }
 
@@ -661,7 +663,7 @@ namespace Recording
         {
             if (_releaseEvent == null)
             {
-                _releaseEvent = _run.GetCalendarEventPool().Rent();
+                _releaseEvent = _run.GetEventPool().Rent();
                 _releaseEvent.SetCallback(_releaseCallback);
                 _run.Clock().Schedule(_releaseEvent);
             }

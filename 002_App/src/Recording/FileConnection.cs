@@ -56,7 +56,7 @@ namespace Recording
             // order must hold.
             ConnectorDefinition?.DefineSchema(new FileConnectionSchema(Schema));
 
-            SetPropertyValues(new ModelHelpers.PropertyValueStore(Schema, new Constraints.AddInDataCache(), model, model.dnk?.eiM, true));
+            SetPropertyValues(new ModelHelpers.PropertyValueStore(Schema, new Constraints.AddInDataCache(), model, model.Coordinator?.eiM, true));
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace Recording
         /// </summary>
         public PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList propertyItemListToBuild, Bindings.ObjectDefinition propertyBagDefinition)
         {
-            var generalCategory = PropertyGrid.TreeItem.Create(Localization.ResourceStrings.DE(), null, null, null, true);
+            var generalCategory = PropertyGrid.TreeItem.Create(Localization.ResourceStrings.CategoryName_General, null, null, null, true);
             propertyItemListToBuild.Add(generalCategory);
 
             var addinCategory = PropertyGrid.TreeItem.Create(Localization.ResourceStrings.Dl(), null, null, null, true);
@@ -238,7 +238,7 @@ namespace Recording
         private GalteZa.Extensions.IAddInDataCache GetDataCache()
         {
             // Falls back to an empty cache when the model provides none.
-            GalteZa.Extensions.IAddInDataCache cache = GetModelHost()?.dnk?.eiM?.Bw();
+            GalteZa.Extensions.IAddInDataCache cache = GetModelHost()?.Coordinator?.eiM?.Bw();
             return cache ?? new Constraints.AddInDataCache();
         }
 
@@ -302,7 +302,7 @@ namespace Recording
         {
             var result = ModelHelpers.PropertyValueStore.FromXml(
                 xmlReader, this.Schema, true, GetDataCache(),
-                GetModelHost(), GetModelHost().dnk?.eiM);
+                GetModelHost(), GetModelHost().Coordinator?.eiM);
 
             if (result != null)
             {

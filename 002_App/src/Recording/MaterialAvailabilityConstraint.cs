@@ -10,6 +10,7 @@ using Dorvetec.Engine.Materials.Inventory;
 using Dorvetec.DorvetecEnums;
 using Storage;
 using Textures;
+using LogExpressions;
 
 namespace Recording
 {
@@ -61,7 +62,7 @@ namespace Recording
             _componentMaxChangedHandler = OnComponentMaxChanged;
             // The backorder policy event starts inactive. It is scheduled only while the token
             // waits, and it is cancelled on Clear.
-            _backorderPolicyEvent = base.GetOwner().GetContext().o().a().A();
+            _backorderPolicyEvent = base.GetOwner().GetContext().Clock().Pool().Rent();
             _backorderPolicyEvent.SetActive(false);
             _backorderPolicyEvent.SetCallback(OnBackorderPolicyEvent);
         }
@@ -287,10 +288,10 @@ namespace Recording
         /// </summary>
         protected override void NotifyWaitingForConstraintCore()
         {
-            if (base.GetOwner().GetContext().Cj())
+            if (base.GetOwner().GetContext().TreatStockConstraintReservationRequestsAsDemand())
             {
-                base.GetOwner().GetContext().o().F(_backorderPolicyEvent);
-                base.GetOwner().GetContext().o().D(_backorderPolicyEvent);
+                base.GetOwner().GetContext().Clock().Unschedule(_backorderPolicyEvent);
+                base.GetOwner().GetContext().Clock().ScheduleNormalNow(_backorderPolicyEvent);
             }
         }
 
@@ -316,7 +317,7 @@ namespace Recording
             _quantityAllocated = 0d;
             _quantityRemainingMultiplier = 1d;
             _isBackordered = false;
-            base.GetOwner().GetContext().o().F(_backorderPolicyEvent);
+            base.GetOwner().GetContext().Clock().Unschedule(_backorderPolicyEvent);
             base.Clear();
         }
 
@@ -356,7 +357,7 @@ namespace Recording
             // This key identifies the stock slice that all usage, quantity and backorder calls use
             // for this constraint.
             _stockKey = new ReservationKey(OwnerObjectRunSpace, _owner, ComponentItem, BomComponentItem, ComponentID, LotID);
-            if ((AlternativeBom?.IsValid(TokenRunSpace, OwnerObjectRunSpace) ?? true) && (BomComponent?.IsValid(TokenRunSpace, OwnerObjectRunSpace, LotID, ComponentItem) ?? true) && base.GetOwner().GetContext().Cj())
+            if ((AlternativeBom?.IsValid(TokenRunSpace, OwnerObjectRunSpace) ?? true) && (BomComponent?.IsValid(TokenRunSpace, OwnerObjectRunSpace, LotID, ComponentItem) ?? true) && base.GetOwner().GetContext().TreatStockConstraintReservationRequestsAsDemand())
             {
                 GetOwner().NotifyNewDemandOrder(this);
             }
@@ -612,14 +613,14 @@ namespace Recording
         {
             if ((AlternativeBom?.IsValid(TokenRunSpace, OwnerObjectRunSpace) ?? true) && (BomComponent?.IsValid(TokenRunSpace, OwnerObjectRunSpace, LotID, ComponentItem) ?? true))
             {
-                if (base.GetOwner().GetContext().Cj() && !NotifiedNewDemandOrder)
+                if (base.GetOwner().GetContext().TreatStockConstraintReservationRequestsAsDemand() && !NotifiedNewDemandOrder)
                 {
                     GetOwner().NotifyNewDemandOrder(this);
                 }
 
                 if (CheckedAllowBackorderPolicy && !IsBackordered)
                 {
-                    IsBackordered = base.GetOwner().GetContext().Cj();
+                    IsBackordered = base.GetOwner().GetContext().TreatStockConstraintReservationRequestsAsDemand();
                     base.GetOwner().RaiseStateChanged(this, true);
                 }
             }

@@ -59,9 +59,9 @@ namespace Recording
             GetOwner().CollectMatches(ref matches);
             foreach (ResourceCandidate item in matches)
             {
-                item.GetResource().ResourceState().AddHandler(stateChangedHandler);
-                item.GetResource().ResourceState().AddHandler(capacityChangedHandler);
-                item.GetResource().IsRoot().QueueItemRemoved += queueItemRemovedHandler;
+                item.GetResourceObject().ResourceState().AddHandler(stateChangedHandler);
+                item.GetResourceObject().ResourceState().AddHandler(capacityChangedHandler);
+                item.GetResourceObject().IsRoot().QueueItemRemoved += queueItemRemovedHandler;
             }
         }
 
@@ -99,7 +99,7 @@ namespace Recording
             pendingUnits.Clear();
             foreach (ResourceCandidate item in matches)
             {
-                if (IsResourceAvailable(item.GetResource(), item.GetRow(), out var units))
+                if (IsResourceAvailable(item.GetResourceObject(), item.GetResourceList(), out var units))
                 {
                     double score = double.NaN;
                     bool hasHold = false;
@@ -108,12 +108,12 @@ namespace Recording
                     // NaN and false.
                     if (matches.Count > 1)
                     {
-                        score = GetOwner().ComputeSelectionScore(item.GetResource(), item.GetRow());
-                        hasHold = item.GetResource().ResourceState().TryGetHold(OwnerObjectRunSpace, out var hold);
+                        score = GetOwner().ComputeSelectionScore(item.GetResourceObject(), item.GetResourceList());
+                        hasHold = item.GetResourceObject().ResourceState().TryGetHold(OwnerObjectRunSpace, out var hold);
                         holdMatches = hasHold && !GetOwner().ResourceList().IsEmpty() && (hold.GetTimeUnit()).Equals(GetOwner().ResourceList());
                     }
-                    candidates.Add(new ResourceCandidate(item.GetResource(), item.GetRow(), score, hasHold, holdMatches, item.GetOrder(), units));
-                    AddPendingUnits(item.GetResource(), units);
+                    candidates.Add(new ResourceCandidate(item.GetResourceObject(), item.GetResourceList(), score, hasHold, holdMatches, item.GetListIndex(), units));
+                    AddPendingUnits(item.GetResourceObject(), units);
                 }
             }
             // The comparison counts candidate resources, not units.
@@ -139,7 +139,7 @@ namespace Recording
                 // comparer order, or in match order when the goal is Random.
                 foreach (ResourceCandidate candidate in candidates.Take(requiredCount))
                 {
-                    base.GetOwner().AddScopeCount(ConstraintScope, candidate.GetResource(), candidate.GetUnits());
+                    base.GetOwner().AddScopeCount(ConstraintScope, candidate.GetResourceObject(), candidate.GetUnitsPerResource());
                 }
             }
             return satisfied;
@@ -153,23 +153,23 @@ namespace Recording
             // number of them.
             foreach (ResourceCandidate item in candidates.Take(requiredCount))
             {
-                int scopeCount = base.GetOwner().GetScopeCount(ConstraintScope, item.GetResource());
+                int scopeCount = base.GetOwner().GetScopeCount(ConstraintScope, item.GetResourceObject());
                 if (ConstraintScope == ConstraintScope.ByType)
                 {
-                    scopeCount += base.GetOwner().GetScopeCount(ConstraintScope.ByBlock, item.GetResource());
+                    scopeCount += base.GetOwner().GetScopeCount(ConstraintScope.ByBlock, item.GetResourceObject());
                 }
                 // Only the shortfall is reserved: units plus the count already taken in this
                 // scope, minus what the owner already holds, floored at zero. For units 2, scope
                 // count 1 and 3 held the result is 0 and nothing is reserved; with 1 held it
                 // reserves 2.
-                double val = Math.Max(item.GetUnits() + (double)scopeCount - item.GetResource().ResourceState().GetHeldUnits(OwnerObjectRunSpace), 0.0);
+                double val = Math.Max(item.GetUnitsPerResource() + (double)scopeCount - item.GetResourceObject().ResourceState().GetHeldUnits(OwnerObjectRunSpace), 0.0);
                 if (val > 0.0)
                 {
-                    item.GetResource().ResourceState().Reserve(val, double.PositiveInfinity, OwnerObjectRunSpace, TokenRunSpace, GetOwner().ResourceList());
+                    item.GetResourceObject().ResourceState().Reserve(val, double.PositiveInfinity, OwnerObjectRunSpace, TokenRunSpace, GetOwner().ResourceList());
                 }
                 // The scope count grows after each reservation, so a later candidate for the same
                 // resource includes these units in its shortfall.
-                base.GetOwner().AddScopeCount(ConstraintScope, item.GetResource(), item.GetUnits());
+                base.GetOwner().AddScopeCount(ConstraintScope, item.GetResourceObject(), item.GetUnitsPerResource());
             }
         }
 
@@ -188,9 +188,9 @@ namespace Recording
             // attached.
             foreach (ResourceCandidate item in matches)
             {
-                item.GetResource().ResourceState().RemoveHandler(stateChangedHandler);
-                item.GetResource().ResourceState().RemoveHandler(capacityChangedHandler);
-                item.GetResource().IsRoot().QueueItemRemoved -= queueItemRemovedHandler;
+                item.GetResourceObject().ResourceState().RemoveHandler(stateChangedHandler);
+                item.GetResourceObject().ResourceState().RemoveHandler(capacityChangedHandler);
+                item.GetResourceObject().IsRoot().QueueItemRemoved -= queueItemRemovedHandler;
             }
             matches.Clear();
             candidates.Clear();
@@ -259,7 +259,7 @@ namespace Recording
                 return false;
             }
             // The transition check applies only when a resource list is set.
-            if (base.GetOwner().GetContext().UsesTransitionConstraints() && !GetOwner().ResourceList().IsEmpty() && !base.GetOwner().GetContext().IsTransitionAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), GetOwner().ResourceList().GetDisplayPath(), ((ElementRunSpace)resource).GetDisplayPath(), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
+            if (base.GetOwner().GetContext().HasSeizeRuleSet() && !GetOwner().ResourceList().IsEmpty() && !base.GetOwner().GetContext().IsResourceListAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), GetOwner().ResourceList().GetDisplayPath(), ((ElementRunSpace)resource).GetDisplayPath(), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
             {
                 if (TokenRunSpace.TraceFlag)
                 {

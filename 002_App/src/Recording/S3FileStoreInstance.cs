@@ -1,3 +1,4 @@
+using Steps2;
 namespace Recording;
 
 using System;

@@ -56,7 +56,7 @@ namespace Recording {
             if (reservation != null) {
                 // The argument array is rented from the run context and is handed back after
                 // GetValue returns, so GetValue must not keep a reference to it.
-                ExpressionValue[] arguments = ((ElementRunSpace)objectRunSpace).GetRunContext().RentArguments(NumberRequiredParameters, context, objectRunSpace, errorReporter);
+                ExpressionValue[] arguments = ((ElementRunSpace)objectRunSpace).GetRunContext().RentExpressionStack(NumberRequiredParameters, context, objectRunSpace, errorReporter);
                 for (int i = 0; i < NumberRequiredParameters; i++) {
                     // Copies the arguments in push order, so arguments[0] is the deepest argument
                     // and the last one is at stackIndex.
@@ -66,7 +66,7 @@ namespace Recording {
                 // argument count, leaving the result on top.
                 valueStack[stackIndex - (NumberRequiredParameters + 1)] = GetValue(reservation, arguments, objectRunSpace, context, unitType, decimals, unitConversions, errorReporter);
                 stackIndex = stackIndex - NumberRequiredParameters;
-                ((ElementRunSpace)objectRunSpace).GetRunContext().ReturnArguments(arguments);
+                ((ElementRunSpace)objectRunSpace).GetRunContext().ReleaseExpressionStack(arguments);
             }
             else {
                 // On a null reservation only an error is reported. The stack and stackIndex are
@@ -306,8 +306,8 @@ namespace LogExpressions {
         public override Operand Scope {
             get {
                 // The scope is the first registered definition whose exact runtime type is
-                // ReferenceResolver. Subclasses do not match.
-                return Operand.FromSource(ElementDefinition.GetAllDefinitions(this.services).Find(x => x.GetType() == typeof(ReferenceResolver)));
+                // StockQuantDefinition. Subclasses do not match.
+                return Operand.FromSource(Hosting.ElementDefinition.GetAllDefinitions(this.services).Find(x => x.GetType() == typeof(Allocation.StockQuantDefinition)));
             }
         }
 

@@ -32,7 +32,7 @@ namespace Recording
             // traveling entity, then the sender, then the task's parent run space.
             Storage.ObjectRunSpace? parentEntityObj = entity?.GetStationRef()?.ParentRunSpace ?? sender ?? curr_task.ParentRunSpace;
             TaskRecord record = new TaskRecord(taskId, entity, parentEntityObj, entity?.GetStationRef(), curr_task, taskSequenceName, simTime, _settings, context);
-            record.ColumnValues.EvaluateAll(LogExpressionEvaluationType.TaskStarted, _logExpressions, curr_task.GetRunContext().GetRootObject(), sender, null, curr_entity);
+            record.ColumnValues.EvaluateAll(LogExpressionEvaluationType.TaskStarted, _logExpressions, curr_task.GetRunContext().SiteObjectsRunSpace(), sender, null, curr_entity);
             _taskLog.Add(record);
             // A record goes into both the bindable log and the active set. The log keeps it after
             // release, while the active set holds only tasks that are still in progress.
@@ -59,7 +59,7 @@ namespace Recording
                 recordStarted.ColumnValues.EvaluateAll(
                     LogExpressionEvaluationType.TaskCompleted,
                     _logExpressions,
-                    curr_task?.GetRunContext().GetRootObject(),
+                    curr_task?.GetRunContext().SiteObjectsRunSpace(),
                     sender, null,
                     curr_entity);
             }

@@ -273,7 +273,7 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 					}
 					GetStockPool().RecordBackorder(this, OwnerObjectRunSpace, 0.0 - QuantityRemaining);
 				}
-				modelRun.Clock().F(backorderTimeoutEvent);
+				modelRun.Clock().Unschedule(backorderTimeoutEvent);
 			}
 			// The flag is written only after the old state has been undone, so the trace and
 			// RecordBackorder calls above still see the request as backordered.
@@ -310,12 +310,12 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 			}
 			if (num > double.Epsilon)
 			{
-				backorderTimeoutEvent.SetPriority(modelRun.Clock().d() + num);
-				modelRun.Clock().a(backorderTimeoutEvent);
+				backorderTimeoutEvent.SetPriority(modelRun.Clock().CurrentHours() + num);
+				modelRun.Clock().Pool(backorderTimeoutEvent);
 			}
 			else
 			{
-				modelRun.Clock().D(backorderTimeoutEvent);
+				modelRun.Clock().ScheduleNormalNow(backorderTimeoutEvent);
 			}
 		}
 	}
@@ -376,7 +376,7 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 			if (isCompleted)
 			{
 				TokenRunSpace.GetPendingTransfer()?.M();
-				modelRun.A(constraintRecord);
+				modelRun.GetDisplayUnitName(constraintRecord);
 				constraintRecord = null;
 				Completed?.Invoke(this, EventArgs.Empty);
 			}
@@ -394,7 +394,7 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 						+ (ReservingObject?.GetDisplayPath() ?? string.Empty)
 						+ (string.IsNullOrWhiteSpace(LotID) ? string.Empty : "." + LotID)
 						+ (ParentObject == null ? string.Empty : "@" + ((ElementRunSpace)ParentObject).GetDisplayPath());
-					constraintRecord = modelRun.A(OwnerObjectRunSpace, TokenRunSpace.GetPendingTransfer()?.C() ?? 0, "Material Availability", ReservingObject?.HierarchicalName ?? string.Empty, description, ReservingObject?.GetDescriptionOrName() ?? string.Empty);
+					constraintRecord = modelRun.CreateConstraintRecord(OwnerObjectRunSpace, TokenRunSpace.GetPendingTransfer()?.C() ?? 0, "Material Availability", ReservingObject?.HierarchicalName ?? string.Empty, description, ReservingObject?.GetDescriptionOrName() ?? string.Empty);
 				}
 			}
 		}
@@ -441,10 +441,10 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 		constraintMaxChangedHandler = OnConstraintMaxChanged;
 		lotSelectorMinChangedHandler = OnLotSelectorMinChanged;
 		lotSelectorMaxChangedHandler = OnLotSelectorMaxChanged;
-		backorderPolicyCheckEvent = run.Clock().a().A();
+		backorderPolicyCheckEvent = run.Clock().Pool().Rent();
 		backorderPolicyCheckEvent.SetActive(false);
 		backorderPolicyCheckEvent.SetCallback(OnBackorderPolicyCheck);
-		backorderTimeoutEvent = run.Clock().a().A();
+		backorderTimeoutEvent = run.Clock().Pool().Rent();
 		backorderTimeoutEvent.SetActive(false);
 		backorderTimeoutEvent.SetCallback(OnBackorderTimeout);
 	}
@@ -491,7 +491,7 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 		stockKey = new ReservationKey(OwnerObjectRunSpace, GetStockPool(), ComponentSpec, LotSpec, ComponentID, LotID);
 		// Demand is announced when a reservation exists or both ranges are valid (a missing range
 		// counts as valid), except when a reservation exists and modelRun.Cj() is true.
-		if ((StockReservationExists() || ((Constraint?.IsValid(TokenRunSpace, OwnerObjectRunSpace) ?? true) && (LotSelector?.IsValid(TokenRunSpace, OwnerObjectRunSpace, LotID, ComponentSpec) ?? true))) && (!StockReservationExists() || !modelRun.Cj()))
+		if ((StockReservationExists() || ((Constraint?.IsValid(TokenRunSpace, OwnerObjectRunSpace) ?? true) && (LotSelector?.IsValid(TokenRunSpace, OwnerObjectRunSpace, LotID, ComponentSpec) ?? true))) && (!StockReservationExists() || !modelRun.TreatStockConstraintReservationRequestsAsDemand()))
 		{
 			GetStockPool().NotifyNewDemandOrder(this);
 		}
@@ -524,8 +524,8 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 			{
 				queueEntry = modelRun.byB.A(this);
 				GetStockPool().EnqueueOrder(queueEntry);
-				modelRun.Clock().F(backorderPolicyCheckEvent);
-				modelRun.Clock().D(backorderPolicyCheckEvent);
+				modelRun.Clock().Unschedule(backorderPolicyCheckEvent);
+				modelRun.Clock().ScheduleNormalNow(backorderPolicyCheckEvent);
 			}
 		}
 	}
@@ -752,8 +752,8 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 		quantityRemainingMultiplier = 1.0;
 		isBackordered = false;
 		isCompleted = true;
-		modelRun.Clock().F(backorderPolicyCheckEvent);
-		modelRun.Clock().F(backorderTimeoutEvent);
+		modelRun.Clock().Unschedule(backorderPolicyCheckEvent);
+		modelRun.Clock().Unschedule(backorderTimeoutEvent);
 	}
 
 	private void OnConstraintMinChanged(object sender, EventArgs e)
@@ -817,7 +817,7 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 	{
 		if (StockReservationExists() || ((Constraint?.IsValid(TokenRunSpace, OwnerObjectRunSpace) ?? true) && (LotSelector?.IsValid(TokenRunSpace, OwnerObjectRunSpace, LotID, ComponentSpec) ?? true)))
 		{
-			if (!NotifiedNewDemandOrder && (!StockReservationExists() || !modelRun.Cj()))
+			if (!NotifiedNewDemandOrder && (!StockReservationExists() || !modelRun.TreatStockConstraintReservationRequestsAsDemand()))
 			{
 				GetStockPool().NotifyNewDemandOrder(this);
 			}

@@ -25,7 +25,7 @@ abstract class ExecutableStep : ModelStep {
         var context = new StepContext(token, this);
         try {
             exitType = DoExecute(token, context);
-        } catch (OperationCanceledException) when (context.HasReportedError() || ((ElementRunSpace)token)?.GetRunContext().o().S() == false) {
+        } catch (OperationCanceledException) when (context.HasReportedError() || ((ElementRunSpace)token)?.GetRunContext().Clock().IsBusy() == false) {
             throw;
         } catch (Exception ex) when (ex is not GalteZa.DorvetecRuntimeException) {
             throw new GalteZa.DorvetecRuntimeException(

@@ -147,7 +147,7 @@ namespace Textures
 			if (this.step != null)
 			{
 				// Profiling is optional; a null profiler makes the using block a no-op.
-				using (((LogExpressions.ElementRunSpace)tokenRunSpace).GetRunContext().GetProfiler()?.BeginScope("[User Code (IStep.Execute)]", this))
+				using (((LogExpressions.ElementRunSpace)tokenRunSpace).GetRunContext().ExpressionObserverAccessor()?.BeginScope("[User Code (IStep.Execute)]", this))
 				{
 					return this.step.Execute((IStepExecutionContext)context);
 				}

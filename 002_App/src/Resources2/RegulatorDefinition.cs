@@ -14,8 +14,10 @@ using ComponentExtensions;
 using AllocationModel;
 using Expressions2;
 using Calendars;
+using Definitions;
 using ElementDefinition = Hosting.ElementDefinition;
 using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Resources2
 {
@@ -278,7 +280,7 @@ namespace Resources2
 			// failing.
 			if (regulator.OutflowCount() > 0)
 				return (ExpressionValue)(ElementRunSpace)regulator.GetOutflowTarget(0);
-			return ExpressionValue.NullValue;
+			return ExpressionValue.NothingValue;
 		}
 
 		[ElementFunction("OutputFlowReceivers.LastItem", ElementReferenceReturnType = typeof(EntityDefinition))]
@@ -287,7 +289,7 @@ namespace Resources2
 			RegulatorNode regulator = (RegulatorNode)runSpace;
 			if (regulator.OutflowCount() > 0)
 				return (ExpressionValue)(ElementRunSpace)regulator.GetOutflowTarget(regulator.OutflowCount() - 1);
-			return ExpressionValue.NullValue;
+			return ExpressionValue.NothingValue;
 		}
 
 		/// <summary>
@@ -306,7 +308,7 @@ namespace Resources2
 			{
 				if (runSpace.GetRunContext().IsErrorCheckingEnabled())
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "OutputFlowReceivers.ItemAtIndex"));
-				return ExpressionValue.NullValue;
+				return ExpressionValue.NothingValue;
 			}
 			return (ExpressionValue)(ElementRunSpace)regulator.GetOutflowTarget(index - 1);
 		}

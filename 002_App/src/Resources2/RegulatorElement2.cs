@@ -2,6 +2,8 @@ using Dorvetec.DorvetecEnums;
 using Storage;
 using LogExpressions;
 using App.Experiments;
+using Definitions;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Resources2
 {

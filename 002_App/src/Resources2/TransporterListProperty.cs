@@ -2,6 +2,7 @@ using System;
 using GalteZa;
 using GalteZa.Extensions;
 using Dorvetec;
+using Definitions;
 
 namespace Resources2
 {

@@ -56,7 +56,7 @@ namespace Routing
             // Subscribing before anything else reads the process lets Process_Completed clear it
             // when the process finishes, so the record never keeps a finished process.
             this.GetProcess().SubscribeCompleted(pProcessCompletedHandler);
-            this.SetRequestTag(pModelRun.PooledRunSpaces().Rent(entity, (ElementRunSpace)origin, origin.ParentRunSpace, tableCache));
+            this.SetRequestTag(pModelRun.GetTokenRunSpacePool().Acquire(entity, (ElementRunSpace)origin, origin.ParentRunSpace, tableCache));
             // The slot index is captured at rent time so GetMatchingAllocation can later tell
             // whether the allocation has since moved to another instance; a null allocation stores
             // -1.
@@ -220,7 +220,7 @@ namespace Routing
             }
             // The request tag goes back to the run's shared pool before the field is cleared; each
             // record owns exactly one rented tag between Initialize and ResetState.
-            pModelRun.PooledRunSpaces().Return(this.GetRequestTag());
+            pModelRun.GetTokenRunSpacePool().Release(this.GetRequestTag());
             this.SetRequestTag(null);
             this.pAllocation = null;
             // The cost rule is reset to ListReference2.Empty rather than null, so readers of a

@@ -72,7 +72,7 @@ namespace Routing
 			double interval = InitialInterval.TotalHours;
 			lastWallClock = TimeSpan.Zero;
 			phase = null;
-			CalendarEvent tick = calendar.a().A();
+			CalendarEvent tick = calendar.Pool().Rent();
 			tick.SetActive(false);
 			tick.SetMode(TableChangeKind.Change1);
 			tick.SetCallback(new TableRowHandler(delegate (CalendarEvent firedEvent)

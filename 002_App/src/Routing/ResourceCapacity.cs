@@ -31,6 +31,7 @@ using Scheduling;
 using Storage;
 using Tables;
 using Visuals;
+using DataTable2;
 using ExecutionContext = Calendars.ExecutionContext;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
 using ErrorReporter = Properties.ErrorReporter;
@@ -108,7 +109,7 @@ namespace Routing {
 			SetStateMachine (new ResourceStateMonitor (this));
 			StateMachine ().StateChanged += new EventHandler (this.OnStateMachineStateChanged);
 			Owner ().GetElementData ().AddSubscription (new RuleVisitor (this.OnCapacityStateChanged), null);
-			allocationEvent = ((ElementRunSpace) Owner ()).GetRunContext ().Z ().A ();
+			allocationEvent = ((ElementRunSpace) Owner ()).GetRunContext ().GetEventPool ().Rent ();
 			allocationEvent.SetActive (false);
 			allocationEvent.SetCallback (new TableRowHandler (this.OnAllocationEvent));
 			allocatedItemsView = ReadOnlyListExtensions.AsReadOnly (allocatedItems);
@@ -118,22 +119,22 @@ namespace Routing {
 
 			ObjectDefinition definition = Model ().definition as ObjectDefinition;
 
-			ProcessElement newSeizeRequest = definition.A (Dorvetec.Containers.ObjectInterfaceProcess.OnNewSeizeRequest);
+			ProcessElement newSeizeRequest = definition.GetInterfaceProcess (Dorvetec.Containers.ObjectInterfaceProcess.OnNewSeizeRequest);
 			SetOnNewSeizeRequestProcess (((ModelElement) newSeizeRequest)?.FindRunSpace (Owner ()) as StepSequence);
 
-			ProcessElement capacityChanged = definition.A (Dorvetec.Containers.ObjectInterfaceProcess.OnCapacityChanged);
+			ProcessElement capacityChanged = definition.GetInterfaceProcess (Dorvetec.Containers.ObjectInterfaceProcess.OnCapacityChanged);
 			SetOnCapacityChangedProcess (((ModelElement) capacityChanged)?.FindRunSpace (Owner ()) as StepSequence);
 
-			ProcessElement reservationCancelled = definition.A (Dorvetec.Containers.ObjectInterfaceProcess.OnCapacityReservationCancelled);
+			ProcessElement reservationCancelled = definition.GetInterfaceProcess (Dorvetec.Containers.ObjectInterfaceProcess.OnCapacityReservationCancelled);
 			SetOnCapacityReleasedProcess (((ModelElement) reservationCancelled)?.FindRunSpace (Owner ()) as StepSequence);
 
-			ProcessElement capacityAllocated = definition.A (Dorvetec.Containers.ObjectInterfaceProcess.OnCapacityAllocated);
+			ProcessElement capacityAllocated = definition.GetInterfaceProcess (Dorvetec.Containers.ObjectInterfaceProcess.OnCapacityAllocated);
 			SetOnCapacityAllocatedProcess (((ModelElement) capacityAllocated)?.FindRunSpace (Owner ()) as StepSequence);
 
-			ProcessElement capacityReleased = definition.A (Dorvetec.Containers.ObjectInterfaceProcess.OnCapacityReleased);
+			ProcessElement capacityReleased = definition.GetInterfaceProcess (Dorvetec.Containers.ObjectInterfaceProcess.OnCapacityReleased);
 			SetOnReservationCancelledProcess (((ModelElement) capacityReleased)?.FindRunSpace (Owner ()) as StepSequence);
 
-			ProcessElement evaluatingSeize = definition.A (Dorvetec.Containers.ObjectInterfaceProcess.OnEvaluatingSeizeRequest);
+			ProcessElement evaluatingSeize = definition.GetInterfaceProcess (Dorvetec.Containers.ObjectInterfaceProcess.OnEvaluatingSeizeRequest);
 			evaluatingSeizeRequestProcess = ((ModelElement) evaluatingSeize)?.FindRunSpace (Owner ()) as StepSequence;
 		}
 
@@ -172,7 +173,7 @@ namespace Routing {
 				SetAllocationRule (ContextSelector.A (Owner (), Model ().CK ()));
 
 				if (!Equals (AllocationRule ().A (), null)) {
-					PooledRunSpace selectionContext = ((ElementRunSpace) Owner ()).GetRunContext ().an ().A (Owner (), (ElementRunSpace) null, AllocationRule ().a (), (RunSpaceTableCache) null);
+					PooledRunSpace selectionContext = ((ElementRunSpace) Owner ()).GetRunContext ().GetTokenRunSpacePool ().Acquire (Owner (), (ElementRunSpace) null, AllocationRule ().a (), (RunSpaceTableCache) null);
 					candidateContexts = new ExecutionContextEnumerable (Owner (), AllocationRule (), selectionContext);
 				}
 
@@ -201,7 +202,7 @@ namespace Routing {
 				// Assigns the starting capacity without raising change processes or allocation.
 				AdjustCapacity (InitialCapacity (), true);
 				if (Owner ().IsLogResourceUsage ()) 
-				{((ElementRunSpace) Owner ()).GetRunContext ().B (Owner ());}
+				{((ElementRunSpace) Owner ()).GetRunContext ().CollectResourceInfo (Owner ());}
 			}
 
 			// Statistics restart from the present. Extremes take the current levels, integrals and
@@ -213,7 +214,7 @@ namespace Routing {
 				SetHighestCapacity (Capacity ());
 
 				capacityIntegral = 0;
-				capacityIntegralTime = Owner ().GetModelContext ().d ();
+				capacityIntegralTime = Owner ().GetModelContext ().CurrentHours ();
 
 				SetLowestAllocated (AllocatedCapacity ());
 				SetHighestAllocated (AllocatedCapacity ());
@@ -221,21 +222,21 @@ namespace Routing {
 				SetTotalAllocatedAmount (0);
 
 				allocatedIntegral = 0;
-				allocatedIntegralTime = Owner ().GetModelContext ().d ();
+				allocatedIntegralTime = Owner ().GetModelContext ().CurrentHours ();
 
 				SetLowestUtilized (UtilizedCapacity ());
 				SetHighestUtilized (UtilizedCapacity ());
 
 				utilizedIntegral = 0;
-				utilizedIntegralTime = Owner ().GetModelContext ().d ();
+				utilizedIntegralTime = Owner ().GetModelContext ().CurrentHours ();
 
 				accumulatedCost = 0;
-				costRateTime = Owner ().GetModelContext ().d ();
+				costRateTime = Owner ().GetModelContext ().CurrentHours ();
 
 				accumulatedAllocationCost = 0;
-				allocationCostTime = Owner ().GetModelContext ().d ();
+				allocationCostTime = Owner ().GetModelContext ().CurrentHours ();
 
-				statisticsStartTime = Owner ().GetModelContext ().d ();
+				statisticsStartTime = Owner ().GetModelContext ().CurrentHours ();
 			}
 		}
 
@@ -320,7 +321,7 @@ namespace Routing {
 		public double TimeSinceLastChange ()
 		{
 			return
-				Owner ().GetModelContext ().d () -
+				Owner ().GetModelContext ().CurrentHours () -
 				LastChangeTime ();
 		}
 
@@ -332,7 +333,7 @@ namespace Routing {
 			}
 
 			return
-				Owner ().GetModelContext ().d () +
+				Owner ().GetModelContext ().CurrentHours () +
 				CurrentAllocation ().GetStartOffsetNow ();
 		}
 
@@ -340,12 +341,12 @@ namespace Routing {
 		{
 			return
 				ExpirationTime () -
-				Owner ().GetModelContext ().d ();
+				Owner ().GetModelContext ().CurrentHours ();
 		}
 
 		public double AverageCapacity ()
 		{
-			double elapsed = Owner ().GetModelContext ().d () - statisticsStartTime;
+			double elapsed = Owner ().GetModelContext ().CurrentHours () - statisticsStartTime;
 
 			// Before any time has elapsed since statistics started, the current value stands in
 			// for the average.
@@ -425,8 +426,8 @@ namespace Routing {
 				availableCapacityValue = AvailableCapacity() - ReservedAmount ();
 			}
 
-			SetLastChangeTime (Owner ().GetModelContext ().d ());
-			capacityIntegralTime = Owner ().GetModelContext ().d ();
+			SetLastChangeTime (Owner ().GetModelContext ().CurrentHours ());
+			capacityIntegralTime = Owner ().GetModelContext ().CurrentHours ();
 
 			if(!isInitialization)
 			{
@@ -448,7 +449,7 @@ namespace Routing {
 				if(delta != 0)
 				{
 					if (Owner ().IsLogResourceUsage ()) 
-					{((ElementRunSpace)Owner()).GetRunContext().a (Owner ());}
+					{((ElementRunSpace)Owner()).GetRunContext().OnResourceCapacityChanged (Owner ());}
 					Owner ().MovementState().A (Owner());
 					RunCapacityChangedProcesses();
 				}
@@ -457,7 +458,7 @@ namespace Routing {
 				// context, allocation is either deferred to the allocation event or done at once.
 				if(delta > 0)
 				{
-					if (((ElementRunSpace)Owner()).GetRunContext().bn ()) {
+					if (((ElementRunSpace)Owner()).GetRunContext().ScheduleLateCurrentEventToTryAllocatingWhenResourceCapacityIncreased ()) {
 						ScheduleAllocation();
 					}
 					else {
@@ -466,7 +467,7 @@ namespace Routing {
 				}
 			}
 			else if(Owner().IsLogResourceUsage ()) 
-			{((ElementRunSpace)Owner()).GetRunContext().a(Owner());}
+			{((ElementRunSpace)Owner()).GetRunContext().OnResourceCapacityChanged(Owner());}
 		}
 
 		private void OnCapacityStateChanged (StateInstance state)
@@ -506,8 +507,8 @@ namespace Routing {
 				SetLowestCapacity (Capacity ());
 			}
 
-			SetLastChangeTime (Owner().GetModelContext ().d ());
-			capacityIntegralTime = Owner ().GetModelContext ().d ();
+			SetLastChangeTime (Owner().GetModelContext ().CurrentHours ());
+			capacityIntegralTime = Owner ().GetModelContext ().CurrentHours ();
 
 			Owner().OnResourceCapacityChanged(delta);
 
@@ -515,13 +516,13 @@ namespace Routing {
 
 			if (delta != 0) {
 				if (Owner ().IsLogResourceUsage ()) 
-				{((ElementRunSpace)Owner()).GetRunContext().a (Owner ());}
+				{((ElementRunSpace)Owner()).GetRunContext().OnResourceCapacityChanged (Owner ());}
 				Owner ().MovementState().A (Owner());
 				RunCapacityChangedProcesses();
 			}
 
 			if (delta > 0) {
-				if (((ElementRunSpace)Owner()).GetRunContext().bn()) {
+				if (((ElementRunSpace)Owner()).GetRunContext().ScheduleLateCurrentEventToTryAllocatingWhenResourceCapacityIncreased()) {
 					ScheduleAllocation();
 				}else {
 					AllocateCapacity();
@@ -579,7 +580,7 @@ namespace Routing {
 
 		private double GetCapacityIntegral ()
 		{
-			double elapsed = Owner ().GetModelContext ().d () - capacityIntegralTime;
+			double elapsed = Owner ().GetModelContext ().CurrentHours () - capacityIntegralTime;
 
 			// An integral that has become infinite stays infinite. Zero or negative elapsed time
 			// returns the stored value unchanged.
@@ -621,7 +622,7 @@ namespace Routing {
 
 		public double AverageAllocated ()
 		{
-			double elapsed = Owner().GetModelContext ().d () - statisticsStartTime;
+			double elapsed = Owner().GetModelContext ().CurrentHours () - statisticsStartTime;
 			
 			if(elapsed <= 0)
 			{
@@ -690,7 +691,7 @@ namespace Routing {
 				SetTotalAllocatedAmount (TotalAllocatedAmount() + delta);
 			}
 
-			allocatedIntegralTime = Owner().GetModelContext ().d ();
+			allocatedIntegralTime = Owner().GetModelContext ().CurrentHours ();
 
 			Owner().OnResourceCapacityAllocatedChanged(delta);
 			SetAvailableCapacityValue (AvailableCapacity () - ReservedAmount ());
@@ -700,7 +701,7 @@ namespace Routing {
 
 		private double GetAllocatedIntegral ()
 		{
-			double elapsed = Owner ().GetModelContext ().d () - allocatedIntegralTime;
+			double elapsed = Owner ().GetModelContext ().CurrentHours () - allocatedIntegralTime;
 
 			if(elapsed <= 0 || double.IsInfinity(allocatedIntegral))
 			{
@@ -745,7 +746,7 @@ namespace Routing {
 
 		public double AverageUtilized ()
 		{
-			double elapsed = Owner().GetModelContext ().d () - statisticsStartTime;
+			double elapsed = Owner().GetModelContext ().CurrentHours () - statisticsStartTime;
 
 			if(elapsed <= 0)
 			{
@@ -798,14 +799,14 @@ namespace Routing {
 				SetLowestUtilized (UtilizedCapacity ());
 			}
 
-			utilizedIntegralTime = Owner ().GetModelContext ().d ();
+			utilizedIntegralTime = Owner ().GetModelContext ().CurrentHours ();
 
 			Owner().OnResourceCapacityUtilizedChanged(delta);
 		}
 
 		private double GetUtilizedIntegral ()
 		{
-			double elapsed = Owner ().GetModelContext ().d () - utilizedIntegralTime;
+			double elapsed = Owner ().GetModelContext ().CurrentHours () - utilizedIntegralTime;
 
 			if(elapsed <= 0 || double.IsInfinity(utilizedIntegral))
 			{
@@ -924,7 +925,7 @@ namespace Routing {
 			{
 				// In this mode, capacity held by entities dispatched to this resource's own
 				// station does not count as utilized.
-				if (((ElementRunSpace)Owner ()).GetRunContext ().bY () && GetUtilizationType (2) == 0)
+				if (((ElementRunSpace)Owner ()).GetRunContext ().ExcludeEntitiesTransferringOutOfChildStationsFromResourceUtilization () && GetUtilizationType (2) == 0)
 				{
 					for (int c = 0; c < allocatedItems.Count; c++)
 					{
@@ -959,7 +960,7 @@ namespace Routing {
 
 						double beColumnCost = 0;
 						if (state == ResourceUtilizationType.Utilized) {
-							if (!((ElementRunSpace)Owner ()).GetRunContext ().bY () || !IsEntityDispatchedHere (record.GetEntity ())) {
+							if (!((ElementRunSpace)Owner ()).GetRunContext ().ExcludeEntitiesTransferringOutOfChildStationsFromResourceUtilization () || !IsEntityDispatchedHere (record.GetEntity ())) {
 								beColumnCost = GetUsageCostRate (record.GetRequestTag ()) * record.GetSequence ();
 							}
 						}
@@ -1000,7 +1001,7 @@ namespace Routing {
 		private void RaiseStateChanged ()
 		{
 			if (Owner ().IsLogResourceUsage ()) 
-			{((ElementRunSpace)Owner()).GetRunContext().A (Owner ());}
+			{((ElementRunSpace)Owner()).GetRunContext().GetDisplayUnitName (Owner ());}
 
 			stateChanged?.Invoke(this, new ResourceStateChangeArgs(
 				(ResourceAutoState)StateMachine().GetPreviousStateValue(),
@@ -1064,20 +1065,20 @@ namespace Routing {
 		internal void ScheduleAllocation ()
 		{
 			if (allocationEvent.IsScheduled () && allocationEvent.Kind () < 2) {
-				Owner ().GetModelContext ().F (allocationEvent);
+				Owner ().GetModelContext ().Unschedule (allocationEvent);
 			}
 
 			// The event is scheduled only when it is not already pending, so repeated requests at
 			// one instant collapse into a single allocation pass.
 			if (!allocationEvent.IsScheduled ()) {
-				Owner ().GetModelContext ().D (allocationEvent);
+				Owner ().GetModelContext ().ScheduleNormalNow (allocationEvent);
 			}
 		}
 
 		internal void ScheduleRelease ()
 		{
 			if (!allocationEvent.IsScheduled ()) {
-				Owner ().GetModelContext ().d (allocationEvent);
+				Owner ().GetModelContext ().CurrentHours (allocationEvent);
 			}
 		}
 
@@ -1108,10 +1109,10 @@ namespace Routing {
 		{
 			delta = 0;
 
-			using (var aggTimer = Owner ().GetModelContext ().ehm?.a ($"Attempting resource capacity allocation ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
+			using (var aggTimer = Owner ().GetModelContext ().Tracer?.a ($"Attempting resource capacity allocation ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 			{
 				while (Owner ().IsRoot ().NumberInQueue > 0) {
-					Owner ().GetModelContext ().F (allocationEvent);
+					Owner ().GetModelContext ().Unschedule (allocationEvent);
 
 					if (Owner ().TraceFlag) {
 						string msg = string.Format (ResourceStrings.ResourceCheckingAllocationQueue (), Owner ().HierarchicalName, Owner ().IsRoot ().NumberInQueue.ToString ());
@@ -1153,7 +1154,7 @@ namespace Routing {
 
 					if (Equals (AllocationRule ().A (), null))
 					{
-						using (var aggTimer2 = Owner ().GetModelContext ().ehm?.a ($"Selecting allocation queue item via static ranking ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
+						using (var aggTimer2 = Owner ().GetModelContext ().Tracer?.a ($"Selecting allocation queue item via static ranking ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 						{
 							// StartAllocation and CancelAllocation set this flag when
 							// ShouldProceed changes the queue. Once the queue has changed, the
@@ -1202,12 +1203,12 @@ namespace Routing {
 					}
 					else
 					{
-						using (var aggTimer2 = Owner ().GetModelContext ().ehm?.a ($"Selecting allocation queue item via dynamic selection ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
+						using (var aggTimer2 = Owner ().GetModelContext ().Tracer?.a ($"Selecting allocation queue item via dynamic selection ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 						{
 							queueChanged = false;
 							int c = 0;
 
-							using (var aggTimer3 = Owner ().GetModelContext ().ehm?.a ($"Determining candidate allocation queue items ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
+							using (var aggTimer3 = Owner ().GetModelContext ().Tracer?.a ($"Determining candidate allocation queue items ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 							{
 								using (EntryQueue<ResourceAvailabilityChecker>.EntryEnumerator entries = Owner ().IsRoot ().aM ().CreateEnumerator ())
 								{
@@ -1237,7 +1238,7 @@ namespace Routing {
 
 							if (candidateContexts.CandidateCount () > 0)
 							{
-								using (var aggTimer3 = Owner ().GetModelContext ().ehm?.a ($"Running dynamic selection rule on candidates ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
+								using (var aggTimer3 = Owner ().GetModelContext ().Tracer?.a ($"Running dynamic selection rule on candidates ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 								{
 									AllocationRule ().A (Owner (), (ElementRunSpace) Owner (), (EntityKind) Owner ().IsRoot ());
 
@@ -1317,7 +1318,7 @@ namespace Routing {
 
 			// The entry is handed over with the current time, and an allocation pass is scheduled
 			// to follow.
-			Owner ().IsRoot ().A (entry, Owner ().GetModelContext ().d ());
+			Owner ().IsRoot ().A (entry, Owner ().GetModelContext ().CurrentHours ());
 
 			ScheduleAllocation ();
 
@@ -1516,7 +1517,7 @@ namespace Routing {
 				}
 			}
 
-			TimedHold reservation = ((ElementRunSpace) Owner ()).GetRunContext().ai().A(holder, Owner(), listReference, quantity, duration);
+			TimedHold reservation = ((ElementRunSpace) Owner ()).GetRunContext().GetTimedHoldPool().Rent(holder, Owner(), listReference, quantity, duration);
 
 			reservations.Add(reservation);
 
@@ -1545,7 +1546,7 @@ namespace Routing {
 			SetReservedAmount(ReservedAmount() - reservation.GetStartTime());
 			UpdateReservedAmountFor(holder, -reservation.GetStartTime());
 
-			((ElementRunSpace) Owner()).GetRunContext().ai().A(reservation);
+			((ElementRunSpace) Owner()).GetRunContext().GetTimedHoldPool().Return(reservation);
 
 			SetAvailableCapacityValue(AvailableCapacity() - ReservedAmount());
 
@@ -1596,7 +1597,7 @@ namespace Routing {
 						SetReservedAmount(ReservedAmount() - reservation.GetStartTime ());
 						UpdateReservedAmountFor(holder, -reservation.GetStartTime ());
 
-						((ElementRunSpace)Owner()).GetRunContext().ai().A (reservation);
+						((ElementRunSpace)Owner()).GetRunContext().GetTimedHoldPool().Return (reservation);
 					} else {
 						reservation.SetStartTime (reservation.GetStartTime () - delta);
 
@@ -1880,9 +1881,9 @@ namespace Routing {
 
 				// Cost is accrued at the old rate before the rate changes. For example, rate 2
 				// over 3 time units adds 6.
-				accumulatedCost += (Owner ().GetModelContext ().d () - costRateTime) * CostRate ();
+				accumulatedCost += (Owner ().GetModelContext ().CurrentHours () - costRateTime) * CostRate ();
 				SetCostRate (DoubleExtensions.SnapToZero (CostRate() + delta, 1e-08));
-				costRateTime = Owner ().GetModelContext ().d ();
+				costRateTime = Owner ().GetModelContext ().CurrentHours ();
 			}
 		}
 
@@ -1903,7 +1904,7 @@ namespace Routing {
 		{
 			return
 				accumulatedCost +
-				(Owner ().GetModelContext ().d () - costRateTime) * CostRate ()
+				(Owner ().GetModelContext ().CurrentHours () - costRateTime) * CostRate ()
 			;
 		}
 
@@ -1935,9 +1936,9 @@ namespace Routing {
 				}
 
 				// Allocation cost accrues at the old rate up to now, then the rate moves by delta.
-				accumulatedAllocationCost += (Owner ().GetModelContext ().d () - allocationCostTime) * AllocationCostRate ();
+				accumulatedAllocationCost += (Owner ().GetModelContext ().CurrentHours () - allocationCostTime) * AllocationCostRate ();
 				SetAllocationCostRate (DoubleExtensions.SnapToZero (AllocationCostRate() + delta, 1e-08));
-				allocationCostTime = Owner ().GetModelContext ().d ();
+				allocationCostTime = Owner ().GetModelContext ().CurrentHours ();
 			}
 		}
 
@@ -1955,7 +1956,7 @@ namespace Routing {
 		{
 			return
 				accumulatedAllocationCost +
-				(Owner ().GetModelContext ().d () - allocationCostTime) * AllocationCostRate ()
+				(Owner ().GetModelContext ().CurrentHours () - allocationCostTime) * AllocationCostRate ()
 			;
 		}
 
@@ -2032,7 +2033,7 @@ namespace Routing {
 					scope = null;
 				}
 
-				using (PooledRunSpace context = ((ElementRunSpace) owner).GetRunContext ().an ().A ((ObjectRunSpace) null, (ElementRunSpace) owner, owner, new RunSpaceTableCache (((ElementRunSpace) owner).GetRunContext (), null)))
+				using (PooledRunSpace context = ((ElementRunSpace) owner).GetRunContext ().GetTokenRunSpacePool ().Acquire ((ObjectRunSpace) null, (ElementRunSpace) owner, owner, new RunSpaceTableCache (((ElementRunSpace) owner).GetRunContext (), null)))
 				{
 					int count = model.Ch ().A (context, owner.ParentRunSpace, scope);
 
@@ -2144,7 +2145,7 @@ namespace Routing {
 					new TaskSchedule (
 						calendar,
 						owner.GetModelContext (),
-						((ElementRunSpace) owner).GetRunContext ().an ().A (owner, (ElementRunSpace) null, owner.ParentRunSpace, new RunSpaceTableCache (((ElementRunSpace) owner).GetRunContext (), null)),
+						((ElementRunSpace) owner).GetRunContext ().GetTokenRunSpacePool ().Acquire (owner, (ElementRunSpace) null, owner.ParentRunSpace, new RunSpaceTableCache (((ElementRunSpace) owner).GetRunContext (), null)),
 						owner.ParentRunSpace,
 						dayExceptions.ToArray (),
 						periodExceptions.ToArray ()
@@ -2156,7 +2157,7 @@ namespace Routing {
 					new TaskSchedule (
 						calendar,
 						owner.GetModelContext (),
-						((ElementRunSpace) owner).GetRunContext ().an ().A (owner, (ElementRunSpace) null, owner.ParentRunSpace, new RunSpaceTableCache (((ElementRunSpace) owner).GetRunContext (), null)),
+						((ElementRunSpace) owner).GetRunContext ().GetTokenRunSpacePool ().Acquire (owner, (ElementRunSpace) null, owner.ParentRunSpace, new RunSpaceTableCache (((ElementRunSpace) owner).GetRunContext (), null)),
 						owner.ParentRunSpace,
 						null,
 						null

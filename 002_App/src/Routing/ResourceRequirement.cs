@@ -15,6 +15,7 @@ using Scheduling;
 using Storage;
 using Tables;
 using Textures;
+using DataTable2;
 using SM = Dorvetec.DorvetecEnums;
 using SR = Dorvetec.Engine.Resources;
 using A = GalteZa;
@@ -105,7 +106,7 @@ namespace Routing
 				// When a seizing entity is given, a combined run context is built from the seize
 				// node, its location parent and the entity's parent. ClearState hands this context
 				// back. Otherwise the seizer's own context is used.
-				_hostPlusRunSpace = ((ElementRunSpace) ParentObject.GetSeizeNode()).GetRunContext().an().A(ParentObject.GetSeizeNode(), (ElementRunSpace) ParentObject.GetSeizeNode().CurrentLocationParent, SeizingEntity.ParentRunSpace, ParentObject.GetSeizer().tableRowReferences);
+				_hostPlusRunSpace = ((ElementRunSpace) ParentObject.GetSeizeNode()).GetRunContext().GetTokenRunSpacePool().Acquire(ParentObject.GetSeizeNode(), (ElementRunSpace) ParentObject.GetSeizeNode().CurrentLocationParent, SeizingEntity.ParentRunSpace, ParentObject.GetSeizer().tableRowReferences);
 			}
 			else
 			{
@@ -280,7 +281,7 @@ namespace Routing
 
 			if (SeizingEntity != null)
 			{
-				_hostPlusRunSpace = ((ElementRunSpace) ParentObject.GetSeizeNode()).GetRunContext().an().A(ParentObject.GetSeizeNode(), (ElementRunSpace) ParentObject.GetSeizeNode().CurrentLocationParent, SeizingEntity.ParentRunSpace, ParentObject.GetSeizer().tableRowReferences);
+				_hostPlusRunSpace = ((ElementRunSpace) ParentObject.GetSeizeNode()).GetRunContext().GetTokenRunSpacePool().Acquire(ParentObject.GetSeizeNode(), (ElementRunSpace) ParentObject.GetSeizeNode().CurrentLocationParent, SeizingEntity.ParentRunSpace, ParentObject.GetSeizer().tableRowReferences);
 			}
 			else
 			{
@@ -726,7 +727,7 @@ namespace Routing
 
 		public bool IsSelectionConditionMet(ObjectRunSpace resource, ColumnValue resourceSpecifier)
 		{
-			using (resource?.GetModelContext().ehm?.a("Checking selection condition (" + resource.HierarchicalName + ")", resource.ElementDefinition))
+			using (resource?.GetModelContext().Tracer?.a("Checking selection condition (" + resource.HierarchicalName + ")", resource.ElementDefinition))
 			{
 				if (!_isSelectionConditionSpecified.HasValue)
 				{
@@ -894,7 +895,7 @@ namespace Routing
 			if (keepReservedTimeoutLimit < 0)
 			{
 				ModelRun modelRun = ((ElementRunSpace) ParentObject.GetSeizeNode()).GetRunContext();
-				ErrorReporter.ReportErrorInContext(_hostPlusRunSpace, string.Format(ResourceStrings.ErrorNegativeValueException(), modelRun.A(keepReservedTimeoutLimit, SM.UnitType.Time).ToString(), modelRun.A(SM.UnitType.Time) + " ", _reservationTimeoutPropertyInstance.GetTarget().bb()));
+				ErrorReporter.ReportErrorInContext(_hostPlusRunSpace, string.Format(ResourceStrings.ErrorNegativeValueException(), modelRun.ScaleToDisplayUnits(keepReservedTimeoutLimit, SM.UnitType.Time).ToString(), modelRun.GetDisplayUnitName(SM.UnitType.Time) + " ", _reservationTimeoutPropertyInstance.GetTarget().bb()));
 			}
 
 			// A zero timeout means no reservation. A negative one is reported as an error and also
@@ -1197,7 +1198,7 @@ namespace Routing
 
 			if (hostPlusRunSpaceInstance != null)
 			{
-				((ElementRunSpace) ParentObject.GetSeizeNode()).GetRunContext().an().A(hostPlusRunSpaceInstance);
+				((ElementRunSpace) ParentObject.GetSeizeNode()).GetRunContext().GetTokenRunSpacePool().Release(hostPlusRunSpaceInstance);
 			}
 			_hostPlusRunSpace = null;
 		}

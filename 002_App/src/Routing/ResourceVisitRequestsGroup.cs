@@ -54,7 +54,7 @@ namespace Routing
             // The run context comes from the seize node. Events, the clock and this group's pool
             // are all taken from it.
             this.m_modelRun = ((ElementRunSpace)seizeRequest.GetSeizeNode()).GetRunContext();
-            this.m_completionCheckEvent = this.m_modelRun.CalendarEventPool().Acquire();
+            this.m_completionCheckEvent = this.m_modelRun.GetEventPool().Rent();
             this.m_completionCheckEvent.SetActive(false);
             this.m_completionCheckEvent.SetCallback(this.m_completionCheckHandler);
         }
@@ -229,8 +229,8 @@ namespace Routing
             }
             // The event is cancelled before it goes back to the event pool, so a pending check
             // cannot fire on a group that is already recycled.
-            this.m_modelRun.Clock().Cancel(this.m_completionCheckEvent);
-            this.m_modelRun.CalendarEventPool().Release(this.m_completionCheckEvent);
+            this.m_modelRun.Clock().Unschedule(this.m_completionCheckEvent);
+            this.m_modelRun.GetEventPool().Return(this.m_completionCheckEvent);
             this.m_completionCheckEvent = null;
             this.SetActiveCount(0);
             this.SetCompletedCount(0);

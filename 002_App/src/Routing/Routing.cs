@@ -89,7 +89,7 @@ namespace Routing {
             this.SetIsBlocked(blocked);
             this.SetIsPendingSeize(pendingSeize);
             this.modelRun = ((LogExpressions.ElementRunSpace)(request.GetSeizeNode())).GetRunContext();
-            this.completionEvent = this.modelRun.EventPool().Acquire();
+            this.completionEvent = this.modelRun.GetEventPool().Rent();
             this.completionEvent.SetActive(false);
             this.completionEvent.SetCallback(this.completionCallback);
             this.SetSeizeGate(global::Constraints.ConstraintManager.CreateConstraintManager(this.GetEntity(), this.GetResourceKey(), repeatGroup, ((Tables.RepeatGroup)(null))));
@@ -173,7 +173,7 @@ namespace Routing {
             // in the current step, the event is scheduled only if it is not already queued, and
             // OnCompletionCheck then looks at the combined counts.
             if ((this.completionEvent.IsScheduled() == false)) {
-                this.modelRun.Clock().ScheduleCurrent(this.completionEvent);
+                this.modelRun.Clock().ScheduleNormalNow(this.completionEvent);
             }
         }
         
@@ -191,7 +191,7 @@ namespace Routing {
             // This shares the completion event with the seized path, so seized and pending grants
             // both lead to the same single check.
             if ((this.completionEvent.IsScheduled() == false)) {
-                this.modelRun.Clock().ScheduleCurrent(this.completionEvent);
+                this.modelRun.Clock().ScheduleNormalNow(this.completionEvent);
             }
         }
         
@@ -256,9 +256,9 @@ namespace Routing {
             // Refresh requests are merged into one end-of-step event. The callback clears the
             // field first so that a later refresh can schedule a new event.
             if ((this.refreshEvent == null)) {
-                this.refreshEvent = this.modelRun.Clock().Events().Acquire();
+                this.refreshEvent = this.modelRun.Clock().Pool().Rent();
                 this.refreshEvent.SetCallback(this.refreshCallback);
-                this.modelRun.Clock().ScheduleEnd(this.refreshEvent);
+                this.modelRun.Clock().ScheduleFinal(this.refreshEvent);
             }
         }
         
@@ -349,7 +349,7 @@ namespace Routing {
             // lazily on the first real visit and reused for the rest.
             if ((requirement.RequestVisitType() != default(SeizeRequestVisitType))) {
                 if ((this.GetVisitor() == null)) {
-                    this.SetVisitor(this.modelRun.VisitRequestGroupPool().Acquire(this.seizeRequest));
+                    this.SetVisitor(this.modelRun.GetVisitRequestGroupPool().Acquire(this.seizeRequest));
                 }
                 this.GetVisitor().StartVisitRequest(resource, value, requirement);
             }
@@ -416,9 +416,9 @@ namespace Routing {
             // Constraint checks are likewise merged into one late event per step.
             // OnConstraintCheck clears the field when it runs.
             if ((this.constraintCheckEvent == null)) {
-                this.constraintCheckEvent = this.modelRun.Clock().Events().Acquire();
+                this.constraintCheckEvent = this.modelRun.Clock().Pool().Rent();
                 this.constraintCheckEvent.SetCallback(this.constraintCheckCallback);
-                this.modelRun.Clock().ScheduleLate(this.constraintCheckEvent);
+                this.modelRun.Clock().ScheduleDeferredNow(this.constraintCheckEvent);
             }
         }
         
@@ -491,8 +491,8 @@ namespace Routing {
             SeizeRequestContext context = this;
             // Each pooled event is cancelled before it is released, so that a reused event cannot
             // fire for an old context.
-            context.modelRun.Clock().Cancel(context.completionEvent);
-            context.modelRun.EventPool().Release(context.completionEvent);
+            context.modelRun.Clock().Unschedule(context.completionEvent);
+            context.modelRun.GetEventPool().Return(context.completionEvent);
             context.completionEvent = null;
             context.GetResourceKey().RemoveSeizedHandler(context.seizedHandler);
             context.seizedHandlerAttached = false;
@@ -500,8 +500,8 @@ namespace Routing {
                 context.GetSeizeGate().RemoveStateChangedHandler(context.constraintStateChangedHandler);
                 context.constraintLogicChecked = false;
                 if ((context.constraintCheckEvent != null)) {
-                    context.modelRun.Clock().Cancel(context.constraintCheckEvent);
-                    context.modelRun.EventPool().Release(context.constraintCheckEvent);
+                    context.modelRun.Clock().Unschedule(context.constraintCheckEvent);
+                    context.modelRun.GetEventPool().Return(context.constraintCheckEvent);
                     context.constraintCheckEvent = null;
                 }
                 // The constraint manager goes back to the pool of its own context, and only after
@@ -510,8 +510,8 @@ namespace Routing {
                 context.SetSeizeGate(((Constraints.ConstraintManager)(null)));
             }
             if ((context.refreshEvent != null)) {
-                context.modelRun.Clock().Cancel(context.refreshEvent);
-                context.modelRun.EventPool().Release(context.refreshEvent);
+                context.modelRun.Clock().Unschedule(context.refreshEvent);
+                context.modelRun.GetEventPool().Return(context.refreshEvent);
                 context.refreshEvent = null;
             }
             context.modelRun = null;

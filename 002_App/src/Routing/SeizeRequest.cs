@@ -17,7 +17,10 @@ using Scheduling;
 using Dorvetec.Engine.Resources;
 using Dorvetec.DorvetecEnums;
 using Storage;
+using Definitions;
+using LogExpressions;
 using ItemSelectionValue = Definitions.ItemSelectionValue;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 namespace Routing
 {
     /// <summary>
@@ -404,6 +407,6 @@ namespace Routing
         /// Disposing returns the request to the run's pool rather than freeing it; after Dispose
         /// the object must not be used, since a later Rent may hand it out again.
         /// </summary>
-        public void Dispose() => modelRun.SeizeRequestPool().Return(this);
+        public void Dispose() => modelRun.GetSeizeRequestPool().Return(this);
     }
 }

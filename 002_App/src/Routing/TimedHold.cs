@@ -46,7 +46,7 @@ namespace Routing
             // other way.
             if (!double.IsPositiveInfinity(GetHoldDuration()))
             {
-                calendarEvent = modelRun.CalendarEventPool().Rent();
+                calendarEvent = modelRun.GetEventPool().Rent();
                 calendarEvent.SetCallback(expiredCallback);
                 // Durations at or below double.Epsilon fire at once rather than at current time
                 // plus a near-zero delay; for example 5.0 schedules at now + 5.0.
@@ -57,7 +57,7 @@ namespace Routing
                 }
                 else
                 {
-                    modelRun.Clock().ScheduleNow(calendarEvent);
+                    modelRun.Clock().ScheduleNormalNow(calendarEvent);
                 }
             }
         }
@@ -90,8 +90,8 @@ namespace Routing
             // could still fire a recycled event.
             if (calendarEvent != null)
             {
-                modelRun.Clock().Cancel(calendarEvent);
-                modelRun.CalendarEventPool().Return(calendarEvent);
+                modelRun.Clock().Unschedule(calendarEvent);
+                modelRun.GetEventPool().Return(calendarEvent);
                 calendarEvent = null;
             }
 

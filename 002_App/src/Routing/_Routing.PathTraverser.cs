@@ -219,7 +219,7 @@ namespace Routing
 
 		private void ReturnToPool ()
 		{
-			run.TraverserPool ().Return (this);
+			run.GetPathTraverserPool ().Return (this);
 		}
 	}
 }

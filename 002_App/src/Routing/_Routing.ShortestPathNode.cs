@@ -149,7 +149,7 @@ namespace Routing
 		/// </summary>
 		internal void UpdateShortestPaths ()
 		{
-			ProfilerHost profiler = GetNetwork ().GetModelContext ().Profiler;
+			ProfilerHost profiler = GetNetwork ().GetModelContext ().Tracer;
 			using (profiler?.Begin ("Update Shortest Paths On Network")) {
 				using (profiler?.Begin ("Update Shortest Paths On Network '" + GetNetwork ().HierarchicalName + "'")) {
 					using (profiler?.BeginFor ($"Update Shortest Paths On Network '{GetNetwork ().HierarchicalName}' From Node '{GetNode ().HierarchicalName}'", this)) {

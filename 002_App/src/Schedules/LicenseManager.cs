@@ -685,6 +685,12 @@ namespace Schedules
       return this.GetEdition() != SourceKind.Kind8 && this.GetEdition() != SourceKind.Kind10 && this.GetEdition() != SourceKind.Kind17 && this.GetEdition() != SourceKind.Kind19 && this.GetEdition() != SourceKind.Unknown && !this.IsAcademicRestricted();
     }
 
+    /// <summary>
+    /// Runtime log expressions (extra columns computed into the run logs) are a data output feature
+    /// and follow the same edition gate as data export.
+    /// </summary>
+    public bool AllowsRuntimeLogExpressions() => this.AllowsExport();
+
     public bool IsPreview()
     {
       return this.GetEdition() == SourceKind.Kind10 || this.IsAcademicRestricted() || (this.GetEdition() == SourceKind.None && this.IsAcademic());

@@ -8,6 +8,7 @@ using Definitions;
 using ModelElements;
 using Steps;
 using Steps2;
+using TaskSteps;
 
 // ReSharper disable once CheckNamespace
 namespace Schedules

@@ -61,7 +61,7 @@ namespace Schedules
             // is inserted, so RecalculateOverlaps can reach it.
             base.InsertItem( index, item );
             item.SetCollection( this );
-            definition.AddWorkPeriod( item );
+            definition.OnWorkPeriodAdded( item );
         }
 
         [SuppressMessage( "ReSharper", "InconsistentNaming" )]
@@ -69,7 +69,7 @@ namespace Schedules
         {
             var item = Items[ index];
             base.RemoveItem( index );
-            definition.RemoveWorkPeriod( item );
+            definition.OnWorkPeriodRemoved( item );
         }
 
         [SuppressMessage( "ReSharper", "InconsistentNaming" )]
@@ -80,7 +80,7 @@ namespace Schedules
             base.ClearItems();
             foreach ( var item in removed )
             {
-                definition.RemoveWorkPeriod( item );
+                definition.OnWorkPeriodRemoved( item );
             }
         }
 

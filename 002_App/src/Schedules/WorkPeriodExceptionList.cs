@@ -41,7 +41,7 @@ namespace Schedules
             // Every add path, including AddNewCore, ReadExceptions and Create, comes through here,
             // so each new entry is registered with the definition.
             base.InsertItem(index, item);
-            definition.A(item);
+            definition.OnWorkPeriodExceptionAdded(item);
         }
 
         protected override void RemoveItem(int index)
@@ -50,7 +50,7 @@ namespace Schedules
             // the definition is told only after the list has dropped it.
             var item = base[index];
             base.RemoveItem(index);
-            definition.a(item);
+            definition.OnWorkPeriodExceptionRemoved(item);
         }
 
         protected override void ClearItems()
@@ -61,7 +61,7 @@ namespace Schedules
             base.ClearItems();
             foreach (var item in items)
             {
-                definition.a(item);
+                definition.OnWorkPeriodExceptionRemoved(item);
             }
         }
 

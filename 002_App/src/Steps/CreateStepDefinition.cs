@@ -20,6 +20,10 @@ using Storage;
 using Textures;
 using Xml;
 using Dorvetec.DorvetecEnums;
+using Definitions;
+using LogExpressions;
+using Tables;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Steps
 {
@@ -47,7 +51,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.CreateCreateTypeDisplayName(),
                 Description = ResourceStrings.CreateCreateTypeDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = CreateType.NewObject.ToString()
             };
 
@@ -58,7 +62,7 @@ namespace Steps
                 {
                     DisplayName = ResourceStrings.CreateOriginalEntityObjectDisplayName(),
                     Description = ResourceStrings.CreateOriginalEntityObjectDescription(),
-                    CategoryName = ResourceStrings.CategoryBasicLogic(),
+                    CategoryName = ResourceStrings.CategoryName_BasicLogic,
                     DefaultString = string.Empty,
                     RequiredValue = false
                 };
@@ -74,7 +78,7 @@ namespace Steps
                      {
                          DisplayName = ResourceStrings.CreateEntityTypeDisplayName(),
                          Description = ResourceStrings.CreateEntityTypeDescription(),
-                         CategoryName = ResourceStrings.CategoryBasicLogic(),
+                         CategoryName = ResourceStrings.CategoryName_BasicLogic,
                          DefaultString = string.Empty,
                          RequiredValue = false,
                          UseDefaultEntity = false
@@ -90,7 +94,7 @@ namespace Steps
                 {
                     DisplayName = ResourceStrings.CreateTokenAssociatedObjectDisplayName(),
                     Description = ResourceStrings.CreateTokenAssociatedObjectDescription(),
-                    CategoryName = ResourceStrings.CategoryBasicLogic(),
+                    CategoryName = ResourceStrings.CategoryName_BasicLogic,
                     DefaultString = string.Empty,
                     RequiredValue = false
                 };
@@ -104,7 +108,7 @@ namespace Steps
                 {
                     DisplayName = ResourceStrings.CreateTokenContextObjectDisplayName(),
                     Description = ResourceStrings.CreateTokenContextObjectDescription(),
-                    CategoryName = ResourceStrings.CategoryBasicLogic(),
+                    CategoryName = ResourceStrings.CategoryName_BasicLogic,
                     DefaultString = string.Empty,
                     RequiredValue = false
                 };
@@ -119,7 +123,7 @@ namespace Steps
                 {
                     DisplayName = ResourceStrings.CreateNumberToCreateDisplayName(),
                     Description = ResourceStrings.CreateNumberToCreateDescription(),
-                    CategoryName = ResourceStrings.CategoryBasicLogic(),
+                    CategoryName = ResourceStrings.CategoryName_BasicLogic,
                     DefaultString = "1"
                 };
 
@@ -130,7 +134,7 @@ namespace Steps
                 {
                     DisplayName = ResourceStrings.CreateStockRequirementsDisplayName(),
                     Description = ResourceStrings.CreateStockRequirementsDescription(),
-                    CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                    CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                     RequiredValue = false
                 };
             // Stock requirements apply only when CreateType has numeric value 0.
@@ -141,8 +145,8 @@ namespace Steps
             PropertyGroup fixedInformationTableGroup =
                 new PropertyGroup
                 {
-                    Name = ResourceStrings.CategoryStockRequirement(),
-                    Description = ResourceStrings.CategoryStockRequirement(),
+                    Name = ResourceStrings.CategoryName_StockRequirement,
+                    Description = ResourceStrings.CategoryName_StockRequirement,
                     InitiallyExpanded = true
                 };
             stockRequirementsTable.Definitions.AddGroup(fixedInformationTableGroup);
@@ -150,8 +154,8 @@ namespace Steps
             PropertyGroup additionalTableGroup =
                 new PropertyGroup
                 {
-                    Name = ResourceStrings.CategoryAdvancedOptions(),
-                    Description = ResourceStrings.CategoryAdvancedOptions(),
+                    Name = ResourceStrings.CategoryName_AdvancedOptions,
+                    Description = ResourceStrings.CategoryName_AdvancedOptions,
                     InitiallyExpanded = false
                 };
             stockRequirementsTable.Definitions.AddGroup(additionalTableGroup);
@@ -218,7 +222,7 @@ namespace Steps
                 {
                     DisplayName = ResourceStrings.CreateSaveCreatedEntityReferenceDisplayName(),
                     Description = ResourceStrings.CreateSaveCreatedEntityReferenceDescription(),
-                    CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                    CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                     DefaultString = string.Empty,
                     RequiredValue = false
                 };
@@ -241,7 +245,7 @@ namespace Steps
                 {
                     DisplayName = ResourceStrings.CreateTokenWaitActionDisplayName(),
                     Description = ResourceStrings.CreateTokenWaitActionDescription(),
-                    CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                    CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                     DefaultString = SearchTokenWaitAction.TransferTokenToCreatedObject.ToString()
                 };
 
@@ -635,7 +639,7 @@ namespace Steps
                             {
                                 // When a run context exists but is not running, no token is
                                 // executed in this mode.
-                                if (((ElementRunSpace)ec).GetRunContext() != null && ((ElementRunSpace)ec).GetRunContext().IsRunning() == false)
+                                if (((ElementRunSpace)ec).GetRunContext() != null && ((ElementRunSpace)ec).GetRunContext().IsActive() == false)
                                 {
                                     // Do nothing; the wait step wasn't waiting for us with this token.
                                 }
@@ -649,7 +653,7 @@ namespace Steps
                             {
                                 // The token is registered as a waiter before it runs, so a
                                 // notification raised during its execution is not missed.
-                                if (((ElementRunSpace)ec).GetRunContext() == null || ((ElementRunSpace)ec).GetRunContext().IsRunning())
+                                if (((ElementRunSpace)ec).GetRunContext() == null || ((ElementRunSpace)ec).GetRunContext().IsActive())
                                 {
                                     ec.AddWaiter(token, null);
                                     AlternateExit.Execute(token, true);
@@ -734,7 +738,7 @@ namespace Steps
                     // whose rows are all skipped gets none.
                     if (sendingElement.ElementSlot == null)
                     {
-                        sendingElement.ElementSlot = ((ElementRunSpace)sendingElement).GetRunContext().GetBillOfMaterialsFactory().Create(sendingElement);
+                        sendingElement.ElementSlot = ((ElementRunSpace)sendingElement).GetRunContext().StockFactory().CreateRequirements(sendingElement);
                     }
                     sendingElement.ElementSlot.AddRequiredMaterial(requirementID, requiredMaterial, requiredQuantityResult);
                 }
@@ -822,7 +826,7 @@ namespace Steps
                         break;
                     case CreateTokenWaitAction.TokenWaitsForCreatedObject:
                         {
-                            if (((ElementRunSpace)ec).GetRunContext() != null && ((ElementRunSpace)ec).GetRunContext().IsRunning() == false)
+                            if (((ElementRunSpace)ec).GetRunContext() != null && ((ElementRunSpace)ec).GetRunContext().IsActive() == false)
                             {
                                 // Do nothing; the wait step wasn't waiting for us with this token.
                             }
@@ -836,7 +840,7 @@ namespace Steps
                         {
                             // Same rule as in DoCreateChildObject: register the waiter before
                             // running the token, and do nothing when a stopped run context exists.
-                            if (((ElementRunSpace)ec).GetRunContext() == null || ((ElementRunSpace)ec).GetRunContext().IsRunning())
+                            if (((ElementRunSpace)ec).GetRunContext() == null || ((ElementRunSpace)ec).GetRunContext().IsActive())
                             {
                                 ec.AddWaiter(newToken, null);
                                 AlternateExit.Execute(newToken, true);

@@ -9,6 +9,7 @@ using Resources2;
 using Storage;
 using Xml;
 using Dorvetec.DorvetecEnums;
+using LogExpressions;
 
 namespace Steps
 {

@@ -25,7 +25,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.DecideDecideTypeDisplayName(),
                 Description = ResourceStrings.DecideDecideTypeDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = DecideType.ByConditions.ToString()
             };
 
@@ -35,7 +35,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.DecideConditionOrProbabilityDisplayName(),
                 Description = ResourceStrings.DecideConditionOrProbabilityDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "0.0"
             };
             // Not required, so an empty value is accepted when the step is edited.
@@ -45,7 +45,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.DecideRandomNumberStreamDisplayName(),
                 Description = ResourceStrings.DecideRandomNumberStreamDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = "0"
             };
             // The random number stream applies only when DecideType has numeric value 0, which is

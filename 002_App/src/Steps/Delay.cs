@@ -12,6 +12,11 @@ using Storage;
 using UnitProperties;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
+using Definitions;
+using LogExpressions;
+using ModelElements;
+using Tables;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Steps
 {
@@ -29,13 +34,13 @@ namespace Steps
             EnumProperty merged = new EnumProperty("DelayType", typeof(DelayType));
             merged.DisplayName = ResourceStrings.DelayDelayTypeDisplayName();
             merged.Description = ResourceStrings.DelayDelayTypeDescription();
-            merged.CategoryName = ResourceStrings.cs();
+            merged.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             merged.DefaultString = DelayType.ByDuration.ToString();
 
             ExpressionProperty typex = new ExpressionProperty("DelayTime");
             typex.DisplayName = ResourceStrings.DelayDelayTimeDisplayName();
             typex.Description = ResourceStrings.DelayDelayTimeDescription();
-            typex.CategoryName = ResourceStrings.cs();
+            typex.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             typex.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
             typex.DefaultString = "0.0";
             ((PropertyDefinition)typex).SwitchProperty = merged;
@@ -44,7 +49,7 @@ namespace Steps
             ExpressionProperty typey = new ExpressionProperty("DelayEndTime");
             typey.DisplayName = ResourceStrings.DelayDelayEndTimeDisplayName();
             typey.Description = ResourceStrings.DelayDelayEndTimeDescription();
-            typey.CategoryName = ResourceStrings.cs();
+            typey.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             typey.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
             // The default end time is the current time, so an unchanged ByEndTime delay waits zero
             // time.
@@ -55,13 +60,13 @@ namespace Steps
             ExpressionProperty typez = new ExpressionProperty("DelayMultiplier");
             typez.DisplayName = ResourceStrings.DelayDelayMultiplierDisplayName();
             typez.Description = ResourceStrings.DelayDelayMultiplierDescription();
-            typez.CategoryName = ResourceStrings.cP();
+            typez.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             typez.DefaultString = "1.0";
 
             BooleanPropertyDefinition typeA = new BooleanPropertyDefinition("Interruptible");
             typeA.DisplayName = ResourceStrings.DelayInterruptibleDisplayName();
             typeA.Description = ResourceStrings.DelayInterruptibleDescription();
-            typeA.CategoryName = ResourceStrings.cP();
+            typeA.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             typeA.DefaultString = "False";
 
             GetRootPropertyGroup().Add(merged);
@@ -181,18 +186,18 @@ namespace Steps
                     delay = (double)this.GetDelayTime().F(token, token.ParentRunSpace);
                     if (delay < 0)
                     {
-                        ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)token).GetRunContext().A(delay, UnitType.Time), ((ElementRunSpace)token).GetRunContext().A(UnitType.Time) + " ", this.GetDelayTime().bb()));
+                        ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(delay, UnitType.Time), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time) + " ", this.GetDelayTime().bb()));
                     }
 
                     // A negative duration is reported but not clamped, so it reaches the delay > 0
                     // test below and the delay is skipped.
-                    completionTime = token.GetModelContext().d() + delay;
+                    completionTime = token.GetModelContext().CurrentHours() + delay;
                     break;
 
                 case DelayType.ByEndTime:
                     completionTime = (double)this.GetDelayEndTime().F(token, token.ParentRunSpace);
                     // End times already in the past give a zero delay rather than a negative one.
-                    delay = System.Math.Max(completionTime - token.GetModelContext().d(), 0);
+                    delay = System.Math.Max(completionTime - token.GetModelContext().CurrentHours(), 0);
                     break;
 
                 default:
@@ -209,13 +214,13 @@ namespace Steps
             if (multiplier != 1)
             {
                 delay *= multiplier;
-                completionTime = token.GetModelContext().d() + delay;
+                completionTime = token.GetModelContext().CurrentHours() + delay;
             }
 
             if (delay > 0)
             {
                 // Create a state object that will be scheduled for later execution.
-                CalendarEvent state = ((ElementRunSpace)token).GetRunContext().Z().A();
+                CalendarEvent state = ((ElementRunSpace)token).GetRunContext().GetEventPool().Rent();
 
                 // The event's priority is its completion time, which is later read back as the
                 // scheduled time.
@@ -239,28 +244,28 @@ namespace Steps
                     {
                         string message = ResourceStrings.TraceDelayStepDelaying();
 
-                        message = string.Format(message, ((ElementRunSpace)token).GetRunContext().A(delay, UnitType.Time), ((ElementRunSpace)token).GetRunContext().A(state.Priority(), UnitType.Time), ((ElementRunSpace)token).GetRunContext().A(UnitType.Time), state.DelayScale().Factor());
+                        message = string.Format(message, ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(delay, UnitType.Time), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(state.Priority(), UnitType.Time), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time), state.DelayScale().Factor());
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
 
-                    token.GetModelContext().A(state);
+                    token.GetModelContext().Schedule(state);
                 }
                 else
                 {
                     if (token.TraceFlag)
                     {
-                        string message = string.Format(ResourceStrings.TraceDelayStepDelayingEpsilon(), ((ElementRunSpace)token).GetRunContext().A(token.GetModelContext().d(), UnitType.Time), ((ElementRunSpace)token).GetRunContext().A(UnitType.Time));
+                        string message = string.Format(ResourceStrings.TraceDelayStepDelayingEpsilon(), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(token.GetModelContext().CurrentHours(), UnitType.Time), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time));
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
 
-                    token.GetModelContext().D(state);
+                    token.GetModelContext().ScheduleNormalNow(state);
                 }
             }
             else
             {
                 if (token.TraceFlag)
                 {
-                    string message = string.Format(ResourceStrings.TraceDelayStepSkippingDelay(), ((ElementRunSpace)token).GetRunContext().A(delay, UnitType.Time), ((ElementRunSpace)token).GetRunContext().A(token.GetModelContext().d(), UnitType.Time), ((ElementRunSpace)token).GetRunContext().A(UnitType.Time));
+                    string message = string.Format(ResourceStrings.TraceDelayStepSkippingDelay(), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(delay, UnitType.Time), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(token.GetModelContext().CurrentHours(), UnitType.Time), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time));
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
 
@@ -322,7 +327,7 @@ namespace Steps
             TokenRunSpace2 token = state.Payload() as TokenRunSpace2;
             if (token != null && token.TraceFlag)
             {
-                string message = string.Format(ResourceStrings.TraceDelayStepSuspendingDelay(), ((ElementRunSpace)token).GetRunContext().A(state.Priority(), UnitType.Time), ((ElementRunSpace)token).GetRunContext().A(UnitType.Time));
+                string message = string.Format(ResourceStrings.TraceDelayStepSuspendingDelay(), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(state.Priority(), UnitType.Time), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time));
                 token.traceMethod(token, ScopeKind.Scope0, message);
             }
         }
@@ -334,7 +339,7 @@ namespace Steps
             {
                 string message = ResourceStrings.TraceDelayStepResumingDelay();
                 // The remaining time is the scheduled completion time minus the current time.
-                message = string.Format(message, ((ElementRunSpace)token).GetRunContext().A(state.Priority() - token.GetModelContext().d(), UnitType.Time), ((ElementRunSpace)token).GetRunContext().A(state.Priority(), UnitType.Time), ((ElementRunSpace)token).GetRunContext().A(UnitType.Time), state.DelayScale().Factor());
+                message = string.Format(message, ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(state.Priority() - token.GetModelContext().CurrentHours(), UnitType.Time), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(state.Priority(), UnitType.Time), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time), state.DelayScale().Factor());
                 token.traceMethod(token, ScopeKind.Scope0, message);
             }
         }

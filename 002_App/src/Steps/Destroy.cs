@@ -10,6 +10,7 @@ using Storage;
 using Textures;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
+using LogExpressions;
 
 namespace Steps
 {
@@ -33,7 +34,7 @@ namespace Steps
             EnumProperty merged = new EnumProperty("DestroyType", typeof(DestroyType));
             merged.DisplayName = ResourceStrings.DestroyDestroyTypeDisplayName();
             merged.Description = ResourceStrings.DestroyDestroyTypeDescription();
-            merged.CategoryName = ResourceStrings.cs();
+            merged.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             merged.DefaultString = DestroyType.AssociatedObject.ToString();
             // EntityObject only applies for DestroyType value 2 and is optional otherwise.
             merged.RequiredValue = true;
@@ -41,7 +42,7 @@ namespace Steps
             ElementReferenceProperty entityObject = new ElementReferenceProperty("EntityObject");
             entityObject.DisplayName = ResourceStrings.DestroyEntityObjectDisplayName();
             entityObject.Description = ResourceStrings.DestroyEntityObjectDescription();
-            entityObject.CategoryName = ResourceStrings.cs();
+            entityObject.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             entityObject.DefaultString = string.Empty;
             entityObject.RequiredValue = false;
             ((PropertyDefinition)entityObject).SwitchProperty = merged;
@@ -50,7 +51,7 @@ namespace Steps
             EnumProperty recordEntityStatistics = new EnumProperty("RecordEntityStatistics", typeof(BooleanType));
             recordEntityStatistics.DisplayName = ResourceStrings.DestroyRecordEntityStatisticsDisplayName();
             recordEntityStatistics.Description = ResourceStrings.DestroyRecordEntityStatisticsDescription();
-            recordEntityStatistics.CategoryName = ResourceStrings.cs();
+            recordEntityStatistics.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             recordEntityStatistics.DefaultString = "True";
 
             GetRootPropertyGroup().Add(merged);

@@ -12,6 +12,8 @@ using Textures;
 using UnitProperties;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
+using LogExpressions;
+using ModelElements;
 
 namespace Steps
 {
@@ -30,7 +32,7 @@ namespace Steps
             typex.DisplayName = ResourceStrings.DisengageEntityMovementRateDisplayName();
             typex.Description = ResourceStrings.DisengageEntityMovementRateDescription();
             typex.DefaultString = "Entity.DesiredSpeed";
-            typex.CategoryName = ResourceStrings.cP();
+            typex.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             typex.SetUnitType(NumericProperty.NumericPropertyUnitType.TravelRate);
             typex.SetDefaultUnitSubType(0);
 
@@ -84,7 +86,7 @@ namespace Steps
                     if (token.TraceFlag)
                     {
                         string message = ResourceStrings.aRs();
-                        message = string.Format(message, transporter.HierarchicalName, parent.HierarchicalName, ((ElementRunSpace)token).GetRunContext().A(speed, UnitType.TravelRate).ToString(), ((ElementRunSpace)token).GetRunContext().A(UnitType.TravelRate));
+                        message = string.Format(message, transporter.HierarchicalName, parent.HierarchicalName, ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(speed, UnitType.TravelRate).ToString(), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.TravelRate));
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
 
@@ -129,7 +131,7 @@ namespace Steps
                     {
                         string message = ResourceStrings.aRr();
 
-                        message = string.Format(message, transporter.HierarchicalName, parent.HierarchicalName, ((ElementRunSpace)token).GetRunContext().A(speed, UnitType.TravelRate).ToString(), ((ElementRunSpace)token).GetRunContext().A(UnitType.TravelRate));
+                        message = string.Format(message, transporter.HierarchicalName, parent.HierarchicalName, ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(speed, UnitType.TravelRate).ToString(), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.TravelRate));
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
 

@@ -13,6 +13,7 @@ using Resources2;
 using Storage;
 using ValueProviders;
 using Xml;
+using LogExpressions;
 using ItemSelectionValue = Definitions.ItemSelectionValue;
 
 namespace Steps
@@ -266,7 +267,7 @@ namespace Steps
                 double unloadTime;
                 // Unload time is evaluated in a rented run space with the rider and transporter in
                 // context, so the expression can refer to both.
-                using (var runSpace = ((ElementRunSpace)token).GetRunContext().RunSpacePool().Rent(rider, transporter, token.ParentRunSpace, null))
+                using (var runSpace = ((ElementRunSpace)token).GetRunContext().GetTokenRunSpacePool().Acquire(rider, transporter, token.ParentRunSpace, null))
                 {
                     unloadTime = (double)GetUnloadTime().Evaluate(runSpace, token.ParentRunSpace);
                 }
@@ -275,8 +276,8 @@ namespace Steps
                 if (unloadTime < 0d)
                 {
                     ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorNegativeValueException(),
-                        ((ElementRunSpace)token).GetRunContext().ToDisplayUnits(unloadTime, UnitType.Time).ToString(),
-                        ((ElementRunSpace)token).GetRunContext().DisplayUnitName(UnitType.Time) + " ",
+                        ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(unloadTime, UnitType.Time).ToString(),
+                        ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time) + " ",
                         GetUnloadTime().GetDisplayName()));
                 }
                 // Trace the delay only when it is above zero; the end time shown is current time
@@ -285,9 +286,9 @@ namespace Steps
                 {
                     var msg = string.Format(ResourceStrings.TraceDropoffStepDelayingForUnloadTime(),
                         rider.HierarchicalName,
-                        ((ElementRunSpace)token).GetRunContext().ToDisplayUnits(unloadTime, UnitType.Time),
-                        ((ElementRunSpace)token).GetRunContext().DisplayUnitName(UnitType.Time),
-                        ((ElementRunSpace)token).GetRunContext().ToDisplayUnits(token.GetModelContext().CurrentTime() + unloadTime, UnitType.Time));
+                        ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(unloadTime, UnitType.Time),
+                        ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time),
+                        ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(token.GetModelContext().CurrentTime() + unloadTime, UnitType.Time));
                     token.traceMethod(token, ScopeKind.Scope0, msg);
                 }
                 StepCompletion.Complete(token, rider.GetDisplayPath());

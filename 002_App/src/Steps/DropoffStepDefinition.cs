@@ -8,6 +8,9 @@ using Storage;
 using UnitProperties;
 using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
+using Definitions;
+using LogExpressions;
+using ModelElements;
 
 namespace Steps
 {
@@ -31,14 +34,14 @@ namespace Steps
             typex.DisplayName = ResourceStrings.DropoffTransporterTypeDisplayName();
             typex.Description = ResourceStrings.DropoffTransporterTypeDescription();
             typex.DefaultString = PickupDropoffTransporterType.AssociatedObject.ToString();
-            typex.CategoryName = ResourceStrings.cP();
+            typex.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 
             var sWx = new ElementReferenceProperty("TransporterObject");
             sWx.DisplayName = ResourceStrings.DropoffTransporterObjectDisplayName();
             sWx.Description = ResourceStrings.DropoffTransporterObjectDescription();
             sWx.DefaultString = string.Empty;
             sWx.RequiredValue = false;
-            sWx.CategoryName = ResourceStrings.cP();
+            sWx.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             ((PropertyDefinition)sWx).SwitchProperty = typex;
             sWx.SetSwitchValue(2);
 
@@ -46,14 +49,14 @@ namespace Steps
             typey.DisplayName = ResourceStrings.DropoffNodeNameDisplayName();
             typey.Description = ResourceStrings.DropoffNodeNameDescription();
             typey.DefaultString = string.Empty;
-            typey.CategoryName = ResourceStrings.cs();
+            typey.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             typey.RequiredValue = false;
 
             var typez = new ExpressionProperty("UnloadTime");
             typez.DisplayName = ResourceStrings.DropoffUnloadTimeDisplayName();
             typez.Description = ResourceStrings.DropoffUnloadTimeDescription();
             typez.DefaultString = "0.0";
-            typez.CategoryName = ResourceStrings.cs();
+            typez.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             typez.RequiredValue = false;
             typez.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
             // Unload time must be finite; infinity is not accepted.
@@ -63,7 +66,7 @@ namespace Steps
             typep.Description = ResourceStrings.DropoffFailIfBlockedDescription();
             typep.DisplayName = ResourceStrings.DropoffFailIfBlockedDisplayName();
             typep.DefaultString = "False";
-            typep.CategoryName = ResourceStrings.cP();
+            typep.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 
             GetRootPropertyGroup().Add(typex);
             GetRootPropertyGroup().Add(sWx);

@@ -9,6 +9,7 @@ using Localization;
 using Nodes;
 using Properties;
 using Resources2;
+using LogExpressions;
 
 namespace Steps
 {
@@ -78,14 +79,14 @@ namespace Steps
             if (token.TraceFlag)
             {
                 string msg;
-                var units = ((ElementRunSpace)token).GetRunContext().DisplayUnitName(UnitType.Time);
+                var units = ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time);
                 if (endedBad)
                 {
                     msg = string.Format(ResourceStrings.TraceEndOperationStepEndingBadOperation(),
                         entity.HierarchicalName,
                         tracker.GetRunContext().HierarchicalName,
-                        ((ElementRunSpace)token).GetRunContext().ToDisplayUnits(tracker.GetElapsed(), UnitType.Time),
-                        ((ElementRunSpace)token).GetRunContext().ToDisplayUnits(tracker.GetLastTime(), UnitType.Time),
+                        ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(tracker.GetElapsed(), UnitType.Time),
+                        ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(tracker.GetLastTime(), UnitType.Time),
                         units);
                 }
                 else
@@ -93,7 +94,7 @@ namespace Steps
                     msg = string.Format(ResourceStrings.TraceEndOperationStepEndingGoodOperation(),
                         entity.HierarchicalName,
                         tracker.GetRunContext().HierarchicalName,
-                        ((ElementRunSpace)token).GetRunContext().ToDisplayUnits(tracker.GetElapsed(), UnitType.Time),
+                        ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(tracker.GetElapsed(), UnitType.Time),
                         units);
                 }
                 token.traceMethod(token, ScopeKind.Scope0, msg);
@@ -101,7 +102,7 @@ namespace Steps
             // The tracker goes back to its pool before the entity's state is cleared, so it must
             // not be used after this line.
             tracker.Finish();
-            ((ElementRunSpace)token).GetRunContext().RunTrackerPool().Return(tracker);
+            ((ElementRunSpace)token).GetRunContext().GetRunTrackerPool().Return(tracker);
             entity.SetTravelerState(null);
             if (endedBad)
             {

@@ -5,6 +5,7 @@ using Constraints;
 using Hosting;
 using Localization;
 using Resources2;
+using LogExpressions;
 
 namespace Steps
 {
@@ -57,14 +58,14 @@ namespace Steps
             if (token.TraceFlag)
             {
                 var msg = string.Format(ResourceStrings.TraceEndRunStepEndingRun(),
-                    ((ElementRunSpace)token).GetRunContext().ToDisplayUnits(token.GetModelContext().CurrentTime(), UnitType.Time).ToString(),
-                    ((ElementRunSpace)token).GetRunContext().DisplayUnitName(UnitType.Time));
+                    ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(token.GetModelContext().CurrentTime(), UnitType.Time).ToString(),
+                    ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time));
                 token.traceMethod(token, ScopeKind.Scope0, msg);
             }
             // End of run is set to the current time and the pending flag is cleared, so the run
             // stops at the next opportunity.
-            token.GetModelContext().SetEndOfRunTime(token.GetModelContext().CurrentTime());
-            token.GetModelContext().SetPendingEndOfRun(false);
+            token.GetModelContext().SetEndTime(token.GetModelContext().CurrentTime());
+            token.GetModelContext().SetHeld(false);
             // The token still leaves by its exit; other events at the same time may run before the
             // end.
             StepCompletion.Complete(token, false);

@@ -14,6 +14,7 @@ using Properties2;
 using Resources2;
 using Storage;
 using Xml;
+using LogExpressions;
 
 namespace Steps
 {
@@ -31,14 +32,14 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.EndTransferEntityTypeDisplayName(),
                 Description = ResourceStrings.EndTransferEntityTypeDescription(),
-                CategoryName = ResourceStrings.DefaultCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = TransferObjectType.AssociatedObject.ToString()
             };
             var entityObjectProperty = new ElementReferenceProperty("EntityObject")
             {
                 DisplayName = ResourceStrings.EndTransferEntityObjectDisplayName(),
                 Description = ResourceStrings.EndTransferEntityObjectDescription(),
-                CategoryName = ResourceStrings.DefaultCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -266,7 +267,7 @@ namespace Steps
 
         private void ScheduleModelMessage(ModelRun run, string message)
         {
-            var calendarEvent = run.EventPool().Acquire();
+            var calendarEvent = run.GetEventPool().Rent();
             calendarEvent.SetCallback(new TableRowHandler(e => run.Model().LogMessage(message)));
             // The event is scheduled on the run clock, so the message is logged when the calendar
             // reaches it, not at this line.

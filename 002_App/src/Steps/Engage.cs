@@ -29,7 +29,7 @@ namespace Steps
                 DisplayName = ResourceStrings.EngageMinimumCellsBeforeEngagingDisplayName(),
                 Description = ResourceStrings.EngageMinimumCellsBeforeEngagingDescription(),
                 DefaultString = "0",
-                CategoryName = ResourceStrings.DefaultCategoryName()
+                CategoryName = ResourceStrings.CategoryName_BasicLogic
             };
 
             GetRootPropertyGroup().Add(minimumCellsBeforeEngaging);

@@ -7,6 +7,8 @@ using Localization;
 using Properties2;
 using Resources2;
 using Storage;
+using Definitions;
+using LogExpressions;
 
 namespace Steps
 {
@@ -25,7 +27,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.ExecuteProcessNameDisplayName(),
                 Description = ResourceStrings.ExecuteProcessNameDescription(),
-                CategoryName = ResourceStrings.ProcessCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_ProcessLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -33,7 +35,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.ExecuteTokenWaitActionDisplayName(),
                 Description = ResourceStrings.ExecuteTokenWaitActionDescription(),
-                CategoryName = ResourceStrings.DefaultCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = ExecuteStepAction.WaitUntilCompleted.ToString()
             };
 
@@ -42,7 +44,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.ExecuteCopyCreatedTokensTableRowReferencesDisplayName(),
                 Description = ResourceStrings.ExecuteCopyCreatedTokensTableRowReferencesDescription(),
-                CategoryName = ResourceStrings.DefaultCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultBooleanValue = true
             };
             ((PropertyDefinition)copyRows).RequiredProperty = newTokenWaitAction;

@@ -1,3 +1,4 @@
+using LogExpressions;
 namespace Steps
 {
 	using System;
@@ -22,7 +23,7 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.FailFailureNameDisplayName(),
 				Description = ResourceStrings.FailFailureNameDescription(),
-				CategoryName = ResourceStrings.CategoryImportantStepData(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -30,7 +31,7 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.FailTokenWaitActionDisplayName(),
 				Description = ResourceStrings.FailTokenWaitActionDescription(),
-				CategoryName = ResourceStrings.CategoryStepOptions(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = Dorvetec.DorvetecEnums.FailTokenWaitAction.RouteExit.ToString()
 			};
 			this.GetRootPropertyGroup().Add(t1);

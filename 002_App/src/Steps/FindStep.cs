@@ -1,3 +1,4 @@
+using Tables;
 namespace Steps
 {
 	using System;
@@ -37,7 +38,7 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.FindIndexVariableNameDisplayName(),
 				Description = ResourceStrings.FindIndexVariableNameDescription(),
-				CategoryName = ResourceStrings.CategoryImportantStepData()
+				CategoryName = ResourceStrings.CategoryName_BasicLogic
 			};
 			t1.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.AssigningReading);
 			t1.DefaultString = string.Empty;
@@ -48,7 +49,7 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.FindStartingIndexDisplayName(),
 				Description = ResourceStrings.FindStartingIndexDescription(),
-				CategoryName = ResourceStrings.CategoryImportantStepData(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "1",
 				RequiredValue = false
 			};
@@ -56,7 +57,7 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.FindEndingIndexDisplayName(),
 				Description = ResourceStrings.FindEndingIndexDescription(),
-				CategoryName = ResourceStrings.CategoryImportantStepData(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "2",
 				RequiredValue = false
 			};
@@ -64,14 +65,14 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.FindIndexVariablesDisplayName(),
 				Description = ResourceStrings.FindIndexVariablesDescription(),
-				CategoryName = ResourceStrings.CategoryImportantStepData(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				RequiredValue = false
 			};
 			StateReferenceProperty t6 = new StateReferenceProperty("IndexVariablesIndexVariableName")
 			{
 				DisplayName = ResourceStrings.FindIndexVariableNameDisplayName(),
 				Description = ResourceStrings.FindIndexVariableNameDescription(),
-				CategoryName = ResourceStrings.CategoryImportantStepData()
+				CategoryName = ResourceStrings.CategoryName_BasicLogic
 			};
 			t6.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.AssigningReading);
 			t6.DefaultString = string.Empty;
@@ -82,7 +83,7 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.FindStartingIndexDisplayName(),
 				Description = ResourceStrings.FindStartingIndexDescription(),
-				CategoryName = ResourceStrings.CategoryImportantStepData(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "1",
 				RequiredValue = false
 			};
@@ -90,7 +91,7 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.FindEndingIndexDisplayName(),
 				Description = ResourceStrings.FindEndingIndexDescription(),
-				CategoryName = ResourceStrings.CategoryImportantStepData(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "2",
 				RequiredValue = false
 			};
@@ -101,14 +102,14 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.FindSearchTypeDisplayName(),
 				Description = ResourceStrings.FindSearchTypeDescription(),
-				CategoryName = ResourceStrings.CategoryImportantStepData(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = Dorvetec.DorvetecEnums.FindSearchType.First.ToString()
 			};
 			ExpressionProperty t11 = new ExpressionProperty("SearchExpression")
 			{
 				DisplayName = ResourceStrings.FindSearchExpressionDisplayName(),
 				Description = ResourceStrings.FindSearchExpressionDescription(),
-				CategoryName = ResourceStrings.CategoryImportantStepData(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "0.0",
 				RequiredValue = false
 			};

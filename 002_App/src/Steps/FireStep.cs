@@ -1,3 +1,4 @@
+using LogExpressions;
 namespace Steps
 {
 	using System;
@@ -22,7 +23,7 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.FireEventNameDisplayName(),
 				Description = ResourceStrings.FireEventNameDescription(),
-				CategoryName = ResourceStrings.CategoryImportantStepData(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};

@@ -1,3 +1,4 @@
+using LogExpressions;
 namespace Steps
 {
 	using System;
@@ -19,7 +20,7 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.InsertQueueStateNameDisplayName(),
 				Description = ResourceStrings.InsertQueueStateNameDescription(),
-				CategoryName = ResourceStrings.CategoryImportantStepData()
+				CategoryName = ResourceStrings.CategoryName_BasicLogic
 			};
 			t1.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.Queue);
 			t1.DefaultString = string.Empty;
@@ -29,14 +30,14 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.InsertObjectTypeDisplayName(),
 				Description = ResourceStrings.InsertObjectTypeDescription(),
-				CategoryName = ResourceStrings.CategoryStepOptions(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = Dorvetec.DorvetecEnums.InsertObjectType.Entity.ToString()
 			};
 			ElementReferenceProperty t3 = new ElementReferenceProperty("Object")
 			{
 				DisplayName = ResourceStrings.InsertObjectDisplayName(),
 				Description = ResourceStrings.InsertObjectDescription(),
-				CategoryName = ResourceStrings.CategoryStepOptions(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -51,7 +52,7 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.InsertRankPlacementDisplayName(),
 				Description = ResourceStrings.InsertRankPlacementDescription(),
-				CategoryName = ResourceStrings.CategoryStepOptions(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};

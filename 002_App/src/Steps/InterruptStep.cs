@@ -46,7 +46,7 @@ namespace Steps
 			ElementReferenceProperty processName = new ElementReferenceProperty("ProcessName", typeof(ProcessElement));
 			processName.Description = ResourceStrings.InterruptProcessNameDescription();
 			processName.DisplayName = ResourceStrings.InterruptProcessNameDisplayName();
-			processName.CategoryName = ResourceStrings.cs();
+			processName.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 			// The single process name is optional, because more processes can be listed in the
 			// ProcessNames repeat group. Both sources are collected together at run time.
 			processName.DefaultString = string.Empty;
@@ -60,24 +60,24 @@ namespace Steps
 			selectionRule.DisplayName = ResourceStrings.InterruptSelectionRuleDisplayName();
 			selectionRule.DefaultString = "Any";
 			selectionRule.NullString = "Any";
-			selectionRule.CategoryName = ResourceStrings.cs();
+			selectionRule.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 
 			EnumProperty interruptedProcessAction = new EnumProperty("InterruptedProcessAction", typeof(InterruptedProcessAction));
 			interruptedProcessAction.Description = ResourceStrings.InterruptInterruptedProcessActionDescription();
 			interruptedProcessAction.DisplayName = ResourceStrings.InterruptInterruptedProcessActionDisplayName();
 			interruptedProcessAction.DefaultString = default(InterruptedProcessAction).ToString();
-			interruptedProcessAction.CategoryName = ResourceStrings.cs();
+			interruptedProcessAction.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 
 			RepeatingPropertyDefinition processNames = new RepeatingPropertyDefinition("ProcessNames", this);
 			processNames.Description = ResourceStrings.InterruptProcessNamesDescription();
 			processNames.DisplayName = ResourceStrings.InterruptProcessNamesDisplayName();
-			processNames.CategoryName = ResourceStrings.cP();
+			processNames.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 			processNames.RequiredValue = false;
 
 			ElementReferenceProperty processNamesProcessName = new ElementReferenceProperty("ProcessNamesProcessName", typeof(ProcessElement));
 			processNamesProcessName.Description = ResourceStrings.InterruptProcessNameDescription();
 			processNamesProcessName.DisplayName = ResourceStrings.InterruptProcessNameDisplayName();
-			processNamesProcessName.CategoryName = ResourceStrings.cs();
+			processNamesProcessName.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 			processNamesProcessName.DefaultString = string.Empty;
 			processNamesProcessName.RequiredValue = false;
 			((PropertyDefinition)processNamesProcessName).A(default(PropertyValueListFilterType));
@@ -90,7 +90,7 @@ namespace Steps
 			limit.Description = ResourceStrings.InterruptLimitDescription();
 			// The default of 1 interrupts at most one delay each time the step runs.
 			limit.DefaultString = "1";
-			limit.CategoryName = ResourceStrings.cP();
+			limit.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 			limit.RequiredValue = false;
 
 			StateReferenceProperty saveNumberInterrupted = new StateReferenceProperty("SaveNumberInterrupted");
@@ -100,7 +100,7 @@ namespace Steps
 			saveNumberInterrupted.Description = ResourceStrings.InterruptSaveNumberInterruptedDescription();
 			saveNumberInterrupted.DisplayName = ResourceStrings.InterruptSaveNumberInterruptedDisplayName();
 			saveNumberInterrupted.DefaultString = string.Empty;
-			saveNumberInterrupted.CategoryName = ResourceStrings.cP();
+			saveNumberInterrupted.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 			saveNumberInterrupted.RequiredValue = false;
 			saveNumberInterrupted.SetIsAssignable(true);
 
@@ -109,7 +109,7 @@ namespace Steps
 			saveRemainingTime.Description = ResourceStrings.InterruptSaveRemainingTimeDescription();
 			saveRemainingTime.DisplayName = ResourceStrings.InterruptSaveRemainingTimeDisplayName();
 			saveRemainingTime.DefaultString = string.Empty;
-			saveRemainingTime.CategoryName = ResourceStrings.cP();
+			saveRemainingTime.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 			saveRemainingTime.RequiredValue = false;
 			saveRemainingTime.SetIsAssignable(true);
 
@@ -291,8 +291,8 @@ namespace Steps
 							runValues.GetProcessRunSpace().GetOwner().HierarchicalName,
 							runValues.GetProcessRunSpace().Name,
 							runValues.GetProcessRunSpace().ParentOverride != null ? runValues.GetProcessRunSpace().ParentOverride.HierarchicalName : "<nothing>",
-							( ( ElementRunSpace )context ).GetRunContext().A( runValues.GetDelay(), UnitType.Time ).ToString(),
-							( ( ElementRunSpace )context ).GetRunContext().A( UnitType.Time ) ) );
+							( ( ElementRunSpace )context ).GetRunContext().ScaleToDisplayUnits( runValues.GetDelay(), UnitType.Time ).ToString(),
+							( ( ElementRunSpace )context ).GetRunContext().GetDisplayUnitName( UnitType.Time ) ) );
 				}
 
 				// A new token is created for each interrupted delay. It carries the step's context
@@ -305,13 +305,13 @@ namespace Steps
 				// HandleInterrupt runs when the new token completes.
 				interruptToken.SubscribeCompleted( new EventHandler<RunSpaceEventArgs>( runValues.HandleInterrupt ) );
 
-				CalendarEvent calendarEvent = ( ( ElementRunSpace )context ).GetRunContext().Z().A();
+				CalendarEvent calendarEvent = ( ( ElementRunSpace )context ).GetRunContext().GetEventPool().Rent();
 				calendarEvent.SetCallback( OperationCompleter.bo() );
 				calendarEvent.SetPayload( interruptToken );
 				interruptToken.A( calendarEvent );
 				// The new token starts from a scheduled calendar event, not inline, so the current
 				// token finishes this step first.
-				context.GetModelContext().e( calendarEvent );
+				context.GetModelContext().EnqueueReady( calendarEvent );
 			}
 
 			if( context.TraceFlag )

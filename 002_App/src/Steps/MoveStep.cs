@@ -39,14 +39,14 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.MoveOwnerTypeDisplayName(),
 				Description = ResourceStrings.MoveOwnerTypeDescription(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = ((OwnerType)1).ToString()
 			};
 			ElementReferenceProperty ownerObject = new ElementReferenceProperty("OwnerObject")
 			{
 				DisplayName = ResourceStrings.MoveOwnerObjectDisplayName(),
 				Description = ResourceStrings.MoveOwnerObjectDescription(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -58,7 +58,7 @@ namespace Steps
 			{
 				DisplayName = ResourceStrings.MoveResourceMoveRequestsDisplayName(),
 				Description = ResourceStrings.MoveResourceMoveRequestsDescription(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				RequiredValue = false
 			};
 			PropertyGroup basicGroup = new PropertyGroup
@@ -69,8 +69,8 @@ namespace Steps
 			};
 			PropertyGroup advancedGroup = new PropertyGroup
 			{
-				Name = ResourceStrings.cP(),
-				Description = ResourceStrings.cP(),
+				Name = ResourceStrings.CategoryName_AdvancedOptions,
+				Description = ResourceStrings.CategoryName_AdvancedOptions,
 				InitiallyExpanded = false
 			};
 			resourceMoveRequests.Definitions.A(basicGroup);

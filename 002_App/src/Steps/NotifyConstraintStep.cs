@@ -36,7 +36,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.NotifyConstraintNotificationTypeDisplayName(),
                 Description = ResourceStrings.NotifyConstraintNotificationTypeDescription(),
-                CategoryName = ResourceStrings.ParametersCategoryHeading(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = NotifyConstraintType.Start.ToString()
             };
 
@@ -46,7 +46,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.NotifyConstraintConstraintTypeDisplayName(),
                 Description = ResourceStrings.NotifyConstraintConstraintTypeDescription(),
-                CategoryName = ResourceStrings.ParametersCategoryHeading(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "\"UserDefined\"",
             };
 
@@ -56,7 +56,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.NotifyConstraintConstrainingObjectOrElementDisplayName(),
                 Description = ResourceStrings.NotifyConstraintConstrainingObjectOrElementDescription(),
-                CategoryName = ResourceStrings.ParametersCategoryHeading(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = String.Empty,
                 RequiredValue = false,
             };
@@ -65,7 +65,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.NotifyConstraintEntityTypeDisplayName(),
                 Description = ResourceStrings.NotifyConstraintEntityTypeDescription(),
-                CategoryName = ResourceStrings.OptionsCategoryHeading(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = NotifyConstraintEntityType.Template.ToString()
             };
 
@@ -73,7 +73,7 @@ namespace Steps
             {
                 DisplayName = ResourceStrings.NotifyConstraintEntityObjectDisplayName(),
                 Description = ResourceStrings.NotifyConstraintEntityObjectDescription(),
-                CategoryName = ResourceStrings.OptionsCategoryHeading(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -180,7 +180,7 @@ namespace Steps
 
                     // The id of the pending transfer is passed when there is one, and 0 otherwise.
                     // A false result raises a runtime warning instead of stopping the run.
-                    if (!((ElementRunSpace)executionContext).GetRunContext().LogConstraintStart(entity, cobj, constraint, executionContext.GetPendingTransfer()?.GetId() ?? 0))
+                    if (!((ElementRunSpace)executionContext).GetRunContext().BeginConstraint(entity, cobj, constraint, executionContext.GetPendingTransfer()?.GetId() ?? 0))
                     {
                         executionContext.runtimeWarningHandler(executionContext.ParentRunSpace, new RuntimeWarning("Warning_NotifyConstraintStep_UnableToLogConstraintStart"),
                             executionContext, ResourceStrings.WarningNotifyConstraintStepUnableToLogConstraintStartHeading(),
@@ -197,7 +197,7 @@ namespace Steps
 
                     // An end notification takes no transfer id. A false result only produces a
                     // warning.
-                    if (!((ElementRunSpace)executionContext).GetRunContext().LogConstraintEnd(entity, cobj, constraint))
+                    if (!((ElementRunSpace)executionContext).GetRunContext().EndConstraint(entity, cobj, constraint))
                     {
                         executionContext.runtimeWarningHandler(executionContext.ParentRunSpace, new RuntimeWarning("Warning_NotifyConstraintStep_UnableToLogConstraintEnd"),
                             executionContext, ResourceStrings.WarningNotifyConstraintStepUnableToLogConstraintEndHeading(),
@@ -219,7 +219,7 @@ namespace Steps
             {
                 // When constraint logging is off for the run, the step has nothing to do and is
                 // routed straight through.
-                bool notify = ((ElementRunSpace)runSpace).GetRunContext().IsConstraintLoggingEnabled();
+                bool notify = ((ElementRunSpace)runSpace).GetRunContext().IsConstraintLogEnabled();
 
                 if (!notify)
                     return ModelStep.StaticExitRouting.Primary2;

@@ -14,6 +14,7 @@ using Properties2;
 using Resources2;
 using Storage;
 using Tables;
+using LogExpressions;
 
 namespace Steps
 {
@@ -35,7 +36,7 @@ namespace Steps
                 Description = ResourceStrings.NotifyNotificationTypeDescription(),
                 DisplayName = ResourceStrings.NotifyNotificationTypeDisplayName(),
                 DefaultString = NotificationType.Text.ToString(),
-                CategoryName = ResourceStrings.ParametersCategoryHeading()
+                CategoryName = ResourceStrings.CategoryName_BasicLogic
             };
 
             // Heading and content are string expressions that may be left empty. Execute drops any
@@ -47,7 +48,7 @@ namespace Steps
                 DataFormat = Dorvetec.DataFormat.String,
                 DefaultString = string.Empty,
                 RequiredValue = false,
-                CategoryName = ResourceStrings.ParametersCategoryHeading()
+                CategoryName = ResourceStrings.CategoryName_BasicLogic
             };
 
             ExpressionProperty messageContent = new ExpressionProperty("MessageContent")
@@ -57,7 +58,7 @@ namespace Steps
                 DataFormat = Dorvetec.DataFormat.String,
                 DefaultString = string.Empty,
                 RequiredValue = false,
-                CategoryName = ResourceStrings.ParametersCategoryHeading()
+                CategoryName = ResourceStrings.CategoryName_BasicLogic
             };
 
             // Optional. A blank condition means the notification is always given.
@@ -67,7 +68,7 @@ namespace Steps
                 DisplayName = ResourceStrings.NotifyNotifyConditionDisplayName(),
                 RequiredValue = false,
                 DefaultString = string.Empty,
-                CategoryName = ResourceStrings.OptionsCategoryHeading()
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions
 
             };
 
@@ -211,15 +212,15 @@ namespace Steps
 
                 // A warning is bypassed when the session exists and its warning level is 0.
                 // Without a session, it falls through to the next check.
-                if (StringExtensions.IsSameIgnoreCase(str, NotificationType.Warning.ToString()) && ((ElementRunSpace)runSpace).GetRunContext().GetSession() != null
-                    && ((ElementRunSpace)runSpace).GetRunContext().GetSession().GetWarningLevel() == 0)
+                if (StringExtensions.IsSameIgnoreCase(str, NotificationType.Warning.ToString()) && ((ElementRunSpace)runSpace).GetRunContext().Model() != null
+                    && ((ElementRunSpace)runSpace).GetRunContext().Model().GetWarningLevel() == 0)
                 {
                     return ModelStep.StaticExitRouting.Primary2;
                 }
 
                 // In experiment mode, plain text notifications are bypassed. Warnings and errors
                 // still run.
-                if (((ElementRunSpace)runSpace).GetRunContext().GetRunMode() == ModelSession.RunMode.ExperimentMode)
+                if (((ElementRunSpace)runSpace).GetRunContext().RunMode() == ModelSession.RunMode.ExperimentMode)
                 {
                     if (StringExtensions.IsSameIgnoreCase(str, NotificationType.Text.ToString()))
                     {

@@ -14,6 +14,7 @@ using Properties2;
 using Resources2;
 using Storage;
 using Xml;
+using Definitions;
 using ItemSelectionValue = Definitions.ItemSelectionValue;
 
 namespace Steps
@@ -41,7 +42,7 @@ namespace Steps
                 DisplayName = ResourceStrings.ParkEntityTypeDisplayName(),
                 Description = ResourceStrings.ParkEntityTypeDescription(),
                 DefaultString = ParkUnParkType.Entity.ToString(),
-                CategoryName = ResourceStrings.OptionsCategoryHeading(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
             };
 
             ElementReferenceProperty entity = new ElementReferenceProperty("EntityObject")
@@ -50,7 +51,7 @@ namespace Steps
                 Description = ResourceStrings.ParkEntityObjectDescription(),
                 DefaultString = string.Empty,
                 RequiredValue = false,
-                CategoryName = ResourceStrings.OptionsCategoryHeading(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
             };
             entity.SwitchProperty = parkType;
             // EntityObject applies only while EntityType holds switch value 2. Otherwise the
@@ -62,7 +63,7 @@ namespace Steps
                 Description = ResourceStrings.ParkNodeNameDescription(),
                 DisplayName = ResourceStrings.ParkNodeNameDisplayName(),
                 DefaultString = string.Empty,
-                CategoryName = ResourceStrings.ParametersCategoryHeading(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false
             };
 
@@ -71,7 +72,7 @@ namespace Steps
                 DisplayName = ResourceStrings.ParkTokenWaitActionDisplayName(),
                 Description = ResourceStrings.ParkTokenWaitActionDescription(),
                 DefaultString = TransferTokenWaitAction.LeaveTokenAtCurrentNode.ToString(),
-                CategoryName = ResourceStrings.OptionsCategoryHeading()
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions
             };
             // This disables the first TransferTokenWaitAction value, so only the remaining two can
             // be picked. Execute handles those two.

@@ -8,6 +8,7 @@ using LogExpressions;
 using ModelElements;
 using Resources2;
 using Storage;
+using Definitions;
 
 namespace Steps
 {
@@ -33,7 +34,7 @@ namespace Steps
                 DisplayName = ResourceStrings.PickupTransporterTypeDisplayName(),
                 Description = ResourceStrings.PickupTransporterTypeDescription(),
                 DefaultString = PickupDropoffTransporterType.Unitized.ToString(),
-                CategoryName = ResourceStrings.OptionsCategoryHeading()
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions
             };
 
             ElementReferenceProperty transporter = new ElementReferenceProperty("TransporterObject")
@@ -42,7 +43,7 @@ namespace Steps
                 Description = ResourceStrings.PickupTransporterObjectDescription(),
                 DefaultString = string.Empty,
                 RequiredValue = false,
-                CategoryName = ResourceStrings.OptionsCategoryHeading()
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions
             };
             // TransporterObject only applies while TransporterType holds switch value 2.
             transporter.SwitchProperty = transporterType;
@@ -54,7 +55,7 @@ namespace Steps
                 DisplayName = ResourceStrings.PickupNodeNameDisplayName(),
                 Description = ResourceStrings.PickupNodeNameDescription(),
                 DefaultString = string.Empty,
-                CategoryName = ResourceStrings.ParametersCategoryHeading(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false
             };
 
@@ -63,7 +64,7 @@ namespace Steps
                 Description = ResourceStrings.PickupSelectionGoalDescription(),
                 DisplayName = ResourceStrings.PickupSelectionGoalDisplayName(),
                 DefaultString = TripSelectionGoal.Any.ToString(),
-                CategoryName = ResourceStrings.ParametersCategoryHeading()
+                CategoryName = ResourceStrings.CategoryName_BasicLogic
             };
 
             // The load time defaults to 0.0, and the value is read in time units.
@@ -72,7 +73,7 @@ namespace Steps
                 DisplayName = ResourceStrings.PickupLoadTimeDisplayName(),
                 Description = ResourceStrings.PickupLoadTimeDescription(),
                 DefaultString = "0.0",
-                CategoryName = ResourceStrings.ParametersCategoryHeading(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false
             };
 

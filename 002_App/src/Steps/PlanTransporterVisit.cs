@@ -1,3 +1,4 @@
+using LogExpressions;
 namespace Steps
 {
     using System;
@@ -238,7 +239,7 @@ namespace Steps
                 }
                 // The trace gives the finish time as now plus the load time; at time 10 with a
                 // load time of 2.5 it shows 12.5, converted to display units.
-                if (token.TraceFlag && loadTime > double.Epsilon) token.traceMethod(token, ScopeKind.Scope0, string.Format(PickupStepDelayingForLoadTime(), entity.HierarchicalName, token.GetRunContext().ConvertFromBaseUnits(loadTime, UnitType.Time).ToString(), token.GetRunContext().GetUnitsName(UnitType.Time), token.GetRunContext().ConvertFromBaseUnits(token.GetModelContext().SimulationTime() + loadTime, UnitType.Time).ToString()));
+                if (token.TraceFlag && loadTime > double.Epsilon) token.traceMethod(token, ScopeKind.Scope0, string.Format(PickupStepDelayingForLoadTime(), entity.HierarchicalName, token.GetRunContext().ConvertFromBaseUnits(loadTime, UnitType.Time).ToString(), token.GetRunContext().GetUnitsName(UnitType.Time), token.GetRunContext().ConvertFromBaseUnits(token.GetModelContext().CurrentHours() + loadTime, UnitType.Time).ToString()));
                 // The token leaves before the transporter token is assigned, so downstream steps
                 // run before the boarding transfer begins.
                 PrimaryExit.Send(token, entity.GetDisplayPath());

@@ -19,6 +19,9 @@ using Tables;
 using Textures;
 using Visuals;
 using Xml;
+using Definitions;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 
 namespace Steps
 {
@@ -264,9 +267,9 @@ namespace Steps
             // Execution then continues with the negative value rather than stopping.
             if (productionDelayTime < 0d)
             {
-                double convertedDelayTime = ((ElementRunSpace)tokenRunSpace).GetRunContext().A(productionDelayTime, DorvetecEnums.UnitType.Time);
+                double convertedDelayTime = ((ElementRunSpace)tokenRunSpace).GetRunContext().ScaleToDisplayUnits(productionDelayTime, DorvetecEnums.UnitType.Time);
                 ErrorReporter.ReportPropertyError(tokenRunSpace, productionDelayTimePropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(),
-                    convertedDelayTime.ToString(), ((ElementRunSpace)tokenRunSpace).GetRunContext().A(DorvetecEnums.UnitType.Time) + " ", productionDelayTimePropertyInstance.GetTarget().bb()));
+                    convertedDelayTime.ToString(), ((ElementRunSpace)tokenRunSpace).GetRunContext().GetDisplayUnitName(DorvetecEnums.UnitType.Time) + " ", productionDelayTimePropertyInstance.GetTarget().bb()));
             }
 
             // The received-order condition counts as true only when it resolves above zero. A

@@ -101,9 +101,9 @@ namespace Steps
 							// present, so the expression is passed on to rank the new item. Any
 							// other result falls back to the plain insert.
 							if( this.GetRankPlacement().A( ( ExecutionContext )context, context.ParentRunSpace ) == 1 )
-								q.InsertQueueItem( ( QueueItemLink )( ( ElementRunSpace )context ).GetRunContext().bYZ.A( queuedEntity ), context.GetModelContext().d(), ( ExecutionContext )context, this.GetRankPlacement() );
+								q.InsertQueueItem( ( QueueItemLink )( ( ElementRunSpace )context ).GetRunContext().bYZ.A( queuedEntity ), context.GetModelContext().CurrentHours(), ( ExecutionContext )context, this.GetRankPlacement() );
 							else
-								q.InsertQueueItem( ( QueueItemLink )( ( ElementRunSpace )context ).GetRunContext().bYZ.A( queuedEntity ), context.GetModelContext().d() );
+								q.InsertQueueItem( ( QueueItemLink )( ( ElementRunSpace )context ).GetRunContext().bYZ.A( queuedEntity ), context.GetModelContext().CurrentHours() );
 
 							// The index is read after the insert, so the trace shows where the
 							// object ended up.

@@ -13,6 +13,9 @@ using GalteZa.Graphics;
 using Storage;
 using System;
 using System.Xml.XPath;
+using Definitions;
+using LogExpressions;
+using PropertyGrid;
 
 namespace Steps
 {
@@ -26,14 +29,14 @@ namespace Steps
             {
                 DisplayName = global::Localization.ResourceStrings.ReleaseOwnerTypeDisplayName(),
                 Description = global::Localization.ResourceStrings.ReleaseOwnerTypeDescription(),
-                CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategoryName(),
+                CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = OwnerType.Resource.ToString()
             };
             ElementReferenceProperty ownerObjectProperty = new ElementReferenceProperty("OwnerObject")
             {
                 DisplayName = global::Localization.ResourceStrings.ReleaseOwnerObjectDisplayName(),
                 Description = global::Localization.ResourceStrings.ReleaseOwnerObjectDescription(),
-                CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategoryName(),
+                CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -50,7 +53,7 @@ namespace Steps
             {
                 DisplayName = global::Localization.ResourceStrings.ReleaseResourceReleasesDisplayName(),
                 Description = global::Localization.ResourceStrings.ReleaseResourceReleasesDescription(),
-                CategoryName = global::Localization.ResourceStrings.BasicLogicCategoryName(),
+                CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false
             };
             // These groups only organize the fields within a row. The resource group starts
@@ -62,8 +65,8 @@ namespace Steps
             resourceGroupDefinition.InitiallyExpanded = true;
             PropertyGroup resourceGroup = resourceGroupDefinition;
             PropertyGroup advancedGroupDefinition = new PropertyGroup();
-            advancedGroupDefinition.Name = global::Localization.ResourceStrings.AdvancedOptionsCategoryName();
-            advancedGroupDefinition.Description = global::Localization.ResourceStrings.AdvancedOptionsCategoryName();
+            advancedGroupDefinition.Name = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
+            advancedGroupDefinition.Description = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
             advancedGroupDefinition.InitiallyExpanded = false;
             PropertyGroup advancedGroup = advancedGroupDefinition;
             resourceReleases.Definitions.AddGroup(resourceGroup);
@@ -234,7 +237,7 @@ namespace Steps
             {
                 DisplayName = global::Localization.ResourceStrings.ReleaseSeizedResourcesFilterTypeDisplayName(),
                 Description = global::Localization.ResourceStrings.ReleaseSeizedResourcesFilterTypeDescription(),
-                CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategoryName(),
+                CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = default(ResourcesFilterType).ToString()
             };
             // ParentProperty nests the token field under the filter type in the editor. It has no
@@ -267,7 +270,7 @@ namespace Steps
             {
                 DisplayName = global::Localization.ResourceStrings.ReleaseUseStrictListReferencingDisplayName(),
                 Description = global::Localization.ResourceStrings.ReleaseUseStrictListReferencingDescription(),
-                CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategoryName(),
+                CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = "False"
             };
             // The default "True" means allocation is attempted immediately unless the user turns
@@ -276,7 +279,7 @@ namespace Steps
             {
                 DisplayName = global::Localization.ResourceStrings.ReleaseImmediatelyTryAllocateDisplayName(),
                 Description = global::Localization.ResourceStrings.ReleaseImmediatelyTryAllocateDescription(),
-                CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategoryName(),
+                CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = "True"
             };
             EnumProperty releaseOperationResourcesProperty = new EnumProperty("ReleaseOperationResources", typeof(BooleanType))

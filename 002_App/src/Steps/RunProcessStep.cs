@@ -1,3 +1,6 @@
+using LogExpressions;
+using ModelElements;
+using Tables;
 namespace Steps
 {
 	using System;

@@ -421,7 +421,7 @@ namespace Steps
                         // step falls back to the general path rather than fixing a wrong object.
                         if (!string.IsNullOrWhiteSpace((objectNameValue != null ? objectNameValue.ejP : null)))
                         {
-                            if (objectNameValue?.ekP == null)
+                            if (objectNameValue?.ReferencedObject == null)
                             {
                                 return null;
                             }
@@ -450,7 +450,7 @@ namespace Steps
                     // general path.
                     if (!string.IsNullOrWhiteSpace((processValue != null ? processValue.ejP : null)))
                     {
-                        if (processValue?.bp() == null)
+                        if (processValue?.GetReferencedElement() == null)
                         {
                             return null;
                         }

@@ -1,3 +1,4 @@
+using LogExpressions;
 namespace Steps
 {
     using System;
@@ -47,20 +48,20 @@ namespace Steps
             // The entity defaults to the associated object; EntityObject is used only when
             // EntityType is switched to the value that SetRange(2.0) refers to.
             ef.DefaultString = SetValueObjectType.AssociatedObject.ToString();
-            ef.CategoryName = AdvancedOptionsCategoryName();
+            ef.CategoryName = CategoryName_AdvancedOptions;
             ElementReferenceProperty cj = new ElementReferenceProperty("EntityObject");
             cj.DisplayName = PlanVisitEntityObjectDisplayName();
             cj.Description = PlanVisitEntityObjectDescription();
             cj.DefaultString = String.Empty;
             cj.RequiredValue = false;
-            cj.CategoryName = AdvancedOptionsCategoryName();
+            cj.CategoryName = CategoryName_AdvancedOptions;
             cj.SwitchProperty = ef;
             cj.SetRange(2.0d);
             EnumProperty ad = new EnumProperty("SelectionGoal", typeof(TripSelectionGoal));
             ad.Description = PlanVisitSelectionGoalDescription();
             ad.DisplayName = PlanVisitSelectionGoalDisplayName();
             ad.DefaultString = TripSelectionGoal.FirstInQueue.ToString();
-            ad.CategoryName = BasicLogicCategoryName();
+            ad.CategoryName = CategoryName_BasicLogic;
             GetRootPropertyGroup().Add(ef);
             GetRootPropertyGroup().Add(cj);
             GetRootPropertyGroup().Add(ad);

@@ -13,14 +13,14 @@ namespace Steps2
 			entityType.DisplayName = global::Localization.ResourceStrings.UnParkEntityTypeDisplayName();
 			entityType.Description = global::Localization.ResourceStrings.UnParkEntityTypeDescription();
 			entityType.DefaultString = ((ParkUnParkType)1).ToString();
-			entityType.CategoryName = global::Localization.ResourceStrings.cP();
+			entityType.CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
 			entityType.RequiredValue = true;
 			global::Hosting.ElementReferenceProperty entityObject = new global::Hosting.ElementReferenceProperty("EntityObject");
 			entityObject.DisplayName = global::Localization.ResourceStrings.UnParkEntityObjectDisplayName();
 			entityObject.Description = global::Localization.ResourceStrings.UnParkEntityObjectDescription();
 			entityObject.DefaultString = string.Empty;
 			entityObject.RequiredValue = false;
-			entityObject.CategoryName = global::Localization.ResourceStrings.cP();
+			entityObject.CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
 			((global::Properties2.PropertyDefinition)entityObject).SwitchProperty = (global::ModelElements.NumericProperty)entityType;
 			entityObject.SetSwitchValue(2.0);
 			global::Storage.EnumProperty tokenWaitAction = new global::Storage.EnumProperty("TokenWaitAction", typeof(global::Dorvetec.DorvetecEnums.TransferTokenWaitAction));
@@ -35,7 +35,7 @@ namespace Steps2
 				true,
 				true
 			});
-			tokenWaitAction.CategoryName = global::Localization.ResourceStrings.cP();
+			tokenWaitAction.CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
 			// Properties are added in this order, and this is the order they appear in the step's
 			// root group.
 			this.GetRootPropertyGroup().Add((global::Properties2.PropertyDefinition)entityType);
@@ -207,7 +207,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveOwnerTypeDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveOwnerTypeDescription(),
-				CategoryName = global::Localization.ResourceStrings.cP()
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions
 			};
 			OwnerType ownerType = (OwnerType)1;
 			ownerTypeDefinition.DefaultString = ownerType.ToString();
@@ -216,7 +216,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveOwnerObjectDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveOwnerObjectDescription(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -228,7 +228,7 @@ namespace Steps2
 			global::Storage.EnumProperty reservationTypeDefinition = new global::Storage.EnumProperty("ReservationType", typeof(global::Dorvetec.DorvetecEnums.ReserveUnReserveReservationType));
 			reservationTypeDefinition.DisplayName = global::Localization.ResourceStrings.UnReserveReservationTypeDisplayName();
 			reservationTypeDefinition.Description = global::Localization.ResourceStrings.UnReserveReservationTypeDescription();
-			reservationTypeDefinition.CategoryName = global::Localization.ResourceStrings.cs();
+			reservationTypeDefinition.CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic;
 			reservationTypeDefinition.DefaultString = ((global::Dorvetec.DorvetecEnums.ReserveUnReserveReservationType)0).ToString();
 			reservationTypeDefinition.SetAllowedValues(new bool[]
 			{
@@ -241,7 +241,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveResourceNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveResourceNameDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 				FilterToResources = true
@@ -255,7 +255,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveNumberCapacityUnitsDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveNumberCapacityUnitsDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "1"
 			};
 			((global::Properties2.PropertyDefinition)numberCapacityUnitsDefinition).SwitchProperty = (global::ModelElements.NumericProperty)reservationTypeProperty;
@@ -264,7 +264,7 @@ namespace Steps2
 			global::Storage.EnumProperty materialConsumptionTypeDefinition = new global::Storage.EnumProperty("MaterialConsumptionType", typeof(global::Dorvetec.DorvetecEnums.BOMActionRules));
 			materialConsumptionTypeDefinition.DisplayName = global::Localization.ResourceStrings.UnReserveMaterialConsumptionTypeDisplayName();
 			materialConsumptionTypeDefinition.Description = global::Localization.ResourceStrings.UnReserveMaterialConsumptionTypeDescription();
-			materialConsumptionTypeDefinition.CategoryName = global::Localization.ResourceStrings.cs();
+			materialConsumptionTypeDefinition.CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic;
 			materialConsumptionTypeDefinition.DefaultString = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
 			materialConsumptionTypeDefinition.SetAllowedValues(new bool[]
 			{
@@ -284,7 +284,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveMaterialNameDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -299,7 +299,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveInventorySiteTypeDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveInventorySiteTypeDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = ((global::Dorvetec.DorvetecEnums.InventorySiteType)0).ToString()
 			};
 			((global::Properties2.PropertyDefinition)inventorySiteTypeDefinition).SwitchProperty = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
@@ -310,7 +310,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveInventorySiteObjectNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveInventorySiteObjectNameDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -322,7 +322,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveBOMNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveBOMNameDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -334,7 +334,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveBOMGroupNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveBOMGroupNameDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -346,7 +346,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialQuantityDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveMaterialQuantityDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "1.0"
 			};
 			((global::Properties2.PropertyDefinition)materialQuantityDefinition).SwitchProperty = (global::ModelElements.NumericProperty)reservationTypeProperty;
@@ -359,7 +359,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialLotIDDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveMaterialLotIDDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -374,17 +374,17 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveReservationsDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveReservationsDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				RequiredValue = false
 			};
 			global::Properties2.PropertyGroup primaryGroupDefinition = new global::Properties2.PropertyGroup();
-			primaryGroupDefinition.Name = global::Localization.ResourceStrings.cs();
-			primaryGroupDefinition.Description = global::Localization.ResourceStrings.cs();
+			primaryGroupDefinition.Name = global::Localization.ResourceStrings.CategoryName_BasicLogic;
+			primaryGroupDefinition.Description = global::Localization.ResourceStrings.CategoryName_BasicLogic;
 			primaryGroupDefinition.InitiallyExpanded = true;
 			global::Properties2.PropertyGroup primaryGroup = primaryGroupDefinition;
 			global::Properties2.PropertyGroup secondaryGroupDefinition = new global::Properties2.PropertyGroup();
-			secondaryGroupDefinition.Name = global::Localization.ResourceStrings.cP();
-			secondaryGroupDefinition.Description = global::Localization.ResourceStrings.cP();
+			secondaryGroupDefinition.Name = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
+			secondaryGroupDefinition.Description = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
 			secondaryGroupDefinition.InitiallyExpanded = false;
 			global::Properties2.PropertyGroup secondaryGroup = secondaryGroupDefinition;
 			// Both groups are added before the row properties, so rows have a primary group,
@@ -398,7 +398,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveReservationTypeDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveReservationTypeDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = ((global::Dorvetec.DorvetecEnums.ReserveUnReserveReservationType)0).ToString()
 			};
 			// This must stay the same as the top-level ReservationType flags so a row and a single
@@ -414,7 +414,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveResourceNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveResourceNameDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 				FilterToResources = true
@@ -426,7 +426,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveNumberCapacityUnitsDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveNumberCapacityUnitsDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "1"
 			};
 			((global::Properties2.PropertyDefinition)rowNumberCapacityUnitsDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
@@ -435,7 +435,7 @@ namespace Steps2
 			global::Storage.EnumProperty rowMaterialConsumptionTypeDefinition = new global::Storage.EnumProperty("ReservationsMaterialConsumptionType", typeof(global::Dorvetec.DorvetecEnums.BOMActionRules));
 			rowMaterialConsumptionTypeDefinition.DisplayName = global::Localization.ResourceStrings.UnReserveMaterialConsumptionTypeDisplayName();
 			rowMaterialConsumptionTypeDefinition.Description = global::Localization.ResourceStrings.UnReserveMaterialConsumptionTypeDescription();
-			rowMaterialConsumptionTypeDefinition.CategoryName = global::Localization.ResourceStrings.cs();
+			rowMaterialConsumptionTypeDefinition.CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic;
 			rowMaterialConsumptionTypeDefinition.DefaultString = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
 			rowMaterialConsumptionTypeDefinition.SetAllowedValues(new bool[]
 			{
@@ -452,7 +452,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveMaterialNameDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -464,7 +464,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveInventorySiteTypeDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveInventorySiteTypeDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = ((global::Dorvetec.DorvetecEnums.InventorySiteType)0).ToString()
 			};
 			((global::Properties2.PropertyDefinition)rowInventorySiteTypeDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
@@ -475,7 +475,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveInventorySiteObjectNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveInventorySiteObjectNameDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -487,7 +487,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveBOMNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveBOMNameDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -499,7 +499,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveBOMGroupNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveBOMGroupNameDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -511,7 +511,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialQuantityDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveMaterialQuantityDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "1.0"
 			};
 			((global::Properties2.PropertyDefinition)rowMaterialQuantityDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
@@ -522,7 +522,7 @@ namespace Steps2
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialLotIDDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveMaterialLotIDDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};

@@ -18,6 +18,9 @@ using Resources2;
 using Dorvetec.DorvetecEnums;
 using Storage;
 using Xml;
+using Definitions;
+using Tables;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Steps2
 {
@@ -31,19 +34,19 @@ namespace Steps2
 			StringProperty eventName = new("EventName");
 			eventName.DisplayName = ResourceStrings.SubscribeEventNameDisplayName();
 			eventName.Description = ResourceStrings.SubscribeEventNameDescription();
-			eventName.CategoryName = ResourceStrings.cs();
+			eventName.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 			eventName.DefaultString = string.Empty;
 			eventName.RequiredValue = false;
 			ExpressionProperty eventCondition = new("EventCondition");
 			eventCondition.DisplayName = ResourceStrings.SubscribeEventConditionDisplayName();
 			eventCondition.Description = ResourceStrings.SubscribeEventConditionDescription();
-			eventCondition.CategoryName = ResourceStrings.cs();
+			eventCondition.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 			eventCondition.DefaultString = string.Empty;
 			eventCondition.RequiredValue = false;
 			ElementReferenceProperty processName = new("ProcessName", typeof(ProcessElement));
 			processName.DisplayName = ResourceStrings.SubscribeProcessNameDisplayName();
 			processName.Description = ResourceStrings.SubscribeProcessNameDescription();
-			processName.CategoryName = ResourceStrings.cs();
+			processName.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 			processName.DefaultString = string.Empty;
 			processName.RequiredValue = false;
 			// Processes named here are started by events, so input arguments and return values are
@@ -55,24 +58,24 @@ namespace Steps2
 			RepeatingPropertyDefinition events = new("Events", this);
 			events.DisplayName = ResourceStrings.SubscribeEventsDisplayName();
 			events.Description = ResourceStrings.SubscribeEventsDescription();
-			events.CategoryName = ResourceStrings.cs();
+			events.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 			events.RequiredValue = false;
 			StringProperty eventsEventName = new("EventsEventName");
 			eventsEventName.DisplayName = ResourceStrings.SubscribeEventNameDisplayName();
 			eventsEventName.Description = ResourceStrings.SubscribeEventNameDescription();
-			eventsEventName.CategoryName = ResourceStrings.cs();
+			eventsEventName.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 			eventsEventName.DefaultString = string.Empty;
 			eventsEventName.RequiredValue = false;
 			ExpressionProperty eventsEventCondition = new("EventsEventCondition");
 			eventsEventCondition.DisplayName = ResourceStrings.SubscribeEventConditionDisplayName();
 			eventsEventCondition.Description = ResourceStrings.SubscribeEventConditionDescription();
-			eventsEventCondition.CategoryName = ResourceStrings.cs();
+			eventsEventCondition.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 			eventsEventCondition.DefaultString = string.Empty;
 			eventsEventCondition.RequiredValue = false;
 			ElementReferenceProperty eventsProcessName = new("EventsProcessName", typeof(ProcessElement));
 			eventsProcessName.DisplayName = ResourceStrings.SubscribeProcessNameDisplayName();
 			eventsProcessName.Description = ResourceStrings.SubscribeProcessNameDescription();
-			eventsProcessName.CategoryName = ResourceStrings.cs();
+			eventsProcessName.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 			eventsProcessName.DefaultString = string.Empty;
 			eventsProcessName.RequiredValue = false;
 			eventsProcessName.allowProcessInputArguments = false;
@@ -237,12 +240,12 @@ namespace Steps2
 			EnumProperty suspendTypePropertyDefinition = new("SuspendType", typeof(global::Dorvetec.DorvetecEnums.SuspendResumeType))
 			{
 				DisplayName = ResourceStrings.SuspendSuspendTypeDisplayName(), Description = ResourceStrings.SuspendSuspendTypeDescription(),
-				CategoryName = ResourceStrings.cs(), DefaultString = SuspendResumeType.Process.ToString(), RequiredValue = true
+				CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = SuspendResumeType.Process.ToString(), RequiredValue = true
 			};
 			ElementReferenceProperty processNamePropertyDefinition = new("ProcessName", typeof(ProcessElement))
 			{
 				DisplayName = ResourceStrings.SuspendProcessNameDisplayName(), Description = ResourceStrings.SuspendProcessNameDescription(),
-				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false
+				CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = string.Empty, RequiredValue = false
 			};
 			((PropertyDefinition)processNamePropertyDefinition).A(default(PropertyValueListFilterType));
 			((PropertyDefinition)processNamePropertyDefinition).SwitchProperty = suspendTypePropertyDefinition;
@@ -253,7 +256,7 @@ namespace Steps2
 			ExpressionProperty tokenMatchConditionPropertyInstance = new("TokenMatchCondition")
 			{
 				DisplayName = ResourceStrings.SuspendTokenMatchConditionDisplayName(), Description = ResourceStrings.SuspendTokenMatchConditionDescription(),
-				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false, SupportForeignStates = true
+				CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = string.Empty, RequiredValue = false, SupportForeignStates = true
 			};
 			((PropertyDefinition)tokenMatchConditionPropertyInstance).SwitchProperty = suspendTypePropertyDefinition;
 			tokenMatchConditionPropertyInstance.SwitchNumericCondition = SwitchNumericConditions.Equal;
@@ -261,7 +264,7 @@ namespace Steps2
 			EnumProperty objectTypePropertyDefinition = new("ObjectType", typeof(global::Dorvetec.DorvetecEnums.SuspendResumeObjectType))
 			{
 				DisplayName = ResourceStrings.SuspendObjectTypeDisplayName(), Description = ResourceStrings.SuspendObjectTypeDescription(),
-				CategoryName = ResourceStrings.cs(), DefaultString = SuspendResumeObjectType.AssociatedObject.ToString()
+				CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = SuspendResumeObjectType.AssociatedObject.ToString()
 			};
 			((PropertyDefinition)objectTypePropertyDefinition).SwitchProperty = suspendTypePropertyDefinition;
 			objectTypePropertyDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
@@ -271,14 +274,14 @@ namespace Steps2
 			ElementReferenceProperty objectPropertyInstance = new("Object")
 			{
 				DisplayName = ResourceStrings.SuspendObjectDisplayName(), Description = ResourceStrings.SuspendObjectDescription(),
-				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false
+				CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = string.Empty, RequiredValue = false
 			};
 			((PropertyDefinition)objectPropertyInstance).SwitchProperty = objectTypePropertyDefinition;
 			((PropertyDefinition)objectPropertyInstance).SetSwitchValue(2d);
 			ElementReferenceProperty flowRegulatorNamePropertyInstance = new("FlowRegulatorName", typeof(RegulatorElement2))
 			{
 				DisplayName = ResourceStrings.SuspendFlowRegulatorNameDisplayName(), Description = ResourceStrings.SuspendFlowRegulatorNameDescription(),
-				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false
+				CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = string.Empty, RequiredValue = false
 			};
 			((PropertyDefinition)flowRegulatorNamePropertyInstance).SwitchProperty = suspendTypePropertyDefinition;
 			flowRegulatorNamePropertyInstance.SwitchNumericCondition = SwitchNumericConditions.Equal;
@@ -286,22 +289,22 @@ namespace Steps2
 			ElementReferenceProperty batchLogicNamePropertyInstance = new("BatchLogicName", typeof(QueueBlockElement))
 			{
 				DisplayName = ResourceStrings.SuspendBatchLogicNameDisplayName(), Description = ResourceStrings.SuspendBatchLogicNameDescription(),
-				CategoryName = ResourceStrings.cs(), DefaultString = string.Empty, RequiredValue = false
+				CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = string.Empty, RequiredValue = false
 			};
 			((PropertyDefinition)batchLogicNamePropertyInstance).SwitchProperty = suspendTypePropertyDefinition;
 			batchLogicNamePropertyInstance.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			batchLogicNamePropertyInstance.SetSwitchValue(3d);
 			RepeatingPropertyDefinition suspendActions = new("SuspendActions", this)
 			{
-				DisplayName = ResourceStrings.SuspendSuspendActionsDisplayName(), Description = ResourceStrings.SuspendSuspendActionsDescription(), CategoryName = ResourceStrings.cs(), RequiredValue = false
+				DisplayName = ResourceStrings.SuspendSuspendActionsDisplayName(), Description = ResourceStrings.SuspendSuspendActionsDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, RequiredValue = false
 			};
 			PropertyGroup primaryGroup = new()
 			{
-				Name = ResourceStrings.cs(), Description = ResourceStrings.cs(), InitiallyExpanded = true
+				Name = ResourceStrings.CategoryName_BasicLogic, Description = ResourceStrings.CategoryName_BasicLogic, InitiallyExpanded = true
 			};
 			PropertyGroup secondaryGroup = new()
 			{
-				Name = ResourceStrings.cP(), Description = ResourceStrings.cP(), InitiallyExpanded = false
+				Name = ResourceStrings.CategoryName_AdvancedOptions, Description = ResourceStrings.CategoryName_AdvancedOptions, InitiallyExpanded = false
 			};
 			// Two groups are set up for the repeat rows. Only the skip condition uses the cP
 			// category, so it is kept apart from the main settings.
@@ -309,12 +312,12 @@ namespace Steps2
 			suspendActions.Definitions.A(secondaryGroup);
 			EnumProperty suspendActionsSuspendType = new("SuspendActionsSuspendType", typeof(global::Dorvetec.DorvetecEnums.SuspendResumeType))
 			{
-				DisplayName = ResourceStrings.SuspendSuspendTypeDisplayName(), Description = ResourceStrings.SuspendSuspendTypeDescription(), CategoryName = ResourceStrings.cs(),
+				DisplayName = ResourceStrings.SuspendSuspendTypeDisplayName(), Description = ResourceStrings.SuspendSuspendTypeDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = SuspendResumeType.Process.ToString(), RequiredValue = true
 			};
 			ElementReferenceProperty suspendActionsProcessName = new("SuspendActionsProcessName", typeof(ProcessElement))
 			{
-				DisplayName = ResourceStrings.SuspendProcessNameDisplayName(), Description = ResourceStrings.SuspendProcessNameDescription(), CategoryName = ResourceStrings.cs(),
+				DisplayName = ResourceStrings.SuspendProcessNameDisplayName(), Description = ResourceStrings.SuspendProcessNameDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty, RequiredValue = false
 			};
 			((PropertyDefinition)suspendActionsProcessName).SwitchProperty = suspendActionsSuspendType;
@@ -325,7 +328,7 @@ namespace Steps2
 			suspendActionsProcessName.allowProcessReturnValues = false;
 			ExpressionProperty suspendActionsTokenMatchCondition = new("SuspendActionsTokenMatchCondition")
 			{
-				DisplayName = ResourceStrings.SuspendTokenMatchConditionDisplayName(), Description = ResourceStrings.SuspendTokenMatchConditionDescription(), CategoryName = ResourceStrings.cs(),
+				DisplayName = ResourceStrings.SuspendTokenMatchConditionDisplayName(), Description = ResourceStrings.SuspendTokenMatchConditionDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty, RequiredValue = false, SupportForeignStates = true
 			};
 			((PropertyDefinition)suspendActionsTokenMatchCondition).SwitchProperty = suspendActionsSuspendType;
@@ -333,7 +336,7 @@ namespace Steps2
 			((PropertyDefinition)suspendActionsTokenMatchCondition).SetSwitchValue(0d);
 			EnumProperty suspendActionsObjectType = new("SuspendActionsObjectType", typeof(global::Dorvetec.DorvetecEnums.SuspendResumeObjectType))
 			{
-				DisplayName = ResourceStrings.SuspendObjectTypeDisplayName(), Description = ResourceStrings.SuspendObjectTypeDescription(), CategoryName = ResourceStrings.cs(),
+				DisplayName = ResourceStrings.SuspendObjectTypeDisplayName(), Description = ResourceStrings.SuspendObjectTypeDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = SuspendResumeObjectType.AssociatedObject.ToString()
 			};
 			((PropertyDefinition)suspendActionsObjectType).SwitchProperty = suspendActionsSuspendType;
@@ -341,14 +344,14 @@ namespace Steps2
 			((PropertyDefinition)suspendActionsObjectType).SetSwitchValue(1d);
 			ElementReferenceProperty suspendActionsObject = new("SuspendActionsObject")
 			{
-				DisplayName = ResourceStrings.SuspendObjectDisplayName(), Description = ResourceStrings.SuspendObjectDescription(), CategoryName = ResourceStrings.cs(),
+				DisplayName = ResourceStrings.SuspendObjectDisplayName(), Description = ResourceStrings.SuspendObjectDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty, RequiredValue = false
 			};
 			((PropertyDefinition)suspendActionsObject).SwitchProperty = suspendActionsObjectType;
 			suspendActionsObject.SetSwitchValue(2d);
 			ElementReferenceProperty suspendActionsFlowRegulatorName = new("SuspendActionsFlowRegulatorName", typeof(RegulatorElement2))
 			{
-				DisplayName = ResourceStrings.SuspendFlowRegulatorNameDisplayName(), Description = ResourceStrings.SuspendFlowRegulatorNameDescription(), CategoryName = ResourceStrings.cs(),
+				DisplayName = ResourceStrings.SuspendFlowRegulatorNameDisplayName(), Description = ResourceStrings.SuspendFlowRegulatorNameDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty, RequiredValue = false
 			};
 			((PropertyDefinition)suspendActionsFlowRegulatorName).SwitchProperty = suspendActionsSuspendType;
@@ -356,7 +359,7 @@ namespace Steps2
 			suspendActionsFlowRegulatorName.SetSwitchValue(2d);
 			ElementReferenceProperty suspendActionsBatchLogicName = new("SuspendActionsBatchLogicName", typeof(QueueBlockElement))
 			{
-				DisplayName = ResourceStrings.SuspendBatchLogicNameDisplayName(), Description = ResourceStrings.SuspendBatchLogicNameDescription(), CategoryName = ResourceStrings.cs(),
+				DisplayName = ResourceStrings.SuspendBatchLogicNameDisplayName(), Description = ResourceStrings.SuspendBatchLogicNameDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty, RequiredValue = false
 			};
 			((PropertyDefinition)suspendActionsBatchLogicName).SwitchProperty = suspendActionsSuspendType;
@@ -365,7 +368,7 @@ namespace Steps2
 			// Only the repeat rows have a skip condition; there is no top-level equivalent.
 			ExpressionProperty suspendActionsSkipSuspendCondition = new("SuspendActionsSkipSuspendCondition")
 			{
-				DisplayName = ResourceStrings.SuspendSkipSuspendConditionDisplayName(), Description = ResourceStrings.SuspendSkipSuspendConditionDescription(), CategoryName = ResourceStrings.cP(), DefaultString = string.Empty, RequiredValue = false
+				DisplayName = ResourceStrings.SuspendSkipSuspendConditionDisplayName(), Description = ResourceStrings.SuspendSkipSuspendConditionDescription(), CategoryName = ResourceStrings.CategoryName_AdvancedOptions, DefaultString = string.Empty, RequiredValue = false
 			};
 			// This Add order fixes the handle indices used in SuspendStepInstance.Execute.
 			suspendActions.Definitions.Add(suspendActionsSuspendType);

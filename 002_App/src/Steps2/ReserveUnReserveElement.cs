@@ -1,3 +1,4 @@
+using Tables;
 namespace Steps2
 {
     using Allocation;

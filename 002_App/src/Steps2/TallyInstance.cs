@@ -84,7 +84,7 @@ namespace Steps2
             // recorded. A statistic named both at the root and in a row therefore sees the same
             // previous time for every observation of this execution, so the time-between value is
             // the same for each.
-            foreach (Storage.StatisticRunSpace item in statistics) item.SetLastValue(((LogExpressions.ElementRunSpace)executionContext).GetModelContext().GetCurrentTime());
+            foreach (Storage.StatisticRunSpace item in statistics) item.SetLastValue(((LogExpressions.ElementRunSpace)executionContext).GetModelContext().CurrentHours());
 
             // The token always leaves through the primary exit, whether or not anything was
             // recorded.
@@ -141,7 +141,7 @@ namespace Steps2
             {
                 double value = valueType == Dorvetec.DorvetecEnums.TallyValueType.Expression ?
                     (double)valueExpressionPropertyInstance.Resolve((Calendars.ExecutionContext)executionContext, executionContext.ParentRunSpace, arrayIndex) :
-                    ((LogExpressions.ElementRunSpace)executionContext).GetModelContext().GetCurrentTime() - statistic.LastValue();
+                    ((LogExpressions.ElementRunSpace)executionContext).GetModelContext().CurrentHours() - statistic.LastValue();
 
                 // A NaN value is traced and dropped. The loop goes on, and the statistic is still
                 // added to the list later.
@@ -158,8 +158,8 @@ namespace Steps2
                     if (executionContext.TraceFlag)
                     {
                         string msg = string.Format(Localization.ResourceStrings.TraceTallyStepRecordingValue(),
-                            ((LogExpressions.ElementRunSpace)executionContext).GetRunContext().FormatValue(value, statistic.UnitType),
-                            ((LogExpressions.ElementRunSpace)executionContext).GetRunContext().FormatUnitName(statistic.UnitType),
+                            ((LogExpressions.ElementRunSpace)executionContext).GetRunContext().ScaleToDisplayUnits(value, statistic.UnitType),
+                            ((LogExpressions.ElementRunSpace)executionContext).GetRunContext().GetDisplayUnitName(statistic.UnitType),
                             statistic.UnitType == Dorvetec.DorvetecEnums.UnitType.Unspecified ? string.Empty : " ",
                             statistic.HierarchicalName);
                         executionContext.traceMethod(executionContext, Localization.ScopeKind.Scope0, msg);

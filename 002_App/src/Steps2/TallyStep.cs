@@ -19,7 +19,7 @@ namespace Steps2
             LogExpressions.ElementReferenceProperty tallyStatisticNamePropertyDefinition = new LogExpressions.ElementReferenceProperty("TallyStatisticName", typeof(Storage.StatisticElement));
             tallyStatisticNamePropertyDefinition.DisplayName = Localization.ResourceStrings.TallyTallyStatisticNameDisplayName();
             tallyStatisticNamePropertyDefinition.Description = Localization.ResourceStrings.TallyTallyStatisticNameDescription();
-            tallyStatisticNamePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            tallyStatisticNamePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             // An empty statistic name is allowed; at run time a blank or unresolved statistic
             // makes that row record nothing rather than fail.
             tallyStatisticNamePropertyDefinition.DefaultString = string.Empty;
@@ -28,7 +28,7 @@ namespace Steps2
             Storage.EnumProperty valueTypePropertyDefinition = new Storage.EnumProperty("ValueType", typeof(Dorvetec.DorvetecEnums.TallyValueType));
             valueTypePropertyDefinition.DisplayName = Localization.ResourceStrings.TallyValueTypeDisplayName();
             valueTypePropertyDefinition.Description = Localization.ResourceStrings.TallyValueTypeDescription();
-            valueTypePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            valueTypePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             // Expression is the default value type, so the value expression below is visible on a
             // freshly placed step.
             valueTypePropertyDefinition.DefaultString = Dorvetec.DorvetecEnums.TallyValueType.Expression.ToString();
@@ -36,7 +36,7 @@ namespace Steps2
             Storage.ExpressionProperty valueExpressionPropertyDefinition = new Storage.ExpressionProperty("ValueExpression");
             valueExpressionPropertyDefinition.DisplayName = Localization.ResourceStrings.TallyValueExpressionDisplayName();
             valueExpressionPropertyDefinition.Description = Localization.ResourceStrings.TallyValueExpressionDescription();
-            valueExpressionPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            valueExpressionPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             valueExpressionPropertyDefinition.DefaultString = "0.0";
             // The value expression is shown only while ValueType has the numeric value 0; for the
             // other value type the recorded value comes from the current time and the statistic's
@@ -50,7 +50,7 @@ namespace Steps2
             Storage.ExpressionProperty numberOfObservationsPropertyDefinition = new Storage.ExpressionProperty("NumberOfObservations");
             numberOfObservationsPropertyDefinition.DisplayName = Localization.ResourceStrings.TallyNumberOfObservationsDisplayName();
             numberOfObservationsPropertyDefinition.Description = Localization.ResourceStrings.TallyNumberOfObservationsDescription();
-            numberOfObservationsPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryAdvancedOptions();
+            numberOfObservationsPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_AdvancedOptions;
             // The default of one observation per execution; the runtime floors this value and
             // skips recording when the result is NaN or not positive.
             numberOfObservationsPropertyDefinition.DefaultString = "1";
@@ -60,13 +60,13 @@ namespace Steps2
             ModelElements.RepeatingPropertyDefinition talliesPropertyDefinition = new ModelElements.RepeatingPropertyDefinition("Tallies", this);
             talliesPropertyDefinition.Description = Localization.ResourceStrings.TallyTalliesDescription();
             talliesPropertyDefinition.DisplayName = Localization.ResourceStrings.TallyTalliesDisplayName();
-            talliesPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            talliesPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             talliesPropertyDefinition.RequiredValue = false;
 
             Properties2.PropertyGroup pe = new Properties2.PropertyGroup();
 
-            pe.Name = Localization.ResourceStrings.CategoryBasicLogic();
-            pe.Description = Localization.ResourceStrings.CategoryBasicLogic();
+            pe.Name = Localization.ResourceStrings.CategoryName_BasicLogic;
+            pe.Description = Localization.ResourceStrings.CategoryName_BasicLogic;
             pe.InitiallyExpanded = true;
 
             // The basic group is expanded by default while the advanced group starts collapsed,
@@ -74,8 +74,8 @@ namespace Steps2
             Properties2.PropertyGroup basicGroup = pe;
             Properties2.PropertyGroup pe2 = new Properties2.PropertyGroup();
 
-            pe2.Name = Localization.ResourceStrings.CategoryAdvancedOptions();
-            pe2.Description = Localization.ResourceStrings.CategoryAdvancedOptions();
+            pe2.Name = Localization.ResourceStrings.CategoryName_AdvancedOptions;
+            pe2.Description = Localization.ResourceStrings.CategoryName_AdvancedOptions;
             pe2.InitiallyExpanded = false;
 
             Properties2.PropertyGroup advancedGroup = pe2;

@@ -65,7 +65,7 @@ namespace Steps2 {
             // An empty interval list creates no timer. With no intervals, TotalDuration is 0, so
             // FindPosition must never be reached.
             if ((this.Intervals().Count > 0)) {
-                timerEvent = this.calendar.a().A();
+                timerEvent = this.calendar.Pool().Rent();
                 timerEvent.SetCallback(new TableRowHandler(this.OnTimerFired));
                 timerEvent.SetActive(false);
                 this.ScheduleNext();

@@ -26,13 +26,13 @@ namespace Steps2
             Storage.EnumProperty entityTypePropertyDefinition = new Storage.EnumProperty("EntityType", typeof(TransferObjectType));
             entityTypePropertyDefinition.DisplayName = Localization.ResourceStrings.TransferEntityTypeDisplayName();
             entityTypePropertyDefinition.Description = Localization.ResourceStrings.TransferEntityTypeDescription();
-            entityTypePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryAdvancedOptions();
+            entityTypePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_AdvancedOptions;
             entityTypePropertyDefinition.DefaultString = TransferObjectType.Untyped.ToString();
 
             LogExpressions.ElementReferenceProperty lapEntityPropertyPropertyDefinition = new LogExpressions.ElementReferenceProperty("EntityObject");
             lapEntityPropertyPropertyDefinition.DisplayName = Localization.ResourceStrings.TransferEntityObjectDisplayName();
             lapEntityPropertyPropertyDefinition.Description = Localization.ResourceStrings.TransferEntityObjectDescription();
-            lapEntityPropertyPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryAdvancedOptions();
+            lapEntityPropertyPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_AdvancedOptions;
             lapEntityPropertyPropertyDefinition.DefaultString = string.Empty;
             lapEntityPropertyPropertyDefinition.RequiredValue = false;
             // The entity object is shown only when EntityType has the numeric value 2.
@@ -42,13 +42,13 @@ namespace Steps2
             Storage.EnumProperty laFromTypePropertyDefinition = new Storage.EnumProperty("FromType", typeof(TransferFromType));
             laFromTypePropertyDefinition.DisplayName = Localization.ResourceStrings.TransferFromTypeDisplayName();
             laFromTypePropertyDefinition.Description = Localization.ResourceStrings.TransferFromTypeDescription();
-            laFromTypePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            laFromTypePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             laFromTypePropertyDefinition.DefaultString = TransferFromType.FromEntity.ToString();
 
             Storage.EnumProperty laToTypePropertyDefinition = new Storage.EnumProperty("ToType", typeof(TransferToType));
             laToTypePropertyDefinition.DisplayName = Localization.ResourceStrings.TransferToTypeDisplayName();
             laToTypePropertyDefinition.Description = Localization.ResourceStrings.TransferToTypeDescription();
-            laToTypePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            laToTypePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             laToTypePropertyDefinition.DefaultString = TransferToType.Station.ToString();
             // ToType is hidden when FromType has the numeric value 3, because NotEqual shows it
             // for every other value.
@@ -59,7 +59,7 @@ namespace Steps2
             Definitions.NodePropertyDefinition laNodeNamePropertyDefinition = new Definitions.NodePropertyDefinition("NodeName");
             laNodeNamePropertyDefinition.DisplayName = Localization.ResourceStrings.TransferNodeNameDisplayName();
             laNodeNamePropertyDefinition.Description = Localization.ResourceStrings.TransferNodeNameDescription();
-            laNodeNamePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            laNodeNamePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             laNodeNamePropertyDefinition.DefaultString = string.Empty;
             // Each destination property below is tied to one numeric value of ToType, so only the
             // one matching the chosen destination is shown. The values used are 0, 1, 2, 3, 5 and
@@ -71,7 +71,7 @@ namespace Steps2
             ModelElements.ExternalNodeProperty laExternalNodeNamePropertyDefinition = new ModelElements.ExternalNodeProperty("ExternalNodeName");
             laExternalNodeNamePropertyDefinition.DisplayName = Localization.ResourceStrings.TransferExternalNodeNameDisplayName();
             laExternalNodeNamePropertyDefinition.Description = Localization.ResourceStrings.TransferExternalNodeNameDescription();
-            laExternalNodeNamePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            laExternalNodeNamePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             laExternalNodeNamePropertyDefinition.DefaultString = string.Empty;
             laExternalNodeNamePropertyDefinition.SwitchProperty = laToTypePropertyDefinition;
             ((Properties2.PropertyDefinition)(laExternalNodeNamePropertyDefinition)).SetSwitchValue(3d);
@@ -80,7 +80,7 @@ namespace Steps2
             LogExpressions.ElementReferenceProperty laStationNamePropertyDefinition = new LogExpressions.ElementReferenceProperty("StationName", typeof(Definitions.StationElement));
             laStationNamePropertyDefinition.DisplayName = Localization.ResourceStrings.TransferStationNameDisplayName();
             laStationNamePropertyDefinition.Description = Localization.ResourceStrings.TransferStationNameDescription();
-            laStationNamePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            laStationNamePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             laStationNamePropertyDefinition.DefaultString = string.Empty;
             laStationNamePropertyDefinition.SwitchProperty = laToTypePropertyDefinition;
             ((Properties2.PropertyDefinition)(laStationNamePropertyDefinition)).SetSwitchValue(1d);
@@ -89,7 +89,7 @@ namespace Steps2
             LogExpressions.ElementReferenceProperty laTransferBatchContainer = new LogExpressions.ElementReferenceProperty("ContainerName", typeof(Storage.ContainerDefinition));
             laTransferBatchContainer.DisplayName = Localization.ResourceStrings.TransferContainerNameDisplayName();
             laTransferBatchContainer.Description = Localization.ResourceStrings.TransferContainerNameDescription();
-            laTransferBatchContainer.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            laTransferBatchContainer.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             laTransferBatchContainer.DefaultString = string.Empty;
             laTransferBatchContainer.SwitchProperty = laToTypePropertyDefinition;
             ((Properties2.PropertyDefinition)(laTransferBatchContainer)).SetSwitchValue(6d);
@@ -98,7 +98,7 @@ namespace Steps2
             ModelElements.ObjectReferenceProperty laFacilityPropertyDefinition = new ModelElements.ObjectReferenceProperty("FacilityName");
             laFacilityPropertyDefinition.DisplayName = Localization.ResourceStrings.TransferFacilityNameDisplayName();
             laFacilityPropertyDefinition.Description = Localization.ResourceStrings.TransferFacilityNameDescription();
-            laFacilityPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            laFacilityPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             laFacilityPropertyDefinition.DefaultString = string.Empty;
             laFacilityPropertyDefinition.SwitchProperty = laToTypePropertyDefinition;
             ((Properties2.PropertyDefinition)(laFacilityPropertyDefinition)).SetSwitchValue(0d);
@@ -107,7 +107,7 @@ namespace Steps2
             Storage.EnumProperty laOutboundLinkPreferencePropertyDefinition = new Storage.EnumProperty("OutboundLinkPreference", typeof(LinkSelectionPreference));
             laOutboundLinkPreferencePropertyDefinition.DisplayName = Localization.ResourceStrings.TransferOutboundLinkPreferenceDisplayName();
             laOutboundLinkPreferencePropertyDefinition.Description = Localization.ResourceStrings.TransferOutboundLinkPreferenceDescription();
-            laOutboundLinkPreferencePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            laOutboundLinkPreferencePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             // The default keeps the enum member's spelling exactly, because the default is stored
             // as the member's string name.
             laOutboundLinkPreferencePropertyDefinition.DefaultString = LinkSelectionPreference.BestSLack.ToString();
@@ -117,7 +117,7 @@ namespace Steps2
             Storage.EnumProperty laOutboundLinkRulePropertyDefinition = new Storage.EnumProperty("OutboundLinkRule", typeof(LinkSelectionRule));
             laOutboundLinkRulePropertyDefinition.DisplayName = Localization.ResourceStrings.TransferOutboundLinkRuleDisplayName();
             laOutboundLinkRulePropertyDefinition.Description = Localization.ResourceStrings.TransferOutboundLinkRuleDescription();
-            laOutboundLinkRulePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            laOutboundLinkRulePropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             laOutboundLinkRulePropertyDefinition.DefaultString = LinkSelectionRule.SpecificOnly.ToString();
             // The outbound link rule is shown only for the two random preferences, listed as
             // comma-separated names.
@@ -128,7 +128,7 @@ namespace Steps2
             Storage.LinkPropertyDefinition laOutboundLinkPropertyDefinition = new Storage.LinkPropertyDefinition("OutboundLinkName");
             laOutboundLinkPropertyDefinition.DisplayName = Localization.ResourceStrings.TransferOutboundLinkNameDisplayName();
             laOutboundLinkPropertyDefinition.Description = Localization.ResourceStrings.TransferOutboundLinkNameDescription();
-            laOutboundLinkPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            laOutboundLinkPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             laOutboundLinkPropertyDefinition.DefaultString = string.Empty;
             // The specific outbound link is shown when the preference has the numeric value 3.
             // Both this property and the preference depend on ToType being 5.
@@ -140,7 +140,7 @@ namespace Steps2
             LogExpressions.ElementReferenceProperty laFlowRegulatorName = new LogExpressions.ElementReferenceProperty("FlowRegulatorName", typeof(Definitions.RegulatorElement2));
             laFlowRegulatorName.DisplayName = Localization.ResourceStrings.TransferFlowRegulatorNameDisplayName();
             laFlowRegulatorName.Description = Localization.ResourceStrings.TransferFlowRegulatorNameDescription();
-            laFlowRegulatorName.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            laFlowRegulatorName.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             laFlowRegulatorName.DefaultString = string.Empty;
             laFlowRegulatorName.SwitchProperty = laToTypePropertyDefinition;
             // The flow regulator is one reference that is shown for any of the three regulator
@@ -154,7 +154,7 @@ namespace Steps2
             LogExpressions.ElementReferenceProperty laPathPlannerPropertyDefinition = new LogExpressions.ElementReferenceProperty("PathPlannerName", typeof(App.Inventory.PathPlannerInstance));
             laPathPlannerPropertyDefinition.DisplayName = Localization.ResourceStrings.TransferPathPlannerNameDisplayName();
             laPathPlannerPropertyDefinition.Description = Localization.ResourceStrings.TransferPathPlannerNameDescription();
-            laPathPlannerPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryBasicLogic();
+            laPathPlannerPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;
             laPathPlannerPropertyDefinition.DefaultString = string.Empty;
             laPathPlannerPropertyDefinition.SwitchProperty = laToTypePropertyDefinition;
             ((Properties2.PropertyDefinition)(laPathPlannerPropertyDefinition)).SetSwitchValue(5d);
@@ -164,7 +164,7 @@ namespace Steps2
             Storage.ExpressionProperty laRandomPropertyDefinition = new Storage.ExpressionProperty("RandomNumberStream");
             laRandomPropertyDefinition.DisplayName = Localization.ResourceStrings.TransferRandomNumberStreamDisplayName();
             laRandomPropertyDefinition.Description = Localization.ResourceStrings.TransferRandomNumberStreamDescription();
-            laRandomPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryAdvancedOptions();
+            laRandomPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_AdvancedOptions;
             laRandomPropertyDefinition.DefaultString = "0";
             // The random stream matters only for the random link preferences, so it is shown under
             // the same condition as the link rule.
@@ -174,13 +174,13 @@ namespace Steps2
             Storage.EnumProperty laFailIfBlockedPropertyDefinition = new Storage.EnumProperty("FailIfBlocked", typeof(BooleanType));
             laFailIfBlockedPropertyDefinition.DisplayName = Localization.ResourceStrings.TransferFailIfBlockedDisplayName();
             laFailIfBlockedPropertyDefinition.Description = Localization.ResourceStrings.TransferFailIfBlockedDescription();
-            laFailIfBlockedPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryAdvancedOptions();
+            laFailIfBlockedPropertyDefinition.CategoryName = Localization.ResourceStrings.CategoryName_AdvancedOptions;
             laFailIfBlockedPropertyDefinition.DefaultString = "False";
 
             Storage.EnumProperty laTokenWaitActionProperty = new Storage.EnumProperty("TokenWaitAction", typeof(TransferTokenWaitAction));
             laTokenWaitActionProperty.DisplayName = Localization.ResourceStrings.TransferTokenWaitActionDisplayName();
             laTokenWaitActionProperty.Description = Localization.ResourceStrings.TransferTokenWaitActionDescription();
-            laTokenWaitActionProperty.CategoryName = Localization.ResourceStrings.CategoryAdvancedOptions();
+            laTokenWaitActionProperty.CategoryName = Localization.ResourceStrings.CategoryName_AdvancedOptions;
             laTokenWaitActionProperty.DefaultString = TransferTokenWaitAction.KeepSeekingMore.ToString();
             // The token wait action is hidden in certain fixed-logic contexts, as set by these
             // flags.

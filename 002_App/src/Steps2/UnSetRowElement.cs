@@ -1,3 +1,4 @@
+using Tables;
 namespace Steps2
 {
     using Bindings;
@@ -23,7 +24,7 @@ namespace Steps2
             {
                 DisplayName = ResourceStrings.UnSetRowTableTypeDisplayName(),
                 Description = ResourceStrings.UnSetRowTableTypeDescription(),
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = default(Dorvetec.DorvetecEnums.UnSetRowTableType).ToString()
             };
 
@@ -31,7 +32,7 @@ namespace Steps2
             {
                 DisplayName = ResourceStrings.UnSetRowTableNamesDisplayName(),
                 Description = ResourceStrings.UnSetRowTableNamesDescription(),
-                CategoryName = ResourceStrings.cs()
+                CategoryName = ResourceStrings.CategoryName_BasicLogic
             };
 
             // The TableNames list depends on the TableType choice. The numeric argument here and
@@ -43,7 +44,7 @@ namespace Steps2
             {
                 DisplayName = ResourceStrings.UnSetRowTableNameDisplayName(),
                 Description = ResourceStrings.UnSetRowTableNameDescription(),
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -55,7 +56,7 @@ namespace Steps2
             {
                 DisplayName = ResourceStrings.UnSetRowObjectTypeDisplayName(),
                 Description = ResourceStrings.UnSetRowObjectTypeDescription(),
-                CategoryName = ResourceStrings.cP(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = Dorvetec.DorvetecEnums.SetTableObjectType.ThisObject.ToString()
             };
 
@@ -63,7 +64,7 @@ namespace Steps2
             {
                 DisplayName = ResourceStrings.UnSetRowObjectOrElementDisplayName(),
                 Description = ResourceStrings.UnSetRowObjectOrElementDescription(),
-                CategoryName = ResourceStrings.cP(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -74,7 +75,7 @@ namespace Steps2
             {
                 DisplayName = ResourceStrings.UnSetRowUnSetRowConditionDisplayName(),
                 Description = ResourceStrings.UnSetRowUnSetRowConditionDescription(),
-                CategoryName = ResourceStrings.cP(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };

@@ -8,6 +8,9 @@ using Hosting;
 using Properties;
 using Resources2;
 using Storage;
+using LogExpressions;
+using Properties2;
+using Tables;
 using c = Dorvetec.Containers;
 using e = Dorvetec.DorvetecEnums;
 

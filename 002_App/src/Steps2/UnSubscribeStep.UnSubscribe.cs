@@ -12,8 +12,13 @@ using Properties;
 using Resources2;
 using Storage;
 using Xml;
+using Definitions;
+using LogExpressions;
+using Properties2;
+using Tables;
 using c = Dorvetec.Containers;
 using e = Dorvetec.DorvetecEnums;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Steps2
 {
@@ -29,12 +34,12 @@ namespace Steps2
    EnumProperty aa = new EnumProperty("EventType", typeof(e.UnSubscribeEventType));
    aa.DisplayName = global::Localization.ResourceStrings.UnSubscribeEventTypeDisplayName();
    aa.Description = global::Localization.ResourceStrings.UnSubscribeEventTypeDescription();
-   aa.CategoryName = global::Localization.ResourceStrings.cs();
+   aa.CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic;
    aa.DefaultString = e.UnSubscribeEventType.All.ToString();
    StringProperty ab = new StringProperty("EventName");
    ab.DisplayName = global::Localization.ResourceStrings.UnSubscribeEventNameDisplayName();
    ab.Description = global::Localization.ResourceStrings.UnSubscribeEventNameDescription();
-   ab.CategoryName = global::Localization.ResourceStrings.cs();
+   ab.CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic;
    ab.DefaultString = string.Empty;
    // Links the event name to the event type selector, so the name belongs with the type selection.
    ab.SwitchProperty = aa;
@@ -43,7 +48,7 @@ namespace Steps2
    ElementReferenceProperty ac = new ElementReferenceProperty("ProcessName", typeof(ProcessElement));
    ac.DisplayName = global::Localization.ResourceStrings.UnSubscribeProcessNameDisplayName();
    ac.Description = global::Localization.ResourceStrings.UnSubscribeProcessNameDescription();
-   ac.CategoryName = global::Localization.ResourceStrings.cs();
+   ac.CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic;
    ac.DefaultString = string.Empty;
    ac.RequiredValue = false;
    // The referenced process may take no input arguments or return values.
@@ -52,17 +57,17 @@ namespace Steps2
    RepeatingPropertyDefinition ad = new RepeatingPropertyDefinition("Events", this);
    ad.DisplayName = global::Localization.ResourceStrings.UnSubscribeEventsDisplayName();
    ad.Description = global::Localization.ResourceStrings.UnSubscribeEventsDescription();
-   ad.CategoryName = global::Localization.ResourceStrings.cs();
+   ad.CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic;
    ad.RequiredValue = false;
    EnumProperty ae = new EnumProperty("EventsEventType", typeof(e.UnSubscribeEventType));
    ae.DisplayName = global::Localization.ResourceStrings.UnSubscribeEventTypeDisplayName();
    ae.Description = global::Localization.ResourceStrings.UnSubscribeEventTypeDescription();
-   ae.CategoryName = global::Localization.ResourceStrings.cs();
+   ae.CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic;
    ae.DefaultString = e.UnSubscribeEventType.All.ToString();
    StringProperty af = new StringProperty("EventsEventName");
    af.DisplayName = global::Localization.ResourceStrings.UnSubscribeEventNameDisplayName();
    af.Description = global::Localization.ResourceStrings.UnSubscribeEventNameDescription();
-   af.CategoryName = global::Localization.ResourceStrings.cs();
+   af.CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic;
    af.DefaultString = string.Empty;
    af.SwitchProperty = ae;
    af.SetSwitchValue(1d);
@@ -70,7 +75,7 @@ namespace Steps2
    ElementReferenceProperty ag = new ElementReferenceProperty("EventsProcessName", typeof(ProcessElement));
    ag.DisplayName = global::Localization.ResourceStrings.UnSubscribeProcessNameDisplayName();
    ag.Description = global::Localization.ResourceStrings.UnSubscribeProcessNameDescription();
-   ag.CategoryName = global::Localization.ResourceStrings.cs();
+   ag.CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic;
    ag.DefaultString = string.Empty;
    ag.RequiredValue = false;
    ag.allowProcessInputArguments = false;

@@ -3,6 +3,7 @@ using Constraints;
 using Nodes;
 using Properties;
 using Resources2;
+using Definitions;
 using c = Dorvetec.Containers;
 using e = Dorvetec.DorvetecEnums;
 

@@ -12,6 +12,9 @@ using Properties;
 using Resources2;
 using Storage;
 using Xml;
+using LogExpressions;
+using Properties2;
+using Tables;
 using c = Dorvetec.Containers;
 using e = Dorvetec.DorvetecEnums;
 
@@ -30,7 +33,7 @@ namespace Steps2
 	{
 	 DisplayName = global::Localization.ResourceStrings.WaitEventNameDisplayName(),
 	 Description = global::Localization.ResourceStrings.WaitEventNameDescription(),
-	 CategoryName = global::Localization.ResourceStrings.cs(),
+	 CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 	 DefaultString = string.Empty,
 	 RequiredValue = false
 	};
@@ -38,7 +41,7 @@ namespace Steps2
 	{
 	 DisplayName = global::Localization.ResourceStrings.WaitEventConditionDisplayName(),
 	 Description = global::Localization.ResourceStrings.WaitEventConditionDescription(),
-	 CategoryName = global::Localization.ResourceStrings.cs(),
+	 CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 	 DefaultString = string.Empty,
 	 RequiredValue = false
 	};
@@ -46,14 +49,14 @@ namespace Steps2
 	{
 	 DisplayName = global::Localization.ResourceStrings.WaitEventsDisplayName(),
 	 Description = global::Localization.ResourceStrings.WaitEventsDescription(),
-	 CategoryName = global::Localization.ResourceStrings.cs(),
+	 CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 	 RequiredValue = false
 	};
    StringProperty ad = new StringProperty("EventsEventName")
 	{
 	 DisplayName = global::Localization.ResourceStrings.WaitEventNameDisplayName(),
 	 Description = global::Localization.ResourceStrings.WaitEventNameDescription(),
-	 CategoryName = global::Localization.ResourceStrings.cs(),
+	 CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 	 DefaultString = string.Empty,
 	 RequiredValue = false
 	};
@@ -61,7 +64,7 @@ namespace Steps2
 	{
 	 DisplayName = global::Localization.ResourceStrings.WaitEventConditionDisplayName(),
 	 Description = global::Localization.ResourceStrings.WaitEventConditionDescription(),
-	 CategoryName = global::Localization.ResourceStrings.cs(),
+	 CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 	 DefaultString = string.Empty,
 	 RequiredValue = false
 	};
@@ -72,7 +75,7 @@ namespace Steps2
 	{
 	 DisplayName = global::Localization.ResourceStrings.WaitTokenWaitActionDisplayName(),
 	 Description = global::Localization.ResourceStrings.WaitTokenWaitActionDescription(),
-	 CategoryName = global::Localization.ResourceStrings.cP(),
+	 CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 	 DefaultString = e.WaitTokenWaitAction.AnyEvent.ToString()
 	};
    GetRootPropertyGroup().Add(aa);
@@ -157,7 +160,7 @@ namespace Steps2
   /// </summary>
   public override void Execute(Definitions.TokenRunSpace2 y)
   {
-   WaitSubscription z = ((ElementRunSpace) y).GetRunContext().aM().Acquire(y, (e.WaitTokenWaitAction) this.TokenWaitActionProperty().GetEnumValue(y, y.ParentRunSpace));
+   WaitSubscription z = ((ElementRunSpace) y).GetRunContext().GetWaitSubscriptionPool().Acquire(y, (e.WaitTokenWaitAction) this.TokenWaitActionProperty().GetEnumValue(y, y.ParentRunSpace));
    z.Subscribe(new ElementHandle<LogExpressions.EventDefinition>(this.EventNameProperty()), new ElementHandle<NumericExpression>(this.EventConditionProperty()));
    int aa = this.EventsProperty().A((ExecutionContext)y, y.ParentRunSpace, null);
    // The assignment target is resolved once and shared by every row subscription.

@@ -7,6 +7,7 @@ using PeriodicStatistics;
 using Properties;
 using Resources2;
 using Storage;
+using LogExpressions;
 using e = Dorvetec.DorvetecEnums;
 
 namespace Steps2
@@ -202,7 +203,7 @@ namespace Steps2
 
   public void Dispose()
   {
-   ((ElementRunSpace) this.Token()).GetRunContext().aM().Release(this);
+   ((ElementRunSpace) this.Token()).GetRunContext().GetWaitSubscriptionPool().Release(this);
   }
  }
 

@@ -18,6 +18,7 @@ using Dorvetec.DorvetecEnums;
 using Storage;
 using Steps2;
 using Tables;
+using DataTable2;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
 using ErrorReporter = Properties.ErrorReporter;
 
@@ -58,7 +59,7 @@ namespace Steps2
                 }
                 // The pooled calendar event starts inactive and is scheduled only when an update
                 // has to be deferred.
-                updateEvent = ((ElementRunSpace)GetNode()).GetRunContext().CalendarEventPool.Acquire();
+                updateEvent = ((ElementRunSpace)GetNode()).GetRunContext().GetEventPool.Acquire();
                 updateEvent.SetActive(false);
                 updateEvent.SetCallback(new TableRowHandler(OnUpdateEvent));
                 return;
@@ -181,7 +182,7 @@ namespace Steps2
                     capacity.RemoveAvailableCapacityChanged(new EventHandler<ResourceStateChangeArgs>(OnResourceStateChanged));
                 }
                 ((ElementRunSpace)GetNode()).GetRunContext().Clock.Cancel(updateEvent);
-                ((ElementRunSpace)GetNode()).GetRunContext().CalendarEventPool.Release(updateEvent);
+                ((ElementRunSpace)GetNode()).GetRunContext().GetEventPool.Release(updateEvent);
                 updateEvent = null;
             }
             else
@@ -465,7 +466,7 @@ namespace Steps2
             }
             else
             {
-                using (PooledRunSpace runSpace = modelRun.PooledRunSpaces.Acquire(GetLocation(), GetMover().ParentRunSpace, GetMover().ParentRunSpace, null))
+                using (PooledRunSpace runSpace = modelRun.GetTokenRunSpacePool().Acquire(GetLocation(), GetMover().ParentRunSpace, GetMover().ParentRunSpace, null))
                 {
                     accepted = (double)selectionCondition.Evaluate(runSpace, GetMover().ParentRunSpace, candidate.GetExpression(), candidate) > 0d;
                 }
@@ -604,7 +605,7 @@ namespace Steps2
         /// </summary>
         public void Dispose()
         {
-            modelRun.NodeSelectorPool.Release(this);
+            modelRun.GetNodeSelectorPool.Release(this);
         }
     }
 }

@@ -118,10 +118,10 @@ namespace Storage {
             // Baselines are snapshotted when statistics are cleared; the *Change methods report
             // totals relative to these values, so flow totals restart from zero after a reset.
             if (clearStatistics) {
-                this.stockLevelOneBaseline = this.StockLevelOne().j();
-                this.rateLevelOneBaseline = this.RateLevelOne().j();
-                this.stockLevelTwoBaseline = this.StockLevelTwo().j();
-                this.rateLevelTwoBaseline = this.RateLevelTwo().j();
+                this.stockLevelOneBaseline = this.StockLevelOne().Value;
+                this.rateLevelOneBaseline = this.RateLevelOne().Value;
+                this.stockLevelTwoBaseline = this.StockLevelTwo().Value;
+                this.rateLevelTwoBaseline = this.RateLevelTwo().Value;
             }
         }
 
@@ -151,7 +151,7 @@ namespace Storage {
             // The check event is reused across runs, so it is handed back to the model context
             // here rather than discarded.
             if (this.checkEvent != null) {
-                this.GetModelContext().F(this.checkEvent);
+                this.GetModelContext().Unschedule(this.checkEvent);
             }
             base.Clear(mode);
         }
@@ -209,7 +209,7 @@ namespace Storage {
             entity.SetContainerRef(this);
             // The entity is inserted with its rank at the current model time, before the status
             // update, so the new volume and weight are included when the limits are evaluated.
-            this.EntityQueue().InsertItemWithRank(base.GetRunContext().bYz.A(entity), this.GetModelContext().d());
+            this.EntityQueue().InsertItemWithRank(base.GetRunContext().bYz.A(entity), this.GetModelContext().CurrentHours());
             entity.MoveToLocation(this.ParentRunSpace, Dorvetec.EntityLocationType.Container, entity.Location, 0d, 0d);
             entity.CurrentNode = this.ParentRunSpace as Nodes.TransferNode;
             this.UpdateLevelStatus();
@@ -229,7 +229,7 @@ namespace Storage {
             // A NaN or negative limit is reported and clamped to 0. The clamp assigns the state
             // again and re-enters this handler with a valid value.
             if (double.IsNaN(this.LevelOneLimit().GetValue()) || this.LevelOneLimit().GetValue() < 0) {
-                this.runtimeWarningHandler(this.ParentRunSpace, new Localization.RuntimeWarning("ContainerElement_InvalidCapacityAssignment"), (Definitions.TokenRunSpace2)null, string.Format(Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading(), (object)this.LevelOneLimit().GetHierarchicalName(), (object)this.LevelOneLimit().GetValue()), Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent(), (string)null);
+                this.runtimeWarningHandler(this.ParentRunSpace, new Localization.RuntimeWarning("ContainerElement_InvalidCapacityAssignment"), (Definitions.TokenRunSpace2)null, string.Format(Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading, (object)this.LevelOneLimit().GetHierarchicalName(), (object)this.LevelOneLimit().GetValue()), Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent, (string)null);
                 this.LevelOneLimit().A(0d);
             }
             this.levelOneFullCrossing.Schedule(this.LevelOneLimit().GetValue(), CrossDirection.Positive, new Constraints.TableRowHandler(this.OnLevelOneReachedFull), (object)this, false);
@@ -245,7 +245,7 @@ namespace Storage {
 
         private void OnLevelTwoLimitChanged(Bindings.StateInstance state) {
             if (double.IsNaN(this.LevelTwoLimit().GetValue()) || this.LevelTwoLimit().GetValue() < 0) {
-                this.runtimeWarningHandler(this.ParentRunSpace, new Localization.RuntimeWarning("ContainerElement_InvalidCapacityAssignment"), (Definitions.TokenRunSpace2)null, string.Format(Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading(), (object)this.LevelTwoLimit().GetHierarchicalName(), (object)this.LevelTwoLimit().GetValue()), Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent(), (string)null);
+                this.runtimeWarningHandler(this.ParentRunSpace, new Localization.RuntimeWarning("ContainerElement_InvalidCapacityAssignment"), (Definitions.TokenRunSpace2)null, string.Format(Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading, (object)this.LevelTwoLimit().GetHierarchicalName(), (object)this.LevelTwoLimit().GetValue()), Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent, (string)null);
                 this.LevelTwoLimit().A(0d);
             }
             this.levelTwoFullCrossing.Schedule(this.LevelTwoLimit().GetValue(), CrossDirection.Positive, new Constraints.TableRowHandler(this.OnLevelTwoReachedFull), (object)this, false);
@@ -268,7 +268,7 @@ namespace Storage {
 
         private void ScheduleCheck() {
             if (!this.CheckEvent().IsScheduled()) {
-                this.GetModelContext().e(this.CheckEvent());
+                this.GetModelContext().ScheduleDeferredNow(this.CheckEvent());
             }
         }
 
@@ -278,11 +278,11 @@ namespace Storage {
         /// nothing, and a near-empty queue schedules no check.
         /// </summary>
         private void OnQueueStateChanged(Bindings.StateInstance state) {
-            double level = this.EntityQueue().TotalMaxLevel();
+            double level = this.EntityQueue().TotalMaxLevel;
             if (level > ContainerRunSpace.Tolerance) {
-                if (lastCheckTime != this.GetModelContext().d() || lastQueueLevel != level) {
-                    lastQueueLevel = this.EntityQueue().TotalMaxLevel();
-                    lastCheckTime = this.GetModelContext().d();
+                if (lastCheckTime != this.GetModelContext().CurrentHours() || lastQueueLevel != level) {
+                    lastQueueLevel = this.EntityQueue().TotalMaxLevel;
+                    lastCheckTime = this.GetModelContext().CurrentHours();
                     this.ScheduleCheck();
                 }
             }
@@ -314,7 +314,7 @@ namespace Storage {
         /// handlers.
         /// </summary>
         private void OnLevelOneReachedFull(Constraints.CalendarEvent calendarEvent) {
-            if (double.IsPositiveInfinity(this.EntityQueue().VolumeRate())) {
+            if (double.IsPositiveInfinity(this.EntityQueue().VolumeRate)) {
                 return;
             }
             ContainerLevelStatus previous = this.levelOneStatus;
@@ -323,7 +323,7 @@ namespace Storage {
         }
 
         private void OnLevelTwoReachedFull(Constraints.CalendarEvent calendarEvent) {
-            if (double.IsPositiveInfinity(this.EntityQueue().VolumeRate())) {
+            if (double.IsPositiveInfinity(this.EntityQueue().VolumeRate)) {
                 return;
             }
             ContainerLevelStatus previous = this.levelTwoStatus;
@@ -332,14 +332,14 @@ namespace Storage {
         }
 
         private void OnLevelOneDropped(Constraints.CalendarEvent calendarEvent) {
-            if (double.IsPositiveInfinity(this.EntityQueue().VolumeRate())) {
+            if (double.IsPositiveInfinity(this.EntityQueue().VolumeRate)) {
                 return;
             }
             this.ApplyLevelStatus(this.levelOneStatus, this.levelTwoStatus, StatusTrigger.LevelOneEmpty);
         }
 
         private void OnLevelTwoDropped(Constraints.CalendarEvent calendarEvent) {
-            if (double.IsPositiveInfinity(this.EntityQueue().VolumeRate())) {
+            if (double.IsPositiveInfinity(this.EntityQueue().VolumeRate)) {
                 return;
             }
             this.ApplyLevelStatus(this.levelOneStatus, this.levelTwoStatus, StatusTrigger.LevelTwoEmpty);
@@ -353,16 +353,16 @@ namespace Storage {
         private void UpdateLevelStatus() {
             ContainerLevelStatus previousLevelOne = this.levelOneStatus;
             ContainerLevelStatus previousLevelTwo = this.levelTwoStatus;
-            if (this.EntityQueue().Volume() >= this.levelOneCapacity) {
+            if (this.EntityQueue().Volume >= this.levelOneCapacity) {
                 this.levelOneStatus = ContainerLevelStatus.Full;
-            } else if (this.EntityQueue().Volume() <= 0) {
+            } else if (this.EntityQueue().Volume <= 0) {
                 this.levelOneStatus = ContainerLevelStatus.Empty;
             } else {
                 this.levelOneStatus = ContainerLevelStatus.PartiallyFull;
             }
-            if (this.EntityQueue().Weight() >= this.levelTwoCapacity) {
+            if (this.EntityQueue().Weight >= this.levelTwoCapacity) {
                 this.levelTwoStatus = ContainerLevelStatus.Full;
-            } else if (this.EntityQueue().Weight() <= 0) {
+            } else if (this.EntityQueue().Weight <= 0) {
                 this.levelTwoStatus = ContainerLevelStatus.Empty;
             } else {
                 this.levelTwoStatus = ContainerLevelStatus.PartiallyFull;
@@ -383,9 +383,9 @@ namespace Storage {
                     // On a full or empty crossing with a single entity whose volume differs from
                     // the limit, that entity's amount is set to the limit so Volume matches the
                     // limit exactly.
-                    if (this.EntityQueue().Volume() != this.LevelOneLimit().GetValue() && this.EntityQueue().NumberInQueue == 1) {
+                    if (this.EntityQueue().Volume != this.LevelOneLimit().GetValue() && this.EntityQueue().NumberInQueue == 1) {
                         this.EntityQueue().GetItemQueue().Head().E().MovementState().A(this.LevelOneLimit().GetValue());
-                    } else if (trigger == StatusTrigger.LevelOneFull && this.EntityQueue().Volume() < this.LevelOneLimit().GetValue() && this.EntityQueue().NumberInQueue > 1) {
+                    } else if (trigger == StatusTrigger.LevelOneFull && this.EntityQueue().Volume < this.LevelOneLimit().GetValue() && this.EntityQueue().NumberInQueue > 1) {
                         Nodes.TravelingEntity largest = null;
                         foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
                         {
@@ -396,22 +396,22 @@ namespace Storage {
                         }
                         if (null != largest)
                         {
-                            for (int attempt = 0; attempt < 10 && this.EntityQueue().Volume() < this.LevelOneLimit().GetValue(); attempt++)
+                            for (int attempt = 0; attempt < 10 && this.EntityQueue().Volume < this.LevelOneLimit().GetValue(); attempt++)
                             {
-                                double shortfall = this.LevelOneLimit().GetValue() - this.EntityQueue().Volume();
+                                double shortfall = this.LevelOneLimit().GetValue() - this.EntityQueue().Volume;
                                 largest.MovementState().A(largest.MovementState().j() + shortfall);
                             }
                         }
                     }
                 }
-                if (this.EntityQueue().VolumeRate() < 0)
+                if (this.EntityQueue().VolumeRate < 0)
                 {
                     double timeToCross = this.EntityQueue().GetVolumeTimeToCross(this.levelOneCapacity, CrossDirection.Negative);
                     // The sum equals the current time when the time to cross back below capacity
                     // is too small to change the time value. In that case the level counts as
                     // already leaving Full: limits are cleared and the full crossing is re-armed
                     // instead.
-                    if (this.GetModelContext().d() + timeToCross == this.GetModelContext().d()) {
+                    if (this.GetModelContext().CurrentHours() + timeToCross == this.GetModelContext().CurrentHours()) {
                         clearLevelOne = true;
                         this.levelOneFullCrossing.Schedule(this.LevelOneLimit().GetValue(), CrossDirection.Positive, new Constraints.TableRowHandler(this.OnLevelOneReachedFull), (object)this, false);
                     }
@@ -420,7 +420,7 @@ namespace Storage {
                 {
                     // When above capacity for any reason other than the full crossing itself,
                     // inflow is stopped outright.
-                    if (this.EntityQueue().Volume() > this.levelOneCapacity && trigger != StatusTrigger.LevelOneFull)
+                    if (this.EntityQueue().Volume > this.levelOneCapacity && trigger != StatusTrigger.LevelOneFull)
                     {
                         this.LimitVolumeFlow(0d);
                     }
@@ -459,24 +459,24 @@ namespace Storage {
             clearLevelTwo = false;
             if (this.levelTwoStatus == ContainerLevelStatus.Full) {
                 if (trigger == StatusTrigger.LevelTwoFull || trigger == StatusTrigger.LevelTwoEmpty) {
-                    if (this.EntityQueue().Weight() != this.LevelTwoLimit().GetValue() && this.EntityQueue().NumberInQueue == 1) {
+                    if (this.EntityQueue().Weight != this.LevelTwoLimit().GetValue() && this.EntityQueue().NumberInQueue == 1) {
                         // The weight side stores the limit in the single entity's CreationTime
                         // state, the same state that CanAccept compares against the remaining
                         // weight room.
                         this.EntityQueue().GetItemQueue().Head().E().CreationTime().A(this.LevelTwoLimit().GetValue());
                     }
                 }
-                if (this.EntityQueue().WeightRate() < 0)
+                if (this.EntityQueue().WeightRate < 0)
                 {
                     double timeToCross = this.EntityQueue().GetWeightTimeToCross(this.levelTwoCapacity, CrossDirection.Negative);
-                    if (this.GetModelContext().d() + timeToCross == this.GetModelContext().d()) {
+                    if (this.GetModelContext().CurrentHours() + timeToCross == this.GetModelContext().CurrentHours()) {
                         clearLevelTwo = true;
                         this.levelTwoFullCrossing.Schedule(this.LevelTwoLimit().GetValue(), CrossDirection.Positive, new Constraints.TableRowHandler(this.OnLevelTwoReachedFull), (object)this, false);
                     }
                 }
                 if (!clearLevelTwo)
                 {
-                    if (this.EntityQueue().Weight() > this.levelTwoCapacity && trigger != StatusTrigger.LevelTwoFull)
+                    if (this.EntityQueue().Weight > this.levelTwoCapacity && trigger != StatusTrigger.LevelTwoFull)
                     {
                         this.LimitWeightFlow(0d);
                     }
@@ -493,7 +493,7 @@ namespace Storage {
                                 // upper bound.
                                 if (pass > 0 && pass % 50 == 0)
                                 {
-                                    this.GetModelContext().j();
+                                    this.GetModelContext().Yield();
                                 }
                                 this.LimitWeightFlow(sourceCost);
                                 double nextCost = this.SumSourceCost();
@@ -519,7 +519,7 @@ namespace Storage {
             if (this.levelOneStatus != previousLevelOne && this.levelOneStatus == ContainerLevelStatus.Full || this.levelTwoStatus != previousLevelTwo && this.levelTwoStatus == ContainerLevelStatus.Full) {
                 // The full event needs some content. A capacity of 0 can make an empty container
                 // Full, and without this check that case would raise a full event.
-                if (this.EntityQueue().Volume() > 0 || this.EntityQueue().Weight() > 0)
+                if (this.EntityQueue().Volume > 0 || this.EntityQueue().Weight > 0)
                 {
                     this.OnLevelOneFull().Raise(this.ParentRunSpace);
                     if (this.fullWorkflow != null)
@@ -548,25 +548,25 @@ namespace Storage {
             double sourceCapacity = this.SumSourceCapacity();
             double totalVolume = this.SumTotalVolume();
             double sourceRate = this.SumSourceRate();
-            this.StockLevelOne().a(totalCapacity);
-            this.RateLevelOne().a(sourceCapacity);
-            this.StockLevelTwo().a(totalVolume);
-            this.RateLevelTwo().a(sourceRate);
+            this.StockLevelOne().SetValueAtNow(totalCapacity);
+            this.RateLevelOne().SetValueAtNow(sourceCapacity);
+            this.StockLevelTwo().SetValueAtNow(totalVolume);
+            this.RateLevelTwo().SetValueAtNow(sourceRate);
         }
 
         internal void AddLevelOneStock(double levelOneAmount, double levelTwoAmount) {
             App.Collections.CostValues levelOne = this.StockLevelOne();
-            levelOne.A(levelOne.j() + levelOneAmount);
+            levelOne.Value = levelOne.Value + levelOneAmount;
             App.Collections.CostValues levelTwo = this.StockLevelTwo();
-            levelTwo.A(levelTwo.j() + levelTwoAmount);
+            levelTwo.Value = levelTwo.Value + levelTwoAmount;
             this.UpdateLevelStatus();
         }
 
         internal void AddLevelTwoStock(double levelOneAmount, double levelTwoAmount) {
             App.Collections.CostValues levelOne = this.RateLevelOne();
-            levelOne.A(levelOne.j() + levelOneAmount);
+            levelOne.Value = levelOne.Value + levelOneAmount;
             App.Collections.CostValues levelTwo = this.RateLevelTwo();
-            levelTwo.A(levelTwo.j() + levelTwoAmount);
+            levelTwo.Value = levelTwo.Value + levelTwoAmount;
             this.UpdateLevelStatus();
         }
 
@@ -700,11 +700,11 @@ namespace Storage {
         /// is reached first.
         /// </summary>
         public double ForwardCapacity() {
-            return System.Math.Min(this.levelOneFullCrossing.EventTime(), this.levelTwoFullCrossing.EventTime());
+            return System.Math.Min(this.levelOneFullCrossing.EventTime, this.levelTwoFullCrossing.EventTime);
         }
 
         public double ForwardRemaining() {
-            return System.Math.Min(this.levelOneFullCrossing.RemainingTime(), this.levelTwoFullCrossing.RemainingTime());
+            return System.Math.Min(this.levelOneFullCrossing.RemainingTime, this.levelTwoFullCrossing.RemainingTime);
         }
 
         private void UpdateContainerState() {
@@ -712,11 +712,11 @@ namespace Storage {
             // Empty needs both volume and weight, and both their rates, to be non-positive. Full
             // needs either level at capacity and not already scheduled to drop below it by the
             // current time.
-            if (this.EntityQueue().Volume() <= 0 && this.EntityQueue().VolumeRate() <= 0 && this.EntityQueue().Weight() <= 0 && this.EntityQueue().WeightRate() <= 0)
+            if (this.EntityQueue().Volume <= 0 && this.EntityQueue().VolumeRate <= 0 && this.EntityQueue().Weight <= 0 && this.EntityQueue().WeightRate <= 0)
             {
                 this.currentState = ContainerLevelStatus.Empty;
             }
-            else if (this.EntityQueue().Volume() >= this.levelOneCapacity && (this.EntityQueue().VolumeRate() >= 0 || this.levelOneDropCrossing.EventTime() > base.GetRunContext().o().d()) || this.EntityQueue().Weight() >= this.levelTwoCapacity && (this.EntityQueue().WeightRate() >= 0 || this.levelTwoDropCrossing.EventTime() > base.GetRunContext().o().d()))
+            else if (this.EntityQueue().Volume >= this.levelOneCapacity && (this.EntityQueue().VolumeRate >= 0 || this.levelOneDropCrossing.EventTime > base.GetRunContext().o().d()) || this.EntityQueue().Weight >= this.levelTwoCapacity && (this.EntityQueue().WeightRate >= 0 || this.levelTwoDropCrossing.EventTime > base.GetRunContext().o().d()))
             {
                 this.currentState = ContainerLevelStatus.Full;
             }
@@ -773,19 +773,19 @@ namespace Storage {
         }
 
         public double StockOneChange() {
-            return this.StockLevelOne().j() - this.stockLevelOneBaseline;
+            return this.StockLevelOne().Value - this.stockLevelOneBaseline;
         }
 
         public double RateOneChange() {
-            return this.RateLevelOne().j() - this.rateLevelOneBaseline;
+            return this.RateLevelOne().Value - this.rateLevelOneBaseline;
         }
 
         public double StockTwoChange() {
-            return this.StockLevelTwo().j() - this.stockLevelTwoBaseline;
+            return this.StockLevelTwo().Value - this.stockLevelTwoBaseline;
         }
 
         public double RateTwoChange() {
-            return this.RateLevelTwo().j() - this.rateLevelTwoBaseline;
+            return this.RateLevelTwo().Value - this.rateLevelTwoBaseline;
         }
 
         /// <summary>
@@ -794,7 +794,7 @@ namespace Storage {
         /// GetReportedStatistics does.
         /// </summary>
         public new double ShouldReportStatistics() {
-            return this.levelOneCapacity - this.EntityQueue().Volume();
+            return this.levelOneCapacity - this.EntityQueue().Volume;
         }
 
         /// <summary>
@@ -802,7 +802,7 @@ namespace Storage {
         /// base.GetRunContext().
         /// </summary>
         public new double GetRunContext() {
-            return this.levelTwoCapacity - this.EntityQueue().Weight();
+            return this.levelTwoCapacity - this.EntityQueue().Weight;
         }
 
         /// <summary>
@@ -835,7 +835,7 @@ namespace Storage {
     internal class CostCenterDefinition : Hosting.ElementDefinition {
         public CostCenterDefinition(Constraints.ServiceContainer services)
             : base("CostCenter", services) {
-                this.SetDescription(Localization.ResourceStrings.ElementDescriptionCostCenter());
+                this.SetDescription(Localization.ResourceStrings.ElementDescriptionCostCenter);
                 // The root group's existing entries are cleared before the two groups are added,
                 // so those are the only groups shown.
                 this.GetRootPropertyGroup().A().Clear();

@@ -53,13 +53,13 @@ namespace Storage
         /// <summary>
         /// Returns the wrapper class name for the Dynamic Object type for use in a property grid.
         /// </summary>
-        public override string GetGridObjectClassName() { return ResourceStrings.DynamicObjectInstancePropertyClassName(); }
+        public override string GetGridObjectClassName() { return ResourceStrings.DynamicObjectInstancePropertyClassName; }
 
         /// <summary>
         /// Returns the description for the Dynamic Object type.
         /// </summary>
         /// <returns>Returns the description.</returns>
-        public override string GetGridObjectDescription() { return ResourceStrings.DynamicObjectInstancePropertyClassDescription(); }
+        public override string GetGridObjectDescription() { return ResourceStrings.DynamicObjectInstancePropertyClassDescription; }
 
         #region IEntityInstanceReferencePropertyDefinition Members
 
@@ -97,9 +97,9 @@ namespace Storage
             var behaviorItem = parents.FindOrAdd(ResourceStrings.CategoryBehavior());
             // The grid item reads and writes UseDefaultEntity through delegates, so edits in the
             // grid update this definition directly.
-            parents.Add(new TreeItem(ResourceStrings.DynamicObjectInstancePropertyUseDefaultEntityName(), behaviorItem, UseDefaultEntity, true, 
+            parents.Add(new TreeItem(ResourceStrings.DynamicObjectInstancePropertyUseDefaultEntityName, behaviorItem, UseDefaultEntity, true, 
                 PropertyGridFeel.list, 
-                ResourceStrings.DynamicObjectInstancePropertyUseDefaultEntityDescription(), 
+                ResourceStrings.DynamicObjectInstancePropertyUseDefaultEntityDescription, 
                 new DelegatedProperty<bool>(() => UseDefaultEntity, (value) => UseDefaultEntity = value, null, null, null, null, null, null, null))); 
             return parents;
         }

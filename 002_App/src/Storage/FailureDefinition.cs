@@ -18,7 +18,7 @@ namespace Storage
         public FailureDefinition(Constraints.ServiceContainer services) :
             base("Failure", services)
         {
-            SetDescription(Localization.ResourceStrings.ElementDescriptionFailure());
+            SetDescription(Localization.ResourceStrings.ElementDescriptionFailure);
             LogExpressions.ElementReferenceProperty onFailedProperty = new LogExpressions.ElementReferenceProperty("OnFailedProcess", typeof(Definitions.ProcessElement))
             {
                 DisplayName = Localization.ResourceStrings.FailureOnFailedProcessDisplayName(),

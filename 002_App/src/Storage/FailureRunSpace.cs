@@ -62,7 +62,7 @@ namespace Storage
                     token.traceMethod(token, Localization.ScopeKind.Scope0, message);
                 }
                 entry = GetRunContext().byG.A(new App.Collections.FailTokenRequest(token, action));
-                pendingRequests.Insert(entry, token.GetModelContext().d());
+                pendingRequests.Insert(entry, token.GetModelContext().CurrentHours());
                 if (token.TraceFlag)
                 {
                     string countMessage = string.Format(Localization.ResourceStrings.TraceFailureElementNumberPendingFailureOccurrencesMessage(), HierarchicalName, pendingRequests.Count());
@@ -92,7 +92,7 @@ namespace Storage
             }
             int count = GetOccurrenceCount();
             SetOccurrenceCount(count + 1);
-            SetDownStartTime(GetModelContext().d());
+            SetDownStartTime(GetModelContext().CurrentHours());
             SetDown(true);
             if (ParentRunSpace.ResourceState() != null)
             {
@@ -143,7 +143,7 @@ namespace Storage
                 SetDown(false);
                 // Time before the last statistics reset is not counted: down at 10, reset at 15,
                 // repaired at 20 gives 5.
-                downtime = GetModelContext().d() - Math.Max(GetDownStartTime(), statisticsStartTime);
+                downtime = GetModelContext().CurrentHours() - Math.Max(GetDownStartTime(), statisticsStartTime);
                 if (downtime < minimumDowntime)
                 {
                     minimumDowntime = downtime;
@@ -160,7 +160,7 @@ namespace Storage
                 // Only one pending failure restarts per repair; the rest wait for later repairs.
                 if (pendingRequests.Count() > 0)
                 {
-                    GetModelContext().c(resumeEvent);
+                    GetModelContext().ScheduleNormalNow(resumeEvent);
                 }
                 if (onRepairedProcess != null)
                 {
@@ -231,7 +231,7 @@ namespace Storage
             double result = minimumDowntime;
             if (IsDown())
             {
-                double current = GetModelContext().d() - Math.Max(GetDownStartTime(), statisticsStartTime);
+                double current = GetModelContext().CurrentHours() - Math.Max(GetDownStartTime(), statisticsStartTime);
                 if (current < result)
                 {
                     result = current;
@@ -251,7 +251,7 @@ namespace Storage
             double result = maximumDowntime;
             if (IsDown())
             {
-                double current = GetModelContext().d() - Math.Max(GetDownStartTime(), statisticsStartTime);
+                double current = GetModelContext().CurrentHours() - Math.Max(GetDownStartTime(), statisticsStartTime);
                 if (current > result)
                 {
                     result = current;
@@ -285,7 +285,7 @@ namespace Storage
             double total = totalDowntime;
             if (IsDown())
             {
-                double current = GetModelContext().d() - Math.Max(GetDownStartTime(), statisticsStartTime);
+                double current = GetModelContext().CurrentHours() - Math.Max(GetDownStartTime(), statisticsStartTime);
                 total += current;
             }
             if (GetOccurrenceCount() > 0)
@@ -315,14 +315,14 @@ namespace Storage
                 minimumDowntime = double.MaxValue;
                 maximumDowntime = double.MinValue;
                 totalDowntime = 0d;
-                statisticsStartTime = GetModelContext().d();
+                statisticsStartTime = GetModelContext().CurrentHours();
             }
         }
 
         public override void Clear(Localization.DisplayMode mode)
         {
             // Cancels a scheduled resume before the process references are dropped.
-            GetModelContext().F(resumeEvent);
+            GetModelContext().Unschedule(resumeEvent);
             onFailedProcess = null;
             onRepairedProcess = null;
             base.Clear(mode);

@@ -43,6 +43,16 @@ namespace Storage
             return new ObjectRunSpace(parentObjectRunSpace, run, this);
         }
 
+        /// <summary>
+        /// The definition this object is an instance of.
+        /// </summary>
+        public ObjectDefinition Definition => this.definition as ObjectDefinition;
+
+        /// <summary>
+        /// The object's property values, by property index.
+        /// </summary>
+        public Bindings.TableRow PropertyValues => this.propertyGroup;
+
         #region Placement
 
         public LocationData Location
@@ -73,6 +83,19 @@ namespace Storage
                 }
                 this.yaw = value;
                 RaisePropertyChanged("Yaw");
+            }
+        }
+
+        /// <summary>
+        /// Moves the object; a move that is On is also told to the model the object is placed in,
+        /// so what depends on the layout follows it.
+        /// </summary>
+        public void MoveTo(LocationData newLocation, ToggleKind kind)
+        {
+            Location = newLocation;
+            if (kind == ToggleKind.On)
+            {
+                Parent?.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
         }
 

@@ -25,7 +25,7 @@ namespace Storage
         {
 
             // The value type is the shared link element definition, created on first use.
-            get { return Nodes.LinkElement.GetOrCreate(ejE); }
+            get { return Nodes.LinkElement.GetOrCreate(Services); }
         }
 
         public override string GetGridObjectClassName()

@@ -33,8 +33,6 @@ namespace Storage
             return GetValueCore(context, runSpace, elementRunSpace, elementRunSpace, true);
         }
 
-        public ExpressionValue F(Calendars.ExecutionContext context, ObjectRunSpace runSpace) => Evaluate(context, runSpace);
-
         public ExpressionValue A(Calendars.ExecutionContext context, ObjectRunSpace runSpace) => Evaluate(context, runSpace);
 
         /// <summary>

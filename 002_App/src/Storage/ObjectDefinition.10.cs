@@ -685,11 +685,11 @@ namespace Storage
             {
                 visitor.Visitor.Invoke((ISearchableItem)network);
             }
-            foreach (DayPattern2 pattern in getExperimentSetup().a())
+            foreach (DayPattern2 pattern in getExperimentSetup().GetDays())
             {
                 visitor.Visitor.Invoke((ISearchableItem)pattern);
             }
-            foreach (WorkSchedule schedule in getExperimentSetup().A())
+            foreach (WorkSchedule schedule in getExperimentSetup().GetSchedules())
             {
                 visitor.Visitor.Invoke((ISearchableItem)schedule);
             }
@@ -849,14 +849,14 @@ namespace Storage
         /// </summary>
         public bool IsUpdateSuspended()
         {
-            return BusyGuard.IsActive();
+            return BusyGuard.IsActive;
         }
 
         private void UpdateAll(Action<IParentChangeListener> action, ChangeHandlers scope = ChangeHandlers.Leaf, bool recurse = true, Func<ObjectDefinition, IDisposable> childScope = null, Func<ContextFlags, bool> filter = null, ChangeHandlerDefaults defaults = ChangeHandlerDefaults.Initial)
         {
             // Nothing is dispatched while updates are suspended. Only a recursive call leaves a
             // refresh pending. A non-recursive call, such as the one from RunUpdate, is dropped.
-            if (BusyGuard.IsActive())
+            if (BusyGuard.IsActive)
             {
                 if (recurse)
                 {
@@ -969,7 +969,7 @@ namespace Storage
                     table.GetModel().A(dispatcher.TableHandler ?? (dispatcher.TableHandler = new Action<StateVariableDefinition>(dispatcher.DispatchTable)));
                 }
             }
-            foreach (WorkSchedule schedule in getExperimentSetup().A())
+            foreach (WorkSchedule schedule in getExperimentSetup().GetSchedules())
             {
                 if (dispatcher.ScopeMode == ChangeHandlers.Leaf || schedule.IsOwnedBy(this))
                 {
@@ -989,7 +989,7 @@ namespace Storage
                     }
                 }
             }
-            foreach (TableSchedule tableSchedule in getExperimentSetup().B())
+            foreach (TableSchedule tableSchedule in getExperimentSetup().GetExceptions())
             {
                 if (dispatcher.ScopeMode == ChangeHandlers.Leaf || tableSchedule.IsOwnedBy(this))
                 {
@@ -997,7 +997,7 @@ namespace Storage
                     NotifyListeners((IListenerSource)tableSchedule, dispatcher.Handler);
                 }
             }
-            foreach (DayPattern2 pattern in getExperimentSetup().a())
+            foreach (DayPattern2 pattern in getExperimentSetup().GetDays())
             {
                 if (dispatcher.ScopeMode == ChangeHandlers.Leaf || pattern.IsOwnedBy(this))
                 {
@@ -1143,8 +1143,8 @@ namespace Storage
                     }
                 }
             }
-            BV().A(new Action<PropertyDefinition>(dispatcher.DispatchElement));
-            BV().A(new Action<PropertyBagNode>(dispatcher.DispatchPlainElement));
+            GetRootPropertyGroup().A(new Action<PropertyDefinition>(dispatcher.DispatchElement));
+            GetRootPropertyGroup().A(new Action<PropertyBagNode>(dispatcher.DispatchPlainElement));
             primary = GetPrimaryContext() as IParentChangeListener;
             if (primary != null)
             {

@@ -174,7 +174,7 @@ namespace Storage
 		/// </summary>
 		public NestingCounter.CounterScope SuspendListEvents()
 		{
-			if (!listChangeGuard.IsActive())
+			if (!listChangeGuard.IsActive)
 			{
 				isLocked = Elements2.RaiseListChangedEvents;
 				Elements2.RaiseListChangedEvents = false;
@@ -203,7 +203,7 @@ namespace Storage
 		{
 			// Outside a cache scope this returns null and never calls the factory. A null factory
 			// or a null result is not stored, so the next call for that key tries again.
-			if (cacheGuard.IsActive())
+			if (cacheGuard.IsActive)
 			{
 				object value;
 				if (!cache.TryGetValue(key, out value))
@@ -270,7 +270,7 @@ namespace Storage
 			// The replacements are applied to this model at once, and LoadItems is also registered
 			// through AddAllocationChanged to run again with the same list later.
 			StringReplacementChange.ApplyToModel(this, context.Items);
-			AddAllocationChanged(new Action<ObjectDefinition>(context.LoadItems));
+			ForEachDependentModel(new Action<ObjectDefinition>(context.LoadItems));
 		}
 
 		public void SetPendingValue(string value)
@@ -353,12 +353,12 @@ namespace Storage
 			elementRemoved -= handler;
 		}
 
-		public void AddArrived(EventHandler<ExperimentsArgs> handler)
+		public void AddArrived(EventHandler<ElementInsertedEventArgs> handler)
 		{
 			ElementAdded += handler;
 		}
 
-		public void RemoveArrived(EventHandler<ExperimentsArgs> handler)
+		public void RemoveArrived(EventHandler<ElementInsertedEventArgs> handler)
 		{
 			ElementAdded -= handler;
 		}

@@ -473,9 +473,9 @@ namespace Storage
         {
             ItemHandlerScope itemHandlerScope = new();
             itemHandlerScope.Value = step;
-            // While HasActiveTimer(eju) is true the whole raise is suppressed: no handler runs and
+            // While HasActiveTimer(Context) is true the whole raise is suppressed: no handler runs and
             // no callback is subscribed.
-            if (this.HasActiveTimer(eju))
+            if (this.HasActiveTimer(Context))
             {
                 return;
             }
@@ -485,7 +485,7 @@ namespace Storage
             }
             // The callback is subscribed after the handlers run, so it is not invoked as part of
             // this raise. Each raise that gets this far adds one more subscription.
-            this.AddAllocationChanged(new Action<ObjectDefinition>(itemHandlerScope.ApplyValue));
+            this.ForEachDependentModel(new Action<ObjectDefinition>(itemHandlerScope.ApplyValue));
         }
 
         public void AddDeparted(EventHandler<ElementRemovedEventArgs> handler)
@@ -526,7 +526,7 @@ namespace Storage
             {
                 this.itemRemovedHandlers(this, new ElementRemovedEventArgs(itemUpdateScope.Value));
             }
-            this.AddAllocationChanged(new Action<ObjectDefinition>(itemUpdateScope.SetValue));
+            this.ForEachDependentModel(new Action<ObjectDefinition>(itemUpdateScope.SetValue));
         }
 
         /// <summary>

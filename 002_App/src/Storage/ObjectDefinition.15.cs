@@ -48,7 +48,7 @@ namespace Storage
             return 0;
         }
         [Dorvetec.Containers.DeprecatedElementFunction("TimeNow", UnitType = Dorvetec.DorvetecEnums.UnitType.Time)]
-        public static Double GetCurrentTime(ElementRunSpace runSpace, ExecutionContext context) => runSpace.GetModelContext().d();
+        public static Double GetCurrentTime(ElementRunSpace runSpace, ExecutionContext context) => runSpace.GetModelContext().CurrentHours();
 
         public bool HasSameTypeId(ObjectDefinition other) => GetModelId() == other.GetModelId();
         /// <summary>
@@ -143,7 +143,7 @@ namespace Storage
             {
                 return false;
             }
-            else if (BV().Count > 0 && BV()[^1].CYE == BV())
+            else if (GetRootPropertyGroup().Count > 0 && GetRootPropertyGroup()[^1].CYE == GetRootPropertyGroup())
             {
                 return false;
             }
@@ -330,7 +330,7 @@ namespace Storage
         {
             // A new list, so the caller can change it. The default token always comes last.
             List<TokenDefinition> all = GetBindingHelper().ToList();
-            all.Add(TokenDefinition.GetDefinition(eju));
+            all.Add(TokenDefinition.GetDefinition(Context));
             return all;
         }
         static Type GetInterfaceProcessType(Dorvetec.ObjectClass objectClass)
@@ -776,8 +776,8 @@ namespace Storage
                     }
                     if (options.HasFlag(AutoCompleteOptions.IncludeExperiments))
                     {
-                        AutoCompleteChoice choice = new AutoCompleteChoice(CandidateCompletion.Keyword(), Dorvetec.AutoCompleteChoiceType.Keyword,
-                            46, CandidateCompletion.Description());
+                        AutoCompleteChoice choice = new AutoCompleteChoice(CandidateCompletion.Keyword, Dorvetec.AutoCompleteChoiceType.Keyword,
+                            46, CandidateCompletion.Description);
                         choice.SetMarked(true);
                         choices.Add(choice);
                     }
@@ -814,7 +814,7 @@ namespace Storage
                             choice.SetMarked(true);
                             choices.Add(choice);
                         }
-                        foreach (TableSchedule item in getExperimentSetup().B())
+                        foreach (TableSchedule item in getExperimentSetup().GetExceptions())
                         {
                             AutoCompleteChoice choice = new AutoCompleteChoice(item.Name, Dorvetec.AutoCompleteChoiceType.Schedule,
                                 22, item.Summary);
@@ -851,7 +851,7 @@ namespace Storage
                         // non-null when IncludeStatus is set. The default token is listed before
                         // the bound tokens.
                         AutoCompleteChoice defaultTokenChoice = new AutoCompleteChoice(TokenDefinition.DefaultTokenTypeName, Dorvetec.AutoCompleteChoiceType.TokenReference,
-                            16, TokenDefinition.GetDefinition(model.eju).Description);
+                            16, TokenDefinition.GetDefinition(model.Context).Description);
                         defaultTokenChoice.SetMarked(true);
                         defaultTokenChoice.SetPreferred(true);
                         choices.Add(defaultTokenChoice);

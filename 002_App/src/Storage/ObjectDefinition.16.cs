@@ -119,10 +119,10 @@ namespace Storage {
                     return ek;
                 }
             }
-            if (StringExtensions.IsSameIgnoreCase(ea, CandidateCompletion.Keyword())) {
+            if (StringExtensions.IsSameIgnoreCase(ea, CandidateCompletion.Keyword)) {
                 return new CandidateCompletion(this);
             }
-            if (StringExtensions.IsSameIgnoreCase(ea, OwnerCompletion.Keyword())) {
+            if (StringExtensions.IsSameIgnoreCase(ea, OwnerCompletion.Keyword)) {
                 return new OwnerCompletion(this);
             }
             foreach (var em in Elements2) {
@@ -145,13 +145,13 @@ namespace Storage {
                     return es;
                 }
             }
-            foreach (TableSchedule eu in getExperimentSetup().B()) {
+            foreach (TableSchedule eu in getExperimentSetup().GetExceptions()) {
                 if (StringExtensions.IsSameIgnoreCaseAlt(eu.Name, ea)) {
                     return eu;
                 }
             }
             if (StringExtensions.IsSameIgnoreCase(TokenDefinition.DefaultTokenTypeName, ea)) {
-                return TokenDefinition.GetDefinition(eju);
+                return TokenDefinition.GetDefinition(Context);
             }
             foreach (var ew in GetBindingHelper()) {
                 if (StringExtensions.IsSameIgnoreCaseAlt(ew.Name, ea)) {
@@ -166,8 +166,8 @@ namespace Storage {
             if (StringExtensions.IsSameIgnoreCase("List", ea)) {
                 return GetProcessHelper();
             }
-            if (StringExtensions.IsSameIgnoreCase(EnumTypeCompletion.Instance().Keyword(), ea)) {
-                return EnumTypeCompletion.Instance();
+            if (StringExtensions.IsSameIgnoreCase(EnumTypeCompletion.Instance.Keyword(), ea)) {
+                return EnumTypeCompletion.Instance;
             }
             if (StringExtensions.IsSameIgnoreCase(RandomDistributionAutoComplete.GetInstance().GetName(), ea)) {
                 return RandomDistributionAutoComplete.GetInstance();
@@ -184,8 +184,8 @@ namespace Storage {
             if (StringExtensions.IsSameIgnoreCase(DateTimeCompletionProvider.GetInstance().Name(), ea)) {
                 return DateTimeCompletionProvider.GetInstance();
             }
-            if (StringExtensions.IsSameIgnoreCase(LocationCompletion.Instance().Keyword(), ea)) {
-                return LocationCompletion.Instance();
+            if (StringExtensions.IsSameIgnoreCase(LocationCompletion.Instance.Keyword(), ea)) {
+                return LocationCompletion.Instance;
             }
             if (StringExtensions.IsSameIgnoreCase(RequirementAutoComplete.Instance().Name(), ea)) {
                 return RequirementAutoComplete.Instance();
@@ -193,7 +193,7 @@ namespace Storage {
             if (StringExtensions.IsSameIgnoreCase(ColorCompletionProvider.GetName(), ea)) {
                 return new ColorCompletionProvider(this);
             }
-            if (StringExtensions.IsSameIgnoreCase(ParentObjectCompletion.Keyword(), ea)) {
+            if (StringExtensions.IsSameIgnoreCase(ParentObjectCompletion.Keyword, ea)) {
                 return new ParentObjectCompletion();
             }
             var fa = FindCompletionTarget(ea, ec);
@@ -434,7 +434,7 @@ namespace Storage {
                 ec.Writer.WriteEndElement();
             }
             GetProcessHelper().A(ec.Writer);
-            BV().A(ec.Writer, eb, null, false);
+            GetRootPropertyGroup().A(ec.Writer, eb, null, false);
             GetStates().A(ec.Writer, eb);
             GetEvents().WriteXml(ec.Writer);
             GetHierarchyHelper().A(ec.Writer, eb);
@@ -566,14 +566,14 @@ namespace Storage {
             }
             if (pathManager != null && ResolveDefaultAuthor().n() && eb.IsNotHidden) {
                 ec.Writer.WriteStartElement(TableStatesDbStoreTag);
-                XmlFormatter.WriteFragmentEntry(ec.Writer, eb, $@"Results\{Name}\TableStates{StoreExtensions.GetStore(eju).PreferredFileExtension}", ec.WriteModelStream);
+                XmlFormatter.WriteFragmentEntry(ec.Writer, eb, $@"Results\{Name}\TableStates{StoreExtensions.GetStore(Context).PreferredFileExtension}", ec.WriteModelStream);
                 ec.Writer.WriteEndElement();
             }
             GetScheduleHelper().A(ec.Writer, eb);
             getObjectCollection().A(ec.Writer);
             GetBehaviorHelper().A(ec.Writer);
             GetFacilityHelper().A(ec.Writer, eb);
-            getExperimentSetup().A(ec.Writer);
+            getExperimentSetup().WriteXml(ec.Writer);
             getRunSetup().A(ec.Writer);
             getAnimationSettings().a(ec.Writer);
             getTagCollection().a(ec.Writer);

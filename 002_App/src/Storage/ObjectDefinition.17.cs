@@ -12,7 +12,6 @@ using Bindings;
 using Calendars;
 using Definitions;
 using Descriptors;
-using eju;
 using Experimentation;
 using Localization;
 using LogExpressions;
@@ -59,7 +58,7 @@ namespace Storage
 	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, "Icon", null, loadState.ReadImageData)) {
 		        return true;
 	        }
-	        if (GetQueryHelper().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetQueryHelper().ReadInternalReferences(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
 	        if (GetClassRegistry().TryReadXml(loadState.Reader, loadState.Parser)) {
@@ -77,25 +76,25 @@ namespace Storage
 	        if (GetPropertyDefinitions().TryReadXml(loadState.Reader, loadState.Parser, this, true)) {
 		        return true;
 	        }
-	        if (GetStates().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetStates().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
 	        if (GetEvents().TryReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetHierarchyHelper().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetHierarchyHelper().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetIndexHelper().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetIndexHelper().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetHostHelper().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetHostHelper().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetConnectorHelper().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetConnectorHelper().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetCollectionHelper().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetCollectionHelper().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
 	        if (GetPropertyBag().TryReadXml(loadState.Reader, loadState.Parser)) {
@@ -134,7 +133,7 @@ namespace Storage
 	        if (XmlFormatter.ReadElementWithoutEmptyBody(loadState.Reader, ObjectsTag, null, null, loadState.ReadObjects, loadState.ApplyDocumentComponents)) {
 		        return true;
 	        }
-	        if (GetProcessHelper().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetProcessHelper().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
 	        if (GetBindingHelper().TryReadXml(loadState.Reader, loadState.Parser)) {
@@ -152,25 +151,25 @@ namespace Storage
 	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, TableStatesDbStoreTag, null, loadState.ReadEmbeddedDatabase)) {
 		        return true;
 	        }
-	        if (GetScheduleHelper().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetScheduleHelper().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (getObjectCollection().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (getObjectCollection().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetBehaviorHelper().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetBehaviorHelper().ReadRateTables(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetFacilityHelper().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetFacilityHelper().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (getExperimentSetup().TryReadXml(loadState.Reader, loadState.Parser, this)) {
+	        if (getExperimentSetup().ReadXml(loadState.Reader, loadState.Parser, this)) {
 		        return true;
 	        }
-	        if (getRunSetup().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (getRunSetup().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (getAnimationSettings().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (getAnimationSettings().ReadXml(loadState.Reader, loadState.Parser)) {
 		        // Only files older than version 122 get this adjustment. Even then, only the first
 		        // expression that matches HasExpressionFormat6 is changed; any later matches keep
 		        // their loaded colour type.
@@ -182,46 +181,46 @@ namespace Storage
 		        }
 		        return true;
 	        }
-	        if (getTagCollection().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (getTagCollection().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (getDataCollection().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (getDataCollection().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (getStateCollection().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (getStateCollection().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (getStatisticsSettings().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (getStatisticsSettings().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (getSourceCollection().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (getSourceCollection().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (getExpressionStore().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (getExpressionStore().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (getResourceSettings().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (getResourceSettings().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (getViewSettings().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (getViewSettings().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (getTaskSettings().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (getTaskSettings().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetResourceCollection().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetResourceCollection().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetNodeCollection().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetNodeCollection().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetLinkCollection().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetLinkCollection().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetRouteCollection().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetRouteCollection().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetPathCollection().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetPathCollection().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
 	        if (ExportLogBase.ReadLogXml(loadState.Reader, loadState.Parser, EnumerateStateTables(), this)) {
@@ -263,7 +262,7 @@ namespace Storage
 	        FileLoadState fileState = new FileLoadState();
 	        fileState.owner = this;
 	        fileState.version = context;
-	        fileState.mode = mode;
+	        fileState.loadMode = mode;
 	        using (fileState.version.ObjectLoadContext()) {
 		        HeaderValues header = new HeaderValues();
 		        header.fileState = fileState;
@@ -273,7 +272,7 @@ namespace Storage
 		        // With no FileVersion attribute, fileVersion stays null, and the future-version
 		        // flag then falls back to what the read context reports.
 		        XmlFormatter.ReadBoolAttribute(reader, "FileVersion", new Action<int>(header.SetFileVersion));
-		        XmlFormatter.ReadBoolAttribute(reader, "WasSavedInFutureVersion", new Action<bool>(header.fileState.SetWasSavedInFutureVersion));
+		        XmlFormatter.ReadBoolAttribute(reader, "WasSavedInFutureVersion", new Action<bool>(header.fileState.ApplySavedInFutureVersion));
 		        if (!IsSavedInFutureVersion() && !header.fileVersion.HasValue) {
 			        SetSavedInFutureVersion(header.fileState.version.IsFutureVersion());
 		        } else if (!IsSavedInFutureVersion()) {
@@ -318,7 +317,7 @@ namespace Storage
 				        .ToArray<IDisposable>();
 		        // In any mode other than Normal, the body is skipped unread. The header values, id
 		        // and revision below are still applied.
-		        if (header.fileState.mode == LoadMode.Normal) {
+		        if (header.fileState.loadMode == LoadMode.Normal) {
 			        // Each of these flags is forced before the body is read, and only for files
 			        // older than the given version.
 			        if (header.fileState.version.GetFileVersion() < 106) {
@@ -339,11 +338,11 @@ namespace Storage
 			        using (GetConfiguration().AcquireRecalculationLock()) {
 				        using (GetStateHelper().CreateScope()) {
 					        using (BeginSuspension()) {
-						        XmlFormatter.ReadSimpleElement(reader, reader.Name, new XmlFormatter.ReadAttributesHandler(header.fileState.ReadHeaderAttributes), new XmlFormatter.ReadBodyHandler(header.fileState.ReadBody));
+						        XmlFormatter.ReadSimpleElement(reader, reader.Name, new XmlFormatter.ReadAttributesHandler(header.fileState.ReadHeaderAttributes), new XmlFormatter.ReadBodyHandler(header.fileState.ReadHeaderChild));
 					        }
 				        }
 			        }
-			        ForEach(new Action<ObjectInstance>(header.fileState.InitializeInstance));
+			        AddAllocationChanged(new Action<ObjectInstance>(header.fileState.UpgradeVersion));
 		        } else {
 			        reader.Skip();
 		        }
@@ -528,7 +527,7 @@ namespace Storage
 	        foreach (string value in FunctionLookup.ListFunctionNames(this, null, true, true, true, true, true, true)) {
 		        RegisterName(value, GetSearchContext());
 	        }
-	        ForEach(new Action<ModelElement>(RegisterElementName));
+	        ForEachElement(new Action<ModelElement>(RegisterElementName));
 	        foreach (PropertyDefinition item in GetPropertyDefinitions().GetList()) {
 		        RegisterName(item.Name, item);
 	        }
@@ -559,13 +558,13 @@ namespace Storage
 	        foreach (ChangeoverMatrix item10 in getRunSetup()) {
 		        RegisterName(item10.Name, item10);
 	        }
-	        foreach (DayPattern2 dayPattern in getExperimentSetup().GetDayPatterns()) {
+	        foreach (DayPattern2 dayPattern in getExperimentSetup().GetDays()) {
 		        RegisterName(dayPattern.Name, dayPattern);
 	        }
-	        foreach (WorkSchedule workSchedule in getExperimentSetup().GetWorkSchedules()) {
+	        foreach (WorkSchedule workSchedule in getExperimentSetup().GetSchedules()) {
 		        RegisterName(workSchedule.Name, workSchedule);
 	        }
-	        foreach (TableSchedule tableSchedule in getExperimentSetup().GetTableSchedules()) {
+	        foreach (TableSchedule tableSchedule in getExperimentSetup().GetExceptions()) {
 		        RegisterName(tableSchedule.Name, tableSchedule);
 	        }
 	        foreach (ExternalNodeElement node in Nodes) {
@@ -678,7 +677,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         public override void NotifyStateDefinitionRenamed(StateVariableDefinition stateDefinition, string newName) {
@@ -691,7 +690,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         public override void NotifyStateDefinitionChangedDimensions(StateVariableDefinition stateDefinition) {
@@ -702,7 +701,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         public override void NotifyEventDefinitionRenamed(EventDefinition eventDefinition, string newName) {
@@ -715,7 +714,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         /// <summary>
@@ -767,7 +766,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         public void AddDataTable(ObjectList list, string newName) {
@@ -780,7 +779,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
             // The level-change event fires only after every dependent definition has applied the
             // new name.
             RaiseLevelChanged(state.list);
@@ -801,7 +800,7 @@ namespace Storage
             // Raised before the dependent definitions apply the rename, unlike the list and state
             // bindings.
             RaiseLabelled(state.table, state.newName);
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         /// <summary>
@@ -821,7 +820,7 @@ namespace Storage
             RefreshAndUpdate();
             RaiseMessaged(state.property, state.table, state.columnName);
             RaiseRenamed(state.table, state.columnName, state.property.Name);
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         /// <summary>
@@ -838,7 +837,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
             RaiseRenamed(state.table, state.newName, state.state.Name);
         }
 
@@ -856,7 +855,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         /// <summary>
@@ -869,7 +868,7 @@ namespace Storage
             state.table = table;
             state.name = name;
             RaiseAllocationChanged(state.definition, state.table, state.name);
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         public void AddRelationshipItem(CalendarDefinition calendar, string newName) {
@@ -882,7 +881,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         public void AddReferenceItem(DayPattern2 dayPattern, string newName) {
@@ -895,7 +894,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         public void AddSignalItem(ChangeoverMatrix matrix, string newName) {
@@ -908,7 +907,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         public void AddQueueItem(LookupTable lookupTable, string newName) {
@@ -921,7 +920,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         public void AddResourceItem(RateTable rateTable, string newName) {
@@ -934,7 +933,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         public void AddTimerItem(NeuralNetworkModel network, string newName) {
@@ -947,7 +946,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
         public void AddCounterItem(ExpressionFunction function, string newName) {
@@ -960,7 +959,7 @@ namespace Storage
             }
 
             RefreshAndUpdate();
-            ForEach(new Action<ObjectDefinition>(state.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
     }
 }

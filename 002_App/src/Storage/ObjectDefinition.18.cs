@@ -43,7 +43,7 @@ namespace Storage
                 UpdateAll(notifier.NotifyParentChange, ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             }
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(notifier.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
         }
 
         public void RaiseNameChange(InputParameter parameter, string newName)
@@ -59,7 +59,7 @@ namespace Storage
                 UpdateAll(notifier.NotifyParentChange, ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             }
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(notifier.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
         }
 
         public void ScheduleElementUpdate(InputParameter parameter)
@@ -71,7 +71,7 @@ namespace Storage
                 UpdateAll(notifier.NotifyParentChange, ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             }
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(notifier.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
         }
 
         public void RaiseWtChange(Definitions.TokenDefinition token, string newName)
@@ -85,7 +85,7 @@ namespace Storage
                 UpdateAll(notifier.NotifyParentChange, ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             }
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(notifier.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
         }
 
         public void ScheduleQtUpdate(StateVariableDefinition state, string newName)
@@ -98,7 +98,7 @@ namespace Storage
                 UpdateAll(notifier.NotifyParentChange, ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             }
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(notifier.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
         }
 
         public void ScheduleQtRemoval(StateVariableDefinition state)
@@ -107,7 +107,7 @@ namespace Storage
             notifier.state = state;
             UpdateAll(notifier.NotifyParentChange, ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(notifier.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
         }
 
         public void ScheduleModelUpdate(ObjectDefinition definition, string name)
@@ -222,7 +222,7 @@ namespace Storage
                 deferredPending = false;
                 isCompiled = false;
                 ProcessUpdateState(full);
-                AddAllocationChanged(new Action<ObjectDefinition>(DelegateCache.Instance.ApplyPendingChanges));
+                ForEachDependentModel(new Action<ObjectDefinition>(DelegateCache.Instance.ApplyPendingChanges));
             }
         }
 
@@ -287,7 +287,7 @@ namespace Storage
             }
             // While the busy guard is active, the request is dropped and nothing is recorded for
             // later.
-            if (BusyGuard.IsActive())
+            if (BusyGuard.IsActive)
             {
                 return;
             }

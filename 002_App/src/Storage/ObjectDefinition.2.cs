@@ -67,7 +67,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
 
     public bool IsEnabled()
     {
-        return global::Schedules.LicenseManager.Create(this.Context).Bk();
+        return global::Schedules.LicenseManager.Create(this.Context).AllowsExport();
     }
 
     public ExportLogBase GetStatisticsTable()
@@ -237,6 +237,19 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         }
 
         return this.connectorHelper;
+    }
+
+    /// <summary>
+    /// The model's limit monitor (edition limits and their recalculation), created on first use.
+    /// </summary>
+    public ModelLimitMonitor GetConfiguration()
+    {
+        if (this.changeListener == null)
+        {
+            this.changeListener = new ModelLimitMonitor(this);
+        }
+
+        return this.changeListener;
     }
 
     public FileConnectionList GetCollectionHelper()
@@ -413,7 +426,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
 
     public bool HasPendingState()
     {
-        return this.GetStateHelper().IsActive();
+        return this.GetStateHelper().IsActive;
     }
 
     public void ApplyChanges(ChangeFlags flags = ChangeFlags.All)
@@ -436,7 +449,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         FlagApplier applier = new FlagApplier();
         applier.Enabled = force;
         applier.Value = flags;
-        if (this.eventHub.IsActive())
+        if (this.eventHub.IsActive)
         {
             return;
         }
@@ -446,7 +459,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
             return;
         }
 
-        if (this.GetStateHelper().IsActive())
+        if (this.GetStateHelper().IsActive)
         {
             return;
         }
@@ -499,7 +512,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         // notifies only when it was the one that set the flag.
         if (applier.Enabled || !wasSet)
         {
-            if (!this.GetStateHelper().IsActive())
+            if (!this.GetStateHelper().IsActive)
             {
                 if (this.Coordinator != null && this.Coordinator.IsObjectDefinition(this) && this.Coordinator.Project != null)
                 {
@@ -520,7 +533,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
 
                 // The applier carries the flags and the force value into the callback handed over
                 // here.
-                this.AddAllocationChanged(new Action<ObjectDefinition>(applier.Apply));
+                this.ForEachDependentModel(new Action<ObjectDefinition>(applier.Apply));
             }
         }
     }

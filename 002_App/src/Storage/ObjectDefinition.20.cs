@@ -66,91 +66,91 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             return manager.GetResourceUsageLog();
         }
         internal object ProjectCiFirst(ReportModel report) {
-            return report.SummaryBlock();
+            return report.SummaryBlock;
         }
         internal object ProjectCuSecond(ResourceLogManager manager) {
             return manager.GetResourceStateLog();
         }
         internal object ProjectCiSecond(ReportModel report) {
-            return report.ChartBlock();
+            return report.ChartBlock;
         }
         internal object ProjectCuThird(ResourceLogManager manager) {
             return manager.GetResourceCapacityLog();
         }
         internal object ProjectCiThird(ReportModel report) {
-            return report.LegendBlock();
+            return report.LegendBlock;
         }
         internal object ProjectCuFourth(ResourceLogManager manager) {
             return manager.GetTaskLog();
         }
         internal object ProjectCiFourth(ReportModel report) {
-            return report.GridRowBlock();
+            return report.GridRowBlock;
         }
         internal object ProjectCuFifth(ResourceLogManager manager) {
             return manager.GetTaskStateLog();
         }
         internal object ProjectCiFifth(ReportModel report) {
-            return report.GridColumnBlock();
+            return report.GridColumnBlock;
         }
         internal object ProjectCuSixth(ResourceLogManager manager) {
             return manager.GetResourceInfoLog();
         }
         internal object ProjectCiSixth(ReportModel report) {
-            return report.IndexBlock();
+            return report.IndexBlock;
         }
         internal object ProjectCuSeventh(ResourceLogManager manager) {
             return manager.GetConstraintLog();
         }
         internal object ProjectCiSeventh(ReportModel report) {
-            return report.DetailBlock();
+            return report.DetailBlock;
         }
         internal object ProjectCuEighth(ResourceLogManager manager) {
             return manager.GetTransporterUsageLog();
         }
         internal object ProjectCiEighth(ReportModel report) {
-            return report.ValueBlock();
+            return report.ValueBlock;
         }
         internal object ProjectCuNinth(ResourceLogManager manager) {
             return manager.GetMaterialUsageLog();
         }
         internal object ProjectCiNinth(ReportModel report) {
-            return report.GridCellBlock();
+            return report.GridCellBlock;
         }
         internal object ProjectCuTenth(ResourceLogManager manager) {
             return manager.GetInventoryReviewLog();
         }
         internal object ProjectCiTenth(ReportModel report) {
-            return report.FooterBlock();
+            return report.FooterBlock;
         }
         internal object ProjectCuEleventh(ResourceLogManager manager) {
             return manager.GetStateObservationLog();
         }
         internal object ProjectCiEleventh(ReportModel report) {
-            return report.GridLayoutBlock();
+            return report.GridLayoutBlock;
         }
         internal object ProjectCuTwelfth(ResourceLogManager manager) {
             return manager.GetTallyObservationLog();
         }
         internal object ProjectCiTwelfth(ReportModel report) {
-            return report.GridPanelBlock();
+            return report.GridPanelBlock;
         }
         internal object ProjectCuThirteenth(ResourceLogManager manager) {
             return manager.GetPeriodicOutputStatisticLog();
         }
         internal object ProjectCiThirteenth(ReportModel report) {
-            return report.GroupBoxBlock();
+            return report.GroupBoxBlock;
         }
         internal object ProjectCuFourteenth(ResourceLogManager manager) {
             return manager.GetPeriodicStateStatisticLog();
         }
         internal object ProjectCiFourteenth(ReportModel report) {
-            return report.GroupLayoutBlock();
+            return report.GroupLayoutBlock;
         }
         internal object ProjectCuFifteenth(ResourceLogManager manager) {
             return manager.GetPeriodicTallyStatisticLog();
         }
         internal object ProjectCiFifteenth(ReportModel report) {
-            return report.GroupHeaderBlock();
+            return report.GroupHeaderBlock;
         }
         internal LogExpressionCollectionBase<ResourceLogExpression> GetTypeSetH(ObjectDefinition definition) {
             return definition.getAnimationSettings();
@@ -205,91 +205,91 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             return manager.GetResourceUsageLog();
         }
         internal object ProjectCiSixteenth(ReportModel report) {
-            return report.SummaryBlock();
+            return report.SummaryBlock;
         }
         internal object ProjectCuSeventeenth(ResourceLogManager manager) {
             return manager.GetResourceStateLog();
         }
         internal object ProjectCiSeventeenth(ReportModel report) {
-            return report.ChartBlock();
+            return report.ChartBlock;
         }
         internal object ProjectCuEighteenth(ResourceLogManager manager) {
             return manager.GetResourceCapacityLog();
         }
         internal object ProjectCiEighteenth(ReportModel report) {
-            return report.LegendBlock();
+            return report.LegendBlock;
         }
         internal object ProjectCuNineteenth(ResourceLogManager manager) {
             return manager.GetTaskLog();
         }
         internal object ProjectCiNineteenth(ReportModel report) {
-            return report.GridRowBlock();
+            return report.GridRowBlock;
         }
         internal object ProjectCuTwentieth(ResourceLogManager manager) {
             return manager.GetTaskStateLog();
         }
         internal object ProjectCiTwentieth(ReportModel report) {
-            return report.GridColumnBlock();
+            return report.GridColumnBlock;
         }
         internal object ProjectCuTwentyFirst(ResourceLogManager manager) {
             return manager.GetResourceInfoLog();
         }
         internal object ProjectCiTwentyFirst(ReportModel report) {
-            return report.IndexBlock();
+            return report.IndexBlock;
         }
         internal object ProjectCuTwentySecond(ResourceLogManager manager) {
             return manager.GetConstraintLog();
         }
         internal object ProjectCiTwentySecond(ReportModel report) {
-            return report.DetailBlock();
+            return report.DetailBlock;
         }
         internal object ProjectCuTwentyThird(ResourceLogManager manager) {
             return manager.GetTransporterUsageLog();
         }
         internal object ProjectCiTwentyThird(ReportModel report) {
-            return report.ValueBlock();
+            return report.ValueBlock;
         }
         internal object ProjectCuTwentyFourth(ResourceLogManager manager) {
             return manager.GetMaterialUsageLog();
         }
         internal object ProjectCiTwentyFourth(ReportModel report) {
-            return report.GridCellBlock();
+            return report.GridCellBlock;
         }
         internal object ProjectCuTwentyFifth(ResourceLogManager manager) {
             return manager.GetInventoryReviewLog();
         }
         internal object ProjectCiTwentyFifth(ReportModel report) {
-            return report.FooterBlock();
+            return report.FooterBlock;
         }
         internal object ProjectCuTwentySixth(ResourceLogManager manager) {
             return manager.GetStateObservationLog();
         }
         internal object ProjectCiTwentySixth(ReportModel report) {
-            return report.GridLayoutBlock();
+            return report.GridLayoutBlock;
         }
         internal object ProjectCuTwentySeventh(ResourceLogManager manager) {
             return manager.GetTallyObservationLog();
         }
         internal object ProjectCiTwentySeventh(ReportModel report) {
-            return report.GridPanelBlock();
+            return report.GridPanelBlock;
         }
         internal object ProjectCuTwentyEighth(ResourceLogManager manager) {
             return manager.GetPeriodicOutputStatisticLog();
         }
         internal object ProjectCiTwentyEighth(ReportModel report) {
-            return report.GroupBoxBlock();
+            return report.GroupBoxBlock;
         }
         internal object ProjectCuTwentyNinth(ResourceLogManager manager) {
             return manager.GetPeriodicStateStatisticLog();
         }
         internal object ProjectCiTwentyNinth(ReportModel report) {
-            return report.GroupLayoutBlock();
+            return report.GroupLayoutBlock;
         }
         internal object ProjectCuThirtieth(ResourceLogManager manager) {
             return manager.GetPeriodicTallyStatisticLog();
         }
         internal object ProjectCiThirtieth(ReportModel report) {
-            return report.GroupHeaderBlock();
+            return report.GroupHeaderBlock;
         }
         internal ObjectDefinition CreateObjectDefinition(ServiceContainer services) {
             // The definition is created with no session.
@@ -324,7 +324,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal void ClearPEList(List<PropertyGroup> list) {
         }
         internal IDisposable BeginTransactionP(ObjectDefinition definition) {
-            return definition.BV().i();
+            return definition.GetRootPropertyGroup().i();
         }
         internal int CountQDList(ContextFlags list) {
             return list.Count;
@@ -1141,8 +1141,8 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             FlagHolder holder = new FlagHolder();
             string name = reader.GetAttribute("Name");
             holder.EJB = false;
-            XmlFormatter.ReadBoolAttribute(reader, "ExplicitSelection", new Action<bool>(holder.A));
-            ObjectDefinition definition = Parser.A(name, Parser, (ProjectInfo)null, false, true);
+            XmlFormatter.ReadBoolAttribute(reader, "ExplicitSelection", new Action<bool>(holder.SetValue));
+            ObjectDefinition definition = Parser.FindDefinition(name, Parser, (ProjectInfo)null, false, true);
             // A definition is used only when the name resolves and no element with its id is
             // already in the model. This keeps a type from being added twice.
             if (definition != null && Model.FindById(definition.GetModelId()) == null) {

@@ -40,7 +40,7 @@ namespace Storage
 			{
 				// This reads from the shared Reader, not from the argument. It returns true only
 				// when ReadFromXml produced an element.
-				return ModelElement.ReadFromXml(Reader, Parser, Model, Model.eju) != null;
+				return ModelElement.ReadFromXml(Reader, Parser, Model, Model.Context) != null;
 			}
 
 			internal void ReadProcessOptions(XmlReader ea)
@@ -179,7 +179,7 @@ namespace Storage
 				// Any store held from an earlier embedded database is disposed before it is
 				// replaced, so only the newest one stays open. The stream name is not used.
 				Model.pathManager?.Dispose();
-				Model.pathManager = StoreExtensions.GetStore(Model.eju).CreateTempDbStoreFromStream(eb);
+				Model.pathManager = StoreExtensions.GetStore(Model.Context).CreateTempDbStoreFromStream(eb);
 				Model.SetTracing(true);
 			}
 		}
@@ -487,30 +487,30 @@ namespace Storage
 		/// </summary>
 		private sealed class HeaderValues
 		{
-			public int? optionalInt;
-			public bool? optionalFlag;
-			public LibraryVisibility visibility;
+			public int? fileVersion;
+			public bool? visibleInLibrary;
+			public LibraryVisibility libraryVisibility;
 			public FloatingPointComparisonMode comparisonMode;
-			public double firstDouble;
-			public double secondDouble;
-			public bool firstFlag;
-			public bool secondFlag;
-			public int intValue;
-			public FileLoadState state;
+			public double relativeTolerance;
+			public double absoluteTolerance;
+			public bool undoableTableImports;
+			public bool availableForExpress;
+			public int availableForExpressRevision;
+			public FileLoadState fileState;
 
-			internal void SetOptionalInt(int ea)
+			internal void SetFileVersion(int ea)
 			{
-				optionalInt = ea;
+				fileVersion = ea;
 			}
 
-			internal void SetOptionalFlag(bool ea)
+			internal void SetVisibleInLibrary(bool ea)
 			{
-				optionalFlag = ea;
+				visibleInLibrary = ea;
 			}
 
-			internal void SetVisibility(LibraryVisibility ea)
+			internal void SetLibraryVisibility(LibraryVisibility ea)
 			{
-				visibility = ea;
+				libraryVisibility = ea;
 			}
 
 			internal void SetComparisonMode(FloatingPointComparisonMode ea)
@@ -518,29 +518,29 @@ namespace Storage
 				comparisonMode = ea;
 			}
 
-			internal void SetFirstDouble(double ea)
+			internal void SetRelativeTolerance(double ea)
 			{
-				firstDouble = ea;
+				relativeTolerance = ea;
 			}
 
-			internal void SetSecondDouble(double ea)
+			internal void SetAbsoluteTolerance(double ea)
 			{
-				secondDouble = ea;
+				absoluteTolerance = ea;
 			}
 
-			internal void SetFirstFlag(bool ea)
+			internal void SetUndoableTableImports(bool ea)
 			{
-				firstFlag = ea;
+				undoableTableImports = ea;
 			}
 
-			internal void SetSecondFlag(bool ea)
+			internal void SetAvailableForExpress(bool ea)
 			{
-				secondFlag = ea;
+				availableForExpress = ea;
 			}
 
-			internal void SetIntValue(int ea)
+			internal void SetAvailableForExpressRevision(int ea)
 			{
-				intValue = ea;
+				availableForExpressRevision = ea;
 			}
 		}
 
@@ -583,7 +583,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectPropertyChange(property, ChangeScope.Buf);
+				ea.UpdateForParentObjectPropertyChange(property, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -599,7 +599,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectStateChange(state, ChangeScope.Buf);
+				ea.UpdateForParentObjectStateChange(state, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -632,7 +632,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectEventChange(eventDefinition, ChangeScope.Buf);
+				ea.UpdateForParentObjectEventChange(eventDefinition, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -648,7 +648,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectMemberElementChange(element, ChangeScope.Buf);
+				ea.UpdateForParentObjectMemberElementChange(element, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -664,7 +664,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectListChange(list, ChangeScope.Buf);
+				ea.UpdateForParentObjectListChange(list, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -680,7 +680,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectTableChange(table, ChangeScope.Buf);
+				ea.UpdateForParentObjectTableChange(table, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -697,7 +697,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectTableColumnChange(table, column, ChangeScope.Buf);
+				ea.UpdateForParentObjectTableColumnChange(table, column, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -714,7 +714,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectStateChange(state, ChangeScope.Buf);
+				ea.UpdateForParentObjectStateChange(state, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -731,7 +731,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectTableKeyChange(table, row, key, ChangeScope.Buf);
+				ea.UpdateForParentObjectTableKeyChange(table, row, key, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -759,7 +759,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectWorkScheduleChange(calendar, ChangeScope.Buf);
+				ea.UpdateForParentObjectWorkScheduleChange(calendar, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -775,7 +775,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectDayPatternChange(dayPattern, ChangeScope.Buf);
+				ea.UpdateForParentObjectDayPatternChange(dayPattern, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -791,7 +791,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectChangeoverMatrixChange(matrix, ChangeScope.Buf);
+				ea.UpdateForParentObjectChangeoverMatrixChange(matrix, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -807,7 +807,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectLookupTableChange(lookupTable, ChangeScope.Buf);
+				ea.UpdateForParentObjectLookupTableChange(lookupTable, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -823,7 +823,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectRateTableChange(rateTable, ChangeScope.Buf);
+				ea.UpdateForParentObjectRateTableChange(rateTable, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -839,7 +839,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectNeuralNetworkModelChange(network, ChangeScope.Buf);
+				ea.UpdateForParentObjectNeuralNetworkModelChange(network, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -855,7 +855,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectExpressionFunctionChange(function, ChangeScope.Buf);
+				ea.UpdateForParentObjectExpressionFunctionChange(function, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -886,7 +886,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectInputParameterChange(parameter, ChangeScope.Buf);
+				ea.UpdateForParentObjectInputParameterChange(parameter, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -917,7 +917,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectTokenDefinitionChange(token, ChangeScope.Buf);
+				ea.UpdateForParentObjectTokenDefinitionChange(token, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -933,7 +933,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectStateChange(state, ChangeScope.Buf);
+				ea.UpdateForParentObjectStateChange(state, ChangeScope.Scope1);
 			}
 
 			internal void Apply(ObjectDefinition ea)
@@ -963,7 +963,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectLibraryDefinitionChange(definition, ChangeScope.Buf);
+				ea.UpdateForParentObjectLibraryDefinitionChange(definition, ChangeScope.Scope1);
 			}
 		}
 
@@ -973,7 +973,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectLibraryDefinitionChange(definition, ChangeScope.Buf);
+				ea.UpdateForParentObjectLibraryDefinitionChange(definition, ChangeScope.Scope1);
 			}
 		}
 
@@ -998,7 +998,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectTransferPointChange(node, ChangeScope.Buf);
+				ea.UpdateForParentObjectTransferPointChange(node, ChangeScope.Scope1);
 			}
 
 			internal bool ReferencesNode(FacilityNode ea)

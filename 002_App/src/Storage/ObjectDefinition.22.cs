@@ -31,6 +31,24 @@ namespace Storage
     {
         private sealed partial class ObjectRemovalAdapter
         {
+            public ObjectDefinition Owner;
+
+            internal void InsertItem(int index, ObjectList item)
+            {
+                Owner.GetProcessHelper().Insert(index, item);
+            }
+
+            /// <summary>
+            /// The list has no move of its own: the item is taken out and put back at toIndex.
+            /// </summary>
+            internal void MoveItem(int fromIndex, int toIndex)
+            {
+                NamedListCollection lists = Owner.GetProcessHelper();
+                ObjectList item = lists[fromIndex];
+                lists.RemoveAt(fromIndex);
+                lists.Insert(toIndex, item);
+            }
+
             /// <summary>
             /// Forwards removal and replacement to Owner's process helper. ReplaceItem takes the
             /// item first, but the helper takes the index first.
@@ -42,7 +60,7 @@ namespace Storage
 
             internal void ReplaceItem(ObjectList item, int index)
             {
-                Owner.GetProcessHelper().ReplaceItem(index, item);
+                Owner.GetProcessHelper().ReplaceItemAt(index, item);
             }
         }
 
@@ -648,7 +666,7 @@ namespace Storage
 
             internal void InsertItem(int index, DayPattern2 item)
             {
-                Owner.getExperimentSetup().GetDayPatterns().Insert(index, item);
+                Owner.getExperimentSetup().GetDays().Insert(index, item);
             }
 
             /// <summary>
@@ -656,19 +674,19 @@ namespace Storage
             /// </summary>
             internal void MoveItem(int fromIndex, int toIndex)
             {
-                DayPattern2 item = Owner.getExperimentSetup().GetDayPatterns()[fromIndex];
-                Owner.getExperimentSetup().GetDayPatterns().RemoveAt(fromIndex);
-                Owner.getExperimentSetup().GetDayPatterns().Insert(toIndex, item);
+                DayPattern2 item = Owner.getExperimentSetup().GetDays()[fromIndex];
+                Owner.getExperimentSetup().GetDays().RemoveAt(fromIndex);
+                Owner.getExperimentSetup().GetDays().Insert(toIndex, item);
             }
 
             internal void RemoveItem(int index)
             {
-                Owner.getExperimentSetup().GetDayPatterns().RemoveAt(index);
+                Owner.getExperimentSetup().GetDays().RemoveAt(index);
             }
 
             internal void ReplaceItem(DayPattern2 item, int index)
             {
-                Owner.getExperimentSetup().GetDayPatterns().ReplaceItem(index, item);
+                Owner.getExperimentSetup().GetDays().ReplaceItem(index, item);
             }
         }
 
@@ -678,7 +696,7 @@ namespace Storage
 
             internal void InsertItem(int index, WorkSchedule item)
             {
-                Owner.getExperimentSetup().GetWorkSchedules().Insert(index, item);
+                Owner.getExperimentSetup().GetSchedules().Insert(index, item);
             }
 
             /// <summary>
@@ -686,19 +704,19 @@ namespace Storage
             /// </summary>
             internal void MoveItem(int fromIndex, int toIndex)
             {
-                WorkSchedule item = Owner.getExperimentSetup().GetWorkSchedules()[fromIndex];
-                Owner.getExperimentSetup().GetWorkSchedules().RemoveAt(fromIndex);
-                Owner.getExperimentSetup().GetWorkSchedules().Insert(toIndex, item);
+                WorkSchedule item = Owner.getExperimentSetup().GetSchedules()[fromIndex];
+                Owner.getExperimentSetup().GetSchedules().RemoveAt(fromIndex);
+                Owner.getExperimentSetup().GetSchedules().Insert(toIndex, item);
             }
 
             internal void RemoveItem(int index)
             {
-                Owner.getExperimentSetup().GetWorkSchedules().RemoveAt(index);
+                Owner.getExperimentSetup().GetSchedules().RemoveAt(index);
             }
 
             internal void ReplaceItem(WorkSchedule item, int index)
             {
-                Owner.getExperimentSetup().GetWorkSchedules().ReplaceItem(index, item);
+                Owner.getExperimentSetup().GetSchedules().ReplaceItem(index, item);
             }
         }
 
@@ -708,7 +726,7 @@ namespace Storage
 
             internal void InsertItem(int index, TableSchedule item)
             {
-                Owner.getExperimentSetup().GetTableSchedules().Insert(index, item);
+                Owner.getExperimentSetup().GetExceptions().Insert(index, item);
             }
 
             /// <summary>
@@ -716,19 +734,19 @@ namespace Storage
             /// </summary>
             internal void MoveItem(int fromIndex, int toIndex)
             {
-                TableSchedule item = Owner.getExperimentSetup().GetTableSchedules()[fromIndex];
-                Owner.getExperimentSetup().GetTableSchedules().RemoveAt(fromIndex);
-                Owner.getExperimentSetup().GetTableSchedules().Insert(toIndex, item);
+                TableSchedule item = Owner.getExperimentSetup().GetExceptions()[fromIndex];
+                Owner.getExperimentSetup().GetExceptions().RemoveAt(fromIndex);
+                Owner.getExperimentSetup().GetExceptions().Insert(toIndex, item);
             }
 
             internal void RemoveItem(int index)
             {
-                Owner.getExperimentSetup().GetTableSchedules().RemoveAt(index);
+                Owner.getExperimentSetup().GetExceptions().RemoveAt(index);
             }
 
             internal void ReplaceItem(TableSchedule item, int index)
             {
-                Owner.getExperimentSetup().GetTableSchedules().ReplaceItem(index, item);
+                Owner.getExperimentSetup().GetExceptions().ReplaceItem(index, item);
             }
         }
 

@@ -177,7 +177,7 @@ namespace Storage {
 						// State is -1 while a step runs, so an exception partway through leaves
 						// the enumerator finished instead of repeating the step.
 						this.State = -1;
-						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice("TimeNow", Dorvetec.AutoCompleteChoiceType.Function, 2, global::Localization.ResourceStrings.DescriptionForRunTimeNow(), null);
+						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice("TimeNow", Dorvetec.AutoCompleteChoiceType.Function, 2, global::Localization.ResourceStrings.DescriptionForRunTimeNow, null);
 						this.CurrentEntry.SetPreferred(true);
 						this.State = 1;
 						return true;
@@ -249,7 +249,7 @@ namespace Storage {
 				switch (this.State) {
 					case 0:
 						this.State = -1;
-						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice("True", Dorvetec.AutoCompleteChoiceType.Keyword, 30, global::Localization.ResourceStrings.DescriptionForTrueKeyword(), null);
+						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice("True", Dorvetec.AutoCompleteChoiceType.Keyword, 30, global::Localization.ResourceStrings.DescriptionForTrueKeyword, null);
 						this.CurrentEntry.SetPreferred(true);
 						this.State = 1;
 						return true;
@@ -275,7 +275,7 @@ namespace Storage {
 						this.State = -1;
 						// Only this choice is both preferred and marked. The other keywords are
 						// preferred only.
-						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice(global::Calendars.ParentObjectCompletion.Keyword(), Dorvetec.AutoCompleteChoiceType.ObjectReference, 7, global::Calendars.ParentObjectCompletion.Description(), null);
+						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice(global::Calendars.ParentObjectCompletion.Keyword, Dorvetec.AutoCompleteChoiceType.ObjectReference, 7, global::Calendars.ParentObjectCompletion.Description, null);
 						this.CurrentEntry.SetPreferred(true);
 						this.CurrentEntry.SetMarked(true);
 						this.State = 5;
@@ -361,7 +361,7 @@ namespace Storage {
 						return true;
 					case 3:
 						this.State = -1;
-						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice(global::Support.EnumTypeCompletion.Instance().Keyword(), Dorvetec.AutoCompleteChoiceType.Namespace, 15, global::Support.EnumTypeCompletion.Instance().Description(), null);
+						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice(global::Support.EnumTypeCompletion.Instance.Keyword(), Dorvetec.AutoCompleteChoiceType.Namespace, 15, global::Support.EnumTypeCompletion.Instance.Description(), null);
 						this.CurrentEntry.SetMarked(true);
 						this.State = 4;
 						return true;
@@ -379,7 +379,7 @@ namespace Storage {
 						return true;
 					case 6:
 						this.State = -1;
-						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice(global::Support.LocationCompletion.Instance().Keyword(), Dorvetec.AutoCompleteChoiceType.Namespace, 51, global::Support.LocationCompletion.Instance().Description(), null);
+						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice(global::Support.LocationCompletion.Instance.Keyword(), Dorvetec.AutoCompleteChoiceType.Namespace, 51, global::Support.LocationCompletion.Instance.Description(), null);
 						this.CurrentEntry.SetMarked(true);
 						this.State = 7;
 						return true;

@@ -34,7 +34,7 @@ namespace Storage
             // Hides the resource cost, capacity, schedule and ranking fields. This list must match
             // SetResourceColumnsVisible name for name; a name left out of one of the two would not
             // change when visibility is toggled.
-            ContextFlags context = this.BV();
+            ContextFlags context = this.GetRootPropertyGroup();
             context.A("ResourceIdleCostRate", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
             context.A("ResourceCostPerUse", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
             context.A("ResourceUsageCostRate", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
@@ -56,7 +56,7 @@ namespace Storage
         {
             // Shows the same fifteen fields that SetResourceColumnsHidden hides. Keep both lists
             // identical.
-            ContextFlags context = this.BV();
+            ContextFlags context = this.GetRootPropertyGroup();
             context.A("ResourceIdleCostRate", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
             context.A("ResourceCostPerUse", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
             context.A("ResourceUsageCostRate", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
@@ -365,7 +365,7 @@ namespace Storage
             }
             // Coordinator is dereferenced without a null check, so this path requires it to be
             // set. This call clears the error entries that refer to the removed property.
-            this.Coordinator.ObjectErrors().a(updater.Property);
+            this.Coordinator.ObjectErrors().RemoveObjectErrors(updater.Property);
             if (this.Coordinator.Project != null)
             {
                 // The delegate is built once and kept in DelegateCache, so later removals reuse it
@@ -469,7 +469,7 @@ namespace Storage
             registrar.Name6 = oldDefault;
             registrar.Description = newDefault;
             base.NotifyPropertyDefaultChanged(registrar.ObjectType, registrar.Property, registrar.Name6, registrar.Description);
-            if (this.ActiveElement != null && registrar.ObjectType == this.BV() && !this.PendingEvents.IsActive())
+            if (this.ActiveElement != null && registrar.ObjectType == this.GetRootPropertyGroup() && !this.PendingEvents.IsActive)
             {
                 PropertyInstance instance = this.ActiveElement.propertyGroup[registrar.Property.CxV];
                 if (instance.HasEquivalentStringValueToDefaultString(registrar.Name6))
@@ -501,7 +501,7 @@ namespace Storage
             // old one moves to the new one. For example, with old 2 and new 3, a property at 2
             // becomes 3 and one at 5 is left alone. Index holds the old sub-type and Count the new
             // one.
-            if (this.ActiveElement != null && resolver.Source == this.BV())
+            if (this.ActiveElement != null && resolver.Source == this.GetRootPropertyGroup())
             {
                 UnitizedNumericProperty numericProperty = this.ActiveElement.propertyGroup[resolver.TransferPoint.CxV] as UnitizedNumericProperty;
                 if (numericProperty != null && numericProperty.GetIntegerValue() == resolver.Index)
@@ -622,7 +622,7 @@ namespace Storage
             base.NotifyStateRemoved(states, changer.State);
             // Coordinator must be set here, because it is used without a check. The removed
             // state's error entries are cleared after base has been notified.
-            this.Coordinator.ObjectErrors().a(changer.State);
+            this.Coordinator.ObjectErrors().RemoveObjectErrors(changer.State);
             if (states != null && states.Model == this)
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
@@ -755,19 +755,19 @@ namespace Storage
         {
             // The list is updated before the notification, so the children see the group already
             // in place.
-            this.BV().A().Insert(index, group);
+            this.GetRootPropertyGroup().A().Insert(index, group);
             this.NotifyPropertyGroupInserted(group, index);
         }
 
         private void RemovePropertyGroup(PropertyGroup group)
         {
-            this.BV().A().Remove(group);
+            this.GetRootPropertyGroup().A().Remove(group);
             this.NotifyPropertyGroupRemoved(group);
         }
 
         private void ReplacePropertyGroup(int index, PropertyGroup group)
         {
-            this.BV().A()[index] = group;
+            this.GetRootPropertyGroup().A()[index] = group;
             this.NotifyPropertyGroupReplaced(index, group);
         }
 
@@ -812,7 +812,7 @@ namespace Storage
             moveContext.From = fromIndex;
             moveContext.To = toIndex;
             // Moving a property group applies no changes, unlike insert, remove and replace.
-            this.MoveListItem(this.BV().A(), moveContext.From, moveContext.To);
+            this.MoveListItem(this.GetRootPropertyGroup().A(), moveContext.From, moveContext.To);
             this.ForEachChild(new System.Action<ObjectDefinition>(moveContext.Apply));
         }
 

@@ -233,7 +233,7 @@ namespace Storage {
 
             // The captured arguments reach each ObjectDefinition that AddAllocationChanged hands
             // to linker.Apply. The same pattern closes every notifier in this class.
-            AddAllocationChanged(new Action<ObjectDefinition>(linker.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(linker.Apply));
         }
 
         /// <summary>
@@ -290,7 +290,7 @@ namespace Storage {
                     (property as CollectionArgument)?.F(setter.Element);
             }
 
-            AddAllocationChanged(new Action<ObjectDefinition>(setter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(setter.Apply));
         }
 
         public void RemoveObject(IExportContext2 obj) {
@@ -299,10 +299,10 @@ namespace Storage {
             NotifyObjectRemoved(updater.Element);
             // Removal listeners are always told first. When BusyGuard is active, the parent
             // listeners and the allocation change are skipped.
-            if (BusyGuard.IsActive())
+            if (BusyGuard.IsActive)
                 return;
             UpdateAll(new Action<IParentChangeListener>(updater.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(updater.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(updater.Apply));
         }
 
         private void NotifyObjectRemoved(IExportContext2 obj) {
@@ -331,7 +331,7 @@ namespace Storage {
             adder.Connector.B(this);
             ApplyChanges(ChangeFlags.All);
             ObjectAdded?.Invoke(this, new ElementInfoBase(adder.Connector));
-            AddAllocationChanged(new Action<ObjectDefinition>(adder.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(adder.Apply));
         }
 
         private void NotifyResourceRemoved(RouteLink link) {
@@ -339,7 +339,7 @@ namespace Storage {
             remover.Connector = link;
             remover.Connector.B(this);
             ApplyChanges(ChangeFlags.All);
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
         }
 
         public void RemoveResource(RouteLink link) {
@@ -351,7 +351,7 @@ namespace Storage {
             replacer.Connector = link;
             ApplyChanges(ChangeFlags.All);
             ObjectRemoved?.Invoke(this, new ElementInfoBase(replacer.Connector));
-            AddAllocationChanged(new Action<ObjectDefinition>(replacer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(replacer.Apply));
         }
 
         public void MoveNode(ExternalNodeElement node, LocationData location) {
@@ -370,7 +370,7 @@ namespace Storage {
             // throws InvalidCastException.
             foreach (ObjectInstance instance in GetInstances())
                 ((IExportContext2)instance).A(setter.TransferPoint, setter.Link);
-            AddAllocationChanged(new Action<ObjectDefinition>(setter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(setter.Apply));
         }
 
         private void NotifyNodeAdded(ExternalNodeElement node) {
@@ -379,7 +379,7 @@ namespace Storage {
             ApplyChanges(ChangeFlags.All);
             LinkAdded?.Invoke(this, new ResetArgs(remover.TransferPoint));
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
         }
 
         private void NotifyNodeRemoved(ExternalNodeElement node) {
@@ -388,7 +388,7 @@ namespace Storage {
             ApplyChanges(ChangeFlags.All);
             LinkInserted?.Invoke(this, new ResetArgs(updater.TransferPoint));
             UpdateAll(new Action<IParentChangeListener>(updater.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(updater.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(updater.Apply));
         }
 
         public void RemoveNode(ExternalNodeElement node) {
@@ -400,7 +400,7 @@ namespace Storage {
             replacer.TransferPoint = node;
             ApplyChanges(ChangeFlags.All);
             LinkReplaced?.Invoke(this, new ResetArgs(replacer.TransferPoint));
-            AddAllocationChanged(new Action<ObjectDefinition>(replacer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(replacer.Apply));
         }
 
         private void AddObjectWithoutQuery(IExportContext2 obj) {
@@ -411,8 +411,8 @@ namespace Storage {
             var setter = new ElementLinkSetter();
             setter.Element = obj;
             if (ElementAdded != null)
-                ElementAdded(this, new ExperimentsArgs(setter.Element, dictionary));
-            AddAllocationChanged(new Action<ObjectDefinition>(setter.Apply));
+                ElementAdded(this, new ElementInsertedEventArgs(setter.Element, dictionary));
+            ForEachDependentModel(new Action<ObjectDefinition>(setter.Apply));
         }
 
         private void NotifyObjectDeleted(IExportContext2 obj) {
@@ -420,7 +420,7 @@ namespace Storage {
             disposer.Element = obj;
             ApplyChanges(ChangeFlags.All);
             ElementRemoved?.Invoke(this, new ElementInfoBase(disposer.Element));
-            AddAllocationChanged(new Action<ObjectDefinition>(disposer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(disposer.Apply));
             // Removed elements are queued for deferred binding only while deferredBinding is set.
             deferredBinding?.AddItem(disposer.Element);
         }
@@ -430,7 +430,7 @@ namespace Storage {
             deleter.Element = obj;
             if (ElementMoved != null)
                 ElementMoved(this, new ElementInfoBase(deleter.Element));
-            AddAllocationChanged(new Action<ObjectDefinition>(deleter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(deleter.Apply));
         }
 
         private Dictionary<Guid, List<object>> QueryObjectData(IExportContext2 obj) {
@@ -451,7 +451,7 @@ namespace Storage {
                 if (args.A() != null && args.A().Count > 0)
                     result = args.A();
             }
-            AddAllocationChanged(new Action<ObjectDefinition>(setter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(setter.Apply));
             return result;
         }
 
@@ -464,7 +464,7 @@ namespace Storage {
                 var args = new IntelligentObjectAddedArgs(setter.First, setter.Second, setter.Flag);
                 ObjectConnected(this, args);
             }
-            AddAllocationChanged(new Action<ObjectDefinition>(setter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(setter.Apply));
         }
 
         public void RenameObject(IExportContext2 obj, string oldName) {
@@ -481,7 +481,7 @@ namespace Storage {
             // The old name comes from the caller and the new one is read from InstanceName, so the
             // object must already carry its new name when this is called.
             objectRenamedHandlers?.Invoke(this, new ExperimentRemovedArgs(setter.Element, setter.Name8, setter.Element.InstanceName));
-            AddAllocationChanged(new Action<ObjectDefinition>(setter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(setter.Apply));
         }
 
         public ModelElement FindElement(string elementName, Type elementType) {
@@ -570,12 +570,12 @@ namespace Storage {
                 GetCollectionHelper().Add(connection);
             foreach (var matrix in source.getRunSetup())
                 getRunSetup().Add(matrix);
-            foreach (var pattern in source.getExperimentSetup().a())
-                getExperimentSetup().a().Add(pattern);
-            foreach (var schedule in source.getExperimentSetup().A())
-                getExperimentSetup().A().Add(schedule);
-            foreach (var tableSchedule in source.getExperimentSetup().B())
-                getExperimentSetup().B().Add(tableSchedule);
+            foreach (var pattern in source.getExperimentSetup().GetDays())
+                getExperimentSetup().GetDays().Add(pattern);
+            foreach (var schedule in source.getExperimentSetup().GetSchedules())
+                getExperimentSetup().GetSchedules().Add(schedule);
+            foreach (var tableSchedule in source.getExperimentSetup().GetExceptions())
+                getExperimentSetup().GetExceptions().Add(tableSchedule);
             foreach (var function in source.GetHierarchyHelper())
                 GetHierarchyHelper().Add(function);
             foreach (var parameter in source.GetIndexHelper())
@@ -676,7 +676,7 @@ namespace Storage {
             // The name is registered before anything else runs, so later handlers can already
             // resolve the table by name.
             RegisterName(inserter.Table.Name, inserter.Table);
-            AddAllocationChanged(new Action<ObjectDefinition>(inserter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(inserter.Apply));
             RefreshAndUpdate();
             ApplyChanges(ChangeFlags.All);
         }
@@ -686,7 +686,7 @@ namespace Storage {
             remover.Table = table;
             RemoveName(remover.Table.Name, remover.Table);
             UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
             ApplyChanges(ChangeFlags.All);
         }
 
@@ -701,7 +701,7 @@ namespace Storage {
             RegisterName(replacer.NewTable.Name, replacer.NewTable);
             UpdateAll(new Action<IParentChangeListener>(replacer.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(replacer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(replacer.Apply));
         }
 
         public ChangeoverMatrix AddPlacement() {
@@ -718,7 +718,7 @@ namespace Storage {
             inserter.Index = index;
             inserter.Matrix = matrix;
             RegisterName(inserter.Matrix.Name, inserter.Matrix);
-            AddAllocationChanged(new Action<ObjectDefinition>(inserter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(inserter.Apply));
             // RaiseRunStateChanged fires only for a matrix owned by this definition. ApplyChanges
             // runs regardless.
             if (inserter.Matrix.IsOwnedBy(this)) {
@@ -734,8 +734,8 @@ namespace Storage {
             RemoveName(remover.Matrix.Name, remover.Matrix);
             RaiseRunStateUpdated((IGridObject)remover.Matrix);
             UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
-            Coordinator.ObjectErrors().a((IGridObject)remover.Matrix);
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
+            Coordinator.ObjectErrors().RemoveObjectErrors((IGridObject)remover.Matrix);
             ApplyChanges(ChangeFlags.All);
         }
 
@@ -748,7 +748,7 @@ namespace Storage {
             RegisterName(replacer.NewMatrix.Name, replacer.NewMatrix);
             UpdateAll(new Action<IParentChangeListener>(replacer.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(replacer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(replacer.Apply));
         }
 
         public ResourceLogExpression AddTimeRecord() {
@@ -895,7 +895,7 @@ namespace Storage {
             inserter.Index = index;
             inserter.Schedule = schedule;
             RegisterName(inserter.Schedule.Name, inserter.Schedule);
-            AddAllocationChanged(new Action<ObjectDefinition>(inserter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(inserter.Apply));
             RefreshAndUpdate();
             // Unlike change-over matrices, a work schedule owned elsewhere triggers neither
             // RaiseRunStateChanged nor ApplyChanges.
@@ -910,8 +910,8 @@ namespace Storage {
             remover.Schedule = schedule;
             RemoveName(remover.Schedule.Name, remover.Schedule);
             UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
-            Coordinator.ObjectErrors().a((IGridObject)remover.Schedule);
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
+            Coordinator.ObjectErrors().RemoveObjectErrors((IGridObject)remover.Schedule);
             // ApplyChanges runs only for a schedule owned by this definition. Name removal and
             // listener updates happen in every case.
             if (remover.Schedule.IsOwnedBy(this)) {
@@ -928,10 +928,10 @@ namespace Storage {
             RegisterName(replacer.NewSchedule.Name, replacer.NewSchedule);
             // The old schedule goes to ObjectErrors before the listeners are told of the
             // replacement.
-            Coordinator.ObjectErrors().a((IGridObject)replacer.OldSchedule);
+            Coordinator.ObjectErrors().RemoveObjectErrors((IGridObject)replacer.OldSchedule);
             UpdateAll(new Action<IParentChangeListener>(replacer.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(replacer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(replacer.Apply));
         }
 
         internal void InsertScheduleAt(DayPattern2 pattern, int index) {
@@ -939,7 +939,7 @@ namespace Storage {
             inserter.Index = index;
             inserter.Pattern = pattern;
             RegisterName(inserter.Pattern.Name, inserter.Pattern);
-            AddAllocationChanged(new Action<ObjectDefinition>(inserter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(inserter.Apply));
             RefreshAndUpdate();
             if (inserter.Pattern.IsOwnedBy(this)) {
                 RaiseRunStateChanged((IGridObject)inserter.Pattern);
@@ -956,12 +956,12 @@ namespace Storage {
             remover.Pattern = pattern;
             RemoveName(remover.Pattern.Name, remover.Pattern);
             UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
-            Coordinator.ObjectErrors().a((IGridObject)remover.Pattern);
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
+            Coordinator.ObjectErrors().RemoveObjectErrors((IGridObject)remover.Pattern);
             // Every work period is passed to ObjectErrors as well as the pattern, whether or not
             // the pattern is owned here.
             foreach (var period in remover.Pattern.WorkPeriods)
-                Coordinator.ObjectErrors().a((IGridObject)period);
+                Coordinator.ObjectErrors().RemoveObjectErrors((IGridObject)period);
             if (remover.Pattern.IsOwnedBy(this)) {
                 ApplyChanges(ChangeFlags.All);
             }

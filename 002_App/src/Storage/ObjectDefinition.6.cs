@@ -48,16 +48,16 @@ namespace Storage
             RegisterName(replacer.NewPattern.Name, replacer.NewPattern);
             // The old pattern and each of its work periods go to ObjectErrors().a, because the
             // periods leave together with the pattern.
-            Coordinator.ObjectErrors().a(replacer.OldPattern);
+            Coordinator.ObjectErrors().RemoveObjectErrors(replacer.OldPattern);
             foreach (WorkPeriod period in replacer.OldPattern.WorkPeriods)
             {
-                Coordinator.ObjectErrors().a(period);
+                Coordinator.ObjectErrors().RemoveObjectErrors(period);
             }
             // Parent-change listeners are notified before the refresh and before the list edit is
             // queued.
             UpdateAll(new Action<IParentChangeListener>(replacer.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(replacer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(replacer.Apply));
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace Storage
         internal void OnWorkPeriodRemoved(WorkPeriod period)
         {
             // Runs before the ownership check, so periods of any owner pass through here.
-            Coordinator.ObjectErrors().a(period);
+            Coordinator.ObjectErrors().RemoveObjectErrors(period);
             if (period.IsOwnedBy(this))
             {
                 ApplyChanges(ChangeFlags.All);
@@ -96,7 +96,7 @@ namespace Storage
 
         internal void OnWorkDayExceptionRemoved(WorkDayException exception)
         {
-            Coordinator.ObjectErrors().a(exception);
+            Coordinator.ObjectErrors().RemoveObjectErrors(exception);
             if (exception.IsOwnedBy(this))
             {
                 ApplyChanges(ChangeFlags.All);
@@ -115,7 +115,7 @@ namespace Storage
 
         internal void OnWorkPeriodExceptionRemoved(WorkPeriodException exception)
         {
-            Coordinator.ObjectErrors().a(exception);
+            Coordinator.ObjectErrors().RemoveObjectErrors(exception);
             if (exception.IsOwnedBy(this))
             {
                 ApplyChanges(ChangeFlags.All);
@@ -134,7 +134,7 @@ namespace Storage
             RegisterName(inserter.Shift.Name, inserter.Shift);
             // For inserts the list edit is queued before the refresh. For replaces it is queued
             // after.
-            AddAllocationChanged(new Action<ObjectDefinition>(inserter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(inserter.Apply));
             RefreshAndUpdate();
             if (inserter.Shift.IsOwnedBy(this))
             {
@@ -149,10 +149,10 @@ namespace Storage
             remover.Shift = schedule;
             RemoveName(remover.Shift.Name, remover.Shift);
             UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
             // Runs after the removal is queued and before the ownership check, so it runs for
             // shifts of any owner.
-            Coordinator.ObjectErrors().a(remover.Shift);
+            Coordinator.ObjectErrors().RemoveObjectErrors(remover.Shift);
             if (remover.Shift.IsOwnedBy(this))
             {
                 ApplyChanges(ChangeFlags.All);
@@ -167,10 +167,10 @@ namespace Storage
             replacer.NewShift = newShift;
             RemoveName(replacer.OldShift.Name, replacer.OldShift);
             RegisterName(replacer.NewShift.Name, replacer.NewShift);
-            Coordinator.ObjectErrors().a(replacer.OldShift);
+            Coordinator.ObjectErrors().RemoveObjectErrors(replacer.OldShift);
             UpdateAll(new Action<IParentChangeListener>(replacer.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(replacer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(replacer.Apply));
         }
 
         internal void InsertRateTable(RateTable table, int index)
@@ -179,7 +179,7 @@ namespace Storage
             inserter.Index = index;
             inserter.Table = table;
             RegisterName(inserter.Table.Name, inserter.Table);
-            AddAllocationChanged(new Action<ObjectDefinition>(inserter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(inserter.Apply));
             RefreshAndUpdate();
             ApplyChanges(ChangeFlags.All);
         }
@@ -190,7 +190,7 @@ namespace Storage
             remover.Table = table;
             RemoveName(remover.Table.Name, remover.Table);
             UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
             ApplyChanges(ChangeFlags.All);
         }
 
@@ -204,7 +204,7 @@ namespace Storage
             RegisterName(replacer.NewTable.Name, replacer.NewTable);
             UpdateAll(new Action<IParentChangeListener>(replacer.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(replacer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(replacer.Apply));
         }
 
         internal void InsertNeuralNetwork(NeuralNetworkModel model, int index)
@@ -213,7 +213,7 @@ namespace Storage
             inserter.Index = index;
             inserter.Model = model;
             RegisterName(inserter.Model.Name, inserter.Model);
-            AddAllocationChanged(new Action<ObjectDefinition>(inserter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(inserter.Apply));
             RefreshAndUpdate();
             ApplyChanges(ChangeFlags.All);
         }
@@ -224,8 +224,8 @@ namespace Storage
             remover.Model = model;
             RemoveName(remover.Model.Name, remover.Model);
             UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
-            Coordinator.ObjectErrors().a(remover.Model);
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
+            Coordinator.ObjectErrors().RemoveObjectErrors(remover.Model);
             ApplyChanges(ChangeFlags.All);
         }
 
@@ -239,7 +239,7 @@ namespace Storage
             RegisterName(replacer.NewModel.Name, replacer.NewModel);
             UpdateAll(new Action<IParentChangeListener>(replacer.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(replacer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(replacer.Apply));
         }
 
         /// <summary>
@@ -256,7 +256,7 @@ namespace Storage
             inserter.Index = index;
             inserter.Function = function;
             RegisterName(inserter.Function.Name, inserter.Function);
-            AddAllocationChanged(new Action<ObjectDefinition>(inserter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(inserter.Apply));
             RefreshAndUpdate();
             ApplyChanges(ChangeFlags.All);
         }
@@ -267,8 +267,8 @@ namespace Storage
             remover.Function = function;
             RemoveName(remover.Function.Name, remover.Function);
             UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
-            Coordinator.ObjectErrors().a(remover.Function);
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
+            Coordinator.ObjectErrors().RemoveObjectErrors(remover.Function);
             ApplyChanges(ChangeFlags.All);
         }
 
@@ -282,7 +282,7 @@ namespace Storage
             RegisterName(replacer.NewFunction.Name, replacer.NewFunction);
             UpdateAll(new Action<IParentChangeListener>(replacer.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(replacer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(replacer.Apply));
         }
 
         public ExpressionElement AddExpressionElement()
@@ -314,7 +314,7 @@ namespace Storage
             inserter.Index = index;
             inserter.Parameter = parameter;
             RegisterName(inserter.Parameter.Name, inserter.Parameter);
-            AddAllocationChanged(new Action<ObjectDefinition>(inserter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(inserter.Apply));
             // Only table column values rebind their column. This happens after the insert is
             // queued and before the refresh.
             TableColumnValue column = inserter.Parameter as TableColumnValue;
@@ -335,7 +335,7 @@ namespace Storage
             // parent-change listeners.
             RaiseRunStateUpdated(remover.Parameter);
             UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
             ApplyChanges(ChangeFlags.All);
         }
 
@@ -349,7 +349,7 @@ namespace Storage
             RegisterName(replacer.NewParameter.Name, replacer.NewParameter);
             UpdateAll(new Action<IParentChangeListener>(replacer.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(replacer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(replacer.Apply));
         }
 
         internal void NotifyImporterStatusChanged(ImporterConfiguration configuration, ImporterItem item, string status)
@@ -436,7 +436,7 @@ namespace Storage
             inserter.Index = index;
             inserter.Definition = definition;
             RegisterName(inserter.Definition.Name, inserter.Definition);
-            AddAllocationChanged(new Action<ObjectDefinition>(inserter.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(inserter.Apply));
             RefreshAndUpdate();
             ApplyChanges(ChangeFlags.All);
         }
@@ -447,7 +447,7 @@ namespace Storage
             remover.Definition = definition;
             RemoveName(remover.Definition.Name, remover.Definition);
             UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
             ApplyChanges(ChangeFlags.All);
         }
 
@@ -461,7 +461,7 @@ namespace Storage
             RegisterName(replacer.NewDefinition.Name, replacer.NewDefinition);
             UpdateAll(new Action<IParentChangeListener>(replacer.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             RefreshAndUpdate();
-            AddAllocationChanged(new Action<ObjectDefinition>(replacer.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(replacer.Apply));
         }
 
         /// <summary>
@@ -473,7 +473,7 @@ namespace Storage
             StateRemover remover = new StateRemover();
             remover.State = state;
             UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-            AddAllocationChanged(new Action<ObjectDefinition>(remover.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
             ApplyChanges(ChangeFlags.All);
         }
 
@@ -715,7 +715,7 @@ namespace Storage
         {
             PartListEditor editor = new PartListEditor();
             editor.Owner = definition;
-            SequenceAligner.Align<PropertyGroup, List<PropertyGroup>>(oldBase.BV().A(), newBase.BV().A(), DelegateCache.Instance.CountPEList, DelegateCache.Instance.ItemPEList, editor.MovePartTo, editor.SwapParts, DelegateCache.Instance.ComparePEByName, editor.RemovePartAt, editor.MovePartFrom, DelegateCache.Instance.ClearPEList);
+            SequenceAligner.Align<PropertyGroup, List<PropertyGroup>>(oldBase.GetRootPropertyGroup().A(), newBase.GetRootPropertyGroup().A(), DelegateCache.Instance.CountPEList, DelegateCache.Instance.ItemPEList, editor.MovePartTo, editor.SwapParts, DelegateCache.Instance.ComparePEByName, editor.RemovePartAt, editor.MovePartFrom, DelegateCache.Instance.ClearPEList);
         }
 
         private void TrackDisposable(List<IDisposable> disposables, Func<ObjectDefinition, IDisposable> factory)
@@ -726,7 +726,7 @@ namespace Storage
             // The factory is called right away with this type, and its result is stored before the
             // callback is registered.
             registrar.Disposables.Add(registrar.Factory(this));
-            AddAllocationChanged(new Action<ObjectDefinition>(registrar.Apply));
+            ForEachDependentModel(new Action<ObjectDefinition>(registrar.Apply));
         }
 
         /// <summary>
@@ -754,7 +754,7 @@ namespace Storage
             {
                 using (new Gn(editor.Target, editor.Source, Enumerable.Cast<IExportContext2>(editor.Owner.AllAssociatedInstancesOfThisPropertyBagList)))
                 {
-                    SequenceAligner.Align<PropertyDefinition, ContextFlags>(editor.Target.BV(), editor.Source.BV(), DelegateCache.Instance.CountQDList, DelegateCache.Instance.ItemQDList, editor.InsertProperty, editor.MoveProperty, DelegateCache.Instance.CompareNamedPy, editor.RemovePropertyAt, editor.ReplaceProperty, DelegateCache.Instance.ClearQDList);
+                    SequenceAligner.Align<PropertyDefinition, ContextFlags>(editor.Target.GetRootPropertyGroup(), editor.Source.GetRootPropertyGroup(), DelegateCache.Instance.CountQDList, DelegateCache.Instance.ItemQDList, editor.InsertProperty, editor.MoveProperty, DelegateCache.Instance.CompareNamedPy, editor.RemovePropertyAt, editor.ReplaceProperty, DelegateCache.Instance.ClearQDList);
                 }
             }
         }
@@ -763,7 +763,7 @@ namespace Storage
         {
             ObjectRemovalAdapter adapter = new ObjectRemovalAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<ObjectList, NamedListCollection>(oldBase.GetProcessHelper(), newBase.GetProcessHelper(), DelegateCache.Instance.CountPRList, DelegateCache.Instance.ItemPRList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareInstanceNames, adapter.A, adapter.A, DelegateCache.Instance.ClearPRList);
+            SequenceAligner.Align<ObjectList, NamedListCollection>(oldBase.GetProcessHelper(), newBase.GetProcessHelper(), DelegateCache.Instance.CountPRList, DelegateCache.Instance.ItemPRList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareInstanceNames, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearPRList);
         }
 
         private static void SyncStateVariables(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
@@ -774,7 +774,7 @@ namespace Storage
             // Sync helpers run without one.
             using (adapter.Owner.CreateDisposableScope(DelegateCache.Instance.BeginTransactionQ))
             {
-                SequenceAligner.Align<StateVariableDefinition, StateCollection>(oldBase.GetStates(), newBase.GetStates(), DelegateCache.Instance.CountQuList, DelegateCache.Instance.ItemQuList, adapter.A, adapter.A, DelegateCache.Instance.CompareQTByName, adapter.A, adapter.A, DelegateCache.Instance.ClearQuList);
+                SequenceAligner.Align<StateVariableDefinition, StateCollection>(oldBase.GetStates(), newBase.GetStates(), DelegateCache.Instance.CountQuList, DelegateCache.Instance.ItemQuList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareQTByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearQuList);
             }
         }
 
@@ -784,7 +784,7 @@ namespace Storage
             adapter.Owner = definition;
             using (adapter.Owner.CreateDisposableScope(DelegateCache.Instance.BeginTransactionq))
             {
-                SequenceAligner.Align<EventDefinition, EventCollection>(oldBase.GetEvents(), newBase.GetEvents(), DelegateCache.Instance.CountHMList, DelegateCache.Instance.ItemHMList, adapter.A, adapter.A, DelegateCache.Instance.ComparePUByName, adapter.A, adapter.A, DelegateCache.Instance.ClearHMList);
+                SequenceAligner.Align<EventDefinition, EventCollection>(oldBase.GetEvents(), newBase.GetEvents(), DelegateCache.Instance.CountHMList, DelegateCache.Instance.ItemHMList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePUByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearHMList);
             }
         }
 
@@ -792,35 +792,35 @@ namespace Storage
         {
             PiListAdapter adapter = new PiListAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<ExpressionFunction, ExpressionFunctionList>(oldBase.GetHierarchyHelper(), newBase.GetHierarchyHelper(), DelegateCache.Instance.CountHNList, DelegateCache.Instance.ItemHNList, adapter.A, adapter.A, DelegateCache.Instance.ComparePiByName, adapter.A, adapter.A, DelegateCache.Instance.ClearHNList);
+            SequenceAligner.Align<ExpressionFunction, ExpressionFunctionList>(oldBase.GetHierarchyHelper(), newBase.GetHierarchyHelper(), DelegateCache.Instance.CountHNList, DelegateCache.Instance.ItemHNList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePiByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearHNList);
         }
 
         private static void SyncInputParameters(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
             PpListAdapter adapter = new PpListAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<InputParameter, InputParameterList>(oldBase.GetIndexHelper(), newBase.GetIndexHelper(), DelegateCache.Instance.CountIjList, DelegateCache.Instance.ItemIjList, adapter.A, adapter.A, DelegateCache.Instance.ComparePpByName, adapter.A, adapter.A, DelegateCache.Instance.ClearIjList);
+            SequenceAligner.Align<InputParameter, InputParameterList>(oldBase.GetIndexHelper(), newBase.GetIndexHelper(), DelegateCache.Instance.CountIjList, DelegateCache.Instance.ItemIjList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePpByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearIjList);
         }
 
         private static void SyncRateTables(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
             OpListAdapter adapter = new OpListAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<RateTable, RateTableCollection>(oldBase.GetBehaviorHelper(), newBase.GetBehaviorHelper(), DelegateCache.Instance.CountBjList, DelegateCache.Instance.ItemBjList, adapter.A, adapter.A, DelegateCache.Instance.CompareOpByName, adapter.A, adapter.A, DelegateCache.Instance.ClearBjList);
+            SequenceAligner.Align<RateTable, RateTableCollection>(oldBase.GetBehaviorHelper(), newBase.GetBehaviorHelper(), DelegateCache.Instance.CountBjList, DelegateCache.Instance.ItemBjList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareOpByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBjList);
         }
 
         private static void SyncNeuralNetworks(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
             PbListAdapter adapter = new PbListAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<NeuralNetworkModel, NeuralNetworkModelCollection>(oldBase.GetFacilityHelper(), newBase.GetFacilityHelper(), DelegateCache.Instance.CountFaList, DelegateCache.Instance.ItemFaList, adapter.A, adapter.A, DelegateCache.Instance.ComparePbByName, adapter.A, adapter.A, DelegateCache.Instance.ClearFaList);
+            SequenceAligner.Align<NeuralNetworkModel, NeuralNetworkModelCollection>(oldBase.GetFacilityHelper(), newBase.GetFacilityHelper(), DelegateCache.Instance.CountFaList, DelegateCache.Instance.ItemFaList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePbByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearFaList);
         }
 
         private static void SyncTokenDefinitions(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
             WtListAdapter adapter = new WtListAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<TokenDefinition, bb>(oldBase.GetBindingHelper(), newBase.GetBindingHelper(), DelegateCache.Instance.CountBbList, DelegateCache.Instance.ItemBbList, adapter.A, adapter.A, DelegateCache.Instance.CompareWtByName, adapter.A, adapter.A, DelegateCache.Instance.ClearBbList);
+            SequenceAligner.Align<TokenDefinition, bb>(oldBase.GetBindingHelper(), newBase.GetBindingHelper(), DelegateCache.Instance.CountBbList, DelegateCache.Instance.ItemBbList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareWtByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBbList);
         }
     }
 }

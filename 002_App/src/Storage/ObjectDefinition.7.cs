@@ -49,7 +49,7 @@ namespace Storage
             // adapter carries owner and target for the callbacks.
             SequenceAligner.Align<ModelElement, BindingList<ModelElement>>(adapter.Items.Elements2, source.Elements2,
                 DelegateCache.Instance.CountSvBindingList, DelegateCache.Instance.ItemSvBindingList,
-                adapter.A, adapter.A, DelegateCache.Instance.CompareSvByName, adapter.A, adapter.A, adapter.A);
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareSvByName, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
         }
 
         private static void SyncInstanceLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -59,7 +59,7 @@ namespace Storage
             adapter.Items = target;
             SequenceAligner.Align<FacilityNode, IList<FacilityNode>>(adapter.Items.objectsList(), source.objectsList(),
                 DelegateCache.Instance.CountTcList, DelegateCache.Instance.ItemTcList,
-                adapter.A, adapter.A, DelegateCache.Instance.CompareXoByName, adapter.A, adapter.A, adapter.A);
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareXoByName, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
         }
 
         private static void SyncChildLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -69,7 +69,7 @@ namespace Storage
             adapter.Items = target;
             SequenceAligner.Align<IExportContext2, IList<IExportContext2>>(adapter.Items.elementsList(), source.elementsList(),
                 DelegateCache.Instance.CountTcList, DelegateCache.Instance.ItemTcList,
-                adapter.A, adapter.A, DelegateCache.Instance.CompareWvHierarchy, adapter.A, adapter.A, adapter.A);
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareWvHierarchy, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
         }
 
         private static void SyncCollectionLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -79,7 +79,7 @@ namespace Storage
             adapter.Items = target;
             SequenceAligner.Align<ExternalNodeElement, IList<ExternalNodeElement>>(adapter.Items.transferPointsList(), source.transferPointsList(),
                 DelegateCache.Instance.CountTcList, DelegateCache.Instance.ItemTcList,
-                adapter.A, adapter.A, DelegateCache.Instance.CompareTcByUnit, adapter.A, adapter.A, adapter.A);
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareTcByUnit, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
         }
 
         private static void SyncProcessLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -89,7 +89,7 @@ namespace Storage
             adapter.Items = target;
             SequenceAligner.Align<ProcessElement, List<ProcessElement>>(adapter.Items.Processes, source.Processes,
                 DelegateCache.Instance.CountPEList, DelegateCache.Instance.ItemPEList,
-                adapter.A, adapter.A, DelegateCache.Instance.CompareWgAndSyncName, adapter.A, adapter.A, adapter.A);
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareWgAndSyncName, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
         }
 
         private static void SyncOutputLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -100,7 +100,7 @@ namespace Storage
             // than an adapter callback, and the adapter is given no Items.
             SequenceAligner.Align<LookupTable, FunctionTableCollection>(target.getObjectCollection(), source.getObjectCollection(),
                 DelegateCache.Instance.CountBcList, DelegateCache.Instance.ItemBcList,
-                adapter.A, adapter.A, DelegateCache.Instance.CompareOmByName, adapter.A, adapter.A, DelegateCache.Instance.ClearBcList);
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareOmByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBcList);
         }
 
         private static void SyncInputLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -109,7 +109,7 @@ namespace Storage
             adapter.Owner = owner;
             SequenceAligner.Align<BoundTable, TableCollection>(target.GetScheduleHelper(), source.GetScheduleHelper(),
                 DelegateCache.Instance.CountJzList, DelegateCache.Instance.ItemJzList,
-                adapter.A, adapter.A, DelegateCache.Instance.CompareTnByName, adapter.A, adapter.A, DelegateCache.Instance.ClearJzList);
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareTnByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearJzList);
         }
 
         private static void SyncPropertyLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -118,34 +118,34 @@ namespace Storage
             adapter.Owner = owner;
             SequenceAligner.Align<ChangeoverMatrix, ChangeoverMatrixCollection>(target.getRunSetup(), source.getRunSetup(),
                 DelegateCache.Instance.CountGhList, DelegateCache.Instance.ItemGhList,
-                adapter.A, adapter.A, DelegateCache.Instance.ComparePzByName, adapter.A, adapter.A, DelegateCache.Instance.ClearGhList);
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePzByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearGhList);
         }
 
         private static void SyncTaskLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
         {
             var adapter = new OtListAdapter();
             adapter.Owner = owner;
-            SequenceAligner.Align<DayPattern2, Br>(target.getExperimentSetup().a(), source.getExperimentSetup().a(),
+            SequenceAligner.Align<DayPattern2, Br>(target.getExperimentSetup().GetDays(), source.getExperimentSetup().GetDays(),
                 DelegateCache.Instance.CountBrList, DelegateCache.Instance.ItemBrList,
-                adapter.A, adapter.A, DelegateCache.Instance.CompareOtByName, adapter.A, adapter.A, DelegateCache.Instance.ClearBrList);
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareOtByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBrList);
         }
 
         private static void SyncResourceLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
         {
             var adapter = new SoListAdapterA();
             adapter.Owner = owner;
-            SequenceAligner.Align<WorkSchedule, ScheduleCollection>(target.getExperimentSetup().A(), source.getExperimentSetup().A(),
+            SequenceAligner.Align<WorkSchedule, ScheduleCollection>(target.getExperimentSetup().GetSchedules(), source.getExperimentSetup().GetSchedules(),
                 DelegateCache.Instance.CountOrList, DelegateCache.Instance.ItemOrList,
-                adapter.A, adapter.A, DelegateCache.Instance.CompareSoByName, adapter.A, adapter.A, DelegateCache.Instance.ClearOrList);
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareSoByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearOrList);
         }
 
         private static void SyncStateLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
         {
             var adapter = new SoListAdapterB();
             adapter.Owner = owner;
-            SequenceAligner.Align<TableSchedule, TableScheduleList>(target.getExperimentSetup().B(), source.getExperimentSetup().B(),
+            SequenceAligner.Align<TableSchedule, TableScheduleList>(target.getExperimentSetup().GetExceptions(), source.getExperimentSetup().GetExceptions(),
                 DelegateCache.Instance.CountBpList, DelegateCache.Instance.ItemBpList,
-                adapter.A, adapter.A, DelegateCache.Instance.CompareSoLowerByName, adapter.A, adapter.A, DelegateCache.Instance.ClearBpList);
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareSoLowerByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBpList);
         }
 
         private static void SyncReferences(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -181,7 +181,7 @@ namespace Storage
                         // the array is handed to the step.
                         var matcher = new SameNameElementMatcher();
                         matcher.Target = (ScriptItem)namedAggregated.definition;
-                        var parent = facilityToNestedArrays.FirstOrDefault(matcher.A);
+                        var parent = facilityToNestedArrays.FirstOrDefault(matcher.Matches);
                         if (parent != null)
                         {
                             modelArray.A(parent);
@@ -200,7 +200,7 @@ namespace Storage
                 {
                     // The replacement is a default step with the same instance name. It is linked
                     // in sequence with the old step before the old one is removed.
-                    var stepDefinition = SingletonStepDefinition<DefaultStepDefinition>.LoadStepList(owner.eju);
+                    var stepDefinition = SingletonStepDefinition<DefaultStepDefinition>.LoadStepList(owner.Context);
                     var element = elementNode.AddElement((StepDefinition)stepDefinition, controller.InstanceName);
                     elementNode.ConnectStepSequence(element, controller);
                     elementNode.RemoveStep(controller, false);
@@ -271,7 +271,7 @@ namespace Storage
                 var snapshot = new DefaultsSnapshot();
                 snapshot.EfB = node.definition as ObjectDefinition;
 
-                ContextFlags metadata = BV();
+                ContextFlags metadata = GetRootPropertyGroup();
                 int set;
                 IDefaultsProvider facility;
 
@@ -318,13 +318,13 @@ namespace Storage
                                     if (propertyMetadata2 != null)
                                     {
                                         var collectionDefaultValueOfEntryingInParent = new PropertyRowCollection(null, false, null, null);
-                                        propertyMetadata2.ExportGroupValues(aggrNode.BV(), collectionDefaultValueOfEntryingInParent, name);
+                                        propertyMetadata2.ExportGroupValues(aggrNode.GetRootPropertyGroup(), collectionDefaultValueOfEntryingInParent, name);
 
                                         // The child's value is reloaded only when its group values
                                         // show no differences from the first controller default.
                                         if (!collectionDefaultValueOfEntryingInParent.HasDifferences(firstControllerDefaultValue))
                                         {
-                                            propertyMetadata2.LoadDefaultValueFrom(collection, aggrNode.BV());
+                                            propertyMetadata2.LoadDefaultValueFrom(collection, aggrNode.GetRootPropertyGroup());
                                         }
                                     }
 
@@ -417,7 +417,7 @@ namespace Storage
                                     // property counts as overridden exactly when defInstance has
                                     // no differences from defInstanceStateA. A difference forces
                                     // false; no difference forces true.
-                                    if (cListA.GetRowsView().FirstOrDefault(matcher.A) == null)
+                                    if (cListA.GetRowsView().FirstOrDefault(matcher.Matches) == null)
                                     {
                                         isOverridden = collection.b(connectorModelInstance.propertyGroup.CyU) == collection.ejP;
                                         var defInstanceChanged = defInstance.HasDifferences(defInstanceStateA);
@@ -509,7 +509,7 @@ namespace Storage
                     helper2.EfB = helper.EfB;
                     IDefaultsProvider facility;
 
-                    var defaults = CollectionHelper.A(helper.Efb).A();
+                    var defaults = CollectionHelper.Wrap(helper.Efb).GetEnumerator();
                     try
                     {
                         while (defaults.MoveNext())
@@ -635,7 +635,7 @@ namespace Storage
         public T AddElementByName<T>(string instanceName, ElementScope scope) where T : ModelElement
         {
             // The definition type comes from a constructor parameter of T.
-            T element = (T)ElementDefinition.GetCachedDefinition(ResolveElementType<T>(eju), eju).CreateInstance(instanceName);
+            T element = (T)ElementDefinition.GetCachedDefinition(ResolveElementType<T>(Context), Context).CreateInstance(instanceName);
             return AddElement<T>(element, scope);
         }
 
@@ -719,7 +719,7 @@ namespace Storage
             insertAction.Element = element;
             insertAction.Index = collectionIndex;
             RegisterName(insertAction.Element.InstanceName, insertAction.Element);
-            AddAllocationChanged(insertAction.A);
+            AddAllocationChanged(insertAction.Apply);
             RefreshAndUpdate();
             ApplyChanges(ChangeFlags.All);
         }
@@ -733,7 +733,7 @@ namespace Storage
             var removeAction = new ElementRemoveAction();
             removeAction.Element = element;
             RemoveName(removeAction.Element.InstanceName, removeAction.Element);
-            AddAllocationChanged(removeAction.A);
+            AddAllocationChanged(removeAction.Apply);
             ApplyChanges(ChangeFlags.All);
         }
 
@@ -753,7 +753,7 @@ namespace Storage
             {
                 Elements2[i].RunSpaceIndex = i;
             }
-            AddAllocationChanged(swapAction.A);
+            AddAllocationChanged(swapAction.Apply);
         }
 
         #endregion
@@ -767,7 +767,7 @@ namespace Storage
 
         private ProcessElement CreateProcess(string name, ElementScope scope, Action<ProcessElement> postAdd, bool isAutoCreated = false)
         {
-            var process = (ProcessElement)ProcessElement2.GetDefinition(eju).CreateInstance(name);
+            var process = (ProcessElement)ProcessElement2.GetDefinition(Context).CreateInstance(name);
             process.SetScope(scope);
             process.AutoCreated = isAutoCreated;
             AddTransporter(process);
@@ -818,7 +818,7 @@ namespace Storage
 
             using (var r = new StringReader(sb.ToString()))
             {
-                XmlReadContext context = new XmlReadContext(eju, XmlReadContext.ImportMode.btB);
+                XmlReadContext context = new XmlReadContext(Context, XmlReadContext.ImportMode.btB);
 
                 using (var xr = XmlReader.Create(r, XmlSettings.ReaderSettings))
                 {
@@ -869,7 +869,7 @@ namespace Storage
                 // The new override is owned by this model. It takes name, scope and slot index
                 // from newProcess, and interface index, object class and user-executable setting
                 // from the process currently in the slot.
-                inherited = new ProcessElement(newProcess.InstanceName, newProcess.GetScope(), eju);
+                inherited = new ProcessElement(newProcess.InstanceName, newProcess.GetScope(), Context);
                 inherited.RunSpaceIndex = newProcess.RunSpaceIndex;
                 inherited.Parent = this;
                 inherited.isOverride = true;
@@ -981,7 +981,7 @@ namespace Storage
                 action.Connection = current;
             }
 
-            AddAllocationChanged(action.A);
+            AddAllocationChanged(action.Apply);
         }
 
         void AddAutoCompleteChoices(List<IBatchCompletion> handles)

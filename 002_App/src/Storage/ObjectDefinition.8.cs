@@ -24,7 +24,7 @@ namespace Storage {
             }
 
             this.NotifyElementAdded((global::LogExpressions.ModelElement) scope.Second);
-            this.AddAllocationChanged(new System.Action<ObjectDefinition>(scope.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(scope.Apply));
             RefreshAndUpdate();
             this.RaiseRouted(scope.First, scope.Second);
         }
@@ -222,7 +222,7 @@ namespace Storage {
                     ((IExportContext2) instance).ReplaceNodeInstance(previous, action.Object);
                 }
             }
-            this.AddAllocationChanged(new System.Action<ObjectDefinition>(action.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(action.Apply));
         }
 
         private void FinishNodeInsert(global::ModelElements.ExternalNodeElement node, int index, System.Collections.Generic.IEnumerable<ObjectDefinition.ConnectionSpec> connections) {
@@ -231,7 +231,7 @@ namespace Storage {
             action.Count = index;
             action.Objects = connections;
             this.RegisterName(action.Object.InstanceName, (object)action.Object);
-            this.AddAllocationChanged(new System.Action<ObjectDefinition>(action.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(action.Apply));
             RefreshAndUpdate();
             this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
         }
@@ -242,7 +242,7 @@ namespace Storage {
             action.Flag = keepLinks;
             action.Objects = new System.Collections.Generic.List<ObjectDefinition.ConnectionSpec>();
             this.RemoveName(action.Object.InstanceName, (object) action.Object);
-            this.AddAllocationChanged(new System.Action<ObjectDefinition>(action.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(action.Apply));
             this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             return action.Objects;
         }
@@ -279,7 +279,7 @@ namespace Storage {
                 }
             }
 
-            this.AddAllocationChanged(new System.Action<ObjectDefinition>(action.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(action.Apply));
         }
 
         /// <summary>
@@ -336,7 +336,7 @@ namespace Storage {
                 }
             }
 
-            this.AddAllocationChanged(new System.Action<ObjectDefinition>(merger.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(merger.Apply));
             if (merger.Merged.Count == 0)
                 return null;
             return merger.Merged;

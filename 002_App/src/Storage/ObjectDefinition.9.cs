@@ -19,6 +19,7 @@ using GalteZa.Extensions;
 using Textures;
 using ElementDefinition = Hosting.ElementDefinition;
 using TransporterList = Definitions.TransporterList;
+using ModelElement = LogExpressions.ModelElement;
 
 namespace Storage
 {
@@ -54,7 +55,7 @@ namespace Storage
 				ValueMatchFilterA match = new ValueMatchFilterA();
 				match.Pair = pair;
 				FacilityNode sourceNode = match.Pair.Key;
-				FacilityNode targetNode = copy.dpR.FirstOrDefault(new Func<FacilityNode, bool>(match.A));
+				FacilityNode targetNode = copy.dpR.FirstOrDefault(new Func<FacilityNode, bool>(match.Matches));
 				if (sourceNode != null && targetNode != null)
 				{
 					RebindConnectors(sourceNode, targetNode);
@@ -65,13 +66,13 @@ namespace Storage
 			// Nodes outside the first match only get their path names updated. Their connectors
 			// are not rebound and they are not recorded for Paste.
 			Dictionary<FacilityNode, ExternalNodeElement> dictionary2 = new Dictionary<FacilityNode, ExternalNodeElement>();
-			MatchLinkNodes(dictionary2, source.dpR.Where(new Func<FacilityNode, bool>(filter.A)).ToArray(), copy.dpR.Where(new Func<FacilityNode, bool>(filter.a)).Select(new Func<FacilityNode, ExternalNodeElement>(DelegateCache.Instance.GetXoTcSecond)).ToArray());
+			MatchLinkNodes(dictionary2, source.dpR.Where(new Func<FacilityNode, bool>(filter.IsUnmappedKey)).ToArray(), copy.dpR.Where(new Func<FacilityNode, bool>(filter.IsUnmappedValue)).Select(new Func<FacilityNode, ExternalNodeElement>(DelegateCache.Instance.GetXoTcSecond)).ToArray());
 			foreach (KeyValuePair<FacilityNode, ExternalNodeElement> item in dictionary2)
 			{
 				ValueMatchFilterB match = new ValueMatchFilterB();
 				match.Pair = item;
 				FacilityNode sourceNode = match.Pair.Key;
-				FacilityNode targetNode = copy.dpR.FirstOrDefault(new Func<FacilityNode, bool>(match.A));
+				FacilityNode targetNode = copy.dpR.FirstOrDefault(new Func<FacilityNode, bool>(match.Matches));
 				if (sourceNode != null && targetNode != null)
 				{
 					UpdatePathNames(sourceNode, targetNode);
@@ -211,7 +212,7 @@ namespace Storage
 			}
 			else if (state.EYU?.Count > 0)
 			{
-				using CollectionHelper.SequenceWrapper<Tuple<FacilityNode, FacilityNode>>.SequenceCursor cursor = CollectionHelper.A(state.EYU).A();
+				using CollectionHelper.SequenceWrapper<Tuple<FacilityNode, FacilityNode>>.SequenceCursor cursor = CollectionHelper.Wrap(state.EYU).GetEnumerator();
 				while (cursor.MoveNext())
 				{
 					Tuple<FacilityNode, FacilityNode> current = cursor.Current;
@@ -268,49 +269,49 @@ namespace Storage
 		{
 			ElementAddAction action = new ElementAddAction();
 			action.Element = element;
-			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
 
 		private void NotifyElementRemoved(LogExpressions.ModelElement element)
 		{
 			ElementAddFirstAction action = new ElementAddFirstAction();
 			action.Element = element;
-			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
 
 		private void NotifyNodeAdded(RouteLink link)
 		{
 			ElementSetAction action = new ElementSetAction();
 			action.Value = link;
-			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
 
 		private void NotifyConnectorAdded(NetworkElement network)
 		{
 			VnAddAction action = new VnAddAction();
 			action.Value = network;
-			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
 
 		private void NotifyNodeRemoved(RouteLink link)
 		{
 			ElementSetFirstAction action = new ElementSetFirstAction();
 			action.Value = link;
-			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
 
 		private void NotifyModelObjectRemoved(IExportContext2 modelObject)
 		{
 			UnitAddAction action = new UnitAddAction();
 			action.Unit = modelObject;
-			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
 
 		private void NotifyModelItemAdded(FixedObjectInstance item)
 		{
 			XrAddAction action = new XrAddAction();
 			action.Value = item;
-			ForEachRunSpace(new Action<ObjectRunSpace>(action.A));
+			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
 
 		/// <summary>
@@ -438,9 +439,9 @@ namespace Storage
 						}
 					}
 				}
-				UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+				UpdateAll(new Action<IParentChangeListener>(notifier.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 				RefreshAndUpdate();
-				A(new Action<ObjectDefinition>(notifier.A));
+				ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
 			}
 		}
 
@@ -450,7 +451,7 @@ namespace Storage
 			action.Unit = modelObject;
 			action.Index = index;
 			RegisterName(action.Unit.InstanceName, (object)action.Unit);
-			A(new Action<ObjectDefinition>(action.A));
+			ForEachDependentModel(new Action<ObjectDefinition>(action.Apply));
 			RefreshAndUpdate();
 			ApplyChanges(ChangeFlags.All);
 		}
@@ -460,10 +461,10 @@ namespace Storage
 			UnitRemoveAction action = new UnitRemoveAction();
 			action.Unit = modelObject;
 			RemoveName(action.Unit.InstanceName, (object)action.Unit);
-			A(new Action<ObjectDefinition>(action.A));
+			ForEachDependentModel(new Action<ObjectDefinition>(action.Apply));
 			RefreshAndUpdate();
 			ApplyChanges(ChangeFlags.All);
-			action.Unit.definition.BV().g();
+			action.Unit.definition.GetRootPropertyGroup().g();
 		}
 
 		/// <summary>
@@ -482,7 +483,7 @@ namespace Storage
 			{
 				elementsList()[i].RunSpaceIndex = i;
 			}
-			A(new Action<ObjectDefinition>(action.A));
+			ForEachDependentModel(new Action<ObjectDefinition>(action.Apply));
 		}
 
 		private IExportContext2 FindModelObjectByName(string name)
@@ -577,9 +578,9 @@ namespace Storage
 				objectsList()[notifier.Index] = notifier.Entity2;
 				RemoveName(notifier.Entity.InstanceName, (object)notifier.Entity);
 				RegisterName(notifier.Entity2.InstanceName, (object)notifier.Entity2);
-				UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+				UpdateAll(new Action<IParentChangeListener>(notifier.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 				RefreshAndUpdate();
-				A(new Action<ObjectDefinition>(notifier.A));
+				ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
 			}
 		}
 
@@ -589,7 +590,7 @@ namespace Storage
 			action.Entity = node;
 			action.Index = index;
 			RegisterName(action.Entity.InstanceName, (object)action.Entity);
-			A(new Action<ObjectDefinition>(action.A));
+			ForEachDependentModel(new Action<ObjectDefinition>(action.Apply));
 			RefreshAndUpdate();
 			ApplyChanges(ChangeFlags.All);
 		}
@@ -602,7 +603,7 @@ namespace Storage
 			EntityRemoveAction action = new EntityRemoveAction();
 			action.Entity = node;
 			RemoveName(action.Entity.InstanceName, (object)action.Entity);
-			A(new Action<ObjectDefinition>(action.A));
+			ForEachDependentModel(new Action<ObjectDefinition>(action.Apply));
 			ApplyChanges(ChangeFlags.All);
 		}
 
@@ -615,9 +616,9 @@ namespace Storage
 		{
 			EntityRemoveNotifier notifier = new EntityRemoveNotifier();
 			notifier.Entity = node;
-			UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			UpdateAll(new Action<IParentChangeListener>(notifier.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 			elementUpdatedHandler?.Invoke(this, new ElementInfoBase(notifier.Entity));
-			A(new Action<ObjectDefinition>(notifier.A));
+			ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
 			ApplyChanges(ChangeFlags.All);
 		}
 
@@ -625,8 +626,8 @@ namespace Storage
 		{
 			EntityUpdateNotifier notifier = new EntityUpdateNotifier();
 			notifier.Entity = node;
-			UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-			A(new Action<ObjectDefinition>(notifier.A));
+			UpdateAll(new Action<IParentChangeListener>(notifier.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
 			ApplyChanges(ChangeFlags.All);
 		}
 
@@ -642,7 +643,7 @@ namespace Storage
 			{
 				objectsList()[i].RunSpaceIndex = i;
 			}
-			A(new Action<ObjectDefinition>(action.A));
+			ForEachDependentModel(new Action<ObjectDefinition>(action.Apply));
 		}
 
 		public FacilityNode FindProcessByName(string name)
@@ -705,9 +706,9 @@ namespace Storage
 				Elements2[notifier.Index] = notifier.Element2;
 				RemoveName(notifier.Element.InstanceName, (object)notifier.Element);
 				RegisterName(notifier.Element2.InstanceName, (object)notifier.Element2);
-				UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+				UpdateAll(new Action<IParentChangeListener>(notifier.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 				RefreshAndUpdate();
-				A(new Action<ObjectDefinition>(notifier.A));
+				ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
 			}
 		}
 
@@ -727,7 +728,7 @@ namespace Storage
 
 		/// <summary>
 		/// Gathers names from every schedule table and from each repeating property that is visible
-		/// for BV().
+		/// for GetRootPropertyGroup().
 		/// </summary>
 		public IEnumerable<string> CollectNames(Predicate<PropertyDefinition> filter)
 		{
@@ -741,17 +742,17 @@ namespace Storage
 					PropertyNameCollector collector = new PropertyNameCollector();
 					collector.Context = context;
 					collector.Owner = enumerator.Current;
-					collector.Owner.GetModel().A(new Action<PropertyDefinition>(collector.A));
+					collector.Owner.GetModel().A(new Action<PropertyDefinition>(collector.Collect));
 				}
 			}
-			foreach (PropertyDefinition item in BV().a())
+			foreach (PropertyDefinition item in GetRootPropertyGroup().a())
 			{
 				VisiblePropertyCollector collector = new VisiblePropertyCollector();
 				collector.Context = context;
 				collector.Owner = item as RepeatingPropertyDefinition;
-				if (collector.Owner != null && collector.Owner.GetVisiblitySetting(BV()))
+				if (collector.Owner != null && collector.Owner.GetVisiblitySetting(GetRootPropertyGroup()))
 				{
-					collector.Owner.Definitions.A(new Action<PropertyDefinition>(collector.A));
+					collector.Owner.Definitions.A(new Action<PropertyDefinition>(collector.Collect));
 				}
 			}
 			return context.Names;
@@ -777,15 +778,15 @@ namespace Storage
 				BoundTable table = GetScheduleHelper().A(finder.Name2);
 				if (table != null)
 				{
-					table.GetModel().A(new Action<PropertyDefinition>(finder.A));
+					table.GetModel().A(new Action<PropertyDefinition>(finder.VisitProperty));
 				}
 				// Repeating properties are searched only when the schedule table gave no match.
 				if (finder.Found == null)
 				{
-					RepeatingPropertyDefinition repeating = BV().OfType<RepeatingPropertyDefinition>().FirstOrDefault(new Func<RepeatingPropertyDefinition, bool>(finder.A));
+					RepeatingPropertyDefinition repeating = GetRootPropertyGroup().OfType<RepeatingPropertyDefinition>().FirstOrDefault(new Func<RepeatingPropertyDefinition, bool>(finder.MatchesOwnerName));
 					if (repeating != null)
 					{
-						repeating.Definitions.A(new Action<PropertyDefinition>(finder.a));
+						repeating.Definitions.A(new Action<PropertyDefinition>(finder.VisitNestedProperty));
 					}
 				}
 			}
@@ -820,22 +821,22 @@ namespace Storage
 		/// </summary>
 		public ListObject CreateStringList(string name = null)
 		{
-			return Adopt((ListObject)(object)StringListProperty.GetOrCreate(eju).CreateInstance(name ?? GetUniqueName("StringList")));
+			return Adopt((ListObject)(object)StringListProperty.GetOrCreate(Context).CreateInstance(name ?? GetUniqueName("StringList")));
 		}
 
 		public Wz CreateObjectList(string name = null)
 		{
-			return Adopt((Wz)(object)ObjectListProperty.GetOrCreate(eju).CreateInstance(name ?? GetUniqueName("ObjectList")));
+			return Adopt((Wz)(object)ObjectListProperty.GetOrCreate(Context).CreateInstance(name ?? GetUniqueName("ObjectList")));
 		}
 
 		public TransporterList CreateTransporterList(string name = null)
 		{
-			return Adopt((TransporterList)(object)TransporterListProperty.GetOrCreate(eju).CreateInstance(name ?? GetUniqueName("TransporterList")));
+			return Adopt((TransporterList)(object)TransporterListProperty.GetOrCreate(Context).CreateInstance(name ?? GetUniqueName("TransporterList")));
 		}
 
 		public Wy CreateNodeList(string name = null)
 		{
-			return Adopt((Wy)(object)NodeListProperty.GetOrCreate(eju).CreateInstance(name ?? GetUniqueName("NodeList")));
+			return Adopt((Wy)(object)NodeListProperty.GetOrCreate(Context).CreateInstance(name ?? GetUniqueName("NodeList")));
 		}
 
 		public ObjectList FindElement(string name, bool includeInherited = false)
@@ -843,14 +844,14 @@ namespace Storage
 			ObjectOwnerFilter filter = new ObjectOwnerFilter();
 			filter.Filter = includeInherited;
 			filter.Owner = this;
-			return GetProcessHelper().E(name).Where(new Func<ObjectList, bool>(filter.A)).FirstOrDefault();
+			return GetProcessHelper().E(name).Where(new Func<ObjectList, bool>(filter.Matches)).FirstOrDefault();
 		}
 
 		public ObjectList FindElementInModel(string name, ObjectDefinition owner)
 		{
 			ObjectOwnerMatcher matcher = new ObjectOwnerMatcher();
 			matcher.Owner = owner;
-			return GetProcessHelper().E(name).Where(new Func<ObjectList, bool>(matcher.A)).FirstOrDefault();
+			return GetProcessHelper().E(name).Where(new Func<ObjectList, bool>(matcher.Matches)).FirstOrDefault();
 		}
 
 		/// <summary>
@@ -876,7 +877,7 @@ namespace Storage
 			action.Index = index;
 			action.Object = list;
 			RegisterName(action.Object.InstanceName, (object)action.Object);
-			A(new Action<ObjectDefinition>(action.A));
+			ForEachDependentModel(new Action<ObjectDefinition>(action.Apply));
 			RefreshAndUpdate();
 			// Changes are applied only when the list is owned by this definition.
 			if (action.Object.IsOwnedBy(this))
@@ -899,8 +900,8 @@ namespace Storage
 			ObjectHandleSaver saver = new ObjectHandleSaver();
 			saver.Object = list;
 			saver.Handles = restoreHandles;
-			UpdateAll(new Action<IParentChangeListener>(saver.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-			A(new Action<ObjectDefinition>(saver.A));
+			UpdateAll(new Action<IParentChangeListener>(saver.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			ForEachDependentModel(new Action<ObjectDefinition>(saver.Apply));
 		}
 
 		internal void RemoveOwnedElement(ObjectList list)
@@ -912,12 +913,12 @@ namespace Storage
 				ApplyChanges(ChangeFlags.All);
 			}
 			RemoveName(notifier.Object.InstanceName, (object)notifier.Object);
-			UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			UpdateAll(new Action<IParentChangeListener>(notifier.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 			foreach (IGridObject current in notifier.Object.ListData)
 			{
-				Coordinator.ObjectErrors().a(current);
+				Coordinator.ObjectErrors().RemoveObjectErrors(current);
 			}
-			A(new Action<ObjectDefinition>(notifier.A));
+			ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
 			RaiseUsageChanged(notifier.Object);
 		}
 
@@ -932,12 +933,12 @@ namespace Storage
 			RemoveName(notifier.Object.InstanceName, (object)notifier.Object);
 			foreach (IGridObject current in notifier.Object.ListData)
 			{
-				Coordinator.ObjectErrors().a(current);
+				Coordinator.ObjectErrors().RemoveObjectErrors(current);
 			}
 			RegisterName(notifier.Object2.InstanceName, (object)notifier.Object2);
-			UpdateAll(new Action<IParentChangeListener>(notifier.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			UpdateAll(new Action<IParentChangeListener>(notifier.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 			RefreshAndUpdate();
-			A(new Action<ObjectDefinition>(notifier.A));
+			ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
 			RaiseUsageChanged(notifier.Object);
 			RaiseCountChanged(notifier.Object2);
 		}
@@ -962,7 +963,7 @@ namespace Storage
 				}
 			}
 			RaiseLimitChanged(restorer.Object);
-			A(new Action<ObjectDefinition>(restorer.A));
+			ForEachDependentModel(new Action<ObjectDefinition>(restorer.Apply));
 		}
 
 		internal void NotifyItemRestored(ObjectList list, TableRow row, Dictionary<IListRestorer, object> restoreHandles)
@@ -971,8 +972,8 @@ namespace Storage
 			remover.Object = list;
 			remover.Tuple = row;
 			remover.Handles = restoreHandles;
-			UpdateAll(new Action<IParentChangeListener>(remover.A), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-			A(new Action<ObjectDefinition>(remover.A));
+			UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
 		}
 
 		internal void UnlinkItem(ObjectList list, TableRow row)
@@ -981,7 +982,7 @@ namespace Storage
 			notifier.Object = list;
 			notifier.Tuple = row;
 			UpdateAll(new Action<IParentChangeListener>(notifier.NotifyTupleChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
-			A(new Action<ObjectDefinition>(notifier.RegisterTupleChange));
+			ForEachDependentModel(new Action<ObjectDefinition>(notifier.RegisterTupleChange));
 			if (notifier.Object.IsOwnedBy(this))
 			{
 				ApplyChanges(ChangeFlags.All);
@@ -995,7 +996,7 @@ namespace Storage
 			relay.TupleKey = list;
 			relay.TupleOwner = row;
 			// When HarvestAllDefinitions returns true, the whole update is skipped.
-			if (!HarvestAllDefinitions(eju))
+			if (!HarvestAllDefinitions(Context))
 			{
 				// Listeners are updated only while not suspended. The refresh and the
 				// per-definition step run either way.
@@ -1004,7 +1005,7 @@ namespace Storage
 					UpdateAll(new Action<IParentChangeListener>(relay.NotifyTupleRemoved), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 				}
 				RefreshAndUpdate();
-				A(new Action<ObjectDefinition>(relay.ApplyTupleRemoval));
+				ForEachDependentModel(new Action<ObjectDefinition>(relay.ApplyTupleRemoval));
 				RaiseLimitChanged(relay.TupleKey);
 			}
 		}

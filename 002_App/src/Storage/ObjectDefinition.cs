@@ -113,7 +113,7 @@ namespace Storage
         public readonly global::PropertyGrid.LogExpressionEventSource<global::Tables.ResourceStateLogExpression> elementPublisherB;
         public readonly global::PropertyGrid.LogExpressionEventSource<global::Tables.ResourceCapacityLogExpression> elementPublisherC;
         public readonly global::PropertyGrid.LogExpressionEventSource<global::LogExpressions.TaskLogExpression> elementPublisherD;
-        public readonly global::PropertyGrid.LogExpressionEventSource<global::Hosting.IExpressionColumn> elementPublisherE;
+        public readonly global::PropertyGrid.LogExpressionEventSource<global::LogExpressions.IExpressionColumn> elementPublisherE;
         public readonly global::PropertyGrid.LogExpressionEventSource<global::DataTable2.ResourceInfoLogExpression> elementPublisherF;
         public readonly global::PropertyGrid.LogExpressionEventSource<global::Experimentation.ConstraintExpression> elementPublisherG;
         public readonly global::PropertyGrid.LogExpressionEventSource<global::Tables.TransporterLogExpression> elementPublisherH;
@@ -139,7 +139,7 @@ namespace Storage
         private readonly global::Support.NestingCounter cacheGuard;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ProcessAddedEventArgs> elementAdded;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ProcessAddedEventArgs> elementRemoved;
-        private global::System.EventHandler<global::Storage.ObjectDefinition.ExperimentsArgs> ElementAdded;
+        private global::System.EventHandler<global::Storage.ObjectDefinition.ElementInsertedEventArgs> ElementAdded;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ElementInfoBase> ElementRemoved;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ElementInfoBase> ElementMoved;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ElementAddedEventArgs> ObjectsQueried;
@@ -468,7 +468,7 @@ namespace Storage
             global::Storage.ObjectDefinition.DefinitionXmlLoader eb = new global::Storage.ObjectDefinition.DefinitionXmlLoader();
             eb.Reader = ea;
             eb.Owner = this;
-            return global::Xml.XmlFormatter.ReadSimpleElement(eb.Reader, ActiveResourceUsageLogExpressionsTag, null, new global::Xml.XmlFormatter.ReadBodyHandler(eb.A));
+            return global::Xml.XmlFormatter.ReadSimpleElement(eb.Reader, ActiveResourceUsageLogExpressionsTag, null, new global::Xml.XmlFormatter.ReadBodyHandler(eb.ReadTag));
         }
         public global::Tables.ResourceLogExpression getSelectedElement() {
             return selectedElement;

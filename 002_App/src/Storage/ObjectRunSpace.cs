@@ -790,7 +790,7 @@ namespace Storage
             {
                 // Only a run initialization records the creation time, applies the initial cost
                 // and rate, and resolves the size index.
-                this.creationTime = this.GetModelContext().d();
+                this.creationTime = this.GetModelContext().CurrentHours();
                 var element = this.ElementDefinition as IExportContext2;
                 var rate = (double)element.Cb().F(this, this.ParentRunSpace);
                 var value = (double)element.CC().F(this, this.ParentRunSpace);
@@ -990,7 +990,7 @@ namespace Storage
                     contextElement = this.RecentDestinationDetails.GetElement();
                     this.RecentDestinationDetails = null;
                 }
-                ((ElementRunSpace)aa).GetRunContext().A(aa, this, y.GetPendingTransfer()?.InstanceId() ?? 0, ab, ai, policy, contextElement);
+                ((ElementRunSpace)aa).GetRunContext().A(aa, this, y.GetPendingTransfer()?.InstanceId ?? 0, ab, ai, policy, contextElement);
             }
             this.seized?.Invoke(this, new SeizeRecordEventArgs(seizeConsumptionMetaData));
 
@@ -1381,7 +1381,7 @@ namespace Storage
                 return;
             PlacedValue aa = PlacedValue.Empty;
             if (this.TryGetPlacedValue(y, out aa))
-                this.GetQualifiedName().SetSize(aa.Y(), aa.X(), aa.Z());
+                this.GetQualifiedName().SetSize(aa.Y, aa.X, aa.Z);
             this.sizeChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -1489,7 +1489,7 @@ namespace Storage
                 {
                     PlacedValue orientationForSizeWhenApplicable = PlacedValue.Empty;
                     if (this.TryGetPlacedValue(yawEpsFromCurrentState, out orientationForSizeWhenApplicable))
-                        return orientationForSizeWhenApplicable.Value();
+                        return orientationForSizeWhenApplicable.Value;
                 }
                 return element.Yaw;
             }

@@ -68,7 +68,7 @@ namespace Storage
         {
             // The evaluated number is converted back to a DateTime through the model context.
             ExpressionValue expressionValue = (ExpressionValue)A(context, runSpace, (ElementRunSpace)null, elementRunSpace, index);
-            return runSpace.GetModelContext().A(expressionValue.GetNumber());
+            return runSpace.GetModelContext().HoursToDateTime(expressionValue.GetNumber());
         }
 
         protected override ExpressionValue GetValueCore(ExecutionContext context, ObjectRunSpace runSpace, ElementRunSpace elementRunSpace, ElementRunSpace callerRunSpace, bool flag)
@@ -81,7 +81,7 @@ namespace Storage
 
             // Hours after the value from runSpace.GetModelContext().f(). A time 1.5 days later
             // gives 36, and an earlier one gives a negative number.
-            return (ExpressionValue)TimeConversion.TimeSpanToHours(this._timeValue.Value - runSpace.GetModelContext().f());
+            return (ExpressionValue)TimeConversion.TimeSpanToHours(this._timeValue.Value - runSpace.GetModelContext().StartTime());
         }
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace Storage
                 if (this._timeValue < definition.IsInfinityAllowed())
                 {
                     // The cache is not set here, so the next compile reparses.
-                    return string.Format(ResourceStrings.CompileErrorTimeMustBeLaterThan(), definition.IsInfinityAllowed());
+                    return string.Format(ResourceStrings.CompileErrorTimeMustBeLaterThan, definition.IsInfinityAllowed());
                 }
             }
 

@@ -99,7 +99,7 @@ namespace Storage
 			// re-evaluated per observation.
 			if (IsRecording)
 			{
-				GetRunContext().A(token, this, GetModelContext().A(GetModelContext().d()), ResultsObjectType, ResultsObjectName, ResultsFullDataSource, ResultsCategory, ResultsDataItem, value, UnitType);
+				GetRunContext().A(token, this, GetModelContext().HoursToDateTime(GetModelContext().CurrentHours()), ResultsObjectType, ResultsObjectName, ResultsFullDataSource, ResultsCategory, ResultsDataItem, value, UnitType);
 			}
 
 			// m_stopOnCondition is also fixed at initialization. After that, the expression is
@@ -114,7 +114,7 @@ namespace Storage
 				}
 				// The value was already tallied and logged above, so the observation that triggers
 				// the stop is counted.
-				GetModelContext().B(null);
+				GetModelContext().Stop(null);
 			}
 	    }
 

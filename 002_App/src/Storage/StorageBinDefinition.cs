@@ -31,7 +31,7 @@ class StorageBinDefinition : ElementDefinition
   /// </summary>
   public StorageBinDefinition(ServiceContainer services) : base("StorageBin", services)
   {
-    SetDescription(ResourceStrings.ElementDescriptionStorageBin());
+    SetDescription(ResourceStrings.ElementDescriptionStorageBin);
     ExpressionProperty volumeCapacityProperty = new ExpressionProperty("InitialVolumeCapacity");
     volumeCapacityProperty.DisplayName = ResourceStrings.StorageBinInitialVolumeCapacityDisplayName();
     volumeCapacityProperty.Description = ResourceStrings.StorageBinInitialVolumeCapacityDescription();
@@ -149,7 +149,7 @@ class StorageBinDefinition : ElementDefinition
   [ElementFunction("CurrentStock.Quants.NumberItems")]
   public static double CurrentStockQuantsNumberItems(ElementRunSpace runSpace, ExecutionContext context) => (double) ((StorageRunSpaceBase) runSpace).Quantities().Count();
 
-  [ElementFunction("CurrentStock.Quants.FirstItem", ElementReferenceReturnType = typeof (ReferenceResolver))]
+  [ElementFunction("CurrentStock.Quants.FirstItem", ElementReferenceReturnType = typeof (StockQuantDefinition))]
   public static ExpressionValue CurrentStockQuantsFirstItem(ElementRunSpace runSpace, ExecutionContext context)
   {
     // An empty quant list returns ExpressionValue.ElementValue instead of throwing, and LastItem
@@ -160,7 +160,7 @@ class StorageBinDefinition : ElementDefinition
     return (ExpressionValue) (ElementRunSpace) quant;
   }
 
-  [ElementFunction("CurrentStock.Quants.LastItem", ElementReferenceReturnType = typeof (ReferenceResolver))]
+  [ElementFunction("CurrentStock.Quants.LastItem", ElementReferenceReturnType = typeof (StockQuantDefinition))]
   public static ExpressionValue CurrentStockQuantsLastItem(ElementRunSpace runSpace, ExecutionContext context)
   {
     ExecutionArgs quant = ((StorageRunSpaceBase) runSpace).Quantities().Tail()?.E();
@@ -169,7 +169,7 @@ class StorageBinDefinition : ElementDefinition
     return (ExpressionValue) (ElementRunSpace) quant;
   }
 
-  [ElementFunction("CurrentStock.Quants.ItemAtIndex", new string[] {"index"}, ElementReferenceReturnType = typeof (ReferenceResolver))]
+  [ElementFunction("CurrentStock.Quants.ItemAtIndex", new string[] {"index"}, ElementReferenceReturnType = typeof (StockQuantDefinition))]
   public static ExpressionValue CurrentStockQuantsItemAtIndex(ElementRunSpace runSpace, ExecutionContext context, ExpressionValue[] args)
   {
     StorageRunSpaceBase storage = (StorageRunSpaceBase) runSpace;
@@ -192,7 +192,7 @@ class StorageBinDefinition : ElementDefinition
     // gives 0. The match is by reference identity. The final result also depends on what
     // CollectionHelper.A returns when nothing matches, so check that before relying on 0 meaning
     // "absent".
-    return quant != null ? (double) CollectionHelper.A<QueueEntry<ExecutionArgs>>((IEnumerable<QueueEntry<ExecutionArgs>>) storage.Quantities(), new Func<QueueEntry<ExecutionArgs>, bool>(entry => (object) entry.E() == (object) quant)) + 1.0 : 0.0;
+    return quant != null ? (double) CollectionHelper.FindIndex<QueueEntry<ExecutionArgs>>((IEnumerable<QueueEntry<ExecutionArgs>>) storage.Quantities(), new Func<QueueEntry<ExecutionArgs>, bool>(entry => (object) entry.E() == (object) quant)) + 1.0 : 0.0;
   }
 
   [ElementFunction("CurrentStock.Quants.Contains", new string[] {"quant"})]

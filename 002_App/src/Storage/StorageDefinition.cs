@@ -15,14 +15,14 @@ namespace Storage
 	{
 		public StorageDefinition(ServiceContainer services) : base("Storage", services)
 		{
-			this.SetDescription(ResourceStrings.ElementDescriptionStorage());
+			this.SetDescription(ResourceStrings.ElementDescriptionStorage);
 
 			// The FIFO default matches the ranking used to drain the queue on a fresh start.
 			var rankingRuleProperty = new EnumProperty("RankingRule", typeof(Dorvetec.DorvetecEnums.QueueRanking))
 			{
 				DisplayName = ResourceStrings.StorageRankingRuleDisplayName(),
 				Description = ResourceStrings.StorageRankingRuleDescription(),
-				CategoryName = ResourceStrings.BasicLogicCategory(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = Dorvetec.DorvetecEnums.QueueRanking.FIFO.ToString()
 			};
 			// The expression is enabled only while the parent ranking value equals 1.
@@ -45,8 +45,8 @@ namespace Storage
 			// Insert and remove are both allowed, so model logic can add and take stock through
 			// this queue state.
 			var queueState = new QueueStateDefinition<ObjectRunSpace>("Queue", Dorvetec.Containers.QueueStateType.StorageQueue) { Description = ResourceStrings.StorageQueueDescription() };
-			queueState.set_CanInsert(true);
-			queueState.set_CanRemove(true);
+			queueState.CanInsert = true;
+			queueState.CanRemove = true;
 			this.GetStates().AddState(queueState);
 		}
 

@@ -29,7 +29,7 @@ namespace Storage
 			exclusiveUnitsView = ReadOnlyListExtensions.AsReadOnly(exclusiveUnits);
 			// Contents uses the run context's entry pool, the same one PlaceItem and RemoveItem
 			// draw from and return to.
-			contents = new EntryQueue<ExecutionArgs>(GetRunContext().byh);
+			contents = new EntryQueue<ExecutionArgs>(GetRunContext().executionArgsPopulation);
 			attachedFlowsView = ReadOnlyListExtensions.AsReadOnly(attachedFlows);
 		}
 
@@ -414,9 +414,9 @@ namespace Storage
 				{
 					ExecutionArgs item = entries.Current.E();
 					PlaceItem(item);
-					AddPrimaryAmount(item.ab(), item.aC());
-					AddSecondaryAmount(item.ab(), item.ac());
-					AddQuaternaryAmount(item.ab(), item.ad());
+					AddPrimaryAmount(item.MaterialType(), item.Quantity());
+					AddSecondaryAmount(item.MaterialType(), item.ReservedQuantity());
+					AddQuaternaryAmount(item.MaterialType(), item.IncomingQuantity());
 				}
 			}
 			using (ReadOnlyListView<StockReservation>.ListViewEnumerator flows = group.AttachedFlows.GetListEnumerator())
@@ -454,9 +454,9 @@ namespace Storage
 				{
 					ExecutionArgs item = entries.Current.E();
 					RemoveItem(item);
-					AddPrimaryAmount(item.ab(), -item.aC());
-					AddSecondaryAmount(item.ab(), -item.ac());
-					AddQuaternaryAmount(item.ab(), -item.ad());
+					AddPrimaryAmount(item.MaterialType(), -item.Quantity());
+					AddSecondaryAmount(item.MaterialType(), -item.ReservedQuantity());
+					AddQuaternaryAmount(item.MaterialType(), -item.IncomingQuantity());
 				}
 			}
 			using (ReadOnlyListView<StockReservation>.ListViewEnumerator flows = group.AttachedFlows.GetListEnumerator())
@@ -506,9 +506,9 @@ namespace Storage
 				{
 					ExecutionArgs item = entries.Current.E();
 					PlaceItem(item);
-					AddPrimaryAmount(item.ab(), item.aC());
-					AddSecondaryAmount(item.ab(), item.ac());
-					AddQuaternaryAmount(item.ab(), item.ad());
+					AddPrimaryAmount(item.MaterialType(), item.Quantity());
+					AddSecondaryAmount(item.MaterialType(), item.ReservedQuantity());
+					AddQuaternaryAmount(item.MaterialType(), item.IncomingQuantity());
 				}
 			}
 			using (ReadOnlyListView<StockReservation>.ListViewEnumerator flows = unit.Requests.GetListEnumerator())
@@ -545,9 +545,9 @@ namespace Storage
 				{
 					ExecutionArgs item = entries.Current.E();
 					RemoveItem(item);
-					AddPrimaryAmount(item.ab(), -item.aC());
-					AddSecondaryAmount(item.ab(), -item.ac());
-					AddQuaternaryAmount(item.ab(), -item.ad());
+					AddPrimaryAmount(item.MaterialType(), -item.Quantity());
+					AddSecondaryAmount(item.MaterialType(), -item.ReservedQuantity());
+					AddQuaternaryAmount(item.MaterialType(), -item.IncomingQuantity());
 				}
 			}
 			using (ReadOnlyListView<StockReservation>.ListViewEnumerator flows = unit.Requests.GetListEnumerator())
@@ -644,8 +644,8 @@ namespace Storage
 
 		internal void PlaceItem(ExecutionArgs item)
 		{
-			QueueEntry<ExecutionArgs> entry = GetRunContext().byh.A(item);
-			Contents.Insert(entry, GetModelContext().d());
+			QueueEntry<ExecutionArgs> entry = GetRunContext().executionArgsPopulation.Acquire(item);
+			Contents.Insert(entry, GetModelContext().CurrentHours());
 			placedItems.Add(item, entry);
 			foreach (StorageGroup child in childGroups)
 				child.PlaceItem(item);
@@ -658,7 +658,7 @@ namespace Storage
 			Contents.Remove(entry);
 			// The entry is returned to the run context after leaving the queue, so it must not be
 			// used afterwards.
-			GetRunContext().byh.A(entry);
+			GetRunContext().executionArgsPopulation.Release(entry);
 			placedItems.Remove(item);
 			foreach (StorageGroup child in childGroups)
 				child.RemoveItem(item);
@@ -699,7 +699,7 @@ namespace Storage
 						ExecutionArgs item = entries.Current.E();
 						// Each item's fill is its primary amount times the inventory's minimum
 						// level, drawn in the inventory's display colour.
-						colorLevels.Add((item.aC() * item.ab().GetMinimumLevel(), item.ab().DisplayColor));
+						colorLevels.Add((item.Quantity() * item.MaterialType().GetMinimumLevel(), item.MaterialType().DisplayColor));
 					}
 				}
 				areColorLevelsDirty = false;

@@ -376,9 +376,9 @@ namespace Storage
 			string message;
 			if (double.IsNaN(amount) || amount <= 0)
 			{
-				if (tokenRunSpace.get_TraceFlag() == true)
+				if (tokenRunSpace.TraceFlag == true)
 				{
-					message = string.Format(ResourceStrings.TraceStorageBinAddingStockQuantityNotAPositiveNumber(), amount, materialType.get_HierarchicalName(), this.get_HierarchicalName());
+					message = string.Format(ResourceStrings.TraceStorageBinAddingStockQuantityNotAPositiveNumber(), amount, materialType.HierarchicalName, this.HierarchicalName);
 
 					tokenRunSpace.traceMethod(tokenRunSpace, ScopeKind.Scope0, message);
 				}
@@ -390,9 +390,9 @@ namespace Storage
 			// leaves storage untouched and only traces.
 			if (!CanFulfill(materialType, amount, out _))
 			{
-				if (tokenRunSpace.get_TraceFlag() == true)
+				if (tokenRunSpace.TraceFlag == true)
 				{
-					var msg = string.Format(ResourceStrings.StorageBinAddingStockInsufficientCapacityAvailable(), amount, materialType.get_HierarchicalName(), this.get_HierarchicalName());
+					var msg = string.Format(ResourceStrings.StorageBinAddingStockInsufficientCapacityAvailable(), amount, materialType.HierarchicalName, this.HierarchicalName);
 
 					tokenRunSpace.traceMethod(tokenRunSpace, ScopeKind.Scope0, msg);
 				}
@@ -420,8 +420,8 @@ namespace Storage
 		/// <param name="reservation">Material batch to be transferred to this storage.</param>
 		internal void PutawayRequest(TokenRunSpace2 tokenRunSpace, StockReservation reservation)
 		{
-			var amount = reservation.Quantity();
-			var stock = reservation.Stock();
+			var amount = reservation.GetQuantity();
+			var stock = reservation.GetStockQuant();
 
 			// The reservation is completed before the quantity is added. Any reservation-side
 			// bookkeeping therefore runs before the observers see the inflow.
@@ -444,9 +444,9 @@ namespace Storage
 			string message;
 			if (double.IsNaN(amount) || amount <= 0)
 			{
-				if (tokenRunSpace.get_TraceFlag() == true)
+				if (tokenRunSpace.TraceFlag == true)
 				{
-					message = string.Format(ResourceStrings.TraceStorageBinRemovingStockQuantityNotAPositiveNumber(), amount, materialType.get_HierarchicalName(), this.get_HierarchicalName());
+					message = string.Format(ResourceStrings.TraceStorageBinRemovingStockQuantityNotAPositiveNumber(), amount, materialType.HierarchicalName, this.HierarchicalName);
 
 					tokenRunSpace.traceMethod(tokenRunSpace, ScopeKind.Scope0, message);
 				}
@@ -458,9 +458,9 @@ namespace Storage
 			// selection when the tally is already too low.
 			if (!CanFulfillReserved(materialType, amount, out _) || !TrySelectStock(Dorvetec.Engine.Materials.Storage.StockReservationType.Removal, tokenRunSpace, materialType, amount, stockQuantSelectionConditionPropertyInstance, routeIndex, out selection))
 			{
-				if (tokenRunSpace.get_TraceFlag() == true)
+				if (tokenRunSpace.TraceFlag == true)
 				{
-					var msg = string.Format(ResourceStrings.TraceStorageBinRemovingStockInsufficientStockAvailable(), amount, materialType.get_HierarchicalName(), this.get_HierarchicalName());
+					var msg = string.Format(ResourceStrings.TraceStorageBinRemovingStockInsufficientStockAvailable(), amount, materialType.HierarchicalName, this.HierarchicalName);
 
 					tokenRunSpace.traceMethod(tokenRunSpace, ScopeKind.Scope0, msg);
 				}
@@ -503,8 +503,8 @@ namespace Storage
 		/// <param name="reservation">Material batch to be transferred from this storage.</param>
 		internal void ConsumeRequest(TokenRunSpace2 tokenRunSpace, StockReservation reservation)
 		{
-			var amount = reservation.Quantity();
-			var stock = reservation.Stock();
+			var amount = reservation.GetQuantity();
+			var stock = reservation.GetStockQuant();
 
 			// As with putaway, the reservation completes before the stock is reduced and possibly
 			// destroyed.
@@ -523,9 +523,9 @@ namespace Storage
 			var stock = GetRunContext().StockFactory().Create(this, materialType);
 
 			// Without a token run space, the storage's own trace flag decides whether to trace.
-			if (tokenRunSpace?.get_TraceFlag() ?? get_TraceFlag() == true)
+			if (tokenRunSpace?.TraceFlag ?? TraceFlag == true)
 			{
-				var msg = string.Format(ResourceStrings.TraceStorageBinAddingStockQuant(), stock.Identifier(), stock.MaterialType().get_HierarchicalName(), get_HierarchicalName());
+				var msg = string.Format(ResourceStrings.TraceStorageBinAddingStockQuant(), stock.Identifier(), stock.MaterialType().HierarchicalName, HierarchicalName);
 
 				traceMethod(tokenRunSpace, ScopeKind.Scope0, msg);
 			}
@@ -533,7 +533,7 @@ namespace Storage
 			// The queue entry is stamped with the current model time and kept in tokenEntries, so
 			// DestroyToken can find and release it. Dictionary.Add throws if the same stock is
 			// created twice.
-			var entry = this.GetRunContext().QueueEntries.Acquire(stock);
+			var entry = this.GetRunContext().executionArgsPopulation.Acquire(stock);
 
 			this.Quantities().Insert(entry, this.GetModelContext().CurrentTime());
 			tokenEntries.Add(stock, entry);
@@ -559,9 +559,9 @@ namespace Storage
 			// if this storage owns it. Otherwise this returns false and nothing changes.
 			if (stock.Quantity() <= 0 && stock.IncomingQuantity() <= 0 && this.tokenEntries.TryGetValue(stock, out var entry))
 			{
-				if (tokenRunSpace?.get_TraceFlag() ?? get_TraceFlag())
+				if (tokenRunSpace?.TraceFlag ?? TraceFlag)
 				{
-					var msg = string.Format(ResourceStrings.TraceStorageBinRemovingStockQuant(), stock.Identifier(), stock.MaterialType().get_HierarchicalName(), this.get_HierarchicalName());
+					var msg = string.Format(ResourceStrings.TraceStorageBinRemovingStockQuant(), stock.Identifier(), stock.MaterialType().HierarchicalName, this.HierarchicalName);
 
 					this.traceMethod(tokenRunSpace, ScopeKind.Scope0, msg);
 				}
@@ -569,7 +569,7 @@ namespace Storage
 				// The entry is removed from the queue before it goes back to the pool, so the
 				// queue never holds a recycled entry.
 				this.Quantities().Remove(entry);
-				this.GetRunContext().QueueEntries.Release(entry);
+				this.GetRunContext().executionArgsPopulation.Release(entry);
 				tokenEntries.Remove(stock);
 
 				foreach (var observer in this.observers)
@@ -637,7 +637,7 @@ namespace Storage
 				using (var enumerator = Quantities().CreateEnumerator())
 					while (enumerator.MoveNext())
 					{
-						var stock = enumerator.Current.Value();
+						var stock = enumerator.Current.GetItem();
 
 						// Each area is the stock quantity times the per-unit first-measure size.
 						// For example, 4 units at 2.5 give 10.
@@ -713,7 +713,7 @@ namespace Storage
 
 			// The queue draws entries from the same run-context pool that CreateToken acquires
 			// from and DestroyToken releases to.
-			quantities = new EntryQueue<ExecutionArgs>(this.GetRunContext().QueueEntries);
+			quantities = new EntryQueue<ExecutionArgs>(this.GetRunContext().executionArgsPopulation);
 			requestsView = ReadOnlyListExtensions.AsReadOnly(requests);
 		}
 
@@ -791,11 +791,11 @@ namespace Storage
 
 		private void AddToStock(TokenRunSpace2 tokenRunSpace, double amount, ExecutionArgs stock)
 		{
-			if (tokenRunSpace.get_TraceFlag() == true)
+			if (tokenRunSpace.TraceFlag == true)
 			{
 				var msg = string.Format(
-							ResourceStrings.StorageBinAddingStock(), amount, stock.MaterialType().get_HierarchicalName(),
-							stock.Identifier(), this.get_HierarchicalName()
+							ResourceStrings.StorageBinAddingStock(), amount, stock.MaterialType().HierarchicalName,
+							stock.Identifier(), this.HierarchicalName
 						);
 
 				tokenRunSpace.traceMethod(tokenRunSpace, ScopeKind.Scope0, msg);
@@ -814,11 +814,11 @@ namespace Storage
 
 		private void RemoveFromStock(TokenRunSpace2 tokenRunSpace, double amount, ExecutionArgs stock)
 		{
-			if (tokenRunSpace.get_TraceFlag() == true)
+			if (tokenRunSpace.TraceFlag == true)
 			{
 				var msg = string.Format(
-							ResourceStrings.TraceStorageBinRemovingStock(), amount, stock.MaterialType().get_HierarchicalName(),
-							stock.Identifier(), this.get_HierarchicalName()
+							ResourceStrings.TraceStorageBinRemovingStock(), amount, stock.MaterialType().HierarchicalName,
+							stock.Identifier(), this.HierarchicalName
 						);
 
 				tokenRunSpace.traceMethod(tokenRunSpace, ScopeKind.Scope0, msg);
@@ -858,7 +858,7 @@ namespace Storage
 			using (var enumerator = Quantities().CreateEnumerator())
 				while (enumerator.MoveNext())
 				{
-					var stock = enumerator.Current.Value();
+					var stock = enumerator.Current.GetItem();
 
 					// Putaway accepts any stock of the type. Removal skips stock with no available
 					// quantity.
@@ -886,17 +886,17 @@ namespace Storage
 				return false;
 			}
 
-			if (tokenRunSpace.get_TraceFlag() == true)
+			if (tokenRunSpace.TraceFlag == true)
 				foreach (var item in selection)
 				{
 					var msg = reservationType == Dorvetec.Engine.Materials.Storage.StockReservationType.Putaway
 						? string.Format(
-							ResourceStrings.TraceStorageBinAddingStockSelectingStockQuant(), item.Stock().Identifier(), this.get_HierarchicalName(),
-							item.Quantity(), materialType.get_HierarchicalName()
+							ResourceStrings.TraceStorageBinAddingStockSelectingStockQuant(), item.Stock().Identifier(), this.HierarchicalName,
+							item.Quantity(), materialType.HierarchicalName
 						)
 						: string.Format(
-							ResourceStrings.TraceStorageBinRemovingStockSelectingStockQuant(), item.Stock().Identifier(), this.get_HierarchicalName(),
-							item.Quantity(), materialType.get_HierarchicalName()
+							ResourceStrings.TraceStorageBinRemovingStockSelectingStockQuant(), item.Stock().Identifier(), this.HierarchicalName,
+							item.Quantity(), materialType.HierarchicalName
 						);
 
 					tokenRunSpace.traceMethod(tokenRunSpace, ScopeKind.Scope0, msg);

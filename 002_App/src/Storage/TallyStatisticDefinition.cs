@@ -16,13 +16,13 @@ namespace Storage
 	{
 		public TallyStatisticDefinition(ServiceContainer services) : base("TallyStatistic", services)
 		{
-			this.SetDescription(ResourceStrings.ElementDescriptionTallyStatistic());
+			this.SetDescription(ResourceStrings.ElementDescriptionTallyStatistic);
 
 			var unitTypeProperty = new EnumProperty("UnitType", typeof(Dorvetec.DorvetecEnums.UnitType))
 			{
 				DisplayName = ResourceStrings.TallyStatisticUnitTypeDisplayName(),
 				Description = ResourceStrings.TallyStatisticUnitTypeDescription(),
-				CategoryName = ResourceStrings.BasicLogicCategory(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = Dorvetec.DorvetecEnums.UnitType.None.ToString()
 			};
 			var dataSourceProperty = new PropertyDefinition("DataSource")
@@ -60,7 +60,7 @@ namespace Storage
 			{
 				DisplayName = ResourceStrings.TallyStatisticConfidenceLevelDisplayName(),
 				Description = ResourceStrings.TallyStatisticConfidenceLevelDescription(),
-				CategoryName = ResourceStrings.AdvancedOptionsCategory(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Default.ToString()
 			};
 			// These labels map by position, so they must follow the member order of the confidence
@@ -70,7 +70,7 @@ namespace Storage
 			{
 				DisplayName = ResourceStrings.TallyStatisticStoppingConditionDisplayName(),
 				Description = ResourceStrings.TallyStatisticStoppingConditionDescription(),
-				CategoryName = ResourceStrings.AdvancedOptionsCategory(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -115,25 +115,25 @@ namespace Storage
 		[Dorvetec.Containers.ElementFunction("Maximum", IsStatisticFunction = true, HasDynamicUnits = true)]
 		public static double GetMaximum(ElementRunSpace runSpace, ExecutionContext context)
 		{
-			return ((StatisticRunSpace)runSpace).Minimum();
+			return ((StatisticRunSpace)runSpace).Minimum;
 		}
 
 		[Dorvetec.Containers.ElementFunction("NumberObservations", IsStatisticFunction = true)]
 		public static double GetNumberObservations(ElementRunSpace runSpace, ExecutionContext context)
 		{
-			return ((StatisticRunSpace)runSpace).ObservationCount();
+			return ((StatisticRunSpace)runSpace).ObservationCount;
 		}
 
 		[Dorvetec.Containers.ElementFunction("Average", IsStatisticFunction = true, HasDynamicUnits = true)]
 		public static double GetAverage(ElementRunSpace runSpace, ExecutionContext context)
 		{
-			return ((StatisticRunSpace)runSpace).Maximum();
+			return ((StatisticRunSpace)runSpace).Maximum;
 		}
 
 		[Dorvetec.Containers.ElementFunction("LastRecordedValue", IsStatisticFunction = true, HasDynamicUnits = true)]
 		public static double GetLastRecordedValue(ElementRunSpace runSpace, ExecutionContext context)
 		{
-			return ((StatisticRunSpace)runSpace).StandardDeviation();
+			return ((StatisticRunSpace)runSpace).StandardDeviation;
 		}
 
 		[Dorvetec.Containers.ElementFunction("HalfWidth", IsStatisticFunction = true, HasDynamicUnits = true)]

@@ -26,7 +26,7 @@ namespace Storage
     {
 	    public TaskSequenceDefinition(ServiceContainer services) : base("TaskSequence", services)
         {
-            this.n(ResourceStrings.ElementDescriptionTaskSequence());
+            this.n(ResourceStrings.ElementDescriptionTaskSequence);
 
             // Declare the element properties for the class, adding to the base class's list.
             // First, the new TaskPrecedence property.

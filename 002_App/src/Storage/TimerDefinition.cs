@@ -34,11 +34,11 @@ namespace Storage
         }
         void DefineProperties()
         {
-            SetDescription(ResourceStrings.ElementDescriptionTimer());
+            SetDescription(ResourceStrings.ElementDescriptionTimer);
             // The default is the first member of TimerIntervalType, taken from default(T), so it
             // follows that enum's ordering.
-            EnumProperty intervalType = new EnumProperty("IntervalType", typeof(DorvetecEnums.TimerIntervalType)) { DisplayName = ResourceStrings.TimerIntervalTypeDisplayName(), Description = ResourceStrings.TimerIntervalTypeDescription(), CategoryName = ResourceStrings.CategoryBasicLogic(), DefaultString = default(DorvetecEnums.TimerIntervalType).ToString() };
-            ExpressionProperty timeOffset = new ExpressionProperty("TimeOffset") { DisplayName = ResourceStrings.TimerTimeOffsetDisplayName(), Description = ResourceStrings.TimerTimeOffsetDescription(), CategoryName = ResourceStrings.CategoryBasicLogic(), DefaultString = "0.0" };
+            EnumProperty intervalType = new EnumProperty("IntervalType", typeof(DorvetecEnums.TimerIntervalType)) { DisplayName = ResourceStrings.TimerIntervalTypeDisplayName(), Description = ResourceStrings.TimerIntervalTypeDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = default(DorvetecEnums.TimerIntervalType).ToString() };
+            ExpressionProperty timeOffset = new ExpressionProperty("TimeOffset") { DisplayName = ResourceStrings.TimerTimeOffsetDisplayName(), Description = ResourceStrings.TimerTimeOffsetDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = "0.0" };
             // Shown only while the interval type's numeric value is less than 2, so it applies to
             // the first two interval types and is hidden for the rate table, event and arrival
             // table modes.
@@ -47,20 +47,20 @@ namespace Storage
             timeOffset.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.LessThan;
             timeOffset.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
             timeOffset.SetDefaultUnitSubType(0);
-            ExpressionProperty timeInterval = new ExpressionProperty("TimeInterval") { DisplayName = ResourceStrings.TimerTimeIntervalDisplayName(), Description = ResourceStrings.TimerTimeIntervalDescription(), CategoryName = ResourceStrings.CategoryBasicLogic(), DefaultString = "1.0" };
+            ExpressionProperty timeInterval = new ExpressionProperty("TimeInterval") { DisplayName = ResourceStrings.TimerTimeIntervalDisplayName(), Description = ResourceStrings.TimerTimeIntervalDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = "1.0" };
             // Same switch as TimeOffset: visible only while the interval type is below 2.
             timeInterval.SwitchProperty = intervalType;
             timeInterval.SetSwitchValue(2.0);
             timeInterval.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.LessThan;
             timeInterval.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
             timeInterval.SetDefaultUnitSubType(0);
-            StateReferenceProperty stateVariableName = new StateReferenceProperty("StateVariableName") { DisplayName = ResourceStrings.TimerStateVariableNameDisplayName(), Description = ResourceStrings.TimerStateVariableNameDescription(), CategoryName = ResourceStrings.CategoryBasicLogic(), DefaultString = string.Empty };
+            StateReferenceProperty stateVariableName = new StateReferenceProperty("StateVariableName") { DisplayName = ResourceStrings.TimerStateVariableNameDisplayName(), Description = ResourceStrings.TimerStateVariableNameDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = string.Empty };
             // Shown only when the interval type equals 1; the same switch is used for StateValue.
             stateVariableName.SwitchProperty = intervalType;
             stateVariableName.SetSwitchValue(1.0);
             stateVariableName.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.Equal;
             stateVariableName.RequiredValue = false;
-            ExpressionProperty stateValue = new ExpressionProperty("StateValue") { DisplayName = ResourceStrings.TimerStateValueDisplayName(), Description = ResourceStrings.TimerStateValueDescription(), CategoryName = ResourceStrings.CategoryBasicLogic(), DefaultString = "0" };
+            ExpressionProperty stateValue = new ExpressionProperty("StateValue") { DisplayName = ResourceStrings.TimerStateValueDisplayName(), Description = ResourceStrings.TimerStateValueDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = "0" };
             stateValue.SwitchProperty = intervalType;
             stateValue.SetSwitchValue(1.0);
             stateValue.SwitchNumericCondition = DorvetecEnums.SwitchNumericConditions.Equal;
@@ -68,56 +68,56 @@ namespace Storage
             // follow that state rather than a fixed time unit.
             stateValue.SetUnitTypeProperty(stateVariableName);
             // Visible when the interval type is 2; RateScaleFactor uses the same switch.
-            RateTableReferenceProperty rateTable = new RateTableReferenceProperty("RateTable") { DisplayName = ResourceStrings.TimerRateTableDisplayName(), Description = ResourceStrings.TimerRateTableDescription(), CategoryName = ResourceStrings.CategoryBasicLogic(), DefaultString = string.Empty, SwitchProperty = intervalType };
+            RateTableReferenceProperty rateTable = new RateTableReferenceProperty("RateTable") { DisplayName = ResourceStrings.TimerRateTableDisplayName(), Description = ResourceStrings.TimerRateTableDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = string.Empty, SwitchProperty = intervalType };
             rateTable.SetSwitchValue(2.0);
             rateTable.RequiredValue = false;
-            ExpressionProperty rateScaleFactor = new ExpressionProperty("RateScaleFactor") { DisplayName = ResourceStrings.TimerRateScaleFactorDisplayName(), Description = ResourceStrings.TimerRateScaleFactorDescription(), CategoryName = ResourceStrings.CategoryBasicLogic(), DefaultString = "1.0" };
+            ExpressionProperty rateScaleFactor = new ExpressionProperty("RateScaleFactor") { DisplayName = ResourceStrings.TimerRateScaleFactorDisplayName(), Description = ResourceStrings.TimerRateScaleFactorDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = "1.0" };
             rateScaleFactor.SwitchProperty = intervalType;
             rateScaleFactor.SetSwitchValue(2.0);
-            StringProperty triggeringEventName = new StringProperty("TriggeringEventName") { DisplayName = ResourceStrings.TimerTriggeringEventNameDisplayName(), Description = ResourceStrings.TimerTriggeringEventNameDescription(), CategoryName = ResourceStrings.CategoryBasicLogic(), SwitchProperty = intervalType };
+            StringProperty triggeringEventName = new StringProperty("TriggeringEventName") { DisplayName = ResourceStrings.TimerTriggeringEventNameDisplayName(), Description = ResourceStrings.TimerTriggeringEventNameDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, SwitchProperty = intervalType };
             // Event-driven settings appear only when the interval type is 3.
             triggeringEventName.SetSwitchValue(3.0);
             triggeringEventName.RequiredValue = false;
             triggeringEventName.DefaultString = string.Empty;
-            ExpressionProperty triggeringEventCount = new ExpressionProperty("TriggeringEventCount") { DisplayName = ResourceStrings.TimerTriggeringEventCountDisplayName(), Description = ResourceStrings.TimerTriggeringEventCountDescription(), CategoryName = ResourceStrings.CategoryBasicLogic(), DefaultString = "1" };
+            ExpressionProperty triggeringEventCount = new ExpressionProperty("TriggeringEventCount") { DisplayName = ResourceStrings.TimerTriggeringEventCountDisplayName(), Description = ResourceStrings.TimerTriggeringEventCountDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = "1" };
             triggeringEventCount.SwitchProperty = intervalType;
             triggeringEventCount.SetSwitchValue(3.0);
-            TableAndColumnPropertyDefinition arrivalTimeProperty = new TableAndColumnPropertyDefinition("ArrivalTimeProperty") { DisplayName = ResourceStrings.TimerArrivalTimePropertyDisplayName(), Description = ResourceStrings.TimerArrivalTimePropertyDescription(), CategoryName = ResourceStrings.CategoryBasicLogic(), SwitchProperty = intervalType };
+            TableAndColumnPropertyDefinition arrivalTimeProperty = new TableAndColumnPropertyDefinition("ArrivalTimeProperty") { DisplayName = ResourceStrings.TimerArrivalTimePropertyDisplayName(), Description = ResourceStrings.TimerArrivalTimePropertyDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, SwitchProperty = intervalType };
             // Arrival table settings appear only when the interval type is 4; the deviation,
             // no-show and repeating settings share this switch.
             arrivalTimeProperty.SetSwitchValue(4.0);
             arrivalTimeProperty.RequiredValue = false;
             arrivalTimeProperty.DefaultString = string.Empty;
-            ExpressionProperty arrivalEventsPerTimeSlot = new ExpressionProperty("ArrivalEventsPerTimeSlot") { DisplayName = ResourceStrings.TimerArrivalEventsPerTimeSlotDisplayName(), Description = ResourceStrings.TimerArrivalEventsPerTimeSlotDescription(), CategoryName = ResourceStrings.CategoryBasicLogic(), DefaultString = "1" };
+            ExpressionProperty arrivalEventsPerTimeSlot = new ExpressionProperty("ArrivalEventsPerTimeSlot") { DisplayName = ResourceStrings.TimerArrivalEventsPerTimeSlotDisplayName(), Description = ResourceStrings.TimerArrivalEventsPerTimeSlotDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = "1" };
             arrivalEventsPerTimeSlot.SwitchProperty = intervalType;
             arrivalEventsPerTimeSlot.SetSwitchValue(4.0);
-            ExpressionProperty arrivalTimeDeviation = new ExpressionProperty("ArrivalTimeDeviation") { DisplayName = ResourceStrings.TimerArrivalTimeDeviationDisplayName(), Description = ResourceStrings.TimerArrivalTimeDeviationDescription(), CategoryName = ResourceStrings.CategoryAdvancedOptions(), DefaultString = "0.0" };
+            ExpressionProperty arrivalTimeDeviation = new ExpressionProperty("ArrivalTimeDeviation") { DisplayName = ResourceStrings.TimerArrivalTimeDeviationDisplayName(), Description = ResourceStrings.TimerArrivalTimeDeviationDescription(), CategoryName = ResourceStrings.CategoryName_AdvancedOptions, DefaultString = "0.0" };
             arrivalTimeDeviation.SwitchProperty = intervalType;
             arrivalTimeDeviation.SetSwitchValue(4.0);
             arrivalTimeDeviation.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
             arrivalTimeDeviation.SetDefaultUnitSubType(0);
-            ExpressionProperty arrivalNoShowProbability = new ExpressionProperty("ArrivalNoShowProbability") { DisplayName = ResourceStrings.TimerArrivalNoShowProbabilityDisplayName(), Description = ResourceStrings.TimerArrivalNoShowProbabilityDescription(), CategoryName = ResourceStrings.CategoryAdvancedOptions(), DefaultString = "0.0" };
+            ExpressionProperty arrivalNoShowProbability = new ExpressionProperty("ArrivalNoShowProbability") { DisplayName = ResourceStrings.TimerArrivalNoShowProbabilityDisplayName(), Description = ResourceStrings.TimerArrivalNoShowProbabilityDescription(), CategoryName = ResourceStrings.CategoryName_AdvancedOptions, DefaultString = "0.0" };
             arrivalNoShowProbability.SwitchProperty = intervalType;
             arrivalNoShowProbability.SetSwitchValue(4.0);
-            EnumProperty repeatingArrivalPattern = new EnumProperty("RepeatingArrivalPattern", typeof(DorvetecEnums.BooleanType)) { DisplayName = ResourceStrings.TimerRepeatingArrivalPatternDisplayName(), Description = ResourceStrings.TimerRepeatingArrivalPatternDescription(), CategoryName = ResourceStrings.CategoryBasicLogic() };
+            EnumProperty repeatingArrivalPattern = new EnumProperty("RepeatingArrivalPattern", typeof(DorvetecEnums.BooleanType)) { DisplayName = ResourceStrings.TimerRepeatingArrivalPatternDisplayName(), Description = ResourceStrings.TimerRepeatingArrivalPatternDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic };
             repeatingArrivalPattern.SwitchProperty = intervalType;
             repeatingArrivalPattern.SetSwitchValue(4.0);
             repeatingArrivalPattern.DefaultString = "False";
             // Both stopping limits default to Infinity, so a timer with default settings never
             // stops on event count or elapsed time.
-            ExpressionProperty maximumEvents = new ExpressionProperty("MaximumEvents") { DisplayName = ResourceStrings.TimerMaximumEventsDisplayName(), Description = ResourceStrings.TimerMaximumEventsDescription(), CategoryName = ResourceStrings.CategoryStoppingConditions(), DefaultString = "Infinity" };
-            ExpressionProperty maximumTime = new ExpressionProperty("MaximumTime") { DisplayName = ResourceStrings.TimerMaximumTimeDisplayName(), Description = ResourceStrings.TimerMaximumTimeDescription(), CategoryName = ResourceStrings.CategoryStoppingConditions(), DefaultString = "Infinity" };
+            ExpressionProperty maximumEvents = new ExpressionProperty("MaximumEvents") { DisplayName = ResourceStrings.TimerMaximumEventsDisplayName(), Description = ResourceStrings.TimerMaximumEventsDescription(), CategoryName = ResourceStrings.CategoryName_StoppingConditions, DefaultString = "Infinity" };
+            ExpressionProperty maximumTime = new ExpressionProperty("MaximumTime") { DisplayName = ResourceStrings.TimerMaximumTimeDisplayName(), Description = ResourceStrings.TimerMaximumTimeDescription(), CategoryName = ResourceStrings.CategoryName_StoppingConditions, DefaultString = "Infinity" };
             maximumTime.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
             maximumTime.SetDefaultUnitSubType(0);
-            ExpressionProperty randomNumberStream = new ExpressionProperty("RandomNumberStream") { DisplayName = ResourceStrings.TimerRandomNumberStreamDisplayName(), Description = ResourceStrings.TimerRandomNumberStreamDescription(), CategoryName = ResourceStrings.CategoryAdvancedOptions(), DefaultString = "0" };
+            ExpressionProperty randomNumberStream = new ExpressionProperty("RandomNumberStream") { DisplayName = ResourceStrings.TimerRandomNumberStreamDisplayName(), Description = ResourceStrings.TimerRandomNumberStreamDescription(), CategoryName = ResourceStrings.CategoryName_AdvancedOptions, DefaultString = "0" };
             randomNumberStream.SwitchProperty = intervalType;
             // Switched by value names rather than a number, so the stream setting is shown only
             // for the ArrivalTable and RateTable interval types.
             randomNumberStream.SwitchValueNames = "ArrivalTable, RateTable";
             // Not required; an empty default means no reset event is set.
-            StringProperty resetEventName = new StringProperty("ResetEventName") { DisplayName = ResourceStrings.TimerResetEventNameDisplayName(), Description = ResourceStrings.TimerResetEventNameDescription(), CategoryName = ResourceStrings.CategoryAdvancedOptions(), RequiredValue = false, DefaultString = string.Empty };
+            StringProperty resetEventName = new StringProperty("ResetEventName") { DisplayName = ResourceStrings.TimerResetEventNameDisplayName(), Description = ResourceStrings.TimerResetEventNameDescription(), CategoryName = ResourceStrings.CategoryName_AdvancedOptions, RequiredValue = false, DefaultString = string.Empty };
             // Defaults to True, so a new timer starts enabled unless the model turns this off.
-            EnumProperty initiallyEnabled = new EnumProperty("InitiallyEnabled", typeof(DorvetecEnums.BooleanType)) { DisplayName = ResourceStrings.TimerInitiallyEnabledDisplayName(), Description = ResourceStrings.TimerInitiallyEnabledDescription(), CategoryName = ResourceStrings.CategoryAdvancedOptions(), DefaultString = "True" };
+            EnumProperty initiallyEnabled = new EnumProperty("InitiallyEnabled", typeof(DorvetecEnums.BooleanType)) { DisplayName = ResourceStrings.TimerInitiallyEnabledDisplayName(), Description = ResourceStrings.TimerInitiallyEnabledDescription(), CategoryName = ResourceStrings.CategoryName_AdvancedOptions, DefaultString = "True" };
             // Properties are added in a fixed order; TimerElement.BindPropertyInstanceReferences
             // reads them back by position in this same order, so inserting, removing or reordering
             // an Add here must be mirrored there or the casts will fail or bind the wrong setting.
@@ -241,11 +241,11 @@ namespace Storage
         NumericExpression timeInterval;
         ConnectionArgument stateVariableName;
         NumericExpression stateValue;
-        RateTableReferenceInstance rateTable;
+        Experimentation.RateTableProperty rateTable;
         NumericExpression rateScaleFactor;
         LogExpressions.EventDefinition triggeringEventName;
         NumericExpression triggeringEventCount;
-        TableAndColumnPropertyInstance arrivalTimeProperty;
+        Tables.TableColumnReference arrivalTimeProperty;
         NumericExpression arrivalEventsPerTimeSlot;
         NumericExpression arrivalTimeDeviation;
         NumericExpression arrivalNoShowProbability;
@@ -295,11 +295,11 @@ namespace Storage
         {
             stateValue = value;
         }
-        public RateTableReferenceInstance GetRateTable()
+        public Experimentation.RateTableProperty GetRateTable()
         {
             return rateTable;
         }
-        void SetRateTable(RateTableReferenceInstance value)
+        void SetRateTable(Experimentation.RateTableProperty value)
         {
             rateTable = value;
         }
@@ -327,11 +327,11 @@ namespace Storage
         {
             triggeringEventCount = value;
         }
-        public TableAndColumnPropertyInstance GetArrivalTimeProperty()
+        public Tables.TableColumnReference GetArrivalTimeProperty()
         {
             return arrivalTimeProperty;
         }
-        void SetArrivalTimeProperty(TableAndColumnPropertyInstance value)
+        void SetArrivalTimeProperty(Tables.TableColumnReference value)
         {
             arrivalTimeProperty = value;
         }
@@ -424,11 +424,11 @@ namespace Storage
             SetTimeInterval((NumericExpression)propertyGroup[index++]);
             SetStateVariableName((ConnectionArgument)propertyGroup[index++]);
             SetStateValue((NumericExpression)propertyGroup[index++]);
-            SetRateTable((RateTableReferenceInstance)propertyGroup[index++]);
+            SetRateTable((Experimentation.RateTableProperty)propertyGroup[index++]);
             SetRateScaleFactor((NumericExpression)propertyGroup[index++]);
             SetTriggeringEventName((LogExpressions.EventDefinition)propertyGroup[index++]);
             SetTriggeringEventCount((NumericExpression)propertyGroup[index++]);
-            SetArrivalTimeProperty((TableAndColumnPropertyInstance)propertyGroup[index++]);
+            SetArrivalTimeProperty((Tables.TableColumnReference)propertyGroup[index++]);
             SetArrivalEventsPerTimeSlot((NumericExpression)propertyGroup[index++]);
             SetArrivalTimeDeviation((NumericExpression)propertyGroup[index++]);
             SetArrivalNoShowProbability((NumericExpression)propertyGroup[index++]);

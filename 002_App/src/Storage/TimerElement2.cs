@@ -390,7 +390,7 @@ internal class TimerElement2 : ElementRunSpace
         // A rate-table firing that is already pending is withdrawn, so it cannot fire in addition
         // to the one scheduled next.
         if (_rateTableEvent != null)
-            GetModelContext().Cancel(_rateTableEvent);
+            GetModelContext().Unschedule(_rateTableEvent);
 
         ReadStoppingLimits();
         _stopTraced = false;
@@ -509,7 +509,7 @@ internal class TimerElement2 : ElementRunSpace
             UnsubscribeTriggers();
             if (_rateTableEvent != null)
             {
-                GetModelContext().Cancel(_rateTableEvent);
+                GetModelContext().Unschedule(_rateTableEvent);
                 // The event is cancelled before it goes back to the pool, so a pooled event is
                 // never still on the calendar.
                 GetRunContext().EventPool.Return(_rateTableEvent);

@@ -23,7 +23,7 @@ namespace Storage
     {
       // Registers the rate as parameter 0, which is why RateValue reads and writes Dom[0] and
       // GetUnitTypeForParameter treats index 0 as the rate.
-      AddParameter("Rate", 0.0, ResourceStrings.DescriptionForStateParameterRate());
+      AddParameter("Rate", 0.0, ResourceStrings.DescriptionForStateParameterRate);
     }
 
     [System.Reflection.Obfuscation(Exclude = true)]
@@ -267,8 +267,8 @@ namespace App.Collections
     {
       // Entry type -1 sets the value and entry type 0 sets the rate, both at the current model
       // time; any other entry type returns the ramp unchanged.
-      if (entryType == -1) value.Advance(er.GetNumber(), state.GetRunSpace().GetModelContext().d());
-      else if (entryType == 0) value.ShiftSegment(er.GetNumber(), state.GetRunSpace().GetModelContext().d());
+      if (entryType == -1) value.Advance(er.GetNumber(), state.GetRunSpace().GetModelContext().CurrentHours());
+      else if (entryType == 0) value.ShiftSegment(er.GetNumber(), state.GetRunSpace().GetModelContext().CurrentHours());
       return value;
     }
 
@@ -276,7 +276,7 @@ namespace App.Collections
     {
       // Entry types match FromExpressionResult: -1 reads the value now, 0 reads the slope; others
       // give ExpressionValue.Any.
-      if (entryType == -1) return value.ValueAt(state.GetRunSpace().GetModelContext().d());
+      if (entryType == -1) return value.ValueAt(state.GetRunSpace().GetModelContext().CurrentHours());
       else if (entryType == 0) return value.GetSlope();
       return ExpressionValue.Any;
     }
@@ -286,7 +286,7 @@ namespace App.Collections
     public string FormattedValue(IStatisticsSettings settings, RampValue value, int entryType, StateInstance state)
     {
       if (entryType == -1) return
-        UnitTypeHelper.FormatValue(value.ValueAt(state.GetRunSpace().GetModelContext().d()), settings, state.GetStateVariable().GetUnitType());
+        UnitTypeHelper.FormatValue(value.ValueAt(state.GetRunSpace().GetModelContext().CurrentHours()), settings, state.GetStateVariable().GetUnitType());
       else if (entryType == 0) return
         UnitTypeHelper.FormatValue(value.GetSlope(), settings, UnitTypeHelper.MapUnitType(state.GetStateVariable().GetUnitType()));
       return null;
@@ -297,7 +297,7 @@ namespace App.Collections
       // The cast assumes the state was defined by a RateObject; any other definition throws here.
       var obj = (Storage.RateObject)context.GetStateVariable().Definition;
       // With no expression context the ramp starts at time 0.
-      var StartTime = expressionContext != null ? expressionContext.GetModelContext().d() : 0.0;
+      var StartTime = expressionContext != null ? expressionContext.GetModelContext().CurrentHours() : 0.0;
       // Starts with the evaluated initial value as base, the definition's rate as slope and as
       // initial value, and current value 0.
       return new RampValue(context.GetStateVariable().EvaluateValue(expressionContext), obj.RateValue, StartTime, 0, obj.RateValue);

@@ -122,7 +122,7 @@ namespace ModelElements
 		/// </summary>
 		public override object PropertyUpdated(PropertyInstance property, bool notify, object restoreHandle)
 		{
-			Parent.RemoveItem(this, property.OwningRow());
+			Parent.RemoveItem(this, property.OwningRow);
 			return base.PropertyUpdated(property, notify, restoreHandle);
 		}
 		#region NOTIFICATION METHODS (OVERRIDE)

@@ -41,9 +41,9 @@ internal sealed class ColorCompletionProvider : IAutoCompleteProvider
 			AutoCompleteChoice aC = new AutoCompleteChoice("FromRGB( R, G, B )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForColorFromRGB(), null);
 			aC.SetPreferred(true);
 			list.Add(aC);
-			// One entry is added per CommonColors member name, so adding an enum member adds a
+			// One entry is added per DorvetecKnownColor member name, so adding an enum member adds a
 			// choice with no other change. Color entries have no description.
-			string[] names = Enum.GetNames(typeof(CommonColors));
+			string[] names = Enum.GetNames(typeof(Dorvetec.Utils.DorvetecKnownColor));
 			for (int i = 0; i < names.Length; i++)
 			{
 				List<AutoCompleteChoice> list2 = choices;

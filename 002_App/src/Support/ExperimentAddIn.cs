@@ -52,23 +52,23 @@ namespace Support
 		// ---- Fields ----
 		
 		private const int MinimumReplications = 1;
-		private readonly string minReplicationsAnnotation = MessageCatalog2.g();
-		private readonly string maxReplicationsAnnotation = MessageCatalog2.f();
-		private readonly string maxScenariosAnnotation = MessageCatalog2.G();
-		private readonly string confidenceLevelAnnotation = MessageCatalog2.F();
-		private readonly string relativeErrorAnnotation = MessageCatalog2.h();
-		private readonly string objectiveTypeAnnotation = MessageCatalog2.H();
+		private readonly string minReplicationsAnnotation = MessageCatalog2.MinReplicationsAnnotation;
+		private readonly string maxReplicationsAnnotation = MessageCatalog2.MaxReplicationsAnnotation;
+		private readonly string maxScenariosAnnotation = MessageCatalog2.MaxScenariosAnnotation;
+		private readonly string confidenceLevelAnnotation = MessageCatalog2.ConfidenceLevelAnnotation;
+		private readonly string relativeErrorAnnotation = MessageCatalog2.RelativeErrorAnnotation;
+		private readonly string objectiveTypeAnnotation = MessageCatalog2.ObjectiveTypeAnnotation;
 		
 		// ---- Control Annotations ----
 		
-		private readonly string includeAnnotation = MessageCatalog2.C();
-		private readonly string minimumValueAnnotation = MessageCatalog2.d();
-		private readonly string maximumValueAnnotation = MessageCatalog2.D();
-		private readonly string incrementAnnotation = MessageCatalog2.c();
+		private readonly string includeAnnotation = MessageCatalog2.IncludeAnnotation;
+		private readonly string minimumValueAnnotation = MessageCatalog2.MinimumValueAnnotation;
+		private readonly string maximumValueAnnotation = MessageCatalog2.MaximumValueAnnotation;
+		private readonly string incrementAnnotation = MessageCatalog2.IncrementAnnotation;
 		
 		// ---- Response Annotations ----
 		
-		private readonly string weightAnnotation = string.Format( MessageCatalog2.i(), MultiObjectiveWeightedName );
+		private readonly string weightAnnotation = string.Format( MessageCatalog2.WeightAnnotationFormat, MultiObjectiveWeightedName );
 		
 		private GalteZa.IExperiment experiment;
 		private System.Func<Expressions2.ILicenseManager> licenseManagerGetter;
@@ -138,7 +138,7 @@ namespace Support
 			{
 				get
 				{
-					return IsLicensed() ? null : MessageCatalog2.E();
+					return IsLicensed() ? null : MessageCatalog2.UnlicensedLimitMessage;
 				}
 			}
 

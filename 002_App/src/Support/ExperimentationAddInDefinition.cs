@@ -19,17 +19,17 @@ namespace Support
 
         public string Name 
         { 
-            get { return AddInInfo.b(); } 
+            get { return AddInInfo.AddInName; } 
         } 
 
         public string Description 
         { 
-            get { return AddInInfo.B(); } 
+            get { return AddInInfo.AddInDescription; } 
         } 
 
         public System.Drawing.Image Icon 
         { 
-            get { return AddInInfo.I(); } 
+            get { return AddInInfo.AddInIcon; } 
         } 
 
         public Guid UniqueID 

@@ -178,7 +178,7 @@ namespace Support
             this.Initialize();
         }
 
-        public void A(System.ComponentModel.ISynchronizeInvoke synchronizer)
+        public void Synchronize(System.ComponentModel.ISynchronizeInvoke synchronizer)
         {
             this.synchronizer = synchronizer;
         }
@@ -281,7 +281,7 @@ namespace Support
                     message = RlmNative.aY(RlmNative.A(status, buffer));
                 }
 
-                this.host.ShowActivationResult(LicenseMessages.J(), LicenseMessages.h(), LicenseMessages.H() + Environment.NewLine + Environment.NewLine + message, null);
+                this.host.ShowActivationResult(LicenseMessages.NetworkLicensingTitle, LicenseMessages.NetworkLicensingFailureHeading, LicenseMessages.NetworkLicensingFailureContent + Environment.NewLine + Environment.NewLine + message, null);
             }
 
             // Called even when opening failed; StartHeartbeat returns early if there is no server
@@ -511,7 +511,7 @@ namespace Support
 
         public LicenseSource.LicenseEntry GetPortalOption(string name)
         {
-            return this.licenseSource.c(name);
+            return this.licenseSource.ClassifyLicense(name);
         }
 
         /// <summary>
@@ -1358,7 +1358,7 @@ namespace Support
                     Trace.WriteLine($"Licensing still in error after {(DateTime.UtcNow - this.errorSince.Value).TotalSeconds:F0}s; status = {status} '{text}'. Now in grace period.");
                     if (!this.gracePeriodReported)
                     {
-                       this.RaiseAuthenticationCompleted(LicenseMessages.c(), string.Empty, true, true);
+                       this.RaiseAuthenticationCompleted(LicenseMessages.ConnectionLostMessage, string.Empty, true, true);
                        this.gracePeriodReported = true;
                     }
                 }
@@ -1374,7 +1374,7 @@ namespace Support
                 Trace.WriteLine("Licensing restored.");
                 if (this.gracePeriodReported)
                 {
-                    this.RaiseAuthenticationCompleted(LicenseMessages.D(), string.Empty, true, false);
+                    this.RaiseAuthenticationCompleted(LicenseMessages.ConnectionRestoredMessage, string.Empty, true, false);
 
                     // Needs a synchronizer set through A before a recovery follows a reported
                     // grace period; it posts the delayed clear to that thread.
@@ -1567,7 +1567,7 @@ namespace Support
                             string text = product.DisplayName;
                             if (entry.ShowDetails)
                             {
-                                text = string.Format(LicenseMessages.d(), product.DisplayName, entry.Version, entry.Server);
+                                text = string.Format(LicenseMessages.EditionDescriptionForFloatingServer, product.DisplayName, entry.Version, entry.Server);
                             }
                             else
                             {
@@ -1577,7 +1577,7 @@ namespace Support
                                 {
                                     continue;
                                 }
-                                text = string.Format(LicenseMessages.E(), product.DisplayName, entry.Version);
+                                text = string.Format(LicenseMessages.EditionDescriptionForNodeLocked, product.DisplayName, entry.Version);
                             }
 
                             items.Add(new FeatureOption("dorvetec-" + product.Key, text));
@@ -1592,7 +1592,7 @@ namespace Support
             string defaultLicense = settings.GetValue("DefaultLicense");
             // A missing or unmatched DefaultLicense gives a negative index, which Math.Max turns
             // into 0, the "[Default]" entry.
-            selectedIndex = CollectionHelper.A(this.featureOptions, option => ComponentExtensions.StringExtensions.IsSameIgnoreCase(option.Key, defaultLicense));
+            selectedIndex = CollectionHelper.FindIndex(this.featureOptions, option => ComponentExtensions.StringExtensions.IsSameIgnoreCase(option.Key, defaultLicense));
             selectedIndex = Math.Max(0, selectedIndex);
             return this.featureOptions;
         }

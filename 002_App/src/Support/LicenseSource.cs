@@ -61,7 +61,7 @@ internal sealed class LicenseSource : ILicenseManager, ILicenseSettings, IDispos
   {
     if (this.licenseManager != null)
       this.licenseManager.Synchronize(invoker);
-    (this.fileLicense as FileLicenseDriver)?.Synchronize(invoker);
+    (this.fileLicense as FileLicenseDriver)?.OnInitialized(invoker);
   }
 
   /// <summary>

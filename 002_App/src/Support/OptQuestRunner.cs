@@ -459,7 +459,7 @@ namespace Support
                         // constraints are accepted.
                         if (!stringConstraint.IsLinear())
                         {
-                            throw new InvalidOperationException(string.Format(MessageCatalog2.e(), constraint.Name));
+                            throw new InvalidOperationException(string.Format(MessageCatalog2.NonlinearConstraintMessage, constraint.Name));
                         }
                         this.stringConstraints.Add(constraint.Name, stringConstraint);
                         constraintCount++;
@@ -472,7 +472,7 @@ namespace Support
             {
                 if ((controlCount > 2) || (constraintCount > 2))
                 {
-                    throw new InvalidOperationException(MessageCatalog2.E());
+                    throw new InvalidOperationException(MessageCatalog2.UnlicensedLimitMessage);
                 }
                 maxScenarios = Math.Min(maxScenarios, 20);
             }

@@ -40,7 +40,7 @@ internal sealed class StringCompletionProvider : IAutoCompleteProvider
 	[SpecialName]
 	public string HelpTopic()
 	{
-		return ResourceStrings.DescriptionForStringNamespace();
+		return ResourceStrings.DescriptionForStringNamespace;
 	}
 
 	/// <summary>
@@ -52,82 +52,82 @@ internal sealed class StringCompletionProvider : IAutoCompleteProvider
 		if (!options.HasFlag(AutoCompleteOptions.IncludeTables))
 		{
 			List<AutoCompleteChoice> list = choices;
-			AutoCompleteChoice aC = new AutoCompleteChoice("Length( string )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringLength(), null);
+			AutoCompleteChoice aC = new AutoCompleteChoice("Length( string )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringLength, null);
 			aC.SetPreferred(true);
 			list.Add(aC);
 			List<AutoCompleteChoice> list2 = choices;
-			AutoCompleteChoice aC2 = new AutoCompleteChoice("Contains( string, substring )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringContains(), null);
+			AutoCompleteChoice aC2 = new AutoCompleteChoice("Contains( string, substring )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringContains, null);
 			aC2.SetPreferred(true);
 			list2.Add(aC2);
 			List<AutoCompleteChoice> list3 = choices;
-			AutoCompleteChoice aC3 = new AutoCompleteChoice("IndexOf( string, substring )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringIndexOf(), null);
+			AutoCompleteChoice aC3 = new AutoCompleteChoice("IndexOf( string, substring )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringIndexOf, null);
 			aC3.SetPreferred(true);
 			list3.Add(aC3);
 			List<AutoCompleteChoice> list4 = choices;
-			AutoCompleteChoice aC4 = new AutoCompleteChoice("Substring( string, startIndex )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringSubstring(), "Substring( string, startIndex [, length] )");
+			AutoCompleteChoice aC4 = new AutoCompleteChoice("Substring( string, startIndex )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringSubstring, "Substring( string, startIndex [, length] )");
 			aC4.SetPreferred(true);
 			list4.Add(aC4);
 			List<AutoCompleteChoice> list5 = choices;
-			AutoCompleteChoice aC5 = new AutoCompleteChoice("FromReal( value )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringFromReal(), "FromReal( value [, formatString, useLocalCultureInfo] )");
+			AutoCompleteChoice aC5 = new AutoCompleteChoice("FromReal( value )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringFromReal, "FromReal( value [, formatString, useLocalCultureInfo] )");
 			aC5.SetPreferred(true);
 			list5.Add(aC5);
 			List<AutoCompleteChoice> list6 = choices;
-			AutoCompleteChoice aC6 = new AutoCompleteChoice("ToReal( string )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringToReal(), "ToReal( string [, useLocalCultureInfo] )");
+			AutoCompleteChoice aC6 = new AutoCompleteChoice("ToReal( string )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringToReal, "ToReal( string [, useLocalCultureInfo] )");
 			aC6.SetPreferred(true);
 			list6.Add(aC6);
 			List<AutoCompleteChoice> list7 = choices;
-			AutoCompleteChoice aC7 = new AutoCompleteChoice("FromDateTime( dateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringFromDateTime(), "FromDateTime( dateTime [, formatString, useLocalCultureInfo] )");
+			AutoCompleteChoice aC7 = new AutoCompleteChoice("FromDateTime( dateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringFromDateTime, "FromDateTime( dateTime [, formatString, useLocalCultureInfo] )");
 			aC7.SetPreferred(true);
 			list7.Add(aC7);
 			List<AutoCompleteChoice> list8 = choices;
-			AutoCompleteChoice aC8 = new AutoCompleteChoice("ToDateTime( string )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringToDateTime(), "ToDateTime( string [, useLocalCultureInfo] )");
+			AutoCompleteChoice aC8 = new AutoCompleteChoice("ToDateTime( string )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringToDateTime, "ToDateTime( string [, useLocalCultureInfo] )");
 			aC8.SetPreferred(true);
 			list8.Add(aC8);
 			List<AutoCompleteChoice> list9 = choices;
 			// FromList expects an integer constant as its second argument, as the placeholder name
 			// shows.
-			AutoCompleteChoice aC9 = new AutoCompleteChoice("FromList( stringList, intConstant )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringFromList(), null);
+			AutoCompleteChoice aC9 = new AutoCompleteChoice("FromList( stringList, intConstant )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringFromList, null);
 			aC9.SetPreferred(true);
 			list9.Add(aC9);
 			List<AutoCompleteChoice> list10 = choices;
-			AutoCompleteChoice aC10 = new AutoCompleteChoice("Format( formatString, arg1, arg2, ... )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringFormat(), null);
+			AutoCompleteChoice aC10 = new AutoCompleteChoice("Format( formatString, arg1, arg2, ... )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringFormat, null);
 			aC10.SetPreferred(true);
 			list10.Add(aC10);
 			List<AutoCompleteChoice> list11 = choices;
-			AutoCompleteChoice aC11 = new AutoCompleteChoice("Compare( string1, string2 )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringCompare(), "Compare( string1, string2 [, useLocalCultureInfo] )");
+			AutoCompleteChoice aC11 = new AutoCompleteChoice("Compare( string1, string2 )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringCompare, "Compare( string1, string2 [, useLocalCultureInfo] )");
 			aC11.SetPreferred(true);
 			list11.Add(aC11);
 			List<AutoCompleteChoice> list12 = choices;
-			AutoCompleteChoice aC12 = new AutoCompleteChoice("CompareIgnoreCase( string1, string2 )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringCompareIgnoreCase(), "CompareIgnoreCase( string1, string2 [, useLocalCultureInfo] )");
+			AutoCompleteChoice aC12 = new AutoCompleteChoice("CompareIgnoreCase( string1, string2 )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringCompareIgnoreCase, "CompareIgnoreCase( string1, string2 [, useLocalCultureInfo] )");
 			aC12.SetPreferred(true);
 			list12.Add(aC12);
 			List<AutoCompleteChoice> list13 = choices;
-			AutoCompleteChoice aC13 = new AutoCompleteChoice("CompareSequenceNumbers( sequenceNumber1, sequenceNumber2 )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringCompareSequenceNumbers(), null);
+			AutoCompleteChoice aC13 = new AutoCompleteChoice("CompareSequenceNumbers( sequenceNumber1, sequenceNumber2 )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringCompareSequenceNumbers, null);
 			aC13.SetPreferred(true);
 			list13.Add(aC13);
 			List<AutoCompleteChoice> list14 = choices;
-			AutoCompleteChoice aC14 = new AutoCompleteChoice("NewLine", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringNewLine(), null);
+			AutoCompleteChoice aC14 = new AutoCompleteChoice("NewLine", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringNewLine, null);
 			aC14.SetPreferred(true);
 			list14.Add(aC14);
 			List<AutoCompleteChoice> list15 = choices;
-			AutoCompleteChoice aC15 = new AutoCompleteChoice("ToUpper( string )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringToUpper(), "ToUpper( string [, useLocalCultureInfo] )");
+			AutoCompleteChoice aC15 = new AutoCompleteChoice("ToUpper( string )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringToUpper, "ToUpper( string [, useLocalCultureInfo] )");
 			aC15.SetPreferred(true);
 			list15.Add(aC15);
 			List<AutoCompleteChoice> list16 = choices;
-			AutoCompleteChoice aC16 = new AutoCompleteChoice("ToLower( string )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringToLower(), "ToLower( string [, useLocalCultureInfo] )");
+			AutoCompleteChoice aC16 = new AutoCompleteChoice("ToLower( string )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringToLower, "ToLower( string [, useLocalCultureInfo] )");
 			aC16.SetPreferred(true);
 			list16.Add(aC16);
 			List<AutoCompleteChoice> list17 = choices;
-			AutoCompleteChoice aC17 = new AutoCompleteChoice("Trim( string )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringTrim(), null);
+			AutoCompleteChoice aC17 = new AutoCompleteChoice("Trim( string )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringTrim, null);
 			aC17.SetPreferred(true);
 			list17.Add(aC17);
 			List<AutoCompleteChoice> list18 = choices;
 			// Empty and NewLine are constants with no arguments, inserted as bare names.
-			AutoCompleteChoice aC18 = new AutoCompleteChoice("Empty", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringEmpty(), null);
+			AutoCompleteChoice aC18 = new AutoCompleteChoice("Empty", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringEmpty, null);
 			aC18.SetPreferred(true);
 			list18.Add(aC18);
 			List<AutoCompleteChoice> list19 = choices;
-			AutoCompleteChoice aC19 = new AutoCompleteChoice("Replace( string, substring, replacementString )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringReplace(), null);
+			AutoCompleteChoice aC19 = new AutoCompleteChoice("Replace( string, substring, replacementString )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringReplace, null);
 			aC19.SetPreferred(true);
 			list19.Add(aC19);
 			List<AutoCompleteChoice> list20 = choices;
@@ -135,12 +135,12 @@ internal sealed class StringCompletionProvider : IAutoCompleteProvider
 			// preferred, which sets them apart from the function entries. Their names must match
 			// the Name values that GetAutoCompleteObject compares against, or typing past the dot
 			// will find no provider.
-			AutoCompleteChoice aC20 = new AutoCompleteChoice("RegEx", AutoCompleteChoiceType.Namespace, 11, ResourceStrings.DescriptionForStringRegExNamespace(), null);
+			AutoCompleteChoice aC20 = new AutoCompleteChoice("RegEx", AutoCompleteChoiceType.Namespace, 11, ResourceStrings.DescriptionForStringRegExNamespace, null);
 			aC20.SetMarked(true);
 			aC20.SetPreferred(false);
 			list20.Add(aC20);
 			List<AutoCompleteChoice> list21 = choices;
-			AutoCompleteChoice aC21 = new AutoCompleteChoice("Json", AutoCompleteChoiceType.Namespace, 11, ResourceStrings.DescriptionForStringJsonNamespace(), null);
+			AutoCompleteChoice aC21 = new AutoCompleteChoice("Json", AutoCompleteChoiceType.Namespace, 11, ResourceStrings.DescriptionForStringJsonNamespace, null);
 			aC21.SetMarked(true);
 			aC21.SetPreferred(false);
 			list21.Add(aC21);
@@ -198,7 +198,7 @@ internal sealed class RegExCompletionProvider : IAutoCompleteProvider
 	{
 		// Shares its help key with the RegEx namespace entry in the String list, so the hover text
 		// and the help text stay the same.
-		return ResourceStrings.DescriptionForStringRegExNamespace();
+		return ResourceStrings.DescriptionForStringRegExNamespace;
 	}
 
 	public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions options, ObjectDefinition definition)
@@ -206,11 +206,11 @@ internal sealed class RegExCompletionProvider : IAutoCompleteProvider
 		if (!options.HasFlag(AutoCompleteOptions.IncludeTables))
 		{
 			List<AutoCompleteChoice> list = choices;
-			AutoCompleteChoice aC = new AutoCompleteChoice("Contains( string, pattern )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringRegExContains(), null);
+			AutoCompleteChoice aC = new AutoCompleteChoice("Contains( string, pattern )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringRegExContains, null);
 			aC.SetPreferred(true);
 			list.Add(aC);
 			List<AutoCompleteChoice> list2 = choices;
-			AutoCompleteChoice aC2 = new AutoCompleteChoice("Replace( string, pattern, replacementString )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringRegExReplace(), null);
+			AutoCompleteChoice aC2 = new AutoCompleteChoice("Replace( string, pattern, replacementString )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringRegExReplace, null);
 			aC2.SetPreferred(true);
 			list2.Add(aC2);
 		}
@@ -252,7 +252,7 @@ internal sealed class JsonCompletionProvider : IAutoCompleteProvider
 	[SpecialName]
 	public string HelpTopic()
 	{
-		return ResourceStrings.DescriptionForStringJsonNamespace();
+		return ResourceStrings.DescriptionForStringJsonNamespace;
 	}
 
 	public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions options, ObjectDefinition definition)
@@ -260,11 +260,11 @@ internal sealed class JsonCompletionProvider : IAutoCompleteProvider
 		if (!options.HasFlag(AutoCompleteOptions.IncludeTables))
 		{
 			List<AutoCompleteChoice> list = choices;
-			AutoCompleteChoice aC = new AutoCompleteChoice("Count( string, path )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringJsonCount(), null);
+			AutoCompleteChoice aC = new AutoCompleteChoice("Count( string, path )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringJsonCount, null);
 			aC.SetPreferred(true);
 			list.Add(aC);
 			List<AutoCompleteChoice> list2 = choices;
-			AutoCompleteChoice aC2 = new AutoCompleteChoice("Value( string, path )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringJsonValue(), null);
+			AutoCompleteChoice aC2 = new AutoCompleteChoice("Value( string, path )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForStringJsonValue, null);
 			aC2.SetPreferred(true);
 			list2.Add(aC2);
 		}

@@ -213,7 +213,7 @@ namespace Support
         /// </summary>
         public static string ApplyTransform(this string y, ComponentExtensions.ConversionContext z) 
         { 
-            return z != null ? z.A(y) : y; 
+            return z != null ? z.Intern(y) : y; 
         } 
 
         /// <summary>

@@ -704,7 +704,7 @@ namespace Tables
         /// </summary>
         public DataExportResult ExportTable(TableExportReason reason, global::System.Func<BoundTable, ITableBindingManager> propertyParentResolutionFunc, IAddInDataCache cache, IExportContext2 runRecord, IGridDataOpenExportReplicationContext exportConnection = null, IReplicationContext dorvetecAbortToken = null, global::System.Action<string> onTableExportStarted = null, global::System.Action<string, DataExportResult> onTableExportCompleted = null, string exportScriptDataFolder = null, global::System.Action<string> referenceResolutionCallback = null)
         {
-            if (!LicenseManager.Create(GetModelInfo()).Bk()) { return DataExportResult.CompletedRetry; }
+            if (!LicenseManager.Create(GetModelInfo()).AllowsExport()) { return DataExportResult.CompletedRetry; }
             if (!IsExportCandidate(reason)) { return new DataExportResult(true, null, null, false, false); }
             GridDataExporter exporter = this.exportBinding?.GetExportConnector();
             if (exporter == null) { return DataExportResult.CompletedRetry; }

@@ -240,9 +240,11 @@ namespace Tables
 			return changeTracker;
 		}
 
-		// The ITable views are what the table already holds: its binder's rows, its model's state
-		// columns and its state value set.
+		// The ITable views are what the table already holds: its binder's rows, its model's
+		// columns and state columns and its state value set.
 		public GalteZa.IRows Rows => tableInfo.Rows;
+
+		public GalteZa.ITableColumns Columns => model.aG();
 
 		GalteZa.ITableStateColumns GalteZa.ITable.StateColumns => new TableStateColumnsWrapper(model);
 

@@ -227,9 +227,9 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
         bool haveDynamicProperties = false;
         foreach (PropertyInstance currentProperty in this.propertyGroup.VisibleProperties())
         {
-            if (currentProperty.Declaration().CanDisplayInPropertyGrid && 
+            if (currentProperty.GetDefinition().CanDisplayInPropertyGrid && 
                 currentProperty.HasValue() && 
-                !StringExtensions.IsSameIgnoreCaseAlt(currentProperty.Value, currentProperty.Declaration().DefaultString))
+                !StringExtensions.IsSameIgnoreCaseAlt(currentProperty.Value, currentProperty.GetDefinition().DefaultString))
             {
                 // The header is always present, so this check always passes and each property
                 // starts on its own line.
@@ -324,7 +324,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
 
         foreach (PropertyInstance pi in this.propertyGroup.VisibleProperties())
         {
-            if (!pi.Declaration().CanDisplayInPropertyGrid)
+            if (!pi.GetDefinition().CanDisplayInPropertyGrid)
             {
                 continue;
             }
@@ -332,10 +332,10 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
             TreeItem gridItemProperties = pi.GetGridItemProperties(this.propertyGroup.Accessor);
             if (gridItemProperties != null)
             {
-                if (pi.Declaration().ParentProperty != null)
+                if (pi.GetDefinition().ParentProperty != null)
                 {
                     // Child properties are listed as sub-items
-                    gridItemProperties.SetParent(gridProperties.Find(a => (a.Name == pi.Declaration().ParentProperty.Name)));
+                    gridItemProperties.SetParent(gridProperties.Find(a => (a.Name == pi.GetDefinition().ParentProperty.Name)));
                 }
                 else
                 {
@@ -354,7 +354,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
                     gridItemProperties.Parent().SetVisible(true);
                 }
 
-                gridItemProperties.SetLocked(pi.Declaration().IsLocked());
+                gridItemProperties.SetLocked(pi.GetDefinition().IsLocked());
                 gridProperties.Add(gridItemProperties);
                 continue;
             }
@@ -367,9 +367,9 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
                 if (gp.Parent() == null)
                 {
                     // Child properties are listed as sub-items
-                    if (pi.Declaration().ParentProperty != null)
+                    if (pi.GetDefinition().ParentProperty != null)
                     {
-                        gp.SetParent(gridProperties.Find(a => (a.Name == pi.Declaration().ParentProperty.Name)));
+                        gp.SetParent(gridProperties.Find(a => (a.Name == pi.GetDefinition().ParentProperty.Name)));
                     }
                     else
                     {
@@ -387,7 +387,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
                     gp.Parent().SetVisible(true);
                 }
 
-                gp.SetLocked(pi.Declaration().IsLocked());
+                gp.SetLocked(pi.GetDefinition().IsLocked());
                 gridProperties.Add(gp);
             }
         }

@@ -8,14 +8,43 @@ namespace Tables
 {
     /// <summary>
     /// Value of a repeating property: a list of rows, each holding an instance of every
-    /// definition of the repeating property's group.
+    /// definition of the repeating property's group. The list itself tells the owner of inserted
+    /// and removed rows.
     /// </summary>
     internal class RepeatGroup : PropertyInstance
     {
-        private readonly List<TableRow> rows = new List<TableRow>();
+        /// <summary>
+        /// How a row made through the API is inserted: one at a time (dTr), or as part of a
+        /// bulk load whose per-row work waits for the end of the batch (dTS).
+        /// </summary>
+        public enum gnm
+        {
+            dTr = 0,
+            dTS = 1,
+        }
 
+        private readonly RowBindingList rows;
+
+        /// <summary>
+        /// A new group starts with a row for each default row of the definition in the owner's
+        /// group.
+        /// </summary>
         public RepeatGroup(RepeatingPropertyDefinition definition, TableRow row) : base(definition, row)
         {
+            rows = new RowBindingList(this);
+            var tuples = definition.GetTuples(row?.CyU);
+            if (tuples == null)
+                return;
+            using (rows.BeginBulkUpdate())
+            {
+                foreach (var tuple in tuples)
+                {
+                    var newRow = D(rows.Count);
+                    foreach (var pair in tuple.GetOrderedTuples())
+                        newRow.A(pair.Item1, pair.Item2);
+                    rows.Add(newRow);
+                }
+            }
         }
 
         public RepeatingPropertyDefinition GetRepeatingDefinition() => (RepeatingPropertyDefinition)BU();
@@ -23,9 +52,9 @@ namespace Tables
         /// <summary>
         /// The live list of rows.
         /// </summary>
-        public List<TableRow> DRl => rows;
+        public RowBindingList DRl => rows;
 
-        public IReadOnlyList<TableRow> Rows => rows;
+        public RowBindingList Rows => rows;
 
         public int Count => rows.Count;
 
@@ -43,65 +72,44 @@ namespace Tables
         {
             for (var row = Bu(); row != null; row = row.ParentGroup?.Bu())
             {
-                if (row.CyT is ObjectInstance instance)
-                    return instance;
+                if (row.CyT != null)
+                    return row.CyT;
             }
             return null;
         }
 
         #region Rows
-        public TableRow AddRow() => InsertRow(rows.Count);
+        /// <summary>
+        /// A new row of this group for position index; it is not yet in the list.
+        /// </summary>
+        public TableRow D(int index)
+        {
+            return new TableRow(GetRepeatingDefinition().Definitions, GetOwnerInstance(), this, index);
+        }
 
         /// <summary>
-        /// Inserts a new row built from the repeating property's definitions and tells the
-        /// owning instance.
+        /// Adds a row at the end; during a bulk load (dTS) the list defers its per-row work.
         /// </summary>
-        public TableRow InsertRow(int index)
+        public TableRow A(gnm mode)
         {
-            var row = new TableRow(GetRepeatingDefinition().Definitions, GetOwnerInstance(), this, index);
-            rows.Insert(index, row);
-            Renumber(index);
-            GetOwnerInstance()?.NotifyRepeatGroupRowInserted(this, row, index, null);
-            RowsChanged?.Invoke(this, EventArgs.Empty);
-            return row;
+            if (mode == gnm.dTS)
+            {
+                var row = D(rows.Count);
+                rows.Add(row);
+                return row;
+            }
+            return rows.AddNewRow();
         }
 
-        public void RemoveRow(TableRow row)
-        {
-            var index = rows.IndexOf(row);
-            if (index < 0)
-                return;
-            var owner = GetOwnerInstance();
-            owner?.NotifyRepeatGroupRowRemoving(this, row);
-            rows.RemoveAt(index);
-            Renumber(index);
-            owner?.NotifyRepeatGroupRowRemoved(this, row);
-            RowsChanged?.Invoke(this, EventArgs.Empty);
-        }
+        public TableRow AddRow() => rows.AddNewRow();
 
-        public void SwapRows(int first, int second)
-        {
-            var row = rows[first];
-            rows[first] = rows[second];
-            rows[second] = row;
-            rows[first].SetRowIndex(first);
-            rows[second].SetRowIndex(second);
-            RowsChanged?.Invoke(this, EventArgs.Empty);
-        }
+        public TableRow InsertRow(int index) => rows.InsertRow(index, null);
 
-        public void Clear()
-        {
-            rows.Clear();
-            RowsChanged?.Invoke(this, EventArgs.Empty);
-        }
+        public void RemoveRow(TableRow row) => rows.RemoveRow(row);
 
-        private void Renumber(int from)
-        {
-            for (int i = from; i < rows.Count; i++)
-                rows[i].SetRowIndex(i);
-        }
+        public bool SwapRows(int first, int second) => rows.TrySwapRows(first, second);
 
-        public event EventHandler RowsChanged;
+        public void Clear() => rows.Clear();
         #endregion
 
         #region Value and errors
@@ -117,22 +125,29 @@ namespace Tables
         public override object GetNativeObject() => rows;
 
         /// <summary>
-        /// Error text of the group; empty when no row holds an error.
+        /// Error text of the group: set when a row holds an error, empty otherwise.
         /// </summary>
         public string bW()
         {
             foreach (var row in rows)
             {
-                foreach (var instance in row.Bq())
-                {
-                    if (!string.IsNullOrEmpty(row.GetError(instance)))
-                        return Localization.ResourceStrings.ErrorRepeatGroupContainsErrors();
-                }
+                if (row.HasErrors())
+                    return Localization.ResourceStrings.ErrorRepeatGroupContainsErrors();
             }
             return string.Empty;
         }
 
-        public string GetErrorText() => Bu()?.GetError(this) ?? string.Empty;
+        /// <summary>
+        /// A setting given for a value of one row by the definition's default rows, such as the
+        /// "Units" of a number ("Speed.Units"); null when there is none.
+        /// </summary>
+        public string A(PropertyInstance instance, TableRow row, string attributeName)
+        {
+            var tuples = GetRepeatingDefinition().GetTuples(Bu()?.CyU);
+            if (tuples == null || row == null || row.RowIndex < 0 || row.RowIndex >= tuples.Count)
+                return null;
+            return tuples[row.RowIndex].GetValueFor(instance.Name + "." + attributeName);
+        }
         #endregion
 
         #region Xml
@@ -156,19 +171,22 @@ namespace Tables
                 return;
             }
             reader.Read();
-            while (reader.NodeType != System.Xml.XmlNodeType.EndElement && !reader.EOF)
+            using (rows.BeginBulkUpdate())
             {
-                if (reader.NodeType == System.Xml.XmlNodeType.Element)
+                while (reader.NodeType != System.Xml.XmlNodeType.EndElement && !reader.EOF)
                 {
-                    var row = new TableRow(GetRepeatingDefinition().Definitions, GetOwnerInstance(), this, rows.Count);
-                    if (row.ReadXml(reader, readContext))
-                        rows.Add(row);
+                    if (reader.NodeType == System.Xml.XmlNodeType.Element)
+                    {
+                        var row = D(rows.Count);
+                        if (row.ReadXml(reader, readContext))
+                            rows.Add(row);
+                        else
+                            reader.Skip();
+                    }
                     else
-                        reader.Skip();
-                }
-                else
-                {
-                    reader.Read();
+                    {
+                        reader.Read();
+                    }
                 }
             }
             reader.ReadEndElement();

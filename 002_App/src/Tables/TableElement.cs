@@ -100,8 +100,8 @@ namespace Tables
                 search.matcher = nameMatch;
                 // Both searches always run; the work schedule match is held in the search state in
                 // case no table schedule matches.
-                search.dUb = CollectionHelper.A<WorkSchedule>(collections.getExperimentSetup().A()).FirstOrDefault(search.matcher.MatchesName);
-                CalendarDefinition foundSchedule = CollectionHelper.A<TableSchedule>(collections.getExperimentSetup().B()).FirstOrDefault(search.A);
+                search.dUb = CollectionHelper.Wrap<WorkSchedule>(collections.getExperimentSetup().A()).FirstOrDefault(search.matcher.MatchesName);
+                CalendarDefinition foundSchedule = CollectionHelper.Wrap<TableSchedule>(collections.getExperimentSetup().B()).FirstOrDefault(search.A);
                 // A table schedule found by the second search takes precedence over the work
                 // schedule.
                 if (foundSchedule == null)

@@ -210,6 +210,10 @@ namespace Tables
         {
         }
         /// <summary>
+        /// A state with index has no single initial value either, so this is the catch-all value.
+        /// </summary>
+        public override Expressions2.ExpressionValue InitialValue => Expressions2.ExpressionValue.Any;
+        /// <summary>
         /// Implementation of special case that cannot be implemented in a general fashion as a single value has no single formatted representation
         /// </summary>
         public override string FormattedValue(Descriptors.IStatisticsSettings settings)

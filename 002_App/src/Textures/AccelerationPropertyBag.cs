@@ -139,7 +139,7 @@ namespace Textures
 			// Acceleration is shown in the special unit derived from the state's own unit type,
 			// which is also used when formatting acceleration values.
 			if (propNumber == 1) // AccelerationValue
-				return Formatting.UnitTypeHelper.GetSpecialUnit(GetEffectiveUnitType());
+				return Descriptors.UnitTypeHelper.GetSpecialUnit(GetEffectiveUnitType());
 			if (propNumber == 2) // Duration - requires time
 				return Dorvetec.DorvetecEnums.UnitType.Time;
 			return base.GetUnitTypeForParameter(propNumber);

@@ -134,7 +134,7 @@ namespace Textures
 			{
 				return factory.CreateTexturedMaterial(textures[0]);
 			}
-			return factory.A(textures[2], textures[1], textures[0], textures[4], textures[5], textures[3]);
+			return factory.CreateMaterial(textures[2], textures[1], textures[0], textures[4], textures[5], textures[3]);
 		}
 
 		public override Image GetOrCreateThumbnail(IDisplayLibrary host, int width, int height)
@@ -291,7 +291,7 @@ namespace Textures
 			{
 				return true;
 			}
-			if (global::Xml.XmlFormatter.ReadSimpleElement(reader, "Image", null, (XmlReader imageReader) => global::Xml.XmlFormatter.ReadStreamEntry(imageReader, ((global::Xml.XmlReadContext)context).b(), false, delegate(System.Tuple<System.IO.Stream, string> entry)
+			if (global::Xml.XmlFormatter.ReadSimpleElement(reader, "Image", null, (XmlReader imageReader) => global::Xml.XmlFormatter.ReadStreamEntry(imageReader, ((global::Xml.XmlReadContext)context).Archive(), false, delegate(System.Tuple<System.IO.Stream, string> entry)
 			{
 				// Loading a single image replaces all textures and leaves images as read before.
 				textures = new TextureSource[1];

@@ -488,7 +488,7 @@ namespace Textures
           var msg_ = string.Format(ResourceStrings.ck(), InstanceName);
           // A breakpoint owned by another project gets a different trace message when external
           // breakpoints are on.
-          if (((ElementRunSpace)token).GetRunContext().Model().enableExternalBreakpoints && !ReferenceEquals(((ElementRunSpace)token).GetRunContext().Model().Project, breakpoint.Owner.a().Project))
+          if (((ElementRunSpace)token).GetRunContext().Model().enableExternalBreakpoints && !ReferenceEquals(((ElementRunSpace)token).GetRunContext().Model().Project, breakpoint.Owner.GetModelSession().Project))
             msg_ = string.Format(ResourceStrings.cJ(), InstanceName);
           token.traceMethod(token.GetModelContext().d(), token, ScopeKind.Scope1, msg_);
         }

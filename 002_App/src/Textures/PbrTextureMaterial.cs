@@ -124,7 +124,7 @@ internal class PbrTextureMaterial : ImageAsset
 
 	internal override IMaterial CreateMaterial(IMaterialFactory y)
 	{
-		return y.A(GetAlbedoSlot().GetImage(), GetNormalSlot().GetImage(), GetRoughnessMetallicSlot().GetImage(), GetDisplacementSlot().GetImage());
+		return y.CreateMaterial(GetAlbedoSlot().GetImage(), GetNormalSlot().GetImage(), GetRoughnessMetallicSlot().GetImage(), GetDisplacementSlot().GetImage());
 	}
 
 	public override Image GetOrCreateThumbnail(IDisplayLibrary host, int y, int z)

@@ -77,7 +77,7 @@ internal abstract class ParameterizedNode : Operation, IParameterCountable
         {
             // The popped infix strings arrive last parameter first, so they are reversed to put
             // them back in source order before joining with commas.
-            return string.Format("{0}({1})", InfixText, string.Join(",", Enumerable.Reverse(CollectionHelper.A(popFunc, ParameterCount))));
+            return string.Format("{0}({1})", InfixText, string.Join(",", Enumerable.Reverse(CollectionHelper.Generate(popFunc, ParameterCount))));
         }
         else
         {

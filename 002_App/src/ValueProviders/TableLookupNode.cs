@@ -188,6 +188,6 @@ internal class TableLookupNode : Operation, IParameterCountable {
     {
         // Only the parameters that were counted are popped, then put back into source order;
         // JoinNames decides how the prefix is joined on.
-        return this.JoinNames(popFunc, () => string.Format("{0}[{1}]", tableDefinition.Name, String.Join(",", Enumerable.Reverse(CollectionHelper.A(popFunc, ParameterCount)))));
+        return this.JoinNames(popFunc, () => string.Format("{0}[{1}]", tableDefinition.Name, String.Join(",", Enumerable.Reverse(CollectionHelper.Generate(popFunc, ParameterCount)))));
     }
 }

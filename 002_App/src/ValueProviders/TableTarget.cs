@@ -635,7 +635,7 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 		{
 			FalseLabel = label;
 		}, null, null, null, () => GetDataFormat() == TargetExpressionDataFormat.Boolean)));
-		items.Add(new TreeItem(ResourceStrings.DisplayNameProp(), appearanceCategory, DisplayName, null, PropertyGridFeel.edit, ResourceStrings.TableTargetPropertyDisplayNameDescription(), new DelegatedProperty<string>(() => DisplayName, delegate(string text)
+		items.Add(new TreeItem(ResourceStrings.DisplayNameProp, appearanceCategory, DisplayName, null, PropertyGridFeel.edit, ResourceStrings.TableTargetPropertyDisplayNameDescription(), new DelegatedProperty<string>(() => DisplayName, delegate(string text)
 		{
 			DisplayName = text;
 		})));

@@ -80,7 +80,7 @@ namespace ValueProviders
                // after the row has been entered, so it sees that row.
                if (m_rowExpressions.Count == 2 || m_rowExpressions[2].GetForeignExpressionValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, tableElementRunSpaceAtDifferentScope, unitType, mIndex, udm, errorAtDifferentScope, errorReporter).GetNumber() > 0)
                {
-                  ModelElements.UnitizedNumericProperty tableColumnTextToUse = (ModelElements.UnitizedNumericProperty)tableInfo.GetTable().GetTableData().GetRows()[resetKeys.CurrentIndex()][m_tableColumn.TableColIndex];
+                  ModelElements.UnitizedNumericProperty tableColumnTextToUse = (ModelElements.UnitizedNumericProperty)tableInfo.GetTable().GetTableData().GetRows()[resetKeys.CurrentIndex()][m_tableColumn.ColumnIndex];
                   thisSum += (double)tableColumnTextToUse.GetValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, (LogExpressions.ElementRunSpace)null, errorAtDifferentScope, -1);
                }
             }

@@ -40,7 +40,7 @@ namespace ValueProviders
          {
             // The table property is read at the column index of the table definition, and the
             // choice argument is resolved against the current token and object.
-            Descriptors.ItemReference tableReference = ((DataTable2.ChoiceArgument)runSpace.ElementDefinition.PropertyValues[m_tableProperty.TableColIndex]).Resolve(tokenRunSpace, objectRunSpace);
+            Descriptors.ItemReference tableReference = ((DataTable2.ChoiceArgument)runSpace.ElementDefinition.PropertyValues[m_tableProperty.ColumnIndex]).Resolve(tokenRunSpace, objectRunSpace);
             if (tableReference.Group != null)
             {
                if (!tableReference.Group.TimeIndexed)

@@ -16,12 +16,12 @@ namespace Visuals
         {
             // definition must be a ScheduleRegistrar; any other type makes the as-cast null and
             // this call throw.
-            return ((object)definition as ScheduleRegistrar).a(propertyGroup);
+            return ((object)definition as ScheduleRegistrar).CreateSelectionRule(propertyGroup);
         }
 
         public Guid GetSelectionRuleId()
         {
-            return ((object)definition as ScheduleRegistrar).Bq();
+            return ((object)definition as ScheduleRegistrar).GetIdentifier();
         }
     }
 }

@@ -124,7 +124,7 @@ namespace Visuals
         internal static void CollectSpecializedDecorations(Symbol source, List<SurfacePathDecoration> decorations)
         {
             if (source?.GetModel() == null) return;
-            foreach (IDisplayContainer item in source.GetModel().GetObjects())
+            foreach (IDisplayContainer item in source.GetModel().Items())
             {
                 var display = item as GeometryDisplay;
                 if (display != null && display.GetModel().Pieces != null)
@@ -254,7 +254,7 @@ namespace Visuals
             AssignSymbol(value, false, false);
             // Drops overrides whose first path object is no longer a top-level object of the new
             // symbol. Overrides with no path are kept. value must not be null.
-            rliSurfaceMaterials.RemoveAll(i => (i.subparts != null) && (i.subparts.Count > 0) && (!value.GetModel().GetObjects().Contains(i.subparts[0])));
+            rliSurfaceMaterials.RemoveAll(i => (i.subparts != null) && (i.subparts.Count > 0) && (!value.GetModel().Items().Contains(i.subparts[0])));
         }
 
         /// <summary>
@@ -656,7 +656,7 @@ namespace Visuals
             // An override is stored only when the first object belongs to this symbol's model, or
             // when that object is not static. singleAlter is kept as dynamicPath so later passes
             // know the path targets an animated object.
-            var symbolAlter = firstObject != null && symbol != null && symbol.GetModel().GetObjects().Contains(firstObject);
+            var symbolAlter = firstObject != null && symbol != null && symbol.GetModel().Items().Contains(firstObject);
             var singleAlter = firstObject != null ? !Experimentation.Symbol.IsStaticObject(firstObject) : false;
             if (symbolAlter || singleAlter)
             {
@@ -1016,7 +1016,7 @@ namespace Visuals
         {
             if (symbol != null)
             {
-                foreach (IDisplayContainer item in symbol.GetModel().GetObjects())
+                foreach (IDisplayContainer item in symbol.GetModel().Items())
                 {
                     IPathDecoratorSource source = item as IPathDecoratorSource;
                     if (source != null)
@@ -1440,7 +1440,7 @@ namespace Visuals
             {
                 if (handler.LinearLayoutVertices != null && handler.Symbol != null)
                 {
-                    return handler.Symbol.GetModel().GetObjects();
+                    return handler.Symbol.GetModel().Items();
                 }
                 return Enumerable.Empty<IDisplayContainer>();
             }

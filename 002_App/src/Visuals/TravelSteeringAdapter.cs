@@ -18,7 +18,7 @@ namespace Visuals
         /// </summary>
         public ITravelSteeringBehavior CreateSteeringBehavior(ITravelSteeringBehaviorCreationContext context)
         {
-            return ((object)definition as ImportRegistrar).A(propertyGroup, context);
+            return ((object)definition as ImportRegistrar).CreateSteeringBehavior(propertyGroup, context);
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace Visuals
         /// </summary>
         public Guid GetBehaviorId()
         {
-            return ((object)definition as ImportRegistrar).Bq();
+            return ((object)definition as ImportRegistrar).GetIdentifier();
         }
     }
 }

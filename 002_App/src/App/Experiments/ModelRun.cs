@@ -2083,6 +2083,40 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 		return stockReservationPool;
 	}
 
+	private StockFactory stockFactory;
+
+	private StockSelectionPool stockSelections;
+
+	/// <summary>
+	/// The stock requirement being served by the ReserveStock step that is selecting stock, so
+	/// the stock selection functions can read it.
+	/// </summary>
+	internal StockRequirement CurrentStockRequest { get; set; }
+
+	/// <summary>
+	/// Makes and recycles the run's stock quants and storage stock reservations.
+	/// </summary>
+	internal StockFactory StockFactory()
+	{
+		if (stockFactory == null)
+		{
+			stockFactory = new StockFactory(this);
+		}
+		return stockFactory;
+	}
+
+	/// <summary>
+	/// Keeps the stock selections that storage bins make for putaway and removal.
+	/// </summary>
+	internal StockSelectionPool StockSelections()
+	{
+		if (stockSelections == null)
+		{
+			stockSelections = new StockSelectionPool();
+		}
+		return stockSelections;
+	}
+
 	[Sys.Runtime.CompilerServices.SpecialName]
 	internal AllocationGroupPool GetAllocationGroupPool()
 	{

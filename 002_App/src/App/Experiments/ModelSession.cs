@@ -25,7 +25,7 @@ namespace App.Experiments
     /// The session of one model in a project: its definition, run settings, experiments, errors
     /// and run logs, and the runs made on it (the plan, the risk analysis and interactive runs).
     /// </summary>
-    internal class ModelSession : IDisposable
+    internal class ModelSession : Descriptors.IStatisticsSettings, IDisposable
     {
         #region Nested types
 
@@ -194,6 +194,47 @@ namespace App.Experiments
         {
             return interactiveStatisticsCollector;
         }
+
+        /// <summary>
+        /// The unit the run settings show values of the unit type in; 0 for types without a
+        /// setting.
+        /// </summary>
+        public int GetUnitsFor(Dorvetec.DorvetecEnums.UnitType unitType)
+        {
+            switch ((int)unitType)
+            {
+                case 1:
+                    return runSettings.GetTimeUnitSubType();
+                case 2:
+                    return runSettings.GetRateUnitSubType();
+                case 3:
+                    return runSettings.GetLengthUnitSubType();
+                case 4:
+                    return runSettings.GetFourthUnitSubType();
+                case 5:
+                    return runSettings.GetFifthUnitSubType();
+                case 6:
+                    return runSettings.GetVolumeUnitSubType();
+                case 7:
+                    return runSettings.GetMassUnitSubType();
+                case 8:
+                    return runSettings.GetVolumeFlowUnitSubType();
+                case 9:
+                    return runSettings.GetMassFlowUnitSubType();
+                case 10:
+                    return runSettings.GetTenthUnitSubType();
+                case 11:
+                    return runSettings.GetAreaUnitSubType();
+                case 12:
+                    return runSettings.GetAreaFlowUnitSubType();
+                default:
+                    return 0;
+            }
+        }
+
+        public Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType ConfidenceLevel => runSettings.GetConfidenceIntervalType();
+
+        public Calendars.UnitConversions UnitConversions => runSettings.GetUnitsProvider();
 
         public GridErrorList ObjectErrors()
         {
@@ -372,6 +413,17 @@ namespace App.Experiments
         {
             addInEnvironment = environment;
             definition?.GetAddInManager().CheckAddInsForEnvironment(environment, readingContext ?? new XmlReadContext(services));
+        }
+
+        /// <summary>
+        /// A setting of the session changed the model: its dependants are told, and results made
+        /// with the old settings no longer apply.
+        /// </summary>
+        public void ApplyDefinitionChange(global::Storage.ObjectDefinition.ChangeFlags flags)
+        {
+            definition?.ApplyChanges(flags);
+            MarkResultsStale();
+            project?.RaiseModelChanged(this);
         }
 
         public void RefreshDisplayUnits()

@@ -155,6 +155,8 @@ namespace App.Experiments
             }
         }
 
+        TransferNode IVisitRequest.VisitExpression => DestinationNodeRunSpace;
+
         public bool IsEligibleForPlanVisitSelection(TokenRunSpace2 token, TravelingEntity associateRunSpace, ColumnValue reason)
         {
             // A request is eligible only for the resource it was started with.

@@ -365,7 +365,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.CS(),
                 Description = ResourceStrings.Cr(),
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false
             };
             PropertyGroup basicGroup = new PropertyGroup();
@@ -728,7 +728,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.cB(),
                 Description = ResourceStrings.ca(),
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false
             };
             PropertyGroup basicGroup = new PropertyGroup();

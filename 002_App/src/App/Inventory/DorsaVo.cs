@@ -43,8 +43,8 @@ namespace App.Inventory
 			//Structure section:
 			NodeListPropertyDefinition nodeListNameProperty = new NodeListPropertyDefinition("DestinationNodeListName")
 			{
-				DisplayName = ResourceStrings.RoutingGroupDestinationNodeListNameDisplayName(),
-				Description = ResourceStrings.RoutingGroupDestinationNodeListNameDescription(),
+				DisplayName = ResourceStrings.RoutingGroup_DestinationNodeListName_DisplayName,
+				Description = ResourceStrings.RoutingGroup_DestinationNodeListName_Description,
 				CategoryName = ResourceStrings.StandardPropertiesCategory(),
 				DefaultString = String.Empty,
 				RequiredValue = false
@@ -52,16 +52,16 @@ namespace App.Inventory
 
 			EnumProperty rankingRuleProperty = new EnumProperty("RouteRequestRankingRule", typeof(QueueRanking))
 			{
-				DisplayName = ResourceStrings.RoutingGroupRouteRequestRankingRuleDisplayName(),
-				Description = ResourceStrings.RoutingGroupRouteRequestRankingRuleDescription(),
+				DisplayName = ResourceStrings.RoutingGroup_RouteRequestRankingRule_DisplayName,
+				Description = ResourceStrings.RoutingGroup_RouteRequestRankingRule_Description,
 				CategoryName = ResourceStrings.StandardPropertiesCategory(),
 				DefaultString = QueueRanking.FirstInFirstOut.ToString()
 			};
 
 			ExpressionProperty expressionProperty = new ExpressionProperty("RouteRequestRankingExpression")
 			{
-				DisplayName = ResourceStrings.RoutingGroupRouteRequestRankingExpressionDisplayName(),
-				Description = ResourceStrings.RoutingGroupRouteRequestRankingExpressionDescription(),
+				DisplayName = ResourceStrings.RoutingGroup_RouteRequestRankingExpression_DisplayName,
+				Description = ResourceStrings.RoutingGroup_RouteRequestRankingExpression_Description,
 				ParentProperty = rankingRuleProperty,
 				DefaultString = "Entity.Priority"
 			};
@@ -74,16 +74,16 @@ namespace App.Inventory
 
 			SelectionRuleProperty dynamicSelectionRuleProperty = new SelectionRuleProperty("RouteRequestDynamicSelectionRule")
 			{
-				DisplayName = ResourceStrings.RoutingGroupRouteRequestDynamicSelectionRuleDisplayName(),
-				Description = ResourceStrings.RoutingGroupRouteRequestDynamicSelectionRuleDescription(),
+				DisplayName = ResourceStrings.RoutingGroup_RouteRequestDynamicSelectionRule_DisplayName,
+				Description = ResourceStrings.RoutingGroup_RouteRequestDynamicSelectionRule_Description,
 				CategoryName = ResourceStrings.StandardPropertiesCategory()
 			};
 
 			ElementReferenceProperty onPreQueueSearchProcessProperty = new ElementReferenceProperty("OnStartingRouteRequestQueueSearchProcess", typeof(ProcessElement))
 			{
-				DisplayName = ResourceStrings.RoutingGroupOnStartingRouteRequestQueueSearchProcessDisplayName(),
-				Description = ResourceStrings.RoutingGroupOnStartingRouteRequestQueueSearchProcessDescription(),
-				CategoryName = ResourceStrings.AddOnProcessTriggersCategory(),
+				DisplayName = ResourceStrings.RoutingGroup_OnStartingRouteRequestQueueSearchProcess_DisplayName,
+				Description = ResourceStrings.RoutingGroup_OnStartingRouteRequestQueueSearchProcess_Description,
+				CategoryName = ResourceStrings.CategoryName_AddOnProcessTriggers,
 				DefaultString = String.Empty,
 				RequiredValue = false,
 				allowProcessInputArguments = false,
@@ -92,9 +92,9 @@ namespace App.Inventory
 
 			ElementReferenceProperty onEvaluateRequestProcessProperty = new ElementReferenceProperty("OnEvaluatingRouteRequestProcess", typeof(ProcessElement))
 			{
-				DisplayName = ResourceStrings.RoutingGroupOnEvaluatingRouteRequestProcessDisplayName(),
-				Description = ResourceStrings.RoutingGroupOnEvaluatingRouteRequestProcessDescription(),
-				CategoryName = ResourceStrings.AddOnProcessTriggersCategory(),
+				DisplayName = ResourceStrings.RoutingGroup_OnEvaluatingRouteRequestProcess_DisplayName,
+				Description = ResourceStrings.RoutingGroup_OnEvaluatingRouteRequestProcess_Description,
+				CategoryName = ResourceStrings.CategoryName_AddOnProcessTriggers,
 				DefaultString = String.Empty,
 				RequiredValue = false,
 				allowProcessInputArguments = false,
@@ -104,9 +104,9 @@ namespace App.Inventory
 			ElementReferenceProperty onConfirmingDestinationProcessProperty = new ElementReferenceProperty(
 				"OnConfirmingDestinationAssignmentProcess", typeof(ProcessElement))
 			{
-				DisplayName = ResourceStrings.RoutingGroupOnConfirmingDestinationAssignmentProcessDisplayName(),
-				Description = ResourceStrings.RoutingGroupOnConfirmingDestinationAssignmentProcessDescription(),
-				CategoryName = ResourceStrings.AddOnProcessTriggersCategory(),
+				DisplayName = ResourceStrings.RoutingGroup_OnConfirmingDestinationAssignmentProcess_DisplayName,
+				Description = ResourceStrings.RoutingGroup_OnConfirmingDestinationAssignmentProcess_Description,
+				CategoryName = ResourceStrings.CategoryName_AddOnProcessTriggers,
 				DefaultString = String.Empty,
 				RequiredValue = false,
 				allowProcessInputArguments = false,
@@ -115,9 +115,9 @@ namespace App.Inventory
 
 			ElementReferenceProperty onAssignedDestinationProcessProperty = new ElementReferenceProperty("OnAssignedDestinationProcess", typeof(ProcessElement))
 			{
-				DisplayName = ResourceStrings.RoutingGroupOnAssignedDestinationProcessDisplayName(),
-				Description = ResourceStrings.RoutingGroupOnAssignedDestinationProcessDescription(),
-				CategoryName = ResourceStrings.AddOnProcessTriggersCategory(),
+				DisplayName = ResourceStrings.RoutingGroup_OnAssignedDestinationProcess_DisplayName,
+				Description = ResourceStrings.RoutingGroup_OnAssignedDestinationProcess_Description,
+				CategoryName = ResourceStrings.CategoryName_AddOnProcessTriggers,
 				DefaultString = String.Empty,
 				RequiredValue = false,
 				allowProcessInputArguments = false,
@@ -126,23 +126,23 @@ namespace App.Inventory
 
 			RepeatingPropertyDefinition selectRequestsTriggers = new RepeatingPropertyDefinition("EvaluateRouteRequestsTriggers", this)
 			{
-				DisplayName = ResourceStrings.RoutingGroupEvaluateRouteRequestsTriggersDisplayName(),
-				Description = ResourceStrings.RoutingGroupEvaluateRouteRequestsTriggersDescription(),
-				CategoryName = ResourceStrings.AdvancedOptionsCategory(),
+				DisplayName = ResourceStrings.RoutingGroup_EvaluateRouteRequestsTriggers_DisplayName,
+				Description = ResourceStrings.RoutingGroup_EvaluateRouteRequestsTriggers_Description,
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				RequiredValue = false
 			};
 			PropertyGroup selectRequestsExpanded = new PropertyGroup()
 			{
-				Name = ResourceStrings.TriggerGroupName(),
-				Description = ResourceStrings.TriggerGroupName(),
+				Name = ResourceStrings.CategoryName_EvaluateRouteRequestsTrigger,
+				Description = ResourceStrings.CategoryName_EvaluateRouteRequestsTrigger,
 				InitiallyExpanded = true
 			};
 			selectRequestsTriggers.Definitions.AddGroup(selectRequestsExpanded);
 
 			StringProperty entitySelectRequestsTriggeringEventNameProperty = new StringProperty("EvaluateRouteRequestsTriggeringEventName")
 			{
-				DisplayName = ResourceStrings.RoutingGroupEvaluateRouteRequestsTriggeringEventNameDisplayName(),
-				Description = ResourceStrings.RoutingGroupEvaluateRouteRequestsTriggeringEventNameDescription(),
+				DisplayName = ResourceStrings.RoutingGroup_EvaluateRouteRequestsTriggeringEventName_DisplayName,
+				Description = ResourceStrings.RoutingGroup_EvaluateRouteRequestsTriggeringEventName_Description,
 				CategoryName = selectRequestsExpanded.Name,
 				DefaultString = String.Empty,
 				RequiredValue = false
@@ -150,8 +150,8 @@ namespace App.Inventory
 
 			ExpressionProperty selectRequestsTriggerConditionProperty = new ExpressionProperty("EvaluateRouteRequestsTriggerCondition")
 			{
-				DisplayName = ResourceStrings.RoutingGroupEvaluateRouteRequestsTriggerConditionDisplayName(),
-				Description = ResourceStrings.RoutingGroupEvaluateRouteRequestsTriggerConditionDescription(),
+				DisplayName = ResourceStrings.RoutingGroup_EvaluateRouteRequestsTriggerCondition_DisplayName,
+				Description = ResourceStrings.RoutingGroup_EvaluateRouteRequestsTriggerCondition_Description,
 				CategoryName = selectRequestsExpanded.Name,
 				DefaultString = String.Empty,
 				RequiredValue = false,
@@ -162,9 +162,9 @@ namespace App.Inventory
 
 			ExpressionProperty destinationBlockedCondition = new ExpressionProperty("DestinationBlockedCondition")
 			{
-				DisplayName = ResourceStrings.RoutingGroupDestinationBlockedConditionDisplayName(),
-				Description = ResourceStrings.RoutingGroupDestinationBlockedConditionDescription(),
-				CategoryName = ResourceStrings.AdvancedOptionsCategory(),
+				DisplayName = ResourceStrings.RoutingGroup_DestinationBlockedCondition_DisplayName,
+				Description = ResourceStrings.RoutingGroup_DestinationBlockedCondition_Description,
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = "Candidate.Node.AssociatedStation != Nothing && Candidate.Node.AssociatedStationHasSpaceFor(Entity) == False",
 				RequiredValue = false,
 				SupportForeignStates = true,
@@ -187,7 +187,7 @@ namespace App.Inventory
 			//Storage section:
 			QueueStateDefinition<TransferRequest> routeRequestQueue = new QueueStateDefinition<TransferRequest>("RouteRequestQueue", Dorvetec.Containers.QueueStateType.RoutingGroupRouteRequestQueue)
 			{
-				Description = ResourceStrings.RoutingGroupRouteRequestQueueDescription()
+				Description = ResourceStrings.RoutingGroup_RouteRequestQueue_Description
 			};
 			// Items can be removed from this queue, which RequeueRouteRequest relies on.
 			routeRequestQueue.CanRemove = true;
@@ -198,7 +198,7 @@ namespace App.Inventory
 			Recording.EventDefinition assigningDestinationProcessTrigger = new Recording.EventDefinition(
 				"AssigningDestination", false)
 			{
-				Description = ResourceStrings.RoutingGroupAssigningDestinationEventDescription()
+				Description = ResourceStrings.RoutingGroup_AssigningDestination_Event_Description
 			};
 			this.GetEvents().AddEvent(assigningDestinationProcessTrigger);
 		}

@@ -203,7 +203,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialVolumePerUnitDisplayName(),
 				Description = ResourceStrings.MaterialVolumePerUnitDescription(),
-				CategoryName = ResourceStrings.PhysicalCharacteristicsCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_PhysicalCharacteristics,
 				DefaultString = "1.0",
 			};
 			// VolumePerUnit and WeightPerUnit carry physical units. CapacityUsagePerUnit has no
@@ -214,7 +214,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialWeightPerUnitDisplayName(),
 				Description = ResourceStrings.MaterialWeightPerUnitDescription(),
-				CategoryName = ResourceStrings.PhysicalCharacteristicsCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_PhysicalCharacteristics,
 				DefaultString = "1.0",
 			};
 			propweight.SetUnitType(NumericProperty.NumericPropertyUnitType.Weight);
@@ -223,7 +223,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialCapacityUsagePerUnitDisplayName(),
 				Description = ResourceStrings.MaterialCapacityUsagePerUnitDescription(),
-				CategoryName = ResourceStrings.PhysicalCharacteristicsCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_PhysicalCharacteristics,
 				DefaultString = "1.0",
 			};
 
@@ -231,7 +231,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialCostPerUnitDisplayName(),
 				Description = ResourceStrings.MaterialCostPerUnitDescription(),
-				CategoryName = ResourceStrings.FinancialsCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Financials,
 				DefaultString = "0.0",
 			};
 			// The cost is an expression rather than a fixed number, so it can vary during a run.
@@ -243,7 +243,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialAllocationRankingRuleDisplayName(),
 				Description = ResourceStrings.MaterialAllocationRankingRuleDescription(),
-				CategoryName = ResourceStrings.AdvancedOptionsCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = default(QueueRanking).ToString(),
 				SwitchProperty = proploc,
 				SwitchNumericCondition = SwitchNumericConditions.Equal,
@@ -256,7 +256,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialAllocationRankingExpressionDisplayName(),
 				Description = ResourceStrings.MaterialAllocationRankingExpressionDescription(),
-				CategoryName = ResourceStrings.AdvancedOptionsCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = "0.0",
 				ParentProperty = proprankingrule,
 				SwitchProperty = proprankingrule,
@@ -270,7 +270,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialAssumeInfiniteAvailabilityConditionDisplayName(),
 				Description = ResourceStrings.MaterialAssumeInfiniteAvailabilityConditionDescription(),
-				CategoryName = ResourceStrings.AdvancedOptionsCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 			};
@@ -281,7 +281,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialAllowPartialAllocationConditionDisplayName(),
 				Description = ResourceStrings.MaterialAllowPartialAllocationConditionDescription(),
-				CategoryName = ResourceStrings.AdvancedOptionsCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 			};
@@ -290,7 +290,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialAllowBackorderPolicyDisplayName(),
 				Description = ResourceStrings.MaterialAllowBackorderPolicyDescription(),
-				CategoryName = ResourceStrings.AdvancedOptionsCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = default(AllowBackorderPolicy).ToString(),
 				SwitchProperty = proploc,
 				SwitchNumericCondition = SwitchNumericConditions.Equal,
@@ -356,7 +356,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialLogMaterialUsageDisplayName(),
 				Description = ResourceStrings.MaterialLogMaterialUsageDescription(),
-				CategoryName = ResourceStrings.AdvancedOptionsCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = "False",
 			};
 
@@ -364,7 +364,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialDisplayColorDisplayName(),
 				Description = ResourceStrings.MaterialDisplayColorDescription(),
-				CategoryName = ResourceStrings.AdvancedOptionsCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = "Green",
 			};
 

@@ -33,7 +33,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.MonitorStateVariableNameDisplayName(),
                 Description = ResourceStrings.MonitorStateVariableNameDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = String.Empty,
             };
             stateVariableNamePropertyDefinition_.SetDontUseAssociatedObjects(true);
@@ -44,7 +44,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.MonitorMonitorTypeDisplayName(),
                 Description = ResourceStrings.MonitorMonitorTypeDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString
                     = Dorvetec.DorvetecEnums.MonitorType.DiscreteStateChange.ToString(),
             };
@@ -53,7 +53,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.MonitorCrossingDirectionDisplayName(),
                 Description = ResourceStrings.MonitorCrossingDirectionDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString
                     = Dorvetec.DorvetecEnums.CrossDirection.Positive.ToString(),
             };
@@ -66,7 +66,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.MonitorInitialThresholdValueDisplayName(),
                 Description = ResourceStrings.MonitorInitialThresholdValueDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "0.0",
             };
             // The threshold expression takes its unit type from the chosen state variable, so its
@@ -84,7 +84,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.MonitorMonitoredStateVariablesDisplayName(),
                 Description = ResourceStrings.MonitorMonitoredStateVariablesDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false,
             };
 
@@ -93,7 +93,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.MonitorStateVariableNameDisplayName(),
                 Description = ResourceStrings.MonitorStateVariableNameDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = String.Empty,
             };
             msteStateVariableNamePropertyDefinition.SetDontUseAssociatedObjects(true);
@@ -105,7 +105,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.MonitorMonitorTypeDisplayName(),
                 Description = ResourceStrings.MonitorMonitorTypeDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString
                     = Dorvetec.DorvetecEnums.MonitorType.DiscreteStateChange.ToString(),
             };
@@ -115,7 +115,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.MonitorCrossingDirectionDisplayName(),
                 Description = ResourceStrings.MonitorCrossingDirectionDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString
                     = Dorvetec.DorvetecEnums.CrossDirection.Positive.ToString(),
             };
@@ -125,9 +125,9 @@ namespace App.Inventory
             ExpressionProperty msteInitialThresholdValuePropertyDefinition = new ExpressionProperty(
                 "MonitoredStateVariablesInitialThresholdValue")
             {
-                DisplayName = ResourceStrings.MonitoredStateVariablesInitialThresholdValueDisplayName(),
-                Description = ResourceStrings.MonitoredStateVariablesInitialThresholdValueDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                DisplayName = ResourceStrings.MonitorMonitoredStateVariablesInitialThresholdValueDisplayName(),
+                Description = ResourceStrings.MonitorMonitoredStateVariablesInitialThresholdValueDescription(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "0.0",
             };
             msteInitialThresholdValuePropertyDefinition.SetUnitTypeProperty(
@@ -137,9 +137,9 @@ namespace App.Inventory
             // ThresholdStateVariableName property for the MonitoredStateVariables grid
             StateReferenceProperty msteThresholdStateVariableNamePropertyDefinition = new StateReferenceProperty("MonitoredStateVariablesThresholdStateVariableName")
             {
-                DisplayName = ResourceStrings.MonitorThresholdStateVariableNameDisplayName(),
-                Description = ResourceStrings.MonitorThresholdStateVariableNameDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                DisplayName = ResourceStrings.MonitorMonitoredStateVariablesThresholdStateVariableNameDisplayName(),
+                Description = ResourceStrings.MonitorMonitoredStateVariablesThresholdStateVariableNameDescription(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = String.Empty,
             };
             // The threshold state must be assignable, because the run space writes the initial
@@ -168,7 +168,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.MonitorTriggerConditionDisplayName(),
                 Description = ResourceStrings.MonitorTriggerConditionDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = String.Empty,
                 RequiredValue = false,
             };
@@ -178,7 +178,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.MonitorTriggeredProcessNameDisplayName(),
                 Description = ResourceStrings.MonitorTriggeredProcessNameDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = String.Empty,
                 RequiredValue = false,
                 allowProcessReturnValues = false,
@@ -189,7 +189,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.MonitorInitiallyEnabledDisplayName(),
                 Description = ResourceStrings.MonitorInitiallyEnabledDescription(),
-                CategoryName = ResourceStrings.AdvancedOptionsCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = "True",
             };
             // The order of these Adds fixes the property indexes that

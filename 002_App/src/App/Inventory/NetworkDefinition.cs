@@ -8,14 +8,14 @@ internal class NetworkDefinition : Hosting.ElementDefinition {
         Storage.EnumProperty linksType = new Storage.EnumProperty("LinksType", typeof(Dorvetec.DorvetecEnums.NetworkLinksType)) {
             DisplayName = global::Localization.ResourceStrings.NetworkLinksTypeDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkLinksTypeDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
             DefaultString = default(Dorvetec.DorvetecEnums.NetworkLinksType).ToString()
         };
 
         ModelElements.RepeatingPropertyDefinition memberLinks = new ModelElements.RepeatingPropertyDefinition("MemberLinks", this) {
             DisplayName = global::Localization.ResourceStrings.NetworkMemberLinksDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkMemberLinksDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
             DefaultString = string.Empty,
             RequiredValue = false,
             SwitchProperty = linksType,
@@ -27,7 +27,7 @@ internal class NetworkDefinition : Hosting.ElementDefinition {
         memberLinks.Definitions.Add(new Storage.LinkPropertyDefinition("MemberLinkName") {
             DisplayName = global::Localization.ResourceStrings.NetworkMemberLinkNameDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkMemberLinkNameDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
             DefaultString = string.Empty,
             RequiredValue = false
         });
@@ -35,14 +35,14 @@ internal class NetworkDefinition : Hosting.ElementDefinition {
         Storage.EnumProperty graphType = new Storage.EnumProperty("ShortestPathsGraphType", typeof(Dorvetec.DorvetecEnums.NetworkShortestPathsGraphType)) {
             DisplayName = global::Localization.ResourceStrings.NetworkShortestPathsGraphTypeDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkShortestPathsGraphTypeDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryShortestPathsLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_ShortestPathsLogic,
             DefaultString = default(Dorvetec.DorvetecEnums.NetworkShortestPathsGraphType).ToString()
         };
 
         Storage.ExpressionProperty exclusionCondition = new Storage.ExpressionProperty("ShortestPathsExclusionCondition") {
             DisplayName = global::Localization.ResourceStrings.NetworkShortestPathsExclusionConditionDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkShortestPathsExclusionConditionDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryShortestPathsLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_ShortestPathsLogic,
             DefaultString = string.Empty,
             RequiredValue = false
         };
@@ -50,41 +50,41 @@ internal class NetworkDefinition : Hosting.ElementDefinition {
         Storage.ExpressionProperty weightMultiplier = new Storage.ExpressionProperty("ShortestPathsWeightMultiplier") {
             DisplayName = global::Localization.ResourceStrings.NetworkShortestPathsWeightMultiplierDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkShortestPathsWeightMultiplierDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryShortestPathsLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_ShortestPathsLogic,
             DefaultString = "1"
         };
 
         Storage.EnumProperty tieBreakerRule = new Storage.EnumProperty("ShortestPathsTieBreakerRule", typeof(Dorvetec.DorvetecEnums.NetworkShortestPathsTieBreakerRule)) {
             DisplayName = global::Localization.ResourceStrings.NetworkShortestPathsTieBreakerRuleDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkShortestPathsTieBreakerRuleDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryShortestPathsLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_ShortestPathsLogic,
             DefaultString = default(Dorvetec.DorvetecEnums.NetworkShortestPathsTieBreakerRule).ToString()
         };
 
         ModelElements.RepeatingPropertyDefinition updateTriggers = new ModelElements.RepeatingPropertyDefinition("UpdateShortestPathsTriggers", this) {
             DisplayName = global::Localization.ResourceStrings.NetworkUpdateShortestPathsTriggersDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkUpdateShortestPathsTriggersDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryShortestPathsLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_ShortestPathsLogic,
             RequiredValue = false
         };
         LogExpressions.StringProperty triggeringEventName = new LogExpressions.StringProperty("UpdateShortestPathsTriggeringEventName") {
             DisplayName = global::Localization.ResourceStrings.NetworkUpdateShortestPathsTriggeringEventNameDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkUpdateShortestPathsTriggeringEventNameDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
             DefaultString = string.Empty,
             RequiredValue = false
         };
         Storage.ExpressionProperty triggerCondition = new Storage.ExpressionProperty("UpdateShortestPathsTriggerCondition") {
             DisplayName = global::Localization.ResourceStrings.NetworkUpdateShortestPathsTriggerConditionDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkUpdateShortestPathsTriggerConditionDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
             DefaultString = string.Empty,
             RequiredValue = false
         };
         Storage.EnumProperty triggerUpdateType = new Storage.EnumProperty("UpdateShortestPathsTriggerUpdateType", typeof(Dorvetec.DorvetecEnums.NetworkShortestPathsUpdateType)) {
             DisplayName = global::Localization.ResourceStrings.NetworkUpdateShortestPathsUpdateTypeDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkUpdateShortestPathsUpdateTypeDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
             DefaultString = Dorvetec.DorvetecEnums.NetworkShortestPathsUpdateType.Incremental.ToString()
         };
         updateTriggers.Definitions.Add(triggeringEventName);
@@ -94,7 +94,7 @@ internal class NetworkDefinition : Hosting.ElementDefinition {
         Storage.BooleanPropertyDefinition autoUpdate = new Storage.BooleanPropertyDefinition("AutoUpdateShortestPaths") {
             DisplayName = global::Localization.ResourceStrings.NetworkAutoUpdateShortestPathsDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkAutoUpdateShortestPathsDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryShortestPathsLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_ShortestPathsLogic,
             DefaultString = "False",
             SwitchProperty = graphType
         };
@@ -106,7 +106,7 @@ internal class NetworkDefinition : Hosting.ElementDefinition {
         Storage.EnumProperty turnaroundMethod = new Storage.EnumProperty("TurnaroundMethod", typeof(Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)) {
             DisplayName = global::Localization.ResourceStrings.NetworkTurnaroundMethodDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkTurnaroundMethodDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
             DefaultString = "Default"
         };
         // These four display names are matched by position to the TurnaroundMethod enum values, so
@@ -116,7 +116,7 @@ internal class NetworkDefinition : Hosting.ElementDefinition {
         LogExpressions.StringProperty updateEvent = new LogExpressions.StringProperty("UpdateShortestPathsEvent") {
             DisplayName = global::Localization.ResourceStrings.NetworkUpdateShortestPathsEventDisplayName(),
             Description = global::Localization.ResourceStrings.NetworkUpdateShortestPathsEventDescription(),
-            CategoryName = global::Localization.ResourceStrings.CategoryShortestPathsLogic(),
+            CategoryName = global::Localization.ResourceStrings.CategoryName_ShortestPathsLogic,
             DefaultString = string.Empty,
             SwitchProperty = autoUpdate
         };

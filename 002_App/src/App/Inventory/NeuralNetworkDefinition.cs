@@ -69,14 +69,14 @@ namespace App.Inventory
       {
         DisplayName = ResourceStrings.NeuralNetworkSaveInputsTriggersDisplayName,
         Description = ResourceStrings.NeuralNetworkSaveInputsTriggersDescription,
-        CategoryName = ResourceStrings.NeuralNetworkTrainingCategory,
+        CategoryName = ResourceStrings.CategoryName_TrainingDataRecording,
         RequiredValue = false
       };
       StringProperty saveInputsTriggeringEventNameDefinition = new StringProperty("SaveInputsTriggeringEventName")
       {
         DisplayName = ResourceStrings.NeuralNetworkSaveInputsTriggeringEventNameDisplayName,
         Description = ResourceStrings.NeuralNetworkSaveInputsTriggeringEventNameDescription,
-        CategoryName = ResourceStrings.SaveInputsTriggersCategory,
+        CategoryName = ResourceStrings.CategoryName_SaveInputsTrigger,
         DefaultString = string.Empty,
         RequiredValue = false
       };
@@ -84,7 +84,7 @@ namespace App.Inventory
       {
         DisplayName = ResourceStrings.NeuralNetworkSaveInputsTriggerConditionDisplayName,
         Description = ResourceStrings.NeuralNetworkSaveInputsTriggerConditionDescription,
-        CategoryName = ResourceStrings.SaveInputsTriggersCategory,
+        CategoryName = ResourceStrings.CategoryName_SaveInputsTrigger,
         DefaultString = string.Empty,
         RequiredValue = false
       };
@@ -96,14 +96,14 @@ namespace App.Inventory
       {
         DisplayName = ResourceStrings.NeuralNetworkSaveActualTriggersDisplayName,
         Description = ResourceStrings.NeuralNetworkSaveActualTriggersDescription,
-        CategoryName = ResourceStrings.NeuralNetworkTrainingCategory,
+        CategoryName = ResourceStrings.CategoryName_TrainingDataRecording,
         RequiredValue = false
       };
       StringProperty saveActualTriggeringEventNameDefinition = new StringProperty("SaveActualTriggeringEventName")
       {
         DisplayName = ResourceStrings.NeuralNetworkSaveActualTriggeringEventNameDisplayName,
         Description = ResourceStrings.NeuralNetworkSaveActualTriggeringEventNameDescription,
-        CategoryName = ResourceStrings.SaveActualTriggersCategory,
+        CategoryName = ResourceStrings.CategoryName_SaveActualTrigger,
         DefaultString = string.Empty,
         RequiredValue = false
       };
@@ -111,7 +111,7 @@ namespace App.Inventory
       {
         DisplayName = ResourceStrings.NeuralNetworkSaveActualTriggerConditionDisplayName,
         Description = ResourceStrings.NeuralNetworkSaveActualTriggerConditionDescription,
-        CategoryName = ResourceStrings.SaveActualTriggersCategory,
+        CategoryName = ResourceStrings.CategoryName_SaveActualTrigger,
         DefaultString = string.Empty,
         RequiredValue = false
       };
@@ -123,7 +123,7 @@ namespace App.Inventory
       {
         DisplayName = ResourceStrings.NeuralNetworkActualValueExpressionDisplayName,
         Description = ResourceStrings.NeuralNetworkActualValueExpressionDescription,
-        CategoryName = ResourceStrings.NeuralNetworkTrainingCategory,
+        CategoryName = ResourceStrings.CategoryName_TrainingDataRecording,
         DefaultString = "0.0"
       };
 
@@ -131,7 +131,7 @@ namespace App.Inventory
       {
         DisplayName = ResourceStrings.NeuralNetworkTrainingKeyExpressionDisplayName,
         Description = ResourceStrings.NeuralNetworkTrainingKeyExpressionDescription,
-        CategoryName = ResourceStrings.NeuralNetworkTrainingCategory,
+        CategoryName = ResourceStrings.CategoryName_TrainingDataRecording,
         DefaultString = string.Empty,
         RequiredValue = false
       };

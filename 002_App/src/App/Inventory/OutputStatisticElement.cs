@@ -21,14 +21,14 @@ namespace App.Inventory
 			this.SetDescription(ResourceStrings.ElementDescriptionOutputStatistic());
 			// The unit type defaults to Unspecified. It is linked to the expression so the
 			// expression's value carries these units.
-			EnumProperty unitType = new EnumProperty("UnitType", typeof(Dorvetec.DorvetecEnums.UnitType)) { DisplayName = ResourceStrings.OutputStatisticUnitTypeDisplayName(), Description = ResourceStrings.OutputStatisticUnitTypeDescription(), CategoryName = ResourceStrings.BasicLogicCategory(), DefaultString = Dorvetec.DorvetecEnums.UnitType.Unspecified.ToString() };
-			ExpressionProperty expression = new ExpressionProperty("Expression") { DisplayName = ResourceStrings.OutputStatisticExpressionDisplayName(), Description = ResourceStrings.OutputStatisticExpressionDescription(), CategoryName = ResourceStrings.BasicLogicCategory(), DefaultString = string.Empty, RequiredValue = false };
+			EnumProperty unitType = new EnumProperty("UnitType", typeof(Dorvetec.DorvetecEnums.UnitType)) { DisplayName = ResourceStrings.OutputStatisticUnitTypeDisplayName(), Description = ResourceStrings.OutputStatisticUnitTypeDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = Dorvetec.DorvetecEnums.UnitType.Unspecified.ToString() };
+			ExpressionProperty expression = new ExpressionProperty("Expression") { DisplayName = ResourceStrings.OutputStatisticExpressionDisplayName(), Description = ResourceStrings.OutputStatisticExpressionDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = string.Empty, RequiredValue = false };
 			// The expression is bound to the unit type. This lets the Value function report
 			// dynamic units from the run space.
 			expression.SetUnitTypeProperty(unitType);
-			PropertyDefinition dataSource = new PropertyDefinition("DataSource") { DisplayName = ResourceStrings.OutputStatisticDataSourceDisplayName(), Description = ResourceStrings.OutputStatisticDataSourceDescription(), CategoryName = ResourceStrings.ResultsLoggingCategory(), DefaultString = string.Empty, RequiredValue = false };
-			PropertyDefinition category = new PropertyDefinition("Category") { DisplayName = ResourceStrings.OutputStatisticCategoryDisplayName(), Description = ResourceStrings.OutputStatisticCategoryDescription(), CategoryName = ResourceStrings.ResultsLoggingCategory(), DefaultString = string.Empty, RequiredValue = false };
-			PropertyDefinition dataItem = new PropertyDefinition("DataItem") { DisplayName = ResourceStrings.OutputStatisticDataItemDisplayName(), Description = ResourceStrings.OutputStatisticDataItemDescription(), CategoryName = ResourceStrings.ResultsLoggingCategory(), DefaultString = string.Empty, RequiredValue = false };
+			PropertyDefinition dataSource = new PropertyDefinition("DataSource") { DisplayName = ResourceStrings.OutputStatisticDataSourceDisplayName(), Description = ResourceStrings.OutputStatisticDataSourceDescription(), CategoryName = ResourceStrings.CategoryName_ReportingAndLogging, DefaultString = string.Empty, RequiredValue = false };
+			PropertyDefinition category = new PropertyDefinition("Category") { DisplayName = ResourceStrings.OutputStatisticCategoryDisplayName(), Description = ResourceStrings.OutputStatisticCategoryDescription(), CategoryName = ResourceStrings.CategoryName_ReportingAndLogging, DefaultString = string.Empty, RequiredValue = false };
+			PropertyDefinition dataItem = new PropertyDefinition("DataItem") { DisplayName = ResourceStrings.OutputStatisticDataItemDisplayName(), Description = ResourceStrings.OutputStatisticDataItemDescription(), CategoryName = ResourceStrings.CategoryName_ReportingAndLogging, DefaultString = string.Empty, RequiredValue = false };
 			// The order of these Add calls must match the order in
 			// OutputStatisticInstance.BindPropertyInstanceReferences. Reordering them would bind
 			// each getter to the wrong property.

@@ -20,13 +20,13 @@ namespace App.Inventory
 		{
 			this.SetDescription(ResourceStrings.ElementDescriptionPathPlanner());
 			// The condition defaults to True, so by default every eligible request can be planned.
-			ExpressionProperty planPathCondition = new ExpressionProperty("PlanPathCondition") { DisplayName = ResourceStrings.PathPlannerPlanPathConditionDisplayName(), Description = ResourceStrings.PathPlannerPlanPathConditionDescription(), CategoryName = ResourceStrings.BasicLogicCategory(), DefaultString = "True" };
+			ExpressionProperty planPathCondition = new ExpressionProperty("PlanPathCondition") { DisplayName = ResourceStrings.PathPlannerPlanPathConditionDisplayName(), Description = ResourceStrings.PathPlannerPlanPathConditionDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = "True" };
 			GetRootPropertyGroup().Add(planPathCondition);
-			EnumProperty requestRankingRule = new EnumProperty("RequestRankingRule", typeof(Dorvetec.DorvetecEnums.QueueRanking)) { DisplayName = ResourceStrings.PathPlannerRequestRankingRuleDisplayName(), Description = ResourceStrings.PathPlannerRequestRankingRuleDescription(), CategoryName = ResourceStrings.BasicLogicCategory(), DefaultString = Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut.ToString() };
+			EnumProperty requestRankingRule = new EnumProperty("RequestRankingRule", typeof(Dorvetec.DorvetecEnums.QueueRanking)) { DisplayName = ResourceStrings.PathPlannerRequestRankingRuleDisplayName(), Description = ResourceStrings.PathPlannerRequestRankingRuleDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut.ToString() };
 			GetRootPropertyGroup().Add(requestRankingRule);
 			// The ranking expression is only used by ranking rules whose enum value is greater
 			// than 1.
-			ExpressionProperty requestRankingExpression = new ExpressionProperty("RequestRankingExpression") { DisplayName = ResourceStrings.PathPlannerRequestRankingExpressionDisplayName(), Description = ResourceStrings.PathPlannerRequestRankingExpressionDescription(), CategoryName = ResourceStrings.BasicLogicCategory(), DefaultString = "Entity.Priority", ParentProperty = requestRankingRule };
+			ExpressionProperty requestRankingExpression = new ExpressionProperty("RequestRankingExpression") { DisplayName = ResourceStrings.PathPlannerRequestRankingExpressionDisplayName(), Description = ResourceStrings.PathPlannerRequestRankingExpressionDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = "Entity.Priority", ParentProperty = requestRankingRule };
 			// These lines show the expression only when the switch condition RequestRankingRule >
 			// 1 is met.
 			requestRankingExpression.SwitchProperty = requestRankingRule;

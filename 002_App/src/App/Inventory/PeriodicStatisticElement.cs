@@ -23,42 +23,42 @@ namespace App.Inventory
 			this.SetDescription(ResourceStrings.ElementDescriptionPeriodicStatistic());
 			// The source type selects which of the three reference properties below is shown. It
 			// defaults to OutputStatistic.
-			EnumProperty statisticElementType = new EnumProperty("StatisticElementType", typeof(Dorvetec.DorvetecEnums.StatisticElementType)) { DisplayName = ResourceStrings.PeriodicStatisticStatisticElementTypeDisplayName(), Description = ResourceStrings.PeriodicStatisticStatisticElementTypeDescription(), CategoryName = ResourceStrings.SourceDataCategory(), DefaultString = Dorvetec.DorvetecEnums.StatisticElementType.OutputStatistic.ToString() };
-			ElementReferenceProperty outputStatisticName = new ElementReferenceProperty("OutputStatisticName", typeof(OutputStatisticInstance)) { DisplayName = ResourceStrings.PeriodicStatisticOutputStatisticNameDisplayName(), Description = ResourceStrings.PeriodicStatisticOutputStatisticNameDescription(), CategoryName = ResourceStrings.SourceDataCategory(), DefaultString = string.Empty, RequiredValue = false };
+			EnumProperty statisticElementType = new EnumProperty("StatisticElementType", typeof(Dorvetec.DorvetecEnums.StatisticElementType)) { DisplayName = ResourceStrings.PeriodicStatisticStatisticElementTypeDisplayName(), Description = ResourceStrings.PeriodicStatisticStatisticElementTypeDescription(), CategoryName = ResourceStrings.CategoryName_StatisticElement, DefaultString = Dorvetec.DorvetecEnums.StatisticElementType.OutputStatistic.ToString() };
+			ElementReferenceProperty outputStatisticName = new ElementReferenceProperty("OutputStatisticName", typeof(OutputStatisticInstance)) { DisplayName = ResourceStrings.PeriodicStatisticOutputStatisticNameDisplayName(), Description = ResourceStrings.PeriodicStatisticOutputStatisticNameDescription(), CategoryName = ResourceStrings.CategoryName_StatisticElement, DefaultString = string.Empty, RequiredValue = false };
 			outputStatisticName.SwitchProperty = statisticElementType;
 			// Switch value 0 shows this reference only for the first StatisticElementType value.
 			outputStatisticName.SetSwitchValue(0d);
-			ElementReferenceProperty stateStatisticName = new ElementReferenceProperty("StateStatisticName", typeof(StateStatisticInstance)) { DisplayName = ResourceStrings.PeriodicStatisticStateStatisticNameDisplayName(), Description = ResourceStrings.PeriodicStatisticStateStatisticNameDescription(), CategoryName = ResourceStrings.SourceDataCategory(), DefaultString = string.Empty, RequiredValue = false };
+			ElementReferenceProperty stateStatisticName = new ElementReferenceProperty("StateStatisticName", typeof(StateStatisticInstance)) { DisplayName = ResourceStrings.PeriodicStatisticStateStatisticNameDisplayName(), Description = ResourceStrings.PeriodicStatisticStateStatisticNameDescription(), CategoryName = ResourceStrings.CategoryName_StatisticElement, DefaultString = string.Empty, RequiredValue = false };
 			stateStatisticName.SwitchProperty = statisticElementType;
 			// Switch value 1 shows the state statistic reference.
 			stateStatisticName.SetSwitchValue(1d);
-			ElementReferenceProperty tallyStatisticName = new ElementReferenceProperty("TallyStatisticName", typeof(global::Storage.StatisticElement)) { DisplayName = ResourceStrings.PeriodicStatisticTallyStatisticNameDisplayName(), Description = ResourceStrings.PeriodicStatisticTallyStatisticNameDescription(), CategoryName = ResourceStrings.SourceDataCategory(), DefaultString = string.Empty, RequiredValue = false };
+			ElementReferenceProperty tallyStatisticName = new ElementReferenceProperty("TallyStatisticName", typeof(global::Storage.StatisticElement)) { DisplayName = ResourceStrings.PeriodicStatisticTallyStatisticNameDisplayName(), Description = ResourceStrings.PeriodicStatisticTallyStatisticNameDescription(), CategoryName = ResourceStrings.CategoryName_StatisticElement, DefaultString = string.Empty, RequiredValue = false };
 			tallyStatisticName.SwitchProperty = statisticElementType;
 			// Switch value 2 shows the tally statistic reference.
 			tallyStatisticName.SetSwitchValue(2d);
 			// The anchor type decides whether AnchorDateTime is used. It defaults to Default.
-			EnumProperty anchorDateType = new EnumProperty("AnchorDateType", typeof(Dorvetec.DorvetecEnums.AnchorDateType)) { DisplayName = ResourceStrings.PeriodicStatisticAnchorDateTypeDisplayName(), Description = ResourceStrings.PeriodicStatisticAnchorDateTypeDescription(), CategoryName = ResourceStrings.PeriodIntervalCategory(), DefaultString = Dorvetec.DorvetecEnums.AnchorDateType.Default.ToString() };
-			DateTimePropertyDefinition anchorDateTime = new DateTimePropertyDefinition("AnchorDateTime") { DisplayName = ResourceStrings.PeriodicStatisticAnchorDateTimeDisplayName(), Description = ResourceStrings.PeriodicStatisticAnchorDateTimeDescription(), CategoryName = ResourceStrings.PeriodIntervalCategory(), DefaultString = "1/1/2008 12:00:00 AM" };
+			EnumProperty anchorDateType = new EnumProperty("AnchorDateType", typeof(Dorvetec.DorvetecEnums.AnchorDateType)) { DisplayName = ResourceStrings.PeriodicStatisticAnchorDateTypeDisplayName(), Description = ResourceStrings.PeriodicStatisticAnchorDateTypeDescription(), CategoryName = ResourceStrings.CategoryName_TimePeriodPattern, DefaultString = Dorvetec.DorvetecEnums.AnchorDateType.Default.ToString() };
+			DateTimePropertyDefinition anchorDateTime = new DateTimePropertyDefinition("AnchorDateTime") { DisplayName = ResourceStrings.PeriodicStatisticAnchorDateTimeDisplayName(), Description = ResourceStrings.PeriodicStatisticAnchorDateTimeDescription(), CategoryName = ResourceStrings.CategoryName_TimePeriodPattern, DefaultString = "1/1/2008 12:00:00 AM" };
 			anchorDateTime.SwitchProperty = anchorDateType;
 			// The explicit anchor date is shown only when the anchor type has enum value 1.
 			anchorDateTime.SetSwitchValue(1d);
 			// Each row of this repeating property describes a run of periods: a count, a length,
 			// and offsets before, between and after.
-			RepeatingPropertyDefinition periodLengths = new RepeatingPropertyDefinition("PeriodLengths", this) { DisplayName = ResourceStrings.PeriodicStatisticPeriodLengthsDisplayName(), Description = ResourceStrings.PeriodicStatisticPeriodLengthsDescription(), CategoryName = ResourceStrings.PeriodIntervalCategory(), RequiredValue = false };
+			RepeatingPropertyDefinition periodLengths = new RepeatingPropertyDefinition("PeriodLengths", this) { DisplayName = ResourceStrings.PeriodicStatisticPeriodLengthsDisplayName(), Description = ResourceStrings.PeriodicStatisticPeriodLengthsDescription(), CategoryName = ResourceStrings.CategoryName_TimePeriodPattern, RequiredValue = false };
 			PropertyGroup totalDurationGroup = new PropertyGroup();
-			totalDurationGroup.Name = ResourceStrings.PeriodIntervalCategory();
-			totalDurationGroup.Description = ResourceStrings.PeriodIntervalCategory();
+			totalDurationGroup.Name = ResourceStrings.CategoryName_TimePeriodPattern;
+			totalDurationGroup.Description = ResourceStrings.CategoryName_TimePeriodPattern;
 			// The period settings group starts expanded and the offsets group starts collapsed.
 			totalDurationGroup.InitiallyExpanded = true;
 			PropertyGroup offsetsGroup = new PropertyGroup();
-			offsetsGroup.Name = ResourceStrings.OffsetsCategory();
-			offsetsGroup.Description = ResourceStrings.OffsetsCategory();
+			offsetsGroup.Name = ResourceStrings.CategoryName_TimeOffsets;
+			offsetsGroup.Description = ResourceStrings.CategoryName_TimeOffsets;
 			offsetsGroup.InitiallyExpanded = false;
 			periodLengths.Definitions.AddGroup(totalDurationGroup);
 			periodLengths.Definitions.AddGroup(offsetsGroup);
 			// The number of periods is an integer and defaults to 1 per row.
-			NumericProperty numberOfPeriods = new NumericProperty("NumberOfPeriods", Dorvetec.DorvetecEnums.NumericDataType.Integer) { DisplayName = ResourceStrings.PeriodicStatisticNumberOfPeriodsDisplayName(), Description = ResourceStrings.PeriodicStatisticNumberOfPeriodsDescription(), CategoryName = ResourceStrings.PeriodIntervalCategory(), DefaultString = "1", RequiredValue = false };
-			NumericProperty periodLength = new NumericProperty("PeriodLength", Dorvetec.DorvetecEnums.NumericDataType.Real) { DisplayName = ResourceStrings.PeriodicStatisticPeriodLengthDisplayName(), Description = ResourceStrings.PeriodicStatisticPeriodLengthDescription(), CategoryName = ResourceStrings.PeriodIntervalCategory(), DefaultString = "1.0" };
+			NumericProperty numberOfPeriods = new NumericProperty("NumberOfPeriods", Dorvetec.DorvetecEnums.NumericDataType.Integer) { DisplayName = ResourceStrings.PeriodicStatisticNumberOfPeriodsDisplayName(), Description = ResourceStrings.PeriodicStatisticNumberOfPeriodsDescription(), CategoryName = ResourceStrings.CategoryName_TimePeriodPattern, DefaultString = "1", RequiredValue = false };
+			NumericProperty periodLength = new NumericProperty("PeriodLength", Dorvetec.DorvetecEnums.NumericDataType.Real) { DisplayName = ResourceStrings.PeriodicStatisticPeriodLengthDisplayName(), Description = ResourceStrings.PeriodicStatisticPeriodLengthDescription(), CategoryName = ResourceStrings.CategoryName_TimePeriodPattern, DefaultString = "1.0" };
 			// Period length must be finite, is measured in time units, and defaults to 1.0.
 			periodLength.SetInfinityAllowed(false);
 			periodLength.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
@@ -66,17 +66,17 @@ namespace App.Inventory
 			periodLength.RequiredValue = false;
 			// All three offsets are finite times that default to 0.0, so by default periods follow
 			// each other with no gaps.
-			NumericProperty timeOffsetBefore = new NumericProperty("TimeOffsetBefore", Dorvetec.DorvetecEnums.NumericDataType.Real) { DisplayName = ResourceStrings.PeriodicStatisticTimeOffsetBeforeDisplayName(), Description = ResourceStrings.PeriodicStatisticTimeOffsetBeforeDescription(), CategoryName = ResourceStrings.OffsetsCategory(), DefaultString = "0.0" };
+			NumericProperty timeOffsetBefore = new NumericProperty("TimeOffsetBefore", Dorvetec.DorvetecEnums.NumericDataType.Real) { DisplayName = ResourceStrings.PeriodicStatisticTimeOffsetBeforeDisplayName(), Description = ResourceStrings.PeriodicStatisticTimeOffsetBeforeDescription(), CategoryName = ResourceStrings.CategoryName_TimeOffsets, DefaultString = "0.0" };
 			timeOffsetBefore.SetInfinityAllowed(false);
 			timeOffsetBefore.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
 			timeOffsetBefore.SetDefaultUnitSubType(0);
 			timeOffsetBefore.RequiredValue = false;
-			NumericProperty timeOffsetBetween = new NumericProperty("TimeOffsetBetween", Dorvetec.DorvetecEnums.NumericDataType.Real) { DisplayName = ResourceStrings.PeriodicStatisticTimeOffsetBetweenDisplayName(), Description = ResourceStrings.PeriodicStatisticTimeOffsetBetweenDescription(), CategoryName = ResourceStrings.OffsetsCategory(), DefaultString = "0.0" };
+			NumericProperty timeOffsetBetween = new NumericProperty("TimeOffsetBetween", Dorvetec.DorvetecEnums.NumericDataType.Real) { DisplayName = ResourceStrings.PeriodicStatisticTimeOffsetBetweenDisplayName(), Description = ResourceStrings.PeriodicStatisticTimeOffsetBetweenDescription(), CategoryName = ResourceStrings.CategoryName_TimeOffsets, DefaultString = "0.0" };
 			timeOffsetBetween.SetInfinityAllowed(false);
 			timeOffsetBetween.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
 			timeOffsetBetween.SetDefaultUnitSubType(0);
 			timeOffsetBetween.RequiredValue = false;
-			NumericProperty timeOffsetAfter = new NumericProperty("TimeOffsetAfter", Dorvetec.DorvetecEnums.NumericDataType.Real) { DisplayName = ResourceStrings.PeriodicStatisticTimeOffsetAfterDisplayName(), Description = ResourceStrings.PeriodicStatisticTimeOffsetAfterDescription(), CategoryName = ResourceStrings.OffsetsCategory(), DefaultString = "0.0" };
+			NumericProperty timeOffsetAfter = new NumericProperty("TimeOffsetAfter", Dorvetec.DorvetecEnums.NumericDataType.Real) { DisplayName = ResourceStrings.PeriodicStatisticTimeOffsetAfterDisplayName(), Description = ResourceStrings.PeriodicStatisticTimeOffsetAfterDescription(), CategoryName = ResourceStrings.CategoryName_TimeOffsets, DefaultString = "0.0" };
 			timeOffsetAfter.SetInfinityAllowed(false);
 			timeOffsetAfter.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
 			timeOffsetAfter.SetDefaultUnitSubType(0);
@@ -89,10 +89,10 @@ namespace App.Inventory
 			periodLengths.Definitions.Add(timeOffsetBetween);
 			periodLengths.Definitions.Add(timeOffsetAfter);
 			// When true, the pattern of rows defaults to repeating.
-			BooleanPropertyDefinition repeatingPeriodPattern = new BooleanPropertyDefinition("RepeatingPeriodPattern") { DisplayName = ResourceStrings.PeriodicStatisticRepeatingPeriodPatternDisplayName(), Description = ResourceStrings.PeriodicStatisticRepeatingPeriodPatternDescription(), CategoryName = ResourceStrings.PeriodIntervalCategory(), DefaultString = "True" };
+			BooleanPropertyDefinition repeatingPeriodPattern = new BooleanPropertyDefinition("RepeatingPeriodPattern") { DisplayName = ResourceStrings.PeriodicStatisticRepeatingPeriodPatternDisplayName(), Description = ResourceStrings.PeriodicStatisticRepeatingPeriodPatternDescription(), CategoryName = ResourceStrings.CategoryName_TimePeriodPattern, DefaultString = "True" };
 			// Periods are named starting from the prefix, which defaults to "Period".
-			PropertyDefinition periodNamePrefix = new PropertyDefinition("PeriodNamePrefix") { DisplayName = ResourceStrings.PeriodicStatisticPeriodNamePrefixDisplayName(), Description = ResourceStrings.PeriodicStatisticPeriodNamePrefixDescription(), CategoryName = ResourceStrings.PeriodIntervalCategory(), DefaultString = "Period", RequiredValue = false };
-			BooleanPropertyDefinition logRawStatistics = new BooleanPropertyDefinition("LogRawStatistics") { DisplayName = ResourceStrings.PeriodicStatisticLogRawStatisticsDisplayName(), Description = ResourceStrings.PeriodicStatisticLogRawStatisticsDescription(), CategoryName = ResourceStrings.ResultsLoggingCategory(), DefaultString = "False" };
+			PropertyDefinition periodNamePrefix = new PropertyDefinition("PeriodNamePrefix") { DisplayName = ResourceStrings.PeriodicStatisticPeriodNamePrefixDisplayName(), Description = ResourceStrings.PeriodicStatisticPeriodNamePrefixDescription(), CategoryName = ResourceStrings.CategoryName_TimePeriodPattern, DefaultString = "Period", RequiredValue = false };
+			BooleanPropertyDefinition logRawStatistics = new BooleanPropertyDefinition("LogRawStatistics") { DisplayName = ResourceStrings.PeriodicStatisticLogRawStatisticsDisplayName(), Description = ResourceStrings.PeriodicStatisticLogRawStatisticsDescription(), CategoryName = ResourceStrings.CategoryName_ReportingAndLogging, DefaultString = "False" };
 			// The order of these Add calls fixes the positional property binding of each instance.
 			// Keep it when adding new properties.
 			GetRootPropertyGroup().Add(statisticElementType);

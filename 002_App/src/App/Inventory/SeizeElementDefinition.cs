@@ -41,37 +41,37 @@ namespace App.Inventory
             ExpressionProperty quantity = new ExpressionProperty("Quantity");
             quantity.DisplayName = ResourceStrings.OperationQuantityDisplayName();
             quantity.Description = ResourceStrings.OperationQuantityDescription();
-            quantity.CategoryName = ResourceStrings.cs();
+            quantity.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             quantity.DefaultString = "1";
             ExpressionProperty maximumMakespan = new ExpressionProperty("MaximumMakespan");
             maximumMakespan.Description = ResourceStrings.OperationMaximumMakespanDescription();
             maximumMakespan.DisplayName = ResourceStrings.OperationMaximumMakespanDisplayName();
-            maximumMakespan.CategoryName = ResourceStrings.cP();
+            maximumMakespan.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             // The maximum makespan has no limit by default.
             maximumMakespan.DefaultString = "Infinity";
             maximumMakespan.SetUnitType( NumericProperty.NumericPropertyUnitType.Time );
             RepeatingPropertyDefinition activities = new RepeatingPropertyDefinition("Activities",this);
             activities.DisplayName = ResourceStrings.OperationActivitiesDisplayName();
             activities.Description = ResourceStrings.OperationActivitiesDescription();
-            activities.CategoryName = ResourceStrings.cs();
+            activities.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             activities.RequiredValue = false;
             ElementReferenceProperty activityName = new ElementReferenceProperty("ActivityName", typeof(BatchActivityElement));
             activityName.Description = ResourceStrings.OperationActivityNameDescription();
             activityName.DisplayName = ResourceStrings.OperationActivityNameDisplayName();
-            activityName.CategoryName = ResourceStrings.cs();
+            activityName.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             activityName.DefaultString = string.Empty;
             activityName.RequiredValue = false;
             activities.Definitions.Add(activityName);
             RepeatingPropertyDefinition activityResources = new RepeatingPropertyDefinition("ActivityResources",this);
             activityResources.Description = ResourceStrings.OperationActivityResourcesDescription();
             activityResources.DisplayName = ResourceStrings.OperationActivityResourcesDisplayName();
-            activityResources.CategoryName = ResourceStrings.cs();
+            activityResources.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             activityResources.RequiredValue = false;
             PropertyGroup basicCategory = new PropertyGroup();
-            basicCategory.Name = ResourceStrings.cs();
+            basicCategory.Name = ResourceStrings.CategoryName_BasicLogic;
             basicCategory.InitiallyExpanded = true;
             PropertyGroup advancedCategory = new PropertyGroup();
-            advancedCategory.Name = ResourceStrings.cP();
+            advancedCategory.Name = ResourceStrings.CategoryName_AdvancedOptions;
             advancedCategory.InitiallyExpanded = false;
             // Adds the two categories to the resource group, with the basic one expanded and the
             // advanced one collapsed.

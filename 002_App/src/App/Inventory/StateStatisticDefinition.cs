@@ -33,7 +33,7 @@ namespace App.Inventory
 
                 DisplayName = ResourceStrings.StateStatisticStateVariableNameDisplayName(),
                 Description = ResourceStrings.StateStatisticStateVariableNameDescription(),
-                CategoryName = ResourceStrings.BasicLogicCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
 
@@ -44,7 +44,7 @@ namespace App.Inventory
 
                 DisplayName = ResourceStrings.StateStatisticDataSourceDisplayName(),
                 Description = ResourceStrings.StateStatisticDataSourceDescription(),
-                CategoryName = ResourceStrings.ResultsClassificationCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_ValueClassification,
                 DefaultString = string.Empty,
                 RequiredValue = false,
 
@@ -55,7 +55,7 @@ namespace App.Inventory
 
                 DisplayName = ResourceStrings.StateStatisticCategoryDisplayName(),
                 Description = ResourceStrings.StateStatisticCategoryDescription(),
-                CategoryName = ResourceStrings.ResultsClassificationCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_ValueClassification,
                 DefaultString = string.Empty,
                 RequiredValue = false,
 
@@ -66,7 +66,7 @@ namespace App.Inventory
 
                 DisplayName = ResourceStrings.StateStatisticDataItemDisplayName(),
                 Description = ResourceStrings.StateStatisticDataItemDescription(),
-                CategoryName = ResourceStrings.ResultsClassificationCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_ValueClassification,
                 DefaultString = string.Empty,
                 RequiredValue = false,
 
@@ -77,7 +77,7 @@ namespace App.Inventory
 
                 DisplayName = ResourceStrings.StateStatisticLogObservationsDisplayName(),
                 Description = ResourceStrings.StateStatisticLogObservationsDescription(),
-                CategoryName = ResourceStrings.ResultsClassificationCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_ValueClassification,
                 DefaultString = "False",
 
             };
@@ -87,7 +87,7 @@ namespace App.Inventory
 
                 DisplayName = ResourceStrings.StateStatisticDisplayCategoryDisplayName(),
                 Description = ResourceStrings.StateStatisticDisplayCategoryDescription(),
-                CategoryName = ResourceStrings.ResultsClassificationCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_ValueClassification,
                 DefaultString = string.Empty,
                 RequiredValue = false,
 
@@ -104,7 +104,7 @@ namespace App.Inventory
 
                 DisplayName = ResourceStrings.StateStatisticConfidenceLevelDisplayName(),
                 Description = ResourceStrings.StateStatisticConfidenceLevelDescription(),
-                CategoryName = ResourceStrings.AdvancedOptionsCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = StatisticConfidenceIntervalType.Default.ToString(),
 
             };
@@ -125,7 +125,7 @@ namespace App.Inventory
 
                 DisplayName = ResourceStrings.StateStatisticStoppingConditionDisplayName(),
                 Description = ResourceStrings.StateStatisticStoppingConditionDescription(),
-                CategoryName = ResourceStrings.AdvancedOptionsCategoryName(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = string.Empty,
                 RequiredValue = false
 

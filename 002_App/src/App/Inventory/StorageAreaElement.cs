@@ -44,9 +44,9 @@ internal class StorageAreaElement : ElementDefinition
 			RequiredValue = false
 		};
 		PropertyGroup newGroup = new PropertyGroup();
-		newGroup.Name = ResourceStrings.StorageLocationGroupName();
+		newGroup.Name = ResourceStrings.CategoryName_ChildStorageLocation;
 		// The group name doubles as its description.
-		newGroup.Description = ResourceStrings.StorageLocationGroupName();
+		newGroup.Description = ResourceStrings.CategoryName_ChildStorageLocation;
 		newGroup.InitiallyExpanded = true;
 		PropertyGroup locationGroup = newGroup;
 		childLocations.Definitions.AddGroup(locationGroup);
@@ -234,7 +234,7 @@ internal class StorageAreaElement : ElementDefinition
 		return ((StorageGroup)(object)element).Contents().Count();
 	}
 
-	[ElementFunction("CurrentStock.Quants.FirstItem", ElementReferenceReturnType = typeof(ReferenceResolver))]
+	[ElementFunction("CurrentStock.Quants.FirstItem", ElementReferenceReturnType = typeof(StockQuantDefinition))]
 	public static ExpressionValue GetFirstStockQuant(ElementRunSpace element, ExecutionContext context)
 	{
 		// An empty contents queue gives no head entry, so the null check returns the expression
@@ -247,7 +247,7 @@ internal class StorageAreaElement : ElementDefinition
 		return (ExpressionValue)(ElementRunSpace)quant;
 	}
 
-	[ElementFunction("CurrentStock.Quants.LastItem", ElementReferenceReturnType = typeof(ReferenceResolver))]
+	[ElementFunction("CurrentStock.Quants.LastItem", ElementReferenceReturnType = typeof(StockQuantDefinition))]
 	public static ExpressionValue GetLastStockQuant(ElementRunSpace element, ExecutionContext context)
 	{
 		// Same empty-queue handling as the first item, reading from the tail instead.
@@ -259,7 +259,7 @@ internal class StorageAreaElement : ElementDefinition
 		return (ExpressionValue)(ElementRunSpace)quant;
 	}
 
-	[ElementFunction("CurrentStock.Quants.ItemAtIndex", new string[] { "index" }, ElementReferenceReturnType = typeof(ReferenceResolver))]
+	[ElementFunction("CurrentStock.Quants.ItemAtIndex", new string[] { "index" }, ElementReferenceReturnType = typeof(StockQuantDefinition))]
 	public static ExpressionValue GetStockQuantAtIndex(ElementRunSpace element, ExecutionContext context, ExpressionValue[] args)
 	{
 		StorageGroup storage = (StorageGroup)(object)element;
@@ -287,7 +287,7 @@ internal class StorageAreaElement : ElementDefinition
 		{
 			// Returns a one-based position, so a found lot at entry 0 gives 1; a non-lot argument
 			// gives 0, and a lot not in the contents gives the helper's not-found result plus one.
-			return CollectionHelper.IndexOf<QueueEntry<ExecutionArgs>>((IEnumerable<QueueEntry<ExecutionArgs>>)storage.Contents(), (Func<QueueEntry<ExecutionArgs>, bool>)((QueueEntry<ExecutionArgs> entry) => entry.Value() == quant)) + 1.0;
+			return CollectionHelper.IndexOf<QueueEntry<ExecutionArgs>>((IEnumerable<QueueEntry<ExecutionArgs>>)storage.Contents(), (Func<QueueEntry<ExecutionArgs>, bool>)((QueueEntry<ExecutionArgs> entry) => entry.GetItem() == quant)) + 1.0;
 		}
 		return 0.0;
 	}

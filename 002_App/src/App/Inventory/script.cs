@@ -53,8 +53,8 @@ namespace App.Inventory
 
 			var transitionGroup = new PropertyGroup
 			{
-				Name = ResourceStrings.ChangeoverLogicSetupTransitionsGroupName(),
-				Description = ResourceStrings.ChangeoverLogicSetupTransitionsGroupName(),
+				Name = ResourceStrings.CategoryName_SetupTransition,
+				Description = ResourceStrings.CategoryName_SetupTransition,
 				InitiallyExpanded = true
 			};
 			setupTransitions.Definitions.AddGroup(transitionGroup);
@@ -70,16 +70,16 @@ namespace App.Inventory
 
 			var useChangeoverMatrix = new BooleanPropertyDefinition("UseChangeoverMatrix")
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicUseChangeoverMatrixDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicUseChangeoverMatrixDescription(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsUseChangeoverMatrixDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsUseChangeoverMatrixDescription,
 				CategoryName = transitionGroup.Name,
 				DefaultString = "True"
 			};
 
 			var changeoverMatrixName = new ChangeoverMatrixPropertyDefinition("ChangeoverMatrixName")
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicChangeoverMatrixNameDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicChangeoverMatrixNameDescription(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsChangeoverMatrixNameDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsChangeoverMatrixNameDescription,
 				CategoryName = transitionGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false,

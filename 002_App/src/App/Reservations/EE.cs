@@ -26,7 +26,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.RepairFailureNameDisplayName(),
                 Description = ResourceStrings.RepairFailureNameDescription(),
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty
                 ,
                 RequiredValue = false
@@ -35,7 +35,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.RepairTokenWaitActionDisplayName(),
                 Description = ResourceStrings.RepairTokenWaitActionDescription(),
-                CategoryName = ResourceStrings.cP(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = RepairTokenWaitAction.Block.ToString()
             };
             this.GetRootPropertyGroup().Add(failureName);

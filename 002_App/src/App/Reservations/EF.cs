@@ -33,12 +33,12 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.aFJ(),
 				Description = ResourceStrings.aFi(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				RequiredValue = false
 			};
 			var generalGroup = new PropertyGroup() { Name = ResourceStrings.Dv(), Description = ResourceStrings.Dv(), InitiallyExpanded = true };
 			selectionRules.Definitions.A(generalGroup);
-			var advancedGroup = new PropertyGroup() { Name = ResourceStrings.cP(), Description = ResourceStrings.cP(), InitiallyExpanded = false };
+			var advancedGroup = new PropertyGroup() { Name = ResourceStrings.CategoryName_AdvancedOptions, Description = ResourceStrings.CategoryName_AdvancedOptions, InitiallyExpanded = false };
 			selectionRules.Definitions.A(advancedGroup);
 			var phaseNumber = new ExpressionProperty("PhaseNumber")
 			{
@@ -148,7 +148,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.aFH(),
 				Description = ResourceStrings.aFg(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -158,7 +158,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.aFX(),
 				Description = ResourceStrings.aFw(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -168,7 +168,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.aFG(),
 				Description = ResourceStrings.aFf(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -178,28 +178,28 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.ReserveBinsMinimumStockReservationQuantityDisplayName(),
 				Description = ResourceStrings.ReserveBinsMinimumStockReservationQuantityDescription(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = "0"
 			};
 			var maximumStockReservationQuantity = new ExpressionProperty("MaximumStockReservationQuantity")
 			{
 				DisplayName = ResourceStrings.ReserveBinsMaximumStockReservationQuantityDisplayName(),
 				Description = ResourceStrings.ReserveBinsMaximumStockReservationQuantityDescription(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = "Infinity"
 			};
 			var entityType = new EnumProperty("EntityType", typeof(StockEntityType))
 			{
 				DisplayName = ResourceStrings.ReserveBinsEntityTypeDisplayName(),
 				Description = ResourceStrings.ReserveBinsEntityTypeDescription(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = StockEntityType.EntityObjectContainer.ToString()
 			};
 			var entityObject = new ElementReferenceProperty("EntityObject")
 			{
 				DisplayName = ResourceStrings.ReserveBinsEntityObjectDisplayName(),
 				Description = ResourceStrings.ReserveBinsEntityObjectDescription(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -297,13 +297,13 @@ namespace App.Reservations
                 // The loop stops once the request no longer has this entity as its source. This
                 // also covers a source changed by saving a reservation or by a token sent from the
                 // alternate exit.
-                while (entity == request.Source && index < entity.ElementSlot.a().Count)
+                while (entity == request.Source && index < entity.ElementSlot.Requirements().Count)
                 {
                     StockReservation reservation;
                     // Entries whose value is zero or less are passed over. The null check on
                     // reservation lets TryReserve succeed without handing back a reservation, and
                     // that case counts as a miss.
-                    if (entity.ElementSlot.a()[index].c() > 0d && request.TryReserve(entity.ElementSlot.a()[index], this.SavePhaseNumber, this.SaveStartingStorageAreaReference, this.MinimumStockReservationQuantity, this.MaximumStockReservationQuantity, out reservation) && reservation != null)
+                    if (entity.ElementSlot.Requirements()[index].GetUnreservedQuantity() > 0d && request.TryReserve(entity.ElementSlot.Requirements()[index], this.SavePhaseNumber, this.SaveStartingStorageAreaReference, this.MinimumStockReservationQuantity, this.MaximumStockReservationQuantity, out reservation) && reservation != null)
                     {
                         this.SaveReservation(context, reservation);
                         // After a successful reservation the scan restarts at the first entry,

@@ -122,7 +122,7 @@ namespace App.Reservations
             operationNameProperty.DisplayName = ResourceStrings.StartOperationOperationNameDisplayName();
             operationNameProperty.Description = ResourceStrings.StartOperationOperationNameDescription();
             operationNameProperty.DefaultString = string.Empty;
-            operationNameProperty.CategoryName = ResourceStrings.CategoryBasicLogic();
+            operationNameProperty.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             // The operation is optional; an empty reference makes Execute complete immediately
             // without starting anything.
             operationNameProperty.RequiredValue = false;

@@ -52,7 +52,7 @@ namespace App.Reservations
             StateReferenceProperty queueStateProperty = new StateReferenceProperty("QueueStateName");
             queueStateProperty.DisplayName = ResourceStrings.RemoveQueueStateNameDisplayName();
             queueStateProperty.Description = ResourceStrings.RemoveQueueStateNameDescription();
-            queueStateProperty.CategoryName = ResourceStrings.cs();
+            queueStateProperty.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             // The queue is optional. When it is empty or unresolved, Execute removes nothing,
             // leaves SaveNumberRemoved unassigned and passes straight through the primary exit.
             queueStateProperty.DefaultString = string.Empty;
@@ -64,7 +64,7 @@ namespace App.Reservations
             EnumProperty   objectTypeProperty = new EnumProperty("ObjectType", typeof(Dorvetec.DorvetecEnums.RemoveObjectType));
             objectTypeProperty.DisplayName = ResourceStrings.RemoveObjectTypeDisplayName();
             objectTypeProperty.Description = ResourceStrings.RemoveObjectTypeDescription();
-            objectTypeProperty.CategoryName = ResourceStrings.cP();
+            objectTypeProperty.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             // Any value other than ByRankIndex removes a specific object resolved from the Object
             // property.
             objectTypeProperty.DefaultString = Dorvetec.DorvetecEnums.RemoveObjectType.ByForeignObject.ToString();
@@ -73,7 +73,7 @@ namespace App.Reservations
             ElementReferenceProperty objectProperty = new ElementReferenceProperty("Object");
             objectProperty.DisplayName = ResourceStrings.RemoveObjectDisplayName();
             objectProperty.Description = ResourceStrings.RemoveObjectDescription();
-            objectProperty.CategoryName = ResourceStrings.cP();
+            objectProperty.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             objectProperty.DefaultString = string.Empty;
             objectProperty.RequiredValue = false;
             ((PropertyDefinition)objectProperty).SwitchProperty = objectTypeProperty;
@@ -83,7 +83,7 @@ namespace App.Reservations
             ExpressionProperty integerProperty = new ExpressionProperty("RankIndex");
             integerProperty.DisplayName = ResourceStrings.RemoveRankIndexDisplayName();
             integerProperty.Description = ResourceStrings.RemoveRankIndexDescription();
-            integerProperty.CategoryName = ResourceStrings.cP();
+            integerProperty.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             // The default rank of 1 addresses the first entry in the queue.
             integerProperty.DefaultString = "1";
             ((PropertyDefinition)integerProperty).SwitchProperty = objectTypeProperty;
@@ -95,7 +95,7 @@ namespace App.Reservations
             EnumProperty   tokenWaitActionProperty = new EnumProperty("TokenWaitAction", typeof(Dorvetec.DorvetecEnums.RemoveTokenWaitAction));
             tokenWaitActionProperty.DisplayName = ResourceStrings.RemoveTokenWaitActionDisplayName();
             tokenWaitActionProperty.Description = ResourceStrings.RemoveTokenWaitActionDescription();
-            tokenWaitActionProperty.CategoryName = ResourceStrings.cP();
+            tokenWaitActionProperty.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             // With this default, the token for the removed object goes out through the "Removed"
             // exit together with its flow time.
             tokenWaitActionProperty.DefaultString = Dorvetec.DorvetecEnums.RemoveTokenWaitAction.PassWithFlowTime.ToString();
@@ -104,7 +104,7 @@ namespace App.Reservations
             StateReferenceProperty saveNumberRemovedProperty = new StateReferenceProperty("SaveNumberRemoved");
             saveNumberRemovedProperty.DisplayName = ResourceStrings.SearchSaveNumberRemovedDisplayName();
             saveNumberRemovedProperty.Description = ResourceStrings.SearchSaveNumberRemovedDescription();
-            saveNumberRemovedProperty.CategoryName = ResourceStrings.cP();
+            saveNumberRemovedProperty.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             saveNumberRemovedProperty.DefaultString = string.Empty;
             // The state receives a unitless count of 0 or 1, since at most one object is removed
             // per execution.

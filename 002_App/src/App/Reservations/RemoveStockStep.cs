@@ -49,7 +49,7 @@ namespace App.Reservations
             // order and reads fields by their position in Definitions.
             tableProperty.DisplayName = ResourceStrings.RemoveStockStockRemovalsDisplayName();
             tableProperty.Description = ResourceStrings.RemoveStockStockRemovalsDescription();
-            tableProperty.CategoryName = ResourceStrings.cs();
+            tableProperty.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             tableProperty.RequiredValue = false;
 
             string categoryGeneral = ResourceStrings.DY();
@@ -59,7 +59,7 @@ namespace App.Reservations
                 Description = categoryGeneral,
                 InitiallyExpanded = true
             });
-            string categoryOperations = ResourceStrings.cP();
+            string categoryOperations = ResourceStrings.CategoryName_AdvancedOptions;
             tableProperty.Definitions.A(new PropertyGroup()
             {
                 Name = categoryOperations,
@@ -154,7 +154,7 @@ namespace App.Reservations
             StateReferenceProperty stateProperty = new StateReferenceProperty("SaveStockQuantReference");
             stateProperty.DisplayName = ResourceStrings.RemoveStockSaveStockQuantReferenceDisplayName();
             stateProperty.Description = ResourceStrings.RemoveStockSaveStockQuantReferenceDescription();
-            stateProperty.CategoryName = ResourceStrings.cs();
+            stateProperty.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             stateProperty.DefaultString = string.Empty;
             stateProperty.RequiredValue = false;
             // This holds a reference to a reservation element. It is written only in
@@ -244,13 +244,13 @@ namespace App.Reservations
                             // Only reservations of type Removal are carried out. Any other type
                             // reports an error against the reservation property and the loop
                             // continues with the next row.
-                            if (reservation.B() == Dorvetec.Engine.Materials.Storage.StockReservationType.Removal)
+                            if (reservation.GetStockType() == Dorvetec.Engine.Materials.Storage.StockReservationType.Removal)
                             {
-                                reservation.c().aB().a(c, reservation);
+                                reservation.GetStockQuant().StorageBin().ConsumeRequest(c, reservation);
                             }
                             else
                             {
-                                ErrorReporter.ReportPropertyError((ExecutionContext)c, reservationHandle.GetTarget(), string.Format(ResourceStrings.ErrorRemoveStockStepInvalidStockReservationType(), (object)reservation.A()));
+                                ErrorReporter.ReportPropertyError((ExecutionContext)c, reservationHandle.GetTarget(), string.Format(ResourceStrings.ErrorRemoveStockStepInvalidStockReservationType(), (object)reservation.GetStockType()));
                             }
                         }
                     }

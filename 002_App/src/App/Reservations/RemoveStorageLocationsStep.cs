@@ -35,7 +35,7 @@ namespace App.Reservations
             RepeatingPropertyDefinition tableProperty = new RepeatingPropertyDefinition("StorageLocationRemovals", this);
             tableProperty.DisplayName = ResourceStrings.RemoveStorageLocationsStorageLocationRemovalsDisplayName();
             tableProperty.Description = ResourceStrings.RemoveStorageLocationsStorageLocationRemovalsDescription();
-            tableProperty.CategoryName = ResourceStrings.cs();
+            tableProperty.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             // Zero rows are allowed, in which case the step removes no storage locations.
             tableProperty.RequiredValue = false;
             string rowBasedCommonCategoryNameGeneral = ResourceStrings.dA();
@@ -45,7 +45,7 @@ namespace App.Reservations
                 Description = rowBasedCommonCategoryNameGeneral,
                 InitiallyExpanded = true
             });
-            string rowBasedCommonCategoryNameOperations = ResourceStrings.cP();
+            string rowBasedCommonCategoryNameOperations = ResourceStrings.CategoryName_AdvancedOptions;
             tableProperty.Definitions.A(new PropertyGroup()
             {
                 Name = rowBasedCommonCategoryNameOperations,

@@ -43,13 +43,13 @@ namespace App.Reservations {
             ownerType = new EnumProperty("OwnerType", typeof(Dorvetec.DorvetecEnums.OwnerType)) {
                 DisplayName = ResourceStrings.ReserveOwnerTypeDisplayName(),
                 Description = ResourceStrings.ReserveOwnerTypeDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = Dorvetec.DorvetecEnums.OwnerType.AssociatedObject.ToString()
             };
             ownerObject = new ElementReferenceProperty("OwnerObject") {
                 DisplayName = ResourceStrings.ReserveOwnerObjectDisplayName(),
                 Description = ResourceStrings.ReserveOwnerObjectDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = "",
                 RequiredValue = false
             };
@@ -60,7 +60,7 @@ namespace App.Reservations {
             reservationType = new EnumProperty("ReservationType", typeof(Dorvetec.DorvetecEnums.ReserveUnReserveReservationType)) {
                 DisplayName = ResourceStrings.ReserveReservationTypeDisplayName(),
                 Description = ResourceStrings.ReserveReservationTypeDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = Dorvetec.DorvetecEnums.ReserveUnReserveReservationType.ResourceCapacity.ToString()
             };
             // Each flag maps by position to a member of ReserveUnReserveReservationType in
@@ -71,7 +71,7 @@ namespace App.Reservations {
             resourceName = new ObjectReferenceProperty("ResourceName") {
                 DisplayName = ResourceStrings.ReserveResourceNameDisplayName(),
                 Description = ResourceStrings.ReserveResourceNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "",
                 RequiredValue = false,
                 FilterToResources = true
@@ -84,7 +84,7 @@ namespace App.Reservations {
             numberCapacityUnits = new ExpressionProperty("NumberCapacityUnits") {
                 DisplayName = ResourceStrings.ReserveNumberCapacityUnitsDisplayName(),
                 Description = ResourceStrings.ReserveNumberCapacityUnitsDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "1"
             };
             numberCapacityUnits.SwitchProperty = reservationType;
@@ -92,7 +92,7 @@ namespace App.Reservations {
             materialConsumptionType = new EnumProperty("MaterialConsumptionType", typeof(Dorvetec.DorvetecEnums.BOMActionRules)) {
                 DisplayName = ResourceStrings.ReserveMaterialConsumptionTypeDisplayName(),
                 Description = ResourceStrings.ReserveMaterialConsumptionTypeDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString()
             };
             // The flags follow BOMActionRules in declaration order, hiding only the third member.
@@ -108,7 +108,7 @@ namespace App.Reservations {
             materialName = new ElementReferenceProperty("MaterialName", typeof(InventoryElement2)) {
                 DisplayName = ResourceStrings.ReserveMaterialNameDisplayName(),
                 Description = ResourceStrings.ReserveMaterialNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "",
                 RequiredValue = false
             };
@@ -121,7 +121,7 @@ namespace App.Reservations {
             inventorySiteType = new EnumProperty("InventorySiteType", typeof(Dorvetec.DorvetecEnums.InventorySiteType)) {
                 DisplayName = ResourceStrings.ReserveInventorySiteTypeDisplayName(),
                 Description = ResourceStrings.ReserveInventorySiteTypeDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = Dorvetec.DorvetecEnums.InventorySiteType.ParentObject.ToString()
             };
             inventorySiteType.SwitchProperty = materialConsumptionType;
@@ -133,7 +133,7 @@ namespace App.Reservations {
             inventorySiteObjectName = new ObjectReferenceProperty("InventorySiteObjectName") {
                 DisplayName = ResourceStrings.ReserveInventorySiteObjectNameDisplayName(),
                 Description = ResourceStrings.ReserveInventorySiteObjectNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "",
                 RequiredValue = false
             };
@@ -146,7 +146,7 @@ namespace App.Reservations {
             bomName = new ElementReferenceProperty("BOMName", typeof(BillOfMaterialsElement)) {
                 DisplayName = ResourceStrings.ReserveBOMNameDisplayName(),
                 Description = ResourceStrings.ReserveBOMNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "",
                 RequiredValue = false
             };
@@ -159,7 +159,7 @@ namespace App.Reservations {
             bomGroupName = new ElementReferenceProperty("BOMGroupName", typeof(BillOfMaterialsGroupElement)) {
                 DisplayName = ResourceStrings.ReserveBOMGroupNameDisplayName(),
                 Description = ResourceStrings.ReserveBOMGroupNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "",
                 RequiredValue = false
             };
@@ -169,7 +169,7 @@ namespace App.Reservations {
             materialQuantity = new ExpressionProperty("MaterialQuantity") {
                 DisplayName = ResourceStrings.ReserveMaterialQuantityDisplayName(),
                 Description = ResourceStrings.ReserveMaterialQuantityDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "1.0"
             };
             materialQuantity.SwitchProperty = reservationType;
@@ -181,7 +181,7 @@ namespace App.Reservations {
             materialLotId = new ExpressionProperty("MaterialLotID") {
                 DisplayName = ResourceStrings.ReserveMaterialLotIDDisplayName(),
                 Description = ResourceStrings.ReserveMaterialLotIDDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "",
                 RequiredValue = false
             };
@@ -193,7 +193,7 @@ namespace App.Reservations {
             reservationTimeout = new ExpressionProperty("ReservationTimeout") {
                 DisplayName = ResourceStrings.ReserveReservationTimeoutDisplayName(),
                 Description = ResourceStrings.ReserveReservationTimeoutDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic()
+                CategoryName = ResourceStrings.CategoryName_BasicLogic
             };
             // The unit type is set before the default and required flags, outside the initializer,
             // because it is applied through a method rather than a property. The empty default
@@ -206,17 +206,17 @@ namespace App.Reservations {
             reservations = new RepeatingPropertyDefinition("Reservations", this) {
                 DisplayName = ResourceStrings.ReserveReservationsDisplayName(),
                 Description = ResourceStrings.ReserveReservationsDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false
             };
             basicLogicGroup = new PropertyGroup() {
-                Name = ResourceStrings.CategoryBasicLogic(),
-                Description = ResourceStrings.CategoryBasicLogic(),
+                Name = ResourceStrings.CategoryName_BasicLogic,
+                Description = ResourceStrings.CategoryName_BasicLogic,
                 InitiallyExpanded = true
             };
             advancedOptionsGroup = new PropertyGroup() {
-                Name = ResourceStrings.CategoryAdvancedOptions(),
-                Description = ResourceStrings.CategoryAdvancedOptions(),
+                Name = ResourceStrings.CategoryName_AdvancedOptions,
+                Description = ResourceStrings.CategoryName_AdvancedOptions,
                 InitiallyExpanded = false
             };
             // The row groups must be added before the row properties. Each row property's
@@ -229,14 +229,14 @@ namespace App.Reservations {
             rowReservationType = new EnumProperty("ReservationsReservationType", typeof(Dorvetec.DorvetecEnums.ReserveUnReserveReservationType)) {
                 DisplayName = ResourceStrings.ReserveReservationTypeDisplayName(),
                 Description = ResourceStrings.ReserveReservationTypeDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = Dorvetec.DorvetecEnums.ReserveUnReserveReservationType.ResourceCapacity.ToString()
             };
             rowReservationType.SetAllowedValues(new bool[] { true, true, false });
             rowResourceName = new ObjectReferenceProperty("ReservationsResourceName") {
                 DisplayName = ResourceStrings.ReserveResourceNameDisplayName(),
                 Description = ResourceStrings.ReserveResourceNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "",
                 RequiredValue = false,
                 FilterToResources = true
@@ -248,7 +248,7 @@ namespace App.Reservations {
             rowNumberCapacityUnits = new ExpressionProperty("ReservationsNumberCapacityUnits") {
                 DisplayName = ResourceStrings.ReserveNumberCapacityUnitsDisplayName(),
                 Description = ResourceStrings.ReserveNumberCapacityUnitsDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "1"
             };
             rowNumberCapacityUnits.SwitchProperty = rowReservationType;
@@ -256,7 +256,7 @@ namespace App.Reservations {
             rowMaterialConsumptionType = new EnumProperty("ReservationsMaterialConsumptionType", typeof(Dorvetec.DorvetecEnums.BOMActionRules)) {
                 DisplayName = ResourceStrings.ReserveMaterialConsumptionTypeDisplayName(),
                 Description = ResourceStrings.ReserveMaterialConsumptionTypeDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = Dorvetec.DorvetecEnums.BOMActionRules.Material.ToString()
             };
             // This must stay identical to the top-level allowed-values array so that a row offers
@@ -268,7 +268,7 @@ namespace App.Reservations {
             rowMaterialName = new ElementReferenceProperty("ReservationsMaterialName", typeof(InventoryElement2)) {
                 DisplayName = ResourceStrings.ReserveMaterialNameDisplayName(),
                 Description = ResourceStrings.ReserveMaterialNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "",
                 RequiredValue = false
             };
@@ -279,7 +279,7 @@ namespace App.Reservations {
             rowInventorySiteType = new EnumProperty("ReservationsInventorySiteType", typeof(Dorvetec.DorvetecEnums.InventorySiteType)) {
                 DisplayName = ResourceStrings.ReserveInventorySiteTypeDisplayName(),
                 Description = ResourceStrings.ReserveInventorySiteTypeDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = Dorvetec.DorvetecEnums.InventorySiteType.ParentObject.ToString()
             };
             rowInventorySiteType.SwitchProperty = rowMaterialConsumptionType;
@@ -288,7 +288,7 @@ namespace App.Reservations {
             rowInventorySiteObjectName = new ObjectReferenceProperty("ReservationsInventorySiteObjectName") {
                 DisplayName = ResourceStrings.ReserveInventorySiteObjectNameDisplayName(),
                 Description = ResourceStrings.ReserveInventorySiteObjectNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "",
                 RequiredValue = false
             };
@@ -300,7 +300,7 @@ namespace App.Reservations {
             rowBomName = new ElementReferenceProperty("ReservationsBOMName", typeof(BillOfMaterialsElement)) {
                 DisplayName = ResourceStrings.ReserveBOMNameDisplayName(),
                 Description = ResourceStrings.ReserveBOMNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "",
                 RequiredValue = false
             };
@@ -310,7 +310,7 @@ namespace App.Reservations {
             rowBomGroupName = new ElementReferenceProperty("ReservationsBOMGroupName", typeof(BillOfMaterialsGroupElement)) {
                 DisplayName = ResourceStrings.ReserveBOMGroupNameDisplayName(),
                 Description = ResourceStrings.ReserveBOMGroupNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "",
                 RequiredValue = false
             };
@@ -320,7 +320,7 @@ namespace App.Reservations {
             rowMaterialQuantity = new ExpressionProperty("ReservationsMaterialQuantity") {
                 DisplayName = ResourceStrings.ReserveMaterialQuantityDisplayName(),
                 Description = ResourceStrings.ReserveMaterialQuantityDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "1.0"
             };
             rowMaterialQuantity.SwitchProperty = rowReservationType;
@@ -329,7 +329,7 @@ namespace App.Reservations {
             rowMaterialLotId = new ExpressionProperty("ReservationsMaterialLotID") {
                 DisplayName = ResourceStrings.ReserveMaterialLotIDDisplayName(),
                 Description = ResourceStrings.ReserveMaterialLotIDDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "",
                 RequiredValue = false
             };
@@ -339,7 +339,7 @@ namespace App.Reservations {
             rowReservationTimeout = new ExpressionProperty("ReservationsReservationTimeout") {
                 DisplayName = ResourceStrings.ReserveReservationTimeoutDisplayName(),
                 Description = ResourceStrings.ReserveReservationTimeoutDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic()
+                CategoryName = ResourceStrings.CategoryName_BasicLogic
             };
             rowReservationTimeout.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
             rowReservationTimeout.DefaultString = "";

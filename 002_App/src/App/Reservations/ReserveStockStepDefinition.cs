@@ -37,7 +37,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afB(),
 				Description = ResourceStrings.afa(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				RequiredValue = false
 			};
 			PropertyGroup primaryGroupSetup = new PropertyGroup();
@@ -47,8 +47,8 @@ namespace App.Reservations
 			PropertyGroup primaryGroup = primaryGroupSetup;
 			selectionRules.Definitions.A(primaryGroup);
 			PropertyGroup advancedGroupSetup = new PropertyGroup();
-			advancedGroupSetup.Name = ResourceStrings.cP();
-			advancedGroupSetup.Description = ResourceStrings.cP();
+			advancedGroupSetup.Name = ResourceStrings.CategoryName_AdvancedOptions;
+			advancedGroupSetup.Description = ResourceStrings.CategoryName_AdvancedOptions;
 			advancedGroupSetup.InitiallyExpanded = false;
 			PropertyGroup advancedGroup = advancedGroupSetup;
 			selectionRules.Definitions.A(advancedGroup);
@@ -169,7 +169,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.aFZ(),
 				Description = ResourceStrings.aFy(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -182,7 +182,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.aFX(),
 				Description = ResourceStrings.aFw(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -193,7 +193,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.aFG(),
 				Description = ResourceStrings.aFf(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -206,21 +206,21 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.aFT(),
 				Description = ResourceStrings.aFs(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = "0"
 			};
 			ExpressionProperty maximumStockReservationQuantity = new ExpressionProperty("MaximumStockReservationQuantity")
 			{
 				DisplayName = ResourceStrings.aFS(),
 				Description = ResourceStrings.aFr(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = "Infinity"
 			};
 			EnumProperty entityType = new EnumProperty("EntityType", typeof(StockEntityType))
 			{
 				DisplayName = ResourceStrings.aFR(),
 				Description = ResourceStrings.aFq(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = StockEntityType.EntityObject.ToString()
 			};
 			// EntityObject is tied to EntityType through ejg with d(2). EntityType and
@@ -229,7 +229,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.aFQ(),
 				Description = ResourceStrings.aFp(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -389,12 +389,12 @@ namespace App.Reservations
 				int i = 0;
 				// The loop also stops as soon as request.Source is no longer this entity, even
 				// partway through a pass.
-				while (entity == request.Source && i < entity.ElementSlot.a().Count)
+				while (entity == request.Source && i < entity.ElementSlot.Requirements().Count)
 				{
 					// c() > 0 is tested first, so TryReserve is never called for an item where c()
 					// is zero or negative. A successful TryReserve still counts only when it
 					// returns a non-null reservation.
-					if (entity.ElementSlot.a()[i].c() > 0 && request.TryReserve(entity.ElementSlot.a()[i], GetSavePhaseNumber(), GetSaveStartingStorageAreaReference(), GetMinimumStockReservationQuantity(), GetMaximumStockReservationQuantity(), out StockReservation reservation) && reservation != null)
+					if (entity.ElementSlot.Requirements()[i].GetUnreservedQuantity() > 0 && request.TryReserve(entity.ElementSlot.Requirements()[i], GetSavePhaseNumber(), GetSaveStartingStorageAreaReference(), GetMinimumStockReservationQuantity(), GetMaximumStockReservationQuantity(), out StockReservation reservation) && reservation != null)
 					{
 						SaveReservation(executionContext, reservation);
 						// After every reservation the scan starts again from item 0, so earlier

@@ -29,7 +29,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afY(),
 				Description = ResourceStrings.afx(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = SuspendResumeType.ProcessActions.ToString(),
 				RequiredValue = true
 			};
@@ -39,7 +39,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afW(),
 				Description = ResourceStrings.afv(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -54,7 +54,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.aGA(),
 				Description = ResourceStrings.afz(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 				SupportForeignStates = true
@@ -67,7 +67,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afV(),
 				Description = ResourceStrings.afu(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = SuspendResumeObjectType.FlowRegulator.ToString()
 			};
 			objectTypeSetup.SwitchProperty = resumeType;
@@ -78,7 +78,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afU(),
 				Description = ResourceStrings.aft(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -91,7 +91,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afT(),
 				Description = ResourceStrings.afs(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -103,7 +103,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afS(),
 				Description = ResourceStrings.afr(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -118,17 +118,17 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afX(),
 				Description = ResourceStrings.afw(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				RequiredValue = false
 			};
 			PropertyGroup basicGroupSetup = new PropertyGroup();
-			basicGroupSetup.Name = ResourceStrings.cs();
-			basicGroupSetup.Description = ResourceStrings.cs();
+			basicGroupSetup.Name = ResourceStrings.CategoryName_BasicLogic;
+			basicGroupSetup.Description = ResourceStrings.CategoryName_BasicLogic;
 			basicGroupSetup.InitiallyExpanded = true;
 			PropertyGroup basicGroup = basicGroupSetup;
 			PropertyGroup advancedGroupSetup = new PropertyGroup();
-			advancedGroupSetup.Name = ResourceStrings.cP();
-			advancedGroupSetup.Description = ResourceStrings.cP();
+			advancedGroupSetup.Name = ResourceStrings.CategoryName_AdvancedOptions;
+			advancedGroupSetup.Description = ResourceStrings.CategoryName_AdvancedOptions;
 			advancedGroupSetup.InitiallyExpanded = false;
 			PropertyGroup advancedGroup = advancedGroupSetup;
 			resumeActions.Definitions.A(basicGroup);
@@ -137,7 +137,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afY(),
 				Description = ResourceStrings.afx(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = SuspendResumeType.ProcessActions.ToString(),
 				RequiredValue = true
 			};
@@ -145,7 +145,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afW(),
 				Description = ResourceStrings.afv(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -160,7 +160,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.aGA(),
 				Description = ResourceStrings.afz(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 				SupportForeignStates = true
@@ -173,7 +173,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afV(),
 				Description = ResourceStrings.afu(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = SuspendResumeObjectType.FlowRegulator.ToString()
 			};
 			actionObjectTypeSetup.SwitchProperty = actionResumeType;
@@ -184,7 +184,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afU(),
 				Description = ResourceStrings.aft(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -195,7 +195,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afT(),
 				Description = ResourceStrings.afs(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -207,7 +207,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afS(),
 				Description = ResourceStrings.afr(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -221,7 +221,7 @@ namespace App.Reservations
 			{
 				DisplayName = ResourceStrings.afZ(),
 				Description = ResourceStrings.afy(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};

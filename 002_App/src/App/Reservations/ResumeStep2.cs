@@ -240,13 +240,13 @@ namespace App.Reservations {
 			EnumProperty transporterTypeProperty = new EnumProperty("TransporterType", typeof(TransporterType)) {
 				DisplayName = ResourceStrings.aGI(),
 				Description = ResourceStrings.aGh(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = TransporterType.Specific.ToString()
 			};
 			ObjectReferenceProperty transporterNameProperty = new ObjectReferenceProperty("TransporterName", ValidObjectType.Transporter) {
 				DisplayName = ResourceStrings.aGH(),
 				Description = ResourceStrings.aGg(),
-				CategoryName = ResourceStrings.cs()
+				CategoryName = ResourceStrings.CategoryName_BasicLogic
 			};
 			((PropertyDefinition)transporterNameProperty).SwitchProperty = transporterTypeProperty;
 			((PropertyDefinition)transporterNameProperty).SetSwitchValue(0.0);
@@ -257,7 +257,7 @@ namespace App.Reservations {
 			TransporterListDefinition transporterListNameProperty = new TransporterListDefinition("TransporterListName") {
 				DisplayName = ResourceStrings.aGG(),
 				Description = ResourceStrings.aGf(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				ejg = transporterTypeProperty
 			};
@@ -266,13 +266,13 @@ namespace App.Reservations {
 			EnumProperty reservationMethodProperty = new EnumProperty("ReservationMethod", typeof(ReservationMethod)) {
 				DisplayName = ResourceStrings.aGB(),
 				Description = ResourceStrings.aGa(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = ReservationMethod.ReserveClosest.ToString()
 			};
 			EnumProperty selectionGoalProperty = new EnumProperty("SelectionGoal", typeof(ExtendedSelectionGoal)) {
 				DisplayName = ResourceStrings.aGD(),
 				Description = ResourceStrings.aGc(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = ExtendedSelectionGoal.PreferredOrder.ToString()
 			};
 			ExpressionProperty selectionValueExpressionProperty = new ExpressionProperty("SelectionValueExpression") {
@@ -290,7 +290,7 @@ namespace App.Reservations {
 			ExpressionProperty selectionConditionProperty = new ExpressionProperty("SelectionCondition") {
 				DisplayName = ResourceStrings.aGC(),
 				Description = ResourceStrings.aGb(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				SupportForeignStates = true,
 				RequiredValue = false
@@ -299,7 +299,7 @@ namespace App.Reservations {
 			EnumProperty tokenWaitActionProperty = new EnumProperty("TokenWaitAction", typeof(TransferTokenWaitAction)) {
 				DisplayName = ResourceStrings.aGF(),
 				Description = ResourceStrings.aGe(),
-				CategoryName = ResourceStrings.cP(),
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = TransferTokenWaitAction.WaitInputQueue.ToString()
 			};
 			GetRootPropertyGroup().Add(transporterTypeProperty);

@@ -21,16 +21,16 @@ namespace App.Reservations
 			// members would change which choice reveals it.
 			global::Storage.EnumProperty entityTypeListValueProp = new global::Storage.EnumProperty("EntityType", typeof(Dorvetec.DorvetecEnums.SetValueObjectType))
 			{
-				DisplayName = global::Localization.ResourceStrings.RouteEntityTypeDisplayName(),
-				Description = global::Localization.ResourceStrings.RouteEntityTypeDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
+				DisplayName = global::Localization.ResourceStrings.Route_EntityType_DisplayName,
+				Description = global::Localization.ResourceStrings.Route_EntityType_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = Dorvetec.DorvetecEnums.SetValueObjectType.UseEntity.ToString(),
             };
 			global::LogExpressions.ElementReferenceProperty entityObjectProp = new global::LogExpressions.ElementReferenceProperty("EntityObject")
 			{
-				DisplayName = global::Localization.ResourceStrings.RouteEntityObjectDisplayName(),
-				Description = global::Localization.ResourceStrings.RouteEntityObjectDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
+				DisplayName = global::Localization.ResourceStrings.Route_EntityObject_DisplayName,
+				Description = global::Localization.ResourceStrings.Route_EntityObject_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = string.Empty,
                 RequiredValue = false,
                 SwitchProperty = entityTypeListValueProp,
@@ -40,25 +40,25 @@ namespace App.Reservations
             entityObjectProp.SetSwitchValue(2);
 			global::LogExpressions.ElementReferenceProperty routingGroupProp = new global::LogExpressions.ElementReferenceProperty("RoutingGroupName", typeof(global::App.Inventory.RoutingGroupElement))
 			{
-				DisplayName = global::Localization.ResourceStrings.RouteRoutingGroupNameDisplayName(),
-				Description = global::Localization.ResourceStrings.RouteRoutingGroupNameDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+				DisplayName = global::Localization.ResourceStrings.Route_RoutingGroupName_DisplayName,
+				Description = global::Localization.ResourceStrings.Route_RoutingGroupName_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
             };
             global::Storage.EnumProperty selectionGoalProp = new global::Storage.EnumProperty("SelectionGoal", typeof(Dorvetec.DorvetecEnums.NodeSelectionGoal))
             {
-                DisplayName = global::Localization.ResourceStrings.RouteSelectionGoalDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteSelectionGoalDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DisplayName = global::Localization.ResourceStrings.Route_SelectionGoal_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_SelectionGoal_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = Dorvetec.DorvetecEnums.NodeSelectionGoal.SelectRandomly.ToString(),
             };
             // The selection value expression appears only when SelectionGoal equals Minimize or
             // BasedOnValue; for every other goal it stays hidden and keeps its default text.
             global::Storage.ExpressionProperty selectionValueExpressionProp = new global::Storage.ExpressionProperty("SelectionValueExpression")
             {
-                DisplayName = global::Localization.ResourceStrings.RouteSelectionValueExpressionDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteSelectionValueExpressionDescription(),
+                DisplayName = global::Localization.ResourceStrings.Route_SelectionValueExpression_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_SelectionValueExpression_Description,
                 ParentProperty = selectionGoalProp,
                 DefaultString = "Candidate.Node.AssociatedStationOverload",
                 RequiredValue = false,
@@ -71,8 +71,8 @@ namespace App.Reservations
             // need a starting point to compare candidate nodes against.
             global::Resources2.NodePropertyDefinition sourceNodeProp = new global::Resources2.NodePropertyDefinition("SourceNode")
             {
-                DisplayName = global::Localization.ResourceStrings.RouteSourceNodeDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteSourceNodeDescription(),
+                DisplayName = global::Localization.ResourceStrings.Route_SourceNode_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_SourceNode_Description,
                 ParentProperty = selectionGoalProp,
                 DefaultString = string.Empty,
                 RequiredValue = false,
@@ -82,16 +82,16 @@ namespace App.Reservations
             };
             global::Storage.EnumProperty blockedDestinationRuleProp = new global::Storage.EnumProperty("BlockedDestinationRule", typeof(Dorvetec.DorvetecEnums.BlockedRoutingRule))
             {
-                DisplayName = global::Localization.ResourceStrings.RouteBlockedDestinationRuleDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteBlockedDestinationRuleDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DisplayName = global::Localization.ResourceStrings.Route_BlockedDestinationRule_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_BlockedDestinationRule_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = Dorvetec.DorvetecEnums.BlockedRoutingRule.Wait.ToString(),
             };
             global::Storage.ExpressionProperty selectionConditionProp = new global::Storage.ExpressionProperty("SelectionCondition")
             {
-                DisplayName = global::Localization.ResourceStrings.RouteSelectionConditionDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteSelectionConditionDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
+                DisplayName = global::Localization.ResourceStrings.Route_SelectionCondition_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_SelectionCondition_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = string.Empty,
                 RequiredValue = false,
                 SupportForeignStates = true,
@@ -101,25 +101,25 @@ namespace App.Reservations
             selectionConditionProp.SetInfinityAllowed(false);
             global::ModelElements.RepeatingPropertyDefinition routeConstraintLogicListProp = new global::ModelElements.RepeatingPropertyDefinition("RouteConstraintLogic", this)
 			{
-				DisplayName = global::Localization.ResourceStrings.RouteConstraintLogicDisplayName(),
-				Description = global::Localization.ResourceStrings.RouteConstraintLogicDescription(),
-				CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
+				DisplayName = global::Localization.ResourceStrings.Route_RouteConstraintLogic_DisplayName,
+				Description = global::Localization.ResourceStrings.Route_RouteConstraintLogic_Description,
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				RequiredValue = false,
             };
             global::LogExpressions.ElementReferenceProperty constraintLogicNameProp = new global::LogExpressions.ElementReferenceProperty("ConstraintLogicName", typeof(global::App.Inventory.ConstraintLogicElement))
 			{
-				DisplayName = global::Localization.ResourceStrings.RouteConstraintLogicNameDisplayName(),
-				Description = global::Localization.ResourceStrings.RouteConstraintLogicNameDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryConstraintLogic(),
+				DisplayName = global::Localization.ResourceStrings.Route_ConstraintLogicName_DisplayName,
+				Description = global::Localization.ResourceStrings.Route_ConstraintLogicName_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_ConstraintLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
             };
             routeConstraintLogicListProp.Definitions.Add(constraintLogicNameProp);
             global::Storage.ExpressionProperty randomNumberStreamProp = new global::Storage.ExpressionProperty("RandomNumberStream")
             {
-                DisplayName = global::Localization.ResourceStrings.RouteRandomNumberStreamDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteRandomNumberStreamDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryAdvancedOptions(),
+                DisplayName = global::Localization.ResourceStrings.Route_RandomNumberStream_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_RandomNumberStream_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = "0",
                 SwitchProperty = selectionGoalProp,
             };
@@ -128,17 +128,17 @@ namespace App.Reservations
             randomNumberStreamProp.SetSwitchValue(4);
             global::ModelElements.RepeatingPropertyDefinition requiredMaterialsListProp = new global::ModelElements.RepeatingPropertyDefinition("RequiredMaterials", this)
             {
-                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialsDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteRequiredMaterialsDescription(),
+                DisplayName = global::Localization.ResourceStrings.Route_RequiredMaterials_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_RequiredMaterials_Description,
                 CategoryName = global::Localization.ResourceStrings.CategoryMaterialRequirements(),
                 RequiredValue = false,
             };
             requiredMaterialsListProp.SetExpandedByDefault(true);
             global::Storage.EnumProperty requiredMaterialActionListProp = new global::Storage.EnumProperty("RequiredMaterialConsumptionType", typeof(Dorvetec.DorvetecEnums.BOMActionRules))
             {
-                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialConsumptionTypeDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteRequiredMaterialConsumptionTypeDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DisplayName = global::Localization.ResourceStrings.Route_RequiredMaterialConsumptionType_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_RequiredMaterialConsumptionType_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = Dorvetec.DorvetecEnums.BOMActionRules.DoNotConsumeDoNotReturn.ToString(),
             };
             // Only the first two consumption rules are offered in the editor; the other two stay
@@ -146,17 +146,17 @@ namespace App.Reservations
             requiredMaterialActionListProp.SetVisibleValues(new[] { true, true, false, false });
             global::LogExpressions.ElementReferenceProperty requiredMaterialNameProp = new global::LogExpressions.ElementReferenceProperty("RequiredMaterialName", typeof(global::App.Inventory.InventoryElement2))
             {
-                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialNameDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteRequiredMaterialNameDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DisplayName = global::Localization.ResourceStrings.Route_RequiredMaterialName_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_RequiredMaterialName_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
             };
             global::Storage.EnumProperty inventorySiteTypeListProp = new global::Storage.EnumProperty("RequiredMaterialInventorySiteType", typeof(Dorvetec.DorvetecEnums.InventorySiteType))
             {
-                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialInventorySiteTypeDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteRequiredMaterialInventorySiteTypeDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DisplayName = global::Localization.ResourceStrings.Route_RequiredMaterialInventorySiteType_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_RequiredMaterialInventorySiteType_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = Dorvetec.DorvetecEnums.InventorySiteType.Repository.ToString(),
                 SwitchProperty = requiredMaterialActionListProp,
                 SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualTo,
@@ -166,9 +166,9 @@ namespace App.Reservations
             inventorySiteTypeListProp.SetSwitchValue(2);
             global::ModelElements.ObjectReferenceProperty inventorySiteProp = new global::ModelElements.ObjectReferenceProperty("RequiredMaterialSiteObjectName")
             {
-                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialSiteObjectNameDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteRequiredMaterialSiteObjectNameDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DisplayName = global::Localization.ResourceStrings.Route_RequiredMaterialSiteObjectName_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_RequiredMaterialSiteObjectName_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
                 SwitchProperty = inventorySiteTypeListProp,
@@ -179,9 +179,9 @@ namespace App.Reservations
             inventorySiteProp.SetSwitchValue(3);
             global::Storage.ExpressionProperty requiredMaterialQuantityProp = new global::Storage.ExpressionProperty("RequiredMaterialQuantity")
             {
-                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialQuantityDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteRequiredMaterialQuantityDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DisplayName = global::Localization.ResourceStrings.Route_RequiredMaterialQuantity_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_RequiredMaterialQuantity_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "1.0",
                 SwitchProperty = requiredMaterialActionListProp,
                 SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqualTo,
@@ -189,9 +189,9 @@ namespace App.Reservations
             requiredMaterialQuantityProp.SetSwitchValue(2);
             global::Storage.ExpressionProperty requiredMaterialLotProp = new global::Storage.ExpressionProperty("RequiredMaterialLotID")
             {
-                DisplayName = global::Localization.ResourceStrings.RouteRequiredMaterialLotIDDisplayName(),
-                Description = global::Localization.ResourceStrings.RouteRequiredMaterialLotIDDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                DisplayName = global::Localization.ResourceStrings.Route_RequiredMaterialLotID_DisplayName,
+                Description = global::Localization.ResourceStrings.Route_RequiredMaterialLotID_Description,
+                CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
                 SwitchProperty = requiredMaterialActionListProp,

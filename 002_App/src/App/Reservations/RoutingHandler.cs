@@ -147,14 +147,14 @@ namespace App.Reservations
 				{
 					if (ExecutionContext.TraceFlag)
 					{
-						string message = string.Format(ResourceStrings.SetNodeCheckingLocationConstraints(), ActiveElement.HierarchicalName, destination.HierarchicalName);
+						string message = string.Format(ResourceStrings.SetNodeCheckingRouteConstraintLogic(), ActiveElement.HierarchicalName, destination.HierarchicalName);
 						ExecutionContext.traceMethod(ExecutionContext, ScopeKind.Scope0, message);
 					}
 					if (!RouteSource.CheckLocationConstraints(destination, ColumnValue.Empty))
 					{
 						if (ExecutionContext.TraceFlag)
 						{
-							string message = string.Format(ResourceStrings.SetNodeLocationConstraintsAreNotSatisfied(), ActiveElement.HierarchicalName, destination.HierarchicalName);
+							string message = string.Format(ResourceStrings.SetNodeRouteConstraintLogicIsNotSatisfied(), ActiveElement.HierarchicalName, destination.HierarchicalName);
 							ExecutionContext.traceMethod(ExecutionContext, ScopeKind.Scope0, message);
 						}
 						return false;

@@ -22,7 +22,7 @@ namespace App.Reservations
 			{
 				DisplayName = global::Localization.ResourceStrings.ScanConditionDisplayName(),
 				Description = global::Localization.ResourceStrings.ScanConditionDescription(),
-                CategoryName = global::Localization.ResourceStrings.CategoryBasicLogic(),
+                CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "0.0",
                 RequiredValue = false,
             };

@@ -26,7 +26,7 @@ namespace App.Reservations
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeOwnerTypeDisplayName(),
 				Description = global::Localization.ResourceStrings.SeizeOwnerTypeDescription(),
-				CategoryName = global::Localization.ResourceStrings.cP()
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions
 			};
 			// Owner defaults to Object. The default is stored as the enum name, so renaming the
 			// enum member changes the stored default.
@@ -37,7 +37,7 @@ namespace App.Reservations
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeOwnerObjectDisplayName(),
 				Description = global::Localization.ResourceStrings.SeizeOwnerObjectDescription(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -49,7 +49,7 @@ namespace App.Reservations
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeResourceSeizesDisplayName(),
 				Description = global::Localization.ResourceStrings.SeizeResourceSeizesDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				RequiredValue = false
 			};
 			// Each ResourceSeizes row splits into an expanded basic group and a collapsed advanced
@@ -61,8 +61,8 @@ namespace App.Reservations
 			basicGroupDefinition.InitiallyExpanded = true;
 			Properties2.PropertyGroup basicGroup = basicGroupDefinition;
 			Properties2.PropertyGroup advancedGroupDefinition = new Properties2.PropertyGroup();
-			advancedGroupDefinition.Name = global::Localization.ResourceStrings.cP();
-			advancedGroupDefinition.Description = global::Localization.ResourceStrings.cP();
+			advancedGroupDefinition.Name = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
+			advancedGroupDefinition.Description = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
 			advancedGroupDefinition.InitiallyExpanded = false;
 			Properties2.PropertyGroup advancedGroup = advancedGroupDefinition;
 			// The groups are added to the row definitions before any property is added.
@@ -313,14 +313,14 @@ namespace App.Reservations
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeMustSimultaneouslySeizeDisplayName(),
 				Description = global::Localization.ResourceStrings.SeizeMustSimultaneouslySeizeDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = Dorvetec.DorvetecEnums.BooleanType.False.ToString()
 			};
 			Storage.EnumProperty seizedResourcesFilterType = new Storage.EnumProperty("SeizedResourcesFilterType", typeof(Dorvetec.DorvetecEnums.ResourcesFilterType))
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeSeizedResourcesFilterTypeDisplayName(),
 				Description = global::Localization.ResourceStrings.SeizeSeizedResourcesFilterTypeDescription(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = Dorvetec.DorvetecEnums.ResourcesFilterType.None.ToString()
 			};
 			Storage.ExpressionProperty filterTokenDefinition = new Storage.ExpressionProperty("SeizedResourcesFilterToken")
@@ -353,14 +353,14 @@ namespace App.Reservations
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeUseStrictListReferencingDisplayName(),
 				Description = global::Localization.ResourceStrings.SeizeUseStrictListReferencingDescription(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = Dorvetec.DorvetecEnums.BooleanType.False.ToString()
 			};
 			ModelElements.RepeatingPropertyDefinition seizeConstraintLogic = new ModelElements.RepeatingPropertyDefinition("SeizeConstraintLogic", this)
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeSeizeConstraintLogicDisplayName(),
 				Description = global::Localization.ResourceStrings.SeizeSeizeConstraintLogicDescription(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				RequiredValue = false
 			};
 			// Each SeizeConstraintLogic row holds a single reference to a ConstraintLogicElement.
@@ -377,7 +377,7 @@ namespace App.Reservations
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeImmediatelyTrySeizeDisplayName(),
 				Description = global::Localization.ResourceStrings.SeizeImmediatelyTrySeizeDescription(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = Dorvetec.DorvetecEnums.BooleanType.True.ToString()
 			};
 			Storage.EnumProperty seizeOperationResourcesDefinition = new Storage.EnumProperty("SeizeOperationResources", typeof(Dorvetec.DorvetecEnums.BooleanType))

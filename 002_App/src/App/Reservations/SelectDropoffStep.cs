@@ -34,14 +34,14 @@ namespace App.Reservations
 			transporterTypeDef.DisplayName = ResourceStrings.SelectDropoffTransporterTypeDisplayName();
 			transporterTypeDef.Description = ResourceStrings.SelectDropoffTransporterTypeDescription();
 			transporterTypeDef.DefaultString = PickupDropoffTransporterType.Transporter.ToString();
-			transporterTypeDef.CategoryName = ResourceStrings.cP();
+			transporterTypeDef.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 
 			ElementReferenceProperty transporterObjectDef = new ElementReferenceProperty( "TransporterObject" );
 			transporterObjectDef.DisplayName = ResourceStrings.SelectDropoffTransporterObjectDisplayName();
 			transporterObjectDef.Description = ResourceStrings.SelectDropoffTransporterObjectDescription();
 			transporterObjectDef.DefaultString = string.Empty;
 			transporterObjectDef.RequiredValue = false;
-			transporterObjectDef.CategoryName = ResourceStrings.cP();
+			transporterObjectDef.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 			// TransporterObject is linked to TransporterTypeDef, and it is not required, with an
 			// empty default.
 			transporterObjectDef.SwitchProperty = transporterTypeDef;
@@ -52,7 +52,7 @@ namespace App.Reservations
 			selectionGoal.DisplayName = ResourceStrings.SelectDropoffSelectionGoalDisplayName();
 			// Closest is the default selection goal.
 			selectionGoal.DefaultString = TripSelectionGoal.Closest.ToString();
-			selectionGoal.CategoryName = ResourceStrings.cs();
+			selectionGoal.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 
 			// Properties are added in the order they appear in the grid.
 			GetRootPropertyGroup().Add( transporterTypeDef );

@@ -39,14 +39,14 @@ namespace App.Reservations
             entityType.DisplayName = ResourceStrings.SelectVisitEntityTypeDisplayName();
             entityType.Description = ResourceStrings.SelectVisitEntityTypeDescription();
             entityType.DefaultString = SetValueObjectType.AssociatedObject.ToString();
-            entityType.CategoryName = ResourceStrings.cP();
+            entityType.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 
             ElementReferenceProperty entityObject = new ElementReferenceProperty("EntityObject");
             entityObject.DisplayName = ResourceStrings.SelectVisitEntityObjectDisplayName();
             entityObject.Description = ResourceStrings.SelectVisitEntityObjectDescription();
             entityObject.DefaultString = string.Empty;
             entityObject.RequiredValue = false;
-            entityObject.CategoryName = ResourceStrings.cP();
+            entityObject.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             ((PropertyDefinition)entityObject).SwitchProperty = entityType;
             entityObject.SetSwitchValue(2d);
 
@@ -56,7 +56,7 @@ namespace App.Reservations
             // The default goal is SelectRandom, which in this step takes the first eligible
             // request in queue order.
             selectionGoal.DefaultString = TripSelectionGoal.SelectRandom.ToString();
-            selectionGoal.CategoryName = ResourceStrings.cs();
+            selectionGoal.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 
             GetRootPropertyGroup().Add(entityType);
             GetRootPropertyGroup().Add(entityObject);

@@ -36,14 +36,14 @@ namespace App.Reservations
             entityType.DisplayName = ResourceStrings.SetNetworkEntityTypeDisplayName();
             entityType.Description = ResourceStrings.SetNetworkEntityTypeDescription();
             entityType.DefaultString = SetValueObjectType.AssociatedObject.ToString();
-            entityType.CategoryName = ResourceStrings.cP();
+            entityType.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 
             ElementReferenceProperty entityObject = new ElementReferenceProperty("EntityObject");
             entityObject.DisplayName = ResourceStrings.SetNetworkEntityObjectDisplayName();
             entityObject.Description = ResourceStrings.SetNetworkEntityObjectDescription();
             entityObject.DefaultString = string.Empty;
             entityObject.RequiredValue = false;
-            entityObject.CategoryName = ResourceStrings.cP();
+            entityObject.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             ((PropertyDefinition)entityObject).SwitchProperty = entityType;
             entityObject.SetSwitchValue(2d);
 
@@ -54,7 +54,7 @@ namespace App.Reservations
             // resolves to no network.
             newNetworkName.NullString = NetworkDefinition.NoNetworkLabel;
             newNetworkName.DefaultString = NetworkDefinition.NoNetworkLabel;
-            newNetworkName.CategoryName = ResourceStrings.cs();
+            newNetworkName.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             newNetworkName.RequiredValue = false;
 
             GetRootPropertyGroup().Add(entityType);

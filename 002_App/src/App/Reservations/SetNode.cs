@@ -36,7 +36,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.SetNodeEntityTypeDisplayName(),
                 Description = ResourceStrings.SetNodeEntityTypeDescription(),
-                CategoryName = ResourceStrings.cP(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = SetValueObjectType.AssociatedObject.ToString()
             };
 
@@ -44,7 +44,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.SetNodeEntityObjectDisplayName(),
                 Description = ResourceStrings.SetNodeEntityObjectDescription(),
-                CategoryName = ResourceStrings.cP(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -57,7 +57,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.SetNodeDestinationTypeDisplayName(),
                 Description = ResourceStrings.SetNodeDestinationTypeDescription(),
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = DestinationModes.Name.ToString()
             };
 
@@ -65,7 +65,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.SetNodeNodeNameDisplayName(),
                 Description = ResourceStrings.SetNodeNodeNameDescription(),
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 NullString = NodeObject.NoDestination,
                 DefaultString = NodeObject.NoDestination
             };
@@ -79,7 +79,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.SetNodeNodeIDNumberDisplayName(),
                 Description = ResourceStrings.SetNodeNodeIDNumberDescription(),
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty
             };
             ((PropertyDefinition)nodeIdNumber).SwitchProperty = destinationType;
@@ -90,7 +90,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.SetNodeMatchConditionDisplayName(),
                 Description = ResourceStrings.SetNodeMatchConditionDescription(),
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty
             };
             ((PropertyDefinition)matchCondition).SwitchProperty = destinationType;
@@ -104,7 +104,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.SetNodeAutoClearIfVisitDifferentNodeDisplayName(),
                 Description = ResourceStrings.SetNodeAutoClearIfVisitDifferentNodeDescription(),
-                CategoryName = ResourceStrings.cP(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = "False"
             };
 
@@ -114,7 +114,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.SetNodeRouteConstraintLogicDisplayName(),
                 Description = ResourceStrings.SetNodeRouteConstraintLogicDescription(),
-                CategoryName = ResourceStrings.cP(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 RequiredValue = false
             };
 

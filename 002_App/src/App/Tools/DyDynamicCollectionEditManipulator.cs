@@ -264,7 +264,7 @@ namespace App.Tools
             if (vConstructionLine == null)
             {
                 // Create the connection line
-                vConstructionLine = vVisualizedModel.ShapeFactory.CreatePolyline();
+                vConstructionLine = vVisualizedModel.Display.GetMaterialSet();
                 // The points are the list of points of the line 
                 ((IDrawable)vConstructionLine).SetPoints(vPoints);
                 // The color is the link element's, or the default link color
@@ -377,7 +377,7 @@ namespace App.Tools
                 vDrawingObjects = new IShapeRenderer[vLinks.Length];
                 for (int i = 0; i < vLinks.Length; ++i)
                 {
-                    IShapeRenderer dl = vVisualizedModel.ShapeFactory.CreatePolyline();
+                    IShapeRenderer dl = vVisualizedModel.Display.GetMaterialSet();
 
                     TexturedPath.ApplyStyle(dl, null, VisualKind.Kind0, 0d, 1d, (vLinks[i].LinkDefinition as LinkElement).GetOwnInstance(), 0d, true);
 
@@ -578,7 +578,7 @@ namespace App.Tools
             }
             if (vMarker == null)
             {
-                vMarker = vContext.ShapeFactory.CreateMarker();
+                vMarker = vContext.Display.GetOutline();
                 // The marker is created on the first cursor move and takes the node's color.
                 vMarker.SetColor(vNode.GetOwnInstance());
             }

@@ -117,7 +117,7 @@ namespace App.Tools
                         this.breakpointIndicator = host.GetAnimator();
                         this.displayGroup?.AddChild( this.breakpointIndicator );
                     }
-                    this.breakpointIndicator?.SetContent( IndicatorFactory.Create( breakpoint ), null );
+                    this.breakpointIndicator?.SetContent( IndicatorFactory.SelectIcon( breakpoint ), null );
                 }
                 else if (this.breakpointIndicator!=null)
                 {

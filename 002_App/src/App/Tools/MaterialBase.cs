@@ -315,7 +315,7 @@ namespace App.Tools
             }
             else if (reader.Name == "CubicTextureMaterial")
             {
-                material = new Textures.CubicTextureMaterial((System.Drawing.Bitmap[]) null, null, ((global::Xml.XmlReadContext) readContext).C());
+                material = new Textures.CubicTextureMaterial((System.Drawing.Bitmap[]) null, null, ((global::Xml.XmlReadContext) readContext).GetContext());
             }
             else if (reader.Name == "PBRTextureMaterial")
             {
@@ -371,7 +371,7 @@ namespace App.Tools
                 // The Id attribute is required; a missing or malformed one throws rather than
                 // resolving to nothing.
                 System.Guid guid = new System.Guid(id);
-                resolved = library.A(guid);
+                resolved = library.FindMaterial(guid);
             }
         }
     }

@@ -177,9 +177,9 @@ namespace App.Tools
                 bdy = new List<GeometryPieceSource>();
             }
             string fileName = reader.GetAttribute("Name") ?? string.Empty;
-            IArchiveStore archive = ((global::Xml.XmlReadContext)context).b();
+            IArchiveStore archive = ((global::Xml.XmlReadContext)context).Archive();
             streamFactory = () => archive.OpenReadStream(fileName);
-            using (Stream stream = ((global::Xml.XmlReadContext)context).b().OpenReadStream(fileName))
+            using (Stream stream = ((global::Xml.XmlReadContext)context).Archive().OpenReadStream(fileName))
             {
                 if (stream != null && stream.Length > 0L)
                 {

@@ -593,7 +593,7 @@ namespace App.Tools
         {
             if (reader.Name == ElementName)
             {
-                PathDecorator decorator = new PathDecorator(((global::Xml.XmlReadContext)context).C());
+                PathDecorator decorator = new PathDecorator(((global::Xml.XmlReadContext)context).GetContext());
                 decorator.ReadXml(reader, context);
                 return decorator;
             }
@@ -671,12 +671,12 @@ namespace App.Tools
                     // so that image and other stream references in the document can be resolved
                     // during both passes.
                     content.context = new XmlReadContext(services);
-                    ((global::Xml.XmlReadContext)content.context).A(container.StreamStore);
+                    ((global::Xml.XmlReadContext)content.context).AttachStore(container.StreamStore);
                     StreamReader streamReader = new StreamReader(mainStream);
                     using (XmlReader xmlReader = XmlReader.Create((TextReader)streamReader, XmlSettings.ReaderSettings))
                     {
                         xmlReader.MoveToContent();
-                        content.context.C(xmlReader);
+                        content.context.Prepare(xmlReader);
                     }
                     // The main stream is read twice: the first pass only primes the read context
                     // from the root element, so the position must go back to zero before the
@@ -1224,7 +1224,7 @@ namespace App.Tools
             {
                 string attribute = reader.GetAttribute("Id");
                 Guid id = new Guid(attribute);
-                this.result = this.context.a(id);
+                this.result = this.context.FindPathDecorator(id);
             }
         }
 
@@ -1240,7 +1240,7 @@ namespace App.Tools
 
             internal void ReadContent(XmlReader reader)
             {
-                this.context.B(reader);
+                this.context.TryReadItem(reader);
             }
         }
 

@@ -44,7 +44,7 @@ namespace App.Tools
 			{
 				// Created on the first move after a reset; its colour is chosen once here and kept
 				// for later moves.
-				preview = provider.PreviewFactory.Create();
+				preview = provider.Display.GetOutline();
 				if (element != null && element.NodeReference != null)
 				{
 					preview.SetColor(element.NodeReference.GetOwnInstance());

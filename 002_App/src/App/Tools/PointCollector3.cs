@@ -35,8 +35,8 @@ namespace App.Tools
                 _pSequence = _oContext.Display.GetPointAt(rmp);
             else
             {
-                _pSequence.A(rmp);
-                _pSequence.A();
+                _pSequence.MoveBy(rmp);
+                _pSequence.Commit();
             }
             _vecPoints.Add(rmp);
             return PointCollectionResult.Failure;
@@ -45,7 +45,7 @@ namespace App.Tools
         public void AdjustLastPoint(Vector3 storePt, CollectionState eAction)
         {
             if (_pSequence != null)
-                _pSequence.A(storePt);
+                _pSequence.MoveBy(storePt);
         }
 
         public PointResult FinishCollection(ChangeTracker unkProject, Vector3 loc)

@@ -798,7 +798,7 @@ namespace Tables
             {
                 // The base and built-in framing types are left out. Unlike the by-name map, types
                 // marked StepNotUsed are excluded here too.
-                if (stepType != typeof(global::AddInLoading.BeginStep) && stepType != typeof(global::Steps.EndStep) && stepType != typeof(global::Definitions.StepDefinition) && stepType != typeof(global::PropertyGrid.DefaultStepDefinition) && stepType != typeof(global::PropertyGrid.BranchedStepDefinition) && stepType != typeof(global::Visuals.ScriptItem) && IsStepTypeUsed(stepType))
+                if (stepType != typeof(global::AddInLoading.BeginStep) && stepType != typeof(global::Steps.EndStep) && stepType != typeof(global::Resources2.StepDefinition) && stepType != typeof(global::PropertyGrid.DefaultStepDefinition) && stepType != typeof(global::PropertyGrid.BranchedStepDefinition) && stepType != typeof(global::Visuals.ScriptItem) && IsStepTypeUsed(stepType))
                 {
                     // Every type found is instantiated here, and it is the Parent that gets
                     // listed, so singleton steps appear once as their shared instance.
@@ -819,7 +819,7 @@ namespace Tables
             {
                 // StepNotUsed types are kept in this map so saved models that name them can still
                 // be resolved.
-                if (stepType != typeof(global::AddInLoading.BeginStep) && stepType != typeof(global::Steps.EndStep) && stepType != typeof(global::Definitions.StepDefinition) && stepType != typeof(global::PropertyGrid.DefaultStepDefinition) && stepType != typeof(global::PropertyGrid.BranchedStepDefinition) && stepType != typeof(global::Visuals.ScriptItem))
+                if (stepType != typeof(global::AddInLoading.BeginStep) && stepType != typeof(global::Steps.EndStep) && stepType != typeof(global::Resources2.StepDefinition) && stepType != typeof(global::PropertyGrid.DefaultStepDefinition) && stepType != typeof(global::PropertyGrid.BranchedStepDefinition) && stepType != typeof(global::Visuals.ScriptItem))
                 {
                     StepDefinition step = CreateStepOfType(stepType, type);
                     if (step.Parent != null)
@@ -849,15 +849,15 @@ namespace Tables
 
             try
             {
-                if (step is null && global::Definitions.StepDefinition.LoadStepList(type) != null)
+                if (step is null && global::Resources2.StepDefinition.LoadStepList(type) != null)
                 {
                     // A guid that is not a valid Guid throws here; the exception is traced and
                     // null is returned.
-                    var definition = global::Definitions.StepDefinition.LoadStepList(type).GetDefinitionFor(new System.Guid(guid));
+                    var definition = global::Resources2.StepDefinition.LoadStepList(type).GetDefinitionFor(new System.Guid(guid));
 
                     if (definition is not null)
                     {
-                        return new global::Definitions.StepDefinition(definition, type).Parent;
+                        return new global::Resources2.StepDefinition(definition, type).Parent;
                     }
                 }
             }

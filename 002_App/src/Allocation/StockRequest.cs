@@ -1,0 +1,6 @@
+namespace Allocation
+{
+	internal class StockRequest
+	{
+	}
+}

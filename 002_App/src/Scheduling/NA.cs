@@ -1,0 +1,10 @@
+namespace Scheduling
+{
+    /// <summary>
+    /// An object that gives a caption for a property, shown in place of its name.
+    /// </summary>
+    interface NA
+    {
+        string GetCaptionFor(string propName);
+    }
+}

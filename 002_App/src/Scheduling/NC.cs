@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace Scheduling
+{
+    /// <summary>
+    /// An object whose properties may hold a reference to another property instead of a value,
+    /// for editors that offer the properties that can be referenced.
+    /// </summary>
+    interface NC
+    {
+        bool IsAReferenceProperty(string propName);
+        bool CanBeReferenceProperty(string propName);
+        IEnumerable<string> ReferencePropertyChoicesFor(string propName);
+        string GetReferenceStringValueFor(string propName);
+    }
+}
