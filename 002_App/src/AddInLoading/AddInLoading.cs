@@ -22,6 +22,7 @@ using Tables;
 using Textures;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
 using ErrorReporter = Properties.ErrorReporter;
+using PooledRunSpace = DataTable2.PooledRunSpace;
 
 namespace AddInLoading
 {
@@ -247,29 +248,29 @@ namespace AddInLoading
             using (PooledRunSpace runSpace = modelRun.RunSpacePool().Acquire(Owner(), (ElementRunSpace)Owner().CurrentLocationParent, Sequence().ParentRunSpace, Token().tableRowReferences))
             {
                 TaskSequenceElement definition = Sequence().ElementDefinition as TaskSequenceElement;
-                SetPrecedenceMethod((TaskPrecedenceMethod)definition.UnitsProperty().GetEnumValue((ExecutionContext)runSpace, Sequence().ParentRunSpace));
-                SetAnchor(ElementResolver.ResolveAssignmentInElement((ExecutionContext)runSpace, definition.TasksTable(), (ElementRunSpace)Sequence()));
+                SetPrecedenceMethod((TaskPrecedenceMethod)definition.UnitsProperty.GetEnumValue((ExecutionContext)runSpace, Sequence().ParentRunSpace));
+                SetAnchor(ElementResolver.ResolveAssignmentInElement((ExecutionContext)runSpace, definition.TasksTable, (ElementRunSpace)Sequence()));
                 // If no fence is found, the owner's own table-row references are used as the
                 // entrance.
                 RunSpaceTableCache fence = FenceLookup.FindFenceOut(Anchor().Group, Anchor().Parent, (ExecutionContext)Owner(), Anchor().Context, modelRun, StatisticsLevel.Level0, "BuildTaskSequence");
                 SetEntrance(fence ?? Owner().tableRowReferences);
-                SetIsRunning(definition.StartScopeProperty().GetValue(runSpace, Sequence().ParentRunSpace));
-                SetNotificationMode((NotificationType)definition.EntryUnitsProperty().GetEnumValue((ExecutionContext)runSpace, Sequence().ParentRunSpace));
-                int rowCount = definition.TasksTable().GetRowCount((ExecutionContext)runSpace, Sequence().ParentRunSpace, (ElementRunSpace)Sequence());
+                SetIsRunning(definition.StartScopeProperty.GetValue(runSpace, Sequence().ParentRunSpace));
+                SetNotificationMode((NotificationType)definition.EntryUnitsProperty.GetEnumValue((ExecutionContext)runSpace, Sequence().ParentRunSpace));
+                int rowCount = definition.TasksTable.GetRowCount((ExecutionContext)runSpace, Sequence().ParentRunSpace, (ElementRunSpace)Sequence());
                 for (int i = 0; i < rowCount; i++)
                 {
                     // The column positions 0 to 8 must match the task table's column layout. Each
                     // row scope is disposed after its handles are bound.
-                    using (ResolutionScope row = definition.TasksTable().GetRow(i, (ExecutionContext)runSpace, Sequence().ParentRunSpace, (ElementRunSpace)Sequence(), StatisticsOption.Option0))
+                    using (ResolutionScope row = definition.TasksTable.CreateRowScope(i, (ExecutionContext)runSpace, Sequence().ParentRunSpace, (ElementRunSpace)Sequence(), StatisticsOption.Option0))
                     {
                         ElementHandle<UnitizedNumericProperty> taskIDNumberPropertyInstance = row.CreateHandle<UnitizedNumericProperty>(0);
-                        ElementHandle<SequenceNumberProperty> taskSequenceNumberPropertyInstance = row.CreateHandle<SequenceNumberProperty>(1);
+                        ElementHandle<Experimentation.SequenceNumberProperty> taskSequenceNumberPropertyInstance = row.CreateHandle<SequenceNumberProperty>(1);
                         ElementHandle<PropertyInstance> taskNamePropertyInstance = row.CreateHandle<PropertyInstance>(2);
                         ElementHandle<EnumGridProperty> taskBranchTypePropertyInstance = row.CreateHandle<EnumGridProperty>(3);
                         ElementHandle<NumericExpression> taskConditionOrProbabilityPropertyInstance = row.CreateHandle<NumericExpression>(4);
                         ElementHandle<ElementPropertyInstance> taskProcessNamePropertyInstance = row.CreateHandle<ElementPropertyInstance>(5);
-                        ElementHandle<IntegerListProperty> taskImmediatePredecessorsPropertyInstance = row.CreateHandle<IntegerListProperty>(6);
-                        ElementHandle<IntegerListProperty> taskImmediateSuccessorsPropertyInstance = row.CreateHandle<IntegerListProperty>(7);
+                        ElementHandle<Experimentation.IntListSetting> taskImmediatePredecessorsPropertyInstance = row.CreateHandle<Experimentation.IntListSetting>(6);
+                        ElementHandle<Experimentation.IntListSetting> taskImmediateSuccessorsPropertyInstance = row.CreateHandle<Experimentation.IntListSetting>(7);
                         ElementHandle<EnumGridProperty> taskAutoCancelTriggerPropertyInstance = row.CreateHandle<EnumGridProperty>(8);
                         AddTask(taskIDNumberPropertyInstance, taskSequenceNumberPropertyInstance, taskNamePropertyInstance, taskBranchTypePropertyInstance, taskConditionOrProbabilityPropertyInstance, taskProcessNamePropertyInstance, taskImmediatePredecessorsPropertyInstance, taskImmediateSuccessorsPropertyInstance, taskAutoCancelTriggerPropertyInstance, i);
                     }
@@ -279,21 +280,21 @@ namespace AddInLoading
                 // successor linking in LinkTasks relies on.
                 if (PrecedenceMethod() == TaskPrecedenceMethod.ByTaskID)
                 {
-                    tasks.Sort(TaskNode.ByTimeComparer2());
+                    tasks.Sort(TaskNode.ByTimeComparer2);
                 }
                 else
                 {
-                    tasks.Sort(TaskNode.ByPriorityComparer2());
+                    tasks.Sort(TaskNode.ByPriorityComparer2);
                 }
-                rowCount = definition.BranchesTable().GetRowCount((ExecutionContext)runSpace, Sequence().ParentRunSpace, (ElementRunSpace)Sequence());
+                rowCount = definition.BranchesTable.GetRowCount((ExecutionContext)runSpace, Sequence().ParentRunSpace, (ElementRunSpace)Sequence());
                 for (int j = 0; j < rowCount; j++)
                 {
-                    using (ResolutionScope row = definition.BranchesTable().GetRow(j, (ExecutionContext)runSpace, Sequence().ParentRunSpace, (ElementRunSpace)Sequence(), StatisticsOption.Option0))
+                    using (ResolutionScope row = definition.BranchesTable.CreateRowScope(j, (ExecutionContext)runSpace, Sequence().ParentRunSpace, (ElementRunSpace)Sequence(), StatisticsOption.Option0))
                     {
                         ElementHandle<UnitizedNumericProperty> loopbackFromTaskIDNumberPropertyInstance = row.CreateHandle<UnitizedNumericProperty>(0);
                         ElementHandle<UnitizedNumericProperty> loopbackToTaskIDNumberPropertyInstance = row.CreateHandle<UnitizedNumericProperty>(1);
-                        ElementHandle<SequenceNumberProperty> loopbackFromTaskSequenceNumberPropertyInstance = row.CreateHandle<SequenceNumberProperty>(2);
-                        ElementHandle<SequenceNumberProperty> loopbackToTaskSequenceNumberPropertyInstance = row.CreateHandle<SequenceNumberProperty>(3);
+                        ElementHandle<Experimentation.SequenceNumberProperty> loopbackFromTaskSequenceNumberPropertyInstance = row.CreateHandle<SequenceNumberProperty>(2);
+                        ElementHandle<Experimentation.SequenceNumberProperty> loopbackToTaskSequenceNumberPropertyInstance = row.CreateHandle<SequenceNumberProperty>(3);
                         ElementHandle<EnumGridProperty> loopbackBranchTypePropertyInstance = row.CreateHandle<EnumGridProperty>(4);
                         ElementHandle<NumericExpression> loopbackConditionOrProbabilityPropertyInstance = row.CreateHandle<NumericExpression>(5);
                         AddLoopback(loopbackFromTaskIDNumberPropertyInstance, loopbackToTaskIDNumberPropertyInstance, loopbackFromTaskSequenceNumberPropertyInstance, loopbackToTaskSequenceNumberPropertyInstance, loopbackBranchTypePropertyInstance, loopbackConditionOrProbabilityPropertyInstance, j);
@@ -309,7 +310,7 @@ namespace AddInLoading
         /// Reuses a pooled TaskNode slot when one exists past the current count, otherwise grows
         /// the list. The state-changed handler is attached on every bind.
         /// </summary>
-        private void AddTask(ElementHandle<UnitizedNumericProperty> taskIDNumberPropertyInstance, ElementHandle<SequenceNumberProperty> taskSequenceNumberPropertyInstance, ElementHandle<PropertyInstance> taskNamePropertyInstance, ElementHandle<EnumGridProperty> taskBranchTypePropertyInstance, ElementHandle<NumericExpression> taskConditionOrProbabilityPropertyInstance, ElementHandle<ElementPropertyInstance> taskProcessNamePropertyInstance, ElementHandle<IntegerListProperty> taskImmediatePredecessorsPropertyInstance, ElementHandle<IntegerListProperty> taskImmediateSuccessorsPropertyInstance, ElementHandle<EnumGridProperty> taskAutoCancelTriggerPropertyInstance, int rowIndex)
+        private void AddTask(ElementHandle<UnitizedNumericProperty> taskIDNumberPropertyInstance, ElementHandle<Experimentation.SequenceNumberProperty> taskSequenceNumberPropertyInstance, ElementHandle<PropertyInstance> taskNamePropertyInstance, ElementHandle<EnumGridProperty> taskBranchTypePropertyInstance, ElementHandle<NumericExpression> taskConditionOrProbabilityPropertyInstance, ElementHandle<ElementPropertyInstance> taskProcessNamePropertyInstance, ElementHandle<Experimentation.IntListSetting> taskImmediatePredecessorsPropertyInstance, ElementHandle<Experimentation.IntListSetting> taskImmediateSuccessorsPropertyInstance, ElementHandle<EnumGridProperty> taskAutoCancelTriggerPropertyInstance, int rowIndex)
         {
             TaskNode task;
             if (TaskCount() < tasks.Count)
@@ -323,8 +324,8 @@ namespace AddInLoading
             }
             int num = TaskCount();
             SetTaskCount(num + 1);
-            task.Bind(taskIDNumberPropertyInstance, taskSequenceNumberPropertyInstance, taskNamePropertyInstance, taskBranchTypePropertyInstance, taskConditionOrProbabilityPropertyInstance, taskProcessNamePropertyInstance, taskImmediatePredecessorsPropertyInstance, taskImmediateSuccessorsPropertyInstance, taskAutoCancelTriggerPropertyInstance, rowIndex);
-            task.AddStateChanged(taskStateChangedHandler);
+            task.Initialize(taskIDNumberPropertyInstance, taskSequenceNumberPropertyInstance, taskNamePropertyInstance, taskBranchTypePropertyInstance, taskConditionOrProbabilityPropertyInstance, taskProcessNamePropertyInstance, taskImmediatePredecessorsPropertyInstance, taskImmediateSuccessorsPropertyInstance, taskAutoCancelTriggerPropertyInstance, rowIndex);
+            task.StateChanged += taskStateChangedHandler;
         }
 
         private readonly ReadOnlyListView<TaskNode> tasksView;
@@ -352,7 +353,7 @@ namespace AddInLoading
         /// A loopback whose bind finds no tasks is reset and not counted. Its slot is then reused
         /// by the next row, because the count is not advanced.
         /// </summary>
-        private void AddLoopback(ElementHandle<UnitizedNumericProperty> loopbackFromTaskIDNumberPropertyInstance, ElementHandle<UnitizedNumericProperty> loopbackToTaskIDNumberPropertyInstance, ElementHandle<SequenceNumberProperty> loopbackFromTaskSequenceNumberPropertyInstance, ElementHandle<SequenceNumberProperty> loopbackToTaskSequenceNumberPropertyInstance, ElementHandle<EnumGridProperty> loopbackBranchTypePropertyInstance, ElementHandle<NumericExpression> loopbackConditionOrProbabilityPropertyInstance, int rowIndex)
+        private void AddLoopback(ElementHandle<UnitizedNumericProperty> loopbackFromTaskIDNumberPropertyInstance, ElementHandle<UnitizedNumericProperty> loopbackToTaskIDNumberPropertyInstance, ElementHandle<Experimentation.SequenceNumberProperty> loopbackFromTaskSequenceNumberPropertyInstance, ElementHandle<Experimentation.SequenceNumberProperty> loopbackToTaskSequenceNumberPropertyInstance, ElementHandle<EnumGridProperty> loopbackBranchTypePropertyInstance, ElementHandle<NumericExpression> loopbackConditionOrProbabilityPropertyInstance, int rowIndex)
         {
             LoopbackBranch loopback;
             if (LoopbackCount() < loopbacks.Count)
@@ -504,9 +505,9 @@ namespace AddInLoading
                             // Tasks with the same sequence number as the previous task after
                             // sorting take over that task's predecessors instead of recomputing
                             // them.
-                            if (j > 0 && task.Time().Equals(tasks[j - 1].Time()))
+                            if (j > 0 && task.Time.Equals(tasks[j - 1].Time))
                             {
-                                using (ReadOnlyListView<TaskNode>.ListViewEnumerator enumerator = tasks[j - 1].Predecessors().GetListEnumerator())
+                                using (ReadOnlyListView<TaskNode>.ListViewEnumerator enumerator = tasks[j - 1].Predecessors.GetListEnumerator())
                                 {
                                     while (enumerator.MoveNext())
                                     {
@@ -522,23 +523,23 @@ namespace AddInLoading
                                 // while this one has segments.
                                 for (int k = 0; k < TaskCount(); k++)
                                 {
-                                    if (tasks[k].Time().Number() == task.Time().Number() && (tasks[k].Time().Segments().Length != 0 || task.Time().Segments().Length == 0))
+                                    if (tasks[k].Time.Number() == task.Time.Number() && (tasks[k].Time.Segments().Length != 0 || task.Time.Segments().Length == 0))
                                     {
                                         break;
                                     }
                                     // An earlier task becomes a direct predecessor only if no task
                                     // lies strictly between it and this task in sequence order.
                                     // For example, with 1, 2 and 3, task 3 gets 2 and not 1.
-                                    if (tasks[k].Time().CompareSequence(task.Time()) < 0)
+                                    if (tasks[k].Time.CompareSequence(task.Time) < 0)
                                     {
                                         TaskNode predecessor = tasks[k];
                                         for (int l = j - 1; l > k; l--)
                                         {
-                                            if (predecessor.Time().Number() == tasks[l].Time().Number() && (predecessor.Time().Segments().Length != 0 || tasks[l].Time().Segments().Length == 0))
+                                            if (predecessor.Time.Number() == tasks[l].Time.Number() && (predecessor.Time.Segments().Length != 0 || tasks[l].Time.Segments().Length == 0))
                                             {
                                                 break;
                                             }
-                                            if (tasks[l].Time().CompareSequence(task.Time()) < 0 && predecessor.Time().CompareSequence(tasks[l].Time()) < 0)
+                                            if (tasks[l].Time.CompareSequence(task.Time) < 0 && predecessor.Time.CompareSequence(tasks[l].Time) < 0)
                                             {
                                                 predecessor = null;
                                                 break;
@@ -551,11 +552,11 @@ namespace AddInLoading
                                     }
                                 }
                             }
-                            if (task.BranchType() == TaskBranchType.Backtrack)
+                            if (task.BranchType == TaskBranchType.Backtrack)
                             {
                                 AddBacktrackGroup(task);
                             }
-                            if (task.Predecessors().Count == 0)
+                            if (task.Predecessors.Count == 0)
                             {
                                 startTasks.Add(task);
                             }
@@ -567,17 +568,17 @@ namespace AddInLoading
                         for (int m = 0; m < TaskCount(); m++)
                         {
                             TaskNode task = tasks[m];
-                            if (task.PredecessorIndexes() != null)
+                            if (task.PredecessorIndexes != null)
                             {
-                                for (int n = 0; n < task.PredecessorIndexes().Length; n++)
+                                for (int n = 0; n < task.PredecessorIndexes.Length; n++)
                                 {
                                     // FindTaskIndex returns the first index that carries the ID.
                                     // The loop below then walks the adjacent tasks with the same
                                     // ID, so one listed ID can add several predecessors.
-                                    int num = FindTaskIndex(task.PredecessorIndexes()[n]);
+                                    int num = FindTaskIndex(task.PredecessorIndexes[n]);
                                     if (num <= -1)
                                     {
-                                        ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceTaskUnableToFindPredecessorTaskIDNumber(), task.PredecessorIndexes()[n], task.Name(), Sequence().HierarchicalName, OwnerName()));
+                                        ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceTaskUnableToFindPredecessorTaskIDNumber(), task.PredecessorIndexes[n], task.Name, Sequence().HierarchicalName, OwnerName()));
                                         // An unknown ID is reported through ReportNotification and
                                         // skipped, and linking goes on.
                                         continue;
@@ -587,22 +588,22 @@ namespace AddInLoading
                                         TaskNode item = tasks[num];
                                         // A repeated ID is reported, but AddPredecessor is still
                                         // called for it.
-                                        if (task.Predecessors().Contains(item))
+                                        if (task.Predecessors.Contains(item))
                                         {
-                                            ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceTaskDuplicatePredecessorTaskIDNumbers(), item.Priority(), task.Name(), Sequence().HierarchicalName, OwnerName()));
+                                            ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceTaskDuplicatePredecessorTaskIDNumbers(), item.Priority, task.Name, Sequence().HierarchicalName, OwnerName()));
                                         }
                                         task.AddPredecessor(item);
                                         // The walk stops at the end of the active tasks or at the
                                         // first task whose ID differs.
-                                        num = ((num >= TaskCount() - 1 || tasks[num + 1].Priority() != item.Priority()) ? (-1) : (num + 1));
+                                        num = ((num >= TaskCount() - 1 || tasks[num + 1].Priority != item.Priority) ? (-1) : (num + 1));
                                     }
                                 }
                             }
-                            if (task.BranchType() == TaskBranchType.Backtrack)
+                            if (task.BranchType == TaskBranchType.Backtrack)
                             {
                                 AddBacktrackGroup(task);
                             }
-                            if (task.Predecessors().Count == 0)
+                            if (task.Predecessors.Count == 0)
                             {
                                 startTasks.Add(task);
                             }
@@ -614,36 +615,36 @@ namespace AddInLoading
                         for (int num2 = 0; num2 < TaskCount(); num2++)
                         {
                             TaskNode task = tasks[num2];
-                            if (task.SuccessorIndexes() != null)
+                            if (task.SuccessorIndexes != null)
                             {
-                                for (int num3 = 0; num3 < task.SuccessorIndexes().Length; num3++)
+                                for (int num3 = 0; num3 < task.SuccessorIndexes.Length; num3++)
                                 {
                                     // This mirrors the predecessor case, using successor IDs.
-                                    int num4 = FindTaskIndex(task.SuccessorIndexes()[num3]);
+                                    int num4 = FindTaskIndex(task.SuccessorIndexes[num3]);
                                     if (num4 <= -1)
                                     {
-                                        ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceTaskUnableToFindSuccessorTaskIDNumber(), task.SuccessorIndexes()[num3], task.Name(), Sequence().HierarchicalName, OwnerName()));
+                                        ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceTaskUnableToFindSuccessorTaskIDNumber(), task.SuccessorIndexes[num3], task.Name, Sequence().HierarchicalName, OwnerName()));
                                         continue;
                                     }
                                     while (num4 > -1)
                                     {
                                         TaskNode item = tasks[num4];
-                                        if (task.Successors().Contains(item))
+                                        if (task.Successors.Contains(item))
                                         {
-                                            ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceTaskDuplicateSuccessorTaskIDNumbers(), item.Priority(), task.Name(), Sequence().HierarchicalName, OwnerName()));
+                                            ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceTaskDuplicateSuccessorTaskIDNumbers(), item.Priority, task.Name, Sequence().HierarchicalName, OwnerName()));
                                         }
                                         task.AddSuccessor(item);
-                                        num4 = ((num4 >= TaskCount() - 1 || tasks[num4 + 1].Priority() != item.Priority()) ? (-1) : (num4 + 1));
+                                        num4 = ((num4 >= TaskCount() - 1 || tasks[num4 + 1].Priority != item.Priority) ? (-1) : (num4 + 1));
                                     }
                                 }
                             }
-                            if (task.BranchType() == TaskBranchType.Backtrack)
+                            if (task.BranchType == TaskBranchType.Backtrack)
                             {
                                 AddBacktrackGroup(task);
                             }
                             // The start-task test here uses predecessor counts even though only
                             // successors were added in this branch.
-                            if (task.Predecessors().Count == 0)
+                            if (task.Predecessors.Count == 0)
                             {
                                 startTasks.Add(task);
                             }
@@ -754,7 +755,7 @@ namespace AddInLoading
             value = 0;
             while (value < TaskCount())
             {
-                if (tasks[value].Priority() == taskId)
+                if (tasks[value].Priority == taskId)
                 {
                     taskIndexById.Add(taskId, value);
                     return value;
@@ -778,7 +779,7 @@ namespace AddInLoading
             value = 0;
             while (value < TaskCount())
             {
-                if (tasks[value].Time().Equals(key))
+                if (tasks[value].Time.Equals(key))
                 {
                     taskIndexByKey.Add(key, value);
                     return value;
@@ -847,10 +848,10 @@ namespace AddInLoading
             {
                 if (CancelledCount() + FinishedCount() < TaskCount())
                 {
-                    TaskNode task = tasks.FirstOrDefault((TaskNode z) => z.State() == TaskState.NotReady);
+                    TaskNode task = tasks.FirstOrDefault((TaskNode z) => z.State == TaskState.NotReady);
                     if (task != null)
                     {
-                        ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceCircularDependencyBetweenTasksDetected(), task.Name(), Sequence().HierarchicalName, Owner().HierarchicalName));
+                        ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceCircularDependencyBetweenTasksDetected(), task.Name, Sequence().HierarchicalName, Owner().HierarchicalName));
                     }
                 }
                 ReleaseSequence();

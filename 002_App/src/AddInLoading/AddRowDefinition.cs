@@ -8,6 +8,7 @@ using Properties2;
 using Resources2;
 using Dorvetec.DorvetecEnums;
 using Storage;
+using TableDefinition2 = Tables.TableDefinition2;
 
 namespace AddInLoading
 {

@@ -76,7 +76,7 @@ namespace AddInLoading
       // set and evaluates to zero.
       if (!jwTable.IsTable() || this.AddRowConditionProperty().A((ExecutionContext) ec, ec.ParentRunSpace) > 0.0 && (double) this.AddRowConditionProperty().F(ec, ec.ParentRunSpace) == 0.0)
       {
-        StepCompletion.A(ec, false);
+        PrimaryExit.Execute(ec, false);
       }
       else
       {
@@ -89,7 +89,7 @@ namespace AddInLoading
         // check; the name found above is used in the message.
         if (jwTable.Group == null || jwTable.Group.GetModel().ar())
           ErrorReporter.ReportPropertyError((ExecutionContext) ec, (PropertyInstance) this.TableNameProperty(), string.Format(ResourceStrings.ErrorAddRowStepInvalidOutputTableReference(), (object) str));
-        StateVariableDefinition keyColumn = jwTable.Group.GetModel().az();
+        StateVariableDefinition keyColumn = jwTable.Group.GetModel().GetKeyState();
         Expressions2.ExpressionValue gkxVar = this.KeyColumnValueProperty().F(ec, ec.ParentRunSpace);
         // A table with a key column needs a key value; an empty or Any value is an error.
         if (keyColumn != null && (gkxVar.DPI.IsEmpty() || gkxVar.DPI == ExpressionValue.Any))
@@ -138,7 +138,7 @@ namespace AddInLoading
             }
           }
         }
-        StepCompletion.A(ec, false);
+        PrimaryExit.Execute(ec, false);
       }
     }
   }

@@ -9,6 +9,8 @@ using Resources2;
 using Dorvetec.DorvetecEnums;
 using Experimentation;
 using Storage;
+using StateReferenceProperty = Definitions.StateReferenceProperty;
+using StockReservationProperty = Allocation.StockReservationProperty;
 
 namespace AddInLoading
 {

@@ -14,6 +14,9 @@ using Resources2;
 using Dorvetec.DorvetecEnums;
 using Storage;
 using Visuals;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
+using RepeatGroup = Tables.RepeatGroup;
+using ConnectionArgument = ModelElements.ConnectionArgument;
 
 namespace AddInLoading
 {
@@ -47,10 +50,10 @@ namespace AddInLoading
 
     public override void Execute(Definitions.TokenRunSpace2 ec)
     {
-      int num1 = this.StockAdditions().A((ExecutionContext) ec, ec.ParentRunSpace, (ElementRunSpace) null);
+      int num1 = this.StockAdditions().GetRowCount((ExecutionContext) ec, ec.ParentRunSpace, (ElementRunSpace) null);
       for (int num2 = 0; num2 < num1; ++num2)
       {
-        using (ResolutionScope ir = this.StockAdditions().A(num2, (ExecutionContext) ec, ec.ParentRunSpace, (ElementRunSpace) null, StatisticsOption.Option0))
+        using (ResolutionScope ir = this.StockAdditions().CreateRowScope(num2, (ExecutionContext) ec, ec.ParentRunSpace, (ElementRunSpace) null, StatisticsOption.Option0))
         {
           ElementHandle<NumericExpression> skipCondition = ir.CreateHandle<NumericExpression>(6);
           // A skip condition above zero skips only this row; the other rows still run.
@@ -85,7 +88,7 @@ namespace AddInLoading
           }
         }
       }
-      StepCompletion.A(ec, true);
+      PrimaryExit.Execute(ec, true);
     }
 
     /// <summary>

@@ -152,11 +152,11 @@ namespace AddInLoading
         /// </summary>
         public override void Execute(Definitions.TokenRunSpace2 token)
         {
-            for (int count = GetStorageLocationsProperty().A(token, token.ParentRunSpace, (ElementRunSpace)null), i = 0; i < count; i++)
+            for (int count = GetStorageLocationsProperty().GetRowCount(token, token.ParentRunSpace, (ElementRunSpace)null), i = 0; i < count; i++)
             {
                 // The scope is disposed at the end of each row, so handles from one row are never
                 // reused for the next.
-                using (ResolutionScope counterpartContext = GetStorageLocationsProperty().A(i, token, token.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0)) 
+                using (ResolutionScope counterpartContext = GetStorageLocationsProperty().CreateRowScope(i, token, token.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0)) 
                 {
                     // Index 4 is the skip condition; it is checked first so a skipped row never
                     // resolves its parent or child.

@@ -14,6 +14,7 @@ using Calendars;
 using Descriptors;
 using Properties;
 using Expressions2;
+using StateReferenceProperty = Definitions.StateReferenceProperty;
 
 namespace AddInLoading
 {
@@ -167,7 +168,7 @@ namespace AddInLoading
 			// pending while rows are still being assigned.
 			var hadPendingBreak = modelContext.HasPendingResult();
 
-            for (int i = GetSkipAssignmentConditionProperty().A(token, token.ParentRunSpace, (ElementRunSpace)null), j = 0; j < i; j++) // j is index used in case multiple assignments exists
+            for (int i = GetSkipAssignmentConditionProperty().GetRowCount(token, token.ParentRunSpace, (ElementRunSpace)null), j = 0; j < i; j++) // j is index used in case multiple assignments exists
             {
 				// At most one warning per execution, since later rows still run after a breakpoint
 				// is hit.
@@ -186,7 +187,7 @@ namespace AddInLoading
 					((ElementRunSpace)token).GetRunContext().runtimeWarningHandler(token.ParentOverride, new RuntimeWarning("InlineProcessBreakpointProblem"), token, ResourceStrings.WarningBreakpointBeforeLastAssignmentHeading(), string.Format(ResourceStrings.WarningBreakpointBeforeLastAssignmentContent(), InstanceName, token.GetOwner().HierarchicalName, breakpointLocation), (string)null);
 				}
 
-                using (ResolutionScope counterpartContext = GetSkipAssignmentConditionProperty().A(j, token, token.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0))
+                using (ResolutionScope counterpartContext = GetSkipAssignmentConditionProperty().CreateRowScope(j, token, token.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0))
                 {
                     Execute(token, counterpartContext.CreateHandle<ConnectionArgument>(0), counterpartContext.CreateHandle<NumericExpression>(1), counterpartContext.CreateHandle<NumericExpression>(2), j);
 				}
@@ -227,7 +228,7 @@ namespace AddInLoading
 			try
 			{
 				if (((PropertyInstance)GetStateVariableNameProperty()).A(testEntity)
-					&& GetSkipAssignmentConditionProperty().A((ExecutionContext)null, testEntity, (ElementRunSpace)null) == 0)
+					&& GetSkipAssignmentConditionProperty().GetRowCount((ExecutionContext)null, testEntity, (ElementRunSpace)null) == 0)
 					return ModelStep.StaticExitRouting.Primary2;
 			}
 			catch (GalteZa.DorvetecRuntimeException)

@@ -44,7 +44,7 @@ namespace AddInLoading
             _loopback = null;
             // For a normal task the from tasks are its predecessors, which is how it can share a
             // selector with loopbacks from the same tasks.
-            _tasks = task?.Predecessors();
+            _tasks = task?.Predecessors;
         }
 
         /// <summary>
@@ -113,13 +113,13 @@ namespace AddInLoading
         {
             if (_task != null)
             {
-                TaskSequenceInstance owner = _task.Owner();
-                return string.Format(ResourceStrings.TraceTaskSequenceSelectingBranch(), _task.Name(), owner.Sequence().get_HierarchicalName(), owner.OwnerName());
+                TaskSequenceInstance owner = _task.Owner;
+                return string.Format(ResourceStrings.TraceTaskSequenceSelectingBranch(), _task.Name, owner.Sequence().HierarchicalName, owner.OwnerName());
             }
             else if (_loopback != null)
             {
                 TaskSequenceInstance owner = _loopback.Owner();
-                return string.Format(ResourceStrings.TraceTaskSequenceSelectingLoopbackBranch(), _loopback.Label(), owner.Sequence().get_HierarchicalName(), owner.OwnerName());
+                return string.Format(ResourceStrings.TraceTaskSequenceSelectingLoopbackBranch(), _loopback.Label(), owner.Sequence().HierarchicalName, owner.OwnerName());
             }
             else
                 return null;

@@ -10,6 +10,8 @@ using Storage;
 using Properties2;
 using Bindings;
 using App.Inventory;
+using StateReferenceProperty = Definitions.StateReferenceProperty;
+using ElementReferenceProperty = LogExpressions.ElementReferenceProperty;
 
 namespace AddInLoading
 {

@@ -12,6 +12,9 @@ using App.Inventory;
 using Calendars;
 using AllocationModel;
 using Expressions2;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
+using ElementPropertyInstance = LogExpressions.ElementPropertyInstance;
 
 namespace AddInLoading
 {
@@ -88,7 +91,7 @@ namespace AddInLoading
             ObjectRunSpace entity = ElementResolver.ResolveElementFromPropertyValue<ObjectRunSpace>((ExecutionContext)token, this.GetEntityTypeProperty(), (PropertyInstance)this.GetEntityObjectProperty(), false, false);
             if (resource == null || changeover == null || entity == null)
             {
-                StepCompletion.A(token, false);
+                PrimaryExit.Execute(token, false);
             }
             else
             {
@@ -97,13 +100,13 @@ namespace AddInLoading
                 // A negative multiplier is reported as an error but not clamped. The delay below
                 // then comes out negative and goes to the no-delay branch.
                 if (delayMultiplier < 0.0)
-                    ErrorReporter.ReportErrorInContext((ExecutionContext)token, string.Format(ResourceStrings.ErrorNegativeValueException(), (object)delayMultiplier.ToString(), (object)string.Empty, (object)this.GetDelayMultiplierProperty().bb()));
+                    ErrorReporter.ReportErrorInContext((ExecutionContext)token, string.Format(ResourceStrings.ErrorNegativeValueException(), (object)delayMultiplier.ToString(), (object)string.Empty, (object)this.GetDelayMultiplierProperty().GetHierarchicalName()));
                 // For example, a changeover time of 5 with a multiplier of 1.5 gives a delay of
                 // 7.5. A multiplier of 0 gives 0, and the step completes at once.
                 double delay = changeoverTime * delayMultiplier;
                 if (delay > 0.0)
                 {
-                    CalendarEvent delayEvent = ((ElementRunSpace)token).GetRunContext().Z().A();
+                    CalendarEvent delayEvent = ((ElementRunSpace)token).GetRunContext().GetEventPool().Rent();
                     // The priority holds the absolute end time: the current time plus the delay.
                     // The trace messages and the resume handler read it as such.
                     delayEvent.SetPriority(token.r().d() + delay);
@@ -127,7 +130,7 @@ namespace AddInLoading
                             string format = ResourceStrings.TraceChangeoverStepDelaying();
                             string delayText = ((ElementRunSpace)token).GetRunContext().A(delay, UnitType.Time).ToString();
                             string endTimeText = ((ElementRunSpace)token).GetRunContext().A(delayEvent.Priority(), UnitType.Time).ToString();
-                            string unitText = ((ElementRunSpace)token).GetRunContext().A(UnitType.Time);
+                            string unitText = ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time);
                             string factorText = delayEvent.DelayScale().Factor().ToString();
                             string str = string.Format(format, delayText, endTimeText, unitText, factorText);
                             token.traceMethod(token, ScopeKind.Scope0, str);
@@ -140,7 +143,7 @@ namespace AddInLoading
                         {
                             string format = ResourceStrings.TraceChangeoverStepDelayingEpsilon();
                             string timeText = ((ElementRunSpace)token).GetRunContext().A(token.r().d(), UnitType.Time).ToString();
-                            string unitText = ((ElementRunSpace)token).GetRunContext().A(UnitType.Time);
+                            string unitText = ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time);
                             string str = string.Format(format, (object)timeText, (object)unitText);
                             token.traceMethod(token, ScopeKind.Scope0, str);
                         }
@@ -155,7 +158,7 @@ namespace AddInLoading
                     // When nothing was delayed, the saved setup time is the computed delay: 0 or a
                     // negative value.
                     SaveSetupTime(token, this.GetSaveSetupTimeProperty(), delay);
-                    StepCompletion.A(token, false);
+                    PrimaryExit.Execute(token, false);
                 }
             }
         }
@@ -166,7 +169,7 @@ namespace AddInLoading
             TokenRunSpace2 token = snapshot.Operation();
             double delayMultiplier = (double)this.GetDelayMultiplierProperty().F(token, token.ParentRunSpace);
             if (delayMultiplier < 0.0)
-                ErrorReporter.ReportErrorInContext((ExecutionContext)token, string.Format(ResourceStrings.ErrorNegativeValueException(), (object)delayMultiplier.ToString(), (object)string.Empty, (object)this.GetDelayMultiplierProperty().bb()));
+                ErrorReporter.ReportErrorInContext((ExecutionContext)token, string.Format(ResourceStrings.ErrorNegativeValueException(), (object)delayMultiplier.ToString(), (object)string.Empty, (object)this.GetDelayMultiplierProperty().GetHierarchicalName()));
             return delayMultiplier;
         }
 
@@ -190,7 +193,7 @@ namespace AddInLoading
             {
                 string format = ResourceStrings.TraceChangeoverStepSuspendingDelay();
                 string timeText = ((ElementRunSpace)token).GetRunContext().A(calendarEvent.Priority(), UnitType.Time).ToString();
-                string unitText = ((ElementRunSpace)token).GetRunContext().A(UnitType.Time);
+                string unitText = ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time);
                 string str = string.Format(format, (object)timeText, (object)unitText);
                 token.traceMethod(token, ScopeKind.Scope0, str);
             }
@@ -218,7 +221,7 @@ namespace AddInLoading
                 string format = ResourceStrings.TraceChangeoverStepResumingDelay();
                 string remainingText = ((ElementRunSpace)token).GetRunContext().A(remaining, UnitType.Time).ToString();
                 string endTimeText = ((ElementRunSpace)token).GetRunContext().A(calendarEvent.Priority(), UnitType.Time).ToString();
-                string unitText = ((ElementRunSpace)token).GetRunContext().A(UnitType.Time);
+                string unitText = ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time);
                 string factorText = calendarEvent.DelayScale().Factor().ToString();
                 string str = string.Format(format, remainingText, endTimeText, unitText, factorText);
                 token.traceMethod(token, ScopeKind.Scope0, str);
@@ -240,7 +243,7 @@ namespace AddInLoading
             // The event is detached from the token before the token completes.
             token.a(calendarEvent);
             SaveSetupTime(token, this.GetSaveSetupTimeProperty(), elapsed);
-            StepCompletion.A(token);
+            PrimaryExit.Execute(token);
         }
 
         /// <summary>

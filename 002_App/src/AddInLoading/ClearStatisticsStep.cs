@@ -16,6 +16,10 @@ using DataTable2;
 using Xml;
 using ComponentExtensions;
 using Descriptors;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ElementPropertyInstance = LogExpressions.ElementPropertyInstance;
+using ElementReferenceProperty = LogExpressions.ElementReferenceProperty;
+using RepeatGroup = Tables.RepeatGroup;
 
 namespace AddInLoading
 {
@@ -59,7 +63,7 @@ namespace AddInLoading
                 RequiredValue = false
             };
             // Elements as well as object instances may be picked here.
-            elementReference.DisplayJustObjectInstanceSelections(false);
+            elementReference.DisplayJustObjectInstanceSelections = false;
             value.Definitions.Add(elementReference);
             GetRootPropertyGroup().Add(enumProperty);
             GetRootPropertyGroup().Add(value);
@@ -117,15 +121,15 @@ namespace AddInLoading
             {
                 // Each row is resolved inside its own scope, and the scope is disposed after that
                 // row is cleared.
-                int num = this.GetObjectsOrElementsProperty().A((ExecutionContext)parent, parent.ParentRunSpace, (ElementRunSpace)null);
+                int num = this.GetObjectsOrElementsProperty().GetRowCount((ExecutionContext)parent, parent.ParentRunSpace, (ElementRunSpace)null);
                 for (int index = 0; index < num; ++index)
                 {
-                    using (ResolutionScope scope = this.GetObjectsOrElementsProperty().A(index, (ExecutionContext)parent, parent.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0))
+                    using (ResolutionScope scope = this.GetObjectsOrElementsProperty().CreateRowScope(index, (ExecutionContext)parent, parent.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0))
                         this.ClearObjectOrElementStatistics(parent, scope.CreateHandle<ElementPropertyInstance>(0), index);
                 }
             }
             // The token always completes, whether or not any target resolved.
-            StepCompletion.A(parent, false);
+            PrimaryExit.Execute(parent, false);
         }
 
         private void ClearObjectOrElementStatistics(Definitions.TokenRunSpace2 parent, ElementHandle<LogExpressions.ElementPropertyInstance> objectOrElementPropertyInstance, int index)

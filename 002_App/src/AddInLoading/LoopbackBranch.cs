@@ -11,6 +11,7 @@ using Tables;
 using ModelElements;
 using Storage;
 using Localization;
+using PooledRunSpace = DataTable2.PooledRunSpace;
 
 namespace AddInLoading
 {
@@ -65,8 +66,8 @@ namespace AddInLoading
         public LoopbackBranch(TaskSequenceInstance parentTaskSequence)
         {
             _parentTaskSequence = parentTaskSequence;
-            // The delegate is stored once so the same instance is passed to every AddStateChanged
-            // call.
+            // The delegate is stored once so the same instance is passed to every StateChanged
+            // subscription.
             _taskStateChangedEventHandler = this.OnTaskStateChanged;
             // Callers get live read-only views, so tasks added later in BindLoopback are visible
             // through them without rebuilding.
@@ -82,8 +83,8 @@ namespace AddInLoading
         /// </summary>
         internal void BindLoopback(ElementHandle<UnitizedNumericProperty> loopbackFromTaskIDNumberPropertyInstance,
                         ElementHandle<UnitizedNumericProperty> loopbackToTaskIDNumberPropertyInstance,
-                        ElementHandle<SequenceNumberProperty> loopbackFromTaskSequenceNumberPropertyInstance,
-                        ElementHandle<SequenceNumberProperty> loopbackToTaskSequenceNumberPropertyInstance,
+                        ElementHandle<Experimentation.SequenceNumberProperty> loopbackFromTaskSequenceNumberPropertyInstance,
+                        ElementHandle<Experimentation.SequenceNumberProperty> loopbackToTaskSequenceNumberPropertyInstance,
                         ElementHandle<EnumGridProperty> loopbackBranchTypePropertyInstance,
                         ElementHandle<NumericExpression> loopbackConditionOrProbabilityPropertyInstance,
                         int loopbackObjectRank)
@@ -119,15 +120,15 @@ namespace AddInLoading
                                 _fromTasksInbound.Add(fromTask);
 
                                 // Register for state change of each task.
-                                fromTask.AddStateChanged(_taskStateChangedEventHandler);
+                                fromTask.StateChanged += _taskStateChangedEventHandler;
 
                                 // If the next task in the array has the same path, then keep processing it also.  Otherwise
                                 // break out of the loop.
-                                fci = fci < _parentTaskSequence.TaskCount() - 1 && _parentTaskSequence.Tasks()[fci + 1].Time().Equals(fromTask.Time()) ? fci + 1 : -1;
+                                fci = fci < _parentTaskSequence.TaskCount() - 1 && _parentTaskSequence.Tasks()[fci + 1].Time.Equals(fromTask.Time) ? fci + 1 : -1;
                             }
                         }
                         else
-                            _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchFromTaskSequenceNumberNotFound(), _fromTaskRoute.ToString(), _parentTaskSequence.Sequence().get_HierarchicalName(), _parentTaskSequence.OwnerName()));
+                            _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchFromTaskSequenceNumberNotFound(), _fromTaskRoute.ToString(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
 
                         // Find all tasks on the "to" path, and keep track of them outbound from this connector.
                         // Loop through all tasks to see which ones have the "to" path as a prefix.
@@ -143,11 +144,11 @@ namespace AddInLoading
 
                                 // If the next task in the array has the same path, then keep processing it also.  Otherwise
                                 // break out of the loop.
-                                tci = tci < _parentTaskSequence.TaskCount() - 1 && _parentTaskSequence.Tasks()[tci + 1].Time().Equals(toTask.Time()) ? tci + 1 : -1;
+                                tci = tci < _parentTaskSequence.TaskCount() - 1 && _parentTaskSequence.Tasks()[tci + 1].Time.Equals(toTask.Time) ? tci + 1 : -1;
                             }
                         }
                         else
-                            _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchToTaskSequenceNumberNotFound(), _toTaskRoute.ToString(), _parentTaskSequence.Sequence().get_HierarchicalName(), _parentTaskSequence.OwnerName()));
+                            _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchToTaskSequenceNumberNotFound(), _toTaskRoute.ToString(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
                         this._connectorName = string.Format(ResourceStrings.TraceTaskSequenceLoopbackFromToTaskSequenceNumberDescription(), this._fromTaskRoute.ToString(), this._toTaskRoute.ToString());
                         break;
 
@@ -160,7 +161,7 @@ namespace AddInLoading
                         // Binding runs when both IDs are positive, or when the first task has
                         // Priority() 0. That second case lets zero or negative IDs through to
                         // FindTaskIndex. Tasks()[0] assumes the sequence has at least one task.
-                        if ((_fromSequenceTaskNumber > 0 && _toSequenceTaskNumber > 0) || _parentTaskSequence.Tasks()[0].Priority() == 0)
+                        if ((_fromSequenceTaskNumber > 0 && _toSequenceTaskNumber > 0) || _parentTaskSequence.Tasks()[0].Priority == 0)
                         {
                             int fii = _parentTaskSequence.FindTaskIndex(_fromSequenceTaskNumber);
                             if (fii > -1)
@@ -171,15 +172,15 @@ namespace AddInLoading
                                     _fromTasksInbound.Add(fromTask);
 
                                     // Register for state change of each task.
-                                    fromTask.AddStateChanged(_taskStateChangedEventHandler);
+                                    fromTask.StateChanged += _taskStateChangedEventHandler;
 
                                     // If the next task in the array has the same sequence number, then keep processing it also.  Otherwise
                                     // break out of the loop.
-                                    fii = fii < _parentTaskSequence.TaskCount() - 1 && _parentTaskSequence.Tasks()[fii + 1].Priority() == fromTask.Priority() ? fii + 1 : -1;
+                                    fii = fii < _parentTaskSequence.TaskCount() - 1 && _parentTaskSequence.Tasks()[fii + 1].Priority == fromTask.Priority ? fii + 1 : -1;
                                 }
                             }
                             else
-                                _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchFromTaskIDNumberNotFound(), _fromSequenceTaskNumber.ToString(), _parentTaskSequence.Sequence().get_HierarchicalName(), _parentTaskSequence.OwnerName()));
+                                _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchFromTaskIDNumberNotFound(), _fromSequenceTaskNumber.ToString(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
 
                             // Find all tasks with the "to" number, and keep track of them outbound from this connector.
                             // Since the tasks are sorted, the other tasks with the same "to" number
@@ -194,11 +195,11 @@ namespace AddInLoading
 
                                     // If the next task in the array has the same sequence number, then keep processing it also.  Otherwise
                                     // break out of the loop.
-                                    toi = toi < _parentTaskSequence.TaskCount() - 1 && _parentTaskSequence.Tasks()[toi + 1].Priority() == toTask.Priority() ? toi + 1 : -1;
+                                    toi = toi < _parentTaskSequence.TaskCount() - 1 && _parentTaskSequence.Tasks()[toi + 1].Priority == toTask.Priority ? toi + 1 : -1;
                                 }
                             }
                             else
-                                _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchToTaskIDNumberNotFound(), _toSequenceTaskNumber.ToString(), _parentTaskSequence.Sequence().get_HierarchicalName(), _parentTaskSequence.OwnerName()));
+                                _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchToTaskIDNumberNotFound(), _toSequenceTaskNumber.ToString(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
                             this._connectorName = string.Format(ResourceStrings.TraceTaskSequenceLoopbackFromToTaskIDNumberDescription(), this._fromSequenceTaskNumber.ToString(), this._toSequenceTaskNumber.ToString());
                         }
                         break;
@@ -340,9 +341,9 @@ namespace AddInLoading
                 // own weight.
                 double value = (double)_processWithWeightProperty.Resolve(par, this.Owner().Sequence().ParentRunSpace, _taskIndex);
 
-                if (this.Owner().Sequence().get_TraceFlag())
+                if (this.Owner().Sequence().TraceFlag)
                 {
-                    String s = string.Format(ResourceStrings.TraceTaskSequenceLoopbackBranchProbability(), value.ToString(), Label(), Owner().Sequence().get_HierarchicalName(), Owner().OwnerName());
+                    String s = string.Format(ResourceStrings.TraceTaskSequenceLoopbackBranchProbability(), value.ToString(), Label(), Owner().Sequence().HierarchicalName, Owner().OwnerName());
                     Owner().Sequence().traceMethod(this.Owner().Token(), ScopeKind.Scope0, s);
                 }
 
@@ -350,7 +351,7 @@ namespace AddInLoading
                 // cumulative sums use it unchanged.
                 if (value < 0 || value > 1)
                 {
-                    ErrorReporter.ReportErrorInContext(Owner().Token() ?? Owner().Sequence(), string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchBranchProbabilityOutOfRange(), value.ToString(), Label(), Owner().Sequence().get_HierarchicalName(), Owner().OwnerName()));
+                    ErrorReporter.ReportErrorInContext(Owner().Token() ?? Owner().Sequence(), string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchBranchProbabilityOutOfRange(), value.ToString(), Label(), Owner().Sequence().HierarchicalName, Owner().OwnerName()));
                 }
                 return value;
             }
@@ -420,11 +421,11 @@ namespace AddInLoading
             bool idle = true;
             foreach (TaskNode task in _fromTasksInbound)
             {
-                if (task.State() != TaskState.Finished && task.State() != TaskState.Cancelled)
+                if (task.State != TaskState.Finished && task.State != TaskState.Cancelled)
                 {
                     idle = false;
                 }
-                if (task.State() != TaskState.Cancelled)
+                if (task.State != TaskState.Cancelled)
                 {
                     cancelled = false;
                 }
@@ -447,9 +448,9 @@ namespace AddInLoading
                 switch (this.BranchType())
                 {
                     case LoopbackBranchType.Conditional:
-                        if (this.Owner().Sequence().get_TraceFlag())
+                        if (this.Owner().Sequence().TraceFlag)
                         {
-                            string s = string.Format(ResourceStrings.TraceTaskSequenceEvaluatingConditionalLoopbackBranch(), Label(), Owner().Sequence().get_HierarchicalName(), Owner().OwnerName());
+                            string s = string.Format(ResourceStrings.TraceTaskSequenceEvaluatingConditionalLoopbackBranch(), Label(), Owner().Sequence().HierarchicalName, Owner().OwnerName());
                             Owner().Sequence().traceMethod(this.Owner().Token(), ScopeKind.Scope0, s);
                         }
 
@@ -457,9 +458,9 @@ namespace AddInLoading
                         {
                             double value = (double)_processWithWeightProperty.Resolve(par, this.Owner().Sequence().ParentRunSpace, _taskIndex);
 
-                            if (this.Owner().Sequence().get_TraceFlag())
+                            if (this.Owner().Sequence().TraceFlag)
                             {
-                                String s = string.Format(ResourceStrings.TraceTaskSequenceLoopbackBranchConditionResult(), value > 0 ? "True" : "False", Label(), Owner().Sequence().get_HierarchicalName(), Owner().OwnerName());
+                                String s = string.Format(ResourceStrings.TraceTaskSequenceLoopbackBranchConditionResult(), value > 0 ? "True" : "False", Label(), Owner().Sequence().HierarchicalName, Owner().OwnerName());
                                 Owner().Sequence().traceMethod(this.Owner().Token(), ScopeKind.Scope0, s);
                             }
 
@@ -498,7 +499,7 @@ namespace AddInLoading
                     // Every target is checked before it is armed. If a later target is still busy,
                     // earlier ones in the list have already been re-armed when the throw aborts
                     // the loop.
-                    if (task.State() != TaskState.Finished && task.State() != TaskState.Cancelled)
+                    if (task.State != TaskState.Finished && task.State != TaskState.Cancelled)
                     {
                         throw new TaskSequenceException(task);
                     }
@@ -510,7 +511,7 @@ namespace AddInLoading
             }
             catch (TaskSequenceException e)
             {
-                Owner().ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchUnableToResetTask(), e.Task().Name(), Label(), _parentTaskSequence.Sequence().get_HierarchicalName(), _parentTaskSequence.OwnerName()));
+                Owner().ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchUnableToResetTask(), e.Task().Name, Label(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
             }
             // Runs even after a failed reset, so the owner's pending wait is always cancelled once
             // the branch is taken.

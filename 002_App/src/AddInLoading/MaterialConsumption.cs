@@ -18,22 +18,22 @@ namespace AddInLoading
         /// </summary>
         protected override void BindToPropertyInstances()
         {
-            this.SetOwnerType((Storage.EnumGridProperty)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "OwnerType", AllocationModel.FactoryFlag.Flag0));
-            this.SetOwnerObject((LogExpressions.ElementPropertyInstance)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "OwnerObject", AllocationModel.FactoryFlag.Flag0));
-            this.SetConsumptionType((Storage.EnumGridProperty)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "ConsumptionType", AllocationModel.FactoryFlag.Flag0));
-            this.SetMaterialName((LogExpressions.ElementPropertyInstance)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "MaterialName", AllocationModel.FactoryFlag.Flag0));
-            this.SetInventorySiteType((Storage.EnumGridProperty)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "InventorySiteType", AllocationModel.FactoryFlag.Flag0));
-            this.SetSiteObjectName((ModelElements.CollectionArgument)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "SiteObjectName", AllocationModel.FactoryFlag.Flag0));
-            this.SetBomName((LogExpressions.ElementPropertyInstance)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "BOMName", AllocationModel.FactoryFlag.Flag0));
-            this.SetBomGroupName((LogExpressions.ElementPropertyInstance)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "BOMGroupName", AllocationModel.FactoryFlag.Flag0));
-            this.SetQuantity((Storage.NumericExpression)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "Quantity", AllocationModel.FactoryFlag.Flag0));
-            this.SetLotId((Storage.NumericExpression)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "LotID", AllocationModel.FactoryFlag.Flag0));
-            this.SetRecordMaterialCost((Storage.EnumGridProperty)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "RecordMaterialCost", AllocationModel.FactoryFlag.Flag0));
-            this.SetOnConsumedProcess((LogExpressions.ElementPropertyInstance)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "OnConsumedProcess", AllocationModel.FactoryFlag.Flag0));
-            this.SetMaterials((Tables.RepeatGroup)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "Materials", AllocationModel.FactoryFlag.Flag0));
-            this.SetMustSimultaneouslyConsume((Storage.BoolExpression)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "MustSimultaneouslyConsume", AllocationModel.FactoryFlag.Flag0));
-            this.SetImmediatelyTryConsume((Storage.BoolExpression)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "ImmediatelyTryConsume", AllocationModel.FactoryFlag.Flag0));
-            this.SetConsumeOperationMaterials((Storage.EnumGridProperty)(object)PropertyFinder.A((Properties2.PropertyInstance property) => property.Name == "ConsumeOperationMaterials", AllocationModel.FactoryFlag.Flag0));
+            this.SetOwnerType((Storage.EnumGridProperty)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "OwnerType", AllocationModel.FactoryFlag.Flag0));
+            this.SetOwnerObject((LogExpressions.ElementPropertyInstance)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "OwnerObject", AllocationModel.FactoryFlag.Flag0));
+            this.SetConsumptionType((Storage.EnumGridProperty)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "ConsumptionType", AllocationModel.FactoryFlag.Flag0));
+            this.SetMaterialName((LogExpressions.ElementPropertyInstance)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "MaterialName", AllocationModel.FactoryFlag.Flag0));
+            this.SetInventorySiteType((Storage.EnumGridProperty)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "InventorySiteType", AllocationModel.FactoryFlag.Flag0));
+            this.SetSiteObjectName((ModelElements.CollectionArgument)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "SiteObjectName", AllocationModel.FactoryFlag.Flag0));
+            this.SetBomName((LogExpressions.ElementPropertyInstance)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "BOMName", AllocationModel.FactoryFlag.Flag0));
+            this.SetBomGroupName((LogExpressions.ElementPropertyInstance)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "BOMGroupName", AllocationModel.FactoryFlag.Flag0));
+            this.SetQuantity((Storage.NumericExpression)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "Quantity", AllocationModel.FactoryFlag.Flag0));
+            this.SetLotId((Storage.NumericExpression)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "LotID", AllocationModel.FactoryFlag.Flag0));
+            this.SetRecordMaterialCost((Storage.EnumGridProperty)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "RecordMaterialCost", AllocationModel.FactoryFlag.Flag0));
+            this.SetOnConsumedProcess((LogExpressions.ElementPropertyInstance)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "OnConsumedProcess", AllocationModel.FactoryFlag.Flag0));
+            this.SetMaterials((Tables.RepeatGroup)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "Materials", AllocationModel.FactoryFlag.Flag0));
+            this.SetMustSimultaneouslyConsume((Storage.BoolExpression)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "MustSimultaneouslyConsume", AllocationModel.FactoryFlag.Flag0));
+            this.SetImmediatelyTryConsume((Storage.BoolExpression)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "ImmediatelyTryConsume", AllocationModel.FactoryFlag.Flag0));
+            this.SetConsumeOperationMaterials((Storage.EnumGridProperty)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "ConsumeOperationMaterials", AllocationModel.FactoryFlag.Flag0));
             base.BindToPropertyInstances();
         }
 
@@ -154,7 +154,7 @@ namespace AddInLoading
             // and no batch is created.
             if (owner == null)
             {
-                StepCompletion.A(token, false);
+                PrimaryExit.Execute(token, false);
             }
             else
             {
@@ -167,11 +167,11 @@ namespace AddInLoading
                 AddConsumptionRequests(token, owner, request, new AllocationModel.ElementHandle<Storage.EnumGridProperty>(this.GetConsumptionType()), new AllocationModel.ElementHandle<LogExpressions.ElementPropertyInstance>(this.GetMaterialName()), new AllocationModel.ElementHandle<Storage.EnumGridProperty>(this.GetInventorySiteType()), new AllocationModel.ElementHandle<ModelElements.CollectionArgument>(this.GetSiteObjectName()), new AllocationModel.ElementHandle<LogExpressions.ElementPropertyInstance>(this.GetBomName()), new AllocationModel.ElementHandle<LogExpressions.ElementPropertyInstance>(this.GetBomGroupName()), new AllocationModel.ElementHandle<Storage.NumericExpression>(this.GetQuantity()), new AllocationModel.ElementHandle<Storage.NumericExpression>(this.GetLotId()), new AllocationModel.ElementHandle<Storage.EnumGridProperty>(this.GetRecordMaterialCost()), new AllocationModel.ElementHandle<LogExpressions.ElementPropertyInstance>(this.GetOnConsumedProcess()), AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, -1);
                 // The row count is evaluated once at the start, so rows are visited from 0 to
                 // count-1.
-                for (int count = this.GetMaterials().A((Calendars.ExecutionContext)token, token.ParentRunSpace, (LogExpressions.ElementRunSpace)null), row = 0; row < count; row++)
+                for (int count = this.GetMaterials().GetRowCount((Calendars.ExecutionContext)token, token.ParentRunSpace, (LogExpressions.ElementRunSpace)null), row = 0; row < count; row++)
                 {
                     // The scope resolves the columns of the current row and is disposed before the
                     // next row is read.
-                    using (AllocationModel.ResolutionScope scope = this.GetMaterials().A(row, (Calendars.ExecutionContext)token, token.ParentRunSpace, (LogExpressions.ElementRunSpace)null, global::Descriptors.StatisticsOption.Option0))
+                    using (AllocationModel.ResolutionScope scope = this.GetMaterials().CreateRowScope(row, (Calendars.ExecutionContext)token, token.ParentRunSpace, (LogExpressions.ElementRunSpace)null, global::Descriptors.StatisticsOption.Option0))
                     {
                         // Column indexes 0 to 10 must follow the column order of the Materials
                         // repeat group. Only rows have column 10, which is the skip condition.
@@ -210,7 +210,7 @@ namespace AddInLoading
                 if (request.ItemCount() == 0)
                 {
                     ((LogExpressions.ElementRunSpace)token).GetRunContext().aa().A(request);
-                    StepCompletion.A(token, false);
+                    PrimaryExit.Execute(token, false);
                 }
                 else if (this.GetImmediatelyTryConsume().A(token, token.ParentRunSpace) || ((LogExpressions.ElementRunSpace)token).GetRunContext().bq())
                 {

@@ -90,9 +90,9 @@ namespace AddInLoading
             if (!this.IsSelected())
             {
            
-                if (this._parentTaskSequence.Sequence().get_TraceFlag())
+                if (this._parentTaskSequence.Sequence().TraceFlag)
                 {
-                    var traceLine = string.Format(ResourceStrings.TraceTaskSequenceEvaluatingProbabilisticDecisionPoint(), this._loopbackConnectors.Count.ToString(), this._parentTaskSequence.Sequence().get_HierarchicalName(), this._parentTaskSequence.OwnerName());
+                    var traceLine = string.Format(ResourceStrings.TraceTaskSequenceEvaluatingProbabilisticDecisionPoint(), this._loopbackConnectors.Count.ToString(), this._parentTaskSequence.Sequence().HierarchicalName, this._parentTaskSequence.OwnerName());
                     this._parentTaskSequence.Sequence().traceMethod(this._parentTaskSequence.Token(), ScopeKind.Scope0, traceLine);
                 }
 
@@ -115,7 +115,7 @@ namespace AddInLoading
                 // as an overflow. An excess is reported, but the draw still goes ahead.
                 if (Math.Round(totalWeight, 10) > 1)
                 {
-                    ErrorReporter.ReportErrorInContext(this._parentTaskSequence.Token() ?? this._parentTaskSequence.Sequence(), string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchProbabilitiesSumExceedsOne(), totalWeight.ToString(), this._parentTaskSequence.Sequence().get_HierarchicalName(), this._parentTaskSequence.OwnerName()));
+                    ErrorReporter.ReportErrorInContext(this._parentTaskSequence.Token() ?? this._parentTaskSequence.Sequence(), string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchProbabilitiesSumExceedsOne(), totalWeight.ToString(), this._parentTaskSequence.Sequence().HierarchicalName, this._parentTaskSequence.OwnerName()));
                 }
 
                 
@@ -130,7 +130,7 @@ namespace AddInLoading
                     // draw above it selects nothing.
                     if (cumulProb[branchIndex] > 0 && random <= cumulProb[branchIndex])
                     {
-                        if (this._parentTaskSequence.Sequence().get_TraceFlag())
+                        if (this._parentTaskSequence.Sequence().TraceFlag)
                         {
                             var traceLine = this._loopbackConnectors[branchIndex].GetDescription();
                             this._parentTaskSequence.Sequence().traceMethod(this._parentTaskSequence.Token(), ScopeKind.Scope0, traceLine);
@@ -141,9 +141,9 @@ namespace AddInLoading
                     }
                 }
 
-                if (this._currentLoopback.IsEmpty() && this._parentTaskSequence.Sequence().get_TraceFlag())
+                if (this._currentLoopback.IsEmpty() && this._parentTaskSequence.Sequence().TraceFlag)
                 {
-                    var traceLine = string.Format(ResourceStrings.TraceTaskSequenceNoLoopbackBranchSelected(), this._parentTaskSequence.Sequence().get_HierarchicalName(), this._parentTaskSequence.OwnerName());
+                    var traceLine = string.Format(ResourceStrings.TraceTaskSequenceNoLoopbackBranchSelected(), this._parentTaskSequence.Sequence().HierarchicalName, this._parentTaskSequence.OwnerName());
                     this._parentTaskSequence.Sequence().traceMethod(this._parentTaskSequence.Token(), ScopeKind.Scope0, traceLine);
                 }
                 // The choice is cached, even when empty, until ClearSelection, so every connector

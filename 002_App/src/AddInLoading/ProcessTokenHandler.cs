@@ -3,6 +3,8 @@ using Localization;
 using Resources2;
 using Constraints;
 using Hosting;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
 
 namespace AddInLoading
 {
@@ -34,7 +36,7 @@ namespace AddInLoading
                 // Any pending transfer on the token is dealt with before the start event is
                 // scheduled.
                 token.GetPendingTransfer()?.k();
-                startEvent = ((ElementRunSpace)token).GetRunContext().Z().A();
+                startEvent = ((ElementRunSpace)token).GetRunContext().GetEventPool().Rent();
                 startEvent.SetCallback(processResumedHandler);
                 // The token rides on the event as its payload, so OnProcessResumed can find it
                 // again with no other state.
@@ -48,7 +50,7 @@ namespace AddInLoading
                 string message = string.Format(ResourceStrings.TraceBeginStepProcessExecutionStarted(), token.GetOwner().HierarchicalName);
                 token.traceMethod(token, ScopeKind.Scope0, message);
             }
-            StepCompletion.A(token, false);
+            PrimaryExit.Execute(token, false);
         }
 
         /// <summary>
@@ -66,7 +68,7 @@ namespace AddInLoading
                 string message = string.Format(ResourceStrings.TraceBeginStepProcessExecutionStarted(), token.GetOwner().HierarchicalName);
                 token.traceMethod(token, ScopeKind.Scope0, message);
             }
-            StepCompletion.A(token, true);
+            PrimaryExit.Execute(token, true);
         }
 
         public override string TraceName

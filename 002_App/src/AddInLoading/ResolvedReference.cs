@@ -138,11 +138,11 @@ namespace AddInLoading
                     {
                         // A missing last token becomes an empty name, which finds no column and so
                         // falls through.
-                        tableReference = boundTable.GetModel().FindColumn(bzNull?.Text ?? string.Empty);
+                        tableReference = boundTable.GetModel().FindProperty(bzNull?.Text ?? string.Empty);
                     }
                     else if (aNull?.Source is RepeatingPropertyDefinition repeatingDefinition)
                     {
-                        tableReference = repeatingDefinition.Definitions.Find(bzNull?.Text ?? string.Empty, FactoryFlag.Flag0);
+                        tableReference = repeatingDefinition.Definitions.FindProperty(bzNull?.Text ?? string.Empty, FactoryFlag.Flag0);
                     }
                     if (tableReference != null && PropertyInstance.IsOfType<T>(tableReference))
                     {
@@ -178,7 +178,7 @@ namespace AddInLoading
                 var repeatGroupContainer = dataTableContainer.GetProperties().Find(rpObjectName, FactoryFlag.Flag1) as RepeatingPropertyDefinition;
                 if (repeatGroupContainer != null)
                 {
-                    var tag = repeatGroupContainer.Definitions.Find(memberName, FactoryFlag.Flag0);
+                    var tag = repeatGroupContainer.Definitions.FindProperty(memberName, FactoryFlag.Flag0);
                     if (tag != null && PropertyInstance.IsOfType<T>(tag))
                     {
                         //if the identifier refers to the same document as the expression context
@@ -213,7 +213,7 @@ namespace AddInLoading
                 else
                 {
                     //reference to a active token, if not then a document
-                    SimEntity = dataTableContainer.GetTokens().Find(array[0]);
+                    SimEntity = dataTableContainer.GetTokenDefinitions().Find(array[0]);
                     if (SimEntity is not null)
                     {
                         entityType = Dorvetec.ElementType.ActiveToken;
@@ -245,16 +245,16 @@ namespace AddInLoading
             // Inside a repeat group, a member of the group at the same index in the target's
             // property list takes priority over an ordinary property.
             RepeatGroup tableGroup = y.GetContext().CurrentRepeatGroup;
-            if (tableGroup is not null && tableGroup.Definition is RepeatingPropertyDefinition)
+            if (tableGroup is not null && tableGroup.PropertyDefinition is RepeatingPropertyDefinition)
             {
                 RepeatingPropertyDefinition groupDefinition = null;
                 // The index is checked against the count because the target object may have fewer
                 // properties than the context object.
-                if (tableGroup.Definition.Index < SimEntity.GetProperties().Count)
+                if (tableGroup.PropertyDefinition.CxV < SimEntity.GetProperties().Count)
                 {
-                    groupDefinition = SimEntity.GetProperties()[tableGroup.Definition.Index] as RepeatingPropertyDefinition;
+                    groupDefinition = SimEntity.GetProperties()[tableGroup.PropertyDefinition.CxV] as RepeatingPropertyDefinition;
                 }
-                PropertyDefinition groupMember = groupDefinition?.Definitions?.Find(memberName, FactoryFlag.Flag0);
+                PropertyDefinition groupMember = groupDefinition?.Definitions?.FindProperty(memberName, FactoryFlag.Flag0);
                 if (groupMember is not null)
                 {
                     if (PropertyInstance.IsOfType<T>(groupMember) && y.GetDefinition().QualifyAsValidReference(groupMember))

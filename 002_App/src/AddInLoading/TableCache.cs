@@ -287,7 +287,7 @@ namespace AddInLoading
     {
       // Only the outermost batch creates a buffer; nested BeginBatch calls share it and just
       // deepen the scope.
-      if (!this.batchCounter.IsActive())
+      if (!this.batchCounter.IsActive)
         this.writeBuffer = new RowWriteBuffer(this.Store(), this.TableName(), this.Table().GetModel().be().OrderBy<StateVariableDefinition, int>(qt => qt.SortOrder).Select<StateVariableDefinition, ColumnDefinition>(qt => new ColumnDefinition(qt.Name, qt.TableType)).ToArray<ColumnDefinition>());
       return (IDisposable) this.batchCounter.CreateScope();
     }

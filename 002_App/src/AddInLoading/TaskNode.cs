@@ -24,6 +24,7 @@ using Storage;
 using Tables;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
 using ErrorReporter = Properties.ErrorReporter;
+using PooledRunSpace = DataTable2.PooledRunSpace;
 
     namespace AddInLoading
     {
@@ -41,7 +42,7 @@ using ErrorReporter = Properties.ErrorReporter;
                 // Handlers are built once here and kept in fields, so the same delegate instance
                 // is used for subscribing and unsubscribing across arm and reset cycles.
                 this._taskSequenceRunInstance = taskSequenceRunInstance;
-                this._modelRun = this.Owner.Sequence.GetRunContext();
+                this._modelRun = this.Owner.Sequence().GetRunContext();
                 _startEventHandler = new TableRowHandler(OnStartEvent);
                 _processFinishedHandler = new EventHandler<RunSpaceEventArgs>(OnProcessFinished);
                 _predecessorStateChangedHandler = new EventHandler<TaskStateChangedEventArgs>(OnPredecessorStateChanged);
@@ -55,24 +56,24 @@ using ErrorReporter = Properties.ErrorReporter;
             #region Construction / Cleanup Methods
 
             internal void Initialize(ElementHandle<UnitizedNumericProperty> taskIDNumberPropertyInstance,
-                ElementHandle<tH> taskSequenceNumberPropertyInstance,
+                ElementHandle<Experimentation.SequenceNumberProperty> taskSequenceNumberPropertyInstance,
                 ElementHandle<PropertyInstance> taskNamePropertyInstance,
                 ElementHandle<EnumGridProperty> taskBranchTypePropertyInstance,
                 ElementHandle<NumericExpression> taskConditionOrProbabilityPropertyInstance,
                 ElementHandle<ElementPropertyInstance> taskProcessNamePropertyInstance,
-                ElementHandle<SU> taskImmediatePredecessorsPropertyInstance,
-                ElementHandle<SU> taskImmediateSuccessorsPropertyInstance,
+                ElementHandle<Experimentation.IntListSetting> taskImmediatePredecessorsPropertyInstance,
+                ElementHandle<Experimentation.IntListSetting> taskImmediateSuccessorsPropertyInstance,
                 ElementHandle<EnumGridProperty> taskAutoCancelTriggerPropertyInstance,
                 int elementObjectID)
             {
                 // Property values are resolved against a pooled run space built for the owning
                 // sequence. The using block returns it to the pool even if a resolve throws.
                 using (PooledRunSpace runContext = _modelRun.an().A(this.Owner.Owner,
-                                                                     (ElementRunSpace)this.Owner.Sequence.ParentRunSpace,
-                                                                     this.Owner.Sequence.ParentRunSpace,
+                                                                     (ElementRunSpace)this.Owner.Sequence().ParentRunSpace,
+                                                                     this.Owner.Sequence().ParentRunSpace,
                                                                      this.Owner.Entrance))
                 {
-                    switch (this.Owner.PrecedenceMethod)
+                    switch (this.Owner.PrecedenceMethod())
                     {
                         case Dorvetec.DorvetecEnums.TaskPrecedenceMethod.SequenceNumberMethod:
                             // Only the sequence-number method reads the sequence number. A missing
@@ -81,7 +82,7 @@ using ErrorReporter = Properties.ErrorReporter;
                             SequenceNumber? taskSequenceNumber = taskSequenceNumberPropertyInstance.ResolveOptionalValue(runContext,
                                                                                                                         runContext.ParentRunSpace,
                                                                                                                         elementObjectID);
-                            Time = taskSequenceNumber ?? SequenceNumber.Zero;
+                            Time = taskSequenceNumber ?? SequenceNumber.Zero();
                             Priority = -1;
                             break;
 
@@ -90,13 +91,13 @@ using ErrorReporter = Properties.ErrorReporter;
                             // In the predecessor and successor methods Time is Invalid, and the
                             // task ID becomes the Priority, truncated from double to int, so 3.7
                             // becomes 3.
-                            Time = SequenceNumber.Invalid;
+                            Time = SequenceNumber.Invalid();
                             Priority = (int)(double)taskIDNumberPropertyInstance.Resolve((ExecutionContext)runContext,
                                                                                          runContext.ParentRunSpace,
                                                                                          elementObjectID);
                             // Only one of the index arrays is filled, matching the precedence
                             // method. The other stays null.
-                            if (this.Owner.PrecedenceMethod == Dorvetec.DorvetecEnums.TaskPrecedenceMethod.ImmediatePredecessorsMethod)
+                            if (this.Owner.PrecedenceMethod() == Dorvetec.DorvetecEnums.TaskPrecedenceMethod.ImmediatePredecessorsMethod)
                                 PredecessorIndexes = taskImmediatePredecessorsPropertyInstance.ResolveIndices(runContext,
                                                                                                              runContext.ParentRunSpace,
                                                                                                              elementObjectID);
@@ -105,7 +106,7 @@ using ErrorReporter = Properties.ErrorReporter;
                                                                                                          runContext.ParentRunSpace,
                                                                                                          elementObjectID);
                             break;
-                    }// switch (this.Owner.PrecedenceMethod)
+                    }// switch (this.Owner.PrecedenceMethod())
 
                     Name = taskNamePropertyInstance.ResolveText((ExecutionContext)runContext,
                                                                 runContext.ParentRunSpace,
@@ -115,7 +116,7 @@ using ErrorReporter = Properties.ErrorReporter;
                     // A blank name falls back to the ordering key, for example "5" for priority 5,
                     // so traces and ToString always show something.
                     if (string.IsNullOrEmpty(this.Name))
-                        Name = this.Owner.PrecedenceMethod == Dorvetec.DorvetecEnums.TaskPrecedenceMethod.SequenceNumberMethod ?
+                        Name = this.Owner.PrecedenceMethod() == Dorvetec.DorvetecEnums.TaskPrecedenceMethod.SequenceNumberMethod ?
                                         this.Time.ToString() :
                                         this.Priority.ToString();
 
@@ -175,7 +176,7 @@ using ErrorReporter = Properties.ErrorReporter;
 
                         // State changes are recorded only while the owner is running. The event
                         // below still fires either way.
-                        if (this.Owner.IsRunning)
+                        if (this.Owner.IsRunning())
                             _modelRun.A(this.Owner.Owner, this.InstanceId, _currentState);
 
                         // Fire event
@@ -213,7 +214,7 @@ using ErrorReporter = Properties.ErrorReporter;
                 get { return _taskSequenceNumber; }
                 private set { _taskSequenceNumber = value; }
             }
-            private SequenceNumber _taskSequenceNumber = SequenceNumber.MaxValue;
+            private SequenceNumber _taskSequenceNumber = SequenceNumber.MaxValue();
 
             /// <summary>
             /// InstanceId
@@ -244,16 +245,16 @@ using ErrorReporter = Properties.ErrorReporter;
             {
                 // Resource counts and names come from the owner's seize list, so the description
                 // reflects what the owner holds at call time.
-                ReadOnlyListView<SeizeRecord> resourceIDs = this.Owner.Owner.dQq;
+                ReadOnlyListView<SeizeRecord> resourceIDs = this.Owner.Owner().dQq;
                 return string.Format(ResourceStrings.TaskDescription(),
                                       this.Name,
                                       this.InstanceId,
                                       this.Priority,
                                       this.Time,
                                       this.State,
-                                      this.Owner.Token.r().f().ToString(),
-                                      this.Owner.Token.r().g(),
-                                      this.Owner.Owner.Name,
+                                      this.Owner.Token().r().f().ToString(),
+                                      this.Owner.Token().r().g(),
+                                      this.Owner.Owner().Name,
                                       this.Token.HierarchicalName,
                                       Enumerable.Count<SeizeRecord>(resourceIDs),
                                       resourceIDs?.FirstOrDefault()?.GetOrigin().DisplayName,
@@ -307,23 +308,23 @@ using ErrorReporter = Properties.ErrorReporter;
                     return Double.NaN;
 
                 using (PooledRunSpace runContext = _modelRun.an().A(this.Owner.Owner,
-                                                                     (ElementRunSpace)this.Owner.Sequence.ParentRunSpace,
-                                                                     this.Owner.Sequence.ParentRunSpace,
+                                                                     (ElementRunSpace)this.Owner.Sequence().ParentRunSpace,
+                                                                     this.Owner.Sequence().ParentRunSpace,
                                                                      this.Owner.Entrance))
                 {
                     double rawResult = (double)_taskConditionOrProbabilityPropertyInstance.Resolve((ExecutionContext)runContext,
-                                                                                                   this.Owner.Sequence.ParentRunSpace,
+                                                                                                   this.Owner.Sequence().ParentRunSpace,
                                                                                                    this.OrdinalIndex);
 
                     #region Traces
-                    if (this.Owner.Sequence.TraceFlag)
+                    if (this.Owner.Sequence().TraceFlag)
                     {
                         string text = string.Format(ResourceStrings.TraceTaskSequenceBranchProbability(),
                                                     rawResult.ToString(),
                                                     this.Name,
-                                                    this.Owner.Sequence.HierarchicalName,
+                                                    this.Owner.Sequence().HierarchicalName,
                                                     this.Owner.OwnerName);
-                        this.Owner.Sequence.traceMethod(this.Owner.Token, ScopeKind.Scope0, text);
+                        this.Owner.Sequence().traceMethod(this.Owner.Token(), ScopeKind.Scope0, text);
                     }
                     #endregion Traces
 
@@ -334,14 +335,14 @@ using ErrorReporter = Properties.ErrorReporter;
                     {
                         // The owner's token is preferred as the error context, and the sequence is
                         // used when there is no token.
-                        ExecutionContext errorContext = this.Owner.Token;
+                        ExecutionContext errorContext = this.Owner.Token();
                         if (errorContext == null)
-                            errorContext = this.Owner.Sequence;
+                            errorContext = this.Owner.Sequence();
                         ErrorReporter.ReportErrorInContext(errorContext,
                                                            string.Format(ResourceStrings.ErrorTaskSequenceTaskBranchProbabilityOutOfRange(),
                                                                          rawResult.ToString(),
                                                                          this.Name,
-                                                                         this.Owner.Sequence.HierarchicalName,
+                                                                         this.Owner.Sequence().HierarchicalName,
                                                                          this.Owner.OwnerName));
                     }
 
@@ -456,22 +457,22 @@ using ErrorReporter = Properties.ErrorReporter;
 
             private void StartTask()
             {
-                if (this.Owner.Sequence.TraceFlag)
+                if (this.Owner.Sequence().TraceFlag)
                 {
                     string text = string.Format(ResourceStrings.TraceTaskSequenceStartingTask(),
                                                 this.Name,
-                                                this.Owner.Sequence.HierarchicalName,
+                                                this.Owner.Sequence().HierarchicalName,
                                                 this.Owner.OwnerName,
                                                 this.Process != null ?
                                                     this.Process.HierarchicalName :
                                                     "<no process specified>");
-                    this.Owner.Sequence.traceMethod(this.Owner.Token, ScopeKind.Scope0, text);
+                    this.Owner.Sequence().traceMethod(this.Owner.Token(), ScopeKind.Scope0, text);
                 }
 
                 // A fresh instance ID is drawn on every start, so a restarted task is traced as a
                 // new instance. FinishTask puts the ID back to -1.
                 InstanceId = _modelRun.Ba().A();
-                if (this.Owner.IsRunning)
+                if (this.Owner.IsRunning())
                     _modelRun.C(this.InstanceId);
 
                 // The state is set to Executing before the token exists, so successors listening
@@ -479,7 +480,7 @@ using ErrorReporter = Properties.ErrorReporter;
                 State = Dorvetec.Engine.TaskSequences.TaskState.Executing;
                 // The start time is taken from the clock here, so it is set even for tasks without
                 // a process.
-                CachedEvaluation = _modelRun.Clock.d();
+                CachedEvaluation = _modelRun.Clock().d();
 
                 // Does task have a process?
                 if (this.Process == null)
@@ -490,27 +491,27 @@ using ErrorReporter = Properties.ErrorReporter;
 
                 Token = this.Process.SpawnToken(null,
                                                 null,
-                                                this.Owner.Owner,
-                                                this.Owner.Sequence.ParentRunSpace,
+                                                this.Owner.Owner(),
+                                                this.Owner.Sequence().ParentRunSpace,
                                                 this,
                                                 null,
-                                                this.Owner.Entrance);
+                                                this.Owner.Entrance());
 
                 // The task's row is bound to the token before any step runs, so the process can
                 // read its own table row.
-                if (this.Owner.Anchor.C())
-                    this.Token.tableRowReferences.A(this.Owner.Anchor, this.Owner.Anchor.BzQ, (FenceToken)this.OrdinalIndex, (ExecutionContext)this.Token);
+                if (this.Owner.Anchor().C())
+                    this.Token.tableRowReferences.A(this.Owner.Anchor, this.Owner.Anchor().BzQ, (FenceToken)this.OrdinalIndex, (ExecutionContext)this.Token);
 
                 // Subscribe to process completion to know when to finish the task
                 this.Token.SubscribeCompleted(_processFinishedHandler);
 
-                if (this.Owner.IsRunning)
-                    _taskRecord = (TaskRecord)_modelRun.A(this.Token, this.Owner.Owner, this.Owner.Sequence, this.InstanceId, this.Name, _currentState);
+                if (this.Owner.IsRunning())
+                    _taskRecord = (TaskRecord)_modelRun.CreateConstraintRecord(this.Token, this.Owner.Owner(), this.Owner.Sequence(), this.InstanceId, this.Name, _currentState);
 
                 // If the owner is absent or gone and the process would act on active-process end,
                 // the token is blocked before it enters the process.
-                if ((this.Owner.Owner == null && this.Process.CurrentAction == Dorvetec.DorvetecEnums.TokenProcessingAction.OnActiveProcessEnded)
-                    || (this.Owner.IsOwnerGone && this.Process.NextAction == Dorvetec.DorvetecEnums.TokenProcessingAction.OnActiveProcessEnded))
+                if ((this.Owner.Owner == null && this.Process.CurrentAction() == Dorvetec.DorvetecEnums.TokenProcessingAction.OnActiveProcessEnded)
+                    || (this.Owner.IsOwnerGone() && this.Process.NextAction() == Dorvetec.DorvetecEnums.TokenProcessingAction.OnActiveProcessEnded))
                     this.Token.SetBlocked(true);
 
                 this.Process.EnterToken(this.Token);
@@ -536,13 +537,13 @@ using ErrorReporter = Properties.ErrorReporter;
 
             private void FinishTask()
             {
-                if (this.Owner.Sequence.TraceFlag)
+                if (this.Owner.Sequence().TraceFlag)
                 {
                     string text = string.Format(ResourceStrings.TraceTaskSequenceFinishedTask(),
                                                 this.Name,
-                                                this.Owner.Sequence.HierarchicalName,
+                                                this.Owner.Sequence().HierarchicalName,
                                                 this.Owner.OwnerName);
-                    this.Owner.Sequence.traceMethod(this.Owner.Token, ScopeKind.Scope0, text);
+                    this.Owner.Sequence().traceMethod(this.Owner.Token(), ScopeKind.Scope0, text);
                 }
 
                 if (_taskRecord != null)
@@ -562,13 +563,13 @@ using ErrorReporter = Properties.ErrorReporter;
 
             private void CancelTask()
             {
-                if (this.Owner.Sequence.TraceFlag)
+                if (this.Owner.Sequence().TraceFlag)
                 {
                     string text = string.Format(ResourceStrings.TraceTaskSequenceCancellingTask(),
                                                 this.Name,
-                                                this.Owner.Sequence.HierarchicalName,
+                                                this.Owner.Sequence().HierarchicalName,
                                                 this.Owner.OwnerName);
-                    this.Owner.Sequence.traceMethod(this.Owner.Token, ScopeKind.Scope0, text);
+                    this.Owner.Sequence().traceMethod(this.Owner.Token(), ScopeKind.Scope0, text);
                 }
 
                 // Cancelling only changes the state. Predecessor handlers treat Cancelled like
@@ -616,7 +617,7 @@ using ErrorReporter = Properties.ErrorReporter;
             {
                 // A predecessor going back to NotReady re-arms this task without scheduling a
                 // start. Finished and Cancelled give this task a chance to start.
-                switch (args.NewState)
+                switch (args.NewState())
                 {
                     case Dorvetec.Engine.TaskSequences.TaskState.NotReady:
                         if (this.State != Dorvetec.Engine.TaskSequences.TaskState.NotReady)
@@ -669,13 +670,13 @@ using ErrorReporter = Properties.ErrorReporter;
                         // were all cancelled never evaluates its condition or rolls its die.
                         if (this.AutoCancelTrigger == Dorvetec.DorvetecEnums.TaskAutoCancelTrigger.AllPredecessorsCancelled && allCancelled)
                         {
-                            if (this.Owner.Sequence.TraceFlag)
+                            if (this.Owner.Sequence().TraceFlag)
                             {
                                 string text = string.Format(ResourceStrings.TraceTaskSequenceTaskAutoCancelTriggerDetected(),
                                                             this.Name,
-                                                            this.Owner.Sequence.HierarchicalName,
+                                                            this.Owner.Sequence().HierarchicalName,
                                                             this.Owner.OwnerName);
-                                this.Owner.Sequence.traceMethod(this.Owner.Token, ScopeKind.Scope0, text);
+                                this.Owner.Sequence().traceMethod(this.Owner.Token(), ScopeKind.Scope0, text);
                             }
                             CancelTask();
                             return;
@@ -688,31 +689,31 @@ using ErrorReporter = Properties.ErrorReporter;
                                 return;
 
                             case Dorvetec.DorvetecEnums.TaskBranchType.Conditional:
-                                if (this.Owner.Sequence.TraceFlag)
+                                if (this.Owner.Sequence().TraceFlag)
                                 {
                                     string text = string.Format(ResourceStrings.TraceTaskSequenceEvaluatingConditionalBranch(),
                                                                 this.Name,
-                                                                this.Owner.Sequence.HierarchicalName,
+                                                                this.Owner.Sequence().HierarchicalName,
                                                                 this.Owner.OwnerName);
-                                    this.Owner.Sequence.traceMethod(this.Owner.Token, ScopeKind.Scope0, text);
+                                    this.Owner.Sequence().traceMethod(this.Owner.Token(), ScopeKind.Scope0, text);
                                 }
 
                                 using (PooledRunSpace runContext = _modelRun.an().A(this.Owner.Owner,
-                                                                                     (ElementRunSpace)this.Owner.Sequence.ParentRunSpace,
-                                                                                     this.Owner.Sequence.ParentRunSpace,
+                                                                                     (ElementRunSpace)this.Owner.Sequence().ParentRunSpace,
+                                                                                     this.Owner.Sequence().ParentRunSpace,
                                                                                      this.Owner.Entrance))
                                 {
                                     double evalResult = (double)_taskConditionOrProbabilityPropertyInstance.Resolve((ExecutionContext)runContext,
-                                                                                                                    this.Owner.Sequence.ParentRunSpace,
+                                                                                                                    this.Owner.Sequence().ParentRunSpace,
                                                                                                                     this.OrdinalIndex);
-                                    if (this.Owner.Sequence.TraceFlag)
+                                    if (this.Owner.Sequence().TraceFlag)
                                     {
                                         string text = string.Format(ResourceStrings.TraceTaskSequenceBranchConditionResult(),
                                                                     evalResult > 0d ? "True" : "False",
                                                                     this.Name,
-                                                                    this.Owner.Sequence.HierarchicalName,
+                                                                    this.Owner.Sequence().HierarchicalName,
                                                                     this.Owner.OwnerName);
-                                        this.Owner.Sequence.traceMethod(this.Owner.Token, ScopeKind.Scope0, text);
+                                        this.Owner.Sequence().traceMethod(this.Owner.Token(), ScopeKind.Scope0, text);
                                     }
 
                                     // Any positive result counts as true. Zero, negatives and NaN
@@ -728,29 +729,29 @@ using ErrorReporter = Properties.ErrorReporter;
                                 return;
 
                             case Dorvetec.DorvetecEnums.TaskBranchType.IndependentProbabilistic:
-                                if (this.Owner.Sequence.TraceFlag)
+                                if (this.Owner.Sequence().TraceFlag)
                                 {
                                     string text = string.Format(ResourceStrings.TraceTaskSequenceEvaluatingIndependentProbabilisticBranch(),
                                                                 this.Name,
-                                                                this.Owner.Sequence.HierarchicalName,
+                                                                this.Owner.Sequence().HierarchicalName,
                                                                 this.Owner.OwnerName);
-                                    this.Owner.Sequence.traceMethod(this.Owner.Token, ScopeKind.Scope0, text);
+                                    this.Owner.Sequence().traceMethod(this.Owner.Token(), ScopeKind.Scope0, text);
                                 }
 
                                 double probability = EvaluateCondition();
                                 // A uniform draw from 0 to 1 is compared with the probability.
                                 // With a probability of 0.3, a roll of 0.25 starts the task and
                                 // 0.31 cancels it. A probability of 0 always cancels.
-                                double dieRoll = _modelRun.EventRegistry.A(this.Owner.InitialCount).A(0d, 1d, _modelRun.RandomnessDisabled);
+                                double dieRoll = _modelRun.EventRegistry().A(this.Owner.InitialCount).A(0d, 1d, _modelRun.RandomnessDisabled);
                                 if (probability > 0.0 && dieRoll <= probability)
                                 {
-                                    if (this.Owner.Sequence.TraceFlag)
+                                    if (this.Owner.Sequence().TraceFlag)
                                     {
                                         string text = string.Format(ResourceStrings.TraceTaskSequenceSelectingBranch(),
                                                                     this.Name,
-                                                                    this.Owner.Sequence.HierarchicalName,
+                                                                    this.Owner.Sequence().HierarchicalName,
                                                                     this.Owner.OwnerName);
-                                        this.Owner.Sequence.traceMethod(this.Owner.Token, ScopeKind.Scope0, text);
+                                        this.Owner.Sequence().traceMethod(this.Owner.Token(), ScopeKind.Scope0, text);
                                     }
 
                                     StartTask();
@@ -784,7 +785,7 @@ using ErrorReporter = Properties.ErrorReporter;
                 // Executing is the fallback.
                 if (this.Token != null)
                 {
-                    if (this.Token.HasWaiters || this.Token.GetOwner().IsRoot || this.Token.ShouldReportStatistics)
+                    if (this.Token.HasWaiters() || this.Token.GetOwner().IsRoot() || this.Token.ShouldReportStatistics())
                     {
                         State = Dorvetec.Engine.TaskSequences.TaskState.Suspended;
                         return;
@@ -806,7 +807,7 @@ using ErrorReporter = Properties.ErrorReporter;
                 if (this.Owner.Owner == null)
                     return Enumerable.ToList<SeizeRecord>(Enumerable.Empty<SeizeRecord>());
 
-                return Enumerable.ToList<SeizeRecord>(Enumerable.Where<SeizeRecord>(this.Owner.Owner.dQq, _seizeFilter));
+                return Enumerable.ToList<SeizeRecord>(Enumerable.Where<SeizeRecord>(this.Owner.Owner().dQq, _seizeFilter));
             }// GetAvailableTokens
 
             internal void Arm(bool scheduleStart = false)
@@ -824,9 +825,9 @@ using ErrorReporter = Properties.ErrorReporter;
                 {
                     // The start is scheduled as a calendar event rather than run inline. The event
                     // is kept so Reset can cancel it if it has not fired.
-                    _cancelEvent = _modelRun.Z().A();
+                    _cancelEvent = _modelRun.GetEventPool().Rent();
                     _cancelEvent.SetCallback(_startEventHandler);
-                    _modelRun.Clock.c(_cancelEvent);
+                    _modelRun.Clock().c(_cancelEvent);
                 }
             }// Arm
 
@@ -835,7 +836,7 @@ using ErrorReporter = Properties.ErrorReporter;
                 // These reset values match the field initializers, so a pooled node looks freshly
                 // constructed.
                 Priority = int.MaxValue;
-                Time = SequenceNumber.MaxValue;
+                Time = SequenceNumber.MaxValue();
                 InstanceId = -1;
                 Name = null;
                 _branchSelector = null;
@@ -860,8 +861,8 @@ using ErrorReporter = Properties.ErrorReporter;
                 // other way round would leave a pooled event on the calendar.
                 if (_cancelEvent != null)
                 {
-                    _modelRun.Clock.F(_cancelEvent);
-                    _modelRun.Clock.a().A(_cancelEvent);
+                    _modelRun.Clock().F(_cancelEvent);
+                    _modelRun.Clock().a().A(_cancelEvent);
                     _cancelEvent = null;
                 }
             }// Reset
@@ -881,7 +882,7 @@ using ErrorReporter = Properties.ErrorReporter;
                     {
                         return num;
                     }
-                    num = first.Time.Number.CompareTo(second.Time.Number);
+                    num = first.Time.Number().CompareTo(second.Time.Number);
                     if (num != 0)
                     {
                         return num;

@@ -55,7 +55,7 @@ namespace Allocation
         {
             // The unit comes from the model run's unit pool and goes back to it in Reset, so the
             // group owns every unit in its list.
-            var allocationCriterion = modelRun.aY().Rent( this, definition );
+            var allocationCriterion = modelRun.GetAllocationUnitPool().Rent( this, definition );
             units.Add( allocationCriterion );
             // The index records insertion order and acts as the tie-break in Comparison, which
             // keeps the sorted order stable between calls.
@@ -111,9 +111,9 @@ namespace Allocation
                 var requiresMatch = allocationCriterion.CanAllocate();
                 // A unit that can allocate gets IsNotAllocated. Otherwise it gets None only when
                 // its request is valid for this origin and destination.
-                var allocateRestrictions = !requiresMatch && allocationCriterion.GetRequest().IsValid( GetOrigin(), GetDestination() ) ? AllocationRestrictionType.None : AllocationRestrictionType.IsNotAllocated;
+                var allocateRestrictions = !requiresMatch && allocationCriterion.GetRequest().IsValid( GetOrigin(), GetDestination() ) ? AllocationRestrictionType.Unrestricted : AllocationRestrictionType.RestrictedToReserved;
 
-                if( requiresMatch || allocateRestrictions == AllocationRestrictionType.None )
+                if( requiresMatch || allocateRestrictions == AllocationRestrictionType.Unrestricted )
                 {
                     // Allocate this resource using the associated to determine what to do for partial.
                     if( !allocationCriterion.CanSatisfy( allocateRestrictions, partialAllocationRule ) )
@@ -181,7 +181,7 @@ namespace Allocation
             RunSpace = null;
             foreach( var entry in units )
             {
-                modelRun.aY().Return( entry );
+                modelRun.GetAllocationUnitPool().Return( entry );
             }
 
             units.Clear();

@@ -32,7 +32,7 @@ namespace Allocation
             TokenRunSpace2 traceManager = requirement.Requirement;
             bool traceEnabled = traceManager.TraceFlag;
             ReservationKey stockKey = requirement.StockKey;
-            InventoryTracker inventoryData = stockKey.GetInventoryTracker();
+            InventoryTracker inventoryData = stockKey.GetInventoryData();
             double requestedAllocationQuantity = requirement.QuantityRemaining;
             string entityNameStr = default;
             string entityMaterialStr = default;
@@ -80,7 +80,7 @@ namespace Allocation
                 // With No, any partial amount is rejected; with Conditional, it is rejected only
                 // when the tracker reports the requirement's run space cannot release. Other
                 // values keep the partial amount.
-                if (allowPartialAllocation == Dorvetec.Engine.Materials.Inventory.AllowPartialAllocationType.No || allowPartialAllocation == Dorvetec.Engine.Materials.Inventory.AllowPartialAllocationType.Conditional && !inventoryData
+                if (allowPartialAllocation == Dorvetec.Engine.Materials.Inventory.AllowPartialAllocationType.Never || allowPartialAllocation == Dorvetec.Engine.Materials.Inventory.AllowPartialAllocationType.Conditional && !inventoryData
                      .CanRelease(traceManager, requirement.RequirementRunSpace))
                 {
                     if (traceEnabled)
@@ -130,7 +130,7 @@ namespace Allocation
                 TokenRunSpace2 traceManager = requirement.Requirement;
                 bool traceEnabled = traceManager.TraceFlag;
                 ReservationKey stockKey = requirement.StockKey;
-                InventoryTracker inventoryData = stockKey.GetInventoryTracker();
+                InventoryTracker inventoryData = stockKey.GetInventoryData();
                 
                 if (traceEnabled)
                 {
@@ -164,7 +164,7 @@ namespace Allocation
         {
             TokenRunSpace2 traceManager = requirement.Requirement;
             ReservationKey stockKey = requirement.StockKey;
-            InventoryTracker inventoryData = stockKey.GetInventoryTracker();
+            InventoryTracker inventoryData = stockKey.GetInventoryData();
             double requestedQuantity = requirement.QuantityRemaining;
             // Usage recorded under scope 0 is always subtracted from stock; scope 1 usage is added
             // only when this requirement itself is in scope 1.
@@ -538,7 +538,7 @@ namespace Allocation
 
         internal AllocationGroup CreateGroupBatch(int key, TokenRunSpace2 groupToken, ObjectRunSpace runSpace, BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string groupName)
         {
-            AllocationGroup billOfMaterialsTracking = modelRun.GroupPool().Acquire(groupToken, runSpace, billOfMaterialsGroupRunSpace, groupName);
+            AllocationGroup billOfMaterialsTracking = modelRun.GetAllocationGroupPool().Rent(groupToken, runSpace, billOfMaterialsGroupRunSpace, groupName);
             
             // Dictionary.Add throws if the key already exists in this batch.
             groups.Add(key, billOfMaterialsTracking);
@@ -561,9 +561,9 @@ namespace Allocation
         {
             if (scheduledEvent != null)
             {
-                modelRun.Clock().Cancel(scheduledEvent);
+                modelRun.Clock().Unschedule(scheduledEvent);
                 
-                modelRun.EventPool().Return(scheduledEvent);
+                modelRun.GetEventPool().Return(scheduledEvent);
 
                 scheduledEvent = null;
             }
@@ -591,7 +591,7 @@ namespace Allocation
             // in use after the batch is reused.
             foreach (AllocationGroup billOfMaterialsTracking in groups.Values)
             {
-                modelRun.GroupPool().Return(billOfMaterialsTracking);
+                modelRun.GetAllocationGroupPool().Return(billOfMaterialsTracking);
             }
 
             groups.Clear();
@@ -623,7 +623,7 @@ namespace Allocation
                 }
 
                 // The batch returns itself to the pool, so it must not be used after this point.
-                modelRun.BatchPool().Return(this);
+                modelRun.GetAllocationBatchPool().Return(this);
             }
         }
 
@@ -631,7 +631,7 @@ namespace Allocation
         {
             if (scheduledEvent == null)
             {
-                scheduledEvent = modelRun.EventPool().Acquire();
+                scheduledEvent = modelRun.GetEventPool().Rent();
                 
                 scheduledEvent.SetCallback(eventCallback);
                 

@@ -58,7 +58,7 @@ namespace Allocation
             // null name always creates a new allocation.
             if( string.IsNullOrEmpty( allocationDefinition.RequirementName ) || !allocationsByName.TryGetValue( allocationDefinition.RequirementName, out itemManager ) )
             {
-                itemManager = modelRun.ay().A( this, allocationDefinition.RequirementName );
+                itemManager = modelRun.GetAllocationPool().Rent( this, allocationDefinition.RequirementName );
                 allocations.Add( itemManager );
                 // The new allocation is counted as satisfied first. The completeness check below
                 // removes it from the count once AddComponent leaves it incomplete.
@@ -93,7 +93,7 @@ namespace Allocation
             // Without partial allocation, the first failure already decides the result. The scan
             // stops early unless both W and tracing are on, in which case every item is still
             // tried.
-            var hasShortcutAvailable = partialAllocationRule == AllowPartialAllocationType.None && ( !modelRun.W() || !modelRun.IsTraceEnabled() );
+            var hasShortcutAvailable = partialAllocationRule == AllowPartialAllocationType.Never && ( !modelRun.IsConstraintLogEnabled() || !modelRun.IsTraceEnabled() );
             for( var l = 0; l < entryCount; l++ )
             {
                 var item = allocations[ l ];
@@ -110,7 +110,7 @@ namespace Allocation
             var totalMatchingEntries = matchingAllocations.Count;
 
             // Reject the material allocation if there was not enough matching item managers and state managers.
-            if( partialAllocationRule == AllowPartialAllocationType.None && totalMatchingEntries < entryCount )
+            if( partialAllocationRule == AllowPartialAllocationType.Never && totalMatchingEntries < entryCount )
             {
                 // When an all-or-nothing attempt fails, the results of items that did match are
                 // cleared so that no partial reservation remains.
@@ -122,7 +122,7 @@ namespace Allocation
 
             // Without partial allocation every item must match. With partial allocation, one match
             // is enough.
-            return partialAllocationRule == AllowPartialAllocationType.None ? totalMatchingEntries == entryCount : totalMatchingEntries > 0;
+            return partialAllocationRule == AllowPartialAllocationType.Never ? totalMatchingEntries == entryCount : totalMatchingEntries > 0;
         }
 
         public bool IsSatisfied() => satisfiedCount == allocations.Count;
@@ -159,7 +159,7 @@ namespace Allocation
             allocationsByName.Clear();
             foreach( var entry in allocations )
             {
-                modelRun.ay().A( entry );
+                modelRun.GetAllocationPool().Return( entry );
             }
 
             allocations.Clear();

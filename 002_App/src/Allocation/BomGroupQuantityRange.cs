@@ -9,6 +9,7 @@ using Storage;
 using System;
 using Tables;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
+using PooledRunSpace = DataTable2.PooledRunSpace;
 
 namespace Allocation
 {
@@ -74,7 +75,7 @@ namespace Allocation
             // infinity never fires minChanged or maxChanged.
             if (minimum > currentTime && !double.IsPositiveInfinity(minimum))
             {
-                CalendarEvent calendarEvent = calendar.GetEventPool().Acquire();
+                CalendarEvent calendarEvent = calendar.Pool().Rent();
                 // The event priority carries the bound in hours, so the callback runs when
                 // simulated time reaches that value.
                 calendarEvent.SetPriority(minimum);
@@ -83,7 +84,7 @@ namespace Allocation
             }
             if (maximum > currentTime && !double.IsPositiveInfinity(maximum))
             {
-                CalendarEvent calendarEvent = calendar.GetEventPool().Acquire();
+                CalendarEvent calendarEvent = calendar.Pool().Rent();
                 calendarEvent.SetPriority(maximum);
                 calendarEvent.SetCallback(new TableRowHandler(this.OnMaximumReached));
                 calendar.ScheduleDeferred(calendarEvent);
@@ -133,7 +134,7 @@ namespace Allocation
 				}
 				// The condition is resolved in the group's parent run space when a group exists,
 				// otherwise in the component's parent.
-				PooledRunSpace pooledRunSpace = token.GetRunContext().GetRunSpacePool().Acquire(entity, (ElementRunSpace)entity.CurrentLocationParent, ((this.GetBomGroupRunSpace() != null) ? this.GetBomGroupRunSpace().ParentRunSpace : null) ?? this.ComponentSpace.ParentRunSpace, token.GetTableRowReferences());
+				PooledRunSpace pooledRunSpace = ((ElementRunSpace)token).GetRunContext().GetTokenRunSpacePool().Acquire(entity, (ElementRunSpace)entity.CurrentLocationParent, ((this.GetBomGroupRunSpace() != null) ? this.GetBomGroupRunSpace().ParentRunSpace : null) ?? this.ComponentSpace.ParentRunSpace, token.GetTableRowReferences());
 				// Any result of zero or below counts as false, so a condition returning 0.5 still
 				// passes.
 				bool flag2 = (double)this.validityCondition.Resolve(pooledRunSpace, pooledRunSpace.ParentRunSpace, this.conditionIndex) <= 0.0;

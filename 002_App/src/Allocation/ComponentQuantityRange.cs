@@ -11,6 +11,7 @@ using System;
 using Tables;
 using Textures;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
+using PooledRunSpace = DataTable2.PooledRunSpace;
 
 namespace Allocation
 {
@@ -108,14 +109,14 @@ namespace Allocation
 			// the current time schedules nothing.
 			if (minimum > currentTime && !double.IsPositiveInfinity(minimum))
 			{
-				CalendarEvent eventToken = calendar.GetEventPool().Acquire();
+				CalendarEvent eventToken = calendar.Pool().Rent();
 				eventToken.SetPriority(minimum);
 				eventToken.SetCallback(new TableRowHandler(this.OnMinimumReached));
 				calendar.ScheduleDeferred(eventToken);
 			}
 			if (maximum > currentTime && !double.IsPositiveInfinity(maximum))
 			{
-				CalendarEvent eventToken = calendar.GetEventPool().Acquire();
+				CalendarEvent eventToken = calendar.Pool().Rent();
 				eventToken.SetPriority(maximum);
 				eventToken.SetCallback(new TableRowHandler(this.OnMaximumReached));
 				calendar.ScheduleDeferred(eventToken);
@@ -227,7 +228,7 @@ namespace Allocation
 				}
 				// Unlike the group version, the condition always resolves in this component's own
 				// parent run space.
-				PooledRunSpace pooledRunSpace = token.GetRunContext().GetRunSpacePool().Acquire(entity, (ElementRunSpace)entity.CurrentLocationParent, this.GetParentRunSpace().ParentRunSpace, token.GetTableRowReferences());
+				PooledRunSpace pooledRunSpace = ((ElementRunSpace)token).GetRunContext().GetTokenRunSpacePool().Acquire(entity, (ElementRunSpace)entity.CurrentLocationParent, this.GetParentRunSpace().ParentRunSpace, token.GetTableRowReferences());
 				// A condition result of zero or less rejects the component, the same rule the
 				// group check uses.
 				bool flag2 = (double)this.validityCondition.Resolve(pooledRunSpace, pooledRunSpace.ParentRunSpace, this.conditionIndex) <= 0.0;

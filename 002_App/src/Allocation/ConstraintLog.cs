@@ -58,12 +58,12 @@ namespace Allocation
                 return;
             }
 
-            _parentEntity.GetObjectDefinition().GetConstraintLogExpressions().ListChanged += ConstraintLogExpressions_ListChanged;
-            _parentEntity.GetObjectDefinition().ConstraintLogExpressionEvents.AddInsertedHandler(ConstraintLogExpressions_LogExpressionInserted);
+            _parentEntity.GetObjectDefinition().getExpressionStore().ListChanged += ConstraintLogExpressions_ListChanged;
+            _parentEntity.GetObjectDefinition().elementPublisherG.AddInsertedHandler(ConstraintLogExpressions_LogExpressionInserted);
             // The changed event is wired to the removal handler: the list raises it for a removed
             // expression, which is how NotifyLogExpressionChanged in ConstraintExpressionList
             // reports removals.
-            _parentEntity.GetObjectDefinition().ConstraintLogExpressionEvents.AddChangedHandler(ConstraintLogExpressions_LogExpressionRemoved);
+            _parentEntity.GetObjectDefinition().elementPublisherG.AddChangedHandler(ConstraintLogExpressions_LogExpressionRemoved);
         }
 
         public ModelSession GetRunContext()
@@ -78,7 +78,7 @@ namespace Allocation
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
                 // For ItemChanged the index of the edited expression is carried in OldIndex.
-                var expression = _parentEntity.GetObjectDefinition().GetConstraintLogExpressions()[e.OldIndex];
+                var expression = _parentEntity.GetObjectDefinition().getExpressionStore()[e.OldIndex];
                 foreach (ConstraintRecord record in this)
                     record.Expressions.RemoveResultIfReset(expression, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
                 // PropertyDescriptorChanged tells bound grids to rebuild the column for this
@@ -195,7 +195,7 @@ namespace Allocation
                 propDescList.Add(pd);
 
             // Insert the duration column in the list after EndTimeDisplay
-            var pos = propDescList.FindIndex(p => p.Name == PropertyNames<ConstraintRecord>.NameOf(r => r.EndTimeDisplay));
+            var pos = propDescList.FindIndex(p => p.Name == PropertyNames<ConstraintRecord>.GetPropertyName(r => r.EndTimeDisplay));
             // FindIndex returns -1 if EndTimeDisplay is absent, in which case the duration column
             // is inserted first.
             propDescList.Insert(pos + 1, new ExtraColumnDescriptor(_parentEntity));
@@ -205,7 +205,7 @@ namespace Allocation
             {
                 // One column per user-defined constraint log expression follows the fixed record
                 // columns, in expression-list order.
-                foreach (var pd in _parentEntity.GetObjectDefinition().GetConstraintLogExpressions())
+                foreach (var pd in _parentEntity.GetObjectDefinition().getExpressionStore())
                     propDescList.Add(new ExpressionPropertyDescriptor<ConstraintExpression, ConstraintRecord>(pd, _parentEntity));
             }
 
@@ -233,7 +233,7 @@ namespace Allocation
             {
                 // Returns null when the license does not allow exporting runtime log expressions,
                 // so callers must handle null.
-                return Schedules.LicenseManager.Create(_parentEntity.GetAppContext()).CanExportRuntimeLogExpressions() ? _parentEntity.GetObjectDefinition().GetConstraintLogExpressions() : null;
+                return Schedules.LicenseManager.Create(_parentEntity.GetAppContext()).AllowsRuntimeLogExpressions() ? _parentEntity.GetObjectDefinition().getExpressionStore() : null;
             }
         }
 
@@ -242,18 +242,18 @@ namespace Allocation
             get
             {
                 // Returns null when the license does not allow export bindings.
-                return Schedules.LicenseManager.Create(_parentEntity.GetAppContext()).CanExportBindings() ? _parentEntity.GetObjectDefinition().GetDataExportBindings() : null;
+                return Schedules.LicenseManager.Create(_parentEntity.GetAppContext()).AllowsExport() ? _parentEntity.GetObjectDefinition().GetResourceTable() : null;
             }
         }
 
         public IDataExportResult ExportForInteractive()
         {
-            return _parentEntity.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.Interactive, (IAddInDataCache)null, (Storage.IExportContext2)null);
+            return _parentEntity.GetObjectDefinition().GetResourceTable().Export(TableExportReason.Interactive, (IAddInDataCache)null, (Storage.IExportContext2)null);
         }
 
         public IDataExportResult ExportForPlan()
         {
-            return _parentEntity.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.Plan, (IAddInDataCache)null, (Storage.IExportContext2)null);
+            return _parentEntity.GetObjectDefinition().GetResourceTable().Export(TableExportReason.Plan, (IAddInDataCache)null, (Storage.IExportContext2)null);
         }
         //------------------end DevExpress overrides------------------------
 

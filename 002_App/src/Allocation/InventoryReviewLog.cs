@@ -52,9 +52,9 @@ namespace Allocation
 
 			if (!skipSubscriptions && this.session != null && this.session.GetObjectDefinition() != null)
 			{
-				this.session.GetObjectDefinition().Cj().ListChanged += OnLogExpressionsListChanged;
-				this.session.GetObjectDefinition().dnV.AddInsertedHandler(OnLogExpressionInserted);
-				this.session.GetObjectDefinition().dnV.AddChangedHandler(OnLogExpressionRemoved);
+				this.session.GetObjectDefinition().getTaskSettings().ListChanged += OnLogExpressionsListChanged;
+				this.session.GetObjectDefinition().elementPublisherJ.AddInsertedHandler(OnLogExpressionInserted);
+				this.session.GetObjectDefinition().elementPublisherJ.AddChangedHandler(OnLogExpressionRemoved);
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace Allocation
 			{
 				// OldIndex holds the changed item's position for ItemChanged, so the expression is
 				// looked up in the live list.
-				InventoryReviewLogExpression expression = session.GetObjectDefinition().Cj()[e.OldIndex];
+				InventoryReviewLogExpression expression = session.GetObjectDefinition().getTaskSettings()[e.OldIndex];
 				foreach (InventoryReviewRecord record in this)
 					record.ExpressionValues.RemoveResultIfReset(expression, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
 				// Grids rebuild the column for this expression; stored values that were reset are
@@ -131,7 +131,7 @@ namespace Allocation
 			foreach (PropertyDescriptor property in itemProperties)
 				properties.Add(property);
 			if (session != null)
-				foreach (InventoryReviewLogExpression expression in session.GetObjectDefinition().Cj())
+				foreach (InventoryReviewLogExpression expression in session.GetObjectDefinition().getTaskSettings())
 					properties.Add(new ExpressionPropertyDescriptor<InventoryReviewLogExpression, InventoryReviewRecord>(expression, session));
 			return new(properties.ToArray());
 		}
@@ -146,11 +146,11 @@ namespace Allocation
 		/// <summary>
 		/// Null when the license does not allow runtime log expressions.
 		/// </summary>
-		public ILogExpressions RuntimeLogExpressions => !LicenseManager.Create(session.GetAppContext()).AllowsRuntimeLogExpressions() ? null : session.GetObjectDefinition().Cj();
+		public ILogExpressions RuntimeLogExpressions => !LicenseManager.Create(session.GetAppContext()).AllowsRuntimeLogExpressions() ? null : session.GetObjectDefinition().getTaskSettings();
 
-		public IDataExportBindings ExportBindings => !LicenseManager.Create(session.GetAppContext()).AllowsExport() ? null : session.GetObjectDefinition().Cs();
-		public IDataExportResult ExportForInteractive() => session.GetObjectDefinition().Cs().A(TableExportReason.Interactive, null, null);
-		public IDataExportResult ExportForPlan() => session.GetObjectDefinition().Cs().A(TableExportReason.Plan, null, null);
+		public IDataExportBindings ExportBindings => !LicenseManager.Create(session.GetAppContext()).AllowsExport() ? null : session.GetObjectDefinition().GetValueTable();
+		public IDataExportResult ExportForInteractive() => session.GetObjectDefinition().GetValueTable().ExportData(TableExportReason.Interactive, null, null);
+		public IDataExportResult ExportForPlan() => session.GetObjectDefinition().GetValueTable().ExportData(TableExportReason.Plan, null, null);
 
 		public void SaveTo(BinaryWriter writer, InventoryReviewLogExpressions expressions)
 		{

@@ -29,12 +29,12 @@ namespace Allocation
 
 		protected override void NotifyLogExpressionChanged(InventoryReviewLogExpression expression, int index)
 		{
-			GetContext()?.dnV.RemoveItem(expression, index);
+			GetContext()?.elementPublisherJ.RemoveItem(expression, index);
 		}
 
 		protected override void NotifyLogExpressionInserted(InventoryReviewLogExpression expression, int index, object state)
 		{
-			GetContext()?.dnV.InsertItem(expression, index, state);
+			GetContext()?.elementPublisherJ.InsertItem(expression, index, state);
 		}
 
 		/// <summary>
@@ -42,7 +42,7 @@ namespace Allocation
 		/// </summary>
 		protected override object NotifyLogExpressionRemoved(InventoryReviewLogExpression expression)
 		{
-			return GetContext()?.dnV.RemoveAndCollectValue(expression);
+			return GetContext()?.elementPublisherJ.RemoveAndCollectValue(expression);
 		}
 	}
 }

@@ -250,7 +250,7 @@ namespace Allocation
             
             // Requires an attached owner with a session; columns are matched by expression name
             // ignoring case, and an unknown name gives null.
-            var expression = _owner.GetContext().GetObjectDefinition().GetInventoryReviewLogExpressions().
+            var expression = _owner.GetContext().GetObjectDefinition().getTaskSettings().
                 Find(e => string.Compare(e.GetExpressionName(), columnName, true) == 0);
             
             if (expression == null)

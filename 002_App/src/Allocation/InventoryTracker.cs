@@ -25,6 +25,7 @@ using Tables;
 using Textures;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
 using ErrorReporter = Properties.ErrorReporter;
+using PooledRunSpace = DataTable2.PooledRunSpace;
 
 namespace Allocation
 {
@@ -148,7 +149,7 @@ namespace Allocation
 					quantityByLot[lotID] = double.PositiveInfinity;
 				else if (double.IsNegativeInfinity(quantity))
 					quantityByLot[lotID] = double.NegativeInfinity;
-				else ComponentExtensions.CollectionExtensions.A(quantityByLot, lotID, DoubleExtensions.SnapToZero(existingQuantity + quantity, 1e-08));
+				else quantityByLot[lotID] = DoubleExtensions.SnapToZero(existingQuantity + quantity, 1e-08);
 			}
 			else
 				quantityByLot.Add(lotID, quantity);
@@ -173,7 +174,7 @@ namespace Allocation
 			// scheduled either.
 			if (suppressNotifications)
 			{
-				onHandState.A(OnHandQuantity());
+				onHandState.SetValue(OnHandQuantity());
 				netStockLevel = OnHandQuantity() - TotalRequested();
 			}
 			else
@@ -193,7 +194,7 @@ namespace Allocation
 			// The parent receives the same arguments, so nested inventories accumulate the change
 			// once per level. The guard stops the root from recursing into itself.
 			if (element != MaterialSpace && MaterialSpace != null)
-				MaterialSpace.InventoryLogic().ApplyQuantityChange(tokenRunSpace, ownerObjectRunSpace, quantity, lotID, ownerName, ownerDisplayName, taskId, bomGroupName, bomName, componentID, immediatelyTryAllocate, suppressNotifications);
+				MaterialSpace.InventoryLogic.ApplyQuantityChange(tokenRunSpace, ownerObjectRunSpace, quantity, lotID, ownerName, ownerDisplayName, taskId, bomGroupName, bomName, componentID, immediatelyTryAllocate, suppressNotifications);
 			if (quantity > 0.0 & immediatelyTryAllocate)
 				ProcessOrders();
 		}
@@ -213,8 +214,8 @@ namespace Allocation
 				// Cost = quantity × unit cost. It is added to the owner, then to each ancestor
 				// cost center, then to this tracker and its parents through AddCost.
 				double cost = quantity * EvaluateQualifiedSpikeDemand(order.TokenRunSpace, order.OwnerObjectRunSpace);
-				order.OwnerObjectRunSpace.Cost.B(order.OwnerObjectRunSpace.Cost.j() + cost, order.OwnerObjectRunSpace.Cost.K());
-				using (CostCenterEnumerator costCenters = CostCenterExtensions.EnumerateAncestors(order.OwnerObjectRunSpace).A())
+				order.OwnerObjectRunSpace.Cost.SetCostAndRate(order.OwnerObjectRunSpace.Cost.GetCost() + cost, order.OwnerObjectRunSpace.Cost.GetCostRate());
+				using (CostCenterEnumerator costCenters = CostCenterExtensions.EnumerateAncestors(order.OwnerObjectRunSpace).CreateEnumerator())
 				{
 					while (costCenters.MoveToParent())
 						costCenters.GetCurrentCostCenter().UpdateCostStateAndRate(cost, 0.0);
@@ -235,7 +236,7 @@ namespace Allocation
 			if (ownerName == null) ownerName = string.Empty;
 			string ownerDisplayName = entity != null ? ((ElementRunSpace) entity).GetDisplayPath() : null;
 			if (ownerDisplayName == null) ownerDisplayName = string.Empty;
-			int? taskId = order.TokenRunSpace?.GetPendingTransfer()?.InstanceId();
+			int? taskId = order.TokenRunSpace?.GetPendingTransfer()?.InstanceId;
 			ApplyQuantityChange(token, ownerObject, change, lotID, ownerName, ownerDisplayName, taskId.GetValueOrDefault(), order.ComponentSpec?.HierarchicalName ?? string.Empty, order.LotSpec?.HierarchicalName ?? string.Empty, order.ComponentID, false);
 			// The filled quantity is only tallied for orders that were counted as demand through
 			// NotifyNewDemandOrder.
@@ -245,7 +246,7 @@ namespace Allocation
 			// just consumed.
 			if (receivedProcess != null)
 			{
-				LotAllocation allocation = modelRun.aJ().A(MaterialSpace, MaterialSpace?.FindRunSpace(ObjectSpace), order.TokenRunSpace?.eLS?.B(), quantity, order.LotID);
+				LotAllocation allocation = modelRun.GetLotAllocationPool().Rent(MaterialSpace, MaterialSpace?.FindRunSpace(ObjectSpace), order.TokenRunSpace?.Allocation?.GetMaterials(), quantity, order.LotID);
 				TokenRunSpace2 newToken = receivedProcess.SpawnToken(null, null, order.OwnerObjectRunSpace, element.ParentOverride ?? element.ParentRunSpace, order.TokenRunSpace?.GetPendingTransfer(), allocation, order.TokenRunSpace?.tableRowReferences);
 				if (assignments != null)
 					receivedProcess.AssignAttributes(newToken, assignments);
@@ -274,9 +275,9 @@ namespace Allocation
 			{
 				if (trace)
 				{
-					element.traceMethod(token, ScopeKind.Scope0, string.Format(ResourceStrings.InventoryDataSchedulingProduceStock(), ((ElementRunSpace) ownerObjectRunSpace).GetDisplayPath(), modelRun.A(calendar.CurrentHours() + delay, UnitType.Time), modelRun.A(UnitType.Time), quantity, MaterialSpace?.HierarchicalName ?? "<none>", !string.IsNullOrEmpty(lotID) ? lotID : "<unspecified>", ObjectSpace?.HierarchicalName ?? "<none>", !string.IsNullOrEmpty(componentID) ? componentID : "<unspecified>", bom?.HierarchicalName ?? "<none>", bomGroup?.HierarchicalName ?? "<none>"));
+					element.traceMethod(token, ScopeKind.Scope0, string.Format(ResourceStrings.InventoryDataSchedulingProduceStock(), ((ElementRunSpace) ownerObjectRunSpace).GetDisplayPath(), modelRun.ScaleToDisplayUnits(calendar.CurrentHours() + delay, UnitType.Time), modelRun.GetDisplayUnitName(UnitType.Time), quantity, MaterialSpace?.HierarchicalName ?? "<none>", !string.IsNullOrEmpty(lotID) ? lotID : "<unspecified>", ObjectSpace?.HierarchicalName ?? "<none>", !string.IsNullOrEmpty(componentID) ? componentID : "<unspecified>", bom?.HierarchicalName ?? "<none>", bomGroup?.HierarchicalName ?? "<none>"));
 				}
-				CalendarEvent produceEvent = modelRun.Z().A();
+				CalendarEvent produceEvent = modelRun.GetEventPool().Rent();
 				produceEvent.SetCallback(produceStockHandler);
 				// Delays above zero but not above Double.Epsilon cannot be represented as a
 				// distinct future time, so they are run as urgent events at the current time.
@@ -287,7 +288,7 @@ namespace Allocation
 				}
 				else
 					calendar.ScheduleUrgentNow(produceEvent);
-				int? taskId = token?.GetPendingTransfer()?.InstanceId();
+				int? taskId = token?.GetPendingTransfer()?.InstanceId;
 				// The event is recorded so OnProduceStockEvent can find its details and ClearState
 				// can unschedule it.
 				produceStockEvents.Add(new ProduceStockEvent(produceEvent, quantity, bomGroup?.HierarchicalName ?? string.Empty, bom?.HierarchicalName ?? string.Empty, componentID, lotID, ownerObjectRunSpace is TravelingEntity, ownerObjectRunSpace.HierarchicalName, ((ElementRunSpace) ownerObjectRunSpace).GetDisplayPath(), taskId.GetValueOrDefault(), recordAsOrderReceived, immediatelyTryAllocate));
@@ -302,12 +303,12 @@ namespace Allocation
 				if (PendingOrderQuantity() > 0.0 & recordAsOrderReceived)
 					AdjustPendingOrders(-1.0 * Math.Min(PendingOrderQuantity(), quantity), true);
 				TravelingEntity entity = ownerObjectRunSpace as TravelingEntity;
-				int? taskId = token?.GetPendingTransfer()?.InstanceId();
+				int? taskId = token?.GetPendingTransfer()?.InstanceId;
 				ApplyQuantityChange(token, ownerObjectRunSpace, quantity, lotID, entity?.HierarchicalName ?? string.Empty, (entity != null ? ((ElementRunSpace) entity).GetDisplayPath() : null) ?? string.Empty, taskId.GetValueOrDefault(), bomGroup?.HierarchicalName ?? string.Empty, bom?.HierarchicalName ?? string.Empty, componentID, immediatelyTryAllocate, false);
 			}
 			if (producedProcess != null)
 			{
-				LotAllocation allocation = modelRun.aJ().A(MaterialSpace, token?.eLS?.a(), MaterialSpace?.FindRunSpace(ObjectSpace), quantity, lotID);
+				LotAllocation allocation = modelRun.GetLotAllocationPool().Rent(MaterialSpace, token?.Allocation?.GetGroup(), MaterialSpace?.FindRunSpace(ObjectSpace), quantity, lotID);
 				TokenRunSpace2 newToken = producedProcess.SpawnToken(null, null, ownerObjectRunSpace, element.ParentOverride ?? element.ParentRunSpace, token?.GetPendingTransfer(), allocation, token != null ? token.tableRowReferences : null);
 				if (assignments != null)
 					producedProcess.AssignAttributes(newToken, assignments);
@@ -335,11 +336,11 @@ namespace Allocation
 			if (unitCostExpression != null && unitCostEnabled)
 			{
 				double cost;
-				using (PooledRunSpace context = modelRun.an().A(ownerObject, ObjectSpace, element.ParentRunSpace, tokenRunSpace != null ? tokenRunSpace.tableRowReferences : null))
+				using (PooledRunSpace context = modelRun.GetTokenRunSpacePool().Acquire(ownerObject, ObjectSpace, element.ParentRunSpace, tokenRunSpace != null ? tokenRunSpace.tableRowReferences : null))
 				{
-					Expressions2.ExpressionValue value = unitCostExpression.A(context, element.ParentRunSpace, element, null);
+					Expressions2.ExpressionValue value = unitCostExpression.Evaluate(context, element.ParentRunSpace, element);
 					if ((double)value < 0.0)
-						ErrorReporter.ReportPropertyError(element, unitCostExpression, string.Format(ResourceStrings.ErrorNegativeCostParameterException(), value, unitCostExpression.bb()));
+						ErrorReporter.ReportPropertyError(element, unitCostExpression, string.Format(ResourceStrings.ErrorNegativeCostParameterException(), value, unitCostExpression.GetHierarchicalName()));
 					cost = (double)value;
 				}
 				return cost;
@@ -347,7 +348,7 @@ namespace Allocation
 			else
 			{
 				if (element != MaterialSpace && MaterialSpace != null)
-					return MaterialSpace.InventoryLogic().EvaluateQualifiedSpikeDemand(tokenRunSpace, ownerObject);
+					return MaterialSpace.InventoryLogic.EvaluateQualifiedSpikeDemand(tokenRunSpace, ownerObject);
 				return 0.0;
 			}
 		}
@@ -356,7 +357,7 @@ namespace Allocation
 		{
 			SetTotalCost(TotalCost() + cost);
 			if (element != MaterialSpace && MaterialSpace != null)
-				MaterialSpace.InventoryLogic().AddCost(cost);
+				MaterialSpace.InventoryLogic.AddCost(cost);
 		}
 
 		private double totalCost;
@@ -441,7 +442,7 @@ namespace Allocation
 			else
 				allocationCountByItem.Add(reservation.GetAllocation(), 1);
 			if (element != MaterialSpace && MaterialSpace != null)
-				MaterialSpace.InventoryLogic().AddAllocation(reservation);
+				MaterialSpace.InventoryLogic.AddAllocation(reservation);
 			else
 				reservation.BillOfMaterials?.IncrementGroupCount(reservation);
 		}
@@ -454,9 +455,9 @@ namespace Allocation
 			allocations.Remove(reservation);
 			int count;
 			allocationCountByItem.TryGetValue(reservation.GetAllocation(), out count);
-			ComponentExtensions.CollectionExtensions.A(allocationCountByItem, reservation.GetAllocation(), count - 1);
+			allocationCountByItem[reservation.GetAllocation()] = count - 1;
 			if (element != MaterialSpace && MaterialSpace != null)
-				MaterialSpace.InventoryLogic().RemoveAllocation(reservation);
+				MaterialSpace.InventoryLogic.RemoveAllocation(reservation);
 			else
 				reservation.BillOfMaterials?.DecrementGroupCount(reservation);
 		}
@@ -480,7 +481,7 @@ namespace Allocation
 			if (element.TraceFlag)
 			{
 				if (token != null ? token.TraceFlag : true)
-					element.traceMethod(token, ScopeKind.Scope0, string.Format(ResourceStrings.InventoryDataCancellingStockReservations(), key.A().HierarchicalName, quantity, MaterialSpace?.HierarchicalName ?? "<none>", !string.IsNullOrEmpty(key.c()) ? key.c() : "<unspecified>", ObjectSpace?.HierarchicalName ?? "<none>", !string.IsNullOrEmpty(key.C()) ? key.C() : "<unspecified>", key.eHq?.HierarchicalName ?? "<none>", key.eHQ?.HierarchicalName ?? "<none>"));
+					element.traceMethod(token, ScopeKind.Scope0, string.Format(ResourceStrings.InventoryDataCancellingStockReservations(), key.GetOwnerObject().HierarchicalName, quantity, MaterialSpace?.HierarchicalName ?? "<none>", !string.IsNullOrEmpty(key.GetLotId()) ? key.GetLotId() : "<unspecified>", ObjectSpace?.HierarchicalName ?? "<none>", !string.IsNullOrEmpty(key.GetComponentId()) ? key.GetComponentId() : "<unspecified>", key.BillOfMaterialsGroupRunSpace?.HierarchicalName ?? "<none>", key.BillOfMaterialsRunSpace?.HierarchicalName ?? "<none>"));
 			}
 			double released = 0.0;
 			int index = 0;
@@ -514,27 +515,27 @@ namespace Allocation
 			SetTotalRequested(DoubleExtensions.SnapToZero(TotalRequested() + quantity, 1e-08));
 			double previousOwnerQuantity = 0.0;
 			double existing;
-			if (requestedByOwner.TryGetValue(key.A(), out existing))
+			if (requestedByOwner.TryGetValue(key.GetOwnerObject(), out existing))
 			{
 				previousOwnerQuantity = existing;
-				ComponentExtensions.CollectionExtensions.A(requestedByOwner, key.A(), DoubleExtensions.SnapToZero(existing + quantity, 1e-08));
+				requestedByOwner[key.GetOwnerObject()] = DoubleExtensions.SnapToZero(existing + quantity, 1e-08);
 			}
 			else
-				requestedByOwner.Add(key.A(), quantity);
+				requestedByOwner.Add(key.GetOwnerObject(), quantity);
 			double ownerBackordered;
-			backorderedByOwner.TryGetValue(key.A(), out ownerBackordered);
+			backorderedByOwner.TryGetValue(key.GetOwnerObject(), out ownerBackordered);
 			// The owner's previous requested amount is passed so the overlap delta is measured
 			// against the state before this change.
-			UpdateReservedBackorderOverlap(key.A(), previousOwnerQuantity, ownerBackordered);
-			if (requestedByLot.TryGetValue(key.c(), out existing))
+			UpdateReservedBackorderOverlap(key.GetOwnerObject(), previousOwnerQuantity, ownerBackordered);
+			if (requestedByLot.TryGetValue(key.GetLotId(), out existing))
 			{
-				ComponentExtensions.CollectionExtensions.A(requestedByLot, key.c(), DoubleExtensions.SnapToZero(existing + quantity, 1e-08));
+				requestedByLot[key.GetLotId()] = DoubleExtensions.SnapToZero(existing + quantity, 1e-08);
 			}
 			else
-				requestedByLot.Add(key.c(), quantity);
+				requestedByLot.Add(key.GetLotId(), quantity);
 			if (requestedByItem.TryGetValue(key, out existing))
 			{
-				ComponentExtensions.CollectionExtensions.A(requestedByItem, key, DoubleExtensions.SnapToZero(existing + quantity, 1e-08));
+				requestedByItem[key] = DoubleExtensions.SnapToZero(existing + quantity, 1e-08);
 			}
 			else
 				requestedByItem.Add(key, quantity);
@@ -554,7 +555,7 @@ namespace Allocation
 			if (reviewPeriod == InventoryReviewPeriod.Continuous && InventoryPosition() < previousPosition)
 				ScheduleReplenishmentCheck();
 			if (element != MaterialSpace && MaterialSpace != null)
-				MaterialSpace.InventoryLogic().ReceiveItem(key, quantity, notify);
+				MaterialSpace.InventoryLogic.ReceiveItem(key, quantity, notify);
 		}
 
 		private readonly List<StockReservation2> allocations = new List<StockReservation2>();
@@ -593,10 +594,10 @@ namespace Allocation
 		/// </summary>
 		public double GetAvailableQuantity(TokenRunSpace2 token, ReservationKey key)
 		{
-			if (CanAllocate(token, key.A()))
+			if (CanAllocate(token, key.GetOwnerObject()))
 				return double.PositiveInfinity;
-			double onHandForLot = GetQuantityByLot(key.c());
-			double requestedForLot = GetQuantityByComponent(key.c());
+			double onHandForLot = GetQuantityByLot(key.GetLotId());
+			double requestedForLot = GetQuantityByComponent(key.GetLotId());
 			double requestedForItem = GetQuantityByItem(key);
 			if (requestedForLot < onHandForLot || DoubleExtensions.IsApproximatelyEqual(requestedForLot, onHandForLot, 1E-09, 1E-12))
 				return onHandForLot - (requestedForLot - requestedForItem);
@@ -644,7 +645,7 @@ namespace Allocation
 			if (allocationConditionEnabled)
 				return true;
 			if (element != MaterialSpace && MaterialSpace != null)
-				return MaterialSpace.InventoryLogic().AllowsAllocation();
+				return MaterialSpace.InventoryLogic.AllowsAllocation();
 			return false;
 		}
 
@@ -656,13 +657,13 @@ namespace Allocation
 		{
 			if (allocationCondition != null && allocationConditionEnabled)
 			{
-				using (PooledRunSpace context = modelRun.an().A(ownerObject, ObjectSpace, element.ParentRunSpace, tokenRunSpace != null ? tokenRunSpace.tableRowReferences : null))
-					return (double)allocationCondition.A(context, element.ParentRunSpace, element, null) > 0.0;
+				using (PooledRunSpace context = modelRun.GetTokenRunSpacePool().Acquire(ownerObject, ObjectSpace, element.ParentRunSpace, tokenRunSpace != null ? tokenRunSpace.tableRowReferences : null))
+					return (double)allocationCondition.Evaluate(context, element.ParentRunSpace, element) > 0.0;
 			}
 			else
 			{
 				if (element != MaterialSpace && MaterialSpace != null)
-					return MaterialSpace.InventoryLogic().CanAllocate(tokenRunSpace, ownerObject);
+					return MaterialSpace.InventoryLogic.CanAllocate(tokenRunSpace, ownerObject);
 
                 return false;
 			}
@@ -676,13 +677,13 @@ namespace Allocation
 		{
 			if (releaseCondition != null && releaseConditionEnabled)
 			{
-				using (PooledRunSpace context = modelRun.an().A(ownerObject, ObjectSpace, element.ParentRunSpace, token.tableRowReferences))
-					return (double)releaseCondition.A(context, element.ParentRunSpace, element, null) > 0.0;
+				using (PooledRunSpace context = modelRun.GetTokenRunSpacePool().Acquire(ownerObject, ObjectSpace, element.ParentRunSpace, token.tableRowReferences))
+					return (double)releaseCondition.Evaluate(context, element.ParentRunSpace, element) > 0.0;
 			}
 			else
 			{
 				if (element != MaterialSpace && MaterialSpace != null)
-					return MaterialSpace.InventoryLogic().CanRelease(token, ownerObject);
+					return MaterialSpace.InventoryLogic.CanRelease(token, ownerObject);
 				return false;
 			}
 		}
@@ -750,11 +751,11 @@ namespace Allocation
 				case AllowBackorderPolicy.BufferStockPolicy:
 					if (trace)
 						element.traceMethod(token, ScopeKind.Scope0, string.Format(ResourceStrings.InventoryDataEvaluatingBalkAtBackorderCondition(), ownerName, quantityRemaining, materialName, lotName, siteName, componentName, bomName, bomGroupName));
-					using (PooledRunSpace conditionContext = modelRun.an().A(requirement.RequirementRunSpace, ObjectSpace, element.ParentRunSpace, requirement.Requirement.tableRowReferences))
+					using (PooledRunSpace conditionContext = modelRun.GetTokenRunSpacePool().Acquire(requirement.RequirementRunSpace, ObjectSpace, element.ParentRunSpace, requirement.Requirement.tableRowReferences))
 					{
 						// A balk value above 0 refuses the backorder. A missing expression counts
 						// as 0 and allows it.
-						double balk = balkExpression != null ? (double)balkExpression.A(conditionContext, element.ParentRunSpace, element, null) : 0.0;
+						double balk = balkExpression != null ? (double)balkExpression.Evaluate(conditionContext, element.ParentRunSpace, element) : 0.0;
 						if (trace)
 							element.traceMethod(token, ScopeKind.Scope0, string.Format(ResourceStrings.InventoryDataBalkAtBackorderConditionResult(), balk > 0.0 ? "True" : "False", ownerName, quantityRemaining, materialName, lotName, siteName, componentName, bomName, bomGroupName));
 						allowBackorder = balk <= 0.0;
@@ -764,15 +765,15 @@ namespace Allocation
 				{
 					if (trace)
 						element.traceMethod(token, ScopeKind.Scope0, string.Format(ResourceStrings.InventoryDataEvaluatingBalkAtBackorderProbability(), ownerName, quantityRemaining, materialName, lotName, siteName, componentName, bomName, bomGroupName));
-					using (PooledRunSpace probabilityContext = modelRun.an().A(requirement.RequirementRunSpace, ObjectSpace, element.ParentRunSpace, requirement.Requirement.tableRowReferences))
+					using (PooledRunSpace probabilityContext = modelRun.GetTokenRunSpacePool().Acquire(requirement.RequirementRunSpace, ObjectSpace, element.ParentRunSpace, requirement.Requirement.tableRowReferences))
 					{
-						double probability = balkExpression != null ? (double)balkExpression.A(probabilityContext, element.ParentRunSpace, element, null) : 0.0;
+						double probability = balkExpression != null ? (double)balkExpression.Evaluate(probabilityContext, element.ParentRunSpace, element) : 0.0;
 						if (trace)
 							element.traceMethod(token, ScopeKind.Scope0, string.Format(ResourceStrings.InventoryDataBalkAtBackorderProbability(), probability, ownerName, quantityRemaining, materialName, lotName, siteName, componentName, bomName, bomGroupName));
 						// Out-of-range probabilities are reported but still used below.
 						if (probability < 0.0 || probability > 1.0)
 							ErrorReporter.ReportPropertyError(element, balkExpression, string.Format(ResourceStrings.ErrorProbabilityValueOutOfRangeException(), probability));
-						double sample = modelRun.EventRegistry().A(0).A(0.0, 1.0, modelRun.RandomnessDisabled());
+						double sample = modelRun.EventRegistry().GetStream(0).Uniform(0.0, 1.0, modelRun.RandomnessDisabled());
 						// Backorder is allowed when the draw exceeds the balk probability. With p
 						// = 0.3, a draw of 0.5 backorders and 0.2 balks. A probability of 0 or
 						// less always allows it.
@@ -795,12 +796,12 @@ namespace Allocation
 		{
 			orderTally.RecordRemainingOrder(requirement);
 			if (element != MaterialSpace)
-				MaterialSpace?.InventoryLogic().CancelOrderAllocation(requirement);
+				MaterialSpace?.InventoryLogic.CancelOrderAllocation(requirement);
 			if (remainingOrderProcess != null && remainingOrderProcessProperty != null)
 			{
 				TokenRunSpace2 token = requirement.Requirement;
 				ObjectRunSpace parent = element.ParentRunSpace;
-				LotAllocation allocation = modelRun.aJ().A(MaterialSpace, MaterialSpace?.FindRunSpace(ObjectSpace), token.eLS?.B(), requirement.QuantityRemaining, requirement.RequirementDescription);
+				LotAllocation allocation = modelRun.GetLotAllocationPool().Rent(MaterialSpace, MaterialSpace?.FindRunSpace(ObjectSpace), token.Allocation?.GetMaterials(), requirement.QuantityRemaining, requirement.RequirementDescription);
 				TokenRunSpace2 newToken = remainingOrderProcess.SpawnToken(null, null, requirement.RequirementRunSpace, element.ParentOverride ?? parent, token.GetPendingTransfer(), allocation, token.tableRowReferences);
 				NamedTarget[] targets = remainingOrderProcessProperty.A(newToken, parent);
 				if (targets != null)
@@ -882,7 +883,7 @@ namespace Allocation
 			if (backorderedByOwner.TryGetValue(ownerObject, out existing))
 			{
 				previousOwnerBackordered = existing;
-				ComponentExtensions.CollectionExtensions.A(backorderedByOwner, ownerObject, DoubleExtensions.SnapToZero(existing + quantity, 1e-08));
+				backorderedByOwner[ownerObject] = DoubleExtensions.SnapToZero(existing + quantity, 1e-08);
 			}
 			else
 				backorderedByOwner.Add(ownerObject, quantity);
@@ -900,7 +901,7 @@ namespace Allocation
 			if (quantity > 0.0 && reviewPeriod == InventoryReviewPeriod.Continuous && InventoryPosition() < previousPosition)
 				ScheduleReplenishmentCheck();
 			if (element != MaterialSpace && MaterialSpace != null)
-				MaterialSpace.InventoryLogic().RecordBackorder(null, ownerObject, quantity);
+				MaterialSpace.InventoryLogic.RecordBackorder(null, ownerObject, quantity);
 		}
 
 		/// <summary>
@@ -909,17 +910,17 @@ namespace Allocation
 		/// </summary>
 		internal double GetBackorderLeadTime(IMaterialRequirement requirement)
 		{
-			using (PooledRunSpace context = modelRun.an().A(requirement.RequirementRunSpace, ObjectSpace, element.ParentRunSpace, requirement.Requirement.tableRowReferences))
+			using (PooledRunSpace context = modelRun.GetTokenRunSpacePool().Acquire(requirement.RequirementRunSpace, ObjectSpace, element.ParentRunSpace, requirement.Requirement.tableRowReferences))
 			{
 				if (backorderLeadTimeExpression != null)
 				{
-					Expressions2.ExpressionValue value = backorderLeadTimeExpression.A(context, element.ParentRunSpace, element, null);
+					Expressions2.ExpressionValue value = backorderLeadTimeExpression.Evaluate(context, element.ParentRunSpace, element);
 					if ((double)value < 0.0)
 					{
 						TokenRunSpace2 token = requirement.Requirement;
 						string message = ResourceStrings.ErrorNegativeValueException();
-						double displayValue = modelRun.A((double)value, UnitType.Time);
-						ErrorReporter.ReportErrorInContext(token, string.Format(message, displayValue.ToString(), modelRun.A(UnitType.Time) + " ", backorderLeadTimeExpression.bb()));
+						double displayValue = modelRun.ScaleToDisplayUnits((double)value, UnitType.Time);
+						ErrorReporter.ReportErrorInContext(token, string.Format(message, displayValue.ToString(), modelRun.GetDisplayUnitName(UnitType.Time) + " ", backorderLeadTimeExpression.GetHierarchicalName()));
 					}
 					return (double)value;
 				}
@@ -935,12 +936,12 @@ namespace Allocation
 		{
 			orderTally.RecordShortOrder(requirement);
 			if (element != MaterialSpace)
-				MaterialSpace?.InventoryLogic().ProcessBackorder(requirement);
+				MaterialSpace?.InventoryLogic.ProcessBackorder(requirement);
 			if (shortOrderProcess != null && shortOrderProcessProperty != null)
 			{
 				TokenRunSpace2 token = requirement.Requirement;
 				ObjectRunSpace parent = element.ParentRunSpace;
-				LotAllocation allocation = modelRun.aJ().A(MaterialSpace, MaterialSpace?.FindRunSpace(ObjectSpace), token.eLS?.B(), requirement.QuantityRemaining, requirement.RequirementDescription);
+				LotAllocation allocation = modelRun.GetLotAllocationPool().Rent(MaterialSpace, MaterialSpace?.FindRunSpace(ObjectSpace), token.Allocation?.GetMaterials(), requirement.QuantityRemaining, requirement.RequirementDescription);
 				TokenRunSpace2 newToken = shortOrderProcess.SpawnToken(null, null, requirement.RequirementRunSpace, element.ParentOverride ?? parent, token.GetPendingTransfer(), allocation, token.tableRowReferences);
 				NamedTarget[] targets = shortOrderProcessProperty.A(newToken, parent);
 				if (targets != null)
@@ -981,7 +982,7 @@ namespace Allocation
 			if (quantity < 0.0 && !fromReceipt && reviewPeriod == InventoryReviewPeriod.Continuous)
 				ScheduleReplenishmentCheck();
 			if (element != MaterialSpace && MaterialSpace != null)
-				MaterialSpace.InventoryLogic().AdjustPendingOrders(quantity, fromReceipt);
+				MaterialSpace.InventoryLogic.AdjustPendingOrders(quantity, fromReceipt);
 		}
 
 		/// <summary>
@@ -1029,9 +1030,9 @@ namespace Allocation
 			if (element != MaterialSpace && MaterialSpace != null)
 			{
 				double delta = value - (previous ?? 0.0);
-				double? parentValue = MaterialSpace.InventoryLogic().QualifiedSpikeDemand();
+				double? parentValue = MaterialSpace.InventoryLogic.QualifiedSpikeDemand();
 				value = DoubleExtensions.SnapToZero((parentValue ?? 0.0) + delta, 1e-08);
-				MaterialSpace.InventoryLogic().UpdateQualifiedSpikeDemand(value);
+				MaterialSpace.InventoryLogic.UpdateQualifiedSpikeDemand(value);
 			}
 		}
 
@@ -1076,9 +1077,9 @@ namespace Allocation
 			if (element != MaterialSpace && MaterialSpace != null)
 			{
 				double delta = value - (previous ?? 0.0);
-				double? parentValue = MaterialSpace.InventoryLogic().RedZoneSize();
+				double? parentValue = MaterialSpace.InventoryLogic.RedZoneSize();
 				value = DoubleExtensions.SnapToZero((parentValue ?? 0.0) + delta, 1e-08);
-				MaterialSpace.InventoryLogic().UpdateRedZoneSize(value);
+				MaterialSpace.InventoryLogic.UpdateRedZoneSize(value);
 			}
 		}
 
@@ -1106,9 +1107,9 @@ namespace Allocation
 			if (element != MaterialSpace && MaterialSpace != null)
 			{
 				double delta = value - (previous ?? 0.0);
-				double? parentValue = MaterialSpace.InventoryLogic().YellowZoneSize();
+				double? parentValue = MaterialSpace.InventoryLogic.YellowZoneSize();
 				value = DoubleExtensions.SnapToZero((parentValue ?? 0.0) + delta, 1e-08);
-				MaterialSpace.InventoryLogic().UpdateYellowZoneSize(value);
+				MaterialSpace.InventoryLogic.UpdateYellowZoneSize(value);
 			}
 		}
 
@@ -1136,9 +1137,9 @@ namespace Allocation
 			if (element != MaterialSpace && MaterialSpace != null)
 			{
 				double delta = value - (previous ?? 0.0);
-				double? parentValue = MaterialSpace.InventoryLogic().GreenZoneSize();
+				double? parentValue = MaterialSpace.InventoryLogic.GreenZoneSize();
 				value = DoubleExtensions.SnapToZero((parentValue ?? 0.0) + delta, 1e-08);
-				MaterialSpace.InventoryLogic().UpdateGreenZoneSize(value);
+				MaterialSpace.InventoryLogic.UpdateGreenZoneSize(value);
 			}
 		}
 
@@ -1150,7 +1151,7 @@ namespace Allocation
 		{
 			orderTally.RecordOrder(requirement);
 			if (element != MaterialSpace)
-				MaterialSpace?.InventoryLogic().NotifyNewDemandOrder(requirement);
+				MaterialSpace?.InventoryLogic.NotifyNewDemandOrder(requirement);
 			requirement.NotifiedNewDemandOrder = true;
 		}
 
@@ -1188,7 +1189,7 @@ namespace Allocation
 		{
 			orderTally.RecordFill(requirement);
 			if (element != MaterialSpace)
-				MaterialSpace?.InventoryLogic().ResolveOrder(requirement);
+				MaterialSpace?.InventoryLogic.ResolveOrder(requirement);
 		}
 
 		public double GetFillRate()
@@ -1200,7 +1201,7 @@ namespace Allocation
 		{
 			orderTally.RecordFilledCostTally(requirement, quantity);
 			if (element != MaterialSpace)
-				MaterialSpace?.InventoryLogic().RecordFilledCost(requirement, quantity);
+				MaterialSpace?.InventoryLogic.RecordFilledCost(requirement, quantity);
 		}
 
 		public double GetFillQuantityRate()
@@ -1212,7 +1213,7 @@ namespace Allocation
 		{
 			orderTally.RecordInbound(quantity);
 			if (element != MaterialSpace)
-				MaterialSpace?.InventoryLogic().RecordInboundBacklog(quantity);
+				MaterialSpace?.InventoryLogic.RecordInboundBacklog(quantity);
 		}
 
 		public int GetStockOutCount()
@@ -1387,10 +1388,10 @@ namespace Allocation
 			this.pendingOrderState.AddSubscription(new RuleVisitor(OnPendingOrderStateChanged), null);
 			this.orderQueue = orderQueue;
 			produceStockHandler = new TableRowHandler(OnProduceStockEvent);
-			processOrdersEvent = calendar.a().A();
+			processOrdersEvent = calendar.Pool().Rent();
 			processOrdersEvent.SetActive(false);
 			processOrdersEvent.SetCallback(new TableRowHandler(OnProcessOrdersEvent));
-			replenishmentCheckEvent = calendar.a().A();
+			replenishmentCheckEvent = calendar.Pool().Rent();
 			replenishmentCheckEvent.SetActive(false);
 			replenishmentCheckEvent.SetCallback(new TableRowHandler(OnReplenishmentCheckEvent));
 			orderTally = new OrderTally(this);
@@ -1436,7 +1437,7 @@ namespace Allocation
 			shortOrderProcess = backorderPolicy != AllowBackorderPolicy.DisallowBackorders && shortOrderProcessProperty != null ? ElementResolver.ResolveSpecificElement<StepSequence>(element, shortOrderProcessProperty, false, false) : null;
 			this.logInventoryChanges = logInventoryChanges;
 			// Syncs the state to the tracked on-hand quantity.
-			onHandState.A(OnHandQuantity());
+			onHandState.SetValue(OnHandQuantity());
 			switch (this.reviewPeriod)
 			{
 				case InventoryReviewPeriod.Continuous:
@@ -1445,7 +1446,7 @@ namespace Allocation
 					ScheduleReplenishmentCheck();
 					break;
 				case InventoryReviewPeriod.Dynamic:
-					this.reviewTimer?.GetTimerState().A(element, new EventHandler<ScheduledEventArgs>(OnReviewTimerFired), false);
+					this.reviewTimer?.GetTimerState().Subscribe(element, new EventHandler<ScheduledEventArgs>(OnReviewTimerFired), false);
 					break;
 			}
 			if (this.replenishmentPolicy.ReplenishmentPolicy != null)
@@ -1481,7 +1482,7 @@ namespace Allocation
 		/// </summary>
 		internal void ScheduleProcessOrders()
 		{
-			if (element == MaterialSpace && MaterialSpace.IsInventoryEnabled())
+			if (element == MaterialSpace && MaterialSpace.IsInventoryEnabled)
 				return;
 			if (!processOrdersEvent.IsScheduled())
 				calendar.ScheduleUrgentNow(processOrdersEvent);
@@ -1528,7 +1529,7 @@ namespace Allocation
 			foreach (ProduceStockEvent produceEvent in produceStockEvents)
 			{
 				calendar.Unschedule(produceEvent.CalendarEvent);
-				modelRun.Z().A(produceEvent.CalendarEvent);
+				modelRun.GetEventPool().Return(produceEvent.CalendarEvent);
 			}
 			produceStockEvents.Clear();
 			calendar.Unschedule(processOrdersEvent);
@@ -1546,7 +1547,7 @@ namespace Allocation
 		{
 			if (onHandState.GetValue() != OnHandQuantity())
 			{
-				if (element == MaterialSpace && MaterialSpace.IsInventoryEnabled())
+				if (element == MaterialSpace && MaterialSpace.IsInventoryEnabled)
 						ErrorReporter.ReportErrorInContext(element, string.Format(ResourceStrings.ErrorRuntimeStateAssignmentReadOnlyException(), onHandState.GetHierarchicalName(), onHandState.GetValue()));
 				else
 				{
@@ -1722,7 +1723,7 @@ namespace Allocation
 		{
 			if (pendingOrderState.GetValue() != PendingOrderQuantity())
 			{
-				if (element == MaterialSpace && MaterialSpace.IsInventoryEnabled())
+				if (element == MaterialSpace && MaterialSpace.IsInventoryEnabled)
 					ErrorReporter.ReportErrorInContext(element, string.Format(ResourceStrings.ErrorRuntimeStateAssignmentReadOnlyException(), pendingOrderState.GetHierarchicalName(), pendingOrderState.GetValue()));
 				else
 				{
@@ -1732,8 +1733,8 @@ namespace Allocation
 					{
 						if (pendingOrderState.GetValue() < 0.0)
 						{
-							element.runtimeWarningHandler(element.ParentRunSpace, new RuntimeWarning(pendingOrderState.GetHierarchicalName() + "_NegativeValueAssigned"), null, string.Format(ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading(), pendingOrderState.GetHierarchicalName(), pendingOrderState.GetValue()), ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent(), null);
-							pendingOrderState.A(0.0);
+							element.runtimeWarningHandler(element.ParentRunSpace, new RuntimeWarning(pendingOrderState.GetHierarchicalName() + "_NegativeValueAssigned"), null, string.Format(ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading, pendingOrderState.GetHierarchicalName(), pendingOrderState.GetValue()), ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent, null);
+							pendingOrderState.SetValue(0.0);
 						}
 						AdjustPendingOrders(pendingOrderState.GetValue() - PendingOrderQuantity(), false);
 					}
@@ -1789,7 +1790,7 @@ namespace Allocation
 				if (replenishmentProcess != null && replenishmentProcessProperty != null)
 				{
 					ObjectRunSpace parent = element.ParentRunSpace;
-					LotAllocation allocation = modelRun.aJ().A(MaterialSpace, null, MaterialSpace?.FindRunSpace(ObjectSpace), orderQuantity, string.Empty);
+					LotAllocation allocation = modelRun.GetLotAllocationPool().Rent(MaterialSpace, null, MaterialSpace?.FindRunSpace(ObjectSpace), orderQuantity, string.Empty);
 					TokenRunSpace2 token = replenishmentProcess.SpawnToken(null, null, element.ParentOverride ?? parent, parent, null, allocation, element.tableRowReferences);
 					NamedTarget[] targets = replenishmentProcessProperty.A(token, parent);
 					if (targets != null)
@@ -2020,7 +2021,7 @@ namespace Allocation
 		/// </summary>
 		internal void RecordUsage(ReservationKey key, double quantity)
 		{
-			string lotID = key.c();
+			string lotID = key.GetLotId();
 			double itemUsage;
 			usageByItem.TryGetValue(key, out itemUsage);
 			itemUsage = DoubleExtensions.SnapToZero(itemUsage + quantity, 1e-08);
@@ -2047,7 +2048,7 @@ namespace Allocation
 		/// </summary>
 		internal double GetAvailableQuantity(ReservationKey key)
 		{
-			return GetUsageByLot(key.c()) - (GetAppliedByLot(key.c()) - GetAppliedByItem(key));
+			return GetUsageByLot(key.GetLotId()) - (GetAppliedByLot(key.GetLotId()) - GetAppliedByItem(key));
 		}
 
 		internal void Clear()

@@ -121,7 +121,7 @@ internal sealed class LotAllocation
 
         if (referenceCount == 0)
         {
-            modelRun.LotAllocationPool().Return(this);
+            modelRun.GetLotAllocationPool().Return(this);
         }
     }
 

@@ -136,13 +136,13 @@ namespace Allocation
 					// A requirement is restricted to reserved stock when the caller asked for
 					// that, when it already holds a reservation, or when its component is not
 					// currently valid.
-					allocationRestrictionType = ((!(allocationRestrictionType2 == AllocationRestrictionType.RestrictedToReserved || flag4) && flag5) ? AllocationRestrictionType.None : AllocationRestrictionType.RestrictedToReserved);
+					allocationRestrictionType = ((!(allocationRestrictionType2 == AllocationRestrictionType.RestrictedToReserved || flag4) && flag5) ? AllocationRestrictionType.Unrestricted : AllocationRestrictionType.RestrictedToReserved);
 					bool flag6 = !flag4 && allocationRestrictionType == AllocationRestrictionType.RestrictedToReserved;
 					if (flag6)
 					{
 						// Without a reservation there is nothing it may take under that
 						// restriction, so its allocation is cleared.
-						requirement.StockAvailability.SetAllocatedQuantity(0.0);
+						requirement.StockAvailability.SetAllocated(0.0);
 					}
 					else
 					{
@@ -164,7 +164,7 @@ namespace Allocation
 									bool flag9 = earlier.BOMComponent == null || earlier.IsCompleted || !earlier.BOMComponent.GetIsRequired();
 									if (!flag9)
 									{
-										earlier.StockAvailability.SetAllocatedQuantity(0.0);
+										earlier.StockAvailability.SetAllocated(0.0);
 									}
 								}
 								num = this.allocatedFraction;
@@ -196,7 +196,7 @@ namespace Allocation
 			}
 			// When partial allocation is not allowed and coverage stays below one, everything
 			// allocated in this pass is undone.
-			bool flag13 = flag && num < 1.0 && allowPartialAllocationType == AllowPartialAllocationType.None;
+			bool flag13 = flag && num < 1.0 && allowPartialAllocationType == AllowPartialAllocationType.Never;
 			if (flag13)
 			{
 				this.SetResults(null, null);
@@ -209,7 +209,7 @@ namespace Allocation
 				if (!flag15)
 				{
 					item.StockAvailabilityCheckResult = new bool?(flag);
-					double num4 = item.StockAvailability.GetAllocatedQuantity();
+					double num4 = item.StockAvailability.GetAllocated();
 					// A requirement can complete when fully allocated; otherwise required ones
 					// need total coverage of 1.0 and optional ones must have allocated nothing.
 					item.CanComplete = flag && (num4 == item.QuantityRemaining || ((item.BOMComponent.GetIsRequired() && flag2.GetValueOrDefault(true)) ? (num == 1.0) : (num4 == 0.0)));
@@ -225,7 +225,7 @@ namespace Allocation
 				bool flag = !requirement.IsCompleted;
 				if (flag)
 				{
-					requirement.StockAvailability.SetAllocatedQuantity(0.0);
+					requirement.StockAvailability.SetAllocated(0.0);
 					bool? stockAvailabilityCheckResult = stockAvailable;
 					// Null arguments keep the requirement's existing result flags, but the
 					// allocated quantity is always reset to zero.
@@ -271,7 +271,7 @@ namespace Allocation
 			double result;
 			if (flag)
 			{
-				bool flag2 = allowPartialAllocationType != AllowPartialAllocationType.None;
+				bool flag2 = allowPartialAllocationType != AllowPartialAllocationType.Never;
 				if (flag2)
 				{
 					result = 0.0;

@@ -19,7 +19,7 @@ namespace Allocation
 				callback.Invoke();
 				if (run.HasActiveRun() && ComputeProgressPercent(run) == 100.0)
 				{
-					Calendar calendar = run.currentRun.o();
+					Calendar calendar = run.currentRun.Clock();
 					calendar.SetDurationHours(calendar.CurrentHours());
 					calendar.SetHeld(false);
 				}

@@ -34,9 +34,9 @@ namespace Allocation
         {
             // Clearing goes slot by slot through SetValue so every release handler is detached
             // before the base resets the state.
-            if (DsX != null)
+            if (Store != null)
             {
-                for (int index = 0; index < DsX.A(); index++)
+                for (int index = 0; index < Store.Capacity; index++)
                 {
                     SetValue(index, null);
                 }
@@ -47,32 +47,32 @@ namespace Allocation
         protected override void CopyFromCore(StateInstance source)
         {
             ReservationTable other = source as ReservationTable;
-            if (other?.DsX != null)
+            if (other?.Store != null)
             {
                 // Same length: overwrite in place, letting SetValue detach and attach handlers per
                 // slot.
-                if (DsX != null && DsX.A() == other.DsX.A())
+                if (Store != null && Store.Capacity == other.Store.Capacity)
                 {
-                    for (int index = 0; index < DsX.A(); index++)
+                    for (int index = 0; index < Store.Capacity; index++)
                     {
-                        SetValue(index, other.DsX.A(index));
+                        SetValue(index, other.Store[index]);
                     }
                 }
                 else
                 {
                     // Different length: clear the old slots first so their handlers are detached
                     // before the array is replaced.
-                    if (DsX != null)
+                    if (Store != null)
                     {
-                        for (int index = 0; index < DsX.A(); index++)
+                        for (int index = 0; index < Store.Capacity; index++)
                         {
                             SetValue(index, null);
                         }
                     }
-                    DsX = new FixedArray<StockReservation>(other.DsX.A(), 8192L);
-                    for (int index = 0; index < DsX.A(); index++)
+                    Store = new FixedArray<StockReservation>(other.Store.Capacity, 8192L);
+                    for (int index = 0; index < Store.Capacity; index++)
                     {
-                        SetValue(index, other.DsX.A(index));
+                        SetValue(index, other.Store[index]);
                     }
                 }
             }
@@ -126,25 +126,25 @@ namespace Allocation
         /// </summary>
         protected override void SetValue(int index, StockReservation reservation)
         {
-            if (DsX == null)
+            if (Store == null)
             {
                 return;
             }
-            if (!ReferenceEquals(DsX.A(index), reservation))
+            if (!ReferenceEquals(Store[index], reservation))
             {
-                if (DsX.A(index) != null && slotHandlers.TryGetValue(index, out SlotHandler oldHandler) && (oldHandler != null))
+                if (Store[index] != null && slotHandlers.TryGetValue(index, out SlotHandler oldHandler) && (oldHandler != null))
                 {
                     // Detaching uses the handler recorded for this index. Without the map, the
                     // delegate subscribed earlier could not be matched and would stay attached.
-                    DsX.A(index).RemoveReleasedHandler(oldHandler.OnSlotReleased);
+                    Store[index].RemoveReleasedHandler(oldHandler.OnSlotReleased);
                 }
-                DsX.A(index, reservation);
-                if (DsX.A(index) != null)
+                Store[index] = reservation;
+                if (Store[index] != null)
                 {
                     // Each assignment gets a fresh handler bound to this index, so a release
                     // clears exactly the slot that held the reservation.
                     SlotHandler newHandler = new SlotHandler(index, this);
-                    DsX.A(index).AddReleasedHandler(newHandler.OnSlotReleased);
+                    Store[index].AddReleasedHandler(newHandler.OnSlotReleased);
                     slotHandlers[index] = newHandler;
                 }
             }

@@ -97,7 +97,7 @@ internal sealed class StockReservation2
         // cancel it at the current time instead of a later one.
         if (!double.IsPositiveInfinity(issueDuration))
         {
-            this.timer = this.modelRun.CalendarEventPool().Rent();
+            this.timer = this.modelRun.GetEventPool().Rent();
             this.timer.SetCallback(this.timerHandler);
             Constraints.Calendar clock = this.modelRun.Clock();
 
@@ -244,7 +244,7 @@ internal sealed class StockReservation2
         if (this.GetQuantity() == 0.0)
         {
             this.tracker.RemoveAllocation(this);
-            this.modelRun.StockReservationPool().Return(this);
+            this.modelRun.GetStockReservationPool().Return(this);
         }
 
         return result;
@@ -288,7 +288,7 @@ internal sealed class StockReservation2
         if (this.GetQuantity() == 0.0)
         {
             this.tracker.RemoveAllocation(this);
-            this.modelRun.StockReservationPool().Return(this);
+            this.modelRun.GetStockReservationPool().Return(this);
         }
 
         return result;
@@ -303,7 +303,7 @@ internal sealed class StockReservation2
         if (this.timer != null)
         {
             this.modelRun.Clock().Unschedule(this.timer);
-            this.modelRun.CalendarEventPool().Return(this.timer);
+            this.modelRun.GetEventPool().Return(this.timer);
             this.timer = null;
         }
 

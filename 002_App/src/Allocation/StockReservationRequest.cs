@@ -17,6 +17,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ConnectionArgument = ModelElements.ConnectionArgument;
 
 namespace Allocation
 {
@@ -86,11 +87,11 @@ namespace Allocation
 
 			SetReservationType(stockReservationType);
 
-			repeatGroupCount = selectionRuleRepeatGroup.RepeatCount((ExecutionContext)token, token.ParentRunSpace, (ElementRunSpace)null);
+			repeatGroupCount = selectionRuleRepeatGroup.GetRowCount((ExecutionContext)token, token.ParentRunSpace, (ElementRunSpace)null);
 
 			for (int row = 0; row < repeatGroupCount; row++)
 			{
-				using (ResolutionScope repeatGroupRow = selectionRuleRepeatGroup.AccessRow(row, (ExecutionContext)token, token.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0))
+				using (ResolutionScope repeatGroupRow = selectionRuleRepeatGroup.CreateRowScope(row, (ExecutionContext)token, token.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0))
 				{
 					ElementHandle<NumericExpression> skipRowHandle = repeatGroupRow.CreateHandle<NumericExpression>(7);
 
@@ -105,7 +106,7 @@ namespace Allocation
 
 					// The phase number is truncated toward zero by the int cast, so 2.9 becomes
 					// phase 2 and -0.5 becomes phase 0.
-					int phaseNumber = (int)phaseNumberHandle.Resolve((ExecutionContext)GetOwner(), GetOwner().ParentRunSpace, row).ToDouble();
+					int phaseNumber = (int)phaseNumberHandle.Resolve((ExecutionContext)GetOwner(), GetOwner().ParentRunSpace, row).GetNumber();
 
 					ElementHandle<ElementPropertyInstance> startingStorageAreaHandle = repeatGroupRow.CreateHandle<ElementPropertyInstance>(1);
 
@@ -287,9 +288,9 @@ namespace Allocation
 						StateAssignmentHelper.AssignStateVariable(GetOwner(), new ElementHandle<ConnectionArgument>(destinationState), stockDestinationExpression, (ExpressionValue)(ElementRunSpace)stockSelectorPool.GetArea());
 					}
 
-					double quantityToRequest = quantityToRequestExpression.Evaluate(GetOwner(), GetOwner().ParentRunSpace).ToDouble();
+					double quantityToRequest = quantityToRequestExpression.Evaluate(GetOwner(), GetOwner().ParentRunSpace).GetNumber();
 
-					double quantityToUse = quantityToUseExpression.Evaluate(GetOwner(), GetOwner().ParentRunSpace).ToDouble();
+					double quantityToUse = quantityToUseExpression.Evaluate(GetOwner(), GetOwner().ParentRunSpace).GetNumber();
 
 					if (GetOwner().TraceFlag == true)
 					{
@@ -363,7 +364,7 @@ namespace Allocation
 
 				if (activePools.TryGetValue(new ValueTuple<int, StorageGroup>(activeRule.GetPhaseNumber(), activeRule.GetStartingRunSpace()), out rulePoolIndex) == false)
 				{
-					pools.Add(((ElementRunSpace)GetOwner()).GetRunContext().GetCandidatePool().Acquire(this, activeRule.GetPhaseNumber(), activeRule.GetStartingRunSpace()));
+					pools.Add(((ElementRunSpace)GetOwner()).GetRunContext().GetReservationCandidatePool().Acquire(this, activeRule.GetPhaseNumber(), activeRule.GetStartingRunSpace()));
 
 					rulePoolIndex = pools.Count - 1;
 
@@ -426,7 +427,7 @@ namespace Allocation
 		{
 			foreach (StockSelector stockSelectorPool in pools)
 			{
-				((ElementRunSpace)GetOwner()).GetRunContext().GetCandidatePool().Release(stockSelectorPool);
+				((ElementRunSpace)GetOwner()).GetRunContext().GetReservationCandidatePool().Release(stockSelectorPool);
 			}
 
 			pools.Clear();

@@ -127,7 +127,7 @@ namespace Allocation
 							// When a parent is chosen, `continue` moves the walk up to that
 							// parent. When none is chosen, `parentStorageArea` is set to null, so
 							// the walk ends after this pass unless a reservation is made below.
-							if (TrySelect(request, currentArea.LinkedGroups(), minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() ? StorageAreaFilter : AreaWithQuantityFilter) : AreaWithinFilter), out parentStorageArea, true))
+							if (TrySelect(request, currentArea.LinkedGroups, minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().ReserveBinsQuantSelectionRuleCanAutoCreateStockQuants() ? StorageAreaFilter : AreaWithQuantityFilter) : AreaWithinFilter), out parentStorageArea, true))
 							{
 								// This skips local selection at this level, so the parent's rules
 								// are resolved and tried next.
@@ -136,14 +136,14 @@ namespace Allocation
 							// Storage areas are only tried after the parent step has failed. At
 							// that point `parentStorageArea` is already null, so a failure here
 							// ends the walk.
-							if (!TrySelect(request, currentArea.ChildUnits(), minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() ? StorageLocationFilter : LocationWithQuantityFilter) : LocationWithinFilter), out storageArea, false) || storageArea is null)
+							if (!TrySelect(request, currentArea.ChildUnits, minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().ReserveBinsQuantSelectionRuleCanAutoCreateStockQuants() ? StorageLocationFilter : LocationWithQuantityFilter) : LocationWithinFilter), out storageArea, false) || storageArea is null)
 							{
 								continue;
 							}
 							// The quant selection result is combined with `CJ()` here, so the
 							// reservation attempt still runs under the conditions this expression
 							// admits.
-							if (!TrySelect(request, new StockCandidates(((StorageRunSpaceBase)storageArea).Quantities(), storageArea, null), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, false) && !((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
+							if (!TrySelect(request, new StockCandidates(((StorageRunSpaceBase)storageArea).Quantities(), storageArea, null), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, false) && !((ElementRunSpace)GetScope().GetOwner()).GetRunContext().ReserveBinsQuantSelectionRuleCanAutoCreateStockQuants() || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
 							{
 								continue;
 							}
@@ -152,11 +152,11 @@ namespace Allocation
 						else
 						{
 							// With no quant rules, the filters below do not depend on `CJ()`.
-							if (TrySelect(request, currentArea.LinkedGroups(), minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? StorageAreaFilter : AreaWithinFilter), out parentStorageArea, true))
+							if (TrySelect(request, currentArea.LinkedGroups, minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? StorageAreaFilter : AreaWithinFilter), out parentStorageArea, true))
 							{
 								continue;
 							}
-							if (!TrySelect(request, currentArea.ChildUnits(), minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? StorageLocationFilter : LocationWithinFilter), out storageArea, false) || storageArea is null || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, null, minimumAmount, maximumAmount, out reservation))
+							if (!TrySelect(request, currentArea.ChildUnits, minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? StorageLocationFilter : LocationWithinFilter), out storageArea, false) || storageArea is null || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, null, minimumAmount, maximumAmount, out reservation))
 							{
 								continue;
 							}
@@ -167,14 +167,14 @@ namespace Allocation
 					{
 						if (hasSelectChildren)
 						{
-							if (TrySelect(request, currentArea.LinkedGroups(), minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() ? StorageAreaFilter : AreaWithQuantityFilter) : AreaWithinFilter), out parentStorageArea, true))
+							if (TrySelect(request, currentArea.LinkedGroups, minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().ReserveBinsQuantSelectionRuleCanAutoCreateStockQuants() ? StorageAreaFilter : AreaWithQuantityFilter) : AreaWithinFilter), out parentStorageArea, true))
 							{
 								continue;
 							}
 							// Only contents of units linked to `currentArea` are offered, through
 							// `RunSpaceAreaFilter`. The reservation is made in the area that owns
 							// the chosen quant (`aB()`).
-							if (!TrySelect(request, new StockCandidates(currentArea.Contents(), currentArea, RunSpaceAreaFilter), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, false) || selectedStockQuantRunSpace is null || !TryCreateReservation(request, ((ExecutionArgs)selectedStockQuantRunSpace).StorageBin(), selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
+							if (!TrySelect(request, new StockCandidates(currentArea.Contents, currentArea, RunSpaceAreaFilter), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, false) || selectedStockQuantRunSpace is null || !TryCreateReservation(request, ((ExecutionArgs)selectedStockQuantRunSpace).StorageBin(), selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
 							{
 								continue;
 							}
@@ -185,7 +185,7 @@ namespace Allocation
 							// With only parent rules, this level never reserves; it only selects
 							// the next area up. The result is used through `parentStorageArea`
 							// alone.
-							TrySelect(request, currentArea.LinkedGroups(), minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? StorageAreaFilter : AreaWithinFilter), out parentStorageArea, true);
+							TrySelect(request, currentArea.LinkedGroups, minimumAmount, StockSelectionRuleType.SelectParentStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? StorageAreaFilter : AreaWithinFilter), out parentStorageArea, true);
 						}
 					}
 				}
@@ -197,11 +197,11 @@ namespace Allocation
 						{
 							// The last argument (`true`) makes `currentArea` itself pass the area
 							// filter before any of its exclusive units are considered.
-							if (!TrySelect(request, currentArea.ExclusiveUnits(), minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() ? StorageLocationFilter : LocationWithQuantityFilter) : LocationWithinFilter), out storageArea, true) || storageArea is null)
+							if (!TrySelect(request, currentArea.ExclusiveUnits, minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? (((ElementRunSpace)GetScope().GetOwner()).GetRunContext().ReserveBinsQuantSelectionRuleCanAutoCreateStockQuants() ? StorageLocationFilter : LocationWithQuantityFilter) : LocationWithinFilter), out storageArea, true) || storageArea is null)
 							{
 								continue;
 							}
-							if (!TrySelect(request, new StockCandidates(((StorageRunSpaceBase)storageArea).Quantities(), storageArea, null), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, false) && !((ElementRunSpace)GetScope().GetOwner()).GetRunContext().CJ() || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
+							if (!TrySelect(request, new StockCandidates(((StorageRunSpaceBase)storageArea).Quantities(), storageArea, null), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, false) && !((ElementRunSpace)GetScope().GetOwner()).GetRunContext().ReserveBinsQuantSelectionRuleCanAutoCreateStockQuants() || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
 							{
 								continue;
 							}
@@ -209,7 +209,7 @@ namespace Allocation
 						}
 						else
 						{
-							if (!TrySelect(request, currentArea.ExclusiveUnits(), minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? StorageLocationFilter : LocationWithinFilter), out storageArea, true) || storageArea is null || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, null, minimumAmount, maximumAmount, out reservation))
+							if (!TrySelect(request, currentArea.ExclusiveUnits, minimumAmount, StockSelectionRuleType.SelectStorageArea, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? StorageLocationFilter : LocationWithinFilter), out storageArea, true) || storageArea is null || !TryCreateReservation(request, (StorageRunSpaceBase)storageArea, null, minimumAmount, maximumAmount, out reservation))
 							{
 								continue;
 							}
@@ -220,7 +220,7 @@ namespace Allocation
 					{
 						// Contents are not narrowed by unit here, unlike the branch that also has
 						// parent rules.
-						if (!TrySelect(request, new StockCandidates(currentArea.Contents(), currentArea, null), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, true) || selectedStockQuantRunSpace is null || !TryCreateReservation(request, ((ExecutionArgs)selectedStockQuantRunSpace).StorageBin(), selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
+						if (!TrySelect(request, new StockCandidates(currentArea.Contents, currentArea, null), minimumAmount, StockSelectionRuleType.SelectStockQuantRunSpace, ((GetScope().GetReservationType() == StockReservationType.Putaway) ? RunSpaceOwnerAreaFilter : RunSpaceWithQuantityFilter), out selectedStockQuantRunSpace, true) || selectedStockQuantRunSpace is null || !TryCreateReservation(request, ((ExecutionArgs)selectedStockQuantRunSpace).StorageBin(), selectedStockQuantRunSpace as ExecutionArgs, minimumAmount, maximumAmount, out reservation))
 						{
 							continue;
 						}

@@ -57,7 +57,7 @@ namespace AllocationModel
             seizeElement = seize.ElementDefinition as App.Inventory.SeizeElement;
             entity = traveler;
             // One flag per unit of the seize's value expression evaluated for this token.
-            flags = new bool[seizeElement.GetValueExpression().A( (Calendars.ExecutionContext)token, runSpace.GetRunSpaceParent(), (LogExpressions.ElementRunSpace)runSpace )];
+            flags = new bool[seizeElement.GetValueExpression().GetRowCount( (Calendars.ExecutionContext)token, runSpace.GetRunSpaceParent(), (LogExpressions.ElementRunSpace)runSpace )];
             foreach ( Visuals.BatchActivityRunSpace activity in seize.GetActivities() )
             {
                 AddActivity( activity );
@@ -85,7 +85,7 @@ namespace AllocationModel
         }
         public void Begin( Definitions.TokenRunSpace2 token )
         {
-            startTime = runSpace.GetModelContext().d();
+            startTime = runSpace.GetModelContext().CurrentHours();
             initialIndex = runSpace.EstimateMakespan( token, false );
             // A negative estimate is clamped to zero so batch counts never go negative.
             if ( initialIndex < 0 )
@@ -127,11 +127,11 @@ namespace AllocationModel
             }
             // Adds the time since startTime + elapsed, so elapsed ends up equal to now -
             // startTime; e.g. start 10, elapsed 3, now 18 gives elapsed 8.
-            elapsed += runSpace.GetModelContext().d() - ( startTime + elapsed );
+            elapsed += runSpace.GetModelContext().CurrentHours() - ( startTime + elapsed );
         }
         public void Finish()
         {
-            elapsed += runSpace.GetModelContext().d() - ( startTime + elapsed );
+            elapsed += runSpace.GetModelContext().CurrentHours() - ( startTime + elapsed );
             activeSegment = 0;
             finished = true;
         }
@@ -180,7 +180,7 @@ namespace AllocationModel
         public double GetElapsed()
         {
             // Reports the time up to now without changing the stored value.
-            return elapsed + ( runSpace.GetModelContext().d() - ( startTime + elapsed ) );
+            return elapsed + ( runSpace.GetModelContext().CurrentHours() - ( startTime + elapsed ) );
         }
         [System.Runtime.CompilerServices.SpecialName]
         public int GetActiveSegment()
@@ -258,14 +258,14 @@ namespace AllocationModel
                 first = 1;
             }
             double total = 0.0;
-            double latest = runSpace.GetModelContext().d();
+            double latest = runSpace.GetModelContext().CurrentHours();
             double finishTime;
             // The traveler's state and activeSegment are swapped for evaluation and restored
             // afterwards.
             RunTracker previousState = traveler.UsesDefaultCostCenter();
             int previousSegment = activeSegment;
             traveler.SetTravelerState( this );
-            using ( Tables.PooledRunSpace context = runSpace.GetRunContext().an().A( (Storage.ObjectRunSpace)traveler, (LogExpressions.ElementRunSpace)runSpace.ParentRunSpace, runSpace.ParentRunSpace, (Descriptors.RunSpaceTableCache)null ) )
+            using ( DataTable2.PooledRunSpace context = runSpace.GetRunContext().GetTokenRunSpacePool().Acquire( (Storage.ObjectRunSpace)traveler, (LogExpressions.ElementRunSpace)runSpace.ParentRunSpace, runSpace.ParentRunSpace, (Descriptors.RunSpaceTableCache)null ) )
             {
                 for ( int index = first; index <= last; index++ )
                 {
@@ -387,7 +387,7 @@ namespace AllocationModel
         }
         internal void Start( Definitions.TokenRunSpace2 token )
         {
-            startTime = activity.GetModelContext().d();
+            startTime = activity.GetModelContext().CurrentHours();
             batchSize = activity.ResolveBatchSize( token, this, false );
             if ( batchSize > 0 )
             {
@@ -402,7 +402,7 @@ namespace AllocationModel
                     batchSize = remaining;
                 }
                 batchIndex = 1;
-                batchStart = activity.GetModelContext().d();
+                batchStart = activity.GetModelContext().CurrentHours();
             }
             // A zero or negative size, or no units, leaves the segment with no batches, so it
             // completes on its first Finish.
@@ -425,7 +425,7 @@ namespace AllocationModel
         }
         internal void Finish()
         {
-            elapsed += activity.GetModelContext().d() - ( startTime + elapsed );
+            elapsed += activity.GetModelContext().CurrentHours() - ( startTime + elapsed );
 
             // Moves to the next batch; the final batch takes what is left over, e.g. 10 units by 4
             // leave 2 for the third batch.
@@ -433,7 +433,7 @@ namespace AllocationModel
             {
                 remaining = remaining - batchSize;
                 batchIndex = batchIndex + 1;
-                batchStart = activity.GetModelContext().d();
+                batchStart = activity.GetModelContext().CurrentHours();
                 if ( batchIndex == batchCount )
                 {
                     batchSize = remaining;
@@ -518,7 +518,7 @@ namespace AllocationModel
             double tempVal;
             if ( batchIndex > 0 )
             {
-                using ( Tables.PooledRunSpace context = activity.GetRunContext().an().A( (Storage.ObjectRunSpace)tracker.GetEvaluator(), (LogExpressions.ElementRunSpace)activity.ParentRunSpace, activity.ParentRunSpace, (Descriptors.RunSpaceTableCache)null ) )
+                using ( DataTable2.PooledRunSpace context = activity.GetRunContext().GetTokenRunSpacePool().Acquire( (Storage.ObjectRunSpace)tracker.GetEvaluator(), (LogExpressions.ElementRunSpace)activity.ParentRunSpace, activity.ParentRunSpace, (Descriptors.RunSpaceTableCache)null ) )
                 {
                     tempVal = activity.GetDuration( context, this, activity.GetRunContext().y() );
                 }
@@ -544,7 +544,7 @@ namespace AllocationModel
             }
             else if ( this.IsStarted() )
             {
-                finalTime = activity.GetModelContext().d();
+                finalTime = activity.GetModelContext().CurrentHours();
                 totalChange += finalTime - startTime;
             }
             else

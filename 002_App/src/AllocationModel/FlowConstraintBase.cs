@@ -245,7 +245,7 @@ namespace AllocationModel {
         /// While any scope is open, the recalculation is left to OnLockReleased.
         /// </summary>
         private void UnlockAndResume() {
-            if (m_volumeFlowLock != null && m_volumeFlowLock.IsActive()) {
+            if (m_volumeFlowLock != null && m_volumeFlowLock.IsActive) {
                 return;
             }
             this.RecalculateStarvationRate();

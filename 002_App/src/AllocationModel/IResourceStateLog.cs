@@ -56,9 +56,9 @@ namespace AllocationModel
 			// model or object definition. Such a log does not follow expression edits.
 			if (!preLoadingData && this.model != null && this.model.GetObjectDefinition() != null)
 			{
-				this.model.GetObjectDefinition().GetResourceStateLogExpressions().ListChanged += this.OnLogExpressionsListChanged;
-				this.model.GetObjectDefinition().ResourceStateLogExpressionEvents.AddInsertedHandler(this.OnLogExpressionInserted);
-				this.model.GetObjectDefinition().ResourceStateLogExpressionEvents.AddChangedHandler(this.OnLogExpressionRemoved);
+				this.model.GetObjectDefinition().getTagCollection().ListChanged += this.OnLogExpressionsListChanged;
+				this.model.GetObjectDefinition().elementPublisherB.AddInsertedHandler(this.OnLogExpressionInserted);
+				this.model.GetObjectDefinition().elementPublisherB.AddChangedHandler(this.OnLogExpressionRemoved);
 			}
 		}
 
@@ -73,10 +73,10 @@ namespace AllocationModel
 			{
 				// The changed expression is looked up by e.OldIndex in the model's expression
 				// list, so this handler assumes that list is the sender being indexed.
-				ResourceStateLogExpression expression = this.model.GetObjectDefinition().GetResourceStateLogExpressions()[e.OldIndex];
+				ResourceStateLogExpression expression = this.model.GetObjectDefinition().getTagCollection()[e.OldIndex];
 				foreach (ResourceStateRecord record in this)
 				{
-					record.LogExpressionValues.NotifyExpressionChanged(expression, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
+					record.LogExpressionValues.RemoveResultIfReset(expression, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
 				}
 				// Grids are told that the expression's column descriptor changed as well as each
 				// record, so that renamed or reformatted expressions redraw their column.
@@ -88,7 +88,7 @@ namespace AllocationModel
 		{
 			// This restores values stored by an earlier removal into each record for the inserted
 			// expression, then tells bound grids that a new column exists.
-			LogExpressionBase.ApplyStoredValues<ResourceStateRecord>(e.GetSecondValue(), this, (record, value) => record.LogExpressionValues.SetValue(e.GetItem(), value));
+			LogExpressionBase.ApplyStoredValues<ResourceStateRecord>(e.GetSecondValue(), this, (record, value) => record.LogExpressionValues.StoreResultUntyped(e.GetItem(), value));
 
 			this.OnListChanged(new ListChangedEventArgs(System.ComponentModel.ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<ResourceStateLogExpression, ResourceStateRecord>(e.GetItem(), this.model)));
 		}
@@ -101,7 +101,7 @@ namespace AllocationModel
 			e.SetSecondValue(LogExpressionBase.CollectValues<ResourceStateRecord>(this, record =>
 			{
 				LogExpressionBase.IExpressionValue value = null;
-				if (record.LogExpressionValues.TryGetValue(e.GetItem(), out value))
+				if (record.LogExpressionValues.TryGetResult(e.GetItem(), out value))
 				{
 					return Tuple.Create<bool, LogExpressionBase.IExpressionValue>(true, value);
 				}
@@ -112,7 +112,7 @@ namespace AllocationModel
 			// would leave nothing to store for a later reinsert.
 			foreach (ResourceStateRecord record in this)
 			{
-				record.LogExpressionValues.Remove(e.GetItem());
+				record.LogExpressionValues.RemoveResult(e.GetItem());
 			}
 			this.OnListChanged(new ListChangedEventArgs(System.ComponentModel.ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<ResourceStateLogExpression, ResourceStateRecord>(e.GetItem(), this.model)));
 		}
@@ -160,14 +160,14 @@ namespace AllocationModel
 			}
 			// The synthetic Duration column is placed directly after DisplayableEndTime. If that
 			// property is not found, FindIndex returns -1 and the column goes first, at index 0.
-			var listIndex = list.FindIndex(descriptor => descriptor.Name == PropertyNames<ResourceStateRecord>.GetName<DateTime?>(r => r.DisplayableEndTime));
+			var listIndex = list.FindIndex(descriptor => descriptor.Name == PropertyNames<ResourceStateRecord>.GetPropertyName<DateTime?>(r => r.DisplayableEndTime));
 			list.Insert(listIndex + 1, new DurationDescriptor(this.model));
 
 			// One column is added per runtime log expression, after the fixed record properties.
 			// Without a model, only the fixed columns and Duration are shown.
 			if (this.model != null)
 			{
-				foreach (ResourceStateLogExpression l in this.model.GetObjectDefinition().GetResourceStateLogExpressions())
+				foreach (ResourceStateLogExpression l in this.model.GetObjectDefinition().getTagCollection())
 				{
 					list.Add(new ExpressionPropertyDescriptor<ResourceStateLogExpression, ResourceStateRecord>(l, this.model));
 				}
@@ -189,12 +189,12 @@ namespace AllocationModel
 		/// <summary>
 		/// Gets the collection of log expressions for this log.
 		/// </summary>
-		public ILogExpressions RuntimeLogExpressions { get { return Schedules.LicenseManager.Create(this.model.GetAppContext()).AllowsRuntimeLogExpressions() ? this.model.GetObjectDefinition().GetResourceStateLogExpressions() : null; } }
+		public ILogExpressions RuntimeLogExpressions { get { return Schedules.LicenseManager.Create(this.model.GetAppContext()).AllowsRuntimeLogExpressions() ? this.model.GetObjectDefinition().getTagCollection() : null; } }
 
 		/// <summary>
 		/// Gets a reference to the interface to use for binding the contents of this log for exporting. Returns null if data export is not enabled.
 		/// </summary>
-		public IDataExportBindings ExportBindings { get { return Schedules.LicenseManager.Create(this.model.GetAppContext()).IsDataExportEnabled() ? this.model.GetObjectDefinition().GetDataExportBindings() : null; } }
+		public IDataExportBindings ExportBindings { get { return Schedules.LicenseManager.Create(this.model.GetAppContext()).AllowsExport() ? this.model.GetObjectDefinition().GetEventTable() : null; } }
 
 		/// <summary>
 		/// Called by the data export utility to get an instance of IDataExportResult for exporting for interactive simulation.
@@ -202,7 +202,7 @@ namespace AllocationModel
 		public IDataExportResult ExportForInteractive()
 		{
 			// This ignores the ExportBindings licence check and calls the bindings directly.
-			return this.model.GetObjectDefinition().GetDataExportBindings().CreateExportResult(TableExportReason.Interactive, null, null);
+			return this.model.GetObjectDefinition().GetEventTable().ExportData(TableExportReason.Interactive, null, null);
 		}
 
 		/// <summary>
@@ -210,7 +210,7 @@ namespace AllocationModel
 		/// </summary>
 		public IDataExportResult ExportForPlan()
 		{
-			return this.model.GetObjectDefinition().GetDataExportBindings().CreateExportResult(TableExportReason.Plan, null, null);
+			return this.model.GetObjectDefinition().GetEventTable().ExportData(TableExportReason.Plan, null, null);
 		}
 
 		/// <summary>
@@ -327,7 +327,7 @@ namespace AllocationModel
 						if (exp != null)
 						{
 							var value1 = LogExpressionBase.CreateValue(dataFormat, value, valueAsInteger, valueAsString);
-							RecordItem.LogExpressionValues.SetValue(exp, value1);
+							RecordItem.LogExpressionValues.StoreResult(exp, value1);
 						}
 					}
 				}, null, null))
@@ -366,17 +366,17 @@ namespace Tables
 
 		protected override int GetLogExpressionCount(Storage.ObjectDefinition process)
 		{
-			return process.GetResourceStateLogExpressions().Count;
+			return process.getTagCollection().Count;
 		}
 
 		protected override bool HasNamedExpression(Storage.ObjectDefinition process, string expName)
 		{
-			return process.GetResourceStateLogExpressions().Find(expression => expression.GetExpressionName() == expName) != null;
+			return process.getTagCollection().Find(expression => expression.GetExpressionName() == expName) != null;
 		}
 
 		protected override string WarningNomenPrefix { get { return "ResourceStateLogExpression_"; } }
-		protected override string WarningHeading { get { return ResourceStrings.ResourceStateLogExpressionWarningHeading(); } }
-		protected override string WarningContent { get { return string.Format(ResourceStrings.ResourceStateLogExpressionWarningContent(), this.GetExpressionName()); } }
+		protected override string WarningHeading { get { return ResourceStrings.ResourceStateLogExpressionWarningHeading; } }
+		protected override string WarningContent { get { return string.Format(ResourceStrings.ResourceStateLogExpressionWarningContent, this.GetExpressionName()); } }
 		protected override string ExpressionPropertyDescription { get { return ResourceStrings.ResourceStateLogExpression_PropertyDescription_Expression; } }
 		protected override string LogExpressionXmlElement { get { return ResourceStateLogExpression.XmlElementName; } }
 
@@ -386,7 +386,7 @@ namespace Tables
 			// in that case it leaves the reader where it is.
 			if (reader.Name == ResourceStateLogExpression.XmlElementName)
 			{
-				ResourceStateLogExpression expression = process.CreateResourceStateLogExpression();
+				ResourceStateLogExpression expression = process.AddRecordFilter();
 				expression.ReadXml(reader, context);
 				return expression;
 			}
@@ -419,7 +419,7 @@ namespace Properties
 			if (process != null)
 			{
 				// A change is forwarded through RemoveItem with the changed index.
-				process.ResourceStateLogExpressionEvents.RemoveItem(changedExpression, indexChanged);
+				process.elementPublisherB.RemoveItem(changedExpression, indexChanged);
 			}
 		}
 
@@ -428,7 +428,7 @@ namespace Properties
 			var process = this.GetContext();
 			if (process != null)
 			{
-				process.ResourceStateLogExpressionEvents.InsertItem(inserted, index, arg3);
+				process.elementPublisherB.InsertItem(inserted, index, arg3);
 			}
 		}
 
@@ -439,7 +439,7 @@ namespace Properties
 			{
 				// The removal returns the collected per-record values so that the caller can keep
 				// them for a later reinsert. Without an object definition, null is returned.
-				return process.ResourceStateLogExpressionEvents.RemoveAndCollectValue(removedExpression);
+				return process.elementPublisherB.RemoveAndCollectValue(removedExpression);
 			}
 			return null;
 		}

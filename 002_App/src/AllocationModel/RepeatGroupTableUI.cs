@@ -19,6 +19,7 @@ namespace AllocationModel
     using Resources2;
     using Storage;
     using Tables;
+    using ItemSelectionValue = Definitions.ItemSelectionValue;
 
     /// <summary>
     /// Pairs a property instance with an optional resolver that rents a row-set fence, setting up
@@ -128,7 +129,7 @@ namespace AllocationModel
         public System.DateTime? ResolveDate(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, elementRunSpace))
-                return (this.obj as RealExpression).A(tokenRunSpace, objectRunSpace, elementRunSpace, index);
+                return (this.obj as RealExpression).GetDateTimeValue(tokenRunSpace, objectRunSpace, elementRunSpace, index);
         }
 
         public ElementRunSpace ResolveSpace(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
@@ -230,13 +231,13 @@ namespace AllocationModel
         public System.Nullable<SequenceNumber> ResolveOptionalValue(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as tH).A(tokenRunSpace, objectRunSpace, index);
+                return (this.obj as Experimentation.SequenceNumberProperty).ResolveValue(tokenRunSpace, objectRunSpace, index);
         }
 
         public int[] ResolveIndices(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as SU).A(tokenRunSpace, objectRunSpace, index);
+                return (this.obj as Experimentation.IntListSetting).LoadIntValues(tokenRunSpace, objectRunSpace, index);
         }
 
         public bool IsSameTarget(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)

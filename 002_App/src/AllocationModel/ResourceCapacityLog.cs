@@ -60,9 +60,9 @@ namespace AllocationModel
 			// react to its own edits.
 			if (!modifyingAllExpressions && _DravoTraManager != null && _DravoTraManager.GetObjectDefinition() != null)
 			{
-				_DravoTraManager.GetObjectDefinition().Cf().ListChanged += OnLogExpressionsChanged;
-				_DravoTraManager.GetObjectDefinition().dnr.AddInsertedHandler(OnLogExpressionInserted);
-				_DravoTraManager.GetObjectDefinition().dnr.AddChangedHandler(OnLogExpressionRemoved);
+				_DravoTraManager.GetObjectDefinition().getDataCollection().ListChanged += OnLogExpressionsChanged;
+				_DravoTraManager.GetObjectDefinition().elementPublisherC.AddInsertedHandler(OnLogExpressionInserted);
+				_DravoTraManager.GetObjectDefinition().elementPublisherC.AddChangedHandler(OnLogExpressionRemoved);
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace AllocationModel
 			if (e.ListChangedType == ListChangedType.ItemChanged)
 			{
 				//find out which expression was changed
-				ResourceCapacityLogExpression expression = _DravoTraManager.GetObjectDefinition().Cf()[e.OldIndex];
+				ResourceCapacityLogExpression expression = _DravoTraManager.GetObjectDefinition().getDataCollection()[e.OldIndex];
 
 				//update all of our values
 				foreach (ResourceCapacityRecord record in this)
@@ -152,14 +152,14 @@ namespace AllocationModel
 				properties.Add(property);
 			}
 
-			int endTimeIndex = properties.FindIndex(pd => pd.Name == PropertyNames<ResourceCapacityRecord>.A(r => r.DisplayableEndTime));
+			int endTimeIndex = properties.FindIndex(pd => pd.Name == PropertyNames<ResourceCapacityRecord>.GetPropertyName(r => r.DisplayableEndTime));
 			// The duration column sits right after the end time; if end time is not found it goes
 			// first, since the index is -1.
 			properties.Insert(endTimeIndex + 1, new CapacityPropertyDescriptor(_DravoTraManager));
 
 			if (_DravoTraManager != null)
 			{
-				foreach (ResourceCapacityLogExpression expression in _DravoTraManager.GetObjectDefinition().Cf())
+				foreach (ResourceCapacityLogExpression expression in _DravoTraManager.GetObjectDefinition().getDataCollection())
 				{
 					properties.Add(new ExpressionPropertyDescriptor<ResourceCapacityLogExpression, ResourceCapacityRecord>(expression, _DravoTraManager));
 				}
@@ -188,7 +188,7 @@ namespace AllocationModel
 			{
 				if (Schedules.LicenseManager.Create(_DravoTraManager.GetAppContext()).AllowsRuntimeLogExpressions())
 				{
-					return _DravoTraManager.GetObjectDefinition().Cf();
+					return _DravoTraManager.GetObjectDefinition().getDataCollection();
 				}
 				return null;
 			}
@@ -200,7 +200,7 @@ namespace AllocationModel
 			{
 				if (Schedules.LicenseManager.Create(_DravoTraManager.GetAppContext()).AllowsExport())
 				{
-					return _DravoTraManager.GetObjectDefinition().CP();
+					return _DravoTraManager.GetObjectDefinition().GetStateTable();
 				}
 				return null;
 			}
@@ -208,12 +208,12 @@ namespace AllocationModel
 
 		public IDataExportResult ExportForInteractive()
 		{
-			return _DravoTraManager.GetObjectDefinition().CP().A(InteractiveExportReason, (IAddInDataCache)null, (IExportContext2)null);
+			return _DravoTraManager.GetObjectDefinition().GetStateTable().ExportData(InteractiveExportReason, (IAddInDataCache)null, (IExportContext2)null);
 		}
 
 		public IDataExportResult ExportForPlan()
 		{
-			return _DravoTraManager.GetObjectDefinition().CP().A(PlanExportReason, (IAddInDataCache)null, (IExportContext2)null);
+			return _DravoTraManager.GetObjectDefinition().GetStateTable().ExportData(PlanExportReason, (IAddInDataCache)null, (IExportContext2)null);
 		}
 
 		#region Serialization

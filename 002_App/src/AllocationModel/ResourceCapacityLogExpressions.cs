@@ -38,19 +38,19 @@ namespace AllocationModel
         /// </summary>
         protected override void NotifyLogExpressionChanged(Tables.ResourceCapacityLogExpression LogExpression, int index)
         {
-            var col = GetContext()?.ResourceCapacityLogExpressionEvents;
+            var col = GetContext()?.elementPublisherC;
             col?.RemoveItem(LogExpression, index);
         }
 
         protected override void NotifyLogExpressionInserted(Tables.ResourceCapacityLogExpression LogExpression, int index, object recordObj)
         {
-            var col = GetContext()?.ResourceCapacityLogExpressionEvents;
+            var col = GetContext()?.elementPublisherC;
             col?.InsertItem(LogExpression, index, recordObj);
         }
 
         protected override object NotifyLogExpressionRemoved(Tables.ResourceCapacityLogExpression LogExpression)
         {
-            var col = GetContext()?.ResourceCapacityLogExpressionEvents;
+            var col = GetContext()?.elementPublisherC;
             return col?.RemoveAndCollectValue(LogExpression);
         }
     }
@@ -105,7 +105,7 @@ namespace AllocationModel
 
             // Expression names match case-insensitively, so a column called "util" finds an
             // expression named "Util"; the first match wins if two names differ only by case.
-            var logExpr = log.Owner().GetObjectDefinition().GetResourceInfoLogExpressions().Find(lexpr => { return string.Compare(lexpr.GetExpressionName(), columnName, true) == 0; });
+            var logExpr = log.Owner().GetObjectDefinition().getSourceCollection().Find(lexpr => { return string.Compare(lexpr.GetExpressionName(), columnName, true) == 0; });
             if (logExpr == null)
             {
                 throw new ArgumentException("Custom column not found", nameof(columnName));
@@ -126,7 +126,7 @@ namespace AllocationModel
                 throw new ArgumentNullException(nameof(columnName));
             }
 
-            var logExpr = log.Owner().GetObjectDefinition().GetResourceInfoLogExpressions().Find(lexpr => { return string.Compare(lexpr.GetExpressionName(), columnName, true) == 0; });
+            var logExpr = log.Owner().GetObjectDefinition().getSourceCollection().Find(lexpr => { return string.Compare(lexpr.GetExpressionName(), columnName, true) == 0; });
             return logExpr == null
                 ? null
                 : logExpressionResults.GetResultValue(logExpr, null, true);
@@ -173,7 +173,7 @@ namespace Bindings
             string displayCategory = string.Empty;
             // The scope is held only around the category evaluation; the log expressions below are
             // evaluated outside it.
-            using (((LogExpressions.ElementRunSpace)resource).GetRunContext().CreateScope())
+            using (((LogExpressions.ElementRunSpace)resource).GetRunContext().GetAllRunSpaces())
             {
                 try
                 {
@@ -196,7 +196,7 @@ namespace Bindings
             AllocationModel.ResourceInfoRecord record = new AllocationModel.ResourceInfoRecord(resource.HierarchicalName, ((LogExpressions.ElementRunSpace)resource).GetDisplayPath(), displayCategory);
             // All log expressions are evaluated for end of replication before the record enters
             // the list, so bound grids never show it half filled.
-            record.LogExpressions.EvaluateAll(LogExpressionEvaluationType.EndOfReplication, expressionList, ((LogExpressions.ElementRunSpace)resource).GetRunContext().GetModelRunSpace(), resource, null, null, null);
+            record.LogExpressions.EvaluateAll(LogExpressionEvaluationType.EndOfReplication, expressionList, ((LogExpressions.ElementRunSpace)resource).GetRunContext().SiteObjectsRunSpace(), resource, null, null, null);
             records.Add(record);
         }
 
@@ -237,9 +237,9 @@ namespace AllocationModel
             // here, so the definition keeps this log alive.
             if (!dontHookUpStateDef && this.model != null && this.model.GetObjectDefinition() != null)
             {
-                this.model.GetObjectDefinition().GetResourceInfoLogExpressions().ListChanged += Col_ListChanged;
-                this.model.GetObjectDefinition().ResourceInfoLogExpressionEvents.AddInsertedHandler(LogExpressionCollection_LogExpressionInserted);
-                this.model.GetObjectDefinition().ResourceInfoLogExpressionEvents.AddChangedHandler(LogExpressionCollection_LogExpressionRemoved);
+                this.model.GetObjectDefinition().getSourceCollection().ListChanged += Col_ListChanged;
+                this.model.GetObjectDefinition().elementPublisherF.AddInsertedHandler(LogExpressionCollection_LogExpressionInserted);
+                this.model.GetObjectDefinition().elementPublisherF.AddChangedHandler(LogExpressionCollection_LogExpressionRemoved);
             }
         }
 
@@ -258,7 +258,7 @@ namespace AllocationModel
             {
                 // For ItemChanged, BindingList puts the changed item's position in OldIndex as
                 // well as NewIndex, so this picks the edited expression.
-                var logExpr = model.GetObjectDefinition().GetResourceInfoLogExpressions()[e.OldIndex];
+                var logExpr = model.GetObjectDefinition().getSourceCollection()[e.OldIndex];
                 foreach (var row in this)
                 {
                     // Cached results for this expression are discarded only when the changed
@@ -344,7 +344,7 @@ namespace AllocationModel
             // are exposed.
             if (model != null)
             {
-                foreach (var logExpr in model.GetObjectDefinition().GetResourceInfoLogExpressions())
+                foreach (var logExpr in model.GetObjectDefinition().getSourceCollection())
                 {
                     descriptors.Add(new Properties2.ExpressionPropertyDescriptor<DataTable2.ResourceInfoLogExpression, ResourceInfoRecord>(logExpr, model));
                 }
@@ -377,7 +377,7 @@ namespace AllocationModel
             {
                 if (Schedules.LicenseManager.Create(model.GetAppContext()).AllowsRuntimeLogExpressions())
                 {
-                    return model.GetObjectDefinition().GetResourceInfoLogExpressions();
+                    return model.GetObjectDefinition().getSourceCollection();
                 }
 
                 return null;
@@ -390,7 +390,7 @@ namespace AllocationModel
             {
                 if (Schedules.LicenseManager.Create(model.GetAppContext()).AllowsExport())
                 {
-                    return model.GetObjectDefinition().GetExportBindings();
+                    return model.GetObjectDefinition().GetQueueTable();
                 }
 
                 return null;
@@ -399,12 +399,12 @@ namespace AllocationModel
 
         public IDataExportResult ExportForInteractive()
         {
-            return model.GetObjectDefinition().GetExportBindings().Export(TableExportReason.Interactive, null, null);
+            return model.GetObjectDefinition().GetQueueTable().Export(TableExportReason.Interactive, null, null);
         }
 
         public IDataExportResult ExportForPlan()
         {
-            return model.GetObjectDefinition().GetExportBindings().Export(TableExportReason.Plan, null, null);
+            return model.GetObjectDefinition().GetQueueTable().Export(TableExportReason.Plan, null, null);
         }
 
         /// <summary>
@@ -525,12 +525,12 @@ namespace DataTable2
         /// </summary>
         protected override int GetLogExpressionCount(Storage.ObjectDefinition Src)
         {
-            return Src.GetResourceInfoLogExpressions().Count;
+            return Src.getSourceCollection().Count;
         }
 
         protected override bool HasNamedExpression(Storage.ObjectDefinition Src, string Name)
         {
-            return Src.GetResourceInfoLogExpressions().Find(lexpr => lexpr.GetExpressionName() == Name) != null;
+            return Src.getSourceCollection().Find(lexpr => lexpr.GetExpressionName() == Name) != null;
         }
 
         /// <summary>
@@ -539,8 +539,8 @@ namespace DataTable2
         /// </summary>
         protected override bool SupportsEvaluationType => false;
         protected override string WarningNomenPrefix => "ResourceInfoLogExpression_";
-        protected override string WarningHeading => global::Localization.ResourceStrings.ResourceInfoLogExpressionWarningHeading();
-        protected override string WarningContent => string.Format(global::Localization.ResourceStrings.ResourceInfoLogExpressionWarningContent(), GetExpressionName());
+        protected override string WarningHeading => global::Localization.ResourceStrings.ResourceInfoLogExpressionWarningHeading;
+        protected override string WarningContent => string.Format(global::Localization.ResourceStrings.ResourceInfoLogExpressionWarningContent, GetExpressionName());
         protected override string ExpressionPropertyDescription => global::Localization.ResourceStrings.ResourceInfoLogExpression_PropertyDescription_Expression;
         protected override string LogExpressionXmlElement => XmlElementName;
         /// <summary>
@@ -552,7 +552,7 @@ namespace DataTable2
         {
             if (xr.Name == XmlElementName)
             {
-                var le = lo.CreateResourceInfoLogExpression();
+                var le = lo.AddQueue();
                 le.ReadXml(xr, vis);
                 return le;
             }
@@ -591,19 +591,19 @@ namespace AllocationModel
     /// </summary>
     protected override void NotifyLogExpressionChanged(DataTable2.ResourceInfoLogExpression LogExpression, int index)
     {
-            var col = this.GetContext()?.ResourceInfoLogExpressionEvents;
+            var col = this.GetContext()?.elementPublisherF;
             col?.RemoveItem(LogExpression, index);
     }
 
     protected override void NotifyLogExpressionInserted(DataTable2.ResourceInfoLogExpression LogExpression, int index, object recordObj)
     {
-            var col = this.GetContext()?.ResourceInfoLogExpressionEvents;
+            var col = this.GetContext()?.elementPublisherF;
             col?.InsertItem(LogExpression, index, recordObj);
     }
 
     protected override object NotifyLogExpressionRemoved(DataTable2.ResourceInfoLogExpression LogExpression)
     {
-            var col = this.GetContext()?.ResourceInfoLogExpressionEvents;
+            var col = this.GetContext()?.elementPublisherF;
             return col?.RemoveAndCollectValue(LogExpression);
     }
 }
@@ -664,7 +664,7 @@ namespace AllocationModel
             set
             {
                 candidateEntity = value;
-                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.CandidateEntity));
+                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.CandidateEntity));
             }
         }
 
@@ -685,7 +685,7 @@ namespace AllocationModel
                 // error see the new state.
                 resourceListName = value;
                 ResolveResourceList();
-                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.ResourceListName));
+                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.ResourceListName));
             }
         }
 
@@ -706,7 +706,7 @@ namespace AllocationModel
                 // a later revalidation can still find it.
                 requiredResourceName = value;
                 ResolveRequiredResource();
-                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.RequiredResource));
+                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.RequiredResource));
             }
         }
 
@@ -797,7 +797,7 @@ namespace AllocationModel
         {
             if (this.GetRequiredResourceError() != null && ResolveRequiredResource())
             {
-                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.RequiredResource));
+                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.RequiredResource));
             }
         }
 
@@ -809,7 +809,7 @@ namespace AllocationModel
         {
             if (requiredResource != null && requiredResource == res && !ResolveRequiredResource())
             {
-                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.RequiredResource));
+                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.RequiredResource));
             }
         }
 
@@ -821,7 +821,7 @@ namespace AllocationModel
             if (requiredResource == res)
             {
                 requiredResourceName = requiredResource.InstanceName;
-                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.RequiredResource));
+                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.RequiredResource));
             }
         }
 
@@ -829,7 +829,7 @@ namespace AllocationModel
         {
             if (this.GetResourceListError() != null && ResolveResourceList())
             {
-                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.ResourceListName));
+                OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.ResourceListName));
             }
         }
 
@@ -845,12 +845,12 @@ namespace AllocationModel
                 {
                     if (!ResolveRequiredResource())
                     {
-                        OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.RequiredResource));
+                        OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.RequiredResource));
                     }
                 }
                 else if (ResolveRequiredResource())
                 {
-                    OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.RequiredResource));
+                    OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.RequiredResource));
                 }
             }
         }
@@ -867,12 +867,12 @@ namespace AllocationModel
         {
             get
             {
-                if (columnName == Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.ResourceListName))
+                if (columnName == Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.ResourceListName))
                 {
                     return this.GetResourceListError();
                 }
 
-                if (columnName == Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.RequiredResource))
+                if (columnName == Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.RequiredResource))
                 {
                     return this.GetRequiredResourceError();
                 }
@@ -965,18 +965,18 @@ namespace AllocationModel
         {
             switch (kind)
             {
-                case PropertyGrid.ChangeScope.Removed:
+                case PropertyGrid.ChangeScope.Scope0:
                 case PropertyGrid.ChangeScope.Scope2:
                     if (!ResolveResourceList())
                     {
-                        OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.ResourceListName));
+                        OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.ResourceListName));
                     }
 
                     break;
 
-                case PropertyGrid.ChangeScope.Replaced:
+                case PropertyGrid.ChangeScope.Scope1:
                     resourceListName = listReference.GetSelectionName();
-                    OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.ResourceListName));
+                    OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.ResourceListName));
                     break;
             }
         }
@@ -988,7 +988,7 @@ namespace AllocationModel
         private void OnListDefinitionChanged(PropertyGrid.RefreshReason info)
         {
             ResolveResourceList();
-            OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetName(r => r.ResourceListName));
+            OnPropertyChanged(Scheduling.PropertyNames<ResourceListRequirement>.GetPropertyName(r => r.ResourceListName));
         }
         #endregion Backing Event Handlers
     }

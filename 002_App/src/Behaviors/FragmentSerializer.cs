@@ -33,7 +33,7 @@ namespace Behaviors
             material.WriteXml(writer, exportWriter);
             // Writes the materials queued during the write above, after the main material, inside
             // the same Fragment.
-            exportWriter.A(writer);
+            exportWriter.WriteXml(writer);
             writer.WriteEndElement();
         }
 
@@ -48,7 +48,7 @@ namespace Behaviors
                 {
                     // A first pass over the whole fragment runs before the second pass reads the
                     // materials; the string is parsed twice for this reason.
-                    context.context.C(reader);
+                    context.context.Prepare(reader);
                 }
             }
             using (System.IO.StringReader fragmentStringReader = new System.IO.StringReader(xml))
@@ -92,7 +92,7 @@ namespace Behaviors
                 }
                 // Elements that are not materials are passed to the read context; false ends the
                 // fragment body.
-                if (context.c(reader))
+                if (context.TryReadItem(reader))
                 {
                     return true;
                 }

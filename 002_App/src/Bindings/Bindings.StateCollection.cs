@@ -138,7 +138,7 @@ internal class StateCollection : IEnumerable<StateVariableDefinition>, IEnumerab
         Model.NotifyStateMoved(this, state, oldIndex, newIndex);
     }
 
-    private bool IsBulkUpdating() => this.bulkUpdateCounter != null && this.bulkUpdateCounter.IsActive();
+    private bool IsBulkUpdating() => this.bulkUpdateCounter != null && this.bulkUpdateCounter.IsActive;
 
     internal IDisposable BeginBulkUpdate()
     {

@@ -75,7 +75,54 @@ namespace Bindings
         /// </summary>
         public void K()
         {
+            if (updateDepth > 0)
+            {
+                changedWhileUpdating = true;
+                return;
+            }
             Changed?.Invoke(this, EventArgs.Empty);
+        }
+
+        private int updateDepth;
+        private bool changedWhileUpdating;
+
+        /// <summary>
+        /// Holds back <see cref="Changed"/> until the returned scope is disposed (scopes nest);
+        /// it is then raised once if anything changed meanwhile.
+        /// </summary>
+        public IDisposable BeginUpdate()
+        {
+            updateDepth++;
+            return new UpdateScope(this);
+        }
+
+        private void EndUpdate()
+        {
+            if (updateDepth == 0)
+                return;
+            updateDepth--;
+            if (updateDepth == 0 && changedWhileUpdating)
+            {
+                changedWhileUpdating = false;
+                K();
+            }
+        }
+
+        private sealed class UpdateScope : IDisposable
+        {
+            private ContextFlags group;
+
+            public UpdateScope(ContextFlags group)
+            {
+                this.group = group;
+            }
+
+            public void Dispose()
+            {
+                // A second Dispose does nothing.
+                group?.EndUpdate();
+                group = null;
+            }
         }
 
         public event EventHandler Changed;
@@ -120,7 +167,7 @@ namespace Bindings
             // Model definitions end the change themselves; for any other owner it ends here.
             if (!(owner is Storage.ObjectDefinition))
                 K();
-            definition.NotifyPropertyInserted();
+            ListChanged?.Invoke(this, new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemAdded, index));
         }
 
         public void RemoveAt(int index)
@@ -134,7 +181,17 @@ namespace Bindings
             // Model definitions end the change themselves; for any other owner it ends here.
             if (!(owner is Storage.ObjectDefinition))
                 K();
-            definition.NotifyPropertyRemoved();
+            ListChanged?.Invoke(this, new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemDeleted, index));
+        }
+
+        /// <summary>Removes every definition, last first, each with the usual notifications.</summary>
+        public void Clear()
+        {
+            using (BeginUpdate())
+            {
+                for (int i = definitions.Count - 1; i >= 0; i--)
+                    RemoveAt(i);
+            }
         }
 
         public bool Remove(PropertyDefinition definition)
@@ -170,6 +227,7 @@ namespace Bindings
             definitions.Insert(toIndex, definition);
             Renumber(Math.Min(fromIndex, toIndex));
             owner?.NotifyPropertyMoved(this, fromIndex, toIndex);
+            ListChanged?.Invoke(this, new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemMoved, toIndex, fromIndex));
         }
 
         private void Renumber(int from)
@@ -225,6 +283,85 @@ namespace Bindings
         public IEnumerable<PropertyDefinition> D(string name) => FindPropertiesNamed(name);
 
         public IAutoCompleteProvider FindAutoCompleteObject(string name, FactoryFlag flag) => FindProperty(name, flag);
+
+        /// <summary>
+        /// The named definition when it is of type T, otherwise null.
+        /// </summary>
+        public T FindPropertyOfType<T>(string name) where T : PropertyDefinition => FindProperty(name, FactoryFlag.Flag0) as T;
+
+        /// <summary>
+        /// The choices a grid offers for the named property: the names its value provider lists
+        /// for the model, or null when it offers none.
+        /// </summary>
+        public System.Collections.IList GetValuesFor(string propertyName, object item)
+        {
+            var definition = FindProperty(propertyName, FactoryFlag.Flag0);
+            var values = definition?.ValueProvider?.GetValuesUnder(owner as Storage.ObjectDefinition);
+            return values;
+        }
+
+        /// <summary>
+        /// Puts a definition back at index together with the values rows held for it (undo of a
+        /// removal).
+        /// </summary>
+        public void InsertWithValues(int index, PropertyDefinition definition, Dictionary<TableRow, PropertyGrid.IStringValueSource> values)
+        {
+            definitions.Insert(index, definition);
+            Renumber(index);
+            if (owner != null)
+                owner.NotifyPropertyInserted(this, definition, index, values);
+            if (!(owner is Storage.ObjectDefinition))
+                K();
+            ListChanged?.Invoke(this, new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemAdded, index));
+        }
+
+        /// <summary>
+        /// Removes the definition at index; values receives what the rows held, for undo.
+        /// </summary>
+        public void RemoveWithValues(int index, Dictionary<TableRow, PropertyGrid.IStringValueSource> values, bool notifyDefinition)
+        {
+            var definition = definitions[index];
+            definitions.RemoveAt(index);
+            Renumber(index);
+            definition.SetGroup(null, -1);
+            if (owner != null)
+                owner.NotifyPropertyRemoved(this, definition, index, values);
+            if (!(owner is Storage.ObjectDefinition))
+                K();
+            if (notifyDefinition)
+                definition.NotifyPropertyRemoved();
+            ListChanged?.Invoke(this, new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemDeleted, index));
+        }
+
+        /// <summary>
+        /// Raised when definitions are added, removed or moved.
+        /// </summary>
+        public event System.ComponentModel.ListChangedEventHandler ListChanged;
+
+        /// <summary>
+        /// Puts every instance of the owner back to the property's default value.
+        /// </summary>
+        public void ResetValues(PropertyDefinition property)
+        {
+            if (owner == null || property == null)
+                return;
+            foreach (var instance in owner.GetInstances())
+            {
+                var value = instance.propertyGroup?.A(candidate => candidate.GetDefinition() == property, FactoryFlag.Flag1);
+                if (value != null)
+                    value.StringValue = property.DefaultString;
+            }
+        }
+
+        /// <summary>
+        /// An element reference property changed the kind of element it refers to: the owner
+        /// recompiles what depends on it. Returns the old and new kinds, so an undo can swap back.
+        /// </summary>
+        public object NotifyReferenceTypeChanged(PropertyDefinition property, object oldType, object newType, object restoreState)
+        {
+            owner?.NotifyPropertyCompileOptionsChanged(this, property);
+            return Tuple.Create(oldType, newType, restoreState);
+        }
 
         public void OnDefaultUnitSubTypeChanged(NumericProperty property, ContextFlags group, int oldSubType, int newSubType)
         {
@@ -334,7 +471,17 @@ namespace Bindings
         #endregion
 
         #region Categories
-        public IEnumerable<PropertyGroup> A() => categories;
+        public List<PropertyGroup> A() => categories;
+
+        /// <summary>
+        /// The display categories of the group, in the order they were added.
+        /// </summary>
+        public IEnumerable<PropertyGroup> GetChildGroups() => categories;
+
+        /// <summary>
+        /// The live list of display categories, in the order the grid shows them.
+        /// </summary>
+        public List<PropertyGroup> GetCategories() => categories;
 
         public void A(PropertyGroup category) => AddGroup(category);
 

@@ -56,7 +56,7 @@ namespace Bindings
         }
         public TreeItemList GetGridPropertyItemList(TreeItemList y, ObjectDefinition z)
         {
-            TreeItem aa = y.FindOrAdd(ResourceStrings.DE());
+            TreeItem aa = y.FindOrAdd(ResourceStrings.CategoryName_General);
 
             // The grid row reads and writes through GetValue and SetValue, so edits land directly
             // in DefaultIndexValue.

@@ -283,8 +283,8 @@ namespace Bindings
                         prop.SetNew(prop.Parent() != null);
                     }
 
-                    prop.SetVisible(cprop.Expanded);
-                    prop.SetLocked(cprop.BU());
+                    prop.SetVisible(cprop.Visible);
+                    prop.SetLocked(cprop.IsLocked());
                     list.Add(prop);
                 }
             }

@@ -350,7 +350,7 @@ namespace Bindings {
         /// release is running. Any other scheduled event unbinds.
         /// </summary>
         private void OnScheduledEvent(object sender, ScheduledEventArgs e) {
-            if (this.m_entity != null && this.m_entity.HasPrimaryInlet() && this.m_entity.MovementState().j() == 0.0 && !this.m_releaseGuard.IsActive()) {
+            if (this.m_entity != null && this.m_entity.HasPrimaryInlet() && this.m_entity.MovementState().j() == 0.0 && !this.m_releaseGuard.IsActive) {
                 return;
             }
             this.Unbind(false);

@@ -34,6 +34,17 @@ namespace Bindings
         public ObjectDefinition definition;
         private global::Storage.ObjectDefinition _parent;
         public TableRow propertyGroup;
+
+        /// <summary>The definition this is an instance of.</summary>
+        [Browsable(false)]
+        public ObjectDefinition Definition => definition;
+
+        /// <summary>
+        /// The row holding this instance's property values, indexed like the definition's
+        /// properties (the index of a property definition is its CxV).
+        /// </summary>
+        [Browsable(false)]
+        public TableRow PropertyValues => propertyGroup;
     #endregion // Member data
 
         protected const string GeneralCategory = "General";
@@ -317,7 +328,7 @@ namespace Bindings
                         i.SetNew( i.Parent() != null );
                     }
                     // Rows are locked according to the property definition.
-                    i.SetLocked( prop.BU().BU() );
+                    i.SetLocked( prop.BU().IsLocked() );
 
                     collection.Add( i );
                 }
@@ -339,7 +350,7 @@ namespace Bindings
                                 item.SetNew( item.Parent() != null );
                             }
                         }
-                        item.SetLocked( prop.BU().BU() );
+                        item.SetLocked( prop.BU().IsLocked() );
                         collection.Add( item );
                     }
                 }
@@ -354,14 +365,14 @@ namespace Bindings
         {
             // Search items are only submitted when the parent is an object definition of a project
             // that is loaded.
-            if( _parent != null && _parent.dnk != null && _parent.dnk.IsObjectDefinition( _parent ) && _parent.dnk.Project != null )
+            if( _parent != null && _parent.Coordinator != null && _parent.Coordinator.IsObjectDefinition( _parent ) && _parent.Coordinator.Project != null )
             {
                 if( SubmitPropertiesForSearch )
                 {
                     // Some properties are registered under their own searchable owner rather than
                     // under this instance.
                     var obj = prop.BU().Bv() ? prop.Bu() as ISearchableItem : this;
-                    _parent.dnk.Project.Bx().SetSearchItem( obj, prop, _parent.dnk );
+                    _parent.Coordinator.Project.GetSearchResults().SetSearchItem( obj, prop, _parent.Coordinator );
                 }
             }
         }
@@ -415,7 +426,7 @@ namespace Bindings
             if ( item.GetPriority( ) == 0 )
             {
                 var prop = propertyGroup.A( item.GetLabel( ), true );
-                if ( prop != null && ! prop.bf() )
+                if ( prop != null && ! prop.IsVisible() )
                 {
                     return true;
                 }
@@ -461,7 +472,7 @@ namespace Bindings
             // null when this instance is not a ScenarioInstance.
             if (definition is Experiment2)
             {
-                ((definition as Experiment2)!).A((this as ScenarioInstance));
+                ((definition as Experiment2)!).NotifyScenarioChanged((this as ScenarioInstance));
             }
 
         }
@@ -499,7 +510,7 @@ namespace Bindings
 
         private void MarkSpareParentValidationsAsDirty()
         {
-            if( _parent != null && _parent.dnk != null && _parent.dnk.IsObjectDefinition( _parent ) )
+            if( _parent != null && _parent.Coordinator != null && _parent.Coordinator.IsObjectDefinition( _parent ) )
             {
                 _parent.A( global::Storage.ObjectDefinition.ChangeFlags.EFw );
             }
@@ -567,7 +578,7 @@ namespace Bindings
 	    {
 		    if( _parent != null )
 		    {
-			    return _parent.dnk != null ? _parent.dnk.Name : _parent.Name;
+			    return _parent.Coordinator != null ? _parent.Coordinator.Name : _parent.Name;
 		    }
 		    return null;
 	    }
@@ -751,7 +762,7 @@ namespace Bindings
             {
                 if (propertyGroup.A( i => i.Name == impliedPropName, FactoryFlag.Flag0) is UnitizedNumericProperty impliedProp)
                 {
-                    return impliedProp.bf() && impliedProp.GetUnitType() != default && !impliedProp.IsAReference();
+                    return impliedProp.IsVisible() && impliedProp.GetUnitType() != default && !impliedProp.IsAReference();
                 }
             }
             else
@@ -759,7 +770,7 @@ namespace Bindings
                 var prop = propertyGroup.A(i => i.Name == propName, FactoryFlag.Flag0);
                 if( prop != null )
                 {
-                    return prop.bf();
+                    return prop.IsVisible();
                 }
             }
             // Additional spreadsheet columns are always editable; any other unknown name is not.

@@ -32,7 +32,7 @@ namespace Bindings
             objectDefinition = repeatGroup.Owner?.Parent;
             scenario = repeatGroup.Owner as Experimentation.ScenarioInstance;
             experiment = scenario?.definition as Experimentation.Experiment2;
-            session = experiment?.bT();
+            session = experiment?.GetModelSession();
         }
         public PropertyGrid2.IGridObject AddNew()
         {
@@ -95,7 +95,7 @@ namespace Bindings
             get
             {
                 // Falls back to the definition's Name when the display name is null or empty.
-                string text = repeatGroup.BU().GetDisplayName(repeatGroup.BU().CYE);
+                string text = repeatGroup.BU().GetDisplayName(repeatGroup.BU().Group);
                 if (string.IsNullOrEmpty(text))
                 {
                     text = repeatGroup.BU().Name;
@@ -245,7 +245,7 @@ namespace Bindings
         {
             // Any deletion in the experiment list is checked, but Deleted fires only once this
             // scenario is no longer present.
-            if (e.ListChangedType == ListChangedType.ItemDeleted && !experiment.Bv().Contains(scenario))
+            if (e.ListChangedType == ListChangedType.ItemDeleted && !experiment.GetInstances().Contains(scenario))
             {
                 deleted?.Invoke(this, EventArgs.Empty);
             }

@@ -246,7 +246,7 @@ namespace Bindings {
         }
         internal virtual ValueState GetStateSnapshot(int index) {
             double value = GetStateSnapshotValue();
-            return new ValueState(Owner.GetModelContext().d(), value, value, 0.0D, 0.0D, false);
+            return new ValueState(Owner.GetModelContext().CurrentHours(), value, value, 0.0D, 0.0D, false);
         }
         protected virtual double GetStateSnapshotValue() {
             return ExpressionValue.GetNumber();
@@ -287,19 +287,19 @@ namespace Bindings {
             }
         }
         public void traceMethod(TokenRunSpace2 token, ScopeKind scope, string message) {
-            traceMethod(Owner.GetModelContext().d(), token, scope, message);
+            traceMethod(Owner.GetModelContext().CurrentHours(), token, scope, message);
         }
         public void traceMethod(double time, TokenRunSpace2 token, ScopeKind scope, string message) {
             Owner.traceMethod(time, token, scope, message);
         }
         public void runtimeWarningHandler(ObjectRunSpace runSpace, RuntimeWarning warning, TokenRunSpace2 token, string message, string detail, string source) {
-            runtimeWarningHandler(runSpace, warning, Owner.GetModelContext().d(), token, message, detail, source);
+            runtimeWarningHandler(runSpace, warning, Owner.GetModelContext().CurrentHours(), token, message, detail, source);
         }
         public void runtimeWarningHandler(ObjectRunSpace runSpace, RuntimeWarning warning, double time, TokenRunSpace2 token, string message, string detail, string source) {
             Owner.runtimeWarningHandler(runSpace, warning, time, token, message, detail, source);
         }
         public void runtimeErrorHandler(ExecutionContext context, ObjectInstance instance, PropertyInstance property, string message, ElementRunSpace foreignElementRunSpace) {
-            runtimeErrorHandler(Owner.GetModelContext().d(), context, instance, property, message, foreignElementRunSpace);
+            runtimeErrorHandler(Owner.GetModelContext().CurrentHours(), context, instance, property, message, foreignElementRunSpace);
         }
         public void runtimeErrorHandler(double time, ExecutionContext context, ObjectInstance instance, PropertyInstance property, string message, ElementRunSpace foreignElementRunSpace) {
             Owner.runtimeErrorHandler(time, context, instance, property, message, foreignElementRunSpace);

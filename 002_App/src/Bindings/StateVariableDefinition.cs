@@ -126,8 +126,8 @@ namespace Bindings
             {
                 Calendars.UnitConversions conversions = null;
                 Storage.ObjectDefinition definition = OwnerReference.Model as Storage.ObjectDefinition;
-                if (definition != null && definition.Session != null)
-                    conversions = definition.Session.GetRunSettings().GetUnitConversions();
+                if (definition != null && definition.Coordinator != null)
+                    conversions = definition.Coordinator.GetRunSettings().GetUnitConversions();
                 // GetEffectiveUnitType is used rather than unitType, so date-time states are
                 // converted as time.
                 return ComponentExtensions.UnitConversions.ToBaseUnits(GetEffectiveUnitType(), GetUnitCode(), (ICurrencyAware)conversions, Value);
@@ -329,7 +329,7 @@ namespace Bindings
 
             RaisePropertyChanged("DisplayFormat");
 
-            (OwnerReference?.Model as TableStateDefinition)?.GetParentElement()?.GetElementData()?.OnRowDetached(this);
+            (OwnerReference?.Model as TableStateDefinition)?.GetParentElement()?.GetOutputTable()?.OnRowDetached(this);
         }
 
         /// <summary>
@@ -358,8 +358,8 @@ namespace Bindings
             if (OwnerReference != null)
             {
                 TableStateDefinition table = OwnerReference.Model as TableStateDefinition;
-                if (table != null && table.GetParentElement() != null && table.GetParentElement().GetElementData() != null)
-                    table.GetParentElement().GetElementData().OnRowDetached(this);
+                if (table != null && table.GetParentElement() != null && table.GetParentElement().GetOutputTable() != null)
+                    table.GetParentElement().GetOutputTable().OnRowDetached(this);
             }
         }
 
@@ -511,7 +511,7 @@ namespace Bindings
             {
                 TableStateDefinition table = GetOwner() as TableStateDefinition;
                 if (table != null)
-                    definition = table.GetParentElement().GetElementData().Parent;
+                    definition = table.GetParentElement().GetOutputTable().Parent;
             }
 
             if (definition != null)
@@ -882,13 +882,13 @@ namespace Bindings
                 case NumericDataType.Real:
                     // Integer and boolean values are stored in the same double field: booleans as
                     // 0 or 1, and integers truncated when read.
-                    return new TreeItem(RawName, ResourceStrings.GeneralCategory(), CurrentValue, DefaultInitialValue,
+                    return new TreeItem(RawName, ResourceStrings.CategoryName_General, CurrentValue, DefaultInitialValue,
                         PropertyGridFeel.none, DisplayName, Description, new DelegatedProperty<double>(
                         () => { return CurrentValue; },
                         (v) => { CurrentValue = v; },
                         null, null, null, null, null, null, null));
                 case NumericDataType.Integer:
-                    return new TreeItem(RawName, ResourceStrings.GeneralCategory(), CurrentValue, (Int32)DefaultInitialValue,
+                    return new TreeItem(RawName, ResourceStrings.CategoryName_General, CurrentValue, (Int32)DefaultInitialValue,
                         PropertyGridFeel.none,
                         DisplayName,
                         Description,
@@ -897,7 +897,7 @@ namespace Bindings
                             (v) => { CurrentValue = v; },
                             null, null, null, null, null, null, null));
                 case NumericDataType.Boolean:
-                    return new TreeItem(RawName, ResourceStrings.GeneralCategory(), CurrentValue != 0, false,
+                    return new TreeItem(RawName, ResourceStrings.CategoryName_General, CurrentValue != 0, false,
                         PropertyGridFeel.none,
                         DisplayName,
                         Description,
@@ -1020,7 +1020,7 @@ namespace Bindings
         /// </summary>
         public virtual TreeItemList GetGridPropertyItemList(TreeItemList itemList, ObjectDefinition propertyBagDefinition)
         {
-            TreeItem generalItem = itemList.FindOrAdd(ResourceStrings.GeneralCategory());
+            TreeItem generalItem = itemList.FindOrAdd(ResourceStrings.CategoryName_General);
             TreeItem valueItem = itemList.FindOrAdd(ResourceStrings.ValueCategory());
             TreeItem advancedItem = itemList.FindOrAdd(ResourceStrings.AdvancedCategory());
             TreeItem unitsItem = itemList.FindOrAdd(ResourceStrings.UnitsCategory());
@@ -1243,14 +1243,14 @@ namespace Bindings
         /// </summary>
         private static string GetDimensionLabel(uint dimIndex)
         {
-            string ret = String.Format(ResourceStrings.DimensionSize(), dimIndex + 1);
+            string ret = String.Format(ResourceStrings.DimensionSize, dimIndex + 1);
             switch (dimIndex)
             {
                 case 0:
-                    ret = ResourceStrings.Rows();
+                    ret = ResourceStrings.Rows;
                     break;
                 case 1:
-                    ret = ResourceStrings.Columns();
+                    ret = ResourceStrings.Columns;
                     break;
                 default:
                     break;
@@ -1278,7 +1278,7 @@ namespace Bindings
         {
             TableStateDefinition table = OwnerReference?.Model as TableStateDefinition;
             if (table != null)
-                return table.GetParentElement()?.GetElementData();
+                return table.GetParentElement()?.GetOutputTable();
 
             return null;
         }
@@ -1727,10 +1727,10 @@ namespace Bindings
                         return LocationCompletionProvider.GetInstance();
 
                     if (info.resultType == ExpressionResultType.ScheduleReference)
-                        return DateTimeCompletion.Instance();
+                        return DateTimeCompletion.Instance;
 
                     if (info.resultType == ExpressionResultType.TaskReference)
-                        return TokenCompletion.Instance();
+                        return TokenCompletion.Instance;
 
                     if (info.resultType == ExpressionResultType.StockReplenishmentOrderReference)
                         return StockReplenishmentOrderAutoComplete.Instance();
@@ -1783,18 +1783,18 @@ namespace Bindings
                 {
                     if (SupportsRandomFunctions())
                     {
-                        AutoCompleteChoice randomRow = new AutoCompleteChoice(ReferenceNames.RandomRowKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableStateFunctionRandomRow(), "RandomRow[( stream )]");
+                        AutoCompleteChoice randomRow = new AutoCompleteChoice(ReferenceNames.RandomRowKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableStateFunctionRandomRow, "RandomRow[( stream )]");
                         randomRow.SetPreferred(true);
                         choices.Add(randomRow);
                     }
-                    AutoCompleteChoice randomValue = new AutoCompleteChoice(ReferenceNames.RandomValueKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableStateFunctionRandomValue(), "RandomValue[( stream )]");
+                    AutoCompleteChoice randomValue = new AutoCompleteChoice(ReferenceNames.RandomValueKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableStateFunctionRandomValue, "RandomValue[( stream )]");
                     randomValue.SetPreferred(true);
                     choices.Add(randomValue);
                     // The row-for-key choice is offered only on the key state of a table that has
                     // a single key.
                     if (!GetOwningTable().GetModel().HasMultipleKeys() && ReferenceEquals(GetOwningTable().GetModel().GetKeyState(), this))
                     {
-                        AutoCompleteChoice rowForKey = new AutoCompleteChoice(string.Concat(ReferenceNames.RowForKeyKeyword, "( key )"), AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableStateFunctionRowForKey(), null);
+                        AutoCompleteChoice rowForKey = new AutoCompleteChoice(string.Concat(ReferenceNames.RowForKeyKeyword, "( key )"), AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableStateFunctionRowForKey, null);
                         rowForKey.SetPreferred(true);
                         choices.Add(rowForKey);
                     }
@@ -2114,7 +2114,7 @@ namespace Bindings
                     // does not clash with existing states.
                     if (!String.IsNullOrEmpty(nm) && !StringExtensions.IsSameIgnoreCaseAlt(Name, nm))
                     {
-                        if (actions.GetImportMode() == XmlReadContext.ImportMode.Merge &&
+                        if (actions.GetImportMode() == XmlReadContext.ImportMode.Import &&
                             GetOwner() != null)
                         {
                             Name = GetOwner().GetUniqueName(nm, false);
@@ -2255,12 +2255,12 @@ namespace Bindings
             if (GetOwner() != null)
             {
                 Storage.ObjectDefinition definition = GetOwner() as Storage.ObjectDefinition;
-                if (definition != null && definition.Session != null)
-                    return definition.Session.Name;
+                if (definition != null && definition.Coordinator != null)
+                    return definition.Coordinator.Name;
 
                 TableStateDefinition table = GetOwner() as TableStateDefinition;
                 if (table != null)
-                    return table.GetParentElement().GetElementData().Name;
+                    return table.GetParentElement().GetOutputTable().Name;
 
                 return GetOwner().Name;
             }
@@ -2445,7 +2445,7 @@ namespace Bindings
                     for (uint index = 0; index < owner.GetDimensionCount(); index++)
                     {
                         string label = GetDimensionLabel(index);
-                        string description = string.Format(ResourceStrings.DimensionSizeDesc(), index + 1);
+                        string description = string.Format(ResourceStrings.DimensionSizeDesc, index + 1);
                         TreeItem sizeItem = new TreeItem(label, (TreeItem)null,
                             index < owner.GetDimensionCount() ? owner.GetDimensionSize(index, null) : DefaultDimensionSize,
                             DefaultDimensionSize, PropertyGridFeel.edit, description, new DimensionProperty(owner, index));
@@ -2467,7 +2467,7 @@ namespace Bindings
                 {
                     TableStateDefinition table = owner.GetOwner() as TableStateDefinition;
                     if (table != null)
-                        definition = table.GetParentElement().GetElementData().Parent;
+                        definition = table.GetParentElement().GetOutputTable().Parent;
                 }
 
                 if (definition == null)

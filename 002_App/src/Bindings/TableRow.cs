@@ -12,7 +12,7 @@ namespace Bindings
     /// One row of property values: an instance for each definition of its group, owned by an
     /// object instance or by a row of a repeat group.
     /// </summary>
-    internal class TableRow : GalteZa.IProperties, GalteZa.IRow, PropertyGrid2.IGridObject
+    internal class TableRow : GalteZa.IProperties, GalteZa.IRow, GalteZa.IPropertyReaders, PropertyGrid2.IGridObject
     {
         /// <summary>
         /// Visitor over the instances of a row; a struct visitor avoids a delegate per call.
@@ -60,6 +60,9 @@ namespace Bindings
         /// </summary>
         public ObjectInstance CyT => owner;
 
+        /// <summary>The object instance whose values this row holds (CyT).</summary>
+        public ObjectInstance Parent => owner;
+
         /// <summary>
         /// The repeat group the row belongs to; null for an object's own row.
         /// </summary>
@@ -89,6 +92,28 @@ namespace Bindings
 
         public PropertyInstance this[int index] => instances[index];
 
+        /// <summary>
+        /// The unit type chosen in this row by <paramref name="unitTypeProperty"/> (the column
+        /// whose value names a unit type) for <paramref name="property"/>; false when the row has
+        /// no such value or it does not name a unit type (for example a reference to a parent
+        /// property, known only at run time).
+        /// </summary>
+        public bool TryGetUnitType(ModelElements.NumericProperty property, Properties2.PropertyDefinition unitTypeProperty, out Dorvetec.DorvetecEnums.UnitType result)
+        {
+            result = default(Dorvetec.DorvetecEnums.UnitType);
+            PropertyInstance value = unitTypeProperty == null ? null : A(unitTypeProperty.Name, true);
+            string text = value?.StringValue?.Trim();
+            if (string.IsNullOrEmpty(text))
+                return false;
+            const string prefix = "UnitType.";
+            if (text.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                text = text.Substring(prefix.Length);
+            return Enum.TryParse(text, true, out result) && Enum.IsDefined(typeof(Dorvetec.DorvetecEnums.UnitType), result);
+        }
+
+        /// <summary>A copy of the row's values in column order (safe to enumerate while the row changes).</summary>
+        public List<PropertyInstance> GetPropertyInstances() => new List<PropertyInstance>(instances);
+
         public IEnumerable<PropertyInstance> Bq() => instances;
 
         public IEnumerable<PropertyInstance> VisibleProperties() => instances.Where(instance => instance.GetDefinition().IsVisibleIn(definitions));
@@ -105,7 +130,9 @@ namespace Bindings
             {
                 if (i < instances.Count && instances[i].GetDefinition() == definitions[i])
                     continue;
-                instances.Insert(i, definitions[i].CreateInstance(this));
+                var instance = definitions[i].CreateInstance(this);
+                instances.Insert(i, instance);
+                instance.CompileInitialValue();
             }
             if (instances.Count > definitions.Count)
                 instances.RemoveRange(definitions.Count, instances.Count - definitions.Count);
@@ -144,6 +171,20 @@ namespace Bindings
 
         public void RemoveAt(int index) => instances.RemoveAt(index);
 
+        /// <summary>
+        /// Compiles every value again, after the row's owner joined or was renamed in its model.
+        /// </summary>
+        public void CompileAll()
+        {
+            foreach (var instance in instances)
+                instance.CompileInitialValue();
+        }
+
+        /// <summary>
+        /// True when some value refers to things only known during a run.
+        /// </summary>
+        public bool HasDynamicReferences() => instances.Exists(instance => instance.HasDynamicReferences);
+
         public void Refresh()
         {
             EnsurePropertiesInitialized();
@@ -154,6 +195,9 @@ namespace Bindings
 
         #region API
         GalteZa.IProperties GalteZa.IRow.Properties => this;
+
+        /// <summary>Add-in readers of this row's values: the property of that name (case-insensitive), or null.</summary>
+        GalteZa.IPropertyReader GalteZa.IPropertyReaders.GetProperty(string name) => A(name, true);
 
         GalteZa.IProperty GalteZa.IDorvetecCollection<GalteZa.IProperty>.this[int index] => instances[index];
 

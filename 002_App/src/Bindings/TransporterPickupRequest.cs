@@ -57,12 +57,12 @@ namespace Bindings
             // IsEligibleForPlanVisitSelection.
             this.checkSelectionCondition = ((double)this.selectionCondition.Evaluate(requestingToken, requestingToken.ParentRunSpace) == 1.0);
             this.reservationMethod = method;
-            this.token?.GetPendingTransfer()?.BeginWait();
+            this.token?.GetPendingTransfer()?.AddConstraint();
             if (this.entity.GetRunContext().IsConstraintLoggingEnabled())
             {
                 // The transfer id falls back to 0 when the requesting token has no pending
                 // transfer.
-                this.constraintRecord = this.entity.GetRunContext().StartConstraintRecord(this.entity, requestingToken.GetPendingTransfer()?.GetTransferId() ?? 0, "Transporter Pickup", this.pickupTarget.GetHierarchicalName(), this.pickupTarget.GetSpaceName(), this.pickupTarget.GetDescription());
+                this.constraintRecord = this.entity.GetRunContext().StartConstraintRecord(this.entity, requestingToken.GetPendingTransfer()?.InstanceId ?? 0, "Transporter Pickup", this.pickupTarget.GetHierarchicalName(), this.pickupTarget.GetSpaceName(), this.pickupTarget.GetDescription());
             }
         }
 
@@ -394,7 +394,7 @@ namespace Bindings
             // Only the queue entry is kept, so an accepted request can be taken out of this
             // model-level queue again.
             queueEntry = entity.GetRunContext().QueueEntryPool.Acquire(this);
-            ((Storage.ObjectRunSpace)this.entity.GetRunContext().GetModelRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Enqueue(queueEntry, entity.GetModelContext().GetCurrentTime());
+            ((Storage.ObjectRunSpace)this.entity.GetRunContext().GetModelRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Enqueue(queueEntry, entity.GetModelContext().CurrentHours());
         }
 
         /// <summary>
@@ -427,7 +427,7 @@ namespace Bindings
             }
             // A fresh entry is taken because the old one was removed from the model-level queue.
             queueEntry = this.entity.GetRunContext().QueueEntryPool.Acquire(this);
-            transporter.GetRidePickupQueue().Enqueue(queueEntry, this.entity.GetModelContext().GetCurrentTime());
+            transporter.GetRidePickupQueue().Enqueue(queueEntry, this.entity.GetModelContext().CurrentHours());
             transporter.FireReservationAccepted(this.entity);
         }
 
@@ -437,7 +437,7 @@ namespace Bindings
         /// </summary>
         public void NotifyVisitRequestCompleted()
         {
-            token?.GetPendingTransfer()?.EndWait();
+            token?.GetPendingTransfer()?.RemoveConstraint();
             this.entity.GetRunContext().EndConstraintRecord(constraintRecord);
             this.entity.CurrentNode?.GetRunContext().RemoveQueueItem(this.entity);
             queueEntry?.RemoveFromParentQueueState(false);
@@ -451,7 +451,7 @@ namespace Bindings
         /// </summary>
         public void NotifyVisitRequestCancelled()
         {
-            token?.GetPendingTransfer()?.EndWait();
+            token?.GetPendingTransfer()?.RemoveConstraint();
             this.entity.GetRunContext().EndConstraintRecord(constraintRecord);
             entity.SetTransitionState(Dorvetec.EntityLocationTransitionState.None);
             this.entity.CurrentNode?.GetRunContext().RemoveQueueItem(this.entity);

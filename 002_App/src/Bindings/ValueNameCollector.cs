@@ -277,8 +277,8 @@ namespace Bindings {
 			// sort setting is off.
 			if (!_SortNames) {
 				foreach (Properties2.ReferenceResolver.ReferenceEntry entry in file.GetReferences().AllReferences.Where(e => e.Definition is Textures.NestedCollection)) {
-					if (entry.Definition.GetInstances().Count > 0) {
-						foreach (StateVariableDefinition state in entry.Definition.GetStates()) {
+					if (entry.Definition().GetInstances().Count > 0) {
+						foreach (StateVariableDefinition state in entry.Definition().GetStates()) {
 							if (!state.GetIsPrivate()) {
 								this.addItem(exposedReferences, entry.GetName(), state);
 							}
@@ -287,7 +287,7 @@ namespace Bindings {
 					}
 				}
 
-				App.Experiments.ProjectInfo project = file.Session.Project;
+				App.Experiments.ProjectInfo project = file.Coordinator.Project;
 				if (project != null) {
 					for (int i = 0; i < project.GetModelCount(); i++) {
 						App.Experiments.ModelSession session = project.GetModel(i);

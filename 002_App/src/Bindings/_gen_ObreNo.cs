@@ -66,7 +66,7 @@ namespace Bindings
                     // all known categories. OrderBy is stable, so properties within one category
                     // keep their definition order.
                     var ret = int.MaxValue;
-                    var categoryName = prop.SafeCategory;
+                    var categoryName = prop.CategoryName;
                     if (categoryName != null && popCats.TryGetValue(categoryName, out ret))
                         return ret;
                     return int.MaxValue;

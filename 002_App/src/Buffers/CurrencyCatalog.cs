@@ -333,7 +333,7 @@ namespace Buffers
     {
       // This is a linear scan over the fixed table, with case-insensitive matching. It returns
       // null when no entry matches.
-      return a_Codes.FirstOrDefault(p => StringExtensions.IsSameIgnoreCase(p.Name(), p_Code));
+      return a_Codes.FirstOrDefault(p => StringExtensions.IsSameIgnoreCase(p.Name, p_Code));
     }
 
 
@@ -427,7 +427,7 @@ namespace Buffers
       if (p_Conversions != null)
       {
         //Prepend it
-        IEnumerable<string> vendorCodes = a_Codes.Select(k => k.Name()).Where(p => StringExtensions.IsSameIgnoreCase(p_Conversions.DefaultCurrency, p));
+        IEnumerable<string> vendorCodes = a_Codes.Select(k => k.Name).Where(p => StringExtensions.IsSameIgnoreCase(p_Conversions.DefaultCurrency, p));
         // This yields at most one code, and only when the configured default currency is in the
         // catalog. Distinct removes a second USD.
         codes = codes.Concat(vendorCodes).Distinct();
@@ -508,7 +508,7 @@ namespace Buffers
         // The first matching entry wins, and its position is used to index Conversions.
         foreach (var currency in currencies.Conversions)
         {
-          if (currency.CurrencyInfo.Hash() == p_Code)
+          if (currency.CurrencyInfo.Hash == p_Code)
           {
             index = count;
             break;

@@ -132,38 +132,38 @@ namespace Buffers
                     // untouched.
                     if (editKind == PropertyKind.Text2)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, Messages.TextKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, ResourceStrings.TextKindLabel());
                     }
                     else if (editKind == PropertyKind.Time2)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, Messages.TimeKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, ResourceStrings.TimeKindLabel());
                     }
                     else if (editKind == PropertyKind.Numeric)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, Messages.NumericKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, ResourceStrings.NumericKindLabel());
                     }
                     else if (editKind == PropertyKind.Boolean2)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, Messages.BooleanKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, ResourceStrings.BooleanKindLabel());
                     }
                 } 
                 else if (source.GetOwner() is IGridObject gridObject2 && error == null) 
                 {
                     if (editKind == PropertyKind.Text2)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, Messages.TextKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, ResourceStrings.TextKindLabel());
                     }
                     else if (editKind == PropertyKind.Time2)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, Messages.TimeKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, ResourceStrings.TimeKindLabel());
                     }
                     else if (editKind == PropertyKind.Numeric)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, Messages.NumericKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, ResourceStrings.NumericKindLabel());
                     }
                     else if (editKind == PropertyKind.Boolean2)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, Messages.BooleanKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, ResourceStrings.BooleanKindLabel());
                     }
                 }
                 // Listeners are told after every recompile, including one that fails.
@@ -204,7 +204,7 @@ namespace Buffers
                 // is checked.
                 if (!(GetExpressionString()?.Contains(tableName) ?? false))
                 {
-                    return Messages.TableNotReferencedError();
+                    return ResourceStrings.TableNotReferencedError();
                 }
             }
             else
@@ -223,14 +223,14 @@ namespace Buffers
             }
             if (!(isTableColumn || isStateColumn))
             {
-                return Messages.ColumnNotFoundError();
+                return ResourceStrings.ColumnNotFoundError();
             }
             else if (isTableColumn)
             {
                 var list = link.Table?.Columns?.Where((ITableColumn x) => ((IPropertyDefinition)x).Name == columnName).ToList();
                 if (list == null)
                 {
-                    return Messages.ColumnNotFoundError();
+                    return ResourceStrings.ColumnNotFoundError();
                 }
                 var column = (link.Table?.Columns as TableModel)?.GetPropertyDefinitions().Where(x => x.Name == columnName).FirstOrDefault();
 
@@ -241,7 +241,7 @@ namespace Buffers
                     {
                         return null;
                     }
-                    return Messages.ColumnNotNumericError();
+                    return ResourceStrings.ColumnNotNumericError();
                 }
                 else if ((editKind == PropertyKind.Time2) && (source.GetOwner().GetType().Name == "StatusPlotObject"))
                 {
@@ -249,12 +249,12 @@ namespace Buffers
                     {
                         if (((NumericProperty)column).GetUnitType() != NumericProperty.NumericPropertyUnitType.Time)
                         {
-                            return Messages.ColumnNotTimeError();
+                            return ResourceStrings.ColumnNotTimeError();
                         }
                         return null;
 
                     }
-                    return Messages.ColumnNotNumericError();
+                    return ResourceStrings.ColumnNotNumericError();
                 }
             }
             else if (isStateColumn)
@@ -262,7 +262,7 @@ namespace Buffers
                 var list = link.Table?.GetModel().GetStateDefinitions().Where(x => x.Name == columnName).ToList();
                 if (list == null)
                 {
-                    return Messages.ColumnNotFoundError();
+                    return ResourceStrings.ColumnNotFoundError();
                 }
                 var column = link.Table?.GetModel().GetStateDefinitions().Where(x => x.Name == columnName).FirstOrDefault();
                 // For a state, a time slot on a plot must be a DateTime state with time units;
@@ -273,13 +273,13 @@ namespace Buffers
                     {
                         if (column?.DataType != NumericDataType.DateTime)
                         {
-                            return Messages.ColumnNotTimeError();
+                            return ResourceStrings.ColumnNotTimeError();
                         }
                         else if (column?.DataType == NumericDataType.DateTime)
                         {
                             if (column.GetUnitTypeForParameter(-1) != UnitType.Time)
                             {
-                                return Messages.ColumnNotTimeError();
+                                return ResourceStrings.ColumnNotTimeError();
                             }
                             return null;
                         }
@@ -303,7 +303,7 @@ namespace Buffers
                         default:
                             break;
                     }
-                    return Messages.ColumnNotNumericError();
+                    return ResourceStrings.ColumnNotNumericError();
                 }
             } 
             return null;
@@ -313,19 +313,19 @@ namespace Buffers
         {
             // The label chooses which kind of value this row is checked for, so the editor must be
             // built before validation means anything.
-            if (label == Messages.TextKindLabel())
+            if (label == ResourceStrings.TextKindLabel())
             {
                 editKind = PropertyKind.Text2;
             }
-            else if (label == Messages.TimeKindLabel())
+            else if (label == ResourceStrings.TimeKindLabel())
             {
                 editKind = PropertyKind.Time2;
             }
-            else if (label == Messages.BooleanKindLabel())
+            else if (label == ResourceStrings.BooleanKindLabel())
             {
                 editKind = PropertyKind.Boolean2;
             }
-            else if (label == Messages.NumericKindLabel())
+            else if (label == ResourceStrings.NumericKindLabel())
             {
                 editKind = PropertyKind.Numeric;
             }
@@ -362,12 +362,12 @@ namespace Buffers
             }
             catch (ReportFailedException ex)
             {
-                RuntimeWarningReporter.ReportRuntimeWarning(ex, Messages.ExpressionEvaluationWarning(), GetExpressionString() ?? string.Empty, runSpace);
+                RuntimeWarningReporter.ReportRuntimeWarning(ex, ResourceStrings.ExpressionEvaluationWarning(), GetExpressionString() ?? string.Empty, runSpace);
                 return ExpressionValue.Any;
             }
             catch (DorvetecRuntimeException ex2)
             {
-                RuntimeWarningReporter.ReportRuntimeWarning(ex2, Messages.ExpressionEvaluationWarning(), GetExpressionString() ?? string.Empty, runSpace);
+                RuntimeWarningReporter.ReportRuntimeWarning(ex2, ResourceStrings.ExpressionEvaluationWarning(), GetExpressionString() ?? string.Empty, runSpace);
                 return ExpressionValue.Any;
             }
         }

@@ -643,7 +643,7 @@ namespace Buffers
 
             if (value is ObjectProxy objectProxy)
             {
-                PutIntIntoBuffer(destination, RemoteObjectTypeCode, objectProxy.Handle());
+                PutIntIntoBuffer(destination, RemoteObjectTypeCode, objectProxy.Handle);
                 return 2/*type*/ + 4/*data*/;
             }
 

@@ -406,9 +406,9 @@ namespace Calendars
             // The last argument is true for an object result that is not deprecated, or for any
             // token result. It stays false when the type info is null, because the pattern tests
             // then fail.
-            CompletionHelper.AddChoices(functionInfo.typeInfo?.GetDefinition(), choices, options, owner,
-                functionInfo.typeInfo?.GetDefinition() is ObjectDefinition && !functionInfo.isDeprecated ||
-                functionInfo.typeInfo?.GetDefinition() is Definitions.TokenDefinition);
+            CompletionHelper.AddChoices(functionInfo.typeInfo?.GetDataType(), choices, options, owner,
+                functionInfo.typeInfo?.GetDataType() is ObjectDefinition && !functionInfo.isDeprecated ||
+                functionInfo.typeInfo?.GetDataType() is Definitions.TokenDefinition);
         }
 
         public IAutoCompleteProvider GetAutoCompleteObject(string text,
@@ -419,9 +419,9 @@ namespace Calendars
                 options |= AutoCompleteOptions.IncludeObjects;
             }
 
-            return CompletionHelper.FindObject(functionInfo.typeInfo?.GetDefinition(), text, options, owner,
-                functionInfo.typeInfo?.GetDefinition() is ObjectDefinition && !functionInfo.isDeprecated ||
-                functionInfo.typeInfo?.GetDefinition() is Definitions.TokenDefinition);
+            return CompletionHelper.FindObject(functionInfo.typeInfo?.GetDataType(), text, options, owner,
+                functionInfo.typeInfo?.GetDataType() is ObjectDefinition && !functionInfo.isDeprecated ||
+                functionInfo.typeInfo?.GetDataType() is Definitions.TokenDefinition);
         }
     }
 
@@ -487,12 +487,12 @@ namespace Calendars
                     else if (function.resultType ==
                         Dorvetec.ExpressionResultType.ScheduleReference)
                     {
-                        return DateTimeCompletion.Instance();
+                        return DateTimeCompletion.Instance;
                     }
                     else if (function.resultType ==
                         Dorvetec.ExpressionResultType.TaskReference)
                     {
-                        return TokenCompletion.Instance();
+                        return TokenCompletion.Instance;
                     }
                     else if (function.resultType ==
                         Dorvetec.ExpressionResultType.StockReplenishmentOrderReference)

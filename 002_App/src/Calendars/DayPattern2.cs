@@ -172,7 +172,7 @@ namespace Calendars
 
         public string ProjectItemName()
         {
-            return definition?.Session?.Name;
+            return definition?.Coordinator?.Name;
         }
 
         public string ItemName()

@@ -21,35 +21,35 @@ namespace Calendars
 
         public string Keyword { get { return ReferenceNames.ScheduleKeyword; } }
 
-        public string Description { get { return ResourceStrings.DescriptionForSchedulePropertyScheduleKeyword(); } }
+        public string Description { get { return ResourceStrings.DescriptionForSchedulePropertyScheduleKeyword; } }
 
         public void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions flags, ObjectDefinition scope)
         {
             // None of these functions is table-capable, so nothing is listed in table mode.
             if ((flags & AutoCompleteOptions.IncludeTables) == 0)
             {
-                var name = new AutoCompleteChoice(ReferenceNames.NameKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionName(), null);
+                var name = new AutoCompleteChoice(ReferenceNames.NameKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionName, null);
                 name.SetPreferred(true);
                 choices.Add(name);
-                var value = new AutoCompleteChoice(ReferenceNames.ValueKeyword + "( dateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionValue(), null);
+                var value = new AutoCompleteChoice(ReferenceNames.ValueKeyword + "( dateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionValue, null);
                 value.SetPreferred(true);
                 choices.Add(value);
-                var nextValue = new AutoCompleteChoice(ReferenceNames.NextValueKeyword + "( dateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionNextValue(), null);
+                var nextValue = new AutoCompleteChoice(ReferenceNames.NextValueKeyword + "( dateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionNextValue, null);
                 nextValue.SetPreferred(true);
                 choices.Add(nextValue);
-                var timeOfNextValue = new AutoCompleteChoice(ReferenceNames.TimeOfNextValueKeyword + "( dateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionTimeOfNextValue(), null);
+                var timeOfNextValue = new AutoCompleteChoice(ReferenceNames.TimeOfNextValueKeyword + "( dateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionTimeOfNextValue, null);
                 timeOfNextValue.SetPreferred(true);
                 choices.Add(timeOfNextValue);
-                var timeUntilNextValue = new AutoCompleteChoice(ReferenceNames.TimeUntilNextValueKeyword + "( dateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionTimeUntilNextValue(), null);
+                var timeUntilNextValue = new AutoCompleteChoice(ReferenceNames.TimeUntilNextValueKeyword + "( dateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionTimeUntilNextValue, null);
                 timeUntilNextValue.SetPreferred(true);
                 choices.Add(timeUntilNextValue);
-                var averageValue = new AutoCompleteChoice(ReferenceNames.AverageValueKeyword + "( fromDateTime, toDateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionAverageValue(), null);
+                var averageValue = new AutoCompleteChoice(ReferenceNames.AverageValueKeyword + "( fromDateTime, toDateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionAverageValue, null);
                 averageValue.SetPreferred(true);
                 choices.Add(averageValue);
-                var minimumValue = new AutoCompleteChoice(ReferenceNames.MinimumValueKeyword + "( fromDateTime, toDateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionMinimumValue(), null);
+                var minimumValue = new AutoCompleteChoice(ReferenceNames.MinimumValueKeyword + "( fromDateTime, toDateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionMinimumValue, null);
                 minimumValue.SetPreferred(true);
                 choices.Add(minimumValue);
-                var maximumValue = new AutoCompleteChoice(ReferenceNames.MaximumValueKeyword + "( fromDateTime, toDateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionMaximumValue(), null);
+                var maximumValue = new AutoCompleteChoice(ReferenceNames.MaximumValueKeyword + "( fromDateTime, toDateTime )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForScheduleFunctionMaximumValue, null);
                 maximumValue.SetPreferred(true);
                 choices.Add(maximumValue);
             }

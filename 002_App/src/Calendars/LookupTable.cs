@@ -81,7 +81,7 @@ namespace Calendars
 
                 // A name already found in the owner's collection is ignored without any error, so
                 // a caller cannot tell that the rename failed.
-                if (ownerDefinition.CC().A(value) != null)
+                if (ownerDefinition.getObjectCollection().A(value) != null)
                     return;
 
                 string previousName = tableName;
@@ -389,7 +389,7 @@ namespace Calendars
                     // setter would otherwise drop a name that is already taken.
                     if (!string.IsNullOrEmpty(name) && !StringExtensions.IsSameIgnoreCaseAlt(name, Name))
                     {
-                        if (GetOwner() != null && context.GetImportMode() == XmlReadContext.ImportMode.btC)
+                        if (GetOwner() != null && context.GetImportMode() == XmlReadContext.ImportMode.Paste)
                             Name = GetOwner().GetUniqueName(name, false);
                         else
                             Name = name;
@@ -434,7 +434,7 @@ namespace Calendars
             {
                 // AddNew registers the table with the model before it is read, so its name
                 // uniqueness is checked against the other tables.
-                LookupTable table = model.CC().AddNew();
+                LookupTable table = model.getObjectCollection().AddNew();
                 table.ReadXml(reader, context);
                 return table;
             }

@@ -91,10 +91,10 @@ internal class MemoryFileArchive : IArchiveStore
 		}
 		if (baseDirectory != null)
 		{
-			string path = Path.Combine(ComponentExtensions.PathNormalizer.c(baseDirectory), ComponentExtensions.PathNormalizer.c(name));
+			string path = Path.Combine(Steps2.PathNormalizer.ToPlatformPath(baseDirectory), Steps2.PathNormalizer.ToPlatformPath(name));
 			if (File.Exists(path))
 			{
-				return StreamTransforms.a(File.OpenRead(path));
+				return StreamTransforms.Unwrap(File.OpenRead(path));
 			}
 		}
 		// Null means the name is neither loaded nor present on disk.

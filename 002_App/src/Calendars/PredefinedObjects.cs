@@ -76,7 +76,7 @@ namespace Calendars
                     }
                 }
 
-                foreach (BoundTable table in this.scope.GetTables())
+                foreach (BoundTable table in this.scope.GetScheduleHelper())
                 {
                     var choice = new AutoCompleteChoice(table.Name, AutoCompleteChoiceType.Table, 12, table.Description, null);
                     choice.SetMarked(true);
@@ -118,7 +118,7 @@ namespace Calendars
             }
 
             // Tables come from the captured scope, matching the listing above.
-            BoundTable table = this.scope.GetTables().Find(objectName);
+            BoundTable table = this.scope.GetScheduleHelper().Find(objectName);
             if (table != null)
             {
                 return table;

@@ -66,7 +66,7 @@ namespace Calendars
                 }
                 // A name already held by any table in the owner's collection is rejected silently,
                 // including this table's own current name.
-                if (this.owner.Cv().FindByName(value) != null)
+                if (this.owner.GetBehaviorHelper().FindByName(value) != null)
                 {
                     return;
                 }
@@ -509,7 +509,7 @@ namespace Calendars
                 {
                     // In this import mode the name is made unique within the owner instead of
                     // being taken as is.
-                    if ((context.GetImportMode() == XmlReadContext.ImportMode.btC) && (this.GetOwner() != null))
+                    if ((context.GetImportMode() == XmlReadContext.ImportMode.Paste) && (this.GetOwner() != null))
                     {
                         this.Name = this.GetOwner().GetUniqueName(nameAttribute, false);
                     }
@@ -574,7 +574,7 @@ namespace Calendars
             {
                 // The table is added to the owner's collection before it is read, so a failed read
                 // leaves a default table behind.
-                RateTable table = owner.Cv().AddNew();
+                RateTable table = owner.GetBehaviorHelper().AddNew();
                 table.ReadXml(reader, context);
                 return table;
             }

@@ -19,7 +19,7 @@ namespace Calendars
                 return null;
             }
             List<string> values = new List<string>();
-            foreach (RateTable table in definition.Cv())
+            foreach (RateTable table in definition.GetBehaviorHelper())
             {
                 values.Add(table.Name);
             }

@@ -385,6 +385,30 @@ namespace Calendars
 
         public abstract string InitialContent { get; }
 
+        /// <summary>
+        /// The name the script file is kept under; the same as the object's name, so setting it
+        /// renames the object (and, through Name, its file).
+        /// </summary>
+        public string ScriptName
+        {
+            get { return Name; }
+            set { Name = value; }
+        }
+
+        /// <summary>
+        /// The text of the backing script file; the initial content while no file has been
+        /// written. Setting it writes the file.
+        /// </summary>
+        public string ScriptContent
+        {
+            get
+            {
+                string path = this.GetFullPath();
+                return System.IO.File.Exists(path) ? System.IO.File.ReadAllText(path) : InitialContent;
+            }
+            set { SetBackingScriptFileContent(value); }
+        }
+
         public void ResetContent()
         {
             SetBackingScriptFileContent(InitialContent);
@@ -430,8 +454,8 @@ namespace Calendars
         /// </summary>
         private void ReadAttributes(XmlReader reader)
         {
-            XmlFormatter.ReadAttribute(reader, "Name", SetNameFromXml);
-            XmlFormatter.ReadAttribute(reader, "Description", SetDescriptionFromXml);
+            XmlFormatter.ReadBoolAttribute(reader, "Name", (string value) => SetNameFromXml(value));
+            XmlFormatter.ReadBoolAttribute(reader, "Description", (string value) => SetDescriptionFromXml(value));
             ReadScriptSpecificAttributes(reader);
         }
 

@@ -17,7 +17,7 @@ namespace Calendars {
 		}
 		#endregion
 		#region Public (Properties)
-		public IExpressionNode ErrorDetails {
+		public IExpressionNode ExpressionEvaluator {
 			get { return null; }
 		}
 		#endregion

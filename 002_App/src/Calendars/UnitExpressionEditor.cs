@@ -317,7 +317,7 @@ namespace Calendars
             ErrorReporter.ReportErrorDetailed(message, (Bindings.ObjectInstance)null, (PropertyInstance)null, string.Format(ResourceStrings.RuntimeErrorUnableToGetValueOfProperty(), this.label) + "\n\n" + details, foreignElementRunSpace);
         }
 
-        public IExpressionNode ExpressionSource
+        public IExpressionNode ExpressionEvaluator
         {
             get
             {

@@ -15,6 +15,8 @@ namespace Calendars;
 
 internal partial class WorkDayExceptions : BindingList<WorkDayException>, IWorkDayExceptions, ITypedList, IBindingSource {
     private ObjectDefinition objectDefinition;
+    // The work schedule that owns the list; null for lists of a definition itself.
+    private WorkSchedule brm;
 
     internal WorkDayExceptions(ObjectDefinition u, WorkSchedule sO)
     {

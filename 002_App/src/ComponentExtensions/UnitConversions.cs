@@ -148,7 +148,7 @@ namespace ComponentExtensions
                 {
                     // In strict mode, an unknown currency code yields -1 instead of whatever
                     // ResolveCurrencyId returns for it.
-                    if (CurrencyCatalog.FindCurrency(name).Name() == null) return -1;
+                    if (CurrencyCatalog.FindCurrency(name).Name == null) return -1;
                 }
                 return CurrencyCatalog.ResolveCurrencyId(name);
             }

@@ -77,7 +77,7 @@ namespace Constraints {
             pendingResult = null;
             normalCount = 0;
             change2Count = 0;
-            heap.b();
+            heap.Clear();
             readyQueue.Clear();
             clockEvent = null;
             stopped = false;
@@ -110,10 +110,10 @@ namespace Constraints {
             }
         }
         public int QueuedCount() {
-            return heap.a();
+            return heap.Count;
         }
         public bool HasQueuedEvents() {
-            return heap.D();
+            return heap.Count > 0;
         }
         public CalendarEvent ClockEvent {
             get {
@@ -265,7 +265,7 @@ namespace Constraints {
         }
         internal void Pump() {
             if (pumpCallback != null) {
-                using (Tracer?.c()) {
+                using (Tracer?.BeginExternalScope()) {
                     if (executionQueue == null || !executionQueue.Terminate()) {
                         InvokePumpCallback();
                     }
@@ -302,7 +302,7 @@ namespace Constraints {
         /// Access is allowed inside an external scope, or on the thread that runs the loop.
         /// </summary>
         public bool CanAccessFromCurrentThread() {
-            if (accessScope.IsActive()) {
+            if (accessScope.IsActive) {
                 return true;
             }
             if (executionQueue == null) {
@@ -315,7 +315,7 @@ namespace Constraints {
         /// exists.
         /// </summary>
         private bool HasAccess() {
-            if (accessScope.IsActive()) {
+            if (accessScope.IsActive) {
                 return true;
             }
             var onOwnerThread = Thread.CurrentThread.ManagedThreadId == ownerThreadId;
@@ -545,7 +545,7 @@ namespace Constraints {
                 if (!hasExternalWork) {
                     // Halts when only non-normal events are left, or, when gated, when only
                     // Change2 events are left.
-                    if (heap.a() == 0 || (!gated && normalCount == 0) || (gated && change2Count == heap.a()) || double.IsInfinity(nextEventHours)) {
+                    if (heap.Count == 0 || (!gated && normalCount == 0) || (gated && change2Count == heap.Count) || double.IsInfinity(nextEventHours)) {
                         return StepResult.Halted;
                     }
                     currentHours = nextEventHours;
@@ -569,7 +569,7 @@ namespace Constraints {
             firingEvent = item;
             dispatchCount++;
             if (executionQueue == null || !executionQueue.Execute(item)) {
-                using (Tracer?.a("[Calendar Event]", null)) {
+                using (Tracer?.BeginScope("[Calendar Event]", null)) {
                     item.Callback()?.Invoke(item);
                 }
             }
@@ -658,7 +658,7 @@ namespace Constraints {
             }
         }
         public CalendarEvent GetQueuedEvent(int index) {
-            return heap.B(index);
+            return heap.ItemAt(index);
         }
         public void Schedule(CalendarEvent item) {
             Insert(item, InsertMode.Standard);
@@ -694,7 +694,7 @@ namespace Constraints {
             // kinds.
             item.SetSequence(NextSequence());
             item.SetScheduled(true);
-            var top = heap.A(item);
+            var top = heap.Enqueue(item);
             nextEventHours = top.Priority();
         }
         public void ScheduleUrgent(CalendarEvent item) {
@@ -801,13 +801,13 @@ namespace Constraints {
             }
         }
         public bool HasPendingHeap() {
-            return heap.d();
+            return !heap.IsNormalized;
         }
         public CalendarEvent PopNextEvent() {
-            if (heap.a() == 0) {
+            if (heap.Count == 0) {
                 return null;
             }
-            var item = heap.A(out nextEventHours);
+            var item = heap.Dequeue(out nextEventHours);
             switch (item.Mode()) {
             case TableChangeKind.Change0:
                 normalCount--;
@@ -838,7 +838,7 @@ namespace Constraints {
                     change2Count--;
                     break;
                 }
-                heap.A(item, out nextEventHours);
+                heap.Remove(item, out nextEventHours);
             }
         }
         /// <summary>
@@ -855,7 +855,7 @@ namespace Constraints {
             if (position < 0) {
                 return;
             }
-            heap.a(item, out nextEventHours);
+            heap.BubbleUp(item, out nextEventHours);
         }
 
         /// <summary>
@@ -871,10 +871,10 @@ namespace Constraints {
         private void Resequence() {
             sequenceCounter = 0;
             readyQueue.AssignSequence(ref sequenceCounter);
-            var ordered = new System.Collections.Generic.List<CalendarEvent>(heap.eIS);
+            var ordered = new System.Collections.Generic.List<CalendarEvent>(heap.Items);
             ordered.Sort();
             for (var index = ordered.Count - 1; index >= 0; index--) {
-                var item = heap.eIS[index];
+                var item = heap.Items[index];
                 item?.SetSequence(sequenceCounter++);
             }
         }

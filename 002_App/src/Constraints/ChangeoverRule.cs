@@ -30,12 +30,12 @@ internal struct ChangeoverRule
 
     public double Evaluate(ExecutionContext entity, bool withValues, ExecutionContext expressionOwner)
     {
-        double num = expression.Resolve(entity, currentValueAccessor, null, withValues, instanceNumber).A();
+        double num = expression.Resolve(entity, currentValueAccessor, null, withValues, instanceNumber).GetNumber();
         // A negative setup time is reported against the expression owner, but the value is still
         // returned to the caller.
         if (num < 0.0)
         {
-            ErrorReporter.ReportErrorInContext(expressionOwner, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)currentValueAccessor).GetRunContext().ScaleToDisplayUnits(num, UnitType.Time).ToString(), ((ElementRunSpace)currentValueAccessor).GetRunContext().GetDisplayUnitName(UnitType.Time) + " ", expression.GetTarget().bb()));
+            ErrorReporter.ReportErrorInContext(expressionOwner, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)currentValueAccessor).GetRunContext().ScaleToDisplayUnits(num, UnitType.Time).ToString(), ((ElementRunSpace)currentValueAccessor).GetRunContext().GetDisplayUnitName(UnitType.Time) + " ", expression.GetTarget().GetHierarchicalName()));
         }
 
         return num;

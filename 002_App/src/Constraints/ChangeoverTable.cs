@@ -211,7 +211,7 @@ internal class ChangeoverTable
         // Specific-value mode keeps the raw value so that string keys can match.
         if (usesMatrix || fromValueType == ChangeoverFromValueType.ValueRange || toValueType == ChangeoverToValueType.ValueRange)
         {
-            currentValue = new ExpressionValue(operationAttributeExpression.Resolve(evaluationContext, runSpace.ParentRunSpace, null, withValues, instanceNumber).A());
+            currentValue = new ExpressionValue(operationAttributeExpression.Resolve(evaluationContext, runSpace.ParentRunSpace, null, withValues, instanceNumber).GetNumber());
         }
         else
         {

@@ -74,9 +74,9 @@ namespace Constraints {
             // Without a logic run space the pooled run space is built from the token's own
             // overrides and parents instead of the owner object.
             if(this.LogicRunSpace != null) {
-                this.SetPooledRunSpace(this.GetOwner().GetContext().GetRunSpacePool().Acquire(this.OwnerObjectRunSpace, (ElementRunSpace)this.OwnerObjectRunSpace.CurrentLocationParent, this.LogicRunSpace.ParentRunSpace, this.TokenRunSpace.tableRowReferences));
+                this.SetPooledRunSpace(this.GetOwner().GetContext().GetTokenRunSpacePool().Acquire(this.OwnerObjectRunSpace, (ElementRunSpace)this.OwnerObjectRunSpace.CurrentLocationParent, this.LogicRunSpace.ParentRunSpace, this.TokenRunSpace.tableRowReferences));
             } else {
-                this.SetPooledRunSpace(this.GetOwner().GetContext().GetRunSpacePool().Acquire(this.TokenRunSpace.ParentOverride, (ElementRunSpace)this.TokenRunSpace.DataSourceParent, this.TokenRunSpace.ParentRunSpace, this.TokenRunSpace.tableRowReferences));
+                this.SetPooledRunSpace(this.GetOwner().GetContext().GetTokenRunSpacePool().Acquire(this.TokenRunSpace.ParentOverride, (ElementRunSpace)this.TokenRunSpace.DataSourceParent, this.TokenRunSpace.ParentRunSpace, this.TokenRunSpace.tableRowReferences));
             }
             // When no scope property is set, the scope falls back to the enum's zero value.
             this.SetConstraintScope(constraintScopePropertyInstance.HasTarget() ? (ConstraintScope)constraintScopePropertyInstance.ResolveEnum(this.GetTokenRunSpace(), this.GetTokenRunSpace().ParentRunSpace, rowIndex) : default(ConstraintScope));
@@ -201,11 +201,11 @@ namespace Constraints {
                     bool previousResult = this.GetLastResult();
                     this.SetLastResult(this.CheckConstraintCore());
                     if(previousResult && !this.GetLastResult()) {
-                        this.TokenRunSpace.GetPendingTransfer()?.BeginConstraintWait();
+                        this.TokenRunSpace.GetPendingTransfer()?.AddConstraint();
                         // A pending transfer id of 0 is logged when there is no pending transfer.
-                        this.constraintRecord = this.GetOwner().GetContext().CreateConstraintRecord(this.OwnerObjectRunSpace, this.TokenRunSpace.GetPendingTransfer()?.GetId() ?? 0, this.GetLoggedConstraintType(), this.GetConstraintLabel(), this.GetLoggedConstraintItem(), this.GetLoggedConstraintDescription());
+                        this.constraintRecord = this.GetOwner().GetContext().CreateConstraintRecord(this.OwnerObjectRunSpace, this.TokenRunSpace.GetPendingTransfer()?.InstanceId ?? 0, this.GetLoggedConstraintType(), this.GetConstraintLabel(), this.GetLoggedConstraintItem(), this.GetLoggedConstraintDescription());
                     } else if(!previousResult && this.GetLastResult()) {
-                        this.TokenRunSpace.GetPendingTransfer()?.EndConstraintWait();
+                        this.TokenRunSpace.GetPendingTransfer()?.RemoveConstraint();
                         this.GetOwner().GetContext().EndConstraintRecord(this.constraintRecord);
                         this.constraintRecord = null;
                     }
@@ -300,14 +300,14 @@ namespace Constraints {
         /// </summary>
         internal virtual void Clear() {
             if(!this.GetLastResult()) {
-                this.TokenRunSpace.GetPendingTransfer()?.EndConstraintWait();
+                this.TokenRunSpace.GetPendingTransfer()?.RemoveConstraint();
                 this.GetOwner().GetContext().EndConstraintRecord(this.constraintRecord);
                 this.constraintRecord = null;
                 this.SetLastResult(true);
             }
             this.LogicRunSpace = null;
             this.SetOwnerObjectRunSpace(null);
-            this.GetOwner().GetContext().GetRunSpacePool().Release(this.GetTokenRunSpace());
+            this.GetOwner().GetContext().GetTokenRunSpacePool().Release(this.GetTokenRunSpace());
             this.SetPooledRunSpace(null);
             this.loggingConstraintType = ElementHandle<NumericExpression>.Empty;
             this.loggingConstraintItem = ElementHandle<NumericExpression>.Empty;

@@ -689,7 +689,7 @@ namespace Constraints
             {
                 return;
             }
-            EventSource monitoredEvent = ElementResolver.ResolveChangeoverMatrixByProperty(context, monitoringEventNamePropertyInstance, runIndex);
+            EventSource monitoredEvent = ElementResolver.ResolveEventByProperty(context, monitoringEventNamePropertyInstance, runIndex);
             ExpressionConstraint conditionCheckRun;
             if (expressionConstraintCount < expressionConstraintPool.Count)
             {

@@ -47,13 +47,13 @@ namespace Constraints
             turnaroundMethod = (global::Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)1;
             owner = agentOwner;
             elementDefinition = (object)owner.ElementDefinition as global::Textures.ElementBase;
-            objectDefinition = (object)owner.ParentRunSpace.ElementDefinition.CyE as global::Storage.ObjectDefinition;
+            objectDefinition = (object)owner.ParentRunSpace.ElementDefinition.Definition as global::Storage.ObjectDefinition;
             statistics = new global::Constraints.PopulationStatistics(this);
             Agents = global::Scheduling.ReadOnlyListExtensions.AsReadOnly<global::Textures.PopulationAgent>(objects);
 
             // The initial count, maximum count and flags are evaluated inside this run context,
             // which is disposed once setup is finished.
-            using (global::Tables.PooledRunSpace context = ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext().GetTokenRunSpacePool().Acquire((global::Storage.ObjectRunSpace)agentOwner, (global::LogExpressions.ElementRunSpace)agentOwner.ParentRunSpace, agentOwner.ParentRunSpace, objectDefinition.CX().A(agentOwner.Name, ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext(), agentOwner.ParentRunSpace)))
+            using (global::Tables.PooledRunSpace context = ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext().GetTokenRunSpacePool().Acquire((global::Storage.ObjectRunSpace)agentOwner, (global::LogExpressions.ElementRunSpace)agentOwner.ParentRunSpace, agentOwner.ParentRunSpace, objectDefinition.GetScheduleHelper().A(agentOwner.Name, ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext(), agentOwner.ParentRunSpace)))
             {
                 initialCount = (double)elementDefinition.GetElementState().A((global::Calendars.ExecutionContext)context, context.ParentRunSpace, (global::LogExpressions.ElementRunSpace)owner, (global::LogExpressions.ElementRunSpace)null);
                 // The initial count is a double, so a fractional value such as 2.5 creates 3

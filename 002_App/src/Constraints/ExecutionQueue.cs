@@ -282,7 +282,7 @@ internal class ExecutionQueue : IDisposable
         }
 
         // The tracer nesting scope spans the whole blocking send.
-        NestingCounter.CounterScope? scope = calendar.Tracer?.c();
+        NestingCounter.CounterScope? scope = calendar.Tracer?.BeginExternalScope();
         try
         {
             this.Send(new QueueCommand(CommandKind.Invoke18, action));
@@ -317,7 +317,7 @@ internal class ExecutionQueue : IDisposable
     {
         if (!this.OnOwnerThread())
         {
-            NestingCounter.CounterScope? scope = calendar.Tracer?.c();
+            NestingCounter.CounterScope? scope = calendar.Tracer?.BeginExternalScope();
             try
             {
                 this.Send(new QueueCommand(CommandKind.Suspend));

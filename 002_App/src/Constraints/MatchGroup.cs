@@ -82,7 +82,7 @@ namespace Constraints
 
             // The quantity is floored and clamped to the int range; for example 3.7 gives 3 and
             // 1e12 gives int.MaxValue.
-            double batchQuantity = System.Math.Floor(batchQuantityPropertyInstance.Resolve(execution, this.batchMatcher.ParentEntity().ParentRunSpace, order).A());
+            double batchQuantity = System.Math.Floor(batchQuantityPropertyInstance.Resolve(execution, this.batchMatcher.ParentEntity().ParentRunSpace, order).GetNumber());
             if (batchQuantity > +2147483647.0)
             {
                 this.SetTargetCount(int.MaxValue);
@@ -237,7 +237,7 @@ namespace Constraints
             case Dorvetec.DorvetecEnums.MatchingRule.Any:
             {
                 // Just grab the needed members
-                using (EntryQueue<QueueingMember>.EntryEnumerator enumerator = this.batchMatcher.ParentEntity().GetSecondQueue().aM().CreateEnumerator())
+                using (EntryQueue<QueueingMember>.EntryEnumerator enumerator = this.batchMatcher.ParentEntity().GetSecondQueue().GetItemQueue().CreateEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
@@ -261,7 +261,7 @@ namespace Constraints
                 if (this.CurrentRule() == Dorvetec.DorvetecEnums.MatchingRule.MatchMembers && this.MatchedCount() == 0)
                 {
                     this.associationCounts.Clear();
-                    using (EntryQueue<QueueingMember>.EntryEnumerator enumerator = this.batchMatcher.ParentEntity().GetSecondQueue().aM().CreateEnumerator())
+                    using (EntryQueue<QueueingMember>.EntryEnumerator enumerator = this.batchMatcher.ParentEntity().GetSecondQueue().GetItemQueue().CreateEnumerator())
                     {
                         while (enumerator.MoveNext())
                         {
@@ -307,7 +307,7 @@ namespace Constraints
                 if (this.association != ExpressionValue.Any)
                 {
                     // Just grab the needed members with this association
-                    using (EntryQueue<QueueingMember>.EntryEnumerator enumerator = this.batchMatcher.ParentEntity().GetSecondQueue().aM().CreateEnumerator())
+                    using (EntryQueue<QueueingMember>.EntryEnumerator enumerator = this.batchMatcher.ParentEntity().GetSecondQueue().GetItemQueue().CreateEnumerator())
                     {
                         while (enumerator.MoveNext())
                         {

@@ -120,7 +120,7 @@ namespace Constraints
                 maxTimeInSystem = timeInSystem;
             totalTimeInSystem += timeInSystem;
             ++timedCount;
-            double cost = agent.Cost.j();
+            double cost = agent.Cost.Value;
             if (double.IsNaN(minCost) || cost < minCost)
                 minCost = cost;
             if (double.IsNaN(maxCost) || cost > maxCost)

@@ -59,7 +59,7 @@ namespace Constraints
         switch (this.triggerType)
         {
           case ReleaseBatchEarlyTriggerType.Time:
-            this.waitDuration = waitDurationPropertyInstance.Resolve((ExecutionContext) context, this.batchMatcher.ParentEntity().ParentRunSpace, tokenIndex).AsDouble();
+            this.waitDuration = waitDurationPropertyInstance.Resolve((ExecutionContext) context, this.batchMatcher.ParentEntity().ParentRunSpace, tokenIndex).GetNumber();
             // A negative wait is reported but still used, so the timer then fires at once through
             // ScheduleNow.
             if (this.waitDuration < 0.0)
@@ -70,14 +70,14 @@ namespace Constraints
             // being placed on the clock at the current time.
             if (this.waitDuration > double.Epsilon)
             {
-              this.timer.SetPriority(this.run.Clock().CurrentTime() + this.waitDuration);
+              this.timer.SetPriority(this.run.Clock().CurrentHours() + this.waitDuration);
               this.run.Clock().Schedule(this.timer);
             }
             else
               this.run.Clock().ScheduleNormalNow(this.timer);
             break;
           case ReleaseBatchEarlyTriggerType.Event:
-            this.eventSource = ElementResolver.ResolveChangeoverMatrixByProperty((ExecutionContext) context, triggeringEventNamePropertyInstance, tokenIndex);
+            this.eventSource = ElementResolver.ResolveEventByProperty((ExecutionContext) context, triggeringEventNamePropertyInstance, tokenIndex);
             // If the event source does not resolve, no subscription is made and this trigger never
             // fires.
             this.subscription = this.eventSource?.Subscribe((ExecutionContext) null, this.eventHandler, false);
@@ -199,7 +199,7 @@ namespace Constraints
       {
         Expressions2.ExpressionValue value = this.conditionOrProbability.Resolve((ExecutionContext) context, this.batchMatcher.ParentEntity().ParentRunSpace, this.tokenIndex);
         // Any positive value counts as true, so 0.5 releases and 0 or -1 do not.
-        return value.AsDouble() > 0.0;
+        return value.GetNumber() > 0.0;
       }
     }
 
@@ -207,7 +207,7 @@ namespace Constraints
     {
       using (PooledRunSpace context = this.run.GetTokenRunSpacePool().Acquire((ObjectRunSpace) this.batchMatcher.CurrentLocation, (ElementRunSpace) this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences()))
       {
-        double num = this.conditionOrProbability.Resolve((ExecutionContext) context, this.batchMatcher.ParentEntity().ParentRunSpace, this.tokenIndex).AsDouble();
+        double num = this.conditionOrProbability.Resolve((ExecutionContext) context, this.batchMatcher.ParentEntity().ParentRunSpace, this.tokenIndex).GetNumber();
         // An out-of-range probability is reported, but the raw value is still returned and
         // compared against the draw.
         if (num < 0.0 || num > 1.0)

@@ -33,6 +33,7 @@ using ValueProviders;
 using Xml;
 using DataTable2;
 using ExportColumnInfo = ModelElements.GridDataExporter.ExportColumnInfo;
+using ColumnSuffixes = ComponentExtensions.ColumnSuffixes;
 
 namespace Tables
 {
@@ -92,7 +93,7 @@ namespace Tables
                     }
                     if (reference is PlanValueDescriptor propertyDescriptor3)
                     {
-                        if (owner.GetModel().IsHiddenTarget(propertyDescriptor3.GetSource()))
+                        if (owner.GetModel().IsHiddenState(propertyDescriptor3.GetVariable()))
                         {
                             // Uses the same keep-if-registered rule as hidden row properties
                             // above.
@@ -475,12 +476,12 @@ namespace Tables
 
             internal IEnumerable<ScenarioInstance> ListRecords(Experiment2 experiment)
             {
-                return experiment.GetScenarios().OfType<ScenarioInstance>();
+                return experiment.GetInstances().OfType<ScenarioInstance>();
             }
 
             internal IEnumerable<ScenarioInstance> ListRecordsCopy(Experiment2 experiment)
             {
-                return experiment.GetScenarios().OfType<ScenarioInstance>();
+                return experiment.GetInstances().OfType<ScenarioInstance>();
             }
 
             /// <summary>
@@ -490,7 +491,7 @@ namespace Tables
             internal Dictionary<string, TableRow> BuildIndex(int columnIndex, TableBinder binder)
             {
                 Dictionary<string, TableRow> index = new Dictionary<string, TableRow>(ComponentExtensions.StringExtensions.IgnoreCaseComparer());
-                foreach (TableRow row in binder.Rows())
+                foreach (TableRow row in binder.Rows)
                 {
                     string key = row[columnIndex].Value;
                     index[key] = row;
@@ -753,7 +754,7 @@ namespace Tables
                 }
                 else
                 {
-                    value = Table.GetChangeTracker().GetValue(ValueIndex, state);
+                    value = Table.GetChangeTracker().GetInteractiveValue(ValueIndex, state);
                 }
                 TableIndexProperty indexProperty = state as TableIndexProperty;
                 if (indexProperty != null && value != null)
@@ -781,7 +782,7 @@ namespace Tables
             {
                 // Mirrors WriteBinding's header order: value then status, or plan value, plan
                 // status, mean and in-bounds confidence.
-                TargetResult result = Parent2.Table.GetBindingHub().GetTargetResult(Row.Index, target);
+                TargetResult result = Parent2.Table.GetBindingHub().GetResult(Row.RowIndex, target);
                 if (!Parent2.UseExtendedNames)
                 {
                     if (Parent2.HasWritten)
@@ -805,7 +806,7 @@ namespace Tables
                 Parent2.Writer.Write(Parent2.Separator);
                 Parent2.Writer.Write(Support.StringExtensions.ToCsvField(result.PlanStatus, Parent2.Separator));
                 Parent2.Writer.Write(Parent2.Separator);
-                Parent2.Writer.Write(Support.StringExtensions.ToCsvField(target.GetTargetValue(result.Mean())?.ToString() ?? string.Empty, Parent2.Separator));
+                Parent2.Writer.Write(Support.StringExtensions.ToCsvField(target.GetTargetValue(result.Mean)?.ToString() ?? string.Empty, Parent2.Separator));
                 Parent2.Writer.Write(Parent2.Separator);
                 Parent2.Writer.Write(Support.StringExtensions.ToCsvField(result.ComputeInBoundsConfidence(target.GetConfidenceIntervalType()).ToString(), Parent2.Separator));
             }
@@ -1047,7 +1048,7 @@ namespace Tables
             {
                 // The older boolean maps to the all-or-none choices of the keep-values option. A
                 // KeepValuesBetweenRuns attribute read after it overrides it.
-                Owner.SetKeepValuesOption(arg ? KeepValuesBetweenRunsOption.All : KeepValuesBetweenRunsOption.None);
+                Owner.SetKeepValuesOption(arg ? KeepValuesBetweenRunsOption.Always : KeepValuesBetweenRunsOption.Never);
             }
 
             internal void ApplyKeepValues(KeepValuesBetweenRunsOption arg)

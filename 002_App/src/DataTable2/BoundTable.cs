@@ -29,6 +29,9 @@ using Storage;
 using Textures;
 using ValueProviders;
 using DataTable2;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ElementPropertyInstance = LogExpressions.ElementPropertyInstance;
+using StepSequence = Definitions.StepSequence;
 
 namespace Tables
 {
@@ -51,7 +54,7 @@ namespace Tables
 					{
 						continue;
 					}
-					foreach (TableRow dataRow in GetTableInfo().d())
+					foreach (TableRow dataRow in GetTableInfo().Rows)
 					{
 						PropertyInstance propertyData = dataRow[propertyDefinition.CxV];
 						ElementPropertyInstance taskSequenceProperty = propertyData as ElementPropertyInstance;
@@ -90,7 +93,7 @@ namespace Tables
 				ModelRun scenario = ((ElementRunSpace)runSpace).GetRunContext();
 				// Positive delay means the start time is still ahead of the clock; it is measured
 				// in hours.
-				double delay = (TimeIndexedStartTime - scenario.Clock().e()).TotalHours;
+				double delay = (TimeIndexedStartTime - scenario.Clock().CurrentTime()).TotalHours;
 				// A start time in the past is rolled forward by whole intervals to the first tick
 				// at or after now. Example: start 2.5 hours before the clock with a 1 hour
 				// interval gives -2.5, -1.5, -0.5, then 0.5 hours.
@@ -113,7 +116,7 @@ namespace Tables
 				}
 				// The event is set up inactive, with its callback, payload and first firing time,
 				// before it is handed to the clock.
-				CalendarEvent calendarEvent = scenario.Z().A();
+				CalendarEvent calendarEvent = scenario.GetEventPool().Rent();
 				calendarEvent.SetActive(false);
 				calendarEvent.SetCallback(OnTimeIndexedEvent);
 				calendarEvent.SetPayload(new BindingContext
@@ -124,7 +127,7 @@ namespace Tables
 				// The priority slot carries the firing time, here the delay from the current
 				// clock.
 				calendarEvent.SetPriority(delay);
-				scenario.Clock().b(calendarEvent);
+				scenario.Clock().Schedule(calendarEvent);
 			}
 		}
 
@@ -143,8 +146,8 @@ namespace Tables
 				stepSequence?.ExecuteEntity((ObjectRunSpace)context.Tracer.SiteObjectsRunSpace(), null, null, null, null, default(ColumnValue), false, false);
 				// The interval is converted to base units on every tick, so the unit and size in
 				// effect at that tick are used.
-				calendarEvent.SetPriority(context.Tracer.Clock().d() + ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, context.Table.TimeIndexedIntervalUnitSubType, (ICurrencyAware)context.Tracer.UnitConversions(), context.Table.TimeIndexedIntervalSize));
-				context.Tracer.Clock().b(calendarEvent);
+				calendarEvent.SetPriority(context.Tracer.Clock().CurrentHours() + ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, context.Table.TimeIndexedIntervalUnitSubType, (ICurrencyAware)context.Tracer.UnitConversions(), context.Table.TimeIndexedIntervalSize));
+				context.Tracer.Clock().Schedule(calendarEvent);
 			}
 		}
 
@@ -156,9 +159,9 @@ namespace Tables
 		{
 			foreach (var propertyDefinition in GetModel().bD().OfType<ObjectReferenceProperty>())
 			{
-				for (int rowID = 0; rowID < GetTableInfo().d().Count; rowID++)
+				for (int rowID = 0; rowID < GetTableInfo().Rows.Count; rowID++)
 				{
-					if (GetTableInfo().d()[rowID][propertyDefinition.CxV] is CollectionArgument ent && ent.bT() != null && StringExtensions.IsSameIgnoreCaseAlt(ent.bT().Name, portalProcessName))
+					if (GetTableInfo().Rows[rowID][propertyDefinition.CxV] is CollectionArgument ent && ent.bT() != null && StringExtensions.IsSameIgnoreCaseAlt(ent.bT().Name, portalProcessName))
 					{
 						dataImportResult.FormatTable(this, null, (FenceToken)rowID, null);
 					}
@@ -207,7 +210,7 @@ namespace Tables
 		{
 			// The array size must match what is filled below: one slot per property, one per
 			// state, and four per output statistic.
-			object[] result = new object[GetModel().aG().Count + GetModel().bF() + GetModel().bG().Count * 4];
+			object[] result = new object[GetModel().aG().Count + GetModel().bF() + GetModel().GetTargets().Count * 4];
 			int currentIndex = 0;
 			using (List<PropertyDefinition>.Enumerator properties = GetModel().aG().a())
 			{
@@ -223,7 +226,7 @@ namespace Tables
 				result[currentIndex] = state;
 				currentIndex++;
 			}
-			foreach (TableTarget outputStat in GetModel().bG())
+			foreach (TableTarget outputStat in GetModel().GetTargets())
 			{
 				// Each output statistic contributes exactly four columns, in the order given by
 				// EnumerateColumnValues.
@@ -267,22 +270,22 @@ namespace Tables
 			ImportPart importPart = column as ImportPart;
 			if (importPart != null)
 			{
-				return importPart.b();
+				return importPart.GetDisplayName();
 			}
 			ExportPart exportPart = column as ExportPart;
 			if (exportPart != null)
 			{
-				return exportPart.b();
+				return exportPart.GetDisplayName();
 			}
 			ProviderPart providerPart = column as ProviderPart;
 			if (providerPart != null)
 			{
-				return providerPart.b();
+				return providerPart.GetDisplayName();
 			}
 			KeyColumn keyColumn = column as KeyColumn;
 			if (keyColumn != null)
 			{
-				return keyColumn.b();
+				return keyColumn.GetDisplayName();
 			}
 			return null;
 		}
@@ -312,7 +315,7 @@ namespace Tables
 					return state;
 				}
 			}
-			foreach (TableTarget outputStat in GetModel().bG())
+			foreach (TableTarget outputStat in GetModel().GetTargets())
 			{
 				// Output statistic columns are matched by the statistic name plus each part's
 				// suffix, and a new part object is returned on each call.
@@ -346,7 +349,7 @@ namespace Tables
 			error = null;
 			// Property names are looked up through the model. States are matched ignoring case and
 			// placed after all property columns.
-			PropertyDefinition propertyDefinition = GetModel().G(name);
+			PropertyDefinition propertyDefinition = GetModel().FindProperty(name);
 			if (propertyDefinition != null)
 			{
 				return propertyDefinition.CxV;
@@ -390,7 +393,7 @@ namespace Tables
 		{
 			if (GetModel().ar() || rows == null)
 			{
-				return GetTableInfo().d().OfType<object>();
+				return GetTableInfo().Rows.OfType<object>();
 			}
 			return EnumerateRows(rows);
 		}
@@ -458,9 +461,9 @@ namespace Tables
 				IReferenceSupport referenceSupport = rowItem as IReferenceSupport;
 				// A reference to another table returns the native value of that table's key
 				// column, not the reference itself.
-				if (referenceSupport != null && referenceSupport.bh() != null)
+				if (referenceSupport != null && referenceSupport.GetResolvedRow() != null)
 				{
-					return referenceSupport.bh()[(rowItem.BU() as TableKeyProperty).KeyColumn.CxV].GetNativeObject();
+					return referenceSupport.GetResolvedRow()[(rowItem.BU() as TableKeyProperty).KeyColumn.CxV].GetNativeObject();
 				}
 				if (rowItem is ModelObjectProperty)
 				{
@@ -480,7 +483,7 @@ namespace Tables
 			if (columnIndex < GetModel().aG().Count + GetModel().bF())
 			{
 				int stateIndex = columnIndex - GetModel().aG().Count;
-				return GetStateCellValue(rowIndex, GridDataExporter.ShouldExportData(reason), GetModel().d(stateIndex), stateValueProvider);
+				return GetStateCellValue(rowIndex, GridDataExporter.ShouldExportData(reason), GetModel().GetState(stateIndex), stateValueProvider);
 			}
 			int columnsPerTarget = ((!GridDataExporter.ShouldExportData(reason)) ? 2 : 4);
 			int targetColumn = columnIndex - (GetModel().aG().Count + GetModel().bF());
@@ -488,7 +491,7 @@ namespace Tables
 			// the second statistic, sub-column 0.
 			int targetIndex = targetColumn / columnsPerTarget;
 			int targetColumnIndex = targetColumn % columnsPerTarget;
-			TableTarget outputStatistic = GetModel().bG().A(targetIndex);
+			TableTarget outputStatistic = GetModel().GetTargets()[targetIndex];
 			return GetTargetCellValue(rowIndex, GridDataExporter.ShouldExportData(reason), outputStatistic, targetColumnIndex, targetResultProvider);
 		}
 
@@ -503,7 +506,7 @@ namespace Tables
 				}
 				else
 				{
-					value = GetChangeTracker().a(rowIndex, state);
+					value = GetChangeTracker().GetPlanValue(rowIndex, state);
 				}
 			}
 			else if (stateValueProvider != null)
@@ -512,7 +515,7 @@ namespace Tables
 			}
 			else
 			{
-				value = GetChangeTracker().A(rowIndex, state);
+				value = GetChangeTracker().GetInteractiveValue(rowIndex, state);
 			}
 			// Index-valued states are turned into the value of the matching column; an index with
 			// no match gives null.
@@ -526,12 +529,12 @@ namespace Tables
 
 		private object GetTargetCellValue(int rowIndex, bool forExport, TableTarget target, int columnIndex, Func<int, TableTarget, bool, TargetResult> targetResultProvider)
 		{
-			TargetResult cache = ((targetResultProvider != null) ? targetResultProvider(rowIndex, target, forExport) : GetBindingHub().A(rowIndex, target));
+			TargetResult cache = ((targetResultProvider != null) ? targetResultProvider(rowIndex, target, forExport) : GetBindingHub().GetResult(rowIndex, target));
 			return columnIndex switch
 			{
 				0 => target.GetTargetValue(forExport ? cache.PlanValue : cache.InteractiveValue), 
 				1 => forExport ? cache.PlanStatus : cache.InteractiveStatus, 
-				2 => target.GetTargetValue(cache.Mean()), 
+				2 => target.GetTargetValue(cache.Mean), 
 				3 => cache.ComputeInBoundsConfidence(target.GetConfidenceIntervalType()), 
 				_ => 0.0, 
 			};
@@ -659,7 +662,7 @@ namespace Tables
 			object defaultValue = null;
 			if (propertyDefinition is ColorProperty)
 			{
-				Color color = ml.A((propertyDefinition as ColorProperty).DefaultString);
+				Color color = ColorHelper.Parse((propertyDefinition as ColorProperty).DefaultString);
 				if (color != Color.Empty)
 				{
 					defaultValue = color;
@@ -704,7 +707,7 @@ namespace Tables
 			{
 				actualDataType = ((TableKeyProperty)propertyDefinition).KeyColumn.NativeObjectType;
 			}
-			return new GridDataExporter.ExportColumnInfo(propertyDefinition.Name, propertyDefinition.DisplayName, actualDataType, GridDataExportColumnType.TableColumn, GetModel().J(propertyDefinition), defaultValue, propertyDefinition.DefaultString);
+			return new GridDataExporter.ExportColumnInfo(propertyDefinition.Name, propertyDefinition.DisplayName, actualDataType, GridDataExportColumnType.TableColumn, GetModel().IsKeyProperty(propertyDefinition), defaultValue, propertyDefinition.DefaultString);
 		}
 
 		private void NotifyParentName(string name)
@@ -758,7 +761,7 @@ namespace Tables
 			Dictionary<string, string> categoryNameHash = new Dictionary<string, string>();
 			// A dictionary removes duplicate categories across sibling tables; blank categories
 			// are left out.
-			foreach (BoundTable item in Parent.CX())
+			foreach (BoundTable item in Parent.GetScheduleHelper())
 			{
 				if (!string.IsNullOrWhiteSpace(item.Category))
 				{
@@ -873,12 +876,12 @@ namespace Tables
 			return fieldSet.F();
 		}
 
-		private bool IsKeepValuesVisible()
+		private bool IsProcessNameVisible()
 		{
 			return TimeIndexed;
 		}
 
-		private bool IsKeepValuesEditable()
+		private bool IsProcessNameEditable()
 		{
 			return TimeIndexed;
 		}
@@ -917,12 +920,12 @@ namespace Tables
 				{
 					if (owningLibrary != null)
 					{
-						table = owningLibrary.CX().A(tokens[0]);
+						table = owningLibrary.GetScheduleHelper().FindTable(tokens[0]);
 						if (table != null)
 						{
 							// Matching the excluded table resets the result to null without an
 							// error message.
-							if (tableToIgnore != null && table.C(tableToIgnore))
+							if (tableToIgnore != null && table.DependsOn(tableToIgnore))
 							{
 								table = null;
 							}
@@ -934,7 +937,7 @@ namespace Tables
 						if (table != null)
 						{
 							columnName = tokens[1];
-							propertyDefinition = table.GetModel().G(tokens[1]);
+							propertyDefinition = table.GetModel().FindProperty(tokens[1]);
 						}
 					}
 				}
@@ -957,7 +960,7 @@ namespace Tables
 			Tuple<BoundTable, PropertyDefinition> result = ParseTableReference(commaSeparatedTableNameAndColumnNames, owningLibrary, tableToIgnore, out errorMessage, out columnName);
 			// A column that the model's check rejects is returned as null while the table is still
 			// kept.
-			if (result.Item1 != null && result.Item2 != null && !result.Item1.GetModel().J(result.Item2))
+			if (result.Item1 != null && result.Item2 != null && !result.Item1.GetModel().IsKeyProperty(result.Item2))
 			{
 				return Tuple.Create(result.Item1, (PropertyDefinition)null);
 			}
@@ -966,7 +969,7 @@ namespace Tables
 
 		internal void AddBinding2(NamedDataBinding binding, string name)
 		{
-			Parent.a(binding, this, name);
+			Parent.AddLinkBinding(binding, this, name);
 		}
 
 		public Dictionary<string, TableRow> GetCache(PropertyDefinition propertyDefinition)
@@ -1038,71 +1041,82 @@ namespace Tables
 				importer = value;
 			}
 
-			public string GetBindingName()
+			/// <summary>
+			/// The name of the data (file, sheet or query) the provider or importer opens.
+			/// </summary>
+			public string GetDataSourceName()
 			{
-				return bindingName;
+				return dataSourceName;
 			}
 
-			public void SetBindingName(string value)
+			public void SetDataSourceName(string value)
 			{
-				bindingName = value;
+				dataSourceName = value;
 			}
 
 			private IGridDataProvider provider;
 			private byte[] settings;
 			private GridDataImporter importer;
-			private string bindingName;
+			private string dataSourceName;
 		}
 
+		/// <summary>
+		/// Outcome of an import from a data source: the failure message (null on success) and
+		/// whether the import was canceled.
+		/// </summary>
 		public readonly struct ColumnKey
 		{
-			public ColumnKey(string name, bool flag)
+			public ColumnKey(string failureMessage, bool canceled)
 			{
-				this.name = name;
-				this.flag = flag;
+				this.failureMessage = failureMessage;
+				this.canceled = canceled;
 			}
 
-			public string GetName()
+			public string GetFailureMessage()
 			{
-				return name;
+				return failureMessage;
 			}
 
-			public bool GetFlag()
+			public bool IsCanceled()
 			{
-				return flag;
+				return canceled;
 			}
 
-			private readonly string name;
-			private readonly bool flag;
+			private readonly string failureMessage;
+			private readonly bool canceled;
 		}
 
+		/// <summary>
+		/// Outcome of an import of grid records: the failure message (null on success) and the
+		/// number of records imported.
+		/// </summary>
 		public readonly struct NameIndexPair
 		{
-			public NameIndexPair(string name, int index)
+			public NameIndexPair(string failureMessage, int recordCount)
 			{
-				this.name = name;
-				this.index = index;
+				this.failureMessage = failureMessage;
+				this.recordCount = recordCount;
 			}
 
-			public string GetName()
+			public string GetFailureMessage()
 			{
-				return name;
+				return failureMessage;
 			}
 
-			public int GetIndex()
+			public int GetRecordCount()
 			{
-				return index;
+				return recordCount;
 			}
 
-			private readonly string name;
-			private readonly int index;
+			private readonly string failureMessage;
+			private readonly int recordCount;
 		}
 
 		public readonly struct ImportResult : IDataImportResult
 		{
-			public static readonly ImportResult Empty = new ImportResult(false, false, null, null, false);
+			public static readonly ImportResult Unavailable = new ImportResult(false, false, null, null, false);
 
-			public static readonly ImportResult CompletedCancelled = new ImportResult(true, true, null, null, true);
+			public static readonly ImportResult Canceled = new ImportResult(true, true, null, null, true);
 
 			private readonly bool complete;
 			private readonly bool succeeded;

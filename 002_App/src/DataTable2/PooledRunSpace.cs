@@ -131,7 +131,7 @@ namespace DataTable2
         {
             // Disposing returns the context to its run's pool, so a using block gives it back; it
             // must not be used after that.
-            modelRun.RunSpacePool().Release(this);
+            modelRun.GetTokenRunSpacePool().Release(this);
         }
     }
 }

@@ -29,6 +29,9 @@ using ValueProviders;
 using Xml;
 using TransporterLogExpression = Tables.TransporterLogExpression;
 using StringExtensions = Support.StringExtensions;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using BoundTable = Tables.BoundTable;
+using ResourceUsageRecord = Tables.ResourceUsageRecord;
 
 namespace DataTable2
 {
@@ -441,11 +444,11 @@ namespace DataTable2
 				}
 			}
 			IExportContext2 definition = rider.ElementDefinition as IExportContext2;
-			using (List<PropertyDefinition>.Enumerator enumerator = (definition.Definition as Storage.ObjectDefinition).GetRootPropertyGroup().GetPropertyEnumerator()) {
+			using (List<PropertyDefinition>.Enumerator enumerator = (definition.Definition as Storage.ObjectDefinition).GetRootPropertyGroup().GetDefinitionEnumerator()) {
 				while (enumerator.MoveNext()) {
 					ColorProperty colorProperty = enumerator.Current as ColorProperty;
 					if (colorProperty != null) {
-						IPartColorSource colorSource = definition.PropertyValues[colorProperty.Index] as IPartColorSource;
+						IPartColorSource colorSource = definition.PropertyValues[colorProperty.PropertyIndex] as IPartColorSource;
 						if (colorSource != null) {
 							Color result2 = colorSource.GetColor(null, rider);
 							if (result2 != Color.Empty) {
@@ -464,11 +467,11 @@ namespace DataTable2
 		/// </summary>
 		private Color GetTransporterColor(ObjectRunSpace transporter) {
 			IExportContext2 definition = transporter.ElementDefinition as IExportContext2;
-			using (List<PropertyDefinition>.Enumerator enumerator = (definition.Definition as Storage.ObjectDefinition).GetRootPropertyGroup().GetPropertyEnumerator()) {
+			using (List<PropertyDefinition>.Enumerator enumerator = (definition.Definition as Storage.ObjectDefinition).GetRootPropertyGroup().GetDefinitionEnumerator()) {
 				while (enumerator.MoveNext()) {
 					ColorProperty colorProperty = enumerator.Current as ColorProperty;
 					if (colorProperty != null) {
-						IPartColorSource colorSource = definition.PropertyValues[colorProperty.Index] as IPartColorSource;
+						IPartColorSource colorSource = definition.PropertyValues[colorProperty.PropertyIndex] as IPartColorSource;
 						if (colorSource != null) {
 							Color result = colorSource.GetColor(null, transporter);
 							if (result != Color.Empty) {
@@ -488,7 +491,7 @@ namespace DataTable2
 			}
 			foreach (TableReference reference in tableRows) {
 				foreach (TableTarget target in reference.AsTable().GetModel().GetTargets()) {
-					yield return reference.AsTable().GetBindingHub().GetTargetResult(reference.Count(), target);
+					yield return reference.AsTable().GetBindingHub().GetResult(reference.Count(), target);
 				}
 			}
 		}
@@ -526,7 +529,7 @@ namespace DataTable2
 				}
 			}
 			if (definition != null) {
-				RunSpaceTableCache tableRowSetForField = definition.GetTables().CreateTableRunSpace(TransporterName);
+				RunSpaceTableCache tableRowSetForField = definition.GetScheduleHelper().CreateTableRunSpace(TransporterName);
 				if (tableRowSetForField.CollectEntries() != null) {
 					foreach (TableReference reference2 in tableRowSetForField.CollectEntries()) {
 						reference2.AsTable().GetTableInfo().CollectCategories(propertyBagDefinition, names);
@@ -550,7 +553,7 @@ namespace DataTable2
 				}
 			}
 			if (definition != null) {
-				RunSpaceTableCache tableRowSetForField2 = definition.GetTables().CreateTableRunSpace(TransporterName);
+				RunSpaceTableCache tableRowSetForField2 = definition.GetScheduleHelper().CreateTableRunSpace(TransporterName);
 				if (tableRowSetForField2.CollectEntries() != null) {
 					foreach (TableReference reference4 in tableRowSetForField2.CollectEntries()) {
 						reference4.AsTable().GetTableInfo().BuildPropertyItems(itemlist, propertyBagDefinition, reference4.Count(), TransporterName, includeTableRows ? TableBinder.ValueKind.IncludeInherited : TableBinder.ValueKind.OwnOnly, ref order);
@@ -578,7 +581,7 @@ namespace DataTable2
 
 			// Expression names match without regard to case. A column with no matching expression
 			// gives null, not an exception. usageLog must already be set.
-			var v = usageLog.GetHost().GetModel().GetTransporterLogExpressions().Find(delegate(TransporterLogExpression x) {
+			var v = usageLog.GetHost().GetObjectDefinition().getResourceSettings().Find(delegate(TransporterLogExpression x) {
 				return string.Compare(x.GetExpressionName(), columnName, true) == 0;
 			});
 

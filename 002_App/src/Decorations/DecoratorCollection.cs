@@ -101,7 +101,7 @@ namespace Decorations
 
         public App.Tools.PathDecorator FindExisting(App.Tools.PathDecorator decorator)
         {
-            return decorators.Find(item => item.get_UniqueID() == decorator.get_UniqueID());
+            return decorators.Find(item => item.UniqueID == decorator.UniqueID);
         }
 
         private EventHandler<IndexValueEventArgs<App.Tools.PathDecorator>> inserted;
@@ -225,17 +225,17 @@ namespace Decorations
 
         public void Restore(IndexedItemRef<App.Tools.PathDecorator> itemRef)
         {
-            if (itemRef.A() != this)
+            if (itemRef.GetOwner() != this)
                 throw new ArgumentException();
 
-            if (decorators.Contains(itemRef.a()))
+            if (decorators.Contains(itemRef.GetItem()))
                 throw new InvalidOperationException();
 
-            decorators.Insert(itemRef.B(), itemRef.a());
+            decorators.Insert(itemRef.GetIndex(), itemRef.GetItem());
             OnChanged();
 
             if (inserted != null)
-                inserted(this, new IndexValueEventArgs<App.Tools.PathDecorator>(itemRef.B(), itemRef.a()));
+                inserted(this, new IndexValueEventArgs<App.Tools.PathDecorator>(itemRef.GetIndex(), itemRef.GetItem()));
         }
 
         public void Dispose()

@@ -48,7 +48,7 @@ namespace Decorations{
             SymbolExportWriter symbolWriter = new SymbolExportWriter();
             decorator.WriteXml(writer, symbolWriter);
             // This output goes inside the Fragment element, after the decorator.
-            symbolWriter.A(writer);
+            symbolWriter.WriteXml(writer);
             writer.WriteEndElement();
 
         }
@@ -66,7 +66,7 @@ namespace Decorations{
             {
                 using (var xreader = XmlReader.Create(sr, XmlSettings.ReaderSettings))
                 {
-                    w.Context.C(xreader);
+                    w.Context.Prepare(xreader);
                 }
             }
 

@@ -37,7 +37,7 @@ namespace Decorations
 
         public MaterialBase FindExisting(MaterialBase item)
         {
-            return items.Find(existing => existing.get_UniqueID() == item.get_UniqueID());
+            return items.Find(existing => existing.UniqueID == item.UniqueID);
         }
         public IEnumerable<MaterialBase> AllItems()
         {
@@ -46,7 +46,7 @@ namespace Decorations
 
         public MaterialBase FindById(Guid id)
         {
-            return items.Find(item => item.get_UniqueID() == id);
+            return items.Find(item => item.UniqueID == id);
         }
 
         private EventHandler<IndexValueEventArgs<MaterialBase>> inserted;
@@ -196,14 +196,14 @@ namespace Decorations
 
         public void Restore(IndexedItemRef<MaterialBase> itemRef)
         {
-            if (itemRef.A() != this)
+            if (itemRef.GetOwner() != this)
                 throw new ArgumentException();
 
-            if (items.Contains(itemRef.a()))
+            if (items.Contains(itemRef.GetItem()))
                 throw new InvalidOperationException();
 
-            items.Insert(itemRef.B(), itemRef.a());
-            OnInserted(itemRef.B(), itemRef.a());
+            items.Insert(itemRef.GetIndex(), itemRef.GetItem());
+            OnInserted(itemRef.GetIndex(), itemRef.GetItem());
         }
 
         public void Dispose()

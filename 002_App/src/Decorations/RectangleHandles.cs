@@ -369,7 +369,7 @@ namespace Decorations
             if (owner.ApplyOffset(index, offset, mode))
             {
                // A change is recorded only when ApplyOffset reports that the shape was altered.
-               owner.Target().Context.A(owner.Target().InteractionObject, ChangeTracker.ChangeKind.Modified, true);
+               owner.Target().Context.NotifyChanged(owner.Target().InteractionObject, ChangeTracker.ChangeKind.Modified, true);
             }
          }
 

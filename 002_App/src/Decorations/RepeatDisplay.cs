@@ -375,7 +375,7 @@ namespace Decorations
 				{
 					foreach (SurfacePathDecoration current in this.links)
 					{
-						applier.ApplyMaterial(this.FindTopLevelDisplays((IEnumerable<IDisplayContainer>)current.subparts, usageDisplay).ToList<IVisualTransform>(), current.surfaceId, (current.nestedDecoration != null) ? current.nestedDecoration.GetMaterial(node.ParentGroup()) : null);
+						applier.ApplyMaterial(this.FindTopLevelDisplays((IEnumerable<IDisplayContainer>)current.subparts, usageDisplay).ToList<IVisualTransform>(), current.surfaceId, (current.nestedDecoration != null) ? current.nestedDecoration.GetMaterial(node.ParentGroup) : null);
 					}
 
 					// Links with a null decoration still get one application above, which passes a

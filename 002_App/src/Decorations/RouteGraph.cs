@@ -41,7 +41,7 @@ namespace Decorations
 			this.selection = selection;
 			this.selection.AddEntry(this);
 			this.process.AddStepsChangedHandler(new System.Action<Definitions.ProcessElement>(this.OnProcessChanged));
-			App.Experiments.ModelSession session = this.process.Parent.Session;
+			App.Experiments.ModelSession session = this.process.Parent.Coordinator;
 			if (session != null)
 			{
 				session.AddRunStartingHandler(new CancelEventHandler(this.OnRunStarting));
@@ -109,7 +109,7 @@ namespace Decorations
 		{
 			int count = 0;
 			// With no current run or sequence there are no tokens to count, and the result is 0.
-			Definitions.StepSequence sequence = this.process.Parent?.Session?.currentRun?.GetState().Sequences[this.process.RunSpaceIndex];
+			Definitions.StepSequence sequence = this.process.Parent?.Coordinator?.currentRun?.GetState().Sequences[this.process.RunSpaceIndex];
 			if (sequence != null)
 			{
 				using (Definitions.StepSequence.TokenEnumerator tokens = sequence.GetNameWithDisplay())
@@ -188,7 +188,7 @@ namespace Decorations
 		{
 			get
 			{
-				App.Experiments.ModelSession session = this.process.Parent.Session;
+				App.Experiments.ModelSession session = this.process.Parent.Coordinator;
 				if (session != null)
 				{
 					if (session.HasActiveRun())
@@ -575,7 +575,7 @@ namespace Decorations
 					{
 						return false;
 					}
-					Tables.ModelStep following = step.PrimaryExit.Target?.Step;
+					Tables.ModelStep following = step.PrimaryExit.Target?.entryPoint;
 					if (following != null && !selected.ContainsItem(following))
 					{
 						// Without allowMultipleExits, a second exit leaving the block rejects the
@@ -586,7 +586,7 @@ namespace Decorations
 						}
 						nextStep = following;
 					}
-					following = step.AlternateExit?.Target?.Step; //alt
+					following = step.AlternateExit?.Target?.entryPoint; //alt
 					if (following != null && !selected.ContainsItem(following))
 					{
 						if (!allowMultipleExits && nextStep != null)
@@ -620,7 +620,7 @@ namespace Decorations
 			if (selectedSteps.ContainsItem(step) && !connected.Contains(step))
 			{
 				connected.Add(step);
-				foreach (ModelElements.Connector connector in step.Routing.Incoming)
+				foreach (ModelElements.Connector connector in step.Routing.entries)
 				{
 					if (connector.Owner != null)
 					{
@@ -629,11 +629,11 @@ namespace Decorations
 				}
 				if (step.PrimaryExit.Target != null)
 				{
-					this.CollectConnected(step.PrimaryExit.Target.Step, selectedSteps, connected);
+					this.CollectConnected(step.PrimaryExit.Target.entryPoint, selectedSteps, connected);
 				}
 				if (step.AlternateExit?.Target != null)
 				{
-					this.CollectConnected(step.AlternateExit?.Target.Step, selectedSteps, connected);
+					this.CollectConnected(step.AlternateExit?.Target.entryPoint, selectedSteps, connected);
 				}
 			}
 		}
@@ -645,7 +645,7 @@ namespace Decorations
 		{
 			// A step whose incoming connectors all come from outside the selection is a block
 			// entry; exactly one such step settles the answer without the depth walk.
-			var list = selectedSteps.Where(step => step.Routing.Incoming.TrueForAll(connector => !selectedSteps.ContainsItem(connector.Owner))).ToList();
+			var list = selectedSteps.Where(step => step.Routing.entries.TrueForAll(connector => !selectedSteps.ContainsItem(connector.Owner))).ToList();
 			if (list.Count() == 1)
 			{
 				return list.First();
@@ -662,7 +662,7 @@ namespace Decorations
 				}
 				// Before-order visiting means every step after the first already has at least one
 				// recorded predecessor; First() throws if a step is reached with none recorded.
-				var previous = step.Routing.Incoming.Where(connector => depthByStep.ContainsKey(connector.Owner)).First().Owner;
+				var previous = step.Routing.entries.Where(connector => depthByStep.ContainsKey(connector.Owner)).First().Owner;
 				depthByStep.Add(step, depthByStep[previous] + 1);
 			}); //Records for each step the number of main steps from the start.
 			// A selected step that Traverse never reaches has no depth, and this lookup throws for
@@ -681,10 +681,10 @@ namespace Decorations
 
 		private Tables.ModelStep FindPreviousStep(Scheduling.ReadOnlySetView<Tables.ModelStep> stepInstances, Tables.ModelStep step)
 		{
-			Tables.ModelStep previous = step.Routing.Incoming.FirstOrDefault(this.IsExternalMainSource)?.Owner;
+			Tables.ModelStep previous = step.Routing.entries.FirstOrDefault(this.IsExternalMainSource)?.Owner;
 			if (previous == null)
 			{
-				previous = step.Routing.Incoming.FirstOrDefault(this.IsExternalAlternateSource)?.Owner;
+				previous = step.Routing.entries.FirstOrDefault(this.IsExternalAlternateSource)?.Owner;
 			}
 			return previous;
 		}
@@ -692,7 +692,7 @@ namespace Decorations
 		public void Traverse(VisitTiming timing, Action<Tables.ModelStep> action)
 		{
 			HashSet<Tables.ModelStep> visited = new HashSet<Tables.ModelStep>();
-			Tables.ModelStep first = this.process.GetBeginStep().PrimaryExit?.Target?.Step;
+			Tables.ModelStep first = this.process.GetBeginStep().PrimaryExit?.Target?.entryPoint;
 			if (first != null)
 			{
 				Visit(first, action);
@@ -715,7 +715,7 @@ namespace Decorations
 				}
 				// The alternate branch is walked before the main branch, so Between places a step
 				// after its alternate subtree.
-				Tables.ModelStep next = step.AlternateExit?.Target?.Step; //alt
+				Tables.ModelStep next = step.AlternateExit?.Target?.entryPoint; //alt
 				if (next != null)
 				{
 					Visit(next, visit);
@@ -724,7 +724,7 @@ namespace Decorations
 				{
 					visit(step);
 				}
-				next = step.PrimaryExit?.Target?.Step; //main
+				next = step.PrimaryExit?.Target?.entryPoint; //main
 				if (next != null)
 				{
 					Visit(next, visit);
@@ -1044,11 +1044,11 @@ namespace Decorations
 							switch (exitType)
 							{
 							case global::Dorvetec.Containers.StepExitType.Main:
-								return this.Source.Routing.Incoming.Contains(this.Target.PrimaryExit);
+								return this.Source.Routing.entries.Contains(this.Target.PrimaryExit);
 							case global::Dorvetec.Containers.StepExitType.Alternate:
-								return this.Source.Routing.Incoming.Contains(this.Target.AlternateExit);
+								return this.Source.Routing.entries.Contains(this.Target.AlternateExit);
 							case global::Dorvetec.Containers.StepExitType.SecondAlternate:
-								return this.Source.Routing.Incoming.Contains(this.Target.SecondAlternateExit);
+								return this.Source.Routing.entries.Contains(this.Target.SecondAlternateExit);
 							default:
 								return false;
 							}

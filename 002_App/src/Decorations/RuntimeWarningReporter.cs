@@ -14,10 +14,10 @@ namespace Decorations
 			{
 				// The message, object, type and expression are stacked into one text.
 				string text = string.Format("{0}\n\n", exception.Message);
-				text = text + string.Format(Messages.RuntimeWarningObjectFormat(), runspace.HierarchicalName) + "\n";
-				text = text + string.Format(Messages.RuntimeWarningTypeFormat(), objectTypeName) + "\n";
-				text += string.Format(Messages.RuntimeWarningExpressionFormat(), expression);
-				runspace.runtimeWarningHandler(runspace, new RuntimeWarning(expression), null, Messages.RuntimeWarningTitle(), text, null);
+				text = text + string.Format(ResourceStrings.RuntimeWarningObjectFormat(), runspace.HierarchicalName) + "\n";
+				text = text + string.Format(ResourceStrings.RuntimeWarningTypeFormat(), objectTypeName) + "\n";
+				text += string.Format(ResourceStrings.RuntimeWarningExpressionFormat(), expression);
+				runspace.runtimeWarningHandler(runspace, new RuntimeWarning(expression), null, ResourceStrings.RuntimeWarningTitle(), text, null);
 			}
 		}
 	}

@@ -11,12 +11,12 @@ namespace Decorations
     {
         public bool Equals(Schedules.PlacedValue first, Schedules.PlacedValue second)
         {
-            return first.Location().Equals(second.Location());
+            return first.Location.Equals(second.Location);
         }
 
         public int GetHashCode(Schedules.PlacedValue value)
         {
-            return value.Location().GetHashCode();
+            return value.Location.GetHashCode();
         }
     }
 }

@@ -109,8 +109,8 @@ namespace Decorations
                         if (position == -1 && previousDataSource != null)
                         {
                             ObjectDefinition objectDefinition = previousDataSource.ObjectInstance.definition as ObjectDefinition;
-                            NetworkModelView networkView = objectDefinition.cj() as NetworkModelView;
-                            ExternalInfoProvider externalProvider = objectDefinition.cK() as ExternalInfoProvider;
+                            NetworkModelView networkView = objectDefinition.GetPrimaryContext() as NetworkModelView;
+                            ExternalInfoProvider externalProvider = objectDefinition.GetSecondaryContext() as ExternalInfoProvider;
                             if (networkView != null)
                             {
                                 position = networkView.Items().IndexOf(part);

@@ -128,7 +128,7 @@ namespace Decorations
             if (ofRequestedBy1 == null)
             {
                 symbols.Add(ofSourceSymbol);
-                ((ChangeTracker)ofSourceSymbol.GetModel()).A(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(OnModelChanged));
+                ((ChangeTracker)ofSourceSymbol.GetModel()).AddModelEntityChangedHandler(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(OnModelChanged));
                 OnChanged();
 
                 if (placed != null)
@@ -149,7 +149,7 @@ namespace Decorations
 
         public Symbol FindExisting(Symbol node)
         {
-            return symbols.Find(item => item.get_UniqueID() == node.get_UniqueID());
+            return symbols.Find(item => item.UniqueID == node.UniqueID);
         }
 
         //
@@ -287,20 +287,20 @@ namespace Decorations
 
         public void Restore(IndexedItemRef<Symbol> node)
         {
-            if (node.A() != this)
+            if (node.GetOwner() != this)
                 throw new ArgumentException();
 
-            if (symbols.Contains(node.a()))
+            if (symbols.Contains(node.GetItem()))
                 throw new InvalidOperationException();
 
-            symbols.Insert(node.B(), node.a());
+            symbols.Insert(node.GetIndex(), node.GetItem());
             OnChanged();
 
             if (inserted != null)
-                inserted(this, new IndexValueEventArgs<Symbol>(node.B(), node.a()));
+                inserted(this, new IndexValueEventArgs<Symbol>(node.GetIndex(), node.GetItem()));
 
             if (placed != null)
-                placed(this, new SymbolCollection.SymbolPlacedArgs(node.a(), SymbolCollection.SymbolPlacement.Append));
+                placed(this, new SymbolCollection.SymbolPlacedArgs(node.GetItem(), SymbolCollection.SymbolPlacement.Append));
         }
 
         // Summary:

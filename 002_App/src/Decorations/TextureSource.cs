@@ -73,7 +73,7 @@ namespace Decorations
         extension = ".jpg";
         format = ImageFormat.Jpeg;
       }
-      string path = TempFolder.Default().GetTempFilePathWithExtension(extension);
+      string path = TempFolder.Default.GetTempFilePathWithExtension(extension);
       bitmap.Save(path, format);
       TextureSource texture = TextureSource.FromPath(path, false);
       try

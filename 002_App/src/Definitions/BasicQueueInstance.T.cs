@@ -546,7 +546,7 @@ internal class QueueState<X> : EntityKind
         get
         {
             // Reading the value is only allowed on the model's own thread.
-            GetRunSpace().GetModelContext().VerifyAccess<GalteZa.DorvetecCrossThreadException>();
+            GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
             return GetItemQueue().Count();
         }
         set
@@ -565,7 +565,7 @@ internal class QueueState<X> : EntityKind
         var object1 = (executionContext as ExecutionContextBase).GetForeignComponent() as ObjectRunSpace;
         var node = GetItemQueue().FindByRunSpace(object1);
         if (node != null)
-            return GetRunSpace().GetModelContext().TimeNow() - node.GetEntryTime();
+            return GetRunSpace().GetModelContext().CurrentHours() - node.GetEntryTime();
         return Double.NaN;
     }
 

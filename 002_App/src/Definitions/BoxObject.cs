@@ -54,12 +54,12 @@ namespace Definitions
 		public BoxObject(string name, bool isReadOnly, bool isPrivate) : base(name, isReadOnly, isPrivate)
 		{
 			// A new box starts at 1 by 1 by 1, so its volume is 1, with all three rates at 0.
-			base.AddParameter("Length", 1.0, Localization.ResourceStrings.DescriptionForSizeStateParameterLength());
-			base.AddParameter("Width", 1.0, Localization.ResourceStrings.DescriptionForSizeStateParameterWidth());
-			base.AddParameter("Height", 1.0, Localization.ResourceStrings.DescriptionForSizeStateParameterHeight());
-			base.AddParameter("Length.Rate", 0.0, Localization.ResourceStrings.DescriptionForSizeStateParameterLengthRate());
-			base.AddParameter("Width.Rate", 0.0, Localization.ResourceStrings.DescriptionForSizeStateParameterWidthRate());
-			base.AddParameter("Height.Rate", 0.0, Localization.ResourceStrings.DescriptionForSizeStateParameterHeightRate());
+			base.AddParameter("Length", 1.0, Localization.ResourceStrings.DescriptionForSizeStateParameterLength);
+			base.AddParameter("Width", 1.0, Localization.ResourceStrings.DescriptionForSizeStateParameterWidth);
+			base.AddParameter("Height", 1.0, Localization.ResourceStrings.DescriptionForSizeStateParameterHeight);
+			base.AddParameter("Length.Rate", 0.0, Localization.ResourceStrings.DescriptionForSizeStateParameterLengthRate);
+			base.AddParameter("Width.Rate", 0.0, Localization.ResourceStrings.DescriptionForSizeStateParameterWidthRate);
+			base.AddParameter("Height.Rate", 0.0, Localization.ResourceStrings.DescriptionForSizeStateParameterHeightRate);
 		}
 
 		internal override bool ParameterIsReadOnly(int index)

@@ -741,7 +741,7 @@ namespace Bindings
 
 		protected internal override object GetValueFrom(TableDefinition definition, int row, StateVariableDefinition variable)
 		{
-			return definition.DataSource().au().bV().A(row, variable);
+			return definition.DataSource.au().GetChangeTracker().GetInteractiveValue(row, variable);
 		}
 	}
 	internal class PlanValueDescriptor : TableValuePropertyDescriptor
@@ -755,7 +755,7 @@ namespace Bindings
 
 		protected internal override object GetValueFrom(TableDefinition definition, int row, StateVariableDefinition variable)
 		{
-			return definition.DataSource().au().bV().a(row, variable);
+			return definition.DataSource.au().GetChangeTracker().GetPlanValue(row, variable);
 		}
 	}
 	internal class FunctionValueDescriptor : TableValuePropertyDescriptor
@@ -802,7 +802,7 @@ namespace Bindings
 			{
 				return StateValueFunc(row, variable);
 			}
-			return definition.DataSource().au().bV().a(row, variable);
+			return definition.DataSource.au().GetChangeTracker().GetPlanValue(row, variable);
 		}
 	}
 }
@@ -879,7 +879,7 @@ namespace Descriptors
 				{
 					list.Add(new Dorvetec.Containers.ClassificationAttribute(FactoryOption.Option2));
 				}
-				if (variable.GetOwningTable()?.bU().az() == variable)
+				if (variable.GetOwningTable()?.GetModel().GetKeyState() == variable)
 				{
 					list.Add(new Dorvetec.Containers.ClassificationAttribute(FactoryOption.Option0));
 				}
@@ -1038,9 +1038,9 @@ namespace Descriptors
 			counter = new NestingCounter(UpdateRelatedRows);
 			// Run spaces are created one per table row only when the table's flag allows it;
 			// otherwise the collection starts empty.
-			if (GetHost().GetTable().bU().ar())
+			if (GetHost().GetTable().GetModel().ar())
 			{
-				foreach (TableRow item in GetHost().GetTable().bu().d())
+				foreach (TableRow item in GetHost().GetTable().GetTableInfo().Rows)
 				{
 					AddRunSpace();
 				}
@@ -1072,7 +1072,7 @@ namespace Descriptors
 			// Runs as the NestingCounter callback after AddRunSpace has appended a run space, so
 			// the last entry is always the newest row; its index is runSpaces.Count - 1.
 			Definitions.ElementRunSpace runSpace = runSpaces[runSpaces.Count - 1];
-			foreach (TableIndexProperty item in GetHost().GetTable().bU().be().OfType<TableIndexProperty>())
+			foreach (TableIndexProperty item in GetHost().GetTable().GetModel().be().OfType<TableIndexProperty>())
 			{
 				int num = GetForeignKeyValue(runSpace, item);
 				StateRunKey key = new StateRunKey(item, num);
@@ -1109,7 +1109,7 @@ namespace Descriptors
 			// While a scheduler scope is open, related-row sets are kept and patched by
 			// UpdateRelatedRows; outside a scope they are dropped and rebuilt lazily by
 			// GetRelatedRows.
-			if (!GetCounter().IsActive())
+			if (!GetCounter().IsActive)
 			{
 				relatedRows.Clear();
 			}
@@ -1136,11 +1136,11 @@ namespace Descriptors
 				return;
 			}
 			Clear();
-			if (!GetHost().GetTable().bU().ar())
+			if (!GetHost().GetTable().GetModel().ar())
 			{
 				return;
 			}
-			foreach (TableRow item in GetHost().GetTable().bu().d())
+			foreach (TableRow item in GetHost().GetTable().GetTableInfo().Rows)
 			{
 				AddRunSpace();
 			}
@@ -1149,7 +1149,7 @@ namespace Descriptors
 		public void Invalidate()
 		{
 			version++;
-			if (!GetCounter().IsActive())
+			if (!GetCounter().IsActive)
 			{
 				relatedRows.Clear();
 			}

@@ -19,13 +19,13 @@ namespace Definitions
 			new ReadOnlyDictionary<string, App.Collections.FunctionInfo>(new Dictionary<string, App.Collections.FunctionInfo>());
 
 		public ElementDefinition(ModelHelpers.DefinitionResult definition, Constraints.ServiceContainer project)
-			: base(definition.bat.Name, project)
+			: base(definition.definition.Name, project)
 		{
 			_definition = definition;
-			_pathElementTypeId = _definition.bat.UniqueID;
+			_pathElementTypeId = _definition.definition.UniqueID;
 			// The schema is handed out only after _definition is set, because the schema reads
 			// from this instance.
-			_definition.bat.DefineSchema(new ElementSchema(this));
+			_definition.definition.DefineSchema(new ElementSchema(this));
 		}
 
 		public ElementDefinition(Guid pathElementTypeId, Constraints.ServiceContainer project)
@@ -51,9 +51,9 @@ namespace Definitions
 				_definition = pluginManager.GetDefinitionFor(_pathElementTypeId);
 
 				// leave name alone, if it is not available
-				if (_definition.bat != null)
+				if (_definition.definition != null)
 				{
-					Name = _definition.bat.Name;
+					Name = _definition.definition.Name;
 				}
 			}
 		}
@@ -65,7 +65,7 @@ namespace Definitions
 
 		internal GalteZa.Extensions.IElementDefinition GetElementDefinition()
 		{
-			return this._definition.bat;
+			return this._definition.definition;
 		}
 
 		internal bool IsPublished()
@@ -93,7 +93,7 @@ namespace Definitions
 					ElementDefinition defaultDefinition = null;
 					if (!invalidDefinitions.TryGetValue(_pathElementTypeId, out defaultDefinition))
 					{
-						if (_definition.bat == null)
+						if (_definition.definition == null)
 						{
 							// not found, store the current instance
 							defaultDefinition = this;

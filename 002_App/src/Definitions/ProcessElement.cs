@@ -124,7 +124,7 @@ namespace Definitions
         {
             // Returns 0 when there is no parent chain or no run space at this process's index; the
             // index is not range-checked here.
-            StepSequence runSpace = this.Parent?.dnk?.bwj?.SiteObjectsRunSpace().ProcessRunSpaces[this.RunSpaceIndex];
+            StepSequence runSpace = this.Parent?.Coordinator?.currentRun?.SiteObjectsRunSpace().ProcessRunSpaces[this.RunSpaceIndex];
             if (runSpace != null)
             {
                 return runSpace.TokenCount();
@@ -404,7 +404,11 @@ namespace Definitions
             runSpace.Initialize(true, true);
         }
 
-        public T RaisePropertyChanged<T, V>(String instanceName) where T : SeededDefinitionBase<V> where V : SingletonStepDefinition<V>
+        /// <summary>
+        /// Adds a step named instanceName made from the shared definition V and returns it as its
+        /// instance type T.
+        /// </summary>
+        public T CreateStep<T, V>(String instanceName) where T : SeededDefinitionBase<V> where V : SingletonStepDefinition<V>
         {
             return (T)(object)this.AddElementOfType<V>(instanceName);
         }
@@ -428,7 +432,7 @@ namespace Definitions
 
             // The step's property group is prepared before the parent is told about the new
             // instance.
-            step.propertyGroup.BS();
+            step.propertyGroup.CompileAll();
 
             // Notify server of new object instance
             if (this.Parent != null)
@@ -1200,7 +1204,7 @@ namespace Definitions
 
             if (pasteReader.HasUnresolvedConnections)
             {
-                pasteReader.Context.a(String.Format("Process '{0}' of object '{1}' had step connections that could not be resolved.", this.InstanceName, this.Parent.Name),
+                pasteReader.Context.AddWarning(String.Format("Process '{0}' of object '{1}' had step connections that could not be resolved.", this.InstanceName, this.Parent.Name),
                     null);
             }
 
@@ -1438,7 +1442,7 @@ namespace Definitions
         public override TreeItemList GetGridPropertyItemList(TreeItemList items,
                                                              Bindings.ObjectDefinition definition)
         {
-            var category = items.FindOrAdd(ResourceStrings.DE());
+            var category = items.FindOrAdd(ResourceStrings.CategoryName_General);
             items.Add(new TreeItem("Category", category, this.ProcessCategory, String.Empty, Dorvetec.PropertyGridFeel.editlist, "Category of the process",
                 new RestorableProperty<String>(new Func<String>(this.GetProcessCategory), new Action<String>(this.SetProcessCategory), null, new Func<String[]>(this.GetProcessCategories), null, null, null, null, null, new Func<Object, Object, Object>(this.RestoreCategoryState))));
 

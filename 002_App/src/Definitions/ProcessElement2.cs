@@ -31,13 +31,13 @@ namespace Definitions
 
         public ProcessElement2(ServiceContainer model) : base("Process", model)
         {
-            SetDescription(ResourceStrings.ElementDescriptionProcess());
+            SetDescription(ResourceStrings.ElementDescriptionProcess);
 
             var triggeringEvent = new StringProperty("TriggeringEventName")
             {
                 DisplayName = ResourceStrings.ProcessTriggeringEventNameDisplayName(),
                 Description = ResourceStrings.ProcessTriggeringEventNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false,
             };
             // The triggering event name is marked as calculated and defaults to empty, which means
@@ -49,7 +49,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessTriggeringEventConditionDisplayName(),
                 Description = ResourceStrings.ProcessTriggeringEventConditionDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -59,7 +59,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessTokenClassNameDisplayName(),
                 Description = ResourceStrings.ProcessTokenClassNameDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = "Token",
             };
 
@@ -67,7 +67,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessInputArgumentsDisplayName(),
                 Description = ResourceStrings.ProcessInputArgumentsDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 RequiredValue = false,
             };
             // The repeating groups and their child properties all turn expansion off.
@@ -77,7 +77,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessInputArgumentNameDisplayName(),
                 Description = ResourceStrings.ProcessInputArgumentNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = true,
             };
@@ -87,7 +87,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessInputArgumentDescriptionDisplayName(),
                 Description = ResourceStrings.ProcessInputArgumentDescriptionDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
             };
@@ -97,7 +97,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessInputArgumentStateVariableNameDisplayName(),
                 Description = ResourceStrings.ProcessInputArgumentStateVariableNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
             };
@@ -115,7 +115,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessReturnValuesDisplayName(),
                 Description = ResourceStrings.ProcessReturnValuesDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 RequiredValue = false,
             };
             returnValues.SetSupportsExpansion(false);
@@ -124,7 +124,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessReturnValueNameDisplayName(),
                 Description = ResourceStrings.ProcessReturnValueNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = true,
             };
@@ -134,7 +134,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessReturnValueDescriptionDisplayName(),
                 Description = ResourceStrings.ProcessReturnValueDescriptionDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
             };
@@ -144,7 +144,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessReturnValueExpressionDisplayName(),
                 Description = ResourceStrings.ProcessReturnValueExpressionDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "0.0",
                 RequiredValue = false,
             };
@@ -158,7 +158,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessTokenActionOnAssociatedObjectDestroyedDisplayName(),
                 Description = ResourceStrings.ProcessTokenActionOnAssociatedObjectDestroyedDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = default(Dorvetec.DorvetecEnums.TokenProcessingAction).ToString()
             };
 
@@ -166,7 +166,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessTokenActionOnAssociatedObjectTransferRequestedDisplayName(),
                 Description = ResourceStrings.ProcessTokenActionOnAssociatedObjectTransferRequestedDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = default(Dorvetec.DorvetecEnums.TokenProcessingAction).ToString()
             };
 
@@ -174,7 +174,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessInitiallyEnabledDisplayName(),
                 Description = ResourceStrings.ProcessInitiallyEnabledDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = "True",
             };
 
@@ -182,7 +182,7 @@ namespace Definitions
             {
                 DisplayName = ResourceStrings.ProcessAllowStepTraceDisplayName(),
                 Description = ResourceStrings.ProcessAllowStepTraceDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = "True"
             };
 

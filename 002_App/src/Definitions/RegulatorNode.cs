@@ -226,7 +226,7 @@ namespace Definitions {
 
         private CalendarEvent AllocationUpdateEvent() {
             if (allocationUpdateEvent == null) {
-                allocationUpdateEvent = GetModelContext().a().A();
+                allocationUpdateEvent = GetModelContext().Pool().A();
                 allocationUpdateEvent.SetActive(false);
                 allocationUpdateEvent.SetCallback(new TableRowHandler(OnAllocationUpdate));
             }
@@ -240,7 +240,7 @@ namespace Definitions {
         private void ScheduleAllocationUpdate() {
             if (!AllocationUpdateEvent().IsScheduled()) {
                 AllocationUpdateEvent().SetPriority(GetModelContext().CurrentHours());
-                if (allocationUpdateNesting.IsActive()) {
+                if (allocationUpdateNesting.IsActive) {
                     GetModelContext().ScheduleShifted(AllocationUpdateEvent(), Calendar.ShiftMode.Before);
                     return;
                 }
@@ -250,7 +250,7 @@ namespace Definitions {
 
         private CalendarEvent RetryOutflowsEvent() {
             if (retryOutflowsEvent == null) {
-                retryOutflowsEvent = GetModelContext().a().A();
+                retryOutflowsEvent = GetModelContext().Pool().A();
                 retryOutflowsEvent.SetActive(false);
                 retryOutflowsEvent.SetCallback(new TableRowHandler(OnRetryOutflows));
             }
@@ -304,7 +304,7 @@ namespace Definitions {
 
         private CalendarEvent OutputEntityCheckEvent() {
             if (outputEntityCheckEvent == null) {
-                outputEntityCheckEvent = GetRunContext().Z().A();
+                outputEntityCheckEvent = GetRunContext().GetEventPool().Rent();
                 outputEntityCheckEvent.SetActive(false);
                 outputEntityCheckEvent.SetCallback(new TableRowHandler(OnOutputEntityCheck));
                 outputEntityCheckEvent.SetPriority(GetModelContext().CurrentHours());
@@ -599,7 +599,7 @@ namespace Definitions {
 
         private CalendarEvent FinishTransferEvent() {
             if (finishTransferEvent == null) {
-                finishTransferEvent = GetRunContext().Z().A();
+                finishTransferEvent = GetRunContext().GetEventPool().Rent();
                 finishTransferEvent.SetActive(false);
                 finishTransferEvent.SetCallback(new TableRowHandler(OnFinishTransfer));
             }
@@ -637,7 +637,7 @@ namespace Definitions {
         }
 
         private bool IsStartingOutflows() {
-            return outflowStartNesting.IsActive();
+            return outflowStartNesting.IsActive;
         }
 
         private void SelectNextTransfer(TravelingEntity outputEntity = null) {
@@ -1038,7 +1038,7 @@ namespace Definitions {
             using (PooledRunSpace context = GetRunContext().an().A((ObjectRunSpace)request.GetEntity(), (ElementRunSpace)ParentRunSpace, ParentRunSpace, (RunSpaceTableCache)null)) {
                 double proportion = (double)regulatorDefinition.GetFlowMergeProportionExpression().F(context, ParentRunSpace);
                 if (double.IsNaN(proportion) || double.IsInfinity(proportion)) {
-                    ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorRegulatorInvalidMergeProportionValue(), proportion, regulatorDefinition.GetFlowMergeProportionExpression().bb()));
+                    ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorRegulatorInvalidMergeProportionValue(), proportion, regulatorDefinition.GetFlowMergeProportionExpression().GetHierarchicalName()));
                     return 0d;
                 }
                 if (proportion < 0d) {
@@ -1275,7 +1275,7 @@ namespace Definitions {
 
         private CalendarEvent OutflowUpdateEvent() {
             if (outflowUpdateEvent == null) {
-                outflowUpdateEvent = GetRunContext().Z().A();
+                outflowUpdateEvent = GetRunContext().GetEventPool().Rent();
                 outflowUpdateEvent.SetActive(false);
                 outflowUpdateEvent.SetCallback(new TableRowHandler(OnOutflowUpdate));
                 outflowUpdateEvent.SetPriority(GetModelContext().CurrentHours());
@@ -1798,7 +1798,7 @@ namespace Definitions {
 
         private void SetStarvationCheckPending(bool pending) {
             if (pending && !starvationCheckPending) {
-                CalendarEvent checkEvent = GetModelContext().a().A();
+                CalendarEvent checkEvent = GetModelContext().Pool().A();
                 checkEvent.SetPayload(this);
                 checkEvent.SetCallback(starvationCheckCallback);
                 GetModelContext().ScheduleShiftedNormal(checkEvent, Calendar.ShiftMode.Before);
@@ -1874,7 +1874,7 @@ namespace Definitions {
 
         private void OnMaximumFlowRateChanged(StateInstance state) {
             if (double.IsNaN(MaxFlowRateInput().GetValue()) || MaxFlowRateInput().GetValue() < 0d) {
-                ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.LX(), GetRunContext().A(MaxFlowRateInput().GetValue(), flowRateUnitType).ToString(), GetRunContext().A(flowRateUnitType), string.Concat(HierarchicalName, ".CurrentMaximumFlowRate")));
+                ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.LX(), GetRunContext().A(MaxFlowRateInput().GetValue(), flowRateUnitType).ToString(), GetRunContext().EndConstraintRecord(flowRateUnitType), string.Concat(HierarchicalName, ".CurrentMaximumFlowRate")));
             }
             if (MaxFlowRateInput().GetValue() == maximumFlowRate) {
                 return;
@@ -2206,7 +2206,7 @@ namespace Definitions {
                 ResetFlows();
             }
             if (outputEntityCheckEvent != null) {
-                GetRunContext().Z().A(outputEntityCheckEvent);
+                GetRunContext().GetEventPool().Return(outputEntityCheckEvent);
                 outputEntityCheckEvent = null;
             }
             inletCacheTime = -1d;

@@ -273,9 +273,9 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
             {
                 Properties.ExpressionBinding idx = sdefpi.DefaultIndexValues[i];
                 if (storedDict.ContainsKey(i+1))
-                    storedDict[i+1].DefaultIndexValue = idx.DisplayText();
+                    storedDict[i+1].DefaultIndexValue = idx.DisplayText;
                 else
-                    storedDict[i+1] = new Bindings.DefaultIndex(defaultIndexLevels) {DefaultIndexValue = idx.DisplayText()};
+                    storedDict[i+1] = new Bindings.DefaultIndex(defaultIndexLevels) {DefaultIndexValue = idx.DisplayText};
             }
             // The merged levels are sorted by dimension, so the collection always ends up ordered.
             // For example, keys {2, 1, 3} are written back as 1, 2, 3.
@@ -852,7 +852,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                 {
                     currentValue = default(TNullable);
                     currentValues = null;
-                    referencedProperty = owner.OwnerDefinitions?.FindDefinition(text, AllocationModel.FactoryFlag.Flag0) as TDefinition;
+                    referencedProperty = owner.OwnerDefinitions?.FindProperty(text, AllocationModel.FactoryFlag.Flag0) as TDefinition;
                     // Only exact type matches are accepted. A subclass of TDefinition is rejected.
                     if (referencedProperty != null && referencedProperty.GetType() != typeof(TDefinition))
                     {

@@ -112,7 +112,7 @@ namespace Definitions
         {
             if (CapacityResource().Operations() < 0)
             {
-                runtimeWarningHandler(ParentRunSpace, new global::Localization.RuntimeWarning("StationElement_InvalidCapacityAssignment"), (TokenRunSpace2) null, String.Format(global::Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading(), CapacityResource().GetHierarchicalName(), CapacityResource().Operations()), global::Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent(), null);
+                runtimeWarningHandler(ParentRunSpace, new global::Localization.RuntimeWarning("StationElement_InvalidCapacityAssignment"), (TokenRunSpace2) null, String.Format(global::Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading, CapacityResource().GetHierarchicalName(), CapacityResource().Operations()), global::Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent, null);
                 CapacityResource().SetDoubleIfChanged(0);
             }
             // No change means no statistics update, no event and no admission attempt.
@@ -374,12 +374,12 @@ namespace Definitions
                 {
                     using (Tables.PooledRunSpace runSpace = base.GetRunContext().RunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) ParentRunSpace, ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
                     {
-                        firstCost = (double) stationElement.RenegeWaitDuration().EvaluateNumber(runSpace, ParentRunSpace);
+                        firstCost = (double) stationElement.RenegeWaitDuration().Evaluate(runSpace, ParentRunSpace);
                         if (firstCost < 0)
                         {
                             Properties.ErrorReporter.ReportErrorInContext(this, String.Format(global::Localization.ResourceStrings.ErrorNegativeCostParameterException(), firstCost, stationElement.RenegeWaitDuration().GetDisplayName()));
                         }
-                        secondCost = (double) stationElement.RenegeConditionOrProbability().EvaluateNumber(runSpace, ParentRunSpace);
+                        secondCost = (double) stationElement.RenegeConditionOrProbability().Evaluate(runSpace, ParentRunSpace);
                         if (secondCost < 0)
                         {
                             Properties.ErrorReporter.ReportErrorInContext(this, String.Format(global::Localization.ResourceStrings.ErrorNegativeCostParameterException(), secondCost, stationElement.RenegeConditionOrProbability().GetDisplayName()));
@@ -501,7 +501,7 @@ namespace Definitions
                     Constraints.CalendarEvent calendarEvent = ((LogExpressions.ElementRunSpace) this).GetRunContext().CalendarEvents().Acquire();
                     calendarEvent.SetPayload((object) scheduledEvent);
                     calendarEvent.SetCallback(balkCheckHandler);
-                    this.GetModelContext().ScheduleNow(calendarEvent);
+                    this.GetModelContext().ScheduleNormalNow(calendarEvent);
                     break;
                 case Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Conditional:
                     if (token.TraceFlag)
@@ -644,7 +644,7 @@ namespace Definitions
             StationElement element = stationElement;
             for (int count = element.RenegeTriggers().GetRowCount(this, ParentRunSpace, this), index = 0; index < count; index++)
             {
-                using (AllocationModel.ResolutionScope row = element.RenegeTriggers().OpenRow(index, this, ParentRunSpace, this, Descriptors.StatisticsOption.Option0))
+                using (AllocationModel.ResolutionScope row = element.RenegeTriggers().CreateRowScope(index, this, ParentRunSpace, this, Descriptors.StatisticsOption.Option0))
                 {
                     AllocationModel.ElementHandle<Storage.EnumGridProperty> triggerTypeHandle = row.CreateHandle<Storage.EnumGridProperty>(0);
                     RenegeTriggerType triggerType = (RenegeTriggerType) triggerTypeHandle.ResolveEnum(this, ParentRunSpace, index);
@@ -674,7 +674,7 @@ namespace Definitions
             waitingEntities.Add(new WaitingEntity(entity, process, index));
             if (!renegeEvent.IsScheduled())
             {
-                this.GetModelContext().ScheduleLast(renegeEvent);
+                this.GetModelContext().ScheduleDeferredNow(renegeEvent);
             }
         }
         /// <summary>
@@ -979,7 +979,7 @@ namespace Definitions
                 ((QueueState<Nodes.TravelingEntity>) EntryQueue()).SetRanking((Dorvetec.DorvetecEnums.QueueRanking) element.ContentsRankingRule().GetEnumValue(this, ParentRunSpace), element.ContentsRankingExpression());
                 WaitingQueue().SetRankingWithCallback((Dorvetec.DorvetecEnums.QueueRanking) element.EntryRankingRule().GetEnumValue(this, ParentRunSpace), element.EntryRankingExpression(), (context, entry) => ReleaseWaitingEntry(context, entry));
                 // Initial capacity is floored to a whole number. Example: 2.7 becomes 2.
-                this.SetInitialCapacity(Math.Floor((double) element.InitialCapacity().EvaluateNumber(this, ParentRunSpace)));
+                this.SetInitialCapacity(Math.Floor((double) element.InitialCapacity().Evaluate(this, ParentRunSpace)));
                 this.SetPreviousCapacity(InitialCapacity());
                 currentCapacity = InitialCapacity();
                 CapacityResource().SetDoubleValue(InitialCapacity());
@@ -1063,7 +1063,7 @@ namespace Definitions
             renegeHandlers.Clear();
             waitingEntities.Clear();
             renegeTriggersReference = Descriptors.ItemReference.Empty;
-            base.GetRunContext().Clock().Cancel(renegeEvent);
+            base.GetRunContext().Clock().Unschedule(renegeEvent);
             base.Clear(mode);
         }
 
@@ -1155,7 +1155,7 @@ namespace Definitions
                         station.GetModelContext().Schedule(calendarEvent);
                         return;
                     }
-                    station.GetModelContext().ScheduleNow(calendarEvent);
+                    station.GetModelContext().ScheduleNormalNow(calendarEvent);
                 }
             }
             /// <summary>
@@ -1165,7 +1165,7 @@ namespace Definitions
             {
                 if (!triggerCalendarEvent.IsScheduled())
                 {
-                    station.GetModelContext().ScheduleNow(triggerCalendarEvent);
+                    station.GetModelContext().ScheduleNormalNow(triggerCalendarEvent);
                 }
             }
             private void OnTriggerFired(Constraints.CalendarEvent calendarEvent)

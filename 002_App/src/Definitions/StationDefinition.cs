@@ -15,7 +15,7 @@ namespace Definitions
 		public StationDefinition(Constraints.ServiceContainer services) : base("Station", services)
 		{
 			// Common properties
-			this.SetDescription(global::Localization.ResourceStrings.ElementDescriptionStation());
+			this.SetDescription(global::Localization.ResourceStrings.ElementDescriptionStation);
 
 			// Station-specific properties
 			Storage.ExpressionProperty initialCapacity = new Storage.ExpressionProperty("InitialCapacity") { DisplayName = global::Localization.ResourceStrings.StationInitialCapacityDisplayName(), Description = global::Localization.ResourceStrings.StationInitialCapacityDescription(), CategoryName = global::Localization.ResourceStrings.ProcessLogicCategory(), DefaultString = "Infinity" };
@@ -30,7 +30,7 @@ namespace Definitions
 			// them.
 			entryRankingExpression.SetSwitchValue(1d);
 			Properties.SelectionRuleProperty entryDynamicSelectionRule = new Properties.SelectionRuleProperty("EntryDynamicSelectionRule") { DisplayName = global::Localization.ResourceStrings.StationEntryDynamicSelectionRuleDisplayName(), Description = global::Localization.ResourceStrings.StationEntryDynamicSelectionRuleDescription(), CategoryName = global::Localization.ResourceStrings.ProcessLogicCategory() };
-			Storage.EnumProperty balkEnteringDecisionType = new Storage.EnumProperty("BalkEnteringDecisionType", typeof(Dorvetec.DorvetecEnums.BalkEnteringDecisionType)) { DisplayName = global::Localization.ResourceStrings.StationBalkEnteringDecisionTypeDisplayName(), Description = global::Localization.ResourceStrings.StationBalkEnteringDecisionTypeDescription(), CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategory(), DefaultString = Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Never.ToString() };
+			Storage.EnumProperty balkEnteringDecisionType = new Storage.EnumProperty("BalkEnteringDecisionType", typeof(Dorvetec.DorvetecEnums.BalkEnteringDecisionType)) { DisplayName = global::Localization.ResourceStrings.StationBalkEnteringDecisionTypeDisplayName(), Description = global::Localization.ResourceStrings.StationBalkEnteringDecisionTypeDescription(), CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions, DefaultString = Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Never.ToString() };
 			Storage.ExpressionProperty balkConditionOrProbability = new Storage.ExpressionProperty("BalkConditionOrProbability") { DisplayName = global::Localization.ResourceStrings.StationBalkConditionOrProbabilityDisplayName(), Description = global::Localization.ResourceStrings.StationBalkConditionOrProbabilityDescription(), ParentProperty = balkEnteringDecisionType, DefaultString = "0.0" };
 			balkConditionOrProbability.SwitchProperty = balkEnteringDecisionType;
 			balkConditionOrProbability.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.GreaterThan;
@@ -47,7 +47,7 @@ namespace Definitions
 			// picker must not offer them.
 			onBalkedEnteringProcess.allowProcessInputArguments = false;
 			onBalkedEnteringProcess.allowProcessReturnValues = false;
-			Storage.EnumProperty redirectLocationType = new Storage.EnumProperty("RedirectLocationType", typeof(Dorvetec.DorvetecEnums.StationRedirectLocationType)) { DisplayName = global::Localization.ResourceStrings.StationRedirectLocationTypeDisplayName(), Description = global::Localization.ResourceStrings.StationRedirectLocationTypeDescription(), CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategory(), DefaultString = Dorvetec.DorvetecEnums.StationRedirectLocationType.None.ToString() };
+			Storage.EnumProperty redirectLocationType = new Storage.EnumProperty("RedirectLocationType", typeof(Dorvetec.DorvetecEnums.StationRedirectLocationType)) { DisplayName = global::Localization.ResourceStrings.StationRedirectLocationTypeDisplayName(), Description = global::Localization.ResourceStrings.StationRedirectLocationTypeDescription(), CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions, DefaultString = Dorvetec.DorvetecEnums.StationRedirectLocationType.None.ToString() };
 			LogExpressions.ElementReferenceProperty redirectStationName = new LogExpressions.ElementReferenceProperty("RedirectStationName", typeof(StationElement)) { DisplayName = global::Localization.ResourceStrings.StationRedirectStationNameDisplayName(), Description = global::Localization.ResourceStrings.StationRedirectStationNameDescription(), ParentProperty = redirectLocationType, DefaultString = string.Empty, RequiredValue = false };
 			redirectStationName.SwitchProperty = redirectLocationType;
 			redirectStationName.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
@@ -56,7 +56,7 @@ namespace Definitions
 			redirectStationName.SetSwitchValue(1d);
 			ModelElements.ExternalNodeProperty redirectExternalNodeName = new ModelElements.ExternalNodeProperty("RedirectExternalNodeName") { DisplayName = global::Localization.ResourceStrings.StationRedirectExternalNodeNameDisplayName(), Description = global::Localization.ResourceStrings.StationRedirectExternalNodeNameDescription(), ParentProperty = redirectLocationType, DefaultString = string.Empty, RequiredValue = false, SwitchProperty = redirectLocationType, SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal };
 			redirectExternalNodeName.SetSwitchValue(2d);
-			Storage.EnumProperty contentsRankingRule = new Storage.EnumProperty("ContentsRankingRule", typeof(Dorvetec.DorvetecEnums.QueueRanking)) { DisplayName = global::Localization.ResourceStrings.StationContentsRankingRuleDisplayName(), Description = global::Localization.ResourceStrings.StationContentsRankingRuleDescription(), CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategory(), DefaultString = Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut.ToString() };
+			Storage.EnumProperty contentsRankingRule = new Storage.EnumProperty("ContentsRankingRule", typeof(Dorvetec.DorvetecEnums.QueueRanking)) { DisplayName = global::Localization.ResourceStrings.StationContentsRankingRuleDisplayName(), Description = global::Localization.ResourceStrings.StationContentsRankingRuleDescription(), CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions, DefaultString = Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut.ToString() };
 			Storage.ExpressionProperty contentsRankingExpression = new Storage.ExpressionProperty("ContentsRankingExpression") { DisplayName = global::Localization.ResourceStrings.StationContentsRankingExpressionDisplayName(), Description = global::Localization.ResourceStrings.StationContentsRankingExpressionDescription(), ParentProperty = contentsRankingRule, DefaultString = "Entity.Priority" };
 			contentsRankingExpression.SwitchProperty = contentsRankingRule;
 			contentsRankingExpression.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.GreaterThan;
@@ -65,14 +65,14 @@ namespace Definitions
 			contentsRankingExpression.SetSwitchValue(1d);
 			// Each row of this repeating group is one renege trigger, and its child properties are
 			// defined below.
-			ModelElements.RepeatingPropertyDefinition renegeTriggers = new ModelElements.RepeatingPropertyDefinition("RenegeTriggers", this) { DisplayName = global::Localization.ResourceStrings.StationRenegeTriggersDisplayName(), Description = global::Localization.ResourceStrings.StationRenegeTriggersDescription(), CategoryName = global::Localization.ResourceStrings.AdvancedOptionsCategory(), RequiredValue = false };
+			ModelElements.RepeatingPropertyDefinition renegeTriggers = new ModelElements.RepeatingPropertyDefinition("RenegeTriggers", this) { DisplayName = global::Localization.ResourceStrings.StationRenegeTriggersDisplayName(), Description = global::Localization.ResourceStrings.StationRenegeTriggersDescription(), CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions, RequiredValue = false };
 			Properties2.PropertyGroup basicGroup = new Properties2.PropertyGroup();
 			basicGroup.Name = global::Localization.ResourceStrings.BasicLogicCategory();
 			basicGroup.Description = global::Localization.ResourceStrings.BasicLogicCategory();
 			basicGroup.InitiallyExpanded = true;
 			Properties2.PropertyGroup advancedGroup = new Properties2.PropertyGroup();
-			advancedGroup.Name = global::Localization.ResourceStrings.AdvancedOptionsCategory();
-			advancedGroup.Description = global::Localization.ResourceStrings.AdvancedOptionsCategory();
+			advancedGroup.Name = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
+			advancedGroup.Description = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
 			advancedGroup.InitiallyExpanded = false;
 			// Both groups must be added before the child properties are created, because those
 			// properties take their CategoryName from basicGroup.Name and advancedGroup.Name.
@@ -106,10 +106,10 @@ namespace Definitions
 			renegeTriggers.Definitions.Add(renegeConditionOrProbability);
 			renegeTriggers.Definitions.Add(onRenegedProcess);
 			renegeTriggers.Definitions.Add(renegeTriggerStartBoundary);
-			LogExpressions.ElementReferenceProperty parentCostCenter = new LogExpressions.ElementReferenceProperty("ParentCostCenter", typeof(Storage.CostCenterElement)) { DisplayName = global::Localization.ResourceStrings.StationParentCostCenterDisplayName(), Description = global::Localization.ResourceStrings.StationParentCostCenterDescription(), CategoryName = global::Localization.ResourceStrings.FinancialsCategory(), DefaultString = string.Empty, RequiredValue = false };
-			Storage.ExpressionProperty costPerUse = new Storage.ExpressionProperty("CostPerUse") { DisplayName = global::Localization.ResourceStrings.StationCostPerUseDisplayName(), Description = global::Localization.ResourceStrings.StationCostPerUseDescription(), CategoryName = global::Localization.ResourceStrings.FinancialsCategory(), DefaultString = "0.0" };
+			LogExpressions.ElementReferenceProperty parentCostCenter = new LogExpressions.ElementReferenceProperty("ParentCostCenter", typeof(Storage.CostCenterElement)) { DisplayName = global::Localization.ResourceStrings.StationParentCostCenterDisplayName(), Description = global::Localization.ResourceStrings.StationParentCostCenterDescription(), CategoryName = global::Localization.ResourceStrings.CategoryName_Financials, DefaultString = string.Empty, RequiredValue = false };
+			Storage.ExpressionProperty costPerUse = new Storage.ExpressionProperty("CostPerUse") { DisplayName = global::Localization.ResourceStrings.StationCostPerUseDisplayName(), Description = global::Localization.ResourceStrings.StationCostPerUseDescription(), CategoryName = global::Localization.ResourceStrings.CategoryName_Financials, DefaultString = "0.0" };
 			costPerUse.SetUnitType(ModelElements.NumericProperty.NumericPropertyUnitType.Currency);
-			Storage.ExpressionProperty holdingCostRate = new Storage.ExpressionProperty("HoldingCostRate") { DisplayName = global::Localization.ResourceStrings.StationHoldingCostRateDisplayName(), Description = global::Localization.ResourceStrings.StationHoldingCostRateDescription(), CategoryName = global::Localization.ResourceStrings.FinancialsCategory(), DefaultString = "0.0" };
+			Storage.ExpressionProperty holdingCostRate = new Storage.ExpressionProperty("HoldingCostRate") { DisplayName = global::Localization.ResourceStrings.StationHoldingCostRateDisplayName(), Description = global::Localization.ResourceStrings.StationHoldingCostRateDescription(), CategoryName = global::Localization.ResourceStrings.CategoryName_Financials, DefaultString = "0.0" };
 			holdingCostRate.SetUnitType(ModelElements.NumericProperty.NumericPropertyUnitType.CurrencyPerTimeUnit);
 			// The order of these Add calls defines the property indices.
 			// StationElement.BindPropertyInstanceReferences casts by position in exactly this

@@ -365,12 +365,12 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             token = this.SpawnToken(null, this.process.GetBeginStep(), associatedObject, contextObject ?? this.ParentRunSpace, null, null, null);
         }
 
-        Constraints.CalendarEvent calendarEvent = this.GetRunContext().CalendarEventPool().Acquire();
+        Constraints.CalendarEvent calendarEvent = this.GetRunContext().GetEventPool().Acquire();
         calendarEvent.SetCallback(this.resumeHandler);
         calendarEvent.SetPayload(token);
         // The event is recorded on the token so it can be removed in OnTokenScheduled and
         // suspended or resumed with the token.
-        token.AddPendingEvent(calendarEvent);
+        token.AddEvent(calendarEvent);
         this.GetModelContext().ScheduleDeferredNow(calendarEvent);
         return token;
     }
@@ -378,7 +378,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
     private void OnTokenScheduled(Constraints.CalendarEvent calendarEvent)
     {
         TokenRunSpace2 token = calendarEvent.Payload() as TokenRunSpace2;
-        token.RemovePendingEvent(calendarEvent);
+        token.RemoveEvent(calendarEvent);
         // A token that became blocked while it was queued is released without running.
         if (token.IsBlocked())
         {
@@ -820,7 +820,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
     /// </summary>
     public Expressions2.ExpressionValue[] GetPropertyValues(TokenRunSpace2 token)
     {
-        Properties2.RowBindingList rows = this.process.GetSecondRepeatGroup().RowList;
+        Properties2.RowBindingList rows = this.process.GetSecondRepeatGroup().Rows;
         if (rows.Count == 0)
         {
             return null;
@@ -858,7 +858,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
                 {
                     try
                     {
-                        this.runtimeWarningHandler(this.ParentRunSpace, new Localization.RuntimeWarning($"Process_Loopback_{this.ElementDefinition.InstanceName}"), token, global::Localization.ResourceStrings.WarningProcessLoopbackHeading(), string.Format(global::Localization.ResourceStrings.WarningProcessLoopbackContent(), this.HierarchicalName, MaxLoopbackSteps), null);
+                        this.runtimeWarningHandler(this.ParentRunSpace, new Localization.RuntimeWarning($"Process_Loopback_{this.ElementDefinition.InstanceName}"), token, global::Localization.ResourceStrings.WarningProcessLoopbackHeading, string.Format(global::Localization.ResourceStrings.WarningProcessLoopbackContent, this.HierarchicalName, MaxLoopbackSteps), null);
                     }
                     catch (GalteZa.DorvetecRuntimeException)
                     {
@@ -953,7 +953,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
 
     private void ScheduleContinuation(TokenRunSpace2 token, int loopCount)
     {
-        Constraints.CalendarEvent calendarEvent = this.GetRunContext().CalendarEventPool().Acquire();
+        Constraints.CalendarEvent calendarEvent = this.GetRunContext().GetEventPool().Acquire();
         calendarEvent.SetCallback(new Constraints.TableRowHandler(this.OnContinuation));
         calendarEvent.SetPayload(System.Tuple.Create(token, loopCount));
         this.GetModelContext().ScheduleFinal(calendarEvent);
@@ -969,7 +969,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
     {
         if (this.GetRunContext().EnqueueDeferredToken(token))
         {
-            Constraints.CalendarEvent calendarEvent = this.GetRunContext().CalendarEventPool().Acquire();
+            Constraints.CalendarEvent calendarEvent = this.GetRunContext().GetEventPool().Acquire();
             calendarEvent.SetCallback(new Constraints.TableRowHandler(StepSequence.OnDeferredTokenReady));
             calendarEvent.SetPayload(this.GetRunContext());
             this.GetModelContext().ScheduleFinal(calendarEvent);

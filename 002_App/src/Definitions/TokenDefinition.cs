@@ -138,7 +138,7 @@ namespace Definitions
             TokenRunSpace2 token = (TokenRunSpace2)element;
             // Elapsed time since creation: a token created at 3.0 and read at 10.5 gives 7.5, in
             // simulation time units.
-            return element.GetModelContext().GetSimulationTime() - token.GetCurrentTime();
+            return element.GetModelContext().CurrentHours() - token.GetCurrentTime();
         }
 
         [ElementFunction("AssociatedObject", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
@@ -320,14 +320,14 @@ namespace Definitions
             TokenRunSpace2 token = (TokenRunSpace2)element;
             // Without a pending task the name is empty and the ID number below is -1, so
             // expressions can test either without a null check.
-            return token.GetPendingTransfer() != null ? token.GetPendingTransfer().GetName() : string.Empty;
+            return token.GetPendingTransfer() != null ? token.GetPendingTransfer().Name : string.Empty;
         }
 
         [DeprecatedElementFunction("TaskInfo.IDNumber")]
         public static double GetTaskIdNumber(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
-            return (token.GetPendingTransfer() != null) ? token.GetPendingTransfer().GetIdNumber() : -1;
+            return (token.GetPendingTransfer() != null) ? token.GetPendingTransfer().InstanceId : -1;
         }
 
         [DeprecatedElementFunction("TaskInfo.AssociatedObject", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
@@ -359,21 +359,21 @@ namespace Definitions
         {
             // The task variants mirror the token-level seize functions but read the pending task's
             // seize list; a missing task behaves like an empty list.
-            var items = ((TokenRunSpace2)element).GetPendingTransfer()?.GetSeizedResources();
+            var items = ((TokenRunSpace2)element).GetPendingTransfer()?.GetAvailableTokens();
             return items != null ? items.Count : 0;
         }
 
         [DeprecatedElementFunction("TaskInfo.SeizedResources.FirstItem", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
         public static ExpressionValue GetTaskFirstSeizedResource(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
-            var items = ((TokenRunSpace2)element).GetPendingTransfer()?.GetSeizedResources();
+            var items = ((TokenRunSpace2)element).GetPendingTransfer()?.GetAvailableTokens();
             return items != null && items.Count > 0 ? items[0].GetOrigin() : null;
         }
 
         [DeprecatedElementFunction("TaskInfo.SeizedResources.LastItem", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
         public static ExpressionValue GetTaskLastSeizedResource(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
-            var items = ((TokenRunSpace2)element).GetPendingTransfer()?.GetSeizedResources();
+            var items = ((TokenRunSpace2)element).GetPendingTransfer()?.GetAvailableTokens();
             return items != null && items.Count > 0 ? items[items.Count - 1].GetOrigin() : null;
         }
 
@@ -385,7 +385,7 @@ namespace Definitions
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             int index = (int)arguments[0].GetNumber();
-            var resources = token.GetPendingTransfer()?.GetSeizedResources();
+            var resources = token.GetPendingTransfer()?.GetAvailableTokens();
             // Same one-based rule and error-reporting choice as SeizedResources.ItemAtIndex.
             if (resources == null || resources.Count < index || index < 1)
             {
@@ -411,7 +411,7 @@ namespace Definitions
             ObjectRunSpace resource = arguments[0].GetElement() as ObjectRunSpace;
             // No task or a non-object argument gives 0; otherwise a found item gives its one-based
             // position.
-            return token.GetPendingTransfer() != null && resource != null ? (double)(SeizeRecordQueries.FindOriginIndex(resource, token.GetPendingTransfer().GetSeizedResources()) + 1) : 0;
+            return token.GetPendingTransfer() != null && resource != null ? (double)(SeizeRecordQueries.FindOriginIndex(resource, token.GetPendingTransfer().GetAvailableTokens()) + 1) : 0;
         }
 
         [DeprecatedElementFunction("TaskInfo.SeizedResources.Contains", new string[]
@@ -422,7 +422,7 @@ namespace Definitions
         {
             TokenRunSpace2 token = (TokenRunSpace2)element;
             ObjectRunSpace resource = arguments[0].GetElement() as ObjectRunSpace;
-            return (token.GetPendingTransfer() != null && resource != null && SeizeRecordQueries.FindOriginIndex(resource, token.GetPendingTransfer().GetSeizedResources()) >= 0) ? 1 : 0;
+            return (token.GetPendingTransfer() != null && resource != null && SeizeRecordQueries.FindOriginIndex(resource, token.GetPendingTransfer().GetAvailableTokens()) >= 0) ? 1 : 0;
         }
 
         [DeprecatedElementFunction("TaskInfo.SeizedResources.CapacitySeizedOf", new string[]
@@ -440,14 +440,14 @@ namespace Definitions
             }
             else
             {
-                result = SeizeRecordQueries.SumSequences(resource, token.GetPendingTransfer().GetSeizedResources());
+                result = SeizeRecordQueries.SumSequences(resource, token.GetPendingTransfer().GetAvailableTokens());
             }
             return result;
         }
 
         public override TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition parent)
         {
-            TreeItem category = items.FindOrAdd(ResourceStrings.GeneralCategoryName());
+            TreeItem category = items.FindOrAdd(ResourceStrings.CategoryName_General);
             // Renames from the grid go through CanRenameTo, and the setter trims the text before
             // assigning Name.
             items.Add(new TreeItem(ResourceStrings.TokenNameProperty(), category, Name, null, PropertyGridFeel.none, ResourceStrings.TokenNamePropertyDescription(), new DelegatedProperty<string>(GetNameValue, new Action<string>(SetNameValue), new NameValidatorHandler<string>(CanRenameTo)))
@@ -756,7 +756,7 @@ namespace Definitions
             {
                 // The token is added to the owner's collection before its XML is read, so renames
                 // during the read can find the owner.
-                token = ownerDefinition.GetTokens().AddNew();
+                token = ownerDefinition.GetTokenDefinitions().AddNew();
                 token.ReadXml(reader, readContext, ownerDefinition);
             }
             // Returns null when the reader is not on a Token element, and nothing is consumed in

@@ -191,7 +191,7 @@ namespace Definitions
         {
             // A task node whose instance id changed since activation belongs to someone else, so
             // null is returned.
-            if ((pendingTask != null) && (pendingTask.InstanceId() == taskInstanceId)) { return pendingTask; }
+            if ((pendingTask != null) && (pendingTask.InstanceId == taskInstanceId)) { return pendingTask; }
             return null;
         }
 
@@ -461,7 +461,7 @@ namespace Definitions
             {
                 // Events are cancelled in the model and returned to the event pool before the list
                 // is cleared, so none can fire on a recycled token.
-                GetModelContext().CancelEvent(calendarEvent);
+                GetModelContext().Unschedule(calendarEvent);
                 base.GetRunContext().EventPool().Release(calendarEvent);
             }
             calendarEvents.Clear();

@@ -29,8 +29,8 @@ namespace Descriptors {
 			// Subscribing before the event is created means any notification rechecks the crossing
 			// on this instance.
 			this.activeQHE.AddSubscription(new System.Action<Properties.OwnerIndex>(this.handleRateNameChanged), null);
-			this.calendar = item.GetRunSpace().GetCalendar();
-			this.eventItem = this.activeQHE.GetRunSpace().GetRunContext().GetEventFactory().CreateEvent();
+			this.calendar = item.GetRunSpace().GetModelContext();
+			this.eventItem = this.activeQHE.GetRunSpace().GetRunContext().GetEventPool().Rent();
 			this.eventItem.SetActive(false);
 			this.eventItem.SetMode(scheduleImmediately ? Constraints.TableChangeKind.Immediate : Constraints.TableChangeKind.Deferred);
 		}
@@ -86,8 +86,8 @@ namespace Descriptors {
 		/// </summary>
 		public double EventTime {
 			get {
-				if (this.eventItem.IsScheduled) {
-					return this.eventItem.Priority;
+				if (this.eventItem.IsScheduled()) {
+					return this.eventItem.Priority();
 				}
 				return double.NaN;
 			}
@@ -95,8 +95,8 @@ namespace Descriptors {
 
 		public double RemainingTime {
 			get {
-				if (this.eventItem.IsScheduled) {
-					return this.eventItem.Priority - this.calendar.CurrentHours;
+				if (this.eventItem.IsScheduled()) {
+					return this.eventItem.Priority() - this.calendar.CurrentHours();
 				}
 				return double.NaN;
 			}
@@ -104,35 +104,35 @@ namespace Descriptors {
 
 		public int CurrentPriority() {
 			if (this.getCrossCurrentPriorityFunc != null) {
-				return this.getCrossCurrentPriorityFunc(this.eventItem.Payload);
+				return this.getCrossCurrentPriorityFunc(this.eventItem.Payload());
 			}
 			return this.eventPriority;
 		}
 
 		public int FuturePriority() {
 			if (this.getCrossFuturePriorityFunc != null) {
-				return this.getCrossFuturePriorityFunc(this.eventItem.Payload);
+				return this.getCrossFuturePriorityFunc(this.eventItem.Payload());
 			}
 			return this.eventFuturePriority;
 		}
 		
 		public Constraints.TableRowHandler EventType {
 			get {
-				return this.eventItem.Callback;
+				return this.eventItem.Callback();
 			}
 		}
 		public object EventPayload {
 			get {
-				return this.eventItem.Payload;
+				return this.eventItem.Payload();
 			}
 		}
 		private void handleRateNameChanged(Properties.OwnerIndex e) {
-			this.CheckCrossing(e.Index);
+			this.CheckCrossing(e.Index());
 		}
 
 		public bool IsScheduledNow {
 			get {
-				return this.scheduledTime== this.calendar.CurrentHours;
+				return this.scheduledTime== this.calendar.CurrentHours();
 			}
 		}
 
@@ -143,7 +143,7 @@ namespace Descriptors {
 		/// </summary>
 		private void CheckCrossing(int parameterIndex) {
 			if (double.IsNaN( this.CrossTime) || double.IsNaN( this.activeQHE.ExpressionValue.GetNumber())) {
-				if (this.eventItem.IsScheduled) {
+				if (this.eventItem.IsScheduled()) {
 					this.calendar.Unschedule(this.eventItem);
 					this.scheduledTime = double.NaN;
 				}
@@ -154,28 +154,28 @@ namespace Descriptors {
 
 			// A tiny positive time lost in floating-point addition counts as crossing now; -1
 			// means no crossing.
-			bool sameTime = dSecs!=-1 && this.calendar.CurrentHours + dSecs ==this.calendar.CurrentHours;
+			bool sameTime = dSecs!=-1 && this.calendar.CurrentHours() + dSecs ==this.calendar.CurrentHours();
 			if (dSecs >= 0.0 || sameTime) {
-				if (!this.eventItem.IsScheduled) {
+				if (!this.eventItem.IsScheduled()) {
 					if (sameTime) {
 						// Avoids enqueuing a same-time event twice within the same time.
-						if (this.scheduledTime == this.calendar.CurrentHours) { 
+						if (this.scheduledTime == this.calendar.CurrentHours()) { 
 							return;
 						}
 						eventItem.SetKind(this.CurrentPriority());
 						this.calendar.EnqueueReady(eventItem);
 					} else {
-						this.eventItem.SetPriority( this.calendar.CurrentHours + dSecs);
+						this.eventItem.SetPriority( this.calendar.CurrentHours() + dSecs);
 						eventItem.SetKind(this.FuturePriority());
 						this.calendar.Schedule(eventItem);
 					}
-				} else if (this.eventItem.HeapPosition== -1) {
+				} else if (this.eventItem.HeapPosition()== -1) {
 					this.calendar.Unschedule(eventItem);
 					if (sameTime) {
 						eventItem.SetKind(this.CurrentPriority());
 						this.calendar.EnqueueReady(eventItem);
 					} else {
-						this.eventItem.SetPriority( this.calendar.CurrentHours + dSecs);
+						this.eventItem.SetPriority( this.calendar.CurrentHours() + dSecs);
 						eventItem.SetKind(this.FuturePriority());
 						this.calendar.Schedule(eventItem);
 					}
@@ -184,17 +184,17 @@ namespace Descriptors {
 					eventItem.SetKind(this.CurrentPriority());
 					this.calendar.EnqueueReady(eventItem);
 				} else {
-					this.eventItem.SetPriority( this.calendar.CurrentHours + dSecs);
+					this.eventItem.SetPriority( this.calendar.CurrentHours() + dSecs);
 					this.calendar.Reposition(eventItem);
 				}
 
-				this.scheduledTime = this.eventItem.Priority;
+				this.scheduledTime = this.eventItem.Priority();
 				return;
 			}
-			if (this.eventItem.IsScheduled) {
+			if (this.eventItem.IsScheduled()) {
 				// An event due now stays while the rate still moves toward the target in the
 				// requested direction.
-				if (dSecs != -1 && this.eventItem.Priority == this.calendar.CurrentHours) {
+				if (dSecs != -1 && this.eventItem.Priority() == this.calendar.CurrentHours()) {
 					if (this.Direction == Dorvetec.DorvetecEnums.CrossDirection.Positive && this.activeQHE.GetRateValue(crossIndex) > 0 ||
 						this.Direction == Dorvetec.DorvetecEnums.CrossDirection.Negative && this.activeQHE.GetRateValue(crossIndex) < 0) {
 						return;
@@ -203,7 +203,7 @@ namespace Descriptors {
 
 				// With cancelIfNoMove, an event due now stays when a rate parameter change set the
 				// rate to zero.
-				if (cancelIfNoMove && this.eventItem.Priority == this.calendar.CurrentHours &&
+				if (cancelIfNoMove && this.eventItem.Priority() == this.calendar.CurrentHours() &&
 					this.activeQHE.IsRateParameter(this.crossIndex, parameterIndex) && this.activeQHE.GetRateValue(crossIndex) == 0) {
 					return;
 				}

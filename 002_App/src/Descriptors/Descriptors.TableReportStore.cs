@@ -37,8 +37,8 @@ namespace Descriptors
             this.model = session;
             // Subscribes for the store's whole lifetime: list changes clear the join view cache
             // and renames rewrite data sources.
-            this.model.GetObjectDefinition().CX().ListChanged += new ListChangedEventHandler(this.OnTablesListChanged);
-            this.model.GetObjectDefinition().A(new Action<BoundTable, string>(this.OnTableRenamed));
+            this.model.GetObjectDefinition().GetScheduleHelper().ListChanged += new ListChangedEventHandler(this.OnTablesListChanged);
+            this.model.GetObjectDefinition().AddAllocationChanged(new Action<BoundTable, string>(this.OnTableRenamed));
         }
 
         private void OnTableRenamed(BoundTable table, string oldName)
@@ -229,7 +229,7 @@ namespace Descriptors
                     // Keeps only letters, digits and '_' to make the archive entry name; two
                     // reports whose names differ only in other characters map to the same entry.
                     string fileName = new string(string.Format("{0}_{1}", this.model.Name, entry.Key).Where(c => char.IsLetterOrDigit(c) || c == '_').ToArray());
-                    IArchiveEntry archiveEntry = documentWriter.Archive().CreateEntry("Data\\TableReports\\" + fileName + ".xml");
+                    IArchiveEntry archiveEntry = documentWriter.Archive.CreateEntry("Data\\TableReports\\" + fileName + ".xml");
                     using (var stream = archiveEntry.OpenWriteStream())
                     {
                         stream.Write(entry.Value.GetBytes(), 0, entry.Value.GetBytes().Length);
@@ -306,7 +306,7 @@ namespace Descriptors
                 if (this.joinViewFactories == null)
                 {
                     this.joinViewFactories = new Dictionary<string, Tuple<Func<object>, Func<object>>>();
-                    foreach (var table in this.model.GetObjectDefinition().CX())
+                    foreach (var table in this.model.GetObjectDefinition().GetScheduleHelper())
                     {
                         // Each table gets two factories, one per statistics format; a new join
                         // view is built on every call, never cached.

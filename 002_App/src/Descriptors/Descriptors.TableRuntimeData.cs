@@ -50,7 +50,7 @@ namespace Descriptors
             LogExpressions.ElementRunSpace elementRunSpace;
             FenceLookup.A(this.itemReference.Group, this.itemReference.Parent, token, null, ((LogExpressions.ElementRunSpace)this.itemReference.Parent).GetRunContext(), out elementRunSpace, StatisticsLevel.Level0, "AddRowCore");
             int rowIndex = this.itemReference.Group.AddOutputRow(token, elementRunSpace, this.itemReference, key);
-            Properties2.RowBindingList rows = this.itemReference.Group.GetTableInfo().d();
+            Properties2.RowBindingList rows = this.itemReference.Group.GetTableInfo().Rows;
             IPropertyReaders properties = null;
             // The new row may lie past the bound property rows, in which case it has states but
             // null properties.
@@ -139,7 +139,7 @@ namespace Descriptors
             if ((context == null) || (context is ExecutionContextBase))
             {
                 index = this.ToAbsoluteIndex(index, context);
-                Properties2.RowBindingList rows = this.itemReference.Group.GetTableInfo().d();
+                Properties2.RowBindingList rows = this.itemReference.Group.GetTableInfo().Rows;
                 IPropertyReaders properties = null;
                 if (index < rows.Count)
                 {

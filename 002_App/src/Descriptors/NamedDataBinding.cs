@@ -107,7 +107,7 @@ namespace Descriptors
         {
             // Falls back to the bound table's parent when the manager is missing or has no parent.
             var parent = BaseTable()?.Parent ?? Table()?.Parent;
-            return parent?.dnk?.eiM;
+            return parent?.Coordinator?.Project;
         }
 
         public string Name
@@ -196,7 +196,7 @@ namespace Descriptors
                 return true;
             }
 
-            if (GetTableSettings().TableSettings().HasStringReference() || (GetTableSettings().GetSettings(config)?.HasStringReference() ?? false))
+            if (GetTableSettings().TableSettings.HasStringReference() || (GetTableSettings().GetSettings(config)?.HasStringReference() ?? false))
             {
                 return true;
             }
@@ -210,7 +210,7 @@ namespace Descriptors
 
             foreach (PropertyDefinition col in this.Table().GetModel().bD())
             {
-                if ((GetColumnBinding(col)?.ColumnSettings().HasStringReference() ?? false))
+                if ((GetColumnBinding(col)?.ColumnSettings.HasStringReference() ?? false))
                 {
                     return true;
                 }
@@ -450,10 +450,10 @@ namespace Descriptors
 
                 // Table-wide settings with no values are omitted. In that case the reader leaves
                 // the defaults from the constructor in place.
-                if (this.GetTableSettings().TableSettings().GetValues().Count > 0)
+                if (this.GetTableSettings().TableSettings.GetValues().Count > 0)
                 {
                     writer.WriteStartElement(prefix + "TableSettings");
-                    this.GetTableSettings().TableSettings().WriteXml(writer);
+                    this.GetTableSettings().TableSettings.WriteXml(writer);
                     writer.WriteEndElement();
                 }
 
@@ -503,13 +503,13 @@ namespace Descriptors
             {
                 // If no column in the group has default-level values, the whole group is skipped.
                 // This includes its per-configuration settings, so those are not written either.
-                if (settings.Values.Any(value => value.ColumnSettings().GetValues().Count > 0))
+                if (settings.Values.Any(value => value.ColumnSettings.GetValues().Count > 0))
                 {
                     foreach (KeyValuePair<T, ColumnAddInSettings> pair in settings)
                     {
                         var columnName = getName(pair.Key);
 
-                        if (pair.Value.ColumnSettings().GetValues().Count > 0)
+                        if (pair.Value.ColumnSettings.GetValues().Count > 0)
                         {
                             // The element name is prefix plus group, for example
                             // "ImportStateColumnSettings" when the prefix is "Import" and the
@@ -517,7 +517,7 @@ namespace Descriptors
                             // concatenation.
                             writer.WriteStartElement(prefix + group + "ColumnSettings");
                             XmlFormatter.WriteAttributeIfNotEmpty(writer, "ColumnName", columnName);
-                            pair.Value.ColumnSettings().WriteXml(writer);
+                            pair.Value.ColumnSettings.WriteXml(writer);
                             writer.WriteEndElement();
                         }
 
@@ -559,7 +559,7 @@ namespace Descriptors
                         isDefault = false;
                     }
 
-                    ProjectInfo project = addIn?.GetContext()?.dnk?.eiM;
+                    ProjectInfo project = addIn?.GetContext()?.Coordinator?.Project;
                     PropertyValueStore values = PropertyValueStore.FromXml(bodyReader, schema, isDefault, addIn?.GetDataCache(), addIn?.GetContext(), project);
                     if (values != null)
                     {
@@ -690,7 +690,7 @@ namespace Descriptors
                             }
 
                             ObjectDefinition parent = table?.Parent ?? manager?.Parent;
-                            ProjectInfo project = parent?.dnk?.eiM;
+                            ProjectInfo project = parent?.Coordinator?.Project;
                             PropertyValueStore values = PropertyValueStore.FromXml(settingsReader, schema, isDefault, readConnector?.GetDataCache(), parent, project);
                             if (values != null)
                             {
@@ -766,7 +766,7 @@ namespace Descriptors
                     // The first two groups look up columns through the table model, so they
                     // require a non-null table. The general group uses the manager first.
                     ApplyColumnSettings<PropertyDefinition, BoundTable>(table, (host, columnName) => host.GetModel().aG().A(columnName, FactoryFlag.Flag0), (owner, column) => owner.GetColumnBinding(column), readConnector, binding, columnSettings, columnSettingGroups);
-                    ApplyColumnSettings<StateVariableDefinition, BoundTable>(table, (host, columnName) => host.GetModel().bE().bJ().D(columnName), (owner, column) => owner.GetColumnBinding(column), readConnector, binding, stateSettings, stateSettingGroups);
+                    ApplyColumnSettings<StateVariableDefinition, BoundTable>(table, (host, columnName) => host.GetModel().GetInstanceFactory().bJ().D(columnName), (owner, column) => owner.GetColumnBinding(column), readConnector, binding, stateSettings, stateSettingGroups);
                     ApplyColumnSettings<object, ITableBindingManager>(manager ?? table, (host, columnName) => host.GetColumnByName(columnName), (owner, column) => owner.GetColumnBinding(column), readConnector, binding, generalSettings, generalSettingGroups);
 
                     return binding;

@@ -140,7 +140,7 @@ using LicenseManager = Schedules.LicenseManager;
             builder.items = gridItems;
             builder.valueKind = updateValues;
             builder.context = ( this.tableInstance.definition as TableDefinition ).DataSource;
-            builder.units = builder.context.au().Parent.dnk;
+            builder.units = builder.context.au().Parent.Coordinator;
 
             // Get information from the table properties.
             builder.context.A( new Action<PropertyDefinition>( builder.AddPropertyItem ) );
@@ -218,7 +218,7 @@ using LicenseManager = Schedules.LicenseManager;
 
             // Any null link in this chain makes the using statement receive null, which C# allows,
             // so reading continues without that scope.
-            using( this.Model?.Parent?.dnk?.CE()?.b() )
+            using( this.Model?.Parent?.Coordinator?.ObjectErrors()?.b() )
             {
                 // Disposed in reverse order: the instance scope ends first, then the rows bulk
                 // update, then the outer scope.
@@ -244,7 +244,7 @@ using LicenseManager = Schedules.LicenseManager;
             // A new context is built for each Row element, so its initial count reflects the rows
             // read before that element.
             RowReadContext rowContext = new RowReadContext( mdR, currentSection, this.Rows );
-            return XmlFormatter.A( reader, "Row", in rowContext );
+            return XmlFormatter.ReadElement( reader, "Row", in rowContext );
         }
         #endregion       
         /// <summary>
@@ -519,7 +519,7 @@ using LicenseManager = Schedules.LicenseManager;
             {
                 // Definitions for which m returns true are left out of the grid, as they are in
                 // CollectCategories.
-                if( this.context.m( propDef ) )
+                if( this.context.IsHiddenProperty( propDef ) )
                     return;
 
                 ItemNameMatcher matcher = new ItemNameMatcher();
@@ -568,7 +568,7 @@ using LicenseManager = Schedules.LicenseManager;
                 item.SetParent( categoryItem );
                 // When N returns false, the item is hidden and its provider is wrapped and
                 // flagged, so child items it adds later are hidden too.
-                if(!this.context.N( propDef ))
+                if(!this.context.IsEditableProperty( propDef ))
                 {
                     item.SetHidden( true );
 
@@ -587,7 +587,7 @@ using LicenseManager = Schedules.LicenseManager;
                 TextValueHolder holder = new TextValueHolder();
 
                 // When we are using the interactive table user interface, only show the local tables
-                if( this.context.e( state ) )
+                if( this.context.IsHiddenState( state ) )
                     return;
 
                 object value = null;
@@ -879,7 +879,7 @@ using LicenseManager = Schedules.LicenseManager;
 
             internal void AddCategory( PropertyDefinition propDef )
             {
-                if(this.context.m(propDef))
+                if(this.context.IsHiddenProperty(propDef))
                     return;
 
                 // Only non-blank categories are collected. The blank-name defaults used by
@@ -895,7 +895,7 @@ using LicenseManager = Schedules.LicenseManager;
             internal void AddCategory( StateVariableDefinition state )
             {
                 // When we are using the interactive table user interface, only show the local tables
-                if(this.context.e(state))
+                if(this.context.IsHiddenState(state))
                     return;
 
                 // Get the category or the default category

@@ -182,7 +182,7 @@ namespace Descriptors {
         /// </summary>
         protected override void InsertItem(int index, BoundTable item) {
             if (item != null) {
-                item.SubscribeNameChanged(OnTableNameChanged);
+                item.SubscribeNameChanged(new EventHandler<Descriptors.NameEventArgs>(OnTableNameChanged));
             }
             base.InsertItem(index, item);
             if (item?.HasParent() == false) {
@@ -199,7 +199,7 @@ namespace Descriptors {
         protected override void RemoveItem(int index) {
             BoundTable item = base[index];
             if (item != null) {
-                item.UnsubscribeNameChanged(OnTableNameChanged);
+                item.UnsubscribeNameChanged(new EventHandler<Descriptors.NameEventArgs>(OnTableNameChanged));
             }
             base.RemoveItem(index);
             item?.Initialize();
@@ -290,7 +290,7 @@ namespace Descriptors {
         public RunSpaceTableCache CreateTableRunSpace(string name) {
             RunSpaceTableCache cache = new RunSpaceTableCache(null, null);
             foreach (BoundTable table in this.Items) {
-                table.A(name, cache);
+                table.MarkRowsForProcess(name, cache);
             }
             return cache;
         }
@@ -298,7 +298,7 @@ namespace Descriptors {
         public RunSpaceTableCache BuildRunSpace(string name, ModelRun modelRunSpace, ObjectRunSpace tableOwnerRunSpace) {
             RunSpaceTableCache cache = new RunSpaceTableCache(modelRunSpace, null);
             foreach (BoundTable table in this.Items) {
-                table.A(name, cache, tableOwnerRunSpace);
+                table.MarkFirstRowForProcess(name, cache, tableOwnerRunSpace);
             }
             return cache;
         }
@@ -339,7 +339,7 @@ namespace Descriptors {
             // Each table's key tables are passed to CollectionHelper.a only when they are
             // themselves in the input set.
             BoundTable[] sorted = CollectionHelper.SortByDependencies<BoundTable>(tables, table =>
-                from calculatedTable in table.GetModel().aV().Select(key => key.KeyTable)
+                from calculatedTable in table.GetModel().GetKeyColumns().Select(key => key.KeyTable)
                 where calculatedTable != null && inputTables.Contains(calculatedTable)
                 select calculatedTable).ToArray();
             // Tables named in the sequence come first, in sequence order; the rest follow in the
@@ -406,7 +406,7 @@ namespace Descriptors {
                 // Tables owned by another definition are not written with this one.
                 foreach (BoundTable table in this) {
                     if (table.IsOwnedBy(definition)) {
-                        table.D(writer, context);
+                        table.WriteXml(writer, context);
                     }
                 }
                 writer.WriteEndElement();
@@ -446,13 +446,13 @@ namespace Descriptors {
                 bodyReader => {
                     // An entry is first tried as a fragment; only if that fails is it read as a
                     // table directly.
-                    bool x = XmlFormatter.ReadFragmentEntry(reader, context, (XmlReader fragmentReader, XmlReadContext fragmentContext) => BoundTable.A(fragmentReader, fragmentContext, definition) != null, false);
+                    bool x = XmlFormatter.ReadFragmentEntry(reader, context, (XmlReader fragmentReader, XmlReadContext fragmentContext) => BoundTable.ReadTable(fragmentReader, fragmentContext, definition) != null, false);
                     bool result;
                     if (x) {
                         result = true;
                     }
                     else {
-                        result = (BoundTable.A(reader, context, definition) != null);
+                        result = (BoundTable.ReadTable(reader, context, definition) != null);
                     }
                     return result;
                 },

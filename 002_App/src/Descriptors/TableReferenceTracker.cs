@@ -41,7 +41,7 @@ namespace Descriptors
         RowReference reference = pair.Value;
         if (reference.Data()?.aM() == false) {
           BoundTable table = pair.Key;
-          this.run?.runtimeWarningHandler(context, new RuntimeWarning(table.Name + "_OutputTable_ReferenceToInvalidRows"), null, global::Localization.ResourceStrings.WarningTableRowRemovedHeading(), string.Format(global::Localization.ResourceStrings.WarningTableRowRemoved(), (object)(this.element?.HierarchicalName ?? "[Unknown]"), (object)(reference.Row() + 1), (object)table.Name), null);
+          this.run?.runtimeWarningHandler(context, new RuntimeWarning(table.Name + "_OutputTable_ReferenceToInvalidRows"), null, global::Localization.ResourceStrings.WarningTableRowRemovedHeading, string.Format(global::Localization.ResourceStrings.WarningTableRowRemoved, (object)(this.element?.HierarchicalName ?? "[Unknown]"), (object)(reference.Row() + 1), (object)table.Name), null);
         }
       }
     }
@@ -600,8 +600,8 @@ namespace Descriptors
           errorReporter.ReportError(string.Format(global::Localization.ResourceStrings.RuntimeErrorTableRowRemovedException(), (object) table.Name, (object)(reference.Row() + 1)), options, context, null);
         // A referenced row beyond the current row list still returns its index but no row and no
         // data.
-        if (reference.Row() < table.GetTableInfo().d().Count)
-          return new LookupResult(table.GetTableInfo().d()[reference.Row()], reference.Row(), reference.Data());
+        if (reference.Row() < table.GetTableInfo().Rows.Count)
+          return new LookupResult(table.GetTableInfo().Rows[reference.Row()], reference.Row(), reference.Data());
         return new LookupResult(null, reference.Row(), null);
       }
       return LookupResult.Missing;
@@ -711,7 +711,7 @@ namespace Descriptors
     public int CurrentTableRowCount()
     {
       this.ApplyPendingRebuild();
-      return this.lastReferencedTable != null ? this.lastReferencedTable.GetTableInfo().d().Count : 0;
+      return this.lastReferencedTable != null ? this.lastReferencedTable.GetTableInfo().Rows.Count : 0;
     }
 
     internal BoundTable CurrentTable()
@@ -945,7 +945,7 @@ namespace Descriptors
       }
 
       public void CollectRows(HashSet<int> rows) {
-        if (this.PotentialRows().IsNullSet())
+        if (this.PotentialRows().IsNullSet)
           return;
 
         using (ReadOnlySetView<int>.SetViewEnumerator enumerator = this.PotentialRows().GetEnumeratorView()) {

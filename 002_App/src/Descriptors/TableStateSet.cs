@@ -261,7 +261,7 @@ namespace Descriptors
                                 // The state's SortOrder indexes its run space. Values are applied
                                 // only for states that 'match' accepts, or for all states when
                                 // 'match' is null.
-                                elementRunSpace.StateRunSpaces[pair.Key.SortOrder].SetTableValue(pair.Value, table.Parent.Session);
+                                elementRunSpace.StateRunSpaces[pair.Key.SortOrder].SetTableValue(pair.Value, table.Parent.Coordinator);
                             }
                         }
                     }
@@ -272,7 +272,7 @@ namespace Descriptors
 
         public void ResizeRows(RunSpaceCollection runSpace, ModelSession.RunMode runMode)
         {
-            if (table.GetTableInfo()?.GetOwnerInstance().Parent == null)
+            if (table.GetTableInfo()?.Model.Parent == null)
             {
                 return;
             }
@@ -282,7 +282,7 @@ namespace Descriptors
             }
             // The cache for the mode is refreshed before any resizing, and its result seeds
             // 'changed' so the bindings reset even when the row count stays the same.
-            bool changed = TryApply(runSpace, runMode, table.GetModel(), table.Parent.Session);
+            bool changed = TryApply(runSpace, runMode, table.GetModel(), table.Parent.Coordinator);
             if (!GetTable().GetModel().IsReadOnly())
             {
                 // Suppression stops SaveValues and RestoreValues from copying the rows added or
@@ -292,18 +292,18 @@ namespace Descriptors
                     // A positive difference appends empty rows to the end, and a negative one
                     // removes rows from the end only. For example, 5 run rows against 3 table rows
                     // adds 2 rows, and 2 against 3 removes the last row.
-                    int difference = runSpace.GetCount() - GetTable().GetTableInfo().GetRows().Count;
+                    int difference = runSpace.GetCount() - GetTable().GetTableInfo().Rows.Count;
                     if (difference != 0)
                     {
                         // Row events are held back during the loop, and a single ResetBindings at
                         // the end tells listeners about the whole change.
-                        using (GetTable().GetTableInfo().GetRows().SuspendEvents())
+                        using (GetTable().GetTableInfo().Rows.SuspendEvents())
                         {
                             if (difference > 0)
                             {
                                 while (difference-- > 0)
                                 {
-                                    GetTable().GetTableInfo().GetRows().AddNewRow();
+                                    GetTable().GetTableInfo().Rows.AddNewRow();
                                     changed = true;
                                 }
                             }
@@ -311,7 +311,7 @@ namespace Descriptors
                             {
                                 while (difference++ < 0)
                                 {
-                                    GetTable().GetTableInfo().GetRows().RemoveAt(GetTable().GetTableInfo().GetRows().Count - 1);
+                                    GetTable().GetTableInfo().Rows.RemoveAt(GetTable().GetTableInfo().Rows.Count - 1);
                                     changed = true;
                                 }
                             }
@@ -332,7 +332,7 @@ namespace Descriptors
             }
             if (changed)
             {
-                table.GetTableInfo().GetRows().ResetBindings();
+                table.GetTableInfo().Rows.ResetBindings();
             }
         }
 
@@ -347,7 +347,7 @@ namespace Descriptors
                 throw new ArgumentException("Runspace wasn't created from this tables state set");
             }
             TableCache cache = CreateCache(GetTable(), name, dbStore);
-            cache.AddOrUpdateRows2(runSpace, table.GetModel(), table.Parent.Session);
+            cache.AddOrUpdateRows2(runSpace, table.GetModel(), table.Parent.Coordinator);
             return cache;
         }
 

@@ -42,7 +42,7 @@ namespace EntityTokens
 			else
 			{
 				this.RequiredParameterCount = this.CurrentParameterCount;
-				var parameterRequiredCount = ResultCount();
+				var parameterRequiredCount = ResultCount;
 				SetResultCount(parameterRequiredCount - 1);
 				return null;
 			}

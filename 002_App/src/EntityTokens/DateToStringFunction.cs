@@ -43,7 +43,7 @@ namespace EntityTokens
 			else
 			{
 				this.RequiredParameterCount = this.CurrentParameterCount;
-				var parameterRequiredCount = ResultCount();
+				var parameterRequiredCount = ResultCount;
 				SetResultCount(parameterRequiredCount - 1);
 				return null;
 			}

@@ -25,6 +25,6 @@ internal class ExecutionIdFunction : ParameterizedFunction
 
     protected override ExpressionValue GetValue(TaskNode taskNode, ExpressionValue parentData, ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, DorvetecEnums.UnitType unitBase, int unitSubType, UnitConversions unitConversions, IErrorReporter errorReporter)
     {
-        return taskNode.InstanceId();
+        return taskNode.InstanceId;
     }
 }

@@ -38,6 +38,6 @@ internal class PrimaryTokenFunction : ParameterizedFunction
 
     protected override ExpressionValue GetValue(TaskNode taskNode, ExpressionValue parentData, ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, DorvetecEnums.UnitType unitBase, int unitSubType, UnitConversions unitConversions, IErrorReporter errorReporter)
     {
-        return (ElementRunSpace)taskNode.Token();
+        return (ElementRunSpace)taskNode.Token;
     }
 }

@@ -26,6 +26,6 @@ internal class SequenceNumberFunction : ParameterizedFunction
     protected override ExpressionValue GetValue(TaskNode taskNode, ExpressionValue parentData, ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, DorvetecEnums.UnitType unitBase, int unitSubType, UnitConversions unitConversions, IErrorReporter errorReporter)
     {
         // Because this returns a string, numeric comparisons see text, not a number.
-        return taskNode.Time().ToString();
+        return taskNode.Time.ToString();
     }
 }

@@ -32,7 +32,7 @@ internal class TimeInProcessFunction : ParameterizedFunction
         int tmpUnitSubType = unitSubType;
         ICurrencyAware conversions = (ICurrencyAware)unitConversions;
         // For example, a current time of 10 and a start of 4 gives 6 base units before conversion.
-        double valueAM = objectRunSpace.GetModelContext().CurrentTime() - taskNode.CachedEvaluation();
+        double valueAM = objectRunSpace.GetModelContext().CurrentHours() - taskNode.CachedEvaluation;
 
         return ComponentExtensions.UnitConversions.FromBaseUnits(tmpUnitBase, tmpUnitSubType, conversions, valueAM);
     }

@@ -30,7 +30,7 @@ internal class TimeStartedFunction : ParameterizedFunction
         Dorvetec.DorvetecEnums.UnitType tmpUnitBase = unitBase;
         int tmpUnitSubType = unitSubType;
         ICurrencyAware conversions = (ICurrencyAware)unitConversions;
-        double valueAM = taskNode.CachedEvaluation();
+        double valueAM = taskNode.CachedEvaluation;
 
         return ComponentExtensions.UnitConversions.FromBaseUnits(tmpUnitBase, tmpUnitSubType, conversions, valueAM);
     }

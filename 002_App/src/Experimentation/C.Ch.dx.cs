@@ -46,7 +46,7 @@ namespace Experimentation
         private int GetConstraintDescriptorIndex(int index)
         {
             index += ColumnDescriptors.Count;
-            using (List<PropertyDefinition>.Enumerator enumerator = GetRootPropertyGroup().GetPropertyEnumerator())
+            using (List<PropertyDefinition>.Enumerator enumerator = GetRootPropertyGroup().GetDefinitionEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -188,7 +188,7 @@ namespace Experimentation
             {
                 removedConstraint = constraint;
                 constraints.RemoveAt(index);
-                this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, GetConstraintDescriptorIndex(index), new ConstraintPropertyDescriptor(constraint)));
+                this.RaiseListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, GetConstraintDescriptorIndex(index), new ConstraintPropertyDescriptor(constraint)));
                 removedConstraint = null;
             }
 
@@ -208,12 +208,12 @@ namespace Experimentation
         /// </summary>
         internal void NotifyScenarioChanged(ScenarioInstance scenario)
         {
-            if (refreshAction.IsActive())
+            if (refreshAction.IsActive)
             {
                 return;
             }
 
-            if (idleAction.IsActive())
+            if (idleAction.IsActive)
             {
                 return;
             }
@@ -268,8 +268,8 @@ namespace Experimentation
             int index = GetInstances().IndexOf(scenario);
             if (index != -1)
             {
-                this.OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, index));
-                experimentSettings.GetErrors().Revalidate((PropertyGrid2.IGridObject)scenario, true, true);
+                this.RaiseListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, index));
+                experimentSettings.ObjectErrors().ValidateObject((PropertyGrid2.IGridObject)scenario, true, true);
             }
         }
 
@@ -293,7 +293,7 @@ namespace Experimentation
 
         public bool CanRun()
         {
-            return experimentSettings.IsRunnable() && experimentSettings.GetErrors().Count == 0 && (experimentSettings.Project == null || experimentSettings.Project.IsWithinRuntimeLimits());
+            return experimentSettings.IsRunnable() && experimentSettings.ObjectErrors().Count == 0 && (experimentSettings.Project == null || experimentSettings.Project.IsWithinRuntimeLimits());
         }
 
         private string GetCannotRunReason()
@@ -302,7 +302,7 @@ namespace Experimentation
             {
                 return ("Associated model not marked as Runnable.");
             }
-            if (experimentSettings.GetErrors().Count != 0)
+            if (experimentSettings.ObjectErrors().Count != 0)
             {
                 return ("Associated model has one or more errors.");
             }
@@ -597,7 +597,7 @@ namespace Experimentation
             experimentRunner.Execute(CancellationToken.None, null, null, 0);
             isCancelling = false;
 
-            bool statisticsReceived = GetStatisticsCollector().WaitForCompletion(10000);
+            bool statisticsReceived = GetStatisticsCollector().KillAndProcessOutstandingResults(10000);
             FinishRun();
 
             if (!statisticsReceived)
@@ -836,7 +836,7 @@ namespace Experimentation
         /// </summary>
         private void PrepareRun(ScenarioInstance scenario = null, Action<string> reportWarning = null, bool fromApi = false)
         {
-            if (experimentSettings.GetErrors().Count > 0)
+            if (experimentSettings.ObjectErrors().Count > 0)
             {
                 throw new InvalidOperationException("Cannot run experiment while model contains errors.");
             }
@@ -869,7 +869,7 @@ namespace Experimentation
             experimentRunner = new ExperimentSession(this, runControl, fromApi);
             currentView = scenario;
 
-            if (!experimentRunner.ExportEnabled())
+            if (!experimentRunner.ExportEnabled)
             {
                 RaiseLog(ResourceStrings.ExperimentRunMessageWarningsDisabled());
             }
@@ -879,24 +879,24 @@ namespace Experimentation
 
             if (currentView == null)
             {
-                experimentRunner.AddExperimentFailed(OnScenarioPending);
-                experimentRunner.AddScenarioStatusChanged(OnReplicationStarted);
-                experimentRunner.AddRunResultAvailable(OnScenarioCancelled);
+                experimentRunner.ScenarioStarting += OnScenarioPending;
+                experimentRunner.ScenarioStatusChanged += OnReplicationStarted;
+                experimentRunner.RunResultAvailable += OnScenarioCancelled;
 
-                experimentRunner.AddExperimentFailed(OnReplicationCompleted);
-                experimentRunner.AddReplicationFinished(OnReplicationWarning);
+                experimentRunner.ReplicationResultAvailable += OnReplicationCompleted;
+                experimentRunner.ReplicationFinished += OnReplicationWarning;
 
-                experimentRunner.AddExperimentFailed(OnRunnerMessage);
+                experimentRunner.MessageAvailable += OnRunnerMessage;
 
-                experimentRunner.AddExperimentFailed(OnRunStarted);
-                experimentRunner.AddExperimentFailed(HandleRunCompleted);
+                experimentRunner.RunStarted += OnRunStarted;
+                experimentRunner.RunCompleted += HandleRunCompleted;
 
-                GetStatisticsCollector().Start();
+                GetStatisticsCollector().StartCalculations();
             }
             else
             {
-                experimentRunner.AddExperimentFailed(OnUncertaintyReplicationCompleted);
-                experimentRunner.AddExperimentFailed(CleanupAfterRun);
+                experimentRunner.ReplicationResultAvailable += OnUncertaintyReplicationCompleted;
+                experimentRunner.RunCompleted += CleanupAfterRun;
             }
         }
 
@@ -909,22 +909,22 @@ namespace Experimentation
 
             if (currentView == null)
             {
-                experimentRunner.RemoveExperimentFailed(OnScenarioPending);
-                experimentRunner.RemoveScenarioStatusChanged(OnReplicationStarted);
-                experimentRunner.RemoveRunResultAvailable(OnScenarioCancelled);
+                experimentRunner.ScenarioStarting -= OnScenarioPending;
+                experimentRunner.ScenarioStatusChanged -= OnReplicationStarted;
+                experimentRunner.RunResultAvailable -= OnScenarioCancelled;
 
-                experimentRunner.RemoveExperimentFailed(OnReplicationCompleted);
-                experimentRunner.RemoveReplicationFinished(OnReplicationWarning);
+                experimentRunner.ReplicationResultAvailable -= OnReplicationCompleted;
+                experimentRunner.ReplicationFinished -= OnReplicationWarning;
 
-                experimentRunner.RemoveExperimentFailed(OnRunnerMessage);
+                experimentRunner.MessageAvailable -= OnRunnerMessage;
 
-                experimentRunner.RemoveExperimentFailed(OnRunStarted);
-                experimentRunner.RemoveExperimentFailed(HandleRunCompleted);
+                experimentRunner.RunStarted -= OnRunStarted;
+                experimentRunner.RunCompleted -= HandleRunCompleted;
             }
             else
             {
-                experimentRunner.RemoveExperimentFailed(OnUncertaintyReplicationCompleted);
-                experimentRunner.RemoveExperimentFailed(CleanupAfterRun);
+                experimentRunner.ReplicationResultAvailable -= OnUncertaintyReplicationCompleted;
+                experimentRunner.RunCompleted -= CleanupAfterRun;
             }
 
             experimentRunner.Dispose();
@@ -939,7 +939,7 @@ namespace Experimentation
 
             if (currentView == null)
             {
-                GetStatisticsCollector().Stop();
+                GetStatisticsCollector().EndCalculations();
                 // Run ids are captured only after the statistics collector stops, so they belong
                 // to the run that just ended.
                 activeRunId = GetModelSession().GetObjectDefinition().GetCurrentRunId();
@@ -958,7 +958,7 @@ namespace Experimentation
 
         private void OnScenarioPending(object sender, ExperimentProgressEventArgs args)
         {
-            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == args.Text());
+            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == args.Text);
             if (scenario != null)
             {
                 scenario.ExperimentStatus = ExperimentationStatus.Pending;
@@ -967,7 +967,7 @@ namespace Experimentation
 
         private void OnReplicationStarted(object sender, ExperimentProgressEventArgs args)
         {
-            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == args.Text());
+            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == args.Text);
             if (scenario != null)
             {
                 if (scenario.ExperimentStatus == ExperimentationStatus.Pending)
@@ -977,13 +977,13 @@ namespace Experimentation
 
                 scenario.ExperimentStatus = ExperimentationStatus.Running;
 
-                RaiseReplicationStarted(scenario, args.CompletedReplications());
+                RaiseReplicationStarted(scenario, args.CompletedReplications);
             }
         }
 
         private void OnScenarioCancelled(object sender, ExperimentProgressEventArgs args)
         {
-            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == args.Text());
+            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == args.Text);
             if (scenario != null)
             {
                 scenario.ExperimentStatus = ExperimentationStatus.Cancelled;
@@ -992,7 +992,7 @@ namespace Experimentation
 
         private void OnReplicationWarning(object sender, ExperimentProgressEventArgs args)
         {
-            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == args.Text());
+            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == args.Text);
             if (scenario != null)
             {
                 var state = args.UserState as ReplicationUserState;
@@ -1000,14 +1000,14 @@ namespace Experimentation
                     && state.GetReplication() != null
                     && state.GetReplication().GetWarning() != null)
                 {
-                    RaiseMessage(scenario.Name, args.CompletedReplications(), state.GetReplication().GetWarning());
+                    RaiseMessage(scenario.Name, args.CompletedReplications, state.GetReplication().GetWarning());
                 }
             }
         }
 
         private void OnRunnerMessage(object sender, ReplicationRunner.MessageEventArgs args)
         {
-            RaiseLog(args.Message());
+            RaiseLog(args.Message);
         }
 
         /// <summary>
@@ -1017,15 +1017,15 @@ namespace Experimentation
         /// </summary>
         private void OnReplicationCompleted(object sender, ReplicationResultEventArgs args)
         {
-            var results = args.Results();
+            var results = args.Results;
             var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == results.ScenarioName);
             ExperimentationStatus status = ExperimentationStatus.Completed;
 
-            if (args.Label() != null)
+            if (args.Label != null)
             {
                 status = ExperimentationStatus.Failed;
             }
-            else if (args.IsFinal())
+            else if (args.IsFinal)
             {
                 status = ExperimentationStatus.Cancelled;
             }
@@ -1049,7 +1049,7 @@ namespace Experimentation
             scenario.SetReplicationResult(results.GetReplicationNumber(), results);
             ApplyResponseResults(results, scenario);
             ApplyInputResults(results, scenario);
-            RaiseReplicationEnded(scenario, results.GetReplicationNumber(), results.GetEndTime(), results.GetElapsedTime().TotalSeconds, status, args.Label());
+            RaiseReplicationEnded(scenario, results.GetReplicationNumber(), results.GetEndTime(), results.GetElapsedTime().TotalSeconds, status, args.Label);
 
             if (scenario.ReplicationsCompleted >= scenario.ReplicationsRequired)
             {
@@ -1059,10 +1059,10 @@ namespace Experimentation
 
         private void OnUncertaintyReplicationCompleted(object sender, ReplicationResultEventArgs args)
         {
-            var results = args.Results();
+            var results = args.Results;
             var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == results.ScenarioName);
             // Final or labelled (failed) replications are not added to the bootstrap results.
-            if (!args.IsFinal() && args.Label() == null)
+            if (!args.IsFinal && args.Label == null)
             {
                 ApplyReplicationResults(results, scenario);
             }

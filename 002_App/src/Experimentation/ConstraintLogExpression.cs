@@ -23,14 +23,14 @@ namespace Experimentation
 
         protected override int GetLogExpressionCount(ObjectDefinition owner)
         {
-            return owner.GetConstraintLogExpressions().Count;
+            return owner.getExpressionStore().Count;
         }
 
         protected override bool HasNamedExpression(ObjectDefinition owner, string name)
         {
             // Names are compared here with exact case, unlike the case-insensitive matching used
             // when loading binary logs.
-            return owner.GetConstraintLogExpressions().Find(e => e.GetExpressionName() == name) != null;
+            return owner.getExpressionStore().Find(e => e.GetExpressionName() == name) != null;
         }
 
         protected override bool SupportsGanttShowInTooltips

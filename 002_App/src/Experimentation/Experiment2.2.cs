@@ -31,7 +31,7 @@ namespace Experimentation
             {
                 // Wait at most 10000 ms for the background statistics collector before ending
                 // collection. False means it did not finish in time.
-                bool collected = this.GetStatisticsCollector().WaitForCompletion(10000);
+                bool collected = this.GetStatisticsCollector().KillAndProcessOutstandingResults(10000);
                 // End collection even after a timeout, so that a later run never finds collection
                 // still active.
                 this.EndStatisticsCollection();
@@ -160,7 +160,7 @@ namespace Experimentation
                     this.GetOrAddResponse(scenario, responseResult.Name).AddObservation(responseResult.Value, result.ReplicationNumber);
                 }
             }
-            this.OnScenarioResultsChanged(scenario);
+            this.NotifyScenarioChanged(scenario);
         }
 
         private void ApplyInputResults(ReplicationResult result, ScenarioInstance scenario)
@@ -408,7 +408,7 @@ namespace Experimentation
         /// </summary>
         private void RemoveScenarioEntries(IEnumerable<ScenarioInstance> scenarios)
         {
-            this.GetStatisticsCollector().RemoveScenarios(scenarios);
+            this.GetStatisticsCollector().ClearAllResults(scenarios);
             if (scenarios == null)
             {
                 // On a full clear each statistics object is disposed before the list is emptied.
@@ -530,15 +530,15 @@ namespace Experimentation
         /// </summary>
         private void StampRun()
         {
-            this.SetResultsId(Guid.NewGuid());
-            this.SetResultsTime(DateTime.UtcNow);
+            this.SetResultSetId(Guid.NewGuid());
+            this.SetResultSetTimeStampUtc(DateTime.UtcNow);
         }
 
         public bool IsBusy
         {
             get
             {
-                return this.IsRunActive();
+                return this.HasActiveRun();
             }
         }
 
@@ -576,7 +576,7 @@ namespace Experimentation
         {
             // Bound views are reset before list notices are switched off for the run.
             // RaiseRunCompleted turns notices back on and resets the bindings.
-            this.OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+            this.RaiseListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
             this.experimentControls.RaiseListChangedEvents = false;
             this.inputParameterResults.RaiseListChangedEvents = false;
             // Local time is used because the elapsed time in RaiseRunCompleted subtracts
@@ -588,7 +588,7 @@ namespace Experimentation
             IEnumerable<BoundTable> source = this.experimentSettings.GetObjectDefinition().GetTables().Where(ResponseFilters.ExportStartingFilter ?? (ResponseFilters.ExportStartingFilter = new Func<BoundTable, bool>(ResponseFilters.Instance.IsExportStartingTable)));
             if (source.Any<BoundTable>())
             {
-                this.RaiseExportMessage(this, new ImportEventArgs(string.Format(ResourceStrings.OutputMessageDataExportBeginningExperiment(), this.Name), SortDirection.Direction0));
+                this.ControlAdded?.Invoke(this, new ImportEventArgs(string.Format(ResourceStrings.OutputMessageDataExportBeginningExperiment(), this.Name), SortDirection.Direction0));
             }
             if (this.runStarted != null)
             {
@@ -649,7 +649,7 @@ namespace Experimentation
                 }
             }
             // A final reset makes bound views show the complete results.
-            this.OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+            this.RaiseListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
 
         public event EventHandler<RunProgressChangedEventArgs> RunProgressChanged

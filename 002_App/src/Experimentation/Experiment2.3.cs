@@ -766,7 +766,7 @@ namespace Experimentation
 		}
 		private string[] GetConfidenceLevelOptions()
 		{
-			return global::Support.ConfidenceLevelParser.ConfidenceNames();
+			return global::Support.ConfidenceLevelParser.ConfidenceNames;
 		}
 		public int GetUpperPercentile()
 		{

@@ -165,7 +165,7 @@ namespace Experimentation
 				context.Writer.WriteEndElement();
 			}
 			#endregion
-			GetStatisticsCollector().WriteXml( context.Writer, context.DocumentWriter, this );
+			GetStatisticsCollector().WriteSummaryTo( context.Writer, context.DocumentWriter, this );
 			#region Run Results
 			// The results are written to a separate archive entry named
 			// "Results\<model>\<experiment> ...", and only a FileRef to it goes inline. This
@@ -173,7 +173,7 @@ namespace Experimentation
 			if( context.DocumentWriter.IsNotHidden && experimentControls != null && experimentControls.Count > 0 && experimentControls.FirstOrDefault( ResponseFilters.Instance.HasResults ) != null )
 			{
 				context.Writer.WriteStartElement( ResponseResultsElement );
-				IArchiveEntry entry = context.DocumentWriter.Archive().CreateEntry( string.Format( "Results\\{0}\\{1} ResponseResults.xml", (object)experimentSettings.Name, (object)Name ) );
+				IArchiveEntry entry = context.DocumentWriter.Archive.CreateEntry( string.Format( "Results\\{0}\\{1} ResponseResults.xml", (object)experimentSettings.Name, (object)Name ) );
 
 				using( Stream stream = entry.OpenWriteStream() )
 					WriteResponseResults( stream );
@@ -191,7 +191,7 @@ namespace Experimentation
 			if( context.DocumentWriter.IsNotHidden && inputParameterResults != null && inputParameterResults.Count > 0 && inputParameterResults.FirstOrDefault( ResponseFilters.Instance.HasResults ) != null )
 			{
 				context.Writer.WriteStartElement( InputParameterResultsElement );
-				IArchiveEntry entry = context.DocumentWriter.Archive().CreateEntry( string.Format( "Results\\{0}\\{1} InputParameterResults.xml", (object)experimentSettings.Name, (object)Name ) );
+				IArchiveEntry entry = context.DocumentWriter.Archive.CreateEntry( string.Format( "Results\\{0}\\{1} InputParameterResults.xml", (object)experimentSettings.Name, (object)Name ) );
 
 				using( Stream stream = entry.OpenWriteStream() )
 					WriteInputParameterResults( stream );
@@ -209,7 +209,7 @@ namespace Experimentation
 			if( context.DocumentWriter.IsNotHidden && uncertaintyResults != null && uncertaintyResults.Count > 0 && uncertaintyResults.FirstOrDefault( ResponseFilters.Instance.HasResults ) != null )
 			{
 				context.Writer.WriteStartElement( InputUncertaintyElementName );
-				IArchiveEntry entry = context.DocumentWriter.Archive().CreateEntry( string.Format( "Results\\{0}\\{1} InputUncertaintyAnalysisResults.xml", (object)experimentSettings.Name, (object)Name ) );
+				IArchiveEntry entry = context.DocumentWriter.Archive.CreateEntry( string.Format( "Results\\{0}\\{1} InputUncertaintyAnalysisResults.xml", (object)experimentSettings.Name, (object)Name ) );
 
 				using( Stream stream = entry.OpenWriteStream() )
 					WriteUncertaintyResults( stream );
@@ -473,7 +473,7 @@ namespace Experimentation
 				array = memoryStream.ToArray();
 			}
 			fragment.Host = new XmlReadContext( Context, XmlReadContext.ImportMode.Normal );
-			fragment.Host.SetImportMode( XmlReadContext.ImportMode.Fragment );
+			fragment.Host.SetFragmentMode( true );
 			using( MemoryStream memoryStream2 = new MemoryStream( array ) )
 			{
 				using( Steps2.IContainer containerReader = packageFactory.OpenContainerForRead( memoryStream2 ) )
@@ -569,14 +569,14 @@ namespace Experimentation
 				PropertyDefinition property = propertyGroup.FindProperty( propertyName, FactoryFlag.Flag0 );
 				if( property != null )
 				{
-					return property.GetValues( GetSession().GetObjectDefinition() );
+					return property.GetValues( GetModelSession().GetObjectDefinition() );
 				}
 			}
 			num = key.IndexOf( ExperimentTableBindingPrefix );
 			if( num > 0 )
 			{
 				string tableName = key.Remove( num );
-				BoundTable table = GetSession().GetObjectDefinition().GetTables().Find( tableName );
+				BoundTable table = GetModelSession().GetObjectDefinition().GetTables().FindTable( tableName );
 				if( table == null )
 				{
 					return null;
@@ -588,7 +588,7 @@ namespace Experimentation
 			{
 				NameMatcher matcher = new NameMatcher();
 				matcher.ExpectedName = key.Remove( num );
-				GridDataImporter importer = GetSession().GetObjectDefinition().GetImporters().OfType<GridDataImporter>().FirstOrDefault( matcher.MatchesName );
+				GridDataImporter importer = GetModelSession().GetObjectDefinition().GetImporters().OfType<GridDataImporter>().FirstOrDefault( matcher.MatchesName );
 
 				if( importer != null )
 				{
@@ -778,7 +778,7 @@ namespace Experimentation
 		{
 			// While an edit is open the change is deferred and replayed by the outermost EndEdit;
 			// otherwise it runs at once.
-			if( editState.IsActive() )
+			if( editState.IsActive )
 			{
 				pendingActions.Add( change );
 				return;
@@ -802,7 +802,7 @@ namespace Experimentation
 			// Edits can nest. Pending changes are discarded only when the outermost edit is
 			// cancelled.
 			editState.Exit();
-			if( !editState.IsActive() )
+			if( !editState.IsActive )
 				pendingActions.Clear();
 		}
 		/// <summary>
@@ -811,12 +811,12 @@ namespace Experimentation
 		public void EndEdit()
 		{
 			// EndEdit without a matching BeginEdit does nothing.
-			if( !editState.IsActive() )
+			if( !editState.IsActive )
 				return;
 			editState.Exit();
 			// Deferred changes run only when the outermost edit closes, in the order they were
 			// queued.
-			if( !editState.IsActive() )
+			if( !editState.IsActive )
 			{
 				foreach( Action action in pendingActions )
 					action();
@@ -837,11 +837,11 @@ namespace Experimentation
 
 		private void RefreshScenarios()
 		{
-			FireChangeEvent();
+			ProcessPendingScenarioRefreshes();
 		}
 		private void ResetListChanged()
 		{
-			OnListChanged( new ListChangedEventArgs( ListChangedType.Reset, -1 ) );
+			RaiseListChanged( new ListChangedEventArgs( ListChangedType.Reset, -1 ) );
 		}
 
 		private void OnNestedListChanged( object sender, ListChangedEventArgs e )
@@ -854,7 +854,7 @@ namespace Experimentation
 		}
 		private void OnPropertyRefresh( object value )
 		{
-			FireChangeEvent();
+			ProcessPendingScenarioRefreshes();
 		}
 		private void OnParameterListChanged( object sender, ListChangedEventArgs e )
 		{
@@ -886,7 +886,7 @@ namespace Experimentation
 		}
 		private string[] GetAllowedUnits()
 		{
-			return global::ComponentExtensions.UnitConversions.UnitNames( UnitType.Time, GetSession().GetCurrencyFilter(), global::ComponentExtensions.UnitConversions.UnitNameStyle.Default );
+			return global::ComponentExtensions.UnitConversions.UnitNames( UnitType.Time, GetModelSession().GetCurrencyFilter(), global::ComponentExtensions.UnitConversions.UnitNameStyle.Default );
 		}
 		private int GetDefaultReplications()
 		{

@@ -168,7 +168,7 @@ namespace Experimentation
         public override void DestroyInstance(ObjectInstance instance)
         {
             base.DestroyInstance(instance);
-            experimentSettings.GetObjectRegistry().Unregister((IGridObject)instance);
+            experimentSettings.ObjectErrors().RemoveObjectErrors((IGridObject)instance);
         }
 
         public IEnumerable<ScenarioInstance> EnumerateViews()
@@ -408,18 +408,18 @@ namespace Experimentation
 
                         context.Owner = this;
                         context.Property = experimentSettings.GetObjectDefinition().GetRootPropertyGroup()[e.NewIndex];
-                        context.Index = this.GetVisibleColumnIndex(e.NewIndex, null);
+                        context.Index = this.GetVisiblePropertyIndex(e.NewIndex, null);
                         bool shown = false;
-                        if (context.Property.HasVisibilityOverride())
+                        if (context.Property.GetVisiblitySetting(GetRootPropertyGroup()).HasValue)
                         {
-                            if (context.Property.IsHiddenIn(GetRootPropertyGroup()))
+                            if (!context.Property.IsVisibleIn(GetRootPropertyGroup()))
                             {
-                                AddNameChangedHandler(context.HandleHidden);
+                                context.HandleHidden(this);
                             }
                             else
                             {
-                                context.Index = this.GetVisibleColumnIndex(e.NewIndex, context.Property);
-                                AddNameChangedHandler(context.HandleShown);
+                                context.Index = this.GetVisiblePropertyIndex(e.NewIndex, context.Property);
+                                context.HandleShown(this);
                                 shown = true;
                             }
                         }
@@ -427,7 +427,7 @@ namespace Experimentation
                         // just announced as shown.
                         if (context.Index != -1 && !shown)
                         {
-                            AddNameChangedHandler(context.HandleChanged);
+                            context.HandleChanged(this);
                         }
                         return;
                     }
@@ -452,7 +452,7 @@ namespace Experimentation
             {
                 property.SetLocalVisible(false, GetRootPropertyGroup());
             }
-            int columnIndex = this.GetVisibleColumnIndex(index, null);
+            int columnIndex = this.GetVisiblePropertyIndex(index, null);
             this.NotifyEntityAdded(columnIndex, property);
         }
 
@@ -465,7 +465,7 @@ namespace Experimentation
                 return;
             }
             PropertyDefinition property = GetRootPropertyGroup()[index];
-            int columnIndex = this.GetVisibleColumnIndex(index, null);
+            int columnIndex = this.GetVisiblePropertyIndex(index, null);
             GetRootPropertyGroup().RemoveAt(index, values, false);
             this.NotifyEntityRemoved(columnIndex, property);
         }
@@ -480,8 +480,8 @@ namespace Experimentation
             }
             PropertyDefinition property = GetRootPropertyGroup()[fromIndex];
             GetRootPropertyGroup().Move(fromIndex, toIndex);
-            fromIndex = this.GetVisibleColumnIndex(fromIndex, null);
-            toIndex = this.GetVisibleColumnIndex(toIndex, null);
+            fromIndex = this.GetVisiblePropertyIndex(fromIndex, null);
+            toIndex = this.GetVisiblePropertyIndex(toIndex, null);
             this.NotifyEntityRemoved(fromIndex, property);
             this.NotifyEntityAdded(toIndex, property);
         }
@@ -525,7 +525,7 @@ namespace Experimentation
                         ExperimentResponse response = GetResponses2()[e.NewIndex];
                         if (response != null)
                         {
-                            experimentSettings.GetObjectRegistry().Register(response, true, true);
+                            experimentSettings.ObjectErrors().ValidateObject(response, true, true);
                             if (addIn != null)
                             {
                                 new ResponseParametersContext(addIn).SyncResponseParameters(response);
@@ -536,7 +536,7 @@ namespace Experimentation
                 case ListChangedType.ItemDeleted:
                     if (removedResponse != null)
                     {
-                        experimentSettings.GetObjectRegistry().Unregister(removedResponse);
+                        experimentSettings.ObjectErrors().RemoveObjectErrors(removedResponse);
                         if (addIn != null)
                         {
                             addIn.ResponseRemoved(removedResponse);
@@ -565,7 +565,7 @@ namespace Experimentation
                         ExperimentConstraint constraint = GetConstraints()[e.NewIndex];
                         if (constraint != null)
                         {
-                            experimentSettings.GetObjectRegistry().Register(constraint, true, true);
+                            experimentSettings.ObjectErrors().ValidateObject(constraint, true, true);
                         }
                         return;
                     }
@@ -574,13 +574,13 @@ namespace Experimentation
                 case ListChangedType.ItemDeleted:
                     if (removedConstraint != null)
                     {
-                        experimentSettings.GetObjectRegistry().Unregister(removedConstraint);
+                        experimentSettings.ObjectErrors().RemoveObjectErrors(removedConstraint);
                     }
                     return;
                 case ListChangedType.ItemChanged:
                     {
                         ExperimentConstraint constraint = GetConstraints()[e.NewIndex];
-                        RaiseListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorChanged, this.ComputeConstraintDisplayIndex(e.NewIndex), new ConstraintPropertyDescriptor(constraint)));
+                        RaiseListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorChanged, this.GetConstraintDescriptorIndex(e.NewIndex), new ConstraintPropertyDescriptor(constraint)));
                         return;
                     }
                 case ListChangedType.ItemMoved:
@@ -590,7 +590,7 @@ namespace Experimentation
 
         internal void AddObservation(IStatisticsArchive archive)
         {
-            GetStatisticsCollector().AddArchive(archive);
+            GetStatisticsCollector().EnqueueResults(archive);
         }
 
         // The summarizer is created on first use and shared by all statistics accessors.
@@ -614,17 +614,17 @@ namespace Experimentation
 
         public void ForEachStatisticsValue(Action<Dorvetec.Containers.StatisticsReturnValue> action)
         {
-            GetStatisticsCollector().ForEachValue(action);
+            GetStatisticsCollector().ForEachStatisticReturnValue(action);
         }
 
         public BindingList<Dorvetec.Containers.StatisticsReturnValueSummary> GetStatisticsSummaries()
         {
-            return GetStatisticsSummaryCollector().Items();
+            return GetStatisticsSummaryCollector().Items;
         }
 
         public void RefreshStatistics()
         {
-            GetStatisticsCollector().Refresh();
+            GetStatisticsCollector().RaiseBatchedResultsProcessed();
         }
 
         // Created lazily under statisticsLock. The list is built only once, so the summaries
@@ -677,7 +677,7 @@ namespace Experimentation
 
         public IStatisticsArchiveFactory GetStatisticsResults()
         {
-            return GetStatisticsCollector().GetResults();
+            return GetStatisticsCollector().ResultsArchiveFactory;
         }
 
         public BindingList<ExperimentResponse> GetResponses2()
@@ -864,7 +864,7 @@ namespace Experimentation
             index += ColumnDescriptors.Count;
             foreach (PropertyDefinition property in GetRootPropertyGroup())
             {
-                if (this.IsVisibleControl(property))
+                if (this.IsVisibleProperty(property))
                 {
                     ++index;
                 }
@@ -881,14 +881,14 @@ namespace Experimentation
             int index = constraints.Count;
             ExperimentConstraint constraint = new(CreateConstraintName(), this);
             constraints.Add(constraint);
-            RaiseListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, ComputeConstraintDisplayIndex(index), new ConstraintPropertyDescriptor(constraint)));
+            RaiseListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, GetConstraintDescriptorIndex(index), new ConstraintPropertyDescriptor(constraint)));
             return constraint;
         }
 
         public void InsertConstraint(ExperimentConstraint constraint, int index)
         {
             constraints.Insert(index, constraint);
-            RaiseListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, ComputeConstraintDisplayIndex(index), new ConstraintPropertyDescriptor(constraint)));
+            RaiseListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, GetConstraintDescriptorIndex(index), new ConstraintPropertyDescriptor(constraint)));
         }
 
         // Same scheme as CreateResponseName, so a new constraint never reuses an existing

@@ -263,12 +263,12 @@ namespace Experimentation
         #region GridPropertiesDeclaration
         public override string GetGridObjectClassName()
         {
-            return ResourceStrings.FeedforwardNeuralNetworkModelName;
+            return ResourceStrings.FeedforwardNeuralNetworkModelName();
         }
 
         public override string GetGridObjectDescription()
         {
-            return ResourceStrings.FeedforwardNeuralNetworkModelDescription;
+            return ResourceStrings.FeedforwardNeuralNetworkModelDescription();
         }
 
         public override TreeItemList GetGridPropertyItemList(TreeItemList properties, global::Bindings.ObjectDefinition modelContext)
@@ -368,7 +368,7 @@ namespace Experimentation
         {
             // The entry path holds the model and session names, so two models with the same name
             // in one session write to the same entry.
-            var asset = container.Archive.CreateEntry($@"Models\{ModelContext.Session.Name}\NeuralNetworkModels\{Name}.FeedforwardData");
+            var asset = container.Archive.CreateEntry($@"Models\{ModelContext.Coordinator.Name}\NeuralNetworkModels\{Name}.FeedforwardData");
             using (var blobWriteStream = asset.OpenWriteStream())
             {
                 using (var blobWriter = new BinaryWriter(blobWriteStream))

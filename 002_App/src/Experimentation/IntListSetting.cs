@@ -51,7 +51,7 @@ namespace Experimentation
 
     public int[] LoadIntValues(ExecutionContext context, ObjectRunSpace runSpace, int index)
     {
-      return (int[])base.A(context, runSpace, index);
+      return ResolveObjectValue(context, runSpace, index) as int[];
     }
 
     public override object GetObjectValue => values;

@@ -145,7 +145,7 @@ namespace Experimentation
         #region 新增项和删除项时,处理数据
         #region 原生集合的属性值预处理功能
 
-        private IDisposable BeginInsertScope()
+        protected IDisposable BeginInsertScope()
         {
             return new InsertScope(this);
         }

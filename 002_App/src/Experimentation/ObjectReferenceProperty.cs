@@ -44,7 +44,7 @@ namespace Experimentation
             }
 
             //look the name up among the neural network models and either set the reference or return an error
-            foreach (Recording.NeuralNetworkModel o in this.ejs.CW())
+            foreach (Recording.NeuralNetworkModel o in this.GetOwningModel().CW())
             {
                 // The name match ignores case, and the first matching model wins if several share
                 // a name.

@@ -37,7 +37,7 @@ namespace Experimentation
         {
             if (model == null)
                 return null;
-            foreach (RateTable table in model.Cv())
+            foreach (RateTable table in model.GetBehaviorHelper())
             {
                 if (string.Equals(table.Name, name, StringComparison.OrdinalIgnoreCase))
                     return table;

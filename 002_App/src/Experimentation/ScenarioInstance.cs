@@ -89,7 +89,7 @@ namespace Experimentation
       {
         // The field stores the inverse, so a freshly created scenario is active by default.
         this.inactive = !value;
-        ((Experiment2) this.definition).A(this);
+        ((Experiment2) this.definition).NotifyScenarioChanged(this);
       }
     }
 
@@ -109,7 +109,7 @@ namespace Experimentation
         this.nameError = (string) null;
         this.IsNameAvailable(value, ref this.nameError);
         base.InstanceName = value;
-        ((Experiment2) this.definition).A(this);
+        ((Experiment2) this.definition).NotifyScenarioChanged(this);
       }
     }
 
@@ -137,7 +137,7 @@ namespace Experimentation
       internal set
       {
         this.status.SetStatus(value);
-        ((Experiment2) this.definition).A(this);
+        ((Experiment2) this.definition).NotifyScenarioChanged(this);
       }
     }
 
@@ -151,7 +151,7 @@ namespace Experimentation
       internal set
       {
         this.status.SetHasErrors(value);
-        ((Experiment2) this.definition).A(this);
+        ((Experiment2) this.definition).NotifyScenarioChanged(this);
       }
     }
 
@@ -183,7 +183,7 @@ namespace Experimentation
 
     public override bool IsOwnedBy(Bindings.ObjectDefinition owner)
     {
-      return (object) (this.definition as Experiment2).bT().aT() == (object) owner;
+      return (object) (this.definition as Experiment2).GetModelSession().GetObjectDefinition() == (object) owner;
     }
 
     /// <summary>
@@ -192,7 +192,7 @@ namespace Experimentation
     /// </summary>
     public bool IsNameAvailable(string name, ref string error)
     {
-      if (!StringExtensions.IsSameIgnoreCaseAlt(name, this.Name) && !(this.definition as Experiment2).C(name, ref error))
+      if (!StringExtensions.IsSameIgnoreCaseAlt(name, this.Name) && !(this.definition as Experiment2).ValidateScenarioName(name, ref error))
         return false;
       return true;
     }
@@ -204,7 +204,7 @@ namespace Experimentation
 
     public bool ShowsProperty(PropertyInstance property)
     {
-      return (this.definition as Experiment2).d(property.BU());
+      return (this.definition as Experiment2).IsVisibleProperty(property.BU());
     }
 
     [Browsable(false)]
@@ -228,7 +228,7 @@ namespace Experimentation
       set
       {
         this.replicationsRequired = value;
-        ((Experiment2) this.definition).A(this);
+        ((Experiment2) this.definition).NotifyScenarioChanged(this);
         // Raising the requirement above the completed count resets the status to its default
         // value. Lowering it, or setting it equal, leaves the status as it is.
         if (this.replicationsRequired <= this.replicationsCompleted)
@@ -250,7 +250,7 @@ namespace Experimentation
       private set
       {
         this.replicationsCompleted = value;
-        ((Experiment2) this.definition).A(this);
+        ((Experiment2) this.definition).NotifyScenarioChanged(this);
       }
     }
 
@@ -481,7 +481,7 @@ namespace Experimentation
     {
       get
       {
-        BoundTable table = (this.definition as Experiment2).bT().aT().CX().A(tableName);
+        BoundTable table = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetTables().FindTable(tableName);
         if (table == null)
           throw new ArgumentException((string) null, "tableName");
         string str;
@@ -491,7 +491,7 @@ namespace Experimentation
       }
       set
       {
-        BoundTable table = (this.definition as Experiment2).bT().aT().CX().A(tableName);
+        BoundTable table = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetTables().FindTable(tableName);
         if (table == null)
           throw new ArgumentException((string) null, "tableName");
         // Null is rejected; there is no way to remove a binding through this indexer.
@@ -505,7 +505,7 @@ namespace Experimentation
     {
         get
         {
-            GridDataImporter importer = (this.definition as Experiment2).bT().aT().CZ().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>)(item => item.Name == addInName));
+            GridDataImporter importer = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetImporters().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>)(item => item.Name == addInName));
             if (importer == null)
               throw new ArgumentException((string) null, "addInName");
             string str;
@@ -515,7 +515,7 @@ namespace Experimentation
         }
         set
         {
-            GridDataImporter importer = (this.definition as Experiment2).bT().aT().CZ().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>)(item => item.Name == addInName));
+            GridDataImporter importer = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetImporters().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>)(item => item.Name == addInName));
             if (importer == null)
               throw new ArgumentException((string) null, "addInName");
             if (value == null)
@@ -529,7 +529,7 @@ namespace Experimentation
       // Interlocked keeps the completed count correct when several replications finish at once.
       // This is the only increment of the counter.
       Interlocked.Increment(ref this.replicationsCompleted);
-      ((Experiment2) this.definition).A(this);
+      ((Experiment2) this.definition).NotifyScenarioChanged(this);
     }
 
     public void SetReplicationResult(int replicationNumber, ReplicationResult result)
@@ -544,7 +544,7 @@ namespace Experimentation
         this.replicationResults[replicationNumber] = result;
       ((Experiment2) this.definition).AddObservation(result.GetStatistics());
       result.SetStatistics((IStatisticsArchive) null);
-      ((Experiment2) this.definition).A(this);
+      ((Experiment2) this.definition).NotifyScenarioChanged(this);
     }
 
     public ReplicationResult GetReplicationResult(int replicationNumber)
@@ -585,7 +585,7 @@ namespace Experimentation
         IExpressionNode expression = constraint.GetEvaluableExpression();
         if (expression != null)
         {
-          ObjectRunSpace runSpace = (this.definition as Experiment2).bv().O();
+          ObjectRunSpace runSpace = (this.definition as Experiment2).GetScratchRun().O();
           IExportContext2 context = runSpace.ElementDefinition as IExportContext2;
           // Copies this scenario's stored control values into the shared run-space element before
           // evaluation, so the expression sees this scenario's inputs. Properties the element
@@ -666,7 +666,7 @@ namespace Experimentation
 
     public string GetTableBindingError(string tableName)
     {
-      BoundTable table = (this.definition as Experiment2).bT().aT().CX().A(tableName);
+      BoundTable table = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetTables().FindTable(tableName);
       if (table == null)
         return (string) null;
       bool flag;
@@ -736,7 +736,7 @@ namespace Experimentation
 
     public string GetAddInConfigurationError(string addInName)
     {
-      GridDataImporter importer = (this.definition as Experiment2).bT().aT().CZ().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>) (item => item.Name == addInName));
+      GridDataImporter importer = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetImporters().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>) (item => item.Name == addInName));
       if (importer == null)
         return (string) null;
       bool flag;
@@ -773,6 +773,32 @@ namespace Experimentation
         this.replicationResults.Clear();
     }
 
+    /// <summary>
+    /// Empties the response results of every stored replication, keeping the replications and
+    /// their other results, so response results read back from a file are not added twice.
+    /// </summary>
+    internal void ClearResponseResults()
+    {
+      lock (this.replicationResultsLock)
+      {
+        foreach (ReplicationResult result in this.replicationResults.Values)
+          result?.GetResponseResults()?.Clear();
+      }
+    }
+
+    /// <summary>
+    /// Empties the input parameter results of every stored replication, as ClearResponseResults
+    /// does for responses.
+    /// </summary>
+    internal void ClearInputParameterResults()
+    {
+      lock (this.replicationResultsLock)
+      {
+        foreach (ReplicationResult result in this.replicationResults.Values)
+          result?.GetInputParameterResults()?.Clear();
+      }
+    }
+
     public void MarkRunCompleted()
     {
       // Stored in UTC; ScenarioEndedTimeStamp converts it to local time for display.
@@ -804,19 +830,19 @@ namespace Experimentation
     public override void NotifyRepeatGroupRowRemoved(RepeatGroup group, TableRow row)
     {
       base.NotifyRepeatGroupRowRemoved(group, row);
-      (this.definition as Experiment2).bT().aT().b(row);
+      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().b(row);
     }
 
     public override void NotifyRepeatGroupClearing(RepeatGroup group)
     {
       base.NotifyRepeatGroupClearing(group);
-      (this.definition as Experiment2).bT().aT().B(group.DRl);
+      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().B(group.DRl);
     }
 
     public override void NotifyRepeatGroupCleared(RepeatGroup group)
     {
       base.NotifyRepeatGroupCleared(group);
-      (this.definition as Experiment2).bT().aT().b(group.DRl);
+      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().b(group.DRl);
     }
 
     public override TreeItemList GetGridPropertyItemList(
@@ -843,7 +869,7 @@ namespace Experimentation
           while (enumerator.MoveNext())
           {
             PropertyInstance property = enumerator.Current;
-            if (experiment.d(property.BU()))
+            if (experiment.IsVisibleProperty(property.BU()))
             {
               TreeItem gridItemProperties = property.GetGridItemProperties(this.propertyGroup.CyU);
               if (gridItemProperties != null)
@@ -927,7 +953,7 @@ namespace Experimentation
           columnName = columnName.Remove(num);
           return this.GetAddInConfigurationError(columnName);
         }
-        if (StringExtensions.IsSameIgnoreCaseAlt(columnName, PropertyNames<ScenarioInstance>.A((Expression<Func<ScenarioInstance, string>>) (s => s.InstanceName))))
+        if (StringExtensions.IsSameIgnoreCaseAlt(columnName, PropertyNames<ScenarioInstance>.GetPropertyName((Expression<Func<ScenarioInstance, string>>) (s => s.InstanceName))))
           return this.nameError;
         return (string) null;
       }
@@ -940,7 +966,7 @@ namespace Experimentation
       ref object promptDecisionCache)
     {
       errorText = (string) null;
-      if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, PropertyNames<ScenarioInstance>.A((Expression<Func<ScenarioInstance, string>>) (s => s.InstanceName))))
+      if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, PropertyNames<ScenarioInstance>.GetPropertyName((Expression<Func<ScenarioInstance, string>>) (s => s.InstanceName))))
       {
         if (!this.IsNameAvailable(value, ref errorText))
           return false;
@@ -952,7 +978,7 @@ namespace Experimentation
         // A cached decision from an earlier call in the same edit is reused, so the user is asked
         // at most once. With no cached value, experiment.B asks. Accepting clears this scenario's
         // results before the new control value is kept; refusing rejects the edit.
-        if (decision != null && decision.Value.HasValue ? decision.Value.Value : experiment.B(this))
+        if (decision != null && decision.Value.HasValue ? decision.Value.Value : experiment.QueryScenarioEnabled(this))
         {
           if (promptDecisionCache == null)
             promptDecisionCache = (object) new NullableBoolHolder(true);
@@ -997,7 +1023,7 @@ namespace Experimentation
 
     IEnumerator<IScenarioResult> IEnumerable<IScenarioResult>.GetEnumerator()
     {
-      (this.definition as Experiment2).GetStatisticsCollector().A(10000);
+      (this.definition as Experiment2).GetStatisticsCollector().KillAndProcessOutstandingResults(10000);
       return (IEnumerator<IScenarioResult>) new ScenarioResultEnumerator(this);
     }
 
@@ -1016,7 +1042,7 @@ namespace Experimentation
 
     public override bool FieldIsEditable(string fieldName)
     {
-      return !(this.definition as Experiment2).bs();
+      return !(this.definition as Experiment2).HasActiveRun();
     }
 
     internal void WriteScenario(XmlWriter writer, ItemsDocumentWriter documentWriter)
@@ -1114,7 +1140,7 @@ namespace Experimentation
       XmlFormatter.ReadBoolAttribute(reader, "BindingName", (Action<string>) (value => bindingName = value));
       // A binding that names a table not in the model is dropped without notice. The same holds
       // for connectors in ReadAddInConfiguration.
-      BoundTable table = (this.definition as Experiment2).bT().aT().CX().A(tableName);
+      BoundTable table = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetTables().FindTable(tableName);
       if (table != null)
         this.SetTableBindingValue(table, bindingName, ValueWriteMode.Overwrite);
     }
@@ -1125,7 +1151,7 @@ namespace Experimentation
       XmlFormatter.ReadBoolAttribute(reader, "AddInName", (Action<string>) (value => addInName = value));
       string configurationName = (string) null;
       XmlFormatter.ReadBoolAttribute(reader, "ConfigurationName", (Action<string>) (value => configurationName = value));
-      GridDataImporter importer = (this.definition as Experiment2).bT().aT().CZ().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>) (item => item.Name == addInName));
+      GridDataImporter importer = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetImporters().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>) (item => item.Name == addInName));
       if (importer != null)
         this.SetAddInConfigurationValue(importer, configurationName, ValueWriteMode.Overwrite);
     }

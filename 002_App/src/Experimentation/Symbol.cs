@@ -82,7 +82,7 @@ namespace Experimentation
       {
          // Changes made while a refresh scope is open (such as the one in the Name setter) are
          // ignored, so renaming does not wipe caches or the id.
-         if (!_refreshNesting.IsActive())
+         if (!_refreshNesting.IsActive)
          {
             ResetCaches();
             ClearBoundingBox();
@@ -973,7 +973,7 @@ namespace Experimentation
             // Files with a format version below 165 predate the padding flag, so they always take
             // the padded (full display) bounding box; an explicit PadBoundingBox attribute read
             // below can still set it.
-            if (reader.L() < 165)
+            if (reader.GetFileVersion() < 165)
             {
                SetPadBoundingBox(true);
             }
@@ -1048,7 +1048,7 @@ namespace Experimentation
             {
                // A thumbnail from a file with a format version below 4 is thrown away and
                // disposed, leaving the cache empty so it is rendered again on demand.
-               if (reader.L() >= 4)
+               if (reader.GetFileVersion() >= 4)
                {
                   _multiThumbnails = new Dictionary<Size, Image>();
                   _multiThumbnails[thumbnail.Size] = thumbnail;
@@ -1141,7 +1141,7 @@ namespace Experimentation
                   using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(textWriter, XmlSettings.WriterSettings))
                   {
                      SymbolExportWriter referencemapper = new SymbolExportWriter();
-                     referencemapper.Archive(stx.StreamStore);
+                     referencemapper.Archive = stx.StreamStore;
                      writer.WriteStartDocument();
 
                      writer.WriteStartElement(SymbolStoreElement, "http://www.vendor.example/projects/v1");
@@ -1187,7 +1187,7 @@ namespace Experimentation
                   using (XmlReader reader = XmlReader.Create(textReader, XmlSettings.ReaderSettings))
                   {
                      reader.MoveToContent();
-                     referencemapper.C(reader);
+                     referencemapper.Prepare(reader);
                   }
                }
 
@@ -1202,7 +1202,7 @@ namespace Experimentation
                      // The store root's attributes and reference entries go to the read context;
                      // any other child element is offered to ReadContent, which in read-only mode
                      // skips the host's own content elements.
-                     bool success = XmlFormatter.ReadSimpleElement(reader, SymbolStoreElement, r => referencemapper.B(r), r => referencemapper.c(r) || this.ReadContent(r, referencemapper, readOnly));
+                     bool success = XmlFormatter.ReadSimpleElement(reader, SymbolStoreElement, r => referencemapper.ReadRootAttributes(r), r => referencemapper.TryReadItem(r) || this.ReadContent(r, referencemapper, readOnly));
 
                      mainStream.Close();
                      return success;

@@ -29,6 +29,7 @@ using ExecutionContext = Calendars.ExecutionContext;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
 using EventDefinition = Recording.EventDefinition;
 using StringExtensions = ComponentExtensions.StringExtensions;
+using PooledRunSpace = DataTable2.PooledRunSpace;
 
 namespace Experimentation
 {

@@ -32,7 +32,7 @@ namespace Experimentation
         /// </summary>
         public override PropertyInstance CreateInstance(TableRow propertyReader)
         {
-            return new SU(this, propertyReader);
+            return new IntListSetting(this, propertyReader);
         }// CreateInstance
 
         public override string GetGridObjectDescription()

@@ -31,6 +31,19 @@ namespace Experimentation
 {
 	internal partial class WorkSchedule : CalendarDefinition, INotifyPropertyChanged, galteZa.IWorkSchedule, galteZa.IDayPatternReferences, galteZa.IDorvetecCollection<galteZa.IDayPattern>, System.Collections.Generic.IEnumerable<galteZa.IDayPattern>, System.Collections.IEnumerable, Dorvetec.IItemDescriptor, IDataErrorInfo, INamedEntity, IFieldEditability, IParentChangeListener, IGridObject, IOwnedByBag, ISearchableItem
 	{
+		private static readonly string startDateKey;
+		private static readonly string daysKey;
+		private readonly Storage.ObjectDefinition model;
+		private readonly ScheduleCollection parentWorkSchedules;
+		private readonly DayPatternReferenceList dayPatternList;
+		private readonly WorkDayExceptionList workDayExceptionList;
+		private readonly WorkPeriodExceptionList workPeriodExceptionList;
+		private string workScheduleName;
+		private string description;
+		private DateTime startDate;
+		private bool isNotificationEnabled;
+		private PropertyChangedEventHandler propertyChanged;
+
 		internal WorkSchedule(Storage.ObjectDefinition project, ScheduleCollection parentWorkSchedules, bool undoable = true)
 		{
 			isNotificationEnabled = true;
@@ -246,17 +259,24 @@ namespace Experimentation
 		
 		[System.ComponentModel.Browsable(false)]
 		
-		public override Storage.ObjectDefinition Model
+		public override Storage.ObjectDefinition Parent
 		{
 			get
 			{
 				return model;
 			}
 		}
+
+		/// <summary>
+		/// A work schedule's patterns and exceptions are fixed in the model, not computed per run
+		/// (unlike a table schedule), so the same values hold for every run space.
+		/// </summary>
+		[System.ComponentModel.Browsable(false)]
+		public override bool IsStatic => true;
 		
 		[System.ComponentModel.Browsable(false)]
 		
-		public override bool IsValid
+		public bool IsValid
 		{
 			get
 			{
@@ -368,6 +388,19 @@ namespace Experimentation
 					propertyChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref propertyChanged, remaining, propertyChangedEventHandler2);
 				}
 				while (propertyChangedEventHandler != propertyChangedEventHandler2);
+			}
+		}
+
+		/// <summary>
+		/// Tells listeners which property changed and, like the exception lists, marks the model's
+		/// work schedules as changed when notifications are enabled.
+		/// </summary>
+		private void OnPropertyChanged(string propertyName)
+		{
+			propertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+			if (model != null && this.isNotificationEnabled)
+			{
+				model.NotifyChanged(Storage.ObjectDefinition.ChangeFlags.WorkSchedules);
 			}
 		}
 		
@@ -798,8 +831,8 @@ namespace Experimentation
 			XmlFormatter.WriteDateTimeAttribute(xmlWriter, "StartDate", StartDate.Date);
 			XmlFormatter.WriteAttributeIfNotEmpty(xmlWriter, "Description", Description);
 			DayPatterns.WriteXml(xmlWriter);
-			this.WorkDayExceptions.WriteXml(xmlWriter);
-			this.WorkPeriodExceptions.WriteXml(xmlWriter);
+			this.WorkDayExceptions.WriteExceptions(xmlWriter);
+			this.WorkPeriodExceptions.WriteExceptions(xmlWriter);
 			xmlWriter.WriteEndElement();
 		}
 		
@@ -831,7 +864,7 @@ namespace Experimentation
 				// Child readers are tried in order and the first one that accepts the element
 				// wins. TryReadCycle goes last, so an element claimed by an earlier list reader
 				// never reaches it.
-				return this.DayPatterns.ReadXml(xmlReader, hierarchy, this.model) || (this.WorkDayExceptions.ReadXml(xmlReader, hierarchy, this.model, this) || (this.WorkPeriodExceptions.ReadXml(xmlReader, hierarchy, this.model, this) || this.TryReadCycle(xmlReader, hierarchy, this.model)));
+				return this.DayPatterns.ReadXml(xmlReader, hierarchy, this.model) || (this.WorkDayExceptions.ReadExceptions(xmlReader, hierarchy, this.model, this) || (this.WorkPeriodExceptions.ReadExceptions(xmlReader, hierarchy, this.model, this) || this.TryReadCycle(xmlReader, hierarchy, this.model)));
 			});
 		}
 		

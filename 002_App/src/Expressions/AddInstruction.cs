@@ -47,7 +47,7 @@ namespace Expressions
             // typed and the right is Any, in which case the left type decides.
             if (leftValue.ResultType == rightValue.ResultType || (leftValue.ResultType != Dorvetec.ExpressionResultType.Any && rightValue.ResultType == Dorvetec.ExpressionResultType.Any))
             {
-                if (leftValue.ResultType == Dorvetec.ExpressionResultType.Float)
+                if (leftValue.ResultType == Dorvetec.ExpressionResultType.Number)
                 {
                     valueStack[stackTop - 1] = leftValue.GetNumber() + rightValue.GetNumber();
                 }
@@ -60,7 +60,7 @@ namespace Expressions
             }
             else if (leftValue.ResultType == Dorvetec.ExpressionResultType.Any && rightValue.ResultType != Dorvetec.ExpressionResultType.Any)
             {
-                if (rightValue.ResultType == Dorvetec.ExpressionResultType.Float)
+                if (rightValue.ResultType == Dorvetec.ExpressionResultType.Number)
                 {
                     valueStack[stackTop - 1] = leftValue.GetNumber() + rightValue.GetNumber();
                 }

@@ -48,7 +48,7 @@ namespace Expressions
             ModelRun modelRun = RandomStreamLocator.GetRandomStream(objectRunSpace, executionContext);
             // Short-circuiting happens only with a ModelRun present and bD false; otherwise
             // evaluation falls through.
-            if (modelRun != null && !modelRun.bD())
+            if (modelRun != null && !modelRun.IgnoreShortCircuitEvaluationInExpressions())
             {
                 int num = stackTop - 1;
                 if (valueStack[num] == 0)

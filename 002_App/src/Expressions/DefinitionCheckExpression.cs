@@ -8,6 +8,7 @@ using Properties;
 using PropertyGrid;
 using Storage;
 using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Expressions
 {

@@ -10,6 +10,7 @@ using ModelHelpers;
 using Properties;
 using Storage;
 using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Expressions
 {
@@ -106,7 +107,7 @@ namespace Expressions
                 {
                     int firstArgument = stackSize - this.GetArgumentCount();
                     var exec = RandomStreamLocator.GetRandomStream(objectRunSpace, context);
-                    ExpressionValue[] arguments = exec != null ? exec.e(this.GetArgumentCount()) : new ExpressionValue[this.GetArgumentCount()];
+                    ExpressionValue[] arguments = exec != null ? exec.RentValueArray(this.GetArgumentCount()) : new ExpressionValue[this.GetArgumentCount()];
                     for (int index = 0; index < this.GetArgumentCount(); ++index)
                     {
                         arguments[index] = valueStack[firstArgument + index];
@@ -114,7 +115,7 @@ namespace Expressions
                     valueStack[firstArgument - 1] = this.ConvertUnits(element, this.GetArgsFunction()(element, context, arguments), targetUnitType, targetUnit, unitConversions);
                     // A pooled argument array is returned only after the callback has finished
                     // using it.
-                    if (exec != null) exec.a(arguments);
+                    if (exec != null) exec.ReturnValueArray(arguments);
                     stackSize -= this.GetArgumentCount();
                 }
                 else

@@ -47,12 +47,12 @@ namespace Expressions
             }
             // Only a Float-Float pair uses the exact, approximate or warn modes; all other pairs
             // use the ExpressionValue equality operator.
-            if (leftValue.ResultType == Dorvetec.ExpressionResultType.Float && rightValue.ResultType == Dorvetec.ExpressionResultType.Float)
+            if (leftValue.ResultType == Dorvetec.ExpressionResultType.Number && rightValue.ResultType == Dorvetec.ExpressionResultType.Number)
             {
                 double left = leftValue.GetNumber();
                 double right = rightValue.GetNumber();
-                ObjectDefinition definition = (ObjectDefinition) objectRunSpace.ElementDefinition.CyE;
-                switch (definition.Ej())
+                ObjectDefinition definition = (ObjectDefinition) objectRunSpace.ElementDefinition.Definition;
+                switch (definition.GetComparisonMode())
                 {
                     case FloatingPointComparisonMode.Exact:
                         valueStack[num] = ((left == right) ? 1 : 0);
@@ -60,14 +60,14 @@ namespace Expressions
                     case FloatingPointComparisonMode.Approximate:
                         // The tolerance arguments come from the definition; the exact meaning of
                         // EK and Ek is defined in IsApproximatelyEqual.
-                        valueStack[num] = (DoubleExtensions.IsApproximatelyEqual(left, right, definition.EK(), definition.Ek()) ? 1 : 0);
+                        valueStack[num] = (DoubleExtensions.IsApproximatelyEqual(left, right, definition.GetPivotX(), definition.GetPivotY()) ? 1 : 0);
                         break;
                     // Warn mode keeps the exact result but reports whenever the exact and tolerant
                     // answers differ, such as 0.1 + 0.2 == 0.3.
                     case FloatingPointComparisonMode.Warn:
                         {
                             bool flag = left == right;
-                            bool flag2 = DoubleExtensions.IsApproximatelyEqual(left, right, definition.EK(), definition.Ek());
+                            bool flag2 = DoubleExtensions.IsApproximatelyEqual(left, right, definition.GetPivotX(), definition.GetPivotY());
                             if (flag != flag2)
                             {
                                 ComparisonWarnings.ReportComparison(objectRunSpace, executionContext, FloatingPointComparisonOperatorType.Equal, left, right, flag, this, errorReporter);

@@ -8,6 +8,7 @@ using Properties;
 using Properties2;
 using Storage;
 using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Expressions
 {

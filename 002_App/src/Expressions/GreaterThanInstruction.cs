@@ -45,12 +45,12 @@ namespace Expressions
             {
                 errorReporter.ReportError(ResourceStrings.ErrorInvalidTypes(), executionContext, objectRunSpace, viewerObject);
             }
-            if (leftValue.ResultType == Dorvetec.ExpressionResultType.Float && rightValue.ResultType == Dorvetec.ExpressionResultType.Float)
+            if (leftValue.ResultType == Dorvetec.ExpressionResultType.Number && rightValue.ResultType == Dorvetec.ExpressionResultType.Number)
             {
                 double left = leftValue.GetNumber();
                 double right = rightValue.GetNumber();
-                ObjectDefinition definition = (ObjectDefinition) objectRunSpace.ElementDefinition.CyE;
-                switch (definition.Ej())
+                ObjectDefinition definition = (ObjectDefinition) objectRunSpace.ElementDefinition.Definition;
+                switch (definition.GetComparisonMode())
                 {
                     case FloatingPointComparisonMode.Exact:
                         valueStack[num] = ((left > right) ? 1 : 0);
@@ -58,14 +58,14 @@ namespace Expressions
                     case FloatingPointComparisonMode.Approximate:
                         // Tolerant mode excludes near-equal values, so 1.0000000001 > 1 can yield
                         // 0.
-                        valueStack[num] = ((left > right && !DoubleExtensions.IsApproximatelyEqual(left, right, definition.EK(), definition.Ek())) ? 1 : 0);
+                        valueStack[num] = ((left > right && !DoubleExtensions.IsApproximatelyEqual(left, right, definition.GetPivotX(), definition.GetPivotY())) ? 1 : 0);
                         break;
                     case FloatingPointComparisonMode.Warn:
                         {
                             bool flag = left > right;
                             // The tolerant result can only be false where the exact one is true,
                             // so a warning marks a left barely above the right.
-                            bool flag2 = left > right && !DoubleExtensions.IsApproximatelyEqual(left, right, definition.EK(), definition.Ek());
+                            bool flag2 = left > right && !DoubleExtensions.IsApproximatelyEqual(left, right, definition.GetPivotX(), definition.GetPivotY());
                             if (flag != flag2)
                             {
                                 ComparisonWarnings.ReportComparison(objectRunSpace, executionContext, FloatingPointComparisonOperatorType.GreaterThan, left, right, flag, this, errorReporter);

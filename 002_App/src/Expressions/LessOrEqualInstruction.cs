@@ -45,12 +45,12 @@ namespace Expressions
             {
                 errorReporter.ReportError(ResourceStrings.ErrorInvalidTypes(), executionContext, objectRunSpace, viewerObject);
             }
-            if (leftValue.ResultType == Dorvetec.ExpressionResultType.Float && rightValue.ResultType == Dorvetec.ExpressionResultType.Float)
+            if (leftValue.ResultType == Dorvetec.ExpressionResultType.Number && rightValue.ResultType == Dorvetec.ExpressionResultType.Number)
             {
                 double left = leftValue.GetNumber();
                 double right = rightValue.GetNumber();
-                ObjectDefinition definition = (ObjectDefinition) objectRunSpace.ElementDefinition.CyE;
-                switch (definition.Ej())
+                ObjectDefinition definition = (ObjectDefinition) objectRunSpace.ElementDefinition.Definition;
+                switch (definition.GetComparisonMode())
                 {
                     case FloatingPointComparisonMode.Exact:
                         valueStack[num] = ((left <= right) ? 1 : 0);
@@ -58,14 +58,14 @@ namespace Expressions
                     case FloatingPointComparisonMode.Approximate:
                         // Values within tolerance count as equal, so a left slightly above the
                         // right still yields 1.
-                        valueStack[num] = ((left < right || DoubleExtensions.IsApproximatelyEqual(left, right, definition.EK(), definition.Ek())) ? 1 : 0);
+                        valueStack[num] = ((left < right || DoubleExtensions.IsApproximatelyEqual(left, right, definition.GetPivotX(), definition.GetPivotY())) ? 1 : 0);
                         break;
                     case FloatingPointComparisonMode.Warn:
                         {
                             bool flag = left <= right;
                             // A warning fires only when the exact test fails but the tolerant test
                             // passes, meaning the left is just above the right.
-                            bool flag2 = left < right || DoubleExtensions.IsApproximatelyEqual(left, right, definition.EK(), definition.Ek());
+                            bool flag2 = left < right || DoubleExtensions.IsApproximatelyEqual(left, right, definition.GetPivotX(), definition.GetPivotY());
                             if (flag != flag2)
                             {
                                 ComparisonWarnings.ReportComparison(objectRunSpace, executionContext, FloatingPointComparisonOperatorType.LessThanOrEqual, left, right, flag, this, errorReporter);

@@ -8,6 +8,8 @@ using Properties;
 using Resources2;
 using Storage;
 using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
 
 namespace Expressions
 {

@@ -41,12 +41,12 @@ namespace Expressions
             ExpressionValue rightValue = valueStack[stackTop];
             // Unlike the other comparisons, there is no type check here; mismatched types go
             // straight to the != operator.
-            if (leftValue.ResultType == Dorvetec.ExpressionResultType.Float && rightValue.ResultType == Dorvetec.ExpressionResultType.Float)
+            if (leftValue.ResultType == Dorvetec.ExpressionResultType.Number && rightValue.ResultType == Dorvetec.ExpressionResultType.Number)
             {
                 double left = leftValue.GetNumber();
                 double right = rightValue.GetNumber();
-                ObjectDefinition definition = (ObjectDefinition) objectRunSpace.ElementDefinition.CyE;
-                switch (definition.Ej())
+                ObjectDefinition definition = (ObjectDefinition) objectRunSpace.ElementDefinition.Definition;
+                switch (definition.GetComparisonMode())
                 {
                     case FloatingPointComparisonMode.Exact:
                         valueStack[num] = ((left != right) ? 1 : 0);
@@ -54,14 +54,14 @@ namespace Expressions
                     case FloatingPointComparisonMode.Approximate:
                         // In tolerant mode, operands within tolerance count as equal, so the
                         // result is 0.
-                        valueStack[num] = (!DoubleExtensions.IsApproximatelyEqual(left, right, definition.EK(), definition.Ek()) ? 1 : 0);
+                        valueStack[num] = (!DoubleExtensions.IsApproximatelyEqual(left, right, definition.GetPivotX(), definition.GetPivotY()) ? 1 : 0);
                         break;
                     case FloatingPointComparisonMode.Warn:
                         {
                             // Warn mode reports operands that differ exactly but fall within
                             // tolerance, and still returns the exact result.
                             bool flag = left != right;
-                            bool flag2 = !DoubleExtensions.IsApproximatelyEqual(left, right, definition.EK(), definition.Ek());
+                            bool flag2 = !DoubleExtensions.IsApproximatelyEqual(left, right, definition.GetPivotX(), definition.GetPivotY());
                             if (flag != flag2)
                             {
                                 ComparisonWarnings.ReportComparison(objectRunSpace, executionContext, FloatingPointComparisonOperatorType.NotEqual, left, right, flag, this, errorReporter);

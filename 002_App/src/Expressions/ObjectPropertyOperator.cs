@@ -40,12 +40,12 @@ namespace Expressions
 			// may be kept.
 			using var currentValue = currentResult.ResolveRowRun(attachedExecutionEngine, objectRunSpace, thisStep, scheduleProperty.PropertyIndex,
 				errorReporter);
-			if (currentValue.GetProperties() != null)
+			if (currentValue.PropertyGroup != null)
 			{
 				// The property's own run space is used when it has one; otherwise the calling
 				// object's run space.
-				var propertyValue = ((TableElement)currentValue.GetProperties()[scheduleProperty.PropertyIndex]).GetCalendar(attachedExecutionEngine,
-					currentValue.GetRunSpace() ?? objectRunSpace, thisStep, currentValue.GetRow());
+				var propertyValue = ((TableElement)currentValue.PropertyGroup[scheduleProperty.PropertyIndex]).GetCalendar(attachedExecutionEngine,
+					currentValue.PropertyParentRunSpace ?? objectRunSpace, thisStep, currentValue.RGRowIndex);
 				// A missing calendar is reported the same way as a null reference, and the stack
 				// value is left unchanged.
 				if (propertyValue != null)

@@ -30,13 +30,13 @@ namespace Expressions
 			switch (_component)
 			{
 				case XorYorZorLatorLong.X:
-					valueStack[num] = new Expressions2.ExpressionValue(location.aqG);
+					valueStack[num] = new Expressions2.ExpressionValue(location.X);
 					break;
 				case XorYorZorLatorLong.Y:
-					valueStack[num] = new Expressions2.ExpressionValue(location.aqg);
+					valueStack[num] = new Expressions2.ExpressionValue(location.Y);
 					break;
 				case XorYorZorLatorLong.Z:
-					valueStack[num] = new Expressions2.ExpressionValue(location.aqH);
+					valueStack[num] = new Expressions2.ExpressionValue(location.Z);
 					break;
 				case XorYorZorLatorLong.Latitude:
 					// Any missing step in this chain gives null, which becomes NaN below.

@@ -45,9 +45,9 @@ internal class PropertyFunction : Operation, IParameterCountable, IParameterMess
         using ArgumentScope objectValueAndRunSpace = objectIDItem.ResolveRowRun(tokenRunSpace, objectRunSpace, previousState, matrixProperty.PropertyIndex, errorReporter);
         // Unlike the name-only lookup, a missing run space counts as a failure here instead of
         // falling back to the caller's run space.
-        if (objectValueAndRunSpace.GetValues() != null && objectValueAndRunSpace.GetRunSpace() != null)
+        if (objectValueAndRunSpace.PropertyGroup != null && objectValueAndRunSpace.PropertyParentRunSpace != null)
         {
-            ChangeoverMatrix state = ((ChangeoverMatrixDefinition)objectValueAndRunSpace.GetValues()[matrixProperty.PropertyIndex]).GetMatrix(tokenRunSpace, objectValueAndRunSpace.GetRunSpace(), objectValueAndRunSpace.GetRowContext());
+            ChangeoverMatrix state = ((ChangeoverMatrixDefinition)objectValueAndRunSpace.PropertyGroup[matrixProperty.PropertyIndex]).GetMatrix(tokenRunSpace, objectValueAndRunSpace.PropertyParentRunSpace, objectValueAndRunSpace.RGRowIndex);
 
             if (state != null)
             {

@@ -48,22 +48,22 @@ namespace Expressions
 			// The resolved value is disposed of when Evaluate returns.
 			using var currentValue = currentResult.ResolveRowRun(attachedExecutionEngine, objectRunSpace, thisStep, property.PropertyIndex,
 				errorReporter);
-			if (currentValue.GetProperties() != null)
+			if (currentValue.PropertyGroup != null)
 			{
 				// A repeating property counts as having a value only when it has at least one row.
 				if (repeatingProperty != null)
 				{
-					var logical = (RepeatGroup)currentValue.GetProperties()[repeatingProperty.PropertyIndex];
+					var logical = (RepeatGroup)currentValue.PropertyGroup[repeatingProperty.PropertyIndex];
 					// No row context is passed for the row count.
-					int flScore = logical.GetRowCount(attachedExecutionEngine, currentValue.GetRunSpace() ?? objectRunSpace, null);
+					int flScore = logical.GetRowCount(attachedExecutionEngine, currentValue.PropertyParentRunSpace ?? objectRunSpace, null);
 					valueStack[i] = (flScore > 0 ? 1.0 : 0.0);
 				}
 				else
 				{
-					var propertyValue = currentValue.GetProperties()[property.PropertyIndex];
+					var propertyValue = currentValue.PropertyGroup[property.PropertyIndex];
 					// A plain property leaves its own value on the stack, not a 0 or 1.
-					valueStack[i] = (ExpressionValue)propertyValue.GetValue(attachedExecutionEngine, currentValue.GetRunSpace() ?? objectRunSpace, ColumnValue.Empty
-						, currentValue.GetRow());
+					valueStack[i] = (ExpressionValue)propertyValue.GetValue(attachedExecutionEngine, currentValue.PropertyParentRunSpace ?? objectRunSpace, ColumnValue.Empty
+						, currentValue.RGRowIndex);
 				}
 			}
 			else

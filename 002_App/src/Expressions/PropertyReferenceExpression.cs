@@ -13,6 +13,7 @@ using UnitProperties;
 using Xml;
 using NumericProperty = ModelElements.NumericProperty;
 using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Expressions
 {
@@ -59,9 +60,9 @@ namespace Expressions
 
             using (ArgumentScope scope = baseValue.ResolveRowRun(context, objectRunSpace, entityRunSpace, this.property.CxV, errorReporter))
             {
-                row = scope.A();
-                rowRunSpace = scope.a();
-                rowIndex = scope.B();
+                row = scope.PropertyGroup;
+                rowRunSpace = scope.PropertyParentRunSpace;
+                rowIndex = scope.RGRowIndex;
 
                 if (row != null)
                 {
@@ -87,10 +88,10 @@ namespace Expressions
                     ExpressionValue value = (ExpressionValue)instance.A(context, rowRunSpace, entityRunSpace, callerRunSpace, evaluationFlag, rowIndex);
 
                     // Additional correctness check on dynamic objects types
-                    if (this.property.ejK is ObjectDefinition && value.ResultType == Dorvetec.ExpressionResultType.ElementReference)
+                    if (this.property.ElementReferenceValueType is ObjectDefinition && value.ResultType == Dorvetec.ExpressionResultType.ElementReference)
                     {
-                        ObjectDefinition propertyDefinition = this.property.ejK as ObjectDefinition;
-                        ObjectDefinition valueDefinition = value.GetElement()?.ElementDefinition.CyE as ObjectDefinition;
+                        ObjectDefinition propertyDefinition = this.property.ElementReferenceValueType as ObjectDefinition;
+                        ObjectDefinition valueDefinition = value.GetElement()?.ElementDefinition.Definition as ObjectDefinition;
 
                         if (valueDefinition != null && valueDefinition.I(propertyDefinition) != ObjectDefinition.DefinitionRelation.Reachable)
                         {
@@ -186,7 +187,7 @@ namespace Expressions
                     return Operand.Unassigned();
                 }
 
-                ElementDefinition definition = this.property.ejK;
+                ElementDefinition definition = this.property.ElementReferenceValueType;
 
                 if (definition != null)
                 {
@@ -215,7 +216,7 @@ namespace Expressions
         /// </summary>
         private int AllowedIndexCount()
         {
-            ObjectDefinition definition = this.property.ejK as ObjectDefinition;
+            ObjectDefinition definition = this.property.ElementReferenceValueType as ObjectDefinition;
             if (definition != null && definition.Context != null && definition.I(ObjectDefinition.a(definition.Context)) == ObjectDefinition.DefinitionRelation.Reachable)
             {
                 return 1;

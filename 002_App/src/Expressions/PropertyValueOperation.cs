@@ -33,14 +33,14 @@ internal class PropertyValueOperation : Operation
         using ArgumentScope objectValueAndRunSpace = objectAndIndex.ResolveRowRun(tokenRunSpace, objectRunSpace, previousState, matrixProperty.PropertyIndex, errorReporter);
         // A null value set means the object reference did not resolve, which is reported as a null
         // element reference.
-        if (objectValueAndRunSpace.GetValues() != null)
+        if (objectValueAndRunSpace.PropertyGroup != null)
         {
             // If the resolved reference has no run space of its own, the matrix is looked up in
             // the calling object's run space.
-            ChangeoverMatrix state = ((ChangeoverMatrixDefinition)objectValueAndRunSpace.GetValues()[matrixProperty.PropertyIndex]).GetMatrix(
+            ChangeoverMatrix state = ((ChangeoverMatrixDefinition)objectValueAndRunSpace.PropertyGroup[matrixProperty.PropertyIndex]).GetMatrix(
                 tokenRunSpace,
-                objectValueAndRunSpace.GetRunSpace() ?? objectRunSpace,
-                objectValueAndRunSpace.GetRowContext());
+                objectValueAndRunSpace.PropertyParentRunSpace ?? objectRunSpace,
+                objectValueAndRunSpace.RGRowIndex);
 
             if (state != null)
             {

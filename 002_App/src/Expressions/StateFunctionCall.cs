@@ -10,6 +10,7 @@ using ModelHelpers;
 using Properties;
 using Storage;
 using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Expressions
 {
@@ -124,7 +125,7 @@ namespace Expressions
                     var exec = RandomStreamLocator.GetRandomStream(objectRunSpace, context);
                     // The argument array comes from the stream's pool when one exists and is
                     // handed back through a() after the call; otherwise a new array is allocated.
-                    ExpressionValue[] arguments = exec != null ? exec.e(this.GetArgumentCount()) : new ExpressionValue[this.GetArgumentCount()];
+                    ExpressionValue[] arguments = exec != null ? exec.RentValueArray(this.GetArgumentCount()) : new ExpressionValue[this.GetArgumentCount()];
 
                     for (int index = 0; index < this.GetArgumentCount(); ++index)
                     {
@@ -133,7 +134,7 @@ namespace Expressions
                     // The result overwrites the element slot, and the stack then shrinks by the
                     // argument count.
                     valueStack[firstArgument - 1] = this.ConvertUnits(this.GetArgsFunction()(state, arguments), targetUnitType, targetUnit, unitConversions);
-                    if (exec != null) exec.a(arguments);
+                    if (exec != null) exec.ReturnValueArray(arguments);
                     stackSize -= this.GetArgumentCount();
                 }
                 else

@@ -11,6 +11,8 @@ using Storage;
 using Textures;
 using UnitProperties;
 using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using TimeOffset = ModelElements.TimeOffset;
 
 namespace Expressions
 {
@@ -60,7 +62,7 @@ namespace Expressions
                         if (value.ResultType == Dorvetec.ExpressionResultType.Number)
                         {
                             // The row passed here lets the unit type be resolved for each row.
-                            valueStack[top] = this.ConvertUnits(value.GetNumber(), targetUnitType, targetUnit, unitConversions, element.ElementDefinition.CyF);
+                            valueStack[top] = this.ConvertUnits(value.GetNumber(), targetUnitType, targetUnit, unitConversions, element.ElementDefinition.PropertyValues);
                         }
                         else
                         {

@@ -241,7 +241,7 @@ namespace Calendars
             {
                 writer.WriteStartElement(ElementName);
 
-                Xml.XmlFormatter.WriteAttributeIfNotEmpty(writer, "Code", currency.Name());
+                Xml.XmlFormatter.WriteAttributeIfNotEmpty(writer, "Code", currency.Name);
                 Xml.XmlFormatter.WriteDoubleAttribute(writer, "ConversionFactor", factor, 0.0);
 
                 writer.WriteEndElement();
@@ -275,7 +275,7 @@ namespace Calendars
                     {
                         var info = Buffers.CurrencyCatalog.FindCurrency(code);
                         // A null name is taken to mean the currency was not found in the catalog.
-                        if (info.Name() != null)
+                        if (info.Name != null)
                         {
                             var result = new CurrencyConversion(info);
                             result.SetConversionFactor(conversionFactor);
@@ -306,7 +306,7 @@ namespace Calendars
         {
             Buffers.ColumnDescriptor info = Buffers.CurrencyCatalog.FindCurrency(code);
 
-            if (info.Name() != null)
+            if (info.Name != null)
             {
                 var conversion = new CurrencyConversion(info);
                 conversion.SetConversionFactor(factor);
@@ -406,7 +406,7 @@ namespace Calendars
                 var owner = GetCurrencySource();
                 if (owner != null)
                 {
-                    var session = owner.Session;
+                    var session = owner.Coordinator;
                     if (session != null)
                     {
                         var settings = session.GetRunSettings();
@@ -449,7 +449,7 @@ namespace Calendars
         {
             defaultCurrency = currency;
             defaultCurrencyCode = Buffers.CurrencyCatalog.EncodeCurrencyCode(defaultCurrency);
-            currencySymbol = Buffers.CurrencyCatalog.FindCurrency(defaultCurrency).Label();
+            currencySymbol = Buffers.CurrencyCatalog.FindCurrency(defaultCurrency).Label;
         }
 
         internal bool IsNonDefaultCurrency()

@@ -8,6 +8,7 @@ using Scheduling;
 using Dorvetec;
 using Storage;
 using Textures;
+using TokenDefinition = Definitions.TokenDefinition;
 
 namespace Expressions2
 {

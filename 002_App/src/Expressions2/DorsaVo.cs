@@ -1290,6 +1290,7 @@ namespace Descriptors
     {
         Mode0 = 0,
         Mode1 = 1,
+        Mode2 = 2,
     }
     internal interface IStatisticsArchiveFactory
     {

@@ -342,17 +342,17 @@ namespace Expressions2
                 // same logical name replaces the earlier one. A null logical location throws here.
                 if (logicalFileLocation.Equals(physicalFileLocation))
                     return;
-                ((LogExpressions.ElementRunSpace) this.owner.GetParentComponent()).GetRunContext().OutputFileLocations()[logicalFileLocation] = physicalFileLocation;
+                ((LogExpressions.ElementRunSpace) this.owner.GetParentComponent()).GetRunContext().StringProperties()[logicalFileLocation] = physicalFileLocation;
             }
 
             public string GetDisplayUnitLabel(DorvetecUnitType internalTypeUnit)
             {
-                return ((LogExpressions.ElementRunSpace) this.owner.GetParentComponent()).GetRunContext().GetUnitLabel(Support.UnitTypeMapper.ToUnitType(internalTypeUnit));
+                return ((LogExpressions.ElementRunSpace) this.owner.GetParentComponent()).GetRunContext().GetDisplayUnitName(Support.UnitTypeMapper.ToUnitType(internalTypeUnit));
             }
 
             public double ConvertToDisplayUnits(double internalValue, DorvetecUnitType internalTypeUnit)
             {
-                return ((LogExpressions.ElementRunSpace) this.owner.GetParentComponent()).GetRunContext().ToDisplayUnits(internalValue, Support.UnitTypeMapper.ToUnitType(internalTypeUnit));
+                return ((LogExpressions.ElementRunSpace) this.owner.GetParentComponent()).GetRunContext().ScaleToDisplayUnits(internalValue, Support.UnitTypeMapper.ToUnitType(internalTypeUnit));
             }
         }
 
@@ -410,7 +410,7 @@ namespace Expressions2
                 // TimeNow checks thread access too, so this condition also throws off-thread.
                 if (time < this.TimeNow)
                     throw new ArgumentException("Time must be greater than or equal to the Calendar's TimeNow");
-                Constraints.CalendarEvent calendarEvent = this.simulator.EventFactory().Create();
+                Constraints.CalendarEvent calendarEvent = this.simulator.Pool().Rent();
                 calendarEvent.SetCallback(new Constraints.TableRowHandler(this.ExecuteEvent));
                 calendarEvent.SetPayload((object) new CalendarAdapter.CalendarEventInvoker(callback, state));
                 // Priority carries the event time in hours.

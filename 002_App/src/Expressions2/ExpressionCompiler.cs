@@ -176,7 +176,7 @@ namespace Expressions2 {
                                 // level out receives the final argument count; ArgumentCount / 10
                                 // equal to the enclosing depth identifies it.
                                 for (int k = operators.Count - 1; k >= 0; k--) {
-                                    if (operators[k] is ModelHelpers.IParameterCountable countable && operators[k].ArgumentCount() / 10 == parenDepth + bracketDepth - 1) {
+                                    if (operators[k] is ModelHelpers.IParameterCountable countable && operators[k].ArgumentCount / 10 == parenDepth + bracketDepth - 1) {
                                         string countError = countable.IncrementParameterCount();
                                         if (countError != null) {
                                             return new CompileResult(countError);
@@ -204,7 +204,7 @@ namespace Expressions2 {
                                 break;
                             case global::Xml.ArchiveEntryKind.Entry23:
                                 for (int k = operators.Count - 1; k >= 0; k--) {
-                                    if (operators[k] is ModelHelpers.IParameterCountable countable && operators[k].ArgumentCount() / 10 == parenDepth + bracketDepth - 1) {
+                                    if (operators[k] is ModelHelpers.IParameterCountable countable && operators[k].ArgumentCount / 10 == parenDepth + bracketDepth - 1) {
                                         string countError = countable.IncrementParameterCount();
                                         if (countError != null) {
                                             return new CompileResult(countError);
@@ -339,7 +339,7 @@ namespace Expressions2 {
                         operators.RemoveAt(k);
                         pending.NotifyAddedToInstructionStackAt(output.Count);
                         output.Add(pending);
-                        stackDepth += pending.ResultCount();
+                        stackDepth += pending.ResultCount;
                     }
                 }
                 // A valid formula leaves exactly one value on the stack; anything else means a
@@ -562,7 +562,7 @@ namespace Expressions2 {
                 }
                 int start = global::Xml.ExpressionParser.GetSegment(tokens, index).Start;
                 string targetName = tokens[start].Text;
-                if (scope.IsTerminal() && scope.AsSource() is Resources2.TableStateDefinition) {
+                if (scope.IsTerminal() && scope.AsSource() is Definitions.TableStateDefinition) {
                     return new ResolveResult("Cannot cast a table state row reference to an element or object");
                 }
                 if (!isFirst && rootDefinition != null) {
@@ -589,7 +589,7 @@ namespace Expressions2 {
                         Emit(new Expressions.DefinitionCheckExpression(element, null, depth));
                         return new ResolveResult(start + 1, Operand.FromSource(element));
                     }
-                    ModelHelpers.DefinitionLookup loader = Resources2.ElementDefinition.GetDefinitionLoader(context);
+                    ModelHelpers.DefinitionLookup loader = Definitions.ElementDefinition.GetDefinitionLoader(context);
                     if (loader != null) {
                         for (int i = 0; i < loader.Count; i++) {
                             if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(loader[i].Descriptor.Name, targetName)) {
@@ -600,7 +600,7 @@ namespace Expressions2 {
                                 }
                                 // An element known only to the loader is materialized here, so its
                                 // default definition can act as the cast target.
-                                element = new Resources2.ElementDefinition(loader[i], context).DefaultDefinition;
+                                element = new Definitions.ElementDefinition(loader[i], context).DefaultDefinition;
                                 Emit(new Expressions.DefinitionCheckExpression(element, null, depth));
                                 return new ResolveResult(start + 1, Operand.FromSource(element));
                             }
@@ -620,7 +620,7 @@ namespace Expressions2 {
             }
 
             private Properties2.PropertyDefinition FindProperty(Bindings.ContextFlags group, Bindings.ObjectDefinition owner, string name) {
-                return group?.FindPropertiesNamed(name).FirstOrDefault(property => property.IsGlobal() || property.Group?.Owner is DataTable2.TableDefinition || property.Group?.Owner == owner);
+                return group?.FindPropertiesNamed(name).FirstOrDefault(property => property.IsGlobal() || property.Group?.Owner is Tables.TableDefinition || property.Group?.Owner == owner);
             }
 
             private Calendars.CalendarDefinition FindSchedule(Storage.ObjectDefinition definition, string name) {
@@ -888,7 +888,7 @@ namespace Expressions2 {
                                     result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorInvalidIndexing(), second));
                                     return true;
                                 }
-                                Emit(new DataTable2.LookupTableFunction(depth, table));
+                                Emit(new Tables.LookupTableFunction(depth, table));
                                 result = new ResolveResult(segment.NameEnd + 1);
                                 return true;
                             }
@@ -998,12 +998,12 @@ namespace Expressions2 {
                 string keyword = tokens[segment.Start].Text;
                 if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, ReferenceNames.AvailableRowCountKeyword)) {
                     if (scope.Source is Tables.BoundTable) {
-                        Emit(new DataTable2.ReferenceEvaluator(depth));
+                        Emit(new Tables.ReferenceEvaluator(depth));
                         result = new ResolveResult(segment.Start + 1);
                         return true;
                     }
                     if (scope.Source is ModelElements.RepeatingPropertyDefinition) {
-                        Emit(new DataTable2.ReferenceValueFunction(depth));
+                        Emit(new Tables.ReferenceValueFunction(depth));
                         result = new ResolveResult(segment.Start + 1);
                         return true;
                     }
@@ -1118,9 +1118,9 @@ namespace Expressions2 {
                             }
                             Operand nextScope = Operand.Unassigned();
                             if (isIndexed && !hasBracket) {
-                                nextScope = Operand.FromSourceWithRunSpace(property.ReferencedDefinition, null);
+                                nextScope = Operand.FromSourceWithRunSpace(property.ElementReferenceValueType, null);
                             } else if (!property.ElementReferenceValueIsAnyElement) {
-                                nextScope = Operand.FromSource(property.ReferencedDefinition);
+                                nextScope = Operand.FromSource(property.ElementReferenceValueType);
                             }
                             result = new ResolveResult(next + 1, nextScope);
                             return true;
@@ -1242,7 +1242,7 @@ namespace Expressions2 {
                         }
                         LogExpressions.ModelElement modelElement = rootDefinition.FindElement(typeName, null);
                         if (modelElement != null) {
-                            if (emitContext && modelElement is Quantities.IExportContext2) {
+                            if (emitContext && modelElement is Storage.IExportContext2) {
                                 Emit(new ValueProviders.ContextObjectInstruction(Storage.ObjectDefinition.GetDefinition(context), lookup, depth, true));
                             }
                             Emit(new Expressions.ElementIdentityOperator(modelElement, depth));
@@ -1285,7 +1285,7 @@ namespace Expressions2 {
                             result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorInvalidIndexing(), name));
                             return true;
                         }
-                        Emit(new DataTable2.LookupTableFunction(depth, table));
+                        Emit(new Tables.LookupTableFunction(depth, table));
                         result = new ResolveResult(index + 1);
                         return true;
                     }
@@ -1341,22 +1341,22 @@ namespace Expressions2 {
                             return true;
                         }
                     }
-                    if (property is DataTable2.SchedulePropertyDefinition && next <= segment.End && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.ScheduleKeyword)) {
+                    if (property is Tables.SchedulePropertyDefinition && next <= segment.End && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.ScheduleKeyword)) {
                         if (emitRunSpace) {
                             Emit(new ValueProviders.RunSpaceInstruction(rootDefinition, depth, null));
                         }
-                        Emit(new Expressions.ObjectPropertyOperator(property as DataTable2.SchedulePropertyDefinition, depth));
+                        Emit(new Expressions.ObjectPropertyOperator(property as Tables.SchedulePropertyDefinition, depth));
                         next++;
                         result = new ResolveResult(Math.Min(next, segment.End + 1), Operand.SkippedState);
                         return true;
                     }
-                    if (property is Hosting.ChangeoverMatrixPropertyDefinition && next <= segment.End && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.MatrixKeyword)) {
+                    if (property is LogExpressions.ChangeoverMatrixPropertyDefinition && next <= segment.End && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.MatrixKeyword)) {
                         next++;
                         if (next == segment.End && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.NameKeyword)) {
                             if (emitRunSpace) {
                                 Emit(new ValueProviders.RunSpaceInstruction(rootDefinition, depth, null));
                             }
-                            Emit(new Expressions.PropertyValueOperation(property as Hosting.ChangeoverMatrixPropertyDefinition, depth));
+                            Emit(new Expressions.PropertyValueOperation(property as LogExpressions.ChangeoverMatrixPropertyDefinition, depth));
                             result = new ResolveResult(Math.Min(next + 1, segment.End + 1));
                             return true;
                         }
@@ -1367,7 +1367,7 @@ namespace Expressions2 {
                         if (emitRunSpace) {
                             Emit(new ValueProviders.RunSpaceInstruction(rootDefinition, depth, null));
                         }
-                        Emit(new Expressions.PropertyFunction(property as Hosting.ChangeoverMatrixPropertyDefinition, depth));
+                        Emit(new Expressions.PropertyFunction(property as LogExpressions.ChangeoverMatrixPropertyDefinition, depth));
                         result = new ResolveResult(next);
                         return true;
                     }
@@ -1414,9 +1414,9 @@ namespace Expressions2 {
                     if (property.ExpressionScope.HasValue) {
                         nextScope = property.ExpressionScope.Value;
                     } else if (isIndexed && !hasBracket) {
-                        nextScope = Operand.FromSourceWithRunSpace(property.ReferencedDefinition, null);
+                        nextScope = Operand.FromSourceWithRunSpace(property.ElementReferenceValueType, null);
                     } else if (!property.ElementReferenceValueIsAnyElement) {
-                        nextScope = Operand.FromSource(property.ReferencedDefinition);
+                        nextScope = Operand.FromSource(property.ElementReferenceValueType);
                     }
                     result = new ResolveResult(Math.Min(next, segment.End + 1), nextScope);
                     return true;
@@ -1541,7 +1541,7 @@ namespace Expressions2 {
                                     }
                                 }
                             }
-                            if (state is Hosting.ElementTypeGridItem || state is Experimentation.ServerElement) {
+                            if (state is LogExpressions.ElementTypeGridItem || state is Experimentation.ServerElement) {
                                 resolved = true;
                             } else {
                                 // A state followed by an unknown token is an error; states that
@@ -1569,7 +1569,7 @@ namespace Expressions2 {
                             }
                             Emit(new Expressions.StateValueReferenceExpression(state, depth));
                             Operand nextScope = Operand.FromSource(null);
-                            Hosting.ElementTypeGridItem typedState = state as Hosting.ElementTypeGridItem;
+                            LogExpressions.ElementTypeGridItem typedState = state as LogExpressions.ElementTypeGridItem;
                             if (typedState != null) {
                                 Hosting.ElementDefinition elementType = null;
                                 bool untyped = false;
@@ -1829,23 +1829,23 @@ namespace Expressions2 {
                 if (segment.Start < tokens.Length) {
                     string keyword = tokens[segment.Start].Text;
                     if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "Material")) {
-                        Emit(new Hosting.MaterialFunction(depth, context));
+                        Emit(new LogExpressions.MaterialFunction(depth, context));
                         result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Hosting.ElementDefinition.GetAllDefinitions(context).Find(candidate => candidate.GetType() == typeof(App.Inventory.MaterialDefinition))));
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "SourceInventory")) {
-                        Emit(new Hosting.SourceInventoryFunction(depth, context));
+                        Emit(new LogExpressions.SourceInventoryFunction(depth, context));
                         result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Hosting.ElementDefinition.GetAllDefinitions(context).Find(candidate => candidate.GetType() == typeof(App.Inventory.InventoryDefinition))));
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "SourceSiteObject")) {
-                        Emit(new Hosting.SourceSiteObjectFunction(depth, context));
+                        Emit(new LogExpressions.SourceSiteObjectFunction(depth, context));
                         result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Textures.FixedObjectDefinition.GetOrCreate(context)));
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "DestinationInventory")) {
-                        Emit(new Hosting.DestinationInventoryFunction(depth, context));
+                        Emit(new LogExpressions.DestinationInventoryFunction(depth, context));
                         result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Hosting.ElementDefinition.GetAllDefinitions(context).Find(candidate => candidate.GetType() == typeof(App.Inventory.InventoryDefinition))));
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "DestinationSiteObject")) {
-                        Emit(new Hosting.DestinationSiteObjectFunction(depth, context));
+                        Emit(new LogExpressions.DestinationSiteObjectFunction(depth, context));
                         result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Textures.FixedObjectDefinition.GetOrCreate(context)));
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "Quantity")) {
@@ -1853,7 +1853,7 @@ namespace Expressions2 {
                         result = new ResolveResult(segment.NameEnd + 1);
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "LotID")) {
-                        Emit(new Hosting.LotIdFunction(depth));
+                        Emit(new LogExpressions.LotIdFunction(depth));
                         result = new ResolveResult(segment.NameEnd + 1);
                         return true;
                     }
@@ -1904,27 +1904,27 @@ namespace Expressions2 {
                 if (segment.Start < tokens.Length) {
                     string keyword = tokens[segment.Start].Text;
                     if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "IDNumber")) {
-                        Emit(new Hosting.IdNumberFunction(depth));
+                        Emit(new LogExpressions.IdNumberFunction(depth));
                         result = new ResolveResult(segment.NameEnd + 1);
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "Material")) {
-                        Emit(new Hosting.MaterialArrayFunction(depth, context));
+                        Emit(new LogExpressions.MaterialArrayFunction(depth, context));
                         result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Hosting.ElementDefinition.GetAllDefinitions(context).Find(candidate => candidate.GetType() == typeof(App.Inventory.MaterialDefinition))));
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "Quantity")) {
-                        Emit(new Hosting.QuantityArrayFunction(depth));
+                        Emit(new LogExpressions.QuantityArrayFunction(depth));
                         result = new ResolveResult(segment.NameEnd + 1);
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "UnreservedQuantity")) {
-                        Emit(new Hosting.UnreservedQuantityFunction(depth));
+                        Emit(new LogExpressions.UnreservedQuantityFunction(depth));
                         result = new ResolveResult(segment.NameEnd + 1);
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "HitCount")) {
-                        Emit(new Hosting.HitCountFunction(depth));
+                        Emit(new LogExpressions.HitCountFunction(depth));
                         result = new ResolveResult(segment.NameEnd + 1);
                         return true;
                     } else if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, "Entity")) {
-                        Emit(new Hosting.EntityArrayStoreFunction(depth, context));
+                        Emit(new LogExpressions.EntityArrayStoreFunction(depth, context));
                         result = new ResolveResult(Math.Min(index = index + 1, segment.NameEnd + 1), Operand.FromSource(Storage.ObjectDefinition.GetDefinition(context)));
                         return true;
                     }
@@ -1970,9 +1970,9 @@ namespace Expressions2 {
             private string PopOperators(int priority) {
                 for (int i = operators.Count - 1; i >= 0; i--) {
                     ModelHelpers.Operation operation = operators[i];
-                    bool pop = operation.ArgumentCount() >= priority;
+                    bool pop = operation.ArgumentCount >= priority;
                     if (operation.IsUnary) {
-                        pop = operation.ArgumentCount() > priority;
+                        pop = operation.ArgumentCount > priority;
                     }
                     if (!pop) {
                         break;
@@ -1980,12 +1980,12 @@ namespace Expressions2 {
                     operators.RemoveAt(i);
                     // A remainder of 9 in ArgumentCount marks an operator that takes a parameter
                     // list; only those are checked for too few parameters when popped.
-                    if (operation.ArgumentCount() % 10 == 9 && operation is ModelHelpers.IParameterCountable countable && countable.ParameterCount < countable.NumberRequiredParameters) {
+                    if (operation.ArgumentCount % 10 == 9 && operation is ModelHelpers.IParameterCountable countable && countable.ParameterCount < countable.NumberRequiredParameters) {
                         return (countable as ModelHelpers.IParameterMessageSource)?.TooFewParametersMessage ?? global::Localization.ResourceStrings.ErrorInvalidNumberOfParameters();
                     }
                     operation.NotifyAddedToInstructionStackAt(output.Count);
                     output.Add(operation);
-                    stackDepth += operation.ResultCount();
+                    stackDepth += operation.ResultCount;
                 }
                 return null;
             }
@@ -1997,18 +1997,18 @@ namespace Expressions2 {
             /// carrying 23 or more.
             /// </summary>
             private string Emit(ModelHelpers.Operation instruction) {
-                bool isOperand = instruction.ArgumentCount() % 10 == 0;
+                bool isOperand = instruction.ArgumentCount % 10 == 0;
                 string error = null;
                 if (isOperand) {
                     output.Add(instruction);
                     // stackDepth tracks how many values the evaluator stack will hold after this
                     // point; maxStackDepth sizes the stack that evaluation rents.
-                    stackDepth += instruction.ResultCount();
+                    stackDepth += instruction.ResultCount;
                     if (stackDepth > maxStackDepth) {
                         maxStackDepth = stackDepth;
                     }
                 } else {
-                    error = PopOperators(instruction.ArgumentCount());
+                    error = PopOperators(instruction.ArgumentCount);
                     if (error != null) {
                         return error;
                     }
@@ -2121,7 +2121,7 @@ namespace Expressions2 {
                         // The operand is wrapped in parentheses when it was nested deeper than its
                         // consumer. For example, an operand with priority 23 inside an operator
                         // with priority 12 receives one pair.
-                        int parentheses = operand.FormatPriority / 10 - instruction.ArgumentCount() / 10;
+                        int parentheses = operand.FormatPriority / 10 - instruction.ArgumentCount / 10;
                         if (instruction is ModelHelpers.IParameterCountable) {
                             parentheses--;
                         }
@@ -2138,7 +2138,7 @@ namespace Expressions2 {
                             text = Support.StringExtensions.WrapHighlight(text);
                         }
                         formatStack.Push(new FormatEntry {
-                            FormattedText = text, FormatPriority = instruction.ArgumentCount()
+                            FormattedText = text, FormatPriority = instruction.ArgumentCount
                         });
                     }
                 }
@@ -2200,7 +2200,7 @@ namespace Expressions2 {
 
                 // The stack is sized to at least the number of instructions.
                 int stackSize = Math.Max(maxStackDepth, instructions.Length);
-                ExpressionValue[] stack = run != null ? run.RentValueStack(stackSize, context, objectRunSpace, reporter) : new ExpressionValue[stackSize];
+                ExpressionValue[] stack = run != null ? run.RentExpressionStack(stackSize, context, objectRunSpace, reporter) : new ExpressionValue[stackSize];
                 try {
                     int stackPointer = 0;
                     for (int i = 0; i < instructions.Length; i++) {
@@ -2216,7 +2216,7 @@ namespace Expressions2 {
                     reporter.SetCurrentInstruction(instructions[currentIndex.Value]);
                     reporter.ReportError(ex.Message, context, objectRunSpace, foreignModelAccessVariables);
                 } finally {
-                    run?.ReturnValueStack(stack);
+                    run?.ReleaseExpressionStack(stack);
                 }
 
                 // Numeric results are converted to base units; other result types are returned
@@ -2319,7 +2319,7 @@ namespace Expressions2 {
                     // A constant table reference is cloned before it is bound, so the shared
                     // static value is never bound to any particular run space.
                     global::Localization.ResolvedReference reference = staticValue.GetTableRow().Clone();
-                    reference.Bind(runSpace);
+                    reference.SetTableOwnerRunSpace(runSpace);
                     return new ExpressionValue(reference);
                 }
                 return staticValue;
@@ -2336,7 +2336,7 @@ namespace Expressions2 {
                         double number = (instruction as ValueProviders.NumberLiteral).GetValue();
                         return new ExpressionValue(number);
                     } else if (instruction is Expressions.ColorConstant) {
-                        int argb = (instruction as Expressions.ColorConstant).ColorValue().ToArgb();
+                        int argb = (instruction as Expressions.ColorConstant).ColorValue.ToArgb();
                         return new ExpressionValue((double)argb);
                     } else if (instruction is ValueProviders.StringLiteral) {
                         return new ExpressionValue((instruction as ValueProviders.StringLiteral).GetText());

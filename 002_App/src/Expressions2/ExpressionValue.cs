@@ -113,7 +113,7 @@ namespace Expressions2 {
             location = LocationData.Undefined;
             ResultType = ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference;
         }
-        public ExpressionValue(ExplicitRow explicitRow) {
+        public ExpressionValue(ExpressionRowSetRowReference explicitRow) {
             number = 0;
             value = explicitRow;
             location = LocationData.Undefined;
@@ -164,8 +164,8 @@ namespace Expressions2 {
             return (value as ResolvedReference);
         }
         [SpecialName]
-        private ExplicitRow AsExplicitRow() {
-            return (value as ExplicitRow);
+        private ExpressionRowSetRowReference AsExplicitRow() {
+            return (value as ExpressionRowSetRowReference);
         }
         [SpecialName]
         readonly StockRequirement AsStockRequirement() {
@@ -198,12 +198,12 @@ namespace Expressions2 {
                 case ExpressionResultType.Location: text = location.ToString(); break;
                 case ExpressionResultType.ListReference: text = AsListBox() != null ? AsListBox().Reference().GetQualifiedName() : NothingText; break;
                 case ExpressionResultType.ScheduleReference: text = AsSchedule() != null ? AsSchedule().GetTaskName() : NothingText; break;
-                case ExpressionResultType.TaskReference: text = AsTask() != null ? AsTask().Name() : NothingText; break;
+                case ExpressionResultType.TaskReference: text = AsTask() != null ? AsTask().Name : NothingText; break;
                 case ExpressionResultType.StockReplenishmentOrderReference: text = AsStockOrder() != null ? AsStockOrder().ToString() : NothingText; break;
                 // Uses the table name, and falls back to the repeat-group name when there is no
                 // table.
-                case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference: text = AsTableRow() != null ? AsTableRow().GetTable()?.Name ?? AsTableRow().GetRepeatGroup()?.Name : NothingText; break;
-                case ExpressionResultType.ExplicitRowReference: text = AsExplicitRow() != null ? AsExplicitRow().GetRow().ToString() : NothingText; break;
+                case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference: text = AsTableRow() != null ? AsTableRow().GetTable()?.Name ?? AsTableRow().GetRepeatGroupProperty()?.Name : NothingText; break;
+                case ExpressionResultType.ExplicitRowReference: text = AsExplicitRow() != null ? AsExplicitRow().GetRowIndex().ToString() : NothingText; break;
                 case ExpressionResultType.StockRequirementReference: text = AsStockRequirement() != null ? AsStockRequirement().GetName() : NothingText; break;
                 case ExpressionResultType.InventoryStockReservationReference: text = AsInventoryReservation() != null ? AsInventoryReservation().GetKey() : NothingText; break;
                 case ExpressionResultType.StorageStockReservationReference: text = AsStorageReservation() != null ? AsStorageReservation().GetKey() : NothingText; break;
@@ -290,7 +290,7 @@ namespace Expressions2 {
             ThrowTypeMismatch(ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference, ResultType);
             return AsTableRow();
         }
-        public ExplicitRow GetExplicitRow() {
+        public ExpressionRowSetRowReference GetExplicitRow() {
             switch (ResultType) {
                 case ExpressionResultType.Nothing: return null;
                 case ExpressionResultType.ExplicitRowReference:
@@ -451,10 +451,10 @@ namespace Expressions2 {
         public static implicit operator ExpressionValue(ResolvedReference v) {
             return new ExpressionValue(v);
         }
-        public static implicit operator ExplicitRow(ExpressionValue v) {
+        public static implicit operator ExpressionRowSetRowReference(ExpressionValue v) {
             return v.GetExplicitRow();
         }
-        public static implicit operator ExpressionValue(ExplicitRow v) {
+        public static implicit operator ExpressionValue(ExpressionRowSetRowReference v) {
             return new ExpressionValue(v);
         }
         public static implicit operator StockRequirement(ExpressionValue v) {
@@ -489,17 +489,17 @@ namespace Expressions2 {
         /// </summary>
         public ArgumentScope ResolveRowRun(ExecutionContext tokenRunSpace, ObjectRunSpace y, ElementRunSpace tableElementRunSpace, int? z, IErrorReporter ba) {
             if (ResultType == ExpressionResultType.ExplicitRowReference) {
-                return GetExplicitRow().ResolveRowRun(tokenRunSpace, y, tableElementRunSpace, z, ba);
+                return GetExplicitRow().ResolveRowSetRowReference(tokenRunSpace, y, tableElementRunSpace, z, ba);
             }
             if (ResultType == ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference) {
-                return GetTableRow().ResolveRowRun(tokenRunSpace, y, tableElementRunSpace, z, ba);
+                return GetTableRow().ResolveRowSetReference(tokenRunSpace, y, tableElementRunSpace, z, ba);
             }
             var element = GetElement();
             if (element != null) {
                 // The scope object is the element's parent run space when there is one. Otherwise
                 // it is the element itself, which gives null if the element is not an
                 // ObjectRunSpace. The index -1 is passed as is.
-                return new ArgumentScope(element.ElementDefinition.ScopeDefinition, element.ParentRunSpace ?? (object)element as ObjectRunSpace, -1, null);
+                return new ArgumentScope(element.ElementDefinition.PropertyValues, element.ParentRunSpace ?? (object)element as ObjectRunSpace, -1, null);
             }
             // Nothing, or an empty element reference, gives a scope with no definition and no
             // object.
@@ -512,10 +512,10 @@ namespace Expressions2 {
         /// </summary>
         public ElementRunSpace ResolveElement(ExecutionContext y, ObjectRunSpace objectRunSpace, ElementRunSpace z, IErrorReporter errorReporter) {
             if (ResultType == ExpressionResultType.ExplicitRowReference) {
-                return GetExplicitRow().ResolveElement(y, objectRunSpace, z, errorReporter);
+                return GetExplicitRow().LoadTableRow(y, objectRunSpace, z, errorReporter);
             }
             if (ResultType == ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference) {
-                return GetTableRow().ResolveElement(y, objectRunSpace, z, errorReporter);
+                return GetTableRow().LoadTableRow(y, objectRunSpace, z, errorReporter);
             }
             return GetElement();
         }
@@ -661,8 +661,8 @@ namespace Expressions2 {
             if (value != null) {
                 hash = hash * 23 ^ value.GetHashCode();
             }
-            // The location is mixed in only when it differs from LocationData.Empty.
-            if (location != LocationData.Empty) {
+            // The location is mixed in only when it differs from LocationData.Undefined.
+            if (location != LocationData.Undefined) {
                 hash = hash * 23 ^ location.GetHashCode();
             }
             return hash;
@@ -683,8 +683,8 @@ namespace Expressions2 {
                 case ExpressionResultType.StockReplenishmentOrderReference: return AsStockOrder()?.ToString() ?? ReferenceNames.NothingKeyword;
                 // Falls back from the table name to the repeat-group name, and then to the Nothing
                 // keyword.
-                case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference: return AsTableRow()?.GetTable()?.Name ?? AsTableRow()?.GetRepeatGroup()?.Name ?? ReferenceNames.NothingKeyword;
-                case ExpressionResultType.ExplicitRowReference: return AsExplicitRow()?.GetRow().ToString() ?? ReferenceNames.NothingKeyword;
+                case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference: return AsTableRow()?.GetTable()?.Name ?? AsTableRow()?.GetRepeatGroupProperty()?.Name ?? ReferenceNames.NothingKeyword;
+                case ExpressionResultType.ExplicitRowReference: return AsExplicitRow()?.GetRowIndex().ToString() ?? ReferenceNames.NothingKeyword;
                 case ExpressionResultType.StockRequirementReference: return AsStockRequirement()?.GetName() ?? ReferenceNames.NothingKeyword;
                 case ExpressionResultType.InventoryStockReservationReference: return AsInventoryReservation()?.GetKey() ?? ReferenceNames.NothingKeyword;
                 case ExpressionResultType.StorageStockReservationReference: return AsStorageReservation()?.GetKey() ?? ReferenceNames.NothingKeyword;

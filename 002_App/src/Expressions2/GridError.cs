@@ -179,7 +179,7 @@ namespace Expressions2
             if (this.resolvedObject == null)
             {
                 // A null from session.A means no counterpart yet; the error stays unresolved.
-                PropertyGrid2.IGridObject resolved = session.A(this.targetObject);
+                PropertyGrid2.IGridObject resolved = session.ResolveForView(this.targetObject);
                 if (resolved != null)
                 {
                     this.resolvedObject = resolved;

@@ -255,7 +255,7 @@ namespace Expressions2
             this.pendingItems.RemoveWhere(item => ReferenceEquals(item.GetObject(), obj));
 
             // Remove any errors for this object and any subordinate properties.
-            this.RemoveErrorsFor(this.session.A(obj) ?? obj);
+            this.RemoveErrorsFor(this.session.ResolveForView(obj) ?? obj);
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace Expressions2
 
             // While changes are suspended, every object in the tree is queued.
             // ProcessPendingChanges removes their errors in one batch later.
-            if (this.changeSuspension.IsActive())
+            if (this.changeSuspension.IsActive)
             {
                 this.pendingRemovals.Add(obj);
                 return;
@@ -368,7 +368,7 @@ namespace Expressions2
             {
                 // Queued objects are mapped to their session counterpart here, not when they are
                 // queued, so the mapping current at the end of the batch is used.
-                if (this.ProcessObject(this.session.A(obj) ?? obj, notifyChanges: false))
+                if (this.ProcessObject(this.session.ResolveForView(obj) ?? obj, notifyChanges: false))
                 {
                     errorsChanged = true;
                 }
@@ -378,7 +378,7 @@ namespace Expressions2
             // Process any async for gridized properties.
             foreach (ObjectPropertyKey key in this.pendingItems)
             {
-                if (this.ProcessItem(this.session.A(key.GetObject()) ?? key.GetObject(), key.GetItemProperties(), notifyChanges: false))
+                if (this.ProcessItem(this.session.ResolveForView(key.GetObject()) ?? key.GetObject(), key.GetItemProperties(), notifyChanges: false))
                 {
                     errorsChanged = true;
                 }
@@ -427,7 +427,7 @@ namespace Expressions2
         {
             // While resets are suspended, per-item events are merged into one ResetBindings when
             // the scope ends.
-            if (this.resetSuspension.IsActive())
+            if (this.resetSuspension.IsActive)
             {
                 this.resetPending = true;
                 return;
@@ -452,7 +452,7 @@ namespace Expressions2
                 return false;
             }
 
-            if (this.changeSuspension.IsActive())
+            if (this.changeSuspension.IsActive)
             {
                 // An object queued again for validation overrides an earlier queued removal of the
                 // same object.
@@ -467,7 +467,7 @@ namespace Expressions2
                 this.RemoveResolvedItems();
             }
 
-            return this.ProcessObject(this.session.A(obj) ?? obj, notifyChanges);
+            return this.ProcessObject(this.session.ResolveForView(obj) ?? obj, notifyChanges);
         }
 
         /// <summary>
@@ -569,7 +569,7 @@ namespace Expressions2
             {
                 // Errors whose object is already queued for removal are skipped, so validating
                 // them does not cancel that queued removal.
-                if (this.changeSuspension.IsActive() && error.MatchesAnyObject(this.pendingRemovals, this.session))
+                if (this.changeSuspension.IsActive && error.MatchesAnyObject(this.pendingRemovals, this.session))
                 {
                     continue;
                 }
@@ -594,7 +594,7 @@ namespace Expressions2
         /// <returns><see langword="true" /> if the specified object has errors, otherwise <see langword="false" />.</returns>
         public bool HasErrors(PropertyGrid2.IGridObject obj)
         {
-            PropertyGrid2.IGridObject resolved = this.session.A(obj) ?? obj;
+            PropertyGrid2.IGridObject resolved = this.session.ResolveForView(obj) ?? obj;
             this.UpdateSubordinateLookup();
             // GetErrors also returns errors stored under this object as a resolved counterpart, so
             // those count too.
@@ -610,7 +610,7 @@ namespace Expressions2
         /// otherwise <see langword="false" />.</returns>
         public bool ValidateItem(PropertyGrid2.IGridObject obj, PropertyGrid.TreeItem gridItemProperties)
         {
-            if (this.changeSuspension.IsActive())
+            if (this.changeSuspension.IsActive)
             {
                 // The key compares object and item by reference, so queuing the same pair twice
                 // stores it once.
@@ -621,7 +621,7 @@ namespace Expressions2
 
             // Objects are mapped to their session counterpart only when the call is not deferred;
             // deferred ones are mapped during ProcessPendingChanges.
-            obj = this.session.A(obj) ?? obj;
+            obj = this.session.ResolveForView(obj) ?? obj;
             return this.ProcessItem(obj, gridItemProperties, true);
         }
 
@@ -694,7 +694,7 @@ namespace Expressions2
         /// <returns>Index of the item, or -1.</returns>
         public int IndexOfItem(PropertyGrid2.IGridObject obj, PropertyGrid.TreeItem properties)
         {
-            PropertyGrid2.IGridObject resolved = this.session.A(obj) ?? obj;
+            PropertyGrid2.IGridObject resolved = this.session.ResolveForView(obj) ?? obj;
             this.UpdateSubordinateLookup();
             // This is a linear scan; the index is taken from the shared list so it matches the
             // rows shown in the grid.

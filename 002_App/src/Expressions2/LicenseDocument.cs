@@ -87,7 +87,7 @@ namespace Expressions2
             byte[] bytes = Encoding.UTF8.GetBytes(data);
             sha.TransformBlock(bytes, 0, bytes.Length, null, 0);
             sha.TransformFinalBlock(new byte[0], 0, 0);
-            return ModelSession.Encrypt(Convert.ToBase64String(sha.Hash), SigningKeyProvider.A());
+            return ModelSession.Encrypt(Convert.ToBase64String(sha.Hash), SigningKeyProvider.GetKey());
         }
 
         private bool IsSignatureValid(string signature)

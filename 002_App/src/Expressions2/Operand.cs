@@ -60,7 +60,7 @@ namespace Expressions2 {
 				return runnableElement;
 			} else {
 				BoundTable modelElement = Source as BoundTable;
-				return modelElement?.GetModel().bE();
+				return modelElement?.GetModel().GetInstanceFactory();
 			}
 		}
 		[global::System.Runtime.CompilerServices.SpecialName]

@@ -12,6 +12,8 @@ using Storage;
 using Resources2;
 using Textures;
 using AllocationModel;
+using TokenDefinition = Definitions.TokenDefinition;
+using TableStateDefinition = Definitions.TableStateDefinition;
 
 namespace Expressions2
 {
@@ -269,7 +271,7 @@ namespace Expressions2
 
                 if (parentObjectDefinition != null && !reference.c())
                 {
-                    var elemDescDef = parentObjectDefinition.CX().FindTable(name);
+                    var elemDescDef = parentObjectDefinition.GetScheduleHelper().FindTable(name);
                     if (elemDescDef != null)
                         reference.A(elemDescDef.GetModel().bE());
                 }
@@ -400,12 +402,12 @@ namespace Expressions2
 
             if (parentObjectDefinition != null)
             {
-                var bucket = parentObjectDefinition.CX().GetBucket(name);
+                var bucket = parentObjectDefinition.GetScheduleHelper().GetBucket(name);
                 // With foreignOnly set, only the table owned by the parent definition is taken,
                 // and repeat groups are filtered to those owned by it. Otherwise the first table
                 // in the bucket is used.
                 call.aPm = foreignOnly ? bucket.GetOwnedTable(parentObjectDefinition) : bucket.GetFirst();
-                call.aPn = parentObjectDefinition.GetRootPropertyGroup().D(name).OfType<RepeatingPropertyDefinition>().Where(t => !foreignOnly || t.CYE.Cyl == parentObjectDefinition)
+                call.aPn = parentObjectDefinition.GetRootPropertyGroup().D(name).OfType<RepeatingPropertyDefinition>().Where(t => !foreignOnly || t.Group.Cyl == parentObjectDefinition)
                     .FirstOrDefault();
             }
 

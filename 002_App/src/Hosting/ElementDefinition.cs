@@ -154,14 +154,14 @@ namespace Hosting
                 Description = ResourceStrings.cm(),
                 InitiallyExpanded = false
             };
-            dlllLinkingCategory.A(fileLinkingCategory);
+            dlllLinkingCategory.SetParentGroup(fileLinkingCategory);
             PropertyGroup excelLinkingCategory = new PropertyGroup
             {
                 Name = ResourceStrings.DC(),
                 Description = ResourceStrings.cM(),
                 InitiallyExpanded = false
             };
-            excelLinkingCategory.A(fileLinkingCategory);
+            excelLinkingCategory.SetParentGroup(fileLinkingCategory);
             PropertyGroup schemaPropertiesCategory = new PropertyGroup
             {
                 Name = ResourceStrings.Dw(),
@@ -206,8 +206,8 @@ namespace Hosting
 
         protected BooleanPropertyDefinition CreateReportStatistics()
         {
-            string label = ResourceStrings.ElementReportStatisticsDisplayName();
-            string detailedDescription = ResourceStrings.ElementReportStatisticsDescription();
+            string label = ResourceStrings.ElementReportStatisticsDisplayName;
+            string detailedDescription = ResourceStrings.ElementReportStatisticsDescription;
             string category = ResourceStrings.CategoryName_General;
             string defaultString = "True";
             return new BooleanPropertyDefinition("ReportStatistics")
@@ -224,7 +224,7 @@ namespace Hosting
         /// </summary>
         public override string GetGridObjectClassName()
         {
-            return string.Format(ResourceStrings.ElementDefinitionClassName(), StringExtensions.SplitCamelCase(this.Name));
+            return string.Format(ResourceStrings.ElementDefinitionClassName, StringExtensions.SplitCamelCase(this.Name));
         }
 
         /// <summary>
@@ -375,10 +375,10 @@ namespace Hosting
                 // are skipped outright and never appear in the list returned by GetAllDefinitions.
                 if (
                     // Always ignore these element types
-                    (et != typeof(Resources2.ElementDefinition)) &&
+                    (et != typeof(Definitions.ElementDefinition)) &&
                     (et != typeof(Resources2.ElementDefinition2)) &&
                     (et != typeof(Definitions.TokenDefinition)) &&
-                    (et != typeof(Resources2.TableStateDefinition)) &&
+                    (et != typeof(Definitions.TableStateDefinition)) &&
                     (et != typeof(Storage.ObjectDefinition)) &&
                     (!et.IsSubclassOf(typeof(Storage.ObjectDefinition))))
                 {
@@ -473,7 +473,7 @@ namespace Hosting
             try
             {
                 // Try to find a user defined element with the same name.
-                DefinitionLookup userDefinedElementLibrary = Resources2.ElementDefinition.GetDefinitionLoader(appContext);
+                DefinitionLookup userDefinedElementLibrary = Definitions.ElementDefinition.GetDefinitionLoader(appContext);
                 if (userDefinedElementLibrary != null)
                 {
                     DefinitionResult token = default(DefinitionResult);
@@ -490,11 +490,11 @@ namespace Hosting
                         token = userDefinedElementLibrary.GetDefinitionFor(definitionName);
                     }
 
-                    // A lookup that finds nothing leaves bat null, and the method falls through to
+                    // A lookup that finds nothing leaves definition null, and the method falls through to
                     // return null.
-                    if (token.bat != null )
+                    if (token.definition != null )
                     {
-                        return new Resources2.ElementDefinition(token, appContext).DefaultDefinition;
+                        return new Definitions.ElementDefinition(token, appContext).DefaultDefinition;
                     }
                 }
             }
@@ -769,7 +769,7 @@ namespace Hosting
             // what an override returns is not picked up.
             if (this.expressionProviders == null)
             {
-                this.expressionProviders = new ReadOnlyList<ITableSource>(
+                this.expressionProviders = new System.Collections.ObjectModel.ReadOnlyCollection<ITableSource>(
                     new List<ITableSource>(
                         BuildExpressionResultCollectionProviders() ) );
             }
@@ -824,7 +824,7 @@ namespace Hosting
         {
             // The keyword is checked before states and functions, so a state or function with the
             // same name as the keyword can never be reached through this method.
-            if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(text, IsKeywordCompletion.Keyword()))
+            if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(text, IsKeywordCompletion.Keyword))
             {
                 return new IsKeywordCompletion();
             }
@@ -870,11 +870,11 @@ namespace Hosting
                     }
                     else if (definition.resultType == Dorvetec.ExpressionResultType.ScheduleReference)
                     {
-                        return DateTimeCompletion.Instance();
+                        return DateTimeCompletion.Instance;
                     }
                     else if (definition.resultType == Dorvetec.ExpressionResultType.TaskReference)
                     {
-                        return TokenCompletion.Instance();
+                        return TokenCompletion.Instance;
                     }
                     else if (definition.resultType == Dorvetec.ExpressionResultType.StockReplenishmentOrderReference)
                     {
@@ -952,7 +952,7 @@ namespace Hosting
                 }
 
                 // Add functions too
-                AutoCompleteChoice keywordChoice = new AutoCompleteChoice(IsKeywordCompletion.Keyword(), Dorvetec.AutoCompleteChoiceType.Keyword, 33, IsKeywordCompletion.Description(), null);
+                AutoCompleteChoice keywordChoice = new AutoCompleteChoice(IsKeywordCompletion.Keyword, Dorvetec.AutoCompleteChoiceType.Keyword, 33, IsKeywordCompletion.Description, null);
                 keywordChoice.SetMarked(true);
                 choices.Add(keywordChoice);
                 AutoCompleteChoice nameChoice = new AutoCompleteChoice("Name", Dorvetec.AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForName(), null);

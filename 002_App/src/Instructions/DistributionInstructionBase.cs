@@ -126,7 +126,7 @@ namespace Resources2
             {
                 // A failed draw leaves the argument itself in the result slot after the error is
                 // reported.
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).A((double)valueStack[firstArgument], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Exponential((double)valueStack[firstArgument], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -177,7 +177,7 @@ namespace Textures
             int firstArgument = stackIndex - 1;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).B((double)valueStack[firstArgument], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Poisson((double)valueStack[firstArgument], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -224,7 +224,7 @@ namespace Textures
             int firstArgument = stackIndex - 1;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).b((double)valueStack[firstArgument], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Geometric((double)valueStack[firstArgument], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -271,7 +271,7 @@ namespace Textures
             int firstArgument = stackIndex - 2;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).a((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).LogLogistic((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -321,7 +321,7 @@ namespace Textures
             {
                 // The trial count is floored to an integer, so 4.7 trials become 4 and -0.5
                 // becomes -1.
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).A((double)valueStack[firstArgument], (int)Math.Floor((double)valueStack[firstArgument + 1]), disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Binomial((double)valueStack[firstArgument], (int)Math.Floor((double)valueStack[firstArgument + 1]), disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -370,7 +370,7 @@ namespace Textures
             {
                 // The success count is floored to an integer before it is passed to the generator.
                 valueStack[firstArgument] =
-                    (ExpressionValue)modelRun.EventRegistry().A(streamNumber).a((double)valueStack[firstArgument], (int)Math.Floor((double)valueStack[firstArgument + 1]), disableRandomness);
+                    (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).NegativeBinomial((double)valueStack[firstArgument], (int)Math.Floor((double)valueStack[firstArgument + 1]), disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -421,7 +421,7 @@ namespace Textures
             int firstArgument = stackIndex - 3;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).A((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], (double)valueStack[firstArgument + 2], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).PearsonVI((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], (double)valueStack[firstArgument + 2], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -470,7 +470,7 @@ namespace Textures
             int firstArgument = stackIndex - 2;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).A((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Uniform((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -518,7 +518,7 @@ namespace Textures
             int firstArgument = stackIndex - 2;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).B((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Gamma((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -568,7 +568,7 @@ namespace Textures
             int firstArgument = stackIndex - 2;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).c((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Normal((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -618,7 +618,7 @@ namespace Textures
             int firstArgument = stackIndex - 2;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).D((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).LogNormal((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -667,7 +667,7 @@ namespace Textures
             int firstArgument = stackIndex - 2;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).d((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Weibull((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -716,7 +716,7 @@ namespace Textures
             int firstArgument = stackIndex - 2;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).b((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Beta((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -766,7 +766,7 @@ namespace Textures
             int firstArgument = stackIndex - 2;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).C((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Erlang((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -817,7 +817,7 @@ namespace Textures
             int firstArgument = stackIndex - 3;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).a((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], (double)valueStack[firstArgument + 2], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Triangular((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], (double)valueStack[firstArgument + 2], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -867,7 +867,7 @@ namespace Textures
             int firstArgument = stackIndex - 3;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).B((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], (double)valueStack[firstArgument + 2], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Pert((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], (double)valueStack[firstArgument + 2], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -918,7 +918,7 @@ namespace Textures
             int firstArgument = stackIndex - 4;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).A((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], (double)valueStack[firstArgument + 2],
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).JohnsonSB((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], (double)valueStack[firstArgument + 2],
                     (double)valueStack[firstArgument + 3], disableRandomness);
             }
             catch (SystemException systemException)
@@ -970,7 +970,7 @@ namespace Textures
             int firstArgument = stackIndex - 4;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).a((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], (double)valueStack[firstArgument + 2],
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).JohnsonSU((double)valueStack[firstArgument], (double)valueStack[firstArgument + 1], (double)valueStack[firstArgument + 2],
                     (double)valueStack[firstArgument + 3], disableRandomness);
             }
             catch (SystemException systemException)
@@ -1020,7 +1020,7 @@ namespace Textures
             int firstArgument = stackIndex - 1;
             try
             {
-                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().A(streamNumber).a((double)valueStack[firstArgument], disableRandomness);
+                valueStack[firstArgument] = (ExpressionValue)modelRun.EventRegistry().GetStream(streamNumber).Bernoulli((double)valueStack[firstArgument], disableRandomness);
             }
             catch (SystemException systemException)
             {
@@ -1060,7 +1060,7 @@ namespace Textures
                 // Each extra parameter lowers the net stack change by one, so five parameters give
                 // -4.
                 RequiredParameterCount = CurrentParameterCount;
-                int i = ResultCount();
+                int i = ResultCount;
                 SetResultCount(i - 1);
             }
 
@@ -1092,7 +1092,7 @@ namespace Textures
             {
                 // The value buffer comes from the model run and is handed back after the draw;
                 // without a run a fresh array is used.
-                source = modelRun.e(num);
+                source = modelRun.RentValueArray(num);
             }
             else
             {
@@ -1125,13 +1125,13 @@ namespace Textures
                 }
                 else if (source[0].ResultType != default)
                 {
-                    valueStack[stackIndex] = modelRun.EventRegistry().A(size)
-                        .A(source, weightArray, disableRandomness);
+                    valueStack[stackIndex] = modelRun.EventRegistry().GetStream(size)
+                        .Discrete(source, weightArray, disableRandomness);
                 }
                 else
                 {
-                    valueStack[stackIndex] = (ExpressionValue)modelRun.EventRegistry().A(size)
-                        .A(valArray, weightArray, disableRandomness);
+                    valueStack[stackIndex] = (ExpressionValue)modelRun.EventRegistry().GetStream(size)
+                        .Discrete(valArray, weightArray, disableRandomness);
                 }
             }
             catch (SystemException systemException)
@@ -1142,7 +1142,7 @@ namespace Textures
             // The buffer is returned to the run after the draw, including when the draw threw.
             if (modelRun != null)
             {
-                modelRun.a(source);
+                modelRun.ReturnValueArray(source);
             }
 
             // All arguments were popped, so the result was written at the bottom slot and one slot
@@ -1178,7 +1178,7 @@ namespace Textures
             if (CurrentParameterCount > 2)
             {
                 RequiredParameterCount = CurrentParameterCount;
-                int i = ResultCount();
+                int i = ResultCount;
                 SetResultCount(i - 1);
             }
 
@@ -1216,8 +1216,8 @@ namespace Textures
             try
             {
                 // The result is written at the bottom slot freed by popping every argument.
-                valueStack[stackIndex] = (ExpressionValue)modelRun.EventRegistry().A(size)
-                    .a(probabilities, values, disableRandomness);
+                valueStack[stackIndex] = (ExpressionValue)modelRun.EventRegistry().GetStream(size)
+                    .Continuous(probabilities, values, disableRandomness);
             }
             catch (SystemException systemException)
             {

@@ -15,6 +15,7 @@ using DorvetecEnums = Dorvetec.DorvetecEnums;
 using System;
 using System.Linq;
 using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Instructions
 {
@@ -83,24 +84,24 @@ namespace Instructions
       // The table reference slot also receives the result.
       int tableIndex = stackIndex - 1;
       ResolvedReference reference = valueStack[tableIndex].GetTableRow();
-      if (reference == null || reference.a() == null || reference.b() == null)
+      if (reference == null || reference.GetTable() == null || reference.GetTableOwnerRunSpace() == null)
       {
         errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
         return Token2.Zero;
       }
-      int rowCount = reference.a().LocateRow(context, processRunSpace, reference.b());
+      int rowCount = reference.GetTable().LocateRow(context, processRunSpace, reference.GetTableOwnerRunSpace());
       // A table with no rows is reported, but the draw below still runs with a range of 0 to 0.
       if (rowCount == 0)
-        errorReporter.ReportError(string.Format(ResourceStrings.ErrorTableOrRepeatGroupFunctionUnableToFindARowIndex(), (object) (reference.a().Name + "." + this.stateVariable.Name), (object) ReferenceNames.RandomValueKeyword, (object) reference.a().Name), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(string.Format(ResourceStrings.ErrorTableOrRepeatGroupFunctionUnableToFindARowIndex(), (object) (reference.GetTable().Name + "." + this.stateVariable.Name), (object) ReferenceNames.RandomValueKeyword, (object) reference.GetTable().Name), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
       // Draws a value in [0, rowCount] and rounds it up to a 1-based row number. For example, with
       // 4 rows a draw of 2.3 becomes row 3.
-      int rowNumber = (int) Math.Ceiling(objectRunSpace.GetRunContext().EventRegistry().A(streamNumber).A(0.0, (double) rowCount, useExpectedValue));
-      if (reference.b().Behaviors == null)
+      int rowNumber = (int) Math.Ceiling(objectRunSpace.GetRunContext().EventRegistry().GetStream(streamNumber).Uniform(0.0, (double) rowCount, useExpectedValue));
+      if (reference.GetTableOwnerRunSpace().Behaviors == null)
       {
         errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
         return Token2.Zero;
       }
-      RunSpaceCollection rowRunSpaces = reference.b().Behaviors[reference.a().GetBuildState()];
+      RunSpaceCollection rowRunSpaces = reference.GetTableOwnerRunSpace().Behaviors[reference.GetTable().GetBuildState()];
       ElementRunSpace state = (ElementRunSpace) null;
       // The process run space is passed to the fence only when the run context asks for it.
       // Otherwise the row lookup gets null.
@@ -108,7 +109,7 @@ namespace Instructions
         state = processRunSpace;
       // The fence selects the requested row for the duration of the read. It is disposed before
       // the next row is selected.
-      using (RowSetFence fence = objectRunSpace.GetRunContext().aA().A(context, reference.a(), reference.b(), state, (FenceToken) (rowNumber - 1)))
+      using (RowSetFence fence = objectRunSpace.GetRunContext().aA().A(context, reference.GetTable(), reference.GetTableOwnerRunSpace(), state, (FenceToken) (rowNumber - 1)))
         value = rowRunSpaces.GetRunSpace(fence.CurrentIndex()).StateRunSpaces[this.stateVariable.SortOrder].ExpressionValue;
       // The averaging applies only to numeric columns. A non-numeric value keeps the single
       // sampled row.
@@ -119,7 +120,7 @@ namespace Instructions
         // discarded.
         for (rowNumber = 1; rowNumber <= rowCount; ++rowNumber)
         {
-          using (RowSetFence fence = objectRunSpace.GetRunContext().aA().A(context, reference.a(), reference.b(), state, (FenceToken) (rowNumber - 1)))
+          using (RowSetFence fence = objectRunSpace.GetRunContext().aA().A(context, reference.GetTable(), reference.GetTableOwnerRunSpace(), state, (FenceToken) (rowNumber - 1)))
           {
             StateInstance stateInstance = rowRunSpaces.GetRunSpace(fence.CurrentIndex()).StateRunSpaces[this.stateVariable.SortOrder];
             total += stateInstance.ExpressionValue.GetNumber();
@@ -186,7 +187,7 @@ namespace Instructions
       // The name is on top of the stack, with the table reference directly below it.
       ExpressionValue nameValue = valueStack[stackIndex - 1];
       ResolvedReference reference = valueStack[stackIndex - 2].GetTableRow();
-      if (reference?.a() == null)
+      if (reference?.GetTable() == null)
       {
         errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
         return Token2.Zero;
@@ -194,7 +195,7 @@ namespace Instructions
       string error;
       // A null name is treated as empty, so the lookup reports its own error instead of failing
       // here.
-      int columnIndex = reference.a().GetColumnIndex(nameValue.GetString() ?? string.Empty, out error);
+      int columnIndex = reference.GetTable().GetColumnIndex(nameValue.GetString() ?? string.Empty, out error);
       // A lookup error is reported, but the result is still written. This follows the same pattern
       // as the other steps.
       if (error != null)

@@ -74,7 +74,7 @@ namespace Instructions
          }
 
          //get row count
-         int rowCount = tableInfo.GetTable().GetTableData().GetRows().Count;
+         int rowCount = tableInfo.GetTable().GetTableInfo().Rows.Count;
          // This check uses the raw row count of the table data, ignoring any row view.
          if (rowCount == 0)
          {
@@ -86,14 +86,14 @@ namespace Instructions
          // 2.3 picks row 3 of 5.
          int rowToUse = (int)Math.Ceiling(((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetRandomGenerator().GetStream(streamIndex).Sample(0d, (double)rowCount, errorAtDifferentScope));
 
-         Expressions2.ExpressionValue returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableData().GetRows()[rowToUse - 1][m_property.ColumnIndex].GetValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
+         Expressions2.ExpressionValue returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableInfo().Rows[rowToUse - 1][m_property.ColumnIndex].GetValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
          // Averaging divides by every row, e.g. values 2, 4 and 9 give 5.
          if (errorAtDifferentScope && returnValue.ResultType == ExpressionResultType.Number)
          {
             double thisSum = 0;
             for (rowToUse = 1; rowToUse <= rowCount; rowToUse++)
             {
-               Properties2.PropertyInstance tableColumnTextToUse = tableInfo.GetTable().GetTableData().GetRows()[rowToUse - 1][m_property.ColumnIndex];
+               Properties2.PropertyInstance tableColumnTextToUse = tableInfo.GetTable().GetTableInfo().Rows[rowToUse - 1][m_property.ColumnIndex];
                thisSum += (double)tableColumnTextToUse.GetValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
             }
             returnValue = (Expressions2.ExpressionValue)(thisSum / rowCount);

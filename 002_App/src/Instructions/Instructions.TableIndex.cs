@@ -68,7 +68,7 @@ namespace Instructions
          }
 
          //get row count
-         int rowListCount = tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetOwnerRunSpace());
+         int rowListCount = tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
          // An empty table is only reported; sampling and entering the row still take place.
          if (rowListCount == 0)
          {
@@ -87,11 +87,11 @@ namespace Instructions
             tableElementRunSpaceToUse = tableElementRunSpace;
          }
          Expressions2.ExpressionValue returnValue;
-         using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
+         using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetTableOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
          {
             // The row is read through the fence's current index, so the token is mapped to the
             // actual data row.
-            returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableData().GetRows()[resetKeys.CurrentIndex()][m_property.ColumnIndex].GetValue(tokenRunSpace, tableInfo.GetOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
+            returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableInfo().Rows[resetKeys.CurrentIndex()][m_property.ColumnIndex].GetValue(tokenRunSpace, tableInfo.GetTableOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
          }
          if (errorAtDifferentScope && returnValue.ResultType == ExpressionResultType.Number)
          {
@@ -100,10 +100,10 @@ namespace Instructions
             // is entered.
             for (rowToUse = 1; rowToUse <= rowListCount; rowToUse++)
             {
-               using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
+               using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetTableOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
                {
-                  Properties2.PropertyInstance tableColumnTextToUse = tableInfo.GetTable().GetTableData().GetRows()[resetKeys.CurrentIndex()][m_property.ColumnIndex];
-                  thisSum += (double)tableColumnTextToUse.GetValue(tokenRunSpace, tableInfo.GetOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
+                  Properties2.PropertyInstance tableColumnTextToUse = tableInfo.GetTable().GetTableInfo().Rows[resetKeys.CurrentIndex()][m_property.ColumnIndex];
+                  thisSum += (double)tableColumnTextToUse.GetValue(tokenRunSpace, tableInfo.GetTableOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
                }
             }
             // The sum is divided by the row count, including rows whose value is 0.

@@ -49,7 +49,7 @@ namespace Instructions
 
          // The current row is looked up with the table's owner run space rather than the caller's
          // object run space.
-         int rowIndex = tableInfo.GetTable().GetCurrentRowIndex(tableInfo.GetOwnerRunSpace(), tokenRunSpace, tableElementRunSpace, udm);
+         int rowIndex = tableInfo.GetTable().GetCurrentRowIndex(tableInfo.GetTableOwnerRunSpace(), tokenRunSpace, tableElementRunSpace, udm);
          // A negative row is reported and still used as an index below.
          if (rowIndex < 0)
          {
@@ -61,11 +61,11 @@ namespace Instructions
          if (tableInfo.GetTable().GetRowView().HasRowSubset())
          {
             Descriptors.RunSpaceTableCache tableCache = null;
-            if (tableInfo.GetElementRunSpace() != null)
+            if (tableInfo.GetPreferredTableRowReferences() != null)
             {
                // The element's own row cache is preferred; otherwise a cache is looked up for the
                // current model run.
-               tableCache = tableInfo.GetElementRunSpace().tableRowReferences;
+               tableCache = tableInfo.GetPreferredTableRowReferences().tableRowReferences;
             }
             else
             {
@@ -82,7 +82,7 @@ namespace Instructions
 
          // The cell is evaluated with the owner run space, so its expression sees the table's
          // owner.
-         Expressions2.ExpressionValue returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableData().GetRows()[rowIndex][m_property.ColumnIndex].GetValue(tokenRunSpace, tableInfo.GetOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
+         Expressions2.ExpressionValue returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableInfo().Rows[rowIndex][m_property.ColumnIndex].GetValue(tokenRunSpace, tableInfo.GetTableOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
 
          ModelElements.NumericProperty tableColumn = m_property as ModelElements.NumericProperty;
          if (tableColumn != null && tableColumn.GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Unspecified)

@@ -37,7 +37,7 @@ namespace Instructions
 			if (CurrentParameterCount > RequiredParameterCount)
 			{
 				RequiredParameterCount = CurrentParameterCount;
-				Int32 num = ResultCount();
+				Int32 num = ResultCount;
 				SetResultCount(num - 1);
 			}
 			return null;

@@ -28,7 +28,7 @@ namespace Instructions
 
 			// Three arguments lower the net stack change to -2.
 			RequiredParameterCount = CurrentParameterCount;
-            int copy = ResultCount();
+            int copy = ResultCount;
 			SetResultCount( copy - 1);
 			return null;  // nothing wrong!
 		}

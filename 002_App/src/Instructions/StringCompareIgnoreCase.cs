@@ -26,7 +26,7 @@ namespace Instructions
                  return Localization.ResourceStrings.ErrorInvalidNumberOfParameters();
 
 			RequiredParameterCount = CurrentParameterCount;
-            var copy = ResultCount();
+            var copy = ResultCount;
 			SetResultCount( copy - 1);
 			return null;  // nothing wrong!
 		}

@@ -25,7 +25,7 @@ namespace Instructions
 			if (CurrentParameterCount>RequiredParameterCount)
                 {
                     RequiredParameterCount = CurrentParameterCount;
-                    int copy = ResultCount();
+                    int copy = ResultCount;
                     SetResultCount( copy - 1);
                 }
 			return null;  // nothing wrong!

@@ -30,7 +30,7 @@ namespace Instructions
 			// Each extra argument raises the required count and lowers the net stack change by
 			// one, so three arguments give -1.
 			RequiredParameterCount = CurrentParameterCount;
-            int copy = ResultCount();
+            int copy = ResultCount;
 			SetResultCount(copy - 1);
 			return null;  // nothing wrong!
 		}

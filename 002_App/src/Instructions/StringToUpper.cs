@@ -27,7 +27,7 @@ namespace Instructions
             if (CurrentParameterCount > StringToUpper.par)
                 return Localization.ResourceStrings.ErrorInvalidNumberOfParameters();
 			RequiredParameterCount = CurrentParameterCount;
-			int copy = ResultCount();
+			int copy = ResultCount;
 			SetResultCount( copy - 1);
 			return null;  // nothing wrong!
 		}

@@ -9,6 +9,7 @@ using ModelHelpers;
 using Properties;
 using Storage;
 using ValueProviders;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 /// <summary>
 /// Base class for functions that pick a random row of a table, weighted by the values of a column.
@@ -106,7 +107,7 @@ internal abstract class TableFunction : ParameterizedNode {
         var runContext = ((ElementRunSpace)objectRunSpace).GetRunContext();
         // The buffer comes from the run context and is handed back at the end, so it must be
         // cleared because it can hold older sums.
-        double[] cumulativeValues = runContext.E(rowCount);
+        double[] cumulativeValues = runContext.RentDoubleArray(rowCount);
         Array.Clear(cumulativeValues, 0, cumulativeValues.Length);
         int rowIndex = -1;
         double currentSum = 0d;
@@ -131,13 +132,13 @@ internal abstract class TableFunction : ParameterizedNode {
         if (currentSum == 0d)
         {
             // No weights: every row is equally likely.
-            row = (int)(runContext.EventRegistry().A(stream).A(0d, 1d, requiresRunSpaceArgument) * rowCount) + 1d;
+            row = (int)(runContext.EventRegistry().GetStream(stream).Uniform(0d, 1d, requiresRunSpaceArgument) * rowCount) + 1d;
         }
         else
         {
             // The threshold is a fraction of the total: a draw of 0.5 against the sums 2, 2, 5
             // gives 2.5.
-            double threshold = cumulativeValues[rowIndex] * runContext.EventRegistry().A(stream).A(0d, 1d, requiresRunSpaceArgument);
+            double threshold = cumulativeValues[rowIndex] * runContext.EventRegistry().GetStream(stream).Uniform(0d, 1d, requiresRunSpaceArgument);
             int index = 0;
             // The loop skips every entry at or below the threshold, so rows with zero weight are
             // never chosen. For a threshold of 2.5 it stops at index 2, which gives row 3.
@@ -153,7 +154,7 @@ internal abstract class TableFunction : ParameterizedNode {
         valueStack[pointer] = (ExpressionValue)row;
         // The buffer is returned to the run context only after the row has been written to the
         // stack.
-        runContext.A(cumulativeValues);
+        runContext.ReturnDoubleArray(cumulativeValues);
         return Token2.Zero;
     }
 

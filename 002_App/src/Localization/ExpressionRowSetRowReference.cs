@@ -103,7 +103,7 @@ namespace Localization {
                         tableRow = GetTableReference().GetTable().GetTableInfo().GetRows()[GetRowIndex() - 1];
                     }
                     int propertyCount = (tableRow != null) ? tableRow.Count : 0;
-                    if (columnIndex >= 0 && columnIndex < propertyCount + GetTableReference().GetTable().GetModel().GetStateVariableCount())
+                    if (columnIndex >= 0 && columnIndex < propertyCount + GetTableReference().GetTable().GetModel().GetStateCount())
                     {
                         Properties2.PropertyInstance property = null;
                         Bindings.StateVariableDefinition stateVariable = null;
@@ -113,7 +113,7 @@ namespace Localization {
                         }
                         else
                         {
-                            stateVariable = GetTableReference().GetTable().GetModel().GetStateVariable(columnIndex.Value - propertyCount);
+                            stateVariable = GetTableReference().GetTable().GetModel().GetState(columnIndex.Value - propertyCount);
                         }
                         // && binds tighter than ||. A writable property or any state variable
                         // returns at once. A read-only property falls through to the fenced lookup
@@ -151,7 +151,7 @@ namespace Localization {
                 {
                     // Unlike the lookup in ResolvedReference, no table element run space is passed
                     // here.
-                    Descriptors.LookupResult lookup = GetTableReference().GetTable().ResolveActiveRow(tokenRunSpace, GetTableReference().GetTableOwnerRunSpace(), null, GetTableReference().GetPreferredTableRowReferences(), GetTableReference().GetPreferredTableRowReferences() != null, ((LogExpressions.ElementRunSpace)objectRunSpace)?.GetRunContext(), errorReporter, "ResolvePropertyGroupInstance");
+                    Descriptors.LookupResult lookup = GetTableReference().GetTable().ResolveRow(tokenRunSpace, GetTableReference().GetTableOwnerRunSpace(), null, GetTableReference().GetPreferredTableRowReferences(), GetTableReference().GetPreferredTableRowReferences() != null, ((LogExpressions.ElementRunSpace)objectRunSpace)?.GetRunContext(), errorReporter, "ResolvePropertyGroupInstance");
                     if (!lookup.IsMissing())
                     {
                         resolvedRow = lookup.Target;
@@ -169,7 +169,7 @@ namespace Localization {
                 objectRunSpace = GetTableReference().GetTableOwnerRunSpace();
                 // The group is found by the property's Index in the owner's element definition.
                 // The cast requires that entry to be a RepeatGroup.
-                Tables.RepeatGroup repeatGroup = (Tables.RepeatGroup)objectRunSpace.ElementDefinition.PropertyDefinitions[GetTableReference().GetRepeatGroupProperty().Index];
+                Tables.RepeatGroup repeatGroup = (Tables.RepeatGroup)objectRunSpace.ElementDefinition.PropertyValues[GetTableReference().GetRepeatGroupProperty().Index];
                 // Row count and row scope are evaluated against the parent run space when there is
                 // one. That run space also becomes the scope owner and the error context.
                 objectRunSpace = (objectRunSpace.ParentRunSpace ?? objectRunSpace);
@@ -179,7 +179,7 @@ namespace Localization {
                 {
                     errorReporter.ReportError(ResourceStrings.RuntimeErrorIndexOutOfRange(), tokenRunSpace, objectRunSpace, null);
                 }
-                AllocationModel.ResolutionScope scope = repeatGroup.GetRowScope(GetRowIndex() - 1, tokenRunSpace, objectRunSpace, null, Descriptors.StatisticsOption.Option0);
+                AllocationModel.ResolutionScope scope = repeatGroup.CreateRowScope(GetRowIndex() - 1, tokenRunSpace, objectRunSpace, null, Descriptors.StatisticsOption.Option0);
                 return new ArgumentScope(scope.GetRows(), objectRunSpace, GetRowIndex() - 1, scope);
             }
             throw new InvalidOperationException("Could not resolve either table or repeat group!");

@@ -15,6 +15,7 @@ using Dorvetec;
 using GalteZa.Extensions;
 using Storage;
 using Xml;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 
 namespace Localization
 {

@@ -12,6 +12,7 @@ using Dorvetec.DorvetecEnums;
 using EnumGridProperty = Storage.EnumGridProperty;
 using OutboundLinkProperty = Storage.OutboundLinkProperty;
 using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Localization
 {
@@ -193,9 +194,9 @@ namespace Localization
         {
             // The link the entity's tail is on is judged by the entity's own setting unless it
             // turns by rotating in place.
-            if (ReferenceEquals(entity.GetTailLink(), link) && entity.SizeHeight != NetworkTurnaroundMethod.RotateInPlace)
+            if (ReferenceEquals(entity.GetTailLink(), link) && entity.GetDisplayPath().TurnaroundMethod() != NetworkTurnaroundMethod.RotateInPlace)
             {
-                return entity.SizeWidth;
+                return entity.SizeWidth();
             }
             return link.CanAcceptTraveler(entity);
         }
@@ -245,7 +246,7 @@ namespace Localization
             int stream = rule == SelectionRule.RandomByLinkWeight ? (int)Math.Floor((double)streamExpression.Evaluate(context, runSpace)) : 0;
             if (stream < 0)
             {
-                ErrorReporter.ReportPropertyError(context, (PropertyInstance)streamExpression, string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException, stream.ToString()));
+                ErrorReporter.ReportPropertyError(context, (PropertyInstance)streamExpression, string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException(), stream.ToString()));
             }
             return new SelectionCriteria(reason, preference, rule, specificLink, stream, linkRule);
         }
@@ -275,7 +276,7 @@ namespace Localization
                             // link is still added with that weight.
                             if (!((ElementRunSpace)node).GetRunContext().IsExperimentRun() && double.IsInfinity(weight))
                             {
-                                ErrorReporter.ReportErrorInContext((ExecutionContext)link, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue, weight, (link.ElementDefinition as RouteLink).GetRefI().GetDisplayName()));
+                                ErrorReporter.ReportErrorInContext((ExecutionContext)link, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), weight, (link.ElementDefinition as RouteLink).GetRefI().GetDisplayName()));
                             }
                         }
                     }

@@ -81,7 +81,7 @@ namespace Localization {
                 // The flag is computed from the same argument passed just before it, so the two
                 // always agree.
                 bool hasPreferredReferences = GetPreferredTableRowReferences() != null;
-                Descriptors.LookupResult lookup = GetTable().ResolveActiveRow(tokenRunSpace, GetTableOwnerRunSpace(), tableElementRunSpace, GetPreferredTableRowReferences(), hasPreferredReferences, ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext(), errorReporter, "ResolvePropertyGroupInstance");
+                Descriptors.LookupResult lookup = GetTable().ResolveRow(tokenRunSpace, GetTableOwnerRunSpace(), tableElementRunSpace, GetPreferredTableRowReferences(), hasPreferredReferences, ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext(), errorReporter, "ResolvePropertyGroupInstance");
                 if (!lookup.IsMissing())
                 {
                     rowIndex = lookup.Index;
@@ -128,7 +128,7 @@ namespace Localization {
             {
                 return null;
             }
-            Descriptors.LookupResult lookup = GetTable().ResolveActiveRow(tokenRunSpace, GetTableOwnerRunSpace(), tableElementRunSpace, GetPreferredTableRowReferences(), GetPreferredTableRowReferences() != null, ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext(), errorReporter, "LoadTableRow Instruction Get Active Row");
+            Descriptors.LookupResult lookup = GetTable().ResolveRow(tokenRunSpace, GetTableOwnerRunSpace(), tableElementRunSpace, GetPreferredTableRowReferences(), GetPreferredTableRowReferences() != null, ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext(), errorReporter, "LoadTableRow Instruction Get Active Row");
             // A missing row is reported, but lookup.Index is still used below.
             if (lookup.IsMissing())
             {

@@ -772,6 +772,24 @@ namespace Localization
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Behaviors.
+        /// </summary>
+        internal static string CategoryName_Behaviors {
+            get {
+                return Manager.GetString("CategoryName_Behaviors", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Blocking Motion.
+        /// </summary>
+        internal static string CategoryName_BlockingMotion {
+            get {
+                return Manager.GetString("CategoryName_BlockingMotion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Child Storage Location.
         /// </summary>
         internal static string CategoryName_ChildStorageLocation {

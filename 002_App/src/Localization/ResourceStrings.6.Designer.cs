@@ -163,6 +163,16 @@ namespace Localization
             return Manager.GetString("Entity_EntityType_Description", ResourceStrings.resourceCulture);
         }
 
+        public static string EntityCurrentSizeIndexStateDescription()
+        {
+            return Manager.GetString("Entity_CurrentSizeIndexState_Description", ResourceStrings.resourceCulture);
+        }
+
+        public static string EntityCustomStateDescription()
+        {
+            return Manager.GetString("Entity_CustomState_Description", ResourceStrings.resourceCulture);
+        }
+
         public static string EntityFreeSpaceSteeringAvoidCollisionsDescription()
         {
             return Manager.GetString("Entity_FreeSpaceSteeringAvoidCollisions_Description", ResourceStrings.resourceCulture);

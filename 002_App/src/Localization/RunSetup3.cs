@@ -15,6 +15,7 @@ using Tables;
 using Xml;
 using UnitConversions = ComponentExtensions.UnitConversions;
 using LicenseManager = Schedules.LicenseManager;
+using Calendar = Constraints.Calendar;
 
 namespace Localization
 {

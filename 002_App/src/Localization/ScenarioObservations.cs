@@ -89,9 +89,9 @@ namespace Localization
                 Experimentation.ScenarioInstance scenario = null;
                 int scenarioNo = 0;
 
-                for (int i = 0; i < experiment.GetScenarios().Count; ++i)
+                for (int i = 0; i < experiment.GetInstances().Count; ++i)
                 {
-                    var candidate = experiment.GetScenarios()[i] as Experimentation.ScenarioInstance;
+                    var candidate = experiment.GetInstances()[i] as Experimentation.ScenarioInstance;
                     if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.InstanceName, scenarioName))
                     {
                         scenario = candidate;

@@ -49,10 +49,10 @@ namespace Localization
 
             this._refreshTimer = new Scheduling.NH(this.RefreshBindings, TimeSpan.FromSeconds(0.5));
 
-            this._manager.B(this.OnStatisticsReset);
-            this._manager.A(this.OnReplicationStatistics);
-            this._manager.A(this.OnStatisticsChanged);
-            this._manager.A(this.RemoveScenarioStatistics);
+            this._manager.ResultsCompleted += this.OnStatisticsReset;
+            this._manager.ResultsUpdated += this.OnReplicationStatistics;
+            this._manager.ResultsProcessed += this.OnStatisticsChanged;
+            this._manager.ScenarioResultsCleared += this.RemoveScenarioStatistics;
             // Fills the list from the current summarizer state, so a provider created mid-run
             // starts populated.
             this.RebuildStatistics();
@@ -194,7 +194,7 @@ namespace Localization
         {
             // A rebuild started from inside another rebuild, for example by a reset event raised
             // during it, is skipped.
-            if (_accessDenier.IsActive()) return;
+            if (_accessDenier.IsActive) return;
 
             using (_accessDenier.CreateScope())
             {
@@ -211,7 +211,7 @@ namespace Localization
                         this._outputStatistics.Clear();
                         // Only statistics flagged IsInteresting are kept on rebuild. Merges add
                         // every statistic they receive.
-                        _manager.A(this.AddInterestingStatistic);
+                        _manager.ForEachStatisticReturnValueSummary(this.AddInterestingStatistic);
                     }
                 }
                 finally

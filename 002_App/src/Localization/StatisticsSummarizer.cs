@@ -71,7 +71,7 @@ namespace Localization
         /// <summary>
         /// Queue of requests to process results.
         /// </summary>
-        private PriorityQueue<WorkItem> requestQueue = new PriorityQueue<WorkItem>();
+        private ComponentExtensions.BlockingQueue<WorkItem> requestQueue = new ComponentExtensions.BlockingQueue<WorkItem>();
 
         /// <summary>
         /// Holds a cache of AutoResetEvents that are used to implement the synchronous blocking/processing.
@@ -217,7 +217,7 @@ namespace Localization
             do
             {
                 // Wait for at least one item to become available then process all available items
-                requests = this.requestQueue.TakeAll();
+                requests = this.requestQueue.DequeueAll();
 
                 anyWaitRequest = false;
 
@@ -241,7 +241,7 @@ namespace Localization
                             // Only the summaries that change from not interesting to interesting
                             // are collected. Observations that leave the state unchanged are still
                             // recorded but raise no update.
-                            foreach (StatisticsReturnValue statisticsReturnValue in request.Results.Statistics())
+                            foreach (StatisticsReturnValue statisticsReturnValue in request.Results.Statistics)
                             {
                                 StatisticsReturnValueSummary resultSummary = UpdateSummaryFromStatisticsResult(statisticsReturnValue);
                                 if (resultSummary != null)
@@ -419,6 +419,14 @@ namespace Localization
         }
 
         /// <summary>
+        /// True from StartCalculations until the worker has stopped.
+        /// </summary>
+        public bool IsCalculating
+        {
+            get { return this.worker.IsBusy; }
+        }
+
+        /// <summary>
         /// Stops asynchronous processing of results.
         /// </summary>
         public void EndCalculations()
@@ -437,7 +445,7 @@ namespace Localization
         {
             // An archive that is not a StatisticsReporter becomes null. A null item is treated
             // like a cancellation wake-up, so it ends the worker loop after this batch.
-            this.requestQueue.Insert(new WorkItem(results as StatisticsReporter));
+            this.requestQueue.Enqueue(new WorkItem(results as StatisticsReporter));
         }
 
         /// <summary>
@@ -446,7 +454,7 @@ namespace Localization
         /// <param name="waitCompleted">Event object to fire when all outstanding processed have been completed.</param>
         private void KillAndProcessOutstandingResults(AutoResetEvent waitCompleted)
         {
-            this.requestQueue.Insert(new WorkItem(waitCompleted));
+            this.requestQueue.Enqueue(new WorkItem(waitCompleted));
         }
 
         /// <summary>
@@ -689,7 +697,7 @@ namespace Localization
         {
             lock (this.summaryResults)
             {
-                if (pRef.IsNotHidden())
+                if (pRef.IsNotHidden)
                 {
                     // Nothing is written when there are no summaries and no unread stream, so the
                     // element is left out entirely.
@@ -706,7 +714,7 @@ namespace Localization
                             if (this.summaryResults.Count == 0)
                             {
                                 xw.WriteStartElement("Results");
-                                archiveItem = pRef.Archive().CreateEntry(string.Format("Results\\{0}\\{1} Results.xml", data.GetName(), data.Name));
+                                archiveItem = pRef.Archive.CreateEntry(string.Format("Results\\{0}\\{1} Results.xml", data.GetName(), data.Name));
 
                                 // Write results data
                                 using (System.IO.Stream archiveEntryStream = archiveItem.OpenWriteStream())
@@ -733,7 +741,7 @@ namespace Localization
                         xw.WriteStartElement("BinaryResults");
                         XmlFormatter.WriteGuidAttribute(xw, "ResultSetId", data.GetResultSetId());
                         XmlFormatter.WriteRoundTripDateTimeAttribute(xw, "ResultSetTimeStampUtc", data.GetResultSetTimeStampUtc());
-                        archiveItem = pRef.Archive().CreateEntry(string.Format("Results\\{0}\\{1} Results.stats", data.GetName(), data.Name));
+                        archiveItem = pRef.Archive.CreateEntry(string.Format("Results\\{0}\\{1} Results.stats", data.GetName(), data.Name));
 
                         // Write results data
                         using (System.IO.Stream archiveEntryStream = archiveItem.OpenWriteStream())
@@ -828,7 +836,7 @@ namespace Localization
                     xw.WriteStartDocument();
                     xw.WriteStartElement(ResultsElementName, "http://www.dorvetec.com/projects/v1");
 
-                    if (data.GetModel() != null)
+                    if (data.GetModelSession() != null)
                     {
                         XmlFormatter.WriteAttribute(xw, "Model", data.GetName());
                     }

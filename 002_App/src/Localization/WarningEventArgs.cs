@@ -137,15 +137,15 @@ namespace Localization
                 {
                     xmlReader.MoveToContent();
                     if (!XmlFormatter.ReadSimpleElement(xmlReader, "Warning",
-                        reader => XmlFormatter.ReadDoubleAttribute(reader, "Time", d => time = d),
+                        reader => XmlFormatter.ReadBoolAttribute(reader, "Time", (double d) => time = d),
                         delegate(XmlReader reader)
                         {
                             // Each child reader returns true when it consumed the element, so
                             // children may appear in any order; a repeated child overwrites the
                             // earlier value.
-                            if (XmlFormatter.ReadSimpleElement(reader, "Heading", null, r => XmlFormatter.ReadString(r, s => heading = s))) return true;
-                            if (XmlFormatter.ReadSimpleElement(reader, "Content", null, r => XmlFormatter.ReadString(r, s => content = s))) return true;
-                            if (XmlFormatter.ReadSimpleElement(reader, "Details", null, r => XmlFormatter.ReadString(r, s => details = s))) return true;
+                            if (XmlFormatter.ReadSimpleElement(reader, "Heading", null, r => XmlFormatter.ReadBinaryData(r, (string s) => heading = s))) return true;
+                            if (XmlFormatter.ReadSimpleElement(reader, "Content", null, r => XmlFormatter.ReadBinaryData(r, (string s) => content = s))) return true;
+                            if (XmlFormatter.ReadSimpleElement(reader, "Details", null, r => XmlFormatter.ReadBinaryData(r, (string s) => details = s))) return true;
                             return false;
                         })) return null;
                 }

@@ -18,17 +18,17 @@ namespace LogExpressions
 
         public Recording.ChangeoverMatrix FindElement(Calendars.ExecutionContext context, Storage.ObjectRunSpace objectRunSpace)
         {
-            return this.E(context, objectRunSpace) as Recording.ChangeoverMatrix;
+            return this.ResolveReference(objectRunSpace)?.GetObjectValue as Recording.ChangeoverMatrix;
         }
 
         public Recording.ChangeoverMatrix FindElement(Calendars.ExecutionContext tokenRunSpace, Storage.ObjectRunSpace objectRunSpace, int index)
         {
-            return base.A(tokenRunSpace, objectRunSpace, index) as Recording.ChangeoverMatrix;
+            return base.ResolveObjectValue(tokenRunSpace, objectRunSpace, index) as Recording.ChangeoverMatrix;
         }
 
         public Recording.ChangeoverMatrix FindElement(Calendars.ExecutionContext context, Storage.ObjectRunSpace objectRunSpace, ElementRunSpace tableElementRunSpace, int index)
         {
-            return base.A(context, objectRunSpace, tableElementRunSpace, index) as Recording.ChangeoverMatrix;
+            return base.ResolveObjectValue(context, objectRunSpace, index) as Recording.ChangeoverMatrix;
         }
 
         /// <summary>
@@ -40,9 +40,9 @@ namespace LogExpressions
             // Cleared first so that no early return below keeps a matrix from an earlier compile.
             this.changeoverMatrix = null;
             string name = this.o(this.ejL);
-            // When n(null) holds, only a required property yields an error. An optional one
+            // When this.IsBlank() holds, only a required property yields an error. An optional one
             // compiles with no matrix.
-            if (this.n(null))
+            if (this.IsBlank())
             {
                 if (this.BU().RequiredValue)
                 {
@@ -58,7 +58,7 @@ namespace LogExpressions
             }
             // The first matrix whose name matches wins, and later ones with a matching name are
             // never reached.
-            foreach (Recording.ChangeoverMatrix matrix in ComponentExtensions.CollectionHelper.Wrap<Recording.ChangeoverMatrix>((Collection<Recording.ChangeoverMatrix>)ElementCollections.Cb()))
+            foreach (Recording.ChangeoverMatrix matrix in ComponentExtensions.CollectionHelper.Wrap<Recording.ChangeoverMatrix>((Collection<Recording.ChangeoverMatrix>)GetOwningModel().getRunSetup()))
             {
                 if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, matrix.Name))
                 {
@@ -124,7 +124,7 @@ namespace LogExpressions
         {
             // Only deletion of the matrix this property refers to is handled here. Every other
             // change goes to the base.
-            if (this.changeoverMatrix == matrix && scope == PropertyGrid.ChangeScope.Deleted)
+            if (this.changeoverMatrix == matrix && scope == PropertyGrid.ChangeScope.Scope0)
             {
                 this.I(null);
                 return;
@@ -135,7 +135,7 @@ namespace LogExpressions
         public override PropertyGrid.TreeItem GetGridItemProperties(Bindings.ContextFlags context)
         {
             // The editor reads and writes the raw text, not the resolved matrix name.
-            return new PropertyGrid.TreeItem(this.BU().Name, this.BU().GetCategory(context), base.ejP, this.b(context), Dorvetec.PropertyGridFeel.editlist, this.BU().GetDisplayName(context), this.BU().GetDescription(context, false), new Properties2.ReferenceProperty<string>(this, new Func<string>(this.GetEditValue), new Action<string>(this.SetEditValue), null, new Func<PropertyGrid2.ReferenceValue[]>(this.GetCandidatePropertyReferences)));
+            return new PropertyGrid.TreeItem(this.BU().Name, this.BU().GetCategory(context), base.ejP, this.GetDisplayValue(context), Dorvetec.PropertyGridFeel.editlist, this.BU().GetDisplayName(context), this.BU().GetDescription(context, false), new Properties2.ReferenceProperty<string>(this, new Func<string>(this.GetEditValue), new Action<string>(this.SetEditValue), null, new Func<PropertyGrid2.ReferenceValue[]>(this.GetCandidatePropertyReferences)));
         }
 
         private string GetEditValue()

@@ -1,4 +1,5 @@
 using Dorvetec.DorvetecEnums;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace LogExpressions
 {

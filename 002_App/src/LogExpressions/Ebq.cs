@@ -3,6 +3,7 @@ using Dorvetec.Engine;
 using Dorvetec.Engine.Materials.Storage;
 using Dorvetec.DorvetecEnums;
 using System;
+using ElementDefinition = Hosting.ElementDefinition;
 
 namespace LogExpressions
 {
@@ -48,10 +49,10 @@ namespace LogExpressions
         /// <param name="requirement">stock requirement</param>
         /// <param name="args">arguments</param>
         /// <returns>results</returns>
-        protected override Expressions2.ExpressionValue GetValue(Allocation.ff requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
+        protected override Expressions2.ExpressionValue GetValue(Allocation.StockRequirement requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
         {
             // The value is converted to double so it behaves as a number in expressions.
-            return (Expressions2.ExpressionValue)(double)requirement.a();
+            return (Expressions2.ExpressionValue)(double)requirement.GetIdNumber();
         }
     }
 
@@ -112,11 +113,11 @@ namespace LogExpressions
         /// <param name="requirement">stock requirement</param>
         /// <param name="args">arguments</param>
         /// <returns>results</returns>
-        protected override Expressions2.ExpressionValue GetValue(Allocation.ff requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
+        protected override Expressions2.ExpressionValue GetValue(Allocation.StockRequirement requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
         {
             // The requirement's material is returned as an element run space so its members can be
             // read.
-            return (Expressions2.ExpressionValue)(ElementRunSpace)requirement.b();
+            return (Expressions2.ExpressionValue)(ElementRunSpace)requirement.GetMaterial();
         }
     }
 
@@ -162,9 +163,9 @@ namespace LogExpressions
         /// <param name="requirement">stock requirement</param>
         /// <param name="args">arguments</param>
         /// <returns>results</returns>
-        protected override Expressions2.ExpressionValue GetValue(Allocation.ff requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
+        protected override Expressions2.ExpressionValue GetValue(Allocation.StockRequirement requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
         {
-            return (Expressions2.ExpressionValue)requirement.C();
+            return (Expressions2.ExpressionValue)requirement.GetQuantity();
         }
     }
 
@@ -207,9 +208,9 @@ namespace LogExpressions
         /// <summary>
         /// Gets the value of this function.  UNRESERVED.
         /// </summary>
-        protected override Expressions2.ExpressionValue GetValue(Allocation.ff requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
+        protected override Expressions2.ExpressionValue GetValue(Allocation.StockRequirement requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
         {
-            return (Expressions2.ExpressionValue)requirement.c();
+            return (Expressions2.ExpressionValue)requirement.GetUnreservedQuantity();
         }
     }
 
@@ -255,7 +256,7 @@ namespace LogExpressions
         /// <param name="requirement">stock requirement</param>
         /// <param name="args">arguments</param>
         /// <returns>results</returns>
-        protected override Expressions2.ExpressionValue GetValue(Allocation.ff requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
+        protected override Expressions2.ExpressionValue GetValue(Allocation.StockRequirement requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
         {
             StockReservationType resType;
             // The first argument is matched to a reservation type by its text form; text that does
@@ -269,14 +270,13 @@ namespace LogExpressions
                 var unit = obj as Storage.StorageGroup;
                 if (unit != null)
                 {
-                    // The three trailing zeros are passed through unchanged.
-                    return (Expressions2.ExpressionValue)requirement.A(resType, unit, 0, 0, 0); // argument 2 is unit or object.
+                    return (Expressions2.ExpressionValue)requirement.HitCount(resType, unit); // argument 2 is unit or object.
                 }
 
                 var Object = obj as Storage.StorageRunSpaceBase;
                 if (Object != null)
                 {
-                    return (Expressions2.ExpressionValue)requirement.A(resType, Object, 0, 0, 0); // argument 2 is unit or object.
+                    return (Expressions2.ExpressionValue)requirement.HitCount(resType, Object); // argument 2 is unit or object.
                 }
             }
 
@@ -344,11 +344,11 @@ namespace LogExpressions
         /// <param name="requirement">stock requirement</param>
         /// <param name="args">arguments</param>
         /// <returns>results</returns>
-        protected override Expressions2.ExpressionValue GetValue(Allocation.ff requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
+        protected override Expressions2.ExpressionValue GetValue(Allocation.StockRequirement requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
         {
             // The entity is reached in two steps from the requirement and returned as an element
             // run space.
-            return (Expressions2.ExpressionValue)(ElementRunSpace)requirement.A().A();
+            return (Expressions2.ExpressionValue)(ElementRunSpace)requirement.GetEntity();
         }
     }
 }

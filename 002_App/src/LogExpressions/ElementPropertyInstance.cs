@@ -6,11 +6,11 @@ namespace LogExpressions
 {
     /// <summary>
     /// Value of an element reference property: the name of the referenced element and, once
-    /// resolved, the element itself.
+    /// compiled, the element of the owning model it names.
     /// </summary>
     internal class ElementPropertyInstance : PropertyInstance
     {
-        private object referencedElement;
+        private ModelElement referencedElement;
 
         public ElementPropertyInstance(ElementReferenceProperty definition, TableRow row) : base(definition, row)
         {
@@ -24,30 +24,37 @@ namespace LogExpressions
         public string GetReferencedName() => StringValue?.Trim();
 
         /// <summary>
-        /// The element the name resolved to; null until resolved or when the name is blank.
+        /// The element the name resolved to; null when the name is blank, refers to another
+        /// property, or names no element of the expected kind.
         /// </summary>
-        public object GetReferencedElement() => referencedElement;
+        public ModelElement GetReferencedElement() => referencedElement;
 
         public object GetValue() => referencedElement;
 
         /// <summary>
-        /// Binds the resolved element; an element whose name differs from the text is refused.
+        /// The element is fixed at design time: the value names an element itself rather than
+        /// referring to a parent property (the run space is not needed).
         /// </summary>
-        public bool SetReferencedElement(object element, string elementName)
-        {
-            if (element != null && !string.Equals(elementName, GetReferencedName(), StringComparison.OrdinalIgnoreCase))
-                return false;
-            referencedElement = element;
-            return true;
-        }
+        public bool HasConstantValue(Storage.ObjectRunSpace runSpace) => !IsAReference() && referencedElement != null;
 
         /// <summary>
-        /// A new name drops the element resolved for the old one.
+        /// Resolves the name among the elements of the owning model, limited to the element type
+        /// of the definition when it has one.
         /// </summary>
         public override string CompileValue()
         {
             referencedElement = null;
-            return base.CompileValue();
+            var name = GetReferencedName();
+            if (string.IsNullOrEmpty(name) || name == BU().NullString)
+                return BU().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
+            if (IsAReference())
+                return null;
+            var model = GetOwningModel();
+            if (model == null)
+                return null;
+            var elementType = GetReferenceDefinition().ElementReferenceValueType?.ElementType;
+            referencedElement = model.FindElement(name, elementType);
+            return referencedElement == null ? Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound() : null;
         }
     }
 }

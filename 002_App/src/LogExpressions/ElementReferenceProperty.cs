@@ -72,7 +72,7 @@ namespace LogExpressions
       // ElementClassType later does not apply it.
       if (this.elementClassType != typeof (ProcessElement))
         return;
-      this.A(Dorvetec.DorvetecEnums.PropertyValueListFilterType.PassAway);
+      this.ValueListFilterType = Dorvetec.DorvetecEnums.PropertyValueListFilterType.PassAway;
     }
 
     public static ElementReferenceProperty Create<T>(string name, bool? requiredValue = null) where T : ModelElement
@@ -98,7 +98,7 @@ namespace LogExpressions
           throw new ArgumentException("elementClassType is not a subclass of ElementDefinition");
         this.elementClassType = value;
         this.elementName = (string) null;
-        this.elementDefinition = ElementDefinition.GetAllDefinitions(this.CYE.Cyl.Context).Find(new Predicate<ElementDefinition>(this.IsElementClassMatch));
+        this.elementDefinition = ElementDefinition.GetAllDefinitions(this.Group.Cyl.Context).Find(new Predicate<ElementDefinition>(this.IsElementClassMatch));
       }
     }
 
@@ -144,7 +144,7 @@ namespace LogExpressions
       // The definition is cached after the first successful lookup. A null result is not cached,
       // so it is searched again on the next call.
       if (this.elementDefinition == null)
-        this.elementDefinition = ElementDefinition.GetAllDefinitions(this.CYE.Cyl.Context).Find(new Predicate<ElementDefinition>(this.IsElementClassMatchForLookup));
+        this.elementDefinition = ElementDefinition.GetAllDefinitions(this.Group.Cyl.Context).Find(new Predicate<ElementDefinition>(this.IsElementClassMatchForLookup));
       return this.elementDefinition;
     }
 
@@ -194,7 +194,7 @@ namespace LogExpressions
     {
       get
       {
-        return (IValueLookup) new ValueListProvider(this, this.elementClassType, NullString, this.referenceGuid, this.ReferenceType, this.InitialValues, this.DisplayJustObjectInstanceSelections);
+        return (IValueLookup) new ValueListProvider(this, this.elementClassType, NullString, this.referenceGuid, this.ReferenceType, this.ValueListFilterType, this.DisplayJustObjectInstanceSelections);
       }
     }
 
@@ -228,7 +228,7 @@ namespace LogExpressions
         // definition name is used when available, and "Element" otherwise. The chosen name is
         // split on camel case before formatting, so a name like "ProcessElement" is shown as
         // "Process Element".
-        GalteZa.Extensions.IElementDefinition definition = Definitions.ElementDefinition.GetDefinitionLoader(this.CYE.Cyl.Context)?.GetDefinitionFor(this.ReferenceGuid).bat;
+        GalteZa.Extensions.IElementDefinition definition = Definitions.ElementDefinition.GetDefinitionLoader(this.Group.Cyl.Context)?.GetDefinitionFor(this.ReferenceGuid).definition;
         if ((object) definition != null)
           format = definition.Name;
       }
@@ -252,11 +252,11 @@ namespace LogExpressions
         if (lookup != null)
         {
           DefinitionResult result = lookup.GetDefinitionFor(this.ReferenceGuid);
-          if ((object) result.bat != null)
+          if ((object) result.definition != null)
             return new Definitions.ElementDefinition(result, Services).DefaultDefinition;
         }
       }
-      return this.ejK;
+      return this.ElementReferenceValueType;
     }
 
     /// <summary>Add autocomplete choices</summary>
@@ -290,7 +290,7 @@ namespace LogExpressions
       TreeItem id1 = items.FindOrAdd(ResourceStrings.df());
       items.Add(new TreeItem(ResourceStrings.ElementPropertyAllowProcessInputArgumentsName, id1, (object) this.allowProcessInputArguments, (object) true, PropertyGridFeel.none, ResourceStrings.ElementPropertyAllowProcessInputArgumentsDescription, (IGridPropertyItem) new DelegatedProperty<bool>(new Func<bool>(this.GetAllowProcessInputArguments), new Action<bool>(this.SetAllowProcessInputArguments), (NameValidatorHandler<bool>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsInputArgumentsEnabled), new Func<bool>(this.IsInputArgumentsVisible), (Func<IGridObjectCollection>) null, (Func<Color>) null)));
       items.Add(new TreeItem(ResourceStrings.ElementPropertyAllowProcessReturnValuesName, id1, (object) this.allowProcessReturnValues, (object) true, PropertyGridFeel.none, ResourceStrings.ElementPropertyAllowProcessReturnValuesDescription, (IGridPropertyItem) new DelegatedProperty<bool>(new Func<bool>(this.GetAllowProcessReturnValues), new Action<bool>(this.SetAllowProcessReturnValues), (NameValidatorHandler<bool>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsReturnValuesEnabled), new Func<bool>(this.IsReturnValuesVisible), (Func<IGridObjectCollection>) null, (Func<Color>) null)));
-      TreeItem id2 = items.FindOrAdd(ResourceStrings.cP());
+      TreeItem id2 = items.FindOrAdd(ResourceStrings.CategoryName_AdvancedOptions);
       items.Add(new TreeItem(ResourceStrings.ElementPropertyReferenceTypeName, id2, (object) this.ReferenceType, (object) ElementReferenceType.ObjectClass, PropertyGridFeel.list, ResourceStrings.ElementPropertyReferenceTypeDescription, (IGridPropertyItem) new ElementReferenceProperty.ReferenceTypeGridItem(this)));
       // The initial-values row is edited through its collection button, so its string setter is a
       // shared no-op, created once and cached in ActionHolder.
@@ -356,8 +356,8 @@ namespace LogExpressions
       {
         ElementReferenceType oldReferenceType = this.ReferenceType;
         this.referenceType = value;
-        if (this.CYE != null)
-          return this.CYE.A(this, this.CYE, oldReferenceType, this.ReferenceType, restoreState);
+        if (this.Group != null)
+          return this.Group.NotifyReferenceTypeChanged(this, oldReferenceType, this.ReferenceType, restoreState);
       }
       return (object) null;
     }
@@ -455,7 +455,7 @@ namespace LogExpressions
       // flags are then not read.
       if (!string.IsNullOrEmpty(state.typeName))
       {
-        ElementDefinition definition = ElementDefinition.GetAllDefinitions(this.CYE.Cyl.Context).Find(new Predicate<ElementDefinition>(state.MatchesTypeName));
+        ElementDefinition definition = ElementDefinition.GetAllDefinitions(this.Group.Cyl.Context).Find(new Predicate<ElementDefinition>(state.MatchesTypeName));
         // A Type that matches no definition name is tried as a GUID. If it parses, it becomes the
         // reference GUID, and if not, a load warning is raised and the GUID cleared. Either way
         // the class type becomes ElementInstance3, the type the writer records by GUID.
@@ -468,7 +468,7 @@ namespace LogExpressions
           }
           else
           {
-            context.a(string.Format(ResourceStrings.WarningLoadCouldNotFindElementTypeId(), (object) state.typeName), (string) null);
+            context.AddWarning(string.Format(ResourceStrings.WarningLoadCouldNotFindElementTypeId(), (object) state.typeName), (string) null);
             this.ReferenceGuid = Guid.Empty;
           }
           this.ElementClassType = typeof (ElementInstance3);
@@ -533,12 +533,12 @@ namespace LogExpressions
       // Each fixup step is gated on the file version read from context, so a value passes through
       // every later step too. A network value saved before version 53 as empty or "null" (any
       // case) becomes "Entity.CurrentNetwork", which no later step changes.
-      if (context.L() < 53 && this.elementClassType == typeof (NetworkElement) && (string.IsNullOrEmpty(value) || ComponentExtensions.StringExtensions.IsSameIgnoreCase(value, "null")))
+      if (context.GetFileVersion() < 53 && this.elementClassType == typeof (NetworkElement) && (string.IsNullOrEmpty(value) || ComponentExtensions.StringExtensions.IsSameIgnoreCase(value, "null")))
         return "Entity.CurrentNetwork";
       // Before version 88 the no-network choice could be saved as its translated display text.
       // Those strings map back to the single English form, which the next step then converts when
       // the file is also older than 125.
-      if (context.L() < 88 && this.elementClassType == typeof (NetworkElement))
+      if (context.GetFileVersion() < 88 && this.elementClassType == typeof (NetworkElement))
       {
         switch (value)
         {
@@ -556,7 +556,7 @@ namespace LogExpressions
       // Before version 125 the English form is replaced by the current label, so an old value such
       // as "Nein Netzwerk (Free Space)" goes first to "No Network (Free Space)" and then to
       // NetworkDefinition.NoNetworkLabel.
-      if (context.L() < 125 && this.elementClassType == typeof (NetworkElement) && ComponentExtensions.StringExtensions.IsSameIgnoreCase(value, "No Network (Free Space)"))
+      if (context.GetFileVersion() < 125 && this.elementClassType == typeof (NetworkElement) && ComponentExtensions.StringExtensions.IsSameIgnoreCase(value, "No Network (Free Space)"))
         return NetworkDefinition.NoNetworkLabel;
       return value;
     }

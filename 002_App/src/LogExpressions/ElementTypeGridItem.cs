@@ -14,6 +14,7 @@ using PropertyGrid;
 using Resources2;
 using Xml;
 using ElementDefinition = Hosting.ElementDefinition;
+using TokenDefinition = Definitions.TokenDefinition;
 
 namespace LogExpressions
 {
@@ -179,7 +180,7 @@ namespace LogExpressions
                 XmlFormatter.WriteAttributeIfNotEmpty(writer, "ElementType", this.elementDefinition.ExpressionIdentifier);
                 var reg = this.elementDefinition as Storage.ObjectDefinition;
                 if (reg != null && !reg.Du())
-                    XmlFormatter.WriteAttributeIfNotEmpty(writer, "ElementTypeDefinitionHint", cache.RegisterDefinition((reg.dnk?.aT() ?? reg)));
+                    XmlFormatter.WriteAttributeIfNotEmpty(writer, "ElementTypeDefinitionHint", cache.RegisterDefinition((reg.Coordinator?.GetObjectDefinition() ?? reg)));
             }
             base.WriteXmlAttributes(writer, cache);
         }
@@ -189,7 +190,7 @@ namespace LogExpressions
             string elementTypeName = null;
             Storage.ObjectDefinition refRegister = null;
             XmlFormatter.ReadBoolAttribute(reader, "ElementType", value => elementTypeName = value);
-            XmlFormatter.ReadBoolAttribute(reader, "ElementTypeDefinitionHint", value => refRegister = storage.A(value, storage, null, false, true));
+            XmlFormatter.ReadBoolAttribute(reader, "ElementTypeDefinitionHint", value => refRegister = storage.FindDefinition(value, storage, null, false, true));
             // The hint is passed in alongside the name so that ResolveElementType can prefer it.
             // This runs before base reading.
             ResolveElementType(elementTypeName, refRegister);
@@ -199,7 +200,7 @@ namespace LogExpressions
 
         internal override bool ColumnCountsForArraySize(Properties2.PropertyDefinition column)
         {
-            return column.ejK != null;
+            return column.ElementReferenceValueType != null;
         }
         public override bool HasStatisticVariablesOrFunctions
         {

@@ -33,7 +33,7 @@ namespace LogExpressions
 
         public override TreeItem GetGridItemProperties(ContextFlags flags)
         {
-            return new TreeItem(this.BU().Name, this.BU().GetCategory(flags), this.ejP, this.b(flags), PropertyGridFeel.editlist, this.BU().GetDisplayName(flags), this.BU().GetDescription(flags, false), new ReferenceProperty<string>(this, GetEditText, SetEditText, null, this.GetCandidatePropertyReferences));
+            return new TreeItem(this.BU().Name, this.BU().GetCategory(flags), this.ejP, this.GetDisplayValue(flags), PropertyGridFeel.editlist, this.BU().GetDisplayName(flags), this.BU().GetDescription(flags, false), new ReferenceProperty<string>(this, GetEditText, SetEditText, null, this.GetCandidatePropertyReferences));
         }
 
         public override string CompileValue()
@@ -43,7 +43,7 @@ namespace LogExpressions
             // Cleared first, so any failed or non-name result leaves no pattern.
             _dayPattern = null;
             string text = o(this.ejL);
-            if (n(null))
+            if (this.IsBlank())
             {
                 if (BU().RequiredValue)
                     return ResourceStrings.ErrorPropertyValueIsRequired();
@@ -58,7 +58,7 @@ namespace LogExpressions
             if (text.Contains("."))
                 return ResourceStrings.ErrorInvalidSyntax();
 
-            var cursor = CollectionHelper.Wrap<DayPattern2>((Collection<DayPattern2>)ElementCollections.CB().a()).GetEnumerator();
+            var cursor = CollectionHelper.Wrap<DayPattern2>((Collection<DayPattern2>)GetOwningModel().getExperimentSetup().GetDays()).GetEnumerator();
             // Case-insensitive match, and the first hit wins. The finally disposes the cursor on
             // the early return too.
             try
@@ -90,7 +90,7 @@ namespace LogExpressions
 		
         public DayPattern2 GetListItem(ExecutionContext context, ObjectRunSpace runSpace, int index)
         {
-            return base.A(context, runSpace, index) as DayPattern2;
+            return base.ResolveObjectValue(context, runSpace, index) as DayPattern2;
         }
 
 
@@ -100,12 +100,12 @@ namespace LogExpressions
             // handled here. Other patterns go to the base.
             if ((object)this._dayPattern == parentDayPattern)
             {
-                if (type == ChangeScope.If)
+                if (type == ChangeScope.Scope0)
                 {
                     this.I(null);
                     return;
                 }
-                if (type == ChangeScope.Buf)
+                if (type == ChangeScope.Scope1)
                     base.A((PropertyInstance.PropertyKindHelper?)null, null);
             }
             else

@@ -30,7 +30,7 @@ namespace LogExpressions
 
 		private Storage.BoolExpression reportStatisticsProperty;
 
-		private static readonly string groupPropertyName = Scheduling.PropertyNames<ModelElement>.A<string>((System.Linq.Expressions.Expression<Func<ModelElement, string>>)((ModelElement e) => e.Group));
+		private static readonly string groupPropertyName = Scheduling.PropertyNames<ModelElement>.GetPropertyName<string>((System.Linq.Expressions.Expression<Func<ModelElement, string>>)((ModelElement e) => e.Group));
 
 		private const string ElementTag = "Element";
 
@@ -65,7 +65,7 @@ namespace LogExpressions
 					RaisePropertyChanged(InstanceNameKey);
 					if (Parent != null)
 					{
-						Parent.A(this, oldName);
+						Parent.AddElementObject(this, oldName);
 					}
 				}
 			}
@@ -148,7 +148,7 @@ namespace LogExpressions
 			// null is returned.
 			Storage.ObjectDefinition obj = y.ElementDefinition.definition as Storage.ObjectDefinition;
 			Storage.ObjectRunSpace obj2 = y;
-			while (obj.I(Parent) != Storage.ObjectDefinition.DefinitionRelation.Reachable)
+			while (obj.GetInheritanceRelation(Parent) != Storage.ObjectDefinition.DefinitionRelation.Gamma)
 			{
 				obj2 = ((obj2 != null) ? obj2.ParentRunSpace : null);
 				if (obj2 == null)
@@ -279,7 +279,7 @@ namespace LogExpressions
 		public bool IsDescendantOfRoot(Storage.ObjectDefinition y)
 		{
 			// The given definition itself is not checked, only its ancestors.
-			for (Storage.ObjectDefinition dmZ = y.dmZ; dmZ != null; dmZ = dmZ.dmZ)
+			for (Storage.ObjectDefinition dmZ = y.ParentFacility; dmZ != null; dmZ = dmZ.ParentFacility)
 			{
 				if (object.ReferenceEquals(Parent, dmZ))
 				{
@@ -292,7 +292,7 @@ namespace LogExpressions
 		public override PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList y, Bindings.ObjectDefinition z)
 		{
 			ElementDefinition obj = (ElementDefinition)(object)definition;
-			PropertyGrid.TreeItem id = y.FindOrAdd(ResourceStrings.DE());
+			PropertyGrid.TreeItem id = y.FindOrAdd(ResourceStrings.CategoryName_General);
 			foreach (PropertyGroup item in obj.GetRootPropertyGroup().A())
 			{
 				PropertyGrid.TreeItem iD = null;
@@ -429,9 +429,9 @@ namespace LogExpressions
 				{
 					// A property inside a repeat group loads into the last row of that group, so
 					// rows must be added before their properties are read.
-					if (propertyDefinition.CYE != null && propertyDefinition.CYE.CyM != null)
+					if (propertyDefinition.Group != null && propertyDefinition.Group.ParentProperty != null)
 					{
-						int groupIndex = propertyDefinition.CYE.CyM.CxV;
+						int groupIndex = propertyDefinition.Group.ParentProperty.CxV;
 						Tables.RepeatGroup repeatGroup = (object)propertyGroup[groupIndex] as Tables.RepeatGroup;
 						if (repeatGroup != null)
 						{
@@ -450,7 +450,7 @@ namespace LogExpressions
 			Storage.ObjectDefinition obj = Parent;
 			if (obj != null)
 			{
-				obj.A(Storage.ObjectDefinition.ChangeFlags.EFw);
+				obj.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
 			}
 		}
 
@@ -554,13 +554,13 @@ namespace LogExpressions
 					string text = elementReader.GetAttribute("Name");
 					// When pasting, the stored name is applied only if SetInstanceNameOnPaste
 					// allows it; in every other import mode it is always applied.
-					if (z.d() == XmlReadContext.ImportMode.btC && SetInstanceNameOnPaste || z.d() != XmlReadContext.ImportMode.btC)
+					if (z.GetImportMode() == XmlReadContext.ImportMode.Paste && SetInstanceNameOnPaste || z.GetImportMode() != XmlReadContext.ImportMode.Paste)
 					{
 						if (!string.IsNullOrEmpty(text) && !ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(text, InstanceName))
 						{
 							// A paste into a parent gets a name made unique there, so a copy never
 							// clashes with the element it was copied from.
-							if (z.d() == XmlReadContext.ImportMode.btC && Parent != null)
+							if (z.GetImportMode() == XmlReadContext.ImportMode.Paste && Parent != null)
 							{
 								string uniqueName = Parent.GetUniqueName(text, false);
 								if (InstanceName != uniqueName)
@@ -579,13 +579,13 @@ namespace LogExpressions
 					if (flag)
 					{
 						// Runs only when the name actually changed.
-						propertyGroup.ba();
+						propertyGroup.CompileAll();
 					}
 					if (TrackReadInObjectRenames)
 					{
 						// Records the name from the file against the name finally used, so
 						// references to the old name can be redirected.
-						z.A(text, InstanceName);
+						z.RecordRename(text, InstanceName);
 					}
 					XmlFormatter.ReadBoolAttribute(y, "AutoCreated", (Action<bool>)delegate(bool isAutoCreated)
 					{
@@ -638,15 +638,15 @@ namespace LogExpressions
 						Guid result = Guid.Empty;
 						if (Guid.TryParse(ad, out result))
 						{
-							z.C(string.Format(ResourceStrings.LoadWarningCouldNotFindElement(), value));
+							z.AddWarning(string.Format(ResourceStrings.LoadWarningCouldNotFindElement(), value), null);
 						}
 						else
 						{
-							z.a(string.Format(ResourceStrings.LoadWarningCouldNotFindElement(), value), (string)null);
+							z.AddWarning(string.Format(ResourceStrings.LoadWarningCouldNotFindElement(), value), (string)null);
 						}
 						// An unknown type does not abort the load: a warning is logged and a
 						// fallback definition from the context is used in its place.
-						val = Resources2.ElementDefinition2.GetDefinition(z.C());
+						val = Resources2.ElementDefinition2.GetDefinition(z.GetContext());
 					}
 					ModelElement val2 = null;
 					// An auto-created element is first looked up by name in the parent so loading
@@ -699,6 +699,16 @@ namespace LogExpressions
 		protected partial class InstanceNameProperty : DelegatedProperty<string>, IRestorableProperty
 		{
 			private readonly ModelElement element;
+
+			/// <summary>
+			/// The element's instance name as a grid row; a new name must pass the element's
+			/// interactive rename check.
+			/// </summary>
+			public InstanceNameProperty(ModelElement element)
+				: base(() => element.InstanceName, value => element.InstanceName = value, element.CanInteractivelyRenameTo, null, null, null, null, null, null)
+			{
+				this.element = element;
+			}
 
 			public object SetRestorableProperty(object value, object restorehandle)
 			{

@@ -19,11 +19,11 @@ namespace LogExpressions
         public PeriodicStateStatisticLogExpression(ObjectDefinition model) : base(model) { }
 
         #region Base overrides
-        protected override int GetLogExpressionCount(ObjectDefinition model) { return model.GetPeriodicStateStatisticLogExpressions().Count; }
+        protected override int GetLogExpressionCount(ObjectDefinition model) { return model.GetRouteCollection().Count; }
         /// <summary>
         /// Unlike record lookups, this name check is case-sensitive.
         /// </summary>
-        protected override bool HasNamedExpression(ObjectDefinition model, string name) { return model.GetPeriodicStateStatisticLogExpressions().Find(e => e.GetExpressionName() == name) != null; }
+        protected override bool HasNamedExpression(ObjectDefinition model, string name) { return model.GetRouteCollection().Find(e => e.GetExpressionName() == name) != null; }
 
         /// <summary>
         /// The prefix keeps warnings raised by this expression kind apart from other log expression
@@ -33,7 +33,7 @@ namespace LogExpressions
         protected override string WarningHeading { get { return ResourceStrings.PeriodicStateStatisticLogExpressionWarningHeading(); } }
         protected override string WarningContent { get { return String.Format(ResourceStrings.PeriodicStateStatisticLogExpressionWarningContent(), GetExpressionName()); } }
 
-        protected override string ExpressionPropertyDescription { get { return ResourceStrings.PeriodicStateStatisticLogExpressionPropertyDescription(); } }
+        protected override string ExpressionPropertyDescription { get { return ResourceStrings.PeriodicStateStatisticLogExpressionPropertyDescriptionExpression(); } }
         #endregion
 
         protected override string LogExpressionXmlElement { get { return XmlElementName; } }

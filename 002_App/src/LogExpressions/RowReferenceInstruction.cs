@@ -12,6 +12,7 @@ using Dorvetec.DorvetecEnums;
 using Storage;
 using ValueProviders;
 using ExecutionContext = Calendars.ExecutionContext;
+using BoundTable = Tables.BoundTable;
 
 namespace LogExpressions
 {
@@ -54,7 +55,7 @@ namespace LogExpressions
             if (this.CurrentParameterCount > this.RequiredParameterCount)
             {
                 this.RequiredParameterCount = this.CurrentParameterCount;
-                int resultCount = this.ResultCount();
+                int resultCount = this.ResultCount;
                 // Each newly required parameter lowers the result count by one, which offsets the
                 // index it consumes from the stack.
                 this.SetResultCount(resultCount - 1);

@@ -11,13 +11,13 @@ internal class StateObservationExpression : Properties2.LogExpressionBase {
 		}
 
 		protected override int GetLogExpressionCount(Storage.ObjectDefinition definition) {
-			return definition.GetStateObservationExpressions().Count;
+			return definition.GetResourceCollection().Count;
 		}
 
 		protected override bool HasNamedExpression(Storage.ObjectDefinition definition, string name) {
 			// The existence check compares names with case, while lookups by column name ignore
 			// case.
-			return (definition.GetStateObservationExpressions().Find(expression => (expression.GetExpressionName() == name)) != null);
+			return (definition.GetResourceCollection().Find(expression => (expression.GetExpressionName() == name)) != null);
 		}
 
 		protected override string WarningNomenPrefix => "StateObservationLogExpression_";

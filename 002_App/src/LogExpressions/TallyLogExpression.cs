@@ -13,14 +13,14 @@ namespace LogExpressions
 
         protected override int GetLogExpressionCount(Storage.ObjectDefinition y)
         {
-            return y.GetTallyLogExpressions().Count;
+            return y.GetNodeCollection().Count;
         }
 
         protected override bool HasNamedExpression(Storage.ObjectDefinition y, string z)
         {
             // This name match is case-sensitive, while lookups from records and from loading
             // ignore case.
-            return y.GetTallyLogExpressions().Find(x => x.GetExpressionName() == z) != null;
+            return y.GetNodeCollection().Find(x => x.GetExpressionName() == z) != null;
         }
 
         /// <summary>

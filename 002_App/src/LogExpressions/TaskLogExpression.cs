@@ -26,14 +26,14 @@ namespace LogExpressions
         /// </summary>
         protected override int GetLogExpressionCount(ObjectDefinition model)
         {
-            return model.GetTaskLogExpressions().Count;
+            return model.getStateCollection().Count;
         }
 
         protected override bool HasNamedExpression(ObjectDefinition model, string expressionName)
         {
             // The name comparison is case-sensitive here, while binary loading matches names
             // ignoring case.
-            return model.GetTaskLogExpressions().Find(lx => lx.GetExpressionName() == expressionName) != null;
+            return model.getStateCollection().Find(lx => lx.GetExpressionName() == expressionName) != null;
         }
 
         /// <summary>

@@ -5,12 +5,12 @@ using Properties2;
 namespace ModelElements
 {
     /// <summary>
-    /// Value of an object reference property: the name of an object instance, resolved against
-    /// the row it lives in.
+    /// Value of an object reference property: the name of an object of the owning model (an
+    /// object instance, node or link), resolved when the text is compiled.
     /// </summary>
     internal class CollectionArgument : PropertyInstance
     {
-        private object referencedObject;
+        private Storage.IExportContext2 referencedObject;
 
         public CollectionArgument(PropertyDefinition definition, TableRow row) : base(definition, row)
         {
@@ -21,26 +21,37 @@ namespace ModelElements
         /// <summary>
         /// The object instance that owns the row of this value.
         /// </summary>
-        public ObjectInstance OwnerInstance => Bu()?.CyT as ObjectInstance;
-
-        public object ReferencedObject => referencedObject;
-
-        public object GetReferencedInstance() => referencedObject;
-
-        public void SetReferencedObject(object value) => referencedObject = value;
+        public ObjectInstance OwnerInstance => Bu()?.CyT;
 
         /// <summary>
-        /// The resolved object; null when the name is blank or was not resolved.
+        /// The object the name resolved to; null when the name is blank, refers to another
+        /// property, or names nothing in the model.
+        /// </summary>
+        public Storage.IExportContext2 ReferencedObject => referencedObject;
+
+        public Storage.IExportContext2 GetReferencedInstance() => referencedObject;
+
+        /// <summary>
+        /// The resolved object for a run; null when nothing is referenced.
         /// </summary>
         public object ResolveValue(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, int index, object scope)
         {
-            return IsBlank() ? null : referencedObject;
+            return referencedObject;
         }
 
         public override string CompileValue()
         {
             referencedObject = null;
-            return base.CompileValue();
+            var name = StringValue?.Trim();
+            if (string.IsNullOrEmpty(name) || name == BU().NullString)
+                return BU().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
+            if (IsAReference())
+                return null;
+            var model = GetOwningModel();
+            if (model == null)
+                return null;
+            referencedObject = model.FindFirstModelObject(name);
+            return referencedObject == null ? Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound() : null;
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Properties2
             }
             List<string> items = new List<string>();
             // When By() returns null the list stays empty, apart from the null string.
-            IEnumerable<Storage.ObjectDefinition> objectList = ( future.dnk.eiM.By() )?.ListOfAll<Storage.ObjectDefinition>( false, false );
+            IEnumerable<Storage.ObjectDefinition> objectList = ( future.Coordinator.Project.By() )?.ListOfAll<Storage.ObjectDefinition>( false, false );
             foreach ( Storage.ObjectDefinition f in objectList ?? Enumerable.Empty<Storage.ObjectDefinition>() )
             {
                 AddName( items, f );
@@ -74,7 +74,7 @@ namespace Properties2
 
             void AddName( List<string> list, Storage.ObjectDefinition element )
             {
-                if ( ReferenceEquals( element, future.dnk.aT() ) )
+                if ( ReferenceEquals( element, future.Coordinator.GetObjectDefinition() ) )
                 {
                     // Don't offer Model->Model, which is logically incorrect.
                     return;

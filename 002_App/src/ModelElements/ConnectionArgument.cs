@@ -40,11 +40,21 @@ namespace ModelElements
             return (bracket >= 0 ? text.Substring(0, bracket) : text).Trim();
         }
 
+        /// <summary>
+        /// Resolves the state name among the states of the owning model; the index part is kept
+        /// in the text and read at run time.
+        /// </summary>
         public override string CompileValue()
         {
-            if (state != null && !string.Equals(state.Name, GetExpressionText(), StringComparison.OrdinalIgnoreCase))
-                state = null;
-            return base.CompileValue();
+            state = null;
+            var name = GetExpressionText();
+            if (string.IsNullOrEmpty(name) || name == BU().NullString)
+                return BU().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
+            var model = GetOwningModel();
+            if (model == null)
+                return null;
+            state = model.GetStates().FindState(name);
+            return state == null ? Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound() : null;
         }
     }
 }

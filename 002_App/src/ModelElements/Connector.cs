@@ -113,7 +113,7 @@ namespace ModelElements
             {
                 return;
             }
-            token.RemovePendingEvent(calendarEvent);
+            token.RemoveEvent(calendarEvent);
             // A token that became blocked while it waited is released without going on.
             if (token.IsBlocked())
             {

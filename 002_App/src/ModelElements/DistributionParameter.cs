@@ -232,7 +232,7 @@ namespace ModelElements
 				selectedDistribution = value;
 				GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
 
-				OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+				OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 			}
 		}
 
@@ -341,17 +341,17 @@ namespace ModelElements
 
 			// The Summary is raised before the base call because the unit names it shows change
 			// even when no value does.
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 			base.OnUnitTypeSet();
 		}
 
 		private Calendars.UnitConversions GetUnitConversions()
 		{
 			// With no dnk, null conversions are passed on to ToBaseUnits.
-			if (GetOwner().dnk == null)
+			if (GetOwner().Coordinator == null)
 				return null;
 
-			return GetOwner().dnk.UnitConversions;
+			return GetOwner().Coordinator.UnitConversions;
 		}
 
 		// Mean
@@ -373,7 +373,7 @@ namespace ModelElements
 
 			mean = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 
@@ -396,7 +396,7 @@ namespace ModelElements
 
 			meanUnits = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		private double GetMeanInBaseUnits() { return UnitConversions.ToBaseUnits(UnitType, meanUnits, GetUnitConversions(), GetMean()); }
@@ -421,7 +421,7 @@ namespace ModelElements
 
 			standardDeviation = Math.Max(0, value);
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 
@@ -445,7 +445,7 @@ namespace ModelElements
 			standardDeviationUnits = value;
 
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		private double GetStandardDeviationInBaseUnits() { return UnitConversions.ToBaseUnits(UnitType, standardDeviationUnits, GetUnitConversions(), GetStandardDeviation()); }
@@ -471,7 +471,7 @@ namespace ModelElements
 
 			scale = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 
@@ -493,7 +493,7 @@ namespace ModelElements
 
 			scaleUnits = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		private double GetScaleInBaseUnits() { return UnitConversions.ToBaseUnits(UnitType, scaleUnits, GetUnitConversions(), GetScale()); }
@@ -517,7 +517,7 @@ namespace ModelElements
 
 			shapeA = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 
@@ -540,7 +540,7 @@ namespace ModelElements
 			shapeB = value;
 
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		// Shape
@@ -559,7 +559,7 @@ namespace ModelElements
 
 			shape = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		// Alpha1AnyValue
@@ -583,7 +583,7 @@ namespace ModelElements
 
 			alpha1AnyValue = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		// Alpha1
@@ -605,7 +605,7 @@ namespace ModelElements
 
 			alpha1 = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		// Alpha2
@@ -627,7 +627,7 @@ namespace ModelElements
 
 			alpha2 = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		// ProbabilityOfSuccess
@@ -648,7 +648,7 @@ namespace ModelElements
 
 			probabilityOfSuccess = Math.Min(1, Math.Max(0, value));
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		// NumberOfTrials
@@ -669,7 +669,7 @@ namespace ModelElements
 
 			numberOfTrials = Math.Max(0, value);
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		// K
@@ -691,7 +691,7 @@ namespace ModelElements
 
 			k = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		//Minimum
@@ -715,7 +715,7 @@ namespace ModelElements
 
 			minimum = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 
@@ -739,7 +739,7 @@ namespace ModelElements
 
 			minimumUnits = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		private double GetMinimumInBaseUnits() { return UnitConversions.ToBaseUnits(UnitType, minimumUnits, GetUnitConversions(), GetMinimum()); }
@@ -763,7 +763,7 @@ namespace ModelElements
 
 			maximum = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 
@@ -785,7 +785,7 @@ namespace ModelElements
 
 			maximumUnits = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		private double GetMaximumInBaseUnits() { return UnitConversions.ToBaseUnits(UnitType, maximumUnits, GetUnitConversions(), GetMaximum()); }
@@ -809,7 +809,7 @@ namespace ModelElements
 
 			location = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 
@@ -827,7 +827,7 @@ namespace ModelElements
 
 			locationUnits = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		private double GetLocationInBaseUnits() { return UnitConversions.ToBaseUnits(UnitType, locationUnits, GetUnitConversions(), GetLocation()); }
@@ -844,7 +844,7 @@ namespace ModelElements
 
 			normalMean = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		public double GetNormalStandardDeviation()
@@ -859,7 +859,7 @@ namespace ModelElements
 
 			normalStandardDeviation = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		/// <summary>
@@ -892,7 +892,7 @@ namespace ModelElements
 
 			numberOfSuccesses = Math.Max(0, value);
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
 		public double GetMode()
@@ -907,7 +907,7 @@ namespace ModelElements
 
 			mode = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 		public int GetModeUnits()
 		{
@@ -921,7 +921,7 @@ namespace ModelElements
 
 			modeUnits = value;
 			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-			OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 		private double GetModeInBaseUnits() { return UnitConversions.ToBaseUnits(UnitType, modeUnits, GetUnitConversions(), GetMode()); }
 

@@ -57,7 +57,7 @@ namespace ModelElements
     {
       // Overloads without a timestamp use the current simulation time of the global data run
       // space's model.
-      traceMethod( globalDataRunSpace.GetModelContext().d(), method, code, specific );
+      traceMethod( globalDataRunSpace.GetModelContext().CurrentHours(), method, code, specific );
     }
 
     public void traceMethod( double timeStamp, TokenRunSpace2 method, ScopeKind code, string specific )
@@ -67,7 +67,7 @@ namespace ModelElements
 
     public void runtimeWarningHandler( ObjectRunSpace elmt, RuntimeWarning msgID, TokenRunSpace2 method, string elmtSpecific, string foreignObjClass, string foreignObjSpecific )
     {
-      runtimeWarningHandler( elmt, msgID, globalDataRunSpace.GetModelContext().d(), method, elmtSpecific, foreignObjClass, foreignObjSpecific );
+      runtimeWarningHandler( elmt, msgID, globalDataRunSpace.GetModelContext().CurrentHours(), method, elmtSpecific, foreignObjClass, foreignObjSpecific );
     }
 
     public void runtimeWarningHandler( ObjectRunSpace elmt, RuntimeWarning msgID, double timeStamp, TokenRunSpace2 method, string elmtSpecific, string foreignObjClass, string foreignObjSpecific )
@@ -77,7 +77,7 @@ namespace ModelElements
 
     public void runtimeErrorHandler( ExecutionContext element, ObjectInstance msgID, PropertyInstance ex, string elementSpecific, ElementRunSpace foreignElementRunSpace )
     {
-      runtimeErrorHandler( globalDataRunSpace.GetModelContext().d(), element, msgID, ex, elementSpecific, foreignElementRunSpace );
+      runtimeErrorHandler( globalDataRunSpace.GetModelContext().CurrentHours(), element, msgID, ex, elementSpecific, foreignElementRunSpace );
     }
 
     public void runtimeErrorHandler( double timeStamp, ExecutionContext element, ObjectInstance msgID, PropertyInstance ex, string elementSpecific, ElementRunSpace foreignElementRunSpace )

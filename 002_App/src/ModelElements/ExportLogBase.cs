@@ -142,7 +142,7 @@ namespace ModelElements {
             // While a scope on this counter is open, a connector that calls back into AddBinding
             // gets the binding already in the list, so no second copy is added. ReadExportBindings
             // opens such a scope. First throws if no binding for that table exists.
-            if (_nonAssociationDataBinding.IsActive())
+            if (_nonAssociationDataBinding.IsActive)
                 return bindings.First(binding => binding.Connector == table);
 
             var duplicateBinding = bindings.Any(binding => binding.Connector == table);

@@ -440,7 +440,7 @@ namespace ModelElements
                 // name as the ID.
                 _uniqueNodeID = this.InstanceName; //  default to this
 
-                XmlFormatter.ReadStringAttribute(attributeReader, "ID", delegate(string s)
+                XmlFormatter.ReadBoolAttribute(attributeReader, "ID", delegate(string s)
                 {
                     _uniqueNodeID = s;
                 });
@@ -546,7 +546,7 @@ namespace ModelElements
                     property = node.propertyGroup.FindProperty(p => StringExtensions.IsSameIgnoreCaseAlt(p.Name, nameParts[0]), FactoryFlag.Flag0);
                     if (property != null)
                     {
-                        flags = node.propertyGroup.Flags;
+                        flags = node.propertyGroup.CyU;
                     }
                 }
                 else if (nameParts.Length == 2)

@@ -33,7 +33,7 @@ namespace ModelElements
             NodeClassPropertyDefinition pNodeClass = new NodeClassPropertyDefinition("NodeClassName");
             pNodeClass.DisplayName = ResourceStrings.ExternalNodeNodeClassNameDisplayName();
             pNodeClass.Description = ResourceStrings.ExternalNodeNodeClassNameDescription();
-            pNodeClass.CategoryName = ResourceStrings.GeneralCategoryName();
+            pNodeClass.CategoryName = ResourceStrings.CategoryName_General;
             // With no class chosen, the node class property shows and defaults to the base node
             // type of this context.
             pNodeClass.NullString = NodeObject.GetOrCreate(Context).Name;
@@ -43,13 +43,13 @@ namespace ModelElements
             EnumProperty pInputLogic = new EnumProperty("InputLocationType", typeof(NodeInputLogicType));
             pInputLogic.DisplayName = ResourceStrings.ExternalNodeInputLocationTypeDisplayName();
             pInputLogic.Description = ResourceStrings.ExternalNodeInputLocationTypeDescription();
-            pInputLogic.CategoryName = ResourceStrings.GeneralCategoryName();
+            pInputLogic.CategoryName = ResourceStrings.CategoryName_General;
             pInputLogic.DefaultString = default(NodeInputLogicType).ToString();
 
             DestinationPropertyDefinition pReferencedNode = new DestinationPropertyDefinition("NodeName");
             pReferencedNode.DisplayName = ResourceStrings.ExternalNodeNodeNameDisplayName();
             pReferencedNode.Description = ResourceStrings.ExternalNodeNodeNameDescription();
-            pReferencedNode.CategoryName = ResourceStrings.GeneralCategoryName();
+            pReferencedNode.CategoryName = ResourceStrings.CategoryName_General;
             pReferencedNode.DefaultString = string.Empty;
             // The node, station and container references each depend on the input location type.
             // The codes 1, 2 and 3 passed to SetAllowedReferenceTypes tie each reference to one
@@ -65,7 +65,7 @@ namespace ModelElements
             pReferencedStation.RequiredValue = true;
             pReferencedStation.DisplayName = ResourceStrings.ExternalNodeStationNameDisplayName();
             pReferencedStation.Description = ResourceStrings.ExternalNodeStationNameDescription();
-            pReferencedStation.CategoryName = ResourceStrings.GeneralCategoryName();
+            pReferencedStation.CategoryName = ResourceStrings.CategoryName_General;
             pReferencedStation.DefaultString = string.Empty;
             ((PropertyDefinition)pReferencedStation).DependsOnProperty = pInputLogic;
             pReferencedStation.SetAllowedReferenceTypes(2);
@@ -75,7 +75,7 @@ namespace ModelElements
             pContainer.RequiredValue = true;
             pContainer.DisplayName = ResourceStrings.ExternalNodeContainerNameDisplayName();
             pContainer.Description = ResourceStrings.ExternalNodeContainerNameDescription();
-            pContainer.CategoryName = ResourceStrings.GeneralCategoryName();
+            pContainer.CategoryName = ResourceStrings.CategoryName_General;
             pContainer.DefaultString = string.Empty;
             ((PropertyDefinition)pContainer).DependsOnProperty = pInputLogic;
             pContainer.SetAllowedReferenceTypes(3);

@@ -166,7 +166,7 @@ namespace ModelElements
 		{
 			// The project name comes through a null-conditional chain, so the add-in may receive
 			// null here.
-			var session = new OpenExportContext(new GridDataOverallSettings(dataTable, this, null, reason, false, scrrcType), dataTable, dataTable.Name, dataTable.Parent.dnk?.eiM?.eir, reason, type, cache_onrun, cache_session, filesvcs, replication);
+			var session = new OpenExportContext(new GridDataOverallSettings(dataTable, this, null, reason, false, scrrcType), dataTable, dataTable.Name, dataTable.Parent.Coordinator?.Project?.FileName, reason, type, cache_onrun, cache_session, filesvcs, replication);
 			return exporter?.OpenData(session);
 		}
 
@@ -213,7 +213,7 @@ namespace ModelElements
 				// The add-in gets two caches: one from the table's parent, for replication-level
 				// data, and the shared session cache passed in by the caller. FileServices is
 				// scoped to the parent table, with the optional script-export tables and folder.
-				var created_open_result = invoke(dataTable, (IAddInDataCache)tab.dnk.eiM.Bw(), cache_session, new FileServices(tab, dataTablesForScriptExport, null, exportScriptDataFolder), reason, type, sessionType, context);
+				var created_open_result = invoke(dataTable, (IAddInDataCache)tab.Coordinator.Project.GetAddInDataCache(), cache_session, new FileServices(tab, dataTablesForScriptExport, null, exportScriptDataFolder), reason, type, sessionType, context);
 				var openResult = created_open_result.Result;
 				switch (openResult)
 				{
@@ -249,7 +249,7 @@ namespace ModelElements
 				// The full message with stack trace is always written to Trace. The caller only
 				// sees it when the project flag is set, and otherwise gets the bare exception
 				// message.
-				var showDetailedMessages = GetContext()?.eju?.GetFlag(ServiceContainer.ServiceFlag.Flag4) ?? false;
+				var showDetailedMessages = GetContext()?.Context?.GetFlag(ServiceContainer.ServiceFlag.Flag4) ?? false;
 				var message = $"Exception exporting from '{name}'. Message: {ex.Message}.\nStack trace: {ex.StackTrace}";
 				System.Diagnostics.Trace.WriteLine(message);
 				return new ExportResult(GridDataOperationResult.Failure, showDetailedMessages ? message : ex.Message, false);
@@ -296,7 +296,7 @@ namespace ModelElements
 					// is missing.
 					if (ReadConfigurations(Xml))
 						return true;
-					var values = PropertyValueStore.FromXml(element, GetDefinition()?.Schema().GetOverallProperties(), true, GetDataCache(), GetContext(), GetContext().dnk?.eiM);
+					var values = PropertyValueStore.FromXml(element, GetDefinition()?.Schema().GetOverallProperties(), true, GetDataCache(), GetContext(), GetContext().Coordinator?.Project);
 					if (values != null)
 					{
 						SetUserPropertyValues(values);
@@ -318,7 +318,7 @@ namespace ModelElements
 				// lookup in the constructor will not find an add-in.
 				XmlFormatter.ReadBoolAttribute(Xml, "DefinitionID", (Guid id) => foundId = id);
 
-				var toret = new GridDataExporter(foundId, tab, tab.eju);
+				var toret = new GridDataExporter(foundId, tab, tab.Context);
 				// Name, description and settings are read after construction, because construction
 				// sets default property values that this read then replaces.
 				toret.ReadXml(Xml);

@@ -129,11 +129,11 @@ namespace ModelElements
             }
             GridDataOverallSettings slvt = new GridDataOverallSettings( table, this, settings, allowProjectRootAsFolderRoot : projectFileSpecified, cat : fileCategory ); 
 
-            table.Parent.dnk.Bk().d();
+            table.Parent.Coordinator.Bk().d();
 
             var overallProps = new GetLocalTableRecords2( slvt,
                                     table.Name,
-                                    table.Parent.dnk?.eiM?.eir,
+                                    table.Parent.Coordinator?.Project?.FileName,
                                     reason,
                                     cache,
                                     sessionCache,
@@ -143,7 +143,7 @@ namespace ModelElements
                                         // asks for another table, and it refuses both without the
                                         // licence check passing and when the importer type lacks
                                         // the RequiresGetLocalTableRecords attribute.
-                                        if ( !LicenseManager.Create( table.Parent.eju ).BN() ) {
+                                        if ( !LicenseManager.Create( table.Parent.Context ).BN() ) {
                                             throw new DorvetecRuntimeException( "Cannot use GetLocalTableRecords() in importers in non-RPS licensed software" );
                                         }
                                         // A missing definition skips the attribute check; only the
@@ -161,7 +161,7 @@ namespace ModelElements
                                         {
                                             tnmc = new BinaryGridRecords(gridRecordStreamFunc);
                                         }
-                                        var lTable = table.Parent.CX().A(_tableName);
+                                        var lTable = table.Parent.GetScheduleHelper().A(_tableName);
                                         if ( lTable != null ) {
                                             // Source1 maps to Proxy, Source2 to IncludedIn, and
                                             // any other tag to ImportConfig.
@@ -212,7 +212,7 @@ namespace ModelElements
                 }
                 // Any child that is not a configuration is tried as user property values; it is
                 // skipped as unhandled when it does not parse.
-                var cc = PropertyValueStore.FromXml( rdr, Definition()?.GetSchema().GetOverallProperties(), true, GetDataCache(), GetContext(), GetContext().dnk?.eiM );
+                var cc = PropertyValueStore.FromXml( rdr, Definition()?.GetSchema().GetOverallProperties(), true, GetDataCache(), GetContext(), GetContext().Coordinator?.Project );
                 if ( cc != null ) {
                     SetUserPropertyValues( cc );
                     return true;
@@ -229,7 +229,7 @@ namespace ModelElements
                 XmlFormatter.ReadBoolAttribute( xr, "DefinitionID", guid => { definitionID = guid; } );
                 // A missing or unreadable ID leaves Guid.Empty, which gives an entry without a
                 // definition.
-                var result = new GridDataImporter( definitionID, context, context.eju );
+                var result = new GridDataImporter( definitionID, context, context.Context );
                 result.ReadContent( xr );
                 return result;
             }

@@ -105,7 +105,7 @@ namespace ModelElements
                 }
             }
             // Reached both when no key table or column is set and when no row has this key.
-            return ResourceStrings.CompileErrorKeyNotFound();
+            return ResourceStrings.CompileErrorKeyNotFound;
         }
 
         public override void UpdateForParentObjectTableChange(BoundTable table, ChangeScope scope)
@@ -155,7 +155,7 @@ namespace ModelElements
                 }
                 // With no resolved row but a default value, a value holding a null element is
                 // returned instead of the base evaluation.
-                if (definition.DefaultValue != null)
+                if (definition.DefaultString != null)
                 {
                     return new ExpressionValue((ElementRunSpace)null);
                 }

@@ -70,7 +70,7 @@ namespace ModelElements
             }
             if (list == null)
             {
-                context.a(string.Format(Localization.ResourceStrings.LoadWarningCouldNotLoadListType(), name), null);
+                context.AddWarning(string.Format(Localization.ResourceStrings.LoadWarningCouldNotLoadListType(), name), null);
             }
             return list;
         }

@@ -54,7 +54,7 @@ namespace ModelElements
             }
             // The name match ignores case; if several nodes differ only in case, the first one in
             // Nodes wins.
-            foreach (ExternalNodeElement ab in ejs.Nodes)
+            foreach (ExternalNodeElement ab in GetOwningModel().Nodes)
             {
                 if (StringExtensions.IsSameIgnoreCaseAlt(y, ab.InstanceName))
                 {
@@ -62,7 +62,7 @@ namespace ModelElements
                     return null;
                 }
             }
-            return ResourceStrings.CompileErrorInvalidExternalNodeName();
+            return ResourceStrings.CompileErrorInvalidExternalNodeName;
         }
 
         public override object GetObjectValue
@@ -128,7 +128,7 @@ namespace ModelElements
 
             private ModelObjectProperty owner;
 
-            private Storage.ObjectDefinition GetDefinition() { return owner.ejs; }
+            private Storage.ObjectDefinition GetDefinition() { return owner.GetOwningModel(); }
             private FacilityNode GetFacilityNode() { return owner.Bu().CyT as FacilityNode; }
             public string CreationType { get => ResourceStrings.ExternalNodeName(); }
 

@@ -25,7 +25,7 @@ namespace ModelElements
             var model = GetOwningModel();
             if (string.IsNullOrEmpty(name) || model == null)
                 return null;
-            foreach (ReferenceResolver.ReferenceEntry entry in model.cL().AllReferences())
+            foreach (ReferenceResolver.ReferenceEntry entry in model.GetQueryHelper().AllReferences())
             {
                 if (entry.Definition() is NodeObject node && string.Equals(node.Name, name, StringComparison.OrdinalIgnoreCase))
                     return node;

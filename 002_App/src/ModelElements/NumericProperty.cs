@@ -696,10 +696,10 @@ namespace ModelElements {
             // The table functions are offered only when tables are not already included by the
             // filter and this property is a table column.
             if (!filter.HasFlag(AutoCompleteOptions.IncludeTables) && IsTableColumn()) {
-                AutoCompleteChoice randomRow = new AutoCompleteChoice(ReferenceNames.RandomRowKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTablePropertyFunctionRandomRow(), "RandomRow[( stream )]");
+                AutoCompleteChoice randomRow = new AutoCompleteChoice(ReferenceNames.RandomRowKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTablePropertyFunctionRandomRow, "RandomRow[( stream )]");
                 randomRow.SetPreferred(true);
                 choices.Add(randomRow);
-                AutoCompleteChoice sum = new AutoCompleteChoice("Sum( startingRow , endingRow )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTablePropertyFunctionSum(), "Sum( startingRow , endingRow [, condition] )");
+                AutoCompleteChoice sum = new AutoCompleteChoice("Sum( startingRow , endingRow )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTablePropertyFunctionSum, "Sum( startingRow , endingRow [, condition] )");
                 sum.SetPreferred(true);
                 choices.Add(sum);
             }

@@ -391,9 +391,9 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                 return null;
         }
         List<string> names = new List<string>();
-        if (ownerDefinition.Session != null && ownerDefinition.Session.Project != null && ownerDefinition.Session.Project.GetObjectLibrary() != null)
+        if (ownerDefinition.Coordinator != null && ownerDefinition.Coordinator.Project != null && ownerDefinition.Coordinator.Project.GetObjectLibrary() != null)
         {
-            foreach (Storage.ObjectDefinition definition in ownerDefinition.Session.Project.GetObjectLibrary().ListOfAll<Storage.ObjectDefinition>(false, false))
+            foreach (Storage.ObjectDefinition definition in ownerDefinition.Coordinator.Project.GetObjectLibrary().ListOfAll<Storage.ObjectDefinition>(false, false))
                 AddDefinitionName(definition);
         }
         names.Sort();
@@ -405,7 +405,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         {
             // Definitions of the wrong kind are skipped, and so is the session's own object
             // definition, so the model being edited is never offered as its own type.
-            if (!definition.IsValidObjectType(GetObjectType()) || definition == ownerDefinition.Session.GetObjectDefinition())
+            if (!definition.IsValidObjectType(GetObjectType()) || definition == ownerDefinition.Coordinator.GetObjectDefinition())
                 return;
             string name = definition.Name;
             if (names.Contains(name))
@@ -521,7 +521,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
 
     internal void SetSymbolIndex(int index, PropertyInstance instance)
     {
-        symbolIndex.SetRowValue(index, instance.GetRow(), null);
+        symbolIndex.SetRowValue(index, instance.OwningRow, null);
     }
 
     public LocationTypeEnum GetLocationType()
@@ -1007,7 +1007,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             Storage.ObjectDefinition parent = context.Parent;
             if (parent == null)
                 return null;
-            ModelSession session = parent.Session;
+            ModelSession session = parent.Coordinator;
             if (session == null)
                 return null;
             runSetup = session.GetRunSettings();
@@ -1118,7 +1118,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         // The object reference fields all live under one category. The general category is only
         // ensured to exist so that ordering stays stable.
         TreeItem category = items.FindOrAdd(ResourceStrings.ObjectReferenceCategoryName());
-        items.FindOrAdd(ResourceStrings.GeneralCategoryName());
+        items.FindOrAdd(ResourceStrings.CategoryName_General);
         items.Add(new TreeItem(ResourceStrings.ObjectInstancePropertyFilterToResourcesName(), category, FilterToResources, false, Dorvetec.PropertyGridFeel.list, ResourceStrings.ObjectInstancePropertyFilterToResourcesDescription(), new DelegatedProperty<bool>(() => FilterToResources, value => FilterToResources = value, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<Color>)null)));
         items.Add(new TreeItem(ResourceStrings.ObjectInstancePropertyObjectTypeName(), category, ObjectTypeName, string.Empty, Dorvetec.PropertyGridFeel.list, ResourceStrings.ObjectInstancePropertyObjectTypeDescription(), new RestorableProperty<string>(() => ObjectTypeName, value => ObjectTypeName = value, (NameValidatorHandler<string>)null, () => GetObjectTypeNames(), () => objectTypeError, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<Color>)null, (value, context) => SetObjectTypeReference((string)value, context))));
         string instantiationDescription = ResourceStrings.ObjectInstancePropertyDefaultValueInstantiationDescription();
@@ -1380,7 +1380,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                 return objectDefinition;
             // A fixed definition wins. Otherwise the base type for the valid object type applies,
             // and the base reference type is used for unknown types.
-            return ElementReferenceValueTypeCore ?? base.ReferenceValueType;
+            return ElementReferenceValueTypeCore ?? base.ElementReferenceValueType;
         }
     }
 
@@ -1777,7 +1777,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             // The session of the argument's owner instance is used when the caller supplies no run
             // settings. Without either, geographic values pass through unprojected.
             if (runSetup == null)
-                runSetup = argument.OwnerInstance?.Parent?.Session?.GetRunSettings();
+                runSetup = argument.OwnerInstance?.Parent?.Coordinator?.GetRunSettings();
             string[] names = nodeName.GetValues(argument.GetRow());
             // The name list sets the result count. Coordinate lists are stretched or truncated to
             // it by GetValueAt.
@@ -1819,7 +1819,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         internal void ApplyLocation(FacilityNode node, CollectionArgument argument, RunSetup3 runSetup)
         {
             if (runSetup == null)
-                runSetup = argument.OwnerInstance?.Parent?.Session?.GetRunSettings();
+                runSetup = argument.OwnerInstance?.Parent?.Coordinator?.GetRunSettings();
             if (node.ReferencedObject == null)
                 return;
             // Matching is by exact node instance name against the row's name list. A node not

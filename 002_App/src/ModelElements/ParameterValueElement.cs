@@ -64,7 +64,7 @@ namespace ModelElements
 
         public TreeItemList BuildGridItems(TreeItemList properties)
         {
-            var category = properties.FindOrAdd(ResourceStrings.CategoryValue());
+            var category = properties.FindOrAdd(ResourceStrings.CategoryName_Value);
 
             // The setter discards input, so the summary row is display-only and each parameter is
             // edited through its own child row.

@@ -191,7 +191,7 @@ namespace ModelElements
 		public ResolutionKey ResolveToken(ExecutionContext tokenRunSpace, ObjectRunSpace
 			runSpace)
 		{
-			RepeatGroup repeatingPropertyValue = runSpace.ElementDefinition.PropertyInstances[PropertyIndex] as RepeatGroup;
+			RepeatGroup repeatingPropertyValue = runSpace.ElementDefinition.PropertyValues[PropertyIndex] as RepeatGroup;
 			if (repeatingPropertyValue != null)
 			{
 				return repeatingPropertyValue.Resolve(tokenRunSpace, runSpace);
@@ -217,7 +217,7 @@ namespace ModelElements
 			}
 			// Without a token the value comes from the property instance stored at this
 			// definition's index, and 0 is returned when it is not a repeat group.
-			RepeatGroup repeatingPropertyValue = runSpace.ElementDefinition.PropertyInstances[PropertyIndex] as RepeatGroup;
+			RepeatGroup repeatingPropertyValue = runSpace.ElementDefinition.PropertyValues[PropertyIndex] as RepeatGroup;
 			if (repeatingPropertyValue != null)
 			{
 				return repeatingPropertyValue.Evaluate(null, runSpace.ParentRunSpace, null);
@@ -451,7 +451,7 @@ namespace ModelElements
 		{
 			DefaultTuple tuple = new DefaultTuple(this);
 			PropertyRowCollection rows = new PropertyRowCollection(null, true, null, null);
-			using (List<PropertyInstance>.Enumerator enumerator = row.GetInstanceEnumerator())
+			using (List<PropertyInstance>.Enumerator enumerator = row.GetPropertyInstances().GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -502,7 +502,7 @@ namespace ModelElements
 					{
 						// A suppressed add means the caller already inserted the matching
 						// definition, often with restored values.
-						if (!addSuppression.IsActive())
+						if (!addSuppression.IsActive)
 						{
 							PropertyDefinition definition = this.CreateDefinition(repeatGroup.Rows[e.NewIndex]);
 							GetRootPropertyGroup().Insert(e.NewIndex, definition);
@@ -512,7 +512,7 @@ namespace ModelElements
 					}
 				case System.ComponentModel.ListChangedType.ItemChanged:
 					{
-						if (!changeSuppression.IsActive())
+						if (!changeSuppression.IsActive)
 						{
 							// Rows and definitions share indexes, so the changed row updates the
 							// definition at the same position.
@@ -523,7 +523,7 @@ namespace ModelElements
 					}
 				case System.ComponentModel.ListChangedType.ItemDeleted:
 					{
-						if (!removeSuppression.IsActive())
+						if (!removeSuppression.IsActive)
 						{
 							GetRootPropertyGroup().RemoveAt(e.NewIndex);
 						}
@@ -596,7 +596,7 @@ namespace ModelElements
 	}
 	internal object CommitAdd()
 	{
-		if (this.addSuppression.IsActive())
+		if (this.addSuppression.IsActive)
 		{
 			this.addSuppression.Exit();
 		}
@@ -620,7 +620,7 @@ namespace ModelElements
 	}
 	internal object TakePendingSnapshot()
 	{
-		if (this.removeSuppression.IsActive())
+		if (this.removeSuppression.IsActive)
 		{
 			this.removeSuppression.Exit();
 			object snapshot = this.pendingSnapshot;
@@ -640,7 +640,7 @@ namespace ModelElements
 	}
 	internal void CommitMove()
 	{
-		if (this.changeSuppression.IsActive())
+		if (this.changeSuppression.IsActive)
 		{
 			this.changeSuppression.Exit();
 		}

@@ -167,7 +167,7 @@ this.GetParentObject().b(this, global::Localization.ResourceStrings.TableKeyProp
 }
 private global::Storage.ObjectDefinition GetParentObject() {
 if (this.GetOwner() == null) return null;
-return this.GetOwner().get_Parent();
+return this.GetOwner().Parent;
 }
 /// <summary>
 /// The owning table is reached through OwnerReference, its table state definition and that
@@ -199,12 +199,12 @@ List<string> choices = new List<string>();
 global::Storage.ObjectDefinition parent = this.GetParentObject();
 if (parent != null)
 {
-foreach (global::Tables.BoundTable table in parent.CX())
+foreach (global::Tables.BoundTable table in parent.GetScheduleHelper())
 {
-if (!table.C(this.GetOwner()))
+if (!table.DependsOn(this.GetOwner()))
 {
 table.GetModel().A((global::Properties2.PropertyDefinition column) => {
-if (table.GetModel().J(column))
+if (table.GetModel().IsKeyProperty(column))
 {
 choices.Add(String.Format("{0}.{1}", table.Name, column.Name));
 }

@@ -107,12 +107,12 @@ List<string> choices = new List<string>();
 global::Storage.ObjectDefinition parent = this.ejJ;
 if (parent != null)
 {
-foreach (global::Tables.BoundTable table in parent.CX())
+foreach (global::Tables.BoundTable table in parent.GetScheduleHelper())
 {
-if (!table.C(this.ejh))
+if (!table.DependsOn(this.OwnerTable))
 {
 table.GetModel().A((global::Properties2.PropertyDefinition column) => {
-if (table.GetModel().J(column))
+if (table.GetModel().IsKeyProperty(column))
 {
 choices.Add(String.Format("{0}.{1}", table.Name, column.Name));
 }
@@ -205,9 +205,9 @@ public override global::Hosting.ElementDefinition ElementReferenceValueType {
 get {
 if (this.keyColumn != null)
 {
-return this.keyColumn.ejK;
+return this.keyColumn.ElementReferenceValueType;
 }
-return base.ejK;
+return base.ElementReferenceValueType;
 }
 }
 }

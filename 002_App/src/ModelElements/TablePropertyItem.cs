@@ -50,7 +50,7 @@ namespace ModelElements
 
 			// A null configuration means the table's default settings are edited directly.
 			if (GetImporter () == null)
-				return db.TableSettings();
+				return db.TableSettings;
 			
 			return db.GetSettings (GetImporter ());
 		}
@@ -62,7 +62,7 @@ namespace ModelElements
 			if (GetImporter () == null)
 				return null;
 			
-			return db.TableSettings();
+			return db.TableSettings;
 		}
 
 		public override INamedDorvetecCollection<IAddInPropertyValue> GetUserAddInPropertyValuesWithDefaults()
@@ -70,10 +70,10 @@ namespace ModelElements
 			var db = GetTable().GetTableSettings();
 
 			if (GetImporter () == null)
-				return db.TableSettings().GetScenarioValues(this.GetBinding()?.Parent?.dmz);
+				return db.TableSettings.GetScenarioValues(this.GetBinding()?.Parent?.dmz);
 
 			// Values for this configuration are laid over the table's default settings.
-			return new MergedPropertyValues(db.GetSettings(GetImporter ()), db.TableSettings(), this.GetBinding()?.Parent?.dmz);
+			return new MergedPropertyValues(db.GetSettings(GetImporter ()), db.TableSettings, this.GetBinding()?.Parent?.dmz);
 		}
 
 		internal void RaiseTableNameChanged()

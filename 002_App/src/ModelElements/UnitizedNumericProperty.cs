@@ -236,7 +236,7 @@ namespace ModelElements
         {
             int defaultUnit = ((NumericProperty)this.BU()).GetDefaultUnitSubTypeFor(this.Bu()?.CyU);
 
-            Storage.ObjectDefinition parent = this.ejs;
+            Storage.ObjectDefinition parent = this.GetOwningModel();
 
             if (parent != null)
             {
@@ -347,9 +347,9 @@ namespace ModelElements
                                            delegate { return UnitConversions.UnitName(unitType, this.GetIntegerValue()); },
                                            v => { this.SetIntegerValue(UnitConversions.FindUnitId(unitType, v, false)); },
                                            null,
-                                           delegate { return UnitConversions.UnitNames(unitType, this.ejs.Eb(), UnitConversions.UnitNameStyle.AllUnits); },
+                                           delegate { return UnitConversions.UnitNames(unitType, this.GetOwningModel().Eb(), UnitConversions.UnitNameStyle.AllUnits); },
                                            null,
-                                           delegate { return !this.IsAReference() && this.bf() && this.BU().c(this.Bu().CyU); },
+                                           delegate { return !this.IsAReference() && this.IsVisible() && this.BU().IsVisibleIn(this.Bu().CyU); },
                                            delegate { return !this.IsAReference(); }, // only for non references
                                            null,
                                            null)));
@@ -471,7 +471,7 @@ namespace ModelElements
                     if (this.StoredDouble != actualValue)
                     {
                         this.StoredDouble = actualValue; // round to match it to the modeling logic edit
-                        return ResourceStrings.CompileErrorInvalidIntegerValue();
+                        return ResourceStrings.CompileErrorInvalidIntegerValue;
                     }
                 }
 
@@ -483,7 +483,7 @@ namespace ModelElements
             }
             else
             {
-                return ResourceStrings.CompileErrorInvalidNumericValue();
+                return ResourceStrings.CompileErrorInvalidNumericValue;
             }
         }
         #endregion
@@ -552,9 +552,9 @@ namespace ModelElements
                     {
                         unitConversions = ((ElementRunSpace)runSpace).GetRunContext().p();
                     }
-                    else if (ejs != null && ejs.dnk != null)
+                    else if (GetOwningModel() != null && GetOwningModel().dnk != null)
                     {
-                        unitConversions = ejs.dnk.UnitConversions;
+                        unitConversions = GetOwningModel().dnk.UnitConversions;
                     }
 
                     return UnitConversions.ToBaseUnits(units, this.GetIntegerValue(), unitConversions, this.StoredDouble);
@@ -626,7 +626,7 @@ namespace ModelElements
         {
             // In this mode a currency property is skipped whenever the base would skip it, even if
             // its unit counts as non-default.
-            if (context.PreserveExternal2())
+            if (context.PreserveExternal2)
             {
                 if (this.GetUnitType() == UnitType.Currency
                     || this.GetUnitType() == UnitType.Currency_Per_Time)

@@ -5,6 +5,7 @@ using Hosting;
 using Localization;
 using Resources2;
 using Storage;
+using TokenDefinition = Definitions.TokenDefinition;
 
 namespace ModelHelpers
 {
@@ -55,7 +56,7 @@ namespace ModelHelpers
             }
             // Null when the running element's definition is not an object definition, which sends
             // the check to the plain type comparison below.
-            ObjectDefinition actualDefinition = runSpace.ElementDefinition.CyE as ObjectDefinition;
+            ObjectDefinition actualDefinition = runSpace.ElementDefinition.Definition as ObjectDefinition;
 
             // expectedDefinition is an Object Reference
             if (actualDefinition != null && targetDefinition != null)
@@ -111,11 +112,11 @@ namespace ModelHelpers
                     return false;
                 }
             }
-            else if (runSpace.ElementDefinition.CyE.GetType() != expectedDefinition.GetType() || (expectedDefinition is TokenDefinition && (runSpace.ElementDefinition.CyE != expectedDefinition) && expectedDefinition.Context != null && expectedDefinition != TokenDefinition.GetDefinition(expectedDefinition.Context)))
+            else if (runSpace.ElementDefinition.Definition.GetType() != expectedDefinition.GetType() || (expectedDefinition is TokenDefinition && (runSpace.ElementDefinition.Definition != expectedDefinition) && expectedDefinition.Context != null && expectedDefinition != TokenDefinition.GetDefinition(expectedDefinition.Context)))
             {
                 if (report)
                 {
-                    message = String.Format(ResourceStrings.ErrorReferencedElementTypeDoesNotMatchExecutingType(), expectedDefinition.Name, runSpace.ElementDefinition.CyE.Name);
+                    message = String.Format(ResourceStrings.ErrorReferencedElementTypeDoesNotMatchExecutingType(), expectedDefinition.Name, runSpace.ElementDefinition.Definition.Name);
                 }
                 return false;
             }

@@ -11,8 +11,8 @@ namespace ModelHelpers
 		/// </summary>
 		internal static Bitmap SelectIcon(Properties2.BreakpointItem controlToCheck)
 		{
-			if (enabledIcon == null) { enabledIcon = Buffers.Messages.D(); }
-			if (disabledIcon == null) { disabledIcon = Buffers.Messages.d(); }
+			if (enabledIcon == null) { enabledIcon = Localization.Messages.D(); }
+			if (disabledIcon == null) { disabledIcon = Localization.Messages.d(); }
 			if (!(controlToCheck.Enabled)) { return disabledIcon; }
 			return enabledIcon;
 		}

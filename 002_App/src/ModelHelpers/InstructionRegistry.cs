@@ -72,7 +72,7 @@ internal static class InstructionRegistry {
                                 System.Console.WriteLine("It has a named instruction attribute");
                             // This name labels the generated factory and the log output; it is
                             // built from the namespace and the first alias only.
-                            var instructionName = attribute.InstructionNamespace().ToString() + attribute.Aliases().First();
+                            var instructionName = attribute.InstructionNamespace.ToString() + attribute.Aliases.First();
                             if (AssemblyTracker.A())
                                 System.Console.WriteLine("Named instruction is: '" + instructionName + "'");
                             Func<int, Operation> f;
@@ -95,9 +95,9 @@ internal static class InstructionRegistry {
                             }
 
                             // for each of the names that generate this type, add it to the list.
-                            foreach (var name in attribute.Aliases())
+                            foreach (var name in attribute.Aliases)
                             {
-                                var key = new InstructionKey(attribute.InstructionNamespace().ToString(), name);
+                                var key = new InstructionKey(attribute.InstructionNamespace.ToString(), name);
                                 // Assigning by indexer means a later type that registers the same
                                 // namespace and alias replaces the earlier one, with no error.
                                 infos[key] = f;

@@ -59,14 +59,14 @@ namespace ModelHelpers
 			}
 		}
 
-		internal bool IsFeatureEnabled() => global::Schedules.LicenseManager.Create(modelDefinition.eju).Bh();
+		internal bool IsFeatureEnabled() => global::Schedules.LicenseManager.Create(modelDefinition.Context).Bh();
 
         public void LoadAddIn(Guid id) => TryLoadAddIn(id, ModelAddInEnvironment.Simulator);
 
         private AddInLoadResult TryLoadAddIn(Guid id, ModelAddInEnvironment environment)
 		{
 			// Without the licensed feature, nothing is loaded, and pending entries stay pending.
-			if (!global::Schedules.LicenseManager.Create(modelDefinition.eju).Bh())
+			if (!global::Schedules.LicenseManager.Create(modelDefinition.Context).Bh())
 			{
 				return AddInLoadResult.NotCreated;
 			}
@@ -196,7 +196,7 @@ namespace ModelHelpers
 			{
 				return null;
 			}
-			var created = new PropertyValueStore(schema?.GetAddInProperties(), modelDefinition?.dnk?.eiM?.Bw(), modelDefinition, modelDefinition?.dnk?.eiM, true);
+			var created = new PropertyValueStore(schema?.GetAddInProperties(), modelDefinition?.Coordinator?.Project?.GetAddInDataCache(), modelDefinition, modelDefinition?.Coordinator?.Project, true);
 			propertyValues[id] = created;
 			return created;
 		}
@@ -291,7 +291,7 @@ namespace ModelHelpers
 			// is closed and the model check is not run.
 			if (!scope.IsClosed())
 			{
-				string error = ((Storage.ObjectDefinition)model).A(((Storage.ObjectDefinition)model).dnk, reason, null, pyRunSpace);
+				string error = ((Storage.ObjectDefinition)model).A(((Storage.ObjectDefinition)model).Coordinator, reason, null, pyRunSpace);
 				if (!string.IsNullOrEmpty(error))
 				{
 					// An error closes the scope, so disposing it later raises no imported
@@ -334,7 +334,7 @@ namespace ModelHelpers
 
         public void UnsubscribeMessageRaised(Action<IDravoTra, IModel, ITable, TableImportReason> handler) => tableImported = (Action<IDravoTra, IModel, ITable, TableImportReason>)Delegate.Remove(tableImported, handler);
 
-        private IModelHelperCollection GetModelHelpers() => ReadModelDataFromStore(modelDefinition.eju);
+        private IModelHelperCollection GetModelHelpers() => ReadModelDataFromStore(modelDefinition.Context);
 
         public void WriteXml(XmlWriter writer)
 		{
@@ -395,7 +395,7 @@ namespace ModelHelpers
 				// creation leaves the entry pending with no message.
 				if (TryLoadAddIn(pending.Id, environment) == AddInLoadResult.NoHelperFound)
 				{
-					context.a(string.Format(ResourceStrings.LoadWarningModelingAddInNotFound(), pending.Name, pending.Id, GetModel().Name), null);
+					context.AddWarning(string.Format(ResourceStrings.LoadWarningModelingAddInNotFound(), pending.Name, pending.Id, GetModel().Name), null);
 				}
 			}
 		}
@@ -438,7 +438,7 @@ namespace ModelHelpers
                     // The schema may be null when no helper is registered for this id. The values
                     // are still read from the body and kept, so they survive the next save.
                     ModelHelperAddIn schema = GetSchema(id);
-                    PropertyValueStore values = PropertyValueStore.FromXml(body, schema?.GetAddInProperties(), true, modelDefinition?.dnk?.eiM?.Bw(), modelDefinition, modelDefinition?.dnk?.eiM);
+                    PropertyValueStore values = PropertyValueStore.FromXml(body, schema?.GetAddInProperties(), true, modelDefinition?.Coordinator?.Project?.GetAddInDataCache(), modelDefinition, modelDefinition?.Coordinator?.Project);
                     if (values != null)
                     {
                         propertyValues[id] = values;

@@ -185,14 +185,14 @@ internal class ModelHelperContext : IModelHelperContext, IDisposable
     /// Null when the manager has no model or the chain below it is null; the null-conditional chain
     /// never throws here.
     /// </summary>
-    public IDravoTra? Project => addInManager.GetModel()?.dnk?.eiM;
+    public IDravoTra? Project => addInManager.GetModel()?.Coordinator?.Project;
 
     public IModel? Model => addInManager.GetModel();
 
     /// <summary>
     /// Same chain as Project; yields null rather than throwing when any link is missing.
     /// </summary>
-    public string ProjectFileName => addInManager.GetModel()?.dnk?.eiM?.eir;
+    public string ProjectFileName => addInManager.GetModel()?.Coordinator?.Project?.FileName;
 
     /// <summary>
     /// Exposes the collection captured in the constructor, so it reflects the scenario at

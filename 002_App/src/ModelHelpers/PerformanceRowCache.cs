@@ -209,18 +209,18 @@ namespace ModelHelpers
         isConfidence = true;
       }
 
-      if (targetName != null && row.Index < _rows.Count)
+      if (targetName != null && row.RowIndex < _rows.Count)
       {
-        RowResults rowResults = _rows[row.Index];
-        TableTarget target = _table.GetModel().TargetCollection.Find(targetName);
+        RowResults rowResults = _rows[row.RowIndex];
+        TableTarget target = _table.GetModel().FindTarget(targetName);
         if (target != null)
         {
           TargetResult result;
           if (rowResults.results.TryGetValue(target, out result))
           {
             if (isConfidence)
-              return result.FormatConfidence(_table.Parent.Session.GetRunSettings().ConfidenceIntervalType);
-            return result.FormatSummary(_table.Parent.Session.GetRunSettings().ConfidenceIntervalType, _table.Parent.Session.GetRunSettings().DisplayOptions, target);
+              return result.FormatConfidence(_table.Parent.Coordinator.GetRunSettings().ConfidenceIntervalType);
+            return result.FormatSummary(_table.Parent.Coordinator.GetRunSettings().ConfidenceIntervalType, _table.Parent.Coordinator.GetRunSettings().DisplayOptions, target);
           }
         }
       }
@@ -268,10 +268,10 @@ namespace ModelHelpers
     /// </summary>
     internal void InsertRow(TableRow row)
     {
-      if (_table.GetModel().TargetCollection.Count == 0)
+      if (_table.GetModel().GetTargets().Count == 0)
         return;
 
-      int index = row.Index;
+      int index = row.RowIndex;
       lock (_syncRoot)
       {
         // Index equal to Count appends.
@@ -282,7 +282,7 @@ namespace ModelHelpers
 
     internal void RemoveRow(TableRow row)
     {
-      int index = row.Index;
+      int index = row.RowIndex;
       lock (_syncRoot)
       {
         if (index >= 0 && index < _rows.Count)
@@ -366,12 +366,12 @@ namespace ModelHelpers
         return;
 
       bool started = false;
-      foreach (TableTarget target in sourceTable.GetModel().TargetCollection)
+      foreach (TableTarget target in sourceTable.GetModel().GetTargets())
       {
         TargetResult result;
         if (row.results.TryGetValue(target, out result))
         {
-          if (result.HasPlanData() || result.IsModified())
+          if (result.HasPlanData || result.IsModified)
           {
             if (!started)
             {

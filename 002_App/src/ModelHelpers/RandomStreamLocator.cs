@@ -7,6 +7,8 @@ using Hosting;
 using Resources2;
 using Storage;
 using ExecutionContext = Calendars.ExecutionContext;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
 
 namespace ModelHelpers;
 

@@ -4,6 +4,7 @@ using DataTable2;
 using Dorvetec.Containers;
 using Support;
 using System.ComponentModel;
+using BoundTable = Tables.BoundTable;
 
 namespace ModelHelpers
 {
@@ -33,7 +34,7 @@ namespace ModelHelpers
       {
         Clear();
         // A table whose hub returns null adds nothing and does not stop the others.
-        foreach (BoundTable table in _exp.GetObjectDefinition().TableCollection)
+        foreach (BoundTable table in _exp.GetObjectDefinition().GetScheduleHelper())
         {
           var results = table.GetBindingHub().BuildSummaries();
           if (results != null)

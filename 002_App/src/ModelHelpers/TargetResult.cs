@@ -322,7 +322,7 @@ namespace ModelHelpers
       // Thresholds come from the owning model's settings as percentages and are divided by 100 to
       // compare with a fraction. The first check wins, so a value under both thresholds gets the
       // first color.
-      var settings = Subject.GetOwner().Parent.dnk;
+      var settings = Subject.GetOwner().Parent.Coordinator;
 
       // For example, a setting of 80 becomes 0.8, and a confidence of 0.75 returns this color.
       if (value < settings.bo() / 100.0)
@@ -374,7 +374,7 @@ namespace ModelHelpers
     {
       // Each step that can be null is guarded, so with no Subject or no settings, the interval
       // type falls back to Empirical.
-      var intervalType = Subject?.GetOwner().Parent?.dnk?.GetRunSettings().e();
+      var intervalType = Subject?.GetOwner().Parent?.Coordinator?.GetRunSettings().e();
       // The summary asks for the 0.25 and 0.75 points of the sorted observations. When there are
       // no observations, Mean is NaN.
       return ConfidenceStatistics.CreateSummary( Observations,
@@ -864,7 +864,7 @@ namespace ModelHelpers
         {
           // The target is looked up by its saved name. A name that is not found gives Empty and
           // drops all the read data.
-          var target = Table.GetModel().bG().C( targetName );
+          var target = Table.GetModel().GetTargets().C( targetName );
 
           if (target != null)
           {

@@ -24,7 +24,7 @@ namespace ModelHelpers
       _submodel.AddTargetRemovedHandler(_submodel_TargetRemoved);
 
       // If there are no tables, will be null.
-      SetTable(_submodel.TableCollection.FirstOrDefault(t => t.GetModel().TargetCollection.Count != 0));
+      SetTable(_submodel.GetScheduleHelper().OfType<BoundTable>().FirstOrDefault(t => t.GetModel().TargetCollection.Count != 0));
 
       ReloadRows();
     }
@@ -71,7 +71,7 @@ namespace ModelHelpers
     {
       if (Table == null)
       {
-        SetTable(_submodel.TableCollection.FirstOrDefault(t => t.GetModel().TargetCollection.Count != 0));
+        SetTable(_submodel.GetScheduleHelper().OfType<BoundTable>().FirstOrDefault(t => t.GetModel().TargetCollection.Count != 0));
         if (Table != null)
           ReloadRows();
       }
@@ -83,9 +83,9 @@ namespace ModelHelpers
     /// </summary>
     void _submodel_TargetRemoved(TableTarget source)
     {
-      if (Table != null && Table.GetModel().TargetCollection.Count == 0)
+      if (Table != null && Table.GetModel().GetTargets().Count == 0)
       {
-        SetTable(_submodel.TableCollection.FirstOrDefault(t => t.GetModel().TargetCollection.Count != 0));
+        SetTable(_submodel.GetScheduleHelper().OfType<BoundTable>().FirstOrDefault(t => t.GetModel().TargetCollection.Count != 0));
         ReloadRows();
       }
     }
@@ -144,7 +144,7 @@ namespace ModelHelpers
       if (_table == null)
         return PropertyDescriptorCollection.Empty;
 
-      ModelSession session = _table.Parent.Session;
+      ModelSession session = _table.Parent.Coordinator;
       // Comparison columns appear only when the operational plan is shown and a compare model
       // exists.
       ModelSession compareSession = session.GetShowOperationalPlan() ? session.CompareModel : null;
@@ -162,7 +162,7 @@ namespace ModelHelpers
         }
       }
 
-      foreach (var target in _table.GetModel().TargetCollection)
+      foreach (var target in _table.GetModel().GetTargets())
       {
         BoundTable compareTable = null;
         TableTarget compareTarget = null;
@@ -170,9 +170,9 @@ namespace ModelHelpers
         {
           // The compare table and target are matched by name, so a rename in either model drops
           // the comparison columns.
-          compareTable = compareSession.GetObjectDefinition().TableCollection.Find(_table.Name);
+          compareTable = compareSession.GetObjectDefinition().GetScheduleHelper().FindTable(_table.Name);
           if (compareTable != null)
-            compareTarget = compareTable.GetModel().TargetCollection.Find(target.Name);
+            compareTarget = compareTable.GetModel().FindTarget(target.Name);
         }
 
         PropertyDescriptor pd = new FormattedDoubleColumn(target, _table.GetBindingHub());

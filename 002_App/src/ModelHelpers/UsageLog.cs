@@ -64,7 +64,7 @@ namespace ModelHelpers
 
             if (!noRefresh && host != null && host.GetObjectDefinition() != null)
             {
-                host.GetObjectDefinition().GetTransporterLogExpressions().ListChanged += LogExpressions_ListChanged;
+                host.GetObjectDefinition().getResourceSettings().ListChanged += LogExpressions_ListChanged;
                 host.GetObjectDefinition().TransporterLogEvents.AddInsertedHandler(LogExpression_Inserted);
                 // The "changed" event is wired to the removal handler, matching
                 // TransporterLogExpressions, which raises RemoveItem from its changed
@@ -92,7 +92,7 @@ namespace ModelHelpers
         {
             // Null when the license does not allow logs, so callers must handle a missing
             // expression list.
-            get { return Schedules.LicenseManager.Create(host.GetAppContext()).IsLogAllowed() ? host.GetObjectDefinition().GetTransporterLogExpressions() : null; }
+            get { return Schedules.LicenseManager.Create(host.GetAppContext()).IsLogAllowed() ? host.GetObjectDefinition().getResourceSettings() : null; }
         }
 
         public IDataExportBindings ExportBindings
@@ -374,7 +374,7 @@ namespace ModelHelpers
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
                 // OldIndex is used to find the changed expression in the model's expression list.
-                TransporterLogExpression expression = host.GetObjectDefinition().GetTransporterLogExpressions()[e.OldIndex];
+                TransporterLogExpression expression = host.GetObjectDefinition().getResourceSettings()[e.OldIndex];
                 foreach (TransporterUsageRecord record in this)
                 {
                     record.ExpressionValues.NotifyExpressionChanged(expression, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
@@ -440,7 +440,7 @@ namespace ModelHelpers
             // We want to just show expressions for the current log
             if (host != null)
             {
-                foreach (TransporterLogExpression definition in host.GetObjectDefinition().GetTransporterLogExpressions())
+                foreach (TransporterLogExpression definition in host.GetObjectDefinition().getResourceSettings())
                 {
                     propertyList.Add(new ExpressionPropertyDescriptor<TransporterLogExpression, TransporterUsageRecord>(definition, host));
                 }
@@ -509,33 +509,33 @@ namespace ModelHelpers
 
             public double UpperBound => targetResult.UpperBound;
 
-            public double RiskAverage => targetResult.Mean();
+            public double RiskAverage => targetResult.Mean;
 
-            public double RiskProportionWithinBounds => targetResult.InBoundsFraction();
+            public double RiskProportionWithinBounds => targetResult.InBoundsFraction;
 
-            public double RiskProportionAboveLowerBound => targetResult.NotBelowLowerFraction();
+            public double RiskProportionAboveLowerBound => targetResult.NotBelowLowerFraction;
 
-            public double RiskProportionBelowUpperBound => targetResult.NotAboveUpperFraction();
+            public double RiskProportionBelowUpperBound => targetResult.NotAboveUpperFraction;
 
-            public double RiskAboveLowerBoundProbability => targetResult.NotBelowLowerConfidence();
+            public double RiskAboveLowerBoundProbability => targetResult.NotBelowLowerConfidence;
 
-            public Color RiskAboveLowerBoundProbabilityColor => targetResult.BelowLowerColor();
+            public Color RiskAboveLowerBoundProbabilityColor => targetResult.BelowLowerColor;
 
-            public double RiskBelowUpperBoundProbability => targetResult.NotAboveUpperConfidence();
+            public double RiskBelowUpperBoundProbability => targetResult.NotAboveUpperConfidence;
 
-            public Color RiskBelowUpperBoundProbabilityColor => targetResult.AboveUpperColor();
+            public Color RiskBelowUpperBoundProbabilityColor => targetResult.AboveUpperColor;
 
-            public double RiskWithinBoundsProbability => targetResult.InBoundsConfidence();
+            public double RiskWithinBoundsProbability => targetResult.InBoundsConfidence;
 
-            public Color RiskWithinBoundsProbabilityColor => targetResult.InBoundsColor();
+            public Color RiskWithinBoundsProbabilityColor => targetResult.InBoundsColor;
 
             /// <summary>
             /// The upper percentile maps to the lower quartile and the lower percentile to the
             /// upper quartile.
             /// </summary>
-            public double UpperPercentile => targetResult.LowerQuartile();
+            public double UpperPercentile => targetResult.LowerQuartile;
 
-            public double LowerPercentile => targetResult.UpperQuartile();
+            public double LowerPercentile => targetResult.UpperQuartile;
         }
     }
 }

@@ -81,7 +81,7 @@ namespace Nodes
 			set
 			{
 				this.lookIndex = value;
-				this.drawingContext.MarkChanged(this, ChangeTracker.ChangeKind.Appearance, true);
+				this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Appearance, true);
 			}
 		}
 
@@ -94,7 +94,7 @@ namespace Nodes
 			set
 			{
 				this.minimumValue = value;
-				this.drawingContext.MarkChanged(this, ChangeTracker.ChangeKind.Appearance, true);
+				this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Appearance, true);
 			}
 		}
 
@@ -107,7 +107,7 @@ namespace Nodes
 			set
 			{
 				this.maximumValue = value;
-				this.drawingContext.MarkChanged(this, ChangeTracker.ChangeKind.Appearance, true);
+				this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Appearance, true);
 			}
 		}
 
@@ -122,7 +122,7 @@ namespace Nodes
 				// Fewer than two ticks is raised to two, so both ends of the dial are always
 				// marked.
 				this.ticks = Math.Max(2, value);
-				this.drawingContext.MarkChanged(this, ChangeTracker.ChangeKind.Appearance, true);
+				this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Appearance, true);
 			}
 		}
 
@@ -134,7 +134,7 @@ namespace Nodes
 		public void SetYHeight(double value)
 		{
 			this.yHeight = value;
-			this.drawingContext.MarkChanged(this, ChangeTracker.ChangeKind.Appearance, true);
+			this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Appearance, true);
 		}
 
 		double IHasHeight.Height
@@ -217,7 +217,7 @@ namespace Nodes
 		{
 			this.expressionText = value;
 			this.expressionError = null;
-			Storage.ObjectDefinition definition = ((ModelContext)(object)this.Context).GetModelDefinition();
+			Storage.ObjectDefinition definition = ((ModelContext)(object)this.Context).Definition();
 			ReferenceResolver resolver = null;
 			if (this.AttachedTarget != null)
 			{
@@ -225,7 +225,7 @@ namespace Nodes
 				// go through the model's resolver. If the target's definition is not a
 				// Storage.ObjectDefinition, compilation gets null.
 				definition = this.AttachedTarget.definition as Storage.ObjectDefinition;
-				resolver = ((ModelContext)(object)this.Context).GetModelDefinition().GetReferenceResolver();
+				resolver = ((ModelContext)(object)this.Context).Definition().GetQueryHelper();
 			}
 			// A failed compile leaves the message in expressionError, which the property grid
 			// shows beside the Expression field.
@@ -235,12 +235,12 @@ namespace Nodes
 
 		public string GetGridObjectClassName()
 		{
-			return Messages.CircleGaugeName();
+			return ResourceStrings.CircleGaugeName();
 		}
 
 		public string GetGridObjectDescription()
 		{
-			return Messages.CircleGaugeDescription();
+			return ResourceStrings.CircleGaugeDescription();
 		}
 
 		public string GetGridObjectInstanceName()
@@ -253,13 +253,13 @@ namespace Nodes
 			TreeItem category = items.FindOrAdd(ResourceStrings.CategoryName_Animation);
 			if (this.AttachedTarget != null)
 			{
-				TreeItem attachedItem = new TreeItem(Messages.AttachedObjectDisplayName(), category, this.AttachedTarget.InstanceName, null, Dorvetec.PropertyGridFeel.edit, Messages.AttachedObjectDescription(), new DelegatedProperty<string>(() => this.AttachedTarget.InstanceName, null, null, null, null, null, null, null, null));
+				TreeItem attachedItem = new TreeItem(ResourceStrings.AttachedObjectDisplayName(), category, this.AttachedTarget.InstanceName, null, Dorvetec.PropertyGridFeel.edit, ResourceStrings.AttachedObjectDescription(), new DelegatedProperty<string>(() => this.AttachedTarget.InstanceName, null, null, null, null, null, null, null, null));
 				// The attached object is listed but kept hidden, and it cannot be edited since no
 				// setter is given.
 				attachedItem.SetHidden(true);
 				items.Add(attachedItem);
 			}
-			items.Add(new TreeItem(Messages.ExpressionDisplayName(), category, this.GetExpression(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, Messages.ExpressionDescription(), new DelegatedProperty<string>(() => this.GetExpression(), value => this.SetExpression(value), null, null, () => this.expressionError, null, null, null, null)));
+			items.Add(new TreeItem(ResourceStrings.ExpressionDisplayName(), category, this.GetExpression(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, ResourceStrings.ExpressionDescription(), new DelegatedProperty<string>(() => this.GetExpression(), value => this.SetExpression(value), null, null, () => this.expressionError, null, null, null, null)));
 			// When hidden, every item in the list is hidden, including ones other owners added.
 			if (this.hidePropertyItems)
 			{
@@ -357,12 +357,12 @@ namespace Nodes
 		{
 			// Additions and this scope change what names can resolve to, so the expression is
 			// compiled again.
-			if (scope == ChangeScope.Added || scope == ChangeScope.Scope2)
+			if (scope == ChangeScope.Scope1 || scope == ChangeScope.Scope2)
 			{
 				this.RecompileExpression();
 				return;
 			}
-			if (scope == ChangeScope.Renamed)
+			if (scope == ChangeScope.Scope1)
 			{
 				// After a rename the stored text is refreshed from the compiled form and listeners
 				// are told the Expression changed.
@@ -532,12 +532,12 @@ namespace Nodes
 					}
 					catch (ReportFailedException ex)
 					{
-						RuntimeWarningReporter.ReportRuntimeWarning(ex, Messages.CircleGaugeName(), this.owner.GetExpression(), runSpace);
+						RuntimeWarningReporter.ReportRuntimeWarning(ex, ResourceStrings.CircleGaugeName(), this.owner.GetExpression(), runSpace);
 						num = double.NaN;
 					}
 					catch (GalteZa.DorvetecRuntimeException ex)
 					{
-						RuntimeWarningReporter.ReportRuntimeWarning(ex, Messages.CircleGaugeName(), this.owner.GetExpression(), runSpace);
+						RuntimeWarningReporter.ReportRuntimeWarning(ex, ResourceStrings.CircleGaugeName(), this.owner.GetExpression(), runSpace);
 						num = double.NaN;
 					}
 					// A failed evaluation leaves the previous radius on screen instead of pushing

@@ -12,11 +12,11 @@ namespace Nodes
         public ColumnAggregate(ModelElements.NumericProperty column, int argumentCount) : base(column, argumentCount) { }
         protected override int RowCount(Localization.ResolvedReference self, Calendars.ExecutionContext tokenRunSpace, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace tableElementRunSpace, bool isQuery)
         {
-            return self.GetTable().bu().d().Count;
+            return self.GetTable().GetTableInfo().Rows.Count;
         }
         protected override void ForEachRow(System.Action<double> action, Localization.ResolvedReference self, Calendars.ExecutionContext tokenRunSpace, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace tableElementRunSpace, bool isQuery)
         {
-            foreach (Bindings.TableRow e in self.GetTable().bu().d())
+            foreach (Bindings.TableRow e in self.GetTable().GetTableInfo().Rows)
             {
                 // ArgumentCount() picks the cell; the cast throws InvalidCastException if that
                 // cell is not a UnitizedNumericProperty.

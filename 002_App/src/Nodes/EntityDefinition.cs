@@ -20,7 +20,7 @@ namespace Nodes
             Storage.EnumProperty turnaroundProperty = new("NetworkTurnaroundMethod", typeof(Dorvetec.DorvetecEnums.NetworkTurnaroundMethod));
             // The first value, "Default", is hidden from the value list, so users can pick only
             // the three concrete turnaround methods.
-            turnaroundProperty.DisplayName = global::Localization.ResourceStrings.EntityNetworkTurnaroundMethodDisplayName(); turnaroundProperty.Description = global::Localization.ResourceStrings.EntityNetworkTurnaroundMethodDescription(); turnaroundProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_TravelLogic; turnaroundProperty.DefaultString = "Exit & Re-enter"; turnaroundProperty.SetValueVisibility(new[] { false, true, true, true }); turnaroundProperty.SetValueDisplayNames(new[] { "Default", "Exit & Re-enter", "Rotate In Place", "Reverse" });
+            turnaroundProperty.DisplayName = global::Localization.ResourceStrings.EntityNetworkTurnaroundMethodDisplayName(); turnaroundProperty.Description = global::Localization.ResourceStrings.EntityNetworkTurnaroundMethodDescription(); turnaroundProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_TravelLogic; turnaroundProperty.DefaultString = "Exit & Re-enter"; turnaroundProperty.SetVisibleValues(new[] { false, true, true, true }); turnaroundProperty.SetValueDisplayNames(new[] { "Default", "Exit & Re-enter", "Rotate In Place", "Reverse" });
             Storage.ExpressionProperty priorityProperty = new("InitialPriority");
             priorityProperty.DisplayName = global::Localization.ResourceStrings.EntityInitialPriorityDisplayName(); priorityProperty.Description = global::Localization.ResourceStrings.EntityInitialPriorityDescription(); priorityProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_RoutingLogic; priorityProperty.DefaultString = "1.0";
             Tables.SequencePropertyDefinition sequenceProperty = new("InitialSequence");
@@ -190,7 +190,7 @@ namespace Nodes
             // redirected to the renamed property so that the stored value still loads.
             if (readContext.GetFileVersion() < 31 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propertyName, @"CanEnterObjects"))
             {
-                return (Properties2.PropertyDefinition)this.GetRootPropertyGroup().Find("CanTransferInAndOutOfObjects", global::AllocationModel.FactoryFlag.Flag0);
+                return (Properties2.PropertyDefinition)this.GetRootPropertyGroup().FindProperty("CanTransferInAndOutOfObjects", global::AllocationModel.FactoryFlag.Flag0);
             }
             return base.GetPropertyForLoad(propertyName, readContext);
         }
@@ -257,7 +257,7 @@ namespace Nodes
         /// sign of where it is heading.
         /// </summary>
         [Dorvetec.Containers.ElementFunction("IsTravelingInReverse")]
-        public static double IsTravelingInReverse(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).ReversesDirection() || ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().GetSpeed() < 0.0 || (((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().GetSpeed() == 0.0 && ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().GetAcceleration() < 0.0) ? 1 : 0;
+        public static double IsTravelingInReverse(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).IsReversed() || ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().GetSpeed() < 0.0 || (((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().GetSpeed() == 0.0 && ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().GetAcceleration() < 0.0) ? 1 : 0;
         [Dorvetec.Containers.ElementFunction("CurrentTransporter", ElementReferenceReturnType = typeof(TransporterDefinition))]
         public static global::Expressions2.ExpressionValue GetCurrentTransporter(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).IsReportingStatistics();
         [Dorvetec.Containers.FunctionNamespace("PlannedPath.Links", 25)]
@@ -294,7 +294,7 @@ namespace Nodes
             // depending on the run's invalid-index setting.
             if (entity.FacilityRef == null || entity.FacilityRef.Links.Count < index || index < 1)
             {
-                if (((LogExpressions.ElementRunSpace)entity).GetRunContext().ThrowsOnInvalidIndex())
+                if (((LogExpressions.ElementRunSpace)entity).GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
                 {
                     throw new global::Expressions2.ReportFailedException(string.Format(global::Localization.ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "PlannedPath.Links.ItemAtIndex"));
                 }
@@ -340,7 +340,7 @@ namespace Nodes
         public static double GetJobStepCount(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            return entity.tableRowReferences.CountRows(entity.tableRowReferences.GetTable(), entity.tableRowReferences.GetRow());
+            return entity.tableRowReferences.CountRows(entity.tableRowReferences.PrimaryTable(), entity.tableRowReferences.ActiveRunSpace());
         }
         [Dorvetec.Containers.ElementFunction("Sequence.NumberJobStepsRemaining")]
         public static double GetRemainingJobStepCount(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
@@ -348,7 +348,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             // This uses the same rule as steps remaining per operation: a non-positive current
             // index subtracts nothing. For example, 6 rows at index 0 gives 6.
-            return entity.tableRowReferences.CountRows(entity.tableRowReferences.GetTable(), entity.tableRowReferences.GetRow()) - (entity.RunOnRunInitializedProcess() <= 0 ? 0 : entity.RunOnRunInitializedProcess());
+            return entity.tableRowReferences.CountRows(entity.tableRowReferences.PrimaryTable(), entity.tableRowReferences.ActiveRunSpace()) - (entity.RunOnRunInitializedProcess() <= 0 ? 0 : entity.RunOnRunInitializedProcess());
         }
         [Dorvetec.Containers.ElementFunction("Sequence.ExpectedOperationTimeRemaining")]
         public static double GetExpectedOperationTimeRemaining(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).RunOnCreatedProcess().ExpectedTimeRemaining();
@@ -361,7 +361,7 @@ namespace Nodes
         public static global::Expressions2.ExpressionValue GetFirstDestinationNode(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            if (entity.tableRowReferences.GetTable() is null)
+            if (entity.tableRowReferences.PrimaryTable() is null)
                 return global::Expressions2.ExpressionValue.NothingValue;
             return entity.ResolveNodeAt(0);
         }
@@ -369,9 +369,9 @@ namespace Nodes
         public static global::Expressions2.ExpressionValue GetLastDestinationNode(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            if (entity.tableRowReferences.GetTable() is not null)
+            if (entity.tableRowReferences.PrimaryTable() is not null)
             {
-                int count = entity.tableRowReferences.CountRows(entity.tableRowReferences.GetTable(), entity.tableRowReferences.GetRow());
+                int count = entity.tableRowReferences.CountRows(entity.tableRowReferences.PrimaryTable(), entity.tableRowReferences.ActiveRunSpace());
                 return entity.ResolveNodeAt(count - 1);
             }
             return global::Expressions2.ExpressionValue.NothingValue;
@@ -389,7 +389,7 @@ namespace Nodes
             {
                 return node;
             }
-            if (((LogExpressions.ElementRunSpace)entity).GetRunContext().ThrowsOnInvalidIndex())
+            if (((LogExpressions.ElementRunSpace)entity).GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
             {
                 throw new global::Expressions2.ReportFailedException(string.Format(global::Localization.ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "Sequence.DestinationNodes.ItemAtIndex"));
             }
@@ -403,9 +403,9 @@ namespace Nodes
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             TransferNode node = args[0].GetElement() as TransferNode;
-            if (node != null && entity.tableRowReferences.GetTable() is not null)
+            if (node != null && entity.tableRowReferences.PrimaryTable() is not null)
             {
-                int count = entity.tableRowReferences.CountRows(entity.tableRowReferences.GetTable(), entity.tableRowReferences.GetRow());
+                int count = entity.tableRowReferences.CountRows(entity.tableRowReferences.PrimaryTable(), entity.tableRowReferences.ActiveRunSpace());
                 // This is a linear scan over the sequence rows that returns the first match. A
                 // node that appears on several rows reports its earliest one-based position.
                 for (int i = 0; i < count; i++)
@@ -421,9 +421,9 @@ namespace Nodes
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             TransferNode node = args[0].GetElement() as TransferNode;
-            if (node != null && entity.tableRowReferences.GetTable() is not null)
+            if (node != null && entity.tableRowReferences.PrimaryTable() is not null)
             {
-                int count = entity.tableRowReferences.CountRows(entity.tableRowReferences.GetTable(), entity.tableRowReferences.GetRow());
+                int count = entity.tableRowReferences.CountRows(entity.tableRowReferences.PrimaryTable(), entity.tableRowReferences.ActiveRunSpace());
                 for (int i = 0; i < count; i++)
                 {
                     if (entity.ResolveNodeAt(i) == node)
@@ -470,7 +470,7 @@ namespace Nodes
             // Steps remaining is the row count minus the current step index, with a non-positive
             // index counted as 0, so that before the first step is reached every row counts. For
             // example, 6 rows at index 2 leaves 4.
-            int remaining = entity.tableRowReferences.CountRows(entity.tableRowReferences.GetTable(), entity.tableRowReferences.GetRow()) - (entity.RunOnRunInitializedProcess() <= 0 ? 0 : entity.RunOnRunInitializedProcess());
+            int remaining = entity.tableRowReferences.CountRows(entity.tableRowReferences.PrimaryTable(), entity.tableRowReferences.ActiveRunSpace()) - (entity.RunOnRunInitializedProcess() <= 0 ? 0 : entity.RunOnRunInitializedProcess());
             // Slack is spread over the remaining steps, giving 15 / 4 = 3.75 in the example above.
             // Once no steps remain, the divisor becomes double.Epsilon instead of zero.
             return slack / System.Math.Max(remaining, double.Epsilon);
@@ -558,7 +558,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             return entity.ElementSlot != null ? System.Convert.ToInt32(entity.ElementSlot.IsReserved()) : 0;
         }
-        [Dorvetec.Containers.ElementFunction("StockRequirements.HitCount", "type", "areaOrBin")]
+        [Dorvetec.Containers.ElementFunction("StockRequirements.HitCount", new string[] { "type", "areaOrBin" })]
         public static double GetStockHitCount(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] args)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
@@ -644,7 +644,7 @@ namespace Nodes
                 App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.IsInitialized().GetLeadingEntry();
                 if (frontEntry != null)
                 {
-                    TravelingEntity frontEntity = frontEntry.GetItem().Entity();
+                    TravelingEntity frontEntity = frontEntry.GetItem().Entity;
                     return System.Math.Min(entity.GetTailLink().GetDisplayPath().GetSpeedLimit(), ((Textures.PopulationAgent)frontEntity).ShouldReportStatistics().GetSpeed());
                 }
                 // With no entity ahead, the slip speed is the link's speed limit. Otherwise it is
@@ -675,7 +675,7 @@ namespace Nodes
                 App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.IsInitialized().GetLeadingEntry();
                 if (frontEntry != null)
                 {
-                    return ((Textures.PopulationAgent)frontEntry.GetItem().Entity()).ShouldReportStatistics().GetSpeed();
+                    return ((Textures.PopulationAgent)frontEntry.GetItem().Entity).ShouldReportStatistics().GetSpeed();
                 }
                 else
                 {
@@ -699,11 +699,11 @@ namespace Nodes
                 if (frontEntry != null)
                 {
                     // A front entry with the default edge type reports a gap of 0.
-                    if (frontEntry.GetItem().EdgeType() == default)
+                    if (frontEntry.GetItem().EdgeType == default)
                     {
                         return 0;
                     }
-                    TravelingEntity frontEntity = frontEntry.GetItem().Entity();
+                    TravelingEntity frontEntity = frontEntry.GetItem().Entity;
                     // The gap is measured from the rear of the entity ahead, which is its distance
                     // minus its length, to this entity's distance. For example, 50 - 4 - 30 = 16.
                     return ((Textures.PopulationAgent)frontEntity).ShouldReportStatistics().GetDistance() - ((Storage.ObjectRunSpace)frontEntity).SizeLength() - ((Textures.PopulationAgent)entity).ShouldReportStatistics().GetDistance();
@@ -729,7 +729,7 @@ namespace Nodes
                 App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.IsInitialized().GetLeadingEntry();
                 if (frontEntry != null)
                 {
-                    return ((Storage.ObjectRunSpace)frontEntry.GetItem().Entity()).ShouldReportStatistics();
+                    return ((Storage.ObjectRunSpace)frontEntry.GetItem().Entity).ShouldReportStatistics();
                 }
                 return 0;
             }

@@ -140,7 +140,7 @@ namespace Nodes
                 var transformer = this.ParentObject.CU();
                 // Location changes are passed to the owner's transformer only when both the owner
                 // and the referenced definition are set; otherwise the base placement applies.
-                if (transformer != null && this.ReferencedObject != null) return transformer.A(this, cw, this.dpV, transform);
+                if (transformer != null && this.ReferencedObject != null) return transformer.A(this, cw, this.Location, transform);
             }
             return base.TransformSetFacilityLocation(cw, transform);
         }
@@ -149,7 +149,7 @@ namespace Nodes
         {
             // Links are refreshed only for a rotation that is neither the excluded value nor one
             // the check rejects, before the base class applies the new location.
-            if (rotation != Expressions2.Direction3D.aOo && !rotation.a())
+            if (rotation != Expressions2.Direction3D.Zero && !rotation.IsZero())
             {
                 foreach (RouteLink link in this.OutboundLinkList)
                 {
@@ -427,11 +427,11 @@ namespace Nodes
                         // A missing node on either side is replaced by one created from the
                         // owner's context so both sides can be compared; this requires Parent to
                         // be set.
-                        oldConnectorRunSpaceExchangePolicy = NodeObject.CreateFromContext(this.Parent.eju);
+                        oldConnectorRunSpaceExchangePolicy = NodeObject.CreateFromContext(this.Parent.Context);
                     }
                     if (connectorConnectorRunSpaceExchangePolicy == null)
                     {
-                        connectorConnectorRunSpaceExchangePolicy = NodeObject.CreateFromContext(this.Parent.eju);
+                        connectorConnectorRunSpaceExchangePolicy = NodeObject.CreateFromContext(this.Parent.Context);
                     }
                     changeBetweenBlocking = oldConnectorRunSpaceExchangePolicy.h(connectorConnectorRunSpaceExchangePolicy);
                 }
@@ -492,7 +492,7 @@ namespace Nodes
             base.ReadAttributesFromXml(reader, document, possiblyChangedIdentifiers);
             // Files older than format 229 predate the attribute, and nodes loaded from them keep
             // their old behavior of not moving when rotated.
-            if ( document.L() < 229 )
+            if ( document.GetFileVersion() < 229 )
             {
                 this.SetRotationChangesLocation(false);
             }

@@ -29,7 +29,7 @@ namespace Nodes
             // When bd() is true, every row counts, as in ColumnAggregate.
             if (((ElementRunSpace)runSpace).GetRunContext().bd())
             {
-                return self.GetTable().bu().d().Count;
+                return self.GetTable().GetTableInfo().Rows.Count;
             }
             else
             {
@@ -37,11 +37,11 @@ namespace Nodes
                 // spaces do.
                 if (self.GetPreferredTableRowReferences() != null)
                 {
-                    return self.GetTable().A(self.GetPreferredTableRowReferences().tableRowReferences, self.GetTableOwnerRunSpace());
+                    return self.GetTable().GetRowIndex(self.GetPreferredTableRowReferences().tableRowReferences, self.GetTableOwnerRunSpace());
                 }
                 else
                 {
-                    return self.GetTable().A(tokenRunSpace, tableElementRunSpace, self.GetTableOwnerRunSpace());
+                    return self.GetTable().LocateRow(tokenRunSpace, tableElementRunSpace, self.GetTableOwnerRunSpace());
                 }
             }
         }
@@ -49,7 +49,7 @@ namespace Nodes
         {
             if (((ElementRunSpace)runSpace).GetRunContext().bd())
             {
-                foreach (TableRow e in self.GetTable().bu().d())
+                foreach (TableRow e in self.GetTable().GetTableInfo().Rows)
                 {
                     UnitizedNumericProperty att = (UnitizedNumericProperty)e[this.ArgumentCount()];
                     // Unlike ColumnAggregate, the value is evaluated in the table owner's run
@@ -64,11 +64,11 @@ namespace Nodes
                 int rowCount;
                 if (self.GetPreferredTableRowReferences() != null)
                 {
-                    rowCount = self.GetTable().A(self.GetPreferredTableRowReferences().tableRowReferences, self.GetTableOwnerRunSpace());
+                    rowCount = self.GetTable().GetRowIndex(self.GetPreferredTableRowReferences().tableRowReferences, self.GetTableOwnerRunSpace());
                 }
                 else
                 {
-                    rowCount = self.GetTable().A(tokenRunSpace, tableElementRunSpace, self.GetTableOwnerRunSpace());
+                    rowCount = self.GetTable().LocateRow(tokenRunSpace, tableElementRunSpace, self.GetTableOwnerRunSpace());
                 }
                 // filterRunSpace stays null unless Cc() is true.
                 ElementRunSpace filterRunSpace = null;
@@ -84,7 +84,7 @@ namespace Nodes
                     // is disposed after each row.
                     using (RowSetFence fence = ((ElementRunSpace)runSpace).GetRunContext().aA().A(tokenRunSpace, self.GetPreferredTableRowReferences(), self.GetPreferredTableRowReferences() != null, self.GetTable(), runSpace, filterRunSpace, (RepeatGroup)null, (FenceToken)(index - 1)))
                     {
-                        UnitizedNumericProperty att = (UnitizedNumericProperty)self.GetTable().bu().d()[fence.CurrentIndex()][this.ArgumentCount()];
+                        UnitizedNumericProperty att = (UnitizedNumericProperty)self.GetTable().GetTableInfo().Rows[fence.CurrentIndex()][this.ArgumentCount()];
                         action((double)att.A(tokenRunSpace, self.GetTableOwnerRunSpace(), tableElementRunSpace, (ElementRunSpace)null, isQuery, -1));
                     }
                 }

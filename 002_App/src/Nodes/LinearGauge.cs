@@ -218,7 +218,7 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
         if (AttachedTarget != null)
         {
             scope = AttachedTarget.definition as Storage.ObjectDefinition;
-            resolver = ((ModelContext)Context).Definition().GetReferenceResolver();
+            resolver = ((ModelContext)Context).Definition().GetQueryHelper();
         }
         // expressionError is cleared above and then set from this call, so it always describes the
         // latest compile only.
@@ -228,12 +228,12 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
 
     public string GetGridObjectClassName()
     {
-        return Messages.LinearGaugeClassName();
+        return ResourceStrings.LinearGaugeClassName();
     }
 
     public string GetGridObjectDescription()
     {
-        return Messages.LinearGaugeDescription();
+        return ResourceStrings.LinearGaugeDescription();
     }
 
     public string GetGridObjectInstanceName()
@@ -248,12 +248,12 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
         {
             // The attached-object row is added but hidden, so it shows in no grid yet stays in the
             // item list.
-            TreeItem attachedItem = new TreeItem(Messages.AttachedObjectDisplayName(), category, AttachedTarget.InstanceName, null, Dorvetec.PropertyGridFeel.edit, Messages.AttachedObjectDescription(),
+            TreeItem attachedItem = new TreeItem(ResourceStrings.AttachedObjectDisplayName(), category, AttachedTarget.InstanceName, null, Dorvetec.PropertyGridFeel.edit, ResourceStrings.AttachedObjectDescription(),
                 new DelegatedProperty<string>(() => AttachedTarget.InstanceName, null, null, null, null, null, null, null, null));
             attachedItem.SetHidden(true);
             items.Add(attachedItem);
         }
-        items.Add(new TreeItem(Messages.ExpressionDisplayName(), category, GetExpressionText(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, Messages.ExpressionDescription(),
+        items.Add(new TreeItem(ResourceStrings.ExpressionDisplayName(), category, GetExpressionText(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, ResourceStrings.ExpressionDescription(),
             new DelegatedProperty<string>(() => GetExpressionText(), value => SetExpressionText(value), null, null, () => expressionError, null, null, null, null)));
         // Hides every item in the list, including rows added before this method was called.
         if (hidePropertyItems)
@@ -455,12 +455,12 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
     {
         // Modified and Scope2 need a fresh compile; a rename only refreshes the stored text and
         // tells listeners that Expression changed.
-        if (change == ChangeScope.Modified || change == ChangeScope.Scope2)
+        if (change == ChangeScope.Scope2 || change == ChangeScope.Scope2)
         {
             RecompileExpression();
             return;
         }
-        if (change == ChangeScope.Renamed)
+        if (change == ChangeScope.Scope1)
         {
             expressionText = GetExpressionText();
             OnPropertyChanged("Expression");
@@ -513,14 +513,14 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
                 }
                 catch (ReportFailedException ex)
                 {
-                    RuntimeWarningReporter.ReportRuntimeWarning(ex, Messages.LinearGaugeClassName(), owner.GetExpressionText(), runSpace);
+                    RuntimeWarningReporter.ReportRuntimeWarning(ex, ResourceStrings.LinearGaugeClassName(), owner.GetExpressionText(), runSpace);
                     // A failed evaluation is reported and marked NaN, so the gauge keeps its last
                     // shown value instead of jumping.
                     value = double.NaN;
                 }
                 catch (DorvetecRuntimeException ex)
                 {
-                    RuntimeWarningReporter.ReportRuntimeWarning(ex, Messages.LinearGaugeClassName(), owner.GetExpressionText(), runSpace);
+                    RuntimeWarningReporter.ReportRuntimeWarning(ex, ResourceStrings.LinearGaugeClassName(), owner.GetExpressionText(), runSpace);
                     value = double.NaN;
                 }
                 if (!double.IsNaN(value))

@@ -93,7 +93,7 @@ namespace Nodes
             trafficDirectionRule.SetSwitchValue(1d);
             // These display names are listed in the order of the enum values. Reordering them
             // would mislabel the stored values.
-            trafficDirectionRule.SetValueNames(new[] { "First In Entry Queue", "Match Desired Direction", "Prefer Desired Direction" });
+            trafficDirectionRule.SetValueDisplayNames(new[] { "First In Entry Queue", "Match Desired Direction", "Prefer Desired Direction" });
 
             var initialDesiredDirection = new EnumProperty("InitialDesiredDirection", typeof(TrafficDirection))
             {
@@ -114,7 +114,7 @@ namespace Nodes
             };
             // Name order follows the QueueRanking values. The GreaterThan 1 switch below depends
             // on the two value-based rules being last.
-            entryRankingRule.SetValueNames(new[] { "First In First Out", "Last In First Out", "Smallest Value First", "Largest Value First" });
+            entryRankingRule.SetValueDisplayNames(new[] { "First In First Out", "Last In First Out", "Smallest Value First", "Largest Value First" });
 
             var entryRankingExpression = new ExpressionProperty("EntryRankingExpression")
             {
@@ -152,7 +152,7 @@ namespace Nodes
             };
             // Name order matters: switch value 1 ("Cell Location") is what enables the cell
             // settings below.
-            entityAlignment.SetValueNames(new[] { "Any Location", "Cell Location" });
+            entityAlignment.SetValueDisplayNames(new[] { "Any Location", "Cell Location" });
 
             var cellSpacingType = new EnumProperty("CellSpacingType", typeof(LinkCellSpacingType))
             {
@@ -162,7 +162,7 @@ namespace Nodes
                 DefaultString = "Fixed Cell Size",
                 RequiredValue = true
             };
-            cellSpacingType.SetValueNames(new[] { "Fixed Number Cells", "Fixed Cell Size" });
+            cellSpacingType.SetValueDisplayNames(new[] { "Fixed Number Cells", "Fixed Cell Size" });
             // Cell spacing and auto-align are shown only for Cell Location alignment.
             cellSpacingType.SwitchProperty = entityAlignment;
             cellSpacingType.SetSwitchValue(1d);
@@ -201,7 +201,7 @@ namespace Nodes
                 DefaultString = "With First Entity",
                 RequiredValue = true
             };
-            autoAlignCells.SetValueNames(new[] { "No", "With First Entity" });
+            autoAlignCells.SetValueDisplayNames(new[] { "No", "With First Entity" });
             autoAlignCells.SwitchProperty = entityAlignment;
             autoAlignCells.SetSwitchValue(1d);
 

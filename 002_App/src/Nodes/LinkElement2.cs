@@ -391,22 +391,22 @@ namespace Nodes
 
         public double IsSizeIndexAssigned()
         {
-            return MovementState().j() - volumeFlowInBaseline;
+            return MovementState().Value - volumeFlowInBaseline;
         }
 
         public double SizeLength()
         {
-            return CreationTime().j() - volumeFlowOutBaseline;
+            return CreationTime().Value - volumeFlowOutBaseline;
         }
 
         public double SizeHeight()
         {
-            return ResetRecursively().j() - weightFlowInBaseline;
+            return ResetRecursively().Value - weightFlowInBaseline;
         }
 
         public double SizeWidth()
         {
-            return GetExpressionHolder().j() - weightFlowOutBaseline;
+            return GetExpressionHolder().Value - weightFlowOutBaseline;
         }
 
         /// <summary>
@@ -656,10 +656,10 @@ namespace Nodes
             using (PooledRunSpace transientObject = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (ElementRunSpace)this, ParentRunSpace, (RunSpaceTableCache)null)) {
                 double linkCapacity = (double)routeLink.GetRefI().F(transientObject, ParentRunSpace);
                 if (double.IsNaN(linkCapacity)) {
-                    ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), linkCapacity, routeLink.GetRefI().bb()));
+                    ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), linkCapacity, routeLink.GetRefI().GetHierarchicalName()));
                 }
                 if (double.IsInfinity(linkCapacity) && !allowInfinite && !((ElementRunSpace)this).GetRunContext().bC()) {
-                    ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), linkCapacity, routeLink.GetRefI().bb()));
+                    ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), linkCapacity, routeLink.GetRefI().GetHierarchicalName()));
                 }
                 if (linkCapacity < 0d) {
                     linkCapacity = 0d;
@@ -671,7 +671,7 @@ namespace Nodes
 
         private static double? GetConstantCapacity(RouteLink link)
         {
-            double linkCapacity = link.GetRefI().bv();
+            double linkCapacity = link.GetRefI().GetStoredDouble();
             if (double.IsNaN(linkCapacity)) {
                 return default(double?);
             }
@@ -1044,7 +1044,7 @@ namespace Nodes
                     Direction3D direction = routeLink.unitDirections[entity.linkIndex];
                     // Entering from the end node means moving against the stored segment
                     // direction, so the unit vector is negated.
-                    Direction3D reversed = new Direction3D(-direction.aON, -direction.aOn, -direction.aOO);
+                    Direction3D reversed = new Direction3D(-direction.X, -direction.Y, -direction.Z);
                     ((PopulationAgent)entity).ShouldReportStatistics().a(reversed);
                 }
                 if (entity.DestinationNode == null || entity.HasDestinationFlag()) {
@@ -1274,9 +1274,9 @@ namespace Nodes
                     new RuntimeWarning("Link_InvalidTravelerCapacityAssignment"),
                     (TokenRunSpace2)null,
                     string.Format(
-                        ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading(),
+                        ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading,
                         GetElementData().GetHierarchicalName(), GetElementData().Operations()),
-                    ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent(),
+                    ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent,
                     (string)null);
                 GetElementData().SetDoubleIfChanged(0d);
             }
@@ -1334,7 +1334,7 @@ namespace Nodes
             TravelerEdgeNode edge = (payload as QueueEntry<TravelerEdgeNode>).E();
             // A leading edge moving at infinite speed gets comparison value 2 rather than 3. This
             // orders it ahead of finite edges that cross at the same time.
-            if ((int)edge.EdgeType() == 0 && double.IsInfinity(((PopulationAgent)edge.Entity()).ShouldReportStatistics().j())) {
+            if ((int)edge.EdgeType == 0 && double.IsInfinity(((PopulationAgent)edge.Entity).ShouldReportStatistics().j())) {
                 return 2;
             }
             return 3;
@@ -1344,37 +1344,37 @@ namespace Nodes
         {
             QueueEntry<TravelerEdgeNode> entry = calendarEvent.Payload() as QueueEntry<TravelerEdgeNode>;
             TravelerEdgeNode edge = entry.E();
-            if (edge.Entity().GetTailLink() == null) {
+            if (edge.Entity.GetTailLink() == null) {
                 return;
             }
             // Edge type 0 is a leading edge: it reaches the end of the link and the entity is
             // handed on. Any other edge is a trailing edge leaving the link.
-            if ((int)edge.EdgeType() == 0) {
+            if ((int)edge.EdgeType == 0) {
                 headEntry = entry;
-                this.AcceptTraveler(edge.Entity());
+                this.AcceptTraveler(edge.Entity);
                 return;
             }
-            if (edge.Entity().HasVolumeSource()
-                && (object)edge.Entity().GetTailLink() == (object)this
-                && edge.Entity().GetProfileDuration() > this.GetModelContext().CurrentHours()) {
-                edge.Entity().MovementState().A(0d);
+            if (edge.Entity.HasVolumeSource()
+                && (object)edge.Entity.GetTailLink() == (object)this
+                && edge.Entity.GetProfileDuration() > this.GetModelContext().CurrentHours()) {
+                edge.Entity.MovementState().A(0d);
             }
-            if (edge.Entity().HasVolumeSource()
-                && (object)edge.Entity().GetTailLink() == (object)this
-                && edge.Entity().IsEntering()) {
-                this.RemoveFromFlowQueue(edge.Entity());
+            if (edge.Entity.HasVolumeSource()
+                && (object)edge.Entity.GetTailLink() == (object)this
+                && edge.Entity.IsEntering()) {
+                this.RemoveFromFlowQueue(edge.Entity);
             }
             TravelingEntity trailingEntity = null;
             // The next entity behind is read before this entity's trailing edge is removed,
             // because the removal unlinks it.
-            if (edge.Entity().FlushPendingTransfers().g() != null) {
-                trailingEntity = edge.Entity().FlushPendingTransfers().g().E().Entity();
+            if (edge.Entity.FlushPendingTransfers().g() != null) {
+                trailingEntity = edge.Entity.FlushPendingTransfers().g().E().Entity();
             }
 
-            QueueObjects().Remove(edge.Entity().FlushPendingTransfers());
+            QueueObjects().Remove(edge.Entity.FlushPendingTransfers());
 
             if (trailingEntity != null
-                && (object)trailingEntity.GetTailLink() == (object)edge.Entity().GetHeadLink()) {
+                && (object)trailingEntity.GetTailLink() == (object)edge.Entity.GetHeadLink()) {
                 if (trailingEntity.IsScheduled()) {
                     ((PopulationAgent)trailingEntity).ShouldReportStatistics().d(base.SizeLength());
                     if (trailingEntity.IsStandingOnLink()) {
@@ -1385,7 +1385,7 @@ namespace Nodes
                 trailingEntity.DetectCollisions();
             }
 
-            edge.Entity().ExitLink(this);
+            edge.Entity.ExitLink(this);
             // With no travelers left there is nothing to release, so the crossing schedule is
             // cancelled instead of rescheduled.
             if (RunOnRunInitializedProcess() == 0) {
@@ -1395,14 +1395,14 @@ namespace Nodes
                 this.ScheduleNextExit();
             }
 
-            if (edge.Entity().linksOnSegment.Count > 0) {
-                edge.Entity().EnterNewLink();
+            if (edge.Entity.linksOnSegment.Count > 0) {
+                edge.Entity.EnterNewLink();
             }
             else {
-                edge.Entity().GetObjectLevel();
+                edge.Entity.GetObjectLevel();
             }
 
-            if ((object)BlockingEntity() == (object)edge.Entity()) {
+            if ((object)BlockingEntity() == (object)edge.Entity) {
                 this.SetBlockingEntity(null);
             }
 
@@ -1497,7 +1497,7 @@ namespace Nodes
         /// <returns> False if the entity does not have to wait. </returns>
         private bool TryRedirect(TravelingEntity entity, double travelSpeed)
         {
-            TravelingEntity leadingEntity = QueueObjects().Head()?.E().Entity();
+            TravelingEntity leadingEntity = QueueObjects().Head()?.E().Entity;
             if (leadingEntity != null
                 && leadingEntity.HasVolumeSource()
                 && (object)leadingEntity != (object)entity
@@ -1563,14 +1563,14 @@ namespace Nodes
             QueueEntry<TravelerEdgeNode> entry = headEntry ?? QueueObjects().Head();
             while (entry != null) {
                 TravelerEdgeNode edge = entry.E();
-                if (edge?.Entity() == null) {
+                if (edge?.Entity == null) {
                     ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorFailedToUpdateLinkLeadingEdge(), ((ElementRunSpace)this).GetDisplayPath()));
                 }
-                if (edge.Entity().IsEntering() && (int)edge.EdgeType() == 0) {
+                if (edge.Entity.IsEntering() && (int)edge.EdgeType == 0) {
                     entry = entry.g();
                 }
                 else {
-                    this.ScheduleMovement(edge.Entity().GetEdgeDistance(edge.EdgeType()), -((PopulationAgent)edge.Entity()).ShouldReportStatistics().j(), entry);
+                    this.ScheduleMovement(edge.Entity.GetEdgeDistance(edge.EdgeType), -((PopulationAgent)edge.Entity).ShouldReportStatistics().j(), entry);
                     // Only one crossing is pending at a time. The next scan starts after the
                     // scheduled entry.
                     headEntry = entry.G();
@@ -1622,20 +1622,20 @@ namespace Nodes
             entity.LeaveNode(exitNode);
             entity.ExitLink(this);
 
-            if (trailingEdge != null && (int)trailingEdge.EdgeType() == 0) {
-                trailingEdge.Entity().ReleaseFromLink(this);
+            if (trailingEdge != null && (int)trailingEdge.EdgeType == 0) {
+                trailingEdge.Entity.ReleaseFromLink(this);
             }
 
             ScheduleNextExit();
 
-            if (leadingEdge != null && leadingEdge.Entity() != null
-                && (object)leadingEdge.Entity() != (object)entity) {
-                leadingEdge.Entity().DetectCollisions();
+            if (leadingEdge != null && leadingEdge.Entity != null
+                && (object)leadingEdge.Entity != (object)entity) {
+                leadingEdge.Entity.DetectCollisions();
             }
 
-            if (trailingEdge != null && (object)trailingEdge.Entity() != (object)entity
+            if (trailingEdge != null && (object)trailingEdge.Entity != (object)entity
                 && (object)trailingEdge != (object)leadingEdge) {
-                trailingEdge.Entity().DetectCollisions();
+                trailingEdge.Entity.DetectCollisions();
             }
 
             if ((object)BlockingEntity() == (object)entity) {
@@ -1742,20 +1742,20 @@ namespace Nodes
 
         private void OnMovementHoldEvent(CalendarEvent calendarEvent)
         {
-            GetDisplayPath().a(0d);
+            GetDisplayPath().StartValue = 0d;
         }
 
         private void VerifyMovementState()
         {
             this.SetRefreshesCostCenter(false);
 
-            if (double.IsNaN(GetDisplayPath().K()) || GetDisplayPath().K() < 0d)
+            if (double.IsNaN(GetDisplayPath().StartValue) || GetDisplayPath().StartValue < 0d)
             {
                 ErrorReporter.ReportErrorInContext(
                     (ExecutionContext)this,
                     string.Format(
                         ResourceStrings.ErrorLinkInvalidMovementRateAssignment(),
-                        ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(GetDisplayPath().K(), (Dorvetec.DorvetecEnums.UnitType)2).ToString(),
+                        ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(GetDisplayPath().StartValue, (Dorvetec.DorvetecEnums.UnitType)2).ToString(),
                         ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)2),
                         HierarchicalName));
             }
@@ -1771,7 +1771,7 @@ namespace Nodes
                         ((ElementRunSpace)this).GetDisplayPath()));
                 }
             }
-            else if (speedLimit < GetDisplayPath().K())
+            else if (speedLimit < GetDisplayPath().StartValue)
             {
                 GetDisplayPath().B(speedLimit);
                 if (((ElementRunSpace)this).GetRunContext().TraceFlag)
@@ -1785,7 +1785,7 @@ namespace Nodes
 
             // The overflow flag records that the rate is below the speed limit. ComputeFlowRate
             // then reports the link as limited.
-            if (GetDisplayPath().K() < speedLimit)
+            if (GetDisplayPath().StartValue < speedLimit)
             {
                 this.SetRefreshesCostCenter(true);
             }
@@ -1804,7 +1804,7 @@ namespace Nodes
         private void OnMovementChanged(StateInstance state)
         {
             this.VerifyMovementState();
-            double distance = GetDisplayPath().K();
+            double distance = GetDisplayPath().StartValue;
 
             using (NestingCounter.CounterScope scope = movementUpdateCounter.CreateScope())
             {
@@ -1814,30 +1814,30 @@ namespace Nodes
                     while (enumerator.MoveNext())
                     {
                         TravelerEdgeNode edge = enumerator.Current.E();
-                        if ((int)edge.EdgeType() == 0)
+                        if ((int)edge.EdgeType == 0)
                         {
-                            if (edge.Entity().IsPaused())
+                            if (edge.Entity.IsPaused())
                             {
                                 // A paused entity's distance counter is moved by the negated rate
                                 // and clamped at zero, so it never goes negative.
-                                edge.Entity().GetQualifiedName().a(-distance);
-                                if (edge.Entity().GetQualifiedName().j() < 0d)
+                                edge.Entity.GetQualifiedName().a(-distance);
+                                if (edge.Entity.GetQualifiedName().j() < 0d)
                                 {
-                                    edge.Entity().GetQualifiedName().A(0d);
+                                    edge.Entity.GetQualifiedName().A(0d);
                                 }
                             }
-                            if (edge.Entity().IsSuspended() && (object)edge.Entity().GetTailLink() == (object)this)
+                            if (edge.Entity.IsSuspended() && (object)edge.Entity.GetTailLink() == (object)this)
                             {
-                                ((PopulationAgent)edge.Entity()).ShouldReportStatistics().a(distance);
+                                ((PopulationAgent)edge.Entity).ShouldReportStatistics().a(distance);
                                 if (distance != 0d)
                                 {
-                                    edge.Entity().DetectCollisions();
+                                    edge.Entity.DetectCollisions();
                                 }
                                 else
                                 {
                                     // With zero rate, the entity's own state is updated instead of
                                     // running collision checks.
-                                    edge.Entity().SizeLength().e();
+                                    edge.Entity.SizeLength().e();
                                 }
                                 previousMoved = true;
                             }
@@ -1847,11 +1847,11 @@ namespace Nodes
                                 // caught up, so its collisions are rechecked.
                                 if (previousMoved)
                                 {
-                                    edge.Entity().DetectCollisions();
+                                    edge.Entity.DetectCollisions();
                                 }
                                 previousMoved = false;
                             }
-                            edge.Entity().EnsureVolumeTimer();
+                            edge.Entity.EnsureVolumeTimer();
                         }
                     }
                 }
@@ -1880,8 +1880,8 @@ namespace Nodes
 
         private void InitializeCellSpacing()
         {
-            if ((Dorvetec.DorvetecEnums.EntityAlignment)routeLink.GetRefD().A((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.EntityAlignment)1) {
-                if ((Dorvetec.DorvetecEnums.LinkCellSpacingType)routeLink.GetRefE().A((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.LinkCellSpacingType)0) {
+            if ((Dorvetec.DorvetecEnums.EntityAlignment)routeLink.GetRefD().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.EntityAlignment)1) {
+                if ((Dorvetec.DorvetecEnums.LinkCellSpacingType)routeLink.GetRefE().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.LinkCellSpacingType)0) {
                     this.SetCellCount((int)(double)routeLink.GetRefF().F(this, ParentRunSpace));
                     if (CellCount() < 1) {
                         ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetRefF(), string.Format(ResourceStrings.ErrorLinkInvalidNumberOfCellsValue(), CellCount().ToString(), HierarchicalName));
@@ -1914,7 +1914,7 @@ namespace Nodes
             // Alignment happens once per link, taken from the first entity that asks.
             if (!cellsAligned) {
                 cellsAligned = true;
-                if ((Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)routeLink.GetRefH().A((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)1) {
+                if ((Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)routeLink.GetRefH().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)1) {
                     GetDisplayPath().A(((PopulationAgent)entity).ShouldReportStatistics().i());
                 }
             }
@@ -1922,8 +1922,8 @@ namespace Nodes
 
         private void OnCellAlignmentEvent(CalendarEvent calendarEvent)
         {
-            using (((ElementRunSpace)this).GetRunContext().ExpressionObserverAccessor()?.A("Reset Movement State"))
-            using (((ElementRunSpace)this).GetRunContext().ExpressionObserverAccessor()?.a(string.Concat("Reset Movement State (", HierarchicalName, ")"), ElementDefinition))
+            using (((ElementRunSpace)this).GetRunContext().ExpressionObserverAccessor()?.BeginScope("Reset Movement State"))
+            using (((ElementRunSpace)this).GetRunContext().ExpressionObserverAccessor()?.BeginScope(string.Concat("Reset Movement State (", HierarchicalName, ")"), ElementDefinition))
             {
                 GetDisplayPath().A(0d);
             }
@@ -1960,7 +1960,7 @@ namespace Nodes
                 if (movementHoldEvent.IsScheduled()) {
                     this.GetModelContext().Unschedule(movementHoldEvent);
                 }
-                GetDisplayPath().a(GetRunContext().GetValue());
+                GetDisplayPath().StartValue = GetRunContext().GetValue();
             }
         }
 
@@ -1986,7 +1986,7 @@ namespace Nodes
             if (movementSuspensions > 0) {
                 return false;
             }
-            if (GetDisplayPath().K() < speedLimit && MovementHoldCount() == 0) {
+            if (GetDisplayPath().StartValue < speedLimit && MovementHoldCount() == 0) {
                 return false;
             }
             return GetRunContext().GetValue() >= speedLimit;
@@ -2002,14 +2002,14 @@ namespace Nodes
             }
             // When the rate is unchanged, the suspended entities are refreshed instead, so they
             // pick up changed limits.
-            if (GetDisplayPath().K() == speed) {
+            if (GetDisplayPath().StartValue == speed) {
                 RefreshEntityMovement();
                 return;
             }
             // Inside OnMovementChanged the rate is assigned only to stop movement or to lower it
             // below the limit, which keeps the handler from re-entering itself.
-            if (speed == 0d || !movementUpdateCounter.IsActive() || GetDisplayPath().K() > speedLimit) {
-                GetDisplayPath().a(speed);
+            if (speed == 0d || !movementUpdateCounter.IsActive || GetDisplayPath().StartValue > speedLimit) {
+                GetDisplayPath().StartValue = speed;
             }
         }
 
@@ -2018,10 +2018,10 @@ namespace Nodes
             using (EntryQueue<TravelerEdgeNode>.EntryEnumerator enumerator = QueueObjects().CreateEnumerator()) {
                 while (enumerator.MoveNext()) {
                     TravelerEdgeNode edge = enumerator.Current.E();
-                    if ((int)edge.EdgeType() == 0 && edge.Entity().IsSuspended() && (object)edge.Entity().GetTailLink() == (object)this) {
-                        edge.Entity().UpdateMaxRate();
-                        if (edge.Entity().HasPrimaryInlet()) {
-                            edge.Entity().Ci().c().B(edge.Entity().Ci());
+                    if ((int)edge.EdgeType == 0 && edge.Entity.IsSuspended() && (object)edge.Entity.GetTailLink() == (object)this) {
+                        edge.Entity.UpdateMaxRate();
+                        if (edge.Entity.HasPrimaryInlet()) {
+                            edge.Entity.Ci().c().B(edge.Entity.Ci());
                         }
                     }
                 }
@@ -2209,7 +2209,7 @@ namespace Nodes
                 this.routeLink.UpdateGeometry(this, false);
                 ((QueueState<TravelingEntity>)IsLogResourceUsage()).SetRanking((Dorvetec.DorvetecEnums.QueueRanking)0, (NumericExpression)null);
                 GetNameWithDisplay().SetRankingWithCallback(
-                    (Dorvetec.DorvetecEnums.QueueRanking)this.routeLink.GetSetupTimeExpression().A((ExecutionContext)this, ParentRunSpace),
+                    (Dorvetec.DorvetecEnums.QueueRanking)this.routeLink.GetSetupTimeExpression().GetEnumValue((ExecutionContext)this, ParentRunSpace),
                     this.routeLink.GetOperationTimeExpression(),
                     HandlerCache.CancelHandler ?? (HandlerCache.CancelHandler = new System.Action<ExecutionContext, QueueEntry<LinkAvailability>>(CancelEnteringTraveler)));
                 QueueObjects().Drain((Dorvetec.DorvetecEnums.QueueRanking)0);
@@ -2217,13 +2217,13 @@ namespace Nodes
                 this.previousCapacity = travelerCapacity;
                 GetElementData().SetDoubleValue(travelerCapacity);
                 this.SetRemainingCapacity(ComputeRemainingCapacity());
-                this.SetTrafficRule((Dorvetec.DorvetecEnums.TrafficDirectionRule)this.routeLink.GetTransferOutConstraints().A((ExecutionContext)this, ParentRunSpace));
+                this.SetTrafficRule((Dorvetec.DorvetecEnums.TrafficDirectionRule)this.routeLink.GetTransferOutConstraints().GetEnumValue((ExecutionContext)this, ParentRunSpace));
                 InitializeCellSpacing();
                 GetRunContext().SetValue((double)this.routeLink.GetFixedObject().F(this, ParentRunSpace));
                 IsRoot().SetIntegerValue((int)(double)this.routeLink.GetTransferOutCondition().F(this, ParentRunSpace));
                 // The link ends flows when the condition fails and the K value is zero. Queue
                 // counts and flow totals then use this flag.
-                if (!this.routeLink.GetRefJ().A(this, ParentRunSpace) && (double)this.routeLink.GetRefK().F(this, ParentRunSpace) == 0d) {
+                if (!this.routeLink.GetRefJ().ResolveBooleanValue(this, ParentRunSpace) && (double)this.routeLink.GetRefK().F(this, ParentRunSpace) == 0d) {
                     this.SetIsEnding(true);
                 }
                 else {
@@ -2246,10 +2246,10 @@ namespace Nodes
                 maxTravelerCount = RunOnRunWarmUpEndingProcess();
                 weightedTravelerTime = 0d;
                 lastTravelerCountChangeTime = this.GetModelContext().CurrentHours();
-                volumeFlowInBaseline = MovementState().j();
-                volumeFlowOutBaseline = CreationTime().j();
-                weightFlowInBaseline = ResetRecursively().j();
-                weightFlowOutBaseline = GetExpressionHolder().j();
+                volumeFlowInBaseline = MovementState().Value;
+                volumeFlowOutBaseline = CreationTime().Value;
+                weightFlowInBaseline = ResetRecursively().Value;
+                weightFlowOutBaseline = GetExpressionHolder().Value;
                 statisticsStartTime = this.GetModelContext().CurrentHours();
             }
         }
@@ -2400,8 +2400,8 @@ namespace Nodes
                 {
                     while (node.MoveNext()) {
                         QueueEntry<TravelerEdgeNode> listNode = node.Current;
-                        if ((int)listNode.E().EdgeType() == 0) {
-                            TravelingEntity traveler = listNode.E().Entity();
+                        if ((int)listNode.E().EdgeType == 0) {
+                            TravelingEntity traveler = listNode.E().Entity;
                             double ownerVolume = traveler.GetTotalBaseLoad();
                             double ownerUnits = traveler.GetUnitLength();
                             volumeTotal += ownerVolume;
@@ -2413,10 +2413,10 @@ namespace Nodes
                 }
             }
 
-            this.MovementState().a(volumeTotal);
-            this.ResetRecursively().a(weightedVolumeTotal);
-            this.CreationTime().a(unitTotal);
-            this.GetExpressionHolder().a(weightedUnitTotal);
+            this.MovementState().StartValue = volumeTotal;
+            this.ResetRecursively().StartValue = weightedVolumeTotal;
+            this.CreationTime().StartValue = unitTotal;
+            this.GetExpressionHolder().StartValue = weightedUnitTotal;
         }
 
         /// <summary>
@@ -2474,7 +2474,7 @@ namespace Nodes
         {
             if (crossSection == null)
             {
-                Dorvetec.DorvetecEnums.LinkCrossSectionShape crossSectionShape = (Dorvetec.DorvetecEnums.LinkCrossSectionShape)routeLink.GetRefL().A((ExecutionContext)this, ParentRunSpace);
+                Dorvetec.DorvetecEnums.LinkCrossSectionShape crossSectionShape = (Dorvetec.DorvetecEnums.LinkCrossSectionShape)routeLink.GetRefL().GetEnumValue((ExecutionContext)this, ParentRunSpace);
                 double maximumHeight = (double)routeLink.GetRefM().F(this, ParentRunSpace);
                 if (maximumHeight < 0d || double.IsInfinity(maximumHeight) || double.IsNaN(maximumHeight))
                     ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetRefM(), string.Format(ResourceStrings.ErrorLinkInvalidCrossSectionTrapezoidRatio(), maximumHeight, HierarchicalName));

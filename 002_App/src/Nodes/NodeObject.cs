@@ -107,7 +107,7 @@ namespace Nodes
 			entryRankingRuleProperty.Description = ResourceStrings.NodeEntryRankingRuleDescription();
 			entryRankingRuleProperty.CategoryName = ResourceStrings.CategoryDetailedCapacity();
 			entryRankingRuleProperty.DefaultString = "First In First Out";
-			entryRankingRuleProperty.SetAllowedValues(new string[] { "First In First Out", "Last In First Out", "Smallest Value First", "Largest Value First" });
+			entryRankingRuleProperty.SetValueDisplayNames(new string[] { "First In First Out", "Last In First Out", "Smallest Value First", "Largest Value First" });
 
 			// EntryRankingExpression property
 			ExpressionProperty entryRankingExpressionProperty = new ExpressionProperty("EntryRankingExpression");
@@ -137,14 +137,14 @@ namespace Nodes
 			outputFlowStrategyProperty.Description = ResourceStrings.NodeOutputFlowControlModeDescription();
 			outputFlowStrategyProperty.CategoryName = ResourceStrings.CategoryFlowControl();
 			outputFlowStrategyProperty.DefaultString = "Single Flow (No Splitting)";
-			outputFlowStrategyProperty.SetAllowedValues(new string[] { "Single Flow (No Splitting)", "Split Flow" });
+			outputFlowStrategyProperty.SetValueDisplayNames(new string[] { "Single Flow (No Splitting)", "Split Flow" });
 
 			EnumProperty outputFlowSplitAllocationRuleProperty = new EnumProperty("FlowSplitAllocationRule", typeof(NodeSplitAllocationRule));
 			outputFlowSplitAllocationRuleProperty.DisplayName = ResourceStrings.NodeFlowSplitAllocationRuleDisplayName();
 			outputFlowSplitAllocationRuleProperty.Description = ResourceStrings.NodeFlowSplitAllocationRuleDescription();
 			outputFlowSplitAllocationRuleProperty.CategoryName = ResourceStrings.CategoryFlowControl();
 			outputFlowSplitAllocationRuleProperty.DefaultString = "Evenly If Possible";
-			outputFlowSplitAllocationRuleProperty.SetAllowedValues(new string[] { "Evenly If Possible", "Preferred Order By Link Weight",
+			outputFlowSplitAllocationRuleProperty.SetValueDisplayNames(new string[] { "Evenly If Possible", "Preferred Order By Link Weight",
 									"Proportional Based On Link Weights", "Proportional Based On Link Weights If Possible" });
 			// The split allocation rule is switched on only while the output flow mode's numeric
 			// value equals 1.
@@ -158,7 +158,7 @@ namespace Nodes
 			outboundTravelModeProperty.Description = ResourceStrings.NodeOutboundTravelModeDescription();
 			outboundTravelModeProperty.CategoryName = ResourceStrings.CategoryName_RoutingLogic;
 			outboundTravelModeProperty.DefaultString = "Continue";
-			outboundTravelModeProperty.SetAllowedValues(new string[] { "Continue", "Free Space Only", "Network Only", "Network If Possible" });
+			outboundTravelModeProperty.SetValueDisplayNames(new string[] { "Continue", "Free Space Only", "Network Only", "Network If Possible" });
 
 			EnumProperty outboundLinkPreferenceProperty = new EnumProperty("OutboundLinkPreference", typeof(LinkSelectionPreference));
 			outboundLinkPreferenceProperty.DisplayName = ResourceStrings.NodeOutboundLinkPreferenceDisplayName();
@@ -179,11 +179,11 @@ namespace Nodes
 			outboundLinkRuleProperty.Description = ResourceStrings.NodeOutboundLinkRuleDescription();
 			outboundLinkRuleProperty.CategoryName = ResourceStrings.CategoryName_RoutingLogic;
 			outboundLinkRuleProperty.DefaultString = "Shortest Path";
-			outboundLinkRuleProperty.SetAllowedValues(new string[] { "Shortest Path", "By Link Weight" });
+			outboundLinkRuleProperty.SetValueDisplayNames(new string[] { "Shortest Path", "By Link Weight" });
 			outboundLinkRuleProperty.SwitchProperty = outboundLinkPreferenceProperty;
 			outboundLinkRuleProperty.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			// The link rule is shown only while the preference equals one of the listed values.
-			outboundLinkRuleProperty.SwitchValueList = $"{LinkSelectionPreference.Distance}," +
+			outboundLinkRuleProperty.SwitchValues = $"{LinkSelectionPreference.Distance}," +
 							 $"{LinkSelectionPreference.Free}," +
 							 $"{LinkSelectionPreference.Network}";
 
@@ -253,9 +253,9 @@ namespace Nodes
 			StateVariableDefinition currentTravelerCapacityStateDefinition = new StateVariableDefinition("CurrentTravelerCapacity", false, false, NumericDataType.Integer);
 			currentTravelerCapacityStateDefinition.Description = ResourceStrings.NodeCurrentTravelerCapacityDescription();
 
-			GetStates().Add(ridePickupQueueStateDefinition);
-			GetStates().Add(entryQueueStateDefinition);
-			GetStates().Add(currentTravelerCapacityStateDefinition);
+			GetStates().AppendState(ridePickupQueueStateDefinition);
+			GetStates().AppendState(entryQueueStateDefinition);
+			GetStates().AppendState(currentTravelerCapacityStateDefinition);
 			#endregion
 
 			// The object class is set after all properties and states are defined.
@@ -545,7 +545,7 @@ namespace Nodes
 		public static ExpressionValue AssociatedObject(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode node = (TransferNode)context;
-			return (ExpressionValue)(ElementRunSpace)node.IsLogResourceUsage()?.GetAssociatedElement();
+			return (ExpressionValue)(ElementRunSpace)node.IsLogResourceUsage()?.GetLogicElement();
 		}
 
 		/// <summary>
@@ -559,7 +559,7 @@ namespace Nodes
 		public static ExpressionValue AssociatedStation(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode node = (TransferNode)context;
-			return (ExpressionValue)(ElementRunSpace)node.IsLogResourceUsage()?.GetAssociatedStation();
+			return (ExpressionValue)(ElementRunSpace)node.IsLogResourceUsage()?.GetQueueSource();
 		}
 
 		/// <summary>
@@ -575,7 +575,7 @@ namespace Nodes
 			TransferNode node = (TransferNode)context;
 			double overflow;
 			// A null associated result gives a load of 0. The overflow out value is not used here.
-			return node.IsLogResourceUsage()?.GetAssociatedStationLoad(out overflow) ?? 0;
+			return node.IsLogResourceUsage()?.ComputeQueueValue(out overflow) ?? 0;
 		}
 
 		/// <summary>
@@ -592,7 +592,7 @@ namespace Nodes
 			// When IsLogResourceUsage() returns null, the call is skipped and overflow keeps this
 			// starting value. Such nodes therefore report negative infinity, not 0.
 			double overflow = double.NegativeInfinity;
-			node.IsLogResourceUsage()?.GetAssociatedStationLoad(out overflow);
+			node.IsLogResourceUsage()?.ComputeQueueValue(out overflow);
 			return overflow;
 		}
 
@@ -612,7 +612,7 @@ namespace Nodes
 			if (entity != null)
 			{
 				TransferNode node = (TransferNode)context;
-				Station2 associatedStation = node.IsLogResourceUsage()?.GetAssociatedStation();
+				Station2 associatedStation = node.IsLogResourceUsage()?.GetQueueSource();
 				if (associatedStation != null)
 				{
 					// overRoom counts the free places at the associated station; a value of 1 or
@@ -623,7 +623,7 @@ namespace Nodes
 					if (((ElementRunSpace)node).GetRunContext().IsInboundLoadEnabled())
 					{
 						double overload;
-						node.IsLogResourceUsage().GetAssociatedStationLoad(out overload);
+						node.IsLogResourceUsage().ComputeQueueValue(out overload);
 						overRoom = -overload;
 					}
 					else
@@ -739,7 +739,7 @@ namespace Nodes
 		{
 			TransferNode rt = (TransferNode)context;
 			// A node whose GetQualifiedName() is null reports 0 links rather than failing.
-			return (ExpressionValue)(double)(rt.GetQualifiedName() != null ? rt.GetQualifiedName().InboundLinks().Count : 0);
+			return (ExpressionValue)(double)(rt.GetQualifiedName() != null ? rt.GetQualifiedName().GetIncomingLinks().Count : 0);
 		}
 
 		/// <summary>
@@ -754,8 +754,8 @@ namespace Nodes
 		{
 			TransferNode rt = (TransferNode)context;
 			// An empty list or a null owner returns the null value instead of indexing.
-			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().InboundLinks().Count > 0)
-				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().InboundLinks()[0];
+			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().GetIncomingLinks().Count > 0)
+				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().GetIncomingLinks()[0];
 			return ExpressionValue.NothingValue;
 		}
 
@@ -770,8 +770,8 @@ namespace Nodes
 		public static ExpressionValue InboundLinksLastItem(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode rt = (TransferNode)context;
-			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().InboundLinks().Count > 0)
-				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().InboundLinks()[rt.GetQualifiedName().InboundLinks().Count - 1];
+			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().GetIncomingLinks().Count > 0)
+				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().GetIncomingLinks()[rt.GetQualifiedName().GetIncomingLinks().Count - 1];
 			return ExpressionValue.NothingValue;
 		}
 
@@ -792,7 +792,7 @@ namespace Nodes
 			int index = (int)parameters[0].GetNumber();
 			// The null check must come first, because the || stops before InboundLinks() is
 			// touched on a null owner. Both 0 and values past Count are out of range.
-			if (rt.GetQualifiedName() == null || rt.GetQualifiedName().InboundLinks().Count < index || index < 1)
+			if (rt.GetQualifiedName() == null || rt.GetQualifiedName().GetIncomingLinks().Count < index || index < 1)
 			{
 				// An out-of-range index throws only when executive function tracing is on.
 				// Otherwise the caller gets a null value.
@@ -801,7 +801,7 @@ namespace Nodes
 				return ExpressionValue.NothingValue;
 			}
 			// The one-based index becomes a zero-based list position, so index 1 returns item 0.
-			return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().InboundLinks()[index - 1];
+			return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().GetIncomingLinks()[index - 1];
 		}
 
 		/// <summary>
@@ -822,7 +822,7 @@ namespace Nodes
 				// The counter is raised before the comparison, so a match on the first link
 				// returns 1. A return of 0 means no match, a non-link argument, or no owner.
 				int i = 0;
-				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetQualifiedName().InboundLinks().GetListEnumerator())
+				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetQualifiedName().GetIncomingLinks().GetListEnumerator())
 				{
 					while (links.MoveNext())
 					{
@@ -851,7 +851,7 @@ namespace Nodes
 			LinkElement2 qu = parameters[0].GetElement() as LinkElement2;
 			if (qu != null && rt.GetQualifiedName() != null)
 			{
-				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetQualifiedName().InboundLinks().GetListEnumerator())
+				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetQualifiedName().GetIncomingLinks().GetListEnumerator())
 				{
 					while (links.MoveNext())
 					{
@@ -876,7 +876,7 @@ namespace Nodes
 		{
 			TransferNode rt = (TransferNode)context;
 			// A null owner reports 0 outbound links.
-			return (ExpressionValue)(double)(rt.GetQualifiedName() != null ? rt.GetQualifiedName().OutboundLinks().Count : 0);
+			return (ExpressionValue)(double)(rt.GetQualifiedName() != null ? rt.GetQualifiedName().GetOutgoingLinks().Count : 0);
 		}
 
 		/// <summary>
@@ -891,8 +891,8 @@ namespace Nodes
 		{
 			TransferNode rt = (TransferNode)context;
 			// An empty list or a null owner returns the null value.
-			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().OutboundLinks().Count > 0)
-				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().OutboundLinks()[0];
+			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().GetOutgoingLinks().Count > 0)
+				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().GetOutgoingLinks()[0];
 			return ExpressionValue.NothingValue;
 		}
 
@@ -907,8 +907,8 @@ namespace Nodes
 		public static ExpressionValue OutboundLinksLastItem(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode rt = (TransferNode)context;
-			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().OutboundLinks().Count > 0)
-				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().OutboundLinks()[rt.GetQualifiedName().OutboundLinks().Count - 1];
+			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().GetOutgoingLinks().Count > 0)
+				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().GetOutgoingLinks()[rt.GetQualifiedName().GetOutgoingLinks().Count - 1];
 			return ExpressionValue.NothingValue;
 		}
 
@@ -927,14 +927,14 @@ namespace Nodes
 			int index = (int)parameters[0].GetNumber();
 			// This uses the same one-based range rule as the inbound version. Index 0, negative
 			// values and values above Count are rejected.
-			if (rt.GetQualifiedName() == null || rt.GetQualifiedName().OutboundLinks().Count < index || index < 1)
+			if (rt.GetQualifiedName() == null || rt.GetQualifiedName().GetOutgoingLinks().Count < index || index < 1)
 			{
 				if (((ElementRunSpace)rt).GetRunContext().IsExecutiveFunctionTraced())
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "OutboundLinks.ItemAtIndex"));
 				return ExpressionValue.NothingValue;
 			}
 			// Index 1 maps to list position 0.
-			return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().OutboundLinks()[index - 1];
+			return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().GetOutgoingLinks()[index - 1];
 		}
 
 		/// <summary>
@@ -955,7 +955,7 @@ namespace Nodes
 				// The counter is raised before each comparison, so positions come out one-based. A
 				// return of 0 means the link was not found.
 				int i = 0;
-				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetQualifiedName().OutboundLinks().GetListEnumerator())
+				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetQualifiedName().GetOutgoingLinks().GetListEnumerator())
 				{
 					while (links.MoveNext())
 					{
@@ -984,7 +984,7 @@ namespace Nodes
 			LinkElement2 qu = parameters[0].GetElement() as LinkElement2;
 			if (qu != null && rt.GetQualifiedName() != null)
 			{
-				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetQualifiedName().OutboundLinks().GetListEnumerator())
+				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetQualifiedName().GetOutgoingLinks().GetListEnumerator())
 				{
 					while (links.MoveNext())
 					{
@@ -1056,7 +1056,7 @@ namespace Nodes
 			// When UsesDefaultCostCenter() is false, this returns 0 rather than Infinity.
 			if (!node.UsesDefaultCostCenter())
 				return 0;
-			Station2 associatedStation = node.IsLogResourceUsage().GetAssociatedNodalStation(true, true);
+			Station2 associatedStation = node.IsLogResourceUsage().ResolveQueueSource(true, true);
 			if (associatedStation != null)
 				return associatedStation.CapacityResource().IntegerValue();
 			// A node set for entry but with no nodal station reports unlimited capacity.
@@ -1077,7 +1077,7 @@ namespace Nodes
 			// The result is 0 when UsesDefaultCostCenter() is false.
 			if (!node.UsesDefaultCostCenter())
 				return 0;
-			Station2 associatedStation = node.IsLogResourceUsage().GetAssociatedNodalStation(true, true);
+			Station2 associatedStation = node.IsLogResourceUsage().ResolveQueueSource(true, true);
 			if (associatedStation != null)
 				return associatedStation.AvailableCapacity();
 			// With no nodal station, the remaining capacity is unlimited.
@@ -1098,7 +1098,7 @@ namespace Nodes
 			// The result is 0 when UsesDefaultCostCenter() is false.
 			if (!node.UsesDefaultCostCenter())
 				return 0;
-			Station2 associatedStation = node.IsLogResourceUsage().GetAssociatedNodalStation(true, true);
+			Station2 associatedStation = node.IsLogResourceUsage().ResolveQueueSource(true, true);
 			if (associatedStation != null)
 				return associatedStation.EntryQueue().NumberInQueue;
 			// With no station there is nothing at the location, so the count is 0.
@@ -1119,7 +1119,7 @@ namespace Nodes
 			// The result is 0 when UsesDefaultCostCenter() is false.
 			if (!node.UsesDefaultCostCenter())
 				return 0;
-			Station2 associatedStation = node.IsLogResourceUsage().GetAssociatedNodalStation(true, true);
+			Station2 associatedStation = node.IsLogResourceUsage().ResolveQueueSource(true, true);
 			if (associatedStation != null)
 				return associatedStation.WaitingQueue().NumberInQueue;
 			// With no station nobody can be waiting, so the count is 0.
@@ -1322,7 +1322,7 @@ namespace Nodes
 		{
 			// For files older than version 127, the leftover BranchingRandomNumberStream property
 			// is removed before the base upgrade runs. A missing property is ignored.
-			if (context.CompatibilityVersion() < 127)
+			if (context.GetFileVersion() < 127)
 			{
 				PropertyDefinition propToRemove = GetRootPropertyGroup().FindProperty("BranchingRandomNumberStream", FactoryFlag.Flag0);
 				if (propToRemove != null)

@@ -118,14 +118,14 @@ internal class VolumeElement : ElementBase
 		// The base consumes its entries first and returns the next free index. The eight casts
 		// below must stay in this exact order to match the layout of CyF.
 		index = base.BindPropertyInstanceReferences(index);
-		travelModeLink = (EnumGridProperty)(object)base.CyF[index++];
-		elementState = (ElementPropertyInstance)(object)base.CyF[index++];
-		entityLink = (EnumGridProperty)(object)base.CyF[index++];
-		valueSource = (NumericExpression)(object)base.CyF[index++];
-		elementTable = (ElementTable)(object)base.CyF[index++];
-		indicator = (BoolExpression)(object)base.CyF[index++];
-		secondarySource = (NumericExpression)(object)base.CyF[index++];
-		tertiarySource = (NumericExpression)(object)base.CyF[index++];
+		travelModeLink = (EnumGridProperty)(object)base.propertyGroup[index++];
+		elementState = (ElementPropertyInstance)(object)base.propertyGroup[index++];
+		entityLink = (EnumGridProperty)(object)base.propertyGroup[index++];
+		valueSource = (NumericExpression)(object)base.propertyGroup[index++];
+		elementTable = (ElementTable)(object)base.propertyGroup[index++];
+		indicator = (BoolExpression)(object)base.propertyGroup[index++];
+		secondarySource = (NumericExpression)(object)base.propertyGroup[index++];
+		tertiarySource = (NumericExpression)(object)base.propertyGroup[index++];
 		return index;
 	}
 
@@ -165,7 +165,7 @@ internal class VolumeElement : ElementBase
 		// row offers 1.0 as its default.
 		TreeItem volumeItem = new(ResourceStrings.VolumePropertyDisplayName(), category, GetVolume(), null, PropertyGridFeel.edit, ResourceStrings.VolumePropertyDescription(), (IGridPropertyItem)new DelegatedProperty<double?>(GetVolumeForGrid, SetVolumeFromGrid));
 		items.Add(volumeItem);
-		TreeItem densityItem = new(ResourceStrings.WeightDensityPropertyDisplayName(), category, GetDensity(), 1.0, PropertyGridFeel.edit, ResourceStrings.WeightDensityPropertyDescription(), (IGridPropertyItem)new DelegatedProperty<double>(GetDensityForGrid, SetDensityFromGrid));
+		TreeItem densityItem = new(ResourceStrings.WeightDensityPropertyDisplayName, category, GetDensity(), 1.0, PropertyGridFeel.edit, ResourceStrings.WeightDensityPropertyDescription, (IGridPropertyItem)new DelegatedProperty<double>(GetDensityForGrid, SetDensityFromGrid));
 		items.Add(densityItem);
 		return items;
 	}

@@ -17,14 +17,14 @@ namespace Nodes {
 		// Add the parameters.
 		{
 			// Parameters are added in the order Heading, Pitch, Roll, X, Y, Z. The property
-			// accessors below read them as Dom[3] to Dom[8], so this order must stay in step with
+			// accessors below read them as initialValues[3] to initialValues[8], so this order must stay in step with
 			// those indices.
-			AddParameter("Heading", 0.0, ResourceStrings.DescriptionForStateParameterHeading());
-			AddParameter("Pitch", 0.0, ResourceStrings.DescriptionForStateParameterPitch());
-			AddParameter("Roll", 0.0, ResourceStrings.DescriptionForStateParameterRoll());
-			AddParameter("X", 0.0, ResourceStrings.DescriptionForStateParameterX());
-			AddParameter("Y", 0.0, ResourceStrings.DescriptionForStateParameterY());
-			AddParameter("Z", 0.0, ResourceStrings.DescriptionForStateParameterZ());
+			AddParameter("Heading", 0.0, ResourceStrings.DescriptionForStateParameterHeading);
+			AddParameter("Pitch", 0.0, ResourceStrings.DescriptionForStateParameterPitch);
+			AddParameter("Roll", 0.0, ResourceStrings.DescriptionForStateParameterRoll);
+			AddParameter("X", 0.0, ResourceStrings.DescriptionForStateParameterX);
+			AddParameter("Y", 0.0, ResourceStrings.DescriptionForStateParameterY);
+			AddParameter("Z", 0.0, ResourceStrings.DescriptionForStateParameterZ);
 		} // PoseObject(...)
 
 		// Primative
@@ -34,27 +34,27 @@ namespace Nodes {
 			// Index 3 is the heading slot. GetUnitTypeForParameter, and the cases in
 			// MotionStateComparer, use the same numbering: 3 heading, 4 pitch, 5 roll, 6 to 8 X,
 			// Y, Z.
-			get { return Dom[3]; }
+			get { return initialValues[3]; }
 			// The change notification carries the property name, so the grid and any bindings on
 			// "HeadingValue" refresh. Renaming the property without changing this string stops
 			// those updates.
-			set { Dom[3] = value; RaisePropertyChanged("HeadingValue"); }
+			set { initialValues[3] = value; RaisePropertyChanged("HeadingValue"); }
 		} // double HeadingValue
 
 		// Primative
 
 		[System.Reflection.Obfuscation(Exclude = true)]
 		public double PitchValue {   
-			get { return Dom[4]; }
-			set { Dom[4] = value; RaisePropertyChanged("PitchValue"); }
+			get { return initialValues[4]; }
+			set { initialValues[4] = value; RaisePropertyChanged("PitchValue"); }
 		} // double PitchValue
 
 		// Primative
 
 		[System.Reflection.Obfuscation(Exclude = true)]
 		public double RollValue {   
-			get { return Dom[5]; }
-			set { Dom[5] = value; RaisePropertyChanged("RollValue"); }
+			get { return initialValues[5]; }
+			set { initialValues[5] = value; RaisePropertyChanged("RollValue"); }
 		} // double RollValue
 
 		// Primative
@@ -63,24 +63,24 @@ namespace Nodes {
 		public double XValue {   
 			// Slots 6, 7 and 8 hold the initial X, Y and Z. GetUnitTypeForParameter gives these
 			// three indices a length, volume or weight unit.
-			get { return Dom[6]; }
-			set { Dom[6] = value; RaisePropertyChanged("XValue"); }
+			get { return initialValues[6]; }
+			set { initialValues[6] = value; RaisePropertyChanged("XValue"); }
 		} // double XValue
 
 		// Primative
 
 		[System.Reflection.Obfuscation(Exclude = true)]
 		public double YValue {   
-			get { return Dom[7]; }
-			set { Dom[7] = value; RaisePropertyChanged("YValue"); }
+			get { return initialValues[7]; }
+			set { initialValues[7] = value; RaisePropertyChanged("YValue"); }
 		} // double YValue
 
 		// Primative
 
 		[System.Reflection.Obfuscation(Exclude = true)]
 		public double ZValue {   
-			get { return Dom[8]; }
-			set { Dom[8] = value; RaisePropertyChanged("ZValue"); }
+			get { return initialValues[8]; }
+			set { initialValues[8] = value; RaisePropertyChanged("ZValue"); }
 		} // double ZValue
 
 		/// <summary>

@@ -34,7 +34,7 @@ namespace Nodes
 
         protected override string XmlElementName => RectangleShape.RectangleElementName;
 
-        public override string ToString() => Messages.RectangleName();
+        public override string ToString() => ResourceStrings.RectangleName();
 
         private class RectangleDisplay : StyledRectangle.StyledDisplayBase
         {

@@ -281,7 +281,7 @@ namespace Nodes
                 Storage.ObjectDefinition definition = null;
                 if (Context is ModelContext)
                 {
-                    definition = (Context as ModelContext).ar();
+                    definition = (Context as ModelContext).Definition();
                 }
                 if (attachedTarget != null)
                 {
@@ -302,7 +302,7 @@ namespace Nodes
                 // Otherwise expressions compile against the object definition alone.
                 if (attachedTarget != null && Context is ModelContext)
                 {
-                    return (Context as ModelContext).ar().cL();
+                    return (Context as ModelContext).Definition().cL();
                 }
                 return null;
             }

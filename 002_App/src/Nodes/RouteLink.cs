@@ -275,7 +275,7 @@ namespace Nodes
             // the queue.
             while (entry != null)
             {
-                TravelingEntity entity = entry.E().Entity();
+                TravelingEntity entity = entry.E().Entity;
                 entity.GetDisplayPath().A(entity, (TokenRunSpace2) null, true);
                 entry = link.QueueObjects().B();
             }
@@ -322,9 +322,9 @@ namespace Nodes
 
             if (useRunSpace)
             {
-                if (Parent?.Coordinator?.bwj != null && Parent.DG())
+                if (Parent?.Coordinator?.currentRun != null && Parent.HasSimulationData())
                 {
-                    link = FindRunSpace(Parent.Coordinator.bwj.O()) as LinkElement2;
+                    link = FindRunSpace(Parent.Coordinator.currentRun.SiteObjectsRunSpace()) as LinkElement2;
                 }
             }
 
@@ -357,9 +357,9 @@ namespace Nodes
         /// </summary>
         public void RefreshVehicleSpacing(ObjectDefinition definition)
         {
-            if (definition.Coordinator != null && definition.DG())
+            if (definition.Coordinator != null && definition.HasSimulationData())
             {
-                ObjectRunSpace runSpace = definition.Coordinator.bwj.O();
+                ObjectRunSpace runSpace = definition.Coordinator.currentRun.SiteObjectsRunSpace();
                 if (runSpace != null)
                 {
                     UpdateVehicleSpacing(runSpace);
@@ -373,9 +373,9 @@ namespace Nodes
         {
             LinkElement2 link = null;
 
-            if (Parent?.Coordinator != null && Parent.DG())
+            if (Parent?.Coordinator != null && Parent.HasSimulationData())
             {
-                link = FindRunSpace(Parent.Coordinator.bwj.O()) as LinkElement2;
+                link = FindRunSpace(Parent.Coordinator.currentRun.SiteObjectsRunSpace()) as LinkElement2;
             }
 
             UpdateGeometry(link, true);
@@ -393,26 +393,26 @@ namespace Nodes
             ResizeInfo current = base.Cq();
             bool changed = false;
 
-            if (!Double.IsNaN(size.aSz))
+            if (!Double.IsNaN(size.Height))
             {
-                current.aSz = size.aSz;
+                current.Height = size.Height;
                 changed = true;
             }
 
-            if (!Double.IsNaN(size.asA))
+            if (!Double.IsNaN(size.Depth))
             {
-                current.asA = size.asA;
+                current.Depth = size.Depth;
                 changed = true;
             }
 
             if (changed)
             {
-                base.A(current.aSZ, current.aSz, current.asA);
+                base.A(current.Width, current.Height, current.Depth);
             }
 
-            if (!Double.IsNaN(size.aSZ))
+            if (!Double.IsNaN(size.Width))
             {
-                GetRefK().ejP = size.aSZ.ToString();
+                GetRefK().ejP = size.Width.ToString();
                 GetRefJ().ejP = "False";
             }
         }
@@ -510,24 +510,24 @@ namespace Nodes
         /// </summary>
         public Direction3D GetStartDirection()
         {
-            LocationData next = endNode.dpV;
+            LocationData next = endNode.Location;
             if (vertices != null && vertices.Length > 0)
             {
                 next = vertices[0];
             }
 
-            return next - startNode.dpV;
+            return next - startNode.Location;
         }
 
         public Direction3D GetEndDirection()
         {
-            LocationData previous = startNode.dpV;
+            LocationData previous = startNode.Location;
             if (vertices != null && vertices.Length > 0)
             {
                 previous = vertices[vertices.Length - 1];
             }
 
-            return endNode.dpV - previous;
+            return endNode.Location - previous;
         }
 
         /// <summary>
@@ -637,8 +637,8 @@ namespace Nodes
                 double length;
                 if (segmentCount == 1)
                 {
-                    Direction3D direction = endNode.dpV - startNode.dpV;
-                    length = direction.A();
+                    Direction3D direction = endNode.Location - startNode.Location;
+                    length = direction.Magnitude();
                     GetCumulativeLengths()[0] = length;
                     SetTotalLength(length);
                     if (length > 0.0)
@@ -648,8 +648,8 @@ namespace Nodes
                 }
                 else if (vertices != null)
                 {
-                    Direction3D direction = vertices[0] - startNode.dpV;
-                    length = direction.A();
+                    Direction3D direction = vertices[0] - startNode.Location;
+                    length = direction.Magnitude();
                     GetCumulativeLengths()[0] = length;
                     SetTotalLength(length);
                     if (length > 0.0)
@@ -660,8 +660,8 @@ namespace Nodes
                     // The last segment's length only goes into the total here. Its cumulative slot
                     // is filled from the rounded total below.
                     int lastVertex = vertices.Length - 1;
-                    direction = endNode.dpV - vertices[lastVertex];
-                    length = direction.A();
+                    direction = endNode.Location - vertices[lastVertex];
+                    length = direction.Magnitude();
                     SetTotalLength(GetTotalLength() + length);
                     if (length > 0.0)
                     {
@@ -673,7 +673,7 @@ namespace Nodes
                         for (int index = 0; index < lastVertex; index++)
                         {
                             direction = vertices[index + 1] - vertices[index];
-                            length = direction.A();
+                            length = direction.Magnitude();
                             SetTotalLength(GetTotalLength() + length);
                             GetCumulativeLengths()[index + 1] = GetCumulativeLengths()[index] + length;
                             if (length > 0.0)
@@ -700,7 +700,7 @@ namespace Nodes
             // length 22 gives a scale of 2, so the segment lengths are [10, 22].
             if (link != null)
             {
-                if (!GetRefJ().A(link, link.ParentRunSpace))
+                if (!GetRefJ().ResolveBooleanValue(link, link.ParentRunSpace))
                 {
                     double length = (double) GetRefK().F(link, link.ParentRunSpace);
                     double[] scaledLengths = new double[segmentCount];
@@ -763,29 +763,29 @@ namespace Nodes
             {
                 if (vertices == null)
                 {
-                    direction = endNode.dpV - startNode.dpV;
+                    direction = endNode.Location - startNode.Location;
                 }
                 else
                 {
-                    direction = vertices[0] - startNode.dpV;
+                    direction = vertices[0] - startNode.Location;
                 }
 
-                double firstLength = direction.A();
+                double firstLength = direction.Magnitude();
                 double firstFraction = distance / link.SegmentLengths()[0];
-                return Tuple.Create(startNode.dpV + direction.B() * (firstLength * firstFraction), direction);
+                return Tuple.Create(startNode.Location + direction.Normalized() * (firstLength * firstFraction), direction);
             }
             if (index >= segmentCount - 1)
             {
-                direction = endNode.dpV - vertices[vertices.Length - 1];
-                double lastLength = direction.A();
+                direction = endNode.Location - vertices[vertices.Length - 1];
+                double lastLength = direction.Magnitude();
                 double lastFraction = (distance - link.SegmentLengths()[segmentCount - 2]) / (link.SegmentLengths()[segmentCount - 1] - link.SegmentLengths()[segmentCount - 2]);
-                return Tuple.Create(vertices[vertices.Length - 1] + direction.B() * (lastLength * lastFraction), direction);
+                return Tuple.Create(vertices[vertices.Length - 1] + direction.Normalized() * (lastLength * lastFraction), direction);
             }
 
             direction = vertices[index] - vertices[index - 1];
-            double length = direction.A();
+            double length = direction.Magnitude();
             double fraction = (distance - link.SegmentLengths()[index - 1]) / (link.SegmentLengths()[index] - link.SegmentLengths()[index - 1]);
-            return Tuple.Create(vertices[index - 1] + direction.B() * (length * fraction), direction);
+            return Tuple.Create(vertices[index - 1] + direction.Normalized() * (length * fraction), direction);
         }
 
         // Interpolates along the link's path
@@ -827,7 +827,7 @@ namespace Nodes
         // Geometry of the link as a list of points
         public IEnumerable<LocationData> GetAllVertices()
         {
-            yield return startNode.dpV;
+            yield return startNode.Location;
 
             if (vertices != null)
             {
@@ -837,7 +837,7 @@ namespace Nodes
                 }
             }
 
-            yield return endNode.dpV;
+            yield return endNode.Location;
         }
         #endregion
 
@@ -865,16 +865,16 @@ namespace Nodes
             {
                 for (QueueEntry<TravelerEdgeNode> entry = link.QueueObjects().b(); entry != null; entry = entry.G())
                 {
-                    if (entry.E().EdgeType() == default(TravelerEdgeType))
+                    if (entry.E().EdgeType == default(TravelerEdgeType))
                     {
-                        TravelingEntity entity = entry.E().Entity();
+                        TravelingEntity entity = entry.E().Entity;
                         LocationData front = entity.FrontEdgeLocation;
                         Direction3D heading = front - entity.BackEdgeLocation;
 
                         if (filter != null && !filter(entity))
                         {
                             heading = entity.FrontEdgeDirection;
-                            if (entity.ReversesDirection())
+                            if (entity.IsReversed())
                             {
                                 heading = -heading;
                             }
@@ -887,7 +887,7 @@ namespace Nodes
                         {
                             // Converts the front-edge position to the traveler's center by
                             // stepping back half its length along the heading.
-                            LocationData center = front - heading.B() * (float) (entity.SizeLength() / 2.0);
+                            LocationData center = front - heading.Normalized() * (float) (entity.SizeLength() / 2.0);
                             visitor(entity, center, heading, entity.A(offset));
                         }
                     }
@@ -923,14 +923,14 @@ namespace Nodes
                 {
                     exitNode = startNode;
                     exitIndex = 0;
-                    exitHeading = new Direction3D(-unitDirections[0].aON, -unitDirections[0].aOn, -unitDirections[0].aOO);
+                    exitHeading = new Direction3D(-unitDirections[0].X, -unitDirections[0].Y, -unitDirections[0].Z);
                 }
 
                 while (entry != null)
                 {
-                    if (entry.E().EdgeType() == default(TravelerEdgeType))
+                    if (entry.E().EdgeType == default(TravelerEdgeType))
                     {
-                        TravelingEntity entity = entry.E().Entity();
+                        TravelingEntity entity = entry.E().Entity;
 
                         // Travelers still entering are parked at the exit point at full link
                         // length.
@@ -939,7 +939,7 @@ namespace Nodes
                             entity.ShouldReportStatistics().A(link.SizeLength());
                             entity.linkIndex = exitIndex;
                             entity.ShouldReportStatistics().a(exitHeading);
-                            entity.ShouldReportStatistics().a(exitNode.dpV);
+                            entity.ShouldReportStatistics().a(exitNode.Location);
                         }
                         else
                         {
@@ -953,7 +953,7 @@ namespace Nodes
                                 entity.ShouldReportStatistics().A(link.SizeLength());
                                 entity.linkIndex = exitIndex;
                                 entity.ShouldReportStatistics().a(exitHeading);
-                                entity.ShouldReportStatistics().a(exitNode.dpV);
+                                entity.ShouldReportStatistics().a(exitNode.Location);
 
                                 CalendarEvent movementEvent = entity.GetRunContext().Z().A();
                                 movementEvent.SetPayload(entity.IsInitialized());
@@ -980,14 +980,14 @@ namespace Nodes
                                     if (segment == 0)
                                     {
                                         ratio = fraction / (link.SegmentLengths()[segment] / link.SizeLength());
-                                        from = startNode.dpV;
+                                        from = startNode.Location;
                                         if (segmentCount > 1)
                                         {
                                             to = vertices[0];
                                         }
                                         else
                                         {
-                                            to = endNode.dpV;
+                                            to = endNode.Location;
                                         }
                                     }
                                     else
@@ -1000,7 +1000,7 @@ namespace Nodes
                                         }
                                         else
                                         {
-                                            to = endNode.dpV;
+                                            to = endNode.Location;
                                         }
                                     }
                                 }
@@ -1008,8 +1008,8 @@ namespace Nodes
                                 {
                                     segment = 0;
                                     ratio = fraction;
-                                    from = endNode.dpV;
-                                    to = startNode.dpV;
+                                    from = endNode.Location;
+                                    to = startNode.Location;
                                 }
                                 else
                                 {
@@ -1028,7 +1028,7 @@ namespace Nodes
                                     {
                                         ratio = (fraction - (link.SizeLength() - link.SegmentLengths()[0]) / link.SizeLength()) / (link.SegmentLengths()[0] / link.SizeLength());
                                         from = vertices[0];
-                                        to = startNode.dpV;
+                                        to = startNode.Location;
                                     }
                                     else
                                     {
@@ -1039,7 +1039,7 @@ namespace Nodes
                                         }
                                         else
                                         {
-                                            from = endNode.dpV;
+                                            from = endNode.Location;
                                         }
 
                                         if (segment > 0)
@@ -1048,14 +1048,14 @@ namespace Nodes
                                         }
                                         else
                                         {
-                                            to = startNode.dpV;
+                                            to = startNode.Location;
                                         }
                                     }
                                 }
 
                                 LocationData location = from + (to - from) * ratio;
                                 Direction3D heading = to - from;
-                                heading = heading.B();
+                                heading = heading.Normalized();
                                 entity.linkIndex = segment;
                                 entity.ShouldReportStatistics().A(heading);
                                 entity.ShouldReportStatistics().A(location);
@@ -1096,7 +1096,7 @@ namespace Nodes
         {
             if (index >= 0 && index < vertices.Length)
             {
-                return string.Format(ResourceStrings.LocationValueFormat(), vertices[index].aqG, vertices[index].aqg, vertices[index].aqH);
+                return string.Format(ResourceStrings.LocationValueFormat(), vertices[index].X, vertices[index].Y, vertices[index].Z);
             }
 
             return string.Empty;
@@ -1123,14 +1123,14 @@ namespace Nodes
                     vertexItem.SetHidden(true);
                     items.Add(vertexItem);
 
-                    items.Add(new TreeItem(ResourceStrings.LocationXProp(), vertexItem, vertices[index].aqG, vertices[index].aqG, PropertyGridFeel.none, ResourceStrings.LocationXPropDesc(),
-                        new VertexCoordinateProperty(this, index, (vertex, value) => new LocationData(value, vertex.aqg, vertex.aqH), vertex => vertex.aqG)));
+                    items.Add(new TreeItem(ResourceStrings.LocationXProp(), vertexItem, vertices[index].X, vertices[index].X, PropertyGridFeel.none, ResourceStrings.LocationXPropDesc(),
+                        new VertexCoordinateProperty(this, index, (vertex, value) => new LocationData(value, vertex.Y, vertex.Z), vertex => vertex.X)));
 
-                    items.Add(new TreeItem(ResourceStrings.LocationYProp(), vertexItem, vertices[index].aqg, vertices[index].aqg, PropertyGridFeel.none, ResourceStrings.LocationYPropDesc(),
-                        new VertexCoordinateProperty(this, index, (vertex, value) => new LocationData(vertex.aqG, value, vertex.aqH), vertex => vertex.aqg)));
+                    items.Add(new TreeItem(ResourceStrings.LocationYProp(), vertexItem, vertices[index].Y, vertices[index].Y, PropertyGridFeel.none, ResourceStrings.LocationYPropDesc(),
+                        new VertexCoordinateProperty(this, index, (vertex, value) => new LocationData(vertex.X, value, vertex.Z), vertex => vertex.Y)));
 
-                    items.Add(new TreeItem(ResourceStrings.LocationZProp(), vertexItem, vertices[index].aqH, vertices[index].aqH, PropertyGridFeel.none, ResourceStrings.LocationZPropDesc(),
-                        new VertexCoordinateProperty(this, index, (vertex, value) => new LocationData(vertex.aqG, vertex.aqg, value), vertex => vertex.aqH)));
+                    items.Add(new TreeItem(ResourceStrings.LocationZProp(), vertexItem, vertices[index].Z, vertices[index].Z, PropertyGridFeel.none, ResourceStrings.LocationZPropDesc(),
+                        new VertexCoordinateProperty(this, index, (vertex, value) => new LocationData(vertex.X, vertex.Y, value), vertex => vertex.Z)));
                 }
 
                 if (vertices.Length > MaxListedVertices)
@@ -1166,7 +1166,7 @@ namespace Nodes
         {
             // Get rid of this link in the start node's out links collection
             startNode.OutboundLinkList.Remove(this);
-            FacilityNode node = definition.t(startNode.Name);
+            FacilityNode node = definition.FindProcessByName(startNode.Name);
             if (node != null)
             {
                 startNode = node;
@@ -1174,7 +1174,7 @@ namespace Nodes
             }
             // Do the same for the end node
             endNode.InboundLinkList.Remove(this);
-            node = definition.t(endNode.Name);
+            node = definition.FindProcessByName(endNode.Name);
             if (node != null)
             {
                 endNode = node;
@@ -1203,7 +1203,7 @@ namespace Nodes
         /// </summary>
         public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext context)
         {
-            if (context.L() <= 15)
+            if (context.GetFileVersion() <= 15)
             {
                 GetRefE().ejP = LinkCellSpacingType.DirectUse.ToString();
                 GetRefH().ejP = LinkAutoAlignCellsOption.DoNotAutoAlign.ToString();
@@ -1228,20 +1228,20 @@ namespace Nodes
         /// </summary>
         private static string MapInstanceName(string name, XmlReadContext context)
         {
-            if (context.K())
+            if (context.MapsNames())
             {
                 if (FacilityNode.HasInstanceSeparator(name))
                 {
                     string[] parts = FacilityNode.SplitInstanceName(name);
                     if (parts.Length == 2)
                     {
-                        string mapped = context.A(parts[1]);
+                        string mapped = context.MapName(parts[1]);
                         return FacilityNode.JoinInstanceName(parts[0], mapped);
                     }
                 }
                 else
                 {
-                    return context.A(name);
+                    return context.MapName(name);
                 }
             }
 
@@ -1261,14 +1261,14 @@ namespace Nodes
             if (!string.IsNullOrEmpty(startName))
             {
                 startName = MapInstanceName(startName, context);
-                start = owner.t(startName);
+                start = owner.FindProcessByName(startName);
             }
 
             string endName = reader.GetAttribute("End");
             if (!string.IsNullOrEmpty(endName))
             {
                 endName = MapInstanceName(endName, context);
-                end = owner.t(endName);
+                end = owner.FindProcessByName(endName);
             }
 
             if (start != null && end != null)
@@ -1358,7 +1358,7 @@ namespace Nodes
         {
             base.ReadFromXmlDone(reader, context, names);
 
-            IEnumerable<NetworkElement> networkElements = context.b(InstanceName)?.Where(_ => (object) _.Parent == (object) Parent);
+            IEnumerable<NetworkElement> networkElements = context.TakeNetworksWaitingFor(InstanceName)?.Where(_ => (object) _.Parent == (object) Parent);
             if (networkElements != null)
             {
                 foreach (NetworkElement network in networkElements)
@@ -1403,7 +1403,7 @@ namespace Nodes
         {
             if (!GetRefM().IsAReference())
             {
-                double size = GetRefM().bv();
+                double size = GetRefM().GetStoredDouble();
                 if (!Double.IsNaN(size) && size >= 0 && !Double.IsInfinity(size))
                 {
                     return size;
@@ -1570,7 +1570,7 @@ namespace Nodes
             public FacilityLocation Create()
             {
                 int index = link.vertices != null ? link.vertices.Length : 0;
-                link.SetVertex(index, LocationData.aqh);
+                link.SetVertex(index, LocationData.Origin);
                 return this[index];
             }
 
@@ -1655,7 +1655,7 @@ namespace Nodes
 
                 NetworkElement network = item as NetworkElement ?? throw new ArgumentException(nameof(item));
 
-                if (link.Parent.DG())
+                if (link.Parent.HasSimulationData())
                 {
                     throw new NotSupportedException();
                 }
@@ -1665,7 +1665,7 @@ namespace Nodes
 
             public void Clear()
             {
-                if (link.Parent.DG())
+                if (link.Parent.HasSimulationData())
                 {
                     throw new NotSupportedException();
                 }
@@ -1698,7 +1698,7 @@ namespace Nodes
 
             public bool IsReadOnly
             {
-                get { return link.Parent.DG(); }
+                get { return link.Parent.HasSimulationData(); }
             }
 
             public bool Remove(INetworkElementObject item)
@@ -1709,7 +1709,7 @@ namespace Nodes
                 }
 
                 NetworkElement network = item as NetworkElement ?? throw new ArgumentException(nameof(item));
-                if (link.Parent.DG())
+                if (link.Parent.HasSimulationData())
                 {
                     throw new NotSupportedException();
                 }

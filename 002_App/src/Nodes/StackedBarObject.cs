@@ -79,13 +79,13 @@ namespace Nodes {
       public EvlaRex.StackedBarType Type()   { return this.type;}
       public void SetType(EvlaRex.StackedBarType z)  {
          this.type = z;
-         this.OnPropertyChanged(Messages.TypeDisplayName());
+         this.OnPropertyChanged(ResourceStrings.TypeDisplayName());
       }
       public string QueueName() {return this.queueBinding.BuildPath();}
       public void SetQueueName(string z) {
          this.queueBinding.SetPath(z);
          this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Graphics, true);
-         this.OnPropertyChanged(Messages.QueueNameDisplayName());
+         this.OnPropertyChanged(ResourceStrings.QueueNameDisplayName());
       }
       void RefreshQueueBinding() {
          if(this.queueBinding != null) {
@@ -96,7 +96,7 @@ namespace Nodes {
       public void SetContainer(string z)  {
          this.containerBinding.SetPath(z);
          this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Graphics, true);
-         this.OnPropertyChanged(Messages.ContainerDisplayName());
+         this.OnPropertyChanged(ResourceStrings.ContainerDisplayName());
       }
       void RefreshContainerBinding() {
          if(this.containerBinding != null) {
@@ -107,7 +107,7 @@ namespace Nodes {
       public void SetStorageBin(string z) {
          this.storageBinBinding.SetPath(z);
          this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Graphics, true);
-         this.OnPropertyChanged(Messages.StorageBinDisplayName());
+         this.OnPropertyChanged(ResourceStrings.StorageBinDisplayName());
       }
       void RefreshStorageBinBinding() {
          if(this.storageBinBinding != null) {
@@ -118,7 +118,7 @@ namespace Nodes {
       public void SetStorageArea(string z)   {
          this.storageAreaBinding.SetPath(z);
          this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Graphics, true);
-         this.OnPropertyChanged(Messages.StorageAreaDisplayName());
+         this.OnPropertyChanged(ResourceStrings.StorageAreaDisplayName());
       }
       void RefreshStorageAreaBinding() {
          if(this.storageAreaBinding != null) {
@@ -149,7 +149,7 @@ namespace Nodes {
          // Notify when the text changed or when the expression switched between compiled and not
          // compiled.
          if(ac || this.compiledExpression != null && aa || (this.compiledExpression == null && !aa)) {
-            this.OnPropertyChanged(Messages.ExpressionDisplayName());
+            this.OnPropertyChanged(ResourceStrings.ExpressionDisplayName());
          }
       }
       public string TotalExpression() {
@@ -170,7 +170,7 @@ namespace Nodes {
          this.compiledTotalExpression = ExpressionCompiler.Compile(this.totalExpressionText, ab, false, false, true, out this.totalExpressionError);
          (this.Context as Visuals.ModelContext).UpdateReferences(this);
          if(ac || this.compiledTotalExpression != null && aa || (this.compiledTotalExpression == null && !aa)) {
-            this.OnPropertyChanged(Messages.TotalExpressionDisplayName());
+            this.OnPropertyChanged(ResourceStrings.TotalExpressionDisplayName());
          }
       }
       public override DisplayInstance CreateDisplayInstance(IDisplayNode z, ChangeTracker aa, VisualAlignment ab, DorvetecTypes.Vector3 ac) {
@@ -264,13 +264,13 @@ namespace Nodes {
       public bool IsAnimated {
          get {return true;}
       }
-      public string GetGridObjectClassName() {return Messages.StackedBarClassName();}
-      public string GetGridObjectDescription() {return Messages.StackedBarDescription();}
+      public string GetGridObjectClassName() {return ResourceStrings.StackedBarClassName();}
+      public string GetGridObjectDescription() {return ResourceStrings.StackedBarDescription();}
       public string GetGridObjectInstanceName() {return this.QueueName() + " : " + this.Expression();}
       public TreeItemList GetGridPropertyItemList(TreeItemList z, Bindings.ObjectDefinition aa) {
          TreeItem ab = z.FindOrAdd(ResourceStrings.CategoryName_General);
          if(this.AttachedTo() != null) {
-            TreeItem ac = new TreeItem(Messages.AttachedToDisplayName(), ab, this.AttachedTo().InstanceName, null, Dorvetec.PropertyGridFeel.edit, Messages.AttachedToDescription(), new DelegatedProperty<string>(
+            TreeItem ac = new TreeItem(ResourceStrings.AttachedToDisplayName(), ab, this.AttachedTo().InstanceName, null, Dorvetec.PropertyGridFeel.edit, ResourceStrings.AttachedToDescription(), new DelegatedProperty<string>(
             ()    => this.AttachedTo().InstanceName,
             null,
             null,
@@ -285,13 +285,13 @@ namespace Nodes {
          }
          // The listed default for Type is Container while reading falls back to Queue; both are
          // kept as is.
-         z.Add(new TreeItem(Messages.TypeDisplayName(), ab, this.Type(), EvlaRex.StackedBarType.Container, Dorvetec.PropertyGridFeel.list, Messages.TypeDescription(), new DelegatedProperty<EvlaRex.StackedBarType>(
+         z.Add(new TreeItem(ResourceStrings.TypeDisplayName(), ab, this.Type(), EvlaRex.StackedBarType.Container, Dorvetec.PropertyGridFeel.list, ResourceStrings.TypeDescription(), new DelegatedProperty<EvlaRex.StackedBarType>(
          ()    => this.Type(),
          value => { this.SetType(value); },
          ()    => System.Enum.GetNames(typeof(EvlaRex.StackedBarType)))));
          // The button row opens the expression item collection and is shown only for the
          // Expressions type.
-         z.Add(new TreeItem(Messages.ExpressionValuesDisplayName(), ab, this.RowCountText(), this.RowCountText(), Dorvetec.PropertyGridFeel.button, Messages.ExpressionValuesDescription(), new DelegatedProperty<string>(
+         z.Add(new TreeItem(ResourceStrings.ExpressionValuesDisplayName(), ab, this.RowCountText(), this.RowCountText(), Dorvetec.PropertyGridFeel.button, ResourceStrings.ExpressionValuesDescription(), new DelegatedProperty<string>(
          ()    => this.RowCountText(),
          value => { },
          null,
@@ -301,7 +301,7 @@ namespace Nodes {
          null,
          ()    => new StackedBarObject.ExpressionItemCollection(this),
          null)));
-         z.Add(new TreeItem(Messages.QueueNameDisplayName(), ab, this.QueueName(), string.Empty, Dorvetec.PropertyGridFeel.editlist, Messages.QueueNameDescription(), new DelegatedProperty<string>(
+         z.Add(new TreeItem(ResourceStrings.QueueNameDisplayName(), ab, this.QueueName(), string.Empty, Dorvetec.PropertyGridFeel.editlist, ResourceStrings.QueueNameDescription(), new DelegatedProperty<string>(
          ()    => this.QueueName(),
          value => { this.SetQueueName(value); },
          null,
@@ -311,7 +311,7 @@ namespace Nodes {
          null,
          null,
          null)));
-         z.Add(new TreeItem(Messages.ExpressionDisplayName(), ab, this.Expression(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, Messages.ExpressionDescription(), new DelegatedProperty<string>(
+         z.Add(new TreeItem(ResourceStrings.ExpressionDisplayName(), ab, this.Expression(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, ResourceStrings.ExpressionDescription(), new DelegatedProperty<string>(
          ()    => this.Expression(),
          value => { this.SetExpression(value); },
          null,
@@ -321,7 +321,7 @@ namespace Nodes {
          null,
          null,
          null)));
-         z.Add(new TreeItem(Messages.TotalExpressionDisplayName(), ab, this.TotalExpression(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, Messages.TotalExpressionDescription(), new DelegatedProperty<string>(
+         z.Add(new TreeItem(ResourceStrings.TotalExpressionDisplayName(), ab, this.TotalExpression(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, ResourceStrings.TotalExpressionDescription(), new DelegatedProperty<string>(
          ()    => this.TotalExpression(),
          value => { this.SetTotalExpression(value); },
          null,
@@ -331,7 +331,7 @@ namespace Nodes {
          null,
          null,
          null)));
-         z.Add(new TreeItem(Messages.ContainerDisplayName(), ab, this.Container(), string.Empty, Dorvetec.PropertyGridFeel.editlist, Messages.ContainerDescription(), new DelegatedProperty<string>(
+         z.Add(new TreeItem(ResourceStrings.ContainerDisplayName(), ab, this.Container(), string.Empty, Dorvetec.PropertyGridFeel.editlist, ResourceStrings.ContainerDescription(), new DelegatedProperty<string>(
          ()    => this.Container(),
          value => { this.SetContainer(value); },
          null,
@@ -341,7 +341,7 @@ namespace Nodes {
          null,
          null,
          null)));
-         z.Add(new TreeItem(Messages.StorageBinDisplayName(), ab, this.StorageBin(), string.Empty, Dorvetec.PropertyGridFeel.editlist, Messages.StorageBinDescription(), new DelegatedProperty<string>(
+         z.Add(new TreeItem(ResourceStrings.StorageBinDisplayName(), ab, this.StorageBin(), string.Empty, Dorvetec.PropertyGridFeel.editlist, ResourceStrings.StorageBinDescription(), new DelegatedProperty<string>(
          ()    => this.StorageBin(),
          value => { this.SetStorageBin(value); },
          null,
@@ -351,7 +351,7 @@ namespace Nodes {
          null,
          null,
          null)));
-         z.Add(new TreeItem(Messages.StorageAreaDisplayName(), ab, this.StorageArea(), string.Empty, Dorvetec.PropertyGridFeel.editlist, Messages.StorageAreaDescription(), new DelegatedProperty<string>(
+         z.Add(new TreeItem(ResourceStrings.StorageAreaDisplayName(), ab, this.StorageArea(), string.Empty, Dorvetec.PropertyGridFeel.editlist, ResourceStrings.StorageAreaDescription(), new DelegatedProperty<string>(
          ()    => this.StorageArea(),
          value => { this.SetStorageArea(value); },
          null,
@@ -389,10 +389,10 @@ namespace Nodes {
                try {
                   ad = ((double)(z.GetExpressionValue(new ExpressionContext(ab, null, null), ab, null, default(Dorvetec.DorvetecEnums.UnitType), 0, null, false, new ThrowingReporter())));
                } catch(ReportFailedException ae) {
-                  RuntimeWarningReporter.ReportRuntimeWarning(ae, Messages.StackedBarClassName(), aa, ac);
+                  RuntimeWarningReporter.ReportRuntimeWarning(ae, ResourceStrings.StackedBarClassName(), aa, ac);
                   ad = 0d;
                } catch(GalteZa.DorvetecRuntimeException af) {
-                  RuntimeWarningReporter.ReportRuntimeWarning(af, Messages.StackedBarClassName(), aa, ac);
+                  RuntimeWarningReporter.ReportRuntimeWarning(af, ResourceStrings.StackedBarClassName(), aa, ac);
                   ad = 0d;
                }
             }
@@ -435,9 +435,9 @@ namespace Nodes {
                         try {
                            ao = this.owner.queueBinding.Evaluate(ae);
                         } catch(ReportFailedException au) {
-                           RuntimeWarningReporter.ReportRuntimeWarning(au, Messages.StackedBarClassName(), this.owner.queueBinding.BuildPath(), ae);
+                           RuntimeWarningReporter.ReportRuntimeWarning(au, ResourceStrings.StackedBarClassName(), this.owner.queueBinding.BuildPath(), ae);
                         } catch(GalteZa.DorvetecRuntimeException av) {
-                           RuntimeWarningReporter.ReportRuntimeWarning(av, Messages.StackedBarClassName(), this.owner.queueBinding.BuildPath(), ae);
+                           RuntimeWarningReporter.ReportRuntimeWarning(av, ResourceStrings.StackedBarClassName(), this.owner.queueBinding.BuildPath(), ae);
                         }
                      }
                      if(ao != null) {
@@ -450,9 +450,9 @@ namespace Nodes {
                         try {
                            aj = this.owner.containerBinding.Evaluate(ae) as ContainerRunSpace;
                         } catch(ReportFailedException aw) {
-                           RuntimeWarningReporter.ReportRuntimeWarning(aw, Messages.StackedBarClassName(), this.owner.containerBinding.BuildPath(), ae);
+                           RuntimeWarningReporter.ReportRuntimeWarning(aw, ResourceStrings.StackedBarClassName(), this.owner.containerBinding.BuildPath(), ae);
                         } catch(GalteZa.DorvetecRuntimeException ax) {
-                           RuntimeWarningReporter.ReportRuntimeWarning(ax, Messages.StackedBarClassName(), this.owner.containerBinding.BuildPath(), ae);
+                           RuntimeWarningReporter.ReportRuntimeWarning(ax, ResourceStrings.StackedBarClassName(), this.owner.containerBinding.BuildPath(), ae);
                         }
                      }
                      if(aj != null) {
@@ -463,9 +463,9 @@ namespace Nodes {
                         try {
                            ak = this.owner.storageBinBinding.Evaluate(ae) as StorageRunSpaceBase;
                         } catch(ReportFailedException ay) {
-                           RuntimeWarningReporter.ReportRuntimeWarning(ay, Messages.StackedBarClassName(), this.owner.storageBinBinding.BuildPath(), ae);
+                           RuntimeWarningReporter.ReportRuntimeWarning(ay, ResourceStrings.StackedBarClassName(), this.owner.storageBinBinding.BuildPath(), ae);
                         } catch(GalteZa.DorvetecRuntimeException az) {
-                           RuntimeWarningReporter.ReportRuntimeWarning(az, Messages.StackedBarClassName(), this.owner.storageBinBinding.BuildPath(), ae);
+                           RuntimeWarningReporter.ReportRuntimeWarning(az, ResourceStrings.StackedBarClassName(), this.owner.storageBinBinding.BuildPath(), ae);
                         }
                      }
                   } else if(this.owner.Type() == EvlaRex.StackedBarType.StorageArea) {
@@ -473,16 +473,16 @@ namespace Nodes {
                         try {
                            al = this.owner.storageAreaBinding.Evaluate(ae) as StorageGroup;
                         } catch(ReportFailedException ba) {
-                           RuntimeWarningReporter.ReportRuntimeWarning(ba, Messages.StackedBarClassName(), this.owner.storageAreaBinding.BuildPath(), ae);
+                           RuntimeWarningReporter.ReportRuntimeWarning(ba, ResourceStrings.StackedBarClassName(), this.owner.storageAreaBinding.BuildPath(), ae);
                         } catch(GalteZa.DorvetecRuntimeException bb) {
-                           RuntimeWarningReporter.ReportRuntimeWarning(bb, Messages.StackedBarClassName(), this.owner.storageAreaBinding.BuildPath(), ae);
+                           RuntimeWarningReporter.ReportRuntimeWarning(bb, ResourceStrings.StackedBarClassName(), this.owner.storageAreaBinding.BuildPath(), ae);
                         }
                      }
                   }
                   useLevelTwo = false;
                   // Level two is used only when level one is unbounded and level two is finite;
                   // this flag also picks the per-entity amount in CreateObjectLayer.
-                  if(aj != null && !double.IsInfinity(aj.LevelTwoLimit().Value()) && (double.IsInfinity(aj.LevelOneLimit().Value()))) {
+                  if(aj != null && !double.IsInfinity(aj.LevelTwoLimit().GetValue()) && (double.IsInfinity(aj.LevelOneLimit().GetValue()))) {
                      useLevelTwo = true;
                   }
 
@@ -508,9 +508,9 @@ namespace Nodes {
                   if(this.owner.Type() == EvlaRex.StackedBarType.Container) {
                      if(aj != null) {
                         if(useLevelTwo) {
-                           an = aj.LevelTwoLimit().Value();
+                           an = aj.LevelTwoLimit().GetValue();
                         } else {
-                           an = aj.LevelOneLimit().Value();
+                           an = aj.LevelOneLimit().GetValue();
                         }
                      }
                   } else if(this.owner.Type() == EvlaRex.StackedBarType.Queue || this.owner.Type() == EvlaRex.StackedBarType.Expressions) {
@@ -518,9 +518,9 @@ namespace Nodes {
                         try {
                            an = ((double)(this.owner.compiledTotalExpression.GetExpressionValue(new ExpressionContext(ae, null, null), ae, null, default(Dorvetec.DorvetecEnums.UnitType), 0, null, false, new ThrowingReporter())));
                         } catch(ReportFailedException bc) {
-                           RuntimeWarningReporter.ReportRuntimeWarning(bc, Messages.StackedBarClassName(), this.owner.TotalExpression(), ae);
+                           RuntimeWarningReporter.ReportRuntimeWarning(bc, ResourceStrings.StackedBarClassName(), this.owner.TotalExpression(), ae);
                         } catch(GalteZa.DorvetecRuntimeException bd) {
-                           RuntimeWarningReporter.ReportRuntimeWarning(bd, Messages.StackedBarClassName(), this.owner.TotalExpression(), ae);
+                           RuntimeWarningReporter.ReportRuntimeWarning(bd, ResourceStrings.StackedBarClassName(), this.owner.TotalExpression(), ae);
                         }
                      }
                   }
@@ -578,14 +578,14 @@ namespace Nodes {
                   // else from the owner view's bundle; with neither the layer has no material.
                   SymbolInstance symbol = itemView.GetInstanceDisplay(item, item.CurrentParentObjectRunSpace, ab as NetworkModelView).Symbol;
                   if(symbol != null && symbol.FlowDecoration != null) {
-                     material = symbol.FlowDecoration.GetMaterial(aa.ParentGroup());
+                     material = symbol.FlowDecoration.GetMaterial(aa.ParentGroup);
                   }
                } else {
                   NetworkModelView ownerView = NetworkModelView.FindOwnerView(itemDefinition);
                   if(ownerView != null) {
                      MaterialBase bundle = ownerView.GetBundleFor(item);
                      if(bundle != null) {
-                        material = bundle.GetMaterial(aa.ParentGroup());
+                        material = bundle.GetMaterial(aa.ParentGroup);
                      }
                   }
                }
@@ -596,14 +596,14 @@ namespace Nodes {
             MaterialLayer CreateLevelLayer((double, System.Drawing.Color) level) {
                ServiceContainer services = this.owner.Context.Services();
                double amount = level.Item1;
-               DorvetecTypes.IMaterial material = ColorMaterial.FromColor(level.Item2, services).GetMaterial(aa.ParentGroup());
+               DorvetecTypes.IMaterial material = ColorMaterial.FromColor(level.Item2, services).GetMaterial(aa.ParentGroup);
                return new MaterialLayer() { Weight = amount / volumeScale, Material = material };
             }
             MaterialLayer CreateItemLayer(StackedBarObject.ExpressionItem item) {
                // Expression rows evaluate in the bar's own run space, not per queued item.
                double amount = EvaluateExpression(item.CompiledExpression(), item.Expression(), ae, ae);
                ServiceContainer services = this.owner.Context.Services();
-               DorvetecTypes.IMaterial material = ColorMaterial.FromColor(item.Color(), services).GetMaterial(aa.ParentGroup());
+               DorvetecTypes.IMaterial material = ColorMaterial.FromColor(item.Color(), services).GetMaterial(aa.ParentGroup);
                return new MaterialLayer() { Weight = amount / volumeScale, Material = material };
             }
          }
@@ -657,7 +657,7 @@ namespace Nodes {
          public void SetExpression(string z) {
             // Recompiles when the text changed, the last compile failed, or a refresh scope is
             // active, so a refresh forces recompiling unchanged text.
-            if(this.expressionText != z || this.compiledExpression == null || this.owner.refreshCounter.IsActive()) {
+            if(this.expressionText != z || this.compiledExpression == null || this.owner.refreshCounter.IsActive) {
                bool aa = this.compiledExpression == null;
                bool ad = this.expressionText != z;
                this.expressionText = z;
@@ -668,7 +668,7 @@ namespace Nodes {
                   ab = (this.owner.AttachedTo().definition as Storage.ObjectDefinition);
                   // A reference resolver from the parent model is passed only when attached, in
                   // addition to the attached definition.
-                  ac = ((Visuals.ModelContext)this.owner.Context).Definition().GetReferenceResolver();
+                  ac = ((Visuals.ModelContext)this.owner.Context).Definition().GetQueryHelper();
                }
                this.compiledExpression = ExpressionCompiler.Compile(this.expressionText, ab, ac, false, false, true, out this.expressionError);
                (this.owner.Context as Visuals.ModelContext).UpdateReferences(this.owner);
@@ -697,7 +697,7 @@ namespace Nodes {
          public string GetGridObjectInstanceName() {return this.expressionText;}
          public TreeItemList GetGridPropertyItemList(TreeItemList z, Bindings.ObjectDefinition aa) {
             TreeItem ab = z.FindOrAdd(ResourceStrings.CategoryName_General);
-            z.Add(new TreeItem(Messages.ValueExpressionDisplayName(), ab, this.Expression(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, Messages.ValueExpressionDescription(), new DelegatedProperty<string>(
+            z.Add(new TreeItem(ResourceStrings.ValueExpressionDisplayName(), ab, this.Expression(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, ResourceStrings.ValueExpressionDescription(), new DelegatedProperty<string>(
             ()    => this.Expression(),
             value => { this.SetExpression(value); },
             null,
@@ -707,7 +707,7 @@ namespace Nodes {
             null,
             null,
             null)));
-            z.Add(new TreeItem(Messages.ValueColorDisplayName(), ab, this.Color(), DefaultColor, Dorvetec.PropertyGridFeel.color, Messages.ValueColorDescription(), new DelegatedProperty<System.Drawing.Color>(
+            z.Add(new TreeItem(ResourceStrings.ValueColorDisplayName(), ab, this.Color(), DefaultColor, Dorvetec.PropertyGridFeel.color, ResourceStrings.ValueColorDescription(), new DelegatedProperty<System.Drawing.Color>(
             ()    => this.Color(),
             value => { this.SetColor(value); },
             null,
@@ -835,7 +835,7 @@ namespace Nodes {
          }
          public string CollectionNameFormat {
             get {
-               return Messages.ExpressionValueRowName() + " {0}";
+               return ResourceStrings.ExpressionValueRowName() + " {0}";
             }
          }
          public IGridObject this[int z] {
@@ -910,9 +910,9 @@ namespace Nodes {
                   // this row's text.
                   if(ac == ChangeScope.All || ac == ChangeScope.Scope2) {
                      this.RefreshExpressions(true);
-                  } else if(ac == ChangeScope.Renamed) {
+                  } else if(ac == ChangeScope.Scope1) {
                      ab.SetExpression(ab.Expression());
-                     this.OnPropertyChanged(Messages.ExpressionValuesDisplayName());
+                     this.OnPropertyChanged(ResourceStrings.ExpressionValuesDisplayName());
                   }
                }, null));
             }
@@ -923,11 +923,11 @@ namespace Nodes {
             this.RefreshExpressions(true);
             return;
          }
-         if(z == ChangeScope.Renamed) {
+         if(z == ChangeScope.Scope1) {
             // On rename the compiled form's text replaces the stored text so later writes use the
             // new name.
             this.expressionText = this.Expression();
-            this.OnPropertyChanged(Messages.ValueExpressionDisplayName());
+            this.OnPropertyChanged(ResourceStrings.ValueExpressionDisplayName());
          }
       }
       private void OnTotalExpressionChanged(ChangeScope z) {
@@ -935,9 +935,9 @@ namespace Nodes {
             this.RefreshExpressions(true);
             return;
          }
-         if(z == ChangeScope.Renamed) {
+         if(z == ChangeScope.Scope1) {
             this.totalExpressionText = this.TotalExpression();
-            this.OnPropertyChanged(Messages.TotalExpressionDisplayName());
+            this.OnPropertyChanged(ResourceStrings.TotalExpressionDisplayName());
          }
       }
       public void UpdateForParentObjectPropertyChange(PropertyDefinition z, ChangeScope aa) {

@@ -185,7 +185,7 @@ namespace Nodes
 			private Storage.ObjectDefinition GetObjectDefinition(ChangeTracker state)
 			{
 				if (state is ModelContext modelContext)
-					return modelContext.ar();
+					return modelContext.Definition();
 				if (state is LS runSpaceOwner)
 					return runSpaceOwner.ObjectRunSpace?.ElementDefinition.definition;
 
@@ -210,7 +210,7 @@ namespace Nodes
 				// path.
 				if (bar.AggregationType != 0)
 				{
-					statusChart.SetStatusChartLayout(bar.GetWidth() / scale.x, bar.GetLength() / scale.z, bar.Rotation, bar.Title, bar.Look, bar.ShowLegend, false, bar.TextScale, bar.YHeight / scale.y, (StatusChartType)bar.BarType, StatusChartArgumentType.DateTime, GetObjectDefinition(source).Coordinator.RuntimeData().StartTime, null, null, bar.XAxisLabel, bar.YAxisLabel, bar.SummarizationFunction, bar.AggregationType);
+					statusChart.SetStatusChartLayout(bar.GetWidth() / scale.x, bar.GetLength() / scale.z, bar.Rotation, bar.Title, bar.Look, bar.ShowLegend, false, bar.TextScale, bar.YHeight / scale.y, (StatusChartType)bar.BarType, StatusChartArgumentType.DateTime, GetObjectDefinition(source).Coordinator.GetRunSettings().StartTime, null, null, bar.XAxisLabel, bar.YAxisLabel, bar.SummarizationFunction, bar.AggregationType);
 				}
 				else
 				{
@@ -251,7 +251,7 @@ namespace Nodes
 							var numHours = item.Argument as double?;
 							if (numHours != null)
 							{
-								item.Argument = this.GetObjectDefinition(source).Coordinator.RuntimeData().StartTime + TimeSpan.FromHours(numHours.Value);
+								item.Argument = this.GetObjectDefinition(source).Coordinator.GetRunSettings().StartTime + TimeSpan.FromHours(numHours.Value);
 							}
 						}
 				}
@@ -488,7 +488,7 @@ namespace Nodes
 			yield return new DataPoint { Argument = "Data", Series = "Series 1", Value = 1d };
 		}
 
-		public bool InForceRecompileExpressions => recompileCounter.IsActive();
+		public bool InForceRecompileExpressions => recompileCounter.IsActive;
 
 		public void NotifyDataSourceUpdated(bool forceRecalc = true)
 		{

@@ -476,7 +476,7 @@ namespace Nodes
 
                 if (modelContext != null)
                 {
-                    return modelContext.ar();
+                    return modelContext.Definition();
                 }
 
                 LS rectangleShape = tracker as LS;
@@ -505,7 +505,7 @@ namespace Nodes
                     // When aggregating, the chart uses a DateTime argument axis anchored at the
                     // run's start time, and a summarization of None is sent as Average so
                     // aggregated buckets still get a summary function.
-                    chartDisplay.SetStatusChartLayout(owner.GetWidth() / scale.x, owner.GetLength() / scale.z, owner.Rotation, owner.GetTitle(), owner.GetLook(), owner.GetShowLegend(), owner.GetHideZeroValuesInLegend(), owner.GetTextScale(), owner.GetYHeight() / scale.y, (EvlaRex.StatusChartType)owner.GetPieType(), EvlaRex.StatusChartArgumentType.DateTime, GetObjectDefinition(tracker).Coordinator.RuntimeData().StartTime, null, null, null, null, owner.GetSummarizationFunction() == EvlaRex.Summarization.None && owner.GetAggregationType() != EvlaRex.Aggregation.None ? EvlaRex.Summarization.Average : owner.GetSummarizationFunction(), owner.GetAggregationType());
+                    chartDisplay.SetStatusChartLayout(owner.GetWidth() / scale.x, owner.GetLength() / scale.z, owner.Rotation, owner.GetTitle(), owner.GetLook(), owner.GetShowLegend(), owner.GetHideZeroValuesInLegend(), owner.GetTextScale(), owner.GetYHeight() / scale.y, (EvlaRex.StatusChartType)owner.GetPieType(), EvlaRex.StatusChartArgumentType.DateTime, GetObjectDefinition(tracker).Coordinator.GetRunSettings().StartTime, null, null, null, null, owner.GetSummarizationFunction() == EvlaRex.Summarization.None && owner.GetAggregationType() != EvlaRex.Aggregation.None ? EvlaRex.Summarization.Average : owner.GetSummarizationFunction(), owner.GetAggregationType());
                 }
                 else
                 {
@@ -553,7 +553,7 @@ namespace Nodes
                             // A numeric argument is taken as hours since the run's start time; for
                             // example 2.5 with a start of midnight becomes 02:30 on the start
                             // date.
-                            dataPoint.Argument = GetObjectDefinition(tracker).Coordinator.RuntimeData().StartTime + System.TimeSpan.FromHours(hours);
+                            dataPoint.Argument = GetObjectDefinition(tracker).Coordinator.GetRunSettings().StartTime + System.TimeSpan.FromHours(hours);
                         }
                     }
                 }
@@ -657,7 +657,7 @@ namespace Nodes
         {
             get
             {
-                return recompileCounter.IsActive();
+                return recompileCounter.IsActive;
             }
         }
 

@@ -77,16 +77,16 @@ namespace Nodes
 
 		public StatusChartPlot(Vector3 y, Vector3 z, ChartContext aa) : base(y, z, aa)
 		{
-			this.propertyManager = new DataSourceLink(this, Messages.StatusChartPlotName());
+			this.propertyManager = new DataSourceLink(this, ResourceStrings.StatusChartPlotName());
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;
 
-		public string GetGridObjectClassName() => Messages.StatusChartPlotName();
+		public string GetGridObjectClassName() => ResourceStrings.StatusChartPlotName();
 
-		public string GetGridObjectDescription() => Messages.StatusChartPlotDescription();
+		public string GetGridObjectDescription() => ResourceStrings.StatusChartPlotDescription();
 
-		public string GetGridObjectInstanceName() => Messages.StatusChartPlotName();
+		public string GetGridObjectInstanceName() => ResourceStrings.StatusChartPlotName();
 
 		public TreeItemList GetGridPropertyItemList(TreeItemList y, Bindings.ObjectDefinition z)
 		{
@@ -94,7 +94,7 @@ namespace Nodes
 			TreeItem aa = y.FindOrAdd(ResourceStrings.PlotPropertiesCategory());
 			if (AssociatedObjectInstance != null)
 			{
-				TreeItem ab = new TreeItem(Messages.AssociatedObjectDisplayName(), aa, AssociatedObjectInstance.InstanceName, null, Dorvetec.PropertyGridFeel.none, Messages.AssociatedObjectDescription(), new DelegatedProperty<string>(this.GetAssociatedInstanceName, null, null, null, null, null, null, null, null));
+				TreeItem ab = new TreeItem(ResourceStrings.AssociatedObjectDisplayName(), aa, AssociatedObjectInstance.InstanceName, null, Dorvetec.PropertyGridFeel.none, ResourceStrings.AssociatedObjectDescription(), new DelegatedProperty<string>(this.GetAssociatedInstanceName, null, null, null, null, null, null, null, null));
 				ab.SetHidden(true);
 				y.Add(ab);
 			}
@@ -103,11 +103,11 @@ namespace Nodes
 			// model view.
 			if (this.drawingContext is NetworkModelView)
 			{
-				TreeItem ai = new TreeItem(Messages.SummarizationDisplayName(), aa, this.GetSummarization(), EvlaRex.Summarization.None.ToString(), Dorvetec.PropertyGridFeel.list, Messages.SummarizationDescription(), new DelegatedProperty<EvlaRex.Summarization>(this.GetSummarizationForGrid, new Action<EvlaRex.Summarization>(this.SetSummarizationFromGrid), null, null, null, this.CanSummarize, null, null, null));
+				TreeItem ai = new TreeItem(ResourceStrings.SummarizationDisplayName(), aa, this.GetSummarization(), EvlaRex.Summarization.None.ToString(), Dorvetec.PropertyGridFeel.list, ResourceStrings.SummarizationDescription(), new DelegatedProperty<EvlaRex.Summarization>(this.GetSummarizationForGrid, new Action<EvlaRex.Summarization>(this.SetSummarizationFromGrid), null, null, null, this.CanSummarize, null, null, null));
 				ai.SetHidden(false);
 				TreeItem ac = ai;
 				y.Add(ac);
-				TreeItem am = new TreeItem(Messages.AggregationDisplayName(), aa, this.GetAggregation(), EvlaRex.Aggregation.None.ToString(), Dorvetec.PropertyGridFeel.list, Messages.AggregationDescription(), new DelegatedProperty<EvlaRex.Aggregation>(this.GetAggregationForGrid, new Action<EvlaRex.Aggregation>(this.SetAggregationFromGrid), null, null, null, this.CanAggregate, null, null, null));
+				TreeItem am = new TreeItem(ResourceStrings.AggregationDisplayName(), aa, this.GetAggregation(), EvlaRex.Aggregation.None.ToString(), Dorvetec.PropertyGridFeel.list, ResourceStrings.AggregationDescription(), new DelegatedProperty<EvlaRex.Aggregation>(this.GetAggregationForGrid, new Action<EvlaRex.Aggregation>(this.SetAggregationFromGrid), null, null, null, this.CanAggregate, null, null, null));
 				am.SetHidden(false);
 				ac = am;
 				y.Add(ac);
@@ -195,7 +195,7 @@ namespace Nodes
 				this.SetPlotType(EvlaRex.StatusChartPlotType.Legacy);
 			}
 
-			XmlFormatter.ReadEnumAttribute<EvlaRex.StatusChartPlotType>(y, "Type", SetPlotTypeFromXml);
+			XmlFormatter.ReadBoolAttribute<EvlaRex.StatusChartPlotType>(y, "Type", SetPlotTypeFromXml);
 			this.SetTitle(y.GetAttribute("Title"));
 			this.SetXAxisLabel(y.GetAttribute("XAxisLabel"));
 			this.SetYAxisLabel(y.GetAttribute("YAxisLabel"));
@@ -212,10 +212,10 @@ namespace Nodes
 				this.SetTextScale(0.5f);
 			}
 
-			XmlFormatter.ReadFloatAttribute(y, "TextScale", SetTextScaleFromXml);
-			XmlFormatter.ReadFloatAttribute(y, "YHeight", SetYHeightFromXml);
-			XmlFormatter.ReadEnumAttribute<EvlaRex.Summarization>(y, "SummarizationFunction", SetSummarizationFromXml);
-			XmlFormatter.ReadEnumAttribute<EvlaRex.Aggregation>(y, "AggregationType", SetAggregationFromXml);
+			XmlFormatter.ReadBoolAttribute(y, "TextScale", (float value) => SetTextScaleFromXml(value));
+			XmlFormatter.ReadBoolAttribute(y, "YHeight", (float value) => SetYHeightFromXml(value));
+			XmlFormatter.ReadBoolAttribute<EvlaRex.Summarization>(y, "SummarizationFunction", SetSummarizationFromXml);
+			XmlFormatter.ReadBoolAttribute<EvlaRex.Aggregation>(y, "AggregationType", SetAggregationFromXml);
 		}
 
 		protected override bool ReadBodyFromXml(XmlReader y, XmlReadContext z)
@@ -232,7 +232,7 @@ namespace Nodes
 				{
 					this.SetRangeUnit(ComponentExtensions.UnitConversions.FindUnitId(Dorvetec.DorvetecEnums.UnitType.Time, aa, false));
 				}
-			}, (XmlReader x) => XmlFormatter.ReadElementText(y, delegate(string text)
+			}, (XmlReader x) => XmlFormatter.ReadBinaryData(y, delegate(string text)
 			{
 				// Range text that is not an integer is ignored, and the current range stays.
 				int num = 0;
@@ -293,8 +293,8 @@ namespace Nodes
 		{
 			this.plotType = y;
 			this.drawingContext.NotifyChanged(this, ChangeTracker.ChangeKind.Redraw, true);
-			this.RaisePropertyChanged(Messages.SummarizationDisplayName());
-			this.RaisePropertyChanged(Messages.AggregationDisplayName());
+			this.RaisePropertyChanged(ResourceStrings.SummarizationDisplayName());
+			this.RaisePropertyChanged(ResourceStrings.AggregationDisplayName());
 		}
 
 		public string GetTitle()
@@ -477,7 +477,7 @@ namespace Nodes
 			var y = this.Context as ModelContext;
 			if (y != null)
 			{
-				return y.Definition().RunSetup.GetTimeSettings().StartTime;
+				return y.Definition().Coordinator.GetRunSettings().StartTime;
 			}
 
 			var z = this.Context as IRunSpaceOwner;
@@ -506,7 +506,7 @@ namespace Nodes
 			return this.propertyManager;
 		}
 
-		public bool InForceRecompileExpressions => this.recompileCounter.IsActive();
+		public bool InForceRecompileExpressions => this.recompileCounter.IsActive;
 
 		public void NotifyDataSourceUpdated(bool y = true)
 		{
@@ -771,7 +771,7 @@ namespace Nodes
 		{
 			// Only Added and Scope2 changes force a recompile. Other scopes only update the
 			// references.
-			if (y == ChangeScope.Added || y == ChangeScope.Scope2)
+			if (y == ChangeScope.Scope1 || y == ChangeScope.Scope2)
 			{
 				this.RecompileIfNeeded(true);
 			}
@@ -929,7 +929,7 @@ namespace Nodes
 						{
 							if (runSpace != null)
 							{
-								RuntimeWarningReporter.ReportRuntimeWarning(new ReportFailedException(Messages.StringArgumentNotSupported()), Messages.StatusPlotArgumentWarning(), dataPoint.ArgumentString, runSpace);
+								RuntimeWarningReporter.ReportRuntimeWarning(new ReportFailedException(ResourceStrings.StringArgumentNotSupported()), ResourceStrings.StatusPlotArgumentWarning(), dataPoint.ArgumentString, runSpace);
 							}
 						}
 						else if (dataPoint.Argument is double)
@@ -952,7 +952,7 @@ namespace Nodes
 					{
 						if (runSpace != null)
 						{
-							RuntimeWarningReporter.ReportRuntimeWarning(new ReportFailedException(Messages.StringArgumentNotSupported()), Messages.StatusPlotArgumentWarning(), dataPoint2.ArgumentString, runSpace);
+							RuntimeWarningReporter.ReportRuntimeWarning(new ReportFailedException(ResourceStrings.StringArgumentNotSupported()), ResourceStrings.StatusPlotArgumentWarning(), dataPoint2.ArgumentString, runSpace);
 						}
 					}
 					else if (dataPoint2.Argument is double)
@@ -1025,7 +1025,7 @@ namespace Nodes
 				// This cast needs the tracker to be a NetworkModelView.
 				if (this.plot.GetAggregation() != EvlaRex.Aggregation.None)
 				{
-					this.timeSeriesDisplay.SetTimeSeriesLayout(this.plot.GetWidth() / aa.x, this.plot.GetLength() / aa.z, this.plot.Rotation, this.plot.GetTitle(), this.plot.GetXAxisLabel(), this.plot.GetYAxisLabel(), this.plot.GetRange(), this.plot.GetRangeUnit(), ((ModelContext)(NetworkModelView)af).Definition().RunSetup.GetTimeSettings().StartTime, this.plot.GetLook(), (double) this.plot.GetTextScale(), this.plot.GetSummarization(), this.plot.GetAggregation());
+					this.timeSeriesDisplay.SetTimeSeriesLayout(this.plot.GetWidth() / aa.x, this.plot.GetLength() / aa.z, this.plot.Rotation, this.plot.GetTitle(), this.plot.GetXAxisLabel(), this.plot.GetYAxisLabel(), this.plot.GetRange(), this.plot.GetRangeUnit(), ((ModelContext)(NetworkModelView)af).Definition().Coordinator.GetRunSettings().StartTime, this.plot.GetLook(), (double) this.plot.GetTextScale(), this.plot.GetSummarization(), this.plot.GetAggregation());
 				}
 				else
 				{

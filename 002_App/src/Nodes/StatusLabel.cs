@@ -85,8 +85,8 @@ namespace Nodes
                     }
                     try
                     {
-                        ExpressionValue value = this.owner.GetExpression().GetExpressionValue(new ExpressionContext(runSpace, null, null), runSpace, null, default(Dorvetec.DorvetecEnums.UnitType), 0, null, ((ElementRunSpace)runSpace).GetRunContext().y(), new ThrowingReporter());
-                        if (value.ResultType == Dorvetec.ExpressionResultType.Real)
+                        ExpressionValue value = this.owner.GetExpression().GetExpressionValue(new ExpressionContext(runSpace, null, null), runSpace, null, default(Dorvetec.DorvetecEnums.UnitType), 0, null, ((ElementRunSpace)runSpace).GetRunContext().RandomnessDisabled(), new ThrowingReporter());
+                        if (value.ResultType == Dorvetec.ExpressionResultType.Number)
                         {
                             text = value.ToFormattedString("R");
                             // "R" gives the shortest text that reads back to the same double. When
@@ -366,7 +366,7 @@ namespace Nodes
 
         private Storage.ObjectDefinition GetExpressionScope()
         {
-            Storage.ObjectDefinition scope = ((ModelContext)this.Context).ar();
+            Storage.ObjectDefinition scope = ((ModelContext)this.Context).Definition();
             // An attached label resolves names in the attached object's definition unless the
             // attached context is ignored. Otherwise it uses the model's own definition.
             if (this.AttachedTarget != null && !this.ignoreAttachedContext)
@@ -382,7 +382,7 @@ namespace Nodes
             // otherwise.
             if (this.AttachedTarget != null && !this.ignoreAttachedContext)
             {
-                return ((ModelContext)this.Context).ar().cL();
+                return ((ModelContext)this.Context).Definition().cL();
             }
             return null;
         }
@@ -408,7 +408,7 @@ namespace Nodes
             // Work is redone when the text changed, when nothing is compiled yet, or when a forced
             // refresh scope is open. That last case lets RefreshExpression recompile the same text
             // against a new scope.
-            if (this.expressionText != text || this.expression == null || this.refreshScope.IsActive())
+            if (this.expressionText != text || this.expression == null || this.refreshScope.IsActive)
             {
                 bool wasUncompiled = this.expression == null;
                 bool textChanged = this.expressionText != text;
@@ -782,7 +782,7 @@ namespace Nodes
             {
                 this.RefreshExpression(true);
             }
-            else if (scope == ChangeScope.Buf)
+            else if (scope == ChangeScope.Scope1)
             {
                 this.expressionText = this.GetExpressionText();
                 this.OnPropertyChanged("Expression");

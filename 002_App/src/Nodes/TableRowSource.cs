@@ -23,12 +23,12 @@ namespace Nodes
 
         protected override int RowCount(ResolvedReference context, ExecutionContext tokenRunSpace, ObjectRunSpace model, ElementRunSpace tableElementRunSpace, bool innerWhere)
         {
-            return ((RepeatGroup)context.GetTableOwnerRunSpace().ElementDefinition.TableDefinitions[context.GetRepeatGroupProperty().TableKey]).GetRowCount(tokenRunSpace, context.GetTableOwnerRunSpace().ParentRunSpace ?? context.GetTableOwnerRunSpace(), tableElementRunSpace);
+            return ((RepeatGroup)context.GetTableOwnerRunSpace().ElementDefinition.PropertyValues[context.GetRepeatGroupProperty().TableKey]).GetRowCount(tokenRunSpace, context.GetTableOwnerRunSpace().ParentRunSpace ?? context.GetTableOwnerRunSpace(), tableElementRunSpace);
         }
 
         protected override void ForEachRow(Action<double> reduce, ResolvedReference context, ExecutionContext tokenRunSpace, ObjectRunSpace model, ElementRunSpace tableElementRunSpace, bool innerWhere)
         {
-            var table = (RepeatGroup)context.GetTableOwnerRunSpace().ElementDefinition.TableDefinitions[context.GetRepeatGroupProperty().TableKey];
+            var table = (RepeatGroup)context.GetTableOwnerRunSpace().ElementDefinition.PropertyValues[context.GetRepeatGroupProperty().TableKey];
             // Rows resolve against the table owner's parent run space, or the owner itself when it
             // has no parent, matching RowCount so counts and values refer to the same rows.
             model = context.GetTableOwnerRunSpace().ParentRunSpace ?? context.GetTableOwnerRunSpace();
@@ -36,7 +36,7 @@ namespace Nodes
             for (int row = 0; row < count; row++)
             {
                 // Each row reference is disposed before the next row is opened.
-                using (var rowRef = table.GetRowReferenceByIndex(row, tokenRunSpace, model, tableElementRunSpace, StatisticsOption.Option0))
+                using (var rowRef = table.CreateRowScope(row, tokenRunSpace, model, tableElementRunSpace, StatisticsOption.Option0))
                 {
                     var d = rowRef.CreateHandle<UnitizedNumericProperty>(ArgumentCount());
                     // With zero rows, reduce is never called.

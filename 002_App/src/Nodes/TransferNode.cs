@@ -133,7 +133,7 @@ internal class TransferNode : FixedObjectRunSpace
 
 	internal ShortestPathNode GetQualifiedName()
 	{
-		return FindTokenRunSpace(get_CurrentFacilityRunSpace().GetDisplayPath());
+		return FindTokenRunSpace(CurrentFacilityRunSpace.GetDisplayPath());
 	}
 
 	public void AcceptEntity(TravelingEntity entity, TokenRunSpace2 token)
@@ -144,9 +144,9 @@ internal class TransferNode : FixedObjectRunSpace
 			GetDisplayPath().ClearStatistics();
 			return;
 		}
-		if (token.get_TraceFlag())
+		if (token.TraceFlag)
 		{
-			string message = string.Format(ResourceStrings.TraceTransferStepEntityWaitingToTransferIntoNode(), entity.get_HierarchicalName(), entity.get_CurrentLocationDescriptionString(), get_HierarchicalName());
+			string message = string.Format(ResourceStrings.TraceTransferStepEntityWaitingToTransferIntoNode(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, HierarchicalName);
 			token.traceMethod(token, ScopeKind.Scope0, message);
 		}
 		// The state is set before queueing because GetSetupTime treats a waiting entity as
@@ -186,9 +186,9 @@ internal class TransferNode : FixedObjectRunSpace
 				GetDisplayPath().RemoveItem(queueEntry);
 				entry.Release();
 			}
-			if (token.get_TraceFlag())
+			if (token.TraceFlag)
 			{
-				string message = string.Format(ResourceStrings.TraceTransferStepEntityTransferringIntoNode(), entity.get_HierarchicalName(), entity.get_CurrentLocationDescriptionString(), get_HierarchicalName());
+				string message = string.Format(ResourceStrings.TraceTransferStepEntityTransferringIntoNode(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, HierarchicalName);
 				token.traceMethod(token, ScopeKind.Scope0, message);
 			}
 			entity.EnterNode(this);
@@ -204,9 +204,9 @@ internal class TransferNode : FixedObjectRunSpace
 		{
 			return;
 		}
-		if (token.get_TraceFlag())
+		if (token.TraceFlag)
 		{
-			string message = string.Format(ResourceStrings.TraceTransferStepEntityTransferringIntoNodeAssociatedObject(), entity.get_HierarchicalName(), entity.get_CurrentLocationDescriptionString(), IsLogResourceUsage().GetContext().get_HierarchicalName());
+			string message = string.Format(ResourceStrings.TraceTransferStepEntityTransferringIntoNodeAssociatedObject(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, IsLogResourceUsage().GetContext().HierarchicalName);
 			token.traceMethod(token, ScopeKind.Scope0, message);
 		}
 		// The destination is cleared so the entity does not keep routing to this node once handed
@@ -249,7 +249,7 @@ internal class TransferNode : FixedObjectRunSpace
 			return false;
 		}
 		// An empty queue means no one has priority over this entity.
-		if (GetDisplayPath().get_NumberInQueue() == 0)
+		if (GetDisplayPath().NumberInQueue == 0)
 		{
 			return true;
 		}
@@ -286,7 +286,7 @@ internal class TransferNode : FixedObjectRunSpace
 		// the tail is blocked by the target.
 		if (entity.GetTailLink() != null && entity.GetTailLink().LinkType() == (Dorvetec.DorvetecEnums.LinkType)1 && link.LinkType() == (Dorvetec.DorvetecEnums.LinkType)1 && entity.GetTailLink().IsBlockedBy(link))
 		{
-			token.runtimeWarningHandler(token.ParentRunSpace, new RuntimeWarning("TransferStep_PotentialTransferDeadlockDetectedAtNode"), token, ResourceStrings.ayM(), string.Format(ResourceStrings.ayl(), get_HierarchicalName()), null);
+			token.runtimeWarningHandler(token.ParentRunSpace, new RuntimeWarning("TransferStep_PotentialTransferDeadlockDetectedAtNode"), token, ResourceStrings.ayM(), string.Format(ResourceStrings.ayl(), HierarchicalName), null);
 		}
 	}
 
@@ -296,7 +296,7 @@ internal class TransferNode : FixedObjectRunSpace
 	/// </summary>
 	public void IsRoot()
 	{
-		while (GetDisplayPath().get_NumberInQueue() > 0)
+		while (GetDisplayPath().NumberInQueue > 0)
 		{
 			QueueEntry<NodeTransferEntry> queueEntry = GetDisplayPath().GetItemQueue().B();
 			if (!TryEnterFromQueue(queueEntry))
@@ -426,7 +426,7 @@ internal class TransferNode : FixedObjectRunSpace
 		// A negative capacity is reported and clamped to zero.
 		if (GetNameWithDisplay().Operations() < 0.0)
 		{
-			runtimeWarningHandler(ParentRunSpace, new RuntimeWarning("Node_InvalidTravelerCapacityAssignment"), null, string.Format(ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading(), GetNameWithDisplay().GetHierarchicalName(), GetNameWithDisplay().Operations()), ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent(), null);
+			runtimeWarningHandler(ParentRunSpace, new RuntimeWarning("Node_InvalidTravelerCapacityAssignment"), null, string.Format(ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading, GetNameWithDisplay().GetHierarchicalName(), GetNameWithDisplay().Operations()), ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent, null);
 			GetNameWithDisplay().SetDoubleIfChanged(0.0);
 		}
 		// Only an increase can admit waiters, so the queue is rechecked only then.
@@ -441,19 +441,19 @@ internal class TransferNode : FixedObjectRunSpace
 	public Dorvetec.DorvetecEnums.NodeOutboundTravelMode GetOutboundTravelMode(TravelingEntity entity)
 	{
 		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
-		return (Dorvetec.DorvetecEnums.NodeOutboundTravelMode)(object)nodeDefinition.GetStatisticValue().A(runSpace, ParentRunSpace);
+		return (Dorvetec.DorvetecEnums.NodeOutboundTravelMode)(object)nodeDefinition.GetStatisticValue().GetEnumValue(runSpace, ParentRunSpace);
 	}
 
 	public Dorvetec.DorvetecEnums.NodeOutputFlowStrategy GetOutputFlowStrategy(TravelingEntity entity)
 	{
 		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
-		return (Dorvetec.DorvetecEnums.NodeOutputFlowStrategy)(object)nodeDefinition.GetOperationTimeExpression().A(runSpace, ParentRunSpace);
+		return (Dorvetec.DorvetecEnums.NodeOutputFlowStrategy)(object)nodeDefinition.GetOperationTimeExpression().GetEnumValue(runSpace, ParentRunSpace);
 	}
 
 	public Dorvetec.DorvetecEnums.NodeSplitAllocationRule GetSplitAllocationRule(TravelingEntity entity)
 	{
 		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
-		return (Dorvetec.DorvetecEnums.NodeSplitAllocationRule)(object)nodeDefinition.GetFixedObject().A(runSpace, ParentRunSpace);
+		return (Dorvetec.DorvetecEnums.NodeSplitAllocationRule)(object)nodeDefinition.GetFixedObject().GetEnumValue(runSpace, ParentRunSpace);
 	}
 
 	public int ResetRecursively()
@@ -515,7 +515,7 @@ internal class TransferNode : FixedObjectRunSpace
 		// A negative limit is reported but still returned.
 		if (num < 0.0)
 		{
-			ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(num, (Dorvetec.DorvetecEnums.UnitType)1).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)1) + " ", nodeDefinition.GetOutputReference().bb()));
+			ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(num, (Dorvetec.DorvetecEnums.UnitType)1).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)1) + " ", nodeDefinition.GetOutputReference().GetHierarchicalName()));
 		}
 		return num;
 	}
@@ -664,7 +664,7 @@ internal class TransferNode : FixedObjectRunSpace
 	{
 		// The cache is rebuilt only when the facility's object level is newer than the level it
 		// was built at.
-		if (this.nearestNodesLevel < get_CurrentFacilityRunSpace().GetObjectLevel())
+		if (this.nearestNodesLevel < CurrentFacilityRunSpace.GetObjectLevel())
 		{
 			UpdateNearestNodes();
 		}
@@ -673,7 +673,7 @@ internal class TransferNode : FixedObjectRunSpace
 
 	public TransferNode RunOnDestroyingProcess()
 	{
-		if (this.nearestNodesLevel < get_CurrentFacilityRunSpace().GetObjectLevel())
+		if (this.nearestNodesLevel < CurrentFacilityRunSpace.GetObjectLevel())
 		{
 			UpdateNearestNodes();
 		}
@@ -682,7 +682,7 @@ internal class TransferNode : FixedObjectRunSpace
 
 	public TransferNode RunOnRunWarmUpEndingProcess()
 	{
-		if (this.nearestNodesLevel < get_CurrentFacilityRunSpace().GetObjectLevel())
+		if (this.nearestNodesLevel < CurrentFacilityRunSpace.GetObjectLevel())
 		{
 			UpdateNearestNodes();
 		}
@@ -697,17 +697,17 @@ internal class TransferNode : FixedObjectRunSpace
 		double num = double.NaN;
 		double num2 = double.NaN;
 		double num3 = double.NaN;
-		foreach (TransferNode item in get_CurrentFacilityRunSpace().NodeRunSpaces)
+		foreach (TransferNode item in CurrentFacilityRunSpace.NodeRunSpaces)
 		{
 			// Skips this node and nodes sharing the same associated object.
 			if ((object)item == this || (IsLogResourceUsage() != null && item.IsLogResourceUsage() != null && (object)item.IsLogResourceUsage().GetContext() == IsLogResourceUsage().GetContext()))
 			{
 				continue;
 			}
-			Direction3D offset = get_Location() - item.get_Location();
+			Direction3D offset = Location - item.Location;
 			// Squared distance is enough for comparison; NaN seeds are never compared because a
 			// null candidate is replaced first.
-			double num4 = offset.aON * offset.aON + offset.aOn * offset.aOn + offset.aOO * offset.aOO;
+			double num4 = offset.X * offset.X + offset.Y * offset.Y + offset.Z * offset.Z;
 			if (nearestNode == null || num4 < num)
 			{
 				nearestNode = item;
@@ -728,7 +728,7 @@ internal class TransferNode : FixedObjectRunSpace
 				num3 = num4;
 			}
 		}
-		nearestNodesLevel = get_CurrentFacilityRunSpace().GetObjectLevel();
+		nearestNodesLevel = CurrentFacilityRunSpace.GetObjectLevel();
 	}
 
 	protected override IElementData CreateElementData()
@@ -752,7 +752,7 @@ internal class TransferNode : FixedObjectRunSpace
 			}
 			GetRunContext().SetRanking((Dorvetec.DorvetecEnums.QueueRanking)0, null);
 			// One shared static callback avoids making a new delegate on each initialize.
-			GetDisplayPath().SetRankingWithCallback((Dorvetec.DorvetecEnums.QueueRanking)nodeDefinition.GetTransferOutConstraints().A(this, ParentRunSpace), nodeDefinition.GetTransferOutCondition(), TransferCallbackCache.transferCallback ?? (TransferCallbackCache.transferCallback = CancelQueuedEntry));
+			GetDisplayPath().SetRankingWithCallback((Dorvetec.DorvetecEnums.QueueRanking)nodeDefinition.GetTransferOutConstraints().GetEnumValue(this, ParentRunSpace), nodeDefinition.GetTransferOutCondition(), TransferCallbackCache.transferCallback ?? (TransferCallbackCache.transferCallback = CancelQueuedEntry));
 			numberInNode = 0;
 			numberIdle = 0;
 			this.SetRoutingInCount(0);

@@ -86,9 +86,9 @@ namespace Nodes
             rideStationDef.SetBooleanValue(true);
             // The station's capacity and other values default to the transporter properties
             // defined in DefineSchema, so these names must match them.
-            rideStationDef.InitialCapacity().DefaultReferencePropertyName = "InitialRideCapacity";
-            rideStationDef.RenegeWaitDuration().DefaultReferencePropertyName = "TransportCostPerRider";
-            rideStationDef.RenegeConditionOrProbability().DefaultReferencePropertyName = "TransportCostRate";
+            rideStationDef.InitialCapacity().DefaultValue = "InitialRideCapacity";
+            rideStationDef.RenegeWaitDuration().DefaultValue = "TransportCostPerRider";
+            rideStationDef.RenegeConditionOrProbability().DefaultValue = "TransportCostRate";
         }
 
         /// <summary>Creates an instance of a model element custom definition object.</summary>
@@ -195,7 +195,7 @@ namespace Nodes
             // InitialRideCapacity.
             if ((loadVersion.GetFileVersion() <= 49) && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "RideCapacity"))
             {
-                return GetRootPropertyGroup().Find("InitialRideCapacity", FactoryFlag.Flag0);
+                return GetRootPropertyGroup().FindProperty("InitialRideCapacity", FactoryFlag.Flag0);
             }
             return base.GetPropertyForLoad(propertyName, loadVersion);
         }
@@ -252,7 +252,7 @@ namespace Nodes
             var transporter = runSpace as TransporterRunSpace;
             // Load is riders in the queue plus totalRiders; for example 3 queued and 2 riders give
             // 5.
-            return transporter.ShouldReportStatistics().Queue().NumberInQueue + transporter.totalRiders;
+            return transporter.ShouldReportStatistics().WaitingQueue().NumberInQueue + transporter.totalRiders;
         }
 
         [ElementFunction("RideStationOverload")]
@@ -261,13 +261,13 @@ namespace Nodes
             var transporter = runSpace as TransporterRunSpace;
             // Load minus current ride capacity; with load 5 and capacity 4 this gives 1, and a
             // negative result means spare room.
-            return transporter.ShouldReportStatistics().Queue().NumberInQueue + transporter.totalRiders - transporter.ShouldReportStatistics().RideCapacity().CurrentValue();
+            return transporter.ShouldReportStatistics().WaitingQueue().NumberInQueue + transporter.totalRiders - transporter.ShouldReportStatistics().RideCapacity().CurrentValue();
         }
 
         [ElementFunction("NumberRiders")]
         public static new double GetPreviousNode(ElementRunSpace runSpace, ExecutionContext context)
         {
-            return (runSpace as TransporterRunSpace).ShouldReportStatistics().Queue().NumberInQueue;
+            return (runSpace as TransporterRunSpace).ShouldReportStatistics().WaitingQueue().NumberInQueue;
         }
 
         [ElementFunction("NumberRiders.Loading")]
@@ -293,10 +293,10 @@ namespace Nodes
         {
             var transporter = runSpace as TransporterRunSpace;
             // Zero when the transporter is at no node or has no riders.
-            if ((transporter.CurrentNode == null) || (transporter.ShouldReportStatistics().Queue().NumberInQueue == 0)) { return 0; }
+            if ((transporter.CurrentNode == null) || (transporter.ShouldReportStatistics().WaitingQueue().NumberInQueue == 0)) { return 0; }
 
             double count = 0;
-            using (var riders = transporter.ShouldReportStatistics().Queue().GetItemQueue().CreateEnumerator())
+            using (var riders = transporter.ShouldReportStatistics().WaitingQueue().GetItemQueue().CreateEnumerator())
             {
                 while (riders.MoveNext())
                 {

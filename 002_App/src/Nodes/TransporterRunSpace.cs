@@ -61,7 +61,7 @@ namespace Nodes
 			assignment.GetEntity().SetPinned(true);
 			assignment.GetEntity().SetOccupiedSegment(this);
 			_numTransportersAssigned++;
-			((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().OpenTransporterUsage(this, assignment.GetEntity(), request.GetPendingTransfer()?.C() ?? 0);
+			((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().OpenTransporterUsage(this, assignment.GetEntity(), request.GetPendingTransfer()?.InstanceId ?? 0);
 			this.FireRiderLoading(assignment.GetEntity());
 			// A delay of zero or less goes straight to the station with no calendar event.
 			if (assignment.GetTransferDelay() > 0d)
@@ -69,7 +69,7 @@ namespace Nodes
 				Constraints.CalendarEvent evt = ((LogExpressions.ElementRunSpace)this).GetRunContext().GetEventPool().Rent();
 				evt.SetCallback(_stationEnteredListener);
 				evt.SetPayload(assignment);
-				assignment.GetTransporter().A(evt);
+				assignment.GetTransporter().AddEvent(evt);
 				// A delay above zero but no greater than double.Epsilon is scheduled for the
 				// current time rather than at now plus delay.
 				if (assignment.GetTransferDelay() > double.Epsilon)
@@ -88,7 +88,7 @@ namespace Nodes
 		{
 			ValueProviders.TransporterToken assignment = enteredEvent.Payload() as ValueProviders.TransporterToken;
 			// The event is removed from the request's list before the token is used or returned.
-			assignment.GetTransporter().a(enteredEvent);
+			assignment.GetTransporter().RemoveEvent(enteredEvent);
 			// An inactive token means the rider was disposed while waiting; the token is only
 			// returned to the pool.
 			if (assignment.IsActive())
@@ -159,7 +159,7 @@ namespace Nodes
 				Constraints.CalendarEvent evt = ((LogExpressions.ElementRunSpace)this).GetRunContext().GetEventPool().Rent();
 				evt.SetCallback(_stationExitedListener);
 				evt.SetPayload(assignment);
-				assignment.GetTransporter().A(evt);
+				assignment.GetTransporter().AddEvent(evt);
 				// Same timing rule as in BeginStationTransfer: a tiny positive delay fires at the
 				// current time.
 				if (assignment.GetTransferDelay() > double.Epsilon)
@@ -177,7 +177,7 @@ namespace Nodes
 		private void StationExited_StartProcess(Constraints.CalendarEvent enteredEvent)
 		{
 			ValueProviders.TransporterToken assignment = enteredEvent.Payload() as ValueProviders.TransporterToken;
-			assignment.GetTransporter().a(enteredEvent);
+			assignment.GetTransporter().RemoveEvent(enteredEvent);
 			if (assignment.IsActive())
 			{
 				this.OnStationReachedForTransferOut(assignment);

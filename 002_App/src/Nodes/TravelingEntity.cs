@@ -8,7 +8,7 @@ namespace Nodes
 	/// links its front and back are on, the station or container that holds it, and the flags the
 	/// transfer and link logic set while it moves.
 	/// </summary>
-	internal class TravelingEntity : Textures.PopulationAgent
+	internal partial class TravelingEntity : Textures.PopulationAgent
 	{
 		[Flags]
 		private enum TravelFlags
@@ -190,6 +190,10 @@ namespace Nodes
 		public void EnterNode(TransferNode node)
 		{
 			CurrentNode = node;
+			if (node != null && !pendingNodes.Contains(node))
+			{
+				pendingNodes.Add(node);
+			}
 			if (node != null && (object)node == (object)DestinationNode)
 			{
 				arrived?.Invoke(this);
@@ -199,6 +203,7 @@ namespace Nodes
 		public void LeaveNode(TransferNode node)
 		{
 			previousNode = node;
+			pendingNodes.Remove(node);
 			if ((object)CurrentNode == (object)node)
 			{
 				CurrentNode = null;

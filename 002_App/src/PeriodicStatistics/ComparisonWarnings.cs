@@ -9,6 +9,7 @@ using Dorvetec.Engine.Expressions.Instructions;
 using Storage;
 using Support;
 using ExecutionContext = Calendars.ExecutionContext;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
 
 namespace PeriodicStatistics
 {

@@ -10,6 +10,7 @@ namespace PeriodicStatistics {
     using Storage;
     using Tables;
     using ElementRunSpace = LogExpressions.ElementRunSpace;
+    using PooledRunSpace = DataTable2.PooledRunSpace;
 
     internal class ScheduledEventArgs : System.EventArgs {
         private readonly EventSource notifier;

@@ -87,14 +87,14 @@ internal interface IFileConnectorCollection
 }
 
 /// <summary>
-/// ContentHash is returned as a byte array, so callers receive an array they can change.
+/// Icon is returned as a byte array, so callers receive an array they can change.
 /// </summary>
 internal interface IFileConnectorDefinition
 {
     string Name { get; }
     string Description { get; }
     System.Guid UniqueID { get; }
-    byte[] ContentHash { get; }
+    byte[] Icon { get; }
 
     void DefineSchema(ISchemaHolder schema);
     IFileStore CreateInstance(IPropertyHolder instanceProperties);

@@ -185,7 +185,7 @@ namespace PeriodicStatistics
             get
             {
                 // Null unless the license allows log expressions.
-                if (Schedules.LicenseManager.Create(_session.GetAppContext()).CanUseLogExpressions())
+                if (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsRuntimeLogExpressions())
                     return _session.GetObjectDefinition().getStatisticsSettings();
                 return null;
             }
@@ -195,7 +195,7 @@ namespace PeriodicStatistics
         {
             get
             {
-                if (Schedules.LicenseManager.Create(_session.GetAppContext()).CanExportData())
+                if (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsExport())
                     return _session.GetObjectDefinition().GetTimerTable();
                 return null;
             }

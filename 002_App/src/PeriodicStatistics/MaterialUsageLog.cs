@@ -34,6 +34,7 @@ namespace PeriodicStatistics
 	using GalteZa.Extensions;
 	using Storage;
 	using Textures;
+	using PooledRunSpace = DataTable2.PooledRunSpace;
 
 	/// <summary>
 	/// One material usage event; fields are fixed at construction, only the owning log and

@@ -178,7 +178,7 @@ namespace PeriodicStatistics
 			}
 			// This needs the record to belong to a log whose owner session has an object
 			// definition. On a record never added to a log, log is null here.
-			LogExpressions.PeriodicOutputStatisticLogExpression expression = log.GetOwner().GetObjectDefinition().GetPeriodicLogExpressions().Find(matcher.MatchesColumnName);
+			LogExpressions.PeriodicOutputStatisticLogExpression expression = log.GetOwner().GetObjectDefinition().GetLinkCollection().Find(matcher.MatchesColumnName);
 			if (expression == null)
 			{
 				return null;
@@ -304,7 +304,7 @@ namespace PeriodicStatistics
 			// columns and stored values stay as they were.
 			if (!detached && session!=null && session.GetObjectDefinition() != null)
 			{
-				session.GetObjectDefinition().GetPeriodicLogExpressions().ListChanged += OnLogExpressionsListChanged;
+				session.GetObjectDefinition().GetLinkCollection().ListChanged += OnLogExpressionsListChanged;
 				session.GetObjectDefinition().PeriodicLogExpressionEvents.AddInsertedHandler(OnLogExpressionInserted);
 				session.GetObjectDefinition().PeriodicLogExpressionEvents.AddChangedHandler(OnLogExpressionDeleted);
 			}
@@ -321,7 +321,7 @@ namespace PeriodicStatistics
 			{
 				// OldIndex is used to find the changed expression, so the list must still hold it
 				// at that position when this event fires.
-				LogExpressions.PeriodicOutputStatisticLogExpression expression = session.GetObjectDefinition().GetPeriodicLogExpressions()[e.OldIndex];
+				LogExpressions.PeriodicOutputStatisticLogExpression expression = session.GetObjectDefinition().GetLinkCollection()[e.OldIndex];
 				using (IEnumerator<PeriodicOutputStatisticRecord> enumerator = GetEnumerator())
 				{
 					while (enumerator.MoveNext())
@@ -407,7 +407,7 @@ namespace PeriodicStatistics
 			{
 				// Export bindings are offered only when the license allows export. Otherwise
 				// callers get null.
-				if (global::Schedules.LicenseManager.Create(session.GetAppContext()).CanExport())
+				if (global::Schedules.LicenseManager.Create(session.GetAppContext()).AllowsExport())
 				{
 					return session.GetObjectDefinition().GetPeriodicLogExportBindings();
 				}
@@ -425,7 +425,7 @@ namespace PeriodicStatistics
 			return session.GetObjectDefinition().GetPeriodicLogExportBindings().CreateExport(TableExportReason.Plan, null, null);
 		}
 
-		public GalteZa.ILogExpressions RuntimeLogExpressions => session.GetObjectDefinition().GetPeriodicLogExpressions();
+		public GalteZa.ILogExpressions RuntimeLogExpressions => session.GetObjectDefinition().GetLinkCollection();
 
 		public void WriteRecordsBinary(BinaryWriter writer, PeriodicOutputStatisticLogExpressions expressions)
 		{
@@ -505,7 +505,7 @@ namespace PeriodicStatistics
 			// added.
 			if (session != null)
 			{
-				using (var enumerator2 = session.GetObjectDefinition().GetPeriodicLogExpressions().GetEnumerator())
+				using (var enumerator2 = session.GetObjectDefinition().GetLinkCollection().GetEnumerator())
 				{
 					while (enumerator2.MoveNext())
 					{
@@ -627,7 +627,7 @@ namespace PeriodicStatistics
 
 			internal bool IsDisplayableEndTime(PropertyDescriptor descriptor)
 			{
-				return descriptor.Name == Scheduling.PropertyNames<PeriodicOutputStatisticRecord>.GetName<DateTime?>(r => r.DisplayableEndTime);
+				return descriptor.Name == Scheduling.PropertyNames<PeriodicOutputStatisticRecord>.GetPropertyName<DateTime?>(r => r.DisplayableEndTime);
 			}
 
 			internal UnitType GetUnitType(PeriodicOutputStatisticRecord record)
@@ -757,14 +757,14 @@ namespace LogExpressions
 
 		protected override int GetLogExpressionCount(Storage.ObjectDefinition definition)
 		{
-			return definition.GetPeriodicLogExpressions().Count;
+			return definition.GetLinkCollection().Count;
 		}
 
 		protected override bool HasNamedExpression(Storage.ObjectDefinition definition, string name)
 		{
 			ExpressionNameFilter filter = new ExpressionNameFilter();
 			filter.expressionName = name;
-			return definition.GetPeriodicLogExpressions().Find(filter.MatchesExpressionName) != null;
+			return definition.GetLinkCollection().Find(filter.MatchesExpressionName) != null;
 		}
 
 		protected override string WarningNomenPrefix => "PeriodicOutputStatisticLogExpression_";

@@ -29,7 +29,7 @@ internal class ObservationLog : System.ComponentModel.BindingList<ObservationRec
 				this.session.AddExperimentAddedHandler(new System.EventHandler(UpdateStartTime));
 			}
 			if ((!(skipExpressionTracking || ((this.session == null) || (this.session.GetObjectDefinition() == null))))) {
-				this.session.GetObjectDefinition().GetStateObservationExpressions().ListChanged += new System.ComponentModel.ListChangedEventHandler(OnExpressionsListChanged);
+				this.session.GetObjectDefinition().GetResourceCollection().ListChanged += new System.ComponentModel.ListChangedEventHandler(OnExpressionsListChanged);
 				this.session.GetObjectDefinition().StateObservationExpressionEvents.AddInsertedHandler(new System.EventHandler<PropertyGrid.LogExpressionEventSource<LogExpressions.StateObservationExpression>.ItemEventArgs>(OnExpressionInserted));
 				// The definitions' changed event carries removals, so it is wired to
 				// OnExpressionRemoved.
@@ -46,7 +46,7 @@ internal class ObservationLog : System.ComponentModel.BindingList<ObservationRec
 			// Editing an expression clears any stored results that the edited property makes
 			// stale, then refreshes that column.
 			if ((e.ListChangedType == System.ComponentModel.ListChangedType.ItemChanged)) {
-				var expression = session.GetObjectDefinition().GetStateObservationExpressions()[e.OldIndex];
+				var expression = session.GetObjectDefinition().GetResourceCollection()[e.OldIndex];
 				foreach (var record in this) {
 					record.Expressions.RemoveResultIfReset(expression, e.PropertyDescriptor?.Name);
 				}
@@ -152,7 +152,7 @@ internal class ObservationLog : System.ComponentModel.BindingList<ObservationRec
 			foreach (System.ComponentModel.PropertyDescriptor property in baseProperties) {
 				properties.Add(property);
 			}
-			var endTimeIndex = properties.FindIndex(property => (property.Name == Scheduling.PropertyNames<ObservationRecord>.GetName(r => r.DisplayableEndTime)));
+			var endTimeIndex = properties.FindIndex(property => (property.Name == Scheduling.PropertyNames<ObservationRecord>.GetPropertyName(r => r.DisplayableEndTime)));
 			// Elapsed time is placed right after the End Time column. If End Time is not found,
 			// FindIndex returns -1, so the column goes first.
 			properties.Insert((endTimeIndex + 1), new ElapsedTimeDescriptor(session));
@@ -164,7 +164,7 @@ internal class ObservationLog : System.ComponentModel.BindingList<ObservationRec
 			properties.Add(new UnitNameDescriptor(session, "RateUnits", record => ComponentExtensions.UnitConversions.GetCompanionType(record.Units)));
 			properties.Add(new UnitValueDescriptor(session, "Acceleration", record => ComponentExtensions.UnitConversions.GetLengthRateType(record.Units), record => record.AccelerationAmount));
 			properties.Add(new UnitNameDescriptor(session, "AccelerationUnits", record => ComponentExtensions.UnitConversions.GetLengthRateType(record.Units)));
-			System.ComponentModel.PropertyDescriptor stringValueProperty = properties.Find(property => (property.Name == Scheduling.PropertyNames<ObservationRecord>.GetName(i => i.StringValue)));
+			System.ComponentModel.PropertyDescriptor stringValueProperty = properties.Find(property => (property.Name == Scheduling.PropertyNames<ObservationRecord>.GetPropertyName(i => i.StringValue)));
 			if ((stringValueProperty != null)) {
 				// String Value is moved after the unit columns.
 				properties.Remove(stringValueProperty);
@@ -173,7 +173,7 @@ internal class ObservationLog : System.ComponentModel.BindingList<ObservationRec
 			if ((session != null)) {
 				// One column is added per expression currently defined on the session's object
 				// definition.
-				foreach (var expression in session.GetObjectDefinition().GetStateObservationExpressions()) {
+				foreach (var expression in session.GetObjectDefinition().GetResourceCollection()) {
 					properties.Add(new Properties2.ExpressionPropertyDescriptor<LogExpressions.StateObservationExpression, ObservationRecord>(expression, session));
 				}
 			}
@@ -196,7 +196,7 @@ internal class ObservationLog : System.ComponentModel.BindingList<ObservationRec
 		
 		public ILogExpressions RuntimeLogExpressions {
 			get {
-				return session.GetObjectDefinition().GetStateObservationExpressions();
+				return session.GetObjectDefinition().GetResourceCollection();
 			}
 		}
 		
@@ -204,7 +204,7 @@ internal class ObservationLog : System.ComponentModel.BindingList<ObservationRec
 			get {
 				// Export bindings are offered only when the license allows data export; otherwise
 				// this returns null.
-				if (global::Schedules.LicenseManager.Create(session.GetAppContext()).CanExportData()) {
+				if (global::Schedules.LicenseManager.Create(session.GetAppContext()).AllowsExport()) {
 					return session.GetObjectDefinition().GetStateObservationExportBindings();
 				}
 				return null;

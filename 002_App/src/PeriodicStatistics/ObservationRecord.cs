@@ -257,7 +257,7 @@ internal class ObservationRecord : GalteZa.IStateObservationRecord, GalteZa.IRun
 			}
 			// Column names match expression names without regard to case. This needs the record to
 			// be in a log that has a session; an unknown name gives null.
-			LogExpressions.StateObservationExpression expression = log.GetOwner().GetObjectDefinition().GetStateObservationExpressions().Find(candidate => (string.Compare(candidate.GetExpressionName(), columnName, true) == 0));
+			LogExpressions.StateObservationExpression expression = log.GetOwner().GetObjectDefinition().GetResourceCollection().Find(candidate => (string.Compare(candidate.GetExpressionName(), columnName, true) == 0));
 			if ((expression == null)) {
 				return null;
 			}

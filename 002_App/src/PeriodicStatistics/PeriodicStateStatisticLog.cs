@@ -16,6 +16,7 @@ using App.Experiments;
 using Descriptors;
 using LogExpressions;
 using ComponentExtensions;
+using LicenseManager = Schedules.LicenseManager;
 
 namespace PeriodicStatistics
 {
@@ -41,7 +42,7 @@ namespace PeriodicStatistics
             {
                 if (session != null && session.GetObjectDefinition() != null)
                 {
-                    session.GetObjectDefinition().GetPeriodicStateStatisticLogExpressions().ListChanged += OnLogExpressionsListChanged;
+                    session.GetObjectDefinition().GetRouteCollection().ListChanged += OnLogExpressionsListChanged;
                     session.GetObjectDefinition().PeriodicStateStatisticLogExpressionEvents.AddInsertedHandler(OnLogExpressionInserted);
                     session.GetObjectDefinition().PeriodicStateStatisticLogExpressionEvents.AddChangedHandler(OnLogExpressionRemoved);
                 }
@@ -56,7 +57,7 @@ namespace PeriodicStatistics
             {
                 // For ItemChanged, OldIndex holds the index of the expression that changed in the
                 // definition's list.
-                var changed_item = session.GetObjectDefinition().GetPeriodicStateStatisticLogExpressions()[e.OldIndex];
+                var changed_item = session.GetObjectDefinition().GetRouteCollection()[e.OldIndex];
 
                 foreach (var record in this)
                     record.Expressions.RemoveResultIfReset(changed_item, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
@@ -129,13 +130,13 @@ namespace PeriodicStatistics
         #region IExportableLog implementation
         public IDataExportBindings ExportBindings
         {
-            get { return LicenseManager.Create(session.GetAppContext()).CanExportData() ? session.GetObjectDefinition().GetExportBindings() : null; }
+            get { return LicenseManager.Create(session.GetAppContext()).AllowsExport() ? session.GetObjectDefinition().GetExportBindings() : null; }
         }
         public IDataExportResult ExportForInteractive() { return session.GetObjectDefinition().GetExportBindings().Export(TableExportReason.Interactive, null, null); }
         public IDataExportResult ExportForPlan() { return session.GetObjectDefinition().GetExportBindings().Export(TableExportReason.Plan, null, null); }
         #endregion
 
-        public ILogExpressions RuntimeLogExpressions { get { return session.GetObjectDefinition().GetPeriodicStateStatisticLogExpressions(); } }
+        public ILogExpressions RuntimeLogExpressions { get { return session.GetObjectDefinition().GetRouteCollection(); } }
 
         public void WriteBinary(System.IO.BinaryWriter writer, PeriodicStateStatisticLogExpressions logExpressions)
         {
@@ -210,7 +211,7 @@ namespace PeriodicStatistics
 
             // Duration goes right after the displayed End Time. If that column were missing,
             // FindIndex gives -1 and Duration would land first.
-            int position = pdl.FindIndex(c => c.Name == PropertyNames<PeriodicStateStatisticRecord>.GetName(r => r.DisplayableEndTime)); 
+            int position = pdl.FindIndex(c => c.Name == PropertyNames<PeriodicStateStatisticRecord>.GetPropertyName(r => r.DisplayableEndTime)); 
 
             pdl.Insert(position + 1, new DurationPropertyDescriptor(session));
             // The value columns are added as converted descriptors because the raw double
@@ -229,7 +230,7 @@ namespace PeriodicStatistics
             {
                 // One column per log expression currently defined, so the column set follows
                 // changes to the model's expressions.
-                foreach (PeriodicStateStatisticLogExpression v in session.GetObjectDefinition().GetPeriodicStateStatisticLogExpressions())
+                foreach (PeriodicStateStatisticLogExpression v in session.GetObjectDefinition().GetRouteCollection())
                     pdl.Add(new ExpressionPropertyDescriptor<PeriodicStateStatisticLogExpression, PeriodicStateStatisticRecord>(v, session));
             }
 

@@ -169,7 +169,7 @@ namespace PeriodicStatistics
 
             // Expression names match case-insensitively, so "Util" finds a column defined as
             // "UTIL". This reads through the attached log, so SetLog must have run first.
-            var expression = log.GetSource().GetObjectDefinition().GetPeriodicStateStatisticLogExpressions().Find(x => string.Compare(x.GetExpressionName(), columnName, true) == 0);
+            var expression = log.GetSource().GetObjectDefinition().GetRouteCollection().Find(x => string.Compare(x.GetExpressionName(), columnName, true) == 0);
             if (expression == null)
                 return null;
 

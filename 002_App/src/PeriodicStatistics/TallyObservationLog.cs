@@ -43,7 +43,7 @@ namespace PeriodicStatistics
             {
                 if (this.session.GetObjectDefinition() != null)
                 {
-                    this.session.GetObjectDefinition().GetTallyLogExpressions().ListChanged += OnLogExpressionsListChanged;
+                    this.session.GetObjectDefinition().GetNodeCollection().ListChanged += OnLogExpressionsListChanged;
                     this.session.GetObjectDefinition().TallyLogExpressionEvents.AddInsertedHandler(OnLogExpressionInserted);
                     this.session.GetObjectDefinition().TallyLogExpressionEvents.AddChangedHandler(OnLogExpressionRemoved);
                 }
@@ -59,7 +59,7 @@ namespace PeriodicStatistics
             if (args.ListChangedType == ListChangedType.ItemChanged)
             {
                 // OldIndex is used to find the edited expression in the definition's current list.
-                LogExpressions.TallyLogExpression cl = session.GetObjectDefinition().GetTallyLogExpressions()[args.OldIndex];
+                LogExpressions.TallyLogExpression cl = session.GetObjectDefinition().GetNodeCollection()[args.OldIndex];
                 // Stored results are dropped only where the changed property resets them. The grid
                 // is then told that the column descriptor changed.
                 foreach (var dr in this)
@@ -253,7 +253,7 @@ namespace PeriodicStatistics
             // One column is added per log expression in the definition, in the same order.
             if (session != null)
             {
-                foreach (LogExpressions.TallyLogExpression dr in session.GetObjectDefinition().GetTallyLogExpressions())
+                foreach (LogExpressions.TallyLogExpression dr in session.GetObjectDefinition().GetNodeCollection())
                 {
                     z.Add(new Properties2.ExpressionPropertyDescriptor<LogExpressions.TallyLogExpression, TallyObservationRecord>(dr, session));
                 }
@@ -276,13 +276,13 @@ namespace PeriodicStatistics
             get { return Items[index]; }
         }
 
-        public ILogExpressions RuntimeLogExpressions { get { return session.GetObjectDefinition().GetTallyLogExpressions(); } }
+        public ILogExpressions RuntimeLogExpressions { get { return session.GetObjectDefinition().GetNodeCollection(); } }
 
         public IDataExportBindings ExportBindings
         {
             // Export bindings are offered only when the license allows data export; otherwise this
             // is null.
-            get { return Schedules.LicenseManager.Create(session.GetAppContext()).AllowsDataExport() ? session.GetObjectDefinition().GetDataExportBindings() : null; }
+            get { return Schedules.LicenseManager.Create(session.GetAppContext()).AllowsExport() ? session.GetObjectDefinition().GetDataExportBindings() : null; }
         }
 
         public IDataExportResult ExportForInteractive() => session.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.Interactive, null, null);

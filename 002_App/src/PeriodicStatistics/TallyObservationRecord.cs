@@ -179,7 +179,7 @@ namespace PeriodicStatistics
                 throw new ArgumentNullException(nameof(columnName));
 
             // Attempt to lookup the Log Expression by name
-            LogExpressions.TallyLogExpression expression = log.GetSource().GetObjectDefinition().GetTallyLogExpressions().Find(z => String.Compare(z.GetExpressionName(), columnName, true) == 0);
+            LogExpressions.TallyLogExpression expression = log.GetSource().GetObjectDefinition().GetNodeCollection().Find(z => String.Compare(z.GetExpressionName(), columnName, true) == 0);
             // The name match is case-insensitive. A null return lets the platform fall back to the
             // standard columns.
             if (expression == null)

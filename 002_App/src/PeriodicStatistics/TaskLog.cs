@@ -55,7 +55,7 @@ namespace PeriodicStatistics
             // whatever it returns at that moment.
             if (!runtimeTasksLog && _session != null && _session.GetObjectDefinition() != null)
             {
-                _session.GetObjectDefinition().GetTaskLogExpressions().ListChanged += OnLogExpressionsListChanged;
+                _session.GetObjectDefinition().getStateCollection().ListChanged += OnLogExpressionsListChanged;
                 _session.GetObjectDefinition().TaskLogExpressionEvents.AddInsertedHandler(OnLogExpressionInserted);
                 _session.GetObjectDefinition().TaskLogExpressionEvents.AddChangedHandler(OnLogExpressionRemoved);
             }
@@ -81,7 +81,7 @@ namespace PeriodicStatistics
             // separate inserted and changed handlers.
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
-                var oldLogExpression = _session.GetObjectDefinition().GetTaskLogExpressions()[e.OldIndex];
+                var oldLogExpression = _session.GetObjectDefinition().getStateCollection()[e.OldIndex];
 
                 foreach (var task in this)
                 {
@@ -181,7 +181,7 @@ namespace PeriodicStatistics
             // sessionless log has no expression columns.
             if (_session != null)
             {
-                foreach (TaskLogExpression logExpr in _session.GetObjectDefinition().GetTaskLogExpressions())
+                foreach (TaskLogExpression logExpr in _session.GetObjectDefinition().getStateCollection())
                 {
                     propertyDescriptors.Add(new ExpressionPropertyDescriptor<TaskLogExpression, Recording.TaskRecord>(logExpr, _session));
                 }
@@ -213,8 +213,8 @@ namespace PeriodicStatistics
             get
             {
                 // Returns null unless the license allows log expressions.
-                if (Schedules.LicenseManager.Create(_session.GetAppContext()).CanUseLogExpressions())
-                    return _session.GetObjectDefinition().GetTaskLogExpressions();
+                if (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsRuntimeLogExpressions())
+                    return _session.GetObjectDefinition().getStateCollection();
                 return null;
             }
         }
@@ -223,7 +223,7 @@ namespace PeriodicStatistics
         {
             get
             {
-                if (Schedules.LicenseManager.Create(_session.GetAppContext()).CanExportData())
+                if (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsExport())
                     return _session.GetObjectDefinition().GetExportBindings();
                 return null;
             }

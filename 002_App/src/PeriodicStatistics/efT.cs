@@ -604,7 +604,7 @@ namespace PeriodicStatistics
 			{
 				Properties.Add(pd);
 			}
-			int DisplayableEndTimeIndex = Properties.FindIndex((Predicate<PropertyDescriptor>)((PropertyDescriptor descriptor) => descriptor.Name == PropertyNames<PeriodicTallyStatisticRecord>.A<DateTime?>((PeriodicTallyStatisticRecord r) => r.DisplayableEndTime)));
+			int DisplayableEndTimeIndex = Properties.FindIndex((Predicate<PropertyDescriptor>)((PropertyDescriptor descriptor) => descriptor.Name == PropertyNames<PeriodicTallyStatisticRecord>.GetPropertyName<DateTime?>((PeriodicTallyStatisticRecord r) => r.DisplayableEndTime)));
 
 			// The duration column goes right after the end time column; if that column is not
 			// found, FindIndex gives -1 and it is inserted first.

@@ -29,7 +29,7 @@ namespace Properties
 			case 0:
 				if (num < 0.0)
 				{
-					state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetModelContext().GetCurrentContext(), null, state.GetRunSpace().ElementDefinition, null, string.Format(Localization.ResourceStrings.ErrorSizeStateAssigningNegativeValue(), num, state.Name, "Length"), null);
+					state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetModelContext().CurrentHours(), null, state.GetRunSpace().ElementDefinition, null, string.Format(Localization.ResourceStrings.ErrorSizeStateAssigningNegativeValue(), num, state.Name, "Length"), null);
 				}
 				// The other two dimensions are reloaded from the run space first, so the returned
 				// size holds current values around the new one. SizeKind.Height is read into width
@@ -41,7 +41,7 @@ namespace Properties
 			case 1:
 				if (num < 0.0)
 				{
-					state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetModelContext().GetCurrentContext(), null, state.GetRunSpace().ElementDefinition, null, string.Format(Localization.ResourceStrings.ErrorSizeStateAssigningNegativeValue(), num, state.Name, "Width"), null);
+					state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetModelContext().CurrentHours(), null, state.GetRunSpace().ElementDefinition, null, string.Format(Localization.ResourceStrings.ErrorSizeStateAssigningNegativeValue(), num, state.Name, "Width"), null);
 				}
 				size.SetLength(runSpace.GetSize(sizeValue, Storage.ObjectRunSpace.SizeKind.Length));
 				size.SetHeight(runSpace.GetSize(sizeValue, Storage.ObjectRunSpace.SizeKind.Width));
@@ -50,7 +50,7 @@ namespace Properties
 			case 2:
 				if (num < 0.0)
 				{
-					state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetModelContext().GetCurrentContext(), null, state.GetRunSpace().ElementDefinition, null, string.Format(Localization.ResourceStrings.ErrorSizeStateAssigningNegativeValue(), num, state.Name, "Height"), null);
+					state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetModelContext().CurrentHours(), null, state.GetRunSpace().ElementDefinition, null, string.Format(Localization.ResourceStrings.ErrorSizeStateAssigningNegativeValue(), num, state.Name, "Height"), null);
 				}
 				size.SetLength(runSpace.GetSize(sizeValue, Storage.ObjectRunSpace.SizeKind.Length));
 				size.SetWidth(runSpace.GetSize(sizeValue, Storage.ObjectRunSpace.SizeKind.Height));

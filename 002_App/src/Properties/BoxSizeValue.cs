@@ -21,7 +21,7 @@ namespace Properties
 
 		public void SetSize(double length, double width, double height)
 		{
-			this.Owner.GetModelContext().GetCurrentContext();
+			this.Owner.GetModelContext().CurrentHours();
 			// Setting the same size is a no-op and raises no notifications.
 			if (this.CurrentValue.GetLength() != length || this.CurrentValue.GetWidth() != width || this.CurrentValue.GetHeight() != height)
 			{
@@ -40,7 +40,7 @@ namespace Properties
 
 		public void SetLength(double value)
 		{
-			this.Owner.GetModelContext().GetCurrentContext();
+			this.Owner.GetModelContext().CurrentHours();
 			if (value != this.CurrentValue.GetLength())
 			{
 				this.NotifySizeChanging(value, this.CurrentValue.GetWidth(), this.CurrentValue.GetHeight());
@@ -56,7 +56,7 @@ namespace Properties
 
 		public void SetWidth(double value)
 		{
-			this.Owner.GetModelContext().GetCurrentContext();
+			this.Owner.GetModelContext().CurrentHours();
 			if (value != this.CurrentValue.GetWidth())
 			{
 				this.NotifySizeChanging(this.CurrentValue.GetLength(), value, this.CurrentValue.GetHeight());
@@ -72,7 +72,7 @@ namespace Properties
 
 		public void SetHeight(double value)
 		{
-			this.Owner.GetModelContext().GetCurrentContext();
+			this.Owner.GetModelContext().CurrentHours();
 			if (value != this.CurrentValue.GetHeight())
 			{
 				this.NotifySizeChanging(this.CurrentValue.GetLength(), this.CurrentValue.GetWidth(), value);

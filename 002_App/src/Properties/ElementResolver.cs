@@ -506,18 +506,18 @@ namespace Properties
             case StateValueDataType.Number:
                // Number means the default expression result type; UnitlessNumber also requires the
                // default unit.
-               return sva.ResultType() != default(Dorvetec.ExpressionResultType);
+               return sva.ResultType != default(Dorvetec.ExpressionResultType);
             case StateValueDataType.UnitlessNumber:
-               return sva.ResultType() != default(Dorvetec.ExpressionResultType) || sva.Unit() != default(Dorvetec.DorvetecEnums.UnitType);
+               return sva.ResultType != default(Dorvetec.ExpressionResultType) || sva.Unit != default(Dorvetec.DorvetecEnums.UnitType);
             case StateValueDataType.DateTime:
                // DateTime is checked only by the unit being Time, not by the result type.
-               return sva.Unit() != Dorvetec.DorvetecEnums.UnitType.Time;
+               return sva.Unit != Dorvetec.DorvetecEnums.UnitType.Time;
             case StateValueDataType.String:
-               return sva.ResultType() != Dorvetec.ExpressionResultType.String;
+               return sva.ResultType != Dorvetec.ExpressionResultType.String;
             case StateValueDataType.ObjectOrElementReference:
-               return sva.ResultType() != Dorvetec.ExpressionResultType.ElementReference;
+               return sva.ResultType != Dorvetec.ExpressionResultType.ElementReference;
             case StateValueDataType.StorageStockReservationReference:
-               return sva.ResultType() != Dorvetec.ExpressionResultType.StorageStockReservationReference;
+               return sva.ResultType != Dorvetec.ExpressionResultType.StorageStockReservationReference;
             }
          }
          return false;
@@ -527,7 +527,7 @@ namespace Properties
       /// exactly, with no conversion.
       /// </summary>
       private static bool StateVariableDataTypeUnitTypeDoesNotMatchExpectedDataTypeUnitType(VariableBinding sva, Dorvetec.DorvetecEnums.UnitType? expectedResultingConvertedUnitType) {
-         return sva.GetStatus() == default(VariableBinding.ValueStatus) && expectedResultingConvertedUnitType.HasValue && sva.Unit() != expectedResultingConvertedUnitType.GetValueOrDefault();
+         return sva.GetStatus() == default(VariableBinding.ValueStatus) && expectedResultingConvertedUnitType.HasValue && sva.Unit != expectedResultingConvertedUnitType.GetValueOrDefault();
       }
       #endregion
 

@@ -48,7 +48,7 @@ namespace Properties
       /// </summary>
       public static bool TryBuildErrorMessage(NestingCounter counter, double currentTime, ExecutionContext context, ObjectInstance propertyBagInstance, PropertyInstance propertyInstance, string sMessage, ElementRunSpace foreignElementRunSpace, [NotNullWhen(true)] out string result, bool? calledFromInvoke = false) {
          result = null;
-         if ( counter.IsActive() ) {
+         if ( counter.IsActive ) {
             return false;
          }
          {

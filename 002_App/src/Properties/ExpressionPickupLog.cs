@@ -80,7 +80,7 @@ namespace Properties
             var groupingName = (string)state;
             // The name match ignores case; when no expression matches, or the name is null, the
             // grouping is set to null.
-            this.GetContext().SetOwnerGanttGroupingExpression(System.Linq.Enumerable.FirstOrDefault<Tables.ResourceLogExpression>((System.Collections.Generic.IEnumerable<Tables.ResourceLogExpression>)this.GetContext().GetResourceLogExpressions(), new Func<Tables.ResourceLogExpression, bool>(expression => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(expression.GetExpressionName(), groupingName))));
+            this.GetContext().SetOwnerGanttGroupingExpression(System.Linq.Enumerable.FirstOrDefault<Tables.ResourceLogExpression>((System.Collections.Generic.IEnumerable<Tables.ResourceLogExpression>)this.GetContext().getAnimationSettings(), new Func<Tables.ResourceLogExpression, bool>(expression => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(expression.GetExpressionName(), groupingName))));
             base.AfterReadXml(state);
         }
     }

@@ -21,7 +21,7 @@ namespace Properties {
                 if (double.IsInfinity(doubleValue)) {
                     return IntegerWithInfinity.Infinity;
                 }
-                state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetModelContext().d(), (ExecutionContext)state.GetRunSpace(), state.GetRunSpace().ElementDefinition, null, string.Format(ResourceStrings.ErrorIntegerStateAssigningNonInteger(), doubleValue.ToString("G17"), state.Name), null);
+                state.GetRunSpace().runtimeErrorHandler(state.GetRunSpace().GetModelContext().CurrentHours(), (ExecutionContext)state.GetRunSpace(), state.GetRunSpace().ElementDefinition, null, string.Format(ResourceStrings.ErrorIntegerStateAssigningNonInteger(), doubleValue.ToString("G17"), state.Name), null);
             }
             return new IntegerWithInfinity(integerValue);
         }

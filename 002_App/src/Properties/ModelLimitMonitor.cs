@@ -90,7 +90,7 @@ namespace Properties
 
             // The license is created once per monitor, so later edition changes are only seen by a
             // new monitor.
-            license = LicenseManager.Create(model.eju);
+            license = LicenseManager.Create(model.Context);
 
             recalculationLock = new NestingCounter(new Action(this.OnRecalculationUnlocked));
 
@@ -360,7 +360,7 @@ namespace Properties
         {
             // While locked, any number of requests collapse into one pending flag, so only one
             // recalculation runs after unlocking.
-            if (recalculationLock.IsActive())
+            if (recalculationLock.IsActive)
             {
                 recalculationPending = true;
                 return;
@@ -368,7 +368,7 @@ namespace Properties
 
             // A request made during a recalculation (for example from a handler it triggers) is
             // dropped, not queued.
-            if (recalculationGuard.IsActive())
+            if (recalculationGuard.IsActive)
             {
                 return;
             }
@@ -405,7 +405,7 @@ namespace Properties
         /// </summary>
         private ProjectInfo CurrentProject
         {
-            get { return model.dnk?.Project; }
+            get { return model.Coordinator?.Project; }
         }
 
         /// <summary>
@@ -463,7 +463,7 @@ namespace Properties
             hasElementViolation = targetCount > 0;
 
             // Notices are only posted when the model belongs to a project.
-            if (model.dnk != null && model.dnk.Project != null)
+            if (model.Coordinator != null && model.Coordinator.Project != null)
             {
                 string message = null;
                 bool showNotification = true;
@@ -491,7 +491,7 @@ namespace Properties
                         items.Add(string.Format(ResourceStrings.RuntimeLimitsNotUsingStandardLibraryOrExpressOrNoProcesses(), model.DU()));
 
                     string finalLabel = ResourceStrings.RuntimeLimitsExceeded();
-                    if (model.dnk.Project.Bm())
+                    if (model.Coordinator.Project.Bm())
                         finalLabel = ResourceStrings.RuntimeLimitsExceededWithInternalDocument();
                     // Kind5 is checked last, so its label replaces the internal-document label
                     // when both apply.
@@ -503,7 +503,7 @@ namespace Properties
                 // A null message is passed when there is no violation. ClearNotifications uses the
                 // same call with null to clear the notice. Each key object identifies its own
                 // notice.
-                model.dnk?.Project?.PassivelyNotify(limitNotificationKey, message, showNotification, action);
+                model.Coordinator?.Project?.PassivelyNotify(limitNotificationKey, message, showNotification, action);
 
                 string featureMessage = null;
                 // The else-if chain shows only one feature message. Targets take precedence over
@@ -516,8 +516,8 @@ namespace Properties
                 else if (hasResourceViolation && license.GetEdition() == SourceKind.None)
                     featureMessage = ResourceStrings.RuntimeLimitsUsingTeamFeatures();
 
-                model.dnk?.Project?.PassivelyNotify(featureNotificationKey, featureMessage, showNotification, null);
-                model.dnk?.Project?.A(model, context);
+                model.Coordinator?.Project?.PassivelyNotify(featureNotificationKey, featureMessage, showNotification, null);
+                model.Coordinator?.Project?.A(model, context);
             }
         }
 
@@ -526,8 +526,8 @@ namespace Properties
         /// </summary>
         public void ClearNotifications()
         {
-            model.dnk?.Project?.PassivelyNotify(limitNotificationKey, null, true, null);
-            model.dnk?.Project?.PassivelyNotify(featureNotificationKey, null, true, null);
+            model.Coordinator?.Project?.PassivelyNotify(limitNotificationKey, null, true, null);
+            model.Coordinator?.Project?.PassivelyNotify(featureNotificationKey, null, true, null);
         }
 
         /// <summary>
@@ -642,10 +642,10 @@ namespace Properties
         private int CountObjectDefinitions()
         {
             int count = 0;
-            if (model != null && model.dnk != null && model.dnk.Project != null)
+            if (model != null && model.Coordinator != null && model.Coordinator.Project != null)
             {
                 // Definitions for which Ds() holds are excluded from this count.
-                count = Enumerable.Count<ModelSession>(model.dnk.Project.CAK,
+                count = Enumerable.Count<ModelSession>(model.Coordinator.Project.Sessions,
                     session => !session.GetObjectDefinition().Ds());
             }
             return count;
@@ -653,11 +653,11 @@ namespace Properties
 
         private int CountDashboards()
         {
-            if (model != null && model.dnk != null)
+            if (model != null && model.Coordinator != null)
             {
                 return
-                    model.dnk.GetResultSink(ModelSession.ResultsCategory.DBs).C() +
-                    model.dnk.GetResultSink(ModelSession.ResultsCategory.DBT).C();
+                    model.Coordinator.GetResultSink(ModelSession.ResultsCategory.DBs).C() +
+                    model.Coordinator.GetResultSink(ModelSession.ResultsCategory.DBT).C();
             }
             return 0;
         }
@@ -680,8 +680,8 @@ namespace Properties
         private static int CountTargetsIn(ObjectDefinition y)
         {
             int count = 0;
-            foreach (BoundTable table in y.CX())
-                count += table.GetModel().bG().Count;
+            foreach (BoundTable table in y.GetScheduleHelper())
+                count += table.GetModel().GetTargets().Count;
             return count;
         }
 
@@ -694,7 +694,7 @@ namespace Properties
         private static int CountTableStatesIn(ObjectDefinition y)
         {
             int count = 0;
-            foreach (BoundTable table in y.CX())
+            foreach (BoundTable table in y.GetScheduleHelper())
                 count += table.GetModel().bF();
             return count;
         }
@@ -708,7 +708,7 @@ namespace Properties
         private static int CountOutputTablesIn(ObjectDefinition y)
         {
             int count = 0;
-            foreach (BoundTable table in y.CX())
+            foreach (BoundTable table in y.GetScheduleHelper())
                 count += table.GetModel().ar() == false ? 1 : 0;
             return count;
         }
@@ -735,13 +735,13 @@ namespace Properties
             {
                 // This uses every session's count, including those Ds() would exclude in
                 // CountObjectDefinitions.
-                if (y.CAK.Count > MaxObjectDefinitions ||
-                    y.CAK.Exists(session => session.GetObjectDefinition().dY().CountObjectInstances(null) > MaxObjectInstances) ||
-                    y.CAK.Exists(session => session.GetObjectDefinition().dY().CountSteps(null) > MaxSteps) ||
-                    y.CAK.Exists(session => session.GetObjectDefinition().dY().CountDashboards() > MaxDashboards) ||
-                    y.CAK.Exists(session => session.GetObjectDefinition().dY().CountLoggedResources(null) > MaxLoggedResources) ||
-                    y.CAK.Exists(session => session.GetObjectDefinition().dY().CountTableStates(null) > MaxTableStates) ||
-                    y.CAK.Exists(session => session.GetObjectDefinition().dY().CountOutputTables(null) > MaxOutputTables))
+                if (y.Sessions.Count > MaxObjectDefinitions ||
+                    y.Sessions.Exists(session => session.GetObjectDefinition().dY().CountObjectInstances(null) > MaxObjectInstances) ||
+                    y.Sessions.Exists(session => session.GetObjectDefinition().dY().CountSteps(null) > MaxSteps) ||
+                    y.Sessions.Exists(session => session.GetObjectDefinition().dY().CountDashboards() > MaxDashboards) ||
+                    y.Sessions.Exists(session => session.GetObjectDefinition().dY().CountLoggedResources(null) > MaxLoggedResources) ||
+                    y.Sessions.Exists(session => session.GetObjectDefinition().dY().CountTableStates(null) > MaxTableStates) ||
+                    y.Sessions.Exists(session => session.GetObjectDefinition().dY().CountOutputTables(null) > MaxOutputTables))
                 {
                     error = ResourceStrings.ErrorLoadPartnerProjectThatBlowLimits();
                     return true;

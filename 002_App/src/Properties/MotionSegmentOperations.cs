@@ -29,16 +29,16 @@ namespace Properties
                 // -1 sets the position, 0 the rate, 1 the acceleration and 2 the duration. Each is
                 // applied at the model's current time.
                 case -1:
-                    Variable.ContinueFrom(ExpressionResult.GetNumber(), AssignTo.GetRunSpace().GetModelContext().GetCurrentTime());
+                    Variable.ContinueFrom(ExpressionResult.GetNumber(), AssignTo.GetRunSpace().GetModelContext().CurrentHours());
                     break;
                 case 0:
-                    Variable.ContinueWithRate(ExpressionResult.GetNumber(), AssignTo.GetRunSpace().GetModelContext().GetCurrentTime());
+                    Variable.ContinueWithRate(ExpressionResult.GetNumber(), AssignTo.GetRunSpace().GetModelContext().CurrentHours());
                     break;
                 case 1:
-                    Variable.SetAcceleration(ExpressionResult.GetNumber(), AssignTo.GetRunSpace().GetModelContext().GetCurrentTime());
+                    Variable.SetAcceleration(ExpressionResult.GetNumber(), AssignTo.GetRunSpace().GetModelContext().CurrentHours());
                     break;
                 case 2:
-                    Variable.SetDuration(ExpressionResult.GetNumber(), AssignTo.GetRunSpace().GetModelContext().GetCurrentTime());
+                    Variable.SetDuration(ExpressionResult.GetNumber(), AssignTo.GetRunSpace().GetModelContext().CurrentHours());
                     break;
             }
             // MotionSegment is a struct, so the changes above are made to the parameter's copy and
@@ -53,9 +53,9 @@ namespace Properties
                 case -1:
                     // Position and rate depend on the time, so they are read at the current time.
                     // Acceleration and duration are read as they are stored.
-                    return (Expressions2.ExpressionValue)Val.PositionAt(AssignTo.GetRunSpace().GetModelContext().GetCurrentTime());
+                    return (Expressions2.ExpressionValue)Val.PositionAt(AssignTo.GetRunSpace().GetModelContext().CurrentHours());
                 case 0:
-                    return (Expressions2.ExpressionValue)Val.RateAt(AssignTo.GetRunSpace().GetModelContext().GetCurrentTime());
+                    return (Expressions2.ExpressionValue)Val.RateAt(AssignTo.GetRunSpace().GetModelContext().CurrentHours());
                 case 1:
                     return (Expressions2.ExpressionValue)Val.Acceleration;
                 case 2:
@@ -71,11 +71,11 @@ namespace Properties
             switch (IntendedResultType)
             {
                 case -1:
-                    return Descriptors.UnitTypeHelper.FormatValue(VariableValue.PositionAt(AssignTo.GetRunSpace().GetModelContext().GetCurrentTime()), Format, AssignTo.GetStateVariable().GetUnitType());
+                    return Descriptors.UnitTypeHelper.FormatValue(VariableValue.PositionAt(AssignTo.GetRunSpace().GetModelContext().CurrentHours()), Format, AssignTo.GetStateVariable().GetUnitType());
                 case 0:
                     // The rate unit comes from mapping the state's value unit; acceleration uses
                     // the special unit, and duration always uses Time.
-                    return Descriptors.UnitTypeHelper.FormatValue(VariableValue.RateAt(AssignTo.GetRunSpace().GetModelContext().GetCurrentTime()), Format, Descriptors.UnitTypeHelper.MapUnitType(AssignTo.GetStateVariable().GetUnitType()));
+                    return Descriptors.UnitTypeHelper.FormatValue(VariableValue.RateAt(AssignTo.GetRunSpace().GetModelContext().CurrentHours()), Format, Descriptors.UnitTypeHelper.MapUnitType(AssignTo.GetStateVariable().GetUnitType()));
                 case 1:
                     return Descriptors.UnitTypeHelper.FormatValue(VariableValue.Acceleration, Format, Descriptors.UnitTypeHelper.GetSpecialUnit(AssignTo.GetStateVariable().GetUnitType()));
                 case 2:
@@ -91,7 +91,7 @@ namespace Properties
             // InvalidCastException.
             var InitializeReq = (Textures.AccelerationPropertyBag)(object)AssignTo.GetStateVariable().Definition;
             // With no run space the segment starts at time 0.
-            var T = InputVariable != null ? InputVariable.GetModelContext().GetCurrentTime() : 0.0;
+            var T = InputVariable != null ? InputVariable.GetModelContext().CurrentHours() : 0.0;
             // The end of the acceleration is the start time plus the duration, and the end value
             // and rate begin equal to the start.
             return new MotionSegment(InitializeReq.Value, InitializeReq.RateValue, T, InitializeReq.AccelerationValue,

@@ -25,7 +25,7 @@ internal class BooleanValueConverter : IExpressionValueConverter<bool>, IEqualit
         if (number != 0.0 && number != 1.0)
         {
             var runSpace = state.GetRunSpace();
-            runSpace.runtimeErrorHandler(runSpace.GetModelContext().d(), state.GetRunSpace(), runSpace.ElementDefinition, null, string.Format(ResourceStrings.ErrorBooleanStateAssigningNonBoolean(), number, state.Name), null);
+            runSpace.runtimeErrorHandler(runSpace.GetModelContext().CurrentHours(), state.GetRunSpace(), runSpace.ElementDefinition, null, string.Format(ResourceStrings.ErrorBooleanStateAssigningNonBoolean(), number, state.Name), null);
         }
 
         return number == 1.0;

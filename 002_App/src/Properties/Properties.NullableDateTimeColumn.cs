@@ -29,7 +29,7 @@ internal class NullableDateTimeValueConverter : IExpressionValueConverter<DateTi
         if (double.IsInfinity(number))
         {
             var runSpace1 = state.GetRunSpace();
-            runSpace1.runtimeErrorHandler(runSpace1.GetModelContext().d(), state.GetRunSpace(), runSpace1.ElementDefinition, null, string.Format(ResourceStrings.ErrorDateTimeStateAssigningNonDateTime(), number, state.Name), null);
+            runSpace1.runtimeErrorHandler(runSpace1.GetModelContext().CurrentHours(), state.GetRunSpace(), runSpace1.ElementDefinition, null, string.Format(ResourceStrings.ErrorDateTimeStateAssigningNonDateTime(), number, state.Name), null);
         }
 
         DateTime? nullable = new DateTime?();
@@ -37,12 +37,12 @@ internal class NullableDateTimeValueConverter : IExpressionValueConverter<DateTi
         // stays as no date instead of throwing.
         try
         {
-            nullable = state.GetRunSpace().GetModelContext().A(number);
+            nullable = state.GetRunSpace().GetModelContext().HoursToDateTime(number);
         }
         catch (Exception ex) when (ex is ArgumentOutOfRangeException || ex is OverflowException || ex is ArgumentException)
         {
             var runSpace2 = state.GetRunSpace();
-            runSpace2.runtimeErrorHandler(runSpace2.GetModelContext().d(), state.GetRunSpace(), runSpace2.ElementDefinition, null, string.Format(ResourceStrings.ErrorDateTimeStateAssigningOutOfRangeDateTime(), number, state.Name), null);
+            runSpace2.runtimeErrorHandler(runSpace2.GetModelContext().CurrentHours(), state.GetRunSpace(), runSpace2.ElementDefinition, null, string.Format(ResourceStrings.ErrorDateTimeStateAssigningOutOfRangeDateTime(), number, state.Name), null);
         }
 
         return nullable;
@@ -57,7 +57,7 @@ internal class NullableDateTimeValueConverter : IExpressionValueConverter<DateTi
         if (!value.HasValue)
             return double.NaN;
 
-        DateTime startTime = state.GetRunSpace().GetModelContext().f();
+        DateTime startTime = state.GetRunSpace().GetModelContext().StartTime();
         return TimeConversion.TimeSpanToHours(value.Value - startTime);
     }
 

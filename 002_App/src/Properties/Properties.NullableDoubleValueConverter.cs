@@ -27,19 +27,19 @@ internal class NullableDoubleValueConverter : IExpressionValueConverter<double?>
         if (double.IsInfinity(number))
         {
             var runSpace1 = state.GetRunSpace();
-            runSpace1.runtimeErrorHandler(runSpace1.GetModelContext().d(), state.GetRunSpace(), runSpace1.ElementDefinition, null, string.Format(ResourceStrings.ErrorDateTimeStateAssigningNonDateTime(), number, state.Name), null);
+            runSpace1.runtimeErrorHandler(runSpace1.GetModelContext().CurrentHours(), state.GetRunSpace(), runSpace1.ElementDefinition, null, string.Format(ResourceStrings.ErrorDateTimeStateAssigningNonDateTime(), number, state.Name), null);
         }
 
         // The conversion is run only to check the range and report an error; its result is thrown
         // away and the raw number is kept.
         try
         {
-            state.GetRunSpace().GetModelContext().A(number);
+            state.GetRunSpace().GetModelContext().HoursToDateTime(number);
         }
         catch (Exception ex) when (ex is ArgumentOutOfRangeException || ex is OverflowException || ex is ArgumentException)
         {
             var runSpace2 = state.GetRunSpace();
-            runSpace2.runtimeErrorHandler(runSpace2.GetModelContext().d(), state.GetRunSpace(), runSpace2.ElementDefinition, null, string.Format(ResourceStrings.ErrorDateTimeStateAssigningOutOfRangeDateTime(), number, state.Name), null);
+            runSpace2.runtimeErrorHandler(runSpace2.GetModelContext().CurrentHours(), state.GetRunSpace(), runSpace2.ElementDefinition, null, string.Format(ResourceStrings.ErrorDateTimeStateAssigningOutOfRangeDateTime(), number, state.Name), null);
         }
 
         // The number is returned even after an infinity or out-of-range error has been reported.
@@ -60,7 +60,7 @@ internal class NullableDoubleValueConverter : IExpressionValueConverter<double?>
 
         // Formats as a date by adding the stored hours to the model start time, so 1.5 shows the
         // start plus 90 minutes.
-        return (state.GetRunSpace().GetModelContext().f() + TimeConversion.HoursToTimeSpan(value.Value)).ToString();
+        return (state.GetRunSpace().GetModelContext().StartTime() + TimeConversion.HoursToTimeSpan(value.Value)).ToString();
     }
 
     public double? GetInitialValue(StateInstance state, ObjectRunSpace runSpace)
@@ -105,7 +105,7 @@ internal class NullableDoubleColumn : ExpressionStateBase<double?, NullableDoubl
         if (!DsZ.HasValue)
             return new DateTime?();
 
-        return GetRunSpace().GetModelContext().f() + TimeConversion.HoursToTimeSpan(DsZ.Value);
+        return GetRunSpace().GetModelContext().StartTime() + TimeConversion.HoursToTimeSpan(DsZ.Value);
     }
 
     public void SetValue(DateTime? value)
@@ -113,7 +113,7 @@ internal class NullableDoubleColumn : ExpressionStateBase<double?, NullableDoubl
         if (!value.HasValue)
             DsZ = new double?();
         else
-            DsZ = TimeConversion.TimeSpanToHours(value.Value - GetRunSpace().GetModelContext().f());
+            DsZ = TimeConversion.TimeSpanToHours(value.Value - GetRunSpace().GetModelContext().StartTime());
 
         NotifyChange(StateInstance.ChangeKind.None, -1);
     }
@@ -136,7 +136,7 @@ internal class NullableDoubleColumn : ExpressionStateBase<double?, NullableDoubl
         }
         else
         {
-            DsZ = TimeConversion.TimeSpanToHours(nullable.Value - GetRunSpace().GetModelContext().f());
+            DsZ = TimeConversion.TimeSpanToHours(nullable.Value - GetRunSpace().GetModelContext().StartTime());
         }
     }
 }

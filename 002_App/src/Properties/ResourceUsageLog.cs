@@ -198,7 +198,7 @@ namespace Properties
                     props.Add(prop);
                 }
             }
-            int index = props.FindIndex(pd => pd.Name == Scheduling.PropertyNames<Tables.ResourceUsageRecord>.A<DateTime>(r => r.EndTime));
+            int index = props.FindIndex(pd => pd.Name == Scheduling.PropertyNames<Tables.ResourceUsageRecord>.GetPropertyName<DateTime>(r => r.EndTime));
             // The duration column is placed right after EndTime. If EndTime were absent, FindIndex
             // would return -1 and the column would go first.
             props.Insert(index + 1, new ResourceUsageLog.ComputedColumnDescriptor(_session));
@@ -291,18 +291,18 @@ namespace Properties
             public string PlanStatus => _result.PlanStatus;
             public double LowerBound => _result.LowerBound;
             public double UpperBound => _result.UpperBound;
-            public double RiskAverage => _result.Mean();
-            public double RiskProportionWithinBounds => _result.InBoundsFraction();
-            public double RiskProportionAboveLowerBound => _result.NotBelowLowerFraction();
-            public double RiskProportionBelowUpperBound => _result.NotAboveUpperFraction();
-            public double RiskAboveLowerBoundProbability => _result.NotBelowLowerConfidence();
-            public Color RiskAboveLowerBoundProbabilityColor => _result.BelowLowerColor();
-            public double RiskBelowUpperBoundProbability => _result.NotAboveUpperConfidence();
-            public Color RiskBelowUpperBoundProbabilityColor => _result.AboveUpperColor();
-            public Color RiskWithinBoundsProbabilityColor => _result.InBoundsColor();
-            public double RiskWithinBoundsProbability => _result.InBoundsConfidence();
-            public double UpperPercentile => _result.LowerQuartile();
-            public double LowerPercentile => _result.UpperQuartile();
+            public double RiskAverage => _result.Mean;
+            public double RiskProportionWithinBounds => _result.InBoundsFraction;
+            public double RiskProportionAboveLowerBound => _result.NotBelowLowerFraction;
+            public double RiskProportionBelowUpperBound => _result.NotAboveUpperFraction;
+            public double RiskAboveLowerBoundProbability => _result.NotBelowLowerConfidence;
+            public Color RiskAboveLowerBoundProbabilityColor => _result.BelowLowerColor;
+            public double RiskBelowUpperBoundProbability => _result.NotAboveUpperConfidence;
+            public Color RiskBelowUpperBoundProbabilityColor => _result.AboveUpperColor;
+            public Color RiskWithinBoundsProbabilityColor => _result.InBoundsColor;
+            public double RiskWithinBoundsProbability => _result.InBoundsConfidence;
+            public double UpperPercentile => _result.LowerQuartile;
+            public double LowerPercentile => _result.UpperQuartile;
         }
         #endregion
 

@@ -37,14 +37,14 @@ namespace Properties
                 return;
             // The type check runs before tracing or assigning, so a mismatch reports a property
             // error and returns with the variable still holding its old value.
-            if (!ExpressionValue.CanConvert(value.ResultType, variable.ResultType()))
+            if (!ExpressionValue.CanConvert(value.ResultType, variable.ResultType))
             {
                 TokenRunSpace2 errorToken = token;
                 PropertyInstance property = statePropertyInstance.GetTarget();
                 string format = ResourceStrings.ErrorRuntimeStateAssignmentDataTypeMismatchException();
                 object[] args = new object[] {
                     variable.QualifiedName((ExecutionContext)token),
-                    variable.ResultType().ToString(),
+                    variable.ResultType.ToString(),
                     value.ToString(),
                     value.ResultType.ToString() };
                 ErrorReporter.ReportPropertyError((ExecutionContext)errorToken, property, string.Format(format, args));
@@ -52,17 +52,17 @@ namespace Properties
             }
             // An element reference also has to match the state's definition. A null element, or a
             // state with no definition, skips this check and is assigned as is.
-            if (variable.ResultType() == ExpressionResultType.ElementReference)
+            if (variable.ResultType == ExpressionResultType.ElementReference)
             {
                 ElementRunSpace elementInstance = value.GetElement();
-                if (elementInstance != null && variable.StateDefinition() != null && !DefinitionMatcher.IsDefinitionMatch(elementInstance, variable.StateDefinition()))
+                if (elementInstance != null && variable.StateDefinition != null && !DefinitionMatcher.IsDefinitionMatch(elementInstance, variable.StateDefinition))
                 {
                     TokenRunSpace2 errorToken = token;
                     PropertyInstance property = statePropertyInstance.GetTarget();
                     string format = ResourceStrings.ErrorRuntimeStateAssignmentDataTypeMismatchException();
                     object[] args = new object[] {
                         variable.QualifiedName((ExecutionContext)token),
-                        variable.StateDefinition().Name,
+                        variable.StateDefinition.Name,
                         value.ToString(),
                         elementInstance.ElementDefinition.definition.Name };
                     ErrorReporter.ReportPropertyError((ExecutionContext)errorToken, property, string.Format(format, args));
@@ -80,16 +80,16 @@ namespace Properties
                 // the variable's unit, and unitsLabel stays null when the unit is the default one.
                 if (value.ResultType == default(ExpressionResultType))
                 {
-                    Dorvetec.DorvetecEnums.UnitType type = variable.Unit();
+                    Dorvetec.DorvetecEnums.UnitType type = variable.Unit;
                     newUnitsLabel = ((ElementRunSpace)token).GetRunContext().A(value.GetNumber(), type).ToString();
-                    rhsLabel = ((ElementRunSpace)token).GetRunContext().A(variable.TypedValue().GetNumber(), type).ToString();
+                    rhsLabel = ((ElementRunSpace)token).GetRunContext().A(variable.TypedValue.GetNumber(), type).ToString();
                     if (type != default(Dorvetec.DorvetecEnums.UnitType))
-                        unitsLabel = " " + ((ElementRunSpace)token).GetRunContext().A(type);
+                        unitsLabel = " " + ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(type);
                 }
                 else
                 {
                     newUnitsLabel = value.ToString();
-                    rhsLabel = variable.TypedValue().ToString();
+                    rhsLabel = variable.TypedValue.ToString();
                 }
                 string newValueLabel = string.Format(
                                ResourceStrings.RuntimeStateAssignmentAssigningValue(),
@@ -102,7 +102,7 @@ namespace Properties
             // This only warns when the parent is a static population agent. The assignment below
             // still happens. The warning key includes the agent's hierarchical name, so each agent
             // gets its own warning.
-            PopulationAgent agent = variable.Variable().Q() as PopulationAgent;
+            PopulationAgent agent = variable.Variable.Q() as PopulationAgent;
             if (agent != null && agent.IsAgentPopulationStaticParent)
                 ((ElementRunSpace)token).GetRunContext().runtimeWarningHandler(
                     token.ParentRunSpace,

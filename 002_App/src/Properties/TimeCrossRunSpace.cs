@@ -19,7 +19,7 @@ namespace Properties
 
         public double ComputeDelayTo(TimeCrossRunSpace c, double n)
         {
-            return StateStore.TimeToMeet(c.StateStore, n, Owner.GetModelContext().d());
+            return StoredValue.TimeToMeet(c.StateStore, n, Owner.GetModelContext().CurrentHours());
         }//method
 
         /// <summary>
@@ -30,11 +30,11 @@ namespace Properties
         {
             if (i == -1)
             {
-                return StateStore.TimeToCross(n, c, Owner.GetModelContext().d());
+                return StoredValue.TimeToCross(n, c, Owner.GetModelContext().CurrentHours());
             }
             if (i == 0)
             {
-                return StateStore.TimeToCrossBeforeEnd(n, c, Owner.GetModelContext().d());
+                return StoredValue.TimeToCrossBeforeEnd(n, c, Owner.GetModelContext().CurrentHours());
             }
 
             return -1d;
@@ -48,14 +48,14 @@ namespace Properties
 
             // The old segment's position and rate at the current instant are read before it is
             // replaced.
-            StateStore = new MotionSegment(n,
+            StoredValue = new MotionSegment(n,
                                            s,
-                                           Owner.GetModelContext().d(),
+                                           Owner.GetModelContext().CurrentHours(),
                                            t,
                                            u,
-                                           u > 0d ? Owner.GetModelContext().d() + u : -1d,
-                                           StateStore.PositionAt(Owner.GetModelContext().d()),
-                                           StateStore.RateAt(Owner.GetModelContext().d()));
+                                           u > 0d ? Owner.GetModelContext().CurrentHours() + u : -1d,
+                                           StoredValue.PositionAt(Owner.GetModelContext().CurrentHours()),
+                                           StoredValue.RateAt(Owner.GetModelContext().CurrentHours()));
 
             NotifyChange(ChangeKind.None, -1);
         }
@@ -64,11 +64,11 @@ namespace Properties
         {
             get
             {
-                return StateStore.PositionAt(Owner.GetModelContext().d());
+                return StoredValue.PositionAt(Owner.GetModelContext().CurrentHours());
             }
             set
             {
-                StateStore.ContinueFrom(value, Owner.GetModelContext().d());
+                StoredValue.ContinueFrom(value, Owner.GetModelContext().CurrentHours());
                 NotifyChange(ChangeKind.None, -1);
             }
         }
@@ -77,16 +77,16 @@ namespace Properties
         {
             get
             {
-                return StateStore.RateAt(Owner.GetModelContext().d());
+                return StoredValue.RateAt(Owner.GetModelContext().CurrentHours());
             }
             set
             {
-                double currentTime = Owner.GetModelContext().d();
+                double currentTime = Owner.GetModelContext().CurrentHours();
 
                 // Notifies only when the rate actually changes.
-                if (StateStore.RateAt(currentTime) != value)
+                if (StoredValue.RateAt(currentTime) != value)
                 {
-                    StateStore.ContinueWithRate(value, currentTime);
+                    StoredValue.ContinueWithRate(value, currentTime);
                     NotifyChange(ChangeKind.None, -1);
                 }
             }
@@ -100,11 +100,11 @@ namespace Properties
         {
             get
             {
-                return StateStore.Acceleration();
+                return StoredValue.Acceleration();
             }
             set
             {
-                StateStore.SetAcceleration(value, Owner.GetModelContext().d());
+                StoredValue.SetAcceleration(value, Owner.GetModelContext().CurrentHours());
                 NotifyChange(ChangeKind.None, -1);
             }
         }
@@ -113,11 +113,11 @@ namespace Properties
         {
             get
             {
-                return StateStore.Duration();
+                return StoredValue.Duration();
             }
             set
             {
-                StateStore.SetDuration(value, Owner.GetModelContext().d());
+                StoredValue.SetDuration(value, Owner.GetModelContext().CurrentHours());
                 NotifyChange(ChangeKind.None, -1);
             }
         }
@@ -126,13 +126,13 @@ namespace Properties
         {
             get
             {
-                return StateStore.RemainingTime(Owner.GetModelContext().d());
+                return StoredValue.RemainingTime(Owner.GetModelContext().CurrentHours());
             }
         }
 
         public void SetPositionAndVelocity(double n, double s)
         {
-            StateStore.SetStart(n, s, Owner.GetModelContext().d());
+            StoredValue.SetStart(n, s, Owner.GetModelContext().CurrentHours());
             NotifyChange(ChangeKind.None, -1);
         }
 
@@ -141,7 +141,7 @@ namespace Properties
         /// </summary>
         public void SetStateWithoutNotify(double n, double s)
         {
-            StateStore.SetStart(n, s, Owner.GetModelContext().d());
+            StoredValue.SetStart(n, s, Owner.GetModelContext().CurrentHours());
         }
 
         public void SetMotionState(double i, double n, double s)
@@ -157,17 +157,17 @@ namespace Properties
 
         private void Update(double i, double n, double s)
         {
-            double currentTime = Owner.GetModelContext().d();
+            double currentTime = Owner.GetModelContext().CurrentHours();
 
             // If any one of the three values differs, all three are rewritten: rate, then
             // acceleration, then duration. One notification follows.
-            if (StateStore.RateAt(currentTime) != i ||
-                StateStore.Acceleration() != n ||
-                StateStore.RemainingTime(currentTime) != s)
+            if (StoredValue.RateAt(currentTime) != i ||
+                StoredValue.Acceleration() != n ||
+                StoredValue.RemainingTime(currentTime) != s)
             {
-                StateStore.ContinueWithRate(i, currentTime);
-                StateStore.SetAcceleration(n, currentTime);
-                StateStore.SetDuration(s, currentTime);
+                StoredValue.ContinueWithRate(i, currentTime);
+                StoredValue.SetAcceleration(n, currentTime);
+                StoredValue.SetDuration(s, currentTime);
                 NotifyChange(ChangeKind.None, -1);
             }
         }
@@ -177,46 +177,46 @@ namespace Properties
         /// </summary>
         public void SetVelocityOnly(double n)
         {
-            var currentTime = Owner.GetModelContext().d();
+            var currentTime = Owner.GetModelContext().CurrentHours();
 
-            if (n == StateStore.RateAt(currentTime))
+            if (n == StoredValue.RateAt(currentTime))
             {
                 return;
             }
 
-            StateStore.ContinueWithRate(n, currentTime);
+            StoredValue.ContinueWithRate(n, currentTime);
         }
 
         public void SetPositionOnly(double n)
         {
-            var currentTime = Owner.GetModelContext().d();
+            var currentTime = Owner.GetModelContext().CurrentHours();
 
-            if (n == StateStore.PositionAt(currentTime))
+            if (n == StoredValue.PositionAt(currentTime))
             {
                 return;
             }
 
-            StateStore.ContinueFrom(n, currentTime);
+            StoredValue.ContinueFrom(n, currentTime);
         }
 
         public void SetTargetOnly(double n)
         {
-            if (n == StateStore.Acceleration())
+            if (n == StoredValue.Acceleration())
             {
                 return;
             }
 
-            StateStore.SetAcceleration(n, Owner.GetModelContext().d());
+            StoredValue.SetAcceleration(n, Owner.GetModelContext().CurrentHours());
         }
 
         internal override ValueState GetStateSnapshot(int c)
         {
-            return new ValueState(Owner.GetModelContext().d(),
-                                  StateStore.PositionAt(Owner.GetModelContext().d()),
-                                  StateStore.EndValue(),
-                                  StateStore.RateAt(Owner.GetModelContext().d()),
+            return new ValueState(Owner.GetModelContext().CurrentHours(),
+                                  StoredValue.PositionAt(Owner.GetModelContext().CurrentHours()),
+                                  StoredValue.EndValue(),
+                                  StoredValue.RateAt(Owner.GetModelContext().CurrentHours()),
                                   this.TargetPosition,
-                                  Owner.GetModelContext().d() < StateStore.EndTime()
+                                  Owner.GetModelContext().CurrentHours() < StoredValue.EndTime()
                                   );
         }//method
 
@@ -276,7 +276,7 @@ namespace Properties
             get
             {
                 // The next implicit change happens when the current segment ends.
-                return StateStore.EndTime();
+                return StoredValue.EndTime();
             }//get
         }//property
     }//class

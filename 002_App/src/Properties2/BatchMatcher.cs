@@ -558,9 +558,9 @@ namespace Properties2
             // At most one check event is outstanding per matcher.
             if (this.scheduledCheck == null)
             {
-                this.scheduledCheck = this.modelRun.Z().A();
+                this.scheduledCheck = this.modelRun.GetEventPool().Rent();
                 this.scheduledCheck.SetCallback(checkCallback);
-                this.modelRun.Clock().C(this.scheduledCheck);
+                this.modelRun.Clock().Unschedule(this.scheduledCheck);
             }
         }
     }

@@ -289,7 +289,7 @@ namespace Properties2
             {
                 if (token.TraceFlag && token != null)
                 {
-                    token.traceMethod(token.GetModelContext().d(), token, Localization.ScopeKind.Scope0, Localization.ResourceStrings.ci());
+                    token.traceMethod(token.GetModelContext().CurrentHours(), token, Localization.ScopeKind.Scope0, Localization.ResourceStrings.ci());
                 }
 
                 return false;
@@ -301,7 +301,7 @@ namespace Properties2
                 if (token.TraceFlag)
                 {
                     var message = Localization.ResourceStrings.cK();
-                    token.traceMethod(token.GetModelContext().d(), token, Localization.ScopeKind.Scope0, message);
+                    token.traceMethod(token.GetModelContext().CurrentHours(), token, Localization.ScopeKind.Scope0, message);
                 }
 
                 return false;
@@ -473,7 +473,7 @@ namespace Properties2
         #region Property Grid
         public PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList propertyItems, Bindings.ObjectDefinition definition)
         {
-            string generalCategoryName = Localization.ResourceStrings.DE();
+            string generalCategoryName = Localization.ResourceStrings.CategoryName_General;
             var generalCategory = propertyItems.FindOrAdd(generalCategoryName);
             generalCategory.SetVisible(true);
 
@@ -657,11 +657,11 @@ namespace Properties2
             {
                 // Both the raw expression column and its readable form report the same compile
                 // error, so either grid column can flag it.
-                if (columnName == Scheduling.PropertyNames<BreakpointItem>.A<string>((b) => b.Expression))
+                if (columnName == Scheduling.PropertyNames<BreakpointItem>.GetPropertyName<string>((b) => b.Expression))
                 {
                     return expressionError;
                 }
-                else if (columnName == Scheduling.PropertyNames<BreakpointItem>.A<string>((b) => b.ExpressionString))
+                else if (columnName == Scheduling.PropertyNames<BreakpointItem>.GetPropertyName<string>((b) => b.ExpressionString))
                 {
                     return expressionError;
                 }
@@ -699,8 +699,8 @@ namespace Properties2
                 // The compiled text, which already carries the new names, becomes the stored text
                 // so saved XML keeps the rename.
                 expressionText = Expression;
-                this.NotifyPropertyChanged(Scheduling.PropertyNames<BreakpointItem>.A<string>((b) => b.Expression));
-                this.NotifyPropertyChanged(Scheduling.PropertyNames<BreakpointItem>.A<string>((b) => b.ExpressionString));
+                this.NotifyPropertyChanged(Scheduling.PropertyNames<BreakpointItem>.GetPropertyName<string>((b) => b.Expression));
+                this.NotifyPropertyChanged(Scheduling.PropertyNames<BreakpointItem>.GetPropertyName<string>((b) => b.ExpressionString));
             }
         }
 

@@ -223,7 +223,7 @@ namespace Properties2
         public string GetGridObjectInstanceName() { return this.Name; }
         public TreeItemList GetGridPropertyItemList(TreeItemList stub, Bindings.ObjectDefinition projContext )
         {
-            var GeneralCategory = stub.FindOrAdd(ResourceStrings.GeneralCategoryName());
+            var GeneralCategory = stub.FindOrAdd(ResourceStrings.CategoryName_General);
             var ExpressionCategory = stub.FindOrAdd(ResourceStrings.AdvancedCategoryName());
             
             stub.Add(new TreeItem(ResourceStrings.InstanceNamePropertyName(), GeneralCategory, this.Name, string.Empty, Dorvetec.PropertyGridFeel.edit, ResourceStrings.InstanceNamePropertyDescription(),

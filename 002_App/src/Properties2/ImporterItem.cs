@@ -61,7 +61,7 @@ namespace Properties2
 		public IAddInDataCache GetDataCache()
 		{
 			// Any missing link in the chain yields null instead of throwing.
-			return Context?.dnk?.eiM?.Bw ();
+			return Context?.Coordinator?.Project?.GetAddInDataCache ();
 		}
 
 		/// <summary>
@@ -71,7 +71,7 @@ namespace Properties2
 		{
 			// The final true marks this store as the default one, while per-configuration stores
 			// pass false.
-			var props = new PropertyValueStore (updatedSchema?.GetOverallProperties (), GetDataCache(), GetContext(), GetContext ().dnk?.eiM, true);
+			var props = new PropertyValueStore (updatedSchema?.GetOverallProperties (), GetDataCache(), GetContext(), GetContext ().Coordinator?.Project, true);
 			// The handler refreshes the editor and, only while the default configuration is
 			// active, the summary.
 			props.PropertyChanged += OnUserPropertyValuesChanged;
@@ -287,7 +287,7 @@ namespace Properties2
 
 			// False marks this as a configuration store whose unset values fall back to the
 			// defaults.
-			props = new PropertyValueStore (Schema.GetOverallProperties (), GetDataCache(), GetContext(), GetContext ().dnk?.eiM, false);
+			props = new PropertyValueStore (Schema.GetOverallProperties (), GetDataCache(), GetContext(), GetContext ().Coordinator?.Project, false);
 			// The lambda captures config, so it keeps reporting for that configuration after it is
 			// removed from the list.
 			props.PropertyChanged += (sender, ev) =>
@@ -343,7 +343,7 @@ namespace Properties2
 			bindings.Add (binding);
 			// The editor position mirrors the binding's index among its parent's items, not the
 			// ignored first argument.
-			listData.SetPropertyAt (binding.Parent.CN().ToList().IndexOf(binding), binding);
+			listData.SetPropertyAt (binding.Parent.EnumerateElements().ToList().IndexOf(binding), binding);
 		}
 
 		/// <summary>
@@ -361,7 +361,7 @@ namespace Properties2
 		internal void AddTableBinding(NamedDataBinding b)
 		{
 			bindings.Add (b.BaseTable ());
-			listData.SetPropertyAt (b.BaseTable ().Parent.CN().ToList().IndexOf(b.BaseTable()), b.BaseTable ());
+			listData.SetPropertyAt (b.BaseTable ().Parent.EnumerateElements().ToList().IndexOf(b.BaseTable()), b.BaseTable ());
 		}
 
 		/// <summary>
@@ -454,7 +454,7 @@ namespace Properties2
 		public TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition propertyContext)
 		{
 			// Identifying properties for the UI, such as Name & Description
-			var identity = TreeItem.Create( ResourceStrings.DE(), null, null, null, true );
+			var identity = TreeItem.Create( ResourceStrings.CategoryName_General, null, null, null, true );
 			items.Add( identity );
 
 			// Add the name, which can be renamed
@@ -560,7 +560,7 @@ namespace Properties2
 						c =>
 						{
 							// A null result here makes the nested read report failure.
-							props = PropertyValueStore.FromXml(c, Schema.GetOverallProperties (), false, GetDataCache(), GetContext(), GetContext ().dnk?.eiM);
+							props = PropertyValueStore.FromXml(c, Schema.GetOverallProperties (), false, GetDataCache(), GetContext(), GetContext ().Coordinator?.Project);
 							return props != null;
 						}))
 						return false;
@@ -571,7 +571,7 @@ namespace Properties2
 					configurations.Add(config);
 					// Every loaded configuration gets a store, even when the XML held no property
 					// values.
-					configurationPropertyValues[config] = props ?? new PropertyValueStore(Schema.GetOverallProperties (), GetDataCache(), GetContext(), GetContext ().dnk?.eiM, false);
+					configurationPropertyValues[config] = props ?? new PropertyValueStore(Schema.GetOverallProperties (), GetDataCache(), GetContext(), GetContext ().Coordinator?.Project, false);
 					listData.AddItem (config);
 					return true;
 				})) 

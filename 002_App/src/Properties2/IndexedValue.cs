@@ -18,7 +18,7 @@ namespace Properties2
         public new TableSortKey Operations()
         {
             // A negative stored index means no row, giving TableSortKey.Empty.
-            int index = StateStore.IntegerValue;
+            int index = StoredValue.IntegerValue;
             if (index >= 0)
             {
                 BoundTable table = (GetStateVariable().Definition as TableIndexProperty).KeyTable;

@@ -223,7 +223,7 @@ namespace Properties2
 
       public TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition definition)
       {
-         TreeItem generalCategory = items.FindOrAdd(ResourceStrings.DE());
+         TreeItem generalCategory = items.FindOrAdd(ResourceStrings.CategoryName_General);
          TreeItem unitsCategory = items.FindOrAdd(ResourceStrings.df());
          items.Add(new TreeItem(ResourceStrings.InstanceNamePropertyName(), generalCategory, Name, string.Empty, PropertyGridFeel.edit, ResourceStrings.InstanceNamePropertyDescription(), new DelegatedProperty<string>(() => Name, delegate (string value)
          {
@@ -345,7 +345,7 @@ namespace Properties2
 
       public string ProjectItemName()
       {
-         return owner.dnk.Name;
+         return owner.Coordinator.Name;
       }
 
       public string ItemName()
@@ -446,7 +446,7 @@ namespace Properties2
             {
                // During this import mode the loaded name may clash with existing ones, so a unique
                // variant is taken instead.
-               if (context.GetImportMode() == XmlReadContext.ImportMode.btC && GetOwner() != null)
+               if (context.GetImportMode() == XmlReadContext.ImportMode.Paste && GetOwner() != null)
                {
                   Name = GetOwner().GetUniqueName(value, false);
                }

@@ -19,15 +19,15 @@ namespace Properties2
 
             if (_token.GetPendingTransfer() != null)
             {
-                _token.GetPendingTransfer().l();
+                _token.GetPendingTransfer().AddConstraint();
             }
             var runContext = ((LogExpressions.ElementRunSpace)_token).GetRunContext();
             // A constraint record is made only when the run context says so. Otherwise _record
             // stays null and Release passes null on.
-            if (runContext.W())
+            if (runContext.IsConstraintLogEnabled())
             {
                 // A pending transfer that is missing counts as zero here.
-                _record = runContext.A(link, _token.GetPendingTransfer()?.C() ?? 0, "Link Availability", startingNode.HierarchicalName, startingNode.GetDisplayPath(), startingNode.GetDescriptionOrName());
+                _record = runContext.CreateConstraintRecord(link, _token.GetPendingTransfer()?.InstanceId ?? 0, "Link Availability", startingNode.HierarchicalName, startingNode.GetDisplayPath(), startingNode.GetDescriptionOrName());
             }
         }
 
@@ -47,10 +47,10 @@ namespace Properties2
         {
             if (_token.GetPendingTransfer() != null)
             {
-                _token.GetPendingTransfer().M();
+                _token.GetPendingTransfer().RemoveConstraint();
             }
             var runContext = ((LogExpressions.ElementRunSpace)_token).GetRunContext();
-            runContext.A(_record);
+            runContext.EndConstraintRecord(_record);
             runContext.aH().A(this);
         }
 

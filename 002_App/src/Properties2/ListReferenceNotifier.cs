@@ -117,7 +117,7 @@ namespace Properties2
             {
                 // Columns are tried before states; only a column of an incompatible type reports
                 // an error.
-                PropertyDefinition column = (referencedObject?.Source as BoundTable)?.GetModel().G(token?.egV);
+                PropertyDefinition column = (referencedObject?.Source as BoundTable)?.GetModel().FindProperty(token?.egV);
                 if (column != null)
                 {
                     ListType? columnListType = column.TableColumnListType;
@@ -132,7 +132,7 @@ namespace Properties2
                     return ResourceStrings.ErrorInvalidListType();
                 }
 
-                StateVariableDefinition state = (referencedObject?.Source as BoundTable)?.GetModel().h(token?.egV);
+                StateVariableDefinition state = (referencedObject?.Source as BoundTable)?.GetModel().FindState(token?.egV);
                 if (state != null)
                 {
                     ListType? stateListType = state.TableColumnListType;

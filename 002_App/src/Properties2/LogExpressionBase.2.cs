@@ -127,8 +127,8 @@ internal abstract partial class LogExpressionBase
     {
         var objNameItem = list.FindOrAdd(ResourceStrings.Dg());
         var displayItem = list.FindOrAdd(ResourceStrings.cS());
-        var descrItem = list.FindOrAdd(ResourceStrings.DE());
-        list.Add(new TreeItem(ResourceStrings.DisplayNameProp(), displayItem, GetExpressionName(), GetExpressionName(), Dorvetec.PropertyGridFeel.edit, ResourceStrings.LogExpressionPropertyDescriptionDisplayName(),
+        var descrItem = list.FindOrAdd(ResourceStrings.CategoryName_General);
+        list.Add(new TreeItem(ResourceStrings.DisplayNameProp, displayItem, GetExpressionName(), GetExpressionName(), Dorvetec.PropertyGridFeel.edit, ResourceStrings.LogExpressionPropertyDescriptionDisplayName(),
             new DelegatedProperty<string>(() => GetExpressionName(),
                                           value => SetExpressionName(value),
                                           ValidateName, null, null, null, null, null, null)));

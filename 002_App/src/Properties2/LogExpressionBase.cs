@@ -119,7 +119,7 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
         _name = value;
         // The display name is raised even though only the name changed, because GetDisplayName
         // builds its text from the name.
-        PropertyValueChanged(ResourceStrings.DisplayNameProp());
+        PropertyValueChanged(ResourceStrings.DisplayNameProp);
     }
 
     /// <summary>Gets the description of this log expression</summary>
@@ -144,7 +144,7 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
         // the extra notification.
         if (_unitType != UnitType.None)
         {
-            PropertyValueChanged(ResourceStrings.DisplayNameProp());
+            PropertyValueChanged(ResourceStrings.DisplayNameProp);
         }
     }
 
@@ -461,7 +461,7 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
                     _dataFormat == ExpressionDataFormat.Time ||
                     _dataFormat == ExpressionDataFormat.TimeSpan ||
                     _dataFormat == ExpressionDataFormat.Color) &&
-                        value.ResultType != Dorvetec.ExpressionResultType.None &&
+                        value.ResultType != Dorvetec.ExpressionResultType.Nothing &&
                         value.ResultType != Dorvetec.ExpressionResultType.Any)
                 {
                     // A mismatch is reported as a warning and no value is recorded, so the run

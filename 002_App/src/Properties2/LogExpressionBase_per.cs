@@ -61,7 +61,7 @@ namespace Properties2
             /// <param name="elementName">Method name</param>
             /// <param name="phase">Method phase</param>
             /// <param name="text">Trace messages</param>
-            public void traceMethod(Definitions.TokenRunSpace2 elementName, ScopeKind phase, string text) => traceMethod(_expressionObjectRS.GetModelContext().d(), elementName, phase, text);
+            public void traceMethod(Definitions.TokenRunSpace2 elementName, ScopeKind phase, string text) => traceMethod(_expressionObjectRS.GetModelContext().CurrentHours(), elementName, phase, text);
 
             /// <summary>Trace a method call</summary>
             /// <param name="scheduledTime">The time the event was raised</param>
@@ -77,7 +77,7 @@ namespace Properties2
             /// <param name="warning">Warning heading</param>
             /// <param name="description">Warning description</param>
             /// <param name="message">Message posted</param>
-            public void runtimeWarningHandler(ObjectRunSpace caller, RuntimeWarning warningType, Definitions.TokenRunSpace2 elementName, string warning, string description, string message) => runtimeWarningHandler(caller, warningType, _expressionObjectRS.GetModelContext().d(), elementName, warning, description, message);
+            public void runtimeWarningHandler(ObjectRunSpace caller, RuntimeWarning warningType, Definitions.TokenRunSpace2 elementName, string warning, string description, string message) => runtimeWarningHandler(caller, warningType, _expressionObjectRS.GetModelContext().CurrentHours(), elementName, warning, description, message);
 
             /// <summary>Runtime warning reporting</summary>
             /// <param name="caller">The calling runspace</param>
@@ -95,7 +95,7 @@ namespace Properties2
             /// <param name="exceptionKind">Runtime error code</param>
             /// <param name="message">Exception message</param>
             /// <param name="foreignElementRunSpace">Runspace to assume</param>
-            public void runtimeErrorHandler(ExecutionContext sender, ObjectInstance element, PropertyInstance exceptionKind, string message, LogExpressions.ElementRunSpace foreignElementRunSpace) => runtimeErrorHandler(_expressionObjectRS.GetModelContext().d(), sender, element, exceptionKind, message, foreignElementRunSpace);
+            public void runtimeErrorHandler(ExecutionContext sender, ObjectInstance element, PropertyInstance exceptionKind, string message, LogExpressions.ElementRunSpace foreignElementRunSpace) => runtimeErrorHandler(_expressionObjectRS.GetModelContext().CurrentHours(), sender, element, exceptionKind, message, foreignElementRunSpace);
 
             /// <summary>Runtime error reporting</summary>
             /// <param name="scheduledTime">The time the event was raised</param>

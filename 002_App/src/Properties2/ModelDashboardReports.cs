@@ -24,7 +24,7 @@ namespace Properties2
             // Any change to the model's table list must rebuild the name-to-source map, so that
             // the "Table." entries added at the end of FillNameToDatasourceMap match the current
             // tables.
-            model.GetObjectDefinition().CX().ListChanged += new ListChangedEventHandler(ReportInformation_DataSourceChanged);
+            model.GetObjectDefinition().GetScheduleHelper().ListChanged += new ListChangedEventHandler(ReportInformation_DataSourceChanged);
             // A finished or updated run also resets the map, because which logs are registered
             // depends on run-time flags checked at fill time.
             model.AddRunUpdatedHandler(ReportInformation_DataSourceChanged);
@@ -66,13 +66,13 @@ namespace Properties2
             tableNameToDataSource["Tally Observation Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<PeriodicStatistics.TallyObservationLog>(this.GetInteractiveTallyObservationLog, this.GetTallyObservationLog);
             // The material usage log is exposed only when export is enabled for this serializer
             // and project, so a dashboard bound to it may find no source.
-            if (PeriodicStatistics.MaterialUsageLog.IsExportEnabled(GetDataSerializer(), base.Host().Project))
+            if (PeriodicStatistics.MaterialUsageLog.IsExportEnabled(GetDataSerializer(), base.Host.Project))
             {
                 tableNameToDataSource["Material Usage Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<PeriodicStatistics.MaterialUsageLog>(this.GetInteractiveMaterialUsageLog, this.GetMaterialUsageLog);
             }
             // The periodic statistic logs appear when either the serializer flag or the project
             // flag is set; a null project counts as false.
-            if (GetDataSerializer().aV() || (base.Host().Project?.BR() ?? false))
+            if (GetDataSerializer().aV() || (base.Host.Project?.BR() ?? false))
             {
                 tableNameToDataSource["Periodic Output Statistic Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<PeriodicStatistics.PeriodicOutputStatisticLog>(this.GetInteractivePeriodicOutputStatisticLog, this.GetPeriodicOutputStatisticLog);
                 global::Recording.TimeBucketConstraintSet<PeriodicStatistics.PeriodicOutputStatisticLog, PeriodicStatistics.PeriodicOutputStatisticRecord>.AddBuckets(tableNameToDataSource, "Periodic Output Statistic Log");
@@ -83,7 +83,7 @@ namespace Properties2
             }
             // The resource, constraint, transporter and task logs share one gate, so they are
             // present or absent together.
-            if (GetDataSerializer().aT() || (base.Host().Project?.Bp() ?? false))
+            if (GetDataSerializer().aT() || (base.Host.Project?.Bp() ?? false))
             {
                 tableNameToDataSource["Resource Usage Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<Properties.ResourceUsageLog>(this.GetInteractiveResourceUsageLog, this.GetResourceUsageLog);
                 global::Recording.TimeBucketConstraintSet<Properties.ResourceUsageLog, Tables.ResourceUsageRecord>.AddBuckets(tableNameToDataSource, "Resource Usage Log");
@@ -112,7 +112,7 @@ namespace Properties2
             }
             // Every model table is exposed under the prefix "Table." followed by its name, so a
             // table name that matches a log name cannot collide with it.
-            foreach (BoundTable table in base.Host().GetObjectDefinition().CX())
+            foreach (BoundTable table in base.Host.GetObjectDefinition().GetScheduleHelper())
             {
                 // Each getter builds a new join view on every call; the two getters differ only in
                 // the statistics format passed in.
@@ -128,123 +128,123 @@ namespace Properties2
         /// </summary>
         private PeriodicStatistics.ObservationLog GetInteractiveStateObservationLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().e();
+            return base.Host.GetInteractiveStatisticsCollector().e();
         }
         private PeriodicStatistics.ObservationLog GetStateObservationLog(object element)
         {
-            return base.Host().GetStatisticsCollector().e();
+            return base.Host.GetStatisticsCollector().e();
         }
         private PeriodicStatistics.TallyObservationLog GetInteractiveTallyObservationLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().F();
+            return base.Host.GetInteractiveStatisticsCollector().F();
         }
         private PeriodicStatistics.TallyObservationLog GetTallyObservationLog(object element)
         {
-            return base.Host().GetStatisticsCollector().F();
+            return base.Host.GetStatisticsCollector().F();
         }
         private PeriodicStatistics.MaterialUsageLog GetInteractiveMaterialUsageLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().f();
+            return base.Host.GetInteractiveStatisticsCollector().f();
         }
         private PeriodicStatistics.MaterialUsageLog GetMaterialUsageLog(object element)
         {
-            return base.Host().GetStatisticsCollector().f();
+            return base.Host.GetStatisticsCollector().f();
         }
         private PeriodicStatistics.PeriodicOutputStatisticLog GetInteractivePeriodicOutputStatisticLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().I();
+            return base.Host.GetInteractiveStatisticsCollector().I();
         }
         private PeriodicStatistics.PeriodicOutputStatisticLog GetPeriodicOutputStatisticLog(object element)
         {
-            return base.Host().GetStatisticsCollector().I();
+            return base.Host.GetStatisticsCollector().I();
         }
         private PeriodicStatistics.PeriodicStateStatisticLog GetInteractivePeriodicStateStatisticLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().i();
+            return base.Host.GetInteractiveStatisticsCollector().i();
         }
         private PeriodicStatistics.PeriodicStateStatisticLog GetPeriodicStateStatisticLog(object element)
         {
-            return base.Host().GetStatisticsCollector().i();
+            return base.Host.GetStatisticsCollector().i();
         }
         private PeriodicStatistics.PeriodicTallyStatisticLog GetInteractivePeriodicTallyStatisticLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().J();
+            return base.Host.GetInteractiveStatisticsCollector().J();
         }
         private PeriodicStatistics.PeriodicTallyStatisticLog GetPeriodicTallyStatisticLog(object element)
         {
-            return base.Host().GetStatisticsCollector().J();
+            return base.Host.GetStatisticsCollector().J();
         }
         private Properties.ResourceUsageLog GetInteractiveResourceUsageLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().C();
+            return base.Host.GetInteractiveStatisticsCollector().C();
         }
         private Properties.ResourceUsageLog GetResourceUsageLog(object element)
         {
-            return base.Host().GetStatisticsCollector().C();
+            return base.Host.GetStatisticsCollector().C();
         }
         private AllocationModel.ResourceStateLog GetInteractiveResourceStateLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().c();
+            return base.Host.GetInteractiveStatisticsCollector().c();
         }
         private AllocationModel.ResourceStateLog GetResourceStateLog(object element)
         {
-            return base.Host().GetStatisticsCollector().c();
+            return base.Host.GetStatisticsCollector().c();
         }
         private AllocationModel.ResourceCapacityLog GetInteractiveResourceCapacityLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().D();
+            return base.Host.GetInteractiveStatisticsCollector().D();
         }
         private AllocationModel.ResourceCapacityLog GetResourceCapacityLog(object element)
         {
-            return base.Host().GetStatisticsCollector().D();
+            return base.Host.GetStatisticsCollector().D();
         }
         private Allocation.ConstraintLog GetInteractiveConstraintLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().d();
+            return base.Host.GetInteractiveStatisticsCollector().d();
         }
         private Allocation.ConstraintLog GetConstraintLog(object element)
         {
-            return base.Host().GetStatisticsCollector().d();
+            return base.Host.GetStatisticsCollector().d();
         }
         private ModelHelpers.UsageLog GetInteractiveTransporterUsageLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().E();
+            return base.Host.GetInteractiveStatisticsCollector().E();
         }
         private ModelHelpers.UsageLog GetTransporterUsageLog(object element)
         {
-            return base.Host().GetStatisticsCollector().E();
+            return base.Host.GetStatisticsCollector().E();
         }
         private Allocation.InventoryReviewLog GetInteractiveInventoryReviewLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().G();
+            return base.Host.GetInteractiveStatisticsCollector().G();
         }
         private Allocation.InventoryReviewLog GetInventoryReviewLog(object element)
         {
-            return base.Host().GetStatisticsCollector().G();
+            return base.Host.GetStatisticsCollector().G();
         }
         private PeriodicStatistics.TaskLog GetInteractiveTaskLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().g();
+            return base.Host.GetInteractiveStatisticsCollector().g();
         }
         private PeriodicStatistics.TaskLog GetTaskLog(object element)
         {
-            return base.Host().GetStatisticsCollector().g();
+            return base.Host.GetStatisticsCollector().g();
         }
         private PeriodicStatistics.GridColumnBlock GetInteractiveTaskStateLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().H();
+            return base.Host.GetInteractiveStatisticsCollector().H();
         }
         private PeriodicStatistics.GridColumnBlock GetTaskStateLog(object element)
         {
-            return base.Host().GetStatisticsCollector().H();
+            return base.Host.GetStatisticsCollector().H();
         }
         private AllocationModel.ResourceInfoLog GetInteractiveResourceInformationLog(object element)
         {
-            return base.Host().GetInteractiveStatisticsCollector().h();
+            return base.Host.GetInteractiveStatisticsCollector().h();
         }
         private AllocationModel.ResourceInfoLog GetResourceInformationLog(object element)
         {
-            return base.Host().GetStatisticsCollector().h();
+            return base.Host.GetStatisticsCollector().h();
         }
         /// <summary>
         /// Unlike the log getters, the results pair reads two different host members rather than
@@ -252,11 +252,11 @@ namespace Properties2
         /// </summary>
         private BindingList<Dorvetec.Containers.StatisticsReturnValue> GetInteractiveResults(object element)
         {
-            return base.Host().bt().a();
+            return base.Host.bt().a();
         }
         private BindingList<Dorvetec.Containers.StatisticsReturnValue> GetRunResults(object element)
         {
-            return base.Host().bu().a();
+            return base.Host.bu().a();
         }
     }
 }

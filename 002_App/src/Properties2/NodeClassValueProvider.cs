@@ -30,16 +30,16 @@ internal class NodeClassValueProvider : IValueLookup
 		{
 			if (item.Definition() is NodeObject)
 			{
-				string name = item.Definition().get_Name();
+				string name = item.Definition().Name;
 				if (!list.Contains(name))
 				{
 					list.Add(name);
 				}
 			}
 		}
-		foreach (NodeObject item2 in definition.dnk.eiM.By().ListOfAll<NodeObject>(false, false))
+		foreach (NodeObject item2 in definition.Coordinator.Project.By().ListOfAll<NodeObject>(false, false))
 		{
-			string name2 = item2.get_Name();
+			string name2 = item2.Name;
 			if (!list.Contains(name2))
 			{
 				list.Add(name2);

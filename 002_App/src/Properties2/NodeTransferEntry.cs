@@ -35,9 +35,9 @@ internal class NodeTransferEntry : ITokenRunContext
 		// Adds a constraint to any pending transfer; Release removes it, so each Initialize needs
 		// exactly one Release.
 		tokenRunSpace.GetPendingTransfer()?.AddConstraint();
-		if (((ElementRunSpace)tokenRunSpace).GetRunContext().W())
+		if (((ElementRunSpace)tokenRunSpace).GetRunContext().IsConstraintLogEnabled())
 		{
-			record = ((ElementRunSpace)tokenRunSpace).GetRunContext().A(this.entity, tokenRunSpace.GetPendingTransfer()?.InstanceId() ?? 0, "Node Availability", this.node.get_HierarchicalName(), ((ElementRunSpace)this.node).GetDisplayPath(), this.node.GetDescriptionOrName());
+			record = ((ElementRunSpace)tokenRunSpace).GetRunContext().CreateConstraintRecord(this.entity, tokenRunSpace.GetPendingTransfer()?.InstanceId() ?? 0, "Node Availability", this.node.HierarchicalName, ((ElementRunSpace)this.node).GetDisplayPath(), this.node.GetDescriptionOrName());
 		}
 	}
 
@@ -65,7 +65,7 @@ internal class NodeTransferEntry : ITokenRunContext
 	public void Release()
 	{
 		tokenRunSpace.GetPendingTransfer()?.RemoveConstraint();
-		((ElementRunSpace)tokenRunSpace).GetRunContext().A(record);
+		((ElementRunSpace)tokenRunSpace).GetRunContext().EndConstraintRecord(record);
 		((ElementRunSpace)tokenRunSpace).GetRunContext().aK().Return(this);
 	}
 

@@ -66,7 +66,7 @@ namespace Properties2
 #line 50 "PropertyBindingList.cs"
             this.definition = definition;
 #line 51 "PropertyBindingList.cs"
-            dataCache = projectInfo?.Bw();
+            dataCache = projectInfo?.GetAddInDataCache();
 #line 52 "PropertyBindingList.cs"
             this.projectInfo = projectInfo;
 #line 53 "PropertyBindingList.cs"
@@ -176,10 +176,10 @@ namespace Properties2
 #line 101 "PropertyBindingList.cs"
                         // Without a project path there is nothing to resolve a relative location
                         // against, so no folder is offered.
-                        if(!string.IsNullOrEmpty(this.GetProjectInfo()?.eir))
+                        if(!string.IsNullOrEmpty(this.GetProjectInfo()?.FileName))
                         {
 #line 102 "PropertyBindingList.cs"
-                            string fullPath = Constraints.LocalFileReference.ResolveFullPath(location, this.GetProjectInfo()?.eir, null);
+                            string fullPath = Constraints.LocalFileReference.ResolveFullPath(location, this.GetProjectInfo()?.FileName, null);
 #line 103 "PropertyBindingList.cs"
                             if (System.IO.Directory.Exists(fullPath))
                             {
@@ -282,11 +282,11 @@ namespace Properties2
                             if (tableItem.GetBinding() is Tables.BoundTable table)
                             {
 #line 156 "PropertyBindingList.cs"
-                                Tables.BoundTable.RowProvider rowProvider = table.CO();
+                                Tables.BoundTable.RowProvider rowProvider = table.GetTargetSchema();
 #line 157 "PropertyBindingList.cs"
-                                strings.Add(rowProvider.Key());
+                                strings.Add(rowProvider.Key);
 #line 158 "PropertyBindingList.cs"
-                                strings.Add(rowProvider.Value());
+                                strings.Add(rowProvider.Value);
                             }
                         }
                     }

@@ -393,6 +393,21 @@ namespace Properties2
         /// </summary>
         public PropertyDefinition RequiredProperty { get; set; }
 
+        private readonly List<double> requiredPropertyValues = new List<double>();
+
+        /// <summary>
+        /// Value of <see cref="RequiredProperty"/> for which this property needs a value (compared
+        /// with the switch's numeric condition); replaces any earlier value.
+        /// </summary>
+        public void SetRequiredPropertyValue(double value)
+        {
+            requiredPropertyValues.Clear();
+            requiredPropertyValues.Add(value);
+            Changed("RequiredPropertyValue", null);
+        }
+
+        public IList<double> GetRequiredPropertyValues() => requiredPropertyValues.AsReadOnly();
+
         /// <summary>
         /// Property whose changes make this one's choices or value change.
         /// </summary>
@@ -438,7 +453,7 @@ namespace Properties2
         /// <summary>
         /// Services of the definition that holds this property; null before it joins a group.
         /// </summary>
-        protected Constraints.ServiceContainer Services => group?.Owner?.Context;
+        public Constraints.ServiceContainer Services => group?.Owner?.Context;
 
         /// <summary>
         /// Key of this property's nodes in the groups of derived definitions.
@@ -482,6 +497,11 @@ namespace Properties2
 
         public Tables.TableDefinition Table => group?.Owner as Tables.TableDefinition;
 
+        /// <summary>
+        /// The bound table whose column this is; null for a property of an object.
+        /// </summary>
+        public Tables.BoundTable OwnerTable => Table?.DataSource?.GetOutputTable();
+
         public int ColumnIndex => index;
 
         public bool IsGlobal() => group == null || group.Owner == null;
@@ -503,6 +523,12 @@ namespace Properties2
 
         internal virtual IValueLookup ValueProvider => null;
 
+        /// <summary>
+        /// The values the property's list offers in <paramref name="definition"/> (the model whose
+        /// elements, tables or lists may be named); empty when the property has no value list.
+        /// </summary>
+        public string[] GetValues(Storage.ObjectDefinition definition) => ValueProvider?.GetValuesUnder(definition) ?? new string[0];
+
         public virtual Operand? ExpressionScope => null;
 
         public virtual bool CanReferenceInputParameter => true;
@@ -516,6 +542,12 @@ namespace Properties2
         public virtual int IconIndex => -1;
 
         public virtual Hosting.ElementDefinition ElementReferenceValueType => null;
+
+        /// <summary>
+        /// Which processes a process-name value list offers: None lists every public process,
+        /// Default only the user-executable ones, PassAway none of them.
+        /// </summary>
+        public Dorvetec.DorvetecEnums.PropertyValueListFilterType ValueListFilterType { get; set; }
 
         public virtual bool ElementReferenceValueIsIndexed => false;
 
@@ -599,7 +631,7 @@ namespace Properties2
         /// </summary>
         protected TreeItemList BuildGridPropertyItemList(TreeItemList items, ObjectDefinition definition)
         {
-            TreeItem category = items.FindOrAdd(Localization.ResourceStrings.ValueCategoryName());
+            TreeItem category = items.FindOrAdd(Localization.ResourceStrings.CategoryName_Value);
             AddDefinitionRow(items, category, "Name", "Name", () => Name, value => Name = value);
             AddDefinitionRow(items, category, "DisplayName", "Display Name", () => DisplayName, value => DisplayName = value);
             AddDefinitionRow(items, category, "Description", "Description", () => Description, value => Description = value);

@@ -16,7 +16,7 @@ namespace Properties2
     /// <summary>
     /// Value of one property definition in one row: the typed text and what was compiled from it.
     /// </summary>
-    internal class PropertyInstance : GalteZa.IProperty
+    internal class PropertyInstance : GalteZa.IProperty, GalteZa.IPropertyReader
     {
         /// <summary>
         /// Where a name given to TryResolveReference is looked up.
@@ -125,7 +125,53 @@ namespace Properties2
 
         public string CategoryName => definition.CategoryName;
 
-        public string DefaultString => definition.DefaultString;
+        private string instanceDefault;
+
+        /// <summary>
+        /// The default text of this value: one set for this instance (see <see cref="DefaultValue"/>),
+        /// else the definition's.
+        /// </summary>
+        public string DefaultString => instanceDefault ?? definition.DefaultString;
+
+        /// <summary>
+        /// The default text of this instance (for example the name of a parent property a nested
+        /// element's value refers to by default, or a default changed for old files). Setting it
+        /// while the value still equals the old default moves the value to the new default too.
+        /// </summary>
+        public string DefaultValue
+        {
+            get { return DefaultString; }
+            set
+            {
+                bool atDefault = HasEquivalentStringValueToDefaultString();
+                instanceDefault = value;
+                if (atDefault)
+                    SetStringValue(value, null, PropertyKindHelper.Automatic());
+            }
+        }
+
+        /// <summary>
+        /// The services of the model the definition belongs to (null before it joins a group).
+        /// </summary>
+        public Constraints.ServiceContainer Services => definition.Services;
+
+        /// <summary>
+        /// Name of this value for messages: the owner's instance name, the rows of enclosing repeat
+        /// groups, then the property name (for example "Seize1.ResourceSeizes[2].ObjectName").
+        /// </summary>
+        public string GetHierarchicalName()
+        {
+            string name = Name;
+            TableRow current = row;
+            while (current?.ParentGroup != null)
+            {
+                var group = current.ParentGroup;
+                name = group.Name + "[" + (current.RowIndex + 1).ToString(CultureInfo.InvariantCulture) + "]." + name;
+                current = group.Bu();
+            }
+            string ownerName = current?.CyT?.InstanceName;
+            return string.IsNullOrEmpty(ownerName) ? name : ownerName + "." + name;
+        }
 
         public bool RequiredValue => definition.RequiredValue;
 
@@ -174,6 +220,16 @@ namespace Properties2
         }
 
         public virtual string ValueText => stringValue;
+
+        /// <summary>
+        /// The stored text, read past any display override of <see cref="StringValue"/>; setting
+        /// it counts as a user edit.
+        /// </summary>
+        public string RawValue
+        {
+            get { return stringValue; }
+            set { SetStringValue(value, null, PropertyKindHelper.A()); }
+        }
 
         /// <summary>
         /// The value as an expression text; setting it counts as a user edit.
@@ -237,6 +293,16 @@ namespace Properties2
         }
 
         /// <summary>
+        /// Compiles the text the instance was made with; the row calls it once the instance is
+        /// fully built.
+        /// </summary>
+        internal void CompileInitialValue()
+        {
+            bB();
+            H(CompileValue());
+        }
+
+        /// <summary>
         /// Drops the error before the text is compiled again.
         /// </summary>
         protected void bB()
@@ -263,7 +329,7 @@ namespace Properties2
 
         public bool HasEquivalentStringValueToDefaultString() => HasEquivalentStringValueToDefaultString(stringValue);
 
-        public virtual bool HasEquivalentStringValueToDefaultString(string value) => string.Equals(value ?? string.Empty, definition.DefaultString ?? string.Empty, StringComparison.Ordinal);
+        public virtual bool HasEquivalentStringValueToDefaultString(string value) => string.Equals(value ?? string.Empty, DefaultString ?? string.Empty, StringComparison.Ordinal);
 
         public virtual string GetCultureInvariantStringValue() => stringValue;
 
@@ -284,9 +350,16 @@ namespace Properties2
 
         public bool HasDynamicReferences => HasDynamicReferencesCore;
 
-        public virtual bool IsEquivalentForCopyTo(PropertyInstance other) => other != null && other.GetType() == GetType() && other.stringValue == stringValue;
+        internal virtual bool IsEquivalentForCopyTo(PropertyInstance other) => other != null && other.GetType() == GetType() && other.stringValue == stringValue;
 
-        public virtual void NotifyObjectParentChanged(Storage.ObjectDefinition parent) { }
+        /// <summary>
+        /// The owner moved to another model: names are resolved again against it.
+        /// </summary>
+        public virtual void NotifyObjectParentChanged(Storage.ObjectDefinition parent)
+        {
+            bB();
+            H(CompileValue());
+        }
 
         /// <summary>
         /// A sibling in the row was set by the user; returns what is needed to undo this
@@ -297,6 +370,45 @@ namespace Properties2
         public bool IsBlank() => string.IsNullOrWhiteSpace(stringValue);
 
         /// <summary>
+        /// Called when the object instance holding this value is destroyed; values that hold
+        /// other values (repeat groups) pass it on. Nothing to release for a plain value.
+        /// </summary>
+        public virtual void DestroyInstance()
+        {
+        }
+
+        /// <summary>
+        /// True when the value is shown: its definition is visible and, when it has a switch
+        /// property, the switch's value in the same row (or the owning row) meets the condition.
+        /// A hidden switch hides what it switches.
+        /// </summary>
+        public bool IsVisible() => IsVisible(0);
+
+        private bool IsVisible(int depth)
+        {
+            if (!definition.IsVisibleIn(row?.CyU))
+                return false;
+            var switchProperty = definition.SwitchProperty;
+            if (switchProperty == null || row == null || depth > 16)
+                return true;
+            var switchInstance = row.A(instance => instance.GetDefinition() == switchProperty, AllocationModel.FactoryFlag.Flag0)
+                ?? row.ParentGroup?.Bu()?.A(instance => instance.GetDefinition() == switchProperty, AllocationModel.FactoryFlag.Flag0);
+            if (switchInstance == null)
+                return true;
+            if (!switchInstance.IsVisible(depth + 1))
+                return false;
+            if (!string.IsNullOrEmpty(definition.SwitchValues))
+                return definition.IsSwitchSatisfied(switchInstance.o(switchInstance.StringValue));
+            double number;
+            var native = switchInstance.GetNativeObject();
+            if (native is IConvertible convertible && !(native is string))
+                number = convertible.ToDouble(CultureInfo.InvariantCulture);
+            else if (!double.TryParse(switchInstance.StringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+                return true;
+            return definition.IsSwitchSatisfied(number);
+        }
+
+        /// <summary>
         /// 1 when the property must resolve to something (its definition requires a value), else 0.
         /// </summary>
         public double GetDefinitionMode(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace) => definition.RequiredValue ? 1.0 : 0.0;
@@ -304,7 +416,54 @@ namespace Properties2
         /// <summary>
         /// The text as typed, for messages about it.
         /// </summary>
-        public string GetExpressionText(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace) => stringValue ?? string.Empty;
+        public string GetExpressionText(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace) => (ResolveReference(runSpace) ?? this).stringValue ?? string.Empty;
+
+        /// <summary>
+        /// The value object (<see cref="GetObjectValue"/>) of the instance in effect for
+        /// <paramref name="runSpace"/>, following a reference to a parent property; null when the
+        /// reference cannot be followed. <paramref name="rowIndex"/> is the row of an enclosing
+        /// table, set up by the caller's row scope.
+        /// </summary>
+        public object ResolveObjectValue(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, int rowIndex)
+        {
+            return ResolveReference(runSpace)?.GetObjectValue;
+        }
+
+        /// <summary>
+        /// The instance whose value applies when this one is read for <paramref name="runSpace"/>
+        /// (the object whose property values are read): this instance unless its text names a
+        /// property; then that property in the object's values, followed up the object hierarchy
+        /// while the target is itself a reference. Null when a reference cannot be followed.
+        /// </summary>
+        public PropertyInstance ResolveReference(Storage.ObjectRunSpace runSpace)
+        {
+            Storage.ObjectRunSpace scope = runSpace;
+            return ResolveInstance(null, runSpace, ref scope);
+        }
+
+        /// <summary>
+        /// As <see cref="ResolveReference"/>; <paramref name="scope"/> is set to the object run
+        /// space whose values hold the returned instance (the object whose properties its own
+        /// expressions read). The context is not needed to follow references.
+        /// </summary>
+        public PropertyInstance ResolveInstance(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, ref Storage.ObjectRunSpace scope)
+        {
+            PropertyInstance current = this;
+            Storage.ObjectRunSpace values = runSpace;
+            // A chain longer than the object nesting can only be a cycle.
+            for (int depth = 0; current.IsAReference(); depth++)
+            {
+                if (values == null || depth > 64)
+                    return null;
+                PropertyInstance target = values.ElementDefinition?.propertyGroup?.A(current.o(current.stringValue), true);
+                if (target == null || ReferenceEquals(target, current))
+                    return null;
+                current = target;
+                values = values.ParentRunSpace;
+                scope = values;
+            }
+            return current;
+        }
 
         /// <summary>
         /// Compiles the text; returns an error message, or null when it compiled.
@@ -404,6 +563,27 @@ namespace Properties2
             return GetValueCore(context, runSpace, null, null, true);
         }
 
+        /// <summary>Evaluates the value for the run space (the context may be null outside a run).</summary>
+        public ExpressionValue Evaluate(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace)
+        {
+            return GetValueCore(context, runSpace, null, null, true);
+        }
+
+        public ExpressionValue Evaluate(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace elementRunSpace)
+        {
+            return GetValueCore(context, runSpace, elementRunSpace, elementRunSpace, true);
+        }
+
+        /// <summary>
+        /// Evaluates with an explicit caller element; with evaluateExpression false the expression
+        /// is not checked while evaluated. rowIndex is the row of an enclosing table (-1: none) and
+        /// is carried by the caller's row scope, not used here.
+        /// </summary>
+        public ExpressionValue Evaluate(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace elementRunSpace, LogExpressions.ElementRunSpace callerRunSpace, bool evaluateExpression, int rowIndex)
+        {
+            return GetValueCore(context, runSpace, elementRunSpace, callerRunSpace, evaluateExpression);
+        }
+
         /// <summary>
         /// Reports an error met while evaluating the value in a run.
         /// </summary>
@@ -434,6 +614,9 @@ namespace Properties2
         /// True when the text names another property instead of giving a value.
         /// </summary>
         public bool IsAReference() => !IsBlank() && A<PropertyDefinition>(o(stringValue), LookupScope.Default);
+
+        /// <summary>The name of the property this value refers to, or null when it is not a reference.</summary>
+        public string ReferenceName => IsAReference() ? o(stringValue) : null;
 
         protected bool TryResolveReference<T>(string name, LookupScope scope) where T : PropertyDefinition => A<T>(name, scope);
 
@@ -490,6 +673,10 @@ namespace Properties2
         public virtual void UpdateForParentObjectWorkScheduleChange(Calendars.CalendarDefinition schedule, ChangeScope scope) { }
 
         public virtual void UpdateForParentObjectChangeoverMatrixChange(Recording.ChangeoverMatrix matrix, ChangeScope scope) { }
+
+        public virtual void UpdateForParentObjectNeuralNetworkModelChange(Recording.NeuralNetworkModel model, ChangeScope scope) { }
+
+        public virtual void UpdateForParentObjectRateTableChange(Calendars.RateTable rateTable, ChangeScope scope) { }
 
         public virtual void UpdateForParentObjectDayPatternChange(Calendars.DayPattern2 dayPattern, ChangeScope scope) { }
         #endregion

@@ -189,8 +189,8 @@ namespace Properties2
             // Transfer me to the batch
             if (this.CurrentLocation != null && batchMatcher.CurrentLocation != null)
             {
-                batchMatcher.CurrentLocation.GetElementData().A(this.modelRun.bYz.A(this.CurrentLocation), this.ParentEntity().GetModelContext().d());
-                this.CurrentLocation?.SetNewLocation(batchMatcher.CurrentLocation, Dorvetec.EntityLocationType.BatchMembersQueue, LocationData.aqh);
+                batchMatcher.CurrentLocation.GetElementData().A(this.modelRun.bYz.A(this.CurrentLocation), this.ParentEntity().GetModelContext().CurrentHours());
+                this.CurrentLocation?.SetNewLocation(batchMatcher.CurrentLocation, Dorvetec.EntityLocationType.BatchMembersQueue, LocationData.Origin);
                 this.CurrentLocation?.GetDisplayPath().A(this.CurrentLocation);
             }
             else
@@ -294,9 +294,9 @@ namespace Properties2
             // OnScheduledCheck clears it.
             if (this.scheduledCheck == null)
             {
-                this.scheduledCheck = this.modelRun.Z().A();
+                this.scheduledCheck = this.modelRun.GetEventPool().Rent();
                 this.scheduledCheck.SetCallback(checkCallback);
-                this.modelRun.Clock().C(this.scheduledCheck);
+                this.modelRun.Clock().Unschedule(this.scheduledCheck);
             }
         }
     }

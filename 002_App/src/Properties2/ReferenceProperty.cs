@@ -30,14 +30,14 @@ namespace Properties2
 
         public override bool IsVisible()
         {
-            // A false result from bf() hides the row regardless of any context condition.
-            if (!this.property.bf())
+            // A hidden value hides the row regardless of any context condition.
+            if (!this.property.IsVisible())
             {
                 return false;
             }
             ContextFlags condition = this.property.Bu()?.CyU;
             // No condition means visible; otherwise the condition is tested against BU().
-            return condition == null || this.property.BU().c(condition);
+            return condition == null || this.property.BU().IsVisibleIn(condition);
         }
 
         public override bool IsEnabled()
@@ -61,7 +61,7 @@ namespace Properties2
             {
                 return 1;
             }
-            if (instance is NumericExpression expression && expression.bw())
+            if (instance is NumericExpression expression && expression.HasExpression())
             {
                 return 2;
             }
@@ -72,8 +72,8 @@ namespace Properties2
         {
             get
             {
-                // The error text is shown only when ejs is set and bf() is true.
-                if (this.property.ejs != null && this.property.bf())
+                // The error text is shown only when GetOwningModel() is set and the value is visible.
+                if (this.property.GetOwningModel() != null && this.property.IsVisible())
                 {
                     return this.property.ejo;
                 }

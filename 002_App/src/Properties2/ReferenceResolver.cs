@@ -43,13 +43,13 @@ namespace Properties2
         public ReferenceResolver(ObjectDefinition item)
         {
             owner = item;
-            project = owner.dnk != null ? owner.dnk.Project : null;
+            project = owner.Coordinator != null ? owner.Coordinator.Project : null;
             if (project != null)
             {
-                project.A(new EventHandler<RunStartedEventArgs2>(OnRunStarted));
-                project.A(new Action<ModelSession>(OnSessionAdded));
-                project.B(new Action<ModelSession>(OnSessionRemoved));
-                project.A(new Action<ModelSession, string>(OnSessionRenamed));
+                project.AddRunStartedHandler(new EventHandler<RunStartedEventArgs2>(OnRunStarted));
+                project.AddModelAddedHandler(new Action<ModelSession>(OnSessionAdded));
+                project.AddModelRemovedHandler(new Action<ModelSession>(OnSessionRemoved));
+                project.AddModelRenamedHandler(new Action<ModelSession, string>(OnSessionRenamed));
             }
             updateCounter = new NestingCounter(ApplyPendingUpdates);
         }
@@ -68,7 +68,7 @@ namespace Properties2
         }
         private void RefreshProject()
         {
-            ProjectInfo current = owner.dnk != null ? owner.dnk.Project : null;
+            ProjectInfo current = owner.Coordinator != null ? owner.Coordinator.Project : null;
             // Handlers are moved from the old project to the new one so events from a project the
             // owner has left no longer reach this resolver, and the session index is rebuilt
             // against the new project.
@@ -76,18 +76,18 @@ namespace Properties2
             {
                 if (project != null)
                 {
-                    project.a(new EventHandler<RunStartedEventArgs2>(OnRunStarted));
-                    project.a(new Action<ModelSession>(OnSessionAdded));
-                    project.b(new Action<ModelSession>(OnSessionRemoved));
-                    project.a(new Action<ModelSession, string>(OnSessionRenamed));
+                    project.RemoveRunStartedHandler(new EventHandler<RunStartedEventArgs2>(OnRunStarted));
+                    project.RemoveModelAddedHandler(new Action<ModelSession>(OnSessionAdded));
+                    project.RemoveModelRemovedHandler(new Action<ModelSession>(OnSessionRemoved));
+                    project.RemoveModelRenamedHandler(new Action<ModelSession, string>(OnSessionRenamed));
                 }
                 project = current;
                 if (project != null)
                 {
-                    project.A(new EventHandler<RunStartedEventArgs2>(OnRunStarted));
-                    project.A(new Action<ModelSession>(OnSessionAdded));
-                    project.B(new Action<ModelSession>(OnSessionRemoved));
-                    project.A(new Action<ModelSession, string>(OnSessionRenamed));
+                    project.AddRunStartedHandler(new EventHandler<RunStartedEventArgs2>(OnRunStarted));
+                    project.AddModelAddedHandler(new Action<ModelSession>(OnSessionAdded));
+                    project.AddModelRemovedHandler(new Action<ModelSession>(OnSessionRemoved));
+                    project.AddModelRenamedHandler(new Action<ModelSession, string>(OnSessionRenamed));
                 }
                 sessionIndexValid = false;
             }
@@ -96,7 +96,7 @@ namespace Properties2
         {
             return owner;
         }
-        private ServiceContainer ServiceContext => owner.eju;
+        private ServiceContainer ServiceContext => owner.Context;
         private ReferenceEntry FindInternalByName(string name)
         {
             if (!internalIndexValid)
@@ -221,9 +221,9 @@ namespace Properties2
         {
             // Sessions are only exposed when the owner is the model's own definition; for any
             // other definition there are no model references.
-            if (owner.dnk != null && !owner.dnk.HasNoObjectDefinition() && owner.dnk.GetObjectDefinition() == owner && owner.dnk.Project != null)
+            if (owner.Coordinator != null && !owner.Coordinator.HasNoObjectDefinition() && owner.Coordinator.GetObjectDefinition() == owner && owner.Coordinator.Project != null)
             {
-                return owner.dnk.Project.CAK;
+                return owner.Coordinator.Project.Sessions;
             }
             return null;
         }
@@ -316,7 +316,7 @@ namespace Properties2
                     // null.
                     if (created == null && standard.GetType() == typeof(ObjectDefinition))
                     {
-                        created = new ObjectDefinition(null, standard.eju);
+                        created = new ObjectDefinition(null, standard.Context);
                     }
                     AddInternalReference(created, null, record: false);
                     resolved = created;
@@ -739,7 +739,7 @@ namespace Properties2
         {
             // While a DeferUpdates scope is open the pair is queued; the HashSet drops duplicate
             // from/to pairs, and ApplyPendingUpdates replays them when the counter closes.
-            if (UpdateCounter().IsActive())
+            if (UpdateCounter().IsActive)
             {
                 PendingUpdates().Add(Tuple.Create(references_from, references_to));
                 return;
@@ -926,7 +926,7 @@ namespace Properties2
             ObjectDefinition definitionByName = GetDefinitionByName(session.Name);
             if (session.GetObjectDefinition() != definitionByName && item.CyE == definitionByName)
             {
-                return string.Format(ResourceStrings.WarningProjectSameNameObject(), item.InstanceName, definition.Name);
+                return string.Format(ResourceStrings.WarningProjectSameNameObject, item.InstanceName, definition.Name);
             }
             return null;
         }
@@ -973,7 +973,7 @@ namespace Properties2
                     // without error.
                     if (!string.IsNullOrWhiteSpace(result) && !string.IsNullOrWhiteSpace(result2))
                     {
-                        ObjectDefinition definition = loader.A(result, loader, owner.dnk != null ? owner.dnk.Project : null, false, false);
+                        ObjectDefinition definition = loader.FindDefinition(result, loader, owner.Coordinator != null ? owner.Coordinator.Project : null, false, false);
                         if (definition != null)
                         {
                             if (result3 == "AssociatedReference")

@@ -34,8 +34,8 @@ namespace Properties2
             // property names.
             List<string> result = new List<string>( 4 );
 
-            Add( future.dnk.aT().dmW, result, property );
-            Add( future.dnk.aT().dmx, result, property );
+            Add( future.Coordinator.GetObjectDefinition().dmW, result, property );
+            Add( future.Coordinator.GetObjectDefinition().dmx, result, property );
             // Only the instance names gathered so far are sorted here; each later group keeps its
             // own ordering and is appended after them.
             result.Sort();
@@ -45,7 +45,7 @@ namespace Properties2
             result.AddRange( future.cL().AllReferences().Where( f => f.Definition() is Textures.NestedCollection ).SelectMany( GetDefinitionElementNames ) );
 
             // Token element names are offered only when the property belongs to a step definition.
-            if ( property.CYE != null && property.CYE.Cyl is Tables.StepDefinition )
+            if ( property.Group != null && property.Group.Cyl is Tables.StepDefinition )
             {
                 result.AddRange( future.Cx().SelectMany( GetTokenElementNames ).OrderBy( m => m ) );
             }

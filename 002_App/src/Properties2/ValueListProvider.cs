@@ -141,7 +141,7 @@ namespace Properties2
             values.AddRange(currentElement.cL().AllReferences().Where(p => p.Definition() is NestedCollection).SelectMany(NamesFromReference));
 
             // Token state names are offered only when the property sits on a step definition.
-            if (this.property.CYE != null && this.property.CYE.Cyl is StepDefinition)
+            if (this.property.Group != null && this.property.Group.Cyl is StepDefinition)
             {
                 values.AddRange(currentElement.Cx().SelectMany(StateNamesOf).OrderBy(a => a));
             }
@@ -182,7 +182,7 @@ namespace Properties2
         {
             var s = a as ElementReferenceProperty;
             if (s != null)
-                return this.elementClassType == null || s.ElementClassType() == this.elementClassType;
+                return this.elementClassType == null || s.ElementClassType == this.elementClassType;
             return this.elementClassType == null && a is ObjectReferenceProperty;
         }
         #endregion

@@ -68,7 +68,7 @@ namespace Properties2
         {
             if (repeatGroup.Owner?.definition is TableDefinition tableDefinition)
             {
-                tableDefinition.RowGroup().ListChanged += OnDefinitionsListChanged;
+                tableDefinition.RowGroup.ListChanged += OnDefinitionsListChanged;
             }
         }
 
@@ -154,7 +154,7 @@ namespace Properties2
             base.InsertItem(index, row);
             // Renumbering on every insert of a bulk load would cost quadratic time.
             // OnBulkUpdateEnded renumbers once for the whole batch instead.
-            if (bulkUpdateCounter == null || !bulkUpdateCounter.IsActive())
+            if (bulkUpdateCounter == null || !bulkUpdateCounter.IsActive)
             {
                 RenumberRows();
             }
@@ -206,7 +206,7 @@ namespace Properties2
         /// </summary>
         private void NotifyRowInserted(TableRow row, object restoreHandle)
         {
-            if (!notificationCounter.IsActive())
+            if (!notificationCounter.IsActive)
             {
                 row.BS();
             }
@@ -366,7 +366,7 @@ namespace Properties2
         /// </summary>
         private void RenumberRows()
         {
-            if (editCounter.IsActive())
+            if (editCounter.IsActive)
             {
                 renumberPending = true;
             }
@@ -386,10 +386,10 @@ namespace Properties2
         /// </summary>
         internal void SyncRowTracking()
         {
-            if (repeatGroup.Owner?.definition is TableDefinition tableDefinition && tableDefinition.DataSource().@as())
+            if (repeatGroup.Owner?.definition is TableDefinition tableDefinition && tableDefinition.DataSource.@as())
             {
-                BoundTable target = tableDefinition.DataSource().au();
-                tableDefinition.DataSource().A(delegate (TableKeyProperty row) { if (row.KeyTable != null) row.KeyTable.NotifyCousinTablesChanged(target); });
+                BoundTable target = tableDefinition.DataSource.au();
+                tableDefinition.DataSource.A(delegate (TableKeyProperty row) { if (row.KeyTable != null) row.KeyTable.NotifyCousinTablesChanged(target); });
             }
         }
 
@@ -412,7 +412,7 @@ namespace Properties2
                     return false;
                 }
 
-                return restoreCounter.IsActive();
+                return restoreCounter.IsActive;
             }
         }
 
@@ -550,12 +550,12 @@ namespace Properties2
         /// </summary>
         GalteZa.IRow GalteZa.IMutableDorvetecCollection<GalteZa.IRow>.Create()
         {
-            var curInsertionMode = RepeatGroup.gnm.dTr;
-            if (bulkUpdateCounter?.IsActive() == true)
+            var curInsertionMode = RepeatGroup.RowInsertMode.Append;
+            if (bulkUpdateCounter?.IsActive == true)
             {
-                curInsertionMode = RepeatGroup.gnm.dTS;
+                curInsertionMode = RepeatGroup.RowInsertMode.BulkAppend;
             }
-            return repeatGroup.A(curInsertionMode);
+            return repeatGroup.AddRow(curInsertionMode);
         }
 
         bool GalteZa.IMutableDorvetecCollection<GalteZa.IRow>.Remove(GalteZa.IRow item)
@@ -604,7 +604,7 @@ namespace Properties2
         /// </summary>
         internal bool ShouldDeferNotification()
         {
-            if (editCounter.IsActive())
+            if (editCounter.IsActive)
             {
                 resetPending = true;
                 return false;
@@ -1005,7 +1005,7 @@ namespace AllocationModel
             }
             else if (useDefaultCategory)
             {
-                attribs.Add(new CategoryAttribute(ResourceStrings.DE()));
+                attribs.Add(new CategoryAttribute(ResourceStrings.CategoryName_General));
             }
         }
 
@@ -1043,10 +1043,10 @@ namespace Bindings
             converter = source.NativeObjectTypeConverter;
 
             // If the property is not a string, adding a comparer to sort the underlying type
-            if (source.get_NativeObjectType() != typeof(string))
+            if (source.NativeObjectType != typeof(string))
             {
                 var attribs = AttributeArray.ToList();
-                Type comparerType = typeof(ValueComparer<>).MakeGenericType(source.get_NativeObjectType());
+                Type comparerType = typeof(ValueComparer<>).MakeGenericType(source.NativeObjectType);
                 attribs.Add(new Dorvetec.Containers.ComparerAttribute(comparerType, new object[] { this }));
                 AttributeArray = attribs.ToArray();
             }
@@ -1109,7 +1109,7 @@ namespace Bindings
                     if (((property as ObjectReferenceProperty)?.GetReferenceMode() != TableEventKind.Event1))
                     {
                         attribArray.Add(new Dorvetec.Containers.SpecialEditorAttribute(
-                            property.get_DataFormatListSearchIsCaseSensitive() ? FactoryCode.BWW : FactoryCode.Code3));
+                            property.DataFormatListSearchIsCaseSensitive ? FactoryCode.BWW : FactoryCode.Code3));
                     }
                     break;
 
@@ -1124,7 +1124,7 @@ namespace Bindings
             }
             // Columns of a table definition that its data source reports for this property are
             // classified as Option0. TableKeyProperty columns are classified as Option1.
-            if (property.CYE?.Cyl is TableDefinition tableDefinition && tableDefinition.DataSource().J(property))
+            if (property.Group?.Cyl is TableDefinition tableDefinition && tableDefinition.DataSource.J(property))
             {
                 attribArray.Add(new Dorvetec.Containers.ClassificationAttribute(FactoryOption.Option0));
             }
@@ -1153,7 +1153,7 @@ namespace Bindings
 
         public override Type PropertyType
         {
-            get { return source.get_NativeObjectType(); }
+            get { return source.NativeObjectType; }
         }
 
         public override object GetValue(object component)

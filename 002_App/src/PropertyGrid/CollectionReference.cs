@@ -34,7 +34,7 @@ namespace PropertyGrid
             if (IsBlank())
                 return null;
             ListReference2 reference = Properties.ElementResolver.ResolveListInRunSpace(context, this, runSpace, GetListType());
-            ReferencedTable = reference.ColumnInfo?.GetTable();
+            ReferencedTable = reference.GetTable();
             return reference.GetList();
         }
     }

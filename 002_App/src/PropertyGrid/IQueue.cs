@@ -41,7 +41,7 @@ namespace PropertyGrid
       processRunSpace = null;
       candidateEntries = new List<CalendarEvent>();
       pendingInterruptions = new List<PendingInterruption>();
-      selector = ContextSelector.BBF;
+      selector = ContextSelector.Empty;
       maxCount = 0;
       NextInPool = null;
       candidates = new CandidateEnumerable( this );
@@ -59,7 +59,7 @@ namespace PropertyGrid
       this.processRunSpace = facility;
       this.selector = searchCriteria;
       this.maxCount = maxToInterrupt;
-      this.interruptionPool = ( (ElementRunSpace) this.processRunSpace ).GetRunContext().aF();
+      this.interruptionPool = ( (ElementRunSpace) this.processRunSpace ).GetRunContext().GetProcessInterruptionPool();
       this.action = interruptedProcessAction;
     }
 
@@ -140,7 +140,7 @@ namespace PropertyGrid
         return;
 
       // Without a selection rule, candidates are taken in collection order until the limit is hit.
-      if( (object) selector.A() == null )
+      if( (object) selector.Rule() == null )
       {
         foreach( IExecutionContext context in this.candidates )
         {
@@ -153,10 +153,10 @@ namespace PropertyGrid
       {
         // The selector is primed with this run space before picking; each pick must remove its
         // choice from the eligible set or the loop could choose the same process again.
-        selector.A( GetProcessRunSpace(), GetProcessRunSpace(), null );
+        selector.BeginSelection( GetProcessRunSpace(), GetProcessRunSpace(), null );
         while( pendingInterruptions.Count < this.maxCount )
         {
-          IExecutionContext nextContext = selector.A( candidates );
+          IExecutionContext nextContext = selector.Select( candidates );
           // A null pick means no further eligible candidate, ending selection early below the
           // limit.
           if( (object) nextContext == null )
@@ -191,7 +191,7 @@ namespace PropertyGrid
       if( process.HasWaiters() || process.GetOwner().IsRoot() )
         beforeInterruptDelayRemaining = candidateContext.GetObjectInstance().Priority();
       else
-        beforeInterruptDelayRemaining = candidateContext.GetObjectInstance().Priority() - this.GetProcessRunSpace().GetModelContext().d();
+        beforeInterruptDelayRemaining = candidateContext.GetObjectInstance().Priority() - this.GetProcessRunSpace().GetModelContext().CurrentHours();
 
       // Clamped so an event already due never yields a negative delay.
       if( beforeInterruptDelayRemaining < 0 )
@@ -202,7 +202,7 @@ namespace PropertyGrid
       // The event is detached from the process and from the model calendar only after the pending
       // record is stored, so the record still holds the event for resuming or cancelling.
       process.a( candidateContext.GetObjectInstance() );
-      GetProcessRunSpace().GetModelContext().F( candidateContext.GetObjectInstance() );
+      GetProcessRunSpace().GetModelContext().Unschedule( candidateContext.GetObjectInstance() );
     }
 
     /// <summary>
@@ -214,7 +214,7 @@ namespace PropertyGrid
       processRunSpace = null;
       candidateEntries.Clear();
       pendingInterruptions.Clear();
-      selector = ContextSelector.BBF;
+      selector = ContextSelector.Empty;
       maxCount = 0;
       NextInPool = null;
     }

@@ -75,7 +75,7 @@ namespace PropertyGrid
       {
         if( this.action == InterruptedProcessAction.Cancel )
         {
-          ( (ElementRunSpace) this.GetProcessRunSpace() ).GetRunContext().Z().A( this.GetEntry() );
+          ( (ElementRunSpace) this.GetProcessRunSpace() ).GetRunContext().GetEventPool().Return( this.GetEntry() );
 
           this.GetProcessRunSpace().GetOwner().ReleaseToken( this.GetProcessRunSpace() );
         }
@@ -97,19 +97,19 @@ namespace PropertyGrid
             // current time through a different calendar call.
             if( waitingTime > 0 )
             {
-              this.GetEntry().SetPriority( this.GetProcessRunSpace().GetModelContext().d() + waitingTime );
-              this.GetProcessRunSpace().GetModelContext().A( this.GetEntry() );
+              this.GetEntry().SetPriority( this.GetProcessRunSpace().GetModelContext().CurrentHours() + waitingTime );
+              this.GetProcessRunSpace().GetModelContext().Schedule( this.GetEntry() );
             }
             else
             {
-              this.GetEntry().SetPriority( this.GetProcessRunSpace().GetModelContext().d() );
-              this.GetProcessRunSpace().GetModelContext().c( this.GetEntry() );
+              this.GetEntry().SetPriority( this.GetProcessRunSpace().GetModelContext().CurrentHours() );
+              this.GetProcessRunSpace().GetModelContext().EnqueueReady( this.GetEntry() );
             }
           }
         }
       }
 
-      ( (ElementRunSpace) this.GetProcessRunSpace() ).GetRunContext().aF().Return( this );
+      ( (ElementRunSpace) this.GetProcessRunSpace() ).GetRunContext().GetProcessInterruptionPool().Return( this );
     }
 
     /// <summary>

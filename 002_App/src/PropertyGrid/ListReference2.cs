@@ -53,6 +53,9 @@ namespace PropertyGrid
 
         private readonly TableColumnInfo ColumnInfo => _tableColumnInfo;
 
+        /// <summary>The table of a table-column reference; null for a list reference.</summary>
+        public readonly BoundTable GetTable() => _tableColumnInfo?.GetTable();
+
         public readonly ObjectRunSpace GetValue() => _tableOrParameterOrState;
 
         public string GetInstanceName() => GetList()?.InstanceName ?? ColumnInfo?.GetQualifiedName();
@@ -99,10 +102,10 @@ namespace PropertyGrid
             }
 
             // Each row's first cell is taken as the member value.
-            return new RowValueEnumerable<T>(GetList()?.bR().DRl);
+            return new RowValueEnumerable<T>(GetList()?.GetRowTable().DRl);
         }
 
-        public ColumnValueEnumerable EnumerateColumnInfos(ExecutionContext context, ObjectRunSpace runSpace) => new ColumnValueEnumerable(GetList()?.bR().DRl, ColumnInfo, context, GetValue());
+        public ColumnValueEnumerable EnumerateColumnInfos(ExecutionContext context, ObjectRunSpace runSpace) => new ColumnValueEnumerable(GetList()?.GetRowTable().DRl, ColumnInfo, context, GetValue());
 
         public int Count(ExecutionContext context, ObjectRunSpace runSpace)
         {
@@ -118,7 +121,7 @@ namespace PropertyGrid
             }
             else
             {
-                return GetList().bR().DRl.Count;
+                return GetList().GetRowTable().DRl.Count;
             }
         }
 
@@ -136,13 +139,13 @@ namespace PropertyGrid
                 if (ColumnInfo?.GetTable() != null)
                 {
                     var table = ColumnInfo.GetTable();
-                    foreach (var index in table.GetModel().aV())
+                    foreach (var index in table.GetModel().GetKeyColumns())
                     {
-                        var row = (table.GetTableInfo().d()[ColumnInfo.GetIndices()[0]][index.CxV] as IReferenceSupport)?.bh();
+                        var row = (table.GetTableInfo().d()[ColumnInfo.GetIndices()[0]][index.CxV] as IReferenceSupport)?.GetResolvedRow();
                         if (row != null)
                         {
                             ReadOnlySetView<int> indexes = ColumnInfo.GetTable().A(row.Cyu, index);
-                            if (indexes.IsNullSet() == false && indexes.Count == ColumnInfo.GetIndices().Length)
+                            if (indexes.IsNullSet == false && indexes.Count == ColumnInfo.GetIndices().Length)
                             {
                                 if (indexes.EqualsItems(ColumnInfo.GetIndices()))
                                 {

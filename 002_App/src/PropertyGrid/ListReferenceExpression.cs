@@ -36,22 +36,22 @@ namespace PropertyGrid {
         void SetListReference(ListReference2 reference) {
             // Only a change of referenced value moves the size-changed subscription, so assigning
             // the same list again never attaches the handler twice.
-            Boolean changed = DsZ.GetValue() != reference.GetValue();
+            Boolean changed = StoredValue.GetValue() != reference.GetValue();
 
             if (changed) {
-                // The old agent must be read before DsZ is overwritten, otherwise the handler
+                // The old agent must be read before StoredValue is overwritten, otherwise the handler
                 // could not be detached from it.
-                PopulationAgent oldAgent = ElementReferenceHelper.GetReference(DsZ.GetValue());
+                PopulationAgent oldAgent = ElementReferenceHelper.GetReference(StoredValue.GetValue());
 
                 if (oldAgent != null) {
                     oldAgent.RemoveSizeChangedHandler(GetSizeChangedHandler());
                 }
             }
 
-            DsZ = reference;
+            StoredValue = reference;
 
             if (changed) {
-                PopulationAgent newAgent = ElementReferenceHelper.GetReference(DsZ.GetValue());
+                PopulationAgent newAgent = ElementReferenceHelper.GetReference(StoredValue.GetValue());
 
                 if (newAgent != null) {
                     newAgent.AddSizeChangedHandler(GetSizeChangedHandler());
@@ -73,11 +73,11 @@ namespace PropertyGrid {
         }
 
         public override object TableValue(IStatisticsSettings settings) {
-            if (DsZ.IsEmpty()) {
+            if (StoredValue.IsEmpty()) {
                 return "[None]";
             }
 
-            return DsZ.GetQualifiedName();
+            return StoredValue.GetQualifiedName();
         }
 
         /// <summary>

@@ -70,9 +70,9 @@ namespace PropertyGrid
 		{
 			// With no array yet allocated there is nothing to reset, and only the base
 			// initialization runs.
-			if( _arr != null )
+			if( Store != null )
 			{
-				for( int i = 0; i < _arr.Count(); ++i )
+				for( int i = 0; i < Store.Capacity; ++i )
 				{
 					// Going through SetValue rather than assigning directly detaches the change
 					// handler from each previously referenced element.
@@ -87,18 +87,18 @@ namespace PropertyGrid
 		/// </summary>
 		protected override void SetValue( int arrayIndex, ListReference2 value )
 		{
-			if( _arr == null )
+			if( Store == null )
 			{
 				return;
 			}
 
 			// save the old value and assign the new value
-			bool isValueChanged = (object)_arr.GetAt( arrayIndex ).GetValue() != (object)value.GetValue();
+			bool isValueChanged = (object)Store[arrayIndex].GetValue() != (object)value.GetValue();
 			if( isValueChanged )
 			{
 				// We are assigning a new value to the array element
 				// unsubscribe from the old element's change event.
-				PopulationAgent oldRef = ElementReferenceHelper.GetReference( _arr.GetAt( arrayIndex ).GetValue() );
+				PopulationAgent oldRef = ElementReferenceHelper.GetReference( Store[arrayIndex].GetValue() );
 				if( oldRef != null )
 				{
 					ElementChangeHandler prevAccessor = null;
@@ -117,12 +117,12 @@ namespace PropertyGrid
 
 			// The new value is stored before subscribing, so the handler is attached to the
 			// reference read back from the array.
-			_arr.SetAt( arrayIndex, value );
+			Store[arrayIndex] = value;
 
 			if( isValueChanged )
 			{
 				// We are assigning a new value to the array element subscribe to the new element's change event
-				PopulationAgent newRef = ElementReferenceHelper.GetReference( _arr.GetAt( arrayIndex ).GetValue() );
+				PopulationAgent newRef = ElementReferenceHelper.GetReference( Store[arrayIndex].GetValue() );
 				if( newRef != null )
 				{
 					// Each handler remembers its index, so when the referenced element raises its
@@ -166,37 +166,37 @@ namespace PropertyGrid
 			// the next line throws.
 			ListValueState other = stateBase as ListValueState;
 			// Copy the array
-			if( other._arr != null )
+			if( other.Store != null )
 			{
 				// When sizes match, entries are overwritten in place so subscriptions move per
 				// index instead of rebuilding the array.
-				if( _arr != null && _arr.Count() == other._arr.Count() )
+				if( Store != null && Store.Capacity == other.Store.Capacity )
 				{
 					// Another representation of the "same" array is already initialized and has the correct size
 					// Copy the data values into our arrays.
-					for( int i = 0; i < _arr.Count(); ++i )
+					for( int i = 0; i < Store.Capacity; ++i )
 					{
-						SetValue( i, other._arr.GetAt( i ) );
+						SetValue( i, other.Store[i] );
 					}
 				}
 				else
 				{
 					// create a new array and assign element values.
-					if( null != _arr )
+					if( null != Store )
 					{
 						// Old entries are emptied first so every handler on the outgoing array is
 						// detached before that array is replaced.
-						for( int i = 0; i < _arr.Count(); ++i )
+						for( int i = 0; i < Store.Capacity; ++i )
 						{
 							SetValue( i, ListReference2.Empty );
 						}
 					}
 					// The new array starts with default entries, so the loop below subscribes to
 					// each copied reference through SetValue.
-					_arr = new FixedArray<ListReference2>( other._arr.Count(), 8192L );
-					for( int i = 0; i < _arr.Count(); ++i )
+					Store = new FixedArray<ListReference2>( other.Store.Capacity, 8192L );
+					for( int i = 0; i < Store.Capacity; ++i )
 					{
-						SetValue( i, other._arr.GetAt( i ) );
+						SetValue( i, other.Store[i] );
 					}
 				}
 			}

@@ -27,7 +27,7 @@ internal class ExportDataConnectorCollection : BindingList<GridDataExporter>, IE
    /// <returns>The new connector</returns>
    public GridDataExporter CreateConnector( Guid uniqueId )
    {
-      GridDataExporter exporter = new GridDataExporter( uniqueId,this._owner,this._owner.eju );
+      GridDataExporter exporter = new GridDataExporter( uniqueId,this._owner,this._owner.Context );
       // The definition name is the base for the unique name, falling back to "Exporter" when the
       // definition cannot be found; NameExists is the collision check.
       string name = global::Xml.NameValidator.GetUniqueName( exporter.GetDefinition()?.ExporterName ?? "Exporter",( string candidate ) => this.NameExists( candidate ) );

@@ -40,7 +40,7 @@ namespace PropertyGrid2
 					// indexer.
 					throw new ArgumentNullException("name");
 				}
-				object? columnDef = binding.BaseTable?.GetColumnByName(name);
+				object? columnDef = binding.BaseTable()?.GetColumnByName(name);
 				if (columnDef != null)
 				{
 					return new ObjectColumnSettings(columnDef, binding, config, undo, previewMode);
@@ -59,7 +59,7 @@ namespace PropertyGrid2
 		/// <summary>
 		/// Gets the number of associated items
 		/// </summary>
-		public int Count => binding.BaseTable.GetColumns()?.Length ?? 0;
+		public int Count => binding.BaseTable().GetColumns()?.Length ?? 0;
 
 		/// <summary>
 		/// Gets the enumerator to support the IEnumberable interface
@@ -67,7 +67,7 @@ namespace PropertyGrid2
 		/// <returns>the enumerator</returns>
 		public IEnumerator<IGridDataColumnSettings> GetEnumerator()
 		{
-			object?[]? columns = binding.BaseTable.GetColumns();
+			object?[]? columns = binding.BaseTable().GetColumns();
 			if (columns != null)
 			{
 				foreach (object? column in columns)

@@ -48,7 +48,7 @@ namespace PropertyGrid2 {
 			get {
 				if (name == null) throw new ArgumentNullException(nameof(name));
 				// First we look to see if our data source has this table mapped
-				BoundTable? globalTable = Table?.Parent?.CX().A(name);
+				BoundTable? globalTable = Table?.Parent?.GetScheduleHelper().FindTable(name);
 				if (globalTable != null) {
 					NamedDataBinding? tableBinding = globalTable.GetBindingInfoFor(DataSource);
 					if (tableBinding != null) {
@@ -57,7 +57,7 @@ namespace PropertyGrid2 {
 				}
 				// Falls back to the first manager with a matching name; later managers with the
 				// same name are never looked at.
-				ITableBindingManager? global = Table?.Parent?.CN().FirstOrDefault(l => l.Name == name);
+				ITableBindingManager? global = Table?.Parent?.EnumerateElements().FirstOrDefault(l => l.Name == name);
 				if (global != null) {
 					NamedDataBinding? objectBinding = global.GetBindingInfoFor(DataSource);
 					if (objectBinding != null) {
@@ -111,8 +111,8 @@ namespace PropertyGrid2 {
 		private IEnumerable<NamedDataBinding> GetBindingInfoFields() {
 			// Only entries that are BoundTable are kept, and tables with no binding for DataSource
 			// are dropped, so Count and enumeration agree.
-			IEnumerable<NamedDataBinding>? objectBindings = Table?.Parent?.CX().OfType<BoundTable>().Select(GetBindingInfoFields).Where(l => l != null);
-			IEnumerable<NamedDataBinding>? globalBindings = Table?.Parent?.CN().Select(GetBindingInfoFields).Where(l => l != null);
+			IEnumerable<NamedDataBinding>? objectBindings = Table?.Parent?.GetScheduleHelper().OfType<BoundTable>().Select(GetBindingInfoFields).Where(l => l != null);
+			IEnumerable<NamedDataBinding>? globalBindings = Table?.Parent?.EnumerateElements().Select(GetBindingInfoFields).Where(l => l != null);
 			IEnumerable<NamedDataBinding> allBindings = objectBindings.Concat(globalBindings);
 			return allBindings;
 		}

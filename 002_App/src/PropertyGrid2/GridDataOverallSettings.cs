@@ -63,7 +63,7 @@ namespace PropertyGrid2
             if ( null != ch ) {
                 foreach ( var m in ch.Bq() ) {
                     // Only model properties whose type matches the owner's context are copied.
-                    if ( m.BU().CYE == this.GetOwner().GetContext().BV() ) {
+                    if ( m.BU().Group == this.GetOwner().GetContext().BV() ) {
                         this.GetModelValues().Add( new PropertyValue( m.Name, m.ejP ) );
                     }
                 }

@@ -46,7 +46,7 @@ namespace PropertyGrid2
 		/// <summary>
 		/// Null when the binding has no base table.
 		/// </summary>
-		public string? GridDataName => binding.BaseTable?.Name;
+		public string? GridDataName => binding.BaseTable()?.Name;
 
 		public INamedDorvetecCollection<IAddInPropertyValue> Properties => properties;
 

@@ -26,7 +26,7 @@ namespace PropertyGrid2
         }
 
         public GridDataImporter CreateImporter( System.Guid importerDefinitionID ) {
-            var importer = new GridDataImporter( importerDefinitionID, owner, owner.eju );
+            var importer = new GridDataImporter( importerDefinitionID, owner, owner.Context );
             // Falls back to "Importer" when the definition is missing, so a name is always set
             // before the uniqueness check.
             string name = importer.Definition()?.DefinitionName() ?? "Importer";

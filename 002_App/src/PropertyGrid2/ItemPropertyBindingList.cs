@@ -35,7 +35,7 @@ namespace PropertyGrid2
             return ownerItem;
         }
 
-        public ItemPropertyBindingList(Storage.ObjectDefinition host, Properties2.ImporterItem source, App.Collections.ImporterConfiguration ownerItem) : base(host, host?.dnk?.eiM)
+        public ItemPropertyBindingList(Storage.ObjectDefinition host, Properties2.ImporterItem source, App.Collections.ImporterConfiguration ownerItem) : base(host, host?.Coordinator?.Project)
         {
 #line 55 "ItemPropertyBindingList.cs"
             this.host = host;
@@ -44,7 +44,7 @@ namespace PropertyGrid2
 #line 57 "ItemPropertyBindingList.cs"
             this.ownerItem = ownerItem;
 #line 59 "ItemPropertyBindingList.cs"
-            foreach (Properties2.ITableBindingManager property in host.CN())
+            foreach (Properties2.ITableBindingManager property in host.EnumerateElements())
             {
 #line 60 "ItemPropertyBindingList.cs"
                 Descriptors.NamedDataBinding bindingInfo = property.GetBindingInfoFor(this.GetSource());
@@ -61,7 +61,7 @@ namespace PropertyGrid2
         protected override ModelHelpers.AddInPropertyCollection GetPropertySchema()
         {
 #line 71 "ItemPropertyBindingList.cs"
-            return this.GetSource().get_Schema().a();
+            return this.GetSource().Schema.a();
         }
         
         protected override INamedDorvetecCollection<IAddInPropertyValue>
@@ -95,7 +95,7 @@ namespace PropertyGrid2
         public void AddProperty(Properties2.ITableBindingManager property)
         {
 #line 86 "ItemPropertyBindingList.cs"
-            this.InsertPropertyAt(this.GetHost().CN().ToList().IndexOf(property), property);
+            this.InsertPropertyAt(this.GetHost().EnumerateElements().ToList().IndexOf(property), property);
         }
         
         internal void ApplyTag(Tables.BoundTable table)
@@ -139,7 +139,7 @@ namespace PropertyGrid2
             {
 #line 108 "ItemPropertyBindingList.cs"
                 List<emn<int, Properties2.ITableBindingManager>> entries
-                    = this.GetHost().CN()
+                    = this.GetHost().EnumerateElements()
                     .Select((entry, position) => new emn<int, Properties2.ITableBindingManager>(position, entry)).ToList();
                 
 #line 111 "ItemPropertyBindingList.cs"

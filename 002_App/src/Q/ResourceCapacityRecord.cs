@@ -245,9 +245,9 @@ namespace Q
 			_CapacityAllocated = newAlloc;
 			_CapacityUtilized = newUtil;
 			// Each capacity is announced separately so bound grid columns refresh on their own.
-			RaisePropertyChanged(PropertyNames<ResourceCapacityRecord>.A(r => r.CapacityScheduled));
-			RaisePropertyChanged(PropertyNames<ResourceCapacityRecord>.A(r => r.CapacityAllocated));
-			RaisePropertyChanged(PropertyNames<ResourceCapacityRecord>.A(r => r.CapacityUtilized));
+			RaisePropertyChanged(PropertyNames<ResourceCapacityRecord>.GetPropertyName(r => r.CapacityScheduled));
+			RaisePropertyChanged(PropertyNames<ResourceCapacityRecord>.GetPropertyName(r => r.CapacityAllocated));
+			RaisePropertyChanged(PropertyNames<ResourceCapacityRecord>.GetPropertyName(r => r.CapacityUtilized));
 		}
 
 		#region Implements INotifyPropertyChanged

@@ -37,9 +37,9 @@ namespace Q
 
 		public void UpdateRecord(ObjectRunSpace sourceResource, ObjectRunSpace resource, DateTime time, ConversionContext scopeStrings, bool addInLog = false)
 		{
-			double currentCapacityScheduled = resource.ResourceState().C();
-			double currentCapacityAllocated = resource.ResourceState().i();
-			double currentCapacityUtilized = resource.ResourceState().M();
+			double currentCapacityScheduled = resource.ResourceState().Capacity();
+			double currentCapacityAllocated = resource.ResourceState().AllocatedCapacity();
+			double currentCapacityUtilized = resource.ResourceState().UtilizedCapacity();
 			ResourceCapacityRecord record = null;
 			Tuple<ResourceCapacityRecord, ObjectRunSpace> curRecord;
 			if (_openRecordsMap.TryGetValue(resource, out curRecord))

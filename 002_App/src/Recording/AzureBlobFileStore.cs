@@ -14,7 +14,7 @@ class AzureBlobFileStore : IFileConnectorDefinition
     public string Name => "AzureStorageFileStore";
     public string Description => "Connect to Azure Blob Storage.\nThe first folder specified in locations on this File Store will be the container name. For example [MyFileStore]/A/B/C.txt is a reference to the file keyed to B/C.txt inside container A.";
     public Guid UniqueID => StoreId;
-    public byte[] IconBytes => null;
+    public byte[] Icon => null;
     /// <summary>
     /// This GUID is the connector's identity as returned by UniqueID, so it must stay the same for
     /// stores already defined against it.

@@ -48,7 +48,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 			{
 				string text = this.name;
 				this.name = b;
-				this.RaisePropertyChanged(PropertyNames<ChangeoverMatrix>.GetName<string>((m) => m.Name));
+				this.RaisePropertyChanged(PropertyNames<ChangeoverMatrix>.GetPropertyName<string>((m) => m.Name));
 				if (this.GetOwner() != null)
 				{
 					// The owner gets the old name so it can update its records.
@@ -68,7 +68,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		set
 		{
 			this.description = value;
-			this.RaisePropertyChanged(PropertyNames<ChangeoverMatrix>.GetName<string>((m) => m.Description));
+			this.RaisePropertyChanged(PropertyNames<ChangeoverMatrix>.GetPropertyName<string>((m) => m.Description));
 		}
 	}
 
@@ -114,16 +114,16 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 					// so it unsubscribes from the previous list.
 					this.SetRowList(new RowBindingList(this));
 				}
-				this.RaisePropertyChanged(PropertyNames<ChangeoverMatrix>.GetName<string>((m) => m.StringListName));
+				this.RaisePropertyChanged(PropertyNames<ChangeoverMatrix>.GetPropertyName<string>((m) => m.StringListName));
 			}
 			// The error state is re-evaluated on every assignment, even when nothing changed, so a
 			// list that disappears or reappears is reflected.
 			if (this.GetStringListError() != null)
 			{
-				this.GetOwner().AddPropertyError(this, ResourceStrings.ChangeoverMatrixPropertyNameStringListName());
+				this.GetOwner().AddPropertyError(this, ResourceStrings.ChangeoverMatrixPropertyNameStringListName);
 				return;
 			}
-			this.GetOwner().RemovePropertyError(this, ResourceStrings.ChangeoverMatrixPropertyNameStringListName());
+			this.GetOwner().RemovePropertyError(this, ResourceStrings.ChangeoverMatrixPropertyNameStringListName);
 		}
 	}
 
@@ -163,7 +163,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 	{
 		get
 		{
-			return ResourceStrings.ChangeoverMatrixClassNamePluralForm();
+			return ResourceStrings.ChangeoverMatrixClassNamePluralForm;
 		}
 	}
 
@@ -187,7 +187,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 	{
 		get
 		{
-			return ResourceStrings.ChangeoverMatrixClassName();
+			return ResourceStrings.ChangeoverMatrixClassName;
 		}
 	}
 
@@ -246,19 +246,19 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		y.Add(new TreeItem(ResourceStrings.InstanceNamePropertyName(), iProperty, this.Name, null, PropertyGridFeel.none, ResourceStrings.InstanceNamePropertyDescription(), new DelegatedProperty<string>(this.GetNameForGrid, this.SetNameFromGrid, this.CanRenameTo, null, null, null, null, null, null)));
 		y.Add(new TreeItem(ResourceStrings.InstanceDescriptionPropertyName(), iProperty, this.Description, string.Empty, PropertyGridFeel.multilineedit, ResourceStrings.InstanceDescriptionPropertyDescription(), new DelegatedProperty<string>(this.GetDescriptionForGrid, this.SetDescriptionFromGrid, null, null, null, null, null, null, null)));
 		TreeItem iProperty2 = y.FindOrAdd(ResourceStrings.LogicCategoryName());
-		y.Add(new TreeItem(ResourceStrings.ChangeoverMatrixPropertyNameStringListName(), iProperty2, this.StringListName, string.Empty, PropertyGridFeel.list, ResourceStrings.ChangeoverMatrixPropertyDescriptionStringListName(), new StringListPropertyItem(this)));
-		y.Add(new TreeItem(ResourceStrings.ChangeoverMatrixPropertyNameTimeUnits(), iProperty2, ComponentExtensions.UnitConversions.UnitName(UnitType.Time, this.GetTimeUnit()), ComponentExtensions.UnitConversions.UnitName(UnitType.Time, 0), PropertyGridFeel.list, ResourceStrings.ChangeoverMatrixPropertyDescriptionTimeUnits(), new DelegatedProperty<string>(this.GetTimeUnitName, this.SetTimeUnitName, this.GetTimeUnitNames)));
+		y.Add(new TreeItem(ResourceStrings.ChangeoverMatrixPropertyNameStringListName, iProperty2, this.StringListName, string.Empty, PropertyGridFeel.list, ResourceStrings.ChangeoverMatrixPropertyDescriptionStringListName, new StringListPropertyItem(this)));
+		y.Add(new TreeItem(ResourceStrings.ChangeoverMatrixPropertyNameTimeUnits, iProperty2, ComponentExtensions.UnitConversions.UnitName(UnitType.Time, this.GetTimeUnit()), ComponentExtensions.UnitConversions.UnitName(UnitType.Time, 0), PropertyGridFeel.list, ResourceStrings.ChangeoverMatrixPropertyDescriptionTimeUnits, new DelegatedProperty<string>(this.GetTimeUnitName, this.SetTimeUnitName, this.GetTimeUnitNames)));
 		return y;
 	}
 
 	public string GetGridObjectClassName()
 	{
-		return ResourceStrings.ChangeoverMatrixClassName();
+		return ResourceStrings.ChangeoverMatrixClassName;
 	}
 
 	public string GetGridObjectDescription()
 	{
-		return ResourceStrings.ChangeoverMatrixClassDescription();
+		return ResourceStrings.ChangeoverMatrixClassDescription;
 	}
 
 	public string GetGridObjectInstanceName()
@@ -394,7 +394,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 
 	public void UpdateForParentObjectListChange(ObjectList y, ChangeScope z)
 	{
-		if ((object)y == (object)this.GetStringList() && z == ChangeScope.Renamed)
+		if ((object)y == (object)this.GetStringList() && z == ChangeScope.Scope1)
 		{
 			this.StringListName = this.StringListName;
 		}
@@ -698,7 +698,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 
 	private void FindIndices(string y, string z, out int aa, out int ab)
 	{
-		string[] array = this.GetStringList().GetItemNames();
+		string[] array = this.GetStringList().GetItemValues();
 		aa = -1;
 		ab = -1;
 		// If entries repeat, the last match wins. From and to are searched in the same pass.
@@ -966,7 +966,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		private class ItemNameDescriptor : PropertyDescriptor
 		{
 			public ItemNameDescriptor()
-				: base(ResourceStrings.ChangeoverMatrixGridCornerHeading(), null)
+				: base(ResourceStrings.ChangeoverMatrixGridCornerHeading, null)
 			{
 			}
 
@@ -1167,7 +1167,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 			if (this.owner.GetStringList() != null)
 			{
 				// With no bound list, rowNames stays null.
-				this.rowNames = this.owner.GetStringList().GetItemNames();
+				this.rowNames = this.owner.GetStringList().GetItemValues();
 			}
 			return null;
 		}
@@ -1288,7 +1288,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		{
 			return null;
 		}
-		return this.GetStringList().GetItemNames();
+		return this.GetStringList().GetItemValues();
 	}
 
 	public string GetRowLabel(int y)
@@ -1357,7 +1357,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		{
 			// Writes all n*n pairs by entry text. For example, 3 entries produce 9 Changeover
 			// elements, and the values use the invariant culture so they read back on any locale.
-			string[] array = this.GetStringList().GetItemNames();
+			string[] array = this.GetStringList().GetItemValues();
 			for (int i = 0; i < array.Length; i++)
 			{
 				for (int j = 0; j < array.Length; j++)

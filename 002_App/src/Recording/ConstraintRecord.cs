@@ -90,7 +90,7 @@ namespace Recording
             m_showEntityInGantt = entityElement.GetTertiarySource().Evaluate(new ExecutionTraceContext(location, entity), location) > 0d;
             // The table row references are copied before getColorFor runs, because that method
             // reads colorRules to choose the colour.
-            colorRules = entity.tableRowReferences.CopyToArray();
+            colorRules = entity.tableRowReferences.CollectEntries();
             m_color = getColorFor(entity, location);
 
             // Start-time expression columns are evaluated against the model object of the
@@ -297,7 +297,7 @@ namespace Recording
             {
                 if (property is ColorProperty colorProperty && exportContext.PropertyValues[colorProperty.PropertyIndex] is IPartColorSource colorSource)
                 {
-                    var col = colorSource.GetColorFor(null, entity);
+                    var col = colorSource.GetColor(null, entity);
                     if (!col.IsEmpty)
                     {
                         return col;
@@ -323,7 +323,7 @@ namespace Recording
             }
             // Column names match the model's expression names without regard to case. An unknown
             // name gives null instead of an exception.
-            var expression = m_constraintLog.GetRunContext().GetModel().GetConstraintLogExpressions().Find(o => string.Compare(o.GetExpressionName(), columnName, ignoreCase: true) == 0);
+            var expression = m_constraintLog.GetRunContext().GetObjectDefinition().getExpressionStore().Find(o => string.Compare(o.GetExpressionName(), columnName, ignoreCase: true) == 0);
             if (expression == null)
             {
                 return null;

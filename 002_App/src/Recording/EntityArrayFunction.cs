@@ -29,7 +29,7 @@ namespace Recording
         /// <param name="unitConversions">Object that converts units</param>
         /// <param name="errorReporter">Object for reporting errors</param>
         /// <returns>returned value</returns>
-        protected abstract Expressions2.ExpressionValue GetValue(Allocation.ff requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter);
+        protected abstract Expressions2.ExpressionValue GetValue(Allocation.StockRequirement requirement, Expressions2.ExpressionValue[] args, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter);
 
         /// <summary>
         /// Gets the number of required parameters for this instruction.
@@ -55,7 +55,7 @@ namespace Recording
         {
             // The requirement sits just below its arguments; anything else is reported as a null
             // reference.
-            var token = valueStack[stackIndex - (NumberRequiredParameters + 1)].GetStockRequirement() as Allocation.ff; // Token is below arguments.
+            var token = valueStack[stackIndex - (NumberRequiredParameters + 1)].GetStockRequirement() as Allocation.StockRequirement; // Token is below arguments.
 
             if (token != null)
             {

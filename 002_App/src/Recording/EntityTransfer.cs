@@ -1,8 +1,6 @@
 using App.Experiments;
 using App.Inventory;
 using Bindings;
-using BreakpointGrid;
-using Collections2;
 using Localization;
 using Nodes;
 using Properties;
@@ -75,7 +73,7 @@ namespace Recording
             SetExecutionContext(token);
             SetModel(ts);
             Entity = sourceObject;
-            sourceObject.FacilityRef?.Detach();
+            sourceObject.FacilityRef?.FinishTraversal();
             sourceObject.SetTransitionState(EntityLocationTransitionState.WaitingToTransferToLink);
             CurrentFacility = sourceObject.RaiseInitialized();
             SetCurrentNode(sourceObject.CurrentNode);
@@ -290,7 +288,7 @@ namespace Recording
                         var formattedMessage = string.Format(message, args);
                         GetModel().traceMethod(GetModel(), ScopeKind.Scope0, formattedMessage);
                     }
-                    ((TransferStep2)(object)GetModel().traceInfo).TransferOnLink(GetModel(), Entity, Entity.FacilityRef.GetLink());
+                    ((TransferStep2)(object)GetModel().traceInfo).TransferOnLink(GetModel(), Entity, Entity.FacilityRef.NextLink());
                 }
                 // Release runs as a calendar event so the object is not returned to the pool while
                 // callers further up the stack still use it.

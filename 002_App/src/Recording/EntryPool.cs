@@ -8,7 +8,7 @@ namespace Recording
 	/// Keeps released entries on a singly linked free list threaded through their next link, so
 	/// repeated acquire and release avoid new allocations.
 	/// </summary>
-	internal class EntryPool<T> : Fm where T : class
+	internal class EntryPool<T> : IEntryPool where T : class
 	{
 		private QueueEntry<T> freeList;
 

@@ -294,7 +294,7 @@ namespace Recording {
                 if (!String.IsNullOrEmpty(eventName) && !StringExtensions.IsSameIgnoreCaseAlt(eventName, this.Name)) {
                     // In ImportFile mode with an owner, a unique variant of the name is taken so
                     // that duplicate imported names can coexist.
-                    if (context.GetImportMode() == XmlReadContext.ImportMode.ImportFile && this.GetOwnerDefinition() != null)
+                    if (context.GetImportMode() == XmlReadContext.ImportMode.Import && this.GetOwnerDefinition() != null)
                         this.Name = this.GetOwnerDefinition().GetUniqueName(eventName, false);
                     else
                         this.Name = eventName;

@@ -56,7 +56,7 @@ namespace Recording
             // order must hold.
             ConnectorDefinition?.DefineSchema(new FileConnectionSchema(Schema));
 
-            SetPropertyValues(new ModelHelpers.PropertyValueStore(Schema, new Constraints.AddInDataCache(), model, model.Coordinator?.eiM, true));
+            SetPropertyValues(new ModelHelpers.PropertyValueStore(Schema, new Constraints.AddInDataCache(), model, model.Coordinator?.Project, true));
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace Recording
         private GalteZa.Extensions.IAddInDataCache GetDataCache()
         {
             // Falls back to an empty cache when the model provides none.
-            GalteZa.Extensions.IAddInDataCache cache = GetModelHost()?.Coordinator?.eiM?.Bw();
+            GalteZa.Extensions.IAddInDataCache cache = GetModelHost()?.Coordinator?.Project?.GetAddInDataCache();
             return cache ?? new Constraints.AddInDataCache();
         }
 
@@ -302,7 +302,7 @@ namespace Recording
         {
             var result = ModelHelpers.PropertyValueStore.FromXml(
                 xmlReader, this.Schema, true, GetDataCache(),
-                GetModelHost(), GetModelHost().Coordinator?.eiM);
+                GetModelHost(), GetModelHost().Coordinator?.Project);
 
             if (result != null)
             {

@@ -115,6 +115,31 @@ namespace Recording
             _lotID = lotID;
         }
 
+        // IMaterialRequirement names the same values as its callers see them: the requiring token
+        // and its object, the material and the site that stocks it, the BOM group and BOM, the
+        // component id (name) and lot id (description), and the projected stock allocation.
+        Definitions.TokenRunSpace2 IMaterialRequirement.Requirement => TokenRunSpace;
+
+        ObjectRunSpace IMaterialRequirement.RequirementRunSpace => OwnerObjectRunSpace;
+
+        InventoryRunSpace IMaterialRequirement.MaterialRunSpace => ItemDescriptor;
+
+        FixedObjectRunSpace IMaterialRequirement.SiteObjectRunSpace => OwnerObject;
+
+        BillOfMaterialsGroupRunSpace IMaterialRequirement.BillOfMaterialsGroupRunSpace => ComponentItem;
+
+        BillOfMaterialsRunSpace IMaterialRequirement.BillOfMaterialsRunSpace => BomComponentItem;
+
+        string IMaterialRequirement.RequirementName => ComponentID;
+
+        string IMaterialRequirement.RequirementDescription => LotID;
+
+        BomGroupQuantityRange IMaterialRequirement.AlternativeBOM => AlternativeBom;
+
+        ComponentQuantityRange IMaterialRequirement.BOMComponent => BomComponent;
+
+        AllocationTracker IMaterialRequirement.StockAvailability => _projectedStockAllocation;
+
         public BomGroupQuantityRange AlternativeBom
         {
             get

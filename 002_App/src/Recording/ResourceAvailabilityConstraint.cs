@@ -50,17 +50,17 @@ namespace Recording
         {
             Initialize(logic, owner, loggingConstraintTypePropertyInstance, loggingConstraintItemPropertyInstance, loggingConstraintDescriptionPropertyInstance, constraintScopePropertyInstance, requestedItemConditionPropertyInstance, index);
             SetResourceRequirement(requirement);
-            SetConstraintLabel(requirement.DisplayName());
+            SetConstraintLabel(requirement.DisplayName);
             SetDefaultLabel("Resource Availability");
-            SetItemLabel(requirement.ModelName());
-            SetDescriptionLabel(requirement.ResourceName());
+            SetItemLabel(requirement.ModelName);
+            SetDescriptionLabel(requirement.ResourceName);
             // Matches are collected once here. Every matched resource gets all three handlers
             // until Clear.
             GetOwner().CollectMatches(ref matches);
             foreach (ResourceCandidate item in matches)
             {
-                item.GetResourceObject().ResourceState().AddHandler(stateChangedHandler);
-                item.GetResourceObject().ResourceState().AddHandler(capacityChangedHandler);
+                item.GetResourceObject().ResourceState().AddAvailableCapacityChanged(stateChangedHandler);
+                item.GetResourceObject().ResourceState().AddAvailableCapacityChanged(capacityChangedHandler);
                 item.GetResourceObject().IsRoot().QueueItemRemoved += queueItemRemovedHandler;
             }
         }
@@ -82,7 +82,7 @@ namespace Recording
             if (TokenRunSpace.TraceFlag)
             {
                 string format = ResourceStrings.ResourceAvailabilityCheckTrace();
-                string text = string.Format(format, OwnerObjectRunSpace.HierarchicalName, requiredCount, GetOwner().ObjectSeizeType(), GetOwner().HierarchicalName());
+                string text = string.Format(format, OwnerObjectRunSpace.HierarchicalName, requiredCount, GetOwner().ObjectSeizeType, GetOwner().HierarchicalName);
                 TokenRunSpace.traceMethod(TokenRunSpace, ScopeKind.Scope0, text);
             }
             // Zero or a negative count is met at once, and the candidates from an earlier check
@@ -109,8 +109,8 @@ namespace Recording
                     if (matches.Count > 1)
                     {
                         score = GetOwner().ComputeSelectionScore(item.GetResourceObject(), item.GetResourceList());
-                        hasHold = item.GetResourceObject().ResourceState().TryGetHold(OwnerObjectRunSpace, out var hold);
-                        holdMatches = hasHold && !GetOwner().ResourceList().IsEmpty() && (hold.GetTimeUnit()).Equals(GetOwner().ResourceList());
+                        hasHold = item.GetResourceObject().ResourceState().FindReservation(OwnerObjectRunSpace, out var hold) >= 0;
+                        holdMatches = hasHold && !GetOwner().ResourceList.IsEmpty() && (hold.GetTimeUnit()).Equals(GetOwner().ResourceList);
                     }
                     candidates.Add(new ResourceCandidate(item.GetResourceObject(), item.GetResourceList(), score, hasHold, holdMatches, item.GetListIndex(), units));
                     AddPendingUnits(item.GetResourceObject(), units);
@@ -121,17 +121,17 @@ namespace Recording
             if (TokenRunSpace.TraceFlag)
             {
                 string format2 = ResourceStrings.ResourceAvailabilityFoundTrace();
-                string text2 = string.Format(format2, OwnerObjectRunSpace.HierarchicalName, candidates.Count, GetOwner().ObjectSeizeType(), GetOwner().HierarchicalName());
+                string text2 = string.Format(format2, OwnerObjectRunSpace.HierarchicalName, candidates.Count, GetOwner().ObjectSeizeType, GetOwner().HierarchicalName);
                 TokenRunSpace.traceMethod(TokenRunSpace, ScopeKind.Scope0, text2);
                 if (!satisfied)
                 {
-                    text2 = string.Format(ResourceStrings.ResourceAvailabilityInsufficientTrace(), requiredCount, GetOwner().ObjectSeizeType(), GetOwner().HierarchicalName());
+                    text2 = string.Format(ResourceStrings.ResourceAvailabilityInsufficientTrace(), requiredCount, GetOwner().ObjectSeizeType, GetOwner().HierarchicalName);
                     TokenRunSpace.traceMethod(TokenRunSpace, ScopeKind.Scope0, text2);
                 }
             }
             if (satisfied)
             {
-                if (GetOwner().SelectionGoal() != SeizeSelectionGoal.Random)
+                if (GetOwner().SelectionGoal != SeizeSelectionGoal.Random)
                 {
                     candidates.Sort(ResourceCandidate.GetComparer());
                 }
@@ -162,10 +162,10 @@ namespace Recording
                 // scope, minus what the owner already holds, floored at zero. For units 2, scope
                 // count 1 and 3 held the result is 0 and nothing is reserved; with 1 held it
                 // reserves 2.
-                double val = Math.Max(item.GetUnitsPerResource() + (double)scopeCount - item.GetResourceObject().ResourceState().GetHeldUnits(OwnerObjectRunSpace), 0.0);
+                double val = Math.Max(item.GetUnitsPerResource() + (double)scopeCount - item.GetResourceObject().ResourceState().GetReservedAmount(OwnerObjectRunSpace), 0.0);
                 if (val > 0.0)
                 {
-                    item.GetResourceObject().ResourceState().Reserve(val, double.PositiveInfinity, OwnerObjectRunSpace, TokenRunSpace, GetOwner().ResourceList());
+                    item.GetResourceObject().ResourceState().AddReservation(val, double.PositiveInfinity, OwnerObjectRunSpace, TokenRunSpace, GetOwner().ResourceList);
                 }
                 // The scope count grows after each reservation, so a later candidate for the same
                 // resource includes these units in its shortfall.
@@ -188,8 +188,8 @@ namespace Recording
             // attached.
             foreach (ResourceCandidate item in matches)
             {
-                item.GetResourceObject().ResourceState().RemoveHandler(stateChangedHandler);
-                item.GetResourceObject().ResourceState().RemoveHandler(capacityChangedHandler);
+                item.GetResourceObject().ResourceState().RemoveAvailableCapacityChanged(stateChangedHandler);
+                item.GetResourceObject().ResourceState().RemoveAvailableCapacityChanged(capacityChangedHandler);
                 item.GetResourceObject().IsRoot().QueueItemRemoved -= queueItemRemovedHandler;
             }
             matches.Clear();
@@ -219,7 +219,7 @@ namespace Recording
             bool conditionMet = GetOwner().IsSelectionConditionMet(resource, row);
             // When the resource is the owner itself, remaining capacity alone decides. Location,
             // transition and eligibility checks are skipped in that case.
-            if (resource == OwnerObjectRunSpace && resource.ResourceState().GetRemainingCapacity() - usedCount >= units && conditionMet)
+            if (resource == OwnerObjectRunSpace && resource.ResourceState().AvailableCapacity() - usedCount >= units && conditionMet)
             {
                 return true;
             }
@@ -249,7 +249,7 @@ namespace Recording
             }
             // The location check uses the resource list path when the list is not empty, otherwise
             // the resource's own path. When there is no location parent it passes an empty string.
-            if (base.GetOwner().GetContext().UsesLocationConstraints() && !base.GetOwner().GetContext().IsLocationAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), ((!GetOwner().ResourceList().IsEmpty()) ? GetOwner().ResourceList().GetDisplayPath() : ((ElementRunSpace)resource).GetDisplayPath()), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
+            if (base.GetOwner().GetContext().UsesLocationConstraints() && !base.GetOwner().GetContext().IsLocationAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), ((!GetOwner().ResourceList.IsEmpty()) ? GetOwner().ResourceList.GetDisplayPath() : ((ElementRunSpace)resource).GetDisplayPath()), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
             {
                 if (TokenRunSpace.TraceFlag)
                 {
@@ -259,7 +259,7 @@ namespace Recording
                 return false;
             }
             // The transition check applies only when a resource list is set.
-            if (base.GetOwner().GetContext().HasSeizeRuleSet() && !GetOwner().ResourceList().IsEmpty() && !base.GetOwner().GetContext().IsResourceListAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), GetOwner().ResourceList().GetDisplayPath(), ((ElementRunSpace)resource).GetDisplayPath(), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
+            if (base.GetOwner().GetContext().HasSeizeRuleSet() && !GetOwner().ResourceList.IsEmpty() && !base.GetOwner().GetContext().IsResourceListAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), GetOwner().ResourceList.GetDisplayPath(), ((ElementRunSpace)resource).GetDisplayPath(), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
             {
                 if (TokenRunSpace.TraceFlag)
                 {

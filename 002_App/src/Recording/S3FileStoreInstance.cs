@@ -279,7 +279,7 @@ internal class LocalFileStoreInstance : IFileStore
 
     /// <summary>
     /// Leading and trailing slashes are trimmed so Path.Combine does not treat location or path as
-    /// rooted and drop the store folder. A path that still fails PathNormalizer.A after combining
+    /// rooted and drop the store folder. A path that still fails PathNormalizer.IsRelativePath after combining
     /// is rejected.
     /// </summary>
     private string ResolvePath(string location, string path)
@@ -287,11 +287,11 @@ internal class LocalFileStoreInstance : IFileStore
         location = TrimSlashes(location);
         string relativePath = path == null ? location : Path.Combine(location, TrimSlashes(path));
         string fullPath = Path.Combine(GetFolderPath(), relativePath);
-        if (!Path.IsPathRooted(relativePath) && !PathNormalizer.A(relativePath, Path.DirectorySeparatorChar))
+        if (!Path.IsPathRooted(relativePath) && !PathNormalizer.IsRelativePath(relativePath, Path.DirectorySeparatorChar))
         {
             throw new InvalidOperationException("Relative path '" + relativePath + "' is invalid.");
         }
-        if (!Path.IsPathRooted(fullPath) && !PathNormalizer.A(fullPath, Path.DirectorySeparatorChar))
+        if (!Path.IsPathRooted(fullPath) && !PathNormalizer.IsRelativePath(fullPath, Path.DirectorySeparatorChar))
         {
             throw new InvalidOperationException("Relative path '" + fullPath + "' is invalid.");
         }

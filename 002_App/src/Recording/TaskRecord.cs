@@ -253,7 +253,7 @@ namespace Recording
 			}
 			// Column names match without regard to case. Unlike the runtime log lookup below, an
 			// unknown name throws here instead of returning null.
-			LogExpressions.TaskLogExpression expression = owner.HostContext().aT().CG().Find((LogExpressions.TaskLogExpression candidate) => string.Compare(candidate.GetExpressionName(), columnName, ignoreCase: true) == 0);
+			LogExpressions.TaskLogExpression expression = owner.HostContext().GetObjectDefinition().CG().Find((LogExpressions.TaskLogExpression candidate) => string.Compare(candidate.GetExpressionName(), columnName, ignoreCase: true) == 0);
 			if (expression == null)
 			{
 				throw new ArgumentException("Custom column not found", "columnName");
@@ -267,7 +267,7 @@ namespace Recording
 			{
 				throw new ArgumentNullException("columnName");
 			}
-			LogExpressions.TaskLogExpression expression = owner.HostContext().aT().CG().Find((LogExpressions.TaskLogExpression candidate) => string.Compare(candidate.GetExpressionName(), name, ignoreCase: true) == 0);
+			LogExpressions.TaskLogExpression expression = owner.HostContext().GetObjectDefinition().CG().Find((LogExpressions.TaskLogExpression candidate) => string.Compare(candidate.GetExpressionName(), name, ignoreCase: true) == 0);
 			if (expression == null)
 			{
 				return null;
@@ -652,7 +652,7 @@ namespace Recording
 				}
 				// The duration column is placed right after the end time column; if that column
 				// were absent FindIndex gives -1 and it would go first.
-				int endTimeIndex = list.FindIndex((PropertyDescriptor descriptor) => descriptor.Name == Scheduling.PropertyNames<TaskStateRecord>.A((TaskStateRecord record) => record.EndTimeString));
+				int endTimeIndex = list.FindIndex((PropertyDescriptor descriptor) => descriptor.Name == Scheduling.PropertyNames<TaskStateRecord>.GetPropertyName((TaskStateRecord record) => record.EndTimeString));
 				list.Insert(endTimeIndex + 1, new StateChangeDescriptor(statisticsSettings));
 				return new PropertyDescriptorCollection(list.ToArray());
 			}

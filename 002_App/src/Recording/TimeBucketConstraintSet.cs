@@ -62,12 +62,12 @@ namespace Recording {
             }
             return this.planningList;
         }
-        public Type TheType {
+        public Type CacheValueType {
             get {
                 return typeof(ConstraintBindingList<TList, TItem>);
             }
         }
-        public string InteractiveLabel {
+        public string InteractiveCacheInfo {
             get {
                 return this.interactiveLabel;
             }
@@ -75,7 +75,7 @@ namespace Recording {
                 this.interactiveLabel = value;
             }
         }
-        public string PlanningLabel {
+        public string PlanningCacheInfo {
             get {
                 return this.planningLabel;
             }

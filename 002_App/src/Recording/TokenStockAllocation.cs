@@ -311,7 +311,7 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 			if (num > double.Epsilon)
 			{
 				backorderTimeoutEvent.SetPriority(modelRun.Clock().CurrentHours() + num);
-				modelRun.Clock().Pool(backorderTimeoutEvent);
+				modelRun.Clock().Schedule(backorderTimeoutEvent);
 			}
 			else
 			{
@@ -333,6 +333,31 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 	}
 
 	public AllocationTracker ProjectedStockAllocation => projectedStockAllocation;
+
+	// IMaterialRequirement names the same values as its callers see them: the requiring token
+	// and its object, the material and the site that stocks it, the BOM group and BOM, the
+	// component id (name) and lot id (description), and the projected stock allocation.
+	TokenRunSpace2 IMaterialRequirement.Requirement => TokenRunSpace;
+
+	ObjectRunSpace IMaterialRequirement.RequirementRunSpace => OwnerObjectRunSpace;
+
+	InventoryRunSpace IMaterialRequirement.MaterialRunSpace => ReservingObject;
+
+	FixedObjectRunSpace IMaterialRequirement.SiteObjectRunSpace => ParentObject;
+
+	BillOfMaterialsGroupRunSpace IMaterialRequirement.BillOfMaterialsGroupRunSpace => ComponentSpec;
+
+	BillOfMaterialsRunSpace IMaterialRequirement.BillOfMaterialsRunSpace => LotSpec;
+
+	string IMaterialRequirement.RequirementName => ComponentID;
+
+	string IMaterialRequirement.RequirementDescription => LotID;
+
+	BomGroupQuantityRange IMaterialRequirement.AlternativeBOM => Constraint;
+
+	ComponentQuantityRange IMaterialRequirement.BOMComponent => LotSelector;
+
+	AllocationTracker IMaterialRequirement.StockAvailability => ProjectedStockAllocation;
 
 	public bool? StockAvailabilityCheckResult
 	{
@@ -375,18 +400,18 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 			// Completed is raised, so handlers never see a stale record.
 			if (isCompleted)
 			{
-				TokenRunSpace.GetPendingTransfer()?.M();
+				TokenRunSpace.GetPendingTransfer()?.RemoveConstraint();
 				modelRun.GetDisplayUnitName(constraintRecord);
 				constraintRecord = null;
 				Completed?.Invoke(this, EventArgs.Empty);
 			}
 			if (!isCompleted)
 			{
-				TokenRunSpace.GetPendingTransfer()?.l();
+				TokenRunSpace.GetPendingTransfer()?.AddConstraint();
 				// A material-availability constraint is recorded only when modelRun.W() is true;
 				// the description joins the spec paths, component, reserving object, lot and
 				// parent, leaving out any part that is missing.
-				if (modelRun.W())
+				if (modelRun.IsConstraintLogEnabled())
 				{
 					string description = (ComponentSpec == null ? string.Empty : ComponentSpec.GetDisplayPath() + "/")
 						+ (LotSpec == null ? string.Empty : LotSpec.GetDisplayPath() + "/")
@@ -394,7 +419,7 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 						+ (ReservingObject?.GetDisplayPath() ?? string.Empty)
 						+ (string.IsNullOrWhiteSpace(LotID) ? string.Empty : "." + LotID)
 						+ (ParentObject == null ? string.Empty : "@" + ((ElementRunSpace)ParentObject).GetDisplayPath());
-					constraintRecord = modelRun.CreateConstraintRecord(OwnerObjectRunSpace, TokenRunSpace.GetPendingTransfer()?.C() ?? 0, "Material Availability", ReservingObject?.HierarchicalName ?? string.Empty, description, ReservingObject?.GetDescriptionOrName() ?? string.Empty);
+					constraintRecord = modelRun.CreateConstraintRecord(OwnerObjectRunSpace, TokenRunSpace.GetPendingTransfer()?.InstanceId ?? 0, "Material Availability", ReservingObject?.HierarchicalName ?? string.Empty, description, ReservingObject?.GetDescriptionOrName() ?? string.Empty);
 				}
 			}
 		}

@@ -17,7 +17,7 @@ using DorvetecReplicationRunnerContracts;
 
 namespace ReplicationRunner
 {
-	internal sealed class ExperimentSession : IDisposable
+	internal sealed partial class ExperimentSession : IDisposable
 	{
 		/// <summary>
 		/// Status codes 1, 2, 4 and 6 tag starting, completed, progress and ended events in turn. A
@@ -38,9 +38,9 @@ namespace ReplicationRunner
 		/// from the lock and project.
 		/// </summary>
 		public ExperimentSession(Experiment2 dorvetecExperiment, IReplicationRunner replicationRunner, bool prepareModel) : 
-			this(dorvetecExperiment, null, ResourceStrings.DefaultProjectName, Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), dorvetecExperiment.GetModelId(), dorvetecExperiment.GetRunStartTime(), (dorvetecExperiment.GetRunnerSettings() != null ? dorvetecExperiment.GetRunnerSettings().ExperimentRunner : null), dorvetecExperiment.StartingTime, dorvetecExperiment.GetModel().GetRunSettings().EndTimeHours, dorvetecExperiment.GetWarmupPeriodHours(), dorvetecExperiment.GetModel().GetRunSettings().WarmupEndTimeHours, dorvetecExperiment.ConfidenceLevel, dorvetecExperiment.GetUpperPercentile(), dorvetecExperiment.GetLowerPercentile(), dorvetecExperiment.GetModel().GetWarningLevel() != 0, replicationRunner, (dorvetecExperiment.GetResetOnStart() ? ReplicationFlags.ResetOnStart : ReplicationFlags.None), false, false, null, null, null, dorvetecExperiment.Services)
+			this(dorvetecExperiment, null, ResourceStrings.DefaultProjectName(), Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), dorvetecExperiment.GetModelId(), dorvetecExperiment.GetRunStartTime(), (dorvetecExperiment.GetRunnerSettings() != null ? dorvetecExperiment.GetRunnerSettings().ExperimentRunner : null), dorvetecExperiment.StartingTime, dorvetecExperiment.GetModelSession().GetRunSettings().EndTimeHours, dorvetecExperiment.GetWarmupPeriodHours(), dorvetecExperiment.GetModelSession().GetRunSettings().WarmupEndTimeHours, dorvetecExperiment.ConfidenceLevel, dorvetecExperiment.GetUpperPercentile(), dorvetecExperiment.GetLowerPercentile(), dorvetecExperiment.GetModelSession().GetWarningLevel() != 0, replicationRunner, (dorvetecExperiment.GetResetOnStart() ? ReplicationFlags.ResetOnStart : ReplicationFlags.None), false, false, null, null, null, dorvetecExperiment.Services)
 		{
-			ModelSession modelSession = dorvetecExperiment.GetModel();
+			ModelSession modelSession = dorvetecExperiment.GetModelSession();
 			Action<ModelSession> prepare;
 			if (!prepareModel)
 			{
@@ -55,9 +55,9 @@ namespace ReplicationRunner
 			// constructor.
 			this.lockFile = ModelFileLock.Acquire(modelSession, prepare, true, ModelSession.RunMode.ExperimentMode);
 			this.experimentName = this.lockFile.Name;
-			if (dorvetecExperiment.GetModel() != null && dorvetecExperiment.GetModel().Project != null)
+			if (dorvetecExperiment.GetModelSession() != null && dorvetecExperiment.GetModelSession().Project != null)
 			{
-				ProjectInfo currentFileInfo = dorvetecExperiment.GetModel().Project;
+				ProjectInfo currentFileInfo = dorvetecExperiment.GetModelSession().Project;
 				// The output directory changes only when the project has a file path; an unsaved
 				// project keeps the documents folder.
 				if (!string.IsNullOrEmpty(currentFileInfo.FileName))
@@ -99,7 +99,7 @@ namespace ReplicationRunner
 					// Every support file must be relative; one absolute path makes the constructor
 					// throw before any other state that depends on it is set. A null array is
 					// accepted and stored as null.
-					if (!PathNormalizer.IsRelativePath(path, Path.DirectorySeparatorChar))
+					if (!Steps2.PathNormalizer.IsRelativePath(path, Path.DirectorySeparatorChar))
 					{
 						throw new InvalidOperationException("Cannot use path '" + path + "' as relative path to support file.");
 					}
@@ -526,7 +526,7 @@ namespace ReplicationRunner
 				}
 				// Checked after all passes, so this message appears only when no replication at
 				// all was submitted across every sample.
-				message = ((context.SubmittedReplicationCount == 0) ? ResourceStrings.NoScenariosSubmittedMessage : null);
+				message = ((context.SubmittedReplicationCount == 0) ? ResourceStrings.NoScenariosSubmittedMessage() : null);
 			}
 			// The collection is forced after the context is disposed, so that its resources can be
 			// reclaimed before completion is reported.
@@ -722,7 +722,7 @@ namespace ReplicationRunner
 				{
 					using (StreamWriter streamWriter = new StreamWriter(mergedPath))
 					{
-						this.ReportMessage(string.Format(ResourceStrings.MergingWriteSummaryMessage, keyValuePair.Value.Count, DirectoryCopier.ShortenPath(keyValuePair.Key), DirectoryCopier.ShortenPath(mergedPath)));
+						this.ReportMessage(string.Format(ResourceStrings.MergingWriteSummaryMessage(), keyValuePair.Value.Count, DirectoryCopier.ShortenPath(keyValuePair.Key), DirectoryCopier.ShortenPath(mergedPath)));
 						foreach (string path in keyValuePair.Value)
 						{
 							using (StreamReader streamReader = new StreamReader(currentFile = path))
@@ -733,14 +733,14 @@ namespace ReplicationRunner
 									streamWriter.WriteLine(line);
 								}
 								mergedCount++;
-								this.ReportMessage(string.Format(ResourceStrings.MergingWriteItemizedMessage, DirectoryCopier.ShortenPath(currentFile), DirectoryCopier.ShortenPath(mergedPath), mergedCount));
+								this.ReportMessage(string.Format(ResourceStrings.MergingWriteItemizedMessage(), DirectoryCopier.ShortenPath(currentFile), DirectoryCopier.ShortenPath(mergedPath), mergedCount));
 							}
 						}
 					}
 				}
 				catch (Exception ex)
 				{
-					this.ReportMessage(string.Format(ResourceStrings.MergingWriteErrorMessage, DirectoryCopier.ShortenPath(currentFile), ex.Message));
+					this.ReportMessage(string.Format(ResourceStrings.MergingWriteErrorMessage(), DirectoryCopier.ShortenPath(currentFile), ex.Message));
 				}
 			}
 		}

@@ -357,7 +357,7 @@ namespace ReplicationRunner
             var tableDataEntries = await Task.WhenAll(tableData.Select(td => WaitForTableDataToBeAvailable(request, td, callback)).ToArray());
             foreach (var entry in tableDataEntries)
             {
-                var table = session.GetObjectDefinition().CX().A(entry.TableData.TableName);
+                var table = session.GetObjectDefinition().GetScheduleHelper().A(entry.TableData.TableName);
                 // Entries whose resolved file name is blank are skipped with no import
                 // notifications.
                 if (!string.IsNullOrWhiteSpace(entry.FileName))
@@ -381,9 +381,9 @@ namespace ReplicationRunner
             }
             // Design errors found after importing abort the load. At most
             // MaximumNumberWarningsToReport of them are listed in the message.
-            if (session.CE().Count > 0)
+            if (session.ObjectErrors().Count > 0)
             {
-                throw new DorvetecRuntimeException(ResourceStrings.ErrorReplicationDesignErrors() + "\n" + string.Join(Environment.NewLine, session.CE().Take(MaximumNumberWarningsToReport).Select(error => $"{error.ObjectName}.{error.PropertyName} ({error.PropertyValue}): {error.ErrorText}")));
+                throw new DorvetecRuntimeException(ResourceStrings.ErrorReplicationDesignErrors() + "\n" + string.Join(Environment.NewLine, session.ObjectErrors().Take(MaximumNumberWarningsToReport).Select(error => $"{error.ObjectName}.{error.PropertyName} ({error.PropertyValue}): {error.ErrorText}")));
             }
         }
         Stream OpenTableStream(RunReplicationRequest request, TableDataEntry entry, BoundTable table, ModelSession session)

@@ -145,9 +145,9 @@ namespace ReplicationRunner
                 Experimentation.ScenarioInstance scenario = null;
                 int scenarioNo = 0;
 
-                for (int i = 0; i < experiment.GetScenarios().Count; ++i)
+                for (int i = 0; i < experiment.GetInstances().Count; ++i)
                 {
-                    var escn = experiment.GetScenarios()[i] as Experimentation.ScenarioInstance;
+                    var escn = experiment.GetInstances()[i] as Experimentation.ScenarioInstance;
                     if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(escn.InstanceName, scnGuid))
                     {
                         scenario = escn;

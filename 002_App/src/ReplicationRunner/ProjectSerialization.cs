@@ -23,7 +23,7 @@ internal static class ProjectSerialization {
     if (prepare != null) {
       prepare(session);
     }
-    string path = TempFolder.Default().GetTempFilePathWithExtension("");
+    string path = TempFolder.Default.GetTempFilePathWithExtension("");
     var result = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite, 512, FileOptions.DeleteOnClose);
     using (var fileStream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.Read | FileShare.Write | FileShare.Delete, 512, FileOptions.None)) {
       using (var zipStream = new GZipStream(fileStream, CompressionLevel.Optimal)) {

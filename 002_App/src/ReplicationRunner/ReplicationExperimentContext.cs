@@ -92,12 +92,12 @@ namespace ReplicationRunner
             this.distributedCommunicationManager.Message += OnMessage;
 
             this.enforceReplicationLimit = enforceReplicationLimit;
-            importPathResolver = new ImportPathResolver(((Experiment2)experiment).GetParentModel().GetProject());
-            exportSession = new ExportSession(((Experiment2)experiment).GetParentModel().GetProject());
+            importPathResolver = new ImportPathResolver(((Experiment2)experiment).GetModelSession().GetProject());
+            exportSession = new ExportSession(((Experiment2)experiment).GetModelSession().GetProject());
             // These flags are computed once here. Import or export scripts added to the project
             // afterwards do not affect this context.
-            supportsDataImportDataConnectors = ((Experiment2)experiment).GetParentModel().GetProject().GetImportScripts().Any(s => s.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Once);
-            supportsDataExportDataConnectors = ((Experiment2)experiment).GetParentModel().GetProject().GetExportScripts().Any(s => s.GetRunAfterReplication());
+            supportsDataImportDataConnectors = ((Experiment2)experiment).GetModelSession().GetProject().GetImportScripts().Any(s => s.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Once);
+            supportsDataExportDataConnectors = ((Experiment2)experiment).GetModelSession().GetProject().GetExportScripts().Any(s => s.GetRunAfterReplication());
         }
 
         #region Public Properties
@@ -407,7 +407,7 @@ namespace ReplicationRunner
                 using (var addInDataCache = new AddInDataCache())
                 {
                     // Prepare the imported table data that the executor reads for each table.
-                    foreach (var table in experiment.GetParentModel().GetProject().GetTableManager().GetAllTables().Where(s => s.GetAutoImportActive()).ToArray())
+                    foreach (var table in experiment.GetModelSession().GetProject().GetTableManager().GetAllTables().Where(s => s.GetAutoImportActive()).ToArray())
                     {
                         string dataConnectorConfigurationValue = null;
                         if (table.ImportBinding?.Connector != null && table.ImportBinding.Connector.GetConfigurations().Count > 0)

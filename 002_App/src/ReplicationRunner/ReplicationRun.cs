@@ -28,6 +28,7 @@ using ValueProviders;
 
 using I = DorvetecReplicationRunnerContracts;
 using StringExtensions = ComponentExtensions.StringExtensions;
+using ResourceCapacityRecordTracker = Q.ResourceCapacityRecordTracker;
 
 namespace ReplicationRunner
 {
@@ -167,22 +168,22 @@ namespace ReplicationRunner
 				{
 					case 90d:
 						{
-							this.run.GetRunSettings().SetConfidenceLevel(StatisticConfidenceIntervalType.Level90);
+							this.run.GetRunSettings().SetConfidenceIntervalType(StatisticConfidenceIntervalType.Level90);
 							break;
 						}
 					case 95d:
 						{
-							this.run.GetRunSettings().SetConfidenceLevel(StatisticConfidenceIntervalType.Level95);
+							this.run.GetRunSettings().SetConfidenceIntervalType(StatisticConfidenceIntervalType.Level95);
 							break;
 						}
 					case 98d:
 						{
-							this.run.GetRunSettings().SetConfidenceLevel(StatisticConfidenceIntervalType.Level98);
+							this.run.GetRunSettings().SetConfidenceIntervalType(StatisticConfidenceIntervalType.Level98);
 							break;
 						}
 					case 99d:
 						{
-							this.run.GetRunSettings().SetConfidenceLevel(StatisticConfidenceIntervalType.Level99);
+							this.run.GetRunSettings().SetConfidenceIntervalType(StatisticConfidenceIntervalType.Level99);
 							break;
 						}
 					default:
@@ -304,7 +305,7 @@ namespace ReplicationRunner
 				if ((currentTime - lastReportTime) > progressInterval)
 				{
 					lastReportTime = currentTime;
-					progressInformationAction(modelRun.Clock.CurrentHours, modelRun.Clock.IsHeld ? double.PositiveInfinity : modelRun.Clock.DurationHours, forceExport, modelRun.NestingDepth);
+					progressInformationAction(modelRun.Clock().CurrentHours(), modelRun.Clock().IsHeld() ? double.PositiveInfinity : modelRun.Clock().DurationHours, forceExport, modelRun.NestingDepth());
 				}
 			}
 		}
@@ -600,7 +601,7 @@ namespace ReplicationRunner
 					warmUpEvent.SetPriority(settings.WarmUpPeriod);
 					warmUpEvent.SetCallback(new TableRowHandler(calendarEvent => modelRun.ClearStatistics()));
 					warmUpEvent.SetMode(TableChangeKind.Change1);
-					modelRun.Clock.Schedule(warmUpEvent);
+					modelRun.Clock().Schedule(warmUpEvent);
 				}
 
 				using (var cancellationTokenSource = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(startRunCancellationToken, endRunCancellationToken))
@@ -611,12 +612,12 @@ namespace ReplicationRunner
 					// canceled or timed out.
 					if (!linkedToken.IsCancellationRequested)
 					{
-						modelRun.Clock.RunWithLimits(() =>
+						modelRun.Clock().RunWithLimits(() =>
 						{
 							if (linkedToken.IsCancellationRequested)
 							{
 								// stop the model so that it wraps up relatively quickly
-								modelRun.Clock.Halt(null);
+								modelRun.Clock().Halt(null);
 								return;
 							}
 							this.ExportStateChanged(ref lastReportTime, modelRun, isStarted, progressInterval, progressInformationAction);
@@ -635,13 +636,13 @@ namespace ReplicationRunner
 				{
 					if (endRunCancellationToken.IsCancellationRequested)
 					{
-						throw new TimeoutException(ResourceStrings.ErrorNoMoreReplicatonComputeTimeAvailable);
+						throw new TimeoutException(ResourceStrings.ErrorNoMoreReplicatonComputeTimeAvailable());
 					}
 
 					// The on-run-ending processes run before any statistics, tables or responses
 					// are collected, so whatever those processes change is included in the
 					// results.
-					modelRun.SiteObjectsRunSpace.InitiateAllOnRunEndingProcesses();
+					modelRun.SiteObjectsRunSpace().InitiateAllOnRunEndingProcesses();
 
 					if (startRunCancellationToken.IsCancellationRequested)
 					{
@@ -651,7 +652,7 @@ namespace ReplicationRunner
 					{
 						if (endRunCancellationToken.IsCancellationRequested)
 						{
-							throw new TimeoutException(ResourceStrings.ErrorNoMoreReplicatonComputeTimeAvailable);
+							throw new TimeoutException(ResourceStrings.ErrorNoMoreReplicatonComputeTimeAvailable());
 						}
 
 						SampleAccumulator[] inputParameterArray;
@@ -662,7 +663,7 @@ namespace ReplicationRunner
 
 							if (settings.GetGenerateStandardData())
 							{
-								modelRun.SiteObjectsRunSpace.GetReportedStatistics(archiveReplication);
+								modelRun.SiteObjectsRunSpace().GetReportedStatistics(archiveReplication);
 							}
 
 							if (settings.GetGenerateTableTargetData() | forceCellChangeExport)
@@ -679,7 +680,7 @@ namespace ReplicationRunner
 
 									if (archiveEntity.IsModelEditable())
 									{
-										numberOfRows = Math.Max(numberOfRows, modelRun.SiteObjectsRunSpace.Behaviors[archiveEntity.GetBuildState()].GetCount());
+										numberOfRows = Math.Max(numberOfRows, modelRun.SiteObjectsRunSpace().Behaviors[archiveEntity.GetBuildState()].GetCount());
 									}
 
 									archiveEntity.GetModel().ForEachTarget(target =>
@@ -687,7 +688,7 @@ namespace ReplicationRunner
 										BoundsValue[] rowValues = new BoundsValue[numberOfRows];
 										for (int row = 0; row < rowValues.Length; ++row)
 										{
-											rowValues[row] = target.ComputeResult(archiveEntity, row, (ObjectRunSpace)modelRun.SiteObjectsRunSpace);
+											rowValues[row] = target.ComputeResult(archiveEntity, row, (ObjectRunSpace)modelRun.SiteObjectsRunSpace());
 										}
 										result.TableTargetResults.SetGroup(archiveEntity.Name, target.Name, rowValues);
 									});
@@ -698,18 +699,18 @@ namespace ReplicationRunner
 							// rows go to the result's own table store, which is what the
 							// end-of-replication export reads when no export log forced the read
 							// model.
-							if ((readModel != null | forceCellChangeExport) && modelRun.SiteObjectsRunSpace.Behaviors != null)
+							if ((readModel != null | forceCellChangeExport) && modelRun.SiteObjectsRunSpace().Behaviors != null)
 							{
-								foreach (RunSpaceCollection runSpaces in modelRun.SiteObjectsRunSpace.Behaviors)
+								foreach (RunSpaceCollection runSpaces in modelRun.SiteObjectsRunSpace().Behaviors)
 								{
 									string tableName = runSpaces.GetHost().GetTable().Name;
 									TableStore collector = readModel?.RecordStore ?? result.GetTableStore();
-									collector.SetColumns(tableName, runSpaces.GetHost().GetTable().GetModel().GetStateVariables().Select(stateVariable => Tuple.Create(stateVariable.Name, stateVariable.ExportTableType)).ToArray());
+									collector.SetColumns(tableName, runSpaces.GetHost().GetTable().GetModel().GetStates().Select(stateVariable => Tuple.Create(stateVariable.Name, stateVariable.ExportTableType)).ToArray());
 									// The second row lists the positions of index-property columns
 									// paired with the name of their key table. Columns that are
 									// not index properties get -1 and are dropped by the Where
 									// filter.
-									collector.AddRow(tableName, runSpaces.GetHost().GetTable().GetModel().GetStateVariables().Select((stateVariable, index) => Tuple.Create(stateVariable is TableIndexProperty ? index : -1, DisplayName(stateVariable))).Where(column => column.Item1 != -1).ToList());
+									collector.AddRow(tableName, runSpaces.GetHost().GetTable().GetModel().GetStates().Select((stateVariable, index) => Tuple.Create(stateVariable is TableIndexProperty ? index : -1, DisplayName(stateVariable))).Where(column => column.Item1 != -1).ToList());
 									runSpaces.ForEachRunSpace(runSpace => collector.AddRow(tableName, runSpace.StateRunSpaces.Select(state => state.ExportTableValue()).ToList()));
 								}
 							}
@@ -725,7 +726,7 @@ namespace ReplicationRunner
 							result.GetResponseResults().AddRange(reportedStatisticResults);
 						}
 
-						inputParameterArray = modelRun.SiteObjectsRunSpace.Bindings;
+						inputParameterArray = modelRun.SiteObjectsRunSpace().Bindings;
 						if (inputParameterArray != null)
 						{
 							foreach (SampleAccumulator inputParameter in inputParameterArray)
@@ -743,13 +744,13 @@ namespace ReplicationRunner
 
 						if (settings.Host != null)
 						{
-							settings.Host(modelRun.SiteObjectsRunSpace, settings.UserState);
+							settings.Host(modelRun.SiteObjectsRunSpace(), settings.UserState);
 						}
 
 						// gather reported statistic values that were defined by the model developer
-						if (modelRun.SuspendedFlag && modelRun.SiteObjectsRunSpace.Behaviors != null)
+						if (modelRun.SuspendedFlag() && modelRun.SiteObjectsRunSpace().Behaviors != null)
 						{
-							foreach (RunSpaceCollection runSpaces in modelRun.SiteObjectsRunSpace.Behaviors)
+							foreach (RunSpaceCollection runSpaces in modelRun.SiteObjectsRunSpace().Behaviors)
 							{
 								string foreignElementName = runSpaces.GetHost().GetTable().Name;
 								ITableStore sharedDataExchangeStore = getTempDbStore();
@@ -774,7 +775,7 @@ namespace ReplicationRunner
 				// A retry is requested only when the run completed successfully and the model run
 				// is suspended. Canceled, timed-out or failed runs never loop, so a suspended
 				// model that keeps completing is the only way the outer loop repeats.
-				retryRun = result.Status == GalteZa.ExperimentationStatus.CompletedSuccessfully && modelRun.SuspendedFlag;
+				retryRun = result.Status == GalteZa.ExperimentationStatus.CompletedSuccessfully && modelRun.SuspendedFlag();
 
 				// ensure all callbacks are fully terminated at this point
 				modelRun.WaitForCallbacks(null, startRunCancellationToken);
@@ -797,7 +798,7 @@ namespace ReplicationRunner
 				// The simulated end time is recorded before disposal, because the clock belongs to
 				// the model run.
 				if (modelRun != null)
-					result.SetEndSimulationTime(modelRun.Clock.CurrentHours);
+					result.SetEndSimulationTime(modelRun.Clock().CurrentHours());
 				modelRun?.Dispose();
 			}
 			return result;
@@ -821,7 +822,7 @@ namespace ReplicationRunner
 			else
 			{
 				App.Experiments.ErrorReporter errors = new App.Experiments.ErrorReporter();
-				ExpressionValue value = expression.GetExpressionValue(null, modelRun.SiteObjectsRunSpace, null, UnitType.Unspecified, 0, this.run.UnitConversions, false, errors);
+				ExpressionValue value = expression.GetExpressionValue(null, modelRun.SiteObjectsRunSpace(), null, UnitType.Unspecified, 0, this.run.UnitConversions, false, errors);
 				// Results that are not numbers become NaN. Evaluation errors leave the value in
 				// place but set the error to "-" so the response can be flagged.
 				if (value.ResultType == ExpressionResultType.Number)

@@ -61,7 +61,7 @@ namespace ReplicationRunner
 
 		private bool isBadResponse;
 
-		private readonly ObservationList<double> observations = new ObservationList<double>();
+		private readonly List<double> observations = new List<double>();
 
 		private readonly List<Observation> observationRecords = new List<Observation>();
 
@@ -524,9 +524,9 @@ namespace ReplicationRunner
                 // The index records where the scenario sits in the experiment's list and becomes
                 // this object's Index.
                 int scenarioIndex = 0;
-                for (int i = 0; i < experiment.GetScenarios().Count; i++)
+                for (int i = 0; i < experiment.GetInstances().Count; i++)
                 {
-                    ScenarioInstance candidate = experiment.GetScenarios()[i] as ScenarioInstance;
+                    ScenarioInstance candidate = experiment.GetInstances()[i] as ScenarioInstance;
                     // Names are matched without regard to case, and the first match wins.
                     if (StringExtensions.IsSameIgnoreCaseAlt(candidate.InstanceName, scenarioName))
                     {
@@ -594,7 +594,7 @@ namespace ReplicationRunner
 			{
                 this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
-			(this.Scenario.definition as Experiment2).OnScenarioResultsChanged(this.Scenario);
+			(this.Scenario.definition as Experiment2).NotifyScenarioChanged(this.Scenario);
 		}
 
 		public void Dispose()

@@ -23,7 +23,7 @@ namespace ReplicationRunner {
         public TokenRunSpace2 Acquire(TokenRunSpace2 parentTokenRunSpace, StepSequence stepSequence, ObjectRunSpace associatedObject, ObjectRunSpace contextObject, TaskNode task, LotAllocation allocation, RunSpaceTableCache tableCache) {
             TokenRunSpace2 runSpace;
             if (_freeRunSpaces == null) {
-                runSpace = _creatorInstance.CreateElementRunSpace(_modelRun.SiteObjectsRunSpace, _modelRun) as TokenRunSpace2;
+                runSpace = _creatorInstance.CreateElementRunSpace(_modelRun.SiteObjectsRunSpace(), _modelRun) as TokenRunSpace2;
             } else {
                 runSpace = _freeRunSpaces;
                 // The next free run space is reached through GetQualifiedName, and

@@ -78,7 +78,7 @@ abstract class ExecutableStep : ModelStep {
 
                 // Only a deferred exit, made through ProceedOut, also notifies the token's owner.
                 if (mode == ExitMode.FromToken) {
-                    token.GetOwner().A(token, 0, true, null);
+                    token.GetOwner().RunFromStep(token, 0, true, null);
                 }
 
                 break;

@@ -110,7 +110,7 @@ namespace Resources2
 
 namespace Textures
 {
-	internal class StepInstance : Resources2.StepInstanceBase
+	internal class StepInstance : Resources2.ExecutableStep
 	{
 		IStep pstep;
 
@@ -142,7 +142,7 @@ namespace Textures
 		/// <summary>
 		/// With no user step the token leaves by the alternate exit instead of failing.
 		/// </summary>
-		protected override ExitType DoExecute(Definitions.TokenRunSpace2 tokenRunSpace, ValueProviders.StepExecutionContext context)
+		protected override ExitType DoExecute(Definitions.TokenRunSpace2 tokenRunSpace, ValueProviders.StepContext context)
 		{
 			if (this.step != null)
 			{

@@ -29,7 +29,7 @@ namespace Resources2
 	{
 		public RegulatorDefinition(ServiceContainer context) : base("Regulator", context)
 		{
-			SetDescription(ResourceStrings.ElementDescriptionRegulator());
+			SetDescription(ResourceStrings.ElementDescriptionRegulator);
 			
 			EnumProperty propFlowRateUnitType = new EnumProperty("FlowRateUnitType", typeof(FlowRateUnitType));
 			propFlowRateUnitType.DisplayName = ResourceStrings.RegulatorFlowRateUnitTypeDisplayName();
@@ -179,15 +179,15 @@ namespace Resources2
 			
 			// States are added in a fixed order alongside the property group; keep this order
 			// stable when adding new states.
-			GetStates().Add(requestQueue);
-			GetStates().Add(currentFlowRateState);
-			GetStates().Add(currentOutputYieldFactorState);
-			GetStates().Add(currentEnabledState);
-			GetStates().Add(currentVolumeFlowIn);
-			GetStates().Add(currentVolumeFlowOut);
-			GetStates().Add(currentWeightFlowIn);
-			GetStates().Add(currentWeightFlowOut);
-			GetStates().Add(currentDesiredOutputEntityType);
+			GetStates().AppendState(requestQueue);
+			GetStates().AppendState(currentFlowRateState);
+			GetStates().AppendState(currentOutputYieldFactorState);
+			GetStates().AppendState(currentEnabledState);
+			GetStates().AppendState(currentVolumeFlowIn);
+			GetStates().AppendState(currentVolumeFlowOut);
+			GetStates().AppendState(currentWeightFlowIn);
+			GetStates().AppendState(currentWeightFlowOut);
+			GetStates().AppendState(currentDesiredOutputEntityType);
 			
 			// Refreshes the flow rate state after it has been added, so its unit link to
 			// FlowRateUnitType applies from the start.
@@ -227,7 +227,7 @@ namespace Resources2
 			if (context.GetFileVersion() < 61)
 			{
 				if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "InputFlowStrategy") || StringExtensions.IsSameIgnoreCaseAlt(propertyName, "InputFlowControlStrategy"))
-					return GetRootPropertyGroup().Find("InputFlowControlMode", FactoryFlag.Flag0);
+					return GetRootPropertyGroup().FindProperty("InputFlowControlMode", FactoryFlag.Flag0);
 			}
 			//Backward compatibility for version < 62
 			if (context.GetFileVersion() < 62)
@@ -235,26 +235,26 @@ namespace Resources2
 				// Files below version 62 may use either older name for the merge matching rule;
 				// both go to FlowMergeMatchingRule.
 				if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "MergeMatchingRule") || StringExtensions.IsSameIgnoreCaseAlt(propertyName, "InputFlowMergeMatchingRule"))
-					return GetRootPropertyGroup().Find("FlowMergeMatchingRule", FactoryFlag.Flag0);
+					return GetRootPropertyGroup().FindProperty("FlowMergeMatchingRule", FactoryFlag.Flag0);
 			}
 			//Backward compatibility for version < 62
 			if (context.GetFileVersion() < 62)
 			{
 				if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "MergeAllocationRule") || StringExtensions.IsSameIgnoreCaseAlt(propertyName, "InputFlowMergeAllocationRule"))
-					return GetRootPropertyGroup().Find("FlowMergeAllocationRule", FactoryFlag.Flag0);
+					return GetRootPropertyGroup().FindProperty("FlowMergeAllocationRule", FactoryFlag.Flag0);
 			}
 			//Backward compatibility for version < 62
 			if (context.GetFileVersion() < 62)
 			{
 				if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "InputFlowMergeProportionalExpression"))
-					return GetRootPropertyGroup().Find("FlowMergeProportionExpression", FactoryFlag.Flag0);
+					return GetRootPropertyGroup().FindProperty("FlowMergeProportionExpression", FactoryFlag.Flag0);
 			}
 			//Backward compatibility for version < 66
 			if (context.GetFileVersion() < 66)
 			{
 				// Before version 66 the desired output type was saved as OutputFlowEntityType.
 				if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "OutputFlowEntityType"))
-					return GetRootPropertyGroup().Find("InitialDesiredOutputEntityType", FactoryFlag.Flag0);
+					return GetRootPropertyGroup().FindProperty("InitialDesiredOutputEntityType", FactoryFlag.Flag0);
 			}
 			return base.GetPropertyForLoad(propertyName, context);
 		}

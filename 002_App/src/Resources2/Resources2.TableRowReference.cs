@@ -34,7 +34,7 @@ namespace Resources2
 
       protected override int RowCount(Localization.ResolvedReference tableInfo, Calendars.ExecutionContext tokenRunSpace, Storage.ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, bool errorAtDifferentScope)
       {
-         return tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetOwnerRunSpace());
+         return tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
       }
 
       /// <summary>
@@ -44,10 +44,10 @@ namespace Resources2
       /// </summary>
       protected override void ForEachRow(Action<double> action, Localization.ResolvedReference tableInfo, Calendars.ExecutionContext tokenRunSpace, Storage.ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, bool errorAtDifferentScope)
       {
-         int rowCount = tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetOwnerRunSpace());
+         int rowCount = tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
          // The run-space collection for this table is found by the table's position among its
          // parent's tables, so that order has to match the owner's behavior order.
-         Descriptors.RunSpaceCollection tableBinding = tableInfo.GetOwnerRunSpace().Behaviors[tableInfo.GetTable().Parent.GetTables().IndexOf(tableInfo.GetTable())];
+         Descriptors.RunSpaceCollection tableBinding = tableInfo.GetTableOwnerRunSpace().Behaviors[tableInfo.GetTable().Parent.GetScheduleHelper().IndexOf(tableInfo.GetTable())];
          LogExpressions.ElementRunSpace tableElementRunSpaceToUse = null;
          // The element run space is handed on only at a list-looping level; elsewhere null is
          // passed when entering the row.
@@ -59,7 +59,7 @@ namespace Resources2
          {
             // Row tokens are zero-based while the loop is one-based; disposing the fence at the
             // end of each pass leaves the row before the next one is entered.
-            using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
+            using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetTableOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
             {
                // The value is read through the row index reported by the fence rather than the
                // loop counter, so a reordered or filtered row view is honoured.

@@ -60,7 +60,7 @@ namespace Routing
             // The slot index is captured at rent time so GetMatchingAllocation can later tell
             // whether the allocation has since moved to another instance; a null allocation stores
             // -1.
-            this.SetSlotIndex(allocation?.InstanceId() ?? -1);
+            this.SetSlotIndex(allocation?.InstanceId ?? -1);
             this.pAllocation = allocation;
             this.SetSequence(sequence);
             this.SetAccruedCost(accruedCost);
@@ -120,7 +120,7 @@ namespace Routing
         {
             // The allocation counts only while its instance id still equals the one captured in
             // Initialize; once it changes, callers get null instead of a stale allocation.
-            if (this.pAllocation != null && this.pAllocation.InstanceId() == this.GetSlotIndex())
+            if (this.pAllocation != null && this.pAllocation.InstanceId == this.GetSlotIndex())
             {
                 return this.pAllocation;
             }

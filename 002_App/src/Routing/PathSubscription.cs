@@ -4,7 +4,6 @@ using App.Inventory;
 using Descriptors;
 using PeriodicStatistics;
 using Dorvetec.DorvetecEnums;
-using StepTypes;
 using Storage;
 
 namespace Routing

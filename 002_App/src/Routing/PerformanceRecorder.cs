@@ -79,7 +79,7 @@ namespace Routing
 			{
 				if (firedEvent.Priority() == 0d)
 				{
-					lastWallClock = host.C();
+					lastWallClock = host.Elapsed();
 				}
 				else
 				{
@@ -113,7 +113,7 @@ namespace Routing
 
 		private void Sample(Calendar calendar, ProfilerHost host)
 		{
-			TimeSpan timeSpan = host.C();
+			TimeSpan timeSpan = host.Elapsed();
 			AddRecord(calendar.CurrentTime(), timeSpan - lastWallClock, IsRunning());
 			lastWallClock = timeSpan;
 		}

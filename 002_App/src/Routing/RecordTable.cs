@@ -64,6 +64,13 @@ namespace Routing
                 return this.LookupCell(index);
             }
         }
+        /// <summary>
+        /// The stream with the index; the same cell as the indexer gives.
+        /// </summary>
+        public RecordCell GetStream(int index)
+        {
+            return this[index];
+        }
         private RecordCell LookupCell(int index)
         {
             if (index >= 0)

@@ -170,10 +170,10 @@ namespace Routing {
 				}
 				);
 
-				SetAllocationRule (ContextSelector.A (Owner (), Model ().CK ()));
+				SetAllocationRule (ContextSelector.Create (Owner (), Model ().CK ()));
 
-				if (!Equals (AllocationRule ().A (), null)) {
-					PooledRunSpace selectionContext = ((ElementRunSpace) Owner ()).GetRunContext ().GetTokenRunSpacePool ().Acquire (Owner (), (ElementRunSpace) null, AllocationRule ().a (), (RunSpaceTableCache) null);
+				if (!Equals (AllocationRule ().Rule (), null)) {
+					PooledRunSpace selectionContext = ((ElementRunSpace) Owner ()).GetRunContext ().GetTokenRunSpacePool ().Acquire (Owner (), (ElementRunSpace) null, AllocationRule ().ContextObject (), (RunSpaceTableCache) null);
 					candidateContexts = new ExecutionContextEnumerable (Owner (), AllocationRule (), selectionContext);
 				}
 
@@ -191,7 +191,7 @@ namespace Routing {
 						BatchActivityRunSpace activity = element as BatchActivityRunSpace;
 
 						if (!Equals (activity, null)) {
-							if (!(activity.ElementDefinition as BatchActivityElement).GetResourceUsageCostRate ().a (activity, activity.ParentRunSpace)) {
+							if (!(activity.ElementDefinition as BatchActivityElement).GetResourceUsageCostRate ().IsZero (activity, activity.ParentRunSpace)) {
 								hasActivityUsageCost = true;
 								break;
 							}
@@ -474,7 +474,7 @@ namespace Routing {
 		{
 			// The handler acts only when the state value differs from the cached capacity. This
 			// keeps writes that this class makes itself from being applied twice.
-			if (Owner().GetElementData ().O() != Capacity ()) {
+			if (Owner().GetElementData ().Operations() != Capacity ()) {
 				ApplyCapacityStateChange();
 			}
 		}
@@ -483,14 +483,14 @@ namespace Routing {
 		{
 			// An invalid state value is replaced with 0 before it is read back as the new
 			// capacity.
-			if (!ValidateCapacity(Owner().GetElementData ().O())) {
+			if (!ValidateCapacity(Owner().GetElementData ().Operations())) {
 				Owner().GetElementData ().B (0);
 			}
 
 			capacityIntegral = GetCapacityIntegral();
 			SetPreviousCapacity (Capacity ());
 
-			SetCapacity (Owner().GetElementData ().O ());
+			SetCapacity (Owner().GetElementData ().Operations ());
 			SetAvailableCapacityValue (AvailableCapacity() - ReservedAmount());
 
 			// Delta is derived after the fact. For example, state 7 over a previous capacity of 4
@@ -542,7 +542,7 @@ namespace Routing {
 			if(value < 0)
 			{
 				Owner ().runtimeWarningHandler (Owner (), new RuntimeWarning (Owner ().GetElementData ().GetHierarchicalName () + "_NegativeValueAssigned"), null,
-					string.Format (ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading(), Owner ().GetElementData ().GetHierarchicalName (), value), ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent (), null
+					string.Format (ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading, Owner ().GetElementData ().GetHierarchicalName (), value), ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent, null
 				);
 
 				return false;
@@ -1078,7 +1078,7 @@ namespace Routing {
 		internal void ScheduleRelease ()
 		{
 			if (!allocationEvent.IsScheduled ()) {
-				Owner ().GetModelContext ().CurrentHours (allocationEvent);
+				Owner ().GetModelContext ().ScheduleDeferredNow (allocationEvent);
 			}
 		}
 
@@ -1109,7 +1109,7 @@ namespace Routing {
 		{
 			delta = 0;
 
-			using (var aggTimer = Owner ().GetModelContext ().Tracer?.a ($"Attempting resource capacity allocation ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
+			using (var aggTimer = Owner ().GetModelContext ().Tracer?.BeginScope ($"Attempting resource capacity allocation ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 			{
 				while (Owner ().IsRoot ().NumberInQueue > 0) {
 					Owner ().GetModelContext ().Unschedule (allocationEvent);
@@ -1152,9 +1152,9 @@ namespace Routing {
 					QueueEntry<ResourceAvailabilityChecker> selected = null;
 					double allocatedBefore = AllocatedCapacity ();
 
-					if (Equals (AllocationRule ().A (), null))
+					if (Equals (AllocationRule ().Rule (), null))
 					{
-						using (var aggTimer2 = Owner ().GetModelContext ().Tracer?.a ($"Selecting allocation queue item via static ranking ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
+						using (var aggTimer2 = Owner ().GetModelContext ().Tracer?.BeginScope ($"Selecting allocation queue item via static ranking ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 						{
 							// StartAllocation and CancelAllocation set this flag when
 							// ShouldProceed changes the queue. Once the queue has changed, the
@@ -1163,7 +1163,7 @@ namespace Routing {
 							queueChanged = false;
 							int c = 0;
 
-							using (EntryQueue<ResourceAvailabilityChecker>.EntryEnumerator entries = Owner ().IsRoot ().aM ().CreateEnumerator ())
+							using (EntryQueue<ResourceAvailabilityChecker>.EntryEnumerator entries = Owner ().IsRoot ().GetItemQueue ().CreateEnumerator ())
 							{
 								while (entries.MoveNext ())
 								{
@@ -1203,14 +1203,14 @@ namespace Routing {
 					}
 					else
 					{
-						using (var aggTimer2 = Owner ().GetModelContext ().Tracer?.a ($"Selecting allocation queue item via dynamic selection ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
+						using (var aggTimer2 = Owner ().GetModelContext ().Tracer?.BeginScope ($"Selecting allocation queue item via dynamic selection ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 						{
 							queueChanged = false;
 							int c = 0;
 
-							using (var aggTimer3 = Owner ().GetModelContext ().Tracer?.a ($"Determining candidate allocation queue items ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
+							using (var aggTimer3 = Owner ().GetModelContext ().Tracer?.BeginScope ($"Determining candidate allocation queue items ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 							{
-								using (EntryQueue<ResourceAvailabilityChecker>.EntryEnumerator entries = Owner ().IsRoot ().aM ().CreateEnumerator ())
+								using (EntryQueue<ResourceAvailabilityChecker>.EntryEnumerator entries = Owner ().IsRoot ().GetItemQueue ().CreateEnumerator ())
 								{
 									while (entries.MoveNext ())
 									{
@@ -1238,11 +1238,11 @@ namespace Routing {
 
 							if (candidateContexts.CandidateCount () > 0)
 							{
-								using (var aggTimer3 = Owner ().GetModelContext ().Tracer?.a ($"Running dynamic selection rule on candidates ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
+								using (var aggTimer3 = Owner ().GetModelContext ().Tracer?.BeginScope ($"Running dynamic selection rule on candidates ({Owner ().HierarchicalName})", Owner ().ElementDefinition))
 								{
-									AllocationRule ().A (Owner (), (ElementRunSpace) Owner (), (EntityKind) Owner ().IsRoot ());
+									AllocationRule ().BeginSelection (Owner (), (ElementRunSpace) Owner (), (EntityKind) Owner ().IsRoot ());
 
-									oP<ResourceAvailabilityChecker> choice = AllocationRule ().A (candidateContexts) as oP<ResourceAvailabilityChecker>;
+									oP<ResourceAvailabilityChecker> choice = AllocationRule ().Select (candidateContexts) as oP<ResourceAvailabilityChecker>;
 
 									if (!Equals (choice, null))
 									{
@@ -1347,7 +1347,7 @@ namespace Routing {
 		{
 			allocatedItems.Add(record);
 			// The allocation rule is told about the new allocation as soon as the record is added.
-			AllocationRule().A(Owner(), (ElementRunSpace)Owner(), record.GetEntity(), default(SelectionRuleNotificationReason));
+			AllocationRule().Notify(Owner(), (ElementRunSpace)Owner(), record.GetEntity(), default(SelectionRuleNotificationReason));
 		}
 
 		internal void RemoveAllocatedItem (SeizeRecord record)
@@ -1844,8 +1844,8 @@ namespace Routing {
 				if (!Equals (entity, null)) {
 					// The activity's resource cost is added only when the entity's cost center
 					// resolves to this owner.
-					if (Equals(entity.UsesDefaultCostCenter()?.b().aa (), Owner ())) {
-						BatchActivityRunSpace activity = entity.UsesDefaultCostCenter ().A (entity.UsesDefaultCostCenter ().e ())?.B ();
+					if (Equals(entity.GetTravelerState()?.b().aa (), Owner ())) {
+						BatchActivityRunSpace activity = entity.GetTravelerState ().GetSegment (entity.GetTravelerState ().GetActiveSegment ())?.B ();
 
 						rate += activity.ComputeResourceCost (entity, context);
 					}
@@ -1871,7 +1871,7 @@ namespace Routing {
 			if (delta != 0) {
 				// Sums are snapped to zero within 1e-08, so repeated add-and-subtract does not
 				// leave a tiny residue.
-				Owner ().Cost.B (DoubleExtensions.SnapToZero (Owner ().Cost.K () + delta, 1e-08));
+				Owner ().Cost.StartValue = DoubleExtensions.SnapToZero (Owner ().Cost.StartValue + delta, 1e-08);
 
 				using (CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors (Owner ()).A ()) {
 					while (ancestors.MoveToParent ()) {
@@ -1912,7 +1912,7 @@ namespace Routing {
 		{
 			// Only positive one-off costs are applied. Zero and negative values are ignored.
 			if (cost > 0) {
-				entity.Cost.b (entity.Cost.j () + cost);
+				entity.Cost.b (entity.Cost.Value + cost);
 
 				using (CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors(entity).A ()) {
 					while (ancestors.MoveToParent ()) {
@@ -1927,7 +1927,7 @@ namespace Routing {
 		internal void ApplyReleaseCost (ObjectRunSpace entity, double delta)
 		{
 			if (delta != 0) {
-				entity.Cost.B (DoubleExtensions.SnapToZero (entity.Cost.K () + delta, 1e-08));
+				entity.Cost.StartValue = DoubleExtensions.SnapToZero (entity.Cost.StartValue + delta, 1e-08);
 
 				using (CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors (entity).A ()) {
 					while (ancestors.MoveToParent ()) {
@@ -2092,11 +2092,11 @@ namespace Routing {
 								// Value type 0 writes the period with value "0" and cost
 								// multiplier "1". Any other type needs both numeric columns to
 								// resolve.
-								if (valueTypeHandle.Resolve (context, owner.ParentRunSpace, i).A () == 0) {
+								if (valueTypeHandle.Resolve (context, owner.ParentRunSpace, i).GetNumber () == 0) {
 									write = true;
 								} else if (valueHandle.ResolveFlag(context, owner.ParentRunSpace, i) && costMultiplierHandle.ResolveFlag(context, owner.ParentRunSpace, i)) {
-									value = valueHandle.Resolve(context, owner.ParentRunSpace, i).A().ToString ();
-									costMultiplier = costMultiplierHandle.Resolve (context, owner.ParentRunSpace, i).A ().ToString ();
+									value = valueHandle.Resolve(context, owner.ParentRunSpace, i).GetNumber().ToString ();
+									costMultiplier = costMultiplierHandle.Resolve (context, owner.ParentRunSpace, i).GetNumber ().ToString ();
 
 									write = true;
 								}

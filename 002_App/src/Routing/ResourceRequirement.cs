@@ -727,7 +727,7 @@ namespace Routing
 
 		public bool IsSelectionConditionMet(ObjectRunSpace resource, ColumnValue resourceSpecifier)
 		{
-			using (resource?.GetModelContext().Tracer?.a("Checking selection condition (" + resource.HierarchicalName + ")", resource.ElementDefinition))
+			using (resource?.GetModelContext().Tracer?.BeginScope("Checking selection condition (" + resource.HierarchicalName + ")", resource.ElementDefinition))
 			{
 				if (!_isSelectionConditionSpecified.HasValue)
 				{
@@ -798,7 +798,7 @@ namespace Routing
 				case SM.SeizeSelectionGoal.Random:
 				{
 					ModelRun modelRun = ((ElementRunSpace) ParentObject.GetSeizeNode()).GetRunContext();
-					result = modelRun.EventRegistry().A(SelectionValue).A(0d, 1d, modelRun.RandomnessDisabled());
+					result = modelRun.EventRegistry().GetStream(SelectionValue).Uniform(0d, 1d, modelRun.RandomnessDisabled());
 					break;
 				}
 			}
@@ -838,7 +838,7 @@ namespace Routing
 			// A negative efficiency is reported, but the value is still returned to the caller.
 			if (efficiency < 0)
 			{
-				ErrorReporter.ReportPropertyError(_hostPlusRunSpace, _resourceEfficiencyPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), efficiency.ToString(), string.Empty, _resourceEfficiencyPropertyInstance.GetTarget().bb()));
+				ErrorReporter.ReportPropertyError(_hostPlusRunSpace, _resourceEfficiencyPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), efficiency.ToString(), string.Empty, _resourceEfficiencyPropertyInstance.GetTarget().GetHierarchicalName()));
 			}
 
 			return efficiency;
@@ -895,7 +895,7 @@ namespace Routing
 			if (keepReservedTimeoutLimit < 0)
 			{
 				ModelRun modelRun = ((ElementRunSpace) ParentObject.GetSeizeNode()).GetRunContext();
-				ErrorReporter.ReportErrorInContext(_hostPlusRunSpace, string.Format(ResourceStrings.ErrorNegativeValueException(), modelRun.ScaleToDisplayUnits(keepReservedTimeoutLimit, SM.UnitType.Time).ToString(), modelRun.GetDisplayUnitName(SM.UnitType.Time) + " ", _reservationTimeoutPropertyInstance.GetTarget().bb()));
+				ErrorReporter.ReportErrorInContext(_hostPlusRunSpace, string.Format(ResourceStrings.ErrorNegativeValueException(), modelRun.ScaleToDisplayUnits(keepReservedTimeoutLimit, SM.UnitType.Time).ToString(), modelRun.GetDisplayUnitName(SM.UnitType.Time) + " ", _reservationTimeoutPropertyInstance.GetTarget().GetHierarchicalName()));
 			}
 
 			// A zero timeout means no reservation. A negative one is reported as an error and also

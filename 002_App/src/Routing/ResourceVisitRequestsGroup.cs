@@ -197,7 +197,7 @@ namespace Routing
                 }
                 else
                 {
-                    this.m_seizeRequest.GetSeizer().GetOwner().EndToken(this.m_seizeRequest.GetSeizer());
+                    this.m_seizeRequest.GetSeizer().GetOwner().ReleaseToken(this.m_seizeRequest.GetSeizer());
                 }
                 // This returns the group to the pool, which resets it at once. The seize request,
                 // model run and event are then null, so nothing may use this group after this

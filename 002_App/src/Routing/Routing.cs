@@ -105,7 +105,7 @@ namespace Routing {
                 this.AddRequirementChecker(this.seizeRequest.RequestView[i]);
                 // The seized handler is attached at most once, even when several requirements are
                 // Deficient. Reset removes it without checking whether it was attached.
-                if (((this.seizeRequest.RequestView[i].QuantityKind() == Dorvetec.Engine.Resources.QuantityType.Deficient) 
+                if (((this.seizeRequest.RequestView[i].QuantityKind == Dorvetec.Engine.Resources.QuantityType.Deficient) 
                             && (this.seizedHandlerAttached == false))) {
                     this.GetResourceKey().AddSeizedHandler(this.seizedHandler);
                     this.seizedHandlerAttached = true;
@@ -347,7 +347,7 @@ namespace Routing {
         internal void ForwardVisit(Storage.ObjectRunSpace resource, PropertyGrid.ColumnValue value, ResourceRequirement requirement) {
             // The default visit type means that no visit is requested. A visitor group is created
             // lazily on the first real visit and reused for the rest.
-            if ((requirement.RequestVisitType() != default(SeizeRequestVisitType))) {
+            if ((requirement.RequestVisitType != default(SeizeRequestVisitType))) {
                 if ((this.GetVisitor() == null)) {
                     this.SetVisitor(this.modelRun.GetVisitRequestGroupPool().Acquire(this.seizeRequest));
                 }
@@ -368,7 +368,7 @@ namespace Routing {
                 App.Experiments.ResourceAvailabilityChecker checker = this.checkers[i];
                 // Queued requests are released only on Deficient slots whose queue holds the
                 // entity that was just recorded as seizing.
-                if (((checker.CurrentRequirement().QuantityKind() == Dorvetec.Engine.Resources.QuantityType.Deficient) 
+                if (((checker.CurrentRequirement().QuantityKind == Dorvetec.Engine.Resources.QuantityType.Deficient) 
                             && checker.HasQueueState(e.GetRecord().SeizingEntity()))) {
                     checker.ReleaseRequests();
                 }
@@ -394,7 +394,7 @@ namespace Routing {
                 }
                 else {
                     this.GetSeizeGate()?.ResetAllConstraints();
-                    this.GetEntity().GetOwner().EndToken(this.GetEntity());
+                    this.GetEntity().GetOwner().ReleaseToken(this.GetEntity());
                 }
                 // Disposing returns this context to the pool. No field may be used after this
                 // line.

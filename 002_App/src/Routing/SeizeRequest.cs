@@ -85,9 +85,9 @@ namespace Routing
             // A task node is evaluated only for the resources-of-type filter; otherwise
             // selectionItem stays null and selectionItemId becomes -1.
             selectionItem = GetFilterType() == ResourcesFilterType.ResourcesOfType && ac != null
-                      ? ac.EvaluateValue(y, y.ParentRunSpace).Value.AsTaskNode()
+                      ? ac.Evaluate(y, y.ParentRunSpace).Value.AsTaskNode()
                       : null;
-            selectionItemId = selectionItem?.InstanceId() ?? -1;
+            selectionItemId = selectionItem?.InstanceId ?? -1;
 
             // Subscribing lets OnRunSpaceDestroyed null the reference when the entity's run space
             // completes, so a stale entity is not used.
@@ -257,33 +257,33 @@ namespace Routing
                        bool z)
         {
             // Exit gracefully in the case of faulty input data:
-            if ((y.ObjectSeizeType() == ObjectSeizeType.DynamicResources ||
-                 y.ObjectSeizeType() == ObjectSeizeType.FixedResources) &&
-                y.Entity() == null)
+            if ((y.ObjectSeizeType == ObjectSeizeType.DynamicResources ||
+                 y.ObjectSeizeType == ObjectSeizeType.FixedResources) &&
+                y.Entity == null)
             {
                 return false;
             }
             // An empty resolved collection always fails; the trace message is written only if the
             // named list itself is not empty.
-            if (y.ObjectSeizeType() == ObjectSeizeType.ResourceList && y.ResourceCollection().Count == 0)
+            if (y.ObjectSeizeType == ObjectSeizeType.ResourceList && y.ResourceCollection.Count == 0)
             {
                 // The message names the seizing entity when there is one, and otherwise the
                 // current step.
-                if (!y.ResourceList().IsEmpty() && GetSeizer().TraceFlag)
+                if (!y.ResourceList.IsEmpty() && GetSeizer().TraceFlag)
                 {
-                    if (y.SeizingEntity() != null)
+                    if (y.SeizingEntity != null)
                     {
                         string message =
                             string.Format(ResourceStrings.ResourceRequirementEmptyResourceListForEntity(), GetSeizeNode().HierarchicalName,
-                                          y.ObjectSeizeType().ToString(), y.ResourceList().GetInstanceName());
+                                          y.ObjectSeizeType.ToString(), y.ResourceList.GetInstanceName());
                         GetSeizer().traceMethod(GetSeizer(), ScopeKind.Scope0, message);
                     }
                     else
                     {
                         string message = string.Format(
                             ResourceStrings.ResourceRequirementEmptyResourceList(), GetSeizeNode().HierarchicalName,
-                            GetSeizer().traceInfo.Step.Name.ToLower(), y.ObjectSeizeType().ToString(),
-                            y.ResourceList().GetInstanceName());
+                            GetSeizer().traceInfo.Step.Name.ToLower(), y.ObjectSeizeType.ToString(),
+                            y.ResourceList.GetInstanceName());
                         GetSeizer().traceMethod(GetSeizer(), ScopeKind.Scope0, message);
                     }
                 }
@@ -298,11 +298,11 @@ namespace Routing
             {
                 if (GetSeizer().TraceFlag)
                 {
-                    if (y.SeizingEntity() != null)
+                    if (y.SeizingEntity != null)
                     {
                         string message =
                             string.Format(ResourceStrings.ResourceRequirementNonPositiveNumberOfResourcesForEntity(), GetSeizeNode().HierarchicalName,
-                                          y.ComputeNumberOfResources().ToString(), y.ObjectSeizeType().ToString(), y.HierarchicalName());
+                                          y.ComputeNumberOfResources().ToString(), y.ObjectSeizeType.ToString(), y.HierarchicalName);
                         GetSeizer().traceMethod(GetSeizer(), ScopeKind.Scope0, message);
                     }
                     else
@@ -310,7 +310,7 @@ namespace Routing
                         string message =
                             string.Format(ResourceStrings.ResourceRequirementNonPositiveNumberOfResources(), GetSeizeNode().HierarchicalName,
                                           GetSeizer().traceInfo.Step.Name.ToLower(),
-                                          y.ComputeNumberOfResources().ToString(), y.ObjectSeizeType().ToString(), y.HierarchicalName());
+                                          y.ComputeNumberOfResources().ToString(), y.ObjectSeizeType.ToString(), y.HierarchicalName);
                         GetSeizer().traceMethod(GetSeizer(), ScopeKind.Scope0, message);
                     }
                 }
@@ -322,11 +322,11 @@ namespace Routing
             {
                 if (GetSeizer().TraceFlag)
                 {
-                    if (y.SeizingEntity() != null)
+                    if (y.SeizingEntity != null)
                     {
                         string message =
                             string.Format(ResourceStrings.ResourceRequirementNonPositiveUnitsPerResourceForEntity(), GetSeizeNode().HierarchicalName,
-                                          w2.ToString(), y.ObjectSeizeType().ToString(), y.HierarchicalName());
+                                          w2.ToString(), y.ObjectSeizeType.ToString(), y.HierarchicalName);
                         GetSeizer().traceMethod(GetSeizer(), ScopeKind.Scope0, message);
                     }
                     else
@@ -334,7 +334,7 @@ namespace Routing
                         string message =
                             string.Format(ResourceStrings.ResourceRequirementNonPositiveUnitsPerResource(), GetSeizeNode().HierarchicalName,
                                           GetSeizer().traceInfo.Step.Name.ToLower(),
-                                          w2.ToString(), y.ObjectSeizeType().ToString(), y.HierarchicalName());
+                                          w2.ToString(), y.ObjectSeizeType.ToString(), y.HierarchicalName);
                         GetSeizer().traceMethod(GetSeizer(), ScopeKind.Scope0, message);
                     }
                 }
@@ -351,7 +351,7 @@ namespace Routing
         /// initialization, for example after the node is reused for another instance.
         /// </summary>
         public TaskNode GetSelectionItem() =>
-            selectionItem != null && selectionItem.InstanceId() == selectionItemId ? selectionItem : null;
+            selectionItem != null && selectionItem.InstanceId == selectionItemId ? selectionItem : null;
         public bool IsRequestPending() => requestPending;
         private void SetRequestPending(bool y) => requestPending = y;
         /// <summary>

@@ -52,7 +52,7 @@ namespace Routing
                 // plus a near-zero delay; for example 5.0 schedules at now + 5.0.
                 if (GetHoldDuration() > double.Epsilon)
                 {
-                    calendarEvent.SetPriority(GetReleaseNode().GetModelContext().CurrentTime() + GetHoldDuration());
+                    calendarEvent.SetPriority(GetReleaseNode().GetModelContext().CurrentHours() + GetHoldDuration());
                     modelRun.Clock().Schedule(calendarEvent);
                 }
                 else
@@ -76,11 +76,11 @@ namespace Routing
             // The event has already fired, so it is dropped here so that Reset will not cancel or
             // return it again.
             calendarEvent = null;
-            GetReleaseNode().ResourceState().ReleaseHold(this, true, true, false);
+            GetReleaseNode().ResourceState().CancelReservation(this, true, true, false);
         }
         private void OnHoldNodeInitialized(object y, EventArgs z)
         {
-            GetReleaseNode().ResourceState().ReleaseHold(this, true, true, false);
+            GetReleaseNode().ResourceState().CancelReservation(this, true, true, false);
         }
         public TimedHold GetNextInPool() => nextInPool;
         public void SetNextInPool(TimedHold y) => nextInPool = y;

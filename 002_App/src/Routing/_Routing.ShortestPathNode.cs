@@ -150,9 +150,9 @@ namespace Routing
 		internal void UpdateShortestPaths ()
 		{
 			ProfilerHost profiler = GetNetwork ().GetModelContext ().Tracer;
-			using (profiler?.Begin ("Update Shortest Paths On Network")) {
-				using (profiler?.Begin ("Update Shortest Paths On Network '" + GetNetwork ().HierarchicalName + "'")) {
-					using (profiler?.BeginFor ($"Update Shortest Paths On Network '{GetNetwork ().HierarchicalName}' From Node '{GetNode ().HierarchicalName}'", this)) {
+			using (profiler?.BeginScope ("Update Shortest Paths On Network")) {
+				using (profiler?.BeginScope ("Update Shortest Paths On Network '" + GetNetwork ().HierarchicalName + "'")) {
+					using (profiler?.BeginScope ($"Update Shortest Paths On Network '{GetNetwork ().HierarchicalName}' From Node '{GetNode ().HierarchicalName}'", this)) {
 						if (outgoingLinks.Count > 0) {
 							ModelRun run = GetNetwork ().GetRunContext ();
 							int count = GetNetwork ().NodesView.Count;
@@ -164,7 +164,7 @@ namespace Routing
 							// Labels must cover every network node because heap ids and neighbor
 							// indexes are network indexes.
 							ArrayReuse.ClearOrResize (ref labels, count);
-							if (!GetNetwork ().TieBreakerEnabled ()) {
+							if (!GetNetwork ().TieBreakerEnabled) {
 								for (int i = 0; i < count; i++) {
 									labels [i] = PathPriority.Infinite ();
 								}
@@ -184,9 +184,9 @@ namespace Routing
 							// hop falls back to ln below.
 							labels [GetIndex ()] = new PathPriority (null, null, 0.0, 0.0, 0.0);
 							heapNodes [GetIndex ()] = heapNodePool.Rent (GetIndex (), labels [GetIndex ()]);
-							heap.Push (heapNodes [GetIndex ()]);
+							heap.Enqueue (heapNodes [GetIndex ()]);
 							while (heap.Count () > 0) {
-								HeapNode current = heap.Pop ();
+								HeapNode current = heap.Dequeue ();
 								ShortestPathNode link = GetNetwork ().NodesView [current.GetId ()];
 								int currentIndex = link.GetIndex ();
 								// The heap node goes back to the pool right after popping; only
@@ -206,7 +206,7 @@ namespace Routing
 											double distance = labels [currentIndex].cost + ln.SizeLength ();
 											double weight = labels [currentIndex].estimate + ln.SizeLength () * GetNetwork ().GetLinkCost (ln);
 											double turns = 0;
-											if (GetNetwork ().TieBreakerEnabled ()) {
+											if (GetNetwork ().TieBreakerEnabled) {
 												// A turn costs 1 only when the arriving and leaving
 												// link directions are not parallel; ties on cost are
 												// then settled by fewer turns.
@@ -233,13 +233,13 @@ namespace Routing
 												// otherwise its priority is lowered in place.
 												if (heapNodes [nextIndex] == null) {
 													heapNodes [nextIndex] = heapNodePool.Rent (nextIndex, labels [nextIndex]);
-													heap.Push (heapNodes [nextIndex]);
+													heap.Enqueue (heapNodes [nextIndex]);
 												} else {
 													heapNodes [nextIndex].priority = labels [nextIndex];
-													heap.Update (heapNodes [nextIndex]);
+													heap.BubbleUp (heapNodes [nextIndex]);
 												}
 											}
-											if (GetNetwork ().TieBreakerEnabled ()) {
+											if (GetNetwork ().TieBreakerEnabled) {
 												// A strictly better label voids earlier ties; an
 												// equal one is kept as an alternative.
 												if (comparison < 0) {
@@ -255,7 +255,7 @@ namespace Routing
 							run.ExpressionPool ().Return (state);
 						}
 						// Marks these labels current for the network's present update count.
-						lastUpdate = GetNetwork ().UpdateCount ();
+						lastUpdate = GetNetwork ().UpdateCount;
 						GetNetwork ().SetPathsDirty (true);
 					}
 				}
@@ -269,7 +269,7 @@ namespace Routing
 			if ((outgoingLinks.Count == 0) || (this == target) || (target == null) || (target.GetNetwork () != GetNetwork ())) {
 				return null;
 			}
-			if (lastUpdate < GetNetwork ().UpdateCount ()) {
+			if (lastUpdate < GetNetwork ().UpdateCount) {
 				UpdateShortestPaths ();
 			}
 			if (traveler == null) {
@@ -277,11 +277,11 @@ namespace Routing
 			}
 			// Fast path: a single exit, an unreachable target, or no traveler and no tie breaker
 			// all reduce to the stored first link.
-			if ((outgoingLinks.Count == 1) || (double.IsPositiveInfinity (labels [target.GetIndex ()].cost)) || ((!useTraveler) && (!GetNetwork ().TieBreakerEnabled ()))) {
+			if ((outgoingLinks.Count == 1) || (double.IsPositiveInfinity (labels [target.GetIndex ()].cost)) || ((!useTraveler) && (!GetNetwork ().TieBreakerEnabled))) {
 				return labels [target.GetIndex ()].edge.FirstLink ();
 			}
 			if (!useTraveler) {
-				List<LinkElement2> pathLinks = GetNetwork ().LinkBuffer ();
+				List<LinkElement2> pathLinks = GetNetwork ().LinkBuffer;
 				FillLinks (target, previousLink, pathLinks);
 				if (pathLinks.Count <= 0) {
 					return null;
@@ -298,10 +298,10 @@ namespace Routing
 						if (!double.IsPositiveInfinity (predecessor.GetDistance (target))) {
 							LinkElement2 lastLink = default(LinkElement2);
 							double penalty = 0;
-							if (!GetNetwork ().TieBreakerEnabled ()) {
+							if (!GetNetwork ().TieBreakerEnabled) {
 								lastLink = predecessor.GetNextLink (target) ?? link;
 							} else {
-								List<LinkElement2> pathLinks = GetNetwork ().LinkBuffer ();
+								List<LinkElement2> pathLinks = GetNetwork ().LinkBuffer;
 								predecessor.FillLinks (target, link, pathLinks);
 								lastLink = (pathLinks.Count > 0 ? pathLinks [pathLinks.Count - 1] : link);
 								// Turn count includes the turn from the link the traveler arrived
@@ -333,7 +333,7 @@ namespace Routing
 			if ((outgoingLinks.Count == 0) || (this == target) || (target == null) || (target.GetNetwork () != GetNetwork ())) {
 				return null;
 			}
-			if (lastUpdate < GetNetwork ().UpdateCount ()) {
+			if (lastUpdate < GetNetwork ().UpdateCount) {
 				UpdateShortestPaths ();
 			}
 			return labels [target.GetIndex ()].edge.LastLink ();
@@ -347,7 +347,7 @@ namespace Routing
 			if ((outgoingLinks.Count == 0) || (target == null) || (target.GetNetwork () != GetNetwork ())) {
 				return double.PositiveInfinity;
 			}
-			if (lastUpdate < GetNetwork ().UpdateCount ()) {
+			if (lastUpdate < GetNetwork ().UpdateCount) {
 				UpdateShortestPaths ();
 			}
 			return labels [target.GetIndex ()].cost;
@@ -361,7 +361,7 @@ namespace Routing
 			if ((outgoingLinks.Count == 0) || (target == null) || (target.GetNetwork () != GetNetwork ())) {
 				return double.PositiveInfinity;
 			}
-			if (lastUpdate < GetNetwork ().UpdateCount ()) {
+			if (lastUpdate < GetNetwork ().UpdateCount) {
 				UpdateShortestPaths ();
 			}
 			return labels [target.GetIndex ()].estimate;
@@ -375,7 +375,7 @@ namespace Routing
 			if ((outgoingLinks.Count == 0) || (target == null) || (target.GetNetwork () != GetNetwork ())) {
 				return double.PositiveInfinity;
 			}
-			if (lastUpdate < GetNetwork ().UpdateCount ()) {
+			if (lastUpdate < GetNetwork ().UpdateCount) {
 				UpdateShortestPaths ();
 			}
 			return labels [target.GetIndex ()].tiebreak;
@@ -391,7 +391,7 @@ namespace Routing
 			if ((outgoingLinks.Count == 0) || (this == target) || (target == null) || (target.GetNetwork () != GetNetwork ())) {
 				return;
 			}
-			if (lastUpdate < GetNetwork ().UpdateCount ()) {
+			if (lastUpdate < GetNetwork ().UpdateCount) {
 				UpdateShortestPaths ();
 			}
 			if (double.IsPositiveInfinity (labels [target.GetIndex ()].cost)) {
@@ -400,7 +400,7 @@ namespace Routing
 			ShortestPathNode current = target;
 			while (current != this) {
 				LinkElement2 chosenLink = default(LinkElement2);
-				if ((current.GetIncomingLinks ().Count == 1) || (!GetNetwork ().TieBreakerEnabled ())) {
+				if ((current.GetIncomingLinks ().Count == 1) || (!GetNetwork ().TieBreakerEnabled)) {
 					chosenLink = labels [current.GetIndex ()].edge.LastLink ();
 				} else {
 					// The link already added after current, i.e. the one leaving current toward
@@ -442,20 +442,20 @@ namespace Routing
 
 		private bool IsAllowedDirection (ShortestPathNode from, LinkElement2 link)
 		{
-			if (GetNetwork ().GraphType () == NetworkShortestPathsGraphType.Undirected) {
+			if (GetNetwork ().GraphType == NetworkShortestPathsGraphType.Undirected) {
 				return true;
-			} else if (GetNetwork ().GraphType () == NetworkShortestPathsGraphType.Directed) {
+			} else if (GetNetwork ().GraphType == NetworkShortestPathsGraphType.Directed) {
 				if (link.StartNode () == from.GetNode ()) {
 					// Direction 0 allows both ways, 1 only start to end, 2 only end to start.
-					if ((link.IsRoot ().Direction () == 1) || (link.IsRoot ().Direction () == 0)) {
+					if ((link.IsRoot ().ReadIntegerValue () == 1) || (link.IsRoot ().ReadIntegerValue () == 0)) {
 						return true;
 					}
 				} else if (link.EndNode () == from.GetNode ()) {
-					if ((link.IsRoot ().Direction () == 2) || (link.IsRoot ().Direction () == 0)) {
+					if ((link.IsRoot ().ReadIntegerValue () == 2) || (link.IsRoot ().ReadIntegerValue () == 0)) {
 						return true;
 					}
 				}
-			} else if (GetNetwork ().GraphType () == NetworkShortestPathsGraphType.Flow) {
+			} else if (GetNetwork ().GraphType == NetworkShortestPathsGraphType.Flow) {
 				if (link.LinkType () == LinkType.Unidirectional) {
 					return true;
 				} else if ((link.QueuedCount () == 0) && (link.IsLogResourceUsage ().NumberInQueue == 1) && (link.IsLogResourceUsage ().FirstItem ().Owner ().Traveler ().IsEntering ())) {

@@ -38,7 +38,7 @@ namespace Schedules
     private static readonly TimeSpan TrialPeriod = TimeSpan.FromDays(30.0);
     private static readonly string EvaluationEditionText = ResourceStrings.EvaluationEdition();
     private static readonly string ExpressEditionText = ResourceStrings.ExpressEdition();
-    private static readonly string DesignEditionText = ResourceStrings.DesignEdition();
+    private static readonly string DesignEditionText = ResourceStrings.DesignEdition;
     private static readonly string TeamEditionText = ResourceStrings.TeamEdition();
     private static readonly string ProfessionalEditionText = ResourceStrings.ProfessionalEdition();
     private static readonly string ProfessionalRuntimeEditionText = ResourceStrings.ProfessionalRuntimeEdition();
@@ -54,7 +54,7 @@ namespace Schedules
     private static readonly string UnknownEditionText = ResourceStrings.UnknownEdition();
     private static readonly string EvaluationEditionShortText = ResourceStrings.EvaluationEditionShort();
     private static readonly string ExpressEditionShortText = ResourceStrings.ExpressEditionShort();
-    private static readonly string DesignEditionShortText = ResourceStrings.DesignEditionShort();
+    private static readonly string DesignEditionShortText = ResourceStrings.DesignEditionShort;
     private static readonly string TeamEditionShortText = ResourceStrings.TeamEditionShort();
     private static readonly string ProfessionalEditionShortText = ResourceStrings.ProfessionalEditionShort();
     private static readonly string ProfessionalRuntimeEditionShortText = ResourceStrings.ProfessionalRuntimeEditionShort();
@@ -1150,7 +1150,7 @@ namespace Schedules
     /// </summary>
     private string GetLimitsSummary()
     {
-      string format = ResourceStrings.CommonEvaluationMessage();
+      string format = ResourceStrings.CommonEvaluationMessage;
       object[] limits = new object[8];
       limits[0] = (object) ModelLimitMonitor.GetMinimumCountLimit(this);
       limits[1] = (object) ModelLimitMonitor.GetObjectCountLimit(this);
@@ -1250,7 +1250,7 @@ namespace Schedules
         case SourceKind.Kind14:
           allowed = code == 0 || code == 1 || code == 8 || code == 2 || code == 14 || code == 18 || code == 17 || code == 9 || code == 15 || code == 19 || (code == 5 || code == 6) && edition != 2;
           if (!allowed)
-            message = ResourceStrings.CommercialVersionFailOpen();
+            message = ResourceStrings.CommercialVersionFailOpen;
           break;
         case SourceKind.Kind18:
           allowed = code == 18 || code == 6;
@@ -1267,7 +1267,7 @@ namespace Schedules
         case SourceKind.Kind16:
           allowed = code == 0 || code == 1 || code == 8 || code == 2 || code == 14 || code == 18 || code == 17 || code == 9 || code == 15 || code == 19 || code == 10 || (code == 5 || code == 6) && edition != 2;
           if (!allowed)
-            message = ResourceStrings.CommercialVersionFailOpen();
+            message = ResourceStrings.CommercialVersionFailOpen;
           break;
         case SourceKind.Kind19:
           allowed = code == 15 || code == 18 || code == 19 || code == 14 || code == 6;
@@ -1277,7 +1277,7 @@ namespace Schedules
         case SourceKind.Kind10:
           allowed = code == 9 || code == 15 || code == 10 || code == 6 && edition != 2;
           if (!allowed)
-            message = edition == 2 ? ResourceStrings.CommercialVersionFailOpen() : ResourceStrings.SchedulingEditionFailOpen();
+            message = edition == 2 ? ResourceStrings.CommercialVersionFailOpen : ResourceStrings.SchedulingEditionFailOpen();
           break;
         case SourceKind.Kind3:
         case SourceKind.Kind4:
@@ -1311,7 +1311,7 @@ namespace Schedules
         else if (allowed && document.GetLicenseCode() != 6 && !this.MachineIdentity.IsForThisMachine(document.GetMachineData2()))
         {
           allowed = false;
-          message = ResourceStrings.DifferentMachineFailOpen();
+          message = ResourceStrings.DifferentMachineFailOpen;
         }
       }
       // This runs after the previous block and can overwrite its message, so a document failing
@@ -1357,7 +1357,7 @@ namespace Schedules
     /// </summary>
     public bool CanDisplayBanner()
     {
-      if (this._suppression.IsActive())
+      if (this._suppression.IsActive)
         return true;
       return this.GetEdition() == SourceKind.Kind6 || this.GetEdition() == SourceKind.Kind5 || this.GetEdition() == SourceKind.Kind2 || this.GetEdition() == SourceKind.Kind14 || this.GetEdition() == SourceKind.Kind9 || this.GetEdition() == SourceKind.Kind15 || this.GetEdition() == SourceKind.Kind19;
     }
@@ -1381,7 +1381,7 @@ namespace Schedules
     /// </summary>
     public bool CanUseFeature60()
     {
-      if (!this._suppression.IsActive())
+      if (!this._suppression.IsActive)
         return this.GetEdition() == SourceKind.Kind6;
       return true;
     }

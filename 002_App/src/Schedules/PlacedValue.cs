@@ -14,17 +14,17 @@ namespace Schedules
 
         public double X
         {
-            get { return Location.X; }
+            get { return Location.Width; }
         }
 
         public double Y
         {
-            get { return Location.Y; }
+            get { return Location.Height; }
         }
 
         public double Z
         {
-            get { return Location.Z; }
+            get { return Location.Depth; }
         }
 
         public double Value
@@ -46,7 +46,7 @@ namespace Schedules
             return Location.Equals(other.Location) && Value == other.Value;
         }
 
-        public static readonly PlacedValue Empty = new PlacedValue(ResizeInfo.Empty, 0.0);
+        public static readonly PlacedValue Empty = new PlacedValue(ResizeInfo.Zero, 0.0);
 
         private readonly ResizeInfo _location;
         private readonly double _value;

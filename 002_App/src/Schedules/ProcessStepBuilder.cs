@@ -139,10 +139,10 @@ namespace Schedules
         {
             this.AddStep<AddRowInstance, AddRowDefinition>(d =>
             {
-                d.TableNameProperty.Value = tableName;
-                d.KeyColumnValueProperty.Value = value;
-                d.ObjectTypeProperty.Value = objectType.ToString();
-                d.ObjectOrElementProperty.Value = objectPath;
+                d.TableNameProperty().Value = tableName;
+                d.KeyColumnValueProperty().Value = value;
+                d.ObjectTypeProperty().Value = objectType.ToString();
+                d.ObjectOrElementProperty().Value = objectPath;
             });
         }
         protected void AddSetRow(string singleRowTableName, string column, SetTableObjectType objectType, string objectOrElementName)
@@ -244,7 +244,7 @@ namespace Schedules
         {
             this.AddStep<WaitInstance, WaitStep>(d =>
             {
-                d.EventNameProperty.Value = expression;
+                d.EventNameProperty().Value = expression;
             });
         }
         /// <summary>

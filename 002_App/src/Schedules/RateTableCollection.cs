@@ -54,7 +54,7 @@ namespace Schedules
         protected override void InsertItem(int index, RateTable item)
         {
             base.InsertItem(index, item);
-            this.owner.A(item, index);
+            this.owner.InsertRateTable(item, index);
         }
 
         protected override void RemoveItem(int index)
@@ -63,7 +63,7 @@ namespace Schedules
             // The row event is raised before removal while the item is still at the index.
             this.OnListChanged(new RowChangedArgs(item, index));
             base.RemoveItem(index);
-            this.owner.A(item);
+            this.owner.RemoveRateTable(item);
         }
 
         public void ReplaceAt(int index, RateTable table)
@@ -73,7 +73,7 @@ namespace Schedules
             if (!object.ReferenceEquals(previous, table))
             {
                 base[index] = table;
-                this.owner.A(index, previous, table);
+                this.owner.ReplaceRateTable(index, previous, table);
             }
         }
 

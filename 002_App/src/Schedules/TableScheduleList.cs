@@ -70,7 +70,7 @@ namespace Schedules
         protected override void InsertItem(int index, TableSchedule item)
         {
             base.InsertItem(index, item);
-            owner.A(item, index);
+            owner.InsertShift(item, index);
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace Schedules
             OnListChanged(new RowChangedArgs(item, index));
 
             base.RemoveItem(index);
-            owner.A(item);
+            owner.RemoveShift(item);
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace Schedules
 
             foreach (TableSchedule schedule in items)
             {
-                owner.A(schedule);
+                owner.RemoveShift(schedule);
             }
         }
 
@@ -111,7 +111,7 @@ namespace Schedules
             if (current != schedule)
             {
                 SetItem(index, schedule);
-                owner.A(index, current, schedule);
+                owner.ReplaceShift(index, current, schedule);
             }
         }
 

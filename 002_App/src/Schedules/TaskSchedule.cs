@@ -44,6 +44,9 @@ internal class TaskSchedule
 
     public string GetTaskName() => calendar.GetName();
 
+    /// <summary>The calendar this schedule runs; two schedules over the same calendar are the same task.</summary>
+    public CalendarDefinition GetTask() => calendar;
+
     /// <summary>The value in force now.</summary>
     public double GetStartValue() => currentValue;
 

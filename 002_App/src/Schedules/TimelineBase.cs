@@ -66,12 +66,12 @@ internal abstract class TimelineBase
             var dayIndex = 0;
             foreach (var dayPatternReference in dayPatternReferences)
             {
-                if (dayPatternReference.egS != null)
+                if (dayPatternReference.DayPattern != null)
                 {
                     // Pattern entry n covers day n of the cycle, so offsets are shifted by n whole
                     // days.
                     var timeSpan = TimeSpan.FromDays(dayIndex);
-                    foreach (var workingHours in dayPatternReference.egS.WorkPeriods)
+                    foreach (var workingHours in dayPatternReference.DayPattern.WorkPeriods)
                     {
                         list.Add(new Segment(timeSpan + workingHours.StartOffset, timeSpan + workingHours.EndOffset, GetValueForWorkPeriod(workingHours, tokenRunSpace, now)));
                     }

@@ -377,6 +377,8 @@ namespace Schedules
 {
 	internal partial class ScheduleDataSet
 	{
+		private readonly Calendars.ScheduleCollection schedules;
+
 		private readonly DayPatternList days;
 
 		private readonly TableScheduleList exceptions;
@@ -597,14 +599,14 @@ namespace Calendars
 			// Schedule functions are offered only when tables are not requested.
 			if (!options.HasFlag(Expressions2.AutoCompleteOptions.IncludeTables))
 			{
-				AddFunctionChoice(choices, Expressions2.ReferenceNames.NameKeyword, Localization.ResourceStrings.DescriptionForScheduleFunctionName());
-				AddFunctionChoice(choices, Expressions2.ReferenceNames.ValueKeyword + "( dateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionValue());
-				AddFunctionChoice(choices, Expressions2.ReferenceNames.NextValueKeyword + "( dateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionNextValue());
-				AddFunctionChoice(choices, Expressions2.ReferenceNames.TimeOfNextValueKeyword + "( dateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionTimeOfNextValue());
-				AddFunctionChoice(choices, Expressions2.ReferenceNames.TimeUntilNextValueKeyword + "( dateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionTimeUntilNextValue());
-				AddFunctionChoice(choices, Expressions2.ReferenceNames.AverageValueKeyword + "( fromDateTime, toDateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionAverageValue());
-				AddFunctionChoice(choices, Expressions2.ReferenceNames.MinimumValueKeyword + "( fromDateTime, toDateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionMinimumValue());
-				AddFunctionChoice(choices, Expressions2.ReferenceNames.MaximumValueKeyword + "( fromDateTime, toDateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionMaximumValue());
+				AddFunctionChoice(choices, Expressions2.ReferenceNames.NameKeyword, Localization.ResourceStrings.DescriptionForScheduleFunctionName);
+				AddFunctionChoice(choices, Expressions2.ReferenceNames.ValueKeyword + "( dateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionValue);
+				AddFunctionChoice(choices, Expressions2.ReferenceNames.NextValueKeyword + "( dateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionNextValue);
+				AddFunctionChoice(choices, Expressions2.ReferenceNames.TimeOfNextValueKeyword + "( dateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionTimeOfNextValue);
+				AddFunctionChoice(choices, Expressions2.ReferenceNames.TimeUntilNextValueKeyword + "( dateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionTimeUntilNextValue);
+				AddFunctionChoice(choices, Expressions2.ReferenceNames.AverageValueKeyword + "( fromDateTime, toDateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionAverageValue);
+				AddFunctionChoice(choices, Expressions2.ReferenceNames.MinimumValueKeyword + "( fromDateTime, toDateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionMinimumValue);
+				AddFunctionChoice(choices, Expressions2.ReferenceNames.MaximumValueKeyword + "( fromDateTime, toDateTime )", Localization.ResourceStrings.DescriptionForScheduleFunctionMaximumValue);
 			}
 		}
 

@@ -25,6 +25,13 @@ namespace Scheduling
 
         public override bool CanResetValue(object component) => false;
 
+        /// <summary>
+        /// CanResetValue is false, so there is no default to go back to.
+        /// </summary>
+        public override void ResetValue(object component)
+        {
+        }
+
         public override bool ShouldSerializeValue(object component) => false;
     }
 }

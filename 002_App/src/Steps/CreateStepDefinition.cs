@@ -67,8 +67,8 @@ namespace Steps
                     RequiredValue = false
                 };
             // OriginalEntityObject applies only when CreateType has numeric value 3.
-            FragmentProperty.ApplicableWhen = NewObjectTypeProperty;
-            FragmentProperty.SwitchCaseNumericValue = 3;
+            FragmentProperty.SwitchProperty = NewObjectTypeProperty;
+            FragmentProperty.SetSwitchValue(3);
 
 
             // EntityType is optional because in copy modes the type can fall back to the source
@@ -83,11 +83,11 @@ namespace Steps
                          RequiredValue = false,
                          UseDefaultEntity = false
                      };
-            EntityTypeProperty.ApplicableWhen = NewObjectTypeProperty;
+            EntityTypeProperty.SwitchProperty = NewObjectTypeProperty;
             // EntityType applies for every CreateType except numeric value 4, the case where only
             // tokens are created and no object type is used.
             EntityTypeProperty.SwitchNumericCondition = SwitchNumericConditions.NotEqualTo;
-            EntityTypeProperty.SwitchCaseNumericValue = 4;
+            EntityTypeProperty.SetSwitchValue(4);
 
             ObjectReferenceProperty TokenAssociatedObject =
                 new ObjectReferenceProperty("TokenAssociatedObject")
@@ -100,8 +100,8 @@ namespace Steps
                 };
             // The token associated object and context object apply only when CreateType has
             // numeric value 4.
-            TokenAssociatedObject.ApplicableWhen = NewObjectTypeProperty;
-            TokenAssociatedObject.SwitchCaseNumericValue = 4;
+            TokenAssociatedObject.SwitchProperty = NewObjectTypeProperty;
+            TokenAssociatedObject.SetSwitchValue(4);
 
             ObjectReferenceProperty TokenContextObject =
                 new ObjectReferenceProperty("TokenContextObject")
@@ -112,8 +112,8 @@ namespace Steps
                     DefaultString = string.Empty,
                     RequiredValue = false
                 };
-            TokenContextObject.ApplicableWhen = NewObjectTypeProperty;
-            TokenContextObject.SwitchCaseNumericValue = 4;
+            TokenContextObject.SwitchProperty = NewObjectTypeProperty;
+            TokenContextObject.SetSwitchValue(4);
 
 
             // Evaluated at run time and floored to an integer, so 2.9 creates 2; a result below 1
@@ -138,9 +138,9 @@ namespace Steps
                     RequiredValue = false
                 };
             // Stock requirements apply only when CreateType has numeric value 0.
-            stockRequirementsTable.ApplicableWhen = NewObjectTypeProperty;
+            stockRequirementsTable.SwitchProperty = NewObjectTypeProperty;
             stockRequirementsTable.SwitchNumericCondition = SwitchNumericConditions.EqualTo;
-            stockRequirementsTable.SwitchCaseNumericValue = 0;
+            stockRequirementsTable.SetSwitchValue(0);
 
             PropertyGroup fixedInformationTableGroup =
                 new PropertyGroup
@@ -231,11 +231,11 @@ namespace Steps
             saveCreatedReferenceSelectionProperty.SetReferenceType(StateReferenceType.ObjectReference);
             saveCreatedReferenceSelectionProperty.SetIsAssignable(true);
 
-            saveCreatedReferenceSelectionProperty.ApplicableWhen = NewObjectTypeProperty;
+            saveCreatedReferenceSelectionProperty.SwitchProperty = NewObjectTypeProperty;
             // Hidden for CreateType numeric value 4, because that mode creates no object whose
             // reference could be saved.
             saveCreatedReferenceSelectionProperty.SwitchNumericCondition = SwitchNumericConditions.NotEqualTo;
-            saveCreatedReferenceSelectionProperty.SwitchCaseNumericValue = 4;
+            saveCreatedReferenceSelectionProperty.SetSwitchValue(4);
 
 
             // Decides how each token made for a created item is run: handed off directly, run
@@ -502,7 +502,7 @@ namespace Steps
             }
             // Floors before the int cast, so for example 3.7 gives 3, and values between 0 and 1
             // give 0.
-            int numberToCreate = (int)Math.Floor((double)NumberToCreateProperty.GetValue(ec, ec.ParentRunSpace));
+            int numberToCreate = (int)Math.Floor((double)NumberToCreateProperty.Evaluate(ec, ec.ParentRunSpace));
             if (numberToCreate < 1)
             {
                 if (ec.TraceFlag)
@@ -681,7 +681,7 @@ namespace Steps
             int totalRows = StockRequirementsProperty.GetRowCount(ec, ec.ParentRunSpace, null);
             for (int rowIndex = 0; rowIndex < totalRows; ++rowIndex)
             {
-                using (ResolutionScope runTableRow = StockRequirementsProperty.GetRow(rowIndex, ec, ec.ParentRunSpace, null, StatisticsOption.Option0))
+                using (ResolutionScope runTableRow = StockRequirementsProperty.CreateRowScope(rowIndex, ec, ec.ParentRunSpace, null, StatisticsOption.Option0))
                 {
                     ElementHandle<NumericExpression> skipConditionColumn = runTableRow.CreateHandle<NumericExpression>(3);
                     // The row index is passed so that expressions referring to the repeating row
@@ -764,7 +764,7 @@ namespace Steps
                 contextObject = ec.DataSourceParent;
             }
 
-            int numberToCreate = (int)Math.Floor((double)NumberToCreateProperty.GetValue(ec, ec.ParentRunSpace));
+            int numberToCreate = (int)Math.Floor((double)NumberToCreateProperty.Evaluate(ec, ec.ParentRunSpace));
             if (numberToCreate < 1)
             {
                 if (ec.TraceFlag)

@@ -75,7 +75,7 @@ namespace Steps
             {
                 // Files saved below format level 70 get ProbabilityBased as the decide type, so
                 // older models keep the behaviour they were saved with.
-                if (context.L() < 70)
+                if (context.GetFileVersion() < 70)
                 {
                     this.GetDecideType().ejP = DecideType.ProbabilityBased.ToString();
                 }
@@ -88,7 +88,7 @@ namespace Steps
             {
                 // Below format level 113 the value was stored under "Expression"; it is redirected
                 // to ConditionOrProbability so older files still load it.
-                if (context.L() < 113 && StringExtensions.IsSameIgnoreCaseAlt(name, "Expression"))
+                if (context.GetFileVersion() < 113 && StringExtensions.IsSameIgnoreCaseAlt(name, "Expression"))
                 {
                     return this.GetConditionOrProbability();
                 }
@@ -137,7 +137,7 @@ namespace Steps
                 }
 
                 // Draws a value between 0 and 1 from the chosen stream.
-                double prob = ((ElementRunSpace)token).GetRunContext().Y().A(streamIndex).A(0, 1, ((ElementRunSpace)token).GetRunContext().y());
+                double prob = ((ElementRunSpace)token).GetRunContext().EventRegistry().GetStream(streamIndex).Uniform(0, 1, ((ElementRunSpace)token).GetRunContext().RandomnessDisabled());
                 // The requiredProbability > 0 test makes a probability of 0 always take the
                 // alternate exit, even if the draw comes out exactly 0. With p = 0.3 and a draw of
                 // 0.25, the token goes out the primary exit.
@@ -167,7 +167,7 @@ namespace Steps
                 // Condition
                 if (token.TraceFlag)
                 {
-                    string message = string.Format(ResourceStrings.TraceDecideStepDecidingOnCondition(), this.GetConditionOrProbability().e(token, token.ParentRunSpace));
+                    string message = string.Format(ResourceStrings.TraceDecideStepDecidingOnCondition(), this.GetConditionOrProbability().GetExpressionText(token, token.ParentRunSpace));
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
 

@@ -50,8 +50,8 @@ namespace Steps
             };
             // The random number stream applies only when DecideType has numeric value 0, which is
             // the probability mode and not the default ByConditions.
-            randomNumberStreamProperty.ApplicableWhen = decideTypeEnum;
-            randomNumberStreamProperty.SwitchCaseNumericValue = 0;
+            randomNumberStreamProperty.SwitchProperty = decideTypeEnum;
+            randomNumberStreamProperty.SetSwitchValue(0);
 
             // Add properties to collection.
             GetRootPropertyGroup().Add(decideTypeEnum);

@@ -186,7 +186,7 @@ namespace Steps
                     delay = (double)this.GetDelayTime().F(token, token.ParentRunSpace);
                     if (delay < 0)
                     {
-                        ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(delay, UnitType.Time), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time) + " ", this.GetDelayTime().bb()));
+                        ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(delay, UnitType.Time), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time) + " ", this.GetDelayTime().GetHierarchicalName()));
                     }
 
                     // A negative duration is reported but not clamped, so it reaches the delay > 0
@@ -234,8 +234,8 @@ namespace Steps
                 state.SetResumeCallback(this.startDelayingAction);
 
                 // The Interruptible property decides whether this token's wait may be suspended.
-                token.SetPaused(this.GetInterruptible().A(token, token.ParentRunSpace));
-                token.A(state);
+                token.SetPaused(this.GetInterruptible().ResolveBooleanValue(token, token.ParentRunSpace));
+                token.AddEvent(state);
                 // Delays no larger than double.Epsilon are queued through a separate calendar call
                 // from real delays.
                 if (delay > double.Epsilon)
@@ -285,7 +285,7 @@ namespace Steps
             {
                 // If this step is delay by duration and there is no delay then we know that tokens will 
                 // exit via exit link 1 always
-                if ((DelayType)this.GetDelayType().GetEnumValue(null, exitLink) == DelayType.ByDuration && this.GetDelayTime().bv() == 0)
+                if ((DelayType)this.GetDelayType().GetEnumValue(null, exitLink) == DelayType.ByDuration && this.GetDelayTime().GetStoredDouble() == 0)
                 {
                     return ModelStep.StaticExitRouting.Primary2;
                 }
@@ -316,7 +316,7 @@ namespace Steps
             // A negative multiplier is reported but still returned and used.
             if (multiplier < 0)
             {
-                ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorNegativeValueException(), multiplier, string.Empty, this.GetDelayMultiplier().bb()));
+                ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorNegativeValueException(), multiplier, string.Empty, this.GetDelayMultiplier().GetHierarchicalName()));
             }
 
             return multiplier;

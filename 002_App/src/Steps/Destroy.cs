@@ -24,24 +24,24 @@ namespace Steps
         /// The tuple supplies the alternate exit as name, display name and description, in that
         /// order.
         /// </summary>
-        public DestroyStepDefinition(ServiceContainer context) : base("Destroy", context, ("Failed", ResourceStrings.DestroyFailedExitDisplayName(), ResourceStrings.DestroyFailedExitDescription()))
+        public DestroyStepDefinition(ServiceContainer context) : base("Destroy", context, ("Failed", ResourceStrings.DestroyFailedExitDisplayName, ResourceStrings.DestroyFailedExitDescription))
         {
             this.SetDescription(ResourceStrings.StepDescriptionDestroy());
             GetExitConnector().Name = "OK";
-            GetExitConnector().Description = ResourceStrings.DestroyOkExitDescription();
-            GetExitConnector().DisplayName = ResourceStrings.DestroyOkExitDisplayName();
+            GetExitConnector().Description = ResourceStrings.DestroyOkExitDescription;
+            GetExitConnector().DisplayName = ResourceStrings.DestroyOkExitDisplayName;
 
             EnumProperty merged = new EnumProperty("DestroyType", typeof(DestroyType));
-            merged.DisplayName = ResourceStrings.DestroyDestroyTypeDisplayName();
-            merged.Description = ResourceStrings.DestroyDestroyTypeDescription();
+            merged.DisplayName = ResourceStrings.DestroyDestroyTypeDisplayName;
+            merged.Description = ResourceStrings.DestroyDestroyTypeDescription;
             merged.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             merged.DefaultString = DestroyType.AssociatedObject.ToString();
             // EntityObject only applies for DestroyType value 2 and is optional otherwise.
             merged.RequiredValue = true;
 
             ElementReferenceProperty entityObject = new ElementReferenceProperty("EntityObject");
-            entityObject.DisplayName = ResourceStrings.DestroyEntityObjectDisplayName();
-            entityObject.Description = ResourceStrings.DestroyEntityObjectDescription();
+            entityObject.DisplayName = ResourceStrings.DestroyEntityObjectDisplayName;
+            entityObject.Description = ResourceStrings.DestroyEntityObjectDescription;
             entityObject.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             entityObject.DefaultString = string.Empty;
             entityObject.RequiredValue = false;
@@ -49,8 +49,8 @@ namespace Steps
             entityObject.SetSwitchValue(2);
 
             EnumProperty recordEntityStatistics = new EnumProperty("RecordEntityStatistics", typeof(BooleanType));
-            recordEntityStatistics.DisplayName = ResourceStrings.DestroyRecordEntityStatisticsDisplayName();
-            recordEntityStatistics.Description = ResourceStrings.DestroyRecordEntityStatisticsDescription();
+            recordEntityStatistics.DisplayName = ResourceStrings.DestroyRecordEntityStatisticsDisplayName;
+            recordEntityStatistics.Description = ResourceStrings.DestroyRecordEntityStatisticsDescription;
             recordEntityStatistics.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             recordEntityStatistics.DefaultString = "True";
 

@@ -29,8 +29,8 @@ namespace Steps
         {
             this.SetDescription(ResourceStrings.StepDescriptionDisengage());
             ExpressionProperty typex = new ExpressionProperty("EntityMovementRate");
-            typex.DisplayName = ResourceStrings.DisengageEntityMovementRateDisplayName();
-            typex.Description = ResourceStrings.DisengageEntityMovementRateDescription();
+            typex.DisplayName = ResourceStrings.DisengageEntityMovementRateDisplayName;
+            typex.Description = ResourceStrings.DisengageEntityMovementRateDescription;
             typex.DefaultString = "Entity.DesiredSpeed";
             typex.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             typex.SetUnitType(NumericProperty.NumericPropertyUnitType.TravelRate);

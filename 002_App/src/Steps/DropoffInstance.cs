@@ -107,7 +107,7 @@ namespace Steps
                 {
                     // A stored value of FAIL meant "fail when blocked", so it becomes the
                     // expression True; any other stored value is left as is.
-                    if (string.Equals(GetFailIfBlocked().StoredValue, "FAIL", StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(GetFailIfBlocked().StringValue, "FAIL", StringComparison.OrdinalIgnoreCase))
                         GetFailIfBlocked().Expression = "True";
                 }
                 catch (Exception ex)
@@ -127,7 +127,7 @@ namespace Steps
             {
                 try
                 {
-                    if (string.Equals(GetFailIfBlocked().StoredValue, "TRANSFERBLOCKED", StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(GetFailIfBlocked().StringValue, "TRANSFERBLOCKED", StringComparison.OrdinalIgnoreCase))
                         GetFailIfBlocked().Expression = "True";
                 }
                 catch (Exception ex)
@@ -216,7 +216,7 @@ namespace Steps
 
                 // Balking is checked before the blocked test, so a balking rider is handed
                 // straight to the station and the token leaves normally.
-                var station = nodeName.UsesDefaultCostCenter() ? nodeName.IsLogResourceUsage().FindStation(true, false) : null;
+                var station = nodeName.UsesDefaultCostCenter() ? nodeName.IsLogResourceUsage().ResolveQueueSource(true, false) : null;
                 if (station != null && station.ShouldBalk(token, rider))
                 {
                     StepCompletion.Complete(token, rider.GetDisplayPath());
@@ -228,7 +228,7 @@ namespace Steps
                 // when the node cannot accept the rider.
                 if ((double)GetFailIfBlocked().Evaluate(token, token.ParentRunSpace) > 0d)
                 {
-                    if (nodeName.UsesDefaultCostCenter() ? !nodeName.IsLogResourceUsage().CanAccept(rider) : nodeName.GetSetupTime(rider))
+                    if (nodeName.UsesDefaultCostCenter() ? !nodeName.IsLogResourceUsage().IsReadyFor(rider) : nodeName.GetSetupTime(rider))
                     {
                         if (token.TraceFlag)
                         {
@@ -241,9 +241,9 @@ namespace Steps
                         }
                         // With block input logic the rider is still passed to the blocking station
                         // even though the token takes the failure exit.
-                        if (nodeName.UsesDefaultCostCenter() && nodeName.IsLogResourceUsage().InputLogicType() == NodeInputLogicType.Block)
+                        if (nodeName.UsesDefaultCostCenter() && nodeName.IsLogResourceUsage().GetLogicType() == NodeInputLogicType.Block)
                         {
-                            station = nodeName.IsLogResourceUsage().BlockingStation();
+                            station = nodeName.IsLogResourceUsage().GetQueueSource();
                             station.CompleteTransferIn(rider);
                         }
                         OperationCompleter.Complete(token, false);
@@ -288,7 +288,7 @@ namespace Steps
                         rider.HierarchicalName,
                         ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(unloadTime, UnitType.Time),
                         ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time),
-                        ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(token.GetModelContext().CurrentTime() + unloadTime, UnitType.Time));
+                        ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(token.GetModelContext().CurrentHours() + unloadTime, UnitType.Time));
                     token.traceMethod(token, ScopeKind.Scope0, msg);
                 }
                 StepCompletion.Complete(token, rider.GetDisplayPath());
@@ -299,7 +299,7 @@ namespace Steps
                 transporter.BeginNodeTransfer(transporterToken);
                 return;
             }
-            StepCompletion.Complete(token, false);
+            PrimaryExit.Execute(token, false);
         }
     }
 }

@@ -23,22 +23,22 @@ namespace Steps
         /// <summary>
         /// Unlike Destroy, the failed-exit tuple here passes description before display name.
         /// </summary>
-        public DropoffStepDefinition(ServiceContainer context) : base("Dropoff", context, ("Failed", ResourceStrings.DropoffFailedExitDescription(), ResourceStrings.DropoffFailedExitDisplayName()))
+        public DropoffStepDefinition(ServiceContainer context) : base("Dropoff", context, ("Failed", ResourceStrings.DropoffFailedExitDescription, ResourceStrings.DropoffFailedExitDisplayName))
         {
             this.SetDescription(ResourceStrings.StepDescriptionDropoff());
             GetExitConnector().Name = "OK";
-            GetExitConnector().Description = ResourceStrings.DropoffOkExitDescription();
-            GetExitConnector().DisplayName = ResourceStrings.DropoffOkExitDisplayName();
+            GetExitConnector().Description = ResourceStrings.DropoffOkExitDescription;
+            GetExitConnector().DisplayName = ResourceStrings.DropoffOkExitDisplayName;
 
             var typex = new EnumProperty("TransporterType", typeof(PickupDropoffTransporterType));
-            typex.DisplayName = ResourceStrings.DropoffTransporterTypeDisplayName();
-            typex.Description = ResourceStrings.DropoffTransporterTypeDescription();
+            typex.DisplayName = ResourceStrings.DropoffTransporterTypeDisplayName;
+            typex.Description = ResourceStrings.DropoffTransporterTypeDescription;
             typex.DefaultString = PickupDropoffTransporterType.AssociatedObject.ToString();
             typex.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 
             var sWx = new ElementReferenceProperty("TransporterObject");
-            sWx.DisplayName = ResourceStrings.DropoffTransporterObjectDisplayName();
-            sWx.Description = ResourceStrings.DropoffTransporterObjectDescription();
+            sWx.DisplayName = ResourceStrings.DropoffTransporterObjectDisplayName;
+            sWx.Description = ResourceStrings.DropoffTransporterObjectDescription;
             sWx.DefaultString = string.Empty;
             sWx.RequiredValue = false;
             sWx.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
@@ -46,15 +46,15 @@ namespace Steps
             sWx.SetSwitchValue(2);
 
             var typey = new NodePropertyDefinition("NodeName");
-            typey.DisplayName = ResourceStrings.DropoffNodeNameDisplayName();
-            typey.Description = ResourceStrings.DropoffNodeNameDescription();
+            typey.DisplayName = ResourceStrings.DropoffNodeNameDisplayName;
+            typey.Description = ResourceStrings.DropoffNodeNameDescription;
             typey.DefaultString = string.Empty;
             typey.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             typey.RequiredValue = false;
 
             var typez = new ExpressionProperty("UnloadTime");
-            typez.DisplayName = ResourceStrings.DropoffUnloadTimeDisplayName();
-            typez.Description = ResourceStrings.DropoffUnloadTimeDescription();
+            typez.DisplayName = ResourceStrings.DropoffUnloadTimeDisplayName;
+            typez.Description = ResourceStrings.DropoffUnloadTimeDescription;
             typez.DefaultString = "0.0";
             typez.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             typez.RequiredValue = false;
@@ -63,8 +63,8 @@ namespace Steps
             typez.SetInfinityAllowed(false);
 
             var typep = new EnumProperty("FailIfBlocked", typeof(BooleanType));
-            typep.Description = ResourceStrings.DropoffFailIfBlockedDescription();
-            typep.DisplayName = ResourceStrings.DropoffFailIfBlockedDisplayName();
+            typep.Description = ResourceStrings.DropoffFailIfBlockedDescription;
+            typep.DisplayName = ResourceStrings.DropoffFailIfBlockedDisplayName;
             typep.DefaultString = "False";
             typep.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 

@@ -18,12 +18,12 @@ namespace Steps
     internal class EndActivityStep : Definitions.SingletonStepDefinition<EndActivityStep>
     {
         public EndActivityStep(ServiceContainer services) : base("EndActivity", services,
-            ("NextBatch", ResourceStrings.EndActivityNextBatchExitDescription(), ResourceStrings.EndActivityNextBatchExitDisplayName()))
+            ("NextBatch", ResourceStrings.EndActivityNextBatchExitDescription, ResourceStrings.EndActivityNextBatchExitDisplayName()))
         {
             SetDescription(ResourceStrings.StepDescriptionEndActivity());
             ExitConnector().Name = "Ended";
-            GetExitConnector().DisplayName = ResourceStrings.EndActivityEndedExitDisplayName();
-            GetExitConnector().Description = ResourceStrings.EndActivityEndedExitDescription();
+            GetExitConnector().DisplayName = ResourceStrings.EndActivityEndedExitDisplayName;
+            GetExitConnector().Description = ResourceStrings.EndActivityEndedExitDescription;
         }
 
         public override ObjectInstance CreateInstance(string elementName)
@@ -55,7 +55,7 @@ namespace Steps
         {
             // Deprecated step: ends one segment of the entity's tracker per execution.
             var entity = ElementResolver.ResolveElement<TravelingEntity>(token, ElementResolver.ObjectType.AssociatedObject, null, false, false);
-            var tracker = entity.UsesDefaultCostCenter();
+            var tracker = entity.GetTravelerState();
             // Segment index 0 means no active segment, so there is nothing to end and the token
             // stops here.
             if (tracker == null || tracker.GetActiveSegment() == 0)
@@ -91,7 +91,7 @@ namespace Steps
                 OperationCompleter.Complete(token, false);
                 return;
             }
-            StepCompletion.Complete(token, false);
+            PrimaryExit.Execute(token, false);
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Steps
         public override void Execute(Definitions.TokenRunSpace2 token)
         {
             var entity = ElementResolver.ResolveElement<TravelingEntity>(token, ElementResolver.ObjectType.AssociatedObject, null, false, false);
-            var tracker = entity.UsesDefaultCostCenter();
+            var tracker = entity.GetTravelerState();
             if (tracker == null)
             {
                 ErrorReporter.ReportErrorInContext(token,
@@ -109,7 +109,7 @@ namespace Steps
                 OperationCompleter.Complete(token, false);
                 return;
             }
-            StepCompletion.Complete(token, false);
+            PrimaryExit.Execute(token, false);
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Steps
             if (token.TraceFlag)
             {
                 var msg = string.Format(ResourceStrings.TraceEndRunStepEndingRun(),
-                    ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(token.GetModelContext().CurrentTime(), UnitType.Time).ToString(),
+                    ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(token.GetModelContext().CurrentHours(), UnitType.Time).ToString(),
                     ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time));
                 token.traceMethod(token, ScopeKind.Scope0, msg);
             }
@@ -68,7 +68,7 @@ namespace Steps
             token.GetModelContext().SetHeld(false);
             // The token still leaves by its exit; other events at the same time may run before the
             // end.
-            StepCompletion.Complete(token, false);
+            PrimaryExit.Execute(token, false);
         }
     }
 }

@@ -169,7 +169,7 @@ namespace Steps
 
             // The token always leaves by the normal exit, even when the entity could not be
             // resolved or the transfer was ignored.
-            StepCompletion.Complete(token, false);
+            PrimaryExit.Execute(token, false);
         }
 
         private void TraceToken(Definitions.TokenRunSpace2 token, TravelingEntity transferObject)

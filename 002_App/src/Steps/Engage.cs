@@ -85,7 +85,7 @@ namespace Steps
                     var msg = string.Format(ResourceStrings.TraceEngageStepIgnoringEngageAttempt(), entity.HierarchicalName, link.HierarchicalName);
                     token.traceMethod(token, ScopeKind.Scope0, msg);
                 }
-                StepCompletion.Complete(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
 
@@ -141,7 +141,7 @@ namespace Steps
             }
             ((PopulationAgent)entity).ShouldReportStatistics().SetLinkPosition(link.GetDisplayPath().EntryOffset());
             entity.ShouldReportStatistics().Refresh(entity);
-            StepCompletion.Complete(token, false);
+            PrimaryExit.Execute(token, false);
         }
     }
 }

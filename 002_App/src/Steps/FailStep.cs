@@ -66,7 +66,7 @@ namespace Steps
 
 		public override string GetSummary()
 		{
-			return this.FailureName.DisplayValue;
+			return this.FailureName.StringValue;
 		}
 
 		public override void Execute(TokenRunSpace2 context)

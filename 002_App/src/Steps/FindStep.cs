@@ -199,11 +199,11 @@ namespace Steps
 			{
 				searchRanges.Add(t);
 			}
-			int count = this.IndexVariables.GetIndexCount(context, context.ParentRunSpace, null);
+			int count = this.IndexVariables.GetRowCount(context, context.ParentRunSpace, null);
 			int i;
 			for (i = 0; i < count; i++)
 			{
-				using (ResolutionScope rowInstances = this.IndexVariables.GetRowAt(i, context, context.ParentRunSpace, null, StatisticsOption.Option0))
+				using (ResolutionScope rowInstances = this.IndexVariables.CreateRowScope(i, context, context.ParentRunSpace, null, StatisticsOption.Option0))
 				{
 					t = this.CreateRange(context, rowInstances.CreateHandle<ConnectionArgument>(0), rowInstances.CreateHandle<NumericExpression>(1), rowInstances.CreateHandle<NumericExpression>(2), i);
 					if (t.IsAscending)
@@ -355,7 +355,7 @@ namespace Steps
 					for (int i = depthRange.MinIndex; i <= depthRange.MaxIndex; ++i)
 					{
 						depthRange.Apply((depthRange.Reverse == 0) ? i : depthRange.Reverse - i);
-						tempValue = (double)searchExpression.GetValue(context, context.ParentRunSpace);
+						tempValue = (double)searchExpression.Evaluate(context, context.ParentRunSpace);
 						if (tempValue > 0)
 						{
 							for (int rangeIndex = 0; rangeIndex < searchRanges.Count; ++rangeIndex)
@@ -370,7 +370,7 @@ namespace Steps
 			}
 			// With no ranges the expression is evaluated once; only a positive value counts as
 			// found.
-			return ((double)searchExpression.GetValue(context, context.ParentRunSpace) > 0);
+			return ((double)searchExpression.Evaluate(context, context.ParentRunSpace) > 0);
 		}
 
 		/// <summary>
@@ -400,7 +400,7 @@ namespace Steps
 					for (int i = depthRange.MinIndex; i <= depthRange.MaxIndex; ++i)
 					{
 						depthRange.Apply((depthRange.Reverse == 0) ? i : depthRange.Reverse - i);
-						tempValue = (double)searchExpression.GetValue(context, context.ParentRunSpace);
+						tempValue = (double)searchExpression.Evaluate(context, context.ParentRunSpace);
 						if ((searchType == Dorvetec.DorvetecEnums.FindSearchType.MinimumValue && tempValue < bestValue) || (searchType == Dorvetec.DorvetecEnums.FindSearchType.MaximumValue && tempValue > bestValue))
 						{
 							bestValue = tempValue;
@@ -416,7 +416,7 @@ namespace Steps
 			}
 			else
 			{
-				bestValue = (double)searchExpression.GetValue(context, context.ParentRunSpace);
+				bestValue = (double)searchExpression.Evaluate(context, context.ParentRunSpace);
 				// With no ranges the value itself is the result, and only NaN counts as not found.
 				return !double.IsNaN(bestValue);
 			}
@@ -496,7 +496,7 @@ namespace Steps
 			/// </summary>
 			public bool IsAscending => this.state.GetStatus() == VariableBinding.ValueStatus.Resolved;
 
-			public double CurrentValue => this.state.NumericValue();
+			public double CurrentValue => this.state.NumericValue;
 
 			public void SetValue(double value)
 			{

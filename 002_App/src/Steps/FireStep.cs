@@ -54,7 +54,7 @@ namespace Steps
 
 		public override string GetSummary()
 		{
-			return this.EventName.DisplayValue;
+			return this.EventName.StringValue;
 		}
 
 		/// <summary>

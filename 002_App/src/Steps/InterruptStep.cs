@@ -51,7 +51,7 @@ namespace Steps
 			// ProcessNames repeat group. Both sources are collected together at run time.
 			processName.DefaultString = string.Empty;
 			processName.RequiredValue = false;
-			((PropertyDefinition)processName).A(default(PropertyValueListFilterType));
+			((PropertyDefinition)processName).ValueListFilterType = default(PropertyValueListFilterType);
 			processName.allowProcessInputArguments = false;
 			processName.allowProcessReturnValues = false;
 
@@ -80,7 +80,7 @@ namespace Steps
 			processNamesProcessName.CategoryName = ResourceStrings.CategoryName_BasicLogic;
 			processNamesProcessName.DefaultString = string.Empty;
 			processNamesProcessName.RequiredValue = false;
-			((PropertyDefinition)processNamesProcessName).A(default(PropertyValueListFilterType));
+			((PropertyDefinition)processNamesProcessName).ValueListFilterType = default(PropertyValueListFilterType);
 			processNamesProcessName.allowProcessInputArguments = false;
 			processNamesProcessName.allowProcessReturnValues = false;
 			processNames.Definitions.Add((PropertyDefinition)processNamesProcessName);
@@ -199,7 +199,7 @@ namespace Steps
 		{
 			// Files saved before format 10 may have a remaining-time state with no unit. It is set
 			// to Time here, because the step writes a time into it.
-			if (context.L() < 10)
+			if (context.GetFileVersion() < 10)
 			{
 				try
 				{
@@ -222,9 +222,9 @@ namespace Steps
 		{
 			// Older files used other names for the repeat group and for its process column. These
 			// names are mapped to the current properties.
-			if (context.L() < 102 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "RepeatingProcessNames"))
+			if (context.GetFileVersion() < 102 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "RepeatingProcessNames"))
 				return this.GetProcessNames();
-			if (context.L() < 123 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "RepeatingProcessName"))
+			if (context.GetFileVersion() < 123 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "RepeatingProcessName"))
 			{
 				// An old per-row value is loaded into the last row that has been added so far.
 				// Rows are read in order, so this is the row currently being loaded.
@@ -236,7 +236,7 @@ namespace Steps
 
 		public override void Execute(TokenRunSpace2 context)
 		{
-			ContextSelector requestSelector = ContextSelector.A( ( ExecutionContext )context, this.GetSelectionRule() );
+			ContextSelector requestSelector = ContextSelector.Create( ( ExecutionContext )context, this.GetSelectionRule() );
 			InterruptedProcessAction action = ( InterruptedProcessAction )this.GetInterruptedProcessAction().GetEnumValue( ( ExecutionContext )context, context.ParentRunSpace );
 			int limit;
 			// A result of 1 is taken to mean a limit expression is present. With no limit, every
@@ -268,11 +268,11 @@ namespace Steps
 				// -1 marks the single ProcessName property. List rows use their own index, 0
 				// upward.
 				interruption.CollectEntries( new ElementHandle<ElementPropertyInstance>( this.GetProcessName() ), -1 );
-				int numProcessesInList = this.GetProcessNames().A( ( ExecutionContext )context, context.ParentRunSpace, ( ElementRunSpace )null );
+				int numProcessesInList = this.GetProcessNames().GetRowCount( ( ExecutionContext )context, context.ParentRunSpace, ( ElementRunSpace )null );
 				for( int listIdx = 0; listIdx < numProcessesInList; ++listIdx )
 				{
 					// Each row scope is disposed before the next one is opened.
-					using( ResolutionScope row = this.GetProcessNames().A( listIdx, ( ExecutionContext )context, context.ParentRunSpace, ( ElementRunSpace )null, StatisticsOption.Option0 ) )
+					using( ResolutionScope row = this.GetProcessNames().CreateRowScope( listIdx, ( ExecutionContext )context, context.ParentRunSpace, ( ElementRunSpace )null, StatisticsOption.Option0 ) )
 					{
 						interruption.CollectEntries( row.CreateHandle<ElementPropertyInstance>( 0 ), listIdx );
 					}
@@ -308,7 +308,7 @@ namespace Steps
 				CalendarEvent calendarEvent = ( ( ElementRunSpace )context ).GetRunContext().GetEventPool().Rent();
 				calendarEvent.SetCallback( OperationCompleter.bo() );
 				calendarEvent.SetPayload( interruptToken );
-				interruptToken.A( calendarEvent );
+				interruptToken.AddEvent( calendarEvent );
 				// The new token starts from a scheduled calendar event, not inline, so the current
 				// token finishes this step first.
 				context.GetModelContext().EnqueueReady( calendarEvent );
@@ -321,7 +321,7 @@ namespace Steps
 			SetProperty( context, this.GetSaveNumberInterrupted(), interruption.GetPendingInterruptions().Count, ElementResolver.StateValueDataType.UnitlessNumber, ResourceStrings.InterruptStepSavingNumberInterrupted() );
 			pool.Return( interruption );
 
-			StepCompletion.A( context, false );
+			PrimaryExit.Execute( context, false );
 		}
 
 		private void SetProperty( TokenRunSpace2 context, ConnectionArgument userState, double value, ElementResolver.StateValueDataType expectedType, string message )

@@ -255,14 +255,14 @@ namespace Steps
 			// If there is no owner, nothing can be moved, and the step completes at once.
 			if( movingObject == null )
 			{
-				StepCompletion.A( context, false );
+				PrimaryExit.Execute( context, false );
 				return;
 			}
 
-			SeizeRequest requestMoveBuilder = ( ( ElementRunSpace )context ).GetRunContext().aD().A( context, movingObject, ( EnumGridProperty )null, ( NumericExpression )null, ( NumericExpression )null, false );
-			for( int tokenIdx = 0, maxCnt = this.GetResourceMoveRequests().A( ( ExecutionContext )context, context.ParentRunSpace, ( ElementRunSpace )null ); tokenIdx < maxCnt; ++tokenIdx )
+			SeizeRequest requestMoveBuilder = ( ( ElementRunSpace )context ).GetRunContext().GetSeizeRequestPool().Rent( context, movingObject, ( EnumGridProperty )null, ( NumericExpression )null, ( NumericExpression )null, false );
+			for( int tokenIdx = 0, maxCnt = this.GetResourceMoveRequests().GetRowCount( ( ExecutionContext )context, context.ParentRunSpace, ( ElementRunSpace )null ); tokenIdx < maxCnt; ++tokenIdx )
 			{
-				using( ResolutionScope row = this.GetResourceMoveRequests().A( tokenIdx, ( ExecutionContext )context, context.ParentRunSpace, ( ElementRunSpace )null, StatisticsOption.Option0 ) )
+				using( ResolutionScope row = this.GetResourceMoveRequests().CreateRowScope( tokenIdx, ( ExecutionContext )context, context.ParentRunSpace, ( ElementRunSpace )null, StatisticsOption.Option0 ) )
 				{
 					// The handle indexes 0 to 8 must follow the order in which the definition adds
 					// the row properties. Adding, removing or reordering a property shifts these
@@ -291,7 +291,7 @@ namespace Steps
 			// for the visit-request group to continue.
 			if( CheckMoveCreationForContextGoalOrFail( context, movingObject, requestMoveBuilder ) )
 			{
-				StepCompletion.A( context, false );
+				PrimaryExit.Execute( context, false );
 			}
 		}
 
@@ -314,20 +314,20 @@ namespace Steps
 			for( int index = 0; index < requestMoveBuilder.GetActiveCount(); index++ )
 			{
 				ResourceRequirement plan = requestMoveBuilder.RequestView[ index ];
-				List<ObjectRunSpace> requestableObjects = plan.GetAvailableEntities( plan.ObjectSeizeType() != ( ObjectSeizeType )2 );
+				List<ObjectRunSpace> requestableObjects = plan.GetAvailableEntities( plan.ObjectSeizeType != ( ObjectSeizeType )2 );
 				// A fixed quantity that is larger than the owner's seized resources is reported as
 				// an error. The move still goes ahead with the resources that are available.
-				if( ( int )plan.QuantityKind() == 0 && requestableObjects.Count < plan.ComputeNumberOfResources() )
+				if( ( int )plan.QuantityKind == 0 && requestableObjects.Count < plan.ComputeNumberOfResources() )
 				{
 					ErrorReporter.ReportErrorInContext( ( ExecutionContext )context,
 						string.Format( ResourceStrings.ErrorMoveStepInsufficientSeizedResourcesException(),
-							movingObject.HierarchicalName, plan.ObjectSeizeType().ToString(), plan.HierarchicalName(), plan.ComputeNumberOfResources().ToString(), requestableObjects.Count.ToString() ) );
+							movingObject.HierarchicalName, plan.ObjectSeizeType.ToString(), plan.HierarchicalName, plan.ComputeNumberOfResources().ToString(), requestableObjects.Count.ToString() ) );
 				}
 				if( context.TraceFlag )
 				{
 					context.traceMethod( context, ScopeKind.Scope0,
 						string.Format( ResourceStrings.MoveStepRequestingMovementOfResources(),
-							movingObject.HierarchicalName, Math.Min( requestableObjects.Count, plan.ComputeNumberOfResources() ).ToString(), plan.ObjectSeizeType().ToString(), plan.HierarchicalName() ) );
+							movingObject.HierarchicalName, Math.Min( requestableObjects.Count, plan.ComputeNumberOfResources() ).ToString(), plan.ObjectSeizeType.ToString(), plan.HierarchicalName ) );
 				}
 				// At most the requested number of resources are moved, and never more than are
 				// available. For example, if 3 are requested and 2 are held, 2 are moved.
@@ -336,7 +336,7 @@ namespace Steps
 					// The default release order takes resources from the front of the list, and
 					// other orders take them from the back. For example, with 4 resources and idx
 					// 0, the index is 0 or 3.
-					ObjectRunSpace resource = requestableObjects[ plan.ReleaseOrder() == default( ObjectReleaseOrder ) ? objectIdx : requestableObjects.Count - 1 - objectIdx ];
+					ObjectRunSpace resource = requestableObjects[ plan.ReleaseOrder == default( ObjectReleaseOrder ) ? objectIdx : requestableObjects.Count - 1 - objectIdx ];
 					ColumnValue columnValue;
 					plan.A( resource, out columnValue );
 					goal.StartVisitRequest( resource, columnValue, plan );
@@ -354,7 +354,7 @@ namespace Steps
 				// With no move request rows, the token always leaves by the primary exit. If a row
 				// count that depends on run-time values fails to evaluate without a context, the
 				// base routing is used instead.
-				if (this.GetResourceMoveRequests().A((ExecutionContext)null, entity, (ElementRunSpace)null) == 0)
+				if (this.GetResourceMoveRequests().GetRowCount((ExecutionContext)null, entity, (ElementRunSpace)null) == 0)
 				{
 					return ModelStep.StaticExitRouting.Primary2;
 				}
@@ -370,16 +370,16 @@ namespace Steps
 			// Property names from older file formats are mapped to the current properties. Per-row
 			// values go into the last row read, and the column indexes match the handle order used
 			// in Execute.
-			if (context.L() < 42 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "Owner"))
+			if (context.GetFileVersion() < 42 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "Owner"))
 				return this.GetOwnerType();
-			if (context.L() < 46 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "MoveRequests"))
+			if (context.GetFileVersion() < 46 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "MoveRequests"))
 				return this.GetResourceMoveRequests();
-			if (context.L() < 163 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "MoveRequestCondition"))
+			if (context.GetFileVersion() < 163 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "MoveRequestCondition"))
 			{
 				int lastRepeatItemIdx = this.GetResourceMoveRequests().DRl.Count - 1;
 				return this.GetResourceMoveRequests().DRl[lastRepeatItemIdx][7];
 			}
-			if (context.L() < 215)
+			if (context.GetFileVersion() < 215)
 			{
 				if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ObjectType"))
 				{

@@ -162,7 +162,7 @@ namespace Steps
 
             // A direct cast, so a non-string result from the ConstraintType expression throws here
             // rather than being skipped.
-            string constraint = (string)constraintType.GetValue(executionContext, executionContext.ParentRunSpace);
+            string constraint = (string)constraintType.Evaluate(executionContext, executionContext.ParentRunSpace);
 
             // All three must be present: an entity, a constraining object and a non-empty
             // constraint name. If any is missing, nothing is traced or logged, but the token still
@@ -180,7 +180,7 @@ namespace Steps
 
                     // The id of the pending transfer is passed when there is one, and 0 otherwise.
                     // A false result raises a runtime warning instead of stopping the run.
-                    if (!((ElementRunSpace)executionContext).GetRunContext().BeginConstraint(entity, cobj, constraint, executionContext.GetPendingTransfer()?.GetId() ?? 0))
+                    if (!((ElementRunSpace)executionContext).GetRunContext().BeginConstraint(entity, cobj, constraint, executionContext.GetPendingTransfer()?.InstanceId ?? 0))
                     {
                         executionContext.runtimeWarningHandler(executionContext.ParentRunSpace, new RuntimeWarning("Warning_NotifyConstraintStep_UnableToLogConstraintStart"),
                             executionContext, ResourceStrings.WarningNotifyConstraintStepUnableToLogConstraintStartHeading(),

@@ -142,7 +142,7 @@ namespace Steps
         {
             // We support optional condition of notification because of composite steps that call this step and need
             // to only notifiy under specific circumstances.
-            if (notifyCondition.GetDoubleValue(executionContext, executionContext.ParentRunSpace) == 0.0
+            if (notifyCondition.EvaluateAsDouble(executionContext, executionContext.ParentRunSpace) == 0.0
                 || (double)notifyCondition.Evaluate(executionContext, executionContext.ParentRunSpace, true) > 0)
             {
                 var probSeverity = (NotificationType)failure.GetEnumValue(executionContext, executionContext.ParentRunSpace);
@@ -213,7 +213,7 @@ namespace Steps
                 // A warning is bypassed when the session exists and its warning level is 0.
                 // Without a session, it falls through to the next check.
                 if (StringExtensions.IsSameIgnoreCase(str, NotificationType.Warning.ToString()) && ((ElementRunSpace)runSpace).GetRunContext().Model() != null
-                    && ((ElementRunSpace)runSpace).GetRunContext().Model().GetWarningLevel() == 0)
+                    && ((ElementRunSpace)runSpace).GetRunContext().Model().GetRunSettings().GetWarningNotificationLevel() == 0)
                 {
                     return ModelStep.StaticExitRouting.Primary2;
                 }

@@ -235,11 +235,11 @@ namespace Steps
                 // with that value.
                 if (loadTime < 0d)
                 {
-                    ErrorReporter.ReportErrorInContext(token, string.Format(ErrorNegativeValueException(), token.GetRunContext().ConvertFromBaseUnits(loadTime, UnitType.Time).ToString(), string.Concat(token.GetRunContext().GetUnitsName(UnitType.Time), " "), GetLoadTimeProperty().GetDisplayName()));
+                    ErrorReporter.ReportErrorInContext(token, string.Format(ErrorNegativeValueException(), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(loadTime, UnitType.Time).ToString(), string.Concat(((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time), " "), GetLoadTimeProperty().GetDisplayName()));
                 }
                 // The trace gives the finish time as now plus the load time; at time 10 with a
                 // load time of 2.5 it shows 12.5, converted to display units.
-                if (token.TraceFlag && loadTime > double.Epsilon) token.traceMethod(token, ScopeKind.Scope0, string.Format(PickupStepDelayingForLoadTime(), entity.HierarchicalName, token.GetRunContext().ConvertFromBaseUnits(loadTime, UnitType.Time).ToString(), token.GetRunContext().GetUnitsName(UnitType.Time), token.GetRunContext().ConvertFromBaseUnits(token.GetModelContext().CurrentHours() + loadTime, UnitType.Time).ToString()));
+                if (token.TraceFlag && loadTime > double.Epsilon) token.traceMethod(token, ScopeKind.Scope0, string.Format(PickupStepDelayingForLoadTime(), entity.HierarchicalName, ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(loadTime, UnitType.Time).ToString(), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(token.GetModelContext().CurrentHours() + loadTime, UnitType.Time).ToString()));
                 // The token leaves before the transporter token is assigned, so downstream steps
                 // run before the boarding transfer begins.
                 PrimaryExit.Send(token, entity.GetDisplayPath());

@@ -110,7 +110,7 @@ namespace Steps
 
             // Allocation is attempted right away when either the step property or the run context
             // asks for it. The same flag is passed to every produce call this step makes.
-            bool immediatelyTryAllocate = ImmediatelyTryAllocate.A(token, token.ParentRunSpace) || ((ElementRunSpace)token).GetRunContext().bR();
+            bool immediatelyTryAllocate = ImmediatelyTryAllocate.ResolveBooleanValue(token, token.ParentRunSpace) || ((ElementRunSpace)token).GetRunContext().bR();
 
             // The main properties are passed with index -1 and no skip condition, so they are
             // always evaluated. Repeat rows pass their own index and column 11 as a skip
@@ -121,11 +121,11 @@ namespace Steps
 
             // Each Materials row is resolved within its own scope, which is disposed after its
             // produce call. Column indices 0–11 must follow the order of the Produce parameters.
-            int count = Materials.A(token, token.ParentRunSpace, (ElementRunSpace)null);
+            int count = Materials.GetRowCount(token, token.ParentRunSpace, (ElementRunSpace)null);
 
             for (int i = 0; i < count; i++)
             {
-                using (ResolutionScope row = Materials.A(i, token, token.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0))
+                using (ResolutionScope row = Materials.CreateRowScope(i, token, token.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0))
                 {
                     Produce(token, ownerObjectRunSpace, row.CreateHandle<EnumGridProperty>(0), row.CreateHandle<ElementPropertyInstance>(1), row.CreateHandle<EnumGridProperty>(2),
                         row.CreateHandle<CollectionArgument>(3), row.CreateHandle<ElementPropertyInstance>(4), row.CreateHandle<ElementPropertyInstance>(5),
@@ -269,7 +269,7 @@ namespace Steps
             {
                 double convertedDelayTime = ((ElementRunSpace)tokenRunSpace).GetRunContext().ScaleToDisplayUnits(productionDelayTime, DorvetecEnums.UnitType.Time);
                 ErrorReporter.ReportPropertyError(tokenRunSpace, productionDelayTimePropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(),
-                    convertedDelayTime.ToString(), ((ElementRunSpace)tokenRunSpace).GetRunContext().GetDisplayUnitName(DorvetecEnums.UnitType.Time) + " ", productionDelayTimePropertyInstance.GetTarget().bb()));
+                    convertedDelayTime.ToString(), ((ElementRunSpace)tokenRunSpace).GetRunContext().GetDisplayUnitName(DorvetecEnums.UnitType.Time) + " ", productionDelayTimePropertyInstance.GetTarget().GetHierarchicalName()));
             }
 
             // The received-order condition counts as true only when it resolves above zero. A

@@ -44,7 +44,7 @@ namespace Steps
             en.SwitchProperty = ex;
             // OwnerObject is used only when OwnerType is switched to the value that SetRange(2.0)
             // refers to.
-            en.SetRange(2.0d);
+            en.SetSwitchValue(2.0d);
 
             EnumProperty ej = new EnumProperty("ProductionType", typeof(BOMActionRules));
             ej.DisplayName = ProduceProductionTypeDisplayName();
@@ -68,21 +68,21 @@ namespace Steps
             ef.SwitchNumericCondition = SwitchNumericConditions.Equal;
             // The site object is needed only for the site type that SetRange(3.0) refers to, and
             // it is hidden when the site is Global.
-            ef.SetRange(3.0d);
+            ef.SetSwitchValue(3.0d);
             ElementReferenceProperty ge = new ElementReferenceProperty("BOMName", typeof(BillOfMaterialsElement)) { DisplayName = ProduceBOMNameDisplayName(), Description = ProduceBOMNameDescription(), CategoryName = CategoryName_BasicLogic, DefaultString = String.Empty, RequiredValue = false };
             ge.SwitchProperty = ej;
             ge.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            ge.SetRange(1.0d);
+            ge.SetSwitchValue(1.0d);
             ElementReferenceProperty fj = new ElementReferenceProperty("BOMGroupName", typeof(BillOfMaterialsGroupElement)) { DisplayName = ProduceBOMGroupNameDisplayName(), Description = ProduceBOMGroupNameDescription(), CategoryName = CategoryName_BasicLogic, DefaultString = String.Empty, RequiredValue = false };
             fj.SwitchProperty = ej;
             fj.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            fj.SetRange(3.0d);
+            fj.SetSwitchValue(3.0d);
             ExpressionProperty ey = new ExpressionProperty("Quantity") { DisplayName = ProduceQuantityDisplayName(), Description = ProduceQuantityDescription(), CategoryName = CategoryName_BasicLogic, DefaultString = "1.0" };
             ey.SwitchProperty = ej;
             // Quantity is shown for every production type except the one that SetRange(2.0) refers
             // to.
             ey.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
-            ey.SetRange(2.0d);
+            ey.SetSwitchValue(2.0d);
             ExpressionProperty dj = new ExpressionProperty("LotID") { DisplayName = ProduceLotIDDisplayName(), Description = ProduceLotIDDescription(), CategoryName = CategoryName_BasicLogic, DefaultString = String.Empty, RequiredValue = false };
             ExpressionProperty fb = new ExpressionProperty("ProductionDelayTime") { DisplayName = ProduceProductionDelayTimeDisplayName(), Description = ProduceProductionDelayTimeDescription(), CategoryName = CategoryName_AdvancedOptions, DefaultString = "0.0" };
             fb.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
@@ -122,19 +122,19 @@ namespace Steps
             ObjectReferenceProperty mef = new ObjectReferenceProperty("MaterialsSiteObjectName") { DisplayName = ProduceSiteObjectNameDisplayName(), Description = ProduceSiteObjectNameDescription(), CategoryName = CategoryName_BasicLogic, DefaultString = String.Empty, RequiredValue = false };
             mef.SwitchProperty = mez;
             mef.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            mef.SetRange(3.0d);
+            mef.SetSwitchValue(3.0d);
             ElementReferenceProperty mge = new ElementReferenceProperty("MaterialsBOMName", typeof(BillOfMaterialsElement)) { DisplayName = ProduceBOMNameDisplayName(), Description = ProduceBOMNameDescription(), CategoryName = CategoryName_BasicLogic, DefaultString = String.Empty, RequiredValue = false };
             mge.SwitchProperty = mej;
             mge.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            mge.SetRange(1.0d);
+            mge.SetSwitchValue(1.0d);
             ElementReferenceProperty mfj = new ElementReferenceProperty("MaterialsBOMGroupName", typeof(BillOfMaterialsGroupElement)) { DisplayName = ProduceBOMGroupNameDisplayName(), Description = ProduceBOMGroupNameDescription(), CategoryName = CategoryName_BasicLogic, DefaultString = String.Empty, RequiredValue = false };
             mfj.SwitchProperty = mej;
             mfj.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            mfj.SetRange(3.0d);
+            mfj.SetSwitchValue(3.0d);
             ExpressionProperty mey = new ExpressionProperty("MaterialsQuantity") { DisplayName = ProduceQuantityDisplayName(), Description = ProduceQuantityDescription(), CategoryName = CategoryName_BasicLogic, DefaultString = "1.0" };
             mey.SwitchProperty = mej;
             mey.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
-            mey.SetRange(2.0d);
+            mey.SetSwitchValue(2.0d);
             ExpressionProperty mdj = new ExpressionProperty("MaterialsLotID") { DisplayName = ProduceLotIDDisplayName(), Description = ProduceLotIDDescription(), CategoryName = CategoryName_BasicLogic, DefaultString = String.Empty, RequiredValue = false };
             ExpressionProperty mfb = new ExpressionProperty("MaterialsProductionDelayTime") { DisplayName = ProduceProductionDelayTimeDisplayName(), Description = ProduceProductionDelayTimeDescription(), CategoryName = CategoryName_AdvancedOptions, DefaultString = "0.0" };
             mfb.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);

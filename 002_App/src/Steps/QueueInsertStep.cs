@@ -120,7 +120,7 @@ namespace Steps
 
 			// Every path ends here, including errors and unresolved values, so the token always
 			// moves on through the primary exit.
-			StepCompletion.A( context, false );
+			PrimaryExit.Execute( context, false );
 		}
 	}
 }

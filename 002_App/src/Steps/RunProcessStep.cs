@@ -49,7 +49,7 @@ namespace Steps
 
 		public override string GetSummary()
 		{
-			return this.ProcessReference.DisplayValue;
+			return this.ProcessReference.StringValue;
 		}
 
 		public override void Execute(TokenRunSpace2 context)
@@ -117,7 +117,7 @@ namespace Steps
 				// Return values are assigned only when the reference allows them and has
 				// arguments; the k-th value goes to the k-th argument, so the two lists must line
 				// up.
-				if (instance != null && ((ElementReferenceProperty)instance.Definition()).allowProcessReturnValues && instance.Arguments() != null)
+				if (instance != null && ((ElementReferenceProperty)instance.GetDefinition()).allowProcessReturnValues && instance.Arguments() != null)
 				{
 					for (int k = 0; k < returnValues.Length; k++)
 					{
@@ -129,7 +129,7 @@ namespace Steps
 			}
 			if (this.CopyFlag.Evaluate(callerToken, callerToken.ParentRunSpace))
 			{
-				callerToken.tableRowReferences.CopyFrom(createdToken.tableRowReferences);
+				callerToken.tableRowReferences.MergeFrom(createdToken.tableRowReferences);
 			}
 		}
 

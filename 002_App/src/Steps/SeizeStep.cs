@@ -136,11 +136,11 @@ namespace Steps
             // One request collects every release row. The strict list referencing flag is
             // evaluated per token here, while the precomputed executor fixes it when it is
             // created.
-            global::Routing.SeizeRequest request = ((LogExpressions.ElementRunSpace)token).GetRunContext().aD().A(token, owner, (this.GetSeizedResourcesFilterType()), (this.GetSeizedResourcesFilterToken()), (this.GetSeizedResourcesFilterTask()), (this.GetUseStrictListReferencing().A(token, token.ParentRunSpace)));
-            int count = this.GetResourceReleases().A((Calendars.ExecutionContext)token, (token.ParentRunSpace), (LogExpressions.ElementRunSpace)null);
+            global::Routing.SeizeRequest request = ((LogExpressions.ElementRunSpace)token).GetRunContext().GetSeizeRequestPool().Rent(token, owner, (this.GetSeizedResourcesFilterType()), (this.GetSeizedResourcesFilterToken()), (this.GetSeizedResourcesFilterTask()), (this.GetUseStrictListReferencing().ResolveBooleanValue(token, token.ParentRunSpace)));
+            int count = this.GetResourceReleases().GetRowCount((Calendars.ExecutionContext)token, (token.ParentRunSpace), (LogExpressions.ElementRunSpace)null);
             for (int row = 0; row < count; row++)
             {
-                using (AllocationModel.ResolutionScope scope = this.GetResourceReleases().A(row, (Calendars.ExecutionContext)token, (token.ParentRunSpace), (LogExpressions.ElementRunSpace)null, Descriptors.StatisticsOption.Option0))
+                using (AllocationModel.ResolutionScope scope = this.GetResourceReleases().CreateRowScope(row, (Calendars.ExecutionContext)token, (token.ParentRunSpace), (LogExpressions.ElementRunSpace)null, Descriptors.StatisticsOption.Option0))
                 {
                     // Handles are taken by column position 0 to 11 of the release table, so these
                     // indices must match the table's column order. Columns the table does not have
@@ -182,7 +182,7 @@ namespace Steps
                     App.Inventory.SeizeElement operation = ((object)tracker.GetRunContext().ElementDefinition as App.Inventory.SeizeElement);
                     // count is reused here for the number of activity rows; the release-table
                     // count is no longer needed.
-                    count = (operation.GetValueExpression().A((Calendars.ExecutionContext)token, (token.ParentRunSpace), (LogExpressions.ElementRunSpace)(tracker.GetRunContext())));
+                    count = (operation.GetValueExpression().GetRowCount((Calendars.ExecutionContext)token, (token.ParentRunSpace), (LogExpressions.ElementRunSpace)(tracker.GetRunContext())));
                     if (count > 0)
                     {
                         // The request can be absent when the owner had no release rows to build
@@ -190,7 +190,7 @@ namespace Steps
                         // strict list referencing off.
                         if (request == null)
                         {
-                            request = ((LogExpressions.ElementRunSpace)token).GetRunContext().aD().A(token, owner, (this.GetSeizedResourcesFilterType()), (this.GetSeizedResourcesFilterToken()), (Storage.NumericExpression)null, false);
+                            request = ((LogExpressions.ElementRunSpace)token).GetRunContext().GetSeizeRequestPool().Rent(token, owner, (this.GetSeizedResourcesFilterType()), (this.GetSeizedResourcesFilterToken()), (Storage.NumericExpression)null, false);
                         }
                         for (int activityRow = 0; activityRow < count; activityRow++)
                         {
@@ -199,7 +199,7 @@ namespace Steps
                             // the value expression's rows.
                             if ((tracker.GetFlags()[activityRow]))
                             {
-                                using (AllocationModel.ResolutionScope activityScope = operation.GetValueExpression().A(activityRow, (Calendars.ExecutionContext)token, (token.ParentRunSpace), (LogExpressions.ElementRunSpace)(tracker.GetRunContext()), Descriptors.StatisticsOption.Option0))
+                                using (AllocationModel.ResolutionScope activityScope = operation.GetValueExpression().CreateRowScope(activityRow, (Calendars.ExecutionContext)token, (token.ParentRunSpace), (LogExpressions.ElementRunSpace)(tracker.GetRunContext()), Descriptors.StatisticsOption.Option0))
                                 {
                                     AllocationModel.ElementHandle<Storage.EnumGridProperty> objectType = activityScope.CreateHandle<Storage.EnumGridProperty>(0);
                                     AllocationModel.ElementHandle<ModelElements.CollectionArgument> objectName = activityScope.CreateHandle<ModelElements.CollectionArgument>(1);
@@ -288,7 +288,7 @@ namespace Steps
             }
             // Releases happen only after every requirement has been gathered, from both the table
             // rows and the activity rows.
-            this.ReleaseRequests(token, owner, request, (this.GetImmediatelyTryAllocate().A(token, token.ParentRunSpace)));
+            this.ReleaseRequests(token, owner, request, (this.GetImmediatelyTryAllocate().ResolveBooleanValue(token, token.ParentRunSpace)));
             PrimaryExit.Execute(token, false);
         }
         /// <summary>
@@ -310,27 +310,27 @@ namespace Steps
             {
                 global::Routing.ResourceRequirement requirement = (request.RequestView[index]);
                 // The argument to GetAvailableEntities is false only for seize type 2.
-                System.Collections.Generic.List<Storage.ObjectRunSpace> seized = (requirement.GetAvailableEntities((!(requirement.ObjectSeizeType() == (Dorvetec.DorvetecEnums.ObjectSeizeType)2))));
+                System.Collections.Generic.List<Storage.ObjectRunSpace> seized = (requirement.GetAvailableEntities((!(requirement.ObjectSeizeType == (Dorvetec.DorvetecEnums.ObjectSeizeType)2))));
                 // When the quantity kind is 0, having fewer seized resources than required is
                 // reported as an error. The loop below still releases the ones that are there.
-                if (((int)(requirement.QuantityKind()) == 0) && seized.Count < (requirement.ComputeNumberOfResources()))
+                if (((int)(requirement.QuantityKind) == 0) && seized.Count < (requirement.ComputeNumberOfResources()))
                 {
                     string format = (global::Localization.ResourceStrings.ErrorReleaseStepInsufficientSeizedResourcesException());
-                    Properties.ErrorReporter.ReportErrorInContext((Calendars.ExecutionContext)token, (string.Format(format, owner.HierarchicalName, requirement.ObjectSeizeType().ToString(), requirement.HierarchicalName(), requirement.ComputeNumberOfResources().ToString(), seized.Count.ToString())));
+                    Properties.ErrorReporter.ReportErrorInContext((Calendars.ExecutionContext)token, (string.Format(format, owner.HierarchicalName, requirement.ObjectSeizeType.ToString(), requirement.HierarchicalName, requirement.ComputeNumberOfResources().ToString(), seized.Count.ToString())));
                 }
                 if ((token.TraceFlag))
                 {
                     string traceFormat = (global::Localization.ResourceStrings.ReleaseStepAttemptingToReleaseResources());
                     // The traced count is the number actually attempted, the smaller of seized and
                     // required. For example, with 2 seized and 3 required, the trace says 2.
-                    string message = (string.Format(traceFormat, owner.HierarchicalName, System.Math.Min(seized.Count, requirement.ComputeNumberOfResources()).ToString(), requirement.ObjectSeizeType().ToString(), requirement.HierarchicalName()));
+                    string message = (string.Format(traceFormat, owner.HierarchicalName, System.Math.Min(seized.Count, requirement.ComputeNumberOfResources()).ToString(), requirement.ObjectSeizeType.ToString(), requirement.HierarchicalName));
                     token.traceMethod(token, (global::Localization.ScopeKind.Scope0), (message));
                 }
                 for (int position = 0; ((position < ((seized.Count)) && (position < ((requirement.ComputeNumberOfResources()))))); position++)
                 {
                     // Release order 0 walks the seized list from the front; any other order walks
                     // it from the back. For example, with 3 seized, position 0 picks index 2.
-                    Storage.ObjectRunSpace resource = seized[(requirement.ReleaseOrder() == (Dorvetec.DorvetecEnums.ObjectReleaseOrder)0) ? position : (seized.Count - 1 - position)];
+                    Storage.ObjectRunSpace resource = seized[(requirement.ReleaseOrder == (Dorvetec.DorvetecEnums.ObjectReleaseOrder)0) ? position : (seized.Count - 1 - position)];
                     PropertyGrid.ColumnValue column;
                     requirement.A(resource, out column);
                     bool keepReserved;
@@ -339,10 +339,10 @@ namespace Steps
                     // resource and its column value before it is released.
                     keepReserved = (requirement.TryReserveTimeout(resource, column, out reservationTimeout));
                     int units = (requirement.ComputeUnitsPerResource(resource, column));
-                    double released = (owner.ReleaseUnits(token, resource, (units), requirement, (requirement.ReleaseOrder()), (requirement.OnReleasedProcess()), (requirement.ResourceList()), keepReserved, reservationTimeout, tryAllocate));
+                    double released = (owner.ReleaseUnits(token, resource, (units), requirement, (requirement.ReleaseOrder), (requirement.OnReleasedProcess), (requirement.ResourceList), keepReserved, reservationTimeout, tryAllocate));
                     // When the quantity kind is 0, a release of fewer units than computed is
                     // reported for that resource, and the loop continues with the rest.
-                    if ((int)(requirement.QuantityKind()) == 0 && released < (units))
+                    if ((int)(requirement.QuantityKind) == 0 && released < (units))
                     {
                         string shortfallFormat = (global::Localization.ResourceStrings.MH());
                         Properties.ErrorReporter.ReportErrorInContext((Calendars.ExecutionContext)token, (string.Format(shortfallFormat, owner.HierarchicalName, resource.HierarchicalName, (object)units, released.ToString())));
@@ -360,11 +360,11 @@ namespace Steps
         /// </summary>
         public override Descriptors.DefinitionExecutor CreateStepRunSpace(Definitions.StepSequence sequence)
         {
-            if (propertyGroup.bB())
+            if (propertyGroup.HasDynamicReferences())
             {
                 return null;
             }
-            int rowCount = (this.GetResourceReleases().A((Calendars.ExecutionContext)null, (sequence.ParentRunSpace), (LogExpressions.ElementRunSpace)null));
+            int rowCount = (this.GetResourceReleases().GetRowCount((Calendars.ExecutionContext)null, (sequence.ParentRunSpace), (LogExpressions.ElementRunSpace)null));
             if (rowCount > 1)
             {
                 return null;
@@ -375,8 +375,8 @@ namespace Steps
             }
             // These flags are evaluated once, without a token, so per-token values are not seen by
             // the precomputed executor.
-            bool useStrict = (this.GetUseStrictListReferencing().A(null, (sequence.ParentRunSpace)));
-            bool tryAllocate = (this.GetImmediatelyTryAllocate().A(null, (sequence.ParentRunSpace)));
+            bool useStrict = (this.GetUseStrictListReferencing().ResolveBooleanValue(null, (sequence.ParentRunSpace)));
+            bool tryAllocate = (this.GetImmediatelyTryAllocate().ResolveBooleanValue(null, (sequence.ParentRunSpace)));
             Dorvetec.DorvetecEnums.ObjectSeizeType seizeType = ((Dorvetec.DorvetecEnums.ObjectSeizeType)0);
             Storage.ObjectRunSpace specificObject = null;
             AllocationModel.ElementHandle<PropertyGrid.CollectionReference> objectListName = AllocationModel.ElementHandle<PropertyGrid.CollectionReference>.Empty;
@@ -392,7 +392,7 @@ namespace Steps
             // With zero rows the defaults above are used as they stand.
             if (rowCount > 0)
             {
-                using (AllocationModel.ResolutionScope scope = this.GetResourceReleases().A(0, (Calendars.ExecutionContext)null, (sequence.ParentRunSpace), (LogExpressions.ElementRunSpace)null, Descriptors.StatisticsOption.Option0))
+                using (AllocationModel.ResolutionScope scope = this.GetResourceReleases().CreateRowScope(0, (Calendars.ExecutionContext)null, (sequence.ParentRunSpace), (LogExpressions.ElementRunSpace)null, Descriptors.StatisticsOption.Option0))
                 {
                     AllocationModel.ElementHandle<Storage.EnumGridProperty> objectType = scope.CreateHandle<Storage.EnumGridProperty>(0);
                     AllocationModel.ElementHandle<ModelElements.CollectionArgument> objectName = scope.CreateHandle<ModelElements.CollectionArgument>(1);
@@ -469,7 +469,7 @@ namespace Steps
         {
             try
             {
-                if (this.GetResourceReleases().A((Calendars.ExecutionContext)null, (runSpace), (LogExpressions.ElementRunSpace)null) == 0 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCase((this.GetReleaseOperationResources().e(null, (runSpace))), ("FALSE")))
+                if (this.GetResourceReleases().GetRowCount((Calendars.ExecutionContext)null, (runSpace), (LogExpressions.ElementRunSpace)null) == 0 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCase((this.GetReleaseOperationResources().e(null, (runSpace))), ("FALSE")))
                 {
                     return (Tables.ModelStep.StaticExitRouting.Primary2);
                 }
@@ -601,7 +601,7 @@ namespace Steps
                 }
                 // The task filter and strict flag are used as captured. Unlike the general path,
                 // the request is filled by type directly, without any row resolution.
-                global::Routing.SeizeRequest request = ((LogExpressions.ElementRunSpace)token).GetRunContext().aD().A(token, owner, (step.GetSeizedResourcesFilterType()), (step.GetSeizedResourcesFilterToken()), (step.GetSeizedResourcesFilterTask()), useStrictListReferencing);
+                global::Routing.SeizeRequest request = ((LogExpressions.ElementRunSpace)token).GetRunContext().GetSeizeRequestPool().Rent(token, owner, (step.GetSeizedResourcesFilterType()), (step.GetSeizedResourcesFilterToken()), (step.GetSeizedResourcesFilterTask()), useStrictListReferencing);
                 // The row index passed is 0, matching the single row resolved in
                 // CreateStepRunSpace.
                 request.TrySeizeByType((App.Inventory.ConstraintLogicRunSpace)null, objectSeizeType, specificObject, resourceListName, quantityType, numberOfResources, unitsPerResource, (Dorvetec.DorvetecEnums.SeizeSelectionGoal)2, AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, selectionCondition, AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, releaseOrder, keepReservedCondition, reservationTimeout, (Definitions.StepSequence)null, onReleasedProcess, (Dorvetec.DorvetecEnums.SeizeRequestVisitType)0, (Nodes.TransferNode)null, AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, false, (Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod)0, 0, (Definitions.StepSequence)null, skipReleaseCondition, true);

@@ -11,7 +11,6 @@ namespace Steps
     using AllocationModel;
     using Bindings;
     using Constraints;
-    using Containers2;
     using Hosting;
     using Localization;
     using Nodes;
@@ -56,7 +55,7 @@ namespace Steps
             cj.RequiredValue = false;
             cj.CategoryName = CategoryName_AdvancedOptions;
             cj.SwitchProperty = ef;
-            cj.SetRange(2.0d);
+            cj.SetSwitchValue(2.0d);
             EnumProperty ad = new EnumProperty("SelectionGoal", typeof(TripSelectionGoal));
             ad.Description = PlanVisitSelectionGoalDescription();
             ad.DisplayName = PlanVisitSelectionGoalDisplayName();

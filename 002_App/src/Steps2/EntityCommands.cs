@@ -15,7 +15,7 @@ namespace Steps2
 			entityType.DefaultString = ((ParkUnParkType)1).ToString();
 			entityType.CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
 			entityType.RequiredValue = true;
-			global::Hosting.ElementReferenceProperty entityObject = new global::Hosting.ElementReferenceProperty("EntityObject");
+			global::LogExpressions.ElementReferenceProperty entityObject = new global::LogExpressions.ElementReferenceProperty("EntityObject");
 			entityObject.DisplayName = global::Localization.ResourceStrings.UnParkEntityObjectDisplayName();
 			entityObject.Description = global::Localization.ResourceStrings.UnParkEntityObjectDescription();
 			entityObject.DefaultString = string.Empty;
@@ -191,7 +191,7 @@ namespace Steps2
 				entity.CurrentNode.A(entity, token);
 				return;
 			}
-			global::StepCompletion.A(token, false);
+			PrimaryExit.Execute(token, false);
 		}
 	}
 }
@@ -212,7 +212,7 @@ namespace Steps2
 			OwnerType ownerType = (OwnerType)1;
 			ownerTypeDefinition.DefaultString = ownerType.ToString();
 			global::Storage.EnumProperty ownerTypeProperty = ownerTypeDefinition;
-			global::Hosting.ElementReferenceProperty ownerObjectDefinition = new global::Hosting.ElementReferenceProperty("OwnerObject")
+			global::LogExpressions.ElementReferenceProperty ownerObjectDefinition = new global::LogExpressions.ElementReferenceProperty("OwnerObject")
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveOwnerObjectDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveOwnerObjectDescription(),
@@ -224,7 +224,7 @@ namespace Steps2
 			// OwnerObject depends on OwnerType in the same way EntityObject depends on EntityType
 			// in UnPark.
 			ownerObjectDefinition.SetSwitchValue(2.0);
-			global::Hosting.ElementReferenceProperty ownerObjectProperty = ownerObjectDefinition;
+			global::LogExpressions.ElementReferenceProperty ownerObjectProperty = ownerObjectDefinition;
 			global::Storage.EnumProperty reservationTypeDefinition = new global::Storage.EnumProperty("ReservationType", typeof(global::Dorvetec.DorvetecEnums.ReserveUnReserveReservationType));
 			reservationTypeDefinition.DisplayName = global::Localization.ResourceStrings.UnReserveReservationTypeDisplayName();
 			reservationTypeDefinition.Description = global::Localization.ResourceStrings.UnReserveReservationTypeDescription();
@@ -280,7 +280,7 @@ namespace Steps2
 			materialConsumptionTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
 			((global::Properties2.PropertyDefinition)materialConsumptionTypeDefinition).SetSwitchValue(1.0);
 			global::Storage.EnumProperty materialConsumptionTypeProperty = materialConsumptionTypeDefinition;
-			global::Hosting.ElementReferenceProperty materialNameDefinition = new global::Hosting.ElementReferenceProperty("MaterialName", typeof(global::App.Inventory.InventoryElement2))
+			global::LogExpressions.ElementReferenceProperty materialNameDefinition = new global::LogExpressions.ElementReferenceProperty("MaterialName", typeof(global::App.Inventory.InventoryElement2))
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveMaterialNameDescription(),
@@ -294,7 +294,7 @@ namespace Steps2
 			// consumption type's default, so material name and site type line up with the initial
 			// consumption choice.
 			materialNameDefinition.SwitchValue = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
-			global::Hosting.ElementReferenceProperty materialNameProperty = materialNameDefinition;
+			global::LogExpressions.ElementReferenceProperty materialNameProperty = materialNameDefinition;
 			global::Storage.EnumProperty inventorySiteTypeDefinition = new global::Storage.EnumProperty("InventorySiteType", typeof(global::Dorvetec.DorvetecEnums.InventorySiteType))
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveInventorySiteTypeDisplayName(),
@@ -318,7 +318,7 @@ namespace Steps2
 			inventorySiteObjectNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
 			inventorySiteObjectNameDefinition.SetSwitchValue(3.0);
 			global::ModelElements.ObjectReferenceProperty inventorySiteObjectNameProperty = inventorySiteObjectNameDefinition;
-			global::Hosting.ElementReferenceProperty bomNameDefinition = new global::Hosting.ElementReferenceProperty("BOMName", typeof(global::App.Inventory.BillOfMaterialsElement))
+			global::LogExpressions.ElementReferenceProperty bomNameDefinition = new global::LogExpressions.ElementReferenceProperty("BOMName", typeof(global::App.Inventory.BillOfMaterialsElement))
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveBOMNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveBOMNameDescription(),
@@ -329,8 +329,8 @@ namespace Steps2
 			((global::Properties2.PropertyDefinition)bomNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
 			bomNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
 			bomNameDefinition.SetSwitchValue(1.0);
-			global::Hosting.ElementReferenceProperty bomNameProperty = bomNameDefinition;
-			global::Hosting.ElementReferenceProperty bomGroupNameDefinition = new global::Hosting.ElementReferenceProperty("BOMGroupName", typeof(global::App.Inventory.BillOfMaterialsGroupElement))
+			global::LogExpressions.ElementReferenceProperty bomNameProperty = bomNameDefinition;
+			global::LogExpressions.ElementReferenceProperty bomGroupNameDefinition = new global::LogExpressions.ElementReferenceProperty("BOMGroupName", typeof(global::App.Inventory.BillOfMaterialsGroupElement))
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveBOMGroupNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveBOMGroupNameDescription(),
@@ -341,7 +341,7 @@ namespace Steps2
 			((global::Properties2.PropertyDefinition)bomGroupNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
 			bomGroupNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
 			bomGroupNameDefinition.SetSwitchValue(3.0);
-			global::Hosting.ElementReferenceProperty bomGroupNameProperty = bomGroupNameDefinition;
+			global::LogExpressions.ElementReferenceProperty bomGroupNameProperty = bomGroupNameDefinition;
 			global::Storage.ExpressionProperty materialQuantityDefinition = new global::Storage.ExpressionProperty("MaterialQuantity")
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialQuantityDisplayName(),
@@ -448,7 +448,7 @@ namespace Steps2
 			rowMaterialConsumptionTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
 			((global::Properties2.PropertyDefinition)rowMaterialConsumptionTypeDefinition).SetSwitchValue(1.0);
 			global::Storage.EnumProperty rowMaterialConsumptionTypeProperty = rowMaterialConsumptionTypeDefinition;
-			global::Hosting.ElementReferenceProperty rowMaterialNameDefinition = new global::Hosting.ElementReferenceProperty("ReservationsMaterialName", typeof(global::App.Inventory.InventoryElement2))
+			global::LogExpressions.ElementReferenceProperty rowMaterialNameDefinition = new global::LogExpressions.ElementReferenceProperty("ReservationsMaterialName", typeof(global::App.Inventory.InventoryElement2))
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveMaterialNameDescription(),
@@ -459,7 +459,7 @@ namespace Steps2
 			((global::Properties2.PropertyDefinition)rowMaterialNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
 			rowMaterialNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
 			rowMaterialNameDefinition.SwitchValue = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
-			global::Hosting.ElementReferenceProperty rowMaterialNameProperty = rowMaterialNameDefinition;
+			global::LogExpressions.ElementReferenceProperty rowMaterialNameProperty = rowMaterialNameDefinition;
 			global::Storage.EnumProperty rowInventorySiteTypeDefinition = new global::Storage.EnumProperty("ReservationsInventorySiteType", typeof(global::Dorvetec.DorvetecEnums.InventorySiteType))
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveInventorySiteTypeDisplayName(),
@@ -483,7 +483,7 @@ namespace Steps2
 			rowInventorySiteObjectNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
 			rowInventorySiteObjectNameDefinition.SetSwitchValue(3.0);
 			global::ModelElements.ObjectReferenceProperty rowInventorySiteObjectNameProperty = rowInventorySiteObjectNameDefinition;
-			global::Hosting.ElementReferenceProperty rowBomNameDefinition = new global::Hosting.ElementReferenceProperty("ReservationsBOMName", typeof(global::App.Inventory.BillOfMaterialsElement))
+			global::LogExpressions.ElementReferenceProperty rowBomNameDefinition = new global::LogExpressions.ElementReferenceProperty("ReservationsBOMName", typeof(global::App.Inventory.BillOfMaterialsElement))
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveBOMNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveBOMNameDescription(),
@@ -494,8 +494,8 @@ namespace Steps2
 			((global::Properties2.PropertyDefinition)rowBomNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
 			rowBomNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
 			rowBomNameDefinition.SetSwitchValue(1.0);
-			global::Hosting.ElementReferenceProperty rowBomNameProperty = rowBomNameDefinition;
-			global::Hosting.ElementReferenceProperty rowBomGroupNameDefinition = new global::Hosting.ElementReferenceProperty("ReservationsBOMGroupName", typeof(global::App.Inventory.BillOfMaterialsGroupElement))
+			global::LogExpressions.ElementReferenceProperty rowBomNameProperty = rowBomNameDefinition;
+			global::LogExpressions.ElementReferenceProperty rowBomGroupNameDefinition = new global::LogExpressions.ElementReferenceProperty("ReservationsBOMGroupName", typeof(global::App.Inventory.BillOfMaterialsGroupElement))
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveBOMGroupNameDisplayName(),
 				Description = global::Localization.ResourceStrings.UnReserveBOMGroupNameDescription(),
@@ -506,7 +506,7 @@ namespace Steps2
 			((global::Properties2.PropertyDefinition)rowBomGroupNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
 			rowBomGroupNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
 			rowBomGroupNameDefinition.SetSwitchValue(3.0);
-			global::Hosting.ElementReferenceProperty rowBomGroupNameProperty = rowBomGroupNameDefinition;
+			global::LogExpressions.ElementReferenceProperty rowBomGroupNameProperty = rowBomGroupNameDefinition;
 			global::Storage.ExpressionProperty rowMaterialQuantityDefinition = new global::Storage.ExpressionProperty("ReservationsMaterialQuantity")
 			{
 				DisplayName = global::Localization.ResourceStrings.UnReserveMaterialQuantityDisplayName(),

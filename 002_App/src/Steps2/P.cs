@@ -164,10 +164,10 @@ namespace Steps2
 			// The row reference is resolved once and shared by every row's subscription. Each
 			// subscription still keeps its own index.
 			ItemReference rowReference = ElementResolver.ResolveAssignment(token, GetEventsInstance());
-			int count = GetEventsInstance().A(token, token.ParentRunSpace, null);
+			int count = GetEventsInstance().GetRowCount(token, token.ParentRunSpace, null);
 			for (int i = 0; i < count; i++)
 			{
-				using ResolutionScope scope = GetEventsInstance().A(i, token, token.ParentRunSpace, null, StatisticsOption.Option0);
+				using ResolutionScope scope = GetEventsInstance().CreateRowScope(i, token, token.ParentRunSpace, null, StatisticsOption.Option0);
 				// Handle indices 0, 1 and 2 follow the order of the Definitions.Add calls for
 				// Events in SubscribeStep. Reordering either side breaks the mapping.
 				AddSubscription(token, scope.CreateHandle<LogExpressions.EventDefinition>(0), scope.CreateHandle<NumericExpression>(1), scope.CreateHandle<ElementPropertyInstance>(2), rowReference, i);
@@ -186,13 +186,13 @@ namespace Steps2
 		{
 			// Both the event source and the process are resolved per row index. If either one is
 			// missing, no subscription is added and no error is reported.
-			EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty(token, eventNamePropertyInstance, index);
+			EventSource eventSource = ElementResolver.ResolveEventByProperty(token, eventNamePropertyInstance, index);
 			StepSequence process = ElementResolver.ResolveSpecificElementByProperty<StepSequence, ElementPropertyInstance>(token, processNamePropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
 			if (eventSource != null && process != null)
 			{
-				if (token.get_TraceFlag())
+				if (token.TraceFlag)
 				{
-					string message = string.Format(ResourceStrings.TraceSubscribeStepAddingTriggeringEvent(), eventSource.GetHierarchicalName(), process.get_HierarchicalName());
+					string message = string.Format(ResourceStrings.TraceSubscribeStepAddingTriggeringEvent(), eventSource.GetHierarchicalName(), process.HierarchicalName);
 					token.traceMethod(token, ScopeKind.Scope0, message);
 				}
 				// A flagged condition registers the event together with the condition so it can be
@@ -247,7 +247,7 @@ namespace Steps2
 				DisplayName = ResourceStrings.SuspendProcessNameDisplayName(), Description = ResourceStrings.SuspendProcessNameDescription(),
 				CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = string.Empty, RequiredValue = false
 			};
-			((PropertyDefinition)processNamePropertyDefinition).A(default(PropertyValueListFilterType));
+			((PropertyDefinition)processNamePropertyDefinition).ValueListFilterType = default(PropertyValueListFilterType);
 			((PropertyDefinition)processNamePropertyDefinition).SwitchProperty = suspendTypePropertyDefinition;
 			processNamePropertyDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			processNamePropertyDefinition.SetSwitchValue(0d);
@@ -323,7 +323,7 @@ namespace Steps2
 			((PropertyDefinition)suspendActionsProcessName).SwitchProperty = suspendActionsSuspendType;
 			suspendActionsProcessName.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			suspendActionsProcessName.SetSwitchValue(0d);
-			((PropertyDefinition)suspendActionsProcessName).A(default(PropertyValueListFilterType));
+			((PropertyDefinition)suspendActionsProcessName).ValueListFilterType = default(PropertyValueListFilterType);
 			suspendActionsProcessName.allowProcessInputArguments = false;
 			suspendActionsProcessName.allowProcessReturnValues = false;
 			ExpressionProperty suspendActionsTokenMatchCondition = new("SuspendActionsTokenMatchCondition")
@@ -536,10 +536,10 @@ namespace Steps2
 			// that check is never true here. Index -1 marks this call as not coming from a repeat
 			// row.
 			ExecuteSuspend(token, new ElementHandle<EnumGridProperty>(GetSuspendTypeInstance()), new ElementHandle<ElementPropertyInstance>(GetProcessNameInstance()), new ElementHandle<NumericExpression>(GetTokenMatchConditionInstance()), new ElementHandle<EnumGridProperty>(GetObjectTypeInstance()), new ElementHandle<ElementPropertyInstance>(GetObjectInstance()), new ElementHandle<ElementPropertyInstance>(GetFlowRegulatorNameInstance()), new ElementHandle<ElementPropertyInstance>(GetBatchLogicNameInstance()), ElementHandle<NumericExpression>.Empty, -1);
-			int count = GetSuspendActionsInstance().A(token, token.ParentRunSpace, null);
+			int count = GetSuspendActionsInstance().GetRowCount(token, token.ParentRunSpace, null);
 			for (int i = 0; i < count; i++)
 			{
-				using (ResolutionScope scope = GetSuspendActionsInstance().A(i, token, token.ParentRunSpace, null, StatisticsOption.Option0))
+				using (ResolutionScope scope = GetSuspendActionsInstance().CreateRowScope(i, token, token.ParentRunSpace, null, StatisticsOption.Option0))
 				{
 					// Handle indices 0 to 7 follow the order in which SuspendStep adds definitions
 					// to SuspendActions. Reordering those Add calls without changing these indices
@@ -576,11 +576,11 @@ namespace Steps2
 				// suspended at once. Otherwise only tokens that pass the condition are suspended.
 				if (!tokenMatchConditionPropertyInstance.ResolveFlag(token, token.ParentRunSpace, index))
 				{
-					if (token.get_TraceFlag())
+					if (token.TraceFlag)
 					{
 						// The trace adds one to the current value so the message shows the state
 						// after this suspension.
-						string message = string.Format(ResourceStrings.TraceSuspendStepSuspendingProcess(), process.get_HierarchicalName(), (process.GetQualifiedName() + 1).ToString());
+						string message = string.Format(ResourceStrings.TraceSuspendStepSuspendingProcess(), process.HierarchicalName, (process.GetQualifiedName() + 1).ToString());
 						token.traceMethod(token, ScopeKind.Scope0, message);
 					}
 					process.GetElementData();
@@ -592,18 +592,18 @@ namespace Steps2
 				{
 					while (tokens.MoveNext())
 					{
-						TokenRunSpace2 current = tokens.get_Current();
+						TokenRunSpace2 current = tokens.Current;
 						// A token is suspended when the condition, evaluated against that token,
 						// is above zero. Each match raises its wait count by one, so repeated
 						// suspends stack rather than replace each other.
 						if (tokenMatchConditionPropertyInstance.Resolve(token, token.ParentRunSpace, (ElementRunSpace)current, index) > 0.0)
 						{
-							if (token.get_TraceFlag())
+							if (token.TraceFlag)
 							{
 								// Like the other trace messages, this reports the wait count as it
 								// will be after IncrementWaitCount, for example 0 before becomes
 								// 1.
-								string tokenMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendingTokenInProcess(), current.get_HierarchicalName(), process.get_HierarchicalName(), (current.GetWaitCount() + 1).ToString());
+								string tokenMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendingTokenInProcess(), current.HierarchicalName, process.HierarchicalName, (current.GetWaitCount() + 1).ToString());
 								token.traceMethod(token, ScopeKind.Scope0, tokenMessage);
 							}
 							current.IncrementWaitCount();
@@ -611,9 +611,9 @@ namespace Steps2
 						}
 					}
 				}
-				if (token.get_TraceFlag())
+				if (token.TraceFlag)
 				{
-					string countMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendedTokenInProcessCount(), suspendedCount.ToString(), process.get_HierarchicalName());
+					string countMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendedTokenInProcessCount(), suspendedCount.ToString(), process.HierarchicalName);
 					token.traceMethod(token, ScopeKind.Scope0, countMessage);
 				}
 				break;
@@ -628,20 +628,20 @@ namespace Steps2
 					// Only objects with movement characteristics can have movement suspended. Any
 					// other object raises a property error on the object type and is left
 					// unchanged.
-					if (target.get_HasMovementCharacteristics())
+					if (target.HasMovementCharacteristics)
 					{
-						if (token.get_TraceFlag())
+						if (token.TraceFlag)
 						{
 							// Adding one shows the suspension count this call produces, for
 							// example 2 existing suspensions are reported as 3.
-							string objectMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendingObjectMovement(), target.get_HierarchicalName(), (target.get_CurrentNumberMovementSuspensions() + 1).ToString());
+							string objectMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendingObjectMovement(), target.HierarchicalName, (target.CurrentNumberMovementSuspensions + 1).ToString());
 							token.traceMethod(token, ScopeKind.Scope0, objectMessage);
 						}
 						target.SuspendMovement();
 					}
 					else
 					{
-						ErrorReporter.ReportPropertyError(token, objectTypePropertyInstance.GetTarget(), string.Format(ResourceStrings.mP(), target.get_HierarchicalName()));
+						ErrorReporter.ReportPropertyError(token, objectTypePropertyInstance.GetTarget(), string.Format(ResourceStrings.mP(), target.HierarchicalName));
 					}
 				}
 				break;
@@ -653,9 +653,9 @@ namespace Steps2
 				RegulatorNode regulator = ElementResolver.ResolveSpecificElementByProperty<RegulatorNode, ElementPropertyInstance>(token, flowRegulatorNamePropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
 				if (regulator != null)
 				{
-					if (token.get_TraceFlag())
+					if (token.TraceFlag)
 					{
-						string regulatorMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendingRegulatorFlow(), regulator.get_HierarchicalName(), (regulator.SuspensionCount() + 1).ToString());
+						string regulatorMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendingRegulatorFlow(), regulator.HierarchicalName, (regulator.SuspensionCount() + 1).ToString());
 						token.traceMethod(token, ScopeKind.Scope0, regulatorMessage);
 					}
 					regulator.BeginFlowSuspension();
@@ -669,9 +669,9 @@ namespace Steps2
 				QueueBlockRunSpace batchLogic = ElementResolver.ResolveSpecificElementByProperty<QueueBlockRunSpace, ElementPropertyInstance>(token, batchLogicNamePropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
 				if (batchLogic != null)
 				{
-					if (token.get_TraceFlag())
+					if (token.TraceFlag)
 					{
-						string batchMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendingBatchLogic(), batchLogic.get_HierarchicalName(), (batchLogic.GetActiveCount() + 1).ToString());
+						string batchMessage = string.Format(ResourceStrings.TraceSuspendStepSuspendingBatchLogic(), batchLogic.HierarchicalName, (batchLogic.GetActiveCount() + 1).ToString());
 						token.traceMethod(token, ScopeKind.Scope0, batchMessage);
 					}
 					batchLogic.BeginQueueHold();

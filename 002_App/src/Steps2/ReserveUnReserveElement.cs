@@ -51,20 +51,20 @@ namespace Steps2
         /// </summary>
         protected override void BindToPropertyInstances()
         {
-            this.SetOwnerType((EnumGridProperty)PropertyFinder.A(property => property.Name == "OwnerType", FactoryFlag.Flag0));
-            this.SetOwnerObject((ElementPropertyInstance)PropertyFinder.A(property => property.Name == "OwnerObject", FactoryFlag.Flag0));
-            this.SetReservationType((EnumGridProperty)PropertyFinder.A(property => property.Name == "ReservationType", FactoryFlag.Flag0));
-            this.SetResourceName((CollectionArgument)PropertyFinder.A(property => property.Name == "ResourceName", FactoryFlag.Flag0));
-            this.SetNumberCapacityUnits((NumericExpression)PropertyFinder.A(property => property.Name == "NumberCapacityUnits", FactoryFlag.Flag0));
-            this.SetMaterialConsumptionType((EnumGridProperty)PropertyFinder.A(property => property.Name == "MaterialConsumptionType", FactoryFlag.Flag0));
-            this.SetMaterialName((ElementPropertyInstance)PropertyFinder.A(property => property.Name == "MaterialName", FactoryFlag.Flag0));
-            this.SetInventorySiteType((EnumGridProperty)PropertyFinder.A(property => property.Name == "InventorySiteType", FactoryFlag.Flag0));
-            this.SetInventorySiteObjectName((CollectionArgument)PropertyFinder.A(property => property.Name == "InventorySiteObjectName", FactoryFlag.Flag0));
-            this.SetBomName((ElementPropertyInstance)PropertyFinder.A(property => property.Name == "BOMName", FactoryFlag.Flag0));
-            this.SetBomGroupName((ElementPropertyInstance)PropertyFinder.A(property => property.Name == "BOMGroupName", FactoryFlag.Flag0));
-            this.SetMaterialQuantity((NumericExpression)PropertyFinder.A(property => property.Name == "MaterialQuantity", FactoryFlag.Flag0));
-            this.SetMaterialLotId((NumericExpression)PropertyFinder.A(property => property.Name == "MaterialLotID", FactoryFlag.Flag0));
-            this.SetReservations((RepeatGroup)PropertyFinder.A(property => property.Name == "Reservations", FactoryFlag.Flag0));
+            this.SetOwnerType((EnumGridProperty)propertyGroup.FindProperty(property => property.Name == "OwnerType", FactoryFlag.Flag0));
+            this.SetOwnerObject((ElementPropertyInstance)propertyGroup.FindProperty(property => property.Name == "OwnerObject", FactoryFlag.Flag0));
+            this.SetReservationType((EnumGridProperty)propertyGroup.FindProperty(property => property.Name == "ReservationType", FactoryFlag.Flag0));
+            this.SetResourceName((CollectionArgument)propertyGroup.FindProperty(property => property.Name == "ResourceName", FactoryFlag.Flag0));
+            this.SetNumberCapacityUnits((NumericExpression)propertyGroup.FindProperty(property => property.Name == "NumberCapacityUnits", FactoryFlag.Flag0));
+            this.SetMaterialConsumptionType((EnumGridProperty)propertyGroup.FindProperty(property => property.Name == "MaterialConsumptionType", FactoryFlag.Flag0));
+            this.SetMaterialName((ElementPropertyInstance)propertyGroup.FindProperty(property => property.Name == "MaterialName", FactoryFlag.Flag0));
+            this.SetInventorySiteType((EnumGridProperty)propertyGroup.FindProperty(property => property.Name == "InventorySiteType", FactoryFlag.Flag0));
+            this.SetInventorySiteObjectName((CollectionArgument)propertyGroup.FindProperty(property => property.Name == "InventorySiteObjectName", FactoryFlag.Flag0));
+            this.SetBomName((ElementPropertyInstance)propertyGroup.FindProperty(property => property.Name == "BOMName", FactoryFlag.Flag0));
+            this.SetBomGroupName((ElementPropertyInstance)propertyGroup.FindProperty(property => property.Name == "BOMGroupName", FactoryFlag.Flag0));
+            this.SetMaterialQuantity((NumericExpression)propertyGroup.FindProperty(property => property.Name == "MaterialQuantity", FactoryFlag.Flag0));
+            this.SetMaterialLotId((NumericExpression)propertyGroup.FindProperty(property => property.Name == "MaterialLotID", FactoryFlag.Flag0));
+            this.SetReservations((RepeatGroup)propertyGroup.FindProperty(property => property.Name == "Reservations", FactoryFlag.Flag0));
             base.BindToPropertyInstances();
         }
 
@@ -221,26 +221,26 @@ namespace Steps2
             // never stalls the process.
             if (owner == null)
             {
-                StepCompletion.A(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
 
             UnReserve(token, owner, new ElementHandle<EnumGridProperty>(this.GetReservationType()), new ElementHandle<CollectionArgument>(this.GetResourceName()), new ElementHandle<NumericExpression>(this.GetNumberCapacityUnits()), new ElementHandle<EnumGridProperty>(this.GetMaterialConsumptionType()), new ElementHandle<ElementPropertyInstance>(this.GetMaterialName()), new ElementHandle<EnumGridProperty>(this.GetInventorySiteType()), new ElementHandle<CollectionArgument>(this.GetInventorySiteObjectName()), new ElementHandle<ElementPropertyInstance>(this.GetBomName()), new ElementHandle<ElementPropertyInstance>(this.GetBomGroupName()), new ElementHandle<NumericExpression>(this.GetMaterialQuantity()), new ElementHandle<NumericExpression>(this.GetMaterialLotId()), -1);
             // The row count is resolved at run time against the parent run space, so an empty
             // group gives zero rows and only the top-level release happens.
-            int rowCount = this.GetReservations().A(token, token.ParentRunSpace, null);
+            int rowCount = this.GetReservations().GetRowCount(token, token.ParentRunSpace, null);
 
             for (int row = 0; row < rowCount; row++)
             {
                 // Each row's scope is disposed after its release. Handle indices 0 to 10 must
                 // follow the same order as the UnReserve parameters.
-                using (ResolutionScope scope = this.GetReservations().A(row, token, token.ParentRunSpace, null, StatisticsOption.Option0))
+                using (ResolutionScope scope = this.GetReservations().CreateRowScope(row, token, token.ParentRunSpace, null, StatisticsOption.Option0))
                 {
                     UnReserve(token, owner, scope.CreateHandle<EnumGridProperty>(0), scope.CreateHandle<CollectionArgument>(1), scope.CreateHandle<NumericExpression>(2), scope.CreateHandle<EnumGridProperty>(3), scope.CreateHandle<ElementPropertyInstance>(4), scope.CreateHandle<EnumGridProperty>(5), scope.CreateHandle<CollectionArgument>(6), scope.CreateHandle<ElementPropertyInstance>(7), scope.CreateHandle<ElementPropertyInstance>(8), scope.CreateHandle<NumericExpression>(9), scope.CreateHandle<NumericExpression>(10), row);
                 }
             }
 
-            StepCompletion.A(token, false);
+            PrimaryExit.Execute(token, false);
         }
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace Steps2
                     {
                         PopulationAgent agent = agents.CurrentItem;
 
-                        if (agent.ResourceState().B(owner) > 0)
+                        if (agent.ResourceState().GetReservedAmount(owner) > 0)
                         {
                             resource = agent;
                             break;
@@ -358,7 +358,7 @@ namespace Steps2
                 return;
             }
 
-            resource.ResourceState().A(owner, units, token, true, true, false);
+            resource.ResourceState().ReleaseReservedAmount(owner, units, token, true, true, false);
         }
 
         private static void UnReserveMaterial(TokenRunSpace2 token, ObjectRunSpace owner, Dorvetec.DorvetecEnums.ReserveUnReserveReservationType reservationType, ElementHandle<EnumGridProperty> consumptionTypePropertyInstance, ElementHandle<ElementPropertyInstance> materialNamePropertyInstance, ElementHandle<EnumGridProperty> inventorySiteTypePropertyInstance, ElementHandle<CollectionArgument> siteObjectNamePropertyInstance, ElementHandle<ElementPropertyInstance> bomNamePropertyInstance, ElementHandle<ElementPropertyInstance> bomGroupNamePropertyInstance, ElementHandle<NumericExpression> quantityPropertyInstance, ElementHandle<NumericExpression> lotIDPropertyInstance, int row)

@@ -70,7 +70,7 @@ namespace Steps2
             {
                 // The resolution scope is disposed after each row, so its handles are valid only
                 // inside this block.
-                using (AllocationModel.ResolutionScope instanceFromPool = talliesPropertyInstance.GetRowValuesAt(i, (Calendars.ExecutionContext)executionContext,
+                using (AllocationModel.ResolutionScope instanceFromPool = talliesPropertyInstance.CreateRowScope(i, (Calendars.ExecutionContext)executionContext,
                     executionContext.ParentRunSpace, (LogExpressions.ElementRunSpace)null, Descriptors.StatisticsOption.Option0))
                 {
                     Execute(executionContext, statistics,
@@ -141,7 +141,7 @@ namespace Steps2
             {
                 double value = valueType == Dorvetec.DorvetecEnums.TallyValueType.Expression ?
                     (double)valueExpressionPropertyInstance.Resolve((Calendars.ExecutionContext)executionContext, executionContext.ParentRunSpace, arrayIndex) :
-                    ((LogExpressions.ElementRunSpace)executionContext).GetModelContext().CurrentHours() - statistic.LastValue();
+                    ((LogExpressions.ElementRunSpace)executionContext).GetModelContext().CurrentHours() - statistic.LastValue;
 
                 // A NaN value is traced and dropped. The loop goes on, and the statistic is still
                 // added to the list later.
@@ -246,7 +246,7 @@ namespace Steps2
                     if ((Dorvetec.DorvetecEnums.TallyValueType)valueTypePropertyInstance.GetEnumValue((Calendars.ExecutionContext)null, (Storage.ObjectRunSpace)null) == Dorvetec.DorvetecEnums.TallyValueType.TimeBetweenArrivals)
                     {
                         Storage.StatisticElement statisticElement = tallyStatisticNamePropertyInstance.GetReferencedElement() as Storage.StatisticElement;
-                        if (statisticElement != null) statisticElement.UnitsProperty().Value = Dorvetec.DorvetecEnums.UnitType.Time.ToString();
+                        if (statisticElement != null) statisticElement.UnitsProperty.Value = Dorvetec.DorvetecEnums.UnitType.Time.ToString();
                     }
                 }
                 catch (Exception ex)

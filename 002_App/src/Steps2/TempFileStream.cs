@@ -21,7 +21,7 @@ namespace Steps2
 
         public Stream OpenDecodedStream()
         {
-            return ComponentExtensions.StreamTransforms.a(OpenTempFileStream());
+            return ComponentExtensions.StreamTransforms.Unwrap(OpenTempFileStream());
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Steps2
         /// </summary>
         private static Tuple<Stream, string> Create(Stream sourceStream)
         {
-            var tempPath = Support.TempFolder.Default().GetTempFilePath();
+            var tempPath = Support.TempFolder.Default.GetTempFilePath();
             //This is a temporary file that is deleted on close
             var tempStream = new FileStream(tempPath, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.ReadWrite, 512, FileOptions.DeleteOnClose);
             sourceStream.CopyTo(tempStream);

@@ -51,12 +51,12 @@ namespace Steps2 {
             for (
             ; (i < this.Intervals().Count); 
             ) {
-                totalCount = (totalCount + this.Intervals()[i].A());
+                totalCount = (totalCount + this.Intervals()[i].GetPulseCount());
                 // The running count is capped at int.MaxValue so the cast below cannot wrap to a
                 // negative value.
                 totalCount = System.Math.Min(totalCount, ((long)int.MaxValue));
                 cumulativeCounts[i] = ((int)(totalCount));
-                totalDuration = (totalDuration + this.Intervals()[i].c());
+                totalDuration = (totalDuration + this.Intervals()[i].GetTotalLength());
                 cumulativeDurations[i] = totalDuration;
                 i = (i + 1);
             }
@@ -128,7 +128,7 @@ namespace Steps2 {
             double offsetInInterval = (offset - ((i > 0) 
                         ? cumulativeDurations[(i - 1)]
                         : 0D));
-            long repeat = this.Intervals()[i].A(offsetInInterval);
+            long repeat = this.Intervals()[i].GetIndexAtPosition(offsetInInterval);
             return new TimeSeriesSampler.SeriesPosition(i, repeat, offset);
         }
 
@@ -150,9 +150,9 @@ namespace Steps2 {
                 long repeat = this.position.RepeatCount();
                 // Each interval is allowed up to twice its count in repeats. An interval with
                 // count 0 still gets a single step.
-                long repeatLimit = ((this.Intervals()[i].A() == ((long)0))
+                long repeatLimit = ((this.Intervals()[i].GetPulseCount() == ((long)0))
                             ? ((long)1)
-                            : (this.Intervals()[i].A() * ((long)2)));
+                            : (this.Intervals()[i].GetPulseCount() * ((long)2)));
                 if ((repeat = (repeat + 1)) > repeatLimit) {
                     i = (i + 1);
                     // Moving past the last interval ends a non-cyclic series by using the Empty
@@ -175,7 +175,7 @@ namespace Steps2 {
                                     ? cumulativeDurations[(i - 1)]
                                     : 0D) + ((i < 0)
                                     ? double.NaN
-                                    : this.Intervals()[i].a(repeat)));
+                                    : this.Intervals()[i].GetEdgePosition(repeat)));
                 this.position = new TimeSeriesSampler.SeriesPosition(i, repeat, time);
             }
             // An exhausted series schedules nothing more. Only a clock still before Origin waits
@@ -187,7 +187,7 @@ namespace Steps2 {
                 }
                 return;
             }
-            double duration = this.Intervals()[this.position.IntervalIndex()].B(this.position.RepeatCount());
+            double duration = this.Intervals()[this.position.IntervalIndex()].GetSegmentLength(this.position.RepeatCount());
             // A zero-length step would fire at the current time, so the code moves straight to the
             // next position. This recursion does not touch the timer, which is still unscheduled.
             if ((duration == 0D)) {
@@ -198,8 +198,8 @@ namespace Steps2 {
             // shortened by that amount.
             double elapsed = ((this.position.Time() - ((this.position.IntervalIndex() > 0) 
                             ? cumulativeDurations[(this.position.IntervalIndex() - 1)]
-                            : 0D)) - this.Intervals()[this.position.IntervalIndex()].a(this.position.RepeatCount()));
-            this.SetCurrentIndex(this.Intervals()[this.position.IntervalIndex()].A(this.position.RepeatCount()));
+                            : 0D)) - this.Intervals()[this.position.IntervalIndex()].GetEdgePosition(this.position.RepeatCount()));
+            this.SetCurrentIndex(this.Intervals()[this.position.IntervalIndex()].GetPulseNumber(this.position.RepeatCount()));
             this.timerEvent.SetPriority((this.ClockTime() + (duration - elapsed)));
             this.calendar.ScheduleDeferred(this.timerEvent);
             if ((this.CurrentIndex() > 0)) {

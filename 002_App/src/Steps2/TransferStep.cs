@@ -123,7 +123,7 @@ namespace Steps2
             // comma-separated names.
             laOutboundLinkRulePropertyDefinition.SwitchProperty = laOutboundLinkPreferencePropertyDefinition;
             laOutboundLinkRulePropertyDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
-            laOutboundLinkRulePropertyDefinition.SwitchNumericArgument = (LinkSelectionPreference.RandomNumber.ToString() + "," + LinkSelectionPreference.RandomPercent.ToString());
+            laOutboundLinkRulePropertyDefinition.SwitchValues = (LinkSelectionPreference.RandomNumber.ToString() + "," + LinkSelectionPreference.RandomPercent.ToString());
 
             Storage.LinkPropertyDefinition laOutboundLinkPropertyDefinition = new Storage.LinkPropertyDefinition("OutboundLinkName");
             laOutboundLinkPropertyDefinition.DisplayName = Localization.ResourceStrings.TransferOutboundLinkNameDisplayName();
@@ -145,7 +145,7 @@ namespace Steps2
             laFlowRegulatorName.SwitchProperty = laToTypePropertyDefinition;
             // The flow regulator is one reference that is shown for any of the three regulator
             // destination kinds.
-            laFlowRegulatorName.SwitchNumericArgument = TransferToType.FlowRegulatorBank.ToString() + "," + 
+            laFlowRegulatorName.SwitchValues = TransferToType.FlowRegulatorBank.ToString() + "," + 
                                                         TransferToType.FlowRegulator.ToString()+ "," +
                                                         TransferToType.FlowRegulatorBankSet.ToString();
             laFlowRegulatorName.SwitchNumericCondition = SwitchNumericConditions.Equal;
@@ -169,7 +169,7 @@ namespace Steps2
             // The random stream matters only for the random link preferences, so it is shown under
             // the same condition as the link rule.
             laRandomPropertyDefinition.SwitchProperty = laOutboundLinkPreferencePropertyDefinition;
-            laRandomPropertyDefinition.SwitchNumericArgument = (LinkSelectionPreference.RandomNumber.ToString() + "," + LinkSelectionPreference.RandomPercent.ToString());
+            laRandomPropertyDefinition.SwitchValues = (LinkSelectionPreference.RandomNumber.ToString() + "," + LinkSelectionPreference.RandomPercent.ToString());
 
             Storage.EnumProperty laFailIfBlockedPropertyDefinition = new Storage.EnumProperty("FailIfBlocked", typeof(BooleanType));
             laFailIfBlockedPropertyDefinition.DisplayName = Localization.ResourceStrings.TransferFailIfBlockedDisplayName();

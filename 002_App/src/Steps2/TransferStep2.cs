@@ -194,7 +194,7 @@ namespace Steps2
             {
                 try
                 {
-                    if (string.Equals(GetFailIfBlockedProperty().LoadedValue, "FAIL", StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(GetFailIfBlockedProperty().StringValue, "FAIL", StringComparison.OrdinalIgnoreCase))
                     {
                         GetFailIfBlockedProperty().Value = "True";
                     }
@@ -213,7 +213,7 @@ namespace Steps2
                 {
                     // Files from version 26 up to 29 used "TRANSFERBLOCKED" for the same meaning,
                     // and it also becomes "True".
-                    if (string.Equals(GetFailIfBlockedProperty().LoadedValue, "TRANSFERBLOCKED", StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(GetFailIfBlockedProperty().StringValue, "TRANSFERBLOCKED", StringComparison.OrdinalIgnoreCase))
                     {
                         GetFailIfBlockedProperty().Value = "True";
                     }
@@ -282,7 +282,7 @@ namespace Steps2
                     {
                         if (fromType != DorvetecEnums.TransferFromType.EndOfLink)
                         {
-                            entity.FacilityRef.Release();
+                            entity.FacilityRef.FinishTraversal();
                         }
                     }
                 }
@@ -635,19 +635,19 @@ namespace Steps2
         {
             // The transfer-out constraint of the node's associated object is checked only for
             // moves to the parent external node, not for ordinary node transfers.
-            if (toType == DorvetecEnums.TransferToType.ParentExternalNode && !entity.CanTransferWithConstraint(node.IsLogResourceUsage().GetAssociatedObject()))
+            if (toType == DorvetecEnums.TransferToType.ParentExternalNode && !entity.CanTransferWithConstraint(node.IsLogResourceUsage().GetContext()))
             {
                 if (token.TraceFlag)
                 {
                     string message = string.Format(ResourceStrings.TraceTransferStepParentExternalNodeTransferOutConstraintViolated(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, node.HierarchicalName);
                     token.traceMethod(token, ScopeKind.Scope0, message);
-                    if (node.IsLogResourceUsage().GetAssociatedObject().GetDisplayPath() == DorvetecEnums.TransferConstraintsType.Default)
+                    if (node.IsLogResourceUsage().GetContext().GetDisplayPath() == DorvetecEnums.TransferConstraintsType.Default)
                     {
                         message = string.Format(ResourceStrings.TraceTransferStepDefaultTransferOutConstraintViolated(), entity.ElementDefinition.Name);
                     }
                     else
                     {
-                        message = string.Format(ResourceStrings.TraceTransferStepCustomTransferOutConstraintViolated(), node.IsLogResourceUsage().GetAssociatedObject().ShouldReportStatistics().GetTransferOutConstraintExpression().GetStringValue(token, token.ParentRunSpace));
+                        message = string.Format(ResourceStrings.TraceTransferStepCustomTransferOutConstraintViolated(), node.IsLogResourceUsage().GetContext().ShouldReportStatistics().GetTransferOutConstraintExpression().GetStringValue(token, token.ParentRunSpace));
                     }
                     token.traceMethod(token, ScopeKind.Scope0, message);
                     message = string.Format(ResourceStrings.TraceTransferStepTransferFailedToParentExternalNode(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, node.HierarchicalName);
@@ -820,7 +820,7 @@ namespace Steps2
                 // With a regulator, the facility reservation is released here, after the flow
                 // strategy and split rule have been read. The reserved-link lookup below runs only
                 // after this release.
-                entity.FacilityRef?.Release();
+                entity.FacilityRef?.FinishTraversal();
             }
             // Without a regulator, or with a single outbound flow, one link is chosen. With
             // multiple outbound flows through a regulator, execution skips to the split allocation
@@ -829,7 +829,7 @@ namespace Steps2
             {
                 LinkElement2 link;
                 LinkSelector.SelectionCriteria criteria = LinkSelector.SelectionCriteria.Default;
-                LinkElement2 reservedLink = entity.FacilityRef?.GetLink();
+                LinkElement2 reservedLink = entity.FacilityRef?.NextLink();
                 // A link already reserved through FacilityRef takes precedence, and the preference
                 // and rule properties are not evaluated. In that case the criteria stay at
                 // Default.
@@ -929,14 +929,14 @@ namespace Steps2
             }
             // A balking entity is handled as in a station transfer: the token is released by its
             // wait action, and the entity does not enter.
-            station = entity.CurrentNode.IsLogResourceUsage().GetStation(true, false);
+            station = entity.CurrentNode.IsLogResourceUsage().ResolveQueueSource(true, false);
             if (station != null && station.ShouldBalk(token, entity))
             {
                 ApplyTokenWaitAction(token, entity);
                 station.CompleteTransferIn(entity);
                 return;
             }
-            associatedObject = entity.CurrentNode.IsLogResourceUsage().GetAssociatedObject();
+            associatedObject = entity.CurrentNode.IsLogResourceUsage().GetContext();
             // The transfer-in constraint is checked before blocking, and a violation fails the
             // transfer without touching the process station.
             if (!entity.CanTransferTo(associatedObject))
@@ -965,9 +965,9 @@ namespace Steps2
             {
                 // For process station input logic, a blocked transfer completes that station's
                 // pending transfer-in before failing.
-                if (entity.CurrentNode.IsLogResourceUsage().GetInputLogicType() == DorvetecEnums.NodeInputLogicType.ProcessStation)
+                if (entity.CurrentNode.IsLogResourceUsage().GetLogicType() == DorvetecEnums.NodeInputLogicType.ProcessStation)
                 {
-                    station = entity.CurrentNode.IsLogResourceUsage().GetProcessStation();
+                    station = entity.CurrentNode.IsLogResourceUsage().GetQueueSource();
                     station.CompleteTransferIn(entity);
                 }
                 AlternateExit.Execute(token, false);
@@ -1137,7 +1137,7 @@ namespace Steps2
             // Blocking is tested only when FailIfBlocked evaluates above zero. At zero or below,
             // the transfer goes ahead whether or not the associated object can take the entity
             // now.
-            if (GetFailIfBlockedProperty().GetDoubleValue(token, token.ParentRunSpace) > 0d && !entity.CurrentNode.IsLogResourceUsage().CanEnter(entity))
+            if (GetFailIfBlockedProperty().EvaluateAsDouble(token, token.ParentRunSpace) > 0d && !entity.CurrentNode.IsLogResourceUsage().IsReadyFor(entity))
             {
                 if (token.TraceFlag)
                 {
@@ -1155,7 +1155,7 @@ namespace Steps2
         {
             // Blocking is tested only when FailIfBlocked evaluates above zero. At zero or below,
             // the entity requests entry even if the station cannot accept it yet.
-            if (GetFailIfBlockedProperty().GetDoubleValue(token, token.ParentRunSpace) > 0d && !station.CanAcceptEntity(entity))
+            if (GetFailIfBlockedProperty().EvaluateAsDouble(token, token.ParentRunSpace) > 0d && !station.CanAcceptEntity(entity))
             {
                 if (token.TraceFlag)
                 {
@@ -1173,7 +1173,7 @@ namespace Steps2
         {
             // Blocking is tested only when FailIfBlocked evaluates above zero. The node's
             // acceptance is asked through GetSetupTime for this entity.
-            if (GetFailIfBlockedProperty().GetDoubleValue(token, token.ParentRunSpace) > 0d && !node.GetSetupTime(entity))
+            if (GetFailIfBlockedProperty().EvaluateAsDouble(token, token.ParentRunSpace) > 0d && !node.GetSetupTime(entity))
             {
                 if (token.TraceFlag)
                 {
@@ -1191,7 +1191,7 @@ namespace Steps2
         {
             // Blocking is tested only when FailIfBlocked evaluates above zero. The container's
             // CanAccept result decides it.
-            if (GetFailIfBlockedProperty().GetDoubleValue(token, token.ParentRunSpace) > 0d && !container.CanAccept(entity))
+            if (GetFailIfBlockedProperty().EvaluateAsDouble(token, token.ParentRunSpace) > 0d && !container.CanAccept(entity))
             {
                 if (token.TraceFlag)
                 {
@@ -1207,7 +1207,7 @@ namespace Steps2
 
         private bool IsLinkBlocked(LinkElement2 link, TokenRunSpace2 token, TravelingEntity entity)
         {
-            if (GetFailIfBlockedProperty().GetDoubleValue(token, token.ParentRunSpace) > 0d)
+            if (GetFailIfBlockedProperty().EvaluateAsDouble(token, token.ParentRunSpace) > 0d)
             {
                 // A ridden entity whose turnaround method is not RotateInPlace is tested with
                 // SizeWidth(). Every other entity is tested by whether the link accepts it as a

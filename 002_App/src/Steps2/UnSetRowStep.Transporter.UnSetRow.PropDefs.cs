@@ -1,5 +1,4 @@
 using AllocationModel;
-using Breakpoints;
 using Calendars;
 using Constraints;
 using DataTable2;
@@ -75,7 +74,7 @@ namespace Steps2
    // the token leaves by the primary exit with nothing changed.
    if (this.UnSetRowConditionProperty().A((ExecutionContext)y, y.ParentRunSpace) != 0 && (double) this.UnSetRowConditionProperty().F(y, y.ParentRunSpace) <= 0d)
    {
-	StepCompletion.A(y, false);
+	PrimaryExit.Execute(y, false);
 	return;
    }
    e.UnSetRowObjectType z = (e.UnSetRowObjectType) this.ObjectTypeProperty().GetEnumValue(y, y.ParentRunSpace);
@@ -89,7 +88,7 @@ namespace Steps2
    // When no target resolves, the step finishes quietly without reporting an error.
    if (aa == null)
 	{
-	 StepCompletion.A(y, false);
+	 PrimaryExit.Execute(y, false);
 	  return;
 	}
    if ((e.UnSetRowTableType) this.TableTypeProperty().GetEnumValue(y, y.ParentRunSpace) == e.UnSetRowTableType.AllTables)
@@ -104,9 +103,9 @@ namespace Steps2
    }
    else
    {
-   	for (int ae = this.TableNamesProperty().A((ExecutionContext)y, y.ParentRunSpace, null), af = 0; af < ae; af++)
+   	for (int ae = this.TableNamesProperty().GetRowCount((ExecutionContext)y, y.ParentRunSpace, null), af = 0; af < ae; af++)
    	{
-   	 using (ResolutionScope ag = this.TableNamesProperty().A(af, (ExecutionContext)y, y.ParentRunSpace, null, StatisticsOption.Option0))
+   	 using (ResolutionScope ag = this.TableNamesProperty().CreateRowScope(af, (ExecutionContext)y, y.ParentRunSpace, null, StatisticsOption.Option0))
    	 {
    	  ItemReference ah = ElementResolver.ResolveTarget(y, ag.CreateHandle<ChoiceArgument>(0).GetTarget(), null);
    	  // Entries that do not resolve to a table are skipped without any trace.
@@ -137,7 +136,7 @@ namespace Steps2
    	  }
    	  // A non-null result is an error message from the removal, which is wrapped with target, row
    	  // and table names and reported.
-   	  aj = aa.tableRowReferences.A(ah, (ExecutionContext)y, ah.Parent, true);
+   	  aj = aa.tableRowReferences.ClearLink(ah, (ExecutionContext)y, ah.Parent, true);
    	  if (aj != null)
    	  {
 	   if (y.TraceFlag)
@@ -151,7 +150,7 @@ namespace Steps2
      }
     }
    }
-   StepCompletion.A(y, false);
+   PrimaryExit.Execute(y, false);
   }
  }
 }

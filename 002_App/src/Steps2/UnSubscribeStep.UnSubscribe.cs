@@ -1,6 +1,5 @@
 using AllocationModel;
 using Bindings;
-using Breakpoints;
 using Calendars;
 using Constraints;
 using DataTable2;
@@ -161,16 +160,16 @@ namespace Steps2
   {
    // Index -1 marks the top-level properties, as opposed to a repeat row index.
    this.UnSubscribeEvents(y, new ElementHandle<EnumGridProperty>(this.EventTypeProperty()), new ElementHandle<LogExpressions.EventDefinition>(this.EventNameProperty()), new ElementHandle<ElementPropertyInstance>(this.ProcessNameProperty()), -1);
-   for (int z = this.EventsProperty().A((ExecutionContext)y, y.ParentRunSpace, null), aa = 0; aa < z; aa++)
+   for (int z = this.EventsProperty().GetRowCount((ExecutionContext)y, y.ParentRunSpace, null), aa = 0; aa < z; aa++)
    {
-	using (ResolutionScope ab = this.EventsProperty().A(aa, (ExecutionContext)y, y.ParentRunSpace, null, StatisticsOption.Option0))
+	using (ResolutionScope ab = this.EventsProperty().CreateRowScope(aa, (ExecutionContext)y, y.ParentRunSpace, null, StatisticsOption.Option0))
 	{
 	 // Handle slots 0, 1 and 2 follow the order in which the row definitions were added: type,
 	 // name, process.
 	 this.UnSubscribeEvents(y, ab.CreateHandle<EnumGridProperty>(0), ab.CreateHandle<LogExpressions.EventDefinition>(1), ab.CreateHandle<ElementPropertyInstance>(2), aa);
 	}
    }
-   StepCompletion.A(y, false);
+   PrimaryExit.Execute(y, false);
   }
 
   /// <summary>
@@ -195,7 +194,7 @@ namespace Steps2
 	}
 	else
 	{
-	 EventSource ad = ElementResolver.ResolveChangeoverMatrixByProperty(y, eventNamePropertyInstance, z);
+	 EventSource ad = ElementResolver.ResolveEventByProperty(y, eventNamePropertyInstance, z);
 	 if (ad != null)
 	 {
 	  if (y.TraceFlag)
@@ -217,7 +216,7 @@ namespace Steps2
   {
    try
    {
-	if (((PropertyInstance) this.ProcessNameProperty()).A(y) && this.EventsProperty().A((ExecutionContext)null, y, (ElementRunSpace)null) == 0)
+	if (((PropertyInstance) this.ProcessNameProperty()).A(y) && this.EventsProperty().GetRowCount((ExecutionContext)null, y, (ElementRunSpace)null) == 0)
 	{
 	 return ModelStep.StaticExitRouting.Primary2;
 	}
@@ -232,7 +231,7 @@ namespace Steps2
   {
    // Files with a load version below 98 default the event type to Specific instead of All, so
    // older models keep their meaning.
-   if (y.L() < 98)
+   if (y.GetFileVersion() < 98)
    {
 	this.EventTypeProperty().ejP = e.UnSubscribeEventType.Specific.ToString();
    }

@@ -38,7 +38,7 @@ namespace Steps2
    // When the associated entity or parent node does not resolve, the step just finishes.
    if (z == null || aa == null)
    {
-	StepCompletion.A(y, false);
+	PrimaryExit.Execute(y, false);
 	return;
    }
    // A location mismatch is reported but execution continues.
@@ -60,7 +60,7 @@ namespace Steps2
 	}
 	ab.ProcessToken(ac);
    }
-   StepCompletion.A(y, false);
+   PrimaryExit.Execute(y, false);
   }
 
  }

@@ -1,6 +1,5 @@
 using AllocationModel;
 using Bindings;
-using Breakpoints;
 using Calendars;
 using ComponentExtensions;
 using Constraints;
@@ -162,14 +161,14 @@ namespace Steps2
   {
    WaitSubscription z = ((ElementRunSpace) y).GetRunContext().GetWaitSubscriptionPool().Acquire(y, (e.WaitTokenWaitAction) this.TokenWaitActionProperty().GetEnumValue(y, y.ParentRunSpace));
    z.Subscribe(new ElementHandle<LogExpressions.EventDefinition>(this.EventNameProperty()), new ElementHandle<NumericExpression>(this.EventConditionProperty()));
-   int aa = this.EventsProperty().A((ExecutionContext)y, y.ParentRunSpace, null);
+   int aa = this.EventsProperty().GetRowCount((ExecutionContext)y, y.ParentRunSpace, null);
    // The assignment target is resolved once and shared by every row subscription.
    if (aa > 0)
    {
 	Descriptors.ItemReference ab = ElementResolver.ResolveAssignment(y, this.EventsProperty());
 	for (int ac = 0; ac < aa; ac++)
 	{
-	 using (ResolutionScope ad = this.EventsProperty().A(ac, (ExecutionContext)y, y.ParentRunSpace, null, StatisticsOption.Option0))
+	 using (ResolutionScope ad = this.EventsProperty().CreateRowScope(ac, (ExecutionContext)y, y.ParentRunSpace, null, StatisticsOption.Option0))
 	 {
 	  ElementHandle<LogExpressions.EventDefinition> ae = ad.CreateHandle<LogExpressions.EventDefinition>(0);
 	  ElementHandle<NumericExpression> af = ad.CreateHandle<NumericExpression>(1);
@@ -182,7 +181,7 @@ namespace Steps2
    if (z.Subscriptions().Count == 0)
    {
 	z.Dispose();
-	StepCompletion.A(y, false);
+	PrimaryExit.Execute(y, false);
 	return;
    }
    if (y.TraceFlag)
@@ -196,7 +195,7 @@ namespace Steps2
   {
    // Files older than version 47 stored the condition under the name ReleaseCondition, which is
    // mapped to EventCondition here.
-   if (z.L() < 47 && StringExtensions.IsSameIgnoreCaseAlt(y, "ReleaseCondition"))
+   if (z.GetFileVersion() < 47 && StringExtensions.IsSameIgnoreCaseAlt(y, "ReleaseCondition"))
    {
 	return this.EventConditionProperty();
    }
@@ -207,7 +206,7 @@ namespace Steps2
   {
    try
    {
-	if (((PropertyInstance) this.EventNameProperty()).A(y) && this.EventsProperty().A((ExecutionContext)null, y, (ElementRunSpace)null) == 0)
+	if (((PropertyInstance) this.EventNameProperty()).A(y) && this.EventsProperty().GetRowCount((ExecutionContext)null, y, (ElementRunSpace)null) == 0)
 	{
 	 return ModelStep.StaticExitRouting.Primary2;
 	}

@@ -93,7 +93,7 @@ namespace Steps2
 
   public void SubscribeEvent(ElementHandle<LogExpressions.EventDefinition> eventNamePropertyInstance, ElementHandle<NumericExpression> eventConditionPropertyInstance, Descriptors.ItemReference y, int z)
   {
-   EventSource aa = ElementResolver.ResolveChangeoverMatrixByProperty(this.Token(), eventNamePropertyInstance, z);
+   EventSource aa = ElementResolver.ResolveEventByProperty(this.Token(), eventNamePropertyInstance, z);
    if (aa != null)
    {
 	// A wait the token can skip adds no subscription, so that event does not keep the token
@@ -124,7 +124,7 @@ namespace Steps2
    subscriptions.Remove(z.GetSource());
    if (z.GetTableReferences() != null)
    {
-	this.Token().tableRowReferences.A(z.GetTableReferences(), z.GetParentRunSpace(), (Descriptors.FenceToken) z.GetDepth(), (ExecutionContext)this.Token());
+	this.Token().tableRowReferences.ClearLink(z.GetTableReferences(), z.GetParentRunSpace(), (Descriptors.FenceToken) z.GetDepth(), (ExecutionContext)this.Token());
    }
    if (this.WaitAction() == e.WaitTokenWaitAction.AnyEvent || subscriptions.Count == 0)
    {

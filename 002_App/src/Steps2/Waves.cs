@@ -52,14 +52,14 @@ namespace Steps2
                 // A new delegate is created here and another in Dispose. Removal still works
                 // because delegates with the same target and method compare equal.
                 input.AddInputChangedHandler(new EventHandler<InputChangedEventArgs>(OnInputChanged));
-                ResourceCapacity capacity = input.GetContext().ResourceState;
+                ResourceCapacity capacity = input.GetContext().ResourceState();
                 if (capacity != null)
                 {
                     capacity.AddAvailableCapacityChanged(new EventHandler<ResourceStateChangeArgs>(OnResourceStateChanged));
                 }
                 // The pooled calendar event starts inactive and is scheduled only when an update
                 // has to be deferred.
-                updateEvent = ((ElementRunSpace)GetNode()).GetRunContext().GetEventPool.Acquire();
+                updateEvent = ((ElementRunSpace)GetNode()).GetRunContext().GetEventPool().Acquire();
                 updateEvent.SetActive(false);
                 updateEvent.SetCallback(new TableRowHandler(OnUpdateEvent));
                 return;
@@ -119,7 +119,7 @@ namespace Steps2
             currentDelta = e.CurrentDelta;
             if (!updateEvent.IsScheduled())
             {
-                ((ElementRunSpace)GetNode()).GetRunContext().Clock.Schedule(updateEvent);
+                ((ElementRunSpace)GetNode()).GetRunContext().Clock().Schedule(updateEvent);
             }
         }
 
@@ -134,10 +134,10 @@ namespace Steps2
             {
                 firstOldState = new ResourceAutoState?(e.OldState);
             }
-            currentState = e.NewState;
+            currentState = e.NewState();
             if (!updateEvent.IsScheduled())
             {
-                ((ElementRunSpace)GetNode()).GetRunContext().Clock.Schedule(updateEvent);
+                ((ElementRunSpace)GetNode()).GetRunContext().Clock().Schedule(updateEvent);
             }
         }
 
@@ -176,13 +176,13 @@ namespace Steps2
             {
                 NodeInput input = GetNode().IsLogResourceUsage();
                 input.RemoveInputChangedHandler(new EventHandler<InputChangedEventArgs>(OnInputChanged));
-                ResourceCapacity capacity = input.GetContext().ResourceState;
+                ResourceCapacity capacity = input.GetContext().ResourceState();
                 if (capacity != null)
                 {
                     capacity.RemoveAvailableCapacityChanged(new EventHandler<ResourceStateChangeArgs>(OnResourceStateChanged));
                 }
-                ((ElementRunSpace)GetNode()).GetRunContext().Clock.Cancel(updateEvent);
-                ((ElementRunSpace)GetNode()).GetRunContext().GetEventPool.Release(updateEvent);
+                ((ElementRunSpace)GetNode()).GetRunContext().Clock().Cancel(updateEvent);
+                ((ElementRunSpace)GetNode()).GetRunContext().GetEventPool().Release(updateEvent);
                 updateEvent = null;
             }
             else
@@ -336,7 +336,7 @@ namespace Steps2
                 }
                 if (candidates.Count == 0 && token.TraceFlag)
                 {
-                    GetMover().traceMethod(GetMover(), ScopeKind.Scope0, string.Format(ResourceStrings.TraceEntityRouteRequestEmptyNodeList, entity.HierarchicalName, GetCandidateSet().GetInstanceName()));
+                    GetMover().traceMethod(GetMover(), ScopeKind.Scope0, string.Format(ResourceStrings.TraceEntityRouteRequestEmptyNodeList(), entity.HierarchicalName, GetCandidateSet().GetInstanceName()));
                 }
             }
             SetGoal((NodeSelectionGoal)goalProperty.GetEnumValue(token, token.ParentRunSpace));
@@ -349,10 +349,10 @@ namespace Steps2
             {
                 // The random stream number is floored. A negative value is reported but still
                 // stored.
-                SetGoalCount((int)Math.Floor((double)randomStreamExpression.EvaluateValue(token, token.ParentRunSpace)));
+                SetGoalCount((int)Math.Floor((double)randomStreamExpression.Evaluate(token, token.ParentRunSpace)));
                 if (GetGoalCount() < 0)
                 {
-                    ErrorReporter.ReportPropertyError(token, randomStreamExpression, string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException, GetGoalCount().ToString()));
+                    ErrorReporter.ReportPropertyError(token, randomStreamExpression, string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException(), GetGoalCount().ToString()));
                 }
             }
             this.selectionCondition = selectionCondition;
@@ -530,7 +530,7 @@ namespace Steps2
                     }
                     break;
                 case NodeSelectionGoal.Random:
-                    cost = modelRun.EventRegistry.GetStream(GetGoalCount()).Uniform(0d, 1d, modelRun.RandomnessDisabled);
+                    cost = modelRun.EventRegistry().GetStream(GetGoalCount()).Uniform(0d, 1d, modelRun.RandomnessDisabled());
                     break;
             }
             if (double.IsNaN(cost))
@@ -605,7 +605,7 @@ namespace Steps2
         /// </summary>
         public void Dispose()
         {
-            modelRun.GetNodeSelectorPool.Release(this);
+            modelRun.GetNodeSelectorPool().Release(this);
         }
     }
 }

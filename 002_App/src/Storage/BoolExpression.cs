@@ -20,7 +20,7 @@ namespace Storage
 
         public override TreeItem GetGridItemProperties(ContextFlags converter)
         {
-            return new TreeItem(GetDefinition().Name, GetDefinition().GetCategory(converter), defval, GetDisplayValue(converter), PropertyGridFeel.list, GetDefinition().GetDisplayName(converter), GetDefinition().GetDescription(converter, false), new ReferenceProperty<string>(this, GetDefaultString, SetDefaultString, GetValueList, GetCandidatePropertyReferences));
+            return new TreeItem(GetDefinition().Name, GetDefinition().GetCategory(converter), StringValue, GetDisplayValue(converter), PropertyGridFeel.list, GetDefinition().GetDisplayName(converter), GetDefinition().GetDescription(converter, false), new ReferenceProperty<string>(this, GetDefaultString, SetDefaultString, GetValueList, GetCandidatePropertyReferences));
         }
 
         public override object GetNativeObject() { return boolValue; }
@@ -33,7 +33,7 @@ namespace Storage
             // Cleared first so that a reference or a syntax error leaves the flag false. A null
             // return means the text is valid; otherwise it is the error message.
             boolValue = false;
-            string text = NormalizeValue(val);
+            string text = NormalizeValue(StringValue);
             // A reference to a numeric setting is valid but sets no stored number here; its value
             // is resolved while the model runs.
             if (IsPropertyReference<NumericProperty>(text, PropertyInstance.LookupScope.Default))
@@ -41,13 +41,13 @@ namespace Storage
                 return null;
             }
             // Matched on the raw text, ignoring case, so "true" and "TRUE" both pass.
-            if (StringExtensions.IsSameIgnoreCase(val, "True"))
+            if (StringExtensions.IsSameIgnoreCase(StringValue, "True"))
             {
                 StoredDouble = 1.0;
                 boolValue = true;
                 return null;
             }
-            if (StringExtensions.IsSameIgnoreCase(val, "False"))
+            if (StringExtensions.IsSameIgnoreCase(StringValue, "False"))
             {
                 StoredDouble = 0.0;
                 boolValue = false;
@@ -96,12 +96,12 @@ namespace Storage
 
         private string GetDefaultString()
         {
-            return defval;
+            return StringValue;
         }
 
         private void SetDefaultString(string value)
         {
-            defval = value;
+            StringValue = value;
         }
 
         private string[] GetValueList()

@@ -57,7 +57,7 @@ namespace Storage
 				double previousCostRate = this.Cost.GetLastPropagatedCostRate();
 				double costDelta = this.Cost.GetCost() - previousCost;
 				double costRateDelta = this.Cost.GetCostRate() - previousCostRate;
-				CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors(this).GetEnumerator();
+				CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors(this).CreateEnumerator();
 				try
 				{
 					// Every ancestor up the chain gets the same deltas, not only the direct
@@ -137,8 +137,8 @@ namespace Storage
 				// The cycle check runs before any initial amounts are pushed up the chain.
 				this.CheckForParentCycle();
 				this.Cost.SetCostAndRate(cost, costRate);
-				double initialCost = (double)this.definition.LevelTwoCapacity().EvaluateNumber(this, this.ParentRunSpace);
-				double initialCostRate = (double)this.definition.LevelOneFullWorkflow().EvaluateNumber(this, this.ParentRunSpace);
+				double initialCost = (double)this.definition.LevelTwoCapacity().Evaluate(this, this.ParentRunSpace);
+				double initialCostRate = (double)this.definition.LevelOneFullWorkflow().Evaluate(this, this.ParentRunSpace);
 				// When both initial values are zero, nothing is added or pushed.
 				if (initialCost != 0.0 || initialCostRate != 0.0)
 				{
@@ -159,7 +159,7 @@ namespace Storage
 		{
 			if (this.ShouldReportStatistics())
 			{
-				string objectName = this.definition.LevelOneEmptyWorkflow().EvaluateString(this, this.ParentRunSpace);
+				string objectName = this.definition.LevelOneEmptyWorkflow().GetExpressionText(this, this.ParentRunSpace);
 				// Surrounding quotes, spaces and tabs are trimmed, so "\"Line A\" " becomes Line
 				// A. An empty result falls back to Name.
 				objectName = (string.IsNullOrEmpty(objectName) ? this.Name : objectName.Trim(new char[]
@@ -168,14 +168,14 @@ namespace Storage
 					' ',
 					'\t'
 				}));
-				string categoryName = this.definition.QueueRankingExpression().EvaluateString(this, this.ParentRunSpace);
+				string categoryName = this.definition.QueueRankingExpression().GetExpressionText(this, this.ParentRunSpace);
 				categoryName = (string.IsNullOrEmpty(categoryName) ? FlowStatisticNames.Costs : categoryName.Trim(new char[]
 				{
 					'"',
 					' ',
 					'\t'
 				}));
-				string dataItemName = this.definition.QueueRankingMode().EvaluateString(this, this.ParentRunSpace);
+				string dataItemName = this.definition.QueueRankingMode().GetExpressionText(this, this.ParentRunSpace);
 				dataItemName = (string.IsNullOrEmpty(dataItemName) ? ElementStatisticNames.TotalCost : dataItemName.Trim(new char[]
 				{
 					'"',
@@ -183,7 +183,7 @@ namespace Storage
 					'\t'
 				}));
 				// A cost of zero is still reported, but with mode None.
-				StatisticsMode mode = (this.Cost.GetCost() != 0.0) ? StatisticsMode.Normal : StatisticsMode.None;
+				StatisticsMode mode = (this.Cost.GetCost() != 0.0) ? StatisticsMode.Mode1 : StatisticsMode.Mode0;
 				archive.ReportStatistic(dataItemName, SummaryStatisticNames.Total, categoryName, this, this.Cost.GetCost(), objectName, mode, UnitType.COST);
 				base.GetReportedStatistics(archive);
 			}

@@ -259,7 +259,7 @@ namespace Storage {
 
         private Constraints.CalendarEvent CheckEvent() {
             if (this.checkEvent == null) {
-                this.checkEvent = base.GetRunContext().Z().A();
+                this.checkEvent = base.GetRunContext().GetEventPool().Rent();
                 this.checkEvent.SetActive(false);
                 this.checkEvent.SetCallback(new Constraints.TableRowHandler(this.OnCheckEvent));
             }
@@ -898,7 +898,7 @@ namespace Storage {
                 cost.SetUnitType(UnitType.Currency);
                 cost.RenameParameter(0, Localization.ResourceStrings.CostCenterCostRateParameterDescription());
                 cost.AutoResetWhenStatisticsCleared = true;
-                this.GetStates().b(cost);
+                this.GetStates().AppendState(cost);
         }
 
         public override Bindings.ObjectInstance CreateInstance(string name) {

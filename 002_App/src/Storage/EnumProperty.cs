@@ -53,6 +53,12 @@ namespace Storage
 		/// </summary>
 		public Type bv() => enumType;
 
+		/// <summary>The enum type whose members are the values (null for a string list).</summary>
+		public Type GetEnumType() => enumType;
+
+		/// <summary>The value names offered (display names when set, else the enum member names).</summary>
+		public string[] ListValues() => bw();
+
 		/// <summary>
 		/// Display names of the members, in member order; the member names unless set.
 		/// </summary>

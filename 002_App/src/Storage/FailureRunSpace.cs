@@ -44,7 +44,7 @@ namespace Storage
         {
             element = (FailureElement)ElementDefinition;
             pendingRequests = new Routing.EntryQueue<App.Collections.FailTokenRequest>(GetRunContext().byG);
-            resumeEvent = GetRunContext().Z().A();
+            resumeEvent = GetRunContext().GetEventPool().Rent();
             resumeEvent.SetActive(false);
             resumeEvent.SetCallback(OnResumeEvent);
         }
@@ -100,7 +100,7 @@ namespace Storage
             }
             if (onFailedProcess != null)
             {
-                Definitions.TokenRunSpace2 processToken = onFailedProcess.SpawnToken(token, default(Tables.ModelStep), token.ParentOverride, token.DataSourceParent, token.GetPendingTransfer(), token.eLS, token.tableRowReferences);
+                Definitions.TokenRunSpace2 processToken = onFailedProcess.SpawnToken(token, default(Tables.ModelStep), token.ParentOverride, token.DataSourceParent, token.GetPendingTransfer(), token.Allocation, token.GetTableRowReferences());
                 if (action == Dorvetec.DorvetecEnums.FailTokenWaitAction.WaitUntilCompleted)
                 {
                     // With WaitUntilCompleted the token waits for the spawned process to finish
@@ -164,7 +164,7 @@ namespace Storage
                 }
                 if (onRepairedProcess != null)
                 {
-                    Definitions.TokenRunSpace2 processToken = onRepairedProcess.SpawnToken(token, default(Tables.ModelStep), token.ParentOverride, token.DataSourceParent, token.GetPendingTransfer(), token.eLS, token.tableRowReferences);
+                    Definitions.TokenRunSpace2 processToken = onRepairedProcess.SpawnToken(token, default(Tables.ModelStep), token.ParentOverride, token.DataSourceParent, token.GetPendingTransfer(), token.Allocation, token.GetTableRowReferences());
                     if (action == Dorvetec.DorvetecEnums.RepairTokenWaitAction.WaitUntilCompleted)
                     {
                         token.AddWaiter(processToken, default(System.EventHandler<ReplicationRunner.RunSpaceEventArgs>));

@@ -17,7 +17,7 @@ namespace Storage
     /// An object placed in a model: an instance of an object definition with its own location,
     /// orientation and size in the facility, written in the model's Objects element.
     /// </summary>
-    internal class IExportContext2 : ModelElement, GalteZa.IIntelligentObject
+    internal partial class IExportContext2 : ModelElement, GalteZa.IIntelligentObject
     {
         public const string ObjectTag = "Object";
         private const string PositionCategory = "Position";
@@ -27,6 +27,7 @@ namespace Storage
         private LocationData location = LocationData.Origin;
         private double yaw;
         private ResizeInfo size = new ResizeInfo(1.0, 1.0, 1.0);
+        private readonly HashSet<RuntimeWarning> suppressedWarnings = new HashSet<RuntimeWarning>();
 
         public IExportContext2(ObjectDefinition definition, string instanceNameOverride, ElementScope scope)
             : base(definition, instanceNameOverride, scope)
@@ -157,6 +158,29 @@ namespace Storage
         {
             double current = value;
             items.Add(new TreeItem(name, category, defaultValue, current, Dorvetec.PropertyGridFeel.edit, description, new DelegatedProperty<double>(() => current, setter)));
+        }
+
+        #endregion
+
+        #region Warnings
+
+        /// <summary>
+        /// True when runs were told to stop reporting this warning for this instance.
+        /// </summary>
+        public bool SuppressesWarning(RuntimeWarning warning)
+        {
+            return warning != null && suppressedWarnings.Contains(warning);
+        }
+
+        /// <summary>
+        /// Stops reporting the warning (same identifier and location trail) for this instance.
+        /// </summary>
+        public void SuppressWarning(RuntimeWarning warning)
+        {
+            if (warning != null)
+            {
+                suppressedWarnings.Add((RuntimeWarning)warning.Clone());
+            }
         }
 
         #endregion

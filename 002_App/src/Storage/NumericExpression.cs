@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Bindings;
 using Expressions2;
 using LogExpressions;
@@ -7,11 +8,13 @@ using ModelElements;
 namespace Storage
 {
     /// <summary>
-    /// Value of an expression property: the expression text with its unit, evaluated for a run
-    /// through GetValueCore.
+    /// Value of an expression property: a number with its unit, or an expression compiled
+    /// against the owning model and evaluated for each run space.
     /// </summary>
-    internal class NumericExpression : UnitizedNumericProperty
+    internal class NumericExpression : UnitizedNumericProperty, Properties.IErrorReporter
     {
+        private IExpressionNode compiled;
+
         public NumericExpression(ExpressionProperty definition, TableRow row) : base(definition, row)
         {
         }
@@ -21,22 +24,48 @@ namespace Storage
         public string GetExpressionText() => StringValue;
 
         /// <summary>
-        /// Evaluates the expression for the run space.
+        /// The compiled expression; null when the text is a plain number (or did not compile).
         /// </summary>
-        public ExpressionValue Evaluate(Calendars.ExecutionContext context, ObjectRunSpace runSpace)
+        public IExpressionNode ExpressionEvaluator => compiled;
+
+        /// <summary>
+        /// A plain number (or Infinity) is kept as a number; any other text is compiled as an
+        /// expression of the owning model.
+        /// </summary>
+        public override string CompileValue()
         {
-            return GetValueCore(context, runSpace, null, null, true);
+            compiled = null;
+            var text = o(ejL);
+            if (string.IsNullOrEmpty(text) || IsNumber(text))
+                return base.CompileValue();
+            bB();
+            string error;
+            compiled = ExpressionCompiler.Compile(text, GetOwningModel(), this, true, true, true, out error);
+            return compiled == null ? error : null;
         }
 
-        public ExpressionValue Evaluate(Calendars.ExecutionContext context, ObjectRunSpace runSpace, ElementRunSpace elementRunSpace)
+        private static bool IsNumber(string text)
         {
-            return GetValueCore(context, runSpace, elementRunSpace, elementRunSpace, true);
+            double value;
+            return string.Equals(text, "Infinity", StringComparison.OrdinalIgnoreCase)
+                || double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+        }
+
+        /// <summary>
+        /// Evaluates the expression in the property's unit; a number is returned in base units.
+        /// </summary>
+        protected override ExpressionValue GetValueCore(Calendars.ExecutionContext context, ObjectRunSpace runSpace, ElementRunSpace elementRunSpace, ElementRunSpace callerRunSpace, bool evaluateExpression)
+        {
+            if (compiled == null)
+                return base.GetValueCore(context, runSpace, elementRunSpace, callerRunSpace, evaluateExpression);
+            Calendars.UnitConversions conversions = runSpace != null ? ((ElementRunSpace)runSpace).GetRunContext().UnitConversions() : null;
+            return compiled.GetExpressionValue(context, runSpace, elementRunSpace, GetUnitType(), GetIntegerValue(), conversions, evaluateExpression, this);
         }
 
         public ExpressionValue A(Calendars.ExecutionContext context, ObjectRunSpace runSpace) => Evaluate(context, runSpace);
 
         /// <summary>
-        /// Evaluates; when evaluateExpression is false the last compiled number is returned.
+        /// Evaluates; with evaluateExpression false the expression is not checked while evaluated.
         /// </summary>
         public ExpressionValue A(Calendars.ExecutionContext context, ObjectRunSpace runSpace, bool evaluateExpression)
         {
@@ -44,6 +73,32 @@ namespace Storage
         }
 
         public double EvaluateAsDouble(Calendars.ExecutionContext context, ObjectRunSpace runSpace) => Evaluate(context, runSpace).GetNumber();
+
+        /// <summary>The text holds an expression (compiled), not a plain number.</summary>
+        public bool HasExpression() => compiled != null;
+
+        /// <summary>
+        /// No value is given for the run space: the text (after following a reference to a parent
+        /// property) is blank.
+        /// </summary>
+        public bool IsEmpty(Calendars.ExecutionContext context, ObjectRunSpace runSpace)
+        {
+            Properties2.PropertyInstance target = ResolveReference(runSpace) ?? this;
+            return target.IsBlank();
+        }
+
+        /// <summary>
+        /// The value is blank or the constant zero for the run space (an expression counts as
+        /// non-zero without being evaluated).
+        /// </summary>
+        public bool IsZero(Calendars.ExecutionContext context, ObjectRunSpace runSpace)
+        {
+            Properties2.PropertyInstance target = ResolveReference(runSpace) ?? this;
+            if (target.IsBlank())
+                return true;
+            NumericExpression expression = target as NumericExpression;
+            return expression != null && !expression.HasExpression() && expression.GetStoredDouble() == 0.0;
+        }
 
         public double EvaluateAsReal(Calendars.ExecutionContext context, ObjectRunSpace runSpace) => EvaluateAsDouble(context, runSpace);
     }

@@ -20,6 +20,7 @@ using Tables;
 using ElementDefinition = Hosting.ElementDefinition;
 using EventDefinition = Recording.EventDefinition;
 using ObjectReferenceProperty = ModelElements.ObjectReferenceProperty;
+using ResourceInfoLogExpression = DataTable2.ResourceInfoLogExpression;
 
 namespace Storage
 {
@@ -57,7 +58,7 @@ namespace Storage
                 Connectors.Remove(connector);
             }
             ((ObjectInstance)element).Parent = null;
-            GetNameScope().B(element.InstanceName, element);
+            GetNameScope().Remove3(element.InstanceName, element);
             RenumberFrom<ModelElement>((Collection<ModelElement>)Elements2, position);
             NotifyElementChanged(element);
             RemoveElementInternal(element);
@@ -148,7 +149,7 @@ namespace Storage
                         {
                             NotifyObjectInserted(record.GetObject(), record.GetIndex());
                         }
-                        record.GetObject().propertyGroup.BS();
+                        record.GetObject().propertyGroup.CompileAll();
                         // Marked before the children are restored.
                         record.MarkRestored();
                         if (record.GetChildren() != null)
@@ -264,13 +265,13 @@ namespace Storage
             ObjectCollector collector = new ObjectCollector();
             collector.Owner = this;
             collector.Collected = new List<InstanceRemovalRecord>();
-            instance.dpR.ForEach(new Action<FacilityNode>(collector.CollectObject));
+            instance.NodeInstances.ForEach(new Action<FacilityNode>(collector.CollectObject));
             int index, position;
             Dictionary<Guid, List<object>> defaults;
             // Children are removed first, and each yields its own record nested in this one so
             // restore can rebuild them. Iterating an array copy keeps the loop valid even if
             // removing a child changes dpr.
-            foreach (IExportContext2 child in Enumerable.OrderBy<IExportContext2, int>(instance.dpr.ToArray(), DelegateCache.WvKeySelector ?? (DelegateCache.WvKeySelector = new Func<IExportContext2, int>(DelegateCache.Instance.CountXnSign))))
+            foreach (IExportContext2 child in Enumerable.OrderBy<IExportContext2, int>(instance.AttachedObjects.ToArray(), DelegateCache.WvKeySelector ?? (DelegateCache.WvKeySelector = new Func<IExportContext2, int>(DelegateCache.Instance.CountXnSign))))
             {
                 FacilityNode node = child as FacilityNode;
                 if (node != null)
@@ -289,7 +290,7 @@ namespace Storage
             index = instance.RunSpaceIndex;
             position = RemoveIndexed<IExportContext2>(ModelObjects, instance);
             ((ObjectInstance)instance).Parent = null;
-            GetNameScope().B(instance.InstanceName, instance);
+            GetNameScope().Remove3(instance.InstanceName, instance);
             RenumberFrom<IExportContext2>(ModelObjects, position);
             NotifyElementChanged(instance);
             NotifyObjectUpdated(instance);
@@ -327,14 +328,14 @@ namespace Storage
                 DestroyLink(link);
                 return;
             }
-            instance.dpR.ForEach(new Action<FacilityNode>(DestroyNestedStation));
-            instance.dpr.ForEach(new Action<IExportContext2>(DestroyNestedObject));
+            instance.NodeInstances.ForEach(new Action<FacilityNode>(DestroyNestedStation));
+            instance.AttachedObjects.ForEach(new Action<IExportContext2>(DestroyNestedObject));
             instance.DestroyInstance();
             NotifyElementRemoved(instance);
             int position = RemoveIndexed<IExportContext2>(ModelObjects, instance);
             instance.definition.DestroyInstance(instance);
             ((ObjectInstance)instance).Parent = null;
-            GetNameScope().B(instance.InstanceName, instance);
+            GetNameScope().Remove3(instance.InstanceName, instance);
             RenumberFrom<IExportContext2>(ModelObjects, position);
             if (notify)
             {
@@ -351,7 +352,7 @@ namespace Storage
             {
                 return null;
             }
-            List<NetworkElement> connectors = link.f(true);
+            List<NetworkElement> connectors = link.GetNetworks(true);
             int index, position;
             Dictionary<Guid, List<object>> defaults;
             foreach (NetworkElement connector in connectors)
@@ -364,7 +365,7 @@ namespace Storage
             position = RemoveIndexed<IExportContext2>(ModelObjects, link);
             Nodes2.Remove(link);
             ((ObjectInstance)link).Parent = null;
-            GetNameScope().B(link.InstanceName, link);
+            GetNameScope().Remove3(link.InstanceName, link);
             // A link with a start node is treated as also having an end node.
             if (link.startNode != null)
             {
@@ -388,7 +389,7 @@ namespace Storage
                 return;
             }
             int position;
-            foreach (NetworkElement connector in link.f(true))
+            foreach (NetworkElement connector in link.GetNetworks(true))
             {
                 connector.HandleLinkRemoved(link);
                 NotifyConnectorAdded(connector);
@@ -399,7 +400,7 @@ namespace Storage
             Nodes2.Remove(link);
             link.definition.DestroyInstance(link);
             ((ObjectInstance)link).Parent = null;
-            GetNameScope().B(link.InstanceName, link);
+            GetNameScope().Remove3(link.InstanceName, link);
             if (link.startNode != null)
             {
                 link.startNode.OutboundLinkList.Remove(link);
@@ -607,7 +608,7 @@ namespace Storage
             int position = RemoveIndexed<FacilityNode>(Nodes3, node);
             node.definition.DestroyInstance(node);
             ((ObjectInstance)node).Parent = null;
-            GetNameScope().B(node.InstanceName, node);
+            GetNameScope().Remove3(node.InstanceName, node);
             RenumberFrom<FacilityNode>(Nodes3, position);
             NotifyElementChanged(node);
             NotifyObjectUpdated(node);
@@ -634,7 +635,7 @@ namespace Storage
             int index = node.RunSpaceIndex;
             int position = RemoveIndexed<FacilityNode>(Nodes3, node);
             ((ObjectInstance)node).Parent = null;
-            GetNameScope().B(node.InstanceName, node);
+            GetNameScope().Remove3(node.InstanceName, node);
             RenumberFrom<FacilityNode>(Nodes3, position);
             NotifyElementChanged(node);
             NotifyObjectUpdated(node);
@@ -657,19 +658,19 @@ namespace Storage
             // processes and their steps, objects, elements, stations, external nodes, object
             // lists, experiment items and the active element.
             AddAllocationChanged(new Action<ObjectInstance>(visitor.VisitNode));
-            foreach (PropertyDefinition property in (IEnumerable<GalteZa.IPropertyDefinition>)PropertyDefinitions)
+            foreach (PropertyDefinition property in GetRootPropertyGroup().GetProperties())
             {
                 visitor.Visitor.Invoke((ISearchableItem)property);
             }
-            foreach (StateVariableDefinition state in (IEnumerable<GalteZa.IStateDefinition>)StateDefinitions)
+            foreach (StateVariableDefinition state in GetStates())
             {
                 visitor.Visitor.Invoke((ISearchableItem)state);
             }
-            foreach (EventDefinition definition in (IEnumerable<GalteZa.IEventDefinition>)EventDefinitions)
+            foreach (EventDefinition definition in GetEvents())
             {
                 visitor.Visitor.Invoke((ISearchableItem)definition);
             }
-            foreach (TokenDefinition token in GetBindingHelper())
+            foreach (TokenDefinition token in GetTokenDefinitions())
             {
                 visitor.Visitor.Invoke((ISearchableItem)token);
             }
@@ -776,7 +777,7 @@ namespace Storage
             {
                 foreach (Experiment2 experiment in Coordinator.GetExperiments())
                 {
-                    foreach (ObjectInstance item in experiment.Bv())
+                    foreach (ObjectInstance item in experiment.GetInstances())
                     {
                         visit.Invoke(item);
                     }
@@ -817,9 +818,9 @@ namespace Storage
         {
             // A using on a null resource is a no-op in C#, so both scopes are skipped when there
             // is no coordinator or error collection.
-            using (Coordinator?.ObjectErrors()?.c())
+            using (Coordinator?.ObjectErrors()?.SuspendChanges())
             {
-                using (Coordinator?.ObjectErrors()?.b())
+                using (Coordinator?.ObjectErrors()?.SuspendResets())
                 {
                     // The delegates are cached on first use. Concurrent first calls may each build
                     // one, which does no harm because they wrap the same methods.
@@ -871,7 +872,7 @@ namespace Storage
                 {
                     experiment.AddNameChangedHandler(action);
                 }
-                foreach (BreakpointItem breakpoint in Coordinator.ExtraErrors())
+                foreach (BreakpointItem breakpoint in Coordinator.GetBreakpoints())
                 {
                     foreach (IParentChangeListener listener in breakpoint.GetGridItems())
                     {

@@ -14,6 +14,7 @@ using Properties;
 using Support;
 using Tables;
 using ElementDefinition = Hosting.ElementDefinition;
+using ResourceInfoLogExpression = DataTable2.ResourceInfoLogExpression;
 
 namespace Storage
 {

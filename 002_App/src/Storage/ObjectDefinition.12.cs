@@ -186,25 +186,25 @@ namespace Storage
 
         /// <summary>
         /// Rescales and repositions every child of obj around obj's own location, then notifies.
-        /// The scale comes from obj.Cl().w() divided by resize and is recomputed per child from the
+        /// The scale comes from obj.Size divided by resize and is recomputed per child from the
         /// same inputs, so every child gets the same factor.
         /// </summary>
         internal void RaiseArrived(IExportContext2 obj, ResizeInfo resize, bool flag)
         {
-            foreach (IExportContext2 child in obj.dpr)
+            foreach (IExportContext2 child in obj.AttachedObjects)
             {
-                ResizeInfo scale = obj.Cl().w() / resize;
-                ResizeInfo childScale = scale * child.Cl().w();
+                ResizeInfo scale = obj.Size / resize;
+                ResizeInfo childScale = scale * child.Size;
                 // The child keeps its direction from obj, but its distance is stretched per axis.
-                // For example, an offset.dX of 3 with a scale.aSZ of 2 places the child 6 along X
+                // For example, an offset.dX of 3 with a scale.Width of 2 places the child 6 along X
                 // from obj.Location.
                 FacilityDirection offset = child.Location - obj.Location;
-                // Each axis uses its own scale component: dX takes aSZ, dY takes asA and dZ takes
-                // aSz. child.A below receives the components in the order aSZ, aSz, asA.
-                FacilityDirection direction = new(offset.dX * scale.aSZ, offset.dY * scale.asA, offset.dZ * scale.aSz);
+                // Each axis uses its own scale component: dX takes Width, dY takes Height and dZ takes
+                // Depth. The child is then resized to childScale (Width, Height, Depth).
+                FacilityDirection direction = new(offset.dX * scale.Width, offset.dY * scale.Height, offset.dZ * scale.Depth);
                 FacilityLocation location = obj.Location + direction;
-                child.A(childScale.aSZ, childScale.aSz, childScale.asA);
-                child.a((LocationData)location, ToggleKind.Off);
+                child.SetSize(childScale, true);
+                child.MoveTo((LocationData)location, ToggleKind.Off);
             }
             // Children are already moved and resized when this notification and the arrived
             // handlers run, so subscribers see the final layout.
@@ -473,9 +473,9 @@ namespace Storage
         {
             ItemHandlerScope itemHandlerScope = new();
             itemHandlerScope.Value = step;
-            // While HasActiveTimer(Context) is true the whole raise is suppressed: no handler runs and
+            // While HarvestAllDefinitions(Context) is true the whole raise is suppressed: no handler runs and
             // no callback is subscribed.
-            if (this.HasActiveTimer(Context))
+            if (HarvestAllDefinitions(Context))
             {
                 return;
             }
@@ -779,37 +779,37 @@ namespace Storage
         }
 
         /// <summary>
-        /// Holds doc. RaiseResized passes the old size before the new one.
+        /// Holds resizedAction. RaiseResized passes the old size before the new one.
         /// </summary>
         public void AddAllocationChanged(Action<BoundTable, int, int> handler)
         {
-            Action<BoundTable, int, int> action = this.doc;
+            Action<BoundTable, int, int> action = this.resizedAction;
             Action<BoundTable, int, int> action2;
             do
             {
                 action2 = action;
                 Action<BoundTable, int, int> value = (Action<BoundTable, int, int>)Delegate.Combine(action2, handler);
-                action = Interlocked.CompareExchange(ref doc, value, comparand: action2);
+                action = Interlocked.CompareExchange(ref resizedAction, value, comparand: action2);
             }
             while ((object)action != action2);
         }
 
         public void RemoveAllocationChanged(Action<BoundTable, int, int> handler)
         {
-            Action<BoundTable, int, int> action = this.doc;
+            Action<BoundTable, int, int> action = this.resizedAction;
             Action<BoundTable, int, int> action2;
             do
             {
                 action2 = action;
                 Action<BoundTable, int, int> value = (Action<BoundTable, int, int>)Delegate.Remove(value: handler, source: action2);
-                action = Interlocked.CompareExchange(ref doc, value, comparand: action2);
+                action = Interlocked.CompareExchange(ref resizedAction, value, comparand: action2);
             }
             while ((object)action != action2);
         }
 
         private void RaiseResized(BoundTable table, int oldSize, int newSize)
         {
-            doc?.Invoke(table, oldSize, newSize);
+            resizedAction?.Invoke(table, oldSize, newSize);
         }
     }
 }

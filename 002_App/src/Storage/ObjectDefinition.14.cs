@@ -19,6 +19,7 @@ using Schedules;
 using LogExpressions;
 using ElementDefinition = Hosting.ElementDefinition;
 using ExecutionContext = Calendars.ExecutionContext;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
 
 namespace Storage
 {
@@ -112,18 +113,18 @@ namespace Storage
 		public static double ResourceOwnersCount(ElementRunSpace element, ExecutionContext context)
 		{
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;
-			return (runSpace.ResourceState() != null) ? runSpace.ResourceState().ResourceOwners().Count : 0;
+			return (runSpace.ResourceState() != null) ? runSpace.ResourceState().AllocatedItems().Count : 0;
 		}
 
 		[ElementFunction("ResourceOwners.FirstItem", IsResourceFunction = true, ElementReferenceReturnType = typeof(ObjectDefinition))]
 		public static ExpressionValue ResourceOwnersFirst(ElementRunSpace element, ExecutionContext context)
 		{
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;
-			if (runSpace.ResourceState() != null && runSpace.ResourceState().ResourceOwners().Count > 0)
+			if (runSpace.ResourceState() != null && runSpace.ResourceState().AllocatedItems().Count > 0)
 			{
 				// Owner lists hold seize records whose entity is the owner. The SeizedResources
 				// functions read the origin of the record instead, which is the seized side.
-				return (ExpressionValue)runSpace.ResourceState().ResourceOwners()[0].GetEntity();
+				return (ExpressionValue)runSpace.ResourceState().AllocatedItems()[0].GetEntity();
 			}
 			return ExpressionValue.ElementValue;
 		}
@@ -132,9 +133,9 @@ namespace Storage
 		public static ExpressionValue ResourceOwnersLast(ElementRunSpace element, ExecutionContext context)
 		{
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;
-			if (runSpace.ResourceState() != null && runSpace.ResourceState().ResourceOwners().Count > 0)
+			if (runSpace.ResourceState() != null && runSpace.ResourceState().AllocatedItems().Count > 0)
 			{
-				return (ExpressionValue)runSpace.ResourceState().ResourceOwners()[runSpace.ResourceState().ResourceOwners().Count - 1].GetEntity();
+				return (ExpressionValue)runSpace.ResourceState().AllocatedItems()[runSpace.ResourceState().AllocatedItems().Count - 1].GetEntity();
 			}
 			return ExpressionValue.ElementValue;
 		}
@@ -147,7 +148,7 @@ namespace Storage
 			// Indexes are 1-based. An index equal to Count is valid and maps to element Count - 1.
 			// The double is truncated toward zero first, so 2.7 reads item 2, and 0.5 becomes 0
 			// and is rejected.
-			if (runSpace.ResourceState() == null || runSpace.ResourceState().ResourceOwners().Count < index || index < 1)
+			if (runSpace.ResourceState() == null || runSpace.ResourceState().AllocatedItems().Count < index || index < 1)
 			{
 				// Out-of-range access is an error only when the run validates references.
 				// Otherwise the caller gets ExpressionValue.ElementValue, the same result as an
@@ -158,7 +159,7 @@ namespace Storage
 				}
 				return ExpressionValue.ElementValue;
 			}
-			return (ExpressionValue)runSpace.ResourceState().ResourceOwners()[index - 1].GetEntity();
+			return (ExpressionValue)runSpace.ResourceState().AllocatedItems()[index - 1].GetEntity();
 		}
 
 		[ElementFunction("ResourceOwners.IndexOfItem", new string[] { "owner" }, IsResourceFunction = true)]
@@ -173,7 +174,7 @@ namespace Storage
 			// Converts the 0-based position to the 1-based convention used by ItemAtIndex.
 			// Contains treats any negative result as absent, so a not-found -1 comes out as 0, the
 			// same value returned for a missing owner or resource state.
-			return SeizeRecordQueries.FindEntityIndex(owner, runSpace.ResourceState().ResourceOwners()) + 1;
+			return SeizeRecordQueries.FindEntityIndex(owner, runSpace.ResourceState().AllocatedItems()) + 1;
 		}
 
 		[ElementFunction("ResourceOwners.Contains", new string[] { "owner" }, IsResourceFunction = true)]
@@ -182,7 +183,7 @@ namespace Storage
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;
 			ObjectRunSpace owner = args[0].GetElement() as ObjectRunSpace;
 			int result;
-			if (owner != null && runSpace.ResourceState() != null && SeizeRecordQueries.FindEntityIndex(owner, runSpace.ResourceState().ResourceOwners()) >= 0)
+			if (owner != null && runSpace.ResourceState() != null && SeizeRecordQueries.FindEntityIndex(owner, runSpace.ResourceState().AllocatedItems()) >= 0)
 			{
 				result = 1;
 			}
@@ -199,9 +200,9 @@ namespace Storage
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;
 			// Returns 1 only when the owner list is non-empty and every owner has at least one
 			// token that is suspended. An empty owner list gives 0, not a vacuous 1.
-			if (runSpace.ResourceState() != null && runSpace.ResourceState().ResourceOwners().Count > 0)
+			if (runSpace.ResourceState() != null && runSpace.ResourceState().AllocatedItems().Count > 0)
 			{
-				using (ReadOnlyListView<SeizeRecord>.ListViewEnumerator owners = runSpace.ResourceState().ResourceOwners().GetListEnumerator())
+				using (ReadOnlyListView<SeizeRecord>.ListViewEnumerator owners = runSpace.ResourceState().AllocatedItems().GetListEnumerator())
 				{
 					while (owners.MoveNext())
 					{
@@ -251,16 +252,16 @@ namespace Storage
 		public static double ReservationOwnersCount(ElementRunSpace element, ExecutionContext context)
 		{
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;
-			return (runSpace.ResourceState() != null) ? runSpace.ResourceState().ReservationOwners().Count : 0;
+			return (runSpace.ResourceState() != null) ? runSpace.ResourceState().Reservations().Count : 0;
 		}
 
 		[ElementFunction("ReservationOwners.FirstItem", IsResourceFunction = true, ElementReferenceReturnType = typeof(ObjectDefinition))]
 		public static ExpressionValue ReservationOwnersFirst(ElementRunSpace element, ExecutionContext context)
 		{
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;
-			if (runSpace.ResourceState() != null && runSpace.ResourceState().ReservationOwners().Count > 0)
+			if (runSpace.ResourceState() != null && runSpace.ResourceState().Reservations().Count > 0)
 			{
-				return (ExpressionValue)runSpace.ResourceState().ReservationOwners()[0].GetEntity();
+				return (ExpressionValue)runSpace.ResourceState().Reservations()[0].GetHoldNode();
 			}
 			return ExpressionValue.ElementValue;
 		}
@@ -269,9 +270,9 @@ namespace Storage
 		public static ExpressionValue ReservationOwnersLast(ElementRunSpace element, ExecutionContext context)
 		{
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;
-			if (runSpace.ResourceState() != null && runSpace.ResourceState().ReservationOwners().Count > 0)
+			if (runSpace.ResourceState() != null && runSpace.ResourceState().Reservations().Count > 0)
 			{
-				return (ExpressionValue)runSpace.ResourceState().ReservationOwners()[runSpace.ResourceState().ReservationOwners().Count - 1].GetEntity();
+				return (ExpressionValue)runSpace.ResourceState().Reservations()[runSpace.ResourceState().Reservations().Count - 1].GetHoldNode();
 			}
 			return ExpressionValue.ElementValue;
 		}
@@ -283,7 +284,7 @@ namespace Storage
 			int index = (int)args[0].GetNumber();
 			// Same 1-based rule and truncation as ResourceOwners.ItemAtIndex. For example, with 3
 			// reservation owners, index 3 is valid and index 4 fails.
-			if (runSpace.ResourceState() == null || runSpace.ResourceState().ReservationOwners().Count < index || index < 1)
+			if (runSpace.ResourceState() == null || runSpace.ResourceState().Reservations().Count < index || index < 1)
 			{
 				if (runSpace.GetRunContext().ValidatesReferences())
 				{
@@ -291,7 +292,7 @@ namespace Storage
 				}
 				return ExpressionValue.ElementValue;
 			}
-			return (ExpressionValue)runSpace.ResourceState().ReservationOwners()[index - 1].GetEntity();
+			return (ExpressionValue)runSpace.ResourceState().Reservations()[index - 1].GetHoldNode();
 		}
 
 		[ElementFunction("ReservationOwners.IndexOfItem", new string[] { "owner" }, IsResourceFunction = true)]

@@ -24,6 +24,7 @@ namespace Storage
     using StringExtensions = ComponentExtensions.StringExtensions;
     using ObjectReferenceProperty = ModelElements.ObjectReferenceProperty;
     using ReferenceResolver = Properties2.ReferenceResolver;
+using BoundTable = Tables.BoundTable;
 
     internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, GalteZa.IElementObjects, GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>, GalteZa.IDorvetecCollection<GalteZa.IElementObject>, IEnumerable<GalteZa.IElementObject>, System.Collections.IEnumerable, GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>, GalteZa.IFacility, GalteZa.IIntelligentObjects, GalteZa.INamedDorvetecCollection<GalteZa.IIntelligentObject>, GalteZa.IDorvetecCollection<GalteZa.IIntelligentObject>, IEnumerable<GalteZa.IIntelligentObject>, GalteZa.IExperiments, GalteZa.INamedDorvetecCollection<GalteZa.IExperiment>, GalteZa.IDorvetecCollection<GalteZa.IExperiment>, IEnumerable<GalteZa.IExperiment>, GalteZa.INamedMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IRunSetup, GalteZa.Extensions.IGenericQuery
     {
@@ -143,7 +144,7 @@ namespace Storage
             {
                 return false;
             }
-            else if (GetRootPropertyGroup().Count > 0 && GetRootPropertyGroup()[^1].CYE == GetRootPropertyGroup())
+            else if (GetRootPropertyGroup().Count > 0 && GetRootPropertyGroup()[^1].Group == GetRootPropertyGroup())
             {
                 return false;
             }
@@ -329,7 +330,7 @@ namespace Storage
         internal List<TokenDefinition> GetTokenList()
         {
             // A new list, so the caller can change it. The default token always comes last.
-            List<TokenDefinition> all = GetBindingHelper().ToList();
+            List<TokenDefinition> all = GetTokenDefinitions().ToList();
             all.Add(TokenDefinition.GetDefinition(Context));
             return all;
         }
@@ -614,7 +615,7 @@ namespace Storage
                         {
                             // In this branch only elements whose definition has statistics or
                             // resources are offered.
-                            if (element.CyE is ElementDefinition elementDefinition && elementDefinition.HasStatisticsOrResources())
+                            if (element.Definition is ElementDefinition elementDefinition && elementDefinition.HasStatisticsOrResources())
                             {
                                 AutoCompleteChoice choice = new AutoCompleteChoice(element.Name, element.AutoCompleteChoiceType, (int)element.AutoCompleteChoiceIconIndex,
                                     element.Description);
@@ -656,7 +657,7 @@ namespace Storage
                     foreach (BoundTable table in GetScheduleHelper())
                     {
                         // Tables are filtered the same way as elements in this branch.
-                        if (table.GetModel().bE().HasStatisticsOrResources())
+                        if (table.GetModel().GetInstanceFactory().HasStatisticsOrResources())
                         {
                             AutoCompleteChoice choice = new AutoCompleteChoice(table.Name, Dorvetec.AutoCompleteChoiceType.Table,
                                 12, table.Description);
@@ -807,7 +808,7 @@ namespace Storage
                             choice.SetPreferred(true);
                             choices.Add(choice);
                         }
-                        foreach (WorkSchedule item in (IEnumerable<GalteZa.IWorkSchedule>)WorkSchedules)
+                        foreach (WorkSchedule item in getExperimentSetup().GetSchedules())
                         {
                             AutoCompleteChoice choice = new AutoCompleteChoice(item.Name, Dorvetec.AutoCompleteChoiceType.Schedule,
                                 22, item.Description);
@@ -855,7 +856,7 @@ namespace Storage
                         defaultTokenChoice.SetMarked(true);
                         defaultTokenChoice.SetPreferred(true);
                         choices.Add(defaultTokenChoice);
-                        foreach (var token in GetBindingHelper())
+                        foreach (var token in GetTokenDefinitions())
                         {
                             AutoCompleteChoice choice = new AutoCompleteChoice(token.Name, Dorvetec.AutoCompleteChoiceType.TokenReference,
                                 16,

@@ -46,7 +46,7 @@ namespace Storage {
             IEnumerable<String> eb = GetVisibleNames(null);
             foreach (var ed in eb) {
                 String ee = null;
-                var ef = GetHierarchyHelper().A(ed);
+                var ef = GetHierarchyHelper().FindByName(ed);
                 if (ef != null) {
                     ee = ef.Description;
                 }
@@ -85,7 +85,7 @@ namespace Storage {
             if (ej != -1) {
                 ei = ei.Substring(0, ej);
             }
-            var ek = GetHierarchyHelper().A(ei);
+            var ek = GetHierarchyHelper().FindByName(ei);
             if (ek != null) {
                 if (ek.GetResultType() == ExpressionResultType.Any || ek.GetResultType() == ExpressionResultType.ElementReference) {
                     ed = new ElementAutoComplete(ek);
@@ -114,7 +114,7 @@ namespace Storage {
                     return eh;
                 }
             }
-            foreach (var ek in CreateDisposableScope(null)) {
+            foreach (var ek in CreateDisposableScope((Func<ObjectDefinition, bool>)null)) {
                 if (StringExtensions.IsSameIgnoreCaseAlt(ek.ExpressionIdentifier, ea)) {
                     return ek;
                 }
@@ -140,7 +140,7 @@ namespace Storage {
                     return eq;
                 }
             }
-            foreach (WorkSchedule es in WorkSchedules) {
+            foreach (WorkSchedule es in getExperimentSetup().GetSchedules()) {
                 if (StringExtensions.IsSameIgnoreCaseAlt(es.Name, ea)) {
                     return es;
                 }
@@ -153,7 +153,7 @@ namespace Storage {
             if (StringExtensions.IsSameIgnoreCase(TokenDefinition.DefaultTokenTypeName, ea)) {
                 return TokenDefinition.GetDefinition(Context);
             }
-            foreach (var ew in GetBindingHelper()) {
+            foreach (var ew in GetTokenDefinitions()) {
                 if (StringExtensions.IsSameIgnoreCaseAlt(ew.Name, ea)) {
                     return ew;
                 }
@@ -166,7 +166,7 @@ namespace Storage {
             if (StringExtensions.IsSameIgnoreCase("List", ea)) {
                 return GetProcessHelper();
             }
-            if (StringExtensions.IsSameIgnoreCase(EnumTypeCompletion.Instance.Keyword(), ea)) {
+            if (StringExtensions.IsSameIgnoreCase(EnumTypeCompletion.Instance.Keyword, ea)) {
                 return EnumTypeCompletion.Instance;
             }
             if (StringExtensions.IsSameIgnoreCase(RandomDistributionAutoComplete.GetInstance().GetName(), ea)) {
@@ -184,7 +184,7 @@ namespace Storage {
             if (StringExtensions.IsSameIgnoreCase(DateTimeCompletionProvider.GetInstance().Name(), ea)) {
                 return DateTimeCompletionProvider.GetInstance();
             }
-            if (StringExtensions.IsSameIgnoreCase(LocationCompletion.Instance.Keyword(), ea)) {
+            if (StringExtensions.IsSameIgnoreCase(LocationCompletion.Instance.Keyword, ea)) {
                 return LocationCompletion.Instance;
             }
             if (StringExtensions.IsSameIgnoreCase(RequirementAutoComplete.Instance().Name(), ea)) {
@@ -412,7 +412,7 @@ namespace Storage {
                 XmlFormatter.WriteImageReferenceWithExtension(ec.Writer, eb, null, Icon, "Icons\\" + Name, ".png");
                 ec.Writer.WriteEndElement();
             }
-            GetQueryHelper().A(ec.Writer, eb);
+            GetQueryHelper().WriteInternalReferences(ec.Writer, eb);
             GetClassRegistry().A(ec.Writer, eb);
             if (!IsImported() || !IsValidated() || IsLocked() || !IsMigrated() || IsArchived()) {
                 ec.Writer.WriteStartElement("Compatibility");
@@ -433,17 +433,17 @@ namespace Storage {
                 deferredAssignments.ForEach(ec.WriteIF);
                 ec.Writer.WriteEndElement();
             }
-            GetProcessHelper().A(ec.Writer);
-            GetRootPropertyGroup().A(ec.Writer, eb, null, false);
-            GetStates().A(ec.Writer, eb);
+            GetProcessHelper().WriteXml(ec.Writer);
+            GetRootPropertyGroup().WriteXml(ec.Writer, eb, null, false);
+            GetStates().WriteXml(ec.Writer, eb);
             GetEvents().WriteXml(ec.Writer);
-            GetHierarchyHelper().A(ec.Writer, eb);
-            GetIndexHelper().A(ec.Writer, eb);
-            GetHostHelper().A(ec.Writer, eb);
-            GetConnectorHelper().A(ec.Writer, eb);
-            GetCollectionHelper().A(ec.Writer, eb);
-            GetPropertyBag().A(ec.Writer, eb);
-            Et().A(ec.Writer, eb);
+            GetHierarchyHelper().WriteXml(ec.Writer, eb);
+            GetIndexHelper().WriteXml(ec.Writer, eb);
+            GetHostHelper().WriteXml(ec.Writer, eb);
+            GetConnectorHelper().WriteXml(ec.Writer, eb);
+            GetCollectionHelper().WriteXml(ec.Writer, eb);
+            GetPropertyBag().WriteXml(ec.Writer, eb);
+            GetExportScripts().WriteXml(ec.Writer, eb);
             var ei = GetUsedObjects();
             if (ei != null || explicitlySelectedObjects.Count > 0) {
                 ec.Writer.WriteStartElement(UsedObjectsTag);
@@ -523,7 +523,7 @@ namespace Storage {
                 }
                 ec.Writer.WriteEndElement();
             }
-            GetBindingHelper().A(ec.Writer, eb);
+            GetTokenDefinitions().WriteXml(ec.Writer, eb);
             if (transferPointsList().Count > 0 || AllTimesKnown() || HasRoutes() || eb.HasAdditionalInformationForExternal(ec.Writer, this)) {
                 ec.Writer.WriteStartElement(ExternalTag);
                 if (transferPointsList().Count > 0) {
@@ -569,27 +569,27 @@ namespace Storage {
                 XmlFormatter.WriteFragmentEntry(ec.Writer, eb, $@"Results\{Name}\TableStates{StoreExtensions.GetStore(Context).PreferredFileExtension}", ec.WriteModelStream);
                 ec.Writer.WriteEndElement();
             }
-            GetScheduleHelper().A(ec.Writer, eb);
-            getObjectCollection().A(ec.Writer);
-            GetBehaviorHelper().A(ec.Writer);
-            GetFacilityHelper().A(ec.Writer, eb);
+            GetScheduleHelper().WriteXml(ec.Writer, eb);
+            getObjectCollection().WriteXml(ec.Writer);
+            GetBehaviorHelper().WriteXml(ec.Writer);
+            GetFacilityHelper().WriteXml(ec.Writer, eb);
             getExperimentSetup().WriteXml(ec.Writer);
-            getRunSetup().A(ec.Writer);
-            getAnimationSettings().a(ec.Writer);
-            getTagCollection().a(ec.Writer);
-            getDataCollection().a(ec.Writer);
-            getStateCollection().a(ec.Writer);
-            getStatisticsSettings().a(ec.Writer);
-            getSourceCollection().a(ec.Writer);
-            getExpressionStore().a(ec.Writer);
-            getResourceSettings().a(ec.Writer);
-            getViewSettings().a(ec.Writer);
-            getTaskSettings().a(ec.Writer);
-            GetResourceCollection().a(ec.Writer);
-            GetNodeCollection().a(ec.Writer);
-            GetLinkCollection().a(ec.Writer);
-            GetRouteCollection().a(ec.Writer);
-            GetPathCollection().a(ec.Writer);
+            getRunSetup().WriteXml(ec.Writer);
+            getAnimationSettings().WriteXml(ec.Writer);
+            getTagCollection().WriteXml(ec.Writer);
+            getDataCollection().WriteXml(ec.Writer);
+            getStateCollection().WriteXml(ec.Writer);
+            getStatisticsSettings().WriteXml(ec.Writer);
+            getSourceCollection().WriteXml(ec.Writer);
+            getExpressionStore().WriteXml(ec.Writer);
+            getResourceSettings().WriteXml(ec.Writer);
+            getViewSettings().WriteXml(ec.Writer);
+            getTaskSettings().WriteXml(ec.Writer);
+            GetResourceCollection().WriteXml(ec.Writer);
+            GetNodeCollection().WriteXml(ec.Writer);
+            GetLinkCollection().WriteXml(ec.Writer);
+            GetRouteCollection().WriteXml(ec.Writer);
+            GetPathCollection().WriteXml(ec.Writer);
             foreach (ExportLogBase fi in EnumerateStateTables()) {
                 if (fi.HasBindings()) {
                     fi.WriteLogXml(ec.Writer, eb);

@@ -73,7 +73,7 @@ namespace Storage
 	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, ChangeStringReplacementsTag, null, loadState.ReadIFElement)) {
 		        return true;
 	        }
-	        if (GetPropertyDefinitions().TryReadXml(loadState.Reader, loadState.Parser, this, true)) {
+	        if (GetRootPropertyGroup().ReadXml(loadState.Reader, loadState.Parser, this, true)) {
 		        return true;
 	        }
 	        if (GetStates().ReadXml(loadState.Reader, loadState.Parser)) {
@@ -97,10 +97,10 @@ namespace Storage
 	        if (GetCollectionHelper().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetPropertyBag().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetPropertyBag().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetExportScripts().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetExportScripts().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
 	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, UsedObjectsTag, null, loadState.ReadDotElement)) {
@@ -109,7 +109,7 @@ namespace Storage
 	        if (XmlFormatter.ReadElementWithoutEmptyBody(loadState.Reader, ElementsTag, null, loadState.LoadDocumentResource, loadState.HasAdditionalInformation, null)) {
 		        return true;
 	        }
-	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, ProcessesTag, loadState.ReadProcessOptions, loadState.ReadProcesses)) {
+	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, ProcessesTag, loadState.ReadProcessOptions, loadState.ReadProcess)) {
 		        // Name7 is a comma-separated list of process names. Each name's position among the
 		        // non-empty entries becomes that process's begin step index. For "A,,B", A gets 0
 		        // and B gets 1. A name with no matching process is skipped but still uses up its
@@ -130,13 +130,13 @@ namespace Storage
 		        }
 		        return true;
 	        }
-	        if (XmlFormatter.ReadElementWithoutEmptyBody(loadState.Reader, ObjectsTag, null, null, loadState.ReadObjects, loadState.ApplyDocumentComponents)) {
+	        if (XmlFormatter.ReadElementWithoutEmptyBody(loadState.Reader, ObjectsTag, null, null, loadState.ReadModelObject, loadState.ApplyDocumentComponents)) {
 		        return true;
 	        }
 	        if (GetProcessHelper().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetBindingHelper().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetTokenDefinitions().TryReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
 	        if (GetResultsWriter().TryReadXml(loadState.Reader, loadState.Parser, this)) {
@@ -145,7 +145,7 @@ namespace Storage
 	        if (GetStatisticsSettings().TryReadXml(loadState.Reader, loadState.Parser, this)) {
 		        return true;
 	        }
-	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, ExternalTag, null, loadState.ReadExternal)) {
+	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, ExternalTag, null, loadState.ReadOverrides)) {
 		        return true;
 	        }
 	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, TableStatesDbStoreTag, null, loadState.ReadEmbeddedDatabase)) {
@@ -249,8 +249,8 @@ namespace Storage
 	        EncryptedFileLoader loader = new EncryptedFileLoader();
 	        loader.outerReader = reader;
 	        loader.context = context;
-	        loader.owner = this;
-	        return XmlFormatter.ReadSimpleElement(loader.outerReader, "ProtectedContent", null, loader.ReadProtectedBody);
+	        loader.model = this;
+	        return XmlFormatter.ReadSimpleElement(loader.outerReader, "ProtectedContent", null, loader.ReadFileRef);
         }
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace Storage
 				        .ToArray<IDisposable>();
 		        // In any mode other than Normal, the body is skipped unread. The header values, id
 		        // and revision below are still applied.
-		        if (header.fileState.loadMode == LoadMode.Normal) {
+		        if (header.fileState.loadMode == LoadMode.Exact) {
 			        // Each of these flags is forced before the body is read, and only for files
 			        // older than the given version.
 			        if (header.fileState.version.GetFileVersion() < 106) {
@@ -528,7 +528,7 @@ namespace Storage
 		        RegisterName(value, GetSearchContext());
 	        }
 	        ForEachElement(new Action<ModelElement>(RegisterElementName));
-	        foreach (PropertyDefinition item in GetPropertyDefinitions().GetList()) {
+	        foreach (PropertyDefinition item in GetRootPropertyGroup().GetPropertyList()) {
 		        RegisterName(item.Name, item);
 	        }
 	        foreach (StateVariableDefinition item2 in GetStates()) {
@@ -543,7 +543,7 @@ namespace Storage
 	        foreach (InputParameter item5 in GetIndexHelper()) {
 		        RegisterName(item5.Name, item5);
 	        }
-	        foreach (TokenDefinition item6 in GetBindingHelper()) {
+	        foreach (TokenDefinition item6 in GetTokenDefinitions()) {
 		        RegisterName(item6.Name, item6);
 	        }
 	        foreach (LookupTable item7 in getObjectCollection()) {
@@ -660,13 +660,13 @@ namespace Storage
                 RegisterNameAlias(state.newName, state.property.Name, state.property);
             }
 
-            state.property.Group?.Owner?.OnPropertyRenamed(state.property, state.newName, GetPropertyDefinitions());
+            state.property.Group?.Owner?.OnPropertyRenamed(state.property, state.newName, GetRootPropertyGroup());
             if (ActiveElement != null) {
                 TableRow row = ActiveElement.GetPropertyGroupInstance(state.property.Group.Definition);
                 // The property's row is refreshed only when the group instance has a row at the
                 // property's index.
-                if (row != null && row.Count > 0 && state.property.Index < row.Count) {
-                    row[state.property.Index].RefreshProperty(state.property);
+                if (row != null && row.Count > 0 && state.property.CxV < row.Count) {
+                    row[state.property.CxV].RefreshProperty(state.property);
                 }
             }
 
@@ -811,15 +811,15 @@ namespace Storage
         public void AddPropertyBinding(PropertyDefinition property, BoundTable table, string columnName) {
             PropertyAddState state = new PropertyAddState();
             state.table = table;
-            state.property = property;
+            state.column = property;
             state.columnName = columnName;
             if (IsNotSuspended()) {
                 UpdateAll(new Action<IParentChangeListener>(state.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             }
 
             RefreshAndUpdate();
-            RaiseMessaged(state.property, state.table, state.columnName);
-            RaiseRenamed(state.table, state.columnName, state.property.Name);
+            RaiseMessaged(state.column, state.table, state.columnName);
+            RaiseRenamed(state.table, state.columnName, state.column.Name);
             ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 
@@ -849,7 +849,7 @@ namespace Storage
             PropertyGroupAddState state = new PropertyGroupAddState();
             state.table = table;
             state.row = row;
-            state.propertyInstance = propertyInstance;
+            state.columnInstance = propertyInstance;
             if (IsNotSuspended()) {
                 UpdateAll(new Action<IParentChangeListener>(state.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             }
@@ -866,8 +866,8 @@ namespace Storage
             LinkAddState state = new LinkAddState();
             state.definition = binding;
             state.table = table;
-            state.name = name;
-            RaiseAllocationChanged(state.definition, state.table, state.name);
+            state.newName = name;
+            RaiseAllocationChanged(state.definition, state.table, state.newName);
             ForEachDependentModel(new Action<ObjectDefinition>(state.Apply));
         }
 

@@ -25,6 +25,7 @@ using Schedules;
 using Xml;
 using BoundTable = Tables.BoundTable;
 using ElementDefinition = Hosting.ElementDefinition;
+using TableViewModel = Tables.TableViewModel;
 
 namespace Storage
 {
@@ -303,8 +304,8 @@ namespace Storage
                     // back into this method during the pass only records a rerun.
                     case Direction.Up:
                         compileResult = Direction.Down;
-                        using (Coordinator?.ObjectErrors()?.SuspendNotifications())
-                        using (Coordinator?.ObjectErrors()?.SuspendValidation())
+                        using (Coordinator?.ObjectErrors()?.SuspendChanges())
+                        using (Coordinator?.ObjectErrors()?.SuspendResets())
                         {
                             UpdateAll(DelegateCache.Instance.RefreshWithBug, ChangeHandlers.Leaf, full, DelegateCache.Instance.BeginCombinedTransaction, HasActiveTimer, ChangeHandlerDefaults.Initial);
                         }
@@ -498,8 +499,8 @@ namespace Storage
 
         public event EventHandler<PayloadEventArgs> ItemRemoved
         {
-            add { SubscribeHandler(ref renameHandler, value); }
-            remove { UnsubscribeHandler(ref renameHandler, value); }
+            add { SubscribeHandler(ref payloadHandler, value); }
+            remove { UnsubscribeHandler(ref payloadHandler, value); }
         }
 
         private void RaiseItemRemoved(PropertyInstance item)
@@ -508,9 +509,9 @@ namespace Storage
             {
                 return;
             }
-            if (renameHandler != null)
+            if (payloadHandler != null)
             {
-                renameHandler.Invoke(this, new PayloadEventArgs(item));
+                payloadHandler.Invoke(this, new PayloadEventArgs(item));
             }
         }
 
@@ -692,7 +693,7 @@ namespace Storage
 
         internal ListOperationKind ImportTables(BoundTable.FlagState mode, int replicationNumber = 1, ModelSession.RunMode? runMode = null, bool clearExisting = true, Action<BoundTable> onTableImportStarted = null, Action<BoundTable, ListOperationKind> onTableImportCompleted = null)
         {
-            BoundTable[] tables = GetScheduleHelper().GetTables();
+            BoundTable[] tables = GetScheduleHelper().GetImportOrderedTables();
             // A null run mode is shown as "None" in the status text. Elsewhere it becomes the
             // enum's default value through GetValueOrDefault.
             string runModeName = runMode.HasValue ? runMode.GetValueOrDefault().ToString() : null;

@@ -1102,13 +1102,13 @@ namespace Storage
 
             public static Action<global::Allocation.NeuralNetworkModelCollection> FaAction;
 
-            public static Func<global::Xml.bb, int> BbCountSelector;
+            public static Func<global::App.Collections.TokenDefinitionCollection, int> BbCountSelector;
 
-            public static Func<global::Xml.bb, int, global::Definitions.TokenDefinition> WtSelector;
+            public static Func<global::App.Collections.TokenDefinitionCollection, int, global::Definitions.TokenDefinition> WtSelector;
 
             public static Comparison<global::Definitions.TokenDefinition> WtComparison;
 
-            public static Action<global::Xml.bb> BbAction;
+            public static Action<global::App.Collections.TokenDefinitionCollection> BbAction;
 
             public static Func<BindingList<global::LogExpressions.ModelElement>, int> BindingCountSelector;
 

@@ -27,6 +27,10 @@ using Hosting;
 using DataTable2;
 using ReferenceResolver = Properties2.ReferenceResolver;
 using ElementDefinition = Hosting.ElementDefinition;
+using BoundTable = Tables.BoundTable;
+using DayPatternPropertyDefinition = LogExpressions.DayPatternPropertyDefinition;
+using ElementReferenceProperty = LogExpressions.ElementReferenceProperty;
+using SchedulePropertyDefinition = Tables.SchedulePropertyDefinition;
 
 internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, GalteZa.IElementObjects, GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>, GalteZa.IDorvetecCollection<GalteZa.IElementObject>, IEnumerable<GalteZa.IElementObject>, System.Collections.IEnumerable, GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>, GalteZa.IFacility, GalteZa.IIntelligentObjects, GalteZa.INamedDorvetecCollection<GalteZa.IIntelligentObject>, GalteZa.IDorvetecCollection<GalteZa.IIntelligentObject>, IEnumerable<GalteZa.IIntelligentObject>, GalteZa.IExperiments, GalteZa.INamedDorvetecCollection<GalteZa.IExperiment>, GalteZa.IDorvetecCollection<GalteZa.IExperiment>, IEnumerable<GalteZa.IExperiment>, GalteZa.INamedMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IRunSetup, GalteZa.Extensions.IGenericQuery
 {
@@ -189,11 +193,11 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         return this.linkSettings;
     }
 
-    public bb GetBindingHelper()
+    public global::App.Collections.TokenDefinitionCollection GetTokenDefinitions()
     {
         if (this.bindingHelper == null)
         {
-            this.bindingHelper = new bb(this);
+            this.bindingHelper = new global::App.Collections.TokenDefinitionCollection(this);
         }
 
         return this.bindingHelper;
@@ -237,6 +241,32 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         }
 
         return this.connectorHelper;
+    }
+
+    /// <summary>
+    /// The model's import scripts, created on first use.
+    /// </summary>
+    public Localization.ImportScriptCollection GetPropertyBag()
+    {
+        if (this.propertyBag == null)
+        {
+            this.propertyBag = new Localization.ImportScriptCollection(this);
+        }
+
+        return this.propertyBag;
+    }
+
+    /// <summary>
+    /// The model's export scripts, created on first use.
+    /// </summary>
+    public Xml.ExportScriptCollection GetExportScripts()
+    {
+        if (this.eventLog == null)
+        {
+            this.eventLog = new Xml.ExportScriptCollection(this);
+        }
+
+        return this.eventLog;
     }
 
     /// <summary>
@@ -516,7 +546,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
             {
                 if (this.Coordinator != null && this.Coordinator.IsObjectDefinition(this) && this.Coordinator.Project != null)
                 {
-                    foreach (ModelSession session in this.Coordinator.Project.CAK)
+                    foreach (ModelSession session in this.Coordinator.Project.Sessions)
                     {
                         // Every other session in the project is asked to refresh against this
                         // definition. The coordinator's own session is skipped only when its
@@ -822,21 +852,21 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         workDayExceptions.CategoryName = ResourceStrings.DP();
         workDayExceptions.RequiredValue = false;
         DateTimePropertyDefinition workDayDate = new DateTimePropertyDefinition("WorkDayExceptionsDate");
-        workDayDate.DisplayName = ResourceStrings.rl();
-        workDayDate.Description = ResourceStrings.rL();
+        workDayDate.DisplayName = ResourceStrings.IntelligentObjectWorkDayExceptionsWorkDayExceptionsDateDisplayName();
+        workDayDate.Description = ResourceStrings.IntelligentObjectWorkDayExceptionsWorkDayExceptionsDateDescription();
         workDayDate.CategoryName = ResourceStrings.cZ();
         workDayDate.RequiredValue = true;
         // These exceptions are date only, with no time of day shown.
         workDayDate.SetShowTime(false);
         DayPatternPropertyDefinition workDayPattern = new DayPatternPropertyDefinition("WorkDayExceptionsDayPattern");
-        workDayPattern.DisplayName = ResourceStrings.rm();
-        workDayPattern.Description = ResourceStrings.rM();
+        workDayPattern.DisplayName = ResourceStrings.IntelligentObjectWorkDayExceptionsWorkDayExceptionsDayPatternDisplayName();
+        workDayPattern.Description = ResourceStrings.IntelligentObjectWorkDayExceptionsWorkDayExceptionsDayPatternDescription();
         workDayPattern.CategoryName = ResourceStrings.cZ();
         workDayPattern.DefaultString = string.Empty;
         workDayPattern.RequiredValue = false;
         PropertyDefinition workDayDescription = new PropertyDefinition("WorkDayExceptionsDescription");
-        workDayDescription.DisplayName = ResourceStrings.rn();
-        workDayDescription.Description = ResourceStrings.rN();
+        workDayDescription.DisplayName = ResourceStrings.IntelligentObjectWorkDayExceptionsWorkDayExceptionsDescriptionDisplayName();
+        workDayDescription.Description = ResourceStrings.IntelligentObjectWorkDayExceptionsWorkDayExceptionsDescriptionDescription();
         workDayDescription.CategoryName = ResourceStrings.cZ();
         workDayExceptions.Definitions.Add((PropertyDefinition)workDayDate);
         workDayExceptions.Definitions.Add((PropertyDefinition)workDayPattern);
@@ -849,25 +879,25 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         workPeriodExceptions.CategoryName = ResourceStrings.DP();
         workPeriodExceptions.RequiredValue = false;
         DateTimePropertyDefinition workPeriodStart = new DateTimePropertyDefinition("WorkPeriodExceptionsStartTime");
-        workPeriodStart.DisplayName = ResourceStrings.rs();
-        workPeriodStart.Description = ResourceStrings.rS();
+        workPeriodStart.DisplayName = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsStartTimeDisplayName();
+        workPeriodStart.Description = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsStartTimeDescription();
         workPeriodStart.RequiredValue = true;
         workPeriodStart.CategoryName = ResourceStrings.cZ();
         DateTimePropertyDefinition workPeriodEnd = new DateTimePropertyDefinition("WorkPeriodExceptionsEndTime");
-        workPeriodEnd.DisplayName = ResourceStrings.rr();
-        workPeriodEnd.Description = ResourceStrings.rR();
+        workPeriodEnd.DisplayName = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsEndTimeDisplayName();
+        workPeriodEnd.Description = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsEndTimeDescription();
         workPeriodEnd.RequiredValue = true;
         workPeriodEnd.CategoryName = ResourceStrings.cZ();
         EnumProperty exceptionType = new EnumProperty("WorkPeriodExceptionsExceptionType", typeof(Dorvetec.DorvetecEnums.WorkPeriodExceptionType));
-        exceptionType.DisplayName = ResourceStrings.rt();
-        exceptionType.Description = ResourceStrings.rT();
+        exceptionType.DisplayName = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsTypeDisplayName();
+        exceptionType.Description = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsTypeDescription();
         exceptionType.RequiredValue = true;
         exceptionType.CategoryName = ResourceStrings.cZ();
         exceptionType.DefaultString = Dorvetec.DorvetecEnums.WorkPeriodExceptionType.Closed.ToString();
         NumericProperty exceptionValue = new ExpressionProperty("WorkPeriodExceptionsValue");
         exceptionValue.DefaultString = "0.0";
-        exceptionValue.DisplayName = ResourceStrings.ru();
-        exceptionValue.Description = ResourceStrings.rU();
+        exceptionValue.DisplayName = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsValueDisplayName();
+        exceptionValue.Description = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsValueDescription();
         exceptionValue.RequiredValue = true;
         exceptionValue.CategoryName = ResourceStrings.cZ();
         exceptionValue.ParentProperty = exceptionType;
@@ -879,8 +909,8 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         NumericProperty costMultiplier = new ExpressionProperty("WorkPeriodExceptionsCostMultiplier");
         // Defaults to 1.0, while the other numeric defaults here are 0.0.
         costMultiplier.DefaultString = "1.0";
-        costMultiplier.DisplayName = ResourceStrings.rp();
-        costMultiplier.Description = ResourceStrings.rP();
+        costMultiplier.DisplayName = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsCostMultiplierDisplayName();
+        costMultiplier.Description = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsCostMultiplierDescription();
         costMultiplier.RequiredValue = true;
         costMultiplier.CategoryName = ResourceStrings.cZ();
         costMultiplier.ParentProperty = exceptionType;
@@ -888,8 +918,8 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         costMultiplier.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.AnyNonZero;
         costMultiplier.SwitchValue = Dorvetec.DorvetecEnums.WorkPeriodExceptionType.FixedCapacity.ToString();
         PropertyDefinition workPeriodDescription = new PropertyDefinition("WorkPeriodExceptionsDescription");
-        workPeriodDescription.DisplayName = ResourceStrings.rq();
-        workPeriodDescription.Description = ResourceStrings.rQ();
+        workPeriodDescription.DisplayName = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsDescriptionDisplayName();
+        workPeriodDescription.Description = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsDescriptionDescription();
         workPeriodDescription.CategoryName = ResourceStrings.cZ();
         workPeriodExceptions.Definitions.Add((PropertyDefinition)workPeriodStart);
         workPeriodExceptions.Definitions.Add((PropertyDefinition)workPeriodEnd);
@@ -945,25 +975,25 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         traceFlag.Description = ResourceStrings.IntelligentObjectTraceFlagDescription();
         // TraceFlag starts at 1, and Size below also starts at 1.
         traceFlag.CurrentValue = 1d;
-        this.GetStates().b(traceFlag);
+        this.GetStates().AppendState(traceFlag);
         BoxObject size = new BoxObject("Size", false, false);
         size.Description = ResourceStrings.IntelligentObjectSizeDescription();
         size.CurrentValue = 1d;
-        this.GetStates().b(size);
+        this.GetStates().AppendState(size);
         QueueStateDefinition<ResourceAvailabilityChecker> allocationQueue = new QueueStateDefinition<ResourceAvailabilityChecker>(AllocationQueueName, Dorvetec.Containers.QueueStateType.ResourceAllocationQueue);
         allocationQueue.Description = ResourceStrings.IntelligentObjectAllocationQueueDescription();
         allocationQueue.CanRemove = true;
-        this.GetStates().b(allocationQueue);
+        this.GetStates().AppendState(allocationQueue);
         StateVariableDefinition currentCapacity = new StateVariableDefinition("CurrentCapacity", false, false, Dorvetec.DorvetecEnums.NumericDataType.Integer);
         currentCapacity.Description = ResourceStrings.IntelligentObjectCurrentCapacityDescription();
-        this.GetStates().b(currentCapacity);
+        this.GetStates().AppendState(currentCapacity);
         RateObject cost = new RateObject("Cost", false, false);
         cost.Description = ResourceStrings.IntelligentObjectCostStateDescription();
         cost.SetUnitType(Dorvetec.DorvetecEnums.UnitType.Currency);
         cost.A(0, ResourceStrings.IntelligentObjectCostRateParameterDescription());
         // The cost state is reset whenever statistics are cleared.
         cost.AutoResetWhenStatisticsCleared = true;
-        this.GetStates().b(cost);
+        this.GetStates().AppendState(cost);
         EventDefinition capacityChanged = new EventDefinition("CapacityChanged", false);
         capacityChanged.Description = ResourceStrings.IntelligentObjectCapacityChangedEventDescription();
         this.GetEvents().AddEvent(capacityChanged);

@@ -44,6 +44,8 @@ using ElementDefinition = Hosting.ElementDefinition;
 using ResourceInfoLogExpression = DataTable2.ResourceInfoLogExpression;
 using EventDefinition = Recording.EventDefinition;
 using ObjectReferenceProperty = ModelElements.ObjectReferenceProperty;
+using ProcessElement = Definitions.ProcessElement;
+using TokenInstance = Definitions.TokenInstance;
 namespace Storage;
 
 internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObjects, INamedDorvetecCollection<IElementObject>, IDorvetecCollection<IElementObject>, IEnumerable<IElementObject>, System.Collections.IEnumerable, IMutableDorvetecCollection<IElementObject>, IFacility, IIntelligentObjects, INamedDorvetecCollection<IIntelligentObject>, IDorvetecCollection<IIntelligentObject>, IEnumerable<IIntelligentObject>, IExperiments, INamedDorvetecCollection<IExperiment>, IDorvetecCollection<IExperiment>, IEnumerable<IExperiment>, INamedMutableDorvetecCollection<IExperiment>, IMutableDorvetecCollection<IExperiment>, IRunSetup, IGenericQuery {
@@ -302,7 +304,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             // The active element is checked for null before the cast, so a definition with no
             // active element is skipped.
             if (session.GetObjectDefinition().ActiveElement != null) {
-                session.ObjectErrors().A((IGridObject)session.GetObjectDefinition().ActiveElement, true, true);
+                session.ObjectErrors().ValidateObject((IGridObject)session.GetObjectDefinition().ActiveElement, true, true);
             }
         }
         internal void ClearFacilityState(ObjectDefinition definition) {
@@ -324,7 +326,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal void ClearPEList(List<PropertyGroup> list) {
         }
         internal IDisposable BeginTransactionP(ObjectDefinition definition) {
-            return definition.GetRootPropertyGroup().i();
+            return definition.GetRootPropertyGroup().BeginUpdate();
         }
         internal int CountQDList(ContextFlags list) {
             return list.Count;
@@ -341,7 +343,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             return -1;
         }
         internal void ClearQDList(ContextFlags list) {
-            list.j();
+            list.Clear();
         }
         internal int CountPRList(NamedListCollection list) {
             return list.Count;
@@ -440,16 +442,16 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         }
         internal void ClearFaList(NeuralNetworkModelCollection list) {
         }
-        internal int CountBbList(bb list) {
+        internal int CountBbList(global::App.Collections.TokenDefinitionCollection list) {
             return list.Count;
         }
-        internal Definitions.TokenDefinition ItemBbList(bb list, int index) {
+        internal Definitions.TokenDefinition ItemBbList(global::App.Collections.TokenDefinitionCollection list, int index) {
             return list[index];
         }
         internal int CompareWtByName(Definitions.TokenDefinition left, Definitions.TokenDefinition right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearBbList(bb list) {
+        internal void ClearBbList(global::App.Collections.TokenDefinitionCollection list) {
         }
         internal int CountSvBindingList(BindingList<ModelElement> list) {
             return list.Count;
@@ -799,8 +801,8 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             // Either entry is null when Coordinator or ObjectErrors() is null. Both transactions
             // are opened in order c() then b().
             return new DisposableGroup(new IDisposable[] {
-                definition.Coordinator?.ObjectErrors()?.c(),
-                definition.Coordinator?.ObjectErrors()?.b()
+                definition.Coordinator?.ObjectErrors()?.SuspendChanges(),
+                definition.Coordinator?.ObjectErrors()?.SuspendResets()
             });
         }
         internal void ResetOwnerModel(ObjectInstance instance) {
@@ -819,7 +821,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             ObjectReferenceProperty reference = property as ObjectReferenceProperty;
             // Only references in Event1 mode are cleared; other properties pass through untouched.
             if (reference != null && reference.GetReferenceMode() == TableEventKind.Event1) {
-                reference.CYE.A(reference);
+                reference.Group.ResetValues(reference);
             }
         }
         internal IDisposable BeginTransactionTn(BoundTable table) {
@@ -1140,7 +1142,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal void ReadSelectionElement(XmlReader reader) {
             FlagHolder holder = new FlagHolder();
             string name = reader.GetAttribute("Name");
-            holder.EJB = false;
+            holder.value = false;
             XmlFormatter.ReadBoolAttribute(reader, "ExplicitSelection", new Action<bool>(holder.SetValue));
             ObjectDefinition definition = Parser.FindDefinition(name, Parser, (ProjectInfo)null, false, true);
             // A definition is used only when the name resolves and no element with its id is
@@ -1148,10 +1150,10 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             if (definition != null && Model.FindById(definition.GetModelId()) == null) {
                 // Only explicit selections are recorded in explicitlySelectedObjects, but every
                 // resolved, new definition is passed to B.
-                if (holder.EJB) {
+                if (holder.value) {
                     Model.explicitlySelectedObjects.Add(definition);
                 }
-                Model.GetQueryHelper().B(definition);
+                Model.GetQueryHelper().ResolveDefinition(definition);
             }
         }
     }

@@ -51,7 +51,7 @@ namespace Storage
 
 			internal void SetProcessReordering(bool ea)
 			{
-				Model.f(ea);
+				Model.SetInitialized(ea);
 			}
 
 			internal void SetOrder(string ea)
@@ -374,9 +374,9 @@ namespace Storage
 				string description = ea.GetAttribute("Description");
 				if (!string.IsNullOrEmpty(description))
 				{
-					owner.n(description);
+					owner.SetDescription(description);
 				}
-				XmlFormatter.ReadBoolAttribute(ea, "Version", SetVersion);
+				XmlFormatter.ReadBoolAttribute(ea, "Version", new Action<double>(SetVersion));
 				// Resource logic is read only for a definition with no parent facility or with a
 				// root one.
 				if (owner.ParentFacility == null || owner.ParentFacility.IsRoot())
@@ -395,7 +395,7 @@ namespace Storage
 				XmlFormatter.ReadBoolAttribute(ea, "AutomaticallyExportBoundTableLog", ApplyAutomaticExport);
 				// TryDefer is called with null first. When CreationDateTime is absent, the null
 				// value stands; when it is present, SetCreationDateTime replaces it.
-				owner.TryDefer(null);
+				owner.TryDefer((DateTime?)null);
 				XmlFormatter.ReadRoundTripDateTimeAttribute(ea, "CreationDateTime", SetCreationDateTime);
 				// The remaining attributes are read last and with the file's version context.
 				owner.ReadAttributesFromXml(ea, version);
@@ -1067,7 +1067,7 @@ namespace Storage
 			{
 				// The replacement table, not table, is inserted at index. The table field is used
 				// only in the Scope0 notice.
-				ea.GetScheduleHelper().A(index, replacement);
+				ea.GetScheduleHelper().Insert(index, replacement);
 			}
 		}
 

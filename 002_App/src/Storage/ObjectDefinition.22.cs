@@ -251,7 +251,7 @@ namespace Storage
 
             internal void InsertItem(int index, TokenDefinition item)
             {
-                Owner.GetBindingHelper().Insert(index, item);
+                Owner.GetTokenDefinitions().Insert(index, item);
             }
 
             /// <summary>
@@ -259,19 +259,19 @@ namespace Storage
             /// </summary>
             internal void MoveItem(int fromIndex, int toIndex)
             {
-                TokenDefinition item = Owner.GetBindingHelper()[fromIndex];
-                Owner.GetBindingHelper().RemoveAt(fromIndex);
-                Owner.GetBindingHelper().Insert(toIndex, item);
+                TokenDefinition item = Owner.GetTokenDefinitions()[fromIndex];
+                Owner.GetTokenDefinitions().RemoveAt(fromIndex);
+                Owner.GetTokenDefinitions().Insert(toIndex, item);
             }
 
             internal void RemoveItem(int index)
             {
-                Owner.GetBindingHelper().RemoveAt(index);
+                Owner.GetTokenDefinitions().RemoveAt(index);
             }
 
             internal void ReplaceItem(TokenDefinition item, int index)
             {
-                Owner.GetBindingHelper().ReplaceItem(index, item);
+                Owner.GetTokenDefinitions().ReplaceItem(index, item);
             }
         }
 
@@ -472,9 +472,9 @@ namespace Storage
                 if (index < Owner.Processes.Count)
                 {
                     ProcessElement current = Owner.Processes[index];
-                    // Only a process whose OwnerDefinition is another definition gets replaced;
+                    // Only a process owned by another definition gets replaced;
                     // one owned by Owner stays in place.
-                    if (current.OwnerDefinition != Owner)
+                    if (!current.IsOwnedBy(Owner))
                     {
                         Owner.ReplaceProcessIfCurrent(current, process);
                     }
@@ -1421,7 +1421,7 @@ namespace Storage
                 {
                     return true;
                 }
-                return list.OwnerDefinition == Owner;
+                return list.IsOwnedBy(Owner);
             }
         }
 
@@ -1431,7 +1431,7 @@ namespace Storage
 
             internal bool Matches(ObjectList list)
             {
-                return list.OwnerDefinition == Owner;
+                return list.IsOwnedBy(Owner);
             }
         }
 

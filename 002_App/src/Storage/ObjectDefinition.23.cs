@@ -361,7 +361,7 @@ namespace Storage {
 						return true;
 					case 3:
 						this.State = -1;
-						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice(global::Support.EnumTypeCompletion.Instance.Keyword(), Dorvetec.AutoCompleteChoiceType.Namespace, 15, global::Support.EnumTypeCompletion.Instance.Description(), null);
+						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice(global::Support.EnumTypeCompletion.Instance.Keyword, Dorvetec.AutoCompleteChoiceType.Namespace, 15, global::Support.EnumTypeCompletion.Instance.Description, null);
 						this.CurrentEntry.SetMarked(true);
 						this.State = 4;
 						return true;
@@ -379,7 +379,7 @@ namespace Storage {
 						return true;
 					case 6:
 						this.State = -1;
-						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice(global::Support.LocationCompletion.Instance.Keyword(), Dorvetec.AutoCompleteChoiceType.Namespace, 51, global::Support.LocationCompletion.Instance.Description(), null);
+						this.CurrentEntry = new global::Expressions2.AutoCompleteChoice(global::Support.LocationCompletion.Instance.Keyword, Dorvetec.AutoCompleteChoiceType.Namespace, 51, global::Support.LocationCompletion.Instance.Description, null);
 						this.CurrentEntry.SetMarked(true);
 						this.State = 7;
 						return true;
@@ -494,7 +494,7 @@ namespace Storage {
 							// The list enumerator is a struct held in a field so its position
 							// survives between MoveNext calls. State -3 marks it as live while the
 							// loop runs.
-							this.ListEnumerator = owner.Coordinator.Project.CAK.GetEnumerator();
+							this.ListEnumerator = owner.Coordinator.Project.Sessions.GetEnumerator();
 							this.State = -3;
 							break;
 						case 1:

@@ -88,7 +88,7 @@ namespace Storage
             {
                 // The list is a new copy of this definition's instances followed by those of every
                 // descendant, depth first. A null Children means a leaf.
-                List<ObjectInstance> list = new List<ObjectInstance>(this.Bv());
+                List<ObjectInstance> list = new List<ObjectInstance>(this.GetInstances());
                 if (this.Children != null)
                 {
                     foreach (ObjectDefinition current in this.Children)
@@ -103,7 +103,7 @@ namespace Storage
         [SpecialName]
         public List<ObjectInstance> CollectAssociatedInstances()
         {
-            List<ObjectInstance> list = new List<ObjectInstance>(this.Bv());
+            List<ObjectInstance> list = new List<ObjectInstance>(this.GetInstances());
             // Each level drops its own ActiveElement (only the first occurrence) before the
             // descendants' instances are added.
             list.Remove(this.ActiveElement);
@@ -195,7 +195,7 @@ namespace Storage
             }
         }
 
-        internal void ForEachChild(System.Action<ObjectDefinition> action)
+        internal void ForEachDependentModel(System.Action<ObjectDefinition> action)
         {
             // Only direct children are visited; deeper levels are reached only if the action
             // itself recurses. A null Children does nothing.
@@ -227,7 +227,7 @@ namespace Storage
             }
             if (this.Coordinator != null)
             {
-                this.Coordinator.ObjectErrors().A(gridObject, true, true);
+                this.Coordinator.ObjectErrors().ValidateObject(gridObject, true, true);
             }
         }
 
@@ -291,11 +291,11 @@ namespace Storage
             {
                 if (adder.Mapping != null)
                 {
-                    this.ForEachChild(new System.Action<ObjectDefinition>(adder.ApplyWithMapping));
+                    this.ForEachDependentModel(new System.Action<ObjectDefinition>(adder.ApplyWithMapping));
                 }
                 else
                 {
-                    this.ForEachChild(new System.Action<ObjectDefinition>(adder.InsertElement));
+                    this.ForEachDependentModel(new System.Action<ObjectDefinition>(adder.InsertElement));
                 }
             }
             // This is the second refresh, made after the children have been updated. The first one
@@ -355,7 +355,7 @@ namespace Storage
             this.UpdateAll(new System.Action<IParentChangeListener>(updater.NotifyParentChange), ObjectDefinition.ChangeHandlers.Leaf, true, null, null, ObjectDefinition.ChangeHandlerDefaults.Initial);
             if (context.H())
             {
-                this.ForEachChild(new System.Action<ObjectDefinition>(updater.ApplyPropertyChange));
+                this.ForEachDependentModel(new System.Action<ObjectDefinition>(updater.ApplyPropertyChange));
             }
             base.NotifyPropertyRemoved(context, updater.Property, updater.Index, updater.Mapping);
             System.Action<PropertyDefinition, int, Dictionary<TableRow, IStringValueSource>> action2 = this.PropertyRemovedHandler;
@@ -370,7 +370,7 @@ namespace Storage
             {
                 // The delegate is built once and kept in DelegateCache, so later removals reuse it
                 // instead of allocating a new one.
-                this.Coordinator.Project.CAK.ForEach(ObjectDefinition.DelegateCache.OcCollectionAction ?? (ObjectDefinition.DelegateCache.OcCollectionAction = new System.Action<ModelSession>(ObjectDefinition.DelegateCache.Instance.ApplyStyleIfPresent)));
+                this.Coordinator.Project.Sessions.ForEach(ObjectDefinition.DelegateCache.OcCollectionAction ?? (ObjectDefinition.DelegateCache.OcCollectionAction = new System.Action<ModelSession>(ObjectDefinition.DelegateCache.Instance.ApplyStyleIfPresent)));
             }
             if (context.Cyl == this)
             {
@@ -420,7 +420,7 @@ namespace Storage
             }
             if (context.H())
             {
-                this.ForEachChild(new System.Action<ObjectDefinition>(moveContext.Apply));
+                this.ForEachDependentModel(new System.Action<ObjectDefinition>(moveContext.Apply));
             }
             if (context.Cyl == this)
             {
@@ -448,7 +448,7 @@ namespace Storage
             this.RefreshAndUpdate();
             if (context.H())
             {
-                this.ForEachChild(new System.Action<ObjectDefinition>(replacer.ApplyReplace));
+                this.ForEachDependentModel(new System.Action<ObjectDefinition>(replacer.ApplyReplace));
             }
             if (context.Cyl == this)
             {
@@ -479,7 +479,7 @@ namespace Storage
             }
             if (registrar.ObjectType.H())
             {
-                this.ForEachChild(new System.Action<ObjectDefinition>(registrar.Apply));
+                this.ForEachDependentModel(new System.Action<ObjectDefinition>(registrar.Apply));
             }
             if (registrar.ObjectType.Cyl == this)
             {
@@ -515,7 +515,7 @@ namespace Storage
                 {
                     foreach (Experiment2 current in this.Coordinator.GetExperiments())
                     {
-                        foreach (ObjectInstance current2 in current.Bv())
+                        foreach (ObjectInstance current2 in current.GetInstances())
                         {
                             UnitizedNumericProperty instanceProperty = current2.propertyGroup[resolver.TransferPoint.CxV] as UnitizedNumericProperty;
                             if (instanceProperty != null && instanceProperty.GetIntegerValue() == resolver.Index)
@@ -528,7 +528,7 @@ namespace Storage
             }
             if (resolver.Source.H())
             {
-                this.ForEachChild(new System.Action<ObjectDefinition>(resolver.Apply));
+                this.ForEachDependentModel(new System.Action<ObjectDefinition>(resolver.Apply));
             }
             if (resolver.Source.Cyl == this)
             {
@@ -546,7 +546,7 @@ namespace Storage
             this.UpdateAll(new System.Action<IParentChangeListener>(changeContext.NotifyParentChange), ObjectDefinition.ChangeHandlers.Leaf, true, null, null, ObjectDefinition.ChangeHandlerDefaults.Initial);
             // Unlike the property handlers, this passes the change to the children whether or not
             // context.H() holds.
-            this.ForEachChild(new System.Action<ObjectDefinition>(changeContext.NotifyObjectTypeChanged));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(changeContext.NotifyObjectTypeChanged));
             this.RefreshAndUpdate();
             if (changeContext.ObjectType.Cyl == this)
             {
@@ -604,7 +604,7 @@ namespace Storage
             // States are registered by name without any check, unlike properties. A null
             // collection, or one whose Model is another definition, skips ApplyChanges.
             this.RegisterName(addContext.State.Name, addContext.State);
-            this.ForEachChild(new System.Action<ObjectDefinition>(addContext.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(addContext.Apply));
             this.RefreshAndUpdate();
             if (states != null && states.Model == this)
             {
@@ -618,7 +618,7 @@ namespace Storage
             changer.State = state;
             this.RemoveName(changer.State.Name, changer.State);
             this.UpdateAll(new System.Action<IParentChangeListener>(changer.NotifyParentChange), ObjectDefinition.ChangeHandlers.Leaf, true, null, null, ObjectDefinition.ChangeHandlerDefaults.Initial);
-            this.ForEachChild(new System.Action<ObjectDefinition>(changer.RemoveState));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(changer.RemoveState));
             base.NotifyStateRemoved(states, changer.State);
             // Coordinator must be set here, because it is used without a check. The removed
             // state's error entries are cleared after base has been notified.
@@ -635,7 +635,7 @@ namespace Storage
             moveContext.From = fromIndex;
             moveContext.To = toIndex;
             // Children are updated before base here; for added states base runs first.
-            this.ForEachChild(new System.Action<ObjectDefinition>(moveContext.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(moveContext.Apply));
             base.NotifyStateMoved(states, state, moveContext.From, moveContext.To);
         }
 
@@ -649,7 +649,7 @@ namespace Storage
             this.RegisterName(replaceContext.NewState.Name, replaceContext.NewState);
             this.UpdateAll(new System.Action<IParentChangeListener>(replaceContext.NotifyParentChange), ObjectDefinition.ChangeHandlers.Leaf, true, null, null, ObjectDefinition.ChangeHandlerDefaults.Initial);
             this.RefreshAndUpdate();
-            this.ForEachChild(new System.Action<ObjectDefinition>(replaceContext.ApplyReplace));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(replaceContext.ApplyReplace));
             base.NotifyStateReplaced(states, replaceContext.Index, replaceContext.OldState, replaceContext.NewState);
         }
 
@@ -660,11 +660,11 @@ namespace Storage
             addContext.Event = eventDefinition;
             base.NotifyEventAdded(events, addContext.Event, addContext.Index);
             this.RegisterName(addContext.Event.Name, addContext.Event);
-            this.ForEachChild(new System.Action<ObjectDefinition>(addContext.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(addContext.Apply));
             this.RefreshAndUpdate();
             // Only a collection whose BTA is this definition triggers ApplyChanges; a null
             // collection skips it.
-            if (events != null && events.BTA == this)
+            if (events != null && events.Definition == this)
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
@@ -676,9 +676,9 @@ namespace Storage
             removeContext.Event = eventDefinition;
             this.RemoveName(removeContext.Event.Name, removeContext.Event);
             this.UpdateAll(new System.Action<IParentChangeListener>(removeContext.NotifyParentChange), ObjectDefinition.ChangeHandlers.Leaf, true, null, null, ObjectDefinition.ChangeHandlerDefaults.Initial);
-            this.ForEachChild(new System.Action<ObjectDefinition>(removeContext.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(removeContext.Apply));
             base.NotifyEventRemoved(events, removeContext.Event);
-            if (events != null && events.BTA == this)
+            if (events != null && events.Definition == this)
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
@@ -689,7 +689,7 @@ namespace Storage
             ObjectDefinition.EventMoveContext moveContext = new ObjectDefinition.EventMoveContext();
             moveContext.From = fromIndex;
             moveContext.To = toIndex;
-            this.ForEachChild(new System.Action<ObjectDefinition>(moveContext.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(moveContext.Apply));
             base.NotifyEventMoved(events, eventDefinition, moveContext.From, moveContext.To);
         }
 
@@ -703,7 +703,7 @@ namespace Storage
             this.RegisterName(replaceContext.NewEvent.Name, replaceContext.NewEvent);
             this.UpdateAll(new System.Action<IParentChangeListener>(replaceContext.NotifyParentChange), ObjectDefinition.ChangeHandlers.Leaf, true, null, null, ObjectDefinition.ChangeHandlerDefaults.Initial);
             this.RefreshAndUpdate();
-            this.ForEachChild(new System.Action<ObjectDefinition>(replaceContext.ApplyReplace));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(replaceContext.ApplyReplace));
             base.NotifyEventReplaced(events, replaceContext.Index, replaceContext.OldEvent, replaceContext.NewEvent);
         }
 
@@ -715,7 +715,7 @@ namespace Storage
             // Processes are registered under InstanceName, not Name. ApplyChanges runs on every
             // insert, with no context check.
             this.RegisterName(attacher.Element.InstanceName, attacher.Element);
-            this.ForEachChild(new System.Action<ObjectDefinition>(attacher.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(attacher.Apply));
             this.RefreshAndUpdate();
             this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
         }
@@ -726,7 +726,7 @@ namespace Storage
             detacher.Element = process;
             detacher.Flag = flag;
             this.RemoveName(detacher.Element.InstanceName, detacher.Element);
-            this.ForEachChild(new System.Action<ObjectDefinition>(detacher.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(detacher.Apply));
             // A removal does no RefreshAndUpdate, unlike an insert.
             this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
         }
@@ -748,7 +748,7 @@ namespace Storage
             {
                 this.Processes[i].RunSpaceIndex = i;
             }
-            this.ForEachChild(new System.Action<ObjectDefinition>(mover.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(mover.Apply));
         }
 
         private void InsertPropertyGroup(PropertyGroup group, int index)
@@ -776,7 +776,7 @@ namespace Storage
             ObjectDefinition.ElementInsertContext insertContext = new ObjectDefinition.ElementInsertContext();
             insertContext.Part = group;
             insertContext.Index = index;
-            this.ForEachChild(new System.Action<ObjectDefinition>(insertContext.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(insertContext.Apply));
             this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
         }
 
@@ -784,7 +784,7 @@ namespace Storage
         {
             ObjectDefinition.ElementRemoveContext removeContext = new ObjectDefinition.ElementRemoveContext();
             removeContext.Part = group;
-            this.ForEachChild(new System.Action<ObjectDefinition>(removeContext.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(removeContext.Apply));
             this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
         }
 
@@ -793,7 +793,7 @@ namespace Storage
             ObjectDefinition.ElementReplaceContext replaceContext = new ObjectDefinition.ElementReplaceContext();
             replaceContext.Index = index;
             replaceContext.Part = group;
-            this.ForEachChild(new System.Action<ObjectDefinition>(replaceContext.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(replaceContext.Apply));
             this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
         }
 
@@ -813,7 +813,7 @@ namespace Storage
             moveContext.To = toIndex;
             // Moving a property group applies no changes, unlike insert, remove and replace.
             this.MoveListItem(this.GetRootPropertyGroup().A(), moveContext.From, moveContext.To);
-            this.ForEachChild(new System.Action<ObjectDefinition>(moveContext.Apply));
+            this.ForEachDependentModel(new System.Action<ObjectDefinition>(moveContext.Apply));
         }
 
         [SpecialName]
@@ -865,7 +865,7 @@ namespace Storage
             // Changes are applied with no flags, then each direct child has its facility state
             // cleared.
             this.ApplyChangesInternal(ObjectDefinition.ChangeFlags.None, false);
-            this.ForEachChild(ObjectDefinition.DelegateCache.FacilityAction ?? (ObjectDefinition.DelegateCache.FacilityAction = new System.Action<ObjectDefinition>(ObjectDefinition.DelegateCache.Instance.ClearFacilityState)));
+            this.ForEachDependentModel(ObjectDefinition.DelegateCache.FacilityAction ?? (ObjectDefinition.DelegateCache.FacilityAction = new System.Action<ObjectDefinition>(ObjectDefinition.DelegateCache.Instance.ClearFacilityState)));
         }
     }
 }

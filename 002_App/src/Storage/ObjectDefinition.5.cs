@@ -107,7 +107,7 @@ namespace Storage {
                 while (enumerator.MoveNext()) {
                     var matcher = new PropertyNameMatcher();
                     matcher.Property = enumerator.Current;
-                    if (!matcher.Property.c(propertyGroup))
+                    if (!matcher.Property.IsVisibleIn(propertyGroup))
                         continue;
                     // LogResourceUsage is hidden while a project is loaded and Project.az() is
                     // false. It is shown when no project is loaded.
@@ -115,7 +115,7 @@ namespace Storage {
                     !Coordinator.Project.az())
                         continue;
                     var item = matcher.Property.GetGridItemProperties(propertyGroup);
-                    item.SetVisible(matcher.Property.Expanded);
+                    item.SetVisible(matcher.Property.Visible);
                     // Sub-properties attach under their parent property's item. Top-level
                     // properties attach under the category named by their source key.
                     if (matcher.Property.ParentProperty != null) {
@@ -125,7 +125,7 @@ namespace Storage {
                         item.SetParent(items.FindOrAdd(item.SourceKey()));
                         item.SetNew(item.Parent() != null);
                     }
-                    item.SetLocked(matcher.Property.BU());
+                    item.SetLocked(matcher.Property.IsLocked());
                     items.Add(item);
                 }
             }
@@ -190,10 +190,10 @@ namespace Storage {
             var anchorSetter = new AnchorNameSetter();
             anchorSetter.Anchor = direction;
             RaiseModelChanged(obj, location, anchorSetter.Anchor);
-            obj.dpR.ForEach(new Action<FacilityNode>(anchorSetter.SetAnchorName));
-            obj.dpr.ForEach(new Action<IExportContext2>(anchorSetter.SetElementAnchorName));
+            obj.NodeInstances.ForEach(new Action<FacilityNode>(anchorSetter.SetAnchorName));
+            obj.AttachedObjects.ForEach(new Action<IExportContext2>(anchorSetter.SetElementAnchorName));
             if (Coordinator != null && Coordinator.Project != null)
-                Coordinator.Project.Bd();
+                Coordinator.Project.RaiseModified();
             IncrementNestingLevel();
             MoveObjectAndNotify(obj, location, anchorSetter.Anchor, kind);
         }
@@ -211,7 +211,7 @@ namespace Storage {
             linker.Kind = kind;
             // Changes are applied only when the anchor differs from Direction3D.aOo. The events
             // below fire either way.
-            if (linker.Anchor != Direction3D.aOo)
+            if (linker.Anchor != Direction3D.Zero)
                 ApplyChanges(ChangeFlags.All);
             var fixedObject = linker.Element as FixedObjectInstance;
             if (fixedObject != null)
@@ -246,17 +246,17 @@ namespace Storage {
 
         public void RotateObjectGroup(IExportContext2 obj, double angle) {
             if (Coordinator != null && Coordinator.Project != null)
-                Coordinator.Project.Bd();
+                Coordinator.Project.RaiseModified();
             // The angle arrives in degrees and the quaternion takes radians, so 90 becomes π/2
             // (about 1.5708). The axis is negative Y, so the rotation runs opposite to a positive
             // turn about +Y.
             var rotation = new Quaternion(angle * Math.PI / 180.0, Vector3.NEGATIVE_UNIT_Y);
-            foreach (var child in obj.dpr)
+            foreach (var child in obj.AttachedObjects)
                 RotateChildObject(obj, child, angle, rotation, ToggleKind.Off);
             // Children always turn, with ToggleKind.Off. Nodes turn only when obj.bQ() is false
             // and the node has transfer-in constraints, and they use ToggleKind.On.
             if (!obj.bQ()) {
-                foreach (var node in obj.dpR) {
+                foreach (var node in obj.NodeInstances) {
                     if (ShouldRotateNode(obj, node))
                         RotateChildObject(obj, node, angle, rotation, ToggleKind.On);
                 }
@@ -268,12 +268,12 @@ namespace Storage {
         private void RotateChildObject(IExportContext2 obj, IExportContext2 child, double angle, Quaternion rotation, ToggleKind kind) {
             // Each child turns in place by the same angle, so a yaw of 30 turned by 45 becomes 75.
             // Its position is then moved as shown below.
-            child.E(child.Yaw + angle);
+            child.Yaw = child.Yaw + angle;
             // The child is rotated about the group's own position. The offset from the group is
             // rotated and added back, so a child 5 units away stays 5 units away.
-            var offset = child.dpV - obj.dpV;
-            var vector = obj.dpV.B() + rotation * new Vector3(offset.aON, offset.aOn, offset.aOO);
-            child.a(LocationData.A(vector), kind);
+            var offset = child.Location - obj.Location;
+            var vector = global::App.Geometry.PointFormatter.ToVector(obj.Location) + rotation * new Vector3(offset.X, offset.Y, offset.Z);
+            child.MoveTo(global::App.Geometry.PointFormatter.ToLocation(vector), kind);
         }
 
         private void RotateObjectAndNotify(IExportContext2 obj, double angle) {
@@ -315,10 +315,10 @@ namespace Storage {
 
         public void AddResource(RouteLink link) {
             if (Coordinator != null && Coordinator.Project != null)
-                Coordinator.Project.Bd();
+                Coordinator.Project.RaiseModified();
             NotifyResourceAdded(link);
             // A null list from link.f(true) means there are no further elements to announce.
-            var list = link.f(true);
+            var list = link.GetNetworks(true);
             if (list != null) {
                 foreach (var element in list)
                     NotifyConnectorAdded(element);
@@ -356,7 +356,7 @@ namespace Storage {
 
         public void MoveNode(ExternalNodeElement node, LocationData location) {
             if (Coordinator != null && Coordinator.Project != null)
-                Coordinator.Project.Bd();
+                Coordinator.Project.RaiseModified();
             NotifyNodeMoved(node, location);
         }
 
@@ -469,7 +469,7 @@ namespace Storage {
 
         public void RenameObject(IExportContext2 obj, string oldName) {
             if (Coordinator != null && Coordinator.Project != null)
-                Coordinator.Project.Bd();
+                Coordinator.Project.RaiseModified();
             NotifyObjectRenamed(obj, oldName);
         }
 
@@ -622,8 +622,8 @@ namespace Storage {
                 AddNode(node);
             foreach (var lookupTable in source.getObjectCollection())
                 getObjectCollection().Add(lookupTable);
-            foreach (var token in source.GetBindingHelper())
-                GetBindingHelper().Add(token);
+            foreach (var token in source.GetTokenDefinitions())
+                GetTokenDefinitions().Add(token);
             // A RouteLink element is also added to Nodes2, so it is listed both as an element and
             // as a node.
             foreach (var element in source.elementsList()) {
@@ -760,7 +760,7 @@ namespace Storage {
         /// without error.
         /// </summary>
         public void RemoveResourceLogExpression(ResourceLogExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 getAnimationSettings().Remove(expression);
         }
 
@@ -769,7 +769,7 @@ namespace Storage {
         }
 
         public void RemoveResourceStateLogExpression(ResourceStateLogExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 getTagCollection().Remove(expression);
         }
 
@@ -778,7 +778,7 @@ namespace Storage {
         }
 
         public void RemoveResourceCapacityLogExpression(ResourceCapacityLogExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 getDataCollection().Remove(expression);
         }
 
@@ -787,7 +787,7 @@ namespace Storage {
         }
 
         public void RemoveTaskLogExpression(TaskLogExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 getStateCollection().Remove(expression);
         }
 
@@ -796,7 +796,7 @@ namespace Storage {
         }
 
         public void RemoveExpressionColumn(IExpressionColumn expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 getStatisticsSettings().Remove(expression);
         }
 
@@ -805,7 +805,7 @@ namespace Storage {
         }
 
         public void RemoveResourceInfoLogExpression(ResourceInfoLogExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 getSourceCollection().Remove(expression);
         }
 
@@ -814,7 +814,7 @@ namespace Storage {
         }
 
         public void RemoveConstraintExpression(ConstraintExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 getExpressionStore().Remove(expression);
         }
 
@@ -823,7 +823,7 @@ namespace Storage {
         }
 
         public void RemoveTransporterLogExpression(TransporterLogExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 getResourceSettings().Remove(expression);
         }
 
@@ -832,7 +832,7 @@ namespace Storage {
         }
 
         public void RemoveMaterialUsageLogExpression(MaterialUsageLogExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 getViewSettings().Remove(expression);
         }
 
@@ -841,7 +841,7 @@ namespace Storage {
         }
 
         public void RemoveInventoryReviewLogExpression(InventoryReviewLogExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 getTaskSettings().Remove(expression);
         }
 
@@ -850,7 +850,7 @@ namespace Storage {
         }
 
         public void RemoveStateObservationExpression(StateObservationExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 GetResourceCollection().Remove(expression);
         }
 
@@ -859,7 +859,7 @@ namespace Storage {
         }
 
         public void RemoveTallyLogExpression(TallyLogExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 GetNodeCollection().Remove(expression);
         }
 
@@ -868,7 +868,7 @@ namespace Storage {
         }
 
         public void RemovePeriodicOutputStatisticLogExpression(PeriodicOutputStatisticLogExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 GetLinkCollection().Remove(expression);
         }
 
@@ -877,7 +877,7 @@ namespace Storage {
         }
 
         public void RemovePeriodicStateStatisticLogExpression(PeriodicStateStatisticLogExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 GetRouteCollection().Remove(expression);
         }
 
@@ -886,7 +886,7 @@ namespace Storage {
         }
 
         public void RemovePeriodicTallyLogExpression(PeriodicTallyLogExpression expression) {
-            if (expression.BG() == this)
+            if (expression.GetDefinition() == this)
                 GetPathCollection().Remove(expression);
         }
 

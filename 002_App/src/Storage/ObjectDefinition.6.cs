@@ -361,7 +361,7 @@ namespace Storage
         {
             // ApplyChanges runs only when aw() returns this type itself. Registration and the
             // entry notice run in every case.
-            if (ReferenceEquals(importer.aw(), this))
+            if (ReferenceEquals(importer.GetContext(), this))
             {
                 ApplyChanges(ChangeFlags.All);
             }
@@ -371,7 +371,7 @@ namespace Storage
 
         internal void RemoveGridDataImporter(GridDataImporter importer)
         {
-            if (ReferenceEquals(importer.aw(), this))
+            if (ReferenceEquals(importer.GetContext(), this))
             {
                 ApplyChanges(ChangeFlags.All);
             }
@@ -388,7 +388,7 @@ namespace Storage
 
         internal void RenameGridDataImporter(GridDataImporter importer, string oldName)
         {
-            if (ReferenceEquals(importer.aw(), this))
+            if (ReferenceEquals(importer.GetContext(), this))
             {
                 ApplyChanges(ChangeFlags.All);
             }
@@ -400,7 +400,7 @@ namespace Storage
 
         internal void AddGridDataExporter(GridDataExporter exporter)
         {
-            if (ReferenceEquals(exporter.aw(), this))
+            if (ReferenceEquals(exporter.GetContext(), this))
             {
                 ApplyChanges(ChangeFlags.All);
             }
@@ -409,7 +409,7 @@ namespace Storage
 
         internal void RemoveGridDataExporter(GridDataExporter exporter)
         {
-            if (ReferenceEquals(exporter.aw(), this))
+            if (ReferenceEquals(exporter.GetContext(), this))
             {
                 ApplyChanges(ChangeFlags.All);
             }
@@ -423,7 +423,7 @@ namespace Storage
 
         internal void RenameGridDataExporter(GridDataExporter exporter, string oldName)
         {
-            if (ReferenceEquals(exporter.aw(), this))
+            if (ReferenceEquals(exporter.GetContext(), this))
             {
                 ApplyChanges(ChangeFlags.All);
             }
@@ -507,7 +507,7 @@ namespace Storage
             base.DestroyInstance(instance);
             // Emptied fires only when, after the base call, exactly one entry remains and that
             // entry is the active element.
-            if (this.Bv().Count == 1 && ReferenceEquals(this.Bv()[0], this.ActiveElement))
+            if (this.GetInstances().Count == 1 && ReferenceEquals(this.GetInstances()[0], this.ActiveElement))
             {
                 this.RaiseEmptied();
             }
@@ -820,7 +820,7 @@ namespace Storage
         {
             WtListAdapter adapter = new WtListAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<TokenDefinition, bb>(oldBase.GetBindingHelper(), newBase.GetBindingHelper(), DelegateCache.Instance.CountBbList, DelegateCache.Instance.ItemBbList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareWtByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBbList);
+            SequenceAligner.Align<Definitions.TokenDefinition, global::App.Collections.TokenDefinitionCollection>(oldBase.GetTokenDefinitions(), newBase.GetTokenDefinitions(), DelegateCache.Instance.CountBbList, DelegateCache.Instance.ItemBbList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareWtByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBbList);
         }
     }
 }

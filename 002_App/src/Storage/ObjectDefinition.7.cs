@@ -277,7 +277,7 @@ namespace Storage
 
                 // properties is reused for several loops below. Each use is disposed in a finally
                 // block, even when an exception is thrown.
-                List<PropertyInstance>.Enumerator properties = node.propertyGroup.Bq();
+                List<PropertyInstance>.Enumerator properties = node.propertyGroup.GetPropertyInstances().GetEnumerator();
                 try
                 {
                     while (properties.MoveNext())
@@ -307,7 +307,7 @@ namespace Storage
                                 var collectionDefaultValue = new PropertyRowCollection(null, false, null, null);
                                 collection.GetDefaultInitialPropertyValue(collectionDefaultValue, null);
 
-                                foreach (ObjectInstance controllerMetadata in Bv())
+                                foreach (ObjectInstance controllerMetadata in GetInstances())
                                 {
                                     SaveOverride(controllerMetadata, propertyMetadata, firstControllerDefaultValue, collectionDefaultValue, snapshot);
                                 }
@@ -328,7 +328,7 @@ namespace Storage
                                         }
                                     }
 
-                                    foreach (ObjectInstance controllerMetadata in aggrNode.Bv())
+                                    foreach (ObjectInstance controllerMetadata in aggrNode.GetInstances())
                                     {
                                         SaveOverride(controllerMetadata, propertyMetadata, firstControllerDefaultValue, collectionDefaultValue, snapshot);
                                     }
@@ -343,7 +343,7 @@ namespace Storage
                 }
 
                 set = 0;
-                foreach (FacilityNode usageItem in node.dpR) //connectors
+                foreach (FacilityNode usageItem in node.NodeInstances) //connectors
                 {
                     // Connectors in node.dpR and transferPointsList() are paired by position
                     // through set, so both lists need the same order, and transferPointsList()
@@ -393,12 +393,12 @@ namespace Storage
                         properties.Dispose();
                     }
 
-                    foreach (ObjectInstance controller in Bv())
+                    foreach (ObjectInstance controller in GetInstances())
                     {
                         if (controller.Parent != null)
                         {
                             // use instance model for override check
-                            FacilityNode connectorModelInstance = ((IExportContext2)controller).dpR[set];
+                            FacilityNode connectorModelInstance = ((IExportContext2)controller).NodeInstances[set];
 
                             properties = connectorModelInstance.propertyGroup.Bq();
                             try
@@ -591,7 +591,7 @@ namespace Storage
         public ObjectDefinition AddSubModel(ObjectDefinition model)
         {
             explicitlySelectedObjects.Add(model);
-            ObjectDefinition result = GetQueryHelper().B(model);
+            ObjectDefinition result = GetQueryHelper().ResolveDefinition(model);
             RefreshAndUpdate();
             return result;
         }
@@ -719,7 +719,7 @@ namespace Storage
             insertAction.Element = element;
             insertAction.Index = collectionIndex;
             RegisterName(insertAction.Element.InstanceName, insertAction.Element);
-            AddAllocationChanged(insertAction.Apply);
+            ForEachDependentModel(insertAction.Apply);
             RefreshAndUpdate();
             ApplyChanges(ChangeFlags.All);
         }
@@ -733,7 +733,7 @@ namespace Storage
             var removeAction = new ElementRemoveAction();
             removeAction.Element = element;
             RemoveName(removeAction.Element.InstanceName, removeAction.Element);
-            AddAllocationChanged(removeAction.Apply);
+            ForEachDependentModel(removeAction.Apply);
             ApplyChanges(ChangeFlags.All);
         }
 
@@ -753,7 +753,7 @@ namespace Storage
             {
                 Elements2[i].RunSpaceIndex = i;
             }
-            AddAllocationChanged(swapAction.Apply);
+            ForEachDependentModel(swapAction.Apply);
         }
 
         #endregion
@@ -772,12 +772,12 @@ namespace Storage
             process.AutoCreated = isAutoCreated;
             AddTransporter(process);
 
-            process.propertyGroup.BS();
+            process.propertyGroup.Bt();
 
             // Begin and End steps are added before postAdd and the elementAdded event, so both see
             // a process that already has its two boundary steps.
-            process.p<ProcessTokenHandler, BeginStep>("Begin");
-            process.p<EndInstance, EndStep>("End");
+            process.CreateStep<ProcessTokenHandler, BeginStep>("Begin");
+            process.CreateStep<EndInstance, EndStep>("End");
 
             postAdd?.Invoke(process);
 
@@ -818,7 +818,7 @@ namespace Storage
 
             using (var r = new StringReader(sb.ToString()))
             {
-                XmlReadContext context = new XmlReadContext(Context, XmlReadContext.ImportMode.btB);
+                XmlReadContext context = new XmlReadContext(Context, XmlReadContext.ImportMode.Import);
 
                 using (var xr = XmlReader.Create(r, XmlSettings.ReaderSettings))
                 {
@@ -873,7 +873,7 @@ namespace Storage
                 inherited.RunSpaceIndex = newProcess.RunSpaceIndex;
                 inherited.Parent = this;
                 inherited.isOverride = true;
-                inherited.propertyGroup.BS();
+                inherited.propertyGroup.Bt();
 
                 inherited.interfaceProcessIndex = ownProcess.interfaceProcessIndex;
 
@@ -883,8 +883,8 @@ namespace Storage
 
             if (createInherited)
             {
-                inherited.p<ProcessTokenHandler, BeginStep>("Begin");
-                inherited.p<EndInstance, EndStep>("End");
+                inherited.CreateStep<ProcessTokenHandler, BeginStep>("Begin");
+                inherited.CreateStep<EndInstance, EndStep>("End");
             }
 
             if (updateSchema)
@@ -981,7 +981,7 @@ namespace Storage
                 action.Connection = current;
             }
 
-            AddAllocationChanged(action.Apply);
+            ForEachDependentModel(action.Apply);
         }
 
         void AddAutoCompleteChoices(List<IBatchCompletion> handles)

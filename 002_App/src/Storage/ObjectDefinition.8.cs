@@ -40,7 +40,7 @@ namespace Storage {
         /// </summary>
         private void RegisterModelNodes(global::Definitions.ProcessElement process) {
             process.GetSteps().ForEach(new System.Action<global::Tables.ModelStep>(this.UnregisterStep));
-            Coordinator.ObjectErrors().RemoveFor((global::PropertyGrid2.IGridObject)process);
+            Coordinator.ObjectErrors().RemoveObjectErrors((global::PropertyGrid2.IGridObject)process);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -317,7 +317,7 @@ namespace Storage {
                             if (saved == null || saved.Count == 0) {
                                 if (merger.Owner == null)
                                     merger.Owner = global::Nodes.NodeObject.GetOrCreate(Context);
-                                ObjectDefinition.CopyResult moved = parent.TryMoveElement((IExportContext2)nodeInstance, parent.GetQueryHelper().Resolve((ObjectDefinition)merger.Owner), false);
+                                ObjectDefinition.CopyResult moved = parent.TryMoveElement((IExportContext2)nodeInstance, parent.GetQueryHelper().ResolveDefinition((ObjectDefinition)merger.Owner), false);
                                 replacement = moved.Instance as global::Nodes.FacilityNode;
                                 merger.Merged[GetModelId()] = moved.State;
                                 ((global::Bindings.ObjectInstance)nodeInstance).RemoveInstanceFromGroup((global::Bindings.ObjectInstance)replacement);
@@ -437,9 +437,9 @@ namespace Storage {
         /// owner's definition is recorded; otherwise a NodeObject from Context is used.
         /// </summary>
         public global::Nodes.FacilityNode CreateLink2(string name, global::ModelElements.ExternalNodeElement node, int index, Dorvetec.DorvetecEnums.ElementScope scope, IExportContext2 owner, global::Nodes.NodeObject nodeDefinition) {
-            global::Nodes.NodeObject definition = node.Parent.GetQueryHelper().Resolve((ObjectDefinition) (nodeDefinition == null ? node.NodeReference : nodeDefinition)) as global::Nodes.NodeObject;
+            global::Nodes.NodeObject definition = node.Parent.GetQueryHelper().ResolveDefinition((ObjectDefinition) (nodeDefinition == null ? node.NodeReference : nodeDefinition)) as global::Nodes.NodeObject;
             if (definition != null)
-                this.GetQueryHelper().AddReference(definition, owner.definition as ObjectDefinition, (string)null);
+                this.GetQueryHelper().AddExternalReference(definition, owner.definition as ObjectDefinition, (string)null);
             if (definition == null) {
                 definition = global::Nodes.NodeObject.CreateFromContext(Context);
             }
@@ -479,11 +479,11 @@ namespace Storage {
         public IExportContext2 AddFacilityElement(ObjectDefinition definition, Dorvetec.DorvetecEnums.ElementScope scope, global::Schedules.LocationData location, IExportContext2 owner = null) {
             if (definition == null)
                 throw new System.ArgumentNullException();
-            definition = this.GetQueryHelper().Resolve(definition);
+            definition = this.GetQueryHelper().ResolveDefinition(definition);
             ObjectDefinition parent;
             for (parent = definition.ParentFacility; parent?.IsRoot() == false; parent = parent.ParentFacility) {
-                if (!this.GetQueryHelper().Contains(parent))
-                    this.GetQueryHelper().Resolve(parent);
+                if (!this.GetQueryHelper().HasReferenceTo(parent))
+                    this.GetQueryHelper().ResolveDefinition(parent);
             }
             IExportContext2 created = this.AddElementByType(definition, this.GetUniqueName(definition.Name), scope, owner);
             if (created != null)
@@ -514,7 +514,7 @@ namespace Storage {
             ObjectDefinition.AttachedCountCounter counter = new ObjectDefinition.AttachedCountCounter();
             counter.Owner = owner;
             // Object reference properties are visited in the order given by counter.GetSortKey.
-            using (System.Collections.Generic.IEnumerator<global::ModelElements.ObjectReferenceProperty> properties = System.Linq.Enumerable.OrderBy<global::ModelElements.ObjectReferenceProperty, int>((System.Collections.Generic.IEnumerable<global::ModelElements.ObjectReferenceProperty>)System.Linq.Enumerable.OfType<global::ModelElements.ObjectReferenceProperty>((System.Collections.IEnumerable)definition.GetPropertyDefinitions()), new System.Func<global::ModelElements.ObjectReferenceProperty, int>(counter.GetSortKey)).GetEnumerator()) {
+            using (System.Collections.Generic.IEnumerator<global::ModelElements.ObjectReferenceProperty> properties = System.Linq.Enumerable.OrderBy<global::ModelElements.ObjectReferenceProperty, int>((System.Collections.Generic.IEnumerable<global::ModelElements.ObjectReferenceProperty>)System.Linq.Enumerable.OfType<global::ModelElements.ObjectReferenceProperty>((System.Collections.IEnumerable)definition.GetRootPropertyGroup().GetPropertyList()), new System.Func<global::ModelElements.ObjectReferenceProperty, int>(counter.GetSortKey)).GetEnumerator()) {
                 while (properties.MoveNext()) {
                     global::ModelElements.ObjectReferenceProperty property = properties.Current;
                     if (property.GetObjectDefinition(((IExportContext2)counter.Owner).propertyGroup) != null) {
@@ -552,7 +552,7 @@ namespace Storage {
             // a reference.
             IExportContext2 existing = System.Linq.Enumerable.FirstOrDefault<IExportContext2>((System.Collections.Generic.IEnumerable<IExportContext2>)this.ModelObjects, new System.Func<IExportContext2, bool>(matcher.Matches));
             if (existing != null) {
-                matcher.Owner.propertyGroup[matcher.Type.Index].Value = existing.InstanceName;
+                matcher.Owner.propertyGroup[matcher.Type.CxV].Value = existing.InstanceName;
                 return true;
             }
             return false;
@@ -575,21 +575,21 @@ namespace Storage {
                     // NaN in each dimension is the fallback passed to GetSize for when the
                     // property gives no size.
                     global::Schedules.ResizeInfo size = property.GetSize(owner.propertyGroup, new global::Schedules.ResizeInfo(double.NaN, double.NaN, double.NaN));
-                    (created as global::Nodes.RouteLink).SetSize(size);
+                    (created as global::Nodes.RouteLink).SetSize(size, true);
                 }
             }
             else {
                 created = this.AddFacilityElement(definition, scope, location + property.GetOffset(owner.propertyGroup, global::Expressions2.Direction3D.Default), owner);
                 double yaw = property.GetYaw(owner.propertyGroup, created.Yaw);
-                created.SetYaw(yaw);
-                global::Schedules.ResizeInfo size = property.GetSize(owner.propertyGroup, created.GetSize());
+                created.Yaw = yaw;
+                global::Schedules.ResizeInfo size = property.GetSize(owner.propertyGroup, created.Size);
                 // Resize runs only when the property's size differs from the created object's
                 // current size.
-                if (size != created.GetSize())
-                    created.Resize(size.Length, size.Width, size.Height);
+                if (size != created.Size)
+                    created.SetSize(size, true);
             }
             if (created != null) {
-                owner.propertyGroup[property.Index].Value = created.InstanceName;
+                owner.propertyGroup[property.CxV].Value = created.InstanceName;
                 owner.DefaultObjects.Add(created);
             }
         }
@@ -615,7 +615,7 @@ namespace Storage {
         public IExportContext2 AddElement(ObjectDefinition definition, string name, Dorvetec.DorvetecEnums.ElementScope scope, ObjectDefinition.AddMode mode, IExportContext2 parent = null, bool populateDefaults = false) {
             if (!this.CanAddElement(definition))
                 return null;
-            definition = this.GetQueryHelper().Resolve(definition);
+            definition = this.GetQueryHelper().ResolveDefinition(definition);
             global::Nodes.NodeObject nodeDefinition = definition as global::Nodes.NodeObject;
             if (nodeDefinition != null)
                 return this.AddLinkInstance(nodeDefinition, name, scope, parent);
@@ -667,7 +667,7 @@ namespace Storage {
         public global::Nodes.FacilityNode AddLinkInstance(global::Nodes.NodeObject definition, string name, Dorvetec.DorvetecEnums.ElementScope scope, IExportContext2 parent = null) {
             if (!this.CanAddElement((ObjectDefinition)definition))
                 return null;
-            definition = (global::Nodes.NodeObject) this.GetQueryHelper().Resolve((ObjectDefinition)definition);
+            definition = (global::Nodes.NodeObject) this.GetQueryHelper().ResolveDefinition((ObjectDefinition)definition);
             global::Nodes.FacilityNode instance = (global::Nodes.FacilityNode) definition.CreateInstance(name);
             ((global::LogExpressions.ModelElement)instance).SetScope(scope);
             instance.SetParentObject(parent);
@@ -687,7 +687,7 @@ namespace Storage {
                 return null;
             if ((object)startNode.Parent != (object)this || (object)endNode.Parent != (object)this)
                 return null;
-            linkDefinition = (global::Nodes.LinkElement) this.GetQueryHelper().Resolve((ObjectDefinition)linkDefinition);
+            linkDefinition = (global::Nodes.LinkElement) this.GetQueryHelper().ResolveDefinition((ObjectDefinition)linkDefinition);
             global::Nodes.RouteLink link = (global::Nodes.RouteLink) linkDefinition.CreateInstance(name ?? this.GetUniqueName(linkDefinition.Name));
             this.AddNode(link);
             ((global::LogExpressions.ModelElement)link).SetScope(scope);
@@ -715,7 +715,7 @@ namespace Storage {
         public global::Nodes.TransporterElement AddTransporterInstance(global::Nodes.TransporterDefinition definition, string name, Dorvetec.DorvetecEnums.ElementScope scope) {
             if (!this.CanAddElement((ObjectDefinition)definition))
                 return null;
-            definition = (global::Nodes.TransporterDefinition) this.GetQueryHelper().Resolve((ObjectDefinition)definition);
+            definition = (global::Nodes.TransporterDefinition) this.GetQueryHelper().ResolveDefinition((ObjectDefinition)definition);
             global::Nodes.TransporterElement transporter = (global::Nodes.TransporterElement) definition.CreateInstance(name);
             this.InsertModelObject((IExportContext2)transporter, true, -1);
             ((global::LogExpressions.ModelElement)transporter).SetScope(scope);
@@ -795,7 +795,7 @@ namespace Storage {
         public ObjectDefinition.CopyResult TryMoveElement(IExportContext2 element, ObjectDefinition definition, bool keepValues = false) {
             if (element.GetOwnerProperty() != null && !((object)element.GetOwnerProperty().GetPropertyDefinition() as global::ModelElements.ObjectReferenceProperty).IsUnresolvedObjectType())
                 return ObjectDefinition.CopyResult.Failed;
-            definition = this.GetQueryHelper().Resolve(definition);
+            definition = this.GetQueryHelper().ResolveDefinition(definition);
             if ((object)element.definition == (object)definition) {
                 return new ObjectDefinition.CopyResult() {
                     Instance = element
@@ -910,11 +910,11 @@ namespace Storage {
         /// path. In all other cases it returns true.
         /// </summary>
         private bool ShouldKeepPathName(global::Properties2.PropertyInstance first, global::Properties2.PropertyInstance second, string firstPrefix, string firstParentName, string secondPrefix, string secondParentName) {
-            if (first.Value != first.FormatValue(first.GetDefinition().DefaultValue))
+            if (first.Value != first.NormalizeValue(first.GetDefinition().DefaultString))
                 return true;
             bool firstMatches = this.PathNameMatches(first, firstPrefix, firstParentName);
             bool secondMatches = this.PathNameMatches(second, secondPrefix, secondParentName);
-            if ((second.Value == second.FormatValue(second.GetDefinition().DefaultValue) && !secondMatches) && firstMatches)
+            if ((second.Value == second.NormalizeValue(second.GetDefinition().DefaultString) && !secondMatches) && firstMatches)
                 return false;
             if (secondMatches)
                 return false;

@@ -20,6 +20,8 @@ using Textures;
 using ElementDefinition = Hosting.ElementDefinition;
 using TransporterList = Definitions.TransporterList;
 using ModelElement = LogExpressions.ModelElement;
+using BoundTable = Tables.BoundTable;
+using ProcessElement = Definitions.ProcessElement;
 
 namespace Storage
 {
@@ -27,7 +29,7 @@ namespace Storage
 	{
 		/// <summary>
 		/// Rebuilds a facility element in the target definition, moves its node connections over,
-		/// and removes the source. If not every node can be matched, it returns EfI and changes
+		/// and removes the source. If not every node can be matched, it returns Failed and changes
 		/// nothing.
 		/// </summary>
 		private CopyResult CopyElement(IExportContext2 source, ObjectDefinition target, bool keepValues = false)
@@ -35,9 +37,9 @@ namespace Storage
 			UnmappedEntityFilter filter = new UnmappedEntityFilter();
 			if (!MatchAllNodes(source, target, out filter.Map))
 			{
-				return CopyResult.EfI;
+				return CopyResult.Failed;
 			}
-			IExportContext2 copy = AddFacilityElement(target, source.GetScope(), source.dpV, null);
+			IExportContext2 copy = AddFacilityElement(target, source.GetScope(), source.Location, null);
 			// The source's name is carried over only when the validator rejects it for its
 			// definition or the object was auto-created. Otherwise the copy keeps the name it was
 			// given on creation.
@@ -46,7 +48,7 @@ namespace Storage
 			{
 				instanceName = source.InstanceName;
 			}
-			copy.dpR.ToDictionary(new Func<FacilityNode, ExternalNodeElement>(DelegateCache.Instance.GetXoTcFirst));
+			copy.NodeInstances.ToDictionary(new Func<FacilityNode, ExternalNodeElement>(DelegateCache.Instance.GetXoTcFirst));
 			List<Tuple<FacilityNode, FacilityNode>> list = new List<Tuple<FacilityNode, FacilityNode>>();
 			// For each matched pair, connectors move from the source node to the copy's node. The
 			// pair is recorded so Paste can move them back.
@@ -55,7 +57,7 @@ namespace Storage
 				ValueMatchFilterA match = new ValueMatchFilterA();
 				match.Pair = pair;
 				FacilityNode sourceNode = match.Pair.Key;
-				FacilityNode targetNode = copy.dpR.FirstOrDefault(new Func<FacilityNode, bool>(match.Matches));
+				FacilityNode targetNode = copy.NodeInstances.FirstOrDefault(new Func<FacilityNode, bool>(match.Matches));
 				if (sourceNode != null && targetNode != null)
 				{
 					RebindConnectors(sourceNode, targetNode);
@@ -66,13 +68,13 @@ namespace Storage
 			// Nodes outside the first match only get their path names updated. Their connectors
 			// are not rebound and they are not recorded for Paste.
 			Dictionary<FacilityNode, ExternalNodeElement> dictionary2 = new Dictionary<FacilityNode, ExternalNodeElement>();
-			MatchLinkNodes(dictionary2, source.dpR.Where(new Func<FacilityNode, bool>(filter.IsUnmappedKey)).ToArray(), copy.dpR.Where(new Func<FacilityNode, bool>(filter.IsUnmappedValue)).Select(new Func<FacilityNode, ExternalNodeElement>(DelegateCache.Instance.GetXoTcSecond)).ToArray());
+			MatchLinkNodes(dictionary2, source.NodeInstances.Where(new Func<FacilityNode, bool>(filter.IsUnmappedKey)).ToArray(), copy.NodeInstances.Where(new Func<FacilityNode, bool>(filter.IsUnmappedValue)).Select(new Func<FacilityNode, ExternalNodeElement>(DelegateCache.Instance.GetXoTcSecond)).ToArray());
 			foreach (KeyValuePair<FacilityNode, ExternalNodeElement> item in dictionary2)
 			{
 				ValueMatchFilterB match = new ValueMatchFilterB();
 				match.Pair = item;
 				FacilityNode sourceNode = match.Pair.Key;
-				FacilityNode targetNode = copy.dpR.FirstOrDefault(new Func<FacilityNode, bool>(match.Matches));
+				FacilityNode targetNode = copy.NodeInstances.FirstOrDefault(new Func<FacilityNode, bool>(match.Matches));
 				if (sourceNode != null && targetNode != null)
 				{
 					UpdatePathNames(sourceNode, targetNode);
@@ -105,19 +107,19 @@ namespace Storage
 			// undo the rebinding.
 			return new CopyResult
 			{
-				EfH = copy,
-				Efh = new CopyState
+				Instance = copy,
+				State = new CopyState
 				{
-					EYT = removal,
-					EYt = copy,
-					EYU = list
+					Removal = removal,
+					Copy = copy,
+					Pairs = list
 				}
 			};
 		}
 
 		private CopyResult CopyProcess(FacilityNode source, NodeObject target)
 		{
-			FacilityNode copy = (FacilityNode)(object)AddFacilityElement((ObjectDefinition)(object)target, source.GetScope(), source.dpV, null);
+			FacilityNode copy = (FacilityNode)(object)AddFacilityElement((ObjectDefinition)(object)target, source.GetScope(), source.Location, null);
 			string instanceName = null;
 			if (!global::Xml.NameValidator.IsDefaultInstanceName(source.DefinitionName, source.InstanceName) || source.AutoCreated)
 			{
@@ -139,11 +141,11 @@ namespace Storage
 			}
 			return new CopyResult
 			{
-				EfH = copy,
-				Efh = new CopyState
+				Instance = copy,
+				State = new CopyState
 				{
-					EYT = removal,
-					EYt = copy
+					Removal = removal,
+					Copy = copy
 				}
 			};
 		}
@@ -169,7 +171,7 @@ namespace Storage
 			((ObjectInstance)source).AddInstanceToGroupAt(copy, common == null ? -1 : common.Cya.Count, false, null);
 			// The loop walks a snapshot of the networks, so it is unaffected if HandleLinkAdded
 			// changes the source's set.
-			foreach (NetworkElement item in new List<NetworkElement>(source.f(true)))
+			foreach (NetworkElement item in new List<NetworkElement>(source.GetNetworks(true)))
 			{
 				item.HandleLinkAdded(copy);
 			}
@@ -184,11 +186,11 @@ namespace Storage
 			}
 			return new CopyResult
 			{
-				EfH = copy,
-				Efh = new CopyState
+				Instance = copy,
+				State = new CopyState
 				{
-					EYT = removal,
-					EYt = copy
+					Removal = removal,
+					Copy = copy
 				}
 			};
 		}
@@ -202,17 +204,17 @@ namespace Storage
 		public CopyResult Paste(object ea)
 		{
 			CopyState state = ea as CopyState;
-			IExportContext2 restored = RestoreObject(state.EYT);
+			IExportContext2 restored = RestoreObject(state.Removal);
 			List<Tuple<FacilityNode, FacilityNode>> list = new List<Tuple<FacilityNode, FacilityNode>>();
 			// A node copy holds no pair list. Its connectors are moved from the copy back onto the
 			// restored node before the copy is removed in the initializer below.
-			if (state.EYt is FacilityNode)
+			if (state.Copy is FacilityNode)
 			{
-				RebindConnectors(state.EYt as FacilityNode, restored as FacilityNode);
+				RebindConnectors(state.Copy as FacilityNode, restored as FacilityNode);
 			}
-			else if (state.EYU?.Count > 0)
+			else if (state.Pairs?.Count > 0)
 			{
-				using CollectionHelper.SequenceWrapper<Tuple<FacilityNode, FacilityNode>>.SequenceCursor cursor = CollectionHelper.Wrap(state.EYU).GetEnumerator();
+				using CollectionHelper.SequenceWrapper<Tuple<FacilityNode, FacilityNode>>.SequenceCursor cursor = CollectionHelper.Wrap(state.Pairs).GetEnumerator();
 				while (cursor.MoveNext())
 				{
 					Tuple<FacilityNode, FacilityNode> current = cursor.Current;
@@ -224,12 +226,12 @@ namespace Storage
 			}
 			return new CopyResult
 			{
-				EfH = restored,
-				Efh = new CopyState
+				Instance = restored,
+				State = new CopyState
 				{
-					EYT = RemoveObjectInstance(state.EYt),
-					EYt = restored,
-					EYU = list
+					Removal = RemoveObjectInstance(state.Copy),
+					Copy = restored,
+					Pairs = list
 				}
 			};
 		}
@@ -327,8 +329,8 @@ namespace Storage
 			{
 				Connectors.Add(item);
 			}
-			GetNameScope().a(element.InstanceName, (object)element);
-			element.propertyGroup.BS();
+			GetNameScope().Add(element.InstanceName, (object)element);
+			element.propertyGroup.Bt();
 			NotifyElementAdded(element);
 		}
 
@@ -341,8 +343,8 @@ namespace Storage
 				Processes.Add(process);
 				process.objectClass = MyObjectClass;
 				((ObjectInstance)process).Parent = this;
-				GetNameScope().a(process.InstanceName, (object)process);
-				process.propertyGroup.BS();
+				GetNameScope().Add(process.InstanceName, (object)process);
+				process.propertyGroup.Bt();
 				NotifyElementAdded((ModelElement)process);
 			}
 		}
@@ -370,10 +372,10 @@ namespace Storage
 				}
 			}
 			((ObjectInstance)modelObject).Parent = this;
-			GetNameScope().a(modelObject.InstanceName, (object)modelObject);
+			GetNameScope().Add(modelObject.InstanceName, (object)modelObject);
 			if (refresh)
 			{
-				modelObject.propertyGroup.BS();
+				modelObject.propertyGroup.Bt();
 			}
 			NotifyElementAdded((ModelElement)modelObject);
 		}
@@ -433,7 +435,7 @@ namespace Storage
 				{
 					if (notifier.Unit is RouteLink oldLink)
 					{
-						foreach (NetworkElement item in oldLink.f(true))
+						foreach (NetworkElement item in oldLink.GetNetworks(true))
 						{
 							item.ReplaceLink(oldLink, newLink);
 						}
@@ -488,18 +490,18 @@ namespace Storage
 
 		private IExportContext2 FindModelObjectByName(string name)
 		{
-			return GetNameScope().C(name).OfType<IExportContext2>().Where(new Func<IExportContext2, bool>(DelegateCache.Instance.IsNotXo))
+			return GetNameScope().ValuesFor(name).OfType<IExportContext2>().Where(new Func<IExportContext2, bool>(DelegateCache.Instance.IsNotXo))
 				.FirstOrDefault();
 		}
 
 		public IExportContext2 FindFirstModelObject(string name)
 		{
-			return GetNameScope().C(name).OfType<IExportContext2>().FirstOrDefault();
+			return GetNameScope().ValuesFor(name).OfType<IExportContext2>().FirstOrDefault();
 		}
 
 		public IEnumerable<IExportContext2> FindModelObjects(string name)
 		{
-			return GetNameScope().C(name).OfType<IExportContext2>();
+			return GetNameScope().ValuesFor(name).OfType<IExportContext2>();
 		}
 
 		/// <summary>
@@ -511,13 +513,13 @@ namespace Storage
 			ModelObjects.Add(link);
 			Nodes2.Add(link);
 			((ObjectInstance)link).Parent = this;
-			GetNameScope().a(link.InstanceName, (object)link);
+			GetNameScope().Add(link.InstanceName, (object)link);
 			NotifyElementAdded((ModelElement)link);
 		}
 
 		public RouteLink FindNodeByName(string name)
 		{
-			return GetNameScope().C(name).OfType<RouteLink>().FirstOrDefault();
+			return GetNameScope().ValuesFor(name).OfType<RouteLink>().FirstOrDefault();
 		}
 
 		private void InsertProcess(FacilityNode node, bool refresh, int index = -1)
@@ -538,10 +540,10 @@ namespace Storage
 				}
 			}
 			((ObjectInstance)node).Parent = this;
-			GetNameScope().a(node.InstanceName, (object)node);
+			GetNameScope().Add(node.InstanceName, (object)node);
 			if (refresh)
 			{
-				node.propertyGroup.BS();
+				node.propertyGroup.Bt();
 			}
 			NotifyElementAdded((ModelElement)node);
 		}
@@ -648,7 +650,7 @@ namespace Storage
 
 		public FacilityNode FindProcessByName(string name)
 		{
-			return GetNameScope().C(name).OfType<FacilityNode>().FirstOrDefault();
+			return GetNameScope().ValuesFor(name).OfType<FacilityNode>().FirstOrDefault();
 		}
 
 		/// <summary>
@@ -844,14 +846,14 @@ namespace Storage
 			ObjectOwnerFilter filter = new ObjectOwnerFilter();
 			filter.Filter = includeInherited;
 			filter.Owner = this;
-			return GetProcessHelper().E(name).Where(new Func<ObjectList, bool>(filter.Matches)).FirstOrDefault();
+			return GetProcessHelper().FilterByName(name).Where(new Func<ObjectList, bool>(filter.Matches)).FirstOrDefault();
 		}
 
 		public ObjectList FindElementInModel(string name, ObjectDefinition owner)
 		{
 			ObjectOwnerMatcher matcher = new ObjectOwnerMatcher();
 			matcher.Owner = owner;
-			return GetProcessHelper().E(name).Where(new Func<ObjectList, bool>(matcher.Matches)).FirstOrDefault();
+			return GetProcessHelper().FilterByName(name).Where(new Func<ObjectList, bool>(matcher.Matches)).FirstOrDefault();
 		}
 
 		/// <summary>
@@ -900,7 +902,7 @@ namespace Storage
 			ObjectHandleSaver saver = new ObjectHandleSaver();
 			saver.Object = list;
 			saver.Handles = restoreHandles;
-			UpdateAll(new Action<IParentChangeListener>(saver.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			UpdateAll(new Action<IParentChangeListener>(saver.SaveHandle), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 			ForEachDependentModel(new Action<ObjectDefinition>(saver.Apply));
 		}
 
@@ -949,15 +951,15 @@ namespace Storage
 			restorer.Object = list;
 			restorer.Tuple = row;
 			restorer.Index = index;
-			restorer.END = restoreHandles;
+			restorer.Handles = restoreHandles;
 			RefreshAndUpdate();
 			if (restorer.Object.IsOwnedBy(this))
 			{
 				ApplyChanges(ChangeFlags.All);
 			}
-			if (restorer.END != null)
+			if (restorer.Handles != null)
 			{
-				foreach (KeyValuePair<IListRestorer, object> item in restorer.END)
+				foreach (KeyValuePair<IListRestorer, object> item in restorer.Handles)
 				{
 					item.Key.ListItemRestored(restorer.Object, restorer.Index, restorer.Tuple, item.Value);
 				}
@@ -972,7 +974,7 @@ namespace Storage
 			remover.Object = list;
 			remover.Tuple = row;
 			remover.Handles = restoreHandles;
-			UpdateAll(new Action<IParentChangeListener>(remover.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			UpdateAll(new Action<IParentChangeListener>(remover.SaveHandle), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 			ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
 		}
 
@@ -981,7 +983,7 @@ namespace Storage
 			ObjectTupleNotifier notifier = new ObjectTupleNotifier();
 			notifier.Object = list;
 			notifier.Tuple = row;
-			UpdateAll(new Action<IParentChangeListener>(notifier.NotifyTupleChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+			UpdateAll(new Action<IParentChangeListener>(notifier.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 			ForEachDependentModel(new Action<ObjectDefinition>(notifier.RegisterTupleChange));
 			if (notifier.Object.IsOwnedBy(this))
 			{
@@ -1043,7 +1045,7 @@ namespace Storage
 				int index = A(Elements2, element);
 				element.definition.DestroyInstance(element);
 				((ObjectInstance)element).Parent = null;
-				GetNameScope().B(element.InstanceName, (object)element);
+				GetNameScope().Remove3(element.InstanceName, (object)element);
 				A(Elements2, index);
 				// With notify false, NotifyElementChanged is skipped, but elementRemoved is still
 				// raised.

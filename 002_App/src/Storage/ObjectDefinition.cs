@@ -68,7 +68,7 @@ namespace Storage
         private global::Allocation.NeuralNetworkModelCollection facilityHelper;
         private global::Properties2.NamedListCollection pathSettings;
         private global::Descriptors.TableCollection linkSettings;
-        private global::Xml.bb bindingHelper;
+        private global::App.Collections.TokenDefinitionCollection bindingHelper;
         private global::App.Collections.ExpressionFunctionList entitySettings;
         private global::PropertyGrid.InputParameterList indexHelper;
         private global::PropertyGrid2.ImporterCollection connectorSettings;
@@ -345,6 +345,20 @@ namespace Storage
 
         global::System.Collections.Generic.IEnumerator<global::GalteZa.IIntelligentObject> global::System.Collections.Generic.IEnumerable<global::GalteZa.IIntelligentObject>.GetEnumerator() => new IntelligentObjectEnumerator(this);
 
+        /// <summary>
+        /// The intelligent object a model object stands for: itself, or for a model object whose
+        /// definition has the Fixed object class, its fixed object (as IntelligentObjectEnumerator
+        /// yields them).
+        /// </summary>
+        private global::GalteZa.IIntelligentObject ResolveIntelligentObject(global::Storage.IExportContext2 modelObject)
+        {
+            if (((global::Storage.ObjectDefinition)modelObject.definition).MyObjectClass == global::Dorvetec.ObjectClass.Fixed)
+            {
+                return (modelObject as global::Textures.FixedObjectInstance).GetFixedObject() as global::GalteZa.IIntelligentObject;
+            }
+            return modelObject;
+        }
+
         global::GalteZa.IIntelligentObject global::GalteZa.IDorvetecCollection<global::GalteZa.IIntelligentObject>.this[int index]
             => index < ModelObjects.Count ? ResolveIntelligentObject(ModelObjects[index]) : Nodes3[index - ModelObjects.Count];
 
@@ -454,7 +468,7 @@ namespace Storage
                 foreach (var ec in tagDictionary) {
                     ea.WriteStartElement(ActiveResourceUsageLogExpressionTag);
                     global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(ea, "Purpose", ec.Key);
-                    global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(ea, "Name", ec.Value.Bg());
+                    global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(ea, "Name", ec.Value.GetDefinition());
                     ea.WriteEndElement();
                 }
                 ea.WriteEndElement();
@@ -641,7 +655,7 @@ namespace Storage
                 foreach (var ec in stateDictionary) {
                     ea.WriteStartElement(ActiveTaskLogExpressionTag);
                     global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(ea, "Purpose", ec.Key);
-                    global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(ea, "Name", ec.Value.Bg());
+                    global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(ea, "Name", ec.Value.GetDefinition());
                     ea.WriteEndElement();
                 }
                 ea.WriteEndElement();

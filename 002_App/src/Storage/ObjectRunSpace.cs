@@ -61,12 +61,12 @@ namespace Storage
             this.QueueItems = ReadOnlyListExtensions.AsReadOnly(this.QueueItemList);
             this.ActiveSeizures = ReadOnlyListExtensions.AsReadOnly(this.seizeRecords);
             var objectDefinition = element.definition as ObjectDefinition;
-            var elements = objectDefinition.dmv;
-            var processes = objectDefinition.dmw;
-            var childObjects = objectDefinition.dmW;
-            var nodes = objectDefinition.dmx;
-            if (objectDefinition.CA().Count > 0)
-                this.NodeSlots = new TransferNode[objectDefinition.CA().Count];
+            var elements = objectDefinition.Elements2;
+            var processes = objectDefinition.Processes;
+            var childObjects = objectDefinition.ModelObjects;
+            var nodes = objectDefinition.Nodes3;
+            if (objectDefinition.transferPointsList().Count > 0)
+                this.NodeSlots = new TransferNode[objectDefinition.transferPointsList().Count];
             if (elements.Count > 0)
             {
                 this.ElementRunSpaces = new ElementRunSpace[elements.Count];
@@ -106,18 +106,18 @@ namespace Storage
                 // processes are looked up among them.
                 this.CacheInterfaceProcessRunSpaces();
             }
-            if (objectDefinition.CX().Count > 0)
+            if (objectDefinition.GetScheduleHelper().Count > 0)
             {
-                this.Behaviors = new RunSpaceCollection[objectDefinition.CX().Count];
+                this.Behaviors = new RunSpaceCollection[objectDefinition.GetScheduleHelper().Count];
                 int index = 0;
-                foreach (BoundTable table in objectDefinition.CX())
+                foreach (BoundTable table in objectDefinition.GetScheduleHelper())
                     this.Behaviors[index++] = table.GetChangeTracker().A(this, run);
             }
-            if (objectDefinition.Cy().Count > 0)
+            if (objectDefinition.GetIndexHelper().Count > 0)
             {
-                this.Bindings = new SampleAccumulator[objectDefinition.Cy().Count];
+                this.Bindings = new SampleAccumulator[objectDefinition.GetIndexHelper().Count];
                 int index = 0;
-                foreach (InputParameter parameter in objectDefinition.Cy())
+                foreach (InputParameter parameter in objectDefinition.GetIndexHelper())
                     this.Bindings[index++] = parameter.CreateSampleAccumulator();
             }
             if (objectDefinition.ResourceLogic)
@@ -279,20 +279,20 @@ namespace Storage
             // reset from being reported to the ancestors as a cost change.
             if (this.resettingCost)
                 return;
-            var aa = this.Cost.k();
-            var ab = this.Cost.L();
-            var ac = this.Cost.j() - aa;
-            var ad = this.Cost.K() - ab;
+            var aa = this.Cost.GetLastPropagatedCost();
+            var ab = this.Cost.GetLastPropagatedCostRate();
+            var ac = this.Cost.GetCost() - aa;
+            var ad = this.Cost.GetCostRate() - ab;
             // The loop runs over the ancestors only; this object's own Cost already holds the
             // change.
-            using (CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors(this).A())
+            using (CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors(this).CreateEnumerator())
             {
                 while (ancestors.MoveToParent())
                     ancestors.GetCurrentCostCenter().UpdateCostStateAndRate(ac, ad);
             }
             // This must run after the ancestors are updated; moving it earlier would make the next
             // change be measured from the wrong baseline.
-            this.Cost.N();
+            this.Cost.MarkPropagated();
         }
 
 
@@ -309,7 +309,7 @@ namespace Storage
                     {
                         // When the definition names no cost center, the object falls back to the
                         // default parent and remembers that it did so.
-                        this.CachedParentCostCenter = ElementResolver.ResolveSwElement(this, (this.ElementDefinition as IExportContext2).CB());
+                        this.CachedParentCostCenter = ElementResolver.ResolveSwElement(this, (this.ElementDefinition as IExportContext2).GetParentCostCenterProperty());
                         this.SetUsesDefaultCostCenter(this.CachedParentCostCenter == null);
                         if (this.UsesDefaultCostCenter())
                             this.CachedParentCostCenter = this.DefaultParentCostCenter;
@@ -328,11 +328,11 @@ namespace Storage
         /// <param name="costDelta">A value to add to the current value of cost</param>
         /// <param name="costRateDeltaPerSec">A value to be added to the current value of the cost rate</param>
         public void UpdateCostStateAndRate(double costDelta, double costRateDeltaPerSec)
-        { this.Cost.B(this.Cost.j() + costDelta, DoubleExtensions.SnapToZero(this.Cost.K() + costRateDeltaPerSec, 1e-08)); }
+        { this.Cost.SetCostAndRate(this.Cost.GetCost() + costDelta, DoubleExtensions.SnapToZero(this.Cost.GetCostRate() + costRateDeltaPerSec, 1e-08)); }
         /// <summary>
         /// The effective cost rate at the current time.
         /// </summary>
-        public virtual double GetEffectiveCostRate() => this.Cost.K();
+        public virtual double GetEffectiveCostRate() => this.Cost.GetCostRate();
         double creationTime;
         [System.Runtime.CompilerServices.SpecialName]
         public double CreationTime() => this.creationTime;
@@ -419,7 +419,7 @@ namespace Storage
             this.QueueItemList.Add(y);
             // This records the cost reading at entry; RemoveQueueItem2 turns it into the cost
             // accrued while the item was here.
-            y.CostValue = this.Cost.j();
+            y.CostValue = this.Cost.GetCost();
         }
         internal void RemoveQueueItem2(QueueItemLink y)
         {
@@ -441,7 +441,7 @@ namespace Storage
             // After this, CostValue holds the cost accrued between add and remove. For example,
             // added at 10 and removed at 25 gives 15. This happens even when the item was not
             // found in the list.
-            y.CostValue = this.Cost.j() - y.CostValue;
+            y.CostValue = this.Cost.GetCost() - y.CostValue;
         }
         /// <summary>
         /// Indicates if there are any queue items at a location with the specified queue state type.
@@ -464,12 +464,12 @@ namespace Storage
             if (base.ShouldReportStatistics() && !this.IsAgentPopulationStaticParent)
             {
                 // Statistics with a zero total are reported as inactive rather than omitted.
-                var mode = this.Cost.j() == 0 ? StatisticsMode.Inactive : StatisticsMode.Active;
-                y.ReportStatistic(ElementStatisticNames.TotalCost, SummaryStatisticNames.Total, FlowStatisticNames.Costs, this, this.Cost.j(), ObjectLabels.ObjectLabel, mode, Dorvetec.DorvetecEnums.UnitType.Currency);
+                var mode = this.Cost.GetCost() == 0 ? StatisticsMode.Mode0 : StatisticsMode.Mode1;
+                y.ReportStatistic(ElementStatisticNames.TotalCost, SummaryStatisticNames.Total, FlowStatisticNames.Costs, this, this.Cost.GetCost(), ObjectLabels.ObjectLabel, mode, Dorvetec.DorvetecEnums.UnitType.Currency);
 
                 if (this.ResourceState() is ResourceCapacity bE)
                 {
-                    mode = bE.TotalAllocatedAmount() > 0 ? StatisticsMode.Active : StatisticsMode.Inactive;
+                    mode = bE.TotalAllocatedAmount() > 0 ? StatisticsMode.Mode1 : StatisticsMode.Mode0;
                     var ab = FlowStatisticNames.Capacity;
                     var ac = ObjectLabels.ResourceLabel;
                     var ad = ElementStatisticNames.UnitsUtilized;
@@ -485,10 +485,10 @@ namespace Storage
                     y.ReportStatistic(ad, SummaryStatisticNames.Minimum, ab, this, bE.LowestCapacity(), ac, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
                     y.ReportStatistic(ad, SummaryStatisticNames.Maximum, ab, this, bE.HighestCapacity(), ac, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
                     ab = FlowStatisticNames.Costs;
-                    mode = bE.AccumulatedCost() > 0 ? StatisticsMode.Active : StatisticsMode.Inactive;
+                    mode = bE.AccumulatedCost() > 0 ? StatisticsMode.Mode1 : StatisticsMode.Mode0;
                     ad = ElementStatisticNames.IdleCost;
                     y.ReportStatistic(ad, SummaryStatisticNames.Total, ab, this, bE.AccumulatedCost(), ac, mode, Dorvetec.DorvetecEnums.UnitType.Currency);
-                    mode = bE.AccumulatedAllocationCost() > 0 ? StatisticsMode.Active : StatisticsMode.Inactive;
+                    mode = bE.AccumulatedAllocationCost() > 0 ? StatisticsMode.Mode1 : StatisticsMode.Mode0;
                     ad = ElementStatisticNames.UsageCostCharged;
                     y.ReportStatistic(ad, SummaryStatisticNames.Total, ab, this, bE.AccumulatedAllocationCost(), ac, mode, Dorvetec.DorvetecEnums.UnitType.Currency);
                 }
@@ -634,15 +634,15 @@ namespace Storage
         protected virtual void CacheInterfaceProcessRunSpaces()
         {
             var runTimeRootContainerElement = this.ElementDefinition.definition as ObjectDefinition;
-            var y = runTimeRootContainerElement.A(Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized);
+            var y = runTimeRootContainerElement.GetInterfaceProcess(Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized);
             this.onRunInitializedProcess = ((ModelElement)y)?.FindRunSpace(this) as StepSequence;
-            var aa = runTimeRootContainerElement.A(Dorvetec.Containers.ObjectInterfaceProcess.OnCreated);
+            var aa = runTimeRootContainerElement.GetInterfaceProcess(Dorvetec.Containers.ObjectInterfaceProcess.OnCreated);
             this.onCreatedProcess = ((ModelElement)aa)?.FindRunSpace(this) as StepSequence;
-            var ab = runTimeRootContainerElement.A(Dorvetec.Containers.ObjectInterfaceProcess.OnDestroying);
+            var ab = runTimeRootContainerElement.GetInterfaceProcess(Dorvetec.Containers.ObjectInterfaceProcess.OnDestroying);
             this.onDestroyingProcess = ((ModelElement)ab)?.FindRunSpace(this) as StepSequence;
-            var ac = runTimeRootContainerElement.A(Dorvetec.Containers.ObjectInterfaceProcess.OnRunWarmUpEnding);
+            var ac = runTimeRootContainerElement.GetInterfaceProcess(Dorvetec.Containers.ObjectInterfaceProcess.OnRunWarmUpEnding);
             this.onRunWarmUpEndingProcess = ((ModelElement)ac)?.FindRunSpace(this) as StepSequence;
-            var ad = runTimeRootContainerElement.A(Dorvetec.Containers.ObjectInterfaceProcess.OnRunEnding);
+            var ad = runTimeRootContainerElement.GetInterfaceProcess(Dorvetec.Containers.ObjectInterfaceProcess.OnRunEnding);
             this.onRunEndingProcess = ((ModelElement)ad)?.FindRunSpace(this) as StepSequence;
         }
 
@@ -792,24 +792,24 @@ namespace Storage
                 // and rate, and resolves the size index.
                 this.creationTime = this.GetModelContext().CurrentHours();
                 var element = this.ElementDefinition as IExportContext2;
-                var rate = (double)element.Cb().F(this, this.ParentRunSpace);
-                var value = (double)element.CC().F(this, this.ParentRunSpace);
+                var rate = (double)element.GetInitialCostRateProperty().F(this, this.ParentRunSpace);
+                var value = (double)element.GetInitialCostProperty().F(this, this.ParentRunSpace);
                 // Cost is touched only when the rate or value is nonzero. The rollup is called
                 // directly so ancestors receive the initial amounts.
                 if (rate != 0 || value != 0)
                 {
-                    this.Cost.b(rate, value);
+                    this.Cost.InitializeCostAndRate(rate, value);
                     this.OnCostChanged(this.Cost);
                 }
                 this.ResolveSizeIndex();
                 {
                     var dsv = this.ElementDefinition.definition as ObjectDefinition;
-                    if (dsv.CX().Count > 0)
-                        foreach (var t in dsv.CX())
+                    if (dsv.GetScheduleHelper().Count > 0)
+                        foreach (var t in dsv.GetScheduleHelper())
                             t.ProcessRows(this);
                 }
                 if (this.resourceCapacity != null && this.IsLogResourceUsage())
-                    base.GetRunContext().A(this);
+                    base.GetRunContext().CollectResourceInfo(this);
             }
             // Child initialization is dispatched by flag combination so that the two common cases
             // use the cached static delegates.
@@ -855,7 +855,7 @@ namespace Storage
         public override void AfterInitialize()
         {
             if (this.resourceCapacity != null && this.IsLogResourceUsage())
-                base.GetRunContext().A(this);
+                base.GetRunContext().CollectResourceInfo(this);
             this.ForEachChild(it => it.AfterInitialize());
         }
 
@@ -927,8 +927,8 @@ namespace Storage
             // the acting token is used.
             var token = ad ?? y;
             // The token's table row references are copied into a new cache only when it has any.
-            var tokenCost = token.tableRowReferences != null ? new RunSpaceTableCache(base.GetRunContext(), null) : null;
-            tokenCost?.MergeFrom(token.tableRowReferences);
+            var tokenCost = token.GetTableRowReferences() != null ? new RunSpaceTableCache(base.GetRunContext(), null) : null;
+            tokenCost?.MergeFrom(token.GetTableRowReferences());
             var seizeConsumptionMetaData = base.GetRunContext().aI().A(this, aa, token, ae ?? token.GetPendingTransfer(), ab, ac, ag, ah, ai, aj, tokenCost, ak);
             this.seizeRecords.Add(seizeConsumptionMetaData);
             aa.ResourceState().AddAllocatedItem(seizeConsumptionMetaData);
@@ -965,17 +965,17 @@ namespace Storage
 
             // This run setting decides whether the resource's capacity-allocated process runs
             // before or after the seize's own process.
-            if (!base.GetRunContext().bm())
+            if (!base.GetRunContext().RunResourceOnCapacityAllocatedProcessAfterSeizeStepOnSeizedProcess())
             {
-                aa.ResourceState().OnCapacityAllocatedProcess()?.ExecuteEntity(this, aa, y?.GetPendingTransfer(), y?.eLS, y?.tableRowReferences, default(ColumnValue), false, false);
+                aa.ResourceState().OnCapacityAllocatedProcess()?.ExecuteEntity(this, aa, y?.GetPendingTransfer(), y?.Allocation, y?.GetTableRowReferences(), default(ColumnValue), false, false);
 
-                af?.ExecuteEntity(base.GetRunContext().bv() ? aa : this, base.GetRunContext().bv() ? this : aa, y?.GetPendingTransfer(), y?.eLS, y?.tableRowReferences, default(ColumnValue), false, false);
+                af?.ExecuteEntity(base.GetRunContext().OnSeizedProcessCompatibilityMode() ? aa : this, base.GetRunContext().OnSeizedProcessCompatibilityMode() ? this : aa, y?.GetPendingTransfer(), y?.Allocation, y?.GetTableRowReferences(), default(ColumnValue), false, false);
             }
             else
             {
-                af?.ExecuteEntity(base.GetRunContext().bv() ? aa : this, base.GetRunContext().bv() ? this : aa, y?.GetPendingTransfer(), y?.eLS, y?.tableRowReferences, default(ColumnValue), false, false);
+                af?.ExecuteEntity(base.GetRunContext().OnSeizedProcessCompatibilityMode() ? aa : this, base.GetRunContext().OnSeizedProcessCompatibilityMode() ? this : aa, y?.GetPendingTransfer(), y?.Allocation, y?.GetTableRowReferences(), default(ColumnValue), false, false);
 
-                aa.ResourceState().OnCapacityAllocatedProcess()?.ExecuteEntity(this, aa, y?.GetPendingTransfer(), y?.eLS, y?.tableRowReferences, default(ColumnValue), false, false);
+                aa.ResourceState().OnCapacityAllocatedProcess()?.ExecuteEntity(this, aa, y?.GetPendingTransfer(), y?.Allocation, y?.GetTableRowReferences(), default(ColumnValue), false, false);
             }
 
             if (aa.IsLogResourceUsage())
@@ -1130,18 +1130,18 @@ namespace Storage
             // SeizeToken.
             if (!base.GetRunContext().bN())
             {
-                releaseLocation.ResourceState().OnReservationCancelledProcess()?.ExecuteEntity(this, releaseLocation, aa?.GetPendingTransfer(), aa?.eLS, aa?.tableRowReferences, default(ColumnValue), false, false);
+                releaseLocation.ResourceState().OnReservationCancelledProcess()?.ExecuteEntity(this, releaseLocation, aa?.GetPendingTransfer(), aa?.Allocation, aa?.GetTableRowReferences(), default(ColumnValue), false, false);
 
-                ae?.ExecuteEntity(base.GetRunContext().bW() ? releaseLocation : this, base.GetRunContext().bW() ? this : releaseLocation, aa?.GetPendingTransfer(), aa?.eLS, aa?.tableRowReferences, default(ColumnValue), false, false);
+                ae?.ExecuteEntity(base.GetRunContext().bW() ? releaseLocation : this, base.GetRunContext().bW() ? this : releaseLocation, aa?.GetPendingTransfer(), aa?.Allocation, aa?.GetTableRowReferences(), default(ColumnValue), false, false);
             }
             else
             {
-                ae?.ExecuteEntity(base.GetRunContext().bW() ? releaseLocation : this, base.GetRunContext().bW() ? this : releaseLocation, aa?.GetPendingTransfer(), aa?.eLS, aa?.tableRowReferences, default(ColumnValue), false, false);
+                ae?.ExecuteEntity(base.GetRunContext().bW() ? releaseLocation : this, base.GetRunContext().bW() ? this : releaseLocation, aa?.GetPendingTransfer(), aa?.Allocation, aa?.GetTableRowReferences(), default(ColumnValue), false, false);
 
-                releaseLocation.ResourceState().OnReservationCancelledProcess()?.ExecuteEntity(this, releaseLocation, aa?.GetPendingTransfer(), aa?.eLS, aa?.tableRowReferences, default(ColumnValue), false, false);
+                releaseLocation.ResourceState().OnReservationCancelledProcess()?.ExecuteEntity(this, releaseLocation, aa?.GetPendingTransfer(), aa?.Allocation, aa?.GetTableRowReferences(), default(ColumnValue), false, false);
             }
             if (releaseLocation.IsLogResourceUsage())
-                ((ElementRunSpace)releaseLocation).GetRunContext().A(releaseLocation, this, totalAmountRemoved, af);
+                ((ElementRunSpace)releaseLocation).GetRunContext().OnResourceReleased(releaseLocation, this, totalAmountRemoved, af);
             // The caller chooses between allocating capacity immediately and only scheduling the
             // allocation.
             if (ai)

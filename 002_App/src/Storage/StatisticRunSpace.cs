@@ -13,6 +13,7 @@ namespace Storage
 	using global::Descriptors;
 	using global::Schedules;
 	using global::Localization;
+	using ElementRunSpace = global::LogExpressions.ElementRunSpace;
 
     /// <summary>
     /// Per-run state of a tally statistic. It owns the tally, forwards each value to registered
@@ -220,7 +221,7 @@ namespace Storage
 		    if (ShouldReportStatistics())
 		    {
 				// With no observations every row is still reported, flagged NotApplicable.
-				StatisticsMode state = ObservationCount > 0 ? StatisticsMode.Valid : StatisticsMode.NotApplicable;
+				StatisticsMode state = ObservationCount > 0 ? StatisticsMode.Mode1 : StatisticsMode.Mode0;
 				// A count carries no units, so default(UnitType) is passed instead of the
 				// element's units.
 				results.ReportStatistic(ResultsDataItem, SummaryStatisticNames.Observations, ResultsCategory, this, ObservationCount, ResultsDataSource, state, default(UnitType));
@@ -243,17 +244,17 @@ namespace Storage
 				UnitType = (UnitType)m_elementDefinition.UnitsProperty.GetEnumValue(this, ParentRunSpace);
 				// Surrounding quotes, spaces and tabs are trimmed, so a result that is only quotes
 				// or blanks falls back to the element name.
-				string rsKey = m_elementDefinition.DataSourceExpression.e(this, ParentRunSpace).Trim('\"',' ','\t');
+				string rsKey = m_elementDefinition.DataSourceExpression.GetExpressionText(this, ParentRunSpace).Trim('\"',' ','\t');
 				if (String.IsNullOrEmpty(rsKey))
 					rsKey = Name;
 				ResultsDataSource = rsKey;
 
-				string rsCat = m_elementDefinition.CategoryExpression.e(this, ParentRunSpace).Trim('\"',' ','\t');
+				string rsCat = m_elementDefinition.CategoryExpression.GetExpressionText(this, ParentRunSpace).Trim('\"',' ','\t');
 				if (String.IsNullOrEmpty(rsCat))
 					rsCat = FlowStatisticNames.UserSpecified;
 				ResultsCategory = rsCat;
 
-				string rsItem = m_elementDefinition.DataItemExpression.e(this, ParentRunSpace).Trim('\"',' ','\t');
+				string rsItem = m_elementDefinition.DataItemExpression.GetExpressionText(this, ParentRunSpace).Trim('\"',' ','\t');
 				// Recorded before the default is substituted, so callers can tell a defaulted data
 				// item from a user-supplied one.
 				IsDefaultedResultsDataItem = String.IsNullOrEmpty(rsItem);

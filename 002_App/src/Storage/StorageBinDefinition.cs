@@ -75,9 +75,9 @@ class StorageBinDefinition : ElementDefinition
     totalState.Description = ResourceStrings.StorageBinCurrentTotalCapacityDescription();
     totalState.SetUnitType(UnitType.Unspecified);
     StateVariableDefinition currentTotalState = totalState;
-    GetStates().b(currentVolumeState);
-    GetStates().b(currentWeightState);
-    GetStates().b(currentTotalState);
+    GetStates().AppendState(currentVolumeState);
+    GetStates().AppendState(currentWeightState);
+    GetStates().AppendState(currentTotalState);
   }
 
   /// <summary>

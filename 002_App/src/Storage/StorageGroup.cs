@@ -491,16 +491,16 @@ namespace Storage
 			linkedUnitSet.Add(unit);
 			// Bin levels feed inflow totals, committed amounts feed outflow and pending amounts
 			// feed reservations, so Available here mirrors the bin's free amount.
-			AddInflowA(unit.FirstLevel.N());
-			AddInflowB(unit.SecondLevel.N());
-			AddInflowC(unit.ThirdLevel.N());
-			AddOutflowA(unit.FirstCommitted);
-			AddOutflowB(unit.SecondCommitted);
-			AddOutflowC(unit.ThirdCommitted);
-			AddReservedA(unit.FirstPending);
-			AddReservedB(unit.SecondPending);
-			AddReservedC(unit.ThirdPending);
-			using (EntryQueue<ExecutionArgs>.EntryEnumerator entries = unit.Quantities.CreateEnumerator())
+			AddInflowA(unit.FirstLevel().GetValue());
+			AddInflowB(unit.SecondLevel().GetValue());
+			AddInflowC(unit.ThirdLevel().GetValue());
+			AddOutflowA(unit.FirstCommitted());
+			AddOutflowB(unit.SecondCommitted());
+			AddOutflowC(unit.ThirdCommitted());
+			AddReservedA(unit.FirstPending());
+			AddReservedB(unit.SecondPending());
+			AddReservedC(unit.ThirdPending());
+			using (EntryQueue<ExecutionArgs>.EntryEnumerator entries = unit.Quantities().CreateEnumerator())
 			{
 				while (entries.MoveNext())
 				{
@@ -511,7 +511,7 @@ namespace Storage
 					AddQuaternaryAmount(item.MaterialType(), item.IncomingQuantity());
 				}
 			}
-			using (ReadOnlyListView<StockReservation>.ListViewEnumerator flows = unit.Requests.GetListEnumerator())
+			using (ReadOnlyListView<StockReservation>.ListViewEnumerator flows = unit.Requests().GetListEnumerator())
 			{
 				while (flows.MoveNext())
 				{
@@ -530,16 +530,16 @@ namespace Storage
 			unit.RemoveObserver(this);
 			linkedUnits.Remove(unit);
 			linkedUnitSet.Remove(unit);
-			AddInflowA(-unit.FirstLevel.N());
-			AddInflowB(-unit.SecondLevel.N());
-			AddInflowC(-unit.ThirdLevel.N());
-			AddOutflowA(-unit.FirstCommitted);
-			AddOutflowB(-unit.SecondCommitted);
-			AddOutflowC(-unit.ThirdCommitted);
-			AddReservedA(-unit.FirstPending);
-			AddReservedB(-unit.SecondPending);
-			AddReservedC(-unit.ThirdPending);
-			using (EntryQueue<ExecutionArgs>.EntryEnumerator entries = unit.Quantities.CreateEnumerator())
+			AddInflowA(-unit.FirstLevel().GetValue());
+			AddInflowB(-unit.SecondLevel().GetValue());
+			AddInflowC(-unit.ThirdLevel().GetValue());
+			AddOutflowA(-unit.FirstCommitted());
+			AddOutflowB(-unit.SecondCommitted());
+			AddOutflowC(-unit.ThirdCommitted());
+			AddReservedA(-unit.FirstPending());
+			AddReservedB(-unit.SecondPending());
+			AddReservedC(-unit.ThirdPending());
+			using (EntryQueue<ExecutionArgs>.EntryEnumerator entries = unit.Quantities().CreateEnumerator())
 			{
 				while (entries.MoveNext())
 				{
@@ -550,7 +550,7 @@ namespace Storage
 					AddQuaternaryAmount(item.MaterialType(), -item.IncomingQuantity());
 				}
 			}
-			using (ReadOnlyListView<StockReservation>.ListViewEnumerator flows = unit.Requests.GetListEnumerator())
+			using (ReadOnlyListView<StockReservation>.ListViewEnumerator flows = unit.Requests().GetListEnumerator())
 			{
 				while (flows.MoveNext())
 				{

@@ -535,7 +535,7 @@ namespace Storage
 			// created twice.
 			var entry = this.GetRunContext().executionArgsPopulation.Acquire(stock);
 
-			this.Quantities().Insert(entry, this.GetModelContext().CurrentTime());
+			this.Quantities().Insert(entry, this.GetModelContext().CurrentHours());
 			tokenEntries.Add(stock, entry);
 
 			foreach (var observer in this.observers)
@@ -641,7 +641,7 @@ namespace Storage
 
 						// Each area is the stock quantity times the per-unit first-measure size.
 						// For example, 4 units at 2.5 give 10.
-						this.contentsSummary.Add((stock.Quantity() * stock.MaterialType().GetMinimumLevel(), stock.MaterialType().DisplayColor()));
+						this.contentsSummary.Add((stock.Quantity() * stock.MaterialType().GetMinimumLevel(), stock.MaterialType().DisplayColor));
 					}
 
 				this.contentsChanged = false;

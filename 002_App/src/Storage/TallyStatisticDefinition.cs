@@ -65,7 +65,7 @@ namespace Storage
 			};
 			// These labels map by position, so they must follow the member order of the confidence
 			// interval enum.
-			confidenceLevelProperty.SetDisplayValues(new string[] { "None", "90%", "95%", "98%", "99%", "Default" });
+			confidenceLevelProperty.SetValueDisplayNames(new string[] { "None", "90%", "95%", "98%", "99%", "Default" });
 			var stoppingConditionProperty = new ExpressionProperty("StoppingCondition")
 			{
 				DisplayName = ResourceStrings.TallyStatisticStoppingConditionDisplayName(),

@@ -16,6 +16,9 @@ namespace Storage
 	using global::Localization;
 	using global::App.Experiments;
 	using global::Xml;
+	using ElementReferenceProperty = global::LogExpressions.ElementReferenceProperty;
+	using ProcessElement = global::Definitions.ProcessElement;
+	using RepeatGroup = global::Tables.RepeatGroup;
 
     /// <summary>
     /// Definition of the TaskSequence element. The order of the BV().Add calls at the end fixes the
@@ -228,15 +231,15 @@ namespace Storage
             errorTaskRef.DefaultString = NotificationType.Error.ToString();
 
             // Add the new collections to the element property defs.
-            BV().Add(taskPrecedenceDef);
+            GetRootPropertyGroup().Add(taskPrecedenceDef);
             // Together with the precedence property added just before, these calls fix the index
             // order that TaskSequenceElement.BindPropertyInstanceReferences casts against. The
             // precedence method binds as an EnumGridProperty, the two tables as RepeatGroup,
             // LogTasks as BoolExpression, and the notification type as EnumGridProperty.
-            BV().Add(tasksRepeatGroup);
-            BV().Add(loopbackRepeatGroup);
-            BV().Add(logTasksPropertyDef);
-            BV().Add(errorTaskRef);
+            GetRootPropertyGroup().Add(tasksRepeatGroup);
+            GetRootPropertyGroup().Add(loopbackRepeatGroup);
+            GetRootPropertyGroup().Add(logTasksPropertyDef);
+            GetRootPropertyGroup().Add(errorTaskRef);
         }
 
 	    public override ObjectInstance CreateInstance(string name)

@@ -113,7 +113,7 @@ namespace Storage
             randomNumberStream.SwitchProperty = intervalType;
             // Switched by value names rather than a number, so the stream setting is shown only
             // for the ArrivalTable and RateTable interval types.
-            randomNumberStream.SwitchValueNames = "ArrivalTable, RateTable";
+            randomNumberStream.SwitchValues = "ArrivalTable, RateTable";
             // Not required; an empty default means no reset event is set.
             StringProperty resetEventName = new StringProperty("ResetEventName") { DisplayName = ResourceStrings.TimerResetEventNameDisplayName(), Description = ResourceStrings.TimerResetEventNameDescription(), CategoryName = ResourceStrings.CategoryName_AdvancedOptions, RequiredValue = false, DefaultString = string.Empty };
             // Defaults to True, so a new timer starts enabled unless the model turns this off.
@@ -147,8 +147,8 @@ namespace Storage
             RateObject elapsedTime = new RateObject("ElapsedTime", true, false) { Description = ResourceStrings.TimerElapsedTimeDescription() };
             // Registration order matters because GetEnabledVariable fetches Enabled by position
             // zero.
-            base.GetStates().Register(enabled);
-            base.GetStates().Register(elapsedTime);
+            base.GetStates().AppendState(enabled);
+            base.GetStates().AppendState(elapsedTime);
         }
         void DefineEvents()
         {
@@ -172,7 +172,7 @@ namespace Storage
         {
             // Relies on Enabled being the first state registered in DefineStates; registering
             // another state before it would make this return the wrong variable.
-            StateVariableDefinition enabled = GetStates().GetAt(0);
+            StateVariableDefinition enabled = GetStates().GetStateAt(0);
             return enabled;
         }
         public override Type ElementType
@@ -203,17 +203,17 @@ namespace Storage
             // Files older than version 79 stored the triggering event under "TriggeringEvent".
             if (context.GetFileVersion() < 79 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "TriggeringEvent"))
             {
-                return GetRootPropertyGroup().Find("TriggeringEventName", FactoryFlag.Flag0);
+                return GetRootPropertyGroup().FindProperty("TriggeringEventName", FactoryFlag.Flag0);
             }
             // Files older than version 102 stored the reset event under "ResetEvent".
             if (context.GetFileVersion() < 102 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ResetEvent"))
             {
-                return GetRootPropertyGroup().Find("ResetEventName", FactoryFlag.Flag0);
+                return GetRootPropertyGroup().FindProperty("ResetEventName", FactoryFlag.Flag0);
             }
             // Files older than version 223 stored the repeating flag under "RepeatArrivalPattern".
             if (context.GetFileVersion() < 223 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "RepeatArrivalPattern"))
             {
-                return GetRootPropertyGroup().Find("RepeatingArrivalPattern", FactoryFlag.Flag0);
+                return GetRootPropertyGroup().FindProperty("RepeatingArrivalPattern", FactoryFlag.Flag0);
             }
             // Any other name, or a renamed one in a newer file, is resolved by the base lookup.
             return base.GetPropertyForLoad(propertyName, context);

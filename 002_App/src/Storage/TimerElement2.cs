@@ -97,7 +97,7 @@ internal class TimerElement2 : ElementRunSpace
             {
                 if (TraceFlag)
                 {
-                    string message = string.Format(ResourceStrings.TraceTimerElementStoppingConditionDetected, HierarchicalName);
+                    string message = string.Format(ResourceStrings.TraceTimerElementStoppingConditionDetected(), HierarchicalName);
                     traceMethod(null, ScopeKind.Scope0, message);
                 }
                 _stopTraced = true;
@@ -128,11 +128,11 @@ internal class TimerElement2 : ElementRunSpace
                     if (_triggerCountTarget < 0)
                     {
                         ErrorReporter.ReportPropertyError(this, _definition.GetTriggeringEventCount(),
-                            string.Format(ResourceStrings.ErrorNegativeValueException, _triggerCountTarget.ToString(), string.Empty, _definition.GetTriggeringEventCount().GetDisplayName()));
+                            string.Format(ResourceStrings.ErrorNegativeValueException(), _triggerCountTarget.ToString(), string.Empty, _definition.GetTriggeringEventCount().GetDisplayName()));
                     }
                     // With a zero target, the count, which goes 1, 2, ..., never equals it, so the
                     // timer would never fire. The run context can choose to treat zero as one.
-                    if (_triggerCountTarget == 0 && GetRunContext().TreatsZeroEventCountAsOne)
+                    if (_triggerCountTarget == 0 && GetRunContext().AutomaticallyAdjustTimerTargetTriggeringEventCountIfZeroToOne())
                         _triggerCountTarget = 1;
                 }
                 break;
@@ -142,11 +142,11 @@ internal class TimerElement2 : ElementRunSpace
                 {
                     // Negative scale factors are treated as zero.
                     double scaleFactor = Math.Max((double)_definition.GetRateScaleFactor().Evaluate(this, ParentRunSpace), 0d);
-                    double uniform = GetRunContext().EventRegistry.GetStream(_randomStream).Sample(0d, 1d, GetRunContext().RandomnessDisabled);
-                    _currentInterval = _rateTable.SampleTimeToEvent(uniform, GetModelContext().CurrentTime, scaleFactor, GetRunContext().RandomnessDisabled);
+                    double uniform = GetRunContext().EventRegistry().GetStream(_randomStream).Sample(0d, 1d, GetRunContext().RandomnessDisabled());
+                    _currentInterval = _rateTable.SampleTimeToEvent(uniform, GetModelContext().CurrentHours(), scaleFactor, GetRunContext().RandomnessDisabled());
                     // The calendar event's priority holds its absolute firing time. TraceNextEvent
                     // later subtracts the current time from it to get the remaining time.
-                    _rateTableEvent.SetPriority(GetModelContext().CurrentTime + _currentInterval);
+                    _rateTableEvent.SetPriority(GetModelContext().CurrentHours() + _currentInterval);
                     GetModelContext().Schedule(_rateTableEvent);
                 }
                 break;
@@ -162,8 +162,8 @@ internal class TimerElement2 : ElementRunSpace
                 if (_currentInterval < 0d)
                 {
                     ErrorReporter.ReportPropertyError(this, GetFireCount() == 0 ? _definition.GetTimeOffset() : _definition.GetTimeInterval(),
-                        string.Format(ResourceStrings.ErrorNegativeValueException,
-                            GetRunContext().ToDisplayUnits(_currentInterval, UnitType.Time).ToString(),
+                        string.Format(ResourceStrings.ErrorNegativeValueException(),
+                            GetRunContext().ScaleToDisplayUnits(_currentInterval, UnitType.Time).ToString(),
                             GetRunContext().GetDisplayUnitName(UnitType.Time) + " ",
                             GetFireCount() == 0 ? _definition.GetTimeOffset().GetDisplayName() : _definition.GetTimeInterval().GetDisplayName()));
                 }
@@ -206,13 +206,13 @@ internal class TimerElement2 : ElementRunSpace
         {
             if (TraceFlag)
             {
-                string message = string.Format(ResourceStrings.TraceTimerElementFiringEvent, GetTimerState().GetHierarchicalName());
+                string message = string.Format(ResourceStrings.TraceTimerElementFiringEvent(), GetTimerState().GetHierarchicalName());
                 traceMethod(null, ScopeKind.Scope0, message);
             }
             SetFireCount(GetFireCount() + 1);
             // Clears the accumulated activity level that the time-in-state crossing measures, so
             // the next interval is counted from this firing.
-            GetActivity().SetLevel(0d, GetActivityRate());
+            GetActivity().ResetSegment(0d, GetActivityRate());
             if (table != null)
                 GetTimerState().Raise(ParentRunSpace, table, rowContext, rowIndex);
             else
@@ -256,8 +256,8 @@ internal class TimerElement2 : ElementRunSpace
         if (_maximumTime < 0d)
         {
             ErrorReporter.ReportPropertyError(this, _definition.GetMaximumTime(),
-                string.Format(ResourceStrings.ErrorNegativeValueException,
-                    GetRunContext().ToDisplayUnits(_maximumTime, UnitType.Time).ToString(),
+                string.Format(ResourceStrings.ErrorNegativeValueException(),
+                    GetRunContext().ScaleToDisplayUnits(_maximumTime, UnitType.Time).ToString(),
                     GetRunContext().GetDisplayUnitName(UnitType.Time) + " ",
                     _definition.GetMaximumTime().GetDisplayName()));
         }
@@ -268,11 +268,11 @@ internal class TimerElement2 : ElementRunSpace
     /// reset reaches the time limit.
     /// </summary>
     private bool IsStopped =>
-        GetFireCount() >= _maximumEvents || GetModelContext().CurrentTime - _lastResetTime >= _maximumTime;
+        GetFireCount() >= _maximumEvents || GetModelContext().CurrentHours() - _lastResetTime >= _maximumTime;
 
     private void OnStateVariableChanged(StateInstance state)
     {
-        GetActivity().SetRate(GetActivityRate());
+        GetActivity().StartValue = GetActivityRate();
         TraceNextEvent();
     }
 
@@ -299,42 +299,42 @@ internal class TimerElement2 : ElementRunSpace
             case TimerIntervalType.EventCount:
                 if (_triggeringEvent == null)
                     return;
-                message = string.Format(ResourceStrings.TraceTimerElementTriggeringEventCountUntilNextEvent,
+                message = string.Format(ResourceStrings.TraceTimerElementTriggeringEventCountUntilNextEvent(),
                     _triggeringEvent.GetHierarchicalName(), HierarchicalName, (_triggerCountTarget - _triggerCount).ToString());
                 break;
 
             case TimerIntervalType.RateTable:
                 if (_rateTable == null)
                     return;
-                message = string.Format(ResourceStrings.TraceTimerElementTimeUntilNextEvent, HierarchicalName,
-                    GetRunContext().ToDisplayUnits(_rateTableEvent.Priority - GetModelContext().CurrentTime, UnitType.Time).ToString(),
+                message = string.Format(ResourceStrings.TraceTimerElementTimeUntilNextEvent(), HierarchicalName,
+                    GetRunContext().ScaleToDisplayUnits(_rateTableEvent.Priority() - GetModelContext().CurrentHours(), UnitType.Time).ToString(),
                     GetRunContext().GetDisplayUnitName(UnitType.Time));
                 break;
 
             case TimerIntervalType.Time:
                 message = _currentInterval == double.Epsilon
-                    ? string.Format(ResourceStrings.TraceTimerElementEpsilonTimeUntilNextEvent, HierarchicalName, GetRunContext().GetDisplayUnitName(UnitType.Time))
-                    : string.Format(ResourceStrings.TraceTimerElementTimeUntilNextEvent, HierarchicalName,
-                        GetRunContext().ToDisplayUnits(_currentInterval, UnitType.Time).ToString(),
+                    ? string.Format(ResourceStrings.TraceTimerElementEpsilonTimeUntilNextEvent(), HierarchicalName, GetRunContext().GetDisplayUnitName(UnitType.Time))
+                    : string.Format(ResourceStrings.TraceTimerElementTimeUntilNextEvent(), HierarchicalName,
+                        GetRunContext().ScaleToDisplayUnits(_currentInterval, UnitType.Time).ToString(),
                         GetRunContext().GetDisplayUnitName(UnitType.Time));
                 break;
 
             case TimerIntervalType.TimeInState:
                 // Reports only when the state is resolved and time is currently accumulating.
-                if (_stateVariable.GetStatus() != default || !(GetActivity().GetRate() > 0d))
+                if (_stateVariable.GetStatus() != default || !(GetActivity().StartValue > 0d))
                     return;
                 if (_currentInterval != double.Epsilon)
                 {
-                    message = string.Format(ResourceStrings.TraceTimerElementTimeInStateUntilNextEvent,
+                    message = string.Format(ResourceStrings.TraceTimerElementTimeInStateUntilNextEvent(),
                         _stateVariable.QualifiedName(this),
                         _stateVariable.NumericValue.ToString(),
                         HierarchicalName,
-                        GetRunContext().ToDisplayUnits(_currentInterval, UnitType.Time).ToString(),
+                        GetRunContext().ScaleToDisplayUnits(_currentInterval, UnitType.Time).ToString(),
                         GetRunContext().GetDisplayUnitName(UnitType.Time));
                 }
                 else
                 {
-                    message = string.Format(ResourceStrings.TraceTimerElementEpsilonTimeInStateUntilNextEvent,
+                    message = string.Format(ResourceStrings.TraceTimerElementEpsilonTimeInStateUntilNextEvent(),
                         _stateVariable.QualifiedName(this),
                         _stateVariable.NumericValue.ToString(),
                         HierarchicalName,
@@ -358,12 +358,12 @@ internal class TimerElement2 : ElementRunSpace
         if (!GetController().GetValue() && _wasEnabled)
         {
             UnsubscribeTriggers();
-            GetActivity().SetRate(0d);
+            GetActivity().StartValue = 0d;
         }
         else if (GetController().GetValue() && !_wasEnabled)
         {
             SubscribeTriggers();
-            GetActivity().SetRate(GetActivityRate());
+            GetActivity().StartValue = GetActivityRate();
             ScheduleNext();
         }
         _wasEnabled = GetController().GetValue();
@@ -382,7 +382,7 @@ internal class TimerElement2 : ElementRunSpace
     {
         if (TraceFlag && GetController().GetValue())
         {
-            string message = string.Format(ResourceStrings.TraceTimerElementResettingTimer, HierarchicalName);
+            string message = string.Format(ResourceStrings.TraceTimerElementResettingTimer(), HierarchicalName);
             traceMethod(null, ScopeKind.Scope0, message);
         }
 
@@ -395,8 +395,8 @@ internal class TimerElement2 : ElementRunSpace
         ReadStoppingLimits();
         _stopTraced = false;
         SetFireCount(0);
-        GetActivity().SetLevel(0d, GetActivityRate());
-        _lastResetTime = GetModelContext().CurrentTime;
+        GetActivity().ResetSegment(0d, GetActivityRate());
+        _lastResetTime = GetModelContext().CurrentHours();
 
         // Rate-table mode schedules even while disabled. Its firings then reach Fire, which skips
         // raising the event and schedules the next one, so the rate-table clock keeps running.
@@ -451,7 +451,7 @@ internal class TimerElement2 : ElementRunSpace
         {
             // The interval type is read only when state is reset, so it stays fixed for the rest
             // of the run.
-            _intervalType = (TimerIntervalType)_definition.GetIntervalType().GetValue(this, ParentRunSpace);
+            _intervalType = (TimerIntervalType)_definition.GetIntervalType().GetValue(this, ParentRunSpace, null);
             switch (_intervalType)
             {
                 case TimerIntervalType.ArrivalTable:
@@ -459,7 +459,7 @@ internal class TimerElement2 : ElementRunSpace
                     if (_randomStream < 0)
                     {
                         ErrorReporter.ReportPropertyError(this, _definition.GetRandomNumberStream(),
-                            string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException, _randomStream.ToString()));
+                            string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException(), _randomStream.ToString()));
                     }
                     // The scheduler is created once and reused across resets. BuildSchedule
                     // rebuilds its rows.
@@ -473,10 +473,10 @@ internal class TimerElement2 : ElementRunSpace
                     if (_randomStream < 0)
                     {
                         ErrorReporter.ReportPropertyError(this, _definition.GetRandomNumberStream(),
-                            string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException, _randomStream.ToString()));
+                            string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException(), _randomStream.ToString()));
                     }
                     _rateTable = ElementResolver.ResolveOp(this, _definition.GetRateTable());
-                    _rateTableEvent = GetRunContext().EventPool.Rent();
+                    _rateTableEvent = GetRunContext().GetEventPool().Rent();
                     // The event starts inactive. ScheduleNext sets its time and puts it on the
                     // calendar.
                     _rateTableEvent.SetActive(false);
@@ -512,7 +512,7 @@ internal class TimerElement2 : ElementRunSpace
                 GetModelContext().Unschedule(_rateTableEvent);
                 // The event is cancelled before it goes back to the pool, so a pooled event is
                 // never still on the calendar.
-                GetRunContext().EventPool.Return(_rateTableEvent);
+                GetRunContext().GetEventPool().Return(_rateTableEvent);
             }
             _rateTableEvent = null;
 
@@ -587,9 +587,9 @@ internal class TimerElement2 : ElementRunSpace
             for (int i = 0; i < rowCount; i++)
             {
                 int row = rowIndices != null ? rowIndices[i] : i;
-                using (RunContext context = _modelRun.RunContextPool.Acquire(_parentRunSpace, _timer, _parentRunSpace, _arrivalTimes.Node, _arrivalTimes.Context, row))
+                using (RunContext context = _modelRun.GetRunSpacePool().Rent(_parentRunSpace, _timer, _parentRunSpace, _arrivalTimes.Node, _arrivalTimes.Context, row))
                 {
-                    double arrivalTime = (double)_arrivalTimes.Node.GetTableInfo().Rows[row][_arrivalTimes.Property.Index].Evaluate(context, _arrivalTimes.Context);
+                    double arrivalTime = (double)_arrivalTimes.Node.GetTableInfo().Rows[row][_arrivalTimes.Property.CxV].Evaluate(context, _arrivalTimes.Context);
                     // Rows with a negative time produce no arrival. They still take part in the
                     // repeat period below.
                     if (arrivalTime >= 0d)
@@ -610,13 +610,13 @@ internal class TimerElement2 : ElementRunSpace
                             if (eventsPerSlot == int.MaxValue)
                             {
                                 ErrorReporter.ReportPropertyError(_timer, _definition.GetArrivalEventsPerTimeSlot(),
-                                    string.Format(ResourceStrings.ErrorTimerArrivalEventsPerTimeSlotMaximumSizeLimitExceeded,
+                                    string.Format(ResourceStrings.ErrorTimerArrivalEventsPerTimeSlotMaximumSizeLimitExceeded(),
                                         _timer.HierarchicalName, eventsPerSlot.ToString(), _definition.GetArrivalEventsPerTimeSlot().GetName()));
                                 return;
                             }
                             for (int j = 0; j < eventsPerSlot; j++)
                             {
-                                double deviation = !_modelRun.RandomnessDisabled
+                                double deviation = !_modelRun.RandomnessDisabled()
                                     ? (double)_definition.GetArrivalTimeDeviation().Evaluate(context, _parentRunSpace)
                                     : 0d;
                                 try
@@ -628,7 +628,7 @@ internal class TimerElement2 : ElementRunSpace
                                 catch (OutOfMemoryException)
                                 {
                                     ErrorReporter.ReportPropertyError(_timer, _definition.GetArrivalEventsPerTimeSlot(),
-                                        string.Format(ResourceStrings.ErrorTimerArrivalEventsPerTimeSlotMaximumSizeLimitExceeded,
+                                        string.Format(ResourceStrings.ErrorTimerArrivalEventsPerTimeSlotMaximumSizeLimitExceeded(),
                                             _timer.HierarchicalName, eventsPerSlot.ToString(), _definition.GetArrivalEventsPerTimeSlot().GetName()));
                                     return;
                                 }
@@ -643,7 +643,7 @@ internal class TimerElement2 : ElementRunSpace
                     }
 
                     double baseArrivalTime = _repeating
-                        ? (double)_arrivalTimes.Node.GetTableInfo().Rows[row][_arrivalTimes.Property.Index].EvaluateInBaseUnits(context, _arrivalTimes.Context, true)
+                        ? (double)_arrivalTimes.Node.GetTableInfo().Rows[row][_arrivalTimes.Property.CxV].EvaluateInBaseUnits(context, _arrivalTimes.Context, true)
                         : double.NaN;
                     // The repeat period is the largest base-unit arrival time across rows. For
                     // example, rows at 2, 5 and 9 repeat every 9, giving 11, 14 and 18 in the
@@ -722,27 +722,27 @@ internal class TimerElement2 : ElementRunSpace
                 if (occurrence == repeatCount)
                 {
                     repeatCount++;
-                    using (RunContext context = _timer.GetRunContext().RunContextPool.Acquire(_parentRunSpace, _timer, _parentRunSpace, _arrivalTimes.Node, _arrivalTimes.Context, rowIndex))
+                    using (RunContext context = _timer.GetRunContext().GetRunSpacePool().Rent(_parentRunSpace, _timer, _parentRunSpace, _arrivalTimes.Node, _arrivalTimes.Context, rowIndex))
                     {
                         // The next time is the row time plus the period times the cycle number.
                         // The row time is evaluated again, so it can vary between cycles.
                         double nextTime = _repeatPeriod * repeatCount
-                            + (double)_arrivalTimes.Node.GetTableInfo().Rows[rowIndex][_arrivalTimes.Property.Index].Evaluate(context, _arrivalTimes.Context);
+                            + (double)_arrivalTimes.Node.GetTableInfo().Rows[rowIndex][_arrivalTimes.Property.CxV].Evaluate(context, _arrivalTimes.Context);
                         // Repeats that would already lie in the past are dropped, and that row
                         // stops repeating.
-                        if (nextTime >= _modelRun.Clock.CurrentTime)
+                        if (nextTime >= _modelRun.Clock().CurrentHours())
                         {
                             double eventsPerSlot = Math.Floor((double)_definition.GetArrivalEventsPerTimeSlot().Evaluate(context, _parentRunSpace));
                             if (eventsPerSlot > 0d)
                             {
                                 for (int i = 0; i < eventsPerSlot; i++)
                                 {
-                                    double deviation = !_modelRun.RandomnessDisabled
+                                    double deviation = !_modelRun.RandomnessDisabled()
                                         ? (double)_definition.GetArrivalTimeDeviation().Evaluate(context, _parentRunSpace)
                                         : 0d;
                                     // Deviation is clamped to the current time here, not to zero,
                                     // so a repeat is never scheduled in the past.
-                                    Schedule(Math.Max(nextTime + deviation, _modelRun.Clock.CurrentTime), rowIndex, false, repeatCount);
+                                    Schedule(Math.Max(nextTime + deviation, _modelRun.Clock().CurrentHours()), rowIndex, false, repeatCount);
                                 }
                             }
                             else
@@ -759,19 +759,19 @@ internal class TimerElement2 : ElementRunSpace
             if (!isSingle)
             {
                 bool noShow = false;
-                if (!_modelRun.RandomnessDisabled)
+                if (!_modelRun.RandomnessDisabled())
                 {
-                    using (RunContext context = _timer.GetRunContext().RunContextPool.Acquire(_parentRunSpace, _timer, _parentRunSpace, _arrivalTimes.Node, _arrivalTimes.Context, rowIndex))
+                    using (RunContext context = _timer.GetRunContext().GetRunSpacePool().Rent(_parentRunSpace, _timer, _parentRunSpace, _arrivalTimes.Node, _arrivalTimes.Context, rowIndex))
                     {
                         double probability = (double)_definition.GetArrivalNoShowProbability().Evaluate(context, _parentRunSpace);
                         if (probability < 0d || probability > 1d)
                         {
                             ErrorReporter.ReportPropertyError(_timer, _definition.GetArrivalNoShowProbability(),
-                                string.Format(ResourceStrings.ErrorProbabilityValueOutOfRangeException, probability.ToString()));
+                                string.Format(ResourceStrings.ErrorProbabilityValueOutOfRangeException(), probability.ToString()));
                         }
                         // A probability of exactly zero draws no random number, so the random
                         // stream is left unchanged.
-                        if (probability > 0d && _modelRun.EventRegistry.GetStream(_randomStream).Sample(0d, 1d, false) <= probability)
+                        if (probability > 0d && _modelRun.EventRegistry().GetStream(_randomStream).Sample(0d, 1d, false) <= probability)
                             noShow = true;
                     }
                 }
@@ -848,14 +848,14 @@ internal class TimerElement2 : ElementRunSpace
                 ArrivalIndex = arrivalIndex;
                 IsSingle = isSingle;
                 Occurrence = occurrence;
-                _calendarEvent = _modelRun.EventPool.Rent();
+                _calendarEvent = _modelRun.GetEventPool().Rent();
                 _calendarEvent.SetCallback(_callback);
                 _calendarEvent.SetPriority(time);
                 _calendarEvent.SetPayload(this);
-                _modelRun.Clock.Schedule(_calendarEvent);
+                _modelRun.Clock().Schedule(_calendarEvent);
             }
 
-            public double Time => _calendarEvent == null ? double.NaN : _calendarEvent.Priority;
+            public double Time => _calendarEvent == null ? double.NaN : _calendarEvent.Priority();
 
             public int ArrivalIndex { get; private set; }
 
@@ -865,8 +865,8 @@ internal class TimerElement2 : ElementRunSpace
 
             public void Release()
             {
-                _modelRun.Clock.Cancel(_calendarEvent);
-                _modelRun.EventPool.Return(_calendarEvent);
+                _modelRun.Clock().Unschedule(_calendarEvent);
+                _modelRun.GetEventPool().Return(_calendarEvent);
                 _calendarEvent = null;
                 _scheduler.ReturnToPool(this);
             }

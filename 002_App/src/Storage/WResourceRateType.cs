@@ -98,7 +98,7 @@ namespace Storage
 
       // Reads "InitialRate" through ReadBoolAttribute and hands the result to setRate, which takes
       // a double.
-      XmlFormatter.ReadBoolAttribute(reader, "InitialRate", this.setRate);
+      XmlFormatter.ReadBoolAttribute(reader, "InitialRate", new Action<double>(this.setRate));
     }
 
     private double GetRateValue()

@@ -170,7 +170,7 @@ namespace ModelElements
 		#endregion
 
 		#region ImplementedListType
-		public System.ComponentModel.IBindingList ListData { get => ((RepeatGroup)propertyGroup[0]).ListData; }
+		public System.ComponentModel.IBindingList ListData { get => ((RepeatGroup)propertyGroup[0]).Rows; }
 		#endregion
 
 		#region SIMTALK SUPPORT

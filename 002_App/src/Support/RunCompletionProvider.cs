@@ -125,9 +125,9 @@ internal sealed class RunCompletionProvider : IAutoCompleteProvider
 			// FreezePeriod is offered only when the definition has a project and its license
 			// reports support for freeze periods. A null project, or a license object that comes
 			// back null, leaves the entry out instead of throwing.
-			if (definition.Project != null)
+			if (definition.Context != null)
 			{
-				if (Schedules.LicenseManager.Create(definition.Project)?.SupportsFreezePeriod() ?? false)
+				if (Schedules.LicenseManager.Create(definition.Context)?.HasExtendedFeatures() ?? false)
 				{
 					List<AutoCompleteChoice> list19 = choices;
 					AutoCompleteChoice aC19 = new AutoCompleteChoice("FreezePeriod", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForRunFreezePeriod, null);

@@ -14,7 +14,14 @@ namespace Support
     /// </summary>
     public static void ReadFully(this Stream stream, byte[] buffer)
     {
-      stream.ReadExactly(buffer);
+      int offset = 0;
+      while (offset < buffer.Length)
+      {
+        int read = stream.Read(buffer, offset, buffer.Length - offset);
+        if (read == 0)
+          throw new EndOfStreamException();
+        offset += read;
+      }
     }
   }
 }

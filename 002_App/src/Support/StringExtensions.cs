@@ -148,7 +148,7 @@ namespace Support
             ReadOnlySpan<char> s = y.AsSpan(); 
             ReadOnlySpan<char> charsToCheck = ['\"', '\n', '\r', separator]; 
 
-            if (s.ContainsAny(charsToCheck)) 
+            if (s.IndexOfAny(charsToCheck) >= 0) 
             { 
                 mustQuote = true; 
             } 

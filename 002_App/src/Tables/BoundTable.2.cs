@@ -27,6 +27,8 @@ using ValueProviders;
 using Xml;
 using ExecutionContext = Calendars.ExecutionContext;
 using LicenseManager = Schedules.LicenseManager;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
 
 namespace Tables
 {
@@ -42,14 +44,14 @@ namespace Tables
         #region Table import properties
         internal void RefreshPropertyDescriptors(TableTarget target) 
         { 
-            target.AddPropertyDescriptors(this.GetBindingHub(), new System.Action<PropertyDescriptor>(this.GetTableInfo().d().a)); 
+            target.AddPropertyDescriptors(this.GetBindingHub(), new System.Action<PropertyDescriptor>(this.GetTableInfo().Rows.OnPropertyDescriptorChanged)); 
         }
         #endregion
         #region Table import and export functions
         #region Connect row
         internal void ResetRowStates(PropertyDefinition property) 
         {
-            foreach (TableRow row in this.GetTableInfo().d())
+            foreach (TableRow row in this.GetTableInfo().Rows)
             {
                 if (property.CxV >= 0 && property.CxV < row.Count) { row[property.CxV].I(null);  }
             }
@@ -59,18 +61,18 @@ namespace Tables
         internal void InsertRow(TableRow row, PropertyInstance property) 
         {
             this.ClearCachedColumn(property.BU());
-            if (this.changeTracker2 != null) { this.changeTracker2.a(row, property, this); }
+            if (this.changeTracker2 != null) { this.changeTracker2.AddPropertyGroupBinding(row, property, this); }
         }
         internal void InsertRowAt(TableRow row, PropertyInstance property,  int index) 
         {
             this.ClearCachedColumn(property.BU());
-            if (this.changeTracker2 != null) { this.changeTracker2.A(row, property, this, index); }
+            if (this.changeTracker2 != null) { this.changeTracker2.NotifyTableKeyInserted(row, property, this, index); }
         }
         internal  void ReplaceRow(TableRow row, PropertyInstance property) 
         {
-            CP();
+            InvalidateForeignKeyGroups();
             this.ClearCachedColumn(property.BU());
-            if (this.changeTracker2 != null) { this.changeTracker2.A(row, property, this); }
+            if (this.changeTracker2 != null) { this.changeTracker2.NotifyTableKeyReplaced(row, property, this); }
         }
         internal void RaiseChanged(TableRow row, PropertyInstance property) 
         {
@@ -110,30 +112,30 @@ namespace Tables
         {
             // Both hooks run before the tracker saves values, the same pairing used in RemoveRow
             // and ClearRows.
-            CP();
-            Co();
+            InvalidateForeignKeyGroups();
+            InvalidateRowLinks();
             this.changeTracker.SaveValues(row);
-            this.GetBindingHub().A(row);
-            if (this.changeTracker2 != null) { this.changeTracker2.A(row, this); }
+            this.GetBindingHub().InsertRow(row);
+            if (this.changeTracker2 != null) { this.changeTracker2.NotifyTableRowAdded(row, this); }
         }
         internal void RemoveRow(TableRow row) 
         {
-            CP();
-            Co();
+            InvalidateForeignKeyGroups();
+            InvalidateRowLinks();
             this.changeTracker.RestoreValues(row);
-            this.GetBindingHub().a(row);
-            if (this.changeTracker2 != null) { this.changeTracker2.a(row, this); }
+            this.GetBindingHub().RemoveRow(row);
+            if (this.changeTracker2 != null) { this.changeTracker2.NotifyTableRowRemoved(row, this); }
         }
         internal void ResetIndex(RepeatGroup group) { this.changeTracker.ResetStores(); }
         internal void ClearRows(RepeatGroup group) 
         {
-            CP();
+            InvalidateForeignKeyGroups();
             // Passing null clears every cached column, not just one.
             this.ClearCachedColumn(null);
-            Co();
+            InvalidateRowLinks();
             this.changeTracker.ClearStores();
-            this.GetBindingHub().e();
-            if (this.changeTracker2 != null) { this.changeTracker2.e(this); }
+            this.GetBindingHub().ResetRows();
+            if (this.changeTracker2 != null) { this.changeTracker2.NotifyTableRowsCleared(this); }
         }
         #endregion
         #region Table import or export functions
@@ -182,7 +184,7 @@ namespace Tables
             ProjectInfo project = run?.Model()?.Project;
             if (project?.Bt() == true)
             {
-                if (runSpaces.GetCount() == project.BT()) { run.runtimeWarningHandler(owner, new RuntimeWarning(this.Name + "_OutputTable_TooManyRows"), null, ResourceStrings.WarningOutputTableTooManyRowsHeading(), String.Format(ResourceStrings.WarningOutputTableTooManyRowsContent(), project.BT(), this.Name), null); }
+                if (runSpaces.GetCount() == project.BT()) { run.runtimeWarningHandler(owner, new RuntimeWarning(this.Name + "_OutputTable_TooManyRows"), null, ResourceStrings.WarningOutputTableTooManyRowsHeading, String.Format(ResourceStrings.WarningOutputTableTooManyRowsContent, project.BT(), this.Name), null); }
                 if (runSpaces.GetCount() >= project.BT()) { return -2; }
             }
             int rowIndex = runSpaces.AddRunSpace();
@@ -199,7 +201,7 @@ namespace Tables
         private void ValidateKeyState(ItemReference reference, ExpressionValue keyValue) 
         {
             string message = null;
-            StateVariableDefinition keyState = reference.Group.GetModel().az();
+            StateVariableDefinition keyState = reference.Group.GetModel().GetKeyState();
             if (keyState == null) { return; }
             if (keyState.GetType() == typeof(StateVariableDefinition))
             {
@@ -238,14 +240,14 @@ namespace Tables
         /// </summary>
         private void EnsureKeyUnique(RunSpaceCollection runSpaces, ItemReference reference, ExpressionValue keyValue)
         {
-            StateVariableDefinition keyState = reference.Group.GetModel().az();
+            StateVariableDefinition keyState = reference.Group.GetModel().GetKeyState();
             if (keyState == null) { return; }
             int existingIndex = runSpaces.FindValueIndex(keyState, keyValue);
             if (existingIndex >= 0) { throw new GalteZa.DorvetecRuntimeException("Attempting to add row to output table '" + reference.FullName + "', Key '" + keyValue.ToString() + "' already exists at row " + (existingIndex + 1) + "."); }
         }
         private static void UpdateKeyState(LogExpressions.ElementRunSpace row, RunSpaceCollection runSpaces, Definitions.TokenRunSpace2 token, ItemReference reference, ExpressionValue keyValue)
         {
-            StateVariableDefinition keyState =  reference.Group.GetModel().az();
+            StateVariableDefinition keyState =  reference.Group.GetModel().GetKeyState();
             if (keyState == null) return;
             StateInstance keyInstance = row.StateRunSpaces[keyState.SortOrder];
             keyInstance.ExpressionValue = keyValue;
@@ -332,9 +334,9 @@ namespace Tables
         {
             // The two IsActive checks keep this from re-entering while a trace scope is already
             // open, because the scope created below marks one of them active.
-            if (((token != null) ? token.TraceFlag : run != null ? run.TraceFlag : false) && run?.IsDebugFlag() == true && run?.Bi().IsActive() == false && run?.RootRunSpaceAccessor().IsActive() == false) 
+            if (((token != null) ? token.TraceFlag : run != null ? run.TraceFlag : false) && run?.IsDebugFlag() == true && run?.TraceNesting().IsActive == false && run?.RootRunSpaceAccessor().IsActive == false) 
             {
-                using (NestingCounter.CounterScope scope = run.Bi().CreateScope())
+                using (NestingCounter.CounterScope scope = run.TraceNesting().CreateScope())
                 {
                     if (tableName != null) { run.traceMethod(token as TokenRunSpace2, ScopeKind.Scope0, "Resolving " + (multipleRows ? "rows" : "row") + " for table '" + tableName + "'" + ((callerName != string.Empty) ? " for action '" + callerName + "'" : string.Empty) + "..."); }
                     if (BindingDelegateCache.TraceInserted == null) { BindingDelegateCache.TraceInserted = new System.Action<ModelRun, TokenRunSpace2, ScopeKind, string>(BindingDelegateCache.Instance.TraceInsertion); }
@@ -348,7 +350,7 @@ namespace Tables
         /// </summary>
         internal static string BuildResolutionTrace(ExecutionContext context, LogExpressions.ElementRunSpace propertyParentRunSpace, ModelRun run)
         {
-            using (NestingCounter.CounterScope scope = run.Bi().CreateScope())
+            using (NestingCounter.CounterScope scope = run.TraceNesting().CreateScope())
             {
                 TextSink storeElementReferences = new TextSink() { Output = new StringBuilder() };
                 System.Action<ModelRun, TokenRunSpace2, ScopeKind, string> traceAction = new System.Action<ModelRun, TokenRunSpace2, ScopeKind, string>(storeElementReferences.WriteLine);
@@ -379,20 +381,20 @@ namespace Tables
             {
                 if (referenceParent != null)
                 {
-                    if (run == null || run.bu())
+                    if (run == null || run.SearchAssociatedObjectsOfCandidateObjectsForTableReferences())
                     {
                         // When the reference parent holds no entry for this table, a transfer node
                         // may carry the reference on its associated object instead. The fallback
                         // below on line 320 still calls Locate on the reference parent so its own
                         // missing-row handling and error reporting apply.
                         if (referenceParent.tableRowReferences.ContainsTable(this, owner, StatisticsLevel.Level0)) { return referenceParent.tableRowReferences.Locate(this, context, owner, errorReporter); }
-                        RunSpaceTableCache nodeReferences = (referenceParent as TransferNode)?.IsLogResourceUsage()?.A()?.tableRowReferences;
+                        RunSpaceTableCache nodeReferences = (referenceParent as TransferNode)?.IsLogResourceUsage()?.GetContext()?.tableRowReferences;
                         if (nodeReferences?.ContainsTable(this, owner, StatisticsLevel.Level0) == true) { return nodeReferences.Locate(this, context, owner, errorReporter); }
                     }
                     return referenceParent.tableRowReferences.Locate(this, context, owner, errorReporter);
                 }
             }
-            else if (run?.bh() == true)
+            else if (run?.UseConsistentTableReferenceSearches() == true)
             {
                 if (propertyParent != null)
                 {
@@ -414,7 +416,7 @@ namespace Tables
                         if (!linkedResult.IsMissing())  { return linkedResult; }
                     }
                     var processElement = (context as TokenRunSpace2)?.GetOwner();
-                    if (processElement != null && run?.Cd() == true)
+                    if (processElement != null && run?.UseProcessElementTableRowReferences() == true)
                     {
                         var processResult = processElement.tableRowReferences.Locate(this, context, owner, errorReporter);
                         if (!processResult.IsMissing()) { return processResult; }
@@ -424,12 +426,12 @@ namespace Tables
                         var associatedResult = (context.AssociatedObjectRunSpace).tableRowReferences.Locate(this, context, owner, errorReporter);
                         if (!associatedResult.IsMissing()) { return associatedResult; }
                     }
-                    if (run?.bi() == true && context.ContextElementRunSpace != null)
+                    if (run?.IncludeContextObjectInTableReferenceSearches() == true && context.ContextElementRunSpace != null)
                     {
                         var contextResult = context.ContextElementRunSpace.tableRowReferences.Locate(this, context, owner, errorReporter);
                         if (!contextResult.IsMissing()) { return contextResult; }
                     }
-                    if (run?.Cb() == true)
+                    if (run?.IncludeStaticAgentObjectInTableReferenceSearches() == true)
                     {
                         var agent = ((context.AssociatedObjectRunSpace)) as PopulationAgent;
                         if (agent != null && agent.ParentPopulation != null)
@@ -476,10 +478,10 @@ namespace Tables
             if (this.GetModel().aU() && context != null)
             {
                 ModelRun run = ((ElementRunSpace)owner)?.GetRunContext() ?? ((ElementRunSpace)context.ParentObjectRunSpace)?.GetRunContext();
-                if (run?.bh() == true)
+                if (run?.UseConsistentTableReferenceSearches() == true)
                 {
                     if (propertyParent != null && (propertyParent.tableRowReferences.ContainsTable(this, owner, StatisticsLevel.Level0))) { return propertyParent.tableRowReferences.CountRows(this, owner); }
-                    if (run?.bx() == true)
+                    if (run?.AlwaysConsiderParentTokenTableRowReferencesWhenResolvingRowCountsInSearchStep() == true)
                     {
                         var tokenReferences = context.GetTableRowReferences();
                         if (tokenReferences != null && tokenReferences.ContainsTable(this, owner, StatisticsLevel.Level0)) { return tokenReferences.CountRows(this, owner); }
@@ -494,13 +496,13 @@ namespace Tables
                     {
                         // A linked object is consulted only when the token is detached and the run
                         // flag allows it, matching the detached-token step in ResolveRow.
-                        if (((context as TokenRunSpace2)?.IsDetached() ?? false) && ((linked.tableRowReferences.ContainsTable(this, owner, StatisticsLevel.Level0)) && run?.CE() == true)) { return linked.tableRowReferences.CountRows(this, owner); }
+                        if (((context as TokenRunSpace2)?.IsDetached() ?? false) && ((linked.tableRowReferences.ContainsTable(this, owner, StatisticsLevel.Level0)) && run?.SearchCopiesTableReferencesWhenSearchedTableIsImplicitlyReferenced() == true)) { return linked.tableRowReferences.CountRows(this, owner); }
                     }
                     var processElement = (context as TokenRunSpace2)?.GetOwner();
-                    if (processElement != null && (processElement.tableRowReferences.ContainsTable(this, owner, StatisticsLevel.Level0)) && run?.Cd() == true) { return processElement.tableRowReferences.CountRows(this, owner); }
+                    if (processElement != null && (processElement.tableRowReferences.ContainsTable(this, owner, StatisticsLevel.Level0)) && run?.UseProcessElementTableRowReferences() == true) { return processElement.tableRowReferences.CountRows(this, owner); }
                     if ((context.AssociatedObjectRunSpace) != null && (context.AssociatedObjectRunSpace).tableRowReferences.ContainsTable(this, owner, StatisticsLevel.Level0)) { return (context.AssociatedObjectRunSpace).tableRowReferences.CountRows(this, owner); }
-                    if (run?.bi() == true && context.ContextElementRunSpace != null && (context.ContextElementRunSpace).tableRowReferences.ContainsTable(this, owner, StatisticsLevel.Level0)) { return (context.ContextElementRunSpace).tableRowReferences.CountRows(this, owner); }
-                    if (run?.Cb() == true)
+                    if (run?.IncludeContextObjectInTableReferenceSearches() == true && context.ContextElementRunSpace != null && (context.ContextElementRunSpace).tableRowReferences.ContainsTable(this, owner, StatisticsLevel.Level0)) { return (context.ContextElementRunSpace).tableRowReferences.CountRows(this, owner); }
+                    if (run?.IncludeStaticAgentObjectInTableReferenceSearches() == true)
                     {
                         var agent = ((context.AssociatedObjectRunSpace)) as PopulationAgent;
                         if (agent != null && (agent.ParentPopulation?.tableRowReferences.ContainsTable(this, owner, StatisticsLevel.Level0)) == true) { return agent.ParentPopulation.tableRowReferences.CountRows(this, owner); }
@@ -519,7 +521,7 @@ namespace Tables
         {
             // In the model mode checked here, rows come from the table's defined row list rather
             // than from run spaces, and the owner is ignored.
-            if (this.GetModel().ar()) { return this.GetTableInfo().d().Count; }
+            if (this.GetModel().ar()) { return this.GetTableInfo().Rows.Count; }
             if (owner == null || owner.Behaviors is null) { return 0; }
             int behaviorIndex = GetBuildState();
             return owner.Behaviors[behaviorIndex].GetCount();
@@ -605,9 +607,9 @@ namespace Tables
             }
             else
             {
-                CP();
+                InvalidateForeignKeyGroups();
                 this.ClearCachedColumn(null);
-                Co();
+                InvalidateRowLinks();
             }
             return ListOperationKind.Operation0;
         }
@@ -620,7 +622,7 @@ namespace Tables
         //     that is imported automatically.
         public bool ShouldAutoImport()
         {
-            return HasImportData() && ImportMode == TableImportMode.Automatic && this.changeTracker2.CX().EnableAutomaticBoundTableImporting;
+            return HasImportData() && ImportMode == TableImportMode.Automatic && this.changeTracker2.GetScheduleHelper().EnableAutomaticBoundTableImporting;
         }
 
         //
@@ -752,7 +754,7 @@ namespace Tables
         {
             ColumnEnumerator enumerator = new ColumnEnumerator();
             enumerator.ExportReason = reason;
-            return ((IEnumerable<TableTarget>)this.GetModel().bG()).SelectMany<TableTarget, GridDataExporter.ExportColumnInfo>(enumerator.EnumerateDefaultColumns);
+            return ((IEnumerable<TableTarget>)this.GetModel().GetTargets()).SelectMany<TableTarget, GridDataExporter.ExportColumnInfo>(enumerator.EnumerateDefaultColumns);
         }
 
         /// <summary>
@@ -777,11 +779,11 @@ namespace Tables
         {
             // Both scopes are disposed only after the rows are cleared, and either may be null
             // when the parent chain is missing. A using statement accepts a null resource.
-            using (Parent?.dnk?.CE()?.b())
+            using (Parent?.Coordinator?.ObjectErrors()?.SuspendChanges())
             {
-                using (this.Parent?.Dk()) 
+                using (this.Parent?.SuspendUpdates()) 
                 {
-                    this.GetTableInfo().d().Clear();
+                    this.GetTableInfo().Rows.Clear();
                 }
             }
         }

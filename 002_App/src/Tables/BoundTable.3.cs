@@ -52,23 +52,23 @@ namespace Tables
 			GetModel().ForEachProperty( helper.CollectProperty );
 			GetModel().ForEachState( helper.CollectStateChoice );
 
-			AutoCompleteChoice availableRowCount = new AutoCompleteChoice( ReferenceNames.AvailableRowCountKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableFunctionAvailableRowCount(), null );
+			AutoCompleteChoice availableRowCount = new AutoCompleteChoice( ReferenceNames.AvailableRowCountKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableFunctionAvailableRowCount, null );
 			availableRowCount.SetPreferred( true );
 			helper.Choices.Add( availableRowCount );
 
-			AutoCompleteChoice timeIndexedRow = new AutoCompleteChoice( ReferenceNames.TimeIndexedRowKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableFunctionTimeIndexedRow(), null );
+			AutoCompleteChoice timeIndexedRow = new AutoCompleteChoice( ReferenceNames.TimeIndexedRowKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableFunctionTimeIndexedRow, null );
 			timeIndexedRow.SetPreferred( true );
 			helper.Choices.Add( timeIndexedRow );
 
-			AutoCompleteChoice timeIndexedInterval = new AutoCompleteChoice( ReferenceNames.TimeIndexedIntervalKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableFunctionTimeIndexedInterval(), null );
+			AutoCompleteChoice timeIndexedInterval = new AutoCompleteChoice( ReferenceNames.TimeIndexedIntervalKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableFunctionTimeIndexedInterval, null );
 			timeIndexedInterval.SetPreferred( true );
 			helper.Choices.Add( timeIndexedInterval );
 
-			AutoCompleteChoice timeIndexedOffset = new AutoCompleteChoice( ReferenceNames.TimeIndexedOffsetKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableFunctionTimeIndexedOffset(), null );
+			AutoCompleteChoice timeIndexedOffset = new AutoCompleteChoice( ReferenceNames.TimeIndexedOffsetKeyword, AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableFunctionTimeIndexedOffset, null );
 			timeIndexedOffset.SetPreferred( true );
 			helper.Choices.Add( timeIndexedOffset );
 
-			AutoCompleteChoice columnForName = new AutoCompleteChoice( "ColumnForName( columnName )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableFunctionColumnForName(), null );
+			AutoCompleteChoice columnForName = new AutoCompleteChoice( "ColumnForName( columnName )", AutoCompleteChoiceType.Function, 2, ResourceStrings.DescriptionForTableFunctionColumnForName, null );
 			columnForName.SetPreferred( true );
 			helper.Choices.Add( columnForName );
 		}
@@ -251,13 +251,13 @@ namespace Tables
 		private OpenImportDataResult OpenImportData(GridDataSource choice, TableImportReason reason, ValueSource context, IAddInDataCache sessionCache, 
 			ObjectInstance instance, string importScriptDataFolder, Func<string, Func<Stream>> getOpenTableInMemoryGridDataRecordsStreamByNameFunc = null )
 		{
-			if( choice.GetDataProvider() != null )
+			if( choice.GetProvider() != null )
 			{
-				return OpenImportDataResult.Succeeded(choice.GetDataProvider().OpenData(choice.GetDataSourceName(), (IGridDataOpenContext)Parent.Project.ApiProject.GetDataContext()) );
+				return OpenImportDataResult.Succeeded(choice.GetProvider().OpenData(choice.GetDataSourceName(), (IGridDataOpenContext)Parent.Project.ApiProject.GetDataContext()) );
 			}
 			else if( choice.GetImporter() != null )
 			{
-				return choice.GetImporter().ImportData( this, choice.GetSourceName(), (IAddInDataCache)Parent.Project.ApiProject.GetDataContext(), sessionCache,
+				return choice.GetImporter().OpenImportData( this, choice.GetDataSourceName(), (IAddInDataCache)Parent.Project.ApiProject.GetDataContext(), sessionCache,
 					new FileServices( Parent, null, importScriptDataFolder, null),
 					reason, context, instance, getOpenTableInMemoryGridDataRecordsStreamByNameFunc );
 			}
@@ -287,7 +287,7 @@ namespace Tables
                         // the scope's error message, and nothing is opened or logged.
                         return new ColumnKey(sim.ErrorMessage, true);
                     }
-                    LogMessage(string.Format(ResourceStrings.OutputMessageDataImportImportingData(), genericDataProviderChoice.GetImporter()?.Name ?? "None", genericDataProviderChoice.GetSourceName() ?? "[Default]", Name));
+                    LogMessage(string.Format(ResourceStrings.OutputMessageDataImportImportingData(), genericDataProviderChoice.GetImporter()?.Name ?? "None", genericDataProviderChoice.GetDataSourceName() ?? "[Default]", Name));
 
 					var result = OpenImportData(genericDataProviderChoice, reason, context, sessionCache, Parent?.ActiveInstance, null, null);
                     switch (result.Result)
@@ -339,12 +339,12 @@ namespace Tables
                                 }
                                 if (string.IsNullOrEmpty(importResult.GetFailureMessage()))
                                 {
-                                    LogMessage( string.Format( ResourceStrings.OutputMessageDataImportImportedData(), genericDataProviderChoice.GetImporter()?.Name ?? "None", genericDataProviderChoice.GetSourceName() ?? "[Default]",
+                                    LogMessage( string.Format( ResourceStrings.OutputMessageDataImportImportedData(), genericDataProviderChoice.GetImporter()?.Name ?? "None", genericDataProviderChoice.GetDataSourceName() ?? "[Default]",
                                                        Name, importResult.GetRecordCount() ) );
                                 }
                                 else
                                 {
-                                    LogMessage( string.Format( ResourceStrings.OutputMessageDataImportErrorImportingDataForTable(), genericDataProviderChoice.GetImporter()?.Name ?? "None", genericDataProviderChoice.GetSourceName() ?? "[Default]", 
+                                    LogMessage( string.Format( ResourceStrings.OutputMessageDataImportErrorImportingDataForTable(), genericDataProviderChoice.GetImporter()?.Name ?? "None", genericDataProviderChoice.GetDataSourceName() ?? "[Default]", 
                                                        Name, importResult.GetFailureMessage() ) );
                                 }
 
@@ -356,7 +356,7 @@ namespace Tables
             }
             catch (Exception x) when(!(x is DorvetecModelHelperCancellationException) && !(x is DorvetecGridDataImporterDataNotReadyException))
             {
-                LogMessage( string.Format( ResourceStrings.OutputMessageDataImportErrorImportingDataForTable(), genericDataProviderChoice.GetImporter()?.Name ?? "None", genericDataProviderChoice.GetSourceName() ?? "[Default]",
+                LogMessage( string.Format( ResourceStrings.OutputMessageDataImportErrorImportingDataForTable(), genericDataProviderChoice.GetImporter()?.Name ?? "None", genericDataProviderChoice.GetDataSourceName() ?? "[Default]",
                                    Name, x.Message ) );
 
 				return new ColumnKey($"Exception when importing into table '{Name}': {x}", false);
@@ -377,7 +377,7 @@ namespace Tables
 			// data. A source that is not time-indexed leaves the earlier settings unchanged.
 			if( timeIndexedGridDataInfo != null && timeIndexedGridDataInfo.IsTimeIndexed )
 			{
-				this.IsTimeIndexed = timeIndexedGridDataInfo.IsTimeIndexed;
+				this.TimeIndexed = timeIndexedGridDataInfo.IsTimeIndexed;
 				this.TimeIndexedStartTime = timeIndexedGridDataInfo.StartingTime;
 				this.TimeIndexedIntervalSize = timeIndexedGridDataInfo.IntervalSize;
 				this.TimeIndexedIntervalUnitSubType = (int)timeIndexedGridDataInfo.IntervalUnits;
@@ -463,9 +463,9 @@ namespace Tables
                                     // ReplaceAll clears the rows before any matching takes place,
                                     // so every record becomes a new row and the key lookup is
                                     // skipped.
-                                    if( (importType ?? ImportType) == TableImportType.ReplaceAll )
+                                    if( (importType ?? ImportType) == TableImportType.Replace )
                                     {
-                                        GetTableInfo().GetRows().Clear();
+                                        GetTableInfo().Rows.Clear();
                                     }
 
                                     List<PropertyDefinition> columnList = GetModel().GetProperties();
@@ -478,7 +478,7 @@ namespace Tables
 
                                     using (GetTableInfo().BeginUpdate())
                                     {
-                                        using (GetTableInfo().GetRows().SuspendNotifications())
+                                        using (GetTableInfo().Rows.SuspendNotifications())
                                         {
                                             using (Parent.EnterProgressRegion())
                                             {
@@ -493,7 +493,7 @@ namespace Tables
                                                     // entry, so the list and the rows keep the same
                                                     // count and index order. Example: 3 existing rows
                                                     // and 2 new records give 5 entries.
-                                                    List<bool> addNewRows = Enumerable.Repeat(false, GetTableInfo().GetRows().Count).ToList();
+                                                    List<bool> addNewRows = Enumerable.Repeat(false, GetTableInfo().Rows.Count).ToList();
 
                                                     // Each imported record either updates one existing
                                                     // row matched by key or appends a new row.
@@ -504,12 +504,12 @@ namespace Tables
                                                     foreach( IGridDataRecord importRecord in gridDataRecords ) // Read the records and add to our collection
                                                     {
                                                         recordCount++;
-                                                        using (GetTableInfo().GetRows().PauseMatcherRebuild())
+                                                        using (GetTableInfo().Rows.PauseMatcherRebuild())
                                                         {
                                                             TableRow addedOrMatchedRow = null;
 
                                                             int? matchingKeyIndex = null;
-                                                            if( (importType ?? ImportType) != TableImportType.ReplaceAll )
+                                                            if( (importType ?? ImportType) != TableImportType.Replace )
                                                             {
                                                                 // Look for a match using a column key first
                                                                 foreach( PropertyDefinition column in columnList )
@@ -559,7 +559,7 @@ namespace Tables
                                                             }
                                                             else
                                                             {
-                                                                addedOrMatchedRow = GetTableInfo().GetRows().AddNew();
+                                                                addedOrMatchedRow = GetTableInfo().Rows.AddNew();
 
                                                                 addNewRows.Add(true);
                                                             }
@@ -600,7 +600,7 @@ namespace Tables
                                                             // updates this row and does not add a duplicate. A
                                                             // repeated key replaces the earlier entry, so the
                                                             // last row written for that key wins.
-                                                            if( (importType ?? ImportType) != TableImportType.ReplaceAll ) // Add this record to the key lookup for the next record
+                                                            if( (importType ?? ImportType) != TableImportType.Replace ) // Add this record to the key lookup for the next record
                                                             {
                                                                 foreach( PropertyDefinition column in columnList )
                                                                 {
@@ -621,7 +621,7 @@ namespace Tables
                                                         {
                                                             if( !addNewRows[i] )
                                                             {
-                                                                GetTableInfo().GetRows().RemoveAt(i);
+                                                                GetTableInfo().Rows.RemoveAt(i);
                                                             }
                                                         }
                                                     }
@@ -702,7 +702,7 @@ namespace Tables
 			Func<string, Func<Stream>> getOpenTableInMemoryGridDataRecordsStreamByNameFunc )
 		{
 			GridDataSource choice = provider.BuildSettings( GetModelInfo() );
-			choice.SetSource( sourceField );
+			choice.SetDataSourceName( sourceField );
 			OpenImportDataResult openResult = OpenImportData(choice, reason, context, sessionCache, instance, importScriptDataFolder, getOpenTableInMemoryGridDataRecordsStreamByNameFunc);
 			switch (openResult.Result)
 			{
@@ -777,7 +777,7 @@ namespace Tables
 			GetModel().ForEachTarget( rowWriter.WriteBinding );
 			rowWriter.Writer.WriteLine();
 			rowWriter.ValueIndex = 0;
-			foreach (TableRow row in GetTableInfo().GetRows())
+			foreach (TableRow row in GetTableInfo().Rows)
 			{
 				BindingDetailWriter detailWriter = new BindingDetailWriter();
 				detailWriter.Parent2 = rowWriter;
@@ -851,7 +851,7 @@ namespace Tables
 			{
 				// The warning applies when the table asks for automatic import while the project
 				// setting turns it off for all tables.
-				if( ImportMode == TableImportMode.Automatic && !changeTracker2.GetProjectTableSettings().EnableAutomaticBoundTableImporting )
+				if( ImportMode == TableImportMode.Automatic && !changeTracker2.GetScheduleHelper().EnableAutomaticBoundTableImporting )
 				{
 					// When a table is set to automatic and the global flag disables this for the whole project
 					return boundImportWarning;
@@ -1008,7 +1008,7 @@ namespace Tables
             {
                 Parent.NotifyEditableChanged(this);
             }
-            Parent.MarkChanged(ObjectDefinition.ChangeFlags.TableSettings);
+            Parent.ApplyChanges(ObjectDefinition.ChangeFlags.TableSettings);
 		}
 
 		/// <summary>

@@ -30,6 +30,9 @@ using System.Linq;
 using System.Reflection;
 using ExecutionContext = Calendars.ExecutionContext;
 using ErrorReporter = Properties.ErrorReporter;
+using StepSequence = Definitions.StepSequence;
+using TimeConversion = Support.TimeConversion;
+using LicenseManager = Schedules.LicenseManager;
 
 namespace Tables
 {
@@ -41,7 +44,7 @@ namespace Tables
         /// </summary>
         public void CheckBindingsChanged()
         {
-            if (Parent == null || Parent.Session == null)
+            if (Parent == null || Parent.Coordinator == null)
             {
                 return;
             }
@@ -54,7 +57,7 @@ namespace Tables
                 // One scenario naming a different binding is enough to enable automatic import, so
                 // the loop stops at the first mismatch. A null scenario value means the scenario
                 // does not override the binding.
-                foreach (ScenarioInstance scenario in Parent.Session.GetExperiments().SelectMany(experiment => experiment.Scenarios))
+                foreach (ScenarioInstance scenario in Parent.Coordinator.GetExperiments().SelectMany(experiment => experiment.GetInstances()))
                 {
                     string scenarioBinding = scenario.GetTableBindingValue(this);
                     if (scenarioBinding != null && !StringExtensions.IsSameIgnoreCaseAlt(scenarioBinding, bindingName))
@@ -71,11 +74,11 @@ namespace Tables
             {
                 // A connector with no active configuration is compared under the name "[Default]",
                 // the same name used for a scenario with no configuration value, so the two match.
-                String configurationName = ImportBinding.Connector.GetActiveConfiguration()?.GetName() ?? "[Default]";
+                String configurationName = ImportBinding.Connector.GetActiveConfiguration()?.GetConfigurationName() ?? "[Default]";
                 // This cast assumes the import connector is always a GridDataImporter, which holds
                 // for bindings made by AddImportBinding.
                 GridDataImporter importer = (GridDataImporter)ImportBinding.Connector;
-                foreach (ScenarioInstance scenario in Parent.Session.GetExperiments().SelectMany(experiment => experiment.ConfigurationScenarios))
+                foreach (ScenarioInstance scenario in Parent.Coordinator.GetExperiments().SelectMany(experiment => experiment.ConfigurationScenarios))
                 {
                     if (!StringExtensions.IsSameIgnoreCaseAlt(scenario.GetAddInConfigurationValue(importer) ?? "[Default]", configurationName))
                     {
@@ -525,7 +528,7 @@ namespace Tables
             string message = null;
             // Once the scope reports itself closed, the import is abandoned and Canceled is
             // returned.
-            using (ModelHelperAddInManager.TablesImportScope scope = Parent.GetAddInManager().BeginTablesImport(Parent.Session?.Project, Parent, new ITable[] { this }, TableImportReason.BindingAdded, null))
+            using (ModelHelperAddInManager.TablesImportScope scope = Parent.GetAddInManager().BeginTablesImport(Parent.Coordinator?.Project, Parent, new ITable[] { this }, TableImportReason.BindingAdded, null))
             {
                 if (scope.IsClosed())
                 {
@@ -547,7 +550,7 @@ namespace Tables
                 {
                     return ImportResult.Canceled;
                 }
-                message = result.GetMessage();
+                message = result.GetFailureMessage();
             }
             // The old count passed here is the index of the new row, which equals the count before
             // it was added.
@@ -581,7 +584,7 @@ namespace Tables
                 {
                         return ListOperationKind.Operation1;
                 }
-                _gridDataProviderConnectMsg = result.GetMessage();
+                _gridDataProviderConnectMsg = result.GetFailureMessage();
                 if (_gridDataProviderConnectMsg != null)
                 {
                     hasError = true;
@@ -650,7 +653,7 @@ namespace Tables
                 if (stateFlag10 != value)
                 {
                     stateFlag10 = value;
-                    OnPropertyChanged(PropertyNames<BoundTable>.GetName<bool>(table => table.TimeIndexed));
+                    OnPropertyChanged(PropertyNames<BoundTable>.GetPropertyName<bool>(table => table.TimeIndexed));
                 }
             }
         }
@@ -689,7 +692,7 @@ namespace Tables
                 // Switching to Specific uses the run start time, or the start of the current week
                 // when there is no session.
                 startTime
-                    = Parent?.Session?.GetRunSettings().StartTime ?? RunSetup3.GetCurrentWeekStart();
+                    = Parent?.Coordinator?.GetRunSettings().StartTime ?? RunSetup3.GetCurrentWeekStart();
             }
             lastChangeTime = startTime;
         }
@@ -707,9 +710,9 @@ namespace Tables
                 // there is no session.
                 if (lastChangeTime == System.DateTime.MinValue)
                 {
-                    if (Parent != null && Parent.Session != null)
+                    if (Parent != null && Parent.Coordinator != null)
                     {
-                        return Parent.Session.GetRunSettings().StartTime;
+                        return Parent.Coordinator.GetRunSettings().StartTime;
                     }
                     else
                     {
@@ -722,7 +725,7 @@ namespace Tables
             {
                 System.DateTime startTime = value;
                 // If value is same as model run's start time, set to MinValue
-                if (Parent != null && Parent.Session != null && Parent.Session.GetRunSettings().StartTime == value)
+                if (Parent != null && Parent.Coordinator != null && Parent.Coordinator.GetRunSettings().StartTime == value)
                 {
                     startTime = System.DateTime.MinValue;   // SameAsRun mode
                 }
@@ -730,7 +733,7 @@ namespace Tables
                 {
                     lastChangeTime
                         = startTime;
-                    OnPropertyChanged(PropertyNames<BoundTable>.GetName<DateTime>(table => table.TimeIndexedStartTime));
+                    OnPropertyChanged(PropertyNames<BoundTable>.GetPropertyName<DateTime>(table => table.TimeIndexedStartTime));
                 }
             }
         }
@@ -751,7 +754,7 @@ namespace Tables
                 if (intervalSize != value)
                 {
                     intervalSize = value;
-                    OnPropertyChanged(PropertyNames<BoundTable>.GetName<int>(table => table.TimeIndexedIntervalSize));
+                    OnPropertyChanged(PropertyNames<BoundTable>.GetPropertyName<int>(table => table.TimeIndexedIntervalSize));
                 }
             }
         }
@@ -771,7 +774,7 @@ namespace Tables
                 if (intervalUnitSubType != value)
                 {
                     intervalUnitSubType = value;
-                    OnPropertyChanged(PropertyNames<BoundTable>.GetName<int>(table => table.TimeIndexedIntervalUnitSubType));
+                    OnPropertyChanged(PropertyNames<BoundTable>.GetPropertyName<int>(table => table.TimeIndexedIntervalUnitSubType));
                 }
             }
         }
@@ -788,9 +791,9 @@ namespace Tables
             }
             // The following reference should always hold, since table is a grid object.
             Calendars.UnitConversions unitConversions = null;
-            if (Parent != null && Parent.Session != null)
+            if (Parent != null && Parent.Coordinator != null)
             {
-                unitConversions = Parent.Session.UnitConversions;
+                unitConversions = Parent.Coordinator.UnitConversions;
             }
             // The interval size is turned into hours via its unit subtype. Start of interval i is
             // start + hours*i. Example: 2-hour intervals give index 3 a start of start+6h.
@@ -811,9 +814,9 @@ namespace Tables
             }
             // The following reference should always hold, since table is a grid object.
             Calendars.UnitConversions unitConversions = null;
-            if (Parent != null && Parent.Session != null)
+            if (Parent != null && Parent.Coordinator != null)
             {
-                unitConversions = Parent.Session.UnitConversions;
+                unitConversions = Parent.Coordinator.UnitConversions;
             }
             double intervalHours = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, TimeIndexedIntervalUnitSubType, unitConversions, TimeIndexedIntervalSize);
             // The end is the start of the next interval. Example: with 2-hour intervals, index 3
@@ -847,7 +850,7 @@ namespace Tables
                 }
                 if (changed)
                 {
-                    OnPropertyChanged(PropertyNames<BoundTable>.GetName<string>(table => table.TimeIndexedIntervalProcessName));
+                    OnPropertyChanged(PropertyNames<BoundTable>.GetPropertyName<string>(table => table.TimeIndexedIntervalProcessName));
                 }
             }
         }
@@ -886,8 +889,8 @@ namespace Tables
             // The table start is measured as hours from the model start, so the elapsed time is
             // counted from the table start. Example: table starts 4h after the model, current time
             // is 10h, intervals are 2h, giving index 3.
-            double startOffsetHours = (this.TimeIndexedStartTime - gridObject.GetModelContext().GetStartDateTime()).TotalHours;
-            double elapsedHours = gridObject.GetModelContext().GetCurrentTime() - startOffsetHours;
+            double startOffsetHours = (this.TimeIndexedStartTime - gridObject.GetModelContext().StartTime()).TotalHours;
+            double elapsedHours = gridObject.GetModelContext().CurrentHours() - startOffsetHours;
             double intervalHours = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, TimeIndexedIntervalUnitSubType, unitConversions, TimeIndexedIntervalSize);
             int intervalIndex = (int)(elapsedHours / intervalHours);
             int lastIndex = colCount - 1;
@@ -939,7 +942,7 @@ namespace Tables
         }
         public TreeItemList GetGridPropertyItemList(TreeItemList pg, Bindings.ObjectDefinition ri)
         {
-            TreeItem general = pg.FindOrAdd(ResourceStrings.GeneralCategory());
+            TreeItem general = pg.FindOrAdd(ResourceStrings.CategoryName_General);
 
             pg.Add(new TreeItem(ResourceStrings.InstanceNamePropertyName(), general, Name, null, Dorvetec.PropertyGridFeel.none, ResourceStrings.InstanceNamePropertyDescription()
                 , new DelegatedProperty<string>(() => GetNameValue(), (value) => SetNameValue(value), CanRenameTo)));
@@ -948,7 +951,7 @@ namespace Tables
             pg.Add(new TreeItem(ResourceStrings.InstanceCategoryPropertyName(), general, Category, string.Empty, Dorvetec.PropertyGridFeel.editlist, ResourceStrings.InstanceCategoryPropertyDescription()
                 , new DelegatedProperty<string>(() => GetCategoryValue(), (value) => SetCategoryValue(value), GetCategoryChoices)));
 
-            TreeItem advanced = pg.FindOrAdd(ResourceStrings.AdvancedCategory());
+            TreeItem advanced = pg.FindOrAdd(ResourceStrings.CategoryName_AdvancedOptions);
             // The advanced category starts hidden.
             advanced.SetVisible(false);
 
@@ -957,11 +960,11 @@ namespace Tables
             {
                 TreeItem timeIndexedItem = new TreeItem(ResourceStrings.TableTimeIndexedName(), advanced, TimeIndexed, false, Dorvetec.PropertyGridFeel.list, ResourceStrings.TableTimeIndexedDescription(), new DelegatedProperty<bool>(() => GetTimeIndexedValue(), (value) => SetTimeIndexedValue(value)));
                 pg.Add(timeIndexedItem);
-                pg.Add(new TreeItem(ResourceStrings.TableTimeIndexedStartingTimeTypeName(), timeIndexedItem, GetStartTimeType(), TableStartTimeType.SameAsRun, Dorvetec.PropertyGridFeel.list, ResourceStrings.TableTimeIndexedStartingTimeTypeDescription(), new DelegatedProperty<TableStartTimeType>(() => GetStartTimeType2(), (value) => SetStartTimeType2(value), null, null, null, () => IsStartTimeTypeVisible(), () => IsStartTimeTypeEnabled())));
+                pg.Add(new TreeItem(ResourceStrings.TableTimeIndexedStartingTimeTypeName(), timeIndexedItem, GetStartTimeType(), TableStartTimeType.SameAsRun, Dorvetec.PropertyGridFeel.list, ResourceStrings.TableTimeIndexedStartingTimeTypeDescription(), new DelegatedProperty<TableStartTimeType>(() => GetStartTimeType2(), (value) => SetStartTimeType2(value), null, null, null, () => IsStartTimeTypeVisible(), () => IsStartTimeTypeEditable())));
                 System.DateTime runStartTime = System.DateTime.MinValue;
-                if (Parent != null && Parent.Session != null)
+                if (Parent != null && Parent.Coordinator != null)
                 {
-                    runStartTime = Parent.Session.GetRunSettings().StartTime;
+                    runStartTime = Parent.Coordinator.GetRunSettings().StartTime;
                 }
                 pg.Add(new TreeItem(ResourceStrings.TableTimeIndexedStartingTimeName(),
                     timeIndexedItem,
@@ -969,14 +972,14 @@ namespace Tables
                     runStartTime,
                     Dorvetec.PropertyGridFeel.dateTime,
                     ResourceStrings.TableTimeIndexedStartingTimeDescription(),
-                    new DelegatedProperty<System.DateTime>(() => GetTimeIndexedStartTime(), (value) => SetTimeIndexedStartTime(value), null, null, null, () => IsStartTimeVisible(), () => IsStartTimeEnabled())));
+                    new DelegatedProperty<System.DateTime>(() => GetTimeIndexedStartTime(), (value) => SetTimeIndexedStartTime(value), null, null, null, () => IsStartTimeVisible(), () => IsStartTimeEditable())));
                 TreeItem intervalSizeItem = new TreeItem(ResourceStrings.TableTimeIndexedIntervalSizeName(),
                     timeIndexedItem,
                     TimeIndexedIntervalSize,
                     1,
                     Dorvetec.PropertyGridFeel.edit,
                     ResourceStrings.TableTimeIndexedIntervalSizeDescription(),
-                    new DelegatedProperty<int>(() => GetIntervalSize(), (value) => SetIntervalSize(value), null, null, null, () => IsIntervalSizeVisible(), () => IsIntervalSizeEnabled()));
+                    new DelegatedProperty<int>(() => GetIntervalSize(), (value) => SetIntervalSize(value), null, null, null, () => IsIntervalSizeVisible(), () => IsIntervalSizeEditable()));
                 pg.Add(intervalSizeItem);
                 pg.Add(new TreeItem(ResourceStrings.Units(),
                     intervalSizeItem,
@@ -987,7 +990,7 @@ namespace Tables
                     new DelegatedProperty<string>(() => GetIntervalUnitName(), (value) => SetIntervalUnitName(value), () => GetIntervalUnitChoices())));
 
                 pg.Add(new TreeItem(ResourceStrings.TableTimeIndexedIntervalProcessName(), timeIndexedItem, TimeIndexedIntervalProcessName, string.Empty, Dorvetec.PropertyGridFeel.editlist, ResourceStrings.TableTimeIndexedIntervalProcessDescription()
-                    , new DelegatedProperty<string>(() => GetIntervalProcessName(), (value) => SetIntervalProcessName(value), null, () => GetKeyColumnNames(), () => GetKeyColumnLabel(), () => IsProcessNameVisible(), () => IsProcessNameEnabled())));
+                    , new DelegatedProperty<string>(() => GetIntervalProcessName(), (value) => SetIntervalProcessName(value), null, () => GetKeyColumnNames(), () => GetKeyColumnLabel(), () => IsProcessNameVisible(), () => IsProcessNameEditable())));
 
             }
 

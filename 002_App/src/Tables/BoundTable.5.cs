@@ -28,12 +28,12 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 	{
 		public bool GetEnabled()
 		{
-			return dVy;
+			return enabled;
 		}
 
 		public void SetEnabled(bool enabled)
 		{
-			dVy = enabled;
+			this.enabled = enabled;
 		}
 	}
 
@@ -282,17 +282,17 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 				// With a paid license, the category named by Dj() is hidden and the planning,
 				// Gantt and target-report categories are added.
 				result.FindOrAdd(ResourceStrings.Dj()).SetVisible(false);
-				TreeItem planningCategory = result.FindOrAdd(ResourceStrings.Dk());
-				TreeItem ganttCategory = result.FindOrAdd(ResourceStrings.DK());
+				TreeItem planningCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning);
+				TreeItem ganttCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning_GanttView);
 				TreeItem targetReportCategory = result.FindOrAdd(ResourceStrings.DL());
 				// The planning Visible option reads and writes the inverse of m(item); the same
 				// inverse drives the read-only state of the Editable, category-name and
 				// target-report options.
-				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningVisibleName(), planningCategory, !owner.GetModel().m(item), true, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningVisibleDescription(), new DelegatedProperty<bool>(GetNotMapped, SetNotMapped, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
-				bool editable = owner.GetModel().N(item);
+				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningVisibleName(), planningCategory, !owner.GetModel().IsHiddenProperty(item), true, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningVisibleDescription(), new DelegatedProperty<bool>(GetNotMapped, SetNotMapped, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
+				bool editable = owner.GetModel().IsEditableProperty(item);
 				// The default for the Editable option is the current value of N(item), so the grid
 				// never shows it as changed from its default.
-				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningEditableName(), planningCategory, owner.GetModel().N(item), editable, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningEditableDescription(), new DelegatedProperty<bool>(GetInherited, SetInherited, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, GetNotMappedForName, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
+				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningEditableName(), planningCategory, owner.GetModel().IsEditableProperty(item), editable, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningEditableDescription(), new DelegatedProperty<bool>(GetInherited, SetInherited, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, GetNotMappedForName, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningCategoryNameName(), planningCategory, item.CategoryName, string.Empty, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningCategoryNameDescription(), new DelegatedProperty<string>(GetCategoryName, SetCategoryName, (NameValidatorHandler<string>)null, (Func<string[]>)null, (Func<string>)null, GetNotMappedForKey, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				// The Gantt editable and Gantt category options take their read-only state from
 				// O(item), the same flag the Gantt visible option sets.
@@ -307,13 +307,13 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 			// columns.
 			if (item is ElementReferenceProperty || item is ObjectReferenceProperty)
 			{
-				TreeItem rowReferenceCategory = result.FindOrAdd(ResourceStrings.cP());
+				TreeItem rowReferenceCategory = result.FindOrAdd(ResourceStrings.CategoryName_AdvancedOptions);
 				properties.Add(new TreeItem(ResourceStrings.TableAutoSetTableRowReferenceName(), rowReferenceCategory, owner.GetModel().k(item), false, PropertyGridFeel.none, ResourceStrings.TableAutoSetTableRowReferenceDescription(), new DelegatedProperty<bool>(GetSelected, SetSelected, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 			}
 			// Import binding options come before export binding options, and each column resolves
 			// its own column binding.
-			BoundTable.A(owner.ImportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(ResolveImportBinding), owner.Parent, (string)null);
-			BoundTable.A(owner.ActiveExportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(ResolveExportBinding), owner.Parent, (string)null);
+			BoundTable.AddColumnBindingProperties(owner.ImportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(ResolveImportBinding), owner.Parent, (string)null);
+			BoundTable.AddColumnBindingProperties(owner.ActiveExportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(ResolveExportBinding), owner.Parent, (string)null);
 			// Every property item, including those added by the wrapped item, is hidden when
 			// CanPrint() is false.
 			foreach (TreeItem treeItem in properties)
@@ -325,7 +325,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 
 		private bool GetNotMapped()
 		{
-			return !owner.GetModel().m(item);
+			return !owner.GetModel().IsHiddenProperty(item);
 		}
 
 		private void SetNotMapped(bool value)
@@ -335,7 +335,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 
 		private bool GetInherited()
 		{
-			return owner.GetModel().N(item);
+			return owner.GetModel().IsEditableProperty(item);
 		}
 
 		private void SetInherited(bool value)
@@ -345,7 +345,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 
 		private bool GetNotMappedForName()
 		{
-			return !owner.GetModel().m(item);
+			return !owner.GetModel().IsHiddenProperty(item);
 		}
 
 		private string GetCategoryName()
@@ -360,7 +360,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 
 		private bool GetNotMappedForKey()
 		{
-			return !owner.GetModel().m(item);
+			return !owner.GetModel().IsHiddenProperty(item);
 		}
 
 		private bool GetOwnedState()
@@ -415,7 +415,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 
 		private bool GetNotMappedForHidden()
 		{
-			return !owner.GetModel().m(item);
+			return !owner.GetModel().IsHiddenProperty(item);
 		}
 
 		private bool GetSelected()
@@ -463,23 +463,23 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 			{
 				TreeItem displayCategory = result.FindOrAdd(ResourceStrings.Dj());
 				displayCategory.SetVisible(false);
-				TreeItem planningCategory = result.FindOrAdd(ResourceStrings.Dk());
+				TreeItem planningCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning);
 				properties.Add(new TreeItem(ResourceStrings.TableStateOperationalPlanningDisplayNameName(), displayCategory, item.DisplayName, string.Empty, PropertyGridFeel.none, ResourceStrings.TableStateOperationalPlanningDisplayNameDescription(), new DelegatedProperty<string>(GetDisplayName, SetDisplayName, (NameValidatorHandler<string>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				// The state Visible option is the inverse of e(item), and the category name
 				// becomes read-only through the same check.
-				properties.Add(new TreeItem(ResourceStrings.TableStateOperationalPlanningVisibleName(), planningCategory, !owner.GetModel().e(item), true, PropertyGridFeel.none, ResourceStrings.TableStateOperationalPlanningVisibleDescription(), new DelegatedProperty<bool>(GetNotUserEditable, SetUserEditable, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
+				properties.Add(new TreeItem(ResourceStrings.TableStateOperationalPlanningVisibleName(), planningCategory, !owner.GetModel().IsHiddenState(item), true, PropertyGridFeel.none, ResourceStrings.TableStateOperationalPlanningVisibleDescription(), new DelegatedProperty<bool>(GetNotUserEditable, SetUserEditable, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				properties.Add(new TreeItem(ResourceStrings.TableStateOperationalPlanningCategoryNameName(), planningCategory, item.CategoryName, string.Empty, PropertyGridFeel.none, ResourceStrings.TableStateOperationalPlanningCategoryNameDescription(), new DelegatedProperty<string>(GetDescription, SetDescription, (NameValidatorHandler<string>)null, (Func<string[]>)null, (Func<string>)null, GetNotEditableForDescription, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				// Keep-values-between-runs is shown only when the model is not editable, the state
 				// allows keeping values, and the license check Be() on the state's own model
 				// passes. Its default is Never.
 				if (!owner.IsModelEditable() && item.AllowKeepTableValuesBetweenRuns && Schedules.LicenseManager.Create(item.GetModelContext()).Be())
 				{
-					TreeItem runsCategory = result.FindOrAdd(ResourceStrings.cP());
+					TreeItem runsCategory = result.FindOrAdd(ResourceStrings.CategoryName_AdvancedOptions);
 					properties.Add(new TreeItem(ResourceStrings.TableStateKeepValuesBetweenRunsName(), runsCategory, owner.GetModel().d(item), Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption.Never, PropertyGridFeel.none, ResourceStrings.TableStateKeepValuesBetweenRunsDescription(), new DelegatedProperty<Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption>(GetKeepValuesOption, SetKeepValuesOption, (NameValidatorHandler<Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				}
 			}
-			BoundTable.A(owner.ImportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(ResolveImportItem), owner.Parent, (string)null);
-			BoundTable.A(owner.ActiveExportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(ResolveExportItem), owner.Parent, (string)null);
+			BoundTable.AddColumnBindingProperties(owner.ImportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(ResolveImportItem), owner.Parent, (string)null);
+			BoundTable.AddColumnBindingProperties(owner.ActiveExportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(ResolveExportItem), owner.Parent, (string)null);
 			return result;
 		}
 
@@ -495,7 +495,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 
 		private bool GetNotUserEditable()
 		{
-			return !owner.GetModel().e(item);
+			return !owner.GetModel().IsHiddenState(item);
 		}
 
 		/// <summary>
@@ -518,7 +518,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 
 		private bool GetNotEditableForDescription()
 		{
-			return !owner.GetModel().e(item);
+			return !owner.GetModel().IsHiddenState(item);
 		}
 
 		private Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption GetKeepValuesOption()
@@ -564,12 +564,12 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 				BindingKey column = (BindingKey)obj;
 				// Each loop declares its own column, so each lambda binds the current column and
 				// not the last one.
-				BoundTable.A(owner.ImportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(binding => binding.GetColumnBinding(column)), owner.Parent, column.PostFix.Substring(1));
+				BoundTable.AddColumnBindingProperties(owner.ImportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(binding => binding.GetColumnBinding(column)), owner.Parent, column.PostFix.Substring(1));
 			}
 			foreach (object obj2 in owner.EnumerateColumnValues(item))
 			{
 				BindingKey column = (BindingKey)obj2;
-				BoundTable.A(owner.ActiveExportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(binding => binding.GetColumnBinding(column)), owner.Parent, column.PostFix.Substring(1));
+				BoundTable.AddColumnBindingProperties(owner.ActiveExportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(binding => binding.GetColumnBinding(column)), owner.Parent, column.PostFix.Substring(1));
 			}
 			return result;
 		}
@@ -592,7 +592,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 		/// When bindingList is null, the table's own row list is wrapped instead.
 		/// </summary>
 		protected DescriptorFilter(BoundTable table, ActiveState state, IBindingList bindingList)
-			: base(bindingList ?? table.GetTableInfo().d())
+			: base(bindingList ?? table.GetTableInfo().Rows)
 		{
 			owner = table;
 			importTable = state;
@@ -625,7 +625,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 			{
 				// Listeners hear about the descriptor change inside the scope that B() opens on
 				// the list.
-				using (((SJ<TableRow>)this).B())
+				using (BeginInsertScope())
 				{
 					OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorChanged, p));
 				}
@@ -639,7 +639,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 			// raises nothing.
 			if (!value && prevValue)
 			{
-				using (((SJ<TableRow>)this).B())
+				using (BeginInsertScope())
 				{
 					// The descriptor stays registered in the removal list only while the deleted
 					// event is being raised, so handlers can ask whether a column is being removed
@@ -652,7 +652,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 			}
 			if (value && !prevValue)
 			{
-				using (((SJ<TableRow>)this).B())
+				using (BeginInsertScope())
 				{
 					OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, p));
 				}
@@ -663,7 +663,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 		{
 			if (value != prevValue)
 			{
-				using (((SJ<TableRow>)this).B())
+				using (BeginInsertScope())
 				{
 					OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorChanged, p));
 				}
@@ -674,7 +674,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 		{
 			if (value != prevValue)
 			{
-				using (((SJ<TableRow>)this).B())
+				using (BeginInsertScope())
 				{
 					OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorChanged, p));
 				}
@@ -708,7 +708,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 			{
 				return new DescriptorFilter(((TableRowBindingList)bindingList).GetTable(), importTable, bindingList);
 			}
-			return new DescriptorFilter(((TableDefinition)((TableViewModel)((RowBindingList)bindingList).RepeatGroup.Owner).CyE).DataSource.au(), importTable);
+			return new DescriptorFilter(((TableDefinition)((TableViewModel)((RowBindingList)bindingList).RepeatGroup.Owner).definition).DataSource.au(), importTable);
 		}
 	}
 }

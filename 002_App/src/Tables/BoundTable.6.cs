@@ -90,19 +90,19 @@ namespace Tables
 				{
 					return true;
 				}
-				if (Owner.GetTableInfo().A(reader, Context, Owner))
+				if (Owner.GetTableInfo().ReadXml(reader, Context, Owner))
 				{
 					return true;
 				}
-				if (Owner.E(reader, Context))
+				if (Owner.ReadImportBindings(reader, Context))
 				{
 					return true;
 				}
-				if (Owner.e(reader, Context))
+				if (Owner.ReadExportBindings(reader, Context))
 				{
 					return true;
 				}
-				if (Owner.F(reader, Context))
+				if (Owner.ReadDataProvider(reader, Context))
 				{
 					return true;
 				}
@@ -211,7 +211,7 @@ namespace Tables
 				bool isLastImported;
 				// A null return means this element is not an importer. Returning false lets the
 				// caller offer the element to another reader.
-				NamedDataBinding binding = NamedDataBinding.ReadBinding(reader, Context, Table, null, "Importer", Table.Parent.CZ(), out isDefault, out isLastImported);
+				NamedDataBinding binding = NamedDataBinding.ReadBinding(reader, Context, Table, null, "Importer", Table.Parent.GetHostHelper(), out isDefault, out isLastImported);
 				if (binding != null)
 				{
 					Table.importBindingList.Add(binding);
@@ -230,13 +230,13 @@ namespace Tables
 					}
 					if (binding.Connector != null)
 					{
-						binding.Connector.A(Table);
+						binding.Connector.AddBinding(Table);
 					}
 					// The provider id is passed to the parent only when it is non-empty, so
 					// bindings without a provider register nothing.
 					if (binding.ProviderId() != Guid.Empty)
 					{
-						Table.Parent.CX().A(binding.ProviderId());
+						Table.Parent.GetScheduleHelper().RegisterId(binding.ProviderId());
 					}
 					return true;
 				}
@@ -318,7 +318,7 @@ namespace Tables
 			{
 				bool isDefault;
 				bool isLastImported;
-				NamedDataBinding binding = NamedDataBinding.ReadBinding(reader, Context, Table, null, "Exporter", Table.Parent.Cz(), out isDefault, out isLastImported);
+				NamedDataBinding binding = NamedDataBinding.ReadBinding(reader, Context, Table, null, "Exporter", Table.Parent.GetConnectorHelper(), out isDefault, out isLastImported);
 				if (binding != null)
 				{
 					Table.exportBindingList.Add(binding);
@@ -330,7 +330,7 @@ namespace Tables
 					}
 					if (binding.Connector != null)
 					{
-						binding.Connector.A(Table);
+						binding.Connector.AddBinding(Table);
 					}
 					return true;
 				}
@@ -652,7 +652,7 @@ namespace Tables
 			internal bool Matches(TableKeyProperty item)
 			{
 				// Two key properties match when their ejh fields are equal.
-				return item.ejh == Element.ejh;
+				return item.OwnerTable == Element.OwnerTable;
 			}
 		}
 
@@ -662,7 +662,7 @@ namespace Tables
 
 			internal bool Matches(TableKeyProperty item)
 			{
-				return item.ejh == Element.ejh;
+				return item.OwnerTable == Element.OwnerTable;
 			}
 		}
 
@@ -672,7 +672,7 @@ namespace Tables
 
 			internal bool Matches(TableKeyProperty item)
 			{
-				return item.ejh == Element.ejh;
+				return item.OwnerTable == Element.OwnerTable;
 			}
 		}
 	}

@@ -41,7 +41,7 @@ namespace Tables
 			this.SetBuildState(-1);
 			// Rows are produced on demand through CO, so the import stream factory is set up last,
 			// once the table is wired.
-			this.ImportFromStreamFactory(new Func<RowProvider>(CO));
+			this.ImportFromStreamFactory(new Func<RowProvider>(GetTargetSchema));
 		}
 
 
@@ -49,7 +49,7 @@ namespace Tables
 		{
 			get
 			{
-				return tableInfo.InstanceName();
+				return tableInfo.InstanceName;
 			}
 			set
 			{
@@ -64,13 +64,13 @@ namespace Tables
 				if (nameChangingHandler != null) { nameChangingHandler((object)this, EventArgs.Empty); }
 				// The old name is captured before the write, because the owner notification and
 				// the changed event both need it.
-				string oldName = tableInfo.InstanceName();
-				tableInfo.InstanceName(value);
+				string oldName = tableInfo.InstanceName;
+				tableInfo.InstanceName = value;
 				GetModel().A(BindingDelegateCache.RemoveGroupEntry ?? (BindingDelegateCache.RemoveGroupEntry = new Action<TableKeyProperty>(BindingDelegateCache.Instance.RemoveFromGroup)));
 				GetModel().A(BindingDelegateCache.RemoveOwnerEntry ?? (BindingDelegateCache.RemoveOwnerEntry = new Action<TableIndexProperty>(BindingDelegateCache.Instance.RemoveFromOwner)));
 				// When a parent was given, the owning object is told about the rename together
 				// with the old name.
-				if (changeTracker2 != null) changeTracker2.a(this, oldName);
+				if (changeTracker2 != null) changeTracker2.AddRecordDefinition(this, oldName);
 				// Import bindings with a linked item re-register this table with that item, so
 				// that item picks up the new name.
 				foreach (object item in Enumerable.Select(Enumerable.Where(importBindingList, BindingDelegateCache.HasLinkedItem ?? (BindingDelegateCache.HasLinkedItem = new Func<NamedDataBinding, bool>(BindingDelegateCache.Instance.IsLinked))), BindingDelegateCache.LinkedItemOf ?? (BindingDelegateCache.LinkedItemOf = new Func<NamedDataBinding, ImporterItem>(BindingDelegateCache.Instance.GetLinkedItem))))
@@ -86,7 +86,7 @@ namespace Tables
 					exporter.AddImportBinding(this);
 				}
 				GetChangeTracker().BindTable(this);
-				this.q("Name");
+				this.OnPropertyChanged("Name");
 				// The changed event is raised last, after every binding and the state set have
 				// been updated. Its arguments carry the old name.
 				nameChangedHandler?.Invoke(this, new NameEventArgs(oldName));
@@ -199,12 +199,12 @@ namespace Tables
 		{
 			get
 			{
-				return tableInfo.Description();
+				return tableInfo.Description;
 			}
 			set
 			{
-				tableInfo.Description(value);
-				this.q("Description");
+				tableInfo.Description = value;
+				this.OnPropertyChanged("Description");
 			}
 		}
 
@@ -218,7 +218,7 @@ namespace Tables
 			set
 			{
 				category = value;
-				this.q("Category");
+				this.OnPropertyChanged("Category");
 			}
 		}
 
@@ -375,7 +375,7 @@ namespace Tables
 
 		public ServiceContainer GetModelInfo()
 		{
-			return changeTracker2.eju;
+			return changeTracker2.Context;
 		}
 
 
@@ -430,21 +430,21 @@ namespace Tables
 				TableKeyProperty[] array = Enumerable.ToArray<TableKeyProperty>(Enumerable.Where<TableKeyProperty>(GetColumns2(), new Func<TableKeyProperty, bool>(context.Matches)));
 				GetColumns2().Add(context.Element);
 				// The new column is marked shared when at least one existing column matches it.
-				GetTableInfo().Rows().A(new TableListDescriptor(context.Element, array.Length >= 1));
+				GetTableInfo().Rows.OnPropertyDescriptorAdded(new TableListDescriptor(context.Element, array.Length >= 1));
 				// Exactly one earlier match means that column was not shared until now. Its
 				// descriptor is replaced with a shared one. With two or more matches the earlier
 				// columns are already marked shared.
 				if (array.Length == 1)
 				{
-					GetTableInfo().Rows().a(new TableListDescriptor(array[0], true));
+					GetTableInfo().Rows.OnPropertyDescriptorChanged(new TableListDescriptor(array[0], true));
 				}
 			}
-			this.CP();
+			this.InvalidateForeignKeyGroups();
 			// Columns that point to another table make this table push a refresh to rows that
 			// depend on that table.
-			if (context.Element.ejh != null)
+			if (context.Element.OwnerTable != null)
 			{
-				this.NotifyCousinTablesChanged(context.Element.ejh);
+				this.NotifyCousinTablesChanged(context.Element.OwnerTable);
 			}
 		}
 
@@ -459,17 +459,17 @@ namespace Tables
 				GetPairColumns().Add(context.Owner);
 				// Pair columns count as shared only from two existing matches on, not from one as
 				// key columns do.
-				GetTableInfo().Rows().A(new DefaultViewDescriptor(context.Owner, array.Length >= 2));
-				GetTableInfo().Rows().A(new PlanSuffixedViewDescriptor(context.Owner, array.Length >= 2));
+				GetTableInfo().Rows.OnPropertyDescriptorAdded(new DefaultViewDescriptor(context.Owner, array.Length >= 2));
+				GetTableInfo().Rows.OnPropertyDescriptorAdded(new PlanSuffixedViewDescriptor(context.Owner, array.Length >= 2));
 				// With exactly two earlier matches, the first gets a shared default view and the
 				// second a shared plan-suffixed view.
 				if (array.Length == 2)
 				{
-					GetTableInfo().Rows().a(new DefaultViewDescriptor(array[0], true));
-					GetTableInfo().Rows().a(new PlanSuffixedViewDescriptor(array[1], true));
+					GetTableInfo().Rows.OnPropertyDescriptorChanged(new DefaultViewDescriptor(array[0], true));
+					GetTableInfo().Rows.OnPropertyDescriptorChanged(new PlanSuffixedViewDescriptor(array[1], true));
 				}
 			}
-			this.CP();
+			this.InvalidateForeignKeyGroups();
 		}
 
 
@@ -484,7 +484,7 @@ namespace Tables
 			{
 				// The row view descriptor is removed only when the column was really in the list.
 				// Removing an unknown column still refreshes and notifies.
-				GetTableInfo().Rows().b(new TableListDescriptor(context.Element, array.Length >= 1));
+				GetTableInfo().Rows.OnPropertyDescriptorDeleted(new TableListDescriptor(context.Element, array.Length >= 1));
 			}
 			// Two matches before removal leaves one column. That column is no longer shared, so
 			// its descriptor is reset.
@@ -494,14 +494,14 @@ namespace Tables
 				{
 					if (other != context.Element)
 					{
-						GetTableInfo().Rows().a(new TableListDescriptor(other, false));
+						GetTableInfo().Rows.OnPropertyDescriptorChanged(new TableListDescriptor(other, false));
 					}
 				}
 			}
-			this.CP();
-			if (context.Element.ejh != null)
+			this.InvalidateForeignKeyGroups();
+			if (context.Element.OwnerTable != null)
 			{
-				this.NotifyCousinTablesChanged(context.Element.ejh);
+				this.NotifyCousinTablesChanged(context.Element.OwnerTable);
 			}
 		}
 
@@ -513,8 +513,8 @@ namespace Tables
 			TableIndexProperty[] array = Enumerable.ToArray<TableIndexProperty>(Enumerable.Where<TableIndexProperty>(GetPairColumns(), new Func<TableIndexProperty, bool>(context.Matches)));
 			if (GetPairColumns().Remove(context.Owner))
 			{
-				GetTableInfo().Rows().b(new DefaultViewDescriptor(context.Owner, array.Length >= 2));
-				GetTableInfo().Rows().b(new PlanSuffixedViewDescriptor(context.Owner, array.Length >= 2));
+				GetTableInfo().Rows.OnPropertyDescriptorDeleted(new DefaultViewDescriptor(context.Owner, array.Length >= 2));
+				GetTableInfo().Rows.OnPropertyDescriptorDeleted(new PlanSuffixedViewDescriptor(context.Owner, array.Length >= 2));
 			}
 			// Four matches before removal is the case that resets the remaining pair columns to
 			// not shared.
@@ -524,12 +524,12 @@ namespace Tables
 				{
 					if (other != context.Owner)
 					{
-						GetTableInfo().Rows().a(new DefaultViewDescriptor(other, false));
-						GetTableInfo().Rows().a(new PlanSuffixedViewDescriptor(other, false));
+						GetTableInfo().Rows.OnPropertyDescriptorChanged(new DefaultViewDescriptor(other, false));
+						GetTableInfo().Rows.OnPropertyDescriptorChanged(new PlanSuffixedViewDescriptor(other, false));
 					}
 				}
 			}
-			this.CP();
+			this.InvalidateForeignKeyGroups();
 		}
 
 
@@ -558,7 +558,7 @@ namespace Tables
 					PropertyDefinition field = enumerator.Current;
 					if (field.InstanceTakesNotifyCousinDetailTableRowsChanged(table))
 					{
-						foreach (object obj in GetTableInfo().Rows())
+						foreach (object obj in GetTableInfo().Rows)
 						{
 							TableRow row = (TableRow)obj;
 							row[field.CxV].NotifyCousinDetailTableRowsChanged(table);
@@ -576,7 +576,7 @@ namespace Tables
 			// Recomputes the shared flag from the current list. The column itself is counted when
 			// it is in the list.
 			int num = Enumerable.Count<TableKeyProperty>(Enumerable.Where<TableKeyProperty>(GetColumns2(), new Func<TableKeyProperty, bool>(context.Matches)));
-			GetTableInfo().Rows().a(new TableListDescriptor(context.Element, num >= 1));
+			GetTableInfo().Rows.OnPropertyDescriptorChanged(new TableListDescriptor(context.Element, num >= 1));
 		}
 
 
@@ -586,14 +586,14 @@ namespace Tables
 			context.Owner = column;
 			// Pair columns count as shared from two matches on, as in AddPairColumn.
 			int num = Enumerable.Count<TableIndexProperty>(Enumerable.Where<TableIndexProperty>(GetPairColumns(), new Func<TableIndexProperty, bool>(context.Matches)));
-			GetTableInfo().Rows().a(new DefaultViewDescriptor(context.Owner, num >= 2));
-			GetTableInfo().Rows().a(new PlanSuffixedViewDescriptor(context.Owner, num >= 2));
+			GetTableInfo().Rows.OnPropertyDescriptorChanged(new DefaultViewDescriptor(context.Owner, num >= 2));
+			GetTableInfo().Rows.OnPropertyDescriptorChanged(new PlanSuffixedViewDescriptor(context.Owner, num >= 2));
 		}
 
 
 		public object GetInfoObject()
 		{
-			return tableInfo.Model();
+			return tableInfo.Model;
 		}
 
 
@@ -601,7 +601,7 @@ namespace Tables
 		{
 			// True only when a data source parent has been set. The constructor parent does not
 			// count.
-			return tableInfo?.Model().ejV != null;
+			return tableInfo?.Model.Parent != null;
 		}
 
 
@@ -611,14 +611,14 @@ namespace Tables
 			{
 				// The data source parent set through SetParent wins. Without one, the parent from
 				// the constructor is used.
-				return tableInfo?.Model().ejV ?? changeTracker2;
+				return tableInfo?.Model.Parent ?? changeTracker2;
 			}
 		}
 
 
 		public void SetParent(global::Storage.ObjectDefinition  parent)
 		{
-			tableInfo.Model().ejV = parent;
+			tableInfo.Model.Parent = parent;
 		}
 
 
@@ -633,11 +633,11 @@ namespace Tables
 			GetModel().A(BindingDelegateCache.NotifyStateRemoved ?? (BindingDelegateCache.NotifyStateRemoved = new Action<StateVariableDefinition>(BindingDelegateCache.Instance.OnStateRemoved)));
 			foreach (NamedDataBinding binding in importBindingList)
 			{
-				binding.Connector?.B(this);
+				binding.Connector?.RemoveImportBinding(this);
 			}
 			foreach (NamedDataBinding binding2 in exportBindingList)
 			{
-				binding2.Connector?.B(this);
+				binding2.Connector?.RemoveImportBinding(this);
 			}
 			GetChangeTracker().RefreshStores();
 		}
@@ -654,11 +654,11 @@ namespace Tables
 			GetModel().A(BindingDelegateCache.NotifyStateInserted ?? (BindingDelegateCache.NotifyStateInserted = new Action<StateVariableDefinition>(BindingDelegateCache.Instance.OnStateInserted)));
 			foreach (NamedDataBinding binding in importBindingList)
 			{
-				binding.Connector?.A(index, this);
+				binding.Connector?.InsertImportBinding(index, this);
 			}
 			foreach (NamedDataBinding binding2 in exportBindingList)
 			{
-				binding2.Connector?.A(index, this);
+				binding2.Connector?.InsertImportBinding(index, this);
 			}
 			GetChangeTracker().ReleaseStores();
 		}
@@ -669,7 +669,7 @@ namespace Tables
 			// The cached state entry for the field is dropped first, so a later field of the same
 			// definition starts fresh.
 			fieldStates?.Remove(field);
-			if (changeTracker2 != null) { changeTracker2.a(field, this); }
+			if (changeTracker2 != null) { changeTracker2.NotifyTableColumnRemoved(field, this); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.RemoveColumn(this, field);
@@ -683,7 +683,7 @@ namespace Tables
 
 		internal void OnFieldInserted(PropertyDefinition field, int index)
 		{
-			if (changeTracker2 != null) { changeTracker2.a(field, this, index); }
+			if (changeTracker2 != null) { changeTracker2.NotifyTableColumnInserted(field, this, index); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.InsertColumn(this, field, index);
@@ -699,7 +699,7 @@ namespace Tables
 		{
 			// Only the row descriptor is refreshed here. The owner is not notified, unlike on
 			// insert, remove or rename.
-			GetTableInfo().Rows().B(new RowPropertyDescriptor(field));
+			GetTableInfo().Rows.ResetBindingsForDescriptor(new RowPropertyDescriptor(field));
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.UpdateColumn(this, field);
@@ -713,7 +713,7 @@ namespace Tables
 
 		internal void OnFieldRenamed(PropertyDefinition field, string oldName)
 		{
-			if (changeTracker2 != null) { changeTracker2.a(field, this, oldName); }
+			if (changeTracker2 != null) { changeTracker2.AddPropertyBinding(field, this, oldName); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.RefreshColumn(this, field);
@@ -767,7 +767,7 @@ namespace Tables
 
 		internal void OnFieldChanging(PropertyDefinition field)
 		{
-			if (changeTracker2 != null) { changeTracker2.B(field, this); }
+			if (changeTracker2 != null) { changeTracker2.NotifyTableColumnChanged(field, this); }
 		}
 
 
@@ -790,8 +790,8 @@ namespace Tables
 			GetChangeTracker().RegisterValue(state, index);
 			// The row descriptors for a state are produced per statistics setting of the parent,
 			// so one state can add several descriptors.
-			TableModel.A(state, (IStatisticsSettings)Parent.dnk, new Action<PropertyDescriptor>(GetTableInfo().Rows().A));
-			if (changeTracker2 != null) { changeTracker2.A(state, this, index); }
+			TableModel.A(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorAdded));
+			if (changeTracker2 != null) { changeTracker2.NotifyTableStateInserted(state, this, index); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				// State columns come after all field columns in the bindings. For example, with 5
@@ -808,8 +808,8 @@ namespace Tables
 		internal void OnRowAdded(StateVariableDefinition state)
 		{
 			GetChangeTracker().RemoveKey(state);
-			TableModel.A(state, (IStatisticsSettings)Parent.dnk, new Action<PropertyDescriptor>(GetTableInfo().Rows().B));
-			TableModel.A(state, (IStatisticsSettings)Parent.dnk, new Action<PropertyDescriptor>(GetTableInfo().Rows().a));
+			TableModel.A(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.ResetBindingsForDescriptor));
+			TableModel.A(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorChanged));
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.UpdateColumn(this, state);
@@ -827,8 +827,8 @@ namespace Tables
 			// are removed.
 			rowStates?.Remove(state);
 			GetChangeTracker().ExpireKey(state);
-			TableModel.A(state, (IStatisticsSettings)Parent.dnk, new Action<PropertyDescriptor>(GetTableInfo().Rows().b));
-			if (changeTracker2 != null) { changeTracker2.A(state, this); }
+			TableModel.A(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorDeleted));
+			if (changeTracker2 != null) { changeTracker2.NotifyTableStateRemoved(state, this); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.RemoveColumn(this, state);
@@ -842,15 +842,15 @@ namespace Tables
 
 		internal void OnRowDetached(StateVariableDefinition state)
 		{
-			TableModel.A(state, (IStatisticsSettings)Parent.dnk, new Action<PropertyDescriptor>(GetTableInfo().Rows().a));
-			if (changeTracker2 != null) { changeTracker2.a(state, this); }
+			TableModel.A(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorChanged));
+			if (changeTracker2 != null) { changeTracker2.NotifyTableStateChanged(state, this); }
 		}
 
 
 		internal void OnRowRenamed(StateVariableDefinition state, string oldName)
 		{
-			TableModel.A(state, (IStatisticsSettings)Parent.dnk, new Action<PropertyDescriptor>(GetTableInfo().Rows().a));
-			if (changeTracker2 != null) { changeTracker2.A(state, this, oldName); }
+			TableModel.A(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorChanged));
+			if (changeTracker2 != null) { changeTracker2.AddStateBinding(state, this, oldName); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.RefreshColumn(this, state);
@@ -884,9 +884,9 @@ namespace Tables
 			// The binding hub is told about the new target before the row descriptors are made,
 			// because those descriptors are built from the hub.
 			GetBindingHub().OnRowsChanged(target, index);
-			target.AddPropertyDescriptors(GetBindingHub(),  new Action<PropertyDescriptor>(GetTableInfo().Rows().A));
-			if (changeTracker2 != null) { changeTracker2.A(target); }
-			if (changeTracker2 != null) { changeTracker2.A(target, this, index); }
+			target.AddPropertyDescriptors(GetBindingHub(),  new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorAdded));
+			if (changeTracker2 != null) { changeTracker2.NotifyTableTargetAdded(target); }
+			if (changeTracker2 != null) { changeTracker2.NotifyTableTargetInserted(target, this, index); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				// A target's columns come after the fields and the columns counted by bF(), and
@@ -919,9 +919,9 @@ namespace Tables
 			// The cached grid wrapper for the target is dropped first, so a removed target is not
 			// served from the cache.
 			groupStates?.Remove(target);
-			target.AddPropertyDescriptors(GetBindingHub(), new Action<PropertyDescriptor>(GetTableInfo().Rows().b));
-			if (changeTracker2 != null) { changeTracker2.a(target); }
-			if (changeTracker2 != null) { changeTracker2.A(target, this); }
+			target.AddPropertyDescriptors(GetBindingHub(), new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorDeleted));
+			if (changeTracker2 != null) { changeTracker2.NotifyTableTargetRemoved(target); }
+			if (changeTracker2 != null) { changeTracker2.NotifyTableTargetDeleted(target, this); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				foreach (object column in this.EnumerateColumnValues(target))
@@ -941,7 +941,7 @@ namespace Tables
 
 		internal void OnGroupRefreshed(TableTarget target)
 		{
-			target.AddPropertyDescriptors(GetBindingHub(), new Action<PropertyDescriptor>(GetTableInfo().Rows().a));
+			target.AddPropertyDescriptors(GetBindingHub(), new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorChanged));
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				foreach (object column in this.EnumerateColumnValues(target))

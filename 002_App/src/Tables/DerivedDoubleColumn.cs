@@ -29,6 +29,6 @@ internal class DerivedDoubleColumn : DoubleColumnBase
     protected override double GetValueFrom(TargetResult result)
     {
         // Mean of the results, grouped under the risk category.
-        return result.Mean();
+        return result.Mean;
     }
 }

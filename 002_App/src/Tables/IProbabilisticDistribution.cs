@@ -81,7 +81,7 @@ namespace ValueProviders
 			// A null element yields null, not an empty array; callers must handle both.
 			if (element == null) return null;
 
-			foreach (BoundTable dataTableList in element.CX())
+			foreach (BoundTable dataTableList in element.GetScheduleHelper())
 			{
 				dataTableList.GetModel().A(delegate (PropertyDefinition propDef)
 				{

@@ -113,7 +113,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
             }
             if (this.Container != null && this.Container.Parent != null)
             {
-                this.Container.Parent.NotifyChange(Storage.ObjectDefinition.ChangeFlags.Expressions);
+                this.Container.Parent.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Expressions);
                 // A compile error is recorded as a property error on the owning object. Otherwise
                 // any earlier error for this property is cleared.
                 if (ExclusionErrorText != null)
@@ -272,9 +272,9 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
             this.Container.OnStepNameChanged(this, newValue);
         }
         RaisePropertyChanged("Name");
-        if (Parent != null && Parent.Session != null && Parent.Session.Project != null)
+        if (Parent != null && Parent.Coordinator != null && Parent.Coordinator.Project != null)
         {
-            Parent.Session.Project.SearchItems().SetSearchItem(this, SearchResultSet.NameKey, Parent.Session);
+            Parent.Coordinator.Project.GetSearchResults().SetSearchItem(this, SearchResultSet.NameKey, Parent.Coordinator);
         }
     }
 
@@ -299,7 +299,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
     {
         var stepDefinition = (StepDefinition) definition;
         TreeItem stepPropertiesCategory = gridProperties.FindOrAdd(ResourceStrings.StepPropertiesCategoryName());
-        foreach (PropertyGroup group in stepDefinition.GetRootPropertyGroup().ChildGroups())
+        foreach (PropertyGroup group in stepDefinition.GetRootPropertyGroup().GetChildGroups())
         {
             TreeItem parent = null;
             if (group.ParentGroup() != null)
@@ -311,7 +311,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
 
         TreeItem bucketedPropertiesCategory = gridProperties.FindOrAdd(ResourceStrings.BucketedPropertiesCategoryName());
         bool haveBucketedProperties = false;
-        TreeItem advancedCategory = gridProperties.FindOrAdd(ResourceStrings.AdvancedOptionsCategoryName());
+        TreeItem advancedCategory = gridProperties.FindOrAdd(ResourceStrings.CategoryName_AdvancedOptions);
         // The advanced and user categories start hidden and are never made visible by the property
         // loop below. Other categories are shown once any property lands in them.
         advancedCategory.SetVisible(false);
@@ -499,9 +499,9 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
             return;
         }
         this.breakpoint = new BreakpointItem(this, this.Container.Parent.Context);
-        if (Parent != null && !Parent.Session.GetBreakpoints().Contains(this.breakpoint))
+        if (Parent != null && !Parent.Coordinator.GetBreakpoints().Contains(this.breakpoint))
         {
-            Parent.Session.GetBreakpoints().Add(this.breakpoint);
+            Parent.Coordinator.GetBreakpoints().Add(this.breakpoint);
         }
         this.Container.OnStepAdded(this);
     }
@@ -519,7 +519,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
         }
         if (Parent != null)
         {
-            Parent.Session.GetBreakpoints().Remove(this.breakpoint);
+            Parent.Coordinator.GetBreakpoints().Remove(this.breakpoint);
         }
         ComponentPair ret = new ComponentPair(this, this.breakpoint);
         this.breakpoint = null;
@@ -541,9 +541,9 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
             return;
         }
         this.breakpoint = action.Switchable();
-        if (Parent != null && !Parent.Session.GetBreakpoints().Contains(this.breakpoint))
+        if (Parent != null && !Parent.Coordinator.GetBreakpoints().Contains(this.breakpoint))
         {
-            Parent.Session.GetBreakpoints().Add(this.breakpoint);
+            Parent.Coordinator.GetBreakpoints().Add(this.breakpoint);
         }
         this.Container.OnStepAdded(this);
     }
@@ -571,7 +571,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
     {
         if (Parent != null)
         {
-            return Parent.Session;
+            return Parent.Coordinator;
         }
         return null;
     }
@@ -740,7 +740,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
             attributeReader =>
             {
                 ReadAttributesFromXml(attributeReader);
-                if (data.Mode() == XmlWriteMode.Full)
+                if (data.GetStepWriteMode() == XmlWriteMode.Full)
                 {
                     XmlFormatter.ReadBoolAttribute(reader, "Breakpoint", (bool v) =>
                     {
@@ -769,13 +769,13 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
         {
             return true;
         }
-        if (reader.Name == "Breakpoint" && data.Mode() == XmlWriteMode.Full)
+        if (reader.Name == "Breakpoint" && data.GetStepWriteMode() == XmlWriteMode.Full)
         {
             // The breakpoint is added to the session only when it could be read.
             this.breakpoint = BreakpointItem.FromXml(reader, data, this);
             if (this.breakpoint != null)
             {
-                Parent.Session.GetBreakpoints().Add(this.breakpoint);
+                Parent.Coordinator.GetBreakpoints().Add(this.breakpoint);
             }
             return true;
         }
@@ -861,7 +861,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
                 string readableTypeString = anExitTypeString;
                 XmlFormatter.ReadBoolAttribute(xml, "ReadableType", (string v) => { readableTypeString = v; });
 
-                StepDefinition stepDefinition = StepDefinition.FindStep2(anExitTypeString, data.MissingTypes(), definingProcess.Parent);
+                StepDefinition stepDefinition = StepDefinition.FindStep2(anExitTypeString, data.GetContext(), definingProcess.Parent);
 
                 if (stepDefinition == null)
                 {
@@ -881,11 +881,11 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
                     // step's name, settings and links are kept.
                     if (kind == 2)
                     {
-                        stepDefinition = SingletonStepDefinition<BranchedStepDefinition>.LoadStepList(data.MissingTypes());
+                        stepDefinition = SingletonStepDefinition<BranchedStepDefinition>.LoadStepList(data.GetContext());
                     }
                     else
                     {
-                        stepDefinition = SingletonStepDefinition<DefaultStepDefinition>.LoadStepList(data.MissingTypes());
+                        stepDefinition = SingletonStepDefinition<DefaultStepDefinition>.LoadStepList(data.GetContext());
                     }
                 }
 

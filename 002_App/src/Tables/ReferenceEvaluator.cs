@@ -47,13 +47,13 @@ internal class ReferenceEvaluator : ParameterizedNode {
         // The reference is read from the top of the stack, and that slot is overwritten by the
         // result on every successful path.
         ResolvedReference tableColumnRef = valueStack[pointer].GetTableRow();
-        if (tableColumnRef == null || tableColumnRef.a() == null)
+        if (tableColumnRef == null || tableColumnRef.GetTable() == null)
         {
             errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), tokenRunSpace, objectRunSpace, parentRunSpace);
             return Token2.Zero;
         }
 
-        var tableRunSpace = tableColumnRef.b();
+        var tableRunSpace = tableColumnRef.GetTableOwnerRunSpace();
         if (tableRunSpace == null)
         {
             errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableParent(), tokenRunSpace, objectRunSpace, parentRunSpace);
@@ -63,43 +63,43 @@ internal class ReferenceEvaluator : ParameterizedNode {
         // The lookupOwner result decides which branch runs below; when it is null, the first
         // branch is taken.
         ModelRun lookupOwner = RandomStreamLocator.GetRandomStream(objectRunSpace, tokenRunSpace);
-        if (tableColumnRef.C() != null)
+        if (tableColumnRef.GetPreferredTableRowReferences() != null)
         {
-            if (lookupOwner == null || lookupOwner.bu())
+            if (lookupOwner == null || lookupOwner.SearchAssociatedObjectsOfCandidateObjectsForTableReferences())
             {
                 // The reference table's own cached row data is preferred. The comparison with true
                 // is needed because the null-conditional call can return null.
-                if (tableColumnRef.C()?.tableRowReferences.A(tableColumnRef.a(), objectRunSpace, StatisticsLevel.Direct) == true)
+                if (tableColumnRef.GetPreferredTableRowReferences()?.tableRowReferences.ContainsTable(tableColumnRef.GetTable(), objectRunSpace, StatisticsLevel.Level0) == true)
                 {
-                    valueStack[pointer] = (ExpressionValue)(double)tableColumnRef.C().tableRowReferences.a(tableColumnRef.a(), tableRunSpace);
+                    valueStack[pointer] = (ExpressionValue)(double)tableColumnRef.GetPreferredTableRowReferences().tableRowReferences.CountRows(tableColumnRef.GetTable(), tableRunSpace);
 					return Token2.Zero;
                 }
-                else if ((tableColumnRef.C() as TransferNode)?.IsLogResourceUsage()?.A() is FixedObjectRunSpace options && options.tableRowReferences.A(tableColumnRef.a(), objectRunSpace, StatisticsLevel.Direct))
+                else if ((tableColumnRef.GetPreferredTableRowReferences() as TransferNode)?.IsLogResourceUsage()?.GetContext() is FixedObjectRunSpace options && options.tableRowReferences.ContainsTable(tableColumnRef.GetTable(), objectRunSpace, StatisticsLevel.Level0))
                 {
-                    valueStack[pointer] = (ExpressionValue)(double)options.tableRowReferences.a(tableColumnRef.a(), tableRunSpace);
+                    valueStack[pointer] = (ExpressionValue)(double)options.tableRowReferences.CountRows(tableColumnRef.GetTable(), tableRunSpace);
 					return Token2.Zero;
                 }
 
                 // When neither cache applies, the value is read straight from the table's run
                 // space.
-                valueStack[pointer] = (ExpressionValue)(double)tableColumnRef.a().D(tableRunSpace);
+                valueStack[pointer] = (ExpressionValue)(double)tableColumnRef.GetTable().CountTableRows(tableRunSpace);
             }
             else
             {
                 // Inside this outer block C() is already known to be non-null, so this test always
                 // passes.
-                if (tableColumnRef.C() != null)
-                    tableElementRunSpace = tableColumnRef.C();
-                valueStack[pointer] = (ExpressionValue)(double)tableColumnRef.a().A(tokenRunSpace, tableElementRunSpace, tableRunSpace);
+                if (tableColumnRef.GetPreferredTableRowReferences() != null)
+                    tableElementRunSpace = tableColumnRef.GetPreferredTableRowReferences();
+                valueStack[pointer] = (ExpressionValue)(double)tableColumnRef.GetTable().LocateRow(tokenRunSpace, tableElementRunSpace, tableRunSpace);
             }
             return Token2.Zero;
         }
         
         // Without C(), the table element run space passed in by the caller is kept.
-        if (tableColumnRef.C() != null)
-            tableElementRunSpace = tableColumnRef.C();
+        if (tableColumnRef.GetPreferredTableRowReferences() != null)
+            tableElementRunSpace = tableColumnRef.GetPreferredTableRowReferences();
 
-        valueStack[pointer] = (ExpressionValue)(double)tableColumnRef.a().A(tokenRunSpace, tableElementRunSpace, tableRunSpace);
+        valueStack[pointer] = (ExpressionValue)(double)tableColumnRef.GetTable().LocateRow(tokenRunSpace, tableElementRunSpace, tableRunSpace);
 		return Token2.Zero;
     }
 

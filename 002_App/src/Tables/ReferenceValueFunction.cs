@@ -41,13 +41,13 @@ internal class ReferenceValueFunction : ParameterizedNode {
         ResolvedReference reference = valueStack[pointer].GetTableRow();
         // A reference is accepted only if it has a repeat group part, B(). A plain table reference
         // fails here.
-        if (reference == null || reference.B() == null)
+        if (reference == null || reference.GetRepeatGroupProperty() == null)
         {
             errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveRepeatGroupReference(), tokenRunSpace, objectRunSpace, parentRunSpace);
             return Token2.Zero;
         }
 
-        var groupRunSpace = reference.b();
+        var groupRunSpace = reference.GetTableOwnerRunSpace();
         // Both the group and its parent run space are needed; each missing piece gets its own
         // error.
         if (groupRunSpace == null)
@@ -58,7 +58,7 @@ internal class ReferenceValueFunction : ParameterizedNode {
 
         // The reference on top of the stack is replaced by the group's evaluated value, so the
         // stack size does not change.
-        valueStack[pointer] = (ExpressionValue)reference.B().EvaluateToken(tokenRunSpace, groupRunSpace);
+        valueStack[pointer] = (ExpressionValue)reference.GetRepeatGroupProperty().EvaluateToken(tokenRunSpace, groupRunSpace);
         return Token2.Zero;
     }
 

@@ -14,13 +14,13 @@ namespace Tables
     internal class RepeatGroup : PropertyInstance
     {
         /// <summary>
-        /// How a row made through the API is inserted: one at a time (dTr), or as part of a
-        /// bulk load whose per-row work waits for the end of the batch (dTS).
+        /// How a row is appended: one at a time (Append: the list does its per-row work), or as
+        /// part of a bulk load whose per-row work waits for the end of the batch (BulkAppend).
         /// </summary>
-        public enum gnm
+        public enum RowInsertMode
         {
-            dTr = 0,
-            dTS = 1,
+            Append = 0,
+            BulkAppend = 1,
         }
 
         private readonly RowBindingList rows;
@@ -56,6 +56,9 @@ namespace Tables
 
         public RowBindingList Rows => rows;
 
+        /// <summary>The row that holds this group (in its owner's properties or in an outer group's row).</summary>
+        public TableRow GetParentRow() => Bu();
+
         public int Count => rows.Count;
 
         public TableRow this[int index] => rows[index];
@@ -88,11 +91,11 @@ namespace Tables
         }
 
         /// <summary>
-        /// Adds a row at the end; during a bulk load (dTS) the list defers its per-row work.
+        /// Adds a row at the end; during a bulk load (BulkAppend) the list defers its per-row work.
         /// </summary>
-        public TableRow A(gnm mode)
+        public TableRow AddRow(RowInsertMode mode)
         {
-            if (mode == gnm.dTS)
+            if (mode == RowInsertMode.BulkAppend)
             {
                 var row = D(rows.Count);
                 rows.Add(row);
@@ -110,19 +113,60 @@ namespace Tables
         public bool SwapRows(int first, int second) => rows.TrySwapRows(first, second);
 
         public void Clear() => rows.Clear();
+
+        /// <summary>
+        /// Replaces the rows with one row per first index of values; column j of each row takes
+        /// values[i, j] as its text.
+        /// </summary>
+        public void SetValues(string[,] values)
+        {
+            rows.Clear();
+            for (int i = 0; i < values.GetLength(0); i++)
+            {
+                TableRow row = rows.AddNewRow();
+                for (int j = 0; j < values.GetLength(1); j++)
+                    row[j].StringValue = values[i, j];
+            }
+        }
+        /// <summary>
+        /// Appends one row per first index of values; column j of each new row takes values[i, j]
+        /// as its text (columns past the second index keep their defaults).
+        /// </summary>
+        public void AddRows(string[,] values)
+        {
+            for (int i = 0; i < values.GetLength(0); i++)
+            {
+                TableRow row = rows.AddNewRow();
+                for (int j = 0; j < values.GetLength(1); j++)
+                    row[j].StringValue = values[i, j];
+            }
+        }
         #endregion
 
         #region Value and errors
         /// <summary>
-        /// The text of a repeat group is its row count.
+        /// The text of a repeat group: the name of the property it refers to when it is a
+        /// referenced group (its rows then come from that property of the parent object at run
+        /// time), otherwise its row count. Setting it sets (or, with blank text, clears) the
+        /// reference; the group's own rows are kept.
         /// </summary>
         public override string StringValue
         {
-            get { return rows.Count.ToString(System.Globalization.CultureInfo.InvariantCulture); }
-            set { }
+            get { return IsBlank() ? rows.Count.ToString(System.Globalization.CultureInfo.InvariantCulture) : base.StringValue; }
+            set { base.StringValue = value; }
         }
 
         public override object GetNativeObject() => rows;
+
+        /// <summary>The values of every row are destroyed with the group.</summary>
+        public override void DestroyInstance()
+        {
+            foreach (TableRow row in rows)
+            {
+                foreach (PropertyInstance value in row.GetPropertyInstances())
+                    value.DestroyInstance();
+            }
+        }
 
         /// <summary>
         /// Error text of the group: set when a row holds an error, empty otherwise.
@@ -150,13 +194,132 @@ namespace Tables
         }
         #endregion
 
+        #region Run-time resolution
+        /// <summary>
+        /// The group whose rows apply when this group is read for <paramref name="parentObjectRunSpace"/>
+        /// (the object whose property values are read): this group when it holds its own rows;
+        /// for a referenced group, the property it names in that object's values, followed up the
+        /// object hierarchy while the target is itself a reference. <paramref name="groupRunSpace"/>
+        /// is set to the object run space holding the returned group's values. Null when a
+        /// reference cannot be followed (no object, or no repeat group of that name).
+        /// </summary>
+        public RepeatGroup ResolveGroup(Storage.ObjectRunSpace parentObjectRunSpace, ref Storage.ObjectRunSpace groupRunSpace)
+        {
+            RepeatGroup group = this;
+            Storage.ObjectRunSpace runSpace = parentObjectRunSpace;
+            groupRunSpace = parentObjectRunSpace;
+            // A chain longer than the object nesting can only be a cycle.
+            for (int depth = 0; group.IsAReference(); depth++)
+            {
+                if (runSpace == null || depth > 64)
+                    return null;
+                TableRow values = runSpace.ElementDefinition?.propertyGroup;
+                RepeatGroup target = values?.A(group.ReferenceName, true) as RepeatGroup;
+                if (target == null || ReferenceEquals(target, group))
+                    return null;
+                groupRunSpace = runSpace;
+                group = target;
+                runSpace = runSpace.ParentRunSpace;
+            }
+            return group;
+        }
+
+        /// <summary>
+        /// Resolution-scope form of <see cref="ResolveGroup(Storage.ObjectRunSpace, ref Storage.ObjectRunSpace)"/>
+        /// (the first arguments mirror the other property resolvers; only the object matters).
+        /// </summary>
+        public PropertyInstance A(Calendars.ExecutionContext context, Storage.ObjectRunSpace parentObjectRunSpace, int index, bool followReferences, bool reportErrors)
+        {
+            if (!followReferences)
+                return this;
+            Storage.ObjectRunSpace groupRunSpace = null;
+            RepeatGroup group = ResolveGroup(parentObjectRunSpace, ref groupRunSpace);
+            if (group == null && reportErrors)
+                ReportError(Localization.ResourceStrings.ErrorCouldNotResolveRepeatGroupReference(), context, parentObjectRunSpace, null);
+            return group;
+        }
+
+        /// <summary>
+        /// The table whose rows stand for this group's rows, or null when the rows are the
+        /// group's own (or a referenced group's). Repeat groups here take their rows from
+        /// themselves or from a referenced group, never from a table, so this is always null;
+        /// the ref arguments are left as given and <paramref name="selection"/> is null.
+        /// </summary>
+        public BoundTable ResolveTable(Calendars.ExecutionContext context, Storage.ObjectRunSpace parentObjectRunSpace, ref Storage.ObjectRunSpace tableRunSpace, ref LogExpressions.ElementRunSpace tableElementRunSpace, out string selection)
+        {
+            selection = null;
+            return null;
+        }
+
+        /// <summary>Resolution-scope name of <see cref="ResolveTable"/>.</summary>
+        public BoundTable A(Calendars.ExecutionContext context, Storage.ObjectRunSpace parentObjectRunSpace, ref Storage.ObjectRunSpace tableRunSpace, ref LogExpressions.ElementRunSpace tableElementRunSpace, out string selection)
+        {
+            return ResolveTable(context, parentObjectRunSpace, ref tableRunSpace, ref tableElementRunSpace, out selection);
+        }
+
+        /// <summary>
+        /// Number of rows in effect for <paramref name="parentObjectRunSpace"/>: the rows of the
+        /// table the group stands for, else of the group it resolves to; 0 when a reference
+        /// cannot be resolved.
+        /// </summary>
+        public int GetRowCount(Calendars.ExecutionContext context, Storage.ObjectRunSpace parentObjectRunSpace, LogExpressions.ElementRunSpace elementRunSpace)
+        {
+            Storage.ObjectRunSpace tableRunSpace = null;
+            LogExpressions.ElementRunSpace tableElementRunSpace = elementRunSpace;
+            BoundTable table = ResolveTable(context, parentObjectRunSpace, ref tableRunSpace, ref tableElementRunSpace, out _);
+            if (table != null)
+                return Descriptors.FenceLookup.CountLines(table, context, tableElementRunSpace, GetRunContext(context, parentObjectRunSpace), tableRunSpace);
+            Storage.ObjectRunSpace groupRunSpace = null;
+            RepeatGroup group = ResolveGroup(parentObjectRunSpace, ref groupRunSpace);
+            return group?.rows.Count ?? 0;
+        }
+
+        /// <summary>
+        /// Opens row <paramref name="rowIndex"/> for evaluating its values in the run (the row's
+        /// table or subgroup context is set up around each evaluation); the scope comes from the
+        /// run's pool and must be disposed.
+        /// </summary>
+        public AllocationModel.ResolutionScope CreateRowScope(int rowIndex, Calendars.ExecutionContext context, Storage.ObjectRunSpace parentObjectRunSpace, LogExpressions.ElementRunSpace elementRunSpace, Descriptors.StatisticsOption option)
+        {
+            App.Experiments.ModelRun run = GetRunContext(context, parentObjectRunSpace);
+            if (run == null)
+                throw new InvalidOperationException("A repeat group row can only be opened during a run.");
+            return run.GetResolutionScopePool().Acquire(this, context, parentObjectRunSpace, elementRunSpace, rowIndex, option);
+        }
+
+        /// <summary>
+        /// Key of the rows in effect for <paramref name="runSpace"/>: the row holding the resolved
+        /// group and the object run space holding its values (both null when unresolved).
+        /// </summary>
+        public AllocationModel.ResolutionKey Resolve(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace)
+        {
+            Storage.ObjectRunSpace groupRunSpace = null;
+            RepeatGroup group = ResolveGroup(runSpace, ref groupRunSpace);
+            return group == null ? new AllocationModel.ResolutionKey(null, null) : new AllocationModel.ResolutionKey(group.Bu(), groupRunSpace);
+        }
+
+        /// <summary>The value of the group in an expression: its row count in effect.</summary>
+        public double Evaluate(Calendars.ExecutionContext context, Storage.ObjectRunSpace parentObjectRunSpace, LogExpressions.ElementRunSpace elementRunSpace)
+        {
+            return GetRowCount(context, parentObjectRunSpace, elementRunSpace);
+        }
+
+        private static App.Experiments.ModelRun GetRunContext(Calendars.ExecutionContext context, Storage.ObjectRunSpace parentObjectRunSpace)
+        {
+            LogExpressions.ElementRunSpace runSpace = (LogExpressions.ElementRunSpace)parentObjectRunSpace ?? context as LogExpressions.ElementRunSpace ?? context?.ParentObjectRunSpace ?? context?.AssociatedObjectRunSpace;
+            return runSpace?.GetRunContext();
+        }
+        #endregion
+
         #region Xml
-        public override bool ShouldWriteOutToXMLUnder(ContextFlags context, Xml.ItemsDocumentWriter documentWriter) => rows.Count > 0;
+        public override bool ShouldWriteOutToXMLUnder(ContextFlags context, Xml.ItemsDocumentWriter documentWriter) => rows.Count > 0 || !IsBlank();
 
         public override void WriteToXml(System.Xml.XmlWriter writer, Xml.ItemsDocumentWriter documentWriter, HashSet<string> elementsWithoutXmlns)
         {
             writer.WriteStartElement("Property");
             writer.WriteAttributeString("Name", Name);
+            if (!IsBlank())
+                writer.WriteAttributeString("ReferencedProperty", base.StringValue);
             foreach (var row in rows)
                 row.WriteXml(writer, documentWriter);
             writer.WriteEndElement();
@@ -165,6 +328,9 @@ namespace Tables
         public override void ReadFromXml(System.Xml.XmlReader reader, Xml.XmlReadContext readContext)
         {
             rows.Clear();
+            string reference = reader.GetAttribute("ReferencedProperty");
+            if (!string.IsNullOrEmpty(reference))
+                base.SetStringValue(reference, null, PropertyKindHelper.Automatic());
             if (reader.IsEmptyElement)
             {
                 reader.Read();

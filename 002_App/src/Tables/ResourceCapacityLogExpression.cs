@@ -17,14 +17,14 @@ namespace Tables
 
 		protected override int GetLogExpressionCount(ObjectDefinition owner)
 		{
-			return owner.Cf().Count;
+			return owner.getDataCollection().Count;
 		}
 
 		protected override bool HasNamedExpression(ObjectDefinition owner, string name)
 		{
 			// Unlike the case-insensitive lookups used when reading logs, this name check is
 			// case-sensitive.
-			return owner.Cf().Find(e => e.GetExpressionName() == name) != null;
+			return owner.getDataCollection().Find(e => e.GetExpressionName() == name) != null;
 		}
 
 		protected override string WarningNomenPrefix
@@ -34,17 +34,17 @@ namespace Tables
 
 		protected override string WarningHeading
 		{
-			get { return ResourceStrings.afi(); }
+			get { return ResourceStrings.ResourceCapacityLogExpressionWarningHeading; }
 		}
 
 		protected override string WarningContent
 		{
-			get { return string.Format(ResourceStrings.afI(), GetExpressionName()); }
+			get { return string.Format(ResourceStrings.ResourceCapacityLogExpressionWarningContent, GetExpressionName()); }
 		}
 
 		protected override string ExpressionPropertyDescription
 		{
-			get { return ResourceStrings.afh(); }
+			get { return ResourceStrings.ResourceCapacityLogExpression_PropertyDescription_Expression; }
 		}
 
 		protected override string LogExpressionXmlElement
@@ -58,7 +58,7 @@ namespace Tables
 			{
 				// The owner supplies the new expression instance, which then loads its own
 				// settings from the element.
-				ResourceCapacityLogExpression expr = owner.ct();
+				ResourceCapacityLogExpression expr = owner.CreateResourceCapacityLogExpression();
 				expr.ReadXml(reader, scopedENames);
 				return expr;
 			}

@@ -16,23 +16,23 @@ namespace Tables
 
         protected override int GetLogExpressionCount(Storage.ObjectDefinition parent)
         {
-            return parent.Cd().Count;
+            return parent.getAnimationSettings().Count;
         }
 
         protected override bool HasNamedExpression(Storage.ObjectDefinition parent, string id)
         {
             // Unlike the case-insensitive lookup in ReadBinary, this name comparison is exact and
             // case-sensitive.
-            return parent.Cd().Find(u => u.GetExpressionName() == id) != null;
+            return parent.getAnimationSettings().Find(u => u.GetExpressionName() == id) != null;
         }
 
         protected override bool SupportsGanttDisplayType => true;
         protected override bool SupportsGanttShowInTooltips => true;
         protected override bool SupportsGanttShowInDropdowns => true;
         protected override string WarningNomenPrefix => "ResourceUsageLogExpression_";
-        protected override string WarningHeading => ResourceStrings.afP();
-        protected override string WarningContent => string.Format(ResourceStrings.afo(), GetExpressionName());
-        protected override string ExpressionPropertyDescription => ResourceStrings.afO();
+        protected override string WarningHeading => ResourceStrings.ResourceUsageLogExpressionWarningHeading;
+        protected override string WarningContent => string.Format(ResourceStrings.ResourceUsageLogExpressionWarningContent, GetExpressionName());
+        protected override string ExpressionPropertyDescription => ResourceStrings.ResourceUsageLogExpression_PropertyDescription_Expression;
         protected override string LogExpressionXmlElement => XmlElementName;
 
         private const string XmlElementName = "ResourceLogExpression";
@@ -43,7 +43,7 @@ namespace Tables
             // resource log expression.
             if (reader.Name == XmlElementName)
             {
-                var se = parent.cs();
+                var se = parent.CreateResourceLogExpression();
                 se.ReadXml(reader, ctx);
                 return se;
             }

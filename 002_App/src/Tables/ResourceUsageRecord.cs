@@ -32,6 +32,7 @@ using Xml;
 using UnitType = Dorvetec.DorvetecEnums.UnitType;
 using StringExtensions = Support.StringExtensions;
 using LicenseManager = Schedules.LicenseManager;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 namespace Tables
 {
@@ -863,7 +864,7 @@ namespace Tables
 
                 // The duration column is inserted right after End Time. If End Time is not found,
                 // FindIndex returns -1, and the column goes first.
-                var index = descriptors.FindIndex(r => r.Name == PropertyNames<StateDetail>.GetName(r2 => r2.EndTimeString));
+                var index = descriptors.FindIndex(r => r.Name == PropertyNames<StateDetail>.GetPropertyName(r2 => r2.EndTimeString));
                 descriptors.Insert(index + 1, new StateDetailDescriptor(model));
                 return new PropertyDescriptorCollection(descriptors.ToArray());
             }
@@ -964,7 +965,7 @@ namespace Tables
             // Services come from the property bag first and from the usage log's resource source
             // second. Without either, or without an active or trial licence, the list is returned
             // unchanged.
-            ServiceContainer services = propertyBagDefinition?.Context ?? usageLog?.GetResourceSource()?.GetServices();
+            ServiceContainer services = propertyBagDefinition?.Context ?? usageLog?.GetResourceSource()?.GetAppContext();
             if (services == null)
                 return returnList;
 
@@ -985,7 +986,7 @@ namespace Tables
             }
             if (propertyBagDefinition is Storage.ObjectDefinition objectDefinition)
             {
-                RunSpaceTableCache resourceTables = objectDefinition.GetTableCaches().GetForResource(ResourceName);
+                RunSpaceTableCache resourceTables = objectDefinition.GetScheduleHelper().CreateTableRunSpace(ResourceName);
                 if (resourceTables.CollectEntries() != null)
                 {
                     foreach (TableReference row in resourceTables.CollectEntries())
@@ -1278,7 +1279,7 @@ namespace Tables
                 throw new ArgumentNullException(nameof(columnName));
             // The column name is matched case-insensitively against the model's resource log
             // expressions.
-            ResourceLogExpression column = usageLog.GetResourceSource().GetModel().GetResourceLogExpressions().Find(p => string.Compare(p.GetExpressionName(), columnName, true) == 0);
+            ResourceLogExpression column = usageLog.GetResourceSource().GetObjectDefinition().getAnimationSettings().Find(p => string.Compare(p.GetExpressionName(), columnName, true) == 0);
             if (column == null)
                 throw new ArgumentException("Custom column not found", nameof(columnName));
             return expressionValues.GetResultValue(column, null, HasEndTime);
@@ -1295,7 +1296,7 @@ namespace Tables
         {
             if (logExpressionName == null)
                 throw new ArgumentNullException("columnName");
-            ResourceLogExpression column = usageLog.GetResourceSource().GetModel().GetResourceLogExpressions().Find(p => string.Compare(p.GetExpressionName(), logExpressionName, true) == 0);
+            ResourceLogExpression column = usageLog.GetResourceSource().GetObjectDefinition().getAnimationSettings().Find(p => string.Compare(p.GetExpressionName(), logExpressionName, true) == 0);
             // Unlike GetCustomColumnValue, an unknown name returns null instead of throwing.
             if (column == null)
                 return null;
@@ -1312,7 +1313,7 @@ namespace Tables
                 {
                     foreach (var target in row.AsTable().GetModel().GetTargets())
                     {
-                        yield return row.AsTable().GetBindingHub().GetTargetResult(row.Count(), target);
+                        yield return row.AsTable().GetBindingHub().GetResult(row.Count(), target);
                     }
                 }
             }
@@ -1328,8 +1329,8 @@ namespace Tables
                     // the table's current rows, which keeps a shrunken table from being indexed
                     // out of range.
                     if (node.AsTable() != null && node.AsTable().GetModel().IsInitialized() &&
-                        node.Count() < node.AsTable().GetTableInfo().Rows().Count &&
-                        node.AsTable().GetTableInfo().Rows()[node.Count()] == nodeDefinition)
+                        node.Count() < node.AsTable().GetTableInfo().Rows.Count &&
+                        node.AsTable().GetTableInfo().Rows[node.Count()] == nodeDefinition)
                         return true;
                 }
             }

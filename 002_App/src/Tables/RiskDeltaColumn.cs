@@ -38,7 +38,7 @@ internal class RiskDeltaColumn : DoubleColumnBase
 
     protected override double GetValueFrom(TargetResult result)
     {
-        return result.Mean();
+        return result.Mean;
     }
 
     public override object GetValue(object component)

@@ -135,10 +135,10 @@ namespace Tables
             if (!z.HasFlag(AutoCompleteOptions.IncludeTables))
             {
                 AutoCompleteChoice choice = new AutoCompleteChoice(
-                    DateTimeCompletion.Instance().Keyword(),
+                    DateTimeCompletion.Instance.Keyword,
                     AutoCompleteChoiceType.Keyword,
                     Dorvetec.AutoCompleteChoiceCategory.TableReference,
-                    DateTimeCompletion.Instance().Description(),
+                    DateTimeCompletion.Instance.Description,
                     null);
                 choice.SetMarked(true);
                 y.Add(choice);
@@ -152,8 +152,8 @@ namespace Tables
         {
             // The keyword is matched case-insensitively. Any other text returns null, and the base
             // class is not consulted.
-            if (StringExtensions.IsSameIgnoreCase(DateTimeCompletion.Instance().Keyword(), y))
-                return DateTimeCompletion.Instance();
+            if (StringExtensions.IsSameIgnoreCase(DateTimeCompletion.Instance.Keyword, y))
+                return DateTimeCompletion.Instance;
 
             return null;
         }

@@ -50,11 +50,11 @@ namespace Tables
         {
             // Clear the old resolution first, so a failed compile leaves table and column null and
             // StringValue falls back to the raw text.
-            this.ClearCompileErrors();
+            this.I(null);
             this.table = null;
             this.column = null;
-            String y = this.NormalizeExpression(base.expressionText);
-            if (this.IsValueEmpty(null))
+            String y = this.NormalizeValue(base.stringValue);
+            if (string.IsNullOrEmpty(y))
             {
                 if (GetDefinition().RequiredValue)
                 {
@@ -74,7 +74,7 @@ namespace Tables
             {
                 return ResourceStrings.ErrorInvalidSyntax();
             }
-            BoundTable aa = ElementCollections.GetObjectTables().Find(z[0]);
+            BoundTable aa = this.GetOwningModel()?.GetScheduleHelper().FindTable(z[0]);
             if (aa != null)
             {
                 PropertyDefinition ab = aa.GetModel().FindProperty(z[1]);
@@ -99,22 +99,25 @@ namespace Tables
         }
         public NodeBinding ResolveValue(TokenRunSpace2 y, ObjectRunSpace z)
         {
-            if (this.referencedProperty == null)
+            if (!this.IsAReference())
             {
                 return new NodeBinding(this.GetTable(), z, this.column);
             }
-            ObjectRunSpace aa = null;
-            // The run space that owns the referenced property is returned through aa and used in
-            // the binding.
-            TableColumnReference ab = this.ResolveReferencedProperty(y, z, ref aa, -1) as TableColumnReference;
-            return new NodeBinding(ab.GetTable(), aa, ab.column);
+            // The text names a property of the object; that property's table and column are
+            // bound for the object's run space. A reference that can't be followed binds nothing.
+            TableColumnReference ab = this.ResolveReference(z) as TableColumnReference;
+            if (ab == null)
+            {
+                return new NodeBinding(null, z, null);
+            }
+            return new NodeBinding(ab.GetTable(), z, ab.column);
         }
         public override void UpdateForParentObjectTableChange(BoundTable y, ChangeScope z)
         {
             // Only removing the exact bound table clears the value; other changes go to the base.
-            if ((((this.GetTable() != null) && (this.GetTable() == y)) && (z == ChangeScope.Removed)))
+            if ((((this.GetTable() != null) && (this.GetTable() == y)) && (z == ChangeScope.Scope0)))
             {
-                this.AssignValue(null);
+                base.StringValue = string.Empty;
             }
             else
             {
@@ -123,9 +126,9 @@ namespace Tables
         }
         public override void UpdateForParentObjectTableColumnChange(BoundTable y, PropertyDefinition z, ChangeScope aa)
         {
-            if (((((this.GetTable() != null) && (this.GetTable() == y)) && ((this.column != null) && (this.column == z))) && (aa == ChangeScope.Removed)))
+            if (((((this.GetTable() != null) && (this.GetTable() == y)) && ((this.column != null) && (this.column == z))) && (aa == ChangeScope.Scope0)))
             {
-                this.AssignValue(null);
+                base.StringValue = string.Empty;
             }
             else
             {

@@ -40,7 +40,7 @@ namespace Tables
         /// </summary>
         public CalendarDefinition FindEntry(ExecutionContext context, ObjectRunSpace runSpace)
         {
-            return this.E(context, runSpace) as CalendarDefinition;
+            return this.ResolveReference(runSpace)?.GetObjectValue as CalendarDefinition;
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Tables
         /// </summary>
         public CalendarDefinition FindEntryInScope(ExecutionContext context, ObjectRunSpace runSpace, ElementRunSpace scope, int index)
         {
-            return base.A(context, runSpace, scope, index) as CalendarDefinition;
+            return base.ResolveObjectValue(context, runSpace, index) as CalendarDefinition;
         }
 
         public override void UpdateForNewPropertyDefinition()
@@ -78,7 +78,7 @@ namespace Tables
             schedule = null;
 
             nameMatch.targetName = this.o(ejL);
-            if (this.n(null))
+            if (this.IsBlank())
             {
                 // An empty value is an error only when the definition requires a value; otherwise
                 // it compiles as valid with no schedule.
@@ -93,20 +93,20 @@ namespace Tables
 
             ScheduleType scheduleType = ((SchedulePropertyDefinition)(object)BU()).TypeOfSchedule;
 
-            var collections = ElementCollections;
+            var collections = GetOwningModel();
             if (collections != null)
             {
                 SearchState search = new SearchState();
                 search.matcher = nameMatch;
                 // Both searches always run; the work schedule match is held in the search state in
                 // case no table schedule matches.
-                search.dUb = CollectionHelper.Wrap<WorkSchedule>(collections.getExperimentSetup().A()).FirstOrDefault(search.matcher.MatchesName);
-                CalendarDefinition foundSchedule = CollectionHelper.Wrap<TableSchedule>(collections.getExperimentSetup().B()).FirstOrDefault(search.A);
+                search.workSchedule = CollectionHelper.Wrap<WorkSchedule>(collections.getExperimentSetup().GetSchedules()).FirstOrDefault(search.matcher.MatchesName);
+                CalendarDefinition foundSchedule = CollectionHelper.Wrap<TableSchedule>(collections.getExperimentSetup().GetExceptions()).FirstOrDefault(search.MatchesTableSchedule);
                 // A table schedule found by the second search takes precedence over the work
                 // schedule.
                 if (foundSchedule == null)
                 {
-                    foundSchedule = search.dUb;
+                    foundSchedule = search.workSchedule;
                 }
 
                 // A match is accepted only for the default schedule type; any other type, or no
@@ -117,12 +117,12 @@ namespace Tables
                     return null;
                 }
 
-                return global::Localization.ResourceStrings.CompileErrorInvalidScheduleReference();
+                return global::Localization.ResourceStrings.CompileErrorInvalidScheduleReference;
             }
 
             // Without element collections nothing can be looked up, so the name is reported
             // invalid.
-            return global::Localization.ResourceStrings.CompileErrorInvalidScheduleName();
+            return global::Localization.ResourceStrings.CompileErrorInvalidScheduleName;
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace Tables
                 this.BU().Name,
                 this.BU().GetCategory(r),
                 this.ejP,
-                this.b(r),
+                this.GetDisplayValue(r),
                 PropertyGridFeel.editlist,
                 this.BU().GetDisplayName(r), 
                 this.BU().GetDescription(r, false), 
@@ -209,6 +209,16 @@ namespace Tables
         private sealed partial class SearchState
         {
             public NameMatchState matcher;
+
+            /// <summary>
+            /// The work schedule with the name, if any; used when no table schedule has it.
+            /// </summary>
+            public WorkSchedule workSchedule;
+
+            internal bool MatchesTableSchedule(TableSchedule candidate)
+            {
+                return StringExtensions.IsSameIgnoreCaseAlt(matcher.targetName, candidate.Name);
+            }
         }
     }//class
 }//namespace

@@ -20,9 +20,9 @@ namespace Tables
     /// property), its states (held by a table-state definition), its targets, and the per-column
     /// and per-state options for planning, Gantt and keeping values between runs.
     /// </summary>
-    internal class TableModel
+    internal partial class TableModel
     {
-        private readonly bool isInputTable;
+        private bool isInputTable;
         private BoundTable table;
         private TableDefinition definition;
         private TableStateDefinition stateDefinition;
@@ -133,7 +133,7 @@ namespace Tables
         /// <summary>
         /// True for a key column of this table; rows are placed by their key value.
         /// </summary>
-        public bool J(PropertyDefinition column) => column is TableKeyProperty && aG().IndexOf(column) >= 0;
+        public bool IsKeyProperty(PropertyDefinition column) => column is TableKeyProperty && aG().IndexOf(column) >= 0;
 
         internal void OnFieldRemoved(PropertyDefinition column)
         {
@@ -166,20 +166,20 @@ namespace Tables
         #endregion
 
         #region Column options
-        public bool m(PropertyDefinition column) => hiddenInPlanning.Contains(column);
+        public bool IsHiddenProperty(PropertyDefinition column) => hiddenInPlanning.Contains(column);
 
         public void A(PropertyDefinition column, bool hidden)
         {
             if (Set(hiddenInPlanning, column, hidden))
-                visibilityChanged?.Invoke(new RowPropertyDescriptor(column), !hidden, N(column));
+                visibilityChanged?.Invoke(new RowPropertyDescriptor(column), !hidden, IsEditableProperty(column));
         }
 
-        public bool N(PropertyDefinition column) => editableInPlanning.Contains(column);
+        public bool IsEditableProperty(PropertyDefinition column) => editableInPlanning.Contains(column);
 
         public void a(PropertyDefinition column, bool editable)
         {
             if (Set(editableInPlanning, column, editable))
-                editableChanged?.Invoke(new RowPropertyDescriptor(column), !m(column), editable);
+                editableChanged?.Invoke(new RowPropertyDescriptor(column), !IsHiddenProperty(column), editable);
         }
 
         public bool O(PropertyDefinition column) => visibleInGantt.Contains(column);
@@ -267,9 +267,12 @@ namespace Tables
         /// <summary>
         /// The index state that keys the rows, or null.
         /// </summary>
-        public StateVariableDefinition az() => be().OfType<TableIndexProperty>().FirstOrDefault();
+        /// <summary>
+        /// The foreign key state that identifies a row of the table; null when there is none.
+        /// </summary>
+        public StateVariableDefinition GetKeyState() => be().OfType<TableIndexProperty>().FirstOrDefault();
 
-        public bool e(StateVariableDefinition state) => statesHiddenInPlanning.Contains(state);
+        public bool IsHiddenState(StateVariableDefinition state) => statesHiddenInPlanning.Contains(state);
 
         public void A(StateVariableDefinition state, bool hidden) => Set(statesHiddenInPlanning, state, hidden);
 
@@ -312,7 +315,7 @@ namespace Tables
         #endregion
 
         #region Targets
-        public IList<TableTarget> bG() => targets;
+        public IList<TableTarget> GetTargets() => targets;
 
         public void ForEachTarget(Action<TableTarget> action)
         {

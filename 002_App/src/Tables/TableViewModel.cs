@@ -50,7 +50,7 @@ namespace Tables
                 // The comparer ignores case, so "A" and "a" count as the same key value.
                 Dictionary<string, PropertyInstance> uniqueValues = new Dictionary<string, PropertyInstance>(StringExtensions.IgnoreCaseComparer());
                 BoundTable modelElement = table.DataSource.au();
-                foreach (TableRow row in modelElement.GetTableInfo().d())
+                foreach (TableRow row in modelElement.GetTableInfo().Rows)
                 {
                     PropertyInstance value = row[key.CxV];
                     // If the value has the same name as an existing value, both are marked as duplicates.
@@ -63,11 +63,11 @@ namespace Tables
                         if (existing.ejo == null)
                         {
                             existing.H(ResourceStrings.ErrorDuplicateKeyValue());
-                            modelElement.Parent.C(existing);
+                            modelElement.Parent.SetPropertyError(existing, existing.Name);
                         }
 
                         value.H(ResourceStrings.ErrorDuplicateKeyValue());
-                        modelElement.Parent.C(value);
+                        modelElement.Parent.SetPropertyError(value, value.Name);
                     }
                     else
                     {
@@ -113,7 +113,7 @@ namespace Tables
                 return;
 
             // Only key columns of the bound table are checked; other properties are left alone.
-            if (this.definition is TableDefinition table && table.DataSource?.J(prop.BU()) == true)
+            if (this.definition is TableDefinition table && table.DataSource?.IsKeyProperty(prop.BU()) == true)
             {
                 foreach (KeyValuePair<CellKey, TableRowBindingList> pair in pendingReferences)
                 {
@@ -140,14 +140,14 @@ namespace Tables
                 }
 
                 // Checked later, when the scope is exited
-                if (this.LoadScope.IsActive())
+                if (this.LoadScope.IsActive)
                 {
                     this.pendingTables.Add(prop.BU());
                     return;
                 }
 
                 BoundTable modelElement = table.DataSource.au();
-                foreach (TableRow otherRow in modelElement.GetTableInfo().d())
+                foreach (TableRow otherRow in modelElement.GetTableInfo().Rows)
                 {
                     PropertyInstance otherValue = otherRow[prop.BU().CxV];
                     // The edited cell itself is skipped, so only a different row holding the same
@@ -155,7 +155,7 @@ namespace Tables
                     if (!ReferenceEquals(otherValue, prop) && StringExtensions.IsSameIgnoreCaseAlt(otherValue.ejP, prop.ejP))
                     {
                         otherValue.H(ResourceStrings.ErrorDuplicateKeyValue());
-                        modelElement.Parent?.C(otherValue);
+                        modelElement.Parent?.SetPropertyError(otherValue, otherValue.Name);
                         msg = ResourceStrings.ErrorDuplicateKeyValue();
                         // Stops at the first repeat found, so at most one other row is marked in
                         // each call.
@@ -170,7 +170,7 @@ namespace Tables
         public override object PropertyUpdated(PropertyInstance value, bool initializingPropertyGrid, object oldValue)
         {
             TableDefinition table = this.definition as TableDefinition;
-            if (table.DataSource.J(value.BU()))
+            if (table.DataSource.IsKeyProperty(value.BU()))
             {
                 BoundTable modelElement = table.DataSource.au();
                 // References held by the other rows are cleared before the edited row is replaced,
@@ -214,16 +214,16 @@ namespace Tables
         {
             // Nothing is cleared while a load scope is active; loaded values are taken as they
             // stand.
-            if (this.LoadScope.IsActive()) return;
+            if (this.LoadScope.IsActive) return;
 
-            if (this.DeferScope.IsActive())
+            if (this.DeferScope.IsActive)
             {
                 // Queued operations are run in order when the outermost defer scope exits.
                 this.pendingTableReferenceOperations.Add(Tuple.Create(modelElement, value));
                 return;
             }
 
-            foreach (TableRow otherRow in modelElement.GetTableInfo().d())
+            foreach (TableRow otherRow in modelElement.GetTableInfo().Rows)
             {
                 PropertyInstance otherValue = otherRow[value.BU().CxV];
                 if (!ReferenceEquals(otherValue, value) && otherValue.ejo != null)
@@ -239,7 +239,7 @@ namespace Tables
             // Each key cell of the new row is inserted at its index before the whole row is added.
             for (int i = 0; i < row.Count; i++)
             {
-                if (model.J(row[i].BU()))
+                if (model.IsKeyProperty(row[i].BU()))
                     model.au().InsertRowAt(row, row[i], index);
             }
             model.au().AddRow(row);
@@ -251,7 +251,7 @@ namespace Tables
             TableModel model = (this.definition as TableDefinition).DataSource;
             for (int i = 0; i < row.Count; i++)
             {
-                if (model.J(row[i].BU()))
+                if (model.IsKeyProperty(row[i].BU()))
                 {
                     // The row's key cells are re-inserted and other rows' references cleared
                     // before the row itself is removed.
@@ -283,7 +283,7 @@ namespace Tables
             if (grid.GetColumns2() != null)
             {
                 foreach (TableListDescriptor column in grid.GetColumns2()
-                    .GroupBy(keyColumn => keyColumn.ejh)
+                    .GroupBy(keyColumn => keyColumn.OwnerTable)
                     .SelectMany(columnsByTable =>
                     {
                         // The flag is set when more than one column points to the same table, for
@@ -291,7 +291,7 @@ namespace Tables
                         bool isMultiple = columnsByTable.Count() > 1;
                         return columnsByTable.Select(keyColumn =>
                         {
-                            string tableName = keyColumn.ejh?.Name ?? string.Empty;
+                            string tableName = keyColumn.OwnerTable?.Name ?? string.Empty;
                             bool hasMatchingProperty = grid?.GetModel()?.bD()?.Any(property => string.Equals(property.Name, tableName, StringComparison.OrdinalIgnoreCase)) ?? false;
                             return new TableListDescriptor(keyColumn, hasMatchingProperty, isMultiple);
                         });
@@ -315,7 +315,7 @@ namespace Tables
                 properties.Add(column);
             }
 
-            grid.GetModel().A(new Action<StateVariableDefinition>(state => TableModel.A(state, grid.Parent != null ? grid.Parent.dnk : null, descriptor => properties.Add(descriptor))));
+            grid.GetModel().A(new Action<StateVariableDefinition>(state => TableModel.A(state, grid.Parent != null ? grid.Parent.Coordinator : null, descriptor => properties.Add(descriptor))));
             grid.GetModel().A(new Action<TableTarget>(target => target.AddPropertyDescriptors(grid.GetBindingHub(), descriptor => properties.Add(descriptor))));
 
             base.GetAdditionalItemProperties(properties, item);
@@ -326,11 +326,11 @@ namespace Tables
             BoundTable grid = (this.definition as TableDefinition).DataSource.au();
             // Errors from the binding hub come first, then those from the change tracker, then the
             // base errors.
-            string error = grid.GetBindingHub().A(item, column);
+            string error = grid.GetBindingHub().ValidateTarget(item, column);
             if (error != null)
                 return error;
             else
-                error = grid.GetChangeTracker().A(item, column);
+                error = grid.GetChangeTracker().GetConflictMessage(item, column);
             if (error != null)
                 return error;
             return base.GetErrorFor(item, column);
@@ -351,7 +351,7 @@ namespace Tables
             }
             else
             {
-                object detailsForCell = grid.GetBindingHub().a(item, column);
+                object detailsForCell = grid.GetBindingHub().GetCellValue(item, column);
                 if (detailsForCell != null)
                     return detailsForCell;
             }

@@ -22,7 +22,7 @@ namespace Tables
         }
         public override TreeItem GetGridItemProperties(ContextFlags flags)
         {
-            TreeItem item = new(BU().Name, BU().GetCategory(flags), ejP, this.b(flags), PropertyGridFeel.list, BU().GetDisplayName(flags), BU().GetDescription(flags, false), new ReferenceProperty<string>(this, GetText, SetText));
+            TreeItem item = new(BU().Name, BU().GetCategory(flags), ejP, this.GetDisplayValue(flags), PropertyGridFeel.list, BU().GetDisplayName(flags), BU().GetDescription(flags, false), new ReferenceProperty<string>(this, GetText, SetText));
             return item;
         }
 
@@ -48,7 +48,7 @@ namespace Tables
             definition = null;
             string name = this.o(ejL);
 
-            if (this.n(null))
+            if (this.IsBlank())
             {
                 if (BU().RequiredValue)
                 {
@@ -63,12 +63,12 @@ namespace Tables
             // general lookup still runs.
             if (StringExtensions.IsSameIgnoreCase(name, TokenDefinition.DefaultTokenTypeName))
             {
-                definition = TokenDefinition.GetDefinition(ejl);
+                definition = TokenDefinition.GetDefinition(Services);
             }
 
             if (definition == null)
             {
-                definition = ElementCollections.Cx().A(name);
+                definition = GetOwningModel()?.GetTokenDefinitions().Find(name);
             }
 
             if (definition == null)
@@ -86,12 +86,12 @@ namespace Tables
             if ((object)definition == (object)tokenDefinition)
             {
                 // Scopes other than None and Buf leave the property unchanged.
-                if (scope == ChangeScope.None)
+                if (scope == ChangeScope.Scope0)
                 {
                     this.I(null);
                     return;
                 }
-                else if (scope == ChangeScope.Buf)
+                else if (scope == ChangeScope.Scope1)
                 {
                     base.A(default(PropertyInstance.PropertyKindHelper?), null);
                 }

@@ -57,16 +57,66 @@ namespace Tables
         #region Initialization
         internal override void InitializeStateImpl(Bindings.StateInstance.InitializationMode mode)
         {
-            // Mode None leaves the state as it is. Every other mode runs the same routine as a
-            // reset.
-            if (mode != Bindings.StateInstance.InitializationMode.None)
-            {
-                aC();
-            }
+            // Both the initial and the reset mode run the same routine as a reset.
+            InitializeValues();
         }
         internal override void ResetState()
         {
-            aC();
+            InitializeValues();
+        }
+
+        /// <summary>
+        /// Allocates the values for the current sizes and gives each its initial value. A state
+        /// bound to a table or repeat group takes its values from the rows' counting columns, row
+        /// by row; any other state gives every element the element type's initial value.
+        /// </summary>
+        private void InitializeValues()
+        {
+            int total = ComputeTotalSize();
+            if (total < 0)
+            {
+                Store = null;
+                return;
+            }
+            if (Store == null || Store.Capacity != total)
+            {
+                Store = new ComponentExtensions.FixedArray<T0>(total);
+            }
+            Storage.ObjectRunSpace container = (Owner as Storage.ObjectRunSpace) ?? Owner.ParentRunSpace;
+            Bindings.StateVariableDefinition definition = this.GetStateVariable().Definition;
+            System.Collections.Generic.IList<Bindings.TableRow> rows = null;
+            System.Collections.Generic.List<Properties2.PropertyDefinition> columns = null;
+            bool fromRepeatGroup = false;
+            if (definition.GetBoundTable() != null)
+            {
+                rows = definition.GetBoundTable().GetTableInfo().Rows;
+                columns = definition.GetBoundTable().GetModel().GetColumnList().FindAll(CanSizeArray);
+            }
+            else if (definition.GetBoundList() != null && Owner.ElementDefinition?.propertyGroup[definition.GetBoundList().PropertyIndex] is Tables.RepeatGroup group)
+            {
+                rows = group.Rows;
+                columns = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(definition.GetBoundList().Definitions.GetPropertyList(), CanSizeArray));
+                fromRepeatGroup = true;
+            }
+            T0 initial = DefaultElement.GetInitialValue(this, container);
+            for (int position = 0; position < total; position++)
+            {
+                T0 value = initial;
+                if (rows != null && columns.Count > 0)
+                {
+                    int row = position / columns.Count;
+                    int column = position % columns.Count;
+                    if (row < rows.Count)
+                    {
+                        Properties2.PropertyInstance cell = rows[row][columns[column].CxV];
+                        Expressions2.ExpressionValue cellValue = fromRepeatGroup
+                            ? GetRepeatGroupValueForArrayInitialization(new AllocationModel.ElementHandle<Properties2.PropertyInstance>(cell), row, container)
+                            : GetTableValueForArrayInitialization(cell, container);
+                        value = DefaultElement.FromExpressionResult(initial, cellValue, position, this);
+                    }
+                }
+                Store[position] = value;
+            }
         }
         #endregion
         #region Properties
@@ -98,7 +148,7 @@ namespace Tables
         {
             get
             {
-                return this.GetStateVariable().Definition.bN();
+                return this.GetStateVariable().Definition.GetDimensionCount();
             }
         }
 
@@ -116,7 +166,7 @@ namespace Tables
         /// </summary>
         public int ComputeIndex(uint[] indices, Bindings.StateInstance state)
         {
-            return this.GetStateVariable().Definition.A(indices, state);
+            return this.GetStateVariable().Definition.GetFlatIndex(indices, state);
         }
         #endregion #Properties
         #region Public methods
@@ -131,9 +181,9 @@ namespace Tables
                 // Only the first two sizes are kept as row and column counts, and a third
                 // dimension affects only the total. Sizes 2 x 3 x 4 give Rows 2, Columns 3 and a
                 // total of 24. Any size of 0 makes the total 0.
-                for (uint dimension = 0; dimension < this.GetStateVariable().Definition.bN(); dimension++)
+                for (uint dimension = 0; dimension < this.GetStateVariable().Definition.GetDimensionCount(); dimension++)
                 {
-                    uint size = this.GetStateVariable().Definition.A(dimension, this);
+                    uint size = this.GetStateVariable().Definition.GetDimensionSize(dimension, this);
                     if (dimension == 0)
                     {
                         rowCount = (int)size;
@@ -167,7 +217,7 @@ namespace Tables
             {
                 return;
             }
-            Store.A(position, value);
+            Store[position] = value;
         }
 
         /// <summary>
@@ -181,7 +231,7 @@ namespace Tables
                 // With equal capacity the existing store is refilled in place. Otherwise a new
                 // store is built from the source. If the source has no store, this state keeps its
                 // own values.
-                if (Store != null && Store.Capacity() == other.Store.Capacity())
+                if (Store != null && Store.Capacity == other.Store.Capacity)
                 {
                     Store.CopyFrom(other.Store);
                     return;
@@ -240,7 +290,7 @@ namespace Tables
         public override Bindings.StateInstance.NotificationScope ComputeNormalizedArrayIndex(Properties.ExpressionBinding[] indices, Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, Bindings.StateInstance state, Properties.IErrorReporter errors)
         {
             // A count mismatch returns Any before any index expression is evaluated.
-            if (indices.Length != this.GetStateVariable().Definition.bN())
+            if (indices.Length != this.GetStateVariable().Definition.GetDimensionCount())
             {
                 return Bindings.StateInstance.NotificationScope.Any;
             }
@@ -251,7 +301,7 @@ namespace Tables
                     // An index of 0 becomes -1 and wraps to uint.MaxValue, so the bound check
                     // rejects it instead of treating it as position 0.
                     uint index = (uint)ToZeroBased(indices[0].ResolveIndex(0, context, runSpace, state, errors));
-                    if (index >= this.GetStateVariable().Definition.A(0, this))
+                    if (index >= this.GetStateVariable().Definition.GetDimensionSize(0, this))
                     {
                         return Bindings.StateInstance.NotificationScope.Any;
                     }
@@ -264,7 +314,7 @@ namespace Tables
                 // 1 * 4 = 6.
                 for (int dimension = (int)Dimensions - 1; dimension >= 0; dimension--)
                 {
-                    uint size = this.GetStateVariable().Definition.A((uint)dimension, this);
+                    uint size = this.GetStateVariable().Definition.GetDimensionSize((uint)dimension, this);
                     // A 1-based index of 0 or less becomes negative and wraps to a large uint, so
                     // the size check below rejects it as out of range.
                     uint dimensionIndex = (uint)ToZeroBased(indices[dimension].ResolveIndex(dimension, context, runSpace, state, errors));
@@ -293,7 +343,7 @@ namespace Tables
             {
                 throw new DorvetecRuntimeException(string.Format(Localization.ResourceStrings.ErrorCantGetValueForUninitializedStateArray(), Name));
             }
-            return DefaultElement.ToExpressionResult(Store.A(scope.Value), index, this);
+            return DefaultElement.ToExpressionResult(Store[scope.Value], index, this);
         }
 
         /// <summary>
@@ -306,8 +356,8 @@ namespace Tables
                 throw new DorvetecRuntimeException(string.Format(Localization.ResourceStrings.ErrorCantSetValueForUninitializedStateArray(), Name));
             }
             // The converter gets the current element, so the new value can depend on the old one.
-            T0 current = Store.A(scope.Value);
-            Store.A(scope.Value, DefaultElement.FromExpressionResult(current, value, index, this));
+            T0 current = Store[scope.Value];
+            Store[scope.Value] = DefaultElement.FromExpressionResult(current, value, index, this);
             // Notification follows the write, so listeners read the new value at this position.
             this.NotifyChange(scope, Bindings.StateInstance.ChangeKind.None, -1);
         }
@@ -321,8 +371,8 @@ namespace Tables
         public override void SetValueWithoutRunSpaceNotificationsAt(Bindings.StateInstance.NotificationScope scope, int index, Expressions2.ExpressionValue value)
         {
             // Unlike SetValueAt, this raises no change notification.
-            T0 current = Store.A(scope.Value);
-            Store.A(scope.Value, DefaultElement.FromExpressionResult(current, value, index, this));
+            T0 current = Store[scope.Value];
+            Store[scope.Value] = DefaultElement.FromExpressionResult(current, value, index, this);
         }
         /// <summary>
         /// Returns the formatted value at the given indices
@@ -330,7 +380,7 @@ namespace Tables
         public override string FormattedValueAt(Descriptors.IStatisticsSettings settings, uint[] indices, int index)
         {
             int position = this.ComputeIndex(indices, this);
-            return DefaultElement.FormattedValue(settings, Store.A(position), index, this);
+            return DefaultElement.FormattedValue(settings, Store[position], index, this);
         }
         #endregion
     }
@@ -370,13 +420,21 @@ namespace Tables
 
         internal override void InitializeStateImpl(Bindings.StateInstance.InitializationMode mode)
         {
-            // Unlike the array state, every initialization mode, including None, runs the same
-            // routine as a reset.
-            ab();
+            // Unlike the array state, every initialization mode runs the same routine as a reset.
+            ResetToInitialValue();
         }
         internal override void ResetState()
         {
-            ab();
+            ResetToInitialValue();
+        }
+
+        /// <summary>
+        /// The stored value becomes the initial value the element type gives for the containing
+        /// object.
+        /// </summary>
+        private void ResetToInitialValue()
+        {
+            StoredValue = calculator.GetInitialValue(this, ContainingObject);
         }
 
         public override void InitializeStatistics()

@@ -17,10 +17,10 @@ namespace Tables
         /// Counts the model's transporter log expressions, which the base uses when naming or
         /// checking expressions.
         /// </summary>
-        protected override int GetLogExpressionCount(ObjectDefinition model) => model.GetTransporterLogExpressions().Count;
+        protected override int GetLogExpressionCount(ObjectDefinition model) => model.getResourceSettings().Count;
 
         protected override bool HasNamedExpression(ObjectDefinition model, string parameterName)
-            => model.GetTransporterLogExpressions().Find(logExpr => logExpr.GetExpressionName() == parameterName) != null;
+            => model.getResourceSettings().Find(logExpr => logExpr.GetExpressionName() == parameterName) != null;
 
         protected override bool SupportsGanttShowInTooltips => true;
 

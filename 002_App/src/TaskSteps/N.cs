@@ -32,7 +32,7 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StartTasksTaskSequenceNameDisplayName(),
                 Description = ResourceStrings.StartTasksTaskSequenceNameDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -40,14 +40,14 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StartTasksObjectTypeDisplayName(),
                 Description = ResourceStrings.StartTasksObjectTypeDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = Dorvetec.DorvetecEnums.StartTasksObjectType.Entity.ToString()
             };
             ElementReferenceProperty objectReference = new ElementReferenceProperty("Object")
             {
                 DisplayName = ResourceStrings.StartTasksObjectDisplayName(),
                 Description = ResourceStrings.StartTasksObjectDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions()
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions
             };
             ((PropertyDefinition)objectReference).SwitchProperty = objectTypeProperty;
             // The Object reference is shown only for the ObjectType enum value numbered 2. For
@@ -60,14 +60,14 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StartTasksRandomNumberStreamDisplayName(),
                 Description = ResourceStrings.StartTasksRandomNumberStreamDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = "0"
             };
             EnumProperty tokenWaitActionProperty = new EnumProperty("TokenWaitAction", typeof(Dorvetec.DorvetecEnums.StartTasksTokenWaitAction))
             {
                 DisplayName = ResourceStrings.StartTasksTokenWaitActionDisplayName(),
                 Description = ResourceStrings.StartTasksTokenWaitActionDescription(),
-                CategoryName = ResourceStrings.CategoryAdvancedOptions(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.Continue.ToString()
             };
             GetRootPropertyGroup().Add(taskSequenceNameProperty);
@@ -188,14 +188,14 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StipulateStipulationTypeDisplayName(),
                 Description = ResourceStrings.StipulateStipulationTypeDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = Dorvetec.DorvetecEnums.StipulationType.EntityHolds.ToString()
             };
             ExpressionProperty entityProperty = new ExpressionProperty("Entity")
             {
                 DisplayName = ResourceStrings.StipulateCandidateEntityDisplayName(),
                 Description = ResourceStrings.StipulateCandidateEntityDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -203,7 +203,7 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StipulateNodeListDisplayName(),
                 Description = ResourceStrings.StipulateNodeListDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -215,7 +215,7 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StipulateResourceOrListDisplayName(),
                 Description = ResourceStrings.StipulateResourceOrListDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -225,7 +225,7 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StipulateEntityToFollowDisplayName(),
                 Description = ResourceStrings.StipulateEntityToFollowDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -237,7 +237,7 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StipulatePriorUsageCountDisplayName(),
                 Description = ResourceStrings.StipulatePriorUsageCountDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic()
+                CategoryName = ResourceStrings.CategoryName_BasicLogic
             };
             ((PropertyDefinition)priorUsageCountProperty).SwitchProperty = stipulationTypeProperty;
             priorUsageCountProperty.SwitchValues = $"{Dorvetec.DorvetecEnums.StipulationType.EntityHolds},{Dorvetec.DorvetecEnums.StipulationType.ResourceHolds}";
@@ -245,7 +245,7 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StipulateRequiredNodeDisplayName(),
                 Description = ResourceStrings.StipulateRequiredNodeDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -258,7 +258,7 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StipulateResourceListDisplayName(),
                 Description = ResourceStrings.StipulateResourceListDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -268,7 +268,7 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StipulateRequiredResourceDisplayName(),
                 Description = ResourceStrings.StipulateRequiredResourceDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -281,7 +281,7 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StipulateRoutingGroupDisplayName(),
                 Description = ResourceStrings.StipulateRoutingGroupDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -291,7 +291,7 @@ namespace TaskSteps
             {
                 DisplayName = ResourceStrings.StipulateSeizeLocationDisplayName(),
                 Description = ResourceStrings.StipulateSeizeLocationDescription(),
-                CategoryName = ResourceStrings.CategoryBasicLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };

@@ -20,10 +20,10 @@ namespace Textures
         /// <param name="bIsMandatoryForState"></param>
         public AccelerationPropertyBag(string Name, bool bIsOptional, bool bIsMandatoryForState) : base(Name, bIsOptional, bIsMandatoryForState)
 		{
-			// Registration order sets the slots read below: Acceleration is Dom[1] and
-			// AccelerationDuration is Dom[2], so these two lines must stay in this order.
-			AddNewDomainProperty("Acceleration", 0.0, Localization.ResourceStrings.DescriptionForStateParameterAcceleration());
-			AddNewDomainProperty("AccelerationDuration", 0.0,  Localization.ResourceStrings.DescriptionForStateParameterAccelerationDuration());
+			// Registration order sets the slots read below: Acceleration is initialValues[1] and
+			// AccelerationDuration is initialValues[2], so these two lines must stay in this order.
+			AddNewDomainProperty("Acceleration", 0.0, Localization.ResourceStrings.DescriptionForStateParameterAcceleration);
+			AddNewDomainProperty("AccelerationDuration", 0.0,  Localization.ResourceStrings.DescriptionForStateParameterAccelerationDuration);
 		}
 
         /// <summary>
@@ -34,10 +34,10 @@ namespace Textures
 		{
 			// Slot 1 is the first property added in the constructor; GetUnitTypeForParameter uses
 			// the same number.
-			get { return (double)Dom[1]; }
+			get { return (double)initialValues[1]; }
 			set
 			{
-				Dom[1] = value;
+				initialValues[1] = value;
 				RaisePropertyChanged(nameof(AccelerationValue));
 			}
 		}
@@ -50,10 +50,10 @@ namespace Textures
 		{
 			// Slot 2 is the second property added in the constructor, and it is given the Time
 			// unit.
-			get {return (double)Dom[2]; }
+			get {return (double)initialValues[2]; }
 			set
 			{
-				Dom[2] = value;
+				initialValues[2] = value;
 				RaisePropertyChanged(nameof(DurationValue));
 			}
 		}
@@ -107,7 +107,7 @@ namespace Textures
 			base.GetGridPropertyItemList(Items, DBReq);
 			// Both acceleration rows go in the same rate category that the base class uses, so
 			// they show next to the rate.
-			PropertyGrid.TreeItem RateCategory = Items.FindOrAdd(Localization.ResourceStrings.RateCategoryName());
+			PropertyGrid.TreeItem RateCategory = Items.FindOrAdd(Localization.ResourceStrings.CategoryName_Value);
 
 			Items.Add(new PropertyGrid.TreeItem(Localization.ResourceStrings.SecondOrderStatePropertyNameInitialAccelerationValue(), RateCategory, AccelerationValue, 0.0, Dorvetec.PropertyGridFeel.none, Localization.ResourceStrings.SecondOrderStatePropertyDescriptionInitialAccelerationValue(), 
 				new Properties2.DelegatedProperty<double>(()=>AccelerationValue, value => AccelerationValue = value)

@@ -191,7 +191,7 @@ namespace Textures
 
             if (ActiveSeizures != null && (ActiveSeizures.Count > 0))
             {
-                runtimeWarningHandler(ParentRunSpace, new RuntimeWarning("OnDestroyingAgent_AutomaticallyReleasingResources"), null, ResourceStrings.DestroyingAgentWarningTitle(), string.Format(ResourceStrings.DestroyingAgentReleasingResourcesWarning(), HierarchicalName), null);
+                runtimeWarningHandler(ParentRunSpace, new RuntimeWarning("OnDestroyingAgent_AutomaticallyReleasingResources"), null, ResourceStrings.Warning_OnDestroyingAgent_AutomaticallyReleasingResources_Heading, string.Format(ResourceStrings.Warning_OnDestroyingAgent_AutomaticallyReleasingResources_Content, HierarchicalName), null);
                 // Releasing a seizure must remove it from ActiveSeizures, or this loop never ends.
                 // A warning is logged once before any seizure is released.
                 while (ActiveSeizures.Count > 0)
@@ -431,9 +431,9 @@ namespace Textures
 
             // When the two agents use different definitions, the counts come from the merged
             // definition. Only the shared states and behaviors are copied.
-            if (!ReferenceEquals(base.ElementDefinition.DefinitionReference, other.ElementDefinition.DefinitionReference))
+            if (!ReferenceEquals(base.ElementDefinition.definition, other.ElementDefinition.definition))
             {
-                ObjectDefinition mergedReference = (base.ElementDefinition.DefinitionReference as ObjectDefinition).MergeWith(other.ElementDefinition.DefinitionReference as ObjectDefinition);
+                ObjectDefinition mergedReference = (base.ElementDefinition.definition as ObjectDefinition).MergeWith(other.ElementDefinition.definition as ObjectDefinition);
 
                 iStateCount = ((IDorvetecCollection<IStateDefinition>)mergedReference.StateDefinitions).Count;
                 pStateCount = mergedReference.GetBehaviorDefinitions().Count;
@@ -597,9 +597,9 @@ namespace Textures
             if (double.IsNaN(ShouldReportStatistics().GetVelocity()))
             {
                 ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorEntityInvalidMovementRateAssignment(),
-                    ((ElementRunSpace)this).GetRunContext().ConvertFromBaseUnits(ShouldReportStatistics().GetVelocity(),
+                    ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(ShouldReportStatistics().GetVelocity(),
                     UnitType.TravelRate).ToString(),
-                    ((ElementRunSpace)this).GetRunContext().GetUnitName(UnitType.TravelRate),
+                    ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName(UnitType.TravelRate),
                     HierarchicalName,
                     CurrentLocationDescriptionString));
             }
@@ -628,7 +628,7 @@ namespace Textures
         {
             // Capacity at creation only adds a value. On every other creation reason the value is
             // also sampled.
-            if (creationReason == Dorvetec.ObjectCreationReason.Creation)
+            if (creationReason == Dorvetec.ObjectCreationReason.RunInitialization)
             {
                 GetDisplayPath().AddValue(value);
             }
@@ -694,33 +694,33 @@ namespace Textures
 
                             }
                             archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                containerInContext, this, GetDisplayPath().AverageOutput(), nameInContext, summaryType);
+                                containerInContext, this, GetDisplayPath().AverageOutput(), nameInContext, summaryType, UnitType.Unspecified);
 
                             {
                                 valueNameInContext = SummaryStatisticNames.Minimum;
 
                             }
                             archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                containerInContext, this, GetDisplayPath().MinOutput(), nameInContext, summaryType);
+                                containerInContext, this, GetDisplayPath().MinOutput(), nameInContext, summaryType, UnitType.Unspecified);
 
 
                             valueNameInContext = SummaryStatisticNames.Maximum;
                             archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                containerInContext, this, GetDisplayPath().MaxOutput(), nameInContext, summaryType);
+                                containerInContext, this, GetDisplayPath().MaxOutput(), nameInContext, summaryType, UnitType.Unspecified);
 
                             {
                                 categoryInContext = ElementStatisticNames.ScheduledUtilization;
                             }
                             valueNameInContext = SummaryStatisticNames.Percent;
                             archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                containerInContext, this, GetDisplayPath().UtilizationPercent(), nameInContext, summaryType);
+                                containerInContext, this, GetDisplayPath().UtilizationPercent(), nameInContext, summaryType, UnitType.Unspecified);
 
                             {
                                 categoryInContext = ElementStatisticNames.UnitsAllocated;
                                 valueNameInContext = SummaryStatisticNames.Total;
                             }
                             archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                containerInContext, this, GetDisplayPath().SpanAccumulated(), nameInContext, summaryType);
+                                containerInContext, this, GetDisplayPath().SpanAccumulated(), nameInContext, summaryType, UnitType.Unspecified);
 
 
                             {
@@ -728,20 +728,20 @@ namespace Textures
                                 valueNameInContext = SummaryStatisticNames.Average;
                             }
                             archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                containerInContext, this, GetDisplayPath().AverageValue(), nameInContext, summaryType);
+                                containerInContext, this, GetDisplayPath().AverageValue(), nameInContext, summaryType, UnitType.Unspecified);
 
                             {
                                 valueNameInContext = SummaryStatisticNames.Minimum;
                             }
                             archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                containerInContext, this, GetDisplayPath().MinValue(), nameInContext, summaryType);
+                                containerInContext, this, GetDisplayPath().MinValue(), nameInContext, summaryType, UnitType.Unspecified);
 
 
                             {
                                 valueNameInContext = SummaryStatisticNames.Maximum;
                             }
                             archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                containerInContext, this, GetDisplayPath().MaxValue(), nameInContext, summaryType);
+                                containerInContext, this, GetDisplayPath().MaxValue(), nameInContext, summaryType, UnitType.Unspecified);
                         }
                     }
 
@@ -788,14 +788,14 @@ namespace Textures
 
                                 }
                                 archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                    containerInContext, this, GetDisplayPath().TotalEntered(), nameInContext, summaryType);
+                                    containerInContext, this, GetDisplayPath().TotalEntered(), nameInContext, summaryType, UnitType.Unspecified);
 
                                 {
                                     categoryInContext = ElementStatisticNames.NumberDestroyed;
                                     valueNameInContext = SummaryStatisticNames.Total;
                                 }
                                 archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                    containerInContext, this, GetDisplayPath().TotalExited(), nameInContext, summaryType);
+                                    containerInContext, this, GetDisplayPath().TotalExited(), nameInContext, summaryType, UnitType.Unspecified);
                             }
 
                             {
@@ -821,19 +821,19 @@ namespace Textures
                                     valueNameInContext = SummaryStatisticNames.Average;
                                 }
                                 archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                    containerInContext, this, GetDisplayPath().AverageContent(), nameInContext, summaryType);
+                                    containerInContext, this, GetDisplayPath().AverageContent(), nameInContext, summaryType, UnitType.Unspecified);
 
                                 {
                                     valueNameInContext = SummaryStatisticNames.Minimum;
                                 }
                                 archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                    containerInContext, this, GetDisplayPath().MinContent(), nameInContext, summaryType);
+                                    containerInContext, this, GetDisplayPath().MinContent(), nameInContext, summaryType, UnitType.Unspecified);
 
                                 {
                                     valueNameInContext = SummaryStatisticNames.Maximum;
                                 }
                                 archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                    containerInContext, this, GetDisplayPath().MaxContent(), nameInContext, summaryType);
+                                    containerInContext, this, GetDisplayPath().MaxContent(), nameInContext, summaryType, UnitType.Unspecified);
                             }
 
                             {
@@ -880,7 +880,7 @@ namespace Textures
                                     valueNameInContext = SummaryStatisticNames.Observations;
                                 }
                                 archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                    containerInContext, this, GetDisplayPath().TimedCount(), nameInContext, summaryType);
+                                    containerInContext, this, GetDisplayPath().TimedCount(), nameInContext, summaryType, UnitType.Unspecified);
 
                             }
 
@@ -925,7 +925,7 @@ namespace Textures
                                     valueNameInContext = SummaryStatisticNames.Observations;
                                 }
                                 archive.ReportStatistic(categoryInContext, valueNameInContext,
-                                    containerInContext, this, GetDisplayPath().CostCount(), nameInContext, summaryType);
+                                    containerInContext, this, GetDisplayPath().CostCount(), nameInContext, summaryType, UnitType.Unspecified);
 
                             }
                         }
@@ -1021,7 +1021,7 @@ namespace Textures
                 var agentCount = GetDisplayPath().Agents.Count;
                 for (int agentIndex = 0; agentIndex < agentCount; agentIndex++)
                 {
-                    if (GetDisplayPath().Agents[agentIndex].CreationReason == Dorvetec.ObjectCreationReason.Simulation)
+                    if (GetDisplayPath().Agents[agentIndex].CreationReason == Dorvetec.ObjectCreationReason.CreateStep)
                     {
                         GetDisplayPath().Agents[agentIndex].InitiateAllOnRunInitializedProcesses();
                     }
@@ -1040,7 +1040,7 @@ namespace Textures
                 var agentCount = GetDisplayPath().Agents.Count;
                 for (int agentIndex = 0; agentIndex < agentCount; agentIndex++)
                 {
-                    if (GetDisplayPath().Agents[agentIndex].CreationReason == Dorvetec.ObjectCreationReason.Simulation)
+                    if (GetDisplayPath().Agents[agentIndex].CreationReason == Dorvetec.ObjectCreationReason.CreateStep)
                     {
                         GetDisplayPath().Agents[agentIndex].InitiateAllOnCreatedProcesses();
                     }
@@ -1141,10 +1141,10 @@ namespace Textures
                     ElementBase element = (ElementBase)ElementDefinition;
                     // The desired velocity starts at the initial speed of the travel mode.
                     // OnStateChanged then copies it into the kinematic state.
-                    GetRunContext().SetInitialValue(element.GetTravelModeLink().GetInitialSpeed(this, ParentRunSpace));
+                    GetRunContext().SetInitialValue(element.GetTravelModeLink().EvaluateAsDouble(this, ParentRunSpace));
                     // Only agents with creation reason Creation are placed at the element
                     // location, in free space within the parent of the pool owner.
-                    if (creationReason == Dorvetec.ObjectCreationReason.Creation)
+                    if (creationReason == Dorvetec.ObjectCreationReason.RunInitialization)
                     {
                         SetNewLocation(GetDisplayPath().Owner().ParentRunSpace, Dorvetec.EntityLocationType.FreeSpace, new LocationData(element.Location.X, element.Location.Y, element.Location.Z));
                     }

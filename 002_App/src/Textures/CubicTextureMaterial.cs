@@ -155,14 +155,14 @@ namespace Textures
 				}
 				using (IDisplayNode node = host.GetDisplayFor(MaterialChannel.Channel1))
 				{
-					using (global::DorvetecTypes.IMaterial material = node.ParentGroup().CreateTexturedMaterial(TextureSource.FromPath(textures[0].FileName, linearColorSpace)))
+					using (global::DorvetecTypes.IMaterial material = node.ParentGroup.CreateTexturedMaterial(TextureSource.FromPath(textures[0].FileName, linearColorSpace)))
 					{
-						node.ChildrenCollection().A(global::EvlaRex.SkyType.StaticNoFloor);
-						node.ChildrenCollection().A(material);
+						node.ChildrenCollection.A(global::EvlaRex.SkyType.StaticNoFloor);
+						node.ChildrenCollection.A(material);
 						Image result = node.RenderThumbnail(width, height);
 						// Clearing the material before the using block disposes it keeps the node
 						// from holding a disposed material.
-						node.ChildrenCollection().A((global::DorvetecTypes.IMaterial)null);
+						node.ChildrenCollection.A((global::DorvetecTypes.IMaterial)null);
 						return result;
 					}
 				}

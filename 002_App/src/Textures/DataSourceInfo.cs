@@ -31,7 +31,7 @@ namespace Textures
     /// items attached to it (labels, queues, gauges), and what the running model shows of it.
     /// Changes of the object's definition are passed on to the attached items.
     /// </summary>
-    internal class DataSourceInfo : IDisplayContainer, IDeletable, IParentChangeListener
+    internal class DataSourceInfo : IDisplayContainer, IDeletable, IParentChangeListener, GalteZa.Graphics.IIntelligentObjectSymbolGraphics
     {
         public const string ViewElementName = "ObjectView";
         private const string LabelAttribute = "Label";
@@ -51,6 +51,23 @@ namespace Textures
         private double travelDistance;
         private ObjectRunSpace runSpace;
         private bool runSpaceActive;
+        private int attachmentsVersion;
+        private ViewOptions displayOptions = ViewOptions.ShowQueues | ViewOptions.ShowFlowEllipse;
+        private Symbol overrideSymbol;
+        private bool explicitOrigin;
+        private AnimationBinding animationBinding = AnimationBinding.Unset;
+
+        /// <summary>
+        /// What the view shows of the object besides its symbol.
+        /// </summary>
+        [Flags]
+        public enum ViewOptions
+        {
+            None = 0,
+            ShowQueues = 1,
+            ShowFlowEllipse = 2,
+            ShowLabel = 4,
+        }
 
         public DataSourceInfo(IExportContext2 element, ModelContext context)
         {
@@ -219,12 +236,25 @@ namespace Textures
             if (attachment != null && !attachments.Contains(attachment))
             {
                 attachments.Add(attachment);
+                attachmentsVersion++;
             }
         }
 
         public void RemoveAttachment(IDisplayContainer attachment)
         {
-            attachments.Remove(attachment);
+            if (attachments.Remove(attachment))
+            {
+                attachmentsVersion++;
+            }
+        }
+
+        /// <summary>
+        /// Grows each time an attachment is added or removed, so displays know when to look at the
+        /// list again.
+        /// </summary>
+        public int GetAttachmentsVersion()
+        {
+            return attachmentsVersion;
         }
 
         public void ForEachAttachment(Action<IDisplayContainer> action)
@@ -233,6 +263,115 @@ namespace Textures
             {
                 action(attachment);
             }
+        }
+
+        #endregion
+
+        #region Display options
+
+        public ViewOptions DisplayOptions
+        {
+            get { return displayOptions; }
+            set
+            {
+                if (displayOptions == value)
+                {
+                    return;
+                }
+                displayOptions = value;
+                Changed(ChangeTracker.ChangeKind.Appearance);
+            }
+        }
+
+        public bool ShowsQueue()
+        {
+            return (displayOptions & ViewOptions.ShowQueues) != 0;
+        }
+
+        public bool ShowsFlowEllipse()
+        {
+            return (displayOptions & ViewOptions.ShowFlowEllipse) != 0;
+        }
+
+        /// <summary>
+        /// True when the object's label is shown, which must follow the running object.
+        /// </summary>
+        public bool ShowsLabel()
+        {
+            return (displayOptions & ViewOptions.ShowLabel) != 0 && !string.IsNullOrEmpty(label);
+        }
+
+        /// <summary>
+        /// The surface decorations of the current symbol, or null without one.
+        /// </summary>
+        public List<SurfacePathDecoration> SurfaceDecorations => CurrentSymbol?.GetSurfaceMaterialList();
+
+        /// <summary>
+        /// A symbol shown instead of the current one, as set while the model runs; null for none.
+        /// </summary>
+        public Symbol OverrideSymbol
+        {
+            get { return overrideSymbol; }
+            set
+            {
+                overrideSymbol = value;
+                Changed(ChangeTracker.ChangeKind.Appearance);
+            }
+        }
+
+        /// <summary>
+        /// True when the symbol is placed by its own origin rather than centred on the object.
+        /// </summary>
+        public bool HasExplicitOrigin()
+        {
+            return explicitOrigin;
+        }
+
+        public void SetExplicitOrigin(bool value)
+        {
+            explicitOrigin = value;
+            Changed(ChangeTracker.ChangeKind.Graphics);
+        }
+
+        public bool UsesAnimationBinding()
+        {
+            return animationBinding.Index.HasValue || animationBinding.Key != null || animationBinding.Action != EvlaRex.DefaultAnimationAction.None;
+        }
+
+        /// <summary>
+        /// The animation the symbol plays for the running object.
+        /// </summary>
+        public AnimationBinding GetAnimationBinding(ObjectRunSpace objectRunSpace, ObjectRunSpace parentRunSpace)
+        {
+            return animationBinding;
+        }
+
+        public void SetAnimationBinding(AnimationBinding binding)
+        {
+            animationBinding = binding;
+            Changed(ChangeTracker.ChangeKind.Graphics);
+        }
+
+        /// <summary>
+        /// What the running object shows: the symbol slot that is current (none while the view is
+        /// inactive or the run space is not the one shown) and the label, when it is shown.
+        /// </summary>
+        public ModelHelpers.LinkSnapshot GetSymbolSnapshot(ObjectRunSpace objectRunSpace, ObjectRunSpace parentRunSpace, int version)
+        {
+            if (!active || objectRunSpace == null)
+            {
+                return ModelHelpers.LinkSnapshot.Empty;
+            }
+            return new ModelHelpers.LinkSnapshot(CurrentSymbol, GetLabelFor(objectRunSpace, parentRunSpace));
+        }
+
+        /// <summary>
+        /// The label shown for the running object: the view's label when labels are shown, else
+        /// null.
+        /// </summary>
+        public string GetLabelFor(ObjectRunSpace objectRunSpace, ObjectRunSpace parentRunSpace)
+        {
+            return ShowsLabel() ? label : null;
         }
 
         #endregion

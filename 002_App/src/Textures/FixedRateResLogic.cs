@@ -48,7 +48,7 @@ namespace Textures
       EnumProperty transferInConstraintsType = new EnumProperty("TransferInConstraintsType", typeof(TransferConstraintsType));
       transferInConstraintsType.DisplayName = ResourceStrings.FixedObjectTransferInConstraintsTypeDisplayName();
       transferInConstraintsType.Description = ResourceStrings.FixedObjectTransferInConstraintsTypeDescription();
-      transferInConstraintsType.CategoryName = ResourceStrings.cP();
+      transferInConstraintsType.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
       transferInConstraintsType.DefaultString = TransferConstraintsType.Default.ToString();
       // The order of these names sets the enum option indices; index 2, "Custom Condition", is the
       // one the condition property below is matched against.
@@ -59,7 +59,7 @@ namespace Textures
       transferInCondition.Description = ResourceStrings.FixedObjectTransferInConditionDescription();
       transferInCondition.ParentProperty = transferInConstraintsType;
       transferInCondition.DefaultString = string.Empty;
-      transferInCondition.CategoryName = ResourceStrings.cP();
+      transferInCondition.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
       transferInCondition.RequiredValue = false;
       transferInCondition.SwitchProperty = transferInConstraintsType;
       transferInCondition.SwitchNumericCondition = SwitchNumericConditions.Equal;
@@ -70,14 +70,14 @@ namespace Textures
       EnumProperty transferOutConstraintsType = new EnumProperty("TransferOutConstraintsType", typeof(TransferConstraintsType));
       transferOutConstraintsType.DisplayName = ResourceStrings.FixedObjectTransferOutConstraintsTypeDisplayName();
       transferOutConstraintsType.Description = ResourceStrings.FixedObjectTransferOutConstraintsTypeDescription();
-      transferOutConstraintsType.CategoryName = ResourceStrings.cP();
+      transferOutConstraintsType.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
       transferOutConstraintsType.DefaultString = TransferConstraintsType.Default.ToString();
       transferOutConstraintsType.SetValueDisplayNames(new string[] { "Disable", "Default", "Custom Condition" });
 
       ExpressionProperty transferOutCondition = new ExpressionProperty("TransferOutCondition");
       transferOutCondition.DisplayName = ResourceStrings.FixedObjectTransferOutConditionDisplayName();
       transferOutCondition.Description = ResourceStrings.FixedObjectTransferOutConditionDescription();
-      transferOutCondition.CategoryName = ResourceStrings.cP();
+      transferOutCondition.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
       transferOutCondition.DefaultString = string.Empty;
       transferOutCondition.ParentProperty = transferOutConstraintsType;
       transferOutCondition.RequiredValue = false;
@@ -89,7 +89,7 @@ namespace Textures
       ExpressionProperty expectedSetupTime = new ExpressionProperty("ExpectedSetupTimeExpression");
       expectedSetupTime.DisplayName = ResourceStrings.FixedObjectExpectedSetupTimeExpressionDisplayName();
       expectedSetupTime.Description = ResourceStrings.FixedObjectExpectedSetupTimeExpressionDescription();
-      expectedSetupTime.CategoryName = ResourceStrings.cP();
+      expectedSetupTime.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
       expectedSetupTime.DefaultString = "0.0";
       expectedSetupTime.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
       // Setup time is a time expression defaulting to "0.0", in default time sub-unit 0.
@@ -98,7 +98,7 @@ namespace Textures
       ExpressionProperty expectedOperationTime = new ExpressionProperty("ExpectedOperationTimeExpression");
       expectedOperationTime.DisplayName = ResourceStrings.FixedObjectExpectedOperationTimeExpressionDisplayName();
       expectedOperationTime.Description = ResourceStrings.FixedObjectExpectedOperationTimeExpressionDescription();
-      expectedOperationTime.CategoryName = ResourceStrings.cP();
+      expectedOperationTime.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
       expectedOperationTime.DefaultString = "0.0";
       expectedOperationTime.SetUnitType(NumericProperty.NumericPropertyUnitType.Time);
       expectedOperationTime.SetDefaultUnitSubType(0);
@@ -124,7 +124,7 @@ namespace Textures
         GetRootPropertyGroup().A("ExpectedOperationTimeExpression", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
       }
 
-      base.A(ObjectClass.Fixed);
+      base.DefineObjectClassElements(ObjectClass.Fixed);
     }
 
     private FixedObjectDefinition(ModelSession context, ServiceContainer appContext)
@@ -159,7 +159,7 @@ namespace Textures
     public override void GetInterfaceProcessInformation(ICollection<INamedIndexed> info)
     {
       base.GetInterfaceProcessInformation(info);
-      base.A(info, typeof(Dorvetec.Containers.FixedInterfaceProcess), ObjectClass.Fixed);
+      base.AddProcessInfos(info, typeof(Dorvetec.Containers.FixedInterfaceProcess), ObjectClass.Fixed);
     }
 
     /// Should new instances of this object be runnable?
@@ -219,7 +219,7 @@ namespace Textures
     {
       // The owned entity instance is created as public at a set location and given the default
       // entity name.
-      ownInstance = (VolumeElement)base.A(entityDefinition, ElementScope.Public, new LocationData(-4, 0, 3), null);
+      ownInstance = (VolumeElement)base.AddFacilityElement(entityDefinition, ElementScope.Public, new LocationData(-4, 0, 3), null);
       ownInstance.InstanceName = ResourceStrings.DefaultEntityInstanceName();
       return ownInstance;
     }
@@ -365,7 +365,7 @@ namespace Textures
     protected override void ReadAttributesFromXml(XmlReader reader, XmlReadContext info, Dictionary<string, string> additionalAttributesToStore)
     {
       // The breakpoint attribute is read only when the context's d() is 0.
-      if (info.d() == 0)
+      if (info.GetImportMode() == 0)
         XmlFormatter.ReadBoolAttribute(reader, "Breakpoint", this.ReadBreakpoint);
       base.ReadAttributesFromXml(reader, info, additionalAttributesToStore);
     }
@@ -380,7 +380,7 @@ namespace Textures
       {
         this.breakpoint = G;
         // A breakpoint read from XML is also registered with the parent's breakpoint list.
-        this.Parent.dnk.Ce().Add(this.breakpoint);
+        this.Parent.Coordinator.GetBreakpoints().Add(this.breakpoint);
         return true;
       }
 
@@ -392,7 +392,7 @@ namespace Textures
       // If we are loading an old file, set our "new"
       // properties to match existing behavior.
       // This method executes BEFORE reading the property values from the XML.
-      if (info.L() < 32)
+      if (info.GetFileVersion() < 32)
         GetTransferOutConstraints().ejP = TransferConstraintsType.Disable.ToString();
 
       base.LoadOldDefaultValuesForLoadFrom(info);
@@ -425,8 +425,8 @@ namespace Textures
       {
         // Registration is skipped with no parent, and the Contains test keeps the list free of
         // duplicates.
-        if (!Parent.dnk.Ce().Contains(breakpoint))
-          Parent.dnk.Ce().Add(breakpoint);
+        if (!Parent.Coordinator.GetBreakpoints().Contains(breakpoint))
+          Parent.Coordinator.GetBreakpoints().Add(breakpoint);
         OnBreakpointChanged();
       }
     }
@@ -436,7 +436,7 @@ namespace Textures
       if (breakpoint == null) return null;
       if (Parent != null)
       {
-        Parent.dnk.Ce().Remove(breakpoint);
+        Parent.Coordinator.GetBreakpoints().Remove(breakpoint);
       }
       // The returned pair lets RestoreBreakpoint put this same breakpoint back.
       var A = new ComponentPair(this, breakpoint);
@@ -453,8 +453,8 @@ namespace Textures
       breakpoint = G.Switchable();
       if (Parent != null)
       {
-        if (!Parent.dnk.Ce().Contains(breakpoint))
-          Parent.dnk.Ce().Add(breakpoint);
+        if (!Parent.Coordinator.GetBreakpoints().Contains(breakpoint))
+          Parent.Coordinator.GetBreakpoints().Add(breakpoint);
         OnBreakpointChanged();
       }
     }
@@ -476,7 +476,7 @@ namespace Textures
     [System.Runtime.CompilerServices.SpecialName]
     string IBreakpointHost.GetDisplayName() { return InstanceName; }
     [System.Runtime.CompilerServices.SpecialName]
-    ModelSession IBreakpointHost.GetModelSession() { return (Parent != null) ? Parent.dnk : null; }
+    ModelSession IBreakpointHost.GetModelSession() { return (Parent != null) ? Parent.Coordinator : null; }
 
     public bool CheckBreakpoint(TokenRunSpace2 token, ObjectRunSpace runSpace)
     {
@@ -485,18 +485,18 @@ namespace Textures
       {
         if (token.TraceFlag)
         {
-          var msg_ = string.Format(ResourceStrings.ck(), InstanceName);
+          var msg_ = string.Format(ResourceStrings.BreakpointHit, InstanceName);
           // A breakpoint owned by another project gets a different trace message when external
           // breakpoints are on.
           if (((ElementRunSpace)token).GetRunContext().Model().enableExternalBreakpoints && !ReferenceEquals(((ElementRunSpace)token).GetRunContext().Model().Project, breakpoint.Owner.GetModelSession().Project))
-            msg_ = string.Format(ResourceStrings.cJ(), InstanceName);
-          token.traceMethod(token.GetModelContext().d(), token, ScopeKind.Scope1, msg_);
+            msg_ = string.Format(ResourceStrings.BreakpointExternalToProjectHit, InstanceName);
+          token.traceMethod(token.GetModelContext().CurrentHours(), token, ScopeKind.Scope1, msg_);
         }
         // When the model context accepts the scheduled break event the token is held there, so
         // false is returned; true means the breakpoint hit but nothing was scheduled.
-        if (token.GetModelContext().A(() =>
+        if (token.GetModelContext().Complete(() =>
         {
-          var q = ((ElementRunSpace)token).GetRunContext().Z().A();
+          var q = ((ElementRunSpace)token).GetRunContext().GetEventPool().Rent();
           q.SetCallback(new TableRowHandler(ExecuteBreakpoint));
           q.SetPayload(new ExecutionContext() { Token = token, Breakpoint2 = breakpoint });
           token.GetModelContext().c(q);
@@ -557,13 +557,13 @@ namespace Textures
 
     public double GetSetupTime(TravelingEntity entity)
     {
-      using (var q = ((ElementRunSpace)this).GetRunContext().an().A(entity, (ElementRunSpace)this, this.ParentRunSpace, null))
+      using (var q = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, (ElementRunSpace)this, this.ParentRunSpace, null))
       {
         var t = (double)this.instance.GetSetupTimeExpression().A(q, q.ParentRunSpace, true);
         // Negative times are reported as an error but still returned.
         if (t < 0)
         {
-          ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().A(t, UnitType.Time).ToString(), ((ElementRunSpace)this).GetRunContext().A(UnitType.Time) + " ", this.instance.GetSetupTimeExpression().bb()));
+          ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(t, UnitType.Time).ToString(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(UnitType.Time) + " ", this.instance.GetSetupTimeExpression().GetHierarchicalName()));
         }
         return t;
       }
@@ -571,12 +571,12 @@ namespace Textures
 
     public double GetOperationTime(TravelingEntity entity)
     {
-      using (var q = ((ElementRunSpace)this).GetRunContext().an().A(entity, (ElementRunSpace)this, this.ParentRunSpace, null))
+      using (var q = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, (ElementRunSpace)this, this.ParentRunSpace, null))
       {
         var t = (double)this.instance.GetOperationTimeExpression().A(q, q.ParentRunSpace, true);
         if (t < 0)
         {
-          ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().A(t, UnitType.Time).ToString(), ((ElementRunSpace)this).GetRunContext().A(UnitType.Time) + " ", this.instance.GetOperationTimeExpression().bb()));
+          ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(t, UnitType.Time).ToString(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(UnitType.Time) + " ", this.instance.GetOperationTimeExpression().GetHierarchicalName()));
         }
         return t;
       }
@@ -628,7 +628,7 @@ namespace Textures
     [System.Runtime.CompilerServices.SpecialName]
     internal IEnumerable<TransferNode> GetQualifiedName()
     {
-      return instance.dpR.Select(GetNodeRunSpace);
+      return instance.NodeInstances.Select(GetNodeRunSpace);
     }
 
     private TransferNode GetNodeRunSpace(FacilityNode node)

@@ -38,7 +38,7 @@ namespace Textures
 
         public override string ToString()
         {
-            return Messages.LineDisplayName();
+            return global::Localization.ResourceStrings.LineDisplayName();
         }
 
         private class LineInstance : PolylineDisplay.PolylineDisplayBase

@@ -56,7 +56,7 @@ namespace Textures
 			ExpressionProperty pD = new ExpressionProperty("InitialDesiredSpeed");
 			pD.DisplayName = ResourceStrings.AgentInitialDesiredSpeedDisplayName();
 			pD.Description = ResourceStrings.AgentInitialDesiredSpeedDescription();
-			pD.CategoryName = ResourceStrings.dE();
+			pD.CategoryName = ResourceStrings.CategoryName_TravelLogic;
 			pD.DefaultString = "2.0";
 			pD.E(false);
 			pD.SetUnitType(NumericProperty.NumericPropertyUnitType.TravelRate);
@@ -64,7 +64,7 @@ namespace Textures
 			NumericProperty ts = new NumericProperty("InitialNumberInSystem", NumericDataType.Integer);
 			ts.DisplayName = ResourceStrings.AgentInitialNumberInSystemDisplayName();
 			ts.Description = ResourceStrings.AgentInitialNumberInSystemDescription();
-			ts.CategoryName = ResourceStrings.DO();
+			ts.CategoryName = ResourceStrings.CategoryName_Population;
 			ts.DefaultString = "0";
 			ts.E(false);
 			// Persisted under this name; older files use "MaximumNumberInSystem", which
@@ -72,26 +72,26 @@ namespace Textures
 			NumericProperty ts2 = new NumericProperty("MaximumNumberInSystemLimit", NumericDataType.Integer);
 			ts2.DisplayName = ResourceStrings.AgentMaximumNumberInSystemLimitDisplayName();
 			ts2.Description = ResourceStrings.AgentMaximumNumberInSystemLimitDescription();
-			ts2.CategoryName = ResourceStrings.DO();
+			ts2.CategoryName = ResourceStrings.CategoryName_Population;
 			ts2.DefaultString = "2500";
 			ts2.E(false);
 			BooleanPropertyDefinition wI = new BooleanPropertyDefinition("Destroyable");
 			wI.DisplayName = ResourceStrings.AgentDestroyableDisplayName();
 			wI.Description = ResourceStrings.AgentDestroyableDescription();
-			wI.CategoryName = ResourceStrings.DO();
+			wI.CategoryName = ResourceStrings.CategoryName_Population;
 			wI.DefaultString = "True";
 			wI.E(false);
 			// The order of these four additions must match the order in which
 			// ElementBase.BindPropertyInstanceReferences reads them back by index.
-			BV().Add(pD);
-			BV().Add(ts);
-			BV().Add(ts2);
-			BV().Add(wI);
+			GetRootPropertyGroup().Add(pD);
+			GetRootPropertyGroup().Add(ts);
+			GetRootPropertyGroup().Add(ts2);
+			GetRootPropertyGroup().Add(wI);
 			// Inherited cost properties are fetched from the base schema and hidden or
 			// re-described locally rather than redefined.
-			BV().A("ParentCostCenter", FactoryFlag.Flag0).SetLocalVisible(false, BV());
-			BV().A("InitialCost", FactoryFlag.Flag0).SetLocalDescription(ResourceStrings.AgentInitialCostDescription(), BV());
-			BV().A("InitialCostRate", FactoryFlag.Flag0).SetLocalDescription(ResourceStrings.AgentInitialCostRateDescription(), BV());
+			GetRootPropertyGroup().A("ParentCostCenter", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
+			GetRootPropertyGroup().A("InitialCost", FactoryFlag.Flag0).Description = ResourceStrings.AgentInitialCostDescription();
+			GetRootPropertyGroup().A("InitialCostRate", FactoryFlag.Flag0).Description = ResourceStrings.AgentInitialCostRateDescription();
 			PoseObject movementClassDefinition = new PoseObject("Movement", false, false);
 			movementClassDefinition.CurrentValue = 0.0;
 			movementClassDefinition.Description = ResourceStrings.AgentMovementDescription();
@@ -102,18 +102,18 @@ namespace Textures
 			processStateClassDefinition.CurrentValue = 1.0;
 			processStateClassDefinition.Description = ResourceStrings.AgentDesiredSpeedDescription();
 			processStateClassDefinition.SetUnitType(UnitType.TravelRate);
-			bJ().b(movementClassDefinition);
-			bJ().b(processStateClassDefinition);
+			GetStates().AppendState(movementClassDefinition);
+			GetStates().AppendState(processStateClassDefinition);
 			EventDefinition eventDefinition = new EventDefinition("Destroyed", false);
 			eventDefinition.Description = ResourceStrings.AgentDestroyedEventDescription();
-			bj().B(eventDefinition);
-			A(ObjectClass.Agent);
+			GetEvents().AddEvent(eventDefinition);
+			DefineObjectClassElements(ObjectClass.Agent);
 		}
 
 		protected NestedCollection(string definitionName, ModelSession modelObject, Guid guid, ServiceContainer appContext)
 			: base(definitionName, modelObject, guid, appContext)
 		{
-			n(ResourceStrings.AgentDescription());
+			SetDescription(ResourceStrings.AgentDescription());
 			// Agents do not take part in resource logic.
 			ResourceLogic = false;
 		}
@@ -127,7 +127,7 @@ namespace Textures
 		{
 			// A derived definition's base class is the shared Agent definition for the same
 			// container.
-			return CreateWithContext(eju);
+			return CreateWithContext(Context);
 		}
 
 		public static NestedCollection CreateWithContext(ServiceContainer appContext)
@@ -158,7 +158,7 @@ namespace Textures
 		{
 			base.GetInterfaceProcessInformation(collection);
 			// Adds the agent-specific interface processes on top of the inherited ones.
-			base.A(collection, typeof(AgentInterfaceProcess), ObjectClass.Agent);
+			base.AddProcessInfos(collection, typeof(AgentInterfaceProcess), ObjectClass.Agent);
 		}
 
 		protected override bool ShowCreatedDestroyingProcesses => true;
@@ -229,7 +229,7 @@ namespace Textures
 		{
 			// The shared base Agent definition never appears in event name lists; only definitions
 			// derived from it use the base rule.
-			if (this == GetOrAddDefinition(eju))
+			if (this == GetOrAddDefinition(Context))
 			{
 				return false;
 			}
@@ -249,7 +249,7 @@ namespace Textures
 			PopulationAgent xw = (PopulationAgent)(object)_;
 			// Time in system is the model context's clock value minus the agent's creation time;
 			// for example, 12.5 - 10 = 2.5.
-			return xw.GetModelContext().d() - ((ObjectRunSpace)xw).CreationTime();
+			return xw.GetModelContext().CurrentHours() - ((ObjectRunSpace)xw).CreationTime();
 		}
 
 		[ElementFunction("TotalDistanceTraveled", UnitType = UnitType.Distance)]
@@ -756,9 +756,9 @@ namespace Textures
 		{
 			// For files whose version number is below 134, the old property name
 			// "MaximumNumberInSystem" is redirected to "MaximumNumberInSystemLimit".
-			if (context.L() < 134 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "MaximumNumberInSystem"))
+			if (context.GetFileVersion() < 134 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "MaximumNumberInSystem"))
 			{
-				return BV().A("MaximumNumberInSystemLimit", FactoryFlag.Flag0);
+				return GetRootPropertyGroup().A("MaximumNumberInSystemLimit", FactoryFlag.Flag0);
 			}
 
 			return base.GetPropertyForLoad(propertyName, context);

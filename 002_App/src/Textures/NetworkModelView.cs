@@ -28,6 +28,7 @@ using Schedules;
 using Storage;
 using Visuals;
 using Xml;
+using ModelElement = LogExpressions.ModelElement;
 
 namespace Textures
 {
@@ -165,14 +166,14 @@ namespace Textures
 				return null;
 			}
 
-			return base.Definition().Session;
+			return base.Definition().Coordinator;
 		}
 
 		private NetworkModelView GetOwnerViewOf(ObjectDefinition definition)
 		{
-			if ( definition.ParentDefinition != null )
+			if ( definition.ParentFacility != null )
 			{
-				return definition.ParentDefinition.GetView() as NetworkModelView;
+				return definition.ParentFacility.GetPrimaryContext() as NetworkModelView;
 			}
 
 			return null;
@@ -219,21 +220,21 @@ namespace Textures
 		//=========================================================================
 		private void SubscribeToModel()
 		{
-			base.Definition().AddElementInsertedHandler(model_ElementsAdded);
+			base.Definition().AddArrived(model_ElementsAdded);
 			base.Definition().AddTransactionBeginningHandler(model_BeginningTransaction);
 			base.Definition().AddTransactionEndingHandler(model_EndingTransaction);
 			base.Definition().AddTravelDistanceSetHandler(model_TravelDistanceSet);
 			base.Definition().AddProgressChangedHandler(model_ProgressOnPath);
-			base.Definition().AddElementRemovedHandler(model_ElementsRemoved);
-			base.Definition().AddElementAddedHandler(model_ElementsDeactivating);
+			base.Definition().AddDeparted(model_ElementsRemoved);
+			base.Definition().AddArrived(model_ElementsDeactivating);
 			base.Definition().AddTransformationChangedHandler(model_TransforationTypeChanged);
 			base.Definition().AddStackedChangedHandler(model_IsStackedChanged);
 			base.Definition().AddFacilityLocationChangedHandler(model_FacilityLocationChanged);
 			base.Definition().AddLinkChangedHandler(model_LinkChanged);
 			base.Definition().AddLinkMovedHandler(model_LinkMoved);
-			base.Definition().AddElementMovedHandler(model_ElementMoved);
-			base.Definition().AddProcessAddedHandler(model_ProcessAdded);
-			base.Definition().AddProcessRemovedHandler(model_ProcessRemoved);
+			base.Definition().AddElementMoved(model_ElementMoved);
+			base.Definition().AddArrived(model_ProcessAdded);
+			base.Definition().AddDeparted(model_ProcessRemoved);
 			base.Definition().AddNetworkLinkAddedHandler(model_NetworkLinkAdded);
 			base.Definition().AddNetworkLinkRemovedHandler(model_NetworkLinkRemoved);
 			base.Definition().AddRunSpaceChangedHandler(model_RunSpaceChanged);
@@ -355,7 +356,7 @@ namespace Textures
 			foreach ( ConnectorView view in m_connectorViews.Values )
 			{
 				// Each link's display is updated so the new animation setting shows at once.
-				base.GetDisplay(view)?.UpdateGraphics(UpdateReason.Deferred, nowAnimationTime, this, Vector3.UNIT_SCALE, null, null, null);
+				base.GetDisplay(view)?.UpdateGraphics(UpdateReason.Deferred, Display, this, Vector3.UNIT_SCALE, null, null, null);
 			}
 		}
 
@@ -427,7 +428,7 @@ namespace Textures
 			ConnectorView view = null;
 			if ( m_connectorViews.TryGetValue(link, out view) )
 			{
-				UpdateObject(view, ChangeKind.Appearance, true);
+				NotifyChanged(view, ChangeKind.Appearance, true);
 			}
 		}
 
@@ -615,7 +616,7 @@ namespace Textures
 				Refresh(view);
 				if ( ShowDecorations() )
 				{
-					UpdateObject(view, ChangeKind.Appearance, true);
+					NotifyChanged(view, ChangeKind.Appearance, true);
 				}
 
 				if ( view is DataSourceInfo )
@@ -661,7 +662,7 @@ namespace Textures
 						m_singleElementViews.Add(e.Element(), view);
 						view.Reactivate();
 						AddView(view);
-						view.ForEachAttachment(attachment => AddNewObject<IDisplayContainer>(attachment, false));
+						view.ForEachAttachment(attachment => AddItem<IDisplayContainer>(attachment, false));
 
 						if ( record != null )
 						{
@@ -738,9 +739,9 @@ namespace Textures
 					view.ForEachAttachment(attachment =>
 					{
 						attachment.Offset(PointFormatter.ToVector(e.Offset()), ModeKind.Hidden);
-						UpdateObject(attachment, ChangeKind.Appearance, true);
+						NotifyChanged(attachment, ChangeKind.Appearance, true);
 					});
-					UpdateObject(view, ChangeKind.Appearance, true);
+					NotifyChanged(view, ChangeKind.Appearance, true);
 				}
 			}
 
@@ -765,7 +766,7 @@ namespace Textures
 					// A zero distance is still stored, but no appearance update is made for it.
 					if ( e.Distance() != 0d )
 					{
-						UpdateObject(view, ChangeKind.Appearance, true);
+						NotifyChanged(view, ChangeKind.Appearance, true);
 					}
 				}
 			}
@@ -778,7 +779,7 @@ namespace Textures
 			{
 				DataSourceInfo view = m_singleElementViews[e.Element()];
 				view.UpdateProgress();
-				UpdateObject(view, ChangeKind.Appearance, true);
+				NotifyChanged(view, ChangeKind.Appearance, true);
 				return;
 			}
 
@@ -789,12 +790,12 @@ namespace Textures
 				if ( link != null && m_connectorViews.TryGetValue(link, out connectorView) )
 				{
 					connectorView.ApplyProgress(e);
-					UpdateObject(connectorView, ChangeKind.Appearance, true);
+					NotifyChanged(connectorView, ChangeKind.Appearance, true);
 
 					// Apply the update to the connected links as well
 					foreach ( ConnectorView connected in ConnectedViews(link) )
 					{
-						UpdateObject(connected, ChangeKind.Appearance, true);
+						NotifyChanged(connected, ChangeKind.Appearance, true);
 					}
 				}
 			}
@@ -859,7 +860,7 @@ namespace Textures
 			OnObjectRemoved(view, DeleteKind.Deactivate);
 			foreach ( ConnectorView other in connected )
 			{
-				UpdateObject(other, ChangeKind.Appearance, true);
+				NotifyChanged(other, ChangeKind.Appearance, true);
 			}
 
 			return new ObjectRemovalRecord(view, key, null);
@@ -889,7 +890,7 @@ namespace Textures
 						foreach ( ConnectorView connected in ConnectedViews(link).ToArray() )
 						{
 							connected.RefreshEndpoints();
-							UpdateObject(connected, ChangeKind.Appearance, true);
+							NotifyChanged(connected, ChangeKind.Appearance, true);
 						}
 					}
 				}
@@ -948,7 +949,7 @@ namespace Textures
 			if ( view != null )
 			{
 				view.UpdateStacking();
-				UpdateObject(view, ChangeKind.Appearance, true);
+				NotifyChanged(view, ChangeKind.Appearance, true);
 			}
 		}
 
@@ -958,7 +959,7 @@ namespace Textures
 			DataSourceInfo view = GetViewFor(e.Element());
 			if ( view != null )
 			{
-				UpdateObject(view, ChangeKind.Appearance, true);
+				NotifyChanged(view, ChangeKind.Appearance, true);
 			}
 		}
 
@@ -1010,7 +1011,7 @@ namespace Textures
 					DisplayInstance display = base.GetDisplay(view);
 					if ( display != null )
 					{
-						display.UpdateGraphics(UpdateReason.Deferred, nowAnimationTime, this, Vector3.UNIT_SCALE, null, ParentModel().currentRun.SiteObjectsRunSpace(), AnimationUpdateContext);
+						display.UpdateGraphics(UpdateReason.Deferred, Display, this, Vector3.UNIT_SCALE, null, ParentModel().currentRun.SiteObjectsRunSpace(), AnimationUpdateContext);
 					}
 
 					LinkElement2 runSpace = ( (ModelElement) link ).FindRunSpace(ParentModel().currentRun.SiteObjectsRunSpace()) as LinkElement2;
@@ -1022,13 +1023,13 @@ namespace Textures
 					}
 				}
 
-				UpdateObject(view, ChangeKind.Appearance, true);
+				NotifyChanged(view, ChangeKind.Appearance, true);
 
 				// Apply the update to the connected links as well
 				foreach ( ConnectorView connected in ConnectedViews(e.Element() as RouteLink) )
 				{
 					connected.RefreshEndpoints();
-					UpdateObject(connected, ChangeKind.Appearance, true);
+					NotifyChanged(connected, ChangeKind.Appearance, true);
 				}
 
 				// If the number of vertices has changed, the selected link has to be redrawn
@@ -1054,7 +1055,7 @@ namespace Textures
 			ConnectorView view;
 			if ( link != null && m_connectorViews.TryGetValue(link, out view) )
 			{
-				UpdateObject(view, ChangeKind.Appearance, true);
+				NotifyChanged(view, ChangeKind.Appearance, true);
 			}
 		}
 
@@ -1069,7 +1070,7 @@ namespace Textures
 				DataSourceInfo view = GetViewFor(e.Element());
 				if ( view != null )
 				{
-					UpdateObject(view, ChangeKind.Appearance, true);
+					NotifyChanged(view, ChangeKind.Appearance, true);
 				}
 			}
 		}
@@ -1247,7 +1248,7 @@ namespace Textures
 			NetworkModelView view = null;
 			if ( element != null && element.Parent != null )
 			{
-				view = element.Parent.GetView() as NetworkModelView;
+				view = element.Parent.GetPrimaryContext() as NetworkModelView;
 			}
 
 			return view;
@@ -1311,7 +1312,7 @@ namespace Textures
 			DisplayHost host = null;
 			if ( !m_activeAgentInstances.TryGetValue(agent, out host) )
 			{
-				host = new DisplayHost(agent.ElementDefinition as IExportContext2, nowAnimationTime, this, agent, group, vertices, ResolveView, true);
+				host = new DisplayHost(agent.ElementDefinition as IExportContext2, Display, this, agent, group, vertices, ResolveView, true);
 				m_activeAgentInstances[agent] = host;
 				m_displayedAgents.Add(agent);
 			}
@@ -1329,7 +1330,7 @@ namespace Textures
 				vertices = ( traveler.GetPendingLink().ElementDefinition as RouteLink ).GetAllVertices().Select(vertex => vertex + PointFormatter.ToLocation(offset)).ToArray();
 			}
 
-			host.UpdateDisplay(nowAnimationTime, this, Vector3.UNIT_SCALE, vertices, group, (Storage.ObjectRunSpace) agent, GetAnimationContext());
+			host.UpdateDisplay(Display, this, Vector3.UNIT_SCALE, vertices, group, (Storage.ObjectRunSpace) agent, GetAnimationContext());
 
 			if ( host.GetPrimaryDisplay() != null )
 			{
@@ -1407,7 +1408,7 @@ namespace Textures
 		//=====================================================================
 		private void run_FrameStarted(object sender, EventArgs e)
 		{
-			if ( nowAnimationTime == null )
+			if ( Display == null )
 				return;
 
 			// This is a snapshot of the agents displayed at the start of the frame; PlaceAgent
@@ -1418,7 +1419,7 @@ namespace Textures
 		//=====================================================================
 		private void run_FrameEnded(object sender, EventArgs e)
 		{
-			if ( nowAnimationTime == null )
+			if ( Display == null )
 				return;
 
 			PlaceAgentPopulations();
@@ -1440,7 +1441,7 @@ namespace Textures
 		//=====================================================================
 		private void run_Finished(object sender, EventArgs e)
 		{
-			if ( nowAnimationTime == null )
+			if ( Display == null )
 				return;
 
 			if ( m_agentInstancesWithGraphicsInstances != null )
@@ -1608,7 +1609,7 @@ namespace Textures
 		//=========================================================================
 		public override ActiveVisual CreateQueue(List<Vector3> points, bool select)
 		{
-			return AddNewObject<ActiveVisual>(new ActiveVisual(points, this), select);
+			return AddItem<ActiveVisual>(new ActiveVisual(points, this), select);
 		}
 
 		//=====================================================================
@@ -1616,13 +1617,13 @@ namespace Textures
 		{
 			ActiveVisual queue = new ActiveVisual(points, this, name);
 			queue.SetAttachedObject(view.GetElement());
-			return AddNewObject<ActiveVisual>(queue);
+			return Add<ActiveVisual>(queue);
 		}
 
 		//=====================================================================
 		public StatusLabel CreateLinkView(Vector3 start, Vector3 end, DataSourceInfo view)
 		{
-			return AddNewObject<StatusLabel>(new StatusLabel(start, end, this)
+			return Add<StatusLabel>(new StatusLabel(start, end, this)
 			{
 				AttachedTarget = view.GetElement()
 			});
@@ -1631,7 +1632,7 @@ namespace Textures
 		//=====================================================================
 		public StatusTableObject CreateRouteView(Vector3 start, Vector3 end, DataSourceInfo view)
 		{
-			return AddNewObject<StatusTableObject>(new StatusTableObject(start, end, this)
+			return AddItem<StatusTableObject>(new StatusTableObject(start, end, this)
 			{
 				AttachedObject2 = view.GetElement()
 			});
@@ -1645,7 +1646,7 @@ namespace Textures
 			plot.SetTitle(System.String.Empty);
 			plot.SetXAxisLabel(System.String.Empty);
 			plot.SetYAxisLabel(System.String.Empty);
-			return AddNewObject<StatusChartPlot>(plot);
+			return Add<StatusChartPlot>(plot);
 		}
 
 		//=====================================================================
@@ -1653,7 +1654,7 @@ namespace Textures
 		{
 			StatusChartDisplay chart = new StatusChartDisplay(start, end, (ChartContext) this, title);
 			chart.SetAssociatedObject(view.GetElement());
-			return AddNewObject<StatusChartDisplay>(chart);
+			return Add<StatusChartDisplay>(chart);
 		}
 
 		//=====================================================================
@@ -1661,13 +1662,13 @@ namespace Textures
 		{
 			StatusChartBar chart = new StatusChartBar(start, end, (ChartContext) this, title);
 			chart.BindAssociatedObject(view.GetElement());
-			return AddNewObject<StatusChartBar>(chart);
+			return Add<StatusChartBar>(chart);
 		}
 
 		//=====================================================================
 		public CircleGauge CreateArcView(Vector3 start, Vector3 end, DataSourceInfo view)
 		{
-			return AddNewObject<CircleGauge>(new CircleGauge(start, end, this)
+			return Add<CircleGauge>(new CircleGauge(start, end, this)
 			{
 				AttachedTarget = view.GetElement()
 			});
@@ -1676,7 +1677,7 @@ namespace Textures
 		//=====================================================================
 		public LinearGauge CreateSegmentView(Vector3 start, Vector3 end, DataSourceInfo view)
 		{
-			return AddNewObject<LinearGauge>(new LinearGauge(start, end, this)
+			return Add<LinearGauge>(new LinearGauge(start, end, this)
 			{
 				AttachedTarget = view.GetElement()
 			});
@@ -1685,7 +1686,7 @@ namespace Textures
 		//=====================================================================
 		public RichLabel CreateShapeView(Vector3 start, Vector3 end, DataSourceInfo view)
 		{
-			return AddNewObject<RichLabel>(new RichLabel(start, end, this)
+			return Add<RichLabel>(new RichLabel(start, end, this)
 			{
 				attachedTarget = view.GetElement()
 			});
@@ -1696,7 +1697,7 @@ namespace Textures
 		{
 			StackedBarObject bar = new StackedBarObject(start, end, this);
 			bar.SetAttachedObject(view.GetElement());
-			return AddNewObject<StackedBarObject>(bar);
+			return Add<StackedBarObject>(bar);
 		}
 
 		//=====================================================================
@@ -1704,7 +1705,7 @@ namespace Textures
 		{
 			StatusIndicator indicator = new StatusIndicator(start, end, this);
 			indicator.SetAttachedObject(view.GetElement());
-			return AddNewObject<StatusIndicator>(indicator);
+			return AddItem<StatusIndicator>(indicator);
 		}
 
 		//=====================================================================
@@ -1734,14 +1735,14 @@ namespace Textures
 
 			if ( view != null )
 			{
-				return System.String.Format(Messages.ViewHotKeyFormat(), hotKey, view.Name);
+				return System.String.Format(ResourceStrings.ViewHotKeyFormat(), hotKey, view.Name);
 			}
 
 			ViewLegend legend = ViewLegendList().FirstOrDefault(item => item.HotKey == hotKey);
 
 			if ( legend != null )
 			{
-				return System.String.Format(Messages.LegendHotKeyFormat(), hotKey, legend.Name);
+				return System.String.Format(ResourceStrings.LegendHotKeyFormat(), hotKey, legend.Name);
 			}
 
 			return null;
@@ -1953,7 +1954,7 @@ namespace Textures
 			{
 				// In a restricted read, when the settings do not allow export, instances that are
 				// not built in are removed instead of being read in.
-				if ( context.IsRestricted() && !GetModelSettings().AllowsExport() && !( element.definition as ObjectDefinition ).IsBuiltIn() )
+				if ( context.HasFlaggedContent() && !GetModelSettings().AllowsExport() && !( element.definition as ObjectDefinition ).IsBuiltIn() )
 				{
 					base.Definition().RemoveObjectInstance(element).DoneWithObjects();
 				}
@@ -2078,6 +2079,18 @@ namespace Textures
 		}
 
 		//=====================================================================
+		/// <summary>
+		/// True when the view holds items or settings to write with the model.
+		/// </summary>
+		public System.Boolean HasXMLToWrite
+		{
+			get
+			{
+				return Items().Count > 0 || HasAdditionalContentToWriteToXml;
+			}
+		}
+
+		//=====================================================================
 		protected override void WriteBodyToXml(XmlWriter writer, SymbolExportWriter context)
 		{
 			base.WriteBodyToXml(writer, context);
@@ -2185,7 +2198,7 @@ namespace Textures
 				XmlFormatter.ReadBoolAttribute(settingsReader, "SmoothAnimation", value => { m_smoothAnimation = value; });
 				XmlFormatter.ReadBoolAttribute(settingsReader, "LargeWorldSpaceOptimization", value => { SetLargeWorldOptimized(value); });
 				XmlFormatter.ReadBoolAttribute(settingsReader, "ShowAgentInstancesWhileRunning", value => { SetShowAgentInstances(value); });
-				XmlFormatter.ReadIntAttribute(settingsReader, "MinimumNumberOfFramesToDisplayIdleAnimation", value => { base.SetMinimumIdleFrames(value); });
+				XmlFormatter.ReadBoolAttribute(settingsReader, "MinimumNumberOfFramesToDisplayIdleAnimation", (int value) => { base.SetMinimumIdleFrames(value); });
 			}, null) )
 			{
 				return true;
@@ -2210,9 +2223,9 @@ namespace Textures
 
 		protected override void BuildAdditionalThingsIntoSymbol(ref Symbol symbol, SymbolKind kind)
 		{
-			if ( base.Definition().ParentDefinition != null )
+			if ( base.Definition().ParentFacility != null )
 			{
-				NetworkModelView ownerView = base.Definition().ParentDefinition.GetView() as NetworkModelView;
+				NetworkModelView ownerView = base.Definition().ParentFacility.GetPrimaryContext() as NetworkModelView;
 				if ( ownerView != null )
 				{
 					// The owner model's symbol is built in first, so a derived model also carries

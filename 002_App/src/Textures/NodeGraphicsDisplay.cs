@@ -62,7 +62,7 @@ namespace Textures
             if (this.shapeGraphic == null) return false;
             if (this.displayGroup == null) return false;
 
-            Dorvetec.Containers.NodeShapeType nodeShapeType = ((NodeObject)((FacilityNode)this.owner.GetElement()).NodeDefinition).ShapeType();
+            Dorvetec.Containers.NodeShapeType nodeShapeType = ((NodeObject)((FacilityNode)this.owner.GetElement()).Definition).ShapeType();
             if (this.currentShape != nodeShapeType)
             {
                 this.displayGroup.RemoveChild(this.shapeGraphic);
@@ -79,7 +79,7 @@ namespace Textures
         private void CreateShape(IDisplayNode host)
         {
             // Draw the flow gate
-            if (((NodeObject)((FacilityNode)this.owner.GetElement()).NodeDefinition).ShapeType() == Dorvetec.Containers.NodeShapeType.FlowRegulator)
+            if (((NodeObject)((FacilityNode)this.owner.GetElement()).Definition).ShapeType() == Dorvetec.Containers.NodeShapeType.FlowRegulator)
             {
                 this.shapeGraphic = host.GetOutlineSnapshot();
                 this.currentShape = Dorvetec.Containers.NodeShapeType.FlowRegulator;
@@ -158,8 +158,8 @@ namespace Textures
                     {
                         // N2 gives two decimals with the culture's group separator, e.g. 1234.5
                         // becomes "1,234.50" under en-US.
-                        str += Environment.NewLine + "V: " + regulator.VolumeStatistic().Value().ToString("N2");
-                        str += Environment.NewLine + "W: " + regulator.SecondaryVolumeStatistic().Value().ToString("N2");
+                        str += Environment.NewLine + "V: " + regulator.VolumeStatistic().Value.ToString("N2");
+                        str += Environment.NewLine + "W: " + regulator.SecondaryVolumeStatistic().Value.ToString("N2");
                         str += Environment.NewLine + "InC: " + (regulator.HasCurrentFlow() ? regulator.CurrentFlowRate().ToString("N2") : "?");
                         str += Environment.NewLine + "OutC: " + (regulator.HasOutflowRate() ? regulator.OutflowRate().ToString("N2") : "?");
                     }
@@ -190,7 +190,7 @@ namespace Textures
                 }
                 // Colour comes from the node definition, with its alpha replaced by the value
                 // above.
-                this.shapeGraphic.SetColor(System.Drawing.Color.FromArgb(alpha, ((NodeObject)node.NodeDefinition).GetOwnInstance()));
+                this.shapeGraphic.SetColor(System.Drawing.Color.FromArgb(alpha, ((NodeObject)node.Definition).GetOwnInstance()));
             }
 
             // create and destroy the label, if necessary
@@ -213,7 +213,7 @@ namespace Textures
                 {
                     // Nested nodes show the label only while selected, and it is removed as soon
                     // as they are deselected.
-                    if (this.owner.Context.GetSelection().Contains((IPositionable)this.owner) && this.label == null && this.displayGroup != null)
+                    if (this.owner.Context.Selection().Contains2((IPositionable)this.owner) && this.label == null && this.displayGroup != null)
                     {
                         this.label = host.GetFaceList();
                         if (this.label != null)
@@ -222,7 +222,7 @@ namespace Textures
                             this.displayGroup.AddChild((IVisualTransform)this.label);
                         }
                     }
-                    else if (!this.owner.Context.GetSelection().Contains((IPositionable)this.owner) && this.label != null)
+                    else if (!this.owner.Context.Selection().Contains2((IPositionable)this.owner) && this.label != null)
                     {
                         this.displayGroup?.RemoveChild(this.label);
                         this.label = null;
@@ -268,14 +268,14 @@ namespace Textures
                                                 DataSourceInfo startNode = modelView.GetViewFor(startObject);
                                                 if (startNode != null)
                                                 {
-                                                    SymbolGraphics startDisplay = context.FindDisplay(startNode) as SymbolGraphics;
+                                                    SymbolGraphics startDisplay = context.GetDisplay(startNode) as SymbolGraphics;
                                                     if (startDisplay != null)
                                                     {
                                                         Vector3 start = startDisplay.GetDisplayGroup();
                                                         // Start position comes from the source display, with
                                                         // zero location data, identity rotation and no path
                                                         // points.
-                                                        contextStack?.Notify((PopulationAgent)entity, LocationData.Zero, start, Quaternion.IDENTITY, Array.Empty<LocationData>(), ((ElementGraphics)startDisplay).GetDisplayGroup());
+                                                        contextStack?.Notify((PopulationAgent)entity, LocationData.Origin, start, Quaternion.IDENTITY, Array.Empty<LocationData>(), ((ElementGraphics)startDisplay).GetDisplayGroup());
                                                     }
                                                 }
                                             }

@@ -273,7 +273,7 @@ internal class PbrTextureMaterial : ImageAsset
 		}
 		// The packed image goes to a temp PNG and is then loaded by path, so the slot refers to
 		// that temp file and not to any input.
-		string tempFileName = TempFolder.Default().GetTempFilePathWithExtension(".png");
+		string tempFileName = TempFolder.Default.GetTempFilePathWithExtension(".png");
 		bitmap7.Save(tempFileName, System.Drawing.Imaging.ImageFormat.Png);
 		return tempFileName;
 	}

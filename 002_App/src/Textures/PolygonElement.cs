@@ -49,6 +49,6 @@ internal class PolygonElement : PolylineObject
 
 	public override string ToString()
 	{
-		return Messages.aa();
+		return global::Localization.ResourceStrings.PolygonDisplayName();
 	}
 }

@@ -121,10 +121,10 @@ namespace Textures
         {
             if (this.runSpace != null)
             {
-                LinkSnapshot kx = this.owner.A(this.runSpace, this.GetParentRunSpace(this.runSpace), -1);
-                if (kx.bDa != null)
+                LinkSnapshot kx = this.owner.GetSymbolSnapshot(this.runSpace, this.GetParentRunSpace(this.runSpace), -1);
+                if (kx.Element != null)
                 {
-                    return kx.bDa;
+                    return kx.Element;
                 }
             }
             return base.GetInitialStaticSymbol(display);
@@ -132,9 +132,9 @@ namespace Textures
 
         protected override void CreateAdditionalGraphics(IDisplayNode display2d, ChangeTracker display)
         {
-            if (this.owner.eLZ != null)
+            if (this.owner.Attachments != null)
             {
-                foreach (IDisplayContainer container in this.owner.eLZ)
+                foreach (IDisplayContainer container in this.owner.Attachments)
                 {
                     this.AddChildDisplay(container, display2d, display);
                 }
@@ -144,7 +144,7 @@ namespace Textures
 
         public bool GetLabel()
         {
-            return this.owner.ca();
+            return this.owner.ShowsLabel();
         }
 
         private bool IsSegmented
@@ -220,17 +220,17 @@ namespace Textures
             {
                 // The child list is reconciled only when the owner's version changes, so unchanged
                 // frames skip the set difference.
-                if (this.lastChildrenVersion != this.owner.cB())
+                if (this.lastChildrenVersion != this.owner.GetAttachmentsVersion())
                 {
                     IEnumerable<IDisplayContainer> added = null;
-                    if (this.owner.eLZ != null)
+                    if (this.owner.Attachments != null)
                     {
-                        added = this.owner.eLZ.Except<IDisplayContainer>(this.childDisplays.Keys);
+                        added = this.owner.Attachments.Except<IDisplayContainer>(this.childDisplays.Keys);
                     }
                     IEnumerable<IDisplayContainer> removed = null;
-                    if (this.owner.eLZ != null)
+                    if (this.owner.Attachments != null)
                     {
-                        removed = this.childDisplays.Keys.Except<IDisplayContainer>(this.owner.eLZ);
+                        removed = this.childDisplays.Keys.Except<IDisplayContainer>(this.owner.Attachments);
                     }
                     else
                     {
@@ -252,14 +252,14 @@ namespace Textures
                             this.RemoveChildDisplay(container);
                         }
                     }
-                    this.lastChildrenVersion = this.owner.cB();
+                    this.lastChildrenVersion = this.owner.GetAttachmentsVersion();
                 }
                 foreach (DisplayInstance la in this.childDisplays.Values)
                 {
                     la.Offset = this.ChildOffset;
                     la.UpdateGraphics(reason, display2d, display, scale, this.childGroup, this.GetRunSpace(k), f);
                 }
-                string str = this.owner.a(this.runSpace, this.GetParentRunSpace(this.runSpace));
+                string str = this.owner.GetLabelFor(this.runSpace, this.GetParentRunSpace(this.runSpace));
                 // A blank label removes the node; a non-blank one creates it on first use and then
                 // just updates its text.
                 if (!string.IsNullOrWhiteSpace(str))

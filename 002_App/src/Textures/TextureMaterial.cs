@@ -40,7 +40,7 @@ namespace Textures
     /// </summary>
     public static TextureMaterial FromBitmap(Bitmap bitmap, string name)
     {
-      string path = TempFolder.Default().GetTempFilePathWithExtension(".png");
+      string path = TempFolder.Default.GetTempFilePathWithExtension(".png");
       bitmap.Save(path, ImageFormat.Png);
       TextureMaterial material = new TextureMaterial(path, name);
       try
@@ -93,7 +93,7 @@ namespace Textures
       // Example: 4096x1024 is exactly 4194304 pixels, so it gives no warning, while 4097x1024
       // does.
       if (width * height > MaxPixelCount && !flag)
-        warning = string.Format(Messages.TextureSizeWarning(), (object) width, (object) height, (object) 2048, (object) 2048);
+        warning = string.Format(global::Localization.ResourceStrings.TextureSizeWarning(), (object) width, (object) height, (object) 2048, (object) 2048);
       return true;
     }
 
@@ -121,7 +121,7 @@ namespace Textures
               using (Image image = Image.FromStream((Stream) imageStream))
               {
                 if (image != null && image.Width * image.Height > MaxPixelCount)
-                  warning = string.Format(Messages.TextureLoadSizeWarning(), (object) fileName);
+                  warning = string.Format(global::Localization.ResourceStrings.TextureLoadSizeWarning(), (object) fileName);
               }
             }
           }

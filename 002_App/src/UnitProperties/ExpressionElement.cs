@@ -87,19 +87,19 @@ namespace UnitProperties
                 // label, so the owner's state follows each edit.
                 if (compiledExpression == null)
                 {
-                    GetOwner().B(this, ResourceStrings.ExpressionFunctionExpression());
+                    GetOwner().SetPropertyError(this, ResourceStrings.ExpressionFunctionExpression());
                 }
                 else if (compiledExpression != null)
                 {
-                    GetOwner().b(this, ResourceStrings.ExpressionFunctionExpression());
+                    GetOwner().ClearPropertyError(this, ResourceStrings.ExpressionFunctionExpression());
                 }
                 if (changed)
                 {
-                    GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+                    GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
                 }
                 // Summary is built from ExpressionText, so the grid is told on every assignment,
                 // even when the text is unchanged.
-                OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+                OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
             }
         }
 
@@ -181,7 +181,7 @@ namespace UnitProperties
             if (reader.Name == ElementName)
             {
                 var element = new ExpressionElement(definition);
-                definition.Cy().Add(element);
+                definition.GetIndexHelper().Add(element);
                 element.ReadXml(reader, context);
                 return element;
             }

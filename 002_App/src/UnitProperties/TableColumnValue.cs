@@ -30,6 +30,8 @@ using ObjectList = ModelElements.ObjectList;
 using ExternalNodeElement = ModelElements.ExternalNodeElement;
 using ExecutionContext = Calendars.ExecutionContext;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
+using NumericProperty = ModelElements.NumericProperty;
+using UnitizedNumericProperty = ModelElements.UnitizedNumericProperty;
 
 namespace UnitProperties
 {
@@ -43,9 +45,9 @@ namespace UnitProperties
         {
             // The per-instance row cache depends on the owner's property values, so any owner
             // property change clears it.
-            if (definition.dmz != null)
+            if (definition.RootInstance != null)
             {
-                definition.dmz.PropertyChanged += this.OnOwnerPropertyChanged;
+                definition.RootInstance.PropertyChanged += this.OnOwnerPropertyChanged;
             }
 
             startRow = new RowReference(definition);
@@ -132,8 +134,8 @@ namespace UnitProperties
             UpdateColumnBinding();
             if (changed)
             {
-                GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
-                OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+                GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+                OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
             }
         }
 
@@ -161,7 +163,7 @@ namespace UnitProperties
 
         public string[] GetAllColumnReferences()
         {
-            return GetOwner().CX().OrderBy(i => i.Name).SelectMany(i => GetColumnReferences(i)).ToArray();
+            return GetOwner().GetScheduleHelper().Cast<BoundTable>().OrderBy(i => i.Name).SelectMany(i => GetColumnReferences(i)).ToArray();
         }
 
         /// <summary>
@@ -210,11 +212,11 @@ namespace UnitProperties
             // outcome do not register twice.
             if (columnReferenceError != null && !hadError)
             {
-                GetOwner().B(this, ResourceStrings.InputParameterTableColumnTableColumnDisplayName());
+                GetOwner().SetPropertyError(this, ResourceStrings.InputParameterTableColumnTableColumnDisplayName());
             }
             else if (columnReferenceError == null && hadError)
             {
-                GetOwner().b(this, ResourceStrings.InputParameterTableColumnTableColumnDisplayName());
+                GetOwner().ClearPropertyError(this, ResourceStrings.InputParameterTableColumnTableColumnDisplayName());
             }
         }
 
@@ -253,14 +255,14 @@ namespace UnitProperties
                 first = 1;
             }
             value = this.endRow.ResolveReferenceNumber(instance);
-            var last = value.HasValue ? value.GetValueOrDefault() : this.table.GetTableInfo().d().Count;
+            var last = value.HasValue ? value.GetValueOrDefault() : this.table.GetTableInfo().Rows.Count;
             // A reversed range, an end past the table, or a negative start (such as -1 from an
             // unreadable property) gives an empty sample set instead of throwing.
-            if (last < first || last > this.table.GetTableInfo().d().Count || first <= 0)
+            if (last < first || last > this.table.GetTableInfo().Rows.Count || first <= 0)
             {
                 return new int[0];
             }
-            var indices = new List<int>(this.table.GetTableInfo().d().Count);
+            var indices = new List<int>(this.table.GetTableInfo().Rows.Count);
             for (var k = first - 1; k <= last - 1; k++)
             {
                 // Zero rows are skipped whenever this filter runs, which includes a row range
@@ -285,7 +287,7 @@ namespace UnitProperties
                 return this.GetSampleIndices(instance).Length;
             }
 
-            return this.table.GetTableInfo().d().Count;
+            return this.table.GetTableInfo().Rows.Count;
         }
 
 
@@ -324,7 +326,7 @@ namespace UnitProperties
             if (randomStream != stream)
             {
                 randomStream = Math.Max(0, stream);
-                GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+                GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
             }
         }
 
@@ -362,11 +364,11 @@ namespace UnitProperties
             ClearSampleIndexCache();
             if (this.startRow.GetReferenceError() != null)
             {
-                GetOwner().B(this, ResourceStrings.InputParameterTableColumnRowStartDisplayName());
+                GetOwner().SetPropertyError(this, ResourceStrings.InputParameterTableColumnRowStartDisplayName());
             }
             else
             {
-                GetOwner().b(this, ResourceStrings.InputParameterTableColumnRowStartDisplayName());
+                GetOwner().ClearPropertyError(this, ResourceStrings.InputParameterTableColumnRowStartDisplayName());
             }
             OnPropertyChanged(ResourceStrings.InputParameterTableColumnRowStartDisplayName());
         }
@@ -382,11 +384,11 @@ namespace UnitProperties
             this.ClearSampleIndexCache();
             if (this.endRow.GetReferenceError() != null)
             {
-                GetOwner().B(this, ResourceStrings.InputParameterTableColumnRowEndDisplayName());
+                GetOwner().SetPropertyError(this, ResourceStrings.InputParameterTableColumnRowEndDisplayName());
             }
             else
             {
-                GetOwner().b(this, ResourceStrings.InputParameterTableColumnRowEndDisplayName());
+                GetOwner().ClearPropertyError(this, ResourceStrings.InputParameterTableColumnRowEndDisplayName());
             }
             OnPropertyChanged(ResourceStrings.InputParameterTableColumnRowEndDisplayName());
         }
@@ -451,19 +453,19 @@ namespace UnitProperties
             var run = GetSampleSpace(objectRunSpace, context);
             if (run.CommandSource() != null)
             {
-                var samples = run.CommandSource().A(Name);
-                var index = (int) (run.EventRegistry().A(this.GetRandomStream()).b() * samples.Length);
+                var samples = run.CommandSource().GetSamples(Name);
+                var index = (int) (run.EventRegistry().GetStream(this.GetRandomStream()).NextSample() * samples.Length);
                 // Clamped because the stream value times the length can reach the length itself.
                 index = Math.Min(index, samples.Length - 1);
                 return samples[index];
             }
 
-            var stream = run.EventRegistry().A(GetRandomStream());
+            var stream = run.EventRegistry().GetStream(GetRandomStream());
             return SampleFromTable(stream, (ObjectInstance)(objectRunSpace.ElementDefinition as IExportContext2), useMean);
         }
 
 
-        private ExpressionValue SampleFromTable(FL stream, ObjectInstance instance, bool useMean)
+        private ExpressionValue SampleFromTable(Routing.RecordCell stream, ObjectInstance instance, bool useMean)
         {
             if (table == null)
             {
@@ -492,7 +494,7 @@ namespace UnitProperties
 
             // A draw of 0.5 over 4 samples picks position 2, which is then mapped to its row when
             // a filter applies.
-            var index = (int) (stream.b()*count);
+            var index = (int) (stream.NextSample()*count);
             index = Math.Min(index, count);
             index = MapSampleIndex(index, instance);
             return GetSampleAt(index, instance);
@@ -517,16 +519,16 @@ namespace UnitProperties
         {
             // Cells may hold a reference; it is resolved against the given instance, or against
             // the owner's instance when none is given.
-            var value = table.GetTableInfo().d()[index][column.CxV] as UnitizedNumericProperty;
+            var value = table.GetTableInfo().Rows[index][column.CxV] as UnitizedNumericProperty;
             if (value.IsAReference())
             {
-                var owner = instance ?? GetOwner().dmz;
+                var owner = instance ?? GetOwner().RootInstance;
                 value = ((PropertyInstance)value).B(owner) as UnitizedNumericProperty;
             }
 
             if (value != null)
             {
-                return UnitConversions.ToBaseUnits(value.GetUnitType(), value.GetIntegerValue(), GetOwner().dnk?.UnitConversions, value.GetStoredDouble());
+                return UnitConversions.ToBaseUnits(value.GetUnitType(), value.GetIntegerValue(), GetOwner().Coordinator?.UnitConversions, value.GetStoredDouble());
             }
             // NaN marks a cell that is not a unitized number.
             return double.NaN;
@@ -542,7 +544,7 @@ namespace UnitProperties
             return base.GetNumberOfDataSamplesForBootstrap(instance);
         }
 
-        public override ExpressionValue GetBootstrapSample(ObjectInstance instance, FL stream)
+        public override ExpressionValue GetBootstrapSample(ObjectInstance instance, Routing.RecordCell stream)
         {
             return this.SampleFromTable(stream, instance, false);
         }
@@ -611,7 +613,7 @@ namespace UnitProperties
             if (reader.Name == ElementName)
             {
                 var element = new TableColumnValue(definition);
-                definition.Cy().Add(element);
+                definition.GetIndexHelper().Add(element);
                 element.ReadXml(reader, context);
                 return element;
             }
@@ -787,7 +789,7 @@ namespace UnitProperties
                     number = parsed;
                     return;
                 }
-                foreach (var i in definition.BV().a())
+                foreach (var i in definition.GetRootPropertyGroup().a())
                 {
                     if (StringExtensions.IsSameIgnoreCaseAlt(i.Name, referenceText) && i is NumericProperty)
                     {
@@ -833,7 +835,7 @@ namespace UnitProperties
                     var value = PropertyInstance.A(property, instance) as UnitizedNumericProperty;
                     if (value != null)
                     {
-                        return (int?)UnitConversions.ToBaseUnits(value.GetUnitType(), value.GetIntegerValue(), definition.dnk?.UnitConversions, value.GetStoredDouble());
+                        return (int?)UnitConversions.ToBaseUnits(value.GetUnitType(), value.GetIntegerValue(), definition.Coordinator?.UnitConversions, value.GetStoredDouble());
                     }
                     return -1;
                 }
@@ -883,7 +885,7 @@ namespace UnitProperties
             }
             public void UpdateForParentObjectPropertyChange(PropertyDefinition property, ChangeScope scope)
             {
-                if (scope == ChangeScope.BuH)
+                if (scope == ChangeScope.Scope2)
                 {
                     if (property == owner.startRow.GetReferencedColumn())
                     {
@@ -923,27 +925,27 @@ namespace UnitProperties
             /// </summary>
             public void UpdateForParentObjectTableChange(BoundTable changedTable, ChangeScope scope)
             {
-                if (scope == ChangeScope.BuH && changedTable == owner.table)
+                if (scope == ChangeScope.Scope2 && changedTable == owner.table)
                 {
                     owner.UpdateColumnBinding();
                 }
-                else if (scope == ChangeScope.Buf && changedTable == owner.table)
+                else if (scope == ChangeScope.Scope1 && changedTable == owner.table)
                 {
                     owner.columnReference = owner.GetColumnReference();
-                    owner.OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+                    owner.OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
                 }
             }
 
             public void UpdateForParentObjectTableColumnChange(BoundTable changedTable, PropertyDefinition changedColumn, ChangeScope scope)
             {
-                if (scope == ChangeScope.BuH && changedTable == owner.table && changedColumn == owner.column)
+                if (scope == ChangeScope.Scope2 && changedTable == owner.table && changedColumn == owner.column)
                 {
                     owner.UpdateColumnBinding();
                 }
-                else if (scope == ChangeScope.Buf && changedTable == owner.table && changedColumn == owner.column)
+                else if (scope == ChangeScope.Scope1 && changedTable == owner.table && changedColumn == owner.column)
                 {
                     owner.columnReference = owner.GetColumnReference();
-                    owner.OnPropertyChanged(PropertyNames<IItemDescriptor>.A(i => i.Summary));
+                    owner.OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
                 }
             }
 

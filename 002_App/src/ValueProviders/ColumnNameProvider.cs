@@ -25,14 +25,14 @@ namespace ValueProviders
                 return null;
 
             List<string> allValues = new List<string>();
-            foreach (BoundTable mod in definition.CX())
+            foreach (BoundTable mod in definition.GetScheduleHelper())
             {
                 allValues.Add(mod.Name);
             }
             allValues.Sort();
 
             List<string> toolTables = new List<string>();
-            foreach (PropertyDefinition extendedBy in definition.BV().a())
+            foreach (PropertyDefinition extendedBy in definition.GetRootPropertyGroup().a())
             {
                 if (extendedBy is RepeatingPropertyDefinition)
                 {

@@ -91,7 +91,7 @@ namespace ValueProviders
 				// Only the top folder is searched, and the results are sorted by full path.
 				var paths = searchPatterns.SelectMany((string searchPattern) => Directory.EnumerateFiles(directoryPath, searchPattern, SearchOption.TopDirectoryOnly)).OrderBy((string path) => path).ToArray();
 
-				string prefixPath = ComponentExtensions.PathNormalizer.B(directoryPath);
+				string prefixPath = Steps2.PathNormalizer.EnsureTrailingSeparator(directoryPath);
 
 				// for each one remove the directoryPath and remove the '\' from the front
 				return paths.Select((suffixPath) => suffixPath.Substring(prefixPath.Length)).ToArray();
@@ -108,7 +108,7 @@ namespace ValueProviders
 		{
 			// The default location is the model's own folder. It is null when the project has no
 			// path.
-			string modelPath = project?.eir;
+			string modelPath = project?.FileName;
 			string modelDirectoryPath = null;
 			if (!string.IsNullOrWhiteSpace(modelPath))
 			{
@@ -127,7 +127,7 @@ namespace ValueProviders
 				{
 					// A relative location is resolved against the model path. If resolution fails,
 					// the folder counts as unavailable.
-					modelPath1 = Constraints.LocalFileReference.ResolveFullPath(path, project?.eir, null);
+					modelPath1 = Constraints.LocalFileReference.ResolveFullPath(path, project?.FileName, null);
 				}
 				catch (InvalidOperationException)
 				{

@@ -8,6 +8,7 @@ using Hosting;
 using ModelHelpers;
 using Properties;
 using Storage;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 /// <summary>
 /// Represents the "ParentObject" expression.

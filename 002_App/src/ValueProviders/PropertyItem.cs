@@ -76,7 +76,7 @@ namespace ValueProviders
 		/// </summary>
 		public TreeItemList GetGridPropertyItemList(TreeItemList itemList, ObjectDefinition metadata)
 		{
-			TreeItem categoryHeader = itemList.FindOrAdd(ResourceStrings.GeneralCategoryName());
+			TreeItem categoryHeader = itemList.FindOrAdd(ResourceStrings.CategoryName_General);
 			// The name field is an edit list whose choices come from the definition, but free text
 			// is still accepted.
 			itemList.Add(new TreeItem(ResourceStrings.NameValuePairNameProperty(), categoryHeader, (object)this.ReadName(), (object)string.Empty, Dorvetec.PropertyGridFeel.editlist, ResourceStrings.NameValuePairNamePropertyDescription(), (IGridPropertyItem)new DelegatedProperty<string>(new Func<string>(this.GetNameForEdit), new Action<string>(this.SetNameAndSave), new Func<string[]>(this.GetNameChoices))));

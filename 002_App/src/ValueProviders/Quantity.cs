@@ -16,7 +16,7 @@ class Quantity : CostValues {
 
     public override ExpressionValue ExpressionValue {
         get {
-            var current = StateStore.ValueAt(GetRunSpace()!.GetModelContext().d());
+            var current = StoredValue.ValueAt(GetRunSpace()!.GetModelContext().CurrentHours());
             if (current < 0) {
                 return 0;
             }
@@ -27,7 +27,7 @@ class Quantity : CostValues {
             // A negative assignment is reported through the run-space error handler, then the
             // value is still passed to the base setter.
             if (value < 0) {
-                GetRunSpace()!.runtimeErrorHandler(GetRunSpace()!.GetModelContext().d(), null, (ObjectInstance)GetRunSpace()!.ElementDefinition, null,
+                GetRunSpace()!.runtimeErrorHandler(GetRunSpace()!.GetModelContext().CurrentHours(), null, (ObjectInstance)GetRunSpace()!.ElementDefinition, null,
                     String.Format(ResourceStrings.ErrorVolumeStateAssigningNegativeValue(), value, Name), null);
             }
 
@@ -46,12 +46,12 @@ class Quantity : CostValues {
                 return -1;
             }
 
-            var now = GetRunSpace()!.GetModelContext().d();
-            if (StateStore.ValueAt(now) < 0) {
-                RampValue projected = StateStore;
+            var now = GetRunSpace()!.GetModelContext().CurrentHours();
+            if (StoredValue.ValueAt(now) < 0) {
+                RampValue projected = StoredValue;
 
                 projected.Advance(0, now);
-                projected.ShiftSegment(StateStore.GetSlope(), now);
+                projected.ShiftSegment(StoredValue.GetSlope(), now);
                 return projected.TimeToCross(threshold, direction, Owner.r().d());
             }
         }
@@ -63,20 +63,20 @@ class Quantity : CostValues {
     /// Index 0 is the rate; an unchanged rate skips validation and reshaping.
     /// </summary>
     protected override bool AssignParameterCore(int index, double value) {
-        if (index == 0 && value != StateStore.GetSlope()) {
+        if (index == 0 && value != StoredValue.GetSlope()) {
             if (!GetRunSpace()!.ValidateVolumeRateChange(value)) {
                 return false;
             }
 
-            var now = GetRunSpace()!.GetModelContext().d();
+            var now = GetRunSpace()!.GetModelContext().CurrentHours();
 
             // Restarting from zero makes the new rate climb from the visible value: stored -3 with
             // rate 1 reaches 1 after one unit, not -2.
-            if (StateStore.ValueAt(now) < 0) {
-                StateStore.Advance(0, now);
+            if (StoredValue.ValueAt(now) < 0) {
+                StoredValue.Advance(0, now);
             }
 
-            StateStore.ShiftSegment(value, now);
+            StoredValue.ShiftSegment(value, now);
             return true;
         }
 

@@ -27,6 +27,9 @@ using Dorvetec.DorvetecEnums;
 using BoundTable = Tables.BoundTable;
 using ExecutionContext = Calendars.ExecutionContext;
 using Token2 = ModelHelpers.Token2;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
+using TokenDefinition = Definitions.TokenDefinition;
 
 namespace ValueProviders
 {
@@ -65,24 +68,24 @@ namespace ValueProviders
       ExpressionValue keyValue = valueStack[keyIndex];
       int tableIndex = keyIndex - 1;
       ResolvedReference reference = valueStack[tableIndex].GetTableRow();
-      if (reference == null || reference.a() == null || reference.b() == null)
+      if (reference == null || reference.GetTable() == null || reference.GetTableOwnerRunSpace() == null)
       {
-        errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
         return Token2.Zero;
       }
       // The first lookup yields the row index within the whole table. The branch below may remap
       // it to a position in a filtered row set.
-      int rowIndex = reference.a().GetIntervalIndexFor(reference.b(), this.keyState, keyValue);
-      if (reference.a().GetModel().@as())
+      int rowIndex = reference.GetTable().GetIntervalIndexFor(reference.GetTableOwnerRunSpace(), this.keyState, keyValue);
+      if (reference.GetTable().GetModel().@as())
       {
         RunSpaceTableCache tableCache = (RunSpaceTableCache) null;
         // A row reference carried by the resolved reference takes priority. Otherwise the best
         // fence for the table is looked up.
-        if (reference.C() != null)
-          tableCache = reference.C().tableRowReferences;
+        if (reference.GetPreferredTableRowReferences() != null)
+          tableCache = reference.GetPreferredTableRowReferences().tableRowReferences;
         else
-          tableCache = FenceLookup.FindFenceOut(reference.a(), objectRunSpace, context, processRunSpace, RandomStreamLocator.GetRandomStream((ObjectRunSpace) objectRunSpace, context), StatisticsLevel.Level0, "State RowForKey Instruction");
-        int[] rowIndexes = tableCache?.GetRowIndexes(reference.a(), objectRunSpace);
+          tableCache = FenceLookup.FindFenceOut(reference.GetTable(), objectRunSpace, context, processRunSpace, RandomStreamLocator.GetRandomStream((ObjectRunSpace) objectRunSpace, context), StatisticsLevel.Level0, "State RowForKey Instruction");
+        int[] rowIndexes = tableCache?.GetRowIndexes(reference.GetTable(), objectRunSpace);
         if (rowIndexes != null)
         {
           // The row-index array must be sorted ascending for the binary search. A key row that is
@@ -114,7 +117,7 @@ namespace ValueProviders
     {
       // Each parameter lowers the result count by one, since the key is consumed. The first
       // increment turns 0 into -1.
-      this.SetResultCount(this.ResultCount() - 1);
+      this.SetResultCount(this.ResultCount - 1);
       int count = this.ParameterCount;
       this.SetParameterCount(count + 1);
       if (this.ParameterCount > this.NumberRequiredParameters)
@@ -161,7 +164,7 @@ namespace ValueProviders
       // the error.
       if (elementRunSpace == null)
       {
-        errorReporter.ReportError(string.Format(ResourceStrings.ErrorRuntimeReferenceNullOrInvalidKeywordReferenceException(), (object) this.keyword), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(string.Format(ResourceStrings.ErrorRuntimeReferenceNullOrInvalidKeywordReferenceException(), (object) this.keyword), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
         valueStack[stackIndex++] = new ExpressionValue((ElementRunSpace) null);
         return Token2.Zero;
       }
@@ -176,16 +179,16 @@ namespace ValueProviders
         // missing owner is reported.
         if (run == null || !run.bb())
         {
-          if (transferNode.IsLogResourceUsage() != null && DefinitionMatcher.IsDefinitionMatchWithReport((ElementRunSpace) transferNode.IsLogResourceUsage().A(), (ElementDefinition) this.objectDefinition, false, ref requiredTypes))
+          if (transferNode.IsLogResourceUsage() != null && DefinitionMatcher.IsDefinitionMatchWithReport((ElementRunSpace) transferNode.IsLogResourceUsage().GetContext(), (ElementDefinition) this.objectDefinition, false, ref requiredTypes))
           {
-            valueStack[stackIndex++] = new ExpressionValue((ElementRunSpace) transferNode.IsLogResourceUsage().A());
+            valueStack[stackIndex++] = new ExpressionValue((ElementRunSpace) transferNode.IsLogResourceUsage().GetContext());
             return Token2.Zero;
           }
         }
-        else if (transferNode.IsLogResourceUsage() == null || transferNode.IsLogResourceUsage().A() == null)
-          errorReporter.ReportError(string.Format(ResourceStrings.ErrorRuntimeReferenceNullOrInvalidKeywordReferenceException(), (object) this.keyword), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        else if (transferNode.IsLogResourceUsage() == null || transferNode.IsLogResourceUsage().GetContext() == null)
+          errorReporter.ReportError(string.Format(ResourceStrings.ErrorRuntimeReferenceNullOrInvalidKeywordReferenceException(), (object) this.keyword), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
         else
-          elementRunSpace = transferNode.IsLogResourceUsage().A();
+          elementRunSpace = transferNode.IsLogResourceUsage().GetContext();
       }
       // For a token, the parent override is tried first. The strict check is only made on the
       // element itself.
@@ -198,7 +201,7 @@ namespace ValueProviders
         valueStack[stackIndex++] = new ExpressionValue(elementRunSpace);
       else
       {
-        errorReporter.ReportError(requiredTypes, context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(requiredTypes, context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
         // A type mismatch pushes a generic element value in place of null.
         valueStack[stackIndex++] = ExpressionValue.ElementValue;
       }
@@ -248,7 +251,7 @@ namespace ValueProviders
       // The token is accepted if its definition matches exactly, or if this definition is the
       // default one for its context.
       if (token == null || this.tokenDefinition.Context == null || token.MyElementInstance.definition != this.tokenDefinition && this.tokenDefinition != TokenDefinition.GetDefinition(this.tokenDefinition.Context))
-        errorReporter.ReportError(ResourceStrings.RuntimeErrorInvalidTokenType(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(ResourceStrings.RuntimeErrorInvalidTokenType(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
       valueStack[stackIndex++] = new ExpressionValue((ElementRunSpace) token);
       return Token2.Zero;
     }
@@ -300,12 +303,12 @@ namespace ValueProviders
       // change is 0.
       if (this.parameterCount == 1)
       {
-        BoundTable.TraceResolution(context, processRunSpace, objectRunSpace.GetRunContext(), this.table.Name, false, "LoadTableRow Instruction Trace");
+        BoundTable.TraceResolution(context, processRunSpace, ((ElementRunSpace)objectRunSpace).GetRunContext(), this.table.Name, false, "LoadTableRow Instruction Trace");
         rowIndex = (int) valueStack[indexPosition].GetNumber();
         // The index is converted from 1-based to 0-based before the remap and bounds check.
         --rowIndex;
         --resultIndex;
-        if (!objectRunSpace.GetRunContext().bj())
+        if (!((ElementRunSpace)objectRunSpace).GetRunContext().IgnoreTableReferencesWhenResolvingTableStatesIndexedByRow())
         {
           RunSpaceTableCache tableCache = (RunSpaceTableCache) null;
           // A qualified reference uses the element's own row cache. A transfer node falls back to
@@ -313,18 +316,18 @@ namespace ValueProviders
           if (this.qualifier != null)
           {
             tableCache = elementRunSpace != null ? elementRunSpace.tableRowReferences : (RunSpaceTableCache) null;
-            if (objectRunSpace.GetRunContext()?.bu() ?? true)
+            if (((ElementRunSpace)objectRunSpace).GetRunContext()?.SearchAssociatedObjectsOfCandidateObjectsForTableReferences() ?? true)
             {
               if (tableCache?.ContainsTable(this.table, objectRunSpace, StatisticsLevel.Level0) != true)
               {
-                FixedObjectRunSpace fixedObject = (elementRunSpace as TransferNode)?.IsLogResourceUsage()?.A();
+                FixedObjectRunSpace fixedObject = (elementRunSpace as TransferNode)?.IsLogResourceUsage()?.GetContext();
                 if (fixedObject != null && fixedObject.tableRowReferences.ContainsTable(this.table, objectRunSpace, StatisticsLevel.Level0))
                   tableCache = fixedObject.tableRowReferences;
               }
             }
           }
           else
-            tableCache = FenceLookup.FindFenceOut(this.table, objectRunSpace, context, processRunSpace, objectRunSpace.GetRunContext(), StatisticsLevel.Level0, "LoadTableRow Instruction Get Best References");
+            tableCache = FenceLookup.FindFenceOut(this.table, objectRunSpace, context, processRunSpace, ((ElementRunSpace)objectRunSpace).GetRunContext(), StatisticsLevel.Level0, "LoadTableRow Instruction Get Best References");
           if (tableCache != null)
           {
             int[] rowIndexes = tableCache.GetRowIndexes(this.table, objectRunSpace);
@@ -334,28 +337,28 @@ namespace ValueProviders
               // table row. Out-of-range indices are reported unless the context suppresses it.
               if (rowIndex >= 0 && rowIndex < rowIndexes.Length)
                 rowIndex = rowIndexes[rowIndex];
-              else if (objectRunSpace.GetRunContext()?.bU() != true)
-                errorReporter.ReportError(string.Format(ResourceStrings.RuntimeErrorTableRowOutOfRange(), (object) (rowIndex + 1), (object) this.table.Name, (object) rowIndexes.Length), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+              else if (((ElementRunSpace)objectRunSpace).GetRunContext()?.AllowIndexingPastRelatedRowsForTableStateIndexing() != true)
+                errorReporter.ReportError(string.Format(ResourceStrings.RuntimeErrorTableRowOutOfRange(), (object) (rowIndex + 1), (object) this.table.Name, (object) rowIndexes.Length), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
             }
           }
         }
       }
       else
       {
-        LookupResult lookup = this.table.A(context, objectRunSpace, processRunSpace, elementRunSpace, this.qualifier != null, objectRunSpace.GetRunContext(), errorReporter, "LoadTableRow Instruction Get Active Row");
+        LookupResult lookup = this.table.ResolveRow(context, objectRunSpace, processRunSpace, elementRunSpace, this.qualifier != null, ((ElementRunSpace)objectRunSpace).GetRunContext(), errorReporter, "LoadTableRow Instruction Get Active Row");
         if (lookup.IsMissing())
-          errorReporter.ReportError(string.Format(ResourceStrings.RuntimeErrorTableRowReferenceException(), (object) this.table.Name, (object) string.Empty, (object) BoundTable.BuildResolutionTrace(context, processRunSpace, objectRunSpace.GetRunContext())), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+          errorReporter.ReportError(string.Format(ResourceStrings.RuntimeErrorTableRowReferenceException(), (object) this.table.Name, (object) string.Empty, (object) BoundTable.BuildResolutionTrace(context, processRunSpace, ((ElementRunSpace)objectRunSpace).GetRunContext())), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
         rowIndex = lookup.Index;
         // The active-row form pushes a new value, growing the stack by one.
         ++stackIndex;
       }
       if (objectRunSpace.Behaviors == null)
       {
-        errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
         return Token2.Zero;
       }
       // Behaviors are indexed by the table's position in its parent's table list.
-      ElementRunSpace rowRunSpace = objectRunSpace.Behaviors[this.table.Parent.CX().IndexOf(this.table)].GetRunSpace(rowIndex);
+      ElementRunSpace rowRunSpace = objectRunSpace.Behaviors[this.table.Parent.GetScheduleHelper().IndexOf(this.table)].GetRunSpace(rowIndex);
       valueStack[resultIndex] = new ExpressionValue(rowRunSpace);
       return Token2.Zero;
     }
@@ -364,7 +367,7 @@ namespace ValueProviders
 
     public override bool RequiresRunSpaceToEvaluate() => true;
 
-    public override Operand Scope => Operand.FromSource(this.table.GetModel().bE());
+    public override Operand Scope => Operand.FromSource(this.table.GetModel().GetInstanceFactory());
 
     public override string ToInfixString(System.Func<string> popFunc, Operation operation)
     {
@@ -561,7 +564,7 @@ namespace ValueProviders
         valueStack[resultIndex] = new ExpressionValue((ElementRunSpace) owner.NodeSlots[this.transferPoint.SortOrder]);
       else
       {
-        errorReporter.ReportError(ResourceStrings.ErrorInvalidExternalNode(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(ResourceStrings.ErrorInvalidExternalNode(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
         valueStack[resultIndex] = ExpressionValue.Any;
       }
       return Token2.Zero;
@@ -608,7 +611,7 @@ namespace ValueProviders
       int resultIndex = ownerIndex = stackIndex - 1;
       ObjectRunSpace owner = valueStack[ownerIndex].GetElement() as ObjectRunSpace;
       if (owner == null)
-        errorReporter.ReportError(ResourceStrings.ErrorInvalidListReference(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(ResourceStrings.ErrorInvalidListReference(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
       valueStack[resultIndex] = new ExpressionValue(new ListReference2(this.list, owner));
       return Token2.Zero;
     }
@@ -651,7 +654,7 @@ namespace ValueProviders
       int resultIndex = ownerIndex = stackIndex - 1;
       ModelRun run = RandomStreamLocator.GetRandomStream(valueStack[ownerIndex].GetElement() as ObjectRunSpace, context);
       if (run == null)
-        errorReporter.ReportError(ResourceStrings.ErrorInvalidScheduleReference(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(ResourceStrings.ErrorInvalidScheduleReference(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
       // Executes even when run is null, right after that case was reported.
       TaskSchedule schedule = run.aN().a(this.calendar);
       valueStack[resultIndex] = new ExpressionValue(schedule);
@@ -708,12 +711,12 @@ namespace Expressions
       ElementRunSpace scopeElement = valueStack[scopeIndex].GetElement();
       ObjectRunSpace scoping = scopeElement as ObjectRunSpace;
       if (scopeElement == null || scoping == null)
-        errorReporter.ReportError(ResourceStrings.ErrorRuntimeReferenceNullElementReferenceException(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(ResourceStrings.ErrorRuntimeReferenceNullElementReferenceException(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
       ElementRunSpace target = this.element.FindRunSpace(scoping);
       if (target == null || !ao.A(this.element, target.ElementDefinition))
       {
         string message = string.Format(ResourceStrings.ErrorInvalidObjectReference(), (object) (objectRunSpace != null ? objectRunSpace.ElementDefinition.InstanceName : "[Nothing]"), (object) (objectRunSpace != null ? objectRunSpace.ElementDefinition.definition.Name : "[Nothing]"));
-        errorReporter.ReportError(message, context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(message, context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
       }
       PopulationAgent agent = target as PopulationAgent;
       if (this.parameterCount == 1)
@@ -731,12 +734,12 @@ namespace Expressions
           if (index >= 0 && index < agentCount)
             target = agent.GetDisplayPath().Brx[index];
           else if (agentCount == 0)
-            errorReporter.ReportError(string.Format(ResourceStrings.ErrorInvalidIndexIntoAgentsNoAgents(), (object) agentNumber), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+            errorReporter.ReportError(string.Format(ResourceStrings.ErrorInvalidIndexIntoAgentsNoAgents(), (object) agentNumber), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
           else
-            errorReporter.ReportError(string.Format(ResourceStrings.ErrorInvalidIndexIntoAgentsIndexInvalid(), (object) agentNumber, (object) agentCount), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+            errorReporter.ReportError(string.Format(ResourceStrings.ErrorInvalidIndexIntoAgentsIndexInvalid(), (object) agentNumber, (object) agentCount), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
         }
         else
-          errorReporter.ReportError(ResourceStrings.ErrorInvalidIndexIntoAgentsNotAnAgent(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+          errorReporter.ReportError(ResourceStrings.ErrorInvalidIndexIntoAgentsNotAnAgent(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
       }
       valueStack[resultIndex] = new ExpressionValue(target);
       return Token2.Zero;

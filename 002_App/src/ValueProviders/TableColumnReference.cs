@@ -11,6 +11,7 @@ using ModelHelpers;
 using Properties;
 using Storage;
 using Tables;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 /// <summary>
 /// Provides the value of a table property of an element.
@@ -66,7 +67,7 @@ internal class TableColumnReference : Operation {
                 // both.
                 if (lkRef.Group != null)
                 {
-                    valueStack[pointer] = (ExpressionValue)(double)lkRef.Group.A(tokenRunSpace, tableElementRunSpace, objectRunSpace);
+                    valueStack[pointer] = (ExpressionValue)(double)lkRef.Group.LocateRow(tokenRunSpace, tableElementRunSpace, objectRunSpace);
                 }
                 else if (lkRef.Table != null)
                 {

@@ -14,6 +14,7 @@ using Properties;
 using Properties2;
 using Storage;
 using Tables;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
 
 /// <summary>
 /// An expression for looking up a value in a table by row and column.
@@ -66,11 +67,11 @@ internal class TableLookupNode : Operation, IParameterCountable {
             int rowIndex = (int)valueStack[pointer - 1].GetNumber();
             int columnIndex = (int)valueStack[pointer].GetNumber();
 
-            if (scope.A() != null)
+            if (scope.PropertyGroup != null)
             {
                 // If the scope gives no run space, the executing object is used as the fallback
                 // for resolving the argument.
-                ItemReference value = ((ChoiceArgument)scope.A()[tableDefinition.CxV]).A(tokenRunSpace, scope.a() ?? objectRunSpace);
+                ItemReference value = ((ChoiceArgument)scope.PropertyGroup[tableDefinition.CxV]).A(tokenRunSpace, scope.PropertyParentRunSpace ?? objectRunSpace);
 
                 if (value.IsTable())
                 {

@@ -396,7 +396,7 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 	{
 		if (table.Parent != null)
 		{
-			return table.Parent.ModelSettings.GetRunSetup().StartTime;
+			return table.Parent.Coordinator.GetRunSettings().StartTime;
 		}
 		return DateTime.MinValue;
 	}
@@ -445,12 +445,12 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 
 	public Calendars.UnitConversions GetStatisticsSettings()
 	{
-		return table?.Parent?.ModelSettings?.GetRunSetup().GetUnitConversions();
+		return table?.Parent?.Coordinator?.GetRunSettings().GetUnitsProvider();
 	}
 
 	public StatisticConfidenceIntervalType GetConfidenceIntervalType()
 	{
-		StatisticConfidenceIntervalType? intervalType = table?.Parent?.ModelSettings?.GetRunSetup().GetConfidenceIntervalType();
+		StatisticConfidenceIntervalType? intervalType = table?.Parent?.Coordinator?.GetRunSettings().GetConfidenceIntervalType();
 		return intervalType.GetValueOrDefault(StatisticConfidenceIntervalType.Default);
 	}
 
@@ -592,10 +592,10 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 	/// </summary>
 	public TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition definition)
 	{
-		TreeItem valueCategory = items.FindOrAdd(ResourceStrings.ValueCategoryName());
+		TreeItem valueCategory = items.FindOrAdd(ResourceStrings.CategoryName_Value);
 		TreeItem statusCategory = items.FindOrAdd(ResourceStrings.StatusCategoryName());
-		TreeItem appearanceCategory = items.FindOrAdd(ResourceStrings.AppearanceCategoryName());
-		TreeItem generalCategory = items.FindOrAdd(ResourceStrings.GeneralCategoryName());
+		TreeItem appearanceCategory = items.FindOrAdd(ResourceStrings.CategoryName_Appearance);
+		TreeItem generalCategory = items.FindOrAdd(ResourceStrings.CategoryName_General);
 		valueCategory.SetVisible(true);
 		statusCategory.SetVisible(false);
 		appearanceCategory.SetVisible(false);
@@ -654,7 +654,7 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 		// The operational planning category is shown only under a paid license.
 		if (LicenseManager.Create(GetServiceContainer()).IsPaidLicense())
 		{
-			TreeItem planningCategory = items.FindOrAdd(ResourceStrings.OperationalPlanningCategoryName());
+			TreeItem planningCategory = items.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning);
 			planningCategory.SetVisible(false);
 			items.Add(new TreeItem(ResourceStrings.TableTargetOperationalPlanningCategoryNameName(), planningCategory, CategoryName, string.Empty, PropertyGridFeel.none, ResourceStrings.TableTargetOperationalPlanningCategoryNameDescription(), new DelegatedProperty<string>(() => CategoryName, delegate(string text)
 			{
@@ -1006,7 +1006,7 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 				throw new ArgumentException(NameValidator.EmptyNameMessage);
 			}
 			string error = null;
-			if (!GetOwner().GetModel().GetIdentifierScope().IsValidIdentifier(value, ref error))
+			if (!GetOwner().GetModel().IsValidIdentifier(value, ref error))
 			{
 				throw new ArgumentException(error);
 			}

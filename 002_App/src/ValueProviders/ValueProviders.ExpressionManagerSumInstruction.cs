@@ -47,7 +47,7 @@ namespace ValueProviders
             // reference.
             return ModelHelpers.Token2.Zero;
          }
-         int rowListCount = tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetOwnerRunSpace());
+         int rowListCount = tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
 
          // Bounds are converted from base units and floored, so 3.9 becomes row 3; anything below
          // 1 or past the row count is reported and aborts.
@@ -74,13 +74,13 @@ namespace ValueProviders
          for (curLoopIndex = actualStart; curLoopIndex <= actualEnd; curLoopIndex++)
          {
             // When there is no token context, the object run space is used to enter the row.
-            using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace ?? objectRunSpace, tableInfo.GetTable(), tableInfo.GetOwnerRunSpace(), tableElementRunSpace, (Descriptors.FenceToken)(curLoopIndex - 1)))
+            using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace ?? objectRunSpace, tableInfo.GetTable(), tableInfo.GetTableOwnerRunSpace(), tableElementRunSpace, (Descriptors.FenceToken)(curLoopIndex - 1)))
             {
                // With only two expressions every row counts; otherwise the condition is evaluated
                // after the row has been entered, so it sees that row.
                if (m_rowExpressions.Count == 2 || m_rowExpressions[2].GetForeignExpressionValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, tableElementRunSpaceAtDifferentScope, unitType, mIndex, udm, errorAtDifferentScope, errorReporter).GetNumber() > 0)
                {
-                  ModelElements.UnitizedNumericProperty tableColumnTextToUse = (ModelElements.UnitizedNumericProperty)tableInfo.GetTable().GetTableData().GetRows()[resetKeys.CurrentIndex()][m_tableColumn.ColumnIndex];
+                  ModelElements.UnitizedNumericProperty tableColumnTextToUse = (ModelElements.UnitizedNumericProperty)tableInfo.GetTable().GetTableInfo().Rows[resetKeys.CurrentIndex()][m_tableColumn.ColumnIndex];
                   thisSum += (double)tableColumnTextToUse.GetValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, (LogExpressions.ElementRunSpace)null, errorAtDifferentScope, -1);
                }
             }

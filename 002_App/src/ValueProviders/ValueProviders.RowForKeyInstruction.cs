@@ -43,9 +43,9 @@ namespace ValueProviders
          if (tableInfo.GetTable().GetRowView().HasRowOrdering())
          {
             Descriptors.RunSpaceTableCache tableCache = null;
-            if (tableInfo.GetElementRunSpace() != null)
+            if (tableInfo.GetPreferredTableRowReferences() != null)
             {
-               tableCache = tableInfo.GetElementRunSpace().tableRowReferences;
+               tableCache = tableInfo.GetPreferredTableRowReferences().tableRowReferences;
             }
             else
             {

@@ -2,6 +2,7 @@ using System;
 using Dorvetec;
 using Dorvetec.DorvetecEnums;
 using GalteZa;
+using ChoiceArgument = Tables.ChoiceArgument;
 
 namespace ValueProviders
 {
@@ -40,7 +41,7 @@ namespace ValueProviders
          {
             // The table property is read at the column index of the table definition, and the
             // choice argument is resolved against the current token and object.
-            Descriptors.ItemReference tableReference = ((DataTable2.ChoiceArgument)runSpace.ElementDefinition.PropertyValues[m_tableProperty.ColumnIndex]).Resolve(tokenRunSpace, objectRunSpace);
+            Descriptors.ItemReference tableReference = ((Tables.ChoiceArgument)runSpace.ElementDefinition.PropertyValues[m_tableProperty.ColumnIndex]).Resolve(tokenRunSpace, objectRunSpace);
             if (tableReference.Group != null)
             {
                if (!tableReference.Group.TimeIndexed)

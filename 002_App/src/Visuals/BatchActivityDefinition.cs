@@ -16,7 +16,7 @@ namespace Visuals
 	{
 		public BatchActivityDefinition(global::Constraints.ServiceContainer h) : base("Activity", h)
 		{
-			SetDescription(global::Localization.ResourceStrings.ElementDescriptionActivity());
+			SetDescription(global::Localization.ResourceStrings.ElementDescriptionActivity);
 
 			// The switch property for the duration group. Each duration property is linked to it
 			// through ejg, and d(n) selects the enum value that makes that property apply.
@@ -24,7 +24,7 @@ namespace Visuals
 			{
 				DisplayName = global::Localization.ResourceStrings.ActivityDurationTypeDisplayName(),
 				Description = global::Localization.ResourceStrings.ActivityDurationTypeDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = Dorvetec.DorvetecEnums.DurationType.FixedDuration.ToString()
 			};
 
@@ -32,7 +32,7 @@ namespace Visuals
 			{
 				DisplayName = global::Localization.ResourceStrings.ActivityDurationDisplayName(),
 				Description = global::Localization.ResourceStrings.ActivityDurationDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "0.0"
 			};
 			((global::Properties2.PropertyDefinition)durationProperty).SwitchProperty = ActivityTypeEnumAP;
@@ -43,7 +43,7 @@ namespace Visuals
 			{
 				DisplayName = global::Localization.ResourceStrings.ActivityComparisonExpressionDisplayName(),
 				Description = global::Localization.ResourceStrings.ActivityComparisonExpressionDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "0.0",
 				SwitchNumericCondition = SwitchNumericConditions.NA
 			};
@@ -54,7 +54,7 @@ namespace Visuals
 			{
 				DisplayName = global::Localization.ResourceStrings.ActivityDurationIfSameDisplayName(),
 				Description = global::Localization.ResourceStrings.ActivityDurationIfSameDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "0.0" 
 			};
 			((global::Properties2.PropertyDefinition)durationIfSameProperty).SwitchProperty = ActivityTypeEnumAP;
@@ -65,7 +65,7 @@ namespace Visuals
 			{
 				DisplayName = global::Localization.ResourceStrings.ActivityDurationIfDifferentDisplayName(),
 				Description = global::Localization.ResourceStrings.ActivityDurationIfDifferentDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "0.0"
 			};
 			((global::Properties2.PropertyDefinition)durationIfDifferentProperty).SwitchProperty = ActivityTypeEnumAP;
@@ -76,7 +76,7 @@ namespace Visuals
 			{
 				DisplayName = global::Localization.ResourceStrings.ActivityChangeoverMatrixDisplayName(),
 				Description = global::Localization.ResourceStrings.ActivityChangeoverMatrixDescription(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "",
 				RequiredValue = false
 			};
@@ -91,7 +91,7 @@ namespace Visuals
 			{
 				DisplayName = global::Localization.ResourceStrings.ActivityBatchSizeDisplayName(),
 				Description = global::Localization.ResourceStrings.ActivityBatchSizeDescription(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = "",
 				RequiredValue = false
 			};
@@ -100,7 +100,7 @@ namespace Visuals
 			{
 				DisplayName = global::Localization.ResourceStrings.ActivityMaterialConsumptionTypeDisplayName(),
 				Description = global::Localization.ResourceStrings.ActivityMaterialConsumptionTypeDescription(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = Dorvetec.DorvetecEnums.MaterialOptions.none.ToString()
 			};
 
@@ -134,7 +134,7 @@ namespace Visuals
 			{
 				DisplayName = global::Localization.ResourceStrings.ActivityMaterialProductionTypeDisplayName(),
 				Description = global::Localization.ResourceStrings.ActivityMaterialProductionTypeDescription(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = Dorvetec.DorvetecEnums.MaterialOptions.none.ToString()
 			};
 
@@ -166,7 +166,7 @@ namespace Visuals
 			{
 				DisplayName = global::Localization.ResourceStrings.ActivityResourceUsageCostRateDisplayName(),
 				Description = global::Localization.ResourceStrings.ActivityResourceUsageCostRateDescription(),
-				CategoryName = global::Localization.ResourceStrings.DC(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_FinancialsResourceCosts,
 				DefaultString = "0.0"
 			};
 			resourceUsageCostRateProperty.SetUnitType(global::ModelElements.NumericProperty.NumericPropertyUnitType.CurrencyPerTimeUnit);
@@ -250,7 +250,7 @@ namespace Visuals
 			global::Nodes.TravelingEntity requestedEntity = arguments[0].GetElement() as global::Nodes.TravelingEntity;
 			if (requestedEntity != null && activity.GetBatch() != null)
 			{
-				using (global::Tables.PooledRunSpace execution = activity.GetRunContext().an().A((ObjectRunSpace)requestedEntity, (global::LogExpressions.ElementRunSpace)activity.ParentRunSpace, activity.ParentRunSpace, null))
+				using (global::Tables.PooledRunSpace execution = activity.GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)requestedEntity, (global::LogExpressions.ElementRunSpace)activity.ParentRunSpace, activity.ParentRunSpace, null))
 				{
 					int num = activity.GetBatch().GetActivities().IndexOf(activity) + 1;
 					double num2;

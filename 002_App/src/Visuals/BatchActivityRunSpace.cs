@@ -33,13 +33,13 @@ namespace Visuals
 		{
 			if (chargesResourceUsageCost)
 			{
-				using (PooledRunSpace contextExecution = GetRunContext().an().A((ObjectRunSpace)entity, (global::LogExpressions.ElementRunSpace)ParentRunSpace, ParentRunSpace, (global::Descriptors.RunSpaceTableCache)null))
+				using (PooledRunSpace contextExecution = GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (global::LogExpressions.ElementRunSpace)ParentRunSpace, ParentRunSpace, (global::Descriptors.RunSpaceTableCache)null))
 				{
 					var ab = (double)element.GetResourceUsageCostRate().F(contextExecution, ParentRunSpace);
 					// A negative rate is reported but still returned.
 					if (ab < 0)
 					{
-						global::Properties.ErrorReporter.ReportErrorInContext(this, string.Format(global::Localization.ResourceStrings.ErrorNegativeCostParameterException(), (object)ab, (object)element.GetResourceUsageCostRate().bb()));
+						global::Properties.ErrorReporter.ReportErrorInContext(this, string.Format(global::Localization.ResourceStrings.ErrorNegativeCostParameterException(), (object)ab, (object)element.GetResourceUsageCostRate().GetHierarchicalName()));
 					}
 
 					return ab;
@@ -56,7 +56,7 @@ namespace Visuals
 				var ab = (double)element.GetResourceUsageCostRate().F(ExecutionContext, ParentRunSpace);
 				if (ab < 0)
 				{
-					global::Properties.ErrorReporter.ReportErrorInContext(this, string.Format(global::Localization.ResourceStrings.ErrorNegativeCostParameterException(), (object)ab, (object)element.GetResourceUsageCostRate().bb()));
+					global::Properties.ErrorReporter.ReportErrorInContext(this, string.Format(global::Localization.ResourceStrings.ErrorNegativeCostParameterException(), (object)ab, (object)element.GetResourceUsageCostRate().GetHierarchicalName()));
 				}
 
 				return ab;
@@ -152,7 +152,7 @@ namespace Visuals
 				}
 
 				currentDuration = double.NaN;
-				chargesResourceUsageCost = !element.GetResourceUsageCostRate().a(this, ParentRunSpace);
+				chargesResourceUsageCost = !element.GetResourceUsageCostRate().IsZero(this, ParentRunSpace);
 
 			}
 

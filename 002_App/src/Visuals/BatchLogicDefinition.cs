@@ -17,25 +17,25 @@ namespace Visuals
 	{
 		public BatchLogicDefinition(global::Constraints.ServiceContainer host) : base("BatchLogic", host)
 		{
-			this.SetDescription(global::Localization.ResourceStrings.ElementDescriptionBatchLogic());
+			this.SetDescription(global::Localization.ResourceStrings.ElementDescriptionBatchLogic);
 			var ScheduledBatchQuantity = new ExpressionProperty("BatchQuantity")
 			{
-				DisplayName = global::Localization.ResourceStrings.CA(),
-				Description = global::Localization.ResourceStrings.bz(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_BatchQuantity_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_BatchQuantity_Description,
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "1"
 			};
 			var matchingRuleProperty = new EnumProperty("MatchingRule", (Type)typeof(MatchingRule))
 			{
-				DisplayName = global::Localization.ResourceStrings.CB(),
-				Description = global::Localization.ResourceStrings.Ca(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_MatchingRule_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_MatchingRule_Description,
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = MatchingRule.Ordered.ToString()
 			};
 			var memberMatchExpression = new ExpressionProperty("MemberMatchExpression")
 			{
-				DisplayName = global::Localization.ResourceStrings.CC(),
-				Description = global::Localization.ResourceStrings.Cb(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_MemberMatchExpression_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_MemberMatchExpression_Description,
 				ParentProperty = matchingRuleProperty,
 				DefaultString = "0.0",
 				RequiredValue = false,
@@ -45,8 +45,8 @@ namespace Visuals
 			((PropertyDefinition)memberMatchExpression).SetSwitchValue(0d);
 			var parentMatchExpression = new ExpressionProperty("ParentMatchExpression")
 			{
-				DisplayName = global::Localization.ResourceStrings.Cg(),
-				Description = global::Localization.ResourceStrings.CG(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_ParentMatchExpression_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_ParentMatchExpression_Description,
 				ParentProperty = matchingRuleProperty,
 				DefaultString = "0.0",
 				RequiredValue = false
@@ -57,29 +57,29 @@ namespace Visuals
 			// above, with prefixed names.
 			var BatchQuantitiesPP = new RepeatingPropertyDefinition("BatchQuantities", this)
 			{
-				DisplayName = global::Localization.ResourceStrings.bZ(),
-				Description = global::Localization.ResourceStrings.by(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_BatchQuantities_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_BatchQuantities_Description,
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				RequiredValue = false
 			};
 			var batchQuantitiesBatchQuantity = new ExpressionProperty("BatchQuantitiesBatchQuantity")
 			{
-				DisplayName = global::Localization.ResourceStrings.CA(),
-				Description = global::Localization.ResourceStrings.bz(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_BatchQuantity_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_BatchQuantity_Description,
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "1"
 			};
 			var BatchQuantitiesMatchingRuleAP = new EnumProperty("BatchQuantitiesMatchingRule", (Type)typeof(MatchingRule))
 			{
-				DisplayName = global::Localization.ResourceStrings.CB(),
-				Description = global::Localization.ResourceStrings.Ca(),
-				CategoryName = global::Localization.ResourceStrings.cs(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_MatchingRule_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_MatchingRule_Description,
+				CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = MatchingRule.Ordered.ToString()
 			};
 			var batchQuantitiesMemberMatchExpression = new ExpressionProperty("BatchQuantitiesMemberMatchExpression")
 			{
-				DisplayName = global::Localization.ResourceStrings.CC(),
-				Description = global::Localization.ResourceStrings.Cb(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_MemberMatchExpression_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_MemberMatchExpression_Description,
 				ParentProperty = BatchQuantitiesMatchingRuleAP,
 				DefaultString = "0.0",
 				RequiredValue = false,
@@ -89,8 +89,8 @@ namespace Visuals
 			((PropertyDefinition)batchQuantitiesMemberMatchExpression).SetSwitchValue(0d);
 			var batchQuantitiesParentMatchExpression = new ExpressionProperty("BatchQuantitiesParentMatchExpression")
 			{
-				DisplayName = global::Localization.ResourceStrings.Cg(),
-				Description = global::Localization.ResourceStrings.CG(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_ParentMatchExpression_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_ParentMatchExpression_Description,
 				ParentProperty = BatchQuantitiesMatchingRuleAP,
 				DefaultString = "0.0",
 				RequiredValue = false
@@ -104,15 +104,15 @@ namespace Visuals
 
 			var MultipleBatchingPropertyType = new EnumProperty("ParentRankingRule", (Type)typeof(QueueRanking))
 			{
-				DisplayName = global::Localization.ResourceStrings.CJ(),
-				Description = global::Localization.ResourceStrings.Ci(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_ParentRankingRule_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_ParentRankingRule_Description,
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = QueueRanking.FIFO.ToString()
 			};
 			var parentRankingExpression = new ExpressionProperty("ParentRankingExpression")
 			{
-				DisplayName = global::Localization.ResourceStrings.CI(),
-				Description = global::Localization.ResourceStrings.Ch(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_ParentRankingExpression_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_ParentRankingExpression_Description,
 				ParentProperty = MultipleBatchingPropertyType,
 				DefaultString = "Entity.Priority",
 				SwitchNumericCondition = SwitchNumericConditions.Priority
@@ -121,15 +121,15 @@ namespace Visuals
 			((PropertyDefinition)parentRankingExpression).SetSwitchValue(1d);
 			var MemberRankingRulePropertyType = new EnumProperty("MemberRankingRule", (Type)typeof(QueueRanking))
 			{
-				DisplayName = global::Localization.ResourceStrings.Ce(),
-				Description = global::Localization.ResourceStrings.ibh(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_MemberRankingRule_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_MemberRankingRule_Description,
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = QueueRanking.FIFO.ToString()
 			};
 			var memberRankingExpression = new ExpressionProperty("MemberRankingExpression")
 			{
-				DisplayName = global::Localization.ResourceStrings.Cd(),
-				Description = global::Localization.ResourceStrings.CD(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_MemberRankingExpression_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_MemberRankingExpression_Description,
 				ParentProperty = MemberRankingRulePropertyType,
 				DefaultString = "Entity.Priority",
 				SwitchNumericCondition = SwitchNumericConditions.Priority
@@ -139,23 +139,23 @@ namespace Visuals
 
 			var MustSimultaneouslyBatchPropertyType = new BooleanPropertyDefinition("MustSimultaneouslyBatch")
 			{
-				DisplayName = global::Localization.ResourceStrings.Cf(),
-				Description = global::Localization.ResourceStrings.CF(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_MustSimultaneouslyBatch_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_MustSimultaneouslyBatch_Description,
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = "False"
 			};
 			var ReleaseBatchEarlyTriggersPP = new RepeatingPropertyDefinition("ReleaseBatchEarlyTriggers", this)
 			{
-				DisplayName = global::Localization.ResourceStrings.CN(),
-				Description = global::Localization.ResourceStrings.Cm(),
-				CategoryName = global::Localization.ResourceStrings.cP(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_ReleaseBatchEarlyTriggers_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_ReleaseBatchEarlyTriggers_Description,
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
 				RequiredValue = false
 			};
 
 			var ReleaseBatchEarlyTriggersRGEleType = new PropertyGroup
 			{
-				Name = global::Localization.ResourceStrings.DQ(),
-				Description = global::Localization.ResourceStrings.DQ()
+				Name = global::Localization.ResourceStrings.CategoryName_ReleaseBatchEarlyTrigger,
+				Description = global::Localization.ResourceStrings.CategoryName_ReleaseBatchEarlyTrigger
 			};
 			ReleaseBatchEarlyTriggersRGEleType.InitiallyExpanded = true;
 			ReleaseBatchEarlyTriggersPP.Definitions.A(ReleaseBatchEarlyTriggersRGEleType);
@@ -164,15 +164,15 @@ namespace Visuals
 			// enum.
 			var ReleaseBatchEarlyTriggerType = new EnumProperty("ReleaseBatchEarlyTriggerType", (Type)typeof(Dorvetec.DorvetecEnums.ReleaseBatchEarlyTriggerType))
 			{
-				DisplayName = global::Localization.ResourceStrings.CO(),
-				Description = global::Localization.ResourceStrings.Cn(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_ReleaseBatchEarlyTriggerType_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_ReleaseBatchEarlyTriggerType_Description,
 				CategoryName = ReleaseBatchEarlyTriggersRGEleType.Name,
 				DefaultString = Dorvetec.DorvetecEnums.RenegeTriggerType.NA.ToString()
 			};
 			var ReleaseBatchEarlyTriggerWaitDuration = new ExpressionProperty("ReleaseBatchEarlyWaitDuration")
 			{
-				DisplayName = global::Localization.ResourceStrings.CP(),
-				Description = global::Localization.ResourceStrings.Co(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_ReleaseBatchEarlyWaitDuration_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_ReleaseBatchEarlyWaitDuration_Description,
 				CategoryName = ReleaseBatchEarlyTriggersRGEleType.Name,
 				DefaultString = "0.0",
 				SwitchNumericCondition = default(SwitchNumericConditions)
@@ -184,27 +184,27 @@ namespace Visuals
 			((PropertyDefinition)ReleaseBatchEarlyTriggerWaitDuration).SetSwitchValue(0d);
 			var ReleaseBatchEarlyTriggeringEventName = new global::LogExpressions.StringProperty("ReleaseBatchEarlyTriggeringEventName")
 			{
-				DisplayName = global::Localization.ResourceStrings.CM(),
-				Description = global::Localization.ResourceStrings.Cl(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_ReleaseBatchEarlyTriggeringEventName_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_ReleaseBatchEarlyTriggeringEventName_Description,
 				CategoryName = ReleaseBatchEarlyTriggersRGEleType.Name,
 				DefaultString = "",
 				RequiredValue = false,
-				ejg = ReleaseBatchEarlyTriggerType,
+				SwitchProperty = ReleaseBatchEarlyTriggerType,
 				SwitchNumericCondition = default(SwitchNumericConditions)
 			};
 			ReleaseBatchEarlyTriggeringEventName.SetSwitchValue(1d);
 			var ReleaseBatchEarlyDecisionType = new EnumProperty("ReleaseBatchEarlyDecisionType", (Type)typeof(Dorvetec.DorvetecEnums.ReleaseBatchEarlyDecisionType))
 			{
-				DisplayName = global::Localization.ResourceStrings.CL(),
-				Description = global::Localization.ResourceStrings.Ck(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_ReleaseBatchEarlyDecisionType_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_ReleaseBatchEarlyDecisionType_Description,
 				CategoryName = ReleaseBatchEarlyTriggersRGEleType.Name,
 				DefaultString = Dorvetec.DorvetecEnums.ReleaseBatchEarlyDecisionType.None.ToString()
 
 			};
 			var releaseBatchEarlyConditionOrProbability = new ExpressionProperty("ReleaseBatchEarlyConditionOrProbability")
 			{
-				DisplayName = global::Localization.ResourceStrings.CK(),
-				Description = global::Localization.ResourceStrings.Cj(),
+				DisplayName = global::Localization.ResourceStrings.BatchLogic_ReleaseBatchEarlyConditionOrProbability_DisplayName,
+				Description = global::Localization.ResourceStrings.BatchLogic_ReleaseBatchEarlyConditionOrProbability_Description,
 				CategoryName = ReleaseBatchEarlyTriggersRGEleType.Name,
 				DefaultString = "0.0",
 				SwitchNumericCondition = SwitchNumericConditions.NA
@@ -231,17 +231,17 @@ namespace Visuals
 
 			QueueStateDefinition<BatchMatcher> ParentQueueStateInformation = new QueueStateDefinition<BatchMatcher>("ParentQueue", Dorvetec.Containers.QueueStateType.BatchLogicParentQueue)
 			{
-				Description = global::Localization.ResourceStrings.CH()
+				Description = global::Localization.ResourceStrings.BatchLogic_ParentQueue_Description
 			};
 			// Both queue states are marked removable.
 			ParentQueueStateInformation.CanRemove = true;
 			QueueStateDefinition<QueueingMember> MemberQueueStateInformation = new QueueStateDefinition<QueueingMember>("MemberQueue", Dorvetec.Containers.QueueStateType.BatchLogicMemberQueue)
 			{
-				Description = global::Localization.ResourceStrings.Cc()
+				Description = global::Localization.ResourceStrings.BatchLogic_MemberQueue_Description
 			};
 			MemberQueueStateInformation.CanRemove = true;
-			GetStates().b(ParentQueueStateInformation);
-			GetStates().b(MemberQueueStateInformation);
+			GetStates().AppendState(ParentQueueStateInformation);
+			GetStates().AppendState(MemberQueueStateInformation);
 		}
 		public override global::Bindings.ObjectInstance CreateInstance(string eventName)
 		{

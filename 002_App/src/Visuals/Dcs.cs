@@ -25,7 +25,7 @@ namespace Visuals
         {
             // The repeat group is looked up on the element definition of the run space passed in,
             // before that run space is swapped for its parent.
-            Tables.RepeatGroup repeatGroup = (Tables.RepeatGroup)runSpace.ElementDefinition.CyF[repeatingProperty.CxV];
+            Tables.RepeatGroup repeatGroup = (Tables.RepeatGroup)runSpace.ElementDefinition.propertyGroup[repeatingProperty.CxV];
             // Row counts are read against the parent run space when one exists, falling back to
             // the given run space for a top-level object.
             runSpace = runSpace.ParentRunSpace ?? runSpace;
@@ -61,7 +61,7 @@ namespace Visuals
         {
             // Same lookup and parent fallback as RowCount, so a cell read and a row count see the
             // same rows.
-            Tables.RepeatGroup repeatGroup = (Tables.RepeatGroup)runSpace.ElementDefinition.CyF[repeatingProperty.CxV];
+            Tables.RepeatGroup repeatGroup = (Tables.RepeatGroup)runSpace.ElementDefinition.propertyGroup[repeatingProperty.CxV];
             runSpace = runSpace.ParentRunSpace ?? runSpace;
             // Row numbers arrive 1-based from the expression and the repeat group expects 0-based,
             // so row 1 becomes index 0.
@@ -130,7 +130,7 @@ namespace Visuals
         {
             // Columns are the property columns followed by the state columns, so a column index
             // runs across both ranges.
-            return table.GetModel().BW() + table.GetModel().bF();
+            return table.GetModel().GetColumnCount() + table.GetModel().bF();
         }
 
         protected override Expressions2.ExpressionValue DoRowSetReferenceOrImplicitRowReference(Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace callerRunSpace)
@@ -156,7 +156,7 @@ namespace Visuals
             // Expression columns are 1-based; column 1 becomes index 0.
             var zeroColumn = column - 1;
             // Indexes below the property column count read a property cell of the resolved row.
-            if (zeroColumn < table.GetModel().BW())
+            if (zeroColumn < table.GetModel().GetColumnCount())
             {
                 using (var i = rowRef.A(context, objectRunSpace, tokenRunSpace, zeroColumn, errorReporter))
                 {
@@ -173,12 +173,12 @@ namespace Visuals
                     errorReporter.ReportError($"Could not resolve row {rowNumber} to a valid row in table '{table.Name}'", context, objectRunSpace, callerRunSpace);
                 }
             }
-            else if (zeroColumn < table.GetModel().BW() + table.GetModel().bF() && runSpace != null)
+            else if (zeroColumn < table.GetModel().GetColumnCount() + table.GetModel().bF() && runSpace != null)
             {
                 var realRow = rowRef.A(context, objectRunSpace, tokenRunSpace, errorReporter);
                 // Rebase into the state list: with 4 property columns, zero-based column 5 is
                 // state index 1.
-                var ix = zeroColumn - table.GetModel().BW();
+                var ix = zeroColumn - table.GetModel().GetColumnCount();
                 var cell = realRow?.StateRunSpaces[ix];
                 // An unresolved row gives Any instead of an error.
                 return cell == null ? Expressions2.ExpressionValue.Any : cell.ExpressionValue;

@@ -93,7 +93,7 @@ namespace Visuals
 		{
 			// Overloads without a time take it from the agent's model context and then forward to
 			// the timed overload.
-			traceMethod(associatedObject.GetModelContext().d(), token, scope, message);
+			traceMethod(associatedObject.GetModelContext().CurrentHours(), token, scope, message);
 		}
 
 		public void traceMethod(double time, Definitions.TokenRunSpace2 token, Localization.ScopeKind scope, String message)
@@ -103,7 +103,7 @@ namespace Visuals
 
 		public void runtimeWarningHandler(Storage.ObjectRunSpace source, Localization.RuntimeWarning warning, Definitions.TokenRunSpace2 token, string message, string detail, string extra)
 		{
-			runtimeWarningHandler(source, warning, associatedObject.GetModelContext().d(), token, message, detail, extra);
+			runtimeWarningHandler(source, warning, associatedObject.GetModelContext().CurrentHours(), token, message, detail, extra);
 		}
 
 		public void runtimeWarningHandler(Storage.ObjectRunSpace source, Localization.RuntimeWarning warning, double time, Definitions.TokenRunSpace2 token, string message, string detail, string extra)
@@ -113,7 +113,7 @@ namespace Visuals
 
 		public void runtimeErrorHandler(Calendars.ExecutionContext context, Bindings.ObjectInstance instance, Properties2.PropertyInstance property, string message, LogExpressions.ElementRunSpace foreignElementRunSpace)
 		{
-			runtimeErrorHandler(associatedObject.GetModelContext().d(), context, instance, property, message, foreignElementRunSpace);
+			runtimeErrorHandler(associatedObject.GetModelContext().CurrentHours(), context, instance, property, message, foreignElementRunSpace);
 		}
 
 		public void runtimeErrorHandler(double time, Calendars.ExecutionContext context, Bindings.ObjectInstance instance, Properties2.PropertyInstance property, string message, LogExpressions.ElementRunSpace foreignElementRunSpace)

@@ -131,14 +131,14 @@ namespace Visuals
 
         public string GetGridObjectClassName()
         {
-            return Buffers.Messages.FloatingLabelClassName();
+            return global::Localization.ResourceStrings.FloatingLabelClassName();
         }
 
         #endregion GetClassName
 
         public string GetGridObjectDescription()
         {
-            return Buffers.Messages.FloatingLabelDescription();
+            return global::Localization.ResourceStrings.FloatingLabelDescription();
         }
         public string GetGridObjectInstanceName()
         {
@@ -147,8 +147,8 @@ namespace Visuals
         }
         public PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList aggregateList, Bindings.ObjectDefinition associatedObject)
         {
-            PropertyGrid.TreeItem textCat = aggregateList.FindOrAdd(Localization.ResourceStrings.TextCategoryName());
-            aggregateList.Add(new PropertyGrid.TreeItem(Buffers.Messages.FloatingLabelTextName(), textCat, this.GetText(), DefaultText, Dorvetec.PropertyGridFeel.none, Buffers.Messages.FloatingLabelTextDescription(), new Properties2.DelegatedProperty<string>(GetTextValue, SetTextValue, null, null, null, null, null, null, null)));
+            PropertyGrid.TreeItem textCat = aggregateList.FindOrAdd(Localization.ResourceStrings.CategoryName_Appearance);
+            aggregateList.Add(new PropertyGrid.TreeItem(global::Localization.ResourceStrings.FloatingLabelTextName(), textCat, this.GetText(), DefaultText, Dorvetec.PropertyGridFeel.none, global::Localization.ResourceStrings.FloatingLabelTextDescription(), new Properties2.DelegatedProperty<string>(GetTextValue, SetTextValue, null, null, null, null, null, null, null)));
             return aggregateList;
         }
         #endregion grid

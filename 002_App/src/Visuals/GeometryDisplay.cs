@@ -756,7 +756,7 @@ namespace Visuals
             {
                 foreach (Decorations.SurfacePathDecoration item in decorations)
                 {
-                    applier.ApplyMaterial(null, item.surfaceId, ((item.nestedDecoration != null) ? item.nestedDecoration.GetMaterial(node.ParentGroup()) : null));
+                    applier.ApplyMaterial(null, item.surfaceId, ((item.nestedDecoration != null) ? item.nestedDecoration.GetMaterial(node.ParentGroup) : null));
                 }
             }
             // Entries whose material became null are dropped after rendering, so they are not
@@ -776,12 +776,12 @@ namespace Visuals
 
         public string GetGridObjectClassName()
         {
-            return Messages.GeometryClassName();
+            return ResourceStrings.GeometryClassName();
         }
 
         public string GetGridObjectDescription()
         {
-            return Messages.GeometryDescription();
+            return ResourceStrings.GeometryDescription();
         }
 
         public string GetGridObjectInstanceName()
@@ -791,10 +791,10 @@ namespace Visuals
 
         public PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList items, Bindings.ObjectDefinition definition)
         {
-            PropertyGrid.TreeItem gridPropertyItemCategory = items.FindOrAdd(ResourceStrings.SizeCategoryName());
-            items.Add(new PropertyGrid.TreeItem(Messages.WidthDisplayName(), gridPropertyItemCategory, Width, Width, Dorvetec.PropertyGridFeel.none, Messages.WidthDescription(), new Properties2.DelegatedProperty<double>(GetWidth, SetWidth)));
-            items.Add(new PropertyGrid.TreeItem(Messages.HeightDisplayName(), gridPropertyItemCategory, GetScaledHeight(), GetScaledHeight(), Dorvetec.PropertyGridFeel.none, Messages.HeightDescription(), new Properties2.DelegatedProperty<double>(GetHeight, SetHeight)));
-            items.Add(new PropertyGrid.TreeItem(Messages.LengthDisplayName(), gridPropertyItemCategory, Length, Length, Dorvetec.PropertyGridFeel.none, Messages.LengthDescription(), new Properties2.DelegatedProperty<double>(GetLength, SetLength)));
+            PropertyGrid.TreeItem gridPropertyItemCategory = items.FindOrAdd(ResourceStrings.CategoryName_PhysicalCharacteristics);
+            items.Add(new PropertyGrid.TreeItem(ResourceStrings.GeometryWidthDisplayName(), gridPropertyItemCategory, Width, Width, Dorvetec.PropertyGridFeel.none, ResourceStrings.GeometryWidthDescription(), new Properties2.DelegatedProperty<double>(GetWidth, SetWidth)));
+            items.Add(new PropertyGrid.TreeItem(ResourceStrings.GeometryHeightDisplayName(), gridPropertyItemCategory, GetScaledHeight(), GetScaledHeight(), Dorvetec.PropertyGridFeel.none, ResourceStrings.GeometryHeightDescription(), new Properties2.DelegatedProperty<double>(GetHeight, SetHeight)));
+            items.Add(new PropertyGrid.TreeItem(ResourceStrings.GeometryLengthDisplayName(), gridPropertyItemCategory, Length, Length, Dorvetec.PropertyGridFeel.none, ResourceStrings.GeometryLengthDescription(), new Properties2.DelegatedProperty<double>(GetLength, SetLength)));
             return items;
         }
 

@@ -128,8 +128,8 @@ namespace Visuals
 
     public override TreeItemList GetGridPropertyItemList(TreeItemList items, ObjectDefinition definition)
     {
-      TreeItem category = items.FindOrAdd(ResourceStrings.GeneralCategory());
-      items.Add(new TreeItem(Messages.NameDisplayName(), category, (object) Name, (object) Name, PropertyGridFeel.none, Messages.NameDescription(), (IGridPropertyItem) new DelegatedProperty<string>(() => Name, new Action<string>(SetName), (NameValidatorHandler<string>) null)));
+      TreeItem category = items.FindOrAdd(ResourceStrings.CategoryName_General);
+      items.Add(new TreeItem(ResourceStrings.InstanceNamePropertyName(), category, (object) Name, (object) Name, PropertyGridFeel.none, ResourceStrings.InstanceNamePropertyDescription(), (IGridPropertyItem) new DelegatedProperty<string>(() => Name, new Action<string>(SetName), (NameValidatorHandler<string>) null)));
       return items;
     }
 

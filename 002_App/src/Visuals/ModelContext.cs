@@ -15,7 +15,7 @@ namespace Visuals
     /// charts, gauges and queues drawn on a model, knows the model and its session, and groups
     /// edits so that listeners hear of them once.
     /// </summary>
-    internal class ModelContext : ChartContext
+    internal class ModelContext : ChartContext, PropertyGrid.ITransactionContext
     {
         private readonly ObjectDefinition definition;
         private readonly IVisualAssigner assigner;
@@ -24,6 +24,7 @@ namespace Visuals
         private int editingDepth;
         private bool changedWhileEditing;
         private int minimumIdleFrames;
+        private PropertyGrid.ITransactionContext otherContext;
 
         public ModelContext(ObjectDefinition definition, IVisualAssigner assigner)
             : base(null, definition?.Context)
@@ -86,6 +87,12 @@ namespace Visuals
         /// </summary>
         public string GetObjectKey(IDisplayContainer item)
         {
+            // A key given back to an item that returned to the drawing wins.
+            string assigned = GetAssignedObjectKey(item);
+            if (assigned != null)
+            {
+                return assigned;
+            }
             int index = 0;
             foreach (IDisplayContainer existing in Items())
             {
@@ -153,6 +160,60 @@ namespace Visuals
                 changedWhileEditing = false;
                 NotifyChanged(null, ChangeKind.Modified, true);
             }
+        }
+
+        /// <summary>
+        /// Ends the edit begun by LoadTransaction when disposed; a second dispose does nothing.
+        /// </summary>
+        private sealed class EditingScope : IDisposable
+        {
+            private ModelContext context;
+
+            public EditingScope(ModelContext context)
+            {
+                this.context = context;
+                context.BeginEditing();
+            }
+
+            public void Dispose()
+            {
+                if (context != null)
+                {
+                    context.EndEditing();
+                    context = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The definition is loading or changing many things at once: the drawing tells its
+        /// listeners once, when the returned scope is disposed.
+        /// </summary>
+        public IDisposable LoadTransaction()
+        {
+            return new EditingScope(this);
+        }
+
+        /// <summary>
+        /// The errors of the model changed; the items of the drawing that mark them are laid out
+        /// again.
+        /// </summary>
+        public void UpdateErrors()
+        {
+            InvalidateLayout();
+        }
+
+        /// <summary>
+        /// The definition bound another context (its process view, or null when it was unbound).
+        /// </summary>
+        public void NotifyOtherContextBound(PropertyGrid.ITransactionContext other)
+        {
+            otherContext = other;
+        }
+
+        public PropertyGrid.ITransactionContext GetOtherContext()
+        {
+            return otherContext;
         }
 
         /// <summary>

@@ -111,18 +111,18 @@ namespace Visuals
         {
             // Only a definition derived from a base that carries an ExternalInfoProvider copies
             // inherited content; all other definitions go straight to the base bootstrap.
-            if (session.GetObjectDefinition().BaseDefinition != null)
+            if (session.GetObjectDefinition().ParentFacility != null)
             {
-                ExternalInfoProvider baseInfo = session.GetObjectDefinition().BaseDefinition.GetExtension() as ExternalInfoProvider;
+                ExternalInfoProvider baseInfo = session.GetObjectDefinition().ParentFacility.GetSecondaryContext() as ExternalInfoProvider;
                 if (baseInfo != null)
                 {
-                    ExternalInfoProvider info = session.GetObjectDefinition().GetExtension() as ExternalInfoProvider;
+                    ExternalInfoProvider info = session.GetObjectDefinition().GetSecondaryContext() as ExternalInfoProvider;
                     // The derived definition gets its own provider even when inherited content is
                     // skipped, so later reads and writes always find one.
                     if (info == null)
                     {
                         info = new ExternalInfoProvider(session.GetObjectDefinition(), null);
-                        session.GetObjectDefinition().AddExtension(info);
+                        session.GetObjectDefinition().SetSecondaryContext(info);
                     }
                     if (flags.HasFlag(ProjectInfo.BootstrapFlags.SkipInheritedContent))
                     {
@@ -179,74 +179,74 @@ namespace Visuals
         {
             base.SetupDefaultEntityDefinition(eD);
             StateVariableDefinition pd = new StateVariableDefinition(ProjectInfo.CurrentSizeIndexStateName, false, false);
-            pd.Description = Messages.CurrentSizeIndexStateDescription();
+            pd.Description = ResourceStrings.EntityCurrentSizeIndexStateDescription();
             eD.GetStates().AddItem(pd);
             StringStateDefinition pd1 = new StringStateDefinition(ProjectInfo.CustomStateName, false, false);
-            pd1.Description = Messages.CustomStateDescription();
+            pd1.Description = ResourceStrings.EntityCustomStateDescription();
             eD.GetStates().AddItem(pd1);
             // CurrentSizeIndex defaults to the state added above, so that state must be added
             // before this default is set.
-            PropertyDefinition currSizeIndex = eD.GetPropertyDefinitions().Find("CurrentSizeIndex", FactoryFlag.Flag0);
+            PropertyDefinition currSizeIndex = eD.GetRootPropertyGroup().FindProperty("CurrentSizeIndex", FactoryFlag.Flag0);
             if (currSizeIndex != null)
             {
-                currSizeIndex.SetLocalDefaultString("$(DefinitionName)." + ProjectInfo.CurrentSizeIndexStateName, eD.GetPropertyDefinitions());
+                currSizeIndex.DefaultString = "$(DefinitionName)." + ProjectInfo.CurrentSizeIndexStateName;
             }
-            ExpressionProperty iniDesiredSpeed = eD.GetPropertyDefinitions().Find("InitialDesiredSpeed", FactoryFlag.Flag0) as ExpressionProperty;
+            ExpressionProperty iniDesiredSpeed = eD.GetRootPropertyGroup().FindProperty("InitialDesiredSpeed", FactoryFlag.Flag0) as ExpressionProperty;
             if (iniDesiredSpeed != null)
-                iniDesiredSpeed.SetLocalDefaultString("1.4", eD.GetPropertyDefinitions());
+                iniDesiredSpeed.DefaultString = "1.4";
 
             // Existing categories are cleared so that only the five below appear, in the order
             // they are added.
-            eD.GetPropertyDefinitions().GetCategories().Clear();
+            eD.GetRootPropertyGroup().GetCategories().Clear();
 
             PropertyGroup behaviorsCategoryDefinition = new PropertyGroup
             {
-                Name = Messages.BehaviorsCategoryName(),
-                Description = Messages.BehaviorsCategoryName(),
+                Name = ResourceStrings.CategoryName_Behaviors,
+                Description = ResourceStrings.CategoryName_Behaviors,
                 InitiallyExpanded = true,
             };
             PropertyGroup logicCategoryDefinition = new PropertyGroup
             {
-                Name = Messages.LogicCategoryName(),
-                Description = Messages.LogicCategoryName(),
+                Name = ResourceStrings.CategoryName_ProcessLogic,
+                Description = ResourceStrings.CategoryName_ProcessLogic,
                 InitiallyExpanded = true,
             };
             PropertyGroup animationCategoryDefinition = new PropertyGroup
             {
-                Name = Messages.AnimationCategoryName(),
-                Description = Messages.AnimationCategoryName(),
+                Name = ResourceStrings.CategoryName_Animation,
+                Description = ResourceStrings.CategoryName_Animation,
                 InitiallyExpanded = false,
             };
             PropertyGroup blockingMotionCategoryDefinition = new PropertyGroup
             {
-                Name = Messages.BlockingMotionCategoryName(),
-                Description = Messages.BlockingMotionCategoryName(),
+                Name = ResourceStrings.CategoryName_BlockingMotion,
+                Description = ResourceStrings.CategoryName_BlockingMotion,
                 InitiallyExpanded = false
             };
             PropertyGroup routingCategoryDefinition = new PropertyGroup
             {
-                Name = Messages.RoutingCategoryName(),
-                Description = Messages.RoutingCategoryName(),
+                Name = ResourceStrings.CategoryName_RoutingLogic,
+                Description = ResourceStrings.CategoryName_RoutingLogic,
                 InitiallyExpanded = false,
             };
-            eD.GetPropertyDefinitions().GetCategories().Add(behaviorsCategoryDefinition);
-            eD.GetPropertyDefinitions().GetCategories().Add(logicCategoryDefinition);
-            eD.GetPropertyDefinitions().GetCategories().Add(animationCategoryDefinition);
-            eD.GetPropertyDefinitions().GetCategories().Add(blockingMotionCategoryDefinition);
-            eD.GetPropertyDefinitions().GetCategories().Add(routingCategoryDefinition);
+            eD.GetRootPropertyGroup().GetCategories().Add(behaviorsCategoryDefinition);
+            eD.GetRootPropertyGroup().GetCategories().Add(logicCategoryDefinition);
+            eD.GetRootPropertyGroup().GetCategories().Add(animationCategoryDefinition);
+            eD.GetRootPropertyGroup().GetCategories().Add(blockingMotionCategoryDefinition);
+            eD.GetRootPropertyGroup().GetCategories().Add(routingCategoryDefinition);
 
-            ListObject ilp = eD.AddListProperty(null);
+            ListObject ilp = eD.CreateStringList(null);
             ilp.InstanceName = "FreeSpaceSteeringBehaviorType";
             // List item names match the enum-style tokens used in the process expressions;
             // ListValueStrings below are the display forms with spaces, in the same order.
-            ilp.AddListItems(new string[] { "DirectToDestination", "FollowNetworkPathIfPossible" });
+            ilp.SetRowValues(new string[] { "DirectToDestination", "FollowNetworkPathIfPossible" });
             BehaviorProperty lp = new BehaviorProperty("FreeSpaceSteeringBehavior", ilp)
             {
                 DisplayName = ResourceStrings.EntityFreeSpaceSteeringBehaviorDisplayName(),
                 Description = ResourceStrings.EntityFreeSpaceSteeringBehaviorDescription(),
                 CategoryName = behaviorsCategoryDefinition.Name,
                 DefaultString = "Direct To Destination",
-                ListValueStrings = new string[]
+                captions = new string[]
                 {
                     "Direct To Destination",
                     "Follow Network Path If Possible"
@@ -266,7 +266,7 @@ namespace Visuals
             // FollowNetworkPathIfPossible; they feed the Follow Network Path move below.
             steeringUpdateInterval.SwitchProperty = lp;
             steeringUpdateInterval.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.None;
-            steeringUpdateInterval.SwitchStringCondition = "FollowNetworkPathIfPossible";
+            steeringUpdateInterval.SwitchValue = "FollowNetworkPathIfPossible";
             BooleanPropertyDefinition steeringUpdateAvoidCollisions = new BooleanPropertyDefinition("FreeSpaceSteeringAvoidCollisions")
             {
                 DisplayName = ResourceStrings.EntityFreeSpaceSteeringAvoidCollisionsDisplayName(),
@@ -276,11 +276,11 @@ namespace Visuals
                 DefaultString = "False",
                 SwitchProperty = lp,
                 SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.None,
-                SwitchStringCondition = "FollowNetworkPathIfPossible"
+                SwitchValue = "FollowNetworkPathIfPossible"
             };
-            eD.GetPropertyDefinitions().Add(lp);
-            eD.GetPropertyDefinitions().Add(steeringUpdateInterval);
-            eD.GetPropertyDefinitions().Add(steeringUpdateAvoidCollisions);
+            eD.GetRootPropertyGroup().Add(lp);
+            eD.GetRootPropertyGroup().Add(steeringUpdateInterval);
+            eD.GetRootPropertyGroup().Add(steeringUpdateAvoidCollisions);
 
             // Token states carry the routing decision across the steps of the steering process.
             TokenDefinition tokenDef = eD.GetTokenDefinitions().AddNew();
@@ -304,7 +304,7 @@ namespace Visuals
                     assign.GetNewValueProperty().StringValue = "Math.If(PreviousNode != Nothing, DirectDistanceTo.Object(PreviousNode) == 0.0, False)";
                     // Each row is state, new value, skip condition; the rows run in order, so
                     // later rows read the link and node set by earlier ones.
-                    assign.GetSkipAssignmentConditionProperty().SetRows(new string[,]
+                    assign.GetSkipAssignmentConditionProperty().SetValues(new string[,]
                     {
                         {
                             "FreeSpaceSteeringToken.NetworkPathNextLink",
@@ -387,13 +387,28 @@ namespace Visuals
             processDefinition.SetExcludedFromLimits(true);
             // A hard cast: an extension that is not an ExternalInfoProvider throws here instead of
             // being replaced.
-            ExternalInfoProvider externalInfo = (ExternalInfoProvider)eD.GetExtension();
+            ExternalInfoProvider externalInfo = (ExternalInfoProvider)eD.GetSecondaryContext();
             if (externalInfo == null)
             {
                 externalInfo = new ExternalInfoProvider(eD, null);
-                eD.AddExtension(externalInfo);
+                eD.SetSecondaryContext(externalInfo);
             }
             Symbol.ConfigureFlow(externalInfo);
+        }
+
+        /// <summary>
+        /// The material libraries have no Changed event of their own, so their list events are
+        /// attached here: adding, removing or moving a material changes the project like a
+        /// symbol or decorator change does.
+        /// </summary>
+        private void InitializeLibraries()
+        {
+            foreach (ItemCollection library in new[] { materials, skyBoxMaterials })
+            {
+                library.Inserted += (sender, e) => OnLibraryChanged();
+                library.Removed += (sender, e) => OnLibraryChanged();
+                library.Moved += (sender, e) => OnLibraryChanged();
+            }
         }
 
         private void Symbols_Changed(object sender, EventArgs e)

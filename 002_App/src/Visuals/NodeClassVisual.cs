@@ -65,12 +65,12 @@ namespace Visuals
 
             if (this.nodeClassProvider != null)
             {
-                ((ChangeTracker)this.nodeClassProvider).RemoveChangedHandler(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnProviderChanged));
+                ((ChangeTracker)this.nodeClassProvider).RemoveModelEntityChangedHandler(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnProviderChanged));
             }
-            this.nodeClassProvider = this.nodeClass?.GetExternalInfo() as ExternalInfoProvider;
+            this.nodeClassProvider = this.nodeClass?.GetSecondaryContext() as ExternalInfoProvider;
             if (this.nodeClassProvider != null)
             {
-                ((ChangeTracker)this.nodeClassProvider).AddChangedHandler(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnProviderChanged));
+                ((ChangeTracker)this.nodeClassProvider).AddModelEntityChangedHandler(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnProviderChanged));
                 this.symbol = this.nodeClassProvider.GetExternalSymbol();
             }
             if (notify)
@@ -130,16 +130,16 @@ namespace Visuals
         /// </summary>
         public void Offset(Vector3 offset, ModeKind mode)
         {
-            LocationData location = ((ModelContext)this.provider).GetObjectDefinition().GetNodeTime(this.node);
+            LocationData location = ((ModelContext)this.provider).Definition().GetNodeTime(this.node);
             location += PointFormatter.ToLocation(offset);
-            ((ModelContext)this.provider).GetObjectDefinition().SetNodeTime(this.node, location);
+            ((ModelContext)this.provider).Definition().SetNodeTime(this.node, location);
         }
 
         public Vector3 Position
         {
             get
             {
-                return PointFormatter.ToVector(((ModelContext)this.provider).GetObjectDefinition().GetNodeTime(this.node));
+                return PointFormatter.ToVector(((ModelContext)this.provider).Definition().GetNodeTime(this.node));
             }
         }
 
@@ -313,9 +313,9 @@ namespace Visuals
                     // Nodes without a node reference use the default colour.
                     this.shape.SetColor(NodeObject.DefaultColor);
                 }
-                LocationData location = ((ModelContext)this.owner.provider).GetObjectDefinition().GetNodeTime(this.owner.node);
+                LocationData location = ((ModelContext)this.owner.provider).Definition().GetNodeTime(this.owner.node);
                 ((IVisualTransform)this.shape).MoveTo(PointFormatter.ToVector(location) + this.Offset);
-                ExternalInfoProvider nodeProvider = this.owner.GetNodeObject().NodeReference?.GetExternalInfo() as ExternalInfoProvider;
+                ExternalInfoProvider nodeProvider = this.owner.GetNodeObject().NodeReference?.GetSecondaryContext() as ExternalInfoProvider;
                 // With no provider or no symbols, an existing symbol display is destroyed and the
                 // update ends there.
                 if (nodeProvider == null || nodeProvider.GetSymbols().Count == 0)

@@ -40,7 +40,7 @@ namespace Visuals
             this.symbolProvider = this.GetInstanceData().GetSecondaryContext() as ExternalInfoProvider;
             if (this.symbolProvider != null)
             {
-                ((ChangeTracker)this.symbolProvider).AddChangedHandler(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnProviderChanged));
+                ((ChangeTracker)this.symbolProvider).AddModelEntityChangedHandler(new EventHandler<ChangeTracker.ModelEntityChangedArgs>(this.OnProviderChanged));
                 this.symbol = this.symbolProvider.GetExternalSymbol();
             }
         }
@@ -82,7 +82,7 @@ namespace Visuals
                 {
                     return Vector3.ZERO;
                 }
-                return offset.GetValueOrDefault().ToVector();
+                return offset.GetValueOrDefault().ToVector3();
             }
         }
 
@@ -176,7 +176,7 @@ namespace Visuals
             {
                 if (this.GetObjectInstance().GetInitialObjectOffset().HasValue)
                 {
-                    this.GetObjectInstance().SetInitialObjectOffset(new Direction3D?(this.GetObjectInstance().GetInitialObjectOffset().Value + Direction3D.FromVector(offset)));
+                    this.GetObjectInstance().SetInitialObjectOffset(new Direction3D?(this.GetObjectInstance().GetInitialObjectOffset().Value + Direction3D.FromVector3(offset)));
                 }
             }
             ((ChangeTracker)this.GetProvider()).NotifyChanged((IDisplayContainer)this, ChangeTracker.ChangeKind.Graphics, true);

@@ -10,6 +10,8 @@ using Expressions;
 using Storage;
 using Support;
 using Xml;
+using ChangeKind = App.Geometry.ChangeTracker.ChangeKind;
+using DeleteKind = App.Geometry.ChangeTracker.DeleteKind;
 
 namespace Visuals
 {
@@ -65,7 +67,7 @@ namespace Visuals
         {
             if (points == null)
                 return -1;
-            return points.ChangeCount();
+            return points.ChangeCount;
         }
 
         // When someone changes the count of the above in the editor, this is called...
@@ -279,7 +281,7 @@ namespace Visuals
 
         public void Delete(ChangeTracker layer)
         {
-            layer.Remove(this, DeleteKind.Object);
+            layer.NotifyDeleted(this, DeleteKind.Removed);
             decorator.Dispose();
         }
 
@@ -449,7 +451,7 @@ namespace Visuals
                 {
                     // Entries with no material still get their slot applied as null, so an earlier
                     // material is cleared from the display before the entry is dropped.
-                    applier.ApplyMaterial(null, bc.surfaceId, (bc.nestedDecoration != null) ? bc.nestedDecoration.GetMaterial(node.ParentGroup()) : null);
+                    applier.ApplyMaterial(null, bc.surfaceId, (bc.nestedDecoration != null) ? bc.nestedDecoration.GetMaterial(node.ParentGroup) : null);
                 }
 
                 // Remove the list elements without a material.
@@ -878,7 +880,7 @@ namespace Visuals
                         r.SetEndpoint(this.owner);
                     }
                 }
-                UpdateGraphics(UpdateReason.Initial, node, tracker, DorvetecTypes.Vector3.UNIT_SCALE, null, null, null);
+                UpdateGraphics(UpdateReason.Immediate, node, tracker, DorvetecTypes.Vector3.UNIT_SCALE, null, null, null);
             }
 
             public void UpdateGraphics(UpdateReason cause, IDisplayNode node, ChangeTracker sourceLayer, DorvetecTypes.Vector3 globalScale, DisplayGroup group, ObjectRunSpace runSpace, ContextStack contextStack)
@@ -1036,7 +1038,7 @@ namespace Visuals
             set
             {
                 this.useInExternalView = value;
-                this.host.NotifyChanged(this, ChangeKind.ExternalView, true);
+                this.host.NotifyChanged(this, ChangeKind.ExternalVisibility, true);
             }
         }
 

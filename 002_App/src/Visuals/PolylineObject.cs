@@ -88,7 +88,7 @@ namespace Visuals {
 
         public void SetColor(uint value) {
             color = value;
-            ((ChangeTracker)Owner).A(this, ChangeTracker.ChangeKind.cii, true);
+            ((ChangeTracker)Owner).NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         public LineStyle LineStyle {
@@ -97,7 +97,7 @@ namespace Visuals {
             }
             set {
                 lineStyle = value;
-                ((ChangeTracker)Owner).A(this, ChangeTracker.ChangeKind.cii, true);
+                ((ChangeTracker)Owner).NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
             }
         }
 
@@ -107,7 +107,7 @@ namespace Visuals {
             }
             set {
                 lineWidth = value;
-                ((ChangeTracker)Owner).A(this, ChangeTracker.ChangeKind.cii, true);
+                ((ChangeTracker)Owner).NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
             }
         }
 
@@ -117,7 +117,7 @@ namespace Visuals {
 
         public void SetLineColor(uint value) {
             lineColor = value;
-            ((ChangeTracker)Owner).A(this, ChangeTracker.ChangeKind.cii, true);
+            ((ChangeTracker)Owner).NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         public double Height {
@@ -127,7 +127,7 @@ namespace Visuals {
             set {
                 height = value;
                 boundsValid = false;
-                ((ChangeTracker)Owner).A(this, ChangeTracker.ChangeKind.cii, true);
+                ((ChangeTracker)Owner).NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
             }
         }
 
@@ -149,7 +149,7 @@ namespace Visuals {
         }
 
         public void Delete(ChangeTracker tracker) {
-            tracker.B(this, ChangeTracker.DeleteKind.cic);
+            tracker.NotifyDeleted(this, ChangeTracker.DeleteKind.Removed);
         }
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace Visuals {
 
             center += delta;
             boundsValid = false;
-            ((ChangeTracker)Owner).A(this, ChangeTracker.ChangeKind.cii, true);
+            ((ChangeTracker)Owner).NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         public Vector3 Position {
@@ -239,7 +239,7 @@ namespace Visuals {
                     GetPoints()[index] = rotation * (GetPoints()[index] - center) + center;
                 }
 
-                ((ChangeTracker)Owner).A(this, ChangeTracker.ChangeKind.cii, true);
+                ((ChangeTracker)Owner).NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
             }
         }
 
@@ -258,7 +258,7 @@ namespace Visuals {
                 surfaceId = surfaceId,
                 nestedDecoration = (MaterialBase)material
             });
-            ((ChangeTracker)Owner).A(this, ChangeTracker.ChangeKind.cii, true);
+            ((ChangeTracker)Owner).NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
             return (ResultWrapper?)previous;
         }
 
@@ -268,7 +268,7 @@ namespace Visuals {
         protected void UpdateDecorations(IVisualTransform display, IDisplayNode node) {
             if (display is ISubpartMaterialApplier applier) {
                 foreach (SurfacePathDecoration decoration in decorations) {
-                    applier.ApplyMaterial(null, decoration.surfaceId, decoration.nestedDecoration?.GetMaterial(node.ParentGroup()));
+                    applier.ApplyMaterial(null, decoration.surfaceId, decoration.nestedDecoration?.GetMaterial(node.ParentGroup));
                 }
             }
 
@@ -350,7 +350,7 @@ namespace Visuals {
                     editsLocked = value;
                 });
                 XmlFormatter.ReadBoolAttribute(elementReader, "Layer", (string value) => {
-                    ((ChangeTracker)Owner).A(this, value);
+                    ((ChangeTracker)Owner).SetLayer(this, value);
                 });
                 // ExternallyVisible is written only when true, so its absence means false. This
                 // reset must stay before the read, even though the field itself starts out true.
@@ -408,7 +408,7 @@ namespace Visuals {
             // Reading can change the points and the height, so the cached box is rebuilt on its
             // next use.
             boundsValid = false;
-            ((ChangeTracker)Owner).A(this, ChangeTracker.ChangeKind.cii, true);
+            ((ChangeTracker)Owner).NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
         }
 
         public bool UseInExternalView {
@@ -417,7 +417,7 @@ namespace Visuals {
             }
             set {
                 useInExternalView = value;
-                ((ChangeTracker)Owner).A(this, ChangeTracker.ChangeKind.ciJ, true);
+                ((ChangeTracker)Owner).NotifyChanged(this, ChangeTracker.ChangeKind.ExternalVisibility, true);
             }
         }
 
@@ -566,7 +566,7 @@ namespace Visuals {
                 }
 
                 polyline.boundsValid = false;
-                ((ChangeTracker)polyline.Owner).A(polyline, ChangeTracker.ChangeKind.cii, true);
+                ((ChangeTracker)polyline.Owner).NotifyChanged(polyline, ChangeTracker.ChangeKind.Modified, true);
             }
 
             public bool EditsLocked {

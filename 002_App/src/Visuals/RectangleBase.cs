@@ -233,7 +233,7 @@ namespace Visuals
             var applier = display as ISubpartMaterialApplier;
             foreach (var current in this.decorations)
             {
-                var material = current.nestedDecoration != null ? current.nestedDecoration.GetMaterial(node.ParentGroup()) : null;
+                var material = current.nestedDecoration != null ? current.nestedDecoration.GetMaterial(node.ParentGroup) : null;
                 applier.ApplyMaterial(null, current.surfaceId, material);
             }
             // Entries with no material are used once to clear their surface, then dropped.

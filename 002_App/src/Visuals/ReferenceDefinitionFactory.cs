@@ -14,6 +14,14 @@ using Resources2;
 using Support;
 using Textures;
 using ObjectReferenceProperty = ModelElements.ObjectReferenceProperty;
+using ExpressionProperty = Storage.ExpressionProperty;
+using DynamicObjectReferenceProperty = Storage.DynamicObjectReferenceProperty;
+using LinkPropertyDefinition = Storage.LinkPropertyDefinition;
+using ElementTypeGridItem = LogExpressions.ElementTypeGridItem;
+using ElementReferenceProperty = LogExpressions.ElementReferenceProperty;
+using TransporterPropertyDefinition = Definitions.TransporterPropertyDefinition;
+using NodePropertyDefinition = Definitions.NodePropertyDefinition;
+using StringStateDefinition = Tables.StringStateDefinition;
 
 namespace Visuals
 {

@@ -47,7 +47,7 @@ namespace Visuals
 				if (this.label != null)
 				{
 					this.displayGroup?.AddChild( this.label );
-					this.label.SetText( this.owner.GetInstance().InstanceName );
+					this.label.SetText( this.owner.GetElement().InstanceName );
 				}
             }
 			this.currentSymbol = this.GetInitialStaticSymbol( context );
@@ -61,7 +61,7 @@ namespace Visuals
 		}
 		protected virtual SymbolInstance GetInitialStaticSymbol(ChangeTracker context)
 		{
-			return this.owner.StaticSymbol;
+			return this.owner.CurrentSymbol;
 		}
 		/// <summary>
 		/// Label and status join on a newline when both exist; with neither, the indicator is
@@ -190,13 +190,13 @@ namespace Visuals
 				{
 					((IVisualTransform)this.flowEllipse).MoveTo( PointFormatter.ToVector( this.GetLocation( reason, runSpace ) ) + this.Offset);
 					// Line width is 5% of the smaller side: length 4, width 2 gives 0.1.
-					double val = Math.Min( this.owner.GetInstance().GetSize().GetLength(), this.owner.GetInstance().GetSize().GetWidth() );
-					this.flowEllipse.SetShape( this.owner.GetInstance().GetSize().GetLength() * FlowEllipseScale, this.owner.GetInstance().GetSize().GetWidth() * FlowEllipseScale, 4294967295u, 0.0, val * 0.05, LineStyle.Solid, 0u, 0.0, true );
-					if (this.flowEllipse is ISubpartMaterialApplier applier && this.owner.FlowSymbol != null)
+					double val = Math.Min( this.owner.GetElement().Size.Depth, this.owner.GetElement().Size.Width );
+					this.flowEllipse.SetShape( this.owner.GetElement().Size.Depth * FlowEllipseScale, this.owner.GetElement().Size.Width * FlowEllipseScale, 4294967295u, 0.0, val * 0.05, LineStyle.Solid, 0u, 0.0, true );
+					if (this.flowEllipse is ISubpartMaterialApplier applier && this.owner.CurrentSymbol != null)
 					{
-						if (this.owner.FlowSymbol.FlowDecoration != null)
+						if (this.owner.CurrentSymbol.FlowDecoration != null)
 						{
-							applier.ApplyMaterial( null, 0, this.owner.FlowSymbol.FlowDecoration.GetMaterial( host.ParentGroup() ) );
+							applier.ApplyMaterial( null, 0, this.owner.CurrentSymbol.FlowDecoration.GetMaterial( host.ParentGroup ) );
 						}
 						else
 						{
@@ -205,8 +205,8 @@ namespace Visuals
 					}
 				}
 			}
-            this.owner.Refresh();
-            this.statusText = this.owner.GetInstance().GetStatusText();
+            this.owner.Refresh(PropertyGrid.RefreshReason.Full);
+            this.statusText = this.owner.GetElement().GetStatusText();
 			// Edit-time path: run-time state (version, agent tracker, snapshot label) is reset so
 			// the next run starts fresh.
 			if(runSpace==null && reason==default(UpdateReason))
@@ -220,16 +220,16 @@ namespace Visuals
                 }
                 this.agentTrackerChecked = false;
                 this.snapshotLabel = null;
-                if(this.owner.StaticSymbol != this.currentSymbol)
+                if(this.owner.CurrentSymbol != this.currentSymbol)
                 {
-                    this.currentSymbol = this.owner.StaticSymbol;
+                    this.currentSymbol = this.owner.CurrentSymbol;
                     this.RebuildSymbolDisplay( host, context );
                 }
-                if(this.owner.StaticSymbol!=null)
+                if(this.owner.CurrentSymbol!=null)
                 {
-                    this.displayGroup?.SetOrientation(Quaternion.UprightOrientationFromDirection( this.owner.StaticSymbol.GetRotationDirection() ));
+                    this.displayGroup?.SetOrientation(Quaternion.UprightOrientationFromDirection( this.owner.CurrentSymbol.GetRotationDirection() ));
                 }
-                Vector3 vector3= this.owner.StaticSymbol?.ComputeSymbolSize( this.owner.GetInstance().GetSize().GetLength(), this.owner.GetInstance().GetSize().GetWidth(), this.owner.GetInstance().GetSize().GetHeight() )??this.currentScale;
+                Vector3 vector3= this.owner.CurrentSymbol?.ComputeSymbolSize( this.owner.GetElement().Size.Depth, this.owner.GetElement().Size.Width, this.owner.GetElement().Size.Height )??this.currentScale;
                 // Scale is applied only when it changes, so an unchanged size leaves the group
                 // untouched.
                 if (this.currentScale != vector3)
@@ -251,7 +251,7 @@ namespace Visuals
 				// no tracker was made.
 				if (this.agentTracker == null && !this.agentTrackerChecked)
 				{
-					NetworkModelView modelView = ((ObjectDefinition)this.owner.GetInstance().definition).GetFacilityView() as NetworkModelView;
+					NetworkModelView modelView = ((ObjectDefinition)this.owner.GetElement().definition).GetPrimaryContext() as NetworkModelView;
 					if (modelView != null)
 					{
 						if (modelView.ExistingObjects.OfType<ExternalViewItem>().Where(item => item.UseInExternalView).Any<ExternalViewItem>() && objectRunSpace != null)
@@ -285,16 +285,16 @@ namespace Visuals
 				{
 					snapshot = this.owner.GetSymbolSnapshot( objectRunSpace, this.GetParentRunSpace( runSpace ), this.symbolVersion );
 					// A snapshot with no symbol keeps the current symbol.
-					if (snapshot.Symbol != null && snapshot.Symbol != this.currentSymbol)
+					if (snapshot.Element != null && snapshot.Element != this.currentSymbol)
 					{
-						this.currentSymbol = snapshot.Symbol;
+						this.currentSymbol = snapshot.Element;
 						this.RebuildSymbolDisplay( host, context );
 					}
 					this.symbolVersion = objectRunSpace.ShouldReportStatistics();
 				}
 				if (objectRunSpace is FixedObjectRunSpace fixedRunSpace)
 				{
-					this.displayGroup?.SetOrientation(Quaternion.UprightOrientationFromDirection( fixedRunSpace.OrientationDirection.GetVector() ));
+					this.displayGroup?.SetOrientation(Quaternion.UprightOrientationFromDirection( fixedRunSpace.OrientationDirection.Vector() ));
 				}
 				this.snapshotLabel = snapshot.Label;
 				if (this.currentSymbol != null && this.displayGroup != null && objectRunSpace != null)
@@ -526,17 +526,17 @@ namespace Visuals
             /// </summary>
             public ResultWrapper? SetMaterial(IList<IDisplayContainer> items, int index, ResultWrapper value)
             {
-                if (this.owner.FlowSymbol!=null)
+                if (this.owner.CurrentSymbol!=null)
                 {
-                    bool explicitFlow = this.owner.FlowSymbol.GetExplicitFlow();
-                    MaterialBase oldMaterial = this.owner.FlowSymbol.FlowDecoration;
-                    this.owner.FlowSymbol.FlowDecoration = value.Result;
+                    bool explicitFlow = this.owner.CurrentSymbol.GetExplicitFlow();
+                    MaterialBase oldMaterial = this.owner.CurrentSymbol.FlowDecoration;
+                    this.owner.CurrentSymbol.FlowDecoration = value.Result;
                     // A null tag leaves the explicit-flow flag as it was.
                     if (value.Tag!=null)
                     {
-                        this.owner.FlowSymbol.SetExplicitFlow( (bool)value.Tag );
+                        this.owner.CurrentSymbol.SetExplicitFlow( (bool)value.Tag );
                     }
-                    this.owner.Tracker.NotifyChanged( this.owner, ChangeTracker.ChangeKind.Material, true );
+                    this.owner.Context.NotifyChanged( this.owner, ChangeTracker.ChangeKind.Material, true );
                     return new ResultWrapper( oldMaterial, explicitFlow );
                 }
                 return null;

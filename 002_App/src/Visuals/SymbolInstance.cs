@@ -184,7 +184,7 @@ namespace Visuals
                 writer.WriteStartElement("Fragment");
 
                 WriteDecorations(writer, export);
-                export.WriteMaterials(writer);
+                export.WriteXml(writer);
 
                 writer.WriteEndElement();
             }
@@ -612,10 +612,10 @@ namespace Visuals
                     if (material != null) return (ResultWrapper)material;
                     inherited = true;
                 }
-                else if (item is DataSourceInfo && ((DataSourceInfo)item).SymbolInstance != null)
+                else if (item is DataSourceInfo && ((DataSourceInfo)item).CurrentSymbol != null)
                 {
                     List<IDisplayContainer> rest = new List<IDisplayContainer>(path.Skip(index + 1));
-                    MaterialBase material = ((DataSourceInfo)item).SymbolInstance.FindSurfaceMaterial(rest, surface);
+                    MaterialBase material = ((DataSourceInfo)item).CurrentSymbol.FindSurfaceMaterial(rest, surface);
                     if (material != null) return (ResultWrapper)material;
                     inherited = true;
                 }
@@ -841,7 +841,7 @@ namespace Visuals
                     }
 
                     if (applier != null)
-                        applier.ApplyMaterial(displays, decoration.surfaceId, decoration.nestedDecoration == null ? null : decoration.nestedDecoration.GetMaterial(host.ParentGroup()));
+                        applier.ApplyMaterial(displays, decoration.surfaceId, decoration.nestedDecoration == null ? null : decoration.nestedDecoration.GetMaterial(host.ParentGroup));
                 }
             }
 

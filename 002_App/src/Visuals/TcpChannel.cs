@@ -104,7 +104,7 @@ internal class TcpChannel : Experimentation.StreamMessageTransport, IDisposable
             }
             _socket.Dispose();
             _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            Thread.Sleep(500);
+            System.Threading.Thread.Sleep(500);
         }
 
         // The loop can also end by deadline, so connection state is checked here.

@@ -7,6 +7,7 @@ using Localization;
 using Dorvetec;
 using GalteZa;
 using Storage;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 
 namespace Xml
 {

@@ -26,11 +26,11 @@ internal class MicroVmLauncher
         
         // This scope holds init.sh and every socket. It is owned by the returned session and
         // disposed with it.
-        TempFolder.TempFolderScope initDir = TempFolder.Default().CreateScope("qemuinit");
+        TempFolder.TempFolderScope initDir = TempFolder.Default.CreateScope("qemuinit");
         // The guest boots with the host "/" as its read-only 9p root, so init= can point straight
         // at this host path. The file must be complete before QEMU starts.
-        string hostInitPath = Path.Combine(initDir.FolderPath(), "init.sh");
-        string hostControlSocketPath = Path.Combine(initDir.FolderPath(), "comm.sock");
+        string hostInitPath = Path.Combine(initDir.FolderPath, "init.sh");
+        string hostControlSocketPath = Path.Combine(initDir.FolderPath, "comm.sock");
         
         // Every shared path must be an existing directory. Only the first missing one is logged
         // before throwing.
@@ -45,7 +45,7 @@ internal class MicroVmLauncher
         string qemuPath = "/usr/bin/qemu-system-x86_64"; 
         if (!File.Exists(qemuPath))
         {
-            string altPath = ExecutableLocator.A("qemu-system-x86_64");
+            string altPath = ExecutableLocator.FindOnPath("qemu-system-x86_64");
             if (File.Exists(altPath))
             {
                 qemuPath = altPath;
@@ -121,7 +121,7 @@ internal class MicroVmLauncher
         string token = RandomIdGenerator.GenerateToken(4);
         for (int i = 0; i < numberOfBackingStores; i++)
         {
-            string fname = Path.Combine(initDir.FolderPath(), $"comm{i}{token}.sock");
+            string fname = Path.Combine(initDir.FolderPath, $"comm{i}{token}.sock");
             // The guest name must match the init script's '^sandbox.*\.data$' check. Otherwise the
             // port stays root-owned and the unprivileged program cannot open it. The fixed
             // "sandbox.data" port matches as well.
@@ -296,20 +296,15 @@ fi
         }
         
         // Make it executable
-        UnixFileMode fileMode = File.GetUnixFileMode(hostInitPath);
         // The kernel executes init.sh directly, so it needs execute bits.
-        fileMode |= 
-            UnixFileMode.UserExecute | 
-            UnixFileMode.GroupExecute | 
-            UnixFileMode.OtherExecute;
-        File.SetUnixFileMode(hostInitPath, fileMode);
+        UnixFilePermissions.Add(hostInitPath, "ugo+x");
         
         // Generate results
         HostProcess request = new HostProcess(1, 
             qemuPath,
             command, 
             false,
-            HostProcess.ProcessMode.cpU, 
+            HostProcess.ProcessMode.VirtualMachine, 
             logger, 
             null, 
             true, 
@@ -421,12 +416,12 @@ fi
 
         public List<MicroVmLauncher.GuestSocket> GetSockets() => _dataSockets;
         
-        public void Stop() => _process?.b();
+        public void Stop() => _process?.Kill();
 
         /// <summary>
         /// Returns false when there is no process.
         /// </summary>
-        public bool WaitForExit(TimeSpan timeout) => _process?.A(timeout) ?? false;
+        public bool WaitForExit(TimeSpan timeout) => _process?.WaitForExit(timeout) ?? false;
 
         public void Dispose()
         {

@@ -87,11 +87,11 @@ internal class PathProbes
             }
         }
 
-        // Entries from every registry are grouped by A(), and the merged entry gets a() true if
+        // Entries from every registry are grouped by GetDirectoryName(), and the merged entry gets GetReadWrite() true if
         // any entry in its group has it. For example, the same key held false in one registry and
         // true in another yields one entry marked true.
-        return all.GroupBy(x => x.A())
-           .Select(x => new SearchLocation(x.Key, x.Any(y => y.a())));
+        return all.GroupBy(x => x.GetDirectoryName())
+           .Select(x => new SearchLocation(x.Key, x.Any(y => y.GetReadWrite())));
     }
 
     private static SearchLocation[] CreateLibraryPaths()

@@ -206,7 +206,7 @@ internal class PythonVenv : IDisposable
                 List<string> list = new List<string> { GetTempScope().FolderPath };
                 list.AddRange(dirNames.Take(i + 1));
                 string text2 = Path.Combine(list.ToArray());
-                File.SetUnixFileMode(text2, File.GetUnixFileMode(text2) | UnixFileMode.UserWrite | UnixFileMode.UserRead | UnixFileMode.GroupWrite | UnixFileMode.GroupRead | UnixFileMode.OtherWrite | UnixFileMode.OtherRead);
+                UnixFilePermissions.Add(text2, "ugo+rw");
             }
         }
 
@@ -431,7 +431,7 @@ internal class PythonVenv : IDisposable
                 }
                 else
                 {
-                   throw new NotImplementedException("Python path check cannot be run on operating system '" + RuntimeInformation.OSDescription + "'");
+                   throw new NotImplementedException("Python path check cannot be run on operating system '" + Environment.OSVersion.VersionString + "'");
                 }
 
                 Console.WriteLine("===sys.path end (AC)===");
@@ -467,7 +467,7 @@ internal class PythonVenv : IDisposable
             }
             else
             {
-                throw new NotImplementedException("Pip install cannot be run on operating system '" + RuntimeInformation.OSDescription + "'");
+                throw new NotImplementedException("Pip install cannot be run on operating system '" + Environment.OSVersion.VersionString + "'");
 
             }
         }
@@ -498,7 +498,7 @@ internal class PythonVenv : IDisposable
 
         // The captured text includes every process run through this capture, including any
         // sys.path dump.
-        return val2.GetOutput();
+        return val2.InfoText;
     }
 
     /// <summary>

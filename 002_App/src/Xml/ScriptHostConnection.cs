@@ -197,7 +197,7 @@ namespace Xml
                 }
                 else
                 {
-                    throw new InvalidOperationException($"Cannot run on operating system {RuntimeInformation.OSDescription}");
+                    throw new InvalidOperationException($"Cannot run on operating system {Environment.OSVersion.VersionString}");
                 }
             }
             else
@@ -307,7 +307,7 @@ namespace Xml
             if (waitForDebugger &&
                 options.GetDebugRelayEnabled() &&
                 options.UseAppContainer() &&
-                RuntimeInformation.IsOSPlatform(OSPlatform.Windows) &&
+                PlatformInfo.IsWindows &&
                 appContainerProcess != null)
             {
                 var advPipe =

@@ -135,7 +135,7 @@ internal class ScriptHostSetup : IDisposable
         }
         else
         {
-            throw new InvalidOperationException("OS '" + RuntimeInformation.OSDescription + "' is not supported for running Python");
+            throw new InvalidOperationException("OS '" + Environment.OSVersion.VersionString + "' is not supported for running Python");
         }
 
         runtimeDirectory = Path.Combine(scriptHostDirectory, EmbeddedPythonInfo.GetRuntimeDirectory());
@@ -342,7 +342,7 @@ internal class ScriptHostSetup : IDisposable
 
     private static bool CanRunInPlace(string executablePath)
     {
-        if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+        if (PlatformInfo.IsLinux)
         {
             // On Linux, executables under home, root, log, run or tmp paths are always copied
             // rather than run in place.
@@ -372,7 +372,7 @@ internal class ScriptHostSetup : IDisposable
 
                 // Verification counts only when the output contains the marker text. A timeout or
                 // any exception counts as not runnable in place.
-                if (windowsShellProcessLogger.GetText().Contains("EXECUTION VERIFIED"))
+                if (windowsShellProcessLogger.InfoText.Contains("EXECUTION VERIFIED"))
                 {
                     return true;
                 }

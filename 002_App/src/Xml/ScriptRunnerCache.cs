@@ -161,7 +161,7 @@ namespace Xml
                 // The whole script file is read and searched for the literal "#option
                 // networkAccess", so a missing file throws here, outside the try block below.
                 var hasNetworkAccess = File.ReadAllText(ScriptFilePaths.GetFullPath(scriptObject, null)).Contains("#option networkAccess");
-                var runner = GetScriptRunner(scriptObject.ParentObjDef, scriptObject.ParentObjDef.Eq().GetOptions().A(scriptObject.ParentObjDef.ES(), hasNetworkAccess, scriptObject.ParentObjDef.eju));
+                var runner = GetScriptRunner(scriptObject.ParentObjDef, scriptObject.ParentObjDef.Eq().GetOptions().A(scriptObject.ParentObjDef.ES(), hasNetworkAccess, scriptObject.ParentObjDef.Context));
                 if (runner is null)
                 {
                     info = new ScriptRunInfo(null, -1, "Could not resolve script runner for '" + scriptObject.ParentObjDef.Name + "'");

@@ -25,7 +25,7 @@ class VmHostManager : IDisposable
     /// Item3 records whether that VM allows network access; one VM is started per access mode the
     /// first time that mode is requested.
     /// </summary>
-    readonly List<(VmLauncher.VmProcess, PipeTransport, bool)> _vmProcesses = [];
+    readonly List<(MicroVmLauncher.VmSession, PipeTransport, bool)> _vmProcesses = [];
 
     /// <summary>
     /// The constructor starts the heartbeat loop at once, so it sends to whatever VMs exist at that
@@ -172,7 +172,7 @@ class VmHostManager : IDisposable
         return gotReady;
     }
 
-    static VmLauncher.VmProcess StartVm(PythonVenv hostConfig, bool allowNetworkAccess)
+    static MicroVmLauncher.VmSession StartVm(PythonVenv hostConfig, bool allowNetworkAccess)
     {
         ILogSink logger = hostConfig.GetLogger();
         string baseDirectory = hostConfig.GetBaseDirectory();
@@ -181,23 +181,23 @@ class VmHostManager : IDisposable
         PathProbes scriptHostProbes = new();
         scriptHostProbes.Add("DorvetecScriptHost4", new SearchLocation(baseDirectory, true));
 
-        string arguments = $"virtio_control:sandbox.data \"{hostConfig.GetScriptHost().GetDataPath()}\" \"{hostConfig.GetVenvRoot()}\" -1 --noAppContainer";
+        string arguments = $"virtio_control:sandbox.data \"{hostConfig.GetScriptHost().GetLibPythonPath()}\" \"{hostConfig.GetVenvRoot()}\" -1 --noAppContainer";
         if (options.GetDebugLogging())
         {
             arguments += " --debugLogging";
         }
 
-        string vmKernelPath = Path.Combine(hostConfig.GetScriptHost().GetAssetsDirectory(), "vmlinuz-microvm");
-        string hostExecutable = hostConfig.GetScriptHost().GetDotNetPath();
+        string vmKernelPath = Path.Combine(hostConfig.GetScriptHost().GetScriptHostDirectory(), "vmlinuz-microvm");
+        string hostExecutable = hostConfig.GetScriptHost().GetScriptHostExecutablePath();
 
         // Fall back to the host's dotnet when the bundled runtime is missing
-        if (!File.Exists(hostConfig.GetScriptHost().GetDotNetPath()))
+        if (!File.Exists(hostConfig.GetScriptHost().GetScriptHostExecutablePath()))
         {
             hostExecutable = "dotnet";
-            arguments = "\"" + Path.Combine(hostConfig.GetScriptHost().GetAssetsDirectory(), "DorvetecScriptHost.dll") + "\" " + arguments;
+            arguments = "\"" + Path.Combine(hostConfig.GetScriptHost().GetScriptHostDirectory(), "DorvetecScriptHost.dll") + "\" " + arguments;
         }
 
-        return VmLauncher.Launch(
+        return MicroVmLauncher.Launch(
             hostExecutable,
             arguments,
             logger,
@@ -208,7 +208,7 @@ class VmHostManager : IDisposable
             ["/usr/share/Dorvetec", "/usr/share/Dorvetec LLC", "/var/lib/Dorvetec", "/var/lib/Dorvetec LLC"],
             Environment.ProcessorCount,
             allowNetworkAccess,
-            [scriptHostProbes, hostConfig.GetInstallRegistry(), hostConfig.GetScriptHost().GetPathProbes()]);
+            [scriptHostProbes, hostConfig.GetInstallRegistry(), hostConfig.GetScriptHost().GetInstallRegistry()]);
     }
 
     async Task RefillWorkerAsync(CancellationToken cancellation)
@@ -286,7 +286,7 @@ class VmHostManager : IDisposable
         }
     }
 
-    internal record class VmSocketInfo(VmLauncher.VmProcess vm, PipeTransport vmMessageTransport, VmLauncher.GuestSocket socketToInternalId, bool allowNetworkAccess);
+    internal record class VmSocketInfo(MicroVmLauncher.VmSession vm, PipeTransport vmMessageTransport, MicroVmLauncher.GuestSocket socketToInternalId, bool allowNetworkAccess);
 }
 
 internal static class HostConstants

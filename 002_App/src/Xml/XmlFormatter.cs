@@ -311,7 +311,7 @@ namespace Xml
         {
             // Invariant culture keeps the decimal separator as '.', whatever the machine locale,
             // so the reader's single-space split and invariant parse see the same text.
-            writer.WriteAttributeString(attrName, string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", value.aqG, value.aqg, value.aqH));
+            writer.WriteAttributeString(attrName, string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", value.X, value.Y, value.Z));
         }
 
         /// <summary>
@@ -332,10 +332,10 @@ namespace Xml
                     // value to zero on failure; it does not keep the starting value. Exactly three
                     // parts are required, so "1  2 3" (double space) splits into four parts and is
                     // ignored.
-                    global::Schedules.LocationData pt = global::Schedules.LocationData.aqh;
-                    double.TryParse(data[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out pt.aqG);
-                    double.TryParse(data[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out pt.aqg);
-                    double.TryParse(data[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out pt.aqH);
+                    global::Schedules.LocationData pt = global::Schedules.LocationData.Origin;
+                    double.TryParse(data[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out pt.X);
+                    double.TryParse(data[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out pt.Y);
+                    double.TryParse(data[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out pt.Z);
                     assignAction(pt);
                 }
             }
@@ -349,7 +349,7 @@ namespace Xml
         /// <param name="value"></param>
         public static void WritePoint3Attribute(System.Xml.XmlWriter writer, string attrName, global::Expressions2.Direction3D value)
         {
-            writer.WriteAttributeString(attrName, string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", value.aON, value.aOn, value.aOO));
+            writer.WriteAttributeString(attrName, string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", value.X, value.Y, value.Z));
         }
 
         /// <summary>
@@ -368,10 +368,10 @@ namespace Xml
                 {
                     // Same rule as the other vector reader: an unparsable component becomes 0, and
                     // any count of parts other than three is ignored.
-                    global::Expressions2.Direction3D pt = global::Expressions2.Direction3D.aOo;
-                    double.TryParse(data[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out pt.aON);
-                    double.TryParse(data[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out pt.aOn);
-                    double.TryParse(data[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out pt.aOO);
+                    global::Expressions2.Direction3D pt = global::Expressions2.Direction3D.Zero;
+                    double.TryParse(data[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out pt.X);
+                    double.TryParse(data[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out pt.Y);
+                    double.TryParse(data[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out pt.Z);
                     assignAction(pt);
                 }
             }
@@ -794,7 +794,7 @@ namespace Xml
                             xmlWrite.WriteEndElement();
                         }
 
-                        var str = strw.egW;
+                        var str = strw.ContentHash;
                         // Anything written here follows the fragment inside the same archive
                         // entry.
                         if (str != null) CommentEmbedder.WriteMarker(sw, str, context);
@@ -966,7 +966,7 @@ namespace Xml
                 format = System.Drawing.Imaging.ImageFormat.Png;
 
             // Clean the name and append extension
-            string processedEmbedName = string.Join("\\", embedName.Split('\\').Select(w => global::ComponentExtensions.DirectoryCopier.A(w)));
+            string processedEmbedName = string.Join("\\", embedName.Split('\\').Select(w => global::ComponentExtensions.DirectoryCopier.MakeValidFileName(w)));
             string documentName = "Data\\" + processedEmbedName + (ext == null ? theDefaultExtension : ext);
             var entry = context.Archive.CreateEntry(documentName);
 
@@ -1075,7 +1075,7 @@ namespace Xml
             // On Linux the image is not decoded. Only the raw bytes are returned through
             // imageBytes, and assignAction is never called. On other platforms imageBytes stays
             // null.
-            if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Linux))
+            if (PlatformInfo.IsLinux)
             {
                 var currBytes = (byte[])null;
                 var currBytesReset = false;

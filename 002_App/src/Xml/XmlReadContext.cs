@@ -86,6 +86,10 @@ internal class XmlReadContext
 
 	private readonly List<Tuple<string, App.Inventory.NetworkElement>> pendingLinkReferences = new List<Tuple<string, App.Inventory.NetworkElement>>();
 
+	private readonly Dictionary<string, string> renamedObjects = new Dictionary<string, string>(StringComparer.Ordinal);
+
+	private Tables.ModelStep.XmlWriteMode stepWriteMode = Tables.ModelStep.XmlWriteMode.Full;
+
 	public List<Symbol> Symbols = new List<Symbol>();
 
 	public List<MaterialBase> Materials = new List<MaterialBase>();
@@ -305,7 +309,7 @@ internal class XmlReadContext
 			}
 			if (searchProject && project != null)
 			{
-				foreach (ModelSession session in project.Sections)
+				foreach (ModelSession session in project.Sessions)
 				{
 					ObjectDefinition candidate = session.GetObjectDefinition();
 					if (candidate != null && candidate.GetModelId() == entry.Id && (!exactRevision || candidate.GetNestingDepth() == entry.Revision))
@@ -369,13 +373,81 @@ internal class XmlReadContext
 	}
 
 	/// <summary>
+	/// Records that an object read under one name was given another (a paste made the name unique),
+	/// so references read later to the old name can be redirected.
+	/// </summary>
+	public void RecordRename(string readName, string usedName)
+	{
+		if (!string.IsNullOrEmpty(readName) && usedName != null && readName != usedName)
+		{
+			renamedObjects[readName] = usedName;
+		}
+	}
+
+	/// <summary>
+	/// True when objects of this read were renamed, so names read must go through MapName.
+	/// </summary>
+	public bool MapsNames()
+	{
+		return renamedObjects.Count > 0;
+	}
+
+	/// <summary>
+	/// The name an object read under the given name now has; the name itself when it was kept.
+	/// </summary>
+	public string MapName(string name)
+	{
+		string usedName;
+		if (name != null && renamedObjects.TryGetValue(name, out usedName))
+		{
+			return usedName;
+		}
+		return name;
+	}
+
+	/// <summary>
+	/// How steps were written: Full with their breakpoints, Reference for a single copied step.
+	/// </summary>
+	public Tables.ModelStep.XmlWriteMode GetStepWriteMode()
+	{
+		return stepWriteMode;
+	}
+
+	public void SetStepWriteMode(Tables.ModelStep.XmlWriteMode mode)
+	{
+		stepWriteMode = mode;
+	}
+
+	/// <summary>
+	/// The networks that named the link before it was read; they are handed over once, so the
+	/// link is not reported missing at the end of the read.
+	/// </summary>
+	public IEnumerable<App.Inventory.NetworkElement> TakeNetworksWaitingFor(string linkName)
+	{
+		if (string.IsNullOrEmpty(linkName))
+		{
+			return null;
+		}
+		List<App.Inventory.NetworkElement> waiting = new List<App.Inventory.NetworkElement>();
+		for (int i = pendingLinkReferences.Count - 1; i >= 0; i--)
+		{
+			if (pendingLinkReferences[i].Item1 == linkName)
+			{
+				waiting.Insert(0, pendingLinkReferences[i].Item2);
+				pendingLinkReferences.RemoveAt(i);
+			}
+		}
+		return waiting;
+	}
+
+	/// <summary>
 	/// Links still missing after the read are reported as warnings.
 	/// </summary>
 	public void ResolvePendingLinkReferences()
 	{
 		foreach (Tuple<string, App.Inventory.NetworkElement> pending in pendingLinkReferences)
 		{
-			Nodes.RouteLink link = pending.Item2.Parent?.FindLink(pending.Item1);
+			Nodes.RouteLink link = pending.Item2.Parent?.FindNodeByName(pending.Item1);
 			if (link != null)
 			{
 				pending.Item2.HandleLinkAdded(link);
@@ -502,6 +574,19 @@ internal class XmlReadContext
 		ReadCommonItems(commonItems, ReadSharedItem);
 		ReadCommonItems(commonItems, ReadDefinitions);
 		prepared = true;
+	}
+
+	/// <summary>
+	/// Reads the attributes of a document root that concern the whole read (its FileVersion).
+	/// </summary>
+	public void ReadRootAttributes(XmlReader reader)
+	{
+		string fileVersionText = reader.GetAttribute("FileVersion");
+		int version;
+		if (fileVersionText != null && int.TryParse(fileVersionText, NumberStyles.Integer, CultureInfo.InvariantCulture, out version))
+		{
+			fileVersion = version;
+		}
 	}
 
 	public bool IsPrepared()
@@ -650,4 +735,19 @@ internal class XmlReadContext
 	}
 
 	#endregion
+
+	/// <summary>
+	/// Counterparts of ItemsDocumentWriter.WriteAdditionalInformationFor(ForExternal): a format
+	/// that writes extra information for a definition reads it back here. The project format
+	/// writes none, so nothing is recognised.
+	/// </summary>
+	public virtual bool ReadAdditionalInformationFor(XmlReader reader, ObjectDefinition definition)
+	{
+		return false;
+	}
+
+	public virtual bool ReadAdditionInformationForExternal(XmlReader reader, ObjectDefinition definition)
+	{
+		return false;
+	}
 }

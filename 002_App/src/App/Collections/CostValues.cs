@@ -20,13 +20,13 @@ namespace App.Collections
 		{
 			get
 			{
-				return StateStore.ValueAt(Owner.GetModelContext().GetCurrentTime());
+				return StoredValue.ValueAt(Owner.GetModelContext().CurrentHours());
 			}
 			set
 			{
 				// Index -1 stands for the ramped value itself, as in GetStateSnapshot and
 				// IsContinuous.
-				StateStore.Advance(value, Owner.GetModelContext().GetCurrentTime());
+				StoredValue.Advance(value, Owner.GetModelContext().CurrentHours());
 				NotifyChange(StateInstance.ChangeKind.None, -1);
 			}
 		}
@@ -35,15 +35,15 @@ namespace App.Collections
 		{
 			get
 			{
-				return StateStore.GetSlope();
+				return StoredValue.GetSlope();
 			}
 			set
 			{
 				// An equal value is skipped, so the segment is not shifted and no change notice
 				// goes out.
-				if (value != StateStore.GetSlope())
+				if (value != StoredValue.GetSlope())
 				{
-					StateStore.ShiftSegment(value, Owner.GetModelContext().GetCurrentTime());
+					StoredValue.ShiftSegment(value, Owner.GetModelContext().CurrentHours());
 					NotifyChange(StateInstance.ChangeKind.None, 0);
 				}
 			}
@@ -53,7 +53,7 @@ namespace App.Collections
 		{
 			get
 			{
-				return StateStore.GetCurrentValue();
+				return StoredValue.GetCurrentValue();
 			}
 		}
 
@@ -61,7 +61,7 @@ namespace App.Collections
 		{
 			get
 			{
-				return StateStore.GetInitialValue();
+				return StoredValue.GetInitialValue();
 			}
 		}
 
@@ -69,7 +69,7 @@ namespace App.Collections
 		{
 			get
 			{
-				return StateStore.GetThreshold();
+				return StoredValue.GetThreshold();
 			}
 		}
 
@@ -77,7 +77,7 @@ namespace App.Collections
 		{
 			get
 			{
-				return StateStore.GetBaseValue();
+				return StoredValue.GetBaseValue();
 			}
 		}
 
@@ -85,7 +85,7 @@ namespace App.Collections
 		{
 			get
 			{
-				return StateStore.AmountAtThreshold(Owner.GetModelContext().GetCurrentTime());
+				return StoredValue.AmountAtThreshold(Owner.GetModelContext().CurrentHours());
 			}
 		}
 
@@ -95,7 +95,7 @@ namespace App.Collections
 			{
 				// Only the ramped value at index -1 has a crossing time; every other index returns
 				// -1.0.
-				return StateStore.TimeToCross(threshold, direction, Owner.GetModelContext().GetCurrentTime());
+				return StoredValue.TimeToCross(threshold, direction, Owner.GetModelContext().CurrentHours());
 			}
 			return -1.0;
 		}
@@ -104,7 +104,7 @@ namespace App.Collections
 		{
 			// The new segment starts now, carrying the value reached at this moment and the old
 			// slope.
-			StateStore = new RampValue(y, z, Owner.GetModelContext().GetCurrentTime(), StateStore.ValueAt(Owner.GetModelContext().GetCurrentTime()), StateStore.GetSlope());
+			StoredValue = new RampValue(y, z, Owner.GetModelContext().CurrentHours(), StoredValue.ValueAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetSlope());
 			NotifyChange(StateInstance.ChangeKind.None, -1);
 		}
 
@@ -113,45 +113,45 @@ namespace App.Collections
 		/// </summary>
 		public void SetStartValueQuietly(double y)
 		{
-			if (y != StateStore.GetSlope())
+			if (y != StoredValue.GetSlope())
 			{
-				StateStore.ShiftSegment(y, Owner.GetModelContext().GetCurrentTime());
+				StoredValue.ShiftSegment(y, Owner.GetModelContext().CurrentHours());
 			}
 		}
 
 		public void SetValueAtNow(double y)
 		{
-			var num = Owner.GetModelContext().GetCurrentTime();
-			if (y != StateStore.ValueAt(num))
+			var num = Owner.GetModelContext().CurrentHours();
+			if (y != StoredValue.ValueAt(num))
 			{
-				StateStore.Advance(y, num);
+				StoredValue.Advance(y, num);
 			}
 		}
 
 		/// <summary>
 		/// Here y and z also stand in for the current value and slope.
 		/// </summary>
-		public void InitializeSegment(double y, double z) => StateStore = new RampValue(y, z, Owner.GetModelContext().GetCurrentTime(), y, z);
+		public void InitializeSegment(double y, double z) => StoredValue = new RampValue(y, z, Owner.GetModelContext().CurrentHours(), y, z);
 
 		/// <summary>
 		/// Rebuilds the store from its own fields; only the value is replaced by the one reached
 		/// now.
 		/// </summary>
-		public void FreezeSegment() => StateStore = new RampValue(StateStore.GetBaseValue(), StateStore.GetSlope(), StateStore.GetThreshold(), StateStore.ValueAt(Owner.GetModelContext().GetCurrentTime()), StateStore.GetSlope());
+		public void FreezeSegment() => StoredValue = new RampValue(StoredValue.GetBaseValue(), StoredValue.GetSlope(), StoredValue.GetThreshold(), StoredValue.ValueAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetSlope());
 
 		/// <summary>
 		/// Same as ResetSegment, but no change notice is sent.
 		/// </summary>
-		public void SetSegment(double y, double z) => StateStore = new RampValue(y, z, Owner.GetModelContext().GetCurrentTime(), StateStore.ValueAt(Owner.GetModelContext().GetCurrentTime()), StateStore.GetSlope());
+		public void SetSegment(double y, double z) => StoredValue = new RampValue(y, z, Owner.GetModelContext().CurrentHours(), StoredValue.ValueAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetSlope());
 
 		internal override ValueState GetStateSnapshot(int index)
 		{
 			switch (index)
 			{
 				case -1:
-					return new ValueState(Owner.GetModelContext().GetCurrentTime(), StateStore.ValueAt(Owner.GetModelContext().GetCurrentTime()), StateStore.GetCurrentValue(), StateStore.GetSlope(), 0.0, false);
+					return new ValueState(Owner.GetModelContext().CurrentHours(), StoredValue.ValueAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetCurrentValue(), StoredValue.GetSlope(), 0.0, false);
 				case 0:
-					return new ValueState(Owner.GetModelContext().GetCurrentTime(), StateStore.GetSlope(), StateStore.GetSlope(), 0.0, 0.0, false);
+					return new ValueState(Owner.GetModelContext().CurrentHours(), StoredValue.GetSlope(), StoredValue.GetSlope(), 0.0, 0.0, false);
 			}
 
 			return base.GetStateSnapshot(index);
@@ -159,12 +159,12 @@ namespace App.Collections
 
 		public override object TableValue(IStatisticsSettings settings)
 		{
-			return StateStore.ValueAt(Owner.GetModelContext().GetCurrentTime());
+			return StoredValue.ValueAt(Owner.GetModelContext().CurrentHours());
 		}
 
 		public override void SetTableValue(object value, IStatisticsSettings settings)
 		{
-			StateStore.Advance((double)value, Owner.GetModelContext().GetCurrentTime());
+			StoredValue.Advance((double)value, Owner.GetModelContext().CurrentHours());
 		}
 
 		public override bool IsContinuous(int index)
@@ -188,6 +188,45 @@ namespace App.Collections
 
 			return base.GetRateValue(rateIndex);
 		}
+
+		// The cost and rate last passed on to the parent cost centers (see MarkPropagated).
+		private double lastPropagatedCost;
+		private double lastPropagatedCostRate;
+
+		/// <summary>
+		/// The cost now: the ramped value.
+		/// </summary>
+		public double GetCost() => Value;
+
+		/// <summary>
+		/// The cost rate: the slope of the ramp.
+		/// </summary>
+		public double GetCostRate() => StartValue;
+
+		public double GetLastPropagatedCost() => lastPropagatedCost;
+
+		public double GetLastPropagatedCostRate() => lastPropagatedCostRate;
+
+		/// <summary>
+		/// Takes the current cost and rate as the base of the next change passed on to the
+		/// parent cost centers, so an amount is never passed on twice.
+		/// </summary>
+		public void MarkPropagated()
+		{
+			lastPropagatedCost = GetCost();
+			lastPropagatedCostRate = GetCostRate();
+		}
+
+		/// <summary>
+		/// Starts a new segment now with the given cost and rate; subscribers get a change notice.
+		/// </summary>
+		public void SetCostAndRate(double cost, double costRate) => ResetSegment(cost, costRate);
+
+		/// <summary>
+		/// Starts the store over with the given cost and rate, without a change notice; the caller
+		/// passes the amounts on itself.
+		/// </summary>
+		public void InitializeCostAndRate(double cost, double costRate) => InitializeSegment(cost, costRate);
 
 		internal override void ResetState()
 		{

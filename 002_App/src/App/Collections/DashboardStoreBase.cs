@@ -184,8 +184,8 @@ namespace App.Collections
 		public DashboardStoreBase(ModelSession session)
 		{
 			this.session = session;
-			this.session.GetObjectDefinition().AddNameChangedHandler(new Action<BoundTable, string>(Table_NameChanged));
-			this.session.GetObjectDefinition().AddNameChangedHandler(new Action<BoundTable, string, string>(Column_NameChanged));
+			this.session.GetObjectDefinition().AddAllocationChanged(new Action<BoundTable, string>(Table_NameChanged));
+			this.session.GetObjectDefinition().AddAllocationChanged(new Action<BoundTable, string, string>(Column_NameChanged));
 		}
 
 		protected ModelSession Host

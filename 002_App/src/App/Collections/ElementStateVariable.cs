@@ -107,22 +107,22 @@ namespace App.Collections
         {
             // Every slot is cleared through SetValue first, so that agent handlers and reference
             // counts are released before the base reinitialises.
-            if (this.DsX != null)
-                for (Int32 i = 0; i < this.DsX.A(); ++i)
+            if (this.Store != null)
+                for (Int32 i = 0; i < this.Store.Capacity; ++i)
                     SetValue(i, null);
             base.InitializeStateImpl(mode);
         }
 
         protected override void SetValue(Int32 index, ElementRunSpace value)
         {
-            if (this.DsX == null)
+            if (this.Store == null)
                 return;
 
             // Assigning the value a slot already holds does nothing, which avoids stacking
             // duplicate handlers or counts.
-            if (!ReferenceEquals(this.DsX.A(index), value))
+            if (!ReferenceEquals(this.Store[index], value))
             {
-                var old = ElementReferenceHelper.GetReference(this.DsX.A(index));
+                var old = ElementReferenceHelper.GetReference(this.Store[index]);
                 if (old != null)
                 {
                     ReferenceReleaseHandler removeHandler = null;
@@ -139,40 +139,40 @@ namespace App.Collections
                 // The reference-removed notice for the old value is sent before the slot is
                 // overwritten, and the added notice for the new value is sent after the handler is
                 // attached.
-                this.DsX.A(index)?.NotifyReferenceRemoved();
-                this.DsX.A(index, value);
-                var newValue = ElementReferenceHelper.GetReference(this.DsX.A(index));
+                this.Store[index]?.NotifyReferenceRemoved();
+                this.Store[index] = value;
+                var newValue = ElementReferenceHelper.GetReference(this.Store[index]);
                 if (newValue != null)
                 {
                     ReferenceReleaseHandler remove = new ReferenceReleaseHandler(index, this);
                     newValue.AddSizeChangedHandler(remove.HandleReleased);
                     releaseHandlers[index] = remove;
                 }
-                this.DsX.A(index)?.NotifyReferenceAdded();
+                this.Store[index]?.NotifyReferenceAdded();
             }
         }
 
         protected override void CopyFromCore(StateInstance source)
         {
             var states = source as ElementReferenceArray;
-            if (states.DsX != null)
+            if (states.Store != null)
             {
                 // When the sizes match, the copy is made slot by slot. Otherwise the current slots
                 // are released and the array is rebuilt at the source size, with every value still
                 // assigned through SetValue so handlers are attached.
-                if (this.DsX != null && (Int64) this.DsX.A() == (Int64) states.DsX.A())
+                if (this.Store != null && (Int64) this.Store.Capacity == (Int64) states.Store.Capacity)
                 {
-                    for (Int32 index = 0; (Int64) index < (Int64) this.DsX.A(); ++index)
-                        this.SetValue(index, states.DsX.A(index));
+                    for (Int32 index = 0; (Int64) index < (Int64) this.Store.Capacity; ++index)
+                        this.SetValue(index, states.Store[index]);
                 }
                 else
                 {
-                    if (this.DsX != null)
-                        for (Int32 i = 0; i < this.DsX.A(); ++i)
+                    if (this.Store != null)
+                        for (Int32 i = 0; i < this.Store.Capacity; ++i)
                             SetValue(i, null);
-                    this.DsX = new FixedArray<ElementRunSpace>(states.DsX.A(), 8192L);
-                    for (Int32 index = 0; (Int64) index < (Int64) this.DsX.A(); ++index)
-                        this.SetValue(index, states.DsX.A((long) index));
+                    this.Store = new FixedArray<ElementRunSpace>(states.Store.Capacity, 8192L);
+                    for (Int32 index = 0; (Int64) index < (Int64) this.Store.Capacity; ++index)
+                        this.SetValue(index, states.Store[(long) index]);
                 }
             }
         }

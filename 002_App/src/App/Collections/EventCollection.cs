@@ -82,7 +82,7 @@ namespace App.Collections
             Definition.NotifyEventMoved(this, evt, oldIndex, newIndex);
         }
 
-        private bool IsBulkUpdating() => bulkUpdateCounter != null && bulkUpdateCounter.IsActive();
+        private bool IsBulkUpdating() => bulkUpdateCounter != null && bulkUpdateCounter.IsActive;
 
         internal IDisposable BeginBulkUpdate()
         {

@@ -34,7 +34,7 @@ namespace App.Collections
 
                 // Linear scan in definition order, so with duplicate names differing only by case,
                 // the earliest wins.
-                foreach (PeriodicStatistics.EventDefinitionBinding eventBinding in this.runSpace.ElementDefinition.DKA)
+                foreach (PeriodicStatistics.EventDefinitionBinding eventBinding in this.runSpace.ElementDefinition.Events)
                 {
                     if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(eventBinding.Definition.Name, name))
                     {
@@ -48,7 +48,7 @@ namespace App.Collections
         {
             get
             {
-                return this.runSpace.ElementDefinition.DKA.Count;
+                return this.runSpace.ElementDefinition.Events.Count;
             }
         }
         /// <summary>
@@ -59,7 +59,7 @@ namespace App.Collections
         {
             get
             {
-                PeriodicStatistics.EventDefinitionBinding eventBinding = this.runSpace.ElementDefinition.DKA[i];
+                PeriodicStatistics.EventDefinitionBinding eventBinding = this.runSpace.ElementDefinition.Events[i];
                 return eventBinding.GetElementForRunSpace(this.runSpace);
             }
         }
@@ -83,7 +83,7 @@ namespace App.Collections
             internal EventEnumerator(LogExpressions.ElementRunSpace runSpace)
             {
                 this.runSpace = runSpace;
-                this.eventEnumerator = this.runSpace.ElementDefinition.DKA.GetEnumerator();
+                this.eventEnumerator = this.runSpace.ElementDefinition.Events.GetEnumerator();
             }
             public GalteZa.IEvent Current
             {

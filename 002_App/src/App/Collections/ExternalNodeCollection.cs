@@ -67,14 +67,14 @@ namespace App.Collections
             {
                 throw new System.ArgumentException("name");
             }
-            ModelElements.ExternalNodeElement created = owner.De();
+            ModelElements.ExternalNodeElement created = owner.CreateNode();
             created.InstanceName = name;
             return created;
         }
 
         public IExternalNode Create()
         {
-            return owner.De();
+            return owner.CreateNode();
         }
 
         bool IMutableDorvetecCollection<IExternalNode>.Remove(IExternalNode item)
@@ -86,7 +86,7 @@ namespace App.Collections
             // The result reports membership before removal, and the owner's removal runs even when
             // the item is not in the list.
             bool contained = Contains(item as ModelElements.ExternalNodeElement);
-            owner.A(item as ModelElements.ExternalNodeElement, true);
+            owner.DetachNode(item as ModelElements.ExternalNodeElement, true);
             return contained;
         }
 

@@ -72,25 +72,25 @@ throw new global::System.ArgumentException(global::Xml.NameValidator.EmptyNameMe
 }
 else
 {
-return this.target.dpR.Find((global::Nodes.FacilityNode node) => global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(node.Name, name));
+return this.target.NodeInstances.Find((global::Nodes.FacilityNode node) => global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(node.Name, name));
 }
 }
 }
 public int Count {
-get { return this.target.dpR.Count; }
+get { return this.target.NodeInstances.Count; }
 }
 /// <summary>
 /// The index goes straight to the node list, so an out-of-range index fails there.
 /// </summary>
 public global::GalteZa.INodeObject this[int index] {
-get { return this.target.dpR[index]; }
+get { return this.target.NodeInstances[index]; }
 }
 public global::System.Collections.Generic.IEnumerator<global::GalteZa.INodeObject> GetEnumerator() {
 // Wraps the node list so it can be enumerated as the interface type without copying it.
-return new global::Expressions2.CastingEnumerator<global::Nodes.FacilityNode, GalteZa.INodeObject>(this.target.dpR);
+return new global::Expressions2.CastingEnumerator<global::Nodes.FacilityNode, GalteZa.INodeObject>(this.target.NodeInstances);
 }
 global::System.Collections.IEnumerator global::System.Collections.IEnumerable.GetEnumerator() {
-return new global::Expressions2.CastingEnumerator<global::Nodes.FacilityNode, GalteZa.INodeObject>(this.target.dpR);
+return new global::Expressions2.CastingEnumerator<global::Nodes.FacilityNode, GalteZa.INodeObject>(this.target.NodeInstances);
 }
 }
 }

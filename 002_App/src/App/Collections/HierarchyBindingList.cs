@@ -28,7 +28,7 @@ namespace App.Collections
         /// The project info comes from the definition through null-conditional access, so a null
         /// definition passes a null project to the base rather than throwing there.
         /// </summary>
-        public HierarchyBindingList(Storage.ObjectDefinition definition, Properties2.ImporterItem importer) : base(definition, definition?.dnk?.eiM)
+        public HierarchyBindingList(Storage.ObjectDefinition definition, Properties2.ImporterItem importer) : base(definition, definition?.Coordinator?.Project)
         {
 #line 43 "HierarchyBindingList.cs"
             this.definition = definition;
@@ -48,7 +48,7 @@ namespace App.Collections
         protected override ModelHelpers.AddInPropertyCollection GetPropertySchema()
         {
 #line 55 "HierarchyBindingList.cs"
-            return this.GetImporterItem().get_Schema().A();
+            return this.GetImporterItem().Schema.A();
         }
         
         protected override INamedDorvetecCollection<IAddInPropertyValue>

@@ -32,20 +32,20 @@ namespace App.Collections {
 		/// </summary>
 		private Direction3D ComputeVelocityVectorAt(double y) {
 			if (isTurning) {
-				double z = y - travel.StartTime();
+				double z = y - travel.StartTime;
 				double aa = 0D;
 				if (y < turnEndTime) {
 					aa = z;
 				} else {
-					aa = turnEndTime - travel.StartTime();
+					aa = turnEndTime - travel.StartTime;
 				}
-				Direction3D ab = direction.B() * travel.StartRate();
+				Direction3D ab = direction.Normalized() * travel.StartRate;
 				if (aa > 0D) {
-					return ab + turnAxis.B() * turnAcceleration * aa;
+					return ab + turnAxis.Normalized() * turnAcceleration * aa;
 				}
 				return ab;
 			} else {
-				return Direction3D.aOo;
+				return Direction3D.Zero;
 			}
 		}
 
@@ -54,9 +54,9 @@ namespace App.Collections {
 		/// </summary>
 		public Direction3D GetVelocityAt(double y) {
 			if (isTurning) {
-				return ComputeVelocityVectorAt(y).B();
+				return ComputeVelocityVectorAt(y).Normalized();
 			}
-			return direction.B();
+			return direction.Normalized();
 		}
 
 		public DorvetecTypes.Quaternion GetOrientation() // Orientation.
@@ -73,7 +73,7 @@ namespace App.Collections {
 			// velocity and roll is forced to 0. Otherwise the stored orientation is returned.
 			if (isTurning && !keepOrientation) {
 				Direction3D z = GetVelocityAt(y);
-				DorvetecTypes.Vector3 aa = new DorvetecTypes.Vector3(z.aON, z.aOn, z.aOO);
+				DorvetecTypes.Vector3 aa = new DorvetecTypes.Vector3(z.X, z.Y, z.Z);
 				double ac = aa.ComputeHeading();
 				double ab = aa.ComputePitch();
 				return DorvetecTypes.Quaternion.FromAngles(ac, ab, 0D);
@@ -126,8 +126,8 @@ namespace App.Collections {
 			heading = aa;
 			pitch = ab;
 			roll = ac;
-			direction = Direction3D.A(heading, pitch);
-			turnAxis = Direction3D.aOo;
+			direction = Direction3D.FromAngles(heading, pitch);
+			turnAxis = Direction3D.Zero;
 			isTurning = false;
 			turnAcceleration = 0D;
 			turnEndTime = 0D;
@@ -142,7 +142,7 @@ namespace App.Collections {
 		/// direction as straight-line motion.
 		/// </summary>
 		private void ClearTurn() {
-			turnAxis = Direction3D.aOo;
+			turnAxis = Direction3D.Zero;
 			isTurning = false;
 		}
 
@@ -154,24 +154,24 @@ namespace App.Collections {
 		/// </summary>
 		public LocationData GetPositionAt(double y) {
 			if (isTurning) {
-				double z = y - travel.StartTime();
-				Direction3D aa = direction.B() * travel.StartRate();
-				Direction3D ab = Direction3D.aOo;
+				double z = y - travel.StartTime;
+				Direction3D aa = direction.Normalized() * travel.StartRate;
+				Direction3D ab = Direction3D.Zero;
 				if (z > 0D) {
 					ab = aa * z;
 					double ac = 0D;
 					if (y < GetTrackDuration()) {
 						ac = z;
 					} else {
-						ac = GetTrackDuration() - travel.StartTime();
+						ac = GetTrackDuration() - travel.StartTime;
 						if (ac > 0D) {
 							double ad = y - turnEndTime;
-							Direction3D ae = turnAxis.B() * turnAcceleration * ac + aa;
+							Direction3D ae = turnAxis.Normalized() * turnAcceleration * ac + aa;
 							ab = aa * ac + ae * ad;
 						}
 					}
 					if (ac > 0D) {
-						ab += turnAxis.B() * turnAcceleration * ac * ac * 0.5D;
+						ab += turnAxis.Normalized() * turnAcceleration * ac * ac * 0.5D;
 					}
 				}
 				return position + ab;
@@ -187,7 +187,7 @@ namespace App.Collections {
 
 		public double GetTrackExtentAt(double y) {
 			// The absolute value makes reverse movement also add to the extent.
-			return track.AccumulatedDistance() + System.Math.Abs(track.DistanceAt(y));
+			return track.AccumulatedDistance + System.Math.Abs(track.DistanceAt(y));
 		}
 
 		public void AdvanceTrack(double y) {
@@ -195,18 +195,18 @@ namespace App.Collections {
 		}
 
 		public double GetTrackLength() {
-			return track.EndValue();
+			return track.EndValue;
 		}
 
 		public double GetSpeedAt(double y) {
 			if (isTurning) {
-				return ComputeVelocityVectorAt(y).A();
+				return ComputeVelocityVectorAt(y).Magnitude();
 			}
 			return track.RateAt(y);
 		}
 
 		public double GetTrackRate() {
-			return track.EndRate();
+			return track.EndRate;
 		}
 
 		public double GetTrackOffsetAt(double y) {
@@ -218,15 +218,15 @@ namespace App.Collections {
 		}
 
 		public double GetTrackStart() {
-			return track.Acceleration();
+			return track.Acceleration;
 		}
 
 		public double GetTrackEnd() {
-			return track.Duration();
+			return track.Duration;
 		}
 
 		public double GetTrackDuration() {
-			return track.EndTime();
+			return track.EndTime;
 		}
 
 		#endregion Queries.
@@ -298,19 +298,19 @@ namespace App.Collections {
 			// covered so far would be lost.
 			position = GetPositionAt(z);
 			travel.ContinueFrom(0D, z);
-			if (y != Direction3D.aOo) {
+			if (y != Direction3D.Zero) {
 				// The travel acceleration moves into turnAcceleration, and travel's own
 				// acceleration and duration are set to zero. This way the acceleration acts along
 				// the turn axis only and is not counted twice along direction.
-				turnAcceleration = travel.Acceleration();
-				turnEndTime = travel.EndTime();
+				turnAcceleration = travel.Acceleration;
+				turnEndTime = travel.EndTime;
 				travel.SetAcceleration(0D, z);
 				travel.SetDuration(0D, z);
 			}
 			turnAxis = y;
 			// Passing the zero axis turns an active turn off, but position and travel are still
 			// rebased.
-			isTurning = turnAxis != Direction3D.aOo;
+			isTurning = turnAxis != Direction3D.Zero;
 			keepOrientation = aa; // If true, specify orientation change, else let object automatically determine orientation from velocity;
 		}
 
@@ -332,14 +332,14 @@ namespace App.Collections {
 			position = GetPositionAt(z);
 			track.ContinueFrom(0D, z);
 			travel.ContinueFrom(0D, z);
-			position.aqG = y;
+			position.X = y;
 			ClearTurn();
 		}
 		public void SetY(double y, double z) {
 			position = GetPositionAt(z);
 			track.ContinueFrom(0D, z);
 			travel.ContinueFrom(0D, z);
-			position.aqg = y;
+			position.Y = y;
 			ClearTurn();
 		}
 
@@ -347,7 +347,7 @@ namespace App.Collections {
 			position = GetPositionAt(z);
 			track.ContinueFrom(0D, z);
 			travel.ContinueFrom(0D, z);
-			position.aqH = y;
+			position.Z = y;
 			ClearTurn();
 		}
 
@@ -360,8 +360,8 @@ namespace App.Collections {
 			SetTrackPosition(GetTrackDistanceAt(aa), aa);
 			travel.ContinueFrom(0D, aa);
 			direction = y;
-			heading = direction.C();
-			pitch = direction.c();
+			heading = direction.Azimuth();
+			pitch = direction.Pitch();
 			if (z) // Recompute the orientation.
 			{
 				orientation = DorvetecTypes.Quaternion.FromAngles(heading, pitch, roll);
@@ -376,7 +376,7 @@ namespace App.Collections {
 			// measured from the new start point.
 			SetTrackPosition(0D, z);
 			heading = y;
-			direction = Direction3D.A(heading, pitch);
+			direction = Direction3D.FromAngles(heading, pitch);
 			orientation = DorvetecTypes.Quaternion.FromAngles(heading, pitch, roll);
 			ClearTurn();
 		} // SetHeading().
@@ -386,7 +386,7 @@ namespace App.Collections {
 			position = GetPositionAt(z);
 			SetTrackPosition(0D, z);
 			pitch = y;
-			direction = Direction3D.A(heading, pitch);
+			direction = Direction3D.FromAngles(heading, pitch);
 			orientation = DorvetecTypes.Quaternion.FromAngles(heading, pitch, roll);
 			ClearTurn();
 		} // SetPitch()
@@ -404,8 +404,8 @@ namespace App.Collections {
 		public void SetDirection(Direction3D y) // Set direction
 		{
 			direction = y;
-			heading = direction.C();
-			pitch = direction.c();
+			heading = direction.Azimuth();
+			pitch = direction.Pitch();
 			ClearTurn();
 		} // SetDirection()
 
@@ -470,27 +470,27 @@ namespace App.Collections {
 			switch (aa) {
 				case -1:
 					// position
-					y.SetTrackPosition(z.GetNumber(), ab.GetRunSpace().GetModelContext().d());
+					y.SetTrackPosition(z.GetNumber(), ab.GetRunSpace().GetModelContext().CurrentHours());
 					break;
 				case 0:
 					// velocity
-					y.SetTrackRate(z.GetNumber(), ab.GetRunSpace().GetModelContext().d());
+					y.SetTrackRate(z.GetNumber(), ab.GetRunSpace().GetModelContext().CurrentHours());
 					break;
 				case 1:
 					// acceleration
-					y.SetTrackAcceleration(z.GetNumber(), ab.GetRunSpace().GetModelContext().d());
+					y.SetTrackAcceleration(z.GetNumber(), ab.GetRunSpace().GetModelContext().CurrentHours());
 					break;
 				case 2:
 					// duration
-					y.SetTrackDuration(z.GetNumber(), ab.GetRunSpace().GetModelContext().d());
+					y.SetTrackDuration(z.GetNumber(), ab.GetRunSpace().GetModelContext().CurrentHours());
 					break;
 				case 3:
 					// heading
-					y.SetHeading(z.GetNumber(), ab.GetRunSpace().GetModelContext().d());
+					y.SetHeading(z.GetNumber(), ab.GetRunSpace().GetModelContext().CurrentHours());
 					break;
 				case 4:
 					// pitch
-					y.SetPitch(z.GetNumber(), ab.GetRunSpace().GetModelContext().d());
+					y.SetPitch(z.GetNumber(), ab.GetRunSpace().GetModelContext().CurrentHours());
 					break;
 				case 5:
 					// roll
@@ -498,15 +498,15 @@ namespace App.Collections {
 					break;
 				case 6:
 					// X position
-					y.SetX(z.GetNumber(), ab.GetRunSpace().GetModelContext().d());
+					y.SetX(z.GetNumber(), ab.GetRunSpace().GetModelContext().CurrentHours());
 					break;
 				case 7:
 					// Y position
-					y.SetY(z.GetNumber(), ab.GetRunSpace().GetModelContext().d());
+					y.SetY(z.GetNumber(), ab.GetRunSpace().GetModelContext().CurrentHours());
 					break;
 				case 8:
 					// z position
-					y.SetZ(z.GetNumber(), ab.GetRunSpace().GetModelContext().d());
+					y.SetZ(z.GetNumber(), ab.GetRunSpace().GetModelContext().CurrentHours());
 					break;
 			}
 			return y;
@@ -519,9 +519,9 @@ namespace App.Collections {
 		public ExpressionValue ToExpressionResult(MotionState y, int z, StateInstance aa) {
 			switch (z) {
 				case -1:
-					return (ExpressionValue)y.GetTrackDistanceAt(aa.GetRunSpace().GetModelContext().d());
+					return (ExpressionValue)y.GetTrackDistanceAt(aa.GetRunSpace().GetModelContext().CurrentHours());
 				case 0:
-					return (ExpressionValue)y.GetSpeedAt(aa.GetRunSpace().GetModelContext().d());
+					return (ExpressionValue)y.GetSpeedAt(aa.GetRunSpace().GetModelContext().CurrentHours());
 				case 1:
 					return (ExpressionValue)y.GetTrackStart();
 				case 2:
@@ -533,11 +533,11 @@ namespace App.Collections {
 				case 5:
 					return (ExpressionValue)y.GetRoll();
 				case 6:
-					return (ExpressionValue)y.GetPositionAt(aa.GetRunSpace().GetModelContext().d()).aqG;
+					return (ExpressionValue)y.GetPositionAt(aa.GetRunSpace().GetModelContext().CurrentHours()).X;
 				case 7:
-					return (ExpressionValue)y.GetPositionAt(aa.GetRunSpace().GetModelContext().d()).aqg;
+					return (ExpressionValue)y.GetPositionAt(aa.GetRunSpace().GetModelContext().CurrentHours()).Y;
 				case 8:
-					return (ExpressionValue)y.GetPositionAt(aa.GetRunSpace().GetModelContext().d()).aqH;
+					return (ExpressionValue)y.GetPositionAt(aa.GetRunSpace().GetModelContext().CurrentHours()).Z;
 				default:
 					return ExpressionValue.Any;
 			} // switch
@@ -550,10 +550,10 @@ namespace App.Collections {
 			switch (aa) {
 				case -1:
 					// Position
-					return UnitTypeHelper.FormatValue(z.GetTrackDistanceAt(ab.GetRunSpace().GetModelContext().d()), y, ab.GetStateVariable().GetUnitType());
+					return UnitTypeHelper.FormatValue(z.GetTrackDistanceAt(ab.GetRunSpace().GetModelContext().CurrentHours()), y, ab.GetStateVariable().GetUnitType());
 				case 0:
 					// Velocity
-					return UnitTypeHelper.FormatValue(z.GetSpeedAt(ab.GetRunSpace().GetModelContext().d()), y, UnitTypeHelper.MapUnitType(ab.GetStateVariable().GetUnitType()));
+					return UnitTypeHelper.FormatValue(z.GetSpeedAt(ab.GetRunSpace().GetModelContext().CurrentHours()), y, UnitTypeHelper.MapUnitType(ab.GetStateVariable().GetUnitType()));
 				case 1:
 					// Acceleration
 					return UnitTypeHelper.FormatValue(z.GetTrackStart(), y, UnitTypeHelper.GetSpecialUnit(ab.GetStateVariable().GetUnitType()));
@@ -567,11 +567,11 @@ namespace App.Collections {
 				case 5:
 					return z.GetRoll().ToString();
 				case 6:
-					return UnitTypeHelper.FormatValue(z.GetPositionAt(ab.GetRunSpace().GetModelContext().d()).aqG, y, ab.GetStateVariable().GetUnitType());
+					return UnitTypeHelper.FormatValue(z.GetPositionAt(ab.GetRunSpace().GetModelContext().CurrentHours()).X, y, ab.GetStateVariable().GetUnitType());
 				case 7:
-					return UnitTypeHelper.FormatValue(z.GetPositionAt(ab.GetRunSpace().GetModelContext().d()).aqg, y, ab.GetStateVariable().GetUnitType());
+					return UnitTypeHelper.FormatValue(z.GetPositionAt(ab.GetRunSpace().GetModelContext().CurrentHours()).Y, y, ab.GetStateVariable().GetUnitType());
 				case 8:
-					return UnitTypeHelper.FormatValue(z.GetPositionAt(ab.GetRunSpace().GetModelContext().d()).aqH, y, ab.GetStateVariable().GetUnitType());
+					return UnitTypeHelper.FormatValue(z.GetPositionAt(ab.GetRunSpace().GetModelContext().CurrentHours()).Z, y, ab.GetStateVariable().GetUnitType());
 				default:
 					return null;
 			} // switch
@@ -583,7 +583,7 @@ namespace App.Collections {
 			PoseObject aa = (PoseObject)y.GetStateVariable().Definition;
 			// If no run space is given, the start time is 0. The segment ends at the start time
 			// plus the configured duration.
-			double ab = z != null ? z.GetModelContext().d() : 0D;
+			double ab = z != null ? z.GetModelContext().CurrentHours() : 0D;
 			return new MotionState(new MotionSegment(aa.Value, aa.RateValue, ab, aa.AccelerationValue, aa.DurationValue, ab + aa.DurationValue, aa.Value, aa.RateValue), aa.GetPosition(), aa.HeadingValue, aa.PitchValue, aa.RollValue);
 		}
 		#endregion Expression conversion.

@@ -18,7 +18,7 @@ namespace App.Collections
             // when nothing matches.
             foreach (Bindings.ObjectDefinition item in this)
             {
-                if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(Name, item.get_Name()))
+                if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(Name, item.Name))
                     return item;
             }
             return null;

@@ -59,7 +59,7 @@ namespace App.Collections {
                 // the argument error even on a detached row.
                 this.EnsureRowAttached();
 
-                foreach (Bindings.StateVariable2 stateVariable in this.runSpace.ElementDefinition.DKa) {
+                foreach (Bindings.StateVariable2 stateVariable in this.runSpace.ElementDefinition.States) {
                     if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(stateVariable.Definition.Name, name)) {
                         return this.WrapState(stateVariable.GetStateInstance(this.runSpace));
                     }
@@ -73,7 +73,7 @@ namespace App.Collections {
         /// </summary>
         public int Count {
             get {
-                return this.runSpace.ElementDefinition.DKa.Count;
+                return this.runSpace.ElementDefinition.States.Count;
             }
         }
         /// <summary>
@@ -84,7 +84,7 @@ namespace App.Collections {
             get {
                 this.EnsureRowAttached();
 
-                Bindings.StateVariable2 stateVariable = this.runSpace.ElementDefinition.DKa[i];
+                Bindings.StateVariable2 stateVariable = this.runSpace.ElementDefinition.States[i];
                 return this.WrapState(stateVariable.GetStateInstance(this.runSpace));
             }
         }
@@ -126,7 +126,7 @@ namespace App.Collections {
                 if (state.GetStateVariable().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Time) {
                     throw new System.InvalidOperationException();
                 }
-                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, (int)units,  (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().p(), value);
+                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, (int)units,  (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().UnitConversions(), value);
             }
             [ObsoleteAttribute("Use SetLengthValue")]
             public void SetValue(double value, GalteZa.LengthUnit units) {
@@ -136,7 +136,7 @@ namespace App.Collections {
                 if (state.GetStateVariable().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Length) {
                     throw new System.InvalidOperationException();
                 }
-                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Length, (int)units, (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().p(), value);
+                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Length, (int)units, (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().UnitConversions(), value);
             }
             /// <summary>
             /// This obsolete overload repeats the unit-type check itself instead of forwarding,
@@ -148,7 +148,7 @@ namespace App.Collections {
                 if (state.GetStateVariable().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.TravelRate) {
                     throw new System.InvalidOperationException();
                 }
-                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.TravelRate, (int)units, (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().p(), value);
+                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.TravelRate, (int)units, (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().UnitConversions(), value);
             }
             /// <summary>
             /// The length and time pair is first mapped to a single TravelRateUnit; any pair
@@ -162,7 +162,7 @@ namespace App.Collections {
                 if (!ComponentExtensions.UnitConversions.TryGetTravelRate(lengthUnits, timeUnits, out rateUnits)) {
                     throw new System.InvalidOperationException("Not a supported combination of LengthUnit and TimeUnit");
                 }
-                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.TravelRate, (int)rateUnits, (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().p(), lengthValue);
+                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.TravelRate, (int)rateUnits, (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().UnitConversions(), lengthValue);
             }
             /// <summary>
             /// Acceleration has no combined unit enum, so the length and time unit ids are packed
@@ -172,7 +172,7 @@ namespace App.Collections {
                 if (state.GetStateVariable().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.TravelAcceleration) {
                     throw new System.InvalidOperationException();
                 }
-                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.TravelAcceleration, ComponentExtensions.UnitConversions.PackUnitIds((int)lengthUnits, (int)timeUnits),  (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().p(), lengthValue);
+                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.TravelAcceleration, ComponentExtensions.UnitConversions.PackUnitIds((int)lengthUnits, (int)timeUnits),  (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().UnitConversions(), lengthValue);
             }
             [ObsoleteAttribute("Use SetVolumeValue")]
             public void SetValue(double value, GalteZa.VolumeUnit units) {
@@ -182,7 +182,7 @@ namespace App.Collections {
                 if (state.GetStateVariable().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Volume) {
                     throw new System.InvalidOperationException();
                 }
-                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Volume, (int)units,  (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().p(), value);
+                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Volume, (int)units,  (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().UnitConversions(), value);
             }
             [ObsoleteAttribute("Use SetVolumeRateValue")]
             public void SetValue(double value, GalteZa.VolumeUnit volumeUnits, GalteZa.TimeUnit timeUnits) {
@@ -196,7 +196,7 @@ namespace App.Collections {
                 if (state.GetStateVariable().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.VolumeFlowRate) {
                     throw new System.InvalidOperationException();
                 }
-                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.VolumeFlowRate, ComponentExtensions.UnitConversions.PackUnitIds((int)volumeUnits, (int)timeUnits),  (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().p(), value);
+                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.VolumeFlowRate, ComponentExtensions.UnitConversions.PackUnitIds((int)volumeUnits, (int)timeUnits),  (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().UnitConversions(), value);
             }
             [ObsoleteAttribute("Use SetMassValue")]
             public void SetValue(double value, GalteZa.MassUnit units) {
@@ -206,7 +206,7 @@ namespace App.Collections {
                 if (state.GetStateVariable().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Mass) {
                     throw new System.InvalidOperationException();
                 }
-                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Mass, (int)units,  (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().p(), value);
+                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Mass, (int)units,  (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().UnitConversions(), value);
             }
             [ObsoleteAttribute("Use SetMassRateValue")]
             public void SetValue(double value, GalteZa.MassUnit massUnits, GalteZa.TimeUnit timeUnits) {
@@ -216,7 +216,7 @@ namespace App.Collections {
                 if (state.GetStateVariable().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.MassFlowRate) {
                     throw new System.InvalidOperationException();
                 }
-                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.MassFlowRate, ComponentExtensions.UnitConversions.PackUnitIds((int)massUnits, (int)timeUnits),  (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().p(), value);
+                this.Value = ComponentExtensions.UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.MassFlowRate, ComponentExtensions.UnitConversions.PackUnitIds((int)massUnits, (int)timeUnits),  (ComponentExtensions.ICurrencyAware)state.GetRunSpace().GetRunContext().UnitConversions(), value);
             }
             public string Name {
                 get {
@@ -229,11 +229,11 @@ namespace App.Collections {
             /// </summary>
             public double StateValue {
                 get {
-                    state.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
+                    state.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
                     return (double)state.ExpressionValue;
                 }
                 set {
-                    state.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
+                    state.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
                     state.ExpressionValue = (Expressions2.ExpressionValue)value;
                 }
             }
@@ -249,11 +249,11 @@ namespace App.Collections {
             }
             public string Value {
                 get {
-                    this.column.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
+                    this.column.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
                     return this.column.GetCurrentValue();
                 }
                 set {
-                    this.column.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
+                    this.column.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
                     this.column.SetCurrentValue(value);
                 }
             }
@@ -264,7 +264,7 @@ namespace App.Collections {
             }
             public double StateValue {
                 get {
-                    this.column.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
+                    this.column.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
 
                     // Text that does not parse under the invariant culture, including null or
                     // empty text, reads as NaN instead of throwing.
@@ -275,7 +275,7 @@ namespace App.Collections {
                     return double.NaN;
                 }
                 set {
-                    this.column.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
+                    this.column.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
                     // Written with the invariant culture so that the parse in the getter reads the
                     // same number back, for example 1.5 stays "1.5" and not "1,5".
                     this.column.SetCurrentValue(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
@@ -289,18 +289,18 @@ namespace App.Collections {
             }
             public DateTime Value {
                 get {
-                    this.column.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
+                    this.column.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
                     // An empty date reads as DateTime.MinValue through Value; NullableValue is the
                     // way to tell empty from a real date.
-                    Nullable<DateTime> value = this.column.N();
+                    Nullable<DateTime> value = this.column.GetValue();
                     if (value.HasValue) {
                         return value.Value;
                     }
                     return DateTime.MinValue;
                 }
                 set {
-                    this.column.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
-                    this.column.A(value);
+                    this.column.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
+                    this.column.SetValue(value);
                 }
             }
             /// <summary>
@@ -308,10 +308,10 @@ namespace App.Collections {
             /// </summary>
             public DateTime? NullableValue {
                 get {
-                    return this.column.N();
+                    return this.column.GetValue();
                 }
                 set {
-                    this.column.A(value);
+                    this.column.SetValue(value);
                 }
             }
             public string Name {
@@ -325,22 +325,22 @@ namespace App.Collections {
             /// </summary>
             public double StateValue {
                 get {
-                    this.column.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
+                    this.column.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
 
-                    if (column.N().HasValue) {
-                        return (column.N().Value - this.column.GetRunSpace().GetRunContext().o().f()).TotalHours;
+                    if (column.GetValue().HasValue) {
+                        return (column.GetValue().Value - this.column.GetRunSpace().GetRunContext().Clock().StartTime()).TotalHours;
                     } else {
                         return double.NaN;
                     }
                 }
                 set {
-                    this.column.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
+                    this.column.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
                     // NaN clears the date, mirroring the getter, so a NaN read written back leaves
                     // the state empty.
                     if (double.IsNaN(value)) {
-                        column.A(null);
+                        column.SetValue(null);
                     } else {
-                        column.A(column.GetRunSpace().GetRunContext().o().A(value));
+                        column.SetValue(column.GetRunSpace().GetRunContext().Clock().HoursToDateTime(value));
                     }
 
                 }
@@ -353,24 +353,24 @@ namespace App.Collections {
             }
             public DateTime Value {
                 get {
-                    this.column.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
-                    Nullable<DateTime> value = this.column.N();
+                    this.column.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
+                    Nullable<DateTime> value = this.column.GetValue();
                     if (value.HasValue) {
                         return value.Value;
                     }
                     return DateTime.MinValue;
                 }
                 set {
-                    this.column.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
-                    this.column.A(value);
+                    this.column.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
+                    this.column.SetValue(value);
                 }
             }
             public DateTime? NullableValue {
                 get {
-                    return this.column.N();
+                    return this.column.GetValue();
                 }
                 set {
-                    this.column.A(value);
+                    this.column.SetValue(value);
                 }
             }
             public string Name {
@@ -384,20 +384,20 @@ namespace App.Collections {
             /// </summary>
             public double StateValue {
                 get {
-                    this.column.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
+                    this.column.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
 
-                    if (column.N().HasValue) {
-                        return (column.N().Value - this.column.GetRunSpace().GetRunContext().o().f()).TotalHours;
+                    if (column.GetValue().HasValue) {
+                        return (column.GetValue().Value - this.column.GetRunSpace().GetRunContext().Clock().StartTime()).TotalHours;
                     } else {
                         return double.NaN;
                     }
                 }
                 set {
-                    this.column.GetRunSpace().GetModelContext().l<GalteZa.DorvetecCrossThreadException>();
+                    this.column.GetRunSpace().GetModelContext().EnsureAccess<GalteZa.DorvetecCrossThreadException>();
                     if (double.IsNaN(value)) {
-                        column.A(null);
+                        column.SetValue(null);
                     } else {
-                        column.A(column.GetRunSpace().GetRunContext().o().A(value));
+                        column.SetValue(column.GetRunSpace().GetRunContext().Clock().HoursToDateTime(value));
                     }
 
                 }
@@ -416,7 +416,7 @@ namespace App.Collections {
                 this.collection = collection;
                 this.runSpace = runSpace;
 
-                this.stateEnumerator = this.runSpace.ElementDefinition.DKa.GetEnumerator();
+                this.stateEnumerator = this.runSpace.ElementDefinition.States.GetEnumerator();
             }
             public GalteZa.IState Current {
                 get {

@@ -30,7 +30,7 @@ namespace App.Collections
     protected override void CopyFromCore(StateInstance source)
     {
       base.CopyFromCore(source);
-      StateStore.Initialize();
+      StoredValue.Initialize();
     }
 
     public void SetPoint(Direction3D direction)
@@ -43,13 +43,13 @@ namespace App.Collections
     /// </summary>
     public void SetPoint(Direction3D direction, bool flag)
     {
-      StateStore.SetDirection(direction, flag, Owner.GetContext().GetTime());
+      StoredValue.SetDirection(direction, flag, Owner.GetModelContext().CurrentHours());
       this.NotifyChange(StateInstance.ChangeKind.None, -1);
     }
 
     public void SetBoundary(LocationData location)
     {
-      StateStore.SetLocation(location, Owner.GetContext().GetTime());
+      StoredValue.AssignPosition(location, Owner.GetModelContext().CurrentHours());
       this.NotifyChange(StateInstance.ChangeKind.None, -1);
     }
 
@@ -72,23 +72,23 @@ namespace App.Collections
     [SpecialName]
     public double Position()
     {
-      return StateStore.GetTrackDistanceAt(Owner.GetContext().GetTime());
+      return StoredValue.GetTrackDistanceAt(Owner.GetModelContext().CurrentHours());
     }
 
     [SpecialName]
     public void SetPosition(double value)
     {
-      StateStore.SetTrackDistance(value, Owner.GetContext().GetTime());
+      StoredValue.SetTrackPosition(value, Owner.GetModelContext().CurrentHours());
       this.NotifyChange(StateInstance.ChangeKind.None, -1);
     }
 
     [SpecialName]
-    public double Velocity() => StateStore.GetTrackExtentAt(Owner.GetContext().GetTime());
+    public double Velocity() => StoredValue.GetTrackExtentAt(Owner.GetModelContext().CurrentHours());
 
     [SpecialName]
     public double Speed()
     {
-      return StateStore.GetSpeedAt(Owner.GetContext().GetTime());
+      return StoredValue.GetSpeedAt(Owner.GetModelContext().CurrentHours());
     }
 
     [SpecialName]
@@ -100,95 +100,95 @@ namespace App.Collections
     /// </summary>
     internal void ApplySpeed(double value)
     {
-      double d = Owner.GetContext().GetTime();
-      if (StateStore.GetSpeedAt(d) == value)
+      double d = Owner.GetModelContext().CurrentHours();
+      if (StoredValue.GetSpeedAt(d) == value)
         return;
-      StateStore.SetSpeed(value, d);
+      StoredValue.SetTrackRate(value, d);
       this.NotifyChange(StateInstance.ChangeKind.None, -1);
     }
 
     [SpecialName]
     public double BaseRate()
     {
-      return StateStore.GetTrackRate();
+      return StoredValue.GetTrackRate();
     }
 
     [SpecialName]
     public double Rate()
     {
-      return StateStore.GetTrackOffsetAt(Owner.GetContext().GetTime());
+      return StoredValue.GetTrackOffsetAt(Owner.GetModelContext().CurrentHours());
     }
 
     [SpecialName]
     public double Offset()
     {
-      return StateStore.GetTrackDeviationAt(Owner.GetContext().GetTime());
+      return StoredValue.GetTrackDeviationAt(Owner.GetModelContext().CurrentHours());
     }
 
     [SpecialName]
     public double MaxRate()
     {
-      return StateStore.GetTrackEnd();
+      return StoredValue.GetTrackEnd();
     }
 
     [SpecialName]
     public void SetAcceleration(double value)
     {
-      StateStore.SetAcceleration(value, Owner.GetContext().GetTime());
+      StoredValue.SetTrackAcceleration(value, Owner.GetModelContext().CurrentHours());
       this.NotifyChange(StateInstance.ChangeKind.None, -1);
     }
 
     [SpecialName]
     protected double Limit()
     {
-      return StateStore.GetTrackStart();
+      return StoredValue.GetTrackStart();
     }
 
     [SpecialName]
     public Direction3D RateVector()
     {
-      return StateStore.GetVelocity();
+      return StoredValue.GetVelocity();
     }
 
     public Direction3D CurrentVector()
     {
-      return StateStore.GetVelocityAt(Owner.GetContext().GetTime());
+      return StoredValue.GetVelocityAt(Owner.GetModelContext().CurrentHours());
     }
 
     [SpecialName]
     public Quaternion Orientation()
     {
-      return StateStore.GetOrientation();
+      return StoredValue.GetOrientation();
     }
 
     public Quaternion OrientationAt(double time)
     {
-      return StateStore.GetOrientationAt(time);
+      return StoredValue.GetOrientationAt(time);
     }
 
     [SpecialName]
     public double StartTime()
     {
-      return StateStore.GetHeading();
+      return StoredValue.GetHeading();
     }
 
     [SpecialName]
     public double EndTime()
     {
-      return StateStore.GetRoll();
+      return StoredValue.GetRoll();
     }
 
     [SpecialName]
-    public Direction3D Origin() => Direction3D.FromQuaternion(StateStore.GetOrientationFromAngles());
+    public Direction3D Origin() => Direction3D.FromQuaternion(StoredValue.GetOrientationFromAngles());
 
     public void SetOrigin(Direction3D direction)
     {
-      StateStore.SetOrigin(direction);
+      StoredValue.SetOrigin(direction);
     }
 
     public void SetBoundaryValue(LocationData location)
     {
-      StateStore.SetTargetLocation(location, Owner.GetContext().GetTime());
+      StoredValue.AssignPosition(location, Owner.GetModelContext().CurrentHours());
     }
 
     /// <summary>
@@ -197,9 +197,9 @@ namespace App.Collections
     /// </summary>
     public void SetState(double speed, double deceleration, double acceleration)
     {
-      StateStore.SetSpeed(speed, Owner.GetContext().GetTime());
-      StateStore.SetDeceleration(deceleration, Owner.GetContext().GetTime());
-      StateStore.SetAcceleration(acceleration, Owner.GetContext().GetTime());
+      StoredValue.SetTrackRate(speed, Owner.GetModelContext().CurrentHours());
+      StoredValue.SetDeceleration(deceleration, Owner.GetModelContext().CurrentHours());
+      StoredValue.SetTrackAcceleration(acceleration, Owner.GetModelContext().CurrentHours());
       this.NotifyChange(StateInstance.ChangeKind.None, -1);
     }
 
@@ -212,11 +212,11 @@ namespace App.Collections
       double num1 = 0.0;
       Direction3D normalized = direction.Normalize(out num1);
       if (!double.IsNaN(normalized.X))
-        StateStore.SetDirection(normalized, flag, Owner.GetContext().GetTime());
-      StateStore.SetSpeed(speed, Owner.GetContext().GetTime());
-      StateStore.SetDeceleration(deceleration, Owner.GetContext().GetTime());
-      StateStore.SetAcceleration(acceleration, Owner.GetContext().GetTime());
-      StateStore.SetReferenceDirection(reference, Owner.GetContext().GetTime(), !flag);
+        StoredValue.SetDirection(normalized, flag, Owner.GetModelContext().CurrentHours());
+      StoredValue.SetTrackRate(speed, Owner.GetModelContext().CurrentHours());
+      StoredValue.SetDeceleration(deceleration, Owner.GetModelContext().CurrentHours());
+      StoredValue.SetTrackAcceleration(acceleration, Owner.GetModelContext().CurrentHours());
+      StoredValue.SetReferenceDirection(reference, Owner.GetModelContext().CurrentHours(), !flag);
       this.NotifyChange(StateInstance.ChangeKind.None, -1);
     }
 
@@ -226,17 +226,17 @@ namespace App.Collections
     /// </summary>
     public void Assign(double value)
     {
-      StateStore.SetTrackDistance(value, Owner.GetContext().GetTime());
+      StoredValue.SetTrackPosition(value, Owner.GetModelContext().CurrentHours());
     }
 
     public void SetEnd(double value)
     {
-      StateStore.SetSpeed(value, Owner.GetContext().GetTime());
+      StoredValue.SetTrackRate(value, Owner.GetModelContext().CurrentHours());
     }
 
     public void SetRange(double first, double second)
     {
-      StateStore.SetRange(first, second, Owner.GetContext().GetTime());
+      StoredValue.SetRange(first, second, Owner.GetModelContext().CurrentHours());
     }
 
     public void Touch()
@@ -250,14 +250,14 @@ namespace App.Collections
     /// </summary>
     public void Advance(double value)
     {
-      double num = StateStore.GetTrackDistanceAt(Owner.GetContext().GetTime());
-      StateStore.SetTrackDistance(value, Owner.GetContext().GetTime());
-      StateStore.AdvanceTrack(value - num);
+      double num = StoredValue.GetTrackDistanceAt(Owner.GetModelContext().CurrentHours());
+      StoredValue.SetTrackPosition(value, Owner.GetModelContext().CurrentHours());
+      StoredValue.AdvanceTrack(value - num);
     }
 
     public double ComputeTimeTo(StateRunSpace other, double threshold)
     {
-      return StateStore.ComputeTimeTo(other.StateStore, threshold, Owner.GetContext().GetTime());
+      return StoredValue.TimeToMeet(other.StoredValue, threshold, Owner.GetModelContext().CurrentHours());
     }
 
     /// <summary>
@@ -266,24 +266,24 @@ namespace App.Collections
     public override double GetTimeUntilCross(int index, double threshold, CrossDirection direction)
     {
       if (index == -1)
-        return StateStore.GetTimeUntilCross(threshold, direction, Owner.GetContext().GetTime());
-      return index == 0 ? StateStore.GetRateTimeUntilCross(threshold, direction, Owner.GetContext().GetTime()) : -1.0;
+        return StoredValue.TimeToCross(threshold, direction, Owner.GetModelContext().CurrentHours());
+      return index == 0 ? StoredValue.GetRateTimeUntilCross(threshold, direction, Owner.GetModelContext().CurrentHours()) : -1.0;
     }
 
     [SpecialName]
     public LocationData Boundary()
     {
-      return StateStore.GetPositionAt(Owner.GetContext().GetTime());
+      return StoredValue.GetPositionAt(Owner.GetModelContext().CurrentHours());
     }
 
     public override object TableValue(IStatisticsSettings jData)
     {
-      return (object) StateStore.GetTrackDistanceAt(Owner.GetContext().GetTime());
+      return (object) StoredValue.GetTrackDistanceAt(Owner.GetModelContext().CurrentHours());
     }
 
     public override void SetTableValue(object value, IStatisticsSettings jData)
     {
-      StateStore.SetTrackDistance((double) value, Owner.GetContext().GetTime());
+      StoredValue.SetTrackPosition((double) value, Owner.GetModelContext().CurrentHours());
     }
 
     /// <summary>
@@ -361,10 +361,10 @@ namespace App.Collections
 
     internal void Reset()
     {
-      StateStore.ResetAt(Owner.GetContext().GetTime());
+      StoredValue.ResetAt(Owner.GetModelContext().CurrentHours());
     }
 
-    internal void Initialize() => StateStore.Initialize();
+    internal void Initialize() => StoredValue.Initialize();
 
     /// <summary>
     /// The final argument is true only while the current time is before the track duration.
@@ -374,35 +374,35 @@ namespace App.Collections
       switch (rowIndex)
       {
         case -1:
-          return new ValueState(Owner.GetContext().GetTime(), StateStore.GetTrackDistanceAt(Owner.GetContext().GetTime()), StateStore.GetTrackLength(), StateStore.GetSpeedAt(Owner.GetContext().GetTime()), StateStore.GetTrackStart(), Owner.GetContext().GetTime() < StateStore.GetTrackDuration());
+          return new ValueState(Owner.GetModelContext().CurrentHours(), StoredValue.GetTrackDistanceAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetTrackLength(), StoredValue.GetSpeedAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetTrackStart(), Owner.GetModelContext().CurrentHours() < StoredValue.GetTrackDuration());
         case 0:
           // Once the track duration has passed, the slope of the rate falls back to 0.
-          return new ValueState(Owner.GetContext().GetTime(), StateStore.GetSpeedAt(Owner.GetContext().GetTime()), StateStore.GetTrackRate(), Owner.GetContext().GetTime() < StateStore.GetTrackDuration() ? StateStore.GetTrackStart() : 0.0, 0.0, false);
+          return new ValueState(Owner.GetModelContext().CurrentHours(), StoredValue.GetSpeedAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetTrackRate(), Owner.GetModelContext().CurrentHours() < StoredValue.GetTrackDuration() ? StoredValue.GetTrackStart() : 0.0, 0.0, false);
         case 1:
-          return new ValueState(Owner.GetContext().GetTime(), StateStore.GetTrackStart(), StateStore.GetTrackStart(), 0.0, 0.0, false);
+          return new ValueState(Owner.GetModelContext().CurrentHours(), StoredValue.GetTrackStart(), StoredValue.GetTrackStart(), 0.0, 0.0, false);
         case 2:
-          return new ValueState(Owner.GetContext().GetTime(), StateStore.GetTrackEnd(), StateStore.GetTrackEnd(), 0.0, 0.0, false);
+          return new ValueState(Owner.GetModelContext().CurrentHours(), StoredValue.GetTrackEnd(), StoredValue.GetTrackEnd(), 0.0, 0.0, false);
         case 3:
-          return new ValueState(Owner.GetContext().GetTime(), StateStore.GetHeading(), StateStore.GetHeading(), 0.0, 0.0, false);
+          return new ValueState(Owner.GetModelContext().CurrentHours(), StoredValue.GetHeading(), StoredValue.GetHeading(), 0.0, 0.0, false);
         case 4:
-          return new ValueState(Owner.GetContext().GetTime(), StateStore.GetPitch(), StateStore.GetPitch(), 0.0, 0.0, false);
+          return new ValueState(Owner.GetModelContext().CurrentHours(), StoredValue.GetPitch(), StoredValue.GetPitch(), 0.0, 0.0, false);
         case 5:
-          return new ValueState(Owner.GetContext().GetTime(), StateStore.GetRoll(), StateStore.GetRoll(), 0.0, 0.0, false);
+          return new ValueState(Owner.GetModelContext().CurrentHours(), StoredValue.GetRoll(), StoredValue.GetRoll(), 0.0, 0.0, false);
         case 6:
           // Each axis value is the start coordinate plus the velocity component times the
           // distance. For example, X 1, component 0.5 and distance 4 give 3. The same pattern
           // applies to length, speed and start.
-          return new ValueState(Owner.GetContext().GetTime(), StateStore.GetPosition().X + StateStore.GetVelocity().X * StateStore.GetTrackDistanceAt(Owner.GetContext().GetTime()), StateStore.GetPosition().X + StateStore.GetVelocity().X * StateStore.GetTrackLength(), StateStore.GetVelocity().X * StateStore.GetSpeedAt(Owner.GetContext().GetTime()), StateStore.GetVelocity().X * StateStore.GetTrackStart(), Owner.GetContext().GetTime() < StateStore.GetTrackDuration());
+          return new ValueState(Owner.GetModelContext().CurrentHours(), StoredValue.GetPosition().X + StoredValue.GetVelocity().X * StoredValue.GetTrackDistanceAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetPosition().X + StoredValue.GetVelocity().X * StoredValue.GetTrackLength(), StoredValue.GetVelocity().X * StoredValue.GetSpeedAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetVelocity().X * StoredValue.GetTrackStart(), Owner.GetModelContext().CurrentHours() < StoredValue.GetTrackDuration());
         case 7:
-          return new ValueState(Owner.GetContext().GetTime(), StateStore.GetPosition().Y + StateStore.GetVelocity().Y * StateStore.GetTrackDistanceAt(Owner.GetContext().GetTime()), StateStore.GetPosition().Y + StateStore.GetVelocity().Y * StateStore.GetTrackLength(), StateStore.GetVelocity().Y * StateStore.GetSpeedAt(Owner.GetContext().GetTime()), StateStore.GetVelocity().Y * StateStore.GetTrackStart(), Owner.GetContext().GetTime() < StateStore.GetTrackDuration());
+          return new ValueState(Owner.GetModelContext().CurrentHours(), StoredValue.GetPosition().Y + StoredValue.GetVelocity().Y * StoredValue.GetTrackDistanceAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetPosition().Y + StoredValue.GetVelocity().Y * StoredValue.GetTrackLength(), StoredValue.GetVelocity().Y * StoredValue.GetSpeedAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetVelocity().Y * StoredValue.GetTrackStart(), Owner.GetModelContext().CurrentHours() < StoredValue.GetTrackDuration());
         case 8:
-          return new ValueState(Owner.GetContext().GetTime(), StateStore.GetPosition().Z + StateStore.GetVelocity().Z * StateStore.GetTrackDistanceAt(Owner.GetContext().GetTime()), StateStore.GetPosition().Z + StateStore.GetVelocity().Z * StateStore.GetTrackLength(), StateStore.GetVelocity().Z * StateStore.GetSpeedAt(Owner.GetContext().GetTime()), StateStore.GetVelocity().Z * StateStore.GetTrackStart(), Owner.GetContext().GetTime() < StateStore.GetTrackDuration());
+          return new ValueState(Owner.GetModelContext().CurrentHours(), StoredValue.GetPosition().Z + StoredValue.GetVelocity().Z * StoredValue.GetTrackDistanceAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetPosition().Z + StoredValue.GetVelocity().Z * StoredValue.GetTrackLength(), StoredValue.GetVelocity().Z * StoredValue.GetSpeedAt(Owner.GetModelContext().CurrentHours()), StoredValue.GetVelocity().Z * StoredValue.GetTrackStart(), Owner.GetModelContext().CurrentHours() < StoredValue.GetTrackDuration());
         default:
           return base.GetStateSnapshot(rowIndex);
       }
     }
 
     /// <inheritdoc />
-    public override double TimeOfNextImplicitStateChange => StateStore.GetTrackDuration();
+    public override double TimeOfNextImplicitStateChange => StoredValue.GetTrackDuration();
   }
 }

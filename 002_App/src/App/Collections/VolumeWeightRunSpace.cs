@@ -48,7 +48,7 @@ namespace App.Collections
                 }
             }
 
-            double dNow = this.GetRunSpace().GetModelContext().d();
+            double dNow = this.GetRunSpace().GetModelContext().CurrentHours();
 
             this.CumulativeVolume.SetState(dVol, dVolWeighted, dNow);
 
@@ -103,7 +103,7 @@ namespace App.Collections
                 }
 
                 // Read at the current time so the ramp slope since the last update is included.
-                return this.CumulativeVolume.ValueAt(this.GetRunSpace().GetModelContext().d());
+                return this.CumulativeVolume.ValueAt(this.GetRunSpace().GetModelContext().CurrentHours());
             }
         }
 
@@ -130,7 +130,7 @@ namespace App.Collections
                 this.UpdateStatistics();
             }
 
-            return this.CumulativeVolume.TimeToCross(nBelow, direction, this.GetRunSpace().GetModelContext().d());
+            return this.CumulativeVolume.TimeToCross(nBelow, direction, this.GetRunSpace().GetModelContext().CurrentHours());
         }
 
         public double Weight
@@ -142,7 +142,7 @@ namespace App.Collections
                     this.UpdateStatistics();
                 }
 
-                return this.CumulativeWeight.ValueAt(this.GetRunSpace().GetModelContext().d());
+                return this.CumulativeWeight.ValueAt(this.GetRunSpace().GetModelContext().CurrentHours());
             }
         }
 
@@ -166,7 +166,7 @@ namespace App.Collections
                 this.UpdateStatistics();
             }
 
-            return this.CumulativeWeight.TimeToCross(nBelow, direction, this.GetRunSpace().GetModelContext().d());
+            return this.CumulativeWeight.TimeToCross(nBelow, direction, this.GetRunSpace().GetModelContext().CurrentHours());
         }
 
         /// <summary>
@@ -264,7 +264,7 @@ namespace App.Collections
         internal override Properties.ValueState GetStateSnapshot(int paramId)
         {
             // Snapshot reads the ramps as they stand, without refreshing an invalid cache.
-            double dNow = Owner.GetModelContext().d();
+            double dNow = Owner.GetModelContext().CurrentHours();
             switch (paramId)
             {
                 case 0:

@@ -3,7 +3,7 @@ namespace App.Experiments {
         private System.Collections.Generic.List<Routing.ResourceCandidate> candidates = new System.Collections.Generic.List<Routing.ResourceCandidate>();
         private readonly Routing.SeizeRequestContext context;
         private readonly System.Collections.Generic.List<Routing.ResourceCandidate> availableCandidates = new System.Collections.Generic.List<Routing.ResourceCandidate>();
-        private readonly System.Collections.Generic.Dictionary<Storage.ObjectRunSpace, ResourceGrant<ResourceAvailabilityChecker>> grants = new System.Collections.Generic.Dictionary<Storage.ObjectRunSpace, ResourceGrant<ResourceAvailabilityChecker>>();
+        private readonly System.Collections.Generic.Dictionary<Storage.ObjectRunSpace, TypedExecutionContext<ResourceAvailabilityChecker>> grants = new System.Collections.Generic.Dictionary<Storage.ObjectRunSpace, TypedExecutionContext<ResourceAvailabilityChecker>>();
         private readonly System.Collections.Generic.Dictionary<Storage.ObjectRunSpace, int> seizedAmounts = new System.Collections.Generic.Dictionary<Storage.ObjectRunSpace, int>();
         private readonly System.Collections.Generic.Dictionary<Storage.ObjectRunSpace, QueueEntry<ResourceAvailabilityChecker>> queueEntries = new System.Collections.Generic.Dictionary<Storage.ObjectRunSpace, QueueEntry<ResourceAvailabilityChecker>>();
         private readonly System.Collections.Generic.HashSet<int> checkedConstraintIndexes = new System.Collections.Generic.HashSet<int>();
@@ -43,11 +43,11 @@ namespace App.Experiments {
             seizedAmounts.Clear();
             this.SetFinished(false);
             this.SetAborted(false);
-            this.Context().GetEntity().GetPendingTransfer()?.BeginWait();
-            if (modelRun.LogsResourceAvailability()) {
-                availabilityRecord = modelRun.BeginResourceRecord(this.Context().GetResourceKey(), this.Context().GetEntity().GetPendingTransfer()?.GetId() ?? 0, "Resource Availability", ac.DisplayName(), ac.ModelName(), ac.ResourceName());
-                if (this.Context().GetSeizeGate()?.Constraints().Count > 0 && modelRun.IsTraceEnabled()) {
-                    this.Context().GetSeizeGate().AddStateChanged(constraintStateChangedHandler);
+            this.Context().GetEntity().GetPendingTransfer()?.AddConstraint();
+            if (modelRun.IsConstraintLogEnabled()) {
+                availabilityRecord = modelRun.CreateConstraintRecord(this.Context().GetResourceKey(), this.Context().GetEntity().GetPendingTransfer()?.InstanceId ?? 0, "Resource Availability", ac.DisplayName, ac.ModelName, ac.ResourceName);
+                if (this.Context().GetSeizeGate()?.GetAllConstraints().Count > 0 && modelRun.IsTraceEnabled()) {
+                    this.Context().GetSeizeGate().AddStateChangedHandler(constraintStateChangedHandler);
                     ScheduleConstraintRecheck();
                 }
             }
@@ -56,7 +56,7 @@ namespace App.Experiments {
             // Each matched resource runs its seize-request process, if it has one, before any
             // availability check.
             for (int ad = 0; ad < candidates.Count; ad++) {
-                candidates[ad].GetResource().ResourceState().SeizeRequestProcess()?.Execute(this.Context().GetResourceKey(), null, null, null, null, default(PropertyGrid.ColumnValue), false, false);
+                candidates[ad].GetResourceObject().ResourceState().SeizeRequestProcess()?.Execute(this.Context().GetResourceKey(), null, null, null, null, default(PropertyGrid.ColumnValue), false, false);
             }
         }
         internal void EnsureQueueStates() {
@@ -65,7 +65,7 @@ namespace App.Experiments {
             }
             if (this.Context().GetEntity().TraceFlag) {
                 string ak = global::Localization.ResourceStrings.ResourceSeizeRequestWaitingToSeizeResources();
-                string ad = string.Format(ak, this.Context().GetResourceKey().HierarchicalName, this.RemainingCapacity().ToString(), this.CurrentRequirement().ObjectSeizeType().ToString(), this.CurrentRequirement().HierarchicalName());
+                string ad = string.Format(ak, this.Context().GetResourceKey().HierarchicalName, this.RemainingCapacity().ToString(), this.CurrentRequirement().ObjectSeizeType.ToString(), this.CurrentRequirement().HierarchicalName);
                 this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ad);
             }
             // Entries are added only while fewer exist than candidates. Resources already queued
@@ -73,10 +73,10 @@ namespace App.Experiments {
             if (queueEntries.Count < candidates.Count) {
                 for (int ag = 0; ag < candidates.Count; ag++) {
                     QueueEntry<ResourceAvailabilityChecker> ah;
-                    if (!queueEntries.TryGetValue(candidates[ag].GetResource(), out ah)) {
-                        QueueEntry<ResourceAvailabilityChecker> aj = modelRun.QueueEntryPool.Rent(this);
-                        queueEntries.Add(candidates[ag].GetResource(), aj);
-                        candidates[ag].GetResource().ResourceState().AddQueueEntry(aj);
+                    if (!queueEntries.TryGetValue(candidates[ag].GetResourceObject(), out ah)) {
+                        QueueEntry<ResourceAvailabilityChecker> aj = modelRun.availabilityCheckerPopulation.Acquire(this);
+                        queueEntries.Add(candidates[ag].GetResourceObject(), aj);
+                        candidates[ag].GetResourceObject().ResourceState().AddQueueEntry(aj);
                     }
                 }
             }
@@ -90,11 +90,11 @@ namespace App.Experiments {
             if (IsStopped()) {
                 return true;
             }
-            Scheduling.ProfilerHost.ProfilerScope? ac = modelRun?.Clock().Profiler?.BeginScope("Checking availability of all necessary resources to complete resource requirement");
+            Scheduling.ProfilerHost.ProfilerScope? ac = modelRun?.Clock().Tracer?.BeginScope("Checking availability of all necessary resources to complete resource requirement");
             try {
                 if (this.Context().GetEntity().TraceFlag) {
                     string bd = global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourcesAvailability();
-                    string ag = string.Format(bd, this.Context().GetResourceKey().HierarchicalName, this.RemainingCapacity().ToString(), this.CurrentRequirement().ObjectSeizeType().ToString(), this.CurrentRequirement().HierarchicalName());
+                    string ag = string.Format(bd, this.Context().GetResourceKey().HierarchicalName, this.RemainingCapacity().ToString(), this.CurrentRequirement().ObjectSeizeType.ToString(), this.CurrentRequirement().HierarchicalName);
                     this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ag);
                 }
                 // Nothing left to seize counts as success, so the caller can proceed straight
@@ -107,8 +107,8 @@ namespace App.Experiments {
                 availableCandidates.Clear();
                 checkedConstraintIndexes.Clear();
                 for (int ak = 0; ak < candidates.Count; ak++) {
-                    Storage.ObjectRunSpace al = candidates[ak].GetResource();
-                    PropertyGrid.ColumnValue am = candidates[ak].GetColumnValue();
+                    Storage.ObjectRunSpace al = candidates[ak].GetResourceObject();
+                    PropertyGrid.ColumnValue am = candidates[ak].GetResourceList();
                     if (this.IsResourceAvailable(al, am, ak)) {
                         // The score -1 is a placeholder. Real scores and reservation flags are set
                         // only when there is more than one candidate to rank.
@@ -120,15 +120,15 @@ namespace App.Experiments {
                 }
                 if (this.Context().GetEntity().TraceFlag) {
                     string bg = global::Localization.ResourceStrings.ResourceSeizeRequestFinishedCheckingResourcesAvailability();
-                    string ao = string.Format(bg, this.Context().GetResourceKey().HierarchicalName, availableCandidates.Count.ToString(), this.CurrentRequirement().ObjectSeizeType().ToString(), this.CurrentRequirement().HierarchicalName());
+                    string ao = string.Format(bg, this.Context().GetResourceKey().HierarchicalName, availableCandidates.Count.ToString(), this.CurrentRequirement().ObjectSeizeType.ToString(), this.CurrentRequirement().HierarchicalName);
                     this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ao);
                 }
                 // With a single available candidate the order cannot matter, so scoring and
                 // sorting are skipped.
                 if (availableCandidates.Count > 1) {
                     for (int ap = 0; ap < availableCandidates.Count; ap++) {
-                        Storage.ObjectRunSpace aq = availableCandidates[ap].GetResource();
-                        PropertyGrid.ColumnValue ar = availableCandidates[ap].GetColumnValue();
+                        Storage.ObjectRunSpace aq = availableCandidates[ap].GetResourceObject();
+                        PropertyGrid.ColumnValue ar = availableCandidates[ap].GetResourceList();
                         // A candidate is marked as reserved for this requester when it holds a
                         // positive reserved amount for it. The second flag is true only when that
                         // reservation's time unit equals the current resource list. Both flags
@@ -138,9 +138,9 @@ namespace App.Experiments {
                         if (@as) {
                             Routing.TimedHold au;
                             aq.ResourceState().TryGetReservation(this.Context().GetResourceKey(), out au);
-                            at = au.GetTimeUnit().Equals(this.CurrentRequirement().ResourceList());
+                            at = au.GetTimeUnit().Equals(this.CurrentRequirement().ResourceList);
                         }
-                        availableCandidates[ap] = new Routing.ResourceCandidate(aq, ar, this.CurrentRequirement().ComputeSelectionScore(aq, ar), @as, at, availableCandidates[ap].GetIndex(), 0);
+                        availableCandidates[ap] = new Routing.ResourceCandidate(aq, ar, this.CurrentRequirement().ComputeSelectionScore(aq, ar), @as, at, availableCandidates[ap].GetListIndex(), 0);
                     }
                     availableCandidates.Sort(Routing.ResourceCandidate.GetComparer());
                 }
@@ -149,15 +149,15 @@ namespace App.Experiments {
                 // still needed. Lower-ranked ones stay in availableCandidates for
                 // CommitCandidates.
                 for (int aw = 0; aw < availableCandidates.Count && aw < this.RemainingCapacity(); aw++) {
-                    Storage.ObjectRunSpace ax = availableCandidates[aw].GetResource();
-                    PropertyGrid.ColumnValue ay = availableCandidates[aw].GetColumnValue();
+                    Storage.ObjectRunSpace ax = availableCandidates[aw].GetResourceObject();
+                    PropertyGrid.ColumnValue ay = availableCandidates[aw].GetResourceList();
                     this.Context().AddRequirement(ax, this.CurrentRequirement().ComputeUnitsPerResource(ax, ay));
                 }
                 // True means enough candidates are available to cover the remaining need. A
                 // partial match returns false but leaves its candidates listed.
                 return (availableCandidates.Count >= this.RemainingCapacity());
             }
-            finally { if (ac.HasValue) ac.GetValueOrDefault().Dispose(); }
+            finally { ac?.Dispose(); }
         }
         /// <summary>
         /// Used when a single queued resource is rechecked, so the row is looked up from the
@@ -175,7 +175,7 @@ namespace App.Experiments {
         /// trace line when the entity traces.
         /// </summary>
         private bool IsResourceAvailable(Storage.ObjectRunSpace ac, PropertyGrid.ColumnValue ad, int ae) {
-            Scheduling.ProfilerHost.ProfilerScope? af = ac?.GetModelContext().Profiler?.BeginScope("Checking resource availability (" + ac.HierarchicalName + ")", ac.ElementDefinition);
+            Scheduling.ProfilerHost.ProfilerScope? af = ac?.GetModelContext().Tracer?.BeginScope("Checking resource availability (" + ac.HierarchicalName + ")", ac.ElementDefinition);
             try {
                 int ag = this.CurrentRequirement().ComputeUnitsPerResource(ac, ad);
                 if (this.Context().GetEntity().TraceFlag) {
@@ -208,7 +208,7 @@ namespace App.Experiments {
                 // candidate taking 2 and ag = 2, aj is 5 - 4 = 1, and the check fails.
                 double ah = this.Context().GetRequirement(ac);
                 for (int ap = 0; ap < availableCandidates.Count; ap++) {
-                    if ((object)availableCandidates[ap].GetResource() == (object)ac) {
+                    if ((object)availableCandidates[ap].GetResourceObject() == (object)ac) {
                         ah += ag;
                     }
                 }
@@ -248,7 +248,7 @@ namespace App.Experiments {
                 if (this.modelRun.HasSeizeRuleSetCreated()) {
                     if (!this.modelRun.EvaluateCreatedSeizeRules(
                         ((LogExpressions.ElementRunSpace)this.Context().GetResourceKey()).GetDisplayPath(),
-                        !this.CurrentRequirement().ResourceList().UsesResourceLocation() ? this.CurrentRequirement().ResourceList().GetLocation() : ((LogExpressions.ElementRunSpace)ac).GetDisplayPath(),
+                        !this.CurrentRequirement().ResourceList.UsesResourceLocation() ? this.CurrentRequirement().ResourceList.GetLocation() : ((LogExpressions.ElementRunSpace)ac).GetDisplayPath(),
                         this.Context().GetResourceKey().CurrentLocationParent?.HierarchicalName)) {
                         if (this.Context().GetEntity().TraceFlag) {
                             string av = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCreatedRuleNotSatisfied(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
@@ -260,10 +260,10 @@ namespace App.Experiments {
                 // Plain seize rules apply only when the resource list does not use the resource
                 // location. Otherwise this block imposes no rule.
                 if (this.modelRun.HasSeizeRuleSet()) {
-                    if (!this.CurrentRequirement().ResourceList().UsesResourceLocation()) {
+                    if (!this.CurrentRequirement().ResourceList.UsesResourceLocation()) {
                         if (!this.modelRun.EvaluateSeizeRules(
                             ((LogExpressions.ElementRunSpace)this.Context().GetResourceKey()).GetDisplayPath(),
-                            this.CurrentRequirement().ResourceList().GetLocation(),
+                            this.CurrentRequirement().ResourceList.GetLocation(),
                             ((LogExpressions.ElementRunSpace)ac).GetDisplayPath(),
                             this.Context().GetResourceKey().CurrentLocationParent?.HierarchicalName)) {
                             if (this.Context().GetEntity().TraceFlag) {
@@ -274,7 +274,7 @@ namespace App.Experiments {
                         }
                     }
                 }
-                if (this.Context().GetSeizeGate()?.Constraints().Count > 0) {
+                if (this.Context().GetSeizeGate()?.GetAllConstraints().Count > 0) {
                     if (this.Context().GetEntity().TraceFlag) {
                         string ax = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingConstraints(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
                         this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ax);
@@ -282,7 +282,7 @@ namespace App.Experiments {
                     // TryReserve runs only after capacity, the selection condition and the rule
                     // sets have passed. A candidate rejected earlier is never offered to the gate
                     // in this pass.
-                    bool br = this.Context().GetSeizeGate().TryReserve(ac, ad);
+                    bool br = this.Context().GetSeizeGate().CheckLocationConstraints(ac, ad);
                     // The index is recorded even when TryReserve fails, so the deferred recheck
                     // does not try this candidate again. Through the single-argument overload the
                     // index is -1, which never matches a position in candidates.
@@ -310,18 +310,18 @@ namespace App.Experiments {
                 }
                 return true;
             }
-            finally { if (af.HasValue) af.GetValueOrDefault().Dispose(); }
+            finally { af?.Dispose(); }
         }
         /// <summary>
         /// Grants are created once per resource and then reused. A resource with no queue entry
         /// gets a grant with a default entry.
         /// </summary>
-        internal ResourceGrant<ResourceAvailabilityChecker> GetOrCreateGrant(Storage.ObjectRunSpace ac, AddInLoading.ContextSelector ad, Calendars.ExecutionContext ae) {
-            ResourceGrant<ResourceAvailabilityChecker> af;
+        internal TypedExecutionContext<ResourceAvailabilityChecker> GetOrCreateGrant(Storage.ObjectRunSpace ac, AddInLoading.ContextSelector ad, Calendars.ExecutionContext ae) {
+            TypedExecutionContext<ResourceAvailabilityChecker> af;
             if (!this.grants.TryGetValue(ac, out af)) {
                 QueueEntry<ResourceAvailabilityChecker> ag;
                 this.queueEntries.TryGetValue(ac, out ag);
-                af = new ResourceGrant<ResourceAvailabilityChecker>(ae, ac, this.Context().GetResourceKey(), ad.Value(), ag);
+                af = new TypedExecutionContext<ResourceAvailabilityChecker>(ae, ac, this.Context().GetResourceKey(), ad.ContextObject(), ag);
                 this.grants.Add(ac, af);
             }
             return af;
@@ -340,7 +340,7 @@ namespace App.Experiments {
                 for (int ac = 0; ac < this.availableCandidates.Count; ac++) {
                     // Seizing goes in ranked order and stops as soon as the need reaches zero
                     // after a successful seize. A failed seize moves on to the next candidate.
-                    if (this.SeizeAmount(this.availableCandidates[ac].GetResource(), this.availableCandidates[ac].GetColumnValue()) && this.RemainingCapacity() <= 0) {
+                    if (this.SeizeAmount(this.availableCandidates[ac].GetResourceObject(), this.availableCandidates[ac].GetResourceList()) && this.RemainingCapacity() <= 0) {
                         break;
                     }
                 }
@@ -391,14 +391,14 @@ namespace App.Experiments {
                 // Only the first candidate with the same resource and row is dropped. Other rows
                 // for the same resource stay eligible.
                 for (int ai = 0; ai < this.candidates.Count; ai++) {
-                    if ((object)this.candidates[ai].GetResource() == (object)ac) {
-                        if (this.candidates[ai].GetColumnValue().Equals(ad)) {
+                    if ((object)this.candidates[ai].GetResourceObject() == (object)ac) {
+                        if (this.candidates[ai].GetResourceList().Equals(ad)) {
                             this.candidates.RemoveAt(ai);
                             break;
                         }
                     }
                 }
-                this.Context().GetResourceKey().SeizeToken(this.Context().GetEntity(), ac, ae, this.CurrentRequirement().ComputeResourceEfficiency(ac, ad), this.Context().GetRequestedResource(), this.Context().GetDemand(), this.CurrentRequirement().OnSeizedProcess(), this.CurrentRequirement().RecordResourceCost(), this.CurrentRequirement().PerUseCostMethod(), this.CurrentRequirement().ResourceList(), this.CurrentRequirement().DestinationNode(), this.CurrentRequirement().OnCapacityChangedProcess());
+                this.Context().GetResourceKey().SeizeToken(this.Context().GetEntity(), ac, ae, this.CurrentRequirement().ComputeResourceEfficiency(ac, ad), this.Context().GetRequestedResource(), this.Context().GetDemand(), this.CurrentRequirement().OnSeizedProcess, this.CurrentRequirement().RecordResourceCost, this.CurrentRequirement().PerUseCostMethod, this.CurrentRequirement().ResourceList, this.CurrentRequirement().DestinationNode, this.CurrentRequirement().OnCapacityChangedProcess);
                 // The gate is told about every seize when one is present, even if it has no
                 // constraints.
                 if (this.Context().GetSeizeGate() != null) {
@@ -406,7 +406,7 @@ namespace App.Experiments {
                         string al = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestNotifyingConstraints(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
                         this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, al);
                     }
-                    this.Context().GetSeizeGate().Commit(ac, ad);
+                    this.Context().GetSeizeGate().RefreshConstraints(ac, ad);
                 }
                 this.Context().ForwardVisit(ac, ad, this.CurrentRequirement());
                 return true;
@@ -435,7 +435,7 @@ namespace App.Experiments {
             this.CurrentRequirement().Reset();
             if (this.Context().GetEntity().TraceFlag) {
                 string ag = global::Localization.ResourceStrings.ResourceSeizeRequestCheckingRemainingNumberResourcesRequired();
-                string ad = string.Format(ag, this.Context().GetResourceKey().HierarchicalName, this.CurrentRequirement().ObjectSeizeType().ToString(), this.CurrentRequirement().HierarchicalName(), this.RemainingCapacity().ToString());
+                string ad = string.Format(ag, this.Context().GetResourceKey().HierarchicalName, this.CurrentRequirement().ObjectSeizeType.ToString(), this.CurrentRequirement().HierarchicalName, this.RemainingCapacity().ToString());
                 this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ad);
             }
             this.Complete();
@@ -531,16 +531,16 @@ namespace App.Experiments {
                 if (this.Context().GetEntity().TraceFlag) {
                     if (this.IsFinished()) {
                         string ak = global::Localization.ResourceStrings.ResourceSeizeRequestCompletedSeizeOfResources();
-                        string ad = string.Format(ak, this.Context().GetResourceKey().HierarchicalName, this.GrantedCount().ToString(), this.CurrentRequirement().ObjectSeizeType().ToString(), this.CurrentRequirement().HierarchicalName());
+                        string ad = string.Format(ak, this.Context().GetResourceKey().HierarchicalName, this.GrantedCount().ToString(), this.CurrentRequirement().ObjectSeizeType.ToString(), this.CurrentRequirement().HierarchicalName);
                         this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ad);
                     } else {
                         string ah = global::Localization.ResourceStrings.ResourceSeizeRequestCancellingRequest();
-                        string ai = string.Format(ah, this.Context().GetResourceKey().HierarchicalName, this.RemainingCapacity().ToString(), this.CurrentRequirement().ObjectSeizeType().ToString(), this.CurrentRequirement().HierarchicalName());
+                        string ai = string.Format(ah, this.Context().GetResourceKey().HierarchicalName, this.RemainingCapacity().ToString(), this.CurrentRequirement().ObjectSeizeType.ToString(), this.CurrentRequirement().HierarchicalName);
                         this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ai);
                     }
                 }
-                this.Context().GetEntity().GetPendingTransfer()?.EndWait();
-                this.modelRun.EndResourceRecord(this.availabilityRecord);
+                this.Context().GetEntity().GetPendingTransfer()?.RemoveConstraint();
+                this.modelRun.EndConstraintRecord(this.availabilityRecord);
                 this.availabilityRecord = null;
                 // All remaining queue entries are withdrawn from their resources before the
                 // dictionary is cleared, so no resource keeps a reference to a stopped request.
@@ -556,14 +556,14 @@ namespace App.Experiments {
                 // The constraint handler and the pending recheck event are torn down only when the
                 // gate has constraints, which is the same condition under which Begin may have
                 // attached them.
-                if (this.Context().GetSeizeGate()?.Constraints().Count > 0) {
-                    this.Context().GetSeizeGate().RemoveStateChanged(this.constraintStateChangedHandler);
+                if (this.Context().GetSeizeGate()?.GetAllConstraints().Count > 0) {
+                    this.Context().GetSeizeGate().RemoveStateChangedHandler(this.constraintStateChangedHandler);
                     this.checkedConstraintIndexes.Clear();
                     // A pending recheck is cancelled on the clock before it goes back to the pool,
                     // so a returned event cannot fire into this request.
                     if (this.recheckEvent != null) {
-                        this.modelRun.Clock().CancelEvent(this.recheckEvent);
-                        this.modelRun.CalendarEventPool().Return(this.recheckEvent);
+                        this.modelRun.Clock().Unschedule(this.recheckEvent);
+                        this.modelRun.GetEventPool().Return(this.recheckEvent);
                         this.recheckEvent = null;
                     }
                 }
@@ -597,9 +597,9 @@ namespace App.Experiments {
         /// </summary>
         private void ScheduleConstraintRecheck() {
             if (this.recheckEvent == null) {
-                this.recheckEvent = this.modelRun.Clock().EventFactory().Create();
+                this.recheckEvent = this.modelRun.Clock().Pool().Rent();
                 this.recheckEvent.SetCallback(this.recheckCallback);
-                this.modelRun.Clock().ScheduleEvent(this.recheckEvent);
+                this.modelRun.Clock().Schedule(this.recheckEvent);
             }
         }
         /// <summary>
@@ -609,14 +609,14 @@ namespace App.Experiments {
         private void OnConstraintRecheck(Constraints.CalendarEvent ac) {
             this.recheckEvent = null;
             // When every candidate has already been checked, the loop is skipped.
-            if (this.Context().GetSeizeGate().Constraints().Count > 0 && this.checkedConstraintIndexes.Count < this.candidates.Count) {
+            if (this.Context().GetSeizeGate().GetAllConstraints().Count > 0 && this.checkedConstraintIndexes.Count < this.candidates.Count) {
                 for (int ad = 0; ad < this.candidates.Count; ad++) {
                     if (!this.checkedConstraintIndexes.Contains(ad)) {
                         if (this.Context().GetEntity().TraceFlag) {
-                            string ae = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingConstraints(), (object)this.Context().GetResourceKey().HierarchicalName, (object)this.candidates[ad].GetResource().HierarchicalName);
+                            string ae = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingConstraints(), (object)this.Context().GetResourceKey().HierarchicalName, (object)this.candidates[ad].GetResourceObject().HierarchicalName);
                             this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ae);
                         }
-                        this.Context().GetSeizeGate().TryReserve(this.candidates[ad].GetResource(), this.candidates[ad].GetColumnValue());
+                        this.Context().GetSeizeGate().CheckLocationConstraints(this.candidates[ad].GetResourceObject(), this.candidates[ad].GetResourceList());
                         this.checkedConstraintIndexes.Add(ad);
                     }
                 }

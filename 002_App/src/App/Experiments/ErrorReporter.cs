@@ -23,6 +23,6 @@ namespace App.Experiments
             this.hasErrors = true;
         }
 
-        public IExpressionNode ActiveRunSpace => (IExpressionNode)null;
+        public IExpressionNode ExpressionEvaluator => (IExpressionNode)null;
     }
 }

@@ -175,7 +175,7 @@ namespace App.Experiments
 				m_errorText = null;
 				// Compile writes m_errorText through out; it is cleared first so an earlier error
 				// cannot survive a successful compile.
-				m_parsedExpression = ExpressionCompiler.Compile(m_userEnteredExpression, m_experiment.GetModel().GetObjectDefinition(), false, false, true, out m_errorText);
+				m_parsedExpression = ExpressionCompiler.Compile(m_userEnteredExpression, m_experiment.GetModelSession().GetObjectDefinition(), false, false, true, out m_errorText);
 				// A parse that succeeds but needs a run space still counts as an error, so the
 				// expression is flagged rather than evaluated.
 				if(m_parsedExpression != null && !this.CanEvaluateWithoutRunspace())
@@ -186,9 +186,9 @@ namespace App.Experiments
 				// The model's error list is updated on every set, including a re-set to the same
 				// text, so revalidation can clear or raise the error.
 				if(!string.IsNullOrEmpty(m_errorText))
-					m_experiment.GetModel().GetObjectDefinition().AddError(this, "Expression");
+					m_experiment.GetModelSession().GetObjectDefinition().AddError(this, "Expression");
 				else
-					m_experiment.GetModel().GetObjectDefinition().RemoveError(this, "Expression");
+					m_experiment.GetModelSession().GetObjectDefinition().RemoveError(this, "Expression");
 			}
 		}
 		/// <summary>

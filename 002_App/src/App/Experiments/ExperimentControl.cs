@@ -22,6 +22,7 @@ using PropertyGrid2;
 using Storage;
 using Xml;
 using EnumProperty = Storage.EnumProperty;
+using DorvetecEnums = Dorvetec.DorvetecEnums;
 
 namespace App.Experiments
 {
@@ -194,9 +195,9 @@ namespace App.Experiments
                 if (m_property is EnumProperty enumProperty)
                     return enumProperty.ListValues();
                 if (m_property is BehaviorProperty behaviorProperty)
-                    return ((PropertyDefinition)behaviorProperty).AllowedValueStrings(m_experiment.Model.Name);
+                    return ((PropertyDefinition)behaviorProperty).GetValues(m_experiment.Model as Storage.ObjectDefinition);
                 if (m_property is BooleanPropertyDefinition property)
-                    return ((PropertyDefinition)property).AllowedValueStrings(m_experiment.Model.Name);
+                    return ((PropertyDefinition)property).GetValues(m_experiment.Model as Storage.ObjectDefinition);
                 if (m_importer != null)
                 {
                     // GetConfigurations() is called twice, once for the size and once in the loop.
@@ -354,7 +355,7 @@ namespace App.Experiments
                 list.Add(descriptionItem);
             }
             //go through the parameters
-            if (m_experiment.AddIn != null)
+            if (m_experiment.GetAddIn() != null)
             {
                 string globalCategoryName = $"{m_experiment.DisplayType} - Parameters";
                 TreeItem parametersItem = TreeItem.Create(globalCategoryName, null, null, "These parameters are specified by the selected add-in", true);
@@ -374,7 +375,7 @@ namespace App.Experiments
                         categoryItem = list.FindOrAdd(globalCategoryName + "/" + categoryName);
 
                     TreeItem item = new TreeItem(prop.Name, categoryItem, prop.Value, null,
-                                    feel, prop.Description, new ParameterValueProperty(prop, m_experiment.AddIn));
+                                    feel, prop.Description, new ParameterValueProperty(prop, m_experiment.GetAddIn()));
                     list.Add(item);
                 }
             }

@@ -80,7 +80,7 @@ namespace App.Experiments
                 errorString = null;
                 // Sets an error text instead of rejecting the value, so a blank name or one with
                 // whitespace is still stored and shown flagged in the grid.
-                if (String.IsNullOrWhiteSpace(name) || RemoveWhitespace(name) != name)
+                if (String.IsNullOrWhiteSpace(name) || Support.StringExtensions.RemoveWhitespace(name) != name)
                 {
                     errorString = "Name must not be blank and contain no spaces";
                 }
@@ -97,11 +97,11 @@ namespace App.Experiments
                 {
                     if (!string.IsNullOrEmpty(errorString))
                     {
-                        experiment.bT().aT().B(this, "Name");
+                        experiment.GetModelSession().GetObjectDefinition().B(this, "Name");
                     }
                     else
                     {
-                        experiment.bT().aT().b(this, "Name");
+                        experiment.GetModelSession().GetObjectDefinition().b(this, "Name");
                     }
                 }
             }
@@ -157,7 +157,7 @@ namespace App.Experiments
                 {
                     // Without an experiment nothing is compiled and the raw text is kept as is;
                     // the error text is filled in by the compiler through the out argument.
-                    parsedExpression = ExpressionCompiler.Compile(expression, experiment.bT().aT(), false, false, true, out expressionErrorString);
+                    parsedExpression = ExpressionCompiler.Compile(expression, experiment.GetModelSession().GetObjectDefinition(), false, false, true, out expressionErrorString);
                 }
                 if (oldExpression != expression)
                 {
@@ -167,11 +167,11 @@ namespace App.Experiments
                 {
                     if (!string.IsNullOrEmpty(expressionErrorString))
                     {
-                        experiment.bT().aT().B(this, "Expression");
+                        experiment.GetModelSession().GetObjectDefinition().B(this, "Expression");
                     }
                     else
                     {
-                        experiment.bT().aT().b(this, "Expression");
+                        experiment.GetModelSession().GetObjectDefinition().b(this, "Expression");
                     }
                 }
             }
@@ -188,7 +188,7 @@ namespace App.Experiments
                 {
                     // Currency starts in the model's default currency; every other unit type
                     // starts at sub-type zero, the base unit.
-                    UnitSubType = experiment.bT().aT().Eb().CurrencyFilter.DefaultCurrencyCode;
+                    UnitSubType = experiment.GetModelSession().GetObjectDefinition().Eb().CurrencyFilter.DefaultCurrencyCode;
                 }
                 else
                 {
@@ -199,7 +199,7 @@ namespace App.Experiments
                 LowerBoundUnitSubType = UpperBoundUnitSubType = UnitSubType;
                 // This assignment also tells the experiment the response changed, through the
                 // display-unit setter.
-                DisplayUnitSubType = experiment.bT().GetUnitsFor(unitType);
+                DisplayUnitSubType = experiment.GetModelSession().GetUnitsFor(unitType);
                 NotifyPropertyChanged(nameof(UnitType));
             }
         }
@@ -497,7 +497,7 @@ namespace App.Experiments
             displayFormat.SetHidden(true);
             list.Add(displayFormat);
 
-            TreeItem creationCategory = TreeItem.Create(ResourceStrings.DE(), null, null, null, true);
+            TreeItem creationCategory = TreeItem.Create(ResourceStrings.CategoryName_General, null, null, null, true);
             list.Add(creationCategory);
             list.Add(new TreeItem(ResourceStrings.ExperimentResponseNameDisplayName(), creationCategory, Name, null, PropertyGridFeel.none, ResourceStrings.ExperimentResponseNameDescription(), new DelegatedProperty<string>(() => Name, val => Name = val, ValidateName,
             null, () => { return errorString; })));
@@ -505,7 +505,7 @@ namespace App.Experiments
 
             // Add-in parameter rows appear only when the experiment has an add-in, and they edit
             // through that add-in.
-            if (experiment.bX() != null)
+            if (experiment.GetAddIn() != null)
             {
                 TreeItem References = TreeItem.Create(string.Format(ResourceStrings.DA(), experiment.bx()), null, null, null, true);
                 list.Add(References);
@@ -519,7 +519,7 @@ namespace App.Experiments
                         // references category; others sit directly in it.
                         TreeItem cat = string.IsNullOrEmpty(category) ? References : list.FindOrAdd(References.Name + "/" + category);
                         list.Add(new TreeItem(parameter.Name, cat, parameter.Value, null, pgf, parameter.a(),
-                            new ParameterValueProperty(parameter, experiment.bX())));
+                            new ParameterValueProperty(parameter, experiment.GetAddIn())));
                     }
                 }
             }
@@ -531,7 +531,7 @@ namespace App.Experiments
         {
             // Renaming to the same name in a different case is allowed without asking the
             // experiment, which would otherwise report a clash with this response itself.
-            if (IsSameIgnoreCaseAlt(Name, cleanName))
+            if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(Name, cleanName))
             {
                 return true;
             }
@@ -715,11 +715,11 @@ namespace App.Experiments
                 string responseName = attributes.GetAttribute("Name");
                 // Keeps the placeholder name when the attribute is missing; a saved name with
                 // spaces becomes a spaced display name over a name with the spaces removed.
-                if (!String.IsNullOrEmpty(responseName) && !IsSameIgnoreCaseAlt(Name, responseName))
+                if (!String.IsNullOrEmpty(responseName) && !ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(Name, responseName))
                 {
-                    if (HasWhitespace(responseName))
+                    if (Support.StringExtensions.HasWhitespace(responseName))
                     {
-                        Name = RemoveWhitespace(responseName);
+                        Name = Support.StringExtensions.RemoveWhitespace(responseName);
                         DisplayName = responseName;
                     }
                     else
@@ -834,7 +834,7 @@ namespace App.Experiments
 
                 // Matching ignores case, in line with how names are compared elsewhere in this
                 // class.
-                return GetParameterList().Find(p => IsSameIgnoreCaseAlt(p.Name, name));
+                return GetParameterList().Find(p => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(p.Name, name));
             }
         }
 
@@ -1010,7 +1010,7 @@ namespace App.Experiments
                 return;
             }
 
-            if (why == ChangeScope.Buf)
+            if (why == ChangeScope.Scope1)
             {
                 // Copies the tree's current text into the raw field so that, if the tree is later
                 // dropped, the getter still returns the updated wording.

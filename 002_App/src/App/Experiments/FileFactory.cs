@@ -73,17 +73,17 @@ namespace App.Experiments
             FileStream fileStream = stream as FileStream;
             if (fileStream != null && !fileStream.CanRead && forRead == true)
             {
-                return ComponentExtensions.StreamTransforms.a(File.OpenRead(fullyQualifiedPathName));
+                return ComponentExtensions.StreamTransforms.Unwrap(File.OpenRead(fullyQualifiedPathName));
             }
             // Signed output is wrapped on write; reads are always wrapped, so both directions pass
             // through the same transform pair.
             if (forRead == false && signingMode == Steps2.ContainerSigning.Signed)
             {
-                return ComponentExtensions.StreamTransforms.A(stream);
+                return ComponentExtensions.StreamTransforms.Wrap(stream);
             }
             if (forRead == true)
             {
-                return ComponentExtensions.StreamTransforms.a(stream);
+                return ComponentExtensions.StreamTransforms.Unwrap(stream);
             }
             return stream;
         }
@@ -147,7 +147,7 @@ namespace App.Experiments
                     return fileWrapperStream.OpenDecodedStream();
 
                 Stream fileStream = null;
-                string fullyQualifiedName = ComponentExtensions.PathNormalizer.c(Path.Combine(directory, name));
+                string fullyQualifiedName = Steps2.PathNormalizer.ToPlatformPath(Path.Combine(directory, name));
                 // A missing file yields null rather than an exception.
                 if (File.Exists(fullyQualifiedName))
                 {
@@ -204,7 +204,7 @@ namespace App.Experiments
 
                 public Stream OpenWriteStream()
                 {
-                    string fullPath = Path.Combine(directory, name);
+                    string fullPath = Steps2.PathNormalizer.ToPlatformPath(Path.Combine(directory, name));
                     string targetDirectory = Path.GetDirectoryName(fullPath);
                     if (!Directory.Exists(targetDirectory))
                     {
@@ -215,7 +215,7 @@ namespace App.Experiments
                     // Only .xml entries are wrapped when signing; other files are written raw.
                     if (signingMode == Steps2.ContainerSigning.Signed && name.EndsWith(".xml", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        return ComponentExtensions.StreamTransforms.A(fileWriteStream);
+                        return ComponentExtensions.StreamTransforms.Wrap(fileWriteStream);
                     }
                     return fileWriteStream;
                 }

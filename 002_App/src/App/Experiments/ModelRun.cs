@@ -961,21 +961,21 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 			{
 				// With no project the row limit falls back to int.MaxValue. The log-limit callback
 				// is null unless the project asks for a warning.
-				resourceUsageTracker = new Bindings.UsageTracker(modelObject.GetStatisticsCollector().ResourceUsageLog(), Model().GetObjectDefinition().ResourceUsageLogColumns(), modelObject, modelObject.Project?.UsageLogRowLimit() ?? 2147483647, (!(modelObject.Project?.WarnOnUsageLogLimit() ?? false)) ? ((Sys.Action)null) : WarnResourceUsageLogLarge);
-				resourceStateRecorder = new ResourceStateRecorder(modelObject.GetStatisticsCollector().ResourceStateLog(), Model().GetObjectDefinition().ResourceStateLogColumns(), modelObject);
-				resourceCapacityTracker = new ResourceCapacityRecordTracker(modelObject.GetStatisticsCollector().ResourceCapacityLog(), Model().GetObjectDefinition().ResourceCapacityLogColumns(), modelObject);
-				constraintRegistry = new ConstraintRecordRegistry(modelObject.GetStatisticsCollector().ConstraintLog(), Model().GetObjectDefinition().ConstraintLogColumns(), modelObject);
-				transporterUsageTracker = new ValueProviders.UsageTracker(modelObject.GetStatisticsCollector().TransporterUsageLog(), Model().GetObjectDefinition().TransporterUsageLogColumns(), modelObject, modelObject.Project?.UsageLogRowLimit() ?? 2147483647, (!(modelObject.Project?.WarnOnUsageLogLimit() ?? false)) ? ((Sys.Action)null) : WarnTransporterUsageLogLarge);
-				stateObservationTracker = new ObservationTracker(modelObject.GetStatisticsCollector().StateObservationLog(), Model().GetObjectDefinition().StateObservationLogColumns(), modelObject);
-				tallyRecordFactory = new TallyRecordFactory(modelObject.GetStatisticsCollector().TallyObservationLog(), Model().GetObjectDefinition().TallyObservationLogColumns(), modelObject);
-				materialUsageRecorder = new MaterialUsageRecorder(modelObject.GetStatisticsCollector().MaterialUsageLog(), Model().GetObjectDefinition().MaterialUsageLogColumns(), modelObject);
+				resourceUsageTracker = new Bindings.UsageTracker(modelObject.GetStatisticsCollector().GetResourceUsageLog(), Model().GetObjectDefinition().getAnimationSettings(), modelObject, modelObject.Project?.UsageLogRowLimit() ?? 2147483647, (!(modelObject.Project?.WarnOnUsageLogLimit() ?? false)) ? ((Sys.Action)null) : WarnResourceUsageLogLarge);
+				resourceStateRecorder = new ResourceStateRecorder(modelObject.GetStatisticsCollector().GetResourceStateLog(), Model().GetObjectDefinition().getTagCollection(), modelObject);
+				resourceCapacityTracker = new ResourceCapacityRecordTracker(modelObject.GetStatisticsCollector().GetResourceCapacityLog(), Model().GetObjectDefinition().getDataCollection(), modelObject);
+				constraintRegistry = new ConstraintRecordRegistry(modelObject.GetStatisticsCollector().GetConstraintLog(), Model().GetObjectDefinition().getExpressionStore(), modelObject);
+				transporterUsageTracker = new ValueProviders.UsageTracker(modelObject.GetStatisticsCollector().GetTransporterUsageLog(), Model().GetObjectDefinition().getResourceSettings(), modelObject, modelObject.Project?.UsageLogRowLimit() ?? 2147483647, (!(modelObject.Project?.WarnOnUsageLogLimit() ?? false)) ? ((Sys.Action)null) : WarnTransporterUsageLogLarge);
+				stateObservationTracker = new ObservationTracker(modelObject.GetStatisticsCollector().GetStateObservationLog(), Model().GetObjectDefinition().GetResourceCollection(), modelObject);
+				tallyRecordFactory = new TallyRecordFactory(modelObject.GetStatisticsCollector().GetTallyObservationLog(), Model().GetObjectDefinition().GetNodeCollection(), modelObject);
+				materialUsageRecorder = new MaterialUsageRecorder(modelObject.GetStatisticsCollector().GetMaterialUsageLog(), Model().GetObjectDefinition().getViewSettings(), modelObject);
 				stateSummaryRecorder = new StateSummaryRecorder(modelObject.GetStatisticsCollector().StateSummaryLog(), Model().GetObjectDefinition().StateSummaryLogColumns(), modelObject);
-				taskRecordTracker = new TaskRecordTracker(modelObject.GetStatisticsCollector().TaskLog(), Model().GetObjectDefinition().TaskLogColumns(), modelObject);
-				taskStateRecorder = new TaskStateRecorder(modelObject.GetStatisticsCollector().TaskStateLog(), Model().GetObjectDefinition().TaskStateLogColumns(), modelObject);
-				resourceInfoCreator = new ResourceInfoRecordCreator(modelObject.GetStatisticsCollector().ResourceInfoLog(), Model().GetObjectDefinition().ResourceInfoLogColumns(), modelObject);
-				periodicStatisticCollector = new PeriodicStatisticCollector(modelObject.GetStatisticsCollector().PeriodicStatisticLog(), Model().GetObjectDefinition().PeriodicStatisticLogColumns(), modelObject);
-				periodicStatisticRecorder = new PeriodicStatisticRecorder(modelObject.GetStatisticsCollector().PeriodicStatisticDetailLog(), Model().GetObjectDefinition().PeriodicStatisticDetailLogColumns(), modelObject);
-				periodicTallyRecorder = new PeriodicTallyRecorder(modelObject.GetStatisticsCollector().PeriodicTallyLog(), Model().GetObjectDefinition().PeriodicTallyLogColumns(), modelObject);
+				taskRecordTracker = new TaskRecordTracker(modelObject.GetStatisticsCollector().GetTaskLog(), Model().GetObjectDefinition().getStateCollection(), modelObject);
+				taskStateRecorder = new TaskStateRecorder(modelObject.GetStatisticsCollector().GetTaskStateLog(), Model().GetObjectDefinition().getStatisticsSettings(), modelObject);
+				resourceInfoCreator = new ResourceInfoRecordCreator(modelObject.GetStatisticsCollector().GetResourceInfoLog(), Model().GetObjectDefinition().getSourceCollection(), modelObject);
+				periodicStatisticCollector = new PeriodicStatisticCollector(modelObject.GetStatisticsCollector().GetPeriodicOutputStatisticLog(), Model().GetObjectDefinition().GetLinkCollection(), modelObject);
+				periodicStatisticRecorder = new PeriodicStatisticRecorder(modelObject.GetStatisticsCollector().GetPeriodicStateStatisticLog(), Model().GetObjectDefinition().GetRouteCollection(), modelObject);
+				periodicTallyRecorder = new PeriodicTallyRecorder(modelObject.GetStatisticsCollector().GetPeriodicTallyStatisticLog(), Model().GetObjectDefinition().GetPathCollection(), modelObject);
 			}
 			// Only interactive runs continue past here. The interactive logs, state and tally
 			// observation logs, and the profiler below are set up only in interactive mode.
@@ -992,29 +992,29 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 				bool logPeriodicStatistics = !(modelObject.Project?.LogPeriodicStatistics() == false);
 				if (logResourceStates || logUsages)
 				{
-					resourceUsageTracker = new Bindings.UsageTracker(modelObject.GetInteractiveStatisticsCollector().ResourceUsageLog(), Model().GetObjectDefinition().ResourceUsageLogColumns(), modelObject, modelObject.Project?.UsageLogRowLimit() ?? 2147483647, (!(modelObject.Project?.WarnOnUsageLogLimit() ?? false)) ? ((Sys.Action)null) : WarnResourceUsageLogLarge);
-					taskRecordTracker = new TaskRecordTracker(modelObject.GetInteractiveStatisticsCollector().TaskLog(), Model().GetObjectDefinition().TaskLogColumns(), modelObject);
-					transporterUsageTracker = new ValueProviders.UsageTracker(modelObject.GetInteractiveStatisticsCollector().TransporterUsageLog(), Model().GetObjectDefinition().TransporterUsageLogColumns(), modelObject, modelObject.Project?.UsageLogRowLimit() ?? 2147483647, (!(modelObject.Project?.WarnOnUsageLogLimit() ?? false)) ? ((Sys.Action)null) : WarnTransporterUsageLogLarge);
-					materialUsageRecorder = new MaterialUsageRecorder(modelObject.GetInteractiveStatisticsCollector().MaterialUsageLog(), Model().GetObjectDefinition().MaterialUsageLogColumns(), modelObject);
-					resourceInfoCreator = new ResourceInfoRecordCreator(modelObject.GetInteractiveStatisticsCollector().ResourceInfoLog(), Model().GetObjectDefinition().ResourceInfoLogColumns(), modelObject);
+					resourceUsageTracker = new Bindings.UsageTracker(modelObject.GetInteractiveStatisticsCollector().GetResourceUsageLog(), Model().GetObjectDefinition().getAnimationSettings(), modelObject, modelObject.Project?.UsageLogRowLimit() ?? 2147483647, (!(modelObject.Project?.WarnOnUsageLogLimit() ?? false)) ? ((Sys.Action)null) : WarnResourceUsageLogLarge);
+					taskRecordTracker = new TaskRecordTracker(modelObject.GetInteractiveStatisticsCollector().GetTaskLog(), Model().GetObjectDefinition().getStateCollection(), modelObject);
+					transporterUsageTracker = new ValueProviders.UsageTracker(modelObject.GetInteractiveStatisticsCollector().GetTransporterUsageLog(), Model().GetObjectDefinition().getResourceSettings(), modelObject, modelObject.Project?.UsageLogRowLimit() ?? 2147483647, (!(modelObject.Project?.WarnOnUsageLogLimit() ?? false)) ? ((Sys.Action)null) : WarnTransporterUsageLogLarge);
+					materialUsageRecorder = new MaterialUsageRecorder(modelObject.GetInteractiveStatisticsCollector().GetMaterialUsageLog(), Model().GetObjectDefinition().getViewSettings(), modelObject);
+					resourceInfoCreator = new ResourceInfoRecordCreator(modelObject.GetInteractiveStatisticsCollector().GetResourceInfoLog(), Model().GetObjectDefinition().getSourceCollection(), modelObject);
 				}
 				if (logResourceStates)
 				{
-					resourceStateRecorder = new ResourceStateRecorder(modelObject.GetInteractiveStatisticsCollector().ResourceStateLog(), Model().GetObjectDefinition().ResourceStateLogColumns(), modelObject);
-					resourceCapacityTracker = new ResourceCapacityRecordTracker(modelObject.GetInteractiveStatisticsCollector().ResourceCapacityLog(), Model().GetObjectDefinition().ResourceCapacityLogColumns(), modelObject);
-					constraintRegistry = new ConstraintRecordRegistry(modelObject.GetInteractiveStatisticsCollector().ConstraintLog(), Model().GetObjectDefinition().ConstraintLogColumns(), modelObject);
-					taskStateRecorder = new TaskStateRecorder(modelObject.GetInteractiveStatisticsCollector().TaskStateLog(), Model().GetObjectDefinition().TaskStateLogColumns(), modelObject);
+					resourceStateRecorder = new ResourceStateRecorder(modelObject.GetInteractiveStatisticsCollector().GetResourceStateLog(), Model().GetObjectDefinition().getTagCollection(), modelObject);
+					resourceCapacityTracker = new ResourceCapacityRecordTracker(modelObject.GetInteractiveStatisticsCollector().GetResourceCapacityLog(), Model().GetObjectDefinition().getDataCollection(), modelObject);
+					constraintRegistry = new ConstraintRecordRegistry(modelObject.GetInteractiveStatisticsCollector().GetConstraintLog(), Model().GetObjectDefinition().getExpressionStore(), modelObject);
+					taskStateRecorder = new TaskStateRecorder(modelObject.GetInteractiveStatisticsCollector().GetTaskStateLog(), Model().GetObjectDefinition().getStatisticsSettings(), modelObject);
 					stateSummaryRecorder = new StateSummaryRecorder(modelObject.GetInteractiveStatisticsCollector().StateSummaryLog(), Model().GetObjectDefinition().StateSummaryLogColumns(), modelObject);
 				}
 				if (logPeriodicStatistics)
 				{
-					periodicStatisticCollector = new PeriodicStatisticCollector(modelObject.GetInteractiveStatisticsCollector().PeriodicStatisticLog(), Model().GetObjectDefinition().PeriodicStatisticLogColumns(), modelObject);
-					periodicStatisticRecorder = new PeriodicStatisticRecorder(modelObject.GetInteractiveStatisticsCollector().PeriodicStatisticDetailLog(), Model().GetObjectDefinition().PeriodicStatisticDetailLogColumns(), modelObject);
-					periodicTallyRecorder = new PeriodicTallyRecorder(modelObject.GetInteractiveStatisticsCollector().PeriodicTallyLog(), Model().GetObjectDefinition().PeriodicTallyLogColumns(), modelObject);
+					periodicStatisticCollector = new PeriodicStatisticCollector(modelObject.GetInteractiveStatisticsCollector().GetPeriodicOutputStatisticLog(), Model().GetObjectDefinition().GetLinkCollection(), modelObject);
+					periodicStatisticRecorder = new PeriodicStatisticRecorder(modelObject.GetInteractiveStatisticsCollector().GetPeriodicStateStatisticLog(), Model().GetObjectDefinition().GetRouteCollection(), modelObject);
+					periodicTallyRecorder = new PeriodicTallyRecorder(modelObject.GetInteractiveStatisticsCollector().GetPeriodicTallyStatisticLog(), Model().GetObjectDefinition().GetPathCollection(), modelObject);
 				}
 			}
-			stateObservationTracker = new ObservationTracker(modelObject.GetInteractiveStatisticsCollector().StateObservationLog(), Model().GetObjectDefinition().StateObservationLogColumns(), modelObject);
-			tallyRecordFactory = new TallyRecordFactory(modelObject.GetInteractiveStatisticsCollector().TallyObservationLog(), Model().GetObjectDefinition().TallyObservationLogColumns(), modelObject);
+			stateObservationTracker = new ObservationTracker(modelObject.GetInteractiveStatisticsCollector().GetStateObservationLog(), Model().GetObjectDefinition().GetResourceCollection(), modelObject);
+			tallyRecordFactory = new TallyRecordFactory(modelObject.GetInteractiveStatisticsCollector().GetTallyObservationLog(), Model().GetObjectDefinition().GetNodeCollection(), modelObject);
 			generateProfileReport = runSetup?.GenerateProfileReport ?? false;
 			if (IsProfiling())
 			{
@@ -1049,12 +1049,12 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 
 	private void WarnResourceUsageLogLarge()
 	{
-		runtimeWarningHandler(SiteObjectsRunSpace(), new RuntimeWarning("ResUsageLog_Large"), null, ResourceStrings.WarningResourceUsageLogExceededLimitHeading(), string.Format(ResourceStrings.WarningResourceUsageLogExceededLimitDetails(), Session().Project.UsageLogRowLimit()), null);
+		runtimeWarningHandler(SiteObjectsRunSpace(), new RuntimeWarning("ResUsageLog_Large"), null, ResourceStrings.WarningResourceUsageLogExceededLimitHeading, string.Format(ResourceStrings.WarningResourceUsageLogExceededLimitDetails, Session().Project.UsageLogRowLimit()), null);
 	}
 
 	private void WarnTransporterUsageLogLarge()
 	{
-		runtimeWarningHandler(SiteObjectsRunSpace(), new RuntimeWarning("TransUsageLog_Large"), null, ResourceStrings.WarningTransporterUsageLogExceededLimitHeading(), string.Format(ResourceStrings.WarningTransporterUsageLogExceededLimitDetails(), Session().Project.UsageLogRowLimit()), null);
+		runtimeWarningHandler(SiteObjectsRunSpace(), new RuntimeWarning("TransUsageLog_Large"), null, ResourceStrings.WarningTransporterUsageLogExceededLimitHeading, string.Format(ResourceStrings.WarningTransporterUsageLogExceededLimitDetails, Session().Project.UsageLogRowLimit()), null);
 	}
 
 	/// <summary>
@@ -1375,7 +1375,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 
 	public void RecordTallyObservation(TokenRunSpace2 token, StatisticRunSpace statistic, Sys.DateTime time, string name, string objectName, string objectType, string dataSource, string category, double value, Dorvetec.DorvetecEnums.UnitType unitType)
 	{
-		tallyRecordFactory?.Record(SiteObjectsRunSpace(), token, statistic, time, name, objectName, objectType, dataSource, category, value, unitType, conversionContext);
+		tallyRecordFactory?.LogObservation(SiteObjectsRunSpace(), token, statistic, time, objectType, objectName, dataSource, category, name, value, unitType, conversionContext);
 	}
 
 	public void RecordMaterialUsage(Sys.DateTime time, TokenRunSpace2 tokenRunSpace, ObjectRunSpace owner, InventoryRunSpace inventory, FixedObjectRunSpace siteObjectRunSpace, ElementRunSpace material, string materialName, string lotId, string location, int usageType, string objectName, string objectType, string dataSource, double quantity, double cost, double remaining)
@@ -1597,7 +1597,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	[Sys.Runtime.CompilerServices.SpecialName]
 	public EventPool GetEventPool()
 	{
-		return Clock().EventPool();
+		return Clock().Pool();
 	}
 
 	/// <summary>
@@ -2311,7 +2311,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	private IEnumerable<ObjectRunSpace> EnumerateRunSpaces()
 	{
 		yield return SiteObjectsRunSpace();
-		foreach (ObjectRunSpace item in SiteObjectsRunSpace().EnumerateDescendants().SelectMany((ObjectRunSpace runSpace) => (runSpace is PopulationAgent agent && agent.IsAgentPopulationStaticParent) ? Enumerable.Concat<ObjectRunSpace>(agent.GetDisplayPath().Members, agent.EnumerateDescendants()) : runSpace.EnumerateDescendants()))
+		foreach (ObjectRunSpace item in SiteObjectsRunSpace().EnumerateDescendants().SelectMany((ObjectRunSpace runSpace) => (runSpace is PopulationAgent agent && agent.IsAgentPopulationStaticParent) ? Enumerable.Concat<ObjectRunSpace>(agent.GetDisplayPath().Agents, agent.EnumerateDescendants()) : runSpace.EnumerateDescendants()))
 		{
 			yield return item;
 		}
@@ -2568,7 +2568,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 		{
 			if (definition != null)
 			{
-				warning.PrependScope(definition.InstanceName);
+				warning.Push(definition.InstanceName);
 			}
 			definition = runSpace.ElementDefinition as IExportContext2;
 			if (definition?.SuppressesWarning(warning) == true)
@@ -2606,7 +2606,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 				// When the model is set to report warnings as errors, the warning is routed to the
 				// error handler. In that case it is neither raised as a result nor marked
 				// suppressed.
-				if (Model().GetWarningLevel() == Dorvetec.WarningNotificationLevel.ReportAsRuntimeError)
+				if (Model().GetRunSettings().GetWarningNotificationLevel() == Dorvetec.WarningNotificationLevel.ReportAsRuntimeError)
 				{
 					runtimeErrorHandler(time, (ExecutionContext)objectRunSpace, null, null, content, null);
 					return;
@@ -2639,7 +2639,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 		}
 		// While an error scope from GetAllRunSpaces is open, errors turn into exceptions at once
 		// instead of being posted, so the code holding the scope can catch them.
-		if (errorScopeCounter.IsActive())
+		if (errorScopeCounter.IsActive)
 		{
 			throw new GalteZa.DorvetecRuntimeException(text);
 		}
@@ -2663,7 +2663,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	{
 		// This runs later, through the clock post, so the scope is checked again. A scope opened
 		// after the post still turns the error into an exception.
-		if (errorScopeCounter.IsActive())
+		if (errorScopeCounter.IsActive)
 		{
 			throw new GalteZa.DorvetecRuntimeException(message);
 		}
@@ -2825,7 +2825,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 		{
 			return replicationContext.ResultSetId;
 		}
-		if (Model().GetRunMode() == ModelSession.RunMode.OperationalPlanningMode || Model().GetRunMode() == ModelSession.RunMode.OperationalPlanningModeWithAnimation)
+		if (Model().GetLastRunMode() == ModelSession.RunMode.OperationalPlanningMode || Model().GetLastRunMode() == ModelSession.RunMode.OperationalPlanningModeWithAnimation)
 		{
 			return Model().GetPlanResultSetId();
 		}
@@ -2839,7 +2839,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 		{
 			return replicationContext.ResultSetTimeStampUtc;
 		}
-		if (Model().GetRunMode() == ModelSession.RunMode.OperationalPlanningMode || Model().GetRunMode() == ModelSession.RunMode.OperationalPlanningModeWithAnimation)
+		if (Model().GetLastRunMode() == ModelSession.RunMode.OperationalPlanningMode || Model().GetLastRunMode() == ModelSession.RunMode.OperationalPlanningModeWithAnimation)
 		{
 			return Model().GetPlanResultSetTime();
 		}
@@ -4153,7 +4153,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 			while (enumerator.MoveNext())
 			{
 				QueueEntry<PendingWatch> current = enumerator.Current;
-				if (current.Item().GetUnit() == token)
+				if (current.GetItem().GetUnit() == token)
 				{
 					found = current;
 					break;
@@ -4162,7 +4162,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 		}
 		if (found != null)
 		{
-			PendingWatch watch = found.Item();
+			PendingWatch watch = found.GetItem();
 			pendingWatches.Remove(found);
 			pendingWatches.Pool.Release(found);
 			GetPendingWatchPool().Recycle(watch);
@@ -4180,9 +4180,9 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 		{
 			using (ExpressionObserverAccessor()?.BeginScope("Scan Conditions", null))
 			{
-				for (QueueEntry<PendingWatch> entry = pendingWatches.Head(); entry != null; entry = entry.Next())
+				for (QueueEntry<PendingWatch> entry = pendingWatches.Head(); entry != null; entry = entry.GetNext())
 				{
-					PendingWatch watch = entry.Item();
+					PendingWatch watch = entry.GetItem();
 					if (watch.IsConditionMet())
 					{
 						if (TraceFlag)

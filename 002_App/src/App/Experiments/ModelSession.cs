@@ -126,6 +126,23 @@ namespace App.Experiments
         private EventHandler runFinished;
         private EventHandler runUpdated;
         private EventHandler<ExperimentResolveEventArgs> experimentResolve;
+        private readonly List<BreakpointItem> breakpoints = new List<BreakpointItem>();
+        private global::Scheduling.ProfileData profileData;
+        private bool profileDisabled;
+        private AllocationDependencyList seizeDependencies;
+        private RoutingDependencyList routingDependencies;
+        private Guid planResultSetId;
+        private DateTime planResultSetTime;
+        private Guid resultSetId;
+        private DateTime resultSetTime;
+        private CallbackSource currencyFilter;
+        private readonly HashSet<RuntimeWarning> suppressedWarnings = new HashSet<RuntimeWarning>();
+        private bool traceResolveTableRow;
+        private bool stepLevelTrace;
+        private bool processLevelTrace;
+        private Action<double, Definitions.TokenRunSpace2, ScopeKind, string> traceHandlers;
+        private EventHandler<WarningEventArgs> warningRaised;
+        private TraceCallback runtimeErrorHandlers;
 
         #endregion
 
@@ -264,6 +281,7 @@ namespace App.Experiments
         public void NotifyRunMode(RunMode runMode)
         {
             lastRunMode = runMode;
+            StartResultSet(runMode);
         }
 
         public bool IsTraceEnabled()
@@ -631,6 +649,290 @@ namespace App.Experiments
                     return Encoding.UTF8.GetString(plain);
                 }
             }
+        }
+
+        #endregion
+
+        #region Run data
+
+        /// <summary>
+        /// The seize dependencies of the model (which entity follows which on a resource); made
+        /// on first use. Runs index them and add what they learn.
+        /// </summary>
+        public AllocationDependencyList GetSeizeDependencies()
+        {
+            if (seizeDependencies == null)
+            {
+                seizeDependencies = new AllocationDependencyList(definition);
+            }
+            return seizeDependencies;
+        }
+
+        /// <summary>
+        /// The routing dependencies of the model (which entity follows which on a node list); made
+        /// on first use.
+        /// </summary>
+        public RoutingDependencyList GetRoutingDependencies()
+        {
+            if (routingDependencies == null)
+            {
+                routingDependencies = new RoutingDependencyList(definition);
+            }
+            return routingDependencies;
+        }
+
+        /// <summary>
+        /// Starts a new result set for the run mode being announced: plan modes get a new plan
+        /// result set, the other modes a new result set; each is stamped with the UTC time.
+        /// </summary>
+        private void StartResultSet(RunMode runMode)
+        {
+            if (runMode == RunMode.OperationalPlanningMode || runMode == RunMode.OperationalPlanningModeWithAnimation)
+            {
+                planResultSetId = Guid.NewGuid();
+                planResultSetTime = DateTime.UtcNow;
+            }
+            else
+            {
+                resultSetId = Guid.NewGuid();
+                resultSetTime = DateTime.UtcNow;
+            }
+        }
+
+        public Guid GetPlanResultSetId()
+        {
+            return planResultSetId;
+        }
+
+        public DateTime GetPlanResultSetTime()
+        {
+            return planResultSetTime;
+        }
+
+        public Guid GetResultSetId()
+        {
+            return resultSetId;
+        }
+
+        public DateTime GetResultSetTime()
+        {
+            return resultSetTime;
+        }
+
+        /// <summary>
+        /// The currency settings of the model (its currency filter), made on first use.
+        /// </summary>
+        public CallbackSource GetCurrencyFilter()
+        {
+            if (currencyFilter == null)
+            {
+                currencyFilter = new CallbackSource(definition);
+            }
+            return currencyFilter;
+        }
+
+        /// <summary>
+        /// Records that the definition changed in a way that is saved with it (settings held by the
+        /// model's run setup), so the project counts as changed.
+        /// </summary>
+        public void SaveDefinition()
+        {
+            project?.RaiseModelChanged(this);
+        }
+
+        /// <summary>
+        /// The timings that profiled runs of the model collect (reset when such a run starts).
+        /// </summary>
+        public global::Scheduling.ProfileData GetProfileData()
+        {
+            if (profileData == null)
+            {
+                profileData = new global::Scheduling.ProfileData();
+            }
+            return profileData;
+        }
+
+        /// <summary>
+        /// True when profiling is switched off for the model, even where a run asks for a profile
+        /// report.
+        /// </summary>
+        public bool IsProfileDisabled()
+        {
+            return profileDisabled;
+        }
+
+        public void SetProfileDisabled(bool value)
+        {
+            profileDisabled = value;
+        }
+
+        /// <summary>
+        /// The breakpoints set on the steps and objects of the model; interactive runs stop at
+        /// them.
+        /// </summary>
+        public List<BreakpointItem> GetBreakpoints()
+        {
+            return breakpoints;
+        }
+
+        /// <summary>
+        /// True when no experiment of the model has the name (letter case ignored); otherwise the
+        /// reason goes to error.
+        /// </summary>
+        public bool IsUniqueExperimentName(string name, ref string error)
+        {
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                error = "The experiment name cannot be empty.";
+                return false;
+            }
+            foreach (Experiment2 experiment in experiments)
+            {
+                if (string.Equals(experiment.Name, name, StringComparison.OrdinalIgnoreCase))
+                {
+                    error = string.Format("An experiment named '{0}' already exists in the model '{1}'.", name, Name);
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// True when the session holds a model that can run.
+        /// </summary>
+        public bool IsRunnable()
+        {
+            return definition != null && !disposed;
+        }
+
+        #endregion
+
+        #region Warnings and trace
+
+        /// <summary>
+        /// True when a run was told to stop reporting this warning (the same identifier and
+        /// location trail).
+        /// </summary>
+        public bool HasSuppressedWarning(RuntimeWarning warning)
+        {
+            return warning != null && suppressedWarnings.Contains(warning);
+        }
+
+        /// <summary>
+        /// Stops reporting the warning: on the placed instance it was raised in when there is one,
+        /// otherwise for the whole model.
+        /// </summary>
+        public void AddSuppressedWarning(RuntimeWarning warning, IExportContext2 instance)
+        {
+            if (warning == null)
+            {
+                return;
+            }
+            if (instance != null)
+            {
+                instance.SuppressWarning(warning);
+                return;
+            }
+            suppressedWarnings.Add((RuntimeWarning)warning.Clone());
+        }
+
+        public void ClearSuppressedWarnings()
+        {
+            suppressedWarnings.Clear();
+        }
+
+        /// <summary>
+        /// Trace the resolution of table rows.
+        /// </summary>
+        public bool IsTraceResolveTableRow()
+        {
+            return traceResolveTableRow;
+        }
+
+        public void SetTraceResolveTableRow(bool value)
+        {
+            traceResolveTableRow = value;
+        }
+
+        /// <summary>
+        /// Trace at the level of single steps.
+        /// </summary>
+        public bool IsStepLevelTrace()
+        {
+            return stepLevelTrace;
+        }
+
+        public void SetStepLevelTrace(bool value)
+        {
+            stepLevelTrace = value;
+        }
+
+        /// <summary>
+        /// Trace at the level of processes.
+        /// </summary>
+        public bool IsProcessLevelTrace()
+        {
+            return processLevelTrace;
+        }
+
+        public void SetProcessLevelTrace(bool value)
+        {
+            processLevelTrace = value;
+        }
+
+        public void AddTraceHandler(Action<double, Definitions.TokenRunSpace2, ScopeKind, string> handler)
+        {
+            traceHandlers += handler;
+        }
+
+        public void RemoveTraceHandler(Action<double, Definitions.TokenRunSpace2, ScopeKind, string> handler)
+        {
+            traceHandlers -= handler;
+        }
+
+        /// <summary>
+        /// Hands a trace line of a run of this model to the trace handlers of the session.
+        /// </summary>
+        public void RaiseTrace(double time, Definitions.TokenRunSpace2 token, ScopeKind scope, string message)
+        {
+            traceHandlers?.Invoke(time, token, scope, message);
+        }
+
+        public void AddWarningHandler(EventHandler<WarningEventArgs> handler)
+        {
+            warningRaised += handler;
+        }
+
+        public void RemoveWarningHandler(EventHandler<WarningEventArgs> handler)
+        {
+            warningRaised -= handler;
+        }
+
+        /// <summary>
+        /// Hands a runtime warning of a run of this model to the warning handlers of the session;
+        /// a handler may mark it handled.
+        /// </summary>
+        public void RaiseResult(ModelRun run, WarningEventArgs args)
+        {
+            warningRaised?.Invoke(run, args);
+        }
+
+        public void AddRuntimeErrorHandler(TraceCallback handler)
+        {
+            runtimeErrorHandlers += handler;
+        }
+
+        public void RemoveRuntimeErrorHandler(TraceCallback handler)
+        {
+            runtimeErrorHandlers -= handler;
+        }
+
+        /// <summary>
+        /// Hands a runtime error of a run of this model to the error handlers of the session.
+        /// </summary>
+        public void traceCallback(double time, ExecutionContext context, ObjectInstance instance, PropertyInstance property, string message, ElementRunSpace foreignElementRunSpace)
+        {
+            runtimeErrorHandlers?.Invoke(time, context, instance, property, message, foreignElementRunSpace);
         }
 
         #endregion

@@ -194,6 +194,12 @@ namespace App.Experiments
         private Action<ModelSession> modelChanged;
         private Action<ModelSession, string> modelRenamed;
         private Action<ModelSession> runStarted;
+        private Action<ModelSession> modelAdded;
+        private Action<ModelSession> modelRemoved;
+        private EventHandler<global::Localization.RunStartedEventArgs2> runStartedEvent;
+        private int runCount;
+        private global::Constraints.AddInDataCache addInDataCache;
+        private global::Schedules.SearchResultSet searchResults;
 
         #endregion
 
@@ -381,6 +387,45 @@ namespace App.Experiments
             runStarted += handler;
         }
 
+        public void RemoveModelRenamedHandler(Action<ModelSession, string> handler)
+        {
+            modelRenamed -= handler;
+        }
+
+        public void AddModelAddedHandler(Action<ModelSession> handler)
+        {
+            modelAdded += handler;
+        }
+
+        public void RemoveModelAddedHandler(Action<ModelSession> handler)
+        {
+            modelAdded -= handler;
+        }
+
+        public void AddModelRemovedHandler(Action<ModelSession> handler)
+        {
+            modelRemoved += handler;
+        }
+
+        public void RemoveModelRemovedHandler(Action<ModelSession> handler)
+        {
+            modelRemoved -= handler;
+        }
+
+        /// <summary>
+        /// Told of each run started on a model of the project, with the run's number in the
+        /// project (counted from 1).
+        /// </summary>
+        public void AddRunStartedHandler(EventHandler<global::Localization.RunStartedEventArgs2> handler)
+        {
+            runStartedEvent += handler;
+        }
+
+        public void RemoveRunStartedHandler(EventHandler<global::Localization.RunStartedEventArgs2> handler)
+        {
+            runStartedEvent -= handler;
+        }
+
         /// <summary>
         /// Marks the project modified and tells the project listeners.
         /// </summary>
@@ -405,6 +450,8 @@ namespace App.Experiments
         internal void RaiseRunStarted(ModelSession session)
         {
             runStarted?.Invoke(session);
+            runCount++;
+            runStartedEvent?.Invoke(this, new global::Localization.RunStartedEventArgs2(session, runCount));
         }
 
         /// <summary>
@@ -485,6 +532,7 @@ namespace App.Experiments
         public void AddModel(ModelSession session)
         {
             BootstrapModel(session, BootstrapFlags.None);
+            modelAdded?.Invoke(session);
             RaiseModelChanged(session);
         }
 
@@ -494,8 +542,35 @@ namespace App.Experiments
             {
                 return false;
             }
+            modelRemoved?.Invoke(session);
             RaiseModelChanged(session);
             return true;
+        }
+
+        /// <summary>
+        /// The data add-ins keep for the project while it is open (shared by all its models);
+        /// made on first use and released with the project.
+        /// </summary>
+        public global::Constraints.AddInDataCache GetAddInDataCache()
+        {
+            if (addInDataCache == null)
+            {
+                addInDataCache = new global::Constraints.AddInDataCache();
+            }
+            return addInDataCache;
+        }
+
+        /// <summary>
+        /// The searchable names and descriptions of the items of the project's models; made on
+        /// first use.
+        /// </summary>
+        public global::Schedules.SearchResultSet GetSearchResults()
+        {
+            if (searchResults == null)
+            {
+                searchResults = new global::Schedules.SearchResultSet();
+            }
+            return searchResults;
         }
 
         #endregion
@@ -924,6 +999,8 @@ namespace App.Experiments
                 session.Dispose();
             }
             sessions.Clear();
+            addInDataCache?.Dispose();
+            addInDataCache = null;
         }
 
         #endregion

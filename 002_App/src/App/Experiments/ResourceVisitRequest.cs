@@ -62,13 +62,13 @@ namespace App.Experiments
             ((ObjectRunSpace)this.GetAssociatedObject()).ResourceState().AddVisitRequest(this);
             // This is paired with EndResourceVisit in both the completed and the cancelled
             // callbacks, so each started visit ends the pending-transfer visit exactly once.
-            this.GetBatch().GetToken().GetPendingTransfer()?.BeginResourceVisit();
-            if (((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().IsLoggingResourceConstraints())
+            this.GetBatch().GetToken().GetPendingTransfer()?.AddConstraint();
+            if (((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().IsConstraintLogEnabled())
             {
                 // A record exists only while resource constraints are being logged; otherwise it
                 // stays null until it is ended. The sequence number falls back to 0 when the token
                 // has no pending transfer.
-                this.m_arrivalRecord = ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().LogConstraintStart(this.GetBatch().GetAssociatedObject(), this.GetBatch().GetToken().GetPendingTransfer()?.GetSequenceNumber() ?? 0, "Resource Arrival", this.GetAssociatedObject().HierarchicalName, ((ElementRunSpace)this.GetAssociatedObject()).GetDisplayPath(), this.GetAssociatedObject().GetDescriptionOrName());
+                this.m_arrivalRecord = ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().CreateConstraintRecord(this.GetBatch().GetAssociatedObject(), this.GetBatch().GetToken().GetPendingTransfer()?.Time ?? 0, "Resource Arrival", this.GetAssociatedObject().HierarchicalName, ((ElementRunSpace)this.GetAssociatedObject()).GetDisplayPath(), this.GetAssociatedObject().GetDescriptionOrName());
             }
             // On the immediate-accept path no queue entry is made, so the accepted callback sees a
             // null entry.
@@ -84,7 +84,7 @@ namespace App.Experiments
             }
             // A waiting request is queued with the model's queue ranking. The accepted callback
             // later removes this same entry.
-            this.m_queueEntry = ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().visitRequestEntryPool.Acquire((IVisitRequest)this);
+            this.m_queueEntry = ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().visitRequestPopulation.Acquire((IVisitRequest)this);
             ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitRequestQueue().Insert(this.m_queueEntry, this.GetAssociatedObject().GetModelContext().GetQueueRanking());
         }
 
@@ -151,7 +151,7 @@ namespace App.Experiments
         {
             get
             {
-                return this.m_requirement.DestinationNode();
+                return this.m_requirement.DestinationNode;
             }
         }
 
@@ -238,7 +238,7 @@ namespace App.Experiments
             }
             // Once the request is accepted, a new pooled entry stands for it in the resource's own
             // queue. The completed and cancelled callbacks remove this entry.
-            this.m_queueEntry = ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().visitRequestEntryPool.Acquire((IVisitRequest)this);
+            this.m_queueEntry = ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().visitRequestPopulation.Acquire((IVisitRequest)this);
             this.GetAssociatedObject().IsRoot().Insert(this.m_queueEntry, this.GetAssociatedObject().GetModelContext().GetQueueRanking());
             this.GetAssociatedObject().GetDistanceToObject(this.GetBatch().GetAssociatedObject());
         }
@@ -254,8 +254,8 @@ namespace App.Experiments
                 this.GetBatch().GetToken().traceMethod(this.GetBatch().GetToken(), ScopeKind.Scope0, debugMessage);
             }
             ((ObjectRunSpace)this.GetAssociatedObject()).ResourceState().RemoveVisitRequest(this);
-            this.GetBatch().GetToken().GetPendingTransfer()?.EndResourceVisit();
-            ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().LogConstraintEnd(this.m_arrivalRecord);
+            this.GetBatch().GetToken().GetPendingTransfer()?.RemoveConstraint();
+            ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().EndConstraintRecord(this.m_arrivalRecord);
             // The entry is detached and dropped before the group is told, so a later Clear or
             // reuse holds no stale queue entry.
             this.m_queueEntry.RemoveFromParentQueueState(false);
@@ -276,8 +276,8 @@ namespace App.Experiments
                 this.GetBatch().GetToken().traceMethod(this.GetBatch().GetToken(), ScopeKind.Scope0, debugMessage);
             }
             ((ObjectRunSpace)this.GetAssociatedObject()).ResourceState().RemoveVisitRequest(this);
-            this.GetBatch().GetToken().GetPendingTransfer()?.EndResourceVisit();
-            ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().LogConstraintEnd(this.m_arrivalRecord);
+            this.GetBatch().GetToken().GetPendingTransfer()?.RemoveConstraint();
+            ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().EndConstraintRecord(this.m_arrivalRecord);
             this.m_queueEntry.RemoveFromParentQueueState(false);
             this.m_queueEntry = null;
             // This mirrors the completed callback step for step, differing only in the counter it

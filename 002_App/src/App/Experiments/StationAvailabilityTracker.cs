@@ -28,11 +28,11 @@ namespace App.Experiments
             this.SetObjectNode(objectNode);
             // The pending-transfer call is made before the constraint record is opened, and
             // Release makes its matching call first.
-            this.GetTokenRunSpace().GetPendingTransfer()?.l();
+            this.GetTokenRunSpace().GetPendingTransfer()?.AddConstraint();
             // A constraint record is created only when the run context's check passes; otherwise
             // constraintRecord stays null and that null is passed on in Release.
-            if (((LogExpressions.ElementRunSpace) this.GetTokenRunSpace()).GetRunContext().W())
-                this.constraintRecord = ((LogExpressions.ElementRunSpace) this.GetObjectNode()).GetRunContext().A((Storage.ObjectRunSpace) this.GetAssociatedObject(), tokenRunSpace.GetPendingTransfer()?.C() ?? 0, "Station Availability", this.GetObjectNode().HierarchicalName, ((LogExpressions.ElementRunSpace) this.GetObjectNode()).GetDisplayPath(), this.GetObjectNode().GetDescriptionOrName());
+            if (((LogExpressions.ElementRunSpace) this.GetTokenRunSpace()).GetRunContext().IsConstraintLogEnabled())
+                this.constraintRecord = ((LogExpressions.ElementRunSpace) this.GetObjectNode()).GetRunContext().CreateConstraintRecord((Storage.ObjectRunSpace) this.GetAssociatedObject(), tokenRunSpace.GetPendingTransfer()?.InstanceId ?? 0, "Station Availability", this.GetObjectNode().HierarchicalName, ((LogExpressions.ElementRunSpace) this.GetObjectNode()).GetDisplayPath(), this.GetObjectNode().GetDescriptionOrName());
         }
 
         public TokenRunSpace2 GetTokenRunSpace() => this.tokenRunSpace;
@@ -56,9 +56,9 @@ namespace App.Experiments
         /// </summary>
         public void Release()
         {
-            this.GetTokenRunSpace().GetPendingTransfer()?.M();
-            ((LogExpressions.ElementRunSpace) this.GetObjectNode()).GetRunContext().A(this.constraintRecord);
-            ((LogExpressions.ElementRunSpace) this.GetObjectNode()).GetRunContext().ag().A(this);
+            this.GetTokenRunSpace().GetPendingTransfer()?.RemoveConstraint();
+            ((LogExpressions.ElementRunSpace) this.GetObjectNode()).GetRunContext().EndConstraintRecord(this.constraintRecord);
+            ((LogExpressions.ElementRunSpace) this.GetObjectNode()).GetRunContext().GetTrackerPool().Return(this);
         }
 
         internal void Reset()

@@ -61,7 +61,7 @@ namespace App.Experiments
 		/// <summary>
 		/// One waiting list per destination node, created on first request and kept until Reset.
 		/// </summary>
-		private readonly Dictionary<TransferNode, ResourceGrant<TransferRequest>> waitingLists = new Dictionary<TransferNode, ResourceGrant<TransferRequest>>();
+		private readonly Dictionary<TransferNode, TypedExecutionContext<TransferRequest>> waitingLists = new Dictionary<TransferNode, TypedExecutionContext<TransferRequest>>();
 
 		/// <summary>
 		/// Indexes into the candidates view whose shared constraints have been checked since the
@@ -136,7 +136,7 @@ namespace App.Experiments
 		{
 			nodeSelector = selector;
 			modelRun = ((ElementRunSpace)AssociatedObject()).GetRunContext();
-			completionEvent = modelRun.Z().A();
+			completionEvent = modelRun.GetEventPool().Rent();
 			completionEvent.SetCallback(completionCallback);
 			SetTransferring(false);
 			SetReleased(false);
@@ -152,10 +152,10 @@ namespace App.Experiments
 			}
 			// The groups are passed in the order second, first.
 			SetBlocker(ConstraintManager.CreateConstraintManager(TokenSpace(), AssociatedObject(), secondGroup, firstGroup));
-			TokenSpace().GetPendingTransfer()?.l();
-			if (modelRun.W())
+			TokenSpace().GetPendingTransfer()?.AddConstraint();
+			if (modelRun.IsConstraintLogEnabled())
 			{
-				constraintRecord = modelRun.A(AssociatedObject(), TokenSpace().GetPendingTransfer()?.C() ?? 0, "Destination Availability", selector.GetCandidateSet().b(), nodeSelector.GetCandidateSet().C(), string.IsNullOrWhiteSpace(nodeSelector.GetCandidateSet().D()) ? nodeSelector.GetCandidateSet().E() : nodeSelector.GetCandidateSet().D());
+				constraintRecord = modelRun.CreateConstraintRecord(AssociatedObject(), TokenSpace().GetPendingTransfer()?.InstanceId ?? 0, "Destination Availability", selector.GetCandidateSet().GetInstanceName(), nodeSelector.GetCandidateSet().C(), string.IsNullOrWhiteSpace(nodeSelector.GetCandidateSet().D()) ? nodeSelector.GetCandidateSet().E() : nodeSelector.GetCandidateSet().D());
 				// State change handling and the deferred check are only wired when constraints
 				// exist and trace is on.
 				if (Blocker()?.GetAllConstraints().Count > 0 && modelRun.IsTraceEnabled())
@@ -164,7 +164,7 @@ namespace App.Experiments
 					ScheduleConstraintCheck();
 				}
 			}
-			if (modelRun.bK())
+			if (modelRun.AutomaticallyClearEntityDestinationNodeFirstBeforeExecutingRouteStep())
 			{
 				AssociatedObject().DestinationNode = null;
 			}
@@ -225,7 +225,7 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message = string.Format(ResourceStrings.RouteRequestCheckingRouteConstraintLogic(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidateSet().b());
+					string message = string.Format(ResourceStrings.RouteRequestCheckingRouteConstraintLogic(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message);
 				}
 				bool satisfied = Blocker().CheckAllConstraintLogic();
@@ -234,7 +234,7 @@ namespace App.Experiments
 				{
 					if (TokenSpace().TraceFlag)
 					{
-						string message2 = string.Format(ResourceStrings.RouteRequestRouteConstraintLogicIsNotSatisfied(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidateSet().b());
+						string message2 = string.Format(ResourceStrings.RouteRequestRouteConstraintLogicIsNotSatisfied(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 						TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message2);
 					}
 					return false;
@@ -242,7 +242,7 @@ namespace App.Experiments
 			}
 			if (TokenSpace().TraceFlag)
 			{
-				string message3 = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodesAvailability(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidatesView().Count.ToString(), nodeSelector.GetCandidateSet().b());
+				string message3 = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodesAvailability(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidatesView().Count.ToString(), nodeSelector.GetCandidateSet().GetInstanceName());
 				TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message3);
 			}
 			for (int i = 0; i < nodeSelector.GetCandidatesView().Count; i++)
@@ -264,7 +264,7 @@ namespace App.Experiments
 			}
 			if (TokenSpace().TraceFlag)
 			{
-				string message4 = string.Format(ResourceStrings.RouteRequestFinishedCheckingDestinationNodesAvailability(), AssociatedObject().HierarchicalName, candidates.Count.ToString(), nodeSelector.GetCandidateSet().b());
+				string message4 = string.Format(ResourceStrings.RouteRequestFinishedCheckingDestinationNodesAvailability(), AssociatedObject().HierarchicalName, candidates.Count.ToString(), nodeSelector.GetCandidateSet().GetInstanceName());
 				TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message4);
 			}
 			// With a single candidate there is nothing to order, so its cost stays -1.
@@ -301,14 +301,14 @@ namespace App.Experiments
 			isPreferred = false;
 			if (TokenSpace().TraceFlag)
 			{
-				string message = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodeAvailability(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+				string message = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodeAvailability(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 				TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message);
 			}
 			if (Location().IsPairBlocked(AssociatedObject(), node))
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message2 = string.Format(ResourceStrings.aTw(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+					string message2 = string.Format(ResourceStrings.aTw(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message2);
 				}
 				return false;
@@ -320,7 +320,7 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message3 = string.Format(ResourceStrings.aTX(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+					string message3 = string.Format(ResourceStrings.aTX(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message3);
 				}
 				return false;
@@ -329,25 +329,25 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message4 = string.Format(ResourceStrings.aTv(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+					string message4 = string.Format(ResourceStrings.aTv(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message4);
 				}
 				return false;
 			}
-			if (modelRun.HasRoutingRuleSet() && !modelRun.a(((ElementRunSpace)AssociatedObject()).GetDisplayPath(), nodeSelector.GetCandidateSet().b(), nodeSelector.GetEntity().HierarchicalName))
+			if (modelRun.HasRoutingRuleSet() && !modelRun.a(((ElementRunSpace)AssociatedObject()).GetDisplayPath(), nodeSelector.GetCandidateSet().GetInstanceName(), nodeSelector.GetEntity().HierarchicalName))
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message5 = string.Format(ResourceStrings.aTZ(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+					string message5 = string.Format(ResourceStrings.aTZ(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message5);
 				}
 				return false;
 			}
-			if (modelRun.HasQueueRuleSet() && !modelRun.b(((ElementRunSpace)AssociatedObject()).GetDisplayPath(), nodeSelector.GetCandidateSet().b(), ((ElementRunSpace)node).GetDisplayPath(), nodeSelector.GetEntity().HierarchicalName))
+			if (modelRun.HasQueueRuleSet() && !modelRun.b(((ElementRunSpace)AssociatedObject()).GetDisplayPath(), nodeSelector.GetCandidateSet().GetInstanceName(), ((ElementRunSpace)node).GetDisplayPath(), nodeSelector.GetEntity().HierarchicalName))
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message6 = string.Format(ResourceStrings.aTy(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+					string message6 = string.Format(ResourceStrings.aTy(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message6);
 				}
 				return false;
@@ -356,7 +356,7 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message7 = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+					string message7 = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message7);
 				}
 				bool satisfied = Blocker().CheckLocationConstraints(node, candidate);
@@ -367,7 +367,7 @@ namespace App.Experiments
 				{
 					if (TokenSpace().TraceFlag)
 					{
-						string message8 = string.Format(ResourceStrings.aTY(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+						string message8 = string.Format(ResourceStrings.aTY(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 						TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message8);
 					}
 					return false;
@@ -377,14 +377,14 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message9 = string.Format(ResourceStrings.aTW(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+					string message9 = string.Format(ResourceStrings.aTW(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message9);
 				}
 				if (!Location().CanUseDestination(AssociatedObject(), candidate))
 				{
 					if (TokenSpace().TraceFlag)
 					{
-						string message10 = string.Format(ResourceStrings.aTx(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+						string message10 = string.Format(ResourceStrings.aTx(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 						TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message10);
 					}
 					return false;
@@ -392,7 +392,7 @@ namespace App.Experiments
 			}
 			if (TokenSpace().TraceFlag)
 			{
-				string message11 = string.Format(ResourceStrings.RouteRequestFinishedCheckingDestinationNodeAvailability(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+				string message11 = string.Format(ResourceStrings.RouteRequestFinishedCheckingDestinationNodeAvailability(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 				TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message11);
 			}
 			return true;
@@ -401,11 +401,11 @@ namespace App.Experiments
 		/// <summary>
 		/// Reuses the list for a node, so repeated calls for the same node share one grant.
 		/// </summary>
-		internal ResourceGrant<TransferRequest> GetWaitingList(TransferNode node, ContextSelector contextSelector, ExecutionContext context)
+		internal TypedExecutionContext<TransferRequest> GetWaitingList(TransferNode node, ContextSelector contextSelector, ExecutionContext context)
 		{
 			if (!waitingLists.TryGetValue(node, out var value))
 			{
-				value = new ResourceGrant<TransferRequest>(context, Location(), AssociatedObject(), contextSelector.a(), queueEntry);
+				value = new TypedExecutionContext<TransferRequest>(context, Location(), AssociatedObject(), contextSelector.ContextObject(), queueEntry);
 				waitingLists.Add(node, value);
 			}
 			return value;
@@ -454,14 +454,14 @@ namespace App.Experiments
 					{
 						if (TokenSpace().TraceFlag)
 						{
-							string message = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+							string message = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 							TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message);
 						}
 						if (!Location().TryConfirmDestination(AssociatedObject(), candidates[index].GetCandidate()))
 						{
 							if (TokenSpace().TraceFlag)
 							{
-								string message2 = string.Format(ResourceStrings.atD(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+								string message2 = string.Format(ResourceStrings.atD(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 								TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message2);
 							}
 							node = null;
@@ -474,7 +474,7 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message3 = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+					string message3 = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message3);
 				}
 				nodeSelector.TryGetCandidate(node, out var candidate);
@@ -482,7 +482,7 @@ namespace App.Experiments
 				{
 					if (TokenSpace().TraceFlag)
 					{
-						string message4 = string.Format(ResourceStrings.atD(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+						string message4 = string.Format(ResourceStrings.atD(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 						TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message4);
 					}
 					node = null;
@@ -514,14 +514,14 @@ namespace App.Experiments
 				{
 					if (TokenSpace().TraceFlag)
 					{
-						string message5 = string.Format(ResourceStrings.atA(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().b());
+						string message5 = string.Format(ResourceStrings.atA(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 						TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message5);
 					}
 					nodeSelector.TryGetCandidate(node, out var selected);
 					Blocker()?.RefreshConstraints(node, selected);
 				}
-				TokenSpace().GetPendingTransfer()?.M();
-				modelRun.A(constraintRecord);
+				TokenSpace().GetPendingTransfer()?.RemoveConstraint();
+				modelRun.EndConstraintRecord(constraintRecord);
 				// Completion runs through the calendar event; its callback returns the request to
 				// the pool.
 				modelRun.Clock().c(completionEvent);
@@ -532,10 +532,10 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message6 = string.Format(ResourceStrings.RouteRequestWaitingToBeAssignedDestinationNode(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidateSet().b());
+					string message6 = string.Format(ResourceStrings.RouteRequestWaitingToBeAssignedDestinationNode(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message6);
 				}
-				queueEntry = modelRun.byE.A(this);
+				queueEntry = modelRun.transferRequestPopulation.Acquire(this);
 				Location().EnqueueRouteRequest(queueEntry);
 			}
 			return false;
@@ -560,11 +560,11 @@ namespace App.Experiments
 			SetReleased(true);
 			if (TokenSpace().TraceFlag)
 			{
-				string message = string.Format(ResourceStrings.RouteRequestCancellingRequest(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidateSet().b());
+				string message = string.Format(ResourceStrings.RouteRequestCancellingRequest(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 				TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message);
 			}
-			TokenSpace().GetPendingTransfer()?.M();
-			modelRun.A(constraintRecord);
+			TokenSpace().GetPendingTransfer()?.RemoveConstraint();
+			modelRun.EndConstraintRecord(constraintRecord);
 			AssociatedObject().SetTransferSource(null);
 			AssociatedObject().DestinationNode?.NotifyFlowEntered(AssociatedObject());
 			Location().RequeueRouteRequest(queueEntry);
@@ -591,9 +591,9 @@ namespace App.Experiments
 		{
 			if (constraintCheckEvent == null)
 			{
-				constraintCheckEvent = modelRun.Clock().a().A();
+				constraintCheckEvent = modelRun.Clock().Pool().A();
 				constraintCheckEvent.SetCallback(constraintCheckCallback);
-				modelRun.Clock().E(constraintCheckEvent);
+				modelRun.Clock().EnqueueReady(constraintCheckEvent);
 			}
 		}
 
@@ -604,7 +604,7 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message = string.Format(ResourceStrings.RouteRequestCheckingRouteConstraintLogic(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidateSet().b());
+					string message = string.Format(ResourceStrings.RouteRequestCheckingRouteConstraintLogic(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message);
 				}
 				Blocker().CheckAllConstraintLogic();
@@ -622,7 +622,7 @@ namespace App.Experiments
 				{
 					if (TokenSpace().TraceFlag)
 					{
-						string message2 = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidatesView()[i].GetExpression().HierarchicalName, nodeSelector.GetCandidateSet().b());
+						string message2 = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidatesView()[i].GetExpression().HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 						TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message2);
 					}
 					Blocker().CheckLocationConstraints(nodeSelector.GetCandidatesView()[i].GetExpression(), nodeSelector.GetCandidatesView()[i]);
@@ -663,17 +663,17 @@ namespace App.Experiments
 				{
 					// An event is removed from the clock before it is handed back, so a returned
 					// event never fires.
-					modelRun.Clock().F(constraintCheckEvent);
-					modelRun.Z().A(constraintCheckEvent);
+					modelRun.Clock().Unschedule(constraintCheckEvent);
+					modelRun.GetEventPool().Return(constraintCheckEvent);
 					constraintCheckEvent = null;
 				}
-				Blocker().GetContext().aq().A(Blocker());
+				Blocker().GetContext().GetConstraintPool().Release(Blocker());
 				SetBlocker(null);
 			}
 			if (completionEvent != null)
 			{
-				modelRun.Clock().F(completionEvent);
-				modelRun.Z().A(completionEvent);
+				modelRun.Clock().Unschedule(completionEvent);
+				modelRun.GetEventPool().Return(completionEvent);
 				completionEvent = null;
 			}
 			nodeSelector.Dispose();
@@ -692,7 +692,7 @@ namespace App.Experiments
 		/// </summary>
 		public void Dispose()
 		{
-			modelRun.af().A(this);
+			modelRun.GetTransferRequestPool().Return(this);
 		}
 	}
 }

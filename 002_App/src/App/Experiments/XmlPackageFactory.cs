@@ -139,13 +139,13 @@ namespace App.Experiments
                 {
                     if (signingMode == Steps2.ContainerSigning.Signed)
                     {
-                        return ComponentExtensions.StreamTransforms.A(mainStream);
+                        return ComponentExtensions.StreamTransforms.Wrap(mainStream);
                     }
 
                     return mainStream;
                 }
                 // Read and Query both decode through the same transform.
-                return ComponentExtensions.StreamTransforms.a(mainStream);
+                return ComponentExtensions.StreamTransforms.Unwrap(mainStream);
             }
 
             public void Dispose()

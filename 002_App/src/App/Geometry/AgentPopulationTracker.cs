@@ -137,7 +137,7 @@ namespace App.Geometry
             }
 
             Textures.DataSourceInfo dataSource = this.networkView.GetViewFor((object)agent.ElementDefinition as Storage.IExportContext2);
-            if (dataSource != null && dataSource.ca())
+            if (dataSource != null && dataSource.ShowsLabel())
             {
                 return true;
             }

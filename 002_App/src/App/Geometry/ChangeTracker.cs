@@ -17,7 +17,7 @@ namespace App.Geometry
     /// the items, their layers and the selection, collects the changes made to them and tells its
     /// listeners, and writes and reads the items as XML.
     /// </summary>
-    internal class ChangeTracker : IDisposable
+    internal partial class ChangeTracker : IDisposable
     {
         #region Nested types
 
@@ -42,6 +42,14 @@ namespace App.Geometry
             /// The item went with the rest of the drawing's content.
             /// </summary>
             Cleared = 1,
+            /// <summary>
+            /// The object the item shows left the model; the item is kept in case it comes back.
+            /// </summary>
+            Deactivate = 2,
+            /// <summary>
+            /// The item went with the item it is attached to.
+            /// </summary>
+            Detach = 3,
         }
 
         /// <summary>
@@ -200,6 +208,8 @@ namespace App.Geometry
             selection.Remove(item);
             layers.Remove(item);
             pendingChanges.RemoveAll(change => change.Object == item);
+            RemoveDisplay(item);
+            OnObjectRemoved(item, kind);
             deleted?.Invoke(this, item);
             RaiseModelEntityChanged(null);
             return true;
@@ -374,7 +384,7 @@ namespace App.Geometry
             {
                 InvalidateSymbol();
             }
-            if (raiseNow)
+            if (raiseNow && !AreUpdatesSuspended())
             {
                 RaiseModelEntityChanged(container == null ? null : pendingChanges.ToList());
             }

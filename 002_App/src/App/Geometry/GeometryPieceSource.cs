@@ -27,7 +27,7 @@ namespace App.Geometry
             // name is null.
             if (node != null && Materials != null)
             {
-                return Materials.GetMaterial(node.ParentGroup()).Name;
+                return Materials.GetMaterial(node.ParentGroup).Name;
             }
             return null;
         }

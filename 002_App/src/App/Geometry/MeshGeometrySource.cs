@@ -222,7 +222,7 @@ namespace App.Geometry {
 		public void WriteGeometryXml(XmlWriter xmlWriter, SymbolExportWriter exportWriter, string name) {
 			xmlWriter.WriteStartElement(DataElementName);
 			name ??= "Geometry";
-			IArchiveEntry entry = exportWriter.Archive().CreateEntry("Data\\Geometry\\" + name + ".s3d");
+			IArchiveEntry entry = exportWriter.Archive.CreateEntry("Data\\Geometry\\" + name + ".s3d");
 			using (Stream stream = entry.OpenWriteStream()) {
 				WriteDataStream(stream);
 			}
@@ -383,7 +383,7 @@ namespace App.Geometry {
 					// new root and 0 in the other slots.
 					editable.SkeletalVertices2 = Enumerable.Repeat(new SkeletalVert {
 						Index0 = (ushort)num,
-						Weight0 = 1.0
+						Weight0 = 1.0F
 					}, editable.Vertices2.Count).ToList();
 				}
 			}

@@ -23,6 +23,7 @@ using Visuals;
 using Xml;
 using ElementDefinition = Hosting.ElementDefinition;
 using ExecutionContext = Calendars.ExecutionContext;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
 
 namespace App.Inventory
 {
@@ -130,7 +131,7 @@ namespace App.Inventory
         {
             // Values read below 189 get ShowCount set to True, and this is assigned before the
             // base load runs.
-            if (context.L() < 189)
+            if (context.GetFileVersion() < 189)
             {
                 this.GetShowCount().ejP = BooleanType.True.ToString();
             }
@@ -149,7 +150,7 @@ namespace App.Inventory
         {
             // The check event starts inactive and only runs ProcessQueue. The queue is rescanned
             // when this event fires or when a new entry arrives.
-            this.checkEvent = run.Z().A();
+            this.checkEvent = run.GetEventPool().Rent();
             this.checkEvent.SetActive(false);
             this.checkEvent.SetCallback(new TableRowHandler(this.OnCheckEvent));
         }
@@ -188,7 +189,7 @@ namespace App.Inventory
         /// </summary>
         internal void ForwardFirstQueueEntity(QueueEntry<BatchMatcher> entry)
         {
-            this.GetFirstQueue().InsertItemWithRank(entry, this.GetModelContext().d());
+            this.GetFirstQueue().InsertItemWithRank(entry, this.GetModelContext().CurrentHours());
             if (this.GetRunContext().bP())
             {
                 this.RemoveQueueWatcher();
@@ -203,7 +204,7 @@ namespace App.Inventory
         /// </summary>
         internal void ForwardFirstQueueEntity(QueueEntry<QueueingMember> entry)
         {
-            this.GetSecondQueue().InsertItemWithRank(entry, this.GetModelContext().d());
+            this.GetSecondQueue().InsertItemWithRank(entry, this.GetModelContext().CurrentHours());
             if (this.GetRunContext().bP())
             {
                 this.RemoveQueueWatcher();
@@ -225,7 +226,7 @@ namespace App.Inventory
             // The event is handed on only when it is not already scheduled, so repeated calls
             // leave no more than one pending check.
             if (!this.IsCheckScheduled())
-                this.GetModelContext().D(this.checkEvent);
+                this.GetModelContext().ScheduleDeferredNow(this.checkEvent);
         }
 
         internal void BeginQueueHold()
@@ -273,7 +274,7 @@ namespace App.Inventory
         {
             // The pending check event is taken off the clock before the base state is cleared, so
             // it cannot fire against emptied queues.
-            this.GetRunContext().Clock().F(this.checkEvent);
+            this.GetRunContext().Clock().Unschedule(this.checkEvent);
             base.Clear(mode);
         }
 
@@ -358,55 +359,55 @@ namespace App.Inventory
         public BillOfMaterialsDefinition(ServiceContainer services)
             : base("BillOfMaterials", services)
         {
-            this.SetDescription(ResourceStrings.ElementDescriptionBillOfMaterials());
+            this.SetDescription(ResourceStrings.ElementDescriptionBillOfMaterials);
             // A product's component rows. The row may be empty, since a value is not required.
             RepeatingPropertyDefinition components =
             new RepeatingPropertyDefinition("Components", this)
             {
-                DisplayName = ResourceStrings.CS(),
-                Description = ResourceStrings.Cr(),
+                DisplayName = ResourceStrings.BillOfMaterials_Components_DisplayName,
+                Description = ResourceStrings.BillOfMaterials_Components_Description,
                 CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false
             };
             PropertyGroup basicGroup = new PropertyGroup();
-            basicGroup.Name = ResourceStrings.ct();
-            basicGroup.Description = ResourceStrings.ct();
+            basicGroup.Name = ResourceStrings.CategoryName_ComponentInformation;
+            basicGroup.Description = ResourceStrings.CategoryName_ComponentInformation;
             basicGroup.InitiallyExpanded = true;
             PropertyGroup basic = basicGroup;
             components.Definitions.A(basic);
             PropertyGroup validityGroup = new PropertyGroup();
-            validityGroup.Name = ResourceStrings.dF();
-            validityGroup.Description = ResourceStrings.dF();
+            validityGroup.Name = ResourceStrings.CategoryName_ValidityConstraints;
+            validityGroup.Description = ResourceStrings.CategoryName_ValidityConstraints;
             validityGroup.InitiallyExpanded = false;
             PropertyGroup validity = validityGroup;
             components.Definitions.A(validity);
             PropertyDefinition componentId = new PropertyDefinition("ComponentID")
             {
-                DisplayName = ResourceStrings.CR(),
-                Description = ResourceStrings.Cq(),
+                DisplayName = ResourceStrings.BillOfMaterials_ComponentID_DisplayName,
+                Description = ResourceStrings.BillOfMaterials_ComponentID_Description,
                 CategoryName = basic.Name,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
             ElementReferenceProperty materialName = new ElementReferenceProperty("MaterialName", typeof(InventoryElement2))
             {
-                DisplayName = ResourceStrings.CU(),
-                Description = ResourceStrings.Ct(),
+                DisplayName = ResourceStrings.BillOfMaterials_MaterialName_DisplayName,
+                Description = ResourceStrings.BillOfMaterials_MaterialName_Description,
                 CategoryName = basic.Name,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
             EnumProperty inventorySiteType = new EnumProperty("InventorySiteType", typeof(InventorySiteType))
             {
-                DisplayName = ResourceStrings.CT(),
-                Description = ResourceStrings.Cs(),
+                DisplayName = ResourceStrings.BillOfMaterials_InventorySiteType_DisplayName,
+                Description = ResourceStrings.BillOfMaterials_InventorySiteType_Description,
                 CategoryName = basic.Name,
                 DefaultString = default(InventorySiteType).ToString()
             };
             ObjectReferenceProperty siteObjectNameProperty = new ObjectReferenceProperty("SiteObjectName")
             {
-                DisplayName = ResourceStrings.CX(),
-                Description = ResourceStrings.Cw(),
+                DisplayName = ResourceStrings.BillOfMaterials_SiteObjectName_DisplayName,
+                Description = ResourceStrings.BillOfMaterials_SiteObjectName_Description,
                 CategoryName = basic.Name,
                 DefaultString = string.Empty,
                 RequiredValue = false
@@ -419,45 +420,45 @@ namespace App.Inventory
             // the default.
             NumericProperty quantity = new NumericProperty("Quantity", NumericDataType.Real, "1.0")
             {
-                DisplayName = ResourceStrings.CV(),
-                Description = ResourceStrings.Cu(),
+                DisplayName = ResourceStrings.BillOfMaterials_Quantity_DisplayName,
+                Description = ResourceStrings.BillOfMaterials_Quantity_Description,
                 CategoryName = basic.Name,
                 DefaultString = "1.0"
             };
             EnumProperty quantityType = new EnumProperty("QuantityType", typeof(ComponentQuantityType))
             {
-                DisplayName = ResourceStrings.CW(),
-                Description = ResourceStrings.Cv(),
+                DisplayName = ResourceStrings.BillOfMaterials_QuantityType_DisplayName,
+                Description = ResourceStrings.BillOfMaterials_QuantityType_Description,
                 CategoryName = basic.Name,
                 DefaultString = default(ComponentQuantityType).ToString()
             };
             BooleanPropertyDefinition allowMixing = new BooleanPropertyDefinition("AllowMixing")
             {
-                DisplayName = ResourceStrings.CQ(),
-                Description = ResourceStrings.Cp(),
+                DisplayName = ResourceStrings.BillOfMaterials_AllowMixing_DisplayName,
+                Description = ResourceStrings.BillOfMaterials_AllowMixing_Description,
                 CategoryName = basic.Name,
                 DefaultString = "False"
             };
             DateTimePropertyDefinition validFromDate = new DateTimePropertyDefinition("ValidFromDate")
             {
-                DisplayName = ResourceStrings.CY(),
-                Description = ResourceStrings.Cx(),
+                DisplayName = ResourceStrings.BillOfMaterials_ValidFromDate_DisplayName,
+                Description = ResourceStrings.BillOfMaterials_ValidFromDate_Description,
                 CategoryName = validity.Name,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
             DateTimePropertyDefinition validToDate = new DateTimePropertyDefinition("ValidToDate")
             {
-                DisplayName = ResourceStrings.cA(),
-                Description = ResourceStrings.Cz(),
+                DisplayName = ResourceStrings.BillOfMaterials_ValidToDate_DisplayName,
+                Description = ResourceStrings.BillOfMaterials_ValidToDate_Description,
                 CategoryName = validity.Name,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
             ExpressionProperty validityCondition = new ExpressionProperty("ValidityCondition")
             {
-                DisplayName = ResourceStrings.CZ(),
-                Description = ResourceStrings.Cy(),
+                DisplayName = ResourceStrings.BillOfMaterials_ValidityCondition_DisplayName,
+                Description = ResourceStrings.BillOfMaterials_ValidityCondition_Description,
                 CategoryName = validity.Name,
                 DefaultString = string.Empty,
                 RequiredValue = false
@@ -629,11 +630,11 @@ namespace App.Inventory
         {
             // The number of rows is resolved at run time, so a zero count leaves the component
             // list empty.
-            int rowCount = this.element.GetElementSetting().A(this, this.ParentRunSpace, this);
+            int rowCount = this.element.GetElementSetting().GetRowCount(this, this.ParentRunSpace, this);
             this.components.Capacity = rowCount;
             for (int row = 0; row < rowCount; ++row)
             {
-                using (ResolutionScope scope = this.element.GetElementSetting().A(row, this, this.ParentRunSpace, this, StatisticsOption.Option0))
+                using (ResolutionScope scope = this.element.GetElementSetting().CreateRowScope(row, this, this.ParentRunSpace, this, StatisticsOption.Option0))
                 {
                     // Handle indexes follow the order the definition added the columns:
                     // ComponentID through ValidityCondition.
@@ -658,7 +659,7 @@ namespace App.Inventory
                         this, materialHandle, row, false, false);
                     // The site type is read only when the material resolves and has inventory
                     // enabled. Otherwise the default type applies and no site object is resolved.
-                    InventorySiteType siteType = inventory?.IsInventoryEnabled() == true
+                    InventorySiteType siteType = inventory?.IsInventoryEnabled == true
                         ? (InventorySiteType) siteTypeHandle.ResolveEnum(this, this.ParentRunSpace, row)
                         : default(InventorySiteType);
                     FixedObjectRunSpace site;
@@ -682,7 +683,7 @@ namespace App.Inventory
                             break;
                     }
 
-                    double quantity = quantityHandle.Resolve(this, this.ParentRunSpace, row).A();
+                    double quantity = quantityHandle.Resolve(this, this.ParentRunSpace, row).GetNumber();
                     ComponentQuantityType quantityType = (ComponentQuantityType) quantityTypeHandle.ResolveEnum(this, this.ParentRunSpace, row);
                     // Any value above 0.0 counts as allowing mixing.
                     bool allowMixing = (double) allowMixingHandle.Resolve(this, this.ParentRunSpace, row) > 0.0;
@@ -690,10 +691,10 @@ namespace App.Inventory
                     // to-date up to positive infinity. Comparisons against the clock therefore
                     // always pass on a missing side.
                     double validFrom = hasValidFrom
-                        ? validFromHandle.Resolve(this, this.ParentRunSpace, row).A()
+                        ? validFromHandle.Resolve(this, this.ParentRunSpace, row).GetNumber()
                         : double.NegativeInfinity;
                     double validTo = hasValidTo
-                        ? validToHandle.Resolve(this, this.ParentRunSpace, row).A()
+                        ? validToHandle.Resolve(this, this.ParentRunSpace, row).GetNumber()
                         : double.PositiveInfinity;
                     // A row whose material does not resolve is skipped. List positions can then
                     // differ from table rows, which is why the row number travels with each entry.
@@ -721,56 +722,56 @@ namespace App.Inventory
         public BillOfMaterialsGroupDefinition(ServiceContainer services)
             : base("BillOfMaterialsGroup", services)
         {
-            this.SetDescription(ResourceStrings.ElementDescriptionBillOfMaterialsGroup());
+            this.SetDescription(ResourceStrings.ElementDescriptionBillOfMaterialsGroup);
             // Alternative lists for one product, each with its own validity window and condition.
             RepeatingPropertyDefinition alternatives =
             new RepeatingPropertyDefinition("AlternativeBOMs", this)
             {
-                DisplayName = ResourceStrings.cB(),
-                Description = ResourceStrings.ca(),
+                DisplayName = ResourceStrings.BillOfMaterialsGroup_AlternativeBOMs_DisplayName,
+                Description = ResourceStrings.BillOfMaterialsGroup_AlternativeBOMs_Description,
                 CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false
             };
             PropertyGroup basicGroup = new PropertyGroup();
-            basicGroup.Name = ResourceStrings.cq();
-            basicGroup.Description = ResourceStrings.cq();
+            basicGroup.Name = ResourceStrings.CategoryName_AlternativeBOMInformation;
+            basicGroup.Description = ResourceStrings.CategoryName_AlternativeBOMInformation;
             basicGroup.InitiallyExpanded = true;
             PropertyGroup basic = basicGroup;
             alternatives.Definitions.A(basic);
             PropertyGroup validityGroup = new PropertyGroup();
-            validityGroup.Name = ResourceStrings.dF();
-            validityGroup.Description = ResourceStrings.dF();
+            validityGroup.Name = ResourceStrings.CategoryName_ValidityConstraints;
+            validityGroup.Description = ResourceStrings.CategoryName_ValidityConstraints;
             validityGroup.InitiallyExpanded = false;
             PropertyGroup validity = validityGroup;
             alternatives.Definitions.A(validity);
             ElementReferenceProperty bomName = new ElementReferenceProperty("BOMName", typeof(BillOfMaterialsElement))
             {
-                DisplayName = ResourceStrings.cC(),
-                Description = ResourceStrings.cb(),
+                DisplayName = ResourceStrings.BillOfMaterialsGroup_BOMName_DisplayName,
+                Description = ResourceStrings.BillOfMaterialsGroup_BOMName_Description,
                 CategoryName = basic.Name,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
             DateTimePropertyDefinition validFromDate = new DateTimePropertyDefinition("ValidFromDate")
             {
-                DisplayName = ResourceStrings.cD(),
-                Description = ResourceStrings.cc(),
+                DisplayName = ResourceStrings.BillOfMaterialsGroup_ValidFromDate_DisplayName,
+                Description = ResourceStrings.BillOfMaterialsGroup_ValidFromDate_Description,
                 CategoryName = validity.Name,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
             DateTimePropertyDefinition validToDate = new DateTimePropertyDefinition("ValidToDate")
             {
-                DisplayName = ResourceStrings.cF(),
-                Description = ResourceStrings.ce(),
+                DisplayName = ResourceStrings.BillOfMaterialsGroup_ValidToDate_DisplayName,
+                Description = ResourceStrings.BillOfMaterialsGroup_ValidToDate_Description,
                 CategoryName = validity.Name,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
             ExpressionProperty validityCondition = new ExpressionProperty("ValidityCondition")
             {
-                DisplayName = ResourceStrings.cE(),
-                Description = ResourceStrings.cd(),
+                DisplayName = ResourceStrings.BillOfMaterialsGroup_ValidityCondition_DisplayName,
+                Description = ResourceStrings.BillOfMaterialsGroup_ValidityCondition_Description,
                 CategoryName = validity.Name,
                 DefaultString = string.Empty,
                 RequiredValue = false
@@ -855,11 +856,11 @@ namespace App.Inventory
         private void LoadAlternatives()
         {
             // A zero row count leaves the alternatives list empty.
-            int rowCount = this.element.GetGroupSetting().A(this, this.ParentRunSpace, this);
+            int rowCount = this.element.GetGroupSetting().GetRowCount(this, this.ParentRunSpace, this);
             this.alternatives.Capacity = rowCount;
             for (int row = 0; row < rowCount; ++row)
             {
-                using (ResolutionScope scope = this.element.GetGroupSetting().A(row, this, this.ParentRunSpace, this, StatisticsOption.Option0))
+                using (ResolutionScope scope = this.element.GetGroupSetting().CreateRowScope(row, this, this.ParentRunSpace, this, StatisticsOption.Option0))
                 {
                     ElementHandle<ElementPropertyInstance> bomHandle = scope.CreateHandle<ElementPropertyInstance>(0);
                     ElementHandle<RealExpression> validFromHandle = scope.CreateHandle<RealExpression>(1);
@@ -871,8 +872,8 @@ namespace App.Inventory
                     BillOfMaterialsRunSpace billOfMaterials = ElementResolver.ResolveSpecificElementByProperty<BillOfMaterialsRunSpace, ElementPropertyInstance>(
                         this, bomHandle, row, false, false);
                     // Missing bounds become infinite, the same as for component rows.
-                    double validFrom = hasValidFrom ? validFromHandle.Resolve(this, this.ParentRunSpace, row).A() : double.NegativeInfinity;
-                    double validTo = hasValidTo ? validToHandle.Resolve(this, this.ParentRunSpace, row).A() : double.PositiveInfinity;
+                    double validFrom = hasValidFrom ? validFromHandle.Resolve(this, this.ParentRunSpace, row).GetNumber() : double.NegativeInfinity;
+                    double validTo = hasValidTo ? validToHandle.Resolve(this, this.ParentRunSpace, row).GetNumber() : double.PositiveInfinity;
                     // An alternative whose list does not resolve is dropped. The row is kept so
                     // the entry still points at its table row.
                     if (billOfMaterials != null)

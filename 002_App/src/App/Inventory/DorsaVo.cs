@@ -30,6 +30,7 @@ using ElementRunSpace = LogExpressions.ElementRunSpace;
 using TransferRequest = App.Experiments.TransferRequest;
 using ExecutionContext = Calendars.ExecutionContext;
 using ElementDefinition = Hosting.ElementDefinition;
+using PooledRunSpace = DataTable2.PooledRunSpace;
 
 namespace App.Inventory
 {
@@ -38,14 +39,14 @@ namespace App.Inventory
 		public RoutingGroupDefinition(ServiceContainer services) : base("RoutingGroup", services)
 		{
 			//Authorship section:
-			this.SetDescription(ResourceStrings.ElementDescriptionRoutingGroup());
+			this.SetDescription(ResourceStrings.ElementDescriptionRoutingGroup);
 
 			//Structure section:
 			NodeListPropertyDefinition nodeListNameProperty = new NodeListPropertyDefinition("DestinationNodeListName")
 			{
 				DisplayName = ResourceStrings.RoutingGroup_DestinationNodeListName_DisplayName,
 				Description = ResourceStrings.RoutingGroup_DestinationNodeListName_Description,
-				CategoryName = ResourceStrings.StandardPropertiesCategory(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = String.Empty,
 				RequiredValue = false
 			};
@@ -54,7 +55,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.RoutingGroup_RouteRequestRankingRule_DisplayName,
 				Description = ResourceStrings.RoutingGroup_RouteRequestRankingRule_Description,
-				CategoryName = ResourceStrings.StandardPropertiesCategory(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = QueueRanking.FirstInFirstOut.ToString()
 			};
 
@@ -67,7 +68,7 @@ namespace App.Inventory
 			};
 			// The ranking expression is only shown when the ranking rule's numeric value is
 			// greater than 1. Rules at 0 or 1 do not use an expression.
-			expressionProperty.switchNumericProperty = rankingRuleProperty;
+			expressionProperty.SwitchProperty = rankingRuleProperty;
 			expressionProperty.SwitchNumericCondition = SwitchNumericConditions.GreaterThan;
 			expressionProperty.SetSwitchValue(1d);
 			expressionProperty.RequiredValue = false;
@@ -76,7 +77,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.RoutingGroup_RouteRequestDynamicSelectionRule_DisplayName,
 				Description = ResourceStrings.RoutingGroup_RouteRequestDynamicSelectionRule_Description,
-				CategoryName = ResourceStrings.StandardPropertiesCategory()
+				CategoryName = ResourceStrings.CategoryName_BasicLogic
 			};
 
 			ElementReferenceProperty onPreQueueSearchProcessProperty = new ElementReferenceProperty("OnStartingRouteRequestQueueSearchProcess", typeof(ProcessElement))
@@ -192,7 +193,7 @@ namespace App.Inventory
 			// Items can be removed from this queue, which RequeueRouteRequest relies on.
 			routeRequestQueue.CanRemove = true;
 
-			this.GetStates().AddDefinition(routeRequestQueue);
+			this.GetStates().AppendState(routeRequestQueue);
 
 			//Behavior section:
 			Recording.EventDefinition assigningDestinationProcessTrigger = new Recording.EventDefinition(
@@ -226,47 +227,47 @@ namespace App.Inventory
 			// ignoring case.
 			if ((context.GetFileVersion() < 44) && StringExtensions.IsSameIgnoreCaseAlt(PropertyName, "RankingRule"))
 			{
-				return this.GetRootPropertyGroup().Find("RouteRequestRankingRule", FactoryFlag.Flag0);
+				return this.GetRootPropertyGroup().FindProperty("RouteRequestRankingRule", FactoryFlag.Flag0);
 			}
 			if ((context.GetFileVersion() < 44) && StringExtensions.IsSameIgnoreCaseAlt(PropertyName, "RankingExpression"))
 			{
-				return this.GetRootPropertyGroup().Find("RouteRequestRankingExpression", FactoryFlag.Flag0);
+				return this.GetRootPropertyGroup().FindProperty("RouteRequestRankingExpression", FactoryFlag.Flag0);
 			}
 			if ((context.GetFileVersion() < 45) && StringExtensions.IsSameIgnoreCaseAlt(PropertyName, "BlockedCondition"))
 			{
-				return this.GetRootPropertyGroup().Find("DestinationBlockedCondition", FactoryFlag.Flag0);
+				return this.GetRootPropertyGroup().FindProperty("DestinationBlockedCondition", FactoryFlag.Flag0);
 			}
 			if ((context.GetFileVersion() < 118) && StringExtensions.IsSameIgnoreCaseAlt(PropertyName, "NodeListName"))
 			{
-				return this.GetRootPropertyGroup().Find("DestinationNodeListName", FactoryFlag.Flag0);
+				return this.GetRootPropertyGroup().FindProperty("DestinationNodeListName", FactoryFlag.Flag0);
 			}
 			if ((context.GetFileVersion() < 119) && StringExtensions.IsSameIgnoreCaseAlt(PropertyName, "SelectRouteRequestsTriggers"))
 			{
-				return this.GetRootPropertyGroup().Find("EvaluateRouteRequestsTriggers", FactoryFlag.Flag0);
+				return this.GetRootPropertyGroup().FindProperty("EvaluateRouteRequestsTriggers", FactoryFlag.Flag0);
 			}
 			if ((context.GetFileVersion() < 119) && StringExtensions.IsSameIgnoreCaseAlt(PropertyName, "SelectRouteRequestsTriggeringEventName"))
 			{
 				// The trigger name and condition are columns of the repeating group, so they are
 				// looked up inside its definitions rather than in the root group.
-				RepeatingPropertyDefinition advancedTriggerProp = this.GetRootPropertyGroup().Find("EvaluateRouteRequestsTriggers", FactoryFlag.Flag0) as RepeatingPropertyDefinition;
-				return advancedTriggerProp.Definitions.Find("EvaluateRouteRequestsTriggeringEventName", FactoryFlag.Flag0);
+				RepeatingPropertyDefinition advancedTriggerProp = this.GetRootPropertyGroup().FindProperty("EvaluateRouteRequestsTriggers", FactoryFlag.Flag0) as RepeatingPropertyDefinition;
+				return advancedTriggerProp.Definitions.FindProperty("EvaluateRouteRequestsTriggeringEventName", FactoryFlag.Flag0);
 			}
 			if ((context.GetFileVersion() < 119) && StringExtensions.IsSameIgnoreCaseAlt(PropertyName, "SelectRouteRequestsTriggerCondition"))
 			{
-				RepeatingPropertyDefinition advancedTriggerProp = this.GetRootPropertyGroup().Find("EvaluateRouteRequestsTriggers", FactoryFlag.Flag0) as RepeatingPropertyDefinition;
-				return advancedTriggerProp.Definitions.Find("EvaluateRouteRequestsTriggerCondition", FactoryFlag.Flag0);
+				RepeatingPropertyDefinition advancedTriggerProp = this.GetRootPropertyGroup().FindProperty("EvaluateRouteRequestsTriggers", FactoryFlag.Flag0) as RepeatingPropertyDefinition;
+				return advancedTriggerProp.Definitions.FindProperty("EvaluateRouteRequestsTriggerCondition", FactoryFlag.Flag0);
 			}
 			if ((context.GetFileVersion() < 133) && StringExtensions.IsSameIgnoreCaseAlt(PropertyName, "DynamicSelectionRule"))
 			{
-				return this.GetRootPropertyGroup().Find("RouteRequestDynamicSelectionRule", FactoryFlag.Flag0);
+				return this.GetRootPropertyGroup().FindProperty("RouteRequestDynamicSelectionRule", FactoryFlag.Flag0);
 			}
 			if ((context.GetFileVersion() < 182) && StringExtensions.IsSameIgnoreCaseAlt(PropertyName, "OnConfirmingDestinationNodeAssignmentProcess"))
 			{
-				return this.GetRootPropertyGroup().Find("OnConfirmingDestinationAssignmentProcess", FactoryFlag.Flag0);
+				return this.GetRootPropertyGroup().FindProperty("OnConfirmingDestinationAssignmentProcess", FactoryFlag.Flag0);
 			}
 			if ((context.GetFileVersion() < 182) && StringExtensions.IsSameIgnoreCaseAlt(PropertyName, "OnDestinationNodeAssignedProcess"))
 			{
-				return this.GetRootPropertyGroup().Find("OnAssignedDestinationProcess", FactoryFlag.Flag0);
+				return this.GetRootPropertyGroup().FindProperty("OnAssignedDestinationProcess", FactoryFlag.Flag0);
 			}
 
 			return base.GetPropertyForLoad(PropertyName, context);
@@ -374,7 +375,7 @@ namespace App.Inventory
 			: base(associatedObject, modelRun, associatedElement)
 		{
 			_element = ElementDefinition as RoutingGroupElement;
-			_updateEvent = modelRun.GetEventPool().Allocate();
+			_updateEvent = modelRun.GetEventPool().Rent();
 			_updateEvent.SetActive(false);
 			_updateEvent.SetCallback(new TableRowHandler(this.OnUpdateEvent));
 			_constraintStateHandler = new EventHandler<ConstraintStateEventArgs>(this.OnConstraintStateChanged);
@@ -385,7 +386,7 @@ namespace App.Inventory
 			// The element itself is passed as context only when the run uses element context.
 			// Otherwise null is passed.
 			RoutingGroupRunSpace elementContext = GetRunContext().UsesElementContext() ? this : null;
-			using (PooledRunSpace rankingContext = GetRunContext().GetRunSpacePool().Acquire(entity, elementContext, ParentRunSpace, null))
+			using (PooledRunSpace rankingContext = GetRunContext().GetTokenRunSpacePool().Acquire(entity, elementContext, ParentRunSpace, null))
 			{
 				return ElementResolver.ResolveListInRunSpace(rankingContext, _element.GetNodeListName(), ParentRunSpace, Dorvetec.ListType.Node);
 			}
@@ -400,7 +401,7 @@ namespace App.Inventory
 				_nodeWatchers.Add(node, new NodeOccupancyWatcher(this, node));
 				if (_selectionSlots != null)
 				{
-					PooledRunSpace selectionContext = GetRunContext().GetRunSpacePool().Acquire(node, ParentRunSpace, ParentRunSpace, tableRowReferences);
+					PooledRunSpace selectionContext = GetRunContext().GetTokenRunSpacePool().Acquire(node, ParentRunSpace, ParentRunSpace, tableRowReferences);
 					ContextSelector selector = ContextSelector.Create(selectionContext, _element.GetDynamicSelectionRule());
 					RouteRequestCandidates candidates = new RouteRequestCandidates(this, node, selectionContext, selector);
 					_selectionSlots.Add(node, new SelectionSlot(selectionContext, selector, candidates));
@@ -440,7 +441,7 @@ namespace App.Inventory
 				{
 					// Any pending update is dropped because this pass already does the work it
 					// would have done.
-					GetModelContext().Cancel(_updateEvent);
+					GetModelContext().Unschedule(_updateEvent);
 					if (TraceFlag)
 					{
 						string message = string.Format(ResourceStrings.RoutingGroupCheckingRouteRequestQueue(), HierarchicalName, GetRouteRequestQueue().NumberInQueue.ToString());
@@ -511,7 +512,7 @@ namespace App.Inventory
 
 					QueueEntry<TransferRequest> selectedEntry = null;
 					TransferNode selectedNode = null;
-					ContextSelector selectedSelector = ContextSelector.None;
+					ContextSelector selectedSelector = ContextSelector.Empty;
 					int itemIndex;
 					EntryQueue<TransferRequest>.EntryEnumerator enumerator;
 
@@ -592,7 +593,7 @@ namespace App.Inventory
 								{
 									// Each node's selection rule picks among that node's
 									// candidates. The best pick across nodes then wins.
-									slot.selector.Prepare(slot.context, this, (EntityKind)GetRouteRequestQueue());
+									slot.selector.BeginSelection(slot.context, this, (EntityKind)GetRouteRequestQueue());
 									SelectedEntry<TransferRequest> chosen = slot.selector.Select(slot.candidates) as SelectedEntry<TransferRequest>;
 									if (chosen != null)
 									{
@@ -676,7 +677,7 @@ namespace App.Inventory
 			// pending update of any other kind is left as it is.
 			if (_updateEvent.IsScheduled() && _updateEvent.Kind() < 2)
 			{
-				GetModelContext().Cancel(_updateEvent);
+				GetModelContext().Unschedule(_updateEvent);
 			}
 			if (!_updateEvent.IsScheduled())
 			{
@@ -750,7 +751,7 @@ namespace App.Inventory
 			// A custom blocked condition is evaluated in a pooled run space for the entity, with
 			// the candidate node passed in. A result above zero counts as true.
 			RoutingGroupRunSpace elementContext = GetRunContext().UsesElementContext() ? this : null;
-			using (PooledRunSpace blockedContext = GetRunContext().GetRunSpacePool().Acquire(entity, elementContext, ParentRunSpace, null))
+			using (PooledRunSpace blockedContext = GetRunContext().GetTokenRunSpacePool().Acquire(entity, elementContext, ParentRunSpace, null))
 			{
 				return (double)_element.GetBlockedCondition().Evaluate(blockedContext, ParentRunSpace, null, node) > 0d;
 			}
@@ -887,7 +888,7 @@ namespace App.Inventory
 				}
 				// The all-blocked shortcut and the station-based availability check only apply
 				// while the blocked condition keeps its default value.
-				_usesDefaultBlockedCondition = _element.GetBlockedCondition().IsDefaultValue();
+				_usesDefaultBlockedCondition = _element.GetBlockedCondition().HasEquivalentStringValueToDefaultString();
 				_allRequestsRequireAvailable = true;
 				// Each trigger row whose event resolves gets a binding. Rows that resolve to null
 				// are skipped without an error.
@@ -897,12 +898,12 @@ namespace App.Inventory
 					ItemReference triggerReference = ElementResolver.ResolveAssignmentInElement(this, _element.GetTriggers(), this);
 					for (int triggerIndex = 0; triggerIndex < triggerCount; triggerIndex++)
 					{
-						using (ResolutionScope row = _element.GetTriggers().GetRow(triggerIndex, this, ParentRunSpace, this, StatisticsOption.Option0))
+						using (ResolutionScope row = _element.GetTriggers().CreateRowScope(triggerIndex, this, ParentRunSpace, this, StatisticsOption.Option0))
 						{
-							EventSource triggeringEvent = ElementResolver.ResolveChangeoverMatrixByProperty(this, row.GetColumn<LogExpressions.EventDefinition>(0), triggerIndex);
+							EventSource triggeringEvent = ElementResolver.ResolveChangeoverMatrixByProperty(this, row.CreateHandle<LogExpressions.EventDefinition>(0), triggerIndex);
 							if (triggeringEvent != null)
 							{
-								_connectionBindings.Add(new ConnectionBinding(this, triggeringEvent, row.GetColumn<NumericExpression>(1), triggerReference, triggerIndex));
+								_connectionBindings.Add(new ConnectionBinding(this, triggeringEvent, row.CreateHandle<NumericExpression>(1), triggerReference, triggerIndex));
 							}
 						}
 					}
@@ -923,7 +924,7 @@ namespace App.Inventory
 		{
 			// The pending update is cancelled first so that no callback runs against the state
 			// being cleared below.
-			GetRunContext().Clock().Cancel(_updateEvent);
+			GetRunContext().Clock().Unschedule(_updateEvent);
 			_selectionSlots = null;
 			_nodeKeys.Clear();
 			_startingSearchProcess = null;

@@ -18,6 +18,7 @@ using Xml;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
 using ExecutionContext = Calendars.ExecutionContext;
 using ElementDefinition = Hosting.ElementDefinition;
+using ListProperty = PropertyGrid.ListProperty;
 
 namespace App.Inventory
 {
@@ -31,24 +32,24 @@ namespace App.Inventory
         public ConstraintLogicDefinition(ServiceContainer services)
             : base("ConstraintLogic", services)
         {
-            this.SetDescription(ResourceStrings.ElementDescriptionConstraintLogic());
+            this.SetDescription(ResourceStrings.ElementDescriptionConstraintLogic);
 
             // The constraint table is optional, so an element with zero rows is valid. The
             // legacy-load step at 564 guards for that empty case.
             RepeatingPropertyDefinition columnsCategory =
                 new RepeatingPropertyDefinition("Constraints", this)
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicConstraintsDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicConstraintsDescription(),
-                    CategoryName = ResourceStrings.CategoryLogic(),
+                    DisplayName = ResourceStrings.ConstraintLogicConstraintsDisplayName,
+                    Description = ResourceStrings.ConstraintLogicConstraintsDescription,
+                    CategoryName = ResourceStrings.CategoryName_BasicLogic,
                     RequiredValue = false
                 };
 
             // Create these for later use.
             PropertyGroup inputControl_ResourceRow = new PropertyGroup()
             {
-                Name = ResourceStrings.CategoryResource(),
-                Description = ResourceStrings.CategoryResource(),
+                Name = ResourceStrings.CategoryName_ResourceInformation,
+                Description = ResourceStrings.CategoryName_ResourceInformation,
                 InitiallyExpanded = true,
             };
 
@@ -56,15 +57,15 @@ namespace App.Inventory
             // expanded, since it holds the columns that drive every row.
             PropertyGroup logControl_AdditionalRow = new PropertyGroup()
             {
-                Name = ResourceStrings.CategoryLogging(),
-                Description = ResourceStrings.CategoryLogging(),
+                Name = ResourceStrings.CategoryName_ConstraintLogging,
+                Description = ResourceStrings.CategoryName_ConstraintLogging,
                 InitiallyExpanded = false,
             };
 
             PropertyGroup ownershipControl_AdditionalRow = new PropertyGroup()
             {
-                Name = ResourceStrings.CategoryOwnership(),
-                Description = ResourceStrings.CategoryOwnership(),
+                Name = ResourceStrings.CategoryName_Ownership,
+                Description = ResourceStrings.CategoryName_Ownership,
                 InitiallyExpanded = false,
             };
 
@@ -81,8 +82,8 @@ namespace App.Inventory
             EnumProperty constraintControl_ConstraintTypeColumnDefinition =
                 new EnumProperty("ConstraintType", typeof(ConstraintType))
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicConstraintTypeDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicConstraintTypeDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicConstraintTypeDisplayName,
+                    Description = ResourceStrings.ConstraintLogicConstraintTypeDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = ConstraintType.Material.ToString()
                 };
@@ -90,8 +91,8 @@ namespace App.Inventory
             EnumProperty inputControl_MaterialConsumptionColumnDefinition =
                 new EnumProperty("MaterialConsumptionType", typeof(BOMActionRules))
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicMaterialConsumptionTypeDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicMaterialConsumptionTypeDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicMaterialConsumptionTypeDisplayName,
+                    Description = ResourceStrings.ConstraintLogicMaterialConsumptionTypeDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = BOMActionRules.Material.ToString()
                 };
@@ -108,8 +109,8 @@ namespace App.Inventory
             ElementReferenceProperty constraintControl_MaterialName =
                 new ElementReferenceProperty("MaterialName", typeof(InventoryElement2))
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicMaterialNameDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicMaterialNameDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicMaterialNameDisplayName,
+                    Description = ResourceStrings.ConstraintLogicMaterialNameDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = string.Empty,
                     RequiredValue = false
@@ -118,13 +119,13 @@ namespace App.Inventory
             // SetSwitchNumericValue. Both forms select values of the same BOMActionRules list.
             constraintControl_MaterialName.SwitchProperty = inputControl_MaterialConsumptionColumnDefinition;
             constraintControl_MaterialName.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            constraintControl_MaterialName.SwitchNumericValues = BOMActionRules.Material.ToString();
+            constraintControl_MaterialName.SwitchValues = BOMActionRules.Material.ToString();
 
             EnumProperty constraintControl_InventorySiteType =
                 new EnumProperty("InventorySiteType", typeof(InventorySiteType))
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicInventorySiteTypeDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicInventorySiteTypeDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicInventorySiteTypeDisplayName,
+                    Description = ResourceStrings.ConstraintLogicInventorySiteTypeDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = InventorySiteType.None.ToString()
                 };
@@ -132,13 +133,13 @@ namespace App.Inventory
             // same consumption rule.
             constraintControl_InventorySiteType.SwitchProperty = inputControl_MaterialConsumptionColumnDefinition;
             constraintControl_InventorySiteType.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
-            constraintControl_InventorySiteType.SwitchNumericValues = BOMActionRules.Material.ToString();
+            constraintControl_InventorySiteType.SwitchValues = BOMActionRules.Material.ToString();
 
             ObjectReferenceProperty constraintControl_InventorySiteObjectName =
                 new ObjectReferenceProperty("InventorySiteObjectName")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicInventorySiteObjectNameDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicInventorySiteObjectNameDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicInventorySiteObjectNameDisplayName,
+                    Description = ResourceStrings.ConstraintLogicInventorySiteObjectNameDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = string.Empty,
                     RequiredValue = false
@@ -152,8 +153,8 @@ namespace App.Inventory
             ElementReferenceProperty constraintControl_BOMName =
                 new ElementReferenceProperty("BOMName", typeof(BillOfMaterialsElement))
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicBOMNameDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicBOMNameDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicBOMNameDisplayName,
+                    Description = ResourceStrings.ConstraintLogicBOMNameDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = string.Empty,
                     RequiredValue = false
@@ -167,8 +168,8 @@ namespace App.Inventory
             ElementReferenceProperty constraintControl_BOMGroupSelection =
                 new ElementReferenceProperty("BOMGroupName", typeof(BillOfMaterialsGroupElement))
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicBOMGroupNameDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicBOMGroupNameDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicBOMGroupNameDisplayName,
+                    Description = ResourceStrings.ConstraintLogicBOMGroupNameDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = string.Empty,
                     RequiredValue = false
@@ -181,8 +182,8 @@ namespace App.Inventory
             ExpressionProperty constraintControl_MaterialQuantityColumnDefinition =
                 new ExpressionProperty("MaterialQuantity")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicMaterialQuantityDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicMaterialQuantityDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicMaterialQuantityDisplayName,
+                    Description = ResourceStrings.ConstraintLogicMaterialQuantityDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = "1.0"
                 };
@@ -195,8 +196,8 @@ namespace App.Inventory
             ExpressionProperty constraintControl_MaterialLotIDColumnDefinition =
                 new ExpressionProperty("MaterialLotID")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicMaterialLotIDDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicMaterialLotIDDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicMaterialLotIDDisplayName,
+                    Description = ResourceStrings.ConstraintLogicMaterialLotIDDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = string.Empty,
                     RequiredValue = false
@@ -210,8 +211,8 @@ namespace App.Inventory
             EnumProperty constraintControl_ResourceType =
                 new EnumProperty("ResourceType", typeof(ObjectSeizeType))
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicResourceTypeDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicResourceTypeDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicResourceTypeDisplayName,
+                    Description = ResourceStrings.ConstraintLogicResourceTypeDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = ObjectSeizeType.SpecificObject.ToString()
                 };
@@ -224,8 +225,8 @@ namespace App.Inventory
             ObjectReferenceProperty constraintControl_ResourceName =
                 new ObjectReferenceProperty("ResourceName")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicResourceNameDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicResourceNameDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicResourceNameDisplayName,
+                    Description = ResourceStrings.ConstraintLogicResourceNameDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = string.Empty
                 };
@@ -241,8 +242,8 @@ namespace App.Inventory
             ListProperty constraintControl_ResourceListName =
                 new ListProperty("ResourceListName", ListType.Object)
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicResourceListNameDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicResourceListNameDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicResourceListNameDisplayName,
+                    Description = ResourceStrings.ConstraintLogicResourceListNameDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = string.Empty,
                 };
@@ -253,8 +254,8 @@ namespace App.Inventory
             EnumProperty constraintControl_ResourceSelectionGoal =
                 new EnumProperty("ResourceSelectionGoal", typeof(SeizeSelectionGoal))
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicResourceSelectionGoalDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicResourceSelectionGoalDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicResourceSelectionGoalDisplayName,
+                    Description = ResourceStrings.ConstraintLogicResourceSelectionGoalDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = SeizeSelectionGoal.Random.ToString()
                 };
@@ -266,8 +267,8 @@ namespace App.Inventory
             ExpressionProperty constraintControl_ResourceSelectionExpressionColumnDefinition =
                 new ExpressionProperty("ResourceSelectionValueExpression")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicResourceSelectionValueExpressionDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicResourceSelectionValueExpressionDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicResourceSelectionValueExpressionDisplayName,
+                    Description = ResourceStrings.ConstraintLogicResourceSelectionValueExpressionDescription,
                     ParentProperty = constraintControl_ResourceSelectionGoal,
                     DefaultString = "Candidate.Object.Capacity.Remaining",
                     SupportForeignStates = true,
@@ -282,7 +283,7 @@ namespace App.Inventory
             constraintControl_ResourceSelectionExpressionColumnDefinition.SwitchNumericCondition = SwitchNumericConditions.NumericValueIsInList;
             // SwitchNumericValues takes a comma-separated list. Adding a goal that needs the
             // expression means appending its name here.
-            constraintControl_ResourceSelectionExpressionColumnDefinition.SwitchNumericValues =
+            constraintControl_ResourceSelectionExpressionColumnDefinition.SwitchValues =
                 SeizeSelectionGoal.SmallestValue.ToString() + "," + SeizeSelectionGoal.LargestValue.ToString();
 
             // Defaults of "1" for count and units mean a new resource row seizes one unit of one
@@ -290,8 +291,8 @@ namespace App.Inventory
             ExpressionProperty constraintControl_NumberOfResourcesColumnDefinition =
                 new ExpressionProperty("NumberOfResources")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicNumberOfResourcesDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicNumberOfResourcesDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicNumberOfResourcesDisplayName,
+                    Description = ResourceStrings.ConstraintLogicNumberOfResourcesDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = "1"
                 };
@@ -303,8 +304,8 @@ namespace App.Inventory
             ExpressionProperty constraintControl_UnitsPerResourceNameColumnDefinition =
                 new ExpressionProperty("UnitsPerResource")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicUnitsPerResourceDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicUnitsPerResourceDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicUnitsPerResourceDisplayName,
+                    Description = ResourceStrings.ConstraintLogicUnitsPerResourceDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = "1",
                     SupportForeignStates = true
@@ -318,8 +319,8 @@ namespace App.Inventory
             ExpressionProperty constraintControl_ResourceFilterNameColumnDefinition =
                 new ExpressionProperty("ResourceSelectionCondition")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicResourceSelectionConditionDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicResourceSelectionConditionDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicResourceSelectionConditionDisplayName,
+                    Description = ResourceStrings.ConstraintLogicResourceSelectionConditionDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = String.Empty,
                     SupportForeignStates = true,
@@ -335,8 +336,8 @@ namespace App.Inventory
             ExpressionProperty constraintControl_AdditionalRow_ConditionExpressionColumnDefinition =
                 new ExpressionProperty("ConditionExpression")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicConditionExpressionDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicConditionExpressionDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicConditionExpressionDisplayName,
+                    Description = ResourceStrings.ConstraintLogicConditionExpressionDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = string.Empty,
                     RequiredValue = false
@@ -349,8 +350,8 @@ namespace App.Inventory
             StringProperty constraintControl_MonitoringEventNameColumnDefinition =
                 new StringProperty("MonitoringEventName")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicMonitoringEventNameDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicMonitoringEventNameDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicMonitoringEventNameDisplayName,
+                    Description = ResourceStrings.ConstraintLogicMonitoringEventNameDescription,
                     CategoryName = inputControl_ResourceRow.Name,
                     DefaultString = string.Empty,
                     RequiredValue = false,
@@ -363,8 +364,8 @@ namespace App.Inventory
             ExpressionProperty logControl_ConstraintTypeDefinition =
                 new ExpressionProperty("LoggingConstraintType")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicLoggingConstraintTypeDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicLoggingConstraintTypeDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicLoggingConstraintTypeDisplayName,
+                    Description = ResourceStrings.ConstraintLogicLoggingConstraintTypeDescription,
                     CategoryName = logControl_AdditionalRow.Name,
                     DefaultString = string.Empty,
                     RequiredValue = false,
@@ -376,8 +377,8 @@ namespace App.Inventory
             ExpressionProperty logControl_ConstraintItemDefinition =
                 new ExpressionProperty("LoggingConstraintItem")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicLoggingConstraintItemDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicLoggingConstraintItemDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicLoggingConstraintItemDisplayName,
+                    Description = ResourceStrings.ConstraintLogicLoggingConstraintItemDescription,
                     CategoryName = logControl_AdditionalRow.Name,
                     DefaultString = string.Empty,
                     RequiredValue = false,
@@ -387,8 +388,8 @@ namespace App.Inventory
             ExpressionProperty logControl_ConstraintDescriptionDefinition =
                 new ExpressionProperty("LoggingConstraintDescription")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicLoggingConstraintDescriptionDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicLoggingConstraintDescriptionDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicLoggingConstraintDescriptionDisplayName,
+                    Description = ResourceStrings.ConstraintLogicLoggingConstraintDescriptionDescription,
                     CategoryName = logControl_AdditionalRow.Name,
                     DefaultString = string.Empty,
                     RequiredValue = false,
@@ -398,8 +399,8 @@ namespace App.Inventory
             EnumProperty ownershipControl_ConstraintScopeTypeDefinitionColumnDefinition =
                 new EnumProperty("ConstraintScope", typeof(ConstraintScope))
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicConstraintScopeDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicConstraintScopeDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicConstraintScopeDisplayName,
+                    Description = ResourceStrings.ConstraintLogicConstraintScopeDescription,
                     CategoryName = ownershipControl_AdditionalRow.Name,
                     DefaultString = ConstraintScope.StartOfProcessingState.ToString()
                 };
@@ -409,8 +410,8 @@ namespace App.Inventory
             ExpressionProperty ownershipControl_Requested_ItemColumnDefiniton =
                 new ExpressionProperty("RequestedItemCondition")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicRequestedItemConditionDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicRequestedItemConditionDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicRequestedItemConditionDisplayName,
+                    Description = ResourceStrings.ConstraintLogicRequestedItemConditionDescription,
                     CategoryName = ownershipControl_AdditionalRow.Name,
                     DefaultString = string.Empty,
                     RequiredValue = false,
@@ -426,8 +427,8 @@ namespace App.Inventory
             ExpressionProperty ownershipControl_SkipConstraintWhen_ExpressionDefinition =
                 new ExpressionProperty("SkipConstraintCondition")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicSkipConstraintConditionDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicSkipConstraintConditionDescription(),
+                    DisplayName = ResourceStrings.ConstraintLogicSkipConstraintConditionDisplayName,
+                    Description = ResourceStrings.ConstraintLogicSkipConstraintConditionDescription,
                     CategoryName = ownershipControl_AdditionalRow.Name,
                     DefaultString = string.Empty,
                     RequiredValue = false
@@ -466,18 +467,18 @@ namespace App.Inventory
             EnumProperty constraintControl_OwnerTypeDefinition = 
                 new EnumProperty("OwnerType", typeof(OwnerType))
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicOwnerTypeDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicOwnerTypeDescription(),
-                    CategoryName = ResourceStrings.CategoryOwnership(),
+                    DisplayName = ResourceStrings.ConstraintLogicOwnerTypeDisplayName,
+                    Description = ResourceStrings.ConstraintLogicOwnerTypeDescription,
+                    CategoryName = ResourceStrings.CategoryName_Ownership,
                     DefaultString = OwnerType.Entity.ToString()
                 };
 
             ObjectReferenceProperty constraintControl_OwnerObjectNameDefinition =
                 new ObjectReferenceProperty("OwnerObject")
                 {
-                    DisplayName = ResourceStrings.ConstraintLogicOwnerObjectDisplayName(),
-                    Description = ResourceStrings.ConstraintLogicOwnerObjectDescription(),
-                    CategoryName = ResourceStrings.CategoryOwnership(),
+                    DisplayName = ResourceStrings.ConstraintLogicOwnerObjectDisplayName,
+                    Description = ResourceStrings.ConstraintLogicOwnerObjectDescription,
+                    CategoryName = ResourceStrings.CategoryName_Ownership,
                     DefaultString = string.Empty,
                     RequiredValue = false
                 };
@@ -627,12 +628,12 @@ namespace App.Inventory
         public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext reader)
         {
             // UPGRADE 218
-            if ((reader.GetFileVersion() < 218) && (GetDefinition().PropertyRows.Count > 0))
+            if ((reader.GetFileVersion() < 218) && (GetDefinition().Rows.Count > 0))
             {
                 // Only the final row is adjusted. The row-count check before it keeps an empty
                 // table from indexing at -1.
-                int lastIndex = GetDefinition().PropertyRows.Count - 1;
-                GetDefinition().PropertyRows[lastIndex][20].PropertyString = ConstraintScope.DuringEntireProcessingState.ToString();
+                int lastIndex = GetDefinition().Rows.Count - 1;
+                GetDefinition().Rows[lastIndex][20].StringValue = ConstraintScope.DuringEntireProcessingState.ToString();
             }
 
             // The base load runs after the adjustment, so it sees the upgraded cell value.
@@ -652,7 +653,7 @@ namespace App.Inventory
         public CounterDefinition(ServiceContainer services)
             : base("Counter", services)
             {
-            SetDescription(ResourceStrings.ElementDescriptionCounter());
+            SetDescription(ResourceStrings.ElementDescriptionCounter);
 
             // The unit type is added first because the value expression at 657 takes its units
             // from it. The binding order at 744 also assumes it is first.
@@ -661,7 +662,7 @@ namespace App.Inventory
                 {
                 DisplayName = ResourceStrings.CounterUnitTypeDisplayName(),
                 Description = ResourceStrings.CounterUnitTypeDescription(),
-                CategoryName = ResourceStrings.CategoryLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = UnitType.Entity.ToString()
                 };
             GetRootPropertyGroup().Add(unitType);
@@ -671,7 +672,7 @@ namespace App.Inventory
                 {
                 DisplayName = ResourceStrings.CounterCounterTypeDisplayName(),
                 Description = ResourceStrings.CounterCounterTypeDescription(),
-                CategoryName = ResourceStrings.CategoryLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = CounterType.CurrentCount.ToString()
                 };
             GetRootPropertyGroup().Add(counterType);
@@ -681,7 +682,7 @@ namespace App.Inventory
                 {
                 DisplayName = ResourceStrings.CounterQueueStateNameDisplayName(),
                 Description = ResourceStrings.CounterQueueStateNameDescription(),
-                CategoryName = ResourceStrings.CategoryLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
                 };
@@ -698,7 +699,7 @@ namespace App.Inventory
                 {
                 DisplayName = ResourceStrings.CounterNodeNameDisplayName(),
                 Description = ResourceStrings.CounterNodeNameDescription(),
-                CategoryName = ResourceStrings.CategoryLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
                 };
@@ -716,7 +717,7 @@ namespace App.Inventory
                 {
                 DisplayName = ResourceStrings.CounterKeyExpressionDisplayName(),
                 Description = ResourceStrings.CounterKeyExpressionDescription(),
-                CategoryName = ResourceStrings.CategoryLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
                 };
@@ -729,7 +730,7 @@ namespace App.Inventory
                 {
                 DisplayName = ResourceStrings.CounterValueExpressionDisplayName(),
                 Description = ResourceStrings.CounterValueExpressionDescription(),
-                CategoryName = ResourceStrings.CategoryLogic(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = "1",
                 RequiredValue = false
                 };

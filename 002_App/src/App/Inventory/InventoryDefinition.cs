@@ -52,7 +52,7 @@ namespace App.Inventory
         public InventoryDefinition(ServiceContainer data)
             : base("Inventory", data)
         {
-            SetDescription(ResourceStrings.ElementDescriptionInventory());
+            SetDescription(ResourceStrings.ElementDescriptionInventory);
 
             #region Element Type Properties
 
@@ -60,7 +60,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventoryMaterialNameDisplayName(),
                 Description = ResourceStrings.InventoryMaterialNameDescription(),
-                CategoryName = ResourceStrings.CategoryConfiguration(),
+                CategoryName = ResourceStrings.CategoryName_Configuration,
                 DefaultString = String.Empty,
                 RequiredValue = false
             };
@@ -69,7 +69,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventorySiteObjectNameDisplayName(),
                 Description = ResourceStrings.InventorySiteObjectNameDescription(),
-                CategoryName = ResourceStrings.CategoryConfiguration(),
+                CategoryName = ResourceStrings.CategoryName_Configuration,
                 DefaultString = String.Empty,
                 RequiredValue = false
             };
@@ -78,7 +78,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventoryInitialQuantityDisplayName(),
                 Description = ResourceStrings.InventoryInitialQuantityDescription(),
-                CategoryName = ResourceStrings.CategoryConfiguration(),
+                CategoryName = ResourceStrings.CategoryName_Configuration,
                 DefaultString = "0.0"
             };
 
@@ -86,7 +86,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventoryReviewPeriodDisplayName(),
                 Description = ResourceStrings.InventoryReviewPeriodDescription(),
-                CategoryName = ResourceStrings.CategoryConfiguration()
+                CategoryName = ResourceStrings.CategoryName_Configuration
             };
             reviewPeriod.DefaultString = DefaultReviewPeriod.ToString();
 
@@ -94,7 +94,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventoryReviewTimerNameDisplayName(),
                 Description = ResourceStrings.InventoryReviewTimerNameDescription(),
-                CategoryName = ResourceStrings.CategoryConfiguration(),
+                CategoryName = ResourceStrings.CategoryName_Configuration,
                 DefaultString = String.Empty,
                 RequiredValue = false
             };
@@ -108,7 +108,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventoryReplenishmentPolicyDisplayName(),
                 Description = ResourceStrings.InventoryReplenishmentPolicyDescription(),
-                CategoryName = ResourceStrings.CategoryConfiguration()
+                CategoryName = ResourceStrings.CategoryName_Configuration
             };
             // The replenishment settings, review logging and the replenishment order process all
             // share the same switch: the review period compared to 0.
@@ -120,7 +120,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventoryLogInventoryReviewsDisplayName(),
                 Description = ResourceStrings.InventoryLogInventoryReviewsDescription(),
-                CategoryName = ResourceStrings.CategoryConfiguration(),
+                CategoryName = ResourceStrings.CategoryName_Configuration,
                 DefaultString = "False"
             };
             logInventoryReviews.SwitchProperty = reviewPeriod;
@@ -131,7 +131,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventoryOnReplenishmentOrderProcessDisplayName(),
                 Description = ResourceStrings.InventoryOnReplenishmentOrderProcessDescription(),
-                CategoryName = ResourceStrings.CategoryConfiguration(),
+                CategoryName = ResourceStrings.CategoryName_Configuration,
                 DefaultString = String.Empty,
                 RequiredValue = false
             };
@@ -145,7 +145,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventoryAllocationRankingRuleDisplayName(),
                 Description = ResourceStrings.InventoryAllocationRankingRuleDescription(),
-                CategoryName = ResourceStrings.CategoryAllocation()
+                CategoryName = ResourceStrings.CategoryName_Allocation
             };
             allocationRankingRule.DefaultString = DefaultQueueRanking.ToString();
 
@@ -153,7 +153,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventoryAllocationRankingExpressionDisplayName(),
                 Description = ResourceStrings.InventoryAllocationRankingExpressionDescription(),
-                CategoryName = ResourceStrings.CategoryAllocation(),
+                CategoryName = ResourceStrings.CategoryName_Allocation,
                 DefaultString = "0.0",
                 ParentProperty = allocationRankingRule
             };
@@ -167,7 +167,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventoryAssumeInfiniteAvailabilityConditionDisplayName(),
                 Description = ResourceStrings.InventoryAssumeInfiniteAvailabilityConditionDescription(),
-                CategoryName = ResourceStrings.CategoryAllocation(),
+                CategoryName = ResourceStrings.CategoryName_Allocation,
                 DefaultString = String.Empty,
                 RequiredValue = false
             };
@@ -176,7 +176,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventoryAllowPartialAllocationConditionDisplayName(),
                 Description = ResourceStrings.InventoryAllowPartialAllocationConditionDescription(),
-                CategoryName = ResourceStrings.CategoryAllocation(),
+                CategoryName = ResourceStrings.CategoryName_Allocation,
                 DefaultString = String.Empty,
                 RequiredValue = false
             };
@@ -185,7 +185,7 @@ namespace App.Inventory
             {
                 DisplayName = ResourceStrings.InventoryAllowBackorderPolicyDisplayName(),
                 Description = ResourceStrings.InventoryAllowBackorderPolicyDescription(),
-                CategoryName = ResourceStrings.CategoryAllocation()
+                CategoryName = ResourceStrings.CategoryName_Allocation
             };
             allowBackorderPolicy.DefaultString = BackorderAllowed.ToString();
 
@@ -198,7 +198,7 @@ namespace App.Inventory
             };
             balkConditionOrProbability.SwitchProperty = allowBackorderPolicy;
             // The balk condition applies only to the two balk-based backorder policies.
-            balkConditionOrProbability.ParentPropertyValues = BackorderWithBalkCondition.ToString() + "," + BackorderWithBalkConditionOnPartial.ToString();
+            balkConditionOrProbability.SwitchValues = BackorderWithBalkCondition.ToString() + "," + BackorderWithBalkConditionOnPartial.ToString();
 
             var onBalkedAtBackorderProcess = new ElementReferenceProperty("OnBalkedAtBackorderProcess", typeof(ProcessElement))
             {
@@ -211,7 +211,7 @@ namespace App.Inventory
             onBalkedAtBackorderProcess.SwitchProperty = allowBackorderPolicy;
             // The balk process is shown for every backorder policy except plain Allowed, because
             // only those policies can turn demand away.
-            onBalkedAtBackorderProcess.ParentPropertyValues = BackorderNotAllowed.ToString() + "," + BackorderWithBalkCondition.ToString() + "," + BackorderWithBalkConditionOnPartial.ToString();
+            onBalkedAtBackorderProcess.SwitchValues = BackorderNotAllowed.ToString() + "," + BackorderWithBalkCondition.ToString() + "," + BackorderWithBalkConditionOnPartial.ToString();
             onBalkedAtBackorderProcess.allowProcessReturnValues = false;
 
             var backorderMaxWaitTime = new ExpressionProperty("BackorderMaxWaitTime")
@@ -226,7 +226,7 @@ namespace App.Inventory
             backorderMaxWaitTime.SwitchProperty = allowBackorderPolicy;
             // Wait time and reneging apply only to policies that allow backorders. Not Allowed is
             // left out.
-            backorderMaxWaitTime.ParentPropertyValues = BackorderAllowed.ToString() + "," + BackorderWithBalkCondition.ToString() + "," + BackorderWithBalkConditionOnPartial.ToString();
+            backorderMaxWaitTime.SwitchValues = BackorderAllowed.ToString() + "," + BackorderWithBalkCondition.ToString() + "," + BackorderWithBalkConditionOnPartial.ToString();
 
             var onRenegedBackorderProcess = new ElementReferenceProperty("OnRenegedBackorderProcess", typeof(ProcessElement))
             {
@@ -237,7 +237,7 @@ namespace App.Inventory
                 RequiredValue = false
             };
             onRenegedBackorderProcess.SwitchProperty = allowBackorderPolicy;
-            onRenegedBackorderProcess.ParentPropertyValues = BackorderAllowed.ToString() + "," + BackorderWithBalkCondition.ToString() + "," + BackorderWithBalkConditionOnPartial.ToString();
+            onRenegedBackorderProcess.SwitchValues = BackorderAllowed.ToString() + "," + BackorderWithBalkCondition.ToString() + "," + BackorderWithBalkConditionOnPartial.ToString();
             onRenegedBackorderProcess.allowProcessReturnValues = false;
 
             GetRootPropertyGroup().Add(materialName);
@@ -277,9 +277,9 @@ namespace App.Inventory
             // Entries can be removed from the allocation queue directly, not only by being served.
             allocationQueue.CanRemove = true;
 
-            GetStates().Add(quantityInStock);
-            GetStates().Add(quantityOnOrder);
-            GetStates().Add(allocationQueue);
+            GetStates().AppendState(quantityInStock);
+            GetStates().AppendState(quantityOnOrder);
+            GetStates().AppendState(allocationQueue);
 
             #endregion
         }
@@ -317,42 +317,42 @@ namespace App.Inventory
         public static Double GetAverageQuantityInStock(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().AverageQuantityInStockUpToTime();
+            return thisRunSpace.Statistics().AverageOnHandQuantity();
         }
 
         [ElementFunction("MinimumQuantityInStock", IsStatisticFunction = true)]
         public static Double GetMinimumQuantityInStock(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().MinimumQuantityInStock();
+            return thisRunSpace.Statistics().MinimumOnHandQuantity();
         }
 
         [ElementFunction("MaximumQuantityInStock", IsStatisticFunction = true)]
         public static Double GetMaximumQuantityInStock(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().MaximumQuantityInStock();
+            return thisRunSpace.Statistics().MaximumOnHandQuantity();
         }
 
         [ElementFunction("QuantityConsumed", IsStatisticFunction = true)]
         public static Double GetQuantityConsumed(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().QuantityConsumed();
+            return thisRunSpace.Statistics().TotalWithdrawn();
         }
 
         [ElementFunction("QuantityProduced", IsStatisticFunction = true)]
         public static Double GetQuantityProduced(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().QuantityProduced();
+            return thisRunSpace.Statistics().TotalReceived();
         }
 
         [ElementFunction("QuantityReserved")]
         public static Double GetQuantityReserved(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().QuantityReservedTotal();
+            return thisRunSpace.Statistics().TotalRequested();
         }
 
         [ElementFunction("QuantityReservedTo", new String[] { "owner" })]
@@ -363,7 +363,7 @@ namespace App.Inventory
             var ownerObject = owner[0].GetElement() as ObjectRunSpace;
             if (ownerObject == null)
                 return 0.0;
-            return thisRunSpace.Statistics().QuantityReservedToObject(ownerObject);
+            return thisRunSpace.Statistics().GetQuantityByOwner(ownerObject);
         }
 
         [FunctionNamespace(@"Pegged", 48)]
@@ -372,14 +372,14 @@ namespace App.Inventory
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
             // A null lot ID is read as the empty ID and not passed on as null.
-            return thisRunSpace.Statistics().PeggedQuantityInStockOfType(lotID[0].GetString() ?? String.Empty);
+            return thisRunSpace.Statistics().GetQuantityByLot(lotID[0].GetString() ?? String.Empty);
         }
 
         [ElementFunction("Pegged.QuantityReserved", new String[] { "lotID" })]
         public static Double GetPeggedQuantityReserved(ElementRunSpace context, ExecutionContext modelContext, ExpressionValue[] lotID)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().PeggedQuantityReservedOfType(lotID[0].GetString() ?? String.Empty);
+            return thisRunSpace.Statistics().GetQuantityByComponent(lotID[0].GetString() ?? String.Empty);
         }
 
         [ElementFunction("Pegged.QuantityReservedTo", new String[] { "owner", "lotID" })]
@@ -389,35 +389,35 @@ namespace App.Inventory
             var ownerObject = arguments[0].GetElement() as ObjectRunSpace;
             if (ownerObject == null)
                 return 0.0;
-            return thisRunSpace.Statistics().PeggedQuantityReservedToObjectOfType(ownerObject, arguments[1].GetString() ?? String.Empty);
+            return thisRunSpace.Statistics().GetQuantityByOwnerAndLot(ownerObject, arguments[1].GetString() ?? String.Empty);
         }
 
         [ElementFunction("QuantityBackordered")]
         public static Double GetQuantityBackordered(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().QuantityBackordered();
+            return thisRunSpace.Statistics().TotalBackorderedQuantity();
         }
 
         [ElementFunction("AverageQuantityBackordered", IsStatisticFunction = true)]
         public static Double GetAverageQuantityBackordered(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().QuantityBackorderedAvg();
+            return thisRunSpace.Statistics().AverageBackorderedQuantity();
         }
 
         [ElementFunction("MinimumQuantityBackordered", IsStatisticFunction = true)]
         public static Double GetMinimumQuantityBackordered(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().QuantityBackorderedMin();
+            return thisRunSpace.Statistics().MinimumBackorderedQuantity();
         }
 
         [ElementFunction("MaximumQuantityBackordered", IsStatisticFunction = true)]
         public static Double GetMaximumQuantityBackordered(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().QuantityBackorderedMax();
+            return thisRunSpace.Statistics().MaximumBackorderedQuantity();
         }
 
         [FunctionNamespace(@"Demand", 45)]
@@ -425,56 +425,56 @@ namespace App.Inventory
         public static Double GetNumberOrders(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().NumberOfOrdersDemanded();
+            return thisRunSpace.Statistics().GetOrderCount();
         }
 
         [ElementFunction("Demand.QuantityDemanded", IsStatisticFunction = true)]
         public static Double GetQuantityDemanded(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().QuantityDemanded();
+            return thisRunSpace.Statistics().GetOrderQuantity();
         }
 
         [ElementFunction("Demand.NumberBalked", IsStatisticFunction = true)]
         public static Double GetNumberBalked(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().NumberBalked();
+            return thisRunSpace.Statistics().GetShortOrderCount();
         }
 
         [ElementFunction("Demand.QuantityBalked", IsStatisticFunction = true)]
         public static Double GetQuantityBalked(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().QuantityBalked();
+            return thisRunSpace.Statistics().GetShortOrderQuantity();
         }
 
         [ElementFunction("Demand.NumberReneged", IsStatisticFunction = true)]
         public static Double GetNumberReneged(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().NumberReneged();
+            return thisRunSpace.Statistics().GetRemainingOrderCount();
         }
 
         [ElementFunction("Demand.QuantityReneged", IsStatisticFunction = true)]
         public static Double GetQuantityReneged(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().QuantityReneged();
+            return thisRunSpace.Statistics().GetRemainingOrderQuantity();
         }
 
         [ElementFunction("Demand.OrderFillRate", IsStatisticFunction = true)]
         public static Double GetOrderFillRate(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().OrderFillRate();
+            return thisRunSpace.Statistics().GetFillRate();
         }
 
         [ElementFunction("Demand.QuantityFillRate", IsStatisticFunction = true)]
         public static Double GetQuantityFillRate(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().QuantityFillRate();
+            return thisRunSpace.Statistics().GetFillQuantityRate();
         }
 
         [FunctionNamespace(@"Stockout", 45)]
@@ -482,35 +482,35 @@ namespace App.Inventory
         public static Double GetStockoutTotalTime(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().StockoutTotalTime();
+            return thisRunSpace.Statistics().GetStockOutTime();
         }
 
         [ElementFunction("Stockout.PercentTime", IsStatisticFunction = true)]
         public static Double GetStockoutPercentTime(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().StockoutPercentTime();
+            return thisRunSpace.Statistics().GetStockOutPercentage();
         }
 
         [ElementFunction("Stockout.NumberOccurrences", IsStatisticFunction = true)]
         public static Double GetStockoutOccurrences(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().StockoutNumberOccurrences();
+            return thisRunSpace.Statistics().GetStockOutCount();
         }
 
         [ElementFunction("Stockout.AverageTime", IsStatisticFunction = true)]
         public static Double GetStockoutAverageTime(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().StockoutAverageTime();
+            return thisRunSpace.Statistics().GetAverageStockOutDuration();
         }
 
         [ElementFunction("UsageCostCharged", IsStatisticFunction = true, UnitType = CostUnitType)]
         public static Double GetUsageCostCharged(ElementRunSpace context, ExecutionContext modelContext)
         {
             var thisRunSpace = (InventoryElementRunSpace)context;
-            return thisRunSpace.Statistics().UsageCostCharged();
+            return thisRunSpace.Statistics().TotalCost();
         }
 
         [ElementFunction("InventoryPosition")]
@@ -570,7 +570,7 @@ namespace App.Inventory
             // Exposes the current stock reservations as a choice collection. The predicate always
             // returns true, so the collection is available for every state.
             yield return new ChoiceProvider<StockReservation2>("CurrentStockReservations", ExpressionResultType.InventoryStockReservationReference,
-                (state) => true, (state) => ((InventoryElementRunSpace)state).Statistics().CurrentStockReservations(),
+                (state) => true, (state) => ((InventoryElementRunSpace)state).Statistics().Allocations(),
                 s => (ExpressionValue)s);
         }
 

@@ -53,11 +53,11 @@ namespace App.Inventory
 				// The review-cycle flag is evaluated in the inventory's context and its parent run
 				// space, not in this element's context, because that property belongs to the
 				// inventory definition.
-				this.Statistics().Configure(inventory, site, reviewPeriod, timer, policy, definition.LotSizeRule().Evaluate((Calendars.ExecutionContext)this, this.ParentRunSpace), definition.QuantitySource(), (QueueRanking)definition.QueueRanking().GetEnumValue((Calendars.ExecutionContext)this, this.ParentRunSpace), definition.ReorderQuantityRule(), definition.SafetyStockRule(), definition.ReorderPointRule(), (Storage.NumericExpression)null, backorderPolicy, definition.ReturnRule(), definition.ExpediteSource(), definition.DemandRule(), definition.ReleaseSource(), inventoryDefinition.UseReviewCycle().Evaluate((Calendars.ExecutionContext)inventory, inventory.ParentRunSpace));
+				this.Statistics().Configure(inventory, site, reviewPeriod, timer, policy, definition.LotSizeRule().Evaluate((Calendars.ExecutionContext)this, this.ParentRunSpace), definition.QuantitySource(), (QueueRanking)definition.QueueRanking().GetEnumValue((Calendars.ExecutionContext)this, this.ParentRunSpace), definition.ReorderQuantityRule(), definition.SafetyStockRule(), definition.ReorderPointRule(), (Storage.NumericExpression)null, backorderPolicy, definition.ReturnRule(), definition.ExpediteSource(), definition.DemandRule(), definition.ReleaseSource(), inventoryDefinition.UseReviewCycle.Evaluate((Calendars.ExecutionContext)inventory, inventory.ParentRunSpace));
 				// Applies the ReviewPolicy value as the opening quantity change. There is no token
 				// and the text fields are empty. It must run after Configure, which supplies the
 				// inventory and site the change applies to.
-				this.Statistics().ApplyQuantityChange((Definitions.TokenRunSpace2)null, this.ParentRunSpace, (double)definition.ReviewPolicy().EvaluateValue((Calendars.ExecutionContext)this, this.ParentRunSpace), string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty, string.Empty, false, true);
+				this.Statistics().ApplyQuantityChange((Definitions.TokenRunSpace2)null, this.ParentRunSpace, (double)definition.ReviewPolicy().Evaluate((Calendars.ExecutionContext)this, this.ParentRunSpace), string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty, string.Empty, false, true);
 				// Registration comes last, so the inventory only ever sees a fully configured run
 				// space. The early returns above skip it.
 				inventory.RegisterRunSpace(this);

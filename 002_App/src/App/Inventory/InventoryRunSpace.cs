@@ -76,8 +76,8 @@ namespace App.Inventory
                     {
                         using (ResolutionScope scope = _designInstance.InitialInventoryTable.CreateRowScope(row, this, ParentRunSpace, this, StatisticsOption.Option0))
                         {
-                            double quantity = (double)scope.GetProperty<NumericExpression>(0).GetValueForRow(this, ParentRunSpace, row);
-                            string lotId = (string)scope.GetProperty<NumericExpression>(1).GetValueForRow(this, ParentRunSpace, row);
+                            double quantity = (double)scope.CreateHandle<NumericExpression>(0).Resolve(this, ParentRunSpace, row);
+                            string lotId = (string)scope.CreateHandle<NumericExpression>(1).Resolve(this, ParentRunSpace, row);
                             InventoryLogic.ApplyQuantityChange(null, ParentRunSpace, quantity, lotId, string.Empty, string.Empty, 0, string.Empty, string.Empty, string.Empty, false, true);
                         }
                     }
@@ -99,12 +99,12 @@ namespace App.Inventory
                 {
                     using (ResolutionScope scope = _designInstance.ReplenishmentTable.CreateRowScope(row, this, ParentRunSpace, this, StatisticsOption.Option0))
                     {
-                        InventoryRunSpace inventoryInstanceOther = ElementResolver.ResolveSpecificElementByProperty<InventoryRunSpace, ElementPropertyInstance>(this, scope.GetProperty<ElementPropertyInstance>(0), row, false, false);
+                        InventoryRunSpace inventoryInstanceOther = ElementResolver.ResolveSpecificElementByProperty<InventoryRunSpace, ElementPropertyInstance>(this, scope.CreateHandle<ElementPropertyInstance>(0), row, false, false);
                         // Rows whose element does not resolve to an InventoryRunSpace are skipped
                         // without an error.
                         if (inventoryInstanceOther != null)
                         {
-                            double offset = (double)scope.GetProperty<UnitizedNumericProperty>(1).GetValueForRow(this, ParentRunSpace, row);
+                            double offset = (double)scope.CreateHandle<UnitizedNumericProperty>(1).Resolve(this, ParentRunSpace, row);
                             // Rows are added in table order, and ReturnQueue exposes them in that
                             // same order.
                             _backorderedTransfersRun.Add((inventoryInstanceOther, offset));
@@ -171,7 +171,7 @@ namespace App.Inventory
             }
             else
             {
-                return inventoryInstance.Statistics;
+                return inventoryInstance.Statistics();
             }
             return null;
         }
@@ -196,20 +196,20 @@ namespace App.Inventory
         /// </summary>
         internal void RegisterRunSpace(InventoryElementRunSpace instance)
         {
-            if (instance.Statistics.ObjectSpace != null)
+            if (instance.Statistics().ObjectSpace != null)
             {
                 if (!IsInventoryEnabled)
                 {
-                    ErrorReporter.ReportErrorInContext(instance, string.Format(ResourceStrings.ErrorMaterialNotLocationBasedInventoryException(), HierarchicalName, instance.Statistics.ObjectSpace.HierarchicalName));
+                    ErrorReporter.ReportErrorInContext(instance, string.Format(ResourceStrings.ErrorMaterialNotLocationBasedInventoryException(), HierarchicalName, instance.Statistics().ObjectSpace.HierarchicalName));
                     return;
                 }
-                if (inventoryInstances.TryGetValue(instance.Statistics.ObjectSpace, out var existingInventoryNode))
+                if (inventoryInstances.TryGetValue(instance.Statistics().ObjectSpace, out var existingInventoryNode))
                 {
-                    ErrorReporter.ReportErrorInContext(instance, string.Format(ResourceStrings.ErrorMaterialDuplicateInventoryException(), HierarchicalName, instance.Statistics.ObjectSpace.HierarchicalName, instance.HierarchicalName, existingInventoryNode.HierarchicalName));
+                    ErrorReporter.ReportErrorInContext(instance, string.Format(ResourceStrings.ErrorMaterialDuplicateInventoryException(), HierarchicalName, instance.Statistics().ObjectSpace.HierarchicalName, instance.HierarchicalName, existingInventoryNode.HierarchicalName));
                     return;
                 }
                 // This map is emptied by Clear, so instances must register again on every run.
-                inventoryInstances.Add(instance.Statistics.ObjectSpace, instance);
+                inventoryInstances.Add(instance.Statistics().ObjectSpace, instance);
             }
         }
 
@@ -269,19 +269,19 @@ namespace App.Inventory
         {
             if (ShouldReportStatistics())
             {
-                statistics.ReportStatistic(ElementStatisticNames.QuantityInStock, SummaryStatisticNames.Average, FlowStatisticNames.Content, this, InventoryLogic.AverageOnHandQuantity, null, StatisticsMode.Mode1, UnitType.Unspecified);
-                statistics.ReportStatistic(ElementStatisticNames.QuantityInStock, SummaryStatisticNames.Minimum, FlowStatisticNames.Content, this, InventoryLogic.MaximumOnHandQuantity, null, StatisticsMode.Mode1, UnitType.Unspecified);
-                statistics.ReportStatistic(ElementStatisticNames.QuantityInStock, SummaryStatisticNames.Maximum, FlowStatisticNames.Content, this, InventoryLogic.MinimumOnHandQuantity, null, StatisticsMode.Mode1, UnitType.Unspecified);
-                statistics.ReportStatistic(ElementStatisticNames.QuantityProduced, SummaryStatisticNames.Total, FlowStatisticNames.Content, this, InventoryLogic.TotalReceived, null, StatisticsMode.Mode1, UnitType.Unspecified);
-                statistics.ReportStatistic(ElementStatisticNames.QuantityConsumed, SummaryStatisticNames.Total, FlowStatisticNames.Content, this, InventoryLogic.TotalWithdrawn, null, StatisticsMode.Mode1, UnitType.Unspecified);
+                statistics.ReportStatistic(ElementStatisticNames.QuantityInStock, SummaryStatisticNames.Average, FlowStatisticNames.Content, this, InventoryLogic.AverageOnHandQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
+                statistics.ReportStatistic(ElementStatisticNames.QuantityInStock, SummaryStatisticNames.Minimum, FlowStatisticNames.Content, this, InventoryLogic.MaximumOnHandQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
+                statistics.ReportStatistic(ElementStatisticNames.QuantityInStock, SummaryStatisticNames.Maximum, FlowStatisticNames.Content, this, InventoryLogic.MinimumOnHandQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
+                statistics.ReportStatistic(ElementStatisticNames.QuantityProduced, SummaryStatisticNames.Total, FlowStatisticNames.Content, this, InventoryLogic.TotalReceived(), null, StatisticsMode.Mode1, UnitType.Unspecified);
+                statistics.ReportStatistic(ElementStatisticNames.QuantityConsumed, SummaryStatisticNames.Total, FlowStatisticNames.Content, this, InventoryLogic.TotalWithdrawn(), null, StatisticsMode.Mode1, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.TimeStockout, SummaryStatisticNames.Occurrences, FlowStatisticNames.Content, this, (double)InventoryLogic.GetStockOutCount(), null, StatisticsMode.Mode1, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.TimeStockout, SummaryStatisticNames.Total, FlowStatisticNames.Content, this, InventoryLogic.GetStockOutTime(), null, StatisticsMode.Mode1, UnitType.Time);
                 statistics.ReportStatistic(ElementStatisticNames.TimeStockout, SummaryStatisticNames.Percent, FlowStatisticNames.Content, this, InventoryLogic.GetStockOutPercentage(), null, StatisticsMode.Mode1, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.TimeStockout, SummaryStatisticNames.Average, FlowStatisticNames.Content, this, InventoryLogic.GetAverageStockOutDuration(), null, StatisticsMode.Mode1, UnitType.Time);
 
-                statistics.ReportStatistic(ElementStatisticNames.QuantityBackordered, SummaryStatisticNames.Average, FlowStatisticNames.Demand, this, InventoryLogic.AverageBackorderedQuantity, null, StatisticsMode.Mode1, UnitType.Unspecified);
-                statistics.ReportStatistic(ElementStatisticNames.QuantityBackordered, SummaryStatisticNames.Minimum, FlowStatisticNames.Demand, this, InventoryLogic.MaximumBackorderedQuantity, null, StatisticsMode.Mode1, UnitType.Unspecified);
-                statistics.ReportStatistic(ElementStatisticNames.QuantityBackordered, SummaryStatisticNames.Maximum, FlowStatisticNames.Demand, this, InventoryLogic.MinimumBackorderedQuantity, null, StatisticsMode.Mode1, UnitType.Unspecified);
+                statistics.ReportStatistic(ElementStatisticNames.QuantityBackordered, SummaryStatisticNames.Average, FlowStatisticNames.Demand, this, InventoryLogic.AverageBackorderedQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
+                statistics.ReportStatistic(ElementStatisticNames.QuantityBackordered, SummaryStatisticNames.Minimum, FlowStatisticNames.Demand, this, InventoryLogic.MaximumBackorderedQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
+                statistics.ReportStatistic(ElementStatisticNames.QuantityBackordered, SummaryStatisticNames.Maximum, FlowStatisticNames.Demand, this, InventoryLogic.MinimumBackorderedQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.NumberOrders, SummaryStatisticNames.Total, FlowStatisticNames.Demand, this, (double)InventoryLogic.GetOrderCount(), null, StatisticsMode.Mode1, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.QuantityDemanded, SummaryStatisticNames.Total, FlowStatisticNames.Demand, this, InventoryLogic.GetOrderQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.OrderFillRate, SummaryStatisticNames.Percent, FlowStatisticNames.Demand, this, InventoryLogic.GetFillRate(), null, StatisticsMode.Mode1, UnitType.Unspecified);
@@ -297,10 +297,10 @@ namespace App.Inventory
                 statistics.ReportStatistic(ElementStatisticNames.NumberReneged, SummaryStatisticNames.Total, FlowStatisticNames.Demand, this, (double)InventoryLogic.GetShortOrderCount(), null, reportMode, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.QuantityReneged, SummaryStatisticNames.Total, FlowStatisticNames.Demand, this, InventoryLogic.GetShortOrderQuantity(), null, reportMode, UnitType.Unspecified);
                 // The cost statistic uses Mode1 only when the total cost is positive.
-                reportMode = InventoryLogic.TotalCost > 0.0 ? StatisticsMode.Mode1 : default(StatisticsMode);
+                reportMode = InventoryLogic.TotalCost() > 0.0 ? StatisticsMode.Mode1 : default(StatisticsMode);
                 // The run context decides whether cost is reported under the usage-cost name or
                 // "MaterialCostCharged".
-                statistics.ReportStatistic(GetRunContext().UsesUsageCostNames() ? ElementStatisticNames.UsageCostCharged : "MaterialCostCharged", SummaryStatisticNames.Total, FlowStatisticNames.Costs, this, InventoryLogic.TotalCost, null, reportMode, UnitType.Currency);
+                statistics.ReportStatistic(GetRunContext().UsesUsageCostNames() ? ElementStatisticNames.UsageCostCharged : "MaterialCostCharged", SummaryStatisticNames.Total, FlowStatisticNames.Costs, this, InventoryLogic.TotalCost(), null, reportMode, UnitType.Currency);
                 
                 // The base statistics are reported only when this element reports its own.
                 base.GetReportedStatistics(statistics);

@@ -51,7 +51,7 @@ namespace App.Inventory
 	{
 		public MaterialDefinition(ServiceContainer metadataManager) : base("Material", metadataManager)
 		{
-			SetDescription(ResourceStrings.ElementDescriptionMaterial());
+			SetDescription(ResourceStrings.ElementDescriptionMaterial);
 
 			var props = GetRootPropertyGroup();
 
@@ -59,7 +59,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialLocationBasedInventoryDisplayName(),
 				Description = ResourceStrings.MaterialLocationBasedInventoryDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				DefaultString = "False",
 			};
 
@@ -67,7 +67,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialInitialQuantityDisplayName(),
 				Description = ResourceStrings.MaterialInitialQuantityDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				DefaultString = "0.0",
 				SwitchProperty = proploc,
 				SwitchNumericCondition = SwitchNumericConditions.Equal,
@@ -80,7 +80,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialInitialQuantitiesDisplayName(),
 				Description = ResourceStrings.MaterialInitialQuantitiesDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				RequiredValue = false,
 				SwitchProperty = proploc,
 				SwitchNumericCondition = SwitchNumericConditions.Equal,
@@ -92,7 +92,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialInitialQuantityDisplayName(),
 				Description = ResourceStrings.MaterialInitialQuantityDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				DefaultString = "1.0",
 			});
 			// An empty lot ID is allowed, because RequiredValue is false.
@@ -100,7 +100,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialLotIDDisplayName(),
 				Description = ResourceStrings.MaterialLotIDDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 			});
@@ -110,7 +110,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialReviewPeriodDisplayName(),
 				Description = ResourceStrings.MaterialReviewPeriodDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				DefaultString = default(InventoryReviewPeriod).ToString(),
 				SwitchProperty = proploc,
 				SwitchNumericCondition = SwitchNumericConditions.Equal,
@@ -123,7 +123,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialReviewTimerNameDisplayName(),
 				Description = ResourceStrings.MaterialReviewTimerNameDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 				SwitchProperty = propreviewperiod,
@@ -137,7 +137,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialReplenishmentPolicyDisplayName(),
 				Description = ResourceStrings.MaterialReplenishmentPolicyDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				SwitchProperty = propreviewperiod,
 				SwitchNumericCondition = SwitchNumericConditions.NotEqual,
 			};
@@ -149,7 +149,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialLogInventoryReviewsDisplayName(),
 				Description = ResourceStrings.MaterialLogInventoryReviewsDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				DefaultString = "False",
 				SwitchProperty = propreviewperiod,
 				SwitchNumericCondition = SwitchNumericConditions.NotEqual,
@@ -160,7 +160,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialOnReplenishmentOrderProcessDisplayName(),
 				Description = ResourceStrings.MaterialOnReplenishmentOrderProcessDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 				SwitchProperty = propreviewperiod,
@@ -175,7 +175,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialBillOfMaterialsDisplayName(),
 				Description = ResourceStrings.MaterialBillOfMaterialsDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				RequiredValue = false,
 			};
 			// The bill of materials opens expanded in the property grid.
@@ -184,7 +184,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialComponentMaterialNameDisplayName(),
 				Description = ResourceStrings.MaterialComponentMaterialNameDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 			});
@@ -194,7 +194,7 @@ namespace App.Inventory
 			{
 				DisplayName = ResourceStrings.MaterialComponentQuantityDisplayName(),
 				Description = ResourceStrings.MaterialComponentQuantityDescription(),
-				CategoryName = ResourceStrings.InventoryCategoryName(),
+				CategoryName = ResourceStrings.CategoryName_Inventory,
 				DefaultString = "1.0",
 			});
 
@@ -304,7 +304,7 @@ namespace App.Inventory
 				ParentProperty = propallowbackorderpolicy,
 				DefaultString = "0.0",
 				SwitchProperty = propallowbackorderpolicy,
-				SwitchNumericValue = AllowBackorderPolicy.BackorderBalkingAndReneging.ToString() + "," + AllowBackorderPolicy.BackorderAllRequests.ToString(),
+				SwitchValues = AllowBackorderPolicy.BackorderBalkingAndReneging.ToString() + "," + AllowBackorderPolicy.BackorderAllRequests.ToString(),
 			};
 
 			var proponbalkedatbackorder = new ElementReferenceProperty("OnBalkedAtBackorderProcess", typeof(ProcessElement))
@@ -315,7 +315,7 @@ namespace App.Inventory
 				DefaultString = string.Empty,
 				RequiredValue = false,
 				SwitchProperty = propallowbackorderpolicy,
-				SwitchNumericValue = AllowBackorderPolicy.BackorderAtStockout.ToString() + ","
+				SwitchValues = AllowBackorderPolicy.BackorderAtStockout.ToString() + ","
 														+ AllowBackorderPolicy.BackorderBalkingAndReneging.ToString() + ","
 														+ AllowBackorderPolicy.BackorderAllRequests.ToString(),
 				allowProcessReturnValues = false,
@@ -334,7 +334,7 @@ namespace App.Inventory
 			propbackordermaxwaittime.SwitchProperty = propallowbackorderpolicy;
 			// Includes the default policy, so the max wait time is visible even with the default
 			// backorder policy. BackorderAtStockout is not listed.
-			propbackordermaxwaittime.SwitchNumericValue = default(AllowBackorderPolicy).ToString() + ","
+			propbackordermaxwaittime.SwitchValues = default(AllowBackorderPolicy).ToString() + ","
 														+ AllowBackorderPolicy.BackorderBalkingAndReneging.ToString() + ","
 														+ AllowBackorderPolicy.BackorderAllRequests.ToString();
 
@@ -346,7 +346,7 @@ namespace App.Inventory
 				DefaultString = string.Empty,
 				RequiredValue = false,
 				SwitchProperty = propallowbackorderpolicy,
-				SwitchNumericValue = default(AllowBackorderPolicy).ToString() + ","
+				SwitchValues = default(AllowBackorderPolicy).ToString() + ","
 														+ AllowBackorderPolicy.BackorderBalkingAndReneging.ToString() + ","
 														+ AllowBackorderPolicy.BackorderAllRequests.ToString(),
 				allowProcessReturnValues = false,
@@ -452,27 +452,27 @@ namespace App.Inventory
 			// applies only below its file version; newer files fall through to the base lookup.
 			if (context.GetFileVersion() < 37 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "BillOfMaterial"))
 			{
-				return GetRootPropertyGroup().Find("BillOfMaterials", FactoryFlag.Flag0);
+				return GetRootPropertyGroup().FindProperty("BillOfMaterials", FactoryFlag.Flag0);
 			}
 
 			// Shortage ranking properties were renamed
 			if (context.GetFileVersion() < 44 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "RankingRule"))
 			{
-				return GetRootPropertyGroup().Find("AllocationRankingRule", FactoryFlag.Flag0);
+				return GetRootPropertyGroup().FindProperty("AllocationRankingRule", FactoryFlag.Flag0);
 			}
 			if (context.GetFileVersion() < 44 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "RankingExpression"))
 			{
-				return GetRootPropertyGroup().Find("AlllocationRankingExpression", FactoryFlag.Flag0);
+				return GetRootPropertyGroup().FindProperty("AlllocationRankingExpression", FactoryFlag.Flag0);
 			}
 			if (context.GetFileVersion() < 87 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "LogUsage"))
 			{
-				return GetRootPropertyGroup().Find("LogMaterialUsage", FactoryFlag.Flag0);
+				return GetRootPropertyGroup().FindProperty("LogMaterialUsage", FactoryFlag.Flag0);
 			}
 			// Files older than 112 may carry the triple-l spelling. This maps that spelling onto
 			// AllocationRankingExpression.
 			if (context.GetFileVersion() < 112 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "AlllocationRankingExpression"))
 			{
-				return GetRootPropertyGroup().Find("AllocationRankingExpression", FactoryFlag.Flag0);
+				return GetRootPropertyGroup().FindProperty("AllocationRankingExpression", FactoryFlag.Flag0);
 			}
 			// For files older than 123, both the bare and the "BillOfMaterials."-qualified names
 			// resolve to fields inside the BillOfMaterials repeating group. They do not resolve to
@@ -483,14 +483,14 @@ namespace App.Inventory
 				{
 					// The cast assumes BillOfMaterials is still registered as a
 					// RepeatingPropertyDefinition in the root group.
-					return ((RepeatingPropertyDefinition)GetRootPropertyGroup().Find("BillOfMaterials", FactoryFlag.Flag0)).Definitions.Find("ComponentMaterialName", FactoryFlag.Flag0);
+					return ((RepeatingPropertyDefinition)GetRootPropertyGroup().FindProperty("BillOfMaterials", FactoryFlag.Flag0)).Definitions.FindProperty("ComponentMaterialName", FactoryFlag.Flag0);
 				}
 			}
 			if (context.GetFileVersion() < 123)
 			{
 				if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "Quantity") || StringExtensions.IsSameIgnoreCaseAlt(propertyName, "BillOfMaterials.Quantity"))
 				{
-					return ((RepeatingPropertyDefinition)GetRootPropertyGroup().Find("BillOfMaterials", FactoryFlag.Flag0)).Definitions.Find("ComponentQuantity", FactoryFlag.Flag0);
+					return ((RepeatingPropertyDefinition)GetRootPropertyGroup().FindProperty("BillOfMaterials", FactoryFlag.Flag0)).Definitions.FindProperty("ComponentQuantity", FactoryFlag.Flag0);
 				}
 			}
 
@@ -517,31 +517,31 @@ namespace App.Inventory
 		[Containers.ElementFunction("AverageQuantityInStock", IsStatisticFunction = true)]
 		public static double AverageQuantityInStock(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetAverageQuantityInStock();
+			return ((InventoryRunSpace)element).InventoryLogic.AverageOnHandQuantity();
 		}
 
 		[Containers.ElementFunction("MinimumQuantityInStock", IsStatisticFunction = true)]
 		public static double MinimumQuantityInStock(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetMinimumQuantityInStock();
+			return ((InventoryRunSpace)element).InventoryLogic.MinimumOnHandQuantity();
 		}
 
 		[Containers.ElementFunction("MaximumQuantityInStock", IsStatisticFunction = true)]
 		public static double MaximumQuantityInStock(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetMaximumQuantityInStock();
+			return ((InventoryRunSpace)element).InventoryLogic.MaximumOnHandQuantity();
 		}
 
 		[Containers.ElementFunction("QuantityConsumed", IsStatisticFunction = true)]
 		public static double QuantityConsumed(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetQuantityConsumed();
+			return ((InventoryRunSpace)element).InventoryLogic.TotalWithdrawn();
 		}
 
 		[Containers.ElementFunction("QuantityProduced", IsStatisticFunction = true)]
 		public static double QuantityProduced(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetQuantityProduced();
+			return ((InventoryRunSpace)element).InventoryLogic.TotalReceived();
 		}
 
 		/// <summary>
@@ -550,7 +550,7 @@ namespace App.Inventory
 		[Containers.ElementFunction("QuantityReserved")]
 		public static double QuantityReserved(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetQuantityReserved();
+			return ((InventoryRunSpace)element).InventoryLogic.TotalRequested();
 		}
 
 		[Containers.ElementFunction("QuantityReservedTo", new string[]
@@ -567,7 +567,7 @@ namespace App.Inventory
 			{
 				return 0.0;
 			}
-			return runSpace.InventoryLogic().GetQuantityReservedTo(owner);
+			return runSpace.InventoryLogic.GetQuantityByOwner(owner);
 		}
 
 		/// <summary>
@@ -583,7 +583,7 @@ namespace App.Inventory
 		{
 			// A null lot ID string is passed on as an empty string, so the logic never receives
 			// null.
-			return ((InventoryRunSpace)element).InventoryLogic().GetPeggedQuantityInStock(arguments[0].GetString() ?? string.Empty);
+			return ((InventoryRunSpace)element).InventoryLogic.GetQuantityByLot(arguments[0].GetString() ?? string.Empty);
 		}
 
 		[Containers.ElementFunction("Pegged.QuantityReserved", new string[]
@@ -592,7 +592,7 @@ namespace App.Inventory
 		})]
 		public static double PeggedQuantityReserved(ElementRunSpace element, ExecutionContext context, ExpressionValue[] arguments)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetPeggedQuantityReserved(arguments[0].GetString() ?? string.Empty);
+			return ((InventoryRunSpace)element).InventoryLogic.GetQuantityByComponent(arguments[0].GetString() ?? string.Empty);
 		}
 
 		[Containers.ElementFunction("Pegged.QuantityReservedTo", new string[]
@@ -610,31 +610,31 @@ namespace App.Inventory
 			{
 				return 0.0;
 			}
-			return runSpace.InventoryLogic().GetPeggedQuantityReservedTo(owner, arguments[1].GetString() ?? string.Empty);
+			return runSpace.InventoryLogic.GetQuantityByOwnerAndLot(owner, arguments[1].GetString() ?? string.Empty);
 		}
 
 		[Containers.ElementFunction("QuantityBackordered")]
 		public static double QuantityBackordered(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetQuantityBackordered();
+			return ((InventoryRunSpace)element).InventoryLogic.TotalBackorderedQuantity();
 		}
 
 		[Containers.ElementFunction("AverageQuantityBackordered", IsStatisticFunction = true)]
 		public static double AverageQuantityBackordered(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetAverageQuantityBackordered();
+			return ((InventoryRunSpace)element).InventoryLogic.AverageBackorderedQuantity();
 		}
 
 		[Containers.ElementFunction("MinimumQuantityBackordered", IsStatisticFunction = true)]
 		public static double MinimumQuantityBackordered(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetMinimumQuantityBackordered();
+			return ((InventoryRunSpace)element).InventoryLogic.MinimumBackorderedQuantity();
 		}
 
 		[Containers.ElementFunction("MaximumQuantityBackordered", IsStatisticFunction = true)]
 		public static double MaximumQuantityBackordered(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetMaximumQuantityBackordered();
+			return ((InventoryRunSpace)element).InventoryLogic.MaximumBackorderedQuantity();
 		}
 
 		/// <summary>
@@ -645,49 +645,49 @@ namespace App.Inventory
 		[Containers.ElementFunction("Demand.NumberOrders", IsStatisticFunction = true)]
 		public static double DemandNumberOrders(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetNumberOrders();
+			return ((InventoryRunSpace)element).InventoryLogic.GetOrderCount();
 		}
 
 		[Containers.ElementFunction("Demand.QuantityDemanded", IsStatisticFunction = true)]
 		public static double DemandQuantityDemanded(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetQuantityDemanded();
+			return ((InventoryRunSpace)element).InventoryLogic.GetOrderQuantity();
 		}
 
 		[Containers.ElementFunction("Demand.NumberBalked", IsStatisticFunction = true)]
 		public static double DemandNumberBalked(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetNumberBalked();
+			return ((InventoryRunSpace)element).InventoryLogic.GetShortOrderCount();
 		}
 
 		[Containers.ElementFunction("Demand.QuantityBalked", IsStatisticFunction = true)]
 		public static double DemandQuantityBalked(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetQuantityBalked();
+			return ((InventoryRunSpace)element).InventoryLogic.GetShortOrderQuantity();
 		}
 
 		[Containers.ElementFunction("Demand.NumberReneged", IsStatisticFunction = true)]
 		public static double DemandNumberReneged(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetNumberReneged();
+			return ((InventoryRunSpace)element).InventoryLogic.GetRemainingOrderCount();
 		}
 
 		[Containers.ElementFunction("Demand.QuantityReneged", IsStatisticFunction = true)]
 		public static double DemandQuantityReneged(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetQuantityReneged();
+			return ((InventoryRunSpace)element).InventoryLogic.GetRemainingOrderQuantity();
 		}
 
 		[Containers.ElementFunction("Demand.OrderFillRate", IsStatisticFunction = true)]
 		public static double DemandOrderFillRate(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetOrderFillRate();
+			return ((InventoryRunSpace)element).InventoryLogic.GetFillRate();
 		}
 
 		[Containers.ElementFunction("Demand.QuantityFillRate", IsStatisticFunction = true)]
 		public static double DemandQuantityFillRate(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetQuantityFillRate();
+			return ((InventoryRunSpace)element).InventoryLogic.GetFillQuantityRate();
 		}
 
 		/// <summary>
@@ -698,31 +698,31 @@ namespace App.Inventory
 		[Containers.ElementFunction("Stockout.TotalTime", IsStatisticFunction = true)]
 		public static double StockoutTotalTime(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetStockoutTotalTime();
+			return ((InventoryRunSpace)element).InventoryLogic.GetStockOutTime();
 		}
 
 		[Containers.ElementFunction("Stockout.PercentTime", IsStatisticFunction = true)]
 		public static double StockoutPercentTime(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetStockoutPercentTime();
+			return ((InventoryRunSpace)element).InventoryLogic.GetStockOutPercentage();
 		}
 
 		[Containers.ElementFunction("Stockout.NumberOccurrences", IsStatisticFunction = true)]
 		public static double StockoutNumberOccurrences(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetStockoutOccurrences();
+			return ((InventoryRunSpace)element).InventoryLogic.GetStockOutCount();
 		}
 
 		[Containers.ElementFunction("Stockout.AverageTime", IsStatisticFunction = true)]
 		public static double StockoutAverageTime(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetStockoutAverageTime();
+			return ((InventoryRunSpace)element).InventoryLogic.GetAverageStockOutDuration();
 		}
 
 		[Containers.ElementFunction("UsageCostCharged", IsStatisticFunction = true, UnitType = UnitType.Currency)]
 		public static double UsageCostCharged(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetUsageCostCharged();
+			return ((InventoryRunSpace)element).InventoryLogic.TotalCost();
 		}
 
 		/// <summary>
@@ -732,7 +732,7 @@ namespace App.Inventory
 		[Containers.ElementFunction("InventoryPosition")]
 		public static double InventoryPosition(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetInventoryPosition();
+			return ((InventoryRunSpace)element).InventoryLogic.InventoryPosition();
 		}
 
 		[Containers.ElementFunction("Inventory", new string[]
@@ -752,32 +752,32 @@ namespace App.Inventory
 		{
 			// The logic returns a nullable value. NaN stands in for "no value", so expressions
 			// still get a double.
-			return ((InventoryRunSpace)element).InventoryLogic().GetQualifiedSpikeDemand() ?? double.NaN;
+			return ((InventoryRunSpace)element).InventoryLogic.QualifiedSpikeDemand() ?? double.NaN;
 		}
 
 		[Containers.ElementFunction("NetFlowPosition")]
 		public static double NetFlowPosition(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetNetFlowPosition() ?? double.NaN;
+			return ((InventoryRunSpace)element).InventoryLogic.NetFlowPosition() ?? double.NaN;
 		}
 
 		[Containers.ElementFunction("RedZoneSize")]
 		public static double RedZoneSize(ElementRunSpace element, ExecutionContext context)
 		{
 			// The zone sizes follow the same convention: NaN whenever the logic has no figure.
-			return ((InventoryRunSpace)element).InventoryLogic().GetRedZoneSize() ?? double.NaN;
+			return ((InventoryRunSpace)element).InventoryLogic.RedZoneSize() ?? double.NaN;
 		}
 
 		[Containers.ElementFunction("YellowZoneSize")]
 		public static double YellowZoneSize(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetYellowZoneSize() ?? double.NaN;
+			return ((InventoryRunSpace)element).InventoryLogic.YellowZoneSize() ?? double.NaN;
 		}
 
 		[Containers.ElementFunction("GreenZoneSize")]
 		public static double GreenZoneSize(ElementRunSpace element, ExecutionContext context)
 		{
-			return ((InventoryRunSpace)element).InventoryLogic().GetGreenZoneSize() ?? double.NaN;
+			return ((InventoryRunSpace)element).InventoryLogic.GreenZoneSize() ?? double.NaN;
 		}
 
 		protected override IEnumerable<ITableSource> BuildExpressionResultCollectionProviders()
@@ -791,7 +791,7 @@ namespace App.Inventory
 				},
 				delegate (ElementRunSpace entity)
 				{
-					return ((InventoryRunSpace)entity).InventoryLogic().GetStockReservations();
+					return ((InventoryRunSpace)entity).InventoryLogic.Allocations();
 				},
 				delegate (StockReservation2 reservation)
 				{

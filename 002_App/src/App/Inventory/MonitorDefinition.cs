@@ -25,7 +25,7 @@ namespace App.Inventory
     {
         public MonitorDefinition(ServiceContainer factory) : base("Monitor", factory)
         {
-            SetDescription(ResourceStrings.ElementDescriptionMonitor());
+            SetDescription(ResourceStrings.ElementDescriptionMonitor);
 
             // The single monitored state variable. It is optional, so a monitor may rely only on
             // the MonitoredStateVariables table.
@@ -221,8 +221,8 @@ namespace App.Inventory
             };
             // CurrentThresholdValue takes its unit from the single StateVariableName property.
             currentThresholdValueOutputDataDefinition_.SetBoundProperty(stateVariableNamePropertyDefinition_);
-            GetStates().AddDefinition(enabledOutputDataDefinition_);
-            GetStates().AddDefinition(currentThresholdValueOutputDataDefinition_);
+            GetStates().AppendState(enabledOutputDataDefinition_);
+            GetStates().AppendState(currentThresholdValueOutputDataDefinition_);
 
             // The only event, read as EventRunSpaces[0] (ClockEvent) and raised on every accepted
             // detection.
@@ -277,14 +277,14 @@ namespace App.Inventory
             if (formatVersion.GetFileVersion() < 43
                 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ThresholdValue"))
             {
-                return this.GetRootPropertyGroup().Find(
+                return this.GetRootPropertyGroup().FindProperty(
                     "InitialThresholdValue", FactoryFlag.Flag0);
             }
             else if (formatVersion.GetFileVersion() < 89
                 && (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "OnEventProcess")
                     || StringExtensions.IsSameIgnoreCaseAlt(propertyName, "OnChangeDetectedProcess")))
             {
-                return this.GetRootPropertyGroup().Find(
+                return this.GetRootPropertyGroup().FindProperty(
                     "TriggeredProcessName", FactoryFlag.Flag0);
             }
             else

@@ -4,6 +4,7 @@ using Storage;
 using Tables;
 using Definitions;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ConnectionArgument = ModelElements.ConnectionArgument;
 
 namespace App.Inventory
 {

@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
 using ElementDefinition = Hosting.ElementDefinition;
+using ConnectionArgument = ModelElements.ConnectionArgument;
 
 namespace App.Inventory
 {
@@ -77,7 +78,7 @@ namespace App.Inventory
                     }
                     else
                     {
-                        Dorvetec.DorvetecEnums.UnitType unitType = monitoredStateVariable.CurrentState().Unit();
+                        Dorvetec.DorvetecEnums.UnitType unitType = monitoredStateVariable.CurrentState().Unit;
                         string crossingValue = GetRunContext().ConvertFromBaseUnits(monitoredStateVariable.CurrentValue(), unitType).ToString();
                         // No unit suffix is added when the unit type is the default value.
                         string unitPostfix = (unitType == default(Dorvetec.DorvetecEnums.UnitType)) ?
@@ -206,7 +207,7 @@ namespace App.Inventory
                             thresholdStateVariableNamePropertyInstance,
                             index,
                             ElementResolver.StateValueDataType.Number,
-                            stateVariableValue.Unit());
+                            stateVariableValue.Unit);
                     }
                     else
                     {
@@ -309,7 +310,7 @@ namespace App.Inventory
             // performs the first activation.
             if (firstRunSpaceThisRun)
             {
-                hasTriggerCondition_ = element_.TriggerConditionProperty().EvaluateIsSpecified((ExecutionContext)this, ParentRunSpace) == 1d;
+                hasTriggerCondition_ = !element_.TriggerConditionProperty().IsEmpty((ExecutionContext)this, ParentRunSpace);
                 myBaseTransaction_
                     = ElementResolver.ResolveSpecificElement<StepSequence>(
                         (ExecutionContext)this,
@@ -369,7 +370,7 @@ namespace App.Inventory
                 double thresholdConstantValue)
             {
                 SetCurrentState(stateVariableValue);
-                isContinuous_ = stateVariableValue.IsContinuous2();
+                isContinuous_ = stateVariableValue.IsContinuous2;
                 SetTrackedMonitorType(monitorType);
                 SetTrackedCrossDirection(crossDirection);
                 thresholdState_ = thresholdStateVariableValue;
@@ -381,9 +382,9 @@ namespace App.Inventory
                 {
                     if (thresholdState_.GetStatus() == default)
                     {
-                        if (thresholdState_.Variable().IsChanged())
+                        if (thresholdState_.Variable.IsChanged())
                         {
-                            SetCurrentValue(thresholdState_.NumericValue());
+                            SetCurrentValue(thresholdState_.NumericValue);
                         }
                         else
                         {
@@ -411,15 +412,15 @@ namespace App.Inventory
                 // matching level limit is also watched.
                 if (TrackedMonitorType() == Dorvetec.DorvetecEnums.MonitorType.CrossingStateChange && isContinuous_)
                 {
-                    ContainerRunSpace stateVariableInfo = CurrentState().Variable().GetRunSpace() as ContainerRunSpace;
+                    ContainerRunSpace stateVariableInfo = CurrentState().Variable.GetRunSpace() as ContainerRunSpace;
                     if (stateVariableInfo != null)
                     {
-                        if (CurrentState().Variable() == stateVariableInfo.EntityQueue())
+                        if (CurrentState().Variable == stateVariableInfo.EntityQueue())
                         {
-                            if (CurrentState().ParameterIndex() == 0 || CurrentState().ParameterIndex() == 2)
+                            if (CurrentState().ParameterIndex == 0 || CurrentState().ParameterIndex == 2)
                             {
                                 container_ = stateVariableInfo;
-                                if (CurrentState().ParameterIndex() == 0)
+                                if (CurrentState().ParameterIndex == 0)
                                 {
                                     container_.LevelOneLimit().AddSubscription(levelLimitChangedHandler_, default(StateInstance.NotificationScope?));
                                 }
@@ -472,7 +473,7 @@ namespace App.Inventory
                 // previous one; the check uses the old value as previousThresholdValue_.
                 if (thresholdState_.GetStatus() == default)
                 {
-                    SetCurrentValue(thresholdState_.NumericValue());
+                    SetCurrentValue(thresholdState_.NumericValue);
                     ScheduleCrossing();
                     CheckForTrigger();
                     previousThresholdValue_ = CurrentValue();
@@ -506,14 +507,14 @@ namespace App.Inventory
                 // For a continuous variable the expected value is the last value extrapolated
                 // linearly by its rate. Only a departure from that line counts as a change.
                 double t = (isContinuous_) ? ExtrapolatedValue() : lastValue_;
-                return (CurrentState().NumericValue() != t) ? true : false;
+                return (CurrentState().NumericValue != t) ? true : false;
             }
             private bool HasCrossedThreshold()
             {
                 switch (TrackedCrossDirection())
                 {
                     case Dorvetec.DorvetecEnums.CrossDirection.Positive:
-                        if (CurrentState().NumericValue() > CurrentValue())
+                        if (CurrentState().NumericValue > CurrentValue())
                         {
                             // Discrete crossing upward: the last value was at or below the old
                             // threshold and the current value is strictly above the new one. For
@@ -526,7 +527,7 @@ namespace App.Inventory
                         }
                         break;
                     case Dorvetec.DorvetecEnums.CrossDirection.Negative:
-                        if (CurrentState().NumericValue() < CurrentValue())
+                        if (CurrentState().NumericValue < CurrentValue())
                         {
                             if ((!isContinuous_ && lastValue_ >= previousThresholdValue_) || (isContinuous_ && ExtrapolatedValue() > previousThresholdValue_))
                             {
@@ -547,15 +548,15 @@ namespace App.Inventory
             }
             private void SaveLastValue()
             {
-                lastValue_ = CurrentState().NumericValue();
+                lastValue_ = CurrentState().NumericValue;
                 lastTime_ = owner_.GetModelContext().CurrentTime();
-                lastRate_ = CurrentState().RateValue();
+                lastRate_ = CurrentState().RateValue;
             }
             private void ScheduleCrossing()
             {
                 if (crossingScheduler_ == null)
                 {
-                    crossingScheduler_ = new CrossingScheduler(CurrentState().Variable(), CurrentState().ParameterIndex());
+                    crossingScheduler_ = new CrossingScheduler(CurrentState().Variable, CurrentState().ParameterIndex);
                 }
 
                 // Priority 4 is used when a positive crossing targets exactly the container's
@@ -566,8 +567,8 @@ namespace App.Inventory
                 {
                     if (TrackedCrossDirection() == Dorvetec.DorvetecEnums.CrossDirection.Positive)
                     {
-                        if ((CurrentState().ParameterIndex() == 0 && CurrentValue() == container_.LevelOneLimit().GetValue())
-                            || (CurrentState().ParameterIndex() == 2 && CurrentValue() == container_.LevelTwoLimit().GetValue()))
+                        if ((CurrentState().ParameterIndex == 0 && CurrentValue() == container_.LevelOneLimit().GetValue())
+                            || (CurrentState().ParameterIndex == 2 && CurrentValue() == container_.LevelTwoLimit().GetValue()))
                         {
                             stateValuePriority = 4;
                             notificationPriority = 4;
@@ -575,7 +576,7 @@ namespace App.Inventory
                     }
                     else
                     {
-                        if (CurrentState().ParameterIndex() == 0 || CurrentState().ParameterIndex() == 2)
+                        if (CurrentState().ParameterIndex == 0 || CurrentState().ParameterIndex == 2)
                         {
                             if (CurrentValue() == 0.0)
                             {
@@ -587,8 +588,8 @@ namespace App.Inventory
                 }
                 // Reschedules only when the target, direction or priorities differ from the ones
                 // already scheduled, so repeated calls do not churn the calendar.
-                if (crossingScheduler_.CrossTime() != CurrentValue()
-                    || crossingScheduler_.Direction() != TrackedCrossDirection()
+                if (crossingScheduler_.CrossTime != CurrentValue()
+                    || crossingScheduler_.Direction != TrackedCrossDirection()
                     || crossingScheduler_.CurrentPriority() != stateValuePriority
                     || crossingScheduler_.FuturePriority() != notificationPriority)
                 {
@@ -629,7 +630,7 @@ namespace App.Inventory
                 {
                     // Unsubscribes from the same limit Start chose. container_ is set only for
                     // parameter 0 or 2, so the else branch means 2.
-                    if (CurrentState().ParameterIndex() == 0)
+                    if (CurrentState().ParameterIndex == 0)
                     {
                         container_.LevelOneLimit().RemoveSubscription(levelLimitChangedHandler_, default(StateInstance.NotificationScope?));
                     }

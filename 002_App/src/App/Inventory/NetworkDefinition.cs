@@ -3,7 +3,7 @@ namespace App.Inventory;
 internal class NetworkDefinition : Hosting.ElementDefinition {
     public static readonly string GlobalScope = "Global";
     public NetworkDefinition(Constraints.ServiceContainer services) : base("Network", services) {
-        this.SetDescription(global::Localization.ResourceStrings.ElementDescriptionNetwork());
+        this.SetDescription(global::Localization.ResourceStrings.ElementDescriptionNetwork);
 
         Storage.EnumProperty linksType = new Storage.EnumProperty("LinksType", typeof(Dorvetec.DorvetecEnums.NetworkLinksType)) {
             DisplayName = global::Localization.ResourceStrings.NetworkLinksTypeDisplayName(),

@@ -118,12 +118,12 @@ internal class NetworkElement : LogExpressions.ModelElement, GalteZa.INetworkEle
         Storage.ObjectDefinition linkParent = link.Parent;
         // Outside a running session only the design data changes; the live run space is updated
         // only while a run is in progress.
-        if(!(linkParent.RunSession != null && linkParent.RunSession.IsRunning()))
+        if(!(linkParent.Coordinator != null && linkParent.Coordinator.HasActiveRun()))
             return;
-        NetworkRunSpace runSpace = this.FindRunSpace(linkParent.RunSession.Run.SiteObjectsRunSpace()) as NetworkRunSpace;
+        NetworkRunSpace runSpace = this.FindRunSpace(linkParent.Coordinator.currentRun.SiteObjectsRunSpace()) as NetworkRunSpace;
         if(runSpace == null)
             return;
-        Nodes.LinkElement2 linkRunSpace = link.FindRunSpace(linkParent.RunSession.Run.SiteObjectsRunSpace()) as Nodes.LinkElement2;
+        Nodes.LinkElement2 linkRunSpace = link.FindRunSpace(linkParent.Coordinator.currentRun.SiteObjectsRunSpace()) as Nodes.LinkElement2;
         // Leaves a link already in the run space as it is, so adding the same link twice does not
         // enter it twice or recompute paths.
         if(linkRunSpace == null || runSpace.LinksView.Contains(linkRunSpace))
@@ -138,12 +138,12 @@ internal class NetworkElement : LogExpressions.ModelElement, GalteZa.INetworkEle
             this.RemoveMemberLinkRows(link);
         this.Parent?.OnNetworkLinkRemoved(this, link);
         Storage.ObjectDefinition linkParent = link.Parent;
-        if(!(linkParent.RunSession != null && linkParent.RunSession.IsRunning()))
+        if(!(linkParent.Coordinator != null && linkParent.Coordinator.HasActiveRun()))
             return;
-        NetworkRunSpace runSpace = this.FindRunSpace(linkParent.RunSession.Run.SiteObjectsRunSpace()) as NetworkRunSpace;
+        NetworkRunSpace runSpace = this.FindRunSpace(linkParent.Coordinator.currentRun.SiteObjectsRunSpace()) as NetworkRunSpace;
         if(runSpace == null)
             return;
-        Nodes.LinkElement2 linkRunSpace = link.FindRunSpace(linkParent.RunSession.Run.SiteObjectsRunSpace()) as Nodes.LinkElement2;
+        Nodes.LinkElement2 linkRunSpace = link.FindRunSpace(linkParent.Coordinator.currentRun.SiteObjectsRunSpace()) as Nodes.LinkElement2;
         if(linkRunSpace == null || !runSpace.LinksView.Contains(linkRunSpace))
             return;
         runSpace.RemoveLink(linkRunSpace);
@@ -169,7 +169,7 @@ internal class NetworkElement : LogExpressions.ModelElement, GalteZa.INetworkEle
         foreach(Bindings.TableRow row in this.MemberLinks().Rows) {
             // Rows whose name does not resolve to a route link are skipped, and duplicate rows
             // count once.
-            Nodes.RouteLink link = row[0].ResolvedValue as Nodes.RouteLink;
+            Nodes.RouteLink link = row[0].GetNativeObject() as Nodes.RouteLink;
             if(link != null)
                 linkDefinitionList.Add(link);
         }
@@ -193,7 +193,7 @@ internal class NetworkElement : LogExpressions.ModelElement, GalteZa.INetworkEle
         // change the collection being enumerated.
         System.Collections.Generic.List<Bindings.TableRow> rowList = new System.Collections.Generic.List<Bindings.TableRow>();
         foreach(Bindings.TableRow row in this.MemberLinks().Rows) {
-            if((row[0].ResolvedValue as Nodes.RouteLink) == link)
+            if((row[0].GetNativeObject() as Nodes.RouteLink) == link)
                 rowList.Add(row);
         }
         foreach(Bindings.TableRow row in rowList)

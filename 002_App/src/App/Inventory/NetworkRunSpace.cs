@@ -62,13 +62,13 @@ namespace App.Inventory
     /// </summary>
     internal void AddLink(LinkElement2 link)
     {
-      TransferNode startNode = link.StartNode;
+      TransferNode startNode = link.StartNode();
       ShortestPathNode fromNode = startNode.FindTokenRunSpace(this);
       if (fromNode == null)
       {
         fromNode = GetRunContext().GetShortestPathNodePool().Create(this, startNode);
       }
-      TransferNode endNode = link.EndNode;
+      TransferNode endNode = link.EndNode();
       ShortestPathNode toNode = endNode.FindTokenRunSpace(this);
       if (toNode == null)
       {
@@ -85,8 +85,8 @@ namespace App.Inventory
 
     internal void RemoveLink(LinkElement2 link)
     {
-      ShortestPathNode fromNode = link.StartNode.FindTokenRunSpace(this);
-      ShortestPathNode toNode = link.EndNode.FindTokenRunSpace(this);
+      ShortestPathNode fromNode = link.StartNode().FindTokenRunSpace(this);
+      ShortestPathNode toNode = link.EndNode().FindTokenRunSpace(this);
       // A link whose endpoints have no node in this network was never added, so removal is a
       // no-op.
       if (fromNode == null || toNode == null)
@@ -164,17 +164,17 @@ namespace App.Inventory
       }
       NetworkElement network = (NetworkElement)ElementDefinition;
       List<LinkElement2> links;
-      if ((NetworkLinksType)network.LinksType.GetEnumValue(this, ParentRunSpace) == NetworkLinksType.AllLinks)
+      if ((NetworkLinksType)network.LinksType().GetEnumValue(this, ParentRunSpace) == NetworkLinksType.AllLinks)
       {
         links = ParentRunSpace.GetRunContext().ToList();
       }
       else
       {
         links = new List<LinkElement2>();
-        int count = network.MemberLinks.GetCount(this, ParentRunSpace, this);
+        int count = network.MemberLinks().GetCount(this, ParentRunSpace, this);
         for (int index = 0; index < count; index++)
         {
-          using (ResolutionScope scope = network.MemberLinks.OpenRow(index, this, ParentRunSpace, this, StatisticsOption.Option0))
+          using (ResolutionScope scope = network.MemberLinks().OpenRow(index, this, ParentRunSpace, this, StatisticsOption.Option0))
           {
             // Rows that do not resolve to a link are skipped.
             LinkElement2 link = scope.CreateHandle<OutboundLinkProperty>(0).ResolveElement(this, ParentRunSpace, index) as LinkElement2;
@@ -335,13 +335,13 @@ namespace App.Inventory
     {
       // Disabled when the condition was not positive at initialization; otherwise evaluated per
       // link.
-      return m_exclusionConditionEnabled && (double)((NetworkElement)ElementDefinition).ExclusionCondition.Evaluate(link, ParentRunSpace, null, this) > 0d;
+      return m_exclusionConditionEnabled && (double)((NetworkElement)ElementDefinition).ExclusionCondition().Evaluate(link, ParentRunSpace, null, this) > 0d;
     }
 
     public double GetLinkCost(LinkElement2 link)
     {
       // A constant multiplier parsed at initialization skips per-link evaluation.
-      double weight = m_fixedWeightMultiplier ?? (double)((NetworkElement)ElementDefinition).WeightMultiplier.Evaluate(link, ParentRunSpace, null, this);
+      double weight = m_fixedWeightMultiplier ?? (double)((NetworkElement)ElementDefinition).WeightMultiplier().Evaluate(link, ParentRunSpace, null, this);
       // Negative, NaN or infinite weights are reported, but the value is still returned.
       if (weight < 0d || double.IsNaN(weight) || double.IsPositiveInfinity(weight))
       {
@@ -440,7 +440,7 @@ namespace App.Inventory
         return;
       }
       NetworkElement network = (NetworkElement)ElementDefinition;
-      int count = network.UpdateTriggers.GetCount(this, ParentRunSpace, this);
+      int count = network.UpdateTriggers().GetCount(this, ParentRunSpace, this);
       if (count > 0)
       {
         // One reference is resolved for the whole trigger group and shared by every row's
@@ -448,7 +448,7 @@ namespace App.Inventory
         ItemReference reference = ElementResolver.ResolveAssignmentInElement(this, network.UpdateTriggers, this);
         for (int index = 0; index < count; index++)
         {
-          using (ResolutionScope scope = network.UpdateTriggers.OpenRow(index, this, ParentRunSpace, this, StatisticsOption.Option0))
+          using (ResolutionScope scope = network.UpdateTriggers().OpenRow(index, this, ParentRunSpace, this, StatisticsOption.Option0))
           {
             EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty(this, scope.CreateHandle<LogExpressions.EventDefinition>(0), index);
             // Rows whose event cannot be resolved create no subscription.
@@ -526,19 +526,19 @@ namespace App.Inventory
       if (initializeProperties)
       {
         NetworkElement network = (NetworkElement)ElementDefinition;
-        GraphType = (NetworkShortestPathsGraphType)network.ShortestPathsGraphType.GetEnumValue(this, ParentRunSpace);
+        GraphType = (NetworkShortestPathsGraphType)network.ShortestPathsGraphType().GetEnumValue(this, ParentRunSpace);
         // Static graphs never enable auto update, so link changes never trigger refreshes.
         if (GraphType != NetworkShortestPathsGraphType.Static)
         {
-          m_autoUpdate = network.AutoUpdate.Evaluate(this, ParentRunSpace);
+          m_autoUpdate = network.AutoUpdate().Evaluate(this, ParentRunSpace);
         }
-        TieBreakerEnabled = (NetworkShortestPathsTieBreakerRule)network.TieBreakerRule.GetEnumValue(this, ParentRunSpace) == NetworkShortestPathsTieBreakerRule.Random;
-        m_exclusionConditionEnabled = network.ExclusionCondition.Evaluate(this, ParentRunSpace) > 0d;
+        TieBreakerEnabled = (NetworkShortestPathsTieBreakerRule)network.TieBreakerRule().GetEnumValue(this, ParentRunSpace) == NetworkShortestPathsTieBreakerRule.Random;
+        m_exclusionConditionEnabled = network.ExclusionCondition().Evaluate(this, ParentRunSpace) > 0d;
         double weightMultiplier;
         // Only plain numeric text counts as fixed; any expression leaves this null and is
         // evaluated per link.
-        m_fixedWeightMultiplier = double.TryParse(network.WeightMultiplier.ExpressionText, out weightMultiplier) ? weightMultiplier : (double?)null;
-        TurnaroundMethod = (NetworkTurnaroundMethod)network.TurnaroundMethod.GetEnumValue(this, ParentRunSpace);
+        m_fixedWeightMultiplier = double.TryParse(network.WeightMultiplier().ExpressionText, out weightMultiplier) ? weightMultiplier : (double?)null;
+        TurnaroundMethod = (NetworkTurnaroundMethod)network.TurnaroundMethod().GetEnumValue(this, ParentRunSpace);
         VisitQueue.SetRankingWithCallback(QueueRanking.FirstInFirstOut, null, CancelVisitRequest);
         // Links must be added before trigger subscriptions, so triggered refreshes see the full
         // graph.

@@ -35,23 +35,23 @@ namespace App.Inventory
       {
         DisplayName = ResourceStrings.NeuralNetworkNeuralNetworkModelNameDisplayName,
         Description = ResourceStrings.NeuralNetworkNeuralNetworkModelNameDescription,
-        CategoryName = ResourceStrings.NeuralNetworkCategory,
+        CategoryName = ResourceStrings.CategoryName_BasicLogic,
         DefaultString = string.Empty,
         RequiredValue = false
       };
 
       RepeatingPropertyDefinition inputValueExpressionsDefinition = new RepeatingPropertyDefinition("InputValueExpressions", this)
       {
-        DisplayName = ResourceStrings.NeuralNetworkInputValueExpressionsDisplayName,
-        Description = ResourceStrings.NeuralNetworkInputValueExpressionsDescription,
-        CategoryName = ResourceStrings.NeuralNetworkCategory,
+        DisplayName = ResourceStrings.NeuralNetworkInputValueExpressionsDisplayName(),
+        Description = ResourceStrings.NeuralNetworkInputValueExpressionsDescription(),
+        CategoryName = ResourceStrings.CategoryName_BasicLogic,
         RequiredValue = false
       };
       ExpressionProperty inputValueExpressionDefinition = new ExpressionProperty("InputValueExpression")
       {
-        DisplayName = ResourceStrings.NeuralNetworkInputValueExpressionDisplayName,
-        Description = ResourceStrings.NeuralNetworkInputValueExpressionDescription,
-        CategoryName = ResourceStrings.NeuralNetworkCategory,
+        DisplayName = ResourceStrings.NeuralNetworkInputValueExpressionDisplayName(),
+        Description = ResourceStrings.NeuralNetworkInputValueExpressionDescription(),
+        CategoryName = ResourceStrings.CategoryName_BasicLogic,
         DefaultString = "0.0"
       };
       // The repeat group has one column, so each row supplies one input value.
@@ -59,31 +59,31 @@ namespace App.Inventory
 
       ExpressionProperty untrainedPredictedValueExpressionDefinition = new ExpressionProperty("UntrainedPredictedValueExpression")
       {
-        DisplayName = ResourceStrings.NeuralNetworkUntrainedPredictedValueExpressionDisplayName,
-        Description = ResourceStrings.NeuralNetworkUntrainedPredictedValueExpressionDescription,
-        CategoryName = ResourceStrings.NeuralNetworkCategory,
+        DisplayName = ResourceStrings.NeuralNetworkUntrainedPredictedValueExpressionDisplayName(),
+        Description = ResourceStrings.NeuralNetworkUntrainedPredictedValueExpressionDescription(),
+        CategoryName = ResourceStrings.CategoryName_BasicLogic,
         DefaultString = "Random.Uniform(0,1)"
       };
 
       RepeatingPropertyDefinition saveInputsTriggersDefinition = new RepeatingPropertyDefinition("SaveInputsTriggers", this)
       {
-        DisplayName = ResourceStrings.NeuralNetworkSaveInputsTriggersDisplayName,
-        Description = ResourceStrings.NeuralNetworkSaveInputsTriggersDescription,
+        DisplayName = ResourceStrings.NeuralNetworkSaveInputsTriggersDisplayName(),
+        Description = ResourceStrings.NeuralNetworkSaveInputsTriggersDescription(),
         CategoryName = ResourceStrings.CategoryName_TrainingDataRecording,
         RequiredValue = false
       };
       StringProperty saveInputsTriggeringEventNameDefinition = new StringProperty("SaveInputsTriggeringEventName")
       {
-        DisplayName = ResourceStrings.NeuralNetworkSaveInputsTriggeringEventNameDisplayName,
-        Description = ResourceStrings.NeuralNetworkSaveInputsTriggeringEventNameDescription,
+        DisplayName = ResourceStrings.NeuralNetworkSaveInputsTriggeringEventNameDisplayName(),
+        Description = ResourceStrings.NeuralNetworkSaveInputsTriggeringEventNameDescription(),
         CategoryName = ResourceStrings.CategoryName_SaveInputsTrigger,
         DefaultString = string.Empty,
         RequiredValue = false
       };
       ExpressionProperty saveInputsTriggerConditionDefinition = new ExpressionProperty("SaveInputsTriggerCondition")
       {
-        DisplayName = ResourceStrings.NeuralNetworkSaveInputsTriggerConditionDisplayName,
-        Description = ResourceStrings.NeuralNetworkSaveInputsTriggerConditionDescription,
+        DisplayName = ResourceStrings.NeuralNetworkSaveInputsTriggerConditionDisplayName(),
+        Description = ResourceStrings.NeuralNetworkSaveInputsTriggerConditionDescription(),
         CategoryName = ResourceStrings.CategoryName_SaveInputsTrigger,
         DefaultString = string.Empty,
         RequiredValue = false
@@ -94,23 +94,23 @@ namespace App.Inventory
 
       RepeatingPropertyDefinition saveActualTriggersDefinition = new RepeatingPropertyDefinition("SaveActualTriggers", this)
       {
-        DisplayName = ResourceStrings.NeuralNetworkSaveActualTriggersDisplayName,
-        Description = ResourceStrings.NeuralNetworkSaveActualTriggersDescription,
+        DisplayName = ResourceStrings.NeuralNetworkSaveActualTriggersDisplayName(),
+        Description = ResourceStrings.NeuralNetworkSaveActualTriggersDescription(),
         CategoryName = ResourceStrings.CategoryName_TrainingDataRecording,
         RequiredValue = false
       };
       StringProperty saveActualTriggeringEventNameDefinition = new StringProperty("SaveActualTriggeringEventName")
       {
-        DisplayName = ResourceStrings.NeuralNetworkSaveActualTriggeringEventNameDisplayName,
-        Description = ResourceStrings.NeuralNetworkSaveActualTriggeringEventNameDescription,
+        DisplayName = ResourceStrings.NeuralNetworkSaveActualTriggeringEventNameDisplayName(),
+        Description = ResourceStrings.NeuralNetworkSaveActualTriggeringEventNameDescription(),
         CategoryName = ResourceStrings.CategoryName_SaveActualTrigger,
         DefaultString = string.Empty,
         RequiredValue = false
       };
       ExpressionProperty saveActualTriggerConditionDefinition = new ExpressionProperty("SaveActualTriggerCondition")
       {
-        DisplayName = ResourceStrings.NeuralNetworkSaveActualTriggerConditionDisplayName,
-        Description = ResourceStrings.NeuralNetworkSaveActualTriggerConditionDescription,
+        DisplayName = ResourceStrings.NeuralNetworkSaveActualTriggerConditionDisplayName(),
+        Description = ResourceStrings.NeuralNetworkSaveActualTriggerConditionDescription(),
         CategoryName = ResourceStrings.CategoryName_SaveActualTrigger,
         DefaultString = string.Empty,
         RequiredValue = false
@@ -121,16 +121,16 @@ namespace App.Inventory
 
       ExpressionProperty actualValueExpressionDefinition = new ExpressionProperty("ActualValueExpression")
       {
-        DisplayName = ResourceStrings.NeuralNetworkActualValueExpressionDisplayName,
-        Description = ResourceStrings.NeuralNetworkActualValueExpressionDescription,
+        DisplayName = ResourceStrings.NeuralNetworkActualValueExpressionDisplayName(),
+        Description = ResourceStrings.NeuralNetworkActualValueExpressionDescription(),
         CategoryName = ResourceStrings.CategoryName_TrainingDataRecording,
         DefaultString = "0.0"
       };
 
       ExpressionProperty trainingKeyExpressionDefinition = new ExpressionProperty("TrainingKeyExpression")
       {
-        DisplayName = ResourceStrings.NeuralNetworkTrainingKeyExpressionDisplayName,
-        Description = ResourceStrings.NeuralNetworkTrainingKeyExpressionDescription,
+        DisplayName = ResourceStrings.NeuralNetworkTrainingKeyExpressionDisplayName(),
+        Description = ResourceStrings.NeuralNetworkTrainingKeyExpressionDescription(),
         CategoryName = ResourceStrings.CategoryName_TrainingDataRecording,
         DefaultString = string.Empty,
         RequiredValue = false

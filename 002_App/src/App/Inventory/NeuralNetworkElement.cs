@@ -14,7 +14,7 @@ namespace App.Inventory
   internal class NeuralNetworkElement : ModelElement
   {
     // Private data
-    private ModelReferencePropertyInstance m_modelName;
+    private Experimentation.ObjectReferenceProperty m_modelName;
     private RepeatGroup m_inputValueExpressionsProperty;
     private NumericExpression m_untrainedPredictedValueExpression;
     private RepeatGroup m_saveInputsTriggersProperty;
@@ -22,7 +22,7 @@ namespace App.Inventory
     private NumericExpression m_actualValueExpression;
     private NumericExpression m_trainingKeyExpression;
 
-    public ModelReferencePropertyInstance LinksTypeSource
+    public Experimentation.ObjectReferenceProperty LinksTypeSource
     {
       get { return m_modelName; }
       private set { m_modelName = value; }
@@ -80,7 +80,7 @@ namespace App.Inventory
       index = base.BindPropertyInstanceReferences(index);
       // Each read advances the index by one, so the returned index points just past this element's
       // seven properties for any subclass that binds more.
-      LinksTypeSource = (ModelReferencePropertyInstance)propertyGroup[index++];
+      LinksTypeSource = (Experimentation.ObjectReferenceProperty)propertyGroup[index++];
       LinkCountExpression = (RepeatGroup)propertyGroup[index++];
       GraphTypeSource = (NumericExpression)propertyGroup[index++];
       LinkCostExpression = (RepeatGroup)propertyGroup[index++];

@@ -18,6 +18,8 @@ using Storage;
 using Tables;
 using ExecutionContext = Calendars.ExecutionContext;
 using ErrorReporter = Properties.ErrorReporter;
+using PooledRunSpace = DataTable2.PooledRunSpace;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
 #endregion
 
 namespace App.Inventory
@@ -51,20 +53,20 @@ namespace App.Inventory
         /// </summary>
         void FillInputs( ExecutionContext context, ObjectRunSpace target, double[] inputValues )
         {
-            using ( PooledRunSpace runSpace = this.GetRunContext().an().A( target, (ElementRunSpace)(target?.get_CurrentLocationParent()), this.ParentRunSpace, (RunSpaceTableCache)null ) )
+            using ( PooledRunSpace runSpace = this.GetRunContext().GetTokenRunSpacePool().Acquire( target, (ElementRunSpace)(target?.CurrentLocationParent), this.ParentRunSpace, (RunSpaceTableCache)null ) )
             {
-                int inputFeatureCount = this.element.LinkCountExpression().A( runSpace, this.ParentRunSpace, this );
+                int inputFeatureCount = this.element.LinkCountExpression.GetRowCount( runSpace, this.ParentRunSpace, this );
                 // A count mismatch is reported, but the loop below still runs for
                 // inputFeatureCount, so a larger count than the array length would index past its
                 // end.
                 if (inputFeatureCount != inputValues.Length)
                 {
                     ErrorReporter.ReportErrorInContext( context,
-                        string.Format( ResourceStrings.ErrorNeuralNetworkUnexpectedNumberInputsException(), this.get_HierarchicalName(), inputFeatureCount.ToString(), inputValues.Length.ToString() ) );
+                        string.Format( ResourceStrings.ErrorNeuralNetworkUnexpectedNumberInputsException(), this.HierarchicalName, inputFeatureCount.ToString(), inputValues.Length.ToString() ) );
                 }
                 for( int i=0; i<inputFeatureCount; i++ )
                 {
-                    using ( ResolutionScope scope = this.element.LinkCountExpression().A( i, runSpace, this.ParentRunSpace, this, StatisticsOption.Option0 ) )
+                    using ( ResolutionScope scope = this.element.LinkCountExpression.CreateRowScope( i, runSpace, this.ParentRunSpace, this, StatisticsOption.Option0 ) )
                     {
                         ElementHandle<NumericExpression> input = scope.CreateHandle<NumericExpression>( 0 );
                         inputValues[i] = (double)input.Resolve( runSpace, this.ParentRunSpace, i );
@@ -84,17 +86,17 @@ namespace App.Inventory
                 return double.NaN;
             double result = double.NaN;
 
-            if( false == this.GetNetwork().get_IsTrained() )
+            if( false == this.GetNetwork().IsTrained )
             {
                 result = this.EvaluateUntrainedResult( target );
 
-                if( context.get_TraceFlag() )
+                if( context.TraceFlag )
                 {
                     string format = ResourceStrings.NeuralNetworkUntrainedResult();
-                    string name = this.get_HierarchicalName();
+                    string name = this.HierarchicalName;
                     string resultText = result.ToString();
-                    string targetName = target?.get_HierarchicalName() ?? "<nothing>";
-                    string expressionText = this.element.GraphTypeSource().e( context, this.ParentRunSpace );
+                    string targetName = target?.HierarchicalName ?? "<nothing>";
+                    string expressionText = this.element.GraphTypeSource.GetExpressionText( context, this.ParentRunSpace );
 
                     string message = string.Format( format, name, resultText, targetName, expressionText );
                     ((IRuntimeEventHandler)context).traceMethod( context as TokenRunSpace2, ScopeKind.Scope0, message );
@@ -106,12 +108,12 @@ namespace App.Inventory
                 // nothing is allocated per call.
                 this.FillInputs( context, target, this.inputs );
 
-                if( context.get_TraceFlag() )
+                if( context.TraceFlag )
                 {
                     string format = ResourceStrings.NeuralNetworkRunning();
-                    string name = this.get_HierarchicalName();
+                    string name = this.HierarchicalName;
                     string inputCount = ( null != this.GetNetwork() ? this.GetNetwork().aW() : 0 ).ToString();
-                    string targetName = target?.get_HierarchicalName() ?? "<nothing>";
+                    string targetName = target?.HierarchicalName ?? "<nothing>";
                     string message = string.Format( format, name, inputCount, targetName );
                     ((IRuntimeEventHandler)context).traceMethod( context as TokenRunSpace2, ScopeKind.Scope0, message );
                 }
@@ -133,8 +135,8 @@ namespace App.Inventory
                 catch( Exception ex )
                 {
                     string format = ResourceStrings.ErrorNeuralNetworkRunException();
-                    string name = this.get_HierarchicalName();
-                    string targetName = target?.get_HierarchicalName() ?? "<nothing>";
+                    string name = this.HierarchicalName;
+                    string targetName = target?.HierarchicalName ?? "<nothing>";
                     string inputsText = (null != this.inputs && 0 != this.inputs.Length)?string.Join<double>( "," , this.inputs ) : "<unspecified>";
                     string exceptionMessage = ex.Message;
 
@@ -142,12 +144,12 @@ namespace App.Inventory
 
                     ErrorReporter.ReportErrorInContext( context, message );
                 }
-                if( context.get_TraceFlag() )
+                if( context.TraceFlag )
                 {
                     string format = ResourceStrings.NeuralNetworkRunResult();
-                    string name = this.get_HierarchicalName();
+                    string name = this.HierarchicalName;
                     string resultText = result.ToString();
-                    string targetName = target?.get_HierarchicalName() ?? "<nothing>";
+                    string targetName = target?.HierarchicalName ?? "<nothing>";
                     string inputsText = ( null != this.inputs && 0 != this.inputs.Length )?string.Join<double>( ",", this.inputs  ):"<unspecified>";
 
                     string message = string.Format( format, name, resultText, targetName, inputsText );
@@ -159,9 +161,9 @@ namespace App.Inventory
 
         double EvaluateUntrainedResult( ObjectRunSpace target )
         {
-            using ( PooledRunSpace runSpace = this.GetRunContext().an().A( target, (ElementRunSpace)(target?.get_CurrentLocationParent()), this.ParentRunSpace, (RunSpaceTableCache)null ) )
+            using ( PooledRunSpace runSpace = this.GetRunContext().GetTokenRunSpacePool().Acquire( target, (ElementRunSpace)(target?.CurrentLocationParent), this.ParentRunSpace, (RunSpaceTableCache)null ) )
             {
-                return (double)this.element.GraphTypeSource().A( runSpace, this.ParentRunSpace, this, (ElementRunSpace)null );
+                return (double)this.element.GraphTypeSource.A( runSpace, this.ParentRunSpace, this, (ElementRunSpace)null );
             }
         }
 
@@ -178,9 +180,9 @@ namespace App.Inventory
 
             string key = this.GetRecordKey( args.GetAssociatedRunSpace() );
 
-            if( this.get_TraceFlag() )
+            if( this.TraceFlag )
             {
-                string message = string.Format( ResourceStrings.NeuralNetworkSavingInputs(), this.get_HierarchicalName(), string.Join<double>( ",", inputValues ), key );
+                string message = string.Format( ResourceStrings.NeuralNetworkSavingInputs(), this.HierarchicalName, string.Join<double>( ",", inputValues ), key );
                 this.traceMethod( (TokenRunSpace2)null, ScopeKind.Scope0, message );
             }
 
@@ -188,7 +190,7 @@ namespace App.Inventory
             // record for that key is kept.
             if( this.pendingInputs.ContainsKey( key ) )
             {
-                ErrorReporter.ReportErrorInContext( this, string.Format( ResourceStrings.ErrorNeuralNetworkTrainingKeyAlreadyExistsException(), this.get_HierarchicalName(), string.Join<double>( ",", inputValues ), key ) );
+                ErrorReporter.ReportErrorInContext( this, string.Format( ResourceStrings.ErrorNeuralNetworkTrainingKeyAlreadyExistsException(), this.HierarchicalName, string.Join<double>( ",", inputValues ), key ) );
                 return;
             }
             this.pendingInputs.Add( key, inputValues );
@@ -203,22 +205,22 @@ namespace App.Inventory
             double actual = this.EvaluateActual( args.GetAssociatedRunSpace() );
             string key = this.GetRecordKey( args.GetAssociatedRunSpace() );
 
-            if( this.get_TraceFlag() )
+            if( this.TraceFlag )
             {
-                string message = string.Format( ResourceStrings.NeuralNetworkSavingActual(), this.get_HierarchicalName(), actual.ToString(), key );
+                string message = string.Format( ResourceStrings.NeuralNetworkSavingActual(), this.HierarchicalName, actual.ToString(), key );
                 this.traceMethod( (TokenRunSpace2)null, ScopeKind.Scope0, message );
             }
 
             if( !this.pendingInputs.TryGetValue( key, out double[] featureValues ) )
             {
-                ErrorReporter.ReportErrorInContext( this, string.Format( ResourceStrings.ErrorNeuralNetworkTrainingKeyNotFoundException(), this.get_HierarchicalName(), actual.ToString(), key ) );
+                ErrorReporter.ReportErrorInContext( this, string.Format( ResourceStrings.ErrorNeuralNetworkTrainingKeyNotFoundException(), this.HierarchicalName, actual.ToString(), key ) );
                 return;
             }
 
-            if( this.get_TraceFlag() )
+            if( this.TraceFlag )
             {
                 string format = ResourceStrings.NeuralNetworkAddingTrainingDataRecord();
-                string name = this.get_HierarchicalName();
+                string name = this.HierarchicalName;
                 string inputsText = string.Join<double>( ",", featureValues );
                 string actualText = actual.ToString();
                 string networkName = this.GetNetwork().Name;
@@ -243,9 +245,9 @@ namespace App.Inventory
 
         double EvaluateActual( ObjectRunSpace target )
         {
-            using ( PooledRunSpace runSpace = this.GetRunContext().an().A( target, (ElementRunSpace)(target?.get_CurrentLocationParent()), this.ParentRunSpace, (RunSpaceTableCache)null ) )
+            using ( PooledRunSpace runSpace = this.GetRunContext().GetTokenRunSpacePool().Acquire( target, (ElementRunSpace)(target?.CurrentLocationParent), this.ParentRunSpace, (RunSpaceTableCache)null ) )
             {
-                return (double)this.element.TieBreakerSource().A( runSpace, this.ParentRunSpace, this, (ElementRunSpace)null );
+                return (double)this.element.TieBreakerSource.A( runSpace, this.ParentRunSpace, this, (ElementRunSpace)null );
             }
         }
 
@@ -257,11 +259,11 @@ namespace App.Inventory
         {
             if( this.useHierarchicalNameAsKey )
             {
-                return target?.get_HierarchicalName();
+                return target?.HierarchicalName;
             }
-            using ( PooledRunSpace runSpace = this.GetRunContext().an().A( target, (ElementRunSpace)(target?.get_CurrentLocationParent()), this.ParentRunSpace, (RunSpaceTableCache)null ) )
+            using ( PooledRunSpace runSpace = this.GetRunContext().GetTokenRunSpacePool().Acquire( target, (ElementRunSpace)(target?.CurrentLocationParent), this.ParentRunSpace, (RunSpaceTableCache)null ) )
             {
-                return (string)this.element.PathUpdateExpression().A( runSpace, this.ParentRunSpace, this, (ElementRunSpace)null );
+                return (string)this.element.PathUpdateExpression.A( runSpace, this.ParentRunSpace, this, (ElementRunSpace)null );
             }
         }
 
@@ -271,10 +273,10 @@ namespace App.Inventory
         /// </summary>
         void SubscribeRecordEvents()
         {
-            int count = this.element.LinkCostExpression().A( this, this.ParentRunSpace, this );
+            int count = this.element.LinkCostExpression.GetRowCount( this, this.ParentRunSpace, this );
             for( int i=0; i<count; i++ )
             {
-                using ( ResolutionScope scope = this.element.LinkCostExpression().A( i, this, this.ParentRunSpace, this, StatisticsOption.Option0 ) )
+                using ( ResolutionScope scope = this.element.LinkCostExpression.CreateRowScope( i, this, this.ParentRunSpace, this, StatisticsOption.Option0 ) )
                 {
                     EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty( this, scope.CreateHandle<LogExpressions.EventDefinition>( 0 ), i );
                     ElementHandle<NumericExpression> condition = scope.CreateHandle<NumericExpression>( 1 );
@@ -285,10 +287,10 @@ namespace App.Inventory
                     }
                 }
             }
-            count = this.element.FixedCostExpression().A( this, this.ParentRunSpace, this );
+            count = this.element.FixedCostExpression.GetRowCount( this, this.ParentRunSpace, this );
             for( int i=0; i<count; i++ )
             {
-                using ( ResolutionScope scope = this.element.FixedCostExpression().A( i, this, this.ParentRunSpace, this, StatisticsOption.Option0 ) )
+                using ( ResolutionScope scope = this.element.FixedCostExpression.CreateRowScope( i, this, this.ParentRunSpace, this, StatisticsOption.Option0 ) )
                 {
                     EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty( this, scope.CreateHandle<LogExpressions.EventDefinition>( 0 ), i );
                     ElementHandle<NumericExpression> condition = scope.CreateHandle<NumericExpression>( 1 );
@@ -301,7 +303,7 @@ namespace App.Inventory
             }
             // Key mode is decided here, after the subscriptions are made. Nothing calls the
             // handlers before Initialize finishes.
-            this.useHierarchicalNameAsKey = this.element.PathUpdateExpression().A( this, this.ParentRunSpace ) == 0.0;
+            this.useHierarchicalNameAsKey = this.element.PathUpdateExpression.A( this, this.ParentRunSpace ) == 0.0;
         }
 
         void UnsubscribeAll()
@@ -323,7 +325,7 @@ namespace App.Inventory
             base.Initialize(y, ac);
             if (y)
             {
-                this.SetNetwork( this.element.LinksTypeSource().A( this, this.ParentRunSpace ) );
+                this.SetNetwork( this.element.LinksTypeSource.ResolveItem( this, this.ParentRunSpace ) );
                 this.inputs = ( null != this.GetNetwork() )? new double[this.GetNetwork().aW()] : new double[0];
 
                 if( ( this.GetRunContext().RunMode() == ModelSession.RunMode.GenerateNeuralNetworkTrainingData && ( (this.GetNetwork()?.Ba() ?? false) && ( this.GetNetwork().ay() < this.GetNetwork().ax() ) ) ) || ( this.GetRunContext().RunMode() != ModelSession.RunMode.GenerateNeuralNetworkTrainingData && ( this.GetNetwork()?.aX() ?? false ) ) )

@@ -18,7 +18,7 @@ namespace App.Inventory
 	{
 		public OutputStatisticElement(ServiceContainer services) : base("OutputStatistic", services)
 		{
-			this.SetDescription(ResourceStrings.ElementDescriptionOutputStatistic());
+			this.SetDescription(ResourceStrings.ElementDescriptionOutputStatistic);
 			// The unit type defaults to Unspecified. It is linked to the expression so the
 			// expression's value carries these units.
 			EnumProperty unitType = new EnumProperty("UnitType", typeof(Dorvetec.DorvetecEnums.UnitType)) { DisplayName = ResourceStrings.OutputStatisticUnitTypeDisplayName(), Description = ResourceStrings.OutputStatisticUnitTypeDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = Dorvetec.DorvetecEnums.UnitType.Unspecified.ToString() };

@@ -18,7 +18,7 @@ namespace App.Inventory
 	{
 		public PathPlannerElement(ServiceContainer services) : base("PathPlanner", services)
 		{
-			this.SetDescription(ResourceStrings.ElementDescriptionPathPlanner());
+			this.SetDescription(ResourceStrings.ElementDescriptionPathPlanner);
 			// The condition defaults to True, so by default every eligible request can be planned.
 			ExpressionProperty planPathCondition = new ExpressionProperty("PlanPathCondition") { DisplayName = ResourceStrings.PathPlannerPlanPathConditionDisplayName(), Description = ResourceStrings.PathPlannerPlanPathConditionDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, DefaultString = "True" };
 			GetRootPropertyGroup().Add(planPathCondition);
@@ -40,7 +40,7 @@ namespace App.Inventory
 			// change the queue.
 			requestQueue.CanInsert = false;
 			requestQueue.CanRemove = false;
-			GetStates().Add(requestQueue);
+			GetStates().AppendState(requestQueue);
 		}
 
 		public override ObjectInstance CreateInstance(string name)

@@ -11,6 +11,7 @@ namespace App.Inventory
 	using Resources2;
 	using Dorvetec.DorvetecEnums;
 	using Storage;
+	using TokenRunSpace2 = Definitions.TokenRunSpace2;
 	/// <summary>
 	/// This is the runtime path planner. It queues transfer requests and scans them in a single
 	/// calendar event.
@@ -25,7 +26,7 @@ namespace App.Inventory
 			_instance = (PathPlannerInstance)element;
 			// One event is created per run space and reused. It starts inactive and calls
 			// DispatchRequests when it fires.
-			_planEvent = GetRunContext().Calendar().CreateEvent();
+			_planEvent = GetRunContext().Clock().CreateEvent();
 			_planEvent.SetActive(false);
 			_planEvent.SetCallback(new TableRowHandler(this.DispatchRequests));
 		}
@@ -64,7 +65,7 @@ namespace App.Inventory
 
 			// The condition is evaluated against a pooled run space for the entity at its current
 			// node. The finally block always returns it to the pool.
-			PooledRunSpace pooled = GetRunContext().RunSpacePool().Acquire(entity, entity.CurrentNode, ParentRunSpace, token.GetTableRowReferences());
+			PooledRunSpace pooled = GetRunContext().GetTokenRunSpacePool().Acquire(entity, entity.CurrentNode, ParentRunSpace, token.GetTableRowReferences());
 			try
 			{
 				// The condition holds only when it evaluates to more than 0.
@@ -90,7 +91,7 @@ namespace App.Inventory
 			// The queue entry is kept on the request as releaseSignal. Later trace output reads
 			// its rank from there.
 			request.releaseSignal = GetRunContext().QueueEntries.Create(request);
-			RequestQueue().InsertItemWithRank(request.releaseSignal, this.GetModelContext().GetCurrentTime());
+			RequestQueue().InsertItemWithRank(request.releaseSignal, this.GetModelContext().CurrentHours());
 			// Every insertion or removal schedules a scan.
 			ScheduleDispatch();
 		}

@@ -20,7 +20,7 @@ namespace App.Inventory
 	{
 		public PeriodicStatisticElement(ServiceContainer services) : base("PeriodicStatistic", services)
 		{
-			this.SetDescription(ResourceStrings.ElementDescriptionPeriodicStatistic());
+			this.SetDescription(ResourceStrings.ElementDescriptionPeriodicStatistic);
 			// The source type selects which of the three reference properties below is shown. It
 			// defaults to OutputStatistic.
 			EnumProperty statisticElementType = new EnumProperty("StatisticElementType", typeof(Dorvetec.DorvetecEnums.StatisticElementType)) { DisplayName = ResourceStrings.PeriodicStatisticStatisticElementTypeDisplayName(), Description = ResourceStrings.PeriodicStatisticStatisticElementTypeDescription(), CategoryName = ResourceStrings.CategoryName_StatisticElement, DefaultString = Dorvetec.DorvetecEnums.StatisticElementType.OutputStatistic.ToString() };

@@ -20,6 +20,9 @@ using Visuals;
 using Xml;
 using ElementDefinition = Hosting.ElementDefinition;
 using ExecutionContext = Calendars.ExecutionContext;
+using ListProperty = PropertyGrid.ListProperty;
+using NodePropertyDefinition = Definitions.NodePropertyDefinition;
+using ProcessElement = Definitions.ProcessElement;
 #endregion
 
 namespace App.Inventory
@@ -37,7 +40,7 @@ namespace App.Inventory
         public SeizeElementDefinition( ServiceContainer services )
             :base( "Operation", services )
         {
-            this.SetDescription( ResourceStrings.ElementDescriptionOperation() );
+            this.SetDescription( ResourceStrings.ElementDescriptionOperation );
             ExpressionProperty quantity = new ExpressionProperty("Quantity");
             quantity.DisplayName = ResourceStrings.OperationQuantityDisplayName();
             quantity.Description = ResourceStrings.OperationQuantityDescription();
@@ -262,7 +265,7 @@ namespace App.Inventory
         public override PropertyDefinition GetPropertyForLoad( string name, XmlReadContext context )
         {
 
-            if (context.L() < 17)
+            if (context.GetFileVersion() < 17)
             {
                 if (StringExtensions.IsSameIgnoreCaseAlt(name, "RequestVisit"))
                 {
@@ -273,11 +276,11 @@ namespace App.Inventory
                     return (this.GetRootPropertyGroup().A("ActivityResources", FactoryFlag.Flag0) as RepeatingPropertyDefinition).Definitions.A("MovePriority", FactoryFlag.Flag0);
                 }
             }
-            if (context.L() < 20 && StringExtensions.IsSameIgnoreCaseAlt(name, "NodeName"))
+            if (context.GetFileVersion() < 20 && StringExtensions.IsSameIgnoreCaseAlt(name, "NodeName"))
             {
                 return (this.GetRootPropertyGroup().A("ActivityResources", FactoryFlag.Flag0) as RepeatingPropertyDefinition).Definitions.A("DestinationNode", FactoryFlag.Flag0);
             }
-            if (context.L() < 138 && StringExtensions.IsSameIgnoreCaseAlt(name, "AccrueUsageCosts"))
+            if (context.GetFileVersion() < 138 && StringExtensions.IsSameIgnoreCaseAlt(name, "AccrueUsageCosts"))
             {
                 return (this.GetRootPropertyGroup().A("ActivityResources", FactoryFlag.Flag0) as RepeatingPropertyDefinition).Definitions.A("RecordResourceCost", FactoryFlag.Flag0);
             }
@@ -316,7 +319,7 @@ namespace App.Inventory
             TravelingEntity entity = null;
             if( null != context )
             {
-                entity = context.get_AssociatedObjectRunSpace() as TravelingEntity;
+                entity = context.AssociatedObjectRunSpace as TravelingEntity;
             }
             if( null == entity )
             {
@@ -340,7 +343,7 @@ namespace App.Inventory
             TravelingEntity entity = null;
             if( null != context )
             {
-                entity = context.get_AssociatedObjectRunSpace() as TravelingEntity;
+                entity = context.AssociatedObjectRunSpace as TravelingEntity;
             }
             if( null == entity )
             {

@@ -15,6 +15,7 @@ using Nodes;
 using Visuals;
 using ExecutionContext = Calendars.ExecutionContext;
 using ErrorReporter = Properties.ErrorReporter;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
 #endregion
 
 namespace App.Inventory
@@ -59,14 +60,14 @@ namespace App.Inventory
                 // initialisation still continues.
                 if( false == ((ObjectDefinition)this.ParentRunSpace.ElementDefinition.definition).ResourceLogic )
                 {
-                    ErrorReporter.ReportErrorInContext( this, string.Format( ResourceStrings.ErrorOperationElementPrimaryResourceIsNotAResourceObject(), this.get_HierarchicalName(), this.ParentRunSpace.get_HierarchicalName() ) );
+                    ErrorReporter.ReportErrorInContext( this, string.Format( ResourceStrings.ErrorOperationElementPrimaryResourceIsNotAResourceObject(), this.HierarchicalName, this.ParentRunSpace.HierarchicalName ) );
                 }
 
                 this.activities = new List<BatchActivityRunSpace>();
-                int count = this.element.GetCountExpression().A(this, this.ParentRunSpace, this);
+                int count = this.element.GetCountExpression().GetRowCount(this, this.ParentRunSpace, this);
                 for (int i = 0; i < count; i++)
                 {
-                    using (ResolutionScope scope = this.element.GetCountExpression().A(i, this, this.ParentRunSpace, this, StatisticsOption.Option0))
+                    using (ResolutionScope scope = this.element.GetCountExpression().CreateRowScope(i, this, this.ParentRunSpace, this, StatisticsOption.Option0))
                     {
                         ElementHandle<ElementPropertyInstance> activityHandle = scope.CreateHandle<ElementPropertyInstance>(0);
                         if (activityHandle.HasTarget())
@@ -78,7 +79,7 @@ namespace App.Inventory
                                 // reported, but the activity is still added to this list.
                                 if( activity.GetBatch() != null )
                                 {
-                                    ErrorReporter.ReportErrorInContext( this, string.Format( ResourceStrings.ErrorOperationElementActivityAlreadyReferencedByOperation(), this.get_HierarchicalName(), activity.get_HierarchicalName(), activity.GetBatch().get_HierarchicalName() ) );
+                                    ErrorReporter.ReportErrorInContext( this, string.Format( ResourceStrings.ErrorOperationElementActivityAlreadyReferencedByOperation(), this.HierarchicalName, activity.HierarchicalName, activity.GetBatch().HierarchicalName ) );
                                 }
                                 else
                                 {
@@ -94,7 +95,7 @@ namespace App.Inventory
                 // drops it.
                 if( null == this.makespanEstimator )
                 {
-                    RunTrackerPool trackerPool = this.GetRunContext().am();
+                    RunTrackerPool trackerPool = this.GetRunContext().GetRunTrackerPool();
                     this.makespanEstimator = trackerPool.Rent(this, (TokenRunSpace2)null, (TravelingEntity)null);
                 }
             }

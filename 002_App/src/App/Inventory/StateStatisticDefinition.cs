@@ -26,7 +26,7 @@ namespace App.Inventory
         public StateStatisticDefinition(ServiceContainer services) : base("StateStatistic", services)
         {
 
-            this.SetDescription(ResourceStrings.ElementDescriptionStateStatistic());
+            this.SetDescription(ResourceStrings.ElementDescriptionStateStatistic);
 
             StateReferenceProperty stateVariableName = new StateReferenceProperty("StateVariableName")
             {
@@ -91,7 +91,7 @@ namespace App.Inventory
                 DefaultString = string.Empty,
                 RequiredValue = false,
 
-                Dependency = logObservations
+                DependsOnProperty = logObservations
 
             };
             // Display category is shown only when the log-observations switch it depends on reads
@@ -111,7 +111,7 @@ namespace App.Inventory
             // These choices must stay in step with the StatisticConfidenceIntervalType names,
             // since the default string is taken from that enum and the value is later read back as
             // the enum.
-            confidenceLevel.SetStringChoices(new string[]  {
+            confidenceLevel.SetValueDisplayNames(new string[]  {
                     "None",
                     "90%",
                     "95%",
@@ -236,7 +236,7 @@ namespace App.Inventory
         {
             if (statistic.GetRunContext().IsRunning())
             {
-                if ((int)statistic.GetTrackedValue().GetStatus() == (int)ElementResolver.StateVariableFilterType.AggregateByCategory)
+                if ((int)statistic.GetTrackedValue().GetStatus() == (int)VariableBinding.ValueStatus.Unresolved)
                 {
                     // When the state did not resolve, GetLastSnapshotTime returns NaN and this
                     // comparison is false, so no snapshot is taken.

@@ -5,6 +5,7 @@ using LogExpressions;
 using Properties2;
 using Storage;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ConnectionArgument = ModelElements.ConnectionArgument;
 
 namespace App.Inventory
 {

@@ -48,15 +48,15 @@ namespace App.Inventory
         /// </summary>
         public double GetSnapshotValue()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)ElementResolver.StateVariableFilterType.AggregateByCategory)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
             {
                 return double.NaN;
             }
-            if (!GetTrackedValue().IsNumber())
+            if (!GetTrackedValue().IsNumber)
             {
                 return double.NaN;
             }
-            return GetTrackedValue().NumericValue();
+            return GetTrackedValue().NumericValue;
         }
 
         /// <summary>
@@ -157,31 +157,31 @@ namespace App.Inventory
             }
 
             // Implicit state changes
-            if (GetTrackedValue().IsContinuous2())
+            if (GetTrackedValue().IsContinuous2)
             {
                 // Keeps at most one pending event per run space: it is reused and moved to the new
                 // time, or cancelled when no future implicit change remains.
-                if (GetTrackedValue().Variable().TimeOfNextImplicitStateChange > GetModelContext().CurrentTime())
+                if (GetTrackedValue().Variable.TimeOfNextImplicitStateChange > GetModelContext().CurrentTime())
                 {
                     if (implicitChangeEvent == null)
                     {
-                        implicitChangeEvent = GetRunContext().EventPool().Acquire();
+                        implicitChangeEvent = GetRunContext().GetEventPool().Rent();
                         implicitChangeEvent.SetActive(false);
                         implicitChangeEvent.SetCallback(OnImplicitStateChange);
                     }
-                    implicitChangeEvent.SetPriority(GetTrackedValue().Variable().TimeOfNextImplicitStateChange);
+                    implicitChangeEvent.SetPriority(GetTrackedValue().Variable.TimeOfNextImplicitStateChange);
                     if (!implicitChangeEvent.IsScheduled())
                     {
                         GetRunContext().Clock().Schedule(implicitChangeEvent);
                     }
                     else
                     {
-                        GetRunContext().Clock().Reschedule(implicitChangeEvent);
+                        GetRunContext().Clock().Reposition(implicitChangeEvent);
                     }
                 }
                 else if (implicitChangeEvent != null)
                 {
-                    GetRunContext().Clock().Cancel(implicitChangeEvent);
+                    GetRunContext().Clock().Unschedule(implicitChangeEvent);
                 }
             }
             
@@ -189,22 +189,22 @@ namespace App.Inventory
             if (IsLogging())
             {
                 ValueState tuple = GetTrackedValue().Snapshot();
-                System.DateTime dateTime = GetModelContext().CurrentDateTime();
+                System.DateTime dateTime = GetModelContext().CurrentTime();
 
                 string stateVarTypeStr = null;
-                if (GetTrackedValue().Variable() is ITimeSeriesSource)
+                if (GetTrackedValue().Variable is ITimeSeriesSource)
                 {
-                    stateVarTypeStr = (GetTrackedValue().Variable() as ITimeSeriesSource).GetTypeName();
+                    stateVarTypeStr = (GetTrackedValue().Variable as ITimeSeriesSource).GetTypeName();
                 }
-                else if (!GetTrackedValue().IsNumber())
+                else if (!GetTrackedValue().IsNumber)
                 {
-                    stateVarTypeStr = GetTrackedValue().Value().ToString();
+                    stateVarTypeStr = GetTrackedValue().Value.ToString();
                 }
 
                 // For a continuous state that changed within one instant (minimum differs from
                 // maximum), the maximum is logged before the minimum, so the log shows the jump as
                 // two entries at the same time.
-                if (GetTrackedValue().IsContinuous2() &&
+                if (GetTrackedValue().IsContinuous2 &&
                     reason == RecordStateSnapshotReason.ValueOrParameterChanged &&
                     tuple.minimum != tuple.maximum)
                 {
@@ -218,8 +218,8 @@ namespace App.Inventory
                         ResultsDataItem,
                         tuple.maximum,
                         tuple.lowerLimit,
-                        tuple.hasValue ? tuple.upperLimit : (GetTrackedValue().IsNumber() ? 0 : double.NaN),
-                        GetTrackedValue().Unit(),
+                        tuple.hasValue ? tuple.upperLimit : (GetTrackedValue().IsNumber ? 0 : double.NaN),
+                        GetTrackedValue().Unit,
                         stateVarTypeStr,
                         LoggingDisplayCategory);
                 }
@@ -234,8 +234,8 @@ namespace App.Inventory
                     ResultsDataItem,
                     tuple.minimum,
                     tuple.lowerLimit,
-                    tuple.hasValue ? tuple.upperLimit : (GetTrackedValue().IsNumber() ? 0 : double.NaN),
-                    GetTrackedValue().Unit(),
+                    tuple.hasValue ? tuple.upperLimit : (GetTrackedValue().IsNumber ? 0 : double.NaN),
+                    GetTrackedValue().Unit,
                     stateVarTypeStr,
                     LoggingDisplayCategory);
             }
@@ -254,7 +254,7 @@ namespace App.Inventory
                         this.traceMethod(null, ScopeKind.Scope0, msg);
                     }
 
-                    this.GetModelContext().RequestStop(null);
+                    this.GetModelContext().Stop(null);
                 }
             }
         }
@@ -265,7 +265,7 @@ namespace App.Inventory
         /// </summary>
         public double GetMinimumValue()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)ElementResolver.StateVariableFilterType.AggregateByCategory)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
             {
                 return double.NaN;
             }
@@ -274,7 +274,7 @@ namespace App.Inventory
 
         public double GetMaximumValue()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)ElementResolver.StateVariableFilterType.AggregateByCategory)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
             {
                 return double.NaN;
             }
@@ -283,7 +283,7 @@ namespace App.Inventory
 
         public double GetAverageValue()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)ElementResolver.StateVariableFilterType.AggregateByCategory)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
             {
                 return double.NaN;
             }
@@ -292,7 +292,7 @@ namespace App.Inventory
 
         public double GetHalfWidthValue()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)ElementResolver.StateVariableFilterType.AggregateByCategory)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
             {
                 return double.NaN;
             }
@@ -301,7 +301,7 @@ namespace App.Inventory
 
         public double GetLastValue()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)ElementResolver.StateVariableFilterType.AggregateByCategory)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
             {
                 return double.NaN;
             }
@@ -312,7 +312,7 @@ namespace App.Inventory
 
         public double GetLastSnapshotTime()
         {
-            if ((int)GetTrackedValue().GetStatus() != (int)ElementResolver.StateVariableFilterType.AggregateByCategory)
+            if ((int)GetTrackedValue().GetStatus() != (int)VariableBinding.ValueStatus.Unresolved)
             {
                 return double.NaN;
             }
@@ -325,7 +325,7 @@ namespace App.Inventory
         {
             // Nothing is reported for an unresolved state or when reporting is off for this
             // element.
-            if (GetTrackedValue().GetStatus() != ElementResolver.StateVariableFilterType.AggregateByCategory)
+            if (GetTrackedValue().GetStatus() != VariableBinding.ValueStatus.Unresolved)
             {
                 return;
             }
@@ -343,7 +343,7 @@ namespace App.Inventory
                 GetMinimumValue(),
                 ResultsDataSource,
                 StatisticsMode.Mode1,
-                GetTrackedValue().Unit());
+                GetTrackedValue().Unit);
 
             stats.ReportStatistic(
                 ResultsDataItem,
@@ -353,7 +353,7 @@ namespace App.Inventory
                 GetMaximumValue(),
                 ResultsDataSource,
                 StatisticsMode.Mode1,
-                GetTrackedValue().Unit());
+                GetTrackedValue().Unit);
 
             stats.ReportStatistic(
                 ResultsDataItem,
@@ -363,7 +363,7 @@ namespace App.Inventory
                 GetAverageValue(),
                 ResultsDataSource,
                 StatisticsMode.Mode1,
-                GetTrackedValue().Unit());
+                GetTrackedValue().Unit);
 
             stats.ReportStatistic(
                 ResultsDataItem,
@@ -373,7 +373,7 @@ namespace App.Inventory
                 GetHalfWidthValue(),
                 ResultsDataSource,
                 StatisticsMode.Mode1,
-                GetTrackedValue().Unit());
+                GetTrackedValue().Unit);
 
             stats.ReportStatistic(
                 ResultsDataItem,
@@ -383,7 +383,7 @@ namespace App.Inventory
                 GetSnapshotValue(),
                 ResultsDataSource,
                 StatisticsMode.Mode1,
-                GetTrackedValue().Unit());
+                GetTrackedValue().Unit);
         }
 
         public override void Initialize(
@@ -399,7 +399,7 @@ namespace App.Inventory
                 // Resolution happens once per run; each later check uses the status found here.
                 SetTrackedValue(ElementResolver.ResolveStateOfType(this, instance.GetStateVariableName(), ElementResolver.StateValueDataType.Any));
 
-                if (GetTrackedValue().GetStatus() == ElementResolver.StateVariableFilterType.AggregateByCategory)
+                if (GetTrackedValue().GetStatus() == VariableBinding.ValueStatus.Unresolved)
                 {
                     // Surrounding quotes, spaces and tabs are trimmed, so a value such as "\"Line
                     // 1\" " becomes Line 1; an empty result falls back to the defaults below.
@@ -447,9 +447,9 @@ namespace App.Inventory
 
             if (isStartOfReplication)
             {
-                if (GetTrackedValue().GetStatus() == ElementResolver.StateVariableFilterType.AggregateByCategory)
+                if (GetTrackedValue().GetStatus() == VariableBinding.ValueStatus.Unresolved)
                 {
-                    if (GetTrackedValue().IsNumber())
+                    if (GetTrackedValue().IsNumber)
                     {
                         Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType ciLevel = (Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType)(instance.GetConfidenceLevel().GetEnumValue(this, ParentRunSpace));
                         // With more than one replication, the per-replication half-width is turned
@@ -489,7 +489,7 @@ namespace App.Inventory
 
             if (isStartOfRun)
             {
-                if (GetTrackedValue().GetStatus() == ElementResolver.StateVariableFilterType.AggregateByCategory)
+                if (GetTrackedValue().GetStatus() == VariableBinding.ValueStatus.Unresolved)
                 {
                     // If site objects are not ready yet, subscribing and the first snapshot are
                     // put off to OnSiteObjectsInitialized, and the method returns here.
@@ -522,7 +522,7 @@ namespace App.Inventory
         public override void Clear(DisplayMode mode)
         {
 
-            if (GetTrackedValue().GetStatus() == ElementResolver.StateVariableFilterType.AggregateByCategory)
+            if (GetTrackedValue().GetStatus() == VariableBinding.ValueStatus.Unresolved)
             {
                 GetTrackedValue().Unsubscribe(OnTrackedValueChanged);
             }
@@ -531,7 +531,7 @@ namespace App.Inventory
             // left on the clock.
             if (implicitChangeEvent != null)
             {
-                GetRunContext().Clock().Cancel(implicitChangeEvent);
+                GetRunContext().Clock().Unschedule(implicitChangeEvent);
                 GetRunContext().Clock().EventPool().Release(implicitChangeEvent);
                 implicitChangeEvent = null;
             }
@@ -546,7 +546,7 @@ namespace App.Inventory
 
         public Dorvetec.DorvetecEnums.UnitType UnitType
         {
-            get { return GetTrackedValue().Unit(); }
+            get { return GetTrackedValue().Unit; }
         }
 
         private string resultsObjectType;

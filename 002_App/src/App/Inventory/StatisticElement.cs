@@ -94,7 +94,7 @@ namespace App.Inventory {
             this.SetCountResultsSource((LogExpressions.ElementPropertyInstance)(object)propertyGroup[index++]);
             this.SetAnchorDateTypeExpr((Storage.EnumGridProperty)(object)propertyGroup[index++]);
             this.SetAnchorTimeExpr((Storage.RealExpression)(object)propertyGroup[index++]);
-            this.SetObservationCountSource((DataTable2.RepeatGroup)(object)propertyGroup[index++]);
+            this.SetObservationCountSource((Tables.RepeatGroup)(object)propertyGroup[index++]);
             this.SetUsePeriodicSnapshotsExpr((Storage.BoolExpression)(object)propertyGroup[index++]);
             // The label is stored as a plain property instance with no cast. It is only read as
             // text when the run space builds its value prefix.

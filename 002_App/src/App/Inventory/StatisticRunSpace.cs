@@ -174,7 +174,7 @@ namespace App.Inventory {
             // Elapsed is the time since the period's effective start, and it weights the
             // time-weighted merge below. It must be computed before the snapshot is stored,
             // because TotalWeight accumulates it.
-            double elapsed = (this.GetModelContext().d() - this.GetLastObservationTime());
+            double elapsed = (this.GetModelContext().CurrentHours() - this.GetLastObservationTime());
             switch (this.GetElementType()) {
                 case Dorvetec.DorvetecEnums.StatisticElementType.Tally:
                     if (isFirst) {
@@ -260,16 +260,16 @@ namespace App.Inventory {
             // Snapshots are kept either way.
             if (this.IsReporting()) {
                 System.DateTime startTime = this.GetModelContext().A(this.GetLastObservationTime());
-                System.DateTime endTime = this.GetModelContext().A(this.GetModelContext().d());
+                System.DateTime endTime = this.GetModelContext().A(this.GetModelContext().CurrentHours());
                 switch (this.GetElementType()) {
                     case Dorvetec.DorvetecEnums.StatisticElementType.Tally:
-                        this.GetRunContext().A(GetObservationLabel(), startTime, endTime, resultsSource.ResultsObjectType, resultsSource.ResultsObjectName, resultsSource.ResultsFullDataSource, resultsSource.ResultsCategory, resultsSource.ResultsDataItem, tallyObserver.PreviousValue(), tallyObserver.CurrentTime(), resultsSource.UnitType);
+                        this.GetRunContext().RecordPeriodicStatistic(GetObservationLabel(), startTime, endTime, resultsSource.ResultsObjectType, resultsSource.ResultsObjectName, resultsSource.ResultsFullDataSource, resultsSource.ResultsCategory, resultsSource.ResultsDataItem, tallyObserver.PreviousValue(), tallyObserver.CurrentTime(), resultsSource.UnitType);
                         break;
                     case Dorvetec.DorvetecEnums.StatisticElementType.TimeWeighted:
-                        this.GetRunContext().A(GetObservationLabel(), startTime, endTime, resultsSource.ResultsObjectType, resultsSource.ResultsObjectName, resultsSource.ResultsFullDataSource, resultsSource.ResultsCategory, resultsSource.ResultsDataItem, timeWeightedStatistic.LastUpdateTime(), timeWeightedStatistic.CurrentTime(), timeWeightedStatistic.TimeWeightedAverage(), timeWeightedStatistic.MinimumValue(), timeWeightedStatistic.MaximumValue(), resultsSource.UnitType);
+                        this.GetRunContext().RecordPeriodicStatisticDetail(GetObservationLabel(), startTime, endTime, resultsSource.ResultsObjectType, resultsSource.ResultsObjectName, resultsSource.ResultsFullDataSource, resultsSource.ResultsCategory, resultsSource.ResultsDataItem, timeWeightedStatistic.LastUpdateTime(), timeWeightedStatistic.CurrentTime(), timeWeightedStatistic.TimeWeightedAverage(), timeWeightedStatistic.MinimumValue(), timeWeightedStatistic.MaximumValue(), resultsSource.UnitType);
                         break;
                     case Dorvetec.DorvetecEnums.StatisticElementType.Counter:
-                        this.GetRunContext().A(GetObservationLabel(), startTime, endTime, resultsSource.ResultsObjectType, resultsSource.ResultsObjectName, resultsSource.ResultsFullDataSource, resultsSource.ResultsCategory, resultsSource.ResultsDataItem, counterTally.Count(), counterTally.Average(), counterTally.Minimum(), counterTally.Maximum(), resultsSource.UnitType);
+                        this.GetRunContext().RecordPeriodicTally(GetObservationLabel(), startTime, endTime, resultsSource.ResultsObjectType, resultsSource.ResultsObjectName, resultsSource.ResultsFullDataSource, resultsSource.ResultsCategory, resultsSource.ResultsDataItem, counterTally.Count(), counterTally.Average(), counterTally.Minimum(), counterTally.Maximum(), resultsSource.UnitType);
                         break;
                 }
             }
@@ -515,19 +515,19 @@ namespace App.Inventory {
                     double anchorTime = (((Dorvetec.DorvetecEnums.AnchorDateType)(object)this.element.GetAnchorDateTypeExpr().GetEnumValue((Calendars.ExecutionContext)this, this.ParentRunSpace) 
                                 == Dorvetec.DorvetecEnums.AnchorDateType.InitialSimulationStart) 
                                 ? 0 : ((double)(this.element.GetAnchorTimeExpr().F(this, this.ParentRunSpace))));
-                    int rowCount = this.element.GetObservationCountSource().A((Calendars.ExecutionContext)this, this.ParentRunSpace, (LogExpressions.ElementRunSpace)this);
+                    int rowCount = this.element.GetObservationCountSource().GetRowCount((Calendars.ExecutionContext)this, this.ParentRunSpace, (LogExpressions.ElementRunSpace)this);
                     System.Collections.Generic.List<Steps2.HistogramBin> bins = new System.Collections.Generic.List<Steps2.HistogramBin>(rowCount);
                     for (int row = 0; (row < rowCount); row = (row + 1)) {
-                        using (AllocationModel.ResolutionScope scope = this.element.GetObservationCountSource().A(row, (Calendars.ExecutionContext)this, this.ParentRunSpace, (LogExpressions.ElementRunSpace)this, Descriptors.StatisticsOption.Option0)) {
+                        using (AllocationModel.ResolutionScope scope = this.element.GetObservationCountSource().CreateRowScope(row, (Calendars.ExecutionContext)this, this.ParentRunSpace, (LogExpressions.ElementRunSpace)this, Descriptors.StatisticsOption.Option0)) {
                             // Negative row values are clamped to 0. The count is capped at
                             // int.MaxValue before the cast, so an oversized value cannot overflow
                             // into a negative int.
-                            double rawCount = System.Math.Max(((double)(((ModelElements.UnitizedNumericProperty)(scope.A<ModelElements.UnitizedNumericProperty>(0))).A((Calendars.ExecutionContext)this, this.ParentRunSpace, row))), 0);
+                            double rawCount = System.Math.Max(((double)(scope.CreateHandle<ModelElements.UnitizedNumericProperty>(0).Resolve((Calendars.ExecutionContext)this, this.ParentRunSpace, row))), 0);
                             int count = (((rawCount > int.MaxValue)) ? int.MaxValue : ((int)(rawCount)));
-                            double value1 = System.Math.Max(((double)(((ModelElements.UnitizedNumericProperty)(scope.A<ModelElements.UnitizedNumericProperty>(1))).A((Calendars.ExecutionContext)this, this.ParentRunSpace, row))), 0);
-                            double value2 = System.Math.Max(((double)(((ModelElements.UnitizedNumericProperty)(scope.A<ModelElements.UnitizedNumericProperty>(2))).A((Calendars.ExecutionContext)this, this.ParentRunSpace, row))), 0);
-                            double value3 = System.Math.Max(((double)(((ModelElements.UnitizedNumericProperty)(scope.A<ModelElements.UnitizedNumericProperty>(3))).A((Calendars.ExecutionContext)this, this.ParentRunSpace, row))), 0);
-                            double value4 = System.Math.Max(((double)(((ModelElements.UnitizedNumericProperty)(scope.A<ModelElements.UnitizedNumericProperty>(4))).A((Calendars.ExecutionContext)this, this.ParentRunSpace, row))), 0);
+                            double value1 = System.Math.Max(((double)(scope.CreateHandle<ModelElements.UnitizedNumericProperty>(1).Resolve((Calendars.ExecutionContext)this, this.ParentRunSpace, row))), 0);
+                            double value2 = System.Math.Max(((double)(scope.CreateHandle<ModelElements.UnitizedNumericProperty>(2).Resolve((Calendars.ExecutionContext)this, this.ParentRunSpace, row))), 0);
+                            double value3 = System.Math.Max(((double)(scope.CreateHandle<ModelElements.UnitizedNumericProperty>(3).Resolve((Calendars.ExecutionContext)this, this.ParentRunSpace, row))), 0);
+                            double value4 = System.Math.Max(((double)(scope.CreateHandle<ModelElements.UnitizedNumericProperty>(4).Resolve((Calendars.ExecutionContext)this, this.ParentRunSpace, row))), 0);
                             // Bins keep row order, so the row position in the repeat group decides
                             // the period order.
                             bins.Add(new Steps2.HistogramBin(count, value1, value2, value3, value4));
@@ -546,7 +546,7 @@ namespace App.Inventory {
                     }
                     // Surrounding quotes, spaces and tabs are stripped so a quoted label
                     // expression yields bare text.
-                    this.SetValuePrefix(this.element.GetLabelExpr().e(this, this.ParentRunSpace).Trim(new char[] {
+                    this.SetValuePrefix(this.element.GetLabelExpr().GetExpressionText(this, this.ParentRunSpace).Trim(new char[] {
                                     '"',
                                     ' ',
                                     '\t'}));

@@ -16,6 +16,7 @@ using Routing;
 using Schedules;
 using Storage;
 using Tables;
+using PooledRunSpace = DataTable2.PooledRunSpace;
 
 namespace App.Inventory
 {
@@ -311,7 +312,7 @@ namespace App.Inventory
         {
             // The pooled context is disposed after both expressions are evaluated, so it goes back
             // to the pool even when an evaluation throws.
-            using (PooledRunSpace context = GetRunContext().RunSpacePool().Acquire(associatedObjectRunSpace, (ElementRunSpace)dataSource, ParentRunSpace, tableRowReferences))
+            using (PooledRunSpace context = GetRunContext().GetTokenRunSpacePool().Acquire(associatedObjectRunSpace, (ElementRunSpace)dataSource, ParentRunSpace, tableRowReferences))
             {
                 var material = counterElement.GetUnitType().Evaluate((ExecutionContext)context, ParentRunSpace, this, null).Value;
                 var quantity = counterElement.GetCounterType().Evaluate((ExecutionContext)context, ParentRunSpace, this, null).Value.GetNumber();

@@ -26,6 +26,7 @@ using GalteZa;
 using GalteZa.Extensions;
 using ElementDefinition = Hosting.ElementDefinition;
 using ExecutionContext = Calendars.ExecutionContext;
+using RepeatGroup = Tables.RepeatGroup;
 
 namespace App.Inventory;
 
@@ -33,14 +34,14 @@ internal class StorageAreaElement : ElementDefinition
 {
 	public StorageAreaElement(ServiceContainer services) : base("StorageArea", services)
 	{
-		SetDescription(ResourceStrings.ElementDescriptionStorageArea());
+		SetDescription(ResourceStrings.ElementDescriptionStorageArea);
 		// Each row of this repeating property names one child location, either a storage area or a
 		// storage bin.
 		RepeatingPropertyDefinition childLocations = new RepeatingPropertyDefinition("ChildStorageLocations", this)
 		{
 			DisplayName = ResourceStrings.StorageAreaChildStorageLocationsDisplayName(),
 			Description = ResourceStrings.StorageAreaChildStorageLocationsDescription(),
-			CategoryName = ResourceStrings.StorageCategoryName(),
+			CategoryName = ResourceStrings.CategoryName_BasicLogic,
 			RequiredValue = false
 		};
 		PropertyGroup newGroup = new PropertyGroup();
@@ -125,15 +126,15 @@ internal class StorageAreaElement : ElementDefinition
 				// Older files stored the repeating-group members under their former names, with or
 				// without the group prefix; each old name is mapped onto its current member so
 				// saved values still load.
-				return ((RepeatingPropertyDefinition)(object)GetRootPropertyGroup().Find("ChildStorageLocations", FactoryFlag.Flag0)).Definitions.Find("ChildStorageLocationType", FactoryFlag.Flag0);
+				return ((RepeatingPropertyDefinition)(object)GetRootPropertyGroup().FindProperty("ChildStorageLocations", FactoryFlag.Flag0)).Definitions.FindProperty("ChildStorageLocationType", FactoryFlag.Flag0);
 			}
 			if (StringExtensions.IsSameIgnoreCaseAlt(property_name, "StorageAreaName") || StringExtensions.IsSameIgnoreCaseAlt(property_name, "ChildStorageLocations.StorageAreaName"))
 			{
-				return ((RepeatingPropertyDefinition)(object)GetRootPropertyGroup().Find("ChildStorageLocations", FactoryFlag.Flag0)).Definitions.Find("ChildStorageAreaName", FactoryFlag.Flag0);
+				return ((RepeatingPropertyDefinition)(object)GetRootPropertyGroup().FindProperty("ChildStorageLocations", FactoryFlag.Flag0)).Definitions.FindProperty("ChildStorageAreaName", FactoryFlag.Flag0);
 			}
 			if (StringExtensions.IsSameIgnoreCaseAlt(property_name, "StorageBinName") || StringExtensions.IsSameIgnoreCaseAlt(property_name, "ChildStorageLocations.StorageBinName"))
 			{
-				return ((RepeatingPropertyDefinition)(object)GetRootPropertyGroup().Find("ChildStorageLocations", FactoryFlag.Flag0)).Definitions.Find("ChildStorageBinName", FactoryFlag.Flag0);
+				return ((RepeatingPropertyDefinition)(object)GetRootPropertyGroup().FindProperty("ChildStorageLocations", FactoryFlag.Flag0)).Definitions.FindProperty("ChildStorageBinName", FactoryFlag.Flag0);
 			}
 		}
 		return base.GetPropertyForLoad(property_name, version);
@@ -142,37 +143,37 @@ internal class StorageAreaElement : ElementDefinition
 	[ElementFunction("CurrentVolumeCapacity")]
 	public static double GetCurrentVolumeCapacity(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).InflowA();
+		return ((StorageGroup)(object)element).InflowA;
 	}
 
 	[ElementFunction("CurrentWeightCapacity")]
 	public static double GetCurrentWeightCapacity(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).InflowB();
+		return ((StorageGroup)(object)element).InflowB;
 	}
 
 	[ElementFunction("CurrentTotalCapacity")]
 	public static double GetCurrentTotalCapacity(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).InflowC();
+		return ((StorageGroup)(object)element).InflowC;
 	}
 
 	[ElementFunction("CurrentVolumeCapacityAvailable")]
 	public static double GetCurrentVolumeCapacityAvailable(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).AvailableA();
+		return ((StorageGroup)(object)element).AvailableA;
 	}
 
 	[ElementFunction("CurrentWeightCapacityAvailable")]
 	public static double GetCurrentWeightCapacityAvailable(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).AvailableB();
+		return ((StorageGroup)(object)element).AvailableB;
 	}
 
 	[ElementFunction("CurrentTotalCapacityAvailable")]
 	public static double GetCurrentTotalCapacityAvailable(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).AvailableC();
+		return ((StorageGroup)(object)element).AvailableC;
 	}
 
 	/// <summary>
@@ -183,19 +184,19 @@ internal class StorageAreaElement : ElementDefinition
 	[ElementFunction("CurrentStock.Volume")]
 	public static double GetCurrentStockVolume(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).OutflowA();
+		return ((StorageGroup)(object)element).OutflowA;
 	}
 
 	[ElementFunction("CurrentStock.Weight")]
 	public static double GetCurrentStockWeight(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).OutflowB();
+		return ((StorageGroup)(object)element).OutflowB;
 	}
 
 	[ElementFunction("CurrentStock.CapacityUsage")]
 	public static double GetCurrentStockCapacityUsage(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).OutflowC();
+		return ((StorageGroup)(object)element).OutflowC;
 	}
 
 	[ElementFunction("CurrentStock.QuantityInStock", new string[] { "material" })]
@@ -231,7 +232,7 @@ internal class StorageAreaElement : ElementDefinition
 	[ElementFunction("CurrentStock.Quants.NumberItems")]
 	public static double GetStockQuantCount(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).Contents().Count();
+		return ((StorageGroup)(object)element).Contents.Count();
 	}
 
 	[ElementFunction("CurrentStock.Quants.FirstItem", ElementReferenceReturnType = typeof(StockQuantDefinition))]
@@ -239,10 +240,10 @@ internal class StorageAreaElement : ElementDefinition
 	{
 		// An empty contents queue gives no head entry, so the null check returns the expression
 		// null value instead of failing.
-		ExecutionArgs quant = ((StorageGroup)(object)element).Contents().Head()?.Value();
+		ExecutionArgs quant = ((StorageGroup)(object)element).Contents.Head()?.GetItem();
 		if (quant == null)
 		{
-			return ExpressionValue.NullValue;
+			return ExpressionValue.ElementValue;
 		}
 		return (ExpressionValue)(ElementRunSpace)quant;
 	}
@@ -251,10 +252,10 @@ internal class StorageAreaElement : ElementDefinition
 	public static ExpressionValue GetLastStockQuant(ElementRunSpace element, ExecutionContext context)
 	{
 		// Same empty-queue handling as the first item, reading from the tail instead.
-		ExecutionArgs quant = ((StorageGroup)(object)element).Contents().Tail()?.Value();
+		ExecutionArgs quant = ((StorageGroup)(object)element).Contents.Tail()?.GetItem();
 		if (quant == null)
 		{
-			return ExpressionValue.NullValue;
+			return ExpressionValue.ElementValue;
 		}
 		return (ExpressionValue)(ElementRunSpace)quant;
 	}
@@ -269,11 +270,11 @@ internal class StorageAreaElement : ElementDefinition
 		// The index is one-based for model expressions: with three stock lots, 1 to 3 are accepted
 		// and 0, negative or 4 raise a runtime report naming this function, then 3 reads entry 2
 		// of the contents.
-		if (storage.Contents().Count() < index || index < 1)
+		if (storage.Contents.Count() < index || index < 1)
 		{
 			throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), storage.HierarchicalName + ".CurrentStock.Quants.ItemAtIndex"));
 		}
-		return (ExpressionValue)storage.Contents().GetAt(index - 1).Value();
+		return (ExpressionValue)storage.Contents.GetAt(index - 1).GetItem();
 	}
 
 	[ElementFunction("CurrentStock.Quants.IndexOfItem", new string[] { "quant" })]
@@ -287,7 +288,7 @@ internal class StorageAreaElement : ElementDefinition
 		{
 			// Returns a one-based position, so a found lot at entry 0 gives 1; a non-lot argument
 			// gives 0, and a lot not in the contents gives the helper's not-found result plus one.
-			return CollectionHelper.IndexOf<QueueEntry<ExecutionArgs>>((IEnumerable<QueueEntry<ExecutionArgs>>)storage.Contents(), (Func<QueueEntry<ExecutionArgs>, bool>)((QueueEntry<ExecutionArgs> entry) => entry.GetItem() == quant)) + 1.0;
+			return CollectionHelper.FindIndex<QueueEntry<ExecutionArgs>>((IEnumerable<QueueEntry<ExecutionArgs>>)storage.Contents, (Func<QueueEntry<ExecutionArgs>, bool>)((QueueEntry<ExecutionArgs> entry) => entry.GetItem() == quant)) + 1.0;
 		}
 		return 0.0;
 	}
@@ -312,19 +313,19 @@ internal class StorageAreaElement : ElementDefinition
 	[ElementFunction("IncomingStock.Volume")]
 	public static double GetIncomingStockVolume(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).ReservedA();
+		return ((StorageGroup)(object)element).ReservedA;
 	}
 
 	[ElementFunction("IncomingStock.Weight")]
 	public static double GetIncomingStockWeight(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).ReservedB();
+		return ((StorageGroup)(object)element).ReservedB;
 	}
 
 	[ElementFunction("IncomingStock.CapacityUsage")]
 	public static double GetIncomingStockCapacityUsage(ElementRunSpace element, ExecutionContext context)
 	{
-		return ((StorageGroup)(object)element).ReservedC();
+		return ((StorageGroup)(object)element).ReservedC;
 	}
 
 	[ElementFunction("IncomingStock.Quantity", new string[] { "material" })]
@@ -342,8 +343,8 @@ internal class StorageAreaElement : ElementDefinition
 	/// </summary>
 	protected override IEnumerable<ITableSource> BuildExpressionResultCollectionProviders()
 	{
-		yield return (ITableSource)(object)new FunctionItemProvider<ExecutionArgs>("CurrentStockQuants", ElementIconIndex.StockQuant, (Func<ElementRunSpace, EntryQueue<ExecutionArgs>>)((ElementRunSpace runSpace) => ((StorageGroup)runSpace).Contents()));
-		yield return (ITableSource)(object)new ChoiceProvider<StockReservation>("CurrentStockReservations", ExpressionResultType.StorageStockReservationReference, (Func<ElementRunSpace, bool>)((ElementRunSpace runSpace) => true), (Func<ElementRunSpace, IReadOnlyList<StockReservation>>)((ElementRunSpace runSpace) => ((StorageGroup)runSpace).AttachedFlows()), (Func<StockReservation, ExpressionValue>)((StockReservation reservation) => (ExpressionValue)reservation));
+		yield return (ITableSource)(object)new FunctionItemProvider<ExecutionArgs>("CurrentStockQuants", ElementIconIndex.StockQuant, (Func<ElementRunSpace, EntryQueue<ExecutionArgs>>)((ElementRunSpace runSpace) => ((StorageGroup)runSpace).Contents));
+		yield return (ITableSource)(object)new ChoiceProvider<StockReservation>("CurrentStockReservations", ExpressionResultType.StorageStockReservationReference, (Func<ElementRunSpace, bool>)((ElementRunSpace runSpace) => true), (Func<ElementRunSpace, IReadOnlyList<StockReservation>>)((ElementRunSpace runSpace) => ((StorageGroup)runSpace).AttachedFlows), (Func<StockReservation, ExpressionValue>)((StockReservation reservation) => (ExpressionValue)reservation));
 	}
 }
 internal class StorageAreaInstance : ModelElement

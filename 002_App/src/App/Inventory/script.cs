@@ -41,13 +41,13 @@ namespace App.Inventory
 		/// </summary>
 		public ChangeoverElement(ServiceContainer services) : base("ChangeoverLogic", services)
 		{
-			this.SetDescription(ResourceStrings.ElementDescriptionChangeoverLogic());
+			this.SetDescription(ResourceStrings.ElementDescriptionChangeoverLogic);
 
 			var setupTransitions = new RepeatingPropertyDefinition("SetupTransitions", this)
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicSetupTransitionsDescription(),
-				CategoryName = ResourceStrings.LogicCategoryName(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsDescription,
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				RequiredValue = false
 			};
 
@@ -61,8 +61,8 @@ namespace App.Inventory
 
 			var operationAttribute = new ExpressionProperty("OperationAttribute")
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsOperationAttributeDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicSetupTransitionsOperationAttributeDescription(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsOperationAttributeDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsOperationAttributeDescription,
 				CategoryName = transitionGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -92,8 +92,8 @@ namespace App.Inventory
 
 			var fromValueType = new EnumProperty("FromValueType", typeof(ChangeoverFromValueType))
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsFromValueTypeDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicSetupTransitionsFromValueTypeDescription(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsFromValueTypeDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsFromValueTypeDescription,
 				CategoryName = transitionGroup.Name,
 				DefaultString = default(ChangeoverFromValueType).ToString(),
 				SwitchProperty = useChangeoverMatrix,
@@ -103,8 +103,8 @@ namespace App.Inventory
 
 			var fromValue = new ExpressionProperty("FromValue")
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsFromValueDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicSetupTransitionsFromValueDescription(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsFromValueDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsFromValueDescription,
 				CategoryName = transitionGroup.Name,
 				ParentProperty = fromValueType,
 				DefaultString = string.Empty,
@@ -118,8 +118,8 @@ namespace App.Inventory
 
 			var fromRangeStart = new ExpressionProperty("FromRangeStart")
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsFromRangeStartDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicSetupTransitionsFromRangeStartDescription(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsFromRangeStartDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsFromRangeStartDescription,
 				CategoryName = transitionGroup.Name,
 				ParentProperty = fromValueType,
 				DefaultString = "0.0",
@@ -130,8 +130,8 @@ namespace App.Inventory
 
 			var fromRangeEnd = new ExpressionProperty("FromRangeEnd")
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsFromRangeEndDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicSetupTransitionsFromRangeEndDescription(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsFromRangeEndDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsFromRangeEndDescription,
 				CategoryName = transitionGroup.Name,
 				ParentProperty = fromValueType,
 				DefaultString = "0.0",
@@ -142,8 +142,8 @@ namespace App.Inventory
 
 			var toValueType = new EnumProperty("ToValueType", typeof(ChangeoverToValueType))
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsToValueTypeDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicSetupTransitionsToValueTypeDescription(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsToValueTypeDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsToValueTypeDescription,
 				CategoryName = transitionGroup.Name,
 				DefaultString = default(ChangeoverToValueType).ToString(),
 				SwitchProperty = useChangeoverMatrix,
@@ -153,8 +153,8 @@ namespace App.Inventory
 
 			var toValue = new ExpressionProperty("ToValue")
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsToValueDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicSetupTransitionsToValueDescription(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsToValueDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsToValueDescription,
 				CategoryName = transitionGroup.Name,
 				ParentProperty = toValueType,
 				DefaultString = string.Empty,
@@ -166,8 +166,8 @@ namespace App.Inventory
 
 			var toRangeStart = new ExpressionProperty("ToRangeStart")
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsToRangeStartDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicSetupTransitionsToRangeStartDescription(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsToRangeStartDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsToRangeStartDescription,
 				CategoryName = transitionGroup.Name,
 				ParentProperty = toValueType,
 				DefaultString = "0.0",
@@ -178,8 +178,8 @@ namespace App.Inventory
 
 			var toRangeEnd = new ExpressionProperty("ToRangeEnd")
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsToRangeEndDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicSetupTransitionsToRangeEndDescription(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsToRangeEndDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsToRangeEndDescription,
 				CategoryName = transitionGroup.Name,
 				ParentProperty = toValueType,
 				DefaultString = "0.0",
@@ -190,8 +190,8 @@ namespace App.Inventory
 
 			var setupTime = new ExpressionProperty("SetupTime")
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsSetupTimeDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicSetupTransitionsSetupTimeDescription(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupTransitionsSetupTimeDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupTransitionsSetupTimeDescription,
 				CategoryName = transitionGroup.Name,
 				DefaultString = "0.0"
 			};
@@ -217,9 +217,9 @@ namespace App.Inventory
 
 			var setupEfficiencyMultiplier = new ExpressionProperty("SetupEfficiencyMultiplier")
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicSetupEfficiencyMultiplierDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicSetupEfficiencyMultiplierDescription(),
-				CategoryName = ResourceStrings.LogicCategoryName(),
+				DisplayName = ResourceStrings.ChangeoverLogicSetupEfficiencyMultiplierDisplayName,
+				Description = ResourceStrings.ChangeoverLogicSetupEfficiencyMultiplierDescription,
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "1.0"
 			};
 
@@ -227,9 +227,9 @@ namespace App.Inventory
 			// entity at run time.
 			var assumeConcurrentSetups = new ExpressionProperty("AssumeConcurrentSetupsCondition")
 			{
-				DisplayName = ResourceStrings.ChangeoverLogicAssumeConcurrentSetupsConditionDisplayName(),
-				Description = ResourceStrings.ChangeoverLogicAssumeConcurrentSetupsConditionDescription(),
-				CategoryName = ResourceStrings.LogicCategoryName(),
+				DisplayName = ResourceStrings.ChangeoverLogicAssumeConcurrentSetupsConditionDisplayName,
+				Description = ResourceStrings.ChangeoverLogicAssumeConcurrentSetupsConditionDescription,
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -399,10 +399,10 @@ namespace App.Inventory
 				list = new List<ChangeoverTable>();
 
 				Dictionary<ChangeoverKey, ChangeoverTable> map = null;
-				int count = owner.GetChangeoverMatrix().GetTableRowReferencesCount(resource, ParentRunSpace, this);
+				int count = owner.GetChangeoverMatrix().GetRowCount(resource, ParentRunSpace, this);
 				for (int i = 0; i < count; ++i)
 				{
-					using (ResolutionScope row = owner.GetChangeoverMatrix().GetTableRow(i, resource, ParentRunSpace, this, StatisticsOption.Option0))
+					using (ResolutionScope row = owner.GetChangeoverMatrix().CreateRowScope(i, resource, ParentRunSpace, this, StatisticsOption.Option0))
 					{
 						// Row handle indexes 0 to 11 follow the order in which the columns are
 						// added to SetupTransitions in the element constructor. Reordering those
@@ -434,8 +434,8 @@ namespace App.Inventory
 							fromValue = ExpressionValue.Any;
 						// Range bounds are NaN unless the type is Range, so non-range rows with
 						// the same name and types share one key.
-						double fromRangeStart = fromValueType == ChangeoverFromValueType.Range ? row.CreateHandle<NumericExpression>(5).Resolve(resource, ParentRunSpace, i).AsReal() : double.NaN;
-						double fromRangeEnd = fromValueType == ChangeoverFromValueType.Range ? row.CreateHandle<NumericExpression>(6).Resolve(resource, ParentRunSpace, i).AsReal() : double.NaN;
+						double fromRangeStart = fromValueType == ChangeoverFromValueType.Range ? row.CreateHandle<NumericExpression>(5).Resolve(resource, ParentRunSpace, i).GetNumber() : double.NaN;
+						double fromRangeEnd = fromValueType == ChangeoverFromValueType.Range ? row.CreateHandle<NumericExpression>(6).Resolve(resource, ParentRunSpace, i).GetNumber() : double.NaN;
 
 						var toValueType = (ChangeoverToValueType)row.CreateHandle<EnumGridProperty>(7).ResolveEnum(resource, ParentRunSpace, i);
 						var toValueProp = row.CreateHandle<NumericExpression>(8);
@@ -444,8 +444,8 @@ namespace App.Inventory
 						ExpressionValue toValue = toValueType == ChangeoverToValueType.StateValue && toValueProp.ResolveFlag(resource, ParentRunSpace, i) ? toValueProp.Resolve(resource, ParentRunSpace, i).Value : ExpressionValue.Any;
 						if ((toValue.ResultType == ExpressionResultType.String) && (string.IsNullOrEmpty(toValue.GetString())))
 							toValue = ExpressionValue.Any;
-						double toRangeStart = toValueType == ChangeoverToValueType.Range ? row.CreateHandle<NumericExpression>(9).Resolve(resource, ParentRunSpace, i).AsReal() : double.NaN;
-						double toRangeEnd = toValueType == ChangeoverToValueType.Range ? row.CreateHandle<NumericExpression>(10).Resolve(resource, ParentRunSpace, i).AsReal() : double.NaN;
+						double toRangeStart = toValueType == ChangeoverToValueType.Range ? row.CreateHandle<NumericExpression>(9).Resolve(resource, ParentRunSpace, i).GetNumber() : double.NaN;
+						double toRangeEnd = toValueType == ChangeoverToValueType.Range ? row.CreateHandle<NumericExpression>(10).Resolve(resource, ParentRunSpace, i).GetNumber() : double.NaN;
 
 						var setupTime = new ChangeoverRule(row.CreateHandle<NumericExpression>(11), i, ParentRunSpace);
 
@@ -498,7 +498,7 @@ namespace App.Inventory
 				token.traceMethod(token, ScopeKind.Scope0, message);
 			}
 
-			using (var expressionContext = GetRunContext().GetRunSpacePool().Acquire(resource, entity, ParentRunSpace, token.tableRowReferences))
+			using (var expressionContext = GetRunContext().GetTokenRunSpacePool().Acquire(resource, entity, ParentRunSpace, token.tableRowReferences))
 			{
 				List<ChangeoverTable> changeovers = this.GetChangeovers(resource);
 
@@ -563,7 +563,7 @@ namespace App.Inventory
 				(entity == null))
 				return double.NaN;
 
-			using (var expressionContext = GetRunContext().GetRunSpacePool().Acquire(resource, entity, ParentRunSpace, context.GetTableRowReferences()))
+			using (var expressionContext = GetRunContext().GetTokenRunSpacePool().Acquire(resource, entity, ParentRunSpace, context.GetTableRowReferences()))
 			{
 				List<ChangeoverTable> changeovers = this.GetChangeovers(resource);
 

@@ -54,8 +54,8 @@ namespace App.Reservations
         public RepairInstance(string name, ServiceContainer services) : base(name, services) { }
         protected override void BindToPropertyInstances()
         {
-            this.FailureName = PropertyFinder.A(property => property.Name == "FailureName", FactoryFlag.Flag0) as ElementPropertyInstance;
-            this.TokenWaitAction = PropertyFinder.A(property => property.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty;
+            this.FailureName = propertyGroup.A(property => property.Name == "FailureName", FactoryFlag.Flag0) as ElementPropertyInstance;
+            this.TokenWaitAction = propertyGroup.A(property => property.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty;
             base.BindToPropertyInstances();
         }
         public ElementPropertyInstance FailureName

@@ -14,6 +14,8 @@ using Properties2;
 using Resources2;
 using Storage;
 using Tables;
+using StateReferenceProperty = Definitions.StateReferenceProperty;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
 
 namespace App.Reservations
 {
@@ -31,12 +33,12 @@ namespace App.Reservations
 			this.GetExitConnector().Name = "Original";
 			var selectionRules = new RepeatingPropertyDefinition("SelectionRules", this)
 			{
-				DisplayName = ResourceStrings.aFJ(),
-				Description = ResourceStrings.aFi(),
+				DisplayName = ResourceStrings.ReserveBins_SelectionRules_DisplayName,
+				Description = ResourceStrings.ReserveBins_SelectionRules_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				RequiredValue = false
 			};
-			var generalGroup = new PropertyGroup() { Name = ResourceStrings.Dv(), Description = ResourceStrings.Dv(), InitiallyExpanded = true };
+			var generalGroup = new PropertyGroup() { Name = ResourceStrings.CategoryName_SelectionRule, Description = ResourceStrings.CategoryName_SelectionRule, InitiallyExpanded = true };
 			selectionRules.Definitions.A(generalGroup);
 			var advancedGroup = new PropertyGroup() { Name = ResourceStrings.CategoryName_AdvancedOptions, Description = ResourceStrings.CategoryName_AdvancedOptions, InitiallyExpanded = false };
 			selectionRules.Definitions.A(advancedGroup);
@@ -49,30 +51,30 @@ namespace App.Reservations
 			};
 			var startingStorageAreaName = new ElementReferenceProperty("StartingStorageAreaName", typeof(StorageAreaInstance))
 			{
-				DisplayName = ResourceStrings.aFN(),
-				Description = ResourceStrings.aFm(),
+				DisplayName = ResourceStrings.ReserveBins_StartingStorageAreaName_DisplayName,
+				Description = ResourceStrings.ReserveBins_StartingStorageAreaName_Description,
 				CategoryName = generalGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
 			var ruleType = new EnumProperty("RuleType", typeof(StockSelectionRuleType))
 			{
-				DisplayName = ResourceStrings.aFE(),
+				DisplayName = ResourceStrings.ReserveBins_RuleType_DisplayName,
 				Description = ResourceStrings.ReserveBinsRuleTypeDescription(),
 				CategoryName = generalGroup.Name,
 				DefaultString = StockSelectionRuleType.FirstInFirstOut.ToString()
 			};
 			var subRuleType = new EnumProperty("SubRuleType", typeof(StockSelectionSubRuleType))
 			{
-				DisplayName = ResourceStrings.aFP(),
-				Description = ResourceStrings.aFo(),
+				DisplayName = ResourceStrings.ReserveBins_SubRuleType_DisplayName,
+				Description = ResourceStrings.ReserveBins_SubRuleType_Description,
 				CategoryName = generalGroup.Name,
 				DefaultString = StockSelectionSubRuleType.Both.ToString()
 			};
 			var selectionCondition = new ExpressionProperty("SelectionCondition")
 			{
-				DisplayName = ResourceStrings.aFI(),
-				Description = ResourceStrings.aFh(),
+				DisplayName = ResourceStrings.ReserveBins_SelectionCondition_DisplayName,
+				Description = ResourceStrings.ReserveBins_SelectionCondition_Description,
 				CategoryName = generalGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -85,8 +87,8 @@ namespace App.Reservations
 			selectionCondition.SetSwitchValue(0d);
 			var sortValueExpression = new ExpressionProperty("SortValueExpression")
 			{
-				DisplayName = ResourceStrings.aFM(),
-				Description = ResourceStrings.aFl(),
+				DisplayName = ResourceStrings.ReserveBins_SortValueExpression_DisplayName,
+				Description = ResourceStrings.ReserveBins_SortValueExpression_Description,
 				CategoryName = generalGroup.Name,
 				DefaultString = "0.0",
 				RequiredValue = false
@@ -100,8 +102,8 @@ namespace App.Reservations
 			sortValueExpression.SetSwitchValue(1d);
 			var sortOrder = new EnumProperty("SortOrder", typeof(SortOrder))
 			{
-				DisplayName = ResourceStrings.aFL(),
-				Description = ResourceStrings.aFk(),
+				DisplayName = ResourceStrings.ReserveBins_SortOrder_DisplayName,
+				Description = ResourceStrings.ReserveBins_SortOrder_Description,
 				CategoryName = generalGroup.Name,
 				DefaultString = SortOrder.Ascending.ToString()
 			};
@@ -110,16 +112,16 @@ namespace App.Reservations
 			sortOrder.SetSwitchValue(1d);
 			var skipSelectionRuleCondition = new ExpressionProperty("SkipSelectionRuleCondition")
 			{
-				DisplayName = ResourceStrings.aFK(),
-				Description = ResourceStrings.aFj(),
+				DisplayName = ResourceStrings.ReserveBins_SkipSelectionRuleCondition_DisplayName,
+				Description = ResourceStrings.ReserveBins_SkipSelectionRuleCondition_Description,
 				CategoryName = advancedGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
 			var stockRequirementCondition = new ExpressionProperty("StockRequirementCondition")
 			{
-				DisplayName = ResourceStrings.aFO(),
-				Description = ResourceStrings.aFn(),
+				DisplayName = ResourceStrings.ReserveBins_StockRequirementCondition_DisplayName,
+				Description = ResourceStrings.ReserveBins_StockRequirementCondition_Description,
 				CategoryName = advancedGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -146,8 +148,8 @@ namespace App.Reservations
 			selectionRules.Definitions.Add(parentStorageAreaCondition);
 			var saveStockReservationReference = new StateReferenceProperty("SaveStockReservationReference")
 			{
-				DisplayName = ResourceStrings.aFH(),
-				Description = ResourceStrings.aFg(),
+				DisplayName = ResourceStrings.ReserveBins_SaveStockReservationReference_DisplayName,
+				Description = ResourceStrings.ReserveBins_SaveStockReservationReference_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -156,8 +158,8 @@ namespace App.Reservations
 			saveStockReservationReference.SetIsAssignable(true);
 			var savePhaseNumber = new StateReferenceProperty("SavePhaseNumber")
 			{
-				DisplayName = ResourceStrings.aFX(),
-				Description = ResourceStrings.aFw(),
+				DisplayName = ResourceStrings.ReserveBins_SavePhaseNumber_DisplayName,
+				Description = ResourceStrings.ReserveBins_SavePhaseNumber_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -166,8 +168,8 @@ namespace App.Reservations
 			savePhaseNumber.SetIsAssignable(true);
 			var saveStartingStorageAreaReference = new StateReferenceProperty("SaveStartingStorageAreaReference")
 			{
-				DisplayName = ResourceStrings.aFG(),
-				Description = ResourceStrings.aFf(),
+				DisplayName = ResourceStrings.ReserveBins_SaveStartingStorageAreaReference_DisplayName,
+				Description = ResourceStrings.ReserveBins_SaveStartingStorageAreaReference_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -235,14 +237,14 @@ namespace App.Reservations
         public ReserveBinsInstance(string name, ServiceContainer services) : base(name, services) { }
         protected override void BindToPropertyInstances()
         {
-            this.SelectionRules = (RepeatGroup)PropertyFinder.A(property => property.Name == "SelectionRules", FactoryFlag.Flag0);
-            this.SaveStockReservationReference = (ConnectionArgument)PropertyFinder.A(property => property.Name == "SaveStockReservationReference", FactoryFlag.Flag0);
-            this.SavePhaseNumber = (ConnectionArgument)PropertyFinder.A(property => property.Name == "SavePhaseNumber", FactoryFlag.Flag0);
-            this.SaveStartingStorageAreaReference = (ConnectionArgument)PropertyFinder.A(property => property.Name == "SaveStartingStorageAreaReference", FactoryFlag.Flag0);
-            this.MinimumStockReservationQuantity = (NumericExpression)PropertyFinder.A(property => property.Name == "MinimumStockReservationQuantity", FactoryFlag.Flag0);
-            this.MaximumStockReservationQuantity = (NumericExpression)PropertyFinder.A(property => property.Name == "MaximumStockReservationQuantity", FactoryFlag.Flag0);
-            this.EntityType = (EnumGridProperty)PropertyFinder.A(property => property.Name == "EntityType", FactoryFlag.Flag0);
-            this.EntityObject = (ElementPropertyInstance)PropertyFinder.A(property => property.Name == "EntityObject", FactoryFlag.Flag0);
+            this.SelectionRules = (RepeatGroup)propertyGroup.A(property => property.Name == "SelectionRules", FactoryFlag.Flag0);
+            this.SaveStockReservationReference = (ConnectionArgument)propertyGroup.A(property => property.Name == "SaveStockReservationReference", FactoryFlag.Flag0);
+            this.SavePhaseNumber = (ConnectionArgument)propertyGroup.A(property => property.Name == "SavePhaseNumber", FactoryFlag.Flag0);
+            this.SaveStartingStorageAreaReference = (ConnectionArgument)propertyGroup.A(property => property.Name == "SaveStartingStorageAreaReference", FactoryFlag.Flag0);
+            this.MinimumStockReservationQuantity = (NumericExpression)propertyGroup.A(property => property.Name == "MinimumStockReservationQuantity", FactoryFlag.Flag0);
+            this.MaximumStockReservationQuantity = (NumericExpression)propertyGroup.A(property => property.Name == "MaximumStockReservationQuantity", FactoryFlag.Flag0);
+            this.EntityType = (EnumGridProperty)propertyGroup.A(property => property.Name == "EntityType", FactoryFlag.Flag0);
+            this.EntityObject = (ElementPropertyInstance)propertyGroup.A(property => property.Name == "EntityObject", FactoryFlag.Flag0);
             base.BindToPropertyInstances();
         }
         public RepeatGroup SelectionRules
@@ -292,7 +294,7 @@ namespace App.Reservations
             // still leaves by the primary exit.
             if (entity?.ElementSlot != null)
             {
-                StockReservationRequest request = ((ElementRunSpace)context).GetRunContext().aW().A(entity, context, this.SelectionRules);
+                StockReservationRequest request = ((ElementRunSpace)context).GetRunContext().GetStockReservationRequestPool().Acquire(entity, context, this.SelectionRules);
                 int index = 0;
                 // The loop stops once the request no longer has this entity as its source. This
                 // also covers a source changed by saving a reservation or by a token sent from the
@@ -315,7 +317,7 @@ namespace App.Reservations
                     }
                     else { index++; }
                 }
-                ((ElementRunSpace)context).GetRunContext().aW().A(request);
+                ((ElementRunSpace)context).GetRunContext().GetStockReservationRequestPool().Release(request);
             }
             // The original token always leaves by the primary exit, after any copies have gone out
             // through the alternate exit.
@@ -333,7 +335,7 @@ namespace App.Reservations
             if (binding.GetStatus() == 0) { StateAssignmentHelper.AssignStateVariable(context, new ElementHandle<ConnectionArgument>(this.SaveStockReservationReference), binding, reservation); }
             // One new token is created per reservation, carrying the parent, data source, pending
             // transfer and table row references of this context.
-            if (AlternateExit.HasDestination()) { TokenRunSpace2 created = context.GetOwner().A(context, this, context.ParentOverride, context.DataSourceParent, context.GetPendingTransfer(), context.eLS, context.tableRowReferences); AlternateExit.Execute(created, true); }
+            if (AlternateExit.HasDestination()) { TokenRunSpace2 created = context.GetOwner().SpawnToken(context, this, context.ParentOverride, context.DataSourceParent, context.GetPendingTransfer(), context.Allocation, context.tableRowReferences); AlternateExit.Execute(created, true); }
         }
     }
 }

@@ -100,7 +100,7 @@ namespace App.Reservations
                             token.traceMethod(token, ScopeKind.Scope0, message);
                         }
 
-                        StepCompletion.Complete(token, false);
+                        PrimaryExit.Execute(token, false);
                     }
                 }
             }
@@ -166,7 +166,7 @@ namespace App.Reservations
             {
                 // With no operation resolved the token continues as a no-op and no tracker is
                 // rented.
-                StepCompletion.Complete(token, false);
+                PrimaryExit.Execute(token, false);
             }
             else
             {
@@ -186,7 +186,7 @@ namespace App.Reservations
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
 
-                StepCompletion.Complete(token, false);
+                PrimaryExit.Execute(token, false);
             }
         }
     }

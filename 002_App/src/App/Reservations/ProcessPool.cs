@@ -35,9 +35,9 @@ namespace App.Reservations
 			{
 				execution = firstFree;
 				// Pops the head. Its Parent() link becomes the new head.
-				firstFree = execution.Parent();
+				firstFree = execution.Parent;
 				// Clears the link so a handed-out execution never still points into the free list.
-				execution.Parent(null);
+				execution.Parent = null;
 			}
 			// Every argument is passed to Initialize on both the new and the reused path, so a
 			// reused object keeps no settings from its last use.
@@ -52,7 +52,7 @@ namespace App.Reservations
 			execution.Reset();
 			// Reuses the Parent link as the free-list next pointer. This makes Acquire's
 			// Parent(null) necessary.
-			execution.Parent(firstFree);
+			execution.Parent = firstFree;
 			firstFree = execution;
 		}
 	}

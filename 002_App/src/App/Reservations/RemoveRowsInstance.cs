@@ -9,6 +9,7 @@ using Resources2;
 using Storage;
 using AllocationModel;
 using DataTable2;
+using ChoiceArgument = Tables.ChoiceArgument;
 
 namespace App.Reservations
 {
@@ -76,7 +77,7 @@ namespace App.Reservations
 
             // This reports a property error when the reference has no usable group. Reporting does
             // not return here; the removal switch below still runs.
-            if (dataTable.Group == null || dataTable.Group.bU().ar())
+            if (dataTable.Group == null || dataTable.Group.GetModel().ar())
             {
                 ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.TableNameProperty, string.Format(ResourceStrings.ErrorRemoveRowsStepInvalidOutputTableReference(), (object)dataTableName));    
             }
@@ -92,7 +93,7 @@ namespace App.Reservations
                     // longer be read for the trace message.
                     nRow = dataTable.Group.c(dataTable.Parent);
                     dataTable.Group.C(dataTable.Parent);
-                    if (c.get_TraceFlag())
+                    if (c.TraceFlag)
                     {
                         string ss = string.Format(ResourceStrings.RemoveRowsStepRemovedRows(), (object)nRow.ToString(), (object)dataTableName);
                         c.traceMethod(c, ScopeKind.Scope0, ss);
@@ -142,7 +143,7 @@ namespace App.Reservations
                         // Force it out of the object's table row references
                         objMy.tableRowReferences.A(dataTable, (ExecutionContext)c, dataTable.Parent, false);  
                     }
-                    if (c.get_TraceFlag())
+                    if (c.TraceFlag)
                     {
                         // The index is shown one-based, so lookup index 0 is traced as row 1.
                         string ss = string.Format(ResourceStrings.RemoveRowsStepRemovedActiveRow(), (object)(lookup.Index + 1), (object)dataTableName);

@@ -15,6 +15,9 @@ using ReplicationRunner;
 using Resources2;
 using Storage;
 using Xml;
+using StateReferenceProperty = Definitions.StateReferenceProperty;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
+using ModelStep = Tables.ModelStep;
 
 namespace App.Reservations
 {
@@ -166,7 +169,7 @@ namespace App.Reservations
             // Files saved with a format number below 78 stored ObjectType under the name
             // "RemovalType". That name is redirected here so older models still load their
             // setting.
-            if (context.L() < 78 && StringExtensions.IsSameIgnoreCaseAlt(name, "RemovalType"))  
+            if (context.GetFileVersion() < 78 && StringExtensions.IsSameIgnoreCaseAlt(name, "RemovalType"))  
                 return this.ObjectTypeProperty;
             
             return base.GetPropertyForLoad(name, context);
@@ -183,7 +186,7 @@ namespace App.Reservations
             EntityKind queue = ElementResolver.ResolveTyped((ExecutionContext)c, this.QueueStateProperty);
             if (queue != null) 
             {
-                if (queue.get_CanRemove())
+                if (queue.CanRemove)
                 {
                     var type = (Dorvetec.DorvetecEnums.RemoveObjectType)this.ObjectTypeProperty.GetEnumValue((ExecutionContext)c, c.ParentRunSpace);
                     ObjectRunSpace queueItem = null; 
@@ -196,15 +199,15 @@ namespace App.Reservations
                         // stays 0.
                         if (t != null)
                         {
-                            if (c.get_TraceFlag())
-                                c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepRemovingObjectFromQueue(), (object)t.get_HierarchicalName(), (object)queue.V()));
+                            if (c.TraceFlag)
+                                c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepRemovingObjectFromQueue(), (object)t.HierarchicalName, (object)queue.V()));
 
                             // A false result means the object was not in this queue. That case is
                             // only traced, with no error, so the step still completes normally.
                             if (!queue.RemoveQueueItem((ExecutionContext)c, t, true))
                             {
-                                if (c.get_TraceFlag())
-                                    c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepObjectNotFoundInQueue(), (object)t.get_HierarchicalName(), (object)queue.V()));
+                                if (c.TraceFlag)
+                                    c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepObjectNotFoundInQueue(), (object)t.HierarchicalName, (object)queue.V()));
                             }
                             else
                             {
@@ -217,7 +220,7 @@ namespace App.Reservations
                     {
                         // Remove the object based on the rank index 
                         var rankIndex = (int)(double)this.RankIndexProperty.F(c, c.ParentRunSpace);
-                        if (c.get_TraceFlag())
+                        if (c.TraceFlag)
                             c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepRemovingObjectAtRankIndexFromQueue(), (object)rankIndex.ToString(), (object)queue.V()));
 
                         queueItem = queue.RemoveQueueItem((ExecutionContext)c, rankIndex, true); // Removes the entry at index 
@@ -226,8 +229,8 @@ namespace App.Reservations
                             // An out-of-range rank gives one of two messages: one that states the
                             // valid range size, such as rank 5 against 3 entries, or a separate
                             // one for an empty queue.
-                            if (queue.get_NumberInQueue() > 0)
-                                ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.RankIndexProperty, string.Format(ResourceStrings.ErrorRemoveStepRankIndexIsNotInValidRange(), (object)rankIndex.ToString(), (object)queue.V(), (object)queue.get_NumberInQueue()));
+                            if (queue.NumberInQueue > 0)
+                                ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.RankIndexProperty, string.Format(ResourceStrings.ErrorRemoveStepRankIndexIsNotInValidRange(), (object)rankIndex.ToString(), (object)queue.V(), (object)queue.NumberInQueue));
                             else
                                 ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.RankIndexProperty, string.Format(ResourceStrings.ErrorRemoveStepRankIndexIsNotInValidRangeEmptyQueue(), (object)rankIndex.ToString(), (object)queue.V()));
                         }
@@ -253,15 +256,15 @@ namespace App.Reservations
                         // The new token carries the removed object and copies the parent override,
                         // the pending transfer and the table row references from the current
                         // token.
-                        TokenRunSpace2 waitForTokenExitProc = c.GetOwner().A(c, (ModelStep)this, queueItem, c.ParentOverride, c.GetPendingTransfer(), c.eLS, c.tableRowReferences);
+                        TokenRunSpace2 waitForTokenExitProc = c.GetOwner().SpawnToken(c, (ModelStep)this, queueItem, c.ParentOverride, c.GetPendingTransfer(), c.Allocation, c.tableRowReferences);
                         switch (WaitForRemoved)
                         {
                             // The new token is started through the "Removed" exit without flow
                             // time, and that start is traced.
                             case Dorvetec.DorvetecEnums.RemoveTokenWaitAction.PassWithoutFlowTime:
-                                if (c.get_TraceFlag())
+                                if (c.TraceFlag)
                                 {
-                                    string traceMsg = string.Format(ResourceStrings.RemoveStepSchedulingExecutionOfNewToken(), (object)waitForTokenExitProc.get_HierarchicalName(), (object)queueItem.get_HierarchicalName());
+                                    string traceMsg = string.Format(ResourceStrings.RemoveStepSchedulingExecutionOfNewToken(), (object)waitForTokenExitProc.get_HierarchicalName(), (object)queueItem.HierarchicalName);
                                     c.traceMethod(c, ScopeKind.Scope0, traceMsg);
                                 }                                
                                 AlternateExit.Execute(waitForTokenExitProc);

@@ -17,6 +17,10 @@ using Resources2;
 using Storage;
 using Visuals;
 using DorvetecEnums = Dorvetec.DorvetecEnums;
+using StateReferenceProperty = Definitions.StateReferenceProperty;
+using TokenRunSpace2 = Definitions.TokenRunSpace2;
+using ModelStep = Tables.ModelStep;
+using RepeatGroup = Tables.RepeatGroup;
 
 namespace App.Reservations
 {
@@ -52,7 +56,7 @@ namespace App.Reservations
             tableProperty.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             tableProperty.RequiredValue = false;
 
-            string categoryGeneral = ResourceStrings.DY();
+            string categoryGeneral = ResourceStrings.CategoryName_General;
             tableProperty.Definitions.A(new PropertyGroup()
             {
                 Name = categoryGeneral,
@@ -212,7 +216,7 @@ namespace App.Reservations
             {
                 // Each row gets its own resolution scope, disposed at the end of the iteration,
                 // including when the row is skipped.
-                using (ResolutionScope inputTableRow1 = this.StockRemovalsProperty.A(nIdx, (ExecutionContext)c, c.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0))
+                using (ResolutionScope inputTableRow1 = this.StockRemovalsProperty.CreateRowScope(nIdx, (ExecutionContext)c, c.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0))
                 {
                     ElementHandle<NumericExpression> skipCondition = inputTableRow1.CreateHandle<NumericExpression>(6);
                     // Any value above zero skips the row. An empty condition does not skip it.
@@ -276,7 +280,7 @@ namespace App.Reservations
             // the given token, and is released with flow time.
             if (AlternateExit.HasDestination())
             {
-                TokenRunSpace2 succeededProcess = token.GetOwner().A(token, (ModelStep)this, token.ParentOverride, token.DataSourceParent, token.GetPendingTransfer(), token.eLS, token.tableRowReferences);
+                TokenRunSpace2 succeededProcess = token.GetOwner().SpawnToken(token, (ModelStep)this, token.ParentOverride, token.DataSourceParent, token.GetPendingTransfer(), token.Allocation, token.tableRowReferences);
 
                 AlternateExit.Execute(succeededProcess, true);
             }

@@ -38,7 +38,7 @@ namespace App.Reservations
             tableProperty.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             // Zero rows are allowed, in which case the step removes no storage locations.
             tableProperty.RequiredValue = false;
-            string rowBasedCommonCategoryNameGeneral = ResourceStrings.dA();
+            string rowBasedCommonCategoryNameGeneral = ResourceStrings.CategoryName_General;
             tableProperty.Definitions.A(new PropertyGroup()
             {
                 Name = rowBasedCommonCategoryNameGeneral,
@@ -93,8 +93,8 @@ namespace App.Reservations
 
             // (2) Skip storage location condition
             ExpressionProperty integerProperty = new ExpressionProperty("SkipStorageLocationRemovalCondition");
-            integerProperty.DisplayName = ResourceStrings.aEz();
-            integerProperty.Description = ResourceStrings.aEZ();
+            integerProperty.DisplayName = ResourceStrings.RemoveStorageLocationsSkipStorageLocationRemovalConditionDisplayName();
+            integerProperty.Description = ResourceStrings.RemoveStorageLocationsSkipStorageLocationRemovalConditionDescription();
             // The skip condition sits in the collapsed Operations group, separate from the row's
             // main fields.
             integerProperty.CategoryName = rowBasedCommonCategoryNameOperations;

@@ -29,20 +29,20 @@ namespace App.Reservations
 	{
 		public ReserveStockStep(ServiceContainer container) : base("ReserveStock", container, new Nullable<ValueTuple<string, string, string>>(new ValueTuple<string, string, string>("Reserved", "", "")))
 		{
-			n(ResourceStrings.StepDescriptionReserveStock());
-			bw().Name = "Original";
+			SetDescription(ResourceStrings.StepDescriptionReserveStock());
+			GetExitConnector().Name = "Original";
 			// Each row of this repeating group is one selection rule. Its ten fields are created
 			// below and added to the group's Definitions.
 			RepeatingPropertyDefinition selectionRules = new RepeatingPropertyDefinition("SelectionRules", this)
 			{
-				DisplayName = ResourceStrings.afB(),
-				Description = ResourceStrings.afa(),
+				DisplayName = ResourceStrings.ReserveStock_SelectionRules_DisplayName,
+				Description = ResourceStrings.ReserveStock_SelectionRules_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				RequiredValue = false
 			};
 			PropertyGroup primaryGroupSetup = new PropertyGroup();
-			primaryGroupSetup.Name = ResourceStrings.Dv();
-			primaryGroupSetup.Description = ResourceStrings.Dv();
+			primaryGroupSetup.Name = ResourceStrings.CategoryName_SelectionRule;
+			primaryGroupSetup.Description = ResourceStrings.CategoryName_SelectionRule;
 			primaryGroupSetup.InitiallyExpanded = true;
 			PropertyGroup primaryGroup = primaryGroupSetup;
 			selectionRules.Definitions.A(primaryGroup);
@@ -55,15 +55,15 @@ namespace App.Reservations
 			// The phase number defaults to 1, so a rule row that is left untouched gets phase 1.
 			ExpressionProperty phaseNumber = new ExpressionProperty("PhaseNumber")
 			{
-				DisplayName = ResourceStrings.aFV(),
-				Description = ResourceStrings.aFu(),
+				DisplayName = ResourceStrings.ReserveStock_PhaseNumber_DisplayName,
+				Description = ResourceStrings.ReserveStock_PhaseNumber_Description,
 				CategoryName = primaryGroup.Name,
 				DefaultString = "1"
 			};
 			ElementReferenceProperty startingStorageAreaName = new ElementReferenceProperty("StartingStorageAreaName", typeof(StorageAreaInstance))
 			{
-				DisplayName = ResourceStrings.afF(),
-				Description = ResourceStrings.afe(),
+				DisplayName = ResourceStrings.ReserveStock_StartingStorageAreaName_DisplayName,
+				Description = ResourceStrings.ReserveStock_StartingStorageAreaName_Description,
 				CategoryName = primaryGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -72,22 +72,22 @@ namespace App.Reservations
 			// the sub-rule type.
 			EnumProperty ruleType = new EnumProperty("RuleType", typeof(StockSelectionRuleType))
 			{
-				DisplayName = ResourceStrings.aFW(),
-				Description = ResourceStrings.aFv(),
+				DisplayName = ResourceStrings.ReserveStock_RuleType_DisplayName,
+				Description = ResourceStrings.ReserveStock_RuleType_Description,
 				CategoryName = primaryGroup.Name,
 				DefaultString = StockSelectionRuleType.AggregateAllOneReservation.ToString()
 			};
 			EnumProperty subRuleType = new EnumProperty("SubRuleType", typeof(StockSelectionSubRuleType))
 			{
-				DisplayName = ResourceStrings.afH(),
-				Description = ResourceStrings.afg(),
+				DisplayName = ResourceStrings.ReserveStock_SubRuleType_DisplayName,
+				Description = ResourceStrings.ReserveStock_SubRuleType_Description,
 				CategoryName = primaryGroup.Name,
 				DefaultString = StockSelectionSubRuleType.OneAtATime.ToString()
 			};
 			ExpressionProperty selectionConditionSetup = new ExpressionProperty("SelectionCondition")
 			{
-				DisplayName = ResourceStrings.afA(),
-				Description = ResourceStrings.aFz(),
+				DisplayName = ResourceStrings.ReserveStock_SelectionCondition_DisplayName,
+				Description = ResourceStrings.ReserveStock_SelectionCondition_Description,
 				CategoryName = primaryGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false,
@@ -103,8 +103,8 @@ namespace App.Reservations
 			ExpressionProperty selectionCondition = selectionConditionSetup;
 			ExpressionProperty sortValueExpressionSetup = new ExpressionProperty("SortValueExpression")
 			{
-				DisplayName = ResourceStrings.afE(),
-				Description = ResourceStrings.afd(),
+				DisplayName = ResourceStrings.ReserveStock_SortValueExpression_DisplayName,
+				Description = ResourceStrings.ReserveStock_SortValueExpression_Description,
 				CategoryName = primaryGroup.Name,
 				DefaultString = "0.0",
 				RequiredValue = false,
@@ -116,8 +116,8 @@ namespace App.Reservations
 			ExpressionProperty sortValueExpression = sortValueExpressionSetup;
 			EnumProperty sortOrderSetup = new EnumProperty("SortOrder", typeof(SortOrder))
 			{
-				DisplayName = ResourceStrings.afD(),
-				Description = ResourceStrings.afc(),
+				DisplayName = ResourceStrings.ReserveStock_SortOrder_DisplayName,
+				Description = ResourceStrings.ReserveStock_SortOrder_Description,
 				CategoryName = primaryGroup.Name,
 				DefaultString = SortOrder.Ascending.ToString()
 			};
@@ -129,24 +129,24 @@ namespace App.Reservations
 			// starts collapsed. Blank defaults leave these conditions unset.
 			ExpressionProperty skipSelectionRuleCondition = new ExpressionProperty("SkipSelectionRuleCondition")
 			{
-				DisplayName = ResourceStrings.aFK(),
-				Description = ResourceStrings.aFj(),
+				DisplayName = ResourceStrings.ReserveStock_SkipSelectionRuleCondition_DisplayName,
+				Description = ResourceStrings.ReserveStock_SkipSelectionRuleCondition_Description,
 				CategoryName = advancedGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
 			ExpressionProperty stockRequirementCondition = new ExpressionProperty("StockRequirementCondition")
 			{
-				DisplayName = ResourceStrings.afG(),
-				Description = ResourceStrings.aff(),
+				DisplayName = ResourceStrings.ReserveStock_StockRequirementCondition_DisplayName,
+				Description = ResourceStrings.ReserveStock_StockRequirementCondition_Description,
 				CategoryName = advancedGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
 			ExpressionProperty parentStorageAreaCondition = new ExpressionProperty("ParentStorageAreaCondition")
 			{
-				DisplayName = ResourceStrings.aFU(),
-				Description = ResourceStrings.aFt(),
+				DisplayName = ResourceStrings.ReserveStock_ParentStorageAreaCondition_DisplayName,
+				Description = ResourceStrings.ReserveStock_ParentStorageAreaCondition_Description,
 				CategoryName = advancedGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false,
@@ -167,8 +167,8 @@ namespace App.Reservations
 			// there.
 			StateReferenceProperty saveStockReservationReferenceSetup = new StateReferenceProperty("SaveStockReservationReference")
 			{
-				DisplayName = ResourceStrings.aFZ(),
-				Description = ResourceStrings.aFy(),
+				DisplayName = ResourceStrings.ReserveStock_SaveStockReservationReference_DisplayName,
+				Description = ResourceStrings.ReserveStock_SaveStockReservationReference_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -180,8 +180,8 @@ namespace App.Reservations
 			StateReferenceProperty saveStockReservationReference = saveStockReservationReferenceSetup;
 			StateReferenceProperty savePhaseNumberSetup = new StateReferenceProperty("SavePhaseNumber")
 			{
-				DisplayName = ResourceStrings.aFX(),
-				Description = ResourceStrings.aFw(),
+				DisplayName = ResourceStrings.ReserveStock_SavePhaseNumber_DisplayName,
+				Description = ResourceStrings.ReserveStock_SavePhaseNumber_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -191,8 +191,8 @@ namespace App.Reservations
 			StateReferenceProperty savePhaseNumber = savePhaseNumberSetup;
 			StateReferenceProperty saveStartingStorageAreaReferenceSetup = new StateReferenceProperty("SaveStartingStorageAreaReference")
 			{
-				DisplayName = ResourceStrings.aFG(),
-				Description = ResourceStrings.aFf(),
+				DisplayName = ResourceStrings.ReserveStock_SaveStartingStorageAreaReference_DisplayName,
+				Description = ResourceStrings.ReserveStock_SaveStartingStorageAreaReference_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -204,22 +204,22 @@ namespace App.Reservations
 			// evaluated per run, not constants.
 			ExpressionProperty minimumStockReservationQuantity = new ExpressionProperty("MinimumStockReservationQuantity")
 			{
-				DisplayName = ResourceStrings.aFT(),
-				Description = ResourceStrings.aFs(),
+				DisplayName = ResourceStrings.ReserveStock_MinimumStockReservationQuantity_DisplayName,
+				Description = ResourceStrings.ReserveStock_MinimumStockReservationQuantity_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = "0"
 			};
 			ExpressionProperty maximumStockReservationQuantity = new ExpressionProperty("MaximumStockReservationQuantity")
 			{
-				DisplayName = ResourceStrings.aFS(),
-				Description = ResourceStrings.aFr(),
+				DisplayName = ResourceStrings.ReserveStock_MaximumStockReservationQuantity_DisplayName,
+				Description = ResourceStrings.ReserveStock_MaximumStockReservationQuantity_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = "Infinity"
 			};
 			EnumProperty entityType = new EnumProperty("EntityType", typeof(StockEntityType))
 			{
-				DisplayName = ResourceStrings.aFR(),
-				Description = ResourceStrings.aFq(),
+				DisplayName = ResourceStrings.ReserveStock_EntityType_DisplayName,
+				Description = ResourceStrings.ReserveStock_EntityType_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = StockEntityType.EntityObject.ToString()
 			};
@@ -227,8 +227,8 @@ namespace App.Reservations
 			// EntityObject are the same pair that Execute resolves to find the entity.
 			ElementReferenceProperty entityObjectSetup = new ElementReferenceProperty("EntityObject")
 			{
-				DisplayName = ResourceStrings.aFQ(),
-				Description = ResourceStrings.aFp(),
+				DisplayName = ResourceStrings.ReserveStock_EntityObject_DisplayName,
+				Description = ResourceStrings.ReserveStock_EntityObject_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -236,19 +236,19 @@ namespace App.Reservations
 			entityObjectSetup.SwitchProperty = entityType;
 			entityObjectSetup.SetSwitchValue(2);
 			ElementReferenceProperty entityObject = entityObjectSetup;
-			BV().Add(selectionRules);
-			BV().Add(saveStockReservationReference);
-			BV().Add(savePhaseNumber);
-			BV().Add(saveStartingStorageAreaReference);
-			BV().Add(minimumStockReservationQuantity);
-			BV().Add(maximumStockReservationQuantity);
-			BV().Add(entityType);
-			BV().Add(entityObject);
+			GetRootPropertyGroup().Add(selectionRules);
+			GetRootPropertyGroup().Add(saveStockReservationReference);
+			GetRootPropertyGroup().Add(savePhaseNumber);
+			GetRootPropertyGroup().Add(saveStartingStorageAreaReference);
+			GetRootPropertyGroup().Add(minimumStockReservationQuantity);
+			GetRootPropertyGroup().Add(maximumStockReservationQuantity);
+			GetRootPropertyGroup().Add(entityType);
+			GetRootPropertyGroup().Add(entityObject);
 		}
 
 		public override ObjectInstance CreateInstance(string name)
 		{
-			return new ReserveStockInstance(name, eju);
+			return new ReserveStockInstance(name, Context);
 		}
 	}
 	/// <summary>
@@ -385,7 +385,7 @@ namespace App.Reservations
 			// still leaves through the primary exit below.
 			if (entity != null && entity.ElementSlot != null)
 			{
-				StockReservationRequest request = ((ElementRunSpace)executionContext).GetRunContext().aW().A(entity, executionContext, GetSelectionRules());
+				StockReservationRequest request = ((ElementRunSpace)executionContext).GetRunContext().GetStockReservationRequestPool().Acquire(entity, executionContext, GetSelectionRules());
 				int i = 0;
 				// The loop also stops as soon as request.Source is no longer this entity, even
 				// partway through a pass.
@@ -407,11 +407,11 @@ namespace App.Reservations
 						++i;
 					}
 				}
-				((ElementRunSpace)executionContext).GetRunContext().aW().A(request);
+				((ElementRunSpace)executionContext).GetRunContext().GetStockReservationRequestPool().Release(request);
 			}
 			// The token always leaves through the primary exit with passed true, whether or not
 			// anything was reserved.
-			PrimaryExit.Execute(executionContext, passed: true);
+			PrimaryExit.Execute(executionContext, true);
 		}
 
 		/// <summary>
@@ -432,7 +432,7 @@ namespace App.Reservations
 				// The copy carries the original's parent override, data source parent, pending
 				// transfer, eLS and table row references. The original token keeps looping in
 				// Execute.
-				TokenRunSpace2 rerunExecutionContext = executionContext.GetOwner().A(executionContext, this, executionContext.ParentOverride, executionContext.DataSourceParent, executionContext.GetPendingTransfer(), executionContext.eLS, executionContext.tableRowReferences);
+				TokenRunSpace2 rerunExecutionContext = executionContext.GetOwner().SpawnToken(executionContext, this, executionContext.ParentOverride, executionContext.DataSourceParent, executionContext.GetPendingTransfer(), executionContext.Allocation, executionContext.tableRowReferences);
 				AlternateExit.Execute(rerunExecutionContext, passed: true);
 			}
 		}

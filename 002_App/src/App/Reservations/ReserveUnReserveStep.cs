@@ -66,21 +66,21 @@ namespace App.Reservations
         /// </summary>
         protected override void BindToPropertyInstances()
         {
-            ReservationType = (EnumGridProperty)PropertyFinder.Find(p => p.Name == "ReservationType", FactoryFlag.Flag0);
-            ResourceName = (CollectionArgument)PropertyFinder.Find(p => p.Name == "ResourceName", FactoryFlag.Flag0);
-            NumberCapacityUnits = (NumericExpression)PropertyFinder.Find(p => p.Name == "NumberCapacityUnits", FactoryFlag.Flag0);
-            OwnerType = (EnumGridProperty)PropertyFinder.Find(p => p.Name == "OwnerType", FactoryFlag.Flag0);
-            OwnerObject = (ElementPropertyInstance)PropertyFinder.Find(p => p.Name == "OwnerObject", FactoryFlag.Flag0);
-            MaterialConsumptionType = (EnumGridProperty)PropertyFinder.Find(p => p.Name == "MaterialConsumptionType", FactoryFlag.Flag0);
-            MaterialName = (ElementPropertyInstance)PropertyFinder.Find(p => p.Name == "MaterialName", FactoryFlag.Flag0);
-            InventorySiteType = (EnumGridProperty)PropertyFinder.Find(p => p.Name == "InventorySiteType", FactoryFlag.Flag0);
-            InventorySiteObjectName = (CollectionArgument)PropertyFinder.Find(p => p.Name == "InventorySiteObjectName", FactoryFlag.Flag0);
-            BomName = (ElementPropertyInstance)PropertyFinder.Find(p => p.Name == "BOMName", FactoryFlag.Flag0);
-            BomGroupName = (ElementPropertyInstance)PropertyFinder.Find(p => p.Name == "BOMGroupName", FactoryFlag.Flag0);
-            MaterialQuantity = (NumericExpression)PropertyFinder.Find(p => p.Name == "MaterialQuantity", FactoryFlag.Flag0);
-            MaterialLotId = (NumericExpression)PropertyFinder.Find(p => p.Name == "MaterialLotID", FactoryFlag.Flag0);
-            ReservationTimeout = (NumericExpression)PropertyFinder.Find(p => p.Name == "ReservationTimeout", FactoryFlag.Flag0);
-            Reservations = (RepeatGroup)PropertyFinder.Find(p => p.Name == "Reservations", FactoryFlag.Flag0);
+            ReservationType = (EnumGridProperty)propertyGroup.Find(p => p.Name == "ReservationType", FactoryFlag.Flag0);
+            ResourceName = (CollectionArgument)propertyGroup.Find(p => p.Name == "ResourceName", FactoryFlag.Flag0);
+            NumberCapacityUnits = (NumericExpression)propertyGroup.Find(p => p.Name == "NumberCapacityUnits", FactoryFlag.Flag0);
+            OwnerType = (EnumGridProperty)propertyGroup.Find(p => p.Name == "OwnerType", FactoryFlag.Flag0);
+            OwnerObject = (ElementPropertyInstance)propertyGroup.Find(p => p.Name == "OwnerObject", FactoryFlag.Flag0);
+            MaterialConsumptionType = (EnumGridProperty)propertyGroup.Find(p => p.Name == "MaterialConsumptionType", FactoryFlag.Flag0);
+            MaterialName = (ElementPropertyInstance)propertyGroup.Find(p => p.Name == "MaterialName", FactoryFlag.Flag0);
+            InventorySiteType = (EnumGridProperty)propertyGroup.Find(p => p.Name == "InventorySiteType", FactoryFlag.Flag0);
+            InventorySiteObjectName = (CollectionArgument)propertyGroup.Find(p => p.Name == "InventorySiteObjectName", FactoryFlag.Flag0);
+            BomName = (ElementPropertyInstance)propertyGroup.Find(p => p.Name == "BOMName", FactoryFlag.Flag0);
+            BomGroupName = (ElementPropertyInstance)propertyGroup.Find(p => p.Name == "BOMGroupName", FactoryFlag.Flag0);
+            MaterialQuantity = (NumericExpression)propertyGroup.Find(p => p.Name == "MaterialQuantity", FactoryFlag.Flag0);
+            MaterialLotId = (NumericExpression)propertyGroup.Find(p => p.Name == "MaterialLotID", FactoryFlag.Flag0);
+            ReservationTimeout = (NumericExpression)propertyGroup.Find(p => p.Name == "ReservationTimeout", FactoryFlag.Flag0);
+            Reservations = (RepeatGroup)propertyGroup.Find(p => p.Name == "Reservations", FactoryFlag.Flag0);
 
             base.BindToPropertyInstances();
         }
@@ -92,7 +92,7 @@ namespace App.Reservations
             // Without an owner nothing is reserved, and the step still finishes.
             if (owner == null)
             {
-                StepCompletion.Complete(token, false);
+                PrimaryExit.Execute(token, false);
                 return;
             }
 
@@ -120,7 +120,7 @@ namespace App.Reservations
 
             for (int rowIndex = 0; rowIndex < reservationCount; rowIndex++)
             {
-                using (ResolutionScope row = Reservations.NewRow(rowIndex, token, token.ParentRunSpace, null, StatisticsOption.Option0))
+                using (ResolutionScope row = Reservations.CreateRowScope(rowIndex, token, token.ParentRunSpace, null, StatisticsOption.Option0))
                 {
                     // Row column order must match the parameter order of the dispatcher: type,
                     // resource, units, consumption type, material, site type, site name, bill,
@@ -147,7 +147,7 @@ namespace App.Reservations
 
             // The step always finishes through the same completion call, whether or not any
             // reservation was made.
-            StepCompletion.Complete(token, false);
+            PrimaryExit.Execute(token, false);
         }
 
         public override PropertyInstance GetPropertyForLoad(string propName, XmlReadContext context)
@@ -172,18 +172,18 @@ namespace App.Reservations
                 {
                     // While a repeat group is being loaded, the row being read is the last data
                     // source added. The old name therefore binds to that row's column.
-                    int index = Reservations.DataSources.Count - 1;
-                    return Reservations.DataSources[index][6];
+                    int index = Reservations.Rows.Count - 1;
+                    return Reservations.Rows[index][6];
                 }
                 else if (StringExtensions.IsSameIgnoreCaseAlt(propName, "ReservationsQuantity"))
                 {
-                    int index = Reservations.DataSources.Count - 1;
-                    return Reservations.DataSources[index][7];
+                    int index = Reservations.Rows.Count - 1;
+                    return Reservations.Rows[index][7];
                 }
                 else if (StringExtensions.IsSameIgnoreCaseAlt(propName, "ReservationsLotID"))
                 {
-                    int index = Reservations.DataSources.Count - 1;
-                    return Reservations.DataSources[index][8];
+                    int index = Reservations.Rows.Count - 1;
+                    return Reservations.Rows[index][8];
                 }
             }
 
@@ -236,12 +236,12 @@ namespace App.Reservations
             }
             // When the timeout flag is off, the reservation never expires. An explicit timeout of
             // 0 is allowed and is not treated as infinite.
-            double timeout = reservationTimeoutPropertyInstance.ResolveFlag(token, token.ParentRunSpace, index) ? reservationTimeoutPropertyInstance.Resolve(token, token.ParentRunSpace, index).ToDouble() : double.PositiveInfinity;
+            double timeout = reservationTimeoutPropertyInstance.ResolveFlag(token, token.ParentRunSpace, index) ? reservationTimeoutPropertyInstance.Resolve(token, token.ParentRunSpace, index).GetNumber() : double.PositiveInfinity;
             // A negative timeout is reported against the property and this capacity entry is
             // abandoned.
             if (timeout < 0.0)
             {
-                ErrorReporter.ReportPropertyError(token, reservationTimeoutPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), token.GetRunContext().GetNumberString(timeout, DorvetecEnums.UnitType.Time), string.Concat(token.GetRunContext().GetUnitString(DorvetecEnums.UnitType.Time), " "), reservationTimeoutPropertyInstance.GetTarget().GetValueText()));
+                ErrorReporter.ReportPropertyError(token, reservationTimeoutPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), token.GetRunContext().GetNumberString(timeout, DorvetecEnums.UnitType.Time), string.Concat(token.GetRunContext().GetUnitString(DorvetecEnums.UnitType.Time), " "), reservationTimeoutPropertyInstance.GetTarget().GetHierarchicalName()));
                 return;
             }
             resourceRunSpace.ResourceState().AddResourceUnitReservation(count, timeout, owner, token, ListReference2.Empty);
@@ -278,10 +278,10 @@ namespace App.Reservations
             double quantity = (double)quantityPropertyInstance.Resolve(token, token.ParentRunSpace, index);
             string lotID = lotIDPropertyInstance.Resolve(token, token.ParentRunSpace, index).ToString();
             // The same timeout rule applies here: flag off means infinite.
-            double timeout = reservationTimeoutPropertyInstance.ResolveFlag(token, token.ParentRunSpace, index) ? reservationTimeoutPropertyInstance.Resolve(token, token.ParentRunSpace, index).ToDouble() : double.PositiveInfinity;
+            double timeout = reservationTimeoutPropertyInstance.ResolveFlag(token, token.ParentRunSpace, index) ? reservationTimeoutPropertyInstance.Resolve(token, token.ParentRunSpace, index).GetNumber() : double.PositiveInfinity;
             if (timeout < 0.0)
             {
-                ErrorReporter.ReportPropertyError(token, reservationTimeoutPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), token.GetRunContext().GetNumberString(timeout, DorvetecEnums.UnitType.Time), string.Concat(token.GetRunContext().GetUnitString(DorvetecEnums.UnitType.Time), " "), reservationTimeoutPropertyInstance.GetTarget().GetValueText()));
+                ErrorReporter.ReportPropertyError(token, reservationTimeoutPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), token.GetRunContext().GetNumberString(timeout, DorvetecEnums.UnitType.Time), string.Concat(token.GetRunContext().GetUnitString(DorvetecEnums.UnitType.Time), " "), reservationTimeoutPropertyInstance.GetTarget().GetHierarchicalName()));
             }
             switch (materialSearchType)
             {

@@ -53,7 +53,7 @@ namespace App.Reservations
 				{
 					// The trace shows BL() + 1, so a BL() of 0 appears as 2 is not possible; it
 					// appears as 1.
-					string message = string.Format(ResourceStrings.RestartRunStepRestartingRun(), ((ElementRunSpace)executionContext).GetRunContext().A(executionContext.GetModelContext().d(), UnitType.Time).ToString(), ((ElementRunSpace)executionContext).GetRunContext().A(UnitType.Time),
+					string message = string.Format(ResourceStrings.RestartRunStepRestartingRun(), ((ElementRunSpace)executionContext).GetRunContext().A(executionContext.GetModelContext().CurrentHours(), UnitType.Time).ToString(), ((ElementRunSpace)executionContext).GetRunContext().EndConstraintRecord(UnitType.Time),
 						(((ElementRunSpace)executionContext).GetRunContext().BL() + 1).ToString());
 					executionContext.traceMethod(executionContext, ScopeKind.Scope0, message);
 
@@ -62,7 +62,7 @@ namespace App.Reservations
 						executionContext.traceMethod(executionContext, ScopeKind.Scope0, ResourceStrings.RestartRunStepRestartingRunInteractiveMode());
 					}
 				}
-				executionContext.GetModelContext().a(executionContext.GetModelContext().d());
+				executionContext.GetModelContext().Pool(executionContext.GetModelContext().CurrentHours());
 				executionContext.GetModelContext().A(false);
 				((ElementRunSpace)executionContext).GetRunContext().B(true);
 			}

@@ -11,6 +11,7 @@ namespace App.Reservations
 	using Storage;
 	using Dorvetec.Containers;
 	using Dorvetec.DorvetecEnums;
+	using RegulatorElement2 = Resources2.RegulatorElement2;
 
 	/// <summary>
 	/// Resume step definition. A single top-level resume target comes first, followed by a
@@ -27,8 +28,8 @@ namespace App.Reservations
 			// BatchLogicName uses d(3), all with Equal against this property.
 			EnumProperty resumeType = new EnumProperty("ResumeType", typeof(SuspendResumeType))
 			{
-				DisplayName = ResourceStrings.afY(),
-				Description = ResourceStrings.afx(),
+				DisplayName = ResourceStrings.Resume_ResumeType_DisplayName,
+				Description = ResourceStrings.Resume_ResumeType_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = SuspendResumeType.ProcessActions.ToString(),
 				RequiredValue = true
@@ -37,13 +38,13 @@ namespace App.Reservations
 			// values.
 			ElementReferenceProperty processNameSetup = new ElementReferenceProperty("ProcessName", typeof(ProcessElement))
 			{
-				DisplayName = ResourceStrings.afW(),
-				Description = ResourceStrings.afv(),
+				DisplayName = ResourceStrings.Resume_ProcessName_DisplayName,
+				Description = ResourceStrings.Resume_ProcessName_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((PropertyDefinition)processNameSetup).A(PropertyValueListFilterType.None);
+			((PropertyDefinition)processNameSetup).ValueListFilterType = PropertyValueListFilterType.None;
 			((PropertyDefinition)processNameSetup).SwitchProperty = resumeType;
 			processNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			processNameSetup.SetSwitchValue(0);
@@ -52,8 +53,8 @@ namespace App.Reservations
 			ElementReferenceProperty processName = processNameSetup;
 			ExpressionProperty tokenMatchConditionSetup = new ExpressionProperty("TokenMatchCondition")
 			{
-				DisplayName = ResourceStrings.aGA(),
-				Description = ResourceStrings.afz(),
+				DisplayName = ResourceStrings.Resume_TokenMatchCondition_DisplayName,
+				Description = ResourceStrings.Resume_TokenMatchCondition_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false,
@@ -65,8 +66,8 @@ namespace App.Reservations
 			ExpressionProperty tokenMatchCondition = tokenMatchConditionSetup;
 			EnumProperty objectTypeSetup = new EnumProperty("ObjectType", typeof(SuspendResumeObjectType))
 			{
-				DisplayName = ResourceStrings.afV(),
-				Description = ResourceStrings.afu(),
+				DisplayName = ResourceStrings.Resume_ObjectType_DisplayName,
+				Description = ResourceStrings.Resume_ObjectType_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = SuspendResumeObjectType.FlowRegulator.ToString()
 			};
@@ -76,8 +77,8 @@ namespace App.Reservations
 			EnumProperty objectType = objectTypeSetup;
 			ElementReferenceProperty resumeObjectSetup = new ElementReferenceProperty("Object")
 			{
-				DisplayName = ResourceStrings.afU(),
-				Description = ResourceStrings.aft(),
+				DisplayName = ResourceStrings.Resume_Object_DisplayName,
+				Description = ResourceStrings.Resume_Object_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -89,8 +90,8 @@ namespace App.Reservations
 			ElementReferenceProperty resumeObject = resumeObjectSetup;
 			ElementReferenceProperty flowRegulatorNameSetup = new ElementReferenceProperty("FlowRegulatorName", typeof(RegulatorElement2))
 			{
-				DisplayName = ResourceStrings.afT(),
-				Description = ResourceStrings.afs(),
+				DisplayName = ResourceStrings.Resume_FlowRegulatorName_DisplayName,
+				Description = ResourceStrings.Resume_FlowRegulatorName_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -101,8 +102,8 @@ namespace App.Reservations
 			ElementReferenceProperty flowRegulatorName = flowRegulatorNameSetup;
 			ElementReferenceProperty batchLogicNameSetup = new ElementReferenceProperty("BatchLogicName", typeof(QueueBlockElement))
 			{
-				DisplayName = ResourceStrings.afS(),
-				Description = ResourceStrings.afr(),
+				DisplayName = ResourceStrings.Resume_BatchLogicName_DisplayName,
+				Description = ResourceStrings.Resume_BatchLogicName_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -116,8 +117,8 @@ namespace App.Reservations
 			// layout.
 			RepeatingPropertyDefinition resumeActions = new RepeatingPropertyDefinition("ResumeActions", this)
 			{
-				DisplayName = ResourceStrings.afX(),
-				Description = ResourceStrings.afw(),
+				DisplayName = ResourceStrings.Resume_ResumeActions_DisplayName,
+				Description = ResourceStrings.Resume_ResumeActions_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				RequiredValue = false
 			};
@@ -135,21 +136,21 @@ namespace App.Reservations
 			resumeActions.Definitions.A(advancedGroup);
 			EnumProperty actionResumeType = new EnumProperty("ResumeActionsResumeType", typeof(SuspendResumeType))
 			{
-				DisplayName = ResourceStrings.afY(),
-				Description = ResourceStrings.afx(),
+				DisplayName = ResourceStrings.Resume_ResumeType_DisplayName,
+				Description = ResourceStrings.Resume_ResumeType_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = SuspendResumeType.ProcessActions.ToString(),
 				RequiredValue = true
 			};
 			ElementReferenceProperty actionProcessNameSetup = new ElementReferenceProperty("ResumeActionsProcessName", typeof(ProcessElement))
 			{
-				DisplayName = ResourceStrings.afW(),
-				Description = ResourceStrings.afv(),
+				DisplayName = ResourceStrings.Resume_ProcessName_DisplayName,
+				Description = ResourceStrings.Resume_ProcessName_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			((PropertyDefinition)actionProcessNameSetup).A(PropertyValueListFilterType.None);
+			((PropertyDefinition)actionProcessNameSetup).ValueListFilterType = PropertyValueListFilterType.None;
 			((PropertyDefinition)actionProcessNameSetup).SwitchProperty = actionResumeType;
 			actionProcessNameSetup.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			actionProcessNameSetup.SetSwitchValue(0);
@@ -158,8 +159,8 @@ namespace App.Reservations
 			ElementReferenceProperty actionProcessName = actionProcessNameSetup;
 			ExpressionProperty actionTokenMatchConditionSetup = new ExpressionProperty("ResumeActionsTokenMatchCondition")
 			{
-				DisplayName = ResourceStrings.aGA(),
-				Description = ResourceStrings.afz(),
+				DisplayName = ResourceStrings.Resume_TokenMatchCondition_DisplayName,
+				Description = ResourceStrings.Resume_TokenMatchCondition_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false,
@@ -171,8 +172,8 @@ namespace App.Reservations
 			ExpressionProperty actionTokenMatchCondition = actionTokenMatchConditionSetup;
 			EnumProperty actionObjectTypeSetup = new EnumProperty("ResumeActionsObjectType", typeof(SuspendResumeObjectType))
 			{
-				DisplayName = ResourceStrings.afV(),
-				Description = ResourceStrings.afu(),
+				DisplayName = ResourceStrings.Resume_ObjectType_DisplayName,
+				Description = ResourceStrings.Resume_ObjectType_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = SuspendResumeObjectType.FlowRegulator.ToString()
 			};
@@ -182,8 +183,8 @@ namespace App.Reservations
 			EnumProperty actionObjectType = actionObjectTypeSetup;
 			ElementReferenceProperty actionObjectSetup = new ElementReferenceProperty("ResumeActionsObject")
 			{
-				DisplayName = ResourceStrings.afU(),
-				Description = ResourceStrings.aft(),
+				DisplayName = ResourceStrings.Resume_Object_DisplayName,
+				Description = ResourceStrings.Resume_Object_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -193,8 +194,8 @@ namespace App.Reservations
 			ElementReferenceProperty actionObject = actionObjectSetup;
 			ElementReferenceProperty actionFlowRegulatorNameSetup = new ElementReferenceProperty("ResumeActionsFlowRegulatorName", typeof(RegulatorElement2))
 			{
-				DisplayName = ResourceStrings.afT(),
-				Description = ResourceStrings.afs(),
+				DisplayName = ResourceStrings.Resume_FlowRegulatorName_DisplayName,
+				Description = ResourceStrings.Resume_FlowRegulatorName_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -205,8 +206,8 @@ namespace App.Reservations
 			ElementReferenceProperty actionFlowRegulatorName = actionFlowRegulatorNameSetup;
 			ElementReferenceProperty actionBatchLogicNameSetup = new ElementReferenceProperty("BatchLogicName", typeof(QueueBlockElement))
 			{
-				DisplayName = ResourceStrings.afS(),
-				Description = ResourceStrings.afr(),
+				DisplayName = ResourceStrings.Resume_BatchLogicName_DisplayName,
+				Description = ResourceStrings.Resume_BatchLogicName_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -219,8 +220,8 @@ namespace App.Reservations
 			// top-level target has no skip condition.
 			ExpressionProperty actionSkipResumeCondition = new ExpressionProperty("ResumeActionsSkipResumeCondition")
 			{
-				DisplayName = ResourceStrings.afZ(),
-				Description = ResourceStrings.afy(),
+				DisplayName = ResourceStrings.Resume_SkipResumeCondition_DisplayName,
+				Description = ResourceStrings.Resume_SkipResumeCondition_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false

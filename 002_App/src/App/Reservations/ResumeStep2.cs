@@ -123,15 +123,15 @@ namespace App.Reservations {
 			Resume(token, new ElementHandle<EnumGridProperty>(ResumeTypeProperty()), new ElementHandle<ElementPropertyInstance>(ProcessNameProperty()), new ElementHandle<NumericExpression>(TokenMatchConditionProperty()), new ElementHandle<EnumGridProperty>(ObjectTypeProperty()), new ElementHandle<ElementPropertyInstance>(ObjectProperty()), new ElementHandle<ElementPropertyInstance>(FlowRegulatorNameProperty()), new ElementHandle<ElementPropertyInstance>(BatchLogicNameProperty()), ElementHandle<NumericExpression>.Empty, -1);
 			// The main property set is resumed first. Then each ResumeActions row is handled in
 			// order, and each row's resolution scope is disposed before the next one opens.
-			int count = ResumeActionsProperty().A(token, token.ParentRunSpace, null);
+			int count = ResumeActionsProperty().GetRowCount(token, token.ParentRunSpace, null);
 			for (int index = 0; index < count; index++) {
-				using (ResolutionScope scope = ResumeActionsProperty().A(index, token, token.ParentRunSpace, null, StatisticsOption.Option0)) {
+				using (ResolutionScope scope = ResumeActionsProperty().CreateRowScope(index, token, token.ParentRunSpace, null, StatisticsOption.Option0)) {
 					Resume(token, scope.CreateHandle<EnumGridProperty>(0), scope.CreateHandle<ElementPropertyInstance>(1), scope.CreateHandle<NumericExpression>(2), scope.CreateHandle<EnumGridProperty>(3), scope.CreateHandle<ElementPropertyInstance>(4), scope.CreateHandle<ElementPropertyInstance>(5), scope.CreateHandle<ElementPropertyInstance>(6), scope.CreateHandle<NumericExpression>(7), index);
 				}
 			}
 			// The token leaves the step only after every row has been processed. Resuming never
 			// suspends the calling token.
-			StepCompletion.A(token, false);
+			PrimaryExit.Execute(token, false);
 		}
 		/// <summary>
 		/// The handles may come from the step's own properties or from a repeat-group row. The
@@ -238,14 +238,14 @@ namespace App.Reservations {
 		public RideStepDefinition(ServiceContainer services) : base("Ride", services, default(System.ValueTuple<string, string, string>?)) {
 			SetDescription(ResourceStrings.StepDescriptionRide());
 			EnumProperty transporterTypeProperty = new EnumProperty("TransporterType", typeof(TransporterType)) {
-				DisplayName = ResourceStrings.aGI(),
-				Description = ResourceStrings.aGh(),
+				DisplayName = ResourceStrings.Ride_TransporterType_DisplayName,
+				Description = ResourceStrings.Ride_TransporterType_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = TransporterType.Specific.ToString()
 			};
 			ObjectReferenceProperty transporterNameProperty = new ObjectReferenceProperty("TransporterName", ValidObjectType.Transporter) {
-				DisplayName = ResourceStrings.aGH(),
-				Description = ResourceStrings.aGg(),
+				DisplayName = ResourceStrings.Ride_TransporterName_DisplayName,
+				Description = ResourceStrings.Ride_TransporterName_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic
 			};
 			((PropertyDefinition)transporterNameProperty).SwitchProperty = transporterTypeProperty;
@@ -255,8 +255,8 @@ namespace App.Reservations {
 			transporterNameProperty.DefaultString = string.Empty;
 			transporterNameProperty.RequiredValue = false;
 			TransporterListDefinition transporterListNameProperty = new TransporterListDefinition("TransporterListName") {
-				DisplayName = ResourceStrings.aGG(),
-				Description = ResourceStrings.aGf(),
+				DisplayName = ResourceStrings.Ride_TransporterListName_DisplayName,
+				Description = ResourceStrings.Ride_TransporterListName_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				ejg = transporterTypeProperty
@@ -264,20 +264,20 @@ namespace App.Reservations {
 			transporterListNameProperty.SetSwitchValue(1.0);
 			transporterListNameProperty.RequiredValue = false;
 			EnumProperty reservationMethodProperty = new EnumProperty("ReservationMethod", typeof(ReservationMethod)) {
-				DisplayName = ResourceStrings.aGB(),
-				Description = ResourceStrings.aGa(),
+				DisplayName = ResourceStrings.Ride_ReservationMethod_DisplayName,
+				Description = ResourceStrings.Ride_ReservationMethod_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = ReservationMethod.ReserveClosest.ToString()
 			};
 			EnumProperty selectionGoalProperty = new EnumProperty("SelectionGoal", typeof(ExtendedSelectionGoal)) {
-				DisplayName = ResourceStrings.aGD(),
-				Description = ResourceStrings.aGc(),
+				DisplayName = ResourceStrings.Ride_SelectionGoal_DisplayName,
+				Description = ResourceStrings.Ride_SelectionGoal_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = ExtendedSelectionGoal.PreferredOrder.ToString()
 			};
 			ExpressionProperty selectionValueExpressionProperty = new ExpressionProperty("SelectionValueExpression") {
-				DisplayName = ResourceStrings.aGE(),
-				Description = ResourceStrings.aGd(),
+				DisplayName = ResourceStrings.Ride_SelectionValueExpression_DisplayName,
+				Description = ResourceStrings.Ride_SelectionValueExpression_Description,
 				DefaultString = "Candidate.Transporter.RideStationOverload",
 				ParentProperty = selectionGoalProperty,
 				SupportForeignStates = true,
@@ -288,8 +288,8 @@ namespace App.Reservations {
 			((PropertyDefinition)selectionValueExpressionProperty).SetSwitchValue(0.0);
 			selectionValueExpressionProperty.SwitchNumericCondition = SwitchNumericConditions.Maximum;
 			ExpressionProperty selectionConditionProperty = new ExpressionProperty("SelectionCondition") {
-				DisplayName = ResourceStrings.aGC(),
-				Description = ResourceStrings.aGb(),
+				DisplayName = ResourceStrings.Ride_SelectionCondition_DisplayName,
+				Description = ResourceStrings.Ride_SelectionCondition_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				SupportForeignStates = true,
@@ -297,8 +297,8 @@ namespace App.Reservations {
 			};
 			selectionConditionProperty.e(false);
 			EnumProperty tokenWaitActionProperty = new EnumProperty("TokenWaitAction", typeof(TransferTokenWaitAction)) {
-				DisplayName = ResourceStrings.aGF(),
-				Description = ResourceStrings.aGe(),
+				DisplayName = ResourceStrings.Ride_TokenWaitAction_DisplayName,
+				Description = ResourceStrings.Ride_TokenWaitAction_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = TransferTokenWaitAction.WaitInputQueue.ToString()
 			};
@@ -462,7 +462,7 @@ namespace App.Reservations {
 				case TransporterType.Specific:
 					transporter = ElementResolver.ResolveSpecificElement<TransporterRunSpace>(token, (PropertyInstance)TransporterNameProperty(), true, false);
 					if (transporter == null) {
-						StepCompletion.A(token, false);
+						PrimaryExit.Execute(token, false);
 						return;
 					}
 					break;
@@ -471,7 +471,7 @@ namespace App.Reservations {
 					// IsEmpty means the list reference did not resolve. Count of zero means it
 					// resolved but holds no transporters, and only that case is traced.
 					if (transporterList.IsEmpty()) {
-						StepCompletion.A(token, false);
+						PrimaryExit.Execute(token, false);
 						return;
 					}
 					if (transporterList.Count(token, token.ParentRunSpace) == 0) {
@@ -479,7 +479,7 @@ namespace App.Reservations {
 							string text = string.Format(ResourceStrings.RideStepIgnoringRideRequestTransporterListIsEmpty(), entity.HierarchicalName, transporterList.GetInstanceName());
 							token.traceMethod(token, ScopeKind.Scope0, text);
 						}
-						StepCompletion.A(token, false);
+						PrimaryExit.Execute(token, false);
 						return;
 					}
 					break;
@@ -494,9 +494,9 @@ namespace App.Reservations {
 			}
 			TransferTokenWaitAction waitAction = (TransferTokenWaitAction)TokenWaitActionProperty().GetEnumValue(token, token.ParentRunSpace);
 			if (waitAction == TransferTokenWaitAction.WaitOutputQueue) {
-				StepCompletion.A(token, entity.GetRunContext());
+				PrimaryExit.Execute(token, entity.GetRunContext());
 			} else if (waitAction == TransferTokenWaitAction.WaitInputQueue) {
-				StepCompletion.A(token, entity.GetDisplayPath());
+				PrimaryExit.Execute(token, entity.GetDisplayPath());
 			}
 			// This state is set before the request exists. A later Ride on the same entity then
 			// fails the check above.
@@ -508,7 +508,7 @@ namespace App.Reservations {
 			TransporterPickupRequest request = ((ElementRunSpace)token).GetRunContext().aC().A(token, waitAction, entity, (transporterType == TransporterType.Specific) ? new PickupTarget(transporter) : new PickupTarget(transporterList), SelectionConditionProperty(), reservationMethod);
 			// The request is registered at the node before candidates are searched. That way a
 			// request with no candidate still waits there.
-			entity.CurrentNode.GetRunContext().A(((ElementRunSpace)token).GetRunContext().byb.A(request), token.GetModelContext().d());
+			entity.CurrentNode.GetRunContext().A(((ElementRunSpace)token).GetRunContext().byb.A(request), token.GetModelContext().CurrentHours());
 			List<VisitCandidate> candidates = new List<VisitCandidate>();
 			switch (transporterType) {
 				case TransporterType.Specific:
@@ -559,7 +559,7 @@ namespace App.Reservations {
 			// With this action no queue was chosen above. The token continues now that a selection
 			// has been attempted.
 			if (waitAction == TransferTokenWaitAction.SelectThenWaitOutputQueue) {
-				StepCompletion.A(token, false);
+				PrimaryExit.Execute(token, false);
 			}
 		}
 		private void AddCandidates(TokenRunSpace2 token, TransporterPickupRequest request, TransporterRunSpace transporter, ExtendedSelectionGoal selectionGoal, List<VisitCandidate> validTransporters, ColumnValue evaluateParams) {

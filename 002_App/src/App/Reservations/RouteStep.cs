@@ -65,11 +65,11 @@ namespace App.Reservations
                 SupportForeignStates = true,
                 SwitchProperty = selectionGoalProp,
                 SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo,
-                AllowableValues = Dorvetec.DorvetecEnums.NodeSelectionGoal.Minimize + "," + Dorvetec.DorvetecEnums.NodeSelectionGoal.BasedOnValue,
+                SwitchValues = Dorvetec.DorvetecEnums.NodeSelectionGoal.Minimize + "," + Dorvetec.DorvetecEnums.NodeSelectionGoal.BasedOnValue,
             };
             // SourceNode is offered only for BasedOnEstimates and SelectQuickest, the goals that
             // need a starting point to compare candidate nodes against.
-            global::Resources2.NodePropertyDefinition sourceNodeProp = new global::Resources2.NodePropertyDefinition("SourceNode")
+            global::Definitions.NodePropertyDefinition sourceNodeProp = new global::Definitions.NodePropertyDefinition("SourceNode")
             {
                 DisplayName = global::Localization.ResourceStrings.Route_SourceNode_DisplayName,
                 Description = global::Localization.ResourceStrings.Route_SourceNode_Description,
@@ -130,7 +130,7 @@ namespace App.Reservations
             {
                 DisplayName = global::Localization.ResourceStrings.Route_RequiredMaterials_DisplayName,
                 Description = global::Localization.ResourceStrings.Route_RequiredMaterials_Description,
-                CategoryName = global::Localization.ResourceStrings.CategoryMaterialRequirements(),
+                CategoryName = global::Localization.ResourceStrings.CategoryName_MaterialRequirements,
                 RequiredValue = false,
             };
             requiredMaterialsListProp.SetExpandedByDefault(true);
@@ -272,9 +272,9 @@ namespace App.Reservations
 			this.SetSourceNode(this.propertyGroup.Find(x => x.Name == "SourceNode", global::AllocationModel.FactoryFlag.Flag0) as global::Definitions.ItemSelectionValue);
 			this.SetBlockedDestinationRule(this.propertyGroup.Find(x => x.Name == "BlockedDestinationRule", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.EnumGridProperty);
 			this.SetSelectionCondition(this.propertyGroup.Find(x => x.Name == "SelectionCondition", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.NumericExpression);
-			this.SetRouteConstraintLogic(this.propertyGroup.Find(x => x.Name == "RouteConstraintLogic", global::AllocationModel.FactoryFlag.Flag0) as global::DataTable2.RepeatGroup);
+			this.SetRouteConstraintLogic(this.propertyGroup.Find(x => x.Name == "RouteConstraintLogic", global::AllocationModel.FactoryFlag.Flag0) as global::Tables.RepeatGroup);
 			this.SetRandomNumberStream(this.propertyGroup.Find(x => x.Name == "RandomNumberStream", global::AllocationModel.FactoryFlag.Flag0) as global::Storage.NumericExpression);
-			this.SetRequiredMaterials(this.propertyGroup.Find(x => x.Name == "RequiredMaterials", global::AllocationModel.FactoryFlag.Flag0) as global::DataTable2.RepeatGroup);
+			this.SetRequiredMaterials(this.propertyGroup.Find(x => x.Name == "RequiredMaterials", global::AllocationModel.FactoryFlag.Flag0) as global::Tables.RepeatGroup);
 			// The base binding runs last, after this class's own fields are set.
 			base.BindToPropertyInstances();
 		}
@@ -489,7 +489,7 @@ namespace App.Reservations
             global::App.Inventory.RoutingGroupRunSpace routingGroup = global::Properties.ElementResolver.ResolveSpecificElement<global::App.Inventory.RoutingGroupRunSpace>(executionContext, this.RoutingGroupName(), false, false);
             if (entityToMove == null || routingGroup == null)
             {
-                global::StepCompletion.Complete(executionContext, false);
+                global::PrimaryExit.Execute(executionContext, false);
                 return;
             }
 
@@ -501,7 +501,7 @@ namespace App.Reservations
             if (nodeSelector.GetCandidatesView().Count == 0)
             {
                 nodeSelector.Dispose();
-                global::StepCompletion.Complete(executionContext, false);
+                global::PrimaryExit.Execute(executionContext, false);
                 return;
             }
 
@@ -513,7 +513,7 @@ namespace App.Reservations
             if (transferRequest.TryTransfer(null))
             {
                 transferRequest.Dispose();
-                global::StepCompletion.Complete(executionContext, false);
+                global::PrimaryExit.Execute(executionContext, false);
                 return;
             }
 

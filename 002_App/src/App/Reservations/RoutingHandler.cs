@@ -31,7 +31,7 @@ namespace App.Reservations
 			this.calendar = calendar;
 			// The retry event comes from the calendar's pool and stays inactive until a constraint
 			// shortage schedules it, so creating a handler never queues work by itself.
-			retryEvent = calendar.GetEventPool().Acquire();
+			retryEvent = calendar.Pool().Rent();
 			retryEvent.SetActive(false);
 			retryEvent.SetCallback(new TableRowHandler(OnRetryEvent));
 			constraintStateChangedHandler = new EventHandler<ConstraintStateEventArgs>(OnConstraintStateChanged);
@@ -250,19 +250,19 @@ namespace App.Reservations
 
 		private void OnConstraintStateChanged(object sender, ConstraintStateEventArgs e)
 		{
-			if (e.IsShortage)
+			if (e.IsShortage())
 				ScheduleRetry();
 		}
 
 		private void OnAgentInitialized(object sender, EventArgs e)
 		{
-			if (ExecutionContext.IsBlocked)
+			if (ExecutionContext.IsBlocked())
 				Dispose();
 		}
 
 		private void OnEntityInitialized(object sender, EventArgs e)
 		{
-			if (ExecutionContext.IsBlocked)
+			if (ExecutionContext.IsBlocked())
 				Dispose();
 		}
 
@@ -285,7 +285,7 @@ namespace App.Reservations
 
 			// A token still blocked on this handler is released here, so giving the handler back
 			// never strands the token.
-			if (ExecutionContext.IsBlocked)
+			if (ExecutionContext.IsBlocked())
 				ExecutionContext.GetOwner().Unblock(ExecutionContext);
 
 			ExecutionContext = null;

@@ -89,7 +89,7 @@ namespace App.Reservations
 		/// <param name="executionContext">The process execution context.</param>
 		public override void Execute(global::Definitions.TokenRunSpace2 executionContext)
 		{
-            if (executionContext.get_TraceFlag())
+            if (executionContext.TraceFlag)
             {
                 string trace = string.Format(global::Localization.ResourceStrings.ScanStepEvaluatingScanCondition(), this.Condition().GetExpressionText(executionContext, executionContext.ParentRunSpace));
                 executionContext.traceMethod(executionContext, global::Localization.ScopeKind.Scope0, trace);
@@ -103,16 +103,16 @@ namespace App.Reservations
             // because it fails the comparison, all make the token wait.
             if (conditionValue > 0)
             {
-                if (executionContext.get_TraceFlag())
+                if (executionContext.TraceFlag)
                 {
                     executionContext.traceMethod(executionContext, global::Localization.ScopeKind.Scope0, global::Localization.ResourceStrings.ScanStepReleasingToken());
                 }
 
-                global::StepCompletion.Complete(executionContext, false);
+                global::PrimaryExit.Execute(executionContext, false);
                 return;
             }
 
-            if (executionContext.get_TraceFlag())
+            if (executionContext.TraceFlag)
             {
                 executionContext.traceMethod(executionContext, global::Localization.ScopeKind.Scope0, global::Localization.ResourceStrings.ScanStepWaitingForScanCondition());
             }

@@ -236,7 +236,7 @@ namespace App.Reservations
 				}
 				// The probe token is reused for every row test in TryMatchTableRow and is released
 				// in Reset.
-				this.probeToken = this.Context.GetOwner().A(this.Context, this.Context.traceInfo, this.Context.ParentOverride, this.Context.DataSourceParent, this.Context.GetPendingTransfer(), this.Context.eLS, null);
+				this.probeToken = this.Context.GetOwner().SpawnToken(this.Context, this.Context.traceInfo, this.Context.ParentOverride, this.Context.DataSourceParent, this.Context.GetPendingTransfer(), this.Context.Allocation, null);
 				if (((ElementRunSpace)this.Context).GetRunContext().bX())
 				{
 					this.probeToken.SetDetached(true);
@@ -472,16 +472,16 @@ namespace App.Reservations
 						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeBackward(), this.maxItems.ToString()));
 						break;
 					case SearchType.MinimizeReturnValue:
-						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeMinimizeExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.ejP : this.searchExpression.e(this.Context, this.Context.ParentRunSpace)));
+						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeMinimizeExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.ejP : this.searchExpression.GetExpressionText(this.Context, this.Context.ParentRunSpace)));
 						break;
 					case SearchType.MaximizeReturnValue:
-						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeMaximizeExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.ejP : this.searchExpression.e(this.Context, this.Context.ParentRunSpace)));
+						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeMaximizeExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.ejP : this.searchExpression.GetExpressionText(this.Context, this.Context.ParentRunSpace)));
 						break;
 					case SearchType.ForwardSumReturnValue:
-						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeForwardSumExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.ejP : this.searchExpression.e(this.Context, this.Context.ParentRunSpace)));
+						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeForwardSumExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.ejP : this.searchExpression.GetExpressionText(this.Context, this.Context.ParentRunSpace)));
 						break;
 					case SearchType.BackwardSumReturnValue:
-						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeBackwardSumExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.ejP : this.searchExpression.e(this.Context, this.Context.ParentRunSpace)));
+						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeBackwardSumExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.ejP : this.searchExpression.GetExpressionText(this.Context, this.Context.ParentRunSpace)));
 						break;
 					}
 					this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepIndexRangeOfSearch(), this.startIndex.ToString(), this.endIndex.ToString()));
@@ -600,7 +600,7 @@ namespace App.Reservations
 				{
 					this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSavingIndexFound(), indexState.QualifiedName(this.Context)));
 				}
-				this.indexStateIsTokenState = ((object)indexState.Variable().Q() == this.Context);
+				this.indexStateIsTokenState = ((object)indexState.Variable.Q() == this.Context);
 				// The saved index is that of the last match in the final order, or 0 when nothing
 				// was found.
 				int lastIndex = (this.matches.Count > 0) ? this.matches[this.matches.Count - 1].Index : 0;
@@ -629,7 +629,7 @@ namespace App.Reservations
 					}
 					// When the sum state belongs to the token, each created token later overwrites
 					// it with its own score in SelectMatch.
-					this.sumStateIsTokenState = ((object)sumState.Variable().Q() == this.Context);
+					this.sumStateIsTokenState = ((object)sumState.Variable.Q() == this.Context);
 					double sum = 0.0;
 					foreach (SearchExecution.SearchMatch match in this.matches)
 					{
@@ -797,7 +797,7 @@ namespace App.Reservations
 			TokenRunSpace2 token;
 			if (this.collectionType == SearchCollectionType.TableRows)
 			{
-				token = this.Context.GetOwner().A(this.Context, this.Context.traceInfo, this.Context.ParentOverride, this.Context.DataSourceParent, this.Context.GetPendingTransfer(), this.Context.eLS, this.copyRowReferences ? this.Context.tableRowReferences : null);
+				token = this.Context.GetOwner().SpawnToken(this.Context, this.Context.traceInfo, this.Context.ParentOverride, this.Context.DataSourceParent, this.Context.GetPendingTransfer(), this.Context.Allocation, this.copyRowReferences ? this.Context.tableRowReferences : null);
 				if (this.Context.TraceFlag)
 				{
 					this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepCreatedTokenForFoundItem(), new object[]
@@ -830,7 +830,7 @@ namespace App.Reservations
 			}
 			else
 			{
-				token = this.Context.GetOwner().A(this.Context, this.Context.traceInfo, match.Candidate, this.Context.ParentOverride, this.Context.GetPendingTransfer(), this.Context.eLS, this.copyRowReferences ? this.Context.tableRowReferences : null);
+				token = this.Context.GetOwner().SpawnToken(this.Context, this.Context.traceInfo, match.Candidate, this.Context.ParentOverride, this.Context.GetPendingTransfer(), this.Context.Allocation, this.copyRowReferences ? this.Context.tableRowReferences : null);
 				if (this.Context.TraceFlag)
 				{
 					this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepCreatedTokenForFoundItem(), new object[]

@@ -12,6 +12,7 @@ using Tables;
 
 namespace App.Reservations {
     using SPECIALTYPE = SearchCollectionType;
+    using ListProperty = PropertyGrid.ListProperty;
 
     // Below is the step Definition class, which contains the metadata about the step (SearchStep2 is the step instance class)
     [Dorvetec.Containers.StepCategory("Common Steps", typeof(FindStep))]

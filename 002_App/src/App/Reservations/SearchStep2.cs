@@ -439,9 +439,9 @@ namespace App.Reservations
             SearchExecution search = pool.Acquire(token, this.CollectionType(), this.SearchType(), this.MatchCondition(), this.SearchExpression(), this.SaveSearchExpressionSum(), this.StartingIndex(), this.EndingIndex(), this.Limit(), this.SaveIndexFound(), this.SaveNumberFound(), this.CopyOverTableRowReferences(), this.EntityType(), this.ObjectInstanceName(), this.ObjectListName(), this.OwnerType(), this.OwnerObject(), this.QueueStateName(), this.TableName(), this.SearchRelatedRowsOnly(), this.SetTableRowConflictResolution(), this.NodeListName(), this.TransporterListName(), this.NodeName(), this.NetworkName(), this.ResourceType(), this.ResourceObject());
             // When the search could not be prepared, the step completes at once for the calling
             // token. No search runs and no match tokens are scheduled.
-            if( !search.IsPrepared() )
+            if( !search.IsPrepared )
             {
-                StepCompletion.A( token, false );
+                PrimaryExit.Execute( token, false );
                 return;
             }
             search.Execute();
@@ -458,7 +458,7 @@ namespace App.Reservations
                     {
                         // Every match is scheduled, in match order, without checking the run
                         // context between matches.
-                        for( int i = 0; i < search.MatchCount(); ++i )
+                        for( int i = 0; i < search.MatchCount; ++i )
                         {
                             TokenRunSpace2 matchedToken = search.SelectMatch(i);
                             // The trace message is built only when tracing is on for the calling
@@ -474,7 +474,7 @@ namespace App.Reservations
                     }
                     case Dorvetec.DorvetecEnums.SearchTokenWaitAction.WaitForResourcesToSearchAgain:
                     {
-                        for( int i = 0; i < search.MatchCount(); ++i )
+                        for( int i = 0; i < search.MatchCount; ++i )
                         {
                             // The loop stops at the first match for which a non-null run context
                             // reports false from u(). The remaining matches then get no token. A
@@ -490,7 +490,7 @@ namespace App.Reservations
                     }
                     case Dorvetec.DorvetecEnums.SearchTokenWaitAction.WaitForResourcesToBeReleasedAndSearchAgain:
                     {
-                        for( int i = 0; i < search.MatchCount(); ++i )
+                        for( int i = 0; i < search.MatchCount; ++i )
                         {
                             if( ((ElementRunSpace)(token)).GetRunContext() != null && ! ( ((ElementRunSpace)(token)).GetRunContext().u() ) )
                             {
@@ -513,7 +513,7 @@ namespace App.Reservations
             pool.Release( search );
             // The calling token completes only after its match tokens have been scheduled, so
             // those are queued first.
-            StepCompletion.A( token, false );
+            PrimaryExit.Execute( token, false );
         }
 
         //---------------------------------------------------------------------------------

@@ -56,8 +56,8 @@ namespace App.Reservations
 			// group. Their Name values are reused below as CategoryName, so a property lands in a
 			// group by matching that name.
 			Properties2.PropertyGroup basicGroupDefinition = new Properties2.PropertyGroup();
-			basicGroupDefinition.Name = global::Localization.ResourceStrings.Dr();
-			basicGroupDefinition.Description = global::Localization.ResourceStrings.Dr();
+			basicGroupDefinition.Name = global::Localization.ResourceStrings.CategoryName_BasicLogic;
+			basicGroupDefinition.Description = global::Localization.ResourceStrings.CategoryName_BasicLogic;
 			basicGroupDefinition.InitiallyExpanded = true;
 			Properties2.PropertyGroup basicGroup = basicGroupDefinition;
 			Properties2.PropertyGroup advancedGroupDefinition = new Properties2.PropertyGroup();
@@ -93,7 +93,7 @@ namespace App.Reservations
 			// Limits the object picker to resources.
 			resourceNameDefinition.FilterToResources = true;
 			ModelElements.ObjectReferenceProperty resourceName = resourceNameDefinition;
-			Definitions.ListProperty resourceListNameDefinition = new Definitions.ListProperty("ResourceListName", Dorvetec.ListType.Object)
+			PropertyGrid.ListProperty resourceListNameDefinition = new PropertyGrid.ListProperty("ResourceListName", Dorvetec.ListType.Object)
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeResourceListNameDisplayName(),
 				Description = global::Localization.ResourceStrings.SeizeResourceListNameDescription(),
@@ -103,7 +103,7 @@ namespace App.Reservations
 			resourceListNameDefinition.SwitchProperty = resourceType;
 			resourceListNameDefinition.SetSwitchValue(1.0);
 			resourceListNameDefinition.RequiredValue = false;
-			Definitions.ListProperty resourceListName = resourceListNameDefinition;
+			PropertyGrid.ListProperty resourceListName = resourceListNameDefinition;
 			Storage.EnumProperty quantityTypeDefinition = new Storage.EnumProperty("QuantityType", typeof(Dorvetec.DorvetecEnums.SeizeQuantityType))
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeQuantityTypeDisplayName(),
@@ -368,7 +368,7 @@ namespace App.Reservations
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeConstraintLogicNameDisplayName(),
 				Description = global::Localization.ResourceStrings.SeizeConstraintLogicNameDescription(),
-				CategoryName = global::Localization.ResourceStrings.cV(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_ConstraintLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};

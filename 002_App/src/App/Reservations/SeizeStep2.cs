@@ -22,6 +22,11 @@ using Storage;
 using System;
 using Xml;
 using QuantityType = Dorvetec.Engine.Resources.QuantityType;
+using ElementPropertyInstance = LogExpressions.ElementPropertyInstance;
+using ElementRunSpace = LogExpressions.ElementRunSpace;
+using ItemSelectionValue = Definitions.ItemSelectionValue;
+using RepeatGroup = Tables.RepeatGroup;
+using StepSequence = Definitions.StepSequence;
 
 namespace App.Reservations
 {
@@ -126,7 +131,7 @@ namespace App.Reservations
 			{
 				// The scope is disposed at the end of each row, so the handles created from it are
 				// used only inside this block.
-				using( ResolutionScope values = GetResourceSeizes().A( row, (ExecutionContext)context, context.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0 ) )
+				using( ResolutionScope values = GetResourceSeizes().CreateRowScope( row, (ExecutionContext)context, context.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0 ) )
 				{
 					// The handle indices follow the column order of a ResourceSeizes row.
 					// GetPropertyForLoad uses the same indices (0, 1, 2, 4, 5, 7, 10, 11, 12, 13),
@@ -190,7 +195,7 @@ namespace App.Reservations
 				// An error is reported when the owner is not a TravelingEntity, or has no tracker,
 				// or has no active segment (active segment 0 or less).
 				if( entity == null || entity.UsesDefaultCostCenter() == null || entity.UsesDefaultCostCenter().GetActiveSegment() <= 0 )
-					ErrorReporter.ReportPropertyError( (ExecutionContext)context, GetSeizeOperationResources(), string.Format( ResourceStrings.ErrorEntityNotPerformingOperationActivity(), requestParentObject.get_HierarchicalName() ) );
+					ErrorReporter.ReportPropertyError( (ExecutionContext)context, GetSeizeOperationResources(), string.Format( ResourceStrings.ErrorEntityNotPerformingOperationActivity(), requestParentObject.HierarchicalName ) );
 
 				// This line runs even after the error report above, so it relies on the report not
 				// returning normally when the entity or tracker is null.
@@ -218,7 +223,7 @@ namespace App.Reservations
 						{
 							bool apply = false;
 
-							using( ResolutionScope values = seizes.GetValueExpression().A( row, (ExecutionContext)context, context.ParentRunSpace, (ElementRunSpace)tracker.GetRunContext(), StatisticsOption.Option0 ) )
+							using( ResolutionScope values = seizes.GetValueExpression().CreateRowScope( row, (ExecutionContext)context, context.ParentRunSpace, (ElementRunSpace)tracker.GetRunContext(), StatisticsOption.Option0 ) )
 							{
 								// This row layout is different from ResourceSeizes. Index 9 is not
 								// read here, and the activity range and number sit at 10 and 11.
@@ -400,8 +405,8 @@ namespace App.Reservations
 		/// </summary>
 		public override DefinitionExecutor CreateStepRunSpace( Definitions.StepSequence context )
 		{
-			// A true result from bB() also disables the fast path.
-			if( propertyGroup.bB() )
+			// Dynamic references also disable the fast path.
+			if( propertyGroup.HasDynamicReferences() )
 				return null;
 
 			// The row count is evaluated with no execution context, so it reflects the static
@@ -440,7 +445,7 @@ namespace App.Reservations
 
 			if( numberOfRows > 0 )
 			{
-				using( ResolutionScope values = GetResourceSeizes().A( 0, (ExecutionContext)null, context.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0 ) )
+				using( ResolutionScope values = GetResourceSeizes().CreateRowScope( 0, (ExecutionContext)null, context.ParentRunSpace, (ElementRunSpace)null, StatisticsOption.Option0 ) )
 				{
 					ElementHandle<EnumGridProperty> ObjectTypeValue = values.CreateHandle<EnumGridProperty>( 0 );
 					ElementHandle<CollectionArgument> ObjectNameValue = values.CreateHandle<CollectionArgument>( 1 );

@@ -10,6 +10,7 @@ using GalteZa;
 using GalteZa.Extensions;
 using Storage;
 using System.Drawing.Design;
+using ElementReferenceProperty = LogExpressions.ElementReferenceProperty;
 
 namespace App.Reservations
 {

@@ -12,6 +12,7 @@ using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
 using Storage;
 using Xml;
+using PropertyDefinition = Properties2.PropertyDefinition;
 
 namespace App.Reservations
 {

@@ -16,6 +16,7 @@ using Storage;
 using Tables;
 using Xml;
 using ItemSelectionValue = Definitions.ItemSelectionValue;
+using NodePropertyDefinition = Definitions.NodePropertyDefinition;
 
 namespace App.Reservations
 {
@@ -122,7 +123,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.SetNodeConstraintLogicNameDisplayName(),
                 Description = ResourceStrings.SetNodeConstraintLogicNameDescription(),
-                CategoryName = ResourceStrings.cV(),
+                CategoryName = ResourceStrings.CategoryName_ConstraintLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -264,7 +265,7 @@ namespace App.Reservations
 
             // When no destination is chosen yet, the token does not exit here; the handler's route
             // source, if any, carries on.
-            handler.RouteSource()?.d();
+            handler.RouteSource?.d();
         }
 
         public override PropertyInstance GetPropertyForLoad(string propertyName, XmlReadContext context)

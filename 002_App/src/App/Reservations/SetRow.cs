@@ -31,27 +31,27 @@ namespace App.Reservations
 			TableDefinition2 tableName = new TableDefinition2( "TableName" );
 			tableName.DisplayName =             ResourceStrings.SetRowTableNameDisplayName();
 			tableName.Description =             ResourceStrings.SetRowTableNameDescription();
-			tableName.CategoryName =            ResourceStrings.RulePropertyCategory();
+			tableName.CategoryName =            ResourceStrings.CategoryName_BasicLogic;
 			tableName.DefaultString =           string.Empty;
 			tableName.RequiredValue =           false;
 
 			ExpressionProperty rowNumber = new ExpressionProperty( "RowNumber" );
 			rowNumber.DisplayName =             ResourceStrings.SetRowRowNumberDisplayName();
 			rowNumber.Description =             ResourceStrings.SetRowRowNumberDescription();
-			rowNumber.CategoryName =            ResourceStrings.RulePropertyCategory();
+			rowNumber.CategoryName =            ResourceStrings.CategoryName_BasicLogic;
 			rowNumber.DefaultString =           string.Empty;
 			rowNumber.RequiredValue =           false;
 			
 			EnumProperty objectType = new EnumProperty( "ObjectType" , typeof( SetTableObjectType ) );
 			objectType.DisplayName =            ResourceStrings.SetRowObjectTypeDisplayName();
 			objectType.Description =            ResourceStrings.SetRowObjectTypeDescription();
-			objectType.CategoryName =           ResourceStrings.StepPropertyCategory();
+			objectType.CategoryName =           ResourceStrings.CategoryName_AdvancedOptions;
 			objectType.DefaultString =          SetTableObjectType.ObjectOrElement.ToString();
 
 			ElementReferenceProperty objectOrElement = new ElementReferenceProperty( "ObjectOrElement" );
 			objectOrElement.DisplayName =       ResourceStrings.SetRowObjectOrElementDisplayName();
 			objectOrElement.Description =       ResourceStrings.SetRowObjectOrElementDescription();
-			objectOrElement.CategoryName =      ResourceStrings.StepPropertyCategory();
+			objectOrElement.CategoryName =      ResourceStrings.CategoryName_AdvancedOptions;
 			objectOrElement.DefaultString =     string.Empty;
 			objectOrElement.RequiredValue =     false;
 			objectOrElement.Owner =             objectType;
@@ -62,14 +62,14 @@ namespace App.Reservations
 			ExpressionProperty setRowCondition = new ExpressionProperty( "SetRowCondition" );
 			setRowCondition.DisplayName =       ResourceStrings.SetRowSetRowConditionDisplayName();
 			setRowCondition.Description =       ResourceStrings.SetRowSetRowConditionDescription();
-			setRowCondition.CategoryName =      ResourceStrings.StepPropertyCategory();
+			setRowCondition.CategoryName =      ResourceStrings.CategoryName_AdvancedOptions;
 			setRowCondition.DefaultString =     string.Empty;
 			setRowCondition.RequiredValue =     false;
 			
 			BooleanPropertyDefinition unsetAllRowsFirst = new BooleanPropertyDefinition( "UnsetAllRowsFirst" );
 			unsetAllRowsFirst.DisplayName =     ResourceStrings.SetRowUnsetAllRowsFirstDisplayName();
 			unsetAllRowsFirst.Description =     ResourceStrings.SetRowUnsetAllRowsFirstDescription();
-			unsetAllRowsFirst.CategoryName =    ResourceStrings.StepPropertyCategory();
+			unsetAllRowsFirst.CategoryName =    ResourceStrings.CategoryName_AdvancedOptions;
 			unsetAllRowsFirst.DefaultBooleanValue = false;
 			
 			GetRootPropertyGroup().Add( tableName );
@@ -246,7 +246,7 @@ namespace App.Reservations
                         tableExp.FullName, minRowNumber.ToString(), rowCount.ToString()));
             }
 
-            if (tableExp.IsGroup)
+            if (tableExp.IsGroup())
             {
                 TravelingEntity entity = objectOrElement as TravelingEntity;
                 // Group references can be set only on a traveling entity that is not a static
@@ -305,7 +305,7 @@ namespace App.Reservations
 				{
 					if (((ElementRunSpace)entity).GetRunContext().UsesTaskSequences())
 					{
-						int currentJobStepRow = entity.tableRowReferences.PrimaryTable.LocateRow(token, tableExp.Context, tableExp.Parent);
+						int currentJobStepRow = entity.tableRowReferences.PrimaryTable().LocateRow(token, tableExp.Context, tableExp.Parent);
 						// The warning is raised when the requested row is past the entity's
 						// current job step row; the ordinal is still set afterwards.
 						if (maxRowNumber > currentJobStepRow)
@@ -313,9 +313,9 @@ namespace App.Reservations
 							((ElementRunSpace)entity).GetRunContext().runtimeWarningHandler(token.ParentRunSpace,
 								new RuntimeWarning("SetRow_InvalidCurrentJobStepRow"),
 								token,
-								ResourceStrings.WarningSetRowInvalidCurrentJobStepRowHeading(),
-								string.Format(ResourceStrings.WarningSetRowInvalidCurrentJobStepRowContent(),
-									((ElementRunSpace)entity).GetDisplayPath(), entity.tableRowReferences.PrimaryTable.Name,
+								ResourceStrings.WarningSetRowInvalidCurrentJobStepRowHeading,
+								string.Format(ResourceStrings.WarningSetRowInvalidCurrentJobStepRowContent,
+									((ElementRunSpace)entity).GetDisplayPath(), entity.tableRowReferences.PrimaryTable().Name,
 									currentJobStepRow, maxRowNumber, tableExp.Group.Name),
 								null);
 						}

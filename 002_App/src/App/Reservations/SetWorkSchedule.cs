@@ -28,7 +28,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.SetWorkScheduleResourceTypeDisplayName(),
                 Description = ResourceStrings.SetWorkScheduleResourceTypeDescription(),
-                CategoryName = ResourceStrings.RulePropertyCategory(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = ResourceType.Resource.ToString()
             };
 
@@ -37,7 +37,7 @@ namespace App.Reservations
                 {
                     DisplayName = ResourceStrings.SetWorkScheduleResourceObjectDisplayName(),
                     Description = ResourceStrings.SetWorkScheduleResourceObjectDescription(),
-                    CategoryName = ResourceStrings.RulePropertyCategory(),
+                    CategoryName = ResourceStrings.CategoryName_BasicLogic,
                     DefaultString = string.Empty,
                     RequiredValue = false,
                     Owner = resourceType
@@ -50,7 +50,7 @@ namespace App.Reservations
             {
                 DisplayName = ResourceStrings.SetWorkScheduleNewWorkScheduleNameDisplayName(),
                 Description = ResourceStrings.SetWorkScheduleNewWorkScheduleNameDescription(),
-                CategoryName = ResourceStrings.RulePropertyCategory(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 NullString = string.Empty,
                 DefaultString = string.Empty,
                 RequiredValue = false
@@ -114,7 +114,7 @@ namespace App.Reservations
             {
                 // A resource whose capacity type is not a work schedule is reported as an error,
                 // but the schedule is still assigned afterwards.
-                if (rc.ResourceState.GetCapacityType() != CapacityType.WorkSchedule)
+                if (rc.ResourceState().GetCapacityType() != CapacityType.WorkSchedule)
                 {
                     ErrorReporter.ReportErrorInContext(token,
                         string.Format(ResourceStrings.ErrorSetWorkScheduleStepInvalidResourceCapacityType(),
@@ -132,7 +132,7 @@ namespace App.Reservations
                     token.traceMethod(token, ScopeKind.Scope0, msg);
                 }
 
-                rc.ResourceState.SetWorkSchedule(obj);
+                rc.ResourceState().SetWorkSchedule(obj);
             }
 			// The token always leaves by the primary exit, including when no resource was
 			// resolved.

@@ -24,7 +24,7 @@ namespace App.Reservations
 			: base(name, services) { }
 		protected override void BindToPropertyInstances()
 		{
-			this.Removals = (RepeatGroup)PropertyFinder.A(property => property.Name == "StorageLocationRemovals", FactoryFlag.Flag0);
+			this.Removals = (RepeatGroup)propertyGroup.A(property => property.Name == "StorageLocationRemovals", FactoryFlag.Flag0);
 			base.BindToPropertyInstances();
 		}
 		public RepeatGroup Removals
@@ -38,7 +38,7 @@ namespace App.Reservations
 			// when the step starts.
 			for (int count = this.Removals.A(context, context.ParentRunSpace, null), index = 0; index < count; index++)
 			{
-				using (ResolutionScope scope = this.Removals.A(index, context, context.ParentRunSpace, null, StatisticsOption.Option0))
+				using (ResolutionScope scope = this.Removals.CreateRowScope(index, context, context.ParentRunSpace, null, StatisticsOption.Option0))
 				{
 					ElementHandle<NumericExpression> skipCondition = scope.CreateHandle<NumericExpression>(4);
 					// A skip condition above zero skips the row; zero or a negative value

@@ -132,9 +132,9 @@ internal class SymbolExportWriter : ItemsDocumentWriter
         base.WriteAdditionalInformationFor(XmlW, context);
         if (context?.Definition != null)
         {
-            if (context.Definition.GetView() is NetworkModelView)
+            if (context.Definition.GetPrimaryContext() is NetworkModelView)
             {
-                ((NetworkModelView)context.Definition.GetView()).WriteObjectXml(XmlW, this, context);
+                ((NetworkModelView)context.Definition.GetPrimaryContext()).WriteObjectXml(XmlW, this, context);
             }
         }
     }
@@ -146,15 +146,15 @@ internal class SymbolExportWriter : ItemsDocumentWriter
         {
             // The view must pass both checks before its XML is written, and it is written without
             // a wrapping element, unlike the extension below.
-            if (definition.GetView() is NetworkModelView && ((NetworkModelView)definition.GetView()).HasXMLToWrite)
+            if (definition.GetPrimaryContext() is NetworkModelView && ((NetworkModelView)definition.GetPrimaryContext()).HasXMLToWrite)
             {
-                ((ChartContext)definition.GetView()).WriteXml(XmlW, this);
+                ((ChartContext)definition.GetPrimaryContext()).WriteFragment(XmlW, this);
             }
 
-            if (definition.GetExtension() is XmlExtension && ((XmlExtension)definition.GetExtension()).HasXMLToWrite)
+            if (definition.GetTertiaryContext() is XmlExtension && ((XmlExtension)definition.GetTertiaryContext()).HasXMLToWrite)
             {
                 XmlW.WriteStartElement(XmlExtension.ElementName);
-                ((ChartContext)definition.GetExtension()).WriteXml(XmlW, this);
+                ((ChartContext)definition.GetTertiaryContext()).WriteFragment(XmlW, this);
                 XmlW.WriteEndElement();
             }
         }
@@ -173,7 +173,7 @@ internal class SymbolExportWriter : ItemsDocumentWriter
 
         if (definition != null)
         {
-            if (definition.GetExternalInfo() is ExternalInfoProvider && ((ExternalInfoProvider)definition.GetExternalInfo()).HasXMLToWrite)
+            if (definition.GetSecondaryContext() is ExternalInfoProvider && ((ExternalInfoProvider)definition.GetSecondaryContext()).HasXMLToWrite)
             {
                 return true;
             }
@@ -187,9 +187,9 @@ internal class SymbolExportWriter : ItemsDocumentWriter
         base.WriteAdditionalInformationForExternal(XmlW, definition);
         if (definition != null)
         {
-            if (definition.GetExternalInfo() is ExternalInfoProvider && ((ExternalInfoProvider)definition.GetExternalInfo()).HasXMLToWrite)
+            if (definition.GetSecondaryContext() is ExternalInfoProvider && ((ExternalInfoProvider)definition.GetSecondaryContext()).HasXMLToWrite)
             {
-                ((ChartContext)definition.GetExternalInfo()).WriteXml(XmlW, this);
+                ((ChartContext)definition.GetSecondaryContext()).WriteFragment(XmlW, this);
             }
         }
     }

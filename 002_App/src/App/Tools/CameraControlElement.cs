@@ -33,21 +33,21 @@ namespace App.Tools
             // All fourteen editors share the parent model's service context, so they resolve names
             // against the same model. Only the three position editors carry UnitType.Length; the
             // others have no unit.
-            ServiceContainer expressionResultDefinitionProvider = this.view.ParentModel().Context;
-            this.CameraMode = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
-            this.CameraProjection = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
-            this.CameraPosX = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Length, null, expressionResultDefinitionProvider, "Expression", null);
-            this.CameraPosY = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Length, null, expressionResultDefinitionProvider, "Expression", null);
-            this.CameraPosZ = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Length, null, expressionResultDefinitionProvider, "Expression", null);
-            this.CameraDirX = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
-            this.CameraDirY = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
-            this.CameraDirZ = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
-            this.CameraZoom = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
-            this.NamedViewIndex = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
-            this.NextNamedViewIndex = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
-            this.NamedViewBlend = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
-            this.ObjectReference = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
-            this.FollowMode = new UnitExpressionEditor(this.view.ParentModel(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
+            ServiceContainer expressionResultDefinitionProvider = this.view.ParentModel().GetAppContext();
+            this.CameraMode = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
+            this.CameraProjection = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
+            this.CameraPosX = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Length, null, expressionResultDefinitionProvider, "Expression", null);
+            this.CameraPosY = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Length, null, expressionResultDefinitionProvider, "Expression", null);
+            this.CameraPosZ = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Length, null, expressionResultDefinitionProvider, "Expression", null);
+            this.CameraDirX = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
+            this.CameraDirY = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
+            this.CameraDirZ = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
+            this.CameraZoom = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
+            this.NamedViewIndex = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
+            this.NextNamedViewIndex = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
+            this.NamedViewBlend = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
+            this.ObjectReference = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
+            this.FollowMode = new UnitExpressionEditor(this.view.Definition(), false, false, this, () => UnitType.Unspecified, null, expressionResultDefinitionProvider, "Expression", null);
         }
 
 		/// <summary>
@@ -76,7 +76,7 @@ namespace App.Tools
                 // The same run space is passed as both context arguments, and Unspecified is
                 // passed as the expected unit.
                 ExpressionValue value = editor.ExpressionObject.GetExpressionValue(runSpace, runSpace, null, UnitType.Unspecified, 0, null, false, new ThrowingReporter());
-                if (value.ResultType == ExpressionResultType.Number)
+                if (value.ResultType == Dorvetec.ExpressionResultType.Number)
                 {
                     return new double?(value.GetNumber());
                 }
@@ -169,28 +169,28 @@ namespace App.Tools
 
 		public TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition definition)
 		{
-			TreeItem id = items.FindOrAdd(ResourceStrings.CameraControlCategory());
-			TreeItem id2 = items.FindOrAdd(ResourceStrings.CameraPositionCategory());
-			TreeItem id3 = items.FindOrAdd(ResourceStrings.NamedViewCategory());
-			TreeItem id4 = items.FindOrAdd(ResourceStrings.FollowObjectCategory());
+			TreeItem id = items.FindOrAdd(ResourceStrings.CategoryName_General);
+			TreeItem id2 = items.FindOrAdd(ResourceStrings.CategoryName_PositionAndDirection);
+			TreeItem id3 = items.FindOrAdd(ResourceStrings.CategoryName_NamedView);
+			TreeItem id4 = items.FindOrAdd(ResourceStrings.CategoryName_FollowObject);
 			// The numeric codes in these descriptions are the values the run-time code compares
 			// against. ApplyCameraState acts only on mode 1 and projections 0 and 1.
-			this.CameraMode.AddPropertyItems(items, id, "Camera Mode", "The mode of camera control. 0 = Off, 1 = Specify Position and Direction, 2 = Named View, 3 = Follow an Object", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
-			this.CameraProjection.AddPropertyItems(items, id2, "Camera Projection", "The camera projection type. 0 = Perspective, 1 = Top Down", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
-			this.CameraPosX.AddPropertyItems(items, id2, "Camera Position X", "The X value of the camera position", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
-			this.CameraPosY.AddPropertyItems(items, id2, "Camera Position Y", "The Y value of the camera position", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
-			this.CameraPosZ.AddPropertyItems(items, id2, "Camera Position Z", "The Z value of the camera position", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
-			this.CameraDirX.AddPropertyItems(items, id2, "Camera Direction X", "The X value of the camera direction", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
-			this.CameraDirY.AddPropertyItems(items, id2, "Camera Direction Y", "The Y value of the camera direction", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
-			this.CameraDirZ.AddPropertyItems(items, id2, "Camera Direction Z", "The Z value of the camera direction", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
+			this.CameraMode.AddPropertyItems(items, id, "Camera Mode", "The mode of camera control. 0 = Off, 1 = Specify Position and Direction, 2 = Named View, 3 = Follow an Object", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
+			this.CameraProjection.AddPropertyItems(items, id2, "Camera Projection", "The camera projection type. 0 = Perspective, 1 = Top Down", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
+			this.CameraPosX.AddPropertyItems(items, id2, "Camera Position X", "The X value of the camera position", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
+			this.CameraPosY.AddPropertyItems(items, id2, "Camera Position Y", "The Y value of the camera position", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
+			this.CameraPosZ.AddPropertyItems(items, id2, "Camera Position Z", "The Z value of the camera position", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
+			this.CameraDirX.AddPropertyItems(items, id2, "Camera Direction X", "The X value of the camera direction", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
+			this.CameraDirY.AddPropertyItems(items, id2, "Camera Direction Y", "The Y value of the camera direction", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
+			this.CameraDirZ.AddPropertyItems(items, id2, "Camera Direction Z", "The Z value of the camera direction", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
 			// The zoom is applied only when Camera Projection evaluates to 1. This matches the
 			// check in ApplyCameraState.
-			this.CameraZoom.AddPropertyItems(items, id2, "Camera Zoom", "The camera zoom value. Only applicable if the Camera Project is set to Top Down (value 1)", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
-			this.NamedViewIndex.AddPropertyItems(items, id3, "Named View Index", "The index of the named view to use as the current camera position.", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
-			this.NextNamedViewIndex.AddPropertyItems(items, id3, "Next Named View Index", "The index of the named view to use as the next camera position.", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
-			this.NamedViewBlend.AddPropertyItems(items, id3, "Named View Blend", "The amount to blend between the Named View and Next Named View, from 0 (use Named View), to 1 (use Next Named View).", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
-			this.ObjectReference.AddPropertyItems(items, id4, "Object Reference", "A reference to the object to follow.", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
-			this.FollowMode.AddPropertyItems(items, id4, "Object Follow Mode", "Indicates how to follow the object. 0 = Keep object centered, 1 = Watch from a distance, 2 = Follow behind, 3 = Lead in front", Messages.ExpressionDefaultValue(), Messages.ExpressionUnitsHint(), null);
+			this.CameraZoom.AddPropertyItems(items, id2, "Camera Zoom", "The camera zoom value. Only applicable if the Camera Project is set to Top Down (value 1)", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
+			this.NamedViewIndex.AddPropertyItems(items, id3, "Named View Index", "The index of the named view to use as the current camera position.", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
+			this.NextNamedViewIndex.AddPropertyItems(items, id3, "Next Named View Index", "The index of the named view to use as the next camera position.", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
+			this.NamedViewBlend.AddPropertyItems(items, id3, "Named View Blend", "The amount to blend between the Named View and Next Named View, from 0 (use Named View), to 1 (use Next Named View).", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
+			this.ObjectReference.AddPropertyItems(items, id4, "Object Reference", "A reference to the object to follow.", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
+			this.FollowMode.AddPropertyItems(items, id4, "Object Follow Mode", "Indicates how to follow the object. 0 = Keep object centered, 1 = Watch from a distance, 2 = Follow behind, 3 = Lead in front", ResourceStrings.Units(), ResourceStrings.UnitsDescription(), null);
 			return items;
 		}
 

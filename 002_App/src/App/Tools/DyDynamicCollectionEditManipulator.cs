@@ -52,7 +52,7 @@ namespace App.Tools
             // If this is a point, then set it to the start
             if (obj is DataSourceInfo objPoint)
             {
-                startPoint = objPoint.GetSource() as FacilityNode;
+                startPoint = objPoint.GetElement() as FacilityNode;
             }
 
             // If the point can not be used, then set the start point back to null
@@ -165,8 +165,7 @@ namespace App.Tools
                     // vertices are set.
                     line.SetVertices(vPoints.GetRange(1, vPoints.Count - 2).ConvertAll(ConvertVector3ToLocation).ToArray());
                 }
-                vVisualizedModel.ClearSelection();
-                ((ChangeTracker)vVisualizedModel).Select((IPositionable)vVisualizedModel.GetNodeView(line));
+                ((ChangeTracker)vVisualizedModel).Select(new IDisplayContainer[] { vVisualizedModel.GetNodeView(line) });
                 OnLineCreated(line);
             }
 
@@ -227,7 +226,7 @@ namespace App.Tools
 
         public bool IsValidObject(IDisplayContainer obj)
         {
-            return IsValidPointToConnectAlong((obj as DataSourceInfo)?.GetSource() as FacilityNode);
+            return IsValidPointToConnectAlong((obj as DataSourceInfo)?.GetElement() as FacilityNode);
         }
 
         #endregion
@@ -242,8 +241,8 @@ namespace App.Tools
             {
                 // The start position is added twice: the first entry stays fixed as the line's
                 // start and the second is the moving end that AdjustLastPoint overwrites.
-                vPoints.Add(PointFormatter.ToVector(vReferenceObject.PositionData));
-                vPoints.Add(PointFormatter.ToVector(vReferenceObject.PositionData));
+                vPoints.Add(PointFormatter.ToVector(vReferenceObject.Location));
+                vPoints.Add(PointFormatter.ToVector(vReferenceObject.Location));
                 DrawConstructionLine();
             }
         }
@@ -345,7 +344,7 @@ namespace App.Tools
                     vPoints[i] = points;
 
 
-                    points.Add(link.startNode.PositionData.ToVector3());
+                    points.Add(link.startNode.Location.ToVector3());
 
                     if (link.vertices != null)
                     {
@@ -355,7 +354,7 @@ namespace App.Tools
                         }
                     }
 
-                    points.Add(link.endNode.PositionData.ToVector3());
+                    points.Add(link.endNode.Location.ToVector3());
 
                     if (vCollectingState == EndpointMode.AtEnd)
                     {
@@ -478,7 +477,7 @@ namespace App.Tools
 
         private bool TryMakeLinks(IDisplayContainer obj, Action<RouteLink[], FacilityNode, FacilityNode> snapper)
         {
-            FacilityNode connectFromPoint = (obj as DataSourceInfo)?.GetSource() as FacilityNode;
+            FacilityNode connectFromPoint = (obj as DataSourceInfo)?.GetElement() as FacilityNode;
             if (connectFromPoint == null || !connectFromPoint.IsOwnedBy(vVisualizedModel.SelectionContext))
             {
                 return false;

@@ -59,7 +59,7 @@ namespace App.Tools
             {
                 // A label is shown only in the default alignment and only for an instance with no
                 // container.
-                return this.displayMode==default(VisualAlignment) && this.owner?.GetInstance()?.GetContainer()==null;
+                return this.displayMode==default(VisualAlignment) && this.owner?.GetElement()?.GetContainer()==null;
             }
         }
         protected virtual bool UseIndicator
@@ -86,7 +86,7 @@ namespace App.Tools
             {
                 // Returns null when the owner's instance has no matching run space or it is not an
                 // ObjectRunSpace.
-                return this.owner.GetInstance().FindRunSpace( runSpace ) as ObjectRunSpace;
+                return this.owner.GetElement().FindRunSpace( runSpace ) as ObjectRunSpace;
             }
             return null;
         }
@@ -96,7 +96,7 @@ namespace App.Tools
         }
         protected virtual string GetLabelContents(ObjectRunSpace runSpace)
         {
-            return this.owner?.GetInstance()?.InstanceName;
+            return this.owner?.GetElement()?.InstanceName;
         }
         public virtual void UpdateGraphics(UpdateReason reason, IDisplayNode host, ChangeTracker context, Vector3 scale, DisplayGroup parentGroup, ObjectRunSpace runSpace, ContextStack contextStack)
         {
@@ -108,7 +108,7 @@ namespace App.Tools
             {
                 // The marker is created lazily on the first update that finds a breakpoint, and
                 // removed again once the breakpoint is gone.
-                if (this.owner?.GetInstance() is IBreakpointHost breakpointHost && breakpointHost.Breakpoint is BreakpointItem breakpoint)
+                if (this.owner?.GetElement() is IBreakpointHost breakpointHost && breakpointHost.Breakpoint is BreakpointItem breakpoint)
                 {
                     // With no host the marker cannot be made; this pass is skipped and the next
                     // update retries.
@@ -147,7 +147,7 @@ namespace App.Tools
                 }
             }
             // Falls back to LocationData.Default when there is no owner or no instance.
-            return this.owner?.GetInstance()?.StaticLocation ?? LocationData.Default;
+            return this.owner?.GetElement()?.Location ?? LocationData.Origin;
         }
         /// <summary>
         /// Once the group is gone, later calls do nothing, so a second destroy is harmless.

@@ -86,7 +86,7 @@ namespace App.Tools
       if (itemStyle != null)
       {
         // A plain color is turned into a tinted texture; any other material is used as is.
-        var m = itemStyle.A(runSpace, runSpace.CurrentParentObjectRunSpace, display as NetworkModelView).bDa;
+        var m = itemStyle.GetSymbolSnapshot(runSpace, runSpace.CurrentParentObjectRunSpace, display as NetworkModelView).bDa;
         if (m != null)
           category = m.FlowDecoration;
         var itemColor = category as ColorMaterial;
@@ -97,7 +97,7 @@ namespace App.Tools
         category = GetFlowColorMaterial(Symbol.FlowColor);
       if (category != null)
       {
-        var fm = category.GetMaterial(display2d.ParentGroup());
+        var fm = category.GetMaterial(display2d.ParentGroup);
         if (drawing is ISubpartMaterialApplier)
           (drawing as ISubpartMaterialApplier).ApplyMaterial(null, 0, fm);
       }

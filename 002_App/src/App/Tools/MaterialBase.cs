@@ -202,12 +202,12 @@ namespace App.Tools
 
         public string GetGridObjectClassName()
         {
-            return Buffers.Messages.Cw();
+            return global::Localization.ResourceStrings.MaterialClassName();
         }
 
         public string GetGridObjectDescription()
         {
-            return Buffers.Messages.Cv();
+            return global::Localization.ResourceStrings.MaterialDescription();
         }
 
         public string GetGridObjectInstanceName()

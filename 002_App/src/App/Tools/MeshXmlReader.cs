@@ -29,9 +29,9 @@ namespace App.Tools
         }
         protected override void WriteDataStream(Stream output)
         {
-            if (bdy != null)
+            if (pieces != null)
             {
-                if (bdy.Count((GeometryPieceSource piece) => !(piece is StreamPieceSource)) > 0)
+                if (pieces.Count((GeometryPieceSource piece) => !(piece is StreamPieceSource)) > 0)
                 {
                     base.WriteDataStream(output);
                     return;
@@ -88,18 +88,18 @@ namespace App.Tools
             StreamExtensions.ReadFully(stream, buffer);
             int vertexCount = BitConverter.ToInt32(buffer, 0);
             stream.Position += vertexCount * VertexReader.PntcVertexSize;
-            if (bdy != null && index < bdy.Count)
+            if (pieces != null && index < pieces.Count)
             {
-                GeometryPieceSource piece = bdy[index];
+                GeometryPieceSource piece = pieces[index];
                 MaterialBase materials = piece.Materials;
                 piece = new StreamPieceSource(this, index, vertexCount, version);
                 piece.Materials = materials;
-                bdy[index] = piece;
+                pieces[index] = piece;
             }
             else
             {
                 GeometryPieceSource newPiece = new StreamPieceSource(this, index, vertexCount, version);
-                bdy?.Add(newPiece);
+                pieces?.Add(newPiece);
             }
             StreamExtensions.ReadFully(stream, buffer);
             int indexCount = BitConverter.ToInt32(buffer, 0);
@@ -158,7 +158,7 @@ namespace App.Tools
             SkeletonData skeleton = SkeletonData.Read(reader, context);
             if (skeleton != null)
             {
-                bdZ = skeleton;
+                data = skeleton;
                 return true;
             }
             return false;
@@ -172,9 +172,9 @@ namespace App.Tools
         }
         private void ReadFileData(XmlReader reader, XmlReadContext context)
         {
-            if (bdy == null)
+            if (pieces == null)
             {
-                bdy = new List<GeometryPieceSource>();
+                pieces = new List<GeometryPieceSource>();
             }
             string fileName = reader.GetAttribute("Name") ?? string.Empty;
             IArchiveStore archive = ((global::Xml.XmlReadContext)context).Archive();
@@ -214,7 +214,7 @@ namespace App.Tools
                 }
                 else
                 {
-                    context.AddWarning(string.Format(Messages.x(), fileName), null);
+                    context.AddWarning(string.Format(global::Localization.ResourceStrings.MeshFileFormatNotRecognizedWarning(), fileName), null);
                 }
             }
         }
@@ -222,34 +222,34 @@ namespace App.Tools
         {
             if (reader.Name == "GeometryDataPiece")
             {
-                if (bdy == null)
+                if (pieces == null)
                 {
-                    bdy = new List<GeometryPieceSource>();
+                    pieces = new List<GeometryPieceSource>();
                 }
                 int pieceId = 0;
                 XmlFormatter.ReadBoolAttribute(reader, "Id", (Action<int>)delegate(int id)
                 {
                     pieceId = id;
                 });
-                if (pieceId >= bdy.Count)
+                if (pieceId >= pieces.Count)
                 {
-                    while (pieceId >= bdy.Count)
+                    while (pieceId >= pieces.Count)
                     {
-                        bdy.Add(new StreamPieceSource(this, bdy.Count, 0, 0));
+                        pieces.Add(new StreamPieceSource(this, pieces.Count, 0, 0));
                     }
                 }
-                GeometryPieceSource piece = bdy[pieceId];
+                GeometryPieceSource piece = pieces[pieceId];
                 piece.ReadXml(reader, context);
-                bdy[pieceId] = piece;
+                pieces[pieceId] = piece;
                 return true;
             }
             return false;
         }
         private void EnsureDefaultPiece()
         {
-            if (bdy?.Count == 0)
+            if (pieces?.Count == 0)
             {
-                bdy.Add(new StreamPieceSource(this, 0, 0, 0));
+                pieces.Add(new StreamPieceSource(this, 0, 0, 0));
             }
         }
     }

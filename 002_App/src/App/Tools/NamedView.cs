@@ -120,19 +120,19 @@ namespace App.Tools
 
         public bool Validate(string propertyName, string value, ref string errorText, ref object promptDecisionCache)
         {
-            if (propertyName == PropertyNames<NamedView>.Of<string>(nv => nv.Name) && string.IsNullOrWhiteSpace(value))
+            if (propertyName == PropertyNames<NamedView>.GetPropertyName<string>(nv => nv.Name) && string.IsNullOrWhiteSpace(value))
             {
-                errorText = Messages.NamedViewNameRequired();
+                errorText = global::Localization.ResourceStrings.NamedViewNameRequired();
                 return false;
             }
 
             // A blank hot key is allowed; a set one must be one character and unused in the
             // section, and the section returns an error text, or empty when the key is free.
-            if (propertyName == PropertyNames<NamedView>.Of<string>(nv => nv.HotKey) && !string.IsNullOrWhiteSpace(value))
+            if (propertyName == PropertyNames<NamedView>.GetPropertyName<string>(nv => nv.HotKey) && !string.IsNullOrWhiteSpace(value))
             {
                 if (value.Length > 1)
                 {
-                    errorText = Messages.HotkeyOnlySingleKeyIsAllowed();
+                    errorText = global::Localization.ResourceStrings.NamedViewHotkeyOnlySingleKeyIsAllowed();
                     return false;
                 }
 

@@ -148,7 +148,7 @@ namespace App.Tools
                 {
                     foreach (IDisplayContainer container in repeatPart.GetContent().Items())
                     {
-                        LF referencing = (object)container as LF;
+                        Behaviors.IReferenceProvider referencing = (object)container as Behaviors.IReferenceProvider;
                         if (referencing != null)
                         {
                             referencing.ForEachReferencedSymbol(action);
@@ -310,12 +310,12 @@ namespace App.Tools
 
         public string GetGridObjectClassName()
         {
-            return Messages.Z();
+            return ResourceStrings.PathDecoratorClassName();
         }
 
         public string GetGridObjectDescription()
         {
-            return Messages.y();
+            return ResourceStrings.PathDecoratorDescription();
         }
 
         public string GetGridObjectInstanceName()
@@ -325,8 +325,8 @@ namespace App.Tools
 
         public TreeItemList GetGridPropertyItemList(TreeItemList items, ObjectDefinition definition)
         {
-            TreeItem mainCategory = items.FindOrAdd(ResourceStrings.DE());
-            items.Add(new TreeItem(Messages.BK(), mainCategory, (object)Name, (object)Name, Dorvetec.PropertyGridFeel.none, Messages.Bk(), new DelegatedProperty<string>(() => Name, value => Name = value, null, null, null, null, null, null, null)));
+            TreeItem mainCategory = items.FindOrAdd(ResourceStrings.CategoryName_General);
+            items.Add(new TreeItem(ResourceStrings.InstanceNamePropertyName(), mainCategory, (object)Name, (object)Name, Dorvetec.PropertyGridFeel.none, ResourceStrings.InstanceNamePropertyDescription(), new DelegatedProperty<string>(() => Name, value => Name = value, null, null, null, null, null, null, null)));
             return items;
         }
 
@@ -338,7 +338,7 @@ namespace App.Tools
             {
                 foreach (IDisplayContainer container in repeatPart.GetContent().Items())
                 {
-                    LF referencing = (object)container as LF;
+                    Behaviors.IReferenceProvider referencing = (object)container as Behaviors.IReferenceProvider;
                     if (referencing != null)
                     {
                         SymbolMatchState state = new SymbolMatchState();
@@ -372,7 +372,7 @@ namespace App.Tools
             {
                 foreach (IDisplayContainer container in repeatPart.GetContent().Items())
                 {
-                    LF referencing = (object)container as LF;
+                    Behaviors.IReferenceProvider referencing = (object)container as Behaviors.IReferenceProvider;
                     if (referencing != null)
                     {
                         TargetMatchState state = new TargetMatchState();
@@ -865,12 +865,12 @@ namespace App.Tools
 
             public string GetGridObjectClassName()
             {
-                return Messages.CE();
+                return ResourceStrings.PathDecoratorRepeatPartClassName();
             }
 
             public string GetGridObjectDescription()
             {
-                return Messages.Cd();
+                return ResourceStrings.PathDecoratorRepeatPartDescription();
             }
 
             public string GetGridObjectInstanceName()
@@ -880,8 +880,8 @@ namespace App.Tools
 
             public TreeItemList GetGridPropertyItemList(TreeItemList items, ObjectDefinition definition)
             {
-                TreeItem mainCategory = items.FindOrAdd(ResourceStrings.DE());
-                items.Add(new TreeItem(Messages.BS(), mainCategory, (object)GetSpaceBetween(), (object)MaxSpacing, Dorvetec.PropertyGridFeel.none, Messages.Bs(), new DelegatedProperty<float>(() => this.GetSpaceBetween(), val => this.SetSpaceBetween(val), null, null, null, null, null, null, null)));
+                TreeItem mainCategory = items.FindOrAdd(ResourceStrings.CategoryName_General);
+                items.Add(new TreeItem(ResourceStrings.PathDecoratorRepeatPartSpacingDisplayName(), mainCategory, (object)GetSpaceBetween(), (object)MaxSpacing, Dorvetec.PropertyGridFeel.none, ResourceStrings.PathDecoratorRepeatPartSpacingDescription(), new DelegatedProperty<float>(() => this.GetSpaceBetween(), val => this.SetSpaceBetween(val), null, null, null, null, null, null, null)));
                 return items;
             }
 

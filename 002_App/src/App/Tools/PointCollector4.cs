@@ -95,7 +95,7 @@ namespace App.Tools
             // Changes are committed before the view is selected, so the selection refers to a
             // stored object.
             this.modelView.CommitChanges();
-            ((ChangeTracker)this.modelView).SelectItem( view );
+            ((ChangeTracker)this.modelView).Select( new IDisplayContainer[] { view } );
             // The same object is returned here because currentObject is cleared only on the next
             // line.
             this.OnPointPlaced( this.GetOrCreateObject() );

@@ -19,6 +19,10 @@ using Steps;
 using Storage;
 using Textures;
 using Xml;
+using ProcessElement = Definitions.ProcessElement;
+using ModelStep = Tables.ModelStep;
+using ModelElement = LogExpressions.ModelElement;
+using StepDefinition = Tables.StepDefinition;
 
 namespace App.Tools;
 
@@ -67,12 +71,12 @@ internal class ProcessSelection : ITransactionContext
     {
         visualAssigner = assigner;
         Model = model;
-        Model.A(new EventHandler<ObjectDefinition.ProcessAddedEventArgs>(OnProcessAdded));
-        Model.B(new EventHandler<ObjectDefinition.ProcessAddedEventArgs>(OnProcessRemoved));
-        Model.A(new EventHandler<ObjectDefinition.ProcessSwapEventArgs>(OnProcessSwapped));
+        Model.AddArrived(new EventHandler<ObjectDefinition.ProcessAddedEventArgs>(OnProcessAdded));
+        Model.AddDeparted(new EventHandler<ObjectDefinition.ProcessAddedEventArgs>(OnProcessRemoved));
+        Model.AddArrived(new EventHandler<ObjectDefinition.ProcessSwapEventArgs>(OnProcessSwapped));
         // Only processes that are not in use get an entry at startup. The same rule applies to the
         // replacement process in OnProcessSwapped.
-        foreach (ProcessElement item in Model.dmw)
+        foreach (ProcessElement item in Model.Processes)
         {
             if (!item.IsInUse())
             {
@@ -101,7 +105,7 @@ internal class ProcessSelection : ITransactionContext
             RouteGraph entry = CreateEntry(process);
             // A newly added process becomes the current selection, replacing anything selected
             // before it.
-            SetSelection(process, null, Dorvetec.Containers.StepExitType.None, entry.IsConstrained());
+            SetSelection(process, null, Dorvetec.Containers.StepExitType.None, entry.IsConstrained);
         }
     }
 
@@ -340,7 +344,7 @@ internal class ProcessSelection : ITransactionContext
         }
         if (process != null)
         {
-            return !process.IsDescendantOfRoot(this.Model).EPf;
+            return !process.IsDescendantOfRoot(this.Model).IsOtherObject;
         }
         if (this.GetSelectedProcesses().Any() && this.GetSelectedProcesses().All(IsProcessEditable))
         {
@@ -535,7 +539,7 @@ internal class ProcessSelection : ITransactionContext
         {
             using StringReader stringReader = new StringReader(pendingStepXml);
             using XmlReader reader = XmlReader.Create(stringReader, XmlSettings.ReaderSettings);
-            XmlReadContext readContext = new XmlReadContext(this.Model.Context, XmlReadContext.ImportMode.btB);
+            XmlReadContext readContext = new XmlReadContext(this.Model.Context, XmlReadContext.ImportMode.Import);
             reader.MoveToContent();
             XmlFormatter.ReadSimpleElement(reader, "Step", null, (XmlReader _) => step.ReadXml(reader, readContext));
         }
@@ -574,7 +578,7 @@ internal class ProcessSelection : ITransactionContext
             try
             {
                 using XmlReader xmlReader = XmlReader.Create(stringReader, XmlSettings.ReaderSettings);
-                XmlReadContext idMapper = new XmlReadContext(this.Model.Context, XmlReadContext.ImportMode.btB);
+                XmlReadContext idMapper = new XmlReadContext(this.Model.Context, XmlReadContext.ImportMode.Import);
                 List<ProcessElement.PendingConnection> modified = new List<ProcessElement.PendingConnection>();
                 bool updateNotes = false;
                 xmlReader.MoveToContent();
@@ -659,11 +663,11 @@ internal class ProcessSelection : ITransactionContext
             xmlWriter.WriteStartElement("Steps");
             // Step positions are stored as indexes into the owning process's step list, not as
             // identifiers.
-            xmlWriter.WriteAttributeString("FirstStepID", entry.Element().GetSteps().IndexOf(firstSelectedStep)
+            xmlWriter.WriteAttributeString("FirstStepID", entry.Element.GetSteps().IndexOf(firstSelectedStep)
                 .ToString());
             if (lastSelectedStep != null)
             {
-                xmlWriter.WriteAttributeString("LastStepID", entry.Element().GetSteps().IndexOf(lastSelectedStep)
+                xmlWriter.WriteAttributeString("LastStepID", entry.Element.GetSteps().IndexOf(lastSelectedStep)
                     .ToString());
                 // The exit type is written only when it is not the default value, and only when
                 // there is a last step.
@@ -753,10 +757,10 @@ internal class ProcessSelection : ITransactionContext
             {
                 using StringReader stringReader = new StringReader(text);
                 using XmlReader reader = XmlReader.Create(stringReader, XmlSettings.ReaderSettings);
-                XmlReadContext readContext = new XmlReadContext(this.Model.Context, XmlReadContext.ImportMode.btB);
+                XmlReadContext readContext = new XmlReadContext(this.Model.Context, XmlReadContext.ImportMode.Import);
                 // The import mode is changed from the one passed to the constructor before
                 // reading. PasteProcesses does the same.
-                readContext.A(XmlReadContext.ImportMode.btC);
+                readContext.SetImportMode(XmlReadContext.ImportMode.Paste);
                 reader.MoveToContent();
                 ProcessElement process = ProcessElement.PasteProcessXml(reader, readContext, this.Model, ProcessElement.PasteMode.Override);
                 // A pasted process is always marked user-executable.
@@ -781,8 +785,8 @@ internal class ProcessSelection : ITransactionContext
             {
                 using StringReader stringReader = new StringReader(text);
                 using XmlReader reader = XmlReader.Create(stringReader, XmlSettings.ReaderSettings);
-                XmlReadContext readContext = new XmlReadContext(this.Model.Context, XmlReadContext.ImportMode.btB);
-                readContext.A(XmlReadContext.ImportMode.btC);
+                XmlReadContext readContext = new XmlReadContext(this.Model.Context, XmlReadContext.ImportMode.Import);
+                readContext.SetImportMode(XmlReadContext.ImportMode.Paste);
                 reader.MoveToContent();
                 XmlFormatter.ReadSimpleElement(reader, "Processes", null, delegate (XmlReader _)
                 {
@@ -998,7 +1002,7 @@ internal class ProcessSelection : ITransactionContext
                             isExtended = false;
                             // FindEntry returns null for a process that has no entry, so every
                             // selected process must have an entry or this throws.
-                            isExtendedSelection = selectedProcesses.Any((ProcessElement selected) => FindEntry(selected).IsConstrained());
+                            isExtendedSelection = selectedProcesses.Any((ProcessElement selected) => FindEntry(selected).IsConstrained);
                         }
                     }
                     needsPropertyReload = true;
@@ -1022,7 +1026,7 @@ internal class ProcessSelection : ITransactionContext
                         if (isExtended)
                         {
                             isExtended = false;
-                            isExtendedSelection = selectedSteps.Any((ModelStep selected) => FindEntry(selected.Container).IsConstrained());
+                            isExtendedSelection = selectedSteps.Any((ModelStep selected) => FindEntry(selected.Container).IsConstrained);
                         }
                     }
                     needsPropertyReload = true;
@@ -1178,12 +1182,12 @@ internal class ProcessSelection : ITransactionContext
         {
             // An interface process is listed as disabled only when DG() holds and its indexed
             // process is in use.
-            bool isProcessOpen = this.Model.DG() && this.Model.dmw[interfaceProcess.Index].IsInUse();
+            bool isProcessOpen = this.Model.DG() && this.Model.Processes[interfaceProcess.Index].IsInUse();
             list.Add(new InterfaceProcessItem(interfaceProcess, !isProcessOpen));
         });
         // This excludes processes that implement an interface, which are already listed above, and
         // deprecated ones.
-        this.Model.dmw.FindAll((ProcessElement process) => process.interfaceProcessIndex == -1 && process.ProcessCategory != ProcessElement.DeprecatedProcessesCategory).ForEach(delegate(ProcessElement process)
+        this.Model.Processes.FindAll((ProcessElement process) => process.interfaceProcessIndex == -1 && process.ProcessCategory != ProcessElement.DeprecatedProcessesCategory).ForEach(delegate(ProcessElement process)
         {
             list.Add(new ProcessItem(process));
         });
@@ -1218,9 +1222,9 @@ internal class ProcessSelection : ITransactionContext
         }
         else if (item is InterfaceProcessItem)
         {
-            ObjectDefinition.ProcessLookupResult lookup = this.Model.A(((InterfaceProcessItem)item).InterfaceProcess, openProcess);
-            process = lookup.EGE;
-            if (lookup.EGe)
+            ObjectDefinition.ProcessLookupResult lookup = this.Model.LookupProcess(((InterfaceProcessItem)item).InterfaceProcess, openProcess);
+            process = lookup.Component;
+            if (lookup.IsActive)
             {
                 result = process;
             }
@@ -1228,7 +1232,7 @@ internal class ProcessSelection : ITransactionContext
         RouteGraph entry = this.entries.Find((RouteGraph candidate) => candidate.IsElement(process));
         if (entry != null)
         {
-            this.SetSelection(process, null, Dorvetec.Containers.StepExitType.None, entry.IsConstrained());
+            this.SetSelection(process, null, Dorvetec.Containers.StepExitType.None, entry.IsConstrained);
         }
         return result;
     }
@@ -1252,12 +1256,12 @@ internal class ProcessSelection : ITransactionContext
 
     private bool IsProcessEditable(Definitions.ProcessElement process)
     {
-        return !process.IsDescendantOfRoot(this.Model).EPf;
+        return !process.IsDescendantOfRoot(this.Model).IsOtherObject;
     }
 
     private bool IsStepEditable(Tables.ModelStep step)
     {
-        return !step.Container.IsDescendantOfRoot(this.Model).EPf;
+        return !step.Container.IsDescendantOfRoot(this.Model).IsOtherObject;
     }
 
     private void SetPendingTraceLevel(Dorvetec.Containers.StepTraceLevel traceLevel)

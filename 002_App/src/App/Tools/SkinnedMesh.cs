@@ -12,16 +12,16 @@ namespace App.Tools
         {
             if (skins != null)
             {
-                bdy = new List<GeometryPieceSource>(skins);
+                pieces = new List<GeometryPieceSource>(skins);
             }
-            if (bdy != null)
+            if (pieces != null)
             {
-                foreach (GeometryPieceSource piece in bdy)
+                foreach (GeometryPieceSource piece in pieces)
                 {
                     ((DynamicPieceSource)piece).A(this);
                 }
             }
-            bdZ = skeletonData;
+            data = skeletonData;
         }
     }
 }

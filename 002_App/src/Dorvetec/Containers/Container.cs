@@ -11,6 +11,7 @@ using Dorvetec.Containers;
 using Dorvetec.DorvetecEnums;
 using GalteZa;
 using Support;
+using DecimalConverter = Descriptors.DecimalConverter;
 
 namespace Dorvetec.Containers
 {
@@ -44,7 +45,7 @@ namespace Dorvetec.Containers
         public string ObjectName => _identifier.ObjectName;
 
         [DisplayName("Display Name")]
-        public string DisplayName => _identifier.DisplayName();
+        public string DisplayName => _identifier.DisplayName;
 
         [DisplayName("Data Source")]
         public string DataSource => _identifier.DataSource;

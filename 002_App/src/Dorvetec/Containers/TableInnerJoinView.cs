@@ -726,7 +726,7 @@ namespace Dorvetec.Containers
 				}
 
 				// Get state-based FKs
-				foreach (var fk in table.GetModel().GetStateProperties().OfType<TableIndexProperty>())
+				foreach (var fk in table.GetModel().GetStates().OfType<TableIndexProperty>())
 				{
 					BoundTable fromTable = fk?.GetOwner();
 					BoundTable refTable = fk?.KeyTable;

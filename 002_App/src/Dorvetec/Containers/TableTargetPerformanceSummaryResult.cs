@@ -125,16 +125,16 @@ namespace Dorvetec.Containers
         if (XmlFormatter.ReadSimpleElement(reader, XML_ELEMENT_NAME,
                         (XmlReader attrReader) =>
                         {
-                          XmlFormatter.ReadAttribute(attrReader, "TableName", s => tableName = s);
-                          XmlFormatter.ReadAttribute(attrReader, "TargetName", s => targetName = s);
-                          XmlFormatter.ReadEnumAttribute<BoundsType>(attrReader, "BoundsType", b => bounds = b);
-                          XmlFormatter.ReadEnumAttribute<TableTargetPerformanceSummaryStatistics>(attrReader, "Statistic", s => statistic = s);
-                          XmlFormatter.ReadDoubleAttribute(attrReader, "Total", d => total = d);
+                          XmlFormatter.ReadBoolAttribute(attrReader, "TableName", (string s) => tableName = s);
+                          XmlFormatter.ReadBoolAttribute(attrReader, "TargetName", (string s) => targetName = s);
+                          XmlFormatter.ReadBoolAttribute<BoundsType>(attrReader, "BoundsType", b => bounds = b);
+                          XmlFormatter.ReadBoolAttribute<TableTargetPerformanceSummaryStatistics>(attrReader, "Statistic", s => statistic = s);
+                          XmlFormatter.ReadBoolAttribute(attrReader, "Total", (double d) => total = d);
                         }, null))
         {
           if (!string.IsNullOrWhiteSpace(tableName))
           {
-            var table = model.GetObjectDefinition().TableCollection.Find(tableName);
+            var table = model.GetObjectDefinition().GetScheduleHelper().FindTable(tableName);
             if (table != null)
             {
               if (!string.IsNullOrWhiteSpace(targetName))

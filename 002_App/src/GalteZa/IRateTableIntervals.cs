@@ -1,0 +1,9 @@
+namespace GalteZa
+{
+    /// <summary>
+    /// The intervals of a rate table, in time order.
+    /// </summary>
+    public interface IRateTableIntervals : IDorvetecCollection<IRateTableInterval>
+    {
+    }
+}

@@ -1,0 +1,52 @@
+namespace Storage
+{
+    /// <summary>
+    /// What happens when the outermost scope of one of the definition's nesting guards ends.
+    /// </summary>
+    internal partial class ObjectDefinition
+    {
+        /// <summary>
+        /// Updates were suspended while BusyGuard was held: the update that was held back runs
+        /// now, with the pending refresh.
+        /// </summary>
+        private void OnBusyGuardExit()
+        {
+            RefreshState();
+        }
+
+        /// <summary>
+        /// List notifications come back on (see SuspendListEvents).
+        /// </summary>
+        private void OnListChangeGuardExit()
+        {
+            ResumeListEvents();
+        }
+
+        /// <summary>
+        /// The values cached in the scope (GetOrCreateCached) are dropped, disposing those that
+        /// are disposable.
+        /// </summary>
+        private void OnCacheGuardExit()
+        {
+            DisposeCache();
+        }
+
+        // A derived definition ends its scopes the same way as the root definition: its own held
+        // update, list notifications and cache.
+
+        private void OnDerivedBusyGuardExit()
+        {
+            RefreshState();
+        }
+
+        private void OnDerivedListChangeGuardExit()
+        {
+            ResumeListEvents();
+        }
+
+        private void OnDerivedCacheGuardExit()
+        {
+            DisposeCache();
+        }
+    }
+}
