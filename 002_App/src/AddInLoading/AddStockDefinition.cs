@@ -100,7 +100,7 @@ namespace AddInLoading
         CategoryName = pe2.Name,
         DefaultString = string.Empty,
         RequiredValue = false,
-        ejg = (NumericProperty) wp,
+        SwitchProperty = (NumericProperty) wp,
         SwitchNumericCondition = SwitchNumericConditions.None
       };
       sw1.SetSwitchValue(1.0);

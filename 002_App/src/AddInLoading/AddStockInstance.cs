@@ -101,10 +101,10 @@ namespace AddInLoading
       // The assignment runs only when the state reference resolved with status zero.
       if ((int) jzSaveSpecification.GetStatus() == 0)
         StateAssignmentHelper.AssignStateVariable(ec, new ElementHandle<ConnectionArgument>(this.SaveStockQuantReference()), jzSaveSpecification, (ExpressionValue) (ElementRunSpace) saveEntity);
-      if (!OperationCompleter.bn())
+      if (!AlternateExit.HasDestination())
         return;
-      TokenRunSpace2 param = ec.GetOwner().A(ec, (ModelStep) this, ec.ParentOverride, ec.DataSourceParent, ec.GetPendingTransfer(), ec.eLS, ec.tableRowReferences);
-      OperationCompleter.A(param, true);
+      TokenRunSpace2 param = ec.GetOwner().SpawnToken(ec, (Tables.ModelStep) this, ec.ParentOverride, ec.DataSourceParent, ec.GetPendingTransfer(), ec.Allocation, ec.tableRowReferences);
+      AlternateExit.Execute(param, true);
     }
   }
 }

@@ -109,7 +109,7 @@ namespace AddInLoading
                     CalendarEvent delayEvent = ((ElementRunSpace)token).GetRunContext().GetEventPool().Rent();
                     // The priority holds the absolute end time: the current time plus the delay.
                     // The trace messages and the resume handler read it as such.
-                    delayEvent.SetPriority(token.r().d() + delay);
+                    delayEvent.SetPriority(token.GetModelContext().CurrentHours() + delay);
                     // The snapshot starts with 0 elapsed. Each suspend adds the time run so far,
                     // so time is not lost across pauses.
                     delayEvent.SetPayload((object)new ChangeoverSnapshot(token, resource, changeover, entity, 0.0));
@@ -135,19 +135,19 @@ namespace AddInLoading
                             string str = string.Format(format, delayText, endTimeText, unitText, factorText);
                             token.traceMethod(token, ScopeKind.Scope0, str);
                         }
-                        token.r().A(delayEvent);
+                        token.GetModelContext().Schedule(delayEvent);
                     }
                     else
                     {
                         if (token.TraceFlag)
                         {
                             string format = ResourceStrings.TraceChangeoverStepDelayingEpsilon();
-                            string timeText = ((ElementRunSpace)token).GetRunContext().A(token.r().d(), UnitType.Time).ToString();
+                            string timeText = ((ElementRunSpace)token).GetRunContext().A(token.GetModelContext().CurrentHours(), UnitType.Time).ToString();
                             string unitText = ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time);
                             string str = string.Format(format, (object)timeText, (object)unitText);
                             token.traceMethod(token, ScopeKind.Scope0, str);
                         }
-                        token.r().D(delayEvent);
+                        token.GetModelContext().D(delayEvent);
                     }
                     // The setup is marked as started only after the event is scheduled. Each
                     // suspend or completion handler ends it again.
@@ -184,7 +184,7 @@ namespace AddInLoading
             ObjectRunSpace resource = snapshot.FromElement();
             ChangeoverRunSpace changeover = snapshot.ResourceState();
             ObjectRunSpace entity = snapshot.ToElement();
-            double elapsed = snapshot.ChangeoverTime() + (token.r().d() - snapshot.StartTime());
+            double elapsed = snapshot.ChangeoverTime() + (token.GetModelContext().CurrentHours() - snapshot.StartTime());
             changeover.FinishSetup(resource);
             // The snapshot is rebuilt. It is the only place the accumulated elapsed time survives
             // until resume.
@@ -217,7 +217,7 @@ namespace AddInLoading
             {
                 // Remaining time is the stored end time less the current time. It is computed only
                 // for the trace.
-                double remaining = calendarEvent.Priority() - token.r().d();
+                double remaining = calendarEvent.Priority() - token.GetModelContext().CurrentHours();
                 string format = ResourceStrings.TraceChangeoverStepResumingDelay();
                 string remainingText = ((ElementRunSpace)token).GetRunContext().A(remaining, UnitType.Time).ToString();
                 string endTimeText = ((ElementRunSpace)token).GetRunContext().A(calendarEvent.Priority(), UnitType.Time).ToString();
@@ -238,7 +238,7 @@ namespace AddInLoading
             TokenRunSpace2 token = snapshot.Operation();
             ObjectRunSpace resource = snapshot.FromElement();
             ChangeoverRunSpace changeover = snapshot.ResourceState();
-            double elapsed = snapshot.ChangeoverTime() + (token.r().d() - snapshot.StartTime());
+            double elapsed = snapshot.ChangeoverTime() + (token.GetModelContext().CurrentHours() - snapshot.StartTime());
             changeover.FinishSetupOnEntity(resource);
             // The event is detached from the token before the token completes.
             token.a(calendarEvent);

@@ -252,8 +252,8 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                                       this.Priority,
                                       this.Time,
                                       this.State,
-                                      this.Owner.Token().r().f().ToString(),
-                                      this.Owner.Token().r().g(),
+                                      this.Owner.Token().GetModelContext().f().ToString(),
+                                      this.Owner.Token().GetModelContext().g(),
                                       this.Owner.Owner().Name,
                                       this.Token.HierarchicalName,
                                       Enumerable.Count<SeizeRecord>(resourceIDs),
@@ -480,7 +480,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                 State = Dorvetec.Engine.TaskSequences.TaskState.Executing;
                 // The start time is taken from the clock here, so it is set even for tasks without
                 // a process.
-                CachedEvaluation = _modelRun.Clock().d();
+                CachedEvaluation = _modelRun.Clock().CurrentHours();
 
                 // Does task have a process?
                 if (this.Process == null)

@@ -52,7 +52,7 @@ namespace Allocation
 			base.InsertItem(index, item);
 			// Notify the owner only after the base insert, so the item is already in the list at
 			// the given index.
-			Owner.A(item, index);
+			Owner.InsertNeuralNetwork(item, index);
 		}
 		protected override void RemoveItem(int index)
 		{
@@ -61,7 +61,7 @@ namespace Allocation
 			this.OnListChanged(new RowChangedArgs(variable, index));
 			base.RemoveItem(index);
 			// The owner is told only after the item has left the list.
-			Owner.A(variable);
+			Owner.RemoveNeuralNetwork(variable);
 		}
 		public void ReplaceAt(int index, NeuralNetworkModel item)
 		{
@@ -71,7 +71,7 @@ namespace Allocation
 			if ((object)oldItem != item)
 			{
 				this[index] = item;
-				Owner.A(index, oldItem, item);
+				Owner.ReplaceNeuralNetwork(index, oldItem, item);
 			}
 		}
 		#endregion

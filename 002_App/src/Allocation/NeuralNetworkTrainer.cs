@@ -57,7 +57,7 @@ namespace Allocation
 		{
 			int num = 0;
 			int num2 = 0;
-			foreach (NeuralNetworkModel model in run.GetObjectDefinition().CW())
+			foreach (NeuralNetworkModel model in run.GetObjectDefinition().GetFacilityHelper())
 			{
 				if (model.Ba())
 				{

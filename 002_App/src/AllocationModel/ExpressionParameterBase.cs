@@ -28,7 +28,7 @@ namespace AllocationModel
             // notification is raised.
             if (GetParameter(parameterIndex).GetNumber() != value)
             {
-                T parameterValue = Converter().FromExpressionResult(StoredValue, (ExpressionValue)value, parameterIndex, this);
+                T parameterValue = DefaultElement.FromExpressionResult(StoredValue, (ExpressionValue)value, parameterIndex, this);
                 StoredValue = parameterValue;
                 return true;
             }
@@ -43,7 +43,7 @@ namespace AllocationModel
 
         public override ExpressionValue GetParameter(int parameterIndex)
         {
-            return Converter().ToExpressionResult(StoredValue, parameterIndex, this);
+            return DefaultElement.ToExpressionResult(StoredValue, parameterIndex, this);
         }
 
         public override void SetParameter(int parameterIndex, ExpressionValue value) => SetParameter(parameterIndex, value.GetNumber());
@@ -55,7 +55,7 @@ namespace AllocationModel
 
         public override string FormattedParameterValue(IStatisticsSettings bump, int parameterIndex)
         {
-            return Converter().FormattedValue(bump, StoredValue, parameterIndex, this);
+            return DefaultElement.FormattedValue(bump, StoredValue, parameterIndex, this);
         }
     }
 }

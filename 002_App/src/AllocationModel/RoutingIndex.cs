@@ -242,7 +242,7 @@ namespace AllocationModel
         public FactoryKind Evaluate(string followswhat, string nodeList, string routingGroup)
         {
             // First check for routing candidates within this routing group
-            FactoryKind result = FactoryKind.Allowed;
+            FactoryKind result = FactoryKind.Kind0;
             var addedRoutingGroup = this.RemoveDependency(followswhat, nodeList, routingGroup);
 
             // If the routing group was blank then the other check would have
@@ -258,7 +258,7 @@ namespace AllocationModel
 
             if (addedRoutingGroup || addedInGeneral)
             {
-                return FactoryKind.Excluded;
+                return FactoryKind.Kind1;
             }
             return result;
         }

@@ -29,12 +29,12 @@ namespace Bindings {
 			this.AllowRemove = true;
 			// Each handler subscribed here has a matching removal in Dispose; keep the two lists
 			// in step.
-			_model.A(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnBehaviorClassChanged));
-			_model.A(new EventHandler<Storage.ObjectDefinition.ElementAddedEventArgs>(OnResourceRenamed));
+			_model.AddArrived(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnBehaviorClassChanged));
+			_model.AddArrived(new EventHandler<Storage.ObjectDefinition.ElementAddedEventArgs>(OnResourceRenamed));
 			_model.A(new EventHandler<Storage.ObjectDefinition.fxa>(OnResourceCreated));
-			_model.G(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnResourceRemoved));
+			_model.AddDeparted(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnResourceRemoved));
 			_model.A(new EventHandler<Storage.ObjectDefinition.SourceChangedArgs>(OnBehaviorClassMightImport));
-			_model.A(new Action<Action<IParentChangeListener>>(OnPropertyProviderChanged));
+			_model.AddAllocationChanged(new Action<Action<IParentChangeListener>>(OnPropertyProviderChanged));
 		}
 
 		/// <summary>
@@ -48,7 +48,7 @@ namespace Bindings {
 				e.ListChangedType == ListChangedType.ItemDeleted ||
 				e.ListChangedType == ListChangedType.ItemMoved)
 			{
-				_model.A(Storage.ObjectDefinition.ChangeFlags.Entities | Storage.ObjectDefinition.ChangeFlags.NodeLists);
+				_model.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Entities | Storage.ObjectDefinition.ChangeFlags.NodeLists);
 			}
 
 			base.OnListChanged(e);
@@ -266,7 +266,7 @@ namespace Bindings {
 				// Get names of all valid resources and object lists.
 				return Enumerable.Concat(
 					_model.cn().Where(r => r.CG().bv()).Select(r => r.InstanceName), 
-					_model.Cw().Where(t => ListTypeExtensions.IsCompatibleWith(t.ListType, ListType.Object)).Select(t => t.InstanceName))
+					_model.GetProcessHelper().Where(t => ListTypeExtensions.IsCompatibleWith(t.ListType, ListType.Object)).Select(t => t.InstanceName))
 					.OrderBy(t => t)
 					.ToList();
 			}
@@ -278,12 +278,12 @@ namespace Bindings {
 		/// </summary>
 		public void Dispose()
 		{
-			_model.a(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnBehaviorClassChanged));
-			_model.a(new EventHandler<Storage.ObjectDefinition.ElementAddedEventArgs>(OnResourceRenamed));
+			_model.RemoveArrived(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnBehaviorClassChanged));
+			_model.RemoveArrived(new EventHandler<Storage.ObjectDefinition.ElementAddedEventArgs>(OnResourceRenamed));
 			_model.a(new EventHandler<Storage.ObjectDefinition.fxa>(OnResourceCreated));
-			_model.g(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnResourceRemoved));
+			_model.RemoveDeparted(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnResourceRemoved));
 			_model.a(new EventHandler<Storage.ObjectDefinition.SourceChangedArgs>(OnBehaviorClassMightImport));
-			_model.a(new Action<Action<IParentChangeListener>>(OnPropertyProviderChanged));
+			_model.RemoveAllocationChanged(new Action<Action<IParentChangeListener>>(OnPropertyProviderChanged));
 		}
 
         #region ITypedList

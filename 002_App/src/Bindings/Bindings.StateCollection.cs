@@ -80,7 +80,7 @@ internal class StateCollection : IEnumerable<StateVariableDefinition>, IEnumerab
         States.Insert(position, state);
         foreach (ObjectInstance instance in Model.GetInstances())
         {
-            var states = ((ModelElement) instance).States;
+            var states = ((LogExpressions.ModelElement) instance).States;
             states.Insert(position, state.CreateInstance(states));
         }
 
@@ -128,7 +128,7 @@ internal class StateCollection : IEnumerable<StateVariableDefinition>, IEnumerab
         // definitions.
         foreach (ObjectInstance instance in Model.GetInstances())
         {
-            var states = ((ModelElement) instance).States;
+            var states = ((LogExpressions.ModelElement) instance).States;
             var instanceState = states[oldIndex];
             states.RemoveAt(oldIndex);
             states.Insert(newIndex, instanceState);
@@ -159,7 +159,7 @@ internal class StateCollection : IEnumerable<StateVariableDefinition>, IEnumerab
             state.OwnerReference = null;
         foreach (ObjectInstance instance in Model.GetInstances())
         {
-            var states = ((ModelElement) instance).States;
+            var states = ((LogExpressions.ModelElement) instance).States;
             // Instance states are found by SortOrder, so this relies on the numbering from before
             // the removal; RenumberStates runs only afterwards.
             states[state.SortOrder].Context = null;
@@ -186,7 +186,7 @@ internal class StateCollection : IEnumerable<StateVariableDefinition>, IEnumerab
         // Instance slots are found by the new state's SortOrder, not by index.
         foreach (ObjectInstance instance in Model.GetInstances())
         {
-            (instance as ModelElement).States[state.SortOrder].SetDefinition(state);
+            (instance as LogExpressions.ModelElement).States[state.SortOrder].SetDefinition(state);
         }
 
         Model.NotifyStateReplaced(this, index, previous, state);

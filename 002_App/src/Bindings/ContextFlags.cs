@@ -413,6 +413,17 @@ namespace Bindings
             return property != null && nodes.TryGetValue(property, out var node) ? node : null;
         }
 
+        /// <summary>
+        /// Hands each per-property settings node made so far to the action.
+        /// </summary>
+        public void ForEachNode(Action<PropertyBagNode> action)
+        {
+            foreach (PropertyBagNode node in new List<PropertyBagNode>(nodes.Values))
+            {
+                action(node);
+            }
+        }
+
         public PropertyBagNode GetOrCreateNode(PropertyDefinition property)
         {
             if (!nodes.TryGetValue(property, out var node))

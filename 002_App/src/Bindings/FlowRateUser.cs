@@ -59,7 +59,7 @@ namespace Bindings {
         /// Needs an attached entity. The base reads it only through limit getters that combine both
         /// sides.
         /// </summary>
-        protected override double EntityDensity { get { return this.m_entity.br(); } }
+        protected override double EntityDensity { get { return this.m_entity.GetDensity(); } }
 
         protected override void OnConstrainingVolumeFlow(double? oldFlow, double newFlow) {
             // The message is formatted only when tracing is on. A null regulator makes the
@@ -203,7 +203,7 @@ namespace Bindings {
             return m_entity;
         }
 
-        protected override double EntityDensity { get { return this.m_entity.br(); } }
+        protected override double EntityDensity { get { return this.m_entity.GetDensity(); } }
 
         protected override void OnConstrainingVolumeFlow(double? oldFlow, double newFlow) {
             if (((ElementRunSpace)(this.m_regulator))?.GetRunContext().TraceFlag ?? false) {

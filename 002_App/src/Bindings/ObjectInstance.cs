@@ -110,7 +110,7 @@ namespace Bindings
         {
             if( _parent != null )
             {
-                _parent.A( oldName, newName, this );
+                _parent.RegisterNameAlias( newName, oldName, this );
             }
         }
 
@@ -142,9 +142,9 @@ namespace Bindings
                 {
                     var newError = GetNameError();
                     if( oldError == null && newError != null )
-                        _parent.B( this, "Name" );
+                        _parent.SetPropertyError( this, "Name" );
                     else if( oldError != null && newError == null )
-                        _parent.b( this, "Name" );
+                        _parent.ClearPropertyError( this, "Name" );
                 }
             }
         }
@@ -162,9 +162,9 @@ namespace Bindings
         {
             if( _parent == null ) return;
             if( GetNameError() != null )
-                _parent.B( this, "Name" );
+                _parent.SetPropertyError( this, "Name" );
             else
-                _parent.b( this, "Name" );
+                _parent.ClearPropertyError( this, "Name" );
         }
 
     #endregion // Name Stuff
@@ -212,7 +212,7 @@ namespace Bindings
 
         bool IsNameAvailable( string name, ref string message )
         {
-            return _parent == null || _parent.B( name, ref message );
+            return _parent == null || _parent.IsValidIdentifier( name, ref message );
         }
 
         protected virtual bool IsDerivedName{ get { return false; } }
@@ -491,28 +491,28 @@ namespace Bindings
 	    {
             MarkSpareParentValidationsAsDirty();
             if (_parent == null) return;
-				_parent.b( rules );
+				_parent.OnExperimentChanged( rules );
 	    }
 
 	    public virtual void NotifyRepeatGroupClearing( RepeatGroup repeatGroup )
 	    {
             MarkSpareParentValidationsAsDirty();
             if (_parent == null) return;
-				_parent.B( repeatGroup.DRl );
+				_parent.OnExperimentStarted( repeatGroup.DRl );
 	    }
 
 	    public virtual void NotifyRepeatGroupCleared( RepeatGroup repeatGroup )
 	    {
             MarkSpareParentValidationsAsDirty();
             if (_parent == null) return;
-				_parent.b( repeatGroup.DRl );
+				_parent.OnExperimentStopped( repeatGroup.DRl );
 	    }
 
         private void MarkSpareParentValidationsAsDirty()
         {
             if( _parent != null && _parent.Coordinator != null && _parent.Coordinator.IsObjectDefinition( _parent ) )
             {
-                _parent.A( global::Storage.ObjectDefinition.ChangeFlags.EFw );
+                _parent.ApplyChanges( global::Storage.ObjectDefinition.ChangeFlags.EFw );
             }
         }
 

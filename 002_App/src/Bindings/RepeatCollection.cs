@@ -210,9 +210,9 @@ namespace Bindings
                 {
                     // Casing matters: A and B subscribe, while a and b in the remove accessor
                     // unsubscribe, and each must mirror the other.
-                    objectDefinition.A(OnElementAdded);
-                    objectDefinition.B(OnElementRemoved);
-                    objectDefinition.B(OnProcessAdded);
+                    objectDefinition.AddArrived(OnElementAdded);
+                    objectDefinition.AddDeparted(OnElementRemoved);
+                    objectDefinition.AddDeparted(OnProcessAdded);
                 }
                 ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).PropertyRemoved += OnPropertyRemoved;
                 deleted += value;
@@ -226,9 +226,9 @@ namespace Bindings
                 }
                 else if (objectDefinition != null)
                 {
-                    objectDefinition.a(OnElementAdded);
-                    objectDefinition.b(OnElementRemoved);
-                    objectDefinition.b(OnProcessAdded);
+                    objectDefinition.RemoveArrived(OnElementAdded);
+                    objectDefinition.RemoveDeparted(OnElementRemoved);
+                    objectDefinition.RemoveDeparted(OnProcessAdded);
                 }
                 ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).PropertyRemoved -= OnPropertyRemoved;
                 deleted -= value;

@@ -102,11 +102,11 @@ namespace Bindings {
             // DateTime has no case here, so a DateTime definition reaches the exception below.
             switch (Definition.DataType) {
                 case Dorvetec.DorvetecEnums.NumericDataType.Real:
-                    return new TreeItem(Definition.RawName, ResourceStrings.CategoryName_General, GetNumericValue(), Definition.CurrentValue, Dorvetec.PropertyGridFeel.none, Definition.DisplayName, Definition.Description, new DelegatedProperty<double>(GetGridDouble, SetGridDouble, null));
+                    return new TreeItem(Definition.RawName, ResourceStrings.CategoryName_General, GetNumericValue(), Definition.CurrentValue, Dorvetec.PropertyGridFeel.none, Definition.DisplayName, Definition.Description, new DelegatedProperty<double>(GetGridDouble, SetGridDouble));
                 case Dorvetec.DorvetecEnums.NumericDataType.Integer:
-                    return new TreeItem(Definition.RawName, ResourceStrings.CategoryName_General, GetNumericValue(), Definition.CurrentValue, Dorvetec.PropertyGridFeel.none, Definition.DisplayName, Definition.Description, new DelegatedProperty<int>(GetGridInteger, SetGridInteger, null));
+                    return new TreeItem(Definition.RawName, ResourceStrings.CategoryName_General, GetNumericValue(), Definition.CurrentValue, Dorvetec.PropertyGridFeel.none, Definition.DisplayName, Definition.Description, new DelegatedProperty<int>(GetGridInteger, SetGridInteger));
                 case Dorvetec.DorvetecEnums.NumericDataType.Boolean:
-                    return new TreeItem(Definition.RawName, ResourceStrings.CategoryName_General, GetNumericValue() != 0, Definition.CurrentValue, Dorvetec.PropertyGridFeel.none, Definition.DisplayName, Definition.Description, new DelegatedProperty<bool>(GetGridBoolean, SetGridBoolean, null));
+                    return new TreeItem(Definition.RawName, ResourceStrings.CategoryName_General, GetNumericValue() != 0, Definition.CurrentValue, Dorvetec.PropertyGridFeel.none, Definition.DisplayName, Definition.Description, new DelegatedProperty<bool>(GetGridBoolean, SetGridBoolean));
             }
             throw new InvalidOperationException();
         }

@@ -516,7 +516,7 @@ namespace Bindings
 
             if (definition != null)
             {
-                boundTable = definition.GetTables().FindTable(boundName);
+                boundTable = definition.GetScheduleHelper().FindTable(boundName);
 
                 if (boundTable == null)
                     boundList = definition.GetRootPropertyGroup().FindProperty(boundName, FactoryFlag.Flag0) as RepeatingPropertyDefinition;
@@ -786,12 +786,12 @@ namespace Bindings
             if (GetBoundTable() != null && GetOwner() is Storage.ObjectDefinition)
             {
                 if (dimension == 0)
-                    return (uint)GetBoundTable().GetTableInfo().GetRows().Count;
+                    return (uint)GetBoundTable().GetTableInfo().Rows.Count;
                 else if (dimension == 1)
                 {
                     uint cnt = 0;
 
-                    GetBoundTable().GetModel().ForEach(delegate (PropertyDefinition def)
+                    GetBoundTable().GetModel().ForEachProperty(delegate (PropertyDefinition def)
                         { if (ColumnCountsForArraySize(def)) { cnt++; } });
 
                     return cnt;
@@ -937,7 +937,7 @@ namespace Bindings
                 case NumericDataType.Integer:
                     return ResourceStrings.IntegerStateClassName();
                 case NumericDataType.Boolean:
-                    return ResourceStrings.BooleanStateClassName();
+                    return ResourceStrings.BooleanState_ClassName;
                 case NumericDataType.DateTime:
                     return ResourceStrings.DateTimeStateClassName();
                 default:
@@ -955,7 +955,7 @@ namespace Bindings
                 case NumericDataType.Integer:
                     return ResourceStrings.IntegerStateClassDescription();
                 case NumericDataType.Boolean:
-                    return ResourceStrings.BooleanStateClassDescription();
+                    return ResourceStrings.BooleanState_ClassDescription;
                 case NumericDataType.DateTime:
                     return ResourceStrings.DateTimeStateClassDescription();
                 default:
@@ -1021,8 +1021,8 @@ namespace Bindings
         public virtual TreeItemList GetGridPropertyItemList(TreeItemList itemList, ObjectDefinition propertyBagDefinition)
         {
             TreeItem generalItem = itemList.FindOrAdd(ResourceStrings.CategoryName_General);
-            TreeItem valueItem = itemList.FindOrAdd(ResourceStrings.ValueCategory());
-            TreeItem advancedItem = itemList.FindOrAdd(ResourceStrings.AdvancedCategory());
+            TreeItem valueItem = itemList.FindOrAdd(ResourceStrings.CategoryName_Value);
+            TreeItem advancedItem = itemList.FindOrAdd(ResourceStrings.CategoryName_AdvancedOptions);
             TreeItem unitsItem = itemList.FindOrAdd(ResourceStrings.UnitsCategory());
             generalItem.SetVisible(false);
             valueItem.SetVisible(true);
@@ -1847,7 +1847,7 @@ namespace Bindings
             if (unitTypeProperty == targetDescriptor)
                 SetUnitTypePropertyName(GetUnitTypePropertyName());
 
-            if (ReferenceEquals(GetBoundList(), targetDescriptor) && action == ChangeScope.ValueChanged)
+            if (ReferenceEquals(GetBoundList(), targetDescriptor) && action == ChangeScope.Scope2)
                 SetBoundName(GetBoundName());
 
             // A value change in a property whose parent belongs to the bound repeat group also
@@ -1855,7 +1855,7 @@ namespace Bindings
             if (GetBoundList() != null)
             {
                 if (ReferenceEquals(GetBoundList(), targetDescriptor.Parent?.RepeatingDefinition) &&
-                    action == ChangeScope.ValueChanged)
+                    action == ChangeScope.Scope2)
                     SetBoundName(GetBoundName());
             }
         }
@@ -1897,13 +1897,13 @@ namespace Bindings
         /// </summary>
         public virtual void UpdateForParentObjectTableChange(BoundTable targetDescriptor, ChangeScope action)
         {
-            if (GetBoundTable() == targetDescriptor && action == ChangeScope.ValueChanged)
+            if (GetBoundTable() == targetDescriptor && action == ChangeScope.Scope2)
                 SetBoundName(GetBoundName());
         }
 
         public virtual void UpdateForParentObjectTableColumnChange(BoundTable targetDescriptor, PropertyDefinition sender, ChangeScope action)
         {
-            if (GetBoundTable() == targetDescriptor && action == ChangeScope.ValueChanged)
+            if (GetBoundTable() == targetDescriptor && action == ChangeScope.Scope2)
                 SetBoundName(GetBoundName());
         }
 
@@ -2473,7 +2473,7 @@ namespace Bindings
                 if (definition == null)
                     return new string[0];
 
-                IEnumerable<string> tables = definition.GetTables().OfType<BoundTable>()
+                IEnumerable<string> tables = definition.GetScheduleHelper().OfType<BoundTable>()
                     .Where(t => t.GetModel().Exists(p => owner.ColumnCountsForArraySize(p)))
                     .Select(t => t.Name);
                 IEnumerable<string> lists = definition.GetRootPropertyGroup().OfType<RepeatingPropertyDefinition>()

@@ -58,11 +58,11 @@ namespace Bindings
             this.checkSelectionCondition = ((double)this.selectionCondition.Evaluate(requestingToken, requestingToken.ParentRunSpace) == 1.0);
             this.reservationMethod = method;
             this.token?.GetPendingTransfer()?.AddConstraint();
-            if (this.entity.GetRunContext().IsConstraintLoggingEnabled())
+            if (this.entity.GetRunContext().IsConstraintLogEnabled())
             {
                 // The transfer id falls back to 0 when the requesting token has no pending
                 // transfer.
-                this.constraintRecord = this.entity.GetRunContext().StartConstraintRecord(this.entity, requestingToken.GetPendingTransfer()?.InstanceId ?? 0, "Transporter Pickup", this.pickupTarget.GetHierarchicalName(), this.pickupTarget.GetSpaceName(), this.pickupTarget.GetDescription());
+                this.constraintRecord = this.entity.GetRunContext().CreateConstraintRecord(this.entity, requestingToken.GetPendingTransfer()?.InstanceId ?? 0, "Transporter Pickup", this.pickupTarget.GetHierarchicalName(), this.pickupTarget.GetSpaceName(), this.pickupTarget.GetDescription());
             }
         }
 
@@ -124,7 +124,7 @@ namespace Bindings
                 {
                     // A pooled run space stands in for the entity while the condition is evaluated
                     // against the transporter, and the using block returns it to the pool.
-                    using (var pooled = this.entity.GetRunContext().GetPooledRunSpaces().Acquire(this.entity, this.stepSequence.ParentRunSpace, this.stepSequence.ParentRunSpace, null))
+                    using (var pooled = this.entity.GetRunContext().GetTokenRunSpacePool().Acquire(this.entity, this.stepSequence.ParentRunSpace, this.stepSequence.ParentRunSpace, null))
                     {
                         // Zero or a negative value counts as false.
                         if ((double)this.selectionCondition.Evaluate(pooled, this.stepSequence.ParentRunSpace, (LogExpressions.ElementRunSpace)null, transporter) <= 0.0)
@@ -273,7 +273,7 @@ namespace Bindings
             }
             if (checkSelectionCondition)
             {
-                using (Tables.PooledRunSpace pooled = entity.GetRunContext().GetPooledRunSpaces().Acquire(entity, stepSequence.ParentRunSpace, stepSequence.ParentRunSpace, null))
+                using (DataTable2.PooledRunSpace pooled = entity.GetRunContext().GetTokenRunSpacePool().Acquire(entity, stepSequence.ParentRunSpace, stepSequence.ParentRunSpace, null))
                 {
                     // Here the condition also sees the candidate's row.
                     if ((double)selectionCondition.Evaluate(pooled, stepSequence.ParentRunSpace, transporter, row) <= 0.0)
@@ -394,7 +394,7 @@ namespace Bindings
             // Only the queue entry is kept, so an accepted request can be taken out of this
             // model-level queue again.
             queueEntry = entity.GetRunContext().QueueEntryPool.Acquire(this);
-            ((Storage.ObjectRunSpace)this.entity.GetRunContext().GetModelRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Enqueue(queueEntry, entity.GetModelContext().CurrentHours());
+            ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Enqueue(queueEntry, entity.GetModelContext().CurrentHours());
         }
 
         /// <summary>
@@ -419,11 +419,11 @@ namespace Bindings
             // With no entry there is nothing to remove, so the queue is invalidated instead.
             if (queueEntry == null)
             {
-                ((Storage.ObjectRunSpace)this.entity.GetRunContext().GetModelRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Invalidate();
+                ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Invalidate();
             }
             else
             {
-                ((Storage.ObjectRunSpace)this.entity.GetRunContext().GetModelRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Remove(queueEntry);
+                ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Remove(queueEntry);
             }
             // A fresh entry is taken because the old one was removed from the model-level queue.
             queueEntry = this.entity.GetRunContext().QueueEntryPool.Acquire(this);

@@ -218,7 +218,7 @@ namespace Bindings {
 				}
 			});
 
-			foreach (Storage.IExportContext2 childObject in file.Objects) {
+			foreach (Storage.IExportContext2 childObject in file.ModelObjects) {
 				if (childObject.IsPublic()) {
 					this.addObject(exposedReferences, childObject, prefix);
 				}
@@ -262,13 +262,13 @@ namespace Bindings {
 				this.addItem(exposedReferences, "", exposedStateName);
 			}
 			file.ForEachElement(e => this.addVariables(exposedReferences, e));
-			foreach (Storage.IExportContext2 childObject in file.Objects) {
+			foreach (Storage.IExportContext2 childObject in file.ModelObjects) {
 				this.addObject(exposedReferences, childObject, "");
 			}
 			foreach (Storage.IExportContext2 node in file.FacilityNodes) {
 				this.addObject(exposedReferences, node, "");
 			}
-			foreach (Tables.BoundTable table in file.GetTables()) {
+			foreach (Tables.BoundTable table in file.GetScheduleHelper()) {
 				table.GetModel().ForEachState(state => this.addItem(exposedReferences, table.Name, state));
 			}
 
@@ -291,10 +291,10 @@ namespace Bindings {
 				if (project != null) {
 					for (int i = 0; i < project.GetModelCount(); i++) {
 						App.Experiments.ModelSession session = project.GetModel(i);
-						if (session.GetObjectDefinition().GetModelKey() != file.GetModelKey()) {
+						if (session.GetObjectDefinition().GetModelId() != file.GetModelId()) {
 							// This lookup compares against the current model's key, not the
 							// session's.
-							if (referencedModels.Find(e => e.GetModelKey() == file.GetModelKey()) == null) {
+							if (referencedModels.Find(e => e.GetModelKey() == file.GetModelId()) == null) {
 								foreach (StateVariableDefinition state in session.GetObjectDefinition().GetStates()) {
 									if (!state.GetIsPrivate()) {
 										this.addItem(exposedReferences, session.GetObjectDefinition().Name, state);

@@ -547,7 +547,7 @@ namespace Buffers
       var info = FindCurrency(p_CodeString);
 
       // This is true only when a catalog entry with a name was found.
-      return info?.Name() != null;
+      return info.Name != null;
     }
   }
 }

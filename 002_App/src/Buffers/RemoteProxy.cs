@@ -82,6 +82,10 @@ class RemoteProxy : DispatchProxy
 
     public static object CreateProxyForType(Type interfaceType)
     {
-        return DispatchProxy.Create(interfaceType, typeof(RemoteProxy));
+        // DispatchProxy.Create(Type, Type) is newer than .NET Framework; the generic
+        // Create<T, TProxy>() is called for the interface type instead.
+        return typeof(DispatchProxy).GetMethod(nameof(DispatchProxy.Create), Type.EmptyTypes)
+            .MakeGenericMethod(interfaceType, typeof(RemoteProxy))
+            .Invoke(null, null);
     }
 }

@@ -13,7 +13,7 @@ internal sealed class SpanHelpers
     internal static ReadOnlySpan<TElement> AsReadOnlySpan<TBuffer, TElement>(in TBuffer buffer, int length)
     {
         return MemoryMarshal.CreateReadOnlySpan(
-            reference: in Unsafe.As<TBuffer, TElement>(source: ref Unsafe.AsRef(in buffer)),
+            reference: ref Unsafe.As<TBuffer, TElement>(source: ref Unsafe.AsRef(in buffer)),
             length: length);
     }
 

@@ -105,7 +105,7 @@ namespace Calendars
         /// </summary>
         internal bool HasSamePeriods( System.Collections.Generic.ICollection<WorkPeriod> periods )
         {
-            return workPeriods.Count == periods.Count && periods.All( period => workPeriods.Any( own => own.Equals( period ) ) );
+            return workPeriods.Count == periods.Count && periods.All( period => workPeriods.Any<WorkPeriod>( own => own.Equals( period ) ) );
         }
 
         #region INotifyPropertyChanged
@@ -155,7 +155,7 @@ namespace Calendars
             // A change of letter case only is always allowed.
             if ( !StringExtensions.IsSameIgnoreCaseAlt( newName, Name ) && definition != null )
             {
-                return definition.IsUniqueName( newName, ref errorMessage );
+                return definition.IsValidIdentifier( newName, ref errorMessage );
             }
 
             return true;

@@ -81,7 +81,7 @@ namespace Calendars
 
                 // A name already found in the owner's collection is ignored without any error, so
                 // a caller cannot tell that the rename failed.
-                if (ownerDefinition.getObjectCollection().A(value) != null)
+                if (ownerDefinition.getObjectCollection().FindByName(value) != null)
                     return;
 
                 string previousName = tableName;
@@ -89,7 +89,7 @@ namespace Calendars
                 RaisePropertyChanged("Name");
                 // Called after the field changes, with the old name, so the owner can re-key the
                 // table under the new name.
-                ownerDefinition.A(this, previousName);
+                ownerDefinition.AddQueueItem(this, previousName);
             }
         }
 
@@ -150,7 +150,7 @@ namespace Calendars
             base.OnListChanged(e);
 
             if (ownerDefinition != null)
-                ownerDefinition.A(Storage.ObjectDefinition.ChangeFlags.EFw);
+                ownerDefinition.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
         }
 
         /// <summary>
@@ -329,7 +329,7 @@ namespace Calendars
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 
             if (ownerDefinition != null)
-                ownerDefinition.A(Storage.ObjectDefinition.ChangeFlags.EFw);
+                ownerDefinition.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace Calendars
 
                 // The definition bound to the current object's nested collection is left out of
                 // the list.
-                foreach (var definition in this.scope.GetDefinitions(d => d != NestedCollection.GetOrAddDefinition(scope.CurrentObject)))
+                foreach (var definition in this.scope.CreateDisposableScope(d => d != NestedCollection.GetOrAddDefinition(scope.Context)))
                 {
                     var choice = new AutoCompleteChoice(definition.ExpressionIdentifier, definition.AutoCompleteChoiceType, (int)definition.AutoCompleteChoiceIconIndex, definition.Description, null);
                     choice.SetMarked(true);
@@ -56,7 +56,7 @@ namespace Calendars
                     choices.Add(choice);
                 }
 
-                foreach (TokenDefinition token in this.scope.GetTokenReferences())
+                foreach (TokenDefinition token in this.scope.GetTokenList())
                 {
                     var choice = new AutoCompleteChoice(token.Name, AutoCompleteChoiceType.TokenReference, 16, token.Description, null);
                     choice.SetMarked(true);
@@ -65,9 +65,9 @@ namespace Calendars
 
                 // Child elements exist only inside an object, so this block is skipped when there
                 // is no current object.
-                if (scope.CurrentObject != null)
+                if (scope.Context != null)
                 {
-                    foreach (ElementDefinition child in ElementDefinition.GetAllDefinitions(scope.CurrentObject))
+                    foreach (ElementDefinition child in ElementDefinition.GetAllDefinitions(scope.Context))
                     {
                         var choice = new AutoCompleteChoice(child.Name, AutoCompleteChoiceType.ElementReference, 5, child.Description, null);
                         choice.SetPreferred(true);
@@ -96,7 +96,7 @@ namespace Calendars
                 return new IsKeywordCompletion();
 
             // This uses the call's scope, not the captured one. A null scope throws here.
-            var definition = scope.GetProject().GetDefinitionByName(objectName);
+            var definition = scope.GetQueryHelper().GetDefinitionByName(objectName);
             if (definition != null)
             {
                 return definition;
@@ -108,9 +108,9 @@ namespace Calendars
                 return element;
             }
 
-            if (scope.CurrentObject != null)
+            if (scope.Context != null)
             {
-                ElementDefinition childObject = ElementDefinition.FindDefinition(objectName, scope.CurrentObject);
+                ElementDefinition childObject = ElementDefinition.FindDefinition(objectName, scope.Context);
                 if (childObject != null)
                 {
                     return childObject;
@@ -118,7 +118,7 @@ namespace Calendars
             }
 
             // Tables come from the captured scope, matching the listing above.
-            BoundTable table = this.scope.GetScheduleHelper().Find(objectName);
+            BoundTable table = this.scope.GetScheduleHelper().FindTable(objectName);
             if (table != null)
             {
                 return table;
@@ -145,7 +145,7 @@ namespace Calendars
             // A null scope yields no choices, not an exception.
             if (!flags.HasFlag(AutoCompleteOptions.IncludeTables) && scope != null)
             {
-                foreach (var definition in scope.GetDefinitions(d => d != NestedCollection.GetOrAddDefinition(scope.CurrentObject)))
+                foreach (var definition in scope.CreateDisposableScope(d => d != NestedCollection.GetOrAddDefinition(scope.Context)))
                 {
                     var choice = new AutoCompleteChoice(definition.ExpressionIdentifier, definition.AutoCompleteChoiceType, (int)definition.AutoCompleteChoiceIconIndex, definition.Description, null);
                     choice.SetPreferred(true);
@@ -154,14 +154,14 @@ namespace Calendars
 
                 // This runs even when CurrentObject is null, unlike the null guard in
                 // ObjectCompletionBase.
-                foreach (ElementDefinition child in ElementDefinition.GetAllDefinitions(scope.CurrentObject))
+                foreach (ElementDefinition child in ElementDefinition.GetAllDefinitions(scope.Context))
                 {
                     var choice = new AutoCompleteChoice(child.Name, AutoCompleteChoiceType.ElementReference, 5, child.Description, null);
                     choice.SetPreferred(true);
                     choices.Add(choice);
                 }
 
-                scope.ObjectHierarchyExecute((ModelElement obj) =>
+                scope.ForEachElement((ModelElement obj) =>
                 {
                     // Non-public elements appear only when states are also requested.
                     if (obj.IsPublic() || flags.HasFlag(AutoCompleteOptions.IncludeStates))
@@ -174,7 +174,7 @@ namespace Calendars
 
                 // Only object-reference properties are listed, because only they can refer to an
                 // object to test against.
-                foreach (PropertyDefinition property in scope.GetProperties().OfType<ModelElements.ObjectReferenceProperty>())
+                foreach (PropertyDefinition property in scope.GetRootPropertyGroup().GetProperties().OfType<ModelElements.ObjectReferenceProperty>())
                 {
                     var choice = new AutoCompleteChoice(property.Name, AutoCompleteChoiceType.Property, 0, property.Description, null);
                     choice.SetPreferred(true);
@@ -191,13 +191,13 @@ namespace Calendars
         {
             if (scope != null)
             {
-                var definition = scope.GetProject().GetDefinitionByName(objectName);
+                var definition = scope.GetQueryHelper().GetDefinitionByName(objectName);
                 if (definition != null)
                 {
                     return definition;
                 }
                 // Uses the alternate case-insensitive comparison, not IsSameIgnoreCase.
-                var childObject = ElementDefinition.GetAllDefinitions(scope.CurrentObject).Find(child => StringExtensions.IsSameIgnoreCaseAlt(child.Name, objectName));
+                var childObject = ElementDefinition.GetAllDefinitions(scope.Context).Find(child => StringExtensions.IsSameIgnoreCaseAlt(child.Name, objectName));
                 if (childObject != null)
                 {
                     return childObject;
@@ -228,12 +228,12 @@ namespace Calendars
         {
             // The cast throws if the parent is not an ElementDefinition. A null parent falls back
             // to all definitions in scope.
-            CompletionHelper.AddChoices((ElementDefinition)ObjectDefinition.GetParent(scope.CurrentObject), choices, flags, scope, true);
+            CompletionHelper.AddChoices((ElementDefinition)ObjectDefinition.GetDefinition(scope.Context), choices, flags, scope, true);
         }
 
         public IAutoCompleteProvider GetAutoCompleteObject(string objectName, AutoCompleteOptions flags, ObjectDefinition scope)
         {
-            return CompletionHelper.FindObject((ElementDefinition)ObjectDefinition.GetParent(scope.CurrentObject), objectName, flags, scope, true);
+            return CompletionHelper.FindObject((ElementDefinition)ObjectDefinition.GetDefinition(scope.Context), objectName, flags, scope, true);
         }
     }
 }

@@ -305,11 +305,11 @@ namespace Calendars
                     // the object class at that port.
                     if (_portOnSpecificObjecToAddOutputTo == -1)
                     {
-                        el = host.A(elementName, elementScope, false);
+                        el = host.AddProcess(elementName, elementScope, false);
                     }
                     else
                     {
-                        el = host.b(_myObjectClass, _portOnSpecificObjecToAddOutputTo);
+                        el = host.GetProcessElement(_myObjectClass, _portOnSpecificObjecToAddOutputTo);
                     }
 
                     // Null means leave the value unset; an empty string is still written.

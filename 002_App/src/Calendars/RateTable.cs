@@ -78,7 +78,7 @@ namespace Calendars
                 {
                     // The owner gets the old name so it can update whatever refers to this table
                     // by name.
-                    owner.A(this, oldName);
+                    owner.AddResourceItem(this, oldName);
                 }
             }
         }
@@ -206,7 +206,7 @@ namespace Calendars
             if (owner != null)
             {
                 // Any change to an interval also marks the owner as changed.
-                owner.A(Storage.ObjectDefinition.ChangeFlags.EFw);
+                owner.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
             }
         }
 
@@ -466,7 +466,7 @@ namespace Calendars
             Storage.ObjectDefinition owner = this.owner;
             if (owner != null)
             {
-                owner.A(Storage.ObjectDefinition.ChangeFlags.EFw);
+                owner.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
             }
         }
 
@@ -758,7 +758,7 @@ namespace Calendars
 
         private string[] GetUnitNames()
         {
-            return ComponentExtensions.UnitConversions.UnitNames(UnitType.Time, (ICurrencyFilterProvider) this.GetOwner().Eb(), ComponentExtensions.UnitConversions.UnitNameStyle.Default);
+            return ComponentExtensions.UnitConversions.UnitNames(UnitType.Time, (ICurrencyFilterProvider) this.GetOwner().GetCurrencySettings(), ComponentExtensions.UnitConversions.UnitNameStyle.Default);
         }
 
         private const int DefaultIntervalSize = 1;

@@ -43,7 +43,7 @@ internal class ScheduleCollection : BindingList<Experimentation.WorkSchedule>, I
         var newItem = new Experimentation.WorkSchedule(
                 experiment,
                 this,
-                isEditable: true
+                undoable: true
             );
         Add(newItem);
         return newItem;
@@ -55,7 +55,7 @@ internal class ScheduleCollection : BindingList<Experimentation.WorkSchedule>, I
 
         // Day columns must follow the largest Days value, so adding a schedule can add columns.
         this.resizeDayProperties();
-        experiment.onWorkSchedulesListChanged(item, index);
+        experiment.InsertSeriesAt(item, index);
     }
 
     protected override void RemoveItem(int index)
@@ -69,7 +69,7 @@ internal class ScheduleCollection : BindingList<Experimentation.WorkSchedule>, I
         base.RemoveItem(index);
 
         resizeDayProperties();
-        experiment.onWorkSchedulesListChanged(workSchedule);
+        experiment.NotifySeriesRemoved(workSchedule);
     }
 
     protected override void ClearItems()
@@ -82,7 +82,7 @@ internal class ScheduleCollection : BindingList<Experimentation.WorkSchedule>, I
 
         foreach (var workSchedule in workSchedules)
         {
-            experiment.onWorkSchedulesListChanged(workSchedule);
+            experiment.NotifySeriesRemoved(workSchedule);
         }
     }
 
@@ -93,7 +93,7 @@ internal class ScheduleCollection : BindingList<Experimentation.WorkSchedule>, I
         if (!object.ReferenceEquals(oldItem, item))
         {
             this[index] = item;
-            experiment.onWorkScheduleItemSet(index, oldItem, item);
+            experiment.ReplaceSeries(index, oldItem, item);
         }
     }
 
@@ -110,7 +110,7 @@ internal class ScheduleCollection : BindingList<Experimentation.WorkSchedule>, I
         base.OnListChanged(e);
         // Every change, including column add, delete and relabel notices raised here, marks the
         // experiment's schedules as modified.
-        experiment.onExperimentModified(Storage.ObjectDefinition.ChangeFlags.WorkSchedules);
+        experiment.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.WorkSchedules);
     }
 
     #region Days Item Descriptors
@@ -296,7 +296,7 @@ internal class ScheduleCollection : BindingList<Experimentation.WorkSchedule>, I
 
     public IList GetValuesFor(string propertyName, object item)
     {
-        List<string> standardValues = new(this.experiment.GetDayPatterns().GetAll().Select(h => h.Name));
+        List<string> standardValues = new(this.experiment.getExperimentSetup().GetDays().Select(h => h.Name));
         // "(None)" is always the first choice, ahead of the experiment's day pattern names.
         standardValues.Insert(0, "(None)");
         return standardValues;

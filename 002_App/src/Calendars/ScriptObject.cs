@@ -50,7 +50,7 @@ namespace Calendars
         {
             // Debug messages are written only while the context has logging on; Information and
             // higher are always passed to the logger, if there is one.
-            if (GetContext().LogActive() || level > LogLevel.Debug)
+            if (GetContext().GetDebugLogging() || level > LogLevel.Debug)
                 messageLogger?.LogMessage(message);
         }
 
@@ -127,11 +127,11 @@ namespace Calendars
         /// </summary>
         public Dictionary<String, String> GetPropertyBagValues(Bindings.ObjectInstance propertyBagInstance)
         {
-            propertyBagInstance ??= ParentObjDef.localProperties;
+            propertyBagInstance ??= ParentObjDef.RootInstance;
             return GetParameterValues(propertyBagInstance?.propertyGroup != null
-                ? propertyName => propertyBagInstance.propertyGroup.A(property => StringExtensions.IsSameIgnoreCaseAlt(property.Name, propertyName), FactoryFlag.Flag0)?.ejp
+                ? propertyName => propertyBagInstance.propertyGroup.A(property => StringExtensions.IsSameIgnoreCaseAlt(property.Name, propertyName), FactoryFlag.Flag0)?.StringValue
                 : null,
-                ParentObjDef?.Coordinator?.Bk().b());
+                ParentObjDef?.Coordinator?.GetRunSettings().GetTruncateTimeZone());
         }
 
         // IItemDescriptor
@@ -189,7 +189,7 @@ namespace Calendars
             list.Add(new TreeItem(ResourceStrings.InstanceDescriptionPropertyName(), generalItem, Description, string.Empty, PropertyGridFeel.multilineedit, ResourceStrings.InstanceDescriptionPropertyDescription(),
                 new DelegatedProperty<string>(GetDescriptionValue, SetDescriptionValue)));
 
-            TreeItem executionItem = TreeItem.Create("ExecutionSettings", ResourceStrings.cz(), null, null, true);
+            TreeItem executionItem = TreeItem.Create("ExecutionSettings", ResourceStrings.CategoryName_ExecutionSettings, null, null, true);
             list.Add(executionItem);
             // The parameter row shows just the count text; its setter ignores input, and editing
             // happens through the collection opened by the button.
@@ -217,7 +217,7 @@ namespace Calendars
         private protected void NotifyPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-            ParentObjDef?.A(Storage.ObjectDefinition.ChangeFlags.Scripts);
+            ParentObjDef?.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Scripts);
         }
 
         protected internal void NotifyParametersChanged()

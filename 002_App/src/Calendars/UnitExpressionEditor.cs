@@ -103,7 +103,7 @@ namespace Calendars
             // type defaults to code 0.
             if (this.getUnitType.Invoke() == UnitType.Currency)
             {
-                this.unitCode = this.objectDefinition.Eb().CurrencyFilter.DefaultCurrencyCode;
+                this.unitCode = this.objectDefinition.GetCurrencySettings().CurrencyFilter.DefaultCurrencyCode;
                 return;
             }
             this.unitCode = 0;
@@ -163,11 +163,11 @@ namespace Calendars
                 {
                     if (expression == null)
                     {
-                        objectDefinition.B(gridObject, label);
+                        objectDefinition.SetPropertyError(gridObject, label);
                     }
                     else
                     {
-                        objectDefinition.b(gridObject, label);
+                        objectDefinition.ClearPropertyError(gridObject, label);
                     }
                 }
             }
@@ -218,7 +218,7 @@ namespace Calendars
             TreeItem father = parent;
             string value = this.ExpressionText;
             string value2 = this.GetUnitsText();
-            PropertyGridFeel feel = PropertyGridFeel.expression;
+            PropertyGridFeel feel = PropertyGridFeel.editWithAutoComplete;
             string itemDescription = description;
             ExpressionPropertyItem root = new ExpressionPropertyItem(this, new Func<string>(this.GetExpressionText), new Action<string>(this.SetExpressionText), new Func<string>(this.GetErrorText), isEnabled);
             root.SetShowErrors(true);
@@ -306,7 +306,7 @@ namespace Calendars
         {
             get
             {
-                return this.expression?.egM;
+                return this.expression?.ReferencedName;
             }
         }
 
@@ -352,7 +352,7 @@ namespace Calendars
 
         private string[] GetUnitNames()
         {
-            return ComponentExtensions.UnitConversions.UnitNames(this.getUnitType.Invoke(), (ICurrencyFilterProvider)this.objectDefinition.Eb(), ComponentExtensions.UnitConversions.UnitNameStyle.Default);
+            return ComponentExtensions.UnitConversions.UnitNames(this.getUnitType.Invoke(), (ICurrencyFilterProvider)this.objectDefinition.GetCurrencySettings(), ComponentExtensions.UnitConversions.UnitNameStyle.Default);
         }
 
         private bool HasUnitType()

@@ -173,7 +173,7 @@ namespace Calendars
             // ones.
             if (dayPatternReference.GetDefinition() != null)
             {
-                dayPatternReference.GetDefinition().A(Storage.ObjectDefinition.ChangeFlags.EFw);
+                dayPatternReference.GetDefinition().ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
             }
 
             // An empty or whitespace error text marks the property as valid, any other text as an
@@ -182,11 +182,11 @@ namespace Calendars
             {
                 if (string.IsNullOrWhiteSpace(((IDataErrorInfo)this)[propertyName]))
                 {
-                    dayPatternReference.GetDefinition().b(this, propertyName);
+                    dayPatternReference.GetDefinition().ClearPropertyError(this, propertyName);
                 }
                 else
                 {
-                    dayPatternReference.GetDefinition().B(this, propertyName);
+                    dayPatternReference.GetDefinition().SetPropertyError(this, propertyName);
                 }
             }
         }

@@ -90,7 +90,7 @@ internal partial class WorkDayExceptions : BindingList<WorkDayException>, IWorkD
 
     public IList GetValuesFor(string propertyName, object destination)
     {
-        var l = new List<string>(objectDefinition.getExperimentSetup().a().Select(p => p.Name));
+        var l = new List<string>(objectDefinition.getExperimentSetup().GetDays().Select(p => p.Name));
 
         // None is also a valid value to select
         l.Insert(0, "(None)");

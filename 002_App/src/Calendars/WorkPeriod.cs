@@ -332,7 +332,7 @@ namespace Calendars
                     {
                         // The throwing reporter turns evaluation failures into
                         // ReportFailedException, which is caught below and wrapped with context.
-                        result = ( double )valueExpression.GetExpressionValue( tokenRunSpace, objectRunSpace, null, UnitType.None, 0, objectRunSpace?.GetRunContext() .GetTraceContext(),
+                        result = ( double )valueExpression.GetExpressionValue( tokenRunSpace, objectRunSpace, null, UnitType.None, 0, objectRunSpace?.GetRunContext().UnitConversions(),
                             objectRunSpace?.GetRunContext() .IsTraceEnabled() ?? false, new ThrowingReporter() );
                     }
 
@@ -443,7 +443,7 @@ namespace Calendars
                     var result = costMultiplierExpression.StaticValue;
                     if ( double.IsNaN( result ) )
                     {
-                        result = ( double )costMultiplierExpression.GetExpressionValue( tokenRunSpace, objectRunSpace, null, UnitType.None, 0, objectRunSpace?.GetRunContext() .GetTraceContext(),
+                        result = ( double )costMultiplierExpression.GetExpressionValue( tokenRunSpace, objectRunSpace, null, UnitType.None, 0, objectRunSpace?.GetRunContext().UnitConversions(),
                             objectRunSpace?.GetRunContext() .IsTraceEnabled() ?? false, new ThrowingReporter() );
                     }
 
@@ -549,7 +549,7 @@ namespace Calendars
 
             // Every change marks the definition as modified. It also ends keepDuration, whether or
             // not the change was to a time.
-            definition.MarkChanged( ObjectDefinition.ChangeFlags.Modified );
+            definition.ApplyChanges( ObjectDefinition.ChangeFlags.Modified );
             keepDuration = false;
             if ( validate )
             {

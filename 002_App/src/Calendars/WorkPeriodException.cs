@@ -169,7 +169,7 @@ namespace Calendars
                 var result = expression.StaticValue;
                 if ( double.IsNaN( result ) )
                 {
-                    result = ( double )expression.GetExpressionValue( tokenRunSpace, objectRunSpace, null, UnitType.None, 0, objectRunSpace?.GetRunContext().GetTraceContext(),
+                    result = ( double )expression.GetExpressionValue( tokenRunSpace, objectRunSpace, null, UnitType.None, 0, objectRunSpace?.GetRunContext().UnitConversions(),
                         objectRunSpace?.GetRunContext().IsTraceEnabled() ?? false, new ThrowingReporter() );
                 }
 
@@ -245,6 +245,22 @@ namespace Calendars
         public bool IsOwnedBy( Bindings.ObjectDefinition owner )
         {
             return ReferenceEquals( owner, definition );
+        }
+
+        /// <summary>
+        ///     The compiled Value and CostMultiplier expressions that follow changes of the
+        ///     definition they refer to (the model tells them when its members change).
+        /// </summary>
+        internal System.Collections.Generic.IEnumerable<IParentChangeListener> GetParentChangeListeners()
+        {
+            if ( valueExpression is IParentChangeListener valueListener )
+            {
+                yield return valueListener;
+            }
+            if ( costMultiplierExpression is IParentChangeListener costListener )
+            {
+                yield return costListener;
+            }
         }
 
         #endregion

@@ -46,7 +46,7 @@ namespace Constraints
             if (previous != matrix)
             {
                 base[index] = matrix;
-                definition.OnChangeoverMatrixReplaced(index, previous, matrix);
+                definition.ReplacePlacement(index, previous, matrix);
             }
         }
 
@@ -60,7 +60,7 @@ namespace Constraints
         protected override void InsertItem(int index, ChangeoverMatrix matrix)
         {
             base.InsertItem(index, matrix);
-            definition.OnChangeoverMatrixInserted(matrix, index);
+            definition.InsertPlacementAt(matrix, index);
         }
 
         protected override void RemoveItem(int index)
@@ -70,7 +70,7 @@ namespace Constraints
             // removal raises its own.
             OnListChanged(new RowChangedArgs(matrix, index));
             base.RemoveItem(index);
-            definition.OnChangeoverMatrixRemoved(matrix);
+            definition.NotifyPlacementRemoved(matrix);
         }
 
         internal void WriteXml(XmlWriter writer)

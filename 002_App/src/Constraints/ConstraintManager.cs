@@ -100,7 +100,7 @@ namespace Constraints
                     return null;
                 }
             }
-            return ((ElementRunSpace)token).GetRunContext().GetConstraintManagers().Acquire(token, constrainedObject, newConstraintLogicRunSpaces, materialAvailabilityConstraintsRepeatingPropertyInstance);
+            return ((ElementRunSpace)token).GetRunContext().GetConstraintPool().Acquire(token, constrainedObject, newConstraintLogicRunSpaces, materialAvailabilityConstraintsRepeatingPropertyInstance);
         }
 
         public ModelRun GetContext()
@@ -294,7 +294,7 @@ namespace Constraints
 
         internal AllocationGroup CreateComponentGroup(int runIndex, Definitions.TokenRunSpace2 token, ObjectRunSpace parentObject, BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, string lotID)
         {
-            AllocationGroup bomGroupRun = GetContext().GetAllocationGroupPool().Acquire(token, parentObject, billOfMaterialsGroupRunSpace, lotID);
+            AllocationGroup bomGroupRun = GetContext().GetAllocationGroupPool().Rent(token, parentObject, billOfMaterialsGroupRunSpace, lotID);
             componentGroups.Add(runIndex, bomGroupRun);
             return bomGroupRun;
         }
@@ -386,7 +386,7 @@ namespace Constraints
             // cleared, so none are held beyond this run.
             foreach (AllocationGroup bomGroupRun in componentGroups.Values)
             {
-                GetContext().GetAllocationGroupPool().Release(bomGroupRun);
+                GetContext().GetAllocationGroupPool().Return(bomGroupRun);
             }
             componentGroups.Clear();
             SetObjectContext(null);
@@ -652,7 +652,7 @@ namespace Constraints
         {
             // A single seize request is shared by every resource row and created on first use.
             // Each successful row adds one entry, and the latest entry is the one taken below.
-            seizeRequest = seizeRequest ?? GetContext().GetSeizeRequests().Acquire(GetObjectContext(), constrainedObject, (EnumGridProperty)null, (NumericExpression)null, (NumericExpression)null, false);
+            seizeRequest = seizeRequest ?? GetContext().GetSeizeRequestPool().Rent(GetObjectContext(), constrainedObject, (EnumGridProperty)null, (NumericExpression)null, (NumericExpression)null, false);
             if (!seizeRequest.TrySeizeWithProperties(constraintLogicRunSpace, resourceTypePropertyInstance, resourceNamePropertyInstance, resourceListNamePropertyInstance, ElementHandle<EnumGridProperty>.Empty, numberOfResourcesPropertyInstance, unitsPerResourcePropertyInstance, selectionGoalPropertyInstance, selectionValueExpressionPropertyInstance, selectionConditionPropertyInstance, ElementHandle<NumericExpression>.Empty, ElementHandle<EnumGridProperty>.Empty, ElementHandle<NumericExpression>.Empty, ElementHandle<NumericExpression>.Empty, ElementHandle<ElementPropertyInstance>.Empty, ElementHandle<ElementPropertyInstance>.Empty, ElementHandle<EnumGridProperty>.Empty, ElementHandle<ItemSelectionValue>.Empty, ElementHandle<NumericExpression>.Empty, ElementHandle<EnumGridProperty>.Empty, ElementHandle<EnumGridProperty>.Empty, ElementHandle<NumericExpression>.Empty, ElementHandle<ElementPropertyInstance>.Empty, ElementHandle<NumericExpression>.Empty, runIndex, false))
             {
                 return;

@@ -335,7 +335,7 @@ internal class ExecutionQueue : IDisposable
     /// </summary>
     public static void ApplySuspendPolicy(Calendar.DispatchMode phase, ExecutionQueue support, Calendar host, CalendarEvent command)
     {
-        if (phase == Calendar.DispatchMode.Deferred && ((support?.OnOwnerThread() == false) || host.Lifetime.A()))
+        if (phase == Calendar.DispatchMode.Deferred && ((support?.OnOwnerThread() == false) || host.Lifetime.IsActive))
         {
             command.SetLocked(true);
         }

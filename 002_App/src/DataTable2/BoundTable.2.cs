@@ -600,9 +600,9 @@ namespace Tables
                 // data, 3 with data.
                 if (!GridDataExporter.ShouldExportData(ExportReason))
                 {
-                    return new ExportColumnInfo(state.Name, state.DisplayName, dataType, (GridDataExportColumnType)2, Table.GetModel().IsReadOnlyState(state), value, text);
+                    return new ExportColumnInfo(state.Name, state.DisplayName, dataType, (GridDataExportColumnType)2, Table.GetModel().IsKeyState(state), value, text);
                 }
-                return new ExportColumnInfo(state.Name, state.DisplayName, dataType, (GridDataExportColumnType)3, Table.GetModel().IsReadOnlyState(state), value, text);
+                return new ExportColumnInfo(state.Name, state.DisplayName, dataType, (GridDataExportColumnType)3, Table.GetModel().IsKeyState(state), value, text);
             }
         }
 

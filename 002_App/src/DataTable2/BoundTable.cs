@@ -62,7 +62,7 @@ namespace Tables
 						// handling below.
 						if (taskSequenceProperty != null)
 						{
-							ElementRunSpace elementRunSpace = taskSequenceProperty.A(null, runSpace, null);
+							ElementRunSpace elementRunSpace = global::Properties.ElementResolver.ResolveSpecificElementInRunSpace<ElementRunSpace>(runSpace, taskSequenceProperty, runSpace, false, true);
 							elementRunSpace?.tableRowReferences.FormatTable(this, runSpace, (FenceToken)dataRow.Cyu, null);
 							continue;
 						}
@@ -71,7 +71,7 @@ namespace Tables
 						{
 							continue;
 						}
-						ObjectRunSpace objectRunSpace = ent.A(null, runSpace, null);
+						ObjectRunSpace objectRunSpace = global::Properties.ElementResolver.ResolveSpecificElementInRunSpace<ObjectRunSpace>(runSpace, ent, runSpace, false, true);
 						objectRunSpace?.tableRowReferences.FormatTable(this, runSpace, (FenceToken)dataRow.Cyu, null);
 						PopulationAgent agent = objectRunSpace as PopulationAgent;
 						// Only a static population parent also registers every member agent with
@@ -853,7 +853,7 @@ namespace Tables
 
 		private string[] GetIntervalUnitChoices()
 		{
-			return ComponentExtensions.UnitConversions.UnitNames(Dorvetec.DorvetecEnums.UnitType.Time, (ICurrencyFilterProvider)Parent.Eb(), ComponentExtensions.UnitConversions.UnitNameStyle.Default);
+			return ComponentExtensions.UnitConversions.UnitNames(Dorvetec.DorvetecEnums.UnitType.Time, (ICurrencyFilterProvider)Parent.GetCurrencySettings(), ComponentExtensions.UnitConversions.UnitNameStyle.Default);
 		}
 
 		private string GetIntervalProcessName()
@@ -868,12 +868,12 @@ namespace Tables
 
 		private string[] GetKeyColumnNames()
 		{
-			return fieldSet.D();
+			return fieldSet.GetPossibleValues();
 		}
 
 		private string GetKeyColumnLabel()
 		{
-			return fieldSet.F();
+			return fieldSet.ErrorMessage();
 		}
 
 		private bool IsProcessNameVisible()
@@ -995,7 +995,7 @@ namespace Tables
 
 		public int ResolveValue(ObjectRunSpace runSpace, StateVariableDefinition state, ExpressionValue value)
 		{
-			return runSpace.Behaviors[GetBuildState()].A(state, value);
+			return runSpace.Behaviors[GetBuildState()].FindValueIndex(state, value);
 		}
 
 		internal static IEnumerable<object> EnumerateRows(List<List<object>> sourceLists)

@@ -549,14 +549,14 @@ namespace DataTable2
 				foreach (TableReference reference3 in tableRows) {
 					// includeTableRows picks whether inherited values are shown or only the row's
 					// own values.
-					reference3.AsTable().GetTableInfo().BuildPropertyItems(itemlist, propertyBagDefinition, reference3.Count(), EntityName, includeTableRows ? TableBinder.ValueKind.IncludeInherited : TableBinder.ValueKind.OwnOnly, ref order);
+					reference3.AsTable().GetTableInfo().BuildPropertyItems(itemlist, propertyBagDefinition, reference3.Count(), EntityName, includeTableRows ? TableBinder.ValueKind.Interactive : TableBinder.ValueKind.Plan, ref order);
 				}
 			}
 			if (definition != null) {
 				RunSpaceTableCache tableRowSetForField2 = definition.GetScheduleHelper().CreateTableRunSpace(TransporterName);
 				if (tableRowSetForField2.CollectEntries() != null) {
 					foreach (TableReference reference4 in tableRowSetForField2.CollectEntries()) {
-						reference4.AsTable().GetTableInfo().BuildPropertyItems(itemlist, propertyBagDefinition, reference4.Count(), TransporterName, includeTableRows ? TableBinder.ValueKind.IncludeInherited : TableBinder.ValueKind.OwnOnly, ref order);
+						reference4.AsTable().GetTableInfo().BuildPropertyItems(itemlist, propertyBagDefinition, reference4.Count(), TransporterName, includeTableRows ? TableBinder.ValueKind.Interactive : TableBinder.ValueKind.Plan, ref order);
 					}
 				}
 			}

@@ -86,7 +86,7 @@ namespace Decorations
 
       internal bool ApplyOffset (int index, Vector3 offset, ModeKind mode)
       {
-         if (mode == ModeKind.Default)
+         if (mode == ModeKind.Hidden)
          {
             // Undo the shape's yaw so the drag is measured along its own width (x) and length (z)
             // axes.

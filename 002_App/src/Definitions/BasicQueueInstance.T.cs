@@ -127,7 +127,7 @@ internal class QueueState<X> : EntityKind
             {
                 // Row references go to the context only when the run uses them and a token is
                 // present.
-                using var context = Owner.GetRunContext().RunSpacePool().Acquire(associatedObjectRunSpace, (ElementRunSpace)(Owner.ParentOverride ?? Owner.DataSourceParent),
+                using var context = Owner.GetRunContext().GetTokenRunSpacePool().Acquire(associatedObjectRunSpace, (ElementRunSpace)(Owner.ParentOverride ?? Owner.DataSourceParent),
                         Owner.ParentRunSpace, Owner.GetRunContext().UsesRowReferences() ? (tokenRunSpace != null ? tokenRunSpace.tableRowReferences : null) : null);
                 return (double)rankingExpressionPropertyInstance.Evaluate(context, Owner.ParentRunSpace);
             }

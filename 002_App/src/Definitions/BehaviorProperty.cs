@@ -138,17 +138,17 @@ namespace Definitions
       {
          if (updateReferenceToListFromListNameIfPossible(_listName ?? DefaultValue) != null)
          {
-            PropertyGroups.Update(this);
+            Group.Update(this);
          }
-         if (PropertyBus != null)
+         if (OwningModel != null)
          {
             // An unresolved name is reported as OnNameChanging, and OnNameChanged is not raised.
             if (GetListError() != null)
             {
-               PropertyBus.OnNameChanging(this, global::Localization.ResourceStrings.ListNameProperty());
+               OwningModel.OnNameChanging(this, global::Localization.ResourceStrings.ListNameProperty());
                return;
             }
-            PropertyBus.OnNameChanged(this, global::Localization.ResourceStrings.ListNameProperty());
+            OwningModel.OnNameChanged(this, global::Localization.ResourceStrings.ListNameProperty());
          }
       }
 
@@ -161,7 +161,7 @@ namespace Definitions
          // Cleared first, so a failed lookup leaves the reference null instead of pointing at the
          // old list.
          _referenceToList = null;
-         Storage.ObjectDefinition propBus = PropertyBus;
+         Storage.ObjectDefinition propBus = OwningModel;
          // Without a property bus the reference stays null and captions are left as they were.
          if (propBus != null)
          {
@@ -206,7 +206,7 @@ namespace Definitions
       {
          AddGridPropertyItems(gridItemList, context);
 
-         PropertyGrid.TreeItem dataCat = gridItemList.FindOrAdd(global::Localization.ResourceStrings.DataCategoryName());
+         PropertyGrid.TreeItem dataCat = gridItemList.FindOrAdd(global::Localization.ResourceStrings.CategoryName_Data);
 
          // Then the actual ListName.
          gridItemList.Add(
@@ -247,7 +247,7 @@ namespace Definitions
          //
 
          System.Collections.Generic.List<string> r = new System.Collections.Generic.List<string>();
-         Storage.ObjectDefinition propBus = PropertyBus;
+         Storage.ObjectDefinition propBus = OwningModel;
          if (propBus != null)
          {
             foreach (ModelElements.ObjectList l in propBus.GetProcessHelper())

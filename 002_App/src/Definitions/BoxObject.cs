@@ -17,11 +17,11 @@ namespace Definitions
 		{
 			get
 			{
-				return this.ParameterValues[0];
+				return this.initialValues[0];
 			}
 			set
 			{
-				this.ParameterValues[0] = value;
+				this.initialValues[0] = value;
 			}
 		}
 
@@ -30,11 +30,11 @@ namespace Definitions
 		{
 			get
 			{
-				return this.ParameterValues[1];
+				return this.initialValues[1];
 			}
 			set
 			{
-				this.ParameterValues[1] = value;
+				this.initialValues[1] = value;
 			}
 		}
 
@@ -43,11 +43,11 @@ namespace Definitions
 		{
 			get
 			{
-				return this.ParameterValues[2];
+				return this.initialValues[2];
 			}
 			set
 			{
-				this.ParameterValues[2] = value;
+				this.initialValues[2] = value;
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace Definitions
 		{
 			// The rates are always read-only. Length is read-only too when the owner is a link
 			// element.
-			return (index == 0 && this.OwnerReference != null && this.OwnerReference.Target != null && this.OwnerReference.Target is Nodes.LinkElement) || index == 3 || index == 4 || index == 5;
+			return (index == 0 && this.OwnerReference != null && this.OwnerReference.Model != null && this.OwnerReference.Model is Nodes.LinkElement) || index == 3 || index == 4 || index == 5;
 		}
 
 		public override Bindings.StateVariable2 CreateInstance(Properties.StateTableList stateTables)

@@ -91,7 +91,7 @@ namespace Tables
 		public override TreeItemList GetGridPropertyItemList(TreeItemList list, Bindings.ObjectDefinition definition)
 		{
 			base.GetGridPropertyItemList(list, definition);
-			TreeItem parentItem = list.FindOrAdd(ResourceStrings.df());
+			TreeItem parentItem = list.FindOrAdd(ResourceStrings.CategoryName_Value);
 			// Drops the inherited initial-value item so the string-valued one below replaces it
 			// rather than appearing twice.
 			list.RemoveAll((TreeItem item) => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(item.DisplayName, ResourceStrings.StatePropertyNameInitialStateValue()));
@@ -205,24 +205,24 @@ namespace Descriptors
 
 		public string GetCurrentValue()
 		{
-			return DsZ;
+			return StoredValue;
 		}
 
 		public void SetCurrentValue(string value)
 		{
-			DsZ = value;
+			StoredValue = value;
 			NotifyChange(StateInstance.ChangeKind.None, -1);
 		}
 
 		public override object TableValue(IStatisticsSettings settings)
 		{
 			// A null value appears in the table as an empty string.
-			return DsZ ?? string.Empty;
+			return StoredValue ?? string.Empty;
 		}
 
 		public override void SetTableValue(object value, IStatisticsSettings settings)
 		{
-			DsZ = (string)value;
+			StoredValue = (string)value;
 		}
 
 		public override ExpressionResultType ExpressionType => ExpressionResultType.String;
@@ -243,7 +243,7 @@ namespace Descriptors
 			{
 				return value;
 			}
-			PropertyInstance referenced = property.A((ExecutionContext)null, owner, -1, true, false);
+			PropertyInstance referenced = property.A((Calendars.ExecutionContext)null, owner, -1, true, false);
 			if (referenced != null)
 			{
 				return new ExpressionValue(referenced.ejL);
@@ -253,12 +253,12 @@ namespace Descriptors
 
 		protected override ExpressionValue GetRepeatGroupValueForArrayInitialization(ElementHandle<PropertyInstance> prop, int index, ObjectRunSpace owner)
 		{
-			ExpressionValue value = (ExpressionValue)prop.Resolve((ExecutionContext)null, owner, index);
+			ExpressionValue value = (ExpressionValue)prop.Resolve((Calendars.ExecutionContext)null, owner, index);
 			if (value.ResultType == ExpressionResultType.String)
 			{
 				return value;
 			}
-			string text = prop.ResolveText((ExecutionContext)null, owner, index, true, false);
+			string text = prop.ResolveText((Calendars.ExecutionContext)null, owner, index, true, false);
 			if (text != null)
 			{
 				return new ExpressionValue(text);
@@ -302,8 +302,8 @@ namespace Bindings
 			AllowNew = true;
 			AllowRemove = true;
 			AllowEdit = true;
-			table = this.keyProperty.ejh;
-			rows = table.GetTableInfo().d();
+			table = this.keyProperty.OwnerTable;
+			rows = table.GetTableInfo().Rows;
 			Populate();
 			rows.ListChanged += OnRowsListChanged;
 			rows.RowRemoved += OnRowRemoved;
@@ -318,7 +318,7 @@ namespace Bindings
 			AllowRemove = false;
 			AllowEdit = false;
 			table = this.indexProperty.GetOwner();
-			rows = table.GetTableInfo().d();
+			rows = table.GetTableInfo().Rows;
 			Populate();
 			rows.ListChanged += OnRowsListChanged;
 			rows.RowRemoved += OnRowRemoved;
@@ -608,7 +608,7 @@ namespace Descriptors
 			BoundTable table = Table;
 			if (table != null)
 			{
-				return ((ITypedList)table.GetTableInfo().d()).GetItemProperties(null);
+				return ((ITypedList)table.GetTableInfo().Rows).GetItemProperties(null);
 			}
 			return null;
 		}
@@ -648,7 +648,7 @@ namespace Bindings
 		/// showKeySuffix is set.
 		/// </summary>
 		public TableListDescriptor(TableKeyProperty keyProperty, bool includeKeyInName, bool showKeySuffix)
-			: base(CombineName((keyProperty == null) ? string.Empty : (keyProperty.ejh?.Name ?? string.Empty), includeKeyInName ? ((keyProperty != null) ? keyProperty.Name : null) : null), showKeySuffix ? ((keyProperty != null) ? keyProperty.Name : null) : null)
+			: base(CombineName((keyProperty == null) ? string.Empty : (keyProperty.OwnerTable?.Name ?? string.Empty), includeKeyInName ? ((keyProperty != null) ? keyProperty.Name : null) : null), showKeySuffix ? ((keyProperty != null) ? keyProperty.Name : null) : null)
 		{
 			this.keyProperty = keyProperty;
 		}
@@ -667,7 +667,7 @@ namespace Bindings
 			return view.GetCellView(row, keyProperty);
 		}
 
-		public override BoundTable Table => keyProperty.ejh;
+		public override BoundTable Table => keyProperty.OwnerTable;
 	}
 
 	internal abstract class ViewListDescriptor : ChildListDescriptor
@@ -928,7 +928,7 @@ namespace Descriptors
 		public override object GetValue(object component)
 		{
 			TableRow row = component as TableRow;
-			TableDefinition definition = ((row.CyT as TableViewModel).CyE as TableDefinition);
+			TableDefinition definition = ((row.CyT as TableViewModel).definition as TableDefinition);
 			return ApplyUnitConversion(GetValueFrom(definition, row.Cyu, variable));
 		}
 

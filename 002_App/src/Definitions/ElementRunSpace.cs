@@ -16,7 +16,7 @@ namespace Definitions
         /// <summary>
         /// The name comes from the table's owning element, resolved against this parent run space.
         /// </summary>
-        public override string HierarchicalName => (ElementDefinition.Definition as TableStateDefinition).GetParentElement().GetElementData().GetHierarchicalName(ParentRunSpace, this);
+        public override string HierarchicalName => (ElementDefinition.Definition as TableStateDefinition).GetParentElement().GetOutputTable().GetHierarchicalName(ParentRunSpace, this);
 
         internal void MergeFrom(ElementRunSpace other)
         {

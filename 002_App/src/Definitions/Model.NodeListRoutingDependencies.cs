@@ -56,7 +56,7 @@ namespace Definitions
         {
             get
             {
-                return NodeObject.GetOrCreate(Context);
+                return NodeObject.GetOrCreate(Services);
             }
         }
 

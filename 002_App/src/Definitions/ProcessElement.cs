@@ -305,7 +305,7 @@ namespace Definitions
             }
             if (this.Parent != null)
             {
-                this.Parent.A(Storage.ObjectDefinition.ChangeFlags.EFw);
+                this.Parent.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
             }
         }
 
@@ -437,7 +437,7 @@ namespace Definitions
             // Notify server of new object instance
             if (this.Parent != null)
             {
-                this.Parent.A(step);
+                this.Parent.RaiseItemAdded(step);
             }
 
             return step;
@@ -716,7 +716,7 @@ namespace Definitions
 
             if (this.Parent != null)
             {
-                this.Parent.a(step);
+                this.Parent.RaiseItemRemoved(step);
             }
 
             this.SetExcludedFromLimits(false);
@@ -1122,7 +1122,7 @@ namespace Definitions
                 {
                     // The name is looked up only when there is a parent; without a valid name, no
                     // interface attribute is written.
-                    ipName = Storage.ObjectDefinition.A(this.objectClass, this.interfaceProcessIndex);
+                    ipName = Storage.ObjectDefinition.GetProcessName(this.objectClass, this.interfaceProcessIndex);
                 }
 
                 // Only write out the setting if we are connected to a valid process
@@ -1328,7 +1328,7 @@ namespace Definitions
             var suffix = 1;
             // Tries name, then name_1, name_2 and so on until no process in the space has that
             // name. For example, with "P" and "P_1" both taken, the result is "P_2".
-            while (processSpace.dmw.Find(new System.Predicate<ProcessElement>(filter.HasName)) != null)
+            while (processSpace.Processes.Find(new System.Predicate<ProcessElement>(filter.HasName)) != null)
             {
                 filter.Name = name + "_" + suffix.ToString();
                 suffix++;
@@ -1366,10 +1366,10 @@ namespace Definitions
                             // into the space only after its contents have loaded.
                             if (overrideFlag.Value)
                             {
-                                var existingProcess = processSpace.dmw.Find(new Predicate<ProcessElement>(filter.HasInstanceName));
+                                var existingProcess = processSpace.Processes.Find(new Predicate<ProcessElement>(filter.HasInstanceName));
                                 if (existingProcess != null)
                                 {
-                                    process = processSpace.a(existingProcess, false);
+                                    process = processSpace.DetachProcess(existingProcess, false);
                                     replacedProcess = existingProcess;
                                 }
                             }
@@ -1382,10 +1382,10 @@ namespace Definitions
                                     Dorvetec.ObjectClass processObjectClass;
                                     if (Enum.TryParse(splitName[0], out processObjectClass))
                                     {
-                                        var processIndex = Storage.ObjectDefinition.A(processObjectClass, splitName[1]);
+                                        var processIndex = Storage.ObjectDefinition.GetProcessIndex(processObjectClass, splitName[1]);
                                         if (processIndex != -1)
                                         {
-                                            process = processSpace.b(processObjectClass, processIndex);
+                                            process = processSpace.GetProcessElement(processObjectClass, processIndex);
                                         }
                                     }
                                 }
@@ -1396,7 +1396,7 @@ namespace Definitions
                         // the space.
                         if (process == null)
                         {
-                            process = processSpace.DD();
+                            process = processSpace.AddDefaultProcess();
                         }
 
                         if (filter.Name != null && !StringExtensions.IsSameIgnoreCaseAlt(process.InstanceName, filter.Name))
@@ -1406,7 +1406,7 @@ namespace Definitions
                         process.ReadProcessXml(reader, context); // load contents
                         if (replacedProcess != null)
                         {
-                            processSpace.B(replacedProcess, process);
+                            processSpace.RaiseRouted(replacedProcess, process);
                         }
                     }
                 }
@@ -1490,7 +1490,7 @@ namespace Definitions
         private String[] GetProcessCategories()
         {
             var categories = new Dictionary<string, string>();
-            foreach (ProcessElement process in this.Parent.dmw)
+            foreach (ProcessElement process in this.Parent.Processes)
             {
                 if (!string.IsNullOrEmpty(process.ProcessCategory))
                 {
@@ -1582,8 +1582,8 @@ namespace Definitions
         private Boolean IsBaseProcessInUse()
         {
             if (this.isOverride
-                && this.Parent.dmZ != null
-                && this.Parent.dmZ.dmw[this.RunSpaceIndex].IsInUse())
+                && this.Parent.ParentFacility != null
+                && this.Parent.ParentFacility.dmw[this.RunSpaceIndex].IsInUse())
             {
                 return true;
             }
@@ -1860,7 +1860,7 @@ namespace Definitions
                 // Notify server of new object instance
                 if (this.process.Parent != null)
                 {
-                    this.process.Parent.A(this.step);
+                    this.process.Parent.RaiseItemAdded(this.step);
                 }
             }
         }

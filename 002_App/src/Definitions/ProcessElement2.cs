@@ -33,7 +33,7 @@ namespace Definitions
         {
             SetDescription(ResourceStrings.ElementDescriptionProcess);
 
-            var triggeringEvent = new StringProperty("TriggeringEventName")
+            var triggeringEvent = new LogExpressions.StringProperty("TriggeringEventName")
             {
                 DisplayName = ResourceStrings.ProcessTriggeringEventNameDisplayName(),
                 Description = ResourceStrings.ProcessTriggeringEventNameDescription(),
@@ -55,7 +55,7 @@ namespace Definitions
             };
 
 
-            var tokenClassName = new TokenClassPropertyDefinition("TokenClassName")
+            var tokenClassName = new DataTable2.TokenClassPropertyDefinition("TokenClassName")
             {
                 DisplayName = ResourceStrings.ProcessTokenClassNameDisplayName(),
                 Description = ResourceStrings.ProcessTokenClassNameDescription(),
@@ -202,9 +202,9 @@ namespace Definitions
             // ReturnValue starts at 1 until the process assigns one.
             var stateVariableReturnValue = new StateVariableDefinition("ReturnValue", false, false) { Description = ResourceStrings.ProcessReturnValueDescription(), CurrentValue = 1D };
 
-            GetStates().Add(traceFlag);
-            GetStates().Add(stateVariableEnabled);
-            GetStates().Add(stateVariableReturnValue);
+            GetStates().AppendState(traceFlag);
+            GetStates().AppendState(stateVariableEnabled);
+            GetStates().AppendState(stateVariableReturnValue);
         }
 
         public override ObjectInstance CreateInstance(string name) => new ProcessElement(name, Dorvetec.DorvetecEnums.ElementScope.Private, Context);

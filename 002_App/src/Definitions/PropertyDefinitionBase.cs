@@ -43,7 +43,7 @@ namespace Definitions
       {
         // Without an additional bag the category stays null and values are looked up with a null
         // context.
-        categoryNeeded = additionalBag.GetPropertyGroupDefinition( PropertyGroups.RulePropertyID );
+        categoryNeeded = additionalBag.GetPropertyGroupDefinition( Group.RulePropertyID );
       }
 
       // Gets the full list of sub-entries
@@ -222,7 +222,7 @@ namespace Definitions
       // also attempt to read any "default dynamic property value" entries that we may have written
       var list = GetDefaultValues();
       // The values are read into the existing list, so entries add to whatever it already holds.
-      if (list.ReadXml( reader, symbolList, this, PropertyGroups ))
+      if (list.ReadXml( reader, symbolList, this, Group ))
         return true;
 
       return false;

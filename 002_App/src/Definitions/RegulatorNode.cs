@@ -173,13 +173,13 @@ namespace Definitions {
                 return existing;
             }
             TravelingEntity source = request.GetEntity();
-            TravelingEntity created = ((PopulationAgent)template).GetDisplayPath().A((TokenRunSpace2)null, source.CurrentFacilityRunSpace, source.Location, source.tableRowReferences, Dorvetec.ObjectCreationReason.RegulatorElement) as TravelingEntity;
+            TravelingEntity created = ((PopulationAgent)template).GetDisplayPath().CreateObject((TokenRunSpace2)null, source.CurrentFacilityRunSpace, source.Location, source.tableRowReferences, Dorvetec.ObjectCreationReason.RegulatorElement) as TravelingEntity;
             created.SetHidden(true);
             created.SetStandingOnLink(true);
             created.CopyFrom(source);
             // A source without length on a tail link passes its size length to the copy.
-            if (source.GetTailLink() != null && ((ObjectRunSpace)source).GetQualifiedName().M() == 0d && ((ObjectRunSpace)source).SizeLength() > 0d) {
-                ((ObjectRunSpace)created).GetQualifiedName().A(((ObjectRunSpace)source).SizeLength());
+            if (source.GetTailLink() != null && ((ObjectRunSpace)source).GetQualifiedName().Length() == 0d && ((ObjectRunSpace)source).SizeLength() > 0d) {
+                ((ObjectRunSpace)created).GetQualifiedName().SetLength(((ObjectRunSpace)source).SizeLength());
             }
             created.CurrentNode = source.CurrentNode;
             created.DestinationNode = source.DestinationNode;
@@ -190,10 +190,10 @@ namespace Definitions {
                 if (entityHeight <= 0d) {
                     entityHeight = 1d;
                 }
-                ((ObjectRunSpace)created).GetQualifiedName().A(0d, entityHeight, 1d);
+                ((ObjectRunSpace)created).GetQualifiedName().SetSize(0d, entityHeight, 1d);
             }
             if (limitVolume) {
-                ((ObjectRunSpace)created).GetQualifiedName().A((created.ElementDefinition as VolumeElement).Cq());
+                ((ObjectRunSpace)created).GetQualifiedName().UpdateFrom((created.ElementDefinition as VolumeElement).Cq());
             }
             created.MovementState().a(0d, 0d);
             ((PopulationAgent)created).ShouldReportStatistics().D(0d);
@@ -226,7 +226,7 @@ namespace Definitions {
 
         private CalendarEvent AllocationUpdateEvent() {
             if (allocationUpdateEvent == null) {
-                allocationUpdateEvent = GetModelContext().Pool().A();
+                allocationUpdateEvent = GetModelContext().Pool().Rent();
                 allocationUpdateEvent.SetActive(false);
                 allocationUpdateEvent.SetCallback(new TableRowHandler(OnAllocationUpdate));
             }
@@ -250,7 +250,7 @@ namespace Definitions {
 
         private CalendarEvent RetryOutflowsEvent() {
             if (retryOutflowsEvent == null) {
-                retryOutflowsEvent = GetModelContext().Pool().A();
+                retryOutflowsEvent = GetModelContext().Pool().Rent();
                 retryOutflowsEvent.SetActive(false);
                 retryOutflowsEvent.SetCallback(new TableRowHandler(OnRetryOutflows));
             }
@@ -607,7 +607,7 @@ namespace Definitions {
         }
 
         private void OnFinishTransfer(CalendarEvent calendarEvent) {
-            ProfilerHost.ProfilerScope? profilerScope = GetRunContext().ExpressionObserverAccessor()?.a(string.Concat(HierarchicalName, " (FinishTransferThroughRegulator Event)"), (object)ElementDefinition);
+            ProfilerHost.ProfilerScope? profilerScope = GetRunContext().ExpressionObserverAccessor()?.BeginScope(string.Concat(HierarchicalName, " (FinishTransferThroughRegulator Event)"), (object)ElementDefinition);
             try {
                 FinishNewRequests(null);
             } finally {
@@ -826,10 +826,10 @@ namespace Definitions {
             if (entity.MovementState().j() == 0d && entity.HasPrimaryInlet() && !entity.IsIdleEmpty() && !entity.IsTracked()) {
                 switch (flowRateUnitType) {
                 case Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate:
-                    rate = entity.GetTotalFlowRate();
+                    rate = entity.GetVolumeOfInlets();
                     break;
                 case Dorvetec.DorvetecEnums.FlowRateUnitType.WeightFlowRate:
-                    rate = entity.GetTotalWeight();
+                    rate = entity.GetWeightOfInlets();
                     break;
                 }
             }
@@ -1035,7 +1035,7 @@ namespace Definitions {
         }
 
         private double EvaluateMergeProportion(TransferRequest request) {
-            using (PooledRunSpace context = GetRunContext().an().A((ObjectRunSpace)request.GetEntity(), (ElementRunSpace)ParentRunSpace, ParentRunSpace, (RunSpaceTableCache)null)) {
+            using (DataTable2.PooledRunSpace context = GetRunContext().GetTokenRunSpacePool().A((ObjectRunSpace)request.GetEntity(), (ElementRunSpace)ParentRunSpace, ParentRunSpace, (RunSpaceTableCache)null)) {
                 double proportion = (double)regulatorDefinition.GetFlowMergeProportionExpression().F(context, ParentRunSpace);
                 if (double.IsNaN(proportion) || double.IsInfinity(proportion)) {
                     ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorRegulatorInvalidMergeProportionValue(), proportion, regulatorDefinition.GetFlowMergeProportionExpression().GetHierarchicalName()));
@@ -1676,12 +1676,12 @@ namespace Definitions {
         private void UpdateStatistics() {
             double volumeRate = GetVolumeFlowRate();
             double weightRate = GetWeightFlowRate();
-            FlowRateStatistic().a(volumeRate);
-            SecondaryFlowRateStatistic().a(weightRate);
+            FlowRateStatistic().StartValue = volumeRate;
+            SecondaryFlowRateStatistic().StartValue = weightRate;
             // The volume statistics are the flow statistics multiplied by the output yield factor,
             // so they report output while the flow statistics report input.
-            VolumeStatistic().a(volumeRate * outputYieldFactor);
-            SecondaryVolumeStatistic().a(weightRate * outputYieldFactor);
+            VolumeStatistic().StartValue = volumeRate * outputYieldFactor;
+            SecondaryVolumeStatistic().StartValue = weightRate * outputYieldFactor;
         }
 
         private TravelingEntity FirstOutflowEntity() {
@@ -1700,7 +1700,7 @@ namespace Definitions {
             double rate = Math.Min(CurrentFlowRate(), OutflowRate());
             if (flowRateUnitType == Dorvetec.DorvetecEnums.FlowRateUnitType.WeightFlowRate) {
                 TravelingEntity entity = FirstOutflowEntity();
-                double density = entity != null ? entity.br() : 1d;
+                double density = entity != null ? entity.GetDensity() : 1d;
                 rate /= density;
             }
             return rate;
@@ -1710,7 +1710,7 @@ namespace Definitions {
             double rate = Math.Min(CurrentFlowRate(), OutflowRate());
             if (flowRateUnitType == Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate) {
                 TravelingEntity entity = FirstOutflowEntity();
-                double density = entity != null ? entity.br() : 1d;
+                double density = entity != null ? entity.GetDensity() : 1d;
                 rate *= density;
             }
             return rate;
@@ -1798,7 +1798,7 @@ namespace Definitions {
 
         private void SetStarvationCheckPending(bool pending) {
             if (pending && !starvationCheckPending) {
-                CalendarEvent checkEvent = GetModelContext().Pool().A();
+                CalendarEvent checkEvent = GetModelContext().Pool().Rent();
                 checkEvent.SetPayload(this);
                 checkEvent.SetCallback(starvationCheckCallback);
                 GetModelContext().ScheduleShiftedNormal(checkEvent, Calendar.ShiftMode.Before);
@@ -1874,7 +1874,7 @@ namespace Definitions {
 
         private void OnMaximumFlowRateChanged(StateInstance state) {
             if (double.IsNaN(MaxFlowRateInput().GetValue()) || MaxFlowRateInput().GetValue() < 0d) {
-                ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.LX(), GetRunContext().A(MaxFlowRateInput().GetValue(), flowRateUnitType).ToString(), GetRunContext().EndConstraintRecord(flowRateUnitType), string.Concat(HierarchicalName, ".CurrentMaximumFlowRate")));
+                ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.LX(), GetRunContext().ScaleToDisplayUnits(MaxFlowRateInput().GetValue(), (Dorvetec.DorvetecEnums.UnitType)flowRateUnitType).ToString(), GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)flowRateUnitType), string.Concat(HierarchicalName, ".CurrentMaximumFlowRate")));
             }
             if (MaxFlowRateInput().GetValue() == maximumFlowRate) {
                 return;
@@ -2113,7 +2113,7 @@ namespace Definitions {
                     double volume = 0d;
                     double weight = 0d;
                     TravelingEntity first = FirstOutflowEntity();
-                    double density = first != null ? first.br() : 1d;
+                    double density = first != null ? first.GetDensity() : 1d;
                     switch (flowRateUnitType) {
                     case Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate:
                         inflow.Request.GetEntity().DrainVolume(amount, out volume);
@@ -2134,13 +2134,13 @@ namespace Definitions {
                 // Statistics grow only when something was drained, and true means some flow moved.
                 if (flowRateAccumulated > 0d || volumeAccumulated > 0d) {
                     CostValues flowRateStatistic = FlowRateStatistic();
-                    flowRateStatistic.A(flowRateStatistic.j() + flowRateAccumulated);
+                    flowRateStatistic.SetValueAtNow(flowRateStatistic.Value + flowRateAccumulated);
                     CostValues secondaryFlowRateStatistic = SecondaryFlowRateStatistic();
-                    secondaryFlowRateStatistic.A(secondaryFlowRateStatistic.j() + volumeAccumulated);
+                    secondaryFlowRateStatistic.SetValueAtNow(secondaryFlowRateStatistic.Value + volumeAccumulated);
                     CostValues volumeStatistic = VolumeStatistic();
-                    volumeStatistic.A(volumeStatistic.j() + flowRateAccumulated * outputYieldFactor);
+                    volumeStatistic.SetValueAtNow(volumeStatistic.Value + flowRateAccumulated * outputYieldFactor);
                     CostValues secondaryVolumeStatistic = SecondaryVolumeStatistic();
-                    secondaryVolumeStatistic.A(secondaryVolumeStatistic.j() + volumeAccumulated * outputYieldFactor);
+                    secondaryVolumeStatistic.SetValueAtNow(secondaryVolumeStatistic.Value + volumeAccumulated * outputYieldFactor);
                     return true;
                 }
             }
@@ -2148,19 +2148,19 @@ namespace Definitions {
         }
 
         public double FlowRateStatisticChange() {
-            return FlowRateStatistic().j() - flowRateBaseline;
+            return FlowRateStatistic().Value - flowRateBaseline;
         }
 
         public double VolumeStatisticChange() {
-            return VolumeStatistic().j() - volumeBaseline;
+            return VolumeStatistic().Value - volumeBaseline;
         }
 
         public double SecondaryFlowRateChange() {
-            return SecondaryFlowRateStatistic().j() - secondaryFlowRateBaseline;
+            return SecondaryFlowRateStatistic().Value - secondaryFlowRateBaseline;
         }
 
         public double SecondaryVolumeChange() {
-            return SecondaryVolumeStatistic().j() - secondaryVolumeBaseline;
+            return SecondaryVolumeStatistic().Value - secondaryVolumeBaseline;
         }
 
         public override void GetReportedStatistics(IStatisticsArchive archive) {
@@ -2190,10 +2190,10 @@ namespace Definitions {
             }
             if (resetStatistics) {
                 // Reset stores baselines, so reports show only the change since that point.
-                flowRateBaseline = FlowRateStatistic().j();
-                volumeBaseline = VolumeStatistic().j();
-                secondaryFlowRateBaseline = SecondaryFlowRateStatistic().j();
-                secondaryVolumeBaseline = SecondaryVolumeStatistic().j();
+                flowRateBaseline = FlowRateStatistic().Value;
+                volumeBaseline = VolumeStatistic().Value;
+                secondaryFlowRateBaseline = SecondaryFlowRateStatistic().Value;
+                secondaryVolumeBaseline = SecondaryVolumeStatistic().Value;
             }
         }
 
@@ -2252,7 +2252,7 @@ namespace Definitions {
         }
 
         private void OnAllocationUpdate(CalendarEvent calendarEvent) {
-            ProfilerHost.ProfilerScope? profilerScope = GetRunContext().ExpressionObserverAccessor()?.a(string.Concat(HierarchicalName, " (AllocatedOutboundStarvationsAndUpdateCurrentFlowRateItem Event)"), (object)ElementDefinition);
+            ProfilerHost.ProfilerScope? profilerScope = GetRunContext().ExpressionObserverAccessor()?.BeginScope(string.Concat(HierarchicalName, " (AllocatedOutboundStarvationsAndUpdateCurrentFlowRateItem Event)"), (object)ElementDefinition);
             try {
                 using (allocationUpdateNesting.CreateScope()) {
                     UpdateFlowRates(DispatchFlags.Dispatch);
@@ -2398,16 +2398,16 @@ namespace Definitions {
             }
 
             private void OnDestroyEntityCheck(CalendarEvent calendarEvent) {
-                ProfilerHost.ProfilerScope? profilerScope = Owner.GetRunContext().ExpressionObserverAccessor()?.a(string.Concat(Owner.HierarchicalName, " (DoDestroyEntityCheck Event)"), (object)Owner.ElementDefinition);
+                ProfilerHost.ProfilerScope? profilerScope = Owner.GetRunContext().ExpressionObserverAccessor()?.BeginScope(string.Concat(Owner.HierarchicalName, " (DoDestroyEntityCheck Event)"), (object)Owner.ElementDefinition);
                 try {
                     if (destroyCheckPending) {
                         TravelingEntity target = calendarEvent.Payload() as TravelingEntity;
                         // An entity is destroyed only when it has stopped and carries no load. It
                         // must also be tracked, or still be on its own non-ending link with
                         // statistics enabled.
-                        if (entity != null && (object)entity == (object)target && entity.MovementState().j() == 0d && entity.GetTotalBaseLoad() == 0d) {
+                        if (entity != null && (object)entity == (object)target && entity.MovementState().j() == 0d && entity.GetVolume() == 0d) {
                             if (entity.IsTracked() || link != null && !link.IsEnding() && (object)entity.GetTailLink() == (object)link && ((PopulationAgent)entity).ShouldReportStatistics().j() != 0d) {
-                                ((PopulationAgent)entity).GetDisplayPath().A((PopulationAgent)entity, (TokenRunSpace2)null, true);
+                                ((PopulationAgent)entity).GetDisplayPath().DestroyObject((PopulationAgent)entity, (TokenRunSpace2)null, true);
                             }
                         }
                         destroyCheckPending = false;

@@ -28,7 +28,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
     }
     public override Properties2.PropertyInstance CreateInstance(Bindings.TableRow definingReplication)
     {
-        return new ConnectionArgument(this, definingReplication);
+        return new ModelElements.ConnectionArgument(this, definingReplication);
     }
     #region IGridObjectDefinition Methods
     public override string GetGridObjectClassName()
@@ -146,7 +146,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
         Bindings.ContextFlags localPropertyBag = null;
         if (propertyBagDefinition!= null)
         {
-            localPropertyBag = propertyBagDefinition.GetPropertyGroupDefinition(PropertyGroups.DefaultIndices);
+            localPropertyBag = propertyBagDefinition.GetPropertyGroupDefinition(Group.DefaultIndices);
         }
 
         var indexDefaultDimPF = new PropertyGrid.TreeItem(
@@ -259,7 +259,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
         object storageType = base.LoadDefaultValueFrom(pi, defaultReplication);
         Bindings.DefaultIndex[] storedDefaultIndexLevels = null;
         Bindings.DefaultIndex[] uiDefaultIndexLevels = null;
-        ConnectionArgument sdefpi = pi as ConnectionArgument;
+        ModelElements.ConnectionArgument sdefpi = pi as ModelElements.ConnectionArgument;
         if (sdefpi.DefaultIndexValues != null && sdefpi.DefaultIndexValues.Length > 0)
         {
             var defaultIndexLevels = ResolveIndexDefaults(defaultReplication);
@@ -867,12 +867,12 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                             // This accepts only a two-token expression, read as table name then
                             // column name, and looks up that column in the named table's
                             // definitions.
-                            if (parsed.Tokens() != null && parsed.Tokens().Length == 2 && parsed.Tokens()[0].Kind() == Xml.ArchiveEntryKind.Entry1 && parsed.Tokens()[1].Kind() == Xml.ArchiveEntryKind.Entry1)
+                            if (parsed.GetTokens() != null && parsed.GetTokens().Length == 2 && parsed.GetTokens()[0].Kind() == Xml.ArchiveEntryKind.Entry1 && parsed.GetTokens()[1].Kind() == Xml.ArchiveEntryKind.Entry1)
                             {
-                                Tables.BoundTable table = owner.OwnerTable?.Parent.GetTables().FindTable(parsed.Tokens()[0].Text);
+                                Tables.BoundTable table = owner.OwnerTable?.Parent.GetScheduleHelper().FindTable(parsed.GetTokens()[0].Text);
                                 if (table != null)
                                 {
-                                    referencedProperty = table.GetModel().GetDefinitions().FindDefinition(parsed.Tokens()[1].Text, AllocationModel.FactoryFlag.Flag0) as TDefinition;
+                                    referencedProperty = table.GetModel().aG().FindProperty(parsed.GetTokens()[1].Text, AllocationModel.FactoryFlag.Flag0) as TDefinition;
                                 }
                             }
                         }
@@ -947,7 +947,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                 Tables.BoundTable referencedTable = referencedProperty.OwnerTable;
                 if (ownerTable != null && referencedTable != null)
                 {
-                    foreach (Properties2.PropertyDefinition item in referencedTable.GetModel().GetDefinitions().GetItems())
+                    foreach (Properties2.PropertyDefinition item in referencedTable.GetModel().aG().GetProperties())
                     {
                         if (item is ModelElements.TableKeyProperty keyProperty && keyProperty.KeyTable == ownerTable && keyProperty.KeyColumn != null)
                         {
@@ -983,7 +983,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                     // same-table reference falls through and writes the current row instead.
                     if (ownerTable != null && referencedTable != null && ownerTable != referencedTable)
                     {
-                        foreach (Properties2.PropertyDefinition item in referencedTable.GetModel().GetDefinitions().GetItems())
+                        foreach (Properties2.PropertyDefinition item in referencedTable.GetModel().aG().GetProperties())
                         {
                             if (item is ModelElements.TableKeyProperty keyProperty && keyProperty.KeyTable == ownerTable && keyProperty.KeyColumn != null)
                             {
@@ -1024,7 +1024,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                 Tables.BoundTable referencedTable = referencedProperty?.OwnerTable;
                 if (ownerTable != null && referencedTable != null && referencedProperty != null)
                 {
-                    foreach (Properties2.PropertyDefinition item in referencedTable.GetModel().GetDefinitions().GetItems())
+                    foreach (Properties2.PropertyDefinition item in referencedTable.GetModel().aG().GetProperties())
                     {
                         if (item is ModelElements.TableKeyProperty keyProperty && keyProperty.KeyTable == ownerTable && keyProperty.KeyColumn != null)
                         {

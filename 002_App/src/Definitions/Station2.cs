@@ -94,7 +94,7 @@ namespace Definitions
             stationElement = ElementDefinition as StationElement;
             CapacityResource().AddSubscription(new Properties.RuleVisitor(this.OnCapacityChanged), default(System.Nullable<Bindings.StateInstance.NotificationScope>));
             balkCheckHandler = new Constraints.TableRowHandler(this.CheckForBalk);
-            renegeEvent = base.GetRunContext().CalendarEvents().Acquire();
+            renegeEvent = base.GetRunContext().GetEventPool().Rent();
             renegeEvent.SetActive(false);
             renegeEvent.SetCallback(new Constraints.TableRowHandler(this.ProcessReneging));
         }
@@ -134,7 +134,7 @@ namespace Definitions
             {
                 this.SetLowestCapacity(currentCapacity);
             }
-            lastCapacityChangeTime = this.GetModelContext().CurrentTime();
+            lastCapacityChangeTime = this.GetModelContext().CurrentHours();
             CapacityEvents().Raise(ParentRunSpace);
             // Only an increase can free room, so only then is the next waiting entity tried; a
             // decrease leaves occupants in place.
@@ -227,7 +227,7 @@ namespace Definitions
             entity.GetRunContext().Raise((Storage.ObjectRunSpace) entity);
             OnEntityLeft(entity);
             entity.ClearPendingNodes();
-            entity.MoveToLocation(ParentRunSpace, EntityLocationType.Station, global::Schedules.LocationData.Empty, 0, entity.IsLogResourceUsage());
+            entity.MoveToLocation(ParentRunSpace, EntityLocationType.Station, global::Schedules.LocationData.Origin, 0, entity.IsLogResourceUsage());
             entity.GetDisplayPath().Raise((Storage.ObjectRunSpace) entity);
             // A stale entity has been marked to renege; re-entering cancels that by removing it
             // from the pending renege list.
@@ -284,7 +284,7 @@ namespace Definitions
                         {
                             // The tracker's token is taken before the tracker is released, because
                             // the release may recycle it.
-                            App.Experiments.StationAvailabilityTracker tracker = entry.Item();
+                            App.Experiments.StationAvailabilityTracker tracker = entry.GetItem();
                             this.SetPendingEntity(tracker.GetAssociatedObject());
                             token = tracker.GetTokenRunSpace();
                             WaitingQueue().RemoveItem(entry);
@@ -345,7 +345,7 @@ namespace Definitions
                 {
                     return;
                 }
-                ((Textures.PopulationAgent) PendingEntity()).ShouldReportStatistics().SetLocation(global::Schedules.LocationData.Empty);
+                ((Textures.PopulationAgent) PendingEntity()).ShouldReportStatistics().SetLocation(global::Schedules.LocationData.Origin);
                 PendingEntity().GetDisplayPath().Raise((Storage.ObjectRunSpace)PendingEntity());
                 foreach (Station2.RenegeHandler handler in renegeHandlers)
                 {
@@ -372,7 +372,7 @@ namespace Definitions
             {
                 if (entity.ParentCostCenter != null)
                 {
-                    using (Tables.PooledRunSpace runSpace = base.GetRunContext().RunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) ParentRunSpace, ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
+                    using (DataTable2.PooledRunSpace runSpace = base.GetRunContext().GetTokenRunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) ParentRunSpace, ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
                     {
                         firstCost = (double) stationElement.RenegeWaitDuration().Evaluate(runSpace, ParentRunSpace);
                         if (firstCost < 0)
@@ -498,7 +498,7 @@ namespace Definitions
             {
                 case Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Blocked:
                     PeriodicStatistics.ScheduledEvent scheduledEvent = entity.GetRunContext().Subscribe((Calendars.ExecutionContext) token, (EventHandler<PeriodicStatistics.ScheduledEventArgs>) null, false);
-                    Constraints.CalendarEvent calendarEvent = ((LogExpressions.ElementRunSpace) this).GetRunContext().CalendarEvents().Acquire();
+                    Constraints.CalendarEvent calendarEvent = ((LogExpressions.ElementRunSpace) this).GetRunContext().GetEventPool().Rent();
                     calendarEvent.SetPayload((object) scheduledEvent);
                     calendarEvent.SetCallback(balkCheckHandler);
                     this.GetModelContext().ScheduleNormalNow(calendarEvent);
@@ -509,7 +509,7 @@ namespace Definitions
                         string message = String.Format(global::Localization.ResourceStrings.StationEntityEvaluatingConditionalBalkEnteringDecision(), entity.HierarchicalName, HierarchicalName);
                         token.traceMethod(token, global::Localization.ScopeKind.Scope0, message);
                     }
-                    using (Tables.PooledRunSpace conditionRunSpace = ((LogExpressions.ElementRunSpace) this).GetRunContext().RunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) null, ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
+                    using (DataTable2.PooledRunSpace conditionRunSpace = ((LogExpressions.ElementRunSpace) this).GetRunContext().GetTokenRunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) null, ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
                     {
                         balk = (double) stationElement.BalkConditionOrProbability().Evaluate((Calendars.ExecutionContext) conditionRunSpace, ParentRunSpace, this, (LogExpressions.ElementRunSpace) null) > 0;
                     }
@@ -520,7 +520,7 @@ namespace Definitions
                         string message = String.Format(global::Localization.ResourceStrings.StationEntityEvaluatingProbabilisticBalkEnteringDecision(), entity.HierarchicalName, HierarchicalName);
                         token.traceMethod(token, global::Localization.ScopeKind.Scope0, message);
                     }
-                    using (Tables.PooledRunSpace probabilityRunSpace = ((LogExpressions.ElementRunSpace) this).GetRunContext().RunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) null, ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
+                    using (DataTable2.PooledRunSpace probabilityRunSpace = ((LogExpressions.ElementRunSpace) this).GetRunContext().GetTokenRunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) null, ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
                     {
                         double probability = (double) stationElement.BalkConditionOrProbability().Evaluate((Calendars.ExecutionContext) probabilityRunSpace, ParentRunSpace, this, (LogExpressions.ElementRunSpace) null);
                         // An out-of-range probability is reported but still used: below 0 never
@@ -622,7 +622,7 @@ namespace Definitions
         /// </summary>
         private static void ReleaseWaitingEntry(Calendars.ExecutionContext context, App.Experiments.QueueEntry<App.Experiments.StationAvailabilityTracker> entry)
         {
-            App.Experiments.StationAvailabilityTracker tracker = entry.Item();
+            App.Experiments.StationAvailabilityTracker tracker = entry.GetItem();
             entry.RemoveFromParentQueueState(false);
             tracker.GetAssociatedObject().GetRunContext().UnsubscribeAllFor((Calendars.ExecutionContext)tracker.GetTokenRunSpace());
             tracker.GetAssociatedObject().GetDisplayPath().UnsubscribeAllFor((Calendars.ExecutionContext)tracker.GetTokenRunSpace());
@@ -837,11 +837,11 @@ namespace Definitions
         /// </summary>
         public void UpdateCostStateAndRate(double cost, double costRate)
         {
-            Cost.Update(Cost.TotalCost() + cost, Buffers.DoubleExtensions.SnapToZero(Cost.CostRate() + costRate, 1E-08));
+            Cost.SetCostAndRate(Cost.GetCost() + cost, Buffers.DoubleExtensions.SnapToZero(Cost.GetCostRate() + costRate, 1E-08));
         }
         public double GetEffectiveCostRate()
         {
-        return Cost.CostRate();
+        return Cost.GetCostRate();
         }
         [System.Runtime.CompilerServices.SpecialName]
         public double TransferredIn()
@@ -910,7 +910,7 @@ namespace Definitions
         [System.Runtime.CompilerServices.SpecialName]
         public double TimeAverageCapacity()
         {
-            double now = this.GetModelContext().CurrentTime();
+            double now = this.GetModelContext().CurrentHours();
             // With zero elapsed time the division would be by zero, so the current capacity is
             // returned instead.
             if (now == statisticsStartTime)
@@ -948,19 +948,19 @@ namespace Definitions
             {
                 // Each statistic is flagged Used only when its value is above zero, so untouched
                 // ones are marked Unused. The balked total reports TransferredIn.
-                Descriptors.StatisticsMode mode = TransferredIn() > 0 ? Descriptors.StatisticsMode.Used : Descriptors.StatisticsMode.Unused;
+                Descriptors.StatisticsMode mode = TransferredIn() > 0 ? Descriptors.StatisticsMode.Mode2 : Descriptors.StatisticsMode.Mode1;
                 archive.ReportStatistic(global::Schedules.ElementStatisticNames.NumberBalked, global::Schedules.SummaryStatisticNames.Total, global::Schedules.FlowStatisticNames.Throughput, this, TransferredIn(), null, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
-                mode = Reneged() > 0 ? Descriptors.StatisticsMode.Used : Descriptors.StatisticsMode.Unused;
+                mode = Reneged() > 0 ? Descriptors.StatisticsMode.Mode2 : Descriptors.StatisticsMode.Mode1;
                 archive.ReportStatistic(global::Schedules.ElementStatisticNames.NumberReneged, global::Schedules.SummaryStatisticNames.Total, global::Schedules.FlowStatisticNames.Throughput, this, Reneged(), null, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
-                mode = Entered() > 0 || Exited() > 0 || EntryQueue().AverageNumberWaitingStatistic() > 0 ? Descriptors.StatisticsMode.Used : Descriptors.StatisticsMode.Unused;
+                mode = Entered() > 0 || Exited() > 0 || EntryQueue().AverageNumberWaitingStatistic() > 0 ? Descriptors.StatisticsMode.Mode2 : Descriptors.StatisticsMode.Mode1;
                 archive.ReportStatistic(global::Schedules.ElementStatisticNames.NumberEntered, global::Schedules.SummaryStatisticNames.Total, global::Schedules.FlowStatisticNames.Throughput, this, Entered(), null, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
                 archive.ReportStatistic(global::Schedules.ElementStatisticNames.NumberExited, global::Schedules.SummaryStatisticNames.Total, global::Schedules.FlowStatisticNames.Throughput, this, Exited(), null, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
-                mode = EntryQueue().AverageCostWaitingStatistic() > 0 ? Descriptors.StatisticsMode.Used : Descriptors.StatisticsMode.Unused;
+                mode = EntryQueue().AverageCostWaitingStatistic() > 0 ? Descriptors.StatisticsMode.Mode2 : Descriptors.StatisticsMode.Mode1;
                 archive.ReportStatistic(global::Schedules.ElementStatisticNames.CostPerItem, global::Schedules.SummaryStatisticNames.Average, global::Schedules.FlowStatisticNames.Costs, this, EntryQueue().AverageCostWaitingStatistic(), null, mode, Dorvetec.DorvetecEnums.UnitType.Currency);
                 archive.ReportStatistic(global::Schedules.ElementStatisticNames.CostPerItem, global::Schedules.SummaryStatisticNames.Minimum, global::Schedules.FlowStatisticNames.Costs, this, EntryQueue().MinimumCostWaitingStatistic(), null, mode, Dorvetec.DorvetecEnums.UnitType.Currency);
                 archive.ReportStatistic(global::Schedules.ElementStatisticNames.CostPerItem, global::Schedules.SummaryStatisticNames.Maximum, global::Schedules.FlowStatisticNames.Costs, this, EntryQueue().MaximumCostWaitingStatistic(), null, mode, Dorvetec.DorvetecEnums.UnitType.Currency);
-                mode = Cost.TotalCost() > 0 ? Descriptors.StatisticsMode.Used : Descriptors.StatisticsMode.Unused;
-                archive.ReportStatistic(global::Schedules.ElementStatisticNames.TotalCost, global::Schedules.SummaryStatisticNames.Total, global::Schedules.FlowStatisticNames.Costs, this, Cost.TotalCost(), null, mode, Dorvetec.DorvetecEnums.UnitType.Currency);
+                mode = Cost.GetCost() > 0 ? Descriptors.StatisticsMode.Mode2 : Descriptors.StatisticsMode.Mode1;
+                archive.ReportStatistic(global::Schedules.ElementStatisticNames.TotalCost, global::Schedules.SummaryStatisticNames.Total, global::Schedules.FlowStatisticNames.Costs, this, Cost.GetCost(), null, mode, Dorvetec.DorvetecEnums.UnitType.Currency);
                 base.GetReportedStatistics(archive);
             }
         }
@@ -1026,8 +1026,8 @@ namespace Definitions
                 this.SetLowestCapacity(CapacityResource().Operations());
                 this.SetHighestCapacity(CapacityResource().Operations());
                 capacityIntegral = 0;
-                lastCapacityChangeTime = this.GetModelContext().CurrentTime();
-                statisticsStartTime = this.GetModelContext().CurrentTime();
+                lastCapacityChangeTime = this.GetModelContext().CurrentHours();
+                statisticsStartTime = this.GetModelContext().CurrentHours();
             }
         }
         /// <summary>
@@ -1047,7 +1047,7 @@ namespace Definitions
                 while (EntryQueue().NumberInQueue > 0)
                 {
                     Nodes.TravelingEntity entity = EntryQueue().GetItemQueue().Head().Item();
-                    ((Textures.PopulationAgent) entity).GetDisplayPath().Raise((Textures.PopulationAgent) entity, (TokenRunSpace2) null, true);
+                    ((Textures.PopulationAgent) entity).GetDisplayPath().DestroyObject((Textures.PopulationAgent) entity, (TokenRunSpace2) null, true);
                 }
             }
             this.SetPendingEntity(null);
@@ -1099,7 +1099,7 @@ namespace Definitions
                 {
                     this.triggerEvent.Subscribe(station, new EventHandler<PeriodicStatistics.ScheduledEventArgs>(this.OnTriggerEvent), false);
                 }
-                triggerCalendarEvent = ((LogExpressions.ElementRunSpace) this.station).GetRunContext().CalendarEvents().Acquire();
+                triggerCalendarEvent = ((LogExpressions.ElementRunSpace) this.station).GetRunContext().GetEventPool().Rent();
                 triggerCalendarEvent.SetActive(false);
                 triggerCalendarEvent.SetCallback(new Constraints.TableRowHandler(this.OnTriggerFired));
                 timerHandler = new Constraints.TableRowHandler(this.OnRenegeTimerElapsed);
@@ -1137,14 +1137,14 @@ namespace Definitions
             /// </summary>
             private void ScheduleRenegeCheck(Nodes.TravelingEntity entity)
             {
-                using (Tables.PooledRunSpace runSpace = ((LogExpressions.ElementRunSpace) station).GetRunContext().RunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) null, station.ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
+                using (DataTable2.PooledRunSpace runSpace = ((LogExpressions.ElementRunSpace) station).GetRunContext().GetTokenRunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) null, station.ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
                 {
                     double duration = (double) waitDuration.Resolve((Calendars.ExecutionContext)runSpace, station.ParentRunSpace, index);
                     if (duration < 0)
                     {
-                        Properties.ErrorReporter.ReportPropertyError(station, waitDuration.GetTarget(), string.Format(global::Localization.ResourceStrings.ErrorNegativeValueException(), ((LogExpressions.ElementRunSpace) station).GetRunContext().FormatQuantity(duration, Dorvetec.DorvetecEnums.UnitType.Time).ToString(), ((LogExpressions.ElementRunSpace) station).GetRunContext().GetUnitName(Dorvetec.DorvetecEnums.UnitType.Time) + " ", waitDuration.GetTarget().GetDisplayName()));
+                        Properties.ErrorReporter.ReportPropertyError(station, waitDuration.GetTarget(), string.Format(global::Localization.ResourceStrings.ErrorNegativeValueException(), ((LogExpressions.ElementRunSpace) station).GetRunContext().FormatQuantity(duration, Dorvetec.DorvetecEnums.UnitType.Time).ToString(), ((LogExpressions.ElementRunSpace) station).GetRunContext().GetDisplayUnitName(Dorvetec.DorvetecEnums.UnitType.Time) + " ", waitDuration.GetTarget().GetDisplayName()));
                     }
-                    Constraints.CalendarEvent calendarEvent = ((LogExpressions.ElementRunSpace) station).GetRunContext().CalendarEvents().Acquire();
+                    Constraints.CalendarEvent calendarEvent = ((LogExpressions.ElementRunSpace) station).GetRunContext().GetEventPool().Rent();
                     // The payload subscription lets OnRenegeTimerElapsed find the entity and see
                     // whether its wait already ended.
                     calendarEvent.SetPayload((object) entity.GetRunContext().Subscribe(station, (EventHandler<PeriodicStatistics.ScheduledEventArgs>) null, false));
@@ -1227,13 +1227,13 @@ namespace Definitions
                         renege = true;
                         break;
                     case Dorvetec.DorvetecEnums.RenegeDecisionType.Condition:
-                        using (Tables.PooledRunSpace conditionRunSpace = ((LogExpressions.ElementRunSpace) station).GetRunContext().RunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) null, station.ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
+                        using (DataTable2.PooledRunSpace conditionRunSpace = ((LogExpressions.ElementRunSpace) station).GetRunContext().GetTokenRunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) null, station.ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
                         {
                             renege = (double) conditionOrProbability.Resolve((Calendars.ExecutionContext)conditionRunSpace, station.ParentRunSpace, index) > 0;
                         }
                         break;
                     case Dorvetec.DorvetecEnums.RenegeDecisionType.Probability:
-                        using (Tables.PooledRunSpace probabilityRunSpace = ((LogExpressions.ElementRunSpace) station).GetRunContext().RunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) null, station.ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
+                        using (DataTable2.PooledRunSpace probabilityRunSpace = ((LogExpressions.ElementRunSpace) station).GetRunContext().GetTokenRunSpacePool().Acquire((Storage.ObjectRunSpace) entity, (LogExpressions.ElementRunSpace) null, station.ParentRunSpace, (Descriptors.RunSpaceTableCache) null))
                         {
                             double probability = (double) conditionOrProbability.Resolve((Calendars.ExecutionContext)probabilityRunSpace, station.ParentRunSpace, index);
                             if (probability < 0 || probability > 1)
@@ -1337,7 +1337,7 @@ namespace Definitions
                     if (inner.MoveNext())
                     {
                         App.Experiments.QueueEntry<App.Experiments.StationAvailabilityTracker> entry = inner.Current;
-                        App.Experiments.StationAvailabilityTracker tracker = entry.Item();
+                        App.Experiments.StationAvailabilityTracker tracker = entry.GetItem();
                         Calendars.ExecutionContext context = ((LogExpressions.ElementRunSpace) sequence.Station()).GetRunContext().SelectsByStation() ? (Calendars.ExecutionContext) sequence.Station() : tracker.GetTokenRunSpace();
                         this.SetCurrent((GalteZa.IExecutionContext) new App.Experiments.QueueEntryContext<App.Experiments.StationAvailabilityTracker>(context, sequence.Station(), tracker.GetAssociatedObject(), sequence.Entity(), entry));
                         return true;

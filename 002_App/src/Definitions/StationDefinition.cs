@@ -18,10 +18,10 @@ namespace Definitions
 			this.SetDescription(global::Localization.ResourceStrings.ElementDescriptionStation);
 
 			// Station-specific properties
-			Storage.ExpressionProperty initialCapacity = new Storage.ExpressionProperty("InitialCapacity") { DisplayName = global::Localization.ResourceStrings.StationInitialCapacityDisplayName(), Description = global::Localization.ResourceStrings.StationInitialCapacityDescription(), CategoryName = global::Localization.ResourceStrings.ProcessLogicCategory(), DefaultString = "Infinity" };
+			Storage.ExpressionProperty initialCapacity = new Storage.ExpressionProperty("InitialCapacity") { DisplayName = global::Localization.ResourceStrings.StationInitialCapacityDisplayName(), Description = global::Localization.ResourceStrings.StationInitialCapacityDescription(), CategoryName = global::Localization.ResourceStrings.CategoryName_ProcessLogic, DefaultString = "Infinity" };
 			// The entry ranking rule defaults to first-in-first-out, so entryRankingExpression
 			// stays hidden until the rule is changed.
-			Storage.EnumProperty entryRankingRule = new Storage.EnumProperty("EntryRankingRule", typeof(Dorvetec.DorvetecEnums.QueueRanking)) { DisplayName = global::Localization.ResourceStrings.StationEntryRankingRuleDisplayName(), Description = global::Localization.ResourceStrings.StationEntryRankingRuleDescription(), CategoryName = global::Localization.ResourceStrings.ProcessLogicCategory(), DefaultString = Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut.ToString() };
+			Storage.EnumProperty entryRankingRule = new Storage.EnumProperty("EntryRankingRule", typeof(Dorvetec.DorvetecEnums.QueueRanking)) { DisplayName = global::Localization.ResourceStrings.StationEntryRankingRuleDisplayName(), Description = global::Localization.ResourceStrings.StationEntryRankingRuleDescription(), CategoryName = global::Localization.ResourceStrings.CategoryName_ProcessLogic, DefaultString = Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut.ToString() };
 			Storage.ExpressionProperty entryRankingExpression = new Storage.ExpressionProperty("EntryRankingExpression") { DisplayName = global::Localization.ResourceStrings.StationEntryRankingExpressionDisplayName(), Description = global::Localization.ResourceStrings.StationEntryRankingExpressionDescription(), ParentProperty = entryRankingRule, DefaultString = "Entity.Priority" };
 			entryRankingExpression.SwitchProperty = entryRankingRule;
 			entryRankingExpression.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.GreaterThan;
@@ -29,7 +29,7 @@ namespace Definitions
 			// greater than 1. If the enum members are reordered, this threshold must move with
 			// them.
 			entryRankingExpression.SetSwitchValue(1d);
-			Properties.SelectionRuleProperty entryDynamicSelectionRule = new Properties.SelectionRuleProperty("EntryDynamicSelectionRule") { DisplayName = global::Localization.ResourceStrings.StationEntryDynamicSelectionRuleDisplayName(), Description = global::Localization.ResourceStrings.StationEntryDynamicSelectionRuleDescription(), CategoryName = global::Localization.ResourceStrings.ProcessLogicCategory() };
+			Properties.SelectionRuleProperty entryDynamicSelectionRule = new Properties.SelectionRuleProperty("EntryDynamicSelectionRule") { DisplayName = global::Localization.ResourceStrings.StationEntryDynamicSelectionRuleDisplayName(), Description = global::Localization.ResourceStrings.StationEntryDynamicSelectionRuleDescription(), CategoryName = global::Localization.ResourceStrings.CategoryName_ProcessLogic };
 			Storage.EnumProperty balkEnteringDecisionType = new Storage.EnumProperty("BalkEnteringDecisionType", typeof(Dorvetec.DorvetecEnums.BalkEnteringDecisionType)) { DisplayName = global::Localization.ResourceStrings.StationBalkEnteringDecisionTypeDisplayName(), Description = global::Localization.ResourceStrings.StationBalkEnteringDecisionTypeDescription(), CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions, DefaultString = Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Never.ToString() };
 			Storage.ExpressionProperty balkConditionOrProbability = new Storage.ExpressionProperty("BalkConditionOrProbability") { DisplayName = global::Localization.ResourceStrings.StationBalkConditionOrProbabilityDisplayName(), Description = global::Localization.ResourceStrings.StationBalkConditionOrProbabilityDescription(), ParentProperty = balkEnteringDecisionType, DefaultString = "0.0" };
 			balkConditionOrProbability.SwitchProperty = balkEnteringDecisionType;
@@ -67,8 +67,8 @@ namespace Definitions
 			// defined below.
 			ModelElements.RepeatingPropertyDefinition renegeTriggers = new ModelElements.RepeatingPropertyDefinition("RenegeTriggers", this) { DisplayName = global::Localization.ResourceStrings.StationRenegeTriggersDisplayName(), Description = global::Localization.ResourceStrings.StationRenegeTriggersDescription(), CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions, RequiredValue = false };
 			Properties2.PropertyGroup basicGroup = new Properties2.PropertyGroup();
-			basicGroup.Name = global::Localization.ResourceStrings.BasicLogicCategory();
-			basicGroup.Description = global::Localization.ResourceStrings.BasicLogicCategory();
+			basicGroup.Name = global::Localization.ResourceStrings.CategoryName_BasicLogic;
+			basicGroup.Description = global::Localization.ResourceStrings.CategoryName_BasicLogic;
 			basicGroup.InitiallyExpanded = true;
 			Properties2.PropertyGroup advancedGroup = new Properties2.PropertyGroup();
 			advancedGroup.Name = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
@@ -147,11 +147,11 @@ namespace Definitions
 			cost.AutoResetWhenStatisticsCleared = true;
 			// State order matters. Contents must stay at index 1, because StateForBinding maps
 			// legacy names to GetStateAt(1).
-			GetStates().AddState(transferInState);
-			GetStates().AddState(contents);
-			GetStates().AddState(entryQueue);
-			GetStates().AddState(currentCapacity);
-			GetStates().AddState(cost);
+			GetStates().AppendState(transferInState);
+			GetStates().AppendState(contents);
+			GetStates().AppendState(entryQueue);
+			GetStates().AppendState(currentCapacity);
+			GetStates().AppendState(cost);
 
 			Recording.EventDefinition entered = new Recording.EventDefinition("Entered", false) { Description = global::Localization.ResourceStrings.StationEnteredDescription() };
 			Recording.EventDefinition exited = new Recording.EventDefinition("Exited", false) { Description = global::Localization.ResourceStrings.StationExitedDescription() };

@@ -365,7 +365,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             token = this.SpawnToken(null, this.process.GetBeginStep(), associatedObject, contextObject ?? this.ParentRunSpace, null, null, null);
         }
 
-        Constraints.CalendarEvent calendarEvent = this.GetRunContext().GetEventPool().Acquire();
+        Constraints.CalendarEvent calendarEvent = this.GetRunContext().GetEventPool().Rent();
         calendarEvent.SetCallback(this.resumeHandler);
         calendarEvent.SetPayload(token);
         // The event is recorded on the token so it can be removed in OnTokenScheduled and
@@ -612,7 +612,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         return new TokenEnumerator(this);
     }
 
-    public TokenEnumerator GetNameWithDisplay()
+    public TokenEnumerator GetTokenEnumerator()
     {
         return new TokenEnumerator(this);
     }
@@ -673,7 +673,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         this.SetSuspendCount(count + 1);
         if (this.GetQualifiedName() == 1)
         {
-            TokenEnumerator tokens = this.GetNameWithDisplay();
+            TokenEnumerator tokens = this.GetTokenEnumerator();
             try
             {
                 while (tokens.MoveNext())
@@ -722,7 +722,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         this.SetSuspendCount(count - 1);
         if (this.GetQualifiedName() == 0)
         {
-            TokenEnumerator tokens = this.GetNameWithDisplay();
+            TokenEnumerator tokens = this.GetTokenEnumerator();
             try
             {
                 while (tokens.MoveNext())
@@ -795,7 +795,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         {
             Bindings.TableRow row = this.process.GetFirstRepeatGroup().Rows[i];
             string name = row[0].StringValue;
-            ConnectionArgument argument = row[2] as ConnectionArgument;
+            ModelElements.ConnectionArgument argument = row[2] as ModelElements.ConnectionArgument;
             Properties.VariableBinding binding = Properties.ElementResolver.ResolveStateOfType(token, argument, Properties.ElementResolver.StateValueDataType.Any);
             if (binding.GetStatus() != 0)
             {
@@ -809,7 +809,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
                     continue;
                 }
 
-                Properties.StateAssignmentHelper.AssignStateVariable(token, new AllocationModel.ElementHandle<ConnectionArgument>(argument), binding, target.Target);
+                Properties.StateAssignmentHelper.AssignStateVariable(token, new AllocationModel.ElementHandle<ModelElements.ConnectionArgument>(argument), binding, target.Target);
                 break;
             }
         }
@@ -844,7 +844,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
     {
         if (beginExecution)
         {
-            this.GetRunContext().BeginProcessExecution(token, this, resumingFromStep);
+            this.GetRunContext().PushProcess(token, this, resumingFromStep);
         }
 
         this.EnsureExitRoutes();
@@ -862,7 +862,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
                     }
                     catch (GalteZa.DorvetecRuntimeException)
                     {
-                        this.GetRunContext().EndProcessExecution();
+                        this.GetRunContext().PopProcess();
                         this.ReleaseToken(token);
                         return;
                     }
@@ -873,7 +873,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
                 if (!token.IsMarked())
                 {
                     this.ScheduleContinuation(token, loopCount + executed);
-                    this.GetRunContext().EndProcessExecution();
+                    this.GetRunContext().PopProcess();
                     return;
                 }
             }
@@ -882,7 +882,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             Descriptors.DefinitionExecutor executor = this.stepExecutors[token.StepIndex];
             if (this.CheckForInterruption(token, step))
             {
-                this.GetRunContext().EndProcessExecution();
+                this.GetRunContext().PopProcess();
                 return;
             }
 
@@ -896,12 +896,12 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             }
         }
 
-        if (this.GetRunContext().Phase() == App.Experiments.ModelRun.ExecutionPhase.Stepping && this.GetRunContext().Clock().IsBusy() && this.GetRunContext().PendingStepCount() > 0)
+        if (this.GetRunContext().CurrentPhase() == App.Experiments.ModelRun.ExecutionPhase.Stepping && this.GetRunContext().Clock().IsBusy() && this.GetRunContext().PendingStepCount() > 0)
         {
             this.CheckForInterruption(token, null);
         }
 
-        this.GetRunContext().EndProcessExecution();
+        this.GetRunContext().PopProcess();
     }
 
     /// <summary>
@@ -953,7 +953,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
 
     private void ScheduleContinuation(TokenRunSpace2 token, int loopCount)
     {
-        Constraints.CalendarEvent calendarEvent = this.GetRunContext().GetEventPool().Acquire();
+        Constraints.CalendarEvent calendarEvent = this.GetRunContext().GetEventPool().Rent();
         calendarEvent.SetCallback(new Constraints.TableRowHandler(this.OnContinuation));
         calendarEvent.SetPayload(System.Tuple.Create(token, loopCount));
         this.GetModelContext().ScheduleFinal(calendarEvent);
@@ -969,7 +969,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
     {
         if (this.GetRunContext().EnqueueDeferredToken(token))
         {
-            Constraints.CalendarEvent calendarEvent = this.GetRunContext().GetEventPool().Acquire();
+            Constraints.CalendarEvent calendarEvent = this.GetRunContext().GetEventPool().Rent();
             calendarEvent.SetCallback(new Constraints.TableRowHandler(StepSequence.OnDeferredTokenReady));
             calendarEvent.SetPayload(this.GetRunContext());
             this.GetModelContext().ScheduleFinal(calendarEvent);
@@ -1005,7 +1005,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             return;
         }
 
-        this.GetRunContext().BeginProcessExecution(token, this, null);
+        this.GetRunContext().PushProcess(token, this, null);
         this.ExecuteStep(token, step, executor);
         App.Experiments.ModelRun run = this.GetRunContext();
         int depth = run.ProcessStackCount();
@@ -1083,7 +1083,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             return true;
         }
 
-        if (this.GetRunContext().Phase() == App.Experiments.ModelRun.ExecutionPhase.Stepping && !token.IsMarked() && this.CanInterruptExecution())
+        if (this.GetRunContext().CurrentPhase() == App.Experiments.ModelRun.ExecutionPhase.Stepping && !token.IsMarked() && this.CanInterruptExecution())
         {
             if (this.TryPause(token, null))
             {
@@ -1094,7 +1094,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             return true;
         }
 
-        if (this.GetRunContext().Phase() == App.Experiments.ModelRun.ExecutionPhase.Running && this.GetRunContext().Model() != null && this.GetRunContext().Model().IsMessagePending() && !token.IsMarked() && this.CanInterruptExecution())
+        if (this.GetRunContext().CurrentPhase() == App.Experiments.ModelRun.ExecutionPhase.Running && this.GetRunContext().Model() != null && this.GetRunContext().Model().IsMessagePending() && !token.IsMarked() && this.CanInterruptExecution())
         {
             if (this.TryPause(token, null))
             {
@@ -1131,10 +1131,10 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             {
                 if (this.TraceFlag)
                 {
-                    string text = global::Localization.ResourceStrings.BreakpointReachedTrace();
+                    string text = global::Localization.ResourceStrings.BreakpointHit;
                     if (this.GetRunContext().Model().Project != nextStep.Breakpoint.Host.GetSession().Project)
                     {
-                        text = global::Localization.ResourceStrings.BreakpointReachedInOtherProjectTrace();
+                        text = global::Localization.ResourceStrings.BreakpointExternalToProjectHit;
                     }
 
                     this.traceMethod(this.GetModelContext().CurrentHours(), token, global::Localization.ScopeKind.Scope1, text);
@@ -1230,7 +1230,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             return true;
         }
 
-        using Tables.PooledRunSpace runSpace = this.GetRunContext().PooledRunSpaces().Acquire(associatedObject, (LogExpressions.ElementRunSpace)contextObject, this.ParentRunSpace, this.tableRowReferences);
+        using DataTable2.PooledRunSpace runSpace = this.GetRunContext().GetTokenRunSpacePool().Acquire(associatedObject, (LogExpressions.ElementRunSpace)contextObject, this.ParentRunSpace, this.tableRowReferences);
         return (double)this.process.GetInputCollection().Evaluate(runSpace, this.ParentRunSpace) > 0.0;
     }
 

@@ -114,7 +114,7 @@ namespace Definitions
             ObjectRunSpace contextObjectRunSpace, TaskNode task, LotAllocation lotAllocation, RunSpaceTableCache rowReferences)
         {
             // The token takes the model's clock at activation, not the parent's time.
-            SetCurrentTime(ParentRunSpace.GetModelContext().CurrentTime());
+            SetCurrentTime(ParentRunSpace.GetModelContext().CurrentHours());
             ParentTokenRunSpace = parentTokenRunSpace;
             if (ParentTokenRunSpace != null)
             {
@@ -462,7 +462,7 @@ namespace Definitions
                 // Events are cancelled in the model and returned to the event pool before the list
                 // is cleared, so none can fire on a recycled token.
                 GetModelContext().Unschedule(calendarEvent);
-                base.GetRunContext().EventPool().Release(calendarEvent);
+                base.GetRunContext().GetEventPool().Release(calendarEvent);
             }
             calendarEvents.Clear();
             foreach (RunSpaceSlot slot in waiterSlots)

@@ -38,17 +38,17 @@ namespace Descriptors
                 throw new InvalidOperationException("Cannot modify row collection at runtime for a data table.");
             }
             // A key must be given exactly when the table has a key column, and only then.
-            if (!key.IsEmpty() && !this.itemReference.Group.GetModel().aZ())
+            if (!key.IsEmpty() && this.itemReference.Group.GetModel().GetKeyState() == null)
             {
                 throw new InvalidOperationException("Cannot provide a key value for a table that does not have a key column.");
             }
-            if (key.IsEmpty() && this.itemReference.Group.GetModel().aZ())
+            if (key.IsEmpty() && this.itemReference.Group.GetModel().GetKeyState() != null)
             {
                 throw new InvalidOperationException("Cannot add a row without a key value for a table that has a key column.");
             }
             Definitions.TokenRunSpace2 token = (context as ExecutionContextBase)?.GetIntelligentObject();
             LogExpressions.ElementRunSpace elementRunSpace;
-            FenceLookup.A(this.itemReference.Group, this.itemReference.Parent, token, null, ((LogExpressions.ElementRunSpace)this.itemReference.Parent).GetRunContext(), out elementRunSpace, StatisticsLevel.Level0, "AddRowCore");
+            FenceLookup.FindFenceOut(this.itemReference.Group, this.itemReference.Parent, token, null, ((LogExpressions.ElementRunSpace)this.itemReference.Parent).GetRunContext(), out elementRunSpace, StatisticsLevel.Level0, "AddRowCore");
             int rowIndex = this.itemReference.Group.AddOutputRow(token, elementRunSpace, this.itemReference, key);
             Properties2.RowBindingList rows = this.itemReference.Group.GetTableInfo().Rows;
             IPropertyReaders properties = null;
@@ -166,14 +166,14 @@ namespace Descriptors
                     // rows go.
                     for (int i = rowIndexes.Length - 1; i >= 0; i--)
                     {
-                        this.itemReference.Group.SetRowKey(this.itemReference.Parent, rowIndexes[i]);
+                        this.itemReference.Group.RemoveRuntimeRow(this.itemReference.Parent, rowIndexes[i]);
                     }
 
                     return;
                 }
             }
             // Used when no row list was found or the context is not an ExecutionContextBase.
-            this.itemReference.Group.ResetRowKey(this.itemReference.Parent);
+            this.itemReference.Group.ClearRuntimeRows(this.itemReference.Parent);
         }
 
         public void RemoveRow(int index, IExecutionContext context)
@@ -188,7 +188,7 @@ namespace Descriptors
                 throw new IndexOutOfRangeException();
             }
             index = this.ToAbsoluteIndex(index, context);
-            this.itemReference.Group.SetRowKey(this.itemReference.Parent, index);
+            this.itemReference.Group.RemoveRuntimeRow(this.itemReference.Parent, index);
         }
     }
 }

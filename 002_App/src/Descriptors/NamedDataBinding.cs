@@ -365,7 +365,7 @@ namespace Descriptors
             if (this.Connector is GridDataImporter importer)
             {
                 var source = new BoundTable.GridDataSource();
-                source.A(importer);
+                source.SetImporter(importer);
                 return source;
             }
             else if (this.Connector is GridDataExporter)
@@ -376,8 +376,8 @@ namespace Descriptors
             {
                 var source = new BoundTable.GridDataSource();
                 // Provider-based bindings may pass a null provider when the ID cannot be resolved.
-                source.A(this.GetDataProvider(services));
-                source.A(this.ProviderConfig());
+                source.SetProvider(this.GetDataProvider(services));
+                source.SetSettings(this.ProviderConfig());
                 return source;
             }
         }
@@ -550,7 +550,7 @@ namespace Descriptors
                 },
                 bodyReader =>
                 {
-                    AddInPropertyCollection schema = addIn?.Schema?.B();
+                    AddInPropertyCollection schema = addIn?.Schema?.GetPerColumnProperties();
                     bool isDefault = true;
                     // An entry without ConfigName is the column-wide default. An entry with one is
                     // a per-configuration override.
@@ -682,7 +682,7 @@ namespace Descriptors
                         },
                         settingsReader =>
                         {
-                            AddInPropertyCollection schema = readConnector?.Schema?.a();
+                            AddInPropertyCollection schema = readConnector?.Schema?.GetPerTableProperties();
                             bool isDefault = true;
                             if (configName != null)
                             {

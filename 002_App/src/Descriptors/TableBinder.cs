@@ -202,7 +202,7 @@ using LicenseManager = Schedules.LicenseManager;
                 // Target results are written after the row's own XML and only when the license
                 // check passes, so a Row element may lack TargetResults on load.
                 if( LicenseManager.Create( currentSection.GetModelInfo() ).IsActive() )
-                    currentSection.GetBindingHub().A( writer, currentSection, row.Cyu );
+                    currentSection.GetBindingHub().WriteRowXml( writer, currentSection, row.Cyu );
                 writer.WriteEndElement();
             }
         }
@@ -218,7 +218,7 @@ using LicenseManager = Schedules.LicenseManager;
 
             // Any null link in this chain makes the using statement receive null, which C# allows,
             // so reading continues without that scope.
-            using( this.Model?.Parent?.Coordinator?.ObjectErrors()?.b() )
+            using( this.Model?.Parent?.Coordinator?.ObjectErrors()?.SuspendChanges() )
             {
                 // Disposed in reverse order: the instance scope ends first, then the rows bulk
                 // update, then the outer scope.
@@ -472,7 +472,7 @@ using LicenseManager = Schedules.LicenseManager;
                         {
                             row = this.Rows[this.Rows.Count - 1];
                         }
-                        return this.Table.GetBindingHub().A( reader, this.Context, this.Table, row.Cyu );
+                        return this.Table.GetBindingHub().ReadRowXml( reader, this.Context, this.Table, row.Cyu );
                     }
                     if( reader.Name == TableStateSet.StateResultsElement )
                     {
@@ -670,7 +670,7 @@ using LicenseManager = Schedules.LicenseManager;
             {
                 TargetValueHolder targetValue = new TargetValueHolder();
                 targetValue.parent = this;
-                targetValue.valueSource = this.context.au().GetBindingHub().A(this.rowIndex, target);
+                targetValue.valueSource = this.context.au().GetBindingHub().GetResult(this.rowIndex, target);
                 targetValue.expectedText = null;
                 // NaN is the default, so a ValueKind other than Plan or Interactive shows the
                 // target's NoValueLabel.
@@ -763,7 +763,7 @@ using LicenseManager = Schedules.LicenseManager;
                 this.items.Add(statusItem);
 
                 // A NaN probability leaves the text empty and the colour as Color.Empty.
-                double probability = targetValue.valueSource.ComputeInBoundsConfidence( this.units.GetRunSettings().e() );
+                double probability = targetValue.valueSource.ComputeInBoundsConfidence( this.units.GetRunSettings().GetConfidenceIntervalType() );
 
                 targetValue.probabilityText = string.Empty;
                 targetValue.probabilityColor = Color.Empty;

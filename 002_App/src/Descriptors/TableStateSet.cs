@@ -297,7 +297,7 @@ namespace Descriptors
                     {
                         // Row events are held back during the loop, and a single ResetBindings at
                         // the end tells listeners about the whole change.
-                        using (GetTable().GetTableInfo().Rows.SuspendEvents())
+                        using (GetTable().GetTableInfo().Rows.SuspendNotifications())
                         {
                             if (difference > 0)
                             {

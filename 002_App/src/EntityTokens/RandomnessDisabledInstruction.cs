@@ -36,7 +36,7 @@ namespace EntityTokens
 			}
 			else
 			{
-				valueStack[vsptop++] = new ExpressionValue(0); //false
+				valueStack[vsptop++] = new ExpressionValue(0d); //false
 			}
 			return Token2.Zero;
 		}

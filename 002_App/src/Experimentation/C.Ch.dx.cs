@@ -116,7 +116,7 @@ namespace Experimentation
                 name = name.Remove(suffixIndex);
             }
 
-            PropertyDefinition property = GetRootPropertyGroup().FindProperty(name, FactoryFlag.Flag0);
+            PropertyDefinition property = GetRootPropertyGroup().FindProperty(name, AllocationModel.FactoryFlag.Flag0);
             if (property != null)
             {
                 return this.GetOrCreateItemByPy(property);
@@ -958,7 +958,7 @@ namespace Experimentation
 
         private void OnScenarioPending(object sender, ExperimentProgressEventArgs args)
         {
-            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == args.Text);
+            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.InstanceName == args.Text);
             if (scenario != null)
             {
                 scenario.ExperimentStatus = ExperimentationStatus.Pending;
@@ -967,7 +967,7 @@ namespace Experimentation
 
         private void OnReplicationStarted(object sender, ExperimentProgressEventArgs args)
         {
-            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == args.Text);
+            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.InstanceName == args.Text);
             if (scenario != null)
             {
                 if (scenario.ExperimentStatus == ExperimentationStatus.Pending)
@@ -983,7 +983,7 @@ namespace Experimentation
 
         private void OnScenarioCancelled(object sender, ExperimentProgressEventArgs args)
         {
-            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == args.Text);
+            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.InstanceName == args.Text);
             if (scenario != null)
             {
                 scenario.ExperimentStatus = ExperimentationStatus.Cancelled;
@@ -992,15 +992,15 @@ namespace Experimentation
 
         private void OnReplicationWarning(object sender, ExperimentProgressEventArgs args)
         {
-            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == args.Text);
+            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.InstanceName == args.Text);
             if (scenario != null)
             {
-                var state = args.UserState as ReplicationUserState;
+                var state = args.UserState as DistributedReplicationResult;
                 if (state != null
-                    && state.GetReplication() != null
-                    && state.GetReplication().GetWarning() != null)
+                    && state.Response != null
+                    && state.Response.GetWarning() != null)
                 {
-                    RaiseMessage(scenario.Name, args.CompletedReplications, state.GetReplication().GetWarning());
+                    RaiseMessage(scenario.Name, args.CompletedReplications, state.Response.GetWarning());
                 }
             }
         }
@@ -1018,7 +1018,7 @@ namespace Experimentation
         private void OnReplicationCompleted(object sender, ReplicationResultEventArgs args)
         {
             var results = args.Results;
-            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == results.ScenarioName);
+            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.InstanceName == results.ScenarioName);
             ExperimentationStatus status = ExperimentationStatus.Completed;
 
             if (args.Label != null)
@@ -1060,7 +1060,7 @@ namespace Experimentation
         private void OnUncertaintyReplicationCompleted(object sender, ReplicationResultEventArgs args)
         {
             var results = args.Results;
-            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.Name == results.ScenarioName);
+            var scenario = (ScenarioInstance)GetInstances().Find(instance => instance.InstanceName == results.ScenarioName);
             // Final or labelled (failed) replications are not added to the bootstrap results.
             if (!args.IsFinal && args.Label == null)
             {

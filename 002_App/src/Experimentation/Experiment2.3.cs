@@ -31,11 +31,11 @@ namespace Experimentation
 		{
 			get
 			{
-				return this.experimentSettings.GetRunSettings().GetStartingTimeType();
+				return this.experimentSettings.GetRunSettings().GetRunStartingTimeType();
 			}
 			set
 			{
-				this.experimentSettings.GetRunSettings().SetStartingTimeType(value);
+				this.experimentSettings.GetRunSettings().SetRunStartingTimeType(value);
 			}
 		}
 		public System.DateTime StartingTime
@@ -141,7 +141,7 @@ namespace Experimentation
 		}
 		System.Collections.Generic.IEnumerator<GalteZa.IExperimentControl> System.Collections.Generic.IEnumerable<GalteZa.IExperimentControl>.GetEnumerator()
 		{
-			return new Experiment2.ControlEnumerator(0)
+			return new Experiment2.ControlEnumerator()
 			{
 				Experiment = this
 			};
@@ -423,7 +423,7 @@ namespace Experimentation
 		}
 		System.Collections.Generic.IEnumerator<GalteZa.IScenario> System.Collections.Generic.IEnumerable<GalteZa.IScenario>.GetEnumerator()
 		{
-			return new Experiment2.ScenarioEnumerator(0)
+			return new Experiment2.ScenarioEnumerator()
 			{
 				Experiment = this
 			};

@@ -87,7 +87,7 @@ namespace Experimentation
 			XmlFormatter.WriteIntAttributeIfChanged( context.Writer, "UpperPercentile", GetUpperPercentile(), 0 );
 			XmlFormatter.WriteAttribute( context.Writer, "DefaultReplications", DefaultReplicationsRequired.ToString() );
 			XmlFormatter.WriteIntAttributeIfChanged( context.Writer, "ConcurrentReplicationLimit", GetReplicationCount(), 0 );
-			if( GetReplicationRunType() != ReplicationRunType.RunLocal )
+			if( GetReplicationRunType() != ReplicationRunType.InProcess )
 				XmlFormatter.WriteEnumAttribute( context.Writer, "ReplicationRunner", GetReplicationRunType() );
 			XmlFormatter.WriteBoolAttributeIfTrue( context.Writer, "DistributeRuns", GetStopOnTarget() );
 			// GenerateStatistics is written only when false. A missing attribute therefore means
@@ -241,9 +241,9 @@ namespace Experimentation
 			loader.ReadDelegate = readExperimentDel;
 			loader.FileRefLoaded = false;
 			bool result = XmlFormatter.ReadSimpleElement( loader.Reader, ExperimentElementName, new XmlFormatter.ReadAttributesHandler( loader.ReadAttributes ), new XmlFormatter.ReadBodyHandler( loader.ReadBody ) );
-			if( addInReference != null && FindAddIn() == null )
+			if( addInReference != null && GetAddIn() == null )
 			{
-				loader.Host.AddMessage( $"Could not find experimentation add-in \"{addInReference.GetDisplayName()}\" {"{"}{addInReference.GetUniqueId()}{"}"}", null );
+				loader.Host.AddWarning( $"Could not find experimentation add-in \"{addInReference.GetDisplayName()}\" {"{"}{addInReference.GetUniqueId()}{"}"}", null );
 			}
 
 			// Results came from a referenced file, so the active run id goes back to 0.
@@ -347,7 +347,7 @@ namespace Experimentation
 					// Suppresses one notification per added item. ResetBindings at the end sends a
 					// single Reset instead.
 					experimentControls.RaiseListChangedEvents = false;
-					XmlFormatter.ReadSimpleElement( xmlReader, ResponseResultsElement, null, new XmlFormatter.ReadBodyHandler( ReadResponseResultEntry ) );
+					XmlFormatter.ReadSimpleElement( xmlReader, ResponseResultsElement, null, new XmlFormatter.ReadBodyHandler( ReadResponseStatisticsEntry ) );
 					// Existing per-replication results are cleared first, so reloading does not
 					// add duplicate entries.
 					GetInstances().ForEach( ResponseFilters.Instance.ResetResponseResults );
@@ -383,7 +383,7 @@ namespace Experimentation
 					xmlReader.MoveToContent();
 					new XmlReadContext( Context, XmlReadContext.ImportMode.Normal );
 					inputParameterResults.RaiseListChangedEvents = false;
-					XmlFormatter.ReadSimpleElement( xmlReader, InputParameterResultsElement, null, new XmlFormatter.ReadBodyHandler( ReadInputParameterEntry ) );
+					XmlFormatter.ReadSimpleElement( xmlReader, InputParameterResultsElement, null, new XmlFormatter.ReadBodyHandler( ReadScenarioObservationsEntry ) );
 					GetInstances().ForEach( ResponseFilters.Instance.ResetInputParameterResults );
 					foreach( ScenarioObservations scenarioObservations in inputParameterResults )
 					{
@@ -539,7 +539,7 @@ namespace Experimentation
 
 			if( experimentRunner != null )
 			{
-				DetachEvents();
+				FinishRun();
 			}
 		}
 		#endregion

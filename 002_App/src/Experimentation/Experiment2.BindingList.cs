@@ -17,32 +17,30 @@ namespace Experimentation
     /// </summary>
     internal sealed partial class Experiment2
     {
-        private ListChangedEventHandler listChanged;
-        private PropertyChangedEventHandler propertyChanged;
         // Index of the scenario made by AddNew until the grid commits or cancels it; -1 when none.
         private int pendingNewIndex = -1;
 
         #region Change notification
         private void RaiseListChanged(ListChangedEventArgs e)
         {
-            listChanged?.Invoke(this, e);
+            listChangedHandler?.Invoke(this, e);
         }
 
         private void RaisePropertyChanged(string propertyName)
         {
-            propertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            propertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        event ListChangedEventHandler IBindingList.ListChanged
+        public event ListChangedEventHandler ListChanged
         {
-            add { listChanged += value; }
-            remove { listChanged -= value; }
+            add { listChangedHandler += value; }
+            remove { listChangedHandler -= value; }
         }
 
         event PropertyChangedEventHandler INotifyPropertyChanged.PropertyChanged
         {
-            add { propertyChanged += value; }
-            remove { propertyChanged -= value; }
+            add { propertyChangedHandler += value; }
+            remove { propertyChangedHandler -= value; }
         }
         #endregion
 

@@ -29,6 +29,22 @@ namespace Experimentation
             resultSetTimeStampUtc = value;
         }
 
+        /// <summary>
+        /// Local time the current (or last) run started; set when the run begins.
+        /// </summary>
+        public DateTime GetRunStartTime()
+        {
+            return runStartTime;
+        }
+
+        /// <summary>
+        /// Identity of the model the experiment runs; empty when it has no model session.
+        /// </summary>
+        public Guid GetModelId()
+        {
+            return GetModelSession()?.GetObjectDefinition()?.GetModelId() ?? Guid.Empty;
+        }
+
         private bool IsStatisticsCollectionActive()
         {
             return GetStatisticsCollector().IsCalculating;

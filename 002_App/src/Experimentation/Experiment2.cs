@@ -112,7 +112,7 @@ namespace Experimentation
         private int lowerPercentile = 25;
         public string LowerPercentileLabel = "25%";
         private int dirtyIndex = -1;
-        private Dictionary<ObjectInstance, ResponseStore> responseStores = new Dictionary<ObjectInstance, ResponseStore>();
+        private Dictionary<ObjectInstance, Dictionary<string, ResponseStatistics>> responseStores = new Dictionary<ObjectInstance, Dictionary<string, ResponseStatistics>>();
         private ListChangedEventHandler listChangedHandler;
         private readonly List<Action> pendingActions = new List<Action>();
         private PropertyChangedEventHandler propertyChangedHandler;

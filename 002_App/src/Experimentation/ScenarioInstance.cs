@@ -214,6 +214,10 @@ namespace Experimentation
       {
         return this.InstanceName;
       }
+      set
+      {
+        this.InstanceName = value;
+      }
     }
 
     [Obfuscation(Exclude = true)]
@@ -481,7 +485,7 @@ namespace Experimentation
     {
       get
       {
-        BoundTable table = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetTables().FindTable(tableName);
+        BoundTable table = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetScheduleHelper().FindTable(tableName);
         if (table == null)
           throw new ArgumentException((string) null, "tableName");
         string str;
@@ -491,7 +495,7 @@ namespace Experimentation
       }
       set
       {
-        BoundTable table = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetTables().FindTable(tableName);
+        BoundTable table = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetScheduleHelper().FindTable(tableName);
         if (table == null)
           throw new ArgumentException((string) null, "tableName");
         // Null is rejected; there is no way to remove a binding through this indexer.
@@ -666,7 +670,7 @@ namespace Experimentation
 
     public string GetTableBindingError(string tableName)
     {
-      BoundTable table = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetTables().FindTable(tableName);
+      BoundTable table = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetScheduleHelper().FindTable(tableName);
       if (table == null)
         return (string) null;
       bool flag;
@@ -962,7 +966,7 @@ namespace Experimentation
     public bool Validate(
       string propertyName,
       string value,
-      out string errorText,
+      ref string errorText,
       ref object promptDecisionCache)
     {
       errorText = (string) null;
@@ -1140,7 +1144,7 @@ namespace Experimentation
       XmlFormatter.ReadBoolAttribute(reader, "BindingName", (Action<string>) (value => bindingName = value));
       // A binding that names a table not in the model is dropped without notice. The same holds
       // for connectors in ReadAddInConfiguration.
-      BoundTable table = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetTables().FindTable(tableName);
+      BoundTable table = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetScheduleHelper().FindTable(tableName);
       if (table != null)
         this.SetTableBindingValue(table, bindingName, ValueWriteMode.Overwrite);
     }

@@ -36,7 +36,7 @@ namespace Experimentation
 		private readonly Storage.ObjectDefinition model;
 		private readonly ScheduleCollection parentWorkSchedules;
 		private readonly DayPatternReferenceList dayPatternList;
-		private readonly WorkDayExceptionList workDayExceptionList;
+		private readonly WorkDayExceptions workDayExceptionList;
 		private readonly WorkPeriodExceptionList workPeriodExceptionList;
 		private string workScheduleName;
 		private string description;
@@ -56,7 +56,7 @@ namespace Experimentation
 			// The default cycle is seven days. It is set after dayPatternList exists, because the
 			// setter uses it.
 			Days = 7;
-			workDayExceptionList = new WorkDayExceptionList(project, this);
+			workDayExceptionList = new WorkDayExceptions(project, this);
 			workPeriodExceptionList = new WorkPeriodExceptionList(project, this);
 			description = string.Empty;
 			// The start date is the first Monday on or after the run's start time.
@@ -216,7 +216,7 @@ namespace Experimentation
 		
 		[System.Reflection.Obfuscation(Exclude = true)]
 		
-		public WorkDayExceptionList WorkDayExceptions
+		public WorkDayExceptions WorkDayExceptions
 		{
 			get
 			{
@@ -338,7 +338,7 @@ namespace Experimentation
 
 		
 		
-		internal void OnWorkDayExceptionsChanged(WorkDayExceptionList exceptions)
+		internal void OnWorkDayExceptionsChanged(WorkDayExceptions exceptions)
 		{
 			// Change flags go to the model only when notifications are enabled and a model is
 			// present.
@@ -831,7 +831,7 @@ namespace Experimentation
 			XmlFormatter.WriteDateTimeAttribute(xmlWriter, "StartDate", StartDate.Date);
 			XmlFormatter.WriteAttributeIfNotEmpty(xmlWriter, "Description", Description);
 			DayPatterns.WriteXml(xmlWriter);
-			this.WorkDayExceptions.WriteExceptions(xmlWriter);
+			this.WorkDayExceptions.WriteXml(xmlWriter);
 			this.WorkPeriodExceptions.WriteExceptions(xmlWriter);
 			xmlWriter.WriteEndElement();
 		}
@@ -864,7 +864,7 @@ namespace Experimentation
 				// Child readers are tried in order and the first one that accepts the element
 				// wins. TryReadCycle goes last, so an element claimed by an earlier list reader
 				// never reaches it.
-				return this.DayPatterns.ReadXml(xmlReader, hierarchy, this.model) || (this.WorkDayExceptions.ReadExceptions(xmlReader, hierarchy, this.model, this) || (this.WorkPeriodExceptions.ReadExceptions(xmlReader, hierarchy, this.model, this) || this.TryReadCycle(xmlReader, hierarchy, this.model)));
+				return this.DayPatterns.ReadXml(xmlReader, hierarchy, this.model) || (this.WorkDayExceptions.ReadXml(xmlReader, hierarchy, this.model, this) || (this.WorkPeriodExceptions.ReadExceptions(xmlReader, hierarchy, this.model, this) || this.TryReadCycle(xmlReader, hierarchy, this.model)));
 			});
 		}
 		

@@ -36,7 +36,7 @@ namespace Expressions
             this.unitType = info.unitType;
             this.supportsUnits = info.supportsUnits;
             // A scope is set only when the function carries type information.
-            this.scopeDefinition = info.typeInfo != null ? info.typeInfo.a() : null;
+            this.scopeDefinition = info.typeInfo != null ? info.typeInfo.GetDataType() : null;
             this.implementation = info.implementation;
             if (names == null)
             {

@@ -13,6 +13,7 @@ using UnitProperties;
 using ExecutionContext = Calendars.ExecutionContext;
 using ElementRunSpace = LogExpressions.ElementRunSpace;
 using TimeOffset = ModelElements.TimeOffset;
+using ElementTypeGridItem = LogExpressions.ElementTypeGridItem;
 
 namespace Expressions
 {

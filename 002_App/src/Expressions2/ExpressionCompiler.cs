@@ -1472,9 +1472,9 @@ namespace Expressions2 {
                 } else if (found.StateInfo.resultType == Dorvetec.ExpressionResultType.StorageStockReservationReference) {
                     scope = Operand.ActiveState;
                 } else if (found.StateInfo.isDeprecated) {
-                    scope = Operand.FromSourceWithRunSpace(found.StateInfo.typeInfo?.GetElementDefinition(), null);
+                    scope = Operand.FromSourceWithRunSpace(found.StateInfo.typeInfo?.GetDataType(), null);
                 } else {
-                    scope = Operand.FromSource(found.StateInfo.typeInfo?.GetElementDefinition());
+                    scope = Operand.FromSource(found.StateInfo.typeInfo?.GetDataType());
                 }
                 return scope;
             }
@@ -1509,7 +1509,7 @@ namespace Expressions2 {
                                     Emit(new ValueProviders.RunSpaceInstruction(rootDefinition, depth, null));
                                 }
                                 Emit(new Expressions.StateFunctionCall(state, tokens[next].Text, depth));
-                                Hosting.ElementDefinition returned = global::App.Collections.FunctionLookup.GetFunctionFromState(state, tokens[next].Text, null).typeInfo?.GetElementDefinition();
+                                Hosting.ElementDefinition returned = global::App.Collections.FunctionLookup.GetFunctionFromState(state, tokens[next].Text, null).typeInfo?.GetDataType();
                                 next++;
                                 result = new ResolveResult(Math.Min(next, segment.End + 1), Operand.FromSource(returned));
                                 return true;
@@ -2412,6 +2412,35 @@ namespace Expressions2 {
                         return instructions[instructions.Length - 1].Scope;
                     }
                     return Operand.NullSource;
+                }
+            }
+
+            /// <summary>
+            /// The name of what the formula ends on (a table, an element or a definition); null when
+            /// it ends on a value.
+            /// </summary>
+            public string ReferencedName {
+                get {
+                    object source = EndingScope.Source;
+                    if (source is Tables.BoundTable table) {
+                        return table.Name;
+                    }
+                    if (source is LogExpressions.ModelElement element) {
+                        return element.InstanceName;
+                    }
+                    if (source is Hosting.ElementDefinition definition) {
+                        return definition.Name;
+                    }
+                    return null;
+                }
+            }
+
+            /// <summary>
+            /// The table the formula ends on, if it ends on one.
+            /// </summary>
+            public Tables.BoundTable ReferencedTable {
+                get {
+                    return EndingScope.Source as Tables.BoundTable;
                 }
             }
 

@@ -99,7 +99,7 @@ namespace Expressions2
                         // The Linux layout has the Python minor version in the path, so it only
                         // matches a 3.12 virtual environment.
                         var folder = "Lib\\site-packages";
-                        if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+                        if (global::Xml.PlatformInfo.IsLinux)
                         {
                             folder = "lib/python3.12/site-packages";
                         }
@@ -158,11 +158,11 @@ namespace Expressions2
                             if (debugpy != null)
                             {
                                 var pythonExe = string.Empty;
-                                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                                if (global::Xml.PlatformInfo.IsWindows)
                                 {
                                     pythonExe = Path.Combine(virtualEnvPath, "Scripts", "python.exe");
                                 }
-                                else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+                                else if (global::Xml.PlatformInfo.IsLinux)
                                 {
                                     pythonExe = Path.Combine(virtualEnvPath, "bin", "python");
                                 }

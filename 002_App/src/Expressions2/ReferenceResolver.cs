@@ -40,11 +40,11 @@ namespace Expressions2
         /// </summary>
         public struct ObjectResolution
         {
-            public readonly ao Definition;
+            public readonly ReferencePath Definition;
             public readonly int NextIndex;
             public readonly string Error;
 
-            public ObjectResolution(ao fragment, int index, string error)
+            public ObjectResolution(ReferencePath fragment, int index, string error)
             {
                 Definition = fragment;
                 NextIndex = index;
@@ -82,13 +82,13 @@ namespace Expressions2
 
         public struct PropertyResolution
         {
-            public aP Result;
+            public ReferenceTarget Result;
             public String Error;
         }
 
         private struct ElementResult
         {
-            public aP Value;
+            public ReferenceTarget Value;
             public String Error;
         }
 
@@ -100,7 +100,7 @@ namespace Expressions2
         /// </summary>
         private static ElementResult ResolveElement(ObjectDefinition objectDefinition, ResolveOptions options, Token2[] tokens, ref int index, bool requirePublic)
         {
-            aP value = aP.aPM;
+            ReferenceTarget value = ReferenceTarget.Empty;
 
             if (objectDefinition != null)
             {
@@ -118,7 +118,7 @@ namespace Expressions2
                     if (requirePublic && !element.IsPublic())
                         return new ElementResult { Error = ResourceStrings.ErrorInvalidSyntax() };
 
-                    value.aPL = element;
+                    value.Item = element;
 
                     var elementDefinition = element.definition as ObjectDefinition;
 
@@ -137,7 +137,7 @@ namespace Expressions2
                                 if (subscript.Error != null)
                                     return new ElementResult { Error = subscript.Error };
 
-                                value.aPl = subscript.Subscript;
+                                value.IndexExpression = subscript.Subscript;
                             }
                             else
                             {
@@ -180,42 +180,42 @@ namespace Expressions2
             return new IndexResolution{Subscript = expression};
         }
 
-        public static PropertyResolution ResolvePropertyChain(aP value, Token2[] tokens, ResolveOptions options, Action<aP> addValue, ref int index)
+        public static PropertyResolution ResolvePropertyChain(ReferenceTarget value, Token2[] tokens, ResolveOptions options, Action<ReferenceTarget> addValue, ref int index)
         {
-            aP current = aP.aPM;
+            ReferenceTarget current = ReferenceTarget.Empty;
 
-            if (value.aPL is IExportContext2)
+            if (value.Item is IExportContext2)
                 current = value;
 
             // Walks a dotted chain only while the current element is an IExportContext2. Each step
             // must be public. The loop stops on a name that is not found (the last found value is
             // kept) or on a non-export element.
-            while (current.aPL != null && !current.A())
+            while (current.Item != null && !current.HasIndex())
             {
-                var definition = (ObjectDefinition) current.aPL.definition;
+                var definition = (ObjectDefinition) current.Item.definition;
                 if(tokens.Length <= index)
                     return new PropertyResolution { Error = ResourceStrings.ErrorInvalidSyntax() };
                 var result = ResolveElement(definition, options, tokens, ref index, true);
                 if (result.Error != null)
                     return new PropertyResolution { Error = result.Error };
                 value = result.Value;
-                if (value.aPL != null)
+                if (value.Item != null)
                 {
-                    if(!value.aPL.IsPublic())
+                    if(!value.Item.IsPublic())
                         return new PropertyResolution { Error = ResourceStrings.ErrorInvalidSyntax() };
                     // The container is recorded before moving on. The callback therefore receives
                     // every intermediate hop, and the final element comes back in Result.
                     addValue(current);
-                    if (value.aPL is IExportContext2)
+                    if (value.Item is IExportContext2)
                         current = value;
                     else
-                        current = aP.aPM;
+                        current = ReferenceTarget.Empty;
                 }else
                 {
                     // The name did not match a member of the current container, so the chain ends
                     // here. The token at index is left for the caller.
                     value = current;
-                    current = aP.aPM;
+                    current = ReferenceTarget.Empty;
                 }
             }
 
@@ -229,7 +229,7 @@ namespace Expressions2
 
         public static ObjectResolution ResolveReference(Token2[] tokens, int start, ObjectDefinition parentObjectDefinition, ResolveOptions options)
         {
-            ao reference = default;
+            ReferencePath reference = default;
             int index = start;
 
             // An empty token array gives a default reference with no error and no tokens consumed.
@@ -242,8 +242,8 @@ namespace Expressions2
             // name below.
             if (StringExtensions.IsSameIgnoreCase(name, "My") && (options & ResolveOptions.AllowMy) == ResolveOptions.AllowMy)
             {
-                reference.A(parentObjectDefinition);
-                reference.A(ElementType.Object);
+                reference.SetDefinition(parentObjectDefinition);
+                reference.SetElementType(ElementType.Object);
                 ++index;
             }
             else
@@ -253,7 +253,7 @@ namespace Expressions2
                 // after it is an error.
                 if ((options & ResolveOptions.AllowForeign) == ResolveOptions.AllowForeign && IsSpecialName(name))
                 {
-                    reference.A(name);
+                    reference.SetKeyword(name);
                     ++index;
                     if (index >= tokens.Length)
                     {
@@ -263,28 +263,28 @@ namespace Expressions2
                 }
 
                 // Parent-scope elements are looked up before tables, so an element hides a table
-                // with the same name. Both lookups run only while reference.c() is false.
-                if (parentObjectDefinition != null && (options & ResolveOptions.AllowParent) == ResolveOptions.AllowParent && !reference.c())
+                // with the same name. Both lookups run only while reference.HasKeyword() is false.
+                if (parentObjectDefinition != null && (options & ResolveOptions.AllowParent) == ResolveOptions.AllowParent && !reference.HasKeyword())
                 {
-                    reference.A(parentObjectDefinition.Cx().A(name));
+                    reference.SetDefinition(parentObjectDefinition.Cx().A(name));
                 }
 
-                if (parentObjectDefinition != null && !reference.c())
+                if (parentObjectDefinition != null && !reference.HasKeyword())
                 {
                     var elemDescDef = parentObjectDefinition.GetScheduleHelper().FindTable(name);
                     if (elemDescDef != null)
-                        reference.A(elemDescDef.GetModel().bE());
+                        reference.SetDefinition(elemDescDef.GetModel().GetInstanceFactory());
                 }
 
-                if (reference.A() != null)
+                if (reference.GetElementDefinition() != null)
                 {
-                    if (reference.A() is TokenDefinition)
+                    if (reference.GetElementDefinition() is TokenDefinition)
                     {
-                        reference.A(ElementType.ActiveToken);
+                        reference.SetElementType(ElementType.ActiveToken);
                     }
-                    else if (reference.A() is TableStateDefinition)
+                    else if (reference.GetElementDefinition() is TableStateDefinition)
                     {
-                        reference.A(ElementType.DataTable);
+                        reference.SetElementType(ElementType.DataTable);
                     }
 
                     index++;
@@ -292,11 +292,11 @@ namespace Expressions2
                     // A data table followed by more tokens tries a row subscript. If the subscript
                     // does not compile, the reference has no row and the index stays on the token
                     // after the table name.
-                    if (reference.b() == ElementType.DataTable && index < tokens.Length)
+                    if (reference.Kind() == ElementType.DataTable && index < tokens.Length)
                     {
                         IndexResolution x = ResolveIndex(parentObjectDefinition, options, tokens, ref index);
                         if (x.Subscript != null)
-                            reference.A(new aP { aPl = x.Subscript });
+                            reference.SetTarget(new ReferenceTarget { IndexExpression = x.Subscript });
                     }
                 }
                 else
@@ -304,26 +304,26 @@ namespace Expressions2
                     if (parentObjectDefinition != null)
                     {
                         // Looking up a definition by name needs AllowDefinitionLookup unless
-                        // reference.c() already holds.
-                        if ((options & ResolveOptions.AllowDefinitionLookup) == ResolveOptions.AllowDefinitionLookup || reference.c())
+                        // reference.HasKeyword() already holds.
+                        if ((options & ResolveOptions.AllowDefinitionLookup) == ResolveOptions.AllowDefinitionLookup || reference.HasKeyword())
                         {
-                            reference.A(parentObjectDefinition.cL().GetDefinitionByName(name));
-                            reference.A(aP.aPM);
+                            reference.SetDefinition(parentObjectDefinition.cL().GetDefinitionByName(name));
+                            reference.SetTarget(ReferenceTarget.Empty);
                         }
                     }
 
-                    if (reference.A() != null)
+                    if (reference.GetElementDefinition() != null)
                     {
-                        reference.A(ElementType.AssociatedObject);
+                        reference.SetElementType(ElementType.AssociatedObject);
                         ++index;
                         // After an associated definition, the next token may name one of its
                         // elements. Public access is not required here, unlike in the property
                         // chain.
-                        if (index < tokens.Length && reference.A() is ObjectDefinition o)
+                        if (index < tokens.Length && reference.GetElementDefinition() is ObjectDefinition o)
                         {
                             var res = ResolveElement(o, options, tokens, ref index, false);
-                            if (res.Value.aPL != null)
-                                reference.A(res.Value);
+                            if (res.Value.Item != null)
+                                reference.SetTarget(res.Value);
                         }
                     }
                     else if ((options & ResolveOptions.AllowMy) == ResolveOptions.AllowMy)
@@ -331,33 +331,33 @@ namespace Expressions2
                         // As a last resort the name is tried as a member of the owning object.
                         // This happens only when AllowMy is set.
                         ElementResult res = ResolveElement(parentObjectDefinition, options, tokens, ref index, false);
-                        if (res.Value.aPL != null)
+                        if (res.Value.Item != null)
                         {
-                            reference.A(res.Value);
-                            reference.A(ElementType.MemberElement);
+                            reference.SetTarget(res.Value);
+                            reference.SetElementType(ElementType.MemberElement);
                         }
                     }
 
-                    if (reference.a().aPL != null)
+                    if (reference.GetTarget().Item != null)
                     {
                         // Intermediate hops are collected lazily. The list stays null when the
                         // chain has only one element.
-                        PropertyResolution res = ResolvePropertyChain(reference.a(), tokens, options, value =>
+                        PropertyResolution res = ResolvePropertyChain(reference.GetTarget(), tokens, options, value =>
                         {
-                            if (reference.B() == null)
-                                reference.A(new List<aP>());
-                            reference.B().Add(value);
+                            if (reference.GetHops() == null)
+                                reference.SetHops(new List<ReferenceTarget>());
+                            reference.GetHops().Add(value);
                         }, ref index);
                         if (res.Error != null)
                         {
                             return new ObjectResolution(reference, index, res.Error);
                         }
-                        reference.A(res.Result);
+                        reference.SetTarget(res.Result);
                     }
-                    else if (reference.A() == null && (options & ResolveOptions.AllowMy) == ResolveOptions.AllowMy)
+                    else if (reference.GetElementDefinition() == null && (options & ResolveOptions.AllowMy) == ResolveOptions.AllowMy)
                     {
-                        reference.A(parentObjectDefinition);
-                        reference.A(ElementType.Object);
+                        reference.SetDefinition(parentObjectDefinition);
+                        reference.SetElementType(ElementType.Object);
                         // Nothing could be resolved, so the reference falls back to the owning
                         // object and the index is rewound to start. The caller then reparses these
                         // tokens against that object.
@@ -388,8 +388,8 @@ namespace Expressions2
 
             if (IsSpecialName(token.Text))
             {
-                call.aPQ = true;
-                call.aPq = token.Text;
+                call.HasKeyword = true;
+                call.Keyword = token.Text;
                 ++index;
                 if (index > tableReferenceSubscriptEnd.End)
                 {
@@ -406,12 +406,12 @@ namespace Expressions2
                 // With foreignOnly set, only the table owned by the parent definition is taken,
                 // and repeat groups are filtered to those owned by it. Otherwise the first table
                 // in the bucket is used.
-                call.aPm = foreignOnly ? bucket.GetOwnedTable(parentObjectDefinition) : bucket.GetFirst();
-                call.aPn = parentObjectDefinition.GetRootPropertyGroup().D(name).OfType<RepeatingPropertyDefinition>().Where(t => !foreignOnly || t.Group.Cyl == parentObjectDefinition)
+                call.Table = foreignOnly ? bucket.GetOwnedTable(parentObjectDefinition) : bucket.GetFirst();
+                call.RepeatGroup = parentObjectDefinition.GetRootPropertyGroup().D(name).OfType<RepeatingPropertyDefinition>().Where(t => !foreignOnly || t.Group.Cyl == parentObjectDefinition)
                     .FirstOrDefault();
             }
 
-            if (call.aPm == null && call.aPn == null || call.aPm == null && call.aPQ)
+            if (call.Table == null && call.RepeatGroup == null || call.Table == null && call.HasKeyword)
             {
                 return new TableResolution(call, index, $"Cannot find table or repeat group '{name}'", false);
             }
@@ -453,7 +453,7 @@ namespace Expressions2
                                 return new TableResolution(call, index, rowError, true);
                             }
 
-                            call.aPo = row;
+                            call.Row = row;
                         }
                         else
                         {
@@ -478,7 +478,7 @@ namespace Expressions2
                                 return new TableResolution(call, index, columnError, true);
                             }
 
-                            call.aPP = column;
+                            call.Column = column;
                         }
                         else
                         {
@@ -504,22 +504,22 @@ namespace Expressions2
                 {
                     PropertyDefinition property = null;
 
-                    if (call.aPm != null)
+                    if (call.Table != null)
                     {
                         // Property names come from the table's model when a table was found. The
                         // repeat group's definitions are used only when no table was found.
-                        property = call.aPm.GetModel().G(next.Text);
+                        property = call.Table.GetModel().FindProperty(next.Text);
                     }
-                    else if (call.aPn != null)
+                    else if (call.RepeatGroup != null)
                     {
-                        property = call.aPn.Definitions.A(next.Text, FactoryFlag.Flag0);
+                        property = call.RepeatGroup.Definitions.A(next.Text, FactoryFlag.Flag0);
                     }
 
                     index++;
 
                     if (property != null)
                     {
-                        call.aPO = property;
+                        call.Property = property;
                         // Indexed element-reference properties may carry their own [subscript]. A
                         // separate index is used so that the main index moves only when that
                         // subscript compiles.
@@ -545,7 +545,7 @@ namespace Expressions2
 
                                 if (result.Subscript != null)
                                 {
-                                    call.aPp = result.Subscript;
+                                    call.PropertyIndex = result.Subscript;
                                     index = subscriptIndex;
                                 }
                             }

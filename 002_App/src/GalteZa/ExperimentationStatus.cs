@@ -19,6 +19,7 @@ namespace GalteZa
         Ready = 11,
         Pending = 12,
         Stopped = 13,
+        Warning = 14,
         InProcess = Running,
         Completed = Complete,
         Succeeded = CompletedSuccessfully,

@@ -79,26 +79,26 @@ namespace Instructions
         streamNumber = (int) (double) valueStack[streamIndex];
         // A negative stream number is reported, but evaluation goes on with that value.
         if (streamNumber < 0)
-          errorReporter.ReportError(string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException(), (object) streamNumber), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+          errorReporter.ReportError(string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException(), (object) streamNumber), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
       }
       // The table reference slot also receives the result.
       int tableIndex = stackIndex - 1;
       ResolvedReference reference = valueStack[tableIndex].GetTableRow();
       if (reference == null || reference.GetTable() == null || reference.GetTableOwnerRunSpace() == null)
       {
-        errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
         return Token2.Zero;
       }
       int rowCount = reference.GetTable().LocateRow(context, processRunSpace, reference.GetTableOwnerRunSpace());
       // A table with no rows is reported, but the draw below still runs with a range of 0 to 0.
       if (rowCount == 0)
-        errorReporter.ReportError(string.Format(ResourceStrings.ErrorTableOrRepeatGroupFunctionUnableToFindARowIndex(), (object) (reference.GetTable().Name + "." + this.stateVariable.Name), (object) ReferenceNames.RandomValueKeyword, (object) reference.GetTable().Name), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(string.Format(ResourceStrings.ErrorTableOrRepeatGroupFunctionUnableToFindARowIndex(), (object) (reference.GetTable().Name + "." + this.stateVariable.Name), (object) ReferenceNames.RandomValueKeyword, (object) reference.GetTable().Name), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
       // Draws a value in [0, rowCount] and rounds it up to a 1-based row number. For example, with
       // 4 rows a draw of 2.3 becomes row 3.
       int rowNumber = (int) Math.Ceiling(objectRunSpace.GetRunContext().EventRegistry().GetStream(streamNumber).Uniform(0.0, (double) rowCount, useExpectedValue));
       if (reference.GetTableOwnerRunSpace().Behaviors == null)
       {
-        errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
         return Token2.Zero;
       }
       RunSpaceCollection rowRunSpaces = reference.GetTableOwnerRunSpace().Behaviors[reference.GetTable().GetBuildState()];
@@ -189,7 +189,7 @@ namespace Instructions
       ResolvedReference reference = valueStack[stackIndex - 2].GetTableRow();
       if (reference?.GetTable() == null)
       {
-        errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(ResourceStrings.ErrorCouldNotResolveTableReference(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
         return Token2.Zero;
       }
       string error;
@@ -199,7 +199,7 @@ namespace Instructions
       // A lookup error is reported, but the result is still written. This follows the same pattern
       // as the other steps.
       if (error != null)
-        errorReporter.ReportError(error, context, (IElementRunSpace) objectRunSpace, elementRunSpace);
+        errorReporter.ReportError(error, context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
       // Converts the 0-based index to 1-based; a not-found -1 becomes 0.
       valueStack[stackIndex - 2] = (ExpressionValue) (double) (columnIndex + 1);
       stackIndex = stackIndex - 1;

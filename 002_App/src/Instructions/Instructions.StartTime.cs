@@ -40,7 +40,7 @@ namespace Instructions
 			// The result is negative once the start time has passed, for example -2.5 when the
 			// table started two and a half hours ago. The model's current date-time is read
 			// through the object run space.
-			double ret = (tableInfo.GetTable().TimeIndexedStartTime - objectRunSpace.GetModelContext().GetCurrentDateTime()).TotalHours;
+			double ret = (tableInfo.GetTable().TimeIndexedStartTime - objectRunSpace.GetModelContext().CurrentTime()).TotalHours;
 			valueStack[posVariableMetric] = (Expressions2.ExpressionValue)ret;
 
 			return ModelHelpers.Token2.Zero;

@@ -40,7 +40,7 @@ namespace Instructions
             return ModelHelpers.Token2.Zero;
          }
 
-         int index = tableInfo.GetTable().GetCurrentRowIndex(objectRunSpace, tokenRunSpace, tableElementRunSpace, udm);
+         int index = tableInfo.GetTable().GetIntervalIndex(objectRunSpace, tokenRunSpace, tableElementRunSpace, udm);
 
          // During placement or selection only, a missing current row (-1) is treated as the first
          // row, giving 1 rather than 0.

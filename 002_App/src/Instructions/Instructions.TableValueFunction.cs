@@ -49,7 +49,7 @@ namespace Instructions
 
          // The current row is looked up with the table's owner run space rather than the caller's
          // object run space.
-         int rowIndex = tableInfo.GetTable().GetCurrentRowIndex(tableInfo.GetTableOwnerRunSpace(), tokenRunSpace, tableElementRunSpace, udm);
+         int rowIndex = tableInfo.GetTable().GetIntervalIndex(tableInfo.GetTableOwnerRunSpace(), tokenRunSpace, tableElementRunSpace, udm);
          // A negative row is reported and still used as an index below.
          if (rowIndex < 0)
          {

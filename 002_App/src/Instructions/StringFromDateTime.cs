@@ -66,7 +66,7 @@ namespace Instructions
 			DateTime dateTime;
 			// The conversion can fail, for example when the time falls outside the range a
 			// DateTime can hold; that case is reported below.
-			if (objectRunSpace.GetModelContext().A(minutes, out dateTime))
+			if (objectRunSpace.GetModelContext().TryHoursToDateTime(minutes, out dateTime))
 			{
 				try
 				{

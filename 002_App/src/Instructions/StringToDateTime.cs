@@ -63,7 +63,7 @@ namespace Instructions
 			// The result is the number of hours between the parsed date and the model's reference
 			// date, converted from base units into the expression's unit. For example, a date 36
 			// hours after the reference gives 36 hours, or 1.5 in days.
-			valueStack[dateIndex] = (Expressions2.ExpressionValue)ComponentExtensions.UnitConversions.FromBaseUnits(fixedBaseUnitType, fixedBaseUnitTypeIndex, (ComponentExtensions.ICurrencyAware)relativeSequenceLocation, (value - objectRunSpace.GetModelContext().f()).TotalHours);
+			valueStack[dateIndex] = (Expressions2.ExpressionValue)ComponentExtensions.UnitConversions.FromBaseUnits(fixedBaseUnitType, fixedBaseUnitTypeIndex, (ComponentExtensions.ICurrencyAware)relativeSequenceLocation, (value - objectRunSpace.GetModelContext().StartTime()).TotalHours);
 			return ModelHelpers.Token2.Zero;
 		}		  
 	}

@@ -45,7 +45,7 @@ namespace Localization
                     string message = null;
                     if (m_addIn.ControlParameterValueChanging(m_control, parameter, value, ref message))
                     {
-                        parameter.SetValue(value, m_addIn);
+                        parameter.SetValidatedValue(value, m_addIn);
                         m_addIn.ControlParameterValueChanged(m_control, parameter);
                     }
                 }

@@ -42,7 +42,7 @@ namespace Localization
                     string message = null;
                     if (m_addIn.ResponseParameterValueChanging(m_response, parameter, value, ref message))
                     {
-                        parameter.SetValue(value, m_addIn);
+                        parameter.SetValidatedValue(value, m_addIn);
                         m_addIn.ResponseParameterValueChanged(m_response, parameter);
                     }
                 }

@@ -133,7 +133,7 @@ namespace Localization
             {
                 // Reversing the split pushes the bottom entry first, so "B.A" is rebuilt with "B"
                 // on top again.
-                foreach (string str in attribute.Split('.').Reverse())
+                foreach (string str in System.Linq.Enumerable.Reverse(attribute.Split('.')))
                 {
                     this.Push(str);
                 }

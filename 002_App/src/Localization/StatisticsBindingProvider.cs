@@ -30,7 +30,7 @@ namespace Localization
         /// Coalesces list refreshes so that a burst of merges produces at most one ResetBindings
         /// about every half second.
         /// </summary>
-        private readonly Scheduling.NH _refreshTimer;
+        private readonly Experimentation.DelayedAction _refreshTimer;
 
         /// <summary>
         /// Guards RebuildStatistics against re-entry while a rebuild is already running.
@@ -47,7 +47,7 @@ namespace Localization
             this._outputStatistics.AllowRemove = false;
             this._outputStatistics.RaiseListChangedEvents = true;
 
-            this._refreshTimer = new Scheduling.NH(this.RefreshBindings, TimeSpan.FromSeconds(0.5));
+            this._refreshTimer = new Experimentation.DelayedAction(this.RefreshBindings, TimeSpan.FromSeconds(0.5));
 
             this._manager.ResultsCompleted += this.OnStatisticsReset;
             this._manager.ResultsUpdated += this.OnReplicationStatistics;
@@ -61,7 +61,7 @@ namespace Localization
         /// <returns>An IDisposable with a lifetime equal to the call.</returns>
         public IDisposable DeferRefresh()
         {
-            return this._refreshTimer.A();
+            return this._refreshTimer.Defer();
         }
 
         private void OnStatisticsReset(object sender, EventArgs e)
@@ -183,11 +183,11 @@ namespace Localization
                 finally
                 {
                     this._outputStatistics.RaiseListChangedEvents = true;
-                    this._refreshTimer.a();
+                    this._refreshTimer.Trigger();
                 }
                 return;
             }
-            this._refreshTimer.a();
+            this._refreshTimer.Trigger();
         }
 
         private void RebuildStatistics()

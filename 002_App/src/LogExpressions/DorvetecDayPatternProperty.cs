@@ -29,7 +29,7 @@ namespace LogExpressions
         /// <returns>The property instance</returns>
         public override Properties2.PropertyInstance CreateInstance(Bindings.TableRow owner)
         {
-            return new sU(this, owner);
+            return new ListItemProperty(this, owner);
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace LogExpressions
         /// <returns>The grid properties</returns>
         public override PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList itemsToAddTo, Bindings.ObjectDefinition context)
         {
-            return base.a(itemsToAddTo, context);
+            return base.GetGridPropertyItemList(itemsToAddTo, context);
         }
 
         /// <summary>
@@ -118,14 +118,14 @@ namespace Properties2
             List<string> dayPatternStrings = new List<string>();
 
             // First add the built in ones
-            foreach (Calendars.DayPattern2 builtInDayPattern in p.CB().a())
+            foreach (Calendars.DayPattern2 builtInDayPattern in p.getExperimentSetup().GetDays())
             {
                 dayPatternStrings.Add(builtInDayPattern.Name);
             }
             dayPatternStrings.Sort();
 
             // Now add in the promoted ones
-            List<string> custom = new List<string>(p.A(d => d.GetType() == typeof(LogExpressions.DayPatternPropertyDefinition) && (object)d != this.definition));
+            List<string> custom = new List<string>(p.GetRootPropertyGroup().GetPropertyList().Where(d => d.GetType() == typeof(LogExpressions.DayPatternPropertyDefinition) && (object)d != this.definition).Select(d => d.Name));
             custom.Sort();
             dayPatternStrings.AddRange(custom);
 

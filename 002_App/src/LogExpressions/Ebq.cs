@@ -334,7 +334,7 @@ namespace LogExpressions
             {
                 // Scope is the object definition built from the services, so members of the
                 // returned entity can be read.
-                return Expressions2.Operand.FromSource((ElementDefinition)Storage.ObjectDefinition.a(services));
+                return Expressions2.Operand.FromSource((ElementDefinition)Storage.ObjectDefinition.GetDefinition(services));
             }
         }
 

@@ -214,7 +214,7 @@ namespace LogExpressions
 			{
 				// A root parent adds no prefix. Example: parent "Line1" under the root with
 				// element "Q" gives "Line1.Q".
-				if (ParentRunSpace != null && !ParentRunSpace.IsRoot())
+				if (ParentRunSpace != null && !((ElementRunSpace)ParentRunSpace).IsRoot())
 				{
 					return ParentRunSpace.HierarchicalName + "." + Name;
 				}
@@ -227,7 +227,7 @@ namespace LogExpressions
 		[SpecialName]
 		public virtual string GetDisplayPath()
 		{
-			if (ParentRunSpace != null && !ParentRunSpace.IsRoot())
+			if (ParentRunSpace != null && !((ElementRunSpace)ParentRunSpace).IsRoot())
 			{
 				return ParentRunSpace.GetDisplayPath() + "." + DisplayName;
 			}

@@ -31,7 +31,7 @@ namespace LogExpressions
         public override ModelHelpers.Token2 Evaluate(Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext context, ElementRunSpace blockRunSpace, ElementRunSpace callerRunSpace, ref int stackIndex, Expressions2.ExpressionValue[] valueStack, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, bool reviewing, Properties.IErrorReporter errorReporter)
         {
             // The run space must be an element run space; the value comes from its run context.
-            valueStack[stackIndex++] = new Expressions2.ExpressionValue(((ElementRunSpace)objectRunSpace).GetRunContext().eiq);
+            valueStack[stackIndex++] = new Expressions2.ExpressionValue(((ElementRunSpace)objectRunSpace).GetRunContext().CurrentStockRequest);
 
             return ModelHelpers.Token2.Zero;
         }

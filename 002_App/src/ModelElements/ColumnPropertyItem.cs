@@ -55,10 +55,10 @@ namespace ModelElements
 			var binding = GetTable().GetColumnBinding(GetColumn());
 
 			if (GetImporter () == null)
-				return binding?.ColumnSettings ().GetScenarioValues(GetContext()?.dmz);
+				return binding?.ColumnSettings ().GetScenarioValues(GetContext()?.RootInstance);
 
 			// The per-configuration values are merged over the column defaults.
-			return new MergedPropertyValues (binding?.GetSettings (GetImporter ()), binding?.ColumnSettings (), GetContext()?.dmz);
+			return new MergedPropertyValues (binding?.GetSettings (GetImporter ()), binding?.ColumnSettings (), GetContext()?.RootInstance);
 		}
 
 		public NamedDataBinding GetTable()

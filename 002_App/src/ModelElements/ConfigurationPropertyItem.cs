@@ -66,10 +66,10 @@ namespace ModelElements
 		public override INamedDorvetecCollection<IAddInPropertyValue> GetUserAddInPropertyValuesWithDefaults()
 		{
 			if (GetConfiguration() == null)
-				return this.GetImporter().GetUserPropertyValues().GetScenarioValues(GetContext()?.dmz);
+				return this.GetImporter().GetUserPropertyValues().GetScenarioValues(GetContext()?.RootInstance);
 
 			// The configuration's values are laid over the importer defaults.
-			return new MergedPropertyValues (this.GetImporter ().GetConfigurationPropertyValues (GetConfiguration ()), this.GetImporter ().GetUserPropertyValues (), GetContext ()?.dmz);
+			return new MergedPropertyValues (this.GetImporter ().GetConfigurationPropertyValues (GetConfiguration ()), this.GetImporter ().GetUserPropertyValues (), GetContext ()?.RootInstance);
 		}
 
 		public void AddBinding(ITableBindingManager binding)

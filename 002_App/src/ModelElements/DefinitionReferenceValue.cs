@@ -31,7 +31,7 @@ namespace ModelElements
 			{
 				if (m_variableDefinition != null)
 				{
-					ObjectDefinition referenceManager = PropertyColumn;
+					ObjectDefinition referenceManager = GetOwningModel();
 					if (referenceManager != null)
 						return referenceManager.GetQueryHelper().GetReferenceNameForDefinition(m_variableDefinition);
 					return m_variableDefinition.Name;
@@ -67,19 +67,19 @@ namespace ModelElements
 
 			// Only a name with no dot is looked up, and only when the column has a coordinator.
 			// Dotted names always end in "not found".
-			if (typedNameString.Split('.', StringSplitOptions.None).Length == 1 && PropertyColumn.Coordinator != null)
+			if (typedNameString.Split('.', StringSplitOptions.None).Length == 1 && GetOwningModel().Coordinator != null)
 			{
 				// A matching column name takes precedence over a definition with the same name.
-				var selfReferenceColumn = PropertyColumn.GetColumnByName(typedNameString, false);
+				var selfReferenceColumn = GetOwningModel().GetColumnByName(typedNameString, false);
 
 				if (selfReferenceColumn != null)
 				{
-					m_variableDefinition = PropertyColumn.GetQueryHelper().GetReferencedDefinition(selfReferenceColumn);
+					m_variableDefinition = GetOwningModel().GetQueryHelper().GetReferencedDefinition(selfReferenceColumn);
 				}
 
 				if (m_variableDefinition == null)
 				{
-					m_variableDefinition = PropertyColumn.GetQueryHelper().GetDefinitionByName(typedNameString);
+					m_variableDefinition = GetOwningModel().GetQueryHelper().GetDefinitionByName(typedNameString);
 
 				}
 
@@ -87,7 +87,7 @@ namespace ModelElements
 				// name, the reference is re-resolved from that definition.
 				if (m_variableDefinition == null && oldVarDef != null && oldVarDef.Name == typedNameString)
 				{
-					m_variableDefinition = PropertyColumn.GetQueryHelper().GetReferencedDefinition(oldVarDef);
+					m_variableDefinition = GetOwningModel().GetQueryHelper().GetReferencedDefinition(oldVarDef);
 				}
 
 			}

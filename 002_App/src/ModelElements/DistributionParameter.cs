@@ -230,7 +230,7 @@ namespace ModelElements
 			if (selectedDistribution != value)
 			{
 				selectedDistribution = value;
-				GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+				GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 
 				OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 			}
@@ -259,7 +259,7 @@ namespace ModelElements
 				return;
 
 			randomStream = Math.Max(0, value);
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 		}
 
 
@@ -284,7 +284,7 @@ namespace ModelElements
 				return;
 
 			numberOfDataSamples = Math.Max(0, value);
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 		}
 
 
@@ -372,7 +372,7 @@ namespace ModelElements
 				return;
 
 			mean = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -395,7 +395,7 @@ namespace ModelElements
 				return;
 
 			meanUnits = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -420,7 +420,7 @@ namespace ModelElements
 				return;
 
 			standardDeviation = Math.Max(0, value);
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -444,7 +444,7 @@ namespace ModelElements
 
 			standardDeviationUnits = value;
 
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -470,7 +470,7 @@ namespace ModelElements
 				return;
 
 			scale = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -492,7 +492,7 @@ namespace ModelElements
 				return;
 
 			scaleUnits = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -516,7 +516,7 @@ namespace ModelElements
 				return;
 
 			shapeA = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -539,7 +539,7 @@ namespace ModelElements
 
 			shapeB = value;
 
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -558,7 +558,7 @@ namespace ModelElements
 				return;
 
 			shape = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -582,7 +582,7 @@ namespace ModelElements
 				return;
 
 			alpha1AnyValue = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -604,7 +604,7 @@ namespace ModelElements
 				return;
 
 			alpha1 = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -626,7 +626,7 @@ namespace ModelElements
 				return;
 
 			alpha2 = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -647,7 +647,7 @@ namespace ModelElements
 				return;
 
 			probabilityOfSuccess = Math.Min(1, Math.Max(0, value));
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -668,7 +668,7 @@ namespace ModelElements
 				return;
 
 			numberOfTrials = Math.Max(0, value);
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -690,7 +690,7 @@ namespace ModelElements
 				return;
 
 			k = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -714,7 +714,7 @@ namespace ModelElements
 				return;
 
 			minimum = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -738,7 +738,7 @@ namespace ModelElements
 				return;
 
 			minimumUnits = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -762,7 +762,7 @@ namespace ModelElements
 				return;
 
 			maximum = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -784,7 +784,7 @@ namespace ModelElements
 				return;
 
 			maximumUnits = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -808,7 +808,7 @@ namespace ModelElements
 				return;
 
 			location = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -826,7 +826,7 @@ namespace ModelElements
 				return;
 
 			locationUnits = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -843,7 +843,7 @@ namespace ModelElements
 				return;
 
 			normalMean = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -858,7 +858,7 @@ namespace ModelElements
 				return;
 
 			normalStandardDeviation = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -874,7 +874,7 @@ namespace ModelElements
 		{
 			if (distributionUnits == value) return;
 			distributionUnits = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			// The literal names the same Summary property the other setters raise through
 			// PropertyNames.
 			OnPropertyChanged("Summary");
@@ -891,7 +891,7 @@ namespace ModelElements
 				return;
 
 			numberOfSuccesses = Math.Max(0, value);
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -906,7 +906,7 @@ namespace ModelElements
 				return;
 
 			mode = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 		public int GetModeUnits()
@@ -920,7 +920,7 @@ namespace ModelElements
 				return;
 
 			modeUnits = value;
-			GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 		private double GetModeInBaseUnits() { return UnitConversions.ToBaseUnits(UnitType, modeUnits, GetUnitConversions(), GetMode()); }
@@ -929,7 +929,7 @@ namespace ModelElements
 
 		protected override void AddAdditionalProperties(TreeItemList properties)
 		{
-			var DistributionCategory = properties.FindOrAdd(ResourceStrings.df());
+			var DistributionCategory = properties.FindOrAdd(ResourceStrings.CategoryName_Value);
 
 			// The type row is inserted at index 0 so it comes first. All parameter rows below are
 			// children of it.
@@ -1046,70 +1046,70 @@ namespace ModelElements
 
 			// The same stream index chooses the generator for both the data-point path and the
 			// distribution path, so changing RandomStream changes both.
-			ITokenRunContext objCheckChangesRandom = objDistStateInfo.EventRegistry().A(GetRandomStream());
+			global::Routing.RecordCell objCheckChangesRandom = objDistStateInfo.EventRegistry().GetStream(GetRandomStream());
 			return SampleDistribution(objCheckChangesRandom, calc);
 		}
 
-		public double SampleDistribution(ITokenRunContext random, bool calc)
+		public double SampleDistribution(global::Routing.RecordCell random, bool calc)
 		{
 			switch (selectedDistribution)
 			{
 				case DistributionType.Beta:
-					return random.b(GetAlpha1(), GetAlpha2(), calc);
+					return random.Beta(GetAlpha1(), GetAlpha2(), calc);
 
 				case DistributionType.Binomial:
-					return random.A(GetProbabilityOfSuccess(), GetNumberOfTrials(), calc);
+					return random.Binomial(GetProbabilityOfSuccess(), GetNumberOfTrials(), calc);
 
 				case DistributionType.Erlang:
-					return random.C(GetMeanInBaseUnits(), GetK(), calc);
+					return random.Erlang(GetMeanInBaseUnits(), GetK(), calc);
 
 				case DistributionType.Exponential:
-					return random.A(GetMeanInBaseUnits(), calc);
+					return random.Exponential(GetMeanInBaseUnits(), calc);
 
 				case DistributionType.Gamma:
-					return random.B(GetShape(), GetScaleInBaseUnits(), calc);
+					return random.Gamma(GetShape(), GetScaleInBaseUnits(), calc);
 
 				case DistributionType.Geometric:
-					return random.b(GetProbabilityOfSuccess(), calc);
+					return random.Geometric(GetProbabilityOfSuccess(), calc);
 
 				case DistributionType.JohnsonSB:
-					return random.A(GetAlpha1AnyValue(), GetAlpha2(), GetMinimumInBaseUnits(), GetMaximumInBaseUnits(), calc);
+					return random.JohnsonSB(GetAlpha1AnyValue(), GetAlpha2(), GetMinimumInBaseUnits(), GetMaximumInBaseUnits() - GetMinimumInBaseUnits(), calc);
 
 				case DistributionType.JohnsonSU:
-					return random.a(GetAlpha1AnyValue(), GetAlpha2(), GetLocationInBaseUnits(), GetScaleInBaseUnits(), calc);
+					return random.JohnsonSU(GetAlpha1AnyValue(), GetAlpha2(), GetLocationInBaseUnits(), GetScaleInBaseUnits(), calc);
 
 				case DistributionType.LogLogistic:
-					return random.a(GetShape(), GetScaleInBaseUnits(), calc);
+					return random.LogLogistic(shape: GetShape(), scale: GetScaleInBaseUnits(), disableRandomness: calc);
 
 				case DistributionType.LogNormal:
 					// Lognormal parameters are for the underlying normal and have no units. The
 					// drawn value is converted with DistributionUnits afterwards, unlike the other
 					// types, which convert their parameters before sampling.
-					return UnitConversions.ToBaseUnits(UnitType, GetDistributionUnits(), GetUnitConversions(), random.D(GetNormalMean(), GetNormalStandardDeviation(), calc));
+					return UnitConversions.ToBaseUnits(UnitType, GetDistributionUnits(), GetUnitConversions(), random.LogNormal(GetNormalMean(), GetNormalStandardDeviation(), calc));
 
 				case DistributionType.NegativeBinomial:
-					return random.a(GetProbabilityOfSuccess(), GetNumberOfSuccesses(), calc);
+					return random.NegativeBinomial(GetProbabilityOfSuccess(), GetNumberOfSuccesses(), calc);
 
 				case DistributionType.Normal:
-					return random.c(GetMeanInBaseUnits(), GetStandardDeviationInBaseUnits(), calc);
+					return random.Normal(GetMeanInBaseUnits(), GetStandardDeviationInBaseUnits(), calc);
 
 				case DistributionType.PearsonVI:
-					return random.A(GetShapeA(), GetShapeB(), GetScaleInBaseUnits(), calc);
+					return random.PearsonVI(GetShapeA(), GetShapeB(), GetScaleInBaseUnits(), calc);
 
 				case DistributionType.Pert:
-					return random.B(GetMinimumInBaseUnits(), GetModeInBaseUnits(), GetMaximumInBaseUnits(), calc);
+					return random.Pert(GetMinimumInBaseUnits(), GetMaximumInBaseUnits(), GetModeInBaseUnits(), calc);
 
 				case DistributionType.Poisson:
-					return random.B(GetMeanInBaseUnits(), calc);
+					return random.Poisson(GetMeanInBaseUnits(), calc);
 
 				case DistributionType.Triangular:
-					return random.a(GetMinimumInBaseUnits(), GetModeInBaseUnits(), GetMaximumInBaseUnits(), calc);
+					return random.Triangular(GetMinimumInBaseUnits(), GetMaximumInBaseUnits(), GetModeInBaseUnits(), calc);
 
 				case DistributionType.Uniform:
-					return random.A(GetMinimumInBaseUnits(), GetMaximumInBaseUnits(), calc);
+					return random.Uniform(GetMinimumInBaseUnits(), GetMaximumInBaseUnits(), calc);
 
 				case DistributionType.Weibull:
-					return random.d(GetShape(), GetScaleInBaseUnits(), calc);
+					return random.Weibull(shape: GetShape(), scale: GetScaleInBaseUnits(), disableRandomness: calc);
 
 				// An unknown type gives NaN instead of throwing, so the problem shows up
 				// downstream as a non-number.
@@ -1123,7 +1123,7 @@ namespace ModelElements
 			return GetNumberOfDataSamples();
 		}
 
-		public override ExpressionValue GetBootstrapSample(Bindings.ObjectInstance pStep, ITokenRunContext pRandom)
+		public override ExpressionValue GetBootstrapSample(Bindings.ObjectInstance pStep, global::Routing.RecordCell pRandom)
 		{
 			return SampleDistribution(pRandom, false);
 		}
@@ -1524,7 +1524,7 @@ namespace ModelElements
 
 		private string[] GetDistributionUnitChoices()
 		{
-			return UnitConversions.UnitNames(UnitType, GetOwner().Eb(), UnitConversions.UnitNameStyle.Default);
+			return UnitConversions.UnitNames(UnitType, GetOwner().GetCurrencySettings(), UnitConversions.UnitNameStyle.Default);
 		}
 
 		private bool IsDistributionUnitsVisible()
@@ -1926,52 +1926,52 @@ namespace ModelElements
 
 			XmlFormatter.ReadBoolAttribute(Reader, "NumberOfDataSamples", ReadNumberOfDataSamples);
 
-			XmlFormatter.ReadBoolAttribute(Reader, "Mean", ReadMean);
+			XmlFormatter.ReadBoolAttribute(Reader, "Mean", new Action<double>(ReadMean));
 
 			XmlFormatter.ReadBoolAttribute(Reader, "MeanUnits", ReadMeanUnits);
 
-			XmlFormatter.ReadBoolAttribute(Reader, "StandardDeviation", ReadStandardDeviation);
+			XmlFormatter.ReadBoolAttribute(Reader, "StandardDeviation", new Action<double>(ReadStandardDeviation));
 
 			XmlFormatter.ReadBoolAttribute(Reader, "StandardDeviationUnits", ReadStandardDeviationUnits);
 
-			XmlFormatter.ReadBoolAttribute(Reader, "Scale", ReadScale);
+			XmlFormatter.ReadBoolAttribute(Reader, "Scale", new Action<double>(ReadScale));
 
 			XmlFormatter.ReadBoolAttribute(Reader, "ScaleUnits", ReadScaleUnits);
 
-			XmlFormatter.ReadBoolAttribute(Reader, "Shape", ReadShape);
+			XmlFormatter.ReadBoolAttribute(Reader, "Shape", new Action<double>(ReadShape));
 
-			XmlFormatter.ReadBoolAttribute(Reader, "ShapeA", ReadShapeA);
+			XmlFormatter.ReadBoolAttribute(Reader, "ShapeA", new Action<double>(ReadShapeA));
 
-			XmlFormatter.ReadBoolAttribute(Reader, "ShapeB", ReadShapeB);
+			XmlFormatter.ReadBoolAttribute(Reader, "ShapeB", new Action<double>(ReadShapeB));
 
-			XmlFormatter.ReadBoolAttribute(Reader, "Alpha1", ReadAlpha1);
+			XmlFormatter.ReadBoolAttribute(Reader, "Alpha1", new Action<double>(ReadAlpha1));
 
-			XmlFormatter.ReadBoolAttribute(Reader, "Alpha1AnyValue", ReadAlpha1AnyValue);
+			XmlFormatter.ReadBoolAttribute(Reader, "Alpha1AnyValue", new Action<double>(ReadAlpha1AnyValue));
 
-			XmlFormatter.ReadBoolAttribute(Reader, "Alpha2", ReadAlpha2);
+			XmlFormatter.ReadBoolAttribute(Reader, "Alpha2", new Action<double>(ReadAlpha2));
 
-			XmlFormatter.ReadBoolAttribute(Reader, "ProbabilityOfSuccess", ReadProbabilityOfSuccess);
+			XmlFormatter.ReadBoolAttribute(Reader, "ProbabilityOfSuccess", new Action<double>(ReadProbabilityOfSuccess));
 
 			XmlFormatter.ReadBoolAttribute(Reader, "NumberOfTrials", ReadNumberOfTrials);
 
-			XmlFormatter.ReadBoolAttribute(Reader, "K", ReadK);
+			XmlFormatter.ReadBoolAttribute(Reader, "K", new Action<double>(ReadK));
 
-			XmlFormatter.ReadBoolAttribute(Reader, "Minimum", ReadMinimum);
+			XmlFormatter.ReadBoolAttribute(Reader, "Minimum", new Action<double>(ReadMinimum));
 
 			XmlFormatter.ReadBoolAttribute(Reader, "MinimumUnits", ReadMinimumUnits);
 
-			XmlFormatter.ReadBoolAttribute(Reader, "Maximum", ReadMaximum);
+			XmlFormatter.ReadBoolAttribute(Reader, "Maximum", new Action<double>(ReadMaximum));
 
 			XmlFormatter.ReadBoolAttribute(Reader, "MaximumUnits", ReadMaximumUnits);
 
-			XmlFormatter.ReadBoolAttribute(Reader, "Location", ReadLocation);
+			XmlFormatter.ReadBoolAttribute(Reader, "Location", new Action<double>(ReadLocation));
 
 			XmlFormatter.ReadBoolAttribute(Reader, "LocationUnits", ReadLocationUnits);
 			// These legacy attributes go into the temporary state instead of straight into the
 			// fields, because a value and its units come in separate attributes in any order.
-			XmlFormatter.ReadBoolAttribute(Reader, "NormalMean", dOriginalValues.SetMean);
+			XmlFormatter.ReadBoolAttribute(Reader, "NormalMean", new Action<double>(dOriginalValues.SetMean));
 			XmlFormatter.ReadBoolAttribute(Reader, "NormalMeanUnits", dOriginalValues.SetMeanUnits);
-			XmlFormatter.ReadBoolAttribute(Reader, "NormalStandardDeviation", dOriginalValues.SetStandardDeviation);
+			XmlFormatter.ReadBoolAttribute(Reader, "NormalStandardDeviation", new Action<double>(dOriginalValues.SetStandardDeviation));
 			XmlFormatter.ReadBoolAttribute(Reader, "NormalStandardDeviationUnits", dOriginalValues.SetStandardDeviationUnits);
 			// This runs only after all four legacy attributes have been read, because each value
 			// needs its units before it can be converted. Any attribute that is missing
@@ -1980,13 +1980,13 @@ namespace ModelElements
 			SetNormalStandardDeviation(UnitConversions.ToBaseUnits(UnitType, dOriginalValues.standardDeviationUnitsValue, GetUnitConversions(), dOriginalValues.standardDeviationValue));
 			// This is read after the legacy conversion so that, when both forms are present, the
 			// unitless value wins and replaces the converted one.
-			XmlFormatter.ReadBoolAttribute(Reader, "NormalMeanUnitless", ReadNormalMeanUnitless);
+			XmlFormatter.ReadBoolAttribute(Reader, "NormalMeanUnitless", new Action<double>(ReadNormalMeanUnitless));
 
-			XmlFormatter.ReadBoolAttribute(Reader, "NormalStandardDeviationUnitless", ReadNormalStandardDeviationUnitless);
+			XmlFormatter.ReadBoolAttribute(Reader, "NormalStandardDeviationUnitless", new Action<double>(ReadNormalStandardDeviationUnitless));
 
 			XmlFormatter.ReadBoolAttribute(Reader, "NumberOfSuccesses", ReadNumberOfSuccesses);
 
-			XmlFormatter.ReadBoolAttribute(Reader, "Mode", ReadMode);
+			XmlFormatter.ReadBoolAttribute(Reader, "Mode", new Action<double>(ReadMode));
 			XmlFormatter.ReadBoolAttribute(Reader, "ModeUnits", ReadModeUnits);
 			XmlFormatter.ReadBoolAttribute(Reader, "DistributionUnits", ReadDistributionUnits);
 		}
@@ -2195,7 +2195,7 @@ namespace ModelElements
 
 				internal void SetDisplayValue(string value) => Owner.unitsSetter(UnitConversions.FindUnitId(Units, value, false));
 
-				internal string[] GetUnitChoices() => UnitConversions.UnitNames(Units, Owner.owner.GetOwner().Eb(), UnitConversions.UnitNameStyle.Default);
+				internal string[] GetUnitChoices() => UnitConversions.UnitNames(Units, Owner.owner.GetOwner().GetCurrencySettings(), UnitConversions.UnitNameStyle.Default);
 			}
 		}
 		/// <summary>

@@ -222,7 +222,7 @@ namespace ModelElements {
 
         public string GetActiveBindingName() {
             // Null when no binding is active.
-            return GetActiveBinding()?.GetSummary(Parent.Project);
+            return GetActiveBinding()?.GetSummary(Parent.Context);
         }
 
         #endregion
@@ -412,7 +412,7 @@ namespace ModelElements {
             //
             // When running the Studio Standalone for an uninstalled version we can't export until we re-install.
             //
-            if (!Schedules.LicenseManager.Create(Parent.Project).IsInstalled())
+            if (!Schedules.LicenseManager.Create(Parent.Context).IsInstalled())
                 return PropertyGrid.DataExportResult.CompletedRetry;
 
             // A log that is not a candidate reports a completed result rather than an error.
@@ -642,7 +642,7 @@ namespace ModelElements {
 
         public GalteZa.IDataExportResult ExportData(TableExportReason tableExportReason, IAddInDataCache dataCache, Storage.IExportContext2 reporter = null) {
             // Verify for installation
-            if (!Schedules.LicenseManager.Create(Parent.Project).IsInstalled())
+            if (!Schedules.LicenseManager.Create(Parent.Context).IsInstalled())
                 return null;
 
             // Normal export should fall through, others must be the project checked in

@@ -42,7 +42,7 @@ namespace ModelElements
         public const string XmlInitialValueName = "InitialValue";
 
         private bool _rotationChangesLocation = true;
-        private LocationData _location = LocationData.None;
+        private LocationData _location = LocationData.Origin;
 
         #region Construction
 
@@ -374,7 +374,7 @@ namespace ModelElements
             // Optional attributes are written only when they differ from the defaults, and ReadXml
             // assumes the same defaults. RotationChangesLocation is written only when false,
             // because true is the default.
-            if (GetLocation() != LocationData.None)
+            if (GetLocation() != LocationData.Origin)
             {
                 XmlFormatter.WriteAttribute(writer, "Location", GetLocation().ToText());
             }
@@ -429,7 +429,7 @@ namespace ModelElements
                 string location = attributeReader.GetAttribute("Location");
                 if (!string.IsNullOrEmpty(location))
                 {
-                    LocationData pivot = LocationData.None;
+                    LocationData pivot = LocationData.Origin;
                     if (LocationData.TryParse(location, out pivot))
                     {
                         this.SetLocation(pivot);

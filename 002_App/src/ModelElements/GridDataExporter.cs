@@ -99,7 +99,7 @@ namespace ModelElements
 
 		protected override void OnNameChanged(string value)
 		{
-			Context.A(this, value);
+			Context.RenameGridDataExporter(this, value);
 			base.OnNameChanged(value);
 		}
 

@@ -74,7 +74,7 @@ namespace ModelElements
 
         protected override void OnNameChanged( string name ) {
             // The context is told before the base class handles the rename.
-            Context.A( this, name );
+            Context.RenameGridDataImporter( this, name );
             base.OnNameChanged( name );
         }
 

@@ -112,7 +112,7 @@ namespace ModelElements
         {
             // Deleting the key table clears the value; any other table change goes to the base
             // handling.
-            if ((GetDefinition() as TableKeyProperty).KeyTable == table && scope == ChangeScope.Deleted)
+            if ((GetDefinition() as TableKeyProperty).KeyTable == table && scope == ChangeScope.Scope0)
             {
                 SetValueText(null);
                 return;
@@ -123,7 +123,7 @@ namespace ModelElements
         public override void UpdateForParentObjectTableColumnChange(BoundTable table, PropertyDefinition column, ChangeScope scope)
         {
             TableKeyProperty definition = GetDefinition() as TableKeyProperty;
-            if (definition.KeyTable == table && definition.KeyColumn == column && scope == ChangeScope.Deleted)
+            if (definition.KeyTable == table && definition.KeyColumn == column && scope == ChangeScope.Scope0)
             {
                 SetValueText(null);
                 return;
@@ -136,7 +136,7 @@ namespace ModelElements
             TableKeyProperty definition = GetDefinition() as TableKeyProperty;
             // Clears only when the deleted key belongs to the very row this property resolved to;
             // deletions of other rows' keys are left to the base.
-            if (definition.KeyTable == table && definition.KeyColumn == keyProperty.GetDefinition() && resolvedRow == row && scope == ChangeScope.Deleted)
+            if (definition.KeyTable == table && definition.KeyColumn == keyProperty.GetDefinition() && resolvedRow == row && scope == ChangeScope.Scope0)
             {
                 SetValueText(null);
                 return;
@@ -157,7 +157,7 @@ namespace ModelElements
                 // returned instead of the base evaluation.
                 if (definition.DefaultString != null)
                 {
-                    return new ExpressionValue((ElementRunSpace)null);
+                    return new ExpressionValue((LogExpressions.ElementRunSpace)null);
                 }
             }
             return base.GetValueCore(context, objectRunSpace, element, callerElement, evaluateExpression);

@@ -285,7 +285,7 @@ namespace ModelElements {
             // HasUnitsAttribute.
             foreach (PropertyDefinition o in OwnerDefinitions.GetProperties()) {
                 // Find properties with access to UnitType
-                if (o is StateReferenceProperty) {
+                if (o is Definitions.StateReferenceProperty) {
                     choices.Add(o.Name);
                 }
                 else if (o is EnumProperty) {
@@ -294,9 +294,9 @@ namespace ModelElements {
                         choices.Add(o.Name);
                     }
                 }
-                else if (o is ElementReferenceProperty) {
-                    ElementReferenceProperty pp = o as ElementReferenceProperty;
-                    Type t = pp.ElementClassType();
+                else if (o is LogExpressions.ElementReferenceProperty) {
+                    LogExpressions.ElementReferenceProperty pp = o as LogExpressions.ElementReferenceProperty;
+                    Type t = pp.ElementClassType;
                     if (t != null) {
                         object[] attributes = t.GetCustomAttributes(false);
                         foreach (object attribute in attributes) {
@@ -581,12 +581,12 @@ namespace ModelElements {
                         source = objectDefinition.GetCallbackSource();
                     }
                     else {
-                        TableDefinition table = owner as TableDefinition;
+                        Tables.TableDefinition table = owner as Tables.TableDefinition;
                         if (table != null) {
                             // For a table owner the callback source comes from the object that
                             // owns the table's data source, so the currency filter matches that
                             // object.
-                            objectDefinition = table.DataSource().GetOwner().Parent;
+                            objectDefinition = table.DataSource.GetOutputTable().Parent;
                             if (objectDefinition != null) {
                                 source = objectDefinition.GetCallbackSource();
                             }

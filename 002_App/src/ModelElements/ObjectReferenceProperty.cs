@@ -126,7 +126,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
     public void SetObjectType(ValidObjectType value)
     {
         objectType = value;
-        OnPropertyChanged("ValidObjectType", (ContextFlags)null);
+        Changed("ValidObjectType", (ContextFlags)null);
     }
 
     public bool FilterToResources
@@ -138,7 +138,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         set
         {
             filterToResources = value;
-            OnPropertyChanged("FilterToResources", (ContextFlags)null);
+            Changed("FilterToResources", (ContextFlags)null);
         }
     }
 
@@ -158,13 +158,13 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         ElementDefinition valueType = ReferenceValueType;
         // Objects and tokens are offered with their members. Other types are offered as plain
         // names.
-        CompletionHelper.AddChoices(valueType, choices, options, context, valueType is Storage.ObjectDefinition || valueType is TokenDefinition);
+        CompletionHelper.AddChoices(valueType, choices, options, context, valueType is Storage.ObjectDefinition || valueType is Definitions.TokenDefinition);
     }
 
     public override IAutoCompleteProvider GetAutoCompleteObject(string text, AutoCompleteOptions options, Storage.ObjectDefinition context)
     {
         ElementDefinition valueType = ReferenceValueType;
-        IAutoCompleteProvider provider = CompletionHelper.FindObject(valueType, text, options, context, valueType is Storage.ObjectDefinition || valueType is TokenDefinition);
+        IAutoCompleteProvider provider = CompletionHelper.FindObject(valueType, text, options, context, valueType is Storage.ObjectDefinition || valueType is Definitions.TokenDefinition);
         if (provider != null)
             return provider;
         return base.GetAutoCompleteObject(text, options, context);
@@ -309,11 +309,11 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         Storage.ObjectDefinition result = null;
         Storage.ObjectDefinition found = owner.FindDefinition(name, false);
         if (found != null)
-            result = owner.GetLibrary().Resolve(found);
+            result = owner.GetQueryHelper().Resolve(found);
         if (result == null)
-            result = owner.GetLibrary().GetDefinitionByName(name);
+            result = owner.GetQueryHelper().GetDefinitionByName(name);
         if (result == null && previous != null && previous.Name == name)
-            result = owner.GetLibrary().Resolve(previous);
+            result = owner.GetQueryHelper().Resolve(previous);
         return result;
     }
 
@@ -326,25 +326,25 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         objectDefinition = null;
         objectTypeProperty = null;
         objectTypeError = null;
-        ModelSession session = OwnerDefinition.Session;
+        ModelSession session = OwningModel.Session;
         // The lookup order depends on the owner. A property-first owner tries an object type
         // property of that name before a library definition, and otherwise the definition is tried
         // first. If a name matches both, the kind tried first is the one kept.
-        if (OwnerDefinition.PrefersPropertyLookup())
+        if (OwningModel.PrefersPropertyLookup())
         {
-            objectTypeProperty = PropertyGroups.Find(objectTypeName, FactoryFlag.Flag0) as ObjectTypePropertyDefinition;
+            objectTypeProperty = Group.FindProperty(objectTypeName, FactoryFlag.Flag0) as ObjectTypePropertyDefinition;
             // Definitions are looked up only while the owner has a session. Without one, only a
             // property match can resolve the name, and a definition name is left unresolved until
             // a later refresh.
             if (session != null && objectTypeProperty == null)
-                objectDefinition = FindDefinitionByName(objectTypeName, OwnerDefinition, previousDefinition);
+                objectDefinition = FindDefinitionByName(objectTypeName, OwningModel, previousDefinition);
         }
         else
         {
             if (session != null)
-                objectDefinition = FindDefinitionByName(objectTypeName, OwnerDefinition, previousDefinition);
+                objectDefinition = FindDefinitionByName(objectTypeName, OwningModel, previousDefinition);
             if (objectDefinition == null)
-                objectTypeProperty = PropertyGroups.Find(objectTypeName, FactoryFlag.Flag0) as ObjectTypePropertyDefinition;
+                objectTypeProperty = Group.FindProperty(objectTypeName, FactoryFlag.Flag0) as ObjectTypePropertyDefinition;
         }
         ValidateObjectType();
         // Notifications fire only when the bound definition actually changed. In auto-create mode
@@ -353,9 +353,9 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         if (previousDefinition != objectDefinition)
         {
             if (GetReferenceMode() == TableEventKind.Event1)
-                return PropertyGroups.RecordChange(this, PropertyGroups, previousDefinition, objectDefinition, context);
-            PropertyGroups.RaiseDefinitionChanged(PropertyGroups, this);
-            PropertyGroups.RaiseValueChanged(PropertyGroups, this);
+                return Group.RecordChange(this, Group, previousDefinition, objectDefinition, context);
+            Group.RaiseDefinitionChanged(Group, this);
+            Group.RaiseValueChanged(Group, this);
         }
         return null;
     }
@@ -372,21 +372,21 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             objectTypeError = "A definition or object type property of that name does not exist.";
         // Without an owner definition the message is kept only locally, for the grid's error text,
         // and is not registered as a validation error.
-        if (OwnerDefinition == null)
+        if (OwningModel == null)
             return;
         if (objectTypeError != null)
-            OwnerDefinition.AddValidationError(this, "Object Type");
+            OwningModel.AddValidationError(this, "Object Type");
         else
-            OwnerDefinition.RemoveValidationError(this, "Object Type");
+            OwningModel.RemoveValidationError(this, "Object Type");
     }
 
     public string[] GetObjectTypeNames()
     {
-        Storage.ObjectDefinition ownerDefinition = PropertyGroups.Owner as Storage.ObjectDefinition;
+        Storage.ObjectDefinition ownerDefinition = Group.Owner as Storage.ObjectDefinition;
         if (ownerDefinition == null)
         {
-            if (PropertyGroups.Owner is TableDefinition tableDefinition)
-                ownerDefinition = tableDefinition.DataSource().GetBoundTable().Parent;
+            if (Group.Owner is Tables.TableDefinition tableDefinition)
+                ownerDefinition = tableDefinition.DataSource.GetOutputTable().Parent;
             if (ownerDefinition == null)
                 return null;
         }
@@ -399,7 +399,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         names.Sort();
         // Object type property names come first in name order, followed by the sorted definition
         // names. Distinct drops a definition whose name duplicates a property name.
-        return PropertyGroups.OfType<ObjectTypePropertyDefinition>().OrderBy(property => property.Name).Select(property => property.Name).Concat(names).Distinct().ToArray();
+        return Group.OfType<ObjectTypePropertyDefinition>().OrderBy(property => property.Name).Select(property => property.Name).Concat(names).Distinct().ToArray();
 
         void AddDefinitionName(Storage.ObjectDefinition definition)
         {
@@ -416,23 +416,23 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
 
     internal string[] GetDefinitionNames()
     {
-        Storage.ObjectDefinition ownerDefinition = PropertyGroups.Owner as Storage.ObjectDefinition;
+        Storage.ObjectDefinition ownerDefinition = Group.Owner as Storage.ObjectDefinition;
         if (ownerDefinition == null)
         {
-            if (PropertyGroups.Owner is TableDefinition tableDefinition)
-                ownerDefinition = tableDefinition.DataSource().GetBoundTable().Parent;
+            if (Group.Owner is Tables.TableDefinition tableDefinition)
+                ownerDefinition = tableDefinition.DataSource.GetOutputTable().Parent;
             if (ownerDefinition == null)
                 return null;
         }
         // The candidates are node, destination and object reference properties whose type is a
         // node definition or comes from an object type property. Only these can name a link end
         // node.
-        return PropertyGroups.OfType<PropertyDefinition>().Where(IsAssociatedNodeCandidate).OrderBy(property => property.Name).Select(property => property.Name).ToArray();
+        return Group.OfType<PropertyDefinition>().Where(IsAssociatedNodeCandidate).OrderBy(property => property.Name).Select(property => property.Name).ToArray();
     }
 
     private static bool IsAssociatedNodeCandidate(PropertyDefinition property)
     {
-        if (property is NodePropertyDefinition)
+        if (property is Definitions.NodePropertyDefinition)
             return true;
         if (property is DestinationPropertyDefinition)
             return true;
@@ -448,23 +448,23 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
 
     internal string[] GetAssociatedNodeNames()
     {
-        Storage.ObjectDefinition ownerDefinition = PropertyGroups.Owner as Storage.ObjectDefinition;
+        Storage.ObjectDefinition ownerDefinition = Group.Owner as Storage.ObjectDefinition;
         if (ownerDefinition == null)
         {
-            if (PropertyGroups.Owner is TableDefinition tableDefinition)
-                ownerDefinition = tableDefinition.DataSource().GetBoundTable().Parent;
+            if (Group.Owner is Tables.TableDefinition tableDefinition)
+                ownerDefinition = tableDefinition.DataSource.GetOutputTable().Parent;
             if (ownerDefinition == null)
                 return null;
         }
         if (Table == null)
             return null;
         List<string> names = new List<string>();
-        foreach (BoundTable table in ownerDefinition.GetTables())
+        foreach (BoundTable table in ownerDefinition.GetScheduleHelper())
         {
             if (table != Table)
             {
                 bool matched = false;
-                table.GetModel().ForEach((TableKeyProperty key) =>
+                table.GetModel().A((TableKeyProperty key) =>
                 {
                     // Only tables holding a key column that points at this table are considered,
                     // that is, child tables with rows related to the current row.
@@ -473,7 +473,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                 });
                 if (matched)
                 {
-                    table.GetModel().ForEach((PropertyDefinition property) =>
+                    table.GetModel().ForEachProperty((PropertyDefinition property) =>
                     {
                         // The type match is exact, so only plain numeric columns are offered,
                         // qualified as "Table.Column".
@@ -504,12 +504,12 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         // switch between plain and auto-create.
         TableEventKind previousMode = GetReferenceMode();
         defaultValueInstantiation = value;
-        OnPropertyChanged(ResourceStrings.ObjectInstancePropertyDefaultValueInstantiationName(), (ContextFlags)null);
-        PropertyGroups.RaiseValueChanged(PropertyGroups, this);
+        Changed(ResourceStrings.ObjectInstancePropertyDefaultValueInstantiationName(), (ContextFlags)null);
+        Group.RaiseValueChanged(Group, this);
         // Validation runs again because the auto-create mode affects whether a missing type is an
         // error.
         ValidateObjectType();
-        return PropertyGroups.RecordChange(this, PropertyGroups, previousMode, GetReferenceMode(), context);
+        return Group.RecordChange(this, Group, previousMode, GetReferenceMode(), context);
     }
 
     internal int GetSymbolIndex(TableRow row)
@@ -532,7 +532,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
     public void SetLocationType(LocationTypeEnum value)
     {
         locationType = value;
-        PropertyGroups.RaiseLayoutChanged(this);
+        Group.RaiseLayoutChanged(this);
     }
 
     internal bool IsCartesian()
@@ -743,8 +743,8 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
     {
         // A null argument throws on .Value before anything is stored.
         symbolIndex.SetValue(value.Value);
-        OnPropertyChanged(ResourceStrings.ObjectInstancePropertySymbolIndexName(), (ContextFlags)null);
-        PropertyGroups.RaiseValueChanged(PropertyGroups, this);
+        Changed(ResourceStrings.ObjectInstancePropertySymbolIndexName(), (ContextFlags)null);
+        Group.RaiseValueChanged(Group, this);
     }
 
     public Direction3D? GetInitialObjectOffset()
@@ -786,8 +786,8 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             longitude.SetValue(geographicPoint.Longitude);
             elevation.SetValue(offset.Value.Y);
         }
-        OnPropertyChanged(ResourceStrings.ObjectInstancePropertyInitialObjectOffsetName(), (ContextFlags)null);
-        PropertyGroups.RaiseValueChanged(PropertyGroups, this);
+        Changed(ResourceStrings.ObjectInstancePropertyInitialObjectOffsetName(), (ContextFlags)null);
+        Group.RaiseValueChanged(Group, this);
     }
 
     public double? GetYawValue()
@@ -801,8 +801,8 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         if (!value.HasValue)
             throw new ArgumentNullException("value");
         yaw.SetValue(value.Value);
-        OnPropertyChanged(ResourceStrings.ObjectInstancePropertyInitialObjectOffsetName(), (ContextFlags)null);
-        PropertyGroups.RaiseValueChanged(PropertyGroups, this);
+        Changed(ResourceStrings.ObjectInstancePropertyInitialObjectOffsetName(), (ContextFlags)null);
+        Group.RaiseValueChanged(Group, this);
     }
 
     public ResizeInfo? GetSizeValue()
@@ -821,11 +821,11 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
 
     public void SetSizeValue(ResizeInfo? size)
     {
-        length.SetValue(size.Value.Length);
+        length.SetValue(size.Value.Depth);
         width.SetValue(size.Value.Width);
         height.SetValue(size.Value.Height);
-        OnPropertyChanged(ResourceStrings.ObjectInstancePropertyInitialObjectSizeName(), (ContextFlags)null);
-        PropertyGroups.RaiseValueChanged(PropertyGroups, this);
+        Changed(ResourceStrings.ObjectInstancePropertyInitialObjectSizeName(), (ContextFlags)null);
+        Group.RaiseValueChanged(Group, this);
     }
 
     public Direction3D GetOffset(TableRow row, Direction3D fallback)
@@ -851,7 +851,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
 
     public ResizeInfo GetSize(TableRow row, ResizeInfo fallback)
     {
-        return new ResizeInfo(length.GetValue(row, fallback.Length, 0.0), width.GetValue(row, fallback.Width, 0.0), height.GetValue(row, fallback.Height, 0.0));
+        return new ResizeInfo(length.GetValue(row, fallback.Depth, 0.0), width.GetValue(row, fallback.Width, 0.0), height.GetValue(row, fallback.Height, 0.0));
     }
 
     internal void ApplyLocation(IExportContext2 context, CollectionArgument argument)
@@ -887,7 +887,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
 
     internal void ApplySize(IExportContext2 context, CollectionArgument argument)
     {
-        double lengthValue = context.Size.Length;
+        double lengthValue = context.Size.Depth;
         // For a route link whose RefJ is "False", a numeric RefK string overrides the drawn
         // length. If RefK does not parse, the drawn length is kept.
         if (context is RouteLink link && StringExtensions.IsSameIgnoreCase(link.GetRefJ().StringValue, "False") && double.TryParse(link.GetRefK().StringValue, out double parsedLength))
@@ -960,8 +960,8 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
 
     internal ResizeInfo Interpolate(ResizeInfo first, ResizeInfo second)
     {
-        LocationData firstPoint = new LocationData(first.Length, first.Width, first.Height);
-        LocationData secondPoint = new LocationData(second.Length, second.Width, second.Height);
+        LocationData firstPoint = new LocationData(first.Depth, first.Width, first.Height);
+        LocationData secondPoint = new LocationData(second.Depth, second.Width, second.Height);
         // Size passes ToggleKind.Off, so bound axes follow whatever Off means relative to the
         // default toggle.
         LocationData result = InterpolateValues(length, width, height, firstPoint, secondPoint, ToggleKind.Off);
@@ -1158,13 +1158,13 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         items.Add(new TreeItem(ResourceStrings.OrientationYawProp(), locationItem, yaw.GetText(), yaw.GetText(), Dorvetec.PropertyGridFeel.none, ResourceStrings.OrientationYawPropDesc(), new DelegatedProperty<string>(() => yaw.GetText(), value => yaw.SetText(value), (NameValidatorHandler<string>)null, (Func<string[]>)null, () => yaw.ErrorMessage, () => ShowsLocation(), (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<Color>)null)));
         items.Add(new TreeItem(ResourceStrings.AssociatedNodeLocationsProp(), locationItem, GetAssociatedNodesSummary(), GetAssociatedNodesSummary(), Dorvetec.PropertyGridFeel.buttonedit, ResourceStrings.AssociatedNodeLocationsPropDesc(), new DelegatedProperty<string>(() => GetAssociatedNodesSummary(), DelegatedProperty<string>.DefaultSetter, (NameValidatorHandler<string>)null, (Func<string[]>)null, (Func<string>)null, () => ShowsAssociatedNodes(), (Func<bool>)null, () => associatedNodes, (Func<Color>)null)));
         // Link end nodes sit in a sub-category addressed by a "parent/child" path.
-        TreeItem linkCategory = items.FindOrAdd(category.DisplayName + "/" + ResourceStrings.AutoCreateLinkNodesCategoryName());
+        TreeItem linkCategory = items.FindOrAdd(category.DisplayName + "/" + ResourceStrings.CategoryName_ObjectInstanceProperty_LinkNodes);
         items.Add(new TreeItem(ResourceStrings.AutoCreateLinkStartingNodeProp(), linkCategory, startingNode.GetNameText(), startingNode.GetNameText(), Dorvetec.PropertyGridFeel.editlist, ResourceStrings.AutoCreateLinkStartingNodePropDesc(), CreateNodeReferenceItem(startingNode)));
         items.Add(new TreeItem(ResourceStrings.AutoCreateLinkEndingNodeProp(), linkCategory, endingNode.GetNameText(), endingNode.GetNameText(), Dorvetec.PropertyGridFeel.editlist, ResourceStrings.AutoCreateLinkEndingNodePropDesc(), CreateNodeReferenceItem(endingNode)));
         // Vertices are per-row data, so they are shown only for table columns.
         if (IsTableColumn())
         {
-            TreeItem vertexCategory = items.FindOrAdd(category.DisplayName + "/" + ResourceStrings.AutoCreateLinkVerticesCategoryName());
+            TreeItem vertexCategory = items.FindOrAdd(category.DisplayName + "/" + ResourceStrings.CategoryName_ObjectInstanceProperty_LinkVertices);
             items.Add(new TreeItem(ResourceStrings.AutoCreateLinkVertexXProp(), vertexCategory, vertexX.GetText(), vertexX.GetText(), Dorvetec.PropertyGridFeel.editlist, ResourceStrings.AutoCreateLinkVertexXPropDesc(), new DelegatedProperty<string>(() => vertexX.GetText(), value => vertexX.SetText(value), (NameValidatorHandler<string>)null, () => GetAssociatedNodeNames(), () => vertexX.ErrorMessage, () => ShowsLinkSettings() && GetLocationType() == LocationTypeEnum.Cartesian, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<Color>)null)));
             items.Add(new TreeItem(ResourceStrings.AutoCreateLinkVertexYProp(), vertexCategory, vertexY.GetText(), vertexY.GetText(), Dorvetec.PropertyGridFeel.editlist, ResourceStrings.AutoCreateLinkVertexYPropDesc(), new DelegatedProperty<string>(() => vertexY.GetText(), value => vertexY.SetText(value), (NameValidatorHandler<string>)null, () => GetAssociatedNodeNames(), () => vertexY.ErrorMessage, () => ShowsLinkSettings() && GetLocationType() == LocationTypeEnum.Cartesian, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<Color>)null)));
             items.Add(new TreeItem(ResourceStrings.AutoCreateLinkVertexZProp(), vertexCategory, vertexZ.GetText(), vertexZ.GetText(), Dorvetec.PropertyGridFeel.editlist, ResourceStrings.AutoCreateLinkVertexZPropDesc(), new DelegatedProperty<string>(() => vertexZ.GetText(), value => vertexZ.SetText(value), (NameValidatorHandler<string>)null, () => GetAssociatedNodeNames(), () => vertexZ.ErrorMessage, () => ShowsLinkSettings() && GetLocationType() == LocationTypeEnum.Cartesian, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<Color>)null)));
@@ -1245,12 +1245,12 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
     {
         if (base.QualifyAsValidReference(property))
         {
-            if (property is TransporterPropertyDefinition)
+            if (property is Definitions.TransporterPropertyDefinition)
             {
                 if (GetObjectType() == ValidObjectType.Transporter || GetObjectType() == ValidObjectType.Entity || GetObjectType() == ValidObjectType.Agent || GetObjectType() == ValidObjectType.Any)
                     return true;
             }
-            if (property is NodePropertyDefinition || property is DestinationPropertyDefinition)
+            if (property is Definitions.NodePropertyDefinition || property is DestinationPropertyDefinition)
             {
                 if (GetObjectType() == ValidObjectType.Node || GetObjectType() == ValidObjectType.Any)
                     return true;
@@ -1391,19 +1391,19 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             switch (objectType)
             {
                 case ValidObjectType.Any:
-                    return Storage.ObjectDefinition.GetBaseDefinition(Context);
+                    return Storage.ObjectDefinition.GetBaseDefinition(Services);
                 case ValidObjectType.Agent:
-                    return NestedCollection.GetOrAddDefinition(Context);
+                    return NestedCollection.GetOrAddDefinition(Services);
                 case ValidObjectType.Entity:
-                    return EntityDefinition.GetOrAddDefinition(Context);
+                    return EntityDefinition.GetOrAddDefinition(Services);
                 case ValidObjectType.Transporter:
-                    return TransporterDefinition.GetOrAddDefinition(Context);
+                    return TransporterDefinition.GetOrAddDefinition(Services);
                 case ValidObjectType.Fixed:
-                    return FixedObjectDefinition.GetOrCreate(Context);
+                    return FixedObjectDefinition.GetOrCreate(Services);
                 case ValidObjectType.Node:
-                    return NodeObject.GetOrCreate(Context);
+                    return NodeObject.GetOrCreate(Services);
                 case ValidObjectType.Link:
-                    return LinkElement.GetOrCreate(Context);
+                    return LinkElement.GetOrCreate(Services);
                 default:
                     return null;
             }
@@ -1538,7 +1538,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         longitude.ApplyToInstance(instance, geographicPoint.Longitude);
         elevation.ApplyToInstance(instance, context.Location.Y);
         yaw.ApplyToInstance(instance, context.Yaw);
-        length.ApplyToInstance(instance, context.Size.Length);
+        length.ApplyToInstance(instance, context.Size.Depth);
         width.ApplyToInstance(instance, context.Size.Width);
         height.ApplyToInstance(instance, context.Size.Height);
     }
@@ -1654,7 +1654,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             ObjectReferenceProperty owner = reference.GetOwner();
             // Comparing the resolved properties, not the names, ignores retyping the same name.
             if (previous != current && owner.GetReferenceMode() == TableEventKind.Event1)
-                return owner.PropertyGroups.RecordChange(owner, owner.PropertyGroups, previous, current, context);
+                return owner.Group.RecordChange(owner, owner.Group, previous, current, context);
             return null;
         });
     }
@@ -1872,7 +1872,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         public void SetLocationType(LocationTypeEnum value)
         {
             locationType = value;
-            GetOwner().PropertyGroups?.RaiseLayoutChanged(GetOwner());
+            GetOwner().Group?.RaiseLayoutChanged(GetOwner());
         }
 
         private bool IsCartesian()
@@ -2458,24 +2458,24 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             {
                 // Node references are looked up only among the owner's own property groups, not
                 // across tables.
-                PropertyDefinition candidate = GetOwner().PropertyGroups.Find(name, FactoryFlag.Flag0);
+                PropertyDefinition candidate = GetOwner().Group.FindProperty(name, FactoryFlag.Flag0);
                 if (candidate != null)
                 {
                     // The type match is exact, so only plain object reference, node and
                     // destination properties qualify as link end nodes; derived types are
                     // rejected.
-                    if (candidate.GetType() == typeof(ObjectReferenceProperty) || candidate.GetType() == typeof(NodePropertyDefinition) || candidate.GetType() == typeof(DestinationPropertyDefinition))
+                    if (candidate.GetType() == typeof(ObjectReferenceProperty) || candidate.GetType() == typeof(Definitions.NodePropertyDefinition) || candidate.GetType() == typeof(DestinationPropertyDefinition))
                         SetReferencedProperty(candidate);
                 }
                 if (GetReferencedProperty() == null)
                     error = string.Format("'{0}' not recognized as a valid node property name.", name);
             }
-            if (GetOwner().OwnerDefinition == null)
+            if (GetOwner().OwningModel == null)
                 return;
             if (error != null)
-                GetOwner().OwnerDefinition.AddValidationError(GetOwner(), label);
+                GetOwner().OwningModel.AddValidationError(GetOwner(), label);
             else
-                GetOwner().OwnerDefinition.RemoveValidationError(GetOwner(), label);
+                GetOwner().OwningModel.RemoveValidationError(GetOwner(), label);
         }
 
         public string GetValidationMessage()
@@ -2782,7 +2782,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                 {
                     value = default;
                     values = null;
-                    TDefinition candidate = owner.PropertyGroups?.Find(text, FactoryFlag.Flag0) as TDefinition;
+                    TDefinition candidate = owner.Group?.FindProperty(text, FactoryFlag.Flag0) as TDefinition;
                     // The candidate must be exactly of type TDefinition; a derived property type
                     // is not accepted.
                     if (candidate != null && candidate.GetType() == typeof(TDefinition))
@@ -2818,12 +2818,12 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             }
             // Without an owner definition, neither validation errors nor change records are
             // produced.
-            if (owner.OwnerDefinition == null)
+            if (owner.OwningModel == null)
                 return;
             if (error != null)
-                owner.OwnerDefinition.AddValidationError(errorTarget ?? owner, label());
+                owner.OwningModel.AddValidationError(errorTarget ?? owner, label());
             else
-                owner.OwnerDefinition.RemoveValidationError(errorTarget ?? owner, label());
+                owner.OwningModel.RemoveValidationError(errorTarget ?? owner, label());
             object context = null;
             // A change is recorded unless the text is still failing with the very same message as
             // before. This keeps repeated identical invalid edits from piling up duplicate change
@@ -2833,22 +2833,22 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                 switch (purpose)
                 {
                     case ValuePurpose.SymbolIndex:
-                        owner.PropertyGroups?.RecordChange(owner, owner.PropertyGroups, previousText, text, context);
+                        owner.Group?.RecordChange(owner, owner.Group, previousText, text, context);
                         break;
                     case ValuePurpose.Location:
-                        owner.PropertyGroups?.RecordLocationChange(owner, owner.PropertyGroups, previousText, text, context);
+                        owner.Group?.RecordLocationChange(owner, owner.Group, previousText, text, context);
                         break;
                     case ValuePurpose.Orientation:
-                        owner.PropertyGroups?.RecordOrientationChange(owner, owner.PropertyGroups, previousText, text, context);
+                        owner.Group?.RecordOrientationChange(owner, owner.Group, previousText, text, context);
                         break;
                     case ValuePurpose.Size:
-                        owner.PropertyGroups?.RecordSizeChange(owner, owner.PropertyGroups, previousText, text, context);
+                        owner.Group?.RecordSizeChange(owner, owner.Group, previousText, text, context);
                         break;
                     case ValuePurpose.Vertex:
-                        owner.PropertyGroups?.RecordVertexChange(owner, owner.PropertyGroups, previousText, text, context);
+                        owner.Group?.RecordVertexChange(owner, owner.Group, previousText, text, context);
                         break;
                     case ValuePurpose.NodeName:
-                        owner.PropertyGroups?.RecordNodeNameChange(owner, owner.PropertyGroups, previousText, text, context);
+                        owner.Group?.RecordNodeNameChange(owner, owner.Group, previousText, text, context);
                         break;
                 }
             }
@@ -2910,7 +2910,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                     {
                         if (candidate is TableKeyProperty key && key.KeyTable == ownerTable && key.KeyColumn != null)
                         {
-                            TableRowBindingList rows = (row.View as TableViewModel)?.GetCellView(row, key);
+                            TableRowBindingList rows = (row.View as Tables.TableViewModel)?.GetCellView(row, key);
                             if (rows != null)
                             {
                                 TItem[] result = new TItem[rows.Count];
@@ -2947,7 +2947,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                     {
                         if (candidate is TableKeyProperty key && key.KeyTable == ownerTable && key.KeyColumn != null)
                         {
-                            TableRowBindingList rows = (row.View as TableViewModel)?.GetCellView(row, key);
+                            TableRowBindingList rows = (row.View as Tables.TableViewModel)?.GetCellView(row, key);
                             if (rows != null && index.Value >= 0 && index.Value < rows.Count)
                             {
                                 if (rows[index.Value][property.ColumnIndex] is TInstance instance)
@@ -2982,7 +2982,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             {
                 if (candidate is TableKeyProperty key && key.KeyTable == ownerTable && key.KeyColumn != null)
                 {
-                    TableRowBindingList rows = (row.View as TableViewModel)?.GetCellView(row, key);
+                    TableRowBindingList rows = (row.View as Tables.TableViewModel)?.GetCellView(row, key);
                     if (rows != null)
                     {
                         // Zip stops at the shorter sequence. Extra related rows keep their old

@@ -99,11 +99,11 @@ namespace ModelElements
 			// definition's own defaults.
 			ContextFlags propertyGroup;
 			if (objectDefinition != null)
-				propertyGroup = objectDefinition.GetPropertyGroupDefinition(PropertyGroups.Default);
+				propertyGroup = objectDefinition.GetPropertyGroupDefinition(Group.Default);
 			else
 				propertyGroup = null;
 
-			TreeItem category = items.FindOrAdd(ResourceStrings.ValueCategoryName());
+			TreeItem category = items.FindOrAdd(ResourceStrings.CategoryName_Value);
 			TreeItem defaultTuplesItem = new TreeItem(ResourceStrings.PropertyDefaultTuples(), category, GetDefaultTuplesText(propertyGroup), GetDefaultTuplesText(propertyGroup), PropertyGridFeel.button, ResourceStrings.PropertyDefaultTuplesDescription(), new DelegatedProperty<string>(() => GetDefaultTuplesText(propertyGroup), 
 			(string text) => { }, () => new RepeatGroupGridItems(this, GetTupleList(propertyGroup))));
 

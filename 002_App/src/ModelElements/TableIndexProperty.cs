@@ -68,10 +68,10 @@ return (index+1).ToString();
 }
 // The row count is checked first so that indexing the rows cannot go out of range. A missing
 // column comes back as "(Unknown)".
-if (this.KeyTable != null && this.KeyColumn != null && index >= 0 && index < this.KeyTable.GetTableInfo().d().Count)
+if (this.KeyTable != null && this.KeyColumn != null && index >= 0 && index < this.KeyTable.GetTableInfo().Rows.Count)
 {
 try {
-return ((string)this.KeyTable.GetTableInfo().d()[index].O(this.KeyColumn.Name));
+return ((string)this.KeyTable.GetTableInfo().Rows[index].O(this.KeyColumn.Name));
 }
 catch (ArgumentException)
 {
@@ -93,11 +93,11 @@ return value;
 /// the lookup throws ArgumentException.
 /// </summary>
 public global::Properties2.PropertyInstance FindMatchingColumn(int index) {
-if (this.KeyTable != null && index >= 0 && index < this.KeyTable.GetTableInfo().d().Count)
+if (this.KeyTable != null && index >= 0 && index < this.KeyTable.GetTableInfo().Rows.Count)
 {
 try
 {
-return this.KeyTable.GetTableInfo().d()[index].A((global::Properties2.PropertyInstance instance) => { return instance.Name == this.KeyColumn.Name; }, global::AllocationModel.FactoryFlag.Flag0);
+return this.KeyTable.GetTableInfo().Rows[index].A((global::Properties2.PropertyInstance instance) => { return instance.Name == this.KeyColumn.Name; }, global::AllocationModel.FactoryFlag.Flag0);
 }
 catch (ArgumentException)
 {
@@ -156,11 +156,11 @@ this.keyTable.AddPairColumn(this);
 if (this.GetParentObject() != null)
 {
 if (this.GetTableKeyError() != null) {
-this.GetParentObject().B(this, global::Localization.ResourceStrings.TableKeyProperty());
+this.GetParentObject().SetPropertyError(this, global::Localization.ResourceStrings.TableKeyProperty());
 }
 else
 {
-this.GetParentObject().b(this, global::Localization.ResourceStrings.TableKeyProperty());
+this.GetParentObject().ClearPropertyError(this, global::Localization.ResourceStrings.TableKeyProperty());
 }
 }
 }
@@ -176,7 +176,7 @@ return this.GetOwner().Parent;
 public global::Tables.BoundTable GetOwner() {
 if(this.OwnerReference != null)
 {
-global::Resources2.TableStateDefinition tableState = this.OwnerReference.cbC as global::Resources2.TableStateDefinition;
+global::Definitions.TableStateDefinition tableState = this.OwnerReference.cbC as global::Definitions.TableStateDefinition;
 if (tableState != null && tableState.GetParentElement() != null)
 {
 return tableState.GetParentElement().au();
@@ -222,7 +222,7 @@ get { return base.LastPropertyNumber - 1; }
 }
 public override global::PropertyGrid.TreeItemList GetGridPropertyItemList(global::PropertyGrid.TreeItemList items, global::Bindings.ObjectDefinition definition) {
 base.GetGridPropertyItemList(items, definition);
-global::PropertyGrid.TreeItem category = items.FindOrAdd(global::Localization.ResourceStrings.df());
+global::PropertyGrid.TreeItem category = items.FindOrAdd(global::Localization.ResourceStrings.CategoryName_Value);
 items.Add(new global::PropertyGrid.TreeItem(global::Localization.ResourceStrings.TableKeyProperty(), category, this.TableKey, global::System.String.Empty, global::Dorvetec.PropertyGridFeel.editlist, global::Localization.ResourceStrings.TableKeyPropertyDesc(), new global::Properties2.DelegatedProperty<string>(() => {
 return this.TableKey;
 }, (string newKey) => {

@@ -47,7 +47,7 @@ set {
 this.tableKeyText = value;
 // The raw text is always stored first, so a key that fails to resolve is kept and reported as an
 // error.
-Tuple<global::Tables.BoundTable, global::Properties2.PropertyDefinition> resolved = global::Tables.BoundTable.ResolveTableReference(this.tableKeyText, this.ejJ, this.ejh);
+Tuple<global::Tables.BoundTable, global::Properties2.PropertyDefinition> resolved = global::Tables.BoundTable.ResolveTableReference(this.tableKeyText, this.OwningModel, this.OwnerTable);
 // Column registration only changes when the table or column reference actually changes.
 // Reassigning the same key therefore only rechecks the error state.
 if (!ReferenceEquals(resolved.Item1, this.keyTable) || !ReferenceEquals(resolved.Item2, this.keyColumn))
@@ -55,9 +55,9 @@ if (!ReferenceEquals(resolved.Item1, this.keyTable) || !ReferenceEquals(resolved
 global::Tables.BoundTable previousTable = this.keyTable;
 this.keyTable = resolved.Item1;
 this.keyColumn = resolved.Item2;
-if (this.ejh != null)
+if (this.OwnerTable != null)
 {
-this.ejh.C(this);
+this.OwnerTable.ResetRowStates(this);
 }
 // Detaches from the previous table before attaching to the new one, so this property is never
 // registered in two tables at once.
@@ -72,14 +72,14 @@ this.keyTable.AddColumn(this);
 }
 // Flags or clears the table-key error on the parent for every assignment, including one that
 // resolves to the same target.
-if (this.ejJ != null)
+if (this.OwningModel != null)
 {
 if (this.GetTableKeyError() != null) {
-this.ejJ.B(this, global::Localization.ResourceStrings.TableKeyProperty());
+this.OwningModel.B(this, global::Localization.ResourceStrings.TableKeyProperty());
 }
 else
 {
-this.ejJ.b(this, global::Localization.ResourceStrings.TableKeyProperty());
+this.OwningModel.b(this, global::Localization.ResourceStrings.TableKeyProperty());
 }
 }
 }
@@ -104,7 +104,7 @@ return null;
 /// </summary>
 private String[] GetTableKeyChoices() {
 List<string> choices = new List<string>();
-global::Storage.ObjectDefinition parent = this.ejJ;
+global::Storage.ObjectDefinition parent = this.OwningModel;
 if (parent != null)
 {
 foreach (global::Tables.BoundTable table in parent.GetScheduleHelper())
@@ -124,7 +124,7 @@ return choices.ToArray();
 }
 public override global::PropertyGrid.TreeItemList GetGridPropertyItemList(global::PropertyGrid.TreeItemList items, global::Bindings.ObjectDefinition definition) {
 this.a(items, definition);
-global::PropertyGrid.TreeItem category = items.FindOrAdd(global::Localization.ResourceStrings.df());
+global::PropertyGrid.TreeItem category = items.FindOrAdd(global::Localization.ResourceStrings.CategoryName_Value);
 items.Add(new global::PropertyGrid.TreeItem(global::Localization.ResourceStrings.TableKeyProperty(), category, this.TableKey, global::System.String.Empty, global::Dorvetec.PropertyGridFeel.editlist, global::Localization.ResourceStrings.TableKeyPropertyDesc(), new global::Properties2.DelegatedProperty<string>(() => {
 return this.TableKey;
 }, (string newKey) => {

@@ -70,10 +70,10 @@ namespace ModelElements
 			var db = GetTable().GetTableSettings();
 
 			if (GetImporter () == null)
-				return db.TableSettings.GetScenarioValues(this.GetBinding()?.Parent?.dmz);
+				return db.TableSettings.GetScenarioValues(this.GetBinding()?.Parent?.RootInstance);
 
 			// Values for this configuration are laid over the table's default settings.
-			return new MergedPropertyValues(db.GetSettings(GetImporter ()), db.TableSettings, this.GetBinding()?.Parent?.dmz);
+			return new MergedPropertyValues(db.GetSettings(GetImporter ()), db.TableSettings, this.GetBinding()?.Parent?.RootInstance);
 		}
 
 		internal void RaiseTableNameChanged()

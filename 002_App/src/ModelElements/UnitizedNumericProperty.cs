@@ -240,7 +240,7 @@ namespace ModelElements
 
             if (parent != null)
             {
-                string defaultCurrency = parent.Eb().CurrencyFilter.DefaultCurrency;
+                string defaultCurrency = parent.GetCurrencySettings().CurrencyFilter.DefaultCurrency;
                 if (!string.IsNullOrWhiteSpace(defaultCurrency))
                 {
                     // The currency default only replaces an unset unit, meaning id 0.
@@ -347,7 +347,7 @@ namespace ModelElements
                                            delegate { return UnitConversions.UnitName(unitType, this.GetIntegerValue()); },
                                            v => { this.SetIntegerValue(UnitConversions.FindUnitId(unitType, v, false)); },
                                            null,
-                                           delegate { return UnitConversions.UnitNames(unitType, this.GetOwningModel().Eb(), UnitConversions.UnitNameStyle.AllUnits); },
+                                           delegate { return UnitConversions.UnitNames(unitType, this.GetOwningModel().GetCurrencySettings(), UnitConversions.UnitNameStyle.AllUnits); },
                                            null,
                                            delegate { return !this.IsAReference() && this.IsVisible() && this.BU().IsVisibleIn(this.Bu().CyU); },
                                            delegate { return !this.IsAReference(); }, // only for non references
@@ -550,7 +550,7 @@ namespace ModelElements
 
                     if (runSpace != null)
                     {
-                        unitConversions = ((ElementRunSpace)runSpace).GetRunContext().p();
+                        unitConversions = ((ElementRunSpace)runSpace).GetRunContext().UnitConversions();
                     }
                     else if (GetOwningModel() != null && GetOwningModel().dnk != null)
                     {

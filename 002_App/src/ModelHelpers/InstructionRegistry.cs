@@ -57,7 +57,7 @@ internal static class InstructionRegistry {
                 var infos = new Dictionary<InstructionKey, Func<int, Operation>>();
                 // Every Operation type found is handed to RegisterType. Types without an
                 // InstructionAttribute are skipped without any error.
-                AssemblyTracker.A<Operation>(RegisterType);
+                AssemblyTracker.ForEachDerivedType<Operation>(RegisterType);
                 void RegisterType(Type type)
                 {
                     if (AssemblyTracker.A())

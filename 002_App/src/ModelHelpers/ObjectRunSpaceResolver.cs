@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Calendars;
 using Hosting;
 using Storage;
+using ModelElement = LogExpressions.ModelElement;
 
 /// <summary>
 /// Static helper methods for finding object run spaces.

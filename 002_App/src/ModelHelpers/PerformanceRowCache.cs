@@ -219,8 +219,8 @@ namespace ModelHelpers
           if (rowResults.results.TryGetValue(target, out result))
           {
             if (isConfidence)
-              return result.FormatConfidence(_table.Parent.Coordinator.GetRunSettings().ConfidenceIntervalType);
-            return result.FormatSummary(_table.Parent.Coordinator.GetRunSettings().ConfidenceIntervalType, _table.Parent.Coordinator.GetRunSettings().DisplayOptions, target);
+              return result.FormatConfidence(_table.Parent.Coordinator.GetRunSettings().GetConfidenceIntervalType());
+            return result.FormatSummary(_table.Parent.Coordinator.GetRunSettings().GetConfidenceIntervalType(), _table.Parent.Coordinator.GetRunSettings().DisplayOptions, target);
           }
         }
       }

@@ -374,7 +374,7 @@ namespace ModelHelpers
     {
       // Each step that can be null is guarded, so with no Subject or no settings, the interval
       // type falls back to Empirical.
-      var intervalType = Subject?.GetOwner().Parent?.Coordinator?.GetRunSettings().e();
+      var intervalType = Subject?.GetOwner().Parent?.Coordinator?.GetRunSettings().GetConfidenceIntervalType();
       // The summary asks for the 0.25 and 0.75 points of the sorted observations. When there are
       // no observations, Mean is NaN.
       return ConfidenceStatistics.CreateSummary( Observations,

@@ -24,7 +24,7 @@ namespace ModelHelpers
       _submodel.AddTargetRemovedHandler(_submodel_TargetRemoved);
 
       // If there are no tables, will be null.
-      SetTable(_submodel.GetScheduleHelper().OfType<BoundTable>().FirstOrDefault(t => t.GetModel().TargetCollection.Count != 0));
+      SetTable(_submodel.GetScheduleHelper().OfType<BoundTable>().FirstOrDefault(t => t.GetModel().GetTargets().Count != 0));
 
       ReloadRows();
     }
@@ -71,7 +71,7 @@ namespace ModelHelpers
     {
       if (Table == null)
       {
-        SetTable(_submodel.GetScheduleHelper().OfType<BoundTable>().FirstOrDefault(t => t.GetModel().TargetCollection.Count != 0));
+        SetTable(_submodel.GetScheduleHelper().OfType<BoundTable>().FirstOrDefault(t => t.GetModel().GetTargets().Count != 0));
         if (Table != null)
           ReloadRows();
       }
@@ -85,7 +85,7 @@ namespace ModelHelpers
     {
       if (Table != null && Table.GetModel().GetTargets().Count == 0)
       {
-        SetTable(_submodel.GetScheduleHelper().OfType<BoundTable>().FirstOrDefault(t => t.GetModel().TargetCollection.Count != 0));
+        SetTable(_submodel.GetScheduleHelper().OfType<BoundTable>().FirstOrDefault(t => t.GetModel().GetTargets().Count != 0));
         ReloadRows();
       }
     }

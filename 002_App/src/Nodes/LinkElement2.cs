@@ -2388,12 +2388,12 @@ namespace Nodes
             // On an ending link, the flow totals are taken from this entity alone and not summed
             // over the flow queue.
             if (this.IsEnding()) {
-                double ownerVolume = entity.GetTotalBaseLoad();
+                double ownerVolume = entity.GetVolume();
                 double ownerUnits = entity.GetUnitLength();
                 volumeTotal = ownerVolume;
-                weightedVolumeTotal = ownerVolume * entity.br();
+                weightedVolumeTotal = ownerVolume * entity.GetDensity();
                 unitTotal = ownerUnits;
-                weightedUnitTotal = ownerUnits * entity.br();
+                weightedUnitTotal = ownerUnits * entity.GetDensity();
             }
             else {
                 using (EntryQueue<TravelerEdgeNode>.EntryEnumerator node = this.QueueObjects().CreateEnumerator())
@@ -2402,12 +2402,12 @@ namespace Nodes
                         QueueEntry<TravelerEdgeNode> listNode = node.Current;
                         if ((int)listNode.E().EdgeType == 0) {
                             TravelingEntity traveler = listNode.E().Entity;
-                            double ownerVolume = traveler.GetTotalBaseLoad();
+                            double ownerVolume = traveler.GetVolume();
                             double ownerUnits = traveler.GetUnitLength();
                             volumeTotal += ownerVolume;
-                            weightedVolumeTotal += ownerVolume * traveler.br();
+                            weightedVolumeTotal += ownerVolume * traveler.GetDensity();
                             unitTotal += ownerUnits;
-                            weightedUnitTotal += ownerUnits * traveler.br();
+                            weightedUnitTotal += ownerUnits * traveler.GetDensity();
                         }
                     }
                 }
@@ -2438,7 +2438,7 @@ namespace Nodes
                     return rate;
 
                 case (Dorvetec.DorvetecEnums.FlowRateUnitType)9:
-                    return rate * entity.br();
+                    return rate * entity.GetDensity();
                 }
             }
 
@@ -2455,12 +2455,12 @@ namespace Nodes
             switch (unitType) {
             case (Dorvetec.DorvetecEnums.FlowRateUnitType)8:
                 this.UsesDefaultCostCenter().SetValue(value);
-                RefreshesCostCenter().SetValue(value * entity.br());
+                RefreshesCostCenter().SetValue(value * entity.GetDensity());
                 return;
             case (Dorvetec.DorvetecEnums.FlowRateUnitType)9:
                 // The two rate states are kept in step. Unit 8 is stored directly, and unit 9 is
                 // converted through br in either direction.
-                this.UsesDefaultCostCenter().SetValue(value / entity.br());
+                this.UsesDefaultCostCenter().SetValue(value / entity.GetDensity());
                 RefreshesCostCenter().SetValue(value);
                 return;
             }

@@ -96,16 +96,16 @@ internal class VolumeElement : ElementBase
 	}
 
 	[System.Runtime.CompilerServices.SpecialName]
-	public VolumeState GetVolumeValue()
+	public VolumeRunSpaceFactory GetVolumeValue()
 	{
 		// Slot 11 of DKa holds the volume state. Slot 12 is read by GetDensityValue.
-		return (VolumeState)base.DKa[11];
+		return (VolumeRunSpaceFactory)base.DKa[11];
 	}
 
 	[System.Runtime.CompilerServices.SpecialName]
-	public DensityState GetDensityValue()
+	public WeightRunSpaceFactory GetDensityValue()
 	{
-		return (DensityState)base.DKa[12];
+		return (WeightRunSpaceFactory)base.DKa[12];
 	}
 
 	public VolumeElement(EntityDefinition definition, string name, ElementScope scope)

@@ -16,7 +16,7 @@ namespace Nodes
 
 		public override StateVariable2 CreateInstance(StateTableList states)
 		{
-			return new VolumeState(this, states);
+			return new VolumeRunSpaceFactory(this, states);
 		}
 	}
 
@@ -32,7 +32,7 @@ namespace Nodes
 
 		public override StateVariable2 CreateInstance(StateTableList states)
 		{
-			return new DensityState(this, states);
+			return new WeightRunSpaceFactory(this, states);
 		}
 	}
 }

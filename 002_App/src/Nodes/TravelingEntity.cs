@@ -82,6 +82,7 @@ namespace Nodes
 		public TravelingEntity(Storage.ObjectRunSpace parent, App.Experiments.ModelRun modelRun, VolumeElement element, Constraints.EntityPool pool)
 			: base(parent, modelRun, element, pool)
 		{
+			this.volumeElement = element;
 		}
 
 		private bool HasTravelFlag(TravelFlags flag) => (travelFlags & flag) == flag;

@@ -14,88 +14,97 @@ namespace Properties
 			this.InitializeValue();
 		}
 
+		/// <summary>
+		/// The size starts as the length, width and height the state variable gives, so it holds
+		/// before the state is first initialized.
+		/// </summary>
+		private void InitializeValue()
+		{
+			this.StoredValue = DefaultElement.GetInitialValue(this, (this.Owner as Storage.ObjectRunSpace) ?? this.Owner.ParentRunSpace);
+		}
+
 		public void UpdateFrom(Schedules.ResizeInfo info)
 		{
-			this.SetSize(info.Length, info.Width, info.Height);
+			this.SetSize(info.Depth, info.Width, info.Height);
 		}
 
 		public void SetSize(double length, double width, double height)
 		{
 			this.Owner.GetModelContext().CurrentHours();
 			// Setting the same size is a no-op and raises no notifications.
-			if (this.CurrentValue.GetLength() != length || this.CurrentValue.GetWidth() != width || this.CurrentValue.GetHeight() != height)
+			if (this.StoredValue.GetLength() != length || this.StoredValue.GetWidth() != width || this.StoredValue.GetHeight() != height)
 			{
 				this.NotifySizeChanging(length, width, height);
-				this.CurrentValue.SetLength(length);
-				this.CurrentValue.SetWidth(width);
-				this.CurrentValue.SetHeight(height);
+				this.StoredValue.SetLength(length);
+				this.StoredValue.SetWidth(width);
+				this.StoredValue.SetHeight(height);
 				this.NotifyChange(Bindings.StateInstance.ChangeKind.None, -1);
 			}
 		}
 
 		public double Length()
 		{
-			return this.CurrentValue.GetLength();
+			return this.StoredValue.GetLength();
 		}
 
 		public void SetLength(double value)
 		{
 			this.Owner.GetModelContext().CurrentHours();
-			if (value != this.CurrentValue.GetLength())
+			if (value != this.StoredValue.GetLength())
 			{
-				this.NotifySizeChanging(value, this.CurrentValue.GetWidth(), this.CurrentValue.GetHeight());
-				this.CurrentValue.SetLength(value);
+				this.NotifySizeChanging(value, this.StoredValue.GetWidth(), this.StoredValue.GetHeight());
+				this.StoredValue.SetLength(value);
 				this.NotifyChange(Bindings.StateInstance.ChangeKind.None, -1);
 			}
 		}
 
 		public double Width()
 		{
-			return this.CurrentValue.GetWidth();
+			return this.StoredValue.GetWidth();
 		}
 
 		public void SetWidth(double value)
 		{
 			this.Owner.GetModelContext().CurrentHours();
-			if (value != this.CurrentValue.GetWidth())
+			if (value != this.StoredValue.GetWidth())
 			{
-				this.NotifySizeChanging(this.CurrentValue.GetLength(), value, this.CurrentValue.GetHeight());
-				this.CurrentValue.SetWidth(value);
+				this.NotifySizeChanging(this.StoredValue.GetLength(), value, this.StoredValue.GetHeight());
+				this.StoredValue.SetWidth(value);
 				this.NotifyChange(Bindings.StateInstance.ChangeKind.None, -1);
 			}
 		}
 
 		public double Height()
 		{
-			return this.CurrentValue.GetHeight();
+			return this.StoredValue.GetHeight();
 		}
 
 		public void SetHeight(double value)
 		{
 			this.Owner.GetModelContext().CurrentHours();
-			if (value != this.CurrentValue.GetHeight())
+			if (value != this.StoredValue.GetHeight())
 			{
-				this.NotifySizeChanging(this.CurrentValue.GetLength(), this.CurrentValue.GetWidth(), value);
-				this.CurrentValue.SetHeight(value);
+				this.NotifySizeChanging(this.StoredValue.GetLength(), this.StoredValue.GetWidth(), value);
+				this.StoredValue.SetHeight(value);
 				this.NotifyChange(Bindings.StateInstance.ChangeKind.None, -1);
 			}
 		}
 
 		public double Volume()
 		{
-			return this.CurrentValue.GetVolume();
+			return this.StoredValue.GetVolume();
 		}
 
 		public override object TableValue(Descriptors.IStatisticsSettings settings)
 		{
-			return this.CurrentValue.GetVolume();
+			return this.StoredValue.GetVolume();
 		}
 
 		public override void SetTableValue(object value, Descriptors.IStatisticsSettings settings)
 		{
 			// A table value is taken as a volume and only height changes. This bypasses the change
 			// notifications the other setters raise.
-			this.CurrentValue.SetVolume((double)value);
+			this.StoredValue.SetVolume((double)value);
 		}
 
 		private void NotifySizeChanging(double length, double width, double height)

@@ -12,12 +12,12 @@ namespace Properties {
         #region Value Property
         [System.Runtime.CompilerServices.SpecialName]
         public double GetValue() {
-            return DsZ;
+            return StoredValue;
         }
         [System.Runtime.CompilerServices.SpecialName]
         public void SetValue(double value) {
             // Unlike SetCoreDoubleValue, this setter notifies subscribers.
-            DsZ = value;
+            StoredValue = value;
             NotifyChange(StateInstance.ChangeKind.None);
         }
         #endregion
@@ -25,14 +25,14 @@ namespace Properties {
         #region DoubleBackedStateBase Overrides
         protected override double CoreDoubleValue {
             get {
-                return DsZ;
+                return StoredValue;
             }
         }
         /// <summary>
         /// Used for table loads, which must not notify.
         /// </summary>
         protected override void SetCoreDoubleValue(double value) {
-            DsZ = value;
+            StoredValue = value;
         }
         #endregion
     }

@@ -435,8 +435,8 @@ namespace Properties
          Expressions2.ExpressionValue result = listPropertyInstance.Resolve(runSpaceElement, parentObjectRunSpaceElement, sessionIndex);
          // The list type is read before the result type is checked, so GetListReference is called
          // even for a result that is not a list reference.
-         Dorvetec.ListType? resultingListType = result.Result.GetListReference().GetListType();
-         if ( result.Result.ResultType != Dorvetec.ExpressionResultType.ListReference || !resultingListType.HasValue ) {
+         Dorvetec.ListType? resultingListType = result.GetListReference().GetListType();
+         if ( result.ResultType != Dorvetec.ExpressionResultType.ListReference || !resultingListType.HasValue ) {
             if ( listPropertyInstance.ResolveFlag(runSpaceElement, parentObjectRunSpaceElement, sessionIndex) ) {
                ErrorReporter.ReportPropertyError(runSpaceElement, listPropertyInstance.GetTarget(), String.Format(ResourceStrings.ErrorRuntimeReferenceNullOrUndefinedReferenceException(), listPropertyInstance.ResolveText(runSpaceElement, parentObjectRunSpaceElement, sessionIndex, true, false), listPropertyInstance.GetTarget().GetName()));
             }
@@ -445,10 +445,10 @@ namespace Properties
          // The list type only needs to be compatible with the expected type as ListTypeExtensions
          // defines it, not identical.
          if ( !ListTypeExtensions.IsCompatibleWith(resultingListType.Value, expectedListType) ) {
-            ErrorReporter.ReportPropertyError(runSpaceElement, listPropertyInstance.GetTarget(), String.Format(ResourceStrings.ErrorRuntimeReferenceListReferenceTypeMismatchException(), result.Result.GetListReference().GetInstanceName(), listPropertyInstance.GetTarget().GetName(), expectedListType.ToString()));
+            ErrorReporter.ReportPropertyError(runSpaceElement, listPropertyInstance.GetTarget(), String.Format(ResourceStrings.ErrorRuntimeReferenceListReferenceTypeMismatchException(), result.GetListReference().GetInstanceName(), listPropertyInstance.GetTarget().GetName(), expectedListType.ToString()));
             return ListReference2.Empty;
          }
-         return result.Result.GetListReference();
+         return result.GetListReference();
       }
 
       #endregion

@@ -54,7 +54,7 @@ namespace Properties {
 		public int ResolveIndex(int dimension, Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, Bindings.StateInstance stateInstance, IErrorReporter eve) {
 			// Look up Expression Value
 			if (!string.IsNullOrEmpty(this.expressionText) && this.Expression != null) {
-				Expressions2.ExpressionValue ri = this.Expression.GetExpressionValue(context, runSpace, null, Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, runSpace != null ? ((LogExpressions.ElementRunSpace)runSpace).GetRunContext().GetUnitConversions() : null, false, eve);
+				Expressions2.ExpressionValue ri = this.Expression.GetExpressionValue(context, runSpace, null, Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, runSpace != null ? ((LogExpressions.ElementRunSpace)runSpace).GetRunContext().UnitConversions() : null, false, eve);
 				int output = -1;
 				if (ri.ResultType == Dorvetec.ExpressionResultType.Number) {
 					// Truncates toward zero, so 2.9 gives 2 and 0.5 gives 0, which is then

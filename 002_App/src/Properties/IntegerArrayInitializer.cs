@@ -11,7 +11,7 @@ namespace Properties
         protected override Expressions2.ExpressionValue GetTableValueForArrayInitialization(Properties2.PropertyInstance property, Storage.ObjectRunSpace context)
         {
             Expressions2.ExpressionValue result = (Expressions2.ExpressionValue)property.F(null, context);
-            return (result.ResultType == ExpressionResultType.Number) ? result : (Expressions2.ExpressionValue)0.0;
+            return (result.ResultType == Dorvetec.ExpressionResultType.Number) ? result : (Expressions2.ExpressionValue)0.0;
         }
         /// <summary>
         /// Same zero fallback, applied to the repeating-group row at index.
@@ -20,7 +20,7 @@ namespace Properties
                 Storage.ObjectRunSpace context)
         {
             Expressions2.ExpressionValue result = (Expressions2.ExpressionValue)prop.Resolve(null, context, index);
-            return (result.ResultType == ExpressionResultType.Number) ? result : (Expressions2.ExpressionValue)0.0;
+            return (result.ResultType == Dorvetec.ExpressionResultType.Number) ? result : (Expressions2.ExpressionValue)0.0;
         }
     }
 }

@@ -21,18 +21,18 @@ namespace Properties
         /// Infinite reads as Int32.MaxValue, so callers cannot tell infinity from that exact
         /// integer.
         /// </summary>
-        public int ReadIntegerValue() { if (DsZ.IsInfinite) { return Int32.MaxValue; } return DsZ.Integer; }
-        public void SetIntegerValue(int value) { DsZ = new IntegerWithInfinity(value); NotifyChange(Bindings.StateInstance.ChangeKind.None, -1); }
+        public int ReadIntegerValue() { if (StoredValue.IsInfinite) { return Int32.MaxValue; } return StoredValue.Integer; }
+        public void SetIntegerValue(int value) { StoredValue = new IntegerWithInfinity(value); NotifyChange(Bindings.StateInstance.ChangeKind.None, -1); }
         /// <summary>
         /// Infinite maps to positive infinity; finite values widen exactly to double.
         /// </summary>
-        public double Operations() { if (DsZ.IsInfinite) { return Double.PositiveInfinity; } return ReadIntegerValue(); }
+        public double Operations() { if (StoredValue.IsInfinite) { return Double.PositiveInfinity; } return ReadIntegerValue(); }
         public void SetDoubleValue(double value)
         {
             int bag = (int)value;
             // Only true infinity sets the flag; a fraction like 2.7 is truncated toward zero to 2,
             // and NaN or out-of-range values go through the int cast.
-            if ((bag != value) && Double.IsInfinity(value)) { DsZ = IntegerWithInfinity.Infinity; NotifyChange(Bindings.StateInstance.ChangeKind.None, -1); }
+            if ((bag != value) && Double.IsInfinity(value)) { StoredValue = IntegerWithInfinity.Infinity; NotifyChange(Bindings.StateInstance.ChangeKind.None, -1); }
             else { SetIntegerValue(bag); }
         }
 

@@ -96,18 +96,18 @@ namespace Properties
 
             // Each handler pair reacts to one kind of model change by recalculating, so any model
             // edit refreshes the counts.
-            model.A(new EventHandler<ObjectDefinition.ElementRemovedEventArgs>(this.OnModelChanged));
-            model.B(new EventHandler<ObjectDefinition.ElementRemovedEventArgs>(this.OnModelItemRemoved));
+            model.AddArrived(new EventHandler<ObjectDefinition.ElementRemovedEventArgs>(this.OnModelChanged));
+            model.AddDeparted(new EventHandler<ObjectDefinition.ElementRemovedEventArgs>(this.OnModelItemRemoved));
 
-            model.A(new EventHandler<ObjectDefinition.ProcessAddedEventArgs>(this.OnModelChanged));
-            model.B(new EventHandler<ObjectDefinition.ProcessAddedEventArgs>(this.OnModelItemRemoved));
-            model.A(new EventHandler<ObjectDefinition.ElementInfoBase>(this.OnModelChanged));
-            model.A(new EventHandler<ObjectDefinition.ElementAddedEventArgs>(this.OnModelChanged));
+            model.AddArrived(new EventHandler<ObjectDefinition.ProcessAddedEventArgs>(this.OnModelChanged));
+            model.AddDeparted(new EventHandler<ObjectDefinition.ProcessAddedEventArgs>(this.OnModelItemRemoved));
+            model.AddArrived(new EventHandler<ObjectDefinition.ElementInfoBase>(this.OnModelChanged));
+            model.AddArrived(new EventHandler<ObjectDefinition.ElementAddedEventArgs>(this.OnModelChanged));
 
-            model.A(new Action<IExportContext2>(this.OnModelChanged));
+            model.AddAllocationChanged(new Action<IExportContext2>(this.OnModelChanged));
 
-            model.A(new Action<BoundTable>(this.OnModelChanged));
-            model.B(new Action<BoundTable>(this.OnModelItemRemoved));
+            model.AddAllocationChanged(new Action<BoundTable>(this.OnModelChanged));
+            model.AddEntryCompleted(new Action<BoundTable>(this.OnModelItemRemoved));
 
             model.A(new Action<TableTarget>(this.OnModelChanged));
             model.B(new Action<TableTarget>(this.OnModelItemRemoved));
@@ -115,7 +115,7 @@ namespace Properties
             model.A(new Action<StateVariableDefinition>(this.OnModelChanged));
             model.B(new Action<StateVariableDefinition>(this.OnModelItemRemoved));
 
-            model.A(new EventHandler<ObjectDefinition.ProcessSwapEventArgs>(this.OnModelChanged));
+            model.AddArrived(new EventHandler<ObjectDefinition.ProcessSwapEventArgs>(this.OnModelChanged));
 
             model.A(new EventHandler<ObjectDefinition.fxb>(this.OnModelChanged));
 
@@ -567,7 +567,7 @@ namespace Properties
             // this call only.
             if (objdefToCount == null)
                 objdefToCount = new Dictionary<ObjectDefinition, int>();
-            foreach (IExportContext2 instance in y.dmW)
+            foreach (IExportContext2 instance in y.ModelObjects)
             {
                 count = AddChildCount(counter, objdefToCount, count, instance);
             }
@@ -597,7 +597,7 @@ namespace Properties
         private static int CountStepsIn(ObjectDefinition y)
         {
             int count = 0;
-            foreach (ProcessElement process in y.dmw)
+            foreach (ProcessElement process in y.Processes)
             {
                 // A process whose Parent is null fails these `== false` tests and is not counted.
                 // Each counted process contributes two fewer steps than it holds; for example, 7
@@ -622,8 +622,8 @@ namespace Properties
         private static int CountObjectInstancesIn(ObjectDefinition y)
         {
             int count = 0;
-            count += y.dmW.Count;
-            foreach (FacilityNode node in y.dmx)
+            count += y.ModelObjects.Count;
+            foreach (FacilityNode node in y.Nodes3)
             {
                 // Nodes are counted as instances only when they have no parent object. Instances
                 // in dmW are always counted.
@@ -665,9 +665,9 @@ namespace Properties
         private static int CountLoggedResourcesIn(ObjectDefinition y)
         {
             return
-                Enumerable.Count<IExportContext2>(y.dmW, instance =>
+                Enumerable.Count<IExportContext2>(y.ModelObjects, instance =>
                    instance.CE().bv() && ((ObjectDefinition)instance.definition).ResourceLogic) +
-                Enumerable.Count<FacilityNode>(y.dmx, node =>
+                Enumerable.Count<FacilityNode>(y.Nodes3, node =>
                    ((IExportContext2)node).CE().bv() && ((ObjectDefinition)node.definition).ResourceLogic);
         }
 
@@ -736,12 +736,12 @@ namespace Properties
                 // This uses every session's count, including those Ds() would exclude in
                 // CountObjectDefinitions.
                 if (y.Sessions.Count > MaxObjectDefinitions ||
-                    y.Sessions.Exists(session => session.GetObjectDefinition().dY().CountObjectInstances(null) > MaxObjectInstances) ||
-                    y.Sessions.Exists(session => session.GetObjectDefinition().dY().CountSteps(null) > MaxSteps) ||
-                    y.Sessions.Exists(session => session.GetObjectDefinition().dY().CountDashboards() > MaxDashboards) ||
-                    y.Sessions.Exists(session => session.GetObjectDefinition().dY().CountLoggedResources(null) > MaxLoggedResources) ||
-                    y.Sessions.Exists(session => session.GetObjectDefinition().dY().CountTableStates(null) > MaxTableStates) ||
-                    y.Sessions.Exists(session => session.GetObjectDefinition().dY().CountOutputTables(null) > MaxOutputTables))
+                    y.Sessions.Exists(session => session.GetObjectDefinition().GetConfiguration().CountObjectInstances(null) > MaxObjectInstances) ||
+                    y.Sessions.Exists(session => session.GetObjectDefinition().GetConfiguration().CountSteps(null) > MaxSteps) ||
+                    y.Sessions.Exists(session => session.GetObjectDefinition().GetConfiguration().CountDashboards() > MaxDashboards) ||
+                    y.Sessions.Exists(session => session.GetObjectDefinition().GetConfiguration().CountLoggedResources(null) > MaxLoggedResources) ||
+                    y.Sessions.Exists(session => session.GetObjectDefinition().GetConfiguration().CountTableStates(null) > MaxTableStates) ||
+                    y.Sessions.Exists(session => session.GetObjectDefinition().GetConfiguration().CountOutputTables(null) > MaxOutputTables))
                 {
                     error = ResourceStrings.ErrorLoadPartnerProjectThatBlowLimits();
                     return true;

@@ -47,7 +47,7 @@ namespace Properties
 			{
 				this.AddInstanceNames(element, prefix, names);
 			}
-			foreach (Storage.IExportContext2 objectInstance in definition.Objects)
+			foreach (Storage.IExportContext2 objectInstance in definition.ModelObjects)
 			{
 				this.AddInstanceNames(objectInstance, prefix, names);
 			}

@@ -69,23 +69,23 @@ internal class BooleanColumn : ExpressionStateBase<bool, BooleanValueConverter>
 
     public bool GetValue()
     {
-        return DsZ;
+        return StoredValue;
     }
 
     public void SetValue(bool value)
     {
-        DsZ = value;
+        StoredValue = value;
         NotifyChange(StateInstance.ChangeKind.None, -1);
     }
 
     public override object TableValue(IStatisticsSettings settings)
     {
-        return DsZ;
+        return StoredValue;
     }
 
     public override void SetTableValue(object value, IStatisticsSettings settings)
     {
-        DsZ = (bool) value;
+        StoredValue = (bool) value;
     }
 }
 
@@ -103,7 +103,7 @@ internal class BooleanArrayInitializer : ArrayStateBase<bool, BooleanValueConver
     protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance property, ObjectRunSpace runSpace)
     {
         var value = (ExpressionValue) property.F(null, runSpace);
-        if (value.ResultType == ExpressionResultType.Number)
+        if (value.ResultType == Dorvetec.ExpressionResultType.Number)
             return value;
         return 0.0;
     }
@@ -111,7 +111,7 @@ internal class BooleanArrayInitializer : ArrayStateBase<bool, BooleanValueConver
     protected override ExpressionValue GetRepeatGroupValueForArrayInitialization(ElementHandle<PropertyInstance> prop, int index, ObjectRunSpace runSpace)
     {
         var value = prop.Resolve(null, runSpace, index);
-        if (value.DPI.ResultType == ExpressionResultType.Number)
+        if (value.DPI.ResultType == Dorvetec.ExpressionResultType.Number)
             return (ExpressionValue) value;
         return 0.0;
     }

@@ -104,23 +104,23 @@ internal class NullableDateTimeColumn : ExpressionStateBase<DateTime?, NullableD
 
     public DateTime? GetValue()
     {
-        return DsZ;
+        return StoredValue;
     }
 
     public void SetValue(DateTime? value)
     {
-        DsZ = value;
+        StoredValue = value;
         NotifyChange(StateInstance.ChangeKind.None, -1);
     }
 
     public override object TableValue(IStatisticsSettings settings)
     {
-        return DsZ;
+        return StoredValue;
     }
 
     public override void SetTableValue(object value, IStatisticsSettings settings)
     {
-        DsZ = (DateTime?) value;
+        StoredValue = (DateTime?) value;
     }
 }
 
@@ -137,7 +137,7 @@ internal class NullableDateTimeArrayInitializer : ArrayStateBase<DateTime?, Null
     protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance property, ObjectRunSpace runSpace)
     {
         var value = (ExpressionValue) property.F(null, runSpace);
-        if (value.ResultType == ExpressionResultType.Number)
+        if (value.ResultType == Dorvetec.ExpressionResultType.Number)
             return value;
         return 0.0;
     }
@@ -145,7 +145,7 @@ internal class NullableDateTimeArrayInitializer : ArrayStateBase<DateTime?, Null
     protected override ExpressionValue GetRepeatGroupValueForArrayInitialization(ElementHandle<PropertyInstance> prop, int index, ObjectRunSpace runSpace)
     {
         var value = (ExpressionValue) prop.Resolve(null, runSpace, index);
-        if (value.ResultType == ExpressionResultType.Number)
+        if (value.ResultType == Dorvetec.ExpressionResultType.Number)
             return value;
         return 0.0;
     }

@@ -71,7 +71,7 @@ internal class NullableDoubleValueConverter : IExpressionValueConverter<double?>
 
         // The start time is read from the given run space rather than from the state's own run
         // space.
-        DateTime startTime = runSpace.r().f();
+        DateTime startTime = runSpace.GetModelContext().f();
         return TimeConversion.TimeSpanToHours(nullable.Value - startTime);
     }
 
@@ -102,18 +102,18 @@ internal class NullableDoubleColumn : ExpressionStateBase<double?, NullableDoubl
     /// </summary>
     public DateTime? GetValue()
     {
-        if (!DsZ.HasValue)
+        if (!StoredValue.HasValue)
             return new DateTime?();
 
-        return GetRunSpace().GetModelContext().StartTime() + TimeConversion.HoursToTimeSpan(DsZ.Value);
+        return GetRunSpace().GetModelContext().StartTime() + TimeConversion.HoursToTimeSpan(StoredValue.Value);
     }
 
     public void SetValue(DateTime? value)
     {
         if (!value.HasValue)
-            DsZ = new double?();
+            StoredValue = new double?();
         else
-            DsZ = TimeConversion.TimeSpanToHours(value.Value - GetRunSpace().GetModelContext().StartTime());
+            StoredValue = TimeConversion.TimeSpanToHours(value.Value - GetRunSpace().GetModelContext().StartTime());
 
         NotifyChange(StateInstance.ChangeKind.None, -1);
     }
@@ -132,11 +132,11 @@ internal class NullableDoubleColumn : ExpressionStateBase<double?, NullableDoubl
         DateTime? nullable = (DateTime?) value;
         if (!nullable.HasValue)
         {
-            DsZ = new double?();
+            StoredValue = new double?();
         }
         else
         {
-            DsZ = TimeConversion.TimeSpanToHours(nullable.Value - GetRunSpace().GetModelContext().StartTime());
+            StoredValue = TimeConversion.TimeSpanToHours(nullable.Value - GetRunSpace().GetModelContext().StartTime());
         }
     }
 }
@@ -151,7 +151,7 @@ internal class NullableDoubleArrayInitializer : ArrayStateBase<double?, Nullable
     protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance property, ObjectRunSpace runSpace)
     {
         var value = (ExpressionValue) property.F(null, runSpace);
-        if (value.ResultType == ExpressionResultType.Number)
+        if (value.ResultType == Dorvetec.ExpressionResultType.Number)
             return value;
         return 0.0;
     }
@@ -159,7 +159,7 @@ internal class NullableDoubleArrayInitializer : ArrayStateBase<double?, Nullable
     protected override ExpressionValue GetRepeatGroupValueForArrayInitialization(ElementHandle<PropertyInstance> prop, int index, ObjectRunSpace runSpace)
     {
         var value = (ExpressionValue) prop.Resolve(null, runSpace, index);
-        if (value.ResultType == ExpressionResultType.Number)
+        if (value.ResultType == Dorvetec.ExpressionResultType.Number)
             return value;
         return 0.0;
     }

@@ -33,7 +33,7 @@ internal class StateTableList : List<StateVariable2>
             var leftOwner = left.GetOwner() as Storage.ObjectDefinition;
             var rightOwner = right.GetOwner() as Storage.ObjectDefinition;
             // Mismatched states compare as -1, so the aligner treats them as different entries.
-            if (!ignoreBinding && leftOwner?.ca() != rightOwner?.ca())
+            if (!ignoreBinding && leftOwner?.GetModelId() != rightOwner?.GetModelId())
                 return -1;
             if (left.GetType() != right.GetType())
                 return -1;

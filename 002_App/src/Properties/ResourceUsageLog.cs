@@ -50,7 +50,7 @@ namespace Properties
             // changes.
             if ((!isStateLog && _session != null) && (_session.GetObjectDefinition() != null))
             {
-                _session.GetObjectDefinition().Cd().ListChanged += OnLogExpressionsChanged;
+                _session.GetObjectDefinition().getAnimationSettings().ListChanged += OnLogExpressionsChanged;
                 _session.GetObjectDefinition().dnq.AddInsertedHandler(OnLogExpressionInserted);
                 _session.GetObjectDefinition().dnq.AddChangedHandler(OnLogExpressionRemoved);
             }
@@ -81,7 +81,7 @@ namespace Properties
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
                 // For ItemChanged, OldIndex holds the index of the changed expression.
-                var changedItem = _session.GetObjectDefinition().Cd()[e.OldIndex];
+                var changedItem = _session.GetObjectDefinition().getAnimationSettings()[e.OldIndex];
                 foreach (var state in this)
                 {
                     state.ExpressionValues.A(changedItem, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
@@ -165,7 +165,7 @@ namespace Properties
         }
 
         #region IResourceUsageLog
-        public ILogExpressions LogExpressions => _session.GetObjectDefinition().Cd();
+        public ILogExpressions LogExpressions => _session.GetObjectDefinition().getAnimationSettings();
 
         public PropertyDescriptorCollection GetItemProperties(PropertyDescriptor[] listAccessors)
         {
@@ -205,7 +205,7 @@ namespace Properties
             if (_session != null)
             {
                 // Each log expression becomes an extra column after the fixed record properties.
-                foreach (Tables.ResourceLogExpression jani in _session.GetObjectDefinition().Cd())
+                foreach (Tables.ResourceLogExpression jani in _session.GetObjectDefinition().getAnimationSettings())
                 {
                     props.Add(new Properties2.ExpressionPropertyDescriptor<Tables.ResourceLogExpression, Tables.ResourceUsageRecord>(jani, _session));
                 }
@@ -232,16 +232,16 @@ namespace Properties
         /// Runtime log expressions and export bindings are exposed only when the license check
         /// passes; otherwise they are null.
         /// </summary>
-        public ILogExpressions RuntimeLogExpressions => (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsRuntimeLogExpressions() ? _session.GetObjectDefinition().Cd() : null);
-        public IDataExportBindings ExportBindings => (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsExport() ? _session.GetObjectDefinition().CO() : null);
+        public ILogExpressions RuntimeLogExpressions => (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsRuntimeLogExpressions() ? _session.GetObjectDefinition().getAnimationSettings() : null);
+        public IDataExportBindings ExportBindings => (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsExport() ? _session.GetObjectDefinition().GetStatisticsTable() : null);
         public IDataExportResult ExportForInteractive()
         {
-            return _session.GetObjectDefinition().CO().A(TableExportReason.Interactive, null, null);
+            return _session.GetObjectDefinition().GetStatisticsTable().A(TableExportReason.Interactive, null, null);
         }
 
         public IDataExportResult ExportForPlan()
         {
-            return _session.GetObjectDefinition().CO().A(TableExportReason.Plan, null, null);
+            return _session.GetObjectDefinition().GetStatisticsTable().A(TableExportReason.Plan, null, null);
         }
 
         #endregion

@@ -81,8 +81,8 @@ namespace Properties
                 if (value.ResultType == default(ExpressionResultType))
                 {
                     Dorvetec.DorvetecEnums.UnitType type = variable.Unit;
-                    newUnitsLabel = ((ElementRunSpace)token).GetRunContext().A(value.GetNumber(), type).ToString();
-                    rhsLabel = ((ElementRunSpace)token).GetRunContext().A(variable.TypedValue.GetNumber(), type).ToString();
+                    newUnitsLabel = ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(value.GetNumber(), type).ToString();
+                    rhsLabel = ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(variable.TypedValue.GetNumber(), type).ToString();
                     if (type != default(Dorvetec.DorvetecEnums.UnitType))
                         unitsLabel = " " + ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(type);
                 }

@@ -100,7 +100,7 @@ namespace Properties
         {
             get
             {
-                return StoredValue.Acceleration();
+                return StoredValue.Acceleration;
             }
             set
             {
@@ -113,7 +113,7 @@ namespace Properties
         {
             get
             {
-                return StoredValue.Duration();
+                return StoredValue.Duration;
             }
             set
             {
@@ -162,7 +162,7 @@ namespace Properties
             // If any one of the three values differs, all three are rewritten: rate, then
             // acceleration, then duration. One notification follows.
             if (StoredValue.RateAt(currentTime) != i ||
-                StoredValue.Acceleration() != n ||
+                StoredValue.Acceleration != n ||
                 StoredValue.RemainingTime(currentTime) != s)
             {
                 StoredValue.ContinueWithRate(i, currentTime);
@@ -201,7 +201,7 @@ namespace Properties
 
         public void SetTargetOnly(double n)
         {
-            if (n == StoredValue.Acceleration())
+            if (n == StoredValue.Acceleration)
             {
                 return;
             }
@@ -213,10 +213,10 @@ namespace Properties
         {
             return new ValueState(Owner.GetModelContext().CurrentHours(),
                                   StoredValue.PositionAt(Owner.GetModelContext().CurrentHours()),
-                                  StoredValue.EndValue(),
+                                  StoredValue.EndValue,
                                   StoredValue.RateAt(Owner.GetModelContext().CurrentHours()),
                                   this.TargetPosition,
-                                  Owner.GetModelContext().CurrentHours() < StoredValue.EndTime()
+                                  Owner.GetModelContext().CurrentHours() < StoredValue.EndTime
                                   );
         }//method
 
@@ -276,7 +276,7 @@ namespace Properties
             get
             {
                 // The next implicit change happens when the current segment ends.
-                return StoredValue.EndTime();
+                return StoredValue.EndTime;
             }//get
         }//property
     }//class

@@ -188,7 +188,7 @@ namespace Properties {
 		public string VariableName => this._StateSpace?.Name ?? string.Empty;
 		public Calendars.UnitConversions ModelBinding {
 			get {
-				return this._StateSpace?.GetRunSpace().GetRunContext().GetUnitConversions();
+				return this._StateSpace?.GetRunSpace().GetRunContext().UnitConversions();
 			}
 		}
 

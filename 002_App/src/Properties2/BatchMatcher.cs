@@ -98,7 +98,7 @@ namespace Properties2
 
             // The pooled execution context is disposed at the end, so every resolution that needs
             // it must happen inside this block.
-            using (PooledRunSpace execution = this.modelRun.an().A(this.CurrentLocation, this.CurrentLocation.CurrentLocationParent, es.ParentRunSpace, this.RunSpace().GetTableRowReferences()))
+            using (PooledRunSpace execution = this.modelRun.GetTokenRunSpacePool().A(this.CurrentLocation, this.CurrentLocation.CurrentLocationParent, es.ParentRunSpace, this.RunSpace().GetTableRowReferences()))
             {
                 QueueBlockElement element = (QueueBlockElement)this.ParentEntity().ElementDefinition;
 
@@ -106,10 +106,10 @@ namespace Properties2
                 // ahead of the repeat rows numbered from 0.
                 this.AddRequirement(new ElementHandle<NumericExpression>(element.GetCapacity()), new ElementHandle<EnumGridProperty>(element.GetProcessRanking()), new ElementHandle<NumericExpression>(element.GetProcessKey()), new ElementHandle<NumericExpression>(element.GetProcessLimit()), -1);
 
-                int count = element.GetOutputAction().A(execution, es.ParentRunSpace, es);
+                int count = element.GetOutputAction().GetRowCount(execution, es.ParentRunSpace, es);
                 for (int i = 0; i < count; ++i)
                 {
-                    using (ResolutionScope association = element.GetOutputAction().A(i, execution, es.ParentRunSpace, es, StatisticsOption.Option1))
+                    using (ResolutionScope association = element.GetOutputAction().CreateRowScope(i, execution, es.ParentRunSpace, es, StatisticsOption.Option1))
                     {
                         ElementHandle<NumericExpression> batchQuantity = association.CreateHandle<NumericExpression>(0);
                         ElementHandle<EnumGridProperty> matchingRule = association.CreateHandle<EnumGridProperty>(1);
@@ -125,10 +125,10 @@ namespace Properties2
                 {
                     this.requireAllMatches = element.GetShowCount().A(execution, es.ParentRunSpace);
 
-                    count = element.GetOnEntryAction().A(execution, es.ParentRunSpace, es);
+                    count = element.GetOnEntryAction().GetRowCount(execution, es.ParentRunSpace, es);
                     for (int i = 0; i < count; ++i)
                     {
-                        using (ResolutionScope association = element.GetOnEntryAction().A(i, execution, es.ParentRunSpace, es, StatisticsOption.Option0))
+                        using (ResolutionScope association = element.GetOnEntryAction().CreateRowScope(i, execution, es.ParentRunSpace, es, StatisticsOption.Option0))
                         {
                             ElementHandle<EnumGridProperty> triggerType = association.CreateHandle<EnumGridProperty>(0);
                             ElementHandle<NumericExpression> waitDuration = association.CreateHandle<NumericExpression>(1);

@@ -133,12 +133,12 @@ namespace Properties2
             {
                 // Without a project item there is no runtime state to read, so the column stays
                 // empty.
-                if (Owner.a() != null)
+                if (Owner.GetModelSession() != null)
                 {
                     var state = default(Constraints.BreakpointRuntimeState);
-                    if (Owner.a().bwj != null)
+                    if (Owner.GetModelSession().currentRun != null)
                     {
-                        state = Owner.a().bwj.A(this);
+                        state = Owner.GetModelSession().currentRun.GetBreakpointState(this);
                     }
 
                     // A breakpoint not yet reached in the current run shows a count of 0.
@@ -168,7 +168,7 @@ namespace Properties2
         [Obfuscation(Exclude = true)]
         public string ProjectItem
         {
-            get { return owner.a().Name; }
+            get { return owner.GetModelSession().Name; }
             set { }
         }
 
@@ -187,11 +187,11 @@ namespace Properties2
                 expressionText = value;
                 // Without a project item the text is stored but not compiled, and no change is
                 // raised; the compile error from any earlier text stays in place.
-                if (owner.a() != null)
+                if (owner.GetModelSession() != null)
                 {
                     // The compile error goes into expressionError, which the grid reads through
                     // IDataErrorInfo to flag the Expression cell.
-                    compiledExpression = Expressions2.ExpressionCompiler.Compile(expressionText, owner.a().aT(), false, false, true, out expressionError);
+                    compiledExpression = Expressions2.ExpressionCompiler.Compile(expressionText, owner.GetModelSession().aT(), false, false, true, out expressionError);
                     this.NotifyPropertyChanged("Expression");
                 }
             }
@@ -268,12 +268,12 @@ namespace Properties2
 
             if (execContext is not null && ((LogExpressions.ElementRunSpace)execContext).GetRunContext() is not null)
             {
-                state = ((LogExpressions.ElementRunSpace)execContext).GetRunContext().A(this);
+                state = ((LogExpressions.ElementRunSpace)execContext).GetRunContext().GetBreakpointState(this);
             }
 
             if (state is null && host is not null && host.ParentObjectRunSpace is not null && ((LogExpressions.ElementRunSpace)host.ParentObjectRunSpace).GetRunContext() is not null)
             {
-                state = ((LogExpressions.ElementRunSpace)host.ParentObjectRunSpace).GetRunContext().A(this);
+                state = ((LogExpressions.ElementRunSpace)host.ParentObjectRunSpace).GetRunContext().GetBreakpointState(this);
             }
 
             if (state is null)
@@ -285,7 +285,7 @@ namespace Properties2
 
             // A token whose run context belongs to a different model than the owner's project item
             // does not break here, unless its context flag allows it.
-            if (token != null && !((LogExpressions.ElementRunSpace)token).GetRunContext().n().bXQ && (object)((LogExpressions.ElementRunSpace)token).GetRunContext().n().eiM != (object)Owner.a().eiM)
+            if (token != null && !((LogExpressions.ElementRunSpace)token).GetRunContext().Model().bXQ && (object)((LogExpressions.ElementRunSpace)token).GetRunContext().Model().Project != (object)Owner.GetModelSession().Project)
             {
                 if (token.TraceFlag && token != null)
                 {
@@ -334,7 +334,7 @@ namespace Properties2
             {
                 try
                 {
-                    nextValue = compiledExpression.GetExpressionValue(host, execContext, element, default(Dorvetec.DorvetecEnums.UnitType), 0, ((LogExpressions.ElementRunSpace)execContext).GetRunContext().p(), false, new Calendars.ThrowingReporter());
+                    nextValue = compiledExpression.GetExpressionValue(host, execContext, element, default(Dorvetec.DorvetecEnums.UnitType), 0, ((LogExpressions.ElementRunSpace)execContext).GetRunContext().UnitConversions(), false, new Calendars.ThrowingReporter());
 
                     switch (expressionEvaluation)
                     {

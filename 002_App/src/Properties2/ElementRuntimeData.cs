@@ -98,7 +98,7 @@ namespace Properties2
       {
         // Lazily enumerated: each link's queue enumerator is disposed in the finally block even if
         // the caller stops iterating early.
-        foreach( LinkElement2 linkRunSpace in runSpace.GetRunContext() )
+        foreach( LinkElement2 linkRunSpace in runSpace.GetChildLinks() )
         {
           EntryQueue<TravelerEdgeNode>.EntryEnumerator animationPositions = linkRunSpace.QueueObjects().CreateEnumerator();
           try

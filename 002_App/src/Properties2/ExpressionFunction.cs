@@ -224,7 +224,7 @@ namespace Properties2
         public TreeItemList GetGridPropertyItemList(TreeItemList stub, Bindings.ObjectDefinition projContext )
         {
             var GeneralCategory = stub.FindOrAdd(ResourceStrings.CategoryName_General);
-            var ExpressionCategory = stub.FindOrAdd(ResourceStrings.AdvancedCategoryName());
+            var ExpressionCategory = stub.FindOrAdd(ResourceStrings.CategoryName_AdvancedOptions);
             
             stub.Add(new TreeItem(ResourceStrings.InstanceNamePropertyName(), GeneralCategory, this.Name, string.Empty, Dorvetec.PropertyGridFeel.edit, ResourceStrings.InstanceNamePropertyDescription(),
                 new DelegatedProperty<string>(
@@ -473,7 +473,7 @@ namespace Properties2
         /// <summary>
         /// Returns the name of the project owning this item
         /// </summary>
-        public string ProjectItemName() { return myModel.Project.Name; }
+        public string ProjectItemName() { return myModel.Coordinator?.Project.Name; }
 
         /// <summary>
         /// Returns the name of the item as it would be shown to the user in the property editor

@@ -476,10 +476,10 @@ namespace Properties2
 				var configProps = GetConfigurationPropertyValues (activeConfiguration);
 				// A configuration's grid shows its own values merged over the defaults, and
 				// defProps is passed so inherited values can be shown differently.
-				configProps?.AddGridItems (Schema.GetOverallProperties (), props, items, new MergedPropertyValues(configProps, defProps, GetContext().dmz), null, defProps);
+				configProps?.AddGridItems (Schema.GetOverallProperties (), props, items, new MergedPropertyValues(configProps, defProps, GetContext().RootInstance), null, defProps);
 			}
 			else
-				GetUserPropertyValues()?.AddGridItems (Schema.GetOverallProperties (), props, items, GetUserPropertyValues().GetScenarioValues(GetContext().dmz));
+				GetUserPropertyValues()?.AddGridItems (Schema.GetOverallProperties (), props, items, GetUserPropertyValues().GetScenarioValues(GetContext().RootInstance));
 
 			return items;
 		}

@@ -21,7 +21,7 @@ namespace Properties2
             int index = StoredValue.IntegerValue;
             if (index >= 0)
             {
-                BoundTable table = (GetStateVariable().Definition as TableIndexProperty).KeyTable;
+                Tables.BoundTable table = (GetStateVariable().Definition as TableIndexProperty).KeyTable;
                 if (table != null)
                 {
                     return new TableSortKey(table, index);
@@ -32,12 +32,12 @@ namespace Properties2
 
         protected override void NotifyRunSpaceSubscribersOfChangeCore(StateInstance.ChangeKind kind, int index, StateInstance.NotificationScope scope)
         {
-            Resources2.ElementRunSpace runSpace = GetRunSpace() as Resources2.ElementRunSpace;
+            Definitions.ElementRunSpace runSpace = GetRunSpace() as Definitions.ElementRunSpace;
             if (runSpace != null)
             {
                 // Marks the parent run space's build-state behavior for this element's table
                 // invalid before subscribers are notified.
-                BoundTable table = ((Resources2.TableStateDefinition)runSpace.ElementDefinition.Definition).GetParentElement().GetElementData();
+                Tables.BoundTable table = ((Definitions.TableStateDefinition)runSpace.ElementDefinition.Definition).GetParentElement().GetOutputTable();
                 runSpace.ParentRunSpace.Behaviors[table.GetBuildState()].Invalidate();
             }
             base.NotifyRunSpaceSubscribersOfChangeCore(kind, index, scope);
@@ -50,11 +50,11 @@ namespace Properties2
             // is out of range; for example, index 5 with 3 rows exports "5".
             string text = ReadIntegerValue().ToString();
             int index = ReadIntegerValue();
-            if (definition.KeyTable != null && definition.KeyColumn != null && index >= 0 && index < definition.KeyTable.GetTableInfo().GetRows().Count)
+            if (definition.KeyTable != null && definition.KeyColumn != null && index >= 0 && index < definition.KeyTable.GetTableInfo().Rows.Count)
             {
                 try
                 {
-                    text = (string)definition.KeyTable.GetTableInfo().GetRows()[index].GetValue(definition.KeyColumn.Name);
+                    text = (string)definition.KeyTable.GetTableInfo().Rows[index].GetValue(definition.KeyColumn.Name);
                 }
                 catch (ArgumentException)
                 {

@@ -103,7 +103,7 @@ namespace Properties2
                name = value;
                // The owner gets the old name so it can update whatever refers to this parameter by
                // name.
-               owner.A(this, oldName);
+               owner.RaiseNameChange(this, oldName);
                OnPropertyChanged("Name");
             }
          }
@@ -122,7 +122,7 @@ namespace Properties2
                unitType = value;
                // Runs before the owner is notified, so the owner already sees the reset units.
                OnUnitTypeSet();
-               GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+               GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
             }
          }
       }
@@ -146,7 +146,7 @@ namespace Properties2
          if (units != value)
          {
             units = value;
-            GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+            GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
          }
       }
 
@@ -160,7 +160,7 @@ namespace Properties2
          if (includeInSensitivity != value)
          {
             includeInSensitivity = value;
-            GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+            GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
          }
       }
 
@@ -175,7 +175,7 @@ namespace Properties2
 
       public bool IsBootstrapAvailable()
       {
-         return CanBootstrap(GetOwner().dmz);
+         return CanBootstrap(GetOwner().RootInstance);
       }
 
       public void SetIncludedInUncertainty(bool value)
@@ -183,7 +183,7 @@ namespace Properties2
          if (includeInUncertainty != value)
          {
             includeInUncertainty = value;
-            GetOwner().A(ObjectDefinition.ChangeFlags.EFw);
+            GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
          }
       }
 
@@ -224,7 +224,7 @@ namespace Properties2
       public TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition definition)
       {
          TreeItem generalCategory = items.FindOrAdd(ResourceStrings.CategoryName_General);
-         TreeItem unitsCategory = items.FindOrAdd(ResourceStrings.df());
+         TreeItem unitsCategory = items.FindOrAdd(ResourceStrings.CategoryName_Value);
          items.Add(new TreeItem(ResourceStrings.InstanceNamePropertyName(), generalCategory, Name, string.Empty, PropertyGridFeel.edit, ResourceStrings.InstanceNamePropertyDescription(), new DelegatedProperty<string>(() => Name, delegate (string value)
          {
             Name = value;
@@ -239,7 +239,7 @@ namespace Properties2
          items.Add(new TreeItem(ResourceStrings.InputParameterIncludeInSampleSizeErrorDisplayName(), generalCategory, IsBootstrapAvailable(), true, PropertyGridFeel.list, ResourceStrings.InputParameterIncludeInSampleSizeErrorDescription(), new DelegatedProperty<bool>(() => IsBootstrapAvailable(), delegate (bool value)
          {
             SetIncludedInUncertainty(value);
-         }, null, null, null, null, () => GetNumberOfDataSamplesForBootstrap(GetOwner().dmz) > 0)));
+         }, null, null, null, null, () => GetNumberOfDataSamplesForBootstrap(GetOwner().RootInstance) > 0)));
          items.Add(new TreeItem(ResourceStrings.InputParameterUnitType(), unitsCategory, UnitType, default(DorvetecEnums.UnitType), PropertyGridFeel.list, ResourceStrings.InputParameterUnitTypeDesc(), new DelegatedProperty<DorvetecEnums.UnitType>(() => UnitType, delegate (DorvetecEnums.UnitType value)
          {
             UnitType = value;
@@ -596,7 +596,7 @@ namespace Properties2
          return 0;
       }
 
-      public virtual ExpressionValue GetBootstrapSample(Bindings.ObjectInstance model, ITokenRunContext rng)
+      public virtual ExpressionValue GetBootstrapSample(Bindings.ObjectInstance model, global::Routing.RecordCell rng)
       {
          return ExpressionValue.Any;
       }

@@ -95,7 +95,7 @@ namespace Properties2
             Storage.ObjectDefinition owner = tableElement;
             // Named lists are matched first, ignoring case, so a list shadows a table column of
             // the same name.
-            foreach (ObjectList list in owner.Cw())
+            foreach (ObjectList list in owner.GetProcessHelper())
             {
                 if (!StringExtensions.IsSameIgnoreCaseAlt(list.Name, name))
                 {
@@ -175,7 +175,7 @@ namespace Properties2
             {
                 // Walks every table row and compares the column cell's value text exactly, so the
                 // cost grows with the row count.
-                foreach (TableRow row in table.GetTableInfo().d())
+                foreach (TableRow row in table.GetTableInfo().Rows)
                 {
                     if (row[_column.CxV] is PropertyInstance cell && cell.ejP == value)
                     {

@@ -153,7 +153,7 @@ internal abstract partial class LogExpressionBase
             new DelegatedProperty<string>(() => GetUnitsText(),
                                           value => SetUnitsText(value),
                                           null,
-                                          () => ComponentExtensions.UnitConversions.UnitNames(GetUnitType(), (ICurrencyFilterProvider)GetDefinition().Eb(), ComponentExtensions.UnitConversions.UnitNameStyle.Default),
+                                          () => ComponentExtensions.UnitConversions.UnitNames(GetUnitType(), (ICurrencyFilterProvider)GetDefinition().GetCurrencySettings(), ComponentExtensions.UnitConversions.UnitNameStyle.Default),
                                           null,
                                           () => GetUnitType() != UnitType.None,
                                           null, null, null)));

@@ -175,11 +175,11 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
             // expression and property either way.
             if (_expression == null)
             {
-                _parentLibraryDef.B(this, ResourceStrings.LogExpressionPropertyDisplayNameExpression());
+                _parentLibraryDef.SetPropertyError(this, ResourceStrings.LogExpressionPropertyDisplayNameExpression());
             }
             else
             {
-                _parentLibraryDef.b(this, ResourceStrings.LogExpressionPropertyDisplayNameExpression());
+                _parentLibraryDef.ClearPropertyError(this, ResourceStrings.LogExpressionPropertyDisplayNameExpression());
             }
 
             // The comparison is ordinal, so a change in letter case alone still raises the
@@ -440,7 +440,7 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
         {
             // An element run space passed as the context takes precedence over the parent for run
             // context and model start time.
-            var statisticsRunSpace = (contextObj as ElementRunSpace) ?? parentRunSpace;
+            var statisticsRunSpace = (contextObj as LogExpressions.ElementRunSpace) ?? parentRunSpace;
             // The scope lives until the method returns, including the early return and the catch
             // path; the null-conditional skips it when there is no run space.
             using var counterScope = statisticsRunSpace?.GetRunContext().BK();
@@ -451,7 +451,7 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
 
                 // Without a supplied context, a ForeignExpressionContext routes tracing and
                 // warnings through the associated object's run space.
-                var value = _expression.GetForeignExpressionValue(contextObj ?? new ForeignExpressionContext(parentRunSpace, associatedObjectRunSpace), parentRunSpace, rE, expressionContextRunSpace, _unitType, _unitIndex, ((ElementRunSpace)parentRunSpace)?.GetRunContext().p(), true, new ThrowingReporter());
+                var value = _expression.GetForeignExpressionValue(contextObj ?? new ForeignExpressionContext(parentRunSpace, associatedObjectRunSpace), parentRunSpace, rE, expressionContextRunSpace, _unitType, _unitIndex, ((LogExpressions.ElementRunSpace)parentRunSpace)?.GetRunContext().UnitConversions(), true, new ThrowingReporter());
 
                 // Formats that need a number reject any result that has a concrete non-numeric
                 // result type; only None and Any pass as number-like.
@@ -520,9 +520,9 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
     {
         // Warnings are dropped when there is no run space or run context. The cast throws if the
         // run space is not an ElementRunSpace.
-        if ((callingRunSpace != null) && ((ElementRunSpace)callingRunSpace).GetRunContext() != null)
+        if ((callingRunSpace != null) && ((LogExpressions.ElementRunSpace)callingRunSpace).GetRunContext() != null)
         {
-            ((ElementRunSpace)callingRunSpace).GetRunContext().runtimeWarningHandler(
+            ((LogExpressions.ElementRunSpace)callingRunSpace).GetRunContext().runtimeWarningHandler(
                 callingRunSpace, new RuntimeWarning(WarningNomenPrefix + _name), null,
                 WarningHeading, WarningContent, warningMessage);
         }

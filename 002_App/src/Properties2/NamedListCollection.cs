@@ -58,7 +58,7 @@ namespace Properties2
         protected override void InsertItem(int index, ModelElements.ObjectList item)
         {
             base.InsertItem(index, item);
-            _definition.A(item, index);
+            _definition.AddRestoredElement(item, index);
         }
 
         protected override void RemoveItem(int index)
@@ -68,7 +68,7 @@ namespace Properties2
             // at its old index.
             this.OnListChanged(new Buffers.RowChangedArgs(item, index));
             base.RemoveItem(index);
-            _definition.B(item);
+            _definition.RemoveOwnedElement(item);
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace Properties2
         public void InsertWithState(int index, ModelElements.ObjectList item, object state)
         {
             base.Insert(index, item);
-            _definition.A(item, index, state as Dictionary<PropertyGrid.IListRestorer, object>);
+            _definition.RestoreListItems(item, index, state as Dictionary<PropertyGrid.IListRestorer, object>);
             return;
         }
 
@@ -87,7 +87,7 @@ namespace Properties2
         public object Detach(ModelElements.ObjectList item)
         {
             Dictionary<PropertyGrid.IListRestorer, object> state = new Dictionary<PropertyGrid.IListRestorer, object>();
-            _definition.A(item, state);
+            _definition.RestoreElementHandles(item, state);
             base.Remove(item);
             return state;
         }
@@ -99,7 +99,7 @@ namespace Properties2
             if (previous != item)
             {
                 base[index] = item;
-                _definition.A(index, previous, item);
+                _definition.ReplaceElementAt(index, previous, item);
             }
             return;
         }
@@ -191,21 +191,21 @@ namespace Properties2
                 throw new InvalidOperationException();
             }
 
-            return GetDefinition().a(listItem);
+            return GetDefinition().DestroyElement(listItem);
         }
 
         void IMutableDorvetecCollection<INamedList>.RemoveAt(int index)
         {
             // The bounds are checked against the definition's NamedLists, not against this
             // collection.
-            if (index < 0 || index >= GetDefinition().NamedLists.Count)
+            if (index < 0 || index >= GetDefinition().GetProcessHelper().Count)
             {
                 throw new ArgumentOutOfRangeException("index");
             }
 
-            ModelElements.ObjectList item = GetDefinition().Cw()[index];
+            ModelElements.ObjectList item = GetDefinition().GetProcessHelper()[index];
 
-            GetDefinition().a(item);
+            GetDefinition().DestroyElement(item);
         }
 
         void IMutableDorvetecCollection<INamedList>.RemoveRange(int index, int count)
@@ -220,7 +220,7 @@ namespace Properties2
                 throw new ArgumentOutOfRangeException("count");
             }
 
-            if (index + count > GetDefinition().NamedLists.Count)
+            if (index + count > GetDefinition().GetProcessHelper().Count)
             {
                 throw new ArgumentException("index and count do not denote a valid range within the collection");
             }
@@ -235,7 +235,7 @@ namespace Properties2
 
         void IMutableDorvetecCollection<INamedList>.Clear()
         {
-            ((IMutableDorvetecCollection<INamedList>)this).RemoveRange(0, GetDefinition().NamedLists.Count);
+            ((IMutableDorvetecCollection<INamedList>)this).RemoveRange(0, GetDefinition().GetProcessHelper().Count);
         }
 
         INamedList INamedDorvetecCollection<INamedList>.this[string name]

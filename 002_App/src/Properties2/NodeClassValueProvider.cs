@@ -26,7 +26,7 @@ internal class NodeClassValueProvider : IValueLookup
 			return null;
 		}
 		List<string> list = new List<string>();
-		foreach (ReferenceResolver.ReferenceEntry item in definition.cL().AllReferences())
+		foreach (ReferenceResolver.ReferenceEntry item in definition.GetQueryHelper().AllReferences())
 		{
 			if (item.Definition() is NodeObject)
 			{

@@ -57,7 +57,7 @@ namespace Properties2
         {
             DefinitionFactories = new Dictionary<string, Func<ServiceContainer, ObjectDefinition>>()
             {
-                { "Object", ObjectDefinition.a },
+                { "Object", ObjectDefinition.GetDefinition },
                 { NestedCollection.EeD, NestedCollection.GetOrAddDefinition },
                 { EntityDefinition.DefinitionName, EntityDefinition.GetOrAddDefinition },
                 { FixedObjectDefinition.FixedClassName, FixedObjectDefinition.GetOrCreate },
@@ -269,7 +269,7 @@ namespace Properties2
         {
             // The owner is told about the rename before the index is cleared, with the old name
             // still available.
-            owner?.b(session.GetObjectDefinition(), oldName);
+            owner?.NotifyModelRenamed(session.GetObjectDefinition(), oldName);
             sessionIndexValid = false;
         }
         private void OnSessionAdded(ModelSession session)
@@ -295,7 +295,7 @@ namespace Properties2
             ReferenceEntry match = null;
             foreach (ReferenceEntry item in internalReferences)
             {
-                if (item.Definition().H(def))
+                if (item.Definition().HasSameTypeId(def))
                 {
                     match = item;
                     break;
@@ -307,7 +307,7 @@ namespace Properties2
             }
             if (resolved == null)
             {
-                ObjectDefinition standard = EnumerateStandardDefinitions().FirstOrDefault((ObjectDefinition f) => f.H(def));
+                ObjectDefinition standard = EnumerateStandardDefinitions().FirstOrDefault((ObjectDefinition f) => f.HasSameTypeId(def));
                 if (standard != null)
                 {
                     ObjectDefinition created = standard.CreateNewBaseClassDefinition();
@@ -349,7 +349,7 @@ namespace Properties2
         {
             ObjectDefinition existing = null;
             ReferenceEntry entry = null;
-            entry = externalReferences.Find((ReferenceEntry r) => r.Definition().h(comp));
+            entry = externalReferences.Find((ReferenceEntry r) => r.Definition().HasSameDefinition(comp));
             if (entry != null)
             {
                 existing = entry.Definition();
@@ -377,8 +377,8 @@ namespace Properties2
             }
             // A node now tracked as external is dropped from the internal list, unless that
             // internal entry is the owner's own definition.
-            entry = internalReferences.Find((ReferenceEntry r) => r.Definition().h(comp));
-            if (entry != null && !entry.Definition().G(owner))
+            entry = internalReferences.Find((ReferenceEntry r) => r.Definition().HasSameDefinition(comp));
+            if (entry != null && !entry.Definition().HasSameDefinition(owner))
             {
                 internalReferences.Remove(entry);
                 internalIndexValid = false;
@@ -387,7 +387,7 @@ namespace Properties2
         private Action CreateRestoreAction(ObjectDefinition definition)
         {
             Action action = null;
-            if (definition != null && !definition.G(owner))
+            if (definition != null && !definition.HasSameDefinition(owner))
             {
                 action = delegate
                 {
@@ -412,7 +412,7 @@ namespace Properties2
             }
             internalReferences.Add(new ReferenceEntry(item, item.Name));
             internalIndexValid = false;
-            item.A(new EventHandler<ObjectDefinition.NameChangedArgs>(OnDefinitionNameChanged));
+            item.NameChanged += new EventHandler<ObjectDefinition.NameChangedArgs>(OnDefinitionNameChanged);
             item.A(new EventHandler(OnDefinitionChanged));
             if (cancel != null)
             {
@@ -422,12 +422,12 @@ namespace Properties2
             // plain reads.
             if (owner != null & record)
             {
-                owner.b(item);
+                owner.ScheduleModelAdd(item);
             }
         }
         private void DetachDefinition(ObjectDefinition other)
         {
-            other.a(new EventHandler<ObjectDefinition.NameChangedArgs>(OnDefinitionNameChanged));
+            other.NameChanged -= new EventHandler<ObjectDefinition.NameChangedArgs>(OnDefinitionNameChanged);
             other.a(new EventHandler(OnDefinitionChanged));
             foreach (ReferenceEntry item in internalReferences.Where((ReferenceEntry r) => r.Definition() == other).ToArray())
             {
@@ -436,7 +436,7 @@ namespace Properties2
             internalIndexValid = false;
             if (owner != null)
             {
-                owner.B(other);
+                owner.ScheduleModelRemoval(other, other.Name);
             }
         }
         private void OnDefinitionNameChanged(object sender, ObjectDefinition.NameChangedArgs args)
@@ -449,7 +449,7 @@ namespace Properties2
             }
             if (owner != null)
             {
-                owner.a(args.Definition, args.OldName);
+                owner.NotifyModelRenamed(args.Definition, args.OldName);
             }
         }
         private void OnDefinitionChanged(object sender, EventArgs e)
@@ -502,12 +502,12 @@ namespace Properties2
             {
                 return item.ExpressionIdentifier;
             }
-            ReferenceEntry internalEntry = internalReferences.Find((ReferenceEntry r) => r.Definition().ca() == item.ca());
+            ReferenceEntry internalEntry = internalReferences.Find((ReferenceEntry r) => r.Definition().GetModelId() == item.GetModelId());
             if (internalEntry != null)
             {
                 return internalEntry.GetName();
             }
-            ReferenceEntry externalEntry = externalReferences.Find((ReferenceEntry r) => r.Definition().h(item));
+            ReferenceEntry externalEntry = externalReferences.Find((ReferenceEntry r) => r.Definition().HasSameDefinition(item));
             if (externalEntry != null)
             {
                 return externalEntry.GetName();
@@ -566,13 +566,13 @@ namespace Properties2
             }
             // A model session of the same name wins over a reference unless the reference is the
             // owner's own definition.
-            if (sessionDefinition != null && (referenced == null || (referenced != null && !referenced.G(owner))))
+            if (sessionDefinition != null && (referenced == null || (referenced != null && !referenced.HasSameDefinition(owner))))
             {
                 return ResolveDefinition(sessionDefinition);
             }
-            if (owner.dmZ?.Du() == false)
+            if (owner.ParentFacility?.Du() == false)
             {
-                ObjectDefinition definitionByName = owner.dmZ?.cL()?.GetDefinitionByName(name);
+                ObjectDefinition definitionByName = owner.ParentFacility?.GetQueryHelper()?.GetDefinitionByName(name);
                 if (definitionByName != null)
                 {
                     return ResolveDefinition(definitionByName);
@@ -589,7 +589,7 @@ namespace Properties2
         {
             foreach (ReferenceEntry entry in internalReferences)
             {
-                if (entry.Definition().H(item))
+                if (entry.Definition().HasSameTypeId(item))
                 {
                     return true;
                 }
@@ -599,8 +599,8 @@ namespace Properties2
         internal void RemoveInternalReference(ObjectDefinition def)
         {
             sessionIndexValid = false;
-            int num = internalReferences.FindIndex((ReferenceEntry r) => r.Definition().H(def));
-            if (num == -1 || !internalReferences[num].Definition().G(owner))
+            int num = internalReferences.FindIndex((ReferenceEntry r) => r.Definition().HasSameTypeId(def));
+            if (num == -1 || !internalReferences[num].Definition().HasSameDefinition(owner))
             {
                 if (num != -1)
                 {
@@ -609,13 +609,13 @@ namespace Properties2
                 }
                 if (owner != null)
                 {
-                    owner.B(def);
+                    owner.ScheduleModelRemoval(def, def.Name);
                 }
             }
         }
         private ObjectDefinition FindByGuid(Guid from_guid)
         {
-            ReferenceEntry entry = internalReferences.FirstOrDefault((ReferenceEntry r) => r.Definition().ca() == from_guid);
+            ReferenceEntry entry = internalReferences.FirstOrDefault((ReferenceEntry r) => r.Definition().GetModelId() == from_guid);
             if (entry != null)
             {
                 return entry.Definition();
@@ -624,7 +624,7 @@ namespace Properties2
         }
         private ObjectDefinition FindMatching(ObjectDefinition definition)
         {
-            return FindByGuid(definition.ca());
+            return FindByGuid(definition.GetModelId());
         }
         /// <summary>
         /// Determines if the provided item is equal to an item already in the model.
@@ -641,7 +641,7 @@ namespace Properties2
             ObjectDefinition existing = FindMatching(item);
             if (existing != null)
             {
-                return existing.A(item, comparisonOptions);
+                return existing.IsNewerVersion(item, comparisonOptions);
             }
             return false;
         }
@@ -652,7 +652,7 @@ namespace Properties2
         /// <returns>Matching definition in the model from the given definition.</returns>
         public ObjectDefinition FindDefinitionFor(ObjectDefinition item)
         {
-            return FindVersionedDefinition(item.ca(), item.cJ(), ArchiveMode.Mode0);
+            return FindVersionedDefinition(item.GetModelId(), item.GetNestingDepth(), ArchiveMode.Mode0);
         }
         /// <summary>
         /// Returns a reference definition from the model (by key),
@@ -664,7 +664,7 @@ namespace Properties2
         public ObjectDefinition FindVersionedDefinition(Guid from_guid, int from_version, ArchiveMode comparisonOptions = ArchiveMode.Mode0)
         {
             ObjectDefinition existing = FindByGuid(from_guid);
-            if (existing != null && existing.A(from_guid, from_version, comparisonOptions))
+            if (existing != null && existing.IsNewerVersion(from_guid, from_version, comparisonOptions))
             {
                 return existing;
             }
@@ -690,7 +690,7 @@ namespace Properties2
             // The instance list is copied first because repointing instances to Item below may
             // change the collection that existing.Bv() returns.
             List<ObjectInstance> list = new List<ObjectInstance>(existing.Bv());
-            ReferenceEntry entry = internalReferences.FirstOrDefault((ReferenceEntry r) => r.Definition().ca() == Item.ca());
+            ReferenceEntry entry = internalReferences.FirstOrDefault((ReferenceEntry r) => r.Definition().GetModelId() == Item.GetModelId());
             if (entry != null)
             {
                 // The entry is renamed only when it carried no alias (name equal to the definition
@@ -710,12 +710,12 @@ namespace Properties2
                                              where r is FacilityNode node && ((node.ReferencedObject == null && node.Parent == owner) || (node.ReferencedObject != null && node.Parent != owner && node.ReferencedObject.Parent == owner)) || (!(r is FacilityNode) && r.Parent == owner)
                                              select r)
             {
-                if (item != existing.dmz)
+                if (item != existing.RootInstance)
                 {
                     item.B(Item);
                 }
             }
-            owner.A(existing, Item, true);
+            owner.ReplaceModelReference(existing, Item, true);
         }
         private HashSet<Tuple<ObjectDefinition, ObjectDefinition>> PendingUpdates()
         {
@@ -746,7 +746,7 @@ namespace Properties2
             }
             if (references_from is NodeObject)
             {
-                ReferenceEntry entry = externalReferences.FirstOrDefault((ReferenceEntry r) => r.Definition().h(references_from));
+                ReferenceEntry entry = externalReferences.FirstOrDefault((ReferenceEntry r) => r.Definition().HasSameDefinition(references_from));
                 if (entry != null)
                 {
                     // When the old node definition belongs to the owner the new node is added as a
@@ -759,10 +759,10 @@ namespace Properties2
                     else
                     {
                         entry.SetDefinition(references_to);
-                        externalReferences.RemoveAll((ReferenceEntry r) => r.Definition().h(references_to) && r != entry);
+                        externalReferences.RemoveAll((ReferenceEntry r) => r.Definition().HasSameDefinition(references_to) && r != entry);
                         externalIndexValid = false;
                     }
-                    owner.A(references_from, references_to, false);
+                    owner.ReplaceModelReference(references_from, references_to, false);
                 }
             }
         }
@@ -784,7 +784,7 @@ namespace Properties2
         /// </summary>
         internal IEnumerable<ObjectDefinition> EnumerateStandardDefinitions()
         {
-            yield return ObjectDefinition.a(ServiceContext);
+            yield return ObjectDefinition.GetDefinition(ServiceContext);
             yield return NestedCollection.GetOrAddDefinition(ServiceContext);
             yield return EntityDefinition.GetOrAddDefinition(ServiceContext);
             yield return TransporterDefinition.GetOrAddDefinition(ServiceContext);
@@ -799,7 +799,7 @@ namespace Properties2
         /// <returns></returns>
         public string GetNameById(Guid id)
         {
-            ReferenceEntry entry = internalReferences.Find((ReferenceEntry r) => r.Definition().ca() == id);
+            ReferenceEntry entry = internalReferences.Find((ReferenceEntry r) => r.Definition().GetModelId() == id);
             if (entry != null)
             {
                 return entry.GetName();
@@ -822,14 +822,14 @@ namespace Properties2
                 return false;
             }
             // Definitions of the model's own sessions cannot be aliased.
-            if (ModelReferences().Any((ReferenceEntry r) => r.Definition().ca() == id))
+            if (ModelReferences().Any((ReferenceEntry r) => r.Definition().GetModelId() == id))
             {
                 return false;
             }
             IEnumerable<ReferenceEntry> enumerable = internalReferences.Concat(externalReferences);
             bool result = false;
             ReferenceEntry[] array = (from r in enumerable
-                                      where r.Definition().ca() == id && r.Definition().cJ() == version
+                                      where r.Definition().GetModelId() == id && r.Definition().GetNestingDepth() == version
                                       select r).ToArray();
             // Every internal and external entry with the matching id and version is renamed; for
             // each, other entries already using the alias are reported to the owner as clashes.
@@ -842,7 +842,7 @@ namespace Properties2
                 externalIndexValid = false;
                 if (owner != null)
                 {
-                    owner.B(reference.Definition(), oldName);
+                    owner.NotifyModelRenamed(reference.Definition(), oldName);
                 }
                 foreach (ReferenceEntry other in enumerable.Where((ReferenceEntry r) => r != reference && StringExtensions.IsSameIgnoreCaseAlt(r.GetName(), alias)))
                 {
@@ -862,10 +862,10 @@ namespace Properties2
         /// <returns>Reference version number.</returns>
         public int GetVersionById(Guid id)
         {
-            ReferenceEntry entry = internalReferences.Find((ReferenceEntry r) => r.Definition().ca() == id);
+            ReferenceEntry entry = internalReferences.Find((ReferenceEntry r) => r.Definition().GetModelId() == id);
             if (entry != null)
             {
-                return entry.Definition().cJ();
+                return entry.Definition().GetNestingDepth();
             }
             return 0;
         }
@@ -873,7 +873,7 @@ namespace Properties2
         {
             // Entries that are also model definitions are skipped so the model's own version is
             // never overwritten.
-            ReferenceEntry entry = internalReferences.Find((ReferenceEntry r) => r.Definition().ca() == id && !ModelReferences().Any((ReferenceEntry m) => m.Definition().h(r.Definition())));
+            ReferenceEntry entry = internalReferences.Find((ReferenceEntry r) => r.Definition().GetModelId() == id && !ModelReferences().Any((ReferenceEntry m) => m.Definition().HasSameDefinition(r.Definition())));
             if (entry != null)
             {
                 entry.Definition().D(version);
@@ -898,13 +898,13 @@ namespace Properties2
                         // Only swaps when the model definition is at least as new as the
                         // referenced one and is a different instance, so an equal version still
                         // redirects to the model's copy.
-                        if (item.Definition().H(entry.Definition()) && item.Definition().cJ() >= entry.Definition().cJ() && item.Definition() != entry.Definition())
+                        if (item.Definition().HasSameTypeId(entry.Definition()) && item.Definition().GetNestingDepth() >= entry.Definition().GetNestingDepth() && item.Definition() != entry.Definition())
                         {
                             ObjectDefinition previous = entry.Definition();
                             entry.SetDefinition(item.Definition());
                             entry.SetName(item.GetName());
                             internalIndexValid = false;
-                            owner.A(previous, entry.Definition(), true);
+                            owner.ReplaceModelReference(previous, entry.Definition(), true);
                         }
                     }
                 }
@@ -917,14 +917,14 @@ namespace Properties2
         /// <param name="item"></param>
         public string GetInstanceReference(IExportContext2 item)
         {
-            ObjectDefinition definition = item.CyE as ObjectDefinition;
+            ObjectDefinition definition = item.Definition as ObjectDefinition;
             ModelSession session = FindSession(definition.Name);
             if (session == null)
             {
                 return null;
             }
             ObjectDefinition definitionByName = GetDefinitionByName(session.Name);
-            if (session.GetObjectDefinition() != definitionByName && item.CyE == definitionByName)
+            if (session.GetObjectDefinition() != definitionByName && item.Definition == definitionByName)
             {
                 return string.Format(ResourceStrings.WarningProjectSameNameObject, item.InstanceName, definition.Name);
             }

@@ -34,15 +34,15 @@ namespace Properties2
             // property names.
             List<string> result = new List<string>( 4 );
 
-            Add( future.Coordinator.GetObjectDefinition().dmW, result, property );
-            Add( future.Coordinator.GetObjectDefinition().dmx, result, property );
+            Add( future.Coordinator.GetObjectDefinition().ModelObjects, result, property );
+            Add( future.Coordinator.GetObjectDefinition().Nodes3, result, property );
             // Only the instance names gathered so far are sorted here; each later group keeps its
             // own ordering and is appended after them.
             result.Sort();
 
             result.AddRange( future.bJ().OfType<LogExpressions.ElementTypeGridItem>().Where( HasValidElementType ).OrderBy( f => f.Name ).Select( FormatElementName ) );
 
-            result.AddRange( future.cL().AllReferences().Where( f => f.Definition() is Textures.NestedCollection ).SelectMany( GetDefinitionElementNames ) );
+            result.AddRange( future.GetQueryHelper().AllReferences().Where( f => f.Definition() is Textures.NestedCollection ).SelectMany( GetDefinitionElementNames ) );
 
             // Token element names are offered only when the property belongs to a step definition.
             if ( property.Group != null && property.Group.Cyl is Tables.StepDefinition )
@@ -71,7 +71,7 @@ namespace Properties2
         {
             foreach ( Storage.IExportContext2 f in objectList )
             {
-                Storage.ObjectDefinition fut = (Storage.ObjectDefinition)f.CyE;
+                Storage.ObjectDefinition fut = (Storage.ObjectDefinition)f.Definition;
                 if ( instance.IsValidDefinition( fut ) )
                 {
                     if ( !instance.FilterToResources || fut.ResourceLogic )
@@ -160,7 +160,7 @@ namespace Properties2
 
             // Exact type comparison is used, so subclasses of these property definition types do
             // not match these rules.
-            if ( f.GetType() == typeof( Resources2.TransporterPropertyDefinition ) )
+            if ( f.GetType() == typeof( Definitions.TransporterPropertyDefinition ) )
             {
                 if ( property.GetObjectType() == ValidObjectType.Resource || property.GetObjectType() == ValidObjectType.Any || property.GetObjectType() == ValidObjectType.TransportResource || property.GetObjectType() == ValidObjectType.Custom )
                 {
@@ -176,7 +176,7 @@ namespace Properties2
                 }
             }
 
-            if ( f.GetType() == typeof( Resources2.NodePropertyDefinition ) || f.GetType() == typeof( Tables.DestinationPropertyDefinition ) )
+            if ( f.GetType() == typeof( Definitions.NodePropertyDefinition ) || f.GetType() == typeof( ModelElements.DestinationPropertyDefinition ) )
             {
                 if ( property.GetObjectType() == ValidObjectType.Entity || property.GetObjectType() == ValidObjectType.Any )
                 {

@@ -18,7 +18,7 @@ public String[] GetValuesUnder(global::Storage.ObjectDefinition parent) {
 List<String> values = new List<String>();
 if (this.table != null && this.keyColumn != null)
 {
-foreach (global::Bindings.TableRow row in this.table.GetTableInfo().d())
+foreach (global::Bindings.TableRow row in this.table.GetTableInfo().Rows)
 {
 values.Add(row[this.keyColumn.CxV].ejP);
 }

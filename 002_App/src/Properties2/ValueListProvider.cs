@@ -47,9 +47,9 @@ namespace Properties2
             var values = new List<string>();
             // Process elements are filtered by visibility, interface override and the filter type.
             // Any other filter type adds nothing.
-            if (this.elementClassType == typeof(ProcessElement))
+            if (this.elementClassType == typeof(Definitions.ProcessElement))
             {
-                parent.dmw.ForEach(n =>
+                parent.Processes.ForEach(n =>
                     {
                         if (includeDockedReal || n.IsPublic())
                         {
@@ -73,8 +73,8 @@ namespace Properties2
             }
             else if (this.listObjectInstances)
             {
-                values.AddRange(parent.dmW.Select(p => p.InstanceName));
-                values.AddRange(parent.dmx.Select(p => p.InstanceName));
+                values.AddRange(parent.ModelObjects.Select(p => p.InstanceName));
+                values.AddRange(parent.Nodes3.Select(p => p.InstanceName));
             }
             else
             {
@@ -82,7 +82,7 @@ namespace Properties2
                 {
                     // Keeps public (or docked) elements of the exact requested class.
                     // ElementInstance3 entries must also carry the requested definition id.
-                    if ((includeDockedReal || element.IsPublic()) && (this.elementClassType == null || element.GetType() == this.elementClassType) && (element.GetType() != typeof(ElementInstance3) || (((Resources2.ElementDefinition) element.definition).GetDefinitionId() == this.definitionId)))
+                    if ((includeDockedReal || element.IsPublic()) && (this.elementClassType == null || element.GetType() == this.elementClassType) && (element.GetType() != typeof(Definitions.ElementInstance3) || (((Definitions.ElementDefinition) element.definition).GetDefinitionId() == this.definitionId)))
                     {
                         values.Add(s + element.InstanceName);
                     }
@@ -102,7 +102,7 @@ namespace Properties2
             // because the nested calls pass false. That keeps the list at one level of nesting.
             if (includeDockedReal)
             {
-                foreach (IExportContext2 allElement in parent.dmW)
+                foreach (IExportContext2 allElement in parent.ModelObjects)
                 {
                     if (!(allElement is ElementBase))
                     {
@@ -138,7 +138,7 @@ namespace Properties2
                 return new[] { "[Auto created]" };
 
             var values = CollectNames(currentElement, string.Empty, true);
-            values.AddRange(currentElement.cL().AllReferences().Where(p => p.Definition() is NestedCollection).SelectMany(NamesFromReference));
+            values.AddRange(currentElement.GetQueryHelper().AllReferences().Where(p => p.Definition() is NestedCollection).SelectMany(NamesFromReference));
 
             // Token state names are offered only when the property sits on a step definition.
             if (this.property.Group != null && this.property.Group.Cyl is StepDefinition)

@@ -518,7 +518,7 @@ namespace Properties2
         {
             Storage.ObjectDefinition objectDefinition = null;
             ObjectInstance owner = repeatGroup.Bu().CyT;
-            if (owner?.definition is Storage.ObjectDefinition definition && definition.dmz == owner)
+            if (owner?.definition is Storage.ObjectDefinition definition && definition.RootInstance == owner)
             {
                 objectDefinition = (Storage.ObjectDefinition)owner.definition;
             }
@@ -1124,7 +1124,7 @@ namespace Bindings
             }
             // Columns of a table definition that its data source reports for this property are
             // classified as Option0. TableKeyProperty columns are classified as Option1.
-            if (property.Group?.Cyl is TableDefinition tableDefinition && tableDefinition.DataSource.J(property))
+            if (property.Group?.Cyl is TableDefinition tableDefinition && tableDefinition.DataSource.IsKeyProperty(property))
             {
                 attribArray.Add(new Dorvetec.Containers.ClassificationAttribute(FactoryOption.Option0));
             }

@@ -59,7 +59,7 @@ namespace PropertyGrid
       this.processRunSpace = facility;
       this.selector = searchCriteria;
       this.maxCount = maxToInterrupt;
-      this.interruptionPool = ( (ElementRunSpace) this.processRunSpace ).GetRunContext().GetProcessInterruptionPool();
+      this.interruptionPool = ( (ElementRunSpace) this.processRunSpace ).GetRunContext().GetPendingInterruptionPool();
       this.action = interruptedProcessAction;
     }
 
@@ -119,7 +119,7 @@ namespace PropertyGrid
       StepSequence procElements = ElementResolver.ResolveSpecificElementByProperty<StepSequence, ElementPropertyInstance>( GetProcessRunSpace(), processElementPropertyInstance, processElementPropertyIndex, false, false );
       if( procElements != null )
       {
-        using( StepSequence.TokenEnumerator procs = procElements.GetNameWithDisplay() )
+        using( StepSequence.TokenEnumerator procs = procElements.GetTokenEnumerator() )
         {
           while( procs.MoveNext() )
             candidateEntries.AddRange( procs.Current.TokenView );

@@ -109,7 +109,7 @@ namespace PropertyGrid
         }
       }
 
-      ( (ElementRunSpace) this.GetProcessRunSpace() ).GetRunContext().GetProcessInterruptionPool().Return( this );
+      ( (ElementRunSpace) this.GetProcessRunSpace() ).GetRunContext().GetPendingInterruptionPool().Return( this );
     }
 
     /// <summary>

@@ -31,7 +31,7 @@ namespace PropertyGrid2
 			column = forColumn;
 			tableSettings = forSettings;
 			// Column stores use the schema from B(), where table stores use a().
-			this.SetColumnSettings(new PropertyValueStore(forClass.Schema?.B(), forClass.GetDataCache(), forClass.GetContext(), (forClass.GetContext()).Coordinator?.Project, true));
+			this.SetColumnSettings(new PropertyValueStore(forClass.Schema?.GetPerColumnProperties(), forClass.GetDataCache(), forClass.GetContext(), (forClass.GetContext()).Coordinator?.Project, true));
 
 			this.ColumnSettings.PropertyChanged += this.OnColumnSettingsChanged;
 
@@ -70,7 +70,7 @@ namespace PropertyGrid2
 			{
 				if (!(InternalSettings.TryGetValue(config, out PropertyValueStore? settings)))
 				{
-					settings = new PropertyValueStore(importer.Schema?.B(), importer.GetDataCache(), importer.GetContext(), (importer.GetContext()).Coordinator?.Project, false);
+					settings = new PropertyValueStore(importer.Schema?.GetPerColumnProperties(), importer.GetDataCache(), importer.GetContext(), (importer.GetContext()).Coordinator?.Project, false);
 					// The handler captures config and column; it notifies only while its
 					// configuration is active, so edits to inactive configurations update the
 					// binding without refreshing listeners.

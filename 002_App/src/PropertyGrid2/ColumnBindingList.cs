@@ -64,7 +64,7 @@ namespace PropertyGrid2
         protected override ModelHelpers.AddInPropertyCollection GetPropertySchema()
         {
 #line 74 "ColumnBindingList.cs"
-            return this.GetSource().Schema.B();
+            return this.GetSource().Schema.GetPerColumnProperties();
         }
         
         protected override INamedDorvetecCollection<IAddInPropertyValue>

@@ -61,7 +61,7 @@ namespace PropertyGrid2
         protected override ModelHelpers.AddInPropertyCollection GetPropertySchema()
         {
 #line 71 "ItemPropertyBindingList.cs"
-            return this.GetSource().Schema.a();
+            return this.GetSource().Schema.GetPerTableProperties();
         }
         
         protected override INamedDorvetecCollection<IAddInPropertyValue>
@@ -138,9 +138,9 @@ namespace PropertyGrid2
             if (bindingInfo != null)
             {
 #line 108 "ItemPropertyBindingList.cs"
-                List<emn<int, Properties2.ITableBindingManager>> entries
+                List<IndexedEntry<int, Properties2.ITableBindingManager>> entries
                     = this.GetHost().EnumerateElements()
-                    .Select((entry, position) => new emn<int, Properties2.ITableBindingManager>(position, entry)).ToList();
+                    .Select((entry, position) => new IndexedEntry<int, Properties2.ITableBindingManager>(position, entry)).ToList();
                 
 #line 111 "ItemPropertyBindingList.cs"
                 // If the host doesn't hold the manager yet, it is inserted virtually at the index
@@ -149,13 +149,13 @@ namespace PropertyGrid2
                 if (entries.FirstOrDefault(entry => entry.Host == property) == null)
                 {
 #line 113 "ItemPropertyBindingList.cs"
-                    entries.Insert(index, new emn<int, Properties2.ITableBindingManager>(index, property));
+                    entries.Insert(index, new IndexedEntry<int, Properties2.ITableBindingManager>(index, property));
                     
 #line 115 "ItemPropertyBindingList.cs"
                     for (int position = 0 ; position < entries.Count ; position++)
                     {
 #line 116 "ItemPropertyBindingList.cs"
-                        entries[position] = new emn<int, Properties2.ITableBindingManager>(position, entries[position].Host);
+                        entries[position] = new IndexedEntry<int, Properties2.ITableBindingManager>(position, entries[position].Host);
                     }
                 }
                 

@@ -29,7 +29,7 @@ namespace PropertyGrid2
 			bindingManager = forObject;
 			// The default store is built with true as its last argument, while per-config stores
 			// pass false.
-			this.SetTableSettings(new PropertyValueStore(forClass.Schema?.a(), forClass.GetDataCache(), forClass.GetContext(), ((forClass.GetContext()).Coordinator)?.Project, true));
+			this.SetTableSettings(new PropertyValueStore(forClass.Schema?.GetPerTableProperties(), forClass.GetDataCache(), forClass.GetContext(), ((forClass.GetContext()).Coordinator)?.Project, true));
 
 			this.TableSettings.PropertyChanged += OnTableSettingsChanged;
 			
@@ -69,7 +69,7 @@ namespace PropertyGrid2
 			{
 				if (!(InternalSettings.TryGetValue(config, out PropertyValueStore? settings)))
 				{
-					settings = new PropertyValueStore(importer.Schema?.a(), importer.GetDataCache(), importer.GetContext(), importer.GetContext().Coordinator?.Project, false);
+					settings = new PropertyValueStore(importer.Schema?.GetPerTableProperties(), importer.GetDataCache(), importer.GetContext(), importer.GetContext().Coordinator?.Project, false);
 					// The handler captures config, so each store reports changes under its own
 					// configuration, and listeners are told only when that configuration is the
 					// active one.

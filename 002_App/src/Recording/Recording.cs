@@ -50,7 +50,7 @@ namespace Recording
 
           private async Task<LoadResult> LoadLibraryCoreAsync(LibrarySource source, IContainerFactoryResolver resolver, bool awaitLoad, bool suppressNotification)
           {
-            SerializableLibrary library = new SerializableLibrary(source, resolver, this, project.GetLibraryContext());
+            SerializableLibrary library = new SerializableLibrary(source, resolver, this, project.GetServices());
             // Blocks the caller until the file is read so ProjectID is known before the duplicate
             // check; without this the identity check would run against a library still loading.
             if (!awaitLoad) library.LoadTask.Wait();
@@ -287,7 +287,7 @@ internal class ProjectLibrary : Recording.ProjectLibraryBase
   private readonly ProjectInfo project;
 
   public ProjectLibrary(ProjectInfo project, Recording.LibraryCollection collection)
-    : base(collection, project.GetLibraryContext())
+    : base(collection, project.GetServices())
   {
     this.project = project;
     // Any run start, model edit, rename or project change is reported as a change to this library
@@ -313,17 +313,17 @@ internal class ProjectLibrary : Recording.ProjectLibraryBase
     }
   }
   
-  protected override IEnumerable<ObjectInfo> GetObjectInfos()
+  protected override IEnumerable<Recording.ObjectInfo> GetObjectInfos()
   {
     return project.Sessions.Select(model =>
     {
-      ObjectInfo info = new ObjectInfo();
+      Recording.ObjectInfo info = new Recording.ObjectInfo();
       info.SetName(model.Name);
       info.SetDescription(model.GetObjectDefinition().Description);
-      info.SetIcon(model.Icon);
-      info.SetIconData(model.IconData);
-      info.SetUniqueId(model.GetObjectDefinition().GetUniqueId());
-      info.SetIncrementalVersion(model.GetObjectDefinition().GetIncrementalVersion());
+      info.SetIcon(model.GetObjectDefinition().Icon);
+      info.SetIconData(model.GetObjectDefinition().IconData);
+      info.SetUniqueId(model.GetObjectDefinition().GetModelId());
+      info.SetIncrementalVersion(model.GetObjectDefinition().GetNestingDepth());
       info.SetLibraryVisibility(model.GetObjectDefinition().GetLibraryVisibility());
       return info;
     });
@@ -333,7 +333,7 @@ internal class ProjectLibrary : Recording.ProjectLibraryBase
   {
     foreach (ModelSession model in project.Sessions)
     {
-      if (model.GetObjectDefinition().GetUniqueId() == id)
+      if (model.GetObjectDefinition().GetModelId() == id)
         return model.GetObjectDefinition();
     }
     // Null when no model of the project has this unique ID.
@@ -453,7 +453,7 @@ namespace Recording
       {
         // Prefers the live definition's version and falls back to the stored one when the object
         // cannot be resolved.
-        return TryGetObjectDefinition()?.GetIncrementalVersion() ?? info.GetIncrementalVersion();
+        return TryGetObjectDefinition()?.GetNestingDepth() ?? info.GetIncrementalVersion();
       }
     }
 

@@ -357,7 +357,7 @@ namespace ReplicationRunner
             var tableDataEntries = await Task.WhenAll(tableData.Select(td => WaitForTableDataToBeAvailable(request, td, callback)).ToArray());
             foreach (var entry in tableDataEntries)
             {
-                var table = session.GetObjectDefinition().GetScheduleHelper().A(entry.TableData.TableName);
+                var table = session.GetObjectDefinition().GetScheduleHelper().FindTable(entry.TableData.TableName);
                 // Entries whose resolved file name is blank are skipped with no import
                 // notifications.
                 if (!string.IsNullOrWhiteSpace(entry.FileName))
@@ -366,7 +366,7 @@ namespace ReplicationRunner
                     try
                     {
                         callback.DataImportStarted(request.ID, table.Name);
-                        importResult = table.A(() => OpenTableStream(request, entry, table, session));
+                        importResult = table.ImportFromStreamFactory(() => OpenTableStream(request, entry, table, session));
                         callback.DataImportCompleted(request.ID, table.Name, OperationResult.Complete);
                     }
                     catch (Exception e)
@@ -376,7 +376,7 @@ namespace ReplicationRunner
                         callback.DataImportCompleted(request.ID, table.Name, OperationResult.Incomplete);
                         throw new InvalidOperationException(message);
                     }
-                    TraceInfo($"Imported into table '{table.Name}', {importResult.a()} records. Message: '{importResult.A() ?? string.Empty}'");
+                    TraceInfo($"Imported into table '{table.Name}', {importResult.GetRecordCount()} records. Message: '{importResult.GetFailureMessage() ?? string.Empty}'");
                 }
             }
             // Design errors found after importing abort the load. At most

@@ -172,7 +172,7 @@ namespace ReplicationRunner
             NamedDataBinding bindingToUse = table.GetImportBindings().FirstOrDefault(s => StringExtensions.IsSameIgnoreCaseAlt(s.Name, tableBindingConfiguration));
 
             var usesConfigurationColumn = bindingToUse?.IsColumnAvailable(dataConnectorConfigurationValue) ?? false;
-            var usesScenarioInstance = (bindingToUse?.Connector as GridDataImporter)?.Definition?.UsesScenarioInstance() ?? false;
+            var usesScenarioInstance = (bindingToUse?.Connector as GridDataImporter)?.Definition()?.UsesScenarioInstance() ?? false;
             // Scenario-specific data is data whose rows depend on the configuration column or the
             // scenario instance. Only such data is cached per scenario.
             var isScenarioSpecific = usesConfigurationColumn | usesScenarioInstance;

@@ -266,7 +266,7 @@ namespace ReplicationRunner
                 this.GridCellBlock.SaveTo(binaryWriter, this.GridCellBlock.GetContext().GetObjectDefinition().CJ());
                 this.FooterBlock.SaveTo(binaryWriter, this.FooterBlock.GetContext().GetObjectDefinition().Cj());
                 this.GridRowBlock.WriteBinary(binaryWriter, this.GridRowBlock.HostContext().GetObjectDefinition().CG());
-                this.GridColumnBlock.A(binaryWriter, this.GridColumnBlock.A().GetObjectDefinition().CH());
+                this.GridColumnBlock.WriteBinary(binaryWriter, this.GridColumnBlock.HostContext().GetObjectDefinition().CH());
                 this.IndexBlock.WriteTo(binaryWriter, this.IndexBlock.Owner().GetObjectDefinition().Ch());
                 this.GroupBoxBlock.WriteRecordsBinary(binaryWriter, this.GroupBoxBlock.GetOwner().GetObjectDefinition().CL());
                 this.GroupLayoutBlock.WriteBinary(binaryWriter, this.GroupLayoutBlock.GetSource().GetObjectDefinition().Cl());
@@ -286,21 +286,21 @@ namespace ReplicationRunner
                 // The expression lists must exist before any log reads, because each log's
                 // ReadBinary fills one of them. They are built with a null session since a loaded
                 // report has no live model.
-                this.listBlock = new Properties.ExpressionPickupLog((App.Experiments.ModelSession)null);
-                this.listIndexBlock = new Properties.ResourceStateLogExpressionList((App.Experiments.ModelSession)null);
-                this.mapBlock = new AllocationModel.ResourceCapacityLogExpressionList((App.Experiments.ModelSession)null);
-                this.mapLayoutBlock = new PeriodicStatistics.TaskLogExpressionCollection((App.Experiments.ModelSession)null);
-                this.mapHeaderBlock = new PeriodicStatistics.MapHeaderBlock((App.Experiments.ModelSession)null);
-                this.mapIndexBlock = new AllocationModel.ResourceInfoLogExpressionList((App.Experiments.ModelSession)null);
-                this.formBlock = new Allocation.ConstraintExpressionList((App.Experiments.ModelSession)null);
-                this.formListBlock = new ModelHelpers.TransporterLogExpressions((App.Experiments.ModelSession)null);
-                this.formLayoutBlock = new PeriodicStatistics.MaterialUsageLogExpressions((App.Experiments.ModelSession)null);
-                this.formFooterBlock = new Allocation.InventoryReviewLogExpressions((App.Experiments.ModelSession)null);
-                this.formHeaderBlock = new PeriodicStatistics.StateObservationExpressions((App.Experiments.ModelSession)null);
-                this.formIndexBlock = new PeriodicStatistics.TallyLogExpressionCollection((App.Experiments.ModelSession)null);
-                this.formGroupBlock = new PeriodicStatistics.PeriodicOutputStatisticLogExpressions((App.Experiments.ModelSession)null);
-                this.formGroupLayoutBlock = new PeriodicStatistics.PeriodicStateStatisticLogExpressions((App.Experiments.ModelSession)null);
-                this.formGroupHeaderBlock = new PeriodicStatistics.PeriodicTallyLogExpressions((App.Experiments.ModelSession)null);
+                this.listBlock = new Properties.ExpressionPickupLog((Storage.ObjectDefinition)null);
+                this.listIndexBlock = new Properties.ResourceStateLogExpressionList((Storage.ObjectDefinition)null);
+                this.mapBlock = new AllocationModel.ResourceCapacityLogExpressionList((Storage.ObjectDefinition)null);
+                this.mapLayoutBlock = new PeriodicStatistics.TaskLogExpressionCollection((Storage.ObjectDefinition)null);
+                this.mapHeaderBlock = new PeriodicStatistics.MapHeaderBlock((Storage.ObjectDefinition)null);
+                this.mapIndexBlock = new AllocationModel.ResourceInfoLogExpressionList((Storage.ObjectDefinition)null);
+                this.formBlock = new Allocation.ConstraintExpressionList((Storage.ObjectDefinition)null);
+                this.formListBlock = new ModelHelpers.TransporterLogExpressions((Storage.ObjectDefinition)null);
+                this.formLayoutBlock = new PeriodicStatistics.MaterialUsageLogExpressions((Storage.ObjectDefinition)null);
+                this.formFooterBlock = new Allocation.InventoryReviewLogExpressions((Storage.ObjectDefinition)null);
+                this.formHeaderBlock = new PeriodicStatistics.StateObservationExpressions((Storage.ObjectDefinition)null);
+                this.formIndexBlock = new PeriodicStatistics.TallyLogExpressionCollection((Storage.ObjectDefinition)null);
+                this.formGroupBlock = new PeriodicStatistics.PeriodicOutputStatisticLogExpressions((Storage.ObjectDefinition)null);
+                this.formGroupLayoutBlock = new PeriodicStatistics.PeriodicStateStatisticLogExpressions((Storage.ObjectDefinition)null);
+                this.formGroupHeaderBlock = new PeriodicStatistics.PeriodicTallyLogExpressions((Storage.ObjectDefinition)null);
                 // Settings and table arguments are passed as null, so logs read back are detached
                 // from any model and only carry stored values.
                 this.SummaryBlock = new Properties.ResourceUsageLog((App.Experiments.ModelSession)null, true, true);
@@ -328,7 +328,7 @@ namespace ReplicationRunner
                 this.GridRowBlock = new PeriodicStatistics.TaskLog((App.Experiments.ModelSession)null, true);
                 this.GridRowBlock.ReadBinary(binaryReader, (Descriptors.IStatisticsSettings)null, this.mapLayoutBlock, true);
                 this.GridColumnBlock = new PeriodicStatistics.GridColumnBlock((App.Experiments.ModelSession)null, true);
-                this.GridColumnBlock.A(binaryReader, (Descriptors.IStatisticsSettings)null, this.mapHeaderBlock, true);
+                this.GridColumnBlock.ReadBinary(binaryReader, (Descriptors.IStatisticsSettings)null, this.mapHeaderBlock, true);
                 this.IndexBlock = new AllocationModel.ResourceInfoLog((App.Experiments.ModelSession)null, true);
                 this.IndexBlock.ReadFrom(binaryReader, (Descriptors.IStatisticsSettings)null, this.mapIndexBlock, true);
                 this.GroupBoxBlock = new PeriodicStatistics.PeriodicOutputStatisticLog((App.Experiments.ModelSession)null, true);

@@ -34,7 +34,7 @@ namespace Resources2
 
       protected override int RowCount(Localization.ResolvedReference tableInfo, Calendars.ExecutionContext tokenRunSpace, Storage.ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, bool errorAtDifferentScope)
       {
-         return tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
+         return tableInfo.GetTable().LocateRow(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
       }
 
       /// <summary>
@@ -44,7 +44,7 @@ namespace Resources2
       /// </summary>
       protected override void ForEachRow(Action<double> action, Localization.ResolvedReference tableInfo, Calendars.ExecutionContext tokenRunSpace, Storage.ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace tableElementRunSpace, bool errorAtDifferentScope)
       {
-         int rowCount = tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
+         int rowCount = tableInfo.GetTable().LocateRow(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
          // The run-space collection for this table is found by the table's position among its
          // parent's tables, so that order has to match the owner's behavior order.
          Descriptors.RunSpaceCollection tableBinding = tableInfo.GetTableOwnerRunSpace().Behaviors[tableInfo.GetTable().Parent.GetScheduleHelper().IndexOf(tableInfo.GetTable())];

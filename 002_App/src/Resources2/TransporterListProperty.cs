@@ -23,13 +23,13 @@ namespace Resources2
         protected override Properties2.PropertyDefinition CreatePropertyDefinition()
         {
             TransporterPropertyDefinition property = new TransporterPropertyDefinition("Transporter");
-            property.E(false);
+            property.RequiredValue = false;
             return property;
         }
 
         public override Bindings.ObjectInstance CreateInstance(string owningObject)
         {
-            return new wa(this, owningObject);
+            return new Definitions.TransporterList(this, owningObject);
         }
 
         /// <summary>

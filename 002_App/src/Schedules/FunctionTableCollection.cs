@@ -159,7 +159,7 @@ namespace Schedules
         protected override void InsertItem(int index, LookupTable item)
         {
             base.InsertItem(index, item);
-            _model.OnFunctionTableAdded(item, index);
+            _model.InsertObjectAt(item, index);
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace Schedules
             LookupTable oldTable = this[index];
             OnListChanged(new RowChangedArgs(oldTable, index));
             base.RemoveItem(index);
-            _model.OnFunctionTableDeleted(oldTable);
+            _model.NotifyObjectRemovedFromModel(oldTable);
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace Schedules
             if (currentTable != newTable)
             {
                 this[index] = newTable;
-                _model.OnFunctionTableReplaced(index, currentTable, newTable);
+                _model.ReplaceObject(index, currentTable, newTable);
             }
         }
 

@@ -88,7 +88,7 @@ namespace Schedules
         {
             base.OnListChanged( e );
             // Every list change, including item edits, marks the definition as modified.
-            definition.MarkChanged( ObjectDefinition.ChangeFlags.Modified );
+            definition.ApplyChanges( ObjectDefinition.ChangeFlags.Modified );
         }
 
         #endregion

@@ -5,6 +5,7 @@ using System.IO;
 using GalteZa;
 using Support;
 using UnitType = Dorvetec.DorvetecEnums.UnitType;
+using ConstraintType = Dorvetec.DorvetecEnums.ConstraintType;
 
 namespace Scheduling
 {

@@ -588,7 +588,7 @@ namespace Steps2
 				}
 				// This count is used only for the trace summary once the loop ends.
 				int suspendedCount = 0;
-				using (StepSequence.TokenEnumerator tokens = process.GetNameWithDisplay())
+				using (StepSequence.TokenEnumerator tokens = process.GetTokenEnumerator())
 				{
 					while (tokens.MoveNext())
 					{

@@ -1137,7 +1137,7 @@ namespace Steps2
             // Blocking is tested only when FailIfBlocked evaluates above zero. At zero or below,
             // the transfer goes ahead whether or not the associated object can take the entity
             // now.
-            if (GetFailIfBlockedProperty().EvaluateAsDouble(token, token.ParentRunSpace) > 0d && !entity.CurrentNode.IsLogResourceUsage().IsReadyFor(entity))
+            if (GetFailIfBlockedProperty().GetDoubleValue(token, token.ParentRunSpace) > 0d && !entity.CurrentNode.IsLogResourceUsage().IsReadyFor(entity))
             {
                 if (token.TraceFlag)
                 {
@@ -1155,7 +1155,7 @@ namespace Steps2
         {
             // Blocking is tested only when FailIfBlocked evaluates above zero. At zero or below,
             // the entity requests entry even if the station cannot accept it yet.
-            if (GetFailIfBlockedProperty().EvaluateAsDouble(token, token.ParentRunSpace) > 0d && !station.CanAcceptEntity(entity))
+            if (GetFailIfBlockedProperty().GetDoubleValue(token, token.ParentRunSpace) > 0d && !station.CanAcceptEntity(entity))
             {
                 if (token.TraceFlag)
                 {
@@ -1173,7 +1173,7 @@ namespace Steps2
         {
             // Blocking is tested only when FailIfBlocked evaluates above zero. The node's
             // acceptance is asked through GetSetupTime for this entity.
-            if (GetFailIfBlockedProperty().EvaluateAsDouble(token, token.ParentRunSpace) > 0d && !node.GetSetupTime(entity))
+            if (GetFailIfBlockedProperty().GetDoubleValue(token, token.ParentRunSpace) > 0d && !node.GetSetupTime(entity))
             {
                 if (token.TraceFlag)
                 {

@@ -583,7 +583,7 @@ namespace Storage {
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue().ToList())
             {
                 Nodes.TravelingEntity entity = entry.E();
-                double allowed = System.Math.Min(entity.GetTotalFlowRate(), available);
+                double allowed = System.Math.Min(entity.GetVolumeOfInlets(), available);
                 entity.SetVolumeLimit(allowed);
                 available = System.Math.Max(0, available - allowed);
             }
@@ -602,7 +602,7 @@ namespace Storage {
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue().ToList())
             {
                 Nodes.TravelingEntity entity = entry.E();
-                double allowed = System.Math.Min(entity.GetTotalWeight(), available);
+                double allowed = System.Math.Min(entity.GetWeightOfInlets(), available);
                 entity.SetWeightLimit(allowed);
                 available = System.Math.Max(0, available - allowed);
             }
@@ -620,7 +620,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetTotalCapacity();
+                sum += entry.E().GetVolume();
             }
             return sum;
         }
@@ -629,7 +629,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetSourceCapacity();
+                sum += entry.E().GetVolumeRate();
             }
             return sum;
         }
@@ -638,7 +638,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetTotalVolume();
+                sum += entry.E().GetWeight();
             }
             return sum;
         }
@@ -647,7 +647,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetSourceRate();
+                sum += entry.E().GetWeightRate();
             }
             return sum;
         }
@@ -656,7 +656,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetTotalFlowRate();
+                sum += entry.E().GetVolumeOfInlets();
             }
             return sum;
         }
@@ -665,7 +665,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetSourceLoad();
+                sum += entry.E().GetVolumeOfSources();
             }
             return sum;
         }
@@ -674,7 +674,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetTotalWeight();
+                sum += entry.E().GetWeightOfInlets();
             }
             return sum;
         }
@@ -683,7 +683,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetSourceCost();
+                sum += entry.E().GetWeightOfSources();
             }
             return sum;
         }

@@ -19,14 +19,14 @@ namespace Storage
 
         protected override Properties2.PropertyDefinition CreatePropertyDefinition()
         {
-            Resources2.NodePropertyDefinition property = new Resources2.NodePropertyDefinition("Node");
+            Definitions.NodePropertyDefinition property = new Definitions.NodePropertyDefinition("Node");
             property.E(false);
             return property;
         }
 
         public override Bindings.ObjectInstance CreateInstance(string owningObject)
         {
-            return new Wy(this, owningObject);
+            return new NodeList2(this, owningObject);
         }
 
 

@@ -147,7 +147,7 @@ namespace Storage
                         }
                         else
                         {
-                            NotifyObjectInserted(record.GetObject(), record.GetIndex());
+                            OnObjectInserted(record.GetObject(), record.GetIndex());
                         }
                         record.GetObject().propertyGroup.CompileAll();
                         // Marked before the children are restored.
@@ -481,7 +481,7 @@ namespace Storage
             {
                 elementRemoved.Invoke(this, new ProcessAddedEventArgs(process));
             }
-            CompleteProcessRemoval(process, destroy);
+            OnProcessRemoved(process, destroy);
         }
 
         private void ReleaseNode(ProcessElement process, bool destroy)
@@ -979,7 +979,7 @@ namespace Storage
                     {
                         if (dispatcher.ScopeMode == ChangeHandlers.Leaf || exception.IsOwnedBy(this))
                         {
-                            foreach (IParentChangeListener listener in exception.ar())
+                            foreach (IParentChangeListener listener in exception.GetParentChangeListeners())
                             {
                                 if (listener != null)
                                 {
@@ -1144,8 +1144,8 @@ namespace Storage
                     }
                 }
             }
-            GetRootPropertyGroup().A(new Action<PropertyDefinition>(dispatcher.DispatchElement));
-            GetRootPropertyGroup().A(new Action<PropertyBagNode>(dispatcher.DispatchPlainElement));
+            GetRootPropertyGroup().ForEachDefinition(new Action<PropertyDefinition>(dispatcher.DispatchElement));
+            GetRootPropertyGroup().ForEachNode(new Action<PropertyBagNode>(dispatcher.DispatchPlainElement));
             primary = GetPrimaryContext() as IParentChangeListener;
             if (primary != null)
             {

@@ -153,7 +153,7 @@ namespace Storage
 				// Out-of-range access is an error only when the run validates references.
 				// Otherwise the caller gets ExpressionValue.ElementValue, the same result as an
 				// empty list from FirstItem or LastItem.
-				if (runSpace.GetRunContext().ValidatesReferences())
+				if (runSpace.GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
 				{
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "ResourceOwners.ItemAtIndex"));
 				}
@@ -286,7 +286,7 @@ namespace Storage
 			// reservation owners, index 3 is valid and index 4 fails.
 			if (runSpace.ResourceState() == null || runSpace.ResourceState().Reservations().Count < index || index < 1)
 			{
-				if (runSpace.GetRunContext().ValidatesReferences())
+				if (runSpace.GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
 				{
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "ReservationOwners.ItemAtIndex"));
 				}
@@ -388,7 +388,7 @@ namespace Storage
 			// ActiveSeizures list treated like an empty one.
 			if (runSpace.ActiveSeizures == null || runSpace.ActiveSeizures.Count < index || index < 1)
 			{
-				if (runSpace.GetRunContext().ValidatesReferences())
+				if (runSpace.GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
 				{
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "SeizedResources.ItemAtIndex"));
 				}
@@ -603,7 +603,7 @@ namespace Storage
 			// through 4 are valid.
 			if (runSpace.ElementRunSpaces == null || runSpace.ElementRunSpaces.Length < index || index < 1)
 			{
-				if (runSpace.GetRunContext().ValidatesReferences())
+				if (runSpace.GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
 				{
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "Elements.ItemAtIndex"));
 				}

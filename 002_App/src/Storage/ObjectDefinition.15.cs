@@ -92,7 +92,7 @@ using BoundTable = Tables.BoundTable;
         {
             foreach (IExportContext2 modelObject in ModelObjects)
             {
-                ObjectDefinition definition = (ObjectDefinition)modelObject.CyE;
+                ObjectDefinition definition = (ObjectDefinition)modelObject.definition;
                 // Depth-first through child object definitions. It returns on the first match and
                 // never compares this definition itself.
                 if (definition.HasSameTypeId(other) || definition.HasDescendant(other))
@@ -124,23 +124,23 @@ using BoundTable = Tables.BoundTable;
             {
                 return false;
             }
-            else if (Elements2.Count > 0 && Elements2[^1].ejV == this)
+            else if (Elements2.Count > 0 && Elements2[^1].Parent == this)
             {
                 return false;
             }
-            else if (GetStates().Count > 0 && GetStates().A(GetStates().Count - 1).cBl == GetStates())
+            else if (GetStates().Count > 0 && GetStates().GetStateAt(GetStates().Count - 1).OwnerReference == GetStates())
             {
                 return false;
             }
-            else if (GetEvents().Count > 0 && GetEvents().GetEventAt(GetEvents().Count - 1).Crl == GetEvents())
+            else if (GetEvents().Count > 0 && GetEvents().GetEventAt(GetEvents().Count - 1).Owner == GetEvents())
             {
                 return false;
             }
-            else if (ModelObjects.Count > 0 && ModelObjects[^1].ejV == this)
+            else if (ModelObjects.Count > 0 && ModelObjects[^1].Parent == this)
             {
                 return false;
             }
-            else if (Nodes3.Count > 0 && Nodes3[^1].ejV == this)
+            else if (Nodes3.Count > 0 && Nodes3[^1].Parent == this)
             {
                 return false;
             }
@@ -150,7 +150,7 @@ using BoundTable = Tables.BoundTable;
             }
             foreach (ProcessElement process in Processes)
             {
-                if (process.ejV == this)
+                if (process.Parent == this)
                 {
                     return false;
                 }
@@ -178,14 +178,14 @@ using BoundTable = Tables.BoundTable;
         {
             foreach (IExportContext2 modelObject in ModelObjects)
             {
-                if (((ObjectDefinition)modelObject.CyE).IsUnreferenced() == false)
+                if (((ObjectDefinition)modelObject.definition).IsUnreferenced() == false)
                 {
                     return false;
                 }
             }
             foreach (FacilityNode node in Nodes3)
             {
-                if (((ObjectDefinition)node.CyE).IsUnreferenced() == false)
+                if (((ObjectDefinition)node.definition).IsUnreferenced() == false)
                 {
                     return false;
                 }
@@ -199,12 +199,12 @@ using BoundTable = Tables.BoundTable;
             var items = new HashSet<ObjectDefinition>();
             foreach (var modelObject in ModelObjects)
             {
-                ObjectDefinition definition = (ObjectDefinition)modelObject.CyE;
+                ObjectDefinition definition = (ObjectDefinition)modelObject.definition;
                 if (!definition.IsUnreferenced()) items.Add(definition);
             }
             foreach (var node in Nodes3)
             {
-                ObjectDefinition definition = (ObjectDefinition)node.CyE;
+                ObjectDefinition definition = (ObjectDefinition)node.definition;
                 if (!definition.IsUnreferenced()) items.Add(definition);
             }
             return string.Join(", ", items.Select(item => item.Name));
@@ -430,10 +430,10 @@ using BoundTable = Tables.BoundTable;
 
         static int ComputeProcessIndex(Dorvetec.ObjectClass objectClass, int id)
         {
-            // The flat index into Processes is a per-class offset from dom plus the enum id. The
+            // The flat index into Processes is a per-class offset from indexTable plus the enum id. The
             // id must be a value of that class's interface process enum, or the lookup lands on
             // another class's process or runs past the end.
-            return dom[(int)objectClass] + id;
+            return indexTable[(int)objectClass] + id;
         }
 
         public ProcessElement GetInterfaceProcess(Dorvetec.ObjectClass objectClass, int id)

@@ -381,7 +381,7 @@ namespace Storage {
                 }
                 ea.WriteEndElement();
             } else {
-                XmlFormatter.WriteFragmentEntry(ea, eb, $"Models\\{Name}\\{GetModelId()}.xml", (ek, el) => F(ek, el));
+                XmlFormatter.WriteFragmentEntry(ea, eb, $"Models\\{Name}\\{GetModelId()}.xml", (ek, el) => WriteModelContent(ek, el));
             }
             ea.WriteEndElement();
         }
@@ -413,7 +413,7 @@ namespace Storage {
                 ec.Writer.WriteEndElement();
             }
             GetQueryHelper().WriteInternalReferences(ec.Writer, eb);
-            GetClassRegistry().A(ec.Writer, eb);
+            GetCurrencySettings().A(ec.Writer, eb);
             if (!IsImported() || !IsValidated() || IsLocked() || !IsMigrated() || IsArchived()) {
                 ec.Writer.WriteStartElement("Compatibility");
                 XmlFormatter.WriteBoolAttribute(ec.Writer, "ParseElementFunctionsInExpressionsLast", IsImported());
@@ -510,7 +510,7 @@ namespace Storage {
                         continue;
                     }
                     if (eu.IsOwnedBy(this) && eu.ParentObject == null) {
-                        eu.e(ec.Writer, eb);
+                        eu.WriteInstanceXml(ec.Writer, eb);
                     }
                 }
                 foreach (var ew in Nodes2) {
@@ -518,7 +518,7 @@ namespace Storage {
                         continue;
                     }
                     if (ew.IsOwnedBy(this) && ew != null) {
-                        ew.e(ec.Writer, eb);
+                        ew.WriteInstanceXml(ec.Writer, eb);
                     }
                 }
                 ec.Writer.WriteEndElement();

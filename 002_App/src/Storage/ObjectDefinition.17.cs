@@ -61,7 +61,7 @@ namespace Storage
 	        if (GetQueryHelper().ReadInternalReferences(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetClassRegistry().TryReadXml(loadState.Reader, loadState.Parser)) {
+	        if (GetCurrencySettings().TryReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
 	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, "Compatibility", loadState.ReadFlags, null)) {

@@ -158,13 +158,13 @@ namespace Storage
             // Facility nodes that match the renamed node get a fresh key built from the node and
             // its owning object. The scan stops at the first facility object whose node list is
             // null.
-            foreach (IExportContext2 facilityObject in GetFacilityObjects())
+            foreach (IExportContext2 facilityObject in GetInstances().OfType<IExportContext2>())
             {
-                if (facilityObject.FacilityNodes == null)
+                if (facilityObject.NodeInstances == null)
                 {
                     break;
                 }
-                FacilityNode facilityNode = facilityObject.FacilityNodes.FirstOrDefault(notifier.Matches);
+                FacilityNode facilityNode = facilityObject.NodeInstances.FirstOrDefault(notifier.ReferencesNode);
                 if (facilityNode != null)
                 {
                     facilityNode.InstanceName = BuildNodeKey(notifier.node, facilityObject);
@@ -785,7 +785,7 @@ namespace Storage
         {
             // Export happens only when the default author has logging enabled and the automatic
             // export switch is on.
-            return ResolveDefaultAuthor().IsLoggingEnabled() && EnableAutomaticBoundTableLogExporting;
+            return ResolveDefaultAuthor().AllowsExport() && EnableAutomaticBoundTableLogExporting;
         }
     }
 }

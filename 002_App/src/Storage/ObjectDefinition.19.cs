@@ -1164,13 +1164,13 @@ namespace Storage
 
             public static Action<global::Constraints.ChangeoverMatrixCollection> GhAction;
 
-            public static Func<global::Schedules.Br, int> BrCountSelector;
+            public static Func<global::Schedules.DayPatternList, int> BrCountSelector;
 
-            public static Func<global::Schedules.Br, int, global::Calendars.DayPattern2> OtSelector;
+            public static Func<global::Schedules.DayPatternList, int, global::Calendars.DayPattern2> OtSelector;
 
             public static Comparison<global::Calendars.DayPattern2> OtComparison;
 
-            public static Action<global::Schedules.Br> BrAction;
+            public static Action<global::Schedules.DayPatternList> BrAction;
 
             public static Func<global::Schedules.TableScheduleList, int> BpCountSelector;
 

@@ -293,13 +293,13 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
     }
 
     /// <summary>
-    /// The name is produced from the base "FileConnection" with aF as the predicate. The connection
+    /// The name is produced from the base "FileConnection", skipping names of existing connections. The connection
     /// joins the lazily created list before it is returned.
     /// </summary>
     public FileConnectionItem CreateFileConnection(System.Guid id)
     {
         FileConnectionItem connection = new FileConnectionItem(id, this, this.Context);
-        connection.Name = NameValidator.GetUniqueName("FileConnection", new Predicate<string>(this.aF));
+        connection.Name = NameValidator.GetUniqueName("FileConnection", new Predicate<string>(this.IsFileConnectionNameTaken));
         this.GetCollectionHelper().Add(connection);
         return connection;
     }
@@ -328,29 +328,29 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         recordWriter.Writer.WriteStartElement("SaveHistories");
         // Record for this save: the current UTC time, this assembly's version, the default
         // author's edition text, and whether the writer is read-only.
-        ChildDefinition current = new ChildDefinition(DateTime.UtcNow, this.GetType().Assembly.GetName().Version.ToString(), this.ResolveDefaultAuthor().GetEditionShortText(this.ResolveDefaultAuthor().GetEdition()), recordWriter.Context.IsReadOnly());
-        if (!recordWriter.Context.IsReadOnly())
+        ChildDefinition current = new ChildDefinition(DateTime.UtcNow, this.GetType().Assembly.GetName().Version.ToString(), this.ResolveDefaultAuthor().GetEditionShortText(this.ResolveDefaultAuthor().GetEdition()), recordWriter.Context.IsReadOnly);
+        if (!recordWriter.Context.IsReadOnly)
         {
             if (this.Subdefinitions.Count > 0)
             {
                 ChildDefinition last = this.Subdefinitions.Last();
-                // For Kind6 editions without IncludeLinks2, the new record takes eld from the last
+                // For Kind6 editions without IncludeLinks2, the new record takes the edition from the last
                 // one, so a difference in that field alone does not start a new entry.
-                if (this.ResolveDefaultAuthor().GetEdition() == SourceKind.Kind6 && !recordWriter.Context.IncludeLinks2())
+                if (this.ResolveDefaultAuthor().GetEdition() == SourceKind.Kind6 && !recordWriter.Context.IncludeLinks2)
                 {
-                    current.A(last.eld);
+                    current.SetEdition(last.Edition);
                 }
 
-                // A new entry is added when elD or eld differs from the last entry, or when the
+                // A new entry is added when the version or edition differs from the last entry, or when the
                 // last entry is marked "Copy". Otherwise the last entry's time is refreshed, and
                 // only when WriteDefinitionRefs is true.
-                if (last.elD != current.elD || last.eld != current.eld || last.elE == "Copy")
+                if (last.Version != current.Version || last.Edition != current.Edition || last.Kind == "Copy")
                 {
                     this.Subdefinitions.Add(current);
                 }
-                else if (recordWriter.Context.WriteDefinitionRefs())
+                else if (recordWriter.Context.WriteDefinitionRefs)
                 {
-                    last.A(DateTime.UtcNow);
+                    last.SetTime(DateTime.UtcNow);
                 }
             }
             else
@@ -367,9 +367,9 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
 
         // In read-only mode the current record is written after the stored ones but is never added
         // to Subdefinitions.
-        if (recordWriter.Context.IsReadOnly())
+        if (recordWriter.Context.IsReadOnly)
         {
-            current.A(recordWriter.Writer, recordWriter.Context);
+            current.WriteXml(recordWriter.Writer, recordWriter.Context);
         }
 
         recordWriter.Writer.WriteEndElement();

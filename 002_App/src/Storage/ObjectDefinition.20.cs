@@ -578,16 +578,16 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         }
         internal void ClearGhList(ChangeoverMatrixCollection list) {
         }
-        internal int CountBrList(Br list) {
+        internal int CountBrList(DayPatternList list) {
             return list.Count;
         }
-        internal DayPattern2 ItemBrList(Br list, int index) {
+        internal DayPattern2 ItemBrList(DayPatternList list, int index) {
             return list[index];
         }
         internal int CompareOtByName(DayPattern2 left, DayPattern2 right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearBrList(Br list) {
+        internal void ClearBrList(DayPatternList list) {
         }
         internal int CountOrList(ScheduleCollection list) {
             return list.Count;

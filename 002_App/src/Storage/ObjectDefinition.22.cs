@@ -74,22 +74,22 @@ namespace Storage
 
             internal void InsertItem(int index, StateVariableDefinition item)
             {
-                Owner.GetStates().InsertItem(index, item);
+                Owner.GetStates().InsertState(index, item);
             }
 
             internal void MoveItem(int fromIndex, int toIndex)
             {
-                Owner.GetStates().MoveItem(fromIndex, toIndex);
+                Owner.GetStates().MoveState(fromIndex, toIndex);
             }
 
             internal void RemoveItem(int index)
             {
-                Owner.GetStates().RemoveItem(index);
+                Owner.GetStates().RemoveStateAt(index);
             }
 
             internal void ReplaceItem(StateVariableDefinition item, int index)
             {
-                Owner.GetStates().ReplaceItem(index, item);
+                Owner.GetStates().ReplaceState(index, item);
             }
         }
 
@@ -211,7 +211,7 @@ namespace Storage
 
             internal void ReplaceItem(RateTable item, int index)
             {
-                Owner.GetBehaviorHelper().ReplaceItem(index, item);
+                Owner.GetBehaviorHelper()[index] = item;
             }
         }
 
@@ -241,7 +241,7 @@ namespace Storage
 
             internal void ReplaceItem(NeuralNetworkModel item, int index)
             {
-                Owner.GetFacilityHelper().ReplaceItem(index, item);
+                Owner.GetFacilityHelper()[index] = item;
             }
         }
 
@@ -507,7 +507,7 @@ namespace Storage
                 XmlPurposeNameReader attributes = new XmlPurposeNameReader();
                 attributes.Name9 = null;
                 attributes.Purpose = null;
-                if (XmlFormatter.ReadSimpleElement(Reader, TagElementName, attributes.ReadAttributes, null))
+                if (XmlFormatter.ReadSimpleElement(Reader, ActiveResourceUsageLogExpressionTag, attributes.ReadAttributes, null))
                 {
                     // A missing or blank Purpose attribute leaves Name9 null or blank, and then
                     // nothing is stored for this tag.
@@ -566,7 +566,7 @@ namespace Storage
             {
                 // String == is ordinal and case-sensitive; a null Purpose matches only a tag whose
                 // name is null.
-                return tag.GetName() == Purpose;
+                return tag.GetExpressionName() == Purpose;
             }
         }
 
@@ -596,7 +596,7 @@ namespace Storage
 
             internal void ReplaceItem(LookupTable item, int index)
             {
-                Owner.getObjectCollection().ReplaceItem(index, item);
+                Owner.getObjectCollection()[index] = item;
             }
         }
 
@@ -626,7 +626,7 @@ namespace Storage
 
             internal void ReplaceItem(BoundTable item, int index)
             {
-                Owner.GetScheduleHelper().ReplaceItem(index, item);
+                Owner.GetScheduleHelper().ReplaceAt(index, item);
             }
         }
 
@@ -656,7 +656,7 @@ namespace Storage
 
             internal void ReplaceItem(ChangeoverMatrix item, int index)
             {
-                Owner.getRunSetup().ReplaceItem(index, item);
+                Owner.getRunSetup()[index] = item;
             }
         }
 
@@ -686,7 +686,7 @@ namespace Storage
 
             internal void ReplaceItem(DayPattern2 item, int index)
             {
-                Owner.getExperimentSetup().GetDays().ReplaceItem(index, item);
+                Owner.getExperimentSetup().GetDays()[index] = item;
             }
         }
 
@@ -716,7 +716,7 @@ namespace Storage
 
             internal void ReplaceItem(WorkSchedule item, int index)
             {
-                Owner.getExperimentSetup().GetSchedules().ReplaceItem(index, item);
+                Owner.getExperimentSetup().GetSchedules()[index] = item;
             }
         }
 
@@ -746,7 +746,7 @@ namespace Storage
 
             internal void ReplaceItem(TableSchedule item, int index)
             {
-                Owner.getExperimentSetup().GetExceptions().ReplaceItem(index, item);
+                Owner.getExperimentSetup().GetExceptions().ReplaceAt(index, item);
             }
         }
 
@@ -1368,7 +1368,7 @@ namespace Storage
             {
                 // Filter runs first, so visibility against Owner.Definitions is queried only for
                 // properties the filter accepts.
-                if (Context.Filter(property) && property.GetVisiblitySetting(Owner.Definitions))
+                if (Context.Filter(property) && property.IsVisibleIn(Owner.Definitions))
                 {
                     Context.Names.Add(Owner.Name + "." + property.Name);
                 }
@@ -1510,7 +1510,7 @@ namespace Storage
 
             internal void Apply(ObjectDefinition definition)
             {
-                definition.GetProcessHelper().ReplaceItem(Index, Object2);
+                definition.GetProcessHelper().ReplaceItemAt(Index, Object2);
             }
         }
 

@@ -139,10 +139,10 @@ namespace Storage
             // construction creates the selector delegate, and every later definition reuses that
             // same instance. Only the resource usage and task publishers (A and D) get capture and
             // restore callbacks; the others pass null for both.
-            elementPublisherA = new LogExpressionEventSource<ResourceLogExpression>(this, getAnimationSettings(), DelegateCache.TcItemsSelector ??= DelegateCache.Instance.SelectTcItems, CaptureResourceLogValue, RestoreResourceLogValue);
+            elementPublisherA = new LogExpressionEventSource<ResourceLogExpression>(this, getAnimationSettings(), DelegateCache.TcItemsSelector ??= DelegateCache.Instance.SelectTcItems, detachElement, restoreElement);
             elementPublisherB = new LogExpressionEventSource<ResourceStateLogExpression>(this, getTagCollection(), DelegateCache.TbItemsSelector ??= DelegateCache.Instance.SelectTbItems, null, null);
             elementPublisherC = new LogExpressionEventSource<ResourceCapacityLogExpression>(this, getDataCollection(), DelegateCache.TaItemsSelector ??= DelegateCache.Instance.SelectTaItems, null, null);
-            elementPublisherD = new LogExpressionEventSource<TaskLogExpression>(this, getStateCollection(), DelegateCache.ScItemsSelector ??= DelegateCache.Instance.SelectScItems, CaptureTaskLogValue, RestoreTaskLogValue);
+            elementPublisherD = new LogExpressionEventSource<TaskLogExpression>(this, getStateCollection(), DelegateCache.ScItemsSelector ??= DelegateCache.Instance.SelectScItems, detachState, restoreState);
             elementPublisherE = new LogExpressionEventSource<IExpressionColumn>(this, getStatisticsSettings(), DelegateCache.SdItemsSelector ??= DelegateCache.Instance.SelectSdItems, null, null);
             elementPublisherF = new LogExpressionEventSource<ResourceInfoLogExpression>(this, getSourceCollection(), DelegateCache.TBItemsSelector ??= DelegateCache.Instance.SelectTBItems, null, null);
             elementPublisherG = new LogExpressionEventSource<ConstraintExpression>(this, getExpressionStore(), DelegateCache.SyItemsSelector ??= DelegateCache.Instance.SelectSyItems, null, null);
@@ -192,7 +192,7 @@ namespace Storage
             }
             // Records creation time as the current UTC time from the default author's clock. It
             // runs after the schema exists, as the last step.
-            TryDefer(ResolveDefaultAuthor().GetClock().RightNowUTC);
+            TryDefer(ResolveDefaultAuthor().GetProvider().RightNowUTC);
         }
 
         /// <summary>
@@ -222,10 +222,10 @@ namespace Storage
                 // Same shape as the root constructor, but every publisher takes a separate set of
                 // cached selectors (the ...B slots). The resource usage and task publishers use
                 // the Derived capture and restore callbacks.
-                elementPublisherA = new LogExpressionEventSource<ResourceLogExpression>(this, getAnimationSettings(), DelegateCache.TcItemsSelectorB ??= DelegateCache.Instance.GetTypeSetH, CaptureDerivedResourceLogValue, RestoreDerivedResourceLogValue);
+                elementPublisherA = new LogExpressionEventSource<ResourceLogExpression>(this, getAnimationSettings(), DelegateCache.TcItemsSelectorB ??= DelegateCache.Instance.GetTypeSetH, detachElement, restoreElement);
                 elementPublisherB = new LogExpressionEventSource<ResourceStateLogExpression>(this, getTagCollection(), DelegateCache.TbItemsSelectorB ??= DelegateCache.Instance.GetTypeSetI, null, null);
                 elementPublisherC = new LogExpressionEventSource<ResourceCapacityLogExpression>(this, getDataCollection(), DelegateCache.TaItemsSelectorB ??= DelegateCache.Instance.GetTypeSetJ, null, null);
-                elementPublisherD = new LogExpressionEventSource<TaskLogExpression>(this, getStateCollection(), DelegateCache.ScItemsSelectorB ??= DelegateCache.Instance.GetSortSetJ, CaptureDerivedTaskLogValue, RestoreDerivedTaskLogValue);
+                elementPublisherD = new LogExpressionEventSource<TaskLogExpression>(this, getStateCollection(), DelegateCache.ScItemsSelectorB ??= DelegateCache.Instance.GetSortSetJ, detachState, restoreState);
                 elementPublisherE = new LogExpressionEventSource<IExpressionColumn>(this, getStatisticsSettings(), DelegateCache.SdItemsSelectorB ??= DelegateCache.Instance.GetSortSetK, null, null);
                 elementPublisherF = new LogExpressionEventSource<ResourceInfoLogExpression>(this, getSourceCollection(), DelegateCache.TBItemsSelectorB ??= DelegateCache.Instance.GetTypeSetK, null, null);
                 elementPublisherG = new LogExpressionEventSource<ConstraintExpression>(this, getExpressionStore(), DelegateCache.SyItemsSelectorB ??= DelegateCache.Instance.GetDorvetecSetK, null, null);
@@ -281,7 +281,7 @@ namespace Storage
                     ResourceLogic = parentClass.ResourceLogic;
                 }
                 // Stamps the creation time as the last step, still inside the suspension scope.
-                TryDefer(ResolveDefaultAuthor().GetClock().RightNowUTC);
+                TryDefer(ResolveDefaultAuthor().GetProvider().RightNowUTC);
             }
         }
 
@@ -295,16 +295,16 @@ namespace Storage
 
         /// <summary>
         /// Sets up the shared identity data once per process. The Guid sets are fixed literals, so
-        /// every run sees the same values. processCounts is built last, after all three sets have
+        /// every run sees the same values. indexTable (the process counts) is built last, after all three sets have
         /// been assigned.
         /// </summary>
         static ObjectDefinition()
         {
             BaseTypeId = new Guid("{9990707F-BF75-4dd6-A150-A814B74A0EB0}");
             ReservedName = "IntelligentObject";
-            // Factories used for lazy per-context creation. instanceFactory is what GetDefinition
+            // Factories used for lazy per-context creation. definitionFactory is what GetDefinition
             // passes to the service container.
-            instanceFactory = new Func<ServiceContainer, ObjectDefinition>(DelegateCache.Instance.CreateDefaultObjectDefinition);
+            definitionFactory = new Func<ServiceContainer, ObjectDefinition>(DelegateCache.Instance.CreateObjectDefinition);
             typeCacheFactory = new Func<ServiceContainer, Dictionary<Type, Type>>(DelegateCache.Instance.CreateSymbolMap);
             FirstIdSet = new Guid[]
             {
@@ -358,16 +358,16 @@ namespace Storage
                 new Guid("{d5b56f09-fef9-461c-80c3-c99e869d4086}"),
                 new Guid("{7ed0b2e4-6781-4e13-b65a-46c3a90b38a4}")
             };
-            processCounts = BuildProcessCounts();
+            indexTable = BuildProcessCounts();
         }
 
         /// <summary>
-        /// One definition per ServiceContainer. Slot18 is filled through instanceFactory on first
+        /// One definition per ServiceContainer. Slot18 is filled through definitionFactory on first
         /// request, and later calls return the stored object.
         /// </summary>
         public static ObjectDefinition GetDefinition(ServiceContainer appContext)
         {
-            return appContext.GetOrCreateSlot<ObjectDefinition>(ServiceContainer.ServiceSlot.Slot18, instanceFactory);
+            return appContext.GetOrCreateSlot<ObjectDefinition>(ServiceContainer.ServiceSlot.Slot18, definitionFactory);
         }
 
         /// <summary>

@@ -125,7 +125,7 @@ namespace Storage
         {
             var adapter = new OtListAdapter();
             adapter.Owner = owner;
-            SequenceAligner.Align<DayPattern2, Br>(target.getExperimentSetup().GetDays(), source.getExperimentSetup().GetDays(),
+            SequenceAligner.Align<DayPattern2, DayPatternList>(target.getExperimentSetup().GetDays(), source.getExperimentSetup().GetDays(),
                 DelegateCache.Instance.CountBrList, DelegateCache.Instance.ItemBrList,
                 adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareOtByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBrList);
         }

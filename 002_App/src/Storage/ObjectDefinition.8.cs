@@ -629,7 +629,7 @@ namespace Storage {
             }
             this.AddObjectWithoutQuery(callback.Owner);
             this.NotifyObjectDeleted(callback.Owner);
-            this.NotifyObjectInserted(callback.Owner, this.elementsList().Count - 1);
+            this.OnObjectInserted(callback.Owner, this.elementsList().Count - 1);
             // AddMode.Off, which AddElementByType passes, places a facility node for each of the
             // definition's external nodes, appended to the owner's NodeInstances.
             if (mode == 0) {
@@ -708,7 +708,7 @@ namespace Storage {
             this.NotifyNodeRemoved(link);
             this.AddObjectWithoutQuery((IExportContext2)link);
             this.NotifyObjectDeleted((IExportContext2)link);
-            this.NotifyObjectInserted((IExportContext2)link, this.elementsList().Count - 1);
+            this.OnObjectInserted((IExportContext2)link, this.elementsList().Count - 1);
             return link;
         }
 

@@ -752,9 +752,9 @@ namespace Storage
 				VisiblePropertyCollector collector = new VisiblePropertyCollector();
 				collector.Context = context;
 				collector.Owner = item as RepeatingPropertyDefinition;
-				if (collector.Owner != null && collector.Owner.GetVisiblitySetting(GetRootPropertyGroup()))
+				if (collector.Owner != null && collector.Owner.IsVisibleIn(GetRootPropertyGroup()))
 				{
-					collector.Owner.Definitions.A(new Action<PropertyDefinition>(collector.Collect));
+					collector.Owner.Definitions.ForEachDefinition(new Action<PropertyDefinition>(collector.Collect));
 				}
 			}
 			return context.Names;
@@ -777,7 +777,7 @@ namespace Storage
 			{
 				finder.Name2 = array[0];
 				finder.Name10 = array[1];
-				BoundTable table = GetScheduleHelper().A(finder.Name2);
+				BoundTable table = GetScheduleHelper().FindTable(finder.Name2);
 				if (table != null)
 				{
 					table.GetModel().A(new Action<PropertyDefinition>(finder.VisitProperty));
@@ -788,7 +788,7 @@ namespace Storage
 					RepeatingPropertyDefinition repeating = GetRootPropertyGroup().OfType<RepeatingPropertyDefinition>().FirstOrDefault(new Func<RepeatingPropertyDefinition, bool>(finder.MatchesOwnerName));
 					if (repeating != null)
 					{
-						repeating.Definitions.A(new Action<PropertyDefinition>(finder.VisitNestedProperty));
+						repeating.Definitions.ForEachDefinition(new Action<PropertyDefinition>(finder.VisitNestedProperty));
 					}
 				}
 			}
@@ -826,9 +826,9 @@ namespace Storage
 			return Adopt((ListObject)(object)StringListProperty.GetOrCreate(Context).CreateInstance(name ?? GetUniqueName("StringList")));
 		}
 
-		public Wz CreateObjectList(string name = null)
+		public ObjectList2 CreateObjectList(string name = null)
 		{
-			return Adopt((Wz)(object)ObjectListProperty.GetOrCreate(Context).CreateInstance(name ?? GetUniqueName("ObjectList")));
+			return Adopt((ObjectList2)(object)ObjectListProperty.GetOrCreate(Context).CreateInstance(name ?? GetUniqueName("ObjectList")));
 		}
 
 		public TransporterList CreateTransporterList(string name = null)
@@ -836,9 +836,9 @@ namespace Storage
 			return Adopt((TransporterList)(object)TransporterListProperty.GetOrCreate(Context).CreateInstance(name ?? GetUniqueName("TransporterList")));
 		}
 
-		public Wy CreateNodeList(string name = null)
+		public NodeList2 CreateNodeList(string name = null)
 		{
-			return Adopt((Wy)(object)NodeListProperty.GetOrCreate(Context).CreateInstance(name ?? GetUniqueName("NodeList")));
+			return Adopt((NodeList2)(object)NodeListProperty.GetOrCreate(Context).CreateInstance(name ?? GetUniqueName("NodeList")));
 		}
 
 		public ObjectList FindElement(string name, bool includeInherited = false)

@@ -35,5 +35,46 @@ namespace Storage
 
             public List<Tuple<Nodes.FacilityNode, Nodes.FacilityNode>> Pairs;
         }
+
+        /// <summary>
+        /// What DetachNode hands back so ReattachNode can put the transfer point back; opaque
+        /// to the holder.
+        /// </summary>
+        public abstract class RemovalToken
+        {
+        }
+
+        /// <summary>
+        /// The transfer point taken out, the definition it was taken from and the connections of
+        /// the instances' nodes to restore with it.
+        /// </summary>
+        public sealed class RemovalRecord : RemovalToken
+        {
+            private readonly ObjectDefinition owner;
+            private readonly ModelElements.ExternalNodeElement node;
+            private readonly List<ConnectionSpec> connections;
+
+            public RemovalRecord(ObjectDefinition owner, ModelElements.ExternalNodeElement node, List<ConnectionSpec> connections)
+            {
+                this.owner = owner;
+                this.node = node;
+                this.connections = connections;
+            }
+
+            public ObjectDefinition GetOwner()
+            {
+                return owner;
+            }
+
+            public ModelElements.ExternalNodeElement GetNode()
+            {
+                return node;
+            }
+
+            public List<ConnectionSpec> GetConnections()
+            {
+                return connections;
+            }
+        }
     }
 }

@@ -81,5 +81,88 @@ namespace Storage
                 definition.AddAutoCompleteChoices(Items);
             }
         }
+
+        /// <summary>
+        /// Posts a status message of the definition's work (data import and the like) to its
+        /// listeners: a closing message (Direction2) through sessionStopped, any other through
+        /// sessionStarted, as Experiment2 posts its export messages.
+        /// </summary>
+        public void SetStatusMessage(string message, Localization.SortDirection category)
+        {
+            Localization.ImportEventArgs args = new Localization.ImportEventArgs(message, category);
+            if (category == Localization.SortDirection.Direction2)
+            {
+                sessionStopped?.Invoke(this, args);
+            }
+            else
+            {
+                sessionStarted?.Invoke(this, args);
+            }
+        }
+
+        /// <summary>
+        /// Whether a file connection of this definition already has the name (ignoring case).
+        /// </summary>
+        private bool IsFileConnectionNameTaken(string name)
+        {
+            foreach (Recording.FileConnectionItem connection in GetCollectionHelper())
+            {
+                if (string.Equals(connection.Name, name, System.StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Registers an element of this definition under its instance name (RegisterAllNames).
+        /// </summary>
+        private void RegisterElementName(LogExpressions.ModelElement element)
+        {
+            RegisterName(element.InstanceName, element);
+        }
+
+        /// <summary>
+        /// The arguments of one ApplyChangesInternal call: whether it is forced and which changes.
+        /// </summary>
+        private sealed class FlagApplier
+        {
+            public bool Enabled;
+
+            public ChangeFlags Value;
+        }
+
+        /// <summary>
+        /// Marks each interface process DefineObjectClassElements creates with its object class
+        /// and its id (the position of its member in the class's interface process enum).
+        /// </summary>
+        private sealed class ObjectClassInitializer
+        {
+            public Dorvetec.ObjectClass ObjectClass;
+
+            public int Id;
+
+            public System.Action<Definitions.ProcessElement> Callback;
+
+            internal void Initialize(Definitions.ProcessElement process)
+            {
+                process.objectClass = ObjectClass;
+                process.interfaceProcessIndex = Id;
+            }
+        }
+
+        /// <summary>
+        /// Names a routing group of Owner's definition as seen from Owner: "Owner.Group".
+        /// </summary>
+        private sealed class InstanceNameFormatter
+        {
+            public IExportContext2 Owner;
+
+            internal string FormatName(App.Inventory.RoutingGroupElement group)
+            {
+                return Owner.InstanceName + "." + group.InstanceName;
+            }
+        }
     }
 }

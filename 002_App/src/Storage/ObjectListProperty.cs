@@ -26,7 +26,7 @@ namespace Storage
 
         public override Bindings.ObjectInstance CreateInstance(string owningObject)
         {
-            return new Wz(this, owningObject);
+            return new ObjectList2(this, owningObject);
         }
 
 

@@ -190,7 +190,7 @@ namespace Storage
         /// The child objects of this object that are links.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        public IEnumerable<LinkElement2> GetRunContext() => this.ChildObjects?.OfType<LinkElement2>() ?? Enumerable.Empty<LinkElement2>();
+        public IEnumerable<LinkElement2> GetChildLinks() => this.ChildObjects?.OfType<LinkElement2>() ?? Enumerable.Empty<LinkElement2>();
         bool resettingCost;
         protected ICostCenter CachedParentCostCenter;
         [System.Runtime.CompilerServices.SpecialName]

@@ -289,11 +289,11 @@ namespace Tables
             bool applied = false;
             if (keyIndex.HasValue)
             {
-                if (token != null && token.TraceFlag) { token.traceMethod(token, ScopeKind.Scope0, string.Format(ResourceStrings.TraceAddDynamicRowAssignFKState(), stateRunSpace.GetHierarchicalName(), keyIndex.Value + 1, ((TableIndexProperty)stateRunSpace.GetStateVariable().cBx).KeyTable?.Name ?? string.Empty, ((parent != null) ? parent.HierarchicalName : null) ?? string.Empty)); }
-                stateRunSpace.C(keyIndex.Value);
+                if (token != null && token.TraceFlag) { token.traceMethod(token, ScopeKind.Scope0, string.Format(ResourceStrings.TraceAddDynamicRowAssignFKState(), stateRunSpace.GetHierarchicalName(), keyIndex.Value + 1, ((TableIndexProperty)stateRunSpace.GetStateVariable().Definition).KeyTable?.Name ?? string.Empty, ((parent != null) ? parent.HierarchicalName : null) ?? string.Empty)); }
+                stateRunSpace.SetIntegerValue(keyIndex.Value);
                 applied = true;
             }
-            else if (token != null && token.TraceFlag) { token.traceMethod(token, ScopeKind.Scope0, string.Format(ResourceStrings.TraceAddDynamicRowAssignFKStateNoValue(), ((TableIndexProperty)stateRunSpace.GetStateVariable().cBx).KeyTable?.Name ?? string.Empty, (parent != null ? parent.HierarchicalName : null) ?? string.Empty, stateRunSpace.GetHierarchicalName(), stateRunSpace.ExpressionValue.GetNumber() + 1.0)); }
+            else if (token != null && token.TraceFlag) { token.traceMethod(token, ScopeKind.Scope0, string.Format(ResourceStrings.TraceAddDynamicRowAssignFKStateNoValue(), ((TableIndexProperty)stateRunSpace.GetStateVariable().Definition).KeyTable?.Name ?? string.Empty, (parent != null ? parent.HierarchicalName : null) ?? string.Empty, stateRunSpace.GetHierarchicalName(), stateRunSpace.ExpressionValue.GetNumber() + 1.0)); }
             return applied;
         }
         #endregion
@@ -303,8 +303,8 @@ namespace Tables
         /// <summary>
         /// Despite its name, this removes the row at index from the owner's run-space collection.
         /// </summary>
-        public void SetRowKey(ObjectRunSpace owner, int index) { owner.Behaviors[GetBuildState()].RemoveRunSpace(index); }
-        public void ResetRowKey(ObjectRunSpace owner) { owner.Behaviors[GetBuildState()].Clear(); }
+        public void RemoveRuntimeRow(ObjectRunSpace owner, int index) { owner.Behaviors[GetBuildState()].RemoveRunSpace(index); }
+        public void ClearRuntimeRows(ObjectRunSpace owner) { owner.Behaviors[GetBuildState()].Clear(); }
         public int GetRowCount(ObjectRunSpace owner) { return owner.Behaviors[GetBuildState()].GetCount(); }
         public LogExpressions.ElementRunSpace GetRowState(ObjectRunSpace owner, int index) { return owner.Behaviors[GetBuildState()].GetRunSpace(index); }
         #endregion
@@ -410,9 +410,9 @@ namespace Tables
                         if (!tokenResult.IsMissing()) { return tokenResult; }
                     }
                     var token = context as TokenRunSpace2;
-                    if (token != null && token.IsDetached())
+                    if (token != null && token.IsDetached() && token.ParentTokenRunSpace != null)
                     {
-                        var linkedResult = token.eLr.tableRowReferences.Locate(this, context, owner, errorReporter);
+                        var linkedResult = token.ParentTokenRunSpace.tableRowReferences.Locate(this, context, owner, errorReporter);
                         if (!linkedResult.IsMissing())  { return linkedResult; }
                     }
                     var processElement = (context as TokenRunSpace2)?.GetOwner();
@@ -491,7 +491,7 @@ namespace Tables
                         var contextRunSpace = context as ElementRunSpace;
                         if (contextRunSpace != null && contextRunSpace.tableRowReferences.ContainsTable(this, owner, StatisticsLevel.Level0)) { return contextRunSpace.tableRowReferences.CountRows(this, owner); }
                     }
-                    var linked = (context as TokenRunSpace2)?.eLr;
+                    var linked = (context as TokenRunSpace2)?.ParentTokenRunSpace;
                     if (linked != null)
                     {
                         // A linked object is consulted only when the token is detached and the run

@@ -289,7 +289,7 @@ namespace Tables
                     }
                     LogMessage(string.Format(ResourceStrings.OutputMessageDataImportImportingData(), genericDataProviderChoice.GetImporter()?.Name ?? "None", genericDataProviderChoice.GetDataSourceName() ?? "[Default]", Name));
 
-					var result = OpenImportData(genericDataProviderChoice, reason, context, sessionCache, Parent?.ActiveInstance, null, null);
+					var result = OpenImportData(genericDataProviderChoice, reason, context, sessionCache, Parent?.RootInstance, null, null);
                     switch (result.Result)
                     {
                         case GridDataOperationResult.Failure:

@@ -78,7 +78,7 @@ namespace Tables
                 // This cast assumes the import connector is always a GridDataImporter, which holds
                 // for bindings made by AddImportBinding.
                 GridDataImporter importer = (GridDataImporter)ImportBinding.Connector;
-                foreach (ScenarioInstance scenario in Parent.Coordinator.GetExperiments().SelectMany(experiment => experiment.ConfigurationScenarios))
+                foreach (ScenarioInstance scenario in Parent.Coordinator.GetExperiments().SelectMany(experiment => experiment.EnumerateViews()))
                 {
                     if (!StringExtensions.IsSameIgnoreCaseAlt(scenario.GetAddInConfigurationValue(importer) ?? "[Default]", configurationName))
                     {
@@ -424,7 +424,7 @@ namespace Tables
                 }
 
                 // Notify editor that rows were removed
-                table.Parent.NotifyBindingCountChanged(table, originalCount, bindingCollection.Count());
+                table.Parent.ApplyAllocation(table, originalCount, bindingCollection.Count());
             }
             if (remove)
             {
@@ -464,7 +464,7 @@ namespace Tables
                 activeBinding.Connector?.AddTableBinding(activeBinding);
 
                 // Notify editor that rows were restored.
-                table.Parent.NotifyBindingCountChanged(table, originalCount, bindingCollection.Count());
+                table.Parent.ApplyAllocation(table, originalCount, bindingCollection.Count());
             }
         }
         public void RestoreImportBinding(object data)
@@ -554,7 +554,7 @@ namespace Tables
             }
             // The old count passed here is the index of the new row, which equals the count before
             // it was added.
-            Parent.NotifyBindingCountChanged(this, index, importBindingList.Count());
+            Parent.ApplyAllocation(this, index, importBindingList.Count());
             // Success means no message came back. The new binding is returned so the caller can
             // select it.
             return new ImportResult(message == null, false, message, featureSlot2, false);
@@ -1013,17 +1013,17 @@ namespace Tables
             {
                 TreeItem bindingItem = TreeItem.Create(connector.Name, connector.Name, null, null, true);
                 pg.Add(bindingItem);
-                IExportContext2 context = plugin != null ? plugin.ExportContext : null;
+                IExportContext2 context = plugin != null ? plugin.RootInstance : null;
                 // With an active configuration, the table values are shown merged over that
                 // configuration's values. Without one, the scenario values of the table and
                 // connector are used.
                 if (connector.GetActiveConfiguration() != null)
                 {
-                    PropertyValueStore tableValues = binding.GetTableSettings().GetValues();
-                    PropertyValueStore configurationValues = binding.GetTableSettings().GetConfigurationValues(connector.GetActiveConfiguration());
+                    PropertyValueStore tableValues = binding.GetTableSettings().TableSettings;
+                    PropertyValueStore configurationValues = binding.GetTableSettings().GetSettings(connector.GetActiveConfiguration());
                     if (configurationValues != null)
                     {
-                        configurationValues.AddGridItems(connector.Schema.GetPropertyCollection(), bindingItem, pg
+                        configurationValues.AddGridItems(connector.Schema.GetPerTableProperties(), bindingItem, pg
                             , new MergedPropertyValues(configurationValues, tableValues, context), new INamedDorvetecCollection<IAddInPropertyValue>[] {
                                 new MergedPropertyValues(connector.GetConfigurationPropertyValues(connector.GetActiveConfiguration()), connector.GetUserPropertyValues(), context)
                             }, tableValues, binding?.Table()?.GetSettingsFactory());
@@ -1031,7 +1031,7 @@ namespace Tables
                 }
                 else
                 {
-                    binding.GetTableSettings().GetValues()?.AddGridItems(connector.Schema.GetPropertyCollection(), bindingItem, pg, binding.GetTableSettings().GetValues().GetScenarioValues((ObjectInstance)context)
+                    binding.GetTableSettings().TableSettings?.AddGridItems(connector.Schema.GetPerTableProperties(), bindingItem, pg, binding.GetTableSettings().TableSettings.GetScenarioValues((ObjectInstance)context)
                         , new INamedDorvetecCollection<IAddInPropertyValue>[] { connector.GetUserPropertyValues().GetScenarioValues((ObjectInstance)context) }, null, binding?.Table()?.GetSettingsFactory());
                 }
             }

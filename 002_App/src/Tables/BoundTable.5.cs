@@ -281,10 +281,10 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 			{
 				// With a paid license, the category named by Dj() is hidden and the planning,
 				// Gantt and target-report categories are added.
-				result.FindOrAdd(ResourceStrings.Dj()).SetVisible(false);
+				result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning_TableView).SetVisible(false);
 				TreeItem planningCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning);
 				TreeItem ganttCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning_GanttView);
-				TreeItem targetReportCategory = result.FindOrAdd(ResourceStrings.DL());
+				TreeItem targetReportCategory = result.FindOrAdd(ResourceStrings.Categoryname_OperationalPlanning_TargetReportView);
 				// The planning Visible option reads and writes the inverse of m(item); the same
 				// inverse drives the read-only state of the Editable, category-name and
 				// target-report options.
@@ -301,7 +301,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningGanttCategoryNameName(), ganttCategory, owner.GetModel().P(item), string.Empty, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningGanttCategoryNameDescription(), new DelegatedProperty<string>(GetLabel, SetLabel, (NameValidatorHandler<string>)null, (Func<string[]>)null, (Func<string>)null, GetOwnedForLabel, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				// SetHidden and SetLabel both call B(item, value), with a bool and a string
 				// overload.
-				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningTargetReportVisibleName(), targetReportCategory, owner.GetModel().n(item), false, PropertyGridFeel.none, ResourceStrings.aNZ(), new DelegatedProperty<bool>(GetHidden, SetHidden, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, GetNotMappedForHidden, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
+				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningTargetReportVisibleName(), targetReportCategory, owner.GetModel().n(item), false, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningTargetReportVisibleDescription(), new DelegatedProperty<bool>(GetHidden, SetHidden, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, GetNotMappedForHidden, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 			}
 			// The auto-set row reference option appears only for element and object reference
 			// columns.
@@ -461,7 +461,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 			TreeItemList result = item.GetGridPropertyItemList(properties, context);
 			if (itemState.IsPaidLicense())
 			{
-				TreeItem displayCategory = result.FindOrAdd(ResourceStrings.Dj());
+				TreeItem displayCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning_TableView);
 				displayCategory.SetVisible(false);
 				TreeItem planningCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning);
 				properties.Add(new TreeItem(ResourceStrings.TableStateOperationalPlanningDisplayNameName(), displayCategory, item.DisplayName, string.Empty, PropertyGridFeel.none, ResourceStrings.TableStateOperationalPlanningDisplayNameDescription(), new DelegatedProperty<string>(GetDisplayName, SetDisplayName, (NameValidatorHandler<string>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));

@@ -1172,7 +1172,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
         {
             if (this.expression != null)
             {
-                return (double) this.expression.GetExpressionValue(null, runSpace, null, Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, ((ElementRunSpace) runSpace).GetRunContext().GetExecutionContext(), true, new ThrowingReporter());
+                return (double) this.expression.GetExpressionValue(null, runSpace, null, Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, ((ElementRunSpace) runSpace).GetRunContext().UnitConversions(), true, new ThrowingReporter());
             }
             return 0d;
         }

@@ -82,7 +82,7 @@ namespace Tables
         {
             resourceId = StringExtensions.ApplyTransform(myFixedResourceOwner.HierarchicalName, smartObjIdMgr);
             resourceName = StringExtensions.ApplyTransform(((ElementRunSpace)myFixedResourceOwner).GetDisplayPath(), smartObjIdMgr);
-            displayCategory = ((myFixedResourceOwner.ElementDefinition as IExportContext2).GetCategoryFormatter()).FormatCategory(myFixedResourceOwner, myFixedResourceOwner.ParentRunSpace);
+            displayCategory = GetResourcePropertyText(myFixedResourceOwner, "DisplayCategory") ?? string.Empty;
             this.taskId = taskId;
             ownerId = StringExtensions.ApplyTransform(myMovableResource.HierarchicalName, smartObjIdMgr);
             ownerName = StringExtensions.ApplyTransform(((ElementRunSpace)myMovableResource).GetDisplayPath(), smartObjIdMgr);
@@ -143,7 +143,7 @@ namespace Tables
             includeInPlanResourceConstraints = true;
             // Plan resource constraints are included unless the resource's planning settings
             // exclude them.
-            if (!(myFixedResourceOwner.ElementDefinition as IExportContext2).GetPlanningSettings().IncludesResourceConstraints())
+            if (!IsTrueText(GetResourcePropertyText(myFixedResourceOwner, "IncludeInPlanResourceConstraints"), true))
                 includeInPlanResourceConstraints = false;
 
             // The resource's initial state is recorded at the start time.
@@ -627,7 +627,7 @@ namespace Tables
         public void RecordStateChange(ObjectRunSpace resource, DateTime time, bool force = false)
         {
             bool addEntry = true;
-            int stateValue = resource.ResourceState().GetStateValue();
+            int stateValue = resource.ResourceState().CurrentStateValue();
             // When the last entry starts at this same time, it is replaced with the current state.
             // If that makes it equal to the entry before it, it is removed so that consecutive
             // entries never repeat a value.
@@ -637,8 +637,8 @@ namespace Tables
                 StateDetail last = stateChanges[lastIndex];
                 if (last.StartTime == time)
                 {
-                    string state = resource.ResourceState().GetStateName();
-                    string autoState = resource.ResourceState().GetAutoStateSource().GetCurrentStateName();
+                    string state = resource.ResourceState().CurrentStateName();
+                    string autoState = resource.ResourceState().StateMachine().GetCurrentStateName();
                     stateChanges[lastIndex] = new StateDetail(state, autoState, stateValue, time);
                     addEntry = false;
                     if (stateChanges.Count > 1 && stateChanges[lastIndex - 1].StateValue == stateValue)
@@ -656,8 +656,8 @@ namespace Tables
                 // are contiguous.
                 if (stateChanges.Count > 0)
                     stateChanges[stateChanges.Count - 1].SetEndTime(time);
-                string state = resource.ResourceState().GetStateName();
-                string autoState = resource.ResourceState().GetAutoStateSource().GetCurrentStateName();
+                string state = resource.ResourceState().CurrentStateName();
+                string autoState = resource.ResourceState().StateMachine().GetCurrentStateName();
                 stateChanges.Add(new StateDetail(state, autoState, stateValue, time));
             }
         }
@@ -981,7 +981,7 @@ namespace Tables
                 foreach (TableReference row in tableRows)
                 {
                     row.AsTable().GetTableInfo().BuildPropertyItems(returnList, propertyBagDefinition, row.Count(), OwnerName, 
-                        specificCommitGroup ? TableBinder.ValueKind.OnEntry : TableBinder.ValueKind.OnExit, ref sortOrder);
+                        specificCommitGroup ? TableBinder.ValueKind.Interactive : TableBinder.ValueKind.Plan, ref sortOrder);
                 }
             }
             if (propertyBagDefinition is Storage.ObjectDefinition objectDefinition)
@@ -996,7 +996,7 @@ namespace Tables
                         if (tableRows == null || !tableRows.Contains(row))
                         {
                             row.AsTable().GetTableInfo().BuildPropertyItems(returnList, propertyBagDefinition, row.Count(), ResourceName,
-                                specificCommitGroup ? TableBinder.ValueKind.OnEntry : TableBinder.ValueKind.OnExit, ref sortOrder);
+                                specificCommitGroup ? TableBinder.ValueKind.Interactive : TableBinder.ValueKind.Plan, ref sortOrder);
                         }
                     }
                 }
@@ -1338,15 +1338,40 @@ namespace Tables
         }
 
 
+        /// <summary>
+        /// The text of a property of the resource object (a reference to a property of the
+        /// object that contains it is followed); null when the object has no such property.
+        /// </summary>
+        private static string GetResourcePropertyText(ObjectRunSpace resource, string propertyName)
+        {
+            PropertyInstance property = (resource.ElementDefinition as IExportContext2)?.PropertyValues?.A(propertyName, true);
+            return property?.GetExpressionText(null, resource.ParentRunSpace);
+        }
+
+        /// <summary>
+        /// A boolean property's text: "False" (any case) or a zero number is false, "True" or any
+        /// other number true; empty or other text gives the default.
+        /// </summary>
+        private static bool IsTrueText(string text, bool defaultValue)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+                return defaultValue;
+            if (bool.TryParse(text.Trim(), out bool flag))
+                return flag;
+            if (double.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out double number))
+                return number != 0.0;
+            return defaultValue;
+        }
+
         #region IGridObject implementation
         public string GetGridObjectClassName()
         {
-            return string.Format(ResourceStrings.Concept_ResourceClassNameFormat(), OwnerName, ResourceName);
+            return string.Format(ResourceStrings.ResourceUsageRecord_InstanceNameFormat, OwnerName, ResourceName);
         }
 
         public string GetGridObjectDescription()
         {
-            return ResourceStrings.Concept_ResourceClassDescription();
+            return ResourceStrings.ResourceUsageRecord_ClassDescription;
         }
 
         public string GetGridObjectInstanceName()

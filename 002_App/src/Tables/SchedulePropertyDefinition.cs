@@ -51,8 +51,8 @@ namespace Tables
                 ScheduleTypeValueHolder = value;
                 // Every set, including one from reading XML through SetScheduleType, updates
                 // property groups and raises a change named "TypeOfSchedule".
-                PropertyGroups.a(this);
-                this.A("TypeOfSchedule", null);
+                Group?.K();
+                this.Changed("TypeOfSchedule", null);
             }
         }
 
@@ -137,9 +137,8 @@ namespace Tables
                 AutoCompleteChoice choice = new AutoCompleteChoice(
                     DateTimeCompletion.Instance.Keyword,
                     AutoCompleteChoiceType.Keyword,
-                    Dorvetec.AutoCompleteChoiceCategory.TableReference,
-                    DateTimeCompletion.Instance.Description,
-                    null);
+                    helpText: DateTimeCompletion.Instance.Description,
+                    insertText: null);
                 choice.SetMarked(true);
                 y.Add(choice);
             }

@@ -63,7 +63,7 @@ class TableDefinition : ObjectDefinition
     {
         // Only the repeating local list maps to the column definitions; every other class is
         // resolved by the base.
-        if( propertyGroupClass == PropertyGroupClass.RepeatingLocalPropertyList )
+        if( propertyGroupClass == PropertyGroupClass.DataSet )
             return ((RepeatingPropertyDefinition)this.GetRootPropertyGroup()[0]).Definitions; 
         else
             return base.GetPropertyGroupDefinition( propertyGroupClass );

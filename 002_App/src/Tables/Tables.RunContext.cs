@@ -167,7 +167,7 @@ namespace Tables
         /// </summary>
         public void Dispose()
         {
-            this.modelRun.aO().Return(this);
+            this.modelRun.GetRunSpacePool().Return(this);
         }
     }
 }

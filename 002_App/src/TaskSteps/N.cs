@@ -142,7 +142,7 @@ namespace TaskSteps
             bool missing = scope is null || target is null;
             if (missing)
             {
-                StepCompletion.Complete(token, false);
+                PrimaryExit.Execute(token, false);
             }
             else
             {
@@ -169,7 +169,7 @@ namespace TaskSteps
                 bool blocks = waitAction == Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.Block;
                 if (blocks)
                 {
-                    StepCompletion.Complete(token, false);
+                    PrimaryExit.Execute(token, false);
                 }
             }
         }
@@ -578,7 +578,7 @@ namespace TaskSteps
 
             // Every stipulation type, skipped or not, completes the token. A skipped stipulation
             // is visible only in the trace.
-            StepCompletion.Complete(token, false);
+            PrimaryExit.Execute(token, false);
         }
     }
 }

@@ -53,7 +53,7 @@ namespace Textures
         {
             // Both subscriptions are made before populationData is assigned. The handlers must not
             // read the pool during construction.
-            GetRunContext().AddSubscription(new RuleVisitor(OnStateChanged), null);
+            GetDesiredSpeedState().AddSubscription(new RuleVisitor(OnStateChanged), null);
 
             ShouldReportStatistics().AddSubscription(new RuleVisitor(OnMovementStateChanged), null);
 
@@ -79,7 +79,7 @@ namespace Textures
             return (KinematicState)base.StateRunSpaces[5];
         }
 
-        public DoubleState GetRunContext()
+        public DoubleState GetDesiredSpeedState()
         {
             return (DoubleState)base.StateRunSpaces[6];
         }
@@ -563,7 +563,7 @@ namespace Textures
             // This would result in a possible logic issue where the entity is considered to be moving, but its desired velocity is 0 (so it never moves).
             // This would only be a 1 time occurrence for each new agent created, as destinations within model that modify desired speed occur after this point.
             // We use SetDesiredVelocityWithoutStateUpdate here to avoid sending extra movement state information into log when an agent is first created.
-            ShouldReportStatistics().SetDesiredVelocityWithoutStateUpdate(GetRunContext().GetValue());
+            ShouldReportStatistics().SetDesiredVelocityWithoutStateUpdate(GetDesiredSpeedState().GetValue());
         }
 
         protected virtual void OnMovementStateChanged(StateInstance state)
@@ -1273,7 +1273,7 @@ namespace LogExpressions
 
         public FacilityDirection UnitDirection => (FacilityDirection)agent.ShouldReportStatistics().GetUnitDirection();
 
-        public double DesiredVelocity => agent.GetRunContext().GetValue();
+        public double DesiredVelocity => agent.GetDesiredSpeedState().GetValue();
     }
 
 

@@ -157,12 +157,12 @@ namespace Textures
 				{
 					using (global::DorvetecTypes.IMaterial material = node.ParentGroup.CreateTexturedMaterial(TextureSource.FromPath(textures[0].FileName, linearColorSpace)))
 					{
-						node.ChildrenCollection.A(global::EvlaRex.SkyType.StaticNoFloor);
-						node.ChildrenCollection.A(material);
+						node.ChildrenCollection.SetSkyType(global::EvlaRex.SkyType.StaticNoFloor);
+						node.ChildrenCollection.SetSkyMaterial(material);
 						Image result = node.RenderThumbnail(width, height);
 						// Clearing the material before the using block disposes it keeps the node
 						// from holding a disposed material.
-						node.ChildrenCollection.A((global::DorvetecTypes.IMaterial)null);
+						node.ChildrenCollection.SetSkyMaterial((global::DorvetecTypes.IMaterial)null);
 						return result;
 					}
 				}

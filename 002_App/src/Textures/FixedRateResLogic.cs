@@ -142,7 +142,7 @@ namespace Textures
 
     // The implicit base class is where our properties come from by default when
     // we don't explicitly inherit the base class.
-    protected override Storage.ObjectDefinition ImplicitBaseClassCore { get { return Storage.ObjectDefinition.a(Context); } }
+    protected override Storage.ObjectDefinition ImplicitBaseClassCore { get { return Storage.ObjectDefinition.GetDefinition(Context); } }
 
     public override Storage.ObjectDefinition CreateNewBaseClassDefinition() { return CreateFromContext(Context); }
     public static FixedObjectDefinition CreateFromContext(ServiceContainer appContext) { return new FixedObjectDefinition(null, appContext); }
@@ -499,8 +499,8 @@ namespace Textures
           var q = ((ElementRunSpace)token).GetRunContext().GetEventPool().Rent();
           q.SetCallback(new TableRowHandler(ExecuteBreakpoint));
           q.SetPayload(new ExecutionContext() { Token = token, Breakpoint2 = breakpoint });
-          token.GetModelContext().c(q);
-          token.A(q);
+          token.GetModelContext().ScheduleImmediate(q);
+          token.AddEvent(q);
         }, breakpoint))
           return false;
         return true;
@@ -511,7 +511,7 @@ namespace Textures
     private void ExecuteBreakpoint(CalendarEvent calendarEvent)
     {
       var context = (ExecutionContext)calendarEvent.Payload();
-      context.Token.a(calendarEvent);
+      context.Token.RemoveEvent(calendarEvent);
       // The breakpoint is held in an enabled scope while the token resumes.
       using (new EnabledScope(context.Breakpoint2))
       {
@@ -563,7 +563,7 @@ namespace Textures
         // Negative times are reported as an error but still returned.
         if (t < 0)
         {
-          ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(t, UnitType.Time).ToString(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(UnitType.Time) + " ", this.instance.GetSetupTimeExpression().GetHierarchicalName()));
+          ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(t, UnitType.Time).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName(UnitType.Time) + " ", this.instance.GetSetupTimeExpression().GetHierarchicalName()));
         }
         return t;
       }
@@ -576,7 +576,7 @@ namespace Textures
         var t = (double)this.instance.GetOperationTimeExpression().A(q, q.ParentRunSpace, true);
         if (t < 0)
         {
-          ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(t, UnitType.Time).ToString(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(UnitType.Time) + " ", this.instance.GetOperationTimeExpression().GetHierarchicalName()));
+          ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(t, UnitType.Time).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName(UnitType.Time) + " ", this.instance.GetOperationTimeExpression().GetHierarchicalName()));
         }
         return t;
       }

@@ -58,7 +58,7 @@ namespace Textures
 			pD.Description = ResourceStrings.AgentInitialDesiredSpeedDescription();
 			pD.CategoryName = ResourceStrings.CategoryName_TravelLogic;
 			pD.DefaultString = "2.0";
-			pD.E(false);
+			pD.RequiredValue = false;
 			pD.SetUnitType(NumericProperty.NumericPropertyUnitType.TravelRate);
 			pD.SetDefaultUnitSubType(1);
 			NumericProperty ts = new NumericProperty("InitialNumberInSystem", NumericDataType.Integer);
@@ -66,7 +66,7 @@ namespace Textures
 			ts.Description = ResourceStrings.AgentInitialNumberInSystemDescription();
 			ts.CategoryName = ResourceStrings.CategoryName_Population;
 			ts.DefaultString = "0";
-			ts.E(false);
+			ts.RequiredValue = false;
 			// Persisted under this name; older files use "MaximumNumberInSystem", which
 			// GetPropertyForLoad maps onto this property.
 			NumericProperty ts2 = new NumericProperty("MaximumNumberInSystemLimit", NumericDataType.Integer);
@@ -74,13 +74,13 @@ namespace Textures
 			ts2.Description = ResourceStrings.AgentMaximumNumberInSystemLimitDescription();
 			ts2.CategoryName = ResourceStrings.CategoryName_Population;
 			ts2.DefaultString = "2500";
-			ts2.E(false);
+			ts2.RequiredValue = false;
 			BooleanPropertyDefinition wI = new BooleanPropertyDefinition("Destroyable");
 			wI.DisplayName = ResourceStrings.AgentDestroyableDisplayName();
 			wI.Description = ResourceStrings.AgentDestroyableDescription();
 			wI.CategoryName = ResourceStrings.CategoryName_Population;
 			wI.DefaultString = "True";
-			wI.E(false);
+			wI.RequiredValue = false;
 			// The order of these four additions must match the order in which
 			// ElementBase.BindPropertyInstanceReferences reads them back by index.
 			GetRootPropertyGroup().Add(pD);
@@ -147,7 +147,7 @@ namespace Textures
 		{
 		}
 
-		protected override Storage.ObjectDefinition ImplicitBaseClassCore => ObjectDefinition.a(eju);
+		protected override Storage.ObjectDefinition ImplicitBaseClassCore => ObjectDefinition.GetDefinition(Context);
 
 		public override ObjectInstance CreateInstance(string instanceName)
 		{
@@ -575,7 +575,7 @@ namespace Textures
 			// depending on the run-context flag.
 			if (xw.GetDisplayPath().Agents.Count < num || num < 1)
 			{
-				if (((ElementRunSpace)xw).GetRunContext().bE())
+				if (((ElementRunSpace)xw).GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
 				{
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "Population.ItemAtIndex"));
 				}
@@ -724,13 +724,13 @@ namespace Textures
 		public static double GetStockRequirementCount(ElementRunSpace _, ExecutionContext context)
 		{
 			// The table row is reported 1-based, one more than the value stored internally.
-			return ((PopulationAgent)(object)_).tableRowReferences.c() + 1;
+			return ((PopulationAgent)(object)_).tableRowReferences.LastCount() + 1;
 		}
 
 		[DeprecatedElementFunction("TableRowCount")]
 		public static double GetFirstStockRequirement(ElementRunSpace _, ExecutionContext context)
 		{
-			return ((PopulationAgent)(object)_).tableRowReferences.D();
+			return ((PopulationAgent)(object)_).tableRowReferences.LastSize();
 		}
 
 		protected override void WriteAttributesToXml(System.Xml.XmlWriter writer, ItemsDocumentWriter context)

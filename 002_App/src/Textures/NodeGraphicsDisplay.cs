@@ -235,7 +235,7 @@ namespace Textures
                 TransferNode transferNode = this.GetRunSpace(runSpace) as TransferNode;
                 // Queued entities are placed only when the owner shows a queue and the element has
                 // an owner definition.
-                if (this.owner.ShowsQueue() && this.owner.GetElement().OwnerDefinition != null)
+                if (this.owner.ShowsQueue() && this.owner.GetElement().Parent != null)
                 {
                     VolumeWeightRunSpace volumeWeight = transferNode?.ShouldReportStatistics().GetQueueSpace();
                     if (volumeWeight != null)

@@ -77,7 +77,7 @@ namespace Textures
             get
             {
                 // The negated offset moves children back into the symbol's local origin.
-                return -PointFormatter.ToVector(this.owner.Ch().dpV);
+                return -PointFormatter.ToVector(this.owner.GetElement().Location);
             }
         }
 
@@ -194,7 +194,7 @@ namespace Textures
                 List<Vector3> list2 = new List<Vector3>(list.Count);
                 foreach (LocationData bb in list)
                 {
-                    list2.Add(bb.B());
+                    list2.Add(bb.ToVector3());
                 }
                 return list2;
             }

@@ -174,9 +174,9 @@ namespace Textures
             // Each attribute is applied only if present; absent ones keep their defaults.
             XmlFormatter.ReadBoolAttribute(reader, "Color", this.ApplyFillColor);
             XmlFormatter.ReadBoolAttribute(reader, "LineColor", this.ApplyLineColor);
-            XmlFormatter.ReadBoolAttribute(reader, "LineWidth", this.ApplyLineWidth);
+            XmlFormatter.ReadBoolAttribute(reader, "LineWidth", new Action<double>(this.ApplyLineWidth));
             XmlFormatter.ReadBoolAttribute<LineStyle>(reader, "LineStyle", this.ApplyLineStyle);
-            XmlFormatter.ReadBoolAttribute(reader, "YHeight", this.ApplyHeight);
+            XmlFormatter.ReadBoolAttribute(reader, "YHeight", new Action<double>(this.ApplyHeight));
             XmlFormatter.ReadBoolAttribute(reader, "TileTexture", this.ApplyTileTexture);
         }
 

@@ -215,7 +215,7 @@ namespace UnitProperties
 
         private string[] GetUnitChoices()
         {
-            return UnitConversions.UnitNames(UnitType, GetOwner().Eb(), UnitConversions.UnitNameStyle.Default);
+            return UnitConversions.UnitNames(UnitType, GetOwner().GetCurrencySettings(), UnitConversions.UnitNameStyle.Default);
         }
 
         private bool HasUnitType()

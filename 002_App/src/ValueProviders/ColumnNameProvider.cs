@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AllocationModel;
 using ModelElements;
 using Properties2;
@@ -42,11 +43,11 @@ namespace ValueProviders
             toolTables.Sort();
             allValues.AddRange(toolTables);
 
-            List<string> toolTablesWithUnits = new List<string>(definition.A(q => q is TableDefinition2));
+            List<string> toolTablesWithUnits = new List<string>(definition.GetRootPropertyGroup().GetPropertyList().Where(q => q is TableDefinition2).Select(q => q.Name));
             toolTablesWithUnits.Sort();
             allValues.AddRange(toolTablesWithUnits);
 
-            List<string> toolTablesWithUnitsAndIndex = new List<string>(definition.A(q => q is SequencePropertyDefinition));
+            List<string> toolTablesWithUnitsAndIndex = new List<string>(definition.GetRootPropertyGroup().GetPropertyList().Where(q => q is SequencePropertyDefinition).Select(q => q.Name));
             toolTablesWithUnitsAndIndex.Sort();
             allValues.AddRange(toolTablesWithUnitsAndIndex);
 

@@ -79,7 +79,7 @@ internal class ParentObjectReference : Operation {
         get
         {
             // The scope is looked up from the hosting services on every read; it is not cached.
-            return Operand.FromSource((ElementDefinition)ObjectDefinition.a(services));
+            return Operand.FromSource((ElementDefinition)ObjectDefinition.GetDefinition(services));
         }
     }
 

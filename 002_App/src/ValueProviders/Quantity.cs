@@ -52,7 +52,7 @@ class Quantity : CostValues {
 
                 projected.Advance(0, now);
                 projected.ShiftSegment(StoredValue.GetSlope(), now);
-                return projected.TimeToCross(threshold, direction, Owner.r().d());
+                return projected.TimeToCross(threshold, direction, Owner.GetModelContext().CurrentHours());
             }
         }
 
@@ -86,7 +86,7 @@ class Quantity : CostValues {
     protected override void NotifyRunSpaceSubscribersOfChangeCore(StateInstance.ChangeKind kind, int index, StateInstance.NotificationScope scope) {
         // The cast expects the owner to be a TravelingEntity; any other owner throws.
         if (kind == 0) {
-            (((object)GetRunSpace()! as TravelingEntity)!).A(this, index);
+            (((object)GetRunSpace()! as TravelingEntity)!).OnContentStateChanged(this, index);
         }
         base.NotifyRunSpaceSubscribersOfChangeCore(kind, index, scope);
     }

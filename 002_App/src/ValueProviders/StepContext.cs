@@ -40,14 +40,14 @@ namespace ValueProviders {
         protected override void CalendarEventScheduled(CalendarEvent calendarEvent) {
             base.CalendarEventScheduled(calendarEvent);
             calendarEventPending = true;
-            base.GetIntelligentObject().A(calendarEvent);
+            base.GetIntelligentObject().AddEvent(calendarEvent);
         }
 
         /// <summary>
         /// A set ExecutingHook supplies the scope around the event instead of the base behaviour.
         /// </summary>
         protected override IDisposable? CalendarEventExecuting(CalendarEvent calendarEvent) {
-            base.GetIntelligentObject().a(calendarEvent);
+            base.GetIntelligentObject().RemoveEvent(calendarEvent);
             calendarEventPending = false;
             if (ExecutingHook() is not null) {
                 return ExecutingHook()!();
@@ -78,8 +78,8 @@ namespace ValueProviders {
         /// unchanged.
         /// </summary>
         public double ReturnValue {
-            get => base.GetIntelligentObject().RowReferences().N();
-            set => base.GetIntelligentObject().RowReferences().a(value);
+            get => base.GetIntelligentObject().RowReferences().GetValue();
+            set => base.GetIntelligentObject().RowReferences().SetValue(value);
         }
     }
 }

@@ -177,7 +177,7 @@ namespace ValueProviders
         // Without the run flag, the owner is used only if it matches; a non-matching owner falls
         // through to the node itself. With the flag, the owner always replaces the node, and a
         // missing owner is reported.
-        if (run == null || !run.bb())
+        if (run == null || !run.EnsureForeignNodesCastToNonNodeTypesAreAssociatedNodes())
         {
           if (transferNode.IsLogResourceUsage() != null && DefinitionMatcher.IsDefinitionMatchWithReport((ElementRunSpace) transferNode.IsLogResourceUsage().GetContext(), (ElementDefinition) this.objectDefinition, false, ref requiredTypes))
           {
@@ -656,7 +656,7 @@ namespace ValueProviders
       if (run == null)
         errorReporter.ReportError(ResourceStrings.ErrorInvalidScheduleReference(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
       // Executes even when run is null, right after that case was reported.
-      TaskSchedule schedule = run.aN().a(this.calendar);
+      TaskSchedule schedule = run.GetTaskScheduleFactory().a(this.calendar);
       valueStack[resultIndex] = new ExpressionValue(schedule);
       return Token2.Zero;
     }

@@ -487,14 +487,14 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 			{
 				if (valueExpression.ExpressionObject != null)
 				{
-					using RunContext context = ((ElementRunSpace)runSpace).GetRunContext().CreateRunContext().Initialize(runSpace, null, runSpace, boundTable, runSpace, rowIndex);
+					using RunContext context = ((ElementRunSpace)runSpace).GetRunContext().GetRunSpacePool().Rent(runSpace, null, runSpace, boundTable, runSpace, rowIndex);
 					// The reporter throws on the first expression error, which sends control to
 					// the catch below instead of yielding a partial result.
 					IErrorReporter reporter = new ThrowingReporter();
 					// The status starts as the within-bounds text and stays there unless one of
 					// the checks below replaces it.
 					string text = GetWithinBoundsText();
-					ExpressionValue value = valueExpression.ExpressionObject.GetExpressionValue(context, runSpace, null, GetUnitType(), valueExpression.GetUnitCode(), ((ElementRunSpace)runSpace).GetRunContext().GetExpressionSettings(), ((ElementRunSpace)runSpace).GetRunContext().GetExpressionCache(), reporter);
+					ExpressionValue value = valueExpression.ExpressionObject.GetExpressionValue(context, runSpace, null, GetUnitType(), valueExpression.GetUnitCode(), ((ElementRunSpace)runSpace).GetRunContext().UnitConversions(), true, reporter);
 					BoundsType result = BoundsType.WithinBounds;
 					double upper = double.NaN;
 					double lower = double.NaN;
@@ -521,7 +521,7 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 						// A bound with no expression is never evaluated and is returned as NaN.
 						if (upperBoundExpression.ExpressionObject != null)
 						{
-							upper = (double)upperBoundExpression.ExpressionObject.GetExpressionValue(context, runSpace, null, GetUnitType(), upperBoundExpression.GetUnitCode(), ((ElementRunSpace)runSpace).GetRunContext().GetExpressionSettings(), ((ElementRunSpace)runSpace).GetRunContext().GetExpressionCache(), reporter);
+							upper = (double)upperBoundExpression.ExpressionObject.GetExpressionValue(context, runSpace, null, GetUnitType(), upperBoundExpression.GetUnitCode(), ((ElementRunSpace)runSpace).GetRunContext().UnitConversions(), true, reporter);
 							// The comparison is strict, so a value equal to a bound still counts
 							// as within bounds.
 							if (value > (ExpressionValue)upper)
@@ -535,7 +535,7 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 						// 10, upper 5, value 12 gives AboveBounds first and then BelowBounds.
 						if (lowerBoundExpression.ExpressionObject != null)
 						{
-							lower = (double)lowerBoundExpression.ExpressionObject.GetExpressionValue(context, runSpace, null, GetUnitType(), lowerBoundExpression.GetUnitCode(), ((ElementRunSpace)runSpace).GetRunContext().GetExpressionSettings(), ((ElementRunSpace)runSpace).GetRunContext().GetExpressionCache(), reporter);
+							lower = (double)lowerBoundExpression.ExpressionObject.GetExpressionValue(context, runSpace, null, GetUnitType(), lowerBoundExpression.GetUnitCode(), ((ElementRunSpace)runSpace).GetRunContext().UnitConversions(), true, reporter);
 							if (value < (ExpressionValue)lower)
 							{
 								text = GetBelowLowerBoundText();

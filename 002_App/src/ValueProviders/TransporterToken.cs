@@ -71,7 +71,7 @@ namespace ValueProviders
 		/// </summary>
 		public void ReturnToPool()
 		{
-			_samplePath.ak().Return(this);
+			_samplePath.GetTokenPool().Return(this);
 		}
 
 		internal void Reset()

@@ -47,7 +47,7 @@ namespace ValueProviders
             // reference.
             return ModelHelpers.Token2.Zero;
          }
-         int rowListCount = tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
+         int rowListCount = tableInfo.GetTable().LocateRow(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
 
          // Bounds are converted from base units and floored, so 3.9 becomes row 3; anything below
          // 1 or past the row count is reported and aborts.

@@ -53,7 +53,7 @@ namespace ValueProviders
                   return ModelHelpers.Token2.Zero;
                }
                
-               int index = tableReference.Group.GetCurrentRowIndex(objectRunSpace, tokenRunSpace, tableElementRunSpace, udm);
+               int index = tableReference.Group.GetIntervalIndex(objectRunSpace, tokenRunSpace, tableElementRunSpace, udm);
 
                // During placement or selection only, a missing current row (-1) counts as the
                // first row.

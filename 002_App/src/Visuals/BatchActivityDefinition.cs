@@ -237,7 +237,7 @@ namespace Visuals
 				// Activities are numbered from 1 in the batch's activity list, so the estimator
 				// receives i = index + 1 as both bounds.
 				int i = activity.GetBatch().GetActivities().IndexOf(activity) + 1;
-				return activity.GetBatch().GetMakespanEstimator().A(requestedEntity, false, i, i);
+				return activity.GetBatch().GetMakespanEstimator().ComputeDurationRange(requestedEntity, false, i, i);
 			}
 			return double.NaN;
 		}
@@ -250,27 +250,27 @@ namespace Visuals
 			global::Nodes.TravelingEntity requestedEntity = arguments[0].GetElement() as global::Nodes.TravelingEntity;
 			if (requestedEntity != null && activity.GetBatch() != null)
 			{
-				using (global::Tables.PooledRunSpace execution = activity.GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)requestedEntity, (global::LogExpressions.ElementRunSpace)activity.ParentRunSpace, activity.ParentRunSpace, null))
+				using (global::DataTable2.PooledRunSpace execution = activity.GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)requestedEntity, (global::LogExpressions.ElementRunSpace)activity.ParentRunSpace, activity.ParentRunSpace, null))
 				{
 					int num = activity.GetBatch().GetActivities().IndexOf(activity) + 1;
 					double num2;
 					global::AllocationModel.RunSegment itemToProcess;
 					// If the entity is already in this batch, its own progress is used. If it is
 					// already at this activity, the stored batch count is returned directly.
-					if (requestedEntity.ax() != null && requestedEntity.ax().b() == activity.GetBatch())
+					if (requestedEntity.GetTravelerState() != null && requestedEntity.GetTravelerState().GetRunContext() == activity.GetBatch())
 					{
-						itemToProcess = requestedEntity.ax().A(num);
-						if (requestedEntity.ax().e() == num)
+						itemToProcess = requestedEntity.GetTravelerState().GetSegment(num);
+						if (requestedEntity.GetTravelerState().GetActiveSegment() == num)
 						{
 							return itemToProcess.GetBatchCount();
 						}
-						num2 = requestedEntity.ax().D();
+						num2 = requestedEntity.GetTravelerState().GetInitialIndex();
 					}
 					else
 					{
 						// For an entity not in this batch, both the segment and the quantity come
 						// from the batch's estimator.
-						itemToProcess = activity.GetBatch().GetMakespanEstimator().A(num);
+						itemToProcess = activity.GetBatch().GetMakespanEstimator().GetSegment(num);
 						num2 = activity.GetBatch().EstimateMakespan(execution, true);
 					}
 					double num3 = activity.ResolveBatchSize(execution, itemToProcess, true);
@@ -297,10 +297,10 @@ namespace Visuals
 				int i = activity.GetBatch().GetActivities().IndexOf(activity) + 1;
 				// Returns a value only while the entity is actually at this activity. Otherwise
 				// the result is NaN.
-				if (requestedEntity.ax() != null && requestedEntity.ax().b() == activity.GetBatch() &&
-					requestedEntity.ax().e() == i)
+				if (requestedEntity.GetTravelerState() != null && requestedEntity.GetTravelerState().GetRunContext() == activity.GetBatch() &&
+					requestedEntity.GetTravelerState().GetActiveSegment() == i)
 				{
-					return requestedEntity.ax().A(i).ComputeValue();
+					return requestedEntity.GetTravelerState().GetSegment(i).ComputeValue();
 				}
 			}
 			return double.NaN;
@@ -325,20 +325,20 @@ namespace Visuals
 				int i = activity.GetBatch().GetActivities().IndexOf(activity) + 1;
 				// Uses the entity's current value when it is at this activity, the entity's own
 				// estimate when it is elsewhere in the batch, and the batch estimator otherwise.
-				if (requestedEntity.ax() != null && requestedEntity.ax().b() == activity.GetBatch())
+				if (requestedEntity.GetTravelerState() != null && requestedEntity.GetTravelerState().GetRunContext() == activity.GetBatch())
 				{
-					if (requestedEntity.ax().e() == i)
+					if (requestedEntity.GetTravelerState().GetActiveSegment() == i)
 					{
-						return requestedEntity.ax().A(i).ComputeValue();
+						return requestedEntity.GetTravelerState().GetSegment(i).ComputeValue();
 					}
 					else
 					{
-						return requestedEntity.ax().A(requestedEntity, false, i, i);
+						return requestedEntity.GetTravelerState().ComputeDurationRange(requestedEntity, false, i, i);
 					}
 				}
 				else
 				{
-					return activity.GetBatch().GetMakespanEstimator().A(requestedEntity, false, i, i);
+					return activity.GetBatch().GetMakespanEstimator().ComputeDurationRange(requestedEntity, false, i, i);
 				}
 			}
 			return double.NaN;

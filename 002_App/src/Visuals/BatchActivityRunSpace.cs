@@ -33,7 +33,7 @@ namespace Visuals
 		{
 			if (chargesResourceUsageCost)
 			{
-				using (PooledRunSpace contextExecution = GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (global::LogExpressions.ElementRunSpace)ParentRunSpace, ParentRunSpace, (global::Descriptors.RunSpaceTableCache)null))
+				using (global::DataTable2.PooledRunSpace contextExecution = GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (global::LogExpressions.ElementRunSpace)ParentRunSpace, ParentRunSpace, (global::Descriptors.RunSpaceTableCache)null))
 				{
 					var ab = (double)element.GetResourceUsageCostRate().F(contextExecution, ParentRunSpace);
 					// A negative rate is reported but still returned.
@@ -72,10 +72,10 @@ namespace Visuals
 			if (element.GetBatchSize().A(execution, ParentRunSpace) != 0)
 				return (int)Math.Floor((double)element.GetBatchSize().A(execution, ParentRunSpace, useNotExceed));
 
-			if (itemToProcess.GetTracker().H())
-				return itemToProcess.GetTracker().D();
+			if (itemToProcess.GetTracker().IsStarted())
+				return itemToProcess.GetTracker().GetInitialIndex();
 
-			return itemToProcess.GetTracker().b().A(execution, true);
+			return itemToProcess.GetTracker().GetRunContext().EstimateMakespan(execution, true);
 		}
 
 		public double GetCurrentDuration()

@@ -31,7 +31,7 @@ namespace Visuals
             runSpace = runSpace.ParentRunSpace ?? runSpace;
             // The trailing null is passed through unchanged; the result is the number of rows in
             // the repeat group.
-            return repeatGroup.A(context, runSpace, null); // returns row count.
+            return repeatGroup.GetRowCount(context, runSpace, null); // returns row count.
         }
 
         protected override int ColumnCount()
@@ -54,7 +54,7 @@ namespace Visuals
             // caller can resolve it later.
             Localization.ResolvedReference reference = new Localization.ResolvedReference(null, repeatingProperty, runSpace, null);
             // this is just a query by row, so we'll return the whole row
-            return new Expressions2.ExpressionValue(new Localization.Ch(rowNumber, sheet, false, reference));
+            return new Expressions2.ExpressionValue(new Localization.ExpressionRowSetRowReference(rowNumber, sheet, false, reference));
         }
 
         protected override Expressions2.ExpressionValue DoExplicitRowAndColumnReference(Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace callerRunSpace, int rowNumber, int sheet, int column, Calendars.ExecutionContext context, Storage.ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace tokenRunSpace, bool reviewing, Properties.IErrorReporter errorReporter)
@@ -65,7 +65,7 @@ namespace Visuals
             runSpace = runSpace.ParentRunSpace ?? runSpace;
             // Row numbers arrive 1-based from the expression and the repeat group expects 0-based,
             // so row 1 becomes index 0.
-            using (var scope = repeatGroup.A(rowNumber - 1, context, runSpace, null, Descriptors.StatisticsOption.Option0))
+            using (var scope = repeatGroup.CreateRowScope(rowNumber - 1, context, runSpace, null, Descriptors.StatisticsOption.Option0))
             {
                 var primaryKeyColumns = repeatingProperty.Definitions;
                 // Columns are 1-based in expressions; column 3 becomes index 2 here.
@@ -144,7 +144,7 @@ namespace Visuals
         {
             // this is just a query by row, so we'll return the whole row
             var ch = new Localization.ResolvedReference(table, null, runSpace, candidateKeyword != null ? callerRunSpace : null);
-            return new Expressions2.ExpressionValue(new Localization.Ch(rowNumber, sheetID, false, ch));
+            return new Expressions2.ExpressionValue(new Localization.ExpressionRowSetRowReference(rowNumber, sheetID, false, ch));
         }
 
         protected override Expressions2.ExpressionValue DoExplicitRowAndColumnReference(Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace callerRunSpace, int rowNumber, int sheetID, int column, Calendars.ExecutionContext context, Storage.ObjectRunSpace objectRunSpace, LogExpressions.ElementRunSpace tokenRunSpace, bool reviewing, Properties.IErrorReporter errorReporter)
@@ -152,7 +152,7 @@ namespace Visuals
             // The reference is built the same way as the row-only form, so a cell read sees the
             // same row set.
             var ch = new Localization.ResolvedReference(table, null, runSpace, candidateKeyword != null ? callerRunSpace : null);
-            var rowRef = new Localization.Ch(rowNumber, sheetID, false, ch);
+            var rowRef = new Localization.ExpressionRowSetRowReference(rowNumber, sheetID, false, ch);
             // Expression columns are 1-based; column 1 becomes index 0.
             var zeroColumn = column - 1;
             // Indexes below the property column count read a property cell of the resolved row.

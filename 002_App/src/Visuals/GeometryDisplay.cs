@@ -509,7 +509,7 @@ namespace Visuals
             {
                 // The handles are created on first use. Resizing is uniform, so any handle changes
                 // the single scale factor.
-                handles = new Decorations.RectangleHandles(this, Decorations.RectangleHandles.ResizeMode.Uniform, Decorations.RectangleHandles.AnchorMode.Moving);
+                handles = new Decorations.RectangleHandles(this, Decorations.RectangleHandles.ResizeMode.Proportional, Decorations.RectangleHandles.AnchorMode.Moving);
             }
             return handles;
         }

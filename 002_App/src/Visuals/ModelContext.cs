@@ -62,7 +62,7 @@ namespace Visuals
             return session ?? definition?.Coordinator;
         }
 
-        public override bool IsAssociatedWith(ObjectDefinition other)
+        public override bool IsAssociatedWith(Bindings.ObjectDefinition other)
         {
             return other != null && ReferenceEquals(other, definition) || base.IsAssociatedWith(other);
         }

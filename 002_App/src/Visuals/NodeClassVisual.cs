@@ -96,7 +96,7 @@ namespace Visuals
         public void Delete(ChangeTracker context)
         {
             // Deleting removes the node from its owner definition.
-            this.node.OwnerDefinition.RemoveNode2(this.node);
+            this.node.Parent.RemoveNode2(this.node);
         }
 
         public List<IRenderableItem> Handles
@@ -330,7 +330,7 @@ namespace Visuals
                 // A symbol display is created only once the node class has at least one symbol.
                 if (this.symbolDisplay == null && nodeProvider?.GetSymbols().Count > 0)
                 {
-                    this.symbolDisplay = new SymbolInstance.SymbolDisplay(new ChildDisplayDataProvider(this.owner), host, context, VisualAlignment.Alignment1, Vector3.ZERO, null);
+                    this.symbolDisplay = new SymbolInstance.SymbolDisplayGroup(new ChildDisplayDataProvider(this.owner), host, context, VisualAlignment.Alignment1, Vector3.ZERO, null);
                 }
                 this.symbolDisplay?.UpdateGraphics(reason, host, context, scale, group, runSpace, contextStack);
             }

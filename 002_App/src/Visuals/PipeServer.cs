@@ -10,19 +10,22 @@ internal class PipeServer : Experimentation.StreamMessageTransport, IDisposable
     private readonly string pipePath;
     private readonly FileStream readFileStream;
     private readonly FileStream writeFileStream;
+    // Opens the pipe and owns its handle while the server lives (File.OpenHandle is not in Mono).
+    private readonly FileStream handleOwner;
 
     public PipeServer(string path)
     {
         pipePath = path;
         // One handle opened for both directions and shared by the two streams; FileShare.None
         // stops any other opener while it is held.
-        SafeFileHandle handle = File.OpenHandle(
+        handleOwner = new FileStream(
             path: this.GetPipePath(),
             mode: FileMode.Open,
             access: FileAccess.ReadWrite,
             share: FileShare.None,
-            options: FileOptions.None,
-            preallocationSize: 0L);
+            bufferSize: 1,
+            options: FileOptions.None);
+        SafeFileHandle handle = handleOwner.SafeFileHandle;
         // A buffer size of 1 disables FileStream buffering, so each read and write goes straight
         // to the pipe.
         readFileStream = new FileStream(
@@ -89,5 +92,6 @@ internal class PipeServer : Experimentation.StreamMessageTransport, IDisposable
             .Dispose();
         this.GetWriteFileStream()
             .Dispose();
+        handleOwner.Dispose();
     }
 }

@@ -139,7 +139,7 @@ namespace Visuals
 
         public DisplayInstance CreateDisplayInstance(IDisplayNode host, ChangeTracker context, VisualAlignment alignment, Vector3 offset)
         {
-            return new SymbolInstance.SymbolDisplay(new InstanceDataAdapter(this), host, context, alignment, offset, null);
+            return new SymbolInstance.SymbolDisplayGroup(new InstanceDataAdapter(this), host, context, alignment, offset, null);
         }
 
         public void Delete(ChangeTracker context)

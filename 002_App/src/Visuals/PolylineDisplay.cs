@@ -808,7 +808,7 @@ namespace Visuals
                             this.owner.points[i] = q * (this.owner.points[i] - this.owner.center) + this.owner.center;
                         }
                     }
-                    else if (rotateScale == ModeKind.Move)
+                    else if (rotateScale == ModeKind.Hidden)
                         this.owner.points[this.index] += v;
                 }
                 // Make the boundary box dirty and repaint

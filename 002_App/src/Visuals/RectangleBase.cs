@@ -282,9 +282,9 @@ namespace Visuals
                 var vector = PointFormatter.Parse(attribute);
                 this.center = vector;
             }
-            XmlFormatter.ReadBoolAttribute(reader, "Width", this.ApplyWidth);
-            XmlFormatter.ReadBoolAttribute(reader, "Height", this.ApplyLength);
-            XmlFormatter.ReadBoolAttribute(reader, "Rotation", this.ApplyRotation);
+            XmlFormatter.ReadBoolAttribute(reader, "Width", new Action<double>(this.ApplyWidth));
+            XmlFormatter.ReadBoolAttribute(reader, "Height", new Action<double>(this.ApplyLength));
+            XmlFormatter.ReadBoolAttribute(reader, "Rotation", new Action<double>(this.ApplyRotation));
             XmlFormatter.ReadBoolAttribute(reader, "Layer", this.ApplyLayer);
             // Visibility defaults to false when loading; only an explicit ExternallyVisible
             // attribute turns it back on, unlike the true default for new rectangles.

@@ -52,34 +52,34 @@ namespace Visuals
                 {
                     // A missing element type or the exact base ElementDefinition type, not a
                     // subclass, gets a plain expression with an empty default.
-                    if (elementItem.ElementType == null || elementItem.ElementType.GetType() == typeof(ElementDefinition))
+                    if (elementItem.ElementType() == null || elementItem.ElementType().GetType() == typeof(ElementDefinition))
                     {
                         definition = new ExpressionProperty(row[0].Name)
                         {
                             DefaultString = ""
                         };
                     }
-                    else if (elementItem.ElementType is NodeObject)
+                    else if (elementItem.ElementType() is NodeObject)
                     {
                         definition = new NodePropertyDefinition(row[0].Name);
                     }
-                    else if (elementItem.ElementType is TransporterDefinition)
+                    else if (elementItem.ElementType() is TransporterDefinition)
                     {
                         definition = new TransporterPropertyDefinition(row[0].Name);
                     }
-                    else if (elementItem.ElementType is LinkElement)
+                    else if (elementItem.ElementType() is LinkElement)
                     {
                         definition = new LinkPropertyDefinition(row[0].Name);
                     }
-                    else if (elementItem.ElementType is EntityDefinition)
+                    else if (elementItem.ElementType() is EntityDefinition)
                     {
                         definition = new DynamicObjectReferenceProperty(row[0].Name);
                     }
-                    else if (elementItem.ElementType is NestedCollection)
+                    else if (elementItem.ElementType() is NestedCollection)
                     {
                         definition = new DynamicObjectReferenceProperty(row[0].Name);
                     }
-                    else if (elementItem.ElementType is Storage.ObjectDefinition)
+                    else if (elementItem.ElementType() is Storage.ObjectDefinition)
                     {
                         definition = new ObjectReferenceProperty(row[0].Name);
                     }
@@ -88,7 +88,7 @@ namespace Visuals
                         // For any other element type, the first registered definition of the same
                         // runtime type supplies the reference target; if none matches, the
                         // definition stays null and the fallback below is used.
-                        ElementDefinition targetType = elementItem.ElementType;
+                        ElementDefinition targetType = elementItem.ElementType();
                         Func<ElementDefinition, bool> predicate = (ElementDefinition n) => n.GetType() == targetType.GetType();
                         ElementDefinition match = ElementDefinition.GetAllDefinitions(Context).Where(predicate).FirstOrDefault();
                         if (match != null)
@@ -114,7 +114,7 @@ namespace Visuals
         private void UpdateProperty(PropertyDefinition definition, TableRow row)
         {
             definition.DisplayName = StringExtensions.SplitCamelCase(definition.Name);
-            definition.Description = string.Format(ResourceStrings.ProcessInputArgumentDescriptionTextFormat, row[0].Name, row[1].Name);
+            definition.Description = string.Format(ResourceStrings.ProcessInputArgumentDescriptionTextFormat(), row[0].Name, row[1].Name);
         }
 
         /// <summary>
@@ -154,35 +154,35 @@ namespace Visuals
             {
                 if (valueType is ElementTypeGridItem elementItem)
                 {
-                    if (elementItem.ElementType == null || elementItem.ElementType.GetType() == typeof(ElementDefinition))
+                    if (elementItem.ElementType() == null || elementItem.ElementType().GetType() == typeof(ElementDefinition))
                     {
                         return !(definition is ExpressionProperty);
                     }
-                    if (elementItem.ElementType is NodeObject)
+                    if (elementItem.ElementType() is NodeObject)
                     {
                         return !(definition is NodePropertyDefinition);
                     }
-                    if (elementItem.ElementType is TransporterDefinition)
+                    if (elementItem.ElementType() is TransporterDefinition)
                     {
                         return !(definition is TransporterPropertyDefinition);
                     }
-                    if (elementItem.ElementType is LinkElement)
+                    if (elementItem.ElementType() is LinkElement)
                     {
                         return !(definition is LinkPropertyDefinition);
                     }
-                    if (elementItem.ElementType is EntityDefinition)
+                    if (elementItem.ElementType() is EntityDefinition)
                     {
                         return !(definition is DynamicObjectReferenceProperty);
                     }
-                    if (elementItem.ElementType is NestedCollection)
+                    if (elementItem.ElementType() is NestedCollection)
                     {
                         return !(definition is DynamicObjectReferenceProperty);
                     }
-                    if (elementItem.ElementType is Storage.ObjectDefinition)
+                    if (elementItem.ElementType() is Storage.ObjectDefinition)
                     {
                         return !(definition is ObjectReferenceProperty);
                     }
-                    ElementDefinition elementType = elementItem.ElementType;
+                    ElementDefinition elementType = elementItem.ElementType();
                     ElementReferenceProperty referenceProperty = definition as ElementReferenceProperty;
                     if (referenceProperty == null)
                     {
@@ -214,7 +214,7 @@ namespace Visuals
 
         public override ObjectInstance CreateInstance(string name)
         {
-            return new DefinitionTypeInstance(this, name);
+            return new ProcessInputGridObject(this, name);
         }
     }
 }

@@ -44,7 +44,7 @@ internal class SeizedResourcesItemAtIndexFunction : ParameterizedFunction
         {
             // The error is reported only when the run context has runtime error reporting enabled;
             // the empty element value is returned either way.
-            if (((ElementRunSpace)objectRunSpace).GetRunContext().ReportsRuntimeErrors())
+            if (((ElementRunSpace)objectRunSpace).GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
             {
                 errorReporter.ReportError(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), FunctionName),
                     tokenRunSpace, objectRunSpace, null);

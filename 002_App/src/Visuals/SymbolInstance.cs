@@ -242,7 +242,7 @@ namespace Visuals
                 fragmentScope = new ScopedValue<CachedFragment>(CreateSnapshot(), ApplySnapshot);
             }
 
-            return fragmentScope.Enter();
+            return fragmentScope.CreateScope();
         }
 
         /// <summary>
@@ -354,7 +354,7 @@ namespace Visuals
             {
                 // The handles are built once, and the anchor mode is chosen from the animated flag
                 // at that moment. Changing the flag later does not rebuild them.
-                handles = new RectangleHandles(this, RectangleHandles.ResizeMode.Uniform, IsAnimatedFlag() ? RectangleHandles.AnchorMode.Animated : RectangleHandles.AnchorMode.Static);
+                handles = new RectangleHandles(this, RectangleHandles.ResizeMode.Proportional, IsAnimatedFlag() ? RectangleHandles.AnchorMode.Moving : RectangleHandles.AnchorMode.Anchored);
             }
             return handles;
         }

@@ -6,6 +6,7 @@ using ModelElements;
 using Properties2;
 using Resources2;
 using Support;
+using StateReferenceProperty = Definitions.StateReferenceProperty;
 
 namespace Visuals
 {
@@ -35,7 +36,7 @@ namespace Visuals
         private void UpdateProperty(PropertyDefinition definition, TableRow row)
         {
             definition.DisplayName = StringExtensions.SplitCamelCase(definition.Name);
-            definition.Description = string.Format(ResourceStrings.ProcessReturnedValueDescriptionTextFormat, row[0].Name, row[1].Name);
+            definition.Description = string.Format(ResourceStrings.ProcessReturnedValueDescriptionTextFormat(), row[0].Name, row[1].Name);
         }
         protected override void UpdateDefinition(PropertyDefinition definition, TableRow row)
         {
@@ -49,7 +50,7 @@ namespace Visuals
         internal Definitions.ProcessElement GetDefinitionOwner() { return owner; }
         public override ObjectInstance CreateInstance(string name)
         {
-            return new UDDParameterTypeInstance(this, name);
+            return new ValueGridObject(this, name);
         }
     }
 }

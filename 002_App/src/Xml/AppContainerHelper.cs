@@ -378,6 +378,110 @@ internal static class AppContainerHelper
 		return (s[0] != '=') ? (s.IndexOf('=')) : (s.IndexOf('=', 1));
 	}
 
+	// The variables of this process handed on to a sandboxed child on top of the default
+	// environment of the user.
+	private static readonly string[] s_inheritedVariables = { "PATH", "TEMP", "TMP", "SystemRoot", "DOTNET_ROOT", "PYTHONUTF8" };
+
+	/// <summary>
+	/// Starts the executable inside the named AppContainer (created when missing); with
+	/// lessPrivileged it runs as a less privileged AppContainer that does not get the rights
+	/// granted to all application packages. Its standard streams go through a relay to the output
+	/// logger when one is given. The caller owns the result and the process handle in it.
+	/// </summary>
+	[SupportedOSPlatform("windows8.0")]
+	public static unsafe RunProcessResult RunProcess(string executablePath, string commandLine, bool createWindow, ILogSink? outputLog, ILogSink? debugLog, string containerName, bool lessPrivileged)
+	{
+		PlatformInfo.ThrowIfNotWindows();
+
+		using var sidHandle = CreateProfile(containerName, debugLog);
+		var sid = (OpaqueReference)sidHandle.DangerousGetHandle();
+		string containerSid = SecurityApi.SidToString(sid) ?? string.Empty;
+
+		ProcessOutputRelay? relay = outputLog != null ? new ProcessOutputRelay(outputLog) : null;
+		var capabilities = new NativeProcess.SecurityCapabilities { AppContainerSid = (nint)sid };
+		uint lpacPolicy = 1; // PROCESS_CREATION_ALL_APPLICATION_PACKAGES_OPT_OUT
+		nint attributeSize = 0;
+		int attributeCount = lessPrivileged ? 2 : 1;
+		NativeProcess.InitializeProcThreadAttributeList(IntPtr.Zero, attributeCount, 0, ref attributeSize);
+		nint attributeList = Marshal.AllocHGlobal(attributeSize);
+		nint environment = 0;
+		void* userEnvironment = null;
+		try
+		{
+			if (!NativeProcess.InitializeProcThreadAttributeList(attributeList, attributeCount, 0, ref attributeSize))
+			{
+				throw new Win32Exception(Marshal.GetLastWin32Error());
+			}
+			if (!NativeProcess.UpdateProcThreadAttribute(attributeList, 0, (nint)NativeProcess.ProcThreadAttributeSecurityCapabilities, (nint)(&capabilities), (nint)sizeof(NativeProcess.SecurityCapabilities), IntPtr.Zero, IntPtr.Zero))
+			{
+				throw new Win32Exception(Marshal.GetLastWin32Error());
+			}
+			if (lessPrivileged && !NativeProcess.UpdateProcThreadAttribute(attributeList, 0, (nint)NativeProcess.ProcThreadAttributeAllApplicationPackagesPolicy, (nint)(&lpacPolicy), (nint)sizeof(uint), IntPtr.Zero, IntPtr.Zero))
+			{
+				throw new Win32Exception(Marshal.GetLastWin32Error());
+			}
+
+			// The default environment of the user, with the variables the child needs from this
+			// process on top.
+			NativeProcess.CreateEnvironmentBlock(out userEnvironment, IntPtr.Zero, false);
+			environment = GetEnvironmentBlock(userEnvironment, s_inheritedVariables);
+
+			var startupInfo = new NativeProcess.StartupInfoEx();
+			startupInfo.StartupInfo.cb = sizeof(NativeProcess.StartupInfoEx);
+			startupInfo.lpAttributeList = attributeList;
+			if (relay != null)
+			{
+				startupInfo.StartupInfo.dwFlags = NativeProcess.StartfUseStdHandles;
+				startupInfo.StartupInfo.hStdInput = relay.InputPipe.ClientSafePipeHandle.DangerousGetHandle();
+				startupInfo.StartupInfo.hStdOutput = relay.OutputPipe.ClientSafePipeHandle.DangerousGetHandle();
+				startupInfo.StartupInfo.hStdError = relay.ErrorPipe.ClientSafePipeHandle.DangerousGetHandle();
+			}
+
+			uint flags = NativeProcess.ExtendedStartupInfoPresent | NativeProcess.CreateUnicodeEnvironment;
+			if (!createWindow)
+			{
+				flags |= NativeProcess.CreateNoWindow;
+			}
+			var commandLineBuffer = new StringBuilder(commandLine ?? string.Empty);
+			debugLog?.LogMessage($"Starting '{executablePath}' in AppContainer '{containerName}' ({containerSid}).");
+			if (!NativeProcess.CreateProcess(executablePath, commandLineBuffer, IntPtr.Zero, IntPtr.Zero, relay != null, flags, environment, System.IO.Path.GetDirectoryName(executablePath), ref startupInfo, out var processInformation))
+			{
+				throw new Win32Exception(Marshal.GetLastWin32Error());
+			}
+			NativeProcess.CloseHandle(processInformation.hThread);
+
+			if (relay != null)
+			{
+				// The child holds its own copies of the client ends now.
+				relay.InputPipe.DisposeLocalCopyOfClientHandle();
+				relay.OutputPipe.DisposeLocalCopyOfClientHandle();
+				relay.ErrorPipe.DisposeLocalCopyOfClientHandle();
+				relay.Start2(System.IO.Path.GetFileNameWithoutExtension(executablePath));
+			}
+
+			NativeProcess.ProcessIdToSessionId(processInformation.dwProcessId, out uint session);
+			return new RunProcessResult(containerSid, session, processInformation.hProcess, relay);
+		}
+		catch
+		{
+			relay?.Dispose();
+			throw;
+		}
+		finally
+		{
+			NativeProcess.DeleteProcThreadAttributeList(attributeList);
+			Marshal.FreeHGlobal(attributeList);
+			if (environment != 0)
+			{
+				Marshal.FreeHGlobal(environment);
+			}
+			if (userEnvironment != null)
+			{
+				NativeProcess.DestroyEnvironmentBlock(userEnvironment);
+			}
+		}
+	}
+
 	public record RunProcessResult(string containerSID, uint processSession, nint processHandle, ProcessOutputRelay? Streams) : IDisposable
 	{
 		public string ContainerSID { get; } = containerSID;

@@ -169,7 +169,7 @@ internal class PythonVenv : IDisposable
         {
             if (PlatformInfo.IsWindowsAppContainerSupported)
             {
-                ProcessLauncher.GrantAccess("DorvetecPipInstaller3", (scriptHostExecutionContext.GetDebugLogging() ? GetLogger() : null), new[] { (GetBaseDirectory(), true) });
+                ProcessLauncher.GrantAppContainerAccess("DorvetecPipInstaller3", (scriptHostExecutionContext.GetDebugLogging() ? GetLogger() : null), new[] { (GetBaseDirectory(), true) });
             }
 
             GetInstallRegistry().Add("DorvetecPipInstaller3", new SearchLocation(GetBaseDirectory(), true));
@@ -180,7 +180,7 @@ internal class PythonVenv : IDisposable
         scriptHostTempDir = TempFolder.Default.CreateScope(null);
         if (PlatformInfo.IsWindowsAppContainerSupported)
         {
-            ProcessLauncher.GrantAccess("DorvetecScriptHost4", (scriptHostExecutionContext.GetDebugLogging() ? GetLogger() : null), new[] { (GetTempScope().FolderPath, true) });
+            ProcessLauncher.GrantAppContainerAccess("DorvetecScriptHost4", (scriptHostExecutionContext.GetDebugLogging() ? GetLogger() : null), new[] { (GetTempScope().FolderPath, true) });
         }
 
         GetInstallRegistry().Add("DorvetecScriptHost4", new SearchLocation(GetTempScope().FolderPath, true));
@@ -419,7 +419,7 @@ internal class PythonVenv : IDisposable
                 {
                     // The sys.path dump runs only when logging is on. The result of its 30-second
                     // wait is not checked.
-                    using (ProcessLauncher.AppContainerProcess val3 = ProcessLauncher.StartInAppContainer(text2, "\"" + text2 + "\" -E -c \"import sys; print(sys.path)\"", false, val2, GetLogger(), "DorvetecPipInstaller3", true))
+                    using (AppContainerProcess val3 = ProcessLauncher.StartInAppContainer(text2, "\"" + text2 + "\" -E -c \"import sys; print(sys.path)\"", false, val2, GetLogger(), "DorvetecPipInstaller3", true))
                     {
                         val3.WaitForExit(TimeSpan.FromSeconds(30.0));
                     }
@@ -439,7 +439,7 @@ internal class PythonVenv : IDisposable
 
             if (PlatformInfo.IsWindowsAppContainerSupported)
             {
-                using (ProcessLauncher.AppContainerProcess val3 = ProcessLauncher.StartInAppContainer(text2, "\"" + text2 + "\" " + text, false, val2, scriptHostExecutionContext.GetDebugLogging() ? GetLogger() : null, "DorvetecPipInstaller3", true))
+                using (AppContainerProcess val3 = ProcessLauncher.StartInAppContainer(text2, "\"" + text2 + "\" " + text, false, val2, scriptHostExecutionContext.GetDebugLogging() ? GetLogger() : null, "DorvetecPipInstaller3", true))
                 {
                     // Pip gets five minutes; running past that raises instead of hanging the
                     // caller.

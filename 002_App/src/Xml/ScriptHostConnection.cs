@@ -242,7 +242,7 @@ namespace Xml
                 // Stopping the listener on cancellation unblocks a pending accept that would
                 // otherwise wait for a debugger that never comes.
                 using (cancellationToken.Register(() => tcpListener.Stop()))
-                using (var client = await tcpListener.AcceptTcpClientAsync(cancellationToken))
+                using (var client = await tcpListener.AcceptTcpClientAsync())
                 {
                     var networkStream = client.GetStream();
                     var pipe = new NamedPipeClientStream(".", targetPipeName, PipeDirection.InOut, PipeOptions.Asynchronous);

@@ -162,8 +162,8 @@ internal class ScriptHostSetup : IDisposable
         {
             if (PlatformInfo.IsWindowsAppContainerSupported)
             {
-                ProcessLauncher.GrantAccess("DorvetecPipInstaller3", (processContext.GetDebugLogging() ? sharedFolderProcessLogger : null), new[] { (GetScriptHostDirectory(), false) });
-                ProcessLauncher.GrantAccess("DorvetecScriptHost4", (processContext.GetDebugLogging() ? sharedFolderProcessLogger : null), new[] { (GetScriptHostDirectory(), false) });
+                ProcessLauncher.GrantAppContainerAccess("DorvetecPipInstaller3", (processContext.GetDebugLogging() ? sharedFolderProcessLogger : null), new[] { (GetScriptHostDirectory(), false) });
+                ProcessLauncher.GrantAppContainerAccess("DorvetecScriptHost4", (processContext.GetDebugLogging() ? sharedFolderProcessLogger : null), new[] { (GetScriptHostDirectory(), false) });
             }
 
             GetInstallRegistry().Add("DorvetecPipInstaller3", new SearchLocation(GetScriptHostDirectory(), false));
@@ -361,7 +361,7 @@ internal class ScriptHostSetup : IDisposable
             try
             {
                 OutputCapture windowsShellProcessLogger = new OutputCapture(null);
-                using (ProcessLauncher.AppContainerProcess val = ProcessLauncher.StartInAppContainer(executablePath, "\"" + executablePath + "\" --verify", false, windowsShellProcessLogger, null, "DorvetecScriptHost4", false))
+                using (AppContainerProcess val = ProcessLauncher.StartInAppContainer(executablePath, "\"" + executablePath + "\" --verify", false, windowsShellProcessLogger, null, "DorvetecScriptHost4", false))
                 {
                     if (!val.WaitForExit(TimeSpan.FromSeconds(30.0)))
                     {

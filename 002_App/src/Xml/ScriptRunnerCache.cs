@@ -23,7 +23,7 @@ namespace Xml
             }
         }
 
-        private readonly Dictionary<ScriptItem, ScriptRunInfo> scriptRunInfos = [];
+        private readonly Dictionary<ScriptObject, ScriptRunInfo> scriptRunInfos = [];
 
         private readonly ConcurrentDictionary<(ObjectDefinition scriptingModel, bool hasNetworkingOption), ScriptRunnerInfo> scriptRunners = new();
 
@@ -51,7 +51,7 @@ namespace Xml
         /// </summary>
         public void ValidateDependencies()
         {
-            foreach (ScriptItem item in GetScriptingModel().Ep())
+            foreach (ScriptObject item in GetScriptingModel().Ep())
             {
                 var info = GetScriptRunInfo(item);
                 if (!string.IsNullOrEmpty(info.ErrorMessage))
@@ -66,7 +66,7 @@ namespace Xml
             return scriptingModel;
         }
 
-        public ScriptRunInfo GetScriptRunInfo(ScriptItem item)
+        public ScriptRunInfo GetScriptRunInfo(ScriptObject item)
         {
             if (!scriptRunInfos.TryGetValue(item, out ScriptRunInfo info))
             {

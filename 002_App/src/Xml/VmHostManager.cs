@@ -57,11 +57,11 @@ class VmHostManager : IDisposable
             if (!_vmProcesses.Any(vm => vm.Item3 == allowNetworkAccess))
             {
                 var vmProcess = StartVm(Configuration, allowNetworkAccess);
-                var vmMessageTransport = new PipeTransport(PipeTransport.PipeRole.Client, vmProcess.GetTransportPath(), true);
+                var vmMessageTransport = new PipeTransport(PipeTransport.PipeRole.Client, vmProcess.GetControlSocketPath(), true);
 
                 // Every additional socket of the new VM becomes available before the READY wait,
                 // all sharing the one primary transport.
-                foreach (var socketToInternalId in vmProcess.GetAdditionalSockets())
+                foreach (var socketToInternalId in vmProcess.GetSockets())
                 {
                     _availableVmSockets.Add(new(vmProcess, vmMessageTransport, socketToInternalId, allowNetworkAccess));
                 }
@@ -96,11 +96,11 @@ class VmHostManager : IDisposable
             _availableVmSockets.Remove(socketToUse);
 
             // Send its internal ID to the guest to start Python script host on that socket
-            byte[] internalIdUtf8 = Encoding.UTF8.GetBytes(socketToUse.socketToInternalId.GetInternalId());
+            byte[] internalIdUtf8 = Encoding.UTF8.GetBytes(socketToUse.socketToInternalId.GuestId);
             socketToUse.vmMessageTransport.PutMessage(internalIdUtf8);
 
             // VM and its host process will be kept alive because there's a strong reference to it in _vmProcesses 
-            using (var vmMessageTransport = new PipeTransport(PipeTransport.PipeRole.Client, socketToUse.socketToInternalId.GetPath(), true))
+            using (var vmMessageTransport = new PipeTransport(PipeTransport.PipeRole.Client, socketToUse.socketToInternalId.SocketPath, true))
             {
                 vmMessageTransport.Connect();
 
@@ -272,7 +272,7 @@ class VmHostManager : IDisposable
             _vmSocketInfo = vmSocketInfo;
         }
 
-        public string GetSocketId() => _vmSocketInfo.socketToInternalId.GetPath();
+        public string GetSocketId() => _vmSocketInfo.socketToInternalId.SocketPath;
 
         /// <summary>
         /// Disposing twice adds the same socket twice, so it could be handed out to two callers.

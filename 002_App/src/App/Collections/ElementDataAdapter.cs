@@ -12,7 +12,7 @@ namespace App.Collections
 
 		private EventCollection2 events;
 
-		private ValueProviders.qm executionContext;
+		private ValueProviders.CandidateExecutionContext executionContext;
 
 		public IPropertyReaders Properties
 		{
@@ -59,7 +59,7 @@ namespace App.Collections
 			{
 				if (executionContext == null)
 				{
-					executionContext = new ValueProviders.qm(runSpace);
+					executionContext = new ValueProviders.CandidateExecutionContext(runSpace);
 				}
 				return executionContext;
 			}

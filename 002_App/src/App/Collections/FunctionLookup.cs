@@ -55,7 +55,7 @@ namespace App.Collections
                 {
                     // Only back-fills an unset definition and never replaces one that is already
                     // attached.
-                    if (typeInfo?.GetElementDefinition() == null)
+                    if (typeInfo?.GetDataType() == null)
                     {
                         Hosting.ElementDefinition definition = null;
                         System.Type type = typeInfo.GetElementType();

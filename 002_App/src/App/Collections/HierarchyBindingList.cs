@@ -48,7 +48,7 @@ namespace App.Collections
         protected override ModelHelpers.AddInPropertyCollection GetPropertySchema()
         {
 #line 55 "HierarchyBindingList.cs"
-            return this.GetImporterItem().Schema.A();
+            return this.GetImporterItem().Schema.GetOverallProperties();
         }
         
         protected override INamedDorvetecCollection<IAddInPropertyValue>

@@ -70,7 +70,7 @@ namespace App.Collections
             // or node lookup throws.
             for (int nKey = 0; nKey < this.Times.Length; nKey++)
             {
-                Tables.PooledRunSpace processContext = ((LogExpressions.ElementRunSpace)this.RuntimeEntity).GetRunContext().GetTokenRunSpacePool().Acquire(this.RuntimeEntity, null, this.RuntimeEntity.ParentRunSpace, null);
+                DataTable2.PooledRunSpace processContext = ((LogExpressions.ElementRunSpace)this.RuntimeEntity).GetRunContext().GetTokenRunSpacePool().Acquire(this.RuntimeEntity, null, this.RuntimeEntity.ParentRunSpace, null);
                 try
                 {
                     using (Descriptors.RowSetFence data = ((LogExpressions.ElementRunSpace)this.RuntimeEntity).GetRunContext().aA().A(processContext, this.Route, this.Network, null, (Descriptors.FenceToken)nKey))

@@ -38,7 +38,7 @@ namespace App.Collections {
         /// table.
         /// </summary>
         private void EnsureRowAttached() {
-            if (this.runSpace is Resources2.ElementRunSpace && this.runSpace.ParentRunSpace == null) {
+            if (this.runSpace is LogExpressions.ElementRunSpace && this.runSpace.ParentRunSpace == null) {
                 throw new InvalidOperationException("This row is no longer part of a table");
             }
         }

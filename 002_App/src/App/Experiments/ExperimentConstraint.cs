@@ -310,7 +310,7 @@ namespace App.Experiments
 				// care about name collisions.
 				if(this.m_experiment != null)
 				{
-					if(!m_experiment.IsConstraintNameAvailable(proposedName, ref errorText))
+					if(!m_experiment.ValidateConstraintName(proposedName, ref errorText))
 						return false;
 				}
 			}
@@ -560,7 +560,7 @@ namespace App.Experiments
 				this.ValidateAndRevalidateExpr();
 				return;
 			}
-			if(scope == ChangeScope.Renamed)
+			if(scope == ChangeScope.Scope1)
 			{
 				m_userEnteredExpression = this.Expression;
 				NotifyChanged("Expression");

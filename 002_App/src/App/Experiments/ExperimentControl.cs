@@ -357,7 +357,7 @@ namespace App.Experiments
             //go through the parameters
             if (m_experiment.GetAddIn() != null)
             {
-                string globalCategoryName = $"{m_experiment.DisplayType} - Parameters";
+                string globalCategoryName = $"{m_experiment.GetAddInName()} - Parameters";
                 TreeItem parametersItem = TreeItem.Create(globalCategoryName, null, null, "These parameters are specified by the selected add-in", true);
 
                 list.Add(parametersItem);

@@ -507,7 +507,7 @@ namespace App.Experiments
             // through that add-in.
             if (experiment.GetAddIn() != null)
             {
-                TreeItem References = TreeItem.Create(string.Format(ResourceStrings.DA(), experiment.bx()), null, null, null, true);
+                TreeItem References = TreeItem.Create(string.Format(ResourceStrings.DA(), experiment.GetAddInName()), null, null, null, true);
                 list.Add(References);
                 foreach (IExperimentParameter param in GetParameterList())
                 {

@@ -166,7 +166,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 
 	private readonly MaterialUsageRecorder materialUsageRecorder;
 
-	private StateSummaryRecorder stateSummaryRecorder;
+	private InventoryReviewPolicyRuntimeLog stateSummaryRecorder;
 
 	private TaskRecordTracker taskRecordTracker;
 
@@ -246,9 +246,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 
 	private RunSpacePool runSpacePool;
 
-	private StepTaskPool stepTaskPool;
 
-	private StepItemPool stepItemPool;
 
 	private ScheduledEventPool scheduledEventPool;
 
@@ -268,13 +266,9 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 
 	private PathTraverserPool pathTraverserPool;
 
-	private readonly AllocationManager allocationManager;
 
-	private StockRequestPool stockRequestPool;
 
-	private StockEntryPool stockEntryPool;
 
-	private StockCandidatePool stockCandidatePool;
 
 	private StockReservationRequestPool stockReservationRequestPool;
 
@@ -288,7 +282,6 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 
 	private AllocationPool allocationPool;
 
-	private StockResultPool stockResultPool;
 
 	public readonly Dictionary<string, object> globalVariables;
 
@@ -600,7 +593,6 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 
 	private readonly Stack<PropertyInstance> propertyStack;
 
-	private RuntimeExtension runtimeExtension;
 
 	[Sys.Runtime.CompilerServices.SpecialName]
 	public ModelSession Model()
@@ -672,7 +664,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	{
 	}
 
-	public ModelRun(ModelSession modelObject, RunSetup3 runSetup, int seed, IExportContext2 instanceOverride, IReplicationContext experimentationInfo, int replicationIndex, ModelSession.RunMode runMode, Bindings.UsageTracker resourceUsage, ResourceStateRecorder resourceStates, ResourceCapacityRecordTracker resourceCapacities, ConstraintRecordRegistry constraints, ValueProviders.UsageTracker transporterUsage, ObservationTracker stateObservations, TallyRecordFactory tallyObservations, MaterialUsageRecorder materialUsage, StateSummaryRecorder stateSummaries, TaskRecordTracker tasks, TaskStateRecorder taskStates, ResourceInfoRecordCreator resourceInfo, PeriodicStatisticCollector periodicStatistics, PeriodicStatisticRecorder periodicStatisticDetails, PeriodicTallyRecorder periodicTallies, bool disableRandomness, bool deferDispatch, bool allowDebugging = true)
+	public ModelRun(ModelSession modelObject, RunSetup3 runSetup, int seed, IExportContext2 instanceOverride, IReplicationContext experimentationInfo, int replicationIndex, ModelSession.RunMode runMode, Bindings.UsageTracker resourceUsage, ResourceStateRecorder resourceStates, ResourceCapacityRecordTracker resourceCapacities, ConstraintRecordRegistry constraints, ValueProviders.UsageTracker transporterUsage, ObservationTracker stateObservations, TallyRecordFactory tallyObservations, MaterialUsageRecorder materialUsage, InventoryReviewPolicyRuntimeLog stateSummaries, TaskRecordTracker tasks, TaskStateRecorder taskStates, ResourceInfoRecordCreator resourceInfo, PeriodicStatisticCollector periodicStatistics, PeriodicStatisticRecorder periodicStatisticDetails, PeriodicTallyRecorder periodicTallies, bool disableRandomness, bool deferDispatch, bool allowDebugging = true)
 	{
 		stringProperties = new Dictionary<string, string>();
 		conversionContext = new ConversionContext();
@@ -774,7 +766,6 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 		{
 			SetActive(true);
 		}
-		allocationManager = new AllocationManager(this, modelObject.GetAppContext());
 		scriptRunnerCache = new ScriptRunnerCache(this, modelObject.GetObjectDefinition());
 		// If the dependency check fails, the cache made just above is disposed before the
 		// exception leaves, because the half-built run will never be disposed.
@@ -969,7 +960,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 				stateObservationTracker = new ObservationTracker(modelObject.GetStatisticsCollector().GetStateObservationLog(), Model().GetObjectDefinition().GetResourceCollection(), modelObject);
 				tallyRecordFactory = new TallyRecordFactory(modelObject.GetStatisticsCollector().GetTallyObservationLog(), Model().GetObjectDefinition().GetNodeCollection(), modelObject);
 				materialUsageRecorder = new MaterialUsageRecorder(modelObject.GetStatisticsCollector().GetMaterialUsageLog(), Model().GetObjectDefinition().getViewSettings(), modelObject);
-				stateSummaryRecorder = new StateSummaryRecorder(modelObject.GetStatisticsCollector().StateSummaryLog(), Model().GetObjectDefinition().StateSummaryLogColumns(), modelObject);
+				stateSummaryRecorder = new InventoryReviewPolicyRuntimeLog(modelObject.GetStatisticsCollector().GetInventoryReviewLog(), Model().GetObjectDefinition().getTaskSettings(), modelObject);
 				taskRecordTracker = new TaskRecordTracker(modelObject.GetStatisticsCollector().GetTaskLog(), Model().GetObjectDefinition().getStateCollection(), modelObject);
 				taskStateRecorder = new TaskStateRecorder(modelObject.GetStatisticsCollector().GetTaskStateLog(), Model().GetObjectDefinition().getStatisticsSettings(), modelObject);
 				resourceInfoCreator = new ResourceInfoRecordCreator(modelObject.GetStatisticsCollector().GetResourceInfoLog(), Model().GetObjectDefinition().getSourceCollection(), modelObject);
@@ -1004,7 +995,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 					resourceCapacityTracker = new ResourceCapacityRecordTracker(modelObject.GetInteractiveStatisticsCollector().GetResourceCapacityLog(), Model().GetObjectDefinition().getDataCollection(), modelObject);
 					constraintRegistry = new ConstraintRecordRegistry(modelObject.GetInteractiveStatisticsCollector().GetConstraintLog(), Model().GetObjectDefinition().getExpressionStore(), modelObject);
 					taskStateRecorder = new TaskStateRecorder(modelObject.GetInteractiveStatisticsCollector().GetTaskStateLog(), Model().GetObjectDefinition().getStatisticsSettings(), modelObject);
-					stateSummaryRecorder = new StateSummaryRecorder(modelObject.GetInteractiveStatisticsCollector().StateSummaryLog(), Model().GetObjectDefinition().StateSummaryLogColumns(), modelObject);
+					stateSummaryRecorder = new InventoryReviewPolicyRuntimeLog(modelObject.GetInteractiveStatisticsCollector().GetInventoryReviewLog(), Model().GetObjectDefinition().getTaskSettings(), modelObject);
 				}
 				if (logPeriodicStatistics)
 				{
@@ -1387,7 +1378,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	{
 		if (stateSummaryRecorder != null)
 		{
-			stateSummaryRecorder.Record(SiteObjectsRunSpace(), owner, element, time, name, category, dataSource, value1, value2, value3, value4, value5, optional1, optional2, optional3, optional4, optional5, duration, conversionContext);
+			stateSummaryRecorder.AddRecord(SiteObjectsRunSpace(), owner, element, time, name, category, dataSource, value1, value2, value3, value4, value5, optional1, optional2, optional3, optional4, optional5, duration, conversionContext);
 		}
 	}
 
@@ -1908,26 +1899,6 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	}
 
 	[Sys.Runtime.CompilerServices.SpecialName]
-	public StepTaskPool GetStepTaskPool()
-	{
-		if (stepTaskPool == null)
-		{
-			stepTaskPool = new StepTaskPool();
-		}
-		return stepTaskPool;
-	}
-
-	[Sys.Runtime.CompilerServices.SpecialName]
-	public StepItemPool GetStepItemPool()
-	{
-		if (stepItemPool == null)
-		{
-			stepItemPool = new StepItemPool();
-		}
-		return stepItemPool;
-	}
-
-	[Sys.Runtime.CompilerServices.SpecialName]
 	public ScheduledEventPool GetScheduledEventPool()
 	{
 		if (scheduledEventPool == null)
@@ -2015,42 +1986,6 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 			pathTraverserPool = new PathTraverserPool(this);
 		}
 		return pathTraverserPool;
-	}
-
-	[Sys.Runtime.CompilerServices.SpecialName]
-	internal AllocationManager GetAllocationManager()
-	{
-		return allocationManager;
-	}
-
-	[Sys.Runtime.CompilerServices.SpecialName]
-	internal StockRequestPool GetStockRequestPool()
-	{
-		if (stockRequestPool == null)
-		{
-			stockRequestPool = new StockRequestPool(this);
-		}
-		return stockRequestPool;
-	}
-
-	[Sys.Runtime.CompilerServices.SpecialName]
-	internal StockEntryPool GetStockEntryPool()
-	{
-		if (stockEntryPool == null)
-		{
-			stockEntryPool = new StockEntryPool();
-		}
-		return stockEntryPool;
-	}
-
-	[Sys.Runtime.CompilerServices.SpecialName]
-	internal StockCandidatePool GetStockCandidatePool()
-	{
-		if (stockCandidatePool == null)
-		{
-			stockCandidatePool = new StockCandidatePool(this);
-		}
-		return stockCandidatePool;
 	}
 
 	[Sys.Runtime.CompilerServices.SpecialName]
@@ -2145,16 +2080,6 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 			allocationPool = new AllocationPool();
 		}
 		return allocationPool;
-	}
-
-	[Sys.Runtime.CompilerServices.SpecialName]
-	internal StockResultPool GetStockResultPool()
-	{
-		if (stockResultPool == null)
-		{
-			stockResultPool = new StockResultPool();
-		}
-		return stockResultPool;
 	}
 
 	/// <summary>
@@ -4241,18 +4166,6 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	internal Stack<PropertyInstance> TokenStack()
 	{
 		return propertyStack;
-	}
-
-	internal RuntimeExtension runtimeExtensionProperty
-	{
-		get
-		{
-			return runtimeExtension;
-		}
-		set
-		{
-			runtimeExtension = value;
-		}
 	}
 
 	/// <summary>

@@ -131,6 +131,8 @@ namespace App.Experiments
         private bool profileDisabled;
         private AllocationDependencyList seizeDependencies;
         private RoutingDependencyList routingDependencies;
+        private readonly BindingList<AllocationModel.ResourceListRequirement> resourceListRequirements = new BindingList<AllocationModel.ResourceListRequirement>();
+        private readonly BindingList<AllocationModel.NodeListRequirement> nodeListRequirements = new BindingList<AllocationModel.NodeListRequirement>();
         private Guid planResultSetId;
         private DateTime planResultSetTime;
         private Guid resultSetId;
@@ -679,6 +681,23 @@ namespace App.Experiments
                 routingDependencies = new RoutingDependencyList(definition);
             }
             return routingDependencies;
+        }
+
+        /// <summary>
+        /// The resource list requirements of the model (which resource an entity must seize from a
+        /// list); runs index them and add what they learn.
+        /// </summary>
+        public BindingList<AllocationModel.ResourceListRequirement> GetResourceListRequirements()
+        {
+            return resourceListRequirements;
+        }
+
+        /// <summary>
+        /// The node list requirements of the model (which node an entity must be routed to).
+        /// </summary>
+        public BindingList<AllocationModel.NodeListRequirement> GetNodeListRequirements()
+        {
+            return nodeListRequirements;
         }
 
         /// <summary>

@@ -42,6 +42,8 @@ namespace App.Experiments
 
         public void SetUserState(object value) => userState = value;
 
+        public Localization.WarningEventArgs GetWarning() => warning;
+
         public void SetWarning(Localization.WarningEventArgs value) => warning = value;
 
         public string ErrorMessage { get; set; }

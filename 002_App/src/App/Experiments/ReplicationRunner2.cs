@@ -202,7 +202,7 @@ namespace App.Experiments
                 request.startTime.Set(DateTime.Now);
                 string scenarioName = request.request.ScenarioName;
                 int replicationNumber = request.request.ReplicationNumber;
-                request.timeoutTimer.Set(global::ComponentExtensions.Scheduler.RunAfter(TimeSpan.FromSeconds(30), delegate
+                request.timeoutTimer.Set(global::ComponentExtensions.Scheduler.CreateTimer(TimeSpan.FromSeconds(30), delegate
                 {
                     this.pool.HandleRunnerFaulted(cv.Runner, string.Format("Runner failed to start replication request for scenario '{0}' replication {1} within 30 seconds.", scenarioName, replicationNumber));
                     this.EndStart(request);
@@ -218,7 +218,7 @@ namespace App.Experiments
                 }
                 catch (Exception ex)
                 {
-                    this.pool.HandleRunnerFaulted(cv.Runner, global::ReplicationRunner.ErrorInfoFactory.Format(ex));
+                    this.pool.HandleRunnerFaulted(cv.Runner, global::ReplicationRunner.ErrorInfoFactory.GetMessage(ex));
                     this.EndStart(request);
                 }
                 return true;

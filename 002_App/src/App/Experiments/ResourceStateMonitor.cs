@@ -2,7 +2,6 @@ using System;
 using Dorvetec.DorvetecEnums;
 using Dorvetec.Engine;
 using Dorvetec.Engine.Resources;
-using DravoTra;
 using Routing;
 using Localization;
 using Definitions;

@@ -524,7 +524,7 @@ namespace App.Experiments
 				modelRun.EndConstraintRecord(constraintRecord);
 				// Completion runs through the calendar event; its callback returns the request to
 				// the pool.
-				modelRun.Clock().c(completionEvent);
+				modelRun.Clock().EnqueueReady(completionEvent);
 				return true;
 			}
 			// Queue once only; later failed retries keep the same entry.
@@ -569,7 +569,7 @@ namespace App.Experiments
 			AssociatedObject().DestinationNode?.NotifyFlowEntered(AssociatedObject());
 			Location().RequeueRouteRequest(queueEntry);
 			Blocker()?.ResetAllConstraints();
-			modelRun.Clock().c(completionEvent);
+			modelRun.Clock().EnqueueReady(completionEvent);
 		}
 
 		private void OnConstraintStateChanged(object sender, ConstraintStateEventArgs e)
@@ -591,7 +591,7 @@ namespace App.Experiments
 		{
 			if (constraintCheckEvent == null)
 			{
-				constraintCheckEvent = modelRun.Clock().Pool().A();
+				constraintCheckEvent = modelRun.Clock().Pool().Rent();
 				constraintCheckEvent.SetCallback(constraintCheckCallback);
 				modelRun.Clock().EnqueueReady(constraintCheckEvent);
 			}

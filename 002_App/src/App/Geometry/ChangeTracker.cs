@@ -108,6 +108,7 @@ namespace App.Geometry
         private DateTime animationCurrentTime;
         private double animationStepSeconds;
         private bool disposed;
+        private int revision;
 
         #endregion
 
@@ -136,6 +137,15 @@ namespace App.Geometry
         public IDisplayNode Display { get; set; }
 
         /// <summary>
+        /// Counts the changes of the drawing (items added or removed, changes other than
+        /// redraws), so displays can tell whether what they built from it is still current.
+        /// </summary>
+        public int GetRevision()
+        {
+            return revision;
+        }
+
+        /// <summary>
         /// The items in drawing order.
         /// </summary>
         public List<IDisplayContainer> Items()
@@ -157,7 +167,7 @@ namespace App.Geometry
         /// True when the drawing belongs to the definition, directly or through the drawing it is
         /// part of.
         /// </summary>
-        public virtual bool IsAssociatedWith(Storage.ObjectDefinition definition)
+        public virtual bool IsAssociatedWith(Bindings.ObjectDefinition definition)
         {
             return parent != null && parent.IsAssociatedWith(definition);
         }
@@ -183,6 +193,7 @@ namespace App.Geometry
             if (!items.Contains(item))
             {
                 items.Add(item);
+                revision++;
                 OnObjectAdded(item);
             }
             if (select)
@@ -205,6 +216,7 @@ namespace App.Geometry
             }
             OnObjectRemoving(item, kind);
             items.Remove(item);
+            revision++;
             selection.Remove(item);
             layers.Remove(item);
             pendingChanges.RemoveAll(change => change.Object == item);
@@ -382,6 +394,7 @@ namespace App.Geometry
             }
             if (kind != ChangeKind.Redraw)
             {
+                revision++;
                 InvalidateSymbol();
             }
             if (raiseNow && !AreUpdatesSuspended())

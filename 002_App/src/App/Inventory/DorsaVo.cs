@@ -385,7 +385,7 @@ namespace App.Inventory
 		{
 			// The element itself is passed as context only when the run uses element context.
 			// Otherwise null is passed.
-			RoutingGroupRunSpace elementContext = GetRunContext().UsesElementContext() ? this : null;
+			RoutingGroupRunSpace elementContext = GetRunContext().RoutingGroupAsContextOnEvaluatingToken() ? this : null;
 			using (PooledRunSpace rankingContext = GetRunContext().GetTokenRunSpacePool().Acquire(entity, elementContext, ParentRunSpace, null))
 			{
 				return ElementResolver.ResolveListInRunSpace(rankingContext, _element.GetNodeListName(), ParentRunSpace, Dorvetec.ListType.Node);
@@ -477,8 +477,8 @@ namespace App.Inventory
 					// The loop stops while the evaluating process cannot currently run, so no
 					// request is selected against it.
 					if (_evaluatingProcess != null
-						&& (!_evaluatingProcess.ResolvesToAlternate() || !_evaluatingProcess.CycleCounter().Evaluate())
-						&& _evaluatingProcess.TotalCounter().Evaluate() <= 0d)
+						&& (!_evaluatingProcess.ResolvesToAlternate() || !_evaluatingProcess.CycleCounter().GetValue())
+						&& _evaluatingProcess.TotalCounter().GetValue() <= 0d)
 					{
 						if (TraceFlag)
 						{
@@ -490,8 +490,8 @@ namespace App.Inventory
 
 					// The same gate applies to the confirming process.
 					if (_confirmingProcess != null
-						&& (!_confirmingProcess.ResolvesToAlternate() || !_confirmingProcess.CycleCounter().Evaluate())
-						&& _confirmingProcess.TotalCounter().Evaluate() <= 0d)
+						&& (!_confirmingProcess.ResolvesToAlternate() || !_confirmingProcess.CycleCounter().GetValue())
+						&& _confirmingProcess.TotalCounter().GetValue() <= 0d)
 					{
 						if (TraceFlag)
 						{
@@ -602,7 +602,7 @@ namespace App.Inventory
 										{
 											isBetter = true;
 										}
-										else if (GetRunContext().CompareBySelectionRule())
+										else if (GetRunContext().AllowCrossNodeComparisonsWhenUsingRoutingGroupDynamicSelectionRules())
 										{
 											int comparison = slot.selector.Compare(selectedSelector);
 											// A lower selector comparison wins. On a tie, the
@@ -714,7 +714,7 @@ namespace App.Inventory
 
 		internal bool IsEvaluatingBlocked()
 		{
-			return _evaluatingProcess != null && ((_evaluatingProcess.ResolvesToAlternate() && _evaluatingProcess.CycleCounter().Evaluate()) || _evaluatingProcess.TotalCounter().Evaluate() <= 0d);
+			return _evaluatingProcess != null && ((_evaluatingProcess.ResolvesToAlternate() && _evaluatingProcess.CycleCounter().GetValue()) || _evaluatingProcess.TotalCounter().GetValue() <= 0d);
 		}
 
 		internal bool CanUseDestination(TravelingEntity entity, ColumnValue candidate)
@@ -750,10 +750,10 @@ namespace App.Inventory
 			}
 			// A custom blocked condition is evaluated in a pooled run space for the entity, with
 			// the candidate node passed in. A result above zero counts as true.
-			RoutingGroupRunSpace elementContext = GetRunContext().UsesElementContext() ? this : null;
+			RoutingGroupRunSpace elementContext = GetRunContext().RoutingGroupAsContextOnEvaluatingToken() ? this : null;
 			using (PooledRunSpace blockedContext = GetRunContext().GetTokenRunSpacePool().Acquire(entity, elementContext, ParentRunSpace, null))
 			{
-				return (double)_element.GetBlockedCondition().Evaluate(blockedContext, ParentRunSpace, null, node) > 0d;
+				return (double)_element.GetBlockedCondition().Evaluate(blockedContext, ParentRunSpace, null, node, true, -1) > 0d;
 			}
 		}
 
@@ -772,7 +772,7 @@ namespace App.Inventory
 				_allRequestsRequireAvailable = false;
 			}
 			// The request is ranked using the current simulation time.
-			GetRouteRequestQueue().InsertItemWithRank(entry, GetRunContext().Clock().CurrentTime());
+			GetRouteRequestQueue().InsertItemWithRank(entry, GetRunContext().Clock().CurrentHours());
 			RefreshUpdateRegistration();
 			// The flag is set after insertion so that a scan running at that moment restarts.
 			_queueChanged = true;
@@ -900,7 +900,7 @@ namespace App.Inventory
 					{
 						using (ResolutionScope row = _element.GetTriggers().CreateRowScope(triggerIndex, this, ParentRunSpace, this, StatisticsOption.Option0))
 						{
-							EventSource triggeringEvent = ElementResolver.ResolveChangeoverMatrixByProperty(this, row.CreateHandle<LogExpressions.EventDefinition>(0), triggerIndex);
+							EventSource triggeringEvent = ElementResolver.ResolveEventByProperty(this, row.CreateHandle<LogExpressions.EventDefinition>(0), triggerIndex);
 							if (triggeringEvent != null)
 							{
 								_connectionBindings.Add(new ConnectionBinding(this, triggeringEvent, row.CreateHandle<NumericExpression>(1), triggerReference, triggerIndex));

@@ -53,7 +53,7 @@ namespace App.Inventory
 				// The review-cycle flag is evaluated in the inventory's context and its parent run
 				// space, not in this element's context, because that property belongs to the
 				// inventory definition.
-				this.Statistics().Configure(inventory, site, reviewPeriod, timer, policy, definition.LotSizeRule().Evaluate((Calendars.ExecutionContext)this, this.ParentRunSpace), definition.QuantitySource(), (QueueRanking)definition.QueueRanking().GetEnumValue((Calendars.ExecutionContext)this, this.ParentRunSpace), definition.ReorderQuantityRule(), definition.SafetyStockRule(), definition.ReorderPointRule(), (Storage.NumericExpression)null, backorderPolicy, definition.ReturnRule(), definition.ExpediteSource(), definition.DemandRule(), definition.ReleaseSource(), inventoryDefinition.UseReviewCycle.Evaluate((Calendars.ExecutionContext)inventory, inventory.ParentRunSpace));
+				this.Statistics().Configure(inventory, site, reviewPeriod, timer, policy, definition.LotSizeRule().ResolveBooleanValue((Calendars.ExecutionContext)this, this.ParentRunSpace), definition.QuantitySource(), (QueueRanking)definition.QueueRanking().GetEnumValue((Calendars.ExecutionContext)this, this.ParentRunSpace), definition.ReorderQuantityRule(), definition.SafetyStockRule(), definition.ReorderPointRule(), (Storage.NumericExpression)null, backorderPolicy, definition.ReturnRule(), definition.ExpediteSource(), definition.DemandRule(), definition.ReleaseSource(), inventoryDefinition.UseReviewCycle.ResolveBooleanValue((Calendars.ExecutionContext)inventory, inventory.ParentRunSpace));
 				// Applies the ReviewPolicy value as the opening quantity change. There is no token
 				// and the text fields are empty. It must run after Configure, which supplies the
 				// inventory and site the change applies to.
@@ -148,7 +148,7 @@ namespace App.Inventory
 					// The statistic name depends on the run context. It is UsageCostCharged when
 					// usage cost is reported and MaterialCostCharged otherwise, with the same
 					// value either way.
-					archive.ReportStatistic((string)(this.GetRunContext().ReportsUsageCost() ? Schedules.ElementStatisticNames.UsageCostCharged : "MaterialCostCharged"), Schedules.SummaryStatisticNames.Total, Schedules.FlowStatisticNames.Costs, (Descriptors.IStatisticsSourceProvider)this, this.Statistics().TotalCost(), (string)null, mode, UnitType.Currency);
+					archive.ReportStatistic((string)(this.GetRunContext().ReportMaterialConsumptionCostAsUsageCostCharged() ? Schedules.ElementStatisticNames.UsageCostCharged : "MaterialCostCharged"), Schedules.SummaryStatisticNames.Total, Schedules.FlowStatisticNames.Costs, (Descriptors.IStatisticsSourceProvider)this, this.Statistics().TotalCost(), (string)null, mode, UnitType.Currency);
 				}
 				base.GetReportedStatistics(archive);
 			}

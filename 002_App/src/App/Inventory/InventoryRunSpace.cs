@@ -65,11 +65,11 @@ namespace App.Inventory
                     // built from ShipmentSource.
                     ReplenishmentPolicyRef replenishmentPolicy = reviewPeriod != default(InventoryReviewPeriod) ? ReplenishmentPolicyRef.Create(this, _designInstance.ShipmentSource) : ReplenishmentPolicyRef.Empty;
                     AllowBackorderPolicy backorderPolicy = (AllowBackorderPolicy)_designInstance.AllowBackorderPolicy.GetEnumValue(this, ParentRunSpace);
-                    InventoryLogic.Configure(this, null, reviewPeriod, reviewTimer, replenishmentPolicy, _designInstance.AllowBackorder.Evaluate(this, ParentRunSpace), _designInstance.QueueNode, (QueueRanking)_designInstance.QueueRanking.GetEnumValue(this, ParentRunSpace), _designInstance.LeadTime, _designInstance.ReorderQuantity, _designInstance.ReviewCycle, _designInstance.ArrivalRate, backorderPolicy, _designInstance.PurchaseCost, _designInstance.ReplenishmentDestination, _designInstance.HoldingCost, _designInstance.ReportingSink, _designInstance.UseReviewCycle.Evaluate(this, ParentRunSpace));
+                    InventoryLogic.Configure(this, null, reviewPeriod, reviewTimer, replenishmentPolicy, _designInstance.AllowBackorder.ResolveBooleanValue(this, ParentRunSpace), _designInstance.QueueNode, (QueueRanking)_designInstance.QueueRanking.GetEnumValue(this, ParentRunSpace), _designInstance.LeadTime, _designInstance.ReorderQuantity, _designInstance.ReviewCycle, _designInstance.ArrivalRate, backorderPolicy, _designInstance.PurchaseCost, _designInstance.ReplenishmentDestination, _designInstance.HoldingCost, _designInstance.ReportingSink, _designInstance.UseReviewCycle.ResolveBooleanValue(this, ParentRunSpace));
                     // The initial on-hand quantity goes in first, with no lot id. Each table row
                     // below is then added as its own change carrying its lot id. For example,
                     // on-hand 10 plus rows of 5 and 3 gives a starting stock of 18.
-                    InventoryLogic.ApplyQuantityChange(null, ParentRunSpace, (double)_designInstance.InitialOnHand.GetDoubleValue(this, ParentRunSpace), string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty, string.Empty, false, true);
+                    InventoryLogic.ApplyQuantityChange(null, ParentRunSpace, (double)_designInstance.InitialOnHand.Evaluate(this, ParentRunSpace), string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty, string.Empty, false, true);
                     rowCount = _designInstance.InitialInventoryTable.GetRowCount(this, ParentRunSpace, this);
                     // An empty table adds nothing beyond the initial on-hand quantity.
                     for (int row = 0; row < rowCount; row++)
@@ -147,7 +147,7 @@ namespace App.Inventory
             {
                 if (_isInventoryEnabled == null)
                 {
-                    _isInventoryEnabled = ((InventoryElement2)ElementDefinition).ReviewEnabled.Evaluate(this, ParentRunSpace);
+                    _isInventoryEnabled = ((InventoryElement2)ElementDefinition).ReviewEnabled.ResolveBooleanValue(this, ParentRunSpace);
                 }
                 return _isInventoryEnabled.Value;    
             }
@@ -226,7 +226,7 @@ namespace App.Inventory
             // without checking it again.
             if (_minimumLevel == null)
             {
-                _minimumLevel = (double)_designInstance.MinimumLevel.GetDoubleValue(this, ParentRunSpace);
+                _minimumLevel = (double)_designInstance.MinimumLevel.Evaluate(this, ParentRunSpace);
                 // A NaN or negative value is reported as an error, but it is still cached and
                 // returned.
                 if (Double.IsNaN(_minimumLevel.Value) || _minimumLevel.Value < 0.0)
@@ -241,7 +241,7 @@ namespace App.Inventory
         {
             if (_reorderPoint == null)
             {
-                _reorderPoint = (double)_designInstance.ReorderPoint.GetDoubleValue(this, ParentRunSpace);
+                _reorderPoint = (double)_designInstance.ReorderPoint.Evaluate(this, ParentRunSpace);
                 // Same rule as the minimum level: an error is reported, but the bad value is kept.
                 if (Double.IsNaN(_reorderPoint.Value) || _reorderPoint.Value < 0.0)
                 {
@@ -255,7 +255,7 @@ namespace App.Inventory
         {
             if (_maximumLevel == null)
             {
-                _maximumLevel = (double)_designInstance.MaximumLevel.GetDoubleValue(this, ParentRunSpace);
+                _maximumLevel = (double)_designInstance.MaximumLevel.Evaluate(this, ParentRunSpace);
                 // Same rule as the minimum level: an error is reported, but the bad value is kept.
                 if (Double.IsNaN(_maximumLevel.Value) || _maximumLevel.Value < 0.0)
                 {
@@ -300,7 +300,7 @@ namespace App.Inventory
                 reportMode = InventoryLogic.TotalCost() > 0.0 ? StatisticsMode.Mode1 : default(StatisticsMode);
                 // The run context decides whether cost is reported under the usage-cost name or
                 // "MaterialCostCharged".
-                statistics.ReportStatistic(GetRunContext().UsesUsageCostNames() ? ElementStatisticNames.UsageCostCharged : "MaterialCostCharged", SummaryStatisticNames.Total, FlowStatisticNames.Costs, this, InventoryLogic.TotalCost(), null, reportMode, UnitType.Currency);
+                statistics.ReportStatistic(GetRunContext().ReportMaterialConsumptionCostAsUsageCostCharged() ? ElementStatisticNames.UsageCostCharged : "MaterialCostCharged", SummaryStatisticNames.Total, FlowStatisticNames.Costs, this, InventoryLogic.TotalCost(), null, reportMode, UnitType.Currency);
                 
                 // The base statistics are reported only when this element reports its own.
                 base.GetReportedStatistics(statistics);

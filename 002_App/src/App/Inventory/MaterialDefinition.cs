@@ -418,9 +418,9 @@ namespace App.Inventory
 
 			// Keep QuantityInStock as the first state added. StateForBinding fetches it by
 			// position 0 for the "QuantityAvailable" name.
-			GetStates().AddState(qstate);
-			GetStates().AddState(qstate2);
-			GetStates().AddState(state);
+			GetStates().AppendState(qstate);
+			GetStates().AppendState(qstate2);
+			GetStates().AppendState(state);
 
 		}
 

@@ -79,10 +79,10 @@ namespace App.Inventory
                     else
                     {
                         Dorvetec.DorvetecEnums.UnitType unitType = monitoredStateVariable.CurrentState().Unit;
-                        string crossingValue = GetRunContext().ConvertFromBaseUnits(monitoredStateVariable.CurrentValue(), unitType).ToString();
+                        string crossingValue = GetRunContext().ScaleToDisplayUnits(monitoredStateVariable.CurrentValue(), unitType).ToString();
                         // No unit suffix is added when the unit type is the default value.
                         string unitPostfix = (unitType == default(Dorvetec.DorvetecEnums.UnitType)) ?
-                            null : (" " + GetRunContext().GetUnitName(unitType));
+                            null : (" " + GetRunContext().GetDisplayUnitName(unitType));
                         message = String.Format(
                             ResourceStrings.MonitorElementDetectedCrossingStateChange(),
                             HierarchicalName,
@@ -291,7 +291,7 @@ namespace App.Inventory
                 // scheduled before the current time. Otherwise trackers could read states that are
                 // not ready yet.
                 if (GetRunContext().SiteObjectsRunSpace().IsInitialized()
-                    || !GetRunContext().MayHaveEventsScheduledBeforeCurrentTime())
+                    || !GetRunContext().PreventMonitorTriggeringDuringStateInitialization())
                 {
                     Activate();
                 }
@@ -544,12 +544,12 @@ namespace App.Inventory
             /// </summary>
             private double ExtrapolatedValue()
             {
-                return lastValue_ + (owner_.GetModelContext().CurrentTime() - lastTime_) * lastRate_;
+                return lastValue_ + (owner_.GetModelContext().CurrentHours() - lastTime_) * lastRate_;
             }
             private void SaveLastValue()
             {
                 lastValue_ = CurrentState().NumericValue;
-                lastTime_ = owner_.GetModelContext().CurrentTime();
+                lastTime_ = owner_.GetModelContext().CurrentHours();
                 lastRate_ = CurrentState().RateValue;
             }
             private void ScheduleCrossing()

@@ -149,7 +149,7 @@ internal class NetworkDefinition : Hosting.ElementDefinition {
             Description = global::Localization.ResourceStrings.NetworkVisitRequestQueueDescription(),
             CanRemove = true
         };
-        GetStates().AddState(visitRequestQueue);
+        GetStates().AppendState(visitRequestQueue);
     }
     public override Bindings.ObjectInstance CreateInstance(string name) {
         return new NetworkElement(this, name, Dorvetec.DorvetecEnums.ElementScope.Private);
@@ -279,7 +279,7 @@ internal class NetworkDefinition : Hosting.ElementDefinition {
         if (runSpace.LinksView.Count < index || index < 1) {
             // Whether a bad index stops the run or yields the empty element depends on the run
             // context's setting.
-            if (runSpace.GetRunContext().ThrowsOnInvalidIndex()) {
+            if (runSpace.GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction()) {
                 throw new global::Expressions2.ReportFailedException(string.Format(global::Localization.ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "Links.ItemAtIndex"));
             }
             return global::Expressions2.ExpressionValue.ElementValue;

@@ -102,11 +102,11 @@ namespace App.Inventory
       // left returns to the pool.
       if (fromNode.GetIncomingLinks().Count + fromNode.GetOutgoingLinks().Count == 0)
       {
-        GetRunContext().GetShortestPathNodePool().Release(fromNode);
+        GetRunContext().GetShortestPathNodePool().Return(fromNode);
       }
       if (toNode.GetIncomingLinks().Count + toNode.GetOutgoingLinks().Count == 0)
       {
-        GetRunContext().GetShortestPathNodePool().Release(toNode);
+        GetRunContext().GetShortestPathNodePool().Return(toNode);
       }
     }
 
@@ -132,7 +132,7 @@ namespace App.Inventory
 
     public void HandleLinkTypeChanged(LinkElement2 link)
     {
-      if (link.LinkType == LinkType.Bidirectional && m_autoUpdate && GraphType == NetworkShortestPathsGraphType.DynamicWithTrafficDirection)
+      if (link.LinkType() == LinkType.Bidirectional && m_autoUpdate && GraphType == NetworkShortestPathsGraphType.DynamicWithTrafficDirection)
       {
         UpdatePaths(NetworkShortestPathsUpdateType.Deferred, true);
       }
@@ -142,7 +142,7 @@ namespace App.Inventory
     {
       // Fires only when the queue grows to exactly one, so a direction change is recomputed once
       // per occupation rather than on every arrival; the event is suppressed.
-      if (link.LinkType == LinkType.Bidirectional && m_autoUpdate && GraphType == NetworkShortestPathsGraphType.DynamicWithTrafficDirection && link.IsLogResourceUsage().NumberInQueue == 1)
+      if (link.LinkType() == LinkType.Bidirectional && m_autoUpdate && GraphType == NetworkShortestPathsGraphType.DynamicWithTrafficDirection && link.IsLogResourceUsage().NumberInQueue == 1)
       {
         UpdatePaths(NetworkShortestPathsUpdateType.Deferred, false);
       }
@@ -171,10 +171,10 @@ namespace App.Inventory
       else
       {
         links = new List<LinkElement2>();
-        int count = network.MemberLinks().GetCount(this, ParentRunSpace, this);
+        int count = network.MemberLinks().GetRowCount(this, ParentRunSpace, this);
         for (int index = 0; index < count; index++)
         {
-          using (ResolutionScope scope = network.MemberLinks().OpenRow(index, this, ParentRunSpace, this, StatisticsOption.Option0))
+          using (ResolutionScope scope = network.MemberLinks().CreateRowScope(index, this, ParentRunSpace, this, StatisticsOption.Option0))
           {
             // Rows that do not resolve to a link are skipped.
             LinkElement2 link = scope.CreateHandle<OutboundLinkProperty>(0).ResolveElement(this, ParentRunSpace, index) as LinkElement2;
@@ -335,17 +335,17 @@ namespace App.Inventory
     {
       // Disabled when the condition was not positive at initialization; otherwise evaluated per
       // link.
-      return m_exclusionConditionEnabled && (double)((NetworkElement)ElementDefinition).ExclusionCondition().Evaluate(link, ParentRunSpace, null, this) > 0d;
+      return m_exclusionConditionEnabled && (double)((NetworkElement)ElementDefinition).ExclusionCondition().Evaluate(link, ParentRunSpace, null, this, true, -1) > 0d;
     }
 
     public double GetLinkCost(LinkElement2 link)
     {
       // A constant multiplier parsed at initialization skips per-link evaluation.
-      double weight = m_fixedWeightMultiplier ?? (double)((NetworkElement)ElementDefinition).WeightMultiplier().Evaluate(link, ParentRunSpace, null, this);
+      double weight = m_fixedWeightMultiplier ?? (double)((NetworkElement)ElementDefinition).WeightMultiplier().Evaluate(link, ParentRunSpace, null, this, true, -1);
       // Negative, NaN or infinite weights are reported, but the value is still returned.
       if (weight < 0d || double.IsNaN(weight) || double.IsPositiveInfinity(weight))
       {
-        ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNetworkInvalidShortestPathsWeightMultiplier, weight, link.HierarchicalName));
+        ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNetworkInvalidShortestPathsWeightMultiplier(), weight, link.HierarchicalName));
       }
       return weight;
     }
@@ -440,17 +440,17 @@ namespace App.Inventory
         return;
       }
       NetworkElement network = (NetworkElement)ElementDefinition;
-      int count = network.UpdateTriggers().GetCount(this, ParentRunSpace, this);
+      int count = network.UpdateTriggers().GetRowCount(this, ParentRunSpace, this);
       if (count > 0)
       {
         // One reference is resolved for the whole trigger group and shared by every row's
         // subscription.
-        ItemReference reference = ElementResolver.ResolveAssignmentInElement(this, network.UpdateTriggers, this);
+        ItemReference reference = ElementResolver.ResolveAssignmentInElement(this, network.UpdateTriggers(), this);
         for (int index = 0; index < count; index++)
         {
-          using (ResolutionScope scope = network.UpdateTriggers().OpenRow(index, this, ParentRunSpace, this, StatisticsOption.Option0))
+          using (ResolutionScope scope = network.UpdateTriggers().CreateRowScope(index, this, ParentRunSpace, this, StatisticsOption.Option0))
           {
-            EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty(this, scope.CreateHandle<LogExpressions.EventDefinition>(0), index);
+            EventSource eventSource = ElementResolver.ResolveEventByProperty(this, scope.CreateHandle<LogExpressions.EventDefinition>(0), index);
             // Rows whose event cannot be resolved create no subscription.
             if (eventSource == null)
             {
@@ -462,7 +462,7 @@ namespace App.Inventory
             {
               m_subscriptions = new List<PathSubscription>();
             }
-            m_subscriptions.Add(GetRunContext().GetPathSubscriptionPool().Create(this, eventSource, condition, updateType, reference, index));
+            m_subscriptions.Add(GetRunContext().GetPathSubscriptionPool().Acquire(this, eventSource, condition, updateType, reference, index));
           }
         }
       }
@@ -470,14 +470,14 @@ namespace App.Inventory
       // condition and row index -1.
       if (!m_autoUpdate)
       {
-        EventSource updateEvent = ElementResolver.ResolveEvent(this, network.UpdateEvent);
+        EventSource updateEvent = ElementResolver.ResolveEvent(this, network.UpdateEvent());
         if (updateEvent != null)
         {
           if (m_subscriptions == null)
           {
             m_subscriptions = new List<PathSubscription>();
           }
-          m_subscriptions.Add(GetRunContext().GetPathSubscriptionPool().Create(this, updateEvent, ElementHandle<NumericExpression>.Empty, NetworkShortestPathsUpdateType.Immediate, ItemReference.Empty, -1));
+          m_subscriptions.Add(GetRunContext().GetPathSubscriptionPool().Acquire(this, updateEvent, ElementHandle<NumericExpression>.Empty, NetworkShortestPathsUpdateType.Immediate, ItemReference.Empty, -1));
         }
       }
     }
@@ -530,7 +530,7 @@ namespace App.Inventory
         // Static graphs never enable auto update, so link changes never trigger refreshes.
         if (GraphType != NetworkShortestPathsGraphType.Static)
         {
-          m_autoUpdate = network.AutoUpdate().Evaluate(this, ParentRunSpace);
+          m_autoUpdate = network.AutoUpdate().ResolveBooleanValue(this, ParentRunSpace);
         }
         TieBreakerEnabled = (NetworkShortestPathsTieBreakerRule)network.TieBreakerRule().GetEnumValue(this, ParentRunSpace) == NetworkShortestPathsTieBreakerRule.Random;
         m_exclusionConditionEnabled = network.ExclusionCondition().Evaluate(this, ParentRunSpace) > 0d;

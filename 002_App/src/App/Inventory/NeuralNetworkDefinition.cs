@@ -33,8 +33,8 @@ namespace App.Inventory
 
       ModelReferenceProperty modelNameDefinition = new ModelReferenceProperty("NeuralNetworkModelName")
       {
-        DisplayName = ResourceStrings.NeuralNetworkNeuralNetworkModelNameDisplayName,
-        Description = ResourceStrings.NeuralNetworkNeuralNetworkModelNameDescription,
+        DisplayName = ResourceStrings.NeuralNetworkNeuralNetworkModelNameDisplayName(),
+        Description = ResourceStrings.NeuralNetworkNeuralNetworkModelNameDescription(),
         CategoryName = ResourceStrings.CategoryName_BasicLogic,
         DefaultString = string.Empty,
         RequiredValue = false
@@ -210,7 +210,7 @@ namespace App.Inventory
       // The error is reported but evaluation still continues and returns the element's value.
       if (!TrainerSettings.UseExternalTrainer)
       {
-        ErrorReporter.ReportErrorInContext(context, string.Format(ResourceStrings.ErrorNeuralNetworkAIFunctionalityDisabled, nn.HierarchicalName, target.HierarchicalName));
+        ErrorReporter.ReportErrorInContext(context, string.Format(ResourceStrings.ErrorNeuralNetworkAIFunctionalityDisabled(), nn.HierarchicalName, target.HierarchicalName));
       }
       // The first argument must resolve to an object run space; the cast throws otherwise.
       return nn.Evaluate(context, target);

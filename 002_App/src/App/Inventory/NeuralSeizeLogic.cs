@@ -163,7 +163,7 @@ namespace App.Inventory
         {
             using ( PooledRunSpace runSpace = this.GetRunContext().GetTokenRunSpacePool().Acquire( target, (ElementRunSpace)(target?.CurrentLocationParent), this.ParentRunSpace, (RunSpaceTableCache)null ) )
             {
-                return (double)this.element.GraphTypeSource.A( runSpace, this.ParentRunSpace, this, (ElementRunSpace)null );
+                return (double)this.element.GraphTypeSource.Evaluate( runSpace, this.ParentRunSpace, this, (ElementRunSpace)null, true, -1 );
             }
         }
 
@@ -247,7 +247,7 @@ namespace App.Inventory
         {
             using ( PooledRunSpace runSpace = this.GetRunContext().GetTokenRunSpacePool().Acquire( target, (ElementRunSpace)(target?.CurrentLocationParent), this.ParentRunSpace, (RunSpaceTableCache)null ) )
             {
-                return (double)this.element.TieBreakerSource.A( runSpace, this.ParentRunSpace, this, (ElementRunSpace)null );
+                return (double)this.element.TieBreakerSource.Evaluate( runSpace, this.ParentRunSpace, this, (ElementRunSpace)null, true, -1 );
             }
         }
 
@@ -263,7 +263,7 @@ namespace App.Inventory
             }
             using ( PooledRunSpace runSpace = this.GetRunContext().GetTokenRunSpacePool().Acquire( target, (ElementRunSpace)(target?.CurrentLocationParent), this.ParentRunSpace, (RunSpaceTableCache)null ) )
             {
-                return (string)this.element.PathUpdateExpression.A( runSpace, this.ParentRunSpace, this, (ElementRunSpace)null );
+                return (string)this.element.PathUpdateExpression.Evaluate( runSpace, this.ParentRunSpace, this, (ElementRunSpace)null, true, -1 );
             }
         }
 
@@ -278,7 +278,7 @@ namespace App.Inventory
             {
                 using ( ResolutionScope scope = this.element.LinkCostExpression.CreateRowScope( i, this, this.ParentRunSpace, this, StatisticsOption.Option0 ) )
                 {
-                    EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty( this, scope.CreateHandle<LogExpressions.EventDefinition>( 0 ), i );
+                    EventSource eventSource = ElementResolver.ResolveEventByProperty( this, scope.CreateHandle<LogExpressions.EventDefinition>( 0 ), i );
                     ElementHandle<NumericExpression> condition = scope.CreateHandle<NumericExpression>( 1 );
                     ScheduledEvent subscription = eventSource == null ? null : eventSource.Subscribe( this, condition, ItemReference.Empty, i, this.OnInputsRecorded, false );
                     if( null != subscription )
@@ -292,7 +292,7 @@ namespace App.Inventory
             {
                 using ( ResolutionScope scope = this.element.FixedCostExpression.CreateRowScope( i, this, this.ParentRunSpace, this, StatisticsOption.Option0 ) )
                 {
-                    EventSource eventSource = ElementResolver.ResolveChangeoverMatrixByProperty( this, scope.CreateHandle<LogExpressions.EventDefinition>( 0 ), i );
+                    EventSource eventSource = ElementResolver.ResolveEventByProperty( this, scope.CreateHandle<LogExpressions.EventDefinition>( 0 ), i );
                     ElementHandle<NumericExpression> condition = scope.CreateHandle<NumericExpression>( 1 );
                     ScheduledEvent subscription = eventSource == null ? null : eventSource.Subscribe( this, condition, ItemReference.Empty, i, this.OnActualRecorded, false );
                     if( null != subscription )

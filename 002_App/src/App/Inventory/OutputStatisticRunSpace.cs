@@ -30,7 +30,7 @@ namespace App.Inventory
 
 		public double EvaluateExpression()
 		{
-			return (double)_instance.ValueExpression().GetValue(this, ParentRunSpace);
+			return (double)_instance.ValueExpression().Evaluate(this, ParentRunSpace);
 		}
 
 		internal void AddObserver(TimeSinceLastRecord observer)
@@ -80,19 +80,19 @@ namespace App.Inventory
 				UnitType = (Dorvetec.DorvetecEnums.UnitType)_instance.UnitTypeProperty().GetEnumValue(this, ParentRunSpace);
 				// Surrounding quotes, spaces and tabs are trimmed. For example, "\" Line1 \""
 				// becomes "Line1".
-				ResultsDataSource = _instance.DataSourceProperty().GetStringValue(this, ParentRunSpace).Trim(new char[] { '"', ' ', '\t' });
+				ResultsDataSource = _instance.DataSourceProperty().GetExpressionText(this, ParentRunSpace).Trim(new char[] { '"', ' ', '\t' });
 				if (string.IsNullOrEmpty(ResultsDataSource))
 				{
 					// A blank data source falls back to the element's own name.
 					ResultsDataSource = Name;
 				}
-				ResultsCategory = _instance.CategoryProperty().GetStringValue(this, ParentRunSpace).Trim(new char[] { '"', ' ', '\t' });
+				ResultsCategory = _instance.CategoryProperty().GetExpressionText(this, ParentRunSpace).Trim(new char[] { '"', ' ', '\t' });
 				if (string.IsNullOrEmpty(ResultsCategory))
 				{
 					// A blank category falls back to FlowStatisticNames.UserSpecified.
 					ResultsCategory = FlowStatisticNames.UserSpecified;
 				}
-				ResultsDataItem = _instance.DataItemProperty().GetStringValue(this, ParentRunSpace).Trim(new char[] { '"', ' ', '\t' });
+				ResultsDataItem = _instance.DataItemProperty().GetExpressionText(this, ParentRunSpace).Trim(new char[] { '"', ' ', '\t' });
 				// This flag records whether the data item was left blank, before it is replaced
 				// with OutputValue.
 				IsDefaultedResultsDataItem = string.IsNullOrEmpty(ResultsDataItem);

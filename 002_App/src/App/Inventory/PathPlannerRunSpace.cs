@@ -26,7 +26,7 @@ namespace App.Inventory
 			_instance = (PathPlannerInstance)element;
 			// One event is created per run space and reused. It starts inactive and calls
 			// DispatchRequests when it fires.
-			_planEvent = GetRunContext().Clock().CreateEvent();
+			_planEvent = GetRunContext().Clock().Pool().Rent();
 			_planEvent.SetActive(false);
 			_planEvent.SetCallback(new TableRowHandler(this.DispatchRequests));
 		}
@@ -69,7 +69,7 @@ namespace App.Inventory
 			try
 			{
 				// The condition holds only when it evaluates to more than 0.
-				bool result = (double)_instance.PlanPathCondition().Evaluate(pooled, ParentRunSpace, this, (ElementRunSpace)null) > 0d;
+				bool result = (double)_instance.PlanPathCondition().Evaluate(pooled, ParentRunSpace, this, (ElementRunSpace)null, true, -1) > 0d;
 				if (!result && token.TraceFlag)
 				{
 					string message = string.Format(ResourceStrings.PathPlannerPlanPathConditionNotSatisfied(), entity.HierarchicalName, HierarchicalName);
@@ -90,7 +90,7 @@ namespace App.Inventory
 		{
 			// The queue entry is kept on the request as releaseSignal. Later trace output reads
 			// its rank from there.
-			request.releaseSignal = GetRunContext().QueueEntries.Create(request);
+			request.releaseSignal = GetRunContext().entityTransferPopulation.Acquire(request);
 			RequestQueue().InsertItemWithRank(request.releaseSignal, this.GetModelContext().CurrentHours());
 			// Every insertion or removal schedules a scan.
 			ScheduleDispatch();
@@ -126,7 +126,7 @@ namespace App.Inventory
 				traceMethod((TokenRunSpace2)null, ScopeKind.Scope0, message);
 			}
 
-			QueueEntry<EntityTransfer> entry = RequestQueue().GetItemQueue().FirstEntry();
+			QueueEntry<EntityTransfer> entry = RequestQueue().GetItemQueue().Head();
 			// Positions start at 1. Only requests still waiting advance the counter, so positions
 			// stay consecutive. For example, if the 2nd of 3 requests completes, the 3rd gets
 			// position 2.
@@ -134,13 +134,13 @@ namespace App.Inventory
 			while (entry != null)
 			{
 				entry.SetPosition(position);
-				EntityTransfer request = entry.Item();
+				EntityTransfer request = entry.GetItem();
 				// The next entry is read before TryComplete, because completing the request may
 				// remove the current entry.
-				entry = entry.Next();
+				entry = entry.GetNext();
 				if (TraceFlag)
 				{
-					string message = string.Format(ResourceStrings.PathPlannerCheckingRequest(), HierarchicalName, request.Entity.HierarchicalName, request.releaseSignal.Rank().ToString(), RequestQueue().NumberInQueue.ToString());
+					string message = string.Format(ResourceStrings.PathPlannerCheckingRequest(), HierarchicalName, request.Entity.HierarchicalName, request.releaseSignal.GetRank().ToString(), RequestQueue().NumberInQueue.ToString());
 					traceMethod((TokenRunSpace2)null, ScopeKind.Scope0, message);
 				}
 				if (!request.TryComplete())

@@ -129,7 +129,7 @@ namespace App.Inventory
             selectionExpression.ParentProperty = selectionGoal;
             selectionExpression.SupportForeignStates = true;
             selectionExpression.RequiredValue = false;
-            selectionExpression.e(false);
+            selectionExpression.SetInfinityAllowed(false);
             ((PropertyDefinition)selectionExpression).SwitchProperty = selectionGoal;
             // The selection expression applies only when the goal is Largest or Smallest, the
             // goals that need a value to compare.
@@ -142,7 +142,7 @@ namespace App.Inventory
             selectionCondition.CategoryName = advancedCategory.Name;
             selectionCondition.SupportForeignStates = true;
             selectionCondition.RequiredValue = false;
-            selectionCondition.e(false);
+            selectionCondition.SetInfinityAllowed(false);
             ElementReferenceProperty onSeizedProcess = new ElementReferenceProperty("OnSeizedProcess", typeof(ProcessElement));
             onSeizedProcess.DisplayName = ResourceStrings.OperationOnSeizedProcessDisplayName();
             onSeizedProcess.Description = ResourceStrings.OperationOnSeizedProcessDescription();

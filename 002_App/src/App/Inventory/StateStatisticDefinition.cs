@@ -234,13 +234,13 @@ namespace App.Inventory
         /// </summary>
         private static void UpdateSnapshotIfStale(StateStatisticRunSpace statistic)
         {
-            if (statistic.GetRunContext().IsRunning())
+            if (statistic.GetRunContext().IsActive())
             {
                 if ((int)statistic.GetTrackedValue().GetStatus() == (int)VariableBinding.ValueStatus.Unresolved)
                 {
                     // When the state did not resolve, GetLastSnapshotTime returns NaN and this
                     // comparison is false, so no snapshot is taken.
-                    if (statistic.GetModelContext().CurrentTime() > statistic.GetLastSnapshotTime())
+                    if (statistic.GetModelContext().CurrentHours() > statistic.GetLastSnapshotTime())
                     {
                         statistic.RecordSnapshot();
                     }

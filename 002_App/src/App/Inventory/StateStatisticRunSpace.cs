@@ -161,7 +161,7 @@ namespace App.Inventory
             {
                 // Keeps at most one pending event per run space: it is reused and moved to the new
                 // time, or cancelled when no future implicit change remains.
-                if (GetTrackedValue().Variable.TimeOfNextImplicitStateChange > GetModelContext().CurrentTime())
+                if (GetTrackedValue().Variable.TimeOfNextImplicitStateChange > GetModelContext().CurrentHours())
                 {
                     if (implicitChangeEvent == null)
                     {
@@ -403,19 +403,19 @@ namespace App.Inventory
                 {
                     // Surrounding quotes, spaces and tabs are trimmed, so a value such as "\"Line
                     // 1\" " becomes Line 1; an empty result falls back to the defaults below.
-                    SetResultsDataSource(instance.GetDataSource().GetStringValue(this, ParentRunSpace).Trim(new char[] { '\"', ' ', '\t' }));
+                    SetResultsDataSource(instance.GetDataSource().GetExpressionText(this, ParentRunSpace).Trim(new char[] { '\"', ' ', '\t' }));
                     if (string.IsNullOrEmpty(ResultsDataSource))
                     {
                         SetResultsDataSource(Name);
                     }
 
-                    SetResultsCategory(instance.GetCategory().GetStringValue(this, ParentRunSpace).Trim(new char[] { '\"', ' ', '\t' }));
+                    SetResultsCategory(instance.GetCategory().GetExpressionText(this, ParentRunSpace).Trim(new char[] { '\"', ' ', '\t' }));
                     if (string.IsNullOrEmpty(ResultsCategory))
                     {
                         SetResultsCategory(FlowStatisticNames.UserSpecified);
                     }
 
-                    SetResultsDataItem(instance.GetDataItem().GetStringValue(this, ParentRunSpace).Trim(new char[] { '\"', ' ', '\t' }));
+                    SetResultsDataItem(instance.GetDataItem().GetExpressionText(this, ParentRunSpace).Trim(new char[] { '\"', ' ', '\t' }));
                     // Recorded before the default is put in, so the flag tells whether the user
                     // left the data item empty.
                     SetIsDefaultedResultsDataItem(string.IsNullOrEmpty(ResultsDataItem));
@@ -429,17 +429,17 @@ namespace App.Inventory
                     SetResultsObjectName(sourceInfo.SourceDescription);
                     SetResultsFullDataSource(sourceInfo.SourceName);
 
-                    SetLoggingDisplayCategory(instance.GetDisplayCategory().GetStringValue(this, ParentRunSpace).Trim(new char[] { '\"', ' ', '\t' }));
+                    SetLoggingDisplayCategory(instance.GetDisplayCategory().GetExpressionText(this, ParentRunSpace).Trim(new char[] { '\"', ' ', '\t' }));
                     if (string.IsNullOrEmpty(LoggingDisplayCategory))
                     {
                         SetLoggingDisplayCategory(FlowStatisticNames.UserSpecified);
                     }
 
-                    SetLogging(instance.GetLogObservations().GetValue(this, ParentRunSpace));
+                    SetLogging(instance.GetLogObservations().ResolveBooleanValue(this, ParentRunSpace));
 
                     // The condition is checked at start of run: only a value of exactly 1 turns
                     // stopping on.
-                    stoppingConditionEnabled = instance.GetStoppingCondition().GetValue(this, ParentRunSpace) == 1;
+                    stoppingConditionEnabled = instance.GetStoppingCondition().Evaluate(this, ParentRunSpace) == 1;
 
                     statistic = new TimeWeightedStatistic(this);
                 }
@@ -532,7 +532,7 @@ namespace App.Inventory
             if (implicitChangeEvent != null)
             {
                 GetRunContext().Clock().Unschedule(implicitChangeEvent);
-                GetRunContext().Clock().EventPool().Release(implicitChangeEvent);
+                GetRunContext().Clock().Pool().Return(implicitChangeEvent);
                 implicitChangeEvent = null;
             }
 

@@ -259,8 +259,8 @@ namespace App.Inventory {
             // Per-sample logging is done only when the defaulted-results option was on at setup.
             // Snapshots are kept either way.
             if (this.IsReporting()) {
-                System.DateTime startTime = this.GetModelContext().A(this.GetLastObservationTime());
-                System.DateTime endTime = this.GetModelContext().A(this.GetModelContext().CurrentHours());
+                System.DateTime startTime = this.GetModelContext().HoursToDateTime(this.GetLastObservationTime());
+                System.DateTime endTime = this.GetModelContext().HoursToDateTime(this.GetModelContext().CurrentHours());
                 switch (this.GetElementType()) {
                     case Dorvetec.DorvetecEnums.StatisticElementType.Tally:
                         this.GetRunContext().RecordPeriodicStatistic(GetObservationLabel(), startTime, endTime, resultsSource.ResultsObjectType, resultsSource.ResultsObjectName, resultsSource.ResultsFullDataSource, resultsSource.ResultsCategory, resultsSource.ResultsDataItem, tallyObserver.PreviousValue(), tallyObserver.CurrentTime(), resultsSource.UnitType);

@@ -157,7 +157,7 @@ namespace App.Inventory
             {
                 Double timeOfLastReset = timeOfFirstReset;
                 Double timeOfLastChange = timeLastChanged[index];
-                Double timeNow = GetModelContext().CurrentTime();
+                Double timeNow = GetModelContext().CurrentHours();
                 // Clamping at zero keeps a change logged before the reset, or a clock earlier than
                 // the reset, from giving negative weights.
                 Double denominator = Math.Max(timeNow - timeOfLastReset, 0.0);
@@ -234,7 +234,7 @@ namespace App.Inventory
                     quantityInStockMin[m] = quantityInStock[m];
                     quantityInStockMax[m] = quantityInStock[m];
                 }
-                timeOfFirstReset = GetModelContext().CurrentTime();
+                timeOfFirstReset = GetModelContext().CurrentHours();
             }
         }
 
@@ -314,8 +314,8 @@ namespace App.Inventory
             // to the pool even when an evaluation throws.
             using (PooledRunSpace context = GetRunContext().GetTokenRunSpacePool().Acquire(associatedObjectRunSpace, (ElementRunSpace)dataSource, ParentRunSpace, tableRowReferences))
             {
-                var material = counterElement.GetUnitType().Evaluate((ExecutionContext)context, ParentRunSpace, this, null).Value;
-                var quantity = counterElement.GetCounterType().Evaluate((ExecutionContext)context, ParentRunSpace, this, null).Value.GetNumber();
+                var material = counterElement.GetUnitType().Evaluate((ExecutionContext)context, ParentRunSpace, this, null, true, -1);
+                var quantity = counterElement.GetCounterType().Evaluate((ExecutionContext)context, ParentRunSpace, this, null, true, -1).GetNumber();
                 return new KeyValuePair<ExpressionValue, Double>(material, quantity);
             }
         }
@@ -329,7 +329,7 @@ namespace App.Inventory
                 // Otherwise the elapsed interval would be weighted with the new level.
                 quantityRunningAverageCheckpoint[index] = GetAverageQuantity(delta.Key);
                 quantityInStock[index] += delta.Value;
-                timeLastChanged[index] = GetModelContext().CurrentTime();
+                timeLastChanged[index] = GetModelContext().CurrentHours();
                 quantityInStockMin[index] = Math.Min(quantityInStockMin[index], quantityInStock[index]);
                 quantityInStockMax[index] = Math.Max(quantityInStockMax[index], quantityInStock[index]);
             }
@@ -341,7 +341,7 @@ namespace App.Inventory
                 quantityRunningAverageCheckpoint.Add(0.0);
                 indexOfMaterial.Add(delta.Key, indexOfMaterial.Count);
                 quantityInStock.Add(delta.Value);
-                timeLastChanged.Add(GetModelContext().CurrentTime());
+                timeLastChanged.Add(GetModelContext().CurrentHours());
                 quantityInStockMin.Add(Math.Min(delta.Value, 0.0));
                 quantityInStockMax.Add(Math.Max(delta.Value, 0.0));
             }
@@ -354,7 +354,7 @@ namespace App.Inventory
             // Snapping to zero removes tiny floating residue left by adding and subtracting the
             // same quantity, so the level reads exactly 0 when within 1e-08.
             quantityInStock[index] = DoubleExtensions.SnapToZero(quantityInStock[index] - delta.Value, 1e-08);
-            timeLastChanged[index] = GetModelContext().CurrentTime();
+            timeLastChanged[index] = GetModelContext().CurrentHours();
             quantityInStockMin[index] = Math.Min(quantityInStockMin[index], quantityInStock[index]);
             quantityInStockMax[index] = Math.Max(quantityInStockMax[index], quantityInStock[index]);
         }

@@ -427,7 +427,7 @@ namespace App.Inventory
 						var fromValueProp = row.CreateHandle<NumericExpression>(4);
 						// A specific from value is used only when the type is StateValue and the
 						// expression has a value. Otherwise the rule matches any from value.
-						ExpressionValue fromValue = fromValueType == ChangeoverFromValueType.StateValue && fromValueProp.ResolveFlag(resource, ParentRunSpace, i) ? fromValueProp.Resolve(resource, ParentRunSpace, i).Value : ExpressionValue.Any;
+						ExpressionValue fromValue = fromValueType == ChangeoverFromValueType.StateValue && fromValueProp.ResolveFlag(resource, ParentRunSpace, i) ? fromValueProp.Resolve(resource, ParentRunSpace, i) : ExpressionValue.Any;
 						// An empty string result is also treated as a wildcard, so a blank
 						// FromValue cell matches everything rather than only an empty string.
 						if ((fromValue.ResultType == ExpressionResultType.String) && (string.IsNullOrEmpty(fromValue.GetString())))
@@ -441,7 +441,7 @@ namespace App.Inventory
 						var toValueProp = row.CreateHandle<NumericExpression>(8);
 						// Same wildcard rule as the from side: a specific to value is used only
 						// for StateValue with a resolved expression.
-						ExpressionValue toValue = toValueType == ChangeoverToValueType.StateValue && toValueProp.ResolveFlag(resource, ParentRunSpace, i) ? toValueProp.Resolve(resource, ParentRunSpace, i).Value : ExpressionValue.Any;
+						ExpressionValue toValue = toValueType == ChangeoverToValueType.StateValue && toValueProp.ResolveFlag(resource, ParentRunSpace, i) ? toValueProp.Resolve(resource, ParentRunSpace, i) : ExpressionValue.Any;
 						if ((toValue.ResultType == ExpressionResultType.String) && (string.IsNullOrEmpty(toValue.GetString())))
 							toValue = ExpressionValue.Any;
 						double toRangeStart = toValueType == ChangeoverToValueType.Range ? row.CreateHandle<NumericExpression>(9).Resolve(resource, ParentRunSpace, i).GetNumber() : double.NaN;
@@ -520,7 +520,7 @@ namespace App.Inventory
 					}
 				}
 
-				double efficiencyMultiplier = (double)owner.GetFromOperation().GetValue(expressionContext, ParentRunSpace, this, null);
+				double efficiencyMultiplier = (double)owner.GetFromOperation().Evaluate(expressionContext, ParentRunSpace, this, null, true, -1);
 				// A negative multiplier is reported, but evaluation still continues and returns
 				// the negative product.
 				if (efficiencyMultiplier < 0.0)
@@ -530,7 +530,7 @@ namespace App.Inventory
 
 				// Any positive value of the condition counts as true. An empty condition is taken
 				// as not concurrent.
-				bool assumeConcurrent = (double)owner.GetToOperation().GetValue(expressionContext, ParentRunSpace, this, null) > 0;
+				bool assumeConcurrent = (double)owner.GetToOperation().Evaluate(expressionContext, ParentRunSpace, this, null, true, -1) > 0;
 
 				// With concurrent setups the longest single time is used, otherwise the sum. For
 				// example, times 2 and 3 with multiplier 1.5 give 4.5 when concurrent and 7.5 when
@@ -540,8 +540,8 @@ namespace App.Inventory
 				if (token.TraceFlag)
 				{
 					string message = string.Format(ResourceStrings.TraceChangeoverLogicEvaluationResult(),
-						token.GetRunContext().ConvertToDisplayUnits(setupTime, UnitType.Time).ToString(),
-						token.GetRunContext().GetDisplayUnitName(UnitType.Time),
+						((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(setupTime, UnitType.Time).ToString(),
+						((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time),
 						resource.HierarchicalName,
 						entity.HierarchicalName,
 						efficiencyMultiplier.ToString(),
@@ -581,13 +581,13 @@ namespace App.Inventory
 					}
 				}
 
-				double efficiencyMultiplier = (double)owner.GetFromOperation().GetValue(expressionContext, ParentRunSpace, this, null);
+				double efficiencyMultiplier = (double)owner.GetFromOperation().Evaluate(expressionContext, ParentRunSpace, this, null, true, -1);
 				if (efficiencyMultiplier < 0.0)
 				{
 					ErrorReporter.ReportErrorInContext(context, string.Format(ResourceStrings.ErrorNegativeValueException(), efficiencyMultiplier.ToString(), string.Empty, owner.GetFromOperation().GetHierarchicalName()));
 				}
 
-				bool assumeConcurrent = (double)owner.GetToOperation().GetValue(expressionContext, ParentRunSpace, this, null) > 0;
+				bool assumeConcurrent = (double)owner.GetToOperation().Evaluate(expressionContext, ParentRunSpace, this, null, true, -1) > 0;
 
 				setupTime = efficiencyMultiplier * (assumeConcurrent ? max : setupTime);
 
@@ -649,7 +649,7 @@ namespace App.Inventory
 			{
 				// The flag marks whether any changeover happened in this replication, so summaries
 				// can separate replications with and without setups.
-				StatisticsMode replicationHasSetup = GetTotalChangeovers() > 0 ? StatisticsMode.Yes : StatisticsMode.No;
+				StatisticsMode replicationHasSetup = GetTotalChangeovers() > 0 ? StatisticsMode.Mode1 : StatisticsMode.Mode0;
 				collector.ReportStatistic(ElementStatisticNames.NumberChangeovers, SummaryStatisticNames.Total, FlowStatisticNames.Changeovers, this, (double)GetTotalChangeovers(), null, replicationHasSetup, UnitType.Unspecified);
 				collector.ReportStatistic(ElementStatisticNames.ChangeoverTime, SummaryStatisticNames.Total, FlowStatisticNames.Changeovers, this, GetTotalChangeoverTime(), null, replicationHasSetup, UnitType.Time);
 

@@ -70,7 +70,7 @@ namespace App.Reservations
 
                         // When no activity could be started, a different completer finishes the
                         // token than the one used on success. Keep the two paths separate.
-                        OperationCompleter.Complete(token, false);
+                        PrimaryExit.Execute(token, false);
                     }
                     else
                     {

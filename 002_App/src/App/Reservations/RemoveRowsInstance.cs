@@ -91,8 +91,8 @@ namespace App.Reservations
                     int nRow;
                     // The row count is taken before clearing, because after the clear it could no
                     // longer be read for the trace message.
-                    nRow = dataTable.Group.c(dataTable.Parent);
-                    dataTable.Group.C(dataTable.Parent);
+                    nRow = dataTable.Group.GetRowCount(dataTable.Parent);
+                    dataTable.Group.ClearRuntimeRows(dataTable.Parent);
                     if (c.TraceFlag)
                     {
                         string ss = string.Format(ResourceStrings.RemoveRowsStepRemovedRows(), (object)nRow.ToString(), (object)dataTableName);
@@ -135,7 +135,7 @@ namespace App.Reservations
                     }
 
                     // This deletes the row at the index of the active row that the lookup found.
-                    dataTable.Group.A(dataTable.Parent, lookup.Index);
+                    dataTable.Group.RemoveRuntimeRow(dataTable.Parent, lookup.Index);
                     // Under the run-context condition, the reference to the deleted row is also
                     // cleared from the object's table row references so it does not linger.
                     if (((ElementRunSpace)c).GetRunContext().CI())

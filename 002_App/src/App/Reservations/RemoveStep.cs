@@ -200,14 +200,14 @@ namespace App.Reservations
                         if (t != null)
                         {
                             if (c.TraceFlag)
-                                c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepRemovingObjectFromQueue(), (object)t.HierarchicalName, (object)queue.V()));
+                                c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepRemovingObjectFromQueue(), (object)t.HierarchicalName, (object)queue.GetHierarchicalName()));
 
                             // A false result means the object was not in this queue. That case is
                             // only traced, with no error, so the step still completes normally.
                             if (!queue.RemoveQueueItem((ExecutionContext)c, t, true))
                             {
                                 if (c.TraceFlag)
-                                    c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepObjectNotFoundInQueue(), (object)t.HierarchicalName, (object)queue.V()));
+                                    c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepObjectNotFoundInQueue(), (object)t.HierarchicalName, (object)queue.GetHierarchicalName()));
                             }
                             else
                             {
@@ -221,7 +221,7 @@ namespace App.Reservations
                         // Remove the object based on the rank index 
                         var rankIndex = (int)(double)this.RankIndexProperty.F(c, c.ParentRunSpace);
                         if (c.TraceFlag)
-                            c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepRemovingObjectAtRankIndexFromQueue(), (object)rankIndex.ToString(), (object)queue.V()));
+                            c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepRemovingObjectAtRankIndexFromQueue(), (object)rankIndex.ToString(), (object)queue.GetHierarchicalName()));
 
                         queueItem = queue.RemoveQueueItem((ExecutionContext)c, rankIndex, true); // Removes the entry at index 
                         if (queueItem == null)
@@ -230,9 +230,9 @@ namespace App.Reservations
                             // valid range size, such as rank 5 against 3 entries, or a separate
                             // one for an empty queue.
                             if (queue.NumberInQueue > 0)
-                                ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.RankIndexProperty, string.Format(ResourceStrings.ErrorRemoveStepRankIndexIsNotInValidRange(), (object)rankIndex.ToString(), (object)queue.V(), (object)queue.NumberInQueue));
+                                ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.RankIndexProperty, string.Format(ResourceStrings.ErrorRemoveStepRankIndexIsNotInValidRange(), (object)rankIndex.ToString(), (object)queue.GetHierarchicalName(), (object)queue.NumberInQueue));
                             else
-                                ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.RankIndexProperty, string.Format(ResourceStrings.ErrorRemoveStepRankIndexIsNotInValidRangeEmptyQueue(), (object)rankIndex.ToString(), (object)queue.V()));
+                                ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.RankIndexProperty, string.Format(ResourceStrings.ErrorRemoveStepRankIndexIsNotInValidRangeEmptyQueue(), (object)rankIndex.ToString(), (object)queue.GetHierarchicalName()));
                         }
                         else
                         {
@@ -264,7 +264,7 @@ namespace App.Reservations
                             case Dorvetec.DorvetecEnums.RemoveTokenWaitAction.PassWithoutFlowTime:
                                 if (c.TraceFlag)
                                 {
-                                    string traceMsg = string.Format(ResourceStrings.RemoveStepSchedulingExecutionOfNewToken(), (object)waitForTokenExitProc.get_HierarchicalName(), (object)queueItem.HierarchicalName);
+                                    string traceMsg = string.Format(ResourceStrings.RemoveStepSchedulingExecutionOfNewToken(), (object)waitForTokenExitProc.HierarchicalName, (object)queueItem.HierarchicalName);
                                     c.traceMethod(c, ScopeKind.Scope0, traceMsg);
                                 }                                
                                 AlternateExit.Execute(waitForTokenExitProc);
@@ -285,7 +285,7 @@ namespace App.Reservations
                 {
                     // If the queue does not allow removals, an error is reported, nothing is
                     // removed and SaveNumberRemoved is left unassigned.
-                    ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.QueueStateProperty, string.Format(ResourceStrings.ErrorRemoveStepCannotRemoveFromNonRemoveableQueue(), (object)queue.V()));
+                    ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.QueueStateProperty, string.Format(ResourceStrings.ErrorRemoveStepCannotRemoveFromNonRemoveableQueue(), (object)queue.GetHierarchicalName()));
                 }
             } // Queue is not null 
 

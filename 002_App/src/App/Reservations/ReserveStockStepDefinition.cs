@@ -433,7 +433,7 @@ namespace App.Reservations
 				// transfer, eLS and table row references. The original token keeps looping in
 				// Execute.
 				TokenRunSpace2 rerunExecutionContext = executionContext.GetOwner().SpawnToken(executionContext, this, executionContext.ParentOverride, executionContext.DataSourceParent, executionContext.GetPendingTransfer(), executionContext.Allocation, executionContext.tableRowReferences);
-				AlternateExit.Execute(rerunExecutionContext, passed: true);
+				AlternateExit.Execute(rerunExecutionContext, true);
 			}
 		}
 	}

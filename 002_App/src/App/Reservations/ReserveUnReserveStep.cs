@@ -241,7 +241,7 @@ namespace App.Reservations
             // abandoned.
             if (timeout < 0.0)
             {
-                ErrorReporter.ReportPropertyError(token, reservationTimeoutPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), token.GetRunContext().GetNumberString(timeout, DorvetecEnums.UnitType.Time), string.Concat(token.GetRunContext().GetUnitString(DorvetecEnums.UnitType.Time), " "), reservationTimeoutPropertyInstance.GetTarget().GetHierarchicalName()));
+                ErrorReporter.ReportPropertyError(token, reservationTimeoutPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), ((LogExpressions.ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(timeout, DorvetecEnums.UnitType.Time).ToString(), string.Concat(((LogExpressions.ElementRunSpace)token).GetRunContext().GetDisplayUnitName(DorvetecEnums.UnitType.Time), " "), reservationTimeoutPropertyInstance.GetTarget().GetHierarchicalName()));
                 return;
             }
             resourceRunSpace.ResourceState().AddResourceUnitReservation(count, timeout, owner, token, ListReference2.Empty);
@@ -281,7 +281,7 @@ namespace App.Reservations
             double timeout = reservationTimeoutPropertyInstance.ResolveFlag(token, token.ParentRunSpace, index) ? reservationTimeoutPropertyInstance.Resolve(token, token.ParentRunSpace, index).GetNumber() : double.PositiveInfinity;
             if (timeout < 0.0)
             {
-                ErrorReporter.ReportPropertyError(token, reservationTimeoutPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), token.GetRunContext().GetNumberString(timeout, DorvetecEnums.UnitType.Time), string.Concat(token.GetRunContext().GetUnitString(DorvetecEnums.UnitType.Time), " "), reservationTimeoutPropertyInstance.GetTarget().GetHierarchicalName()));
+                ErrorReporter.ReportPropertyError(token, reservationTimeoutPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), ((LogExpressions.ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(timeout, DorvetecEnums.UnitType.Time).ToString(), string.Concat(((LogExpressions.ElementRunSpace)token).GetRunContext().GetDisplayUnitName(DorvetecEnums.UnitType.Time), " "), reservationTimeoutPropertyInstance.GetTarget().GetHierarchicalName()));
             }
             switch (materialSearchType)
             {
@@ -412,9 +412,9 @@ namespace App.Reservations
             InventoryTracker inventoryTracker = materialRunSpace?.GetInventoryFor(token, siteObjectRunSpace);
             if (inventoryTracker != null)
             {
-                token.GetRunContext().GetResourceManager().AddReservation(inventoryTracker, token, owner, billOfMaterialsGroupRunSpace, billOfMaterialsRunSpace, groupName, lotID, quantity, timeout);
+                ((LogExpressions.ElementRunSpace)token).GetRunContext().GetResourceManager().AddReservation(inventoryTracker, token, owner, billOfMaterialsGroupRunSpace, billOfMaterialsRunSpace, groupName, lotID, quantity, timeout);
                 // The inbound backlog is only recorded when resource tracing is on.
-                if (token.GetRunContext().IsResourceTraceEnabled())
+                if (((LogExpressions.ElementRunSpace)token).GetRunContext().IsResourceTraceEnabled())
                 {
                     inventoryTracker.RecordInboundBacklog(quantity);
                 }

@@ -19,12 +19,12 @@ namespace App.Reservations
 	{
 		public RestartRunStep(ServiceContainer div) : base("RestartRun", div, null)
 		{
-			n(ResourceStrings.StepDescriptionRestartRun());
+			SetDescription(ResourceStrings.StepDescriptionRestartRun());
 		}
 
 		public override ObjectInstance CreateInstance(string instanceName)
 		{
-			return new RestartRunInstance(instanceName, eju);
+			return new RestartRunInstance(instanceName, Context);
 		}
 	}
 
@@ -53,7 +53,7 @@ namespace App.Reservations
 				{
 					// The trace shows BL() + 1, so a BL() of 0 appears as 2 is not possible; it
 					// appears as 1.
-					string message = string.Format(ResourceStrings.RestartRunStepRestartingRun(), ((ElementRunSpace)executionContext).GetRunContext().A(executionContext.GetModelContext().CurrentHours(), UnitType.Time).ToString(), ((ElementRunSpace)executionContext).GetRunContext().EndConstraintRecord(UnitType.Time),
+					string message = string.Format(ResourceStrings.RestartRunStepRestartingRun(), ((ElementRunSpace)executionContext).GetRunContext().ScaleToDisplayUnits(executionContext.GetModelContext().CurrentHours(), UnitType.Time).ToString(), ((ElementRunSpace)executionContext).GetRunContext().GetDisplayUnitName(UnitType.Time),
 						(((ElementRunSpace)executionContext).GetRunContext().BL() + 1).ToString());
 					executionContext.traceMethod(executionContext, ScopeKind.Scope0, message);
 
@@ -72,7 +72,7 @@ namespace App.Reservations
 				executionContext.runtimeWarningHandler(executionContext.ParentRunSpace, new RuntimeWarning("NotLicensedToUseRestartRunStep"), executionContext,
 					ResourceStrings.WarningNotLicensedToUseRestartRunStepHeading(), ResourceStrings.WarningNotLicensedToUseRestartRunStepContent(), null);
 			}
-			PrimaryExit.Execute(executionContext, passed: false);
+			PrimaryExit.Execute(executionContext, false);
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace App.Reservations
 	{
 		public ResumeStep(ServiceContainer div) : base("Resume", div, null)
 		{
-			n(ResourceStrings.StepDescriptionResume());
+			SetDescription(ResourceStrings.StepDescriptionResume());
 			// ResumeType is required and selects which of the target fields apply. ProcessName and
 			// TokenMatchCondition use d(0), ObjectType uses d(1), FlowRegulatorName uses d(2) and
 			// BatchLogicName uses d(3), all with Equal against this property.
@@ -234,19 +234,19 @@ namespace App.Reservations
 			resumeActions.Definitions.Add(actionFlowRegulatorName);
 			resumeActions.Definitions.Add(actionBatchLogicName);
 			resumeActions.Definitions.Add(actionSkipResumeCondition);
-			BV().Add(resumeType);
-			BV().Add(processName);
-			BV().Add(tokenMatchCondition);
-			BV().Add(objectType);
-			BV().Add(resumeObject);
-			BV().Add(flowRegulatorName);
-			BV().Add(batchLogicName);
-			BV().Add(resumeActions);
+			GetRootPropertyGroup().Add(resumeType);
+			GetRootPropertyGroup().Add(processName);
+			GetRootPropertyGroup().Add(tokenMatchCondition);
+			GetRootPropertyGroup().Add(objectType);
+			GetRootPropertyGroup().Add(resumeObject);
+			GetRootPropertyGroup().Add(flowRegulatorName);
+			GetRootPropertyGroup().Add(batchLogicName);
+			GetRootPropertyGroup().Add(resumeActions);
 		}
 
 		public override ObjectInstance CreateInstance(string instanceName)
 		{
-			return new ResumeStep2(instanceName, eju);
+			return new ResumeStep2(instanceName, Context);
 		}
 	}
 }

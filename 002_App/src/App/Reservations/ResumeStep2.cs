@@ -106,10 +106,10 @@ namespace App.Reservations {
 			// the old value into the Movement type plus the matching object type.
 			if (context.GetFileVersion() < 56) {
 				try {
-					if (StringExtensions.IsSameIgnoreCase(ResumeTypeProperty().ejL, "AssociatedObjectMovement")) {
+					if (StringExtensions.IsSameIgnoreCase(ResumeTypeProperty().StringValue, "AssociatedObjectMovement")) {
 						ResumeTypeProperty().ejP = SuspendResumeType.Movement.ToString();
 						ObjectTypeProperty().ejP = SuspendResumeObjectType.AssociatedObject.ToString();
-					} else if (StringExtensions.IsSameIgnoreCase(ResumeTypeProperty().ejL, "ParentObjectMovement")) {
+					} else if (StringExtensions.IsSameIgnoreCase(ResumeTypeProperty().StringValue, "ParentObjectMovement")) {
 						ResumeTypeProperty().ejP = SuspendResumeType.Movement.ToString();
 						ObjectTypeProperty().ejP = SuspendResumeObjectType.ParentObject.ToString();
 					}
@@ -259,7 +259,7 @@ namespace App.Reservations {
 				Description = ResourceStrings.Ride_TransporterListName_Description,
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
-				ejg = transporterTypeProperty
+				SwitchProperty = transporterTypeProperty
 			};
 			transporterListNameProperty.SetSwitchValue(1.0);
 			transporterListNameProperty.RequiredValue = false;
@@ -283,7 +283,7 @@ namespace App.Reservations {
 				SupportForeignStates = true,
 				RequiredValue = true
 			};
-			selectionValueExpressionProperty.e(false);
+			selectionValueExpressionProperty.SetInfinityAllowed(false);
 			((PropertyDefinition)selectionValueExpressionProperty).SwitchProperty = selectionGoalProperty;
 			((PropertyDefinition)selectionValueExpressionProperty).SetSwitchValue(0.0);
 			selectionValueExpressionProperty.SwitchNumericCondition = SwitchNumericConditions.Maximum;
@@ -295,7 +295,7 @@ namespace App.Reservations {
 				SupportForeignStates = true,
 				RequiredValue = false
 			};
-			selectionConditionProperty.e(false);
+			selectionConditionProperty.SetInfinityAllowed(false);
 			EnumProperty tokenWaitActionProperty = new EnumProperty("TokenWaitAction", typeof(TransferTokenWaitAction)) {
 				DisplayName = ResourceStrings.Ride_TokenWaitAction_DisplayName,
 				Description = ResourceStrings.Ride_TokenWaitAction_Description,
@@ -505,7 +505,7 @@ namespace App.Reservations {
 				string text2 = string.Format(ResourceStrings.RideStepEntityInsertedIntoRidePickupQueue(), entity.HierarchicalName, entity.CurrentNode.HierarchicalName);
 				token.traceMethod(token, ScopeKind.Scope0, text2);
 			}
-			TransporterPickupRequest request = ((ElementRunSpace)token).GetRunContext().aC().A(token, waitAction, entity, (transporterType == TransporterType.Specific) ? new PickupTarget(transporter) : new PickupTarget(transporterList), SelectionConditionProperty(), reservationMethod);
+			TransporterPickupRequest request = ((ElementRunSpace)token).GetRunContext().GetPickupRequestPool().Acquire(token, waitAction, entity, (transporterType == TransporterType.Specific) ? new PickupTarget(transporter) : new PickupTarget(transporterList), SelectionConditionProperty(), reservationMethod);
 			// The request is registered at the node before candidates are searched. That way a
 			// request with no candidate still waits there.
 			entity.CurrentNode.GetRunContext().A(((ElementRunSpace)token).GetRunContext().byb.A(request), token.GetModelContext().CurrentHours());

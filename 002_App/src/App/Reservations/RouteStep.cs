@@ -489,19 +489,19 @@ namespace App.Reservations
             global::App.Inventory.RoutingGroupRunSpace routingGroup = global::Properties.ElementResolver.ResolveSpecificElement<global::App.Inventory.RoutingGroupRunSpace>(executionContext, this.RoutingGroupName(), false, false);
             if (entityToMove == null || routingGroup == null)
             {
-                global::PrimaryExit.Execute(executionContext, false);
+                PrimaryExit.Execute(executionContext, false);
                 return;
             }
 
             // The selector is pooled. Every exit after this point must either dispose it or hand
             // it on to the transfer request.
-            global::Steps2.NodeSelector nodeSelector = executionContext.GetRunContext().NodeSelectorPool().Acquire(executionContext, entityToMove, routingGroup, this.SelectionGoal(), this.SelectionValueExpression(), this.SourceNode(), this.RandomNumberStream(), this.SelectionCondition(), this.BlockedDestinationRule());
+            global::Steps2.NodeSelector nodeSelector = ((LogExpressions.ElementRunSpace)executionContext).GetRunContext().GetNodeSelectorPool().Acquire(executionContext, entityToMove, routingGroup, this.SelectionGoal(), this.SelectionValueExpression(), this.SourceNode(), this.RandomNumberStream(), this.SelectionCondition(), this.BlockedDestinationRule());
             // No node qualified. The selector goes back to the pool before the token leaves, so it
             // is not lost.
             if (nodeSelector.GetCandidatesView().Count == 0)
             {
                 nodeSelector.Dispose();
-                global::PrimaryExit.Execute(executionContext, false);
+                PrimaryExit.Execute(executionContext, false);
                 return;
             }
 
@@ -513,7 +513,7 @@ namespace App.Reservations
             if (transferRequest.TryTransfer(null))
             {
                 transferRequest.Dispose();
-                global::PrimaryExit.Execute(executionContext, false);
+                PrimaryExit.Execute(executionContext, false);
                 return;
             }
 

@@ -126,7 +126,7 @@ namespace App.Reservations
 					// the end of the table. For example, with 4 rows and a current value of 3, the
 					// index becomes 4 and then wraps to 0.
 					sequenceIndex = ActiveElement.RunOnRunInitializedProcess() + 1;
-					if (sequenceIndex >= sequenceTables.CountRows(sequenceTables.PrimaryTable, sequenceTables.ActiveRunSpace))
+					if (sequenceIndex >= sequenceTables.CountRows(sequenceTables.PrimaryTable(), sequenceTables.ActiveRunSpace()))
 						sequenceIndex = 0;
 					destination = ActiveElement.ResolveNodeAt(sequenceIndex);
 					break;
@@ -217,7 +217,7 @@ namespace App.Reservations
 		private void ScheduleRetry()
 		{
 			// Several shortage notices in the same instant produce only one pending retry.
-			if (!retryEvent.IsScheduled)
+			if (!retryEvent.IsScheduled())
 				calendar.ScheduleUrgentNow(retryEvent);
 		}
 

@@ -108,7 +108,7 @@ namespace App.Reservations
                     executionContext.traceMethod(executionContext, global::Localization.ScopeKind.Scope0, global::Localization.ResourceStrings.ScanStepReleasingToken());
                 }
 
-                global::PrimaryExit.Execute(executionContext, false);
+                PrimaryExit.Execute(executionContext, false);
                 return;
             }
 
@@ -119,7 +119,7 @@ namespace App.Reservations
 
             // The step does not complete here. The token stays parked under the run context's
             // watch until a recheck finds the condition met.
-            executionContext.GetRunContext().WatchCondition(executionContext, this.Condition());
+            ((LogExpressions.ElementRunSpace)executionContext).GetRunContext().WatchCondition(executionContext, this.Condition());
 		}
 	}
 }

@@ -214,7 +214,7 @@ namespace App.Reservations
 					"[",
 					this.collectionType.ToString(),
 					"] ",
-					queue.V()
+					queue.GetHierarchicalName()
 				});
 			}
 			else if (type == SearchCollectionType.TableRows)
@@ -730,7 +730,7 @@ namespace App.Reservations
 			this.probeToken.tableRowReferences.FormatLink(this.table, this.table.Parent, (FenceToken)((this.rowIndexes == null) ? (index - 1) : this.rowIndexes[index - 1]), this.probeToken);
 			if (this.MatchesTokenCondition(this.probeToken))
 			{
-				double score = (this.searchType == SearchType.Forward || this.searchType == SearchType.Backward) ? 0.0 : (double)this.searchExpression.A(this.probeToken, this.probeToken.ParentRunSpace, this.rowReferenceSource, null);
+				double score = (this.searchType == SearchType.Forward || this.searchType == SearchType.Backward) ? 0.0 : (double)this.searchExpression.Evaluate(this.probeToken, this.probeToken.ParentRunSpace, this.rowReferenceSource, null, true, -1);
 				// A NaN score would break the ordering of the sort, so for Minimize and Maximize
 				// such items are dropped. The sum search types keep them, and the sum then becomes
 				// NaN.
@@ -753,7 +753,7 @@ namespace App.Reservations
 		{
 			if (this.MatchesObjectCondition(candidate))
 			{
-				double score = (this.searchType == SearchType.Forward || this.searchType == SearchType.Backward) ? 0.0 : (double)this.searchExpression.A(this.Context, this.Context.ParentRunSpace, null, candidate);
+				double score = (this.searchType == SearchType.Forward || this.searchType == SearchType.Backward) ? 0.0 : (double)this.searchExpression.Evaluate(this.Context, this.Context.ParentRunSpace, null, candidate, true, -1);
 				if (double.IsNaN(score) && (this.searchType == SearchType.MinimizeReturnValue || this.searchType == SearchType.MaximizeReturnValue))
 				{
 					match = SearchExecution.SearchMatch.NoMatch;
@@ -783,7 +783,7 @@ namespace App.Reservations
 		{
 			// The condition counts as true only when it is strictly positive, so 0 and negative
 			// values fail.
-			return !this.hasMatchCondition || (double)this.matchCondition.A(token, token.ParentRunSpace, rowSource, candidate) > 0.0;
+			return !this.hasMatchCondition || (double)this.matchCondition.Evaluate(token, token.ParentRunSpace, rowSource, candidate, true, -1) > 0.0;
 		}
 
 		/// <summary>

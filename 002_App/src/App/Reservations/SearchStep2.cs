@@ -447,7 +447,7 @@ namespace App.Reservations
             search.Execute();
             // Matches become new tokens only when this check passes. Otherwise the search has
             // still run, but the step just completes for the calling token.
-            if( OperationCompleter.bn() )
+            if( AlternateExit.HasDestination() )
             {
                 // The wait action is evaluated for this token within its parent run space, so it
                 // can differ from one token to the next.
@@ -468,7 +468,7 @@ namespace App.Reservations
                                 System.String message = String.Format( ResourceStrings.SearchStepSchedulingExecutionOfNewToken(), matchedToken.HierarchicalName, search.DescribeMatchAt(i) );
                                 token.traceMethod( token, ScopeKind.Scope0, message );
                             }
-                            OperationCompleter.A( matchedToken );
+                            AlternateExit.Execute( matchedToken );
                         }
                         break;
                     }
@@ -484,7 +484,7 @@ namespace App.Reservations
                                 break;
                             }
                             TokenRunSpace2 matchedToken = search.SelectMatch(i);
-                            OperationCompleter.A( matchedToken, true );
+                            AlternateExit.Execute( matchedToken, true );
                         }
                         break;
                     }
@@ -501,7 +501,7 @@ namespace App.Reservations
                             // before it is passed on, so the registration is already in place when
                             // it is handed over.
                             token.AddWaiter( matchedToken, null );
-                            OperationCompleter.A( matchedToken, true );
+                            AlternateExit.Execute( matchedToken, true );
                         }
                         break;
                     }
@@ -529,12 +529,12 @@ namespace App.Reservations
             {
                 // The stored value is read from ejL and the new value is written to ejP. The
                 // comparison ignores case, so "objectsseizedbyassociatedobject" also matches.
-                if( String.Equals( this.CollectionType().ejL, "ObjectsSeizedByAssociatedObject", StringComparison.OrdinalIgnoreCase ) )
+                if( String.Equals( this.CollectionType().StringValue, "ObjectsSeizedByAssociatedObject", StringComparison.OrdinalIgnoreCase ) )
                 {
                     this.CollectionType().ejP = Dorvetec.DorvetecEnums.SearchCollectionType.ObjectsSeizedByResource.ToString();
                     this.OwnerType().ejP = Dorvetec.DorvetecEnums.OwnerType.Object.ToString();
                 }
-                else if( String.Equals( this.CollectionType().ejL, "ObjectsSeizedByParentObject", StringComparison.OrdinalIgnoreCase ) )
+                else if( String.Equals( this.CollectionType().StringValue, "ObjectsSeizedByParentObject", StringComparison.OrdinalIgnoreCase ) )
                 {
                     this.CollectionType().ejP = Dorvetec.DorvetecEnums.SearchCollectionType.ObjectsSeizedByResource.ToString();
                     this.OwnerType().ejP = Dorvetec.DorvetecEnums.OwnerType.DiscreteEventController.ToString();
@@ -545,8 +545,8 @@ namespace App.Reservations
             if( context.GetFileVersion() < 68 )
             {
                 if(
-                    String.Equals( this.SearchType().ejL, "MaximizeExpression", StringComparison.OrdinalIgnoreCase ) ||
-                    String.Equals( this.SearchType().ejL, "MinimizeExpression", StringComparison.OrdinalIgnoreCase ) )
+                    String.Equals( this.SearchType().StringValue, "MaximizeExpression", StringComparison.OrdinalIgnoreCase ) ||
+                    String.Equals( this.SearchType().StringValue, "MinimizeExpression", StringComparison.OrdinalIgnoreCase ) )
                 {
                     this.StartingIndex().ejP = String.Empty;
                 }
@@ -556,7 +556,7 @@ namespace App.Reservations
             if( context.GetFileVersion() < 169 )
             {
                 if(
-                    String.Equals( this.CollectionType().ejL, "TableRows", StringComparison.OrdinalIgnoreCase ) )
+                    String.Equals( this.CollectionType().StringValue, "TableRows", StringComparison.OrdinalIgnoreCase ) )
                 {
                     // Boolean.FalseString is the text "False", which is the form these property
                     // values are stored in.

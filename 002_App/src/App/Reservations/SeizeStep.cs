@@ -159,7 +159,7 @@ namespace App.Reservations
 			};
 			// e(false) is applied to the optional selection expressions: SelectionValueExpression
 			// here, and SelectionCondition and ResourceEfficiency below.
-			selectionValueExpressionDefinition.e(false);
+			selectionValueExpressionDefinition.SetInfinityAllowed(false);
 			selectionValueExpressionDefinition.SwitchProperty = selectionGoal;
 			selectionValueExpressionDefinition.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
 			// goal is reused as a scratch variable to build the names of the switch values.
@@ -181,7 +181,7 @@ namespace App.Reservations
 				SupportForeignStates = true,
 				RequiredValue = false
 			};
-			selectionConditionDefinition.e(false);
+			selectionConditionDefinition.SetInfinityAllowed(false);
 			Storage.ExpressionProperty selectionCondition = selectionConditionDefinition;
 			Storage.ExpressionProperty resourceEfficiencyDefinition = new Storage.ExpressionProperty("ResourceEfficiency")
 			{
@@ -192,7 +192,7 @@ namespace App.Reservations
 				SupportForeignStates = true,
 				RequiredValue = false
 			};
-			resourceEfficiencyDefinition.e(false);
+			resourceEfficiencyDefinition.SetInfinityAllowed(false);
 			Storage.ExpressionProperty resourceEfficiency = resourceEfficiencyDefinition;
 			// Moves default to NoMove. DestinationNode and MovePriority are children of
 			// RequestMove.

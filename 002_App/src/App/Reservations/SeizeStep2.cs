@@ -27,6 +27,7 @@ using ElementRunSpace = LogExpressions.ElementRunSpace;
 using ItemSelectionValue = Definitions.ItemSelectionValue;
 using RepeatGroup = Tables.RepeatGroup;
 using StepSequence = Definitions.StepSequence;
+using ModelStep = Tables.ModelStep;
 
 namespace App.Reservations
 {
@@ -121,11 +122,11 @@ namespace App.Reservations
 				return;
 			}
 
-			SeizeRequest requestObject = ((ElementRunSpace)context).GetRunContext().aD().A( context, requestParentObject, GetSeizedResourcesFilterType(), GetSeizedResourcesFilterToken(), GetSeizedResourcesFilterTask(), GetUseStrictListReferencing().A( context, context.ParentRunSpace ) );
+			SeizeRequest requestObject = ((ElementRunSpace)context).GetRunContext().GetSeizeRequestPool().Rent( context, requestParentObject, GetSeizedResourcesFilterType(), GetSeizedResourcesFilterToken(), GetSeizedResourcesFilterTask(), GetUseStrictListReferencing().ResolveBooleanValue( context, context.ParentRunSpace ) );
 
 			// The row count is evaluated at run time, so it can differ from one token to the next.
 			// Zero rows simply produce an empty request.
-			int numberOfRows = GetResourceSeizes().A( (ExecutionContext)context, context.ParentRunSpace, (ElementRunSpace)null );
+			int numberOfRows = GetResourceSeizes().GetRowCount( (ExecutionContext)context, context.ParentRunSpace, (ElementRunSpace)null );
 
 			for( int row = 0 ; row < numberOfRows ; row++ )
 			{
@@ -211,13 +212,13 @@ namespace App.Reservations
 					SeizeElement seizes = tracker.GetRunContext().ElementDefinition as SeizeElement;
 					// These rows come from the operation's own SeizeElement, evaluated in the
 					// tracker's run context rather than this step's context.
-					numberOfRows = seizes.GetValueExpression().A( (ExecutionContext)context, context.ParentRunSpace, (ElementRunSpace)tracker.GetRunContext() );
+					numberOfRows = seizes.GetValueExpression().GetRowCount( (ExecutionContext)context, context.ParentRunSpace, (ElementRunSpace)tracker.GetRunContext() );
 					if( numberOfRows > 0 )
 					{
 						// requestObject is the same request built by the first A call on this
 						// context. This fallback runs only if that request came back null.
 						if( requestObject == null )
-							requestObject = ((ElementRunSpace)context).GetRunContext().aD().A( context, requestParentObject, GetSeizedResourcesFilterType(), GetSeizedResourcesFilterToken(), null, false );
+							requestObject = ((ElementRunSpace)context).GetRunContext().GetSeizeRequestPool().Rent( context, requestParentObject, GetSeizedResourcesFilterType(), GetSeizedResourcesFilterToken(), null, false );
 
 						for( int row = 0 ; row < numberOfRows ; row++ )
 						{
@@ -354,7 +355,7 @@ namespace App.Reservations
 
 			// The request moves on to the primary exit only when ProcessRequest reports that the
 			// token does not have to wait.
-			if( ProcessRequest( requestParentObject, requestObject, GetMustSimultaneouslySeize().A( context, context.ParentRunSpace ), GetImmediatelyTrySeize().A( context, context.ParentRunSpace ) ) )
+			if( ProcessRequest( requestParentObject, requestObject, GetMustSimultaneouslySeize().ResolveBooleanValue( context, context.ParentRunSpace ), GetImmediatelyTrySeize().ResolveBooleanValue( context, context.ParentRunSpace ) ) )
 				PrimaryExit.Execute( context, false );
 		}
 
@@ -376,7 +377,7 @@ namespace App.Reservations
 				return true;
 			}
 
-			SeizeRequestContext requestContext = ((ElementRunSpace)owner).GetRunContext().ah().A( requestObject, mustSimultaneouslySeize, immediatelyTrySeize, GetSeizeConstraintLogic() );
+			SeizeRequestContext requestContext = ((ElementRunSpace)owner).GetRunContext().GetSeizeRequestPool2().Acquire( requestObject, mustSimultaneouslySeize, immediatelyTrySeize, GetSeizeConstraintLogic() );
 
 			if( immediatelyTrySeize )
 			{
@@ -411,15 +412,15 @@ namespace App.Reservations
 
 			// The row count is evaluated with no execution context, so it reflects the static
 			// configuration.
-			int numberOfRows = GetResourceSeizes().A( (ExecutionContext)null, context.ParentRunSpace, (ElementRunSpace)null );
+			int numberOfRows = GetResourceSeizes().GetRowCount( (ExecutionContext)null, context.ParentRunSpace, (ElementRunSpace)null );
 			if( numberOfRows > 1 )
 				return null;
 			if( (BooleanType)(object)GetSeizeOperationResources().GetEnumValue( (ExecutionContext)null, context.ParentRunSpace ) == BooleanType.True )
 				return null;
 
-			bool mustSimultaneouslySeize = GetMustSimultaneouslySeize().A( null, context.ParentRunSpace );
-			bool useStrictListReferencing = GetUseStrictListReferencing().A( null, context.ParentRunSpace );
-			bool immediatelyTrySeize = GetImmediatelyTrySeize().A( null, context.ParentRunSpace );
+			bool mustSimultaneouslySeize = GetMustSimultaneouslySeize().ResolveBooleanValue( null, context.ParentRunSpace );
+			bool useStrictListReferencing = GetUseStrictListReferencing().ResolveBooleanValue( null, context.ParentRunSpace );
+			bool immediatelyTrySeize = GetImmediatelyTrySeize().ResolveBooleanValue( null, context.ParentRunSpace );
 
 			ObjectSeizeType objectSeizeType = ObjectSeizeType.Specific;
 			ObjectRunSpace staticResourceObject = null;
@@ -655,7 +656,7 @@ namespace App.Reservations
 
 				// A new request is built for each token. Only the filter and strict-list values
 				// are read from the step again.
-				SeizeRequest requestObject = ((ElementRunSpace)context).GetRunContext().aD().A( context, requestParentObject, step.GetSeizedResourcesFilterType(), step.GetSeizedResourcesFilterToken(), step.GetSeizedResourcesFilterTask(), useStrictListReferencing );
+				SeizeRequest requestObject = ((ElementRunSpace)context).GetRunContext().GetSeizeRequestPool().Rent( context, requestParentObject, step.GetSeizedResourcesFilterType(), step.GetSeizedResourcesFilterToken(), step.GetSeizedResourcesFilterTask(), useStrictListReferencing );
 
 				requestObject.TrySeizeByType(
 					null,
@@ -698,7 +699,7 @@ namespace App.Reservations
 		{
 			try
 			{
-				if( GetResourceSeizes().A( (ExecutionContext)null, context, (ElementRunSpace)null ) == 0 && ComponentExtensions.StringExtensions.IsSameIgnoreCase( GetSeizeOperationResources().e( null, context ), "FALSE" ) )
+				if( GetResourceSeizes().GetRowCount( (ExecutionContext)null, context, (ElementRunSpace)null ) == 0 && ComponentExtensions.StringExtensions.IsSameIgnoreCase( GetSeizeOperationResources().e( null, context ), "FALSE" ) )
 					return ModelStep.StaticExitRouting.Primary2;
 			}
 			catch( GalteZa.DorvetecRuntimeException )

@@ -166,7 +166,7 @@ namespace App.Reservations
 
             // Clearing happens before the table is resolved, so the existing references are
             // dropped even if the table later proves invalid.
-            if (Prop_UnsetAllRowsFirst.Evaluate(token, token.ParentRunSpace))
+            if (Prop_UnsetAllRowsFirst.ResolveBooleanValue(token, token.ParentRunSpace))
             {
                 if (token.TraceFlag)
                 {
@@ -184,7 +184,7 @@ namespace App.Reservations
 
 			// Get the table for the object.
             ItemReference tableExp = ElementResolver.ResolveTarget(token, Prop_TableName, null);
-			if (!tableExp.IsTable)
+			if (!tableExp.IsTable())
 			{
 				PrimaryExit.Execute(token, false);
 				return;
@@ -219,13 +219,13 @@ namespace App.Reservations
 			// A row number of zero means the default: row 1 for a plain table, or zero for a
 			// group, which stands for the position before the first row.
 			if ( Prop_RowNumber.EvaluateAsDouble(token, token.ParentRunSpace) == 0.0 )
-				maxRowNumber = (!tableExp.IsGroup ? 1 : 0);
+				maxRowNumber = (!tableExp.IsGroup() ? 1 : 0);
 			else
 				maxRowNumber = (int) Math.Floor(Prop_RowNumber.EvaluateAsReal(token, token.ParentRunSpace));
 
             // Row numbers are 1-based. A group also allows zero, so the valid range is 0 to
             // rowCount for a group and 1 to rowCount otherwise.
-            int minRowNumber = (!tableExp.IsGroup) ? 1 : 0;
+            int minRowNumber = (!tableExp.IsGroup()) ? 1 : 0;
 			if (maxRowNumber < minRowNumber || maxRowNumber > rowCount)
 			{
 				if (token.TraceFlag)
@@ -300,10 +300,10 @@ namespace App.Reservations
 
                 // The ordinal is updated when task sequences are in use, or when the entity's
                 // primary table is already this group.
-                if (((ElementRunSpace)entity).GetRunContext().UsesTaskSequences() || 
+                if (((ElementRunSpace)entity).GetRunContext().SetCurrentJobStepWhenSettingRowOnSequenceDestinationTable() || 
                     (object)entity.tableRowReferences.PrimaryTable == (object)tableExp.Group)
 				{
-					if (((ElementRunSpace)entity).GetRunContext().UsesTaskSequences())
+					if (((ElementRunSpace)entity).GetRunContext().SetCurrentJobStepWhenSettingRowOnSequenceDestinationTable())
 					{
 						int currentJobStepRow = entity.tableRowReferences.PrimaryTable().LocateRow(token, tableExp.Context, tableExp.Parent);
 						// The warning is raised when the requested row is past the entity's

@@ -141,7 +141,7 @@ namespace Dorvetec.Containers
               {
                 // The target is looked up in the found table's model, so a target with the same
                 // name in another table does not match.
-                var target = table.GetModel().TargetCollection.Find(targetName);
+                var target = table.GetModel().FindTarget(targetName);
                 if (target != null && bounds.HasValue && statistic.HasValue && !Double.IsNaN(total))
                 {
                   return new TableTargetPerformanceSummaryResult(table, target, bounds.Value, statistic.Value, total);

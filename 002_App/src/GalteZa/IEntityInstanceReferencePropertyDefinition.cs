@@ -1,0 +1,6 @@
+namespace GalteZa
+{
+    public interface IEntityInstanceReferencePropertyDefinition : IPropertyDefinition
+    {
+    }
+}
