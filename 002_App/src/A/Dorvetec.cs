@@ -24,6 +24,7 @@ namespace Dorvetec
   using System.Reflection;
   using System.Security.Cryptography;
   using System.Security.Cryptography.X509Certificates;
+  using IDiagnosticsLog = Scheduling.ILogSink;
 
 #nullable enable
 
@@ -94,7 +95,7 @@ namespace Dorvetec
       }
       catch ( Exception e )
       {
-        log?.WriteLine
+        log?.LogMessage
         (       string.Format
                 ( "Exception in loading types from '{0}', message: '{1}'",
 
@@ -108,7 +109,7 @@ namespace Dorvetec
             && e.Message.Contains( "0x80131515")
         )
         {
-          log?.WriteLine
+          log?.LogMessage
           (       string.Format
                   (                             @"Loading '{0}' may have failed because the DLL was copied from another computer and has been blocked by Windows. To unblock it, copy the file to a user writable directory, right click on it and select Properties, on the General tab, click Unblock, then click OK, and then copy it back to your UserExtensions folder if necessary. See http://www.sevenforums.com/tutorials/124367-open-file-security-warning-unblock-file.html for more information.",
                     fileName
@@ -157,7 +158,7 @@ namespace Dorvetec
         (   base64PublicKeyString == CERT_MODULUSANDEXP
         )
         {
-          log?.WriteLine
+          log?.LogMessage
           (       string.Format
                   (                        "Loading '{0}' because it was signed with the Dorvetec Dev test certificate",
                     fileName
@@ -186,7 +187,7 @@ namespace Dorvetec
         );
         if ( isNotAllTheTimeValid )
         {
-          log?.WriteLine
+          log?.LogMessage
           (       "Certificate for '" + fileName                                 + "' only has time not valid certs, but we are still allowing it."
           );
         }
@@ -209,7 +210,7 @@ namespace Dorvetec
                 );
               }
             }
-            log.WriteLine
+            log.LogMessage
             (     string.Format
                   (                     "Certificate for '{0}' failed the Verify() call.\n Chain status:\n{1}",
                     fileName,
@@ -222,7 +223,7 @@ namespace Dorvetec
 
         if ( !certificate.Subject.Contains( "Dorvetec") )
         {
-          log?.WriteLine
+          log?.LogMessage
           (       string.Format
                   (                             "Certificate subject '{0}' for '{1}' failed",
                     certificate.Subject,
@@ -236,7 +237,7 @@ namespace Dorvetec
             ( certificate.SerialNumber)
         )
         {
-          log?.WriteLine
+          log?.LogMessage
           (       string.Format
                   (                           "Certificate serial number '{0}' for '{1}' failed",
                     certificate.SerialNumber,
@@ -250,7 +251,7 @@ namespace Dorvetec
       }
       catch ( CryptographicException e)
       {
-        log?.WriteLine
+        log?.LogMessage
         (       string.Format
                 ( "Cryptographic exception in loading '{0}', message: '{1}'",
 
@@ -325,39 +326,6 @@ namespace Dorvetec
     }
   }
 
-
-  public class UserDefinedLoader
-  {
-
-    public static void LoadExtensionsFrom
-    (                              string[] paths,
-                 IDiagnosticsLog log,
-                   IApplicationContext appContext,
-                                   GalteZa.Extensions.IExperimentationAddInDefinition addInDefinition
-    )
-    {
-      FirstExtensionSet first = new FirstExtensionSet( paths, log, appContext);
-      FirstExtensionSetRegistration.Register( appContext, first);
-      SecondExtensionSet second = new SecondExtensionSet( paths, log, appContext);
-      SecondExtensionSetRegistration.Register( appContext, second);
-      ThirdExtensionSet third = new ThirdExtensionSet( paths, log, appContext);
-      ThirdExtensionSetRegistration.Register( appContext, third);
-      FourthExtensionSet fourth = new FourthExtensionSet( paths, log, appContext);
-      FourthExtensionSetRegistration.Register( appContext, fourth);
-      FifthExtensionSet fifth = new FifthExtensionSet( paths, log, appContext);
-      FifthExtensionSetRegistration.Register( appContext, fifth);
-      SixthExtensionSet sixth = new SixthExtensionSet( paths, log, appContext, addInDefinition);
-      SixthExtensionSetRegistration.Register( appContext, sixth);
-      SeventhExtensionSet seventh = new SeventhExtensionSet( paths, log, appContext);
-      SeventhExtensionSetRegistration.Register( appContext, seventh);
-      EighthExtensionSet eighth = new EighthExtensionSet( paths, log, appContext);
-      EighthExtensionSetRegistration.Register( appContext, eighth);
-      NinthExtensionSet ninth = new NinthExtensionSet( paths, log, appContext);
-      NinthExtensionSetRegistration.Register( appContext, ninth);
-      TenthExtensionSet tenth = new TenthExtensionSet( paths, log, appContext);
-      TenthExtensionSetRegistration.Register( appContext, tenth);
-    }
-  }
 
   #nullable restore
 }

@@ -62,7 +62,7 @@ namespace AddInLoading
             {
                 try
                 {
-                    Tuple<System.Reflection.Assembly, Type[]> types = AssemblyLoader.LoadTypes(assemblyFilePath, reporter);
+                    Tuple<System.Reflection.Assembly, Type[]> types = Dorvetec.AssemblyLoadCache.GetAssemblyAndTypesFromFile(assemblyFilePath, reporter);
                     // A null result from LoadTypes means the assembly could not be read; nothing
                     // is recorded for it.
                     if (types == null)
@@ -79,7 +79,7 @@ namespace AddInLoading
                             // An edition license skips the per-assembly check in CheckPermission,
                             // so it is done here instead to record whether this add-in is enabled.
                             if (!hasPermission.HasValue)
-                                hasPermission = new bool?(AssemblyLoader.HasPermission(assemblyFilePath, reporter));
+                                hasPermission = new bool?(Dorvetec.AssemblyLoadCache.IsSignedFile(assemblyFilePath, reporter));
                             loadedItems.Add(new LoadedAddIn<T>(instance, hasPermission.HasValue && hasPermission.Value));
                             Xml.AssemblyTracker.Track(assembly);
                             reporter?.LogMessage(string.Format("Loaded type '{0}' from '{1}'", type.Name, assemblyFilePath));
@@ -106,7 +106,7 @@ namespace AddInLoading
             hasPermission = new bool?();
             if (Schedules.LicenseManager.Create(globalSettings).HasEditionOrNotNone())
                 return true;
-            if (AssemblyLoader.HasPermission(assemblyFilePath, reporter))
+            if (Dorvetec.AssemblyLoadCache.IsSignedFile(assemblyFilePath, reporter))
             {
                 hasPermission = new bool?(true);
                 return true;

@@ -101,7 +101,7 @@ namespace AddInLoading
             SetInitialCount(initialCount);
             // A fresh wait event is created on every Initialize because ResetForPool returns the
             // previous one to the clock's event pool.
-            waitEvent = modelRun.EventFactory().Create();
+            waitEvent = modelRun.GetEventPool().Rent();
             waitEvent.SetActive(false);
             waitEvent.SetCallback(waitEventCallback);
         }
@@ -245,7 +245,7 @@ namespace AddInLoading
         /// </summary>
         public void BuildTaskSequence()
         {
-            using (PooledRunSpace runSpace = modelRun.RunSpacePool().Acquire(Owner(), (ElementRunSpace)Owner().CurrentLocationParent, Sequence().ParentRunSpace, Token().tableRowReferences))
+            using (PooledRunSpace runSpace = modelRun.GetTokenRunSpacePool().Acquire(Owner(), (ElementRunSpace)Owner().CurrentLocationParent, Sequence().ParentRunSpace, Token().tableRowReferences))
             {
                 TaskSequenceElement definition = Sequence().ElementDefinition as TaskSequenceElement;
                 SetPrecedenceMethod((TaskPrecedenceMethod)definition.UnitsProperty.GetEnumValue((ExecutionContext)runSpace, Sequence().ParentRunSpace));
@@ -875,7 +875,7 @@ namespace AddInLoading
         {
             if (waitEvent.IsScheduled())
             {
-                modelRun.Clock().Cancel(waitEvent);
+                modelRun.Clock().Unschedule(waitEvent);
             }
         }
 
@@ -910,7 +910,7 @@ namespace AddInLoading
                     }
                 case NotificationType.Warning:
                     {
-                        Sequence().runtimeWarningHandler((ObjectRunSpace)Token().GetRunContext().SiteObjectsRunSpace(), new RuntimeWarning(string.Concat(Sequence().HierarchicalName, ".InvalidTaskDependency")), Token(), string.Empty, message, null);
+                        Sequence().runtimeWarningHandler((ObjectRunSpace)((ElementRunSpace)Token()).GetRunContext().SiteObjectsRunSpace(), new RuntimeWarning(string.Concat(Sequence().HierarchicalName, ".InvalidTaskDependency")), Token(), string.Empty, message, null);
                         break;
                     }
                 case NotificationType.DebugTrace:
@@ -938,8 +938,8 @@ namespace AddInLoading
         /// </summary>
         internal void ResetForPool()
         {
-            modelRun.Clock().Cancel(waitEvent);
-            modelRun.Clock().EventPool().Release(waitEvent);
+            modelRun.Clock().Unschedule(waitEvent);
+            modelRun.Clock().Pool().Return(waitEvent);
             waitEvent = null;
             // Only the active entries are reset. Stale entries past the counts stay as they are
             // until they are rebound.
@@ -995,7 +995,7 @@ namespace AddInLoading
         /// </summary>
         public void Dispose()
         {
-            modelRun.TaskSequencePool().Release(this);
+            modelRun.GetTaskSequenceInstancePool().Release(this);
         }
 
         private TaskSequenceInstance nextPooled;

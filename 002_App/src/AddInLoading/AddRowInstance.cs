@@ -40,7 +40,7 @@ namespace AddInLoading
       // AddRowDefinition.
       this.objectType = (object) this.propertyGroup.A(p => p.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty;
       this.objectOrElement = (object) this.propertyGroup.A(p => p.Name == "ObjectOrElement", FactoryFlag.Flag0) as ElementPropertyInstance;
-      this.tableName = (object) this.propertyGroup.A(p => p.Name == "TableName", FactoryFlag.Flag0) as ChoiceArgument;
+      this.tableName = (object) this.propertyGroup.A(p => p.Name == "TableName", FactoryFlag.Flag0) as Tables.ChoiceArgument;
       this.keyColumnValue = (object) this.propertyGroup.A(p => p.Name == "KeyColumnValue", FactoryFlag.Flag0) as NumericExpression;
       this.addRowCondition = (object) this.propertyGroup.A(p => p.Name == "AddRowCondition", FactoryFlag.Flag0) as NumericExpression;
       base.BindToPropertyInstances();
@@ -104,7 +104,7 @@ namespace AddInLoading
           // LocateRow returns a 1-based row, so one is taken off to get the index stored in the
           // token's row references.
           int an = jwTable.Group.LocateRow((ExecutionContext) ec, (ElementRunSpace) null, jwTable.Parent) - 1;
-          string msg2 = ec.tableRowReferences.A(jwTable, jwTable.Parent, (FenceToken) an, (ExecutionContext) ec);
+          string msg2 = ec.tableRowReferences.FormatLink(jwTable, jwTable.Parent, (FenceToken) an, (ExecutionContext) ec);
           if (msg2 != null)
             ErrorReporter.ReportErrorInContext((ExecutionContext) ec, msg2);
           if (ec.TraceFlag)
@@ -125,8 +125,8 @@ namespace AddInLoading
           {
             num1 = jwTable.Group.AddOutputRow(ec, target, jwTable, (ExpressionValue) gkxVar);
             // The row reference is set on the resolved target rather than on the token.
-            int index = target.tableRowReferences.a(jwTable.Group, jwTable.Parent) - 1;
-            string msg = target.tableRowReferences.A(jwTable, jwTable.Parent, (FenceToken) index, (ExecutionContext) ec);
+            int index = target.tableRowReferences.CountRows(jwTable.Group, jwTable.Parent) - 1;
+            string msg = target.tableRowReferences.FormatLink(jwTable, jwTable.Parent, (FenceToken) index, (ExecutionContext) ec);
             if (msg != null)
               ErrorReporter.ReportErrorInContext((ExecutionContext) ec, msg);
             if (ec.TraceFlag)

@@ -141,20 +141,20 @@ namespace AddInLoading
 			}
 
 			// cancel all reservations first
-			if (resource.ResourceState().aA().Count > 0 && (double)GetCancelAllFirstProperty().F(token, token.ParentRunSpace) > 0d)
+			if (resource.ResourceState().Reservations().Count > 0 && (double)GetCancelAllFirstProperty().F(token, token.ParentRunSpace) > 0d)
 			{
                 // The first reservation is cancelled on each pass until none are left; this
                 // assumes each cancel call removes that entry, otherwise the loop never ends.
-                while (resource.ResourceState().aA().Count > 0)
+                while (resource.ResourceState().Reservations().Count > 0)
                 {
-                    TimedHold reservationRecord = resource.ResourceState().aA()[0];
-					resource.ResourceState().A(reservationRecord, true, false, false);
+                    TimedHold reservationRecord = resource.ResourceState().Reservations()[0];
+					resource.ResourceState().CancelReservation(reservationRecord, true, false, false);
 				}
 			}
 
 			// Allocation is tried only after any cancelling, so cancelled reservations no longer
 			// hold the capacity.
-			if (resource.ResourceState().A(token, out double allocatedCapacity)) 
+			if (resource.ResourceState().TryAllocateCapacity(token, out double allocatedCapacity)) 
 			{
 				if (token.TraceFlag)
 				{

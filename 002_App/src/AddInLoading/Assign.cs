@@ -52,7 +52,7 @@ namespace AddInLoading
                 RequiredValue = false,
 			};
 			// The new value expression is tied to the chosen state.
-			newValueProp.d(stateVariableNameProp);
+			newValueProp.SetUnitTypeProperty(stateVariableNameProp);
 
 			//Add repeated group assignments
 			var assignmentsGroupProp = new RepeatingPropertyDefinition("Assignments", this)
@@ -89,7 +89,7 @@ namespace AddInLoading
 				DefaultString = "0.0",
 				RequiredValue = false,
 			};
-			propassignmentsNewValue.d(propassignmentsStateVariableName);
+			propassignmentsNewValue.SetUnitTypeProperty(propassignmentsStateVariableName);
 
 			var propskipAssignmentCondition = new ExpressionProperty("AssignmentsSkipAssignmentCondition")
 			{

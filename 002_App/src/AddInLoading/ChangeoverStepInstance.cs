@@ -120,7 +120,7 @@ namespace AddInLoading
                     delayEvent.SetDelayScale(new DelayFactor(delayMultiplier, this.delayMultiplierFunc));
                     delayEvent.SetPauseCallback(this.delaySuspendedHandler);
                     delayEvent.SetResumeCallback(this.delayResumedHandler);
-                    token.A(delayEvent);
+                    token.AddEvent(delayEvent);
                     // A delay no larger than double.Epsilon goes to the other scheduling call
                     // rather than the regular timed one.
                     if (delay > double.Epsilon)
@@ -128,8 +128,8 @@ namespace AddInLoading
                         if (token.TraceFlag)
                         {
                             string format = ResourceStrings.TraceChangeoverStepDelaying();
-                            string delayText = ((ElementRunSpace)token).GetRunContext().A(delay, UnitType.Time).ToString();
-                            string endTimeText = ((ElementRunSpace)token).GetRunContext().A(delayEvent.Priority(), UnitType.Time).ToString();
+                            string delayText = ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(delay, UnitType.Time).ToString();
+                            string endTimeText = ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(delayEvent.Priority(), UnitType.Time).ToString();
                             string unitText = ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time);
                             string factorText = delayEvent.DelayScale().Factor().ToString();
                             string str = string.Format(format, delayText, endTimeText, unitText, factorText);
@@ -142,12 +142,12 @@ namespace AddInLoading
                         if (token.TraceFlag)
                         {
                             string format = ResourceStrings.TraceChangeoverStepDelayingEpsilon();
-                            string timeText = ((ElementRunSpace)token).GetRunContext().A(token.GetModelContext().CurrentHours(), UnitType.Time).ToString();
+                            string timeText = ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(token.GetModelContext().CurrentHours(), UnitType.Time).ToString();
                             string unitText = ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time);
                             string str = string.Format(format, (object)timeText, (object)unitText);
                             token.traceMethod(token, ScopeKind.Scope0, str);
                         }
-                        token.GetModelContext().D(delayEvent);
+                        token.GetModelContext().ScheduleNormalNow(delayEvent);
                     }
                     // The setup is marked as started only after the event is scheduled. Each
                     // suspend or completion handler ends it again.
@@ -192,7 +192,7 @@ namespace AddInLoading
             if (token.TraceFlag)
             {
                 string format = ResourceStrings.TraceChangeoverStepSuspendingDelay();
-                string timeText = ((ElementRunSpace)token).GetRunContext().A(calendarEvent.Priority(), UnitType.Time).ToString();
+                string timeText = ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(calendarEvent.Priority(), UnitType.Time).ToString();
                 string unitText = ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time);
                 string str = string.Format(format, (object)timeText, (object)unitText);
                 token.traceMethod(token, ScopeKind.Scope0, str);
@@ -219,8 +219,8 @@ namespace AddInLoading
                 // for the trace.
                 double remaining = calendarEvent.Priority() - token.GetModelContext().CurrentHours();
                 string format = ResourceStrings.TraceChangeoverStepResumingDelay();
-                string remainingText = ((ElementRunSpace)token).GetRunContext().A(remaining, UnitType.Time).ToString();
-                string endTimeText = ((ElementRunSpace)token).GetRunContext().A(calendarEvent.Priority(), UnitType.Time).ToString();
+                string remainingText = ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(remaining, UnitType.Time).ToString();
+                string endTimeText = ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(calendarEvent.Priority(), UnitType.Time).ToString();
                 string unitText = ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time);
                 string factorText = calendarEvent.DelayScale().Factor().ToString();
                 string str = string.Format(format, remainingText, endTimeText, unitText, factorText);
@@ -241,7 +241,7 @@ namespace AddInLoading
             double elapsed = snapshot.ChangeoverTime() + (token.GetModelContext().CurrentHours() - snapshot.StartTime());
             changeover.FinishSetupOnEntity(resource);
             // The event is detached from the token before the token completes.
-            token.a(calendarEvent);
+            token.RemoveEvent(calendarEvent);
             SaveSetupTime(token, this.GetSaveSetupTimeProperty(), elapsed);
             PrimaryExit.Execute(token);
         }

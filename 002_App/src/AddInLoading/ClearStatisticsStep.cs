@@ -112,10 +112,10 @@ namespace AddInLoading
             {
                 if (parent.TraceFlag)
                 {
-                    string str = string.Format(ResourceStrings.TraceClearStatisticsStepClearingStatistics(), (object)((ElementRunSpace)parent).GetRunContext().O().HierarchicalName);
+                    string str = string.Format(ResourceStrings.TraceClearStatisticsStepClearingStatistics(), (object)((ElementRunSpace)parent).GetRunContext().SiteObjectsRunSpace().HierarchicalName);
                     parent.traceMethod(parent, ScopeKind.Scope0, str);
                 }
-                ((ElementRunSpace)parent).GetRunContext().O().Initialize(false, true);
+                ((ElementRunSpace)parent).GetRunContext().SiteObjectsRunSpace().Initialize(false, true);
             }
             else
             {

@@ -48,7 +48,7 @@ namespace AddInLoading
             "MaterialName",
             typeof(App.Inventory.InventoryElement2))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeMaterialNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeMaterialNameDescription,CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal,ejH=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeMaterialNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeMaterialNameDescription,CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal,SwitchValue=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
             ((Properties2.PropertyDefinition)ad).SwitchProperty = ac;
@@ -57,7 +57,7 @@ namespace AddInLoading
             "InventorySiteType",
             typeof(Dorvetec.DorvetecEnums.InventorySiteType))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=Dorvetec.DorvetecEnums.InventorySiteType.DefaultProcessSite.ToString(), SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal, ejH=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=Dorvetec.DorvetecEnums.InventorySiteType.DefaultProcessSite.ToString(), SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal, SwitchValue=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
             ((Properties2.PropertyDefinition)ae).SwitchProperty = ac;
@@ -161,7 +161,7 @@ namespace AddInLoading
             "MaterialsMaterialName",
             typeof(App.Inventory.InventoryElement2))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeMaterialNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeMaterialNameDescription,CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal,ejH=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeMaterialNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeMaterialNameDescription,CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal,SwitchValue=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
             ((Properties2.PropertyDefinition)aq).SwitchProperty = ap;
@@ -170,7 +170,7 @@ namespace AddInLoading
             "MaterialsInventorySiteType",
             typeof(Dorvetec.DorvetecEnums.InventorySiteType))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=Dorvetec.DorvetecEnums.InventorySiteType.DefaultProcessSite.ToString(), SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal, ejH=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=Dorvetec.DorvetecEnums.InventorySiteType.DefaultProcessSite.ToString(), SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal, SwitchValue=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
             ((Properties2.PropertyDefinition)ar).SwitchProperty = ap;
@@ -280,7 +280,7 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeConsumeOperationMaterialsDisplayName, Description=global::Localization.ResourceStrings.ConsumeConsumeOperationMaterialsDescription, CategoryName=global::Localization.ResourceStrings.cp(), DefaultString=Dorvetec.DorvetecEnums.BooleanType.False.ToString()
             }
             ;
-            ((Properties2.PropertyDefinition)bc).d(true);
+            ((Properties2.PropertyDefinition)bc).SetIconVisible(true);
             GetRootPropertyGroup().Add((Properties2.PropertyDefinition)aa);
             GetRootPropertyGroup().Add((Properties2.PropertyDefinition)ab);
             GetRootPropertyGroup().Add((Properties2.PropertyDefinition)ac);

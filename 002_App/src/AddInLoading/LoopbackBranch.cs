@@ -91,7 +91,7 @@ namespace AddInLoading
         {
             // The pooled run space is disposed at the end of the using block, so every property
             // resolve below must happen inside it.
-            using (var context = _parentTaskSequence.Sequence().GetRunContext().GetRunSpacePool().Acquire(_parentTaskSequence.Owner(), null, _parentTaskSequence.Sequence().ParentRunSpace, null))
+            using (var context = _parentTaskSequence.Sequence().GetRunContext().GetTokenRunSpacePool().Acquire(_parentTaskSequence.Owner(), null, _parentTaskSequence.Sequence().ParentRunSpace, null))
             {
                 switch (_parentTaskSequence.PrecedenceMethod())
                 {
@@ -335,7 +335,7 @@ namespace AddInLoading
             if(this.BranchType()!= LoopbackBranchType.Probabilistic)
             return double.NaN;
 
-            using (PooledRunSpace par = this.Owner().Sequence().GetRunContext().GetRunSpacePool().Acquire(this.Owner().Owner(), null, this.Owner().Sequence().ParentRunSpace, null))
+            using (PooledRunSpace par = this.Owner().Sequence().GetRunContext().GetTokenRunSpacePool().Acquire(this.Owner().Owner(), null, this.Owner().Sequence().ParentRunSpace, null))
             {
                 // Resolved with this connector's ordinal as the row, so each connector reads its
                 // own weight.
@@ -351,7 +351,7 @@ namespace AddInLoading
                 // cumulative sums use it unchanged.
                 if (value < 0 || value > 1)
                 {
-                    ErrorReporter.ReportErrorInContext(Owner().Token() ?? Owner().Sequence(), string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchBranchProbabilityOutOfRange(), value.ToString(), Label(), Owner().Sequence().HierarchicalName, Owner().OwnerName()));
+                    ErrorReporter.ReportErrorInContext((Calendars.ExecutionContext)Owner().Token() ?? Owner().Sequence(), string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchBranchProbabilityOutOfRange(), value.ToString(), Label(), Owner().Sequence().HierarchicalName, Owner().OwnerName()));
                 }
                 return value;
             }
@@ -454,7 +454,7 @@ namespace AddInLoading
                             Owner().Sequence().traceMethod(this.Owner().Token(), ScopeKind.Scope0, s);
                         }
 
-                        using (PooledRunSpace par = this.Owner().Sequence().GetRunContext().GetRunSpacePool().Acquire(this.Owner().Owner(), null, this.Owner().Sequence().ParentRunSpace, null))
+                        using (PooledRunSpace par = this.Owner().Sequence().GetRunContext().GetTokenRunSpacePool().Acquire(this.Owner().Owner(), null, this.Owner().Sequence().ParentRunSpace, null))
                         {
                             double value = (double)_processWithWeightProperty.Resolve(par, this.Owner().Sequence().ParentRunSpace, _taskIndex);
 

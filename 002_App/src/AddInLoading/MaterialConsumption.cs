@@ -161,7 +161,7 @@ namespace AddInLoading
                 // The batch is created for this owner before any source is read. The
                 // MustSimultaneouslyConsume value is evaluated once here and applies to every
                 // request added below.
-                global::Allocation.AllocationBatch request = ((LogExpressions.ElementRunSpace)token).GetRunContext().aa().A(token, owner, this.GetMustSimultaneouslyConsume().A(token, token.ParentRunSpace));
+                global::Allocation.AllocationBatch request = ((LogExpressions.ElementRunSpace)token).GetRunContext().GetAllocationBatchPool().Acquire(token, owner, this.GetMustSimultaneouslyConsume().ResolveBooleanValue(token, token.ParentRunSpace));
                 // The top-level properties have no skip condition and use row -1, which marks them
                 // as coming from outside the repeat group.
                 AddConsumptionRequests(token, owner, request, new AllocationModel.ElementHandle<Storage.EnumGridProperty>(this.GetConsumptionType()), new AllocationModel.ElementHandle<LogExpressions.ElementPropertyInstance>(this.GetMaterialName()), new AllocationModel.ElementHandle<Storage.EnumGridProperty>(this.GetInventorySiteType()), new AllocationModel.ElementHandle<ModelElements.CollectionArgument>(this.GetSiteObjectName()), new AllocationModel.ElementHandle<LogExpressions.ElementPropertyInstance>(this.GetBomName()), new AllocationModel.ElementHandle<LogExpressions.ElementPropertyInstance>(this.GetBomGroupName()), new AllocationModel.ElementHandle<Storage.NumericExpression>(this.GetQuantity()), new AllocationModel.ElementHandle<Storage.NumericExpression>(this.GetLotId()), new AllocationModel.ElementHandle<Storage.EnumGridProperty>(this.GetRecordMaterialCost()), new AllocationModel.ElementHandle<LogExpressions.ElementPropertyInstance>(this.GetOnConsumedProcess()), AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, -1);
@@ -209,10 +209,10 @@ namespace AddInLoading
                 // completes with false.
                 if (request.ItemCount() == 0)
                 {
-                    ((LogExpressions.ElementRunSpace)token).GetRunContext().aa().A(request);
+                    ((LogExpressions.ElementRunSpace)token).GetRunContext().GetAllocationBatchPool().Return(request);
                     PrimaryExit.Execute(token, false);
                 }
-                else if (this.GetImmediatelyTryConsume().A(token, token.ParentRunSpace) || ((LogExpressions.ElementRunSpace)token).GetRunContext().bq())
+                else if (this.GetImmediatelyTryConsume().ResolveBooleanValue(token, token.ParentRunSpace) || ((LogExpressions.ElementRunSpace)token).GetRunContext().AlwaysTryImmediatelyConsumeMaterial())
                 {
                     // After a successful commit, the scheduled event is cleared. A cancelled batch
                     // still processes its items. Any other failed commit leaves the batch as it

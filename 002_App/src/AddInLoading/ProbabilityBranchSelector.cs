@@ -115,13 +115,13 @@ namespace AddInLoading
                 // as an overflow. An excess is reported, but the draw still goes ahead.
                 if (Math.Round(totalWeight, 10) > 1)
                 {
-                    ErrorReporter.ReportErrorInContext(this._parentTaskSequence.Token() ?? this._parentTaskSequence.Sequence(), string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchProbabilitiesSumExceedsOne(), totalWeight.ToString(), this._parentTaskSequence.Sequence().HierarchicalName, this._parentTaskSequence.OwnerName()));
+                    ErrorReporter.ReportErrorInContext((Calendars.ExecutionContext)this._parentTaskSequence.Token() ?? this._parentTaskSequence.Sequence(), string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchProbabilitiesSumExceedsOne(), totalWeight.ToString(), this._parentTaskSequence.Sequence().HierarchicalName, this._parentTaskSequence.OwnerName()));
                 }
 
                 
                 // The stream index comes from the owner's InitialCount, so each owner draws from
                 // its own random stream.
-                double random = this._parentTaskSequence.Sequence().GetRunContext().GetRandomStreams().GetStream(this._parentTaskSequence.InitialCount()).NextUniform(0, 1, this._parentTaskSequence.Sequence().GetRunContext().GetRandomState());
+                double random = this._parentTaskSequence.Sequence().GetRunContext().EventRegistry().GetStream(this._parentTaskSequence.InitialCount()).Uniform(0, 1, this._parentTaskSequence.Sequence().GetRunContext().RandomnessDisabled());
 
                 for (int branchIndex = 0; branchIndex < this._loopbackConnectors.Count; branchIndex++)
                 {

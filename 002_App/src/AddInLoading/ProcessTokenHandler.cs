@@ -42,7 +42,7 @@ namespace AddInLoading
                 // again with no other state.
                 startEvent.SetPayload(token);
                 startEvent.SetPriority(0d);
-                token.A(startEvent);
+                token.AddEvent(startEvent);
                 return;
             }
             if (token.TraceFlag)
@@ -62,7 +62,7 @@ namespace AddInLoading
             // The cast with 'as' yields null for a payload of any other type, and the next line
             // would then throw, so only a token may be set as the payload.
             TokenRunSpace2 token = calendarEvent.Payload() as TokenRunSpace2;
-            token.a(calendarEvent);
+            token.RemoveEvent(calendarEvent);
             if (token.TraceFlag)
             {
                 string message = string.Format(ResourceStrings.TraceBeginStepProcessExecutionStarted(), token.GetOwner().HierarchicalName);

@@ -68,10 +68,10 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
             {
                 // Property values are resolved against a pooled run space built for the owning
                 // sequence. The using block returns it to the pool even if a resolve throws.
-                using (PooledRunSpace runContext = _modelRun.an().A(this.Owner.Owner,
+                using (PooledRunSpace runContext = _modelRun.GetTokenRunSpacePool().Acquire(this.Owner.Owner(),
                                                                      (ElementRunSpace)this.Owner.Sequence().ParentRunSpace,
                                                                      this.Owner.Sequence().ParentRunSpace,
-                                                                     this.Owner.Entrance))
+                                                                     this.Owner.Entrance()))
                 {
                     switch (this.Owner.PrecedenceMethod())
                     {
@@ -177,7 +177,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                         // State changes are recorded only while the owner is running. The event
                         // below still fires either way.
                         if (this.Owner.IsRunning())
-                            _modelRun.A(this.Owner.Owner, this.InstanceId, _currentState);
+                            _modelRun.UpdateTaskState(this.Owner.Owner(), this.InstanceId, _currentState);
 
                         // Fire event
                         EventHandler<TaskStateChangedEventArgs> handler = StateChanged;
@@ -245,7 +245,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
             {
                 // Resource counts and names come from the owner's seize list, so the description
                 // reflects what the owner holds at call time.
-                ReadOnlyListView<SeizeRecord> resourceIDs = this.Owner.Owner().dQq;
+                ReadOnlyListView<SeizeRecord> resourceIDs = this.Owner.Owner().ActiveSeizures;
                 return string.Format(ResourceStrings.TaskDescription(),
                                       this.Name,
                                       this.InstanceId,
@@ -307,10 +307,10 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                     && this.BranchType != Dorvetec.DorvetecEnums.TaskBranchType.Probabilistic)
                     return Double.NaN;
 
-                using (PooledRunSpace runContext = _modelRun.an().A(this.Owner.Owner,
+                using (PooledRunSpace runContext = _modelRun.GetTokenRunSpacePool().Acquire(this.Owner.Owner(),
                                                                      (ElementRunSpace)this.Owner.Sequence().ParentRunSpace,
                                                                      this.Owner.Sequence().ParentRunSpace,
-                                                                     this.Owner.Entrance))
+                                                                     this.Owner.Entrance()))
                 {
                     double rawResult = (double)_taskConditionOrProbabilityPropertyInstance.Resolve((ExecutionContext)runContext,
                                                                                                    this.Owner.Sequence().ParentRunSpace,
@@ -473,7 +473,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                 // new instance. FinishTask puts the ID back to -1.
                 InstanceId = _modelRun.Ba().A();
                 if (this.Owner.IsRunning())
-                    _modelRun.C(this.InstanceId);
+                    _modelRun.ClearTask(this.InstanceId);
 
                 // The state is set to Executing before the token exists, so successors listening
                 // to StateChanged see the start even when there is no process.
@@ -499,14 +499,14 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
 
                 // The task's row is bound to the token before any step runs, so the process can
                 // read its own table row.
-                if (this.Owner.Anchor().C())
-                    this.Token.tableRowReferences.A(this.Owner.Anchor, this.Owner.Anchor().BzQ, (FenceToken)this.OrdinalIndex, (ExecutionContext)this.Token);
+                if (this.Owner.Anchor().IsTable())
+                    this.Token.tableRowReferences.FormatLink(this.Owner.Anchor(), this.Owner.Anchor().Parent, (FenceToken)this.OrdinalIndex, (ExecutionContext)this.Token);
 
                 // Subscribe to process completion to know when to finish the task
                 this.Token.SubscribeCompleted(_processFinishedHandler);
 
                 if (this.Owner.IsRunning())
-                    _taskRecord = (TaskRecord)_modelRun.CreateConstraintRecord(this.Token, this.Owner.Owner(), this.Owner.Sequence(), this.InstanceId, this.Name, _currentState);
+                    _taskRecord = (TaskRecord)_modelRun.CreateTaskRecord(this.Token, this.Owner.Owner(), this.Owner.Sequence(), this.InstanceId, this.Name, _currentState);
 
                 // If the owner is absent or gone and the process would act on active-process end,
                 // the token is blocked before it enters the process.
@@ -550,7 +550,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                 {
                     // The task record is closed while Token still refers to the process token.
                     // Clearing Token first would lose that link.
-                    _modelRun.A((object)_taskRecord, this.Token, this.Owner.Owner, this.Owner.Sequence, this.InstanceId);
+                    _modelRun.ReleaseTaskRecord((object)_taskRecord, this.Token, this.Owner.Owner(), this.Owner.Sequence(), this.InstanceId);
                     _taskRecord = null;
                 }
 
@@ -698,10 +698,10 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                                     this.Owner.Sequence().traceMethod(this.Owner.Token(), ScopeKind.Scope0, text);
                                 }
 
-                                using (PooledRunSpace runContext = _modelRun.an().A(this.Owner.Owner,
+                                using (PooledRunSpace runContext = _modelRun.GetTokenRunSpacePool().Acquire(this.Owner.Owner(),
                                                                                      (ElementRunSpace)this.Owner.Sequence().ParentRunSpace,
                                                                                      this.Owner.Sequence().ParentRunSpace,
-                                                                                     this.Owner.Entrance))
+                                                                                     this.Owner.Entrance()))
                                 {
                                     double evalResult = (double)_taskConditionOrProbabilityPropertyInstance.Resolve((ExecutionContext)runContext,
                                                                                                                     this.Owner.Sequence().ParentRunSpace,
@@ -742,7 +742,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                                 // A uniform draw from 0 to 1 is compared with the probability.
                                 // With a probability of 0.3, a roll of 0.25 starts the task and
                                 // 0.31 cancels it. A probability of 0 always cancels.
-                                double dieRoll = _modelRun.EventRegistry().A(this.Owner.InitialCount).A(0d, 1d, _modelRun.RandomnessDisabled);
+                                double dieRoll = _modelRun.EventRegistry().GetStream(this.Owner.InitialCount()).Uniform(0d, 1d, _modelRun.RandomnessDisabled());
                                 if (probability > 0.0 && dieRoll <= probability)
                                 {
                                     if (this.Owner.Sequence().TraceFlag)
@@ -765,7 +765,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                                 ProbabilityBranchSelector selector = GetBranchSelector();
                                 // Among grouped probabilistic tasks the shared selector picks one
                                 // candidate. Only the chosen task starts and the rest cancel.
-                                if (selector != null && selector.ChooseCandidate().A(this))
+                                if (selector != null && selector.ChooseCandidate().ReferencesTask(this))
                                 {
                                     StartTask();
                                     return;
@@ -807,7 +807,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                 if (this.Owner.Owner == null)
                     return Enumerable.ToList<SeizeRecord>(Enumerable.Empty<SeizeRecord>());
 
-                return Enumerable.ToList<SeizeRecord>(Enumerable.Where<SeizeRecord>(this.Owner.Owner().dQq, _seizeFilter));
+                return Enumerable.ToList<SeizeRecord>(Enumerable.Where<SeizeRecord>(this.Owner.Owner().ActiveSeizures, _seizeFilter));
             }// GetAvailableTokens
 
             internal void Arm(bool scheduleStart = false)
@@ -861,8 +861,8 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                 // other way round would leave a pooled event on the calendar.
                 if (_cancelEvent != null)
                 {
-                    _modelRun.Clock().F(_cancelEvent);
-                    _modelRun.Clock().a().A(_cancelEvent);
+                    _modelRun.Clock().Unschedule(_cancelEvent);
+                    _modelRun.Clock().Pool().Return(_cancelEvent);
                     _cancelEvent = null;
                 }
             }// Reset

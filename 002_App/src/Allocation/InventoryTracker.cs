@@ -1410,6 +1410,9 @@ namespace Allocation
 		{
 			MaterialSpace = materialRunSpace;
 			ObjectSpace = siteObject;
+			// Listed with the run's allocation manager under its material, so allocation across sites
+			// finds it.
+			modelRun.GetAllocationManager().Register(this);
 			this.reviewPeriod = reviewPeriod;
 			this.reviewTimer = reviewTimer;
 			this.replenishmentPolicy = replenishmentPolicy;

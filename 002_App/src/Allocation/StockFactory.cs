@@ -15,8 +15,6 @@ namespace Allocation
 	{
 		private readonly ModelRun modelRun;
 
-		private readonly Stack<ExecutionArgs> freeQuants = new Stack<ExecutionArgs>();
-
 		private readonly Stack<StockReservation> freeReservations = new Stack<StockReservation>();
 
 		private readonly ModelRun.IdSequence quantIds = new ModelRun.IdSequence(1);
@@ -37,7 +35,7 @@ namespace Allocation
 		{
 			if (element == null)
 				element = StockQuantDefinition.FindDefinition("StockQuant", storage.ElementDefinition.definition.Context);
-			ExecutionArgs quant = freeQuants.Count > 0 ? freeQuants.Pop() : new ExecutionArgs(storage.ParentRunSpace, modelRun, element);
+			ExecutionArgs quant = modelRun.GetStockCandidatePool().Acquire(storage.ParentRunSpace, element);
 			quant.Initialize(this, storage, materialType, quantIds.Next());
 			return quant;
 		}
@@ -52,7 +50,7 @@ namespace Allocation
 
 		internal void Release(ExecutionArgs quant)
 		{
-			freeQuants.Push(quant);
+			modelRun.GetStockCandidatePool().Release(quant);
 		}
 
 		/// <summary>

@@ -37,6 +37,35 @@ namespace Allocation
 			this.quantity = quantity;
 		}
 
+		/// <summary>
+		/// Readies a pooled requirement (see <see cref="StockRequestPool"/>) for another entity.
+		/// </summary>
+		internal void Initialize(TravelingEntity entity, int idNumber, InventoryRunSpace material, double quantity)
+		{
+			this.entity = entity;
+			this.idNumber = idNumber;
+			this.material = material;
+			this.quantity = quantity;
+			this.reservedQuantity = 0d;
+			this.servedQuantity = 0d;
+		}
+
+		/// <summary>
+		/// Forgets the entity, material, quantities and reservations before the requirement goes
+		/// back to its pool.
+		/// </summary>
+		internal void Reset()
+		{
+			reservations.Clear();
+			hits.Clear();
+			entity = null;
+			material = null;
+			idNumber = 0;
+			quantity = 0d;
+			reservedQuantity = 0d;
+			servedQuantity = 0d;
+		}
+
 		public int GetIdNumber()
 		{
 			return idNumber;

@@ -31,7 +31,7 @@ namespace Allocation
 		/// </summary>
 		public StockRequirement AddRequiredMaterial(int requirementId, InventoryRunSpace material, double quantity)
 		{
-			StockRequirement requirement = new StockRequirement(entity, requirementId, material, quantity);
+			StockRequirement requirement = entity.GetRunContext().GetStockRequestPool().Acquire(entity, requirementId, material, quantity);
 			requirements.Add(requirement);
 			return requirement;
 		}

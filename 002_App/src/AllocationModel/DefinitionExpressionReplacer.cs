@@ -186,7 +186,7 @@ namespace AllocationModel
         }
         private static void ReplaceInStep( Tables.ModelStep step, List<StringReplacementChange> operations )
         {
-            ReplaceInRow( step.CyF, operations );
+            ReplaceInRow( step.propertyGroup, operations );
             // The exclusion expression is rewritten as well as the step's property values.
             step.ExclusionExpression = ReplaceAll( step.ExclusionExpression, operations );
         }

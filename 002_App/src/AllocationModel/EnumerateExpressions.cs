@@ -262,7 +262,7 @@ namespace AllocationModel
             double finishTime;
             // The traveler's state and activeSegment are swapped for evaluation and restored
             // afterwards.
-            RunTracker previousState = traveler.UsesDefaultCostCenter();
+            RunTracker previousState = traveler.GetTravelerState();
             int previousSegment = activeSegment;
             traveler.SetTravelerState( this );
             using ( DataTable2.PooledRunSpace context = runSpace.GetRunContext().GetTokenRunSpacePool().Acquire( (Storage.ObjectRunSpace)traveler, (LogExpressions.ElementRunSpace)runSpace.ParentRunSpace, runSpace.ParentRunSpace, (Descriptors.RunSpaceTableCache)null ) )

@@ -195,7 +195,7 @@ namespace AllocationModel
         public ObjectRunSpace ResolveElement(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as CollectionArgument).A(tokenRunSpace, objectRunSpace, index, null);
+                return (this.obj as CollectionArgument).ResolveValue(tokenRunSpace, objectRunSpace, index, null) as Storage.ObjectRunSpace;
         }
 
         public TransferNode ResolveHandle(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)

@@ -266,7 +266,7 @@ namespace Bindings {
 				// Get names of all valid resources and object lists.
 				return Enumerable.Concat(
 					_model.cn().Where(r => r.CG().bv()).Select(r => r.InstanceName), 
-					_model.GetProcessHelper().Where(t => ListTypeExtensions.IsCompatibleWith(t.ListType, ListType.Object)).Select(t => t.InstanceName))
+					_model.GetProcessHelper().Where<ModelElements.ObjectList>(t => ListTypeExtensions.IsCompatibleWith(t.ListType, ListType.Object)).Select(t => t.InstanceName))
 					.OrderBy(t => t)
 					.ToList();
 			}

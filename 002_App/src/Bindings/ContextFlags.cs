@@ -367,6 +367,73 @@ namespace Bindings
         {
             owner?.NotifyNumericPropertyDefaultUnitSubTypeChanged(property, group, newSubType, oldSubType);
         }
+
+        /// <summary>
+        /// A setting of <paramref name="property"/> that its values depend on changed (the
+        /// object type it refers to, for example): the owner recompiles what depends on the
+        /// property and the views of the group are told.
+        /// </summary>
+        public void RaiseDefinitionChanged(ContextFlags group, PropertyDefinition property)
+        {
+            owner?.NotifyPropertyCompileOptionsChanged(group ?? this, property);
+            RaiseItemChanged(property);
+        }
+
+        /// <summary>
+        /// A setting of <paramref name="property"/> shown in the grid changed; its row is
+        /// refreshed.
+        /// </summary>
+        public void RaiseValueChanged(ContextFlags group, PropertyDefinition property)
+        {
+            RaiseItemChanged(property);
+        }
+
+        /// <summary>
+        /// The rows <paramref name="property"/> shows changed (a setting hides or shows others):
+        /// the views of the group lay themselves out again.
+        /// </summary>
+        public void RaiseLayoutChanged(PropertyDefinition property)
+        {
+            K();
+        }
+
+        private void RaiseItemChanged(PropertyDefinition property)
+        {
+            int index = definitions.IndexOf(property);
+            if (index >= 0)
+                ListChanged?.Invoke(this, new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemChanged, index));
+            K();
+        }
+
+        /// <summary>
+        /// A setting of <paramref name="property"/> that decides the objects its values create
+        /// changed from <paramref name="previous"/> to <paramref name="current"/>: the owner
+        /// recompiles what depends on the property, and the change is returned so an undo can
+        /// set the previous setting back (the shape <see cref="NotifyReferenceTypeChanged"/>
+        /// returns).
+        /// </summary>
+        public object RecordChange(PropertyDefinition property, ContextFlags group, object previous, object current, object restoreState)
+        {
+            owner?.NotifyPropertyCompileOptionsChanged(group ?? this, property);
+            RaiseItemChanged(property);
+            return Tuple.Create(previous, current, restoreState);
+        }
+
+        /// <summary>As <see cref="RecordChange"/>, for the initial location of created objects.</summary>
+        public object RecordLocationChange(PropertyDefinition property, ContextFlags group, object previous, object current, object restoreState) => RecordChange(property, group, previous, current, restoreState);
+
+        /// <summary>As <see cref="RecordChange"/>, for the initial orientation of created objects.</summary>
+        public object RecordOrientationChange(PropertyDefinition property, ContextFlags group, object previous, object current, object restoreState) => RecordChange(property, group, previous, current, restoreState);
+
+        /// <summary>As <see cref="RecordChange"/>, for the initial size of created objects.</summary>
+        public object RecordSizeChange(PropertyDefinition property, ContextFlags group, object previous, object current, object restoreState) => RecordChange(property, group, previous, current, restoreState);
+
+        /// <summary>As <see cref="RecordChange"/>, for the link vertices of created objects.</summary>
+        public object RecordVertexChange(PropertyDefinition property, ContextFlags group, object previous, object current, object restoreState) => RecordChange(property, group, previous, current, restoreState);
+
+        /// <summary>As <see cref="RecordChange"/>, for the node names of created links.</summary>
+        public object RecordNodeNameChange(PropertyDefinition property, ContextFlags group, object previous, object current, object restoreState) => RecordChange(property, group, previous, current, restoreState);
+
         #endregion
 
         /// <summary>

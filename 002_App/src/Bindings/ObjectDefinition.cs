@@ -276,7 +276,7 @@ namespace Bindings
             {
                 foreach( PropertyDefinition p in GetRootPropertyGroup().a() )
                 {
-                    if( p.GetVisiblitySetting( GetRootPropertyGroup() ) && !p.IsLocked())
+                    if( p.IsVisibleIn( GetRootPropertyGroup() ) && !p.IsLocked())
                     {
                         // Property choices get priority 0; ObjectInstance.HasDefaultValue relies
                         // on that value to drop some of them again.

@@ -204,7 +204,7 @@ namespace Bindings
                 if (experiment != null)
                 {
                     experiment.ListChanged += OnExperimentListChanged;
-                    session?.AddExperimentInsertedHandler(OnSessionExperimentChanged);
+                    session?.AddExperimentRemovedHandler(OnSessionExperimentChanged);
                 }
                 else if (objectDefinition != null)
                 {
@@ -222,7 +222,7 @@ namespace Bindings
                 if (experiment != null)
                 {
                     experiment.ListChanged -= OnExperimentListChanged;
-                    session?.RemoveExperimentInsertedHandler(OnSessionExperimentChanged);
+                    session?.RemoveExperimentRemovedHandler(OnSessionExperimentChanged);
                 }
                 else if (objectDefinition != null)
                 {

@@ -381,10 +381,10 @@ namespace Bindings
             {
                 if (GetUnboundPropertyMessage() == null)
                 {
-                    definition.ClearItemError(this, ResourceStrings.UnitTypePropertyName());
+                    definition.ClearPropertyError(this, ResourceStrings.UnitTypePropertyName());
                     return;
                 }
-                definition.SetItemError(this, ResourceStrings.UnitTypePropertyName());
+                definition.SetPropertyError(this, ResourceStrings.UnitTypePropertyName());
             }
         }
 
@@ -535,13 +535,13 @@ namespace Bindings
                 SetDimensionCount(2u);
                 if (definition != null)
                 {
-                    definition.ClearItemError(this, ResourceStrings.StateTableName());
+                    definition.ClearPropertyError(this, ResourceStrings.StateTableName());
                     return;
                 }
             }
             else if (boundName != null && definition != null)
             {
-                definition.SetItemError(this, ResourceStrings.StateTableName());
+                definition.SetPropertyError(this, ResourceStrings.StateTableName());
             }
         }
 
@@ -804,7 +804,7 @@ namespace Bindings
             {
                 ElementRunSpace runSpace = state.GetRunSpace();
                 if (dimension == 0)
-                    return (uint)(runSpace.ElementDefinition.propertyGroup[GetBoundList().Index] as RepeatGroup).CountRows((ExecutionContext)runSpace, runSpace as ObjectRunSpace, null);
+                    return (uint)(runSpace.ElementDefinition.propertyGroup[GetBoundList().PropertyIndex] as RepeatGroup).GetRowCount((ExecutionContext)runSpace, runSpace as ObjectRunSpace, null);
                 else if (dimension == 1)
                     return (uint)GetBoundList().Definitions.OfType<PropertyDefinition>().Where(ColumnCountsForArraySize).Count();
             }
@@ -1303,7 +1303,7 @@ namespace Bindings
 
             Storage.ObjectDefinition d = GetOwner() as Storage.ObjectDefinition;
             if (d != null)
-                d.MarkChanged(Storage.ObjectDefinition.ChangeFlags.States);
+                d.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.States);
         }
 
         /// <summary>

@@ -114,7 +114,7 @@ namespace Bindings
                 {
                     if (callingToken.TraceFlag)
                     {
-                        var str = string.Format(Localization.ResourceStrings.PickupStepIneligibleTransporterReserved(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName, (object)transporter.ResourceState().Reservations()[0].GetOwner().HierarchicalName);
+                        var str = string.Format(Localization.ResourceStrings.PickupStepIneligibleRidePickupRequestTransporterIsReservedResource(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName, (object)transporter.ResourceState().Reservations()[0].GetOwner().HierarchicalName);
                         callingToken.traceMethod(callingToken, Localization.ScopeKind.Scope0, str);
                     }
 
@@ -131,7 +131,7 @@ namespace Bindings
                         {
                             if (callingToken.TraceFlag)
                             {
-                                var str3 = string.Format(Localization.ResourceStrings.PickupStepIneligibleSelectionConditionFalse(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName);
+                                var str3 = string.Format(Localization.ResourceStrings.PickupStepIneligibleRidePickupRequestRideSelectionConditionFalse(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName);
                                 callingToken.traceMethod(callingToken, Localization.ScopeKind.Scope0, str3);
                             }
 
@@ -143,7 +143,7 @@ namespace Bindings
                 {
                     if (callingToken.TraceFlag)
                     {
-                        var format = Localization.ResourceStrings.PickupStepIneligibleDestinationUnreachable();
+                        var format = Localization.ResourceStrings.PickupStepIneligibleRidePickupRequestNoTravelPathToDropoffLocation();
                         var args = new object[4];
                         args[0] = (object)this.entity.HierarchicalName;
                         args[1] = (object)transporter.HierarchicalName;
@@ -170,7 +170,7 @@ namespace Bindings
             {
                 if (callingToken.TraceFlag)
                 {
-                    var str9 = string.Format(Localization.ResourceStrings.PickupStepIneligibleOnEvaluatingPickupFalse(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName);
+                    var str9 = string.Format(Localization.ResourceStrings.PickupStepIneligibleRidePickupRequestOnEvaluatingRiderAtPickupFalse(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName);
                     callingToken.traceMethod(callingToken, Localization.ScopeKind.Scope0, str9);
                 }
 
@@ -266,7 +266,7 @@ namespace Bindings
             {
                 if (callingToken.TraceFlag)
                 {
-                    var message = string.Format(Localization.ResourceStrings.PlanVisitIneligibleTransporterReserved(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName, (object)transporter.ResourceState().Reservations()[0].GetOwner().HierarchicalName);
+                    var message = string.Format(Localization.ResourceStrings.PlanVisitStepIneligibleRidePickupRequestTransporterIsReservedResource(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName, (object)transporter.ResourceState().Reservations()[0].GetOwner().HierarchicalName);
                     callingToken.traceMethod(callingToken, Localization.ScopeKind.Scope0, message);
                 }
                 return false;
@@ -280,7 +280,7 @@ namespace Bindings
                     {
                         if (callingToken.TraceFlag)
                         {
-                            var str = string.Format(Localization.ResourceStrings.PlanVisitIneligibleSelectionConditionFalse(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName);
+                            var str = string.Format(Localization.ResourceStrings.PlanVisitStepIneligibleRidePickupRequestRideSelectionConditionFalse(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName);
                             callingToken.traceMethod(callingToken, Localization.ScopeKind.Scope0, str);
                         }
 
@@ -292,7 +292,7 @@ namespace Bindings
             {
                 if (callingToken.TraceFlag)
                 {
-                    var format = Localization.ResourceStrings.PlanVisitIneligiblePickupNodeUnreachable();
+                    var format = Localization.ResourceStrings.PlanVisitStepIneligibleRidePickupRequestNoTravelPathToPickupLocation();
                     var args = new object[4];
                     args[0] = (object)this.entity.HierarchicalName;
                     args[1] = (object)transporter.HierarchicalName;
@@ -310,7 +310,7 @@ namespace Bindings
             {
                 if (callingToken.TraceFlag)
                 {
-                    var format = Localization.ResourceStrings.PlanVisitIneligibleDestinationUnreachable();
+                    var format = Localization.ResourceStrings.PlanVisitStepIneligibleRidePickupRequestNoTravelPathToDropoffLocation();
                     var args = new object[4];
                     args[0] = (object)this.entity.HierarchicalName;
                     args[1] = (object)transporter.HierarchicalName;
@@ -326,7 +326,7 @@ namespace Bindings
             {
                 if (callingToken.TraceFlag)
                 {
-                    var str7 = string.Format(Localization.ResourceStrings.PlanVisitIneligibleOnEvaluatingRiderReservationFalse(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName);
+                    var str7 = string.Format(Localization.ResourceStrings.PlanVisitStepIneligibleRidePickupRequestOnEvaluatingRiderReservationFalse(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName);
                     callingToken.traceMethod(callingToken, Localization.ScopeKind.Scope0, str7);
                 }
 
@@ -336,7 +336,7 @@ namespace Bindings
             {
                 if (callingToken.TraceFlag)
                 {
-                    var str9 = string.Format(Localization.ResourceStrings.PlanVisitIneligibleOnEvaluatingRideFalse(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName);
+                    var str9 = string.Format(Localization.ResourceStrings.PlanVisitStepIneligibleRidePickupRequestOnEvaluatingRideFalse(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName);
                     callingToken.traceMethod(callingToken, Localization.ScopeKind.Scope0, str9);
                 }
                 return false;
@@ -359,7 +359,7 @@ namespace Bindings
             {
                 if (callingToken.TraceFlag)
                 {
-                    var format = Localization.ResourceStrings.SelectVisitIneligiblePickupNodeUnreachable();
+                    var format = Localization.ResourceStrings.SelectVisitStepIneligibleRidePickupRequestNoTravelPathToPickupLocation();
                     var args = new object[4];
                     args[0] = (object)this.entity.HierarchicalName;
                     args[1] = (object)transporter.HierarchicalName;
@@ -374,7 +374,7 @@ namespace Bindings
             {
                 if (callingToken.TraceFlag)
                 {
-                    var format = Localization.ResourceStrings.SelectVisitIneligibleDestinationUnreachable();
+                    var format = Localization.ResourceStrings.SelectVisitStepIneligibleRidePickupRequestNoTravelPathToDropoffLocation();
                     var args = new object[4];
                     args[0] = (object)this.entity.HierarchicalName;
                     args[1] = (object)transporter.HierarchicalName;

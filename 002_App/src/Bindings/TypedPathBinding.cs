@@ -16,7 +16,7 @@ namespace Bindings
 
 		protected override object FindByName(Hosting.ElementDefinition definition, string name)
 		{
-			return definition.GetStates().Find(name) as T;
+			return definition.GetStates().FindState(name) as T;
 		}
 
 		protected override Properties.NameHarvester ReferenceHarvester

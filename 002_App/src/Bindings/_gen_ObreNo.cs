@@ -57,7 +57,7 @@ namespace Bindings
                 // display categories after them. For groups "General", "Logic" plus extra "Costs",
                 // that gives General=0, Logic=1, Costs=2. ToDictionary throws if the same category
                 // name appears twice.
-                var popCats = categoryIndex.Select((catName, i) => new CategoryIndexPair<string, int>(catName, i)).ToDictionary(pair => pair.CategoryStr, pair => pair.Index);
+                var popCats = categoryIndex.Select((catName, i) => (CategoryStr: catName, Index: i)).ToDictionary(pair => pair.CategoryStr, pair => pair.Index);
 
                 // create actual descriptors
                 var objPropQuery = ((IEnumerable<PropertyDefinition>)m_bindingControl.GetRootPropertyGroup()).OrderBy(prop =>

@@ -130,38 +130,38 @@ namespace Buffers
                     // The validation key is the label of the edited kind, so adding and removing
                     // must use the same label; a kind set to none of these leaves the flag
                     // untouched.
-                    if (editKind == PropertyKind.Text2)
+                    if (editKind == PropertyKind.Text)
                     {
                         (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, ResourceStrings.TextKindLabel());
                     }
-                    else if (editKind == PropertyKind.Time2)
+                    else if (editKind == PropertyKind.Time)
                     {
                         (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, ResourceStrings.TimeKindLabel());
                     }
-                    else if (editKind == PropertyKind.Numeric)
+                    else if (editKind == PropertyKind.Number)
                     {
                         (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, ResourceStrings.NumericKindLabel());
                     }
-                    else if (editKind == PropertyKind.Boolean2)
+                    else if (editKind == PropertyKind.Boolean)
                     {
                         (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, ResourceStrings.BooleanKindLabel());
                     }
                 } 
                 else if (source.GetOwner() is IGridObject gridObject2 && error == null) 
                 {
-                    if (editKind == PropertyKind.Text2)
+                    if (editKind == PropertyKind.Text)
                     {
                         (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, ResourceStrings.TextKindLabel());
                     }
-                    else if (editKind == PropertyKind.Time2)
+                    else if (editKind == PropertyKind.Time)
                     {
                         (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, ResourceStrings.TimeKindLabel());
                     }
-                    else if (editKind == PropertyKind.Numeric)
+                    else if (editKind == PropertyKind.Number)
                     {
                         (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, ResourceStrings.NumericKindLabel());
                     }
-                    else if (editKind == PropertyKind.Boolean2)
+                    else if (editKind == PropertyKind.Boolean)
                     {
                         (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, ResourceStrings.BooleanKindLabel());
                     }
@@ -235,7 +235,7 @@ namespace Buffers
                 var column = (link.Table?.Columns as TableModel)?.GetPropertyDefinitions().Where(x => x.Name == columnName).FirstOrDefault();
 
                 // Text and numeric slots both need a numeric column.
-                if (editKind == PropertyKind.Text2 || editKind == PropertyKind.Numeric)
+                if (editKind == PropertyKind.Text || editKind == PropertyKind.Number)
                 {
                     if (column is NumericProperty)
                     {
@@ -243,7 +243,7 @@ namespace Buffers
                     }
                     return ResourceStrings.ColumnNotNumericError();
                 }
-                else if ((editKind == PropertyKind.Time2) && (source.GetOwner().GetType().Name == "StatusPlotObject"))
+                else if ((editKind == PropertyKind.Time) && (source.GetOwner().GetType().Name == "StatusPlotObject"))
                 {
                     if (column is NumericProperty)
                     {
@@ -267,7 +267,7 @@ namespace Buffers
                 var column = link.Table?.GetModel().GetStateDefinitions().Where(x => x.Name == columnName).FirstOrDefault();
                 // For a state, a time slot on a plot must be a DateTime state with time units;
                 // other chart kinds accept any state.
-                if (editKind == PropertyKind.Time2)
+                if (editKind == PropertyKind.Time)
                 {
                     if (source.GetOwner().GetType().Name == "StatusPlotObject")
                     {
@@ -289,7 +289,7 @@ namespace Buffers
                         return null;
                     }
                 }
-                else if (editKind == PropertyKind.Text2 || editKind == PropertyKind.Numeric)
+                else if (editKind == PropertyKind.Text || editKind == PropertyKind.Number)
                 {
                     // Real, integer and DateTime states all count as numeric.
                     switch (column?.DataType)
@@ -315,19 +315,19 @@ namespace Buffers
             // built before validation means anything.
             if (label == ResourceStrings.TextKindLabel())
             {
-                editKind = PropertyKind.Text2;
+                editKind = PropertyKind.Text;
             }
             else if (label == ResourceStrings.TimeKindLabel())
             {
-                editKind = PropertyKind.Time2;
+                editKind = PropertyKind.Time;
             }
             else if (label == ResourceStrings.BooleanKindLabel())
             {
-                editKind = PropertyKind.Boolean2;
+                editKind = PropertyKind.Boolean;
             }
             else if (label == ResourceStrings.NumericKindLabel())
             {
-                editKind = PropertyKind.Numeric;
+                editKind = PropertyKind.Number;
             }
             return new TreeItem(label ?? fallbackName ?? name, parent, GetExpressionString(), string.Empty, Dorvetec.PropertyGridFeel.list, description, new DelegatedProperty<string>(GetValue, SetValue, null, getTableColumnsFunc, GetErrorText, isEnabled, null, null, null)) { DisplayName = (displayName ?? string.Empty) };
         }
@@ -350,7 +350,7 @@ namespace Buffers
                 return valueMode switch
                 {
                     ExpressionValueMode.StaticValue => GetCompiledExpression().StaticValue,
-                    ExpressionValueMode.ExpressionText => GetCompiledExpression().SourceText ?? GetExpressionString() ?? string.Empty,
+                    ExpressionValueMode.ExpressionText => GetCompiledExpression().ToString() ?? GetExpressionString() ?? string.Empty,
                     _ => GetCompiledExpression().StaticValue
                 };
             }

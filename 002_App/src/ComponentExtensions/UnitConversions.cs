@@ -79,6 +79,53 @@ namespace ComponentExtensions
         internal const string SquaredPerFormat = "{0} per {1} Squared";
 
         /// <summary>
+        /// The numeric property unit kind for an API unit type; the kinds carry the same names.
+        /// </summary>
+        public static ModelElements.NumericProperty.NumericPropertyUnitType ToPropertyUnitType(GalteZa.DorvetecUnitType unitType)
+        {
+            switch (unitType)
+            {
+                case GalteZa.DorvetecUnitType.Time: return ModelElements.NumericProperty.NumericPropertyUnitType.Time;
+                case GalteZa.DorvetecUnitType.TravelRate: return ModelElements.NumericProperty.NumericPropertyUnitType.TravelRate;
+                case GalteZa.DorvetecUnitType.Length: return ModelElements.NumericProperty.NumericPropertyUnitType.Length;
+                case GalteZa.DorvetecUnitType.Currency: return ModelElements.NumericProperty.NumericPropertyUnitType.Currency;
+                case GalteZa.DorvetecUnitType.CurrencyPerTimeUnit: return ModelElements.NumericProperty.NumericPropertyUnitType.CurrencyPerTimeUnit;
+                case GalteZa.DorvetecUnitType.Volume: return ModelElements.NumericProperty.NumericPropertyUnitType.Volume;
+                case GalteZa.DorvetecUnitType.Weight: return ModelElements.NumericProperty.NumericPropertyUnitType.Weight;
+                case GalteZa.DorvetecUnitType.VolumeFlowRate: return ModelElements.NumericProperty.NumericPropertyUnitType.VolumeFlowRate;
+                case GalteZa.DorvetecUnitType.WeightFlowRate: return ModelElements.NumericProperty.NumericPropertyUnitType.WeightFlowRate;
+                case GalteZa.DorvetecUnitType.TravelAcceleration: return ModelElements.NumericProperty.NumericPropertyUnitType.TravelAcceleration;
+                case GalteZa.DorvetecUnitType.Area: return ModelElements.NumericProperty.NumericPropertyUnitType.Area;
+                case GalteZa.DorvetecUnitType.AreaRate: return ModelElements.NumericProperty.NumericPropertyUnitType.AreaRate;
+                default: return ModelElements.NumericProperty.NumericPropertyUnitType.Unspecified;
+            }
+        }
+
+        /// <summary>
+        /// The API unit type of a numeric property unit kind; a unit taken from another property
+        /// (PropertyReferenced) has no API counterpart and reads as Unspecified.
+        /// </summary>
+        public static GalteZa.DorvetecUnitType ToDorvetecUnitType(ModelElements.NumericProperty.NumericPropertyUnitType unitType)
+        {
+            switch (unitType)
+            {
+                case ModelElements.NumericProperty.NumericPropertyUnitType.Time: return GalteZa.DorvetecUnitType.Time;
+                case ModelElements.NumericProperty.NumericPropertyUnitType.TravelRate: return GalteZa.DorvetecUnitType.TravelRate;
+                case ModelElements.NumericProperty.NumericPropertyUnitType.Length: return GalteZa.DorvetecUnitType.Length;
+                case ModelElements.NumericProperty.NumericPropertyUnitType.Currency: return GalteZa.DorvetecUnitType.Currency;
+                case ModelElements.NumericProperty.NumericPropertyUnitType.CurrencyPerTimeUnit: return GalteZa.DorvetecUnitType.CurrencyPerTimeUnit;
+                case ModelElements.NumericProperty.NumericPropertyUnitType.Volume: return GalteZa.DorvetecUnitType.Volume;
+                case ModelElements.NumericProperty.NumericPropertyUnitType.Weight: return GalteZa.DorvetecUnitType.Weight;
+                case ModelElements.NumericProperty.NumericPropertyUnitType.VolumeFlowRate: return GalteZa.DorvetecUnitType.VolumeFlowRate;
+                case ModelElements.NumericProperty.NumericPropertyUnitType.WeightFlowRate: return GalteZa.DorvetecUnitType.WeightFlowRate;
+                case ModelElements.NumericProperty.NumericPropertyUnitType.TravelAcceleration: return GalteZa.DorvetecUnitType.TravelAcceleration;
+                case ModelElements.NumericProperty.NumericPropertyUnitType.Area: return GalteZa.DorvetecUnitType.Area;
+                case ModelElements.NumericProperty.NumericPropertyUnitType.AreaRate: return GalteZa.DorvetecUnitType.AreaRate;
+                default: return GalteZa.DorvetecUnitType.Unspecified;
+            }
+        }
+
+        /// <summary>
         /// Lists the selectable names for a unit kind. Rate kinds combine every base unit with a
         /// set of time units, and TravelAcceleration lists a fixed subset of length units over a
         /// squared time unit.

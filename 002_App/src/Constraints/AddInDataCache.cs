@@ -7,7 +7,7 @@ namespace Constraints
   /// <summary>
   /// A per-run store of named values for add-ins. A missing key gives null.
   /// </summary>
-  internal class AddInDataCache : IAddInDataCache, IDisposable
+  internal class AddInDataCache : IAddInDataCache, IGridDataOpenContext, IDisposable
   {
     private readonly Dictionary<string, object> namedValues = new Dictionary<string, object>();
     private bool disposed;

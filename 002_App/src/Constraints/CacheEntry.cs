@@ -83,7 +83,7 @@ namespace Constraints {
                 // 512 to 767 and sits at index 88.
                 this.SetOffset(rowIndex / 256 * 256);
                 this.Rows.Clear();
-                List<object[]> page = SqliteDbStore.ReadPage(connectionFactory, this.GetTableName(), this.GetOffset(), 256, this.GetColumns());
+                List<object[]> page = SqliteDbStore.ReadRows(connectionFactory, this.GetTableName(), this.GetOffset(), 256, this.GetColumns());
                 if(page != null) {
                     this.Rows.AddRange(page);
                 }

@@ -215,7 +215,7 @@ internal class ChangeoverTable
         }
         else
         {
-            currentValue = operationAttributeExpression.Resolve(evaluationContext, runSpace.ParentRunSpace, null, withValues, instanceNumber).DPI;
+            currentValue = operationAttributeExpression.Resolve(evaluationContext, runSpace.ParentRunSpace, null, withValues, instanceNumber);
         }
 
         if (usesMatrix)

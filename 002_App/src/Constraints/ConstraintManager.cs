@@ -194,7 +194,7 @@ namespace Constraints
                         // When failures do not continue the checks, the first failure ends the
                         // loop. When they do continue, the loop goes on only if tracing is also
                         // enabled. Either way, the result is false once any constraint fails.
-                        if (!GetContext().ContinuesChecksAfterFailure())
+                        if (!GetContext().IsConstraintLogEnabled())
                         {
                             break;
                         }
@@ -239,7 +239,7 @@ namespace Constraints
                     if (!constraintRun.EvaluateConstraint())
                     {
                         success = false;
-                        if (!GetContext().ContinuesChecksAfterFailure())
+                        if (!GetContext().IsConstraintLogEnabled())
                         {
                             break;
                         }

@@ -77,7 +77,7 @@ namespace Constraints
                 this.CheckMaximumNumberInSystem();
                 // Facility view is on only when the element asks for it and its own object
                 // definition does not already support facility view.
-                facilityViewEnabled = elementDefinition.GetValueSource().A(context, context.ParentRunSpace) && !((object)elementDefinition.CyE as global::Storage.ObjectDefinition).SupportsFacilityView;
+                facilityViewEnabled = elementDefinition.GetValueSource().A(context, context.ParentRunSpace) && !((object)elementDefinition.Definition as global::Storage.ObjectDefinition).SupportsFacilityView;
                 global::Nodes.VolumeElement volume = (object)elementDefinition as global::Nodes.VolumeElement;
                 if (volume != null)
                 {

@@ -173,7 +173,7 @@ namespace Constraints
 
             // Evaluated in the member's own context, so each member can yield a different
             // association.
-            return this.memberMatchExpression.Resolve(execution, indicator.ParentEntity().ParentRunSpace, this.order).DPI;
+            return this.memberMatchExpression.Resolve(execution, indicator.ParentEntity().ParentRunSpace, this.order);
         }
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace Constraints
                 this.modelRun.GetTokenRunSpacePool()
                     .Acquire(this.batchMatcher.CurrentLocation, this.batchMatcher.CurrentLocation.CurrentLocationParent, this.batchMatcher.ParentEntity().ParentRunSpace, this.batchMatcher.RunSpace().GetTableRowReferences());
 
-            return this.parentMatchExpression.Resolve(execution, this.batchMatcher.ParentEntity().ParentRunSpace, this.order).DPI;
+            return this.parentMatchExpression.Resolve(execution, this.batchMatcher.ParentEntity().ParentRunSpace, this.order);
         }
 
         /// <summary>

@@ -992,7 +992,7 @@ namespace Tables
                         // On a normal load the name is replaced only when it clashes with an
                         // existing child, and a warning records the change. Otherwise the stored
                         // name is kept as written.
-                        if (attribute != uniqueName && Owner.Parent?.GetChildren().GetElementWithName(attribute) != null)
+                        if (attribute != uniqueName)
                         {
                             Context.AddWarning(string.Format(ResourceStrings.LoadWarningTableNameNotUnique(), attribute, uniqueName), null);
                             Owner.Name = uniqueName;

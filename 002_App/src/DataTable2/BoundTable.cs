@@ -80,7 +80,7 @@ namespace Tables
 						{
 							continue;
 						}
-						using var agents = agent.GetDisplayPath().Brx.GetListEnumerator();
+						using var agents = agent.GetDisplayPath().Agents.GetListEnumerator();
 						while (agents.MoveNext())
 						{
 							agents.CurrentItem.tableRowReferences.FormatTable(this, runSpace, (FenceToken)dataRow.Cyu, null);
@@ -161,7 +161,7 @@ namespace Tables
 			{
 				for (int rowID = 0; rowID < GetTableInfo().Rows.Count; rowID++)
 				{
-					if (GetTableInfo().Rows[rowID][propertyDefinition.CxV] is CollectionArgument ent && ent.bT() != null && StringExtensions.IsSameIgnoreCaseAlt(ent.bT().Name, portalProcessName))
+					if (GetTableInfo().Rows[rowID][propertyDefinition.CxV] is CollectionArgument ent && ent.GetReferencedInstance() != null && StringExtensions.IsSameIgnoreCaseAlt(ent.GetReferencedInstance().Name, portalProcessName))
 					{
 						dataImportResult.FormatTable(this, null, (FenceToken)rowID, null);
 					}
@@ -712,7 +712,7 @@ namespace Tables
 
 		private void NotifyParentName(string name)
 		{
-			Parent.a(name, SortDirection.Direction1);
+			Parent.SetStatusMessage(name, SortDirection.Direction1);
 		}
 
 		private void SetTableBinding(NamedDataBinding binding)

@@ -56,7 +56,7 @@ namespace Decorations
                 insertedObjectList.RemoveAll(hideObjectPred);
             }
 
-            ObjectRunSpace element = queue.Q() as ObjectRunSpace;
+            ObjectRunSpace element = queue.GetRunSpace() as ObjectRunSpace;
 
             if (alignmentType == ActiveVisual.AlignmentType.None || alignmentType == ActiveVisual.AlignmentType.Inline)
             {

@@ -64,7 +64,7 @@ namespace Decorations
         private FlowNode(StepDefinition tt, Color color)
         {
             this.name = tt.Name;
-            this.isStep = tt is Definitions.StepDefinition;
+            this.isStep = tt is Resources2.StepDefinition;
             MultipleItemDefinition multipleDefinition = tt as MultipleItemDefinition;
             if (multipleDefinition != null)
             {
@@ -103,7 +103,7 @@ namespace Decorations
                 string str = ((StepDefinition)arc.Owner.definition).ExitCount() > 2 ? arc.Name : null;
                 if (arc.Target != null)
                 {
-                    ModelStep rt = (ModelStep)arc.Target.GetOwner().Instance;
+                    ModelStep rt = (ModelStep)arc.Target.Owner;
                     if (processed.ContainsKey(rt))
                     {
                         link = new FlowLink(this, processed[rt], exitType, str);

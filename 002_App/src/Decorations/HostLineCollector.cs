@@ -18,7 +18,7 @@ namespace Decorations {
         public override PolylineObject CreateObject(ChartContext owner) {
             // The collected list itself is handed over; CancelCollection then gives the collector
             // a new list instead of clearing this one.
-            return owner.A(collectedPoints);
+            return owner.AddPolygon(collectedPoints);
         }
     }
 }

@@ -13,6 +13,10 @@ namespace Decorations
         Choice = 4,
         Number = 2,
         Boolean = 3,
-        Text = 1
+        Text = 1,
+        /// <summary>
+        /// A time value (a numeric column with a time unit), such as a chart's time axis.
+        /// </summary>
+        Time = 5
     }
 }

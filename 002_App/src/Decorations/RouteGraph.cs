@@ -109,10 +109,10 @@ namespace Decorations
 		{
 			int count = 0;
 			// With no current run or sequence there are no tokens to count, and the result is 0.
-			Definitions.StepSequence sequence = this.process.Parent?.Coordinator?.currentRun?.GetState().Sequences[this.process.RunSpaceIndex];
+			Definitions.StepSequence sequence = this.process.Parent?.Coordinator?.currentRun?.SiteObjectsRunSpace().ProcessRunSpaces[this.process.RunSpaceIndex];
 			if (sequence != null)
 			{
-				using (Definitions.StepSequence.TokenEnumerator tokens = sequence.GetNameWithDisplay())
+				using (Definitions.StepSequence.TokenEnumerator tokens = sequence.GetTokenEnumerator())
 				{
 					while (tokens.MoveNext())
 					{
@@ -131,7 +131,7 @@ namespace Decorations
 		{
 			get
 			{
-				if (this.process.GetRunSpaceHost().GetReference() != null || this.process.GetRunSpaceHost().IsAReference())
+				if (this.process.GetRunSpaceHost().GetEventName().Length > 0 || this.process.GetRunSpaceHost().IsAReference())
 				{
 					return 1;
 				}
@@ -372,7 +372,7 @@ namespace Decorations
 							// The pending step goes into a fresh tree, so the shown grid changes
 							// only after Rebuild; hasPendingRoute then lets the next call or
 							// ClearPendingRoute restore the real layout.
-							this.LinkToCell(host, root, FlowNode.CreatePending(definition, ((this.selection != null) ? this.selection.GetPendingColor() : System.Drawing.Color.Empty)));
+							this.LinkToCell(host, root, FlowNode.FromDefinition(definition, ((this.selection != null) ? this.selection.GetPendingColor() : System.Drawing.Color.Empty)));
 							this.Rebuild(root, true);
 							this.hasPendingRoute = true;
 							notify = false;

@@ -62,7 +62,7 @@ namespace Decorations
         /// </summary>
         public bool IsExitOf(StepExitType exitType)
         {
-            if (this.IsRouted && this.graph.Host.GetSelectedExitType() == exitType)
+            if (this.IsRouted && this.graph.Host.GetLastExitType() == exitType)
             {
                 return true;
             }

@@ -127,7 +127,7 @@ internal class QueueState<X> : EntityKind
             {
                 // Row references go to the context only when the run uses them and a token is
                 // present.
-                using var context = Owner.GetRunContext().GetTokenRunSpacePool().Acquire(associatedObjectRunSpace, (ElementRunSpace)(Owner.ParentOverride ?? Owner.DataSourceParent),
+                using var context = Owner.GetRunContext().GetTokenRunSpacePool().Acquire(associatedObjectRunSpace, (LogExpressions.ElementRunSpace)(Owner.ParentOverride ?? Owner.DataSourceParent),
                         Owner.ParentRunSpace, Owner.GetRunContext().UsesRowReferences() ? (tokenRunSpace != null ? tokenRunSpace.tableRowReferences : null) : null);
                 return (double)rankingExpressionPropertyInstance.Evaluate(context, Owner.ParentRunSpace);
             }
@@ -405,7 +405,7 @@ internal class QueueState<X> : EntityKind
         if (this.statistics is not null)
         {
             // Statistics with a zero average length are marked Excluded.
-            StatisticsMode includeInStatistics = AverageNumberWaitingStatistic() > 0 ? StatisticsMode.Included : StatisticsMode.Excluded;
+            StatisticsMode includeInStatistics = AverageNumberWaitingStatistic() > 0 ? StatisticsMode.Mode2 : StatisticsMode.Mode1;
             statistics.ReportStatistic(resultSection, SummaryStatisticNames.Average, resultCategory, (IStatisticsSourceProvider)Owner, AverageNumberWaitingStatistic(), unitType, includeInStatistics, DorvetecEnums.UnitType.Unspecified);
             statistics.ReportStatistic(resultSection, SummaryStatisticNames.Minimum, resultCategory, (IStatisticsSourceProvider)Owner, MinimumNumberWaitingStatistic(), unitType, includeInStatistics, DorvetecEnums.UnitType.Unspecified);
             statistics.ReportStatistic(resultSection, SummaryStatisticNames.Maximum, resultCategory, (IStatisticsSourceProvider)Owner, MaximumNumberWaitingStatistic(), unitType, includeInStatistics, DorvetecEnums.UnitType.Unspecified);

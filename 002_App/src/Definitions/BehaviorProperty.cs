@@ -204,7 +204,7 @@ namespace Definitions
       //
       public override PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList gridItemList, Bindings.ObjectDefinition context)
       {
-         AddGridPropertyItems(gridItemList, context);
+         BuildGridPropertyItemList(gridItemList, context);
 
          PropertyGrid.TreeItem dataCat = gridItemList.FindOrAdd(global::Localization.ResourceStrings.CategoryName_Data);
 

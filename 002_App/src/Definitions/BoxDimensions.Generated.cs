@@ -40,7 +40,7 @@ namespace Definitions
         /// Property Getter/Setter for Len.
 		/// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-		public double GetSummaryText()
+		public double GetLength()
 		{
 			return this.GetParameterValue(0);
 		}
@@ -58,7 +58,7 @@ namespace Definitions
         /// Property Getter/Setter for Width.
 		/// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-		public double get_Width()
+		public double GetWidth()
 		{
 			return this.GetParameterValue(1);
 		}
@@ -76,7 +76,7 @@ namespace Definitions
         /// Property Getter/Setter for Height.
 		/// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-		public double get_Height()
+		public double GetHeight()
 		{
 			return this.GetParameterValue(2);
 		}
@@ -97,7 +97,7 @@ namespace Definitions
 		public double GetVolume()
 		{
 			// Parameter 0 times width times height, e.g. 2 x 3 x 4 = 24.
-			return GetSummaryText() * get_Width() * get_Height();
+			return GetLength() * GetWidth() * GetHeight();
 		}
 		
 		
@@ -107,7 +107,7 @@ namespace Definitions
 		[System.Runtime.CompilerServices.SpecialName]
 		public ResizeInfo GetExtent()
 		{
-			return new ResizeInfo(GetSummaryText(), get_Width(), get_Height());
+			return new ResizeInfo(GetWidth(), GetHeight(), GetLength());
 		}
 		#endregion
 
@@ -170,12 +170,12 @@ namespace Definitions
 		}
 
 		/// <summary>
-		/// Nothing is sent when cBY or its Source is null, or when Source is not an
+		/// Nothing is sent when Context or its Source is null, or when Source is not an
 		/// IExportContext2.
 		/// </summary>
 		protected void NotifyExtentChanged(ResizeInfo originalDims)
 		{
-			(cBY?.Source as Storage.IExportContext2)?.A(this, originalDims);
+			(Context?.Source as Storage.IExportContext2)?.A(this, originalDims);
 		}
 		#endregion
     }

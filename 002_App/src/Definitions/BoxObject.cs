@@ -71,7 +71,7 @@ namespace Definitions
 
 		public override Bindings.StateVariable2 CreateInstance(Properties.StateTableList stateTables)
 		{
-			return new BoxSizeStateVariable(this, stateTables);
+			return new BoxDimensions(this, stateTables);
 		}
 
 		public override string GetGridObjectClassName()

@@ -243,10 +243,10 @@ namespace Descriptors
 			{
 				return value;
 			}
-			PropertyInstance referenced = property.A((Calendars.ExecutionContext)null, owner, -1, true, false);
+			PropertyInstance referenced = property.ResolveReference(owner);
 			if (referenced != null)
 			{
-				return new ExpressionValue(referenced.ejL);
+				return new ExpressionValue(referenced.RawValue);
 			}
 			return new ExpressionValue((string)null);
 		}
@@ -836,7 +836,7 @@ namespace Descriptors
 			get
 			{
 				string text = Support.StringExtensions.SplitCamelCase(variable.Name);
-				UnitType unitTypeForParameter = variable.GetUnitTypeForParameter();
+				UnitType unitTypeForParameter = variable.GetUnitTypeForParameter(-1);
 				// Unit name is appended only for unit-bearing, non-DateTime columns when settings
 				// exist, e.g. "Travel Time (Hours)".
 				if (unitTypeForParameter != 0 && variable.DataType != NumericDataType.DateTime && settings != null)
@@ -906,7 +906,7 @@ namespace Descriptors
 			{
 				return indexProperty.ConvertToDisplay(value);
 			}
-			UnitType unitTypeForParameter = variable.GetUnitTypeForParameter();
+			UnitType unitTypeForParameter = variable.GetUnitTypeForParameter(-1);
 			if (unitTypeForParameter != 0 && variable.DataType != NumericDataType.DateTime && settings != null)
 			{
 				// Values are stored in base units and converted to the user's chosen units; an int
@@ -1078,7 +1078,7 @@ namespace Descriptors
 				StateRunKey key = new StateRunKey(item, num);
 				// A cached, non-empty set only needs the new row index added; rebuilding it would
 				// rescan every run space.
-				if (relatedRows.TryGetValue(key, out var value) && !value.IsNullSet())
+				if (relatedRows.TryGetValue(key, out var value) && !value.IsNullSet)
 				{
 					value.GetSet().Add(runSpaces.Count - 1);
 				}
@@ -1208,7 +1208,7 @@ namespace Descriptors
 			{
 				Definitions.ElementRunSpace target = runSpaces[i];
 				Definitions.ElementRunSpace source = other.runSpaces[i];
-				target.A(source);
+				target.MergeFrom(source);
 				// Version is bumped once per copied row, so copying 3 rows raises it by 3.
 				version++;
 			}
@@ -1271,7 +1271,7 @@ namespace Descriptors
 				relatedRows[key] = rowsView;
 				// Only keys with a real set are tracked; a null-set result removes the key so
 				// UpdateRelatedRows will start a fresh one-element set for it.
-				if (!rowsView.IsNullSet())
+				if (!rowsView.IsNullSet)
 				{
 					trackedKeys.Add(key);
 				}

@@ -18,7 +18,7 @@ namespace Definitions {
 
         public Nodes.TransferNode Render( Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, Int32 index ) {
             // Yields null rather than throwing when the selected item is not a transfer node.
-            return this.A( context, runSpace, index, default( LogExpressions.ElementRunSpace ) ) as Nodes.TransferNode;
+            return this.ResolveValue( context, runSpace, index, default( LogExpressions.ElementRunSpace ) ) as Nodes.TransferNode;
         }
 
     }

@@ -43,6 +43,6 @@ internal class NodeListPropertyDefinition : ListTypedPropertyBase, INodeInstance
 
 	public override TreeItemList GetGridPropertyItemList(TreeItemList itemList, ObjectDefinition definition)
 	{
-		return a(itemList, definition);
+		return BuildGridPropertyItemList(itemList, definition);
 	}
 }

@@ -1035,7 +1035,7 @@ namespace Definitions {
         }
 
         private double EvaluateMergeProportion(TransferRequest request) {
-            using (DataTable2.PooledRunSpace context = GetRunContext().GetTokenRunSpacePool().A((ObjectRunSpace)request.GetEntity(), (ElementRunSpace)ParentRunSpace, ParentRunSpace, (RunSpaceTableCache)null)) {
+            using (DataTable2.PooledRunSpace context = GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)request.GetEntity(), (LogExpressions.ElementRunSpace)ParentRunSpace, ParentRunSpace, (RunSpaceTableCache)null)) {
                 double proportion = (double)regulatorDefinition.GetFlowMergeProportionExpression().F(context, ParentRunSpace);
                 if (double.IsNaN(proportion) || double.IsInfinity(proportion)) {
                     ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorRegulatorInvalidMergeProportionValue(), proportion, regulatorDefinition.GetFlowMergeProportionExpression().GetHierarchicalName()));
@@ -2064,7 +2064,7 @@ namespace Definitions {
             // Sorting ascending matters. Every open item has the same amount taken off in each
             // pass, so entry i always has the smallest unmet amount among the items still open
             // when its turn comes.
-            emv<T, double>[] entries = items.Select(item => new emv<T, double>(item, constraintSelector(item))).OrderBy(entry => entry.OriginalConstraint).ToArray();
+            (T Item, double OriginalConstraint)[] entries = items.Select(item => (Item: item, OriginalConstraint: constraintSelector(item))).OrderBy(entry => entry.OriginalConstraint).ToArray();
             double[] unmet = entries.Select(entry => entry.OriginalConstraint).ToArray();
             for (int i = 0; i < entries.Length; i++) {
                 int openCount = unmet.Count(value => value > 0d);
@@ -2081,7 +2081,7 @@ namespace Definitions {
                 }
             }
             for (int i = 0; i < entries.Length; i++) {
-                emv<T, double> entry = entries[i];
+                (T Item, double OriginalConstraint) entry = entries[i];
                 double leftover = unmet[i];
                 // The amount applied is what was actually covered: the original constraint minus
                 // what stayed unmet. If both are infinite, Subtract yields 0 instead of NaN.
@@ -2178,15 +2178,15 @@ namespace Definitions {
         public override void Initialize(bool initializeState, bool resetStatistics) {
             base.Initialize(initializeState, resetStatistics);
             if (initializeState) {
-                RegulatorQueue().SetRankingWithCallback((Dorvetec.DorvetecEnums.QueueRanking)regulatorDefinition.GetFlowRequestRankingRule().A((ExecutionContext)this, ParentRunSpace), regulatorDefinition.GetFlowRequestRankingExpression(), new Action<ExecutionContext, QueueEntry<TransferRequest>>(RemoveRequest));
-                flowRateUnitType = (Dorvetec.DorvetecEnums.FlowRateUnitType)regulatorDefinition.GetFlowRateUnitType().A((ExecutionContext)this, ParentRunSpace);
-                inputFlowStrategy = (Dorvetec.DorvetecEnums.RegulatorInputFlowStrategy)regulatorDefinition.GetInputFlowControlMode().A((ExecutionContext)this, ParentRunSpace);
-                mergeMatchingRule = (Dorvetec.DorvetecEnums.RegulatorMergeMatchingRule)regulatorDefinition.GetFlowMergeMatchingRule().A((ExecutionContext)this, ParentRunSpace);
-                mergeAllocationRule = (Dorvetec.DorvetecEnums.RegulatorMergeAllocationRule)regulatorDefinition.GetFlowMergeAllocationRule().A((ExecutionContext)this, ParentRunSpace);
+                RegulatorQueue().SetRankingWithCallback((Dorvetec.DorvetecEnums.QueueRanking)regulatorDefinition.GetFlowRequestRankingRule().GetEnumValue((ExecutionContext)this, ParentRunSpace), regulatorDefinition.GetFlowRequestRankingExpression(), new Action<ExecutionContext, QueueEntry<TransferRequest>>(RemoveRequest));
+                flowRateUnitType = (Dorvetec.DorvetecEnums.FlowRateUnitType)regulatorDefinition.GetFlowRateUnitType().GetEnumValue((ExecutionContext)this, ParentRunSpace);
+                inputFlowStrategy = (Dorvetec.DorvetecEnums.RegulatorInputFlowStrategy)regulatorDefinition.GetInputFlowControlMode().GetEnumValue((ExecutionContext)this, ParentRunSpace);
+                mergeMatchingRule = (Dorvetec.DorvetecEnums.RegulatorMergeMatchingRule)regulatorDefinition.GetFlowMergeMatchingRule().GetEnumValue((ExecutionContext)this, ParentRunSpace);
+                mergeAllocationRule = (Dorvetec.DorvetecEnums.RegulatorMergeAllocationRule)regulatorDefinition.GetFlowMergeAllocationRule().GetEnumValue((ExecutionContext)this, ParentRunSpace);
                 MaxFlowRateInput().SetValue((double)regulatorDefinition.GetInitialMaximumFlowRate().F(this, ParentRunSpace));
                 OutputYieldInput().SetValue((double)regulatorDefinition.GetInitialOutputYieldFactor().F(this, ParentRunSpace));
                 ExpressionValueInput().ExpressionValue = (ExpressionValue)(LogExpressions.ElementRunSpace)ElementResolver.ResolveSpecificElement<TravelingEntity>((ExecutionContext)this, (PropertyInstance)regulatorDefinition.GetInitialDesiredOutputEntityType(), true, false);
-                EnabledInput().SetValue(regulatorDefinition.GetInitiallyEnabled().F(this, ParentRunSpace).A() > 0d);
+                EnabledInput().SetValue(regulatorDefinition.GetInitiallyEnabled().F(this, ParentRunSpace).GetNumber() > 0d);
             }
             if (resetStatistics) {
                 // Reset stores baselines, so reports show only the change since that point.

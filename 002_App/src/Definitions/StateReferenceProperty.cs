@@ -51,7 +51,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
         isAssignable = value;
         // Unlike SetUsesIndexDefaults and SetReferenceType, this setter raises a change
         // notification.
-        NotifyChanged("IsAssignable", null);
+        Changed("IsAssignable", null);
     }
     
     public bool DontUseAssociatedObjects()
@@ -61,7 +61,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
     public void SetDontUseAssociatedObjects(bool value)
     {
         dontUseAssociatedObjects = value;
-        NotifyChanged("DontUseAssociatedObjects", null);
+        Changed("DontUseAssociatedObjects", null);
     }
     
     public bool UsesIndexDefaults()
@@ -111,7 +111,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
     }
     public override PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList itemList, Bindings.ObjectDefinition propertyBagDefinition)
     {
-        AddGridPropertyItems(itemList, propertyBagDefinition);
+        BuildGridPropertyItemList(itemList, propertyBagDefinition);
    
         var stateIndicesCategory = itemList.FindOrAdd(Localization.ResourceStrings.StatePropertyCategory());
 
@@ -867,7 +867,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                             // This accepts only a two-token expression, read as table name then
                             // column name, and looks up that column in the named table's
                             // definitions.
-                            if (parsed.GetTokens() != null && parsed.GetTokens().Length == 2 && parsed.GetTokens()[0].Kind() == Xml.ArchiveEntryKind.Entry1 && parsed.GetTokens()[1].Kind() == Xml.ArchiveEntryKind.Entry1)
+                            if (parsed.GetTokens() != null && parsed.GetTokens().Length == 2 && parsed.GetTokens()[0].GetKind() == Xml.ArchiveEntryKind.Entry1 && parsed.GetTokens()[1].GetKind() == Xml.ArchiveEntryKind.Entry1)
                             {
                                 Tables.BoundTable table = owner.OwnerTable?.Parent.GetScheduleHelper().FindTable(parsed.GetTokens()[0].Text);
                                 if (table != null)

@@ -270,7 +270,7 @@ namespace Definitions
                         if (entrySelector.Rule() != null)
                         {
                             entrySelector.BeginSelection(this, this, (ModelElements.EntityKind) WaitingQueue());
-                            App.Experiments.QueueEntryContext<App.Experiments.StationAvailabilityTracker> selected = entrySelector.Select(((System.Collections.Generic.IEnumerable<GalteZa.IExecutionContext>) new Station2.ExecutionContextSequence(this, entrySelector.ContextObject(), WaitingQueue().GetItemQueue()))) as App.Experiments.QueueEntryContext<App.Experiments.StationAvailabilityTracker>;
+                            App.Experiments.TypedExecutionContext<App.Experiments.StationAvailabilityTracker> selected = entrySelector.Select(((System.Collections.Generic.IEnumerable<GalteZa.IExecutionContext>) new Station2.ExecutionContextSequence(this, entrySelector.ContextObject(), WaitingQueue().GetItemQueue()))) as App.Experiments.TypedExecutionContext<App.Experiments.StationAvailabilityTracker>;
                             if (selected != null)
                             {
                                 entry = selected.Entry;
@@ -553,8 +553,8 @@ namespace Definitions
         /// </summary>
         private void CheckForBalk(Constraints.CalendarEvent calendarEvent)
         {
-            using (base.GetRunContext().ExpressionObserverAccessor()?.Begin("Check for entity balk"))
-            using (base.GetRunContext().ExpressionObserverAccessor()?.BeginWithOwner($"Check for entity balk ({HierarchicalName})", ElementDefinition))
+            using (base.GetRunContext().ExpressionObserverAccessor()?.BeginScope("Check for entity balk"))
+            using (base.GetRunContext().ExpressionObserverAccessor()?.BeginScope($"Check for entity balk ({HierarchicalName})", ElementDefinition))
             {
                 PeriodicStatistics.ScheduledEvent scheduledEvent = calendarEvent.Payload() as PeriodicStatistics.ScheduledEvent;
                 // A null run space means the subscribed token is gone, so there is nothing to
@@ -927,7 +927,7 @@ namespace Definitions
         /// </summary>
         private double GetCapacityIntegral()
         {
-            double elapsed = this.GetModelContext().CurrentTime() - lastCapacityChangeTime;
+            double elapsed = this.GetModelContext().CurrentHours() - lastCapacityChangeTime;
             // Zero or negative elapsed time adds nothing, and once the integral is infinite it
             // stays infinite, which also avoids infinity times zero producing NaN.
             if (elapsed <= 0 || double.IsInfinity(capacityIntegral))
@@ -1046,7 +1046,7 @@ namespace Definitions
                 // The loop relies on each raise removing the head entity from the entry queue.
                 while (EntryQueue().NumberInQueue > 0)
                 {
-                    Nodes.TravelingEntity entity = EntryQueue().GetItemQueue().Head().Item();
+                    Nodes.TravelingEntity entity = EntryQueue().GetItemQueue().Head().GetItem();
                     ((Textures.PopulationAgent) entity).GetDisplayPath().DestroyObject((Textures.PopulationAgent) entity, (TokenRunSpace2) null, true);
                 }
             }
@@ -1151,7 +1151,7 @@ namespace Definitions
                     calendarEvent.SetCallback(timerHandler);
                     if (duration > double.Epsilon)
                     {
-                        calendarEvent.SetPriority(station.GetModelContext().CurrentTime() + duration);
+                        calendarEvent.SetPriority(station.GetModelContext().CurrentHours() + duration);
                         station.GetModelContext().Schedule(calendarEvent);
                         return;
                     }
@@ -1174,7 +1174,7 @@ namespace Definitions
                 {
                     while (entries.MoveNext())
                     {
-                        Nodes.TravelingEntity entity = entries.Current.Item();
+                        Nodes.TravelingEntity entity = entries.Current.GetItem();
                         if (!entity.IsStale())
                         {
                             // With the resource-wait boundary the entity still pending transfer is
@@ -1339,7 +1339,7 @@ namespace Definitions
                         App.Experiments.QueueEntry<App.Experiments.StationAvailabilityTracker> entry = inner.Current;
                         App.Experiments.StationAvailabilityTracker tracker = entry.GetItem();
                         Calendars.ExecutionContext context = ((LogExpressions.ElementRunSpace) sequence.Station()).GetRunContext().SelectsByStation() ? (Calendars.ExecutionContext) sequence.Station() : tracker.GetTokenRunSpace();
-                        this.SetCurrent((GalteZa.IExecutionContext) new App.Experiments.QueueEntryContext<App.Experiments.StationAvailabilityTracker>(context, sequence.Station(), tracker.GetAssociatedObject(), sequence.Entity(), entry));
+                        this.SetCurrent((GalteZa.IExecutionContext) new App.Experiments.TypedExecutionContext<App.Experiments.StationAvailabilityTracker>(context, sequence.Station(), tracker.GetAssociatedObject(), sequence.Entity(), entry));
                         return true;
                     }
                     return false;

@@ -431,7 +431,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
 
     /// <summary>
     /// Appends at the list tail. In this list SetSuccessor links toward the head and SetPredecessor
-    /// toward the tail, and ShouldReportStatistics returns the tail.
+    /// toward the tail, and LastToken returns the tail.
     /// </summary>
     private void AppendToken(TokenRunSpace2 token)
     {
@@ -443,9 +443,9 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             return;
         }
 
-        token.SetSuccessor(this.ShouldReportStatistics());
+        token.SetSuccessor(this.LastToken());
         token.SetPredecessor(null);
-        this.ShouldReportStatistics().SetPredecessor(token);
+        this.LastToken().SetPredecessor(token);
         this.SetLastToken(token);
     }
 
@@ -461,16 +461,16 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             return;
         }
 
-        if (token == this.ShouldReportStatistics())
+        if (token == this.LastToken())
         {
             this.RemoveLastToken();
             return;
         }
 
-        // IsRoot returns the neighbour toward the head and GetQualifiedName the neighbour toward
+        // PreviousToken returns the neighbour toward the head and NextToken the neighbour toward
         // the tail; each is linked to the other.
-        token.IsRoot().SetPredecessor(token.GetQualifiedName());
-        token.GetQualifiedName().SetSuccessor(token.IsRoot());
+        token.PreviousToken().SetPredecessor(token.NextToken());
+        token.NextToken().SetSuccessor(token.PreviousToken());
         token.SetSuccessor(null);
         token.SetPredecessor(null);
         this.SetTokenCount(this.TokenCount() - 1);
@@ -484,7 +484,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         }
 
         TokenRunSpace2 result = this.FirstToken();
-        this.SetFirstToken(this.FirstToken().GetQualifiedName());
+        this.SetFirstToken(this.FirstToken().NextToken());
         if (this.FirstToken() != null)
         {
             this.FirstToken().SetSuccessor(null);
@@ -502,16 +502,16 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
 
     private TokenRunSpace2 RemoveLastToken()
     {
-        if (this.ShouldReportStatistics() == null)
+        if (this.LastToken() == null)
         {
             return null;
         }
 
-        TokenRunSpace2 result = this.ShouldReportStatistics();
-        this.SetLastToken(this.ShouldReportStatistics().IsRoot());
-        if (this.ShouldReportStatistics() != null)
+        TokenRunSpace2 result = this.LastToken();
+        this.SetLastToken(this.LastToken().PreviousToken());
+        if (this.LastToken() != null)
         {
-            this.ShouldReportStatistics().SetPredecessor(null);
+            this.LastToken().SetPredecessor(null);
         }
         else
         {
@@ -527,7 +527,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
     internal int IndexOfToken(TokenRunSpace2 token)
     {
         int index = 0;
-        for (TokenRunSpace2 current = this.FirstToken(); current != null; current = current.GetQualifiedName())
+        for (TokenRunSpace2 current = this.FirstToken(); current != null; current = current.NextToken())
         {
             if (current == token)
             {
@@ -560,7 +560,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         this.firstToken = value;
     }
 
-    internal TokenRunSpace2 ShouldReportStatistics()
+    internal TokenRunSpace2 LastToken()
     {
         return this.lastToken;
     }
@@ -584,10 +584,10 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         TokenRunSpace2 result;
         if (index > this.TokenCount() / 2)
         {
-            result = this.ShouldReportStatistics();
+            result = this.LastToken();
             for (int position = this.TokenCount() - 1; position > index; position--)
             {
-                result = result.IsRoot();
+                result = result.PreviousToken();
             }
 
             return result;
@@ -596,7 +596,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         result = this.FirstToken();
         for (int position = 0; position < index; position++)
         {
-            result = result.GetQualifiedName();
+            result = result.NextToken();
         }
 
         return result;
@@ -830,7 +830,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         for (int i = 0; i < result.Length; i++)
         {
             Expressions2.ExpressionValue value = rows[i][2].Evaluate(token, token.ParentRunSpace);
-            result[i] = value.Value;
+            result[i] = value;
         }
 
         return result;
@@ -1241,13 +1241,13 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         {
             TokenDefinition tokenDefinition = Properties.ElementResolver.ResolveTw(this, this.process.GetSourceTable());
             this.tokenPool = this.GetRunContext().TokenPools().GetPool(tokenDefinition);
-            this.SetIsActiveFlag(this.process.GetRunSpaceHost().GetValue(this, this.ParentRunSpace));
+            this.SetIsActiveFlag(this.process.GetRunSpaceHost().Evaluate(this, this.ParentRunSpace));
             // The trigger condition is evaluated only when this input equals exactly 1.0.
-            this.hasTriggerCondition = this.process.GetInputCollection().GetValue(this, this.ParentRunSpace) == 1.0;
-            this.AddEvent(this.process.GetPathProperty().GetValue(this, this.ParentRunSpace));
-            this.SetCurrentAction((Dorvetec.DorvetecEnums.TokenProcessingAction)this.process.GetPrimaryProperty().GetValue(this, this.ParentRunSpace));
-            this.SetNextAction((Dorvetec.DorvetecEnums.TokenProcessingAction)this.process.GetSecondaryProperty().GetValue(this, this.ParentRunSpace));
-            this.CycleCounter().SetValue(this.process.GetTertiaryProperty().Evaluate(this, this.ParentRunSpace).AsDouble() > 0.0);
+            this.hasTriggerCondition = this.process.GetInputCollection().Evaluate(this, this.ParentRunSpace) == 1.0;
+            this.AddEvent(this.process.GetPathProperty().Evaluate(this, this.ParentRunSpace));
+            this.SetCurrentAction((Dorvetec.DorvetecEnums.TokenProcessingAction)this.process.GetPrimaryProperty().GetEnumValue(this, this.ParentRunSpace));
+            this.SetNextAction((Dorvetec.DorvetecEnums.TokenProcessingAction)this.process.GetSecondaryProperty().GetEnumValue(this, this.ParentRunSpace));
+            this.CycleCounter().SetValue(this.process.GetTertiaryProperty().Evaluate(this, this.ParentRunSpace).GetNumber() > 0.0);
         }
     }
 
@@ -1305,7 +1305,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         /// </summary>
         public bool MoveNext()
         {
-            if (this.Current == this.owner.ShouldReportStatistics())
+            if (this.Current == this.owner.LastToken())
             {
                 return false;
             }
@@ -1316,7 +1316,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             }
             else
             {
-                this.SetCurrent(this.Current.GetQualifiedName());
+                this.SetCurrent(this.Current.NextToken());
             }
 
             return true;

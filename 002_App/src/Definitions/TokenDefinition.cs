@@ -774,9 +774,9 @@ namespace Definitions
 
         public string ProjectItemName()
         {
-            if (GetOwner() != null && GetOwner().ParentProject != null)
+            if (GetOwner() != null && GetOwner().Coordinator?.Project != null)
             {
-                return GetOwner().ParentProject.Name;
+                return GetOwner().Coordinator?.Project.Name;
             }
             return null;
         }

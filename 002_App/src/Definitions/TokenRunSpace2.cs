@@ -489,7 +489,7 @@ namespace Definitions
             RowReferences().SetValue(rowReferences);
         }
 
-        internal new TokenRunSpace2 GetQualifiedName()
+        internal TokenRunSpace2 NextToken()
         {
             return predecessor;
         }
@@ -499,7 +499,7 @@ namespace Definitions
             predecessor = value;
         }
 
-        internal new TokenRunSpace2 IsRoot()
+        internal TokenRunSpace2 PreviousToken()
         {
             return successor;
         }

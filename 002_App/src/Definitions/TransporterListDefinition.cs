@@ -34,7 +34,7 @@ namespace Definitions
 		public override PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList itemList, Bindings.ObjectDefinition selectedObjectRunSpace)
 		{
 			// Item list building is left to the shared base helper.
-			return a(itemList, selectedObjectRunSpace);
+			return BuildGridPropertyItemList(itemList, selectedObjectRunSpace);
 		}
 		#endregion
 	}

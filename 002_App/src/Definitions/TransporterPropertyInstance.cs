@@ -11,6 +11,6 @@ namespace Definitions
 		/// <summary>
 		/// The "as" cast yields null if the resolved value is not a TransporterRunSpace.
 		/// </summary>
-		public Nodes.TransporterRunSpace DispatchAt(Calendars.ExecutionContext currentToken, Storage.ObjectRunSpace arguments, int dimId) => A(currentToken, arguments, dimId, (LogExpressions.ElementRunSpace)null) as Nodes.TransporterRunSpace;
+		public Nodes.TransporterRunSpace DispatchAt(Calendars.ExecutionContext currentToken, Storage.ObjectRunSpace arguments, int dimId) => ResolveValue(currentToken, arguments, dimId, (LogExpressions.ElementRunSpace)null) as Nodes.TransporterRunSpace;
 	}
 }

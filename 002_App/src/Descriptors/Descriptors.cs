@@ -229,7 +229,7 @@ namespace Descriptors
             // The repeat group is looked up on this run space's definition, but the index is
             // resolved against the parent run space.
             runSpace = runSpace.ParentRunSpace;
-            return repeatingProperty.A(context as Definitions.TokenRunSpace2, runSpace, null);
+            return repeatingProperty.GetRowCount(context as Definitions.TokenRunSpace2, runSpace, null);
         }
 
         public TableReference[] CollectEntries()
@@ -442,7 +442,7 @@ namespace Descriptors
             {
                 if (this.Index != -1)
                 {
-                    return this.Context?.aM() == false;
+                    return this.Context?.HasTarget() == false;
                 }
                 return true;
             }

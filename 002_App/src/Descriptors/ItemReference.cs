@@ -23,7 +23,7 @@ namespace Descriptors
             // The run space is walked up through its parents until its definition can reach the
             // table's owner, or the top is passed and Parent becomes null.
             while (this.Group != null && this.Parent != null &&
-                (this.Parent.ElementDefinition.definition as ObjectDefinition).I(this.Group.Parent) != ObjectDefinition.DefinitionRelation.Reachable)
+                (this.Parent.ElementDefinition.definition as ObjectDefinition).GetInheritanceRelation(this.Group.Parent) != ObjectDefinition.DefinitionRelation.Gamma)
             {
                 this.Parent = this.Parent.ParentRunSpace;
             }
@@ -70,7 +70,7 @@ namespace Descriptors
             {
                 // At the root or with no parent only the short name is used, so there is no
                 // leading dot.
-                if (this.Parent == null || this.Parent.IsRoot())
+                if (this.Parent == null || ((ElementRunSpace)this.Parent).IsRoot())
                     return this.Name;
                 return this.Parent.HierarchicalName + "." + this.Name;
             }

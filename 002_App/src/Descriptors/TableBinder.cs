@@ -572,9 +572,9 @@ using LicenseManager = Schedules.LicenseManager;
                 {
                     item.SetHidden( true );
 
-                    if( item.Validator is IGridPropertyItemProvider )
+                    if( item.Validator() is IGridPropertyItemProvider )
                     {
-                        var wrapper = new ItemPropertyWrapper( item.Validator );
+                        var wrapper = new ItemPropertyWrapper( item.Validator() );
                         wrapper.SetFlagged( true );
                         item.SetValidator( wrapper );
                     }
@@ -658,7 +658,7 @@ using LicenseManager = Schedules.LicenseManager;
                 TreeItem categoryItem = this.items.FindOrAdd( category );
 
                 // Add the Property that was created with the Table
-                TreeItem item = new TreeItem(state.Name, categoryItem, holder.text, holder.text, PropertyGridFeel.none, state.Description, new DelegatedProperty<string>(holder.Text));
+                TreeItem item = new TreeItem(state.Name, categoryItem, holder.text, holder.text, PropertyGridFeel.none, state.Description, new DelegatedProperty<string>(holder.Text, null));
                 item.DisplayName = state.DisplayName ;
 
                 item.SetHidden(true);
@@ -743,7 +743,7 @@ using LicenseManager = Schedules.LicenseManager;
                 this.items.Add(targetItem);
 
                 // Add the values of the replications or the interactive mode.
-                TreeItem valueItem = new TreeItem(this.valueKind == ValueKind.Interactive ? "Interactive Value" : "Plan Value", targetItem, targetValue.valueText, targetValue.valueText, PropertyGridFeel.none, null, new DelegatedProperty<string>(targetValue.ValueText));
+                TreeItem valueItem = new TreeItem(this.valueKind == ValueKind.Interactive ? "Interactive Value" : "Plan Value", targetItem, targetValue.valueText, targetValue.valueText, PropertyGridFeel.none, null, new DelegatedProperty<string>(targetValue.ValueText, null));
                 valueItem.SetHidden(true);
                 this.items.Add(valueItem);
 
@@ -758,7 +758,7 @@ using LicenseManager = Schedules.LicenseManager;
                             status = targetValue.valueSource.InteractiveStatus ;
                         break;   
                 }
-                TreeItem statusItem = new TreeItem("Status", targetItem, status, status, PropertyGridFeel.none, null, new DelegatedProperty<string>(targetValue.StatusText));
+                TreeItem statusItem = new TreeItem("Status", targetItem, status, status, PropertyGridFeel.none, null, new DelegatedProperty<string>(targetValue.StatusText, null));
                 statusItem.SetHidden(true);
                 this.items.Add(statusItem);
 
@@ -787,7 +787,7 @@ using LicenseManager = Schedules.LicenseManager;
                 probabilityItem.SetHidden(true);
                 this.items.Add(probabilityItem);
     
-                TreeItem expectedItem = new TreeItem("Expected Value", targetItem, targetValue.expectedText, targetValue.expectedText, PropertyGridFeel.none, null, new DelegatedProperty<string>(targetValue.ExpectedText));
+                TreeItem expectedItem = new TreeItem("Expected Value", targetItem, targetValue.expectedText, targetValue.expectedText, PropertyGridFeel.none, null, new DelegatedProperty<string>(targetValue.ExpectedText, null));
                 expectedItem.SetHidden(true);
                 this.items.Add(expectedItem);              
             }

@@ -39,7 +39,7 @@ namespace Descriptors
     private void WarnInvalidRowReferences(ObjectRunSpace context) {
       foreach (KeyValuePair<BoundTable, RowReference> pair in this.rowReferences) {
         RowReference reference = pair.Value;
-        if (reference.Data()?.aM() == false) {
+        if (reference.Data()?.HasTarget() == false) {
           BoundTable table = pair.Key;
           this.run?.runtimeWarningHandler(context, new RuntimeWarning(table.Name + "_OutputTable_ReferenceToInvalidRows"), null, global::Localization.ResourceStrings.WarningTableRowRemovedHeading, string.Format(global::Localization.ResourceStrings.WarningTableRowRemoved, (object)(this.element?.HierarchicalName ?? "[Unknown]"), (object)(reference.Row() + 1), (object)table.Name), null);
         }
@@ -317,9 +317,9 @@ namespace Descriptors
     private bool SetCurrentTable(BoundTable table, ObjectRunSpace context, bool force) {
       // Only tables whose model has a related table can become current; force replaces an existing
       // current table, otherwise the first one wins.
-      if (table.GetModel().BV() != null && (force || this.currentTable == null)) {
+      if (table.GetModel().GetRelatedTable() != null && (force || this.currentTable == null)) {
         this.currentTable = table;
-        this.currentRelatedTable = table.GetModel().BV();
+        this.currentRelatedTable = table.GetModel().GetRelatedTable();
         this.currentContext = context;
         return true;
       }
@@ -369,7 +369,7 @@ namespace Descriptors
       ReferenceEntry entry = new ReferenceEntry(table, context, token, row, options, this.run?.ServiceModule());
 
       List<TableSortKey> keys = new List<TableSortKey>();
-      table.A(row, context, keys);
+      table.CollectReferencedRows(row, context, keys);
       // The row must agree with any existing reference on the table and on every key-column table,
       // otherwise nothing is added and the caller reports a conflict.
       if (row != -1 && this.CanReferenceRows(table, row, keys)) {
@@ -484,7 +484,7 @@ namespace Descriptors
       // The flag chooses whether potential rows are attributed to the referencing table or the
       // link's parent table; RemoveDependents must use the same choice or removal will not find
       // the row.
-      rowSet = this.run != null && this.run.bG() ? rowSet.AppendPotentialRow(table, row, potentialRows, kind, this.GetPool()) : rowSet.AppendPotentialRow(parentTable, row, potentialRows, kind, this.GetPool());
+      rowSet = this.run != null && this.run.HarvestAvailableRowsViaUnionAcrossAllRowsReferencedFromOriginalTable() ? rowSet.AppendPotentialRow(table, row, potentialRows, kind, this.GetPool()) : rowSet.AppendPotentialRow(parentTable, row, potentialRows, kind, this.GetPool());
       this.potentialRows[referencedTable] = rowSet;
       this.SetCurrentTable(referencedTable, context, false);
       this.TrackTableSize(table, context);
@@ -499,7 +499,7 @@ namespace Descriptors
           reference = reference.Increment();
         }
       } else {
-        global::Definitions.ElementRunSpace data = context?.Behaviors?[table.GetBuildState()].A(token.Value());
+        global::Definitions.ElementRunSpace data = context?.Behaviors?[table.GetBuildState()].GetRunSpace(token.Value()) as global::Definitions.ElementRunSpace;
         reference = new RowReference(token.Value(), data, 1);
       }
       this.rowReferences[table] = reference;
@@ -557,7 +557,7 @@ namespace Descriptors
     private void RemoveDependents(BoundTable table, int row, ReferenceEntry entry) {
       if (entry.Dependents() != null) {
         foreach (ForeignKeyLink link in entry.Dependents()) {
-          if (this.run == null || !this.run.bG()) {
+          if (this.run == null || !this.run.HarvestAvailableRowsViaUnionAcrossAllRowsReferencedFromOriginalTable()) {
             this.RemovePotentialRows(link.Parent(), row, link.Child());
           } else {
             this.RemovePotentialRows(table, row, link.Child());
@@ -596,7 +596,7 @@ namespace Descriptors
       RowReference reference;
       if (this.rowReferences.TryGetValue(table, out reference))
       {
-        if (reference.Data()?.aM() == false && errorReporter != null)
+        if (reference.Data()?.HasTarget() == false && errorReporter != null)
           errorReporter.ReportError(string.Format(global::Localization.ResourceStrings.RuntimeErrorTableRowRemovedException(), (object) table.Name, (object)(reference.Row() + 1)), options, context, null);
         // A referenced row beyond the current row list still returns its index but no row and no
         // data.
@@ -1145,7 +1145,7 @@ namespace Descriptors
       }
 
       public void UnregisterRows(List<ReferenceEntry> entries, int count) {
-        this.Table.A(this.Row, this.Options, this.Context, this.buffer.RowRefs);
+        this.Table.CollectDependentRows(this.Row, this.Options, this.Context, this.buffer.RowRefs);
         for (int index = this.buffer.RowRefs.Count - 1; index >= 0; --index) {
           ForeignKeyLink link = this.buffer.RowRefs[index];
           bool referencedEarlier = false;

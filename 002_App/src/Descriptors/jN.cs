@@ -36,14 +36,14 @@ namespace Descriptors
 			if (table != null)
 			{
 				BoundTable.TraceResolution(context, elementRunSpace, run, table.Name, true, callerName);
-				if (run?.bh() == true)
+				if (run?.UseConsistentTableReferenceSearches() == true)
 				{
 					if (elementRunSpace != null && elementRunSpace.tableRowReferences.ContainsTable(table, ownerRunSpace, level))
 					{
 						foundRunSpace = elementRunSpace;
 						return elementRunSpace.tableRowReferences;
 					}
-					if (run?.bx() == true)
+					if (run?.AlwaysCheckSpecificRunSpaceContextWhenResolvingTableRowReferences() == true)
 					{
 						RunSpaceTableCache references = context?.GetTableRowReferences();
 						if (references != null && references.ContainsTable(table, ownerRunSpace, level))
@@ -64,7 +64,7 @@ namespace Descriptors
 					StepSequence owner = (context as TokenRunSpace2)?.GetOwner();
 					// The token's owner sequence is probed only when run.Cd() is true, and the
 					// cache checks run first.
-					if (owner != null && owner.tableRowReferences.ContainsTable(table, ownerRunSpace, level) && run?.Cd() == true)
+					if (owner != null && owner.tableRowReferences.ContainsTable(table, ownerRunSpace, level) && run?.UseProcessElementTableRowReferences() == true)
 					{
 						foundRunSpace = owner;
 						return owner.tableRowReferences;
@@ -74,7 +74,7 @@ namespace Descriptors
 						foundRunSpace = context.AssociatedObjectRunSpace;
 						return context.AssociatedObjectRunSpace.tableRowReferences;
 					}
-					if (run?.bi() == true)
+					if (run?.IncludeContextObjectInTableReferenceSearches() == true)
 					{
 						if (context?.ContextElementRunSpace != null && context.ContextElementRunSpace.tableRowReferences.ContainsTable(table, ownerRunSpace, level))
 						{
@@ -82,7 +82,7 @@ namespace Descriptors
 							return context.ContextElementRunSpace.tableRowReferences;
 						}
 					}
-					if (run?.Cb() == true)
+					if (run?.IncludeStaticAgentObjectInTableReferenceSearches() == true)
 					{
 						PopulationAgent agent = context?.AssociatedObjectRunSpace as PopulationAgent;
 						if (agent != null && agent.ParentPopulation?.tableRowReferences.ContainsTable(table, ownerRunSpace, level) == true)

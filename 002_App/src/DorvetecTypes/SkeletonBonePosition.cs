@@ -87,5 +87,14 @@ namespace DorvetecTypes
         {
             return FromMatrixTransform(parent.ToMatrixTransform() * local.ToMatrixTransform());
         }
+
+        /// <summary>
+        /// The inverse of *: the pose <paramref name="global"/> expressed relative to
+        /// <paramref name="parent"/>, so parent * (global / parent) gives global again.
+        /// </summary>
+        public static SkeletonBonePosition operator /(SkeletonBonePosition global, SkeletonBonePosition parent)
+        {
+            return FromMatrixTransform(parent.ToMatrixTransform().Inverse() * global.ToMatrixTransform());
+        }
     }
 }

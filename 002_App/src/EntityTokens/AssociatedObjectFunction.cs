@@ -35,6 +35,6 @@ internal class AssociatedObjectFunction : ParameterizedFunction
 
     protected override ExpressionValue GetValue(TaskNode taskNode, ExpressionValue parentData, ObjectRunSpace objectRunSpace, ExecutionContext tokenRunSpace, DorvetecEnums.UnitType unitBase, int unitSubType, UnitConversions unitConversions, IErrorReporter errorReporter)
     {
-        return (ElementRunSpace)taskNode.Owner.AssociatedObject();
+        return (ElementRunSpace)taskNode.Owner.Owner();
     }
 }

@@ -36,14 +36,14 @@ namespace EntityTokens
 			   double.NaN,
 			   double.NaN,
 			   double.NaN);
-			if (((ElementRunSpace)objectRunSpace)?.GetRunContext()?.GetGeographicMap() != null)
+			if (((ElementRunSpace)objectRunSpace)?.GetRunContext()?.ExpressionTracker() != null)
 			{
 				double latitude = valueStack[base1 - 2].GetNumber();
 				double longitude = valueStack[base1 - 1].GetNumber();
 				// A latitude must be within ±90 degrees and a longitude within ±180 degrees.
 				if (Math.Abs(latitude) <= 90 && Math.Abs(longitude) <= 180)
 				{
-					location = ((ElementRunSpace)objectRunSpace).GetRunContext().GetGeographicMap().ToLocation(new DorvetecTypes.GeographicPoint(latitude, longitude));
+					location = ((ElementRunSpace)objectRunSpace).GetRunContext().ExpressionTracker().ToWorldPosition(new DorvetecTypes.GeographicPoint(latitude, longitude));
 				}
 			}
 			// Pops one slot and writes the vector over the latitude.

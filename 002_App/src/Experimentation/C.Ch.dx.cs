@@ -681,7 +681,7 @@ namespace Experimentation
 
         private IEnumerable<InputParameter> GetBootstrapParameters(ObjectInstance scenario)
         {
-            return experimentSettings.GetObjectDefinition().GetInputParameters().Where(parameter => parameter.CanBootstrap(scenario));
+            return experimentSettings.GetObjectDefinition().GetIndexHelper().Where(parameter => parameter.CanBootstrap(scenario));
         }
 
         public int GetReplicationsPerBootstrap()
@@ -721,7 +721,7 @@ namespace Experimentation
             GenerateBootstrapSamples(scenario, uncertainty, this.GetRecommendedBootstrapCount(scenario));
 
             uncertainty.SetReplicationsPerBootstrap(GetReplicationsPerBootstrap());
-            uncertainty.SetInputParameterInfos(GetBootstrapParameters(scenario).Select(parameter => new InputParameterInfo(parameter)).ToArray());
+            uncertainty.SetInputParameterInfos(GetBootstrapParameters(scenario).Select(parameter => new InputParameterInfo(parameter.Name, parameter.GetNumberOfDataSamplesForBootstrap(scenario), parameter.CalculateMoments(scenario))).ToArray());
 
             return RunBootstrapReplicationsAsync(uncertainty.GetBootstrapEntries().Select(entry => entry.GetPrimaryResponse()).ToArray(), scenario, GetReplicationsPerBootstrap());
         }
@@ -783,7 +783,7 @@ namespace Experimentation
 
             var generator = new RecordTable();
 
-            var stream = generator.CreateStream(MaxReplicationCount);
+            var stream = generator.GetStream(MaxReplicationCount);
 
             for (int bootstrap = 0; bootstrap < bootstrapCount; bootstrap++)
             {
@@ -846,7 +846,7 @@ namespace Experimentation
                 throw new InvalidOperationException("Experiment is already running.");
             }
 
-            experimentSettings.GetRunSettings().Refresh();
+            experimentSettings.GetRunSettings().ApplyStartTime();
 
             if (GetStopOnTarget())
             {
@@ -942,14 +942,14 @@ namespace Experimentation
                 GetStatisticsCollector().EndCalculations();
                 // Run ids are captured only after the statistics collector stops, so they belong
                 // to the run that just ended.
-                activeRunId = GetModelSession().GetObjectDefinition().GetCurrentRunId();
+                activeRunId = GetModelSession().GetObjectDefinition().GetNestingDepth();
             }
             else
             {
                 var uncertainty = this.GetOrAddCache(currentView);
                 if (uncertainty != null)
                 {
-                    uncertainty.SetBootstrapIndex(GetModelSession().GetObjectDefinition().GetCurrentRunId());
+                    uncertainty.SetBootstrapIndex(GetModelSession().GetObjectDefinition().GetNestingDepth());
                 }
             }
 
@@ -1046,10 +1046,10 @@ namespace Experimentation
                 scenario.ExperimentStatus = ExperimentationStatus.Completed;
             }
 
-            scenario.SetReplicationResult(results.GetReplicationNumber(), results);
+            scenario.SetReplicationResult(results.ReplicationNumber, results);
             ApplyResponseResults(results, scenario);
             ApplyInputResults(results, scenario);
-            RaiseReplicationEnded(scenario, results.GetReplicationNumber(), results.GetEndTime(), results.GetElapsedTime().TotalSeconds, status, args.Label);
+            RaiseReplicationEnded(scenario, results.ReplicationNumber, (results.GetEndTime() - results.GetStartTime()).TotalSeconds, results.GetEndSimulationTime(), status, args.Label);
 
             if (scenario.ReplicationsCompleted >= scenario.ReplicationsRequired)
             {

@@ -109,12 +109,12 @@ namespace Allocation
         /// </summary>
         protected override void NotifyLogExpressionChanged(ConstraintExpression expression, int index)
         {
-            GetContext()?.ConstraintLogExpressionEvents.RemoveItem(expression, index);
+            GetContext()?.elementPublisherG.RemoveItem(expression, index);
         }
 
         protected override void NotifyLogExpressionInserted(ConstraintExpression expression, int index, Object value)
         {
-            GetContext()?.ConstraintLogExpressionEvents.InsertItem(expression, index, value);
+            GetContext()?.elementPublisherG.InsertItem(expression, index, value);
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace Allocation
         protected override Object NotifyLogExpressionRemoved(ConstraintExpression expression)
         {
             // Returns null when there is no owning definition.
-            return GetContext()?.ConstraintLogExpressionEvents.RemoveAndCollectValue(expression);
+            return GetContext()?.elementPublisherG.RemoveAndCollectValue(expression);
         }
     }
 }

@@ -344,7 +344,7 @@ namespace Experimentation
         {
             if (this.activeRunId != -1)
             {
-                int currentTimeStepValue = this.GetModelSession().GetObjectDefinition().GetCurrentRunId();
+                int currentTimeStepValue = this.GetModelSession().GetObjectDefinition().GetNestingDepth();
                 if (this.activeRunId != currentTimeStepValue)
                 {
                     return ResourceStrings.ExperimentResultsOutOfDate();
@@ -362,7 +362,7 @@ namespace Experimentation
             InputUncertainty uncertainty = this.GetOrAddCache(scenario);
             if (uncertainty != null && uncertainty.GetBootstrapIndex() != -1)
             {
-                int currentTimeStepValue = this.GetModelSession().GetObjectDefinition().GetCurrentRunId();
+                int currentTimeStepValue = this.GetModelSession().GetObjectDefinition().GetNestingDepth();
                 if (uncertainty.GetBootstrapIndex() != currentTimeStepValue)
                 {
                     return ResourceStrings.ExperimentInputUncertaintyResultsOutOfDate();
@@ -585,7 +585,7 @@ namespace Experimentation
             this.runStartTime = DateTime.Now;
             // The export-start message is written only when at least one table passes the
             // export-starting filter.
-            IEnumerable<BoundTable> source = this.experimentSettings.GetObjectDefinition().GetTables().Where(ResponseFilters.ExportStartingFilter ?? (ResponseFilters.ExportStartingFilter = new Func<BoundTable, bool>(ResponseFilters.Instance.IsExportStartingTable)));
+            IEnumerable<BoundTable> source = this.experimentSettings.GetObjectDefinition().GetScheduleHelper().Where(ResponseFilters.ExportStartingFilter ?? (ResponseFilters.ExportStartingFilter = new Func<BoundTable, bool>(ResponseFilters.Instance.IsExportStartingTable)));
             if (source.Any<BoundTable>())
             {
                 this.ControlAdded?.Invoke(this, new ImportEventArgs(string.Format(ResourceStrings.OutputMessageDataExportBeginningExperiment(), this.Name), SortDirection.Direction0));
@@ -640,7 +640,7 @@ namespace Experimentation
             }
             // The completion message is sent only when a table passes the export-completed filter
             // and a handler is attached.
-            IEnumerable<BoundTable> source = this.experimentSettings.GetObjectDefinition().GetTables().Where(ResponseFilters.ExportCompletedFilter ?? (ResponseFilters.ExportCompletedFilter = new Func<BoundTable, bool>(ResponseFilters.Instance.IsExportCompletedTable)));
+            IEnumerable<BoundTable> source = this.experimentSettings.GetObjectDefinition().GetScheduleHelper().Where(ResponseFilters.ExportCompletedFilter ?? (ResponseFilters.ExportCompletedFilter = new Func<BoundTable, bool>(ResponseFilters.Instance.IsExportCompletedTable)));
             if (source.Any<BoundTable>())
             {
                 if (this.ControlRemoved != null)

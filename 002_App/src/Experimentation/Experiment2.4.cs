@@ -576,7 +576,7 @@ namespace Experimentation
 			if( num > 0 )
 			{
 				string tableName = key.Remove( num );
-				BoundTable table = GetModelSession().GetObjectDefinition().GetTables().FindTable( tableName );
+				BoundTable table = GetModelSession().GetObjectDefinition().GetScheduleHelper().FindTable( tableName );
 				if( table == null )
 				{
 					return null;
@@ -588,7 +588,7 @@ namespace Experimentation
 			{
 				NameMatcher matcher = new NameMatcher();
 				matcher.ExpectedName = key.Remove( num );
-				GridDataImporter importer = GetModelSession().GetObjectDefinition().GetImporters().OfType<GridDataImporter>().FirstOrDefault( matcher.MatchesName );
+				GridDataImporter importer = GetModelSession().GetObjectDefinition().GetHostHelper().OfType<GridDataImporter>().FirstOrDefault( matcher.MatchesName );
 
 				if( importer != null )
 				{

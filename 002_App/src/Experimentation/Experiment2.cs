@@ -149,17 +149,17 @@ namespace Experimentation
             experimentSettings.GetObjectDefinition().GetRootPropertyGroup().ListChanged += new ListChangedEventHandler(OnPropertyListChanged);
             inputs.ListChanged += new ListChangedEventHandler(OnResponseListChanged);
             constraints.ListChanged += new ListChangedEventHandler(OnConstraintListChanged);
-            experimentSettings.GetObjectDefinition().AddTableAddedHandler((BoundTable table) => OnSourceAdded(table));
-            experimentSettings.GetObjectDefinition().AddTableRemovedHandler((BoundTable table) => OnSourceRemoved(table));
-            experimentSettings.GetObjectDefinition().AddTableRenamedHandler((BoundTable table, string oldName) => OnSourceRenamed(table, oldName));
-            experimentSettings.GetObjectDefinition().AddTableBindingCountChangedHandler((BoundTable table, int oldCount, int newCount) => OnSourceLevelCountChanged(table, oldCount, newCount));
-            experimentSettings.GetObjectDefinition().AddTableBindingRenamedHandler((NamedDataBinding binding, BoundTable table, string oldName) => ForwardLevelChanged(binding, table, oldName));
-            experimentSettings.GetObjectDefinition().AddTableUpdatedHandler((BoundTable table) => OnSourceUpdated(table));
-            experimentSettings.GetObjectDefinition().AddImporterAddedHandler((GridDataImporter importer) => OnItemAdded(importer));
-            experimentSettings.GetObjectDefinition().AddImporterRemovedHandler((GridDataImporter importer) => OnItemRemoved(importer));
-            experimentSettings.GetObjectDefinition().AddImporterRenamedHandler((GridDataImporter importer, string oldName) => OnItemRenamed(importer, oldName));
-            experimentSettings.GetObjectDefinition().AddImporterConfigurationCountChangedHandler((GridDataImporter importer, int oldCount, int newCount) => OnItemCountChanged(importer, oldCount, newCount));
-            experimentSettings.GetObjectDefinition().AddImporterConfigurationRenamedHandler((ImporterConfiguration configuration, ImporterItem item, string oldName) => ForwardElementChanged(configuration, item, oldName));
+            experimentSettings.GetObjectDefinition().AddAllocationChanged((BoundTable table) => OnSourceAdded(table));
+            experimentSettings.GetObjectDefinition().AddEntryCompleted((BoundTable table) => OnSourceRemoved(table));
+            experimentSettings.GetObjectDefinition().AddAllocationChanged((BoundTable table, string oldName) => OnSourceRenamed(table, oldName));
+            experimentSettings.GetObjectDefinition().AddAllocationChanged((BoundTable table, int oldCount, int newCount) => OnSourceLevelCountChanged(table, oldCount, newCount));
+            experimentSettings.GetObjectDefinition().AddAllocationChanged((NamedDataBinding binding, BoundTable table, string oldName) => ForwardLevelChanged(binding, table, oldName));
+            experimentSettings.GetObjectDefinition().AddStateChanged((BoundTable table) => OnSourceUpdated(table));
+            experimentSettings.GetObjectDefinition().AddEntryStarted((GridDataImporter importer) => OnItemAdded(importer));
+            experimentSettings.GetObjectDefinition().AddEntryCompleted((GridDataImporter importer) => OnItemRemoved(importer));
+            experimentSettings.GetObjectDefinition().AddReportedQuantity((GridDataImporter importer, string oldName) => OnItemRenamed(importer, oldName));
+            experimentSettings.GetObjectDefinition().AddUnitAllocated((GridDataImporter importer, int oldCount, int newCount) => OnItemCountChanged(importer, oldCount, newCount));
+            experimentSettings.GetObjectDefinition().AddStatusChanged((ImporterConfiguration configuration, ImporterItem item, string oldName) => ForwardElementChanged(configuration, item, oldName));
             experimentSettings.GetObjectDefinition().AddPropertyInsertedHandler((PropertyDefinition property, int index, Dictionary<TableRow, IStringValueSource> values) => OnEntityInserted(property, index, values));
             experimentSettings.GetObjectDefinition().AddPropertyRemovedHandler((PropertyDefinition property, int index, Dictionary<TableRow, IStringValueSource> values) => OnEntityUpdated(property, index, values));
             experimentSettings.GetObjectDefinition().AddPropertyMovedHandler((ContextFlags flags, int fromIndex, int toIndex) => OnEntityMoved(flags, fromIndex, toIndex));
@@ -186,7 +186,7 @@ namespace Experimentation
 
         public IEnumerable<BoundTable> GetInputControls()
         {
-            return experimentSettings.GetObjectDefinition().GetTables().OfType<BoundTable>().Where(table => HasMultipleLevels(table));
+            return experimentSettings.GetObjectDefinition().GetScheduleHelper().OfType<BoundTable>().Where(table => HasMultipleLevels(table));
         }
 
         internal static bool HasSelectableLevels(BoundTable table)
@@ -196,7 +196,7 @@ namespace Experimentation
 
         public IEnumerable<BoundTable> GetResponseControls()
         {
-            return experimentSettings.GetObjectDefinition().GetTables().OfType<BoundTable>().Where(table => HasSelectableLevels(table));
+            return experimentSettings.GetObjectDefinition().GetScheduleHelper().OfType<BoundTable>().Where(table => HasSelectableLevels(table));
         }
 
         // Every existing scenario gets a value for the new table before the column is announced.
@@ -283,7 +283,7 @@ namespace Experimentation
 
         public IEnumerable<GridDataImporter> GetOutputItems()
         {
-            return experimentSettings.GetObjectDefinition().GetImporters().OfType<GridDataImporter>().Where(importer => HasValues(importer));
+            return experimentSettings.GetObjectDefinition().GetHostHelper().OfType<GridDataImporter>().Where(importer => HasValues(importer));
         }
 
         // A scenario whose importer has no active configuration gets "[Default]" as its
@@ -447,7 +447,7 @@ namespace Experimentation
                 return;
             }
             PropertyDefinition property = experimentSettings.GetObjectDefinition().GetRootPropertyGroup()[index];
-            GetRootPropertyGroup().Insert(index, property, values);
+            GetRootPropertyGroup().InsertWithValues(index, property, values);
             if (!property.IsOwnedBy(experimentSettings.GetObjectDefinition()))
             {
                 property.SetLocalVisible(false, GetRootPropertyGroup());
@@ -466,7 +466,7 @@ namespace Experimentation
             }
             PropertyDefinition property = GetRootPropertyGroup()[index];
             int columnIndex = this.GetVisiblePropertyIndex(index, null);
-            GetRootPropertyGroup().RemoveAt(index, values, false);
+            GetRootPropertyGroup().RemoveWithValues(index, values, false);
             this.NotifyEntityRemoved(columnIndex, property);
         }
 

@@ -34,7 +34,7 @@ namespace Experimentation
                 if (string.IsNullOrEmpty(value))
                     return;
 
-                if (ParentObjDef.Et().PropertyWithName(value) != null)
+                if (ParentObjDef.GetExportScripts().FindByName(value) != null)
                     return;
 
                 // The old name is kept so that the backing file and the parent's references can be
@@ -49,7 +49,7 @@ namespace Experimentation
 
         private protected override void AddToParent()
         {
-            ParentObjDef.Et().Add(this);
+            ParentObjDef.GetExportScripts().Add(this);
         }
         /// <summary>
         /// All triggers default to true, so a file that leaves out an attribute runs the script on

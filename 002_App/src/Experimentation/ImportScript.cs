@@ -45,7 +45,7 @@ namespace Experimentation
                     return;
                 }
 
-                if( ParentObjDef?.GetImportScripts().FindByName( value ) != null )
+                if( ParentObjDef?.GetPropertyBag().FindByName( value ) != null )
                 {
                     return;
                 }
@@ -78,7 +78,7 @@ namespace Experimentation
 
         private protected override void AddToParent()
         {
-            ParentObjDef.GetImportScripts().Add( this );
+            ParentObjDef.GetPropertyBag().Add( this );
         }
 
         public override string GetGridObjectClassName()

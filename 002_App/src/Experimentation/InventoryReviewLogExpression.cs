@@ -19,13 +19,13 @@ namespace Experimentation
 
 		protected override int GetLogExpressionCount(ObjectDefinition definition)
 		{
-			return definition.Cj().Count;
+			return definition.getTaskSettings().Count;
 		}
 
 		protected override bool HasNamedExpression(ObjectDefinition definition, string name)
 		{
 			// Name match here is case-sensitive, while binary loading matches names ignoring case.
-			return definition.Cj().Find(e => e.GetExpressionName() == name) != null;
+			return definition.getTaskSettings().Find(e => e.GetExpressionName() == name) != null;
 		}
 
 		protected override string WarningNomenPrefix => "InventoryReviewLogExpression_";
@@ -40,7 +40,7 @@ namespace Experimentation
 			if (reader.Name == ElementName)
 			{
 				// Created through the definition so it is bound to it before its XML is read.
-				InventoryReviewLogExpression expression = definition.cX();
+				InventoryReviewLogExpression expression = definition.CreateInventoryReviewLogExpression();
 				expression.ReadXml(reader, context);
 				return expression;
 			}

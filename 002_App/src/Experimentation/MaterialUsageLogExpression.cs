@@ -19,13 +19,13 @@ namespace Experimentation
 
 		protected override int GetLogExpressionCount(ObjectDefinition definition)
 		{
-			return definition.CJ().Count;
+			return definition.getViewSettings().Count;
 		}
 
 		protected override bool HasNamedExpression(ObjectDefinition definition, string name)
 		{
 			// Case-sensitive, while binary loading compares names ignoring case.
-			return definition.CJ().Find(e => e.GetExpressionName() == name) != null;
+			return definition.getViewSettings().Find(e => e.GetExpressionName() == name) != null;
 		}
 
 		protected override bool SupportsEvaluationType => false;
@@ -42,7 +42,7 @@ namespace Experimentation
 			if (reader.Name == ElementName)
 			{
 				// Created through the definition so it is bound before its XML is read.
-				MaterialUsageLogExpression expression = definition.cw();
+				MaterialUsageLogExpression expression = definition.CreateMaterialUsageLogExpression();
 				expression.ReadXml(reader, context);
 				return expression;
 			}

@@ -44,7 +44,7 @@ namespace Experimentation
             }
 
             //look the name up among the neural network models and either set the reference or return an error
-            foreach (Recording.NeuralNetworkModel o in this.GetOwningModel().CW())
+            foreach (Recording.NeuralNetworkModel o in this.GetOwningModel().GetFacilityHelper())
             {
                 // The name match ignores case, and the first matching model wins if several share
                 // a name.
@@ -86,7 +86,7 @@ namespace Experimentation
         {
             // Only removal of the referenced model itself clears the value; any other model, or
             // any other change kind, goes to the base handling.
-            if (this.resolvedModel == y && z == PropertyGrid.ChangeScope.Remove)
+            if (this.resolvedModel == y && z == PropertyGrid.ChangeScope.Scope0)
             {
                 //the referenced model is being removed, so set property to invalid
                 this.I(null);

@@ -87,7 +87,7 @@ namespace Experimentation
 		{
 			// Only deletion of the table resolved here takes this path; any other change goes to
 			// the base.
-			if (rateTable == y && z == PropertyGrid.ChangeScope.Deleted)
+			if (rateTable == y && z == PropertyGrid.ChangeScope.Scope0)
 			{
 				I(null);
 			}

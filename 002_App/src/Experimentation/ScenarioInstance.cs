@@ -509,7 +509,7 @@ namespace Experimentation
     {
         get
         {
-            GridDataImporter importer = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetImporters().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>)(item => item.Name == addInName));
+            GridDataImporter importer = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetHostHelper().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>)(item => item.Name == addInName));
             if (importer == null)
               throw new ArgumentException((string) null, "addInName");
             string str;
@@ -519,7 +519,7 @@ namespace Experimentation
         }
         set
         {
-            GridDataImporter importer = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetImporters().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>)(item => item.Name == addInName));
+            GridDataImporter importer = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetHostHelper().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>)(item => item.Name == addInName));
             if (importer == null)
               throw new ArgumentException((string) null, "addInName");
             if (value == null)
@@ -589,12 +589,12 @@ namespace Experimentation
         IExpressionNode expression = constraint.GetEvaluableExpression();
         if (expression != null)
         {
-          ObjectRunSpace runSpace = (this.definition as Experiment2).GetScratchRun().O();
+          ObjectRunSpace runSpace = (this.definition as Experiment2).GetScratchRun().SiteObjectsRunSpace();
           IExportContext2 context = runSpace.ElementDefinition as IExportContext2;
           // Copies this scenario's stored control values into the shared run-space element before
           // evaluation, so the expression sees this scenario's inputs. Properties the element
           // rejects with ArgumentException are skipped.
-          using (List<PropertyInstance>.Enumerator enumerator = this.propertyGroup.Bq())
+          using (IEnumerator<PropertyInstance> enumerator = this.propertyGroup.Bq().GetEnumerator())
           {
             while (enumerator.MoveNext())
             {
@@ -613,7 +613,7 @@ namespace Experimentation
             // The reporter turns evaluation errors into ReportFailedException. The catch below
             // then yields an empty ConstraintValue instead of a partial result.
             ThrowingReporter reporter = new ThrowingReporter();
-            return new ConstraintValue(new double?((double) expression.GetExpressionValue(null, runSpace, null, default(UnitType), 0, ((ElementRunSpace) runSpace).GetRunContext().p(), false, reporter)), constraint);
+            return new ConstraintValue(new double?((double) expression.GetExpressionValue(null, runSpace, null, default(UnitType), 0, ((ElementRunSpace) runSpace).GetRunContext().UnitConversions(), false, reporter)), constraint);
           }
           catch (ReportFailedException)
           {
@@ -740,7 +740,7 @@ namespace Experimentation
 
     public string GetAddInConfigurationError(string addInName)
     {
-      GridDataImporter importer = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetImporters().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>) (item => item.Name == addInName));
+      GridDataImporter importer = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetHostHelper().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>) (item => item.Name == addInName));
       if (importer == null)
         return (string) null;
       bool flag;
@@ -834,26 +834,26 @@ namespace Experimentation
     public override void NotifyRepeatGroupRowRemoved(RepeatGroup group, TableRow row)
     {
       base.NotifyRepeatGroupRowRemoved(group, row);
-      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().b(row);
+      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().OnExperimentChanged(row);
     }
 
     public override void NotifyRepeatGroupClearing(RepeatGroup group)
     {
       base.NotifyRepeatGroupClearing(group);
-      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().B(group.DRl);
+      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().OnExperimentStarted(group.DRl);
     }
 
     public override void NotifyRepeatGroupCleared(RepeatGroup group)
     {
       base.NotifyRepeatGroupCleared(group);
-      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().b(group.DRl);
+      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().OnExperimentStopped(group.DRl);
     }
 
     public override TreeItemList GetGridPropertyItemList(
       TreeItemList items,
       Bindings.ObjectDefinition owner)
     {
-      TreeItem scenarioCategory = items.FindOrAdd(ResourceStrings.DE());
+      TreeItem scenarioCategory = items.FindOrAdd(ResourceStrings.CategoryName_General);
       items.Add(new TreeItem(ResourceStrings.ExperimentScenarioNamePropertyName(), scenarioCategory, (object) this.Name, (object) null, PropertyGridFeel.none, ResourceStrings.ExperimentScenarioNamePropertyDescription(), (IGridPropertyItem) new DelegatedProperty<string>(new Func<string>(this.GetName), (Action<string>) (value => this.SetName(value)), new NameValidatorHandler<string>(this.IsNameAvailable), (Func<string[]>) null, new Func<string>(this.GetNameErrorText), (Func<bool>) null, (Func<bool>) null, (Func<IGridObjectCollection>) null, (Func<System.Drawing.Color>) null)));
       TreeItem controlsCategory = items.FindOrAdd(ResourceStrings.cv());
       controlsCategory.SetVisible(false);
@@ -868,7 +868,7 @@ namespace Experimentation
       Experiment2 experiment = this.definition as Experiment2;
       if (this.propertyGroup != null)
       {
-        using (List<PropertyInstance>.Enumerator enumerator = this.propertyGroup.Bq())
+        using (IEnumerator<PropertyInstance> enumerator = this.propertyGroup.Bq().GetEnumerator())
         {
           while (enumerator.MoveNext())
           {
@@ -986,7 +986,7 @@ namespace Experimentation
         {
           if (promptDecisionCache == null)
             promptDecisionCache = (object) new NullableBoolHolder(true);
-          experiment.ClearScenarios((IEnumerable<ScenarioInstance>) new SingleItemEnumerable<ScenarioInstance>(this));
+          experiment.ClearScenarios((IEnumerable<ScenarioInstance>) new ScenarioInstance[] { this });
         }
         else
         {
@@ -1155,7 +1155,7 @@ namespace Experimentation
       XmlFormatter.ReadBoolAttribute(reader, "AddInName", (Action<string>) (value => addInName = value));
       string configurationName = (string) null;
       XmlFormatter.ReadBoolAttribute(reader, "ConfigurationName", (Action<string>) (value => configurationName = value));
-      GridDataImporter importer = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetImporters().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>) (item => item.Name == addInName));
+      GridDataImporter importer = (this.definition as Experiment2).GetModelSession().GetObjectDefinition().GetHostHelper().OfType<GridDataImporter>().FirstOrDefault<GridDataImporter>((Func<GridDataImporter, bool>) (item => item.Name == addInName));
       if (importer != null)
         this.SetAddInConfigurationValue(importer, configurationName, ValueWriteMode.Overwrite);
     }

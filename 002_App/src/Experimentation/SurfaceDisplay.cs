@@ -42,7 +42,7 @@ namespace Experimentation
             ObjectRunSpace tableRunSpace = runSpace;
             if (tableRunSpace != null && tableObject.AttachedTarget != null && tableObject.Table != null)
             {
-                if (tableObject.LibraryDefinition?.I(tableObject.Table.Parent) == ObjectDefinition.DefinitionRelation.Reachable)
+                if (tableObject.LibraryDefinition?.GetInheritanceRelation(tableObject.Table.Parent) == ObjectDefinition.DefinitionRelation.Gamma)
                 {
                     // When the library definition can reach the table's owner, table values are
                     // resolved in the attached target's own run space.
@@ -62,7 +62,7 @@ namespace Experimentation
                 // If the run space's parent definition can reach the table's owner, the table
                 // lives one level up. A population member then reads from its population's parent;
                 // any other object reads from its direct parent.
-                if (runSpace.ElementDefinition.Parent?.I(tableObject.Table.Parent) == ObjectDefinition.DefinitionRelation.Reachable)
+                if (runSpace.ElementDefinition.Parent?.GetInheritanceRelation(tableObject.Table.Parent) == ObjectDefinition.DefinitionRelation.Gamma)
                 {
                     ObjectRunSpace populationRunSpace = (runSpace as PopulationAgent)?.ParentPopulation?.ParentRunSpace;
                     if (populationRunSpace != null)

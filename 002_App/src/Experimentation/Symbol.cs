@@ -680,7 +680,7 @@ namespace Experimentation
 
       public TreeItemList GetGridPropertyItemList(TreeItemList list, ObjectDefinition owner)
       {
-         TreeItem symbolCatetory = list.FindOrAdd(ResourceStrings.DE());
+         TreeItem symbolCatetory = list.FindOrAdd(ResourceStrings.CategoryName_General);
 
          list.Add(new TreeItem(
             Messages.BK(),

@@ -208,17 +208,17 @@ namespace Experimentation
 				{
 					// Lookup by name. When no table matches, tableDefinition stays null and the
 					// text is kept.
-					tableDefinition = _parent.GetTables().FindByName(tableNameString);
+					tableDefinition = _parent.GetScheduleHelper().FindTable(tableNameString);
 				}
 				// The error flag tracks whether the given name failed to resolve. An empty or
 				// whitespace name raises no error.
 				if (TableNameString != null)
 				{
-					_parent.SetItemError(this, ResourceStrings.TableWorkScheduleTableName());
+					_parent.SetPropertyError(this, ResourceStrings.TableWorkScheduleTableName());
 				}
 				else
 				{
-					_parent.ClearItemError(this, ResourceStrings.TableWorkScheduleTableName());
+					_parent.ClearPropertyError(this, ResourceStrings.TableWorkScheduleTableName());
 				}
 				OnPropertyChanged(ResourceStrings.TableWorkScheduleTableName(), true);
 			}
@@ -243,7 +243,7 @@ namespace Experimentation
 		/// </summary>
 		string[] GetTableNamesStringArray()
 		{
-			return _parent.GetTables().Select(t => t.Name).ToArray();
+			return _parent.GetScheduleHelper().Select((BoundTable t) => t.Name).ToArray();
 		}
 
 		/// <summary>
@@ -295,15 +295,15 @@ namespace Experimentation
 				exceptionTableDefinition = null;
 				if (exceptionTableNameString != null)
 				{
-					exceptionTableDefinition = _parent.GetTables().FindByName(exceptionTableNameString);
+					exceptionTableDefinition = _parent.GetScheduleHelper().FindTable(exceptionTableNameString);
 				}
 				if (ExceptionTableNameString != null)
 				{
-					_parent.SetItemError(this, ResourceStrings.TableWorkScheduleExceptionTableName());
+					_parent.SetPropertyError(this, ResourceStrings.TableWorkScheduleExceptionTableName());
 				}
 				else
 				{
-					_parent.ClearItemError(this, ResourceStrings.TableWorkScheduleExceptionTableName());
+					_parent.ClearPropertyError(this, ResourceStrings.TableWorkScheduleExceptionTableName());
 				}
 				OnPropertyChanged(ResourceStrings.TableWorkScheduleExceptionTableName(), true);
 			}
@@ -603,14 +603,14 @@ namespace Experimentation
 				// A token runspace is needed to evaluate the expression. When the caller gives
 				// none, one is taken from the pool here, and only that borrowed one is released
 				// afterwards. A caller's token is never returned to the pool.
-				tokenRunSpace = ((ElementRunSpace)elementRunSpace).GetRunContext().TokenPool().Acquire(null, null, elementRunSpace, null);
+				tokenRunSpace = ((ElementRunSpace)elementRunSpace).GetRunContext().GetTokenRunSpacePool().Acquire(null, null, elementRunSpace, null);
 				implicitTokenRunSpace = true;
 			}
 			// The interval expression is evaluated even when the schedule does not repeat. Its
 			// value is used only when repeating.
 			double intervalSize = ComputeDouble(repeatingIntervalExpressionDefinition, tokenRunSpace, elementRunSpace, Name);
 			if (tokenRunSpace is PooledRunSpace tempRunSpace && implicitTokenRunSpace)
-				((ElementRunSpace)elementRunSpace).GetRunContext().TokenPool().Release(tempRunSpace);
+				((ElementRunSpace)elementRunSpace).GetRunContext().GetTokenRunSpacePool().Release(tempRunSpace);
 			// Any interval that is zero, negative or NaN fails this test, and so does a
 			// non-repeating schedule. Both fall back to a one-day cycle. Example: an interval of 8
 			// in hours gives an eight-hour cycle.
@@ -632,7 +632,7 @@ namespace Experimentation
 			// The element runspace is preferred. Without one, the token's parent runspace supplies
 			// the clock. When both are missing, the fallback date below applies.
 			var modelRunSpace = elementRunSpace ?? tokenRunSpace?.ParentObjectRunSpace;
-			DateTime? startOfCycleLength = ((ElementRunSpace)modelRunSpace)?.GetRunContext().Clock().BaseDateTime();
+			DateTime? startOfCycleLength = ((ElementRunSpace)modelRunSpace)?.GetRunContext().Clock().StartTime();
 			if (GetRepeatStartType() == RepeatStartType.OffsetFromSunday && startOfCycleLength.HasValue)
 			{
 				// Need to start somewhere in a sunday morning
@@ -651,12 +651,12 @@ namespace Experimentation
 				bool implicitTokenRunSpace = false;
 				if (tokenRunSpace == null)
 				{
-					tokenRunSpace = ((ElementRunSpace)elementRunSpace).GetRunContext().TokenPool().Acquire(null, null, elementRunSpace, null);
+					tokenRunSpace = ((ElementRunSpace)elementRunSpace).GetRunContext().GetTokenRunSpacePool().Acquire(null, null, elementRunSpace, null);
 					implicitTokenRunSpace = true;
 				}
 				TimeSpan repeatingStartOffset = ComputeTimeSpan(repeatingStartExpressionDefinition, tokenRunSpace, elementRunSpace, Name);
 				if (tokenRunSpace is PooledRunSpace tempRunSpace && implicitTokenRunSpace)
-					((ElementRunSpace)elementRunSpace).GetRunContext().TokenPool().Release(tempRunSpace);
+					((ElementRunSpace)elementRunSpace).GetRunContext().GetTokenRunSpacePool().Release(tempRunSpace);
 				// This is Nullable addition. When no clock base time was found, the value stays
 				// null and the 1900-01-01 fallback below is used.
 				startOfCycleLength = startOfCycleLength + repeatingStartOffset; // null-aware operator (Nullable<T>)
@@ -681,7 +681,7 @@ namespace Experimentation
 				return double.NaN;
 			}
 			var value = expressionDefinition.ExpressionObject.GetExpressionValue(tokenRunSpace, elementRunSpace, null,
-				UnitType.Unspecified, 0, ((ElementRunSpace)elementRunSpace).GetRunContext().CurrentTime(), ((ElementRunSpace)elementRunSpace).GetRunContext().CumulativeTime(), expressionDefinition);
+				UnitType.Unspecified, 0, ((ElementRunSpace)elementRunSpace).GetRunContext().UnitConversions(), ((ElementRunSpace)elementRunSpace).GetRunContext().CumulativeTime(), expressionDefinition);
 			// A non-numeric result is reported, but the value is still cast and returned, so
 			// evaluation keeps going.
 			if (value.ResultType != ExpressionResultType.Number)
@@ -699,7 +699,7 @@ namespace Experimentation
 				return TimeSpan.Zero;
 			}
 			var value = expressionDefinition.ExpressionObject.GetExpressionValue(tokenRunSpace, elementRunSpace, null,
-				UnitType.Time, 0, ((ElementRunSpace)elementRunSpace).GetRunContext().CurrentTime(), ((ElementRunSpace)elementRunSpace).GetRunContext().CumulativeTime(), expressionDefinition);
+				UnitType.Time, 0, ((ElementRunSpace)elementRunSpace).GetRunContext().UnitConversions(), ((ElementRunSpace)elementRunSpace).GetRunContext().CumulativeTime(), expressionDefinition);
 			if (value.ResultType != ExpressionResultType.Number)
 				expressionDefinition.ReportError(string.Format(ResourceStrings.ErrorExpressionNotNumberForWorkSchedule(), expressionDefinition.GetLabel(), expressionDefinition.ExpressionText, name), tokenRunSpace, elementRunSpace, null);
 			// Timespans are represented in Hours
@@ -720,7 +720,7 @@ namespace Experimentation
 			bool implicitTokenRunSpace = false;
 			if (tokenRunSpace == null)
 			{
-				tokenRunSpace = ((ElementRunSpace)elementRunSpace).GetRunContext().TokenPool().Acquire(null, null, elementRunSpace, null);
+				tokenRunSpace = ((ElementRunSpace)elementRunSpace).GetRunContext().GetTokenRunSpacePool().Acquire(null, null, elementRunSpace, null);
 				implicitTokenRunSpace = true;
 			}
 
@@ -767,7 +767,7 @@ namespace Experimentation
 						end.ReportError(string.Format(ResourceStrings.ErrorTableWorkScheduleEndExpressionBeforeStartExpression(), end.ExpressionText, end.GetLabel(), start.ExpressionText, start.GetLabel(), name), tokenRunSpace, elementRunSpace, null);
 					}
 					// Start and end are both measured in hours from the clock's base date-time.
-					DateTime baseTime = ((ElementRunSpace)elementRunSpace).GetRunContext().Clock().BaseDateTime();
+					DateTime baseTime = ((ElementRunSpace)elementRunSpace).GetRunContext().Clock().StartTime();
 					values[i] = new RawPeriod(
 						start: ComputeDateTime(baseTime, computedStart),
 						end: ComputeDateTime(baseTime, computedEnd),
@@ -779,7 +779,7 @@ namespace Experimentation
 			// Releases the pooled token only when this method acquired it, matching the acquire
 			// above.
 			if (tokenRunSpace is PooledRunSpace tempRunSpace && implicitTokenRunSpace)
-				((ElementRunSpace)elementRunSpace).GetRunContext().TokenPool().Release(tempRunSpace);
+				((ElementRunSpace)elementRunSpace).GetRunContext().GetTokenRunSpacePool().Release(tempRunSpace);
 
 			return values;
 		}
@@ -881,7 +881,7 @@ namespace Experimentation
 				return null;
 			}
 
-			var now = ((ElementRunSpace)elementRunSpace).GetRunContext().Clock().BaseDateTime();
+			var now = ((ElementRunSpace)elementRunSpace).GetRunContext().Clock().StartTime();
 			// Cycle periods are row times minus this anchor. Example: the anchor is the clock base
 			// time and a row evaluates to base plus 26 hours, so the period starts 26 hours into
 			// the cycle. When CanUseRelativeRepeatingStart allows it, the anchor is the repeating
@@ -1009,7 +1009,7 @@ namespace Experimentation
 		{
 			// The name, table and exception table go in the general category. The expression items
 			// nest under their table items.
-			var categoryGroup = parentGridPropertyItemList.FindOrAdd(ResourceStrings.GeneralCategory());
+			var categoryGroup = parentGridPropertyItemList.FindOrAdd(ResourceStrings.CategoryName_General);
 
 			parentGridPropertyItemList.Add(new TreeItem(ResourceStrings.TableWorkScheduleName(), categoryGroup, Name, Name,
 				PropertyGridFeel.edit, ResourceStrings.TableWorkScheduleNameDesc(),
@@ -1220,11 +1220,11 @@ namespace Experimentation
 		public void UpdateForParentObjectTableChange(BoundTable table, ChangeScope refreshLevel)
 		{
 			// A type-reference change to a bound table triggers a fresh lookup by name.
-			if (table == tableDefinition && refreshLevel == ChangeScope.TypeReferenceChanged)
+			if (table == tableDefinition && refreshLevel == ChangeScope.Scope2)
 			{
 				TableName = TableName;
 			}
-			if (table == exceptionTableDefinition && refreshLevel == ChangeScope.TypeReferenceChanged)
+			if (table == exceptionTableDefinition && refreshLevel == ChangeScope.Scope2)
 			{
 				ExceptionTableName = ExceptionTableName;
 			}

@@ -60,7 +60,7 @@ namespace Experimentation
 			workPeriodExceptionList = new WorkPeriodExceptionList(project, this);
 			description = string.Empty;
 			// The start date is the first Monday on or after the run's start time.
-			startDate = RunSetup3.FirstMondayOnOrAfter(model.Session.GetRunSettings().StartTime);
+			startDate = RunSetup3.FirstMondayOnOrAfter(model.Coordinator.GetRunSettings().StartTime);
 		}
 		
 		public WorkSchedule(Storage.ObjectDefinition project, bool undoable = true)
@@ -188,10 +188,10 @@ namespace Experimentation
 						// sets it.
 						if (string.IsNullOrWhiteSpace(reference.GetErrorText()))
 						{
-							model.ClearGridError(this, dayName);
+							model.ClearPropertyError(this, dayName);
 							return;
 						}
-						model.SetGridError(this, dayName);
+						model.SetPropertyError(this, dayName);
 					}
 				}
 			}
@@ -344,7 +344,7 @@ namespace Experimentation
 			// present.
 			if (model != null && this.isNotificationEnabled)
 			{
-				model.NotifyChanged(Storage.ObjectDefinition.ChangeFlags.WorkSchedules);
+				model.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.WorkSchedules);
 			}
 		}
 
@@ -354,7 +354,7 @@ namespace Experimentation
 		{
 			if (model != null && this.isNotificationEnabled)
 			{
-				model.NotifyChanged(Storage.ObjectDefinition.ChangeFlags.WorkSchedules);
+				model.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.WorkSchedules);
 			}
 		}
 
@@ -400,7 +400,7 @@ namespace Experimentation
 			propertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 			if (model != null && this.isNotificationEnabled)
 			{
-				model.NotifyChanged(Storage.ObjectDefinition.ChangeFlags.WorkSchedules);
+				model.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.WorkSchedules);
 			}
 		}
 		
@@ -619,11 +619,11 @@ namespace Experimentation
 						var name = (parentWorkSchedules?.GetDayName(i)) ?? (string.Empty);
 						if (!string.IsNullOrWhiteSpace(((IDataErrorInfo)this)[name]))
 						{
-							model.SetGridError(this, name);
+							model.SetPropertyError(this, name);
 						}
 						else
 						{
-							model.ClearGridError(this, name);
+							model.ClearPropertyError(this, name);
 						}
 					}
 				}
@@ -692,7 +692,7 @@ namespace Experimentation
 		
 		public void UpdateForParentObjectDayPatternChange(DayPattern2 parentObject, ChangeScope eventType)
 		{
-			if (eventType == ChangeScope.Changed)
+			if (eventType == ChangeScope.Scope2)
 			{
 				// Only ChangeScope.Changed is handled. Other scopes leave references as they are.
 				for (int i = 0; i < this.Days; i++)
@@ -708,11 +708,11 @@ namespace Experimentation
 							var name = (parentWorkSchedules?.GetDayName(i)) ?? (string.Empty);
 							if (!string.IsNullOrWhiteSpace(((IDataErrorInfo)this)[name]))
 							{
-								model.SetGridError(this, name);
+								model.SetPropertyError(this, name);
 							}
 							else
 							{
-								model.ClearGridError(this, name);
+								model.ClearPropertyError(this, name);
 							}
 						}
 					}
@@ -810,10 +810,10 @@ namespace Experimentation
 				string text = (parentWorkSchedules?.GetDayName(index)) ?? (string.Empty);
 				if (!string.IsNullOrWhiteSpace(((System.ComponentModel.IDataErrorInfo)this)[text]))
 				{
-					model.SetGridError(this, text);
+					model.SetPropertyError(this, text);
 					return;
 				}
-				model.ClearGridError(this, text);
+				model.ClearPropertyError(this, text);
 			}
 		}
 		
@@ -947,7 +947,7 @@ namespace Experimentation
 		
 		public string ProjectItemName()
 		{
-			return this.model.Session.Name;
+			return this.model.Coordinator.Name;
 		}
 		
 		public string ItemName()

@@ -84,7 +84,7 @@ namespace Expressions
                         var exec = RandomStreamLocator.GetRandomStream(objectRunSpace, context);
                         // NaN becomes 0 when there is no random stream or when ba() holds, the
                         // same rule as for state functions.
-                        if (exec == null || exec.ba())
+                        if (exec == null || exec.ChangeNaNToZeroInExpressions())
                         {
                             if (Double.IsNaN(result))
                             {

@@ -44,7 +44,7 @@ namespace Expressions
                         // When br() holds, the target units go directly into the evaluation and
                         // numbers are converted again; otherwise evaluation uses no units and
                         // converts only if the function declares a unit type.
-                        if (exec != null && exec.br())
+                        if (exec != null && exec.EvaluateExpressionFunctionsInExpressionsUsingUnitTypesOfExpression())
                         {
                             var returnValue = this.function.GetParsedExpression().GetForeignExpressionValue(context, objectElement, entityRunSpace, callerRunSpace, targetUnitType, targetUnit, unitConversions, evaluationFlag, errorReporter);
                             if (returnValue.ResultType == Dorvetec.ExpressionResultType.Number)

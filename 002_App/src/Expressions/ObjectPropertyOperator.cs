@@ -44,7 +44,7 @@ namespace Expressions
 			{
 				// The property's own run space is used when it has one; otherwise the calling
 				// object's run space.
-				var propertyValue = ((TableElement)currentValue.PropertyGroup[scheduleProperty.PropertyIndex]).GetCalendar(attachedExecutionEngine,
+				var propertyValue = ((TableElement)currentValue.PropertyGroup[scheduleProperty.PropertyIndex]).FindEntryInScope(attachedExecutionEngine,
 					currentValue.PropertyParentRunSpace ?? objectRunSpace, thisStep, currentValue.RGRowIndex);
 				// A missing calendar is reported the same way as a null reference, and the stack
 				// value is left unchanged.
@@ -52,7 +52,7 @@ namespace Expressions
 				{
 					// The schedule lookup goes through the run context, so objectRunSpace must be
 					// an ElementRunSpace.
-					var equationId = ((ElementRunSpace)objectRunSpace).GetRunContext().GetTaskSchedules().GetSchedule(propertyValue);
+					var equationId = ((ElementRunSpace)objectRunSpace).GetRunContext().GetTaskScheduleFactory().a(propertyValue);
 					valueStack[i] = new ExpressionValue(equationId);
 				}
 				else

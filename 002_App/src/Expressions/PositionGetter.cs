@@ -40,11 +40,11 @@ namespace Expressions
 					break;
 				case XorYorZorLatorLong.Latitude:
 					// Any missing step in this chain gives null, which becomes NaN below.
-					coordinate = ((LogExpressions.ElementRunSpace)objectRunSpace)?.GetRunContext()?.Cq()?.A(location.B()).Latitude;
+					coordinate = ((LogExpressions.ElementRunSpace)objectRunSpace)?.GetRunContext()?.ExpressionTracker()?.FromWorldPosition(location.ToVector3()).Latitude;
 					valueStack[num] = (Expressions2.ExpressionValue)coordinate.GetValueOrDefault(double.NaN);
 					break;
 				case XorYorZorLatorLong.Longitude:
-					coordinate = ((LogExpressions.ElementRunSpace)objectRunSpace)?.GetRunContext()?.Cq()?.A(location.B()).Longitude;
+					coordinate = ((LogExpressions.ElementRunSpace)objectRunSpace)?.GetRunContext()?.ExpressionTracker()?.FromWorldPosition(location.ToVector3()).Longitude;
 					valueStack[num] = (Expressions2.ExpressionValue)coordinate.GetValueOrDefault(double.NaN);
 					break;
 			}

@@ -47,7 +47,7 @@ internal class PropertyFunction : Operation, IParameterCountable, IParameterMess
         // falling back to the caller's run space.
         if (objectValueAndRunSpace.PropertyGroup != null && objectValueAndRunSpace.PropertyParentRunSpace != null)
         {
-            ChangeoverMatrix state = ((ChangeoverMatrixDefinition)objectValueAndRunSpace.PropertyGroup[matrixProperty.PropertyIndex]).GetMatrix(tokenRunSpace, objectValueAndRunSpace.PropertyParentRunSpace, objectValueAndRunSpace.RGRowIndex);
+            ChangeoverMatrix state = ((ChangeoverMatrixDefinition)objectValueAndRunSpace.PropertyGroup[matrixProperty.PropertyIndex]).FindElement(tokenRunSpace, objectValueAndRunSpace.PropertyParentRunSpace, objectValueAndRunSpace.RGRowIndex);
 
             if (state != null)
             {

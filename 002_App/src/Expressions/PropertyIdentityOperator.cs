@@ -42,7 +42,7 @@ namespace Expressions
 			{
 				// The property is read in the parent run space when there is one, so the check
 				// applies to the owning object.
-				var objectTypePROP = (ExpressionValue)objectRunSpace.ElementDefinition.propertyGroup[objectProperty.PropertyIndex].GetValue(attachedExecutionEngine,
+				var objectTypePROP = (ExpressionValue)objectRunSpace.ElementDefinition.propertyGroup[objectProperty.PropertyIndex].Evaluate(attachedExecutionEngine,
 					objectRunSpace.ParentRunSpace ?? objectRunSpace, thisStep, nextStep, isForExpressionEvaluation, -1);
 				// A property value that is not an element reference gives 0.
 				if (objectTypePROP.ResultType == Dorvetec.ExpressionResultType.ElementReference)

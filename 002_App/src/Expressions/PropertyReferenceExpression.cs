@@ -85,7 +85,7 @@ namespace Expressions
                         entityRunSpace = null;
                     }
 
-                    ExpressionValue value = (ExpressionValue)instance.A(context, rowRunSpace, entityRunSpace, callerRunSpace, evaluationFlag, rowIndex);
+                    ExpressionValue value = (ExpressionValue)instance.Evaluate(context, rowRunSpace, entityRunSpace, callerRunSpace, evaluationFlag, rowIndex);
 
                     // Additional correctness check on dynamic objects types
                     if (this.property.ElementReferenceValueType is ObjectDefinition && value.ResultType == Dorvetec.ExpressionResultType.ElementReference)
@@ -127,10 +127,10 @@ namespace Expressions
                                 // Agent numbers are 1-based, so number 1 is list index 0. Only a
                                 // static population parent has a non-zero count.
                                 int agentIndex = agentNumber - 1;
-                                int agentCount = agent.IsAgentPopulationStaticParent ? agent.GetDisplayPath().Brx.Count : 0;
+                                int agentCount = agent.IsAgentPopulationStaticParent ? agent.GetDisplayPath().Agents.Count : 0;
                                 if (agentIndex >= 0 && agentIndex < agentCount)
                                 {
-                                    value = (ExpressionValue)agent.GetDisplayPath().Brx[agentIndex];
+                                    value = (ExpressionValue)agent.GetDisplayPath().Agents[agentIndex];
                                 }
                                 else
                                 {

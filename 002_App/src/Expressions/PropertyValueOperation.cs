@@ -37,7 +37,7 @@ internal class PropertyValueOperation : Operation
         {
             // If the resolved reference has no run space of its own, the matrix is looked up in
             // the calling object's run space.
-            ChangeoverMatrix state = ((ChangeoverMatrixDefinition)objectValueAndRunSpace.PropertyGroup[matrixProperty.PropertyIndex]).GetMatrix(
+            ChangeoverMatrix state = ((ChangeoverMatrixDefinition)objectValueAndRunSpace.PropertyGroup[matrixProperty.PropertyIndex]).FindElement(
                 tokenRunSpace,
                 objectValueAndRunSpace.PropertyParentRunSpace ?? objectRunSpace,
                 objectValueAndRunSpace.RGRowIndex);

@@ -97,7 +97,7 @@ namespace Expressions
                         var exec = RandomStreamLocator.GetRandomStream(objectRunSpace, context);
                         // NaN is turned into 0 when there is no random stream, or when ba()
                         // reports true.
-                        if (exec == null || exec.ba())
+                        if (exec == null || exec.ChangeNaNToZeroInExpressions())
                         {
                             if (Double.IsNaN(result))
                             {

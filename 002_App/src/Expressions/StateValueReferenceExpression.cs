@@ -76,7 +76,7 @@ namespace Expressions
                         var exec = RandomStreamLocator.GetRandomStream(objectRunSpace, context);
                         // Parameter values are converted only when a random stream exists and bB()
                         // is false; otherwise the raw value is kept.
-                        if (parameter.ResultType == Dorvetec.ExpressionResultType.Number && (exec != null && !exec.bB()))
+                        if (parameter.ResultType == Dorvetec.ExpressionResultType.Number && (exec != null && !exec.DontUnitConvertStateParameters()))
                         {
                             valueStack[top] = this.ConvertUnits(parameter.GetNumber(), targetUnitType, targetUnit, unitConversions);
                         }

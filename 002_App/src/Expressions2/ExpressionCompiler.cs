@@ -411,7 +411,7 @@ namespace Expressions2 {
                 Hosting.ElementDefinition source = scope.AsSource();
                 Storage.ObjectDefinition scopeDefinition = source as Storage.ObjectDefinition;
                 if (lookup == null) {
-                    lookup = rootDefinition.GetDefinitionLookup();
+                    lookup = rootDefinition.GetQueryHelper();
                 }
                 // The additional definition is looked up before the normal lookup, so its names
                 // shadow those of the normal lookup.
@@ -554,7 +554,7 @@ namespace Expressions2 {
             /// </summary>
             private ResolveResult ResolveCast(Operand scope, Storage.ObjectDefinition rootDefinition, global::Constraints.IDefinitionLookup lookup, global::Schedules.Token2[] tokens, int index, int depth, bool isFirst, bool allowForeign, bool allowTokens, bool allowLocal) {
                 if (lookup == null) {
-                    lookup = rootDefinition.GetDefinitionLookup();
+                    lookup = rootDefinition.GetQueryHelper();
                 }
                 if (additionalDefinition != null) {
                     lookup = new Properties2.CompositeDefinitionLookup(new global::Constraints.IDefinitionLookup[]
@@ -592,7 +592,7 @@ namespace Expressions2 {
                     ModelHelpers.DefinitionLookup loader = Definitions.ElementDefinition.GetDefinitionLoader(context);
                     if (loader != null) {
                         for (int i = 0; i < loader.Count; i++) {
-                            if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(loader[i].Descriptor.Name, targetName)) {
+                            if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(loader[i].definition.Name, targetName)) {
                                 if (scope.AsSource() != null) {
                                     if (scope.AsSource().GetType() == typeof(Storage.ObjectDefinition) || scope.AsSource().GetType().IsSubclassOf(typeof(Storage.ObjectDefinition))) {
                                         return new ResolveResult(string.Format("Cannot cast {0} to {1}", scope.AsSource().Name, targetName));
@@ -732,7 +732,7 @@ namespace Expressions2 {
                 if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, ReferenceNames.ListKeyword) && allowLocalReferences && definition != null) {
                     ModelElements.ObjectList list = definition.FindList(listName, includeInherited);
                     if (list != null) {
-                        foreach (Bindings.TableRow row in list.GetTable().Rows) {
+                        foreach (Bindings.TableRow row in list.GetRowTable().Rows) {
                             // Item names are compared after spaces are stripped from the first
                             // column of the row.
                             if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(itemName, global::AllocationModel.SpaceStripper.StripSpaces(row[0].Value))) {
@@ -896,7 +896,7 @@ namespace Expressions2 {
                             return true;
                         }
                         if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(first, ReferenceNames.ColorKeyword)) {
-                            System.Drawing.Color color = ComponentExtensions.ColorParser.Parse(second);
+                            System.Drawing.Color color = ComponentExtensions.ColorHelper.Parse(second);
                             if (color.IsEmpty) {
                                 result = new ResolveResult(global::Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound());
                                 return true;
@@ -1069,16 +1069,16 @@ namespace Expressions2 {
                 if (numeric != null && next <= segment.End && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.RandomRowKeyword)) {
                     Tables.BoundTable table = scope.Source as Tables.BoundTable;
                     if (table != null) {
-                        if (table.GetModel().IsIterative()) {
-                            Emit(new Nodes.IterativeRandomRowFunction(numeric, depth));
+                        if (table.GetModel().HasForeignKeys()) {
+                            Emit(new Nodes.FilteredColumnAggregate(numeric, depth));
                         } else {
-                            Emit(new Nodes.TableRandomRowFunction(numeric, depth));
+                            Emit(new Nodes.ColumnAggregate(numeric, depth));
                         }
                         result = new ResolveResult(next + 1);
                         return true;
                     }
                     if (scope.Source is ModelElements.RepeatingPropertyDefinition) {
-                        Emit(new Nodes.RepeatGroupRandomRowFunction(numeric, depth));
+                        Emit(new Nodes.TableRowSource(numeric, depth));
                         result = new ResolveResult(next + 1);
                         return true;
                     }
@@ -1128,7 +1128,7 @@ namespace Expressions2 {
                     } else if (next <= segment.End && ComponentExtensions.StringExtensions.IsSameIgnoreCase(tokens[next].Text, ReferenceNames.RandomValueKeyword)) {
                         Tables.BoundTable table = scope.Source as Tables.BoundTable;
                         if (table != null) {
-                            if (table.GetModel().IsIterative()) {
+                            if (table.GetModel().HasForeignKeys()) {
                                 Emit(new Instructions.TableIterativeAverageFunction(property, depth));
                             } else {
                                 Emit(new Instructions.TableAverageFunction(property, depth));
@@ -1606,7 +1606,7 @@ namespace Expressions2 {
                     if (emitRunSpace) {
                         Emit(new ValueProviders.RunSpaceInstruction(rootDefinition, depth, null));
                     }
-                    Emit(new Expressions.ObjectNameInstruction(depth));
+                    Emit(new Expressions.ModelNameExpression(depth));
                     result = new ResolveResult(Math.Min(next, segment.End + 1));
                     return true;
                 }

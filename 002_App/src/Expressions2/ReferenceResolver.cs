@@ -443,7 +443,7 @@ namespace Expressions2
                     if (subscripts.Length > 0)
                     {
                         var rowSubscript = subscripts[0];
-                        if (rowSubscript.A() >= 1)
+                        if (rowSubscript.TokenCount() >= 1)
                         {
                             System.String rowError = null;
                             IExpressionNode row = ExpressionCompiler.CompileTokens(tokens, rowSubscript.Start, rowSubscript.End, parentObjectDefinition, allowForeign, allowParent, allowMy, out rowError);
@@ -468,7 +468,7 @@ namespace Expressions2
                     if (subscripts.Length > 1)
                     {
                         var columnSubscript = subscripts[1];
-                        if (columnSubscript.A() >= 1)
+                        if (columnSubscript.TokenCount() >= 1)
                         {
                             System.String columnError = null;
                             IExpressionNode column = ExpressionCompiler.CompileTokens(tokens, columnSubscript.Start, columnSubscript.End, parentObjectDefinition, allowForeign, allowParent, allowMy, out columnError);

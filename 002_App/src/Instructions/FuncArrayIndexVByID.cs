@@ -105,11 +105,11 @@ namespace Instructions
       ElementRunSpace state = (ElementRunSpace) null;
       // The process run space is passed to the fence only when the run context asks for it.
       // Otherwise the row lookup gets null.
-      if (objectRunSpace.GetRunContext().Cc())
+      if (objectRunSpace.GetRunContext().UseProcessElementTableRowReferences())
         state = processRunSpace;
       // The fence selects the requested row for the duration of the read. It is disposed before
       // the next row is selected.
-      using (RowSetFence fence = objectRunSpace.GetRunContext().aA().A(context, reference.GetTable(), reference.GetTableOwnerRunSpace(), state, (FenceToken) (rowNumber - 1)))
+      using (RowSetFence fence = objectRunSpace.GetRunContext().GetFencePool().RentRowSet(context, reference.GetTable(), reference.GetTableOwnerRunSpace(), state, (FenceToken) (rowNumber - 1)))
         value = rowRunSpaces.GetRunSpace(fence.CurrentIndex()).StateRunSpaces[this.stateVariable.SortOrder].ExpressionValue;
       // The averaging applies only to numeric columns. A non-numeric value keeps the single
       // sampled row.
@@ -120,7 +120,7 @@ namespace Instructions
         // discarded.
         for (rowNumber = 1; rowNumber <= rowCount; ++rowNumber)
         {
-          using (RowSetFence fence = objectRunSpace.GetRunContext().aA().A(context, reference.GetTable(), reference.GetTableOwnerRunSpace(), state, (FenceToken) (rowNumber - 1)))
+          using (RowSetFence fence = objectRunSpace.GetRunContext().GetFencePool().RentRowSet(context, reference.GetTable(), reference.GetTableOwnerRunSpace(), state, (FenceToken) (rowNumber - 1)))
           {
             StateInstance stateInstance = rowRunSpaces.GetRunSpace(fence.CurrentIndex()).StateRunSpaces[this.stateVariable.SortOrder];
             total += stateInstance.ExpressionValue.GetNumber();

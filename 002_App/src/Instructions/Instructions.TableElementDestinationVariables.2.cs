@@ -84,9 +84,9 @@ namespace Instructions
 
          // Sampling over (0, rowCount] and taking the ceiling gives a one-based row; for example,
          // 2.3 picks row 3 of 5.
-         int rowToUse = (int)Math.Ceiling(((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetRandomGenerator().GetStream(streamIndex).Sample(0d, (double)rowCount, errorAtDifferentScope));
+         int rowToUse = (int)Math.Ceiling(((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().EventRegistry().GetStream(streamIndex).Uniform(0d, (double)rowCount, errorAtDifferentScope));
 
-         Expressions2.ExpressionValue returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableInfo().Rows[rowToUse - 1][m_property.ColumnIndex].GetValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
+         Expressions2.ExpressionValue returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableInfo().Rows[rowToUse - 1][m_property.ColumnIndex].Evaluate(tokenRunSpace, objectRunSpace, tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
          // Averaging divides by every row, e.g. values 2, 4 and 9 give 5.
          if (errorAtDifferentScope && returnValue.ResultType == ExpressionResultType.Number)
          {
@@ -94,14 +94,14 @@ namespace Instructions
             for (rowToUse = 1; rowToUse <= rowCount; rowToUse++)
             {
                Properties2.PropertyInstance tableColumnTextToUse = tableInfo.GetTable().GetTableInfo().Rows[rowToUse - 1][m_property.ColumnIndex];
-               thisSum += (double)tableColumnTextToUse.GetValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
+               thisSum += (double)tableColumnTextToUse.Evaluate(tokenRunSpace, objectRunSpace, tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
             }
             returnValue = (Expressions2.ExpressionValue)(thisSum / rowCount);
          }
 
          ModelElements.NumericProperty tableColumn = m_property as ModelElements.NumericProperty;
          // Only columns with a unit type are converted out of base units.
-         if (tableColumn != null && tableColumn.GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Unspecified)
+         if (tableColumn != null && tableColumn.GetBaseUnitType() != Dorvetec.DorvetecEnums.UnitType.Unspecified)
          {
             returnValue = (Expressions2.ExpressionValue)ComponentExtensions.UnitConversions.FromBaseUnits(unitType, mIndex, (ComponentExtensions.ICurrencyAware)udm, (double)returnValue);
          }

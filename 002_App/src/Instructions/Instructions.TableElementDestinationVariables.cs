@@ -44,7 +44,7 @@ namespace Instructions
 
          // During placement or selection only, a missing current row (-1) is treated as the first
          // row, giving 1 rather than 0.
-         if (objectRunSpace != null && ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext()?.ForPlacementOrSelectionOnly() == true && tableInfo.GetTable().TimeIndexed && index == -1)
+         if (objectRunSpace != null && ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext()?.TimeIndexedRowFunctionReturnsOneInsteadOfZeroIfNoRows() == true && tableInfo.GetTable().TimeIndexed && index == -1)
          {
             index = 0;
          }

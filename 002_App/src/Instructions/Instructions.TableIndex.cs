@@ -68,7 +68,7 @@ namespace Instructions
          }
 
          //get row count
-         int rowListCount = tableInfo.GetTable().GetRowCount(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
+         int rowListCount = tableInfo.GetTable().LocateRow(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
          // An empty table is only reported; sampling and entering the row still take place.
          if (rowListCount == 0)
          {
@@ -77,7 +77,7 @@ namespace Instructions
 
          // A ceiling over (0, n] gives a one-based row; the token passed to EnterRow is
          // zero-based.
-         int rowToUse = (int)Math.Ceiling(((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetRandomGenerator().GetStream(streamIndex).Sample(0d, (double)rowListCount, errorAtDifferentScope));
+         int rowToUse = (int)Math.Ceiling(((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().EventRegistry().GetStream(streamIndex).Uniform(0d, (double)rowListCount, errorAtDifferentScope));
 
          LogExpressions.ElementRunSpace tableElementRunSpaceToUse = null;
          // The element run space is passed only at list-looping levels, as in
@@ -87,11 +87,11 @@ namespace Instructions
             tableElementRunSpaceToUse = tableElementRunSpace;
          }
          Expressions2.ExpressionValue returnValue;
-         using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetTableOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
+         using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetFencePool().RentRowSet(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetTableOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
          {
             // The row is read through the fence's current index, so the token is mapped to the
             // actual data row.
-            returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableInfo().Rows[resetKeys.CurrentIndex()][m_property.ColumnIndex].GetValue(tokenRunSpace, tableInfo.GetTableOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
+            returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableInfo().Rows[resetKeys.CurrentIndex()][m_property.ColumnIndex].Evaluate(tokenRunSpace, tableInfo.GetTableOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
          }
          if (errorAtDifferentScope && returnValue.ResultType == ExpressionResultType.Number)
          {
@@ -100,10 +100,10 @@ namespace Instructions
             // is entered.
             for (rowToUse = 1; rowToUse <= rowListCount; rowToUse++)
             {
-               using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetTableOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
+               using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetFencePool().RentRowSet(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetTableOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
                {
                   Properties2.PropertyInstance tableColumnTextToUse = tableInfo.GetTable().GetTableInfo().Rows[resetKeys.CurrentIndex()][m_property.ColumnIndex];
-                  thisSum += (double)tableColumnTextToUse.GetValue(tokenRunSpace, tableInfo.GetTableOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
+                  thisSum += (double)tableColumnTextToUse.Evaluate(tokenRunSpace, tableInfo.GetTableOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
                }
             }
             // The sum is divided by the row count, including rows whose value is 0.
@@ -111,7 +111,7 @@ namespace Instructions
          }
 
          ModelElements.NumericProperty tableColumn = m_property as ModelElements.NumericProperty;
-         if (tableColumn != null && tableColumn.GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Unspecified)
+         if (tableColumn != null && tableColumn.GetBaseUnitType() != Dorvetec.DorvetecEnums.UnitType.Unspecified)
          {
             returnValue = (Expressions2.ExpressionValue)ComponentExtensions.UnitConversions.FromBaseUnits(unitType, mIndex, (ComponentExtensions.ICurrencyAware)udm, (double)returnValue);
          }

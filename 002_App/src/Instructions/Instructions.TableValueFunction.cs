@@ -58,7 +58,7 @@ namespace Instructions
 
          // With a row subset, the visible position is mapped to the underlying data row through
          // the cached row indexes.
-         if (tableInfo.GetTable().GetRowView().HasRowSubset())
+         if (tableInfo.GetTable().GetModel().HasForeignKeys())
          {
             Descriptors.RunSpaceTableCache tableCache = null;
             if (tableInfo.GetPreferredTableRowReferences() != null)
@@ -82,10 +82,10 @@ namespace Instructions
 
          // The cell is evaluated with the owner run space, so its expression sees the table's
          // owner.
-         Expressions2.ExpressionValue returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableInfo().Rows[rowIndex][m_property.ColumnIndex].GetValue(tokenRunSpace, tableInfo.GetTableOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
+         Expressions2.ExpressionValue returnValue = (Expressions2.ExpressionValue)tableInfo.GetTable().GetTableInfo().Rows[rowIndex][m_property.ColumnIndex].Evaluate(tokenRunSpace, tableInfo.GetTableOwnerRunSpace(), tableElementRunSpace, tableElementRunSpaceAtDifferentScope, errorAtDifferentScope, -1);
 
          ModelElements.NumericProperty tableColumn = m_property as ModelElements.NumericProperty;
-         if (tableColumn != null && tableColumn.GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Unspecified)
+         if (tableColumn != null && tableColumn.GetBaseUnitType() != Dorvetec.DorvetecEnums.UnitType.Unspecified)
          {
             returnValue = (Expressions2.ExpressionValue)ComponentExtensions.UnitConversions.FromBaseUnits(unitType, mIndex, (ComponentExtensions.ICurrencyAware)udm, (double)returnValue);
          }

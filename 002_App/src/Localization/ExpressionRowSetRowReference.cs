@@ -93,14 +93,14 @@ namespace Localization {
                 // and a column is given. Properties come first, then state variables. For example,
                 // with 3 properties and 2 state variables, columns 0–2 are properties and 3–4 are
                 // state variables 0–1.
-                if (!GetTableReference().GetTable().GetModel().UsesRowReferences() && columnIndex != null)
+                if (!GetTableReference().GetTable().GetModel().HasForeignKeys() && columnIndex != null)
                 {
                     Bindings.TableRow tableRow = null;
                     // Row 0 or an empty table leaves tableRow null. Then propertyCount is 0, and
                     // only state variables can match.
-                    if (GetRowIndex() >= 1 && GetTableReference().GetTable().GetTableInfo().GetRows().Count > 0)
+                    if (GetRowIndex() >= 1 && GetTableReference().GetTable().GetTableInfo().Rows.Count > 0)
                     {
-                        tableRow = GetTableReference().GetTable().GetTableInfo().GetRows()[GetRowIndex() - 1];
+                        tableRow = GetTableReference().GetTable().GetTableInfo().Rows[GetRowIndex() - 1];
                     }
                     int propertyCount = (tableRow != null) ? tableRow.Count : 0;
                     if (columnIndex >= 0 && columnIndex < propertyCount + GetTableReference().GetTable().GetModel().GetStateCount())
@@ -159,7 +159,7 @@ namespace Localization {
                 }
                 else
                 {
-                    resolvedRow = GetTableReference().GetTable().GetTableInfo().GetRows()[GetRowIndex() - 1];
+                    resolvedRow = GetTableReference().GetTable().GetTableInfo().Rows[GetRowIndex() - 1];
                 }
                 // The scope carries the zero-based row and the fence used to find it.
                 return new ArgumentScope(resolvedRow, GetTableReference().GetTableOwnerRunSpace(), GetRowIndex() - 1, fence);
@@ -210,7 +210,7 @@ namespace Localization {
             App.Experiments.ModelRun modelRun = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext();
             // Relative mapping example: if rowIndexes is [4, 7, 9], row 2 becomes index 1 and then
             // row run space 7.
-            if (GetTableReference().GetTable().GetModel().UsesRowReferences() && modelRun?.IgnoreTableRowReferences() != true)
+            if (GetTableReference().GetTable().GetModel().HasForeignKeys() && modelRun?.IgnoreTableRowReferences() != true)
             {
                 Descriptors.RunSpaceTableCache tableRowReferences;
                 // Preferred references are used first. If they lack this table, the fixed object

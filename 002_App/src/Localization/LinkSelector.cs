@@ -105,7 +105,7 @@ namespace Localization
                                 // The stream index is the criteria rank and the replication is
                                 // passed to the stream; the draw lies in 0 to total, and the first
                                 // cumulative value at or above it wins.
-                                double draw = runContext.RandomNumberStreams().GetStream(criteria.Rank).Uniform(0d, total, runContext.CurrentReplication());
+                                double draw = runContext.EventRegistry().GetStream(criteria.Rank).Uniform(0d, total, runContext.RandomnessDisabled());
                                 for (int i = 0; i < links.Count; i++)
                                 {
                                     // Links with a cumulative value of 0 are skipped, so
@@ -137,7 +137,7 @@ namespace Localization
                                     cumulative[i] = total;
                                 }
                             }
-                            double draw = runContext.RandomNumberStreams().GetStream(criteria.Rank).Uniform(0d, total, runContext.CurrentReplication());
+                            double draw = runContext.EventRegistry().GetStream(criteria.Rank).Uniform(0d, total, runContext.RandomnessDisabled());
                             for (int i = 0; i < links.Count; i++)
                             {
                                 if (cumulative[i] > 0d && draw <= cumulative[i])
@@ -274,7 +274,7 @@ namespace Localization
                         {
                             // An infinite weight is reported only outside experiment runs, and the
                             // link is still added with that weight.
-                            if (!((ElementRunSpace)node).GetRunContext().IsExperimentRun() && double.IsInfinity(weight))
+                            if (!((ElementRunSpace)node).GetRunContext().AlwaysAllowInfinityAsLinkSelectionWeightValue() && double.IsInfinity(weight))
                             {
                                 ErrorReporter.ReportErrorInContext((ExecutionContext)link, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), weight, (link.ElementDefinition as RouteLink).GetRefI().GetDisplayName()));
                             }

@@ -208,7 +208,7 @@ namespace Localization
 					if (session.currentRun != null)
 					{
 						ClampEndTime();
-						session.currentRun.GetCalendar().SetHeld(value == RunEndType.Infinite);
+						session.currentRun.Clock().SetHeld(value == RunEndType.Infinite);
 					}
 					NotifyChanged();
 				}
@@ -357,7 +357,7 @@ namespace Localization
 				if (session.currentRun != null)
 				{
 					ClampEndTime();
-					session.currentRun.GetCalendar().SetEndTime(endTime);
+					session.currentRun.Clock().SetEndTime(endTime);
 				}
 				NotifyChanged();
 			}
@@ -369,7 +369,7 @@ namespace Localization
 		/// </summary>
 		private void ClampEndTime()
 		{
-			Calendar calendar = session.currentRun.GetCalendar();
+			Calendar calendar = session.currentRun.Clock();
 			if (EndTime < calendar.CurrentTime())
 			{
 				EndTime = calendar.CurrentTime();
@@ -740,9 +740,9 @@ namespace Localization
 					NotifyChanged();
 					// The clock is switched live only for an interactive run that has a calendar.
 					// In other cases only the setting is stored.
-					if (session.currentRun?.GetCalendar() != null && session.currentRun.GetRunMode() == ModelSession.RunMode.InteractiveMode && session.isInteractiveRun)
+					if (session.currentRun?.Clock() != null && session.currentRun.RunMode() == ModelSession.RunMode.InteractiveMode && session.isInteractiveRun)
 					{
-						session.currentRun.GetCalendar().SetClockState(realTimeClock ? TableOption.RealTime : TableOption.Simulated);
+						session.currentRun.Clock().SetClockState(realTimeClock ? TableOption.Option1 : TableOption.Option0);
 						if (realTimeClock)
 						{
 							session.StartRealTimeClock();

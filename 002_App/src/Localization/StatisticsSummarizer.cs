@@ -993,7 +993,7 @@ namespace Localization
                 int valueSetCount = br.ReadInt32();
                 for (int i = 0; i < valueSetCount; i++)
                 {
-                    this.AddOrOverwriteSummary(StatisticsReturnValue.CreateFromByteStream(br, strings, hash, this._Solution));
+                    this.UpdateSummaryFromStatisticsResult(StatisticsReturnValue.CreateFromByteStream(br, strings, hash, this._Solution));
                 }
             }
             catch

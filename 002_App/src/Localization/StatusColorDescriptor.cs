@@ -39,7 +39,7 @@ namespace Localization
             }
             // A validation error takes priority over status, so a scenario with an error shows red
             // whatever its status is.
-            if (scenario.StatusWrapper.HasValidationError)
+            if (scenario.StatusWrapper.HasErrors)
             {
                 return Color.Red;
             }

@@ -202,7 +202,7 @@ namespace LogExpressions
         {
             // The site is reached through the source inventory; a missing inventory gives a null
             // value instead of throwing.
-            return new Expressions2.ExpressionValue((ElementRunSpace)allocation.GetGroup()?.aC().eHm);
+            return new Expressions2.ExpressionValue((ElementRunSpace)allocation.GetGroup()?.Statistics().ObjectSpace);
         }
     }
 
@@ -336,7 +336,7 @@ namespace LogExpressions
         protected override Expressions2.ExpressionValue GetValue(Allocation.LotAllocation allocation, Expressions2.ExpressionValue argument, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace, UnitType unitType, int childIndex, Calendars.UnitConversions unitConversions, Properties.IErrorReporter errorReporter)
         {
             // A missing destination inventory gives a null value instead of throwing.
-            return new Expressions2.ExpressionValue((ElementRunSpace)allocation.GetMaterials()?.aC().eHm);
+            return new Expressions2.ExpressionValue((ElementRunSpace)allocation.GetMaterials()?.Statistics().ObjectSpace);
         }
     }
 

@@ -287,7 +287,7 @@ namespace LogExpressions
     public override TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition context)
     {
       base.GetGridPropertyItemList(items, context);
-      TreeItem id1 = items.FindOrAdd(ResourceStrings.df());
+      TreeItem id1 = items.FindOrAdd(ResourceStrings.CategoryName_Value);
       items.Add(new TreeItem(ResourceStrings.ElementPropertyAllowProcessInputArgumentsName, id1, (object) this.allowProcessInputArguments, (object) true, PropertyGridFeel.none, ResourceStrings.ElementPropertyAllowProcessInputArgumentsDescription, (IGridPropertyItem) new DelegatedProperty<bool>(new Func<bool>(this.GetAllowProcessInputArguments), new Action<bool>(this.SetAllowProcessInputArguments), (NameValidatorHandler<bool>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsInputArgumentsEnabled), new Func<bool>(this.IsInputArgumentsVisible), (Func<IGridObjectCollection>) null, (Func<Color>) null)));
       items.Add(new TreeItem(ResourceStrings.ElementPropertyAllowProcessReturnValuesName, id1, (object) this.allowProcessReturnValues, (object) true, PropertyGridFeel.none, ResourceStrings.ElementPropertyAllowProcessReturnValuesDescription, (IGridPropertyItem) new DelegatedProperty<bool>(new Func<bool>(this.GetAllowProcessReturnValues), new Action<bool>(this.SetAllowProcessReturnValues), (NameValidatorHandler<bool>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsReturnValuesEnabled), new Func<bool>(this.IsReturnValuesVisible), (Func<IGridObjectCollection>) null, (Func<Color>) null)));
       TreeItem id2 = items.FindOrAdd(ResourceStrings.CategoryName_AdvancedOptions);

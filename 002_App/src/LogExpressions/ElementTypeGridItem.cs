@@ -76,11 +76,11 @@ namespace LogExpressions
                     var register = em.B(elementTypeName, false);
                     if (register != null)
                     {
-                        elementType = em.cL().ResolveDefinition(register);
+                        elementType = em.GetQueryHelper().ResolveDefinition(register);
                     }
                     if (elementType == null)
                     {
-                        elementType = em.cL().GetDefinitionByName(elementTypeName);
+                        elementType = em.GetQueryHelper().GetDefinitionByName(elementTypeName);
                     }
                 }
                 if (elementType == null)

@@ -660,14 +660,14 @@ namespace LogExpressions
 						});
 						if (!string.IsNullOrWhiteSpace(nameValue))
 						{
-							val2 = aa.a(nameValue, val.ElementType, Guid.Empty).FirstOrDefault();
+							val2 = aa.EnumerateElements(nameValue, val.ElementType, Guid.Empty).FirstOrDefault();
 						}
 					}
 					if (val2 == null)
 					{
 						// A new element gets a placeholder unique name; ReadXml2 then replaces it
 						// with the name from the file.
-						val2 = aa.A(val, aa.GetUniqueName("Element"), Dorvetec.DorvetecEnums.ElementScope.Private, false);
+						val2 = aa.AddElementFromType(val, aa.GetUniqueName("Element"), Dorvetec.DorvetecEnums.ElementScope.Private, false);
 					}
 					val2.ReadXml2(y, z);
 					return val2;

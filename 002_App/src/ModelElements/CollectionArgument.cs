@@ -32,12 +32,23 @@ namespace ModelElements
         public Storage.IExportContext2 GetReferencedInstance() => referencedObject;
 
         /// <summary>
-        /// The resolved object for a run; null when nothing is referenced.
+        /// The run space, in the run of <paramref name="runSpace"/>, of the object the value
+        /// names: a value that names a parent property is followed first, and the object is then
+        /// looked up from the run space whose values held the name. Null when nothing is
+        /// referenced or the object has no run space there. An object reference names one object,
+        /// so <paramref name="index"/> and <paramref name="scope"/> (a row and an element run
+        /// space of the caller) do not change the result.
         /// </summary>
         public object ResolveValue(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, int index, object scope)
         {
-            return referencedObject;
+            Storage.ObjectRunSpace values = runSpace;
+            CollectionArgument source = ResolveInstance(context, runSpace, ref values) as CollectionArgument;
+            Storage.IExportContext2 target = source?.referencedObject;
+            if (target == null)
+                return null;
+            return target.FindRunSpace(values ?? runSpace);
         }
+
 
         public override string CompileValue()
         {

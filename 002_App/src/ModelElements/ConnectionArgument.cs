@@ -8,18 +8,21 @@ namespace ModelElements
     /// Value of a state reference property: the name of a state, optionally with indices, and the
     /// state definition it names.
     /// </summary>
-    internal class ConnectionArgument : UnitizedNumericProperty
+    internal class ConnectionArgument : UnitizedNumericProperty, Properties.IErrorReporter
     {
         private StateVariableDefinition state;
+
+        private int parameterIndex = -1;
 
         public ConnectionArgument(StateReferenceProperty definition, TableRow row) : base(definition, row)
         {
         }
 
         /// <summary>
-        /// Default index values from the definition, or null when it has none.
+        /// The index expressions written after the state name ("Name[i, j]"), one per dimension,
+        /// compiled against the owning model; null when the value names no index.
         /// </summary>
-        public string[] DefaultIndexValues { get; set; }
+        public Properties.ExpressionBinding[] DefaultIndexValues { get; set; }
 
         /// <summary>
         /// The state the name refers to; null until resolved.
@@ -31,13 +34,131 @@ namespace ModelElements
         public void SetStateVariable(StateVariableDefinition value) => state = value;
 
         /// <summary>
-        /// The state name without its index part ("Name[1,2]" gives "Name").
+        /// The state name without its index and parameter parts ("Name[1,2]" and "Name.Rate" give
+        /// "Name").
         /// </summary>
         public string GetExpressionText()
         {
             var text = StringValue ?? string.Empty;
-            var bracket = text.IndexOf('[');
-            return (bracket >= 0 ? text.Substring(0, bracket) : text).Trim();
+            var end = text.IndexOfAny(new[] { '[', '.' });
+            return (end >= 0 ? text.Substring(0, end) : text).Trim();
+        }
+
+        /// <summary>
+        /// The parameter of the state the value names ("Speed.Rate" names parameter Rate of
+        /// Speed); -1 for the state value itself.
+        /// </summary>
+        public int GetParameterIndex() => parameterIndex;
+
+        /// <summary>
+        /// The expression errors are reported for while this value is resolved: its index
+        /// expression (the first dimension's); null for a state named without indices.
+        /// </summary>
+        public Expressions2.IExpressionNode ExpressionEvaluator => DefaultIndexValues != null && DefaultIndexValues.Length > 0 ? DefaultIndexValues[0].Expression : null;
+
+        /// <summary>
+        /// The compiled index expressions of an arrayed state, one per dimension; empty when the
+
+        /// value names none.
+        /// </summary>
+        public Properties.ExpressionBinding[] GetIndexBindings() => DefaultIndexValues ?? Array.Empty<Properties.ExpressionBinding>();
+
+        /// <summary>
+        /// The run-time state the value names, for the object whose values are read
+        /// (<paramref name="runSpace"/>): a value naming a parent property is followed first, and
+        /// the state is looked up in <paramref name="searchModel"/> when given, then in the object
+        /// whose values held the name and its parents. <paramref name="boundElement"/> is the
+        /// object run space the state was found in (null when not found). The state is the same
+        /// for every row, so <paramref name="rowIndex"/> does not change the result.
+        /// </summary>
+        public StateInstance ResolveState(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, int rowIndex, out Storage.ObjectRunSpace boundElement, LogExpressions.ElementRunSpace searchModel)
+        {
+            boundElement = null;
+            Storage.ObjectRunSpace values = runSpace;
+            ConnectionArgument source = ResolveInstance(context, runSpace, ref values) as ConnectionArgument;
+            StateVariableDefinition target = source?.state;
+            if (target == null)
+                return null;
+            StateInstance found = FindStateIn(searchModel, target);
+            if (found != null)
+            {
+                boundElement = searchModel as Storage.ObjectRunSpace ?? searchModel.ParentRunSpace;
+                return found;
+            }
+            for (Storage.ObjectRunSpace current = values ?? runSpace; current != null; current = current.ParentRunSpace)
+            {
+                found = FindStateIn(current, target);
+                if (found != null)
+                {
+                    boundElement = current;
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// As <see cref="ResolveState"/>, for callers that only need the state.
+        /// </summary>
+        public object ResolveValue(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace searchModel)
+        {
+            return ResolveState(context, runSpace, -1, out Storage.ObjectRunSpace _, searchModel);
+        }
+
+        private static StateInstance FindStateIn(LogExpressions.ElementRunSpace runSpace, StateVariableDefinition target)
+        {
+            if (runSpace?.StateRunSpaces == null)
+                return null;
+            foreach (StateInstance instance in runSpace.StateRunSpaces)
+            {
+                if (instance != null && ReferenceEquals(instance.GetStateVariable()?.Definition, target))
+                    return instance;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Splits "Name[i, j].Param" into its index expressions (top-level commas inside the
+        /// brackets) and parameter name; false when the brackets do not match.
+        /// </summary>
+        private static bool TrySplitIndexAndParameter(string text, out System.Collections.Generic.List<string> indices, out string parameter)
+        {
+            indices = null;
+            parameter = null;
+            int open = text.IndexOf('[');
+            int rest = 0;
+            if (open >= 0)
+            {
+                indices = new System.Collections.Generic.List<string>();
+                int depth = 0;
+                int start = open + 1;
+                int close = -1;
+                for (int i = open; i < text.Length && close < 0; i++)
+                {
+                    char c = text[i];
+                    if (c == '[' || c == '(')
+                        depth++;
+                    else if (c == ']' || c == ')')
+                    {
+                        depth--;
+                        if (depth == 0)
+                            close = i;
+                    }
+                    else if (c == ',' && depth == 1)
+                    {
+                        indices.Add(text.Substring(start, i - start).Trim());
+                        start = i + 1;
+                    }
+                }
+                if (close < 0)
+                    return false;
+                indices.Add(text.Substring(start, close - start).Trim());
+                rest = close + 1;
+            }
+            int dot = text.IndexOf('.', rest);
+            if (dot >= 0 && (open < 0 || dot > open))
+                parameter = text.Substring(dot + 1).Trim();
+            return true;
         }
 
         /// <summary>
@@ -54,7 +175,30 @@ namespace ModelElements
             if (model == null)
                 return null;
             state = model.GetStates().FindState(name);
-            return state == null ? Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound() : null;
+            parameterIndex = -1;
+            DefaultIndexValues = null;
+            if (state == null)
+                return Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound();
+            if (!TrySplitIndexAndParameter(StringValue, out var indices, out var parameter))
+                return Localization.ResourceStrings.ErrorInvalidIndexValue();
+            if (!string.IsNullOrEmpty(parameter))
+            {
+                parameterIndex = state.GetParameterIndex(parameter);
+                if (parameterIndex < 0)
+                    return Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound();
+            }
+            if (indices != null)
+            {
+                DefaultIndexValues = new Properties.ExpressionBinding[indices.Count];
+                for (int i = 0; i < indices.Count; i++)
+                {
+                    DefaultIndexValues[i] = new Properties.ExpressionBinding(indices[i], model, this);
+                    if (DefaultIndexValues[i].CompileError != null)
+                        return DefaultIndexValues[i].CompileError;
+                }
+            }
+            return null;
+
         }
     }
 }

@@ -98,6 +98,30 @@ namespace ModelElements
         }
 
         /// <summary>
+        /// The token waits in its step until the event source fires once (an entity's
+        /// Transferring, Transferred or Engaged event), then leaves through this exit and its
+        /// sequence runs on from there. With no event source it leaves at once.
+        /// </summary>
+        public void Complete(TokenRunSpace2 token, PeriodicStatistics.EventSource completion)
+        {
+            if (completion == null)
+            {
+                this.Execute(token, false);
+                return;
+            }
+            // A fired subscription is released by the event source itself after its firing pass.
+            completion.Subscribe(token, (sender, args) =>
+            {
+                if (token.IsBlocked())
+                {
+                    token.GetOwner().ReleaseToken(token);
+                    return;
+                }
+                this.Execute(token, true);
+            });
+        }
+
+        /// <summary>
         /// A calendar event handler that sends the event's token out of this exit when it fires,
         /// for steps that hold a token for a while (delays).
         /// </summary>

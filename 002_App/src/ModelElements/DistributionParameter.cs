@@ -1030,7 +1030,7 @@ namespace ModelElements
 			// under this parameter's Name.
 			if (objDistStateInfo.CommandSource() != null)
 			{
-				double[] objDataPoints = objDistStateInfo.CommandSource().A(Name);
+				double[] objDataPoints = objDistStateInfo.CommandSource().GetSamples(Name);
 				if (objDataPoints != null)
 				{
 					// The generated number is scaled by the data count and truncated to pick a

@@ -719,7 +719,7 @@ namespace ModelElements {
         }
 
         private void PostSevereMessage(string message) {
-            Parent.ReportMessage(message, Localization.SortDirection.Direction1);
+            Parent.SetStatusMessage(message, Localization.SortDirection.Direction1);
         }
 
         /// <summary>

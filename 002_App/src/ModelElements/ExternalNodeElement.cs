@@ -100,7 +100,7 @@ namespace ModelElements
             _rotationChangesLocation = value;
             // Rotation handling changes where the node is placed, so the parent is flagged for a
             // layout refresh.
-            Parent?.MarkChanged(Storage.ObjectDefinition.ChangeFlags.Layout);
+            Parent?.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Layout);
         }
 
         #endregion Property Accessors

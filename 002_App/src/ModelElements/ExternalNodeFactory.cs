@@ -55,7 +55,7 @@ namespace ModelElements
             // The codes 1, 2 and 3 passed to SetAllowedReferenceTypes tie each reference to one
             // input type.
             pReferencedNode.DependsOnProperty = pInputLogic;
-            pReferencedNode.SetAllowedReferenceTypes(1);
+            pReferencedNode.SetSwitchValue(1);
             pReferencedNode.RequiredValue = false;
 
             ElementReferenceProperty pReferencedStation = new ElementReferenceProperty("StationName", typeof(StationElement));
@@ -68,7 +68,7 @@ namespace ModelElements
             pReferencedStation.CategoryName = ResourceStrings.CategoryName_General;
             pReferencedStation.DefaultString = string.Empty;
             ((PropertyDefinition)pReferencedStation).DependsOnProperty = pInputLogic;
-            pReferencedStation.SetAllowedReferenceTypes(2);
+            pReferencedStation.SetSwitchValue(2);
             ((PropertyDefinition)pReferencedStation).RequiredValue = false;
 
             ElementReferenceProperty pContainer = new ElementReferenceProperty("ContainerName", typeof(ContainerDefinition));
@@ -78,7 +78,7 @@ namespace ModelElements
             pContainer.CategoryName = ResourceStrings.CategoryName_General;
             pContainer.DefaultString = string.Empty;
             ((PropertyDefinition)pContainer).DependsOnProperty = pInputLogic;
-            pContainer.SetAllowedReferenceTypes(3);
+            pContainer.SetSwitchValue(3);
             ((PropertyDefinition)pContainer).RequiredValue = false;
 
             // add all property definitions to the property group

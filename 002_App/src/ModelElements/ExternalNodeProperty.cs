@@ -54,7 +54,7 @@ namespace ModelElements
 
         public override PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList target, Bindings.ObjectDefinition obj)
         {
-            return a(target, obj);
+            return BuildGridPropertyItemList(target, obj);
         }
     }
 }

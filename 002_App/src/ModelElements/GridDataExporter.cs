@@ -76,10 +76,10 @@ namespace ModelElements
 			// The add-in's own ID wins when it is present, and the passed-in guid is used
 			// otherwise. This way a missing add-in keeps the ID it was saved with, and a later
 			// save writes that same ID back.
-			definitionId = addInDefinition?.Definition().UniqueID ?? definitionGuid;
+			definitionId = addInDefinition?.Definition.UniqueID ?? definitionGuid;
 			definition = addInDefinition;
 
-			definitionName = GetDefinition()?.ExporterName();
+			definitionName = GetDefinition()?.ExporterName;
 
 			// The exporter is null whenever the definition is null. Every later call goes through
 			// "exporter?.", so a missing add-in yields null results instead of throwing.
@@ -87,7 +87,7 @@ namespace ModelElements
 
 			// With no definition, the schema passed here is null; any user values are expected to
 			// be restored from XML afterwards.
-			SetUserPropertyValues(CreateUserPropertyValues(GetDefinition()?.Schema()));
+			SetUserPropertyValues(CreateUserPropertyValues(GetDefinition()?.Schema));
 		}
 
 		protected override void AddBindingToTable(BoundTable binding)
@@ -95,7 +95,7 @@ namespace ModelElements
 			binding.AddExportBinding(this);
 		}
 
-		public override GridDataSchema Schema => GetDefinition()?.Schema() ?? GridDataSchema.Default;
+		public override GridDataSchema Schema => GetDefinition()?.Schema ?? GridDataSchema.Default;
 
 		protected override void OnNameChanged(string value)
 		{
@@ -209,7 +209,7 @@ namespace ModelElements
 		{
 			try
 			{
-				showAllocationInfo?.Invoke(Messages.GridExportMessages.FormatExportMessage(type, name, Name, GetActiveConfiguration()?.a() ?? DefaultConfigurationLabel, context));
+				showAllocationInfo?.Invoke(Messages.GridExportMessages.FormatExportMessage(type, name, Name, GetActiveConfiguration()?.GetConfigurationName() ?? DefaultConfigurationLabel, context));
 				// The add-in gets two caches: one from the table's parent, for replication-level
 				// data, and the shared session cache passed in by the caller. FileServices is
 				// scoped to the parent table, with the optional script-export tables and folder.
@@ -219,7 +219,7 @@ namespace ModelElements
 				{
 					case GridDataOperationResult.Failure:
 						{
-							showAllocationInfo?.Invoke(Messages.GridExportMessages.FormatExportMessageWithExtra(type, name, Name, GetActiveConfiguration()?.a() ?? DefaultConfigurationLabel, context, created_open_result.Message));
+							showAllocationInfo?.Invoke(Messages.GridExportMessages.FormatExportMessageWithExtra(type, name, Name, GetActiveConfiguration()?.GetConfigurationName() ?? DefaultConfigurationLabel, context, created_open_result.Message));
 							// A blank add-in message becomes "Export failure", so the caller never
 							// gets an empty failure text.
 							return new ExportResult(openResult, string.IsNullOrWhiteSpace(created_open_result.Message) ? "Export failure" : created_open_result.Message, false);
@@ -236,7 +236,7 @@ namespace ModelElements
 						}
 					default:
 						{
-							showAllocationInfo?.Invoke(Messages.GridExportMessages.FormatExportSummary(type, name, Name, GetActiveConfiguration()?.a() ?? DefaultConfigurationLabel, context));
+							showAllocationInfo?.Invoke(Messages.GridExportMessages.FormatExportSummary(type, name, Name, GetActiveConfiguration()?.GetConfigurationName() ?? DefaultConfigurationLabel, context));
 							// Success and any other result are passed through with the add-in's
 							// own message, which may be null.
 							return new ExportResult(created_open_result.Result, created_open_result.Message, false);
@@ -245,7 +245,7 @@ namespace ModelElements
 			}
 			catch (Exception ex) when (ex is not DorvetecGridDataExporterDataNotReadyException)
 			{
-				showAllocationInfo?.Invoke(Messages.GridExportMessages.FormatExportMessageWithExtra(type, name, Name, GetActiveConfiguration()?.a() ?? DefaultConfigurationLabel, context, ex.Message));
+				showAllocationInfo?.Invoke(Messages.GridExportMessages.FormatExportMessageWithExtra(type, name, Name, GetActiveConfiguration()?.GetConfigurationName() ?? DefaultConfigurationLabel, context, ex.Message));
 				// The full message with stack trace is always written to Trace. The caller only
 				// sees it when the project flag is set, and otherwise gets the bare exception
 				// message.
@@ -263,10 +263,10 @@ namespace ModelElements
 			XmlFormatter.WriteAttributeIfNotEmpty(writer, "Description", Description);
 			// A missing add-in falls back to the name read from the file. That keeps the name
 			// through a save and load round trip until the add-in returns.
-			XmlFormatter.WriteAttributeIfNotEmpty(writer, "DefinitionName", GetDefinition()?.ExporterName() ?? definitionName);
+			XmlFormatter.WriteAttributeIfNotEmpty(writer, "DefinitionName", GetDefinition()?.ExporterName ?? definitionName);
 			// Likewise, the ID falls back to definitionId, so an unknown add-in's ID is never lost
 			// on save.
-			XmlFormatter.WriteGuidAttribute(writer, "DefinitionID", GetDefinition()?.Definition().UniqueID ?? definitionId);
+			XmlFormatter.WriteGuidAttribute(writer, "DefinitionID", GetDefinition()?.Definition.UniqueID ?? definitionId);
 			WriteConfigurations(writer);
 			GetUserPropertyValues().WriteXml(writer);
 			writer.WriteEndElement();
@@ -296,7 +296,7 @@ namespace ModelElements
 					// is missing.
 					if (ReadConfigurations(Xml))
 						return true;
-					var values = PropertyValueStore.FromXml(element, GetDefinition()?.Schema().GetOverallProperties(), true, GetDataCache(), GetContext(), GetContext().Coordinator?.Project);
+					var values = PropertyValueStore.FromXml(element, GetDefinition()?.Schema.GetOverallProperties(), true, GetDataCache(), GetContext(), GetContext().Coordinator?.Project);
 					if (values != null)
 					{
 						SetUserPropertyValues(values);

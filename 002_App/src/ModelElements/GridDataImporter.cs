@@ -161,7 +161,7 @@ namespace ModelElements
                                         {
                                             tnmc = new BinaryGridRecords(gridRecordStreamFunc);
                                         }
-                                        var lTable = table.Parent.GetScheduleHelper().A(_tableName);
+                                        var lTable = table.Parent.GetScheduleHelper().FindTable(_tableName);
                                         if ( lTable != null ) {
                                             // Source1 maps to Proxy, Source2 to IncludedIn, and
                                             // any other tag to ImportConfig.

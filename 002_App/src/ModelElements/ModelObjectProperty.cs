@@ -44,7 +44,7 @@ namespace ModelElements
             // StringValue then shows the raw text.
             referencedNode = null;
             string y = o(ejL);
-            if (n(null))
+            if (IsBlank())
             {
                 return BU().RequiredValue ? ResourceStrings.ErrorPropertyValueIsRequired() : null;
             }
@@ -75,7 +75,7 @@ namespace ModelElements
             ObjectRunSpace ad = z;
             // The node comes from the property that A resolves, and ad may be replaced through
             // ref, so the slot is read from that run space, not from z.
-            ModelObjectProperty ae = A(y, z, ref ad) as ModelObjectProperty;
+            ModelObjectProperty ae = ResolveInstance(y, z, ref ad) as ModelObjectProperty;
             if (ae != null && ae.referencedNode != null)
             {
                 // Node slots are indexed by the referenced node's SortOrder.
@@ -91,7 +91,7 @@ namespace ModelElements
                 BU().Name,
                 BU().GetCategory(y),
                 ejP,
-                b(y),
+                BU().GetDefaultString(y),
                 Dorvetec.PropertyGridFeel.editlist,
                 BU().GetDisplayName(y),
                 BU().GetDescription(y, false),
@@ -102,7 +102,7 @@ namespace ModelElements
         {
             // Only removal of the node this property points to clears the value; other changes
             // just go to the base.
-            if (y == referencedNode && z == ChangeScope.Removed)
+            if (y == referencedNode && z == ChangeScope.Scope0)
             {
                 I(null);
             }

@@ -636,7 +636,7 @@ namespace ModelElements {
 
         /// <inheritdoc/>
         public override TreeItemList GetGridPropertyItemList(TreeItemList list, Bindings.ObjectDefinition workspace) {
-            base.AddGridPropertyItems(list, workspace);
+            base.BuildGridPropertyItemList(list, workspace);
             TreeItem mainCategory = list.FindOrAdd(ResourceStrings.MainCategoryName());
 
             // Internal numeric format
@@ -782,7 +782,7 @@ namespace ModelElements {
         /// <inheritdoc />
         public override void UpdateForParentObjectPropertyChange(PropertyDefinition changedProp, ChangeScope action) {
             // See if the UnitTypeProperty has been removed
-            if (action == ChangeScope.Remove && changedProp == unitTypeProperty) {
+            if (action == ChangeScope.Scope0 && changedProp == unitTypeProperty) {
                 SetUnitTypePropertyName(GetUnitTypePropertyName());
             }
             base.UpdateForParentObjectPropertyChange(changedProp, action);
@@ -915,7 +915,7 @@ namespace ModelElements {
                 // The current property name is saved first because SetUnitType clears it for any
                 // kind other than property-referenced.
                 string oldUnitTypeProperty = me.UnitTypeProperty;
-                SetUnitType(Calendars.UnitConversions.ToPropertyUnitType(value));
+                SetUnitType(ComponentExtensions.UnitConversions.ToPropertyUnitType(value));
                 // Setting Unspecified puts the saved reference back, which switches the kind back
                 // to property-referenced when a name was stored.
                 if (value == DorvetecUnitType.Unspecified) {
@@ -924,7 +924,7 @@ namespace ModelElements {
                 }
             }
             get {
-                return Calendars.UnitConversions.ToDorvetecUnitType(GetUnitType());
+                return ComponentExtensions.UnitConversions.ToDorvetecUnitType(GetUnitType());
             }
         }
 

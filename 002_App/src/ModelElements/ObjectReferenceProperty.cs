@@ -199,7 +199,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         {
             // Without a fixed definition any valid type is accepted. With one, the candidate must
             // be reachable from it.
-            if (objectDefinition == null || definition.GetRelationTo(objectDefinition) == Storage.ObjectDefinition.DefinitionRelation.Reachable)
+            if (objectDefinition == null || definition.GetInheritanceRelation(objectDefinition) == Storage.ObjectDefinition.DefinitionRelation.Gamma)
                 return true;
         }
         return false;
@@ -309,11 +309,11 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         Storage.ObjectDefinition result = null;
         Storage.ObjectDefinition found = owner.FindDefinition(name, false);
         if (found != null)
-            result = owner.GetQueryHelper().Resolve(found);
+            result = owner.GetQueryHelper().ResolveDefinition(found);
         if (result == null)
             result = owner.GetQueryHelper().GetDefinitionByName(name);
         if (result == null && previous != null && previous.Name == name)
-            result = owner.GetQueryHelper().Resolve(previous);
+            result = owner.GetQueryHelper().ResolveDefinition(previous);
         return result;
     }
 
@@ -326,7 +326,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         objectDefinition = null;
         objectTypeProperty = null;
         objectTypeError = null;
-        ModelSession session = OwningModel.Session;
+        ModelSession session = OwningModel.Coordinator;
         // The lookup order depends on the owner. A property-first owner tries an object type
         // property of that name before a library definition, and otherwise the definition is tried
         // first. If a name matches both, the kind tried first is the one kept.
@@ -375,9 +375,9 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         if (OwningModel == null)
             return;
         if (objectTypeError != null)
-            OwningModel.AddValidationError(this, "Object Type");
+            OwningModel.SetPropertyError(this, "Object Type");
         else
-            OwningModel.RemoveValidationError(this, "Object Type");
+            OwningModel.ClearPropertyError(this, "Object Type");
     }
 
     public string[] GetObjectTypeNames()
@@ -461,14 +461,14 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         List<string> names = new List<string>();
         foreach (BoundTable table in ownerDefinition.GetScheduleHelper())
         {
-            if (table != Table)
+            if (table != OwnerTable)
             {
                 bool matched = false;
                 table.GetModel().A((TableKeyProperty key) =>
                 {
                     // Only tables holding a key column that points at this table are considered,
                     // that is, child tables with rows related to the current row.
-                    if (key.KeyTable == Table)
+                    if (key.KeyTable == OwnerTable)
                         matched = true;
                 });
                 if (matched)
@@ -868,7 +868,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         RunSetup3 runSetup = GetRunSetup(context);
         if (runSetup == null)
             return;
-        DorvetecTypes.GeographicPoint geographicPoint = runSetup.GetGeographicPoint().FromWorldPosition(context.Position.ToVector3());
+        DorvetecTypes.GeographicPoint geographicPoint = runSetup.GetGeographicPoint().FromWorldPosition(context.Location.ToVector3());
         latitude.SetRowValue(geographicPoint.Latitude, argument.GetRow(), null);
         longitude.SetRowValue(geographicPoint.Longitude, argument.GetRow(), null);
         elevation.SetRowValue(context.Location.Y, argument.GetRow(), null);
@@ -999,7 +999,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
     /// </summary>
     private RunSetup3 GetRunSetup(IExportContext2 context)
     {
-        RunSetup3 runSetup = Table?.Parent?.Session?.GetRunSettings();
+        RunSetup3 runSetup = Table?.Parent?.Coordinator?.GetRunSettings();
         if (runSetup == null)
         {
             if (context == null)
@@ -1084,11 +1084,11 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         {
             if (objectDefinition is LinkElement || IsUnresolvedObjectType())
             {
-                if (vertexX.Property?.Table == table)
+                if (vertexX.Property?.OwnerTable == table)
                     propertyX = vertexX.Property;
-                if (vertexY.Property?.Table == table)
+                if (vertexY.Property?.OwnerTable == table)
                     propertyY = vertexY.Property;
-                if (vertexZ.Property?.Table == table)
+                if (vertexZ.Property?.OwnerTable == table)
                     propertyZ = vertexZ.Property;
             }
         }
@@ -1103,9 +1103,9 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         {
             if (objectDefinition is LinkElement || IsUnresolvedObjectType())
             {
-                if (startingNode.GetReferencedProperty()?.Table == table)
+                if (startingNode.GetReferencedProperty()?.OwnerTable == table)
                     fromProperty = startingNode.GetReferencedProperty();
-                if (endingNode.GetReferencedProperty()?.Table == table)
+                if (endingNode.GetReferencedProperty()?.OwnerTable == table)
                     toProperty = endingNode.GetReferencedProperty();
             }
         }
@@ -1123,7 +1123,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         items.Add(new TreeItem(ResourceStrings.ObjectInstancePropertyObjectTypeName(), category, ObjectTypeName, string.Empty, Dorvetec.PropertyGridFeel.list, ResourceStrings.ObjectInstancePropertyObjectTypeDescription(), new RestorableProperty<string>(() => ObjectTypeName, value => ObjectTypeName = value, (NameValidatorHandler<string>)null, () => GetObjectTypeNames(), () => objectTypeError, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<Color>)null, (value, context) => SetObjectTypeReference((string)value, context))));
         string instantiationDescription = ResourceStrings.ObjectInstancePropertyDefaultValueInstantiationDescription();
         if (IsTableColumn())
-            instantiationDescription = ResourceStrings.ObjectInstancePropertyDefaultValueInstantiationTableDescription();
+            instantiationDescription = ResourceStrings.ObjectInstancePropertyDefaultValueInstantiationBindableDescription();
         items.Add(new TreeItem(ResourceStrings.ObjectInstancePropertyDefaultValueInstantiationName(), category, DefaultValueInstantiation.ToString(), InstantiationNone.ToString(), Dorvetec.PropertyGridFeel.list, instantiationDescription, new RestorableProperty<string>(() => DefaultValueInstantiation.ToString(), value =>
         {
             // Text that does not parse as an instantiation value is ignored, and the current value
@@ -1391,7 +1391,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             switch (objectType)
             {
                 case ValidObjectType.Any:
-                    return Storage.ObjectDefinition.GetBaseDefinition(Services);
+                    return Storage.ObjectDefinition.GetDefinition(Services);
                 case ValidObjectType.Agent:
                     return NestedCollection.GetOrAddDefinition(Services);
                 case ValidObjectType.Entity:
@@ -1533,7 +1533,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         offsetZ.ApplyToInstance(instance, context.Location.Z);
         // All fields are offered the new values. ApplyToInstance filters which of them actually
         // write into the given instance. This call expects run settings to be available.
-        DorvetecTypes.GeographicPoint geographicPoint = GetRunSetup(context).GetGeographicPoint().FromWorldPosition(context.Position.ToVector3());
+        DorvetecTypes.GeographicPoint geographicPoint = GetRunSetup(context).GetGeographicPoint().FromWorldPosition(context.Location.ToVector3());
         latitude.ApplyToInstance(instance, geographicPoint.Latitude);
         longitude.ApplyToInstance(instance, geographicPoint.Longitude);
         elevation.ApplyToInstance(instance, context.Location.Y);
@@ -1830,14 +1830,14 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                 return;
             if (IsGeographic())
             {
-                LocationData location = ToGeographic(node.Position, runSetup);
+                LocationData location = ToGeographic(node.Location, runSetup);
                 latitude.SetRowValue(location.X, argument.GetRow(), index);
                 elevation.SetRowValue(location.Y, argument.GetRow(), index);
                 longitude.SetRowValue(location.Z, argument.GetRow(), index);
             }
             else
             {
-                LocationData location = node.Position;
+                LocationData location = node.Location;
                 x.SetRowValue(location.X, argument.GetRow(), index);
                 y.SetRowValue(location.Y, argument.GetRow(), index);
                 z.SetRowValue(location.Z, argument.GetRow(), index);
@@ -2473,9 +2473,9 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             if (GetOwner().OwningModel == null)
                 return;
             if (error != null)
-                GetOwner().OwningModel.AddValidationError(GetOwner(), label);
+                GetOwner().OwningModel.SetPropertyError(GetOwner(), label);
             else
-                GetOwner().OwningModel.RemoveValidationError(GetOwner(), label);
+                GetOwner().OwningModel.ClearPropertyError(GetOwner(), label);
         }
 
         public string GetValidationMessage()
@@ -2797,7 +2797,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                             // table's sibling tables.
                             if (result.GetTokens()?.Length == 2 && result.GetTokens()[0].GetKind() == ArchiveEntryKind.Entry1 && result.GetTokens()[1].GetKind() == ArchiveEntryKind.Entry1)
                             {
-                                BoundTable table = owner.Table?.Parent.GetTables().Find(result.GetTokens()[0].Text);
+                                BoundTable table = owner.Table?.Parent.GetScheduleHelper().FindTable(result.GetTokens()[0].Text);
                                 if (table != null)
                                     property = table.GetModel().GetProperties().Find(result.GetTokens()[1].Text, FactoryFlag.Flag0) as TDefinition;
                             }
@@ -2821,9 +2821,9 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             if (owner.OwningModel == null)
                 return;
             if (error != null)
-                owner.OwningModel.AddValidationError(errorTarget ?? owner, label());
+                owner.OwningModel.SetPropertyError(errorTarget ?? owner, label());
             else
-                owner.OwningModel.RemoveValidationError(errorTarget ?? owner, label());
+                owner.OwningModel.ClearPropertyError(errorTarget ?? owner, label());
             object context = null;
             // A change is recorded unless the text is still failing with the very same message as
             // before. This keeps repeated identical invalid edits from piling up duplicate change
@@ -2902,11 +2902,11 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             // the row's cell view.
             if (allowsCrossTable && owner.IsTableColumn() && property != null)
             {
-                BoundTable ownerTable = owner.Table;
-                BoundTable propertyTable = property.Table;
+                BoundTable ownerTable = owner.OwnerTable;
+                BoundTable propertyTable = property.OwnerTable;
                 if (ownerTable != null && propertyTable != null)
                 {
-                    foreach (PropertyDefinition candidate in propertyTable.GetModel().GetProperties().GetItems())
+                    foreach (PropertyDefinition candidate in propertyTable.GetModel().GetProperties())
                     {
                         if (candidate is TableKeyProperty key && key.KeyTable == ownerTable && key.KeyColumn != null)
                         {
@@ -2939,11 +2939,11 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             // to the current row.
             if (allowsCrossTable && owner.IsTableColumn() && index.HasValue)
             {
-                BoundTable ownerTable = owner.Table;
-                BoundTable propertyTable = property.Table;
+                BoundTable ownerTable = owner.OwnerTable;
+                BoundTable propertyTable = property.OwnerTable;
                 if (ownerTable != null && propertyTable != null && ownerTable != propertyTable)
                 {
-                    foreach (PropertyDefinition candidate in propertyTable.GetModel().GetProperties().GetItems())
+                    foreach (PropertyDefinition candidate in propertyTable.GetModel().GetProperties())
                     {
                         if (candidate is TableKeyProperty key && key.KeyTable == ownerTable && key.KeyColumn != null)
                         {
@@ -2974,11 +2974,11 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             // this does nothing.
             if (!allowsCrossTable || !owner.IsTableColumn())
                 return;
-            BoundTable ownerTable = owner.Table;
-            BoundTable propertyTable = property?.Table;
+            BoundTable ownerTable = owner.OwnerTable;
+            BoundTable propertyTable = property?.OwnerTable;
             if (ownerTable == null || propertyTable == null || property == null)
                 return;
-            foreach (PropertyDefinition candidate in propertyTable.GetModel().GetProperties().GetItems())
+            foreach (PropertyDefinition candidate in propertyTable.GetModel().GetProperties())
             {
                 if (candidate is TableKeyProperty key && key.KeyTable == ownerTable && key.KeyColumn != null)
                 {
@@ -2987,7 +2987,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                     {
                         // Zip stops at the shorter sequence. Extra related rows keep their old
                         // values, and extra items are dropped.
-                        foreach (RowValuePair<TableRow, TItem> pair in rows.Zip(items, (relatedRow, item) => new RowValuePair<TableRow, TItem>(relatedRow, item)))
+                        foreach ((TableRow Row, TItem Value) pair in rows.Zip(items, (relatedRow, item) => (Row: relatedRow, Value: item)))
                         {
                             if (pair.Row[property.ColumnIndex] is TInstance instance)
                                 instance.StringValue = FormatValue(pair.Value);
@@ -3012,7 +3012,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         public bool IsFromTable(BoundTable table)
         {
             if (property != null && table != null)
-                return property.Table == table;
+                return property.OwnerTable == table;
             return false;
         }
 
@@ -3041,7 +3041,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             // A table-level change re-parses when the cross-table property's own table changed in
             // the default scope, or when the text is currently in error. In Scope2, unbound text
             // is re-parsed too, so a newly added table can satisfy it.
-            bool affected = scope == default(ChangeScope) && allowsCrossTable && property?.Table == table;
+            bool affected = scope == default(ChangeScope) && allowsCrossTable && property?.OwnerTable == table;
             if (affected || error != null)
             {
                 SetText(GetText());

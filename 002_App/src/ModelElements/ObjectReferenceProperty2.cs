@@ -28,7 +28,7 @@ namespace ModelElements
                 // string.
                 if (_cachedElementReference != null) 
                 {
-                    ObjectDefinition referenceDefinition = OwningModel;
+                    ObjectDefinition referenceDefinition = GetOwningModel();
                     if (referenceDefinition != null) 
                     {
                         return referenceDefinition.GetQueryHelper().GetReferenceNameForDefinition(_cachedElementReference);
@@ -69,7 +69,7 @@ namespace ModelElements
             // name was not found.
             if (value.Split('.').Length == 1) 
             {
-                ObjectDefinition ownerDefinition = OwningModel;
+                ObjectDefinition ownerDefinition = GetOwningModel();
                 // With no coordinator nothing is searched, so compiling always reports not found.
                 if (ownerDefinition.Coordinator != null) 
                 {

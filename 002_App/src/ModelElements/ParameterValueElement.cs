@@ -22,8 +22,8 @@ namespace ModelElements
             // copied; the rest stay 0. If InitialValues held more entries than Parameters, the
             // loop would throw IndexOutOfRangeException.
             ParameterValues = new double[state.Parameters.Length];
-            for (int i = 0; i < state.InitialValues.Count; i++)
-                ParameterValues[i] = state.InitialValues[i];
+            for (int i = 0; i < state.initialValues.Count; i++)
+                ParameterValues[i] = state.initialValues[i];
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace ModelElements
             {
                 var retList = new List<string>();
                 for (int i = 0; i < Definition.Parameters.Length; i++)
-                    retList.Add(string.Format("{0} = {1:0.###}", Definition.Parameters[i].Name, ParameterValues[i]));
+                    retList.Add(string.Format("{0} = {1:0.###}", Definition.Parameters[i].name, ParameterValues[i]));
                 return string.Join(", ", retList.ToArray());
             }
         }
@@ -80,7 +80,7 @@ namespace ModelElements
                 if (!ShowShouldParameterInGridItemProperties(i))
                     continue;
 
-                string parameterName = (Definition as ParameterizedNumericDefinition).Parameters[i].Name;
+                string parameterName = (Definition as ParameterizedNumericDefinition).Parameters[i].name;
                 double defaultValue = ParameterValues[i];
                 var property = new TreeItem(parameterName, summaryProperty, defaultValue, defaultValue, PropertyGridFeel.none, null, new ParameterValueProperty(this, i));
                 properties.Add(property);

@@ -347,7 +347,7 @@ namespace ModelElements
                                            delegate { return UnitConversions.UnitName(unitType, this.GetIntegerValue()); },
                                            v => { this.SetIntegerValue(UnitConversions.FindUnitId(unitType, v, false)); },
                                            null,
-                                           delegate { return UnitConversions.UnitNames(unitType, this.GetOwningModel().GetCurrencySettings(), UnitConversions.UnitNameStyle.AllUnits); },
+                                           delegate { return UnitConversions.UnitNames(unitType, this.GetOwningModel().GetCurrencySettings(), UnitConversions.UnitNameStyle.Default); },
                                            null,
                                            delegate { return !this.IsAReference() && this.IsVisible() && this.BU().IsVisibleIn(this.Bu().CyU); },
                                            delegate { return !this.IsAReference(); }, // only for non references
@@ -552,9 +552,9 @@ namespace ModelElements
                     {
                         unitConversions = ((ElementRunSpace)runSpace).GetRunContext().UnitConversions();
                     }
-                    else if (GetOwningModel() != null && GetOwningModel().dnk != null)
+                    else if (GetOwningModel() != null && GetOwningModel().Coordinator != null)
                     {
-                        unitConversions = GetOwningModel().dnk.UnitConversions;
+                        unitConversions = GetOwningModel().Coordinator.UnitConversions;
                     }
 
                     return UnitConversions.ToBaseUnits(units, this.GetIntegerValue(), unitConversions, this.StoredDouble);

@@ -117,7 +117,7 @@ namespace ModelHelpers
           {
             // When there is no run space or no behaviors, the count is 0, so only the static row
             // count is used.
-            int? count = runSpace?.Behaviors?[table.GetBuildState()].GetRowCount();
+            int? count = runSpace?.Behaviors?[table.GetBuildState()].GetCount();
             return count.GetValueOrDefault();
           });
     }
@@ -133,7 +133,7 @@ namespace ModelHelpers
       lock (_syncRoot)
       {
         SetIndex(kind, index);
-        int rowCount = _table.GetTableInfo().RowCollection.Count;
+        int rowCount = _table.GetTableInfo().Rows.Count;
         int dynamicRowCount = 0;
         // Dynamic row counts are only used when the model can be edited.
         if (_table.IsModelEditable())
@@ -237,7 +237,7 @@ namespace ModelHelpers
 
     internal void ResetListBindings()
     {
-      _table.GetTableInfo().RowCollection.ResetBindings();
+      _table.GetTableInfo().Rows.ResetBindings();
     }
 
     /// <summary>
@@ -246,7 +246,7 @@ namespace ModelHelpers
     /// </summary>
     private void EnsureRows()
     {
-      int count = _table.GetTableInfo().RowCollection.Count;
+      int count = _table.GetTableInfo().Rows.Count;
       if (_rows.Count < count)
       {
         lock (_syncRoot)

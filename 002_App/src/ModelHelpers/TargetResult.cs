@@ -325,11 +325,11 @@ namespace ModelHelpers
       var settings = Subject.GetOwner().Parent.Coordinator;
 
       // For example, a setting of 80 becomes 0.8, and a confidence of 0.75 returns this color.
-      if (value < settings.bo() / 100.0)
-        return settings.bp();
+      if (value < settings.GetHighRiskThreshold() / 100.0)
+        return settings.GetHighRiskColor();
 
-      if (value < settings.bP() / 100.0)
-        return settings.bQ();
+      if (value < settings.GetMediumRiskThreshold() / 100.0)
+        return settings.GetMediumRiskColor();
 
       // A value at or above both thresholds returns Color.Empty, the same result as having no
       // data.
@@ -864,7 +864,7 @@ namespace ModelHelpers
         {
           // The target is looked up by its saved name. A name that is not found gives Empty and
           // drops all the read data.
-          var target = Table.GetModel().GetTargets().C( targetName );
+          var target = Table.GetModel().FindTarget( targetName );
 
           if (target != null)
           {

@@ -8,6 +8,13 @@ using ModelElements;
 using Storage;
 using ValueProviders;
 using BoundTable = Tables.BoundTable;
+using FormattedDoubleColumn = Tables.FormattedDoubleColumn;
+using DifferenceColumn = Tables.DifferenceColumn;
+using FormattedStringColumn = Tables.FormattedStringColumn;
+using StringChangeColumn = Tables.StringChangeColumn;
+using ColorChangeColumn = Tables.ColorChangeColumn;
+using DerivedDoubleColumn = Tables.DerivedDoubleColumn;
+using RiskDeltaColumn = Tables.RiskDeltaColumn;
 
 namespace ModelHelpers
 {
@@ -51,13 +58,13 @@ namespace ModelHelpers
       {
         if (_table != null)
         {
-          _table.GetTableInfo().RowCollection.ListChanged -= RowCollection_ListChanged;
+          _table.GetTableInfo().Rows.ListChanged -= RowCollection_ListChanged;
           _table.GetModel().RemovePropertyDescriptorChangedHandler(_table_PropertyDescriptorChanged);
         }
         _table = table;
         if (_table != null)
         {
-          _table.GetTableInfo().RowCollection.ListChanged += RowCollection_ListChanged;
+          _table.GetTableInfo().Rows.ListChanged += RowCollection_ListChanged;
           _table.GetModel().AddPropertyDescriptorChangedHandler(_table_PropertyDescriptorChanged);
         }
       }
@@ -99,11 +106,11 @@ namespace ModelHelpers
       switch (e.ListChangedType)
       {
       case ListChangedType.ItemAdded:
-        base.Add(_table.GetTableInfo().RowCollection[e.NewIndex]);
+        base.Add(_table.GetTableInfo().Rows[e.NewIndex]);
         break;
       case ListChangedType.ItemChanged:
         // Writes to Items directly so that no list-changed event of this list fires for each row.
-        Items[e.NewIndex] = _table.GetTableInfo().RowCollection[e.NewIndex];
+        Items[e.NewIndex] = _table.GetTableInfo().Rows[e.NewIndex];
         break;
       case ListChangedType.ItemDeleted:
         Items.RemoveAt(e.NewIndex);
@@ -126,7 +133,7 @@ namespace ModelHelpers
     {
       ClearItems();
       if (_table != null)
-        foreach (TableRow row in _table.GetTableInfo().RowCollection)
+        foreach (TableRow row in _table.GetTableInfo().Rows)
           base.Add(row);
     }
 

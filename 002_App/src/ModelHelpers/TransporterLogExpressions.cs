@@ -22,14 +22,14 @@ namespace ModelHelpers
         /// Change notifications are sent as RemoveItem, which UsageLog handles by stashing and
         /// removing column values.
         /// </summary>
-        protected override void NotifyLogExpressionChanged(TransporterLogExpression logExpression, int index) => GetContext()?.TransporterLogEvents.RemoveItem(logExpression, index);
+        protected override void NotifyLogExpressionChanged(TransporterLogExpression logExpression, int index) => GetContext()?.elementPublisherH.RemoveItem(logExpression, index);
 
-        protected override void NotifyLogExpressionInserted(TransporterLogExpression logExpression, int index, object state) => GetContext()?.TransporterLogEvents.InsertItem(logExpression, index, state);
+        protected override void NotifyLogExpressionInserted(TransporterLogExpression logExpression, int index, object state) => GetContext()?.elementPublisherH.InsertItem(logExpression, index, state);
 
         /// <summary>
         /// Returns the collected values so they can be handed back when the expression is
         /// reinserted.
         /// </summary>
-        protected override object NotifyLogExpressionRemoved(TransporterLogExpression logExpression) => GetContext()?.TransporterLogEvents.RemoveAndCollectValue(logExpression);
+        protected override object NotifyLogExpressionRemoved(TransporterLogExpression logExpression) => GetContext()?.elementPublisherH.RemoveAndCollectValue(logExpression);
     }
 }

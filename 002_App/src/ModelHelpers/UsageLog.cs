@@ -65,11 +65,11 @@ namespace ModelHelpers
             if (!noRefresh && host != null && host.GetObjectDefinition() != null)
             {
                 host.GetObjectDefinition().getResourceSettings().ListChanged += LogExpressions_ListChanged;
-                host.GetObjectDefinition().TransporterLogEvents.AddInsertedHandler(LogExpression_Inserted);
+                host.GetObjectDefinition().elementPublisherH.AddInsertedHandler(LogExpression_Inserted);
                 // The "changed" event is wired to the removal handler, matching
                 // TransporterLogExpressions, which raises RemoveItem from its changed
                 // notification.
-                host.GetObjectDefinition().TransporterLogEvents.AddChangedHandler(LogExpression_Removed);
+                host.GetObjectDefinition().elementPublisherH.AddChangedHandler(LogExpression_Removed);
             }
         }
 
@@ -92,22 +92,22 @@ namespace ModelHelpers
         {
             // Null when the license does not allow logs, so callers must handle a missing
             // expression list.
-            get { return Schedules.LicenseManager.Create(host.GetAppContext()).IsLogAllowed() ? host.GetObjectDefinition().getResourceSettings() : null; }
+            get { return Schedules.LicenseManager.Create(host.GetAppContext()).AllowsRuntimeLogExpressions() ? host.GetObjectDefinition().getResourceSettings() : null; }
         }
 
         public IDataExportBindings ExportBindings
         {
-            get { return Schedules.LicenseManager.Create(host.GetAppContext()).IsDataExportAllowed() ? host.GetObjectDefinition().GetTransporterUsageLogTable() : null; }
+            get { return Schedules.LicenseManager.Create(host.GetAppContext()).AllowsExport() ? host.GetObjectDefinition().GetEntityTable() : null; }
         }
 
         public IDataExportResult ExportForInteractive()
         {
-            return host.GetObjectDefinition().GetTransporterUsageLogTable().ExportData(TableExportReason.Interactive, null, null);
+            return host.GetObjectDefinition().GetEntityTable().ExportData(TableExportReason.Interactive, null, null);
         }
 
         public IDataExportResult ExportForPlan()
         {
-            return host.GetObjectDefinition().GetTransporterUsageLogTable().ExportData(TableExportReason.Plan, null, null);
+            return host.GetObjectDefinition().GetEntityTable().ExportData(TableExportReason.Plan, null, null);
         }
 
         #endregion IRuntimeLog Implementation
@@ -311,7 +311,7 @@ namespace ModelHelpers
                                                                         if (existing != null)
                                                                         {
                                                                             LogExpressionBase.IExpressionValue value = LogExpressionBase.CreateValue(dataFormat, number, timeValue, text);
-                                                                            record.ExpressionValues.SetValue(existing, value);
+                                                                            record.ExpressionValues.StoreResult(existing, value);
                                                                         }
                                                                     }
                                                                 },
@@ -377,7 +377,7 @@ namespace ModelHelpers
                 TransporterLogExpression expression = host.GetObjectDefinition().getResourceSettings()[e.OldIndex];
                 foreach (TransporterUsageRecord record in this)
                 {
-                    record.ExpressionValues.NotifyExpressionChanged(expression, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
+                    record.ExpressionValues.RemoveResultIfReset(expression, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
                 }
 
                 // PropertyDescriptorChanged makes bound grids refresh that expression's column.
@@ -391,7 +391,7 @@ namespace ModelHelpers
             // undone removal keeps its data.
             LogExpressionBase.ApplyStoredValues<TransporterUsageRecord>(e.GetSecondValue(), this, (record, value) =>
             {
-                record.ExpressionValues.SetValue(e.GetItem(), value);
+                record.ExpressionValues.StoreResultUntyped(e.GetItem(), value);
             });
 
             OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ExpressionPropertyDescriptor<TransporterLogExpression, TransporterUsageRecord>(e.GetItem(), host)));
@@ -404,7 +404,7 @@ namespace ModelHelpers
             e.SetSecondValue(LogExpressionBase.CollectValues<TransporterUsageRecord>(this, record =>
             {
                 LogExpressionBase.IExpressionValue value = null;
-                if (record.ExpressionValues.TryGetValue(e.GetItem(), out value))
+                if (record.ExpressionValues.TryGetResult(e.GetItem(), out value))
                 {
                     return Tuple.Create(true, value);
                 }
@@ -413,7 +413,7 @@ namespace ModelHelpers
 
             foreach (TransporterUsageRecord record in this)
             {
-                record.ExpressionValues.Remove(e.GetItem());
+                record.ExpressionValues.RemoveResult(e.GetItem());
             }
 
             OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new ExpressionPropertyDescriptor<TransporterLogExpression, TransporterUsageRecord>(e.GetItem(), host)));
@@ -434,7 +434,7 @@ namespace ModelHelpers
             }
             // The duration column goes right after EndTimeDisplay; if that is absent, FindIndex
             // gives -1 and it is inserted first.
-            var index = propertyList.FindIndex(prop => prop.Name == PropertyNames<TransporterUsageRecord>.NameOf<DateTime?>(r => r.EndTimeDisplay));
+            var index = propertyList.FindIndex(prop => prop.Name == PropertyNames<TransporterUsageRecord>.GetPropertyName<DateTime?>(r => r.EndTimeDisplay));
             propertyList.Insert(index+1, new ExpressionValueDescriptor(host));
 
             // We want to just show expressions for the current log

@@ -60,7 +60,7 @@ namespace Nodes
             transferredEvent.Description = global::Localization.ResourceStrings.EntityTransferredEventDescription();
             this.GetEvents().AddEvent(engagedEvent); this.GetEvents().AddEvent(transferringEvent); this.GetEvents().AddEvent(transferredEvent);
             // The entity object class is set once the schema has been built.
-            this.SetObjectClass(Dorvetec.ObjectClass.Entity);
+            this.DefineObjectClassElements(Dorvetec.ObjectClass.Entity);
         }
 
         /// <inheritdoc/>
@@ -211,7 +211,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             // A null result from this call means there is no current link to report, so null is
             // returned instead of calling GetTailLink.
-            if (entity.IsInitialized() is null)
+            if (entity.GetTailLink() is null)
                 return global::Expressions2.ExpressionValue.NothingValue;
             return entity.GetTailLink();
         }
@@ -219,7 +219,7 @@ namespace Nodes
         public static global::Expressions2.ExpressionValue GetTrailingLink(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            if (entity.FlushPendingTransfers() is null)
+            if (entity.GetHeadLink() is null)
                 return global::Expressions2.ExpressionValue.NothingValue;
             return entity.GetHeadLink();
         }
@@ -228,9 +228,9 @@ namespace Nodes
         [Dorvetec.Containers.ElementFunction("LastLinkUsed", ElementReferenceReturnType = typeof(LinkElement))]
         public static global::Expressions2.ExpressionValue GetLastLinkUsed(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).GetQueuedLink();
         [Dorvetec.Containers.ElementFunction("NextEntityAheadOnLink", ElementReferenceReturnType = typeof(EntityDefinition))]
-        public static global::Expressions2.ExpressionValue GetNextEntityAheadOnLink(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).FindTrailingEntity();
+        public static global::Expressions2.ExpressionValue GetNextEntityAheadOnLink(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).GetEntityAheadOnLink();
         [Dorvetec.Containers.ElementFunction("NextEntityBehindOnLink", ElementReferenceReturnType = typeof(EntityDefinition))]
-        public static global::Expressions2.ExpressionValue GetNextEntityBehindOnLink(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).IsSizeIndexAssigned();
+        public static global::Expressions2.ExpressionValue GetNextEntityBehindOnLink(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).GetEntityBehindOnLink();
         [Dorvetec.Containers.ElementFunction("CurrentStation", ElementReferenceReturnType = typeof(Definitions.StationDefinition))]
         public static global::Expressions2.ExpressionValue GetCurrentStation(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).GetStationRef();
         [Dorvetec.Containers.ElementFunction("IsParked")]
@@ -257,7 +257,7 @@ namespace Nodes
         /// sign of where it is heading.
         /// </summary>
         [Dorvetec.Containers.ElementFunction("IsTravelingInReverse")]
-        public static double IsTravelingInReverse(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).IsReversed() || ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().GetSpeed() < 0.0 || (((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().GetSpeed() == 0.0 && ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().GetAcceleration() < 0.0) ? 1 : 0;
+        public static double IsTravelingInReverse(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).IsReversed() || ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().Speed() < 0.0 || (((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().Speed() == 0.0 && ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().GetAcceleration() < 0.0) ? 1 : 0;
         [Dorvetec.Containers.ElementFunction("CurrentTransporter", ElementReferenceReturnType = typeof(TransporterDefinition))]
         public static global::Expressions2.ExpressionValue GetCurrentTransporter(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).IsReportingStatistics();
         [Dorvetec.Containers.FunctionNamespace("PlannedPath.Links", 25)]
@@ -335,7 +335,7 @@ namespace Nodes
         }
         [Dorvetec.Containers.FunctionNamespace("Sequence", 28)]
         [Dorvetec.Containers.ElementFunction("Sequence.CurrentJobStep")]
-        public static double GetCurrentJobStep(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).RunOnRunInitializedProcess() + 1;
+        public static double GetCurrentJobStep(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).GetSequenceIndex() + 1;
         [Dorvetec.Containers.ElementFunction("Sequence.NumberJobSteps")]
         public static double GetJobStepCount(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
@@ -348,7 +348,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             // This uses the same rule as steps remaining per operation: a non-positive current
             // index subtracts nothing. For example, 6 rows at index 0 gives 6.
-            return entity.tableRowReferences.CountRows(entity.tableRowReferences.PrimaryTable(), entity.tableRowReferences.ActiveRunSpace()) - (entity.RunOnRunInitializedProcess() <= 0 ? 0 : entity.RunOnRunInitializedProcess());
+            return entity.tableRowReferences.CountRows(entity.tableRowReferences.PrimaryTable(), entity.tableRowReferences.ActiveRunSpace()) - (entity.GetSequenceIndex() <= 0 ? 0 : entity.GetSequenceIndex());
         }
         [Dorvetec.Containers.ElementFunction("Sequence.ExpectedOperationTimeRemaining")]
         public static double GetExpectedOperationTimeRemaining(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).RunOnCreatedProcess().ExpectedTimeRemaining();
@@ -470,7 +470,7 @@ namespace Nodes
             // Steps remaining is the row count minus the current step index, with a non-positive
             // index counted as 0, so that before the first step is reached every row counts. For
             // example, 6 rows at index 2 leaves 4.
-            int remaining = entity.tableRowReferences.CountRows(entity.tableRowReferences.PrimaryTable(), entity.tableRowReferences.ActiveRunSpace()) - (entity.RunOnRunInitializedProcess() <= 0 ? 0 : entity.RunOnRunInitializedProcess());
+            int remaining = entity.tableRowReferences.CountRows(entity.tableRowReferences.PrimaryTable(), entity.tableRowReferences.ActiveRunSpace()) - (entity.GetSequenceIndex() <= 0 ? 0 : entity.GetSequenceIndex());
             // Slack is spread over the remaining steps, giving 15 / 4 = 3.75 in the example above.
             // Once no steps remain, the divisor becomes double.Epsilon instead of zero.
             return slack / System.Math.Max(remaining, double.Epsilon);
@@ -641,15 +641,15 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.IsInitialized().GetLeadingEntry();
+                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().G();
                 if (frontEntry != null)
                 {
                     TravelingEntity frontEntity = frontEntry.GetItem().Entity;
-                    return System.Math.Min(entity.GetTailLink().GetDisplayPath().GetSpeedLimit(), ((Textures.PopulationAgent)frontEntity).ShouldReportStatistics().GetSpeed());
+                    return System.Math.Min(entity.GetTailLink().NextEventTime(), ((Textures.PopulationAgent)frontEntity).ShouldReportStatistics().Speed());
                 }
                 // With no entity ahead, the slip speed is the link's speed limit. Otherwise it is
                 // the lower of the limit and the speed of the entity in front.
-                return entity.GetTailLink().GetDisplayPath().GetSpeedLimit();
+                return entity.GetTailLink().NextEventTime();
             }
             else
             {
@@ -660,7 +660,7 @@ namespace Nodes
         public static double FrontTrafficPresent(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link && entity.IsInitialized().GetLeadingEntry() != null)
+            if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link && entity.GetLeadingEdgeEntry().G() != null)
             {
                 return 1;
             }
@@ -672,10 +672,10 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.IsInitialized().GetLeadingEntry();
+                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().G();
                 if (frontEntry != null)
                 {
-                    return ((Textures.PopulationAgent)frontEntry.GetItem().Entity).ShouldReportStatistics().GetSpeed();
+                    return ((Textures.PopulationAgent)frontEntry.GetItem().Entity).ShouldReportStatistics().Speed();
                 }
                 else
                 {
@@ -695,7 +695,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.IsInitialized().GetLeadingEntry();
+                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().G();
                 if (frontEntry != null)
                 {
                     // A front entry with the default edge type reports a gap of 0.
@@ -706,13 +706,13 @@ namespace Nodes
                     TravelingEntity frontEntity = frontEntry.GetItem().Entity;
                     // The gap is measured from the rear of the entity ahead, which is its distance
                     // minus its length, to this entity's distance. For example, 50 - 4 - 30 = 16.
-                    return ((Textures.PopulationAgent)frontEntity).ShouldReportStatistics().GetDistance() - ((Storage.ObjectRunSpace)frontEntity).SizeLength() - ((Textures.PopulationAgent)entity).ShouldReportStatistics().GetDistance();
+                    return ((Textures.PopulationAgent)frontEntity).ShouldReportStatistics().Position() - ((Storage.ObjectRunSpace)frontEntity).SizeLength() - ((Textures.PopulationAgent)entity).ShouldReportStatistics().Position();
                 }
                 else
                 {
                     // With no entity ahead, the distance is the link length minus the distance
                     // already travelled.
-                    return ((Storage.ObjectRunSpace)entity.GetTailLink()).SizeLength() - ((Textures.PopulationAgent)entity).ShouldReportStatistics().GetDistance();
+                    return ((Storage.ObjectRunSpace)entity.GetTailLink()).SizeLength() - ((Textures.PopulationAgent)entity).ShouldReportStatistics().Position();
                 }
             }
             else
@@ -726,7 +726,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.IsInitialized().GetLeadingEntry();
+                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().G();
                 if (frontEntry != null)
                 {
                     return ((Storage.ObjectRunSpace)frontEntry.GetItem().Entity).ShouldReportStatistics();
@@ -812,7 +812,7 @@ namespace Nodes
         public static double GetActivityBatchTime(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            AllocationModel.RunTracker tracker = entity.UsesDefaultCostCenter();
+            AllocationModel.RunTracker tracker = entity.GetTravelerState();
             // An active segment of 0 means no activity is in progress, so every batch measure
             // reports 0.
             if (tracker == null || tracker.GetActiveSegment() == 0)
@@ -825,7 +825,7 @@ namespace Nodes
         public static double GetActivityBatchSize(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            AllocationModel.RunTracker tracker = entity.UsesDefaultCostCenter();
+            AllocationModel.RunTracker tracker = entity.GetTravelerState();
             if (tracker == null || tracker.GetActiveSegment() == 0)
             {
                 return 0;
@@ -836,7 +836,7 @@ namespace Nodes
         public static double GetActivityBatchNumber(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            AllocationModel.RunTracker tracker = entity.UsesDefaultCostCenter();
+            AllocationModel.RunTracker tracker = entity.GetTravelerState();
             if (tracker == null || tracker.GetActiveSegment() == 0)
             {
                 return 0;
@@ -847,7 +847,7 @@ namespace Nodes
         public static double GetActivityBatchesRequired(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            AllocationModel.RunTracker tracker = entity.UsesDefaultCostCenter();
+            AllocationModel.RunTracker tracker = entity.GetTravelerState();
             if (tracker == null || tracker.GetActiveSegment() == 0)
             {
                 return 0;
@@ -858,7 +858,7 @@ namespace Nodes
         public static double GetOperationQuantity(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            AllocationModel.RunTracker tracker = entity.UsesDefaultCostCenter();
+            AllocationModel.RunTracker tracker = entity.GetTravelerState();
             if (tracker == null)
             {
                 return 0;
@@ -873,7 +873,7 @@ namespace Nodes
         public static global::Expressions2.ExpressionValue GetCurrentOperation(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            AllocationModel.RunTracker tracker = entity.UsesDefaultCostCenter();
+            AllocationModel.RunTracker tracker = entity.GetTravelerState();
             if (tracker != null)
             {
                 return tracker.GetRunContext();
@@ -884,7 +884,7 @@ namespace Nodes
         public static global::Expressions2.ExpressionValue GetCurrentActivity(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            AllocationModel.RunTracker tracker = entity.UsesDefaultCostCenter();
+            AllocationModel.RunTracker tracker = entity.GetTravelerState();
             if (tracker != null)
             {
                 // The active segment is one-based, so it is shifted by one to index the zero-based

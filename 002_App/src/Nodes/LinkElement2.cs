@@ -800,7 +800,7 @@ namespace Nodes
             if (entity.FacilityRef == null && IsRoot().ReadIntegerValue() == 3 || direction == (Dorvetec.DorvetecEnums.TrafficDirection)3) {
                 return false;
             }
-            if (entity.MovementState().j() == 0d && entity.HasPrimaryInlet() && !entity.HasPendingInput()) {
+            if (((PopulationAgent)entity).ShouldReportStatistics().Speed() == 0d && entity.HasPrimaryInlet() && !entity.HasPendingInput()) {
                 return false;
             }
 
@@ -979,11 +979,11 @@ namespace Nodes
 
         private void RemoveFromFlowQueue(TravelingEntity entity)
         {
-            TravelingEntity entityBeforeEntityRemoved = entity.IsInitialized().g()?.E().Entity();
-            QueueObjects().Remove(entity.IsInitialized());
+            TravelingEntity entityBeforeEntityRemoved = entity.GetLeadingEdgeEntry().g()?.E().Entity;
+            QueueObjects().Remove(entity.GetLeadingEdgeEntry());
 
-            if ((object)headEntry == (object)entity.IsInitialized()) {
-                headEntry = entity.IsInitialized().G();
+            if ((object)headEntry == (object)entity.GetLeadingEdgeEntry()) {
+                headEntry = entity.GetLeadingEdgeEntry().G();
             }
 
             if (entityBeforeEntityRemoved != null && (object)entityBeforeEntityRemoved != (object)entity) {
@@ -1023,7 +1023,7 @@ namespace Nodes
 
             // The entity is inserted into the flow queue before the flow totals and the direction
             // are updated, because both read the queue.
-            QueueObjects().Insert(entity.IsInitialized(), this.GetModelContext().CurrentHours());
+            QueueObjects().Insert(entity.GetLeadingEdgeEntry(), this.GetModelContext().CurrentHours());
 
             entity.SetEntering(false);
             entity.SetRefreshesCostCenter(false);
@@ -1032,7 +1032,7 @@ namespace Nodes
             if ((object)entity.CurrentNode == (object)StartNode()) {
                 entity.linkIndex = 0;
                 if (routeLink.segmentCount > 0) {
-                    ((PopulationAgent)entity).ShouldReportStatistics().a(routeLink.unitDirections[0]);
+                    ((PopulationAgent)entity).ShouldReportStatistics().SetPoint(routeLink.unitDirections[0]);
                 }
                 if (entity.DestinationNode == null || entity.HasDestinationFlag()) {
                     entity.DestinationNode = EndNode();
@@ -1045,7 +1045,7 @@ namespace Nodes
                     // Entering from the end node means moving against the stored segment
                     // direction, so the unit vector is negated.
                     Direction3D reversed = new Direction3D(-direction.X, -direction.Y, -direction.Z);
-                    ((PopulationAgent)entity).ShouldReportStatistics().a(reversed);
+                    ((PopulationAgent)entity).ShouldReportStatistics().SetPoint(reversed);
                 }
                 if (entity.DestinationNode == null || entity.HasDestinationFlag()) {
                     entity.DestinationNode = StartNode();
@@ -1070,7 +1070,7 @@ namespace Nodes
             if (entity.AllLeadingEdgesIdle()) {
                 // The distance is the full link length, and the rate is the negated speed, because
                 // the release distance counts down to zero.
-                this.ScheduleMovement(base.SizeLength(), -((PopulationAgent)entity).ShouldReportStatistics().j(), entity.IsInitialized());
+                this.ScheduleMovement(base.SizeLength(), -((PopulationAgent)entity).ShouldReportStatistics().Speed(), entity.GetLeadingEdgeEntry());
             }
 
             entity.GetTailLink().ScheduleNextExit();
@@ -1081,7 +1081,7 @@ namespace Nodes
             entity.DetectCollisions();
             entity.NotifyNeighbors();
 
-            if (wasSuspended && ((PopulationAgent)entity).ShouldReportStatistics().j() == 0d) {
+            if (wasSuspended && ((PopulationAgent)entity).ShouldReportStatistics().Speed() == 0d) {
                 entity.SetRateLink(previousLink);
             }
 
@@ -1178,10 +1178,10 @@ namespace Nodes
 
             if ((object)entity.GetTailLink() == (object)this) {
                 if (entity.linksOnSegment.Count == 1) {
-                    ((PopulationAgent)entity).ShouldReportStatistics().c(((ObjectRunSpace)entity).SizeLength());
+                    ((PopulationAgent)entity).ShouldReportStatistics().SetPosition(((ObjectRunSpace)entity).SizeLength());
                 }
                 else {
-                    ((PopulationAgent)entity).ShouldReportStatistics().c(((ObjectRunSpace)entity).SizeLength() - entity.GetLinkLengthSum());
+                    ((PopulationAgent)entity).ShouldReportStatistics().SetPosition(((ObjectRunSpace)entity).SizeLength() - entity.GetLinkLengthSum());
                 }
 
                 int lastSegmentIndex = routeLink.segmentCount - 1;
@@ -1190,23 +1190,23 @@ namespace Nodes
                     entity.linkIndex = 0;
 
                     double sectionLength = SegmentLengths()[0];
-                    double remainingDistance = ((PopulationAgent)entity).ShouldReportStatistics().i();
+                    double remainingDistance = ((PopulationAgent)entity).ShouldReportStatistics().Position();
                     // Walks forward through the segments until the entity's distance falls inside
                     // one. SegmentLengths holds cumulative ends. For example, ends {4, 10} and a
                     // distance of 6 give index 1 and a remaining distance of 6 - 4 = 2 from vertex
                     // 0.
-                    while (entity.linkIndex < lastSegmentIndex && ((PopulationAgent)entity).ShouldReportStatistics().i() > SegmentLengths()[entity.linkIndex]) {
+                    while (entity.linkIndex < lastSegmentIndex && ((PopulationAgent)entity).ShouldReportStatistics().Position() > SegmentLengths()[entity.linkIndex]) {
                         remainingDistance -= sectionLength;
                         entity.linkIndex++;
                         sectionLength = SegmentLengths()[entity.linkIndex] - SegmentLengths()[entity.linkIndex - 1];
                     }
-                    ((PopulationAgent)entity).ShouldReportStatistics().a(routeLink.unitDirections[entity.linkIndex]);
+                    ((PopulationAgent)entity).ShouldReportStatistics().SetPoint(routeLink.unitDirections[entity.linkIndex]);
 
                     if (entity.linkIndex == 0) {
-                        coordinate = StartNode().Location + ((PopulationAgent)entity).ShouldReportStatistics().m() * remainingDistance;
+                        coordinate = StartNode().Location + ((PopulationAgent)entity).ShouldReportStatistics().RateVector() * remainingDistance;
                     }
                     else {
-                        coordinate = routeLink.vertices[entity.linkIndex - 1] + ((PopulationAgent)entity).ShouldReportStatistics().m() * remainingDistance;
+                        coordinate = routeLink.vertices[entity.linkIndex - 1] + ((PopulationAgent)entity).ShouldReportStatistics().RateVector() * remainingDistance;
                     }
 
                     if (entity.DestinationNode == null || entity.HasDestinationFlag()) {
@@ -1217,24 +1217,24 @@ namespace Nodes
                     entity.linkIndex = lastSegmentIndex;
 
                     double sectionLength = entity.linkIndex == 0 ? SegmentLengths()[0] : SegmentLengths()[entity.linkIndex] - SegmentLengths()[entity.linkIndex - 1];
-                    double remainingDistance = ((PopulationAgent)entity).ShouldReportStatistics().i();
+                    double remainingDistance = ((PopulationAgent)entity).ShouldReportStatistics().Position();
                     // This is the mirror of the forward walk, measured from the end node. A
                     // distance is past segment i when it exceeds the length minus the cumulative
                     // end of segment i - 1.
                     while (entity.linkIndex > 0
-                           && ((PopulationAgent)entity).ShouldReportStatistics().i() > base.SizeLength() - SegmentLengths()[entity.linkIndex - 1]) {
+                           && ((PopulationAgent)entity).ShouldReportStatistics().Position() > base.SizeLength() - SegmentLengths()[entity.linkIndex - 1]) {
                         remainingDistance -= sectionLength;
                         entity.linkIndex--;
                         sectionLength = entity.linkIndex == 0 ? SegmentLengths()[0] : SegmentLengths()[entity.linkIndex] - SegmentLengths()[entity.linkIndex - 1];
                     }
                     Direction3D unitVector = routeLink.unitDirections[entity.linkIndex];
-                    ((PopulationAgent)entity).ShouldReportStatistics().a(-unitVector);
+                    ((PopulationAgent)entity).ShouldReportStatistics().SetPoint(-unitVector);
 
                     if (entity.linkIndex == lastSegmentIndex) {
-                        coordinate = EndNode().Location + ((PopulationAgent)entity).ShouldReportStatistics().m() * remainingDistance;
+                        coordinate = EndNode().Location + ((PopulationAgent)entity).ShouldReportStatistics().RateVector() * remainingDistance;
                     }
                     else {
-                        coordinate = routeLink.vertices[entity.linkIndex] + ((PopulationAgent)entity).ShouldReportStatistics().m() * remainingDistance;
+                        coordinate = routeLink.vertices[entity.linkIndex] + ((PopulationAgent)entity).ShouldReportStatistics().RateVector() * remainingDistance;
                     }
 
                     if (entity.DestinationNode == null || entity.HasDestinationFlag()) {
@@ -1249,7 +1249,7 @@ namespace Nodes
                     entity.IsLogResourceUsage(),
                     false);
 
-                this.ScheduleMovement(base.SizeLength() - ((PopulationAgent)entity).ShouldReportStatistics().i(), -((PopulationAgent)entity).ShouldReportStatistics().j(), entity.IsInitialized());
+                this.ScheduleMovement(base.SizeLength() - ((PopulationAgent)entity).ShouldReportStatistics().Position(), -((PopulationAgent)entity).ShouldReportStatistics().Speed(), entity.GetLeadingEdgeEntry());
 
                 entity.DetectCollisions();
 
@@ -1334,7 +1334,7 @@ namespace Nodes
             TravelerEdgeNode edge = (payload as QueueEntry<TravelerEdgeNode>).E();
             // A leading edge moving at infinite speed gets comparison value 2 rather than 3. This
             // orders it ahead of finite edges that cross at the same time.
-            if ((int)edge.EdgeType == 0 && double.IsInfinity(((PopulationAgent)edge.Entity).ShouldReportStatistics().j())) {
+            if ((int)edge.EdgeType == 0 && double.IsInfinity(((PopulationAgent)edge.Entity).ShouldReportStatistics().Speed())) {
                 return 2;
             }
             return 3;
@@ -1357,7 +1357,7 @@ namespace Nodes
             if (edge.Entity.HasVolumeSource()
                 && (object)edge.Entity.GetTailLink() == (object)this
                 && edge.Entity.GetProfileDuration() > this.GetModelContext().CurrentHours()) {
-                edge.Entity.MovementState().A(0d);
+                ((PopulationAgent)edge.Entity).ShouldReportStatistics().SetSpeed(0d);
             }
             if (edge.Entity.HasVolumeSource()
                 && (object)edge.Entity.GetTailLink() == (object)this
@@ -1367,11 +1367,11 @@ namespace Nodes
             TravelingEntity trailingEntity = null;
             // The next entity behind is read before this entity's trailing edge is removed,
             // because the removal unlinks it.
-            if (edge.Entity.FlushPendingTransfers().g() != null) {
-                trailingEntity = edge.Entity.FlushPendingTransfers().g().E().Entity();
+            if (edge.Entity.GetTrailingEdgeEntry().g() != null) {
+                trailingEntity = edge.Entity.GetTrailingEdgeEntry().g().E().Entity;
             }
 
-            QueueObjects().Remove(edge.Entity.FlushPendingTransfers());
+            QueueObjects().Remove(edge.Entity.GetTrailingEdgeEntry());
 
             if (trailingEntity != null
                 && (object)trailingEntity.GetTailLink() == (object)edge.Entity.GetHeadLink()) {
@@ -1426,7 +1426,7 @@ namespace Nodes
 
             entity.SetEntering(true);
 
-            double travelSpeed = ((PopulationAgent)entity).ShouldReportStatistics().j();
+            double travelSpeed = ((PopulationAgent)entity).ShouldReportStatistics().Speed();
             entity.SetSizeHeight(travelSpeed);
 
             entity.MoveToLocationChecked(ParentRunSpace,
@@ -1549,7 +1549,7 @@ namespace Nodes
 
             // Collisions are rechecked only when the speed changed while the entity was at the end
             // of the link.
-            if (((PopulationAgent)entity).ShouldReportStatistics().j() != travelSpeed) {
+            if (((PopulationAgent)entity).ShouldReportStatistics().Speed() != travelSpeed) {
                 entity.DetectCollisions();
                 entity.NotifyNeighbors();
             }
@@ -1570,7 +1570,7 @@ namespace Nodes
                     entry = entry.g();
                 }
                 else {
-                    this.ScheduleMovement(edge.Entity.GetEdgeDistance(edge.EdgeType), -((PopulationAgent)edge.Entity).ShouldReportStatistics().j(), entry);
+                    this.ScheduleMovement(edge.Entity.GetEdgeDistance(edge.EdgeType), -((PopulationAgent)edge.Entity).ShouldReportStatistics().Speed(), entry);
                     // Only one crossing is pending at a time. The next scan starts after the
                     // scheduled entry.
                     headEntry = entry.G();
@@ -1592,27 +1592,27 @@ namespace Nodes
             TravelerEdgeNode trailingEdge = null;
             if ((object)entity.GetTailLink() == (object)this
                 && entity.linksOnSegment.Count == 1) {
-                QueueEntry<TravelerEdgeNode> next = entity.IsInitialized().g();
+                QueueEntry<TravelerEdgeNode> next = entity.GetLeadingEdgeEntry().g();
                 if (next != null) {
                     leadingEdge = next.E();
                 }
 
-                if ((object)headEntry == (object)entity.IsInitialized()) {
+                if ((object)headEntry == (object)entity.GetLeadingEdgeEntry()) {
                     headEntry = null;
                 }
 
-                QueueObjects().Remove(entity.IsInitialized());
+                QueueObjects().Remove(entity.GetLeadingEdgeEntry());
                 entity.UpdateLogResourceUsage();
             }
 
             if ((object)entity.GetHeadLink() == (object)this
-                && entity.FlushPendingTransfers() != null) {
-                QueueEntry<TravelerEdgeNode> next = entity.FlushPendingTransfers().g();
+                && entity.GetTrailingEdgeEntry() != null) {
+                QueueEntry<TravelerEdgeNode> next = entity.GetTrailingEdgeEntry().g();
                 if (next != null) {
                     trailingEdge = next.E();
                 }
 
-                QueueObjects().Remove(entity.FlushPendingTransfers());
+                QueueObjects().Remove(entity.GetTrailingEdgeEntry());
                 entity.GetObjectLevel();
             }
 
@@ -1762,7 +1762,7 @@ namespace Nodes
 
             if (!CanMove())
             {
-                GetDisplayPath().B(0d);
+                GetDisplayPath().StartValue = 0d;
                 if (((ElementRunSpace)this).GetRunContext().TraceFlag)
                 {
                     ((ElementRunSpace)this).GetRunContext().traceMethod(
@@ -1773,7 +1773,7 @@ namespace Nodes
             }
             else if (speedLimit < GetDisplayPath().StartValue)
             {
-                GetDisplayPath().B(speedLimit);
+                GetDisplayPath().StartValue = speedLimit;
                 if (((ElementRunSpace)this).GetRunContext().TraceFlag)
                 {
                     ((ElementRunSpace)this).GetRunContext().traceMethod(
@@ -1828,7 +1828,7 @@ namespace Nodes
                             }
                             if (edge.Entity.IsSuspended() && (object)edge.Entity.GetTailLink() == (object)this)
                             {
-                                ((PopulationAgent)edge.Entity).ShouldReportStatistics().a(distance);
+                                ((PopulationAgent)edge.Entity).ShouldReportStatistics().Advance(((PopulationAgent)edge.Entity).ShouldReportStatistics().Position() + distance);
                                 if (distance != 0d)
                                 {
                                     edge.Entity.DetectCollisions();
@@ -1915,7 +1915,7 @@ namespace Nodes
             if (!cellsAligned) {
                 cellsAligned = true;
                 if ((Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)routeLink.GetRefH().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)1) {
-                    GetDisplayPath().A(((PopulationAgent)entity).ShouldReportStatistics().i());
+                    GetDisplayPath().Value = ((PopulationAgent)entity).ShouldReportStatistics().Position();
                 }
             }
         }
@@ -1925,7 +1925,7 @@ namespace Nodes
             using (((ElementRunSpace)this).GetRunContext().ExpressionObserverAccessor()?.BeginScope("Reset Movement State"))
             using (((ElementRunSpace)this).GetRunContext().ExpressionObserverAccessor()?.BeginScope(string.Concat("Reset Movement State (", HierarchicalName, ")"), ElementDefinition))
             {
-                GetDisplayPath().A(0d);
+                GetDisplayPath().Value = 0d;
             }
         }
 

@@ -259,7 +259,7 @@ namespace Nodes
 			#endregion
 
 			// The object class is set after all properties and states are defined.
-			SetObjectClass(Dorvetec.ObjectClass.Node);
+			DefineObjectClassElements(Dorvetec.ObjectClass.Node);
 		}
 
 		protected NodeObject(string name, ModelSession session, Guid id, ServiceContainer context = null) : base(name, session, id, context)

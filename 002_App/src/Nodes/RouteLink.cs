@@ -936,27 +936,27 @@ namespace Nodes
                         // length.
                         if (entity.IsEntering())
                         {
-                            entity.ShouldReportStatistics().A(link.SizeLength());
+                            entity.ShouldReportStatistics().SetPosition(link.SizeLength());
                             entity.linkIndex = exitIndex;
-                            entity.ShouldReportStatistics().a(exitHeading);
-                            entity.ShouldReportStatistics().a(exitNode.Location);
+                            entity.ShouldReportStatistics().SetPoint(exitHeading);
+                            entity.ShouldReportStatistics().SetBoundary(exitNode.Location);
                         }
                         else
                         {
                             // Fraction of the link covered up to the leading edge of this traveler
-                            double fraction = entity.ShouldReportStatistics().i() / link.SizeLength();
+                            double fraction = entity.ShouldReportStatistics().Position() / link.SizeLength();
                             // A traveler whose covered distance now reaches or passes the new
                             // length is placed at the exit and given an immediate movement event,
                             // so that it leaves instead of waiting beyond the end.
                             if (fraction >= 1.0)
                             {
-                                entity.ShouldReportStatistics().A(link.SizeLength());
+                                entity.ShouldReportStatistics().SetPosition(link.SizeLength());
                                 entity.linkIndex = exitIndex;
-                                entity.ShouldReportStatistics().a(exitHeading);
-                                entity.ShouldReportStatistics().a(exitNode.Location);
+                                entity.ShouldReportStatistics().SetPoint(exitHeading);
+                                entity.ShouldReportStatistics().SetBoundary(exitNode.Location);
 
                                 CalendarEvent movementEvent = entity.GetRunContext().Z().A();
-                                movementEvent.SetPayload(entity.IsInitialized());
+                                movementEvent.SetPayload(entity.GetLeadingEdgeEntry());
                                 link.HandleMovementEvent(movementEvent);
                                 entity.GetRunContext().Z().A(movementEvent);
                             }
@@ -1057,11 +1057,11 @@ namespace Nodes
                                 Direction3D heading = to - from;
                                 heading = heading.Normalized();
                                 entity.linkIndex = segment;
-                                entity.ShouldReportStatistics().A(heading);
-                                entity.ShouldReportStatistics().A(location);
+                                entity.ShouldReportStatistics().SetPoint(heading);
+                                entity.ShouldReportStatistics().SetBoundary(location);
                                 if (entity.AllLeadingEdgesIdle())
                                 {
-                                    link.GetQualifiedName().a(link.SizeLength() - entity.ShouldReportStatistics().i(), -entity.ShouldReportStatistics().j());
+                                    link.GetQualifiedName().a(link.SizeLength() - entity.ShouldReportStatistics().Position(), -entity.ShouldReportStatistics().Speed());
                                 }
                             }
                         }

@@ -502,7 +502,7 @@ internal class TransferNode : FixedObjectRunSpace
 			this.SetSealedRoutingInCount(count - 1);
 			// The flag is cleared on exit so the entity does not keep counting as sealed
 			// elsewhere.
-			entity.SetSealed(bError: false);
+			entity.SetSealed(false);
 		}
 		IsLogResourceUsage()?.RefreshValue();
 		flowChanged?.Invoke(this, new PathEventArgs(this, entity, isAdd: false));

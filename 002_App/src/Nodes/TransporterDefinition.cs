@@ -70,7 +70,7 @@ namespace Nodes
             GetRootPropertyGroup().Add(transportCostPerRider);
             GetRootPropertyGroup().Add(transportCostRate);
 
-            SetObjectClass(ObjectClass.Transporter);
+            DefineObjectClassElements(ObjectClass.Transporter);
         }
 
         /// <summary>

@@ -242,7 +242,7 @@ namespace Nodes
 			if (entity.HasLocation())
 			{
 				// The pooled context is disposed when the search ends, including on early return.
-				using (Tables.PooledRunSpace context = ((LogExpressions.ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(transporter, (LogExpressions.ElementRunSpace)transporter.CurrentParentObjectRunSpace, ParentRunSpace, (Descriptors.RunSpaceTableCache)null))
+				using (DataTable2.PooledRunSpace context = ((LogExpressions.ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(transporter, (LogExpressions.ElementRunSpace)transporter.CurrentParentObjectRunSpace, ParentRunSpace, (Descriptors.RunSpaceTableCache)null))
 				{
 					PropertyGrid.ListReference2 location = entity.GetLocation();
 					PropertyGrid.ListReference2.ColumnValueEnumerator enumerator1 = location.EnumerateColumnInfos(context, entity.GetLocation().GetValue()).A();

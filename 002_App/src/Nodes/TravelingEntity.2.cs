@@ -30,5 +30,53 @@ namespace Nodes
 		{
 			travelerState = value;
 		}
+
+		/// <summary>
+		/// Whether the destination node is cleared once the entity enters any other node (a Set
+		/// Node step's auto-clear option); EnterNode applies it.
+		/// </summary>
+		public void SetLocked(bool value)
+		{
+			clearDestinationAtOtherNode = value;
+		}
+
+		public bool IsLocked()
+		{
+			return clearDestinationAtOtherNode;
+		}
+
+		private bool clearDestinationAtOtherNode;
+
+		/// <summary>
+		/// The zero-based row of the entity's sequence table it was last routed to; -1 before
+		/// the first.
+		/// </summary>
+		private int sequenceIndex = -1;
+
+		public int GetSequenceIndex()
+		{
+			return sequenceIndex;
+		}
+
+		/// <summary>Routing by sequence moves the entity on to the given row.</summary>
+		public void SetSequenceIndex(int value)
+		{
+			sequenceIndex = value;
+		}
+
+		/// <summary>
+		/// The entity crosses the link straight to the node (an ending link, or a transfer along
+		/// a link): it leaves the node it is at, the link becomes the last link it used, and it is
+		/// placed at the node. Entering the node is left to the node.
+		/// </summary>
+		public void AdvanceToNode(LinkElement2 link, TransferNode node)
+		{
+			if (CurrentNode != null)
+			{
+				LeaveNode(CurrentNode);
+			}
+			SetQueuedLink(link);
+			((Textures.PopulationAgent)this).ShouldReportStatistics().SetBoundary(node.Location);
+		}
 	}
 }

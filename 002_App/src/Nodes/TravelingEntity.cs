@@ -187,10 +187,16 @@ namespace Nodes
 
 		/// <summary>
 		/// The entity is now at the node; entering the destination node runs the arrived handlers.
+		/// With auto-clear set, entering any other node clears the destination first.
 		/// </summary>
 		public void EnterNode(TransferNode node)
 		{
 			CurrentNode = node;
+			if (clearDestinationAtOtherNode && node != null && DestinationNode != null && (object)node != (object)DestinationNode)
+			{
+				DestinationNode = null;
+				clearDestinationAtOtherNode = false;
+			}
 			if (node != null && !pendingNodes.Contains(node))
 			{
 				pendingNodes.Add(node);

@@ -22,7 +22,7 @@ namespace PeriodicStatistics
         public static void ReportComparison(ObjectRunSpace objectRunSpace, ExecutionContext runSpaceContext, FloatingPointComparisonOperatorType type, double value1, double value2, bool result, Operation operation, IErrorReporter errorReporter)
         {
             var definition = (ObjectDefinition)objectRunSpace.ElementDefinition.Definition;
-            ((ElementRunSpace)objectRunSpace).GetRunContext().runtimeWarningHandler(objectRunSpace, new RuntimeWarning("FloatingPointComparisonWarning"), runSpaceContext as TokenRunSpace2, GetWarningCategory(), BuildWarningMessage(type, value1, value2, result, definition.GetRelativeTolerance(), definition.GetAbsoluteTolerance(), operation, errorReporter), string.Empty);
+            ((ElementRunSpace)objectRunSpace).GetRunContext().runtimeWarningHandler(objectRunSpace, new RuntimeWarning("FloatingPointComparisonWarning"), runSpaceContext as TokenRunSpace2, GetWarningCategory(), BuildWarningMessage(type, value1, value2, result, definition.GetPivotX(), definition.GetPivotY(), operation, errorReporter), string.Empty);
         }
 
         public static string GetWarningCategory()

@@ -164,7 +164,7 @@ namespace PeriodicStatistics
 				throw new ArgumentNullException(nameof(columnName));
 			// Column names match expressions ignoring case; an unknown name returns null rather
 			// than throwing.
-			MaterialUsageLogExpression expression = log.GetContext().GetObjectDefinition().CJ().Find(e => string.Compare(e.GetExpressionName(), columnName, true) == 0);
+			MaterialUsageLogExpression expression = log.GetContext().GetObjectDefinition().getViewSettings().Find(e => string.Compare(e.GetExpressionName(), columnName, true) == 0);
 			return expression == null ? null : expressionValues.GetResultValue(expression, null, true);
 		}
 
@@ -212,9 +212,9 @@ namespace PeriodicStatistics
 
 			if (!skipSubscriptions && this.session != null && this.session.GetObjectDefinition() != null)
 			{
-				this.session.GetObjectDefinition().CJ().ListChanged += OnLogExpressionsListChanged;
-				this.session.GetObjectDefinition().dnu.AddInsertedHandler(OnLogExpressionInserted);
-				this.session.GetObjectDefinition().dnu.AddChangedHandler(OnLogExpressionRemoved);
+				this.session.GetObjectDefinition().getViewSettings().ListChanged += OnLogExpressionsListChanged;
+				this.session.GetObjectDefinition().elementPublisherI.AddInsertedHandler(OnLogExpressionInserted);
+				this.session.GetObjectDefinition().elementPublisherI.AddChangedHandler(OnLogExpressionRemoved);
 			}
 		}
 
@@ -224,7 +224,7 @@ namespace PeriodicStatistics
 		{
 			if (e.ListChangedType == ListChangedType.ItemChanged)
 			{
-				MaterialUsageLogExpression expression = session.GetObjectDefinition().CJ()[e.OldIndex];
+				MaterialUsageLogExpression expression = session.GetObjectDefinition().getViewSettings()[e.OldIndex];
 				foreach (MaterialUsageRecord record in this)
 					record.ExpressionValues.RemoveResultIfReset(expression, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
 				OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorChanged, new ExpressionPropertyDescriptor<MaterialUsageLogExpression, MaterialUsageRecord>(expression, session)));
@@ -326,7 +326,7 @@ namespace PeriodicStatistics
 			foreach (PropertyDescriptor property in itemProperties)
 				properties.Add(property);
 			if (session != null)
-				foreach (MaterialUsageLogExpression expression in session.GetObjectDefinition().CJ())
+				foreach (MaterialUsageLogExpression expression in session.GetObjectDefinition().getViewSettings())
 					properties.Add(new ExpressionPropertyDescriptor<MaterialUsageLogExpression, MaterialUsageRecord>(expression, session));
 			return new(properties.ToArray());
 		}
@@ -338,10 +338,10 @@ namespace PeriodicStatistics
 		/// <summary>
 		/// Unlike the inventory review log, no license check is made here.
 		/// </summary>
-		public ILogExpressions RuntimeLogExpressions => session.GetObjectDefinition().CJ();
+		public ILogExpressions RuntimeLogExpressions => session.GetObjectDefinition().getViewSettings();
 
-		public IDataExportBindings ExportBindings => !LicenseManager.Create(session.GetAppContext()).AllowsExport() ? null : session.GetObjectDefinition().CS();
-		public IDataExportResult ExportForInteractive() => session.GetObjectDefinition().CS().A(TableExportReason.Interactive, null, null);
-		public IDataExportResult ExportForPlan() => session.GetObjectDefinition().CS().A(TableExportReason.Plan, null, null);
+		public IDataExportBindings ExportBindings => !LicenseManager.Create(session.GetAppContext()).AllowsExport() ? null : session.GetObjectDefinition().GetRouteTable();
+		public IDataExportResult ExportForInteractive() => session.GetObjectDefinition().GetRouteTable().Export(TableExportReason.Interactive, null, null);
+		public IDataExportResult ExportForPlan() => session.GetObjectDefinition().GetRouteTable().Export(TableExportReason.Plan, null, null);
 	}
 }

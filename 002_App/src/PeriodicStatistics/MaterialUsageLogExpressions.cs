@@ -29,12 +29,12 @@ namespace PeriodicStatistics
 
 		protected override void NotifyLogExpressionChanged(MaterialUsageLogExpression expression, int index)
 		{
-			GetContext()?.dnu.RemoveItem(expression, index);
+			GetContext()?.elementPublisherI.RemoveItem(expression, index);
 		}
 
 		protected override void NotifyLogExpressionInserted(MaterialUsageLogExpression expression, int index, object state)
 		{
-			GetContext()?.dnu.InsertItem(expression, index, state);
+			GetContext()?.elementPublisherI.InsertItem(expression, index, state);
 		}
 
 		/// <summary>
@@ -42,7 +42,7 @@ namespace PeriodicStatistics
 		/// </summary>
 		protected override object NotifyLogExpressionRemoved(MaterialUsageLogExpression expression)
 		{
-			return GetContext()?.dnu.RemoveAndCollectValue(expression);
+			return GetContext()?.elementPublisherI.RemoveAndCollectValue(expression);
 		}
 	}
 }

@@ -305,8 +305,8 @@ namespace PeriodicStatistics
 			if (!detached && session!=null && session.GetObjectDefinition() != null)
 			{
 				session.GetObjectDefinition().GetLinkCollection().ListChanged += OnLogExpressionsListChanged;
-				session.GetObjectDefinition().PeriodicLogExpressionEvents.AddInsertedHandler(OnLogExpressionInserted);
-				session.GetObjectDefinition().PeriodicLogExpressionEvents.AddChangedHandler(OnLogExpressionDeleted);
+				session.GetObjectDefinition().elementPublisherM.AddInsertedHandler(OnLogExpressionInserted);
+				session.GetObjectDefinition().elementPublisherM.AddChangedHandler(OnLogExpressionDeleted);
 			}
 		}
 
@@ -409,7 +409,7 @@ namespace PeriodicStatistics
 				// callers get null.
 				if (global::Schedules.LicenseManager.Create(session.GetAppContext()).AllowsExport())
 				{
-					return session.GetObjectDefinition().GetPeriodicLogExportBindings();
+					return session.GetObjectDefinition().GetLogTable();
 				}
 				return null;
 			}
@@ -417,12 +417,12 @@ namespace PeriodicStatistics
 
 		public GalteZa.IDataExportResult ExportForInteractive()
 		{
-			return session.GetObjectDefinition().GetPeriodicLogExportBindings().CreateExport(TableExportReason.Interactive, null, null);
+			return session.GetObjectDefinition().GetLogTable().ExportData(TableExportReason.Interactive, null, null);
 		}
 
 		public GalteZa.IDataExportResult ExportForPlan()
 		{
-			return session.GetObjectDefinition().GetPeriodicLogExportBindings().CreateExport(TableExportReason.Plan, null, null);
+			return session.GetObjectDefinition().GetLogTable().ExportData(TableExportReason.Plan, null, null);
 		}
 
 		public GalteZa.ILogExpressions RuntimeLogExpressions => session.GetObjectDefinition().GetLinkCollection();
@@ -815,14 +815,14 @@ namespace PeriodicStatistics
 		protected override void NotifyLogExpressionInserted(LogExpressions.PeriodicOutputStatisticLogExpression expression, int index, object value)
 		{
 			// With no context, changes are not broadcast, so logs do not hear about them.
-			this.GetContext()?.PeriodicLogExpressionEvents.InsertItem(expression, index, value);
+			this.GetContext()?.elementPublisherM.InsertItem(expression, index, value);
 		}
 
-		protected override object NotifyLogExpressionRemoved(LogExpressions.PeriodicOutputStatisticLogExpression expression) => this.GetContext()?.PeriodicLogExpressionEvents.RemoveAndCollectValue(expression);
+		protected override object NotifyLogExpressionRemoved(LogExpressions.PeriodicOutputStatisticLogExpression expression) => this.GetContext()?.elementPublisherM.RemoveAndCollectValue(expression);
 
 		protected override void NotifyLogExpressionChanged(LogExpressions.PeriodicOutputStatisticLogExpression expression, int index)
 		{
-			this.GetContext()?.PeriodicLogExpressionEvents.RemoveItem(expression, index);
+			this.GetContext()?.elementPublisherM.RemoveItem(expression, index);
 		}
 
 		protected override string LogExpressionsXmlElement => "PeriodicOutputStatisticLogExpressions";

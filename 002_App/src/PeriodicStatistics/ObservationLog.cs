@@ -30,10 +30,10 @@ internal class ObservationLog : System.ComponentModel.BindingList<ObservationRec
 			}
 			if ((!(skipExpressionTracking || ((this.session == null) || (this.session.GetObjectDefinition() == null))))) {
 				this.session.GetObjectDefinition().GetResourceCollection().ListChanged += new System.ComponentModel.ListChangedEventHandler(OnExpressionsListChanged);
-				this.session.GetObjectDefinition().StateObservationExpressionEvents.AddInsertedHandler(new System.EventHandler<PropertyGrid.LogExpressionEventSource<LogExpressions.StateObservationExpression>.ItemEventArgs>(OnExpressionInserted));
+				this.session.GetObjectDefinition().elementPublisherK.AddInsertedHandler(new System.EventHandler<PropertyGrid.LogExpressionEventSource<LogExpressions.StateObservationExpression>.ItemEventArgs>(OnExpressionInserted));
 				// The definitions' changed event carries removals, so it is wired to
 				// OnExpressionRemoved.
-				this.session.GetObjectDefinition().StateObservationExpressionEvents.AddChangedHandler(new System.EventHandler<PropertyGrid.LogExpressionEventSource<LogExpressions.StateObservationExpression>.ItemEventArgs>(OnExpressionRemoved));
+				this.session.GetObjectDefinition().elementPublisherK.AddChangedHandler(new System.EventHandler<PropertyGrid.LogExpressionEventSource<LogExpressions.StateObservationExpression>.ItemEventArgs>(OnExpressionRemoved));
 			}
 		}
 		
@@ -205,18 +205,18 @@ internal class ObservationLog : System.ComponentModel.BindingList<ObservationRec
 				// Export bindings are offered only when the license allows data export; otherwise
 				// this returns null.
 				if (global::Schedules.LicenseManager.Create(session.GetAppContext()).AllowsExport()) {
-					return session.GetObjectDefinition().GetStateObservationExportBindings();
+					return session.GetObjectDefinition().GetFlagTable();
 				}
 				return null;
 			}
 		}
 		
 		public IDataExportResult ExportForInteractive() {
-			return session.GetObjectDefinition().GetStateObservationExportBindings().Export(GalteZa.Extensions.TableExportReason.Interactive, null, null);
+			return session.GetObjectDefinition().GetFlagTable().Export(GalteZa.Extensions.TableExportReason.Interactive, null, null);
 		}
 		
 		public IDataExportResult ExportForPlan() {
-			return session.GetObjectDefinition().GetStateObservationExportBindings().Export(GalteZa.Extensions.TableExportReason.Plan, null, null);
+			return session.GetObjectDefinition().GetFlagTable().Export(GalteZa.Extensions.TableExportReason.Plan, null, null);
 		}
 		
 		/// <summary>

@@ -43,8 +43,8 @@ namespace PeriodicStatistics
                 if (session != null && session.GetObjectDefinition() != null)
                 {
                     session.GetObjectDefinition().GetRouteCollection().ListChanged += OnLogExpressionsListChanged;
-                    session.GetObjectDefinition().PeriodicStateStatisticLogExpressionEvents.AddInsertedHandler(OnLogExpressionInserted);
-                    session.GetObjectDefinition().PeriodicStateStatisticLogExpressionEvents.AddChangedHandler(OnLogExpressionRemoved);
+                    session.GetObjectDefinition().elementPublisherN.AddInsertedHandler(OnLogExpressionInserted);
+                    session.GetObjectDefinition().elementPublisherN.AddChangedHandler(OnLogExpressionRemoved);
                 }
             }
         }
@@ -130,10 +130,10 @@ namespace PeriodicStatistics
         #region IExportableLog implementation
         public IDataExportBindings ExportBindings
         {
-            get { return LicenseManager.Create(session.GetAppContext()).AllowsExport() ? session.GetObjectDefinition().GetExportBindings() : null; }
+            get { return LicenseManager.Create(session.GetAppContext()).AllowsExport() ? session.GetObjectDefinition().GetMetricTable() : null; }
         }
-        public IDataExportResult ExportForInteractive() { return session.GetObjectDefinition().GetExportBindings().Export(TableExportReason.Interactive, null, null); }
-        public IDataExportResult ExportForPlan() { return session.GetObjectDefinition().GetExportBindings().Export(TableExportReason.Plan, null, null); }
+        public IDataExportResult ExportForInteractive() { return session.GetObjectDefinition().GetMetricTable().Export(TableExportReason.Interactive, null, null); }
+        public IDataExportResult ExportForPlan() { return session.GetObjectDefinition().GetMetricTable().Export(TableExportReason.Plan, null, null); }
         #endregion
 
         public ILogExpressions RuntimeLogExpressions { get { return session.GetObjectDefinition().GetRouteCollection(); } }

@@ -21,17 +21,17 @@ internal class StateObservationExpressions : PropertyGrid.LogExpressionCollectio
 		protected override void NotifyLogExpressionChanged(LogExpressions.StateObservationExpression expression, int index) {
 			// Changes are sent through the events' RemoveItem, which the log handles as a removal
 			// and saves the values.
-			this.GetContext()?.StateObservationExpressionEvents.RemoveItem(expression, index);
+			this.GetContext()?.elementPublisherK.RemoveItem(expression, index);
 		}
 
 		protected override void NotifyLogExpressionInserted(LogExpressions.StateObservationExpression expression, int index, object value) {
-			this.GetContext()?.StateObservationExpressionEvents.InsertItem(expression, index, value);
+			this.GetContext()?.elementPublisherK.InsertItem(expression, index, value);
 		}
 
 		protected override object NotifyLogExpressionRemoved(LogExpressions.StateObservationExpression expression) {
 			// The returned value holds the results collected on removal; it is null when there is
 			// no context.
-			return this.GetContext()?.StateObservationExpressionEvents.RemoveAndCollectValue(expression);
+			return this.GetContext()?.elementPublisherK.RemoveAndCollectValue(expression);
 		}
 	}
 }

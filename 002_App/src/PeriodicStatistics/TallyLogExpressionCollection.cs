@@ -24,12 +24,12 @@ namespace PeriodicStatistics
         protected override void NotifyLogExpressionChanged(LogExpressions.TallyLogExpression y, int z)
         {
             // With no definition, no events are raised.
-            GetContext()?.TallyLogExpressionEvents.RemoveItem(y, z);
+            GetContext()?.elementPublisherL.RemoveItem(y, z);
         }
 
         protected override void NotifyLogExpressionInserted(LogExpressions.TallyLogExpression y, int z, object aa)
         {
-            GetContext()?.TallyLogExpressionEvents.InsertItem(y, z, aa);
+            GetContext()?.elementPublisherL.InsertItem(y, z, aa);
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace PeriodicStatistics
         /// </summary>
         protected override object NotifyLogExpressionRemoved(LogExpressions.TallyLogExpression y)
         {
-            return GetContext()?.TallyLogExpressionEvents.RemoveAndCollectValue(y);
+            return GetContext()?.elementPublisherL.RemoveAndCollectValue(y);
         }
     }
 }

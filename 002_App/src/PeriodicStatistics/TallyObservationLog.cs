@@ -44,8 +44,8 @@ namespace PeriodicStatistics
                 if (this.session.GetObjectDefinition() != null)
                 {
                     this.session.GetObjectDefinition().GetNodeCollection().ListChanged += OnLogExpressionsListChanged;
-                    this.session.GetObjectDefinition().TallyLogExpressionEvents.AddInsertedHandler(OnLogExpressionInserted);
-                    this.session.GetObjectDefinition().TallyLogExpressionEvents.AddChangedHandler(OnLogExpressionRemoved);
+                    this.session.GetObjectDefinition().elementPublisherL.AddInsertedHandler(OnLogExpressionInserted);
+                    this.session.GetObjectDefinition().elementPublisherL.AddChangedHandler(OnLogExpressionRemoved);
                 }
             }
         }
@@ -282,11 +282,11 @@ namespace PeriodicStatistics
         {
             // Export bindings are offered only when the license allows data export; otherwise this
             // is null.
-            get { return Schedules.LicenseManager.Create(session.GetAppContext()).AllowsExport() ? session.GetObjectDefinition().GetDataExportBindings() : null; }
+            get { return Schedules.LicenseManager.Create(session.GetAppContext()).AllowsExport() ? session.GetObjectDefinition().GetSummaryTable() : null; }
         }
 
-        public IDataExportResult ExportForInteractive() => session.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.Interactive, null, null);
+        public IDataExportResult ExportForInteractive() => session.GetObjectDefinition().GetSummaryTable().Export(TableExportReason.Interactive, null, null);
 
-        public IDataExportResult ExportForPlan() => session.GetObjectDefinition().GetDataExportBindings().Export(TableExportReason.Plan, null, null);
+        public IDataExportResult ExportForPlan() => session.GetObjectDefinition().GetSummaryTable().Export(TableExportReason.Plan, null, null);
     }
 }

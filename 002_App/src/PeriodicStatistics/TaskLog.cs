@@ -56,8 +56,8 @@ namespace PeriodicStatistics
             if (!runtimeTasksLog && _session != null && _session.GetObjectDefinition() != null)
             {
                 _session.GetObjectDefinition().getStateCollection().ListChanged += OnLogExpressionsListChanged;
-                _session.GetObjectDefinition().TaskLogExpressionEvents.AddInsertedHandler(OnLogExpressionInserted);
-                _session.GetObjectDefinition().TaskLogExpressionEvents.AddChangedHandler(OnLogExpressionRemoved);
+                _session.GetObjectDefinition().elementPublisherD.AddInsertedHandler(OnLogExpressionInserted);
+                _session.GetObjectDefinition().elementPublisherD.AddChangedHandler(OnLogExpressionRemoved);
             }
         }
 
@@ -224,19 +224,19 @@ namespace PeriodicStatistics
             get
             {
                 if (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsExport())
-                    return _session.GetObjectDefinition().GetExportBindings();
+                    return _session.GetObjectDefinition().GetCounterTable();
                 return null;
             }
         }
 
         public IDataExportResult ExportForInteractive()
         {
-            return _session.GetObjectDefinition().GetExportBindings().Export(TableExportReason.Interactive, null, null);
+            return _session.GetObjectDefinition().GetCounterTable().Export(TableExportReason.Interactive, null, null);
         }
 
         public IDataExportResult ExportForPlan()
         {
-            return _session.GetObjectDefinition().GetExportBindings().Export(TableExportReason.Plan, null, null);
+            return _session.GetObjectDefinition().GetCounterTable().Export(TableExportReason.Plan, null, null);
         }
         #endregion
 

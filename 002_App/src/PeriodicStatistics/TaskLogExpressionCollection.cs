@@ -30,12 +30,12 @@ namespace PeriodicStatistics
         /// </summary>
         protected override void NotifyLogExpressionChanged(TaskLogExpression logExpression, int index)
         {
-            GetContext()?.TaskLogExpressionEvents.RemoveItem(logExpression, index);
+            GetContext()?.elementPublisherD.RemoveItem(logExpression, index);
         }
 
         protected override void NotifyLogExpressionInserted(TaskLogExpression logExpression, int property, object user_data)
         {
-            GetContext()?.TaskLogExpressionEvents.InsertItem(logExpression, property, user_data);
+            GetContext()?.elementPublisherD.InsertItem(logExpression, property, user_data);
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace PeriodicStatistics
         /// </summary>
         protected override object NotifyLogExpressionRemoved(TaskLogExpression logExpression)
         {
-            return GetContext()?.TaskLogExpressionEvents.RemoveAndCollectValue(logExpression);
+            return GetContext()?.elementPublisherD.RemoveAndCollectValue(logExpression);
         }
     }
 }

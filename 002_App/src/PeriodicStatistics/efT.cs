@@ -202,7 +202,7 @@ namespace PeriodicStatistics
 			}
 			// This lookup reaches the log's session, so the record must already belong to a log
 			// that has a session; names match ignoring case in the current culture.
-			PeriodicTallyLogExpression LogExpression = _log.GetHost().GetObjectDefinition().CM().Find((System.Predicate<PeriodicTallyLogExpression>)delegate(PeriodicTallyLogExpression CurrentLogExpression)
+			PeriodicTallyLogExpression LogExpression = _log.GetHost().GetObjectDefinition().GetPathCollection().Find((System.Predicate<PeriodicTallyLogExpression>)delegate(PeriodicTallyLogExpression CurrentLogExpression)
 			{
 				return string.Compare(CurrentLogExpression.GetExpressionName(), columnName, StringComparison.CurrentCultureIgnoreCase) == 0;
 			});
@@ -409,9 +409,9 @@ namespace PeriodicStatistics
 			// expression edits.
 			if (!suppressLogExpressionEvents && _session != null && _session.GetObjectDefinition() != null)
 			{
-				_session.GetObjectDefinition().CM().ListChanged += OnLogExpressionListChanged;
-				_session.GetObjectDefinition().dnx.AddInsertedHandler(OnLogExpressionInserted);
-				_session.GetObjectDefinition().dnx.AddChangedHandler(OnLogExpressionRemoved);
+				_session.GetObjectDefinition().GetPathCollection().ListChanged += OnLogExpressionListChanged;
+				_session.GetObjectDefinition().elementPublisherO.AddInsertedHandler(OnLogExpressionInserted);
+				_session.GetObjectDefinition().elementPublisherO.AddChangedHandler(OnLogExpressionRemoved);
 			}
 		}
 
@@ -426,7 +426,7 @@ namespace PeriodicStatistics
 			{
 				// For an item change, OldIndex gives the position of the changed expression in the
 				// session's expression list.
-				PeriodicTallyLogExpression ResultLogExpression = _session.GetObjectDefinition().CM()[e.OldIndex];
+				PeriodicTallyLogExpression ResultLogExpression = _session.GetObjectDefinition().GetPathCollection()[e.OldIndex];
 				foreach (PeriodicTallyStatisticRecord Rec in this)
 				{
 					// Only results the change makes stale are dropped; the property name tells the
@@ -511,7 +511,7 @@ namespace PeriodicStatistics
 				// callers get null.
 				if (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsExport())
 				{
-					return _session.GetObjectDefinition().CV();
+					return _session.GetObjectDefinition().GetHistoryTable();
 				}
 				return null;
 			}
@@ -519,15 +519,15 @@ namespace PeriodicStatistics
 
 		public IDataExportResult ExportForInteractive()
 		{
-			return _session.GetObjectDefinition().CV().A(TableExportReason.Interactive, (IAddInDataCache)null, (IExportContext2)null);
+			return _session.GetObjectDefinition().GetHistoryTable().Export(TableExportReason.Interactive, (IAddInDataCache)null, (IExportContext2)null);
 		}
 
 		public IDataExportResult ExportForPlan()
 		{
-			return _session.GetObjectDefinition().CV().A(TableExportReason.Plan, (IAddInDataCache)null, (IExportContext2)null);
+			return _session.GetObjectDefinition().GetHistoryTable().Export(TableExportReason.Plan, (IAddInDataCache)null, (IExportContext2)null);
 		}
 
-		public ILogExpressions RuntimeLogExpressions => _session.GetObjectDefinition().CM();
+		public ILogExpressions RuntimeLogExpressions => _session.GetObjectDefinition().GetPathCollection();
 
 		public void WriteBinary(BinaryWriter BinWriter, PeriodicTallyLogExpressions EstimationLogExpressions)
 		{
@@ -619,7 +619,7 @@ namespace PeriodicStatistics
 			// list.
 			if (_session != null)
 			{
-				foreach (PeriodicTallyLogExpression logExpression in _session.GetObjectDefinition().CM())
+				foreach (PeriodicTallyLogExpression logExpression in _session.GetObjectDefinition().GetPathCollection())
 					Properties.Add(new ExpressionPropertyDescriptor<PeriodicTallyLogExpression, PeriodicTallyStatisticRecord>(logExpression, _session));
 			}
 			return new PropertyDescriptorCollection(Properties.ToArray());
@@ -640,13 +640,13 @@ namespace LogExpressions
 
 		protected override int GetLogExpressionCount(ObjectDefinition Ctx)
 		{
-			return Ctx.CM().Count;
+			return Ctx.GetPathCollection().Count;
 		}
 
 		protected override bool HasNamedExpression(ObjectDefinition Ctx, string Name)
 		{
 			// Unlike the record lookup, this name check is case-sensitive.
-			return Ctx.CM().Find((Predicate<PeriodicTallyLogExpression>)((PeriodicTallyLogExpression candidate) => candidate.GetExpressionName() == Name)) != null;
+			return Ctx.GetPathCollection().Find((Predicate<PeriodicTallyLogExpression>)((PeriodicTallyLogExpression candidate) => candidate.GetExpressionName() == Name)) != null;
 		}
 
 		protected override string WarningNomenPrefix => "PeriodicTallyStatisticLogExpression_";
@@ -665,7 +665,7 @@ namespace LogExpressions
 			// it to other readers.
 			if (Reader.Name == PeriodicTallyStatisticLogExpression)
 			{
-				PeriodicTallyLogExpression NewExpression = Collection.cz();
+				PeriodicTallyLogExpression NewExpression = Collection.CreatePeriodicTallyLogExpression();
 				NewExpression.ReadXml(Reader, LoadContext);
 				return NewExpression;
 			}
@@ -690,17 +690,17 @@ namespace PeriodicStatistics
 
 		protected override void NotifyLogExpressionInserted(PeriodicTallyLogExpression LogExpr, int Index, object NotificationID)
 		{
-			GetContext()?.dnx.InsertItem(LogExpr, Index, NotificationID);
+			GetContext()?.elementPublisherO.InsertItem(LogExpr, Index, NotificationID);
 		}
 
 		protected override object NotifyLogExpressionRemoved(PeriodicTallyLogExpression LogExpr)
 		{
-			return GetContext()?.dnx.RemoveAndCollectValue(LogExpr);
+			return GetContext()?.elementPublisherO.RemoveAndCollectValue(LogExpr);
 		}
 
 		protected override void NotifyLogExpressionChanged(PeriodicTallyLogExpression LogExpr, int PreviousIndex)
 		{
-			GetContext()?.dnx.RemoveItem(LogExpr, PreviousIndex);
+			GetContext()?.elementPublisherO.RemoveItem(LogExpr, PreviousIndex);
 		}
 
 		protected override string LogExpressionsXmlElement => "PeriodicTallyStatisticLogExpressions";

@@ -132,7 +132,7 @@ namespace Properties
 		/// </summary>
 		public BoxSize GetInitialValue(Bindings.StateInstance state, Storage.ObjectRunSpace runSpace)
 		{
-			Definitions.BoxSizeStateVariable variable = state.GetStateVariable() as Definitions.BoxSizeStateVariable;
+			Definitions.BoxDimensions variable = state.GetStateVariable() as Definitions.BoxDimensions;
 			return new BoxSize(variable.GetLength(), variable.GetWidth(), variable.GetHeight());
 		}
 

@@ -435,7 +435,7 @@ namespace Properties
          Expressions2.ExpressionValue result = listPropertyInstance.Resolve(runSpaceElement, parentObjectRunSpaceElement, sessionIndex);
          // The list type is read before the result type is checked, so GetListReference is called
          // even for a result that is not a list reference.
-         Dorvetec.ListType? resultingListType = result.GetListReference().GetListType();
+         Dorvetec.ListType? resultingListType = result.GetList().GetListType();
          if ( result.ResultType != Dorvetec.ExpressionResultType.ListReference || !resultingListType.HasValue ) {
             if ( listPropertyInstance.ResolveFlag(runSpaceElement, parentObjectRunSpaceElement, sessionIndex) ) {
                ErrorReporter.ReportPropertyError(runSpaceElement, listPropertyInstance.GetTarget(), String.Format(ResourceStrings.ErrorRuntimeReferenceNullOrUndefinedReferenceException(), listPropertyInstance.ResolveText(runSpaceElement, parentObjectRunSpaceElement, sessionIndex, true, false), listPropertyInstance.GetTarget().GetName()));
@@ -445,10 +445,10 @@ namespace Properties
          // The list type only needs to be compatible with the expected type as ListTypeExtensions
          // defines it, not identical.
          if ( !ListTypeExtensions.IsCompatibleWith(resultingListType.Value, expectedListType) ) {
-            ErrorReporter.ReportPropertyError(runSpaceElement, listPropertyInstance.GetTarget(), String.Format(ResourceStrings.ErrorRuntimeReferenceListReferenceTypeMismatchException(), result.GetListReference().GetInstanceName(), listPropertyInstance.GetTarget().GetName(), expectedListType.ToString()));
+            ErrorReporter.ReportPropertyError(runSpaceElement, listPropertyInstance.GetTarget(), String.Format(ResourceStrings.ErrorRuntimeReferenceListReferenceTypeMismatchException(), result.GetList().GetInstanceName(), listPropertyInstance.GetTarget().GetName(), expectedListType.ToString()));
             return ListReference2.Empty;
          }
-         return result.GetListReference();
+         return result.GetList();
       }
 
       #endregion

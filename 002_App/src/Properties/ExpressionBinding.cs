@@ -17,7 +17,7 @@ namespace Properties {
 			if (string.IsNullOrEmpty(this.expressionText)) {
 				// An empty or null expression is recorded as an invalid index rather than
 				// compiled.
-				this.expressionError = Localization.ResourceStrings.ErrorInvalidIndexValue;
+				this.expressionError = Localization.ResourceStrings.ErrorInvalidIndexValue();
 			}
 			else {
 				string errorText;

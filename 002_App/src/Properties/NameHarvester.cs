@@ -21,7 +21,7 @@ namespace Properties
 		public List<string> CollectNames(Storage.ObjectDefinition definition, bool includeChildren)
 		{
 			List<string> names = new List<string>();
-			this.AddNames(definition.ThisInstance, string.Empty, names);
+			this.AddNames(definition.RootInstance, string.Empty, names);
 			if (includeChildren)
 			{
 				this.AddChildNames(definition, string.Empty, names);
@@ -43,7 +43,7 @@ namespace Properties
 
 		private void AddChildNames(Storage.ObjectDefinition definition, string prefix, List<string> names)
 		{
-			foreach (LogExpressions.ModelElement element in definition.Elements)
+			foreach (LogExpressions.ModelElement element in definition.Elements2)
 			{
 				this.AddInstanceNames(element, prefix, names);
 			}

@@ -71,7 +71,7 @@ internal class NullableDoubleValueConverter : IExpressionValueConverter<double?>
 
         // The start time is read from the given run space rather than from the state's own run
         // space.
-        DateTime startTime = runSpace.GetModelContext().f();
+        DateTime startTime = runSpace.GetModelContext().StartTime();
         return TimeConversion.TimeSpanToHours(nullable.Value - startTime);
     }
 

@@ -19,7 +19,7 @@ namespace Properties
 
         public double ComputeDelayTo(TimeCrossRunSpace c, double n)
         {
-            return StoredValue.TimeToMeet(c.StateStore, n, Owner.GetModelContext().CurrentHours());
+            return StoredValue.TimeToMeet(c.StoredValue, n, Owner.GetModelContext().CurrentHours());
         }//method
 
         /// <summary>

@@ -283,7 +283,7 @@ namespace Properties {
 					if (double.IsNaN(sim)) {
 						return null;
 					}
-					return this._StateSpace.GetRunSpace().GetCalendar().HoursToDateTime(sim);
+					return this._StateSpace.GetRunSpace().GetModelContext().HoursToDateTime(sim);
 				}
 				return null;
 			}
@@ -294,7 +294,7 @@ namespace Properties {
 				// A null date is stored as NaN; otherwise stored as hours since the calendar
 				// start, for example a start plus 90 minutes stores 1.5. Only tracked variables
 				// are written.
-				this.WriteValue((Expressions2.ExpressionValue)(!value.HasValue ? double.NaN : (value.Value - this._StateSpace.GetRunSpace().GetCalendar().StartTime).TotalHours));
+				this.WriteValue((Expressions2.ExpressionValue)(!value.HasValue ? double.NaN : (value.Value - this._StateSpace.GetRunSpace().GetModelContext().StartTime()).TotalHours));
 			}
 		}
 
@@ -354,7 +354,7 @@ namespace Properties {
 				if (this._StateSpace != null) {
 					LogExpressions.ElementTypeGridItem lromInterface = this._StateSpace.GetStateVariable().Definition as LogExpressions.ElementTypeGridItem;
 					if (lromInterface != null) {
-						return lromInterface.ElementType;
+						return lromInterface.ElementType();
 					}
 				}
 				return null;

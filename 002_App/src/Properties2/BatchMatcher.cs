@@ -98,7 +98,7 @@ namespace Properties2
 
             // The pooled execution context is disposed at the end, so every resolution that needs
             // it must happen inside this block.
-            using (PooledRunSpace execution = this.modelRun.GetTokenRunSpacePool().A(this.CurrentLocation, this.CurrentLocation.CurrentLocationParent, es.ParentRunSpace, this.RunSpace().GetTableRowReferences()))
+            using (PooledRunSpace execution = this.modelRun.GetTokenRunSpacePool().Acquire(this.CurrentLocation, this.CurrentLocation.CurrentLocationParent, es.ParentRunSpace, this.RunSpace().GetTableRowReferences()))
             {
                 QueueBlockElement element = (QueueBlockElement)this.ParentEntity().ElementDefinition;
 
@@ -123,7 +123,7 @@ namespace Properties2
                 // nothing to wait for.
                 if (this.requirementCount > 0)
                 {
-                    this.requireAllMatches = element.GetShowCount().A(execution, es.ParentRunSpace);
+                    this.requireAllMatches = element.GetShowCount().ResolveBooleanValue(execution, es.ParentRunSpace);
 
                     count = element.GetOnEntryAction().GetRowCount(execution, es.ParentRunSpace, es);
                     for (int i = 0; i < count; ++i)
@@ -162,7 +162,7 @@ namespace Properties2
                     // No requirements to wait for
                     this.SetFinished(true);
                     this.ScheduleCheck();
-                    this.RunSpace().traceInfo.DTT.A(this.RunSpace(), false);
+                    this.RunSpace().traceInfo.PrimaryExit.Execute(this.RunSpace(), false);
                 }
             }
         }
@@ -336,9 +336,9 @@ namespace Properties2
                 this.SetFinished(true);
 
                 // Remove me from the queue
-                this.ParentEntity().GetFirstQueue().a(this.MemberHandle());
+                this.ParentEntity().GetFirstQueue().RemoveItem(this.MemberHandle());
 
-                this.RunSpace().traceInfo.DTT.A(this.RunSpace());
+                this.RunSpace().traceInfo.PrimaryExit.Execute(this.RunSpace());
 
                 // The follow-up check runs after the record is marked finished and leaves the
                 // queue.
@@ -362,9 +362,9 @@ namespace Properties2
             this.SetFinished(true);
 
             // Remove me from the queue
-            this.ParentEntity().GetFirstQueue().a(this.MemberHandle());
+            this.ParentEntity().GetFirstQueue().RemoveItem(this.MemberHandle());
 
-            this.RunSpace().GetOwner().d(this.RunSpace());
+            this.RunSpace().GetOwner().ReleaseToken(this.RunSpace());
             this.ScheduleCheck();
         }
 
@@ -537,7 +537,7 @@ namespace Properties2
 
             // Cleanup
             this.CurrentLocation = null;
-            this.RunSpace().traceInfo.DTT.A(this.RunSpace());
+            this.RunSpace().traceInfo.PrimaryExit.Execute(this.RunSpace());
             this.ScheduleCheck();
         }
 

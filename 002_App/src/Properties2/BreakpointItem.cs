@@ -191,7 +191,7 @@ namespace Properties2
                 {
                     // The compile error goes into expressionError, which the grid reads through
                     // IDataErrorInfo to flag the Expression cell.
-                    compiledExpression = Expressions2.ExpressionCompiler.Compile(expressionText, owner.GetModelSession().aT(), false, false, true, out expressionError);
+                    compiledExpression = Expressions2.ExpressionCompiler.Compile(expressionText, owner.GetModelSession().GetObjectDefinition(), false, false, true, out expressionError);
                     this.NotifyPropertyChanged("Expression");
                 }
             }
@@ -694,7 +694,7 @@ namespace Properties2
                 return;
             }
 
-            if (scope == PropertyGrid.ChangeScope.Buf)
+            if (scope == PropertyGrid.ChangeScope.Scope1)
             {
                 // The compiled text, which already carries the new names, becomes the stored text
                 // so saved XML keeps the rename.

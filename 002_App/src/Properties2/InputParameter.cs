@@ -503,7 +503,7 @@ namespace Properties2
       /// </summary>
       public static InputParameter CreateFromXml(XmlReader reader, XmlReadContext context, ObjectDefinition definition)
       {
-         InputParameter parameter = ExpressionElement.CreateFromXml(reader, context, definition);
+         InputParameter parameter = UnitProperties.ExpressionElement.CreateFromXml(reader, context, definition);
          if (parameter != null)
          {
             return parameter;
@@ -513,7 +513,7 @@ namespace Properties2
          {
             return parameter;
          }
-         parameter = TableColumnValue.CreateFromXml(reader, context, definition);
+         parameter = UnitProperties.TableColumnValue.CreateFromXml(reader, context, definition);
          if (parameter != null)
          {
             return parameter;

@@ -128,123 +128,123 @@ namespace Properties2
         /// </summary>
         private PeriodicStatistics.ObservationLog GetInteractiveStateObservationLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().e();
+            return base.Host.GetInteractiveStatisticsCollector().GetStateObservationLog();
         }
         private PeriodicStatistics.ObservationLog GetStateObservationLog(object element)
         {
-            return base.Host.GetStatisticsCollector().e();
+            return base.Host.GetStatisticsCollector().GetStateObservationLog();
         }
         private PeriodicStatistics.TallyObservationLog GetInteractiveTallyObservationLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().F();
+            return base.Host.GetInteractiveStatisticsCollector().GetTallyObservationLog();
         }
         private PeriodicStatistics.TallyObservationLog GetTallyObservationLog(object element)
         {
-            return base.Host.GetStatisticsCollector().F();
+            return base.Host.GetStatisticsCollector().GetTallyObservationLog();
         }
         private PeriodicStatistics.MaterialUsageLog GetInteractiveMaterialUsageLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().f();
+            return base.Host.GetInteractiveStatisticsCollector().GetMaterialUsageLog();
         }
         private PeriodicStatistics.MaterialUsageLog GetMaterialUsageLog(object element)
         {
-            return base.Host.GetStatisticsCollector().f();
+            return base.Host.GetStatisticsCollector().GetMaterialUsageLog();
         }
         private PeriodicStatistics.PeriodicOutputStatisticLog GetInteractivePeriodicOutputStatisticLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().I();
+            return base.Host.GetInteractiveStatisticsCollector().GetPeriodicOutputStatisticLog();
         }
         private PeriodicStatistics.PeriodicOutputStatisticLog GetPeriodicOutputStatisticLog(object element)
         {
-            return base.Host.GetStatisticsCollector().I();
+            return base.Host.GetStatisticsCollector().GetPeriodicOutputStatisticLog();
         }
         private PeriodicStatistics.PeriodicStateStatisticLog GetInteractivePeriodicStateStatisticLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().i();
+            return base.Host.GetInteractiveStatisticsCollector().GetPeriodicStateStatisticLog();
         }
         private PeriodicStatistics.PeriodicStateStatisticLog GetPeriodicStateStatisticLog(object element)
         {
-            return base.Host.GetStatisticsCollector().i();
+            return base.Host.GetStatisticsCollector().GetPeriodicStateStatisticLog();
         }
         private PeriodicStatistics.PeriodicTallyStatisticLog GetInteractivePeriodicTallyStatisticLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().J();
+            return base.Host.GetInteractiveStatisticsCollector().GetPeriodicTallyStatisticLog();
         }
         private PeriodicStatistics.PeriodicTallyStatisticLog GetPeriodicTallyStatisticLog(object element)
         {
-            return base.Host.GetStatisticsCollector().J();
+            return base.Host.GetStatisticsCollector().GetPeriodicTallyStatisticLog();
         }
         private Properties.ResourceUsageLog GetInteractiveResourceUsageLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().C();
+            return base.Host.GetInteractiveStatisticsCollector().GetResourceUsageLog();
         }
         private Properties.ResourceUsageLog GetResourceUsageLog(object element)
         {
-            return base.Host.GetStatisticsCollector().C();
+            return base.Host.GetStatisticsCollector().GetResourceUsageLog();
         }
         private AllocationModel.ResourceStateLog GetInteractiveResourceStateLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().c();
+            return base.Host.GetInteractiveStatisticsCollector().GetResourceStateLog();
         }
         private AllocationModel.ResourceStateLog GetResourceStateLog(object element)
         {
-            return base.Host.GetStatisticsCollector().c();
+            return base.Host.GetStatisticsCollector().GetResourceStateLog();
         }
         private AllocationModel.ResourceCapacityLog GetInteractiveResourceCapacityLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().D();
+            return base.Host.GetInteractiveStatisticsCollector().GetResourceCapacityLog();
         }
         private AllocationModel.ResourceCapacityLog GetResourceCapacityLog(object element)
         {
-            return base.Host.GetStatisticsCollector().D();
+            return base.Host.GetStatisticsCollector().GetResourceCapacityLog();
         }
         private Allocation.ConstraintLog GetInteractiveConstraintLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().d();
+            return base.Host.GetInteractiveStatisticsCollector().GetConstraintLog();
         }
         private Allocation.ConstraintLog GetConstraintLog(object element)
         {
-            return base.Host.GetStatisticsCollector().d();
+            return base.Host.GetStatisticsCollector().GetConstraintLog();
         }
         private ModelHelpers.UsageLog GetInteractiveTransporterUsageLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().E();
+            return base.Host.GetInteractiveStatisticsCollector().GetTransporterUsageLog();
         }
         private ModelHelpers.UsageLog GetTransporterUsageLog(object element)
         {
-            return base.Host.GetStatisticsCollector().E();
+            return base.Host.GetStatisticsCollector().GetTransporterUsageLog();
         }
         private Allocation.InventoryReviewLog GetInteractiveInventoryReviewLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().G();
+            return base.Host.GetInteractiveStatisticsCollector().GetInventoryReviewLog();
         }
         private Allocation.InventoryReviewLog GetInventoryReviewLog(object element)
         {
-            return base.Host.GetStatisticsCollector().G();
+            return base.Host.GetStatisticsCollector().GetInventoryReviewLog();
         }
         private PeriodicStatistics.TaskLog GetInteractiveTaskLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().g();
+            return base.Host.GetInteractiveStatisticsCollector().GetTaskLog();
         }
         private PeriodicStatistics.TaskLog GetTaskLog(object element)
         {
-            return base.Host.GetStatisticsCollector().g();
+            return base.Host.GetStatisticsCollector().GetTaskLog();
         }
         private PeriodicStatistics.GridColumnBlock GetInteractiveTaskStateLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().H();
+            return base.Host.GetInteractiveStatisticsCollector().GetTaskStateLog();
         }
         private PeriodicStatistics.GridColumnBlock GetTaskStateLog(object element)
         {
-            return base.Host.GetStatisticsCollector().H();
+            return base.Host.GetStatisticsCollector().GetTaskStateLog();
         }
         private AllocationModel.ResourceInfoLog GetInteractiveResourceInformationLog(object element)
         {
-            return base.Host.GetInteractiveStatisticsCollector().h();
+            return base.Host.GetInteractiveStatisticsCollector().GetResourceInfoLog();
         }
         private AllocationModel.ResourceInfoLog GetResourceInformationLog(object element)
         {
-            return base.Host.GetStatisticsCollector().h();
+            return base.Host.GetStatisticsCollector().GetResourceInfoLog();
         }
         /// <summary>
         /// Unlike the log getters, the results pair reads two different host members rather than

@@ -37,7 +37,7 @@ internal class NodeTransferEntry : ITokenRunContext
 		tokenRunSpace.GetPendingTransfer()?.AddConstraint();
 		if (((ElementRunSpace)tokenRunSpace).GetRunContext().IsConstraintLogEnabled())
 		{
-			record = ((ElementRunSpace)tokenRunSpace).GetRunContext().CreateConstraintRecord(this.entity, tokenRunSpace.GetPendingTransfer()?.InstanceId() ?? 0, "Node Availability", this.node.HierarchicalName, ((ElementRunSpace)this.node).GetDisplayPath(), this.node.GetDescriptionOrName());
+			record = ((ElementRunSpace)tokenRunSpace).GetRunContext().CreateConstraintRecord(this.entity, tokenRunSpace.GetPendingTransfer()?.InstanceId ?? 0, "Node Availability", this.node.HierarchicalName, ((ElementRunSpace)this.node).GetDisplayPath(), this.node.GetDescriptionOrName());
 		}
 	}
 

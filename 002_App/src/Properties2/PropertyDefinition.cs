@@ -158,6 +158,13 @@ namespace Properties2
 
         public string GetDefaultString() => DefaultString;
 
+        /// <summary>
+        /// The default text shown for the property in a group's context (like GetCategory and
+        /// GetDisplayName): the definition's own default unless a subclass gives one per context.
+        /// </summary>
+        public virtual string GetDefaultString(ContextFlags context) => DefaultString;
+
+
         public Dorvetec.DataFormat GetDataFormat() => dataFormat;
 
         /// <summary>

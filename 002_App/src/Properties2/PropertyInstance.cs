@@ -370,6 +370,12 @@ namespace Properties2
         public bool IsBlank() => string.IsNullOrWhiteSpace(stringValue);
 
         /// <summary>
+        /// True when the text of the instance in effect for <paramref name="runSpace"/> (following
+        /// a reference to a parent property) is empty or white space.
+        /// </summary>
+        public bool IsBlank(Storage.ObjectRunSpace runSpace) => string.IsNullOrWhiteSpace((ResolveReference(runSpace) ?? this).stringValue);
+
+        /// <summary>
         /// Called when the object instance holding this value is destroyed; values that hold
         /// other values (repeat groups) pass it on. Nothing to release for a plain value.
         /// </summary>
@@ -575,7 +581,17 @@ namespace Properties2
         }
 
         /// <summary>
+        /// Evaluates with an explicit caller element (the run space the value is read for, e.g. a
+        /// candidate transporter), the expression checked as it is evaluated.
+        /// </summary>
+        public ExpressionValue Evaluate(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace elementRunSpace, LogExpressions.ElementRunSpace callerRunSpace)
+        {
+            return GetValueCore(context, runSpace, elementRunSpace, callerRunSpace, true);
+        }
+
+        /// <summary>
         /// Evaluates with an explicit caller element; with evaluateExpression false the expression
+
         /// is not checked while evaluated. rowIndex is the row of an enclosing table (-1: none) and
         /// is carried by the caller's row scope, not used here.
         /// </summary>

@@ -207,7 +207,7 @@ namespace Properties2
 				return Enumerable.Empty<string>();
 			}
 			Bindings.ContextFlags propertyGroupDefinition = propertyGroupDefinitionGetter();
-			IEnumerable<PropertyDefinition> propertyDefinitions = propertyGroupDefinition;
+			IEnumerable<PropertyDefinition> propertyDefinitions = propertyGroupDefinition?.GetProperties();
 			// Repeating definitions are left out here; they are listed only when any object is
 			// allowed.
 			var propertyNames = from pd in propertyDefinitions where pd.IsActive(propertyGroupDefinition) && !(pd is ModelElements.RepeatingPropertyDefinition) select pd.Name;

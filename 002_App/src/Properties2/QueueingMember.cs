@@ -170,7 +170,7 @@ namespace Properties2
             this.SetFinished(true);
 
             // Remove me from the queue
-            this.ParentEntity().GetSecondQueue().a(this.MemberHandle());
+            this.ParentEntity().GetSecondQueue().RemoveItem(this.MemberHandle());
 
             // Each cleanup call is null-conditional because CurrentLocation can already have been
             // cleared by OnEntityEvent.
@@ -182,7 +182,7 @@ namespace Properties2
 
             this.CurrentLocation?.GetContainerRef()?.A(this.CurrentLocation);
 
-            this.RunSpace().traceInfo.DTT.A(this.RunSpace());
+            this.RunSpace().traceInfo.PrimaryExit.Execute(this.RunSpace());
             // The follow-up check is scheduled whether or not the transfer below succeeds.
             this.ScheduleCheck();
 
@@ -216,9 +216,9 @@ namespace Properties2
             this.CurrentLocation.SetTransitionState(Dorvetec.EntityLocationTransitionState.None);
 
             // Remove me from the queue
-            this.ParentEntity().GetSecondQueue().a(this.MemberHandle());
+            this.ParentEntity().GetSecondQueue().RemoveItem(this.MemberHandle());
 
-            this.RunSpace().GetOwner().d(this.RunSpace());
+            this.RunSpace().GetOwner().ReleaseToken(this.RunSpace());
             // ScheduleCheck runs only once per outstanding check, so repeated calls here and in
             // other exit paths do not queue extra events.
             this.ScheduleCheck();
@@ -275,7 +275,7 @@ namespace Properties2
             // null CurrentLocation.
             this.CurrentLocation = null;
 
-            this.RunSpace().traceInfo.DTT.A(this.RunSpace());
+            this.RunSpace().traceInfo.PrimaryExit.Execute(this.RunSpace());
             this.ScheduleCheck();
         }
 

@@ -58,7 +58,7 @@ namespace Properties2
             DefinitionFactories = new Dictionary<string, Func<ServiceContainer, ObjectDefinition>>()
             {
                 { "Object", ObjectDefinition.GetDefinition },
-                { NestedCollection.EeD, NestedCollection.GetOrAddDefinition },
+                { NestedCollection.DefinitionName, NestedCollection.GetOrAddDefinition },
                 { EntityDefinition.DefinitionName, EntityDefinition.GetOrAddDefinition },
                 { FixedObjectDefinition.FixedClassName, FixedObjectDefinition.GetOrCreate },
                 { LinkElement.DefaultName, LinkElement.GetOrCreate },
@@ -936,16 +936,16 @@ namespace Properties2
             // references are rebuilt from definitions on load. Type 0 marks internal, 1 external.
             IEnumerable<ReferenceEntry> renamedInternal = internalReferences.Where((ReferenceEntry entry) => entry.GetName() != entry.Definition().Name);
             IEnumerable<ReferenceEntry> renamedExternal = externalReferences.Where((ReferenceEntry entry) => entry.GetName() != entry.Definition().Name);
-            IEnumerable<Pair<ReferenceEntry, int>> enumerable = renamedInternal.Select((ReferenceEntry entry) => new Pair<ReferenceEntry, int>(entry, 0))
-                .Concat(renamedExternal.Select((ReferenceEntry entry) => new Pair<ReferenceEntry, int>(entry, 1)));
+            IEnumerable<(ReferenceEntry Entry, int Type)> enumerable = renamedInternal.Select((ReferenceEntry entry) => (Entry: entry, Type: 0))
+                .Concat(renamedExternal.Select((ReferenceEntry entry) => (Entry: entry, Type: 1)));
             if (enumerable.Any())
             {
                 writer.WriteStartElement(InternalReferencesElement);
-                foreach (Pair<ReferenceEntry, int> ite in enumerable)
+                foreach ((ReferenceEntry Entry, int Type) ite in enumerable)
                 {
                     writer.WriteStartElement(InternalReferenceElement);
-                    XmlFormatter.WriteAttributeIfNotEmpty(writer, "Id", profiler.RegisterDefinition(ite.CR.Definition()));
-                    XmlFormatter.WriteAttributeIfNotEmpty(writer, "Name", ite.CR.GetName());
+                    XmlFormatter.WriteAttributeIfNotEmpty(writer, "Id", profiler.RegisterDefinition(ite.Entry.Definition()));
+                    XmlFormatter.WriteAttributeIfNotEmpty(writer, "Name", ite.Entry.GetName());
                     if (ite.Type == 1)
                     {
                         XmlFormatter.WriteAttributeIfNotEmpty(writer, "Type", "AssociatedReference");

@@ -120,7 +120,7 @@ namespace Properties2
             {
                 switch (syncType)
                 {
-                    case FactoryMode.Merge:
+                    case FactoryMode.Mode1:
                         {
                             // A copy is taken because removing from the sequence being enumerated
                             // would throw; matched candidates drop out of the copy only.
@@ -147,7 +147,7 @@ namespace Properties2
                             break;
                         }
 
-                    case FactoryMode.Remove:
+                    case FactoryMode.Mode0:
                         {
                             var remainingFollows = new List<string>(candidateFollows);
                             foreach (var candidateFollow in candidateFollows)

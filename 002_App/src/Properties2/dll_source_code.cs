@@ -386,7 +386,7 @@ namespace Properties2
         /// </summary>
         internal void SyncRowTracking()
         {
-            if (repeatGroup.Owner?.definition is TableDefinition tableDefinition && tableDefinition.DataSource.@as())
+            if (repeatGroup.Owner?.definition is TableDefinition tableDefinition && tableDefinition.DataSource.HasForeignKeys())
             {
                 BoundTable target = tableDefinition.DataSource.au();
                 tableDefinition.DataSource.A(delegate (TableKeyProperty row) { if (row.KeyTable != null) row.KeyTable.NotifyCousinTablesChanged(target); });

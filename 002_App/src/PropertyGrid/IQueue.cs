@@ -201,7 +201,7 @@ namespace PropertyGrid
 
       // The event is detached from the process and from the model calendar only after the pending
       // record is stored, so the record still holds the event for resuming or cancelling.
-      process.a( candidateContext.GetObjectInstance() );
+      process.RemoveEvent( candidateContext.GetObjectInstance() );
       GetProcessRunSpace().GetModelContext().Unschedule( candidateContext.GetObjectInstance() );
     }
 

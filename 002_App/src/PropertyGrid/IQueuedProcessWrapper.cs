@@ -82,7 +82,7 @@ namespace PropertyGrid
         else
         {
           this.GetProcessRunSpace().SetCancelled( false );
-          this.GetProcessRunSpace().A( this.GetEntry() );
+          this.GetProcessRunSpace().AddEvent( this.GetEntry() );
 
           // Calculate delay time remaining in state
           double waitingTime = this.action == InterruptedProcessAction.WaitingInStateAfterCurrentDelay ? this.delay : 0d;

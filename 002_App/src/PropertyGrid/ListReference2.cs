@@ -141,10 +141,10 @@ namespace PropertyGrid
                     var table = ColumnInfo.GetTable();
                     foreach (var index in table.GetModel().GetKeyColumns())
                     {
-                        var row = (table.GetTableInfo().d()[ColumnInfo.GetIndices()[0]][index.CxV] as IReferenceSupport)?.GetResolvedRow();
+                        var row = (table.GetTableInfo().Rows[ColumnInfo.GetIndices()[0]][index.CxV] as IReferenceSupport)?.GetResolvedRow();
                         if (row != null)
                         {
-                            ReadOnlySetView<int> indexes = ColumnInfo.GetTable().A(row.Cyu, index);
+                            ReadOnlySetView<int> indexes = ColumnInfo.GetTable().GetRelatedRows(row.Cyu, index);
                             if (indexes.IsNullSet == false && indexes.Count == ColumnInfo.GetIndices().Length)
                             {
                                 if (indexes.EqualsItems(ColumnInfo.GetIndices()))
@@ -337,7 +337,7 @@ namespace PropertyGrid
                     }
                     else
                     {
-                        cv = _tableColumnInfo.GetTable().GetTableInfo().d()[colIndex][_tableColumnInfo.GetColumn().CxV];
+                        cv = _tableColumnInfo.GetTable().GetTableInfo().Rows[colIndex][_tableColumnInfo.GetColumn().CxV];
                     }
                 }
 

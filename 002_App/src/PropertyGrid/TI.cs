@@ -30,7 +30,7 @@ namespace PropertyGrid
         /// </summary>
         public override void Execute(Definitions.TokenRunSpace2 context)
         {
-            StepCompletion.Complete(context, false);
+            PrimaryExit.Execute(context, false);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace PropertyGrid
         /// </summary>
         public override void Execute(Definitions.TokenRunSpace2 context)
         {
-            StepCompletion.Complete(context, false);
+            PrimaryExit.Execute(context, false);
         }
     }
 }

@@ -45,7 +45,7 @@ internal class ExportDataConnectorCollection : BindingList<GridDataExporter>, IE
    {
       base.InsertItem( index,item );
       // Owner notification runs after the item is in the list.
-      this._owner?.a( item );
+      this._owner?.AddGridDataExporter( item );
    }
    /// <summary>
    /// Override for notification with item has been removed
@@ -56,8 +56,8 @@ internal class ExportDataConnectorCollection : BindingList<GridDataExporter>, IE
       // The item is captured before removal because the index is no longer valid afterwards.
       GridDataExporter exporter = base[ index ];
       base.RemoveItem( index );
-      exporter.aZ();
-      this._owner?.B( exporter );
+      exporter.CommitPropertyValues();
+      this._owner?.RemoveGridDataExporter( exporter );
    }
    /// <summary>
    /// Counts the number of objects contained in the collection.

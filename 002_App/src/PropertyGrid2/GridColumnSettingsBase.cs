@@ -54,7 +54,7 @@ namespace PropertyGrid2 {
 		/// <summary>
 		/// Empty when there is no binding or base table, so ColumnName is never null.
 		/// </summary>
-		public override string ColumnName => Binding?.BaseTable?.GetColumnName(Target) ?? string.Empty;
+		public override string ColumnName => Binding?.BaseTable()?.GetColumnName(Target) ?? string.Empty;
 		protected override ColumnAddInSettings? GetAddInSettingsFor(NamedDataBinding bindingInfo, object column) {
 			return bindingInfo.GetColumnBinding(column);
 		}

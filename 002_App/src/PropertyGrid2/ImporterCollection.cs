@@ -42,7 +42,7 @@ namespace PropertyGrid2
             base.InsertItem( index, item );
             // Notified after the base insert, so the owner sees the item already in the list;
             // owner may be null.
-            owner?.A( item );
+            owner?.AddGridDataImporter( item );
         }
 
         protected override void RemoveItem( int index ) {
@@ -53,7 +53,7 @@ namespace PropertyGrid2
             // the owner sees final values.
             item.CommitPropertyValues();
 
-            owner?.a( item );
+            owner?.RemoveGridDataImporter( item );
         }
 
         IImportDataConnector IDorvetecCollection<IImportDataConnector>.this[ int index ] {
@@ -74,7 +74,7 @@ namespace PropertyGrid2
                 if ( string.IsNullOrEmpty( name ) ) {
                     throw new ArgumentException( "name" );
                 }
-                return this.FirstOrDefault( mapper => 0 == string.Compare( mapper.Name, name, true ) );
+                return this.FirstOrDefault<GridDataImporter>( mapper => 0 == string.Compare( mapper.Name, name, true ) );
             }
         }
 
@@ -116,7 +116,7 @@ namespace PropertyGrid2
         /// the indexer treats them as one.
         /// </summary>
         private bool NameExists( string name ) {
-            return this.Any( mdl => mdl.Name == name );
+            return this.Any<GridDataImporter>( mdl => mdl.Name == name );
         }
     }
 }

@@ -76,7 +76,7 @@ namespace PropertyGrid2
                 else if (this.GetSchemaProperty() is ValueProviders.FileAddInProperty fileProperty)
                 {
 #line 75 "Properties2/SchemaPropertyDescriptor.cs"
-                    if (fileProperty.IsFolderBrowse)
+                    if (fileProperty.HasGetLocationHandler())
                     {
 #line 76 "Properties2/SchemaPropertyDescriptor.cs"
                         return new AttributeCollection(new[]

@@ -167,7 +167,7 @@ namespace Recording
         }
         public ExpressionValue GetLastItem(ElementRunSpace runSpace)
         {
-            TokenRunSpace2 token = ((StepSequence)(object)runSpace).ShouldReportStatistics();
+            TokenRunSpace2 token = ((StepSequence)(object)runSpace).LastToken();
             if (token == null)
             {
                 return ExpressionValue.NothingValue;

@@ -38,7 +38,7 @@ namespace ReplicationRunner
 		/// from the lock and project.
 		/// </summary>
 		public ExperimentSession(Experiment2 dorvetecExperiment, IReplicationRunner replicationRunner, bool prepareModel) : 
-			this(dorvetecExperiment, null, ResourceStrings.DefaultProjectName(), Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), dorvetecExperiment.GetModelId(), dorvetecExperiment.GetRunStartTime(), (dorvetecExperiment.GetRunnerSettings() != null ? dorvetecExperiment.GetRunnerSettings().ExperimentRunner : null), dorvetecExperiment.StartingTime, dorvetecExperiment.GetModelSession().GetRunSettings().EndTimeHours, dorvetecExperiment.GetWarmupPeriodHours(), dorvetecExperiment.GetModelSession().GetRunSettings().WarmupEndTimeHours, dorvetecExperiment.ConfidenceLevel, dorvetecExperiment.GetUpperPercentile(), dorvetecExperiment.GetLowerPercentile(), dorvetecExperiment.GetModelSession().GetWarningLevel() != 0, replicationRunner, (dorvetecExperiment.GetResetOnStart() ? ReplicationFlags.ResetOnStart : ReplicationFlags.None), false, false, null, null, null, dorvetecExperiment.Context)
+			this(dorvetecExperiment, null, ResourceStrings.DefaultProjectName(), Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), dorvetecExperiment.GetModelId(), dorvetecExperiment.GetRunStartTime(), (dorvetecExperiment.GetAddIn() != null ? dorvetecExperiment.GetAddIn().ExperimentRunner : null), dorvetecExperiment.StartingTime, dorvetecExperiment.GetModelSession().GetRunSettings().EndTimeHours, dorvetecExperiment.GetWarmupPeriodHours(), dorvetecExperiment.GetModelSession().GetRunSettings().ComputeUpdateIntervalHours(), dorvetecExperiment.ConfidenceLevel, dorvetecExperiment.GetUpperPercentile(), dorvetecExperiment.GetLowerPercentile(), dorvetecExperiment.GetModelSession().GetRunSettings().GetWarningNotificationLevel() != 0, replicationRunner, (dorvetecExperiment.GetResetOnStart() ? ReplicationFlags.Flag1 : ReplicationFlags.None), false, false, null, null, null, dorvetecExperiment.Context)
 		{
 			ModelSession modelSession = dorvetecExperiment.GetModelSession();
 			Action<ModelSession> prepare;
@@ -48,12 +48,12 @@ namespace ReplicationRunner
 			}
 			else
 			{
-				prepare = session => session.PrepareForExperiment();
+				prepare = session => session.EnsureRunnableInstance();
 			}
 			// The model file lock is taken before the name is read, and the session's name comes
 			// from that lock. This overrides the default project name passed to the other
 			// constructor.
-			this.lockFile = ModelFileLock.Acquire(modelSession, prepare, true, ModelSession.RunMode.ExperimentMode);
+			this.lockFile = ProjectSerialization.SaveToTempFile(modelSession, prepare, true, ModelSession.RunMode.ExperimentMode);
 			this.experimentName = this.lockFile.Name;
 			if (dorvetecExperiment.GetModelSession() != null && dorvetecExperiment.GetModelSession().Project != null)
 			{
@@ -519,8 +519,8 @@ namespace ReplicationRunner
 					for (int i = 0; i < samples.Length; i++)
 					{
 						InputSampleCollection sample = samples[i];
-						context.SetInputParameterSamples(sample);
-						context.SetInputSampleIndex(i + 1);
+						context.InputParameterSamples = sample;
+						context.InputSampleIndex = i + 1;
 						this.RunContext(context, scenario, instanceIdBase);
 					}
 				}

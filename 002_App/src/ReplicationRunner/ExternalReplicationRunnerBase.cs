@@ -182,7 +182,7 @@ namespace ReplicationRunner
                 // present. The two-hour span is passed to the cache along with the key. The start
                 // time, ending hours and confidence level are taken from whichever request created
                 // the entry; they are not part of the key.
-                var it = await RunnerCache.A(modelID + configurationString, () => ReplicationRun.A(() => GetModelStream(modelID), request.ModelName, GetArchiveFactory(), modelID, request.ActiveTableExportBindings, request.ActiveExportDataConnectorConfigurations, (l) => { TraceInfo(l); }, session => ImportTableDataAsync(request, callback, tableData, session), ApplicationContext, request.StartingTime, request.EndingTimeHours, request.ConfidenceInterval), TimeSpan.FromHours(2));
+                var it = await RunnerCache.A(modelID + configurationString, () => ReplicationRun.RunReplicationFromStream(() => GetModelStream(modelID), request.ModelName, GetArchiveFactory(), modelID, request.ActiveTableExportBindings, request.ActiveExportDataConnectorConfigurations, (l) => { TraceInfo(l); }, session => ImportTableDataAsync(request, callback, tableData, session), ApplicationContext, request.StartingTime, request.EndingTimeHours, request.ConfidenceInterval), TimeSpan.FromHours(2));
                 TraceInfo($"Got/loaded model, load time: {(DateTime.UtcNow - loadModelTimeStart).TotalSeconds} seconds for scenario '{request.ScenarioName}' replication {request.ReplicationNumber}");
                 // A non-null B() on the cached run is reported as a failure to update tables, and
                 // the replication stops before anything is run.
@@ -199,7 +199,7 @@ namespace ReplicationRunner
                 // Only the first nine warnings reach the client, because the check is strictly
                 // less than ten. The ninth has a note appended saying reporting stops, and later
                 // warnings are counted but dropped.
-                var wI = new ReplicationRunSettings(request, it.GetRun(), it.FindOrCreateInstance(request.ScenarioName, request.Controls), null, null, (runner, warning) =>
+                var wI = new ReplicationRunSettings(request, it.GetRun(), it.UpdateModelControls(request.ScenarioName, request.Controls), null, null, (runner, warning) =>
                 {
                     ++numberOfWarningsReported;
                     if (numberOfWarningsReported < MaximumNumberWarningsToReport)
@@ -224,7 +224,7 @@ namespace ReplicationRunner
                     if (requestCancellationToken.IsCancellationRequested) return;
                     if (TryMakeCallbackWhileRunningOrCancelting(externalCancellationToken, callback, request)) return;
                     TraceInfo($"Running one replication for scenario '{request.ScenarioName}' replication {request.ReplicationNumber}");
-                    TraceInfo($"workitem startingtime {wI.StartingTime} hours {wI.EndingTimeHours} , s {wI.Model.GetObjectDefinition().StartingTime}, e {wI.Model.GetObjectDefinition().EndingTime}");
+                    TraceInfo($"workitem startingtime {wI.StartingTime} hours {wI.EndingTimeHours} , s {wI.Model.GetRunSettings().StartTime}, e {wI.Model.GetRunSettings().EndTime}");
                     var runResult = it.Run(
                         wI,
                         requestCancellationToken,
@@ -290,7 +290,7 @@ namespace ReplicationRunner
                     TraceInfo($"Sending return value for scenario '{request.ScenarioName}' replication {request.ReplicationNumber}");
                     switch (runResult.Status)
                     {
-                        case ExperimentationStatus.Complete:
+                        case ExperimentationStatus.CompletedSuccessfully:
                             {
                                 var postResults = PostResults(runResult.GetStatistics(), runResult.PlanResults, runResult.TableTargetResults);
                                 var replicationResponse = new DorvetecReplicationRunnerContracts.RunReplicationResult

@@ -92,12 +92,12 @@ namespace ReplicationRunner
             this.distributedCommunicationManager.Message += OnMessage;
 
             this.enforceReplicationLimit = enforceReplicationLimit;
-            importPathResolver = new ImportPathResolver(((Experiment2)experiment).GetModelSession().GetProject());
-            exportSession = new ExportSession(((Experiment2)experiment).GetModelSession().GetProject());
+            importPathResolver = new ImportPathResolver(((Experiment2)experiment).GetModelSession().GetObjectDefinition());
+            exportSession = new ExportSession(((Experiment2)experiment).GetModelSession().GetObjectDefinition());
             // These flags are computed once here. Import or export scripts added to the project
             // afterwards do not affect this context.
-            supportsDataImportDataConnectors = ((Experiment2)experiment).GetModelSession().GetProject().GetImportScripts().Any(s => s.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Once);
-            supportsDataExportDataConnectors = ((Experiment2)experiment).GetModelSession().GetProject().GetExportScripts().Any(s => s.GetRunAfterReplication());
+            supportsDataImportDataConnectors = ((Experiment2)experiment).GetModelSession().GetObjectDefinition().GetPropertyBag().Any((ImportScript s) => s.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Once);
+            supportsDataExportDataConnectors = ((Experiment2)experiment).GetModelSession().GetObjectDefinition().GetExportScripts().Any((ExportScript s) => s.GetRunAfterReplication());
         }
 
         #region Public Properties
@@ -214,7 +214,7 @@ namespace ReplicationRunner
                 {
                     // This import runs only for a newly created import folder, so scripts run once
                     // per folder.
-                    table.Parent.ImportTable(table.Name, table.Parent, TableImportReason.PreviewDataPreloadIsOff, scenario, importScriptDataFolder,
+                    table.Parent.GetPropertyBag().ImportAll(table.Name, table.Parent, TableImportReason.PreviewDataPreloadIsOff, scenario, importScriptDataFolder,
                         message => WriteLogMessage(string.Format(ResourceStrings.OutputMessageDataImportRunningTableImportingScenario(), scenario.InstanceName, message, table.Name)));
                 }
 
@@ -407,7 +407,7 @@ namespace ReplicationRunner
                 using (var addInDataCache = new AddInDataCache())
                 {
                     // Prepare the imported table data that the executor reads for each table.
-                    foreach (var table in experiment.GetModelSession().GetProject().GetTableManager().GetAllTables().Where(s => s.GetAutoImportActive()).ToArray())
+                    foreach (var table in experiment.GetModelSession().GetObjectDefinition().GetScheduleHelper().Where((BoundTable s) => s.GetAutoImportActive()).ToArray())
                     {
                         string dataConnectorConfigurationValue = null;
                         if (table.ImportBinding?.Connector != null && table.ImportBinding.Connector.GetConfigurations().Count > 0)
@@ -416,7 +416,7 @@ namespace ReplicationRunner
                         }
 
                         bool usesConfigurationColumn = table.ImportBinding?.IsColumnAvailable(dataConnectorConfigurationValue) ?? false;
-                        bool usesScenarioInstance = (table.ImportBinding?.Connector as GridDataImporter)?.Definition?.UsesScenarioInstance() ?? false;
+                        bool usesScenarioInstance = (table.ImportBinding?.Connector as GridDataImporter)?.Definition()?.UsesScenarioInstance() ?? false;
 
                         // A table with a single binding that has no configurations, no
                         // scenario-dependent columns and no script folder imports the same data
@@ -458,7 +458,7 @@ namespace ReplicationRunner
                             {
                                 if (runImportScripts)
                                 {
-                                    table.Parent.ImportTable(table.Parent.Tables, TableImportReason.PreviewDataPreloadIsOff, (ObjectInstance)sentScenario, importScriptDataFolder,
+                                    table.Parent.GetPropertyBag().ImportAll(null, table.Parent, TableImportReason.PreviewDataPreloadIsOff, (ObjectInstance)sentScenario, importScriptDataFolder,
                                         message => WriteLogMessage(string.Format(ResourceStrings.OutputMessageDataImportRunningTablesImportingScenario(), sentScenario.Name, message)));
                                     // All tables of the parent are imported in one call, so the
                                     // scripts run only for the first qualifying table of this
@@ -617,7 +617,7 @@ namespace ReplicationRunner
 				{
                     replicationRunnerEngine.ReportReplicationProgress(finalResult);
                 }
-                else if (finalResult.Status == GalteZa.ExperimentationStatus.Complete)
+                else if (finalResult.Status == GalteZa.ExperimentationStatus.CompletedSuccessfully)
                 {
                     replicationRunnerEngine.ReportReplicationCompleted(finalResult);
                 }

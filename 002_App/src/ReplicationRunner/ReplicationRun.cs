@@ -72,7 +72,7 @@ namespace ReplicationRunner
 			{
 				foreach (I.RunReplicationActiveTableExportBinding tableExportBinding in tableExportBindings)
 				{
-					BoundTable table = this.run.GetObjectDefinition().GetTables().FindByName(tableExportBinding.TableName);
+					BoundTable table = this.run.GetObjectDefinition().GetScheduleHelper().FindTable(tableExportBinding.TableName);
 					if (table != null)
 					{
 						NamedDataBinding exportBinding = table.GetBindingByName(tableExportBinding.ExportBindingName);
@@ -99,7 +99,7 @@ namespace ReplicationRunner
 			{
 				foreach (I.RunReplicationActiveExportDataConnectorConfiguration exportDataConnectorConfiguration in exportDataConnectorConfigurations)
 				{
-					GridDataExporter table = this.run.GetObjectDefinition().GetDataConnectors().OfType<GridDataExporter>().FirstOrDefault(t => t.Name != null && StringExtensions.IsSameIgnoreCaseAlt(t.Name, exportDataConnectorConfiguration.ExportDataConnectorName));
+					GridDataExporter table = this.run.GetObjectDefinition().GetConnectorHelper().OfType<GridDataExporter>().FirstOrDefault(t => t.Name != null && StringExtensions.IsSameIgnoreCaseAlt(t.Name, exportDataConnectorConfiguration.ExportDataConnectorName));
 					if (table != null)
 					{
 						// The literal "[Default]" clears the active configuration instead of
@@ -135,7 +135,7 @@ namespace ReplicationRunner
 			// computed from the object definition's StartingTime.
 			if (startingTime.HasValue)
 			{
-				this.run.GetObjectDefinition().StartingTime = startingTime.Value;
+				this.run.GetRunSettings().StartTime = startingTime.Value;
 				this.run.GetRunSettings().StartTime = startingTime.Value;
 			}
 
@@ -153,8 +153,8 @@ namespace ReplicationRunner
 				}
 				else
 				{
-					this.run.GetObjectDefinition().EndingTime = this.run.GetObjectDefinition().StartingTime.AddHours(endingTime);
-					this.run.GetRunSettings().EndTime = this.run.GetObjectDefinition().StartingTime.AddHours(endingTime);
+					this.run.GetRunSettings().EndTime = this.run.GetRunSettings().StartTime.AddHours(endingTime);
+					this.run.GetRunSettings().EndTime = this.run.GetRunSettings().StartTime.AddHours(endingTime);
 					this.run.GetRunSettings().EndTimeHours = endingTime;
 				}
 			}
@@ -196,7 +196,7 @@ namespace ReplicationRunner
 
 		public static async Task<ReplicationRun> RunReplicationFromStream(Func<Stream> retrieveFunction, string experimentName, IStatisticsArchiveFactory archive, string generatedArchivePath, I.RunReplicationActiveTableExportBinding[] tableExportBindings, I.RunReplicationActiveExportDataConnectorConfiguration[] exportDataConnectorConfigurations, Action<string> logger, Func<ModelSession, Task> postReadModelAction, ServiceContainer apiModelResources, DateTime? startingTime = null, double endingTime = 0, double confidenceLevel = 0)
 		{
-			var runReplication = ModelStreamReader.Read(retrieveFunction, experimentName, generatedArchivePath, apiModelResources);
+			var runReplication = ProjectSerialization.LoadModel(retrieveFunction, experimentName, generatedArchivePath, apiModelResources);
 			if (postReadModelAction != null)
 			{
 				await postReadModelAction(runReplication);
@@ -287,7 +287,7 @@ namespace ReplicationRunner
 				{
 					// When no controls are given, the default instance is returned and the name is
 					// ignored.
-					updatedEntity = this.run.GetObjectDefinition().DefaultInstance;
+					updatedEntity = this.run.GetObjectDefinition().RootInstance;
 				}
 
 				return updatedEntity;
@@ -305,7 +305,7 @@ namespace ReplicationRunner
 				if ((currentTime - lastReportTime) > progressInterval)
 				{
 					lastReportTime = currentTime;
-					progressInformationAction(modelRun.Clock().CurrentHours(), modelRun.Clock().IsHeld() ? double.PositiveInfinity : modelRun.Clock().DurationHours, forceExport, modelRun.NestingDepth());
+					progressInformationAction(modelRun.Clock().CurrentHours(), modelRun.Clock().IsHeld() ? double.PositiveInfinity : modelRun.Clock().DurationHours(), forceExport, modelRun.NestingDepth());
 				}
 			}
 		}
@@ -328,7 +328,7 @@ namespace ReplicationRunner
 			// end-of-replication export and makes the inner run collect table outputs.
 			if (!settings.GetDisableRandomness() && !settings.GetGenerateTableTargetData() || settings.GetAllowExportAtEndOfReplicationForRiskAnalysis())
 			{
-				foreach (BoundTable table in this.run.GetObjectDefinition().GetTables())
+				foreach (BoundTable table in this.run.GetObjectDefinition().GetScheduleHelper())
 				{
 					if (table.GetIncludeInRun())
 					{
@@ -336,7 +336,7 @@ namespace ReplicationRunner
 					}
 				}
 			}
-			foreach (ExportLogBase exportLog in this.run.GetObjectDefinition().GetExportLogs())
+			foreach (ExportLogBase exportLog in this.run.GetObjectDefinition().EnumerateStateTables())
 			{
 				if (exportLog.GetExportOnEndOfReplication())
 				{
@@ -490,15 +490,15 @@ namespace ReplicationRunner
 				ReportModel readModel = null;
 				Bindings.UsageTracker resourceUsageTracker = null;
 				ResourceCapacityRecordTracker resourceCapacityTracker = null;
-				Bindings.ResourceStateRecordTracker resourceStateTracker = null;
+				Recording.ResourceStateRecorder resourceStateTracker = null;
 				ValueProviders.UsageTracker usageTracker = null;
 				ConstraintRecordRegistry constraintRecords = null;
 				ObservationTracker observationTracker = null;
 				TallyRecordFactory tallyRecords = null;
 				MaterialUsageRecorder materialUsageRecorder = null;
-				Recording.InventoryReviewRecorder inventoryReviewRecorder = null;
+				Recording.InventoryReviewPolicyRuntimeLog inventoryReviewRecorder = null;
 				TaskRecordTracker taskRecords = null;
-				Recording.GridColumnRecorder gridColumnRecorder = null;
+				Recording.TaskStateRecorder gridColumnRecorder = null;
 				ResourceInfoRecordCreator resourceInfoRecords = null;
 				PeriodicStatisticCollector periodicStatisticCollector = null;
 				PeriodicStatisticRecorder periodicStatisticRecorder = null;
@@ -525,21 +525,21 @@ namespace ReplicationRunner
 					readModel.GroupBoxBlock = new PeriodicOutputStatisticLog(settings.Model, true);
 					readModel.GroupLayoutBlock = new PeriodicStateStatisticLog(settings.Model, true);
 					readModel.GroupHeaderBlock = new PeriodicTallyStatisticLog(settings.Model, true);
-					resourceUsageTracker = new Bindings.UsageTracker(readModel.SummaryBlock, settings.Model.GetObjectDefinition().GetResourceUsageLogSettings(), null, int.MaxValue, null);
-					resourceCapacityTracker = new ResourceCapacityRecordTracker(readModel.LegendBlock, settings.Model.GetObjectDefinition().GetResourceCapacityLogSettings(), null);
-					resourceStateTracker = new Bindings.ResourceStateRecordTracker(readModel.ChartBlock, settings.Model.GetObjectDefinition().GetResourceStateLogSettings(), null);
-					usageTracker = new ValueProviders.UsageTracker(readModel.ValueBlock, settings.Model.GetObjectDefinition().GetUsageLogSettings(), null, int.MaxValue, null);
-					constraintRecords = new ConstraintRecordRegistry(readModel.DetailBlock, settings.Model.GetObjectDefinition().GetConstraintLogSettings(), null);
-					observationTracker = new ObservationTracker(readModel.GridLayoutBlock, settings.Model.GetObjectDefinition().GetObservationLogSettings(), null);
-					tallyRecords = new TallyRecordFactory(readModel.GridPanelBlock, settings.Model.GetObjectDefinition().GetTallyObservationLogSettings(), null);
-					materialUsageRecorder = new MaterialUsageRecorder(readModel.GridCellBlock, settings.Model.GetObjectDefinition().GetMaterialUsageLogSettings(), null);
-					inventoryReviewRecorder = new Recording.InventoryReviewRecorder(readModel.FooterBlock, settings.Model.GetObjectDefinition().GetInventoryReviewLogSettings(), null);
-					taskRecords = new TaskRecordTracker(readModel.GridRowBlock, settings.Model.GetObjectDefinition().GetTaskLogSettings(), null);
-					gridColumnRecorder = new Recording.GridColumnRecorder(readModel.GridColumnBlock, settings.Model.GetObjectDefinition().GetGridColumnLogSettings(), null);
-					resourceInfoRecords = new ResourceInfoRecordCreator(readModel.IndexBlock, settings.Model.GetObjectDefinition().GetResourceInfoLogSettings(), null);
-					periodicStatisticCollector = new PeriodicStatisticCollector(readModel.GroupBoxBlock, settings.Model.GetObjectDefinition().GetPeriodicOutputStatisticLogSettings(), null);
-					periodicStatisticRecorder = new PeriodicStatisticRecorder(readModel.GroupLayoutBlock, settings.Model.GetObjectDefinition().GetPeriodicStateStatisticLogSettings(), null);
-					periodicTallyRecorder = new PeriodicTallyRecorder(readModel.GroupHeaderBlock, settings.Model.GetObjectDefinition().GetPeriodicTallyStatisticLogSettings(), null);
+					resourceUsageTracker = new Bindings.UsageTracker(readModel.SummaryBlock, settings.Model.GetObjectDefinition().getAnimationSettings(), null, int.MaxValue, null);
+					resourceCapacityTracker = new ResourceCapacityRecordTracker(readModel.LegendBlock, settings.Model.GetObjectDefinition().getDataCollection(), null);
+					resourceStateTracker = new Recording.ResourceStateRecorder(readModel.ChartBlock, settings.Model.GetObjectDefinition().getTagCollection(), null);
+					usageTracker = new ValueProviders.UsageTracker(readModel.ValueBlock, settings.Model.GetObjectDefinition().getResourceSettings(), null, int.MaxValue, null);
+					constraintRecords = new ConstraintRecordRegistry(readModel.DetailBlock, settings.Model.GetObjectDefinition().getExpressionStore(), null);
+					observationTracker = new ObservationTracker(readModel.GridLayoutBlock, settings.Model.GetObjectDefinition().GetResourceCollection(), null);
+					tallyRecords = new TallyRecordFactory(readModel.GridPanelBlock, settings.Model.GetObjectDefinition().GetNodeCollection(), null);
+					materialUsageRecorder = new MaterialUsageRecorder(readModel.GridCellBlock, settings.Model.GetObjectDefinition().getViewSettings(), null);
+					inventoryReviewRecorder = new Recording.InventoryReviewPolicyRuntimeLog(readModel.FooterBlock, settings.Model.GetObjectDefinition().getTaskSettings(), null);
+					taskRecords = new TaskRecordTracker(readModel.GridRowBlock, settings.Model.GetObjectDefinition().getStateCollection(), null);
+					gridColumnRecorder = new Recording.TaskStateRecorder(readModel.GridColumnBlock, settings.Model.GetObjectDefinition().getStatisticsSettings(), null);
+					resourceInfoRecords = new ResourceInfoRecordCreator(readModel.IndexBlock, settings.Model.GetObjectDefinition().getSourceCollection(), null);
+					periodicStatisticCollector = new PeriodicStatisticCollector(readModel.GroupBoxBlock, settings.Model.GetObjectDefinition().GetLinkCollection(), null);
+					periodicStatisticRecorder = new PeriodicStatisticRecorder(readModel.GroupLayoutBlock, settings.Model.GetObjectDefinition().GetRouteCollection(), null);
+					periodicTallyRecorder = new PeriodicTallyRecorder(readModel.GroupHeaderBlock, settings.Model.GetObjectDefinition().GetPathCollection(), null);
 				}
 				NestingCounter expressionContext = new NestingCounter(null);
 				// An error reporter that builds a message causes the run to abort with a
@@ -564,18 +564,19 @@ namespace ReplicationRunner
 				}
 
 				// run main simulation
-				modelRun = this.run.CreateRun(settings.ReplicationNumber, settings.Workspace, settings, traceCallback, numberOfAttempts, runMode, resourceUsageTracker, resourceStateTracker, resourceCapacityTracker, constraintRecords, usageTracker, observationTracker, tallyRecords, materialUsageRecorder, inventoryReviewRecorder, taskRecords, gridColumnRecorder, resourceInfoRecords, periodicStatisticCollector, periodicStatisticRecorder, periodicTallyRecorder, settings.GetDisableRandomness());
+				modelRun = new ModelRun(this.run, this.run.GetRunSettings(), settings.ReplicationNumber, settings.Workspace, settings, settings.ReplicationNumber, runMode, resourceUsageTracker, resourceStateTracker, resourceCapacityTracker, constraintRecords, usageTracker, observationTracker, tallyRecords, materialUsageRecorder, inventoryReviewRecorder, taskRecords, gridColumnRecorder, resourceInfoRecords, periodicStatisticCollector, periodicStatisticRecorder, periodicTallyRecorder, settings.GetDisableRandomness(), false);
+				modelRun.SetRuntimeErrorHandler(traceCallback);
 
 				if (settings.GetInputParameterSamples() != null && settings.GetInputParameterSamples().Length != 0)
 				{
-					modelRun.SetInputSamples(InputSampleCollection.Create(settings.GetInputParameterSamples()));
+					modelRun.SetCommandSource(InputSampleCollection.Create(settings.GetInputParameterSamples()));
 					result.SetInputParameterSamplesIndex(settings.GetInputParameterSamplesIndex());
 				}
 
 				// Returning false stops the run when either token is canceled. The isStarted value
 				// captured here is still false during setup, so progress reports made before the
 				// start are not flagged as forced.
-				modelRun.SetContinuationCheck(() =>
+				modelRun.SetContinueCallback(() =>
 				{
 					if (startRunCancellationToken.IsCancellationRequested || endRunCancellationToken.IsCancellationRequested)
 					{
@@ -586,10 +587,10 @@ namespace ReplicationRunner
 				});
 				if (settings.GetSendWarnings())
 				{
-					modelRun.SetWarningHandler(new ItemVisitHandler(settings.ReportCallback.Invoke));
+					modelRun.AddWarningHandler(new ItemVisitHandler(settings.ReportCallback.Invoke));
 				}
-				modelRun.SetReportedStatisticsResults(reportedStatisticsResults);
-				modelRun.SetTableOption(TableOption.Option0);
+				modelRun.SetRunParameters(reportedStatisticsResults);
+				modelRun.InitializeRun(TableOption.Option0);
 				isStarted = true;
 
 				// The warm-up period is placed in the event priority slot. When the event fires,
@@ -597,9 +598,9 @@ namespace ReplicationRunner
 				// nothing.
 				if (settings.WarmUpPeriod != 0d)
 				{
-					CalendarEvent warmUpEvent = modelRun.EventPool.CreateEvent();
+					CalendarEvent warmUpEvent = modelRun.GetEventPool().Rent();
 					warmUpEvent.SetPriority(settings.WarmUpPeriod);
-					warmUpEvent.SetCallback(new TableRowHandler(calendarEvent => modelRun.ClearStatistics()));
+					warmUpEvent.SetCallback(new TableRowHandler(calendarEvent => modelRun.ReinitializeAfterWarmUp()));
 					warmUpEvent.SetMode(TableChangeKind.Change1);
 					modelRun.Clock().Schedule(warmUpEvent);
 				}
@@ -670,7 +671,7 @@ namespace ReplicationRunner
 							{
 								// all possible inquiries
 								result.TableTargetResults = new GroupStore();
-								foreach (BoundTable archiveEntity in this.run.GetObjectDefinition().GetTables())
+								foreach (BoundTable archiveEntity in this.run.GetObjectDefinition().GetScheduleHelper())
 								{
 									// Editable tables can grow during the run, so the row count is
 									// the larger of the defined rows and the number of runtime
@@ -754,7 +755,7 @@ namespace ReplicationRunner
 							{
 								string foreignElementName = runSpaces.GetHost().GetTable().Name;
 								ITableStore sharedDataExchangeStore = getTempDbStore();
-								reportedStatisticsResults[foreignElementName] = runSpaces.GetHost().SerializeSharedData(runSpaces, "ReplicationStateValues", sharedDataExchangeStore);
+								reportedStatisticsResults[foreignElementName] = runSpaces.GetHost().InitializeStore(runSpaces, "ReplicationStateValues", sharedDataExchangeStore);
 							}
 						}
 
@@ -778,7 +779,7 @@ namespace ReplicationRunner
 				retryRun = result.Status == GalteZa.ExperimentationStatus.CompletedSuccessfully && modelRun.SuspendedFlag();
 
 				// ensure all callbacks are fully terminated at this point
-				modelRun.WaitForCallbacks(null, startRunCancellationToken);
+				modelRun.EndRun(null, startRunCancellationToken);
 			}
 			catch (Exception ex)
 			{
@@ -825,7 +826,7 @@ namespace ReplicationRunner
 				ExpressionValue value = expression.GetExpressionValue(null, modelRun.SiteObjectsRunSpace(), null, UnitType.Unspecified, 0, this.run.UnitConversions, false, errors);
 				// Results that are not numbers become NaN. Evaluation errors leave the value in
 				// place but set the error to "-" so the response can be flagged.
-				if (value.ResultType == ExpressionResultType.Number)
+				if (value.ResultType == Dorvetec.ExpressionResultType.Number)
 				{
 					response.Value = (double)value;
 				}
@@ -979,11 +980,11 @@ namespace ReplicationRunner
 
 			public override object GetNativeObject(int row, object column, int currentColumn, TableExportReason reason)
 			{
-				return this.table.GetNativeObject(row, column, currentColumn, reason, this.GetRowValue, this.GetTargetValue);
+				return this.table.GetCellNativeObject(row, column, currentColumn, reason, this.GetRowValue, this.GetTargetValue);
 			}
 			public override string GetString(int row, object column, int currentColumn, TableExportReason reason)
 			{
-				return this.table.GetString(row, column, currentColumn, reason, this.GetRowValue, this.GetTargetValue);
+				return this.table.GetCellString(row, column, currentColumn, reason, this.GetRowValue, this.GetTargetValue);
 			}
 		}
 		private class ExportableConnectorTable : ExportableTableBase

@@ -295,7 +295,7 @@ namespace ReplicationRunner
             }
             // Fires once after 60 seconds; it faults the pool only if no runner has been added by
             // then.
-            this.discoveryTimeout = Scheduler.Schedule(
+            this.discoveryTimeout = Scheduler.CreateTimer(
                 TimeSpan.FromSeconds(60.0),
                 new Action(this.OnDiscoveryTimeout)
             );

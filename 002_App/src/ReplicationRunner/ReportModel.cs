@@ -253,24 +253,24 @@ namespace ReplicationRunner
                 // Each log is written together with a value taken from its owner's object
                 // definition. So each log needs a live owner at save time, even though Load later
                 // rebuilds it with no session.
-                this.SummaryBlock.WriteBinary(binaryWriter, this.SummaryBlock.GetResourceSource().GetObjectDefinition().Cd());
-                this.DetailBlock.WriteBinary(binaryWriter, this.DetailBlock.GetRunContext().GetObjectDefinition().CI());
-                this.ChartBlock.WriteBinary(binaryWriter, this.ChartBlock.GetOwner().GetObjectDefinition().CF());
-                this.LegendBlock.WriteBinary(binaryWriter, this.LegendBlock.GetOwner().GetObjectDefinition().Cf());
-                this.ValueBlock.WriteBinary(binaryWriter, this.ValueBlock.GetHost().GetObjectDefinition().Ci());
+                this.SummaryBlock.WriteBinary(binaryWriter, this.SummaryBlock.GetResourceSource().GetObjectDefinition().getAnimationSettings());
+                this.DetailBlock.WriteBinary(binaryWriter, this.DetailBlock.GetRunContext().GetObjectDefinition().getExpressionStore());
+                this.ChartBlock.WriteBinary(binaryWriter, this.ChartBlock.GetOwner().GetObjectDefinition().getTagCollection());
+                this.LegendBlock.WriteBinary(binaryWriter, this.LegendBlock.GetOwner().GetObjectDefinition().getDataCollection());
+                this.ValueBlock.WriteBinary(binaryWriter, this.ValueBlock.GetHost().GetObjectDefinition().getResourceSettings());
                 // The table store sits between the fifth and sixth log. Load reads it at the same
                 // position, and moving it on either side corrupts every block after it.
                 this.recordStore.Write(binaryWriter);
-                this.GridLayoutBlock.Serialize(binaryWriter, this.GridLayoutBlock.GetOwner().GetObjectDefinition().CK());
-                this.GridPanelBlock.WriteTo(binaryWriter, this.GridPanelBlock.GetSource().GetObjectDefinition().Ck());
-                this.GridCellBlock.SaveTo(binaryWriter, this.GridCellBlock.GetContext().GetObjectDefinition().CJ());
-                this.FooterBlock.SaveTo(binaryWriter, this.FooterBlock.GetContext().GetObjectDefinition().Cj());
-                this.GridRowBlock.WriteBinary(binaryWriter, this.GridRowBlock.HostContext().GetObjectDefinition().CG());
-                this.GridColumnBlock.WriteBinary(binaryWriter, this.GridColumnBlock.HostContext().GetObjectDefinition().CH());
-                this.IndexBlock.WriteTo(binaryWriter, this.IndexBlock.Owner().GetObjectDefinition().Ch());
-                this.GroupBoxBlock.WriteRecordsBinary(binaryWriter, this.GroupBoxBlock.GetOwner().GetObjectDefinition().CL());
-                this.GroupLayoutBlock.WriteBinary(binaryWriter, this.GroupLayoutBlock.GetSource().GetObjectDefinition().Cl());
-                this.GroupHeaderBlock.WriteBinary(binaryWriter, this.GroupHeaderBlock.GetHost().GetObjectDefinition().CM());
+                this.GridLayoutBlock.Serialize(binaryWriter, this.GridLayoutBlock.GetOwner().GetObjectDefinition().GetResourceCollection());
+                this.GridPanelBlock.WriteTo(binaryWriter, this.GridPanelBlock.GetSource().GetObjectDefinition().GetNodeCollection());
+                this.GridCellBlock.SaveTo(binaryWriter, this.GridCellBlock.GetContext().GetObjectDefinition().getViewSettings());
+                this.FooterBlock.SaveTo(binaryWriter, this.FooterBlock.GetContext().GetObjectDefinition().getTaskSettings());
+                this.GridRowBlock.WriteBinary(binaryWriter, this.GridRowBlock.HostContext().GetObjectDefinition().getStateCollection());
+                this.GridColumnBlock.WriteBinary(binaryWriter, this.GridColumnBlock.HostContext().GetObjectDefinition().getStatisticsSettings());
+                this.IndexBlock.WriteTo(binaryWriter, this.IndexBlock.Owner().GetObjectDefinition().getSourceCollection());
+                this.GroupBoxBlock.WriteRecordsBinary(binaryWriter, this.GroupBoxBlock.GetOwner().GetObjectDefinition().GetLinkCollection());
+                this.GroupLayoutBlock.WriteBinary(binaryWriter, this.GroupLayoutBlock.GetSource().GetObjectDefinition().GetRouteCollection());
+                this.GroupHeaderBlock.WriteBinary(binaryWriter, this.GroupHeaderBlock.GetHost().GetObjectDefinition().GetPathCollection());
             }
         }
 

@@ -444,7 +444,7 @@ namespace ReplicationRunner
             // The confidence level and percentile fractions come from the experiment, with 95% and
             // 0.25/0.75 used when no experiment is attached.
             ConfidenceStatistics.SampleSummary result = ConfidenceStatistics.CreateSummary(this.observations, this.observations.Count, this.Average, this.GetConfidenceLevel(), this.GetLowerPercentileFraction(), this.GetUpperPercentileFraction());
-            this.HalfWidth = result.Statistics.HalfWidth;
+            this.HalfWidth = result.Statistics.StandardError;
             this.StandardDeviation = result.Statistics.StandardDeviation;
             this.Variance = result.Statistics.Variance;
             this.LowerPercentile = result.PercentileLow;

@@ -26,9 +26,9 @@ namespace ReplicationRunner {
                 runSpace = _creatorInstance.CreateElementRunSpace(_modelRun.SiteObjectsRunSpace(), _modelRun) as TokenRunSpace2;
             } else {
                 runSpace = _freeRunSpaces;
-                // The next free run space is reached through GetQualifiedName, and
+                // The next free run space is reached through NextToken, and
                 // SetPredecessor(null) detaches the head before reuse.
-                _freeRunSpaces = runSpace.GetQualifiedName();
+                _freeRunSpaces = runSpace.NextToken();
                 runSpace.SetPredecessor(null);
             }
             runSpace.Activate(parentTokenRunSpace, stepSequence, associatedObject, contextObject, task, allocation, tableCache);

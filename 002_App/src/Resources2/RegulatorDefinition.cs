@@ -306,7 +306,7 @@ namespace Resources2
 			// is enabled; otherwise it yields a null value.
 			if (regulator.OutflowCount() < index || index < 1)
 			{
-				if (runSpace.GetRunContext().IsErrorCheckingEnabled())
+				if (runSpace.GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "OutputFlowReceivers.ItemAtIndex"));
 				return ExpressionValue.NothingValue;
 			}

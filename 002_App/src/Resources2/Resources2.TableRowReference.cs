@@ -59,7 +59,7 @@ namespace Resources2
          {
             // Row tokens are zero-based while the loop is one-based; disposing the fence at the
             // end of each pass leaves the row before the next one is entered.
-            using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetTableOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
+            using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetFencePool().RentRowSet(tokenRunSpace, tableInfo.GetTable(), tableInfo.GetTableOwnerRunSpace(), tableElementRunSpaceToUse, (Descriptors.FenceToken)(rowToUse - 1)))
             {
                // The value is read through the row index reported by the fence rather than the
                // loop counter, so a reordered or filtered row view is honoured.

@@ -46,5 +46,14 @@ namespace Routing
 		public abstract double GetRank();
 
 		public abstract void SetRank(double rank);
+
+		/// <summary>
+		/// The associated object is being destroyed and clears its queue item list: the item is
+		/// no longer listed there, so a later RemoveQueueItem2 leaves that list untouched.
+		/// </summary>
+		public virtual void NotifyAssociatedObjectDestroying()
+		{
+			AssociatedObjectQueueItemListIndex = -1;
+		}
 	}
 }

@@ -141,18 +141,18 @@ namespace Routing {
 		internal void ProcessCapacityCommands (bool shouldCreateAggregations, bool shouldClear)
 		{
 			if (shouldCreateAggregations) {
-				SetCapacityType ((Dorvetec.DorvetecEnums.CapacityType) Model ().Cg ().A (Owner (), Owner ().ParentRunSpace));
+				SetCapacityType ((Dorvetec.DorvetecEnums.CapacityType) Model ().GetCapacityTypeProperty ().GetEnumValue (Owner (), Owner ().ParentRunSpace));
 
 				switch (CapacityType ()) {
 					case Dorvetec.DorvetecEnums.CapacityType.Fixed:
 					{
 						// Fixed capacity is floored, so 2.7 becomes 2.
-						SetInitialCapacity (System.Math.Floor ((double) Model ().Ci ().F (Owner (), Owner ().ParentRunSpace)));
+						SetInitialCapacity (System.Math.Floor ((double) Model ().GetInitialCapacityProperty ().EvaluateAsDouble (Owner (), Owner ().ParentRunSpace)));
 						break;
 					}
 					case Dorvetec.DorvetecEnums.CapacityType.WorkSchedule:
 					{
-						CalendarDefinition calendar = Model ().CH ().A (null, Owner ().ParentRunSpace);
+						CalendarDefinition calendar = Model ().GetInitialWorkScheduleProperty ().FindEntry (null, Owner ().ParentRunSpace);
 						ApplyCalendar (calendar);
 						// Initial capacity is the floor of the schedule's starting value, or 0
 						// when there is no schedule.
@@ -161,16 +161,16 @@ namespace Routing {
 					}
 				}
 
-				Owner ().IsRoot ().A (
-					(QueueRanking) Model ().CJ ().A (Owner (), Owner ().ParentRunSpace),
-					Model ().Cj (),
+				Owner ().IsRoot ().SetRankingWithCallback (
+					(QueueRanking) Model ().GetRankingRuleProperty ().GetEnumValue (Owner (), Owner ().ParentRunSpace),
+					Model ().GetRankingExpressionProperty (),
 					delegate (ExecutionContext context, QueueEntry<ResourceAvailabilityChecker> entry)
 				{
 					entry.E ().ForceRelease ();
 				}
 				);
 
-				SetAllocationRule (ContextSelector.Create (Owner (), Model ().CK ()));
+				SetAllocationRule (ContextSelector.Create (Owner (), Model ().GetDynamicSelectionRuleProperty ()));
 
 				if (!Equals (AllocationRule ().Rule (), null)) {
 					PooledRunSpace selectionContext = ((ElementRunSpace) Owner ()).GetRunContext ().GetTokenRunSpacePool ().Acquire (Owner (), (ElementRunSpace) null, AllocationRule ().ContextObject (), (RunSpaceTableCache) null);
@@ -180,9 +180,9 @@ namespace Routing {
 
 				Owner ().UpdateLogResourceUsage ();
 
-				hasCostRate = !Model ().Cc ().a (Owner (), Owner ().ParentRunSpace);
-				hasCostPerUse = !Model ().CD ().a (Owner (), Owner ().ParentRunSpace);
-				hasUsageCostRate = !Model ().Cd ().a (Owner (), Owner ().ParentRunSpace);
+				hasCostRate = !Model ().GetResourceIdleCostRateProperty ().IsZero (Owner (), Owner ().ParentRunSpace);
+				hasCostPerUse = !Model ().GetResourceCostPerUseProperty ().IsZero (Owner (), Owner ().ParentRunSpace);
+				hasUsageCostRate = !Model ().GetResourceUsageCostRateProperty ().IsZero (Owner (), Owner ().ParentRunSpace);
 
 				hasActivityUsageCost = false;
 
@@ -208,7 +208,7 @@ namespace Routing {
 			// Statistics restart from the present. Extremes take the current levels, integrals and
 			// accrued costs go to 0, and their timestamps are set to now.
 			if (shouldClear) {
-				Owner ().IsRoot ().aN ();
+				Owner ().IsRoot ().ClearStatistics ();
 
 				SetLowestCapacity (Capacity ());
 				SetHighestCapacity (Capacity ());
@@ -432,12 +432,12 @@ namespace Routing {
 			if(!isInitialization)
 			{
 				Owner ().OnResourceCapacityChanged(delta);
-				Owner ().GetElementData ().a (Capacity ());
+				Owner ().GetElementData ().SetDoubleValue (Capacity ());
 			}
 			else
 			{
 				Owner ().OnResourceInitialCapacityAssigned(delta);
-				Owner ().GetElementData ().B (Capacity ());
+				Owner ().GetElementData ().SetDoubleIfChanged (Capacity ());
 			}
 
 			// Utilization and idle cost depend on capacity, so they are recomputed after every
@@ -450,7 +450,7 @@ namespace Routing {
 				{
 					if (Owner ().IsLogResourceUsage ()) 
 					{((ElementRunSpace)Owner()).GetRunContext().OnResourceCapacityChanged (Owner ());}
-					Owner ().MovementState().A (Owner());
+					Owner ().MovementState().Raise (Owner());
 					RunCapacityChangedProcesses();
 				}
 
@@ -484,7 +484,7 @@ namespace Routing {
 			// An invalid state value is replaced with 0 before it is read back as the new
 			// capacity.
 			if (!ValidateCapacity(Owner().GetElementData ().Operations())) {
-				Owner().GetElementData ().B (0);
+				Owner().GetElementData ().SetDoubleIfChanged (0);
 			}
 
 			capacityIntegral = GetCapacityIntegral();
@@ -517,7 +517,7 @@ namespace Routing {
 			if (delta != 0) {
 				if (Owner ().IsLogResourceUsage ()) 
 				{((ElementRunSpace)Owner()).GetRunContext().OnResourceCapacityChanged (Owner ());}
-				Owner ().MovementState().A (Owner());
+				Owner ().MovementState().Raise (Owner());
 				RunCapacityChangedProcesses();
 			}
 
@@ -1136,8 +1136,8 @@ namespace Routing {
 						// The trace text states that the evaluating process will always return
 						// false in this case. The loop stops instead of scanning entries that
 						// cannot be granted.
-						if (!evaluatingSeizeRequestProcess.ResolvesToAlternate () || !evaluatingSeizeRequestProcess.CycleCounter ().N ()) {
-							if (evaluatingSeizeRequestProcess.TotalCounter ().N () <= 0) {
+						if (!evaluatingSeizeRequestProcess.ResolvesToAlternate () || !evaluatingSeizeRequestProcess.CycleCounter ().GetValue ()) {
+							if (evaluatingSeizeRequestProcess.TotalCounter ().GetValue () <= 0) {
 								if (Owner ().TraceFlag) {
 									string msg = string.Format (ResourceStrings.ResourceOnEvaluatingSeizeRequestProcessWillAlwaysReturnFalse (), Owner ().HierarchicalName);
 
@@ -1296,8 +1296,8 @@ namespace Routing {
 		{
 			return
 				!Equals (evaluatingSeizeRequestProcess, null) && (
-					(evaluatingSeizeRequestProcess.ResolvesToAlternate () && evaluatingSeizeRequestProcess.CycleCounter ().N ()) ||
-					evaluatingSeizeRequestProcess.TotalCounter ().N () <= 0
+					(evaluatingSeizeRequestProcess.ResolvesToAlternate () && evaluatingSeizeRequestProcess.CycleCounter ().GetValue ()) ||
+					evaluatingSeizeRequestProcess.TotalCounter ().GetValue () <= 0
 			);
 		}
 
@@ -1318,7 +1318,7 @@ namespace Routing {
 
 			// The entry is handed over with the current time, and an allocation pass is scheduled
 			// to follow.
-			Owner ().IsRoot ().A (entry, Owner ().GetModelContext ().CurrentHours ());
+			Owner ().IsRoot ().InsertItemWithRank (entry, Owner ().GetModelContext ().CurrentHours ());
 
 			ScheduleAllocation ();
 
@@ -1332,7 +1332,7 @@ namespace Routing {
 				entry.E ().Context ().G ().a (constraintStateHandler);
 			}
 
-			Owner ().IsRoot ().a (entry);
+			Owner ().IsRoot ().RemoveItem (entry);
 
 			// Marks the queue as changed so a scan in progress restarts.
 			queueChanged = true;
@@ -1771,7 +1771,7 @@ namespace Routing {
 		{
 			if (hasCostRate)
 			{
-				double rate = (double) Model ().Cc ().F (Owner (), Owner ().ParentRunSpace);
+				double rate = (double) Model ().GetResourceIdleCostRateProperty ().EvaluateAsDouble (Owner (), Owner ().ParentRunSpace);
 
 				if (rate < 0) {
 					ErrorReporter.ReportErrorInContext(
@@ -1779,7 +1779,7 @@ namespace Routing {
 						string.Format(
 							ResourceStrings.ErrorNegativeCostParameterException(),
 							rate,
-							Model().Cc().bb()
+							Model().GetResourceIdleCostRateProperty().GetExpressionText()
 						)
 					);
 				}
@@ -1797,7 +1797,7 @@ namespace Routing {
 		{
 			if (hasCostPerUse)
 			{
-				double cost = (double) Model().CD().A (context, Owner().ParentRunSpace, Owner(), null);
+				double cost = (double) Model().GetResourceCostPerUseProperty().Evaluate (context, Owner().ParentRunSpace, Owner(), null);
 
 				if (cost < 0) {
 					ErrorReporter.ReportErrorInContext(
@@ -1805,7 +1805,7 @@ namespace Routing {
 						string.Format(
 							ResourceStrings.ErrorNegativeCostParameterException(),
 							cost,
-							Model().CD().bb()
+							Model().GetResourceCostPerUseProperty().GetExpressionText()
 						)
 					);
 				}
@@ -1822,7 +1822,7 @@ namespace Routing {
 
 			if (hasUsageCostRate)
 			{
-				rate = (double)Model().Cd ().A (context, Owner ().ParentRunSpace, Owner (), null);
+				rate = (double)Model().GetResourceUsageCostRateProperty ().Evaluate (context, Owner ().ParentRunSpace, Owner (), null);
 
 				if (rate < 0) {
 					ErrorReporter.ReportErrorInContext(
@@ -1830,7 +1830,7 @@ namespace Routing {
 						string.Format(
 							ResourceStrings.ErrorNegativeCostParameterException(),
 							rate,
-							Model().Cd ().bb()
+							Model().GetResourceUsageCostRateProperty ().GetExpressionText()
 						)
 					);
 				}
@@ -1974,7 +1974,7 @@ namespace Routing {
 		{
 			// Capacity follows the schedule's floored start value, and is written to element data
 			// so the state-change path applies it.
-			Owner ().GetElementData ().a (CurrentAllocation () != null ? System.Math.Floor (CurrentAllocation ().GetStartValue ()) : 0);
+			Owner ().GetElementData ().SetDoubleValue (CurrentAllocation () != null ? System.Math.Floor (CurrentAllocation ().GetStartValue ()) : 0);
 		}
 
 		private void OnAllocationStateChanged (object sender, EventArgs e)
@@ -2020,7 +2020,7 @@ namespace Routing {
 		{
 			// Exception tables are read only when either table has rows. Otherwise a schedule is
 			// built only for a non-static calendar, and null is returned in every other case.
-			if (model.Ch ().DRl.Count > 0 || model.CI ().DRl.Count > 0) {
+			if (model.GetWorkDayExceptionsProperty ().DRl.Count > 0 || model.GetWorkPeriodExceptionsProperty ().DRl.Count > 0) {
 				ObjectDefinition parent = model.Parent;
 
 				List<WorkDayException> dayExceptions = new List<WorkDayException>();
@@ -2035,12 +2035,12 @@ namespace Routing {
 
 				using (PooledRunSpace context = ((ElementRunSpace) owner).GetRunContext ().GetTokenRunSpacePool ().Acquire ((ObjectRunSpace) null, (ElementRunSpace) owner, owner, new RunSpaceTableCache (((ElementRunSpace) owner).GetRunContext (), null)))
 				{
-					int count = model.Ch ().A (context, owner.ParentRunSpace, scope);
+					int count = model.GetWorkDayExceptionsProperty ().GetRowCount (context, owner.ParentRunSpace, scope);
 
 					for (int i = 0; i < count; i++) {
-						using (ResolutionScope row = model.Ch ().A (i, context, owner.ParentRunSpace, scope, StatisticsOption.Option0)) {
+						using (ResolutionScope row = model.GetWorkDayExceptionsProperty ().CreateRowScope (i, context, owner.ParentRunSpace, scope, StatisticsOption.Option0)) {
 							ElementHandle<RealExpression> dateHandle = row.CreateHandle<RealExpression>(0);
-							ElementHandle<sU> patternHandle = row.CreateHandle<sU> (1);
+							ElementHandle<LogExpressions.ListItemProperty> patternHandle = row.CreateHandle<LogExpressions.ListItemProperty> (1);
 
 							if (dateHandle.ResolveFlag (context, owner.ParentRunSpace, i) && patternHandle.ResolveFlag (context, owner.ParentRunSpace, i)) {
 								DayPattern2 pattern = patternHandle.ResolveOt (context, owner.ParentRunSpace, i);
@@ -2073,10 +2073,10 @@ namespace Routing {
 						}
 					}
 
-					count = model.CI().A(context, owner.ParentRunSpace, scope);
+					count = model.GetWorkPeriodExceptionsProperty().GetRowCount(context, owner.ParentRunSpace, scope);
 
 					for (int i = 0; i < count; i++) {
-						using (ResolutionScope row = model.CI().A(i, context, owner.ParentRunSpace, scope, StatisticsOption.Option0)) {
+						using (ResolutionScope row = model.GetWorkPeriodExceptionsProperty().CreateRowScope(i, context, owner.ParentRunSpace, scope, StatisticsOption.Option0)) {
 							ElementHandle<RealExpression> startHandle = row.CreateHandle<RealExpression> (0);
 							ElementHandle<RealExpression> endHandle = row.CreateHandle<RealExpression> (1);
 							ElementHandle<EnumGridProperty> valueTypeHandle = row.CreateHandle<EnumGridProperty> (2);

@@ -697,7 +697,7 @@ namespace Routing
 			// positions.Count gives each candidate its insertion index.
 			if (resource.IsAgentPopulationStaticParent)
 			{
-				using (ReadOnlyListView<PopulationAgent>.ListViewEnumerator enumerator = (resource as PopulationAgent).GetDisplayPath().Brx.GetListEnumerator())
+				using (ReadOnlyListView<PopulationAgent>.ListViewEnumerator enumerator = (resource as PopulationAgent).GetDisplayPath().Agents.GetListEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{

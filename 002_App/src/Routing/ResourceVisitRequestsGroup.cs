@@ -191,7 +191,7 @@ namespace Routing
                 // The token resumes when at least one visit completed, or when the step kind
                 // equals "Seize" (case ignored). If every visit was cancelled under any other step
                 // kind, the token is ended instead.
-                if (this.GetCompletedCount() > 0 || StringExtensions.IsSameIgnoreCaseAlt(this.GetToken().traceInfo.stepKind, "Seize"))
+                if (this.GetCompletedCount() > 0 || StringExtensions.IsSameIgnoreCaseAlt(this.GetToken().traceInfo.definition.Name, "Seize"))
                 {
                     this.m_seizeRequest.GetSeizer().traceInfo.currentStep.ResumeToken(this.m_seizeRequest.GetSeizer(), true);
                 }

@@ -282,7 +282,7 @@ namespace Routing
                     {
                         string message = string.Format(
                             ResourceStrings.ResourceRequirementEmptyResourceList(), GetSeizeNode().HierarchicalName,
-                            GetSeizer().traceInfo.Step.Name.ToLower(), y.ObjectSeizeType.ToString(),
+                            GetSeizer().traceInfo.definition.Name.ToLower(), y.ObjectSeizeType.ToString(),
                             y.ResourceList.GetInstanceName());
                         GetSeizer().traceMethod(GetSeizer(), ScopeKind.Scope0, message);
                     }
@@ -309,7 +309,7 @@ namespace Routing
                     {
                         string message =
                             string.Format(ResourceStrings.ResourceRequirementNonPositiveNumberOfResources(), GetSeizeNode().HierarchicalName,
-                                          GetSeizer().traceInfo.Step.Name.ToLower(),
+                                          GetSeizer().traceInfo.definition.Name.ToLower(),
                                           y.ComputeNumberOfResources().ToString(), y.ObjectSeizeType.ToString(), y.HierarchicalName);
                         GetSeizer().traceMethod(GetSeizer(), ScopeKind.Scope0, message);
                     }
@@ -333,7 +333,7 @@ namespace Routing
                     {
                         string message =
                             string.Format(ResourceStrings.ResourceRequirementNonPositiveUnitsPerResource(), GetSeizeNode().HierarchicalName,
-                                          GetSeizer().traceInfo.Step.Name.ToLower(),
+                                          GetSeizer().traceInfo.definition.Name.ToLower(),
                                           w2.ToString(), y.ObjectSeizeType.ToString(), y.HierarchicalName);
                         GetSeizer().traceMethod(GetSeizer(), ScopeKind.Scope0, message);
                     }

@@ -19,6 +19,12 @@ namespace Schedules {
 		public static Expressions2.Direction3D operator -(LocationData left, LocationData right) {
 			return new Expressions2.Direction3D(left.X - right.X, left.Y - right.Y, left.Z - right.Z);
 		}
+		/// <summary>
+		/// The point mirrored through the origin: -(1,2,3) is (-1,-2,-3).
+		/// </summary>
+		public static LocationData operator -(LocationData location) {
+			return new LocationData(-location.X, -location.Y, -location.Z);
+		}
 		public static LocationData operator +(LocationData left, LocationData right) {
 			return new LocationData(left.X + right.X, left.Y + right.Y, left.Z + right.Z);
 		}

@@ -28,6 +28,11 @@ namespace Schedules
         public static ResizeInfo operator /(ResizeInfo y, ResizeInfo z) { return new ResizeInfo(y.Width / z.Width, y.Height / z.Height, y.Depth/z.Depth); }
         public static ResizeInfo operator *(ResizeInfo y, ResizeInfo z) { return new ResizeInfo(y.Width * z.Width, y.Height * z.Height, y.Depth * z.Depth); } 
         public static ResizeInfo operator *(ResizeInfo y, double z) { return new ResizeInfo(y.Width * z, y.Height * z, y.Depth * z); } 
+        /// <summary>
+        /// The API's size names the depth (along the object's own axis) its length.
+        /// </summary>
+        public static implicit operator GalteZa.FacilitySize(ResizeInfo y) { return new GalteZa.FacilitySize(y.Depth, y.Height, y.Width); }
+        public static implicit operator ResizeInfo(GalteZa.FacilitySize y) { if (y == null) throw new ArgumentNullException(nameof(y)); return new ResizeInfo(y.Width, y.Height, y.Length); }
         public static ResizeInfo operator +(ResizeInfo y, ResizeInfo z) { return new ResizeInfo(y.Width + z.Width, y.Height + z.Height, y.Depth + z.Depth); } 
         public static ResizeInfo operator -(ResizeInfo y, ResizeInfo z) { return new ResizeInfo(y.Width - z.Width, y.Height - z.Height, y.Depth - z.Depth); }
         /// <summary>

@@ -131,7 +131,7 @@ namespace Schedules
                 // skipped, so the element can be written empty.
                 if (schedule.IsOwnedBy(owner))
                 {
-                    schedule.D(writer);
+                    schedule.WriteXml(writer);
                 }
             }
 
@@ -143,7 +143,7 @@ namespace Schedules
             return XmlFormatter.ReadSimpleElement(reader, "TableSchedules", null, (element) =>
             {
                 // A null result skips adding and tells the reader the element was not handled.
-                TableSchedule schedule = TableSchedule.A(reader, context, definition, this);
+                TableSchedule schedule = TableSchedule.CreateFromXml(reader, context, definition, this);
                 if (schedule != null)
                 {
                     Add(schedule);

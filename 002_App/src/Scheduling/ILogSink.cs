@@ -4,7 +4,7 @@ namespace Scheduling {
     /// <summary>
     /// Receives progress and error messages from loaders, script hosts and file helpers.
     /// </summary>
-    internal interface ILogSink {
+    public interface ILogSink {
         void LogMessage(String message);
         /// <summary>Formats the message with the arguments before logging it.</summary>
         void LogMessage(String format, params Object[] objs);

@@ -90,7 +90,7 @@ namespace Steps
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
 
-                    ((PopulationAgent)transporter).ShouldReportStatistics().a(speed);
+                    ((PopulationAgent)transporter).ShouldReportStatistics().SetSpeed(speed);
                 }
                 else
                 {
@@ -136,7 +136,7 @@ namespace Steps
                     }
 
                     transporter.SetRefreshesCostCenter(false);
-                    ((PopulationAgent)transporter).ShouldReportStatistics().a(speed);
+                    ((PopulationAgent)transporter).ShouldReportStatistics().SetSpeed(speed);
                 }
             }
 

@@ -179,7 +179,7 @@ namespace Steps
                             var msg = string.Format(ResourceStrings.TraceDropoffStepDropoffFailedUnableToDetermineNodeLocation(), transporter.HierarchicalName);
                             token.traceMethod(token, ScopeKind.Scope0, msg);
                         }
-                        OperationCompleter.Complete(token, false);
+                        AlternateExit.Execute(token, false);
                         return;
                     }
                 }
@@ -210,7 +210,7 @@ namespace Steps
                             transporter.HierarchicalName, nodeName.HierarchicalName);
                         token.traceMethod(token, ScopeKind.Scope0, msg);
                     }
-                    OperationCompleter.Complete(token, false);
+                    AlternateExit.Execute(token, false);
                     return;
                 }
 
@@ -219,7 +219,7 @@ namespace Steps
                 var station = nodeName.UsesDefaultCostCenter() ? nodeName.IsLogResourceUsage().ResolveQueueSource(true, false) : null;
                 if (station != null && station.ShouldBalk(token, rider))
                 {
-                    StepCompletion.Complete(token, rider.GetDisplayPath());
+                    PrimaryExit.Complete(token, rider.GetTransferredEvent());
                     station.CompleteTransferIn(rider);
                     return;
                 }
@@ -246,7 +246,7 @@ namespace Steps
                             station = nodeName.IsLogResourceUsage().GetQueueSource();
                             station.CompleteTransferIn(rider);
                         }
-                        OperationCompleter.Complete(token, false);
+                        AlternateExit.Execute(token, false);
                         return;
                     }
                 }
@@ -291,7 +291,7 @@ namespace Steps
                         ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(token.GetModelContext().CurrentHours() + unloadTime, UnitType.Time));
                     token.traceMethod(token, ScopeKind.Scope0, msg);
                 }
-                StepCompletion.Complete(token, rider.GetDisplayPath());
+                PrimaryExit.Complete(token, rider.GetTransferredEvent());
                 // The transporter token carries the unloading state, rider, node and unload time;
                 // the transporter performs the actual transfer.
                 var transporterToken = ((ElementRunSpace)token).GetRunContext().TransporterTokens()

@@ -88,7 +88,7 @@ namespace Steps
             // NextBatch exit instead of Ended.
             if (tracker.GetActiveSegment() != 0)
             {
-                OperationCompleter.Complete(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             PrimaryExit.Execute(token, false);

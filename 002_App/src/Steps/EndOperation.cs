@@ -106,7 +106,7 @@ namespace Steps
             entity.SetTravelerState(null);
             if (endedBad)
             {
-                OperationCompleter.Complete(token, false);
+                AlternateExit.Execute(token, false);
                 return;
             }
             PrimaryExit.Execute(token, false);

@@ -144,7 +144,7 @@ namespace Steps
                         case EntityLocationType.Link:
                             // A stopped entity with a primary inlet is still flowing onto the
                             // link, so the end transfer is ignored for now.
-                            if (transferObject.HasPrimaryInlet() && transferObject.MovementState().Velocity() == 0d)
+                            if (transferObject.HasPrimaryInlet() && ((Textures.PopulationAgent)transferObject).ShouldReportStatistics().Speed() == 0d)
                             {
                                 if (token.TraceFlag)
                                 {

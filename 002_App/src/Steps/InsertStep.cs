@@ -43,9 +43,9 @@ namespace Steps
 			};
 			// The ObjectType property chooses what kind of element the Object reference may name;
 			// the default is an entity.
-			t3.DynamicReferenceProperty = t2;
+			t3.SwitchProperty = t2;
 			// Object is only read from data of version 2 or later.
-			t3.SetMinDataVersion(2d);
+			t3.SetSwitchValue(2d);
 			ElementReferenceProperty objectProperty = t3;
 			// An empty rank placement is allowed because the value is optional.
 			ExpressionProperty t4 = new ExpressionProperty("RankPlacement")

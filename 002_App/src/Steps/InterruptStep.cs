@@ -306,7 +306,7 @@ namespace Steps
 				interruptToken.SubscribeCompleted( new EventHandler<RunSpaceEventArgs>( runValues.HandleInterrupt ) );
 
 				CalendarEvent calendarEvent = ( ( ElementRunSpace )context ).GetRunContext().GetEventPool().Rent();
-				calendarEvent.SetCallback( OperationCompleter.bo() );
+				calendarEvent.SetCallback( AlternateExit.CreateResumeHandler() );
 				calendarEvent.SetPayload( interruptToken );
 				interruptToken.AddEvent( calendarEvent );
 				// The new token starts from a scheduled calendar event, not inline, so the current

@@ -208,7 +208,7 @@ namespace Steps
                 if (messageHeading.IsBlank(runSpace) && messageContent.IsBlank(runSpace))
                     return ModelStep.StaticExitRouting.Primary2;
 
-                var str = failure.GetValueString(null, runSpace);
+                var str = failure.GetExpressionText(null, runSpace);
 
                 // A warning is bypassed when the session exists and its warning level is 0.
                 // Without a session, it falls through to the next check.

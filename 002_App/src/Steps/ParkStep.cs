@@ -157,7 +157,7 @@ namespace Steps
             if (p_Loader.GetFileVersion() < 28)
             {
                 // This is set before the base load, so values in the file can still override it.
-                waitAction.ValueString = TransferTokenWaitAction.ClearTokenFromCurrent.ToString();
+                waitAction.StringValue = TransferTokenWaitAction.ClearTokenFromCurrent.ToString();
             }
 
             base.LoadOldDefaultValuesForLoadFrom(p_Loader);
@@ -220,8 +220,8 @@ namespace Steps
                 // The wait action chooses what the primary exit completes with. Any other value
                 // completes no exit here.
                 TransferTokenWaitAction am = (TransferTokenWaitAction)waitAction.GetEnumValue(executionContext, executionContext.ParentRunSpace);
-                if (am == TransferTokenWaitAction.ClearTokenFromCurrent) PrimaryExit.Complete(executionContext, obj.GetRunContext());
-                else if (am == TransferTokenWaitAction.LeaveTokenAtCurrentNode) PrimaryExit.Complete(executionContext, obj.GetDisplayPath());
+                if (am == TransferTokenWaitAction.ClearTokenFromCurrent) PrimaryExit.Complete(executionContext, obj.GetTransferringEvent());
+                else if (am == TransferTokenWaitAction.LeaveTokenAtCurrentNode) PrimaryExit.Complete(executionContext, obj.GetTransferredEvent());
 
                 // The entity is parked only after the exit has been handled.
                 node.ShouldReportStatistics().ParkEntity(obj, executionContext);

@@ -92,7 +92,7 @@ namespace Steps
         {
             // Files saved before version 72 get "Specific" as the transporter type default, so
             // older models keep resolving the transporter the way they did when saved.
-            if (r.GetFileVersion() < 72) GetTransporterTypeProperty().DefaultString = ResourceType.Specific.ToString();
+            if (r.GetFileVersion() < 72) GetTransporterTypeProperty().DefaultValue = ResourceType.Specific.ToString();
             base.LoadOldDefaultValuesForLoadFrom(r);
         }
 
@@ -242,7 +242,7 @@ namespace Steps
                 if (token.TraceFlag && loadTime > double.Epsilon) token.traceMethod(token, ScopeKind.Scope0, string.Format(PickupStepDelayingForLoadTime(), entity.HierarchicalName, ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(loadTime, UnitType.Time).ToString(), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(token.GetModelContext().CurrentHours() + loadTime, UnitType.Time).ToString()));
                 // The token leaves before the transporter token is assigned, so downstream steps
                 // run before the boarding transfer begins.
-                PrimaryExit.Send(token, entity.GetDisplayPath());
+                PrimaryExit.Complete(token, entity.GetTransferredEvent());
                 // Create the transporter token and start the transfer.
                 TransporterToken transporterToken = token.GetRunContext().TransporterTokens().Assign(TransporterToken.TokenState.Boarding, token, transporter, entity, node, loadTime);
                 transporter.BeginStationTransfer(token, transporterToken);

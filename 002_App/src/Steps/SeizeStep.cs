@@ -167,11 +167,11 @@ namespace Steps
             if ((double)(this.GetReleaseOperationResources().F(token, (token.ParentRunSpace))) > 0d)
             {
                 Nodes.TravelingEntity entity = ((object)owner as Nodes.TravelingEntity);
-                if (entity == null || entity.UsesDefaultCostCenter() == null || (entity.UsesDefaultCostCenter().GetActiveSegment() <= 0))
+                if (entity == null || entity.GetTravelerState() == null || (entity.GetTravelerState().GetActiveSegment() <= 0))
                 {
                     Properties.ErrorReporter.ReportPropertyError((Calendars.ExecutionContext)token, (Properties2.PropertyInstance)(this.GetReleaseOperationResources()), (string.Format((global::Localization.ResourceStrings.ErrorEntityNotPerformingOperationActivity()), (object)(owner.HierarchicalName))));
                 }
-                AllocationModel.RunTracker tracker = (entity.UsesDefaultCostCenter());
+                AllocationModel.RunTracker tracker = (entity.GetTravelerState());
                 AllocationModel.RunSegment segment = (tracker.GetSegment((tracker.GetActiveSegment())));
                 // Operation resources are handled only when the counter is behind the active
                 // segment and that segment's batch index has reached its batch count. Line 237

@@ -9,6 +9,8 @@ namespace Steps
     using Dorvetec.Containers;
 
     using AllocationModel;
+    using App.Experiments;
+    using Definitions;
     using Bindings;
     using Constraints;
     using Hosting;
@@ -121,7 +123,7 @@ namespace Steps
         {
             // Files saved before version 73 get "Specific" as the entity type default, so older
             // models keep their saved behaviour.
-            if (r.GetFileVersion() < 73) GetEntityTypeProperty().DefaultString = ResourceType.Specific.ToString();
+            if (r.GetFileVersion() < 73) GetEntityTypeProperty().DefaultValue = ResourceType.Specific.ToString();
             base.LoadOldDefaultValuesForLoadFrom(r);
         }
 

@@ -179,10 +179,10 @@ namespace Steps2
 				switch (tokenWaitAction)
 				{
 					case (global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)1:
-						global::StepCompletion.A(token, entity.GetRunContext());
+						this.PrimaryExit.Complete(token, entity.GetTransferringEvent());
 						break;
 					case (global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)2:
-						global::StepCompletion.A(token, entity.GetDisplayPath());
+						this.PrimaryExit.Complete(token, entity.GetTransferredEvent());
 						break;
 				}
 				// The move starts last, after the wait completion is registered. If the order were

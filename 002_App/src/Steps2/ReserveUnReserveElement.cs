@@ -319,7 +319,7 @@ namespace Steps2
             // agent on which the owner holds a positive reservation.
             if (resource.IsAgentPopulationStaticParent)
             {
-                using (ReadOnlyListView<PopulationAgent>.ListViewEnumerator agents = ((PopulationAgent)resource).GetDisplayPath().Brx.GetListEnumerator())
+                using (ReadOnlyListView<PopulationAgent>.ListViewEnumerator agents = ((PopulationAgent)resource).GetDisplayPath().Agents.GetListEnumerator())
                 {
                     while (agents.MoveNext())
                     {

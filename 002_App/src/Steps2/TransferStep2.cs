@@ -995,11 +995,11 @@ namespace Steps2
             DorvetecEnums.TransferTokenWaitAction waitAction = (DorvetecEnums.TransferTokenWaitAction)GetTokenWaitActionProperty().GetEnumValue(token, token.ParentRunSpace);
             if (waitAction == DorvetecEnums.TransferTokenWaitAction.WaitUntilTransferring)
             {
-                PrimaryExit.Proceed(token, entity.GetRunContext());
+                PrimaryExit.Complete(token, entity.GetTransferringEvent());
             }
             else if (waitAction == DorvetecEnums.TransferTokenWaitAction.WaitUntilTransferred)
             {
-                PrimaryExit.Proceed(token, entity.GetDisplayPath());
+                PrimaryExit.Complete(token, entity.GetTransferredEvent());
             }
             return waitAction;
         }
@@ -1191,7 +1191,7 @@ namespace Steps2
         {
             // Blocking is tested only when FailIfBlocked evaluates above zero. The container's
             // CanAccept result decides it.
-            if (GetFailIfBlockedProperty().EvaluateAsDouble(token, token.ParentRunSpace) > 0d && !container.CanAccept(entity))
+            if ((DorvetecEnums.BooleanType)GetFailIfBlockedProperty().GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BooleanType.True && !container.CanAccept(entity))
             {
                 if (token.TraceFlag)
                 {
@@ -1207,7 +1207,7 @@ namespace Steps2
 
         private bool IsLinkBlocked(LinkElement2 link, TokenRunSpace2 token, TravelingEntity entity)
         {
-            if (GetFailIfBlockedProperty().EvaluateAsDouble(token, token.ParentRunSpace) > 0d)
+            if ((DorvetecEnums.BooleanType)GetFailIfBlockedProperty().GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BooleanType.True)
             {
                 // A ridden entity whose turnaround method is not RotateInPlace is tested with
                 // SizeWidth(). Every other entity is tested by whether the link accepts it as a

@@ -29,7 +29,7 @@ namespace Storage
 
         public override string CompileValue()
         {
-            setValueType();
+            bB();
             // Cleared first so that a reference or a syntax error leaves the flag false. A null
             // return means the text is valid; otherwise it is the error message.
             boolValue = false;
@@ -72,11 +72,11 @@ namespace Storage
 
         public bool HasTrueValue()
         {
-            // The referenced setting is read directly only when the owner is the current object.
+            // The referenced setting is read directly only when it is a value of the same owner.
             // Only exactly 1.0 counts as true, so 0.5 reads as false.
-            if (GetElementType() == ElementType.Object && object.ReferenceEquals(ownerObject, currentObject))
+            if (IsAReference())
             {
-                UnitizedNumericProperty tt = currentObject.PropertyValues.Items[referencedProperty.ArgIndex] as UnitizedNumericProperty;
+                UnitizedNumericProperty tt = Bu()?.A(ReferenceName, true) as UnitizedNumericProperty;
                 if (tt != null)
                 {
                     return tt.GetStoredDouble() == 1.0;
@@ -88,9 +88,9 @@ namespace Storage
         public bool ResolveBooleanValue(ExecutionContext param, ObjectRunSpace propStorageType)
         {
             // Without a reference, the flag parsed at compile time stands.
-            if (referencedProperty == null || GetElementType() == default(ElementType)) return boolValue;
+            if (!IsAReference()) return boolValue;
             // A result that is not a unitized numeric setting counts as false.
-            UnitizedNumericProperty tt = EvaluateValue(param, propStorageType, -1, true, false) as UnitizedNumericProperty;
+            UnitizedNumericProperty tt = ResolveReference(propStorageType) as UnitizedNumericProperty;
             return tt != null && tt.GetStoredDouble() == 1.0;
         }
 

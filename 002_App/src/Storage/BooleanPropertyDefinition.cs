@@ -20,7 +20,7 @@ namespace Storage
             DataFormat = global::Dorvetec.DataFormat.Bool;
         }
 
-        public override global::Properties2.PropertyInstance CreateInstance(global::Bindings.TableRow row) => new global::BooleanPropertyInstance(this, row);
+        public override global::Properties2.PropertyInstance CreateInstance(global::Bindings.TableRow row) => new global::Storage.BoolExpression(this, row);
 
         public override global::PropertyGrid.TreeItem GetGridItemProperties(global::Bindings.ContextFlags flags)
         {
@@ -41,7 +41,7 @@ namespace Storage
                 this.DefaultString = value ? "True" : "False";
                 // Raises a change notice for the DefaultBooleanValue property after the stored
                 // text is updated.
-                this.A("DefaultBooleanValue", (global::Bindings.ContextFlags)null);
+                this.Changed("DefaultBooleanValue", null);
             }
         }
 
@@ -53,6 +53,6 @@ namespace Storage
 
         private void SetDefaultString(string value) => this.DefaultString = value;
 
-        private string[] GetDefaultValues() => this.ejI.GetValuesUnder(null);
+        private string[] GetDefaultValues() => this.ValueProvider.GetValuesUnder(null);
     }
 }

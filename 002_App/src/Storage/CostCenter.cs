@@ -87,7 +87,7 @@ namespace Storage
 			{
 				if (parent == this)
 				{
-					ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.CostCenterParentCycleError(), this.GetRunContext().SiteObjectsRunSpace().HierarchicalName, this.HierarchicalName));
+					ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorCostCenterElementCircularReferenceInCostCenterHierarchyDetected(), this.GetRunContext().SiteObjectsRunSpace().HierarchicalName, this.HierarchicalName));
 					break;
 				}
 			}

@@ -103,8 +103,8 @@ namespace Storage
         /// <returns>The item list</returns>
         public override PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList itemsToAddTo, Bindings.ObjectDefinition context)
         {
-            PropertyGrid.TreeItemList gridPropertyItemList = base.a(itemsToAddTo, context);
-            PropertyGrid.TreeItem parent = itemsToAddTo.FindOrAdd(Localization.ResourceStrings.cP());
+            PropertyGrid.TreeItemList gridPropertyItemList = BuildGridPropertyItemList(itemsToAddTo, context);
+            PropertyGrid.TreeItem parent = itemsToAddTo.FindOrAdd(Localization.ResourceStrings.CategoryName_AdvancedOptions);
             // The import format row is placed under a shared category found or added by name, so
             // other properties can appear under the same heading.
             gridPropertyItemList.Add(new PropertyGrid.TreeItem(Localization.ResourceStrings.DateTimeFormatName(), parent, this.DateTimeFormat, string.Empty, Dorvetec.PropertyGridFeel.none, Localization.ResourceStrings.DateTimeFormatDescription(), new Properties2.DelegatedProperty<string>(
@@ -189,13 +189,13 @@ namespace Storage
         }
 
         /// <summary>
-        /// Only strings that RealExpression.A accepts as dates are normalized; any other string, or
+        /// Only strings that RealExpression.TryParseDateTime accepts as dates are normalized; any other string, or
         /// null, goes to the base class unchanged.
         /// </summary>
         internal override string ToKeyValue(string dateString)
         {
             DateTime result;
-            if ((dateString != null) && RealExpression.A(dateString, out result))
+            if ((dateString != null) && RealExpression.TryParseDateTime(dateString, out result))
                 return this.FormatDateTime(result);
             return base.ToKeyValue(dateString);
         }

@@ -107,7 +107,7 @@ namespace Storage {
         public override void Initialize(bool initializeState, bool clearStatistics) {
             base.Initialize(initializeState, clearStatistics);
             if (initializeState) {
-                ((Definitions.QueueState<Nodes.TravelingEntity>)this.EntityQueue()).SetRanking((QueueRanking)this.containerDefinition.QueueRankingExpression().A((Calendars.ExecutionContext)this, this.ParentRunSpace), this.containerDefinition.QueueRankingMode());
+                ((Definitions.QueueState<Nodes.TravelingEntity>)this.EntityQueue()).SetRanking((QueueRanking)this.containerDefinition.QueueRankingExpression().GetEnumValue((Calendars.ExecutionContext)this, this.ParentRunSpace), this.containerDefinition.QueueRankingMode());
                 this.fullWorkflow = Properties.ElementResolver.ResolveSpecificElement<Definitions.StepSequence>((Calendars.ExecutionContext)this, (Properties2.PropertyInstance)this.containerDefinition.LevelOneFullWorkflow(), false, false);
                 this.emptyWorkflow = Properties.ElementResolver.ResolveSpecificElement<Definitions.StepSequence>((Calendars.ExecutionContext)this, (Properties2.PropertyInstance)this.containerDefinition.LevelOneEmptyWorkflow(), false, false);
                 this.levelOneCapacity = (double)this.containerDefinition.LevelOneCapacity().F(this, this.ParentRunSpace);
@@ -133,7 +133,7 @@ namespace Storage {
             if (mode == Localization.DisplayMode.Mode1 || mode == Localization.DisplayMode.Mode2) {
                 while (this.EntityQueue().NumberInQueue > 0) {
                     Nodes.TravelingEntity entity = this.EntityQueue().GetItemQueue().Head().E();
-                    ((Textures.PopulationAgent)entity).GetDisplayPath().A((Textures.PopulationAgent)entity, (Definitions.TokenRunSpace2)null, true);
+                    ((Textures.PopulationAgent)entity).GetDisplayPath().DestroyObject((Textures.PopulationAgent)entity, (Definitions.TokenRunSpace2)null, true);
                 }
             }
             // Pending crossings are cancelled before the state is reset so that no stale full or
@@ -203,13 +203,13 @@ namespace Storage {
             // Status is refreshed before insertion when the entity already has a positive movement
             // state, so the pre-insertion level is recorded before the entity's own amount is
             // added.
-            if (entity.MovementState().j() > 0) {
+            if (entity.GetVolume() > 0) {
                 this.UpdateLevelStatus();
             }
             entity.SetContainerRef(this);
             // The entity is inserted with its rank at the current model time, before the status
             // update, so the new volume and weight are included when the limits are evaluated.
-            this.EntityQueue().InsertItemWithRank(base.GetRunContext().bYz.A(entity), this.GetModelContext().CurrentHours());
+            this.EntityQueue().InsertItemWithRank(base.GetRunContext().entityPopulation.Acquire(entity), this.GetModelContext().CurrentHours());
             entity.MoveToLocation(this.ParentRunSpace, Dorvetec.EntityLocationType.Container, entity.Location, 0d, 0d);
             entity.CurrentNode = this.ParentRunSpace as Nodes.TransferNode;
             this.UpdateLevelStatus();
@@ -230,7 +230,7 @@ namespace Storage {
             // again and re-enters this handler with a valid value.
             if (double.IsNaN(this.LevelOneLimit().GetValue()) || this.LevelOneLimit().GetValue() < 0) {
                 this.runtimeWarningHandler(this.ParentRunSpace, new Localization.RuntimeWarning("ContainerElement_InvalidCapacityAssignment"), (Definitions.TokenRunSpace2)null, string.Format(Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading, (object)this.LevelOneLimit().GetHierarchicalName(), (object)this.LevelOneLimit().GetValue()), Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent, (string)null);
-                this.LevelOneLimit().A(0d);
+                this.LevelOneLimit().SetValue(0d);
             }
             this.levelOneFullCrossing.Schedule(this.LevelOneLimit().GetValue(), CrossDirection.Positive, new Constraints.TableRowHandler(this.OnLevelOneReachedFull), (object)this, false);
             this.levelOneDropCrossing.Schedule(this.LevelOneLimit().GetValue(), CrossDirection.Negative, new Constraints.TableRowHandler(this.OnLevelOneDropped), (object)this, false);
@@ -246,7 +246,7 @@ namespace Storage {
         private void OnLevelTwoLimitChanged(Bindings.StateInstance state) {
             if (double.IsNaN(this.LevelTwoLimit().GetValue()) || this.LevelTwoLimit().GetValue() < 0) {
                 this.runtimeWarningHandler(this.ParentRunSpace, new Localization.RuntimeWarning("ContainerElement_InvalidCapacityAssignment"), (Definitions.TokenRunSpace2)null, string.Format(Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading, (object)this.LevelTwoLimit().GetHierarchicalName(), (object)this.LevelTwoLimit().GetValue()), Localization.ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent, (string)null);
-                this.LevelTwoLimit().A(0d);
+                this.LevelTwoLimit().SetValue(0d);
             }
             this.levelTwoFullCrossing.Schedule(this.LevelTwoLimit().GetValue(), CrossDirection.Positive, new Constraints.TableRowHandler(this.OnLevelTwoReachedFull), (object)this, false);
             this.levelTwoDropCrossing.Schedule(this.LevelTwoLimit().GetValue(), CrossDirection.Negative, new Constraints.TableRowHandler(this.OnLevelTwoDropped), (object)this, false);
@@ -297,11 +297,11 @@ namespace Storage {
             if (entity.GetContainerRef() == this) {
                 return true;
             }
-            if (entity.MovementState().j() <= 0) {
+            if (entity.GetVolume() <= 0) {
                 return true;
             }
-            if (entity.CreationTime().j() <= this.GetRunContext()) {
-                if (entity.MovementState().j() <= this.ShouldReportStatistics()) {
+            if (entity.GetWeight() <= this.GetRunContext()) {
+                if (entity.GetVolume() <= this.ShouldReportStatistics()) {
                     return true;
                 }
             }
@@ -384,12 +384,12 @@ namespace Storage {
                     // the limit, that entity's amount is set to the limit so Volume matches the
                     // limit exactly.
                     if (this.EntityQueue().Volume != this.LevelOneLimit().GetValue() && this.EntityQueue().NumberInQueue == 1) {
-                        this.EntityQueue().GetItemQueue().Head().E().MovementState().A(this.LevelOneLimit().GetValue());
+                        this.EntityQueue().GetItemQueue().Head().E().GetVolumeState().SetValueAtNow(this.LevelOneLimit().GetValue());
                     } else if (trigger == StatusTrigger.LevelOneFull && this.EntityQueue().Volume < this.LevelOneLimit().GetValue() && this.EntityQueue().NumberInQueue > 1) {
                         Nodes.TravelingEntity largest = null;
                         foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
                         {
-                            if (null == largest || entry.E().MovementState().j() > largest.MovementState().j())
+                            if (null == largest || entry.E().GetVolume() > largest.GetVolume())
                             {
                                 largest = entry.E();
                             }
@@ -399,7 +399,7 @@ namespace Storage {
                             for (int attempt = 0; attempt < 10 && this.EntityQueue().Volume < this.LevelOneLimit().GetValue(); attempt++)
                             {
                                 double shortfall = this.LevelOneLimit().GetValue() - this.EntityQueue().Volume;
-                                largest.MovementState().A(largest.MovementState().j() + shortfall);
+                                largest.GetVolumeState().SetValueAtNow(largest.GetVolume() + shortfall);
                             }
                         }
                     }
@@ -463,7 +463,7 @@ namespace Storage {
                         // The weight side stores the limit in the single entity's CreationTime
                         // state, the same state that CanAccept compares against the remaining
                         // weight room.
-                        this.EntityQueue().GetItemQueue().Head().E().CreationTime().A(this.LevelTwoLimit().GetValue());
+                        this.EntityQueue().GetItemQueue().Head().E().GetWeightState().SetValueAtNow(this.LevelTwoLimit().GetValue());
                     }
                 }
                 if (this.EntityQueue().WeightRate < 0)
@@ -840,12 +840,12 @@ namespace Storage {
                 // so those are the only groups shown.
                 this.GetRootPropertyGroup().A().Clear();
                 Properties2.PropertyGroup mainGroup = new Properties2.PropertyGroup();
-                mainGroup.Name = Localization.ResourceStrings.Db();
-                mainGroup.Description = Localization.ResourceStrings.Db();
+                mainGroup.Name = Localization.ResourceStrings.CategoryName_Financials;
+                mainGroup.Description = Localization.ResourceStrings.CategoryName_Financials;
                 mainGroup.InitiallyExpanded = true;
                 Properties2.PropertyGroup advancedGroup = new Properties2.PropertyGroup();
-                advancedGroup.Name = Localization.ResourceStrings.DR();
-                advancedGroup.Description = Localization.ResourceStrings.DR();
+                advancedGroup.Name = Localization.ResourceStrings.CategoryName_ValueClassification;
+                advancedGroup.Description = Localization.ResourceStrings.CategoryName_ValueClassification;
                 advancedGroup.InitiallyExpanded = false;
                 this.GetRootPropertyGroup().A().Add(mainGroup);
                 this.GetRootPropertyGroup().A().Add(advancedGroup);
@@ -853,36 +853,36 @@ namespace Storage {
                 parentCostCenter.DisplayName = Localization.ResourceStrings.CostCenterParentCostCenterDisplayName();
                 parentCostCenter.Description = Localization.ResourceStrings.CostCenterParentCostCenterDescription();
                 parentCostCenter.DefaultString = string.Empty;
-                parentCostCenter.CategoryName = Localization.ResourceStrings.Db();
+                parentCostCenter.CategoryName = Localization.ResourceStrings.CategoryName_Financials;
                 parentCostCenter.RequiredValue = false;
                 ExpressionProperty initialCost = new ExpressionProperty("InitialCost");
                 initialCost.DisplayName = Localization.ResourceStrings.CostCenterInitialCostDisplayName();
                 initialCost.Description = Localization.ResourceStrings.CostCenterInitialCostDescription();
                 initialCost.DefaultString = "0.0";
-                initialCost.CategoryName = Localization.ResourceStrings.Db();
+                initialCost.CategoryName = Localization.ResourceStrings.CategoryName_Financials;
                 initialCost.SetUnitType(ModelElements.NumericProperty.NumericPropertyUnitType.Currency);
                 ExpressionProperty initialCostRate = new ExpressionProperty("InitialCostRate");
                 initialCostRate.DisplayName = Localization.ResourceStrings.CostCenterInitialCostRateDisplayName();
                 initialCostRate.Description = Localization.ResourceStrings.CostCenterInitialCostRateDescription();
                 initialCostRate.DefaultString = "0.0";
-                initialCostRate.CategoryName = Localization.ResourceStrings.Db();
+                initialCostRate.CategoryName = Localization.ResourceStrings.CategoryName_Financials;
                 initialCostRate.SetUnitType(ModelElements.NumericProperty.NumericPropertyUnitType.CurrencyPerTimeUnit);
                 Properties2.PropertyDefinition dataSource = new Properties2.PropertyDefinition("DataSource");
                 dataSource.DisplayName = Localization.ResourceStrings.CostCenterDataSourceDisplayName();
                 dataSource.Description = Localization.ResourceStrings.CostCenterDataSourceDescription();
-                dataSource.CategoryName = Localization.ResourceStrings.DR();
+                dataSource.CategoryName = Localization.ResourceStrings.CategoryName_ValueClassification;
                 dataSource.RequiredValue = false;
                 dataSource.DefaultString = string.Empty;
                 Properties2.PropertyDefinition category = new Properties2.PropertyDefinition("Category");
                 category.DisplayName = Localization.ResourceStrings.CostCenterCategoryDisplayName();
                 category.Description = Localization.ResourceStrings.CostCenterCategoryDescription();
-                category.CategoryName = Localization.ResourceStrings.DR();
+                category.CategoryName = Localization.ResourceStrings.CategoryName_ValueClassification;
                 category.RequiredValue = false;
                 category.DefaultString = string.Empty;
                 Properties2.PropertyDefinition dataItem = new Properties2.PropertyDefinition("DataItem");
                 dataItem.DisplayName = Localization.ResourceStrings.CostCenterDataItemDisplayName();
                 dataItem.Description = Localization.ResourceStrings.CostCenterDataItemDescription();
-                dataItem.CategoryName = Localization.ResourceStrings.DR();
+                dataItem.CategoryName = Localization.ResourceStrings.CategoryName_ValueClassification;
                 dataItem.RequiredValue = false;
                 dataItem.DefaultString = string.Empty;
                 // The order these are added must match the index order read back in

@@ -48,7 +48,7 @@ namespace Storage
         /// </summary>
         /// <param name="context">The row that represents the context in which the property is used.</param>
         /// <returns>Returns the instance of the property for the given context.</returns>
-        public override PropertyInstance CreateInstance(TableRow context) { return new DynamicObjectInstance(this, context); }
+        public override PropertyInstance CreateInstance(TableRow context) { return new EntityProperty(this, context); }
 
         /// <summary>
         /// Returns the wrapper class name for the Dynamic Object type for use in a property grid.
@@ -66,7 +66,7 @@ namespace Storage
         /// <summary>
         /// Gets the value type supported by the property.
         /// </summary>
-        protected override ElementDefinition ElementReferenceValueTypeCore { get { return NestedCollection.GetOrAddDefinition(ElementContext); } }
+        protected override ElementDefinition ElementReferenceValueTypeCore { get { return NestedCollection.GetOrAddDefinition(Services); } }
 
         /// <summary>
         /// Indicates whether the element reference value is indexed.

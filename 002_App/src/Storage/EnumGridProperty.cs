@@ -37,7 +37,7 @@ namespace Storage
             // The grid edits the raw text directly and offers the choice list together with the
             // same-type property references.
             var gridItem = new TreeItem(BU().Name, BU().GetCategory(controller), ejP,
-                this.b(controller), Dorvetec.PropertyGridFeel.list, BU().GetDisplayName(controller), BU().GetDescription(controller, false), new ReferenceProperty<string>(this, GetRawValue, SetRawValue,
+                this.GetDisplayValue(controller), Dorvetec.PropertyGridFeel.list, BU().GetDisplayName(controller), BU().GetDescription(controller, false), new ReferenceProperty<string>(this, GetRawValue, SetRawValue,
                                                                                         GetListValueOptions, GetCandidatePropertyReferences));
             return gridItem;
         }
@@ -202,7 +202,7 @@ namespace Storage
         /// <returns>Enumeration</returns>
         public Enum GetEnumValueAt(Calendars.ExecutionContext context, ObjectRunSpace runSpace, int index)
         {
-            return (Enum)base.A(context, runSpace, index);
+            return (Enum)ResolveObjectValue(context, runSpace, index);
         }
 
         /// <inheritdoc />

@@ -40,8 +40,8 @@ namespace Storage
 				supportForeignStates = value;
                 // Owners are notified of the definition change because foreign-state support
                 // changes what the expression may reference.
-                this.Owner?.NotifyDefinitionChanged(this.Owner, this);
-                NotifyPropertyValueChanged("SupportForeignStates", null);
+                this.Group?.RaiseDefinitionChanged(this.Group, this);
+                Changed("SupportForeignStates", null);
 
 			}
         }
@@ -59,8 +59,8 @@ namespace Storage
 
         public override TreeItemList GetGridPropertyItemList(TreeItemList stub, Bindings.ObjectDefinition tree)
         {
-            AddBasePropertyItems(stub, tree);
-            var Links = stub.FindOrAdd(ResourceStrings.AdvancedCategoryName());
+            BuildGridPropertyItemList(stub, tree);
+            var Links = stub.FindOrAdd(ResourceStrings.CategoryName_AdvancedOptions);
             stub.Add(new TreeItem(ResourceStrings.ExpressionPropertyForeignStatesName(), Links, SupportForeignStates, false, Dorvetec.PropertyGridFeel.none, ResourceStrings.ExpressionPropertyForeignStatesDescription(),
             new DelegatedProperty<bool>(
                 GetSupportForeignStates,

@@ -23,7 +23,7 @@ namespace Storage
             {
                 DisplayName = Localization.ResourceStrings.FailureOnFailedProcessDisplayName(),
                 Description = Localization.ResourceStrings.FailureOnFailedProcessDescription(),
-                CategoryName = Localization.ResourceStrings.cs(),
+                CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
                 allowProcessInputArguments = false,
@@ -33,7 +33,7 @@ namespace Storage
             {
                 DisplayName = Localization.ResourceStrings.FailureOnRepairedProcessDisplayName(),
                 Description = Localization.ResourceStrings.FailureOnRepairedProcessDescription(),
-                CategoryName = Localization.ResourceStrings.cs(),
+                CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
                 allowProcessInputArguments = false,

@@ -43,7 +43,7 @@ namespace Storage
             base(parent, run, modelElement)
         {
             element = (FailureElement)ElementDefinition;
-            pendingRequests = new Routing.EntryQueue<App.Collections.FailTokenRequest>(GetRunContext().byG);
+            pendingRequests = new Routing.EntryQueue<App.Collections.FailTokenRequest>(GetRunContext().failTokenRequestPopulation);
             resumeEvent = GetRunContext().GetEventPool().Rent();
             resumeEvent.SetActive(false);
             resumeEvent.SetCallback(OnResumeEvent);
@@ -61,7 +61,7 @@ namespace Storage
                     string message = string.Format(Localization.ResourceStrings.TraceFailureElementAddingPendingFailureOccurrence(), HierarchicalName);
                     token.traceMethod(token, Localization.ScopeKind.Scope0, message);
                 }
-                entry = GetRunContext().byG.A(new App.Collections.FailTokenRequest(token, action));
+                entry = GetRunContext().failTokenRequestPopulation.Acquire(new App.Collections.FailTokenRequest(token, action));
                 pendingRequests.Insert(entry, token.GetModelContext().CurrentHours());
                 if (token.TraceFlag)
                 {
@@ -122,7 +122,7 @@ namespace Storage
             Definitions.TokenRunSpace2 token = entry.E().Token;
             Dorvetec.DorvetecEnums.FailTokenWaitAction action = entry.E().WaitAction;
             // Returns the queue entry to the pool before StartFailure runs.
-            GetRunContext().byG.A(entry);
+            GetRunContext().failTokenRequestPopulation.Release(entry);
             StartFailure(token, action, true);
         }
 

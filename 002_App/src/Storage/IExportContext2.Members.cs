@@ -46,5 +46,43 @@ namespace Storage
         {
             return this.propertyGroup?.A("InitialCostRate", true);
         }
+
+        /// <summary>
+        /// The object's value of its definition's DisplayName property (an expression whose
+        /// string result is shown as the object's name in a run); null when the definition has
+        /// none.
+        /// </summary>
+        public NumericExpression GetDisplayNameProperty()
+        {
+            return this.propertyGroup?.A("DisplayName", true) as NumericExpression;
+        }
+
+        /// <summary>
+        /// The object's value of its definition's LogResourceUsage property; null when the
+        /// definition has none.
+        /// </summary>
+        public BoolExpression GetLogResourceUsageProperty()
+        {
+            return this.propertyGroup?.A("LogResourceUsage", true) as BoolExpression;
+        }
+
+        /// <summary>
+        /// Whether the other placed object is of the same object type (the same definition id,
+        /// whatever its revision), as aligning objects across versions of a base needs.
+        /// </summary>
+        public bool IsSameTypeAs(IExportContext2 other)
+        {
+            if (other == null)
+            {
+                return false;
+            }
+            ObjectDefinition mine = this.definition as ObjectDefinition;
+            ObjectDefinition theirs = other.definition as ObjectDefinition;
+            if (mine == null || theirs == null)
+            {
+                return ReferenceEquals(this.definition, other.definition);
+            }
+            return mine.HasSameTypeId(theirs);
+        }
     }
 }

@@ -93,7 +93,7 @@ namespace Storage
         /// </summary>
         public void MoveTo(LocationData newLocation, ToggleKind kind)
         {
-            Location = newLocation;
+            Location = TransformSetFacilityLocation(newLocation, kind);
             if (kind == ToggleKind.On)
             {
                 Parent?.ApplyChanges(ObjectDefinition.ChangeFlags.All);
@@ -144,7 +144,7 @@ namespace Storage
                 AddNumberRow(items, position, "Z", "Position along the Z axis.", this.location.Z, 0.0, value => Location = new LocationData(this.location.X, this.location.Y, value));
                 AddNumberRow(items, position, "Yaw", "Rotation about the vertical axis, in degrees.", this.yaw, 0.0, value => Yaw = value);
             }
-            if (ShowSizeListIndex)
+            if (ShowSizeProperty && ShowSizeListIndex)
             {
                 TreeItem sizeCategory = items.FindOrAdd(SizeCategory);
                 AddNumberRow(items, sizeCategory, "Length", "Size along the object's own axis.", this.size.Depth, 1.0, value => SetSize(new ResizeInfo(this.size.Width, this.size.Height, value), true));

@@ -870,7 +870,7 @@ namespace Storage
             {
                 foreach (Experiment2 experiment in Coordinator.GetExperiments())
                 {
-                    experiment.AddNameChangedHandler(action);
+                    experiment.ForEachChild(action);
                 }
                 foreach (BreakpointItem breakpoint in Coordinator.GetBreakpoints())
                 {
@@ -1235,7 +1235,7 @@ namespace Storage
 
         public static void CopyCollections<T, TL>(TL source, TL target, ItemRanker<TL> ranker, ItemLocator<T, TL> locator, ItemVisitor<T, TL> visitor, IndexedAction<TL> indexedAction, Comparison<T> comparison, ItemAction<TL> itemAction, ResultFactory<T, TL> factory)
         {
-            A<T, TL, TL>(source, target, ranker, locator, visitor, indexedAction, comparison, itemAction, factory, ranker, locator);
+            SynchronizeCollections<T, TL, TL>(source, target, ranker, locator, visitor, indexedAction, comparison, itemAction, factory, ranker, locator);
         }
 
         public override ElementDefinition DefaultDefinition

@@ -110,7 +110,7 @@ namespace Storage
 			{
 				changeListener.OnObjectRemoved(session);
 			}
-			GetQueryHelper().Remove(session.GetObjectDefinition());
+			GetQueryHelper().RemoveInternalReference(session.GetObjectDefinition());
 		}
 
 		public bool ContainsModel(ObjectDefinition definition)

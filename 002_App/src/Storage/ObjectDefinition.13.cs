@@ -345,7 +345,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().CurrentCapacity();
+            return resource.ResourceState().Capacity();
         }
 
         [ElementFunction("Capacity.Initial", IsResourceFunction = true)]
@@ -378,7 +378,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().NextCapacity();
+            return resource.ResourceState().CapacityOrExpiration();
         }
 
         /// <summary>
@@ -404,7 +404,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().MinimumCapacity();
+            return resource.ResourceState().LowestCapacity();
         }
 
         [ElementFunction("Capacity.Maximum", IsResourceFunction = true, IsStatisticFunction = true)]
@@ -415,7 +415,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().MaximumCapacity();
+            return resource.ResourceState().HighestCapacity();
         }
 
         /// <summary>
@@ -475,7 +475,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().MinimumAllocated();
+            return resource.ResourceState().LowestAllocated();
         }
 
         [ElementFunction("Capacity.Allocated.Maximum", IsResourceFunction = true, IsStatisticFunction = true)]
@@ -486,7 +486,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().MaximumAllocated();
+            return resource.ResourceState().HighestAllocated();
         }
 
         [ElementFunction("Capacity.Allocated.Total", IsResourceFunction = true, IsStatisticFunction = true)]
@@ -497,7 +497,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().TotalAllocated();
+            return resource.ResourceState().TotalAllocatedAmount();
         }
 
         /// <summary>
@@ -512,7 +512,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().RemainingCapacity();
+            return resource.ResourceState().AvailableCapacity();
         }
 
         [ElementFunction("Capacity.Utilized", IsResourceFunction = true)]
@@ -545,7 +545,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().MinimumUtilized();
+            return resource.ResourceState().LowestUtilized();
         }
 
         [ElementFunction("Capacity.Utilized.Maximum", IsResourceFunction = true, IsStatisticFunction = true)]
@@ -556,7 +556,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().MaximumUtilized();
+            return resource.ResourceState().HighestUtilized();
         }
 
         /// <summary>
@@ -571,7 +571,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().ScheduledUtilization();
+            return resource.ResourceState().UtilizationPercent();
         }
 
         /// <summary>
@@ -586,7 +586,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().IdleCost();
+            return resource.ResourceState().AccumulatedCost();
         }
 
         /// <summary>
@@ -601,7 +601,7 @@ namespace Storage
             {
                 return 0;
             }
-            return resource.ResourceState().UsageCostCharged();
+            return resource.ResourceState().AccumulatedAllocationCost();
         }
 
         /// <summary>
@@ -619,7 +619,7 @@ namespace Storage
                 // "no change yet" must use double.IsNaN rather than ==.
                 return double.NaN;
             }
-            return resource.ResourceState().TimeOfLastChange();
+            return resource.ResourceState().LastChangeTime();
         }
         #endregion
     }

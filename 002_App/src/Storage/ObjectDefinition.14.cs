@@ -41,7 +41,7 @@ namespace Storage
 			{
 				return double.NaN;
 			}
-			return runSpace.ResourceState().NextChangeTime();
+			return runSpace.ResourceState().ExpirationTime();
 		}
 
 		[ElementFunction("Capacity.TimeSinceLastChange", IsResourceFunction = true, UnitType = UnitType.Time)]
@@ -63,7 +63,7 @@ namespace Storage
 			{
 				return double.NaN;
 			}
-			return runSpace.ResourceState().TimeUntilNextChange();
+			return runSpace.ResourceState().TimeUntilExpiration();
 		}
 
 		/// <summary>
@@ -78,7 +78,7 @@ namespace Storage
 			{
 				return 0.0;
 			}
-			return runSpace.ResourceState().ReservedCapacity();
+			return runSpace.ResourceState().ReservedAmount();
 		}
 
 		[ElementFunction("Capacity.ReservedTo", new string[] { "owner" }, IsResourceFunction = true)]
@@ -96,7 +96,7 @@ namespace Storage
 			{
 				return 0.0;
 			}
-			return runSpace.ResourceState().ReservedCapacityTo(owner);
+			return runSpace.ResourceState().GetReservedAmount(owner);
 		}
 
 		/// <summary>
@@ -306,7 +306,7 @@ namespace Storage
 			}
 			// A 0-based position becomes 1-based here, so the first reservation owner reports 1
 			// and a not-found -1 reports 0.
-			return runSpace.ResourceState().IndexOfReservationOwner(owner) + 1;
+			return runSpace.ResourceState().GetReservationIndex(owner) + 1;
 		}
 
 		[ElementFunction("ReservationOwners.Contains", new string[] { "owner" }, IsResourceFunction = true)]
@@ -315,7 +315,7 @@ namespace Storage
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;
 			ObjectRunSpace owner = args[0].GetElement() as ObjectRunSpace;
 			int result;
-			if (owner != null && runSpace.ResourceState() != null && runSpace.ResourceState().IndexOfReservationOwner(owner) >= 0)
+			if (owner != null && runSpace.ResourceState() != null && runSpace.ResourceState().GetReservationIndex(owner) >= 0)
 			{
 				result = 1;
 			}

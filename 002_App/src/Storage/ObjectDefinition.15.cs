@@ -505,7 +505,7 @@ using BoundTable = Tables.BoundTable;
             // those produced by AddProcessInfos.
             InterfaceProcessKey key = (InterfaceProcessKey)info;
             bool detached = false;
-            int index = ComputeProcessIndex(key.B(), key.Index);
+            int index = ComputeProcessIndex(key.GetObjectClass(), key.Index);
             ProcessElement process = null;
             // A process in use is returned only when detach is true, and then with IsActive set.
             // With detach false it yields a null Component. A process not in use comes back as
@@ -514,7 +514,7 @@ using BoundTable = Tables.BoundTable;
             {
                 if (detach)
                 {
-                    process = GetProcessElement(key.B(), key.Index);
+                    process = GetProcessElement(key.GetObjectClass(), key.Index);
                     detached = true;
                 }
             }

@@ -174,7 +174,7 @@ namespace Storage
 		        // expression that matches HasExpressionFormat6 is changed; any later matches keep
 		        // their loaded colour type.
 		        if (loadState.Parser.GetFileVersion() < 122) {
-			        ResourceLogExpression logExpression = getAnimationSettings().FirstOrDefault(DelegateCache.Instance.HasExpressionFormat6);
+			        ResourceLogExpression logExpression = getAnimationSettings().FirstOrDefault<ResourceLogExpression>(DelegateCache.Instance.HasExpressionFormat6);
 			        if (logExpression != null) {
 				        logExpression.GanttColorType = LogExpressionGanttColorType.Numeric;
 			        }
@@ -264,6 +264,8 @@ namespace Storage
 	        fileState.version = context;
 	        fileState.loadMode = mode;
 	        using (fileState.version.ObjectLoadContext()) {
+		        // Cleared again at the end of the load; IsLoading reads it meanwhile.
+		        isLoading = true;
 		        HeaderValues header = new HeaderValues();
 		        header.fileState = fileState;
 		        string attribute = reader.GetAttribute("Id");
@@ -418,7 +420,15 @@ namespace Storage
 			        SetNestingDepth(num2.Value);
 		        }
 		        isEnabledFlag = false;
+		        isLoading = false;
 	        }
+        }
+
+        /// <summary>
+        /// True while ReadFromXml is loading this definition.
+        /// </summary>
+        internal bool IsLoading() {
+	        return isLoading;
         }
 
         /// <summary>

@@ -708,7 +708,7 @@ namespace Storage
                 // filter, then tells the coordinator the run mode.
                 if (runMode.GetValueOrDefault() == ModelSession.RunMode.InteractiveMode && IsLoading())
                 {
-                    ImportScript script = GetPropertyBag().FirstOrDefault(DelegateCache.Instance.IsNotDailyRunFrequency);
+                    ImportScript script = GetPropertyBag().FirstOrDefault<ImportScript>(DelegateCache.Instance.IsNotDailyRunFrequency);
                     if (script != null)
                     {
                         scriptRunner.GetEvaluateRunInfo(script);

@@ -629,11 +629,11 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
     }
 
     /// <summary>
-    /// Only the State group is answered here. Every other class falls through to the base.
+    /// Only the Main group is answered here. Every other class falls through to the base.
     /// </summary>
     public override ContextFlags GetPropertyGroupDefinition(Dorvetec.PropertyGroupClass propertyGroupClass)
     {
-        if (propertyGroupClass == Dorvetec.PropertyGroupClass.State)
+        if (propertyGroupClass == Dorvetec.PropertyGroupClass.Main)
         {
             return this.propertyGroup;
         }
@@ -742,61 +742,61 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         parentCostCenter.DisplayName = ResourceStrings.IntelligentObjectParentCostCenterDisplayName();
         parentCostCenter.Description = ResourceStrings.IntelligentObjectParentCostCenterDescription();
         parentCostCenter.DefaultString = string.Empty;
-        parentCostCenter.CategoryName = ResourceStrings.Db();
+        parentCostCenter.CategoryName = ResourceStrings.CategoryName_Financials;
         parentCostCenter.RequiredValue = false;
         this.GetRootPropertyGroup().Add((PropertyDefinition)parentCostCenter);
         ExpressionProperty initialCost = new ExpressionProperty("InitialCost");
         initialCost.DisplayName = ResourceStrings.IntelligentObjectInitialCostDisplayName();
         initialCost.Description = ResourceStrings.IntelligentObjectInitialCostDescription();
         initialCost.DefaultString = "0.0";
-        initialCost.CategoryName = ResourceStrings.Db();
+        initialCost.CategoryName = ResourceStrings.CategoryName_Financials;
         initialCost.SetUnitType(NumericProperty.NumericPropertyUnitType.Currency);
         this.GetRootPropertyGroup().Add(initialCost);
         ExpressionProperty initialCostRate = new ExpressionProperty("InitialCostRate");
         initialCostRate.DisplayName = ResourceStrings.IntelligentObjectInitialCostRateDisplayName();
         initialCostRate.Description = ResourceStrings.IntelligentObjectInitialCostRateDescription();
         initialCostRate.DefaultString = "0.0";
-        initialCostRate.CategoryName = ResourceStrings.Db();
+        initialCostRate.CategoryName = ResourceStrings.CategoryName_Financials;
         initialCostRate.SetUnitType(NumericProperty.NumericPropertyUnitType.CurrencyPerTimeUnit);
         this.GetRootPropertyGroup().Add(initialCostRate);
         ExpressionProperty resourceIdleCostRate = new ExpressionProperty("ResourceIdleCostRate");
         resourceIdleCostRate.DisplayName = ResourceStrings.IntelligentObjectResourceIdleCostRateDisplayName();
         resourceIdleCostRate.Description = ResourceStrings.IntelligentObjectResourceIdleCostRateDescription();
         resourceIdleCostRate.DefaultString = "0.0";
-        resourceIdleCostRate.CategoryName = ResourceStrings.DC();
+        resourceIdleCostRate.CategoryName = ResourceStrings.CategoryName_FinancialsResourceCosts;
         resourceIdleCostRate.SetUnitType(NumericProperty.NumericPropertyUnitType.CurrencyPerTimeUnit);
         this.GetRootPropertyGroup().Add(resourceIdleCostRate);
         ExpressionProperty resourceCostPerUse = new ExpressionProperty("ResourceCostPerUse");
         resourceCostPerUse.DisplayName = ResourceStrings.IntelligentObjectResourceCostPerUseDisplayName();
         resourceCostPerUse.Description = ResourceStrings.IntelligentObjectResourceCostPerUseDescription();
         resourceCostPerUse.DefaultString = "0.0";
-        resourceCostPerUse.CategoryName = ResourceStrings.DC();
+        resourceCostPerUse.CategoryName = ResourceStrings.CategoryName_FinancialsResourceCosts;
         resourceCostPerUse.SetUnitType(NumericProperty.NumericPropertyUnitType.Currency);
         this.GetRootPropertyGroup().Add(resourceCostPerUse);
         ExpressionProperty resourceUsageCostRate = new ExpressionProperty("ResourceUsageCostRate");
         resourceUsageCostRate.DisplayName = ResourceStrings.IntelligentObjectResourceUsageCostRateDisplayName();
         resourceUsageCostRate.Description = ResourceStrings.IntelligentObjectResourceUsageCostRateDescription();
         resourceUsageCostRate.DefaultString = "0.0";
-        resourceUsageCostRate.CategoryName = ResourceStrings.DC();
+        resourceUsageCostRate.CategoryName = ResourceStrings.CategoryName_FinancialsResourceCosts;
         resourceUsageCostRate.SetUnitType(NumericProperty.NumericPropertyUnitType.CurrencyPerTimeUnit);
         this.GetRootPropertyGroup().Add(resourceUsageCostRate);
         BooleanPropertyDefinition logResourceUsage = new BooleanPropertyDefinition("LogResourceUsage");
         logResourceUsage.DisplayName = ResourceStrings.IntelligentObjectLogResourceUsageDisplayName();
         logResourceUsage.Description = ResourceStrings.IntelligentObjectLogResourceUsageDescription();
-        logResourceUsage.CategoryName = ResourceStrings.cP();
+        logResourceUsage.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
         logResourceUsage.DefaultString = "False";
         this.GetRootPropertyGroup().Add(logResourceUsage);
         ExpressionProperty displayName = new ExpressionProperty("DisplayName");
         displayName.DisplayName = ResourceStrings.IntelligentObjectDisplayNameDisplayName();
         displayName.Description = ResourceStrings.IntelligentObjectDisplayNameDescription();
-        displayName.CategoryName = ResourceStrings.cP();
+        displayName.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
         displayName.DefaultString = string.Empty;
         displayName.RequiredValue = false;
         this.GetRootPropertyGroup().Add((PropertyDefinition)displayName);
         PropertyDefinition displayCategory = new PropertyDefinition("DisplayCategory");
         displayCategory.DisplayName = ResourceStrings.IntelligentObjectDisplayCategoryDisplayName();
         displayCategory.Description = ResourceStrings.IntelligentObjectDisplayCategoryDescription();
-        displayCategory.CategoryName = ResourceStrings.cP();
+        displayCategory.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
         displayCategory.DefaultString = string.Empty;
         displayCategory.RequiredValue = false;
         // DisplayCategory, DisplayColor and IncludeInPlanResourceConstraints all switch on
@@ -808,7 +808,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         ColorProperty displayColor = new ColorProperty("DisplayColor");
         displayColor.DisplayName = ResourceStrings.IntelligentObjectDisplayColorDisplayName();
         displayColor.Description = ResourceStrings.IntelligentObjectDisplayColorDescription();
-        displayColor.CategoryName = ResourceStrings.cP();
+        displayColor.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
         displayColor.DefaultString = string.Empty;
         displayColor.RequiredValue = false;
         ((PropertyDefinition)displayColor).SwitchProperty = (NumericProperty)logResourceUsage;
@@ -818,7 +818,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         BooleanPropertyDefinition includeInPlan = new BooleanPropertyDefinition("IncludeInPlanResourceConstraints");
         includeInPlan.DisplayName = ResourceStrings.IntelligentObjectIncludeInPlanResourceConstraintsDisplayName();
         includeInPlan.Description = ResourceStrings.IntelligentObjectIncludeInPlanResourceConstraintsDescription();
-        includeInPlan.CategoryName = ResourceStrings.cP();
+        includeInPlan.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
         includeInPlan.DefaultString = "True";
         includeInPlan.RequiredValue = false;
         ((PropertyDefinition)includeInPlan).e(false);
@@ -829,7 +829,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         EnumProperty capacityType = new EnumProperty("CapacityType", typeof(Dorvetec.DorvetecEnums.CapacityType));
         capacityType.Description = ResourceStrings.IntelligentObjectCapacityTypeDescription();
         capacityType.DisplayName = ResourceStrings.IntelligentObjectCapacityTypeDisplayName();
-        capacityType.CategoryName = ResourceStrings.DP();
+        capacityType.CategoryName = ResourceStrings.CategoryName_ProcessLogic;
         // The default is stored as the enum member's name, so renaming FixedCapacity changes the
         // default text.
         capacityType.DefaultString = Dorvetec.DorvetecEnums.CapacityType.FixedCapacity.ToString();
@@ -837,7 +837,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         SchedulePropertyDefinition initialWorkSchedule = new SchedulePropertyDefinition("InitialWorkSchedule", Dorvetec.ScheduleType.CapacitySchedule);
         initialWorkSchedule.Description = ResourceStrings.IntelligentObjectInitialWorkScheduleDescription();
         initialWorkSchedule.DisplayName = ResourceStrings.IntelligentObjectInitialWorkScheduleDisplayName();
-        initialWorkSchedule.CategoryName = ResourceStrings.DP();
+        initialWorkSchedule.CategoryName = ResourceStrings.CategoryName_ProcessLogic;
         initialWorkSchedule.DefaultString = string.Empty;
         initialWorkSchedule.RequiredValue = false;
         ((PropertyDefinition)initialWorkSchedule).SwitchProperty = (NumericProperty)capacityType;
@@ -849,7 +849,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         workDayExceptions.Description = ResourceStrings.IntelligentObjectWorkDayExceptionsDescription();
         // Both exception lists use InitialWorkSchedule as their parent property.
         workDayExceptions.ParentProperty = initialWorkSchedule;
-        workDayExceptions.CategoryName = ResourceStrings.DP();
+        workDayExceptions.CategoryName = ResourceStrings.CategoryName_ProcessLogic;
         workDayExceptions.RequiredValue = false;
         DateTimePropertyDefinition workDayDate = new DateTimePropertyDefinition("WorkDayExceptionsDate");
         workDayDate.DisplayName = ResourceStrings.IntelligentObjectWorkDayExceptionsWorkDayExceptionsDateDisplayName();
@@ -876,7 +876,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         workPeriodExceptions.DisplayName = ResourceStrings.IntelligentObjectWorkPeriodExceptionsDisplayName();
         workPeriodExceptions.Description = ResourceStrings.IntelligentObjectWorkPeriodExceptionsDescription();
         workPeriodExceptions.ParentProperty = initialWorkSchedule;
-        workPeriodExceptions.CategoryName = ResourceStrings.DP();
+        workPeriodExceptions.CategoryName = ResourceStrings.CategoryName_ProcessLogic;
         workPeriodExceptions.RequiredValue = false;
         DateTimePropertyDefinition workPeriodStart = new DateTimePropertyDefinition("WorkPeriodExceptionsStartTime");
         workPeriodStart.DisplayName = ResourceStrings.IntelligentObjectWorkPeriodExceptionsWorkPeriodExceptionsStartTimeDisplayName();
@@ -931,7 +931,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         ExpressionProperty initialCapacity = new ExpressionProperty(InitialCapacityName);
         initialCapacity.Description = ResourceStrings.IntelligentObjectInitialCapacityDescription();
         initialCapacity.DisplayName = ResourceStrings.IntelligentObjectInitialCapacityDisplayName();
-        initialCapacity.CategoryName = ResourceStrings.DP();
+        initialCapacity.CategoryName = ResourceStrings.CategoryName_ProcessLogic;
         initialCapacity.DefaultString = "1";
         ((PropertyDefinition)initialCapacity).SwitchProperty = (NumericProperty)capacityType;
         ((PropertyDefinition)initialCapacity).SetSwitchValue(0d);
@@ -940,7 +940,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         EnumProperty rankingRule = new EnumProperty("RankingRule", typeof(Dorvetec.DorvetecEnums.QueueRanking));
         rankingRule.Description = ResourceStrings.IntelligentObjectRankingRuleDescription();
         rankingRule.DisplayName = ResourceStrings.IntelligentObjectRankingRuleDisplayName();
-        rankingRule.CategoryName = ResourceStrings.DP();
+        rankingRule.CategoryName = ResourceStrings.CategoryName_ProcessLogic;
         // The default set below is the first of these four strings, and it has to stay one of
         // them.
         rankingRule.SetValueDisplayNames(new string[]{"First In First Out", "Last In First Out", "Smallest Value First", "Largest Value First"});
@@ -950,7 +950,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         rankingExpression.Description = ResourceStrings.IntelligentObjectRankingExpressionDescription();
         rankingExpression.DisplayName = ResourceStrings.IntelligentObjectRankingExpressionDisplayName();
         rankingExpression.ParentProperty = rankingRule;
-        rankingExpression.CategoryName = ResourceStrings.DP();
+        rankingExpression.CategoryName = ResourceStrings.CategoryName_ProcessLogic;
         ((PropertyDefinition)rankingExpression).SwitchProperty = (NumericProperty)rankingRule;
         ((PropertyDefinition)rankingExpression).SetSwitchValue(1d);
         // Uses NotEqualToZero, where the other switched properties use AnyNonZero.
@@ -960,7 +960,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         SelectionRuleProperty dynamicSelectionRule = new SelectionRuleProperty("DynamicSelectionRule");
         dynamicSelectionRule.Description = ResourceStrings.IntelligentObjectDynamicSelectionRuleDescription();
         dynamicSelectionRule.DisplayName = ResourceStrings.IntelligentObjectDynamicSelectionRuleDisplayName();
-        dynamicSelectionRule.CategoryName = ResourceStrings.DP();
+        dynamicSelectionRule.CategoryName = ResourceStrings.CategoryName_ProcessLogic;
         this.GetRootPropertyGroup().Add((PropertyDefinition)dynamicSelectionRule);
         StateReferenceProperty currentSizeIndex = new StateReferenceProperty("CurrentSizeIndex");
         currentSizeIndex.Description = ResourceStrings.IntelligentObjectCurrentSizeIndexDescription();
@@ -990,7 +990,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         RateObject cost = new RateObject("Cost", false, false);
         cost.Description = ResourceStrings.IntelligentObjectCostStateDescription();
         cost.SetUnitType(Dorvetec.DorvetecEnums.UnitType.Currency);
-        cost.A(0, ResourceStrings.IntelligentObjectCostRateParameterDescription());
+        cost.RenameParameter(0, ResourceStrings.IntelligentObjectCostRateParameterDescription());
         // The cost state is reset whenever statistics are cleared.
         cost.AutoResetWhenStatisticsCleared = true;
         this.GetStates().AppendState(cost);
@@ -1010,11 +1010,11 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
     {
         ObjectClassInitializer initializer = new ObjectClassInitializer();
         initializer.ObjectClass = objectClass;
-        int upperBound = System.Enum.GetValues(this.GetInterfaceProcessType(initializer.ObjectClass)).Length;
+        int upperBound = System.Enum.GetValues(GetInterfaceProcessType(initializer.ObjectClass)).Length;
         for (initializer.Id = 0; initializer.Id < upperBound; initializer.Id++)
         {
             // The callback is built on the first pass and reused for every later process.
-            this.CreateProcess(this.GetProcessName(initializer.ObjectClass, initializer.Id), Dorvetec.DorvetecEnums.ElementScope.Private, initializer.Callback ?? (initializer.Callback = new Action<ProcessElement>(initializer.Initialize)), false);
+            this.CreateProcess(GetProcessName(initializer.ObjectClass, initializer.Id), Dorvetec.DorvetecEnums.ElementScope.Private, initializer.Callback ?? (initializer.Callback = new Action<ProcessElement>(initializer.Initialize)), false);
         }
     }
 

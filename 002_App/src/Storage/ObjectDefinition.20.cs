@@ -472,9 +472,9 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             return list[index];
         }
         internal int CompareXoByName(FacilityNode left, FacilityNode right) {
-            // b() is tested before the names, so two nodes with equal names still give -1 when b()
-            // is false.
-            if (!left.b(right)) {
+            // IsSameTypeAs is tested before the names, so two nodes with equal names still give -1
+            // when it is false.
+            if (!left.IsSameTypeAs(right)) {
                 return -1;
             }
             return left.Name.CompareTo(right.Name);
@@ -487,11 +487,11 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         }
         /// <summary>
         /// Yields only 0 or -1, so it can pair items that match but cannot order them. Name
-        /// equality is decided first, but for links a mismatch of either endpoint's name or of b()
+        /// equality is decided first, but for links a mismatch of either endpoint's name or of IsSameTypeAs
         /// returns -1 even when the link names agree.
         /// </summary>
         internal int CompareWvHierarchy(IExportContext2 left, IExportContext2 right) {
-            if (!left.b(right)) {
+            if (!left.IsSameTypeAs(right)) {
                 return -1;
             }
             bool sameName = left.Name.CompareTo(right.Name) == 0;
@@ -500,10 +500,10 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             if (left is RouteLink) {
                 RouteLink leftLink = left as RouteLink;
                 RouteLink rightLink = right as RouteLink;
-                if (leftLink.startNode.Name.CompareTo(rightLink.startNode.Name) != 0 || !leftLink.startNode.b(rightLink.startNode)) {
+                if (leftLink.startNode.Name.CompareTo(rightLink.startNode.Name) != 0 || !leftLink.startNode.IsSameTypeAs(rightLink.startNode)) {
                     return -1;
                 }
-                if (leftLink.endNode.Name.CompareTo(rightLink.endNode.Name) != 0 || !leftLink.endNode.b(rightLink.endNode)) {
+                if (leftLink.endNode.Name.CompareTo(rightLink.endNode.Name) != 0 || !leftLink.endNode.IsSameTypeAs(rightLink.endNode)) {
                     return -1;
                 }
             }
@@ -691,7 +691,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// makes this call non-null.
         /// </summary>
         internal IReadOnlyList<TimedHold> GetBEAAList(ElementRunSpace runSpace) {
-            return ((ObjectRunSpace)runSpace).ResourceState().aA();
+            return ((ObjectRunSpace)runSpace).ResourceState().Reservations();
         }
         internal ExpressionValue CastFfToAM(TimedHold hold) {
             // The hold node is cast to ElementRunSpace first, then to ExpressionValue. Both casts
@@ -709,7 +709,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// Same precondition as GetBEAAList. HasStaticParentBEU checks ResourceState() for null.
         /// </summary>
         internal IReadOnlyList<SeizeRecord> GetBEUList(ElementRunSpace runSpace) {
-            return ((ObjectRunSpace)runSpace).ResourceState().U();
+            return ((ObjectRunSpace)runSpace).ResourceState().AllocatedItems();
         }
         /// <summary>
         /// Projects the seizing entity; CastFiToAMAlt projects the record's origin instead.

@@ -252,7 +252,7 @@ namespace Storage
 				ExternalNodeElement node = owner.Model.Nodes[columnIndex];
 				// This accepts only an InitialValues element, tested on the shared Reader. The
 				// values go to the route table that GetNodeRoutes returns for the node.
-				return owner.Reader.Name == "InitialValues" && owner.Model.GetNodeRoutes(node, true).A(ea, "InitialValues", "InitialValue");
+				return owner.Reader.Name == "InitialValues" && owner.Model.GetNodeRoutes(node, true).ReadXml(ea, "InitialValues", "InitialValue");
 			}
 		}
 

@@ -530,6 +530,40 @@ namespace Storage
         }
 
         /// <summary>
+        /// Reads the body of the ActiveTaskLogExpressions element written by writeStatesXml into
+        /// Owner.stateDictionary, the task log counterpart of DefinitionXmlLoader.
+        /// </summary>
+        private sealed class SettingsReader
+        {
+            public XmlReader Reader;
+
+            public ObjectDefinition Owner;
+
+            /// <summary>
+            /// Reads one ActiveTaskLogExpression element and records the task log expression named
+            /// by its Name attribute under its Purpose. As with ReadTag, true means an element was
+            /// read, even when its purpose was blank or no expression had that name.
+            /// </summary>
+            internal bool ReadSettingsElement(XmlReader reader)
+            {
+                XmlPurposeNameReader attributes = new XmlPurposeNameReader();
+                if (XmlFormatter.ReadSimpleElement(Reader, ActiveTaskLogExpressionTag, attributes.ReadAttributes, null))
+                {
+                    if (!String.IsNullOrWhiteSpace(attributes.Name9))
+                    {
+                        TaskLogExpression expression = Owner.getStateCollection().Find(candidate => candidate.GetExpressionName() == attributes.Purpose);
+                        if (expression != null)
+                        {
+                            Owner.stateDictionary[attributes.Name9] = expression;
+                        }
+                    }
+                    return true;
+                }
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Holds the two attributes of one tag element. The Purpose attribute is stored in Name9
         /// and the Name attribute in Purpose; ReadTag keys the dictionary by Name9 and looks the
         /// tag up by Purpose.
@@ -979,8 +1013,8 @@ namespace Storage
             internal int CountLink(ObjectReferenceProperty property)
             {
                 // Yields 1 or 0 so the results can be summed into the number of properties that
-                // resolve to a LinkElement in Owner.Values.
-                return (property.GetObjectDefinition(Owner.Values) is LinkElement) ? 1 : 0;
+                // resolve to a LinkElement in Owner.PropertyValues.
+                return (property.GetObjectDefinition(Owner.PropertyValues) is LinkElement) ? 1 : 0;
             }
         }
 
@@ -993,7 +1027,7 @@ namespace Storage
             internal bool Matches(IExportContext2 context)
             {
                 // Matches only when the relation is Gamma; every other relation is excluded.
-                return (context.Definition as ObjectDefinition).GetInheritanceRelation(Type.GetObjectDefinition(Owner.Values)) == DefinitionRelation.Gamma;
+                return (context.Definition as ObjectDefinition).GetInheritanceRelation(Type.GetObjectDefinition(Owner.PropertyValues)) == DefinitionRelation.Gamma;
             }
         }
 

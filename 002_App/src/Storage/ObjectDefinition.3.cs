@@ -183,7 +183,7 @@ namespace Storage
             globalNetwork.Description = ResourceStrings.DescriptionForGlobal();
             // The links type is stored as the enum's string form, so this assigns the text of
             // AllLinks rather than the enum value.
-            globalNetwork.LinksType().ValueString = NetworkLinksType.AllLinks.ToString();
+            globalNetwork.LinksType().StringValue = NetworkLinksType.AllLinks.ToString();
             // Schema definition runs under a suspension scope. Any notifications it would raise
             // are held until the scope is disposed at the closing brace.
             using (BeginSuspension())

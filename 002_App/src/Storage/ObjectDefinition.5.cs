@@ -328,7 +328,7 @@ namespace Storage {
         private void NotifyResourceAdded(RouteLink link) {
             var adder = new ConnectorAdder();
             adder.Connector = link;
-            adder.Connector.B(this);
+            adder.Connector.RefreshVehicleSpacing(this);
             ApplyChanges(ChangeFlags.All);
             ObjectAdded?.Invoke(this, new ElementInfoBase(adder.Connector));
             ForEachDependentModel(new Action<ObjectDefinition>(adder.Apply));
@@ -337,7 +337,7 @@ namespace Storage {
         private void NotifyResourceRemoved(RouteLink link) {
             var remover = new ConnectorRemover();
             remover.Connector = link;
-            remover.Connector.B(this);
+            remover.Connector.RefreshVehicleSpacing(this);
             ApplyChanges(ChangeFlags.All);
             ForEachDependentModel(new Action<ObjectDefinition>(remover.Apply));
         }
@@ -551,7 +551,7 @@ namespace Storage {
             using (var enumerator = source.GetRootPropertyGroup().a()) {
                 while (enumerator.MoveNext()) {
                     var property = enumerator.Current;
-                    properties.A(property);
+                    properties.Add(property);
                 }
             }
             foreach (var group in source.GetRootPropertyGroup().A())
@@ -559,7 +559,7 @@ namespace Storage {
             foreach (var state in source.GetStates())
                 states.AddItem(state);
             foreach (var definition in source.GetEvents())
-                events.a(definition);
+                events.AddEvent(definition);
             foreach (var element in source.Elements2)
                 AddElementSilently(element);
             foreach (var objectList in source.GetProcessHelper())

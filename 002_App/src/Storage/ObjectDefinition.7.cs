@@ -269,7 +269,7 @@ namespace Storage
             using (var scope = PendingEvents.CreateScope())
             {
                 var snapshot = new DefaultsSnapshot();
-                snapshot.EfB = node.definition as ObjectDefinition;
+                snapshot.Definition = node.definition as ObjectDefinition;
 
                 ContextFlags metadata = GetRootPropertyGroup();
                 int set;
@@ -302,7 +302,7 @@ namespace Storage
                             var defaultValue = propertyMetadata.LoadDefaultValueFrom(collection, metadata);
                             if (defaultValue != null)
                             {
-                                snapshot.Efb.Add(Tuple.Create(propertyMetadata, defaultValue));
+                                snapshot.PropertyDefaults.Add(Tuple.Create(propertyMetadata, defaultValue));
 
                                 var collectionDefaultValue = new PropertyRowCollection(null, false, null, null);
                                 collection.GetDefaultInitialPropertyValue(collectionDefaultValue, null);
@@ -356,7 +356,7 @@ namespace Storage
                     cListA.ClearRows();
 
                     var defInstanceStateA = new PropertyRowCollection(null, false, null, null);
-                    properties = usageItem.propertyGroup.Bq();
+                    properties = usageItem.propertyGroup.GetPropertyInstances().GetEnumerator();
                     try
                     {
                         while (properties.MoveNext())
@@ -374,7 +374,7 @@ namespace Storage
                     defInstanceStateA.UpdateValues((IEnumerable<PropertyRow>)cDefsA);
 
                     var defInstanceState = new Dictionary<PropertyDefinition, PropertyRowCollection>();
-                    properties = usageItem.propertyGroup.Bq();
+                    properties = usageItem.propertyGroup.GetPropertyInstances().GetEnumerator();
                     try
                     {
                         while (properties.MoveNext())
@@ -400,7 +400,7 @@ namespace Storage
                             // use instance model for override check
                             FacilityNode connectorModelInstance = ((IExportContext2)controller).NodeInstances[set];
 
-                            properties = connectorModelInstance.propertyGroup.Bq();
+                            properties = connectorModelInstance.propertyGroup.GetPropertyInstances().GetEnumerator();
                             try
                             {
                                 while (properties.MoveNext())
@@ -454,7 +454,7 @@ namespace Storage
                                     {
                                         var overrideValue = collection.A(defDesign, null);
 
-                                        snapshot.Efc[Tuple.Create(collection.BU(), (ObjectInstance)connectorModelInstance)] = Tuple.Create(defInstance, defDesign, overrideValue);
+                                        snapshot.InstanceOverrides[Tuple.Create(collection.BU(), (ObjectInstance)connectorModelInstance)] = Tuple.Create(defInstance, defDesign, overrideValue);
                                     }
                                 }
                             }
@@ -465,7 +465,7 @@ namespace Storage
                         }
                     }
 
-                    snapshot.EfC[designController] = Tuple.Create(cDefsA, cListA.GetRowsView().ToArray());
+                    snapshot.NodeRouteDefaults[designController] = Tuple.Create(cDefsA, cListA.GetRowsView().ToArray());
                     ++set;
                 }
 
@@ -474,7 +474,7 @@ namespace Storage
                 // IDefaultsProvider.
                 if (facility != null)
                 {
-                    snapshot.A(facility.UpdateDefaultsFromInstance(node, null));
+                    snapshot.SetSecondaryDefaults(facility.UpdateDefaultsFromInstance(node, null));
                 }
 
                 return snapshot;
@@ -493,7 +493,7 @@ namespace Storage
             {
                 var defaultValue = collection.A(defaultDesign, null);
 
-                snapshot.Efc[Tuple.Create(propMetadata, node)] = Tuple.Create(defaultSetDesign, defaultDesign, defaultValue);
+                snapshot.InstanceOverrides[Tuple.Create(propMetadata, node)] = Tuple.Create(defaultSetDesign, defaultDesign, defaultValue);
             }
         }
 
@@ -506,10 +506,10 @@ namespace Storage
                 if (helper != null)
                 {
                     DefaultsSnapshot helper2 = new DefaultsSnapshot();
-                    helper2.EfB = helper.EfB;
+                    helper2.Definition = helper.Definition;
                     IDefaultsProvider facility;
 
-                    var defaults = CollectionHelper.Wrap(helper.Efb).GetEnumerator();
+                    var defaults = CollectionHelper.Wrap(helper.PropertyDefaults).GetEnumerator();
                     try
                     {
                         while (defaults.MoveNext())
@@ -518,7 +518,7 @@ namespace Storage
                             var newDefault = def.Item1.RestoreDefaultValue(def.Item2);
                             if (newDefault != null)
                             {
-                                helper2.Efb.Add(Tuple.Create(def.Item1, newDefault));
+                                helper2.PropertyDefaults.Add(Tuple.Create(def.Item1, newDefault));
                             }
                         }
                     }
@@ -527,7 +527,7 @@ namespace Storage
                         defaults.Dispose();
                     }
 
-                    foreach (KeyValuePair<Tuple<PropertyDefinition, ObjectInstance>, Tuple<PropertyRowCollection, PropertyRowCollection, object>> overridenItem in helper.Efc)
+                    foreach (KeyValuePair<Tuple<PropertyDefinition, ObjectInstance>, Tuple<PropertyRowCollection, PropertyRowCollection, object>> overridenItem in helper.InstanceOverrides)
                     {
                         var propertyMetadata = overridenItem.Key.Item1;
                         var item = overridenItem.Key.Item2.propertyGroup[propertyMetadata.CxV];
@@ -538,13 +538,13 @@ namespace Storage
                         //restore default & store it
                         instanceDefaultValue = item.A(overrideInitialDefault, instanceDefaultValue);
 
-                        // Item1 and Item2 are stored swapped here, and EfC below stores new and
+                        // Item1 and Item2 are stored swapped here, and NodeRouteDefaults below stores new and
                         // old swapped. Passing the returned snapshot back into RestoreDefaults
                         // therefore applies the opposite direction.
-                        helper2.Efc[overridenItem.Key] = Tuple.Create(instanceDefaultSet, overrideInitialDefault, instanceDefaultValue);
+                        helper2.InstanceOverrides[overridenItem.Key] = Tuple.Create(instanceDefaultSet, overrideInitialDefault, instanceDefaultValue);
                     }
 
-                    foreach (KeyValuePair<ExternalNodeElement, Tuple<PropertyRow[], PropertyRow[]>> overridenControllerSetItem in helper.EfC)
+                    foreach (KeyValuePair<ExternalNodeElement, Tuple<PropertyRow[], PropertyRow[]>> overridenControllerSetItem in helper.NodeRouteDefaults)
                     {
                         var controller = overridenControllerSetItem.Key;
                         var instanceDefaultsList = overridenControllerSetItem.Value.Item1;
@@ -554,9 +554,9 @@ namespace Storage
                         // recorded below so the returned snapshot lists every connector.
                         if (instanceDefaultsList.Length != 0 || instanceDefaultsListOld.Length != 0)
                         {
-                            // Rows go to the definition captured in the snapshot (EfB), which need
+                            // Rows go to the definition captured in the snapshot (Definition), which need
                             // not be this model. A null list is skipped.
-                            PropertyRowCollection cListNew = helper.EfB.GetNodeRoutes(controller, true);
+                            PropertyRowCollection cListNew = helper.Definition.GetNodeRoutes(controller, true);
                             if (cListNew != null)
                             {
                                 cListNew.ClearRows();
@@ -566,14 +566,14 @@ namespace Storage
 
                         // Recorded as (old, new) so the next restore writes the rows this one
                         // replaced.
-                        helper2.EfC[controller] = Tuple.Create(instanceDefaultsListOld, instanceDefaultsList);
+                        helper2.NodeRouteDefaults[controller] = Tuple.Create(instanceDefaultsListOld, instanceDefaultsList);
                     }
 
                     facility = GetSecondaryContext() as IDefaultsProvider;
                     // Restored only when the snapshot captured secondary defaults.
-                    if (facility != null && helper.A() != null)
+                    if (facility != null && helper.GetSecondaryDefaults() != null)
                     {
-                        helper2.A(facility.UpdateDefaultsFromInstance(null, helper.A()));
+                        helper2.SetSecondaryDefaults(facility.UpdateDefaultsFromInstance(null, helper.GetSecondaryDefaults()));
                     }
 
                     return helper2;
@@ -955,10 +955,10 @@ namespace Storage
         public ProcessElement ResolveProcessHandle(IBatchCompletion handle)
         {
             ProcessHandleImpl processHandle = handle as ProcessHandleImpl;
-            // Only a handle whose a() is this model is resolved; any other gives null.
-            if (processHandle.a() == this)
+            // Only a handle whose model is this one is resolved; any other gives null.
+            if (processHandle.GetModel() == this)
             {
-                return SwapProcess(processHandle.b(), processHandle.B(), false, true);
+                return SwapProcess(processHandle.GetProcess(), processHandle.GetReplacement(), false, true);
             }
             else
             {
@@ -994,9 +994,8 @@ namespace Storage
 
             foreach (ProcessHandleImpl handle in handles)
             {
-                // Each handle is resolved on the model returned by its a(), which may be another
-                // model.
-                handle.a().ResolveProcessHandle(handle);
+                // Each handle is resolved on its own model, which may be another model.
+                handle.GetModel().ResolveProcessHandle(handle);
             }
         }
 

@@ -145,7 +145,7 @@ namespace Storage {
                             nameMatcher.Target = System.Linq.Enumerable.FirstOrDefault<ObjectDefinition.ConnectionSpec>((System.Collections.Generic.IEnumerable<ObjectDefinition.ConnectionSpec>)connections, new System.Func<ObjectDefinition.ConnectionSpec, bool>(matcher.Matches));
 
                         if (nameMatcher.Target.Completion != null) {
-                            global::Nodes.FacilityNode restored = parent.RestoreElement(nameMatcher.Target.Completion) as global::Nodes.FacilityNode;
+                            global::Nodes.FacilityNode restored = parent.RestoreObject(nameMatcher.Target.Completion) as global::Nodes.FacilityNode;
                             if (restored != null) {
                                 restored.ReferencedObject = node;
                                 restored.ParentObject = nameMatcher.Target.Element;
@@ -579,7 +579,7 @@ namespace Storage {
                 }
             }
             else {
-                created = this.AddFacilityElement(definition, scope, location + property.GetOffset(owner.propertyGroup, global::Expressions2.Direction3D.Default), owner);
+                created = this.AddFacilityElement(definition, scope, location + property.GetOffset(owner.propertyGroup, global::Expressions2.Direction3D.Zero), owner);
                 double yaw = property.GetYaw(owner.propertyGroup, created.Yaw);
                 created.Yaw = yaw;
                 global::Schedules.ResizeInfo size = property.GetSize(owner.propertyGroup, created.Size);
@@ -637,7 +637,7 @@ namespace Storage {
                     this.PlaceNode((global::ModelElements.ExternalNodeElement)node, -1, callback.Owner, (global::Nodes.NodeObject)null);
             }
 
-            this.AddAllocationChanged(new System.Action<ObjectRunSpace>(callback.Apply));
+            this.ForEachRunSpace(new System.Action<ObjectRunSpace>(callback.Apply));
             ((global::LogExpressions.ModelElement)callback.Owner).SetScope(scope);
             // AddElementByType passes false here, and AddFacilityElement builds the defaults
             // itself after moving the object.
@@ -896,12 +896,12 @@ namespace Storage {
         private void UpdatePathNames(IExportContext2 first, IExportContext2 second) {
             ObjectDefinition.PairNameMatcher matcher = new ObjectDefinition.PairNameMatcher();
             matcher.Owner = this;
-            ObjectDefinition common = ((ObjectDefinition) first.definition).FindCommonAncestor((ObjectDefinition)second.definition) ?? this.GetDefinition(Context);
+            ObjectDefinition common = ((ObjectDefinition) first.definition).FindCommonAncestor((ObjectDefinition)second.definition) ?? GetDefinition(Context);
             matcher.NameB = second.definition.Name + ".";
             matcher.NameA = first.definition.Name + ".";
             matcher.NameB2 = (second as global::Nodes.FacilityNode)?.ParentObject?.definition?.Name;
             matcher.NameA2 = (first as global::Nodes.FacilityNode)?.ParentObject?.definition?.Name;
-            first.AddInstanceToGroupAt((global::Bindings.ObjectInstance)second, common == null ? -1 : common.Properties.Count, true, new System.Func<global::Properties2.PropertyInstance, global::Properties2.PropertyInstance, bool>(matcher.ShouldKeep));
+            first.AddInstanceToGroupAt((global::Bindings.ObjectInstance)second, common == null ? -1 : common.GetRootPropertyGroup().Count, true, new System.Func<global::Properties2.PropertyInstance, global::Properties2.PropertyInstance, bool>(matcher.Matches));
         }
 
         /// <summary>

@@ -162,10 +162,9 @@ namespace Storage
 			LinkElement sourceDefinition = (object)source.definition as LinkElement;
 			// The size is copied only when the source is not a LinkElement or differs from the
 			// definition's defaults. Default-sized links keep whatever defaults the copy has.
-			if (sourceDefinition == null || ((IExportContext2)source).Cl().u() != sourceDefinition.GetDefaultWidth() || ((IExportContext2)source).Cl().V() != sourceDefinition.GetDefaultHeight())
+			if (sourceDefinition == null || ((IExportContext2)source).Size.Width != sourceDefinition.GetDefaultWidth() || ((IExportContext2)source).Size.Height != sourceDefinition.GetDefaultHeight())
 			{
-				((IExportContext2)copy).Cl().a(((IExportContext2)source).Cl().u());
-				((IExportContext2)copy).Cl().B(((IExportContext2)source).Cl().V());
+				((IExportContext2)copy).SetSize(new ResizeInfo(((IExportContext2)source).Size.Width, ((IExportContext2)source).Size.Height, ((IExportContext2)copy).Size.Depth), true);
 			}
 			ObjectDefinition common = ((ObjectDefinition)(object)source.definition).FindCommonAncestor((ObjectDefinition)(object)copy.definition);
 			((ObjectInstance)source).AddInstanceToGroupAt(copy, common == null ? -1 : common.Cya.Count, false, null);
@@ -256,13 +255,13 @@ namespace Storage
 		{
 			if (HasSimulationData())
 			{
-				action((ObjectRunSpace)(object)Coordinator.currentRun.O());
+				action((ObjectRunSpace)(object)Coordinator.currentRun.SiteObjectsRunSpace());
 			}
 			foreach (ObjectDefinition current in EnumerateFacilities())
 			{
 				if (current.HasSimulationData())
 				{
-					action((ObjectRunSpace)(object)current.Coordinator.currentRun.O());
+					action((ObjectRunSpace)(object)current.Coordinator.currentRun.SiteObjectsRunSpace());
 				}
 			}
 		}
@@ -687,13 +686,13 @@ namespace Storage
 		private void RemoveElement(LogExpressions.ModelElement element)
 		{
 			// The position is read while the element is still in Elements2.
-			int index = A(Elements2, element);
+			int index = RemoveIndexed<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements2, element);
 			if (element is NetworkElement item)
 			{
 				Connectors.Remove(item);
 			}
 			NotifyElementChanged(element);
-			A(Elements2, index);
+			RenumberFrom<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements2, index);
 			RemoveElementInternal(element);
 		}
 
@@ -1042,11 +1041,11 @@ namespace Storage
 				// Running simulations are told before the element leaves Elements2 and its name
 				// scope.
 				NotifyElementRemoved(element);
-				int index = A(Elements2, element);
+				int index = RemoveIndexed<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements2, element);
 				element.definition.DestroyInstance(element);
 				((ObjectInstance)element).Parent = null;
 				GetNameScope().Remove3(element.InstanceName, (object)element);
-				A(Elements2, index);
+				RenumberFrom<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements2, index);
 				// With notify false, NotifyElementChanged is skipped, but elementRemoved is still
 				// raised.
 				if (notify)

@@ -131,6 +131,14 @@ namespace Storage
             public bool Enabled;
 
             public ChangeFlags Value;
+
+            /// <summary>
+            /// A derived definition applies the same changes, with the same force.
+            /// </summary>
+            internal void Apply(ObjectDefinition definition)
+            {
+                definition.ApplyChangesInternal(Value, Enabled);
+            }
         }
 
         /// <summary>
@@ -163,6 +171,14 @@ namespace Storage
             {
                 return Owner.InstanceName + "." + group.InstanceName;
             }
+        }
+
+        /// <summary>
+        /// Checks the item for errors and records them in the session's error list.
+        /// </summary>
+        private void Validate(PropertyGrid2.IGridObject item)
+        {
+            Coordinator?.ObjectErrors()?.ValidateObject(item);
         }
     }
 }

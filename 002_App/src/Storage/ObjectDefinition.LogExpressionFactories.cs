@@ -22,5 +22,15 @@ namespace Storage
         public TaskLogExpression CreateTaskLogExpression() => new TaskLogExpression(this);
 
         public PeriodicStateStatisticLogExpression CreatePeriodicStateStatisticLogExpression() => new PeriodicStateStatisticLogExpression(this);
+
+        public PeriodicOutputStatisticLogExpression CreatePeriodicLogExpression() => new PeriodicOutputStatisticLogExpression(this);
+
+        public PeriodicTallyLogExpression CreatePeriodicTallyLogExpression() => new PeriodicTallyLogExpression(this);
+
+        public Experimentation.ConstraintExpression CreateConstraintLogExpression() => new Experimentation.ConstraintExpression(this);
+
+        public Experimentation.InventoryReviewLogExpression CreateInventoryReviewLogExpression() => new Experimentation.InventoryReviewLogExpression(this);
+
+        public Experimentation.MaterialUsageLogExpression CreateMaterialUsageLogExpression() => new Experimentation.MaterialUsageLogExpression(this);
     }
 }

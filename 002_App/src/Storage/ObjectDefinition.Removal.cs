@@ -68,10 +68,47 @@ namespace Storage
         }
 
         /// <summary>
+        /// Handle for a process override that was taken out while the inherited process was
+        /// restored in its slot: ResolveProcessHandle swaps the override back in; once the removal
+        /// is final the override, if it was not put back, is destroyed.
+        /// </summary>
+        private sealed class ProcessHandleImpl : IBatchCompletion
+        {
+            private readonly ObjectDefinition model;
+            private readonly Definitions.ProcessElement process;
+            private readonly Definitions.ProcessElement replacement;
+
+            public ProcessHandleImpl(ObjectDefinition model, Definitions.ProcessElement process, Definitions.ProcessElement replacement)
+            {
+                this.model = model;
+                this.process = process;
+                this.replacement = replacement;
+            }
+
+            /// <summary>The model whose process slot the handle restores.</summary>
+            public ObjectDefinition GetModel() => model;
+
+            /// <summary>The overriding process that was taken out.</summary>
+            public Definitions.ProcessElement GetProcess() => process;
+
+            /// <summary>The inherited process restored in its place.</summary>
+            public Definitions.ProcessElement GetReplacement() => replacement;
+
+            public void DoneWithObjects()
+            {
+                if (process != null && ((Bindings.ObjectInstance)process).Parent == null)
+                {
+                    process.DestroyInstance();
+                    process.definition?.DestroyInstance(process);
+                }
+            }
+        }
+
+        /// <summary>
         /// A removed placed object or station, with the records of what was removed with it
         /// (its nodes, attached objects or links) and the data handlers kept for it.
         /// </summary>
-        private class ElementInstanceRecord : InstanceRemovalRecord, IObjectCompletion
+        internal class ElementInstanceRecord : InstanceRemovalRecord, IObjectCompletion
         {
             private readonly ObjectDefinition owner;
             private readonly IExportContext2 instance;

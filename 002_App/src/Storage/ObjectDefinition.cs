@@ -468,7 +468,7 @@ namespace Storage
                 foreach (var ec in tagDictionary) {
                     ea.WriteStartElement(ActiveResourceUsageLogExpressionTag);
                     global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(ea, "Purpose", ec.Key);
-                    global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(ea, "Name", ec.Value.GetDefinition());
+                    global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(ea, "Name", ec.Value.GetExpressionName());
                     ea.WriteEndElement();
                 }
                 ea.WriteEndElement();
@@ -655,7 +655,7 @@ namespace Storage
                 foreach (var ec in stateDictionary) {
                     ea.WriteStartElement(ActiveTaskLogExpressionTag);
                     global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(ea, "Purpose", ec.Key);
-                    global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(ea, "Name", ec.Value.GetDefinition());
+                    global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(ea, "Name", ec.Value.GetExpressionName());
                     ea.WriteEndElement();
                 }
                 ea.WriteEndElement();

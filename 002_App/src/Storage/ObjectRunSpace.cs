@@ -111,7 +111,7 @@ namespace Storage
                 this.Behaviors = new RunSpaceCollection[objectDefinition.GetScheduleHelper().Count];
                 int index = 0;
                 foreach (BoundTable table in objectDefinition.GetScheduleHelper())
-                    this.Behaviors[index++] = table.GetChangeTracker().A(this, run);
+                    this.Behaviors[index++] = table.GetChangeTracker().CreateRunSpace(this, run);
             }
             if (objectDefinition.GetIndexHelper().Count > 0)
             {
@@ -248,7 +248,7 @@ namespace Storage
                         {
                             try
                             {
-                                NumericExpression expression = (this.ElementDefinition as IExportContext2).Ce();
+                                NumericExpression expression = (this.ElementDefinition as IExportContext2).GetDisplayNameProperty();
                                 if (expression.A(this, this.ParentRunSpace) == 1)
                                 {
                                     ExpressionValue value = (ExpressionValue)expression.F(this, this.ParentRunSpace);
@@ -1204,8 +1204,8 @@ namespace Storage
                 || this.ParentRunSpace.GetLogResourceUsageSetting())
             {
                 if (this.ParentRunSpace != null)
-                    return (this.ElementDefinition as IExportContext2).CE().A(null, this.ParentRunSpace);
-                return (this.ElementDefinition as IExportContext2).CE().bv();
+                    return (this.ElementDefinition as IExportContext2).GetLogResourceUsageProperty()?.ResolveBooleanValue(null, this.ParentRunSpace) ?? false;
+                return (this.ElementDefinition as IExportContext2).GetLogResourceUsageProperty()?.HasTrueValue() ?? false;
             }
             return false;
         }
@@ -1247,7 +1247,7 @@ namespace Storage
                 // The root object always reports the fixed origin location. Other objects defer to
                 // their logical location object when it is not themselves.
                 if (base.IsRoot())
-                    return LocationData.aqI;
+                    return LocationData.Origin;
                 else if (this.ObjectUsedAsMyLogicalLocation == this)
                     return this.LocationCore;
                 else
@@ -1285,7 +1285,7 @@ namespace Storage
         /// Returns the distance between this object's location and the location argument.
         /// </summary>
         /// <param name="y">A location specified in world coordinates.</param>
-        public double GetDistanceToLocation(LocationData y) => (this.Location - y).A();
+        public double GetDistanceToLocation(LocationData y) => (this.Location - y).Magnitude();
         /// <summary>
         /// Returns the distance from this object to a node, or returns NaN if these locations
         /// are in different facilities.
@@ -1499,7 +1499,7 @@ namespace Storage
         /// <summary>
         /// Gets the current orientation of this object.
         /// </summary>
-        public virtual Direction3D OrientationDirection => Direction3D.A(this.OrientationYaw, 0);
+        public virtual Direction3D OrientationDirection => Direction3D.FromAngles(this.OrientationYaw, 0);
         
         public override ObjectRunSpace AssociatedObjectRunSpace => this;
 
@@ -1598,7 +1598,7 @@ namespace Storage
         {
             var runTimeRootContainerElement = this.ElementDefinition.definition as ObjectDefinition;
             if (y.Parent == runTimeRootContainerElement)
-                (((ModelElement)y).FindRunSpace(this) as ObjectRunSpace).GetQualifiedName().SetSize(y.Cl().t(), y.Cl().u(), y.Cl().V());
+                (((ModelElement)y).FindRunSpace(this) as ObjectRunSpace).GetQualifiedName().SetSize(y.Size.Depth, y.Size.Width, y.Size.Height);
             else
                 foreach (var it in this.EnumerateDescendants())
                     it.UpdateLocation(y);

@@ -67,7 +67,7 @@ namespace Storage
         public DateTime? GetDateTimeValue(ExecutionContext context, ObjectRunSpace runSpace, ElementRunSpace elementRunSpace, int index)
         {
             // The evaluated number is converted back to a DateTime through the model context.
-            ExpressionValue expressionValue = (ExpressionValue)A(context, runSpace, (ElementRunSpace)null, elementRunSpace, index);
+            ExpressionValue expressionValue = Evaluate(context, runSpace, (ElementRunSpace)null, elementRunSpace, true, index);
             return runSpace.GetModelContext().HoursToDateTime(expressionValue.GetNumber());
         }
 
@@ -249,8 +249,8 @@ namespace Storage
 
         public override TreeItem GetGridItemProperties(ContextFlags flags)
         {
-            PropertyGridFeel feel = (this.BU() as DateTimePropertyDefinition).GetShowTime() ? PropertyGridFeel.date : PropertyGridFeel.time;
-            return new TreeItem(this.BU().Name, this.BU().GetCategory(flags), this.ejP, this.b(flags), feel, this.BU().GetDisplayName(flags), this.BU().GetDescription(flags, false), new ReferenceProperty<string>(this, this.GetEditText, this.SetEditText, null, this.GetCandidatePropertyReferences));
+            PropertyGridFeel feel = (this.BU() as DateTimePropertyDefinition).GetShowTime() ? PropertyGridFeel.dateTime : PropertyGridFeel.date;
+            return new TreeItem(this.BU().Name, this.BU().GetCategory(flags), this.ejP, this.GetDisplayValue(flags), feel, this.BU().GetDisplayName(flags), this.BU().GetDescription(flags, false), new ReferenceProperty<string>(this, this.GetEditText, this.SetEditText, null, this.GetCandidatePropertyReferences));
         }
 
         public override string GetCultureInvariantStringValue()

@@ -132,7 +132,7 @@ namespace Storage
 		    }
 	    }
 
-	    public double Average
+	    public double Minimum
 		{
 		    get
 		    {
@@ -143,7 +143,7 @@ namespace Storage
 		    }
 	    }
 
-	    public double Minimum
+	    public double Maximum
 		{
 		    get
 		    {
@@ -154,7 +154,7 @@ namespace Storage
 		    }
 	    }
 
-	    public double Maximum
+	    public double Average
 		{
 		    get
 		    {
@@ -165,7 +165,7 @@ namespace Storage
 		    }
 	    }
 
-	    public double StandardDeviation
+	    public double LastObservation
 		{
 		    get
 		    {
@@ -176,7 +176,7 @@ namespace Storage
 		    }
 	    }
 
-	    public double Sum
+	    public double HalfWidth
 		{
 		    get
 		    {
@@ -225,10 +225,10 @@ namespace Storage
 				// A count carries no units, so default(UnitType) is passed instead of the
 				// element's units.
 				results.ReportStatistic(ResultsDataItem, SummaryStatisticNames.Observations, ResultsCategory, this, ObservationCount, ResultsDataSource, state, default(UnitType));
-				results.ReportStatistic(ResultsDataItem, SummaryStatisticNames.Minimum, ResultsCategory, this, Average, ResultsDataSource, state, UnitType);
-				results.ReportStatistic(ResultsDataItem, SummaryStatisticNames.Maximum, ResultsCategory, this, Minimum, ResultsDataSource, state, UnitType);
-				results.ReportStatistic(ResultsDataItem, SummaryStatisticNames.Average, ResultsCategory, this, Maximum, ResultsDataSource, state, UnitType);
-				results.ReportStatistic(ResultsDataItem, SummaryStatisticNames.HalfWidth, ResultsCategory, this, Sum, ResultsDataSource, state, UnitType);
+				results.ReportStatistic(ResultsDataItem, SummaryStatisticNames.Minimum, ResultsCategory, this, Minimum, ResultsDataSource, state, UnitType);
+				results.ReportStatistic(ResultsDataItem, SummaryStatisticNames.Maximum, ResultsCategory, this, Maximum, ResultsDataSource, state, UnitType);
+				results.ReportStatistic(ResultsDataItem, SummaryStatisticNames.Average, ResultsCategory, this, Average, ResultsDataSource, state, UnitType);
+				results.ReportStatistic(ResultsDataItem, SummaryStatisticNames.HalfWidth, ResultsCategory, this, HalfWidth, ResultsDataSource, state, UnitType);
 		    }
 	    }
 
@@ -268,7 +268,7 @@ namespace Storage
 				ResultsObjectName = dsInfo.SourceDescription;
 				ResultsFullDataSource = dsInfo.SourceName;
 
-				IsRecording = m_elementDefinition.ScopeProperty.A(this, ParentRunSpace);
+				IsRecording = m_elementDefinition.ScopeProperty.ResolveBooleanValue(this, ParentRunSpace);
 				m_stopOnCondition = m_elementDefinition.ReportOnEndProperty.A(this, ParentRunSpace) == 1d;
 
 				// A fresh tally each initial iteration discards observations from earlier

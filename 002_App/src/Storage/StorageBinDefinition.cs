@@ -35,7 +35,7 @@ class StorageBinDefinition : ElementDefinition
     ExpressionProperty volumeCapacityProperty = new ExpressionProperty("InitialVolumeCapacity");
     volumeCapacityProperty.DisplayName = ResourceStrings.StorageBinInitialVolumeCapacityDisplayName();
     volumeCapacityProperty.Description = ResourceStrings.StorageBinInitialVolumeCapacityDescription();
-    volumeCapacityProperty.CategoryName = ResourceStrings.cs();
+    volumeCapacityProperty.CategoryName = ResourceStrings.CategoryName_BasicLogic;
     // Each capacity defaults to the expression "Infinity", so a bin with no values set is
     // unbounded on volume, weight and total.
     volumeCapacityProperty.DefaultString = "Infinity";
@@ -44,14 +44,14 @@ class StorageBinDefinition : ElementDefinition
     ExpressionProperty weightCapacityProperty = new ExpressionProperty("InitialWeightCapacity");
     weightCapacityProperty.DisplayName = ResourceStrings.StorageBinInitialWeightCapacityDisplayName();
     weightCapacityProperty.Description = ResourceStrings.StorageBinInitialWeightCapacityDescription();
-    weightCapacityProperty.CategoryName = ResourceStrings.cs();
+    weightCapacityProperty.CategoryName = ResourceStrings.CategoryName_BasicLogic;
     weightCapacityProperty.DefaultString = "Infinity";
     weightCapacityProperty.SetUnitType(NumericProperty.NumericPropertyUnitType.Weight);
     ExpressionProperty initialProperty2 = weightCapacityProperty;
     ExpressionProperty totalCapacityProperty = new ExpressionProperty("InitialTotalCapacity");
     totalCapacityProperty.DisplayName = ResourceStrings.StorageBinInitialTotalCapacityDisplayName();
     totalCapacityProperty.Description = ResourceStrings.StorageBinInitialTotalCapacityDescription();
-    totalCapacityProperty.CategoryName = ResourceStrings.cs();
+    totalCapacityProperty.CategoryName = ResourceStrings.CategoryName_BasicLogic;
     totalCapacityProperty.DefaultString = "Infinity";
     totalCapacityProperty.SetUnitType(NumericProperty.NumericPropertyUnitType.Unspecified);
     ExpressionProperty initialProperty3 = totalCapacityProperty;

@@ -33,9 +33,10 @@ namespace Storage
 				ParentProperty = rankingRuleProperty,
 				DefaultString = "0.0",
 				RequiredValue = false,
-				EnabledNumericValue = 1,
+				SwitchProperty = rankingRuleProperty,
 				SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
 			};
+			rankingExpressionProperty.SetSwitchValue(1.0);
 			
 			// Properties are bound by position in StorageElement.BindPropertyInstanceReferences,
 			// so this order must match the order read there.
@@ -47,7 +48,7 @@ namespace Storage
 			var queueState = new QueueStateDefinition<ObjectRunSpace>("Queue", Dorvetec.Containers.QueueStateType.StorageQueue) { Description = ResourceStrings.StorageQueueDescription() };
 			queueState.CanInsert = true;
 			queueState.CanRemove = true;
-			this.GetStates().AddState(queueState);
+			this.GetStates().AppendState(queueState);
 		}
 
 		public override ObjectInstance CreateInstance(string name)

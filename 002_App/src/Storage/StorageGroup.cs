@@ -53,9 +53,9 @@ namespace Storage
 				// Each row of the storage reference names either another area (column 1) or a bin
 				// (column 2), chosen by the enum in column 0. Rows that resolve to nothing are
 				// skipped.
-				for (int count = storageArea.GetInstanceReference().A(this, ParentRunSpace, this), row = 0; row < count; row++)
+				for (int count = storageArea.GetInstanceReference().GetRowCount(this, ParentRunSpace, this), row = 0; row < count; row++)
 				{
-					using (ResolutionScope scope = storageArea.GetInstanceReference().A(row, this, ParentRunSpace, this, StatisticsOption.Option0))
+					using (ResolutionScope scope = storageArea.GetInstanceReference().CreateRowScope(row, this, ParentRunSpace, this, StatisticsOption.Option0))
 					{
 						ElementHandle<EnumGridProperty> typeHandle = scope.CreateHandle<EnumGridProperty>(0);
 						Dorvetec.DorvetecEnums.StorageLocationType locationType = (Dorvetec.DorvetecEnums.StorageLocationType)typeHandle.ResolveEnum(this, ParentRunSpace, row);

@@ -22,7 +22,7 @@ namespace Storage
                 StorageElement storageElement = ElementDefinition as StorageElement;
                 // Ranking is set again on every state reset, using the element's queue setting and
                 // selection condition.
-                GetHandle().SetRanking((QueueRanking)storageElement.Queue().A((Calendars.ExecutionContext)this, ParentRunSpace), storageElement.SelectionCondition());
+                GetHandle().SetRanking((QueueRanking)storageElement.Queue().GetEnumValue((Calendars.ExecutionContext)this, ParentRunSpace), storageElement.SelectionCondition());
             }
             if (initializeStatistics)
             {

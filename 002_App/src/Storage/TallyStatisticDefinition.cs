@@ -29,7 +29,7 @@ namespace Storage
 			{
 				DisplayName = ResourceStrings.TallyStatisticDataSourceDisplayName(),
 				Description = ResourceStrings.TallyStatisticDataSourceDescription(),
-				CategoryName = ResourceStrings.ResultsClassificationCategory(),
+				CategoryName = ResourceStrings.CategoryName_ValueClassification,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -37,7 +37,7 @@ namespace Storage
 			{
 				DisplayName = ResourceStrings.TallyStatisticCategoryDisplayName(),
 				Description = ResourceStrings.TallyStatisticCategoryDescription(),
-				CategoryName = ResourceStrings.ResultsClassificationCategory(),
+				CategoryName = ResourceStrings.CategoryName_ValueClassification,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -45,7 +45,7 @@ namespace Storage
 			{
 				DisplayName = ResourceStrings.TallyStatisticDataItemDisplayName(),
 				Description = ResourceStrings.TallyStatisticDataItemDescription(),
-				CategoryName = ResourceStrings.ResultsClassificationCategory(),
+				CategoryName = ResourceStrings.CategoryName_ValueClassification,
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
@@ -53,7 +53,7 @@ namespace Storage
 			{
 				DisplayName = ResourceStrings.TallyStatisticLogObservationsDisplayName(),
 				Description = ResourceStrings.TallyStatisticLogObservationsDescription(),
-				CategoryName = ResourceStrings.ResultsClassificationCategory(),
+				CategoryName = ResourceStrings.CategoryName_ValueClassification,
 				DefaultString = bool.FalseString
 			};
 			var confidenceLevelProperty = new EnumProperty("ConfidenceLevel", typeof(Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType))
@@ -109,13 +109,13 @@ namespace Storage
 		[Dorvetec.Containers.ElementFunction("Minimum", IsStatisticFunction = true, HasDynamicUnits = true)]
 		public static double GetMinimum(ElementRunSpace runSpace, ExecutionContext context)
 		{
-			return ((StatisticRunSpace)runSpace).Average();
+			return ((StatisticRunSpace)runSpace).Minimum;
 		}
 
 		[Dorvetec.Containers.ElementFunction("Maximum", IsStatisticFunction = true, HasDynamicUnits = true)]
 		public static double GetMaximum(ElementRunSpace runSpace, ExecutionContext context)
 		{
-			return ((StatisticRunSpace)runSpace).Minimum;
+			return ((StatisticRunSpace)runSpace).Maximum;
 		}
 
 		[Dorvetec.Containers.ElementFunction("NumberObservations", IsStatisticFunction = true)]
@@ -127,19 +127,19 @@ namespace Storage
 		[Dorvetec.Containers.ElementFunction("Average", IsStatisticFunction = true, HasDynamicUnits = true)]
 		public static double GetAverage(ElementRunSpace runSpace, ExecutionContext context)
 		{
-			return ((StatisticRunSpace)runSpace).Maximum;
+			return ((StatisticRunSpace)runSpace).Average;
 		}
 
 		[Dorvetec.Containers.ElementFunction("LastRecordedValue", IsStatisticFunction = true, HasDynamicUnits = true)]
 		public static double GetLastRecordedValue(ElementRunSpace runSpace, ExecutionContext context)
 		{
-			return ((StatisticRunSpace)runSpace).StandardDeviation;
+			return ((StatisticRunSpace)runSpace).LastObservation;
 		}
 
 		[Dorvetec.Containers.ElementFunction("HalfWidth", IsStatisticFunction = true, HasDynamicUnits = true)]
 		public static double GetHalfWidth(ElementRunSpace runSpace, ExecutionContext context)
 		{
-			return ((StatisticRunSpace)runSpace).Sum();
+			return ((StatisticRunSpace)runSpace).HalfWidth;
 		}
 	}
 }

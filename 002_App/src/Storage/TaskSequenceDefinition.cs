@@ -29,7 +29,7 @@ namespace Storage
     {
 	    public TaskSequenceDefinition(ServiceContainer services) : base("TaskSequence", services)
         {
-            this.n(ResourceStrings.ElementDescriptionTaskSequence);
+            this.SetDescription(ResourceStrings.ElementDescriptionTaskSequence);
 
             // Declare the element properties for the class, adding to the base class's list.
             // First, the new TaskPrecedence property.
@@ -38,7 +38,7 @@ namespace Storage
             // switched on this property's value through ejg, SwitchNumericCondition and d.
             taskPrecedenceDef.DisplayName = ResourceStrings.TaskSequenceTaskPrecedenceMethodDisplayName();
             taskPrecedenceDef.Description = ResourceStrings.TaskSequenceTaskPrecedenceMethodDescription();
-            taskPrecedenceDef.CategoryName = ResourceStrings.cs();
+            taskPrecedenceDef.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             // The default is the enum's zero value. Under the switches below, that enables the
             // sequence number columns and disables the ID, predecessor and successor columns.
             taskPrecedenceDef.DefaultString = default(TaskPrecedenceMethod).ToString();
@@ -47,7 +47,7 @@ namespace Storage
             RepeatingPropertyDefinition tasksRepeatGroup = new RepeatingPropertyDefinition("Tasks", this);
             tasksRepeatGroup.DisplayName = ResourceStrings.TaskSequenceTasksDisplayName();
             tasksRepeatGroup.Description = ResourceStrings.TaskSequenceTasksDescription();
-            tasksRepeatGroup.CategoryName = ResourceStrings.cs();
+            tasksRepeatGroup.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             // Not required, so a sequence can have no task rows.
             tasksRepeatGroup.RequiredValue = false;
             PropertyGroup tasksRepeatGroupHeader = new PropertyGroup { Name = ResourceStrings.da(), Description = ResourceStrings.da(), InitiallyExpanded = true };
@@ -152,7 +152,7 @@ namespace Storage
             RepeatingPropertyDefinition loopbackRepeatGroup = new RepeatingPropertyDefinition("LoopbackBranches", this);
             loopbackRepeatGroup.DisplayName = ResourceStrings.TaskSequenceLoopbackBranchesDisplayName();
             loopbackRepeatGroup.Description = ResourceStrings.TaskSequenceLoopbackBranchesDescription();
-            loopbackRepeatGroup.CategoryName = ResourceStrings.cs();
+            loopbackRepeatGroup.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             loopbackRepeatGroup.RequiredValue = false;
             PropertyGroup loopbackRepeatGroupHeader = new PropertyGroup { Name = ResourceStrings.DH(), Description = ResourceStrings.DH(), InitiallyExpanded = true };
             loopbackRepeatGroup.Definitions.A(loopbackRepeatGroupHeader);
@@ -220,13 +220,13 @@ namespace Storage
             BooleanPropertyDefinition logTasksPropertyDef = new BooleanPropertyDefinition("LogTasks");
             logTasksPropertyDef.DisplayName = ResourceStrings.TaskSequenceLogTasksDisplayName();
             logTasksPropertyDef.Description = ResourceStrings.TaskSequenceLogTasksDescription();
-            logTasksPropertyDef.CategoryName = ResourceStrings.cP();
+            logTasksPropertyDef.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             logTasksPropertyDef.DefaultString = "False";
 
             EnumProperty errorTaskRef = new EnumProperty("InvalidTaskDependencyNotificationType", typeof(NotificationType));
             errorTaskRef.DisplayName = ResourceStrings.TaskSequenceInvalidTaskDependencyNotificationTypeDisplayName();
             errorTaskRef.Description = ResourceStrings.TaskSequenceInvalidTaskDependencyNotificationTypeDescription();
-            errorTaskRef.CategoryName = ResourceStrings.cP();
+            errorTaskRef.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
             // Invalid task dependencies are reported as errors unless this is changed.
             errorTaskRef.DefaultString = NotificationType.Error.ToString();
 

@@ -142,7 +142,7 @@ internal class TimerElement2 : ElementRunSpace
                 {
                     // Negative scale factors are treated as zero.
                     double scaleFactor = Math.Max((double)_definition.GetRateScaleFactor().Evaluate(this, ParentRunSpace), 0d);
-                    double uniform = GetRunContext().EventRegistry().GetStream(_randomStream).Sample(0d, 1d, GetRunContext().RandomnessDisabled());
+                    double uniform = GetRunContext().EventRegistry().GetStream(_randomStream).Uniform(0d, 1d, GetRunContext().RandomnessDisabled());
                     _currentInterval = _rateTable.SampleTimeToEvent(uniform, GetModelContext().CurrentHours(), scaleFactor, GetRunContext().RandomnessDisabled());
                     // The calendar event's priority holds its absolute firing time. TraceNextEvent
                     // later subtracts the current time from it to get the remaining time.
@@ -451,7 +451,7 @@ internal class TimerElement2 : ElementRunSpace
         {
             // The interval type is read only when state is reset, so it stays fixed for the rest
             // of the run.
-            _intervalType = (TimerIntervalType)_definition.GetIntervalType().GetValue(this, ParentRunSpace, null);
+            _intervalType = (TimerIntervalType)_definition.GetIntervalType().GetEnumValue(this, ParentRunSpace);
             switch (_intervalType)
             {
                 case TimerIntervalType.ArrivalTable:
@@ -496,7 +496,7 @@ internal class TimerElement2 : ElementRunSpace
             // ResetTimer runs before the enabled value is set. Setting that value then goes
             // through OnEnabledChanged, which subscribes and schedules if the timer is enabled.
             ResetTimer();
-            GetController().SetValue(_definition.GetInitiallyEnabled().Evaluate(this, ParentRunSpace).ToDouble() > 0d);
+            GetController().SetValue(_definition.GetInitiallyEnabled().Evaluate(this, ParentRunSpace).GetNumber() > 0d);
         }
     }
 
@@ -566,7 +566,7 @@ internal class TimerElement2 : ElementRunSpace
 
         public void BuildSchedule(int randomStream)
         {
-            _arrivalTimes = _definition.GetArrivalTimeProperty().Resolve(null, _parentRunSpace);
+            _arrivalTimes = _definition.GetArrivalTimeProperty().ResolveValue(null, _parentRunSpace);
             if (_arrivalTimes == null || _arrivalTimes.Node == null || !(_arrivalTimes.Property is NumericProperty))
                 return;
 
@@ -643,7 +643,7 @@ internal class TimerElement2 : ElementRunSpace
                     }
 
                     double baseArrivalTime = _repeating
-                        ? (double)_arrivalTimes.Node.GetTableInfo().Rows[row][_arrivalTimes.Property.CxV].EvaluateInBaseUnits(context, _arrivalTimes.Context, true)
+                        ? (double)_arrivalTimes.Node.GetTableInfo().Rows[row][_arrivalTimes.Property.CxV].Evaluate(context, _arrivalTimes.Context).GetNumber()
                         : double.NaN;
                     // The repeat period is the largest base-unit arrival time across rows. For
                     // example, rows at 2, 5 and 9 repeat every 9, giving 11, 14 and 18 in the
@@ -771,7 +771,7 @@ internal class TimerElement2 : ElementRunSpace
                         }
                         // A probability of exactly zero draws no random number, so the random
                         // stream is left unchanged.
-                        if (probability > 0d && _modelRun.EventRegistry().GetStream(_randomStream).Sample(0d, 1d, false) <= probability)
+                        if (probability > 0d && _modelRun.EventRegistry().GetStream(_randomStream).Uniform(0d, 1d, false) <= probability)
                             noShow = true;
                     }
                 }

@@ -21,7 +21,7 @@ namespace Storage
     public RateObject(string definitionId, bool useImplicitBase, bool createEmpty)
       : base(definitionId, useImplicitBase, createEmpty)
     {
-      // Registers the rate as parameter 0, which is why RateValue reads and writes Dom[0] and
+      // Registers the rate as parameter 0, which is why RateValue reads and writes initialValues[0] and
       // GetUnitTypeForParameter treats index 0 as the rate.
       AddParameter("Rate", 0.0, ResourceStrings.DescriptionForStateParameterRate);
     }
@@ -29,13 +29,13 @@ namespace Storage
     [System.Reflection.Obfuscation(Exclude = true)]
     public double RateValue
     {
-      get { return Dom[0]; }
+      get { return initialValues[0]; }
       // Raising the change notice keeps the property grid row bound to RateValue in step when the
       // value is set from code or loaded from XML.
-      set { Dom[0] = value; RaisePropertyChanged("RateValue"); }
+      set { initialValues[0] = value; RaisePropertyChanged("RateValue"); }
     }
 
-    public override StateVariable2 CreateInstance(StateTableList context) { return new WU(this, context); }
+    public override StateVariable2 CreateInstance(StateTableList context) { return new StateRunSpaceFactory(this, context); }
 
     public override string GetGridObjectClassName() { return ResourceStrings.FirstOrderStateClassName(); }
     public override string GetGridObjectDescription() { return ResourceStrings.FirstOrderStateClassDescription(); }
@@ -55,14 +55,14 @@ namespace Storage
     {
       base.GetGridPropertyItemList(fromBase, context);
 
-      TreeItem grpElementData = fromBase.FindOrAdd(ResourceStrings.df());
+      TreeItem grpElementData = fromBase.FindOrAdd(ResourceStrings.CategoryName_Value);
 
       // The grid row reads and writes through GetRateValue and SetRateValue, so edits go through
       // the RateValue setter and raise its change notice; 0.0 is the row's default.
       fromBase.Add(new TreeItem(ResourceStrings.FirstOrderStatePropertyNameInitialRateValue(), grpElementData, RateValue, 0.0, Dorvetec.PropertyGridFeel.edit, ResourceStrings.FirstOrderStatePropertyDescriptionInitialRateValue(),
         new DelegatedProperty<double>(this.GetRateValue, this.SetRateValue)));
 
-      a(fromBase, context);
+      SortGridItems(fromBase, context);
       return fromBase;
     }
 

@@ -78,7 +78,7 @@ namespace ModelElements
 		public string[] GetItemValues()
 		{
 			// Values are trimmed, so saved items and returned items carry no outer spaces.
-			return GetRowTable().Rows.Select(row => row[0].StringValue.Trim()).ToArray();
+			return GetRowTable().Rows.Select<TableRow, string>(row => row[0].StringValue.Trim()).ToArray();
             }
 		[System.Runtime.CompilerServices.SpecialName]
 		public RepeatGroup GetRowTable()
@@ -89,7 +89,7 @@ namespace ModelElements
 		#region OBSOLETE INTERNAL ONLY: BEHAVIORAL SUPPORT FOR PHYSICAL CLASS INTERFACE
 		public override TreeItemList GetGridPropertyItemList(TreeItemList itemList, Bindings.ObjectDefinition grid)
 		{
-			var nameCategory = itemList.FindOrAdd(ResourceStrings.InstanceCategoryName());
+			var nameCategory = itemList.FindOrAdd(ResourceStrings.CategoryName_General);
 			// Renames entered in the grid are checked by CanRenameTo, while the description has no
 			// validator.
 			itemList.Add(new TreeItem(

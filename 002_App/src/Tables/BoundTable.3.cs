@@ -253,11 +253,11 @@ namespace Tables
 		{
 			if( choice.GetProvider() != null )
 			{
-				return OpenImportDataResult.Succeeded(choice.GetProvider().OpenData(choice.GetDataSourceName(), (IGridDataOpenContext)Parent.Project.ApiProject.GetDataContext()) );
+				return OpenImportDataResult.Succeeded(choice.GetProvider().OpenData(choice.GetDataSourceName(), (IGridDataOpenContext)Parent.Coordinator?.Project?.GetAddInDataCache()) );
 			}
 			else if( choice.GetImporter() != null )
 			{
-				return choice.GetImporter().OpenImportData( this, choice.GetDataSourceName(), (IAddInDataCache)Parent.Project.ApiProject.GetDataContext(), sessionCache,
+				return choice.GetImporter().OpenImportData( this, choice.GetDataSourceName(), (IAddInDataCache)Parent.Coordinator?.Project?.GetAddInDataCache(), sessionCache,
 					new FileServices( Parent, null, importScriptDataFolder, null),
 					reason, context, instance, getOpenTableInMemoryGridDataRecordsStreamByNameFunc );
 			}
@@ -271,7 +271,7 @@ namespace Tables
 
 		private void LogMessage(string callStatus)
 		{
-			Parent.ReportMessage(callStatus, SortDirection.Direction1);
+			Parent.SetStatusMessage(callStatus, SortDirection.Direction1);
 		}
 
 		private ColumnKey ImportFromSource(GridDataSource genericDataProviderChoice, ImportPhase phase, TableImportReason reason,
@@ -279,7 +279,7 @@ namespace Tables
 		{
             try
             {
-                using (ModelHelperAddInManager.TableImportScope sim = Parent.GetAddInManager().BeginTableImport(Parent.Project?.ApiProject, Parent, this, reason, pyRunSpace))
+                using (ModelHelperAddInManager.TableImportScope sim = Parent.GetAddInManager().BeginTableImport(Parent.Coordinator?.Project, Parent, this, reason, pyRunSpace))
                 {
                     if (sim.IsClosed())
                     {
@@ -450,7 +450,7 @@ namespace Tables
             // effect for the whole change.
             using (Parent.GetImportGuard().Enter())
             {
-                using (Parent?.Project?.GetTableSession()?.BeginUpdate())
+                using (Parent?.Coordinator?.Project?.GetTableSession()?.BeginUpdate())
                 {
                     using (Parent?.EnterBatchScope())
                     {
@@ -812,9 +812,9 @@ namespace Tables
 				string messageText = featureSlot2?.GetSummary(GetModelInfo());
 				if( messageText != null )
 				{
-					if( featureSlot2.Connector != null && featureSlot2.Connector.GetInterval() != null )
+					if( featureSlot2.Connector != null && featureSlot2.Connector.GetActiveConfiguration() != null )
 					{
-						messageText = string.Format( ResourceStrings.DataProviderSummaryImportConfiguration(), featureSlot2.Connector.Name, featureSlot2.Connector.GetInterval().GetDisplayText() ) + messageText;
+						messageText = string.Format( ResourceStrings.DataProviderSummaryImportConfiguration(), featureSlot2.Connector.Name, featureSlot2.Connector.GetActiveConfiguration().GetConfigurationName() ) + messageText;
 					}
 					else if( featureSlot2.Connector != null)
 					{
@@ -832,9 +832,9 @@ namespace Tables
 				string messageText = exportBinding?.GetSummary(GetModelInfo());
 				if (messageText != null)
 				{
-					if (exportBinding.Connector != null && exportBinding.Connector.GetInterval() != null)
+					if (exportBinding.Connector != null && exportBinding.Connector.GetActiveConfiguration() != null)
 					{
-						messageText = string.Format(ResourceStrings.DataProviderSummaryExportConfiguration(), exportBinding.Connector.Name, exportBinding.Connector.GetInterval().GetDisplayText()) + messageText;
+						messageText = string.Format(ResourceStrings.DataProviderSummaryExportConfiguration(), exportBinding.Connector.Name, exportBinding.Connector.GetActiveConfiguration().GetConfigurationName()) + messageText;
 					}
 					else if (exportBinding.Connector != null)
 					{

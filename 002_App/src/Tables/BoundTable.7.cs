@@ -177,6 +177,28 @@ namespace Tables
 			return colorSource != null ? colorSource.GetColor(null, runSpace) : System.Drawing.Color.Empty;
 		}
 
+		/// <summary>
+		/// The name of the state run space of one row: the table's name with the row's number,
+		/// after the hierarchical name of the object that owns the table (none for the model's
+		/// root object).
+		/// </summary>
+		public string GetHierarchicalName(LogExpressions.ElementRunSpace ownerRunSpace, LogExpressions.ElementRunSpace rowRunSpace)
+		{
+			int index = -1;
+			Storage.ObjectRunSpace owner = ownerRunSpace as Storage.ObjectRunSpace;
+			int buildState = GetBuildState();
+			if (owner?.Behaviors != null && buildState >= 0 && buildState < owner.Behaviors.Length && owner.Behaviors[buildState] != null)
+			{
+				index = owner.Behaviors[buildState].IndexOfRunSpace(rowRunSpace);
+			}
+			string name = index >= 0 ? Name + "[" + (index + 1) + "]" : Name;
+			if (ownerRunSpace != null && !ownerRunSpace.IsRoot())
+			{
+				return ownerRunSpace.HierarchicalName + "." + name;
+			}
+			return name;
+		}
+
 		public bool IsOwnedBy(Bindings.ObjectDefinition owner)
 		{
 			return ReferenceEquals(changeTracker2, owner);

@@ -47,6 +47,17 @@ class TableDefinition : ObjectDefinition
         }
     }
 
+    /// <summary>
+    /// The model definition that owns the table these columns belong to.
+    /// </summary>
+    internal Storage.ObjectDefinition Parent
+    {
+        get
+        {
+            return this.dataSource?.GetOutputTable()?.Parent;
+        }
+    }
+
     internal TableModel DataSource
     {
         get

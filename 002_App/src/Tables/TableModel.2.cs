@@ -76,6 +76,16 @@ namespace Tables
         /// </summary>
         public bool HasForeignKeys() => GetKeyColumns().Any() || be().OfType<TableIndexProperty>().Any();
 
+        /// <summary>
+        /// The key table the rows of this table belong to: that of the first key column naming
+        /// one, else of the first foreign key state; null for a table without foreign keys.
+        /// </summary>
+        public BoundTable GetRelatedTable()
+        {
+            return GetKeyColumns().Select(column => column.KeyTable).FirstOrDefault(table => table != null)
+                ?? be().OfType<TableIndexProperty>().Select(state => state.KeyTable).FirstOrDefault(table => table != null);
+        }
+
         public void AddPropertyDescriptorChangedHandler(Action<PropertyDescriptor, bool, bool> handler)
         {
             visibilityChanged += handler;

@@ -158,10 +158,10 @@ namespace TaskSteps
                     ErrorReporter.ReportPropertyError(token, this.RandomNumberStreamProperty(), string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException(), stream.ToString()));
                 }
 
-                TaskSequenceInstance sequenceInstance = scope.GetRunContext().GetTaskSequencePool().Rent(token, scope, target, stream);
+                TaskSequenceInstance sequenceInstance = scope.GetRunContext().GetTaskSequenceInstancePool().Acquire(token, scope, target, stream);
                 // Prepare runs before StartTasks so the rented instance is set up before any task
                 // begins.
-                sequenceInstance.Prepare();
+                sequenceInstance.BuildTaskSequence();
                 Dorvetec.DorvetecEnums.StartTasksTokenWaitAction waitAction = (Dorvetec.DorvetecEnums.StartTasksTokenWaitAction)this.TokenWaitActionProperty().GetEnumValue(token, token.ParentRunSpace);
                 sequenceInstance.StartTasks(waitAction);
                 // Only Block completes the token here. With any other wait action the token stays
@@ -481,7 +481,7 @@ namespace TaskSteps
                         bool valid = !string.IsNullOrWhiteSpace(nodeListName) && !string.IsNullOrWhiteSpace(entityName) && !string.IsNullOrWhiteSpace(entityToFollowName) && priorUsageCount >= 1;
                         if (valid)
                         {
-                            ((ElementRunSpace)token).GetRunContext().AddNodeListRoutingDependency(nodeListName, entityName, entityToFollowName, priorUsageCount, routingGroupName);
+                            ((ElementRunSpace)token).GetRunContext().AddRoutingDependency(nodeListName, entityName, entityToFollowName, priorUsageCount, routingGroupName);
                         }
 
                         break;
@@ -491,7 +491,7 @@ namespace TaskSteps
                     {
                         // A node reference that evaluates to no object gives a null name, which
                         // counts as skipped.
-                        string requiredNodeName = this.requiredNodeProperty.Evaluate(token, token.ParentRunSpace).GetObject()?.MyElementInstance.InstanceName;
+                        string requiredNodeName = this.requiredNodeProperty.Evaluate(token, token.ParentRunSpace).GetElement()?.MyElementInstance.InstanceName;
                         bool skipped = string.IsNullOrWhiteSpace(nodeListName) || string.IsNullOrWhiteSpace(entityName) || string.IsNullOrWhiteSpace(requiredNodeName);
                         bool traceFlag2 = token.TraceFlag;
                         if (traceFlag2)
@@ -544,7 +544,7 @@ namespace TaskSteps
                         bool valid3 = !skipped3;
                         if (valid3)
                         {
-                            ((ElementRunSpace)token).GetRunContext().AddResourceAllocationDependency(resourceName, entityName, entityToFollowName, priorUsageCount, seizeLocationName);
+                            ((ElementRunSpace)token).GetRunContext().AddSeizeDependency(resourceName, entityName, entityToFollowName, priorUsageCount, seizeLocationName);
                         }
 
                         break;
@@ -556,7 +556,7 @@ namespace TaskSteps
                         // because only this type uses it.
                         ListReference2 resourceList = ElementResolver.ResolveListInRunSpace(token, this.resourceListProperty, token.ParentRunSpace, ListType.Object);
                         string resourceListName = resourceList.GetInstanceName();
-                        string requiredResourceName = this.requiredResourceProperty.Evaluate(token, token.ParentRunSpace).GetObject()?.MyElementInstance.InstanceName;
+                        string requiredResourceName = this.requiredResourceProperty.Evaluate(token, token.ParentRunSpace).GetElement()?.MyElementInstance.InstanceName;
                         bool skipped4 = string.IsNullOrWhiteSpace(resourceListName) || string.IsNullOrWhiteSpace(entityName) || string.IsNullOrWhiteSpace(requiredResourceName);
                         bool traceFlag4 = token.TraceFlag;
                         if (traceFlag4)

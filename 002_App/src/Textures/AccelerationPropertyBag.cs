@@ -22,8 +22,8 @@ namespace Textures
 		{
 			// Registration order sets the slots read below: Acceleration is initialValues[1] and
 			// AccelerationDuration is initialValues[2], so these two lines must stay in this order.
-			AddNewDomainProperty("Acceleration", 0.0, Localization.ResourceStrings.DescriptionForStateParameterAcceleration);
-			AddNewDomainProperty("AccelerationDuration", 0.0,  Localization.ResourceStrings.DescriptionForStateParameterAccelerationDuration);
+			AddParameter("Acceleration", 0.0, Localization.ResourceStrings.DescriptionForStateParameterAcceleration);
+			AddParameter("AccelerationDuration", 0.0,  Localization.ResourceStrings.DescriptionForStateParameterAccelerationDuration);
 		}
 
         /// <summary>

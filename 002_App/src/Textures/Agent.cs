@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using App.Collections;
 using App.Experiments;
 using Bindings;
-using Breakpoints;
 using Constraints;
 using Definitions;
 using Descriptors;
@@ -74,9 +73,9 @@ namespace Textures
             return (EventSource)base.EventRunSpaces[1];
         }
 
-        public KinematicState ShouldReportStatistics()
+        public App.Collections.StateRunSpace ShouldReportStatistics()
         {
-            return (KinematicState)base.StateRunSpaces[5];
+            return (App.Collections.StateRunSpace)base.StateRunSpaces[5];
         }
 
         public DoubleState GetDesiredSpeedState()
@@ -196,7 +195,7 @@ namespace Textures
                 // A warning is logged once before any seizure is released.
                 while (ActiveSeizures.Count > 0)
                 {
-                    SeizeUnits(ActiveSeizures[0].GetSeizedObject(), ActiveSeizures[0].GetUnitIndex(), ActiveSeizures[0].GetRequest());
+                    SeizeUnits(ActiveSeizures[0].GetOrigin(), ActiveSeizures[0].GetSlotIndex(), ActiveSeizures[0].GetCostRule());
                 }
             }
 
@@ -208,10 +207,10 @@ namespace Textures
             // A positive cost rate for this agent is taken out of every ancestor cost center. An
             // agent that accrues 5 per hour lowers the rate of each ancestor by 5. Rates of zero
             // or below are left as they are.
-            var costRate = Cost.GetCurrentRate();
+            var costRate = Cost.GetCostRate();
             if (costRate > 0)
             {
-                using (CostCenterEnumerator temp = CostCenterExtensions.EnumerateAncestors(this).GetCostCenterEnumerator())
+                using (CostCenterEnumerator temp = CostCenterExtensions.EnumerateAncestors(this).CreateEnumerator())
                 {
                     while (temp.MoveToParent())
                     {
@@ -433,10 +432,10 @@ namespace Textures
             // definition. Only the shared states and behaviors are copied.
             if (!ReferenceEquals(base.ElementDefinition.definition, other.ElementDefinition.definition))
             {
-                ObjectDefinition mergedReference = (base.ElementDefinition.definition as ObjectDefinition).MergeWith(other.ElementDefinition.definition as ObjectDefinition);
+                ObjectDefinition mergedReference = (base.ElementDefinition.definition as ObjectDefinition).FindCommonAncestor(other.ElementDefinition.definition as ObjectDefinition);
 
-                iStateCount = ((IDorvetecCollection<IStateDefinition>)mergedReference.StateDefinitions).Count;
-                pStateCount = mergedReference.GetBehaviorDefinitions().Count;
+                iStateCount = mergedReference.GetStates().Count;
+                pStateCount = mergedReference.GetScheduleHelper().Count;
             }
 
             for (int i = 0; i < iStateCount; i++)
@@ -519,9 +518,9 @@ namespace Textures
                 if (movementSuspensionCount == 1)
                 {
                     // Before we set the velocity to 0, cache the current movement state so we can restore everything later.
-                    var previousVelocity = ShouldReportStatistics().GetVelocity();
+                    var previousVelocity = ShouldReportStatistics().Speed();
 
-                    ShouldReportStatistics().SetMotion(0, 0, 0);
+                    ShouldReportStatistics().SetState(0, 0, 0);
 
                     suspendedVelocity = previousVelocity;
 
@@ -544,7 +543,7 @@ namespace Textures
                 if (movementSuspensionCount == 0)
                 {
                     //revert back to previous velocity
-                    ShouldReportStatistics().SetDesiredVelocityWithoutStateUpdate(suspendedVelocity);
+                    ShouldReportStatistics().SetEnd(suspendedVelocity);
 
                     {
                         if (null != movementListener)
@@ -563,7 +562,7 @@ namespace Textures
             // This would result in a possible logic issue where the entity is considered to be moving, but its desired velocity is 0 (so it never moves).
             // This would only be a 1 time occurrence for each new agent created, as destinations within model that modify desired speed occur after this point.
             // We use SetDesiredVelocityWithoutStateUpdate here to avoid sending extra movement state information into log when an agent is first created.
-            ShouldReportStatistics().SetDesiredVelocityWithoutStateUpdate(GetDesiredSpeedState().GetValue());
+            ShouldReportStatistics().SetEnd(GetDesiredSpeedState().GetValue());
         }
 
         protected virtual void OnMovementStateChanged(StateInstance state)
@@ -573,9 +572,9 @@ namespace Textures
             // value.
             if (CurrentNumberMovementSuspensions > 0)
             {
-                if (ShouldReportStatistics().GetVelocity() != 0)
+                if (ShouldReportStatistics().Speed() != 0)
                 {
-                    suspendedVelocity = ShouldReportStatistics().GetVelocity();
+                    suspendedVelocity = ShouldReportStatistics().Speed();
                 }
             }
 
@@ -594,10 +593,10 @@ namespace Textures
         {
             // A NaN velocity is reported as an error, but movement still continues to the CanMove
             // check below.
-            if (double.IsNaN(ShouldReportStatistics().GetVelocity()))
+            if (double.IsNaN(ShouldReportStatistics().Speed()))
             {
                 ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorEntityInvalidMovementRateAssignment(),
-                    ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(ShouldReportStatistics().GetVelocity(),
+                    ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(ShouldReportStatistics().Speed(),
                     UnitType.TravelRate).ToString(),
                     ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName(UnitType.TravelRate),
                     HierarchicalName,
@@ -606,7 +605,7 @@ namespace Textures
 
             if (CanMove() == false)
             {
-                ShouldReportStatistics().SetVelocity(0);
+                ShouldReportStatistics().SetSpeed(0);
             }
         }
 
@@ -936,7 +935,7 @@ namespace Textures
 
                     archive.ReportStatistic(ElementStatisticNames.DistanceTraveled,
                         SummaryStatisticNames.Total,
-                        FlowStatisticNames.Travel, this, ShouldReportStatistics().GetDistanceTraveled(), ObjectLabels.ObjectLabel, StatisticsMode.Mode1, UnitType.Length);
+                        FlowStatisticNames.Travel, this, ShouldReportStatistics().Position(), ObjectLabels.ObjectLabel, StatisticsMode.Mode1, UnitType.Length);
                 }
 
                 base.GetReportedStatistics(archive);
@@ -1141,7 +1140,7 @@ namespace Textures
                     ElementBase element = (ElementBase)ElementDefinition;
                     // The desired velocity starts at the initial speed of the travel mode.
                     // OnStateChanged then copies it into the kinematic state.
-                    GetRunContext().SetInitialValue(element.GetTravelModeLink().EvaluateAsDouble(this, ParentRunSpace));
+                    GetDesiredSpeedState().SetValue(element.GetTravelModeLink().EvaluateAsDouble(this, ParentRunSpace));
                     // Only agents with creation reason Creation are placed at the element
                     // location, in free space within the parent of the pool owner.
                     if (creationReason == Dorvetec.ObjectCreationReason.RunInitialization)
@@ -1172,7 +1171,7 @@ namespace Textures
         {
             // The location is set without a state update before the agent is attached, so
             // attaching does not log an extra move.
-            ShouldReportStatistics().SetLocationWithoutStateUpdate(location);
+            ShouldReportStatistics().SetBoundaryValue(location);
             runSpace.AttachToken(this);
         }
 
@@ -1185,7 +1184,7 @@ namespace Textures
                 // the location of that object is used.
                 if (ReferenceEquals(ObjectUsedAsMyLogicalLocation, this))
                 {
-                    return ShouldReportStatistics().GetLocation();
+                    return ShouldReportStatistics().Boundary();
                 }
                 return ObjectUsedAsMyLogicalLocation.Location;
             }
@@ -1193,29 +1192,29 @@ namespace Textures
 
         public override void SetLocation(LocationData location, ObjectRunSpace.LocationMode updatePurpose)
         {
-            ShouldReportStatistics().SetLocation(location);
+            ShouldReportStatistics().SetBoundary(location);
         }
 
         public virtual LocationData FrontEdgeLocation
         {
-            get { return ShouldReportStatistics().GetLocation(); }
+            get { return ShouldReportStatistics().Boundary(); }
         }
 
         public virtual LocationData BackEdgeLocation
         {
             // The back edge is one size length behind the front edge, along the heading. A front
             // at (10,0,0) heading +X with length 2 gives (8,0,0).
-            get { return FrontEdgeLocation - FrontEdgeDirection.Normalize() * SizeLength(); }
+            get { return FrontEdgeLocation - FrontEdgeDirection.Normalized() * SizeLength(); }
         }
 
         public virtual Direction3D FrontEdgeDirection
         {
-            get { return ShouldReportStatistics().GetHeading().Normalize(); }
+            get { return ShouldReportStatistics().CurrentVector().Normalized(); }
         }
 
         public virtual Direction3D BackEdgeDirection
         {
-            get { return -ShouldReportStatistics().GetHeading().Normalize(); }
+            get { return -ShouldReportStatistics().CurrentVector().Normalized(); }
         }
 
         public virtual string CurrentLocationDescriptionString
@@ -1225,17 +1224,17 @@ namespace Textures
 
         public override double OrientationYaw
         {
-            get { return ShouldReportStatistics().GetYaw(); }
+            get { return ShouldReportStatistics().StartTime(); }
         }
 
         public override double OrientationRoll
         {
-            get { return ShouldReportStatistics().GetRoll(); }
+            get { return ShouldReportStatistics().EndTime(); }
         }
 
         public override Direction3D OrientationDirection
         {
-            get { return ShouldReportStatistics().GetOrientationDirection(); }
+            get { return ShouldReportStatistics().Origin(); }
         }
 
         protected override IElementData CreateElementData()
@@ -1267,11 +1266,11 @@ namespace LogExpressions
             this.agent = agent;
         }
 
-        public double Velocity => agent.ShouldReportStatistics().GetVelocity();
+        public double Velocity => agent.ShouldReportStatistics().Speed();
 
         public double Acceleration => agent.ShouldReportStatistics().GetAcceleration();
 
-        public FacilityDirection UnitDirection => (FacilityDirection)agent.ShouldReportStatistics().GetUnitDirection();
+        public FacilityDirection UnitDirection => (FacilityDirection)agent.ShouldReportStatistics().CurrentVector().Normalized();
 
         public double DesiredVelocity => agent.GetDesiredSpeedState().GetValue();
     }

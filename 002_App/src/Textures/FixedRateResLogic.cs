@@ -254,7 +254,7 @@ namespace Textures
           // The restore step is added to the removal record so undoing the removal also points
           // ownInstance back at the restored instance; ownInstance is only cleared when such a
           // record exists.
-          record.C().Add(restore);
+          record.GetChildren().Add(restore);
           ownInstance = null;
         }
       }
@@ -267,10 +267,10 @@ namespace Textures
       public override void DoAdditionalRestoration()
       {
         base.DoAdditionalRestoration();
-        var definition = B() as FixedObjectDefinition;
+        var definition = GetOwner() as FixedObjectDefinition;
         if (definition != null)
         {
-          var instance = b() as VolumeElement;
+          var instance = GetObject() as VolumeElement;
           if (instance != null)
             definition.SetOwnInstance(instance);
         }
@@ -646,7 +646,7 @@ namespace Textures
       : base(epc, eds, fgd)
     {
       // Starts at the instance's placed location; SetLocation replaces it later.
-      location = fgd.dpV; // (Our property setter LocationCore will also work.)
+      location = fgd.Location; // (Our property setter LocationCore will also work.)
       instance = ElementDefinition as FixedObjectInstance;
     }
 

@@ -18,7 +18,7 @@ internal class MultipleItemDefinition : StepDefinition
     /// <summary>
     /// Returns null, so there is never a default definition to fall back on.
     /// </summary>
-    public override Hosting.ElementDefinition DefaultDefinition => null;
+    public override StepDefinition Parent => null;
 
     /// <summary>
     /// Always returns null whatever name is given; this step definition never creates an instance.

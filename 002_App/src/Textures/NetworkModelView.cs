@@ -132,13 +132,13 @@ namespace Textures
 		{
 			if ( e.NewParent != e.OldParent )
 			{
-				NetworkModelView oldView = e.OldParent.GetView() as NetworkModelView;
+				NetworkModelView oldView = e.OldParent.GetPrimaryContext() as NetworkModelView;
 				if ( oldView != null )
 				{
 					oldView.RemoveModelEntityChangedHandler(owner_ModelEntityChanged);
 				}
 
-				NetworkModelView newView = e.NewParent.GetView() as NetworkModelView;
+				NetworkModelView newView = e.NewParent.GetPrimaryContext() as NetworkModelView;
 				if ( newView != null )
 				{
 					newView.AddModelEntityChangedHandler(owner_ModelEntityChanged);
@@ -225,7 +225,7 @@ namespace Textures
 			base.Definition().AddTransactionEndingHandler(model_EndingTransaction);
 			base.Definition().AddTravelDistanceSetHandler(model_TravelDistanceSet);
 			base.Definition().AddProgressChangedHandler(model_ProgressOnPath);
-			base.Definition().AddDeparted(model_ElementsRemoved);
+			base.Definition().AddDeparted(new EventHandler<ObjectDefinition.ElementInfoBase>(model_ElementsRemoved));
 			base.Definition().AddArrived(model_ElementsDeactivating);
 			base.Definition().AddTransformationChangedHandler(model_TransforationTypeChanged);
 			base.Definition().AddStackedChangedHandler(model_IsStackedChanged);
@@ -250,13 +250,13 @@ namespace Textures
 				ParentModel().AddFrameStartedHandler(run_FrameStarted);
 				ParentModel().AddFrameEndedHandler(run_FrameEnded);
 				ParentModel().AddRunFinishedHandler(run_Finished);
-				ParentModel().AddExperimentInsertedHandler(run_Created);
+				ParentModel().AddRunCreatedHandler(run_Created);
 				ParentModel().AddRunEndingHandler(run_Ending);
 				ParentModel().AddRunEndedHandler(run_Ended);
 				ParentModel().AddExperimentResolveHandler(model_ResolveObject);
 			}
 
-			foreach ( IExportContext2 element in base.Definition().ObjectInstances )
+			foreach ( IExportContext2 element in base.Definition().ModelObjects )
 			{
 				// Volume elements named with the default entity instance name get no view; every
 				// other object instance does.
@@ -266,7 +266,7 @@ namespace Textures
 				}
 			}
 
-			foreach ( IExportContext2 element in base.Definition().NetworkInstances )
+			foreach ( IExportContext2 element in base.Definition().GetObjectInstances() )
 			{
 				CreateView(element);
 			}
@@ -501,7 +501,7 @@ namespace Textures
 			FacilityNode node = e.Node;
 			if ( node != null && node.ReferencedObject != null && node.ParentObject != null )
 			{
-				ExternalInfoProvider provider = ( (ObjectDefinition) node.ParentObject.definition ).GetViewContext() as ExternalInfoProvider;
+				ExternalInfoProvider provider = ( (ObjectDefinition) node.ParentObject.definition ).GetSecondaryContext() as ExternalInfoProvider;
 				if ( provider != null )
 				{
 					Vector3 center = Vector3.ZERO;
@@ -520,7 +520,7 @@ namespace Textures
 
 		private void model_ExternalSizeRequested(object sender, ObjectDefinition.ExternalSizeEventArgs e)
 		{
-			ExternalInfoProvider provider = ( e.Instance.definition as ObjectDefinition ).GetViewContext() as ExternalInfoProvider;
+			ExternalInfoProvider provider = ( e.Instance.definition as ObjectDefinition ).GetSecondaryContext() as ExternalInfoProvider;
 			if ( provider != null )
 			{
 				Symbol symbol = provider.GetExternalSymbol();
@@ -738,7 +738,7 @@ namespace Textures
 				{
 					view.ForEachAttachment(attachment =>
 					{
-						attachment.Offset(PointFormatter.ToVector(e.Offset()), ModeKind.Hidden);
+						attachment.Offset(e.Offset().ToVector3(), ModeKind.Hidden);
 						NotifyChanged(attachment, ChangeKind.Appearance, true);
 					});
 					NotifyChanged(view, ChangeKind.Appearance, true);
@@ -1634,7 +1634,7 @@ namespace Textures
 		{
 			return AddItem<StatusTableObject>(new StatusTableObject(start, end, this)
 			{
-				AttachedObject2 = view.GetElement()
+				AttachedTarget = view.GetElement()
 			});
 		}
 
@@ -2350,7 +2350,7 @@ namespace Textures
 			{
 				foreach ( LinkElement link in links )
 				{
-					items.Add(new LabelInfo(link.Name, link, link.Session != null ? link.Session.Icon : null));
+					items.Add(new LabelInfo(link.Name, link, link.Coordinator != null ? link.Coordinator.Icon : null));
 				}
 			}
 

@@ -252,11 +252,11 @@ namespace Textures
                         RegulatorNode regulator = element as RegulatorNode;
                         if (regulator != null)
                         {
-                            using (EntryQueue<TransferRequest>.EntryEnumerator entries = regulator.RegulatorQueue().Entries().CreateEnumerator())
+                            using (EntryQueue<TransferRequest>.EntryEnumerator entries = regulator.RegulatorQueue().GetItemQueue().CreateEnumerator())
                             {
                                 while (entries.MoveNext())
                                 {
-                                    TravelingEntity entity = entries.Current.GetRequest().GetEntity();
+                                    TravelingEntity entity = entries.Current.GetItem().GetEntity();
                                     if (entity != null && !((PopulationAgent)entity).CreationTime() && entity.IsTracked() && entity.GetPendingLink() != null)
                                     {
                                         if (entity.GetPreviousNode()?.ParentRunSpace != null && entity.GetPreviousNode().ParentRunSpace != runSpace)

@@ -120,7 +120,7 @@ namespace UnitProperties
 
         protected override void AddAdditionalProperties(TreeItemList items)
         {
-            var group = items.FindOrAdd(ResourceStrings.df());
+            var group = items.FindOrAdd(ResourceStrings.CategoryName_Value);
             var expressionItem = new TreeItem(ResourceStrings.InputParameterExpressionExpression(), group, ExpressionText, string.Empty, PropertyGridFeel.editWithAutoComplete, ResourceStrings.InputParameterExpressionExpressionDesc(),
                 new DelegatedProperty<string>(GetExpressionText, SetExpressionText, null, null, GetCompileError, null, null, null, null));
             items.Add(expressionItem);

@@ -417,7 +417,7 @@ namespace UnitProperties
 
         protected override void AddAdditionalProperties(TreeItemList items)
         {
-            var group = items.FindOrAdd(ResourceStrings.df());
+            var group = items.FindOrAdd(ResourceStrings.CategoryName_Value);
 
             var columnItem = new TreeItem(ResourceStrings.InputParameterTableColumnTableColumnDisplayName(), group, GetColumnReference(), string.Empty, PropertyGridFeel.list,
                 ResourceStrings.InputParameterTableColumnTableColumnDescription(), new DelegatedProperty<string>(this.GetColumnReferenceText, this.SetColumnReferenceText, null, this.GetColumnChoices, this.GetColumnError, null, null, null, null));
@@ -523,7 +523,7 @@ namespace UnitProperties
             if (value.IsAReference())
             {
                 var owner = instance ?? GetOwner().RootInstance;
-                value = ((PropertyInstance)value).B(owner) as UnitizedNumericProperty;
+                value = owner?.propertyGroup?.A(value.RawValue?.Trim(), true) as UnitizedNumericProperty;
             }
 
             if (value != null)
@@ -832,7 +832,7 @@ namespace UnitProperties
                 }
                 if (property != null)
                 {
-                    var value = PropertyInstance.A(property, instance) as UnitizedNumericProperty;
+                    var value = instance?.propertyGroup?.A(property.Name, true) as UnitizedNumericProperty;
                     if (value != null)
                     {
                         return (int?)UnitConversions.ToBaseUnits(value.GetUnitType(), value.GetIntegerValue(), definition.Coordinator?.UnitConversions, value.GetStoredDouble());

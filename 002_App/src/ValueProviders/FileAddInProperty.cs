@@ -44,7 +44,7 @@ namespace ValueProviders
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]
-		public new bool GetValueType()
+		public bool HasGetLocationHandler()
 		{
 			return _getLocationHandlerExists;
 		}

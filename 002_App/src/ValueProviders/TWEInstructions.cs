@@ -76,7 +76,7 @@ namespace ValueProviders
       // The first lookup yields the row index within the whole table. The branch below may remap
       // it to a position in a filtered row set.
       int rowIndex = reference.GetTable().GetIntervalIndexFor(reference.GetTableOwnerRunSpace(), this.keyState, keyValue);
-      if (reference.GetTable().GetModel().@as())
+      if (reference.GetTable().GetModel().HasForeignKeys())
       {
         RunSpaceTableCache tableCache = (RunSpaceTableCache) null;
         // A row reference carried by the resolved reference takes priority. Otherwise the best
@@ -713,7 +713,7 @@ namespace Expressions
       if (scopeElement == null || scoping == null)
         errorReporter.ReportError(ResourceStrings.ErrorRuntimeReferenceNullElementReferenceException(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
       ElementRunSpace target = this.element.FindRunSpace(scoping);
-      if (target == null || !ao.A(this.element, target.ElementDefinition))
+      if (target == null || !object.ReferenceEquals(this.element, target.ElementDefinition))
       {
         string message = string.Format(ResourceStrings.ErrorInvalidObjectReference(), (object) (objectRunSpace != null ? objectRunSpace.ElementDefinition.InstanceName : "[Nothing]"), (object) (objectRunSpace != null ? objectRunSpace.ElementDefinition.definition.Name : "[Nothing]"));
         errorReporter.ReportError(message, context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
@@ -729,10 +729,10 @@ namespace Expressions
         {
           int index = agentNumber - 1;
           // Only static population parents expose agents; others count as zero agents.
-          int agentCount = agent.IsAgentPopulationStaticParent ? agent.GetDisplayPath().Brx.Count : 0;
+          int agentCount = agent.IsAgentPopulationStaticParent ? agent.GetDisplayPath().Agents.Count : 0;
           // A 1-based number: agent 1 maps to element 0, and number n is valid for 1 ≤ n ≤ count.
           if (index >= 0 && index < agentCount)
-            target = agent.GetDisplayPath().Brx[index];
+            target = agent.GetDisplayPath().Agents[index];
           else if (agentCount == 0)
             errorReporter.ReportError(string.Format(ResourceStrings.ErrorInvalidIndexIntoAgentsNoAgents(), (object) agentNumber), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
           else

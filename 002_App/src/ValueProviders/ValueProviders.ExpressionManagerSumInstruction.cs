@@ -74,14 +74,14 @@ namespace ValueProviders
          for (curLoopIndex = actualStart; curLoopIndex <= actualEnd; curLoopIndex++)
          {
             // When there is no token context, the object run space is used to enter the row.
-            using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetTableRowManager().EnterRow(tokenRunSpace ?? objectRunSpace, tableInfo.GetTable(), tableInfo.GetTableOwnerRunSpace(), tableElementRunSpace, (Descriptors.FenceToken)(curLoopIndex - 1)))
+            using (Descriptors.RowSetFence resetKeys = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetFencePool().RentRowSet(tokenRunSpace ?? objectRunSpace, tableInfo.GetTable(), tableInfo.GetTableOwnerRunSpace(), tableElementRunSpace, (Descriptors.FenceToken)(curLoopIndex - 1)))
             {
                // With only two expressions every row counts; otherwise the condition is evaluated
                // after the row has been entered, so it sees that row.
                if (m_rowExpressions.Count == 2 || m_rowExpressions[2].GetForeignExpressionValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, tableElementRunSpaceAtDifferentScope, unitType, mIndex, udm, errorAtDifferentScope, errorReporter).GetNumber() > 0)
                {
                   ModelElements.UnitizedNumericProperty tableColumnTextToUse = (ModelElements.UnitizedNumericProperty)tableInfo.GetTable().GetTableInfo().Rows[resetKeys.CurrentIndex()][m_tableColumn.ColumnIndex];
-                  thisSum += (double)tableColumnTextToUse.GetValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, (LogExpressions.ElementRunSpace)null, errorAtDifferentScope, -1);
+                  thisSum += (double)tableColumnTextToUse.Evaluate(tokenRunSpace, objectRunSpace, tableElementRunSpace, (LogExpressions.ElementRunSpace)null, errorAtDifferentScope, -1);
                }
             }
          } // end for row loop

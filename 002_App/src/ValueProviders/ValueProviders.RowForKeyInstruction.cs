@@ -40,7 +40,7 @@ namespace ValueProviders
          int rowIndex = tableInfo.GetTable().FindRowForKey(m_keyProperty, keyValue);
          // With a row ordering, the data row is converted to its position in the cached index
          // list.
-         if (tableInfo.GetTable().GetRowView().HasRowOrdering())
+         if (tableInfo.GetTable().GetModel().HasForeignKeys())
          {
             Descriptors.RunSpaceTableCache tableCache = null;
             if (tableInfo.GetPreferredTableRowReferences() != null)

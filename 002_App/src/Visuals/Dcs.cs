@@ -158,14 +158,14 @@ namespace Visuals
             // Indexes below the property column count read a property cell of the resolved row.
             if (zeroColumn < table.GetModel().GetColumnCount())
             {
-                using (var i = rowRef.A(context, objectRunSpace, tokenRunSpace, zeroColumn, errorReporter))
+                using (var i = rowRef.ResolveRowSetRowReference(context, objectRunSpace, tokenRunSpace, zeroColumn, errorReporter))
                 {
-                    var row = i.A();
+                    var row = i.PropertyGroup;
                     if (row != null)
                     {
                         // The row index used for evaluation comes from the resolved row handle,
                         // not from the requested row number.
-                        return (Expressions2.ExpressionValue)row[zeroColumn].A(context, runSpace, tokenRunSpace, callerRunSpace, reviewing, i.B());
+                        return (Expressions2.ExpressionValue)row[zeroColumn].A(context, runSpace, tokenRunSpace, callerRunSpace, reviewing, i.RGRowIndex);
                     }
 
                     // Reported only for a property column whose row could not be resolved;
@@ -175,7 +175,7 @@ namespace Visuals
             }
             else if (zeroColumn < table.GetModel().GetColumnCount() + table.GetModel().bF() && runSpace != null)
             {
-                var realRow = rowRef.A(context, objectRunSpace, tokenRunSpace, errorReporter);
+                var realRow = rowRef.LoadTableRow(context, objectRunSpace, tokenRunSpace, errorReporter);
                 // Rebase into the state list: with 4 property columns, zero-based column 5 is
                 // state index 1.
                 var ix = zeroColumn - table.GetModel().GetColumnCount();

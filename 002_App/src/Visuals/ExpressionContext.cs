@@ -39,7 +39,7 @@ namespace Visuals
 						// not from its own parent run space.
 						if (populationAgent.IsAgentPopulationMember)
 						{
-							return populationAgent.GetDisplayPath().A().ParentRunSpace;
+							return populationAgent.GetDisplayPath().Owner().ParentRunSpace;
 						}
 					}
 					return current.ParentRunSpace;

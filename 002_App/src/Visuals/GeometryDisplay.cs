@@ -227,7 +227,7 @@ namespace Visuals
             {
                 if (runSpace != null && runSpace is Textures.PopulationAgent agent)
                 {
-                    return agent.ShouldReportStatistics().CurrentSpeed();
+                    return agent.ShouldReportStatistics().Speed();
                 }
                 // NaN marks "no speed known". Every > 0 test fails, and idle picking treats NaN
                 // like 0.

@@ -71,7 +71,7 @@ namespace Xml
             if (!scriptRunInfos.TryGetValue(item, out ScriptRunInfo info))
             {
                 var hasNetworkAccess = PythonVenv.ContainsNetworkAccessOption(ScriptFilePaths.GetFullPath(item, null));
-                var runner = GetScriptRunner(item.ParentObjDef, item.ParentObjDef.Eq().GetOptions().A(item.ParentObjDef.ES(), hasNetworkAccess, item.eju));
+                var runner = GetScriptRunner(item.ParentObjDef, item.ParentObjDef.Eq().GetOptions().A(item.ParentObjDef.ES(), hasNetworkAccess, item.GetContext()));
                 if (runner is null)
                 {
                     // A null runner is cached with id -1, so later calls for this item return the

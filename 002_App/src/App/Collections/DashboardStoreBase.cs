@@ -366,7 +366,7 @@ namespace App.Collections
 			{
 				dashboardChartItems?.Remove(name);
 			}
-			session.GetObjectDefinition().DashboardChanged();
+			session.GetObjectDefinition().ApplyChanges();
 			return previous;
 		}
 
@@ -378,7 +378,7 @@ namespace App.Collections
 			dashboardTraits.Remove(name);
 			dashboardChartItems.TryGetValue(name, out var chartItems);
 			dashboardChartItems.Remove(name);
-			session.GetObjectDefinition().DashboardChanged();
+			session.GetObjectDefinition().ApplyChanges();
 			return new DashboardData(data, traits, chartItems);
 		}
 

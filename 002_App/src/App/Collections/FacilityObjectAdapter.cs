@@ -32,7 +32,7 @@ get {
 return this.target.Size;
 }
 set {
-this.target.Size = value;
+this.target.SetSize(value, true);
 }
 }
 public double Yaw {
@@ -40,9 +40,8 @@ get {
 return this.target.Yaw;
 }
 set {
-// Yaw is written through a target method rather than assigned to a property, so whatever E does
-// beyond storing the value also runs on every set.
-this.target.E(value);
+// Yaw is assigned through the target's property, which also raises its change notice.
+this.target.Yaw = value;
 }
 }
 public string TypeName {
@@ -53,7 +52,7 @@ get { return this.target.ObjectName; }
 set { this.target.ObjectName = value; }
 }
 public global::GalteZa.IProperties Properties {
-get { return this.target.CyF; }
+get { return this.target.PropertyValues; }
 }
 /// <summary>
 /// Node lookup by name ignores case. A null name throws ArgumentNullException and an empty name

@@ -51,14 +51,14 @@ namespace App.Collections
             if (!string.IsNullOrEmpty(functionName) && functionsHashmap.TryGetValue(functionName, out result))
             {
                 var typeInfo = result.typeInfo;
-                if (typeInfo?.GetElementType() != null)
+                if (typeInfo?.GetSystemType() != null)
                 {
                     // Only back-fills an unset definition and never replaces one that is already
                     // attached.
                     if (typeInfo?.GetDataType() == null)
                     {
                         Hosting.ElementDefinition definition = null;
-                        System.Type type = typeInfo.GetElementType();
+                        System.Type type = typeInfo.GetSystemType();
                         // Only these element types can be resolved here. Any other return type
                         // keeps a null definition, and the lookup still returns the function.
                         if (type == typeof(Storage.ObjectDefinition))
@@ -96,7 +96,7 @@ namespace App.Collections
                         // A type that matches no branch leaves the function info untouched.
                         if (definition != null)
                         {
-                            typeInfo.SetElementDefinition(definition);
+                            typeInfo.SetDataType(definition);
                         }
                     }
                 }

@@ -60,7 +60,7 @@ namespace App.Collections
                 }
             }
             GetContext().NodeSlots[externalNode.SortOrder] = node;
-            SetLogicType((Dorvetec.DorvetecEnums.NodeInputLogicType)externalNode.GetInputLogicTypeProperty().A(GetContext(), GetContext().ParentRunSpace));
+            SetLogicType((Dorvetec.DorvetecEnums.NodeInputLogicType)externalNode.GetInputLogicTypeProperty().GetEnumValue(GetContext(), GetContext().ParentRunSpace));
             switch (GetLogicType())
             {
                 case Dorvetec.DorvetecEnums.NodeInputLogicType.FacilityNode:
@@ -79,7 +79,7 @@ namespace App.Collections
                     if (externalNode.GetStationProperty().A(node, GetContext()) == 1d)
                     {
                         SetSatisfied(true);
-                        if (externalNode.GetStationProperty().bh() != null)
+                        if (externalNode.GetStationProperty().GetReferencedElement() != null)
                         {
                             cachedQueueSource = Properties.ElementResolver.ResolveSpecificElementInRunSpace<Definitions.Station2>(node, externalNode.GetStationProperty(), GetContext(), false, false);
                         }
@@ -89,7 +89,7 @@ namespace App.Collections
                     if (externalNode.GetContainerProperty().A(node, GetContext()) == 1d)
                     {
                         SetSatisfied(true);
-                        if (externalNode.GetContainerProperty().bh() != null)
+                        if (externalNode.GetContainerProperty().GetReferencedElement() != null)
                         {
                             cachedSourceInput = Properties.ElementResolver.ResolveSpecificElementInRunSpace<Storage.ContainerRunSpace>(node, externalNode.GetContainerProperty(), GetContext(), false, false);
                         }

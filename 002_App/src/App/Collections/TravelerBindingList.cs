@@ -56,7 +56,7 @@ namespace App.Collections
             this.PropertyDescriptors.AddRange(descriptorList);
 
             //now add the items of every given run space to this binding list
-            foreach (Textures.PopulationAgent link in network.SelectMany(runSpace => ((Textures.PopulationAgent)runSpace).GetDisplayPath().Brx))
+            foreach (Textures.PopulationAgent link in network.SelectMany(runSpace => ((Textures.PopulationAgent)runSpace).GetDisplayPath().Agents))
                 this.Add(link);
             //enable changed events now that the data has been all added
             this.RaiseListChangedEvents = true;

@@ -246,7 +246,7 @@ namespace App.Experiments {
                 // list uses the resource's location, the candidate's own path replaces the list
                 // location.
                 if (this.modelRun.HasSeizeRuleSetCreated()) {
-                    if (!this.modelRun.EvaluateCreatedSeizeRules(
+                    if (!this.modelRun.IsSeizeAllowed(
                         ((LogExpressions.ElementRunSpace)this.Context().GetResourceKey()).GetDisplayPath(),
                         !this.CurrentRequirement().ResourceList.UsesResourceLocation() ? this.CurrentRequirement().ResourceList.GetLocation() : ((LogExpressions.ElementRunSpace)ac).GetDisplayPath(),
                         this.Context().GetResourceKey().CurrentLocationParent?.HierarchicalName)) {
@@ -261,7 +261,7 @@ namespace App.Experiments {
                 // location. Otherwise this block imposes no rule.
                 if (this.modelRun.HasSeizeRuleSet()) {
                     if (!this.CurrentRequirement().ResourceList.UsesResourceLocation()) {
-                        if (!this.modelRun.EvaluateSeizeRules(
+                        if (!this.modelRun.IsResourceListAllowed(
                             ((LogExpressions.ElementRunSpace)this.Context().GetResourceKey()).GetDisplayPath(),
                             this.CurrentRequirement().ResourceList.GetLocation(),
                             ((LogExpressions.ElementRunSpace)ac).GetDisplayPath(),
@@ -477,7 +477,7 @@ namespace App.Experiments {
                 // When every resource must be checked, or the context has no pending seize, the
                 // whole candidate list is re-evaluated. Some availability short of the full need
                 // still answers true.
-                if (this.modelRun.ChecksAllResources() || !this.Context().IsPendingSeize()) {
+                if (this.modelRun.AlwaysUseSeizeSelectionGoalWhenCheckingResourceAllocationQueue() || !this.Context().IsPendingSeize()) {
                     bool ag = this.AllocateCandidates() || this.availableCandidates.Count > 0;
                     return ag;
                 }
@@ -494,7 +494,7 @@ namespace App.Experiments {
             if (this.Context().IsBlocked()) {
                 this.Context().TrySatisfySlots();
             } else {
-                if (this.modelRun.ChecksAllResources() || !this.Context().IsPendingSeize()) {
+                if (this.modelRun.AlwaysUseSeizeSelectionGoalWhenCheckingResourceAllocationQueue() || !this.Context().IsPendingSeize()) {
                     this.CommitCandidates();
                 } else {
                     Storage.ObjectRunSpace ad = ac.ParentQueueStateRunSpace.GetOwner() as Storage.ObjectRunSpace;

@@ -375,7 +375,7 @@ namespace App.Experiments
                         categoryItem = list.FindOrAdd(globalCategoryName + "/" + categoryName);
 
                     TreeItem item = new TreeItem(prop.Name, categoryItem, prop.Value, null,
-                                    feel, prop.Description, new ParameterValueProperty(prop, m_experiment.GetAddIn()));
+                                    feel, prop.GetDescription(), new ParameterValueProperty(prop, m_experiment.GetAddIn()));
                     list.Add(item);
                 }
             }

@@ -45,7 +45,7 @@ namespace App.Experiments
             if (reader.Name == ParameterElementName)
             {
                 var parameter = new ExperimentParameter2(control);
-                parameter.RestoreXml(reader);
+                parameter.ReadXml(reader);
                 control.GetParameterList().Add(parameter);
                 return parameter;
             }

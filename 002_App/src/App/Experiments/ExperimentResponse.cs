@@ -518,7 +518,7 @@ namespace App.Experiments
                         // Parameters with a control name are grouped in a sub-category under the
                         // references category; others sit directly in it.
                         TreeItem cat = string.IsNullOrEmpty(category) ? References : list.FindOrAdd(References.Name + "/" + category);
-                        list.Add(new TreeItem(parameter.Name, cat, parameter.Value, null, pgf, parameter.a(),
+                        list.Add(new TreeItem(parameter.Name, cat, parameter.Value, null, pgf, parameter.GetDescription(),
                             new ParameterValueProperty(parameter, experiment.GetAddIn())));
                     }
                 }
@@ -701,7 +701,7 @@ namespace App.Experiments
             if (parameters.Count > 0)
             {
                 writer.WriteStartElement("Parameters");
-                parameters.ForEach(param => (param as ResponseParameter).A(writer));
+                parameters.ForEach(param => (param as ResponseParameter).WriteXml(writer));
                 writer.WriteEndElement();
             }
 

@@ -246,7 +246,9 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 
 	private RunSpacePool runSpacePool;
 
+	private StepTaskPool stepTaskPool;
 
+	private StepItemPool stepItemPool;
 
 	private ScheduledEventPool scheduledEventPool;
 
@@ -266,9 +268,13 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 
 	private PathTraverserPool pathTraverserPool;
 
+	private readonly AllocationManager allocationManager;
 
+	private StockRequestPool stockRequestPool;
 
+	private EntryPool<ExecutionArgs> stockEntryPool;
 
+	private StockCandidatePool stockCandidatePool;
 
 	private StockReservationRequestPool stockReservationRequestPool;
 
@@ -282,6 +288,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 
 	private AllocationPool allocationPool;
 
+	private StockSelectionPool stockResultPool;
 
 	public readonly Dictionary<string, object> globalVariables;
 
@@ -593,6 +600,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 
 	private readonly Stack<PropertyInstance> propertyStack;
 
+	private RuntimeExtension runtimeExtension;
 
 	[Sys.Runtime.CompilerServices.SpecialName]
 	public ModelSession Model()
@@ -766,6 +774,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 		{
 			SetActive(true);
 		}
+		allocationManager = new AllocationManager(this, modelObject.GetAppContext());
 		scriptRunnerCache = new ScriptRunnerCache(this, modelObject.GetObjectDefinition());
 		// If the dependency check fails, the cache made just above is disposed before the
 		// exception leaves, because the half-built run will never be disposed.
@@ -1066,8 +1075,8 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	{
 		if (IsProfiling())
 		{
-			Model().GetProfiler().Reset();
-			Model().GetProfiler().Attach(Clock(), ExpressionObserverAccessor());
+			Model().GetProfiler().Clear2();
+			Model().GetProfiler().Begin(Clock(), ExpressionObserverAccessor());
 		}
 	}
 
@@ -1075,7 +1084,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	{
 		if (IsProfiling())
 		{
-			Model().GetProfiler().Attach(request, Clock(), ExpressionObserverAccessor());
+			Model().GetProfiler().SetPhase(request, Clock(), ExpressionObserverAccessor());
 		}
 	}
 
@@ -1899,6 +1908,26 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	}
 
 	[Sys.Runtime.CompilerServices.SpecialName]
+	public StepTaskPool GetStepTaskPool()
+	{
+		if (stepTaskPool == null)
+		{
+			stepTaskPool = new StepTaskPool();
+		}
+		return stepTaskPool;
+	}
+
+	[Sys.Runtime.CompilerServices.SpecialName]
+	public StepItemPool GetStepItemPool()
+	{
+		if (stepItemPool == null)
+		{
+			stepItemPool = new StepItemPool();
+		}
+		return stepItemPool;
+	}
+
+	[Sys.Runtime.CompilerServices.SpecialName]
 	public ScheduledEventPool GetScheduledEventPool()
 	{
 		if (scheduledEventPool == null)
@@ -1989,6 +2018,42 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	}
 
 	[Sys.Runtime.CompilerServices.SpecialName]
+	internal AllocationManager GetAllocationManager()
+	{
+		return allocationManager;
+	}
+
+	[Sys.Runtime.CompilerServices.SpecialName]
+	internal StockRequestPool GetStockRequestPool()
+	{
+		if (stockRequestPool == null)
+		{
+			stockRequestPool = new StockRequestPool(this);
+		}
+		return stockRequestPool;
+	}
+
+	[Sys.Runtime.CompilerServices.SpecialName]
+	internal EntryPool<ExecutionArgs> GetStockEntryPool()
+	{
+		if (stockEntryPool == null)
+		{
+			stockEntryPool = new EntryPool<ExecutionArgs>();
+		}
+		return stockEntryPool;
+	}
+
+	[Sys.Runtime.CompilerServices.SpecialName]
+	internal StockCandidatePool GetStockCandidatePool()
+	{
+		if (stockCandidatePool == null)
+		{
+			stockCandidatePool = new StockCandidatePool(this);
+		}
+		return stockCandidatePool;
+	}
+
+	[Sys.Runtime.CompilerServices.SpecialName]
 	internal StockReservationRequestPool GetStockReservationRequestPool()
 	{
 		if (stockReservationRequestPool == null)
@@ -2020,8 +2085,6 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 
 	private StockFactory stockFactory;
 
-	private StockSelectionPool stockSelections;
-
 	/// <summary>
 	/// The stock requirement being served by the ReserveStock step that is selecting stock, so
 	/// the stock selection functions can read it.
@@ -2045,11 +2108,7 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	/// </summary>
 	internal StockSelectionPool StockSelections()
 	{
-		if (stockSelections == null)
-		{
-			stockSelections = new StockSelectionPool();
-		}
-		return stockSelections;
+		return GetStockResultPool();
 	}
 
 	[Sys.Runtime.CompilerServices.SpecialName]
@@ -2080,6 +2139,16 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 			allocationPool = new AllocationPool();
 		}
 		return allocationPool;
+	}
+
+	[Sys.Runtime.CompilerServices.SpecialName]
+	internal StockSelectionPool GetStockResultPool()
+	{
+		if (stockResultPool == null)
+		{
+			stockResultPool = new StockSelectionPool();
+		}
+		return stockResultPool;
 	}
 
 	/// <summary>
@@ -4166,6 +4235,18 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	internal Stack<PropertyInstance> TokenStack()
 	{
 		return propertyStack;
+	}
+
+	internal RuntimeExtension runtimeExtensionProperty
+	{
+		get
+		{
+			return runtimeExtension;
+		}
+		set
+		{
+			runtimeExtension = value;
+		}
 	}
 
 	/// <summary>

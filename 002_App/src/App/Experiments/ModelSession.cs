@@ -108,6 +108,7 @@ namespace App.Experiments
         private ProjectInfo project;
         private readonly List<object> modelTables = new List<object>();
         private readonly List<Experiment2> experiments = new List<Experiment2>();
+        private readonly Support.NestingCounter experimentLoading = new Support.NestingCounter(null);
         private readonly RunSetup3 runSettings;
         private readonly ResourceLogManager statisticsCollector;
         private readonly ResourceLogManager interactiveStatisticsCollector;
@@ -125,10 +126,16 @@ namespace App.Experiments
         private EventHandler runEnded;
         private EventHandler runFinished;
         private EventHandler runUpdated;
+        private Action<ModelRun> runCreated;
+        private Action<Experiment2> experimentRemoved;
+        private EventHandler runEnding;
+        private EventHandler frameStarted;
+        private EventHandler frameEnded;
         private EventHandler<ExperimentResolveEventArgs> experimentResolve;
         private readonly List<BreakpointItem> breakpoints = new List<BreakpointItem>();
         private global::Scheduling.ProfileData profileData;
         private bool profileDisabled;
+        private string pendingMessage;
         private AllocationDependencyList seizeDependencies;
         private RoutingDependencyList routingDependencies;
         private readonly BindingList<AllocationModel.ResourceListRequirement> resourceListRequirements = new BindingList<AllocationModel.ResourceListRequirement>();
@@ -187,6 +194,33 @@ namespace App.Experiments
         }
 
         public string Name => definition?.Name ?? string.Empty;
+
+        /// <summary>
+        /// The model's icon, as its definition keeps it (null when it has none).
+        /// </summary>
+        public System.Drawing.Image Icon => definition?.Icon;
+
+        private bool showOperationalPlan;
+
+        /// <summary>
+        /// True when the results of the operational plan are shown; only then do the target
+        /// tables show the differences to the compare model.
+        /// </summary>
+        public bool GetShowOperationalPlan()
+        {
+            return showOperationalPlan;
+        }
+
+        public void SetShowOperationalPlan(bool value)
+        {
+            showOperationalPlan = value;
+        }
+
+        /// <summary>
+        /// Another model of the project whose plan results the targets of this model are compared
+        /// with (matched by table and target name); null for none.
+        /// </summary>
+        public ModelSession CompareModel { get; set; }
 
         public ServiceContainer GetAppContext()
         {
@@ -323,6 +357,103 @@ namespace App.Experiments
             riskResultCurrent = false;
         }
 
+        private const int DefaultHighRiskThreshold = 50;
+
+        private const int DefaultMediumRiskThreshold = 80;
+
+        private static readonly System.Drawing.Color DefaultHighRiskColor = System.Drawing.Color.Red;
+
+        private static readonly System.Drawing.Color DefaultMediumRiskColor = System.Drawing.Color.Yellow;
+
+        private int highRiskThreshold = DefaultHighRiskThreshold;
+
+        private int mediumRiskThreshold = DefaultMediumRiskThreshold;
+
+        private System.Drawing.Color highRiskColor = DefaultHighRiskColor;
+
+        private System.Drawing.Color mediumRiskColor = DefaultMediumRiskColor;
+
+        /// <summary>
+        /// Percentage below which the probability of meeting a target marks a high risk.
+        /// </summary>
+        public int GetHighRiskThreshold()
+        {
+            return highRiskThreshold;
+        }
+
+        public void SetHighRiskThreshold(int value)
+        {
+            highRiskThreshold = Math.Max(0, Math.Min(100, value));
+        }
+
+        /// <summary>
+        /// Percentage below which the probability of meeting a target marks a medium risk (a value
+        /// under the high risk threshold too counts as high risk).
+        /// </summary>
+        public int GetMediumRiskThreshold()
+        {
+            return mediumRiskThreshold;
+        }
+
+        public void SetMediumRiskThreshold(int value)
+        {
+            mediumRiskThreshold = Math.Max(0, Math.Min(100, value));
+        }
+
+        /// <summary>
+        /// Color that shows a target at high risk.
+        /// </summary>
+        public System.Drawing.Color GetHighRiskColor()
+        {
+            return highRiskColor;
+        }
+
+        public void SetHighRiskColor(System.Drawing.Color value)
+        {
+            highRiskColor = value;
+        }
+
+        /// <summary>
+        /// Color that shows a target at medium risk.
+        /// </summary>
+        public System.Drawing.Color GetMediumRiskColor()
+        {
+            return mediumRiskColor;
+        }
+
+        public void SetMediumRiskColor(System.Drawing.Color value)
+        {
+            mediumRiskColor = value;
+        }
+
+        /// <summary>
+        /// Writes the risk thresholds and colors when any differs from its default.
+        /// </summary>
+        private void WriteRiskThresholdsXml(XmlWriter writer)
+        {
+            if (highRiskThreshold == DefaultHighRiskThreshold && mediumRiskThreshold == DefaultMediumRiskThreshold && highRiskColor.ToArgb() == DefaultHighRiskColor.ToArgb() && mediumRiskColor.ToArgb() == DefaultMediumRiskColor.ToArgb())
+            {
+                return;
+            }
+            writer.WriteStartElement("RiskThresholds");
+            XmlFormatter.WriteIntAttributeIfChanged(writer, "High", highRiskThreshold, DefaultHighRiskThreshold);
+            XmlFormatter.WriteIntAttributeIfChanged(writer, "Medium", mediumRiskThreshold, DefaultMediumRiskThreshold);
+            XmlFormatter.WriteIntAttributeIfChanged(writer, "HighColor", highRiskColor.ToArgb(), DefaultHighRiskColor.ToArgb());
+            XmlFormatter.WriteIntAttributeIfChanged(writer, "MediumColor", mediumRiskColor.ToArgb(), DefaultMediumRiskColor.ToArgb());
+            writer.WriteEndElement();
+        }
+
+        private bool ReadRiskThresholdsXml(XmlReader reader)
+        {
+            return XmlFormatter.ReadSimpleElement(reader, "RiskThresholds", attributes =>
+            {
+                XmlFormatter.ReadBoolAttribute(attributes, "High", (int value) => SetHighRiskThreshold(value));
+                XmlFormatter.ReadBoolAttribute(attributes, "Medium", (int value) => SetMediumRiskThreshold(value));
+                XmlFormatter.ReadBoolAttribute(attributes, "HighColor", (int value) => highRiskColor = System.Drawing.Color.FromArgb(value));
+                XmlFormatter.ReadBoolAttribute(attributes, "MediumColor", (int value) => mediumRiskColor = System.Drawing.Color.FromArgb(value));
+            }, null);
+        }
+
         #endregion
 
         #region Events
@@ -335,6 +466,19 @@ namespace App.Experiments
         public void RemoveExperimentAddedHandler(EventHandler handler)
         {
             experimentAdded -= handler;
+        }
+
+        /// <summary>
+        /// Called with each experiment that RemoveExperiment takes out of the model.
+        /// </summary>
+        public void AddExperimentRemovedHandler(Action<Experiment2> handler)
+        {
+            experimentRemoved += handler;
+        }
+
+        public void RemoveExperimentRemovedHandler(Action<Experiment2> handler)
+        {
+            experimentRemoved -= handler;
         }
 
         public void AddRunStartingHandler(CancelEventHandler handler)
@@ -355,6 +499,55 @@ namespace App.Experiments
         public void AddRunUpdatedHandler(EventHandler handler)
         {
             runUpdated += handler;
+        }
+
+        /// <summary>
+        /// Called with each run that CreateRun makes, once it is initialized.
+        /// </summary>
+        public void AddRunCreatedHandler(Action<ModelRun> handler)
+        {
+            runCreated += handler;
+        }
+
+        public void RemoveRunCreatedHandler(Action<ModelRun> handler)
+        {
+            runCreated -= handler;
+        }
+
+        /// <summary>
+        /// Raised by EndRun while the run is still current, before it is disposed.
+        /// </summary>
+        public void AddRunEndingHandler(EventHandler handler)
+        {
+            runEnding += handler;
+        }
+
+        public void RemoveRunEndingHandler(EventHandler handler)
+        {
+            runEnding -= handler;
+        }
+
+        /// <summary>
+        /// A frame is the stretch of a stepped run between two calls of its pump callback.
+        /// </summary>
+        public void AddFrameStartedHandler(EventHandler handler)
+        {
+            frameStarted += handler;
+        }
+
+        public void RemoveFrameStartedHandler(EventHandler handler)
+        {
+            frameStarted -= handler;
+        }
+
+        public void AddFrameEndedHandler(EventHandler handler)
+        {
+            frameEnded += handler;
+        }
+
+        public void RemoveFrameEndedHandler(EventHandler handler)
+        {
+            frameEnded -= handler;
         }
 
         public void AddExperimentResolveHandler(EventHandler<ExperimentResolveEventArgs> handler)
@@ -399,6 +592,14 @@ namespace App.Experiments
             }
         }
 
+        /// <summary>
+        /// Active while the session's experiments are being read (Experiment2.ReadExperiment).
+        /// </summary>
+        public Support.NestingCounter GetLoadingCounter()
+        {
+            return experimentLoading;
+        }
+
         public Experiment2 AddExperiment()
         {
             // Experiments are named after the experiment keyword and their position, such as
@@ -422,6 +623,7 @@ namespace App.Experiments
                 return false;
             }
             project?.RaiseModelChanged(this);
+            experimentRemoved?.Invoke(experiment);
             return true;
         }
 
@@ -535,6 +737,102 @@ namespace App.Experiments
         }
 
         /// <summary>
+        /// Makes the session's current run in the given mode and initializes it; the run stays
+        /// current, and can be stepped with RunWithFrames, until EndRun. Runs that generate neural
+        /// network training data use the replication number of the run settings, so each one
+        /// draws different random numbers.
+        /// </summary>
+        public ModelRun CreateRun(RunMode runMode, bool deferDispatch, bool allowDebugging)
+        {
+            ThrowIfBusy();
+            CancelEventArgs starting = new CancelEventArgs();
+            runStarting?.Invoke(this, starting);
+            if (starting.Cancel)
+            {
+                return null;
+            }
+            NotifyRunMode(runMode);
+            int replication = runMode == RunMode.GenerateNeuralNetworkTrainingData ? Math.Max(1, runSettings.GetNeuralNetworkReplicationNumber()) : 1;
+            project?.RaiseRunStarted(this);
+            ModelRun run = new ModelRun(this, runSettings, 1, null, null, replication, runMode, deferDispatch, allowDebugging);
+            currentRun = run;
+            try
+            {
+                run.InitializeRun();
+            }
+            catch
+            {
+                currentRun = null;
+                run.Dispose();
+                throw;
+            }
+            runCreated?.Invoke(run);
+            return run;
+        }
+
+        /// <summary>
+        /// Steps the current run, made first in the given mode when there is none, for at most
+        /// maxSteps events. The pump callback is called between steps, and each call closes one
+        /// frame and opens the next. The run stays current when the steps stop, so a later call
+        /// continues it; EndRun ends it.
+        /// </summary>
+        public void RunWithFrames(Calendar.PumpCallback pumpCallback, RunMode runMode, int maxSteps, bool deferDispatch, bool allowDebugging)
+        {
+            ModelRun run = currentRun ?? CreateRun(runMode, deferDispatch, allowDebugging);
+            if (run == null)
+            {
+                return;
+            }
+            frameStarted?.Invoke(this, EventArgs.Empty);
+            try
+            {
+                run.Clock().RunWithLimits(() =>
+                {
+                    frameEnded?.Invoke(this, EventArgs.Empty);
+                    pumpCallback?.Invoke();
+                    frameStarted?.Invoke(this, EventArgs.Empty);
+                }, maxSteps);
+            }
+            finally
+            {
+                frameEnded?.Invoke(this, EventArgs.Empty);
+            }
+            runUpdated?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Ends the current run, if any. A completed run first tells its logs that the simulation
+        /// has ended, so they close their open records at the current time; a run cut short keeps
+        /// only what it has recorded.
+        /// </summary>
+        public void EndRun(bool completed)
+        {
+            ModelRun run = currentRun;
+            if (run == null)
+            {
+                return;
+            }
+            runEnding?.Invoke(this, EventArgs.Empty);
+            try
+            {
+                if (completed)
+                {
+                    run.EndRun();
+                }
+                runEnded?.Invoke(this, EventArgs.Empty);
+            }
+            finally
+            {
+                currentRun = null;
+                run.Dispose();
+            }
+            if (completed)
+            {
+                runFinished?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
         /// The risk analysis runs as the model's first experiment, which is added when the model
         /// has none.
         /// </summary>
@@ -559,6 +857,7 @@ namespace App.Experiments
         {
             definition.WriteModelXml(writer, documentWriter);
             runSettings.WriteSettingsXml(writer, documentWriter);
+            WriteRiskThresholdsXml(writer);
             foreach (Experiment2 experiment in experiments)
             {
                 experiment.WriteXml(writer, documentWriter, writeExperiment);
@@ -580,6 +879,10 @@ namespace App.Experiments
         public bool ReadBodyXml(XmlReader reader, XmlReadContext readingContext, ProjectInfo.ExperimentReadDelegate readExperiment, bool skipResults)
         {
             if (runSettings.ReadSettingsXml(reader, readingContext))
+            {
+                return true;
+            }
+            if (ReadRiskThresholdsXml(reader))
             {
                 return true;
             }
@@ -771,6 +1074,21 @@ namespace App.Experiments
             return profileData;
         }
 
+        private global::Routing.PerformanceRecorder profiler;
+
+        /// <summary>
+        /// The simulation-time against wall-clock samples that profiled runs of the model record
+        /// (cleared when such a run starts).
+        /// </summary>
+        internal global::Routing.PerformanceRecorder GetProfiler()
+        {
+            if (profiler == null)
+            {
+                profiler = new global::Routing.PerformanceRecorder();
+            }
+            return profiler;
+        }
+
         /// <summary>
         /// True when profiling is switched off for the model, even where a run asks for a profile
         /// report.
@@ -897,6 +1215,37 @@ namespace App.Experiments
         public void SetProcessLevelTrace(bool value)
         {
             processLevelTrace = value;
+        }
+
+        /// <summary>
+        /// Records a message of the running model for the user (such as where an entity went
+        /// while stepping); the run stops at its next step while a message is pending, and the
+        /// message is traced there.
+        /// </summary>
+        public void LogMessage(string message)
+        {
+            if (!string.IsNullOrEmpty(message))
+            {
+                pendingMessage = message;
+            }
+        }
+
+        /// <summary>
+        /// True while a message waits to be shown.
+        /// </summary>
+        public bool IsMessagePending()
+        {
+            return pendingMessage != null;
+        }
+
+        /// <summary>
+        /// The message waiting to be shown; null when there is none.
+        /// </summary>
+        public string PendingMessage => pendingMessage;
+
+        public void ClearPendingMessage()
+        {
+            pendingMessage = null;
         }
 
         public void AddTraceHandler(Action<double, Definitions.TokenRunSpace2, ScopeKind, string> handler)

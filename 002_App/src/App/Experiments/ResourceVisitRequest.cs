@@ -66,9 +66,9 @@ namespace App.Experiments
             if (((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().IsConstraintLogEnabled())
             {
                 // A record exists only while resource constraints are being logged; otherwise it
-                // stays null until it is ended. The sequence number falls back to 0 when the token
-                // has no pending transfer.
-                this.m_arrivalRecord = ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().CreateConstraintRecord(this.GetBatch().GetAssociatedObject(), this.GetBatch().GetToken().GetPendingTransfer()?.Time ?? 0, "Resource Arrival", this.GetAssociatedObject().HierarchicalName, ((ElementRunSpace)this.GetAssociatedObject()).GetDisplayPath(), this.GetAssociatedObject().GetDescriptionOrName());
+                // stays null until it is ended. The task id falls back to 0 when the token has no
+                // pending transfer.
+                this.m_arrivalRecord = ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().CreateConstraintRecord(this.GetBatch().GetAssociatedObject(), this.GetBatch().GetToken().GetPendingTransfer()?.InstanceId ?? 0, "Resource Arrival", this.GetAssociatedObject().HierarchicalName, ((ElementRunSpace)this.GetAssociatedObject()).GetDisplayPath(), this.GetAssociatedObject().GetDescriptionOrName());
             }
             // On the immediate-accept path no queue entry is made, so the accepted callback sees a
             // null entry.

@@ -155,7 +155,7 @@ namespace App.Experiments
 			TokenSpace().GetPendingTransfer()?.AddConstraint();
 			if (modelRun.IsConstraintLogEnabled())
 			{
-				constraintRecord = modelRun.CreateConstraintRecord(AssociatedObject(), TokenSpace().GetPendingTransfer()?.InstanceId ?? 0, "Destination Availability", selector.GetCandidateSet().GetInstanceName(), nodeSelector.GetCandidateSet().C(), string.IsNullOrWhiteSpace(nodeSelector.GetCandidateSet().D()) ? nodeSelector.GetCandidateSet().E() : nodeSelector.GetCandidateSet().D());
+				constraintRecord = modelRun.CreateConstraintRecord(AssociatedObject(), TokenSpace().GetPendingTransfer()?.InstanceId ?? 0, "Destination Availability", selector.GetCandidateSet().GetInstanceName(), nodeSelector.GetCandidateSet().GetQualifiedName(), string.IsNullOrWhiteSpace(nodeSelector.GetCandidateSet().GetDescription()) ? nodeSelector.GetCandidateSet().GetDisplayName() : nodeSelector.GetCandidateSet().GetDescription());
 				// State change handling and the deferred check are only wired when constraints
 				// exist and trace is on.
 				if (Blocker()?.GetAllConstraints().Count > 0 && modelRun.IsTraceEnabled())
@@ -171,7 +171,7 @@ namespace App.Experiments
 			// The object leaves its current destination's flow before candidates are checked;
 			// TryTransfer and Cancel notify the flow entered again.
 			AssociatedObject().DestinationNode?.NotifyFlowExited(AssociatedObject());
-			if (modelRun.bl())
+			if (modelRun.AllowRouteRequestQueueBypassing())
 			{
 				EvaluateCandidates();
 			}
@@ -334,7 +334,7 @@ namespace App.Experiments
 				}
 				return false;
 			}
-			if (modelRun.HasRoutingRuleSet() && !modelRun.a(((ElementRunSpace)AssociatedObject()).GetDisplayPath(), nodeSelector.GetCandidateSet().GetInstanceName(), nodeSelector.GetEntity().HierarchicalName))
+			if (modelRun.HasRoutingRuleSet() && !modelRun.CheckRoutingDependency(((ElementRunSpace)AssociatedObject()).GetDisplayPath(), nodeSelector.GetCandidateSet().GetInstanceName(), nodeSelector.GetEntity().HierarchicalName))
 			{
 				if (TokenSpace().TraceFlag)
 				{
@@ -343,7 +343,7 @@ namespace App.Experiments
 				}
 				return false;
 			}
-			if (modelRun.HasQueueRuleSet() && !modelRun.b(((ElementRunSpace)AssociatedObject()).GetDisplayPath(), nodeSelector.GetCandidateSet().GetInstanceName(), ((ElementRunSpace)node).GetDisplayPath(), nodeSelector.GetEntity().HierarchicalName))
+			if (modelRun.HasQueueRuleSet() && !modelRun.IsNodeListAllowed(((ElementRunSpace)AssociatedObject()).GetDisplayPath(), nodeSelector.GetCandidateSet().GetInstanceName(), ((ElementRunSpace)node).GetDisplayPath(), nodeSelector.GetEntity().HierarchicalName))
 			{
 				if (TokenSpace().TraceFlag)
 				{
@@ -507,7 +507,7 @@ namespace App.Experiments
 				}
 				else
 				{
-					Location().GetRouteRequestQueue().an();
+					Location().GetRouteRequestQueue().RemoveQueueItem(0);
 				}
 				Location().AssignDestination(TokenSpace(), AssociatedObject(), node, nodeSelector.GetCandidateSet());
 				if (Blocker() != null)
@@ -578,7 +578,7 @@ namespace App.Experiments
 			checkedIndexes.Clear();
 			// Check state is cleared on every change, but a new check is scheduled only for a
 			// non-null constraint type.
-			if (e.Constraint().R() != DorvetecEnums.ConstraintType.Null)
+			if (e.Constraint().GetConstraintType() != DorvetecEnums.ConstraintType.Null)
 			{
 				ScheduleConstraintCheck();
 			}
@@ -639,11 +639,11 @@ namespace App.Experiments
 			completionEvent = null;
 			if (IsReleased())
 			{
-				TokenSpace().GetOwner().d(TokenSpace());
+				TokenSpace().GetOwner().ReleaseToken(TokenSpace());
 			}
 			else
 			{
-				TokenSpace().traceInfo.DTT.A(TokenSpace(), true);
+				TokenSpace().traceInfo.PrimaryExit.Execute(TokenSpace(), true);
 			}
 			Dispose();
 		}

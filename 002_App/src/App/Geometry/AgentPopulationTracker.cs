@@ -74,7 +74,7 @@ namespace App.Geometry
             {
                 return from parent in this.owner.ChildObjects.OfType<Textures.PopulationAgent>()
                        where parent.IsAgentPopulationStaticParent
-                       from child in parent.GetDisplayPath().Brx
+                       from child in parent.GetDisplayPath().Agents
                        where this.IsChildOfOwner(child)
                        select child;
             }
@@ -269,7 +269,7 @@ namespace App.Geometry
         {
             foreach (Textures.PopulationAgent agent in this.pendingAgents)
             {
-                contextStack.Notify(agent, agent.ShouldReportStatistics().GetRunSpace(), offset, agent.GetElementData() * DorvetecTypes.Quaternion.ROTATEFROMXFORWARDTOZFORWARD, default(Schedules.LocationData[]), parentGroup);
+                contextStack.Notify(agent, agent.ShouldReportStatistics().Boundary(), offset, agent.GetElementData() * DorvetecTypes.Quaternion.ROTATEFROMXFORWARDTOZFORWARD, default(Schedules.LocationData[]), parentGroup);
                 // Stops early if the placement call emptied the pending set.
                 if (this.pendingAgents.Count == 0)
                 {

@@ -300,9 +300,9 @@ namespace App.Inventory
             TravelingEntity entity = arguments[0].GetElement() as TravelingEntity;
             if( entity != null )
             {
-                if( null != entity.UsesDefaultCostCenter() && object.ReferenceEquals( entity.UsesDefaultCostCenter().GetRunContext(), seizeRunSpace) )
+                if( null != entity.GetTravelerState() && object.ReferenceEquals( entity.GetTravelerState().GetRunContext(), seizeRunSpace) )
                 {
-                    return entity.UsesDefaultCostCenter().ComputeDurationAll( entity, true );
+                    return entity.GetTravelerState().ComputeDurationAll( entity, true );
                 }
                 else
                 {
@@ -326,9 +326,9 @@ namespace App.Inventory
                 return 0.0;
             }
             bool considerSchedule = arguments[0] > (ExpressionValue)0.0;
-            if( null != entity.UsesDefaultCostCenter() && object.ReferenceEquals( entity.UsesDefaultCostCenter().GetRunContext(), seizeRunSpace) )
+            if( null != entity.GetTravelerState() && object.ReferenceEquals( entity.GetTravelerState().GetRunContext(), seizeRunSpace) )
             {
-                return entity.UsesDefaultCostCenter().ComputeDurationAll( entity, considerSchedule );
+                return entity.GetTravelerState().ComputeDurationAll( entity, considerSchedule );
             }
             else
             {
@@ -350,11 +350,11 @@ namespace App.Inventory
                 return 0.0;
             }
             bool considerSchedule = arguments[1] > (ExpressionValue)0.0;
-            if( null != entity.UsesDefaultCostCenter() && object.ReferenceEquals( entity.UsesDefaultCostCenter().GetRunContext(), seizeRunSpace) )
+            if( null != entity.GetTravelerState() && object.ReferenceEquals( entity.GetTravelerState().GetRunContext(), seizeRunSpace) )
             {
                 // The same index is passed as both range ends, so only that one activity is
                 // estimated. The double argument is truncated toward zero, so 2.7 becomes 2.
-                return entity.UsesDefaultCostCenter().ComputeDurationRange( entity, considerSchedule, (int)(double) arguments[0], (int)(double) arguments[0] );
+                return entity.GetTravelerState().ComputeDurationRange( entity, considerSchedule, (int)(double) arguments[0], (int)(double) arguments[0] );
             }
             else
             {

@@ -32,7 +32,7 @@ namespace App.Reservations
             TravelingEntity entity = ElementResolver.ResolveElement<TravelingEntity>(token, ElementResolver.ObjectType.AssociatedObject, null, false, false);
             // The entity's current operation tracker; null means no operation has been started on
             // this entity, which is reported as an error below.
-            RunTracker tracker = entity.UsesDefaultCostCenter();
+            RunTracker tracker = entity.GetTravelerState();
             bool noTracker = tracker is null;
             if (noTracker)
             {
@@ -154,7 +154,7 @@ namespace App.Reservations
             TravelingEntity entity = ElementResolver.ResolveElement<TravelingEntity>(token, ElementResolver.ObjectType.AssociatedObject, null, false, false);
             // An entity that already has a tracker is reported as an error. Execution does not
             // return here, however, so a tracker is still rented and replaces the current one.
-            bool alreadyPerforming = entity.UsesDefaultCostCenter() != null;
+            bool alreadyPerforming = entity.GetTravelerState() != null;
             if (alreadyPerforming)
             {
                 ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorStartOperationStepEntityAlreadyPerformingOperation(), entity.HierarchicalName));
@@ -177,12 +177,12 @@ namespace App.Reservations
                 // The tracker must be stored on the entity before Begin is called. Begin is
                 // reached through UsesDefaultCostCenter, which reads it back from the entity.
                 entity.SetTravelerState(tracker);
-                entity.UsesDefaultCostCenter().Begin(token);
+                entity.GetTravelerState().Begin(token);
                 bool traceFlag = token.TraceFlag;
                 if (traceFlag)
                 {
                     string format = ResourceStrings.StartOperationStepStartingOperation();
-                    string message = string.Format(format, entity.HierarchicalName, operation.HierarchicalName, operation.GetRunSpaceParent().HierarchicalName, entity.UsesDefaultCostCenter().GetInitialIndex());
+                    string message = string.Format(format, entity.HierarchicalName, operation.HierarchicalName, operation.GetRunSpaceParent().HierarchicalName, entity.GetTravelerState().GetInitialIndex());
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
 

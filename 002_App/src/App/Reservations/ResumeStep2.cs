@@ -569,7 +569,7 @@ namespace App.Reservations {
 				AddCandidate(token, request, transporter, selectionGoal, validTransporters, evaluateParams);
 				return;
 			}
-			using (ReadOnlyListView<PopulationAgent>.ListViewEnumerator enumerator = ((PopulationAgent)transporter).GetDisplayPath().Brx.A()) {
+			using (ReadOnlyListView<PopulationAgent>.ListViewEnumerator enumerator = ((PopulationAgent)transporter).GetDisplayPath().Agents.A()) {
 				while (enumerator.MoveNext()) {
 					TransporterRunSpace member = (TransporterRunSpace)enumerator.CurrentItem;
 					AddCandidate(token, request, member, selectionGoal, validTransporters, evaluateParams);

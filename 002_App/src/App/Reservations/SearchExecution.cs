@@ -106,7 +106,7 @@ namespace App.Reservations
 				// instead of the parent itself.
 				if (agent.IsAgentPopulationStaticParent)
 				{
-					this.candidates.AddRange(agent.GetDisplayPath().Brx);
+					this.candidates.AddRange(agent.GetDisplayPath().Agents);
 				}
 				else
 				{
@@ -129,7 +129,7 @@ namespace App.Reservations
 				}
 				if (instance.IsAgentPopulationStaticParent)
 				{
-					this.candidates.AddRange((instance as PopulationAgent).GetDisplayPath().Brx);
+					this.candidates.AddRange((instance as PopulationAgent).GetDisplayPath().Agents);
 				}
 				else
 				{
@@ -157,7 +157,7 @@ namespace App.Reservations
 					{
 						if (member.IsAgentPopulationStaticParent)
 						{
-							this.candidates.AddRange((member as PopulationAgent).GetDisplayPath().Brx);
+							this.candidates.AddRange((member as PopulationAgent).GetDisplayPath().Agents);
 						}
 						else
 						{
@@ -306,7 +306,7 @@ namespace App.Reservations
 					{
 						if (transporter.IsAgentPopulationStaticParent)
 						{
-							this.candidates.AddRange((transporter as PopulationAgent).GetDisplayPath().Brx);
+							this.candidates.AddRange((transporter as PopulationAgent).GetDisplayPath().Agents);
 						}
 						else
 						{

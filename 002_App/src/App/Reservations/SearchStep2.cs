@@ -433,7 +433,7 @@ namespace App.Reservations
         {
             // The search state comes from a pool on the run context and is handed back at the end
             // of Execute. Nothing taken from it should be kept past that point.
-            ProcessPool pool = ((ElementRunSpace)(token)).GetRunContext().aE();
+            ProcessPool pool = ((ElementRunSpace)(token)).GetRunContext().GetProcessPool();
             // The argument order must match the parameter order of Acquire. Many arguments share a
             // type, so a swap here would still compile.
             SearchExecution search = pool.Acquire(token, this.CollectionType(), this.SearchType(), this.MatchCondition(), this.SearchExpression(), this.SaveSearchExpressionSum(), this.StartingIndex(), this.EndingIndex(), this.Limit(), this.SaveIndexFound(), this.SaveNumberFound(), this.CopyOverTableRowReferences(), this.EntityType(), this.ObjectInstanceName(), this.ObjectListName(), this.OwnerType(), this.OwnerObject(), this.QueueStateName(), this.TableName(), this.SearchRelatedRowsOnly(), this.SetTableRowConflictResolution(), this.NodeListName(), this.TransporterListName(), this.NodeName(), this.NetworkName(), this.ResourceType(), this.ResourceObject());

@@ -195,12 +195,12 @@ namespace App.Reservations
 				TravelingEntity entity = requestParentObject as TravelingEntity;
 				// An error is reported when the owner is not a TravelingEntity, or has no tracker,
 				// or has no active segment (active segment 0 or less).
-				if( entity == null || entity.UsesDefaultCostCenter() == null || entity.UsesDefaultCostCenter().GetActiveSegment() <= 0 )
+				if( entity == null || entity.GetTravelerState() == null || entity.GetTravelerState().GetActiveSegment() <= 0 )
 					ErrorReporter.ReportPropertyError( (ExecutionContext)context, GetSeizeOperationResources(), string.Format( ResourceStrings.ErrorEntityNotPerformingOperationActivity(), requestParentObject.HierarchicalName ) );
 
 				// This line runs even after the error report above, so it relies on the report not
 				// returning normally when the entity or tracker is null.
-				RunTracker tracker = entity.UsesDefaultCostCenter();
+				RunTracker tracker = entity.GetTravelerState();
 				RunSegment segment = tracker.GetSegment( tracker.GetActiveSegment() );
 
 				// Operation seizes are added only when the tracker's iteration is behind the

@@ -54,10 +54,10 @@ namespace App.Reservations
 			objectOrElement.CategoryName =      ResourceStrings.CategoryName_AdvancedOptions;
 			objectOrElement.DefaultString =     string.Empty;
 			objectOrElement.RequiredValue =     false;
-			objectOrElement.Owner =             objectType;
+			objectOrElement.SwitchProperty =    objectType;
 			// The numeric argument limits which object types this reference accepts; its meaning
 			// is decided by SetValidObjectTypes.
-			objectOrElement.SetValidObjectTypes(3d);
+			objectOrElement.SetSwitchValue(3d);
 
 			ExpressionProperty setRowCondition = new ExpressionProperty( "SetRowCondition" );
 			setRowCondition.DisplayName =       ResourceStrings.SetRowSetRowConditionDisplayName();

@@ -40,11 +40,11 @@ namespace App.Reservations
                     CategoryName = ResourceStrings.CategoryName_BasicLogic,
                     DefaultString = string.Empty,
                     RequiredValue = false,
-                    Owner = resourceType
+                    SwitchProperty = resourceType
                 };
             // The numeric argument limits which object types this reference accepts; its meaning
             // is decided by SetValidObjectTypes.
-            resourceObject.SetValidObjectTypes(2d);
+            resourceObject.SetSwitchValue(2d);
 
             SchedulePropertyDefinition newWorkScheduleName = new SchedulePropertyDefinition("NewWorkScheduleName")
             {
@@ -123,7 +123,7 @@ namespace App.Reservations
 
                 // This may evaluate to null, which the trace shows as <nothing>, and null is
                 // passed on to SetWorkSchedule.
-                CalendarDefinition obj = Prop_NewWorkScheduleName.EvaluateAsObject(token, token.ParentRunSpace);
+                CalendarDefinition obj = Prop_NewWorkScheduleName.FindEntry(token, token.ParentRunSpace);
 
                 if (token.TraceFlag)
                 {

@@ -26,8 +26,8 @@ namespace App.Tools
         {
             // The points are captured once here, so nodes moved or added after construction are
             // not seen.
-            allPoints = (from node in definition.dmx
-                         select new DorvetecTypes.Vector3(node.LocationX, node.LocationY, node.LocationZ)).ToArray<DorvetecTypes.Vector3>();
+            allPoints = (from node in definition.Nodes3
+                         select new DorvetecTypes.Vector3(node.Location.X, node.Location.Y, node.Location.Z)).ToArray<DorvetecTypes.Vector3>();
         }
 
         public Behaviors.VectorRange GetConstructionLinesFor(DorvetecTypes.Vector3 point, Behaviors.CollectionState? state)

@@ -220,7 +220,7 @@ namespace App.Tools
         /// </summary>
         public bool ShouldUseConstructionLines => vReferenceObject != null;
 
-        public IConstructionLineSource CreateProvider() => new ConstructionLineFinder(((Visuals.ModelContext)vVisualizedModel).ParentModel());
+        public IConstructionLineSource CreateProvider() => new ConstructionLineFinder(((Visuals.ModelContext)vVisualizedModel).Definition());
 
         public CollectionSpecialization Specialization => CollectionSpecialization.LinkSource;
 

@@ -51,9 +51,9 @@ namespace App.Tools
 			if (this.currentObject == null)
 			{
 				VolumeElement ownInstance = null;
-				if (this.modelView.ParentModel() is FixedObjectDefinition)
+				if (this.modelView.Definition() is FixedObjectDefinition)
 				{
-					ownInstance = ((FixedObjectDefinition)this.modelView.ParentModel()).GetOwnInstance();
+					ownInstance = ((FixedObjectDefinition)this.modelView.Definition()).GetOwnInstance();
 				}
 				// When the model being edited is itself an instance of this definition and has no
 				// view yet, its own instance is shown rather than a new object being made.
@@ -69,7 +69,7 @@ namespace App.Tools
 					this.OnCreatingObject();
 					// Made at the origin first; CollectPoint or AdjustLastPoint then moves it to
 					// the cursor.
-					this.currentObject = this.modelView.ParentModel().CreateObjectInstance( this.objectDefinition, ElementScope.Public, ExternalInfoProvider.CreateLocation( this.objectDefinition, LocationData.Origin ), null );
+					this.currentObject = this.modelView.Definition().AddFacilityElement( this.objectDefinition, ElementScope.Public, ExternalInfoProvider.CreateLocation( this.objectDefinition, LocationData.Origin ), null );
 				}
 			}
 			return this.currentObject;
@@ -90,7 +90,7 @@ namespace App.Tools
             {
                 return PointCollectionResult.Success;
             }
-            transfer.MoveTo( ExternalInfoProvider.CreateLocation( this.objectDefinition, PointFormatter.ToVector( location ) ), ToggleKind.Off );
+            transfer.MoveTo( ExternalInfoProvider.CreateLocation( this.objectDefinition, PointFormatter.ToLocation( location ) ), ToggleKind.Off );
             DataSourceInfo view = this.modelView.GetViewFor( transfer );
             // Changes are committed before the view is selected, so the selection refers to a
             // stored object.
@@ -108,13 +108,13 @@ namespace App.Tools
 			{
 				// The model's own instance is only hidden, never destroyed; any other pending
 				// object is destroyed.
-				if (this.modelView.ParentModel() is FixedObjectDefinition && ((FixedObjectDefinition)this.modelView.ParentModel()).GetOwnInstance() == this.GetOrCreateObject())
+				if (this.modelView.Definition() is FixedObjectDefinition && ((FixedObjectDefinition)this.modelView.Definition()).GetOwnInstance() == this.GetOrCreateObject())
 				{
 					this.modelView.SetViewPresence( this.GetOrCreateObject(), false );
 				}
 				else
 				{
-					this.modelView.ParentModel().DestroyObjectInstance( this.currentObject, true );
+					this.modelView.Definition().RemoveObjectInstance( this.currentObject )?.DoneWithObjects();
 				}
 			}
 			this.currentObject = null;
@@ -123,7 +123,7 @@ namespace App.Tools
 		}
 		public void AdjustLastPoint( Vector3 location, CollectionState state )
 		{
-			this.GetOrCreateObject()?.MoveTo( ExternalInfoProvider.CreateLocation( this.objectDefinition, PointFormatter.ToVector( location ) ), ToggleKind.Off );
+			this.GetOrCreateObject()?.MoveTo( ExternalInfoProvider.CreateLocation( this.objectDefinition, PointFormatter.ToLocation( location ) ), ToggleKind.Off );
 		}
 		/// <summary>
 		/// Despite its name, this adds to the creating handlers, not the placed ones.

@@ -1182,7 +1182,7 @@ internal class ProcessSelection : ITransactionContext
         {
             // An interface process is listed as disabled only when DG() holds and its indexed
             // process is in use.
-            bool isProcessOpen = this.Model.DG() && this.Model.Processes[interfaceProcess.Index].IsInUse();
+            bool isProcessOpen = this.Model.HasSimulationData() && this.Model.Processes[interfaceProcess.Index].IsInUse();
             list.Add(new InterfaceProcessItem(interfaceProcess, !isProcessOpen));
         });
         // This excludes processes that implement an interface, which are already listed above, and

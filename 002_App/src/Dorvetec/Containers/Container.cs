@@ -726,7 +726,7 @@ namespace Tables
                 if (property.CanDisplayInPropertyGrid)
                 {
                     var item = property.GetGridItemProperties(propertyGroup);
-                    item.SetSort(items.FindOrAdd(item.SourceKey()));
+                    item.SetParent(items.FindOrAdd(item.SourceKey()));
                     items.Add(item);
                 }
             }

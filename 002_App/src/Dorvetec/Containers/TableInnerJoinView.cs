@@ -40,7 +40,7 @@ namespace Dorvetec.Containers
 			_type = type;
 			// A table without a list gets the shared empty list, so forwarded calls never see
 			// null.
-			_innerList = _table.GetTableInfo().GetList() ?? EMPTY_LIST;
+			_innerList = (IBindingList)_table.GetTableInfo().Rows ?? EMPTY_LIST;
 		}
 
 		/// <summary>
@@ -302,7 +302,7 @@ namespace Dorvetec.Containers
 					if (result[i] is PlanSuffixedViewDescriptor suffixedDesc)
 					{
 						result.RemoveAt(i);
-						result.Insert(i, new PlanViewDescriptor(suffixedDesc.GetBaseDescriptor()));
+						result.Insert(i, new PlanViewDescriptor(suffixedDesc.GetSuffix()));
 					}
 					if (result[i] is ChildListDescriptor fkDesc)
 					{
@@ -606,7 +606,7 @@ namespace Dorvetec.Containers
 					}
 					// The state value function is used when it is set. Otherwise Format1 reads the
 					// observer and every other format reads the current value.
-					var fkFromPropValue = _getStateValueFunc != null ? _getStateValueFunc(pgi.RowIndex, p2) : _viewType == StatisticsFormat.Format1 ? fkFrom.GetChangeTracker().GetObserver(pgi.RowIndex, p2) : fkFrom.GetChangeTracker().GetValue(pgi.RowIndex, p2);
+					var fkFromPropValue = _getStateValueFunc != null ? _getStateValueFunc(pgi.RowIndex, p2) : _viewType == StatisticsFormat.Format1 ? fkFrom.GetChangeTracker().GetPlanValue(pgi.RowIndex, p2) : fkFrom.GetChangeTracker().GetInteractiveValue(pgi.RowIndex, p2);
 					if (fkFromPropValue == null) return null;
 
 					var refRow = p2.KeyTable;
@@ -620,10 +620,10 @@ namespace Dorvetec.Containers
 					if (fkFromPropValue is int refRowRow)
 					{
 						// is this still valid?
-						if (refRowRow < 0 || refRowRow >= refRow.GetTableInfo().GetList().Count)
+						if (refRowRow < 0 || refRowRow >= refRow.GetTableInfo().Rows.Count)
 							return null;
 
-						return refRow.GetTableInfo().GetList()[refRowRow];
+						return refRow.GetTableInfo().Rows[refRowRow];
 					}
 
 					// Any other value is matched as invariant text against the first primary key,
@@ -633,11 +633,11 @@ namespace Dorvetec.Containers
 					if (descriptor == null) return null;
 					string sPropName = descriptor.Name;
 					string sPropValue = Convert.ToString(fkFromPropValue, CultureInfo.InvariantCulture) ?? string.Empty;
-					for (int i = 0; i < refRow.GetTableInfo().GetList().Count; ++i)
+					for (int i = 0; i < refRow.GetTableInfo().Rows.Count; ++i)
 					{
-						var udaValue = refRow.GetTableInfo().GetList()[i].GetValueText(sPropName);
+						var udaValue = refRow.GetTableInfo().Rows[i].GetValueText(sPropName);
 						if (string.Equals(Convert.ToString(udaValue, CultureInfo.InvariantCulture) ?? string.Empty, sPropValue, StringComparison.Ordinal))
-							return refRow.GetTableInfo().GetList()[i];
+							return refRow.GetTableInfo().Rows[i];
 					}
 
 					return null;
@@ -696,7 +696,7 @@ namespace Dorvetec.Containers
 
 		static IEnumerable<InnerJoinPropertyDescriptor> GetInnerJoinPropertiesForThisTable(BoundTable table, List<JoinRelation> path, string prefix, PropertyDescriptor[] listAccessors, StatisticsFormat viewType, Func<int, StateVariableDefinition, object> getStateValueFunc)
 		{
-			var typedList = table.GetTableInfo().GetList() as ITypedList;
+			var typedList = table.GetTableInfo().Rows as ITypedList;
 			if (typedList == null)
 				yield break;
 			var props = typedList.GetItemProperties(listAccessors);
@@ -717,7 +717,7 @@ namespace Dorvetec.Containers
 				// Get property-based FKs
 				foreach (var fk in table.GetModel().GetProperties().OfType<TableKeyProperty>())
 				{
-					BoundTable fromTable = fk?.SourceTable;
+					BoundTable fromTable = fk?.OwnerTable;
 					BoundTable refTable = fk?.KeyTable;
 					if (fromTable != null && refTable != null)
 					{
