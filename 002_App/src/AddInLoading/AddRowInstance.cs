@@ -92,10 +92,10 @@ namespace AddInLoading
         StateVariableDefinition keyColumn = jwTable.Group.GetModel().GetKeyState();
         Expressions2.ExpressionValue gkxVar = this.KeyColumnValueProperty().F(ec, ec.ParentRunSpace);
         // A table with a key column needs a key value; an empty or Any value is an error.
-        if (keyColumn != null && (gkxVar.DPI.IsEmpty() || gkxVar.DPI == ExpressionValue.Any))
+        if (keyColumn != null && (gkxVar.IsEmpty() || gkxVar == ExpressionValue.Any))
           ErrorReporter.ReportPropertyError((ExecutionContext) ec, (PropertyInstance) this.KeyColumnValueProperty(), string.Format(ResourceStrings.ErrorAddRowStepKeyColumnValueNotProvided(), (object) str));
         // A key value given for a table without a key column only raises a warning.
-        if (keyColumn == null && !gkxVar.DPI.IsEmpty() && !(gkxVar.DPI == ExpressionValue.Any))
+        if (keyColumn == null && !gkxVar.IsEmpty() && !(gkxVar == ExpressionValue.Any))
           ec.runtimeWarningHandler(ec.ParentRunSpace, new RuntimeWarning("Warning_AddRowStep_KeyColumnValueNotUsed"), ec, ResourceStrings.WarningAddRowStepKeyColumnValueNotUsedHeading(), string.Format(ResourceStrings.WarningAddRowStepKeyColumnValueNotUsedContent(), (object) str, (object) gkxVar.ToString()), (string) null);
         int num1;
         if ((SetTableObjectType) this.ObjectTypeProperty().GetEnumValue((ExecutionContext) ec, ec.ParentRunSpace) == SetTableObjectType.ObjectElement)

@@ -102,7 +102,7 @@ namespace AddInLoading
                     // tag of the specified child object
                     memberName = array[1];
                     var objectName = array[0];
-                    var childObjectContainer = dataTableContainer.GetTables().Find(objectName);
+                    var childObjectContainer = dataTableContainer.GetScheduleHelper().FindTable(objectName);
                     if (childObjectContainer != null)
                     {
                         var tag = childObjectContainer.GetModel().FindColumn(memberName);

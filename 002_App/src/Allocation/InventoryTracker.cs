@@ -1710,7 +1710,7 @@ namespace Allocation
 				if (trace)
 					element.traceMethod(null, ScopeKind.Scope0, string.Format(ResourceStrings.InventoryDataSelectingAllocationQueueItem(),
 						selected.AssociatedObjectRunSpace.HierarchicalName,
-                        selected.f(),
+                        selected.GetPosition(),
 						materialName,
 						siteName
                         ));

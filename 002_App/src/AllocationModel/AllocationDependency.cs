@@ -360,7 +360,7 @@ namespace AllocationModel {
 			_listPropExpress = null;
 			_resolver.Clear();
 
-			var res = _model.S(_resourceOrListName);
+			var res = _model.FindFirstModelObject(_resourceOrListName);
 			if (res != null && res.CG().bv()) {
 				_resource = res;
 				return true;
@@ -371,7 +371,7 @@ namespace AllocationModel {
 				var m = Regex.Match(_resourceOrListName, @"(\w+)(\[\d+\])", RegexOptions.None, TimeSpan.FromSeconds(5));
 				if (m.Success && m.Groups.Count >= 3) {
 					string rn = m.Groups[1].Value;
-					var r = _model.S(rn);
+					var r = _model.FindFirstModelObject(rn);
 					// Only an element-based object may be indexed this way.
 					if (r != null && r is ElementBase && r.CG().bv())
 					{

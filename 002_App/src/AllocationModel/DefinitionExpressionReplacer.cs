@@ -199,7 +199,7 @@ namespace AllocationModel
         }
         internal static void ApplyToModel( Storage.ObjectDefinition model, List<StringReplacementChange> regExOperations )
         {
-            foreach ( Definitions.ProcessElement process in model.dmw )
+            foreach ( Definitions.ProcessElement process in model.Processes )
             {
                 // Only processes owned by this model are rewritten.
                 if ( process.IsOwnedBy( model ) )

@@ -291,7 +291,7 @@ namespace AllocationModel
         [System.Runtime.CompilerServices.SpecialName]
         public Schedules.TaskSchedule GetStatistics()
         {
-            return runSpace.GetRunSpaceParent().ResourceState().ae();
+            return runSpace.GetRunSpaceParent().ResourceState().CurrentAllocation();
         }
         internal void Reset()
         {

@@ -759,7 +759,7 @@ namespace AllocationModel
             // definition; otherwise it stays null and the stored name becomes an error.
             if (listReference.ContainsValue(requiredResourceName))
             {
-                requiredResource = objectDefinition.FindObject(requiredResourceName);
+                requiredResource = objectDefinition.FindFirstModelObject(requiredResourceName);
                 if (requiredResource != null)
                 {
                     return true;

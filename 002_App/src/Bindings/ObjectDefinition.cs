@@ -260,7 +260,7 @@ namespace Bindings
         /// </summary>
         public void ForEachOwnedProperty( Action<PropertyDefinition> action)
         {
-            GetRootPropertyGroup().A(delegate(PropertyDefinition prop)
+            GetRootPropertyGroup().ForEachDefinition(delegate(PropertyDefinition prop)
             {
                 if (prop.IsOwnedBy(this))
                 {

@@ -512,7 +512,7 @@ namespace Bindings
         {
             if( _parent != null && _parent.Coordinator != null && _parent.Coordinator.IsObjectDefinition( _parent ) )
             {
-                _parent.ApplyChanges( global::Storage.ObjectDefinition.ChangeFlags.EFw );
+                _parent.ApplyChanges( global::Storage.ObjectDefinition.ChangeFlags.Validation );
             }
         }
 
@@ -653,7 +653,7 @@ namespace Bindings
                 // For properties that answer bF(), visibility is judged against the owner row's
                 // rules instead of this row's.
                 if( pro.bF() ) tiaRules = pro.Bu().CyU; 
-                if( pro.BU().GetVisiblitySetting( tiaRules ) )
+                if( pro.BU().IsVisibleIn( tiaRules ) )
                 {
                     Receiver.SetSearchItem( Instance, pro, Session );
                 }

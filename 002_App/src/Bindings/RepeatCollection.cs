@@ -74,7 +74,7 @@ namespace Bindings
             // the owner has been told the swap is done.
             var owner = repeatGroup.Owner;
             owner?.NotifySwappingInRepeatGroup(repeatGroup, first, second);
-            repeatGroup.A(first, second);
+            repeatGroup.SwapRows(first, second);
             owner?.NotifySwappedInRepeatGroup(repeatGroup);
             RowsSwapped?.Invoke(this, new PropertyGrid2.RowsSwappedEventArgs(first, second));
         }
@@ -330,13 +330,13 @@ namespace Bindings
             add
             {
                 ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.ListChanged += OnDefinitionsListChanged;
-                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.A(OnDefinitionsSchemaChanged);
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.Changed += OnDefinitionsSchemaChanged;
                 schemaChanged += value;
             }
             remove
             {
                 ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.ListChanged -= OnDefinitionsListChanged;
-                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.a(OnDefinitionsSchemaChanged);
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.Changed -= OnDefinitionsSchemaChanged;
                 schemaChanged -= value;
             }
         }

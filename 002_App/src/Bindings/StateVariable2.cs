@@ -255,7 +255,7 @@ namespace Bindings {
                         if (this.HasRunSpaceDependencies()) {
                             // The run context decides whether DateTime states are stored as plain
                             // doubles or as date-times.
-                            if (runSpace.GetRunContext().Ci()) {
+                            if (runSpace.GetRunContext().UseDoubleStorageForDateTimeStates()) {
                                 state = new NullableDoubleArrayInitializer(this, runSpace);
                             }
                             else {
@@ -263,7 +263,7 @@ namespace Bindings {
                             }
                         }
                         else {
-                            if (runSpace.GetRunContext().Ci()) {
+                            if (runSpace.GetRunContext().UseDoubleStorageForDateTimeStates()) {
                                 state = new NullableDoubleColumn(this, runSpace);
                             }
                             else {

@@ -127,7 +127,7 @@ namespace Bindings
                 Calendars.UnitConversions conversions = null;
                 Storage.ObjectDefinition definition = OwnerReference.Model as Storage.ObjectDefinition;
                 if (definition != null && definition.Coordinator != null)
-                    conversions = definition.Coordinator.GetRunSettings().GetUnitConversions();
+                    conversions = definition.Coordinator.GetRunSettings().GetUnitsProvider();
                 // GetEffectiveUnitType is used rather than unitType, so date-time states are
                 // converted as time.
                 return ComponentExtensions.UnitConversions.ToBaseUnits(GetEffectiveUnitType(), GetUnitCode(), (ICurrencyAware)conversions, Value);
@@ -525,7 +525,7 @@ namespace Bindings
             if (boundTable != null && !boundTable.GetModel().Exists(p => ColumnCountsForArraySize(p)))
                 boundTable = null;
 
-            if (boundList != null && !boundList.Definitions.Any(p => ColumnCountsForArraySize(p)))
+            if (boundList != null && !boundList.Definitions.GetProperties().Any(p => ColumnCountsForArraySize(p)))
                 boundList = null;
 
             // A successful binding forces the state to two dimensions, since the bound data is
@@ -1854,7 +1854,7 @@ namespace Bindings
             // rebinds. This refreshes the column count when a column is edited.
             if (GetBoundList() != null)
             {
-                if (ReferenceEquals(GetBoundList(), targetDescriptor.Parent?.RepeatingDefinition) &&
+                if (ReferenceEquals(GetBoundList(), targetDescriptor.ParentGroup?.ParentProperty) &&
                     action == ChangeScope.Scope2)
                     SetBoundName(GetBoundName());
             }

@@ -110,11 +110,11 @@ namespace Bindings
                 }
                 // A transporter holding reservations is refused unless one of them belongs to this
                 // entity; the trace names the owner of the first reservation.
-                if (transporter.ResourceState() != null && transporter.ResourceState().ReservationCount() > 0.0 && transporter.ResourceState().IndexOfReservation(this.entity) == -1)
+                if (transporter.ResourceState() != null && transporter.ResourceState().ReservedAmount() > 0.0 && transporter.ResourceState().GetReservationIndex(this.entity) == -1)
                 {
                     if (callingToken.TraceFlag)
                     {
-                        var str = string.Format(Localization.ResourceStrings.PickupStepIneligibleRidePickupRequestTransporterIsReservedResource(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName, (object)transporter.ResourceState().Reservations()[0].GetOwner().HierarchicalName);
+                        var str = string.Format(Localization.ResourceStrings.PickupStepIneligibleRidePickupRequestTransporterIsReservedResource(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName, (object)transporter.ResourceState().Reservations()[0].GetHoldNode().HierarchicalName);
                         callingToken.traceMethod(callingToken, Localization.ScopeKind.Scope0, str);
                     }
 
@@ -262,11 +262,11 @@ namespace Bindings
             {
                 return false;
             }
-            if (transporter.ResourceState() != null && transporter.ResourceState().ReservationCount() > 0.0 && transporter.ResourceState().IndexOfReservation(this.entity) == -1)
+            if (transporter.ResourceState() != null && transporter.ResourceState().ReservedAmount() > 0.0 && transporter.ResourceState().GetReservationIndex(this.entity) == -1)
             {
                 if (callingToken.TraceFlag)
                 {
-                    var message = string.Format(Localization.ResourceStrings.PlanVisitStepIneligibleRidePickupRequestTransporterIsReservedResource(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName, (object)transporter.ResourceState().Reservations()[0].GetOwner().HierarchicalName);
+                    var message = string.Format(Localization.ResourceStrings.PlanVisitStepIneligibleRidePickupRequestTransporterIsReservedResource(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName, (object)transporter.ResourceState().Reservations()[0].GetHoldNode().HierarchicalName);
                     callingToken.traceMethod(callingToken, Localization.ScopeKind.Scope0, message);
                 }
                 return false;

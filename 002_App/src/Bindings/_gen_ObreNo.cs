@@ -123,14 +123,14 @@ namespace Bindings
         {
             // An empty array, not a missing entry, so the slot position still matches the property
             // index.
-            if (!op.IsUsed(m_bindingControl.GetRootPropertyGroup()))
+            if (!op.IsVisibleIn(m_bindingControl.GetRootPropertyGroup()))
                 return new PropertyDescriptor[] { };
 
 
             var cm = op as NumericProperty;
             // A unitized numeric property whose display name carries units gets two columns: the
             // value itself and a separate units column.
-            if (cm != null && cm.GetUnitType() != NumericPropertyUnitType.None && cm.FormatDisplayNameWithUnits)
+            if (cm != null && cm.GetUnitType() != NumericProperty.NumericPropertyUnitType.Unspecified && cm.FormatDisplayNameWithUnits)
                 return new PropertyDescriptor[]
                                     {
                                     new ContainerPropertyDescriptor(op, op.Name, true, false, true),

@@ -75,14 +75,14 @@ namespace Buffers
                     source.NotifyTableChanged(this);
                     return;
                 }
-                ObjectDefinition context = ((ModelContext)source.GetOwner().Context).GetObjectDefinition();
+                ObjectDefinition context = ((ModelContext)source.GetOwner().Context).Definition();
                 ReferenceResolver resolver = null;
                 // Charts attached to an object instance compile against that instance's
                 // definition, while names still resolve through the chart's own model.
                 if (source.GetOwner().AssociatedObjectInstance != null)
                 {
-                    context = (ObjectDefinition)source.GetOwner().AssociatedObjectInstance.ModelContext;
-                    resolver = ((ModelContext)source.GetOwner().Context).GetObjectDefinition().GetReferenceResolver();
+                    context = (ObjectDefinition)source.GetOwner().AssociatedObjectInstance.Definition;
+                    resolver = ((ModelContext)source.GetOwner().Context).Definition().GetQueryHelper();
                 }
                 compiledExpression = ExpressionCompiler.Compile(expressionText, context, resolver, false, false, true, out error);
                 // if a defaulted expression failed then we ignore the error
@@ -103,7 +103,7 @@ namespace Buffers
                 }
                 if ((textChanged || (error != null && !hadError) || (error == null && hadError)) && source.GetOwner() is IDisplayContainer changedContainer)
                 {
-                    source.GetOwner().Context.MarkChanged(changedContainer, ChangeTracker.ChangeKind.Modified, true);
+                    source.GetOwner().Context.NotifyChanged(changedContainer, ChangeTracker.ChangeKind.Modified, true);
                 }
                 DataSourceLink? link = null;
                 // The chart kind is matched on the runtime type name, and each kind exposes its
@@ -118,7 +118,7 @@ namespace Buffers
                 }
                 else if (source.GetOwner().GetType().Name == "StatusBarObject")
                 {
-                    link = ((StatusChartBar)source.GetOwner()).DataSourceLink();
+                    link = ((StatusChartBar)source.GetOwner()).DataSourceLink;
                 }
                 if (link != null)
                 {
@@ -132,38 +132,38 @@ namespace Buffers
                     // untouched.
                     if (editKind == PropertyKind.Text)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, ResourceStrings.TextKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.Definition().SetPropertyError(gridObject, ResourceStrings.TextKindLabel());
                     }
                     else if (editKind == PropertyKind.Time)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, ResourceStrings.TimeKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.Definition().SetPropertyError(gridObject, ResourceStrings.TimeKindLabel());
                     }
                     else if (editKind == PropertyKind.Number)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, ResourceStrings.NumericKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.Definition().SetPropertyError(gridObject, ResourceStrings.NumericKindLabel());
                     }
                     else if (editKind == PropertyKind.Boolean)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().AddValidationError(gridObject, ResourceStrings.BooleanKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.Definition().SetPropertyError(gridObject, ResourceStrings.BooleanKindLabel());
                     }
                 } 
                 else if (source.GetOwner() is IGridObject gridObject2 && error == null) 
                 {
                     if (editKind == PropertyKind.Text)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, ResourceStrings.TextKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.Definition().ClearPropertyError(gridObject2, ResourceStrings.TextKindLabel());
                     }
                     else if (editKind == PropertyKind.Time)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, ResourceStrings.TimeKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.Definition().ClearPropertyError(gridObject2, ResourceStrings.TimeKindLabel());
                     }
                     else if (editKind == PropertyKind.Number)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, ResourceStrings.NumericKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.Definition().ClearPropertyError(gridObject2, ResourceStrings.NumericKindLabel());
                     }
                     else if (editKind == PropertyKind.Boolean)
                     {
-                        (source.GetOwner().Context as ModelContext)?.GetObjectDefinition().RemoveValidationError(gridObject2, ResourceStrings.BooleanKindLabel());
+                        (source.GetOwner().Context as ModelContext)?.Definition().ClearPropertyError(gridObject2, ResourceStrings.BooleanKindLabel());
                     }
                 }
                 // Listeners are told after every recompile, including one that fails.
@@ -217,7 +217,7 @@ namespace Buffers
             {
                 isTableColumn = true;
             }
-            else if (link.Table?.GetModel().GetStateDefinitions().Where(x => x.Name == columnName).Count()>0)
+            else if (link.Table?.GetModel().GetStates().Where(x => x.Name == columnName).Count()>0)
             {
                 isStateColumn = true;
             }
@@ -232,7 +232,7 @@ namespace Buffers
                 {
                     return ResourceStrings.ColumnNotFoundError();
                 }
-                var column = (link.Table?.Columns as TableModel)?.GetPropertyDefinitions().Where(x => x.Name == columnName).FirstOrDefault();
+                var column = (link.Table?.Columns as TableModel)?.GetProperties().Where(x => x.Name == columnName).FirstOrDefault();
 
                 // Text and numeric slots both need a numeric column.
                 if (editKind == PropertyKind.Text || editKind == PropertyKind.Number)
@@ -259,12 +259,12 @@ namespace Buffers
             }
             else if (isStateColumn)
             {
-                var list = link.Table?.GetModel().GetStateDefinitions().Where(x => x.Name == columnName).ToList();
+                var list = link.Table?.GetModel().GetStates().Where(x => x.Name == columnName).ToList();
                 if (list == null)
                 {
                     return ResourceStrings.ColumnNotFoundError();
                 }
-                var column = link.Table?.GetModel().GetStateDefinitions().Where(x => x.Name == columnName).FirstOrDefault();
+                var column = link.Table?.GetModel().GetStates().Where(x => x.Name == columnName).FirstOrDefault();
                 // For a state, a time slot on a plot must be a DateTime state with time units;
                 // other chart kinds accept any state.
                 if (editKind == PropertyKind.Time)

@@ -75,12 +75,12 @@ namespace Buffers
 
                 // Names resolve against the model definition, or against the associated object's
                 // definition with the model's resolver when there is one.
-                ObjectDefinition definition = ((Visuals.ModelContext)owner.GetOwner().Model).GetModelDefinition();
+                ObjectDefinition definition = ((Visuals.ModelContext)owner.GetOwner().Context).Definition();
                 ReferenceResolver resolver = null;
                 if (owner.GetOwner().AssociatedObjectInstance != null)
                 {
                     definition = (ObjectDefinition)owner.GetOwner().AssociatedObjectInstance.Definition;
-                    resolver = ((Visuals.ModelContext)owner.GetOwner().Model).GetModelDefinition().GetReferenceResolver();
+                    resolver = ((Visuals.ModelContext)owner.GetOwner().Context).Definition().GetQueryHelper();
                 }
 
                 compiledExpression = ExpressionCompiler.Compile(expressionText, definition, resolver, false, false, true, out errorMessage);
@@ -90,7 +90,7 @@ namespace Buffers
 
                 IDisplayContainer container = owner.GetOwner() as IDisplayContainer;
                 if (container != null)
-                    (owner.GetOwner().Model as Visuals.ModelContext)?.InvalidateDisplay(container);
+                    (owner.GetOwner().Context as Visuals.ModelContext)?.Invalidate(container);
 
                 if (compiledExpression != null)
                     expressionText = compiledExpression.ToString();
@@ -101,7 +101,7 @@ namespace Buffers
                 {
                     IDisplayContainer changedContainer = owner.GetOwner() as IDisplayContainer;
                     if (changedContainer != null)
-                        owner.GetOwner().Model.RecordChange(changedContainer, ChangeTracker.ChangeKind.Modified, true);
+                        owner.GetOwner().Context.NotifyChanged(changedContainer, ChangeTracker.ChangeKind.Modified, true);
                 }
 
                 owner.NotifyExpressionChanged(this, true);

@@ -150,7 +150,7 @@ namespace Calendars
             base.OnListChanged(e);
 
             if (ownerDefinition != null)
-                ownerDefinition.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
+                ownerDefinition.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Validation);
         }
 
         /// <summary>
@@ -329,7 +329,7 @@ namespace Calendars
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 
             if (ownerDefinition != null)
-                ownerDefinition.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
+                ownerDefinition.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Validation);
         }
 
         /// <summary>

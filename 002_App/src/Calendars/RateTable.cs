@@ -206,7 +206,7 @@ namespace Calendars
             if (owner != null)
             {
                 // Any change to an interval also marks the owner as changed.
-                owner.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
+                owner.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Validation);
             }
         }
 
@@ -466,7 +466,7 @@ namespace Calendars
             Storage.ObjectDefinition owner = this.owner;
             if (owner != null)
             {
-                owner.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
+                owner.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Validation);
             }
         }
 

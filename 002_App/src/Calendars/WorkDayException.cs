@@ -173,7 +173,7 @@ namespace Calendars
             // ones.
             if (dayPatternReference.GetDefinition() != null)
             {
-                dayPatternReference.GetDefinition().ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
+                dayPatternReference.GetDefinition().ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Validation);
             }
 
             // An empty or whitespace error text marks the property as valid, any other text as an

@@ -55,7 +55,7 @@ namespace Constraints
             // which is disposed once setup is finished.
             using (global::DataTable2.PooledRunSpace context = ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext().GetTokenRunSpacePool().Acquire((global::Storage.ObjectRunSpace)agentOwner, (global::LogExpressions.ElementRunSpace)agentOwner.ParentRunSpace, agentOwner.ParentRunSpace, objectDefinition.GetScheduleHelper().A(agentOwner.Name, ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext(), agentOwner.ParentRunSpace)))
             {
-                initialCount = (double)elementDefinition.GetElementState().A((global::Calendars.ExecutionContext)context, context.ParentRunSpace, (global::LogExpressions.ElementRunSpace)owner, (global::LogExpressions.ElementRunSpace)null);
+                initialCount = (double)elementDefinition.GetElementState().Evaluate((global::Calendars.ExecutionContext)context, context.ParentRunSpace, (global::LogExpressions.ElementRunSpace)owner, (global::LogExpressions.ElementRunSpace)null);
                 // The initial count is a double, so a fractional value such as 2.5 creates 3
                 // agents, and zero or a negative value creates none.
                 for (int index = 0; index < initialCount; index++)
@@ -73,16 +73,16 @@ namespace Constraints
                 }
                 // The maximum is read after the initial agents exist, so the check that follows
                 // also covers an initial count above the limit.
-                maximumCount = (double)elementDefinition.GetEntityLink().A((global::Calendars.ExecutionContext)context, context.ParentRunSpace, (global::LogExpressions.ElementRunSpace)owner, (global::LogExpressions.ElementRunSpace)null);
+                maximumCount = (double)elementDefinition.GetEntityLink().Evaluate((global::Calendars.ExecutionContext)context, context.ParentRunSpace, (global::LogExpressions.ElementRunSpace)owner, (global::LogExpressions.ElementRunSpace)null);
                 this.CheckMaximumNumberInSystem();
                 // Facility view is on only when the element asks for it and its own object
                 // definition does not already support facility view.
-                facilityViewEnabled = elementDefinition.GetValueSource().A(context, context.ParentRunSpace) && !((object)elementDefinition.Definition as global::Storage.ObjectDefinition).SupportsFacilityView;
+                facilityViewEnabled = elementDefinition.GetValueSource().ResolveBooleanValue(context, context.ParentRunSpace) && !((object)elementDefinition.Definition as global::Storage.ObjectDefinition).SupportsFacilityView;
                 global::Nodes.VolumeElement volume = (object)elementDefinition as global::Nodes.VolumeElement;
                 if (volume != null)
                 {
-                    requiresRouting = volume.GetIndicator().A(context, context.ParentRunSpace);
-                    global::Dorvetec.DorvetecEnums.NetworkTurnaroundMethod method = (global::Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)(object)volume.GetEntityLink().A((global::Calendars.ExecutionContext)context, context.ParentRunSpace);
+                    requiresRouting = volume.GetIndicator().ResolveBooleanValue(context, context.ParentRunSpace);
+                    global::Dorvetec.DorvetecEnums.NetworkTurnaroundMethod method = (global::Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)(object)volume.GetEntityLink().GetEnumValue((global::Calendars.ExecutionContext)context, context.ParentRunSpace);
                     if (method != default(global::Dorvetec.DorvetecEnums.NetworkTurnaroundMethod))
                         turnaroundMethod = method;
                 }

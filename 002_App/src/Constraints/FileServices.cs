@@ -32,7 +32,7 @@ namespace Constraints
       string exportScriptDataFolderPath = null)
     {
       this.parent = parent;
-      this.projectInfo = parent.Project?.Info;
+      this.projectInfo = parent.Coordinator?.Project;
       this.importFolderPath = importScriptDataFolderPath;
       this.exportFolderPath = exportScriptDataFolderPath;
       this.replicationContext = projectConnection;
@@ -83,7 +83,7 @@ namespace Constraints
     {
       // Connections defined on the object take priority. The two built-in names are used only when
       // no connection has that name.
-      FileConnectionItem item = this.Definition().FileConnections().FirstOrDefault<FileConnectionItem>((Func<FileConnectionItem, bool>) (x => StringExtensions.IsSameIgnoreCaseAlt(x.Name, name)));
+      FileConnectionItem item = this.Definition().GetCollectionHelper().FirstOrDefault<FileConnectionItem>((Func<FileConnectionItem, bool>) (x => StringExtensions.IsSameIgnoreCaseAlt(x.Name, name)));
       if (item == null && StringExtensions.IsSameIgnoreCaseAlt(name, "ImportScriptDataFolder"))
         item = this.GetOrCreateImportFolder();
       else if (item == null && StringExtensions.IsSameIgnoreCaseAlt(name, "ExportScriptDataFolder"))
@@ -99,11 +99,11 @@ namespace Constraints
     {
       if (this.importFolder == null)
       {
-        this.importFolder = new FileConnectionItem(LocalFileStoreDefinition.LocalFileStoreId, this.Definition(), this.Definition().Library);
+        this.importFolder = new FileConnectionItem(LocalFileStoreDefinition.LocalFileStoreId, this.Definition(), this.Definition().Context);
         this.importFolder.Name = "ImportScriptDataFolder";
         if (this.importFolderPath == null)
           this.importFolderPath = this.Definition().ImportScriptDataFolderPath();
-        this.importFolder.GetPropertyValues().Items()["Folder"] = (object) this.importFolderPath;
+        this.importFolder.GetPropertyValues().GetValues()["Folder"] = (object) this.importFolderPath;
       }
       return this.importFolder;
     }
@@ -112,11 +112,11 @@ namespace Constraints
     {
       if (this.exportFolder == null)
       {
-        this.exportFolder = new FileConnectionItem(LocalFileStoreDefinition.LocalFileStoreId, this.Definition(), this.Definition().Library);
+        this.exportFolder = new FileConnectionItem(LocalFileStoreDefinition.LocalFileStoreId, this.Definition(), this.Definition().Context);
         this.exportFolder.Name = "ExportScriptDataFolder";
         if (this.exportFolderPath == null)
           this.exportFolderPath = this.Definition().ExportScriptDataFolderPath();
-        this.exportFolder.GetPropertyValues().Items()["Folder"] = (object) this.exportFolderPath;
+        this.exportFolder.GetPropertyValues().GetValues()["Folder"] = (object) this.exportFolderPath;
       }
       return this.exportFolder;
     }

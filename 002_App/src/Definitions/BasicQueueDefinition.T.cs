@@ -166,7 +166,7 @@ internal class QueueStateDefinition<T> : QueueStateBase
 
         // An out-of-range index throws only when the run context asks for function exceptions;
         // otherwise it quietly returns the empty element.
-        if (state.GetRunSpace().GetRunContext().ThrowFunctionExceptions())
+        if (state.GetRunSpace().GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
             throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "ItemAtIndex"));
 
         return ExpressionValue.ElementValue;
@@ -220,7 +220,7 @@ internal class QueueStateDefinition<T> : QueueStateBase
         {
             var node = instance.GetItemQueue().FindByRunSpace(item);
             if (node != null)
-                return instance.GetRunSpace().GetModelContext().CurrentHours() - node.GetEntryTime();
+                return instance.GetRunSpace().GetModelContext().CurrentHours() - node.e();
         }
 
         return Double.NaN;

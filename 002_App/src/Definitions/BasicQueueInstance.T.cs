@@ -128,7 +128,7 @@ internal class QueueState<X> : EntityKind
                 // Row references go to the context only when the run uses them and a token is
                 // present.
                 using var context = Owner.GetRunContext().GetTokenRunSpacePool().Acquire(associatedObjectRunSpace, (LogExpressions.ElementRunSpace)(Owner.ParentOverride ?? Owner.DataSourceParent),
-                        Owner.ParentRunSpace, Owner.GetRunContext().UsesRowReferences() ? (tokenRunSpace != null ? tokenRunSpace.tableRowReferences : null) : null);
+                        Owner.ParentRunSpace, Owner.GetRunContext().AllowTokenBasedTableRowReferencesInQueueRankingExpressions() ? (tokenRunSpace != null ? tokenRunSpace.tableRowReferences : null) : null);
                 return (double)rankingExpressionPropertyInstance.Evaluate(context, Owner.ParentRunSpace);
             }
         }
@@ -334,7 +334,7 @@ internal class QueueState<X> : EntityKind
         NotifyQueueItemRemovedCore(queueNode);
         // The entry goes back to the pool last, after every listener has seen it, so it must not
         // be used afterwards.
-        GetItemQueue().Pool.Free(queueNode);
+        GetItemQueue().Pool.Release(queueNode);
         base.NotifyChange(StateInstance.ChangeKind.None, -1);
     }
 
@@ -565,7 +565,7 @@ internal class QueueState<X> : EntityKind
         var object1 = (executionContext as ExecutionContextBase).GetForeignComponent() as ObjectRunSpace;
         var node = GetItemQueue().FindByRunSpace(object1);
         if (node != null)
-            return GetRunSpace().GetModelContext().CurrentHours() - node.GetEntryTime();
+            return GetRunSpace().GetModelContext().CurrentHours() - node.e();
         return Double.NaN;
     }
 

@@ -27,7 +27,7 @@ namespace Definitions
       public BehaviorProperty(string name, ModelElements.ObjectList listNameRef) : base(name, Dorvetec.DorvetecEnums.NumericDataType.None)
       {
          DefaultString = NullString;
-         Format = Dorvetec.DataFormat.List;
+         DataFormat = Dorvetec.DataFormat.List;
          _referenceToList = listNameRef;
          // The name is kept separately so ListName can still report it if the reference is later
          // lost.
@@ -104,7 +104,7 @@ namespace Definitions
                return _listName;
             // The constructor sets DefaultValue to NullString, so an unset list reads as
             // NullString.
-            return DefaultValue;
+            return DefaultString;
          }
          set
          {
@@ -112,7 +112,7 @@ namespace Definitions
             // which Refresh and the list-change handlers rely on.
             _listName = value;
             updateListReference();
-            RefreshGridItem(global::Localization.ResourceStrings.ListNameProperty(), null);
+            Changed(global::Localization.ResourceStrings.ListNameProperty(), null);
          }
       }
 
@@ -136,9 +136,9 @@ namespace Definitions
       // Updates the list reference from the current list name and notifies the property bus of the result.
       private void updateListReference()
       {
-         if (updateReferenceToListFromListNameIfPossible(_listName ?? DefaultValue) != null)
+         if (updateReferenceToListFromListNameIfPossible(_listName ?? DefaultString) != null)
          {
-            Group.Update(this);
+            Group.RaiseDefinitionChanged(Group, this);
          }
          if (OwningModel != null)
          {

@@ -419,7 +419,7 @@ namespace Bindings
 		{
 			if (keyProperty != null)
 			{
-				PropertyInstance property = row.A(keyProperty.Name, FactoryFlag.Flag0, null);
+				PropertyInstance property = row.FindItem(keyProperty.Name, FactoryFlag.Flag0, null);
 				if (property != null)
 				{
 					// Key columns match case-insensitively against the owner's value.
@@ -1259,7 +1259,7 @@ namespace Descriptors
 
 		private int GetForeignKeyValue(LogExpressions.ElementRunSpace runSpace, TableIndexProperty indexProperty)
 		{
-			return (runSpace.StateRunSpaces[indexProperty.SortOrder] as IndexedValue).N();
+			return (runSpace.StateRunSpaces[indexProperty.SortOrder] as IndexedValue).ReadIntegerValue();
 		}
 
 		internal ReadOnlySetView<int> GetRelatedRows(TableIndexProperty fkStateDef, int value)

@@ -42,6 +42,26 @@ namespace Definitions
                this.GetCandidatePropertyReferences));
       }
 
+      // The text shown for the value: the caption of the row it resolved to when the list has
+      // captions, otherwise the value as typed.
+      private string getListValueText(Bindings.ContextFlags flags)
+      {
+         BehaviorProperty pd = PropertyDefinition as BehaviorProperty;
+         if (pd != null && pd.captions != null && mTupleIndex >= 0 && mTupleIndex < pd.captions.Length)
+            return pd.captions[mTupleIndex];
+         return StringValue;
+      }
+
+      // The default may name a row of another list now: a value still at the default (or at the
+      // previous default given) takes the current default and is compiled against the list again.
+      private void onDefaultValueChange(string previousDefault)
+      {
+         if (previousDefault != null && string.Equals(StringValue, previousDefault, System.StringComparison.Ordinal))
+            SetStringValue(DefaultString, null, Properties2.PropertyInstance.PropertyKindHelper.Automatic());
+         bB();
+         H(CompileValue());
+      }
+
       private string getGridItemPropertyValueWesternPage()
       {
          return StringValue;
@@ -92,7 +112,7 @@ namespace Definitions
       //
       public override PropertyGrid2.ReferenceValue[] GetCandidatePropertyReferences()
       {
-         return getCandidatePropertyReferences(typeof(BehaviorProperty), predicate);
+         return GetCandidatePropertyReferences(typeof(BehaviorProperty), predicate);
       }
 
       private bool predicate(Properties2.PropertyDefinition p)
@@ -119,7 +139,7 @@ namespace Definitions
       //
       public override string CompileValue()
       {
-         checkSubscriptsForConstEmbeddedExpressions();
+         bB();
          // Reset first, so any failing path below leaves the index at -1.
          mTupleIndex = -1;
 
@@ -135,7 +155,7 @@ namespace Definitions
             // gives index 1.
             foreach (string item in pd.captions)
             {
-               if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(item, ExpressionString))
+               if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(item, ejL))
                {
                   // The row index itself becomes the numeric value.
                   StoredDouble = i;
@@ -149,7 +169,7 @@ namespace Definitions
          // We didn't see a caption representation, so just access the string value itself.
 
          // Verify the format of the string specified by the value
-         string compileString = trimCheckForEmptyAndVerifyPlainStringWithNoEmbeddedExpressions(ExpressionString);
+         string compileString = o(ejL);
 
          // An empty value is an error only when the definition requires one.
          if (this.expectRequiredValueThatIsEmpty(null))
@@ -161,7 +181,7 @@ namespace Definitions
             }
             return null;
          }
-         else if (this.checkAndCompileErrorMessageIfPropertyHasSubScripts<BehaviorProperty>(compileString, Properties2.PropertyInstance.LookupScope.DisallowSubScripts))
+         else if (this.A<BehaviorProperty>(compileString, Properties2.PropertyInstance.LookupScope.DisallowSubScripts))
          {
             return null;
          }
@@ -174,7 +194,7 @@ namespace Definitions
             // gives the index.
             foreach (Bindings.TableRow value in pd.ListType().GetRowTable().Rows)
             {
-               if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(value[0].StringValue, ExpressionString))
+               if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(value[0].StringValue, ejL))
                {
                   mTupleIndex = index;
                   StoredDouble = index;

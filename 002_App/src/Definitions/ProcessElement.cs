@@ -305,7 +305,7 @@ namespace Definitions
             }
             if (this.Parent != null)
             {
-                this.Parent.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
+                this.Parent.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Validation);
             }
         }
 

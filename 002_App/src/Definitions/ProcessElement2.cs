@@ -272,7 +272,7 @@ namespace Definitions
             // Valid range is 1..TokenCount, so an empty process always fails this check.
             if (list.TokenCount() < num || num < 1)
             {
-                if (!(list as LogExpressions.ElementRunSpace).GetRunContext().IsStrictReferenceMode())
+                if (!(list as LogExpressions.ElementRunSpace).GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
                     return ExpressionValue.ElementValue;
 
                 throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), list.HierarchicalName + ".TokensInProcess.ItemAtIndex"));

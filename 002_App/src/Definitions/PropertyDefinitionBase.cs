@@ -43,7 +43,7 @@ namespace Definitions
       {
         // Without an additional bag the category stays null and values are looked up with a null
         // context.
-        categoryNeeded = additionalBag.GetPropertyGroupDefinition( Group.RulePropertyID );
+        categoryNeeded = additionalBag.GetPropertyGroupDefinition( Group.GroupKey );
       }
 
       // Gets the full list of sub-entries

@@ -146,7 +146,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
         Bindings.ContextFlags localPropertyBag = null;
         if (propertyBagDefinition!= null)
         {
-            localPropertyBag = propertyBagDefinition.GetPropertyGroupDefinition(Group.DefaultIndices);
+            localPropertyBag = propertyBagDefinition.GetPropertyGroupDefinition(Group.GroupKey);
         }
 
         var indexDefaultDimPF = new PropertyGrid.TreeItem(
@@ -862,7 +862,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                     if (referenceSupport && owner.IsTableColumn())
                     {
                         Xml.ExpressionParser.ParseResult parsed = Xml.ExpressionParser.Parse(text, (List<Schedules.Token2>)null);
-                        if (parsed.Error() == null)
+                        if (parsed.GetError() == null)
                         {
                             // This accepts only a two-token expression, read as table name then
                             // column name, and looks up that column in the named table's
@@ -896,14 +896,14 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
 
             // The error is added or cleared against the given grid object, or against the owner
             // when there is none.
-            if (!string.Equals(oldError, errorMessage, StringComparison.Ordinal) && owner.ErrorNotifier != null)
+            if (!string.Equals(oldError, errorMessage, StringComparison.Ordinal) && owner.OwningModel != null)
             {
                 if (errorMessage != null)
                 {
-                    owner.ErrorNotifier.AddError(errorNotificationObject ?? owner, eventSender());
+                    owner.OwningModel.SetPropertyError(errorNotificationObject ?? owner, eventSender());
                     return;
                 }
-                owner.ErrorNotifier.ClearError(errorNotificationObject ?? owner, eventSender());
+                owner.OwningModel.ClearPropertyError(errorNotificationObject ?? owner, eventSender());
             }
         }
 
@@ -993,7 +993,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                                     if (rowIndx >= 0 && rowIndx < rows.Count)
                                     { 
                                         if(rows[rowIndx.Value][referencedProperty.PropertyIndex] is TInstance instance)
-                                            instance.ValueText = FormatNullableValue(value);  
+                                            instance.StringValue = FormatNullableValue(value);  
                                     }                                
                                 }
                             }
@@ -1011,7 +1011,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                     // The text is assigned only when it differs, to avoid raising change events
                     // for an unchanged value.
                     if (pi.ValueText != formatted)
-                        pi.ValueText = formatted;  
+                        pi.StringValue = formatted;  
                 }
             }
         }
@@ -1035,7 +1035,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                                 foreach (var pair in Enumerable.Zip(rows, items, (row, value) => (Row: row, Value: value)))
                                 {
                                     if (pair.Row[referencedProperty.PropertyIndex] is TInstance instance)
-                                        instance.ValueText = FormatValue(pair.Value);
+                                        instance.StringValue = FormatValue(pair.Value);
                                 }
                             }
                         }
@@ -1113,7 +1113,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
             // is given the numeric value in invariant culture.
             if(ErrorMessage != null && DisplayText() == pi.Name)
             {
-                pi.ValueText = value.ToString(CultureInfo.InvariantCulture);
+                pi.StringValue = value.ToString(CultureInfo.InvariantCulture);
             }
         }
     }

@@ -296,7 +296,7 @@ namespace Definitions
 		{
 			// Reads the live value of the capacity resource, so the result reflects any capacity
 			// changes made during the run.
-			return ((Station2)runSpace).CapacityResource().CurrentValue();
+			return ((Station2)runSpace).CapacityResource().Operations();
 		}
 
 		/// <summary>
@@ -384,14 +384,14 @@ namespace Definitions
 		public static double AverageInProcess(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
 		{
 			// Deprecated function that reports the average count of the entry queue.
-			return ((Station2)runSpace).EntryQueue().AverageCount();
+			return ((Station2)runSpace).EntryQueue().AverageNumberWaitingStatistic();
 		}
 
 		[Dorvetec.Containers.DeprecatedElementFunction("MaximumInProcess")]
 		public static double MaximumInProcess(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
 		{
 			// Deprecated function that reports the maximum count of the entry queue.
-			return ((Station2)runSpace).EntryQueue().MaximumCount();
+			return ((Station2)runSpace).EntryQueue().MaximumNumberWaitingStatistic();
 		}
 
 		/// <summary>

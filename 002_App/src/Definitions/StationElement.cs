@@ -274,7 +274,7 @@ namespace Definitions
 			// load with their earlier behaviour.
 			if (context.GetFileVersion() < 143)
 			{
-				this.RedirectLocationType().ValueString = Dorvetec.DorvetecEnums.StationRedirectLocationType.Station.ToString();
+				this.RedirectLocationType().StringValue = Dorvetec.DorvetecEnums.StationRedirectLocationType.Station.ToString();
 			}
 			// The base call runs after the older default is set, so it is applied on top of that
 			// default.

@@ -291,7 +291,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
                 token.SetWaiting(waiting);
                 if (columnValue.GetColumnInfo() != null)
                 {
-                    token.tableRowReferences.FormatTable(columnValue.GetColumnInfo().GetRowCount(), columnValue.GetColumnInfo().GetRunSpace(), Descriptors.FenceToken.CreateWithMarker(columnValue.GetIndex()), token);
+                    token.tableRowReferences.FormatTable(columnValue.GetColumnInfo().GetTable(), columnValue.GetColumnInfo().GetValue(), Descriptors.FenceToken.CreateWithMarker(columnValue.GetIndex()), token);
                 }
             }
             else
@@ -418,7 +418,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             // token that is actually stuck.
             while (token.Waiters.Count > 0)
             {
-                token = token.Waiters[0].Waiter;
+                token = token.Waiters[0].RunSpace;
             }
 
             Storage.ObjectRunSpace parent = sequence.ParentRunSpace;
@@ -967,7 +967,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
 
     private void DeferToken(TokenRunSpace2 token)
     {
-        if (this.GetRunContext().EnqueueDeferredToken(token))
+        if (this.GetRunContext().DeferToken(token))
         {
             Constraints.CalendarEvent calendarEvent = this.GetRunContext().GetEventPool().Rent();
             calendarEvent.SetCallback(new Constraints.TableRowHandler(StepSequence.OnDeferredTokenReady));
@@ -1132,7 +1132,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
                 if (this.TraceFlag)
                 {
                     string text = global::Localization.ResourceStrings.BreakpointHit;
-                    if (this.GetRunContext().Model().Project != nextStep.Breakpoint.Host.GetSession().Project)
+                    if (this.GetRunContext().Model().Project != nextStep.Breakpoint.Owner.GetModelSession().Project)
                     {
                         text = global::Localization.ResourceStrings.BreakpointExternalToProjectHit;
                     }
@@ -1212,9 +1212,9 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             return;
         }
 
-        if (e.GetSource().GetColumnInfo().IsTable())
+        if (e.GetSource().GetTiming().IsTable())
         {
-            token.tableRowReferences.FormatLink(e.GetSource().GetColumnInfo(), e.GetSource().GetColumnInfo().Parent, (Descriptors.FenceToken)e.GetSource().GetIndex(), token);
+            token.tableRowReferences.FormatLink(e.GetSource().GetTiming(), e.GetSource().GetTiming().Parent, (Descriptors.FenceToken)e.GetSource().GetIndex(), token);
         }
 
         if (e.GetTableReferences() != null)
@@ -1241,10 +1241,10 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         {
             TokenDefinition tokenDefinition = Properties.ElementResolver.ResolveTw(this, this.process.GetSourceTable());
             this.tokenPool = this.GetRunContext().TokenPools().GetPool(tokenDefinition);
-            this.SetIsActiveFlag(this.process.GetRunSpaceHost().Evaluate(this, this.ParentRunSpace));
+            this.SetIsActiveFlag(this.process.GetPathProperty().ResolveBooleanValue(this, this.ParentRunSpace));
             // The trigger condition is evaluated only when this input equals exactly 1.0.
             this.hasTriggerCondition = this.process.GetInputCollection().Evaluate(this, this.ParentRunSpace) == 1.0;
-            this.AddEvent(this.process.GetPathProperty().Evaluate(this, this.ParentRunSpace));
+            this.AddEvent(this.process.GetRunSpaceHost().A(this, this.ParentRunSpace, -1));
             this.SetCurrentAction((Dorvetec.DorvetecEnums.TokenProcessingAction)this.process.GetPrimaryProperty().GetEnumValue(this, this.ParentRunSpace));
             this.SetNextAction((Dorvetec.DorvetecEnums.TokenProcessingAction)this.process.GetSecondaryProperty().GetEnumValue(this, this.ParentRunSpace));
             this.CycleCounter().SetValue(this.process.GetTertiaryProperty().Evaluate(this, this.ParentRunSpace).GetNumber() > 0.0);

@@ -201,7 +201,7 @@ namespace Definitions
             {
                 // Whether a bad index throws or quietly returns an empty element value depends on
                 // the run's error-reporting setting.
-                if (((LogExpressions.ElementRunSpace)token).GetRunContext().ShouldReportRuntimeErrors())
+                if (((LogExpressions.ElementRunSpace)token).GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
                 {
                     throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "SeizedResources.ItemAtIndex"));
                 }
@@ -299,13 +299,13 @@ namespace Definitions
         public static double GetTableRow(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
             // The row index is stored zero-based and shown one-based, so the first row reads as 1.
-            return ((TokenRunSpace2)element).tableRowReferences.GetCurrentRowIndex() + 1;
+            return ((TokenRunSpace2)element).tableRowReferences.LastCount() + 1;
         }
 
         [DeprecatedElementFunction("TableRowCount")]
         public static double GetTableRowCount(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
-            return ((TokenRunSpace2)element).tableRowReferences.GetRowCount();
+            return ((TokenRunSpace2)element).tableRowReferences.LastSize();
         }
 
         [DeprecatedElementFunction("HasAssociatedObject")]
@@ -389,7 +389,7 @@ namespace Definitions
             // Same one-based rule and error-reporting choice as SeizedResources.ItemAtIndex.
             if (resources == null || resources.Count < index || index < 1)
             {
-                if (((LogExpressions.ElementRunSpace)token).GetRunContext().ShouldReportRuntimeErrors())
+                if (((LogExpressions.ElementRunSpace)token).GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
                 {
                     throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "TaskInfo.SeizedResources.ItemAtIndex"));
                 }

@@ -130,7 +130,7 @@ namespace Definitions
             pendingTask = task;
             // Without a task the id is -1, which GetPendingTransfer never treats as a match
             // because pendingTask is null.
-            taskInstanceId = task?.InstanceId() ?? -1;
+            taskInstanceId = task?.InstanceId ?? -1;
             // Goes through the setter so the old allocation is released and the new one gets a
             // reference.
             Allocation = lotAllocation;

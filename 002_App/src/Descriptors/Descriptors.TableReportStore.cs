@@ -182,7 +182,7 @@ namespace Descriptors
                     this.model.MarkRefreshPending();
                     if (this.model.Project != null)
                     {
-                        this.model.Project.Bd();
+                        this.model.Project.RaiseModified();
                     }
                 }
                 this.RaiseReportsChanged();

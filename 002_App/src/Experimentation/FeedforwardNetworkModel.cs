@@ -166,7 +166,7 @@ namespace Experimentation
                 ProducerVersion = $"{assemblyName.Version.Major}.{assemblyName.Version.Minor}.{assemblyName.Version.Build}",
                 Domain = string.Empty,
                 ModelVersion = 0,
-                DocString = Description ?? string.Empty,
+                DocString = GetGridObjectDescription() ?? string.Empty,
                 Graph = CreateGraphProto()
             };
             var opsetImport = new Onnx.OperatorSetIdProto
@@ -221,7 +221,7 @@ namespace Experimentation
         {
             var options = new TrainingOptions();
 
-            options.FeatureCount = NumberFeatures;
+            options.FeatureCount = NumberInputNodes;
             // With no layers, the default is a single hidden layer as wide as the input.
             options.HiddenLayerSizes = GetHiddenNodeCounts() ?? new int[] { NumberInputNodes };
 

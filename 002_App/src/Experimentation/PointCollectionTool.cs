@@ -60,7 +60,7 @@ namespace Experimentation
 
 		public PointCollectionResult CollectPoint(global::DorvetecTypes.Vector3 point, App.Tools.IDisplayContainer container, CollectionState state)
 		{
-			Decorations.ItemSet.HitInfo hit = context.o().FindNearest(point, state);
+			Decorations.ItemSet.HitInfo hit = context.Selection().FindNearest(point, state);
 			if (hit.Path != null)
 			{
 				// One click inserts a single point, then the tool ends its own collection.
@@ -76,7 +76,7 @@ namespace Experimentation
 
 		public void AdjustLastPoint(global::DorvetecTypes.Vector3 point, CollectionState state)
 		{
-			Decorations.ItemSet.HitInfo hit = context.o().FindNearest(point, state);
+			Decorations.ItemSet.HitInfo hit = context.Selection().FindNearest(point, state);
 			global::DorvetecTypes.Vector3 vector = point;
 			if (hit.Path != null)
 			{

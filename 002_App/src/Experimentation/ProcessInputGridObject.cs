@@ -53,7 +53,7 @@ namespace Experimentation
 				PropertyInstance property = propertyGroup[i];
 				// Each target keeps its property's index and name; a value that is not an
 				// ExpressionValue makes the cast throw.
-				targets[i] = new NamedTarget(property.Name, (ExpressionValue)property.GetValue(token, runSpace));
+				targets[i] = new NamedTarget(property.Name, (ExpressionValue)property.Evaluate(token, runSpace));
 			}
 			return targets;
 		}

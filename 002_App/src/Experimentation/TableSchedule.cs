@@ -173,8 +173,8 @@ namespace Experimentation
 				{
 					return;
 				}
-				if (_parent.GetSchedules().GetTableSchedules().Find(s => s.Name == value) != null ||
-					_parent.GetSchedules().GetWorkSchedules().Find(s => s.Name == value) != null)
+				if (_parent.getExperimentSetup().GetExceptions().Any((TableSchedule s) => s.Name == value) ||
+					_parent.getExperimentSetup().GetSchedules().Any((WorkSchedule s) => s.Name == value))
 				{
 					return;
 				}
@@ -1082,7 +1082,7 @@ namespace Experimentation
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 			// Bumping the parent's sequence number marks the library structure as changed after
 			// every property change.
-			this._parent?.UpdateSequenceNumber(Storage.ObjectDefinition.ChangeFlags.LibraryStructureWithoutModelItem);
+			this._parent?.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.LibraryStructureWithoutModelItem);
 		}
 
 		/// <summary>PropertyChanged event handler</summary>

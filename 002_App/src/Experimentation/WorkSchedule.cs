@@ -914,7 +914,7 @@ namespace Experimentation
 				// therefore already be set, by CycleDays, before the Cycle element is applied.
 				if (dayGroup.day >= 0 && dayGroup.day < DayPatterns.Count)
 				{
-					DayPattern2 dayPattern = model.GetCalendars().GetDayPatterns().GetOrCreate(dayGroup.items);
+					DayPattern2 dayPattern = model.getExperimentSetup().GetDays().GetOrCreate(dayGroup.items);
 					// This replaces the reference at that index without going through the Days
 					// setter, so no OnDayPatternReferenceChanged handler is attached to the new
 					// reference.

@@ -82,7 +82,7 @@ namespace Expressions
                     if (result.ResultType == Dorvetec.ExpressionResultType.Number)
                     {
                         var exec = RandomStreamLocator.GetRandomStream(objectRunSpace, context);
-                        // NaN becomes 0 when there is no random stream or when ba() holds, the
+                        // NaN becomes 0 when there is no random stream or when the run changes NaN to zero, the
                         // same rule as for state functions.
                         if (exec == null || exec.ChangeNaNToZeroInExpressions())
                         {

@@ -41,7 +41,8 @@ namespace Expressions
                     {
                         var exec = RandomStreamLocator.GetRandomStream(objectRunSpace, context);
 
-                        // When br() holds, the target units go directly into the evaluation and
+                        // When the run evaluates expression functions in the expression's unit
+                        // types, the target units go directly into the evaluation and
                         // numbers are converted again; otherwise evaluation uses no units and
                         // converts only if the function declares a unit type.
                         if (exec != null && exec.EvaluateExpressionFunctionsInExpressionsUsingUnitTypesOfExpression())

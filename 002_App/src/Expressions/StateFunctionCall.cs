@@ -95,8 +95,8 @@ namespace Expressions
                     if (result.ResultType == Dorvetec.ExpressionResultType.Number)
                     {
                         var exec = RandomStreamLocator.GetRandomStream(objectRunSpace, context);
-                        // NaN is turned into 0 when there is no random stream, or when ba()
-                        // reports true.
+                        // NaN is turned into 0 when there is no random stream, or when the run
+                        // changes NaN to zero in expressions.
                         if (exec == null || exec.ChangeNaNToZeroInExpressions())
                         {
                             if (Double.IsNaN(result))

@@ -74,8 +74,8 @@ namespace Expressions
                     {
                         ExpressionValue parameter = state.GetParameter(this.parameterIndex);
                         var exec = RandomStreamLocator.GetRandomStream(objectRunSpace, context);
-                        // Parameter values are converted only when a random stream exists and bB()
-                        // is false; otherwise the raw value is kept.
+                        // Parameter values are converted only when a random stream exists and the run
+                        // unit-converts state parameters; otherwise the raw value is kept.
                         if (parameter.ResultType == Dorvetec.ExpressionResultType.Number && (exec != null && !exec.DontUnitConvertStateParameters()))
                         {
                             valueStack[top] = this.ConvertUnits(parameter.GetNumber(), targetUnitType, targetUnit, unitConversions);

@@ -543,7 +543,7 @@ namespace Expressions2 {
                         return result;
                     }
                 }
-                return new ResolveResult(source is Storage.ObjectDefinition ? string.Format(global::Localization.ResourceStrings.ErrorUnknownObjectIdentifier(), tokens[start].Text, source.ExpressionIdentifier) : string.Format(global::Localization.ResourceStrings.ErrorUnknownElementIdentifier(), tokens[start].Text, source.ExpressionIdentifier));
+                return new ResolveResult(source is Storage.ObjectDefinition ? string.Format(global::Localization.ResourceStrings.ErrorExpressionCompilationUnableToResolveIdentifierAsMemberOfObjectDefinition(), tokens[start].Text, source.ExpressionIdentifier) : string.Format(global::Localization.ResourceStrings.ErrorExpressionCompilationUnableToResolveIdentifierAsMemberOfElementDefinition(), tokens[start].Text, source.ExpressionIdentifier));
             }
 
             /// <summary>

@@ -80,9 +80,9 @@ namespace Instructions
          int rowToUse = (int)Math.Ceiling(((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().EventRegistry().GetStream(streamIndex).Uniform(0d, (double)rowListCount, errorAtDifferentScope));
 
          LogExpressions.ElementRunSpace tableElementRunSpaceToUse = null;
-         // The element run space is passed only at list-looping levels, as in
-         // TableColumnReference.
-         if (((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().IsListLoopingLevel())
+         // The element run space is passed only when the run checks the specific run space
+         // context of table row references, as in TableColumnReference.
+         if (((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().AlwaysCheckSpecificRunSpaceContextWhenResolvingTableRowReferences())
          {
             tableElementRunSpaceToUse = tableElementRunSpace;
          }

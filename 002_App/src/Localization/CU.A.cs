@@ -105,12 +105,12 @@ namespace Localization
 
 		private void ReadLog(Properties.ResourceUsageLog log, BinaryReader reader)
 		{
-			log.ReadBinary(reader, session, session.GetObjectDefinition().GetObjectLookup(), session.GetObjectDefinition().GetResourceUsageLogSchema(), false);
+			log.ReadBinary(reader, session, session.GetObjectDefinition().GetScheduleHelper(), session.GetObjectDefinition().getAnimationSettings(), false);
 		}
 
 		private void WriteLog(Properties.ResourceUsageLog log, BinaryWriter writer)
 		{
-			log.WriteBinary(writer, session.GetObjectDefinition().GetResourceUsageLogSchema());
+			log.WriteBinary(writer, session.GetObjectDefinition().getAnimationSettings());
 		}
 
 		private Allocation.ConstraintLog CreateConstraintLog()
@@ -120,12 +120,12 @@ namespace Localization
 
 		private void ReadLog(Allocation.ConstraintLog log, BinaryReader reader)
 		{
-			log.ReadBinary(reader, session, session.GetObjectDefinition().GetConstraintLogSchema(), false);
+			log.ReadBinary(reader, session, session.GetObjectDefinition().getExpressionStore(), false);
 		}
 
 		private void WriteLog(Allocation.ConstraintLog log, BinaryWriter writer)
 		{
-			log.WriteBinary(writer, session.GetObjectDefinition().GetConstraintLogSchema());
+			log.WriteBinary(writer, session.GetObjectDefinition().getExpressionStore());
 		}
 
 		private AllocationModel.ResourceStateLog CreateResourceStateLog()
@@ -135,12 +135,12 @@ namespace Localization
 
 		private void ReadLog(AllocationModel.ResourceStateLog log, BinaryReader reader)
 		{
-			log.ReadBinary(reader, session, session.GetObjectDefinition().GetResourceStateLogSchema(), false);
+			log.ReadBinary(reader, session, session.GetObjectDefinition().getTagCollection(), false);
 		}
 
 		private void WriteLog(AllocationModel.ResourceStateLog log, BinaryWriter writer)
 		{
-			log.WriteBinary(writer, session.GetObjectDefinition().GetResourceStateLogSchema());
+			log.WriteBinary(writer, session.GetObjectDefinition().getTagCollection());
 		}
 
 		private AllocationModel.ResourceCapacityLog CreateResourceCapacityLog()
@@ -150,12 +150,12 @@ namespace Localization
 
 		private void ReadLog(AllocationModel.ResourceCapacityLog log, BinaryReader reader)
 		{
-			log.ReadBinary(reader, session, session.GetObjectDefinition().GetResourceCapacityLogSchema(), false);
+			log.ReadBinary(reader, session, session.GetObjectDefinition().getDataCollection(), false);
 		}
 
 		private void WriteLog(AllocationModel.ResourceCapacityLog log, BinaryWriter writer)
 		{
-			log.WriteBinary(writer, session.GetObjectDefinition().GetResourceCapacityLogSchema());
+			log.WriteBinary(writer, session.GetObjectDefinition().getDataCollection());
 		}
 
 		private ModelHelpers.UsageLog CreateTransporterUsageLog()
@@ -165,12 +165,12 @@ namespace Localization
 
 		private void ReadLog(ModelHelpers.UsageLog log, BinaryReader reader)
 		{
-			log.ReadBinary(reader, session, session.GetObjectDefinition().GetObjectLookup(), session.GetObjectDefinition().GetTransporterUsageLogSchema(), false);
+			log.ReadBinary(reader, session, session.GetObjectDefinition().GetScheduleHelper(), session.GetObjectDefinition().getResourceSettings(), false);
 		}
 
 		private void WriteLog(ModelHelpers.UsageLog log, BinaryWriter writer)
 		{
-			log.WriteBinary(writer, session.GetObjectDefinition().GetTransporterUsageLogSchema());
+			log.WriteBinary(writer, session.GetObjectDefinition().getResourceSettings());
 		}
 
 		private PeriodicStatistics.ObservationLog CreateStateObservationLog()
@@ -180,12 +180,12 @@ namespace Localization
 
 		private void ReadLog(PeriodicStatistics.ObservationLog log, BinaryReader reader)
 		{
-			log.Deserialize(reader, session, session.GetObjectDefinition().GetStateObservationLogSchema(), false);
+			log.Deserialize(reader, session, session.GetObjectDefinition().GetResourceCollection(), false);
 		}
 
 		private void WriteLog(PeriodicStatistics.ObservationLog log, BinaryWriter writer)
 		{
-			log.Serialize(writer, session.GetObjectDefinition().GetStateObservationLogSchema());
+			log.Serialize(writer, session.GetObjectDefinition().GetResourceCollection());
 		}
 
 		private PeriodicStatistics.TallyObservationLog CreateTallyObservationLog()
@@ -195,12 +195,12 @@ namespace Localization
 
 		private void ReadLog(PeriodicStatistics.TallyObservationLog log, BinaryReader reader)
 		{
-			log.ReadFrom(reader, session, session.GetObjectDefinition().GetTallyObservationLogSchema(), false);
+			log.ReadFrom(reader, session, session.GetObjectDefinition().GetNodeCollection(), false);
 		}
 
 		private void WriteLog(PeriodicStatistics.TallyObservationLog log, BinaryWriter writer)
 		{
-			log.WriteTo(writer, session.GetObjectDefinition().GetTallyObservationLogSchema());
+			log.WriteTo(writer, session.GetObjectDefinition().GetNodeCollection());
 		}
 
 		private PeriodicStatistics.MaterialUsageLog CreateMaterialUsageLog()
@@ -210,12 +210,12 @@ namespace Localization
 
 		private void ReadLog(PeriodicStatistics.MaterialUsageLog log, BinaryReader reader)
 		{
-			log.LoadFrom(reader, session, session.GetObjectDefinition().GetMaterialUsageLogSchema(), false);
+			log.LoadFrom(reader, session, session.GetObjectDefinition().getViewSettings(), false);
 		}
 
 		private void WriteLog(PeriodicStatistics.MaterialUsageLog log, BinaryWriter writer)
 		{
-			log.SaveTo(writer, session.GetObjectDefinition().GetMaterialUsageLogSchema());
+			log.SaveTo(writer, session.GetObjectDefinition().getViewSettings());
 		}
 
 		private Allocation.InventoryReviewLog CreateInventoryReviewLog()
@@ -225,12 +225,12 @@ namespace Localization
 
 		private void ReadLog(Allocation.InventoryReviewLog log, BinaryReader reader)
 		{
-			log.LoadFrom(reader, session, session.GetObjectDefinition().GetInventoryReviewLogSchema(), false);
+			log.LoadFrom(reader, session, session.GetObjectDefinition().getTaskSettings(), false);
 		}
 
 		private void WriteLog(Allocation.InventoryReviewLog log, BinaryWriter writer)
 		{
-			log.SaveTo(writer, session.GetObjectDefinition().GetInventoryReviewLogSchema());
+			log.SaveTo(writer, session.GetObjectDefinition().getTaskSettings());
 		}
 
 		private PeriodicStatistics.TaskLog CreateTaskLog()
@@ -240,12 +240,12 @@ namespace Localization
 
 		private void ReadLog(PeriodicStatistics.TaskLog log, BinaryReader reader)
 		{
-			log.ReadBinary(reader, session, session.GetObjectDefinition().GetTaskLogSchema(), false);
+			log.ReadBinary(reader, session, session.GetObjectDefinition().getStateCollection(), false);
 		}
 
 		private void WriteLog(PeriodicStatistics.TaskLog log, BinaryWriter writer)
 		{
-			log.WriteBinary(writer, session.GetObjectDefinition().GetTaskLogSchema());
+			log.WriteBinary(writer, session.GetObjectDefinition().getStateCollection());
 		}
 
 		private PeriodicStatistics.GridColumnBlock CreateTaskStateLog()
@@ -270,12 +270,12 @@ namespace Localization
 
 		private void ReadLog(AllocationModel.ResourceInfoLog log, BinaryReader reader)
 		{
-			log.ReadFrom(reader, session, session.GetObjectDefinition().GetResourceInfoLogSchema(), false);
+			log.ReadFrom(reader, session, session.GetObjectDefinition().getSourceCollection(), false);
 		}
 
 		private void WriteLog(AllocationModel.ResourceInfoLog log, BinaryWriter writer)
 		{
-			log.WriteTo(writer, session.GetObjectDefinition().GetResourceInfoLogSchema());
+			log.WriteTo(writer, session.GetObjectDefinition().getSourceCollection());
 		}
 
 		private PeriodicStatistics.PeriodicOutputStatisticLog CreatePeriodicOutputStatisticLog()
@@ -285,12 +285,12 @@ namespace Localization
 
 		private void ReadLog(PeriodicStatistics.PeriodicOutputStatisticLog log, BinaryReader reader)
 		{
-			log.ReadRecordsBinary(reader, session, session.GetObjectDefinition().GetPeriodicOutputStatisticLogSchema(), false);
+			log.ReadRecordsBinary(reader, session, session.GetObjectDefinition().GetLinkCollection(), false);
 		}
 
 		private void WriteLog(PeriodicStatistics.PeriodicOutputStatisticLog log, BinaryWriter writer)
 		{
-			log.WriteRecordsBinary(writer, session.GetObjectDefinition().GetPeriodicOutputStatisticLogSchema());
+			log.WriteRecordsBinary(writer, session.GetObjectDefinition().GetLinkCollection());
 		}
 
 		private PeriodicStatistics.PeriodicStateStatisticLog CreatePeriodicStateStatisticLog()
@@ -300,12 +300,12 @@ namespace Localization
 
 		private void ReadLog(PeriodicStatistics.PeriodicStateStatisticLog log, BinaryReader reader)
 		{
-			log.ReadBinary(reader, session, session.GetObjectDefinition().GetPeriodicStateStatisticLogSchema(), false);
+			log.ReadBinary(reader, session, session.GetObjectDefinition().GetRouteCollection(), false);
 		}
 
 		private void WriteLog(PeriodicStatistics.PeriodicStateStatisticLog log, BinaryWriter writer)
 		{
-			log.WriteBinary(writer, session.GetObjectDefinition().GetPeriodicStateStatisticLogSchema());
+			log.WriteBinary(writer, session.GetObjectDefinition().GetRouteCollection());
 		}
 
 		private PeriodicStatistics.PeriodicTallyStatisticLog CreatePeriodicTallyStatisticLog()
@@ -315,12 +315,12 @@ namespace Localization
 
 		private void ReadLog(PeriodicStatistics.PeriodicTallyStatisticLog log, BinaryReader reader)
 		{
-			log.ReadBinary(reader, session, session.GetObjectDefinition().GetPeriodicTallyStatisticLogSchema(), false);
+			log.ReadBinary(reader, session, session.GetObjectDefinition().GetPathCollection(), false);
 		}
 
 		private void WriteLog(PeriodicStatistics.PeriodicTallyStatisticLog log, BinaryWriter writer)
 		{
-			log.WriteBinary(writer, session.GetObjectDefinition().GetPeriodicTallyStatisticLogSchema());
+			log.WriteBinary(writer, session.GetObjectDefinition().GetPathCollection());
 		}
 
 		[SpecialName]

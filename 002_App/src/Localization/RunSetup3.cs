@@ -619,7 +619,7 @@ namespace Localization
 			// columns. The refresh is skipped when no object definition exists yet.
 			if (session != null && session.GetObjectDefinition() != null)
 			{
-				foreach (BoundTable item in session.GetObjectDefinition().GetTables())
+				foreach (BoundTable item in session.GetObjectDefinition().GetScheduleHelper())
 				{
 					item.RefreshColumns();
 				}
@@ -1242,7 +1242,7 @@ namespace Localization
 			int num = CurrencyCatalog.BaseCurrencyIndex;
 			if (session != null && session.GetObjectDefinition() != null)
 			{
-				num = session.GetObjectDefinition().GetModelProperties().CurrencyFilter.DefaultCurrencyCode;
+				num = session.GetObjectDefinition().GetCurrencySettings().CurrencyFilter.DefaultCurrencyCode;
 			}
 			SetFourthUnitSubType(num);
 			SetFifthUnitSubType(UnitConversions.PackUnitIds(num, GetTimeUnitSubType()));

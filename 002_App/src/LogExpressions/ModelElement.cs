@@ -450,7 +450,7 @@ namespace LogExpressions
 			Storage.ObjectDefinition obj = Parent;
 			if (obj != null)
 			{
-				obj.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.EFw);
+				obj.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Validation);
 			}
 		}
 

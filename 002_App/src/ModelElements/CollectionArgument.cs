@@ -53,16 +53,79 @@ namespace ModelElements
         public override string CompileValue()
         {
             referencedObject = null;
+            implicitBindingSource = GetOwningModel();
             var name = StringValue?.Trim();
             if (string.IsNullOrEmpty(name) || name == BU().NullString)
-                return BU().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
+            {
+                // A blank value binds implicitly to the default a subclass names, if any.
+                var implicitName = GetImplicitDefault(Name);
+                if (string.IsNullOrEmpty(implicitName))
+                    return BU().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
+                name = implicitName;
+            }
             if (IsAReference())
                 return null;
-            var model = GetOwningModel();
+            var model = implicitBindingSource;
             if (model == null)
                 return null;
-            referencedObject = model.FindFirstModelObject(name);
+            referencedObject = FindObjectInstance(model, name);
             return referencedObject == null ? Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound() : null;
+        }
+
+        /// <summary>
+        /// The model whose objects a blank value binds to implicitly: the owning model, taken
+        /// each time the value is compiled.
+        /// </summary>
+        protected Storage.ObjectDefinition implicitBindingSource;
+
+        /// <summary>
+        /// The object name a blank value stands for; null (the default) when a blank value names
+        /// nothing.
+        /// </summary>
+        protected virtual string GetImplicitDefault(string parameterName)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// True when the owner's value of <paramref name="parameterName"/> is blank (or the null
+        /// text), so only an implicit binding can give it an object.
+        /// </summary>
+        protected bool ImplicitBindingPreferresDefaultEntity(string parameterName)
+        {
+            var text = GetRow()?.O(parameterName)?.Trim();
+            return string.IsNullOrEmpty(text) || text == BU().NullString;
+        }
+
+        /// <summary>
+        /// Whether <paramref name="obj"/> is the object <paramref name="name"/> names: its
+        /// instance name, ignoring case.
+        /// </summary>
+        protected virtual bool InstanceNameMatcher(Storage.IExportContext2 obj, string name)
+        {
+            return obj != null && string.Equals(obj.InstanceName, name, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The objects of <paramref name="owningModel"/> that <paramref name="name"/> may name,
+        /// in the order they are tried.
+        /// </summary>
+        protected virtual System.Collections.Generic.IEnumerable<Storage.IExportContext2> GetPossibleObjectInstances(Storage.ObjectDefinition owningModel, string name)
+        {
+            return owningModel.FindModelObjects(name);
+        }
+
+        /// <summary>
+        /// The first candidate the matcher accepts.
+        /// </summary>
+        private Storage.IExportContext2 FindObjectInstance(Storage.ObjectDefinition owningModel, string name)
+        {
+            foreach (var candidate in GetPossibleObjectInstances(owningModel, name))
+            {
+                if (InstanceNameMatcher(candidate, name))
+                    return candidate;
+            }
+            return null;
         }
     }
 }

@@ -22,7 +22,7 @@ namespace ModelElements
 
         public override Properties2.PropertyInstance CreateInstance( Bindings.TableRow defn )
         {
-            return new TV( this, defn );
+            return new ObjectTypePropertyInstance( this, defn );
         }
 
         public override string GetGridObjectClassName()

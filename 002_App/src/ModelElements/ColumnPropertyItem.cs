@@ -35,7 +35,7 @@ namespace ModelElements
 			var binding = GetTable().GetColumnBinding(GetColumn());
 			
 			if (GetImporter () == null)
-				return binding?.ColumnSettings ();
+				return binding?.ColumnSettings;
 
 			return binding?.GetSettings (GetImporter ());
 		}
@@ -47,7 +47,7 @@ namespace ModelElements
 			if (GetImporter () == null)
 				return null;
 
-			return binding?.ColumnSettings ();
+			return binding?.ColumnSettings;
 		}
 
 		public override INamedDorvetecCollection<IAddInPropertyValue> GetUserAddInPropertyValuesWithDefaults()
@@ -55,10 +55,10 @@ namespace ModelElements
 			var binding = GetTable().GetColumnBinding(GetColumn());
 
 			if (GetImporter () == null)
-				return binding?.ColumnSettings ().GetScenarioValues(GetContext()?.RootInstance);
+				return binding?.ColumnSettings.GetScenarioValues(GetContext()?.RootInstance);
 
 			// The per-configuration values are merged over the column defaults.
-			return new MergedPropertyValues (binding?.GetSettings (GetImporter ()), binding?.ColumnSettings (), GetContext()?.RootInstance);
+			return new MergedPropertyValues (binding?.GetSettings (GetImporter ()), binding?.ColumnSettings, GetContext()?.RootInstance);
 		}
 
 		public NamedDataBinding GetTable()

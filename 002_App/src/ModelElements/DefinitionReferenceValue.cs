@@ -50,17 +50,17 @@ namespace ModelElements
 			ObjectDefinition oldVarDef = m_variableDefinition;
 
 			// Clear out the cache.
-			ClearCompileCache();
+			bB();
 			// Cleared first, so any failed compile leaves no definition and StringValue falls back
 			// to the typed text.
 			m_variableDefinition = null;
 
-			string typedNameString = this.CleanupName(this.PropertyStringValue);
+			string typedNameString = this.o(this.ejL);
 
 			// A default value is an error only when the property is required.
-			if (this.IsItemDefault(null))
+			if (this.expectRequiredValueThatIsEmpty(null))
 			{
-				if (GetPropertyDefinition().RequiredValue)
+				if (BU().RequiredValue)
 					return ResourceStrings.ErrorPropertyValueIsRequired();
 				return null;
 			}
@@ -74,7 +74,7 @@ namespace ModelElements
 
 				if (selfReferenceColumn != null)
 				{
-					m_variableDefinition = GetOwningModel().GetQueryHelper().GetReferencedDefinition(selfReferenceColumn);
+					m_variableDefinition = GetOwningModel().GetQueryHelper().FindDefinitionFor(selfReferenceColumn);
 				}
 
 				if (m_variableDefinition == null)
@@ -87,7 +87,7 @@ namespace ModelElements
 				// name, the reference is re-resolved from that definition.
 				if (m_variableDefinition == null && oldVarDef != null && oldVarDef.Name == typedNameString)
 				{
-					m_variableDefinition = GetOwningModel().GetQueryHelper().GetReferencedDefinition(oldVarDef);
+					m_variableDefinition = GetOwningModel().GetQueryHelper().FindDefinitionFor(oldVarDef);
 				}
 
 			}

@@ -230,7 +230,7 @@ namespace ModelElements
 			if (selectedDistribution != value)
 			{
 				selectedDistribution = value;
-				GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+				GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 
 				OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 			}
@@ -259,7 +259,7 @@ namespace ModelElements
 				return;
 
 			randomStream = Math.Max(0, value);
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 		}
 
 
@@ -284,7 +284,7 @@ namespace ModelElements
 				return;
 
 			numberOfDataSamples = Math.Max(0, value);
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 		}
 
 
@@ -372,7 +372,7 @@ namespace ModelElements
 				return;
 
 			mean = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -395,7 +395,7 @@ namespace ModelElements
 				return;
 
 			meanUnits = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -420,7 +420,7 @@ namespace ModelElements
 				return;
 
 			standardDeviation = Math.Max(0, value);
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -444,7 +444,7 @@ namespace ModelElements
 
 			standardDeviationUnits = value;
 
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -470,7 +470,7 @@ namespace ModelElements
 				return;
 
 			scale = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -492,7 +492,7 @@ namespace ModelElements
 				return;
 
 			scaleUnits = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -516,7 +516,7 @@ namespace ModelElements
 				return;
 
 			shapeA = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -539,7 +539,7 @@ namespace ModelElements
 
 			shapeB = value;
 
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -558,7 +558,7 @@ namespace ModelElements
 				return;
 
 			shape = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -582,7 +582,7 @@ namespace ModelElements
 				return;
 
 			alpha1AnyValue = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -604,7 +604,7 @@ namespace ModelElements
 				return;
 
 			alpha1 = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -626,7 +626,7 @@ namespace ModelElements
 				return;
 
 			alpha2 = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -647,7 +647,7 @@ namespace ModelElements
 				return;
 
 			probabilityOfSuccess = Math.Min(1, Math.Max(0, value));
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -668,7 +668,7 @@ namespace ModelElements
 				return;
 
 			numberOfTrials = Math.Max(0, value);
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -690,7 +690,7 @@ namespace ModelElements
 				return;
 
 			k = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -714,7 +714,7 @@ namespace ModelElements
 				return;
 
 			minimum = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -738,7 +738,7 @@ namespace ModelElements
 				return;
 
 			minimumUnits = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -762,7 +762,7 @@ namespace ModelElements
 				return;
 
 			maximum = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -784,7 +784,7 @@ namespace ModelElements
 				return;
 
 			maximumUnits = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -808,7 +808,7 @@ namespace ModelElements
 				return;
 
 			location = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -826,7 +826,7 @@ namespace ModelElements
 				return;
 
 			locationUnits = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -843,7 +843,7 @@ namespace ModelElements
 				return;
 
 			normalMean = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -858,7 +858,7 @@ namespace ModelElements
 				return;
 
 			normalStandardDeviation = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -874,7 +874,7 @@ namespace ModelElements
 		{
 			if (distributionUnits == value) return;
 			distributionUnits = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			// The literal names the same Summary property the other setters raise through
 			// PropertyNames.
 			OnPropertyChanged("Summary");
@@ -891,7 +891,7 @@ namespace ModelElements
 				return;
 
 			numberOfSuccesses = Math.Max(0, value);
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 
@@ -906,7 +906,7 @@ namespace ModelElements
 				return;
 
 			mode = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 		public int GetModeUnits()
@@ -920,7 +920,7 @@ namespace ModelElements
 				return;
 
 			modeUnits = value;
-			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+			GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
 			OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
 		}
 		private double GetModeInBaseUnits() { return UnitConversions.ToBaseUnits(UnitType, modeUnits, GetUnitConversions(), GetMode()); }

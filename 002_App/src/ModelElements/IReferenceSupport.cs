@@ -76,14 +76,14 @@ namespace ModelElements
 
         public override string CompileValue()
         {
-            ResetCompileState();
+            bB();
             // Cleared before parsing so a failed or empty compile never leaves the row from an
             // earlier compile behind.
             resolvedRow = null;
-            ParseValue(ValueText);
+            o(ValueText);
             // An empty value is an error only when the property is required; otherwise it compiles
             // with no row.
-            if (IsValueEmpty(null))
+            if (expectRequiredValueThatIsEmpty(null))
             {
                 if (GetDefinition().RequiredValue)
                 {
@@ -114,7 +114,7 @@ namespace ModelElements
             // handling.
             if ((GetDefinition() as TableKeyProperty).KeyTable == table && scope == ChangeScope.Scope0)
             {
-                SetValueText(null);
+                SetStringValue(null);
                 return;
             }
             base.UpdateForParentObjectTableChange(table, scope);
@@ -125,7 +125,7 @@ namespace ModelElements
             TableKeyProperty definition = GetDefinition() as TableKeyProperty;
             if (definition.KeyTable == table && definition.KeyColumn == column && scope == ChangeScope.Scope0)
             {
-                SetValueText(null);
+                SetStringValue(null);
                 return;
             }
             base.UpdateForParentObjectTableColumnChange(table, column, scope);
@@ -138,7 +138,7 @@ namespace ModelElements
             // deletions of other rows' keys are left to the base.
             if (definition.KeyTable == table && definition.KeyColumn == keyProperty.GetDefinition() && resolvedRow == row && scope == ChangeScope.Scope0)
             {
-                SetValueText(null);
+                SetStringValue(null);
                 return;
             }
             base.UpdateForParentObjectTableKeyChange(table, row, keyProperty, scope);

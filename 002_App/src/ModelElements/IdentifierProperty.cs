@@ -16,7 +16,7 @@ namespace ModelElements
         /// </summary>
         public override Properties2.PropertyInstance CreateInstance(Bindings.TableRow context)
         {
-            return new IdentifierPropertyInstance(this, context);
+            return new DuplicateValueCheck(this, context);
         }
     }
 }

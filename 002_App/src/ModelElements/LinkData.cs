@@ -36,13 +36,13 @@ namespace ModelElements
         /// </summary>
         public INodeRuntimeData Begin
         {
-            get { return _link.StartNode().Bb(); }
+            get { return _link.StartNode().ResolveSizeIndex(); }
         }
 
 
         public INodeRuntimeData End
         {
-            get { return _link.EndNode().Bb(); }
+            get { return _link.EndNode().ResolveSizeIndex(); }
         }
 
         /// <summary>

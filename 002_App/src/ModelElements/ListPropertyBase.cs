@@ -66,7 +66,7 @@ namespace ModelElements
             if (list != null)
             {
                 // The new list reads its own content from the current element.
-                list.A(reader, context, definition);
+                list.LoadFromXml(reader, context, definition);
             }
             if (list == null)
             {

@@ -7,7 +7,7 @@ namespace ModelElements
     {
         internal sealed override AllocationModel.IValueLookup ValueProvider
         {
-            get { return new Properties2.pr(this); }
+            get { return new Properties2.TypedListValueProvider(this); }
         }
 
         public override Expressions2.Operand? ExpressionScope

@@ -106,7 +106,7 @@ namespace ModelElements {
         /// <inheritdoc />
         public override TreeItem GetGridItemProperties(ContextFlags workspace) {
             // Infinity is listed as a choice only when it is allowed.
-            var infinityInList = AllowsInfinity ? PropertyGridFeel.combo : PropertyGridFeel.none;
+            var infinityInList = AllowsInfinity ? PropertyGridFeel.editlist : PropertyGridFeel.none;
             return new TreeItem(Name, CategoryName, DefaultString, null,
                 infinityInList, GetDisplayName(workspace), Description,
                 new DelegatedProperty<string>(() => {
@@ -551,7 +551,7 @@ namespace ModelElements {
             if (workspace != null) {
                 propertyDefinitions = workspace.GetPropertyGroupDefinition(OwnerDefinitions.GroupKey);
             }
-            if (OwnerDefinitions.CompiledObject != null) {
+            if (OwnerDefinitions.Owner != null) {
                 propertyDefinitions = OwnerDefinitions;
             }
 

@@ -155,7 +155,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
     public override void GetAutoCompleteChoices(List<AutoCompleteChoice> choices, AutoCompleteOptions options, Storage.ObjectDefinition context)
     {
         base.GetAutoCompleteChoices(choices, options, context);
-        ElementDefinition valueType = ReferenceValueType;
+        ElementDefinition valueType = ElementReferenceValueType;
         // Objects and tokens are offered with their members. Other types are offered as plain
         // names.
         CompletionHelper.AddChoices(valueType, choices, options, context, valueType is Storage.ObjectDefinition || valueType is Definitions.TokenDefinition);
@@ -163,7 +163,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
 
     public override IAutoCompleteProvider GetAutoCompleteObject(string text, AutoCompleteOptions options, Storage.ObjectDefinition context)
     {
-        ElementDefinition valueType = ReferenceValueType;
+        ElementDefinition valueType = ElementReferenceValueType;
         IAutoCompleteProvider provider = CompletionHelper.FindObject(valueType, text, options, context, valueType is Storage.ObjectDefinition || valueType is Definitions.TokenDefinition);
         if (provider != null)
             return provider;
@@ -2799,7 +2799,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                             {
                                 BoundTable table = owner.Table?.Parent.GetScheduleHelper().FindTable(result.GetTokens()[0].Text);
                                 if (table != null)
-                                    property = table.GetModel().GetProperties().Find(result.GetTokens()[1].Text, FactoryFlag.Flag0) as TDefinition;
+                                    property = table.GetModel().aG().FindProperty(result.GetTokens()[1].Text, FactoryFlag.Flag0) as TDefinition;
                             }
                         }
                     }

@@ -18,7 +18,7 @@ namespace ModelElements
         {}
         public override TreeItem GetGridItemProperties(ContextFlags context)
         {
-            return new TreeItem(PropertyDefinition.Name, PropertyDefinition.GetCategory(context), StringValue, GetGridItemDataType(context), PropertyGridFeel.list, PropertyDefinition.GetDisplayName(context), PropertyDefinition.GetDescription(context, false), new StringPropertyAccessor(this, UnderlyingValueString, SetUnderlyingValueString));
+            return new TreeItem(PropertyDefinition.Name, PropertyDefinition.GetCategory(context), StringValue, GetDisplayValue(context), PropertyGridFeel.list, PropertyDefinition.GetDisplayName(context), PropertyDefinition.GetDescription(context, false), new StringPropertyAccessor(this, UnderlyingValueString, SetUnderlyingValueString));
         }
         public override string StringValue
         {
@@ -50,13 +50,13 @@ namespace ModelElements
         }
         public override string CompileValue()
         {
-            SetBeginCompile();
+            bB();
             // The cache is cleared first so that an empty, failed or dotted value never leaves the
             // previous compile's reference behind.
             _cachedElementReference = null;
-            string value = GetValue(ExpressionIndex);
+            string value = o(ejL);
             // An empty value is an error only when the definition requires a value.
-            if (IsCompileSameAsStored(null)) 
+            if (expectRequiredValueThatIsEmpty(null)) 
             {
                 if (PropertyDefinition.RequiredValue)
                 {
@@ -78,7 +78,7 @@ namespace ModelElements
                     {
                         // The match is swapped for the locally found object, and if that lookup
                         // yields no node, compiling reports not found.
-                        _cachedElementReference = ownerDefinition.GetQueryHelper().FindObjectLocally(_cachedElementReference) as NodeObject;
+                        _cachedElementReference = ownerDefinition.GetQueryHelper().FindDefinitionFor(_cachedElementReference) as NodeObject;
                     }
                 }
             }
@@ -99,15 +99,15 @@ namespace ModelElements
                 // Keep the old reference so it can be compared with whatever SetElementReference
                 // leaves in the cache.
                 NodeObject oldEntityReference = _cachedElementReference;
-                SetElementReference(null);
+                A(null, null);
                 NodeObject newEntityReference = _cachedElementReference;
                 // The owning node element is told only when the old and new references share a
                 // type id but sit at different nesting depths.
                 if (oldEntityReference != null && newEntityReference != null && oldEntityReference.HasSameTypeId(newEntityReference) && oldEntityReference.GetNestingDepth() != newEntityReference.GetNestingDepth())
                 {
-                    if (Element != null && Element.Model != null)
+                    if (Bu() != null && Bu().Parent != null)
                     {
-                        ExternalNodeElement node = Element.Model as ExternalNodeElement;
+                        ExternalNodeElement node = Bu().Parent as ExternalNodeElement;
                         if (node != null)
                         {
                             node.NotifyRemoved();

@@ -18,7 +18,7 @@ namespace ModelElements
 
 		public override PropertyInstance CreateInstance(TableRow row)
 		{
-			return new RawXmlPropertyInstance(this, row);
+			return new RawXmlElement(this, row);
 		}
 
 		protected override void ReadFromXml(XmlReader reader, XmlReadContext readContext, ContextFlags flags, INameValidator nameValidator)

@@ -99,7 +99,7 @@ namespace ModelElements
 			// definition's own defaults.
 			ContextFlags propertyGroup;
 			if (objectDefinition != null)
-				propertyGroup = objectDefinition.GetPropertyGroupDefinition(Group.Default);
+				propertyGroup = objectDefinition.GetPropertyGroupDefinition(Group.GroupKey);
 			else
 				propertyGroup = null;
 
@@ -209,11 +209,11 @@ namespace ModelElements
 				PopulationAgent agent = tokenRunSpace.AssociatedObjectRunSpace as PopulationAgent;
 				if (agent != null)
 				{
-					return agent.tableRowReferences.Evaluate(this, tokenRunSpace, runSpace);
+					return agent.tableRowReferences.ResolveTableIndex(this, tokenRunSpace, runSpace);
 				}
 				// Token runs resolve the group through row references, and population agents keep
 				// their own reference set instead of the context's.
-				return tokenRunSpace.GetTableRowReferences().Evaluate(this, tokenRunSpace, runSpace);
+				return tokenRunSpace.GetTableRowReferences().ResolveTableIndex(this, tokenRunSpace, runSpace);
 			}
 			// Without a token the value comes from the property instance stored at this
 			// definition's index, and 0 is returned when it is not a repeat group.
@@ -237,7 +237,7 @@ namespace ModelElements
 					while (enumerator.MoveNext())
 					{
 						PropertyDefinition item = enumerator.Current;
-						if (item.GetVisiblitySetting(Definitions))
+						if (item.IsVisibleIn(Definitions))
 						{
 							AutoCompleteChoice choice = new AutoCompleteChoice(item.Name, AutoCompleteChoiceType.Property, 0, item.Description, null);
 							choice.SetPreferred(true);

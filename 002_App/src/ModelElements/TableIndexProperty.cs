@@ -31,7 +31,7 @@ public override Type ExportTableType {
 get { return typeof(global::App.Collections.TableRowKey); }
 }
 public override global::Bindings.StateVariable2 CreateInstance(global::Properties.StateTableList list) {
-return new global::TableIndexPropertyInstance(this, list);
+return new global::ModelElements.TableLookupDefinition(this, list);
 }
 internal global::Tables.BoundTable KeyTable {
 get { return this.keyTable; }

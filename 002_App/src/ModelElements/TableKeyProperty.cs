@@ -20,7 +20,7 @@ public TableKeyProperty(string name) : base(name) {
 this.DataFormat = global::Dorvetec.DataFormat.List;
 }
 public override global::Properties2.PropertyInstance CreateInstance(global::Bindings.TableRow row) {
-return new global::ForeignKeyPropertyInstance(this, row);
+return new global::ModelElements.IReferenceSupport(this, row);
 }
 public global::Tables.BoundTable KeyTable {
 get { return this.keyTable; }
@@ -123,7 +123,7 @@ choices.Add(String.Format("{0}.{1}", table.Name, column.Name));
 return choices.ToArray();
 }
 public override global::PropertyGrid.TreeItemList GetGridPropertyItemList(global::PropertyGrid.TreeItemList items, global::Bindings.ObjectDefinition definition) {
-this.a(items, definition);
+this.BuildGridPropertyItemList(items, definition);
 global::PropertyGrid.TreeItem category = items.FindOrAdd(global::Localization.ResourceStrings.CategoryName_Value);
 items.Add(new global::PropertyGrid.TreeItem(global::Localization.ResourceStrings.TableKeyProperty(), category, this.TableKey, global::System.String.Empty, global::Dorvetec.PropertyGridFeel.editlist, global::Localization.ResourceStrings.TableKeyPropertyDesc(), new global::Properties2.DelegatedProperty<string>(() => {
 return this.TableKey;

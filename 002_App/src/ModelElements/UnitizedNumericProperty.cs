@@ -313,7 +313,7 @@ namespace ModelElements
         #region CreateGridItem
         private TreeItem CreateGridItem(ContextFlags instanceData)
         {
-            return new TreeItem(this.BU().Name, this.BU().GetCategory(instanceData), this.ejP, this.b(instanceData), this.Feel,
+            return new TreeItem(this.BU().Name, this.BU().GetCategory(instanceData), this.ejP, this.GetDisplayValue(instanceData), this.Feel,
                        this.BU().GetDisplayName(instanceData), this.BU().GetDescription(instanceData, false), this.CreateValueAccessor());
         }
         #endregion
@@ -384,12 +384,12 @@ namespace ModelElements
         /// </summary>
         public override ReferenceValue[] GetCandidatePropertyReferences()
         {
-            if (GetNumericDataType() == NumericDataType.Text)
+            if (GetNumericDataType() == NumericDataType.None)
             {
                 return base.GetCandidatePropertyReferences();
             }
 
-            return this.A(typeof(NumericProperty), this.IsCompatibleProperty);
+            return this.GetCandidatePropertyReferences(typeof(NumericProperty), this.IsCompatibleProperty);
         }
 
         private bool IsCompatibleProperty(PropertyDefinition definition)
@@ -428,7 +428,7 @@ namespace ModelElements
 
             string val = this.o(this.ejL);
 
-            if (this.n(null))
+            if (this.expectRequiredValueThatIsEmpty(null))
             {
                 if (this.BU().RequiredValue)
                 {

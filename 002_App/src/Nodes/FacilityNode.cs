@@ -48,7 +48,7 @@ namespace Nodes
         public void SetRotationChangesLocation(bool value)
         {
             rotationChangesLocation = value;
-            Parent?.A(Storage.ObjectDefinition.ChangeFlags.EFw);
+            Parent?.A(Storage.ObjectDefinition.ChangeFlags.Validation);
         }
 
         public FacilityNode(NodeObject definition, string name, ElementScope scope) : base(definition, name, scope)

@@ -145,9 +145,9 @@ namespace Nodes
             return (QueueState<LinkAvailability>)StateRunSpaces[8];
         }
 
-        public Jh GetQualifiedName()
+        public TimeCrossRunSpace GetQualifiedName()
         {
-            return (Jh)StateRunSpaces[9];
+            return (TimeCrossRunSpace)StateRunSpaces[9];
         }
 
         public IntegerCell IsRoot()
@@ -894,7 +894,7 @@ namespace Nodes
         {
             // A ridden entity that does not turn around by method 1 stays blocked while SizeWidth
             // reports false. Every other entity is blocked when the link rejects it.
-            bool stillBlocked = entity.IsRidden() && entity.SizeHeight() != (Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)1
+            bool stillBlocked = entity.IsRidden() && entity.GetDisplayPath().TurnaroundMethod() != (Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)1
                                 ? !entity.SizeWidth()
                                 : !this.CanAcceptTraveler(entity);
 
@@ -902,11 +902,11 @@ namespace Nodes
                 if (runSpace.TraceFlag) {
                     string text = string.Format(
                         ResourceStrings.TraceTransferStepEntitySelectedNetworkTurnaround(),
-                        entity.HierarchicalName, entity.CurrentLocationDescriptionString, entity.SizeHeight());
+                        entity.HierarchicalName, entity.CurrentLocationDescriptionString, entity.GetDisplayPath().TurnaroundMethod());
                     runSpace.traceMethod(runSpace, ScopeKind.Scope0, text);
                 }
 
-                if (entity.SizeHeight() != (Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)1) {
+                if (entity.GetDisplayPath().TurnaroundMethod() != (Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)1) {
                     if (stillBlocked) {
                         runSpace.runtimeWarningHandler(
                             runSpace.ParentRunSpace,
@@ -914,7 +914,7 @@ namespace Nodes
                             runSpace,
                             ResourceStrings.ayL(),
                             string.Format(ResourceStrings.ayk(),
-                                          entity.CurrentNode.HierarchicalName, entity.HierarchicalName, entity.SizeHeight()),
+                                          entity.CurrentNode.HierarchicalName, entity.HierarchicalName, entity.GetDisplayPath().TurnaroundMethod()),
                             (string)null);
                         return;
                     }
@@ -1056,7 +1056,7 @@ namespace Nodes
             // clears it, which keeps TryAdvanceQueue from admitting others in between.
             this.SetBlockingEntity(entity);
 
-            BlockingEntity().GetRunContext().A((ObjectRunSpace)BlockingEntity());
+            BlockingEntity().GetTransferringEvent().Raise((ObjectRunSpace)BlockingEntity());
             ShouldReportStatistics().SetIntegerValue(1);
 
             entity.EnterLink(this);
@@ -1110,7 +1110,7 @@ namespace Nodes
                     }
                     BlockingEntity().GetContainerRef()?.A(BlockingEntity());
                 }
-                BlockingEntity().GetDisplayPath().A((ObjectRunSpace)BlockingEntity());
+                BlockingEntity().GetTransferredEvent().Raise((ObjectRunSpace)BlockingEntity());
                 this.SetBlockingEntity(null);
                 TryAdvanceQueue();
             }
@@ -1121,8 +1121,8 @@ namespace Nodes
             LinkAvailability traveler = entry.E();
 
             entry.RemoveFromParentQueueState(false);
-            traveler.GetAssociatedObject().GetRunContext().a((ExecutionContext)traveler.GetToken());
-            traveler.GetAssociatedObject().GetDisplayPath().a((ExecutionContext)traveler.GetToken());
+            traveler.GetAssociatedObject().GetTransferringEvent().UnsubscribeFor((ExecutionContext)traveler.GetToken());
+            traveler.GetAssociatedObject().GetTransferredEvent().UnsubscribeFor((ExecutionContext)traveler.GetToken());
 
             traveler.GetToken().GetOwner().d(traveler.GetToken());
 
@@ -1317,14 +1317,14 @@ namespace Nodes
         /// </summary>
         public void ScheduleMovement(double releaseDistance, double rate, object payload)
         {
-            GetQualifiedName().B(releaseDistance, rate);
+            GetQualifiedName().SetPositionAndVelocity(releaseDistance, rate);
 
             MovementEvent().Schedule(0d, (Dorvetec.DorvetecEnums.CrossDirection)1, releaseHandler, payload, compareReleaseNode, (System.Func<object, int>)null, false);
         }
 
         public void ClearMovementSchedule()
         {
-            GetQualifiedName().B(double.NaN, double.NaN);
+            GetQualifiedName().SetPositionAndVelocity(double.NaN, double.NaN);
 
             MovementEvent().Cancel();
         }

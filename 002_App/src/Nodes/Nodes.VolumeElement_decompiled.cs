@@ -30,7 +30,7 @@ internal class VolumeElement : ElementBase
 
 	private NumericExpression valueSource;
 
-	private ElementTable elementTable;
+	private TableColumnReference elementTable;
 
 	private BoolExpression indicator;
 
@@ -72,7 +72,7 @@ internal class VolumeElement : ElementBase
 	}
 
 	[System.Runtime.CompilerServices.SpecialName]
-	public ElementTable GetElementTable()
+	public TableColumnReference GetElementTable()
 	{
 		return elementTable;
 	}
@@ -122,7 +122,7 @@ internal class VolumeElement : ElementBase
 		elementState = (ElementPropertyInstance)(object)base.propertyGroup[index++];
 		entityLink = (EnumGridProperty)(object)base.propertyGroup[index++];
 		valueSource = (NumericExpression)(object)base.propertyGroup[index++];
-		elementTable = (ElementTable)(object)base.propertyGroup[index++];
+		elementTable = (TableColumnReference)(object)base.propertyGroup[index++];
 		indicator = (BoolExpression)(object)base.propertyGroup[index++];
 		secondarySource = (NumericExpression)(object)base.propertyGroup[index++];
 		tertiarySource = (NumericExpression)(object)base.propertyGroup[index++];

@@ -204,8 +204,8 @@ namespace Nodes
         /// </summary>
         public RouteLink(LinkElement definition, string name, ElementScope scope) : base(definition, name, scope)
         {
-            base.Cl().B(definition.GetDefaultHeight());
-            base.Cl().a(definition.GetDefaultWidth());
+            SetSize(new ResizeInfo(Size.Width, definition.GetDefaultHeight(), Size.Depth), false);
+            SetSize(new ResizeInfo(definition.GetDefaultWidth(), Size.Height, Size.Depth), false);
         }
 
 
@@ -276,7 +276,7 @@ namespace Nodes
             while (entry != null)
             {
                 TravelingEntity entity = entry.E().Entity;
-                entity.GetDisplayPath().A(entity, (TokenRunSpace2) null, true);
+                entity.GetDisplayPath().DestroyObject(entity, (TokenRunSpace2) null, true);
                 entry = link.QueueObjects().B();
             }
             base.RemoveExistingRunSpace(runSpace);
@@ -302,7 +302,7 @@ namespace Nodes
                     }
                     else if (property == GetRefK() && !GetRefK().IsAReference())
                     {
-                        CU()?.f(this);
+                        GetOwnerProperty()?.f(this);
                     }
                 }
             }
@@ -390,7 +390,7 @@ namespace Nodes
         /// </summary>
         public void Resize(ResizeInfo size)
         {
-            ResizeInfo current = base.Cq();
+            ResizeInfo current = base.Size;
             bool changed = false;
 
             if (!Double.IsNaN(size.Height))
@@ -407,7 +407,7 @@ namespace Nodes
 
             if (changed)
             {
-                base.A(current.Width, current.Height, current.Depth);
+                base.SetSize(new ResizeInfo(current.Width, current.Height, current.Depth), true);
             }
 
             if (!Double.IsNaN(size.Width))
@@ -418,15 +418,15 @@ namespace Nodes
         }
 
         /// <summary>
-        /// The adjustment from CU() only applies when a previous vertex exists at that index. An
+        /// The adjustment from GetOwnerProperty() only applies when a previous vertex exists at that index. An
         /// index past the end grows the array, and any skipped slots stay default until they are
         /// set.
         /// </summary>
         public void SetVertex(int index, LocationData location)
         {
-            if (CU() != null && vertices != null && index < vertices.Length)
+            if (GetOwnerProperty() != null && vertices != null && index < vertices.Length)
             {
-                location = CU().A(index, location, vertices[index]);
+                location = GetOwnerProperty().A(index, location, vertices[index]);
             }
 
             if (vertices == null || vertices.Length - 1 < index)
@@ -437,19 +437,19 @@ namespace Nodes
             }
             vertices[index] = location.b();
 
-            CU()?.A(this);
+            GetOwnerProperty()?.A(this);
             RefreshLinks();
         }
 
         /// <summary>
-        /// If CU() rejects the new points, nothing changes. A null or empty array clears all
-        /// interior vertices. When CU() is present, the caller's array is overwritten in place with
+        /// If GetOwnerProperty() rejects the new points, nothing changes. A null or empty array clears all
+        /// interior vertices. When GetOwnerProperty() is present, the caller's array is overwritten in place with
         /// the adjusted points.
         /// </summary>
         public void SetVertices(LocationData[] locations)
         {
             bool countChanged = false;
-            if (CU()?.A(locations) == false)
+            if (GetOwnerProperty()?.A(locations) == false)
             {
                 return;
             }
@@ -467,13 +467,13 @@ namespace Nodes
             }
             else
             {
-                if (CU() != null && vertices != null)
+                if (GetOwnerProperty() != null && vertices != null)
                 {
                     for (int index = 0; index < locations.Length && index < vertices.Length; index++)
                     {
                         LocationData location = locations[index];
                         LocationData previous = vertices[index];
-                        location = CU().A(index, location, previous);
+                        location = GetOwnerProperty().A(index, location, previous);
                         locations[index] = location;
                     }
                 }
@@ -494,7 +494,7 @@ namespace Nodes
             // cleared.
             if (vertices != null | countChanged)
             {
-                CU()?.A(this);
+                GetOwnerProperty()?.A(this);
                 RefreshLinks();
             }
 
@@ -692,7 +692,7 @@ namespace Nodes
                 {
                     GetCumulativeLengths()[segmentCount - 1] = GetTotalLength();
                 }
-                base.Cl().A(GetTotalLength());
+                base.SetSize(new ResizeInfo(Size.Width, Size.Height, GetTotalLength()), true);
             }
 
             // Unless the flag is true, the run space takes the length from the length property,
@@ -955,10 +955,10 @@ namespace Nodes
                                 entity.ShouldReportStatistics().SetPoint(exitHeading);
                                 entity.ShouldReportStatistics().SetBoundary(exitNode.Location);
 
-                                CalendarEvent movementEvent = entity.GetRunContext().Z().A();
+                                CalendarEvent movementEvent = entity.GetRunContext().GetEventPool().Rent();
                                 movementEvent.SetPayload(entity.GetLeadingEdgeEntry());
                                 link.HandleMovementEvent(movementEvent);
-                                entity.GetRunContext().Z().A(movementEvent);
+                                entity.GetRunContext().GetEventPool().Return(movementEvent);
                             }
                             else
                             {
@@ -1061,7 +1061,7 @@ namespace Nodes
                                 entity.ShouldReportStatistics().SetBoundary(location);
                                 if (entity.AllLeadingEdgesIdle())
                                 {
-                                    link.GetQualifiedName().a(link.SizeLength() - entity.ShouldReportStatistics().Position(), -entity.ShouldReportStatistics().Speed());
+                                    link.GetQualifiedName().SetPositionAndVelocity(link.SizeLength() - entity.ShouldReportStatistics().Position(), -entity.ShouldReportStatistics().Speed());
                                 }
                             }
                         }
@@ -1143,7 +1143,7 @@ namespace Nodes
 
             // When the referenced object supplies its own length text, the row for the length flag
             // is hidden.
-            if (!string.IsNullOrWhiteSpace((CU()?.BU() as ObjectReferenceProperty)?.GetLengthText()))
+            if (!string.IsNullOrWhiteSpace((GetOwnerProperty()?.BU() as ObjectReferenceProperty)?.GetLengthText()))
             {
                 TreeItem lengthItem = items.Find(_ => _.Name == GetRefJ().Name);
                 if (lengthItem != null)
@@ -1389,7 +1389,7 @@ namespace Nodes
         {
             if (!GetRefL().IsAReference())
             {
-                return LinkElement.CrossSectionFactory.CreateShape((LinkCrossSectionShape) GetRefL().enumValue, base.Cl().u(), base.Cl().V(), GetCrossSectionSize()).ShapeApproximationForHeight(base.Cl().V());
+                return LinkElement.CrossSectionFactory.CreateShape((LinkCrossSectionShape) GetRefL().enumValue, base.Size.Width, base.Size.Height, GetCrossSectionSize()).ShapeApproximationForHeight(base.Size.Height);
             }
 
             return null;
@@ -1433,7 +1433,7 @@ namespace Nodes
 
         /// <summary>
         /// Each row edits one coordinate. The setter rebuilds the whole vertex and goes through
-        /// SetVertex, so the geometry and any CU() adjustments are reapplied.
+        /// SetVertex, so the geometry and any GetOwnerProperty() adjustments are reapplied.
         /// </summary>
         private class VertexCoordinateProperty : DelegatedProperty<double>
         {
@@ -1565,7 +1565,7 @@ namespace Nodes
 
             /// <summary>
             /// Appends a default location as a new last vertex and returns the stored value, which
-            /// CU() may have adjusted.
+            /// GetOwnerProperty() may have adjusted.
             /// </summary>
             public FacilityLocation Create()
             {

@@ -908,7 +908,7 @@ namespace Nodes {
                z(ReferenceUpdateFactory.Create(ab.CompiledExpression(), (ac) => {
                   // A wide or scope-level change recompiles everything; a rename only reapplies
                   // this row's text.
-                  if(ac == ChangeScope.All || ac == ChangeScope.Scope2) {
+                  if(ac == ChangeScope.Scope0 || ac == ChangeScope.Scope2) {
                      this.RefreshExpressions(true);
                   } else if(ac == ChangeScope.Scope1) {
                      ab.SetExpression(ab.Expression());
@@ -919,7 +919,7 @@ namespace Nodes {
          }
       }
       private void OnExpressionChanged(ChangeScope z) {
-         if(z == ChangeScope.All || z == ChangeScope.Scope2) {
+         if(z == ChangeScope.Scope0 || z == ChangeScope.Scope2) {
             this.RefreshExpressions(true);
             return;
          }
@@ -931,7 +931,7 @@ namespace Nodes {
          }
       }
       private void OnTotalExpressionChanged(ChangeScope z) {
-         if(z == ChangeScope.All || z == ChangeScope.Scope2) {
+         if(z == ChangeScope.Scope0 || z == ChangeScope.Scope2) {
             this.RefreshExpressions(true);
             return;
          }

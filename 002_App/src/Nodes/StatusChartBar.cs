@@ -6,6 +6,7 @@ using System.Xml;
 using DorvetecTypes;
 using EvlaRex;
 using EvlaRex.StatusObjects.DataSource;
+using Experimentation;
 using Textures;
 using Behaviors;
 using Visuals;
@@ -160,7 +161,7 @@ namespace Nodes
 			dataSourceLink = new DataSourceLink(this, Messages.Cf());
 
 			if (!string.IsNullOrEmpty(legacyXml))
-				this.DataSourceLink.A(legacyXml);
+				this.DataSourceLink.ReadLegacyXml(legacyXml);
 		}
 
 		private class BarDisplay : DisplayInstance
@@ -226,7 +227,7 @@ namespace Nodes
 					runSpace = ((ModelElement)bar.AttachedObject).FindRunSpace(runSpace) as ObjectRunSpace;
 				}
 
-				var list = bar.DataSourceLink.A(runSpace).ToList();
+				var list = bar.DataSourceLink.GetDataPoints(runSpace).ToList();
 				// Sample data is shown only outside a run, so an empty chart in the editor still
 				// renders a placeholder bar while an empty chart during a run stays empty.
 				if (runSpace == null && list.Count == 0)
@@ -345,7 +346,7 @@ namespace Nodes
 		protected override void WriteBodyToXml(XmlWriter writer, SymbolExportWriter context)
 		{
 			base.WriteBodyToXml(writer, context);
-			DataSourceLink.A(writer);
+			DataSourceLink.WriteXml(writer);
 		}
 
 		protected override void ReadAttributesFromXml(XmlReader reader, XmlReadContext context)
@@ -382,7 +383,7 @@ namespace Nodes
 		{
 			if (base.ReadBodyFromXml(reader, context))
 				return true;
-			if (DataSourceLink.A(reader, context))
+			if (DataSourceLink.ReadXml(reader, context))
 				return true;
 			return false;
 		}
@@ -393,7 +394,7 @@ namespace Nodes
 		/// Binding a new object also notifies the data source link so its series follow the new
 		/// attachment.
 		/// </summary>
-		public void BindAssociatedObject(IExportContext2 instance) { associatedObject = instance; DataSourceLink.A(); }
+		public void BindAssociatedObject(IExportContext2 instance) { associatedObject = instance; DataSourceLink.RecompileExpressions(); }
 
 		public bool IsAnimated => true;
 
@@ -402,7 +403,7 @@ namespace Nodes
 			// A forced refresh holds a recompile scope open for the duration of the series
 			// refresh, which is what InForceRecompileExpressions reports; a normal refresh uses no
 			// scope.
-			using (!forceRecompile ? null : (IDisposable)recompileCounter.CreateScope()) DataSourceLink.K();
+			using (!forceRecompile ? null : (IDisposable)recompileCounter.CreateScope()) DataSourceLink.RecompileExpressions();
 		}
 
 		public string GetGridObjectClassName()
@@ -422,7 +423,7 @@ namespace Nodes
 
 		public TreeItemList GetGridPropertyItemList(TreeItemList itemList, Bindings.ObjectDefinition ctx)
 		{
-			DataSourceLink.A(itemList, ctx);
+			DataSourceLink.AddGridProperties(itemList, ctx);
 
 			TreeItem cc = itemList.FindOrAdd(ResourceStrings.cY());
 
@@ -432,10 +433,10 @@ namespace Nodes
 				attachedItem.SetHidden(true);
 				itemList.Add(attachedItem);
 			}
-			var definition2 = new TreeItem(Messages.CS(), cc, SummarizationFunction, Summarization.None.ToString(), PropertyGridFeel.list, Messages.aF(), new DelegatedProperty<Summarization>(() => SummarizationFunction, v => SummarizationFunction = v, null, null, null, () => DataSourceLink.j(), null, null, null));
+			var definition2 = new TreeItem(Messages.CS(), cc, SummarizationFunction, Summarization.None.ToString(), PropertyGridFeel.list, Messages.aF(), new DelegatedProperty<Summarization>(() => SummarizationFunction, v => SummarizationFunction = v, null, null, null, () => DataSourceLink.UsesTable(), null, null, null));
 			definition2.SetHidden(false);
 			itemList.Add(definition2);
-			var definition3 = new TreeItem(Messages.CG(), cc, AggregationType, Aggregation.None.ToString(), PropertyGridFeel.list, Messages.ae(), new DelegatedProperty<Aggregation>(() => AggregationType, v => AggregationType = v, null, null, null, () => DataSourceLink.j(), null, null, null));
+			var definition3 = new TreeItem(Messages.CG(), cc, AggregationType, Aggregation.None.ToString(), PropertyGridFeel.list, Messages.ae(), new DelegatedProperty<Aggregation>(() => AggregationType, v => AggregationType = v, null, null, null, () => DataSourceLink.UsesTable(), null, null, null));
 			definition3.SetHidden(false);
 			itemList.Add(definition3);
 
@@ -467,7 +468,7 @@ namespace Nodes
 			copy.Rotation = Rotation;
 			copy.BarType = BarType;
 			copy.YHeight = YHeight;
-			DataSourceLink.A(copy.DataSourceLink);
+			DataSourceLink.CopyTo(copy.DataSourceLink);
 			A(copy);
 			copy.Offset(offset, ModeKind.Hidden);
 			return copy;
@@ -495,7 +496,7 @@ namespace Nodes
 			this.Context.NotifyChanged((IDisplayContainer)this, ChangeTracker.ChangeKind.Modified, forceRecalc);
 		}
 
-		public string elL => null;
+		public string FixedArgumentValue => null;
 
 		/// <summary>True if the display item supports series.</summary>
 		public bool SupportsSeries => true;
@@ -521,7 +522,7 @@ namespace Nodes
 		/// </summary>
 		private void ForEachListener(Action<IParentChangeListener> action)
 		{
-			foreach (IExpressionNode node in this.DataSourceLink.D())
+			foreach (IExpressionNode node in this.DataSourceLink.GetExpressions())
 			{
 				if (node != null)
 					action(ReferenceUpdateFactory.Create(node, OnReferenceChanged, null));
@@ -547,7 +548,7 @@ namespace Nodes
 		/// </summary>
 		public void UpdateForParentObjectStateChange(StateVariableDefinition stateDefinition, ChangeScope refreshReason)
 		{
-			this.DataSourceLink.A(stateDefinition, refreshReason);
+			this.DataSourceLink.OnStateChanged(stateDefinition, refreshReason);
 			this.ForEachListener(listener => listener.UpdateForParentObjectStateChange(stateDefinition, refreshReason));
 		}
 
@@ -579,7 +580,7 @@ namespace Nodes
 
 		public void UpdateForParentObjectTableChange(BoundTable tableDefinition, ChangeScope refreshReason)
 		{
-			this.DataSourceLink.A(tableDefinition, refreshReason);
+			this.DataSourceLink.OnTableChanged(tableDefinition, refreshReason);
 			this.ForEachListener(listener => listener.UpdateForParentObjectTableChange(tableDefinition, refreshReason));
 		}
 

@@ -89,7 +89,7 @@ namespace Nodes
             // An empty or null list state leaves the data source link as created.
             if (!string.IsNullOrEmpty(listState))
             {
-                GetDataSourceLink().A(listState);
+                GetDataSourceLink().ReadLegacyXml(listState);
             }
         }
 
@@ -311,7 +311,7 @@ namespace Nodes
         {
             base.WriteBodyToXml(writer, exportWriter);
 
-            GetDataSourceLink().A(writer);
+            GetDataSourceLink().WriteXml(writer);
         }
 
         protected override void ReadAttributesFromXml(XmlReader reader, XmlReadContext readContext)
@@ -327,7 +327,7 @@ namespace Nodes
             string listState = reader.GetAttribute("ListState");
             if (!string.IsNullOrEmpty(listState))
             {
-                GetDataSourceLink().A(listState);
+                GetDataSourceLink().ReadLegacyXml(listState);
             }
 
             // Files written before format 208 get a text scale of 0.5 (and before 5, 1 then
@@ -368,7 +368,7 @@ namespace Nodes
                 return true;
             }
 
-            if (GetDataSourceLink().A(reader, readContext))
+            if (GetDataSourceLink().ReadXml(reader, readContext))
             {
                 return true;
             }
@@ -396,7 +396,7 @@ namespace Nodes
 
             string label = reader.GetAttribute("Label");
 
-            DataSourceExpressions expressions = GetDataSourceLink().C();
+            DataSourceExpressions expressions = GetDataSourceLink().GetPrimaryDataSource();
 
             expressions.GetValueExpression().A(expression);
 
@@ -422,7 +422,7 @@ namespace Nodes
         {
             associatedObject = value;
 
-            GetDataSourceLink().A();
+            GetDataSourceLink().RecompileExpressions();
         }
 
         public bool IsAnimated
@@ -441,7 +441,7 @@ namespace Nodes
         {
             using (forceRecompile ? recompileCounter.CreateScope() : null)
             {
-                GetDataSourceLink().K();
+                GetDataSourceLink().RecompileExpressions();
             }
         }
 
@@ -519,7 +519,7 @@ namespace Nodes
                     runSpace = ((ModelElement)owner.AttachedObject).FindRunSpace(runSpace) as ObjectRunSpace;
                 }
 
-                System.Collections.Generic.List<EvlaRex.StatusObjects.DataSource.DataPoint> dataPoints = System.Linq.Enumerable.ToList(owner.GetDataSourceLink().A(runSpace));
+                System.Collections.Generic.List<EvlaRex.StatusObjects.DataSource.DataPoint> dataPoints = System.Linq.Enumerable.ToList(owner.GetDataSourceLink().GetDataPoints(runSpace));
 
                 // Outside a run an empty source gets one placeholder point so the chart still has
                 // something to draw.
@@ -666,7 +666,7 @@ namespace Nodes
             Context.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, notify);
         }
 
-        public string Caption
+        public string FixedArgumentValue
         {
             get
             {
@@ -707,7 +707,7 @@ namespace Nodes
 
         public TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition definition)
         {
-            GetDataSourceLink().A(items, definition);
+            GetDataSourceLink().AddGridProperties(items, definition);
 
             TreeItem category = items.FindOrAdd(ResourceStrings.cY());
 
@@ -734,7 +734,7 @@ namespace Nodes
         (value) =>
         {
             SetSummarizationFunction(value);
-        }, null, null, null, () => GetDataSourceLink().j(), null, null, null));
+        }, null, null, null, () => GetDataSourceLink().UsesTable(), null, null, null));
 
             summarizationItem.SetHidden(false);
 
@@ -750,7 +750,7 @@ namespace Nodes
         (value) =>
         {
             SetAggregationType(value);
-        }, null, null, null, () => GetDataSourceLink().j(), null, null, null));
+        }, null, null, null, () => GetDataSourceLink().UsesTable(), null, null, null));
 
             aggregationItem.SetHidden(false);
 
@@ -799,7 +799,7 @@ namespace Nodes
 
             attached.SetYHeight(GetYHeight());
 
-            GetDataSourceLink().A(attached.GetDataSourceLink());
+            GetDataSourceLink().CopyTo(attached.GetDataSourceLink());
 
             CopyRotationSettingsTo(attached);
 
@@ -849,7 +849,7 @@ namespace Nodes
         /// </summary>
         private void ForEachReferenceListener(Action<IParentChangeListener> action)
         {
-            foreach (IExpressionNode expressionNode in GetDataSourceLink().D())
+            foreach (IExpressionNode expressionNode in GetDataSourceLink().GetExpressions())
             {
                 if (expressionNode != null)
                 {
@@ -868,7 +868,7 @@ namespace Nodes
 
         public void UpdateForParentObjectStateChange(StateVariableDefinition state, ChangeScope scope)
         {
-            GetDataSourceLink().A(state, scope);
+            GetDataSourceLink().OnStateChanged(state, scope);
 
             this.ForEachReferenceListener((IParentChangeListener listener) =>
             {
@@ -917,7 +917,7 @@ namespace Nodes
 
         public void UpdateForParentObjectTableChange(BoundTable table, ChangeScope scope)
         {
-            GetDataSourceLink().A(table, scope);
+            GetDataSourceLink().OnTableChanged(table, scope);
 
             this.ForEachReferenceListener((IParentChangeListener listener) =>
             {

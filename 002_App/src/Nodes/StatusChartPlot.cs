@@ -11,6 +11,7 @@ using GalteZa;
 using GalteZa.Extensions;
 using EvlaRex;
 using EvlaRex.StatusObjects.DataSource;
+using Experimentation;
 using GalteZa.Graphics;
 using App.Geometry;
 using App.Tools;
@@ -513,7 +514,7 @@ namespace Nodes
 			this.Context.NotifyChanged(this, ChangeTracker.ChangeKind.Redraw, y);
 		}
 
-		public string TimeNowKey => "Run.TimeNow";
+		public string FixedArgumentValue => "Run.TimeNow";
 
 		public bool SupportsSeries => true;
 

@@ -328,9 +328,9 @@ internal class TransferNode : FixedObjectRunSpace
 	private static void CancelQueuedEntry(ExecutionContext context, QueueEntry<NodeTransferEntry> queueEntry)
 	{
 		NodeTransferEntry entry = queueEntry.E();
-		queueEntry.RemoveFromParentQueueState(removeAssociatedObjectRunSpaceReferenceFromList: false);
-		entry.Entity.GetRunContext().a((ExecutionContext)entry.TokenRunSpace);
-		entry.Entity.GetDisplayPath().a((ExecutionContext)entry.TokenRunSpace);
+		queueEntry.RemoveFromParentQueueState(false);
+		entry.Entity.GetTransferringEvent().UnsubscribeFor((ExecutionContext)entry.TokenRunSpace);
+		entry.Entity.GetTransferredEvent().UnsubscribeFor((ExecutionContext)entry.TokenRunSpace);
 		entry.TokenRunSpace.GetOwner().ReleaseToken(entry.TokenRunSpace);
 		entry.Entity.SetTransitionState(Dorvetec.EntityLocationTransitionState.None);
 		if (entry.Entity.GetStationRef() != null)
@@ -489,7 +489,7 @@ internal class TransferNode : FixedObjectRunSpace
 			this.SetSealedRoutingInCount(count + 1);
 		}
 		IsLogResourceUsage()?.RefreshValue();
-		flowChanged?.Invoke(this, new PathEventArgs(this, entity, isAdd: true));
+		flowChanged?.Invoke(this, new PathEventArgs(this, entity, true));
 	}
 
 	internal void NotifyFlowExited(TravelingEntity entity)
@@ -505,7 +505,7 @@ internal class TransferNode : FixedObjectRunSpace
 			entity.SetSealed(false);
 		}
 		IsLogResourceUsage()?.RefreshValue();
-		flowChanged?.Invoke(this, new PathEventArgs(this, entity, isAdd: false));
+		flowChanged?.Invoke(this, new PathEventArgs(this, entity, false));
 	}
 
 	internal double ComputeFlowLimit(TravelingEntity entity)
@@ -596,7 +596,7 @@ internal class TransferNode : FixedObjectRunSpace
 	{
 		if (onEnteredProcess != null && onEnteredProcess.ResolvesToAlternate())
 		{
-			onEnteredProcess.ExecuteEntity(entity, null, null, null, null, default(ColumnValue), nonblockingTransfer: false, setupTransferTimePlus1Tick: false);
+			onEnteredProcess.ExecuteEntity(entity, null, null, null, null, default(ColumnValue), false, false);
 		}
 	}
 
@@ -604,7 +604,7 @@ internal class TransferNode : FixedObjectRunSpace
 	{
 		if (onExitedProcess != null && onExitedProcess.ResolvesToAlternate())
 		{
-			onExitedProcess.ExecuteEntity(entity, null, null, null, null, default(ColumnValue), nonblockingTransfer: false, setupTransferTimePlus1Tick: false);
+			onExitedProcess.ExecuteEntity(entity, null, null, null, null, default(ColumnValue), false, false);
 		}
 	}
 
@@ -617,7 +617,7 @@ internal class TransferNode : FixedObjectRunSpace
 	{
 		if (onEnteredToAssociatedProcess != null && onEnteredToAssociatedProcess.ResolvesToAlternate())
 		{
-			onEnteredToAssociatedProcess.ExecuteEntity(entity, null, null, null, null, default(ColumnValue), nonblockingTransfer: false, setupTransferTimePlus1Tick: false);
+			onEnteredToAssociatedProcess.ExecuteEntity(entity, null, null, null, null, default(ColumnValue), false, false);
 		}
 	}
 
@@ -630,7 +630,7 @@ internal class TransferNode : FixedObjectRunSpace
 	{
 		if (onEnteredFromAssociatedProcess != null && onEnteredFromAssociatedProcess.ResolvesToAlternate())
 		{
-			onEnteredFromAssociatedProcess.ExecuteEntity(entity, null, null, null, null, default(ColumnValue), nonblockingTransfer: false, setupTransferTimePlus1Tick: false);
+			onEnteredFromAssociatedProcess.ExecuteEntity(entity, null, null, null, null, default(ColumnValue), false, false);
 		}
 	}
 
@@ -638,7 +638,7 @@ internal class TransferNode : FixedObjectRunSpace
 	{
 		if (onEnteredParkingProcess != null && onEnteredParkingProcess.ResolvesToAlternate())
 		{
-			onEnteredParkingProcess.ExecuteEntity(entity, null, null, null, null, default(ColumnValue), nonblockingTransfer: false, setupTransferTimePlus1Tick: false);
+			onEnteredParkingProcess.ExecuteEntity(entity, null, null, null, null, default(ColumnValue), false, false);
 		}
 	}
 
@@ -646,7 +646,7 @@ internal class TransferNode : FixedObjectRunSpace
 	{
 		if (onExitedParkingProcess != null && onExitedParkingProcess.ResolvesToAlternate())
 		{
-			onExitedParkingProcess.ExecuteEntity(entity, null, null, null, null, default(ColumnValue), nonblockingTransfer: false, setupTransferTimePlus1Tick: false);
+			onExitedParkingProcess.ExecuteEntity(entity, null, null, null, null, default(ColumnValue), false, false);
 		}
 	}
 

@@ -191,7 +191,7 @@ namespace Nodes
 			((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().SetTransporterUsageContext(this, assignment.GetEntity());
 			// The callback removes itself once it fires, so the unloaded hook runs once per
 			// transfer.
-			assignment.GetEntity().GetDisplayPath().A(_onTransferInCompleteCallback);
+			assignment.GetEntity().GetTransferredEvent().AddHandler(_onTransferInCompleteCallback);
 			// The rider is routed onward only when the node uses the default cost center and can
 			// take it; otherwise the node simply accepts it.
 			if (assignment.GetTransferPoint().UsesDefaultCostCenter() && assignment.GetEntity().CanTransferTo(assignment.GetTransferPoint().IsLogResourceUsage().A()))
@@ -221,7 +221,7 @@ namespace Nodes
 		private void TransferInCompleteCallback(object sender, PeriodicStatistics.ScheduledEventArgs e)
 		{
 			TravelingEntity enteredEntity = e.GetAssociatedRunSpace() as TravelingEntity;
-			enteredEntity.GetDisplayPath().a(_onTransferInCompleteCallback);
+			enteredEntity.GetTransferredEvent().RemoveHandler(_onTransferInCompleteCallback);
 			this.FireRiderUnloaded(enteredEntity);
 		}
 
@@ -235,7 +235,7 @@ namespace Nodes
 			{
 				if (entity.Entity.IsAgentPopulationStaticParent)
 				{
-					return (object)((Textures.PopulationAgent)this).GetDisplayPath().A() == (object)entity.Entity;
+					return (object)((Textures.PopulationAgent)this).GetDisplayPath().Owner() == (object)entity.Entity;
 				}
 				return (object)this == (object)entity.Entity;
 			}
@@ -252,7 +252,7 @@ namespace Nodes
 						{
 							PropertyGrid.ColumnValue element = enumerator1.Current;
 							TransporterRunSpace populationMember = element.GetValue() as TransporterRunSpace;
-							if (populationMember != null && (object)((Textures.PopulationAgent)this).GetDisplayPath().A() == (object)populationMember)
+							if (populationMember != null && (object)((Textures.PopulationAgent)this).GetDisplayPath().Owner() == (object)populationMember)
 							{
 								return true;
 							}

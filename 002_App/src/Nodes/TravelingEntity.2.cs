@@ -47,6 +47,63 @@ namespace Nodes
 
 		private bool clearDestinationAtOtherNode;
 
+		private Properties.IntegerCell currentTravelModeState;
+
+		private Bindings.StateInstance currentNetworkState;
+
+		/// <summary>The entity's CurrentNetwork state (a reference to the network it travels on).</summary>
+		public Bindings.StateInstance GetCurrentNetworkState()
+		{
+			if (currentNetworkState == null)
+			{
+				foreach (Bindings.StateInstance state in StateRunSpaces)
+				{
+					if (state != null && state.GetStateVariable()?.Definition?.Name == "CurrentNetwork")
+					{
+						currentNetworkState = state;
+						break;
+					}
+				}
+			}
+			return currentNetworkState;
+		}
+
+		/// <summary>The network the entity travels on, or null when it has none.</summary>
+		public App.Inventory.NetworkRunSpace GetCurrentNetwork()
+		{
+			return GetCurrentNetworkState()?.ExpressionValue.GetElement() as App.Inventory.NetworkRunSpace;
+		}
+
+		/// <summary>Sets the network the entity travels on (null for none).</summary>
+		public void SetCurrentNetwork(App.Inventory.NetworkRunSpace network)
+		{
+			Bindings.StateInstance state = GetCurrentNetworkState();
+			if (state != null)
+			{
+				state.ExpressionValue = network != null ? new Expressions2.ExpressionValue(network) : Expressions2.ExpressionValue.NothingValue;
+			}
+		}
+
+		/// <summary>
+		/// The entity's CurrentTravelMode state (0 free space only, 1 network only, 2 network if
+		/// possible, as the node outbound travel modes set it).
+		/// </summary>
+		public Properties.IntegerCell GetCurrentTravelModeState()
+		{
+			if (currentTravelModeState == null)
+			{
+				foreach (Bindings.StateInstance state in StateRunSpaces)
+				{
+					if (state is Properties.IntegerCell cell && state.GetStateVariable()?.Definition?.Name == "CurrentTravelMode")
+					{
+						currentTravelModeState = cell;
+						break;
+					}
+				}
+			}
+			return currentTravelModeState;
+		}
+
 		/// <summary>
 		/// The zero-based row of the entity's sequence table it was last routed to; -1 before
 		/// the first.

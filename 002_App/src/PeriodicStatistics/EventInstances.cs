@@ -257,7 +257,7 @@ namespace PeriodicStatistics {
                     // Arguments that are null fall back to the calling run space's associated and
                     // context run spaces. The pooled run space is released when the using block
                     // ends, which also happens on an early return.
-                    using (PooledRunSpace eventTempEnv = this.GetElement().GetRunSpace().GetRunContext().GetRunSpacePool().Acquire(
+                    using (PooledRunSpace eventTempEnv = this.GetElement().GetRunSpace().GetRunContext().GetTokenRunSpacePool().Acquire(
                         newAssociatedObjectRunspace ?? this.GetRunSpace().AssociatedObjectRunSpace,
                         newContextElementRunSpace ?? this.GetRunSpace().ContextElementRunSpace,
                         this.GetRunSpace().ParentObjectRunSpace,

@@ -59,7 +59,7 @@ namespace PeriodicStatistics
 				scheduledEvents = new System.Collections.Generic.List<ScheduledEvent>();
 			// The run context creates the subscription. It is tracked here so that Raise can fire
 			// it and so that it can be handed back through the same context later.
-			ScheduledEvent PyInstance = GetRunSpace().GetRunContext().ap().A(info, this, eventConditionPropertyInstance, ConditionPropertyEntity, howClockTimesWillBeSpecified, hours, EventFired, RemovesAfterFiringEndOfRun);
+			ScheduledEvent PyInstance = GetRunSpace().GetRunContext().GetScheduledEventPool().Acquire(info, this, eventConditionPropertyInstance, ConditionPropertyEntity, howClockTimesWillBeSpecified, hours, EventFired, RemovesAfterFiringEndOfRun);
 			scheduledEvents.Add(PyInstance);
 			return PyInstance;
 		}
@@ -72,7 +72,7 @@ namespace PeriodicStatistics
 			// Remove function will return true if it was contained in the collection or false if it was not
 			scheduledEvents.Remove(item);
 			// The item is handed back to the run context even if it was not in the list.
-			GetRunSpace().GetRunContext().ap().A(item);
+			GetRunSpace().GetRunContext().GetScheduledEventPool().Release(item);
 		}
 
 		/// <summary>
@@ -90,7 +90,7 @@ namespace PeriodicStatistics
 				if (item.GetRunSpace() == info)
 				{
 					scheduledEvents.RemoveAt(i);
-					GetRunSpace().GetRunContext().ap().A(item);
+					GetRunSpace().GetRunContext().GetScheduledEventPool().Release(item);
 					return;
 				}
 			}
@@ -109,7 +109,7 @@ namespace PeriodicStatistics
 				if (item.GetRunSpace() == info)
 				{
 					scheduledEvents.RemoveAt(i);
-					GetRunSpace().GetRunContext().ap().A(item);
+					GetRunSpace().GetRunContext().GetScheduledEventPool().Release(item);
 				}
 				else
 				{
@@ -165,7 +165,7 @@ namespace PeriodicStatistics
 					if (!pyInstance.GetIsActive())
 					{
 						scheduledEvents.RemoveAt(i);
-						GetRunSpace().GetRunContext().ap().A(pyInstance);
+						GetRunSpace().GetRunContext().GetScheduledEventPool().Release(pyInstance);
 					}
 					else
 					{

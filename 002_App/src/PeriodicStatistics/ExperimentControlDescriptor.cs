@@ -53,7 +53,7 @@ namespace PeriodicStatistics {
             // The value is looked up by the definition's Index in the instance's property group.
             // Components that are not an ObjectInstance yield null.
             if (instance != null)
-                return instance.propertyGroup[this.controlComponentDef.Index].Value;
+                return instance.propertyGroup[this.controlComponentDef.PropertyIndex].Value;
 
             return null;
         }

@@ -82,7 +82,7 @@ namespace PeriodicStatistics
 				siteObjectRunSpace?.HierarchicalName, siteObjectRunSpace?.GetDisplayPath(), taskId,
 				bomGroupName, bomName, componentId, quantity, stockLevel, lotStockLevel, context)
 		{
-			using (PooledRunSpace pooledRunSpace = objectRunSpace.GetRunContext().an().A(siteObjectRunSpace, inventoryRunSpace, objectRunSpace, tokenRunSpace?.tableRowReferences))
+			using (PooledRunSpace pooledRunSpace = objectRunSpace.GetRunContext().GetTokenRunSpacePool().Acquire(siteObjectRunSpace, inventoryRunSpace, objectRunSpace, tokenRunSpace?.tableRowReferences))
 			{
 				// When Cg() is false the element is not passed to expression evaluation.
 				if (objectRunSpace?.GetRunContext().Cg() == false)

@@ -548,7 +548,7 @@ namespace PeriodicStatistics
 			private readonly System.Func<PeriodicOutputStatisticRecord, UnitType> unitTypeGetter;
 			private readonly System.Func<PeriodicOutputStatisticRecord, double> valueGetter;
 
-			public ScaledValueDescriptor(Descriptors.IStatisticsSettings settings, string name, System.Func<PeriodicOutputStatisticRecord, UnitType> unitTypeGetter, System.Func<PeriodicOutputStatisticRecord, double> valueGetter) : base(name)
+			public ScaledValueDescriptor(Descriptors.IStatisticsSettings settings, string name, System.Func<PeriodicOutputStatisticRecord, UnitType> unitTypeGetter, System.Func<PeriodicOutputStatisticRecord, double> valueGetter) : base(name, null)
 			{
 				this.settings = settings;
 				this.unitTypeGetter = unitTypeGetter;
@@ -587,7 +587,7 @@ namespace PeriodicStatistics
 		{
 			private readonly Descriptors.IStatisticsSettings settings;
 
-			public UnitsDescriptor(Descriptors.IStatisticsSettings settings) : base("Units")
+			public UnitsDescriptor(Descriptors.IStatisticsSettings settings) : base("Units", null)
 			{
 				this.settings = settings;
 			}
@@ -773,7 +773,7 @@ namespace LogExpressions
 
 		protected override string WarningContent => string.Format(global::Localization.ResourceStrings.PeriodicOutputStatisticLogExpressionWarningContent(), GetExpressionName());
 
-		protected override string ExpressionPropertyDescription => global::Localization.ResourceStrings.PeriodicOutputStatisticLogExpressionDescription();
+		protected override string ExpressionPropertyDescription => global::Localization.ResourceStrings.PeriodicOutputStatisticLogExpressionPropertyDescriptionExpression();
 
 		protected override string LogExpressionXmlElement => XmlElementName;
 

@@ -64,7 +64,7 @@ namespace PeriodicStatistics
         internal TaskStateRecord(int taskId, string stateName, ObjectRunSpace entity, DateTime startTime, MapHeaderBlock state, ObjectRunSpace user_data, TaskStateRecord prior, ComponentExtensions.ConversionContext context) :
             this(taskId, stateName, entity?.HierarchicalName, ((ElementRunSpace)entity)?.GetDisplayPath(), startTime, prior, context)
         {
-            _expressionValues.EvaluateAll(LogExpressionEvaluationType.TaskStarted, state, user_data, entity);
+            _expressionValues.EvaluateAll(LogExpressionEvaluationType.TaskStarted, state, user_data, entity, null);
         }
 
         internal TaskStateRecord CloneWithStartTime(DateTime startTime)
@@ -198,7 +198,7 @@ namespace PeriodicStatistics
         internal void Finish(DateTime endTime, MapHeaderBlock state, ObjectRunSpace entity, ObjectRunSpace sender)
         {
             _endTime = endTime;
-            _expressionValues.EvaluateAll(LogExpressionEvaluationType.TaskCompleted, state, entity, sender);
+            _expressionValues.EvaluateAll(LogExpressionEvaluationType.TaskCompleted, state, entity, sender, null);
         }
 
         internal void ClearEndTime()

@@ -655,7 +655,7 @@ namespace LogExpressions
 
 		protected override string WarningContent => string.Format(ResourceStrings.PeriodicTallyStatisticLogExpressionWarningContent(), GetExpressionName());
 
-		protected override string ExpressionPropertyDescription => ResourceStrings.aBA();
+		protected override string ExpressionPropertyDescription => ResourceStrings.PeriodicTallyStatisticLogExpressionPropertyDescriptionExpression();
 
 		protected override string LogExpressionXmlElement => PeriodicTallyStatisticLogExpression;
 

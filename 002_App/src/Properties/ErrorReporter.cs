@@ -73,7 +73,7 @@ namespace Properties
             if ( sThisAsToken.ParentOverride != null ) {
                runtimeErrorMessage += (sThisAsToken.ParentOverride is TravelingEntity ? String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsEntity(), sThisAsToken.ParentOverride.HierarchicalName) : String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsObject(), sThisAsToken.ParentOverride.HierarchicalName)) + "\n\n";
             }
-            runtimeErrorMessage += String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsTimeTokenRunSpaceContext(), ((ElementRunSpace)sThisAsToken).GetRunContext().ScaleToDisplayUnits(currentTime, Dorvetec.DorvetecEnums.UnitType.Time), ((ElementRunSpace)sThisAsToken).GetRunContext().GetDefaultTimeUnit(Dorvetec.DorvetecEnums.UnitType.Time)) + "\n\n";
+            runtimeErrorMessage += String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsTimeTokenRunSpaceContext(), ((ElementRunSpace)sThisAsToken).GetRunContext().ScaleToDisplayUnits(currentTime, Dorvetec.DorvetecEnums.UnitType.Time), ((ElementRunSpace)sThisAsToken).GetRunContext().GetDisplayUnitName(Dorvetec.DorvetecEnums.UnitType.Time)) + "\n\n";
             runtimeErrorMessage += String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsObject(), sThisAsToken.ParentRunSpace.HierarchicalName) + "\n";
             runtimeErrorMessage += String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsProcess(), sThisAsToken.GetOwner().Name) + "\n";
             runtimeErrorMessage += String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsToken(), sThisAsToken.Name) + "\n";
@@ -83,7 +83,7 @@ namespace Properties
          else {
             ElementRunSpace sThisAsRunSpace = context as ElementRunSpace;
             if (sThisAsRunSpace != null) {
-               runtimeErrorMessage += String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsTime(), sThisAsRunSpace.GetRunContext().ScaleToDisplayUnits(currentTime, Dorvetec.DorvetecEnums.UnitType.Time), sThisAsRunSpace.GetRunContext().GetDefaultTimeUnit(Dorvetec.DorvetecEnums.UnitType.Time)) + "\n\n";
+               runtimeErrorMessage += String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsTime(), sThisAsRunSpace.GetRunContext().ScaleToDisplayUnits(currentTime, Dorvetec.DorvetecEnums.UnitType.Time), sThisAsRunSpace.GetRunContext().GetDisplayUnitName(Dorvetec.DorvetecEnums.UnitType.Time)) + "\n\n";
                runtimeErrorMessage += String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsObjectOrElement(), sThisAsRunSpace.HierarchicalName) + "\n";
             }
             else if (sPropertyBagInstance != null) {

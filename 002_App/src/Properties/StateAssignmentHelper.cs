@@ -102,7 +102,7 @@ namespace Properties
             // This only warns when the parent is a static population agent. The assignment below
             // still happens. The warning key includes the agent's hierarchical name, so each agent
             // gets its own warning.
-            PopulationAgent agent = variable.Variable.Q() as PopulationAgent;
+            PopulationAgent agent = variable.Variable.GetRunSpace() as PopulationAgent;
             if (agent != null && agent.IsAgentPopulationStaticParent)
                 ((ElementRunSpace)token).GetRunContext().runtimeWarningHandler(
                     token.ParentRunSpace,

@@ -91,7 +91,7 @@ namespace Properties2
         /// </summary>
         [Dorvetec.Utils.ColumnOptions(Editable = false)]
         [Obfuscation(Exclude = true)]
-        public string Location { get { return owner.A(); } set { } }
+        public string Location { get { return owner.GetDisplayName(); } set { } }
 
         /// <summary>
         /// This is a readable representation of the expression, shown in the breakpoint grid

@@ -109,7 +109,7 @@ namespace Properties2
               // Only entries with edge type 0 are reported; other edge types on the link are
               // skipped.
               if( animationPosition.E().EdgeType == 0 )
-                yield return animationPosition.E().Entity.Cx();
+                yield return animationPosition.E().Entity.RuntimeData() as IEntityRuntimeData;
             }
           }
           finally

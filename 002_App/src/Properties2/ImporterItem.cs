@@ -328,10 +328,10 @@ namespace Properties2
 		internal void RemoveImportBinding(BoundTable binding)
 		{
 			// Each binding is removed only when the accessor chain gives a non-null value.
-			if (binding.ImportBinding?.a () != null)
-				bindings.Remove (binding.ImportBinding.a ());
-			if (binding.ActiveExportBinding?.a () != null)
-				bindings.Remove (binding.ActiveExportBinding.a ());
+			if (binding.ImportBinding?.BaseTable () != null)
+				bindings.Remove (binding.ImportBinding.BaseTable ());
+			if (binding.ActiveExportBinding?.BaseTable () != null)
+				bindings.Remove (binding.ActiveExportBinding.BaseTable ());
 			listData.ApplyProperty (binding);
 		}
 

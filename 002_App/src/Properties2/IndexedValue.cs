@@ -18,7 +18,7 @@ namespace Properties2
         public new TableSortKey Operations()
         {
             // A negative stored index means no row, giving TableSortKey.Empty.
-            int index = StoredValue.IntegerValue;
+            int index = StoredValue.Integer;
             if (index >= 0)
             {
                 Tables.BoundTable table = (GetStateVariable().Definition as TableIndexProperty).KeyTable;
@@ -54,7 +54,7 @@ namespace Properties2
             {
                 try
                 {
-                    text = (string)definition.KeyTable.GetTableInfo().Rows[index].GetValue(definition.KeyColumn.Name);
+                    text = (string)definition.KeyTable.GetTableInfo().Rows[index].GetReferenceStringValueFor(definition.KeyColumn.Name);
                 }
                 catch (ArgumentException)
                 {

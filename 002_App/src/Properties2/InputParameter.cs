@@ -122,7 +122,7 @@ namespace Properties2
                unitType = value;
                // Runs before the owner is notified, so the owner already sees the reset units.
                OnUnitTypeSet();
-               GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+               GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
             }
          }
       }
@@ -146,7 +146,7 @@ namespace Properties2
          if (units != value)
          {
             units = value;
-            GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+            GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
          }
       }
 
@@ -160,7 +160,7 @@ namespace Properties2
          if (includeInSensitivity != value)
          {
             includeInSensitivity = value;
-            GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+            GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
          }
       }
 
@@ -183,7 +183,7 @@ namespace Properties2
          if (includeInUncertainty != value)
          {
             includeInUncertainty = value;
-            GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+            GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
          }
       }
 

@@ -117,14 +117,14 @@ namespace Properties2
             {
                 // Columns are tried before states; only a column of an incompatible type reports
                 // an error.
-                PropertyDefinition column = (referencedObject?.Source as BoundTable)?.GetModel().FindProperty(token?.egV);
+                PropertyDefinition column = (referencedObject?.Source as BoundTable)?.GetModel().FindProperty(token?.Text);
                 if (column != null)
                 {
                     ListType? columnListType = column.TableColumnListType;
                     if (columnListType.HasValue && ListTypeExtensions.IsCompatibleWith(columnListType.GetValueOrDefault(), listType))
                     {
                         this._expr = result;
-                        _table = this._expr.egm;
+                        _table = referencedObject?.Source as BoundTable;
                         _column = column;
                         return null;
                     }
@@ -132,7 +132,7 @@ namespace Properties2
                     return ResourceStrings.ErrorInvalidListType();
                 }
 
-                StateVariableDefinition state = (referencedObject?.Source as BoundTable)?.GetModel().FindState(token?.egV);
+                StateVariableDefinition state = (referencedObject?.Source as BoundTable)?.GetModel().FindState(token?.Text);
                 if (state != null)
                 {
                     ListType? stateListType = state.TableColumnListType;
@@ -141,7 +141,7 @@ namespace Properties2
                     if (stateListType.HasValue && ListTypeExtensions.IsCompatibleWith(stateListType.GetValueOrDefault(), listType))
                     {
                         this._expr = result;
-                        _table = this._expr.egm;
+                        _table = referencedObject?.Source as BoundTable;
                         _state = state;
                         return null;
                     }
@@ -156,7 +156,7 @@ namespace Properties2
         {
             // A list match returns early, yet a list and a column selection are never checked
             // together because Resolve sets only one of them.
-            if (_list != null && _list.bq().Contains(value))
+            if (_list != null && _list.GetItemValues().Contains(value))
             {
                 return true;
             }

@@ -138,7 +138,7 @@ namespace Properties2
                 {
                     if (list.IsOwnedBy(_definition))
                     {
-                        list.D(writer);
+                        list.SaveToXml(writer);
                     }
                 }
                 writer.WriteEndElement();

@@ -239,6 +239,20 @@ namespace Properties2
             Changed("Locked", null);
         }
 
+        private bool supportsExpansion = true;
+
+        /// <summary>
+        /// Whether the value of this property may be expanded (shown as an expandable node with
+        /// sub-values) in the grid; process argument/return value rows turn it off.
+        /// </summary>
+        public bool SupportsExpansion() => supportsExpansion;
+
+        public void SetSupportsExpansion(bool value)
+        {
+            supportsExpansion = value;
+            Changed("SupportsExpansion", null);
+        }
+
         public bool RequiredValue
         {
             get { return requiredValue; }
@@ -421,6 +435,30 @@ namespace Properties2
         public PropertyDefinition DependsOnProperty { get; set; }
 
         public virtual bool CanDisplayInPropertyGrid => true;
+
+        private string parentName;
+
+        /// <summary>
+        /// Name of the repeating property this definition is a field of (null at top level); the
+        /// repeating property pushes its new name to its fields when it is renamed.
+        /// </summary>
+        public string ParentName => parentName;
+
+        public void SetParentName(string value)
+        {
+            parentName = value;
+            Changed("ParentName", null);
+        }
+
+        /// <summary>
+        /// Adds (or sets) the exported value of one field of a repeating property row:
+        /// the row is named "<paramref name="prefix"/>.<paramref name="fieldName"/>", e.g.
+        /// "Orders[1].Quantity".
+        /// </summary>
+        public static void ExportValue(PropertyRowCollection rows, string prefix, string fieldName, string value)
+        {
+            rows?.SetValueByName(string.IsNullOrEmpty(fieldName) ? prefix : prefix + "." + fieldName, value);
+        }
 
         public PropertyDefinition ParentProperty
         {
@@ -693,7 +731,11 @@ namespace Properties2
         /// </summary>
         public void ReadXml(XmlReader reader, XmlReadContext readContext, ContextFlags context, INameValidator nameValidator) => ReadFromXml(reader, readContext, context, nameValidator);
 
-        protected virtual void ReadFromXml(XmlReader reader, XmlReadContext readContext, ContextFlags context, INameValidator nameValidator)
+        /// <summary>
+        /// Reads the definition's attributes (name, texts, default, required flag and those of the
+        /// derived kind) from the element the reader stands on, without moving the reader.
+        /// </summary>
+        protected void ReadDefinitionFromXml(XmlReader reader, XmlReadContext readContext, ContextFlags context, INameValidator nameValidator)
         {
             name = reader.GetAttribute("Name") ?? name;
             displayName = reader.GetAttribute("DisplayName");
@@ -704,6 +746,11 @@ namespace Properties2
                 defaultString = TransformLoadedDefaultValue(loadedDefault, readContext);
             requiredValue = reader.GetAttribute("Required") != "False";
             ReadXmlAttributes(reader, readContext, context);
+        }
+
+        protected virtual void ReadFromXml(XmlReader reader, XmlReadContext readContext, ContextFlags context, INameValidator nameValidator)
+        {
+            ReadDefinitionFromXml(reader, readContext, context, nameValidator);
             if (reader.IsEmptyElement)
             {
                 reader.Read();

@@ -668,6 +668,37 @@ namespace Properties2
 
         public virtual ReferenceValue[] GetCandidatePropertyReferences() => null;
 
+        /// <summary>
+        /// The properties of the model that owns this value which it may refer to: those whose
+        /// definition is of <paramref name="propertyType"/> (or derives from it) and that
+        /// <paramref name="match"/> accepts; this value's own definition is left out.
+        /// </summary>
+        protected ReferenceValue[] GetCandidatePropertyReferences(Type propertyType, Predicate<PropertyDefinition> match)
+        {
+            var group = GetOwningModel()?.GetRootPropertyGroup();
+            if (group == null)
+                return new ReferenceValue[0];
+            var candidates = new List<ReferenceValue>();
+            foreach (var property in group.GetProperties())
+            {
+                if (property == null || property == definition || !propertyType.IsInstanceOfType(property))
+                    continue;
+                if (match != null && !match(property))
+                    continue;
+                candidates.Add(new ReferenceValue { ReferenceName = property.Name });
+            }
+            return candidates.ToArray();
+        }
+
+        /// <summary>
+        /// True when the value text (<paramref name="text"/>, or this value's own text when null)
+        /// is empty once trimmed; the caller then reports it when the definition requires a value.
+        /// </summary>
+        protected bool expectRequiredValueThatIsEmpty(string text)
+        {
+            return o(text ?? ejL).Length == 0;
+        }
+
         public virtual string[] GetListValues() => null;
 
         public virtual void CollectReferencedObjects(IReferenceCollector collector) { }

@@ -210,14 +210,14 @@ namespace Properties2
 			IEnumerable<PropertyDefinition> propertyDefinitions = propertyGroupDefinition?.GetProperties();
 			// Repeating definitions are left out here; they are listed only when any object is
 			// allowed.
-			var propertyNames = from pd in propertyDefinitions where pd.IsActive(propertyGroupDefinition) && !(pd is ModelElements.RepeatingPropertyDefinition) select pd.Name;
+			var propertyNames = from pd in propertyDefinitions where pd.IsVisibleIn(propertyGroupDefinition) && !(pd is ModelElements.RepeatingPropertyDefinition) select pd.Name;
 			var orderedPropertyNames = propertyNames.OrderBy(s => s);
 			IEnumerable<string> combinedList;
 			if (anyObjectAllowed)
 			{
 				// Each active repeating definition gives its own name, then one "parent.child"
 				// name per sub-definition, e.g. "Lines", "Lines.Qty".
-				var moreNames = from lpd in propertyDefinitions.OfType<ModelElements.RepeatingPropertyDefinition>() where (lpd.IsActive(propertyGroupDefinition)) from colName in Enumerable.Repeat(lpd.Name, 1).Concat(lpd.Definitions.Select(listPd => lpd.Name + "." + listPd.Name)) select colName;
+				var moreNames = from lpd in propertyDefinitions.OfType<ModelElements.RepeatingPropertyDefinition>() where (lpd.IsVisibleIn(propertyGroupDefinition)) from colName in Enumerable.Repeat(lpd.Name, 1).Concat(lpd.Definitions.Select(listPd => lpd.Name + "." + listPd.Name)) select colName;
 				var orderedMoreNames = moreNames.OrderBy(s => s);
 				// Plain names come first and repeating names second, each group sorted on its own;
 				// the combined list is not sorted as a whole.

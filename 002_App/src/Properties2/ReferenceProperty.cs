@@ -57,7 +57,7 @@ namespace Properties2
                 return 0;
             }
             object instance = this.property;
-            if (instance is IReferenceSupport referenceSupport && referenceSupport.bh() != null)
+            if (instance is IReferenceSupport referenceSupport && referenceSupport.GetResolvedRow() != null)
             {
                 return 1;
             }

@@ -79,7 +79,7 @@ internal class GridDataExporterEntry
    {
       // The map is built on first request and cached in the context, so definitions set later are
       // not seen until that cache slot is replaced.
-      return context.GetOrCreateSlot<Dictionary<Guid,GridDataExporterEntry>>( ServiceContainer.ServiceSlot.CacheKey, _buildMap );
+      return context.GetOrCreateSlot<Dictionary<Guid,GridDataExporterEntry>>( ServiceContainer.ServiceSlot.Slot30, _buildMap );
    }
 
    private static Dictionary<Guid,GridDataExporterEntry> BuildMap( ServiceContainer context )
@@ -119,7 +119,7 @@ internal class GridDataExporterEntry
    /// <returns>IGridDataExporterDefinition collection</returns>
    public static IGridDataExporterList GetDefinitionList( ServiceContainer context )
    {
-      return context.GetSlot<IGridDataExporterList>( ServiceContainer.ServiceSlot.DefinitionListKey );
+      return context.GetSlot<IGridDataExporterList>( ServiceContainer.ServiceSlot.Slot29 );
    }
 
    /// <summary>
@@ -129,7 +129,7 @@ internal class GridDataExporterEntry
    /// <param name="definitions">Collection to set</param>
    public static void SetDefinitionList( ServiceContainer context, IGridDataExporterList definitions )
    {
-      context.SetSlot( ServiceContainer.ServiceSlot.DefinitionListKey, definitions );
+      context.SetSlot( ServiceContainer.ServiceSlot.Slot29, definitions );
    }
 
    /// <summary>

@@ -155,7 +155,7 @@ namespace PropertyGrid2
 		/// </summary>
 		public static IGridDataImporterList GetImporterDefinitions(ServiceContainer project)
 		{
-			return project.GetSlot<IGridDataImporterList>(ServiceContainer.ServiceSlot.CTX);
+			return project.GetSlot<IGridDataImporterList>(ServiceContainer.ServiceSlot.Slot28);
 		}
 
 		/// <summary>
@@ -163,7 +163,7 @@ namespace PropertyGrid2
 		/// </summary>
 		public static void SetImporterDefinitions(ServiceContainer project, IGridDataImporterList importers)
 		{
-			project.SetSlot(ServiceContainer.ServiceSlot.CTX, importers);
+			project.SetSlot(ServiceContainer.ServiceSlot.Slot28, importers);
 		}
 
 		private static readonly Func<ServiceContainer, Dictionary<Guid, ImporterDefinitionWrapper>> importerCacheFactory = project => BuildImporterCache(project);

@@ -75,7 +75,7 @@ namespace Recording
             Entity = sourceObject;
             sourceObject.FacilityRef?.FinishTraversal();
             sourceObject.SetTransitionState(EntityLocationTransitionState.WaitingToTransferToLink);
-            CurrentFacility = sourceObject.RaiseInitialized();
+            CurrentFacility = sourceObject.GetCurrentNetwork();
             SetCurrentNode(sourceObject.CurrentNode);
             NextNode = sourceObject.DestinationNode;
             // With no path between the nodes the request fails at once and is never enqueued.
@@ -137,16 +137,16 @@ namespace Recording
                 {
                     if (_entity != null)
                     {
-                        _entity.ResetRecursively().RemoveSubscription(_entityStateChangedHandler, null);
-                        _entity.GetExpressionHolder().RemoveSubscription(_facilityStateChangedHandler, null);
+                        _entity.GetCurrentTravelModeState().RemoveSubscription(_entityStateChangedHandler, null);
+                        _entity.GetCurrentNetworkState().RemoveSubscription(_facilityStateChangedHandler, null);
                         _entity.RemoveArrivedHandler(_destinationChangedHandler);
                         ((PopulationAgent)_entity).RemoveInitializedHandler(_entityResetHandler);
                     }
                     _entity = value;
                     if (_entity != null)
                     {
-                        _entity.ResetRecursively().AddSubscription(_entityStateChangedHandler, null);
-                        _entity.GetExpressionHolder().AddSubscription(_facilityStateChangedHandler, null);
+                        _entity.GetCurrentTravelModeState().AddSubscription(_entityStateChangedHandler, null);
+                        _entity.GetCurrentNetworkState().AddSubscription(_facilityStateChangedHandler, null);
                         _entity.AddArrivedHandler(_destinationChangedHandler);
                         ((PopulationAgent)_entity).AddInitializedHandler(_entityResetHandler);
                     }
@@ -369,7 +369,7 @@ namespace Recording
 
             // A null facility means there is no network to plan on, so the request fails;
             // otherwise the route is rebuilt and rechecked.
-            CurrentFacility = Entity.RaiseInitialized();
+            CurrentFacility = Entity.GetCurrentNetwork();
             if (CurrentFacility == null)
             {
                 Fail();

@@ -67,11 +67,11 @@ namespace ReplicationRunner
 					ExperimentationStatus status = replicationResults.Status;
 					// Only statuses in the range Successful through Cancelled count toward
 					// completion.
-					if (status >= ExperimentationStatus.Successful && status <= ExperimentationStatus.Cancelled)
+					if (status >= ExperimentationStatus.CompletedSuccessfully && status <= ExperimentationStatus.Cancelled)
 					{
 						num3++;
 					}
-					if (status == ExperimentationStatus.Successful || status == ExperimentationStatus.Cancelled)
+					if (status == ExperimentationStatus.CompletedSuccessfully || status == ExperimentationStatus.Cancelled)
 					{
 						// For example, 3 of 8 results gives 37 percent, because the cast
 						// truncates.

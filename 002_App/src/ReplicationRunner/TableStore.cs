@@ -27,7 +27,7 @@ namespace ReplicationRunner
         /// </summary>
         public void AddRow(string tableName, List<object> row)
         {
-            ComponentExtensions.CollectionExtensions.A<string, List<List<object>>>(this.rows, tableName).Add(row);
+            ComponentExtensions.CollectionHelper.GetOrAdd<string, List<List<object>>>(this.rows, tableName).Add(row);
         }
 
         public void SetColumns(string tableName, Tuple<string, Type>[] tableColumns)

@@ -37,7 +37,7 @@ internal class UdpMonitor : IDisposable {
   async Task Runner(CancellationToken cancellationToken) {
     try {
       while (!cancellationToken.IsCancellationRequested && this.Udp != null) {
-        var udpResult = await this.Udp.ReceiveAsync(cancellationToken);
+        var udpResult = await this.Udp.ReceiveAsync();
         if (udpResult.Buffer != null && udpResult.Buffer.Length < 2048) {
           var resultString = Encoding.ASCII.GetString(udpResult.Buffer);
           if (DorvetecReplicationRunnerContracts.UdpDiscovery.TryParseReplicationRunnerUriPayload(resultString, out var uri) && uri is not null) {

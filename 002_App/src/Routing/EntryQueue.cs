@@ -40,7 +40,7 @@ namespace Routing
 			Simulation = state;
 			// Pool comes from the run context keyed by the item type; a failed cast leaves Pool
 			// null, and Drain then just drops the entries.
-			Pool = state.Q().GetRunContext().A(typeof(T)) as EntryPool<T>;
+			Pool = state.GetRunSpace().GetRunContext().GetPool(typeof(T)) as EntryPool<T>;
 		}
 
 		public void Drain(QueueRanking newRanking)

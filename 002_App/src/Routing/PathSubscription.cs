@@ -25,7 +25,7 @@ namespace Routing
             SetTracker(parentTimer);
             SetUpdateType(updateType);
 
-            _scheduledEvent = parentTimer.Subscribe((ExecutionContext)sourceObject, triggerConditionPropertyInstance, timingExpressionElement, iterationOffset, _eventFiredHandler, false);
+            _scheduledEvent = parentTimer.Subscribe((Calendars.ExecutionContext)sourceObject, triggerConditionPropertyInstance, timingExpressionElement, iterationOffset, _eventFiredHandler, false);
         }
 
         internal NetworkRunSpace GetLocation() { return _location; }

@@ -254,7 +254,7 @@ namespace Routing
 
 		private double Now()
 		{
-			return queueState.Q().GetModelContext().d();
+			return queueState.GetRunSpace().GetModelContext().CurrentHours();
 		}
 	}
 }

@@ -892,7 +892,7 @@ namespace Routing {
 			}
 
 			SetExternalStateSource (source);
-			ExternalStateSource ().A (new RuleVisitor (this.OnExternalStateChanged), null);
+			ExternalStateSource ().AddSubscription (new RuleVisitor (this.OnExternalStateChanged), null);
 
 			return true;
 		}
@@ -984,7 +984,7 @@ namespace Routing {
 		public int CurrentStateValue ()
 		{
 			if (!Equals (ExternalStateSource (), null)) {
-				return ExternalStateSource ().m ();
+				return ExternalStateSource ().GetCurrentStateValue ();
 			}
 			return StateMachine ().GetCurrentStateValue ();
 		}
@@ -992,7 +992,7 @@ namespace Routing {
 		public string CurrentStateName ()
 		{
 			if (!Equals (ExternalStateSource (), null)) {
-				return ExternalStateSource ().M ();
+				return ExternalStateSource ().GetCurrentStateName ();
 			}
 			return StateMachine ().GetCurrentStateName ();
 		}
@@ -1057,7 +1057,7 @@ namespace Routing {
 		public ResourceUtilizationType GetUtilizationType (int stateValue)
 		{
 			if (!Equals (ExternalStateSource (), null)) {
-				return ExternalStateSource ().C (stateValue);
+				return ExternalStateSource ().GetUtilizationType (stateValue);
 			}
 			return StateMachine ().GetUtilizationType (stateValue);
 		}

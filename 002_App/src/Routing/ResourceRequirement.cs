@@ -435,7 +435,7 @@ namespace Routing
 			// entry.
 			if (resource.IsAgentPopulationMember)
 			{
-				PopulationAgent parent = (resource as PopulationAgent).GetDisplayPath().A();
+				PopulationAgent parent = (resource as PopulationAgent).GetDisplayPath().Owner();
 				if (_resourceIdentifiersDictionary.TryGetValue(parent, out result))
 				{
 					return true;
@@ -1026,7 +1026,7 @@ namespace Routing
 				case SM.ObjectSeizeType.Specific:
 				{
 					// A specific resource also matches seizures made by members of its population.
-					if ((object) container.GetOrigin() != Entity && (!container.GetOrigin().IsAgentPopulationMember || (object) (container.GetOrigin() as PopulationAgent).GetDisplayPath().A() != Entity))
+					if ((object) container.GetOrigin() != Entity && (!container.GetOrigin().IsAgentPopulationMember || (object) (container.GetOrigin() as PopulationAgent).GetDisplayPath().Owner() != Entity))
 					{
 						return false;
 					}

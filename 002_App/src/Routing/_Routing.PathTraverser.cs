@@ -89,15 +89,15 @@ namespace Routing
 		{
 			if (value != vehicle) {
 				if (vehicle != null) {
-					vehicle.ResetRecursively ().RemoveSubscription (vehicleResetHandler, null);
-					vehicle.GetExpressionHolder ().RemoveSubscription (vehicleExpressionHandler, null);
+					vehicle.GetCurrentTravelModeState ().RemoveSubscription (vehicleResetHandler, null);
+					vehicle.GetCurrentNetworkState ().RemoveSubscription (vehicleExpressionHandler, null);
 					vehicle.RemoveArrivedHandler (arrivedHandler);
 					vehicle.RemoveInitializedHandler (initializedHandler);
 				}
 				vehicle = value;
 				if (vehicle != null) {
-					vehicle.ResetRecursively ().AddSubscription (vehicleResetHandler, null);
-					vehicle.GetExpressionHolder ().AddSubscription (vehicleExpressionHandler, null);
+					vehicle.GetCurrentTravelModeState ().AddSubscription (vehicleResetHandler, null);
+					vehicle.GetCurrentNetworkState ().AddSubscription (vehicleExpressionHandler, null);
 					vehicle.AddArrivedHandler (arrivedHandler);
 					vehicle.AddInitializedHandler (initializedHandler);
 				}

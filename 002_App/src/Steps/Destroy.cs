@@ -148,7 +148,7 @@ namespace Steps
                     }
 
                     // Destroy the object
-                    entity.GetDisplayPath().A(entity, token, recordEntityStatistics);
+                    entity.GetDisplayPath().DestroyObject(entity, token, recordEntityStatistics);
                 }
             }
 

@@ -189,7 +189,7 @@ namespace Steps
                 ScheduleModelMessage(((ElementRunSpace)transferObject).GetRunContext(),
                     string.Format(ResourceStrings.TraceCoarseSteppingEntityTransferredTo(), transferObject.CurrentLocationDescriptionString));
             }
-            transferObject.GetDisplayPath().NotifyArrived(transferObject);
+            transferObject.GetTransferredEvent().Raise(transferObject);
         }
 
         private void TransferDone(Definitions.TokenRunSpace2 token, TravelingEntity transferObject)

@@ -173,7 +173,7 @@ namespace Steps2
 				AddSubscription(token, scope.CreateHandle<LogExpressions.EventDefinition>(0), scope.CreateHandle<NumericExpression>(1), scope.CreateHandle<ElementPropertyInstance>(2), rowReference, i);
 			}
 			// The token leaves by the primary exit right away; subscribing never holds it.
-			PrimaryExit.Execute(token, suspendForExecuteComplete: false);
+			PrimaryExit.Execute(token, false);
 		}
 		private void AddSubscription(Definitions.TokenRunSpace2 token, LogExpressions.EventDefinition eventNameProperty, NumericExpression eventConditionProperty, ElementPropertyInstance processNameProperty)
 		{
@@ -187,7 +187,7 @@ namespace Steps2
 			// Both the event source and the process are resolved per row index. If either one is
 			// missing, no subscription is added and no error is reported.
 			EventSource eventSource = ElementResolver.ResolveEventByProperty(token, eventNamePropertyInstance, index);
-			StepSequence process = ElementResolver.ResolveSpecificElementByProperty<StepSequence, ElementPropertyInstance>(token, processNamePropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
+			StepSequence process = ElementResolver.ResolveSpecificElementByProperty<StepSequence, ElementPropertyInstance>(token, processNamePropertyInstance, index, false, false);
 			if (eventSource != null && process != null)
 			{
 				if (token.TraceFlag)
@@ -549,7 +549,7 @@ namespace Steps2
 			}
 			// Suspending never blocks the executing token. It always continues through the primary
 			// exit after every action has been applied.
-			PrimaryExit.Execute(token, suspendForExecuteComplete: false);
+			PrimaryExit.Execute(token, false);
 		}
 		private void ExecuteSuspend(Definitions.TokenRunSpace2 token, ElementHandle<EnumGridProperty> suspendTypePropertyInstance, ElementHandle<ElementPropertyInstance> processNamePropertyInstance, ElementHandle<NumericExpression> tokenMatchConditionPropertyInstance, ElementHandle<EnumGridProperty> objectTypePropertyInstance, ElementHandle<ElementPropertyInstance> objectPropertyInstance, ElementHandle<ElementPropertyInstance> flowRegulatorNamePropertyInstance, ElementHandle<ElementPropertyInstance> batchLogicNamePropertyInstance, ElementHandle<NumericExpression> skipSuspendConditionPropertyInstance, int index)
 		{
@@ -567,7 +567,7 @@ namespace Steps2
 				return;
 			case SuspendResumeType.Process:
 			{
-				StepSequence process = ElementResolver.ResolveSpecificElementByProperty<StepSequence, ElementPropertyInstance>(token, processNamePropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
+				StepSequence process = ElementResolver.ResolveSpecificElementByProperty<StepSequence, ElementPropertyInstance>(token, processNamePropertyInstance, index, false, false);
 				if (process == null)
 				{
 					break;
@@ -622,7 +622,7 @@ namespace Steps2
 			{
 				// The object is resolved from both the object type and the object property. When
 				// nothing resolves, the action is silently skipped.
-				ObjectRunSpace target = ElementResolver.ResolveElementByProperty<ObjectRunSpace, ElementPropertyInstance>(token, objectTypePropertyInstance, objectPropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
+				ObjectRunSpace target = ElementResolver.ResolveElementByProperty<ObjectRunSpace, ElementPropertyInstance>(token, objectTypePropertyInstance, objectPropertyInstance, index, false, false);
 				if (target != null)
 				{
 					// Only objects with movement characteristics can have movement suspended. Any
@@ -650,7 +650,7 @@ namespace Steps2
 			{
 				// A flow regulator that does not resolve is ignored without error. Each successful
 				// call begins one more flow suspension.
-				RegulatorNode regulator = ElementResolver.ResolveSpecificElementByProperty<RegulatorNode, ElementPropertyInstance>(token, flowRegulatorNamePropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
+				RegulatorNode regulator = ElementResolver.ResolveSpecificElementByProperty<RegulatorNode, ElementPropertyInstance>(token, flowRegulatorNamePropertyInstance, index, false, false);
 				if (regulator != null)
 				{
 					if (token.TraceFlag)
@@ -666,7 +666,7 @@ namespace Steps2
 			{
 				// Batch logic that does not resolve is ignored without error. Each successful call
 				// begins one more queue hold.
-				QueueBlockRunSpace batchLogic = ElementResolver.ResolveSpecificElementByProperty<QueueBlockRunSpace, ElementPropertyInstance>(token, batchLogicNamePropertyInstance, index, suspendForPropertyAssignments: false, suspendForUpdateRequired: false);
+				QueueBlockRunSpace batchLogic = ElementResolver.ResolveSpecificElementByProperty<QueueBlockRunSpace, ElementPropertyInstance>(token, batchLogicNamePropertyInstance, index, false, false);
 				if (batchLogic != null)
 				{
 					if (token.TraceFlag)

@@ -421,7 +421,7 @@ namespace Steps2
                     // non-null and the travel mode value is 1, which the trace message describes
                     // as network-only travel. The token then leaves by the alternate exit and the
                     // entity stays at the node.
-                    if (entity.RaiseInitialized() != null && entity.ResetRecursively().GetValue() == 1)
+                    if (entity.GetCurrentNetwork() != null && entity.GetCurrentTravelModeState().ReadIntegerValue() == 1)
                     {
                         if (token.TraceFlag)
                         {
@@ -555,7 +555,7 @@ namespace Steps2
             // This fires the event that a WaitUntilTransferring token waits on. It is raised
             // before the location change below, so such a token continues while the entity is
             // still mid-transfer.
-            entity.GetRunContext().Fire(entity);
+            entity.GetTransferringEvent().Raise(entity);
             entity.ClearPendingNodes();
             // An entity on the agent population free list stops right after the transferring
             // event. Its location is not changed and its transition state stays
@@ -570,7 +570,7 @@ namespace Steps2
             entity.GetStationRef()?.ExitStation(entity);
             entity.GetContainerRef()?.ExitElement(entity);
             entity.SetNewLocation(facility, EntityLocationType.FreeSpace, location);
-            entity.GetDisplayPath().Fire(entity);
+            entity.GetTransferredEvent().Raise(entity);
             // The transition state is cleared before NotifyEnteredFreeSpace. Handlers that start
             // another transfer will therefore not be rejected by the transition check in
             // ValidateEntityLocation.
@@ -775,7 +775,7 @@ namespace Steps2
             // A travel mode value of 0 is what the trace message calls free-space-only travel. An
             // outbound link transfer is then refused through the alternate exit, before any
             // regulator, planner or link is resolved.
-            if (entity.ResetRecursively().GetValue() == 0)
+            if (entity.GetCurrentTravelModeState().ReadIntegerValue() == 0)
             {
                 if (token.TraceFlag)
                 {
@@ -785,7 +785,7 @@ namespace Steps2
                 AlternateExit.Execute(token, false);
                 return;
             }
-            if (entity.RaiseInitialized() == null)
+            if (entity.GetCurrentNetwork() == null)
             {
                 if (token.TraceFlag)
                 {
@@ -860,12 +860,12 @@ namespace Steps2
                             PrimaryExit.Execute(token, false);
                             return;
                         }
-                        ErrorReporter.ReportPropertyError(token, GetOutboundLinkNameProperty(), string.Format(ResourceStrings.ErrorTransferStepSpecificOutboundLinkNotFound(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, criteria.SpecificLink.HierarchicalName, entity.RaiseInitialized().HierarchicalName));
+                        ErrorReporter.ReportPropertyError(token, GetOutboundLinkNameProperty(), string.Format(ResourceStrings.ErrorTransferStepSpecificOutboundLinkNotFound(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, criteria.SpecificLink.HierarchicalName, entity.GetCurrentNetwork().HierarchicalName));
                         return;
                     }
                     if (token.TraceFlag)
                     {
-                        string message = string.Format(ResourceStrings.TraceTransferStepNoOutboundLinkFound(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, destination == null ? NodeObject.NoDestination : destination.HierarchicalName, entity.RaiseInitialized().HierarchicalName);
+                        string message = string.Format(ResourceStrings.TraceTransferStepNoOutboundLinkFound(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, destination == null ? NodeObject.NoDestination : destination.HierarchicalName, entity.GetCurrentNetwork().HierarchicalName);
                         token.traceMethod(token, ScopeKind.Scope0, message);
                         message = string.Format(ResourceStrings.TraceTransferStepTransferFailedFromNodeToOutboundLink(), entity.HierarchicalName, entity.CurrentLocationDescriptionString);
                         token.traceMethod(token, ScopeKind.Scope0, message);
@@ -1014,14 +1014,14 @@ namespace Steps2
                 // written only when it differs from the current one, so the trace fires only on a
                 // real change.
                 int travelMode = (int)outboundTravelMode - 1;
-                if (entity.ResetRecursively().GetValue() != travelMode)
+                if (entity.GetCurrentTravelModeState().ReadIntegerValue() != travelMode)
                 {
                     if (token.TraceFlag)
                     {
-                        string message = string.Format(ResourceStrings.TraceTransferStepAssigningEntityCurrentTravelMode(), entity.ResetRecursively().GetValueString(), travelMode);
+                        string message = string.Format(ResourceStrings.TraceTransferStepAssigningEntityCurrentTravelMode(), entity.GetCurrentTravelModeState().ReadIntegerValue(), travelMode);
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
-                    entity.ResetRecursively().SetValue(travelMode);
+                    entity.GetCurrentTravelModeState().SetIntegerValue(travelMode);
                 }
             }
         }
@@ -1111,7 +1111,7 @@ namespace Steps2
             {
                 if (token.TraceFlag)
                 {
-                    string message = string.Format(ResourceStrings.TraceTransferStepNoOutboundLinksForSplitFlow(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, entity.RaiseInitialized().HierarchicalName);
+                    string message = string.Format(ResourceStrings.TraceTransferStepNoOutboundLinksForSplitFlow(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, entity.GetCurrentNetwork().HierarchicalName);
                     token.traceMethod(token, ScopeKind.Scope0, message);
                 }
                 AlternateExit.Execute(token, false);
@@ -1137,7 +1137,7 @@ namespace Steps2
             // Blocking is tested only when FailIfBlocked evaluates above zero. At zero or below,
             // the transfer goes ahead whether or not the associated object can take the entity
             // now.
-            if (GetFailIfBlockedProperty().GetDoubleValue(token, token.ParentRunSpace) > 0d && !entity.CurrentNode.IsLogResourceUsage().IsReadyFor(entity))
+            if ((DorvetecEnums.BooleanType)GetFailIfBlockedProperty().GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BooleanType.True && !entity.CurrentNode.IsLogResourceUsage().IsReadyFor(entity))
             {
                 if (token.TraceFlag)
                 {
@@ -1155,7 +1155,7 @@ namespace Steps2
         {
             // Blocking is tested only when FailIfBlocked evaluates above zero. At zero or below,
             // the entity requests entry even if the station cannot accept it yet.
-            if (GetFailIfBlockedProperty().GetDoubleValue(token, token.ParentRunSpace) > 0d && !station.CanAcceptEntity(entity))
+            if ((DorvetecEnums.BooleanType)GetFailIfBlockedProperty().GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BooleanType.True && !station.CanAcceptEntity(entity))
             {
                 if (token.TraceFlag)
                 {
@@ -1173,7 +1173,7 @@ namespace Steps2
         {
             // Blocking is tested only when FailIfBlocked evaluates above zero. The node's
             // acceptance is asked through GetSetupTime for this entity.
-            if (GetFailIfBlockedProperty().GetDoubleValue(token, token.ParentRunSpace) > 0d && !node.GetSetupTime(entity))
+            if ((DorvetecEnums.BooleanType)GetFailIfBlockedProperty().GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BooleanType.True && !node.GetSetupTime(entity))
             {
                 if (token.TraceFlag)
                 {
@@ -1212,7 +1212,7 @@ namespace Steps2
                 // A ridden entity whose turnaround method is not RotateInPlace is tested with
                 // SizeWidth(). Every other entity is tested by whether the link accepts it as a
                 // traveler.
-                if (entity.IsRidden() && entity.SizeHeight() != DorvetecEnums.NetworkTurnaroundMethod.RotateInPlace ? !entity.SizeWidth() : !link.CanAcceptTraveler(entity))
+                if (entity.IsRidden() && entity.GetDisplayPath().TurnaroundMethod() != DorvetecEnums.NetworkTurnaroundMethod.RotateInPlace ? !entity.SizeWidth() : !link.CanAcceptTraveler(entity))
                 {
                     if (token.TraceFlag)
                     {

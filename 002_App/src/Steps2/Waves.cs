@@ -181,7 +181,7 @@ namespace Steps2
                 {
                     capacity.RemoveAvailableCapacityChanged(new EventHandler<ResourceStateChangeArgs>(OnResourceStateChanged));
                 }
-                ((ElementRunSpace)GetNode()).GetRunContext().Clock().Cancel(updateEvent);
+                ((ElementRunSpace)GetNode()).GetRunContext().Clock().Unschedule(updateEvent);
                 ((ElementRunSpace)GetNode()).GetRunContext().GetEventPool().Release(updateEvent);
                 updateEvent = null;
             }
@@ -503,8 +503,8 @@ namespace Steps2
                 case NodeSelectionGoal.Furthest:
                     if (GetTargetNode() != null)
                     {
-                        cost = GetLocation().RaiseInitialized() != null && GetLocation().RaiseInitialized().HasRoute(GetTargetNode(), node)
-                            ? GetLocation().RaiseInitialized().GetRouteDistance(GetTargetNode(), node)
+                        cost = GetLocation().GetCurrentNetwork() != null && GetLocation().GetCurrentNetwork().HasPath(GetTargetNode(), node)
+                            ? GetLocation().GetCurrentNetwork().GetPathLength(GetTargetNode(), node)
                             : GetTargetNode().GetDistanceToObject(node);
                     }
                     else

@@ -146,7 +146,7 @@ namespace Storage
                 var state = baseObject as IExpressionEvaluator<T>;
                 // Rows that cannot evaluate expressions give null for expression columns.
                 if (state == null) return null;
-                return state.GetExpressionValue(sourceFunction, this.Parent.Project);
+                return state.GetExpressionValue(sourceFunction, this.Parent.Coordinator);
 			}
 		    return null;
 		}

@@ -15,18 +15,18 @@ namespace Storage
         {
             // The default entity is returned as "ModelName.InstanceName", the form that the
             // matcher below accepts.
-            if (((DynamicObjectReferenceProperty)GetModel()).UseDefaultEntity && ImplicitBindingPreferresDefaultEntity(parameterName))
+            if (((DynamicObjectReferenceProperty)GetDefinition()).UseDefaultEntity && ImplicitBindingPreferresDefaultEntity(parameterName))
             {
                 var boundObject = implicitBindingSource as Textures.FixedObjectDefinition;
                 if (boundObject != null && boundObject.GetOwnInstance() != null)
-                    return boundObject.GetOwnInstance().ModelContext.Name + "." + boundObject.GetOwnInstance().InstanceName;
+                    return boundObject.GetOwnInstance().Parent.Name + "." + boundObject.GetOwnInstance().InstanceName;
             }
             return base.GetImplicitDefault(parameterName);
         }
 
         protected override bool  InstanceNameMatcher(IExportContext2 obj, String matchZeichenfolge)
         {
-            if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(obj.ModelContext.Name + "." + obj.InstanceName, matchZeichenfolge)) return true;
+            if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(obj.Parent.Name + "." + obj.InstanceName, matchZeichenfolge)) return true;
             return base.InstanceNameMatcher(obj, matchZeichenfolge);
         }
 

@@ -66,7 +66,7 @@ namespace Storage
         /// <inheritdoc />
         public override ReferenceValue[] GetCandidatePropertyReferences()
         {
-            return A(typeof(EnumProperty), HasSameEnumType);
+            return GetCandidatePropertyReferences(typeof(EnumProperty), HasSameEnumType);
         }
 
         /// <inheritdoc />

@@ -11,6 +11,9 @@ namespace Storage
     {
         private readonly List<Nodes.FacilityNode> nodeInstances = new List<Nodes.FacilityNode>();
         private readonly List<IExportContext2> attachedObjects = new List<IExportContext2>();
+        private readonly List<IExportContext2> defaultObjects = new List<IExportContext2>();
+        private readonly Support.NestingCounter nestingCounter = new Support.NestingCounter();
+        private IExportContext2 parentObject;
 
         /// <summary>
         /// The object's nodes, in the order of its definition's transfer points.
@@ -21,6 +24,49 @@ namespace Storage
         /// The objects attached to this one.
         /// </summary>
         public List<IExportContext2> AttachedObjects => this.attachedObjects;
+
+        /// <summary>
+        /// The objects this one created for its object reference properties (their default
+        /// objects); each of them has this object as its parent object.
+        /// </summary>
+        public List<IExportContext2> DefaultObjects => this.defaultObjects;
+
+        /// <summary>
+        /// The object whose object reference property created this one, or null for an object
+        /// placed on its own.
+        /// </summary>
+        public IExportContext2 GetParentObject() => this.parentObject;
+
+        public void SetParentObject(IExportContext2 parent)
+        {
+            this.parentObject = parent;
+        }
+
+        /// <summary>
+        /// The parent object's property value that refers to this object (the value that created
+        /// it), or null when there is no parent object or none of its values refers to this one.
+        /// </summary>
+        public ModelElements.CollectionArgument GetOwnerProperty()
+        {
+            if (this.parentObject?.propertyGroup == null)
+            {
+                return null;
+            }
+            foreach (Properties2.PropertyInstance instance in this.parentObject.propertyGroup.Bq())
+            {
+                ModelElements.CollectionArgument argument = instance as ModelElements.CollectionArgument;
+                if (argument != null && (ReferenceEquals(argument.GetReferencedInstance(), this) || ComponentExtensions.StringExtensions.IsSameIgnoreCase(argument.Value, InstanceName)))
+                {
+                    return argument;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Held while the object is being inserted into or restored to its model.
+        /// </summary>
+        public Support.NestingCounter GetNestingCounter() => this.nestingCounter;
 
         /// <summary>
         /// The object's value of its definition's ParentCostCenter property (the cost center

@@ -121,7 +121,7 @@ namespace Storage
                 // run after both scopes are disposed.
                 using (BeginSuspension())
                 {
-                    using (record.GetObject().Cp().CreateScope())
+                    using (record.GetObject().GetNestingCounter().CreateScope())
                     {
                         if (record.GetObject() is FacilityNode)
                         {
@@ -165,9 +165,9 @@ namespace Storage
                 }
                 record.DoAdditionalRestoration();
                 // Re-registers with the parent only after the scopes are disposed, mirroring the
-                // dpr.Remove done at removal.
-                record.GetObject().CL()?.dpr.Add(record.GetObject());
-                record.GetObject().CU()?.B(record.GetObject());
+                // DefaultObjects.Remove done at removal.
+                record.GetObject().GetParentObject()?.DefaultObjects.Add(record.GetObject());
+                record.GetObject().GetOwnerProperty()?.B(record.GetObject());
                 return record.GetObject();
             }
             // Any other record type yields null.
@@ -270,7 +270,7 @@ namespace Storage
             Dictionary<Guid, List<object>> defaults;
             // Children are removed first, and each yields its own record nested in this one so
             // restore can rebuild them. Iterating an array copy keeps the loop valid even if
-            // removing a child changes dpr.
+            // removing a child changes DefaultObjects.
             foreach (IExportContext2 child in Enumerable.OrderBy<IExportContext2, int>(instance.AttachedObjects.ToArray(), DelegateCache.WvKeySelector ?? (DelegateCache.WvKeySelector = new Func<IExportContext2, int>(DelegateCache.Instance.CountXnSign))))
             {
                 FacilityNode node = child as FacilityNode;
@@ -298,8 +298,8 @@ namespace Storage
             // NotifyObjectCreated.
             defaults = QueryObjectDataWithFilter(instance, ToggleState.Enabled);
             OnObjectRemoved(instance);
-            // Mirrors the dpr.Add that RestoreObject performs after restoring.
-            instance.CL()?.dpr.Remove(instance);
+            // Mirrors the DefaultObjects.Add that RestoreObject performs after restoring.
+            instance.GetParentObject()?.DefaultObjects.Remove(instance);
             return new ElementInstanceRecord(this, instance, defaults, collector.Collected, index);
         }
 
@@ -375,7 +375,7 @@ namespace Storage
             RenumberFrom<IExportContext2>(ModelObjects, position);
             NotifyElementChanged(link);
             // The phase reaches only this call.
-            link.CU()?.A(link, phase, this);
+            link.GetOwnerProperty()?.A(link, phase, this);
             NotifyObjectUpdated(link);
             defaults = QueryObjectDataWithFilter(link, ToggleState.Enabled);
             OnObjectRemoved(link);

@@ -212,9 +212,9 @@ namespace Storage
             if (arrivedHandlers != null)
                 arrivedHandlers(this, new ArrivalArgs(obj, resize, flag));
             // Collection arguments are told about obj only after all handlers have run. The step
-            // is skipped when obj.CU() returns null.
-            if (obj.CU() != null)
-                foreach (PropertyInstance property in obj.CU().Bu().Bq())
+            // is skipped when obj.GetOwnerProperty() returns null.
+            if (obj.GetOwnerProperty() != null)
+                foreach (PropertyInstance property in obj.GetOwnerProperty().Bu().Bq())
                 {
                     (property as CollectionArgument)?.f(obj);
                 }

@@ -604,7 +604,7 @@ namespace Storage
         }
 
         private BuiltInFunctionGridObject GetSearchContext() {
-	        return SingletonHolder<BuiltInFunctionGridObject>.GetInstance();
+	        return BuiltInFunctionGridObject.Instance;
         }
 
         /// <summary>

@@ -601,9 +601,14 @@ namespace Storage
                 }
                 else
                 {
-                    item = row;
+                    item = row as ISearchableItem;
                 }
-                Coordinator.Project.GetSearchCache().Invalidate(item);
+                // Values are read from the item when searched, so re-submitting its name entry is
+                // all the index needs; a row that is not searchable itself has nothing to submit.
+                if (item != null)
+                {
+                    Coordinator.Project.GetSearchResults().SetSearchItem(item, SearchResultSet.NameKey, Coordinator);
+                }
             }
             RaiseExperimentChanged(row);
         }
@@ -656,7 +661,7 @@ namespace Storage
                 {
                     foreach (TableRow row in rows)
                     {
-                        Coordinator.Project.GetSearchCache().Invalidate(item);
+                        Coordinator.Project.GetSearchResults().SetSearchItem(item, SearchResultSet.NameKey, Coordinator);
                     }
                 }
             }

@@ -212,6 +212,12 @@ namespace Storage
 
         private class BuiltInFunctionGridObject : global::PropertyGrid2.IGridObject
         {
+            /// <summary>
+            /// The one marker object under which built-in function names are registered in every
+            /// definition's name scope.
+            /// </summary>
+            public static readonly BuiltInFunctionGridObject Instance = new BuiltInFunctionGridObject();
+
             public string GetGridObjectClassName()
             {
                 // The class name is fixed; description, instance name and property list all return

@@ -408,7 +408,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
 
     internal System.IDisposable BeginSuppression()
     {
-        return new fvo(this);
+        return new SuppressionScope(this);
     }
 
     /// <summary>

@@ -251,8 +251,8 @@ namespace Storage
 				}
 				ExternalNodeElement node = owner.Model.Nodes[columnIndex];
 				// This accepts only an InitialValues element, tested on the shared Reader. The
-				// values go to the route table that GetNodeRoutes returns for the node.
-				return owner.Reader.Name == "InitialValues" && owner.Model.GetNodeRoutes(node, true).ReadXml(ea, "InitialValues", "InitialValue");
+				// values go to the initial values that GetInitialPropertyValues returns for the node.
+				return owner.Reader.Name == "InitialValues" && owner.Model.GetInitialPropertyValues(node, true).ReadXml(ea, "InitialValues", "InitialValue");
 			}
 		}
 

@@ -26,6 +26,43 @@ namespace Storage {
 			
 			Fourth = 8,
 			
+			// Named kinds of change. Each is one of the four counted bits above, so that
+			// ApplyChangesInternal raises the counter that keeps that kind:
+			// First = model structure, Second = values that need validating again,
+			// Third = data tables and schedules, Fourth = settings and layout.
+			
+			Entities = First,
+			
+			NodeLists = First,
+			
+			States = First,
+			
+			Events = First,
+			
+			Scripts = First,
+			
+			LibraryStructureWithoutModelItem = First,
+			
+			Validation = Second,
+			
+			Expressions = Second,
+			
+			LogExpressions = Second,
+			
+			Modified = Second,
+			
+			Dirty = Second,
+			
+			TableSettings = Third,
+			
+			WorkSchedules = Third,
+			
+			ChangeoverMatrices = Third,
+			
+			Settings = Fourth,
+			
+			Layout = Fourth,
+			
 			/// <summary>
 			/// All is wider than the sum of the named flags (15), so a test for equality with All
 			/// needs every one of the eight bits set.

@@ -218,15 +218,15 @@ namespace Storage {
                 NotifyModelItemAdded(fixedObject);
             if (NodeChanged != null)
                 NodeChanged(this, new IntelligentObjectArgs(linker.Element, linker.Link, linker.Anchor));
-            if (linker.Element.CU() != null) {
-                foreach (var property in linker.Element.CU().Bu().Bq())
+            if (linker.Element.GetOwnerProperty() != null) {
+                foreach (var property in linker.Element.GetOwnerProperty().Bu().Bq())
                     (property as CollectionArgument)?.e(linker.Element);
             }
             else if (linker.Element is FacilityNode node) {
                 // A node's parent object updates its collection arguments only when the move is
                 // not ToggleKind.On.
-                if (node.ParentObject?.CU() != null && linker.Kind != ToggleKind.On) {
-                    foreach (var property in node.ParentObject.CU().Bu().Bq())
+                if (node.ParentObject?.GetOwnerProperty() != null && linker.Kind != ToggleKind.On) {
+                    foreach (var property in node.ParentObject.GetOwnerProperty().Bu().Bq())
                         (property as CollectionArgument)?.A(node);
                 }
             }
@@ -285,8 +285,8 @@ namespace Storage {
             if (setter.Value != 0.0)
                 ApplyChanges(ChangeFlags.All);
             ValueChanged?.Invoke(this, new ExperimentAddedArgs(setter.Element, setter.Value));
-            if (setter.Element.CU() != null) {
-                foreach (var property in setter.Element.CU().Bu().Bq())
+            if (setter.Element.GetOwnerProperty() != null) {
+                foreach (var property in setter.Element.GetOwnerProperty().Bu().Bq())
                     (property as CollectionArgument)?.F(setter.Element);
             }
 

@@ -748,11 +748,11 @@ namespace Storage
             // Target is the old base and Source is the new one, which keeps the same old-then-new
             // order as the other helpers.
             editor.Target = oldBase;
-            // Two nested scopes: the disposable group from BeginTransactionP is outer and Gn is
-            // inner. They are disposed in reverse, so Gn ends before the group does.
+            // Two nested scopes: the disposable group from BeginTransactionP is outer and InheritedValueScope is
+            // inner. They are disposed in reverse, so InheritedValueScope ends before the group does.
             using (editor.Owner.CreateDisposableScope(DelegateCache.Instance.BeginTransactionP))
             {
-                using (new Gn(editor.Target, editor.Source, Enumerable.Cast<IExportContext2>(editor.Owner.AllAssociatedInstancesOfThisPropertyBagList)))
+                using (new InheritedValueScope(editor.Target, editor.Source, Enumerable.Cast<IExportContext2>(editor.Owner.AllAssociatedInstancesOfThisPropertyBagList)))
                 {
                     SequenceAligner.Align<PropertyDefinition, ContextFlags>(editor.Target.GetRootPropertyGroup(), editor.Source.GetRootPropertyGroup(), DelegateCache.Instance.CountQDList, DelegateCache.Instance.ItemQDList, editor.InsertProperty, editor.MoveProperty, DelegateCache.Instance.CompareNamedPy, editor.RemovePropertyAt, editor.ReplaceProperty, DelegateCache.Instance.ClearQDList);
                 }

@@ -349,7 +349,7 @@ namespace Storage
                     // through set, so both lists need the same order, and transferPointsList()
                     // needs at least as many entries.
                     ExternalNodeElement designController = transferPointsList()[set];
-                    PropertyRowCollection cListA = GetNodeRoutes(designController, true);
+                    PropertyRowCollection cListA = GetInitialPropertyValues(designController, true);
                     // The rows are copied out before ClearRows so the previous values survive. The
                     // snapshot stores them next to the rows rebuilt below.
                     PropertyRow[] cDefsA = cListA.GetRowsView().ToArray();
@@ -556,7 +556,7 @@ namespace Storage
                         {
                             // Rows go to the definition captured in the snapshot (Definition), which need
                             // not be this model. A null list is skipped.
-                            PropertyRowCollection cListNew = helper.Definition.GetNodeRoutes(controller, true);
+                            PropertyRowCollection cListNew = helper.Definition.GetInitialPropertyValues(controller, true);
                             if (cListNew != null)
                             {
                                 cListNew.ClearRows();

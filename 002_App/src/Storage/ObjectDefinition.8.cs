@@ -167,7 +167,7 @@ namespace Storage {
                 }
             }
 
-            // A null entry means this definition has no override, so GetNodeTime and GetNodeRoutes
+            // A null entry means this definition has no override, so GetNodeTime and GetInitialPropertyValues
             // fall back to the parent facility or to the node's own values.
             nodeTimes.Insert(index, new System.Nullable<global::Schedules.LocationData>());
             initialValuesOverrides.Insert(index, (global::Properties2.PropertyRowCollection)null);
@@ -405,7 +405,7 @@ namespace Storage {
         /// created and stored here. Without it, an empty override is passed over so the parent
         /// facility's or the node's values show through.
         /// </summary>
-        public global::Properties2.PropertyRowCollection GetNodeRoutes(global::ModelElements.ExternalNodeElement node, bool create = false) {
+        public global::Properties2.PropertyRowCollection GetInitialPropertyValues(global::ModelElements.ExternalNodeElement node, bool create = false) {
             if ((object) node.Parent == (object)this)
                 return node.GetInitialValues();
 
@@ -420,7 +420,7 @@ namespace Storage {
             }
 
             if (ParentFacility != null)
-                return ParentFacility.GetNodeRoutes(node, false);
+                return ParentFacility.GetInitialPropertyValues(node, false);
             return node.GetInitialValues();
         }
 
@@ -451,7 +451,7 @@ namespace Storage {
             instance.SetRotationChangesLocation(node.GetRotationChangesLocation());
             // Initial values come from the owner's definition override first, then from the node's
             // own values, and are exported into the new instance's property group.
-            global::Properties2.PropertyRowCollection values = ((ObjectDefinition) owner.definition).GetNodeRoutes(node, false) ?? node.GetInitialValues();
+            global::Properties2.PropertyRowCollection values = ((ObjectDefinition) owner.definition).GetInitialPropertyValues(node, false) ?? node.GetInitialValues();
             if (values != null) {
                 values.ExportRows(instance.propertyGroup, global::Bindings.TableRow.ContextReason.Default);
             }
@@ -793,7 +793,7 @@ namespace Storage {
         /// copying, and unsupported pairs return Failed.
         /// </summary>
         public ObjectDefinition.CopyResult TryMoveElement(IExportContext2 element, ObjectDefinition definition, bool keepValues = false) {
-            if (element.GetOwnerProperty() != null && !((object)element.GetOwnerProperty().GetPropertyDefinition() as global::ModelElements.ObjectReferenceProperty).IsUnresolvedObjectType())
+            if (element.GetOwnerProperty() != null && !((object)element.GetOwnerProperty().BU() as global::ModelElements.ObjectReferenceProperty).IsUnresolvedObjectType())
                 return ObjectDefinition.CopyResult.Failed;
             definition = this.GetQueryHelper().ResolveDefinition(definition);
             if ((object)element.definition == (object)definition) {

@@ -99,9 +99,9 @@ namespace Storage
 			{
 				copy.InstanceName = instanceName;
 			}
-			if (source.CU() != null)
+			if (source.GetOwnerProperty() != null)
 			{
-				source.CU().b(copy);
+				source.GetOwnerProperty().b(copy);
 			}
 			// The removal record and the copy let Paste restore the source; the pair list lets it
 			// undo the rebinding.
@@ -135,9 +135,9 @@ namespace Storage
 			{
 				copy.InstanceName = instanceName;
 			}
-			if (source.CU() != null)
+			if (source.GetOwnerProperty() != null)
 			{
-				source.CU().b(copy);
+				source.GetOwnerProperty().b(copy);
 			}
 			return new CopyResult
 			{
@@ -179,9 +179,9 @@ namespace Storage
 			{
 				copy.InstanceName = instanceName;
 			}
-			if (source.CU() != null)
+			if (source.GetOwnerProperty() != null)
 			{
-				source.CU().b(copy);
+				source.GetOwnerProperty().b(copy);
 			}
 			return new CopyResult
 			{

@@ -48,5 +48,30 @@ namespace Storage
         {
             DisposeCache();
         }
+
+        /// <summary>
+        /// Holds a suspension on the definition (and so on its parent facilities) for its
+        /// lifetime: ApplyChangesInternal drops every change until it is disposed. Disposing it
+        /// twice releases the suspension once.
+        /// </summary>
+        private sealed class SuppressionScope : System.IDisposable
+        {
+            private ObjectDefinition owner;
+
+            public SuppressionScope(ObjectDefinition definition)
+            {
+                owner = definition;
+                owner.IncrementSuspension();
+            }
+
+            public void Dispose()
+            {
+                if (owner != null)
+                {
+                    owner.DecrementSuspension();
+                    owner = null;
+                }
+            }
+        }
     }
 }

@@ -65,7 +65,7 @@ namespace Textures
         /// <returns></returns>
         public override Bindings.StateVariable2 CreateInstance(global::Properties.StateTableList RunContext)
 		{
-			return new AccelerationState(this, RunContext);
+			return new StateRunSpaceProvider(this, RunContext);
 		}
 
         /// <summary>

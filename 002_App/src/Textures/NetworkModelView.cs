@@ -1632,7 +1632,7 @@ namespace Textures
 		//=====================================================================
 		public StatusTableObject CreateRouteView(Vector3 start, Vector3 end, DataSourceInfo view)
 		{
-			return AddItem<StatusTableObject>(new StatusTableObject(start, end, this)
+			return Add<StatusTableObject>(new StatusTableObject(start, end, this)
 			{
 				AttachedTarget = view.GetElement()
 			});

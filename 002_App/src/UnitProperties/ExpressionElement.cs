@@ -95,7 +95,7 @@ namespace UnitProperties
                 }
                 if (changed)
                 {
-                    GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+                    GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
                 }
                 // Summary is built from ExpressionText, so the grid is told on every assignment,
                 // even when the text is unchanged.

@@ -134,7 +134,7 @@ namespace UnitProperties
             UpdateColumnBinding();
             if (changed)
             {
-                GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+                GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
                 OnPropertyChanged(PropertyNames<IItemDescriptor>.GetPropertyName(i => i.Summary));
             }
         }
@@ -326,7 +326,7 @@ namespace UnitProperties
             if (randomStream != stream)
             {
                 randomStream = Math.Max(0, stream);
-                GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.EFw);
+                GetOwner().ApplyChanges(ObjectDefinition.ChangeFlags.Validation);
             }
         }
 

@@ -79,7 +79,7 @@ namespace Visuals
                     // A cell with no target yields Any rather than an error.
                     if (cell.HasTarget())
                     {
-                        return (Expressions2.ExpressionValue)cell.GetTarget().A(context, runSpace, tokenRunSpace, callerRunSpace, reviewing, rowNumber - 1);
+                        return (Expressions2.ExpressionValue)cell.GetTarget().Evaluate(context, runSpace, tokenRunSpace, callerRunSpace, reviewing, rowNumber - 1);
                     }
                 }
                 else
@@ -165,7 +165,7 @@ namespace Visuals
                     {
                         // The row index used for evaluation comes from the resolved row handle,
                         // not from the requested row number.
-                        return (Expressions2.ExpressionValue)row[zeroColumn].A(context, runSpace, tokenRunSpace, callerRunSpace, reviewing, i.RGRowIndex);
+                        return (Expressions2.ExpressionValue)row[zeroColumn].Evaluate(context, runSpace, tokenRunSpace, callerRunSpace, reviewing, i.RGRowIndex);
                     }
 
                     // Reported only for a property column whose row could not be resolved;

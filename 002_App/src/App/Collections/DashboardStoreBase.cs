@@ -263,7 +263,7 @@ namespace App.Collections
 				session.MarkRefreshPending();
 				if (session.Project != null)
 				{
-					session.Project.Refresh();
+					session.Project.RaiseModified();
 				}
 			}
 			RaiseDashboardChanged();

@@ -41,10 +41,10 @@ namespace App.Collections
                 while (enumerator.MoveNext())
                 {
                     App.Experiments.QueueEntry<Nodes.TravelingEntity> item = enumerator.Current;
-                    dVol += item.E().MovementState().j();
-                    dVolWeighted += item.E().MovementState().K();
-                    dWgt += item.E().CreationTime().j();
-                    dWgtWeighted += item.E().CreationTime().K();
+                    dVol += item.E().GetVolumeState().Value;
+                    dVolWeighted += item.E().GetVolumeState().StartValue;
+                    dWgt += item.E().GetWeightState().Value;
+                    dWgtWeighted += item.E().GetWeightState().StartValue;
                 }
             }
 
@@ -86,7 +86,7 @@ namespace App.Collections
                     {
                         App.Experiments.QueueEntry<Nodes.TravelingEntity> content = enumerator.Current;
                         //Use the larger of the volume and weight levels
-                        volume += Math.Max(content.E().MovementState().m(), content.E().CreationTime().m());
+                        volume += Math.Max(content.E().GetVolumeState().Value, content.E().GetWeightState().Value);
                     }
                 }
                 return volume;
@@ -308,7 +308,7 @@ namespace App.Collections
         protected override void NotifyQueueItemInsertedCore(App.Experiments.QueueEntry<Nodes.TravelingEntity> element)
         {
             // Listen for changes to the item's state.
-            element.E().MovementState().AddSubscription(this.ChangeHandler, default(Nullable<StateInstance.NotificationScope>));
+            element.E().GetVolumeState().AddSubscription(this.ChangeHandler, default(Nullable<StateInstance.NotificationScope>));
 
             this.Invalidate();
             base.NotifyQueueItemInsertedCore(element);
@@ -321,15 +321,15 @@ namespace App.Collections
         protected override void NotifyQueueItemRemovedCore(App.Experiments.QueueEntry<Nodes.TravelingEntity> element)
         {
             // Stop listening for changes to the item's state.
-            element.E().MovementState().RemoveSubscription(this.ChangeHandler, default(Nullable<StateInstance.NotificationScope>));
+            element.E().GetVolumeState().RemoveSubscription(this.ChangeHandler, default(Nullable<StateInstance.NotificationScope>));
 
             this.Invalidate();
             base.NotifyQueueItemRemovedCore(element);
         }
 
-        private RampValue CumulativeVolume = null;
+        private RampValue CumulativeVolume;
 
-        private RampValue CumulativeWeight = null;
+        private RampValue CumulativeWeight;
 
         private bool Valid;
     }

@@ -187,7 +187,7 @@ namespace App.Experiments {
                 // unavailable, so no extra units are added.
                 if (this.RemainingCapacity() <= 0) {
                     if (this.Context().GetEntity().TraceFlag) {
-                        string am = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestNoMoreResourcesRequired(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
+                        string am = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityNonPositiveNumberOfResources(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
                         this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, am);
                     }
                     return false;
@@ -196,7 +196,7 @@ namespace App.Experiments {
                 // candidate unavailable; it is never granted a zero-sized seize.
                 if (ag <= 0) {
                     if (this.Context().GetEntity().TraceFlag) {
-                        string ao = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestResourceUnitsNotPositive(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
+                        string ao = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityNonPositiveUnitsPerResource(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
                         this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ao);
                     }
                     return false;
@@ -226,7 +226,7 @@ namespace App.Experiments {
                 double aj = ac.ResourceState().AvailableCapacityFor(this.Context().GetResourceKey()) - ah;
                 if (aj < ag) {
                     if (this.Context().GetEntity().TraceFlag) {
-                        string ar = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestInsufficientCapacity(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
+                        string ar = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityInsufficientCapacityAvailable(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
                         this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ar);
                     }
                     return false;
@@ -237,7 +237,7 @@ namespace App.Experiments {
                 }
                 if (!ai) {
                     if (this.Context().GetEntity().TraceFlag) {
-                        string at = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestSelectionConditionNotMet(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
+                        string at = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityResourceSelectionConditionReturnedFalse(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
                         this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, at);
                     }
                     return false;
@@ -251,7 +251,7 @@ namespace App.Experiments {
                         !this.CurrentRequirement().ResourceList.UsesResourceLocation() ? this.CurrentRequirement().ResourceList.GetLocation() : ((LogExpressions.ElementRunSpace)ac).GetDisplayPath(),
                         this.Context().GetResourceKey().CurrentLocationParent?.HierarchicalName)) {
                         if (this.Context().GetEntity().TraceFlag) {
-                            string av = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCreatedRuleNotSatisfied(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
+                            string av = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityStipulatedResourceAllocationDependencyPreventingSeize(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
                             this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, av);
                         }
                         return false;
@@ -267,7 +267,7 @@ namespace App.Experiments {
                             ((LogExpressions.ElementRunSpace)ac).GetDisplayPath(),
                             this.Context().GetResourceKey().CurrentLocationParent?.HierarchicalName)) {
                             if (this.Context().GetEntity().TraceFlag) {
-                                string aw = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestRuleSetNotSatisfied(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
+                                string aw = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityStipulatedResourceListRequirementPreventingSeize(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
                                 this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, aw);
                             }
                             return false;
@@ -276,7 +276,7 @@ namespace App.Experiments {
                 }
                 if (this.Context().GetSeizeGate()?.GetAllConstraints().Count > 0) {
                     if (this.Context().GetEntity().TraceFlag) {
-                        string ax = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingConstraints(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
+                        string ax = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityCheckingSeizeConstraintLogic(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
                         this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ax);
                     }
                     // TryReserve runs only after capacity, the selection condition and the rule
@@ -289,7 +289,7 @@ namespace App.Experiments {
                     this.checkedConstraintIndexes.Add(ae);
                     if (!br) {
                         if (this.Context().GetEntity().TraceFlag) {
-                            string ay = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestConstraintNotSatisfied(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
+                            string ay = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilitySeizeConstraintLogicIsNotSatisfied(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
                             this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ay);
                         }
                         return false;
@@ -297,12 +297,12 @@ namespace App.Experiments {
                 }
                 if (ac.ResourceState().HasSeizeCondition()) {
                     if (this.Context().GetEntity().TraceFlag) {
-                        string az = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceCondition(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
+                        string az = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityExecutingOnEvaluatingSeizeRequestProcess(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
                         this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, az);
                     }
                     if (!ac.ResourceState().CheckSeizeCondition(this.Context().GetResourceKey(), ad)) {
                         if (this.Context().GetEntity().TraceFlag) {
-                            string ba = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestResourceConditionNotMet(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
+                            string ba = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityOnEvaluatingSeizeRequestProcessReturnedFalse(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
                             this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ba);
                         }
                         return false;
@@ -403,7 +403,7 @@ namespace App.Experiments {
                 // constraints.
                 if (this.Context().GetSeizeGate() != null) {
                     if (this.Context().GetEntity().TraceFlag) {
-                        string al = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestNotifyingConstraints(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
+                        string al = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingReservationsToSatisfySeizeConstraintLogic(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
                         this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, al);
                     }
                     this.Context().GetSeizeGate().RefreshConstraints(ac, ad);
@@ -413,13 +413,13 @@ namespace App.Experiments {
             }
             if (this.Context().GetEntity().TraceFlag) {
                 if (this.RemainingCapacity() <= 0) {
-                    string am = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestNoMoreResourcesRequired(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
+                    string am = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityNonPositiveNumberOfResources(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
                     this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, am);
                 } else if (ae <= 0) {
-                    string an = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestResourceUnitsNotPositive(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ae.ToString(), ac.HierarchicalName);
+                    string an = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityNonPositiveUnitsPerResource(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ae.ToString(), ac.HierarchicalName);
                     this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, an);
                 } else {
-                    string ao = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestInsufficientCapacity(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ae.ToString(), ac.HierarchicalName);
+                    string ao = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityInsufficientCapacityAvailable(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ae.ToString(), ac.HierarchicalName);
                     this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ao);
                 }
             }
@@ -468,7 +468,7 @@ namespace App.Experiments {
                     this.Context().GetSeizeSlots()[ad].CurrentRequirement().Reset();
                 }
                 if (this.Context().GetEntity().TraceFlag) {
-                    string ae = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestRecheckingAllRequirements(), (object)this.Context().GetResourceKey().HierarchicalName);
+                    string ae = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourcesAvailabilityToSatisfyMustSimultaneouslySeizeRequirement(), (object)this.Context().GetResourceKey().HierarchicalName);
                     this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ae);
                 }
                 return this.Context().TryAcquireAll();
@@ -613,7 +613,7 @@ namespace App.Experiments {
                 for (int ad = 0; ad < this.candidates.Count; ad++) {
                     if (!this.checkedConstraintIndexes.Contains(ad)) {
                         if (this.Context().GetEntity().TraceFlag) {
-                            string ae = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingConstraints(), (object)this.Context().GetResourceKey().HierarchicalName, (object)this.candidates[ad].GetResourceObject().HierarchicalName);
+                            string ae = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityCheckingSeizeConstraintLogic(), (object)this.Context().GetResourceKey().HierarchicalName, (object)this.candidates[ad].GetResourceObject().HierarchicalName);
                             this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ae);
                         }
                         this.Context().GetSeizeGate().CheckLocationConstraints(this.candidates[ad].GetResourceObject(), this.candidates[ad].GetResourceList());

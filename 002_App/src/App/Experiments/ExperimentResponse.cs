@@ -97,11 +97,11 @@ namespace App.Experiments
                 {
                     if (!string.IsNullOrEmpty(errorString))
                     {
-                        experiment.GetModelSession().GetObjectDefinition().B(this, "Name");
+                        experiment.GetModelSession().GetObjectDefinition().SetPropertyError(this, "Name");
                     }
                     else
                     {
-                        experiment.GetModelSession().GetObjectDefinition().b(this, "Name");
+                        experiment.GetModelSession().GetObjectDefinition().ClearPropertyError(this, "Name");
                     }
                 }
             }
@@ -167,11 +167,11 @@ namespace App.Experiments
                 {
                     if (!string.IsNullOrEmpty(expressionErrorString))
                     {
-                        experiment.GetModelSession().GetObjectDefinition().B(this, "Expression");
+                        experiment.GetModelSession().GetObjectDefinition().SetPropertyError(this, "Expression");
                     }
                     else
                     {
-                        experiment.GetModelSession().GetObjectDefinition().b(this, "Expression");
+                        experiment.GetModelSession().GetObjectDefinition().ClearPropertyError(this, "Expression");
                     }
                 }
             }
@@ -188,7 +188,7 @@ namespace App.Experiments
                 {
                     // Currency starts in the model's default currency; every other unit type
                     // starts at sub-type zero, the base unit.
-                    UnitSubType = experiment.GetModelSession().GetObjectDefinition().Eb().CurrencyFilter.DefaultCurrencyCode;
+                    UnitSubType = experiment.GetModelSession().GetObjectDefinition().GetCurrencySettings().CurrencyFilter.DefaultCurrencyCode;
                 }
                 else
                 {

@@ -24,6 +24,8 @@ namespace App.Experiments
 
 		private double rank;
 
+		private int position;
+
 		public QueueEntry()
 		{
 		}
@@ -95,6 +97,19 @@ namespace App.Experiments
 			return rank;
 		}
 
+		/// <summary>
+		/// Gets the 1-based place in the queue that the last scan of the queue gave the entry.
+		/// </summary>
+		public int GetPosition()
+		{
+			return position;
+		}
+
+		public void SetPosition(int value)
+		{
+			position = value;
+		}
+
 		public override double GetRank()
 		{
 			return rank;
@@ -116,6 +131,7 @@ namespace App.Experiments
 			next = null;
 			entryTime = 0.0;
 			rank = 0.0;
+			position = 0;
 			AssociatedObjectQueueItemListIndex = -1;
 			CostValue = 0.0;
 		}

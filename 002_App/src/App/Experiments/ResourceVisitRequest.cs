@@ -50,14 +50,14 @@ namespace App.Experiments
             this.SetAssociatedObject(resource as TravelingEntity);
             if (this.GetAssociatedObject() == null)
             {
-                Properties.ErrorReporter.ReportErrorInContext((ExecutionContext)this.GetBatch().GetToken(), string.Format(ResourceStrings.ResourceMoveRequestObjectNotEntity(), resource.HierarchicalName));
+                Properties.ErrorReporter.ReportErrorInContext((ExecutionContext)this.GetBatch().GetToken(), string.Format(ResourceStrings.ErrorResourceMoveRequestInvalidMoveRequestExceptionNotMoveableResource(), resource.HierarchicalName));
             }
             this.SetReason(reason);
             this.m_requirement = requirement;
             // This property reads the requirement, so it is only valid after the assignment above.
             if (this.DestinationNodeRunSpace == null)
             {
-                Properties.ErrorReporter.ReportErrorInContext((ExecutionContext)this.GetBatch().GetToken(), string.Format(ResourceStrings.ResourceMoveRequestDestinationNodeMissing()));
+                Properties.ErrorReporter.ReportErrorInContext((ExecutionContext)this.GetBatch().GetToken(), string.Format(ResourceStrings.ErrorResourceMoveRequestInvalidMoveRequestExceptionNullDestinationNodeReference()));
             }
             ((ObjectRunSpace)this.GetAssociatedObject()).ResourceState().AddVisitRequest(this);
             // This is paired with EndResourceVisit in both the completed and the cancelled
@@ -169,7 +169,7 @@ namespace App.Experiments
             {
                 if (this.GetBatch().GetToken().TraceFlag)
                 {
-                    string debugMessage = string.Format(ResourceStrings.ResourceMoveRequestDestinationNotReachable(), this.GetAssociatedObject().HierarchicalName, this.GetBatch().GetAssociatedObject().HierarchicalName, this.DestinationNodeRunSpace.HierarchicalName);
+                    string debugMessage = string.Format(ResourceStrings.ResourceMoveRequestCheckingResourceAvailabilityFollowableTravelPathNotFound(), this.GetAssociatedObject().HierarchicalName, this.GetBatch().GetAssociatedObject().HierarchicalName, this.DestinationNodeRunSpace.HierarchicalName);
                     this.GetBatch().GetToken().traceMethod(this.GetBatch().GetToken(), ScopeKind.Scope0, debugMessage);
                 }
                 return false;
@@ -181,7 +181,7 @@ namespace App.Experiments
             {
                 if (this.GetBatch().GetToken().TraceFlag)
                 {
-                    string debugMessage = string.Format(ResourceStrings.ResourceMoveRequestObjectNotEligible(), this.GetAssociatedObject().HierarchicalName, this.GetBatch().GetAssociatedObject().HierarchicalName, this.DestinationNodeRunSpace.HierarchicalName);
+                    string debugMessage = string.Format(ResourceStrings.ResourceMoveRequestCheckingResourceAvailabilityOnEvaluatingMoveRequestProcessReturnedFalse(), this.GetAssociatedObject().HierarchicalName, this.GetBatch().GetAssociatedObject().HierarchicalName, this.DestinationNodeRunSpace.HierarchicalName);
                     this.GetBatch().GetToken().traceMethod(this.GetBatch().GetToken(), ScopeKind.Scope0, debugMessage);
                 }
                 return false;
@@ -205,7 +205,7 @@ namespace App.Experiments
             {
                 if (this.GetBatch().GetToken().TraceFlag)
                 {
-                    string debugMessage = string.Format(ResourceStrings.ResourceMoveRequestDestinationNotReachable(), this.GetAssociatedObject().HierarchicalName, this.GetBatch().GetAssociatedObject().HierarchicalName, this.DestinationNodeRunSpace.HierarchicalName);
+                    string debugMessage = string.Format(ResourceStrings.ResourceMoveRequestCheckingResourceAvailabilityFollowableTravelPathNotFound(), this.GetAssociatedObject().HierarchicalName, this.GetBatch().GetAssociatedObject().HierarchicalName, this.DestinationNodeRunSpace.HierarchicalName);
                     this.GetBatch().GetToken().traceMethod(this.GetBatch().GetToken(), ScopeKind.Scope0, debugMessage);
                 }
                 return false;

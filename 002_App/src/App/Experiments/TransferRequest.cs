@@ -308,7 +308,7 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message2 = string.Format(ResourceStrings.aTw(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+					string message2 = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodeAvailabilityIsCancelledDestinationNodeAssignment(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message2);
 				}
 				return false;
@@ -320,7 +320,7 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message3 = string.Format(ResourceStrings.aTX(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+					string message3 = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodeAvailabilityNoSpaceAvailable(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message3);
 				}
 				return false;
@@ -329,7 +329,7 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message4 = string.Format(ResourceStrings.aTv(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+					string message4 = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodeAvailabilityDestinationSelectionConditionReturnedFalse(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message4);
 				}
 				return false;
@@ -338,7 +338,7 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message5 = string.Format(ResourceStrings.aTZ(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+					string message5 = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodeAvailabilityStipulatedNodeListRoutingDependencyPreventingAssignment(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message5);
 				}
 				return false;
@@ -347,7 +347,7 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message6 = string.Format(ResourceStrings.aTy(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+					string message6 = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodeAvailabilityStipulatedNodeListRequirementPreventingAssignment(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message6);
 				}
 				return false;
@@ -356,7 +356,7 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message7 = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+					string message7 = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodeAvailabilityCheckingRouteConstraintLogic(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message7);
 				}
 				bool satisfied = Blocker().CheckLocationConstraints(node, candidate);
@@ -367,7 +367,7 @@ namespace App.Experiments
 				{
 					if (TokenSpace().TraceFlag)
 					{
-						string message8 = string.Format(ResourceStrings.aTY(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+						string message8 = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodeAvailabilityRouteConstraintLogicIsNotSatisfied(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 						TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message8);
 					}
 					return false;
@@ -377,14 +377,14 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message9 = string.Format(ResourceStrings.aTW(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+					string message9 = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodeAvailabilityExecutingOnEvaluatingRouteRequestProcess(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message9);
 				}
 				if (!Location().CanUseDestination(AssociatedObject(), candidate))
 				{
 					if (TokenSpace().TraceFlag)
 					{
-						string message10 = string.Format(ResourceStrings.aTx(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+						string message10 = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodeAvailabilityOnEvaluatingRouteRequestProcessReturnedFalse(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 						TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message10);
 					}
 					return false;
@@ -454,14 +454,14 @@ namespace App.Experiments
 					{
 						if (TokenSpace().TraceFlag)
 						{
-							string message = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+							string message = string.Format(ResourceStrings.RouteRequestTryingAssignDestinationNodeExecutingOnConfirmingDestinationAssignmentProcess(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 							TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message);
 						}
 						if (!Location().TryConfirmDestination(AssociatedObject(), candidates[index].GetCandidate()))
 						{
 							if (TokenSpace().TraceFlag)
 							{
-								string message2 = string.Format(ResourceStrings.atD(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+								string message2 = string.Format(ResourceStrings.RouteRequestTryingAssignDestinationNodeOnConfirmingDestinationAssignmentProcessReturnedFalse(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 								TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message2);
 							}
 							node = null;
@@ -474,7 +474,7 @@ namespace App.Experiments
 			{
 				if (TokenSpace().TraceFlag)
 				{
-					string message3 = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+					string message3 = string.Format(ResourceStrings.RouteRequestTryingAssignDestinationNodeExecutingOnConfirmingDestinationAssignmentProcess(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 					TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message3);
 				}
 				nodeSelector.TryGetCandidate(node, out var candidate);
@@ -482,7 +482,7 @@ namespace App.Experiments
 				{
 					if (TokenSpace().TraceFlag)
 					{
-						string message4 = string.Format(ResourceStrings.atD(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+						string message4 = string.Format(ResourceStrings.RouteRequestTryingAssignDestinationNodeOnConfirmingDestinationAssignmentProcessReturnedFalse(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 						TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message4);
 					}
 					node = null;
@@ -514,7 +514,7 @@ namespace App.Experiments
 				{
 					if (TokenSpace().TraceFlag)
 					{
-						string message5 = string.Format(ResourceStrings.atA(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+						string message5 = string.Format(ResourceStrings.RouteRequestCheckingReservationsToSatisfyRouteConstraintLogic(), AssociatedObject().HierarchicalName, node.HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 						TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message5);
 					}
 					nodeSelector.TryGetCandidate(node, out var selected);
@@ -622,7 +622,7 @@ namespace App.Experiments
 				{
 					if (TokenSpace().TraceFlag)
 					{
-						string message2 = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidatesView()[i].GetExpression().HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
+						string message2 = string.Format(ResourceStrings.RouteRequestCheckingDestinationNodeAvailabilityCheckingRouteConstraintLogic(), AssociatedObject().HierarchicalName, nodeSelector.GetCandidatesView()[i].GetExpression().HierarchicalName, nodeSelector.GetCandidateSet().GetInstanceName());
 						TokenSpace().traceMethod(TokenSpace(), ScopeKind.Scope0, message2);
 					}
 					Blocker().CheckLocationConstraints(nodeSelector.GetCandidatesView()[i].GetExpression(), nodeSelector.GetCandidatesView()[i]);

@@ -188,11 +188,11 @@ namespace App.Geometry
                             var streams = new App.Tools.SymbolExportWriter();
                             // The store must be attached before WriteXml so the geometry writers
                             // can place their stream data in the container.
-                            streams.AttachStore(container.StreamStore);
+                            streams.Archive = container.StreamStore;
                             xmlWriter.WriteStartDocument();
                             xmlWriter.WriteStartElement("Fragment");
                             WriteXml(xmlWriter, streams);
-                            streams.WriteStreams(xmlWriter);
+                            streams.WriteXml(xmlWriter);
                             xmlWriter.WriteEndElement();
                             xmlWriter.WriteEndDocument();
                         }

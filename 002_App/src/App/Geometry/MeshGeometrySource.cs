@@ -544,7 +544,7 @@ namespace App.Geometry {
 					return;
 				}
 
-				Data.PrepareBoneTransforms(skeletonBonePositions);
+				Data.RebindAnimations(skeletonBonePositions);
 				this.ApplySkinning(skeletonBonePositions);
 				Data.SetBindingPositions(skeletonBonePositions);
 			}

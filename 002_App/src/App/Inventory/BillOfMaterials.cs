@@ -309,7 +309,7 @@ namespace App.Inventory
                         ResourceStrings.TraceBatchLogicCheckingParent(),
                         this.HierarchicalName,
                         parent.CurrentLocation.HierarchicalName,
-                        parent.MemberHandle().f().ToString(),
+                        parent.MemberHandle().GetPosition().ToString(),
                         this.GetFirstQueue().NumberInQueue.ToString());
                     this.traceMethod((TokenRunSpace2) null, ScopeKind.Scope0, message);
                 }

@@ -531,7 +531,7 @@ namespace App.Inventory
 								QueueEntry<TransferRequest> entry = enumerator.Current;
 								// Indexes are 1-based and follow the current queue order. They are
 								// reassigned on every scan and used as the tie-break below.
-								entry.SetIndex(++itemIndex);
+								entry.SetPosition(++itemIndex);
 								// Without selection slots, the first request in queue order that
 								// reports ready wins.
 								bool ready = entry.GetItem().RetryCandidates();
@@ -561,7 +561,7 @@ namespace App.Inventory
 							while (enumerator.MoveNext())
 							{
 								QueueEntry<TransferRequest> entry = enumerator.Current;
-								entry.SetIndex(++itemIndex);
+								entry.SetPosition(++itemIndex);
 								// With selection slots, RetryCandidates fills the per-node
 								// candidate lists through AddToSlot. The return value is not used
 								// here.
@@ -609,12 +609,12 @@ namespace App.Inventory
 											// lower queue index wins. If the same entry was chosen
 											// for two nodes, the entry's own destination order
 											// decides.
-											if (comparison < 0 || (comparison == 0 && (chosen.Entry.GetIndex() < selectedEntry.GetIndex() || (ReferenceEquals(chosen.Entry, selectedEntry) && chosen.Entry.GetItem().CompareDestinations(node, selectedNode) < 0))))
+											if (comparison < 0 || (comparison == 0 && (chosen.Entry.GetIndex() < selectedEntry.GetPosition() || (ReferenceEquals(chosen.Entry, selectedEntry) && chosen.Entry.GetItem().CompareDestinations(node, selectedNode) < 0))))
 											{
 												isBetter = true;
 											}
 										}
-										else if (chosen.Entry.GetIndex() < selectedEntry.GetIndex() || (ReferenceEquals(chosen.Entry, selectedEntry) && chosen.Entry.GetItem().CompareDestinations(node, selectedNode) < 0))
+										else if (chosen.Entry.GetIndex() < selectedEntry.GetPosition() || (ReferenceEquals(chosen.Entry, selectedEntry) && chosen.Entry.GetItem().CompareDestinations(node, selectedNode) < 0))
 										{
 											isBetter = true;
 										}
@@ -647,7 +647,7 @@ namespace App.Inventory
 							string message = string.Format(ResourceStrings.RoutingGroupSelectingRouteRequestQueueItem(),
 								HierarchicalName,
 								selectedEntry.AssociatedObjectRunSpace.HierarchicalName,
-								selectedEntry.GetIndex().ToString(),
+								selectedEntry.GetPosition().ToString(),
 								GetRouteRequestQueue().NumberInQueue.ToString());
 							traceMethod(null, ScopeKind.Scope0, message);
 						}
@@ -740,7 +740,7 @@ namespace App.Inventory
 				// With the default blocked condition, a node without a station counts as
 				// unavailable. A node with one counts as available when the expected setup time is
 				// not above zero.
-				if (node.IsLogResourceUsage()?.GetStation() != null)
+				if (node.IsLogResourceUsage()?.GetQueueSource() != null)
 				{
 					ExpressionValue[] arguments = new ExpressionValue[1];
 					arguments[0] = (ExpressionValue)(ElementRunSpace)entity;
@@ -763,7 +763,7 @@ namespace App.Inventory
 			{
 				// The constraint handler is attached on enqueue and detached on requeue, so each
 				// queued request is watched exactly while it is queued.
-				entry.GetItem().Blocker().AddStateChanged(_constraintStateHandler);
+				entry.GetItem().Blocker().AddStateChangedHandler(_constraintStateHandler);
 			}
 			// One request that is not SelectAvailableOnly disables the all-blocked shortcut. The
 			// flag is only restored when the queue empties after an assignment.
@@ -782,7 +782,7 @@ namespace App.Inventory
 		{
 			if (entry.GetItem().Blocker() != null)
 			{
-				entry.GetItem().Blocker().RemoveStateChanged(_constraintStateHandler);
+				entry.GetItem().Blocker().RemoveStateChangedHandler(_constraintStateHandler);
 			}
 			GetRouteRequestQueue().RemoveItem(entry);
 			// Removing a request forces a fresh search and restarts any scan in progress.
@@ -853,11 +853,11 @@ namespace App.Inventory
 			// resource state.
 			if (node.UsesDefaultCostCenter())
 			{
-				if (node.IsLogResourceUsage().GetAssociatedObject()?.ResourceState() != null)
+				if (node.IsLogResourceUsage().GetContext()?.ResourceState() != null)
 				{
 					ObjectRunSpace.DestinationDetails details = new ObjectRunSpace.DestinationDetails();
 					details.SetPolicy(key);
-					details.SetOwner(node.IsLogResourceUsage().GetAssociatedObject());
+					details.SetOwner(node.IsLogResourceUsage().GetContext());
 					details.SetElement(this);
 					entity.RecentDestinationDetails = details;
 				}

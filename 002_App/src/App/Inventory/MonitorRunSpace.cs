@@ -317,7 +317,7 @@ namespace App.Inventory
                         element_.TriggeredProcessProperty(),
                         false,
                         false);
-                ChangeNotifier().SetValue(element_.InitiallyEnabledProperty().EvaluateEnum(this, ParentRunSpace).AsDouble() > 0.0);
+                ChangeNotifier().SetValue(element_.InitiallyEnabledProperty().Evaluate(this, ParentRunSpace).GetNumber() > 0.0);
             }
         }
         /// <summary>

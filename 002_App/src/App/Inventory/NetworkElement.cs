@@ -160,9 +160,9 @@ internal class NetworkElement : LogExpressions.ModelElement, GalteZa.INetworkEle
         if(this.LinksType().GetStoredDouble() == 1d) {
             // Type 1 takes every link of the given parent, or of this element's own parent when
             // none is given or that parent has no list.
-            System.Collections.Generic.List<Nodes.RouteLink> allLinks = parentObjectDefinition != null ? parentObjectDefinition.AllLinks : null;
+            System.Collections.Generic.List<Nodes.RouteLink> allLinks = parentObjectDefinition != null ? parentObjectDefinition.Nodes2 : null;
             if(allLinks == null)
-                allLinks = this.Parent.AllLinks;
+                allLinks = this.Parent.Nodes2;
             return allLinks;
         }
         System.Collections.Generic.List<Nodes.RouteLink> linkDefinitionList = new System.Collections.Generic.List<Nodes.RouteLink>();
@@ -250,7 +250,7 @@ internal class NetworkElement : LogExpressions.ModelElement, GalteZa.INetworkEle
                 string linkName = linkRefReader.GetAttribute("Name");
                 if(string.IsNullOrEmpty(linkName))
                     return;
-                Nodes.RouteLink link = this.Parent.FindLink(linkName);
+                Nodes.RouteLink link = this.Parent.FindNodeByName(linkName);
                 if(link != null) {
                     this.HandleLinkAdded(link);
                     return;

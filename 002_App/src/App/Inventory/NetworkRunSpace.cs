@@ -166,7 +166,7 @@ namespace App.Inventory
       List<LinkElement2> links;
       if ((NetworkLinksType)network.LinksType().GetEnumValue(this, ParentRunSpace) == NetworkLinksType.AllLinks)
       {
-        links = ParentRunSpace.GetRunContext().ToList();
+        links = ParentRunSpace.GetChildLinks().ToList();
       }
       else
       {

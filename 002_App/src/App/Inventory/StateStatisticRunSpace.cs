@@ -208,7 +208,7 @@ namespace App.Inventory
                     reason == RecordStateSnapshotReason.ValueOrParameterChanged &&
                     tuple.minimum != tuple.maximum)
                 {
-                    GetRunContext().LogStateObservation(
+                    GetRunContext().RecordStateObservation(
                         dateTime,
                         this,
                         ResultsObjectType,
@@ -224,7 +224,7 @@ namespace App.Inventory
                         LoggingDisplayCategory);
                 }
 
-                GetRunContext().LogStateObservation(
+                GetRunContext().RecordStateObservation(
                     dateTime,
                     this,
                     ResultsObjectType,

@@ -533,7 +533,7 @@ namespace App.Inventory {
                             bins.Add(new Steps2.HistogramBin(count, value1, value2, value3, value4));
                         }
                     }
-                    bool usePeriodicSnapshots = this.element.GetUsePeriodicSnapshotsExpr().A(this, this.ParentRunSpace);
+                    bool usePeriodicSnapshots = this.element.GetUsePeriodicSnapshotsExpr().ResolveBooleanValue(this, this.ParentRunSpace);
                     this.SetStatisticCollector(this.GetRunContext().aR().A(anchorTime, bins, usePeriodicSnapshots));
                     this.GetStatisticCollector().PositionAdvanced(new System.EventHandler(this.OnPositionAdvanced));
                     this.GetStatisticCollector().SampleRecorded(new System.EventHandler(this.OnSampleRecorded));
@@ -557,7 +557,7 @@ namespace App.Inventory {
                     digits = System.Math.Min(digits.ToString("D").Length, 4);
                     this.SetValueFormat((formatPrefix + digits.ToString()));
                     this.SetObservationLabel(this.FormatValue(this.GetObservationCount()));
-                    this.SetReporting(this.element.GetDefaultedResultsDataItemExpr().A(this, this.ParentRunSpace));
+                    this.SetReporting(this.element.GetDefaultedResultsDataItemExpr().ResolveBooleanValue(this, this.ParentRunSpace));
                 }
             }
             if ((reset && (this.resultsSource != null))) {

@@ -201,9 +201,9 @@ namespace App.Inventory
             // transaction. A later simulationRun-only reset keeps both.
             if (modelInitialization)
             {
-                this.SetUnitType((UnitType)counterElement.GetKeyExpression().Evaluate((ExecutionContext)this, ParentRunSpace));
+                this.SetUnitType((UnitType)counterElement.GetKeyExpression().GetEnumValue((ExecutionContext)this, ParentRunSpace));
 
-                this.SetCounterType((CounterType)counterElement.GetValueExpression().Evaluate((ExecutionContext)this, ParentRunSpace));
+                this.SetCounterType((CounterType)counterElement.GetValueExpression().GetEnumValue((ExecutionContext)this, ParentRunSpace));
                 // Other counter type values leave both the queue and node unsubscribed, and
                 // nothing is tracked.
                 switch (GetCounterType())

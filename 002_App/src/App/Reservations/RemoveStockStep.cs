@@ -210,7 +210,7 @@ namespace App.Reservations
         {
             // This is the number of stock removal rows. When it is 0, the loop does nothing and
             // the token exits at once.
-            int count = this.StockRemovalsProperty.A((ExecutionContext)c, c.ParentRunSpace, (ElementRunSpace)null);
+            int count = this.StockRemovalsProperty.GetRowCount((ExecutionContext)c, c.ParentRunSpace, (ElementRunSpace)null);
 
             for (int nIdx = 0; nIdx < count; ++nIdx)
             {

@@ -244,7 +244,7 @@ namespace App.Reservations
                 ErrorReporter.ReportPropertyError(token, reservationTimeoutPropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorNegativeValueException(), ((LogExpressions.ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(timeout, DorvetecEnums.UnitType.Time).ToString(), string.Concat(((LogExpressions.ElementRunSpace)token).GetRunContext().GetDisplayUnitName(DorvetecEnums.UnitType.Time), " "), reservationTimeoutPropertyInstance.GetTarget().GetHierarchicalName()));
                 return;
             }
-            resourceRunSpace.ResourceState().AddResourceUnitReservation(count, timeout, owner, token, ListReference2.Empty);
+            resourceRunSpace.ResourceState().AddReservation(count, timeout, owner, token, ListReference2.Empty);
         }
 
         /// <summary>

@@ -163,7 +163,7 @@ namespace App.Reservations {
 							process.EndSuspend();
 						} else {
 							int resumedCount = 0;
-							using (StepSequence.TokenEnumerator enumerator = process.GetNameWithDisplay()) {
+							using (StepSequence.TokenEnumerator enumerator = process.GetTokenEnumerator()) {
 								while (enumerator.MoveNext()) {
 									TokenRunSpace2 matchingToken = enumerator.Current;
 									// The condition is evaluated against each waiting token, so it
@@ -584,7 +584,7 @@ namespace App.Reservations {
 				double value = GetSelectionValue(token, transporter, selectionGoal, validTransporters, evaluateParams);
 				// A non-negative result means the entity is already part of the transporter's
 				// planned visits.
-				bool isOnPlannedPath = transporter.ResourceState() != null && transporter.ResourceState().b(request.GetOwner()) >= 0;
+				bool isOnPlannedPath = transporter.ResourceState() != null && transporter.ResourceState().GetReservationIndex(request.GetOwner()) >= 0;
 				// A candidate is dropped when its distance or score is NaN, so it can never be
 				// selected.
 				if (!double.IsNaN(shortestPathDistanceToNode) && !double.IsNaN(value)) {

@@ -507,7 +507,7 @@ namespace App.Reservations
 
             // From here on the transfer request holds the selector, so only the request is
             // disposed below.
-            global::App.Experiments.TransferRequest transferRequest = entityToMove.GetRunContext().TransferRequestPool().Acquire(nodeSelector, this.RequiredMaterials(), this.RouteConstraintLogic());
+            global::App.Experiments.TransferRequest transferRequest = entityToMove.GetRunContext().GetTransferRequestPool().Rent(nodeSelector, this.RequiredMaterials(), this.RouteConstraintLogic());
             // A transfer that succeeds at once completes the step. Otherwise the request stays
             // alive and the token waits until its blocker wakes it.
             if (transferRequest.TryTransfer(null))

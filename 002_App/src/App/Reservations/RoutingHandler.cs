@@ -183,7 +183,7 @@ namespace App.Reservations
 			// The lock is set only when a destination exists and the auto-clear expression is
 			// positive; assigning no destination always clears it.
 			ActiveElement.SetLocked(ActiveElement.DestinationNode != null &&
-				step.GetAutoClearIfVisitDifferentNode().EvaluateAsReal(ExecutionContext, ExecutionContext.ParentRunSpace) > 0d);
+				step.GetAutoClearIfVisitDifferentNode().Evaluate(ExecutionContext, ExecutionContext.ParentRunSpace).GetNumber() > 0d);
 
 			if (destination != null && RouteSource != null)
 			{
@@ -295,7 +295,7 @@ namespace App.Reservations
 				RouteSource.RemoveStateChangedHandler(constraintStateChangedHandler);
 				// The constraint manager is returned to its own pool, so the handler owns it from
 				// Initialize until this point.
-				RouteSource.GetContext().GetConstraintManagerPool().Release(RouteSource);
+				RouteSource.GetContext().GetConstraintPool().Release(RouteSource);
 				RouteSource = null;
 			}
 			NextPooled = null;

@@ -376,7 +376,7 @@ namespace App.Reservations
 				}
 				if (this.collectionType == SearchCollectionType.ResourceOwners)
 				{
-					using (ReadOnlyListView<SeizeRecord>.ListViewEnumerator enumerator = resourceObject.ResourceState().U().GetListEnumerator())
+					using (ReadOnlyListView<SeizeRecord>.ListViewEnumerator enumerator = resourceObject.ResourceState().AllocatedItems().GetListEnumerator())
 					{
 						while (enumerator.MoveNext())
 						{
@@ -387,7 +387,7 @@ namespace App.Reservations
 				}
 				else
 				{
-					using (ReadOnlyListView<TimedHold>.ListViewEnumerator enumerator = resourceObject.ResourceState().aA().GetListEnumerator())
+					using (ReadOnlyListView<TimedHold>.ListViewEnumerator enumerator = resourceObject.ResourceState().Reservations().GetListEnumerator())
 					{
 						while (enumerator.MoveNext())
 						{

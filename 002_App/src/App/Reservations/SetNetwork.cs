@@ -149,11 +149,11 @@ namespace App.Reservations
 
                 if (token.TraceFlag)
                 {
-                    string msg = string.Format(ResourceStrings.SetNetworkStepAssigningNewNetworkValue(), entity.GetExpressionHolder().V(), newNetwork != null ? newNetwork.HierarchicalName : "Nothing");
+                    string msg = string.Format(ResourceStrings.SetNetworkStepAssigningNewNetworkValue(), (entity.GetCurrentNetwork() != null ? entity.GetCurrentNetwork().HierarchicalName : "Nothing"), newNetwork != null ? newNetwork.HierarchicalName : "Nothing");
                     token.traceMethod(token, ScopeKind.Scope0, msg);
                 }
 
-                entity.SetExpressionValue(newNetwork);
+                entity.SetCurrentNetwork(newNetwork);
             }
 
             // The primary exit is reached whether or not an entity resolved.

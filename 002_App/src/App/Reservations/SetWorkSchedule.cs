@@ -114,7 +114,7 @@ namespace App.Reservations
             {
                 // A resource whose capacity type is not a work schedule is reported as an error,
                 // but the schedule is still assigned afterwards.
-                if (rc.ResourceState().GetCapacityType() != CapacityType.WorkSchedule)
+                if (rc.ResourceState().CapacityType() != CapacityType.WorkSchedule)
                 {
                     ErrorReporter.ReportErrorInContext(token,
                         string.Format(ResourceStrings.ErrorSetWorkScheduleStepInvalidResourceCapacityType(),
@@ -132,7 +132,7 @@ namespace App.Reservations
                     token.traceMethod(token, ScopeKind.Scope0, msg);
                 }
 
-                rc.ResourceState().SetWorkSchedule(obj);
+                rc.ResourceState().SetAllocationRuleResult(obj);
             }
 			// The token always leaves by the primary exit, including when no resource was
 			// resolved.

@@ -36,7 +36,7 @@ namespace App.Reservations
 		{
 			// The row count is read once, before the loop, so the rows iterated are those present
 			// when the step starts.
-			for (int count = this.Removals.A(context, context.ParentRunSpace, null), index = 0; index < count; index++)
+			for (int count = this.Removals.GetRowCount(context, context.ParentRunSpace, null), index = 0; index < count; index++)
 			{
 				using (ResolutionScope scope = this.Removals.CreateRowScope(index, context, context.ParentRunSpace, null, StatisticsOption.Option0))
 				{
