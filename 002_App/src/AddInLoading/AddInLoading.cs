@@ -254,7 +254,7 @@ namespace AddInLoading
                 // entrance.
                 RunSpaceTableCache fence = FenceLookup.FindFenceOut(Anchor().Group, Anchor().Parent, (ExecutionContext)Owner(), Anchor().Context, modelRun, StatisticsLevel.Level0, "BuildTaskSequence");
                 SetEntrance(fence ?? Owner().tableRowReferences);
-                SetIsRunning(definition.StartScopeProperty.GetValue(runSpace, Sequence().ParentRunSpace));
+                SetIsRunning(definition.StartScopeProperty.ResolveBooleanValue((ExecutionContext)runSpace, Sequence().ParentRunSpace));
                 SetNotificationMode((NotificationType)definition.EntryUnitsProperty.GetEnumValue((ExecutionContext)runSpace, Sequence().ParentRunSpace));
                 int rowCount = definition.TasksTable.GetRowCount((ExecutionContext)runSpace, Sequence().ParentRunSpace, (ElementRunSpace)Sequence());
                 for (int i = 0; i < rowCount; i++)

@@ -50,7 +50,7 @@ namespace Bindings {
         /// Notifies the regulator only when MovementState().j() is exactly 0.0.
         /// </summary>
         public new void SetConstrainingWeightUnlimited() {
-            if (this.m_entity != null && this.m_entity.MovementState().j() == 0.0) {
+            if (this.m_entity != null && ((Textures.PopulationAgent)this.m_entity).ShouldReportStatistics().Speed() == 0.0) {
                 this.m_regulator.OnOutflowCompleted(this);
             }
         }
@@ -350,7 +350,7 @@ namespace Bindings {
         /// release is running. Any other scheduled event unbinds.
         /// </summary>
         private void OnScheduledEvent(object sender, ScheduledEventArgs e) {
-            if (this.m_entity != null && this.m_entity.HasPrimaryInlet() && this.m_entity.MovementState().j() == 0.0 && !this.m_releaseGuard.IsActive) {
+            if (this.m_entity != null && this.m_entity.HasPrimaryInlet() && ((Textures.PopulationAgent)this.m_entity).ShouldReportStatistics().Speed() == 0.0 && !this.m_releaseGuard.IsActive) {
                 return;
             }
             this.Unbind(false);

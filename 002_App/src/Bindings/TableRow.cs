@@ -294,6 +294,12 @@ namespace Bindings
         /// </summary>
         public string O(string name) => A(name, true)?.StringValue;
 
+        /// <summary>
+        /// Sets the text of the named property (case-insensitive); a name the row doesn't hold is
+        /// ignored.
+        /// </summary>
+        public void Set(string name, string value) => A(name, value);
+
         public void A(string name, string value)
         {
             var instance = A(name, true);

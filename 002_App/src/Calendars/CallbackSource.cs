@@ -39,5 +39,21 @@ namespace Calendars
         {
             owner?.ApplyChanges();
         }
+
+        /// <summary>
+        /// Writes the settings (the CurrencyFilter element) into the definition's XML.
+        /// </summary>
+        public void WriteXml(System.Xml.XmlWriter writer, Xml.ItemsDocumentWriter context)
+        {
+            currencyFilter.WriteXml(writer, context);
+        }
+
+        /// <summary>
+        /// Reads a CurrencyFilter element; false, with the reader unmoved, on any other element.
+        /// </summary>
+        public bool TryReadXml(System.Xml.XmlReader reader, Xml.XmlReadContext context)
+        {
+            return currencyFilter.ReadXml(reader, context);
+        }
     }
 }

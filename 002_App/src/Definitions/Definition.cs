@@ -434,10 +434,10 @@ namespace Bindings
 				switch (activeState)
 				{
 				case BoundTable.ActiveState.Inactive:
-					obj = table.GetChangeTracker().A(row.Cyu, indexProperty);
+					obj = table.GetChangeTracker().GetInteractiveValue(row.Cyu, indexProperty);
 					break;
 				case BoundTable.ActiveState.Active:
-					obj = table.GetChangeTracker().a(row.Cyu, indexProperty);
+					obj = table.GetChangeTracker().GetPlanValue(row.Cyu, indexProperty);
 					break;
 				}
 				if (obj is int && (int)obj == ownerProperty.Bu().Cyu)
@@ -536,9 +536,9 @@ namespace Bindings
 			{
 				// The descriptor for the key column is flagged so grids treat it specially in the
 				// child list.
-				if (item is RowPropertyDescriptor descriptor && descriptor.A() == keyProperty)
+				if (item is RowPropertyDescriptor descriptor && descriptor.GetSource() == keyProperty)
 				{
-					descriptor.A(true);
+					descriptor.SetReadOnly(true);
 				}
 			}
 			return itemProperties;

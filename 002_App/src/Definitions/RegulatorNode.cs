@@ -823,7 +823,7 @@ namespace Definitions {
                 }
             }
             TravelingEntity entity = request.GetEntity();
-            if (entity.MovementState().j() == 0d && entity.HasPrimaryInlet() && !entity.IsIdleEmpty() && !entity.IsTracked()) {
+            if (((PopulationAgent)entity).ShouldReportStatistics().Speed() == 0d && entity.HasPrimaryInlet() && !entity.IsIdleEmpty() && !entity.IsTracked()) {
                 switch (flowRateUnitType) {
                 case Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate:
                     rate = entity.GetVolumeOfInlets();
@@ -2405,8 +2405,8 @@ namespace Definitions {
                         // An entity is destroyed only when it has stopped and carries no load. It
                         // must also be tracked, or still be on its own non-ending link with
                         // statistics enabled.
-                        if (entity != null && (object)entity == (object)target && entity.MovementState().j() == 0d && entity.GetVolume() == 0d) {
-                            if (entity.IsTracked() || link != null && !link.IsEnding() && (object)entity.GetTailLink() == (object)link && ((PopulationAgent)entity).ShouldReportStatistics().j() != 0d) {
+                        if (entity != null && (object)entity == (object)target && ((PopulationAgent)entity).ShouldReportStatistics().Speed() == 0d && entity.GetVolume() == 0d) {
+                            if (entity.IsTracked() || link != null && !link.IsEnding() && (object)entity.GetTailLink() == (object)link && ((PopulationAgent)entity).ShouldReportStatistics().Speed() != 0d) {
                                 ((PopulationAgent)entity).GetDisplayPath().DestroyObject((PopulationAgent)entity, (TokenRunSpace2)null, true);
                             }
                         }

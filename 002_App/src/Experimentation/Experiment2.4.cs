@@ -478,7 +478,7 @@ namespace Experimentation
 			{
 				using( Steps2.IContainer containerReader = packageFactory.OpenContainerForRead( memoryStream2 ) )
 				{
-					fragment.Host.SetStreamStore( containerReader.StreamStore );
+					fragment.Host.AttachStore( containerReader.StreamStore );
 					// The main stream is opened twice. The first pass only reads the header, so
 					// the read context is configured before the second pass reads the body.
 					using( Stream stream2 = containerReader.OpenMainStream() )
@@ -486,7 +486,7 @@ namespace Experimentation
 						using( XmlReader xmlReader2 = XmlReader.Create( stream2, XmlSettings.ReaderSettings ) )
 						{
 							xmlReader2.MoveToContent();
-							fragment.Host.ReadHeader( xmlReader2 );
+							fragment.Host.Prepare( xmlReader2 );
 						}
 					}
 					using( Stream stream3 = containerReader.OpenMainStream() )

@@ -1,6 +1,6 @@
 namespace GalteZa
 {
-    public interface IEventDefinitions
+    public interface IEventDefinitions : INamedDorvetecCollection<IEventDefinition>
     {
     }
 }

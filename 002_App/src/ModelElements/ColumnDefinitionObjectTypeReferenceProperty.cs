@@ -59,7 +59,7 @@ namespace Properties2
             }
             List<string> items = new List<string>();
             // When By() returns null the list stays empty, apart from the null string.
-            IEnumerable<Storage.ObjectDefinition> objectList = ( future.Coordinator.Project.By() )?.ListOfAll<Storage.ObjectDefinition>( false, false );
+            IEnumerable<Storage.ObjectDefinition> objectList = ( future.Coordinator.Project.GetObjectLibrary() )?.ListOfAll<Storage.ObjectDefinition>( false, false );
             foreach ( Storage.ObjectDefinition f in objectList ?? Enumerable.Empty<Storage.ObjectDefinition>() )
             {
                 AddName( items, f );

@@ -376,7 +376,7 @@ namespace ModelElements
             // because true is the default.
             if (GetLocation() != LocationData.Origin)
             {
-                XmlFormatter.WriteAttribute(writer, "Location", GetLocation().ToText());
+                XmlFormatter.WriteAttribute(writer, "Location", GetLocation().FormatInvariant());
             }
 
             XmlFormatter.WriteAttribute(writer, "ID", GetId());
@@ -558,7 +558,7 @@ namespace ModelElements
                         property = firstRow.FindProperty(p => StringExtensions.IsSameIgnoreCaseAlt(p.Name, nameParts[1]), FactoryFlag.Flag0);
                         if (property != null)
                         {
-                            flags = firstRow.Flags;
+                            flags = firstRow.CyU;
                         }
                     }
                 }
@@ -578,7 +578,7 @@ namespace ModelElements
                     }
                     else
                     {
-                        oldValue = property.GetDefaultValue(flags);
+                        oldValue = property.BU().GetDefaultString(flags);
                     }
                     if (StringExtensions.IsSameIgnoreCaseAlt(property.Expression, oldValue))
                     {

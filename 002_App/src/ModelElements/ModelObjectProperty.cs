@@ -139,7 +139,7 @@ namespace ModelElements
                 {
                     initialName = NextName;
                 }
-                else if (!GetDefinition().IsValidIdentifier(initialName, out y))
+                else if (!GetDefinition().IsValidIdentifier(initialName, ref y))
                 {
                     // An invalid name is replaced by a unique one based on it, so the name
                     // returned may differ from the one asked for.
@@ -150,8 +150,8 @@ namespace ModelElements
                 if (GetFacilityNode() != null)
                 {
                     // A node created under a facility node takes its location and class name.
-                    z.SetLocation(GetFacilityNode().dpV);
-                    z.GetNodeClassProperty().ejP = GetFacilityNode().CyE.Name;
+                    z.SetLocation(GetFacilityNode().Location);
+                    z.GetNodeClassProperty().ejP = GetFacilityNode().Definition.Name;
                 }
                 return initialName;
             }

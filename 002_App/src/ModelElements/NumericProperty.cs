@@ -578,7 +578,7 @@ namespace ModelElements {
                     Bindings.ObjectDefinition owner = OwnerDefinitions.Owner;
                     Storage.ObjectDefinition objectDefinition = owner as Storage.ObjectDefinition;
                     if (objectDefinition != null) {
-                        source = objectDefinition.GetCallbackSource();
+                        source = objectDefinition.GetCurrencySettings();
                     }
                     else {
                         Tables.TableDefinition table = owner as Tables.TableDefinition;
@@ -588,7 +588,7 @@ namespace ModelElements {
                             // object.
                             objectDefinition = table.DataSource.GetOutputTable().Parent;
                             if (objectDefinition != null) {
-                                source = objectDefinition.GetCallbackSource();
+                                source = objectDefinition.GetCurrencySettings();
                             }
                         }
                     }

@@ -38,6 +38,15 @@ namespace ModelHelpers
             // no behavior being referenced.
             return GetElement();
         }
+
+        /// <summary>
+        /// The property values of the chosen behavior (the rule's own properties, e.g. a
+        /// network-following behavior's NetworkName); null while no behavior is chosen.
+        /// </summary>
+        public TableRow GetNestedValues()
+        {
+            return GetElement()?.PropertyValues;
+        }
         #endregion
       
         #region Internal

@@ -48,7 +48,7 @@ namespace Nodes
         public void SetRotationChangesLocation(bool value)
         {
             rotationChangesLocation = value;
-            Parent?.A(Storage.ObjectDefinition.ChangeFlags.Validation);
+            Parent?.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Validation);
         }
 
         public FacilityNode(NodeObject definition, string name, ElementScope scope) : base(definition, name, scope)
@@ -137,7 +137,7 @@ namespace Nodes
         {
             if (this.ParentObject != null)
             {
-                var transformer = this.ParentObject.CU();
+                var transformer = this.ParentObject.GetOwnerProperty();
                 // Location changes are passed to the owner's transformer only when both the owner
                 // and the referenced definition are set; otherwise the base placement applies.
                 if (transformer != null && this.ReferencedObject != null) return transformer.A(this, cw, this.Location, transform);

@@ -302,7 +302,7 @@ namespace Nodes
                 // Otherwise expressions compile against the object definition alone.
                 if (attachedTarget != null && Context is ModelContext)
                 {
-                    return (Context as ModelContext).Definition().cL();
+                    return (Context as ModelContext).Definition().GetQueryHelper();
                 }
                 return null;
             }

@@ -270,14 +270,14 @@ namespace Nodes
             LinkElement2 link = FindRunSpace(runSpace) as LinkElement2;
             link.ClearMovementSchedule();
 
-            QueueEntry<TravelerEdgeNode> entry = link.QueueObjects().B();
-            // The loop ends only when B() yields null, so each call must take the next entry off
+            QueueEntry<TravelerEdgeNode> entry = link.QueueObjects().Head();
+            // The loop ends only when Head() yields null, so each call must take the next entry off
             // the queue.
             while (entry != null)
             {
                 TravelingEntity entity = entry.E().Entity;
                 entity.GetDisplayPath().DestroyObject(entity, (TokenRunSpace2) null, true);
-                entry = link.QueueObjects().B();
+                entry = link.QueueObjects().Head();
             }
             base.RemoveExistingRunSpace(runSpace);
         }
@@ -298,7 +298,7 @@ namespace Nodes
                     if (property == GetTransferInConstraints() && !GetTransferInConstraints().IsAReference())
                     {
                         SetLinkType((LinkType) GetTransferInConstraints().GetEnumValue(null, null));
-                        Parent.b(this);
+                        Parent.RaiseLinkChanged(this);
                     }
                     else if (property == GetRefK() && !GetRefK().IsAReference())
                     {
@@ -339,7 +339,7 @@ namespace Nodes
             {
                 return networks;
             }
-            foreach (NetworkElement network in Parent.dNa)
+            foreach (NetworkElement network in Parent.Connectors)
             {
                 if (network.IsLinkedTo(this))
                 {
@@ -380,7 +380,7 @@ namespace Nodes
 
             UpdateGeometry(link, true);
 
-            Parent?.A(this);
+            Parent?.RaiseLinkMoved(this);
         }
 
         /// <summary>
@@ -863,7 +863,7 @@ namespace Nodes
 
             if (link.SizeLength() > 0)
             {
-                for (QueueEntry<TravelerEdgeNode> entry = link.QueueObjects().b(); entry != null; entry = entry.G())
+                for (QueueEntry<TravelerEdgeNode> entry = link.QueueObjects().Tail(); entry != null; entry = entry.G())
                 {
                     if (entry.E().EdgeType == default(TravelerEdgeType))
                     {
@@ -908,7 +908,7 @@ namespace Nodes
             if (link.SizeLength() > 0)
             {
                 int lastSegment = segmentCount - 1;
-                QueueEntry<TravelerEdgeNode> entry = link.QueueObjects().b();
+                QueueEntry<TravelerEdgeNode> entry = link.QueueObjects().Tail();
 
                 FacilityNode exitNode;
                 int exitIndex;
@@ -1273,7 +1273,7 @@ namespace Nodes
 
             if (start != null && end != null)
             {
-                return owner.A(definition,
+                return owner.AddConnector(definition,
                     start,
                     end,
                     ElementScope.Private,

@@ -187,7 +187,7 @@ namespace Nodes
 			{
 				if (state is ModelContext modelContext)
 					return modelContext.Definition();
-				if (state is LS runSpaceOwner)
+				if (state is IRunSpaceOwner runSpaceOwner)
 					return runSpaceOwner.ObjectRunSpace?.ElementDefinition.definition;
 
 				return null;

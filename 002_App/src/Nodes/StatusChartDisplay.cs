@@ -344,13 +344,13 @@ namespace Nodes
             }
 
             // TextScale is read after the format defaults so a stored value overrides them.
-            XmlFormatter.ReadBoolAttribute(reader, "TextScale", ReadTextScale);
+            XmlFormatter.ReadBoolAttribute(reader, "TextScale", (Action<float>)ReadTextScale);
 
             XmlFormatter.ReadBoolAttribute(reader, "ShowLegend", ReadShowLegend);
 
             XmlFormatter.ReadBoolAttribute(reader, "HideZeroValuesInLegend", ReadHideZeroValuesInLegend);
 
-            XmlFormatter.ReadBoolAttribute(reader, "YHeight", ReadYHeight);
+            XmlFormatter.ReadBoolAttribute(reader, "YHeight", (Action<double>)ReadYHeight);
 
             XmlFormatter.ReadBoolAttribute<EvlaRex.Summarization>(reader, "SummarizationFunction", ReadSummarizationFunction);
 
@@ -398,11 +398,11 @@ namespace Nodes
 
             DataSourceExpressions expressions = GetDataSourceLink().GetPrimaryDataSource();
 
-            expressions.GetValueExpression().A(expression);
+            expressions.GetValueExpression().SetExpressionText(expression);
 
             if (!string.IsNullOrEmpty(label))
             {
-                expressions.GetArgumentExpression().A("\"" + label + "\"");
+                expressions.GetArgumentExpression().SetExpressionText("\"" + label + "\"");
             }
         }
 
@@ -439,7 +439,7 @@ namespace Nodes
         /// </summary>
         public void ReloadDataSource(bool forceRecompile = false)
         {
-            using (forceRecompile ? recompileCounter.CreateScope() : null)
+            using (forceRecompile ? (IDisposable)recompileCounter.CreateScope() : null)
             {
                 GetDataSourceLink().RecompileExpressions();
             }
@@ -479,7 +479,7 @@ namespace Nodes
                     return modelContext.Definition();
                 }
 
-                LS rectangleShape = tracker as LS;
+                IRunSpaceOwner rectangleShape = tracker as IRunSpaceOwner;
 
                 if (rectangleShape != null)
                 {

@@ -258,10 +258,10 @@ namespace Nodes
 				var aa = line.GetAttribute("Expression");
 				var ab = line.GetAttribute("Label");
 				var ac = GetPropertyManager().AddDataSource();
-				ac.GetValueExpression().SetText(aa);
+				ac.GetValueExpression().SetExpressionText(aa);
 				if (!string.IsNullOrWhiteSpace(ab))
 				{
-					ac.GetSeriesExpression().SetText("\"" + ab + "\"");
+					ac.GetSeriesExpression().SetExpressionText("\"" + ab + "\"");
 				}
 			}, null)))
 			{
@@ -936,7 +936,7 @@ namespace Nodes
 						else if (dataPoint.Argument is double)
 						{
 							double num = (double) dataPoint.Argument;
-							dataPoint.Argument = this.GetParentModel(aa).RunSetup.GetTimeSettings().StartTime + TimeSpan.FromHours(num);
+							dataPoint.Argument = this.GetParentModel(aa).Coordinator.GetRunSettings().StartTime + TimeSpan.FromHours(num);
 						}
 					}
 				}
@@ -959,7 +959,7 @@ namespace Nodes
 					else if (dataPoint2.Argument is double)
 					{
 						double num2 = (double) dataPoint2.Argument;
-						dataPoint2.Argument = this.GetParentModel(aa).RunSetup.GetTimeSettings().StartTime + TimeSpan.FromHours(num2);
+						dataPoint2.Argument = this.GetParentModel(aa).Coordinator.GetRunSettings().StartTime + TimeSpan.FromHours(num2);
 					}
 				}
 

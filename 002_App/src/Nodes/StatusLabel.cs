@@ -382,7 +382,7 @@ namespace Nodes
             // otherwise.
             if (this.AttachedTarget != null && !this.ignoreAttachedContext)
             {
-                return ((ModelContext)this.Context).Definition().cL();
+                return ((ModelContext)this.Context).Definition().GetQueryHelper();
             }
             return null;
         }
@@ -546,7 +546,7 @@ namespace Nodes
             // A null resource in a using statement is allowed, so an unforced refresh runs with no
             // scope open. SetExpressionText then recompiles only if the text changed or nothing is
             // compiled.
-            using (force ? this.refreshScope.CreateScope() : null)
+            using (force ? (IDisposable)this.refreshScope.CreateScope() : null)
             {
                 this.SetExpressionText(this.GetExpressionText());
             }

@@ -218,10 +218,10 @@ internal class TransferNode : FixedObjectRunSpace
 		switch (IsLogResourceUsage().GetLogicType())
 		{
 		case (Dorvetec.DorvetecEnums.NodeInputLogicType)1:
-			IsLogResourceUsage().GetLogicElement().A(entity, token);
+			IsLogResourceUsage().GetLogicElement().AcceptEntity(entity, token);
 			break;
 		case (Dorvetec.DorvetecEnums.NodeInputLogicType)2:
-			IsLogResourceUsage().GetQueueSource().A(entity, token);
+			IsLogResourceUsage().GetQueueSource().RequestEntry(entity, token);
 			break;
 		case (Dorvetec.DorvetecEnums.NodeInputLogicType)3:
 			// With a regulator the transfer is enqueued through it instead of going straight to
@@ -256,9 +256,9 @@ internal class TransferNode : FixedObjectRunSpace
 		// A queued entity may enter only from the head, which keeps queue order.
 		if (entity.GetTransitionState() == Dorvetec.EntityLocationTransitionState.WaitingToTransferToNode)
 		{
-			return entity == GetDisplayPath().GetItemQueue().B().E().Entity;
+			return entity == GetDisplayPath().GetItemQueue().Head().E().Entity;
 		}
-		switch (GetDisplayPath().GetItemQueue().A())
+		switch (GetDisplayPath().GetItemQueue().Ranking())
 		{
 		default:
 			return true;
@@ -272,10 +272,10 @@ internal class TransferNode : FixedObjectRunSpace
 			{
 				using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
 				double num = nodeDefinition.GetTransferOutCondition().F(runSpace, ParentRunSpace);
-				double num2 = GetDisplayPath().GetItemQueue().B().F();
+				double num2 = GetDisplayPath().GetItemQueue().Head().F();
 				// Rankings 2 and 3 compare the newcomer's ranking value with the head's: 2 admits
 				// only a smaller value, 3 only a larger one.
-				return (GetDisplayPath().GetItemQueue().A() == (Dorvetec.DorvetecEnums.QueueRanking)2) ? (num < num2) : (num > num2);
+				return (GetDisplayPath().GetItemQueue().Ranking() == (Dorvetec.DorvetecEnums.QueueRanking)2) ? (num < num2) : (num > num2);
 			}
 		}
 	}
@@ -298,7 +298,7 @@ internal class TransferNode : FixedObjectRunSpace
 	{
 		while (GetDisplayPath().NumberInQueue > 0)
 		{
-			QueueEntry<NodeTransferEntry> queueEntry = GetDisplayPath().GetItemQueue().B();
+			QueueEntry<NodeTransferEntry> queueEntry = GetDisplayPath().GetItemQueue().Head();
 			if (!TryEnterFromQueue(queueEntry))
 			{
 				break;

@@ -261,7 +261,7 @@ namespace Nodes
             var transporter = runSpace as TransporterRunSpace;
             // Load minus current ride capacity; with load 5 and capacity 4 this gives 1, and a
             // negative result means spare room.
-            return transporter.ShouldReportStatistics().WaitingQueue().NumberInQueue + transporter.totalRiders - transporter.ShouldReportStatistics().RideCapacity().CurrentValue();
+            return transporter.ShouldReportStatistics().WaitingQueue().NumberInQueue + transporter.totalRiders - transporter.ShouldReportStatistics().CapacityResource().Operations();
         }
 
         [ElementFunction("NumberRiders")]
@@ -285,7 +285,7 @@ namespace Nodes
         [DeprecatedElementFunction("RideCapacityRemaining")]
         public static new double GetCurrentLink(ElementRunSpace runSpace, ExecutionContext context)
         {
-            return (runSpace as TransporterRunSpace).ShouldReportStatistics().RemainingRideCapacity();
+            return (runSpace as TransporterRunSpace).ShouldReportStatistics().AvailableCapacity();
         }
 
         [DeprecatedElementFunction("NumberRiders.CanDropoff")]
@@ -321,9 +321,9 @@ namespace Nodes
             var transporter = runSpace as TransporterRunSpace;
             // Zero when the transporter is at no node or has less than one unit of remaining
             // capacity.
-            if ((transporter.CurrentNode == null) || (transporter.ShouldReportStatistics().RemainingRideCapacity() < 1)) { return 0; }
+            if ((transporter.CurrentNode == null) || (transporter.ShouldReportStatistics().AvailableCapacity() < 1)) { return 0; }
 
-            var list = transporter.CurrentNode.GetRideRequestQueue();
+            var list = transporter.CurrentNode.GetRunContext();
             double count = 0;
             using (var requests = list.GetItemQueue().CreateEnumerator())
             {
@@ -335,7 +335,7 @@ namespace Nodes
                         // Counting stops once it reaches the remaining capacity, so the result
                         // never exceeds it; for example 2 units left and 5 eligible requests give
                         // 2.
-                        if (count == transporter.ShouldReportStatistics().RemainingRideCapacity()) { break; }
+                        if (count == transporter.ShouldReportStatistics().AvailableCapacity()) { break; }
                     }
                 }
             }

@@ -29,7 +29,7 @@ namespace Nodes
 			// already resolve to this station's entry events.
 			if ((object)(ElementDefinition.definition as Storage.ObjectDefinition).GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderLoaded).GetRunSpaceHost().A((Calendars.ExecutionContext)null, (Storage.ObjectRunSpace)this) != (object)ShouldReportStatistics().EntryEvents())
 			{
-				ShouldReportStatistics().EntryEvents().A(new EventHandler<PeriodicStatistics.ScheduledEventArgs>(StationEntered_StartProcess));
+				ShouldReportStatistics().EntryEvents().AddHandler(new EventHandler<PeriodicStatistics.ScheduledEventArgs>(StationEntered_StartProcess));
 			}
 			_stationExitedListener = new Constraints.TableRowHandler(StationExited_StartProcess);
 			// The delegate is kept in a field so the same instance can be added and later removed
@@ -245,7 +245,7 @@ namespace Nodes
 				using (DataTable2.PooledRunSpace context = ((LogExpressions.ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(transporter, (LogExpressions.ElementRunSpace)transporter.CurrentParentObjectRunSpace, ParentRunSpace, (Descriptors.RunSpaceTableCache)null))
 				{
 					PropertyGrid.ListReference2 location = entity.GetLocation();
-					PropertyGrid.ListReference2.ColumnValueEnumerator enumerator1 = location.EnumerateColumnInfos(context, entity.GetLocation().GetValue()).A();
+					PropertyGrid.ListReference2.ColumnValueEnumerator enumerator1 = location.EnumerateColumnInfos(context, entity.GetLocation().GetValue()).GetEnumerator();
 					try
 					{
 						while (enumerator1.MoveNext())

@@ -666,9 +666,9 @@ namespace Properties
         {
             return
                 Enumerable.Count<IExportContext2>(y.ModelObjects, instance =>
-                   instance.CE().bv() && ((ObjectDefinition)instance.definition).ResourceLogic) +
+                   instance.GetLogResourceUsageProperty().HasTrueValue() && ((ObjectDefinition)instance.definition).ResourceLogic) +
                 Enumerable.Count<FacilityNode>(y.Nodes3, node =>
-                   ((IExportContext2)node).CE().bv() && ((ObjectDefinition)node.definition).ResourceLogic);
+                   ((IExportContext2)node).GetLogResourceUsageProperty().HasTrueValue() && ((ObjectDefinition)node.definition).ResourceLogic);
         }
 
         private int CountLoggedResources(ComputationContext context = null)

@@ -84,7 +84,7 @@ namespace Properties
                 var changedItem = _session.GetObjectDefinition().getAnimationSettings()[e.OldIndex];
                 foreach (var state in this)
                 {
-                    state.ExpressionValues.A(changedItem, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
+                    state.ExpressionValues.RemoveResultIfReset(changedItem, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
                 }
                 // Raising PropertyDescriptorChanged makes bound grids rebuild the affected column.
                 OnListChanged(new System.ComponentModel.ListChangedEventArgs(ListChangedType.PropertyDescriptorChanged, new Properties2.ExpressionPropertyDescriptor<Tables.ResourceLogExpression, Tables.ResourceUsageRecord>(changedItem, _session)));
@@ -93,7 +93,7 @@ namespace Properties
 
         private void OnLogExpressionInserted(object sender, PropertyGrid.LogExpressionEventSource<Tables.ResourceLogExpression>.ItemEventArgs e)
         {
-            Properties2.LogExpressionBase.ApplyStoredValues<Tables.ResourceUsageRecord>(e.GetSecondValue(), this, (state, o) => state.ExpressionValues.A(e.GetItem(), o));
+            Properties2.LogExpressionBase.ApplyStoredValues<Tables.ResourceUsageRecord>(e.GetSecondValue(), this, (state, o) => state.ExpressionValues.StoreResultUntyped(e.GetItem(), o));
             OnListChanged(new System.ComponentModel.ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new Properties2.ExpressionPropertyDescriptor<Tables.ResourceLogExpression, Tables.ResourceUsageRecord>(e.GetItem(), _session)));
         }
 
@@ -104,7 +104,7 @@ namespace Properties
             e.SetSecondValue(Properties2.LogExpressionBase.CollectValues<Tables.ResourceUsageRecord>(this, (state) =>
             {
                 Properties2.LogExpressionBase.IExpressionValue value = null;
-                if (state.ExpressionValues.A(e.GetItem(), out value))
+                if (state.ExpressionValues.TryGetResult(e.GetItem(), out value))
                 {
                     return Tuple.Create(true, value);
                 }
@@ -113,7 +113,7 @@ namespace Properties
 
             foreach (var state in this)
             {
-                state.ExpressionValues.A(e.GetItem());
+                state.ExpressionValues.RemoveResult(e.GetItem());
             }
 
             OnListChanged(new System.ComponentModel.ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, new Properties2.ExpressionPropertyDescriptor<Tables.ResourceLogExpression, Tables.ResourceUsageRecord>(e.GetItem(), _session)));
@@ -236,12 +236,12 @@ namespace Properties
         public IDataExportBindings ExportBindings => (Schedules.LicenseManager.Create(_session.GetAppContext()).AllowsExport() ? _session.GetObjectDefinition().GetStatisticsTable() : null);
         public IDataExportResult ExportForInteractive()
         {
-            return _session.GetObjectDefinition().GetStatisticsTable().A(TableExportReason.Interactive, null, null);
+            return _session.GetObjectDefinition().GetStatisticsTable().ExportData(TableExportReason.Interactive, null, null);
         }
 
         public IDataExportResult ExportForPlan()
         {
-            return _session.GetObjectDefinition().GetStatisticsTable().A(TableExportReason.Plan, null, null);
+            return _session.GetObjectDefinition().GetStatisticsTable().ExportData(TableExportReason.Plan, null, null);
         }
 
         #endregion
@@ -456,7 +456,7 @@ namespace Properties
                         if (bxml != null)
                         {
                             var ac = Properties2.LogExpressionBase.CreateValue(dataFormat, value, timestamp, tag);
-                            state.ExpressionValues.A(bxml, ac);
+                            state.ExpressionValues.StoreResult(bxml, ac);
                         }
                     }
                 },

@@ -88,7 +88,7 @@ namespace Properties2
         if( runSpace.GetDisplayPath() == null )
           return null;
 
-        return runSpace.GetDisplayPath().af();
+        return runSpace.GetDisplayPath().RuntimeData;
       }
     }
 

@@ -79,7 +79,7 @@ namespace Properties2
                 tableNameToDataSource["Periodic State Statistic Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<PeriodicStatistics.PeriodicStateStatisticLog>(this.GetInteractivePeriodicStateStatisticLog, this.GetPeriodicStateStatisticLog);
                 global::Recording.TimeBucketConstraintSet<PeriodicStatistics.PeriodicStateStatisticLog, PeriodicStatistics.PeriodicStateStatisticRecord>.AddBuckets(tableNameToDataSource, "Periodic State Statistic Log");
                 tableNameToDataSource["Periodic Tally Statistic Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<PeriodicStatistics.PeriodicTallyStatisticLog>(this.GetInteractivePeriodicTallyStatisticLog, this.GetPeriodicTallyStatisticLog);
-                global::Recording.TimeBucketConstraintSet<PeriodicStatistics.PeriodicTallyStatisticLog, PeriodicStatistics.Ge>.AddBuckets(tableNameToDataSource, "Periodic Tally Statistic Log");
+                global::Recording.TimeBucketConstraintSet<PeriodicStatistics.PeriodicTallyStatisticLog, PeriodicStatistics.PeriodicTallyStatisticRecord>.AddBuckets(tableNameToDataSource, "Periodic Tally Statistic Log");
             }
             // The resource, constraint, transporter and task logs share one gate, so they are
             // present or absent together.
@@ -88,7 +88,7 @@ namespace Properties2
                 tableNameToDataSource["Resource Usage Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<Properties.ResourceUsageLog>(this.GetInteractiveResourceUsageLog, this.GetResourceUsageLog);
                 global::Recording.TimeBucketConstraintSet<Properties.ResourceUsageLog, Tables.ResourceUsageRecord>.AddBuckets(tableNameToDataSource, "Resource Usage Log");
                 tableNameToDataSource["Resource State Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<AllocationModel.ResourceStateLog>(this.GetInteractiveResourceStateLog, this.GetResourceStateLog);
-                global::Recording.TimeBucketConstraintSet<AllocationModel.ResourceStateLog, Bindings.QK>.AddBuckets(tableNameToDataSource, "Resource State Log");
+                global::Recording.TimeBucketConstraintSet<AllocationModel.ResourceStateLog, Bindings.ResourceStateRecord>.AddBuckets(tableNameToDataSource, "Resource State Log");
                 tableNameToDataSource["Resource Capacity Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<AllocationModel.ResourceCapacityLog>(this.GetInteractiveResourceCapacityLog, this.GetResourceCapacityLog);
                 global::Recording.TimeBucketConstraintSet<AllocationModel.ResourceCapacityLog, Q.ResourceCapacityRecord>.AddBuckets(tableNameToDataSource, "Resource Capacity Log");
                 tableNameToDataSource["Constraint Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<Allocation.ConstraintLog>(this.GetInteractiveConstraintLog, this.GetConstraintLog);
@@ -105,7 +105,7 @@ namespace Properties2
                 tableNameToDataSource["Resource Information Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<AllocationModel.ResourceInfoLog>(this.GetInteractiveResourceInformationLog, this.GetResourceInformationLog);
                 // Interactive results are offered only for this one source kind, and only inside
                 // the gate above.
-                if (base.GetDataSerializer().f() == Expressions2.SourceKind.Kind6)
+                if (base.GetDataSerializer().GetEdition() == Expressions2.SourceKind.Kind6)
                 {
                     tableNameToDataSource["Interactive Results"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<BindingList<Dorvetec.Containers.StatisticsReturnValue>>(this.GetInteractiveResults, this.GetRunResults);
                 }

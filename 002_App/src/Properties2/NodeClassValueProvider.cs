@@ -37,7 +37,7 @@ internal class NodeClassValueProvider : IValueLookup
 				}
 			}
 		}
-		foreach (NodeObject item2 in definition.Coordinator.Project.By().ListOfAll<NodeObject>(false, false))
+		foreach (NodeObject item2 in definition.Coordinator.Project.GetObjectLibrary().ListOfAll<NodeObject>(false, false))
 		{
 			string name2 = item2.Name;
 			if (!list.Contains(name2))

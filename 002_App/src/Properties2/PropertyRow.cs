@@ -39,7 +39,7 @@ namespace Properties2
 				// is one.
 				if ((PropertyCollection != null) && (PropertyCollection.Owner != null))
 				{
-					PropertyCollection.Owner.WasChanged(Storage.ObjectDefinition.ChangeFlags.Dirty);
+					PropertyCollection.Owner.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Dirty);
 				}
 			}
 		}

@@ -263,7 +263,7 @@ namespace Properties2
 			GetRows().Add(p);
 			if (Owner != null)
 			{
-				Owner.WasChanged(Storage.ObjectDefinition.ChangeFlags.Dirty);
+				Owner.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Dirty);
 			}
 			// Count minus one is the index of the row just appended.
 			RowInserted?.Invoke(this, new RowInsertedEventArgs(p, _list.Count - 1));

@@ -64,7 +64,7 @@ namespace PropertyGrid
 			});
 			definition.AddGridObject(expression);
 			notify?.Invoke(expression, (associatedObject as Tuple<object, object>)?.Item2);
-			definition.NotifyChanged(ObjectDefinition.ChangeFlags.LogExpressions);
+			definition.ApplyChanges(ObjectDefinition.ChangeFlags.LogExpressions);
 		}
 
 		public void AddRemovedHandler(EventHandler<ItemEventArgs> value)
@@ -87,7 +87,7 @@ namespace PropertyGrid
 		internal void RemoveItem(TExpression expression, int index)
 		{
 			this.RaiseRemoved(expression);
-			definition.NotifyChanged(ObjectDefinition.ChangeFlags.LogExpressions);
+			definition.ApplyChanges(ObjectDefinition.ChangeFlags.LogExpressions);
 		}
 
 		public void AddChangedHandler(EventHandler<ItemEventArgs> value)
@@ -122,7 +122,7 @@ namespace PropertyGrid
 				retriever(target).Remove(expression);
 			});
 			object otherStuff = reference?.Invoke(expression);
-			definition.NotifyChanged(ObjectDefinition.ChangeFlags.LogExpressions);
+			definition.ApplyChanges(ObjectDefinition.ChangeFlags.LogExpressions);
 			return Tuple.Create<object, object>(opaque, otherStuff);
 		}
 

@@ -44,7 +44,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 			// A name already used by any matrix of the owner is ignored without an error.
 			// Assigning the current name also finds this matrix itself, so it raises no change
 			// event.
-			if (!(this.GetOwner().GetChangeoverMatrices().Find((Predicate<ChangeoverMatrix>)((m) => m.Name == b)) != null))
+			if (!(this.GetOwner().getRunSetup().Find((Predicate<ChangeoverMatrix>)((m) => m.Name == b)) != null))
 			{
 				string text = this.name;
 				this.name = b;
@@ -52,7 +52,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 				if (this.GetOwner() != null)
 				{
 					// The owner gets the old name so it can update its records.
-					this.GetOwner().OnChangeoverMatrixRenamed(this, text);
+					this.GetOwner().AddSignalItem(this, text);
 				}
 			}
 		}
@@ -86,7 +86,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		set
 		{
 			// FindList may return a list of any type. Only ListType 0, a string list, is bound.
-			ObjectList tm = this.GetOwner().FindList(value, false);
+			ObjectList tm = this.GetOwner().FindElement(value, false);
 			// Assigning the current name again still runs this block when the name now resolves to
 			// a different list object. Refresh and the list-change handlers rely on this to
 			// rebind.
@@ -120,10 +120,10 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 			// list that disappears or reappears is reflected.
 			if (this.GetStringListError() != null)
 			{
-				this.GetOwner().AddPropertyError(this, ResourceStrings.ChangeoverMatrixPropertyNameStringListName);
+				this.GetOwner().SetPropertyError(this, ResourceStrings.ChangeoverMatrixPropertyNameStringListName);
 				return;
 			}
-			this.GetOwner().RemovePropertyError(this, ResourceStrings.ChangeoverMatrixPropertyNameStringListName);
+			this.GetOwner().ClearPropertyError(this, ResourceStrings.ChangeoverMatrixPropertyNameStringListName);
 		}
 	}
 
@@ -280,7 +280,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		this.values.RemoveRowAndColumn(y, z);
 		if (this.GetOwner() != null)
 		{
-			this.GetOwner().NotifyChanged(Storage.ObjectDefinition.ChangeFlags.ChangeoverMatrices);
+			this.GetOwner().ApplyChanges(Storage.ObjectDefinition.ChangeFlags.ChangeoverMatrices);
 		}
 	}
 
@@ -329,7 +329,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		this.values.SetItem(y, z, aa);
 		if (this.GetOwner() != null)
 		{
-			this.GetOwner().NotifyChanged(Storage.ObjectDefinition.ChangeFlags.ChangeoverMatrices);
+			this.GetOwner().ApplyChanges(Storage.ObjectDefinition.ChangeFlags.ChangeoverMatrices);
 		}
 	}
 
@@ -510,7 +510,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 
 	public string ProjectItemName()
 	{
-		return this.GetOwner().Project.Name;
+		return this.GetOwner().Coordinator?.Project?.Name;
 	}
 
 	public string ItemName()
@@ -662,7 +662,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 
 	private void SetValueByIndex(int y, int z, double aa)
 	{
-		int count = this.GetStringList().GetListData().Items.Count;
+		int count = this.GetStringList().ListData.Count;
 		if (y < 0 || y >= count)
 		{
 			throw new ArgumentOutOfRangeException("from");
@@ -676,7 +676,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 
 	private double GetValueByIndex(int y, int z)
 	{
-		int count = this.GetStringList().GetListData().Items.Count;
+		int count = this.GetStringList().ListData.Count;
 		if (y < 0 || y >= count)
 		{
 			throw new ArgumentOutOfRangeException("from");
@@ -747,7 +747,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 
 	private string[] GetTimeUnitNames()
 	{
-		return ComponentExtensions.UnitConversions.UnitNames(UnitType.Time, (ICurrencyFilterProvider)this.GetOwner().GetCurrencyFilterProvider(), ComponentExtensions.UnitConversions.UnitNameStyle.Default);
+		return ComponentExtensions.UnitConversions.UnitNames(UnitType.Time, (ICurrencyFilterProvider)this.GetOwner().GetCurrencySettings(), ComponentExtensions.UnitConversions.UnitNameStyle.Default);
 	}
 
 	private class ChangeoverValues
@@ -891,7 +891,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 			if (this.matrix.GetStringList() != null)
 			{
 				// This subscription keeps the rows in step with the list. Dispose must undo it.
-				this.matrix.GetStringList().GetListData().Items.ListChanged += this.OnListItemsChanged;
+				this.matrix.GetStringList().ListData.ListChanged += this.OnListItemsChanged;
 			}
 		}
 
@@ -926,7 +926,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 				this.Clear();
 				if (this.matrix.GetStringList() != null)
 				{
-					for (int i = 0; i < this.matrix.GetStringList().GetListData().Items.Count; i++)
+					for (int i = 0; i < this.matrix.GetStringList().ListData.Count; i++)
 					{
 						this.Insert(i, new RowItem(this.matrix));
 						this.OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ColumnDescriptor(this.matrix, i)));
@@ -940,7 +940,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		{
 			if (this.matrix.GetStringList() != null)
 			{
-				this.matrix.GetStringList().GetListData().Items.ListChanged -= this.OnListItemsChanged;
+				this.matrix.GetStringList().ListData.ListChanged -= this.OnListItemsChanged;
 			}
 		}
 
@@ -1195,7 +1195,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 			{
 				entry.toIndex = Array.IndexOf(this.rowNames, attribute2);
 			}
-			XmlFormatter.ReadBoolAttribute(this.reader, "Value", entry.StoreValue);
+			XmlFormatter.ReadBoolAttribute(this.reader, "Value", (Action<double>)entry.StoreValue);
 		}
 	}
 
@@ -1251,7 +1251,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		List<string> list = new List<string>();
 		if (this.GetOwner() != null)
 		{
-			foreach (ObjectList item in this.GetOwner().GetLists())
+			foreach (ObjectList item in this.GetOwner().GetProcessHelper())
 			{
 				if (item.ListType == 0)
 				{
@@ -1279,7 +1279,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		{
 			return 0;
 		}
-		return this.GetStringList().GetListData().Items.Count;
+		return this.GetStringList().ListData.Count;
 	}
 
 	private string[] GetRowNames()
@@ -1337,7 +1337,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 	{
 		this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(y));
 		// Every property change also marks the owner's changeover matrices as changed.
-		this.GetOwner()?.NotifyChanged(Storage.ObjectDefinition.ChangeFlags.ChangeoverMatrices);
+		this.GetOwner()?.ApplyChanges(Storage.ObjectDefinition.ChangeFlags.ChangeoverMatrices);
 	}
 
 	public void WriteXml(XmlWriter y)
@@ -1389,7 +1389,7 @@ internal sealed class ChangeoverMatrix : IChangeoverMatrix, IItemDescriptor, IHa
 		// in that case.
 		if (y.Name == "ChangeoverMatrix")
 		{
-			ChangeoverMatrix y2 = aa.CreateChangeoverMatrix();
+			ChangeoverMatrix y2 = aa.AddPlacement();
 			y2.ReadXml(y, z);
 			return y2;
 		}

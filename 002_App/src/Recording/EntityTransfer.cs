@@ -117,9 +117,9 @@ namespace Recording
         {
             if (!ReferenceEquals(value, _model))
             {
-                _model?.GetPendingTransfer()?.Decrement();
+                _model?.GetPendingTransfer()?.RemoveConstraint();
                 _model = value;
-                _model?.GetPendingTransfer()?.Increment();
+                _model?.GetPendingTransfer()?.AddConstraint();
             }
         }
 
@@ -277,7 +277,7 @@ namespace Recording
             if (TryEnter(false))
             {
                 SetFinished(true);
-                GetExecutionContext().RequestQueue().Remove(releaseSignal);
+                GetExecutionContext().RequestQueue().RemoveItem(releaseSignal);
                 if (Entity != null)
                 {
                     _run.GetTransferStatistics().Record(this);
@@ -354,7 +354,7 @@ namespace Recording
 
             // A value of zero is treated as the entity no longer wanting the transfer, so the
             // request fails.
-            if (Entity.ResetRecursively().GetValue() == 0)
+            if (Entity.GetCurrentTravelModeState().ReadIntegerValue() == 0)
             {
                 Fail();
             }
@@ -394,7 +394,7 @@ namespace Recording
             {
                 SetFinished(true);
                 Entity.SetTransitionState(EntityLocationTransitionState.None);
-                GetExecutionContext().RequestQueue().Remove(releaseSignal);
+                GetExecutionContext().RequestQueue().RemoveItem(releaseSignal);
                 ((TransferStep2)(object)GetModel().traceInfo).TransferToNodeOutput(TransferFromType.NextLink, GetModel(), Entity);
                 ScheduleRelease();
                 return;
@@ -485,7 +485,7 @@ namespace Recording
 
             if (link.QueuedCount() == 0
                 && link.IsLogResourceUsage().NumberInQueue == 1
-                && ReferenceEquals(link.IsLogResourceUsage().GetContents().GetFirst().GetObject(), transfer.Entity))
+                && ReferenceEquals(link.IsLogResourceUsage().GetItemQueue().Head().GetItem(), transfer.Entity))
             {
                 return true;
             }
@@ -596,7 +596,7 @@ namespace Recording
             }
             SetFinished(true);
             Entity.SetTransitionState(EntityLocationTransitionState.None);
-            GetExecutionContext().RequestQueue().Remove(releaseSignal);
+            GetExecutionContext().RequestQueue().RemoveItem(releaseSignal);
             GetModel().traceInfo.AlternateExit.Execute(GetModel(), true);
             ScheduleRelease();
         }

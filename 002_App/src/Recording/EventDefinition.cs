@@ -130,7 +130,7 @@ namespace Recording {
                 this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             // A change notice goes to the owner only when it is a Storage.ObjectDefinition.
             if (this.Owner != null && this.Owner.Definition != null && this.Owner.Definition is Storage.ObjectDefinition) {
-                ((Storage.ObjectDefinition)this.Owner.Definition).OnDefinitionChanged(Storage.ObjectDefinition.ChangeFlags.Events);
+                ((Storage.ObjectDefinition)this.Owner.Definition).ApplyChanges(Storage.ObjectDefinition.ChangeFlags.Events);
             }
         }
 
@@ -197,7 +197,7 @@ namespace Recording {
                     model = this.Owner.Definition as Storage.ObjectDefinition;
                 }
 
-                if ((model != null) && (model.IsUniqueName(newName, ref errorMsg) == false)) {
+                if ((model != null) && (model.IsValidIdentifier(newName, ref errorMsg) == false)) {
                     return false;
                 }
             }
@@ -346,8 +346,8 @@ namespace Recording {
             // owner's name, or null without an owner.
             if (GetOwnerDefinition() != null) {
                 Storage.ObjectDefinition model = GetOwnerDefinition() as Storage.ObjectDefinition;
-                if (model != null && model.Project != null) {
-                    return model.Project.Name;
+                if (model != null && model.Coordinator?.Project != null) {
+                    return model.Coordinator.Project.Name;
                 }
                 else {
                     return GetOwnerDefinition().Name;

@@ -172,7 +172,7 @@ namespace ReplicationRunner
             NamedDataBinding bindingToUse = table.GetImportBindings().FirstOrDefault(s => StringExtensions.IsSameIgnoreCaseAlt(s.Name, tableBindingConfiguration));
 
             var usesConfigurationColumn = bindingToUse?.IsColumnAvailable(dataConnectorConfigurationValue) ?? false;
-            var usesScenarioInstance = (bindingToUse?.Connector as GridDataImporter)?.Definition()?.UsesScenarioInstance() ?? false;
+            var usesScenarioInstance = (bindingToUse?.Connector as GridDataImporter)?.Definition()?.IsLocalRecordsRequired() ?? false;
             // Scenario-specific data is data whose rows depend on the configuration column or the
             // scenario instance. Only such data is cached per scenario.
             var isScenarioSpecific = usesConfigurationColumn | usesScenarioInstance;
@@ -416,7 +416,7 @@ namespace ReplicationRunner
                         }
 
                         bool usesConfigurationColumn = table.ImportBinding?.IsColumnAvailable(dataConnectorConfigurationValue) ?? false;
-                        bool usesScenarioInstance = (table.ImportBinding?.Connector as GridDataImporter)?.Definition()?.UsesScenarioInstance() ?? false;
+                        bool usesScenarioInstance = (table.ImportBinding?.Connector as GridDataImporter)?.Definition()?.IsLocalRecordsRequired() ?? false;
 
                         // A table with a single binding that has no configurations, no
                         // scenario-dependent columns and no script folder imports the same data

@@ -13,7 +13,7 @@ namespace Resources2;
 abstract class ExecutableStep : ModelStep {
     protected abstract GalteZa.ExitType DoExecute(Definitions.TokenRunSpace2 token, StepContext context);
 
-    protected ExecutableStep(StepDefinition definition, string name) : base(definition, name) {
+    protected ExecutableStep(Tables.StepDefinition definition, string name) : base(definition, name) {
     }
 
     /// <summary>

@@ -51,7 +51,7 @@ namespace Resources2
          LogExpressions.ElementRunSpace tableElementRunSpaceToUse = null;
          // The element run space is handed on only at a list-looping level; elsewhere null is
          // passed when entering the row.
-         if (((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().IsListLoopingLevel()) 
+         if (((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().AlwaysCheckSpecificRunSpaceContextWhenResolvingTableRowReferences()) 
          {
             tableElementRunSpaceToUse = tableElementRunSpace;
          }

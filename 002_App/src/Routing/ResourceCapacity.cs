@@ -1873,7 +1873,7 @@ namespace Routing {
 				// leave a tiny residue.
 				Owner ().Cost.StartValue = DoubleExtensions.SnapToZero (Owner ().Cost.StartValue + delta, 1e-08);
 
-				using (CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors (Owner ()).A ()) {
+				using (CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors (Owner ()).CreateEnumerator ()) {
 					while (ancestors.MoveToParent ()) {
 						ancestors.GetCurrentCostCenter ().UpdateCostStateAndRate (0, delta);
 					}
@@ -1912,9 +1912,9 @@ namespace Routing {
 		{
 			// Only positive one-off costs are applied. Zero and negative values are ignored.
 			if (cost > 0) {
-				entity.Cost.b (entity.Cost.Value + cost);
+				entity.Cost.Value = entity.Cost.Value + cost;
 
-				using (CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors(entity).A ()) {
+				using (CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors(entity).CreateEnumerator ()) {
 					while (ancestors.MoveToParent ()) {
 						ancestors.GetCurrentCostCenter ().UpdateCostStateAndRate (cost, 0);
 					}
@@ -1929,7 +1929,7 @@ namespace Routing {
 			if (delta != 0) {
 				entity.Cost.StartValue = DoubleExtensions.SnapToZero (entity.Cost.StartValue + delta, 1e-08);
 
-				using (CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors (entity).A ()) {
+				using (CostCenterEnumerator ancestors = CostCenterExtensions.EnumerateAncestors (entity).CreateEnumerator ()) {
 					while (ancestors.MoveToParent ()) {
 						ancestors.GetCurrentCostCenter ().UpdateCostStateAndRate (0, delta);
 					}

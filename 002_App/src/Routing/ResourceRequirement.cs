@@ -129,7 +129,7 @@ namespace Routing
 
 				if (!ResourceList.IsEmpty())
 				{
-					ListReference2.ColumnValueEnumerator enumerator = ResourceList.EnumerateColumnInfos(_hostPlusRunSpace, ResourceList.GetValue()).A();
+					ListReference2.ColumnValueEnumerator enumerator = ResourceList.EnumerateColumnInfos(_hostPlusRunSpace, ResourceList.GetValue()).GetEnumerator();
 					try
 					{
 						while (enumerator.MoveNext())
@@ -298,7 +298,7 @@ namespace Routing
 
 			if (!ResourceList.IsEmpty())
 			{
-				ListReference2.ColumnValueEnumerator enumerator = ResourceList.EnumerateColumnInfos(_hostPlusRunSpace, ResourceList.GetValue()).A();
+				ListReference2.ColumnValueEnumerator enumerator = ResourceList.EnumerateColumnInfos(_hostPlusRunSpace, ResourceList.GetValue()).GetEnumerator();
 				try
 				{
 					while (enumerator.MoveNext())

@@ -369,7 +369,7 @@ namespace Routing {
                 // Queued requests are released only on Deficient slots whose queue holds the
                 // entity that was just recorded as seizing.
                 if (((checker.CurrentRequirement().QuantityKind == Dorvetec.Engine.Resources.QuantityType.Deficient) 
-                            && checker.HasQueueState(e.GetRecord().SeizingEntity()))) {
+                            && checker.HasQueueState(e.GetRecord().GetEntity()))) {
                     checker.ReleaseRequests();
                 }
             }
@@ -535,7 +535,7 @@ namespace Routing {
             // Call this once per acquired context. It returns the context to the run's pool, whose
             // Release calls Reset, and Reset clears modelRun, so a second call would dereference
             // null.
-            this.modelRun.SeizeRequestContextPool().Release(this);
+            this.modelRun.GetSeizeRequestPool2().Release(this);
         }
     }
     

@@ -477,7 +477,7 @@ namespace Steps
             // that gets created is the root object rather than a member instance.
             if (newObject != null && newObject.IsAgentPopulationMember)
             {
-                newObject = newObject.GetDisplayPath().GetRootObject();
+                newObject = newObject.GetDisplayPath().Owner();
             }
 
             // In copy modes with no explicit entity type, the copies take the source object's root
@@ -486,7 +486,7 @@ namespace Steps
             {
                 if (createType != CreateType.NewObject && sourceObject != null)
                 {
-                    newObject = sourceObject.GetDisplayPath().GetRootObject();
+                    newObject = sourceObject.GetDisplayPath().Owner();
                 }
             }
 
@@ -516,7 +516,7 @@ namespace Steps
             }
 
             ObjectRunSpace newObjectFacility = null;
-            LocationData newObjectLocation = LocationData.None;
+            LocationData newObjectLocation = LocationData.Origin;
             RunSpaceTableCache newObjectParentProcess = null;
 
             // For NewObject, placement comes from the running process. For copies, facility,
@@ -606,7 +606,7 @@ namespace Steps
                 {
                     // Only save the newly created object to the state if we are on the last one created.
                     VariableBinding saveCreatedReferenceResults = ElementResolver.ResolveStateOfType(ec, SaveCreatedEntityReferenceProperty, ElementResolver.StateValueDataType.ObjectOrElementReference);
-                    if (saveCreatedReferenceResults.GetStatus() == VariableBindingStatus.Valid)
+                    if (saveCreatedReferenceResults.GetStatus() == VariableBinding.ValueStatus.Resolved)
                     {
                         if (ec.TraceFlag)
                         {
@@ -621,7 +621,7 @@ namespace Steps
                 // Otherwise objects are still created but nothing runs for them.
                 if (AlternateExit.IsConnected())
                 {
-                    var token = ec.GetOwner().CreateToken(ec, this, newElement, ec.ParentOverride, ec.GetPendingTransfer(), ec.stepToken, ec.tableRowReferences);
+                    var token = ec.GetOwner().SpawnToken(ec, this, newElement, ec.ParentOverride, ec.GetPendingTransfer(), ec.Allocation, ec.tableRowReferences);
                     switch (tokenWaitAction)
                     {
                         case CreateTokenWaitAction.TransferTokenToCreatedObject:
@@ -803,7 +803,7 @@ namespace Steps
             {
                 // Unlike DoCreateChildObject, no object is created. Each token is tied to the
                 // chosen associated object and context object.
-                var newToken = ec.GetOwner().CreateToken(ec, this, associatedObject, contextObject, ec.GetPendingTransfer(), ec.stepToken, ec.tableRowReferences);
+                var newToken = ec.GetOwner().SpawnToken(ec, this, associatedObject, contextObject, ec.GetPendingTransfer(), ec.Allocation, ec.tableRowReferences);
 
                 if (ec.TraceFlag)
                 {

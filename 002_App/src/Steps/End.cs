@@ -37,7 +37,7 @@ namespace Steps
                 var msg = string.Format(ResourceStrings.TraceEndStepProcessExecutionEnded(), token.GetOwner().HierarchicalName);
                 token.traceMethod(token, ScopeKind.Scope0, msg);
             }
-            token.GetOwner().DisposeToken(token);
+            token.GetOwner().ReleaseToken(token);
         }
 
         /// <summary>

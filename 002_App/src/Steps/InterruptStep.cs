@@ -297,7 +297,7 @@ namespace Steps
 
 				// A new token is created for each interrupted delay. It carries the step's context
 				// along with the parent of the interrupted process.
-				TokenRunSpace2 interruptToken = context.GetOwner().A( context, ( ModelStep )this, runValues.GetProcessRunSpace().ParentOverride, context.ParentOverride, context.GetPendingTransfer(), context.eLS, context.tableRowReferences );
+				TokenRunSpace2 interruptToken = context.GetOwner().SpawnToken( context, ( ModelStep )this, runValues.GetProcessRunSpace().ParentOverride, context.ParentOverride, context.GetPendingTransfer(), context.Allocation, context.tableRowReferences );
 
 				// The remaining delay is saved on the new token, not on the caller, so each
 				// interrupted process gets its own value.

@@ -122,7 +122,7 @@ namespace Steps
                     }
                 }
                 // Check whether the transporter is already loaded to its ride capacity.
-                if (transporter.ShouldReportStatistics().RideCapacity() - transporter.GetRunContext() < 1d)
+                if (transporter.ShouldReportStatistics().CapacityResource().Operations() - transporter.GetRunContext() < 1d)
                 {
                     if (token.TraceFlag) token.traceMethod(token, ScopeKind.Scope0, string.Format(PickupStepPickupFailedAlreadyLoadedToRideCapacity(), transporter.HierarchicalName, node.HierarchicalName));
                     AlternateExit.Execute(token, false);

@@ -101,21 +101,21 @@ namespace Steps
 							// present, so the expression is passed on to rank the new item. Any
 							// other result falls back to the plain insert.
 							if( this.GetRankPlacement().A( ( ExecutionContext )context, context.ParentRunSpace ) == 1 )
-								q.InsertQueueItem( ( QueueItemLink )( ( ElementRunSpace )context ).GetRunContext().bYZ.A( queuedEntity ), context.GetModelContext().CurrentHours(), ( ExecutionContext )context, this.GetRankPlacement() );
+								q.InsertQueueItem( ( QueueItemLink )( ( ElementRunSpace )context ).GetRunContext().objectPopulation.Acquire( queuedEntity ), context.GetModelContext().CurrentHours(), ( ExecutionContext )context, this.GetRankPlacement() );
 							else
-								q.InsertQueueItem( ( QueueItemLink )( ( ElementRunSpace )context ).GetRunContext().bYZ.A( queuedEntity ), context.GetModelContext().CurrentHours() );
+								q.InsertQueueItem( ( QueueItemLink )( ( ElementRunSpace )context ).GetRunContext().objectPopulation.Acquire( queuedEntity ), context.GetModelContext().CurrentHours() );
 
 							// The index is read after the insert, so the trace shows where the
 							// object ended up.
 							if( context.TraceFlag )
-								context.traceMethod( context, ScopeKind.Scope0, string.Format( ResourceStrings.TraceInsertStepInsertedObject(), queuedEntity.HierarchicalName, q.V(), q.IndexOf( queuedEntity ) ) );
+								context.traceMethod( context, ScopeKind.Scope0, string.Format( ResourceStrings.TraceInsertStepInsertedObject(), queuedEntity.HierarchicalName, q.GetHierarchicalName(), q.IndexOf( queuedEntity ) ) );
 						}
 						else
-							ErrorReporter.ReportErrorInContext( ( ExecutionContext )context, string.Format( ResourceStrings.ErrorInsertStepObjectAlreadyInsertedInQueue(), queuedEntity.HierarchicalName, q.V() ) );
+							ErrorReporter.ReportErrorInContext( ( ExecutionContext )context, string.Format( ResourceStrings.ErrorInsertStepObjectAlreadyInsertedInQueue(), queuedEntity.HierarchicalName, q.GetHierarchicalName() ) );
 					}
 				}
 				else
-					ErrorReporter.ReportPropertyError( ( ExecutionContext )context, ( PropertyInstance )this.GetQueueStateName(), string.Format( ResourceStrings.ErrorInsertStepCannotInsertIntoNonInsertableQueue(), q.V() ) );
+					ErrorReporter.ReportPropertyError( ( ExecutionContext )context, ( PropertyInstance )this.GetQueueStateName(), string.Format( ResourceStrings.ErrorInsertStepCannotInsertIntoNonInsertableQueue(), q.GetHierarchicalName() ) );
 			}
 
 			// Every path ends here, including errors and unresolved values, so the token always

@@ -65,7 +65,7 @@ namespace Steps
 			Dorvetec.DorvetecEnums.ExecuteStepAction action = (Dorvetec.DorvetecEnums.ExecuteStepAction)this.TokenWaitSelector.GetEnumValue(context, context.ParentRunSpace);
 			// The data source parent, when set, takes precedence over the parent run space for the
 			// spawned token.
-			TokenRunSpace2 newToken = process.SpawnToken(context, null, context.ParentOverride, context.DataSourceParent ?? context.ParentRunSpace, context.GetPendingTransfer(), context.CallerData, context.tableRowReferences);
+			TokenRunSpace2 newToken = process.SpawnToken(context, null, context.ParentOverride, context.DataSourceParent ?? context.ParentRunSpace, context.GetPendingTransfer(), context.Allocation, context.tableRowReferences);
 			NamedTarget[] returnTargets = this.ProcessReference.GetNamedTargets(context, context.ParentRunSpace);
 			if (returnTargets != null)
 			{
@@ -105,7 +105,7 @@ namespace Steps
 		/// </summary>
 		private void runExpressions(object sender, RunSpaceEventArgs args)
 		{
-			TokenRunSpace2 callerToken = args.RunSpace.Caller;
+			TokenRunSpace2 callerToken = args.RunSpace.ParentTokenRunSpace;
 			TokenRunSpace2 createdToken = args.RunSpace;
 			StepSequence process = args.RunSpace.GetOwner();
 			callerToken.RowReferences().SetValue(createdToken.RowReferences().GetValue());
@@ -127,7 +127,7 @@ namespace Steps
 					}
 				}
 			}
-			if (this.CopyFlag.Evaluate(callerToken, callerToken.ParentRunSpace))
+			if (this.CopyFlag.ResolveBooleanValue(callerToken, callerToken.ParentRunSpace))
 			{
 				callerToken.tableRowReferences.MergeFrom(createdToken.tableRowReferences);
 			}

@@ -171,7 +171,7 @@ namespace Steps2
 				entity.AddToken(token);
 				// The entity is taken off its station before the wait completion is chosen and the
 				// move begins, so the move starts from a released spot.
-				entity.GetStationRef().b(entity);
+				entity.GetStationRef().ExitStation(entity);
 				// This is read per token, so each execution can use a different wait action.
 				global::Dorvetec.DorvetecEnums.TransferTokenWaitAction tokenWaitAction = (global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)this.GetTokenWaitActionProperty().GetEnumValue(token, token.ParentRunSpace);
 				// Only wait values 1 and 2 register a completion here. Any other value registers

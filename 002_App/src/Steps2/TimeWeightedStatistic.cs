@@ -117,10 +117,10 @@ namespace Steps2 {
                                 ? 0D
                                 : double.NaN));
             }
-            double elapsed = (this.ClockTime() - this.State().BYi);
+            double elapsed = (this.ClockTime() - this.State().value);
             // Once the area becomes infinite it stays infinite. A non-positive elapsed time adds
             // nothing.
-            if (((double.IsNaN(this.State().BYi) || (elapsed <= 0D)) 
+            if (((double.IsNaN(this.State().value) || (elapsed <= 0D)) 
                         || double.IsInfinity(this.area.Value))) {
                 return this.area.Value;
             }
@@ -137,7 +137,7 @@ namespace Steps2 {
         public double MinimumValue() {
             if (((double.IsNaN(this.lowest) 
                         || (source.GetTrackedValue().IsContinuous2 
-                            && (this.ClockTime() > this.State().BYi))))) {
+                            && (this.ClockTime() > this.State().value))))) {
                 return this.ComputeMinimum(source.GetTrackedValue().Snapshot().minimum, default(System.Nullable<double>));
             }
             return this.lowest;
@@ -160,7 +160,7 @@ namespace Steps2 {
         public double MaximumValue() {
             if (((double.IsNaN(this.highest) 
                         || (source.GetTrackedValue().IsContinuous2 
-                            && (this.ClockTime() > this.State().BYi))))) {
+                            && (this.ClockTime() > this.State().value))))) {
                 return this.ComputeMaximum(source.GetTrackedValue().Snapshot().minimum, default(System.Nullable<double>));
             }
             return this.highest;
@@ -197,7 +197,7 @@ namespace Steps2 {
                 // With no rate information, the level is the midpoint of the old and new values.
                 return ((this.State().minimum + newValue.GetValueOrDefault(value)) / 2D);
             }
-            double elapsed = (this.ClockTime() - this.State().BYi);
+            double elapsed = (this.ClockTime() - this.State().value);
             // This averages a quadratic over the elapsed time t: v + r*t/2 + a*t²/6. For example,
             // v=1, r=2, a=6, t=1 gives 1+1+1 = 3.
             double level = (this.State().minimum + ((this.State().lowerLimit * elapsed) / 2D));

@@ -542,7 +542,7 @@ namespace Steps2
             }
             else
             {
-                location = LocationData.Zero;
+                location = LocationData.Origin;
             }
             entity.SetTransitionState(EntityLocationTransitionState.TransferringToFreeSpace);
             if (token.TraceFlag)
@@ -647,7 +647,7 @@ namespace Steps2
                     }
                     else
                     {
-                        message = string.Format(ResourceStrings.TraceTransferStepCustomTransferOutConstraintViolated(), node.IsLogResourceUsage().GetContext().ShouldReportStatistics().GetTransferOutConstraintExpression().GetStringValue(token, token.ParentRunSpace));
+                        message = string.Format(ResourceStrings.TraceTransferStepCustomTransferOutConstraintViolated(), node.IsLogResourceUsage().GetContext().ShouldReportStatistics().GetTransferOutCondition().GetStringValue(token, token.ParentRunSpace));
                     }
                     token.traceMethod(token, ScopeKind.Scope0, message);
                     message = string.Format(ResourceStrings.TraceTransferStepTransferFailedToParentExternalNode(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, node.HierarchicalName);
@@ -951,7 +951,7 @@ namespace Steps2
                     }
                     else
                     {
-                        message = string.Format(ResourceStrings.TraceTransferStepCustomTransferInConstraintViolated(), associatedObject.ShouldReportStatistics().GetTransferInConstraintExpression().GetStringValue(token, token.ParentRunSpace));
+                        message = string.Format(ResourceStrings.TraceTransferStepCustomTransferInConstraintViolated(), associatedObject.ShouldReportStatistics().GetTransferInCondition().GetStringValue(token, token.ParentRunSpace));
                     }
                     token.traceMethod(token, ScopeKind.Scope0, message);
                     message = string.Format(ResourceStrings.TraceTransferStepTransferFailedIntoNodeAssociatedObject(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, associatedObject.HierarchicalName);

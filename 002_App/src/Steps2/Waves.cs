@@ -59,7 +59,7 @@ namespace Steps2
                 }
                 // The pooled calendar event starts inactive and is scheduled only when an update
                 // has to be deferred.
-                updateEvent = ((ElementRunSpace)GetNode()).GetRunContext().GetEventPool().Acquire();
+                updateEvent = ((ElementRunSpace)GetNode()).GetRunContext().GetEventPool().Rent();
                 updateEvent.SetActive(false);
                 updateEvent.SetCallback(new TableRowHandler(OnUpdateEvent));
                 return;
@@ -182,7 +182,7 @@ namespace Steps2
                     capacity.RemoveAvailableCapacityChanged(new EventHandler<ResourceStateChangeArgs>(OnResourceStateChanged));
                 }
                 ((ElementRunSpace)GetNode()).GetRunContext().Clock().Unschedule(updateEvent);
-                ((ElementRunSpace)GetNode()).GetRunContext().GetEventPool().Release(updateEvent);
+                ((ElementRunSpace)GetNode()).GetRunContext().GetEventPool().Return(updateEvent);
                 updateEvent = null;
             }
             else

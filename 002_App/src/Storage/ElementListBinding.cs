@@ -94,7 +94,7 @@ namespace Storage
             // Save the column bindings of the item so they can be restored later.
             var bulkExpressions = 
                     this.ExportBindings.Where(a => a.Connector != null).
-                    Select(a => new ExportPair<ImporterItem, ColumnAddInSettings>(a.Connector, a.GetColumnBinding(e.GetItem())) ).
+                    Select(a => new { Exporter = a.Connector, Settings = a.GetColumnBinding(e.GetItem()) } ).
                     Where(a => a.Settings != null).
                     ToDictionary(a => a.Exporter, a => a.Settings );
             // The map is stored even when it is empty; an insert with an empty map then restores

@@ -413,7 +413,7 @@ namespace Storage {
                 ec.Writer.WriteEndElement();
             }
             GetQueryHelper().WriteInternalReferences(ec.Writer, eb);
-            GetCurrencySettings().A(ec.Writer, eb);
+            GetCurrencySettings().WriteXml(ec.Writer, eb);
             if (!IsImported() || !IsValidated() || IsLocked() || !IsMigrated() || IsArchived()) {
                 ec.Writer.WriteStartElement("Compatibility");
                 XmlFormatter.WriteBoolAttribute(ec.Writer, "ParseElementFunctionsInExpressionsLast", IsImported());
@@ -474,7 +474,7 @@ namespace Storage {
                 }
                 ec.Writer.WriteEndElement();
             }
-            GetResultsWriter().A(ec.Writer, eb);
+            GetScriptSteps().WriteXml(ec.Writer, eb);
             GetStatisticsSettings().A(ec.Writer, eb, this);
             if (Processes.Count > 0) {
                 ec.Writer.WriteStartElement(ProcessesTag);

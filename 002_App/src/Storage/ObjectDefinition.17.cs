@@ -139,7 +139,7 @@ namespace Storage
 	        if (GetTokenDefinitions().TryReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (GetResultsWriter().TryReadXml(loadState.Reader, loadState.Parser, this)) {
+	        if (GetScriptSteps().TryReadXml(loadState.Reader, loadState.Parser, this)) {
 		        return true;
 	        }
 	        if (GetStatisticsSettings().TryReadXml(loadState.Reader, loadState.Parser, this)) {

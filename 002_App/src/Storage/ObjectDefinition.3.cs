@@ -32,7 +32,7 @@ using CallbackSource = Calendars.CallbackSource;
 using ModelHelperAddInManager = ModelHelpers.ModelHelperAddInManager;
 using PlanAdapter = AllocationModel.PlanAdapter;
 using ComparisonWarningTable = PeriodicStatistics.ComparisonWarningTable;
-using ResultsWriter = Xml.ResultsWriter;
+using ScriptStepCollection = Xml.ScriptStepCollection;
 using StatisticsSettings = Xml.StatisticsSettings;
 using ScriptContentBuilder = Xml.ScriptContentBuilder;
 using ExternalNodeCollection = App.Collections.ExternalNodeCollection;
@@ -132,7 +132,7 @@ namespace Storage
             animationLayout = new ModelHelperAddInManager(this);
             randomStreams = new PlanAdapter(this);
             graphicsSettings = new ComparisonWarningTable(this);
-            conveyorSettings = new ResultsWriter(this);
+            conveyorSettings = new ScriptStepCollection(this);
             portSettings = new StatisticsSettings(this);
             libraryWriter = new ScriptContentBuilder(this);
             // Each `??=` fills a static DelegateCache slot only while it is null. The first
@@ -216,7 +216,7 @@ namespace Storage
                 animationLayout = new ModelHelperAddInManager(this);
                 randomStreams = new PlanAdapter(this);
                 graphicsSettings = new ComparisonWarningTable(this);
-                conveyorSettings = new ResultsWriter(this);
+                conveyorSettings = new ScriptStepCollection(this);
                 portSettings = new StatisticsSettings(this);
                 libraryWriter = new ScriptContentBuilder(this);
                 // Same shape as the root constructor, but every publisher takes a separate set of

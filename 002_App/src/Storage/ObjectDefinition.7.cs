@@ -150,7 +150,7 @@ namespace Storage
 
         private static void SyncReferences(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
         {
-            var facilityToNestedArrays = new HashSet<ScriptItem>();
+            var facilityToNestedArrays = new HashSet<global::Visuals.ScriptItem>();
 
             ObjectDefinition currentNode;
             // Collects nested arrays from owner and from each parent facility, stopping before the
@@ -158,7 +158,7 @@ namespace Storage
             for (currentNode = owner; currentNode != null && !currentNode.IsRoot(); currentNode = currentNode.ParentFacility)
             {
                 // Pre compute list of entries for containing facilities.
-                foreach (ScriptItem nestedArray in currentNode.GetResultsWriter())
+                foreach (global::Visuals.ScriptItem nestedArray in currentNode.GetScriptSteps())
                 {
                     facilityToNestedArrays.Add(nestedArray);
                 }
@@ -173,22 +173,22 @@ namespace Storage
                 nonArrayControllers.Clear();
                 foreach (ModelStep namedAggregated in elementNode.GetSteps())
                 {
-                    var modelArray = namedAggregated as XV;
+                    var modelArray = namedAggregated as global::Visuals.ScriptStep;
 
                     if (modelArray != null)
                     {
-                        // An XV step is matched by name against the collected arrays. On a match,
+                        // A script step is matched by name against the collected arrays. On a match,
                         // the array is handed to the step.
                         var matcher = new SameNameElementMatcher();
-                        matcher.Target = (ScriptItem)namedAggregated.definition;
+                        matcher.Target = (global::Visuals.ScriptItem)namedAggregated.definition;
                         var parent = facilityToNestedArrays.FirstOrDefault(matcher.Matches);
                         if (parent != null)
                         {
-                            modelArray.A(parent);
+                            modelArray.SetScriptItem(parent);
                         }
                         else
                         {
-                            // Unmatched XV steps are only collected here. They are replaced after
+                            // Unmatched script steps are only collected here. They are replaced after
                             // the scan, so the step list is not changed while GetSteps is being
                             // enumerated.
                             nonArrayControllers.Add(namedAggregated);

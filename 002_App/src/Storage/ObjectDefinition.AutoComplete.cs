@@ -8,6 +8,30 @@ namespace Storage
     internal partial class ObjectDefinition
     {
         /// <summary>
+        /// The expression keywords (True, False, Infinity, Nothing and the parent object keyword).
+        /// </summary>
+        private static IEnumerable<AutoCompleteChoice> YieldKeywordChoices()
+        {
+            return new KeywordChoiceEnumerator(-2);
+        }
+
+        /// <summary>
+        /// The built-in namespaces (Random, Math, Run).
+        /// </summary>
+        private static IEnumerable<AutoCompleteChoice> YieldNamespaceChoices()
+        {
+            return new NamespaceChoiceEnumerator(-2);
+        }
+
+        /// <summary>
+        /// The built-in values referred to by name (TimeNow).
+        /// </summary>
+        private static IEnumerable<AutoCompleteChoice> YieldReferenceChoices()
+        {
+            return new FunctionChoiceEnumerator(-2);
+        }
+
+        /// <summary>
         /// Completion beneath a dotted name of the model's functions (for example "Costs." in
         /// "Costs.Total"): the names under prefix, offered like the model's top-level names.
         /// </summary>

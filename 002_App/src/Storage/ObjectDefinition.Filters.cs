@@ -180,5 +180,22 @@ namespace Storage
         {
             Coordinator?.ObjectErrors()?.ValidateObject(item);
         }
+
+        /// <summary>
+        /// A step of a process this definition takes on: its errors are checked and recorded,
+        /// like the process's own.
+        /// </summary>
+        private void RegisterStep(Tables.ModelStep step)
+        {
+            Validate(step);
+        }
+
+        /// <summary>
+        /// A step of a process this definition lets go: its recorded errors are removed.
+        /// </summary>
+        private void UnregisterStep(Tables.ModelStep step)
+        {
+            Coordinator?.ObjectErrors()?.RemoveObjectErrors(step);
+        }
     }
 }

@@ -271,7 +271,7 @@ namespace Storage
         private global::System.EventHandler expressionChanged;
         private string customName;
         private readonly global::Xml.StatisticsSettings portSettings;
-        private readonly global::Xml.ResultsWriter conveyorSettings;
+        private readonly global::Xml.ScriptStepCollection conveyorSettings;
         private readonly global::Xml.ScriptContentBuilder libraryWriter;
         private global::Xml.PythonVenv archive;
         private bool isLoading;

@@ -38,7 +38,7 @@ namespace Textures
 	/// </summary>
 	internal sealed class NetworkModelView
 		: ModelContext
-		, ITransactionContext, IObjectContextLinker, IModelGraphics
+		, ITransactionContext, IObjectContextLinker, IModelGraphics, Nodes.IRunSpaceOwner
 	{
 		#region Static members
 
@@ -2343,7 +2343,7 @@ namespace Textures
 
 			if ( ParentModel().Project != null )
 			{
-				links = ( (ModelDocument) ParentModel().Project ).Library().ListOfAll<LinkElement>(false, false);
+				links = ( (ModelDocument) ParentModel().Project ).GetObjectLibrary().ListOfAll<LinkElement>(false, false);
 			}
 
 			if ( links != null )

@@ -564,7 +564,7 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 		add(new PercentColumn(this, cache));
 		// The risk colour column is added only when the parent exists and risk analysis is
 		// enabled.
-		if (GetOwner().Parent != null && !GetOwner().Parent.ModelSettings.IsRiskAnalysisDisabled())
+		if (GetOwner().Parent != null && !GetOwner().Parent.Coordinator.IsRiskAnalysisDisabled())
 		{
 			add(new ColorColumn(this, cache));
 		}
@@ -1101,9 +1101,9 @@ internal class TableTarget : IGridObject, IParentChangeListener, ITarget, ITable
 	/// <summary>
 	/// These thresholds need the table to have a parent.
 	/// </summary>
-	int ITarget.MediumRiskThreshold => table.Parent.ModelSettings.GetMediumRiskThreshold();
+	int ITarget.MediumRiskThreshold => table.Parent.Coordinator.GetMediumRiskThreshold();
 
-	int ITarget.HighRiskThreshold => table.Parent.ModelSettings.GetHighRiskThreshold();
+	int ITarget.HighRiskThreshold => table.Parent.Coordinator.GetHighRiskThreshold();
 
 	/// <summary>
 	/// Compares references, so only the exact object definition that owns this table's model

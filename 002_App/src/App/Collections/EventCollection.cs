@@ -15,7 +15,7 @@ namespace App.Collections
     /// Keeps the event definitions of one model element and applies every insert, move, remove and
     /// replace in the same order to the event bindings of each instance.
     /// </summary>
-    internal class EventCollection : IEnumerable<EventDefinition>
+    internal class EventCollection : IEnumerable<EventDefinition>, GalteZa.IEventDefinitions
     {
         public ElementDefinition Definition;
         private readonly List<EventDefinition> events = new List<EventDefinition>();
@@ -37,6 +37,12 @@ namespace App.Collections
         public IEnumerator<EventDefinition> GetEnumerator() => events.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => events.GetEnumerator();
+
+        GalteZa.IEventDefinition GalteZa.IDorvetecCollection<GalteZa.IEventDefinition>.this[int index] => events[index];
+
+        GalteZa.IEventDefinition GalteZa.INamedDorvetecCollection<GalteZa.IEventDefinition>.this[string name] => Find(name);
+
+        IEnumerator<GalteZa.IEventDefinition> IEnumerable<GalteZa.IEventDefinition>.GetEnumerator() => events.GetEnumerator();
 
         public void AddEvent(EventDefinition evt)
         {

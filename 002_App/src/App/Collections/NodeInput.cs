@@ -69,7 +69,7 @@ namespace App.Collections
                     if (externalNode.GetNodeProperty().A(node, GetContext()) == 1d)
                     {
                         SetSatisfied(true);
-                        if (externalNode.GetNodeProperty().bt() != null)
+                        if (externalNode.GetNodeProperty().GetReferencedNode() != null)
                         {
                             cachedLogicElement = Properties.ElementResolver.ResolveSpecificElementInRunSpace<Nodes.TransferNode>(node, externalNode.GetNodeProperty(), GetContext(), false, false);
                         }
@@ -227,7 +227,7 @@ namespace App.Collections
                     Definitions.Station2 station = cachedQueueSource ?? Properties.ElementResolver.ResolveSpecificElementInRunSpace<Definitions.Station2>(node, externalNode.GetStationProperty(), GetContext(), false, false);
                     if (followRoute && station != null)
                     {
-                        Definitions.Station2 next = station.GetQualifiedName().auz;
+                        Definitions.Station2 next = station.GetQualifiedName().station;
                         if (next != null)
                         {
                             return next;
@@ -303,11 +303,11 @@ namespace App.Collections
                 // Example: 1 held at the node, 3 waiting, 2 entering, capacity 4 gives a total of
                 // 6 and an excess of 2.
                 double total = node.GetExpressionHolder() + station.WaitingQueue().NumberInQueue + station.EntryQueue().NumberInQueue;
-                double capacity = station.CapacityResource().O();
+                double capacity = station.CapacityResource().Operations();
                 foreach (Definitions.Station2 linked in station.GetElementData())
                 {
                     total += linked.EntryQueue().NumberInQueue;
-                    capacity += linked.CapacityResource().O();
+                    capacity += linked.CapacityResource().Operations();
                 }
                 excess = total - capacity;
                 return total;
@@ -332,7 +332,7 @@ namespace App.Collections
                     // currentDelta is currentValue minus excess, which works out to the summed
                     // capacity.
                     currentDelta = currentValue - excess;
-                    for (; station != null; station = station.IsRoot().auz)
+                    for (; station != null; station = station.IsRoot().station)
                     {
                         ((Bindings.StateInstance)station.WaitingQueue()).AddSubscription(new Properties.RuleVisitor(OnStateChanged), default(Bindings.StateInstance.NotificationScope?));
                         ((Bindings.StateInstance)station.EntryQueue()).AddSubscription(new Properties.RuleVisitor(OnStateChanged), default(Bindings.StateInstance.NotificationScope?));
@@ -351,7 +351,7 @@ namespace App.Collections
             {
                 // The chain is resolved again here; it must yield the same stations as
                 // StartListening did, or subscriptions are left in place.
-                for (Definitions.Station2 station = ResolveQueueSource(true, false); station != null; station = station.IsRoot().auz)
+                for (Definitions.Station2 station = ResolveQueueSource(true, false); station != null; station = station.IsRoot().station)
                 {
                     station.WaitingQueue().RemoveSubscription(new Properties.RuleVisitor(OnStateChanged), default(Bindings.StateInstance.NotificationScope?));
                     station.EntryQueue().RemoveSubscription(new Properties.RuleVisitor(OnStateChanged), default(Bindings.StateInstance.NotificationScope?));

@@ -1088,6 +1088,31 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 		}
 	}
 
+	private readonly Dictionary<string, string> writtenFiles = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+	/// <summary>
+	/// The files this run wrote, by the file name the model asked for (key) and the name
+	/// actually written (value; a replication of an experiment writes its own copy, merged
+	/// afterwards by ExperimentSession.MergeWrittenFiles).
+	/// </summary>
+	public Dictionary<string, string> WrittenFiles => writtenFiles;
+
+	/// <summary>
+	/// Records that the file the model named <paramref name="originalFileName"/> was written as
+	/// <paramref name="writtenFileName"/>; a later write of the same file replaces the entry.
+	/// </summary>
+	public void RecordWrittenFile(string originalFileName, string writtenFileName)
+	{
+		if (string.IsNullOrEmpty(originalFileName))
+		{
+			return;
+		}
+		lock (writtenFiles)
+		{
+			writtenFiles[originalFileName] = writtenFileName ?? originalFileName;
+		}
+	}
+
 	internal void SetContinueCallback(Sys.Func<bool> callback)
 	{
 		continueCallback = callback;

@@ -136,6 +136,7 @@ namespace App.Experiments
         private global::Scheduling.ProfileData profileData;
         private bool profileDisabled;
         private string pendingMessage;
+        private bool refreshPending;
         private AllocationDependencyList seizeDependencies;
         private RoutingDependencyList routingDependencies;
         private readonly BindingList<AllocationModel.ResourceListRequirement> resourceListRequirements = new BindingList<AllocationModel.ResourceListRequirement>();
@@ -355,6 +356,25 @@ namespace App.Experiments
         {
             planResultCurrent = false;
             riskResultCurrent = false;
+        }
+
+        /// <summary>
+        /// A saved choice shown by the session's views changed (selected dashboard or table
+        /// report, comparison title): the views redraw at their next update and clear the mark.
+        /// </summary>
+        public void MarkRefreshPending()
+        {
+            refreshPending = true;
+        }
+
+        public bool IsRefreshPending()
+        {
+            return refreshPending;
+        }
+
+        public void ClearRefreshPending()
+        {
+            refreshPending = false;
         }
 
         private const int DefaultHighRiskThreshold = 50;
@@ -830,6 +850,15 @@ namespace App.Experiments
             {
                 runFinished?.Invoke(this, EventArgs.Empty);
             }
+        }
+
+        /// <summary>
+        /// True when the run settings ask for no risk replications: no risk analysis is run and
+        /// no risk results (target risk colours) are shown.
+        /// </summary>
+        public bool IsRiskAnalysisDisabled()
+        {
+            return runSettings == null || runSettings.GetRiskReplications() <= 0;
         }
 
         /// <summary>

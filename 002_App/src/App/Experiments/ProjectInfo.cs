@@ -200,6 +200,8 @@ namespace App.Experiments
         private int runCount;
         private global::Constraints.AddInDataCache addInDataCache;
         private global::Schedules.SearchResultSet searchResults;
+        private global::Recording.LibraryCollection objectLibrary;
+        private readonly List<global::PeriodicStatistics.ILibraryInfo> registeredLibraries = new List<global::PeriodicStatistics.ILibraryInfo>();
 
         #endregion
 
@@ -558,6 +560,81 @@ namespace App.Experiments
                 addInDataCache = new global::Constraints.AddInDataCache();
             }
             return addInDataCache;
+        }
+
+        /// <summary>
+        /// The libraries of object definitions the project's models can use: the project's own
+        /// models first, then the library files loaded into it. Made on first use.
+        /// </summary>
+        public global::Recording.LibraryCollection GetObjectLibrary()
+        {
+            if (objectLibrary == null)
+            {
+                objectLibrary = new global::Recording.LibraryCollection(this);
+            }
+            return objectLibrary;
+        }
+
+        /// <summary>
+        /// Registers a library added to the project's collection once it has finished loading:
+        /// its definitions are from then on among those the models resolve by id. Unless
+        /// suppressed (a library listed in the project file being reopened), the project is marked
+        /// modified and its listeners told, since the library list is saved with the project.
+        /// </summary>
+        public async System.Threading.Tasks.Task RegisterLibraryAsync(global::PeriodicStatistics.ILibraryInfo library, bool suppressNotification)
+        {
+            if (library == null)
+            {
+                return;
+            }
+            System.Threading.Tasks.Task loadTask = library.LoadTask;
+            if (loadTask != null)
+            {
+                await loadTask.ConfigureAwait(false);
+            }
+            lock (registeredLibraries)
+            {
+                if (disposed || registeredLibraries.Contains(library.OriginalLibrary))
+                {
+                    return;
+                }
+                registeredLibraries.Add(library.OriginalLibrary);
+            }
+            if (!suppressNotification)
+            {
+                RaiseModified();
+            }
+        }
+
+        /// <summary>
+        /// Whether the library has been registered with the project (it finished loading).
+        /// </summary>
+        public bool IsLibraryRegistered(global::PeriodicStatistics.ILibraryInfo library)
+        {
+            if (library == null)
+            {
+                return false;
+            }
+            lock (registeredLibraries)
+            {
+                return registeredLibraries.Contains(library.OriginalLibrary);
+            }
+        }
+
+        /// <summary>
+        /// The project's icon: that of the first of its models that has one, or null.
+        /// </summary>
+        public System.Drawing.Image GetIcon()
+        {
+            foreach (ModelSession session in sessions)
+            {
+                System.Drawing.Image icon = session.Icon;
+                if (icon != null)
+                {
+                    return icon;
+                }
+            }
+            return null;
         }
 
         /// <summary>
@@ -1001,6 +1078,8 @@ namespace App.Experiments
             sessions.Clear();
             addInDataCache?.Dispose();
             addInDataCache = null;
+            objectLibrary?.Dispose();
+            objectLibrary = null;
         }
 
         #endregion

@@ -91,7 +91,7 @@ namespace App.Tools
           category = m.FlowDecoration;
         var itemColor = category as ColorMaterial;
         if (itemColor != null)
-          category = GetFlowColorMaterial(itemColor.bU());
+          category = GetFlowColorMaterial(itemColor.Color);
       }
       else
         category = GetFlowColorMaterial(Symbol.FlowColor);

@@ -595,7 +595,7 @@ namespace Dorvetec.Containers
 				{
 					// A key value that is not an IReferenceSupport resolves to no row.
 					var refRow = pgi[p1.Property] as IReferenceSupport;
-					return refRow?.GetReferencedRow();
+					return refRow?.GetResolvedRow();
 				}
 				if(fkRel.Definition is TableIndexProperty p2)
 				{

@@ -10,5 +10,6 @@ namespace GalteZa.Extensions
         string Name { get; }
         Guid UniqueID { get; }
         IElement CreateElement(IElementData data);
+        void DefineSchema(IElementSchema schema);
     }
 }
