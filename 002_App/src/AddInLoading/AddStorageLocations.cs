@@ -171,7 +171,7 @@ namespace AddInLoading
 
                     // A parent that is missing or not a storage group gives null here and the row
                     // is skipped.
-                    var parentStorageArea = (object)parentStorageAreaValue.B() as StorageGroup;
+                    var parentStorageArea = (object)parentStorageAreaValue.GetElement() as StorageGroup;
                     if(parentStorageArea == null)
                     {
                         continue;

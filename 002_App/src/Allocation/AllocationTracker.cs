@@ -256,7 +256,7 @@ namespace Allocation
             ObjectRunSpace parentRunSpace = context.ParentObjectRunSpace;
             // The evaluated result is kept only if it is a ReplenishmentPolicyAdapter; otherwise
             // both fields end up null.
-            ReplenishmentPolicyAdapter policyAdapter = policyInstance.Evaluate(context, parentRunSpace, ref parentRunSpace) as ReplenishmentPolicyAdapter;
+            ReplenishmentPolicyAdapter policyAdapter = (policyInstance.ResolveInstance(context, parentRunSpace, ref parentRunSpace) as ReplenishmentPolicyInstance)?.GetReplenishmentPolicy();
             GalteZa.Extensions.IReplenishmentPolicy replenishmentPolicy = policyAdapter?.GetReplenishmentPolicy();
             return new ReplenishmentPolicyRef(policyAdapter, replenishmentPolicy);
         }

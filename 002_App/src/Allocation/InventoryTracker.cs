@@ -168,7 +168,7 @@ namespace Allocation
 			onHandIntegralTime = calendar.CurrentHours();
 			cachedInventoryPosition = null;
 			if (logInventoryChanges && MaterialSpace != null)
-				element.GetRunContext().A(calendar.CurrentTime(), tokenRunSpace, ownerObjectRunSpace, MaterialSpace, ObjectSpace, element, lotID, ownerName, ownerDisplayName, taskId, bomGroupName, bomName, componentID, quantity, OnHandQuantity(), GetQuantityByLot(lotID));
+				element.GetRunContext().RecordMaterialUsage(calendar.CurrentTime(), tokenRunSpace, ownerObjectRunSpace, MaterialSpace, ObjectSpace, element, lotID, ownerName, ownerDisplayName, taskId, bomGroupName, bomName, componentID, quantity, OnHandQuantity(), GetQuantityByLot(lotID));
 			// In suppressed mode netStockLevel is written directly, bypassing SetNetStockLevel, so
 			// NetStockChanged is not raised. The order queue and replenishment check are not
 			// scheduled either.
@@ -1556,7 +1556,7 @@ namespace Allocation
 				{
 					if (double.IsNaN(onHandState.GetValue()))
 						ErrorReporter.ReportErrorInContext(element, string.Format(ResourceStrings.ErrorRuntimeStateAssignmentNotANumberException(), onHandState.GetHierarchicalName(), onHandState.GetValue()));
-					else ApplyQuantityChange(null, element.ParentRunSpace, onHandState.GetValue() - OnHandQuantity(), string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty, string.Empty, modelRun.bR(), false);
+					else ApplyQuantityChange(null, element.ParentRunSpace, onHandState.GetValue() - OnHandQuantity(), string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty, string.Empty, modelRun.AlwaysTryImmediatelyAllocateMaterial(), false);
 				}
 			}
 		}
@@ -1784,7 +1784,7 @@ namespace Allocation
 				element.traceMethod(null, ScopeKind.Scope0, string.Format(ResourceStrings.InventoryDataReplenishmentPolicyCheckResult(), orderQuantity, replenishmentPolicy.GetLabel(), materialName, siteName));
 			}
 			if (logReplenishmentChecks)
-				modelRun.A(calendar.CurrentTime(), element.ParentRunSpace, element, MaterialSpace?.HierarchicalName, ObjectSpace?.HierarchicalName, ((ElementRunSpace) ObjectSpace)?.GetDisplayPath(), OnHandQuantity(), PendingOrderQuantity(), TotalBackorderedQuantity(), TotalRequested(), InventoryPosition(), QualifiedSpikeDemand(), NetFlowPosition(), RedZoneSize(), YellowZoneSize(), GreenZoneSize(), orderQuantity);
+				modelRun.RecordStateSummary(calendar.CurrentTime(), element.ParentRunSpace, element, MaterialSpace?.HierarchicalName, ObjectSpace?.HierarchicalName, ((ElementRunSpace) ObjectSpace)?.GetDisplayPath(), OnHandQuantity(), PendingOrderQuantity(), TotalBackorderedQuantity(), TotalRequested(), InventoryPosition(), QualifiedSpikeDemand(), NetFlowPosition(), RedZoneSize(), YellowZoneSize(), GreenZoneSize(), orderQuantity);
 			if (reorder)
 			{
 				// The pending quantity goes up before the process token is spawned, so the process

@@ -330,12 +330,12 @@ namespace AllocationModel {
         #endregion
 
 		private void OnPropertyProviderChanged(ChangeScope propertyName) {
-			if (propertyName == ChangeScope.ListType || propertyName == ChangeScope.Scope2) {
+			if (propertyName == ChangeScope.Scope0 || propertyName == ChangeScope.Scope2) {
 				if (!ResolveResource())
 				{
 					OnPropertyChanged(nameof(ResourceOrListName));
 				}
-			} else if (propertyName == ChangeScope.LocalPropertyChanged) {
+			} else if (propertyName == ChangeScope.Scope1) {
 				// Stores what the getter now reports, so a name the provider changed is kept in
 				// the raw field.
 				_resourceOrListName = ResourceOrListName;

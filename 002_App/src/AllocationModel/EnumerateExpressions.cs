@@ -421,7 +421,7 @@ namespace AllocationModel
                 lastDuration = duration;
             }
             activity.SetCurrentDuration( duration );
-            tracker.GetRunContext().GetRunSpaceParent().ResourceState().A( false );
+            tracker.GetRunContext().GetRunSpaceParent().ResourceState().RecalculateUtilization( false );
         }
         internal void Finish()
         {
@@ -443,7 +443,7 @@ namespace AllocationModel
             {
                 remaining = 0;
             }
-            tracker.GetRunContext().GetRunSpaceParent().ResourceState().A( false );
+            tracker.GetRunContext().GetRunSpaceParent().ResourceState().RecalculateUtilization( false );
         }
         [System.Runtime.CompilerServices.SpecialName]
         public RunTracker GetTracker()
@@ -602,7 +602,7 @@ namespace AllocationModel
                 // positive-rate spans consume the work until it is used up.
                 if ( forUoSBalking == true && tracker.GetStatistics() != null )
                 {
-                    Schedules.ScheduleCursor changes = tracker.GetStatistics().GetForwardPoint( lastMove );
+                    Schedules.ScheduleCursor changes = tracker.GetStatistics().CursorAt( lastMove );
                     while ( shareOfChange > 0 )
                     {
                         Schedules.RateSpan change = changes.Next();

@@ -189,7 +189,7 @@ namespace AllocationModel
         public Enum ResolveEnum(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as EnumGridProperty).A(tokenRunSpace, objectRunSpace, index);
+                return (this.obj as EnumGridProperty).GetEnumValueAt(tokenRunSpace, objectRunSpace, index);
         }
 
         public ObjectRunSpace ResolveElement(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
@@ -201,7 +201,7 @@ namespace AllocationModel
         public TransferNode ResolveHandle(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as ItemSelectionValue).A(tokenRunSpace, objectRunSpace, index);
+                return (this.obj as ItemSelectionValue).Render(tokenRunSpace, objectRunSpace, index);
         }
 
         public ObjectList ResolveIp(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
@@ -213,13 +213,13 @@ namespace AllocationModel
         public ChangeoverMatrix ResolveSs(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as ChangeoverMatrixDefinition).A(tokenRunSpace, objectRunSpace, index);
+                return (this.obj as ChangeoverMatrixDefinition).FindElement(tokenRunSpace, objectRunSpace, index);
         }
 
         public DayPattern2 ResolveOt(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as sU).A(tokenRunSpace, objectRunSpace, index);
+                return (this.obj as ListItemProperty).GetListItem(tokenRunSpace, objectRunSpace, index);
         }
 
         public VariableBinding ResolveJz(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
@@ -379,7 +379,7 @@ namespace AllocationModel
                 {
                     // With Option1, a lookup maps this row to a zero-tuple row index; that index
                     // is then used as the token for the handles created later.
-                    var defaultTuples = FenceLookup.FindFenceOut(this.table, parentRunSpace, this.tokenRunSpace, this.tableElementRunSpace, this.rgParentObjectRunSpace?.GetRunContext(), StatisticsLevel.Level0, "Repeat Group Resolution Initialization")?.A(this.table, this.tableRunSpace);
+                    var defaultTuples = FenceLookup.FindFenceOut(this.table, parentRunSpace, this.tokenRunSpace, this.tableElementRunSpace, this.rgParentObjectRunSpace?.GetRunContext(), StatisticsLevel.Level0, "Repeat Group Resolution Initialization")?.GetRowIndexes(this.table, this.tableRunSpace);
                     if (defaultTuples != null)
                         this.zeroTupleRowIndex = defaultTuples[this.GetRowIndex()];
                 }

@@ -291,12 +291,13 @@ namespace Bindings
 
         /// <summary>
         /// The choices a grid offers for the named property: the names its value provider lists
-        /// for the model, or null when it offers none.
+        /// for the model given as <paramref name="item"/> (the group's owner when that is no
+        /// model), or null when it offers none.
         /// </summary>
         public System.Collections.IList GetValuesFor(string propertyName, object item)
         {
             var definition = FindProperty(propertyName, FactoryFlag.Flag0);
-            var values = definition?.ValueProvider?.GetValuesUnder(owner as Storage.ObjectDefinition);
+            var values = definition?.ValueProvider?.GetValuesUnder(item as Storage.ObjectDefinition ?? owner as Storage.ObjectDefinition);
             return values;
         }
 

@@ -771,7 +771,7 @@ namespace Buffers
 
         public static T ReadValue<T>(ReadOnlySpan<byte> buffer) where T : struct
         {
-            return MemoryMarshal.Cast<byte, T>(buffer)[0];
+            return MemoryMarshal.Read<T>(buffer);
         }
 
         private static int DeserializeStringFromBuffer(
@@ -779,7 +779,7 @@ namespace Buffers
             out string value)
         {
             var intCastSpan = MemoryMarshal.Cast<byte, Int32>(buffer);
-            var strByteLen = intCastSpan[0];
+            var strByteLen = MemoryMarshal.Read<Int32>(MemoryMarshal.AsBytes(intCastSpan));
 
             var strCharSpan = MemoryMarshal.Cast<byte, char>(buffer.Slice(4));
             if (strByteLen < 0 || strByteLen > strCharSpan.Length)
@@ -831,7 +831,7 @@ namespace Buffers
             var nullableType = retValType == null ? null : Nullable.GetUnderlyingType(retValType);
             if (nullableType != null)
             {
-                var typeCode = MemoryMarshal.Cast<byte, UInt16>(buffer)[0];
+                var typeCode = MemoryMarshal.Read<UInt16>(buffer);
                 // is it null?
                 if (typeCode == (UInt16)TypeCode.Object &&
                     ReadValue<Int64>(buffer[2..]) == 0)
@@ -876,7 +876,7 @@ namespace Buffers
             
             buffer = buffer.Slice(2);
 
-            var typeCodeNum = typeCodeInt[0];
+            var typeCodeNum = MemoryMarshal.Read<UInt16>(MemoryMarshal.AsBytes(typeCodeInt));
             switch (typeCodeNum)
             {
                 case (UInt16)TypeCode.Int32:
@@ -952,9 +952,9 @@ namespace Buffers
                     var intfTypes = new List<Type>();
                     int objId;
                     int totalTypeNameLength;
-                    if (typeCodeInt[1] != 0)
+                    if (MemoryMarshal.Read<UInt16>(MemoryMarshal.AsBytes(typeCodeInt.Slice(1))) != 0)
                     {
-                        var typesLength = typeCodeInt[1];
+                        var typesLength = MemoryMarshal.Read<UInt16>(MemoryMarshal.AsBytes(typeCodeInt.Slice(1)));
                         Int32 fullTypeNamesLength = 0;
                         for (var i = 0; i < typesLength; i++)
                         {

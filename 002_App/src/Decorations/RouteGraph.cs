@@ -164,7 +164,7 @@ namespace Decorations
 		{
 			get
 			{
-				return this.process.IsDescendantOfRoot(this.selection.Model).CanInsert;
+				return this.process.IsDescendantOfRoot(this.selection.Model).IsOtherObject;
 			}
 		}
 
@@ -172,7 +172,7 @@ namespace Decorations
 		{
 			get
 			{
-				return this.process.IsDescendantOfRoot(this.selection.Model).CanRemove;
+				return this.process.IsDescendantOfRoot(this.selection.Model).IsLocalOverride;
 			}
 		}
 
@@ -180,7 +180,7 @@ namespace Decorations
 		{
 			get
 			{
-				return this.process.IsDescendantOfRoot(this.selection.Model).CanMove;
+				return this.process.IsDescendantOfRoot(this.selection.Model).HasInterfaceProcess;
 			}
 		}
 

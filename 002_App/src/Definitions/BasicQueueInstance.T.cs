@@ -363,9 +363,9 @@ internal class QueueState<X> : EntityKind
         string resultSection, resultCategory, timeResultSection, timeResultCategory, unitType;
         switch (definition.QueueStateType)
         {
-            case DorvetecContainers.QueueStateType.RideStationQueue:
-            case DorvetecContainers.QueueStateType.RidePickupQueue:
-            case DorvetecContainers.QueueStateType.VisitRequestQueue:
+            case DorvetecContainers.QueueStateType.EntityVisitRequestQueue:
+            case DorvetecContainers.QueueStateType.NodeRidePickupQueue:
+            case DorvetecContainers.QueueStateType.NetworkVisitRequestQueue:
                 resultSection = ElementStatisticNames.NumberWaiting;
                 resultCategory = GetStateVariable().Definition.DisplayName;
                 timeResultSection = ElementStatisticNames.TimeWaiting;

@@ -194,13 +194,13 @@ namespace Definitions
 
 					try
 					{
-						return refreshHandler(runSpace.am());
+						return refreshHandler(runSpace.Element);
 					}
 					catch (Exception ex)
 					{
 						// Depending on the run space, the exception either propagates or is
 						// reported. If reported, the function yields Any.
-						if (runSpace.aN())
+						if (runSpace.IsRethrowEnabled)
 						{
 							throw;
 						}

@@ -1583,7 +1583,7 @@ namespace Definitions
         {
             if (this.isOverride
                 && this.Parent.ParentFacility != null
-                && this.Parent.ParentFacility.dmw[this.RunSpaceIndex].IsInUse())
+                && this.Parent.ParentFacility.Processes[this.RunSpaceIndex].IsInUse())
             {
                 return true;
             }

@@ -273,7 +273,7 @@ namespace Definitions
                             App.Experiments.TypedExecutionContext<App.Experiments.StationAvailabilityTracker> selected = entrySelector.Select(((System.Collections.Generic.IEnumerable<GalteZa.IExecutionContext>) new Station2.ExecutionContextSequence(this, entrySelector.ContextObject(), WaitingQueue().GetItemQueue()))) as App.Experiments.TypedExecutionContext<App.Experiments.StationAvailabilityTracker>;
                             if (selected != null)
                             {
-                                entry = selected.Entry;
+                                entry = selected.ItemSource;
                             }
                         }
                         else
@@ -318,7 +318,7 @@ namespace Definitions
                     }
                     if (PendingEntity().GetContainerRef() != null)
                     {
-                        PendingEntity().GetContainerRef().Release(PendingEntity());
+                        PendingEntity().GetContainerRef().ExitElement(PendingEntity());
                     }
                     this.EnterStation(PendingEntity(), token);
                     return true;
@@ -345,7 +345,7 @@ namespace Definitions
                 {
                     return;
                 }
-                ((Textures.PopulationAgent) PendingEntity()).ShouldReportStatistics().SetLocation(global::Schedules.LocationData.Origin);
+                ((Textures.PopulationAgent) PendingEntity()).ShouldReportStatistics().SetBoundary(global::Schedules.LocationData.Origin);
                 PendingEntity().GetDisplayPath().Raise((Storage.ObjectRunSpace)PendingEntity());
                 foreach (Station2.RenegeHandler handler in renegeHandlers)
                 {

@@ -141,7 +141,7 @@ namespace Definitions
 			Bindings.StateVariableDefinition currentCapacity = new Bindings.StateVariableDefinition("CurrentCapacity", false, false, Dorvetec.DorvetecEnums.NumericDataType.Integer) { Description = global::Localization.ResourceStrings.StationCurrentCapacityDescription() };
 			Storage.RateObject cost = new Storage.RateObject("Cost", true, false) { Description = global::Localization.ResourceStrings.StationCostStateDescription() };
 			cost.SetUnitType(Dorvetec.DorvetecEnums.UnitType.Currency);
-			cost.SetParameterDescription(0, global::Localization.ResourceStrings.StationCostRateParameterDescription());
+			cost.RenameParameter(0, global::Localization.ResourceStrings.StationCostRateParameterDescription());
 			// The cost state is cleared together with the statistics, for example at a warm-up
 			// reset.
 			cost.AutoResetWhenStatisticsCleared = true;

@@ -333,7 +333,7 @@ namespace Definitions
         [DeprecatedElementFunction("TaskInfo.AssociatedObject", ElementReferenceReturnType = typeof(Storage.ObjectDefinition))]
         public static ExpressionValue GetTaskAssociatedObject(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
-            return ((TokenRunSpace2)element).GetPendingTransfer()?.GetOwnerInfo().GetAssociatedObject();
+            return ((TokenRunSpace2)element).GetPendingTransfer()?.Owner.Owner();
         }
 
         [DeprecatedElementFunction("TaskInfo.TimeStarted", UnitType = Dorvetec.DorvetecEnums.UnitType.Time)]
@@ -345,7 +345,7 @@ namespace Definitions
                 // NaN marks "no task" because any real number could be a valid start time.
                 return double.NaN;
             }
-            return token.GetPendingTransfer().GetTimeStarted();
+            return token.GetPendingTransfer().CachedEvaluation;
         }
 
         [DeprecatedElementFunction("TaskInfo.SeizedResources")]

@@ -462,7 +462,7 @@ namespace Definitions
                 // Events are cancelled in the model and returned to the event pool before the list
                 // is cleared, so none can fire on a recycled token.
                 GetModelContext().Unschedule(calendarEvent);
-                base.GetRunContext().GetEventPool().Release(calendarEvent);
+                base.GetRunContext().GetEventPool().Return(calendarEvent);
             }
             calendarEvents.Clear();
             foreach (RunSpaceSlot slot in waiterSlots)

@@ -17,6 +17,7 @@ using Xml;
 using ExpressionProperty = Buffers.ExpressionProperty;
 using ExecutionContext = Calendars.ExecutionContext;
 using ExpressionValueMode = Dorvetec.DorvetecEnums.ExpressionValueMode;
+using PropertyKind = Decorations.PropertyKind;
 
 #endregion
 
@@ -55,17 +56,17 @@ namespace Experimentation
             // The PropertyKind passed to each table reference differs per slot; the four are not
             // interchangeable when adding a slot.
             SeriesTableRef = new ExpressionProperty(this, "SeriesTableRef", Messages.SeriesDescription(), ExpressionValueMode.Text,
-                                                    PropertyKind.Boolean2, true);
+                                                    PropertyKind.Boolean, true);
 
             ArgumentTableRef = new ExpressionProperty(this, "ArgumentTableRef", Messages.ArgumentDescription(), ExpressionValueMode.Text,
-                                                      PropertyKind.Time2, true);
+                                                      PropertyKind.Time, true);
 
             ValueTableRef =
                 new ExpressionProperty(this, "ValueTableRef", Messages.ValueDescription(), ExpressionValueMode.Numeric,
-                                       PropertyKind.Text2, false);
+                                       PropertyKind.Text, false);
 
             ColorTableRef = new ExpressionProperty(this, "ColorTableRef", Messages.ColorDescription(), ExpressionValueMode.Numeric,
-                                                   PropertyKind.Numeric, false);
+                                                   PropertyKind.Number, false);
         }
 
         public DataSourceOwner GetOwner()

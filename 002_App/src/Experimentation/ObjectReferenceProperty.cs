@@ -16,18 +16,18 @@ namespace Experimentation
         public Recording.NeuralNetworkModel ResolveItem(Calendars.ExecutionContext y, Storage.ObjectRunSpace z)
         {
             // The 'as' cast gives null when the result is not a neural network model.
-            return this.E(y, z) as Recording.NeuralNetworkModel;
+            return this.ResolveObjectValue(y, z, -1) as Recording.NeuralNetworkModel;
         }
 
         public override string CompileValue()
         {
-            this.DV();
+            this.bB();
             // The reference is cleared before any check, so an empty, unmatched or otherwise
             // accepted entry leaves no stale model behind and GetObjectValue returns null.
             this.resolvedModel = null;
             string t = this.o(ejL);
 
-            if (this.n(null))
+            if (this.IsBlank())
             {
                 //an empty string
                 if (this.BU().RequiredValue)
@@ -38,7 +38,7 @@ namespace Experimentation
             }
 
             // When this check passes, no error is returned and resolvedModel stays null.
-            if (this.A<SV>(t, Properties2.PropertyInstance.LookupScope.DPG))
+            if (this.A<ModelReferenceProperty>(t, Properties2.PropertyInstance.LookupScope.DPG))
             {
                 return null;
             }
@@ -104,7 +104,7 @@ namespace Experimentation
                 this.BU().Name,
                 this.BU().GetCategory(y),
                 this.ejP,
-                this.b(y), //Use context sensitive Dorvetec value editor - this determines how the value should be displayed/edited.
+                this.GetDisplayValue(y), //Use context sensitive Dorvetec value editor - this determines how the value should be displayed/edited.
                 Dorvetec.PropertyGridFeel.editlist,//The way editing this property should "feel" in the grid
                 this.BU().GetDisplayName(y),
                 this.BU().GetDescription(y, false),

@@ -13,7 +13,7 @@ namespace Experimentation
 
 		public override PropertyGrid.TreeItem GetGridItemProperties(Bindings.ContextFlags y)
 		{
-			return new PropertyGrid.TreeItem(BU().Name, BU().GetCategory(y), ejP, b(y), Dorvetec.PropertyGridFeel.editlist, BU().GetDisplayName(y), BU().GetDescription(y, false), new Properties2.ReferenceProperty<string>(this, GetEditValue, SetEditValue, null, GetCandidatePropertyReferences));
+			return new PropertyGrid.TreeItem(BU().Name, BU().GetCategory(y), ejP, GetDisplayValue(y), Dorvetec.PropertyGridFeel.editlist, BU().GetDisplayName(y), BU().GetDescription(y, false), new Properties2.ReferenceProperty<string>(this, GetEditValue, SetEditValue, null, GetCandidatePropertyReferences));
 		}
 
 		public override string StringValue
@@ -40,7 +40,7 @@ namespace Experimentation
 			// instead of a stale table.
 			rateTable = null;
 			string text = o(ejL);
-			if (n(null))
+			if (IsBlank())
 			{
 				if (BU().RequiredValue)
 				{
@@ -53,7 +53,7 @@ namespace Experimentation
 			{
 				return null;
 			}
-			ComponentExtensions.CollectionHelper.SequenceWrapper<Calendars.RateTable>.SequenceCursor cursor = ComponentExtensions.CollectionHelper.Wrap<Calendars.RateTable>((Collection<Calendars.RateTable>)ElementCollections.Cv()).GetEnumerator();
+			ComponentExtensions.CollectionHelper.SequenceWrapper<Calendars.RateTable>.SequenceCursor cursor = ComponentExtensions.CollectionHelper.Wrap<Calendars.RateTable>((Collection<Calendars.RateTable>)GetOwningModel().GetBehaviorHelper()).GetEnumerator();
 			// The finally disposes the cursor on the early return too.
 			try
 			{
@@ -80,7 +80,7 @@ namespace Experimentation
 
 		public Calendars.RateTable ResolveOperation(Calendars.ExecutionContext y, Storage.ObjectRunSpace z)
 		{
-			return E(y, z) as Calendars.RateTable;
+			return ResolveObjectValue(y, z, -1) as Calendars.RateTable;
 		}
 
 		public override void UpdateForParentObjectRateTableChange(Calendars.RateTable y, PropertyGrid.ChangeScope z)

@@ -34,7 +34,7 @@ namespace Experimentation
             // the data source.
             if (this.dataSource == null)
             {
-                return ((ModelContext)((object)context)).b(this.points[0], this.points[1]);
+                return ((ModelContext)((object)context)).CreateStatusChartPlot(this.points[0], this.points[1], true);
             }
             return ((NetworkModelView)((object)context)).CreateLabelView(this.points[0], this.points[1], this.dataSource);
         }

@@ -28,7 +28,7 @@ namespace Experimentation
             var expression = new DataSourceExpressions(dataSource.GetOwner());
             // Seeds the new row with a quoted default name built from the count before the add, so
             // a list of three rows gives "Argument3".
-            expression.GetArgumentExpression().SetExpression($"\"Argument{expressions.Count}\"");
+            expression.GetArgumentExpression().SetExpressionText($"\"Argument{expressions.Count}\"");
             expressions.Add(expression);
             // Every structural change marks the owning chart as modified so the edit is saved and
             // redrawn.

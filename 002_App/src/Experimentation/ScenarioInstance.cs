@@ -1115,7 +1115,7 @@ namespace Experimentation
           foreach (UnitizedNumericProperty property in this.propertyGroup.OfType<UnitizedNumericProperty>())
           {
             NumericProperty numericProperty = property.BU() as NumericProperty;
-            if (numericProperty.GetUnitType() != NumericProperty.NumericPropertyUnitType.PropertyReferenced && numericProperty.GetUnitType() != NumericProperty.NumericPropertyUnitType.Absolute)
+            if (numericProperty.GetUnitType() != NumericProperty.NumericPropertyUnitType.PropertyReferenced && numericProperty.GetUnitType() != NumericProperty.NumericPropertyUnitType.Unspecified)
               property.SetIntegerValue(numericProperty.GetDefaultUnitSubType());
           }
           return true;

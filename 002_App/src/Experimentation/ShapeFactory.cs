@@ -20,7 +20,7 @@ namespace Experimentation {
             // A null data source yields a plain model rectangle; otherwise the context must be a
             // NetworkModelView, or the cast throws InvalidCastException.
             if (dataSource == null) {
-                return ((Visuals.ModelContext) context).CreateRectangleView(points[0], points[1]);
+                return ((Visuals.ModelContext) context).CreateStatusLabel(points[0], points[1], true);
             }
             return ((Textures.NetworkModelView) context).CreateLinkView(points[0], points[1], dataSource);
         }

@@ -526,7 +526,7 @@ namespace Experimentation
 		/// <summary>
 		/// Falls back to the current time when no runspace is attached, for example in the editor.
 		/// </summary>
-		DateTime SimulationStartDateTime => _parent.RunSpace?.RuntimeData().StartTime ?? DateTime.Now;
+		DateTime SimulationStartDateTime => _parent.Coordinator?.GetRunSettings().StartTime ?? DateTime.Now;
 
 		/// <summary>
 		/// Represents the offset calculation type for a repeating schedule.

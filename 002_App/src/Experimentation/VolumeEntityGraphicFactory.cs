@@ -31,7 +31,7 @@ namespace Experimentation
             StackedBarObject ret = null;
             if (dataSource == null)
             {
-                ret = ((ModelContext)editorPoint).E(points[0], points[1]);
+                ret = ((ModelContext)editorPoint).CreateStackedBar(points[0], points[1], true);
             }
             else
             {

@@ -18,6 +18,6 @@ namespace Expressions
         /// <summary>
         /// Each branch casts runSpace to a different type, and a mismatched context throws.
         /// </summary>
-        protected override Visuals.RectangleBase CreateObject(App.Tools.ChartContext runSpace) => (dataSource == null) ? (Visuals.RectangleBase)((Visuals.ModelContext)runSpace).e(points[0], points[1]) : ((Textures.NetworkModelView)runSpace).CreateCircleView(points[0], points[1], dataSource);
+        protected override Visuals.RectangleBase CreateObject(App.Tools.ChartContext runSpace) => (dataSource == null) ? (Visuals.RectangleBase)((Visuals.ModelContext)runSpace).CreateButton(points[0], points[1]) : ((Textures.NetworkModelView)runSpace).CreateCircleView(points[0], points[1], dataSource);
     }
 }

@@ -55,7 +55,7 @@ internal class ChangeoverMatrixFunction : Operation, IParameterCountable, IParam
 
     public int NumberRequiredParameters => 2;
 
-    public string TooFewParametersMessage => string.Format(ResourceStrings.ErrorInvalidNumberOfParametersFor(), changeoverMatrix.Name);
+    public string TooFewParametersMessage => string.Format(ResourceStrings.ErrorInvalidNumberOfParameters(), changeoverMatrix.Name);
 
     public string IncrementParameterCount()
     {
@@ -63,7 +63,7 @@ internal class ChangeoverMatrixFunction : Operation, IParameterCountable, IParam
         // A third argument is rejected as soon as it is counted, while parsing.
         if (parameterCount > NumberRequiredParameters)
         {
-            return string.Format(ResourceStrings.ErrorInvalidNumberOfParametersFor(), changeoverMatrix.Name);
+            return string.Format(ResourceStrings.ErrorInvalidNumberOfParameters(), changeoverMatrix.Name);
         }
 
         return null;

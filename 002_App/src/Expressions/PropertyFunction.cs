@@ -88,14 +88,14 @@ internal class PropertyFunction : Operation, IParameterCountable, IParameterMess
     /// The message names the property with the matrix keyword, matching how the reference is
     /// written in an expression.
     /// </summary>
-    public string TooFewParametersMessage => string.Format(ResourceStrings.ErrorInvalidNumberOfParametersFor(), matrixProperty.Name + "." + ReferenceNames.MatrixKeyword);
+    public string TooFewParametersMessage => string.Format(ResourceStrings.ErrorInvalidNumberOfParameters(), matrixProperty.Name + "." + ReferenceNames.MatrixKeyword);
 
     public string IncrementParameterCount()
     {
         parameterCount++;
         if (parameterCount > NumberRequiredParameters)
         {
-            return string.Format(ResourceStrings.ErrorInvalidNumberOfParametersFor(), matrixProperty.Name + "." + ReferenceNames.MatrixKeyword);
+            return string.Format(ResourceStrings.ErrorInvalidNumberOfParameters(), matrixProperty.Name + "." + ReferenceNames.MatrixKeyword);
         }
 
         return null;

@@ -93,7 +93,7 @@ namespace Expressions
                         ObjectDefinition propertyDefinition = this.property.ElementReferenceValueType as ObjectDefinition;
                         ObjectDefinition valueDefinition = value.GetElement()?.ElementDefinition.Definition as ObjectDefinition;
 
-                        if (valueDefinition != null && valueDefinition.I(propertyDefinition) != ObjectDefinition.DefinitionRelation.Reachable)
+                        if (valueDefinition != null && valueDefinition.GetInheritanceRelation(propertyDefinition) != ObjectDefinition.DefinitionRelation.Gamma)
                         {
                             errorReporter.ReportError(
                                 String.Format(
@@ -217,7 +217,7 @@ namespace Expressions
         private int AllowedIndexCount()
         {
             ObjectDefinition definition = this.property.ElementReferenceValueType as ObjectDefinition;
-            if (definition != null && definition.Context != null && definition.I(ObjectDefinition.a(definition.Context)) == ObjectDefinition.DefinitionRelation.Reachable)
+            if (definition != null && definition.Context != null && definition.GetInheritanceRelation(ObjectDefinition.a(definition.Context)) == ObjectDefinition.DefinitionRelation.Gamma)
             {
                 return 1;
             }

@@ -412,7 +412,7 @@ namespace Calendars
                         var settings = session.GetRunSettings();
                         if (settings != null)
                         {
-                            var properties = settings.GetModelProperties();
+                            var properties = settings.GetUnitsProvider();
 
                             // Returns null, not an empty sequence, when the owner, session or run
                             // settings are missing.

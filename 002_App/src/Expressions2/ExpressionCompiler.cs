@@ -365,7 +365,7 @@ namespace Expressions2 {
                 string bestError = null;
                 int bestPriority = 0;
 
-                foreach (Hosting.ElementDefinition definition in ComponentExtensions.CollectionHelper.EnumerateChain<Hosting.ElementDefinition>(source, current => (current as Storage.ObjectDefinition)?.BaseDefinition, current => current != null)) {
+                foreach (Hosting.ElementDefinition definition in ComponentExtensions.CollectionHelper.EnumerateChain<Hosting.ElementDefinition>(source, current => (current as Storage.ObjectDefinition)?.ParentFacility, current => current != null)) {
                     Operand candidateScope = scope;
                     if (source is Storage.ObjectDefinition) {
                         candidateScope = Operand.WithSource(scope, definition);
@@ -625,9 +625,9 @@ namespace Expressions2 {
 
             private Calendars.CalendarDefinition FindSchedule(Storage.ObjectDefinition definition, string name) {
                 if (definition != null) {
-                    Calendars.CalendarDefinition schedule = definition.GetSchedules().WorkSchedules().Find(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, name));
+                    Calendars.CalendarDefinition schedule = definition.getExperimentSetup().GetSchedules().FirstOrDefault<Experimentation.WorkSchedule>(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, name));
                     if (schedule == null) {
-                        schedule = definition.GetSchedules().TableSchedules().Find(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, name));
+                        schedule = definition.getExperimentSetup().GetExceptions().FirstOrDefault(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, name));
                     }
                     return schedule;
                 }
@@ -635,7 +635,7 @@ namespace Expressions2 {
             }
 
             private Tables.BoundTable FindTable(Storage.ObjectDefinition definition, string name) {
-                return definition?.GetTables().Named(name).ResolveFor(definition);
+                return definition?.GetScheduleHelper().FindTable(name);
             }
 
             private Bindings.StateVariableDefinition FindState(Hosting.ElementDefinition definition, string name) {
@@ -683,7 +683,7 @@ namespace Expressions2 {
             private PropertyLookupResult FindExpressionFunction(Storage.ObjectDefinition definition, global::Schedules.Token2[] tokens, int first, int last) {
                 if (definition != null) {
                     foreach (ReferenceResolver.PathSegment path in ReferenceResolver.ResolvePathSegments(tokens, first, last)) {
-                        Properties2.ExpressionFunction function = definition.GetExpressionFunctions().Find(path.Text);
+                        Properties2.ExpressionFunction function = definition.GetHierarchyHelper().FindByName(path.Text);
                         if (function != null) {
                             return new PropertyLookupResult {
                                 PropertyMatch = function,
@@ -730,7 +730,7 @@ namespace Expressions2 {
             private bool TryResolveListItemIn(Storage.ObjectDefinition definition, global::Xml.ExpressionParser.TokenSegment segment, string keyword, string listName, string itemName, bool includeInherited, global::Constraints.IDefinitionLookup lookup, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(keyword, ReferenceNames.ListKeyword) && allowLocalReferences && definition != null) {
-                    ModelElements.ObjectList list = definition.FindList(listName, includeInherited);
+                    ModelElements.ObjectList list = definition.FindElement(listName, includeInherited);
                     if (list != null) {
                         foreach (Bindings.TableRow row in list.GetRowTable().Rows) {
                             // Item names are compared after spaces are stripped from the first
@@ -880,7 +880,7 @@ namespace Expressions2 {
                         }
                     } else {
                         if (ComponentExtensions.StringExtensions.IsSameIgnoreCase(first, ReferenceNames.FunctionKeyword) && scopeDefinition != null) {
-                            Calendars.LookupTable table = scopeDefinition.GetLookupTables().Named(second).Where(candidate => candidate.GetOwner() == scopeDefinition).FirstOrDefault();
+                            Calendars.LookupTable table = scopeDefinition.getObjectCollection().Where<Calendars.LookupTable>(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, second) && candidate.GetOwner() == scopeDefinition).FirstOrDefault();
                             if (table != null) {
                                 // A lookup table must be indexed with brackets; parentheses are
                                 // rejected.
@@ -931,7 +931,7 @@ namespace Expressions2 {
                             global::Schedules.Token2 keyword = tokens[segment.Start + 3];
                             if (keyword.GetKind() == global::Xml.ArchiveEntryKind.Entry1) {
                                 if (keyword.Text == ReferenceNames.RandomRowKeyword || keyword.Text == ReferenceNames.RandomValueKeyword) {
-                                    result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorInvalidForeignTableKeyword(), keyword.Text));
+                                    result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorExpressionCompilationCannotUseIdentifierWithCandidateTable(), keyword.Text));
                                     return true;
                                 }
                             }
@@ -980,7 +980,7 @@ namespace Expressions2 {
                             nextScope = Operand.FromObjectAlt(target);
                             int lastIndex = indexes[indexes.Length - 1].End;
                             if (tokens[lastIndex + 1].GetKind() == global::Xml.ArchiveEntryKind.Entry23 && segment.End == lastIndex + 1) {
-                                result = new ResolveResult(global::Localization.ResourceStrings.ErrorInvalidTableIndexing());
+                                result = new ResolveResult(global::Localization.ResourceStrings.ErrorExpressionCompilationNoPropertyGivenForExplicitRowReference());
                                 return true;
                             }
                         } else if (indexes.Length == 2) {
@@ -1279,7 +1279,7 @@ namespace Expressions2 {
             private bool TryResolveLookupTable(string name, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Storage.ObjectDefinition definition, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (definition != null) {
-                    Calendars.LookupTable table = definition.GetLookupTables().Named(name).Where(candidate => candidate.GetOwner() == definition).FirstOrDefault();
+                    Calendars.LookupTable table = definition.getObjectCollection().Where<Calendars.LookupTable>(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, name) && candidate.GetOwner() == definition).FirstOrDefault();
                     if (table != null) {
                         if (segment.Start + 1 >= tokens.Length || tokens[segment.Start + 1].GetKind() != global::Xml.ArchiveEntryKind.Entry22) {
                             result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorInvalidIndexing(), name));
@@ -1296,7 +1296,7 @@ namespace Expressions2 {
             private bool TryResolveInputParameter(string name, int index, Storage.ObjectDefinition definition, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (definition != null) {
-                    Properties2.InputParameter parameter = definition.GetInputParameters().Named(name).Where(candidate => candidate.GetOwner() == definition).FirstOrDefault();
+                    Properties2.InputParameter parameter = definition.GetIndexHelper().Where(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, name) && candidate.GetOwner() == definition).FirstOrDefault();
                     if (parameter != null) {
                         Emit(new Expressions.PropertyReferenceOperation(parameter, depth));
                         result = new ResolveResult(index + 1, Operand.NullSource);
@@ -1309,10 +1309,10 @@ namespace Expressions2 {
             private bool TryResolveChangeoverMatrix(string name, int index, global::Xml.ExpressionParser.TokenSegment segment, global::Schedules.Token2[] tokens, Storage.ObjectDefinition definition, Storage.ObjectDefinition rootDefinition, int depth, bool allowForeign, bool allowTokens, bool allowLocal, out ResolveResult result) {
                 result = default(ResolveResult);
                 if (definition != null) {
-                    Recording.ChangeoverMatrix matrix = definition.GetChangeoverMatrices().Find(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, name));
+                    Recording.ChangeoverMatrix matrix = definition.getRunSetup().FirstOrDefault<Recording.ChangeoverMatrix>(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.Name, name));
                     if (matrix != null) {
                         if (segment.Start + 1 >= tokens.Length || tokens[segment.Start + 1].GetKind() != global::Xml.ArchiveEntryKind.Entry22) {
-                            result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorMissingIndexBrackets(), name));
+                            result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorExpressionCompilationInvalidSyntaxErrorChangeoverMatrixValue(), name));
                             return true;
                         }
                         Emit(new Expressions.ChangeoverMatrixFunction(matrix, depth));
@@ -1361,7 +1361,7 @@ namespace Expressions2 {
                             return true;
                         }
                         if (next >= tokens.Length || tokens[next].GetKind() != global::Xml.ArchiveEntryKind.Entry22) {
-                            result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorMissingIndexBrackets(), string.Concat(property.Name, ".", ReferenceNames.MatrixKeyword)));
+                            result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorExpressionCompilationInvalidSyntaxErrorChangeoverMatrixValue(), string.Concat(property.Name, ".", ReferenceNames.MatrixKeyword)));
                             return true;
                         }
                         if (emitRunSpace) {
@@ -1442,7 +1442,7 @@ namespace Expressions2 {
                         } else {
                             // Priority 1 lets this error beat a plain unknown-name error from a
                             // base definition.
-                            result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorFunctionRequiresObjectType(), found.StateName, scope.RunSpace != null ? scope.RunSpace.Name : tokens[index - 1].Text), 1);
+                            result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorExpressionCompilationUnableToResolveFunctionAsMemberOfEntityTypeReference(), found.StateName, scope.RunSpace != null ? scope.RunSpace.Name : tokens[index - 1].Text), 1);
                             return true;
                         }
                     }
@@ -1487,7 +1487,7 @@ namespace Expressions2 {
                 Bindings.StateVariableDefinition state = FindState(definition, token.Text);
                 if (state != null) {
                     if (anyScope) {
-                        result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorStateRequiresObjectType(), state.Name, scope.RunSpace != null ? scope.RunSpace.Name : tokens[index - 1].Text), 1);
+                        result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorExpressionCompilationUnableToResolveStateAsMemberOfEntityTypeReference(), state.Name, scope.RunSpace != null ? scope.RunSpace.Name : tokens[index - 1].Text), 1);
                         return true;
                     } else {
                         bool resolved = true;
@@ -1665,7 +1665,7 @@ namespace Expressions2 {
 
             private bool TryResolveElement(string name, int index, global::Schedules.Token2[] tokens, Storage.ObjectDefinition scopeDefinition, Storage.ObjectDefinition rootDefinition, bool emitRunSpace, int depth, Operand scope, out ResolveResult result) {
                 result = default(ResolveResult);
-                LogExpressions.ModelElement element = scopeDefinition.FindElementsNamed(name).Where(candidate => candidate.Parent == scopeDefinition).FirstOrDefault();
+                LogExpressions.ModelElement element = scopeDefinition.FindElementsByName(name).Where(candidate => candidate.Parent == scopeDefinition).FirstOrDefault();
                 if (element != null) {
                     // Process elements cannot be reached through a reference of unknown type.
                     if (scope.Kind != ReferenceKind.Kind1 || !(element is Definitions.ProcessElement)) {
@@ -1688,7 +1688,7 @@ namespace Expressions2 {
 
             private bool TryResolveTransferPoint(string name, int index, Storage.ObjectDefinition definition, Storage.ObjectDefinition rootDefinition, bool emitRunSpace, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
-                ModelElements.ExternalNodeElement point = definition.GetTransferPoints().FirstOrDefault(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.InstanceName, name) && candidate.Parent == definition);
+                ModelElements.ExternalNodeElement point = definition.transferPointsList().FirstOrDefault(candidate => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(candidate.InstanceName, name) && candidate.Parent == definition);
                 if (point != null) {
                     if (emitRunSpace) {
                         Emit(new ValueProviders.RunSpaceInstruction(rootDefinition, depth, null));
@@ -1863,7 +1863,7 @@ namespace Expressions2 {
 
             private bool TryResolveList(string name, int index, Storage.ObjectDefinition definition, Storage.ObjectDefinition rootDefinition, bool emitRunSpace, int depth, out ResolveResult result) {
                 result = default(ResolveResult);
-                ModelElements.ObjectList list = definition.FindList(name, definition);
+                ModelElements.ObjectList list = definition.FindElementInModel(name, definition);
                 if (list != null) {
                     if (emitRunSpace) {
                         Emit(new ValueProviders.RunSpaceInstruction(rootDefinition, depth, null));

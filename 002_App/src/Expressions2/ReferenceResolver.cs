@@ -307,7 +307,7 @@ namespace Expressions2
                         // reference.HasKeyword() already holds.
                         if ((options & ResolveOptions.AllowDefinitionLookup) == ResolveOptions.AllowDefinitionLookup || reference.HasKeyword())
                         {
-                            reference.SetDefinition(parentObjectDefinition.cL().GetDefinitionByName(name));
+                            reference.SetDefinition(parentObjectDefinition.GetQueryHelper().GetDefinitionByName(name));
                             reference.SetTarget(ReferenceTarget.Empty);
                         }
                     }

@@ -148,9 +148,9 @@ namespace Localization
             /// Always posts with SortDirection.Direction1; use PostMessageWithCategory to choose a
             /// different category.
             /// </summary>
-            internal static void PostMessage(Storage.ObjectDefinition definition, string message) => definition.A(message, SortDirection.Direction1);
+            internal static void PostMessage(Storage.ObjectDefinition definition, string message) => definition.SetStatusMessage(message, SortDirection.Direction1);
 
-            internal static void PostMessageWithCategory(Storage.ObjectDefinition definition, string message, SortDirection category) => definition.A(message, category);
+            internal static void PostMessageWithCategory(Storage.ObjectDefinition definition, string message, SortDirection category) => definition.SetStatusMessage(message, category);
         }
     }
 }

@@ -119,11 +119,11 @@ namespace LogExpressions
         protected override bool SupportsDisplayFormat => false;
 
         /// <summary>
-        /// Object definitions show icon 15, Visuals.ReferenceResolver shows 22, and any other type
+        /// Object definitions show icon 15, add-in element types (Definitions.ElementDefinition) show 22, and any other type
         /// or no type shows 14.
         /// </summary>
         public override int IconIndex
-            => this.elementDefinition is Storage.ObjectDefinition ? 15 : (this.elementDefinition is Visuals.ReferenceResolver ? 22 : 14);
+            => this.elementDefinition is Storage.ObjectDefinition ? 15 : (this.elementDefinition is Definitions.ElementDefinition ? 22 : 14);
 
         public override TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition parameter)
         {

@@ -1036,7 +1036,7 @@ namespace ModelElements
 					// The generated number is scaled by the data count and truncated to pick a
 					// recorded point. For example, with 10 points a draw of 0.37 gives index 3. A
 					// draw of exactly 1 would give index 10, one past the end.
-					var intDPIndex = (int) (objDistStateInfo.EventRegistry().A(GetRandomStream()).b() * objDataPoints.Length);
+					var intDPIndex = (int) (objDistStateInfo.EventRegistry().GetStream(GetRandomStream()).NextSample() * objDataPoints.Length);
 					// This clamps that edge case to the last data point, so the index always stays
 					// inside the array.
 					intDPIndex = Math.Min(intDPIndex, objDataPoints.Length - 1);

@@ -94,7 +94,7 @@ namespace ModelElements
         }
         public override void UpdateForParentObjectLibraryDefinitionChange(Storage.ObjectDefinition changedObject, ChangeScope source)
         {
-            if (source == ChangeScope.Parent && changedObject == _cachedElementReference)
+            if (source == ChangeScope.Scope0 && changedObject == _cachedElementReference)
             {
                 // Keep the old reference so it can be compared with whatever SetElementReference
                 // leaves in the cache.

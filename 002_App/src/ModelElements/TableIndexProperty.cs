@@ -176,7 +176,7 @@ return this.GetOwner().Parent;
 public global::Tables.BoundTable GetOwner() {
 if(this.OwnerReference != null)
 {
-global::Definitions.TableStateDefinition tableState = this.OwnerReference.cbC as global::Definitions.TableStateDefinition;
+global::Definitions.TableStateDefinition tableState = this.OwnerReference.Model as global::Definitions.TableStateDefinition;
 if (tableState != null && tableState.GetParentElement() != null)
 {
 return tableState.GetParentElement().au();

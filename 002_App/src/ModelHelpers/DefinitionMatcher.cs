@@ -61,10 +61,10 @@ namespace ModelHelpers
             // expectedDefinition is an Object Reference
             if (actualDefinition != null && targetDefinition != null)
             {
-                ObjectDefinition.DefinitionRelation relation = actualDefinition.I(targetDefinition);
+                ObjectDefinition.DefinitionRelation relation = actualDefinition.GetInheritanceRelation(targetDefinition);
                 // The EGb relation is reported separately from other mismatches so callers can
                 // tell a revision difference apart through revisionMismatch.
-                if (relation == ObjectDefinition.DefinitionRelation.EGb)
+                if (relation == ObjectDefinition.DefinitionRelation.Beta)
                 {
                     revisionMismatch = true;
                     if (report)
@@ -94,7 +94,7 @@ namespace ModelHelpers
                     }
                     return false;
                 }
-                if (relation != ObjectDefinition.DefinitionRelation.Reachable)
+                if (relation != ObjectDefinition.DefinitionRelation.Gamma)
                 {
                     if (report)
                     {
@@ -102,7 +102,7 @@ namespace ModelHelpers
                         // are added so the two definitions can be told apart in the message.
                         if (targetDefinition.Name == actualDefinition.Name)
                         {
-                            message = String.Format(ResourceStrings.ErrorReferencedObjectTypeDoesNotMatchExecutingTypeSameName(), targetDefinition.Name, targetDefinition.ca().ToString().Substring(0, 4), actualDefinition.Name, actualDefinition.ca().ToString().Substring(0, 4));
+                            message = String.Format(ResourceStrings.ErrorReferencedObjectTypeDoesNotMatchExecutingTypeSameName(), targetDefinition.Name, targetDefinition.GetModelId().ToString().Substring(0, 4), actualDefinition.Name, actualDefinition.GetModelId().ToString().Substring(0, 4));
                         }
                         else
                         {

@@ -286,7 +286,7 @@ namespace ModelHelpers
 											   // default instance. If both are missing the lookup
 											   // yields null, and the expander receives null for
 											   // that token.
-											   var element = (scenario ?? ObjectDefinition?.DefaultInstance)?.propertyGroup.Find(property => StringExtensions.IsSameIgnoreCaseAlt(property.Name, valueName), FactoryFlag.Flag0);
+											   var element = (scenario ?? ObjectDefinition?.RootInstance)?.propertyGroup.Find(property => StringExtensions.IsSameIgnoreCaseAlt(property.Name, valueName), FactoryFlag.Flag0);
 											   return element?.StringValue;
 										   }, ObjectDefinition?.Coordinator?.GetRunSettings().GetDateTimeFormat(), null );
 				else

@@ -26,7 +26,7 @@ internal class ModelHelperContext : IModelHelperContext, IDisposable
         propertyValueStore = valueStore;
         // Property values are read once here for the scenario of the model current at
         // construction; later model changes do not refresh this collection.
-        propertyValues = valueStore.GetScenarioValues(manager.GetModel().dmz);
+        propertyValues = valueStore.GetScenarioValues(manager.GetModel().RootInstance);
         addInEnvironment = environment;
         // File services are bound to the model current at construction, unlike Project and Model
         // below, which query the manager on every access.

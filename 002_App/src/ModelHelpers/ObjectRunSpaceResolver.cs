@@ -33,7 +33,7 @@ internal static class ObjectRunSpaceResolver {
                 ObjectDefinition io = y.AssociatedObjectRunSpace.ElementDefinition.definition as ObjectDefinition;
                 // A run space is used only when its definition can reach the target. Any other
                 // relation falls through to the next option.
-                if (io != null && io.I(referencedIntelligentObjectDefinition) == ObjectDefinition.DefinitionRelation.Reachable) {
+                if (io != null && io.GetInheritanceRelation(referencedIntelligentObjectDefinition) == ObjectDefinition.DefinitionRelation.Gamma) {
                     return FollowInstancePath(y.AssociatedObjectRunSpace, objectInstancePath, z);
                 }
             }
@@ -44,7 +44,7 @@ internal static class ObjectRunSpaceResolver {
                 // This reads the definition through the property again, not through the local that
                 // was pattern-matched, but the two refer to the same run space.
                 ObjectDefinition referencedIntelligentObject = y.ContextElementRunSpace.ElementDefinition.definition as ObjectDefinition;
-                if (referencedIntelligentObject != null && referencedIntelligentObject.I(referencedIntelligentObjectDefinition) == ObjectDefinition.DefinitionRelation.Reachable) {
+                if (referencedIntelligentObject != null && referencedIntelligentObject.GetInheritanceRelation(referencedIntelligentObjectDefinition) == ObjectDefinition.DefinitionRelation.Gamma) {
                     return FollowInstancePath(contextElementRunSpace, objectInstancePath, z);
                 }
             }

@@ -27,8 +27,8 @@ namespace ModelHelpers
     public TargetRowBindingList(Storage.ObjectDefinition submodel)
     {
       _submodel = submodel;
-      _submodel.AddTargetAddedHandler(_submodel_TargetAdded);
-      _submodel.AddTargetRemovedHandler(_submodel_TargetRemoved);
+      _submodel.AddResourceAdded(_submodel_TargetAdded);
+      _submodel.AddResourceRemoved(_submodel_TargetRemoved);
 
       // If there are no tables, will be null.
       SetTable(_submodel.GetScheduleHelper().OfType<BoundTable>().FirstOrDefault(t => t.GetModel().GetTargets().Count != 0));

@@ -230,7 +230,7 @@ namespace Nodes
 			// A failed compile leaves the message in expressionError, which the property grid
 			// shows beside the Expression field.
 			this.compiledExpression = ExpressionCompiler.Compile(this.expressionText, definition, resolver, false, false, true, out this.expressionError);
-			((ModelContext)(object)this.Context).NotifySymbolChanged(this);
+			((ModelContext)(object)this.Context).Refresh(this);
 		}
 
 		public string GetGridObjectClassName()
@@ -280,7 +280,7 @@ namespace Nodes
 		{
 			// Expression is set after AttachedTarget so that it compiles against the target.
 			CircleGauge copy = context.CreateCircleGauge(this.GetMinCorner(), this.GetMaxCorner(), false);
-			((RectangleBase)copy).SetCenter(this.GetCenter());
+			copy.SetCenter(this.GetCenter());
 			copy.AttachedTarget = target;
 			copy.SetExpression(this.GetExpression());
 			copy.LookIndex = this.LookIndex;

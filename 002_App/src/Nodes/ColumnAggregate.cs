@@ -21,7 +21,7 @@ namespace Nodes
                 // ArgumentCount() picks the cell; the cast throws InvalidCastException if that
                 // cell is not a UnitizedNumericProperty.
                 ModelElements.UnitizedNumericProperty att = (ModelElements.UnitizedNumericProperty)e[this.ArgumentCount()];
-                action((double)att.A(tokenRunSpace, runSpace, tableElementRunSpace, (LogExpressions.ElementRunSpace)null, isQuery, -1));
+                action((double)att.Evaluate(tokenRunSpace, runSpace, tableElementRunSpace, (LogExpressions.ElementRunSpace)null, isQuery, -1));
             }
         }
 

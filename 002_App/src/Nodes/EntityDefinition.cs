@@ -95,7 +95,7 @@ namespace Nodes
             }
             // Entities count as derived from NestedCollection even when no explicit parent class
             // is recorded.
-            return isBaseClass.GetId() == global::Textures.NestedCollection.DefinitionId;
+            return isBaseClass.GetModelId() == global::Textures.NestedCollection.DefinitionGuid;
         }
 
         /// <inheritdoc/>
@@ -116,7 +116,7 @@ namespace Nodes
             {
                 ecountList.AddRange(new int[] { 2, 3 });
             }
-            this.AddInterfaceProcesses(allIfps, typeof(Dorvetec.Containers.EntityInterfaceProcess), Dorvetec.ObjectClass.Entity, ecountList);
+            this.AddProcessInfos(allIfps, typeof(Dorvetec.Containers.EntityInterfaceProcess), Dorvetec.ObjectClass.Entity, ecountList);
         }
 
         /// <inheritdoc/>
@@ -142,7 +142,7 @@ namespace Nodes
             {
                 // Index 10 only names the intended state while the base class contributes the same
                 // number of states ahead of the ones added in DefineSchema.
-                return this.GetStates().GetAt(10);
+                return this.GetStates().GetStateAt(10);
             }
             return base.StateForBinding(bindingPropertyName);
         }

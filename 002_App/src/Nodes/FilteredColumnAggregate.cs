@@ -54,7 +54,7 @@ namespace Nodes
                     UnitizedNumericProperty att = (UnitizedNumericProperty)e[this.ArgumentCount()];
                     // Unlike ColumnAggregate, the value is evaluated in the table owner's run
                     // space rather than runSpace.
-                    action((double)att.A(tokenRunSpace, self.GetTableOwnerRunSpace(), tableElementRunSpace, (ElementRunSpace)null, isQuery, -1));
+                    action((double)att.Evaluate(tokenRunSpace, self.GetTableOwnerRunSpace(), tableElementRunSpace, (ElementRunSpace)null, isQuery, -1));
                 }
             }
             else
@@ -82,10 +82,10 @@ namespace Nodes
                 {
                     // CurrentIndex() gives the row's position in the full row list, and the fence
                     // is disposed after each row.
-                    using (RowSetFence fence = ((ElementRunSpace)runSpace).GetRunContext().aA().A(tokenRunSpace, self.GetPreferredTableRowReferences(), self.GetPreferredTableRowReferences() != null, self.GetTable(), runSpace, filterRunSpace, (RepeatGroup)null, (FenceToken)(index - 1)))
+                    using (RowSetFence fence = ((ElementRunSpace)runSpace).GetRunContext().GetFencePool().RentRowSetFull(tokenRunSpace, self.GetPreferredTableRowReferences(), self.GetPreferredTableRowReferences() != null, self.GetTable(), runSpace, filterRunSpace, (RepeatGroup)null, (FenceToken)(index - 1)))
                     {
                         UnitizedNumericProperty att = (UnitizedNumericProperty)self.GetTable().GetTableInfo().Rows[fence.CurrentIndex()][this.ArgumentCount()];
-                        action((double)att.A(tokenRunSpace, self.GetTableOwnerRunSpace(), tableElementRunSpace, (ElementRunSpace)null, isQuery, -1));
+                        action((double)att.Evaluate(tokenRunSpace, self.GetTableOwnerRunSpace(), tableElementRunSpace, (ElementRunSpace)null, isQuery, -1));
                     }
                 }
             }

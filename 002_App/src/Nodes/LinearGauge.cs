@@ -223,7 +223,7 @@ internal class LinearGauge : RotationAwareRectangle, IChartDisplayOwner, IGridOb
         // expressionError is cleared above and then set from this call, so it always describes the
         // latest compile only.
         compiledExpression = ExpressionCompiler.Compile(expressionText, scope, resolver, false, false, true, out expressionError);
-        (Context as ModelContext).RefreshDisplay(this);
+        (Context as ModelContext).Refresh(this);
     }
 
     public string GetGridObjectClassName()

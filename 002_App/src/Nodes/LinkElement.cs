@@ -358,25 +358,25 @@ namespace Nodes
             };
             availableWeightFlowInRate.SetUnitType(UnitType.WeightFlowRate);
 
-            var states = GetRootStateGroup();
-            states.AddState(transferInState);
-            states.AddState(desiredSpeed);
-            states.AddState(movement);
-            states.AddState(entryQueue);
-            states.AddState(distanceFromFirstEdgeToEnd);
-            states.AddState(desiredDirection);
-            states.AddState(currentTravelerCapacity);
-            states.AddState(currentVolumeFlowIn);
-            states.AddState(currentVolumeFlowOut);
-            states.AddState(currentWeightFlowIn);
-            states.AddState(currentWeightFlowOut);
-            states.AddState(contents);
-            states.AddState(availableVolumeFlowInRate);
-            states.AddState(availableWeightFlowInRate);
+            var states = GetStates();
+            states.AppendState(transferInState);
+            states.AppendState(desiredSpeed);
+            states.AppendState(movement);
+            states.AppendState(entryQueue);
+            states.AppendState(distanceFromFirstEdgeToEnd);
+            states.AppendState(desiredDirection);
+            states.AppendState(currentTravelerCapacity);
+            states.AppendState(currentVolumeFlowIn);
+            states.AppendState(currentVolumeFlowOut);
+            states.AppendState(currentWeightFlowIn);
+            states.AppendState(currentWeightFlowOut);
+            states.AppendState(contents);
+            states.AppendState(availableVolumeFlowInRate);
+            states.AppendState(availableWeightFlowInRate);
 
             // This is called after all properties and states are registered, so the class marking
             // applies to the complete schema.
-            ApplyObjectClass(ObjectClass.Link);
+            DefineObjectClassElements(ObjectClass.Link);
         }
 
         /// <summary>
@@ -459,7 +459,7 @@ namespace Nodes
         public override void GetInterfaceProcessInformation(ICollection<INamedIndexed> processes)
         {
             base.GetInterfaceProcessInformation(processes);
-            AddInterfaceProcesses(processes, typeof(LinkInterfaceProcess), ObjectClass.Link);
+            AddProcessInfos(processes, typeof(LinkInterfaceProcess), ObjectClass.Link);
         }
 
         public override bool DefaultRunnable
@@ -560,7 +560,7 @@ namespace Nodes
                 // new colour. Instances with no parent are skipped.
                 foreach (RouteLink instance in this.GetInstances())
                 {
-                    instance.Parent?.FirePropertyChanged(instance);
+                    instance.Parent?.NotifyElementChanged(instance);
                 }
             }
         }
@@ -663,8 +663,8 @@ namespace Nodes
                 }
                 else
                 {
-                    if (Base != null)
-                        return (Base as LinkElement).FlowConstraintMode;
+                    if (ParentFacility != null)
+                        return (ParentFacility as LinkElement).FlowConstraintMode;
                     else
                         return LinkFlowConstraintMode.Default;
                 }
@@ -815,7 +815,7 @@ namespace Nodes
                 }
                 else
                 {
-                    return (ExpressionValue)LocationData.Empty;
+                    return (ExpressionValue)LocationData.Undefined;
                 }
             }
             // Shift from the 1-based expression index to the 0-based list position.

@@ -108,7 +108,7 @@ namespace Nodes
             movementHoldEvent.SetActive(false);
             movementHoldEvent.SetCallback(new TableRowHandler(this.OnMovementHoldEvent));
 
-            this.SetQueueObjects(new EntryQueue<TravelerEdgeNode>(((ElementRunSpace)this).GetRunContext().bye));
+            this.SetQueueObjects(new EntryQueue<TravelerEdgeNode>(((ElementRunSpace)this).GetRunContext().travelerEdgeNodePopulation));
             compareReleaseNode = new System.Func<object, int>(this.CompareReleaseNode);
             releaseHandler = new TableRowHandler(this.HandleMovementEvent);
 
@@ -478,7 +478,7 @@ namespace Nodes
         {
             int count = Activate();
             this.SetEnteredCount(count + 1);
-            IsLogResourceUsage().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().bYz.A(entity), this.GetModelContext().CurrentHours());
+            IsLogResourceUsage().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().entityPopulation.Acquire(entity), this.GetModelContext().CurrentHours());
 
             // An entity with a facility reference was counted in the queued count. Entering turns
             // its reservation into occupancy.
@@ -959,10 +959,10 @@ namespace Nodes
                     runSpace.traceMethod(runSpace, ScopeKind.Scope0, text);
                 }
 
-                LinkAvailability traveler = ((ElementRunSpace)runSpace).GetRunContext().aH().A(runSpace, entity, this);
+                LinkAvailability traveler = ((ElementRunSpace)runSpace).GetRunContext().GetLinkAvailabilityPool().Acquire(runSpace, entity, this);
                 // A ridden entity may be admitted at once, ahead of earlier waiters, by the
                 // ridden-first pass in TryAdvanceQueue.
-                GetNameWithDisplay().InsertItemWithRank(((ElementRunSpace)runSpace).GetRunContext().byc.A(traveler), runSpace.GetModelContext().CurrentHours());
+                GetNameWithDisplay().InsertItemWithRank(((ElementRunSpace)runSpace).GetRunContext().linkAvailabilityPopulation.Acquire(traveler), runSpace.GetModelContext().CurrentHours());
                 if (entity.IsRidden()) {
                     TryAdvanceQueue();
                 }
@@ -1108,7 +1108,7 @@ namespace Nodes
                         BlockingEntity().GetStationRef().a(BlockingEntity());
                         BlockingEntity().UpdateCost(0d, 0d, (ObjectRunSpace)((ElementRunSpace)this).GetRunContext().SiteObjectsRunSpace());
                     }
-                    BlockingEntity().GetContainerRef()?.A(BlockingEntity());
+                    BlockingEntity().GetContainerRef()?.ExitElement(BlockingEntity());
                 }
                 BlockingEntity().GetTransferredEvent().Raise((ObjectRunSpace)BlockingEntity());
                 this.SetBlockingEntity(null);

@@ -312,7 +312,7 @@ namespace Nodes
 		public override void GetInterfaceProcessInformation(ICollection<INamedIndexed> processes)
 		{
 			base.GetInterfaceProcessInformation(processes);
-			AddInterfaceProcesses(processes, typeof(Dorvetec.Containers.NodeInterfaceProcess), Dorvetec.ObjectClass.Node);
+			AddProcessInfos(processes, typeof(Dorvetec.Containers.NodeInterfaceProcess), Dorvetec.ObjectClass.Node);
 		}
 		#endregion
 
@@ -350,7 +350,7 @@ namespace Nodes
 			// Update all Nodes of this type to use the new value.
 			if (GetInstances() != null)
 				foreach (FacilityNode node in GetInstances())
-					node.Parent?.OnInstanceAppearanceChanged(node);
+					node.Parent?.NotifyElementChanged(node);
 
 			appearanceChanged?.Invoke(this, EventArgs.Empty);
 		}
@@ -378,7 +378,7 @@ namespace Nodes
 			// Update all Nodes of this type to use the new value.
 			if (GetInstances() != null)
 				foreach (FacilityNode node in GetInstances())
-					node.Parent?.OnInstanceAppearanceChanged(node);
+					node.Parent?.NotifyElementChanged(node);
 
 			appearanceChanged?.Invoke(this, EventArgs.Empty);
 		}
@@ -627,7 +627,7 @@ namespace Nodes
 						overRoom = -overload;
 					}
 					else
-						overRoom = associatedStation.CapacityResource().IntegerValue() - (node.GetExpressionHolder()
+						overRoom = associatedStation.CapacityResource().Operations() - (node.GetExpressionHolder()
 						+ associatedStation.WaitingQueue().NumberInQueue
 						+ associatedStation.EntryQueue().NumberInQueue);
 
@@ -1058,7 +1058,7 @@ namespace Nodes
 				return 0;
 			Station2 associatedStation = node.IsLogResourceUsage().ResolveQueueSource(true, true);
 			if (associatedStation != null)
-				return associatedStation.CapacityResource().IntegerValue();
+				return associatedStation.CapacityResource().Operations();
 			// A node set for entry but with no nodal station reports unlimited capacity.
 			return double.PositiveInfinity;
 		}

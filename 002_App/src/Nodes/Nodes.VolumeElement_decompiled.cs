@@ -252,8 +252,8 @@ internal class VolumeElement : ElementBase
 	{
 		base.ReadAttributesFromXml(reader, context, attributes);
 		XmlFormatter.ReadBoolAttribute(reader, "DefaultEntity", ReadDefaultEntity);
-		XmlFormatter.ReadBoolAttribute(reader, "Volume", ReadVolume);
-		XmlFormatter.ReadBoolAttribute(reader, "Density", ReadDensity);
+		XmlFormatter.ReadBoolAttribute(reader, "Volume", (System.Action<double>)ReadVolume);
+		XmlFormatter.ReadBoolAttribute(reader, "Density", (System.Action<double>)ReadDensity);
 	}
 
 	protected override void WriteAttributesToXml(XmlWriter writer, ItemsDocumentWriter documentWriter)

@@ -435,7 +435,7 @@ namespace Nodes
                 vertices?.CopyTo(grown, 0);
                 vertices = grown;
             }
-            vertices[index] = location.b();
+            vertices[index] = location.Sanitized();
 
             GetOwnerProperty()?.A(this);
             RefreshLinks();
@@ -485,7 +485,7 @@ namespace Nodes
                 locations.CopyTo(vertices, 0);
                 for (int index = 0; index < vertices.Length; index++)
                 {
-                    vertices[index] = vertices[index].b();
+                    vertices[index] = vertices[index].Sanitized();
                 }
             }
 

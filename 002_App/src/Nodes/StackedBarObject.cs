@@ -145,7 +145,7 @@ namespace Nodes {
             ab = this.AttachedTo().definition as Storage.ObjectDefinition;
          }
          this.compiledExpression = ExpressionCompiler.Compile(this.expressionText, ab, false, false, true, out this.expressionError);
-         (this.Context as Visuals.ModelContext).UpdateReferences(this);
+         (this.Context as Visuals.ModelContext).Refresh(this);
          // Notify when the text changed or when the expression switched between compiled and not
          // compiled.
          if(ac || this.compiledExpression != null && aa || (this.compiledExpression == null && !aa)) {
@@ -168,7 +168,7 @@ namespace Nodes {
             ab = this.AttachedTo().definition as Storage.ObjectDefinition;
          }
          this.compiledTotalExpression = ExpressionCompiler.Compile(this.totalExpressionText, ab, false, false, true, out this.totalExpressionError);
-         (this.Context as Visuals.ModelContext).UpdateReferences(this);
+         (this.Context as Visuals.ModelContext).Refresh(this);
          if(ac || this.compiledTotalExpression != null && aa || (this.compiledTotalExpression == null && !aa)) {
             this.OnPropertyChanged(ResourceStrings.TotalExpressionDisplayName());
          }
@@ -594,7 +594,7 @@ namespace Nodes {
             // Storage contents arrive as (amount, colour) pairs and become one coloured layer
             // each.
             MaterialLayer CreateLevelLayer((double, System.Drawing.Color) level) {
-               ServiceContainer services = this.owner.Context.Services();
+               ServiceContainer services = this.owner.Context.GetServices();
                double amount = level.Item1;
                DorvetecTypes.IMaterial material = ColorMaterial.FromColor(level.Item2, services).GetMaterial(aa.ParentGroup);
                return new MaterialLayer() { Weight = amount / volumeScale, Material = material };
@@ -602,7 +602,7 @@ namespace Nodes {
             MaterialLayer CreateItemLayer(StackedBarObject.ExpressionItem item) {
                // Expression rows evaluate in the bar's own run space, not per queued item.
                double amount = EvaluateExpression(item.CompiledExpression(), item.Expression(), ae, ae);
-               ServiceContainer services = this.owner.Context.Services();
+               ServiceContainer services = this.owner.Context.GetServices();
                DorvetecTypes.IMaterial material = ColorMaterial.FromColor(item.Color(), services).GetMaterial(aa.ParentGroup);
                return new MaterialLayer() { Weight = amount / volumeScale, Material = material };
             }
@@ -671,7 +671,7 @@ namespace Nodes {
                   ac = ((Visuals.ModelContext)this.owner.Context).Definition().GetQueryHelper();
                }
                this.compiledExpression = ExpressionCompiler.Compile(this.expressionText, ab, ac, false, false, true, out this.expressionError);
-               (this.owner.Context as Visuals.ModelContext).UpdateReferences(this.owner);
+               (this.owner.Context as Visuals.ModelContext).Refresh(this.owner);
                // A successful compile replaces the stored text with the compiled form, so saved
                // text is normalised.
                if(this.compiledExpression != null) {
@@ -809,11 +809,11 @@ namespace Nodes {
          /// </summary>
          public event System.EventHandler Deleted   {
             add {
-               this.owner.Context.AddItemDeletedHandler(new System.EventHandler<IDisplayContainer>(this.OnItemDeleted));
+               this.owner.Context.AddDeletedHandler(new System.EventHandler<IDisplayContainer>(this.OnItemDeleted));
                this.deletedHandlers += value;
             }
             remove {
-               this.owner.Context.RemoveItemDeletedHandler(new System.EventHandler<IDisplayContainer>(this.OnItemDeleted));
+               this.owner.Context.RemoveDeletedHandler(new System.EventHandler<IDisplayContainer>(this.OnItemDeleted));
                this.deletedHandlers -= value;
             }
          }

@@ -456,7 +456,7 @@ namespace Nodes
 		/// </summary>
 		public IDisplayContainer CreateAttachedVersion(ModelContext modelContext, IExportContext2 instance, Vector3 offset)
 		{
-			StatusChartBar copy = modelContext.c(GetMinCorner(), GetMaxCorner(), false);
+			StatusChartBar copy = modelContext.CreateStatusChartBar(GetMinCorner(), GetMaxCorner(), false);
 			copy.SetCenter(GetCenter());
 			copy.BindAssociatedObject(instance);
 			copy.Title = Title;
@@ -469,7 +469,7 @@ namespace Nodes
 			copy.BarType = BarType;
 			copy.YHeight = YHeight;
 			DataSourceLink.CopyTo(copy.DataSourceLink);
-			A(copy);
+			CopyRotationSettingsTo(copy);
 			copy.Offset(offset, ModeKind.Hidden);
 			return copy;
 		}

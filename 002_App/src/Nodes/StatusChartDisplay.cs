@@ -777,9 +777,9 @@ namespace Nodes
         /// </summary>
         public IDisplayContainer CreateAttachedVersion(ModelContext modelContext, IExportContext2 attachedObject, DorvetecTypes.Vector3 offset)
         {
-            StatusChartDisplay attached = modelContext.C(GetMinCorner(), GetMaxCorner(), false);
+            StatusChartDisplay attached = modelContext.CreateStatusChartDisplay(GetMinCorner(), GetMaxCorner(), false);
 
-            ((RectangleBase)attached).SetCenter(GetCenter());
+            attached.SetCenter(GetCenter());
 
             attached.SetAssociatedObject(attachedObject);
 

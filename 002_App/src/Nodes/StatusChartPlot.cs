@@ -484,7 +484,7 @@ namespace Nodes
 			var z = this.Context as IRunSpaceOwner;
 			if (z != null && z.ObjectRunSpace != null)
 			{
-				return z.ObjectRunSpace.GetModelContext().GetStartDateTime();
+				return z.ObjectRunSpace.GetModelContext().StartTime();
 			}
 
 			return DateTime.MinValue;

@@ -442,7 +442,7 @@ namespace Nodes
                 {
                     this.Context.NotifyChanged(this, ChangeTracker.ChangeKind.Modified, true);
                 }
-                (this.Context as ModelContext).b(this);
+                (this.Context as ModelContext).Refresh(this);
             }
         }
 
@@ -482,7 +482,7 @@ namespace Nodes
         {
             // The copy gets the target before the expression is set, so its first compile already
             // resolves against the attached object.
-            StatusLabel statusLabel = modelContext.a(this.GetMinCorner(), this.GetMaxCorner(), false);
+            StatusLabel statusLabel = modelContext.CreateStatusLabel(this.GetMinCorner(), this.GetMaxCorner(), false);
             statusLabel.SetCenter(this.GetCenter());
             statusLabel.AttachedTarget = target;
             statusLabel.SetExpressionText(this.GetExpressionText());

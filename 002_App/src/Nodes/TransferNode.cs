@@ -154,8 +154,8 @@ internal class TransferNode : FixedObjectRunSpace
 		entity.SetTransitionState(Dorvetec.EntityLocationTransitionState.WaitingToTransferToNode);
 		// Entries come from a pool and must be handed back through Release once the entity leaves
 		// the queue.
-		NodeTransferEntry entry = ((ElementRunSpace)this).GetRunContext().aK().Acquire(token, entity, this);
-		GetDisplayPath().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().byF.A(entry), GetModelContext().CurrentHours());
+		NodeTransferEntry entry = ((ElementRunSpace)this).GetRunContext().GetNodeTransferEntryPool().Acquire(token, entity, this);
+		GetDisplayPath().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().nodeTransferEntryPopulation.Acquire(entry), GetModelContext().CurrentHours());
 	}
 
 	private bool TryEnterNode(TravelingEntity entity, TokenRunSpace2 token)
@@ -228,7 +228,7 @@ internal class TransferNode : FixedObjectRunSpace
 			// the source input.
 			if (regulator == null)
 			{
-				IsLogResourceUsage().GetSourceInput().A(entity, token);
+				IsLogResourceUsage().GetSourceInput().EnterElement(entity, token);
 			}
 			else
 			{

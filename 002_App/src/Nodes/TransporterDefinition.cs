@@ -122,7 +122,7 @@ namespace Nodes
             if (base.IsImplicitlySubclassedFrom(def)) { return true; }
             // Definitions derived straight from Entity are also treated as implicit subclasses of
             // this one.
-            return def.GetBaseClassDefinition() == EntityDefinition.DefinitionId;
+            return def.GetModelId() == EntityDefinition.DefinitionId;
         }
 
         /// <summary>Gets the base class definition that is implicitly assigned to derived class definitions when created.</summary>
@@ -156,7 +156,7 @@ namespace Nodes
         public override void GetInterfaceProcessInformation(ICollection<INamedIndexed> processList)
         {
             base.GetInterfaceProcessInformation(processList);
-            AddInterfaceProcess(processList, typeof(TransporterInterfaceProcess), ObjectClass.Transporter);
+            AddProcessInfos(processList, typeof(TransporterInterfaceProcess), ObjectClass.Transporter);
         }
 
         /// <summary>
@@ -293,10 +293,10 @@ namespace Nodes
         {
             var transporter = runSpace as TransporterRunSpace;
             // Zero when the transporter is at no node or has no riders.
-            if ((transporter.CurrentNode == null) || (transporter.ShouldReportStatistics().WaitingQueue().NumberInQueue == 0)) { return 0; }
+            if ((transporter.CurrentNode == null) || (transporter.ShouldReportStatistics().EntryQueue().NumberInQueue == 0)) { return 0; }
 
             double count = 0;
-            using (var riders = transporter.ShouldReportStatistics().WaitingQueue().GetItemQueue().CreateEnumerator())
+            using (var riders = transporter.ShouldReportStatistics().EntryQueue().GetItemQueue().CreateEnumerator())
             {
                 while (riders.MoveNext())
                 {

@@ -200,7 +200,7 @@ namespace PeriodicStatistics
                 }
                 // After a rename, the entry is re-keyed by the node's new string form and the old
                 // key is dropped. Its value is kept as it is.
-                if (scope == ChangeScope.Rename)
+                if (scope == ChangeScope.Scope1)
                 {
                     var key = GetCurrentKey();
                     // This assumes the current value holds a compiled node; calling ToString on a

@@ -223,7 +223,7 @@ namespace PeriodicStatistics
 		void IEvent.Fire()
 		{
 			// Runs the cross-thread check before raising. With no run space the check is skipped.
-			GetRunSpace()?.GetModelContext().l<DorvetecCrossThreadException>();
+			GetRunSpace()?.GetModelContext().EnsureAccess<DorvetecCrossThreadException>();
 			Raise();
 		}
 	}

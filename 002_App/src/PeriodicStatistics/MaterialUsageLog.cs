@@ -79,13 +79,13 @@ namespace PeriodicStatistics
 			string bomGroupName, string bomName, string componentId, double quantity, double stockLevel, double lotStockLevel,
 			MaterialUsageLogExpressions expressions, ConversionContext context) : this(time,
 				inventoryRunSpace.HierarchicalName, lotId, entityId, entityName,
-				siteObjectRunSpace?.HierarchicalName, siteObjectRunSpace?.GetDisplayPath(), taskId,
+				siteObjectRunSpace?.HierarchicalName, ((ElementRunSpace)siteObjectRunSpace)?.GetDisplayPath(), taskId,
 				bomGroupName, bomName, componentId, quantity, stockLevel, lotStockLevel, context)
 		{
 			using (PooledRunSpace pooledRunSpace = objectRunSpace.GetRunContext().GetTokenRunSpacePool().Acquire(siteObjectRunSpace, inventoryRunSpace, objectRunSpace, tokenRunSpace?.tableRowReferences))
 			{
 				// When Cg() is false the element is not passed to expression evaluation.
-				if (objectRunSpace?.GetRunContext().Cg() == false)
+				if (objectRunSpace?.GetRunContext().IncludeMaterialOrInventoryInMaterialUsageLogExpressionEvaluations() == false)
 					element = null;
 				expressionValues.EvaluateAll(default(LogExpressionEvaluationType), expressions, objectRunSpace, null, associatedObject, pooledRunSpace, element);
 			}

@@ -64,7 +64,7 @@ namespace PeriodicStatistics
                 // rather than false, so both token and statistic are kept.
                 token = null;
             }
-            if (((LogExpressions.ElementRunSpace)owner)?.GetRunContext().IncludesStatisticContext() == false)
+            if (((LogExpressions.ElementRunSpace)owner)?.GetRunContext().IncludeTallyStatisticInTallyObservationLogExpressionEvaluations() == false)
             {
                 // This follows the same rule as the token: the statistic is passed on only when
                 // the owner's run context includes a statistic context.

@@ -24,7 +24,7 @@ namespace Properties2
                 return null;
             }
             List<string> names = new List<string>();
-            foreach (ModelElements.ExternalNodeElement externalNode in definition.dNB)
+            foreach (ModelElements.ExternalNodeElement externalNode in definition.Nodes)
             {
                 names.Add(externalNode.InstanceName);
             }

@@ -239,6 +239,20 @@ namespace Properties2
             Changed("Locked", null);
         }
 
+        private bool iconVisible;
+
+        /// <summary>
+        /// Whether the grid shows the property's icon beside its value (step properties whose
+        /// value is commonly an expression or a switch turn it on).
+        /// </summary>
+        public bool IsIconVisible() => iconVisible;
+
+        public void SetIconVisible(bool value)
+        {
+            iconVisible = value;
+            Changed("IconVisible", null);
+        }
+
         private bool supportsExpansion = true;
 
         /// <summary>

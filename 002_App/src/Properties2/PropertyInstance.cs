@@ -247,6 +247,17 @@ namespace Properties2
 
         public string GetStringValue() => StringValue;
 
+        /// <summary>
+        /// The text of the instance in effect for <paramref name="runSpace"/> (following a
+        /// reference to a parent property), for messages that quote the value in use; the
+        /// reference's own text when it cannot be followed.
+        /// </summary>
+        public string GetStringValue(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace)
+        {
+            Storage.ObjectRunSpace scope = runSpace;
+            return (ResolveInstance(context, runSpace, ref scope) ?? this).StringValue;
+        }
+
         public void SetStringValue(string value) => StringValue = value;
 
         /// <summary>

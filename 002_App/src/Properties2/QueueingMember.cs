@@ -178,9 +178,9 @@ namespace Properties2
 
             this.CurrentLocation?.ClearPendingNodes();
 
-            this.CurrentLocation?.GetStationRef()?.a(this.CurrentLocation);
+            this.CurrentLocation?.GetStationRef()?.ExitStation(this.CurrentLocation);
 
-            this.CurrentLocation?.GetContainerRef()?.A(this.CurrentLocation);
+            this.CurrentLocation?.GetContainerRef()?.ExitElement(this.CurrentLocation);
 
             this.RunSpace().traceInfo.PrimaryExit.Execute(this.RunSpace());
             // The follow-up check is scheduled whether or not the transfer below succeeds.

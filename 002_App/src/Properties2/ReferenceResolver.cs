@@ -456,7 +456,7 @@ namespace Properties2
         {
             // The definition is detached only when no node element of the owner still refers to it
             // and owner.e does not claim it.
-            if (!(sender is ObjectDefinition definition) || owner.dNB.Any((ExternalNodeElement r) => r.NodeReference == definition) || owner.e(definition))
+            if (!(sender is ObjectDefinition definition) || owner.Nodes.Any((ExternalNodeElement r) => r.NodeReference == definition) || owner.e(definition))
             {
                 return;
             }

@@ -40,14 +40,14 @@ namespace Properties2
             // own ordering and is appended after them.
             result.Sort();
 
-            result.AddRange( future.bJ().OfType<LogExpressions.ElementTypeGridItem>().Where( HasValidElementType ).OrderBy( f => f.Name ).Select( FormatElementName ) );
+            result.AddRange( future.GetStates().OfType<LogExpressions.ElementTypeGridItem>().Where( HasValidElementType ).OrderBy( f => f.Name ).Select( FormatElementName ) );
 
             result.AddRange( future.GetQueryHelper().AllReferences().Where( f => f.Definition() is Textures.NestedCollection ).SelectMany( GetDefinitionElementNames ) );
 
             // Token element names are offered only when the property belongs to a step definition.
             if ( property.Group != null && property.Group.Cyl is Tables.StepDefinition )
             {
-                result.AddRange( future.Cx().SelectMany( GetTokenElementNames ).OrderBy( m => m ) );
+                result.AddRange( future.GetTokenDefinitions().SelectMany( GetTokenElementNames ).OrderBy( m => m ) );
             }
             List<string> macros = new List<string>( future.A( IncludeProperty ) );
             macros.Sort();
@@ -104,7 +104,7 @@ namespace Properties2
             // hold matching elements.
             if ( def.Definition().cN().Count > 0 )
             {
-                return def.Definition().bJ().OfType<LogExpressions.ElementTypeGridItem>().Where( HasValidDefinitionElementType ).Select( o =>
+                return def.Definition().GetStates().OfType<LogExpressions.ElementTypeGridItem>().Where( HasValidDefinitionElementType ).Select( o =>
                 {
                     if ( property.GetObjectDefinition( row ) != null )
                     {
@@ -123,7 +123,7 @@ namespace Properties2
         }
         private IEnumerable<string> GetTokenElementNames( Definitions.TokenDefinition token )
         {
-            return token.bJ().OfType<LogExpressions.ElementTypeGridItem>().Where( HasValidTokenElementType ).Select( o =>
+            return token.GetStates().OfType<LogExpressions.ElementTypeGridItem>().Where( HasValidTokenElementType ).Select( o =>
             {
                 if ( property.GetObjectDefinition( row ) != null )
                 {

@@ -78,7 +78,7 @@ namespace Properties2
             }
             else
             {
-                foreach (ModelElement element in parent.dmv)
+                foreach (ModelElement element in parent.Elements2)
                 {
                     // Keeps public (or docked) elements of the exact requested class.
                     // ElementInstance3 entries must also carry the requested definition id.
@@ -93,7 +93,7 @@ namespace Properties2
             values.Sort();
 
             var additionalValues = parent
-                                    .bJ().OfType<ElementTypeGridItem>()
+                                    .GetStates().OfType<ElementTypeGridItem>()
                                     .Where(a => this.elementClassType == null || (a.ElementType() != null && a.ElementType().ElementType == this.elementClassType))
                                     .Select(a => s + a.Name)
                                     .OrderBy(a => a);
@@ -108,15 +108,15 @@ namespace Properties2
                     {
                         // includeDockedReal is always true inside this block, so this test never
                         // filters anything here.
-                        if (includeDockedReal || allElement.bO())
+                        if (includeDockedReal || allElement.IsPublic())
                         {
                             values.AddRange(CollectNames(allElement.definition as ObjectDefinition, s + allElement.Name + ".", false));
                         }
                     }
                 }
-                foreach (FacilityNode node in parent.bz())
+                foreach (FacilityNode node in parent.Nodes3)
                 {
-                    if (includeDockedReal || node.bO())
+                    if (includeDockedReal || node.IsPublic())
                         values.AddRange(CollectNames(node.definition as ObjectDefinition, s + node.Name + ".", false));
                 }
             }
@@ -143,7 +143,7 @@ namespace Properties2
             // Token state names are offered only when the property sits on a step definition.
             if (this.property.Group != null && this.property.Group.Cyl is StepDefinition)
             {
-                values.AddRange(currentElement.Cx().SelectMany(StateNamesOf).OrderBy(a => a));
+                values.AddRange(currentElement.GetTokenDefinitions().SelectMany(StateNamesOf).OrderBy(a => a));
             }
             var cr = new List<string>(currentElement.A(IsMatchingProperty));
             cr.Sort();
@@ -166,7 +166,7 @@ namespace Properties2
 
         private IEnumerable<string> StateNamesOf(Definitions.TokenDefinition obj)
         {
-            return obj.bJ().OfType<ElementTypeGridItem>().Where(MatchesType).Select(item => obj.Name + "." + item.Name);
+            return obj.GetStates().OfType<ElementTypeGridItem>().Where(MatchesType).Select(item => obj.Name + "." + item.Name);
         }
 
         private bool MatchesType(ElementTypeGridItem attr)

@@ -216,7 +216,7 @@ namespace Properties2
                 if (repeatGroup.Owner != null)
                 {
                     repeatGroup.Owner.NotifyRepeatGroupRowInserted(repeatGroup, row, row.Cyu, restoreHandle);
-                    repeatGroup.Owner.PropertyUpdated(repeatGroup, false);
+                    repeatGroup.Owner.PropertyUpdated(repeatGroup, false, restoreHandle);
                 }
             }
         }
@@ -258,7 +258,7 @@ namespace Properties2
                 if (repeatGroup.Owner != null)
                 {
                     repeatGroup.Owner.NotifyRepeatGroupRowRemoved(repeatGroup, row);
-                    repeatGroup.Owner.PropertyUpdated(repeatGroup, false);
+                    repeatGroup.Owner.PropertyUpdated(repeatGroup, false, null);
                 }
             }
 
@@ -527,7 +527,7 @@ namespace Properties2
                 objectDefinition = owner?.Parent;
             }
 
-            return ((RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.A(propertyName, objectDefinition);
+            return ((RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.GetValuesFor(propertyName, objectDefinition);
         }
 
         int GalteZa.IDorvetecCollection<GalteZa.IRow>.Count => Items.Count;

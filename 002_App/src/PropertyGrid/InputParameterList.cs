@@ -45,7 +45,7 @@ namespace PropertyGrid
       protected override void InsertItem(int index, InputParameter parameter)
       {
          base.InsertItem(index, parameter);
-         owner.A(parameter, index);
+         owner.InsertInputParameter(parameter, index);
          UpdateIndices();
       }
 
@@ -55,7 +55,7 @@ namespace PropertyGrid
          // Listeners are told before the row is removed, while it can still be read at that index.
          OnListChanged(new RowChangedArgs(parameter, index));
          base.RemoveItem(index);
-         owner.A(parameter);
+         owner.RemoveInputParameter(parameter);
          UpdateIndices();
       }
 
@@ -69,7 +69,7 @@ namespace PropertyGrid
          if (previous != parameter)
          {
             base[index] = parameter;
-            owner.A(index, previous, parameter);
+            owner.ReplaceInputParameter(index, previous, parameter);
          }
          UpdateIndices();
       }

@@ -58,7 +58,7 @@ namespace PropertyGrid
 			// Only Item1 of the handle reaches the event and only Item2 reaches notify. This
 			// reverses the pairing built in RemoveAndCollectValue.
 			this.RaiseInserted(expression, index, (associatedObject as Tuple<object, object>)?.Item1);
-			definition.ApplyToHierarchy(target =>
+			definition.ForEachDependentModel(target =>
 			{
 				retriever(target).Insert(index, expression);
 			});
@@ -117,7 +117,7 @@ namespace PropertyGrid
 			// see the expression in place.
 			object opaque = this.RaiseChanged(expression);
 			definition.RemoveGridObject(expression);
-			definition.ApplyToHierarchy(target =>
+			definition.ForEachDependentModel(target =>
 			{
 				retriever(target).Remove(expression);
 			});

@@ -87,11 +87,11 @@ namespace PropertyGrid2
             {
 #line 86 "ColumnBindingList.cs"
                 this.GetOwnerItem() != null ? new ModelHelpers.MergedPropertyValues(this.GetSource().GetConfigurationPropertyValues(this.GetOwnerItem()),
-                this.GetSource().GetUserPropertyValues(), this.GetSource().GetContext()?.dmz)
-                : this.GetSource().GetUserPropertyValues().A(this.GetSource().GetContext()?.dmz),
+                this.GetSource().GetUserPropertyValues(), this.GetSource().GetContext()?.RootInstance)
+                : this.GetSource().GetUserPropertyValues().GetScenarioValues(this.GetSource().GetContext()?.RootInstance),
 #line 89 "ColumnBindingList.cs"
-                this.GetOwnerItem() != null ? new ModelHelpers.MergedPropertyValues(this.GetBindingInfo().GetTableSettings().A(this.GetOwnerItem()), this.GetBindingInfo().GetTableSettings().B(), this.GetSource().GetContext()?.dmz)
-                : this.GetBindingInfo().GetTableSettings().B().A(this.GetSource().GetContext()?.dmz)
+                this.GetOwnerItem() != null ? new ModelHelpers.MergedPropertyValues(this.GetBindingInfo().GetTableSettings().GetSettings(this.GetOwnerItem()), this.GetBindingInfo().GetTableSettings().TableSettings, this.GetSource().GetContext()?.RootInstance)
+                : this.GetBindingInfo().GetTableSettings().TableSettings.GetScenarioValues(this.GetSource().GetContext()?.RootInstance)
             };
         }
         

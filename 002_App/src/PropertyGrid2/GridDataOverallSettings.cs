@@ -43,7 +43,7 @@ namespace PropertyGrid2
 
             // When no category is given, falls back to the one from the owner's context; this may
             // still be null.
-            cat ??= _view?.GetContext()?.dmz;
+            cat ??= _view?.GetContext()?.RootInstance;
 
             // With no explicit configuration, the active one is used unless project-root mode is
             // on, in which case null is passed.
@@ -58,12 +58,12 @@ namespace PropertyGrid2
 
             gridDataSettings = new GridDataCollection( io, _view, _tableName, exportReason, cat, allowProjectRootAsFolderRoot );
 
-            var modl = cat ?? this.GetOwner().GetContext()?.dmz;
+            var modl = cat ?? this.GetOwner().GetContext()?.RootInstance;
             var ch = modl?.propertyGroup;
             if ( null != ch ) {
                 foreach ( var m in ch.Bq() ) {
                     // Only model properties whose type matches the owner's context are copied.
-                    if ( m.BU().Group == this.GetOwner().GetContext().BV() ) {
+                    if ( m.BU().Group == this.GetOwner().GetContext().GetRootPropertyGroup() ) {
                         this.GetModelValues().Add( new PropertyValue( m.Name, m.ejP ) );
                     }
                 }

@@ -83,8 +83,8 @@ namespace PropertyGrid2
             {
 #line 82 "ItemPropertyBindingList.cs"
                 this.GetOwnerItem() != null ? new ModelHelpers.MergedPropertyValues(this.GetSource().GetConfigurationPropertyValues(this.GetOwnerItem()), this.GetSource().GetUserPropertyValues(),
-                this.GetHost()?.dmz)
-                : this.GetSource().GetUserPropertyValues().A(this.GetHost()?.dmz)
+                this.GetHost()?.RootInstance)
+                : this.GetSource().GetUserPropertyValues().GetScenarioValues(this.GetHost()?.RootInstance)
             };
         }
         

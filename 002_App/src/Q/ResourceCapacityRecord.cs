@@ -278,7 +278,7 @@ namespace Q
 
 			// Column names match the defined expressions case-insensitively; an unknown name
 			// yields null rather than an error.
-			ResourceCapacityLogExpression columnDef = _log.GetOwner().GetObjectDefinition().Cf().Find(ce => string.Compare(ce.GetExpressionName(), columnName, true) == 0);
+			ResourceCapacityLogExpression columnDef = _log.GetOwner().GetObjectDefinition().getDataCollection().Find(ce => string.Compare(ce.GetExpressionName(), columnName, true) == 0);
 
 			if (columnDef == null)
 				return null;

@@ -21,12 +21,12 @@ namespace Quantities
             {
                 // Null when the entity has no network yet; the network view is only asked for when
                 // it is non-null.
-                if( this.RuntimeEntity.RaiseInitialized() == null)
+                if( this.RuntimeEntity.GetCurrentNetwork() == null)
                 {
                     return null;
                 }
 
-                return this.RuntimeEntity.RaiseInitialized().af();
+                return this.RuntimeEntity.GetCurrentNetwork().RuntimeData;
             }
         }
     }

@@ -547,7 +547,7 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 			// rescheduled through D, so repeated waiting never leaves two checks pending.
 			if (queueEntry == null)
 			{
-				queueEntry = modelRun.byB.A(this);
+				queueEntry = modelRun.stockAllocationPopulation.Acquire(this);
 				GetStockPool().EnqueueOrder(queueEntry);
 				modelRun.Clock().Unschedule(backorderPolicyCheckEvent);
 				modelRun.Clock().ScheduleNormalNow(backorderPolicyCheckEvent);

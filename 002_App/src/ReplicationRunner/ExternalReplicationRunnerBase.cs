@@ -186,9 +186,9 @@ namespace ReplicationRunner
                 TraceInfo($"Got/loaded model, load time: {(DateTime.UtcNow - loadModelTimeStart).TotalSeconds} seconds for scenario '{request.ScenarioName}' replication {request.ReplicationNumber}");
                 // A non-null B() on the cached run is reported as a failure to update tables, and
                 // the replication stops before anything is run.
-                if (it.B() != null)
+                if (it.GetTableUpdateErrors() != null)
                 {
-                    var compileErrors = string.Format(ResourceStrings.ErrorReplicationFailedToUpdateTables(), it.B());
+                    var compileErrors = string.Format(ResourceStrings.ErrorReplicationFailedToUpdateTables(), it.GetTableUpdateErrors());
                     TraceInfo(compileErrors);
                     TryMakeCallback(() => { callback.ReplicationFailed(request.ID, compileErrors); });
                     return;

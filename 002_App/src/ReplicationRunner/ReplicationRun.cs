@@ -214,6 +214,21 @@ namespace ReplicationRunner
 		public ModelSession GetRun() => this.run;
 
 		/// <summary>
+		/// The model's design errors as they stand after its tables were updated (imported), one
+		/// per line as 'Object.Property (value): error'; null when there are none, so a cached run
+		/// whose tables no longer compile is refused before it runs.
+		/// </summary>
+		public string GetTableUpdateErrors()
+		{
+			var errors = this.run.ObjectErrors();
+			if (errors == null || errors.Count == 0)
+			{
+				return null;
+			}
+			return string.Join(Environment.NewLine, errors.Select(error => $"{error.ObjectName}.{error.PropertyName} ({error.PropertyValue}): {error.ErrorText}"));
+		}
+
+		/// <summary>
 		/// Method that will access the model and change something specified in the request.  For example, change an element property or a model property.
 		/// </summary>
 		/// <param name="requestControlTypeName">The name of the instance to find, or to create when it does not exist yet.</param>

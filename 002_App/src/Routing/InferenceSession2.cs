@@ -25,7 +25,7 @@ namespace Routing
             // untrained model.
             if (inputs.Length != Model.NumberInputNodes)
             {
-                throw new ArgumentException(string.Format(ResourceStrings.NeuralNetworkModelExceptionUnexpectedNumberInputs,
+                throw new ArgumentException(string.Format(ResourceStrings.NeuralNetworkModelExceptionUnexpectedNumberInputs(),
                     inputs.Length.ToString(), Model.NumberInputNodes.ToString()), nameof(inputs));
             }
 

@@ -516,7 +516,7 @@ namespace Routing
 
 			if (!rawNumberOfResources.HasValue)
 			{
-				throw new A.DorvetecRuntimeException("Could not resolve raw number of resources for a resource requirement");
+				throw new GalteZa.DorvetecRuntimeException("Could not resolve raw number of resources for a resource requirement");
 			}
 
 			return (int) rawNumberOfResources;
@@ -560,7 +560,7 @@ namespace Routing
 
 			if (!numberOfResources.HasValue)
 			{
-				throw new A.DorvetecRuntimeException("Could not resolve number of resources for a resource requirement");
+				throw new GalteZa.DorvetecRuntimeException("Could not resolve number of resources for a resource requirement");
 			}
 
 			return (int) numberOfResources;

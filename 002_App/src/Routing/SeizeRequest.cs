@@ -85,7 +85,7 @@ namespace Routing
             // A task node is evaluated only for the resources-of-type filter; otherwise
             // selectionItem stays null and selectionItemId becomes -1.
             selectionItem = GetFilterType() == ResourcesFilterType.ResourcesOfType && ac != null
-                      ? ac.Evaluate(y, y.ParentRunSpace).Value.AsTaskNode()
+                      ? ac.Evaluate(y, y.ParentRunSpace).GetTask()
                       : null;
             selectionItemId = selectionItem?.InstanceId ?? -1;
 

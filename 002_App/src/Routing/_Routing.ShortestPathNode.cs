@@ -185,7 +185,7 @@ namespace Routing
 							labels [GetIndex ()] = new PathPriority (null, null, 0.0, 0.0, 0.0);
 							heapNodes [GetIndex ()] = heapNodePool.Rent (GetIndex (), labels [GetIndex ()]);
 							heap.Enqueue (heapNodes [GetIndex ()]);
-							while (heap.Count () > 0) {
+							while (heap.Count > 0) {
 								HeapNode current = heap.Dequeue ();
 								ShortestPathNode link = GetNetwork ().NodesView [current.GetId ()];
 								int currentIndex = link.GetIndex ();
@@ -458,7 +458,7 @@ namespace Routing
 			} else if (GetNetwork ().GraphType == NetworkShortestPathsGraphType.Flow) {
 				if (link.LinkType () == LinkType.Unidirectional) {
 					return true;
-				} else if ((link.QueuedCount () == 0) && (link.IsLogResourceUsage ().NumberInQueue == 1) && (link.IsLogResourceUsage ().FirstItem ().Owner ().Traveler ().IsEntering ())) {
+				} else if ((link.QueuedCount () == 0) && (link.IsLogResourceUsage ().NumberInQueue == 1) && (link.IsLogResourceUsage ().GetItemQueue ().Head ().GetItem ().IsEntering ())) {
 					return true;
 				}
 				if (link.StartNode () == from.GetNode ()) {

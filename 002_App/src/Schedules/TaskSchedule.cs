@@ -149,7 +149,7 @@ internal class TaskSchedule
         while (remaining > 0.0);
     }
 
-    private ScheduleCursor CursorAt(double time)
+    internal ScheduleCursor CursorAt(double time)
     {
         return timeline.CreateCursor(clock.HoursToDateTime(time));
     }

@@ -186,11 +186,11 @@ namespace Steps
 
                 TravelingEntity rider = null;
                 // Look for a rider that is destined for the node
-                using (var enumerator = transporter.ShouldReportStatistics().RideStation().InputQueue().CreateEnumerator())
+                using (var enumerator = transporter.ShouldReportStatistics().EntryQueue().GetItemQueue().CreateEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
-                        var candidate = enumerator.Current.Item();
+                        var candidate = enumerator.Current.GetItem();
                         // Reversed riders are never picked; the first remaining rider bound for
                         // this node, or with no destination, is taken in queue order.
                         if (candidate.IsReversed()) continue;

@@ -256,7 +256,7 @@ namespace Steps
 			else
 				limit = int.MaxValue;
 
-			ProcessInterruptionPool pool = ( ( ElementRunSpace )context ).GetRunContext().ae();
+			ProcessInterruptionPool pool = ( ( ElementRunSpace )context ).GetRunContext().GetProcessInterruptionPool();
 			// The interruption object is rented from a pool and must be returned after its pending
 			// list has been read.
 			ProcessInterruption interruption = pool.Rent( context, requestSelector, limit, action );

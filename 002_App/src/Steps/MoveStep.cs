@@ -310,7 +310,7 @@ namespace Steps
 				return true;
 			}
 
-			VisitRequestGroup goal = ( ( ElementRunSpace )movingObject ).GetRunContext().ac().A( requestMoveBuilder );
+			VisitRequestGroup goal = ( ( ElementRunSpace )movingObject ).GetRunContext().GetVisitRequestGroupPool().Acquire( requestMoveBuilder );
 			for( int index = 0; index < requestMoveBuilder.GetActiveCount(); index++ )
 			{
 				ResourceRequirement plan = requestMoveBuilder.RequestView[ index ];

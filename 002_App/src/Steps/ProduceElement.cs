@@ -110,7 +110,7 @@ namespace Steps
 
             // Allocation is attempted right away when either the step property or the run context
             // asks for it. The same flag is passed to every produce call this step makes.
-            bool immediatelyTryAllocate = ImmediatelyTryAllocate.ResolveBooleanValue(token, token.ParentRunSpace) || ((ElementRunSpace)token).GetRunContext().bR();
+            bool immediatelyTryAllocate = ImmediatelyTryAllocate.ResolveBooleanValue(token, token.ParentRunSpace) || ((ElementRunSpace)token).GetRunContext().AlwaysTryImmediatelyAllocateMaterial();
 
             // The main properties are passed with index -1 and no skip condition, so they are
             // always evaluated. Repeat rows pass their own index and column 11 as a skip

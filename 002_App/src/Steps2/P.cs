@@ -215,7 +215,7 @@ namespace Steps2
 			{
 				// Routing is fixed to Primary2 only when the process name check passes and there
 				// are no Events rows.
-				if (((PropertyInstance)GetProcessNameInstance()).A(processForRouting) && GetEventsInstance().A(null, processForRouting, null) == 0)
+				if (((PropertyInstance)GetProcessNameInstance()).IsBlank(processForRouting) && GetEventsInstance().GetRowCount(null, processForRouting, null) == 0)
 				{
 					return StaticExitRouting.Primary2;
 				}

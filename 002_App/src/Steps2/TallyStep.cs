@@ -45,7 +45,7 @@ namespace Steps2
             ((Properties2.PropertyDefinition)(valueExpressionPropertyDefinition)).SetSwitchValue(0d);
             // Units for the value expression are taken from the statistic picked in
             // TallyStatisticName, so the statistic property must be created before this line.
-            valueExpressionPropertyDefinition.SetUnitSourceProperty(tallyStatisticNamePropertyDefinition);
+            valueExpressionPropertyDefinition.SetUnitTypeProperty(tallyStatisticNamePropertyDefinition);
 
             Storage.ExpressionProperty numberOfObservationsPropertyDefinition = new Storage.ExpressionProperty("NumberOfObservations");
             numberOfObservationsPropertyDefinition.DisplayName = Localization.ResourceStrings.TallyNumberOfObservationsDisplayName();
@@ -108,7 +108,7 @@ namespace Steps2
             ((Properties2.PropertyDefinition)(lamTalliesValueExpressionPropertyDefinition)).SetSwitchValue(0d);
             // Each row's value expression takes its units from that row's own statistic, not from
             // the root statistic.
-            lamTalliesValueExpressionPropertyDefinition.SetUnitSourceProperty(lamTalliesTallyStatisticNamePropertyDefinition);
+            lamTalliesValueExpressionPropertyDefinition.SetUnitTypeProperty(lamTalliesTallyStatisticNamePropertyDefinition);
 
             Storage.ExpressionProperty lamTalliesNumberOfObservationsPropertyDefinition = new Storage.ExpressionProperty("TalliesNumberOfObservations");
             lamTalliesNumberOfObservationsPropertyDefinition.DisplayName = Localization.ResourceStrings.TallyNumberOfObservationsDisplayName();

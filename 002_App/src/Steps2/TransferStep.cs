@@ -137,7 +137,7 @@ namespace Steps2
             ((Properties2.PropertyDefinition)(laOutboundLinkPropertyDefinition)).SetSwitchValue(3d);
             laOutboundLinkPropertyDefinition.RequiredValue = false;
 
-            LogExpressions.ElementReferenceProperty laFlowRegulatorName = new LogExpressions.ElementReferenceProperty("FlowRegulatorName", typeof(Definitions.RegulatorElement2));
+            LogExpressions.ElementReferenceProperty laFlowRegulatorName = new LogExpressions.ElementReferenceProperty("FlowRegulatorName", typeof(Resources2.RegulatorElement2));
             laFlowRegulatorName.DisplayName = Localization.ResourceStrings.TransferFlowRegulatorNameDisplayName();
             laFlowRegulatorName.Description = Localization.ResourceStrings.TransferFlowRegulatorNameDescription();
             laFlowRegulatorName.CategoryName = Localization.ResourceStrings.CategoryName_BasicLogic;

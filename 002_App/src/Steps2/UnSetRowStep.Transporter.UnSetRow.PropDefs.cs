@@ -99,7 +99,7 @@ namespace Steps2
 	 y.traceMethod(y, global::Localization.ScopeKind.Scope0, ad);
 	}
 	// AllTables drops every row reference the target holds, with no per-table check or error path.
-	aa.tableRowReferences.A();
+	aa.tableRowReferences.Release();
    }
    else
    {
@@ -113,13 +113,13 @@ namespace Steps2
    	   continue;
    	  // Row index is stored zero-based and shown one-based; a result of zero or less means no row
    	  // is currently set.
-   	  int ai = aa.tableRowReferences.A(ah).A() + 1;
+   	  int ai = aa.tableRowReferences.GetLinkValue(ah).Value() + 1;
    	  string aj;
    	  if (ai <= 0)
    	  {
    	   // With no row set, the removal still goes ahead only when the table belongs to the same
    	   // group as the target's reference set; otherwise it is traced and skipped.
-   	   if (ah.Group == null || (object)ah.Group != (object)aa.tableRowReferences.B())
+   	   if (ah.Group == null || (object)ah.Group != (object)aa.tableRowReferences.PrimaryTable())
    	   {
     	if (y.TraceFlag)
     	{

@@ -216,7 +216,7 @@ namespace Steps2
   {
    try
    {
-	if (((PropertyInstance) this.ProcessNameProperty()).A(y) && this.EventsProperty().GetRowCount((ExecutionContext)null, y, (ElementRunSpace)null) == 0)
+	if (((PropertyInstance) this.ProcessNameProperty()).IsBlank(y) && this.EventsProperty().GetRowCount((ExecutionContext)null, y, (ElementRunSpace)null) == 0)
 	{
 	 return ModelStep.StaticExitRouting.Primary2;
 	}

@@ -206,7 +206,7 @@ namespace Steps2
   {
    try
    {
-	if (((PropertyInstance) this.EventNameProperty()).A(y) && this.EventsProperty().GetRowCount((ExecutionContext)null, y, (ElementRunSpace)null) == 0)
+	if (((PropertyInstance) this.EventNameProperty()).IsBlank(y) && this.EventsProperty().GetRowCount((ExecutionContext)null, y, (ElementRunSpace)null) == 0)
 	{
 	 return ModelStep.StaticExitRouting.Primary2;
 	}

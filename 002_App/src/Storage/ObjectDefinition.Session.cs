@@ -2,17 +2,15 @@ namespace Storage
 {
     internal partial class ObjectDefinition
     {
-        private IExportContext2 rootInstance;
-
         /// <summary>
         /// The placed instance that stands for this definition itself when it runs as a model
         /// (the site object of a fixed model). Null until the model's session makes one; a run
-        /// builds its site objects run space over it.
+        /// builds its site objects run space over it. It is the definition's ActiveElement.
         /// </summary>
         public IExportContext2 RootInstance
         {
-            get { return rootInstance; }
-            set { rootInstance = value; }
+            get { return ActiveElement; }
+            set { ActiveElement = value; }
         }
 
         /// <summary>

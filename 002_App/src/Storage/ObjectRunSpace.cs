@@ -244,7 +244,7 @@ namespace Storage
                 {
                     using (NestingCounter.CounterScope nestedScope = base.GetRunContext().RootRunSpaceAccessor().CreateScope())
                     {
-                        using (base.GetRunContext().ExpressionObserverAccessor()?.a(string.Concat("Resolve Display Name (", this.ElementDefinition.InstanceName, ")"), this.ElementDefinition))
+                        using (base.GetRunContext().ExpressionObserverAccessor()?.BeginScope(string.Concat("Resolve Display Name (", this.ElementDefinition.InstanceName, ")"), this.ElementDefinition))
                         {
                             try
                             {

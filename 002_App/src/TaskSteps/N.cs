@@ -454,13 +454,13 @@ namespace TaskSteps
             {
                 // A missing routing group becomes an empty name rather than null, so the group is
                 // always optional.
-                routingGroupName = this.RoutingGroupProperty().GetReferencedElement(token, token.ParentRunSpace, null)?.HierarchicalName ?? string.Empty;
+                routingGroupName = ElementResolver.ResolveSpecificElementInRunSpace<ElementRunSpace>(token, this.RoutingGroupProperty(), token.ParentRunSpace, false, true)?.HierarchicalName ?? string.Empty;
             }
 
             string seizeLocationName = string.Empty;
             if (stipulationType is Dorvetec.DorvetecEnums.StipulationType.ResourcePathsAdjust or Dorvetec.DorvetecEnums.StipulationType.ResourceHolds)
             {
-                seizeLocationName = this.SeizeLocationProperty().GetReferencedElement(token, token.ParentRunSpace, null)?.HierarchicalName ?? string.Empty;
+                seizeLocationName = ElementResolver.ResolveSpecificElementInRunSpace<ElementRunSpace>(token, this.SeizeLocationProperty(), token.ParentRunSpace, false, true)?.HierarchicalName ?? string.Empty;
             }
 
             switch (stipulationType)

@@ -1705,7 +1705,7 @@ namespace Textures
 		{
 			StatusIndicator indicator = new StatusIndicator(start, end, this);
 			indicator.SetAttachedObject(view.GetElement());
-			return AddItem<StatusIndicator>(indicator);
+			return Add<StatusIndicator>(indicator);
 		}
 
 		//=====================================================================

@@ -57,7 +57,7 @@ namespace ValueProviders
 
                // During placement or selection only, a missing current row (-1) counts as the
                // first row.
-               if (objectRunSpace != null && ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext()?.ForPlacementOrSelectionOnly() == true && tableReference.Group.TimeIndexed && index == -1)
+               if (objectRunSpace != null && ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext()?.TimeIndexedRowFunctionReturnsOneInsteadOfZeroIfNoRows() == true && tableReference.Group.TimeIndexed && index == -1)
                {
                   index = 0;
                }

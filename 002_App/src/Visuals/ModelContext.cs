@@ -129,6 +129,44 @@ namespace Visuals
         }
 
         /// <summary>
+        /// The typed chart creators: the chart is added to the drawing and, with select, becomes
+        /// the selection (attached copies of a chart are made without).
+        /// </summary>
+        public Nodes.StatusChartPlot CreateStatusChartPlot(ST.Vector3 corner1, ST.Vector3 corner2, bool select)
+        {
+            return AddItem<Nodes.StatusChartPlot>(new Nodes.StatusChartPlot(corner1, corner2, this), select);
+        }
+
+        public Nodes.StatusChartBar CreateStatusChartBar(ST.Vector3 corner1, ST.Vector3 corner2, bool select)
+        {
+            return AddItem<Nodes.StatusChartBar>(new Nodes.StatusChartBar(corner1, corner2, this), select);
+        }
+
+        public Nodes.StatusChartDisplay CreateStatusChartDisplay(ST.Vector3 corner1, ST.Vector3 corner2, bool select)
+        {
+            return AddItem<Nodes.StatusChartDisplay>(new Nodes.StatusChartDisplay(corner1, corner2, this), select);
+        }
+
+        public Nodes.StackedBarObject CreateStackedBar(ST.Vector3 corner1, ST.Vector3 corner2, bool select)
+        {
+            return AddItem<Nodes.StackedBarObject>(new Nodes.StackedBarObject(corner1, corner2, this), select);
+        }
+
+        public Nodes.StatusLabel CreateStatusLabel(ST.Vector3 corner1, ST.Vector3 corner2, bool select)
+        {
+            return AddItem<Nodes.StatusLabel>(new Nodes.StatusLabel(corner1, corner2, this), select);
+        }
+
+        /// <summary>
+        /// A button standing alone in the drawing (ButtonBuilder without a data source); it
+        /// becomes the selection.
+        /// </summary>
+        public RectangleBase CreateButton(ST.Vector3 corner1, ST.Vector3 corner2)
+        {
+            return AddItem<Textures.StatusIndicator>(new Textures.StatusIndicator(corner1, corner2, this), true);
+        }
+
+        /// <summary>
         /// A queue line through the points; select makes it the selection.
         /// </summary>
         public virtual ActiveVisual CreateQueue(List<ST.Vector3> points, bool select)

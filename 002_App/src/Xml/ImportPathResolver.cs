@@ -24,8 +24,8 @@ namespace Xml
         {
             var lookup = new ParameterListComparer();
 
-            var scriptVars = parentOwner.GetImportScripts()
-                    .Where( cs => cs.GetRunFrequency() == DorvetecEnums.RunFrequency.PriorToAllTables )
+            var scriptVars = parentOwner.GetPropertyBag()
+                    .Where<ImportScript>( cs => cs.GetRunFrequency() == DorvetecEnums.RunFrequency.PriorToAllTables )
                     .Select( cs => cs.GetPropertyBagValues( null ) )
                     .ToList();
 
@@ -59,8 +59,8 @@ namespace Xml
             var commandScriptVariables = experiment
                 .GetModelSession()
                 .GetObjectDefinition()
-                .GetImportScripts()
-                .Where( cs => cs.GetRunFrequency() == DorvetecEnums.RunFrequency.PriorToAllTables )
+                .GetPropertyBag()
+                .Where<ImportScript>( cs => cs.GetRunFrequency() == DorvetecEnums.RunFrequency.PriorToAllTables )
                 .Select( cs => cs.GetPropertyBagValues( (ObjectInstance)expt ) )
                 .ToList()
             ;
@@ -86,8 +86,8 @@ namespace Xml
             var commandScriptVariables = experiment
                 .GetModelSession()
                 .GetObjectDefinition()
-                .GetImportScripts()
-                .Where( cs => cs.GetRunFrequency() == DorvetecEnums.RunFrequency.PriorToAllTables )
+                .GetPropertyBag()
+                .Where<ImportScript>( cs => cs.GetRunFrequency() == DorvetecEnums.RunFrequency.PriorToAllTables )
                 .Select( cs => cs.GetPropertyBagValues( (ObjectInstance)expt ) )
                 .ToList()
             ;

@@ -353,7 +353,7 @@ internal class PythonVenv : IDisposable
         try
         {
             // Only .py files directly in the project directory are scanned, not subdirectories.
-            string[] files = Directory.GetFiles(parentObjReference.ProjectDirectory, "*.py", SearchOption.TopDirectoryOnly);
+            string[] files = Directory.GetFiles(parentObjReference.GetScriptDirectory(), "*.py", SearchOption.TopDirectoryOnly);
             foreach (string item in files)
             {
                 // This is a plain substring match, so the marker counts anywhere in a file. The
@@ -384,7 +384,7 @@ internal class PythonVenv : IDisposable
     {
         // When the model has no notifier, nothing is shown. The static id is shared by all
         // instances.
-        parentObjectDefinition.Model.Notifier?.PassivelyNotify(WarnNetworkAccessNotificationId, message, true, null);
+        parentObjectDefinition.Coordinator?.Project?.PassivelyNotify(WarnNetworkAccessNotificationId, message, true, null);
     }
     
     /// <summary>

@@ -38,15 +38,15 @@ namespace App.Collections
                 }
 
                 // Current Link
-                if (this.RuntimeEntity.RunOnRunInitializedProcess() <= 0)
+                if (this.RuntimeEntity.GetSequenceIndex() <= 0)
                 {
                     return this.Times[this.Times.Length - 1];
                 }
 
                 // Between links
-                if (this.RuntimeEntity.RunOnRunInitializedProcess() <= this.Times.Length)
+                if (this.RuntimeEntity.GetSequenceIndex() <= this.Times.Length)
                 {
-                    return this.Times[this.Times.Length - 1] - this.Times[this.RuntimeEntity.RunOnRunInitializedProcess() - 1];
+                    return this.Times[this.Times.Length - 1] - this.Times[this.RuntimeEntity.GetSequenceIndex() - 1];
                 }
 
                 // Invalid
@@ -73,7 +73,7 @@ namespace App.Collections
                 DataTable2.PooledRunSpace processContext = ((LogExpressions.ElementRunSpace)this.RuntimeEntity).GetRunContext().GetTokenRunSpacePool().Acquire(this.RuntimeEntity, null, this.RuntimeEntity.ParentRunSpace, null);
                 try
                 {
-                    using (Descriptors.RowSetFence data = ((LogExpressions.ElementRunSpace)this.RuntimeEntity).GetRunContext().aA().A(processContext, this.Route, this.Network, null, (Descriptors.FenceToken)nKey))
+                    using (Descriptors.RowSetFence data = ((LogExpressions.ElementRunSpace)this.RuntimeEntity).GetRunContext().GetFencePool().RentRowSet(processContext, this.Route, this.Network, null, (Descriptors.FenceToken)nKey))
                     {
                         Nodes.TransferNode linkData = this.RuntimeEntity.ResolveNodeFor(processContext);
                         // A row with no resolved node leaves its slot at 0 and adds nothing to the

@@ -186,9 +186,9 @@ namespace App.Experiments
 				// The model's error list is updated on every set, including a re-set to the same
 				// text, so revalidation can clear or raise the error.
 				if(!string.IsNullOrEmpty(m_errorText))
-					m_experiment.GetModelSession().GetObjectDefinition().AddError(this, "Expression");
+					m_experiment.GetModelSession().GetObjectDefinition().SetPropertyError(this, "Expression");
 				else
-					m_experiment.GetModelSession().GetObjectDefinition().RemoveError(this, "Expression");
+					m_experiment.GetModelSession().GetObjectDefinition().ClearPropertyError(this, "Expression");
 			}
 		}
 		/// <summary>

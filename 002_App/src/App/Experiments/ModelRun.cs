@@ -52,7 +52,7 @@ namespace App.Experiments;
 /// One simulation run. It owns the clock, the random stream, the object pools, the logs and the
 /// runtime settings. Warnings and errors raised during the run are posted through the clock.
 /// </summary>
-internal class ModelRun : IRuntimeEventHandler, IDisposable
+internal partial class ModelRun : IRuntimeEventHandler, IDisposable
 {
 	public class TransferEventArgs : EventArgs
 	{
@@ -245,10 +245,6 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	private TokenRunSpacePool tokenRunSpacePool;
 
 	private RunSpacePool runSpacePool;
-
-	private StepTaskPool stepTaskPool;
-
-	private StepItemPool stepItemPool;
 
 	private ScheduledEventPool scheduledEventPool;
 
@@ -599,8 +595,6 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	private int runCounter;
 
 	private readonly Stack<PropertyInstance> propertyStack;
-
-	private RuntimeExtension runtimeExtension;
 
 	[Sys.Runtime.CompilerServices.SpecialName]
 	public ModelSession Model()
@@ -1930,26 +1924,6 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 			runSpacePool = new RunSpacePool(this);
 		}
 		return runSpacePool;
-	}
-
-	[Sys.Runtime.CompilerServices.SpecialName]
-	public StepTaskPool GetStepTaskPool()
-	{
-		if (stepTaskPool == null)
-		{
-			stepTaskPool = new StepTaskPool();
-		}
-		return stepTaskPool;
-	}
-
-	[Sys.Runtime.CompilerServices.SpecialName]
-	public StepItemPool GetStepItemPool()
-	{
-		if (stepItemPool == null)
-		{
-			stepItemPool = new StepItemPool();
-		}
-		return stepItemPool;
 	}
 
 	[Sys.Runtime.CompilerServices.SpecialName]
@@ -4260,18 +4234,6 @@ internal class ModelRun : IRuntimeEventHandler, IDisposable
 	internal Stack<PropertyInstance> TokenStack()
 	{
 		return propertyStack;
-	}
-
-	internal RuntimeExtension runtimeExtensionProperty
-	{
-		get
-		{
-			return runtimeExtension;
-		}
-		set
-		{
-			runtimeExtension = value;
-		}
 	}
 
 	/// <summary>

@@ -190,7 +190,7 @@ namespace App.Inventory
         internal void ForwardFirstQueueEntity(QueueEntry<BatchMatcher> entry)
         {
             this.GetFirstQueue().InsertItemWithRank(entry, this.GetModelContext().CurrentHours());
-            if (this.GetRunContext().bP())
+            if (this.GetRunContext().ScheduleLateCurrentEventToTryBatchingWhenBatchQueueItemInserted())
             {
                 this.RemoveQueueWatcher();
                 return;
@@ -205,7 +205,7 @@ namespace App.Inventory
         internal void ForwardFirstQueueEntity(QueueEntry<QueueingMember> entry)
         {
             this.GetSecondQueue().InsertItemWithRank(entry, this.GetModelContext().CurrentHours());
-            if (this.GetRunContext().bP())
+            if (this.GetRunContext().ScheduleLateCurrentEventToTryBatchingWhenBatchQueueItemInserted())
             {
                 this.RemoveQueueWatcher();
                 return;
@@ -319,7 +319,7 @@ namespace App.Inventory
                     // A parent that stays blocks the rest of the queue unless it asks to keep
                     // going, the run context flag is set, or it has a parent match rule. Any of
                     // these lets later parents be tried.
-                    if (!keepGoing && !this.GetRunContext().bS() && !parent.HasParentMatchRule())
+                    if (!keepGoing && !this.GetRunContext().AlwaysDoFullChecksOfBatchLogicParentQueues() && !parent.HasParentMatchRule())
                         break;
                     position++;
                 }

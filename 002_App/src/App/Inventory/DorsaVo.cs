@@ -431,7 +431,7 @@ namespace App.Inventory
 
 		private void TrySelectRouteRequests()
 		{
-			ProfilerScope? profilerScope = GetRunContext().ExpressionObserverAccessor()?.BeginScope(string.Concat(HierarchicalName, " (TrySelectRouteRequests Event)"), ElementDefinition);
+			ProfilerHost.ProfilerScope? profilerScope = GetRunContext().ExpressionObserverAccessor()?.BeginScope(string.Concat(HierarchicalName, " (TrySelectRouteRequests Event)"), ElementDefinition);
 			try
 			{
 				// This forces the starting-search process to run and the blocked pairs to be
@@ -594,7 +594,7 @@ namespace App.Inventory
 									// Each node's selection rule picks among that node's
 									// candidates. The best pick across nodes then wins.
 									slot.selector.BeginSelection(slot.context, this, (EntityKind)GetRouteRequestQueue());
-									SelectedEntry<TransferRequest> chosen = slot.selector.Select(slot.candidates) as SelectedEntry<TransferRequest>;
+									TypedExecutionContext<TransferRequest> chosen = slot.selector.Select(slot.candidates) as TypedExecutionContext<TransferRequest>;
 									if (chosen != null)
 									{
 										bool isBetter = false;
@@ -609,18 +609,18 @@ namespace App.Inventory
 											// lower queue index wins. If the same entry was chosen
 											// for two nodes, the entry's own destination order
 											// decides.
-											if (comparison < 0 || (comparison == 0 && (chosen.Entry.GetIndex() < selectedEntry.GetPosition() || (ReferenceEquals(chosen.Entry, selectedEntry) && chosen.Entry.GetItem().CompareDestinations(node, selectedNode) < 0))))
+											if (comparison < 0 || (comparison == 0 && (chosen.ItemSource.GetPosition() < selectedEntry.GetPosition() || (ReferenceEquals(chosen.ItemSource, selectedEntry) && chosen.ItemSource.GetItem().CompareDestinations(node, selectedNode) < 0))))
 											{
 												isBetter = true;
 											}
 										}
-										else if (chosen.Entry.GetIndex() < selectedEntry.GetPosition() || (ReferenceEquals(chosen.Entry, selectedEntry) && chosen.Entry.GetItem().CompareDestinations(node, selectedNode) < 0))
+										else if (chosen.ItemSource.GetPosition() < selectedEntry.GetPosition() || (ReferenceEquals(chosen.ItemSource, selectedEntry) && chosen.ItemSource.GetItem().CompareDestinations(node, selectedNode) < 0))
 										{
 											isBetter = true;
 										}
 										if (isBetter)
 										{
-											selectedEntry = chosen.Entry;
+											selectedEntry = chosen.ItemSource;
 											selectedNode = node;
 											selectedSelector = slot.selector;
 										}
@@ -659,9 +659,9 @@ namespace App.Inventory
 			finally
 			{
 				// The profiler scope is closed on every exit path, including the early returns.
-				if (profilerScope.HasValue)
+				if (profilerScope != null)
 				{
-					profilerScope.Value.Dispose();
+					profilerScope.Dispose();
 				}
 			}
 		}
@@ -703,7 +703,7 @@ namespace App.Inventory
 			{
 				// In immediate update mode, a pending update is kept. Otherwise the update is
 				// registered through RefreshUpdateRegistration.
-				if (GetRunContext().IsImmediateUpdateMode())
+				if (GetRunContext().ScheduleConstraintLogicRelatedQueueChecksAsLatestCurrentEvents())
 				{
 					EnsureUpdateScheduled();
 					return;
@@ -722,7 +722,7 @@ namespace App.Inventory
 			// When processes are evaluated directly, a missing evaluating process allows every
 			// destination. A present process allows a destination only when its result is above
 			// zero.
-			if (GetRunContext().EvaluatesProcessesDirectly())
+			if (GetRunContext().RunOnEvaluatingRouteRequestAsRegularProcess())
 			{
 				if (_evaluatingProcess == null)
 				{
@@ -882,7 +882,7 @@ namespace App.Inventory
 				GetRouteRequestQueue().SetRankingWithCallback((QueueRanking)_element.GetRankingRule().GetEnumValue(this, ParentRunSpace), _element.GetRankingExpression(), CancelRequest);
 				// A numeric value of 1 enables per-node dynamic selection. Any other value leaves
 				// _selectionSlots null, and the first ready request wins.
-				if (((PropertyInstance)_element.GetDynamicSelectionRule()).GetNumericValue(this, ParentRunSpace) == 1d)
+				if (((PropertyInstance)_element.GetDynamicSelectionRule()).Evaluate(this, ParentRunSpace).GetNumber() == 1d)
 				{
 					_selectionSlots = new Dictionary<TransferNode, SelectionSlot>();
 				}

@@ -14,7 +14,7 @@ namespace App.Inventory
 			// Initialize, Clear and ParentOverride all dereference Statistics() without a null
 			// check. It is handed the first three state run spaces, in the order fixed by the
 			// accessors below.
-			this.SetStatistics(new Allocation.InventoryTracker((Calendars.ExecutionContext)this, this.ElementContext(), this.RunContext(), this.ItemQueue()));
+			this.SetStatistics(new Allocation.InventoryTracker(this, this.ElementContext(), this.RunContext(), this.ItemQueue()));
 		}
 
 		/// <summary>

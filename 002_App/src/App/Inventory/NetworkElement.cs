@@ -114,7 +114,7 @@ internal class NetworkElement : LogExpressions.ModelElement, GalteZa.INetworkEle
         // so it keeps no rows. Checking IsLinkedTo first keeps a name from being listed twice.
         if(!this.MemberLinks().IsAReference() && this.LinksType().GetStoredDouble() != 1d && !this.IsLinkedTo(link))
             this.MemberLinks().AddRow(Tables.RepeatGroup.RowInsertMode.Append)[0].StringValue = link.Name;
-        this.Parent?.OnNetworkLinkAdded(this, link);
+        this.Parent?.RaiseNetworkLinkAdded(link);
         Storage.ObjectDefinition linkParent = link.Parent;
         // Outside a running session only the design data changes; the live run space is updated
         // only while a run is in progress.
@@ -136,7 +136,7 @@ internal class NetworkElement : LogExpressions.ModelElement, GalteZa.INetworkEle
     public void HandleLinkRemoved(Nodes.RouteLink link) {
         if(!this.MemberLinks().IsAReference() && this.LinksType().GetStoredDouble() != 1d && this.IsLinkedTo(link))
             this.RemoveMemberLinkRows(link);
-        this.Parent?.OnNetworkLinkRemoved(this, link);
+        this.Parent?.RaiseNetworkLinkRemoved(link);
         Storage.ObjectDefinition linkParent = link.Parent;
         if(!(linkParent.Coordinator != null && linkParent.Coordinator.HasActiveRun()))
             return;

@@ -66,13 +66,13 @@ namespace App.Inventory
       ShortestPathNode fromNode = startNode.FindTokenRunSpace(this);
       if (fromNode == null)
       {
-        fromNode = GetRunContext().GetShortestPathNodePool().Create(this, startNode);
+        fromNode = GetRunContext().GetShortestPathNodePool().Rent(this, startNode);
       }
       TransferNode endNode = link.EndNode();
       ShortestPathNode toNode = endNode.FindTokenRunSpace(this);
       if (toNode == null)
       {
-        toNode = GetRunContext().GetShortestPathNodePool().Create(this, endNode);
+        toNode = GetRunContext().GetShortestPathNodePool().Rent(this, endNode);
       }
       fromNode.AddLink(link);
       toNode.AddLink(link);
@@ -537,7 +537,7 @@ namespace App.Inventory
         double weightMultiplier;
         // Only plain numeric text counts as fixed; any expression leaves this null and is
         // evaluated per link.
-        m_fixedWeightMultiplier = double.TryParse(network.WeightMultiplier().ExpressionText, out weightMultiplier) ? weightMultiplier : (double?)null;
+        m_fixedWeightMultiplier = double.TryParse(network.WeightMultiplier().StringValue, out weightMultiplier) ? weightMultiplier : (double?)null;
         TurnaroundMethod = (NetworkTurnaroundMethod)network.TurnaroundMethod().GetEnumValue(this, ParentRunSpace);
         VisitQueue.SetRankingWithCallback(QueueRanking.FirstInFirstOut, null, CancelVisitRequest);
         // Links must be added before trigger subscriptions, so triggered refreshes see the full

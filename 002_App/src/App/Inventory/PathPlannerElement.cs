@@ -35,7 +35,7 @@ namespace App.Inventory
 			GetRootPropertyGroup().Add(requestRankingExpression);
 			// The request queue is StateRunSpaces[0] in PathPlannerRunSpace, so it must stay the
 			// first state added.
-			QueueStateDefinition<EntityTransfer> requestQueue = new QueueStateDefinition<EntityTransfer>("RequestQueue", Dorvetec.Containers.QueueStateType.PathPlannerRequestQueue) { Description = ResourceStrings.PathPlannerRequestQueueDescription() };
+			Definitions.QueueStateDefinition<EntityTransfer> requestQueue = new Definitions.QueueStateDefinition<EntityTransfer>("RequestQueue", Dorvetec.Containers.QueueStateType.PathPlannerRequestQueue) { Description = ResourceStrings.PathPlannerRequestQueueDescription() };
 			// Requests cannot be inserted or removed from outside. Only the planner's own methods
 			// change the queue.
 			requestQueue.CanInsert = false;

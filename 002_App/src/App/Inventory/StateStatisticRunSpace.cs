@@ -316,7 +316,7 @@ namespace App.Inventory
             {
                 return double.NaN;
             }
-            return statistic.State().timestamp;
+            return statistic.State().value;
         }
 
         public override Dorvetec.DorvetecEnums.UnitType DynamicUnits { get { return UnitType; } }
@@ -496,7 +496,7 @@ namespace App.Inventory
                     if (!GetRunContext().SiteObjectsRunSpace().IsInitialized())
                     {
 
-                        GetRunContext().SiteObjectsRunSpace().AddInitializedHandler(OnSiteObjectsInitialized);
+                        GetRunContext().SiteObjectsRunSpace().AddInitializedHandler(new System.EventHandler(OnSiteObjectsInitialized));
 
                         return;
                     }

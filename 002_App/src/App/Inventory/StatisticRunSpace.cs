@@ -534,7 +534,7 @@ namespace App.Inventory {
                         }
                     }
                     bool usePeriodicSnapshots = this.element.GetUsePeriodicSnapshotsExpr().ResolveBooleanValue(this, this.ParentRunSpace);
-                    this.SetStatisticCollector(this.GetRunContext().aR().A(anchorTime, bins, usePeriodicSnapshots));
+                    this.SetStatisticCollector(this.GetRunContext().GetSamplerCache().GetOrCreate(anchorTime, bins, usePeriodicSnapshots));
                     this.GetStatisticCollector().PositionAdvanced(new System.EventHandler(this.OnPositionAdvanced));
                     this.GetStatisticCollector().SampleRecorded(new System.EventHandler(this.OnSampleRecorded));
                     // If the site objects are not ready yet, the first mark is deferred to

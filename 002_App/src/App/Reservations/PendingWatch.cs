@@ -56,7 +56,7 @@ namespace App.Reservations
 
         private void OnTokenEvent(object sender, global::ReplicationRunner.RunSpaceEventArgs e)
         {
-            ((LogExpressions.ElementRunSpace)this.GetUnit()).GetRunContext().RecheckCondition(this.GetUnit());
+            ((LogExpressions.ElementRunSpace)this.GetUnit()).GetRunContext().RemovePendingWatch(this.GetUnit());
         }
 
         [System.Runtime.CompilerServices.SpecialName]

@@ -125,7 +125,7 @@ namespace App.Reservations
                     }
 
                     // Get the active row of the object for this table
-                    LookupResult lookup = objMy.tableRowReferences.A(dataTable.Group, (ExecutionContext)c, dataTable.Parent, (IErrorReporter)null);
+                    LookupResult lookup = objMy.tableRowReferences.Locate(dataTable.Group, (ExecutionContext)c, dataTable.Parent, (IErrorReporter)null);
                     // The object has no active row in this table, so an error is reported against
                     // the table name property.
                     if (lookup.IsMissing())    
@@ -138,10 +138,10 @@ namespace App.Reservations
                     dataTable.Group.RemoveRuntimeRow(dataTable.Parent, lookup.Index);
                     // Under the run-context condition, the reference to the deleted row is also
                     // cleared from the object's table row references so it does not linger.
-                    if (((ElementRunSpace)c).GetRunContext().CI())
+                    if (((ElementRunSpace)c).GetRunContext().TableRowRuntimeRemovalClearsReferenceToRow())
                     {
                         // Force it out of the object's table row references
-                        objMy.tableRowReferences.A(dataTable, (ExecutionContext)c, dataTable.Parent, false);  
+                        objMy.tableRowReferences.ClearLink(dataTable, (ExecutionContext)c, dataTable.Parent, false);  
                     }
                     if (c.TraceFlag)
                     {

@@ -412,9 +412,9 @@ namespace App.Reservations
             InventoryTracker inventoryTracker = materialRunSpace?.GetInventoryFor(token, siteObjectRunSpace);
             if (inventoryTracker != null)
             {
-                ((LogExpressions.ElementRunSpace)token).GetRunContext().GetResourceManager().AddReservation(inventoryTracker, token, owner, billOfMaterialsGroupRunSpace, billOfMaterialsRunSpace, groupName, lotID, quantity, timeout);
-                // The inbound backlog is only recorded when resource tracing is on.
-                if (((LogExpressions.ElementRunSpace)token).GetRunContext().IsResourceTraceEnabled())
+                ((LogExpressions.ElementRunSpace)token).GetRunContext().GetStockReservationPool().Rent(inventoryTracker, token, owner, billOfMaterialsGroupRunSpace, billOfMaterialsRunSpace, groupName, lotID, quantity, timeout);
+                // The inbound backlog (order demand) is only recorded when reservation requests count as demand.
+                if (((LogExpressions.ElementRunSpace)token).GetRunContext().TreatStockConstraintReservationRequestsAsDemand())
                 {
                     inventoryTracker.RecordInboundBacklog(quantity);
                 }

@@ -517,7 +517,7 @@ namespace App.Reservations {
 				case TransporterType.FromList:
 					// Rows that do not hold a transporter are skipped. Each row is passed on so
 					// eligibility and selection expressions can use its columns.
-					ListReference2.ColumnValueEnumerator enumerator = transporterList.EnumerateColumnInfos(token, transporterList.GetValue()).A();
+					ListReference2.ColumnValueEnumerator enumerator = transporterList.EnumerateColumnInfos(token, transporterList.GetValue()).GetEnumerator();
 					try {
 						while (enumerator.MoveNext()) {
 							ColumnValue row = enumerator.Current;
@@ -569,7 +569,7 @@ namespace App.Reservations {
 				AddCandidate(token, request, transporter, selectionGoal, validTransporters, evaluateParams);
 				return;
 			}
-			using (ReadOnlyListView<PopulationAgent>.ListViewEnumerator enumerator = ((PopulationAgent)transporter).GetDisplayPath().Agents.A()) {
+			using (ReadOnlyListView<PopulationAgent>.ListViewEnumerator enumerator = ((PopulationAgent)transporter).GetDisplayPath().Agents.GetListEnumerator()) {
 				while (enumerator.MoveNext()) {
 					TransporterRunSpace member = (TransporterRunSpace)enumerator.CurrentItem;
 					AddCandidate(token, request, member, selectionGoal, validTransporters, evaluateParams);

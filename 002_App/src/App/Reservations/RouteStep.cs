@@ -78,7 +78,7 @@ namespace App.Reservations
                 RequiredValue = false,
                 SwitchProperty = selectionGoalProp,
                 SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.EqualTo,
-                AllowableValues = Dorvetec.DorvetecEnums.NodeSelectionGoal.BasedOnEstimates + "," + Dorvetec.DorvetecEnums.NodeSelectionGoal.SelectQuickest,
+                SwitchValues = Dorvetec.DorvetecEnums.NodeSelectionGoal.BasedOnEstimates + "," + Dorvetec.DorvetecEnums.NodeSelectionGoal.SelectQuickest,
             };
             global::Storage.EnumProperty blockedDestinationRuleProp = new global::Storage.EnumProperty("BlockedDestinationRule", typeof(Dorvetec.DorvetecEnums.BlockedRoutingRule))
             {
@@ -519,7 +519,7 @@ namespace App.Reservations
 
             // The transfer request is not disposed on this path, because it must outlive the call
             // while the entity waits. Blocker may be null, so the notify call is conditional.
-            transferRequest.Blocker()?.Notify();
+            transferRequest.Blocker()?.UpdateAllConstraints();
 		}
 
         /// <inheritdoc />
@@ -532,7 +532,7 @@ namespace App.Reservations
             {
                 // Up to version 33, the default value for "BlockedDestinationRule" was "Follow", but now it is "Wait".
                 // We need to set this value so that existing models that upgrade maintain the previous behavior.
-                this.BlockedDestinationRule().DefaultValueString = Dorvetec.DorvetecEnums.BlockedRoutingRule.Follow.ToString();
+                this.BlockedDestinationRule().DefaultValue = Dorvetec.DorvetecEnums.BlockedRoutingRule.Follow.ToString();
             }
 
             base.LoadOldDefaultValuesForLoadFrom(loader);

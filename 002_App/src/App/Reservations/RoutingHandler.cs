@@ -125,7 +125,7 @@ namespace App.Reservations
 					// The next sequence index is one past the current value and wraps to zero at
 					// the end of the table. For example, with 4 rows and a current value of 3, the
 					// index becomes 4 and then wraps to 0.
-					sequenceIndex = ActiveElement.RunOnRunInitializedProcess() + 1;
+					sequenceIndex = ActiveElement.GetSequenceIndex() + 1;
 					if (sequenceIndex >= sequenceTables.CountRows(sequenceTables.PrimaryTable(), sequenceTables.ActiveRunSpace()))
 						sequenceIndex = 0;
 					destination = ActiveElement.ResolveNodeAt(sequenceIndex);
@@ -167,9 +167,9 @@ namespace App.Reservations
 			if (destinationMode == DestinationModes.BySequence)
 			{
 				RunSpaceTableCache references = ActiveElement.tableRowReferences;
-				ActiveElement.Ordinal = sequenceIndex;
-				ActiveElement.tableRowReferences.FormatTable(references.PrimaryTable, references.ActiveRunSpace,
-					(FenceToken)ActiveElement.RunOnRunInitializedProcess(), ExecutionContext);
+				ActiveElement.SetSequenceIndex(sequenceIndex);
+				ActiveElement.tableRowReferences.FormatTable(references.PrimaryTable(), references.ActiveRunSpace(),
+					(FenceToken)ActiveElement.GetSequenceIndex(), ExecutionContext);
 			}
 
 			if (ExecutionContext.TraceFlag)
@@ -238,7 +238,7 @@ namespace App.Reservations
 					{
 						if (!filter ||
 							(nodeId.HasValue && ((ObjectRunSpace)node).ShouldReportStatistics() == nodeId.Value) ||
-							(!nodeId.HasValue && step.GetMatchCondition().EvaluateAsDouble(ExecutionContext, ExecutionContext.ParentRunSpace, (ElementRunSpace)null, node) > 0d))
+							(!nodeId.HasValue && step.GetMatchCondition().Evaluate(ExecutionContext, ExecutionContext.ParentRunSpace, (ElementRunSpace)null, node).GetNumber() > 0d))
 						{
 							return node;
 						}
@@ -286,7 +286,7 @@ namespace App.Reservations
 			// A token still blocked on this handler is released here, so giving the handler back
 			// never strands the token.
 			if (ExecutionContext.IsBlocked())
-				ExecutionContext.GetOwner().Unblock(ExecutionContext);
+				ExecutionContext.GetOwner().ReleaseToken(ExecutionContext);
 
 			ExecutionContext = null;
 			ActiveElement = null;

@@ -119,7 +119,7 @@ namespace App.Reservations
 
             // The step does not complete here. The token stays parked under the run context's
             // watch until a recheck finds the condition met.
-            ((LogExpressions.ElementRunSpace)executionContext).GetRunContext().WatchCondition(executionContext, this.Condition());
+            ((LogExpressions.ElementRunSpace)executionContext).GetRunContext().AddPendingWatch(executionContext, this.Condition());
 		}
 	}
 }

@@ -152,7 +152,7 @@ namespace App.Reservations
 				}
 				foreach (CollectionArgument item in list.GetValues<CollectionArgument>(this.Context.ParentRunSpace, list.GetValue()))
 				{
-					ObjectRunSpace member = item.A(this.Context, list.GetValue(), null);
+					ObjectRunSpace member = item.ResolveValue(this.Context, list.GetValue(), -1, null) as ObjectRunSpace;
 					if (member != null)
 					{
 						if (member.IsAgentPopulationStaticParent)
@@ -231,7 +231,7 @@ namespace App.Reservations
 				// table.
 				if ((double)restrictRows.F(this.Context, this.Context.ParentRunSpace) > 0.0)
 				{
-					RunSpaceTableCache fence = FenceLookup.FindFenceOut(this.table.Group, this.table.Parent, this.Context, null, ((ElementRunSpace)this.Context.ParentRunSpace)?.GetRunContext(), ((ElementRunSpace)this.Context).GetRunContext().bz() ? StatisticsLevel.Level1 : StatisticsLevel.Level0, "Search Execution Check Collection");
+					RunSpaceTableCache fence = FenceLookup.FindFenceOut(this.table.Group, this.table.Parent, this.Context, null, ((ElementRunSpace)this.Context.ParentRunSpace)?.GetRunContext(), ((ElementRunSpace)this.Context).GetRunContext().SearchRelatedRowsOnlyOptionAlwaysLooksForBestForeignKeyRelationship() ? StatisticsLevel.Level1 : StatisticsLevel.Level0, "Search Execution Check Collection");
 					this.rowIndexes = fence?.GetRowIndexes(this.table.Group, this.table.Parent);
 				}
 				// The probe token is reused for every row test in TryMatchTableRow and is released
@@ -278,7 +278,7 @@ namespace App.Reservations
 				}
 				foreach (ItemSelectionValue item in nodes.GetValues<ItemSelectionValue>(this.Context, nodes.GetValue()))
 				{
-					TransferNode transferNode = item.A(this.Context, nodes.GetValue());
+					TransferNode transferNode = item.Render(this.Context, nodes.GetValue());
 					if (transferNode != null)
 					{
 						this.candidates.Add(transferNode);
@@ -301,7 +301,7 @@ namespace App.Reservations
 				}
 				foreach (CollectionArgument item in transporters.GetValues<CollectionArgument>(this.Context.ParentRunSpace, transporters.GetValue()))
 				{
-					ObjectRunSpace transporter = item.A(this.Context, transporters.GetValue(), null);
+					ObjectRunSpace transporter = item.ResolveValue(this.Context, transporters.GetValue(), -1, null) as ObjectRunSpace;
 					if (transporter != null)
 					{
 						if (transporter.IsAgentPopulationStaticParent)
@@ -600,7 +600,7 @@ namespace App.Reservations
 				{
 					this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSavingIndexFound(), indexState.QualifiedName(this.Context)));
 				}
-				this.indexStateIsTokenState = ((object)indexState.Variable.Q() == this.Context);
+				this.indexStateIsTokenState = ((object)indexState.Variable.GetRunSpace() == this.Context);
 				// The saved index is that of the last match in the final order, or 0 when nothing
 				// was found.
 				int lastIndex = (this.matches.Count > 0) ? this.matches[this.matches.Count - 1].Index : 0;
@@ -629,7 +629,7 @@ namespace App.Reservations
 					}
 					// When the sum state belongs to the token, each created token later overwrites
 					// it with its own score in SelectMatch.
-					this.sumStateIsTokenState = ((object)sumState.Variable.Q() == this.Context);
+					this.sumStateIsTokenState = ((object)sumState.Variable.GetRunSpace() == this.Context);
 					double sum = 0.0;
 					foreach (SearchExecution.SearchMatch match in this.matches)
 					{
@@ -894,7 +894,7 @@ namespace App.Reservations
 			this.rowReferenceSource = null;
 			if (this.probeToken != null)
 			{
-				this.Context.GetOwner().d(this.probeToken);
+				this.Context.GetOwner().ReleaseToken(this.probeToken);
 				this.probeToken = null;
 			}
 			this.matches.Clear();

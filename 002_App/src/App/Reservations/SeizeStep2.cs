@@ -394,7 +394,7 @@ namespace App.Reservations
 				requestContext.RefreshSlots();
 
 			// The gate may be absent, hence the null-conditional call.
-			requestContext.GetSeizeGate()?.d();
+			requestContext.GetSeizeGate()?.UpdateAllConstraints();
 			return false;
 		}
 
@@ -699,7 +699,7 @@ namespace App.Reservations
 		{
 			try
 			{
-				if( GetResourceSeizes().GetRowCount( (ExecutionContext)null, context, (ElementRunSpace)null ) == 0 && ComponentExtensions.StringExtensions.IsSameIgnoreCase( GetSeizeOperationResources().e( null, context ), "FALSE" ) )
+				if( GetResourceSeizes().GetRowCount( (ExecutionContext)null, context, (ElementRunSpace)null ) == 0 && ComponentExtensions.StringExtensions.IsSameIgnoreCase( GetSeizeOperationResources().GetExpressionText( null, context ), "FALSE" ) )
 					return ModelStep.StaticExitRouting.Primary2;
 			}
 			catch( GalteZa.DorvetecRuntimeException )

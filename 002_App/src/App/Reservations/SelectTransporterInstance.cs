@@ -88,7 +88,7 @@ namespace App.Reservations
             //trace that the transporter is searching its ride station contents
             if (token.TraceFlag)
             {
-                string msg = string.Format(ResourceStrings.SelectDropoffStepSearchingRideStationContentsQueue(), transporter.HierarchicalName, transporter.ShouldReportStatistics().am().NumberInQueue);
+                string msg = string.Format(ResourceStrings.SelectDropoffStepSearchingRideStationContentsQueue(), transporter.HierarchicalName, transporter.ShouldReportStatistics().EntryQueue().NumberInQueue);
                 token.traceMethod(token, ScopeKind.Scope0, msg);
             }
 
@@ -101,7 +101,7 @@ namespace App.Reservations
             //take the first eligible rider if the goal is a random selection
             if (goal == TripSelectionGoal.SelectRandom)
             {
-                EntryQueue<TravelingEntity>.EntryEnumerator riders = transporter.ShouldReportStatistics().am().aM().CreateEnumerator();
+                EntryQueue<TravelingEntity>.EntryEnumerator riders = transporter.ShouldReportStatistics().EntryQueue().GetItemQueue().CreateEnumerator();
                 try
                 {
                     while (riders.MoveNext())
@@ -123,7 +123,7 @@ namespace App.Reservations
             }
             else
             {
-                EntryQueue<TravelingEntity>.EntryEnumerator riders = transporter.ShouldReportStatistics().am().aM().CreateEnumerator();
+                EntryQueue<TravelingEntity>.EntryEnumerator riders = transporter.ShouldReportStatistics().EntryQueue().GetItemQueue().CreateEnumerator();
                 try
                 {
                     while (riders.MoveNext())

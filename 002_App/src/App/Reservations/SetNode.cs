@@ -253,7 +253,7 @@ namespace App.Reservations
 
             // The handler is built with a constraint manager made from the route constraint rows,
             // for this step, token and entity.
-            RoutingHandler handler = ((ElementRunSpace)token).GetRunContext().ar().Initialize(this, token, entity, ConstraintManager.CreateConstraintManager(token, entity, GetRouteConstraintLogic(), null));
+            RoutingHandler handler = ((ElementRunSpace)token).GetRunContext().GetRoutingHandlerPool().Acquire(this, token, entity, ConstraintManager.CreateConstraintManager(token, entity, GetRouteConstraintLogic(), null));
             // On immediate success the handler is disposed here and the token leaves by the
             // primary exit.
             if (handler.TrySelectDestination())
@@ -265,7 +265,7 @@ namespace App.Reservations
 
             // When no destination is chosen yet, the token does not exit here; the handler's route
             // source, if any, carries on.
-            handler.RouteSource?.d();
+            handler.RouteSource?.UpdateAllConstraints();
         }
 
         public override PropertyInstance GetPropertyForLoad(string propertyName, XmlReadContext context)

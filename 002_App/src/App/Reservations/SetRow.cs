@@ -282,7 +282,7 @@ namespace App.Reservations
 				// before-first position (0) is stored as -1.
 				string error = entity.tableRowReferences.FormatLink(tableExp, tableExp.Parent, (FenceToken)(maxRowNumber - 1), token);
 				// For groups, a link error is reported only when animation is enabled.
-				if (error != null && ((ElementRunSpace)token).GetRunContext().IsAnimationEnabled())
+				if (error != null && ((ElementRunSpace)token).GetRunContext().AlwaysThrowIfSetSequenceTableRowReferenceError())
 				{
 					if (token.TraceFlag)
 					{
@@ -320,7 +320,7 @@ namespace App.Reservations
 								null);
 						}
 					}
-					entity.Ordinal = maxRowNumber - 1;
+					entity.SetSequenceIndex(maxRowNumber - 1);
 				}
             }
             else
@@ -371,7 +371,7 @@ namespace App.Reservations
 			// Models saved with major versions 3 to 6 used Token as the default object type, so
 			// that default is restored before the base load.
 			if ( loadContext.GetFileVersion() >= 3 && loadContext.GetFileVersion() <= 6)
-				Prop_ObjectType.DefaultString = SetTableObjectType.Token.ToString();
+				Prop_ObjectType.DefaultValue = SetTableObjectType.Token.ToString();
 
 			base.LoadOldDefaultValuesForLoadFrom(loadContext);
 		}

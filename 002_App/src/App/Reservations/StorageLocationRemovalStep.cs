@@ -46,7 +46,7 @@ namespace App.Reservations
 					if ((double)skipCondition.Resolve(context, context.ParentRunSpace, index) > 0d) { continue; }
 					ElementHandle<ElementPropertyInstance> parentHandle = scope.CreateHandle<ElementPropertyInstance>(0);
 					Expressions2.ExpressionValue parentValue = parentHandle.Resolve(context, context.ParentRunSpace, index);
-					StorageGroup parent = parentValue.B() as StorageGroup;
+					StorageGroup parent = parentValue.GetElement() as StorageGroup;
 					// A parent that does not resolve to a StorageGroup leaves nothing to detach
 					// from, so the row is skipped.
 					if (parent == null) { continue; }

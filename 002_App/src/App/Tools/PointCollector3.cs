@@ -54,7 +54,7 @@ namespace App.Tools
             {
                 ActiveVisual pLink=null;
                 if(_oDataSource == null)
-                    pLink = ((ModelContext)unkProject).A(_vecPoints);
+                    pLink = ((ModelContext)unkProject).CreateQueue(_vecPoints, true);
                 else
                     pLink = ((NetworkModelView)unkProject).CreateQueueView(_vecPoints, _oDataSource, _sID);
 
