@@ -26,14 +26,14 @@ namespace AddInLoading
       {
         DisplayName = ResourceStrings.AddRowObjectTypeDisplayName(),
         Description = ResourceStrings.AddRowObjectTypeDescription(),
-        CategoryName = ResourceStrings.cP(),
+        CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
         DefaultString = SetTableObjectType.ObjectReference.ToString()
       };
       ElementReferenceProperty objectOrElement = new ElementReferenceProperty("ObjectOrElement")
       {
         DisplayName = ResourceStrings.AddRowObjectOrElementDisplayName(),
         Description = ResourceStrings.AddRowObjectOrElementDescription(),
-        CategoryName = ResourceStrings.cP(),
+        CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
         DefaultString = string.Empty,
         RequiredValue = false
       };
@@ -43,7 +43,7 @@ namespace AddInLoading
       {
         DisplayName = ResourceStrings.AddRowTableNameDisplayName(),
         Description = ResourceStrings.AddRowTableNameDescription(),
-        CategoryName = ResourceStrings.cs(),
+        CategoryName = ResourceStrings.CategoryName_BasicLogic,
         DefaultString = string.Empty,
         RequiredValue = false
       };
@@ -51,7 +51,7 @@ namespace AddInLoading
       {
         DisplayName = ResourceStrings.AddRowKeyColumnValueDisplayName(),
         Description = ResourceStrings.AddRowKeyColumnValueDescription(),
-        CategoryName = ResourceStrings.cs(),
+        CategoryName = ResourceStrings.CategoryName_BasicLogic,
         DefaultString = string.Empty,
         RequiredValue = false
       };
@@ -59,7 +59,7 @@ namespace AddInLoading
       {
         DisplayName = ResourceStrings.AddRowAddRowConditionDisplayName(),
         Description = ResourceStrings.AddRowAddRowConditionDescription(),
-        CategoryName = ResourceStrings.cP(),
+        CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
         DefaultString = string.Empty,
         RequiredValue = false
       };

@@ -26,16 +26,16 @@ namespace AddInLoading
       this.SetDescription(ResourceStrings.StepDescriptionAddStock());
       // The exit connector is renamed to "Original"; the base constructor adds the "Added" exit.
       this.GetExitConnector().Name = "Original";
-      RepeatingPropertyDefinition tz = new RepeatingPropertyDefinition("StockAdditions", this){DisplayName = ResourceStrings.AddStockStockAdditionsDisplayName(), Description = ResourceStrings.AddStockStockAdditionsDescription(), CategoryName = ResourceStrings.cs(), RequiredValue = false};
+      RepeatingPropertyDefinition tz = new RepeatingPropertyDefinition("StockAdditions", this){DisplayName = ResourceStrings.AddStockStockAdditionsDisplayName(), Description = ResourceStrings.AddStockStockAdditionsDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic, RequiredValue = false};
       PropertyGroup pe1 = new PropertyGroup();
-      pe1.Name = ResourceStrings.Dx();
-      pe1.Description = ResourceStrings.Dx();
+      pe1.Name = ResourceStrings.CategoryName_StockAddition;
+      pe1.Description = ResourceStrings.CategoryName_StockAddition;
       PropertyGroup pe2 = pe1;
       pe2.InitiallyExpanded = true;
       tz.Definitions.A(pe2);
       PropertyGroup pe3 = new PropertyGroup();
-      pe3.Name = ResourceStrings.cP();
-      pe3.Description = ResourceStrings.cP();
+      pe3.Name = ResourceStrings.CategoryName_AdvancedOptions;
+      pe3.Description = ResourceStrings.CategoryName_AdvancedOptions;
       pe3.InitiallyExpanded = false;
       PropertyGroup pe4 = pe3;
       tz.Definitions.A(pe4);
@@ -124,7 +124,7 @@ namespace AddInLoading
       StateReferenceProperty saveReference = new StateReferenceProperty("SaveStockQuantReference"){
         DisplayName = ResourceStrings.AddStockSaveStockQuantReferenceDisplayName(),
         Description = ResourceStrings.AddStockSaveStockQuantReferenceDescription(),
-        CategoryName = ResourceStrings.cs(),
+        CategoryName = ResourceStrings.CategoryName_BasicLogic,
         DefaultString = string.Empty,
         RequiredValue = false
       };

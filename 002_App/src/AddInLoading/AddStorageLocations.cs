@@ -33,16 +33,16 @@ namespace AddInLoading
             {
                 DisplayName = ResourceStrings.AddStorageLocationsStorageLocationAdditionsDisplayName(),
                 Description = ResourceStrings.AddStorageLocationsStorageLocationAdditionsDescription(),
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false
             };
             
 			// The first group holds the attachment fields and opens expanded; the second holds the
 			// skip condition and starts collapsed.
-			var groupPropertyDefinition = new PropertyGroup() { Name = ResourceStrings.Dz(), Description = ResourceStrings.Dz(), InitiallyExpanded = true };
+			var groupPropertyDefinition = new PropertyGroup() { Name = ResourceStrings.CategoryName_StorageLocationAddition, Description = ResourceStrings.CategoryName_StorageLocationAddition, InitiallyExpanded = true };
 			grpAssignments.Definitions.A(groupPropertyDefinition);
 
-			var groupPropertyDefinition1 = new PropertyGroup() { Name = ResourceStrings.cP(), Description = ResourceStrings.cP(), InitiallyExpanded = false };
+			var groupPropertyDefinition1 = new PropertyGroup() { Name = ResourceStrings.CategoryName_AdvancedOptions, Description = ResourceStrings.CategoryName_AdvancedOptions, InitiallyExpanded = false };
 			grpAssignments.Definitions.A(groupPropertyDefinition1);
             
             // The parent is optional at design time; a row whose parent does not resolve to a
@@ -96,8 +96,8 @@ namespace AddInLoading
 			// Any value above zero skips the row; an empty expression leaves the row active.
 			var skipAssignmentConditionProp = new ExpressionProperty("SkipStorageLocationAdditionCondition")
 				{ 
-				DisplayName = ResourceStrings.aK(), 
-				Description = ResourceStrings.aj(), 
+				DisplayName = ResourceStrings.AddStorageLocationsSkipStorageLocationAdditionConditionDisplayName(), 
+				Description = ResourceStrings.AddStorageLocationsSkipStorageLocationAdditionConditionDescription(), 
 				CategoryName = groupPropertyDefinition1.Name,
                 DefaultString = string.Empty,
 				RequiredValue = false

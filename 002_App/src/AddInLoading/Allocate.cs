@@ -36,13 +36,13 @@ namespace AddInLoading
             var propResourceType = new EnumProperty("ResourceType", typeof(ResourceType));
             propResourceType.DisplayName = ResourceStrings.AllocateResourceTypeDisplayName();
             propResourceType.Description = ResourceStrings.AllocateResourceTypeDescription();
-            propResourceType.CategoryName = ResourceStrings.cs();
+            propResourceType.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             propResourceType.DefaultString = ResourceType.Tool.ToString();
 
             var propResourceObject = new ElementReferenceProperty("ResourceObject");
             propResourceObject.DisplayName = ResourceStrings.AllocateResourceObjectDisplayName();
             propResourceObject.Description = ResourceStrings.AllocateResourceObjectDescription();
-            propResourceObject.CategoryName = ResourceStrings.cs();
+            propResourceObject.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             propResourceObject.DefaultString = string.Empty;
             propResourceObject.RequiredValue = false;
             ((PropertyDefinition)propResourceObject).SwitchProperty = (NumericProperty)propResourceType;
@@ -54,7 +54,7 @@ namespace AddInLoading
 			var cancelAllReservationsFirst = new EnumProperty("CancelAllReservationsFirst", typeof(BooleanType));
 			cancelAllReservationsFirst.DisplayName = ResourceStrings.AllocateCancelAllReservationsFirstDisplayName();
 			cancelAllReservationsFirst.Description = ResourceStrings.AllocateCancelAllReservationsFirstDescription();
-			cancelAllReservationsFirst.CategoryName = ResourceStrings.cP();
+			cancelAllReservationsFirst.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
 			cancelAllReservationsFirst.DefaultString = "False";
 
             GetRootPropertyGroup().Add(propResourceType);

@@ -38,7 +38,7 @@ namespace AddInLoading
             {
                 DisplayName = ResourceStrings.ArriveEntityTypeDisplayName(),
                 Description = ResourceStrings.ArriveEntityTypeDescription(),
-                CategoryName = ResourceStrings.cP(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = ArriveObjectType.Entity.ToString(),
             };
 
@@ -46,7 +46,7 @@ namespace AddInLoading
             {
                 DisplayName = ResourceStrings.ArriveEntityObjectDisplayName(),
                 Description = ResourceStrings.ArriveEntityObjectDescription(),
-                CategoryName = ResourceStrings.cP(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = string.Empty,
                 RequiredValue = false,
             };
@@ -132,7 +132,7 @@ namespace AddInLoading
             {
                 // Copy the list because the state change call below will modify the list
                 var completedRequests = new List<QueueEntry<IVisitRequest>>();
-                using (EntryQueue<IVisitRequest>.EntryEnumerator visitRequests = entity.IsRoot().aM().CreateEnumerator())
+                using (EntryQueue<IVisitRequest>.EntryEnumerator visitRequests = entity.GetVisitRequestQueue().GetItemQueue().CreateEnumerator())
                 {
                     while (visitRequests.MoveNext())
                     {

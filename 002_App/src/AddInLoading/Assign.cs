@@ -36,7 +36,7 @@ namespace AddInLoading
 			{
 				DisplayName = ResourceStrings.AssignStateVariableNameDisplayName(),
 				Description = ResourceStrings.AssignStateVariableNameDescription(),
-				CategoryName = ResourceStrings.cs(),
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
 			};
@@ -47,7 +47,7 @@ namespace AddInLoading
 			{
                 DisplayName = ResourceStrings.AssignNewValueDisplayName(),
                 Description = ResourceStrings.AssignNewValueDescription(),
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = "0.0",
                 RequiredValue = false,
 			};
@@ -59,12 +59,12 @@ namespace AddInLoading
 			{
                 DisplayName = ResourceStrings.AssignAssignmentsDisplayName(),
                 Description = ResourceStrings.AssignAssignmentsDescription(),
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false
 			};
 
-			var groupPropDefinition1 = new PropertyGroup() { Name = ResourceStrings.cs(), Description = ResourceStrings.cs(), InitiallyExpanded = true };
-			var groupPropDefinition2 = new PropertyGroup() { Name = ResourceStrings.cP(), Description = ResourceStrings.cP(), InitiallyExpanded = false };
+			var groupPropDefinition1 = new PropertyGroup() { Name = ResourceStrings.CategoryName_BasicLogic, Description = ResourceStrings.CategoryName_BasicLogic, InitiallyExpanded = true };
+			var groupPropDefinition2 = new PropertyGroup() { Name = ResourceStrings.CategoryName_AdvancedOptions, Description = ResourceStrings.CategoryName_AdvancedOptions, InitiallyExpanded = false };
 
 			assignmentsGroupProp.Definitions.A(groupPropDefinition1);
 			assignmentsGroupProp.Definitions.A(groupPropDefinition2);
@@ -208,7 +208,7 @@ namespace AddInLoading
                 return;
             }
 
-            VariableBinding stateVariableNameVal = ElementResolver.ResolveChangeoverMatrixByProperty(token, stateVariableNamePropertyInstance, index);
+            VariableBinding stateVariableNameVal = ElementResolver.ResolveStateByProperty(token, stateVariableNamePropertyInstance, index);
             // Any non-zero status means the state could not be bound, so nothing is written.
             if ((int)stateVariableNameVal.GetStatus() != 0)
             {
@@ -227,7 +227,7 @@ namespace AddInLoading
 		{
 			try
 			{
-				if (((PropertyInstance)GetStateVariableNameProperty()).A(testEntity)
+				if (((PropertyInstance)GetStateVariableNameProperty()).IsBlank(testEntity)
 					&& GetSkipAssignmentConditionProperty().GetRowCount((ExecutionContext)null, testEntity, (ElementRunSpace)null) == 0)
 					return ModelStep.StaticExitRouting.Primary2;
 			}

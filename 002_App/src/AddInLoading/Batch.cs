@@ -24,7 +24,7 @@ namespace AddInLoading
     /// <summary>
     /// Hands an entity to a batching logic element, either as a member or as a parent.
     /// </summary>
-    [StepCategory("Regular", typeof(ei))]
+    [StepCategory("Regular", typeof(UnBatchStep))]
     internal class BatchStep : Definitions.SingletonStepDefinition<BatchStep>
     {
         public BatchStep(ServiceContainer services) : base("Batch", services, default(ValueTuple<string, string, string>?))
@@ -33,17 +33,17 @@ namespace AddInLoading
 
 			var entityTypeProp = new EnumProperty("EntityType", typeof(BatchEntityType))
 			{
-				DisplayName = ResourceStrings.bY(),
-				Description = ResourceStrings.bx(),
-				CategoryName = ResourceStrings.cP(),
+				DisplayName = ResourceStrings.Batch_EntityType_DisplayName,
+				Description = ResourceStrings.Batch_EntityType_Description,
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = BatchEntityType.Entity.ToString(),
             };
             
             var entityObjectProp = new ElementReferenceProperty("EntityObject")
             {
-				DisplayName = ResourceStrings.bX(),
-				Description = ResourceStrings.bw(),
-				CategoryName = ResourceStrings.cP(),
+				DisplayName = ResourceStrings.Batch_EntityObject_DisplayName,
+				Description = ResourceStrings.Batch_EntityObject_Description,
+				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = string.Empty,
 				RequiredValue = false,
             };
@@ -53,18 +53,18 @@ namespace AddInLoading
 
 			var propBatchLogicName = new ElementReferenceProperty("BatchLogicName", typeof(QueueBlockElement))
 			{
-				DisplayName = ResourceStrings.bV(),
-				Description = ResourceStrings.bu(),
-				CategoryName = ResourceStrings.cs(),
+				DisplayName = ResourceStrings.Batch_BatchLogicName_DisplayName,
+				Description = ResourceStrings.Batch_BatchLogicName_Description,
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = string.Empty,
 				RequiredValue = false,
 			};
 
 			var batchQueueTypeProp = new EnumProperty("BatchQueueType", typeof(BatchCategories))
 			{
-				DisplayName = ResourceStrings.bW(),
-				Description = ResourceStrings.bv(),
-				CategoryName = ResourceStrings.cs(),
+				DisplayName = ResourceStrings.Batch_BatchQueueType_DisplayName,
+				Description = ResourceStrings.Batch_BatchQueueType_Description,
+				CategoryName = ResourceStrings.CategoryName_BasicLogic,
 				DefaultString = BatchCategories.Member.ToString()
 			};
 
@@ -154,7 +154,7 @@ namespace AddInLoading
 			// the token on.
 			if ((BatchCategories)(object)GetBatchQueueTypeProperty().GetEnumValue(token, token.ParentRunSpace) == BatchCategories.Parent)
 			{
-				((ElementRunSpace)token).GetRunContext().aB().A(token, entityToBatch, batchLogicObject);
+				((ElementRunSpace)token).GetRunContext().GetBatchMatcherPool().Acquire(token, entityToBatch, batchLogicObject);
 				return;
 			}
 
@@ -171,7 +171,7 @@ namespace AddInLoading
 			// The token is attached to the entity before handing it over, and no exit is taken
 			// here.
 			entityToBatch.AddToken(token);
-			((ElementRunSpace)token).GetRunContext().ab().A(token, entityToBatch, batchLogicObject);
+			((ElementRunSpace)token).GetRunContext().GetMemberRunPool().Acquire(token, entityToBatch, batchLogicObject);
         }
     }
     #endregion

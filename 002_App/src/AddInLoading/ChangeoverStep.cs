@@ -32,16 +32,16 @@ namespace AddInLoading
             {
                 DisplayName = ResourceStrings.ChangeoverResourceNameDisplayName,
                 Description = ResourceStrings.ChangeoverResourceNameDescription,
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false,
                 FilterToResources = true
             };
             ElementReferenceProperty changeoverLogicName = new ElementReferenceProperty("ChangeoverLogicName", typeof(ChangeoverElementInstance))
             {
-                DisplayName = ResourceStrings.dH(),
-                Description = ResourceStrings.dg(),
-                CategoryName = ResourceStrings.cs(),
+                DisplayName = ResourceStrings.Changeover_ChangeoverLogicName_DisplayName,
+                Description = ResourceStrings.Changeover_ChangeoverLogicName_Description,
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -49,14 +49,14 @@ namespace AddInLoading
             {
                 DisplayName = ResourceStrings.ChangeoverEntityTypeDisplayName,
                 Description = ResourceStrings.ChangeoverEntityTypeDescription,
-                CategoryName = ResourceStrings.cP(),
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = ChangeoverEntityType.Token.ToString()
             };
             ObjectReferenceProperty entityObject = new ObjectReferenceProperty("EntityObject")
             {
-                DisplayName = ResourceStrings.dJ(),
-                Description = ResourceStrings.di(),
-                CategoryName = ResourceStrings.cP(),
+                DisplayName = ResourceStrings.Changeover_EntityObject_DisplayName,
+                Description = ResourceStrings.Changeover_EntityObject_Description,
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };
@@ -66,9 +66,9 @@ namespace AddInLoading
             // the delay.
             ExpressionProperty delayMultiplierDefinition = new ExpressionProperty("DelayMultiplier")
             {
-                DisplayName = ResourceStrings.dI(),
-                Description = ResourceStrings.dh(),
-                CategoryName = ResourceStrings.cP(),
+                DisplayName = ResourceStrings.Changeover_DelayMultiplier_DisplayName,
+                Description = ResourceStrings.Changeover_DelayMultiplier_Description,
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
                 DefaultString = "1.0"
             };
             // An optional state that receives the setup time actually incurred. It must be
@@ -77,7 +77,7 @@ namespace AddInLoading
             {
                 DisplayName = ResourceStrings.ChangeoverSaveSetupTimeDisplayName,
                 Description = ResourceStrings.ChangeoverSaveSetupTimeDescription,
-                CategoryName = ResourceStrings.cP()
+                CategoryName = ResourceStrings.CategoryName_AdvancedOptions
             };
             stateVariableReference.SetReferenceType(StateReferenceType.Object);
             stateVariableReference.DefaultString = string.Empty;

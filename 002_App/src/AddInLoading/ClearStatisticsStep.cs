@@ -38,7 +38,7 @@ namespace AddInLoading
             {
                 DisplayName = ResourceStrings.ClearStatisticsClearStatisticsTypeDisplayName,
                 Description = ResourceStrings.ClearStatisticsClearStatisticsTypeDescription,
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = ClearStatisticsType.ObjectsAndElements.ToString()
             };
             // The repeating list of objects and elements applies only when the ClearStatisticsType
@@ -47,7 +47,7 @@ namespace AddInLoading
             {
                 DisplayName = ResourceStrings.ClearStatisticsObjectsOrElementsDisplayName,
                 Description = ResourceStrings.ClearStatisticsObjectsOrElementsDescription,
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false
             };
             ((PropertyDefinition)value).SwitchProperty = (NumericProperty)enumProperty;
@@ -58,7 +58,7 @@ namespace AddInLoading
             {
                 DisplayName = ResourceStrings.ClearStatisticsObjectOrElementDisplayName,
                 Description = ResourceStrings.ClearStatisticsObjectOrElementDescription,
-                CategoryName = ResourceStrings.cs(),
+                CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 DefaultString = string.Empty,
                 RequiredValue = false
             };

@@ -15,7 +15,7 @@ namespace AddInLoading
             "OwnerType",
             typeof(Dorvetec.DorvetecEnums.OwnerType))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeOwnerTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeOwnerTypeDescription, CategoryName=global::Localization.ResourceStrings.cP(), DefaultString=Dorvetec.DorvetecEnums.OwnerType.Object.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeOwnerTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeOwnerTypeDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_AdvancedOptions, DefaultString=Dorvetec.DorvetecEnums.OwnerType.Object.ToString()
             }
             ;
             Storage.EnumProperty aa;
@@ -26,7 +26,7 @@ namespace AddInLoading
             ab = new(
             "OwnerObject")
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeOwnerObjectDisplayName, Description=global::Localization.ResourceStrings.ConsumeOwnerObjectDescription, CategoryName=global::Localization.ResourceStrings.cP(), DefaultString=string.Empty, RequiredValue=false
+                DisplayName=global::Localization.ResourceStrings.ConsumeOwnerObjectDisplayName, Description=global::Localization.ResourceStrings.ConsumeOwnerObjectDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_AdvancedOptions, DefaultString=string.Empty, RequiredValue=false
             }
             ;
             ((Properties2.PropertyDefinition)ab).SwitchProperty = aa;
@@ -36,19 +36,19 @@ namespace AddInLoading
             "ConsumptionType",
             typeof(Dorvetec.DorvetecEnums.BOMActionRules))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeConsumptionTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeConsumptionTypeDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeConsumptionTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeConsumptionTypeDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic, DefaultString=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
             // The four flags passed to A adjust which ConsumptionType choices apply. The repeating
             // Materials list repeats the same call on its own consumption type, so the two should
             // be changed together.
-            ac.A(true, true, false, true);
+            ac.SetVisibleValues(new bool[] { true, true, false, true });
             LogExpressions.ElementReferenceProperty ad;
             ad = new(
             "MaterialName",
             typeof(App.Inventory.InventoryElement2))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeMaterialNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeMaterialNameDescription,CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal,SwitchValue=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeMaterialNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeMaterialNameDescription,CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic,DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal,SwitchValue=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
             ((Properties2.PropertyDefinition)ad).SwitchProperty = ac;
@@ -57,7 +57,7 @@ namespace AddInLoading
             "InventorySiteType",
             typeof(Dorvetec.DorvetecEnums.InventorySiteType))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=Dorvetec.DorvetecEnums.InventorySiteType.DefaultProcessSite.ToString(), SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal, SwitchValue=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic, DefaultString=Dorvetec.DorvetecEnums.InventorySiteType.DefaultProcessSite.ToString(), SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal, SwitchValue=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
             ((Properties2.PropertyDefinition)ae).SwitchProperty = ac;
@@ -65,7 +65,7 @@ namespace AddInLoading
             af = new(
             "SiteObjectName")
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeSiteObjectNameDisplayName, Description=global::Localization.ResourceStrings.ConsumeSiteObjectNameDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=string.Empty, RequiredValue=false, SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
+                DisplayName=global::Localization.ResourceStrings.ConsumeSiteObjectNameDisplayName, Description=global::Localization.ResourceStrings.ConsumeSiteObjectNameDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic, DefaultString=string.Empty, RequiredValue=false, SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
             }
             ;
             ((Properties2.PropertyDefinition)af).SwitchProperty = ae;
@@ -75,7 +75,7 @@ namespace AddInLoading
             "BOMName",
             typeof(App.Inventory.BillOfMaterialsElement))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeBOMNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeBOMNameDescription,CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
+                DisplayName=global::Localization.ResourceStrings.ConsumeBOMNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeBOMNameDescription,CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic,DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
             }
             ;
             ((Properties2.PropertyDefinition)ag).SwitchProperty = ac;
@@ -88,7 +88,7 @@ namespace AddInLoading
             "BOMGroupName",
             typeof(App.Inventory.BillOfMaterialsGroupElement))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeBOMGroupNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeBOMGroupNameDescription,CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
+                DisplayName=global::Localization.ResourceStrings.ConsumeBOMGroupNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeBOMGroupNameDescription,CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic,DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
             }
             ;
             ((Properties2.PropertyDefinition)ah).SwitchProperty = ac;
@@ -97,7 +97,7 @@ namespace AddInLoading
             ai = new(
             "Quantity")
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeQuantityDisplayName, Description=global::Localization.ResourceStrings.ConsumeQuantityDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString="1.0"
+                DisplayName=global::Localization.ResourceStrings.ConsumeQuantityDisplayName, Description=global::Localization.ResourceStrings.ConsumeQuantityDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic, DefaultString="1.0"
             }
             ;
             ((Properties2.PropertyDefinition)ai).SwitchProperty = ac;
@@ -110,7 +110,7 @@ namespace AddInLoading
             aj = new(
             "LotID")
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeLotIDDisplayName, Description=global::Localization.ResourceStrings.ConsumeLotIDDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=string.Empty, RequiredValue=false
+                DisplayName=global::Localization.ResourceStrings.ConsumeLotIDDisplayName, Description=global::Localization.ResourceStrings.ConsumeLotIDDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic, DefaultString=string.Empty, RequiredValue=false
             }
             ;
             Storage.EnumProperty ak;
@@ -118,7 +118,7 @@ namespace AddInLoading
             "RecordMaterialCost",
             typeof(Dorvetec.DorvetecEnums.BooleanType))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeRecordMaterialCostDisplayName, Description=global::Localization.ResourceStrings.ConsumeRecordMaterialCostDescription, CategoryName=global::Localization.ResourceStrings.cP(), DefaultString=Dorvetec.DorvetecEnums.BooleanType.True.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeRecordMaterialCostDisplayName, Description=global::Localization.ResourceStrings.ConsumeRecordMaterialCostDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_AdvancedOptions, DefaultString=Dorvetec.DorvetecEnums.BooleanType.True.ToString()
             }
             ;
             LogExpressions.ElementReferenceProperty al;
@@ -126,7 +126,7 @@ namespace AddInLoading
             "OnConsumedProcess",
             typeof(Definitions.ProcessElement))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeOnConsumedProcessDisplayName, Description=global::Localization.ResourceStrings.ConsumeOnConsumedProcessDescription, CategoryName=global::Localization.ResourceStrings.cP(), DefaultString=string.Empty, RequiredValue=false, allowProcessReturnValues=false
+                DisplayName=global::Localization.ResourceStrings.ConsumeOnConsumedProcessDisplayName, Description=global::Localization.ResourceStrings.ConsumeOnConsumedProcessDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_AdvancedOptions, DefaultString=string.Empty, RequiredValue=false, allowProcessReturnValues=false
             }
             ;
             ModelElements.RepeatingPropertyDefinition am;
@@ -135,13 +135,13 @@ namespace AddInLoading
             am = new(
             "Materials", this)
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeMaterialsDisplayName, Description=global::Localization.ResourceStrings.ConsumeMaterialsDescription, CategoryName=global::Localization.ResourceStrings.cs(), RequiredValue=false
+                DisplayName=global::Localization.ResourceStrings.ConsumeMaterialsDisplayName, Description=global::Localization.ResourceStrings.ConsumeMaterialsDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic, RequiredValue=false
             }
             ;
             Properties2.PropertyGroup an;
-            an = new (){ Name= global::Localization.ResourceStrings.cs(), Description=global::Localization.ResourceStrings.cs(), InitiallyExpanded=true,  };
+            an = new (){ Name= global::Localization.ResourceStrings.CategoryName_BasicLogic, Description=global::Localization.ResourceStrings.CategoryName_BasicLogic, InitiallyExpanded=true,  };
             Properties2.PropertyGroup ao;
-            ao = new (){ Name= global::Localization.ResourceStrings.cP(), Description=global::Localization.ResourceStrings.cP(), InitiallyExpanded=false,  };
+            ao = new (){ Name= global::Localization.ResourceStrings.CategoryName_AdvancedOptions, Description=global::Localization.ResourceStrings.CategoryName_AdvancedOptions, InitiallyExpanded=false,  };
             // The two row groups are added before the row properties. Each row property names its
             // group through CategoryName, as cs() or cP(), so these groups must exist for those
             // names to be valid.
@@ -152,16 +152,16 @@ namespace AddInLoading
             "MaterialsConsumptionType",
             typeof(Dorvetec.DorvetecEnums.BOMActionRules))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeConsumptionTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeConsumptionTypeDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeConsumptionTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeConsumptionTypeDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic, DefaultString=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
-            ap.A(true, true, false, true);
+            ap.SetVisibleValues(new bool[] { true, true, false, true });
             LogExpressions.ElementReferenceProperty aq;
             aq = new(
             "MaterialsMaterialName",
             typeof(App.Inventory.InventoryElement2))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeMaterialNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeMaterialNameDescription,CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal,SwitchValue=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeMaterialNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeMaterialNameDescription,CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic,DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal,SwitchValue=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
             ((Properties2.PropertyDefinition)aq).SwitchProperty = ap;
@@ -170,7 +170,7 @@ namespace AddInLoading
             "MaterialsInventorySiteType",
             typeof(Dorvetec.DorvetecEnums.InventorySiteType))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=Dorvetec.DorvetecEnums.InventorySiteType.DefaultProcessSite.ToString(), SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal, SwitchValue=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDisplayName, Description=global::Localization.ResourceStrings.ConsumeInventorySiteTypeDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic, DefaultString=Dorvetec.DorvetecEnums.InventorySiteType.DefaultProcessSite.ToString(), SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal, SwitchValue=Dorvetec.DorvetecEnums.BOMActionRules.RefBOM.ToString()
             }
             ;
             ((Properties2.PropertyDefinition)ar).SwitchProperty = ap;
@@ -178,7 +178,7 @@ namespace AddInLoading
             @as = new(
             "MaterialsSiteObjectName")
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeSiteObjectNameDisplayName, Description=global::Localization.ResourceStrings.ConsumeSiteObjectNameDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=string.Empty, RequiredValue=false, SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
+                DisplayName=global::Localization.ResourceStrings.ConsumeSiteObjectNameDisplayName, Description=global::Localization.ResourceStrings.ConsumeSiteObjectNameDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic, DefaultString=string.Empty, RequiredValue=false, SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
             }
             ;
             ((Properties2.PropertyDefinition)@as).SwitchProperty = ar;
@@ -188,7 +188,7 @@ namespace AddInLoading
             "MaterialsBOMName",
             typeof(App.Inventory.BillOfMaterialsElement))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeBOMNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeBOMNameDescription,CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
+                DisplayName=global::Localization.ResourceStrings.ConsumeBOMNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeBOMNameDescription,CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic,DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
             }
             ;
             ((Properties2.PropertyDefinition)at).SwitchProperty = ap;
@@ -198,7 +198,7 @@ namespace AddInLoading
             "MaterialsBOMGroupName",
             typeof(App.Inventory.BillOfMaterialsGroupElement))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeBOMGroupNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeBOMGroupNameDescription,CategoryName=global::Localization.ResourceStrings.cs(),DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
+                DisplayName=global::Localization.ResourceStrings.ConsumeBOMGroupNameDisplayName,Description=global::Localization.ResourceStrings.ConsumeBOMGroupNameDescription,CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic,DefaultString=string.Empty,RequiredValue=false,SwitchNumericCondition=Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal
             }
             ;
             ((Properties2.PropertyDefinition)au).SwitchProperty = ap;
@@ -207,7 +207,7 @@ namespace AddInLoading
             av = new(
             "MaterialsQuantity")
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeQuantityDisplayName, Description=global::Localization.ResourceStrings.ConsumeQuantityDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString="1.0"
+                DisplayName=global::Localization.ResourceStrings.ConsumeQuantityDisplayName, Description=global::Localization.ResourceStrings.ConsumeQuantityDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic, DefaultString="1.0"
             }
             ;
             ((Properties2.PropertyDefinition)av).SwitchProperty = ap;
@@ -217,7 +217,7 @@ namespace AddInLoading
             aw = new(
             "MaterialsLotID")
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeLotIDDisplayName, Description=global::Localization.ResourceStrings.ConsumeLotIDDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString=string.Empty, RequiredValue=false
+                DisplayName=global::Localization.ResourceStrings.ConsumeLotIDDisplayName, Description=global::Localization.ResourceStrings.ConsumeLotIDDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic, DefaultString=string.Empty, RequiredValue=false
             }
             ;
             Storage.EnumProperty ax;
@@ -225,7 +225,7 @@ namespace AddInLoading
             "MaterialsRecordMaterialCost",
             typeof(Dorvetec.DorvetecEnums.BooleanType))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeRecordMaterialCostDisplayName, Description=global::Localization.ResourceStrings.ConsumeMaterialsRecordMaterialCostDescription, CategoryName=global::Localization.ResourceStrings.cP(), DefaultString=Dorvetec.DorvetecEnums.BooleanType.True.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeRecordMaterialCostDisplayName, Description=global::Localization.ResourceStrings.ConsumeMaterialsRecordMaterialCostDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_AdvancedOptions, DefaultString=Dorvetec.DorvetecEnums.BooleanType.True.ToString()
             }
             ;
             LogExpressions.ElementReferenceProperty ay;
@@ -233,7 +233,7 @@ namespace AddInLoading
             "MaterialsOnConsumedProcess",
             typeof(Definitions.ProcessElement))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeOnConsumedProcessDisplayName, Description=global::Localization.ResourceStrings.ConsumeMaterialsOnConsumedProcessDescription, CategoryName=global::Localization.ResourceStrings.cP(), DefaultString=string.Empty, RequiredValue=false, allowProcessReturnValues=false
+                DisplayName=global::Localization.ResourceStrings.ConsumeOnConsumedProcessDisplayName, Description=global::Localization.ResourceStrings.ConsumeMaterialsOnConsumedProcessDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_AdvancedOptions, DefaultString=string.Empty, RequiredValue=false, allowProcessReturnValues=false
             }
             ;
             // Only rows have a skip condition. It is an optional expression with no default, and
@@ -242,7 +242,7 @@ namespace AddInLoading
             az = new(
             "MaterialsSkipConsumptionCondition")
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeSkipConsumptionConditionDisplayName, Description=global::Localization.ResourceStrings.ConsumeSkipConsumptionConditionDescription, CategoryName=global::Localization.ResourceStrings.cP(), DefaultString=string.Empty, RequiredValue=false
+                DisplayName=global::Localization.ResourceStrings.ConsumeSkipConsumptionConditionDisplayName, Description=global::Localization.ResourceStrings.ConsumeSkipConsumptionConditionDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_AdvancedOptions, DefaultString=string.Empty, RequiredValue=false
             }
             ;
             // The order of these Add calls is the column order of a row. Any new row property has
@@ -262,14 +262,14 @@ namespace AddInLoading
             ba = new(
             "MustSimultaneouslyConsume")
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeMustSimultaneouslyConsumeDisplayName, Description=global::Localization.ResourceStrings.ConsumeMustSimultaneouslyConsumeDescription, CategoryName=global::Localization.ResourceStrings.cs(), DefaultString="False"
+                DisplayName=global::Localization.ResourceStrings.ConsumeMustSimultaneouslyConsumeDisplayName, Description=global::Localization.ResourceStrings.ConsumeMustSimultaneouslyConsumeDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_BasicLogic, DefaultString="False"
             }
             ;
             Storage.BooleanPropertyDefinition bb;
             bb = new(
             "ImmediatelyTryConsume")
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeImmediatelyTryConsumeDisplayName, Description=global::Localization.ResourceStrings.ConsumeImmediatelyTryConsumeDescription, CategoryName=global::Localization.ResourceStrings.cP(), DefaultString="True"
+                DisplayName=global::Localization.ResourceStrings.ConsumeImmediatelyTryConsumeDisplayName, Description=global::Localization.ResourceStrings.ConsumeImmediatelyTryConsumeDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_AdvancedOptions, DefaultString="True"
             }
             ;
             Storage.EnumProperty bc;
@@ -277,7 +277,7 @@ namespace AddInLoading
             "ConsumeOperationMaterials",
             typeof(Dorvetec.DorvetecEnums.BooleanType))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeConsumeOperationMaterialsDisplayName, Description=global::Localization.ResourceStrings.ConsumeConsumeOperationMaterialsDescription, CategoryName=global::Localization.ResourceStrings.cp(), DefaultString=Dorvetec.DorvetecEnums.BooleanType.False.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeConsumeOperationMaterialsDisplayName, Description=global::Localization.ResourceStrings.ConsumeConsumeOperationMaterialsDescription, CategoryName=global::Localization.ResourceStrings.OtherCategoryName(), DefaultString=Dorvetec.DorvetecEnums.BooleanType.False.ToString()
             }
             ;
             ((Properties2.PropertyDefinition)bc).SetIconVisible(true);

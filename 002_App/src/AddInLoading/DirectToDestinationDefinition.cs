@@ -35,7 +35,7 @@ namespace AddInLoading
             IEnumPropertyDefinition desType = propertyDefinitions.AddEnumProperty("DestinationType", typeof(TravelDestinationType));
             desType.DisplayName = ResourceStrings.TravelDestinationTypeDisplayName();
             desType.Description = ResourceStrings.TravelDestinationTypeDescription();
-            desType.CategoryName = ResourceStrings.TravelCategoryName();
+            desType.CategoryName = ResourceStrings.CategoryName_TravelLogic;
             // Object destination is the default, so a new instance shows the DestinationObject
             // property first.
             desType.SetDefaultString(propertyDefinitions, TravelDestinationType.Facility.ToString());
@@ -43,7 +43,7 @@ namespace AddInLoading
             IPropertyDefinition destination      = propertyDefinitions.AddObjectInstanceReferenceProperty("DestinationObject");
             destination.DisplayName      = destination.DisplayName      = ResourceStrings.TravelDestinationObjectDisplayName();
             destination.Description      = destination.Description      = ResourceStrings.TravelDestinationObjectDescription();
-            destination.CategoryName     = destination.CategoryName     = ResourceStrings.TravelCategoryName();
+            destination.CategoryName     = destination.CategoryName     = ResourceStrings.CategoryName_TravelLogic;
             destination.SetDefaultString(propertyDefinitions, string.Empty);
             // The reference is not required at schema level because it only applies when the
             // destination type is an object.
@@ -57,7 +57,7 @@ namespace AddInLoading
             IExpressionPropertyDefinition xLoc   = propertyDefinitions.AddExpressionProperty("XLocation", "0.0") as IExpressionPropertyDefinition;
             xLoc.DisplayName                   = xLoc.DisplayName = ResourceStrings.TravelXLocationDisplayName();
             xLoc.Description                   = xLoc.Description = ResourceStrings.TravelXLocationDescription();
-            xLoc.CategoryName                  = xLoc.CategoryName = ResourceStrings.TravelCategoryName();
+            xLoc.CategoryName                  = xLoc.CategoryName = ResourceStrings.CategoryName_TravelLogic;
             xLoc.UnitType                      = DorvetecUnitType.Length;
             xLoc.SwitchPropertyName            = desType.Name;
             // X, Y and Z locations are absolute coordinates in the facility, entered in length
@@ -67,7 +67,7 @@ namespace AddInLoading
             IExpressionPropertyDefinition yLoc = propertyDefinitions.AddExpressionProperty("YLocation", "0.0") as IExpressionPropertyDefinition;
             yLoc.DisplayName                   = yLoc.DisplayName = ResourceStrings.TravelYLocationDisplayName();
             yLoc.Description                   = yLoc.Description = ResourceStrings.TravelYLocationDescription();
-            yLoc.CategoryName                  = yLoc.CategoryName = ResourceStrings.TravelCategoryName();
+            yLoc.CategoryName                  = yLoc.CategoryName = ResourceStrings.CategoryName_TravelLogic;
             yLoc.UnitType                      = DorvetecUnitType.Length;
             yLoc.SwitchPropertyName            = desType.Name;
             yLoc.SwitchValues = ((int)TravelDestinationType.Location).ToString(CultureInfo.InvariantCulture);
@@ -75,7 +75,7 @@ namespace AddInLoading
             IExpressionPropertyDefinition zLoc = propertyDefinitions.AddExpressionProperty("ZLocation", "0.0") as IExpressionPropertyDefinition;
             zLoc.DisplayName                   = zLoc.DisplayName = ResourceStrings.TravelZLocationDisplayName();
             zLoc.Description                   = zLoc.Description = ResourceStrings.TravelZLocationDescription();
-            zLoc.CategoryName                  = zLoc.CategoryName = ResourceStrings.TravelCategoryName();
+            zLoc.CategoryName                  = zLoc.CategoryName = ResourceStrings.CategoryName_TravelLogic;
             zLoc.UnitType                      = DorvetecUnitType.Length;
             zLoc.SwitchPropertyName            = desType.Name;
             zLoc.SwitchValues = ((int)TravelDestinationType.Location).ToString(CultureInfo.InvariantCulture);
@@ -84,7 +84,7 @@ namespace AddInLoading
             IExpressionPropertyDefinition xOffset = propertyDefinitions.AddExpressionProperty("XOffset", "0.0") as IExpressionPropertyDefinition;
             xOffset.DisplayName                   = xOffset.DisplayName = ResourceStrings.TravelXOffsetDisplayName();
             xOffset.Description                   = xOffset.Description = ResourceStrings.TravelXOffsetDescription();
-            xOffset.CategoryName                  = xOffset.CategoryName = ResourceStrings.TravelCategoryName();
+            xOffset.CategoryName                  = xOffset.CategoryName = ResourceStrings.CategoryName_TravelLogic;
             xOffset.UnitType                      = DorvetecUnitType.Length;
             xOffset.SwitchPropertyName            = desType.Name;
             // Offsets are also lengths, but they are added to the entity's position at creation
@@ -94,7 +94,7 @@ namespace AddInLoading
             IExpressionPropertyDefinition yOffset = propertyDefinitions.AddExpressionProperty("YOffset", "0.0") as IExpressionPropertyDefinition;
             yOffset.DisplayName                   = yOffset.DisplayName = ResourceStrings.TravelYOffsetDisplayName();
             yOffset.Description                   = yOffset.Description = ResourceStrings.TravelYOffsetDescription();
-            yOffset.CategoryName                  = yOffset.CategoryName = ResourceStrings.TravelCategoryName();
+            yOffset.CategoryName                  = yOffset.CategoryName = ResourceStrings.CategoryName_TravelLogic;
             yOffset.UnitType                      = DorvetecUnitType.Length;
             yOffset.SwitchPropertyName            = desType.Name;
             yOffset.SwitchValues = ((int)TravelDestinationType.Offset).ToString(CultureInfo.InvariantCulture);
@@ -102,7 +102,7 @@ namespace AddInLoading
             IExpressionPropertyDefinition zOffset = propertyDefinitions.AddExpressionProperty("ZOffset", "0.0") as IExpressionPropertyDefinition;
             zOffset.DisplayName                   = zOffset.DisplayName = ResourceStrings.TravelZOffsetDisplayName();
             zOffset.Description                   = zOffset.Description = ResourceStrings.TravelZOffsetDescription();
-            zOffset.CategoryName                  = zOffset.CategoryName = ResourceStrings.TravelCategoryName();
+            zOffset.CategoryName                  = zOffset.CategoryName = ResourceStrings.CategoryName_TravelLogic;
             zOffset.UnitType                      = DorvetecUnitType.Length;
             zOffset.SwitchPropertyName            = desType.Name;
             zOffset.SwitchValues = ((int)TravelDestinationType.Offset).ToString(CultureInfo.InvariantCulture);
@@ -110,7 +110,7 @@ namespace AddInLoading
             IExpressionPropertyDefinition rate        = propertyDefinitions.AddExpressionProperty("MaximumMovementRate", "1.0") as IExpressionPropertyDefinition;
             rate.DisplayName                        = rate.DisplayName = ResourceStrings.TravelMaximumMovementRateDisplayName();
             rate.Description                        = rate.Description = ResourceStrings.TravelMaximumMovementRateDescription();
-            rate.CategoryName                       = rate.CategoryName = ResourceStrings.TravelCategoryName();
+            rate.CategoryName                       = rate.CategoryName = ResourceStrings.CategoryName_TravelLogic;
             rate.UnitType                           = DorvetecUnitType.TravelRate;
 
             (rate.GetDefaultUnit(propertyDefinitions) as ITravelRateUnit).TravelRate = TravelRateUnit.MetersPerSecond;
@@ -118,7 +118,7 @@ namespace AddInLoading
             IExpressionPropertyDefinition endingRate  = propertyDefinitions.AddExpressionProperty("EndingMovementRate", "0.0") as IExpressionPropertyDefinition;
             endingRate.DisplayName                  = endingRate.DisplayName = ResourceStrings.TravelEndingMovementRateDisplayName();
             endingRate.Description                  = endingRate.Description = ResourceStrings.TravelEndingMovementRateDescription();
-            endingRate.CategoryName                 = endingRate.CategoryName = ResourceStrings.TravelCategoryName();
+            endingRate.CategoryName                 = endingRate.CategoryName = ResourceStrings.CategoryName_TravelLogic;
             endingRate.UnitType                     = DorvetecUnitType.TravelRate;
 
             (endingRate.GetDefaultUnit(propertyDefinitions) as ITravelRateUnit).TravelRate = TravelRateUnit.MetersPerSecond;
@@ -126,7 +126,7 @@ namespace AddInLoading
             IExpressionPropertyDefinition acceleration    = propertyDefinitions.AddExpressionProperty("Acceleration", "0.0") as IExpressionPropertyDefinition;
             acceleration.DisplayName                    = acceleration.DisplayName = ResourceStrings.TravelAccelerationDisplayName();
             acceleration.Description                    = acceleration.Description = ResourceStrings.TravelAccelerationDescription();
-            acceleration.CategoryName                   = acceleration.CategoryName = ResourceStrings.TravelCategoryName();
+            acceleration.CategoryName                   = acceleration.CategoryName = ResourceStrings.CategoryName_TravelLogic;
             acceleration.UnitType                       = DorvetecUnitType.TravelAcceleration;
             (acceleration.GetDefaultUnit(propertyDefinitions) as ITravelAccelerationUnit).Length                  =     LengthUnit.Meters;
             (acceleration.GetDefaultUnit(propertyDefinitions) as ITravelAccelerationUnit).Time                    =     TimeUnit.Seconds;
@@ -134,7 +134,7 @@ namespace AddInLoading
             IExpressionPropertyDefinition deceleration = propertyDefinitions.AddExpressionProperty("Deceleration", "0.0") as IExpressionPropertyDefinition;
             deceleration.DisplayName                 = deceleration.DisplayName = ResourceStrings.TravelDecelerationDisplayName();
             deceleration.Description                 = deceleration.Description = ResourceStrings.TravelDecelerationDescription();
-            deceleration.CategoryName                = deceleration.CategoryName = ResourceStrings.TravelCategoryName();
+            deceleration.CategoryName                = deceleration.CategoryName = ResourceStrings.CategoryName_TravelLogic;
             deceleration.UnitType                    = DorvetecUnitType.TravelAcceleration;
             (deceleration.GetDefaultUnit(propertyDefinitions) as ITravelAccelerationUnit).Length                 =     LengthUnit.Meters;
             (deceleration.GetDefaultUnit(propertyDefinitions) as ITravelAccelerationUnit).Time                   =     TimeUnit.Seconds;
@@ -143,7 +143,7 @@ namespace AddInLoading
             IPropertyDefinition autoOrient = propertyDefinitions.AddEnumProperty("AutoOrientTowardsDestination", typeof(BooleanType));
             autoOrient.DisplayName         = ResourceStrings.TravelAutoOrientTowardsDestinationDisplayName();
             autoOrient.Description         = ResourceStrings.TravelAutoOrientTowardsDestinationDescription();
-            autoOrient.CategoryName        = ResourceStrings.TravelCategoryName();
+            autoOrient.CategoryName        = ResourceStrings.CategoryName_TravelLogic;
             autoOrient.SetDefaultString(propertyDefinitions, BooleanType.True.ToString());
         }
 
@@ -175,7 +175,7 @@ namespace AddInLoading
                             // The error is reported, but execution does not stop here. The
                             // referenced object's location is still used as the target.
                             context.ExecutionInformation.ReportError(propertyReader,
-                                string.Format(ResourceStrings.ErrorTravelStepDestinationNotInCurrentFacility(), context.EntityData.HierarchicalDisplayName, referencedObject.HierarchicalDisplayName));
+                                string.Format(ResourceStrings.ErrorTravelStepDestinationObjectNotLocatedInSameFacilityAsEntity(), context.EntityData.HierarchicalDisplayName, referencedObject.HierarchicalDisplayName));
                         }
                         // The target is captured once. If the referenced object moves later, the
                         // destination does not follow it.

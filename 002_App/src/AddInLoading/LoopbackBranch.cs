@@ -128,7 +128,7 @@ namespace AddInLoading
                             }
                         }
                         else
-                            _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchFromTaskSequenceNumberNotFound(), _fromTaskRoute.ToString(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
+                            _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchUnableToFindStartingTaskSequenceNumber(), _fromTaskRoute.ToString(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
 
                         // Find all tasks on the "to" path, and keep track of them outbound from this connector.
                         // Loop through all tasks to see which ones have the "to" path as a prefix.
@@ -148,7 +148,7 @@ namespace AddInLoading
                             }
                         }
                         else
-                            _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchToTaskSequenceNumberNotFound(), _toTaskRoute.ToString(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
+                            _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchUnableToFindEndingTaskSequenceNumber(), _toTaskRoute.ToString(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
                         this._connectorName = string.Format(ResourceStrings.TraceTaskSequenceLoopbackFromToTaskSequenceNumberDescription(), this._fromTaskRoute.ToString(), this._toTaskRoute.ToString());
                         break;
 
@@ -180,7 +180,7 @@ namespace AddInLoading
                                 }
                             }
                             else
-                                _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchFromTaskIDNumberNotFound(), _fromSequenceTaskNumber.ToString(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
+                                _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchUnableToFindStartingTaskIDNumber(), _fromSequenceTaskNumber.ToString(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
 
                             // Find all tasks with the "to" number, and keep track of them outbound from this connector.
                             // Since the tasks are sorted, the other tasks with the same "to" number
@@ -199,7 +199,7 @@ namespace AddInLoading
                                 }
                             }
                             else
-                                _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchToTaskIDNumberNotFound(), _toSequenceTaskNumber.ToString(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
+                                _parentTaskSequence.ReportNotification(string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchUnableToFindEndingTaskIDNumber(), _toSequenceTaskNumber.ToString(), _parentTaskSequence.Sequence().HierarchicalName, _parentTaskSequence.OwnerName()));
                             this._connectorName = string.Format(ResourceStrings.TraceTaskSequenceLoopbackFromToTaskIDNumberDescription(), this._fromSequenceTaskNumber.ToString(), this._toSequenceTaskNumber.ToString());
                         }
                         break;

@@ -188,15 +188,15 @@ namespace AddInLoading
                     // An owner that is not a traveling entity, or that has no current operation
                     // entry, is reported as a property error. Execution still goes on, so any
                     // requests added earlier are kept.
-                    if (entity == null || entity.UsesDefaultCostCenter() == null || entity.UsesDefaultCostCenter().e() <= 0)
+                    if (entity == null || entity.GetTravelerState() == null || entity.GetTravelerState().GetActiveSegment() <= 0)
                     {
                         global::Properties.ErrorReporter.ReportPropertyError((Calendars.ExecutionContext)token, (Properties2.PropertyInstance)this.GetConsumeOperationMaterials(), string.Format(Localization.ResourceStrings.ErrorEntityNotPerformingOperationActivity(), (object)owner.HierarchicalName));
                     }
                     else
                     {
-                        // The activity definition is read from the entry at position e() of the
+                        // The activity definition is read from the active segment of the
                         // entity's list. It supplies the consumption type, material and quantity.
-                        Visuals.BatchActivityElement activity = (Visuals.BatchActivityElement)(object)entity.UsesDefaultCostCenter().A(entity.UsesDefaultCostCenter().e()).B().ElementDefinition;
+                        Visuals.BatchActivityElement activity = (Visuals.BatchActivityElement)(object)entity.GetTravelerState().GetSegment(entity.GetTravelerState().GetActiveSegment()).GetDefinition().ElementDefinition;
                         // Only the material, type and quantity come from the activity. Cost
                         // recording comes from this step. Site, lot, BOM and callback stay empty,
                         // so the site defaults to Local and the lot to an empty string.

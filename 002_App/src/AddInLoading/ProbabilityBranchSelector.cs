@@ -115,7 +115,7 @@ namespace AddInLoading
                 // as an overflow. An excess is reported, but the draw still goes ahead.
                 if (Math.Round(totalWeight, 10) > 1)
                 {
-                    ErrorReporter.ReportErrorInContext((Calendars.ExecutionContext)this._parentTaskSequence.Token() ?? this._parentTaskSequence.Sequence(), string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchProbabilitiesSumExceedsOne(), totalWeight.ToString(), this._parentTaskSequence.Sequence().HierarchicalName, this._parentTaskSequence.OwnerName()));
+                    ErrorReporter.ReportErrorInContext((Calendars.ExecutionContext)this._parentTaskSequence.Token() ?? this._parentTaskSequence.Sequence(), string.Format(ResourceStrings.ErrorTaskSequenceLoopbackBranchBranchProbabilityOutOfRange(), totalWeight.ToString(), this._parentTaskSequence.Sequence().HierarchicalName, this._parentTaskSequence.OwnerName()));
                 }
 
                 

@@ -78,7 +78,7 @@ namespace AddInLoading
                 return null;
             }
 
-            ObjectDefinition dataTableContainer = y.Owner;
+            ObjectDefinition dataTableContainer = y.Owner?.Parent;
             if (dataTableContainer is null)
             {
                 return null;
@@ -105,7 +105,7 @@ namespace AddInLoading
                     var childObjectContainer = dataTableContainer.GetScheduleHelper().FindTable(objectName);
                     if (childObjectContainer != null)
                     {
-                        var tag = childObjectContainer.GetModel().FindColumn(memberName);
+                        var tag = childObjectContainer.GetModel().FindProperty(memberName);
                         if (tag != null && PropertyInstance.IsOfType<T>(tag))
                         {
                             //if the identifier refers to the same document as the expression context
@@ -175,7 +175,7 @@ namespace AddInLoading
                 var rpObjectName = array[0];
                 // Next, "Group.Member" is tried against a repeat group property of the owning
                 // object.
-                var repeatGroupContainer = dataTableContainer.GetProperties().Find(rpObjectName, FactoryFlag.Flag1) as RepeatingPropertyDefinition;
+                var repeatGroupContainer = dataTableContainer.GetRootPropertyGroup().FindProperty(rpObjectName, FactoryFlag.Flag1) as RepeatingPropertyDefinition;
                 if (repeatGroupContainer != null)
                 {
                     var tag = repeatGroupContainer.Definitions.FindProperty(memberName, FactoryFlag.Flag0);
@@ -225,7 +225,7 @@ namespace AddInLoading
                             // Associated objects are considered only when the property allows
                             // dynamic references, and normally only entity definitions qualify; an
                             // owner that allows any definition accepts every object type.
-                            ObjectDefinition associatedDefinition = dataTableContainer.GetLibrary().GetDefinitionByName(array[0]);
+                            ObjectDefinition associatedDefinition = dataTableContainer.GetQueryHelper().GetDefinitionByName(array[0]);
                             SimEntity = associatedDefinition as EntityDefinition;
                             if (y.Owner?.AllowsAnyDefinition() ?? false) { SimEntity = associatedDefinition; }
                         }
@@ -244,15 +244,15 @@ namespace AddInLoading
 
             // Inside a repeat group, a member of the group at the same index in the target's
             // property list takes priority over an ordinary property.
-            RepeatGroup tableGroup = y.GetContext().CurrentRepeatGroup;
+            RepeatGroup tableGroup = y.OwningRow?.ParentGroup;
             if (tableGroup is not null && tableGroup.PropertyDefinition is RepeatingPropertyDefinition)
             {
                 RepeatingPropertyDefinition groupDefinition = null;
                 // The index is checked against the count because the target object may have fewer
                 // properties than the context object.
-                if (tableGroup.PropertyDefinition.CxV < SimEntity.GetProperties().Count)
+                if (tableGroup.PropertyDefinition.CxV < SimEntity.GetRootPropertyGroup().Count)
                 {
-                    groupDefinition = SimEntity.GetProperties()[tableGroup.PropertyDefinition.CxV] as RepeatingPropertyDefinition;
+                    groupDefinition = SimEntity.GetRootPropertyGroup()[tableGroup.PropertyDefinition.CxV] as RepeatingPropertyDefinition;
                 }
                 PropertyDefinition groupMember = groupDefinition?.Definitions?.FindProperty(memberName, FactoryFlag.Flag0);
                 if (groupMember is not null)
@@ -274,7 +274,7 @@ namespace AddInLoading
                 }
             }
 
-            PropertyDefinition localMember = SimEntity.GetProperties().Find(memberName, FactoryFlag.Flag1);
+            PropertyDefinition localMember = SimEntity.GetRootPropertyGroup().FindProperty(memberName, FactoryFlag.Flag1);
             if (localMember != null)
             {
                 if (PropertyInstance.IsOfType<T>(localMember) && y.GetDefinition().QualifyAsValidReference(localMember))

@@ -216,7 +216,7 @@ namespace Behaviors
                 // is true also gives zero.
                 if (!((runSpace as Textures.PopulationAgent)?.IsAgentPopulationStaticParent ?? false) && runSpace != null)
                 {
-                    Expressions2.Direction3D loc = runSpace.Location - attachable.AttachedObject.AbsoluteLocation;
+                    Expressions2.Direction3D loc = runSpace.Location - attachable.AttachedObject.Location;
                     return new Vector3(loc.X, loc.Y, loc.Z);
                 }
             }

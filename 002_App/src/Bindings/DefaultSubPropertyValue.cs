@@ -37,7 +37,7 @@ namespace Bindings
       private string[] getRulePropertyNames()
       {
         // Get the known, valid names from the associated rule type's properties
-        var ruleStandardDefTypes = owner.GetDataDefinition( owner.NameAttributeId );
+        var ruleStandardDefTypes = owner.GetValues( propertyDefinitions?.Owner as Storage.ObjectDefinition );
         // With no associated rule types the grid offers an empty list rather than null.
         if (ruleStandardDefTypes != null)
         {

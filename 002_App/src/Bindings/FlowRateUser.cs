@@ -457,7 +457,7 @@ namespace Bindings {
         /// m_entity.
         /// </summary>
         public void ReturnToPool() {
-            ((ElementRunSpace)this.m_entity).GetRunContext().al().Recycle(this);
+            ((ElementRunSpace)this.m_entity).GetRunContext().GetTransferRequestFactory().Recycle(this);
         }
 
         internal void ResetState() {

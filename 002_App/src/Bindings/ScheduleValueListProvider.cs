@@ -25,11 +25,11 @@ namespace Bindings
 				return null;
 			List<string> Names = new List<string>();
 
-			if (Definition.TypeOfSchedule == Properties2.ScheduleType.WorkSchedule)
+			if (Definition.TypeOfSchedule == Dorvetec.ScheduleType.CapacitySchedule)
 			{
-				foreach (Experimentation.WorkSchedule Schedule in Param.GetScheduleData().GetWorkSchedules())
+				foreach (Experimentation.WorkSchedule Schedule in Param.getExperimentSetup().GetSchedules())
 					Names.Add(Schedule.Name);
-				foreach (Experimentation.TableSchedule TableSchedule in Param.GetScheduleData().GetTableSchedules())
+				foreach (Experimentation.TableSchedule TableSchedule in Param.getExperimentSetup().GetExceptions())
 					Names.Add(TableSchedule.Name);
 			} // end if
 

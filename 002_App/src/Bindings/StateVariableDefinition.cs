@@ -1695,7 +1695,7 @@ namespace Bindings
                 {
                     definitionOwner = OwnerReference.Model as Storage.ObjectDefinition;
                 }
-                if (definitionOwner != null && !definitionOwner.CanRenameState(name, ref error))
+                if (definitionOwner != null && !definitionOwner.IsValidIdentifier(name, ref error))
                 {
                     return false;
                 }

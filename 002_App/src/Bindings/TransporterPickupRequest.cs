@@ -216,7 +216,7 @@ namespace Bindings
             {
                 // Priority is taken from the entity at read time, so it follows later changes to
                 // the entity.
-                return this.entity.GetNameWithDisplay().GetPriority();
+                return this.entity.GetPriority();
             }
         }
 
@@ -393,7 +393,7 @@ namespace Bindings
         {
             // Only the queue entry is kept, so an accepted request can be taken out of this
             // model-level queue again.
-            queueEntry = entity.GetRunContext().QueueEntryPool.Acquire(this);
+            queueEntry = entity.GetRunContext().visitRequestPopulation.Acquire(this);
             ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Enqueue(queueEntry, entity.GetModelContext().CurrentHours());
         }
 
@@ -426,7 +426,7 @@ namespace Bindings
                 ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Remove(queueEntry);
             }
             // A fresh entry is taken because the old one was removed from the model-level queue.
-            queueEntry = this.entity.GetRunContext().QueueEntryPool.Acquire(this);
+            queueEntry = this.entity.GetRunContext().visitRequestPopulation.Acquire(this);
             transporter.GetRidePickupQueue().Enqueue(queueEntry, this.entity.GetModelContext().CurrentHours());
             transporter.FireReservationAccepted(this.entity);
         }

@@ -276,14 +276,14 @@ namespace Bindings {
 			// Referenced models, other project models and token states are gathered only when the
 			// sort setting is off.
 			if (!_SortNames) {
-				foreach (Properties2.ReferenceResolver.ReferenceEntry entry in file.GetReferences().AllReferences.Where(e => e.Definition is Textures.NestedCollection)) {
+				foreach (Properties2.ReferenceResolver.ReferenceEntry entry in file.GetQueryHelper().AllReferences().Where(e => e.Definition() is Textures.NestedCollection)) {
 					if (entry.Definition().GetInstances().Count > 0) {
 						foreach (StateVariableDefinition state in entry.Definition().GetStates()) {
 							if (!state.GetIsPrivate()) {
 								this.addItem(exposedReferences, entry.GetName(), state);
 							}
 						}
-						referencedModels.Add(entry.Definition as Textures.NestedCollection);
+						referencedModels.Add(entry.Definition() as Textures.NestedCollection);
 					}
 				}
 
@@ -294,7 +294,7 @@ namespace Bindings {
 						if (session.GetObjectDefinition().GetModelId() != file.GetModelId()) {
 							// This lookup compares against the current model's key, not the
 							// session's.
-							if (referencedModels.Find(e => e.GetModelKey() == file.GetModelId()) == null) {
+							if (referencedModels.Find(e => e.GetModelId() == file.GetModelId()) == null) {
 								foreach (StateVariableDefinition state in session.GetObjectDefinition().GetStates()) {
 									if (!state.GetIsPrivate()) {
 										this.addItem(exposedReferences, session.GetObjectDefinition().Name, state);
@@ -313,7 +313,7 @@ namespace Bindings {
 			// Sort and Add all the Exposed references to the return list
 			List<string> output = exposedReferences.OrderBy(e=>e, ordinalComparer).ToList();
 
-			List<string> stateReferenceNames = new List<string>(file.GetPropertyNames(p => p.GetType() == typeof(Resources2.StateReferenceProperty)));
+			List<string> stateReferenceNames = new List<string>(file.GetPropertyNames(p => p.GetType() == typeof(Definitions.StateReferenceProperty)));
 			stateReferenceNames.Sort(ordinalComparer);
 			output.AddRange(stateReferenceNames);
 			// Add Completion preFix filter

@@ -255,7 +255,7 @@ namespace Bindings
                         // Units are listed for the unit type of this row's cell, filtered through
                         // the model's currency settings.
                         return new List<string>(UnitConversions.UnitNames(indicatorDictMatch.GetUnitType(),
-                            (ICurrencyFilterProvider)modelIDE.GetModel(), UnitConversions.UnitNameStyle.Default));
+                            (ICurrencyFilterProvider)modelIDE.GetCurrencySettings(), UnitConversions.UnitNameStyle.Default));
                     }
                 }
             }

@@ -198,7 +198,7 @@ internal class ChangeoverTable
         ExecutionContext evaluationContext;
         // When the run context calls for it, a pooled context combining owner, target and table
         // rows is taken. It goes back to the pool at the end of this method.
-        if (!runSpace.GetRunContext().bZ())
+        if (!runSpace.GetRunContext().AllChangeoverLogicExpressionEvaluationsAllowResourceReferences())
         {
             evaluationContext = target;
         }

@@ -53,7 +53,7 @@ namespace Constraints
 
             // The initial count, maximum count and flags are evaluated inside this run context,
             // which is disposed once setup is finished.
-            using (global::DataTable2.PooledRunSpace context = ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext().GetTokenRunSpacePool().Acquire((global::Storage.ObjectRunSpace)agentOwner, (global::LogExpressions.ElementRunSpace)agentOwner.ParentRunSpace, agentOwner.ParentRunSpace, objectDefinition.GetScheduleHelper().A(agentOwner.Name, ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext(), agentOwner.ParentRunSpace)))
+            using (global::DataTable2.PooledRunSpace context = ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext().GetTokenRunSpacePool().Acquire((global::Storage.ObjectRunSpace)agentOwner, (global::LogExpressions.ElementRunSpace)agentOwner.ParentRunSpace, agentOwner.ParentRunSpace, objectDefinition.GetScheduleHelper().BuildRunSpace(agentOwner.Name, ((global::LogExpressions.ElementRunSpace)agentOwner).GetRunContext(), agentOwner.ParentRunSpace)))
             {
                 initialCount = (double)elementDefinition.GetElementState().Evaluate((global::Calendars.ExecutionContext)context, context.ParentRunSpace, (global::LogExpressions.ElementRunSpace)owner, (global::LogExpressions.ElementRunSpace)null);
                 // The initial count is a double, so a fractional value such as 2.5 creates 3

@@ -102,7 +102,7 @@ namespace Constraints
         this.importFolder = new FileConnectionItem(LocalFileStoreDefinition.LocalFileStoreId, this.Definition(), this.Definition().Context);
         this.importFolder.Name = "ImportScriptDataFolder";
         if (this.importFolderPath == null)
-          this.importFolderPath = this.Definition().ImportScriptDataFolderPath();
+          this.importFolderPath = this.Definition().GetFolder();
         this.importFolder.GetPropertyValues().GetValues()["Folder"] = (object) this.importFolderPath;
       }
       return this.importFolder;
@@ -115,7 +115,7 @@ namespace Constraints
         this.exportFolder = new FileConnectionItem(LocalFileStoreDefinition.LocalFileStoreId, this.Definition(), this.Definition().Context);
         this.exportFolder.Name = "ExportScriptDataFolder";
         if (this.exportFolderPath == null)
-          this.exportFolderPath = this.Definition().ExportScriptDataFolderPath();
+          this.exportFolderPath = this.Definition().GetExportFolder();
         this.exportFolder.GetPropertyValues().GetValues()["Folder"] = (object) this.exportFolderPath;
       }
       return this.exportFolder;

@@ -135,7 +135,7 @@ namespace Decorations
                         list.Add(position);
                         if (part is SymbolInstance symbolInstance)
                         {
-                            currentContext = symbolInstance.Symbol.bK();
+                            currentContext = symbolInstance.Symbol.GetDisplayContext();
                         }
                         else if (part is PolylineDisplay polyline && index + 1 < subparts.Count)
                         {
@@ -175,6 +175,59 @@ namespace Decorations
             y.WriteEndElement();
         }
 
+        /// <summary>
+        /// Turns a saved path back into parts once the whole drawing is read; the reverse of the
+        /// walk in WriteXml. A marker code (after a data source) takes the next index from the
+        /// object-level or model-level part list; a polyline followed by more parts is followed by
+        /// the index of its repeat part, which becomes the context. A part that cannot be found
+        /// leaves the path empty, so the decoration is not put on the wrong part.
+        /// </summary>
+        private static void ResolvePath(List<int> path, List<IDisplayContainer> parts, Func<ChangeTracker> getDisplayContext)
+        {
+            ChangeTracker currentContext = getDisplayContext?.Invoke();
+            DataSourceInfo previousDataSource = null;
+            int index = 0;
+            while (index < path.Count)
+            {
+                int code = path[index++];
+                IList<IDisplayContainer> items = currentContext?.Items();
+                if (previousDataSource != null && (code == ObjectLevelCode || code == ModelLevelCode) && index < path.Count)
+                {
+                    ObjectDefinition objectDefinition = previousDataSource.ObjectInstance?.definition as ObjectDefinition;
+                    items = code == ObjectLevelCode
+                        ? (objectDefinition?.GetPrimaryContext() as NetworkModelView)?.Items()
+                        : (objectDefinition?.GetSecondaryContext() as ExternalInfoProvider)?.Items();
+                    code = path[index++];
+                }
+
+                if (items == null || code < 0 || code >= items.Count)
+                {
+                    parts.Clear();
+                    return;
+                }
+
+                IDisplayContainer part = items[code];
+                parts.Add(part);
+                if (part is SymbolInstance symbolInstance)
+                {
+                    currentContext = symbolInstance.Symbol.GetDisplayContext();
+                }
+                else if (part is PolylineDisplay polyline && index < path.Count)
+                {
+                    int partIndex = path[index++];
+                    if (partIndex < 0 || partIndex >= polyline.Decorator.GetRepeatParts().Count)
+                    {
+                        parts.Clear();
+                        return;
+                    }
+
+                    currentContext = polyline.Decorator.GetRepeatParts()[partIndex].GetContent();
+                }
+
+                previousDataSource = part as DataSourceInfo;
+            }
+        }
+
         public static bool ReadXml(XmlReader y, XmlReadContext z, Func<ChangeTracker> getDisplayContext, Action<SurfacePathDecoration> aa)
         {
             List<IDisplayContainer> list = new List<IDisplayContainer>();
@@ -199,7 +252,7 @@ namespace Decorations
                         list2.Add(result);
                     }
 
-                    z.A(list2, list, getDisplayContext);
+                    z.AddPostReadAction(() => ResolvePath(list2, list, getDisplayContext));
                 }
 
                 string attribute2 = y2.GetAttribute("SurfaceId");

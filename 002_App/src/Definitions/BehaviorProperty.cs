@@ -286,7 +286,7 @@ namespace Definitions
       public override void UpdateForParentObjectListChange(ModelElements.ObjectList list, PropertyGrid.ChangeScope action)
       {
          // If it came from us, we can't trust the parameter being something we were referencing before and should just force a full update
-         if (list == this.ListType() && action == PropertyGrid.ChangeScope.BatchUpdate)
+         if (list == this.ListType() && action == PropertyGrid.ChangeScope.Scope2)
          {
             // Self-assignment re-runs the setter: it re-resolves the list, refreshes captions and
             // updates the grid.

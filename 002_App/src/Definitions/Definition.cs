@@ -99,7 +99,7 @@ namespace Tables
 			{
 				SetUnitTypePropertyName(value);
 			})));
-			a(list, definition);
+			SortGridItems(list, definition);
 			return list;
 		}
 

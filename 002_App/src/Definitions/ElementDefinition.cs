@@ -70,7 +70,7 @@ namespace Definitions
 
 		internal bool IsPublished()
 		{
-			return this._definition.baU;
+			return this._definition.IsPrimary;
 		}
 
 		private static readonly Func<Constraints.ServiceContainer, Dictionary<Guid, ElementDefinition>> _getAllInvalidDefinitionsInProjectHandler = (project) =>

@@ -962,11 +962,11 @@ namespace Definitions
                     this.cachedTokenInstance = null;
                 }
             }
-            if (property is TJ && property.Bu() != null)
+            if (property is ModelElements.DuplicateValueCheck && property.Bu() != null)
             {
                 var repeatGroup = property.Bu().Cyt;
-                // When a row reference is set, the same column is cleared in every other row, so
-                // each reference is held by only one row.
+                // When a name is set, the duplicate-name error of the same column is cleared in
+                // every other row, so a clash reported against the old name does not linger.
                 ClearOtherRowReferences(property, repeatGroup);
             }
             this.NotifyChanged();
@@ -1000,7 +1000,7 @@ namespace Definitions
                 var columnIndex = property.BU().CxV;
                 foreach (TableRow row in repeatGroup.DRl)
                 {
-                    var reference = row[columnIndex] as TJ;
+                    var reference = row[columnIndex] as ModelElements.DuplicateValueCheck;
                     if (reference != null && reference != property)
                     {
                         reference.I(null);

@@ -534,7 +534,7 @@ namespace Definitions {
                 string message = string.Format(ResourceStrings.TraceTransferStepAddingEntityFlowTransferRequest(), entity.HierarchicalName, transferType, HierarchicalName);
                 token.traceMethod(token, ScopeKind.Scope0, message);
             }
-            request = GetRunContext().al().A(token, entity, transferType, transferObject, selection, outputFlowStrategy, splitAllocationRule, nodeInput);
+            request = GetRunContext().GetTransferRequestFactory().Create(token, entity, transferType, transferObject, selection, outputFlowStrategy, splitAllocationRule, nodeInput);
             entity.SetTransitionState(Dorvetec.EntityLocationTransitionState.WaitingToFlowThroughRegulator);
             newRequests.Add(request);
             // The queue head at the first request of a batch is remembered. FinishNewRequests can
@@ -548,7 +548,7 @@ namespace Definitions {
             if (EnabledInput().GetValue() && request.GetTransferNode() != null && request.GetTransferNode().IsSatisfied()) {
                 request.SetTransferObject(request.GetTransferNode().GetCurrentSource());
             }
-            RegulatorQueue().InsertItemWithRank(GetRunContext().byf.A(request), GetModelContext().CurrentHours());
+            RegulatorQueue().InsertItemWithRank(GetRunContext().bindingTransferRequestPopulation.Acquire(request), GetModelContext().CurrentHours());
             // Requests arriving at the same instant are gathered and finished together by one
             // urgent event.
             if (!FinishTransferEvent().IsScheduled()) {

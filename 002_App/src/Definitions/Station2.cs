@@ -208,8 +208,8 @@ namespace Definitions
                 token.traceMethod(token, global::Localization.ScopeKind.Scope0, message);
             }
             entity.SetTransitionState(EntityLocationTransitionState.WaitingToTransferToStation);
-            tracker = base.GetRunContext().StationTrackers().Acquire(token, entity, this);
-            WaitingQueue().InsertItemWithRank(base.GetRunContext().TrackerEntries.Create(tracker), this.GetModelContext().CurrentTime());
+            tracker = base.GetRunContext().GetTrackerPool().Acquire(token, entity, this);
+            WaitingQueue().InsertItemWithRank(base.GetRunContext().stationTrackerPopulation.Acquire(tracker), this.GetModelContext().CurrentHours());
             }
         }
         /// <summary>
@@ -390,7 +390,7 @@ namespace Definitions
             // The station reference is set before the entity is queued and moved so that later
             // handlers see it as belonging here.
             entity.SetStationRef(this);
-            EntryQueue().InsertItemWithRank(base.GetRunContext().EntityEntries.Create(entity), this.GetModelContext().CurrentTime());
+            EntryQueue().InsertItemWithRank(base.GetRunContext().entityPopulation.Acquire(entity), this.GetModelContext().CurrentHours());
             {
                 double enteredCount = Entered();
                 this.SetEntered(enteredCount + 1);

@@ -1240,7 +1240,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         if (forSimulationRun)
         {
             TokenDefinition tokenDefinition = Properties.ElementResolver.ResolveTw(this, this.process.GetSourceTable());
-            this.tokenPool = this.GetRunContext().TokenPools().GetPool(tokenDefinition);
+            this.tokenPool = this.GetRunContext().GetRunSpacePoolRegistry().GetPool(tokenDefinition);
             this.SetIsActiveFlag(this.process.GetPathProperty().ResolveBooleanValue(this, this.ParentRunSpace));
             // The trigger condition is evaluated only when this input equals exactly 1.0.
             this.hasTriggerCondition = this.process.GetInputCollection().Evaluate(this, this.ParentRunSpace) == 1.0;

@@ -647,7 +647,7 @@ namespace Definitions
             AddIdentifier(state.Name, state);
             if (GetOwner() != null)
             {
-                GetOwner().NotifyTokenStateAdded(this, states, state);
+                GetOwner().OnTokenDefinitionStateChanged(this, states, state);
             }
         }
 
@@ -658,7 +658,7 @@ namespace Definitions
             RemoveIdentifier(state.Name, state);
             if (GetOwner() != null)
             {
-                GetOwner().NotifyTokenStateRemoved(state);
+                GetOwner().RemoveStateVariable(state);
             }
             base.NotifyStateRemoved(states, state);
         }
@@ -677,7 +677,7 @@ namespace Definitions
         {
             if (GetOwner() != null)
             {
-                GetOwner().NotifyTokenStateDimensionsChanged(state);
+                GetOwner().NotifyStateDefinitionChangedDimensions(state);
             }
             base.NotifyStateDefinitionChangedDimensions(state);
         }

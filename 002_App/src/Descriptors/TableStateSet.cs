@@ -214,7 +214,7 @@ namespace Descriptors
             // A cache the run already holds under this table's name wins over the mode cache. If
             // that entry is not a TableCache, 'as' leaves the cache null, and no values are
             // applied.
-            if (run.GetTableCaches()?.TryGetValue(table.Name, out cached) ?? false)
+            if (run.RunParameters()?.TryGetValue(table.Name, out cached) ?? false)
             {
                 cache = cached as TableCache;
             }

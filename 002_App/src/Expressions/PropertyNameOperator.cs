@@ -62,7 +62,7 @@ namespace Expressions
 				{
 					var propertyValue = currentValue.PropertyGroup[property.PropertyIndex];
 					// A plain property leaves its own value on the stack, not a 0 or 1.
-					valueStack[i] = (ExpressionValue)propertyValue.GetValue(attachedExecutionEngine, currentValue.PropertyParentRunSpace ?? objectRunSpace, ColumnValue.Empty
+					valueStack[i] = (ExpressionValue)propertyValue.Evaluate(attachedExecutionEngine, currentValue.PropertyParentRunSpace ?? objectRunSpace, null, null, true
 						, currentValue.RGRowIndex);
 				}
 			}

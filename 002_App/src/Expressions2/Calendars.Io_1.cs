@@ -418,7 +418,7 @@ namespace Calendars
                             // settings are missing.
                             return
                                 properties.CurrencyConversions.Conversions.Select(
-                                q => q.CurrencyInfo.Name());
+                                q => q.CurrencyInfo.Name);
                         }
                     }
                 }

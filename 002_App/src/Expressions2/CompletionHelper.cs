@@ -24,13 +24,13 @@ namespace Expressions2
             bool includeTables = flags.HasFlag(AutoCompleteOptions.IncludeTables);
             // Leaves out the definition of the current object's nested collection, as the other
             // providers do.
-            Func<ObjectDefinition, bool> filter = d => d != NestedCollection.GetOrAddDefinition(scope.CurrentObject);
+            Func<ObjectDefinition, bool> filter = d => d != NestedCollection.GetOrAddDefinition(scope.Context);
 
             if (element == null)
             {
                 // Deprecated definition types are never offered. ToList takes a snapshot before
                 // the choices are built.
-                foreach (var definition in ElementDefinition.GetAllDefinitions(scope.CurrentObject).Where(d => !ConstructorDelegateFactory.IsDeprecated(d.GetType())).ToList())
+                foreach (var definition in ElementDefinition.GetAllDefinitions(scope.Context).Where(d => !ConstructorDelegateFactory.IsDeprecated(d.GetType())).ToList())
                 {
                     // In table mode, only definitions with statistics or resources are listed, and
                     // none of them are marked preferred.
@@ -42,7 +42,7 @@ namespace Expressions2
 
                 if (includeDefinitions)
                 {
-                    foreach (var definition in scope.GetDefinitions(filter))
+                    foreach (var definition in scope.CreateDisposableScope(filter))
                     {
                         choices.Add(CreateChoice(definition.ExpressionIdentifier, definition.AutoCompleteChoiceType, (int)definition.AutoCompleteChoiceIconIndex, definition.Description, !includeTables));
                     }
@@ -57,7 +57,7 @@ namespace Expressions2
                     // members.
                     if (element is ObjectDefinition objectDefinition)
                     {
-                        foreach (var definition in scope.GetDefinitions(objectDefinition, filter))
+                        foreach (var definition in scope.GetDefinitionsRelatedTo(objectDefinition, filter))
                         {
                             choices.Add(CreateChoice(definition.ExpressionIdentifier, definition.AutoCompleteChoiceType, (int)definition.AutoCompleteChoiceIconIndex, definition.Description, !includeTables));
                         }
@@ -83,7 +83,7 @@ namespace Expressions2
         {
             if (element == null)
             {
-                var definition = ElementDefinition.GetAllDefinitions(scope.CurrentObject).FirstOrDefault(d => StringExtensions.IsSameIgnoreCaseAlt(d.Name, objectName));
+                var definition = ElementDefinition.GetAllDefinitions(scope.Context).FirstOrDefault(d => StringExtensions.IsSameIgnoreCaseAlt(d.Name, objectName));
                 if (definition != null)
                 {
                     return definition;
@@ -93,7 +93,7 @@ namespace Expressions2
                 {
                     // Definitions are searched from the current object's parent, with no filter.
                     // Unlike AddChoices, this does not leave out the nested-collection definition.
-                    var objectDefinition = scope.GetDefinitions(ObjectDefinition.GetParent(scope.CurrentObject), null).FirstOrDefault(d => StringExtensions.IsSameIgnoreCaseAlt(d.ExpressionIdentifier, objectName));
+                    var objectDefinition = scope.GetDefinitionsRelatedTo(ObjectDefinition.GetParent(scope.Context), null).FirstOrDefault(d => StringExtensions.IsSameIgnoreCaseAlt(d.ExpressionIdentifier, objectName));
                     if (objectDefinition != null)
                     {
                         return objectDefinition;
@@ -106,7 +106,7 @@ namespace Expressions2
                 {
                     if (element is ObjectDefinition parentDefinition)
                     {
-                        var objectDefinition = scope.GetDefinitions(parentDefinition, null).FirstOrDefault(d => StringExtensions.IsSameIgnoreCaseAlt(d.ExpressionIdentifier, objectName));
+                        var objectDefinition = scope.GetDefinitionsRelatedTo(parentDefinition, null).FirstOrDefault(d => StringExtensions.IsSameIgnoreCaseAlt(d.ExpressionIdentifier, objectName));
                         if (objectDefinition != null)
                         {
                             return objectDefinition;
@@ -116,7 +116,7 @@ namespace Expressions2
                     {
                         // Only a token owned by this scope, or the current object's own token,
                         // resolves. Tokens with the same name from other owners are ignored.
-                        var token = scope.GetTokenDefinitions().FindAll(objectName).FirstOrDefault(t => t.GetOwner() == scope || t == TokenDefinition.GetDefinition(scope.CurrentObject));
+                        var token = scope.GetTokenDefinitions().FindAll(objectName).FirstOrDefault(t => t.GetOwner() == scope || t == TokenDefinition.GetDefinition(scope.Context));
                         if (token != null)
                         {
                             return token;

@@ -169,7 +169,7 @@ namespace Localization {
                 objectRunSpace = GetTableReference().GetTableOwnerRunSpace();
                 // The group is found by the property's Index in the owner's element definition.
                 // The cast requires that entry to be a RepeatGroup.
-                Tables.RepeatGroup repeatGroup = (Tables.RepeatGroup)objectRunSpace.ElementDefinition.PropertyValues[GetTableReference().GetRepeatGroupProperty().Index];
+                Tables.RepeatGroup repeatGroup = (Tables.RepeatGroup)objectRunSpace.ElementDefinition.PropertyValues[GetTableReference().GetRepeatGroupProperty().PropertyIndex];
                 // Row count and row scope are evaluated against the parent run space when there is
                 // one. That run space also becomes the scope owner and the error context.
                 objectRunSpace = (objectRunSpace.ParentRunSpace ?? objectRunSpace);
@@ -259,7 +259,7 @@ namespace Localization {
             {
                 return null;
             }
-            return GetTableReference().GetTableOwnerRunSpace().Behaviors[GetTableReference().GetTable().GetBuildState()]!.GetRowRunSpace(rowIndex);
+            return GetTableReference().GetTableOwnerRunSpace().Behaviors[GetTableReference().GetTable().GetBuildState()]!.GetRunSpace(rowIndex);
         }
 
         public override string ToString()

@@ -43,7 +43,7 @@ namespace Localization
             {
                 // With a single link, shortest path is still run for a discrete transfer when the
                 // count is not 1, so that path search can return null or a different result.
-                if (criteria.Rule != SelectionRule.ShortestPath || criteria.Reason == SelectionReason.FlowTransfer || entity.ResetRecursively().GetCount() == 1)
+                if (criteria.Rule != SelectionRule.ShortestPath || criteria.Reason == SelectionReason.FlowTransfer || entity.GetCurrentTravelModeState().ReadIntegerValue() == 1)
                 {
                     return links[0];
                 }

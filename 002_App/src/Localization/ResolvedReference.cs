@@ -142,7 +142,7 @@ namespace Localization {
             }
             // Behaviors is indexed by the table's build state. Each entry holds the row run spaces
             // for that state.
-            return GetTableOwnerRunSpace().Behaviors[GetTable().GetBuildState()]!.GetRowRunSpace(rowIndex);
+            return GetTableOwnerRunSpace().Behaviors[GetTable().GetBuildState()]!.GetRunSpace(rowIndex);
         }
 
         /// <summary>

@@ -1017,7 +1017,7 @@ namespace ModelElements
 			DistributionParameter inputParameterDistribution = new DistributionParameter(ModelEntityContainer);
 			// The parameter is added to the container before its XML is read, so the setters
 			// called while reading can reach the owner.
-			ModelEntityContainer.Cy().Add(inputParameterDistribution);
+			ModelEntityContainer.GetIndexHelper().Add(inputParameterDistribution);
 			inputParameterDistribution.ReadXml(Reader, DataBag);
 			return inputParameterDistribution;
 		}

@@ -481,7 +481,7 @@ namespace ModelElements
             {
                 // The parent creates and registers the node, and ReadXml then fills it in. Any
                 // element other than ExternalNode yields null.
-                instance = parentObject.AddExternalNode();
+                instance = parentObject.CreateNode();
                 return instance;
             }
             return instance;

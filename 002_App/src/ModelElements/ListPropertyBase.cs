@@ -47,20 +47,20 @@ namespace ModelElements
                 {
                     if (str == "NodeList")
                     {
-                        list = definition.v(null);
+                        list = definition.CreateNodeList(null);
                     }
                     else if (str == "ObjectList")
                     {
-                        list = definition.u(null);
+                        list = definition.CreateObjectList(null);
                     }
                     else if (str == "TransporterList")
                     {
-                        list = definition.V(null);
+                        list = definition.CreateTransporterList(null);
                     }
                 }
                 else
                 {
-                    list = definition.U(null);
+                    list = definition.CreateStringList(null);
                 }
             }
             if (list != null)

@@ -75,11 +75,11 @@ this.keyTable.AddColumn(this);
 if (this.OwningModel != null)
 {
 if (this.GetTableKeyError() != null) {
-this.OwningModel.B(this, global::Localization.ResourceStrings.TableKeyProperty());
+this.OwningModel.SetPropertyError(this, global::Localization.ResourceStrings.TableKeyProperty());
 }
 else
 {
-this.OwningModel.b(this, global::Localization.ResourceStrings.TableKeyProperty());
+this.OwningModel.ClearPropertyError(this, global::Localization.ResourceStrings.TableKeyProperty());
 }
 }
 }

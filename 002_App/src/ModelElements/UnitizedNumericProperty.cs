@@ -603,7 +603,7 @@ namespace ModelElements
                 index = contextBase.GetScopeDepth();
             }
 
-            return (double)this.A(processContext, runSpace, null, elementRunSpace, false, index);
+            return (double)this.Evaluate(processContext, runSpace, null, elementRunSpace, false, index);
         }
         #endregion
         #endregion

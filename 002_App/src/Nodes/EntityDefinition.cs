@@ -196,7 +196,7 @@ namespace Nodes
         }
 
         [Dorvetec.Containers.ElementFunction("EntityType", ElementReferenceReturnType = typeof(EntityDefinition), IsPopulationParentReference = true)]
-        public static global::Expressions2.ExpressionValue GetEntityType(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).GetDisplayPath().GetParentElement();
+        public static global::Expressions2.ExpressionValue GetEntityType(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).GetDisplayPath().Owner();
         [Dorvetec.Containers.ElementFunction("CurrentNode", ElementReferenceReturnType = typeof(NodeObject))]
         public static global::Expressions2.ExpressionValue GetCurrentNode(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).CurrentNode;
         [Dorvetec.Containers.ElementFunction("PreviousNode", ElementReferenceReturnType = typeof(NodeObject))]
@@ -248,9 +248,9 @@ namespace Nodes
             return entity.CurrentParentObjectRunSpace!;
         }
         [Dorvetec.Containers.ElementFunction("ReservedTransporter", ElementReferenceReturnType = typeof(TransporterDefinition))]
-        public static global::Expressions2.ExpressionValue GetReservedTransporter(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).RefreshesCostCenter();
+        public static global::Expressions2.ExpressionValue GetReservedTransporter(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).GetOccupiedSegment();
         [Dorvetec.Containers.ElementFunction("IsRiding")]
-        public static double IsRiding(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).IsReportingStatistics() is null ? 0 : 1;
+        public static double IsRiding(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).GetRidingTransporter() is null ? 0 : 1;
         /// <summary>
         /// The entity counts as reversing when it is flagged as reversed, when its speed is
         /// negative, or when it is stopped and decelerating, so that a zero speed still takes the
@@ -259,7 +259,7 @@ namespace Nodes
         [Dorvetec.Containers.ElementFunction("IsTravelingInReverse")]
         public static double IsTravelingInReverse(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).IsReversed() || ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().Speed() < 0.0 || (((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().Speed() == 0.0 && ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().GetAcceleration() < 0.0) ? 1 : 0;
         [Dorvetec.Containers.ElementFunction("CurrentTransporter", ElementReferenceReturnType = typeof(TransporterDefinition))]
-        public static global::Expressions2.ExpressionValue GetCurrentTransporter(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).IsReportingStatistics();
+        public static global::Expressions2.ExpressionValue GetCurrentTransporter(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).GetRidingTransporter();
         [Dorvetec.Containers.FunctionNamespace("PlannedPath.Links", 25)]
         [Dorvetec.Containers.ElementFunction("PlannedPath.Links.NumberItems")]
         public static double GetPlannedLinkCount(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => (((TravelingEntity)(object)runSpace).FacilityRef?.Links.Count) ?? 0;
@@ -748,13 +748,13 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             // A reserved transporter takes priority over the transporter currently being ridden
             // when choosing which ID to report.
-            if (entity.RefreshesCostCenter() != null)
+            if (entity.GetOccupiedSegment() != null)
             {
-                return ((Storage.ObjectRunSpace)entity.RefreshesCostCenter()).ShouldReportStatistics();
+                return ((Storage.ObjectRunSpace)entity.GetOccupiedSegment()).ShouldReportStatistics();
             }
-            if (entity.IsReportingStatistics() != null)
+            if (entity.GetRidingTransporter() != null)
             {
-                return ((Storage.ObjectRunSpace)entity.IsReportingStatistics()).ShouldReportStatistics();
+                return ((Storage.ObjectRunSpace)entity.GetRidingTransporter()).ShouldReportStatistics();
             }
             return 0;
         }

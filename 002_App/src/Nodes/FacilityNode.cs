@@ -328,7 +328,7 @@ namespace Nodes
                 // The owner's definition may store per-node property settings for the referenced
                 // definition; a value found there replaces the ordinary default, and a missing
                 // setting or null value falls back to the base default.
-                Properties2.PropertyRowCollection settings = (this.ParentObject.definition as Storage.ObjectDefinition).b(this.ReferencedObject, false);
+                Properties2.PropertyRowCollection settings = (this.ParentObject.definition as Storage.ObjectDefinition).GetInitialPropertyValues(this.ReferencedObject, false);
                 if (settings != null)
                 {
                     string value = settings.GetValueByName(property.Name);
@@ -455,7 +455,7 @@ namespace Nodes
         {
             if (this.ParentObject != null && this.ReferencedObject != null)
             {
-                Properties2.PropertyRowCollection settings = (this.ParentObject.definition as Storage.ObjectDefinition).b(this.ReferencedObject, false);
+                Properties2.PropertyRowCollection settings = (this.ParentObject.definition as Storage.ObjectDefinition).GetInitialPropertyValues(this.ReferencedObject, false);
                 // Properties listed in the owner's settings are always written out so the saved
                 // value does not depend on a default that the owner's definition supplies.
                 if (settings != null && settings.ContainsName(property.Name)) return true;

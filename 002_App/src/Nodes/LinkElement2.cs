@@ -1124,7 +1124,7 @@ namespace Nodes
             traveler.GetAssociatedObject().GetTransferringEvent().UnsubscribeFor((ExecutionContext)traveler.GetToken());
             traveler.GetAssociatedObject().GetTransferredEvent().UnsubscribeFor((ExecutionContext)traveler.GetToken());
 
-            traveler.GetToken().GetOwner().d(traveler.GetToken());
+            traveler.GetToken().GetOwner().ReleaseToken(traveler.GetToken());
 
             traveler.GetAssociatedObject().SetTransitionState(Dorvetec.EntityLocationTransitionState.None);
             traveler.GetAssociatedObject().GetStationRef()?.C(traveler.GetAssociatedObject());
@@ -2431,7 +2431,7 @@ namespace Nodes
             if (IsReadyToMove()) {
                 // The flow rate is the speed limit times the area at full height times the
                 // entity's capacity factor. Unit type 9 also multiplies by the entity's br.
-                double rate = speedLimit * this.AreaForHeight2(((ObjectRunSpace)this).GetQualifiedName().N()) * entity.GetLinkCapacityFactor();
+                double rate = speedLimit * this.AreaForHeight2(((ObjectRunSpace)this).GetQualifiedName().Height()) * entity.GetLinkCapacityFactor();
 
                 switch (unitType) {
                 case (Dorvetec.DorvetecEnums.FlowRateUnitType)8:
@@ -2480,7 +2480,7 @@ namespace Nodes
                     ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetRefM(), string.Format(ResourceStrings.ErrorLinkInvalidCrossSectionTrapezoidRatio(), maximumHeight, HierarchicalName));
                 // The shape is built once and cached, so later changes to length or width do not
                 // rebuild it.
-                crossSection = LinkElement.CrossSectionFactory.CreateShape(crossSectionShape, ((ObjectRunSpace)this).GetQualifiedName().m(), ((ObjectRunSpace)this).GetQualifiedName().N(), maximumHeight);
+                crossSection = LinkElement.CrossSectionFactory.CreateShape(crossSectionShape, ((ObjectRunSpace)this).GetQualifiedName().Width(), ((ObjectRunSpace)this).GetQualifiedName().Height(), maximumHeight);
             }
             return crossSection;
         }
@@ -2493,7 +2493,7 @@ namespace Nodes
         internal double HeightForArea2(double area)
         {
             // The height is capped at the link's own height.
-            return System.Math.Min(((ObjectRunSpace)this).GetQualifiedName().N(), CrossSection().HeightForArea(area));
+            return System.Math.Min(((ObjectRunSpace)this).GetQualifiedName().Height(), CrossSection().HeightForArea(area));
         }
 
         internal double AreaForHeight2(double height)

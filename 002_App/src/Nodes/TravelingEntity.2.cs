@@ -104,6 +104,28 @@ namespace Nodes
 			return currentTravelModeState;
 		}
 
+		private Bindings.StateInstance priorityState;
+
+		/// <summary>
+		/// The value of the entity's Priority state (set from InitialPriority when the entity is
+		/// created); 0 when the entity has no such state.
+		/// </summary>
+		public double GetPriority()
+		{
+			if (priorityState == null)
+			{
+				foreach (Bindings.StateInstance state in StateRunSpaces)
+				{
+					if (state.GetStateVariable()?.Definition?.Name == "Priority")
+					{
+						priorityState = state;
+						break;
+					}
+				}
+			}
+			return priorityState != null ? priorityState.ExpressionValue.GetNumber() : 0.0;
+		}
+
 		/// <summary>
 		/// The zero-based row of the entity's sequence table it was last routed to; -1 before
 		/// the first.

@@ -173,9 +173,18 @@ namespace Nodes
 		public Storage.ContainerRunSpace GetContainerRef() => containerRef;
 		public void SetContainerRef(Storage.ContainerRunSpace value) => containerRef = value;
 
-		/// <summary>The transporter whose segment the entity takes up while it rides, or null.</summary>
+		/// <summary>
+		/// The transporter the entity is reserved for or boarding (set by a pickup reservation and
+		/// at boarding, cleared once it is aboard), or null.
+		/// </summary>
 		public TransporterRunSpace GetOccupiedSegment() => occupiedSegment;
 		public void SetOccupiedSegment(TransporterRunSpace value) => occupiedSegment = value;
+
+		/// <summary>
+		/// The transporter the entity rides: the owner of the ride station it is in, or null when
+		/// it is in no station or in a station of another kind of object.
+		/// </summary>
+		public TransporterRunSpace GetRidingTransporter() => stationRef?.ParentRunSpace as TransporterRunSpace;
 
 		/// <summary>Handlers run when the entity enters its destination node.</summary>
 		public void AddArrivedHandler(Action<TravelingEntity> handler) => arrived += handler;

@@ -78,7 +78,7 @@ namespace Properties
             runtimeErrorMessage += String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsProcess(), sThisAsToken.GetOwner().Name) + "\n";
             runtimeErrorMessage += String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsToken(), sThisAsToken.Name) + "\n";
             runtimeErrorMessage += String.Format(ResourceStrings.RuntimeErrorFullMessageDetailsStep(), sThisAsToken.traceInfo.TraceName) + "\n";
-            additionalInstructionFailureIndicatedMessage = BoundTable.BuildResolutionTrace((ExecutionContext)sThisAsToken, (ElementRunSpace)sThisAsToken?.ActiveElement, ((ElementRunSpace)sThisAsToken)?.GetRunContext());
+            additionalInstructionFailureIndicatedMessage = BoundTable.BuildResolutionTrace((ExecutionContext)sThisAsToken, (ElementRunSpace)sThisAsToken?.ParentRunSpace, ((ElementRunSpace)sThisAsToken)?.GetRunContext());
          }
          else {
             ElementRunSpace sThisAsRunSpace = context as ElementRunSpace;

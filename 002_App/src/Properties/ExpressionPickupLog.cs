@@ -23,19 +23,19 @@ namespace Properties
         protected override void NotifyLogExpressionInserted(Tables.ResourceLogExpression expression, int index, object state)
         {
             // When there is no context the notification is skipped rather than thrown.
-            this.GetContext()?.ResourceLogExpressionEvents.RaiseInserted(expression, index, state);
+            this.GetContext()?.elementPublisherA.InsertItem(expression, index, state);
         }
 
         protected override object NotifyLogExpressionRemoved(Tables.ResourceLogExpression expression)
         {
             // The value returned here is handed back by the base class as the removal state; it is
             // null when there is no context.
-            return this.GetContext()?.ResourceLogExpressionEvents.RaiseRemoved(expression);
+            return this.GetContext()?.elementPublisherA.RemoveAndCollectValue(expression);
         }
 
         protected override void NotifyLogExpressionChanged(Tables.ResourceLogExpression expression, int index)
         {
-            this.GetContext()?.ResourceLogExpressionEvents.RaiseChanged(expression, index);
+            this.GetContext()?.elementPublisherA.RemoveItem(expression, index);
         }
 
         protected override string LogExpressionsXmlElement
@@ -51,9 +51,9 @@ namespace Properties
             base.WriteXmlAttributes(writer);
             // The attribute is written only when a grouping expression is set, so a file without
             // it reads back as no grouping.
-            if ((object)this.GetContext().GetOwnerGanttGroupingExpression() != null)
+            if ((object)this.GetContext().getSelectedElement() != null)
             {
-                global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(writer, "OwnerGanttGroupingExpression", this.GetContext().GetOwnerGanttGroupingExpression().GetExpressionName());
+                global::Xml.XmlFormatter.WriteAttributeIfNotEmpty(writer, "OwnerGanttGroupingExpression", this.GetContext().getSelectedElement().GetExpressionName());
             }
         }
 
@@ -80,7 +80,7 @@ namespace Properties
             var groupingName = (string)state;
             // The name match ignores case; when no expression matches, or the name is null, the
             // grouping is set to null.
-            this.GetContext().SetOwnerGanttGroupingExpression(System.Linq.Enumerable.FirstOrDefault<Tables.ResourceLogExpression>((System.Collections.Generic.IEnumerable<Tables.ResourceLogExpression>)this.GetContext().getAnimationSettings(), new Func<Tables.ResourceLogExpression, bool>(expression => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(expression.GetExpressionName(), groupingName))));
+            this.GetContext().setSelectedElement(System.Linq.Enumerable.FirstOrDefault<Tables.ResourceLogExpression>((System.Collections.Generic.IEnumerable<Tables.ResourceLogExpression>)this.GetContext().getAnimationSettings(), new Func<Tables.ResourceLogExpression, bool>(expression => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(expression.GetExpressionName(), groupingName))));
             base.AfterReadXml(state);
         }
     }

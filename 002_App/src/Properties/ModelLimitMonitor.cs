@@ -109,8 +109,8 @@ namespace Properties
             model.AddAllocationChanged(new Action<BoundTable>(this.OnModelChanged));
             model.AddEntryCompleted(new Action<BoundTable>(this.OnModelItemRemoved));
 
-            model.A(new Action<TableTarget>(this.OnModelChanged));
-            model.B(new Action<TableTarget>(this.OnModelItemRemoved));
+            model.AddResourceAdded(new Action<TableTarget>(this.OnModelChanged));
+            model.AddResourceRemoved(new Action<TableTarget>(this.OnModelItemRemoved));
 
             model.A(new Action<StateVariableDefinition>(this.OnModelChanged));
             model.B(new Action<StateVariableDefinition>(this.OnModelItemRemoved));

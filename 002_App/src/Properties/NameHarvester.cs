@@ -51,7 +51,7 @@ namespace Properties
 			{
 				this.AddInstanceNames(objectInstance, prefix, names);
 			}
-			foreach (Nodes.FacilityNode node in definition.Nodes)
+			foreach (Nodes.FacilityNode node in definition.Nodes3)
 			{
 				this.AddInstanceNames(node, prefix, names);
 			}

@@ -111,7 +111,7 @@ internal class BooleanArrayInitializer : ArrayStateBase<bool, BooleanValueConver
     protected override ExpressionValue GetRepeatGroupValueForArrayInitialization(ElementHandle<PropertyInstance> prop, int index, ObjectRunSpace runSpace)
     {
         var value = prop.Resolve(null, runSpace, index);
-        if (value.DPI.ResultType == Dorvetec.ExpressionResultType.Number)
+        if (value.ResultType == Dorvetec.ExpressionResultType.Number)
             return (ExpressionValue) value;
         return 0.0;
     }

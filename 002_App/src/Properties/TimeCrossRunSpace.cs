@@ -268,7 +268,7 @@ namespace Properties
         internal override void ResetState()
         {
             // Assigns through Position, so a reset also raises a change notification.
-            this.Position = this.GetStateVariable().GetStateInstance(this.Owner.DataSourceParent);
+            this.Position = this.GetStateVariable().EvaluateValue(this.Owner.DataSourceParent);
         }//method
 
         public override double TimeOfNextImplicitStateChange

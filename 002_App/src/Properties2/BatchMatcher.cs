@@ -154,7 +154,7 @@ namespace Properties2
 
                     // Joins the first queue only after requirements and triggers are complete, so
                     // no check can see a half-built record.
-                    this.SetMemberHandle(this.modelRun.byD.A(this));
+                    this.SetMemberHandle(this.modelRun.batchMatcherPopulation.Acquire(this));
                     es.ForwardFirstQueueEntity(this.MemberHandle());
                 }
                 else
@@ -547,7 +547,7 @@ namespace Properties2
             this.scheduledCheck = null;
 
             // Schedule another check
-            this.modelRun.aB().A(this);
+            this.modelRun.GetBatchMatcherPool().Release(this);
         }
 
         /// <summary>

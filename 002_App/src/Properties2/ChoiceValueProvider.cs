@@ -26,7 +26,7 @@ internal class ChoiceValueProvider : IValueLookup
         }
 
         List<string> names = new List<string>();
-        foreach (ChangeoverMatrix matrix in definition.Cb())
+        foreach (ChangeoverMatrix matrix in definition.getRunSetup())
         {
             names.Add(matrix.Name);
         }

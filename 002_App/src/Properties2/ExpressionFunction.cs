@@ -63,7 +63,7 @@ namespace Properties2
 				myName = value;
 				// The model is told the old name so that references can follow the rename; the
 				// field is updated first so the model sees the new name on this object.
-				myModel.OnRenamed(this, prevName);
+				myModel.AddCounterItem(this, prevName);
                 OnPropertyChanged("Name");
 			}
 		}
@@ -92,7 +92,7 @@ namespace Properties2
             // by GetExpressionText.
             myParsedExpression = ExpressionCompiler.Compile(expressionText, myModel, true, true, true, out _autoCompleteList);
             if (myParsedExpression == null) // compile error
-                myModel.AddPropertyError(this, ResourceStrings.ExpressionFunctionExpression());
+                myModel.SetPropertyError(this, ResourceStrings.ExpressionFunctionExpression());
             else if (myParsedExpression != null)
                    myModel.ClearPropertyError(this, ResourceStrings.ExpressionFunctionExpression());
         }
@@ -112,7 +112,7 @@ namespace Properties2
         {
             myReturnType = val;
             // Result type changes can affect process ordering, so the model is asked to resort.
-            myModel.ResortProcessesEventually(this);
+            myModel.ScheduleUpdate(this);
         }
         Dorvetec.ExpressionResultType myReturnType = Dorvetec.ExpressionResultType.Any;
         private static string[] _myReturnTypes;
@@ -196,7 +196,7 @@ namespace Properties2
         {
             public_ = val;
             // Visibility affects process ordering as well, so the model resorts here too.
-            myModel.ResortProcessesEventually(this);
+            myModel.ScheduleUpdate(this);
         }
         private bool public_ = true;
 
@@ -442,7 +442,7 @@ namespace Properties2
 		  {
 			// The function is added to the model's list before its XML is read, so renames during
 			// reading go through a model that already holds it.
-			ExpressionFunction func = model.GetExpressionFunctions().AddNew();
+			ExpressionFunction func = model.GetHierarchyHelper().AddNew();
 			func.ReadXml(reader, nodeState);
 			return func;
 		  }
@@ -613,7 +613,7 @@ namespace App.Collections
         {
             base.InsertItem(index, item);
             // The model is notified after the base insert, so the item is already at its index.
-            myWu.OnFunctionInserted(item, index);
+            myWu.InsertExpressionFunction(item, index);
         }
 
         protected override void RemoveItem(int index)
@@ -624,7 +624,7 @@ namespace App.Collections
             this.OnListChanged(new RowChangedArgs(val, index));
             base.RemoveItem(index);
             // The model is notified only after removal completes.
-            myWu.OnFunctionRemoved(val);
+            myWu.RemoveExpressionFunction(val);
         }
         #endregion
         #region UPDATE
@@ -640,7 +640,7 @@ namespace App.Collections
             if (object.ReferenceEquals(parValue, childVal) == false)
             {
                 this[index] = childVal;
-                myWu.OnFunctionReplaced(index, parValue, childVal);
+                myWu.ReplaceExpressionFunction(index, parValue, childVal);
             }
         }
         #endregion

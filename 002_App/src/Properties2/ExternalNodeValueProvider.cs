@@ -29,7 +29,7 @@ namespace Properties2
                 names.Add(externalNode.InstanceName);
             }
             names.Sort();
-            List<string> propertyNames = new List<string>(definition.A(property => property.GetType() == typeof(ModelElements.ExternalNodeProperty)));
+            List<string> propertyNames = new List<string>(definition.GetPropertyNames(property => property.GetType() == typeof(ModelElements.ExternalNodeProperty)));
             propertyNames.Sort();
             names.AddRange(propertyNames);
             if (nullValue != null)

@@ -27,7 +27,7 @@ namespace Properties2
             if (runContext.IsConstraintLogEnabled())
             {
                 // A pending transfer that is missing counts as zero here.
-                _record = runContext.CreateConstraintRecord(link, _token.GetPendingTransfer()?.InstanceId ?? 0, "Link Availability", startingNode.HierarchicalName, startingNode.GetDisplayPath(), startingNode.GetDescriptionOrName());
+                _record = runContext.CreateConstraintRecord(link, _token.GetPendingTransfer()?.InstanceId ?? 0, "Link Availability", startingNode.HierarchicalName, ((LogExpressions.ElementRunSpace)startingNode).GetDisplayPath(), startingNode.GetDescriptionOrName());
             }
         }
 
@@ -51,7 +51,7 @@ namespace Properties2
             }
             var runContext = ((LogExpressions.ElementRunSpace)_token).GetRunContext();
             runContext.EndConstraintRecord(_record);
-            runContext.aH().A(this);
+            runContext.GetLinkAvailabilityPool().Release(this);
         }
 
 

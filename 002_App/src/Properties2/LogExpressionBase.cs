@@ -443,7 +443,7 @@ internal abstract partial class LogExpressionBase : ILogExpression, IGridObject,
             var statisticsRunSpace = (contextObj as LogExpressions.ElementRunSpace) ?? parentRunSpace;
             // The scope lives until the method returns, including the early return and the catch
             // path; the null-conditional skips it when there is no run space.
-            using var counterScope = statisticsRunSpace?.GetRunContext().BK();
+            using var counterScope = statisticsRunSpace?.GetRunContext().GetAllRunSpaces();
 
             // Evaluate the expression as viewed from the parent object
             try

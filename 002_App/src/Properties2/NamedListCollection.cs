@@ -155,7 +155,7 @@ namespace Properties2
 
         public INamedList AddStringList(string name)
         {
-            return GetDefinition().U(name);
+            return GetDefinition().CreateStringList(name);
         }
 
         INamedList IMutableDorvetecCollection<INamedList>.Create()
@@ -165,17 +165,17 @@ namespace Properties2
 
         public INamedList AddObjectList(string name)
         {
-            return GetDefinition().u(name);
+            return GetDefinition().CreateObjectList(name);
         }
 
         public INamedList AddNodeList(string name)
         {
-            return GetDefinition().v(name);
+            return GetDefinition().CreateNodeList(name);
         }
 
         public INamedList AddTransporterList(string name)
         {
-            return GetDefinition().V(name);
+            return GetDefinition().CreateTransporterList(name);
         }
 
         bool IMutableDorvetecCollection<INamedList>.Remove(INamedList item)

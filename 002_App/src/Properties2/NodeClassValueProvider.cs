@@ -45,7 +45,7 @@ internal class NodeClassValueProvider : IValueLookup
 				list.Add(name2);
 			}
 		}
-		using (List<PropertyDefinition>.Enumerator enumerator = definition.BV().a())
+		using (List<PropertyDefinition>.Enumerator enumerator = definition.GetRootPropertyGroup().GetDefinitionEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{

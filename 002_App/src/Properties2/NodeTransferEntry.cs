@@ -66,7 +66,7 @@ internal class NodeTransferEntry : ITokenRunContext
 	{
 		tokenRunSpace.GetPendingTransfer()?.RemoveConstraint();
 		((ElementRunSpace)tokenRunSpace).GetRunContext().EndConstraintRecord(record);
-		((ElementRunSpace)tokenRunSpace).GetRunContext().aK().Return(this);
+		((ElementRunSpace)tokenRunSpace).GetRunContext().GetNodeTransferEntryPool().Return(this);
 	}
 
 	internal void Reset()

@@ -550,6 +550,18 @@ namespace Properties2
         public bool IsOwnedBy(ObjectDefinition definition) => group != null && group.Owner == definition;
 
         /// <summary>
+        /// Declared by the user's own work (a model of the project or a table) rather than by a
+        /// built-in library object class; global definitions have no declaring owner.
+        /// </summary>
+        public bool IsLocallyDefined()
+        {
+            ObjectDefinition owner = group?.Owner;
+            if (owner == null)
+                return false;
+            return owner is Storage.ObjectDefinition || !(owner is Hosting.ElementDefinition);
+        }
+
+        /// <summary>
         /// A property of a table's columns rather than of an object.
         /// </summary>
         public bool IsTableColumn() => Table != null;

@@ -85,7 +85,7 @@ namespace Properties2
 
             // The handle is created only after all state is set, because forwarding it into the
             // queue can make this record visible to matchers right away.
-            this.SetMemberHandle(this.modelRun.byd.A(this));
+            this.SetMemberHandle(this.modelRun.queueingMemberPopulation.Acquire(this));
             this.ParentEntity().ForwardFirstQueueEntity(this.MemberHandle());
         }
 
@@ -189,7 +189,7 @@ namespace Properties2
             // Transfer me to the batch
             if (this.CurrentLocation != null && batchMatcher.CurrentLocation != null)
             {
-                batchMatcher.CurrentLocation.GetElementData().A(this.modelRun.bYz.A(this.CurrentLocation), this.ParentEntity().GetModelContext().CurrentHours());
+                batchMatcher.CurrentLocation.GetElementData().A(this.modelRun.entityPopulation.Acquire(this.CurrentLocation), this.ParentEntity().GetModelContext().CurrentHours());
                 this.CurrentLocation?.SetNewLocation(batchMatcher.CurrentLocation, Dorvetec.EntityLocationType.BatchMembersQueue, LocationData.Origin);
                 this.CurrentLocation?.GetDisplayPath().A(this.CurrentLocation);
             }
@@ -285,7 +285,7 @@ namespace Properties2
             this.scheduledCheck = null;
 
             // Schedule another check
-            this.modelRun.ab().A(this);
+            this.modelRun.GetMemberRunPool().Release(this);
         }
 
         private void ScheduleCheck()

@@ -688,8 +688,8 @@ namespace Properties2
                 throw new ArgumentException("The definition passed in cannot be updated to");
             }
             // The instance list is copied first because repointing instances to Item below may
-            // change the collection that existing.Bv() returns.
-            List<ObjectInstance> list = new List<ObjectInstance>(existing.Bv());
+            // change the collection that existing.GetInstances() returns.
+            List<ObjectInstance> list = new List<ObjectInstance>(existing.GetInstances());
             ReferenceEntry entry = internalReferences.FirstOrDefault((ReferenceEntry r) => r.Definition().GetModelId() == Item.GetModelId());
             if (entry != null)
             {

@@ -83,7 +83,7 @@ namespace Properties2
         }
         private bool HasValidElementType( LogExpressions.ElementTypeGridItem state )
         {
-            return state.ElementType().Any( a => a.IsValidObjectType( property.GetObjectType() ) );
+            return state.ElementType() is Storage.ObjectDefinition a && a.IsValidObjectType( property.GetObjectType() );
         }
         private string FormatElementName( LogExpressions.ElementTypeGridItem state )
         {
@@ -138,11 +138,11 @@ namespace Properties2
         }
         private bool HasValidTokenElementType( LogExpressions.ElementTypeGridItem state )
         {
-            return state.ElementType().Any( a => a.IsValidObjectType( property.GetObjectType() ) );
+            return state.ElementType() is Storage.ObjectDefinition a && a.IsValidObjectType( property.GetObjectType() );
         }
         private bool HasValidDefinitionElementType( LogExpressions.ElementTypeGridItem state )
         {
-            return state.ElementType().Any( a => a.IsValidObjectType( property.GetObjectType() ) );
+            return state.ElementType() is Storage.ObjectDefinition a && a.IsValidObjectType( property.GetObjectType() );
         }
         /// <summary>
         /// Decides whether another property definition may appear in the list as an indirect

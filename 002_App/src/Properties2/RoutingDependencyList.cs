@@ -73,7 +73,7 @@ namespace Properties2
             {
                 // Only structural or item edits refresh the model; resets and property-descriptor
                 // changes do not.
-                this.model.RefreshStates(ObjectDefinition.ChangeFlags.Entities | ObjectDefinition.ChangeFlags.NodeLists);
+                this.model.ApplyChanges(ObjectDefinition.ChangeFlags.Entities | ObjectDefinition.ChangeFlags.NodeLists);
             }
             base.OnListChanged(e);
         }

@@ -208,7 +208,7 @@ namespace Properties2
         {
             if (!notificationCounter.IsActive)
             {
-                row.BS();
+                row.CompileAll();
             }
 
             if (repeatGroup != null)

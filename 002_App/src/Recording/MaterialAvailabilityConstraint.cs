@@ -406,9 +406,9 @@ namespace Recording
         {
             if (owner != _owner)
             {
-                _owner?.RemoveNetStockChanged(_reservationChangedHandler);
+                if (_owner != null) _owner.NetStockChanged -= _reservationChangedHandler;
                 _owner = owner;
-                _owner?.AddNetStockChanged(_reservationChangedHandler);
+                if (_owner != null) _owner.NetStockChanged += _reservationChangedHandler;
             }
         }
 

@@ -223,7 +223,7 @@ namespace Recording
             {
                 return true;
             }
-            double available = (resource.ResourceState().GetAvailableCapacity(OwnerObjectRunSpace)) - (double)usedCount;
+            double available = (resource.ResourceState().GetAvailableForEntity(OwnerObjectRunSpace)) - (double)usedCount;
             if (available < (double)units)
             {
                 if (TokenRunSpace.TraceFlag)
@@ -336,7 +336,7 @@ namespace Recording
         {
             if (!IsCompleted)
             {
-                ObjectRunSpace resource = (ObjectRunSpace)e.Kind().GetOwnerObject();
+                ObjectRunSpace resource = (ObjectRunSpace)e.Kind().GetRunSpace();
                 QueueEntry<ResourceAvailabilityChecker> entry = (QueueEntry<ResourceAvailabilityChecker>)e.Source();
                 // This counts as a release when the entry was aborted, or finished while holding
                 // none of this resource.

@@ -951,12 +951,12 @@ namespace Routing
 			{
 				// With no move priority given, the priority falls back to a value taken from the
 				// seizing entity when it is a traveling entity, and to 0 otherwise.
-				return (ParentObject.GetSeizeNode() is TravelingEntity entity ? entity.GetNameWithDisplay().N() : 0);
+				return (ParentObject.GetSeizeNode() is TravelingEntity entity ? entity.GetPriority() : 0);
 			}
 
 			if (!resourceSpecifier.Equals(ColumnValue.Empty) && !_movePriorityPropertyInstance.EvaluateFlag(_hostPlusRunSpace, _hostPlusRunSpace.ParentObjectRunSpace, resourceSpecifier, _runIndex))
 			{
-				return (ParentObject.GetSeizeNode() is TravelingEntity entity2 ? entity2.GetNameWithDisplay().N() : 0);
+				return (ParentObject.GetSeizeNode() is TravelingEntity entity2 ? entity2.GetPriority() : 0);
 			}
 
 			return (double) _movePriorityPropertyInstance.Resolve(_hostPlusRunSpace, _hostPlusRunSpace.ParentObjectRunSpace, (ElementRunSpace) resource, resourceSpecifier, _runIndex);

@@ -193,7 +193,7 @@ namespace Routing
                 // kind, the token is ended instead.
                 if (this.GetCompletedCount() > 0 || StringExtensions.IsSameIgnoreCaseAlt(this.GetToken().traceInfo.definition.Name, "Seize"))
                 {
-                    this.m_seizeRequest.GetSeizer().traceInfo.currentStep.ResumeToken(this.m_seizeRequest.GetSeizer(), true);
+                    this.m_seizeRequest.GetSeizer().traceInfo.PrimaryExit.Execute(this.m_seizeRequest.GetSeizer(), true);
                 }
                 else
                 {

@@ -386,7 +386,7 @@ namespace Routing {
                 // the constraints are reset and the token ends instead of resuming.
                 if ((this.GetSeizedCount() > 0)) {
                     if ((this.GetVisitor() == null)) {
-                        this.GetEntity().traceInfo.ResumeHandler.Resume(this.GetEntity(), true);
+                        this.GetEntity().traceInfo.PrimaryExit.Execute(this.GetEntity(), true);
                     }
                     else {
                         this.GetVisitor().Close();

@@ -294,8 +294,8 @@ namespace Steps
                 PrimaryExit.Complete(token, rider.GetTransferredEvent());
                 // The transporter token carries the unloading state, rider, node and unload time;
                 // the transporter performs the actual transfer.
-                var transporterToken = ((ElementRunSpace)token).GetRunContext().TransporterTokens()
-                    .Acquire(TransporterToken.TokenState.Unloading, token, transporter, rider, nodeName, unloadTime);
+                var transporterToken = ((ElementRunSpace)token).GetRunContext().GetTokenPool()
+                    .Rent(TransporterToken.TokenState.Unloading, token, transporter, rider, nodeName, unloadTime);
                 transporter.BeginNodeTransfer(transporterToken);
                 return;
             }

@@ -227,7 +227,7 @@ namespace Steps
                 double loadTime;
                 // The load-time expression is evaluated with the entity and the transporter as
                 // context, so it can refer to the rider and the transporter being boarded.
-                using (PooledRunSpace runSpace = token.GetRunContext().GetPooledRunSpace().Initialize(entity, transporter, token.ParentRunSpace, null))
+                using (PooledRunSpace runSpace = ((ElementRunSpace)token).GetRunContext().GetTokenRunSpacePool().Acquire(entity, transporter, token.ParentRunSpace, null))
                 {
                     loadTime = (double)GetLoadTimeProperty().Evaluate(runSpace, token.ParentRunSpace);
                 }
@@ -244,7 +244,7 @@ namespace Steps
                 // run before the boarding transfer begins.
                 PrimaryExit.Complete(token, entity.GetTransferredEvent());
                 // Create the transporter token and start the transfer.
-                TransporterToken transporterToken = token.GetRunContext().TransporterTokens().Assign(TransporterToken.TokenState.Boarding, token, transporter, entity, node, loadTime);
+                TransporterToken transporterToken = ((ElementRunSpace)token).GetRunContext().GetTokenPool().Rent(TransporterToken.TokenState.Boarding, token, transporter, entity, node, loadTime);
                 transporter.BeginStationTransfer(token, transporterToken);
             }
             else
@@ -272,7 +272,7 @@ namespace Steps
             else
             {
                 // Other goals are based on the priority.
-                metric = entity.GetNameWithDisplay().Priority();
+                metric = entity.GetPriority();
             }
             // Largest goals are handled by minimizing the negated metric.
             if (selectionGoal == TripSelectionGoal.LargestDistance || selectionGoal == TripSelectionGoal.LargestPriority)

@@ -124,7 +124,7 @@ namespace Steps2
    subscriptions.Remove(z.GetSource());
    if (z.GetTableReferences() != null)
    {
-	this.Token().tableRowReferences.ClearLink(z.GetTableReferences(), z.GetParentRunSpace(), (Descriptors.FenceToken) z.GetDepth(), (ExecutionContext)this.Token());
+	this.Token().tableRowReferences.FormatTable(z.GetTableReferences(), z.GetParentRunSpace(), (Descriptors.FenceToken) z.GetDepth(), (ExecutionContext)this.Token());
    }
    if (this.WaitAction() == e.WaitTokenWaitAction.AnyEvent || subscriptions.Count == 0)
    {

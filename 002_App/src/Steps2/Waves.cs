@@ -132,7 +132,7 @@ namespace Steps2
             }
             if (firstOldState == null)
             {
-                firstOldState = new ResourceAutoState?(e.OldState);
+                firstOldState = new ResourceAutoState?(e.OldState());
             }
             currentState = e.NewState();
             if (!updateEvent.IsScheduled())

@@ -64,6 +64,77 @@ namespace Storage
         }
 
         /// <summary>
+        /// The object's node placed for the external node <paramref name="previous"/> of its
+        /// definition now stands for <paramref name="replacement"/> (the definition replaced that
+        /// external node); objects without such a node are left alone.
+        /// </summary>
+        public void ReplaceNodeInstance(ModelElements.ExternalNodeElement previous, ModelElements.ExternalNodeElement replacement)
+        {
+            foreach (Nodes.FacilityNode node in this.nodeInstances)
+            {
+                if (node != null && node.ReferencedObject == previous)
+                {
+                    node.ChangeReferencedObject(replacement);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The definition moved its external node <paramref name="node"/> to
+        /// <paramref name="location"/> (relative to the object): the object's node for it follows,
+        /// placed as when it was created (location, plus the offset the model's views ask for,
+        /// plus the object's location). The node follows its object, so the move is Off.
+        /// </summary>
+        public void MoveNodeInstance(ModelElements.ExternalNodeElement node, Schedules.LocationData location)
+        {
+            ObjectDefinition model = Parent;
+            foreach (Nodes.FacilityNode instance in this.nodeInstances)
+            {
+                if (instance == null || instance.ReferencedObject != node)
+                {
+                    continue;
+                }
+                Schedules.LocationData target = location + (model != null ? model.RaiseCapacityChanged(instance) : Expressions2.Direction3D.Zero) + Location;
+                instance.MoveTo(target, PropertyGrid.ToggleKind.Off);
+            }
+        }
+
+        /// <summary>
+        /// Takes out the object's node placed for the external node <paramref name="node"/> (its
+        /// definition is dropping that external node) and records in <paramref name="removals"/>
+        /// how to put it back (ObjectDefinition.InsertNode): with <paramref name="keepLinks"/> a
+        /// node that has links stays in the model as a free node, found again by its name;
+        /// otherwise it is removed from the model and its removal record kept.
+        /// </summary>
+        public void RemoveNodeInstances(ModelElements.ExternalNodeElement node, bool keepLinks, List<ObjectDefinition.ConnectionSpec> removals)
+        {
+            for (int i = this.nodeInstances.Count - 1; i >= 0; i--)
+            {
+                Nodes.FacilityNode instance = this.nodeInstances[i];
+                if (instance == null || instance.ReferencedObject != node)
+                {
+                    continue;
+                }
+                this.nodeInstances.RemoveAt(i);
+                ObjectDefinition.ConnectionSpec spec = new ObjectDefinition.ConnectionSpec();
+                spec.Element = this;
+                spec.Index = i;
+                ObjectDefinition model = instance.Parent ?? Parent;
+                if (keepLinks && instance.CountAllLinks() > 0)
+                {
+                    spec.DisplayName = instance.InstanceName;
+                    spec.Description = instance.InstanceName;
+                    instance.ParentObject = null;
+                }
+                else if (model != null)
+                {
+                    spec.Completion = model.RemoveObjectInstance(instance);
+                }
+                removals?.Add(spec);
+            }
+        }
+
+        /// <summary>
         /// Held while the object is being inserted into or restored to its model.
         /// </summary>
         public Support.NestingCounter GetNestingCounter() => this.nestingCounter;

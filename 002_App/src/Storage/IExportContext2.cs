@@ -222,6 +222,7 @@ namespace Storage
             XmlFormatter.WriteVector3Attribute(writer, "Location", this.location);
             XmlFormatter.WriteDoubleAttribute(writer, "Yaw", this.yaw, 0.0);
             XmlFormatter.WriteAttribute(writer, "Size", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", this.size.Width, this.size.Height, this.size.Depth));
+            WriteSizeListAttribute(writer);
         }
 
         /// <summary>
@@ -250,6 +251,7 @@ namespace Storage
                     this.size = new ResizeInfo(width, height, depth);
                 }
             }
+            ReadSizeListAttribute(reader);
         }
 
         /// <summary>

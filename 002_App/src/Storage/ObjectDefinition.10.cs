@@ -922,7 +922,7 @@ namespace Storage
             // The view-settings pass is skipped only for Final.
             if (defaults != ChangeHandlerDefaults.Final)
             {
-                GetViewSettings().A(dispatcher.Handler);
+                graphicsSettings.ApplyToEntries(dispatcher.Handler);
             }
             IParentChangeListener primary, secondary, tertiary;
             foreach (BoundTable table in GetScheduleHelper())

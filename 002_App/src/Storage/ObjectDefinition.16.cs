@@ -475,7 +475,7 @@ namespace Storage {
                 ec.Writer.WriteEndElement();
             }
             GetScriptSteps().WriteXml(ec.Writer, eb);
-            GetStatisticsSettings().A(ec.Writer, eb, this);
+            GetScriptHostSettings().WriteXml(ec.Writer, eb, this);
             if (Processes.Count > 0) {
                 ec.Writer.WriteStartElement(ProcessesTag);
                 XmlFormatter.WriteBoolAttributeIfTrue(ec.Writer, "EnableProcessReordering", IsInitialized());

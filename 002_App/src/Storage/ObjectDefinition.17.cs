@@ -142,7 +142,7 @@ namespace Storage
 	        if (GetScriptSteps().TryReadXml(loadState.Reader, loadState.Parser, this)) {
 		        return true;
 	        }
-	        if (GetStatisticsSettings().TryReadXml(loadState.Reader, loadState.Parser, this)) {
+	        if (GetScriptHostSettings().TryReadXml(loadState.Reader, loadState.Parser, this)) {
 		        return true;
 	        }
 	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, ExternalTag, null, loadState.ReadOverrides)) {
@@ -859,7 +859,7 @@ namespace Storage
             PropertyGroupAddState state = new PropertyGroupAddState();
             state.table = table;
             state.row = row;
-            state.columnInstance = propertyInstance;
+            state.key = propertyInstance;
             if (IsNotSuspended()) {
                 UpdateAll(new Action<IParentChangeListener>(state.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             }

@@ -1133,7 +1133,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             return false;
         }
         internal bool ReadDotElement(XmlReader reader) {
-            return XmlFormatter.ReadSimpleElement(reader, dot, ReaderCallbackA ?? (ReaderCallbackA = new XmlFormatter.ReadAttributesHandler(this.ReadSelectionElement)), (XmlFormatter.ReadBodyHandler)null);
+            return XmlFormatter.ReadSimpleElement(reader, UsedObjectTag, ReaderCallbackA ?? (ReaderCallbackA = new XmlFormatter.ReadAttributesHandler(this.ReadSelectionElement)), (XmlFormatter.ReadBodyHandler)null);
         }
         /// <summary>
         /// The flag holder starts false, so a missing ExplicitSelection attribute reads as not

@@ -33,7 +33,7 @@ using ModelHelperAddInManager = ModelHelpers.ModelHelperAddInManager;
 using PlanAdapter = AllocationModel.PlanAdapter;
 using ComparisonWarningTable = PeriodicStatistics.ComparisonWarningTable;
 using ScriptStepCollection = Xml.ScriptStepCollection;
-using StatisticsSettings = Xml.StatisticsSettings;
+using ScriptHostSettings = Xml.ScriptHostSettings;
 using ScriptContentBuilder = Xml.ScriptContentBuilder;
 using ExternalNodeCollection = App.Collections.ExternalNodeCollection;
 using ModelElementList = App.Collections.ModelElementList;
@@ -133,7 +133,7 @@ namespace Storage
             randomStreams = new PlanAdapter(this);
             graphicsSettings = new ComparisonWarningTable(this);
             conveyorSettings = new ScriptStepCollection(this);
-            portSettings = new StatisticsSettings(this);
+            portSettings = new ScriptHostSettings(this);
             libraryWriter = new ScriptContentBuilder(this);
             // Each `??=` fills a static DelegateCache slot only while it is null. The first
             // construction creates the selector delegate, and every later definition reuses that
@@ -217,7 +217,7 @@ namespace Storage
                 randomStreams = new PlanAdapter(this);
                 graphicsSettings = new ComparisonWarningTable(this);
                 conveyorSettings = new ScriptStepCollection(this);
-                portSettings = new StatisticsSettings(this);
+                portSettings = new ScriptHostSettings(this);
                 libraryWriter = new ScriptContentBuilder(this);
                 // Same shape as the root constructor, but every publisher takes a separate set of
                 // cached selectors (the ...B slots). The resource usage and task publishers use

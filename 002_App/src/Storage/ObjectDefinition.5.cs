@@ -369,7 +369,7 @@ namespace Storage {
             // The foreach casts each instance to IExportContext2. An instance of any other type
             // throws InvalidCastException.
             foreach (ObjectInstance instance in GetInstances())
-                ((IExportContext2)instance).A(setter.TransferPoint, setter.Link);
+                ((IExportContext2)instance).MoveNodeInstance(setter.TransferPoint, setter.Link);
             ForEachDependentModel(new Action<ObjectDefinition>(setter.Apply));
         }
 

@@ -217,7 +217,7 @@ namespace Storage {
             // Opens one transaction per distinct model that owns an instance, so a model with
             // several instances is opened only once. All of them close together after every
             // instance has switched to the new node.
-            using (new global::ComponentExtensions.DisposableGroup((System.IDisposable[]) System.Linq.Enumerable.ToArray<System.IDisposable>((System.Collections.Generic.IEnumerable<System.IDisposable>)System.Linq.Enumerable.Select<ObjectDefinition, System.IDisposable>((System.Collections.Generic.IEnumerable<ObjectDefinition>)System.Linq.Enumerable.ToList<ObjectDefinition>((System.Collections.Generic.IEnumerable<ObjectDefinition>)System.Linq.Enumerable.Distinct<ObjectDefinition>((System.Collections.Generic.IEnumerable<ObjectDefinition>)System.Linq.Enumerable.Select<global::Bindings.ObjectInstance, ObjectDefinition>((System.Collections.Generic.IEnumerable<global::Bindings.ObjectInstance>)GetInstances(), ObjectDefinition.DelegateCache.QbToFacilitySelector ?? (ObjectDefinition.DelegateCache.QbToFacilitySelector = new System.Func<global::Bindings.ObjectInstance, ObjectDefinition>(ObjectDefinition.DelegateCache.Instance.GetOwnerModel)))), ObjectDefinition.DelegateCache.FacilityDisposableSelectorD ?? (ObjectDefinition.DelegateCache.FacilityDisposableSelectorD = new System.Func<ObjectDefinition, System.IDisposable>(ObjectDefinition.DelegateCache.Instance.BeginTransactionR))))))) {
+            using (new global::ComponentExtensions.DisposableGroup((System.IDisposable[]) System.Linq.Enumerable.ToArray<System.IDisposable>((System.Collections.Generic.IEnumerable<System.IDisposable>)System.Linq.Enumerable.Select<ObjectDefinition, System.IDisposable>((System.Collections.Generic.IEnumerable<ObjectDefinition>)System.Linq.Enumerable.ToList<ObjectDefinition>((System.Collections.Generic.IEnumerable<ObjectDefinition>)System.Linq.Enumerable.Distinct<ObjectDefinition>((System.Collections.Generic.IEnumerable<ObjectDefinition>)System.Linq.Enumerable.Select<global::Bindings.ObjectInstance, ObjectDefinition>((System.Collections.Generic.IEnumerable<global::Bindings.ObjectInstance>)GetInstances(), ObjectDefinition.DelegateCache.QbToFacilitySelector ?? (ObjectDefinition.DelegateCache.QbToFacilitySelector = new System.Func<global::Bindings.ObjectInstance, ObjectDefinition>(ObjectDefinition.DelegateCache.Instance.GetOwnerModel))))), ObjectDefinition.DelegateCache.FacilityDisposableSelectorD ?? (ObjectDefinition.DelegateCache.FacilityDisposableSelectorD = new System.Func<ObjectDefinition, System.IDisposable>(ObjectDefinition.DelegateCache.Instance.BeginTransactionR)))))) {
                 foreach (IExportContext2 instance in GetInstances()) {
                     ((IExportContext2) instance).ReplaceNodeInstance(previous, action.Object);
                 }
@@ -513,8 +513,8 @@ namespace Storage {
         private void PopulateDefaults(ObjectDefinition definition, Dorvetec.DorvetecEnums.ElementScope scope, global::Schedules.LocationData location, IExportContext2 owner) {
             ObjectDefinition.AttachedCountCounter counter = new ObjectDefinition.AttachedCountCounter();
             counter.Owner = owner;
-            // Object reference properties are visited in the order given by counter.GetSortKey.
-            using (System.Collections.Generic.IEnumerator<global::ModelElements.ObjectReferenceProperty> properties = System.Linq.Enumerable.OrderBy<global::ModelElements.ObjectReferenceProperty, int>((System.Collections.Generic.IEnumerable<global::ModelElements.ObjectReferenceProperty>)System.Linq.Enumerable.OfType<global::ModelElements.ObjectReferenceProperty>((System.Collections.IEnumerable)definition.GetRootPropertyGroup().GetPropertyList()), new System.Func<global::ModelElements.ObjectReferenceProperty, int>(counter.GetSortKey)).GetEnumerator()) {
+            // Object reference properties are visited in the order given by counter.CountLink (objects before links).
+            using (System.Collections.Generic.IEnumerator<global::ModelElements.ObjectReferenceProperty> properties = System.Linq.Enumerable.OrderBy<global::ModelElements.ObjectReferenceProperty, int>((System.Collections.Generic.IEnumerable<global::ModelElements.ObjectReferenceProperty>)System.Linq.Enumerable.OfType<global::ModelElements.ObjectReferenceProperty>((System.Collections.IEnumerable)definition.GetRootPropertyGroup().GetPropertyList()), new System.Func<global::ModelElements.ObjectReferenceProperty, int>(counter.CountLink)).GetEnumerator()) {
                 while (properties.MoveNext()) {
                     global::ModelElements.ObjectReferenceProperty property = properties.Current;
                     if (property.GetObjectDefinition(((IExportContext2)counter.Owner).propertyGroup) != null) {
@@ -660,7 +660,7 @@ namespace Storage {
             global::Nodes.FacilityNode instance = this.CreateLink2(name, node, index, scope, owner, nodeDefinition);
             // The position is the node's stored time as seen by the owner's definition, plus
             // RaiseCapacityChanged for the new instance, plus the owner's LocationOffset.
-            global::Schedules.LocationData location = ((ObjectDefinition) owner.definition).GetNodeTime(node) + this.RaiseCapacityChanged(instance) + owner.LocationOffset;
+            global::Schedules.LocationData location = ((ObjectDefinition) owner.definition).GetNodeTime(node) + this.RaiseCapacityChanged(instance) + owner.Location;
             instance.MoveTo(location, global::PropertyGrid.ToggleKind.Off);
         }
 

@@ -86,10 +86,10 @@ namespace Storage
 			{
 				// The copy's values are cleared first, so with keepValues it ends up holding only
 				// the source's values.
-				copy.CQ().Clear();
-				foreach (PlacedValue value in source.CQ())
+				copy.GetSizeList().Clear();
+				foreach (PlacedValue value in source.GetSizeList())
 				{
-					copy.CQ().Add(value);
+					copy.GetSizeList().Add(value);
 				}
 			}
 			InstanceRemovalRecord removal = RemoveObjectInstance(source);
@@ -127,9 +127,9 @@ namespace Storage
 			}
 			RebindConnectors(source, copy);
 			ObjectDefinition common = ((ObjectDefinition)(object)source.definition).FindCommonAncestor((ObjectDefinition)(object)copy.definition);
-			// The copy is placed after the common ancestor's Cya entries, or at -1 when there is
+			// The copy is placed after the common ancestor's root property group rows, or at -1 when there is
 			// no common ancestor.
-			source.AddInstanceToGroupAt(copy, common == null ? -1 : common.Cya.Count, false, null);
+			source.AddInstanceToGroupAt(copy, common == null ? -1 : common.GetRootPropertyGroup().Count, false, null);
 			InstanceRemovalRecord removal = RemoveObjectInstance(source);
 			if (instanceName != null)
 			{
@@ -167,7 +167,7 @@ namespace Storage
 				((IExportContext2)copy).SetSize(new ResizeInfo(((IExportContext2)source).Size.Width, ((IExportContext2)source).Size.Height, ((IExportContext2)copy).Size.Depth), true);
 			}
 			ObjectDefinition common = ((ObjectDefinition)(object)source.definition).FindCommonAncestor((ObjectDefinition)(object)copy.definition);
-			((ObjectInstance)source).AddInstanceToGroupAt(copy, common == null ? -1 : common.Cya.Count, false, null);
+			((ObjectInstance)source).AddInstanceToGroupAt(copy, common == null ? -1 : common.GetRootPropertyGroup().Count, false, null);
 			// The loop walks a snapshot of the networks, so it is unaffected if HandleLinkAdded
 			// changes the source's set.
 			foreach (NetworkElement item in new List<NetworkElement>(source.GetNetworks(true)))

@@ -72,6 +72,28 @@ namespace Storage
             }
         }
 
+        /// <summary>
+        /// Carries an object's move (Anchor, the displacement) to what moves with it: its nodes
+        /// and the objects attached to it are shifted by the same amount. These follow their
+        /// object, so their own moves are Off and are not told to the model again.
+        /// </summary>
+        private sealed class AnchorNameSetter
+        {
+            public Direction3D Anchor;
+
+            internal void SetAnchorName(FacilityNode node)
+            {
+                if (node != null)
+                    node.MoveTo(node.Location + Anchor, ToggleKind.Off);
+            }
+
+            internal void SetElementAnchorName(IExportContext2 element)
+            {
+                if (element != null)
+                    element.MoveTo(element.Location + Anchor, ToggleKind.Off);
+            }
+        }
+
         private sealed class ElementValueSetter
         {
             public IExportContext2 Element;

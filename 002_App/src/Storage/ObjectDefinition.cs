@@ -270,7 +270,7 @@ namespace Storage
         private byte[] iconData;
         private global::System.EventHandler expressionChanged;
         private string customName;
-        private readonly global::Xml.StatisticsSettings portSettings;
+        private readonly global::Xml.ScriptHostSettings portSettings;
         private readonly global::Xml.ScriptStepCollection conveyorSettings;
         private readonly global::Xml.ScriptContentBuilder libraryWriter;
         private global::Xml.PythonVenv archive;

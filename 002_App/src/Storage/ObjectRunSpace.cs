@@ -741,20 +741,20 @@ namespace Storage
         protected void ResolveSizeIndex()
         {
             var element = this.ElementDefinition as IExportContext2;
-            StateInstance weight = element.Ck().A(this, this.ParentRunSpace, null);
+            StateInstance weight = (StateInstance)element.GetCurrentSizeIndexProperty().ResolveValue(this, this.ParentRunSpace, null);
             if (weight != null)
             {
                 // The size index state is watched only when there is more than one size to choose
                 // from. sizeIndexAssigned is still set whenever a state is given.
-                if (element.CQ().Count > 1)
+                if (element.GetSizeList().Count > 1)
                 {
                     // Using the size state itself as the index is reported as an error, yet the
                     // subscription is still made.
                     if ((object)weight == this.GetQualifiedName())
-                        element.Ck().ReportError(ResourceStrings.ErrorUsingSizeStateAsSizeIndex(), null, this, null);
+                        element.GetCurrentSizeIndexProperty().ReportError(ResourceStrings.ErrorUsingSizeStateAsSizeIndex(), null, this, null);
 
                     if (weight.ExpressionType != Dorvetec.ExpressionResultType.Number)
-                        element.Ck().ReportError(ResourceStrings.ErrorUsingNonNumericStateAsSizeIndex(), null, this, null);
+                        element.GetCurrentSizeIndexProperty().ReportError(ResourceStrings.ErrorUsingNonNumericStateAsSizeIndex(), null, this, null);
                     weight.AddSubscription(this.GetSizeIndexVisitor(), default(StateInstance.NotificationScope?));
                     this.OnSizeIndexChanged(weight);
                 }
@@ -764,14 +764,14 @@ namespace Storage
         protected void ResetSizeIndex()
         {
             var element = this.ElementDefinition as IExportContext2;
-            if (element.CQ().Count > 1)
+            if (element.GetSizeList().Count > 1)
             {
                 StateInstance currentEntitySizeWeight = null;
                 // Failures while resolving the size index state during reset are ignored, so a
                 // reset always completes and clears the flag.
                 try
                 {
-                    currentEntitySizeWeight = element.Ck().A(this, this.ParentRunSpace, null);
+                    currentEntitySizeWeight = (StateInstance)element.GetCurrentSizeIndexProperty().ResolveValue(this, this.ParentRunSpace, null);
                 }
                 catch (GalteZa.DorvetecRuntimeException) { }
                 if (currentEntitySizeWeight != null)
@@ -1390,7 +1390,7 @@ namespace Storage
             if (y.ExpressionValue.ResultType == Dorvetec.ExpressionResultType.Number)
             {
                 var ab = (int)y.ExpressionValue.GetNumber();
-                var ac = (this.ElementDefinition as IExportContext2).CQ();
+                var ac = (this.ElementDefinition as IExportContext2).GetSizeList();
                 // The size index is truncated and then clamped into the size list. For example,
                 // with 3 sizes, 1.9 becomes 1, -2 becomes 0 and 7 becomes 2. After clamping, the
                 // check below fails only when the list is empty.
@@ -1484,7 +1484,7 @@ namespace Storage
             get
             {
                 var element = this.ElementDefinition as IExportContext2;
-                StateInstance yawEpsFromCurrentState = element.Ck().A(this, this.ParentRunSpace, null);
+                StateInstance yawEpsFromCurrentState = (StateInstance)element.GetCurrentSizeIndexProperty().ResolveValue(this, this.ParentRunSpace, null);
                 if (yawEpsFromCurrentState != null)
                 {
                     PlacedValue orientationForSizeWhenApplicable = PlacedValue.Empty;

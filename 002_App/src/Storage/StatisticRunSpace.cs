@@ -100,7 +100,7 @@ namespace Storage
 			// re-evaluated per observation.
 			if (IsRecording)
 			{
-				GetRunContext().A(token, this, GetModelContext().HoursToDateTime(GetModelContext().CurrentHours()), ResultsObjectType, ResultsObjectName, ResultsFullDataSource, ResultsCategory, ResultsDataItem, value, UnitType);
+				GetRunContext().RecordTallyObservation(token, this, GetModelContext().HoursToDateTime(GetModelContext().CurrentHours()), ResultsDataItem, ResultsObjectName, ResultsObjectType, ResultsFullDataSource, ResultsCategory, value, UnitType);
 			}
 
 			// m_stopOnCondition is also fixed at initialization. After that, the expression is

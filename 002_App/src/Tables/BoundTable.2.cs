@@ -182,10 +182,10 @@ namespace Tables
             row = null;
             ModelRun run = ((ElementRunSpace)owner)?.GetRunContext();
             ProjectInfo project = run?.Model()?.Project;
-            if (project?.Bt() == true)
+            if (project?.LimitsOutputTableRows() == true)
             {
-                if (runSpaces.GetCount() == project.BT()) { run.runtimeWarningHandler(owner, new RuntimeWarning(this.Name + "_OutputTable_TooManyRows"), null, ResourceStrings.WarningOutputTableTooManyRowsHeading, String.Format(ResourceStrings.WarningOutputTableTooManyRowsContent, project.BT(), this.Name), null); }
-                if (runSpaces.GetCount() >= project.BT()) { return -2; }
+                if (runSpaces.GetCount() == project.OutputTableRowLimit()) { run.runtimeWarningHandler(owner, new RuntimeWarning(this.Name + "_OutputTable_TooManyRows"), null, ResourceStrings.WarningOutputTableTooManyRowsHeading, String.Format(ResourceStrings.WarningOutputTableTooManyRowsContent, project.OutputTableRowLimit(), this.Name), null); }
+                if (runSpaces.GetCount() >= project.OutputTableRowLimit()) { return -2; }
             }
             int rowIndex = runSpaces.AddRunSpace();
             row = runSpaces.GetRunSpace(rowIndex);

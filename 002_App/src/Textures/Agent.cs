@@ -620,7 +620,7 @@ namespace Textures
 
         public DorvetecTypes.Quaternion GetElementData()
         {
-            return ShouldReportStatistics().GetOrientation(GetModelContext().GetUpDirection());
+            return ShouldReportStatistics().OrientationAt(GetModelContext().CurrentHours());
         }
 
         public override void OnResourceInitialCapacityAssigned(double value)
@@ -1268,7 +1268,7 @@ namespace LogExpressions
 
         public double Velocity => agent.ShouldReportStatistics().Speed();
 
-        public double Acceleration => agent.ShouldReportStatistics().GetAcceleration();
+        public double Acceleration => agent.ShouldReportStatistics().Rate();
 
         public FacilityDirection UnitDirection => (FacilityDirection)agent.ShouldReportStatistics().CurrentVector().Normalized();
 

@@ -986,9 +986,9 @@ namespace Textures
 		//=====================================================================
 		private void model_ProcessRemoved(object sender, ObjectDefinition.ProcessAddedEventArgs e)
 		{
-			if ( e.Element() is NetworkElement )
+			if ( e.A() is NetworkElement )
 			{
-				RemoveNetwork((NetworkElement) e.Element());
+				RemoveNetwork((NetworkElement) e.A());
 			}
 
 			base.InvalidateLayout();
@@ -1091,7 +1091,7 @@ namespace Textures
 				RouteLink.VertexVisitor visitor = (traveler, location, direction, vertices) => orphans.Remove((PopulationAgent) traveler);
 				foreach ( RouteLink link in m_connectorViews.Keys )
 				{
-					link.VisitTravelers((Storage.ObjectRunSpace) ParentModel().currentRun.SiteObjectsRunSpace(), visitor, Direction3D.Any, null);
+					link.ForEachTraveler((Storage.ObjectRunSpace) ParentModel().currentRun.SiteObjectsRunSpace(), visitor, Direction3D.Zero, null);
 				}
 
 				foreach ( PopulationAgent agent in orphans )
@@ -1146,7 +1146,7 @@ namespace Textures
 			}
 
 			// Then ask the displays of the model
-			foreach ( IAgentDisplayProvider provider in System.Linq.Enumerable.OfType<IAgentDisplayProvider>((System.Collections.IEnumerable) CollectionHelper.Flatten<DisplayInstance>(Displays(), display => display.Children)) )
+			foreach ( IAgentDisplayProvider provider in System.Linq.Enumerable.OfType<IAgentDisplayProvider>((System.Collections.IEnumerable) CollectionHelper.Flatten<DisplayInstance>(Displays(), display => display.ChildDisplays)) )
 			{
 				IVisualTransform display = provider.DisplayForAgent(agent);
 				if ( display != null )
@@ -1282,7 +1282,7 @@ namespace Textures
 			{
 				// A tracked agent that is standing still is hidden unless its pending link has a
 				// non-zero height and width.
-				if ( traveler.IsTracked() && traveler.MovementState().Velocity() == 0d )
+				if ( traveler.IsTracked() && agent.ShouldReportStatistics().Speed() == 0d )
 				{
 					if ( traveler.GetPendingLink() == null || traveler.GetPendingLink().SizeHeight() == 0d || traveler.GetPendingLink().SizeWidth() == 0d )
 					{
@@ -1291,7 +1291,7 @@ namespace Textures
 				}
 
 				// An untracked agent that is standing still and has a primary inlet is not drawn.
-				if ( !traveler.IsTracked() && traveler.MovementState().Velocity() == 0d && traveler.HasPrimaryInlet() )
+				if ( !traveler.IsTracked() && agent.ShouldReportStatistics().Speed() == 0d && traveler.HasPrimaryInlet() )
 				{
 					return false;
 				}
@@ -1478,7 +1478,7 @@ namespace Textures
 			get
 			{
 				// Objects under a parent lock block deletion of the whole selection.
-				if ( Selection().AnyMatch(item => ( item as DataSourceInfo )?.GetElement()?.GetParentLock() != null) )
+				if ( Selection().AnyMatch(item => ( item as DataSourceInfo )?.GetElement()?.GetParentObject() != null) )
 				{
 					return false;
 				}
@@ -1696,7 +1696,7 @@ namespace Textures
 		public StackedBarObject CreateBoxView(Vector3 start, Vector3 end, DataSourceInfo view)
 		{
 			StackedBarObject bar = new StackedBarObject(start, end, this);
-			bar.SetAttachedObject(view.GetElement());
+			bar.SetAttachedTo(view.GetElement());
 			return Add<StackedBarObject>(bar);
 		}
 

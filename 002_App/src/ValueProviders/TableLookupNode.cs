@@ -75,23 +75,24 @@ internal class TableLookupNode : Operation, IParameterCountable {
 
                 if (value.IsTable())
                 {
-                    var result = new TableCall
+                    var result = new TableCellLookup
                     {
-                        aPm = value.Group,
-                        aPN = value.Parent,
-                        aPn = value.Table != null ? value.Table.BU() as RepeatingPropertyDefinition : null
-                    }.A(tokenRunSpace, objectRunSpace, tableElementRunSpace, parentRunSpace, requiresRunSpaceArgument, errorReporter, rowIndex, columnIndex);
+                        Table = value.Group,
+                        Owner = value.Parent,
+                        RepeatGroup = value.Table != null ? value.Table.BU() as RepeatingPropertyDefinition : null,
+                        RepeatGroupInstance = value.Table
+                    }.Evaluate(tokenRunSpace, objectRunSpace, tableElementRunSpace, parentRunSpace, requiresRunSpaceArgument, errorReporter, rowIndex, columnIndex);
 
                     // A numeric result is converted from base units to the display unit. If there
                     // is no object run space, the conversion gets null for its currency context.
-                    if (result.a() != 0 && result.A().ResultType == 0)
+                    if (result.IsInBaseUnits() && result.GetValue().ResultType == 0)
                     {
                         var converted = result;
-                        converted.A((ExpressionValue)ComponentExtensions.UnitConversions.FromBaseUnits(defaultBaseUnitType, defaultBaseDisplayType,
-                            (ICurrencyAware)(objectRunSpace == null ? null : ((ElementRunSpace)objectRunSpace).GetRunContext().UnitConversions()), (Double)result.A()));
+                        converted.SetValue((ExpressionValue)ComponentExtensions.UnitConversions.FromBaseUnits(defaultBaseUnitType, defaultBaseDisplayType,
+                            (ICurrencyAware)(objectRunSpace == null ? null : ((ElementRunSpace)objectRunSpace).GetRunContext().UnitConversions()), (Double)result.GetValue()));
                         result = converted;
                     }
-                    var rvalue = result.A();
+                    var rvalue = result.GetValue();
                     // The value is written into the slot that held the table reference: with the
                     // index at 3, the slot is 3 - (2 + 1) = 0.
                     valueStack[valueStackIndex - (NumberRequiredParameters + 1)] = rvalue;

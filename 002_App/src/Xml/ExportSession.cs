@@ -18,7 +18,7 @@ namespace Xml
 
         internal string CreateExportFolder()
         {
-            TempDirectory folder = new TempDirectory(_parent.Eq(), "Exports");
+            TempDirectory folder = new TempDirectory(_parent.GetPythonVenv(), "Exports");
             _temporaryFiles.Add(folder);
             return folder.GetFolderPath();
         }

@@ -82,7 +82,7 @@ namespace Xml
             var experiment = (Experiment2)expt.Experiment;
             // Each new set of parameter values gets its own "Imports" temporary directory under
             // the working folder, cached for later scenarios with the same values.
-            var helper = new TempDirectory( experiment.GetModelSession().GetObjectDefinition().GetWorkingFolder(), "Imports" );
+            var helper = new TempDirectory( experiment.GetModelSession().GetObjectDefinition().GetPythonVenv(), "Imports" );
             var commandScriptVariables = experiment
                 .GetModelSession()
                 .GetObjectDefinition()

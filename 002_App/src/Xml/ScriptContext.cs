@@ -23,6 +23,7 @@ internal sealed class ScriptContext
     private readonly bool debugLogging;
     private readonly bool debugRelay;
     private readonly int debugPort;
+    private bool? packaging;
 
     public ScriptContext(bool appContainer, bool separateHostProcess, bool debugLogging, bool debugRelay, int debugPort)
     {
@@ -42,6 +43,15 @@ internal sealed class ScriptContext
     }
 
     /// <summary>
+    /// The options a build of the model's venv (pip installs, network access checks) runs with:
+    /// those of the service container the model's script host executes in.
+    /// </summary>
+    public static ScriptContext ForBuild(ServiceContainer executionLocation)
+    {
+        return ForExtension(executionLocation);
+    }
+
+    /// <summary>
     /// Boolean variables are on only for "true" or "1", with case ignored; a port that does not
     /// parse as a number from 1 to 65535 gives the default port.
     /// </summary>
@@ -53,7 +63,13 @@ internal sealed class ScriptContext
         {
             port = DefaultDebugPort;
         }
-        return new ScriptContext(ReadFlag("APP_CONTAINER"), ReadFlag("SEPARATE_PROCESS"), ReadFlag("DEBUG_LOGGING"), ReadFlag("DEBUG_RELAY"), port);
+        var context = new ScriptContext(ReadFlag("APP_CONTAINER"), ReadFlag("SEPARATE_PROCESS"), ReadFlag("DEBUG_LOGGING"), ReadFlag("DEBUG_RELAY"), port);
+        string packagingText = Environment.GetEnvironmentVariable(VariablePrefix + "PACKAGING");
+        if (!string.IsNullOrEmpty(packagingText))
+        {
+            context.packaging = ReadFlag("PACKAGING");
+        }
+        return context;
     }
 
     private static bool ReadFlag(string name)
@@ -97,5 +113,14 @@ internal sealed class ScriptContext
     public int GetDebugPort()
     {
         return debugPort;
+    }
+
+    /// <summary>
+    /// True when the host builds a package of the model (its venv is prepared for shipping, not
+    /// run here); null when DORVETEC_SCRIPT_HOST_PACKAGING is not set.
+    /// </summary>
+    public bool? IsPackaging()
+    {
+        return packaging;
     }
 }

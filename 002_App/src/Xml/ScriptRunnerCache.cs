@@ -51,7 +51,7 @@ namespace Xml
         /// </summary>
         public void ValidateDependencies()
         {
-            foreach (ScriptObject item in GetScriptingModel().Ep())
+            foreach (ScriptObject item in GetScriptingModel().GetScriptObjects())
             {
                 var info = GetScriptRunInfo(item);
                 if (!string.IsNullOrEmpty(info.ErrorMessage))
@@ -71,7 +71,7 @@ namespace Xml
             if (!scriptRunInfos.TryGetValue(item, out ScriptRunInfo info))
             {
                 var hasNetworkAccess = PythonVenv.ContainsNetworkAccessOption(ScriptFilePaths.GetFullPath(item, null));
-                var runner = GetScriptRunner(item.ParentObjDef, item.ParentObjDef.Eq().GetOptions().A(item.ParentObjDef.ES(), hasNetworkAccess, item.GetContext()));
+                var runner = GetScriptRunner(item.ParentObjDef, item.ParentObjDef.GetPythonVenv().GetOptions().A(item.ParentObjDef.ES(), hasNetworkAccess, item.GetContext()));
                 if (runner is null)
                 {
                     // A null runner is cached with id -1, so later calls for this item return the
@@ -84,7 +84,7 @@ namespace Xml
                     string error = null;
                     try
                     {
-                        var dependencyError = item.ParentObjDef.EQ().A(item.ParentObjDef.Eq(), null);
+                        var dependencyError = item.ParentObjDef.GetScriptContentBuilder().BuildContent(item.ParentObjDef.GetPythonVenv(), null);
                         // An empty string means the dependency check passed; any other text is
                         // returned as the error without being stored in scriptRunInfos, so the
                         // check runs again on the next call for this item.
@@ -129,7 +129,7 @@ namespace Xml
         {
             // Without a resolvable scripting directory no interpreter can be started, so this
             // throws instead of caching a failed runner.
-            if (!definition.EO())
+            if (!definition.CanResolveScriptDirectory())
             {
                 throw new GalteZa.DorvetecRuntimeException("Could not resolve the scripting directory for '"
                     + definition.Name + "' when attempting to retrieve a Python interpreter");
@@ -143,7 +143,7 @@ namespace Xml
             {
                 // The connection is kept next to the runner so Dispose can close it; the runner
                 // itself is not disposed.
-                IScriptRunner runner = definition.Eq().CreateScriptRunner(interactive, out ScriptHostConnection connection, hasNetworkAccess);
+                IScriptRunner runner = definition.GetPythonVenv().CreateScriptRunner(interactive, out ScriptHostConnection connection, hasNetworkAccess);
                 runnerInfo = new ScriptRunnerInfo(runner, connection);
                 scriptRunners[(definition, hasNetworkAccess)] = runnerInfo;
             }
@@ -161,7 +161,7 @@ namespace Xml
                 // The whole script file is read and searched for the literal "#option
                 // networkAccess", so a missing file throws here, outside the try block below.
                 var hasNetworkAccess = File.ReadAllText(ScriptFilePaths.GetFullPath(scriptObject, null)).Contains("#option networkAccess");
-                var runner = GetScriptRunner(scriptObject.ParentObjDef, scriptObject.ParentObjDef.Eq().GetOptions().A(scriptObject.ParentObjDef.ES(), hasNetworkAccess, scriptObject.ParentObjDef.Context));
+                var runner = GetScriptRunner(scriptObject.ParentObjDef, scriptObject.ParentObjDef.GetPythonVenv().GetOptions().A(scriptObject.ParentObjDef.ES(), hasNetworkAccess, scriptObject.ParentObjDef.Context));
                 if (runner is null)
                 {
                     info = new ScriptRunInfo(null, -1, "Could not resolve script runner for '" + scriptObject.ParentObjDef.Name + "'");
@@ -172,7 +172,7 @@ namespace Xml
                     string error = null;
                     try
                     {
-                        var dependencyError = scriptObject.ParentObjDef.EQ().A(scriptObject.ParentObjDef.Eq(), null);
+                        var dependencyError = scriptObject.ParentObjDef.GetScriptContentBuilder().BuildContent(scriptObject.ParentObjDef.GetPythonVenv(), null);
                         // As in GetScriptRunInfo, a dependency error returns early and is not
                         // cached in evaluateRunInfos, so the next call retries the whole lookup.
                         if (dependencyError != "")

@@ -183,7 +183,7 @@ namespace App.Collections
 
     public void SetOrigin(Direction3D direction)
     {
-      StoredValue.SetOrigin(direction);
+      StoredValue.SetDirection(direction);
     }
 
     public void SetBoundaryValue(LocationData location)
@@ -216,7 +216,7 @@ namespace App.Collections
       StoredValue.SetTrackRate(speed, Owner.GetModelContext().CurrentHours());
       StoredValue.SetDeceleration(deceleration, Owner.GetModelContext().CurrentHours());
       StoredValue.SetTrackAcceleration(acceleration, Owner.GetModelContext().CurrentHours());
-      StoredValue.SetReferenceDirection(reference, Owner.GetModelContext().CurrentHours(), !flag);
+      StoredValue.SetTurn(reference, Owner.GetModelContext().CurrentHours(), !flag);
       this.NotifyChange(StateInstance.ChangeKind.None, -1);
     }
 
@@ -236,7 +236,7 @@ namespace App.Collections
 
     public void SetRange(double first, double second)
     {
-      StoredValue.SetRange(first, second, Owner.GetModelContext().CurrentHours());
+      StoredValue.SetTrackStart(first, second, Owner.GetModelContext().CurrentHours());
     }
 
     public void Touch()
@@ -267,7 +267,7 @@ namespace App.Collections
     {
       if (index == -1)
         return StoredValue.TimeToCross(threshold, direction, Owner.GetModelContext().CurrentHours());
-      return index == 0 ? StoredValue.GetRateTimeUntilCross(threshold, direction, Owner.GetModelContext().CurrentHours()) : -1.0;
+      return index == 0 ? StoredValue.TimeToCrossBeforeEnd(threshold, direction, Owner.GetModelContext().CurrentHours()) : -1.0;
     }
 
     [SpecialName]

@@ -46,7 +46,7 @@ namespace App.Collections
             // ones.
             this.Reset();
             //Build all the property descriptors we'll need
-            Properties.StateBindingList tables = elementDef.bJ().cbc;
+            Properties.StateBindingList tables = elementDef.GetStates().States;
             //First create a property descriptor for the name of the nodes
             this.PropertyDescriptors.Add(new TravelerPropertyDescriptor(null, "Name"));
             //Then one for each state variable

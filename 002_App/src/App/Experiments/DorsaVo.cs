@@ -56,7 +56,7 @@ namespace App.Experiments {
             // Each matched resource runs its seize-request process, if it has one, before any
             // availability check.
             for (int ad = 0; ad < candidates.Count; ad++) {
-                candidates[ad].GetResourceObject().ResourceState().SeizeRequestProcess()?.Execute(this.Context().GetResourceKey(), null, null, null, null, default(PropertyGrid.ColumnValue), false, false);
+                candidates[ad].GetResourceObject().ResourceState().OnNewSeizeRequestProcess()?.ExecuteEntity(this.Context().GetResourceKey(), null, null, null, null, default(PropertyGrid.ColumnValue), false, false);
             }
         }
         internal void EnsureQueueStates() {
@@ -76,7 +76,7 @@ namespace App.Experiments {
                     if (!queueEntries.TryGetValue(candidates[ag].GetResourceObject(), out ah)) {
                         QueueEntry<ResourceAvailabilityChecker> aj = modelRun.availabilityCheckerPopulation.Acquire(this);
                         queueEntries.Add(candidates[ag].GetResourceObject(), aj);
-                        candidates[ag].GetResourceObject().ResourceState().AddQueueEntry(aj);
+                        candidates[ag].GetResourceObject().ResourceState().StartAllocation(aj);
                     }
                 }
             }
@@ -165,7 +165,7 @@ namespace App.Experiments {
         /// </summary>
         private bool IsResourceAvailable(Storage.ObjectRunSpace ac) {
             PropertyGrid.ColumnValue ad;
-            this.CurrentRequirement().FindColumnValue(ac, out ad);
+            this.CurrentRequirement().TryGetResourceSpecifier(ac, out ad);
             return this.IsResourceAvailable(ac, ad, -1);
         }
         /// <summary>
@@ -223,7 +223,7 @@ namespace App.Experiments {
                 }
                 // AvailableCapacityFor is asked on behalf of the requesting object, so the result
                 // can differ from the raw AvailableCapacity used in the shortcut above.
-                double aj = ac.ResourceState().AvailableCapacityFor(this.Context().GetResourceKey()) - ah;
+                double aj = ac.ResourceState().GetAvailableForEntity(this.Context().GetResourceKey()) - ah;
                 if (aj < ag) {
                     if (this.Context().GetEntity().TraceFlag) {
                         string ar = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityInsufficientCapacityAvailable(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
@@ -248,7 +248,7 @@ namespace App.Experiments {
                 if (this.modelRun.HasSeizeRuleSetCreated()) {
                     if (!this.modelRun.IsSeizeAllowed(
                         ((LogExpressions.ElementRunSpace)this.Context().GetResourceKey()).GetDisplayPath(),
-                        !this.CurrentRequirement().ResourceList.UsesResourceLocation() ? this.CurrentRequirement().ResourceList.GetLocation() : ((LogExpressions.ElementRunSpace)ac).GetDisplayPath(),
+                        !this.CurrentRequirement().ResourceList.IsEmpty() ? this.CurrentRequirement().ResourceList.GetInstanceName() : ((LogExpressions.ElementRunSpace)ac).GetDisplayPath(),
                         this.Context().GetResourceKey().CurrentLocationParent?.HierarchicalName)) {
                         if (this.Context().GetEntity().TraceFlag) {
                             string av = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityStipulatedResourceAllocationDependencyPreventingSeize(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
@@ -260,10 +260,10 @@ namespace App.Experiments {
                 // Plain seize rules apply only when the resource list does not use the resource
                 // location. Otherwise this block imposes no rule.
                 if (this.modelRun.HasSeizeRuleSet()) {
-                    if (!this.CurrentRequirement().ResourceList.UsesResourceLocation()) {
+                    if (!this.CurrentRequirement().ResourceList.IsEmpty()) {
                         if (!this.modelRun.IsResourceListAllowed(
                             ((LogExpressions.ElementRunSpace)this.Context().GetResourceKey()).GetDisplayPath(),
-                            this.CurrentRequirement().ResourceList.GetLocation(),
+                            this.CurrentRequirement().ResourceList.GetInstanceName(),
                             ((LogExpressions.ElementRunSpace)ac).GetDisplayPath(),
                             this.Context().GetResourceKey().CurrentLocationParent?.HierarchicalName)) {
                             if (this.Context().GetEntity().TraceFlag) {
@@ -295,12 +295,12 @@ namespace App.Experiments {
                         return false;
                     }
                 }
-                if (ac.ResourceState().HasSeizeCondition()) {
+                if (ac.ResourceState().HasCapacityProcess()) {
                     if (this.Context().GetEntity().TraceFlag) {
                         string az = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityExecutingOnEvaluatingSeizeRequestProcess(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ac.HierarchicalName);
                         this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, az);
                     }
-                    if (!ac.ResourceState().CheckSeizeCondition(this.Context().GetResourceKey(), ad)) {
+                    if (!ac.ResourceState().CheckCapacityProcess(this.Context().GetResourceKey(), ad)) {
                         if (this.Context().GetEntity().TraceFlag) {
                             string ba = string.Format(global::Localization.ResourceStrings.ResourceSeizeRequestCheckingResourceAvailabilityOnEvaluatingSeizeRequestProcessReturnedFalse(), (object)this.Context().GetResourceKey().HierarchicalName, (object)ag.ToString(), (object)ac.HierarchicalName);
                             this.Context().GetEntity().traceMethod(this.Context().GetEntity(), global::Localization.ScopeKind.Scope0, ba);
@@ -351,7 +351,7 @@ namespace App.Experiments {
         }
         internal bool TrySeize(Storage.ObjectRunSpace ac) {
             PropertyGrid.ColumnValue ad;
-            this.CurrentRequirement().FindColumnValue(ac, out ad);
+            this.CurrentRequirement().TryGetResourceSpecifier(ac, out ad);
             return this.SeizeAmount(ac, ad);
         }
         /// <summary>
@@ -384,7 +384,7 @@ namespace App.Experiments {
                 if (this.queueEntries.TryGetValue(ac, out ah)) {
                     this.queueEntries.Remove(ac);
                     this.grants.Remove(ac);
-                    ac.ResourceState().RemoveQueueEntry(ah);
+                    ac.ResourceState().CancelAllocation(ah);
                 } else {
                     ac.IsRoot().RecordSeize();
                 }
@@ -482,7 +482,7 @@ namespace App.Experiments {
                     return ag;
                 }
                 // Otherwise only the resource owning this queue entry is tested.
-                Storage.ObjectRunSpace ad = ac.ParentQueueStateRunSpace.GetOwner() as Storage.ObjectRunSpace;
+                Storage.ObjectRunSpace ad = ac.ParentQueueStateRunSpace.GetRunSpace() as Storage.ObjectRunSpace;
                 bool ae = this.IsResourceAvailable(ad);
                 return ae;
             }
@@ -497,7 +497,7 @@ namespace App.Experiments {
                 if (this.modelRun.AlwaysUseSeizeSelectionGoalWhenCheckingResourceAllocationQueue() || !this.Context().IsPendingSeize()) {
                     this.CommitCandidates();
                 } else {
-                    Storage.ObjectRunSpace ad = ac.ParentQueueStateRunSpace.GetOwner() as Storage.ObjectRunSpace;
+                    Storage.ObjectRunSpace ad = ac.ParentQueueStateRunSpace.GetRunSpace() as Storage.ObjectRunSpace;
                     this.TrySeize(ad);
                     this.Complete();
                 }
@@ -547,7 +547,7 @@ namespace App.Experiments {
                 foreach (global::System.Collections.Generic.KeyValuePair<Storage.ObjectRunSpace, QueueEntry<ResourceAvailabilityChecker>> keyValuePair in this.queueEntries) {
                     Storage.ObjectRunSpace wv = keyValuePair.Key;
                     QueueEntry<ResourceAvailabilityChecker> entry = keyValuePair.Value;
-                    wv.ResourceState().RemoveQueueEntry(entry);
+                    wv.ResourceState().CancelAllocation(entry);
                 }
                 this.queueEntries.Clear();
                 this.grants.Clear();

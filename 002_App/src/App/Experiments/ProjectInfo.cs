@@ -22,6 +22,74 @@ namespace App.Experiments
     {
         #region Nested types
 
+        /// <summary>
+        /// Project-wide update scope for bulk table changes (imports): while a scope is open the
+        /// project's change notification is held, and raised once when the outermost scope closes
+        /// if anything changed meanwhile. Scopes nest.
+        /// </summary>
+        public sealed class TableSession
+        {
+            private readonly ProjectInfo project;
+            private int updateDepth;
+            private bool changedWhileUpdating;
+
+            internal TableSession(ProjectInfo project)
+            {
+                this.project = project;
+            }
+
+            public bool IsUpdating => updateDepth > 0;
+
+            public IDisposable BeginUpdate()
+            {
+                updateDepth++;
+                return new UpdateScope(this);
+            }
+
+            /// <summary>
+            /// Records a change raised while updating; false (nothing held) when no scope is open.
+            /// </summary>
+            internal bool HoldChange()
+            {
+                if (updateDepth == 0)
+                {
+                    return false;
+                }
+                changedWhileUpdating = true;
+                return true;
+            }
+
+            private void EndUpdate()
+            {
+                if (updateDepth == 0)
+                {
+                    return;
+                }
+                updateDepth--;
+                if (updateDepth == 0 && changedWhileUpdating)
+                {
+                    changedWhileUpdating = false;
+                    project.RaiseModified();
+                }
+            }
+
+            private sealed class UpdateScope : IDisposable
+            {
+                private TableSession session;
+
+                public UpdateScope(TableSession session)
+                {
+                    this.session = session;
+                }
+
+                public void Dispose()
+                {
+                    session?.EndUpdate();
+                    session = null;
+                }
+            }
+        }
+
         [Flags]
         public enum BootstrapFlags
         {
@@ -169,6 +237,7 @@ namespace App.Experiments
         public const string CurrentSizeIndexStateName = "CurrentSizeIndexState";
         public const string CustomStateName = "CustomState";
         private const int DefaultUsageLogRowLimit = 1000000;
+        private const int DefaultOutputTableRowLimit = 1000000;
 
         #endregion
 
@@ -189,6 +258,9 @@ namespace App.Experiments
         private bool logUsages = true;
         private bool logResourceStates = true;
         private bool logPeriodicStatistics = true;
+        private bool limitOutputTableRows = true;
+        private int outputTableRowLimit = DefaultOutputTableRowLimit;
+        private TableSession tableSession;
         private global::Nodes.EntityDefinition defaultEntityDefinition;
         private Action<ProjectInfo> projectChanged;
         private Action<ModelSession> modelChanged;
@@ -336,6 +408,40 @@ namespace App.Experiments
             return warnOnUsageLogLimit;
         }
 
+        /// <summary>
+        /// True when output tables stop taking rows at <see cref="OutputTableRowLimit"/> during a run.
+        /// </summary>
+        public bool LimitsOutputTableRows()
+        {
+            return limitOutputTableRows;
+        }
+
+        public void SetLimitsOutputTableRows(bool value)
+        {
+            limitOutputTableRows = value;
+        }
+
+        /// <summary>
+        /// The most rows a run adds to one output table while <see cref="LimitsOutputTableRows"/> holds.
+        /// </summary>
+        public int OutputTableRowLimit()
+        {
+            return outputTableRowLimit;
+        }
+
+        public void SetOutputTableRowLimit(int value)
+        {
+            outputTableRowLimit = value;
+        }
+
+        /// <summary>
+        /// The project's table update scope (see <see cref="TableSession"/>), made when first asked for.
+        /// </summary>
+        public TableSession GetTableSession()
+        {
+            return tableSession ??= new TableSession(this);
+        }
+
         public bool LogUsages()
         {
             return logUsages;
@@ -434,6 +540,10 @@ namespace App.Experiments
         public void RaiseModified()
         {
             modified = true;
+            if (tableSession != null && tableSession.HoldChange())
+            {
+                return;
+            }
             projectChanged?.Invoke(this);
         }
 
@@ -850,6 +960,8 @@ namespace App.Experiments
             XmlFormatter.ReadBoolAttribute(reader, "LogUsages", (bool value) => logUsages = value);
             XmlFormatter.ReadBoolAttribute(reader, "LogResourceStates", (bool value) => logResourceStates = value);
             XmlFormatter.ReadBoolAttribute(reader, "LogPeriodicStatistics", (bool value) => logPeriodicStatistics = value);
+            XmlFormatter.ReadBoolAttribute(reader, "LimitOutputTableRows", (bool value) => limitOutputTableRows = value);
+            XmlFormatter.ReadBoolAttribute(reader, "OutputTableRowLimit", (int value) => outputTableRowLimit = value);
         }
 
         /// <summary>
@@ -1048,6 +1160,11 @@ namespace App.Experiments
             {
                 XmlFormatter.WriteBoolAttribute(xmlWriter, "LogPeriodicStatistics", logPeriodicStatistics);
             }
+            if (!limitOutputTableRows)
+            {
+                XmlFormatter.WriteBoolAttribute(xmlWriter, "LimitOutputTableRows", limitOutputTableRows);
+            }
+            XmlFormatter.WriteIntAttributeIfChanged(xmlWriter, "OutputTableRowLimit", outputTableRowLimit, DefaultOutputTableRowLimit);
             xmlWriter.WriteEndElement();
         }
 

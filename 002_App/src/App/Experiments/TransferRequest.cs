@@ -142,13 +142,13 @@ namespace App.Experiments
 			SetReleased(false);
 			// If the object still has a pending run-ending process, an earlier route request is
 			// still in force; the error is reported and the transfer source is left alone.
-			if (AssociatedObject().RunOnRunEndingProcess() != null)
+			if (AssociatedObject().GetCurrentRoutingGroup() != null)
 			{
-				Properties.ErrorReporter.ReportErrorInContext(TokenSpace(), string.Format(ResourceStrings.ErrorRouteRequestPriorRouteRequestStillPendingException(), AssociatedObject().HierarchicalName, AssociatedObject().RunOnRunEndingProcess().HierarchicalName));
+				Properties.ErrorReporter.ReportErrorInContext(TokenSpace(), string.Format(ResourceStrings.ErrorRouteRequestPriorRouteRequestStillPendingException(), AssociatedObject().HierarchicalName, AssociatedObject().GetCurrentRoutingGroup().HierarchicalName));
 			}
 			else
 			{
-				AssociatedObject().SetTransferSource(Location());
+				AssociatedObject().SetCurrentRoutingGroup(Location());
 			}
 			// The groups are passed in the order second, first.
 			SetBlocker(ConstraintManager.CreateConstraintManager(TokenSpace(), AssociatedObject(), secondGroup, firstGroup));
@@ -497,7 +497,7 @@ namespace App.Experiments
 			if (node != null)
 			{
 				SetTransferring(true);
-				AssociatedObject().SetTransferSource(null);
+				AssociatedObject().SetCurrentRoutingGroup(null);
 				AssociatedObject().DestinationNode?.NotifyFlowEntered(AssociatedObject());
 				// A queued request is taken out of the group queue; a first-time success removes
 				// the queue's head instead.
@@ -565,7 +565,7 @@ namespace App.Experiments
 			}
 			TokenSpace().GetPendingTransfer()?.RemoveConstraint();
 			modelRun.EndConstraintRecord(constraintRecord);
-			AssociatedObject().SetTransferSource(null);
+			AssociatedObject().SetCurrentRoutingGroup(null);
 			AssociatedObject().DestinationNode?.NotifyFlowEntered(AssociatedObject());
 			Location().RequeueRouteRequest(queueEntry);
 			Blocker()?.ResetAllConstraints();

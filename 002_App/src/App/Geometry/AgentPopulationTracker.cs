@@ -115,7 +115,7 @@ namespace App.Geometry
             if (entity != null)
             {
                 // A moving entity always needs updating, whatever its display state.
-                if (entity.MovementState().K() != 0d)
+                if (agent.ShouldReportStatistics().Speed() != 0d)
                 {
                     return true;
                 }
@@ -142,7 +142,7 @@ namespace App.Geometry
                 return true;
             }
 
-            return agent.ShouldReportStatistics().j() != 0d || agent.ShouldReportStatistics().k() != 0d || !agent.IsSizeIndexAssigned();
+            return agent.ShouldReportStatistics().Speed() != 0d || agent.ShouldReportStatistics().Rate() != 0d || !agent.IsSizeIndexAssigned();
         }
 
         /// <summary>

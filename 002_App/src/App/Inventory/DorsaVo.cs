@@ -862,7 +862,7 @@ namespace App.Inventory
 					entity.RecentDestinationDetails = details;
 				}
 			}
-			GetRunContext().NotifyDestinationAssigned(entity, key, this);
+			GetRunContext().EvaluateRouting(entity, key, this);
 			_assignedProcess?.ExecuteEntity(entity, node, null, null, tableRowReferences, default(ColumnValue), false, false);
 			// An empty queue means no request is left that is not SelectAvailableOnly, so the
 			// shortcut may be used again.

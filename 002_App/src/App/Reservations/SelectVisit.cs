@@ -161,7 +161,7 @@ namespace App.Reservations
             {
                 // Random selection returns the first request that passes its own eligibility test;
                 // queue order decides the result.
-                EntryQueue<IVisitRequest>.EntryEnumerator visits = entity.IsRoot().aM().CreateEnumerator();
+                EntryQueue<IVisitRequest>.EntryEnumerator visits = entity.GetVisitRequestQueue().GetItemQueue().CreateEnumerator();
                 try
                 {
                     while (visits.MoveNext())
@@ -181,7 +181,7 @@ namespace App.Reservations
             }
             else
             {
-                EntryQueue<IVisitRequest>.EntryEnumerator visits = entity.IsRoot().aM().CreateEnumerator();
+                EntryQueue<IVisitRequest>.EntryEnumerator visits = entity.GetVisitRequestQueue().GetItemQueue().CreateEnumerator();
                 try
                 {
                     while (visits.MoveNext())

@@ -56,7 +56,7 @@ namespace App.Tools
             }
 
             // If the point can not be used, then set the start point back to null
-            if (startPoint != null && !startPoint.IsOwnedBy(vVisualizedModel.SelectionContext))
+            if (startPoint != null && !startPoint.IsOwnedBy(vVisualizedModel.Definition()))
             {
                 startPoint = null;
             }
@@ -153,7 +153,7 @@ namespace App.Tools
             // are not shown together.
             DestroyConstructionLine();
 
-            RouteLink line = vVisualizedModel.ParentModel().GetLinks().AddLink(vLinkElement, vReferenceObject, vPreviousPoint,
+            RouteLink line = vVisualizedModel.Definition().AddConnector(vLinkElement, vReferenceObject, vPreviousPoint,
                 ElementScope.Public, null);
             if (line != null)
             {
@@ -378,7 +378,7 @@ namespace App.Tools
                 {
                     IShapeRenderer dl = vVisualizedModel.Display.GetMaterialSet();
 
-                    TexturedPath.ApplyStyle(dl, null, VisualKind.Kind0, 0d, 1d, (vLinks[i].LinkDefinition as LinkElement).GetOwnInstance(), 0d, true);
+                    TexturedPath.ApplyStyle(dl, null, VisualKind.Kind0, 0d, 1d, (vLinks[i].Definition as LinkElement).GetOwnInstance(), 0d, true);
 
                     ((IDrawable)dl).SetPoints(vPoints[i]);
 
@@ -478,7 +478,7 @@ namespace App.Tools
         private bool TryMakeLinks(IDisplayContainer obj, Action<RouteLink[], FacilityNode, FacilityNode> snapper)
         {
             FacilityNode connectFromPoint = (obj as DataSourceInfo)?.GetElement() as FacilityNode;
-            if (connectFromPoint == null || !connectFromPoint.IsOwnedBy(vVisualizedModel.SelectionContext))
+            if (connectFromPoint == null || !connectFromPoint.IsOwnedBy(vVisualizedModel.Definition()))
             {
                 return false;
             }
@@ -527,7 +527,7 @@ namespace App.Tools
         /// <summary>
         /// The first link supplies the model, so this needs at least one link.
         /// </summary>
-        public IConstructionLineSource CreateProvider() => new ConstructionLineFinder(vLinks[0].Model);
+        public IConstructionLineSource CreateProvider() => new ConstructionLineFinder(vLinks[0].Parent);
 
         public CollectionSpecialization Specialization => CollectionSpecialization.LinkSource;
 

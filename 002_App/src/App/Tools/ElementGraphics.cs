@@ -59,7 +59,7 @@ namespace App.Tools
             {
                 // A label is shown only in the default alignment and only for an instance with no
                 // container.
-                return this.displayMode==default(VisualAlignment) && this.owner?.GetElement()?.GetContainer()==null;
+                return this.displayMode==default(VisualAlignment) && this.owner?.GetElement()?.GetParentObject()==null;
             }
         }
         protected virtual bool UseIndicator

@@ -86,7 +86,7 @@ namespace App.Tools
       if (itemStyle != null)
       {
         // A plain color is turned into a tinted texture; any other material is used as is.
-        var m = itemStyle.GetSymbolSnapshot(runSpace, runSpace.CurrentParentObjectRunSpace, display as NetworkModelView).bDa;
+        var m = itemStyle.GetSymbolSnapshot(runSpace, runSpace.CurrentParentObjectRunSpace, -1).Element;
         if (m != null)
           category = m.FlowDecoration;
         var itemColor = category as ColorMaterial;

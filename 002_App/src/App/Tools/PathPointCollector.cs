@@ -24,7 +24,7 @@ namespace App.Tools
 			if (element == null)
 			{
 				// The provider must also be a ModelContext, or this cast throws.
-				element = ((Visuals.ModelContext)provider).GetModel().CreateExternalNode();
+				element = ((Visuals.ModelContext)provider).Definition().CreateNode();
 				element.SetLocation(App.Geometry.PointFormatter.ToLocation(point));
 			}
 			else

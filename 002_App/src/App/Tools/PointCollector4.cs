@@ -94,7 +94,7 @@ namespace App.Tools
             DataSourceInfo view = this.modelView.GetViewFor( transfer );
             // Changes are committed before the view is selected, so the selection refers to a
             // stored object.
-            this.modelView.CommitChanges();
+            this.modelView.RecordForUndo();
             ((ChangeTracker)this.modelView).Select( new IDisplayContainer[] { view } );
             // The same object is returned here because currentObject is cleared only on the next
             // line.

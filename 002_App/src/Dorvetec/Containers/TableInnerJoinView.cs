@@ -594,7 +594,7 @@ namespace Dorvetec.Containers
 				if (fkRel.Definition is TableKeyProperty p1)
 				{
 					// A key value that is not an IReferenceSupport resolves to no row.
-					var refRow = pgi[p1.Property] as IReferenceSupport;
+					var refRow = pgi[p1.PropertyIndex] as IReferenceSupport;
 					return refRow?.GetResolvedRow();
 				}
 				if(fkRel.Definition is TableIndexProperty p2)
