@@ -252,7 +252,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                                       this.Priority,
                                       this.Time,
                                       this.State,
-                                      this.Owner.Token().GetModelContext().f().ToString(),
+                                      this.Owner.Token().GetModelContext().StartTime().ToString(),
                                       this.Owner.Token().GetModelContext().g(),
                                       this.Owner.Owner().Name,
                                       this.Token.HierarchicalName,
@@ -471,7 +471,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
 
                 // A fresh instance ID is drawn on every start, so a restarted task is traced as a
                 // new instance. FinishTask puts the ID back to -1.
-                InstanceId = _modelRun.Ba().A();
+                InstanceId = _modelRun.ThirdIdSequence().Next();
                 if (this.Owner.IsRunning())
                     _modelRun.ClearTask(this.InstanceId);
 
@@ -827,7 +827,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                     // is kept so Reset can cancel it if it has not fired.
                     _cancelEvent = _modelRun.GetEventPool().Rent();
                     _cancelEvent.SetCallback(_startEventHandler);
-                    _modelRun.Clock().c(_cancelEvent);
+                    _modelRun.Clock().EnqueueReady(_cancelEvent);
                 }
             }// Arm
 

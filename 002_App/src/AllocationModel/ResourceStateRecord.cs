@@ -22,7 +22,7 @@ namespace Bindings
 	/// its end time, with the values of the log's runtime expressions. An open entry has
 	/// DateTime.MaxValue as its end time.
 	/// </summary>
-	class ResourceStateRecord : IResourceStateRecord, IRuntimeLogRecord, IExpressionEvaluator<ResourceStateLogExpression>
+	class ResourceStateRecord : IResourceStateRecord, IRuntimeLogRecord, IExpressionEvaluator<ResourceStateLogExpression>, Allocation.ITimeSpan<ResourceStateRecord>
 	{
 		private const string LogRecordXmlElement = "ResourceStateRecord";
 		private const string StartTimeXmlAttribute = "StartTime";
@@ -41,7 +41,7 @@ namespace Bindings
 		private readonly string resourceState;
 		private readonly string description;
 		private readonly int stateValue;
-		private readonly DateTime startTime;
+		private DateTime startTime;
 		private DateTime endTime;
 		private ResourceStateLog log;
 		private readonly LogExpressionResultStore<ResourceStateLogExpression, ResourceStateLogExpressionList> logExpressionValues = new LogExpressionResultStore<ResourceStateLogExpression, ResourceStateLogExpressionList>();
@@ -163,6 +163,18 @@ namespace Bindings
 		internal void SetEndTime(DateTime time)
 		{
 			endTime = time;
+		}
+
+		/// <summary>
+		/// A copy of this record spanning the given times (a time bucket's share of it). The copy
+		/// is shallow, so it shares the expression store and the log with the original.
+		/// </summary>
+		public ResourceStateRecord WithStartEndTime(DateTime startTime, DateTime endTime)
+		{
+			var copy = (ResourceStateRecord)MemberwiseClone();
+			copy.startTime = startTime;
+			copy.endTime = endTime;
+			return copy;
 		}
 
 		public object GetExpressionValue(ResourceStateLogExpression expression, IStatisticsSettings settings)

@@ -33,7 +33,7 @@ namespace Bindings {
 			_model.AddArrived(new EventHandler<Storage.ObjectDefinition.ElementAddedEventArgs>(OnResourceRenamed));
 			_model.A(new EventHandler<Storage.ObjectDefinition.fxa>(OnResourceCreated));
 			_model.AddDeparted(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnResourceRemoved));
-			_model.A(new EventHandler<Storage.ObjectDefinition.SourceChangedArgs>(OnBehaviorClassMightImport));
+			_model.AddCountChanged(new EventHandler<Storage.ObjectDefinition.SourceChangedArgs>(OnBehaviorClassMightImport));
 			_model.AddAllocationChanged(new Action<Action<IParentChangeListener>>(OnPropertyProviderChanged));
 		}
 
@@ -282,7 +282,7 @@ namespace Bindings {
 			_model.RemoveArrived(new EventHandler<Storage.ObjectDefinition.ElementAddedEventArgs>(OnResourceRenamed));
 			_model.a(new EventHandler<Storage.ObjectDefinition.fxa>(OnResourceCreated));
 			_model.RemoveDeparted(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnResourceRemoved));
-			_model.a(new EventHandler<Storage.ObjectDefinition.SourceChangedArgs>(OnBehaviorClassMightImport));
+			_model.RemoveCountChanged(new EventHandler<Storage.ObjectDefinition.SourceChangedArgs>(OnBehaviorClassMightImport));
 			_model.RemoveAllocationChanged(new Action<Action<IParentChangeListener>>(OnPropertyProviderChanged));
 		}
 

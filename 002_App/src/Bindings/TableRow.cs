@@ -172,6 +172,17 @@ namespace Bindings
         public void RemoveAt(int index) => instances.RemoveAt(index);
 
         /// <summary>
+        /// Hands an initial-value row to each value of this row; the value the (prefixed) name
+        /// belongs to takes it.
+        /// </summary>
+        public void ApplyInitialPropertyValue(Properties2.PropertyRow row, string prefix, ContextReason reason)
+        {
+            EnsurePropertiesInitialized();
+            foreach (var instance in instances)
+                instance.ApplyInitialPropertyValue(row, prefix, reason);
+        }
+
+        /// <summary>
         /// Compiles every value again, after the row's owner joined or was renamed in its model.
         /// </summary>
         public void CompileAll()

@@ -228,7 +228,7 @@ namespace Constraints
             // An ordinal of -1 marks an agent that is no longer in the live list.
             agent.Ordinal(-1);
             if (((global::LogExpressions.ElementRunSpace)this.owner).GetRunContext() != null)
-                ((global::LogExpressions.ElementRunSpace)this.owner).GetRunContext().BD();
+                ((global::LogExpressions.ElementRunSpace)this.owner).GetRunContext().ExitNesting();
             agent.GetQualifiedName();
             this.objectDefinition.RaiseNotified(agent);
             // The agent must be fully torn down before it is pooled, because AcquireObject can
@@ -279,7 +279,7 @@ namespace Constraints
                 // live.
                 agent.ParentAgent = null;
                 agent.Clear(global::Localization.DisplayMode.Mode3);
-                ((global::Storage.ObjectRunSpace)agent).Ordinal(((global::LogExpressions.ElementRunSpace)this.owner).GetRunContext().az().A());
+                ((global::Storage.ObjectRunSpace)agent).Ordinal(((global::LogExpressions.ElementRunSpace)this.owner).GetRunContext().FirstIdSequence().Next());
             }
             return agent;
         }

@@ -195,9 +195,10 @@ namespace Decorations
 
       public enum HitKind
       {
-         OnSegment = 0,
-         AtStart = 1,
-         AtEnd = 2,
+         None = 0,
+         OnSegment = 1,
+         AtStart = 2,
+         AtEnd = 3,
       }
 
       public struct HitInfo

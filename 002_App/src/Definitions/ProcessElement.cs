@@ -1419,7 +1419,7 @@ namespace Definitions
                     System.Diagnostics.Trace.TraceError("Problem pasting process. Message: " + exc.Message);
                     if (process != null)
                     {
-                        processSpace.d(process);
+                        processSpace.DestroyNode(process);
                         process = null;
                     }
                 }

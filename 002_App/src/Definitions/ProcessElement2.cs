@@ -40,9 +40,9 @@ namespace Definitions
                 CategoryName = ResourceStrings.CategoryName_BasicLogic,
                 RequiredValue = false,
             };
-            // The triggering event name is marked as calculated and defaults to empty, which means
+            // The triggering event name is marked as naming an event and defaults to empty, which means
             // no triggering event.
-            triggeringEvent.SetCalculatedValue(true);
+            triggeringEvent.SetIsEventReference(true);
             triggeringEvent.DefaultString = string.Empty;
 
             var triggeringEventCondition = new ExpressionProperty("TriggeringEventCondition")

@@ -650,7 +650,7 @@ namespace Definitions
                     RenegeTriggerType triggerType = (RenegeTriggerType) triggerTypeHandle.ResolveEnum(this, ParentRunSpace, index);
                     AllocationModel.ElementHandle<Storage.NumericExpression> waitDuration = row.CreateHandle<Storage.NumericExpression>(1);
                     AllocationModel.ElementHandle<LogExpressions.EventDefinition> eventHandle = row.CreateHandle<LogExpressions.EventDefinition>(2);
-                    PeriodicStatistics.EventSource triggerEvent = Properties.ElementResolver.ResolveChangeoverMatrixByProperty(this, eventHandle, index);
+                    PeriodicStatistics.EventSource triggerEvent = Properties.ElementResolver.ResolveEventByProperty(this, eventHandle, index);
                     AllocationModel.ElementHandle<Storage.EnumGridProperty> decisionTypeHandle = row.CreateHandle<Storage.EnumGridProperty>(3);
                     RenegeDecisionType decisionType = (RenegeDecisionType) decisionTypeHandle.ResolveEnum(this, ParentRunSpace, index);
                     AllocationModel.ElementHandle<Storage.NumericExpression> conditionOrProbability = row.CreateHandle<Storage.NumericExpression>(4);

@@ -292,7 +292,7 @@ namespace Definitions
         [ElementFunction("MaterialOrderDetail", ExpressionResultTypeHint = Dorvetec.ExpressionResultType.StockReplenishmentOrderReference)]
         public static ExpressionValue GetMaterialOrderDetail(LogExpressions.ElementRunSpace element, ExecutionContext context)
         {
-            return ((TokenRunSpace2)element).MaterialOrderDetail;
+            return ((TokenRunSpace2)element).Allocation;
         }
 
         [DeprecatedElementFunction("TableRow")]
@@ -603,7 +603,7 @@ namespace Definitions
                 base.Name = value;
                 if (GetOwner() != null)
                 {
-                    GetOwner().NotifyTokenRenamed(this, name);
+                    GetOwner().RaiseWtChange(this, name);
                 }
                 this.NotifyPropertyChanged(NameChangedArgs);
             }

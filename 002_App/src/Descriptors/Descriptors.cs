@@ -29,9 +29,9 @@ namespace Descriptors
         public RunSpaceTableCache(ModelRun run, LogExpressions.ElementRunSpace element = null)
         {
             modelRun = run;
-            // Shared mode is on only when Ch() returns false; a null run leaves it off, so each
-            // run space then gets its own tracker.
-            useSharedTracker = modelRun?.Ch() == false;
+            // Shared mode is on only when TableRowReferencesScopedToParent() returns false; a null
+            // run leaves it off, so each run space then gets its own tracker.
+            useSharedTracker = modelRun?.TableRowReferencesScopedToParent() == false;
             elementRunSpace = element;
         }
 

@@ -773,7 +773,7 @@ using LicenseManager = Schedules.LicenseManager;
                     targetValue.probabilityText = probability.ToString( "P" );
 
                     // If the probability is less than the confidence level, show the color of the low states
-                    if(probability < this.units.bP() / 100.0)
+                    if(probability < this.units.GetMediumRiskThreshold() / 100.0)
                     {
                         belowConfidence = true;
                     }

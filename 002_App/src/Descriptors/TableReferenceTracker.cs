@@ -121,7 +121,7 @@ namespace Descriptors
       if (!this.HasReferenceKind(table, StatisticsLevel.Level1)) {
         return true;
       }
-      if ((this.run?.CF() ?? true) && !this.HasKeyColumnReference(table)) {
+      if ((this.run?.AllowExplicitRowSelectionsOfPreviouslyRowSelectedTablesWithoutActiveDetailSelections() ?? true) && !this.HasKeyColumnReference(table)) {
         return true;
       }
       return false;

@@ -183,7 +183,7 @@ namespace Descriptors
 					// When the run space does not hold the table, the cache reached through a
 					// TransferNode is tried first. Otherwise the run space's own cache is used,
 					// even though it lacks the table.
-					if (this.table != null && (run == null || run.bu()) && !tableRunSpace.tableRowReferences.ContainsTable(this.table, this.ownerRunSpace, StatisticsLevel.Level0))
+					if (this.table != null && (run == null || run.SearchAssociatedObjectsOfCandidateObjectsForTableReferences()) && !tableRunSpace.tableRowReferences.ContainsTable(this.table, this.ownerRunSpace, StatisticsLevel.Level0))
 					{
 						RunSpaceTableCache cache = (tableRunSpace as TransferNode)?.IsLogResourceUsage()?.GetContext()?.tableRowReferences;
 						if (cache?.ContainsTable(this.table, this.ownerRunSpace, StatisticsLevel.Level0) == true)

@@ -48,24 +48,24 @@ namespace Experimentation
         {
             _dataSource = dataSource;
 
-            SeriesExpression = new ExpressionProperty2(this, "Series", Messages.SeriesDescription(), ExpressionValueMode.Text, true);
-            ArgumentExpression = new ExpressionProperty2(this, "Argument", Messages.ArgumentDescription(), ExpressionValueMode.Text, true);
-            ValueExpression = new ExpressionProperty2(this, "Value", Messages.ValueDescription(), ExpressionValueMode.Numeric, false);
-            ColorExpression = new ExpressionProperty2(this, "Color", Messages.ColorDescription(), ExpressionValueMode.Numeric, false);
+            SeriesExpression = new ExpressionProperty2(this, "Series", ResourceStrings.SeriesDescription(), ExpressionValueMode.Text, true);
+            ArgumentExpression = new ExpressionProperty2(this, "Argument", ResourceStrings.ArgumentDescription(), ExpressionValueMode.Text, true);
+            ValueExpression = new ExpressionProperty2(this, "Value", ResourceStrings.ValueDescription(), ExpressionValueMode.Numeric, false);
+            ColorExpression = new ExpressionProperty2(this, "Color", ResourceStrings.ColorDescription(), ExpressionValueMode.Numeric, false);
 
             // The PropertyKind passed to each table reference differs per slot; the four are not
             // interchangeable when adding a slot.
-            SeriesTableRef = new ExpressionProperty(this, "SeriesTableRef", Messages.SeriesDescription(), ExpressionValueMode.Text,
+            SeriesTableRef = new ExpressionProperty(this, "SeriesTableRef", ResourceStrings.SeriesDescription(), ExpressionValueMode.Text,
                                                     PropertyKind.Boolean, true);
 
-            ArgumentTableRef = new ExpressionProperty(this, "ArgumentTableRef", Messages.ArgumentDescription(), ExpressionValueMode.Text,
+            ArgumentTableRef = new ExpressionProperty(this, "ArgumentTableRef", ResourceStrings.ArgumentDescription(), ExpressionValueMode.Text,
                                                       PropertyKind.Time, true);
 
             ValueTableRef =
-                new ExpressionProperty(this, "ValueTableRef", Messages.ValueDescription(), ExpressionValueMode.Numeric,
+                new ExpressionProperty(this, "ValueTableRef", ResourceStrings.ValueDescription(), ExpressionValueMode.Numeric,
                                        PropertyKind.Text, false);
 
-            ColorTableRef = new ExpressionProperty(this, "ColorTableRef", Messages.ColorDescription(), ExpressionValueMode.Numeric,
+            ColorTableRef = new ExpressionProperty(this, "ColorTableRef", ResourceStrings.ColorDescription(), ExpressionValueMode.Numeric,
                                                    PropertyKind.Number, false);
         }
 
@@ -178,7 +178,7 @@ namespace Experimentation
                 // isVisiblePredicate, so only one of the pair is shown at a time.
                 gridPropertyList.Add(SeriesExpression.CreateGridProperty(category, null,
                     () => (showWhenPredicate?.Invoke() ?? true) && (seriesEnabledPredicate?.Invoke() ?? true) && !(isVisiblePredicate?.Invoke() ?? false), null));
-                gridPropertyList.Add(SeriesTableRef.CreateEditorItem(category, Messages.SeriesTableRefDisplayName(), null,
+                gridPropertyList.Add(SeriesTableRef.CreateEditorItem(category, ResourceStrings.SeriesTableRefDisplayName(), null,
                     () => (showWhenPredicate?.Invoke() ?? true) && (seriesEnabledPredicate?.Invoke() ?? true) && (isVisiblePredicate?.Invoke() ?? false),
                     null, tableColumnsFunc, tableNameFunc));
             }
@@ -189,7 +189,7 @@ namespace Experimentation
             {
                 TreeItemList list = gridPropertyList;
                 TreeItem fixedArgument = new TreeItem("Argument", category, _dataSource.FixedArgumentValue, _dataSource.FixedArgumentValue,
-                    Dorvetec.PropertyGridFeel.none, Messages.ArgumentDescription(),
+                    Dorvetec.PropertyGridFeel.none, ResourceStrings.ArgumentDescription(),
                     new DelegatedProperty<string>(() => _dataSource.FixedArgumentValue, value => { }, null, null, null,
                         () => (argumentVisiblePredicate?.Invoke() ?? true)
                               && (seriesEnabledPredicate?.Invoke() ?? !(isVisiblePredicate?.Invoke() ?? false))
@@ -207,10 +207,10 @@ namespace Experimentation
                           && tableColumnsFunc == null, null));
             }
 
-            gridPropertyList.Add(ArgumentTableRef.CreateEditorItem(category, Messages.ArgumentTableRefDisplayName(), null,
+            gridPropertyList.Add(ArgumentTableRef.CreateEditorItem(category, ResourceStrings.ArgumentTableRefDisplayName(), null,
                 () => (argumentVisiblePredicate?.Invoke() ?? true) && (isVisiblePredicate?.Invoke() ?? false),
                 null, tableColumnsFunc, tableNameFunc));
-            gridPropertyList.Add(ValueTableRef.CreateEditorItem(category, Messages.ValueTableRefDisplayName(), null,
+            gridPropertyList.Add(ValueTableRef.CreateEditorItem(category, ResourceStrings.ValueTableRefDisplayName(), null,
                 () => (valueVisiblePredicate?.Invoke() ?? true) && (isVisiblePredicate?.Invoke() ?? false),
                 null, tableColumnsFunc, tableNameFunc));
             gridPropertyList.Add(ValueExpression.CreateGridProperty(category, null,
@@ -218,7 +218,7 @@ namespace Experimentation
                       && !(isVisiblePredicate?.Invoke() ?? false) && tableColumnsFunc == null, null));
             gridPropertyList.Add(ColorExpression.CreateGridProperty(category, null,
                 () => (seriesEnabledPredicate?.Invoke() ?? true) && (colorVisiblePredicate?.Invoke() ?? true) && !(isVisiblePredicate?.Invoke() ?? false), null));
-            gridPropertyList.Add(ColorTableRef.CreateEditorItem(category, Messages.ColorTableRefDisplayName(), null,
+            gridPropertyList.Add(ColorTableRef.CreateEditorItem(category, ResourceStrings.ColorTableRefDisplayName(), null,
                 () => (seriesEnabledPredicate?.Invoke() ?? true) && (colorVisiblePredicate?.Invoke() ?? true) && (isVisiblePredicate?.Invoke() ?? false),
                 null, tableColumnsFunc, tableNameFunc));
         }

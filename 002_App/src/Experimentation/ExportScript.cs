@@ -80,7 +80,7 @@ namespace Experimentation
 
         private protected override TreeItemList AddScriptSpecificGridItemProperties(TreeItemList param, TreeItem exportItem)
         {
-            TreeItem item = TreeItem.Create("Triggers", ResourceStrings.de(), null, null, false);
+            TreeItem item = TreeItem.Create("Triggers", ResourceStrings.CategoryName_Triggers, null, null, false);
             param.Add(item);
 
             param.Add(new TreeItem(ResourceStrings.ExportScriptOnManualExportDisplayName(), item, GetRunOnManualExport(), true,

@@ -46,11 +46,11 @@ namespace Experimentation
             // the labelled view leaves them empty.
             if (this.dataSource == null)
             {
-                ((IStatusChartDisplay)((object)transform)).SetStatusChartLayout(x, y, z, "Plot", "Chameleon;Office", true, true, 0.30000001192092896, 0.0, global::EvlaRex.StatusChartType.Line, global::EvlaRex.StatusChartArgumentType.DateTime, new DateTime?(((ModelContext)((object)base.GetHost())).ar().dnk.Bk().StartTime), new int?(1), new int?(0), "Time", "Value", global::EvlaRex.Summarization.None, global::EvlaRex.Aggregation.None);
+                ((IStatusChartDisplay)((object)transform)).SetStatusChartLayout(x, y, z, "Plot", "Chameleon;Office", true, true, 0.30000001192092896, 0.0, global::EvlaRex.StatusChartType.Line, global::EvlaRex.StatusChartArgumentType.DateTime, new DateTime?(((ModelContext)((object)base.GetHost())).Definition().Coordinator.GetRunSettings().StartTime), new int?(1), new int?(0), "Time", "Value", global::EvlaRex.Summarization.None, global::EvlaRex.Aggregation.None);
                 // Return keeps the empty-caption layout from overwriting the titled one.
                 return;
             }
-            ((IStatusChartDisplay)((object)transform)).SetStatusChartLayout(x, y, z, string.Empty, "Chameleon;Office", true, true, 0.30000001192092896, 0.0, global::EvlaRex.StatusChartType.Line, global::EvlaRex.StatusChartArgumentType.DateTime, new DateTime?(((ModelContext)((object)base.GetHost())).ar().dnk.Bk().StartTime), new int?(1), new int?(0), string.Empty, string.Empty, global::EvlaRex.Summarization.None, global::EvlaRex.Aggregation.None);
+            ((IStatusChartDisplay)((object)transform)).SetStatusChartLayout(x, y, z, string.Empty, "Chameleon;Office", true, true, 0.30000001192092896, 0.0, global::EvlaRex.StatusChartType.Line, global::EvlaRex.StatusChartArgumentType.DateTime, new DateTime?(((ModelContext)((object)base.GetHost())).Definition().Coordinator.GetRunSettings().StartTime), new int?(1), new int?(0), string.Empty, string.Empty, global::EvlaRex.Summarization.None, global::EvlaRex.Aggregation.None);
         }
     }
 }

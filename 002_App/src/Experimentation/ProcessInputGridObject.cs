@@ -62,7 +62,7 @@ namespace Experimentation
 		{
 			unitType = default(UnitType);
 			int index = property.PropertyIndex;
-			RowBindingList rows = (definition as ReferenceDefinitionFactory).GetDefinitionOwner().GetProcessDefinition().InputArgumentRows;
+			RowBindingList rows = (definition as ReferenceDefinitionFactory).GetDefinitionOwner().GetFirstRepeatGroup().Rows;
 			// The property index doubles as the row index into the process's input argument rows;
 			// past the last row, the base lookup decides.
 			if (index < rows.Count)

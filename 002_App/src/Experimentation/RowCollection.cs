@@ -130,7 +130,7 @@ namespace Experimentation
             }
         }
 
-        public string CollectionNameFormat => Messages.ArgumentLabel() + " {0}";
+        public string CollectionNameFormat => Localization.ResourceStrings.ArgumentLabel() + " {0}";
 
         public IGridObject this[int index] => expressions[index];
 

@@ -855,7 +855,7 @@ namespace Experimentation
     {
       TreeItem scenarioCategory = items.FindOrAdd(ResourceStrings.CategoryName_General);
       items.Add(new TreeItem(ResourceStrings.ExperimentScenarioNamePropertyName(), scenarioCategory, (object) this.Name, (object) null, PropertyGridFeel.none, ResourceStrings.ExperimentScenarioNamePropertyDescription(), (IGridPropertyItem) new DelegatedProperty<string>(new Func<string>(this.GetName), (Action<string>) (value => this.SetName(value)), new NameValidatorHandler<string>(this.IsNameAvailable), (Func<string[]>) null, new Func<string>(this.GetNameErrorText), (Func<bool>) null, (Func<bool>) null, (Func<IGridObjectCollection>) null, (Func<System.Drawing.Color>) null)));
-      TreeItem controlsCategory = items.FindOrAdd(ResourceStrings.cv());
+      TreeItem controlsCategory = items.FindOrAdd(ResourceStrings.CategoryName_Controls);
       controlsCategory.SetVisible(false);
       items.FindOrAdd(ResourceStrings.cw()).SetVisible(false);
       foreach (PropertyGroup group in this.definition.GetRootPropertyGroup().A())

@@ -503,7 +503,7 @@ namespace Experimentation
 
          foreach (IDisplayContainer child in GetModel().Items())
          {
-            LF flow = child as LF;
+            IReferenceProvider flow = child as IReferenceProvider;
             if (flow != null)
             {
                bool foundName = false;
@@ -528,7 +528,7 @@ namespace Experimentation
       {
          foreach (IDisplayContainer child in GetModel().Items())
          {
-            LF flow = child as LF;
+            IReferenceProvider flow = child as IReferenceProvider;
             if (flow != null)
             {
                bool found = false;

@@ -753,7 +753,7 @@ namespace Experimentation
 				// A temporary record for row i is made current while the expressions are
 				// evaluated, and disposing it ends that row's scope. Evaluating outside this block
 				// would read the wrong row.
-				var dataManager = ((ElementRunSpace)elementRunSpace).GetRunContext().DataManager().GetTemporaryRecordFromTable(tokenRunSpace, table, elementRunSpace, null, (FenceToken)i);
+				var dataManager = ((ElementRunSpace)elementRunSpace).GetRunContext().GetFencePool().RentRowSet(tokenRunSpace, table, elementRunSpace, null, (FenceToken)i);
 				using (dataManager)
 				{
 					double computedStart = ComputeDouble(start, tokenRunSpace, elementRunSpace, name);

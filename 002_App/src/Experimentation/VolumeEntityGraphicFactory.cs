@@ -39,7 +39,7 @@ namespace Experimentation
             }
             // Both creation paths bind the bar to "Entity.Volume", so every bar drawn with this
             // tool shows entity volume.
-            ret.r("Entity.Volume");
+            ret.SetExpression("Entity.Volume");
             return ret;
         }
 

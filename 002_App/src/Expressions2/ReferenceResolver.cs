@@ -266,7 +266,7 @@ namespace Expressions2
                 // with the same name. Both lookups run only while reference.HasKeyword() is false.
                 if (parentObjectDefinition != null && (options & ResolveOptions.AllowParent) == ResolveOptions.AllowParent && !reference.HasKeyword())
                 {
-                    reference.SetDefinition(parentObjectDefinition.Cx().A(name));
+                    reference.SetDefinition(parentObjectDefinition.GetTokenDefinitions().Find(name));
                 }
 
                 if (parentObjectDefinition != null && !reference.HasKeyword())

@@ -60,8 +60,8 @@ namespace Hosting
             };
             PropertyGroup guiPropertyCategory = new PropertyGroup
             {
-                Name = ResourceStrings.DP(),
-                Description = ResourceStrings.DP(),
+                Name = ResourceStrings.CategoryName_ProcessLogic,
+                Description = ResourceStrings.CategoryName_ProcessLogic,
                 InitiallyExpanded = true
             };
             PropertyGroup displayValuePropertyCategory = new PropertyGroup
@@ -78,8 +78,8 @@ namespace Hosting
             };
             PropertyGroup entityBehaviorPropertyCategory = new PropertyGroup
             {
-                Name = ResourceStrings.dE(),
-                Description = ResourceStrings.dE(),
+                Name = ResourceStrings.CategoryName_TravelLogic,
+                Description = ResourceStrings.CategoryName_TravelLogic,
                 InitiallyExpanded = true
             };
             PropertyGroup entityPicturesPropertyCategory = new PropertyGroup
@@ -102,8 +102,8 @@ namespace Hosting
             };
             PropertyGroup advancedCategory = new PropertyGroup
             {
-                Name = ResourceStrings.DO(),
-                Description = ResourceStrings.DO(),
+                Name = ResourceStrings.CategoryName_Population,
+                Description = ResourceStrings.CategoryName_Population,
                 InitiallyExpanded = false
             };
             PropertyGroup labelShapeCategory = new PropertyGroup
@@ -120,8 +120,8 @@ namespace Hosting
             };
             PropertyGroup statesCategory = new PropertyGroup
             {
-                Name = ResourceStrings.DR(),
-                Description = ResourceStrings.DR(),
+                Name = ResourceStrings.CategoryName_ValueClassification,
+                Description = ResourceStrings.CategoryName_ValueClassification,
                 InitiallyExpanded = false
             };
             PropertyGroup eventsCategory = new PropertyGroup
@@ -144,21 +144,21 @@ namespace Hosting
             };
             PropertyGroup fileLinkingCategory = new PropertyGroup
             {
-                Name = ResourceStrings.Db(),
-                Description = ResourceStrings.Db(),
+                Name = ResourceStrings.CategoryName_Financials,
+                Description = ResourceStrings.CategoryName_Financials,
                 InitiallyExpanded = false
             };
             PropertyGroup dlllLinkingCategory = new PropertyGroup
             {
-                Name = ResourceStrings.Dc(),
-                Description = ResourceStrings.cm(),
+                Name = ResourceStrings.CategoryName_FinancialsTransportCosts,
+                Description = ResourceStrings.CategoryDescription_FinancialsTransportCosts,
                 InitiallyExpanded = false
             };
             dlllLinkingCategory.SetParentGroup(fileLinkingCategory);
             PropertyGroup excelLinkingCategory = new PropertyGroup
             {
-                Name = ResourceStrings.DC(),
-                Description = ResourceStrings.cM(),
+                Name = ResourceStrings.CategoryName_FinancialsResourceCosts,
+                Description = ResourceStrings.CategoryDescription_FinancialsResourceCosts,
                 InitiallyExpanded = false
             };
             excelLinkingCategory.SetParentGroup(fileLinkingCategory);

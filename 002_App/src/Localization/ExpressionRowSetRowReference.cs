@@ -132,7 +132,7 @@ namespace Localization {
                 }
                 LogExpressions.ElementRunSpace scopeRunSpace = null;
                 // A null objectRunSpace defaults to using the table element scope.
-                if (((LogExpressions.ElementRunSpace)objectRunSpace)?.GetRunContext().UseTableElementScope() ?? true)
+                if (((LogExpressions.ElementRunSpace)objectRunSpace)?.GetRunContext().AlwaysCheckSpecificRunSpaceContextWhenResolvingTableRowReferences() ?? true)
                 {
                     scopeRunSpace = tableElementRunSpace;
                 }
@@ -198,7 +198,7 @@ namespace Localization {
             }
             // The check runs unless the run context asks to suppress it. A null context still
             // checks.
-            if (((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext()?.SuppressRowRangeErrors() != true)
+            if (((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext()?.AllowIndexingPastRelatedRowsForTableStateIndexing() != true)
             {
                 int? rowCount = GetRowCount();
                 if (rowCount != null && (GetRowIndex() < 1 || GetRowIndex() > rowCount.GetValueOrDefault()))
@@ -210,7 +210,7 @@ namespace Localization {
             App.Experiments.ModelRun modelRun = ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext();
             // Relative mapping example: if rowIndexes is [4, 7, 9], row 2 becomes index 1 and then
             // row run space 7.
-            if (GetTableReference().GetTable().GetModel().HasForeignKeys() && modelRun?.IgnoreTableRowReferences() != true)
+            if (GetTableReference().GetTable().GetModel().HasForeignKeys() && modelRun?.IgnoreTableReferencesWhenResolvingTableStatesIndexedByRow() != true)
             {
                 Descriptors.RunSpaceTableCache tableRowReferences;
                 // Preferred references are used first. If they lack this table, the fixed object
@@ -219,7 +219,7 @@ namespace Localization {
                 if (GetTableReference().GetPreferredTableRowReferences() != null)
                 {
                     tableRowReferences = GetTableReference().GetPreferredTableRowReferences()?.tableRowReferences;
-                    if (modelRun?.SearchFixedObjectReferences() ?? true)
+                    if (modelRun?.SearchAssociatedObjectsOfCandidateObjectsForTableReferences() ?? true)
                     {
                         if (tableRowReferences?.ContainsTable(GetTableReference().GetTable(), GetTableReference().GetTableOwnerRunSpace(), Descriptors.StatisticsLevel.Level0) != true)
                         {
@@ -247,7 +247,7 @@ namespace Localization {
                         {
                             rowIndex = rowIndexes[rowIndex];
                         }
-                        else if (modelRun?.SuppressRowRangeErrors() != true)
+                        else if (modelRun?.AllowIndexingPastRelatedRowsForTableStateIndexing() != true)
                         {
                             errorReporter.ReportError(string.Format(ResourceStrings.RuntimeErrorTableRowOutOfRange(), rowIndex + 1, GetTableReference().GetTable().Name, rowIndexes.Length), tokenRunSpace, objectRunSpace, null);
                         }

@@ -500,5 +500,60 @@ namespace Localization
         {
             return Manager.GetString("TraceTransferStepParentExternalNodeTransferOutConstraintViolated", ResourceStrings.resourceCulture);
         }
+
+        public static string TraceTaskSequenceNoLoopbackBranchSelected()
+        {
+            return Manager.GetString("TraceTaskSequenceNoLoopbackBranchSelected", ResourceStrings.resourceCulture);
+        }
+
+        public static string StepPropertiesCategoryName()
+        {
+            return Manager.GetString("StepPropertiesCategoryName", ResourceStrings.resourceCulture);
+        }
+
+        public static string BucketedPropertiesCategoryName()
+        {
+            return Manager.GetString("BucketedPropertiesCategoryName", ResourceStrings.resourceCulture);
+        }
+
+        public static string UserPropertiesCategoryName()
+        {
+            return Manager.GetString("UserPropertiesCategoryName", ResourceStrings.resourceCulture);
+        }
+
+        public static string PrimaryRootCategoryName()
+        {
+            return Manager.GetString("PrimaryRootCategoryName", ResourceStrings.resourceCulture);
+        }
+
+        public static string SecondaryRootCategoryName()
+        {
+            return Manager.GetString("SecondaryRootCategoryName", ResourceStrings.resourceCulture);
+        }
+
+        public static string FirstStepDisplayCategory()
+        {
+            return Manager.GetString("FirstStepDisplayCategory", ResourceStrings.resourceCulture);
+        }
+
+        public static string SecondStepDisplayCategory()
+        {
+            return Manager.GetString("SecondStepDisplayCategory", ResourceStrings.resourceCulture);
+        }
+
+        public static string StatusCategoryName()
+        {
+            return Manager.GetString("StatusCategoryName", ResourceStrings.resourceCulture);
+        }
+
+        public static string DataItemFormat()
+        {
+            return Manager.GetString("DataItemFormat", ResourceStrings.resourceCulture);
+        }
+
+        public static string ConstraintsCategory()
+        {
+            return Manager.GetString("ConstraintsCategory", ResourceStrings.resourceCulture);
+        }
     }
 }

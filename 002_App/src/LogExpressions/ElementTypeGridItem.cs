@@ -174,12 +174,13 @@ namespace LogExpressions
         protected override void WriteXmlAttributes(XmlWriter writer, ItemsDocumentWriter cache)
         {
             // The type name is always written. The definition hint is added only for object
-            // definitions where Du() is false, and it prefers dnk's aT() when that exists.
+            // definitions with a session (not built in), and it prefers the session's model
+            // definition.
             if (this.elementDefinition != null)
             {
                 XmlFormatter.WriteAttributeIfNotEmpty(writer, "ElementType", this.elementDefinition.ExpressionIdentifier);
                 var reg = this.elementDefinition as Storage.ObjectDefinition;
-                if (reg != null && !reg.Du())
+                if (reg != null && reg.Coordinator != null)
                     XmlFormatter.WriteAttributeIfNotEmpty(writer, "ElementTypeDefinitionHint", cache.RegisterDefinition((reg.Coordinator?.GetObjectDefinition() ?? reg)));
             }
             base.WriteXmlAttributes(writer, cache);

@@ -9,8 +9,21 @@ namespace LogExpressions
     [PropertyDefinitionName("StringProperty")]
     internal class StringProperty : Properties2.PropertyDefinition
     {
+        private bool isEventReference;
+
         public StringProperty(string name) : base(name)
         {
+        }
+
+        /// <summary>
+        /// Whether the value is marked as naming an event of the model rather than free text.
+        /// </summary>
+        public bool IsEventReference() => isEventReference;
+
+        public void SetIsEventReference(bool value)
+        {
+            isEventReference = value;
+            Changed("IsEventReference", null);
         }
 
         public override Properties2.PropertyInstance CreateInstance(Bindings.TableRow row)

@@ -556,7 +556,7 @@ namespace ModelElements {
                 _ => Xml.XmlFormatter.ReadBoolAttribute(reader, "ActiveBindingName", value => activeBindingName = value),
                 bindingReader => {
                     var info = Descriptors.NamedDataBinding.ReadBinding(bindingReader, utilityReferences, null, this, "Exporter",
-                        Parent.GetImporterItems(),
+                        Parent.GetConnectorHelper(),
                         out _, out _);
                     if (info != null) {
                         bindings.Add(info);

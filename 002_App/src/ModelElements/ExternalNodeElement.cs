@@ -235,7 +235,7 @@ namespace ModelElements
 
                 if (Parent != null)
                 {
-                    Parent.OnFacilityNodeNameChanged(this, oldValue);
+                    Parent.RenameInstances(this, oldValue);
                 }
                 RaisePropertyChanged(ResourceStrings.InstanceNamePropertyName());
             }

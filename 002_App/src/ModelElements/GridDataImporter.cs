@@ -79,12 +79,12 @@ namespace ModelElements
         }
 
         protected override void OnConfigurationAdded( ImporterConfiguration tbl, int colAddStart, int colAddCount ) {
-            Context.a( this, colAddStart, colAddCount );
+            Context.ApplyRelease( this, colAddStart, colAddCount );
             base.OnConfigurationAdded( tbl, colAddStart, colAddCount );
         }
 
         protected override void OnConfigurationRemoved( ImporterConfiguration tbl, int colRemIdx, int colRemCount ) {
-            Context.a( this, colRemIdx, colRemCount );
+            Context.ApplyRelease( this, colRemIdx, colRemCount );
             base.OnConfigurationRemoved( tbl, colRemIdx, colRemCount );
         }
 

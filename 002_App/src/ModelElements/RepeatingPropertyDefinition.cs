@@ -54,6 +54,22 @@ namespace ModelElements
 
 		DefaultTupleCollection defaultTuples;
 
+		bool expandedByDefault;
+
+		/// <summary>
+		/// Whether the rows of this repeat group are shown expanded in the property grid when it opens.
+		/// </summary>
+		public bool IsExpandedByDefault()
+		{
+			return expandedByDefault;
+		}
+
+		public void SetExpandedByDefault(bool value)
+		{
+			expandedByDefault = value;
+			Changed("ExpandedByDefault", null);
+		}
+
 		public RepeatingPropertyDefinition(string name, Bindings.ObjectDefinition owner)
 			: base(name)
 		{

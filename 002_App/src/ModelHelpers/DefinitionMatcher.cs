@@ -72,14 +72,15 @@ namespace ModelHelpers
                         message = string.Format(ResourceStrings.RuntimeErrorReferenceSpecificObjectDifferentRevision(), targetDefinition.Name);
 
                         // Give hints for object reference type mismatches
-                        if (!actualDefinition.H(targetDefinition))
+                        if (!actualDefinition.HasSameTypeId(targetDefinition))
                         {
-                            // Walks the dmZ chain from the actual definition, stopping where Du()
-                            // holds, so the addendum can name the path that leads to the target.
-                            ObjectDefinition[] ancestors = CollectionHelper.EnumerateChain<ObjectDefinition>(actualDefinition, c => c.dmZ, c => !c.Du()).ToArray();
-                            // lastIndex is the last ancestor for which H holds against the target;
+                            // Walks the ParentFacility chain from the actual definition, stopping at a
+                            // definition without a session (built in), so the addendum can name the
+                            // path that leads to the target.
+                            ObjectDefinition[] ancestors = CollectionHelper.EnumerateChain<ObjectDefinition>(actualDefinition, c => c.ParentFacility, c => c.Coordinator != null).ToArray();
+                            // lastIndex is the last ancestor with the target's type id;
                             // -1 means none does and no addendum is added.
-                            int lastIndex = CollectionHelper.FindIndex<ObjectDefinition>(ancestors, c => c.H(targetDefinition));
+                            int lastIndex = CollectionHelper.FindIndex<ObjectDefinition>(ancestors, c => c.HasSameTypeId(targetDefinition));
 
                             if (lastIndex != -1)
                             {

@@ -204,7 +204,7 @@ namespace Nodes
         [Dorvetec.Containers.ElementFunction("DestinationNode", ElementReferenceReturnType = typeof(NodeObject))]
         public static global::Expressions2.ExpressionValue GetDestinationNode(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).DestinationNode;
         [Dorvetec.Containers.ElementFunction("CurrentRoutingGroup", ElementReferenceReturnType = typeof(App.Inventory.RoutingGroupDefinition))]
-        public static global::Expressions2.ExpressionValue GetCurrentRoutingGroup(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).RunOnRunEndingProcess();
+        public static global::Expressions2.ExpressionValue GetCurrentRoutingGroup(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).GetCurrentRoutingGroup();
         [Dorvetec.Containers.ElementFunction("CurrentLink", ElementReferenceReturnType = typeof(LinkElement))]
         public static global::Expressions2.ExpressionValue GetCurrentLink(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
@@ -257,7 +257,7 @@ namespace Nodes
         /// sign of where it is heading.
         /// </summary>
         [Dorvetec.Containers.ElementFunction("IsTravelingInReverse")]
-        public static double IsTravelingInReverse(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).IsReversed() || ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().Speed() < 0.0 || (((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().Speed() == 0.0 && ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().GetAcceleration() < 0.0) ? 1 : 0;
+        public static double IsTravelingInReverse(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).IsReversed() || ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().Speed() < 0.0 || (((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().Speed() == 0.0 && ((Textures.PopulationAgent)(TravelingEntity)(object)runSpace).ShouldReportStatistics().Rate() < 0.0) ? 1 : 0;
         [Dorvetec.Containers.ElementFunction("CurrentTransporter", ElementReferenceReturnType = typeof(TransporterDefinition))]
         public static global::Expressions2.ExpressionValue GetCurrentTransporter(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).GetRidingTransporter();
         [Dorvetec.Containers.FunctionNamespace("PlannedPath.Links", 25)]
@@ -819,7 +819,7 @@ namespace Nodes
             {
                 return 0;
             }
-            return tracker.GetSegment(tracker.GetActiveSegment()).BatchTime();
+            return tracker.GetSegment(tracker.GetActiveSegment()).ComputeValue();
         }
         [Dorvetec.Containers.DeprecatedElementFunction("Operation.Activity.BatchSize")]
         public static double GetActivityBatchSize(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
@@ -830,7 +830,7 @@ namespace Nodes
             {
                 return 0;
             }
-            return tracker.GetSegment(tracker.GetActiveSegment()).BatchSize();
+            return tracker.GetSegment(tracker.GetActiveSegment()).GetBatchSize();
         }
         [Dorvetec.Containers.DeprecatedElementFunction("Operation.Activity.BatchNumber")]
         public static double GetActivityBatchNumber(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
@@ -841,7 +841,7 @@ namespace Nodes
             {
                 return 0;
             }
-            return tracker.GetSegment(tracker.GetActiveSegment()).BatchNumber();
+            return tracker.GetSegment(tracker.GetActiveSegment()).GetBatchIndex();
         }
         [Dorvetec.Containers.DeprecatedElementFunction("Operation.Activity.NumberBatchesRequired")]
         public static double GetActivityBatchesRequired(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
@@ -852,7 +852,7 @@ namespace Nodes
             {
                 return 0;
             }
-            return tracker.GetSegment(tracker.GetActiveSegment()).BatchesRequired();
+            return tracker.GetSegment(tracker.GetActiveSegment()).GetBatchCount();
         }
         [Dorvetec.Containers.DeprecatedElementFunction("Operation.Quantity")]
         public static double GetOperationQuantity(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
@@ -891,7 +891,7 @@ namespace Nodes
                 // activity list. A value of 0 returns null.
                 if (tracker.GetActiveSegment() > 0)
                 {
-                    return tracker.GetRunContext().Activities()[tracker.GetActiveSegment() - 1];
+                    return tracker.GetRunContext().GetActivities()[tracker.GetActiveSegment() - 1];
                 }
             }
             return global::Expressions2.ExpressionValue.NothingValue;

@@ -27,7 +27,7 @@ namespace Nodes
         protected override int RowCount(ResolvedReference self, ExecutionContext tokenRunSpace, ObjectRunSpace runSpace, ElementRunSpace tableElementRunSpace, bool isQuery)
         {
             // When bd() is true, every row counts, as in ColumnAggregate.
-            if (((ElementRunSpace)runSpace).GetRunContext().bd())
+            if (((ElementRunSpace)runSpace).GetRunContext().IgnorePrimaryForeignKeyRelationshipsWhenEvaluatingTablePropertyRandomRowFunction())
             {
                 return self.GetTable().GetTableInfo().Rows.Count;
             }
@@ -47,7 +47,7 @@ namespace Nodes
         }
         protected override void ForEachRow(System.Action<double> action, ResolvedReference self, ExecutionContext tokenRunSpace, ObjectRunSpace runSpace, ElementRunSpace tableElementRunSpace, bool isQuery)
         {
-            if (((ElementRunSpace)runSpace).GetRunContext().bd())
+            if (((ElementRunSpace)runSpace).GetRunContext().IgnorePrimaryForeignKeyRelationshipsWhenEvaluatingTablePropertyRandomRowFunction())
             {
                 foreach (TableRow e in self.GetTable().GetTableInfo().Rows)
                 {
@@ -72,7 +72,7 @@ namespace Nodes
                 }
                 // filterRunSpace stays null unless Cc() is true.
                 ElementRunSpace filterRunSpace = null;
-                if (((ElementRunSpace)runSpace).GetRunContext().Cc())
+                if (((ElementRunSpace)runSpace).GetRunContext().AlwaysUsePropertyParentTableReferences())
                 {
                     filterRunSpace = tableElementRunSpace;
                 }

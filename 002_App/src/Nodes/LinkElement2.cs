@@ -658,7 +658,7 @@ namespace Nodes
                 if (double.IsNaN(linkCapacity)) {
                     ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), linkCapacity, routeLink.GetRefI().GetHierarchicalName()));
                 }
-                if (double.IsInfinity(linkCapacity) && !allowInfinite && !((ElementRunSpace)this).GetRunContext().bC()) {
+                if (double.IsInfinity(linkCapacity) && !allowInfinite && !((ElementRunSpace)this).GetRunContext().AlwaysAllowInfinityAsLinkSelectionWeightValue()) {
                     ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), linkCapacity, routeLink.GetRefI().GetHierarchicalName()));
                 }
                 if (linkCapacity < 0d) {
@@ -912,8 +912,8 @@ namespace Nodes
                             runSpace.ParentRunSpace,
                             new RuntimeWarning("TransferStep_PotentialTransferDeadlockDetectedAtNode"),
                             runSpace,
-                            ResourceStrings.ayL(),
-                            string.Format(ResourceStrings.ayk(),
+                            ResourceStrings.Warning_TransferStep_NetworkTurnaroundAtNode_PotentialTransferDeadlockDetected_Heading,
+                            string.Format(ResourceStrings.Warning_TransferStep_NetworkTurnaroundAtNode_PotentialTransferDeadlockDetected_Content,
                                           entity.CurrentNode.HierarchicalName, entity.HierarchicalName, entity.GetDisplayPath().TurnaroundMethod()),
                             (string)null);
                         return;
@@ -1104,8 +1104,8 @@ namespace Nodes
                     }
                 }
                 if (onThisLink) {
-                    if (BlockingEntity().GetStationRef() != null && (object)BlockingEntity().GetStationRef().aR() != (object)BlockingEntity()) {
-                        BlockingEntity().GetStationRef().a(BlockingEntity());
+                    if (BlockingEntity().GetStationRef() != null && (object)BlockingEntity().GetStationRef().PendingEntity() != (object)BlockingEntity()) {
+                        BlockingEntity().GetStationRef().ExitStation(BlockingEntity());
                         BlockingEntity().UpdateCost(0d, 0d, (ObjectRunSpace)((ElementRunSpace)this).GetRunContext().SiteObjectsRunSpace());
                     }
                     BlockingEntity().GetContainerRef()?.ExitElement(BlockingEntity());
@@ -1127,7 +1127,7 @@ namespace Nodes
             traveler.GetToken().GetOwner().ReleaseToken(traveler.GetToken());
 
             traveler.GetAssociatedObject().SetTransitionState(Dorvetec.EntityLocationTransitionState.None);
-            traveler.GetAssociatedObject().GetStationRef()?.C(traveler.GetAssociatedObject());
+            traveler.GetAssociatedObject().GetStationRef()?.OnEntityLeft(traveler.GetAssociatedObject());
             traveler.Release();
         }
 

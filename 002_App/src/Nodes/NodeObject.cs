@@ -620,7 +620,7 @@ namespace Nodes
 					double overRoom = 0;
 					// With inbound load enabled, the free room is the negated overload. For
 					// example, an overload of -2 gives an overRoom of 2.
-					if (((ElementRunSpace)node).GetRunContext().IsInboundLoadEnabled())
+					if (((ElementRunSpace)node).GetRunContext().NodeAssociatedStationHasSpaceForFunctionConsidersAllPossibleRedirectStations())
 					{
 						double overload;
 						node.IsLogResourceUsage().ComputeQueueValue(out overload);
@@ -632,7 +632,7 @@ namespace Nodes
 						+ associatedStation.EntryQueue().NumberInQueue);
 
 					// Take into account that this entity may be the one trying to enter
-					if (entity.RunOnRunEndingProcess() == null && entity.DestinationNode == node && entity.IsSealed())
+					if (entity.GetCurrentRoutingGroup() == null && entity.DestinationNode == node && entity.IsSealed())
 						++overRoom;
 					// The count above can include this entity when it is already headed here, so
 					// one place is added back for it first. Without that, an entity could be
@@ -796,7 +796,7 @@ namespace Nodes
 			{
 				// An out-of-range index throws only when executive function tracing is on.
 				// Otherwise the caller gets a null value.
-				if (((ElementRunSpace)rt).GetRunContext().IsExecutiveFunctionTraced())
+				if (((ElementRunSpace)rt).GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "InboundLinks.ItemAtIndex"));
 				return ExpressionValue.NothingValue;
 			}
@@ -929,7 +929,7 @@ namespace Nodes
 			// values and values above Count are rejected.
 			if (rt.GetQualifiedName() == null || rt.GetQualifiedName().GetOutgoingLinks().Count < index || index < 1)
 			{
-				if (((ElementRunSpace)rt).GetRunContext().IsExecutiveFunctionTraced())
+				if (((ElementRunSpace)rt).GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "OutboundLinks.ItemAtIndex"));
 				return ExpressionValue.NothingValue;
 			}

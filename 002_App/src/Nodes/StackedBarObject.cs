@@ -443,7 +443,7 @@ namespace Nodes {
                      if(ao != null) {
                         // The queue state is looked up by the bound definition's SortOrder, so the
                         // run space's state list must follow the same order as the definition.
-                        ai = ao.StateRunSpaces[this.owner.queueBinding.BoundObject().SortOrder] as EntityKind;
+                        ai = ao.StateRunSpaces[((QueueStateBase)this.owner.queueBinding.BoundObject()).SortOrder] as EntityKind;
                      }
                   } else if(this.owner.Type() == EvlaRex.StackedBarType.Container) {
                      if(this.owner.AttachedTo() != null || this.owner.containerBinding.PossibleValues().Kind() != Dorvetec.ElementType.AssociatedObject) {
@@ -563,9 +563,9 @@ namespace Nodes {
                   TravelingEntity entity = item as TravelingEntity;
                   if(entity != null) {
                      if(useLevelTwo) {
-                        amount = entity.CreationTime().Value();
+                        amount = entity.GetWeight();
                      } else {
-                        amount = entity.MovementState().Value();
+                        amount = entity.GetVolume();
                      }
                   }
                } else if(this.owner.Type() == EvlaRex.StackedBarType.Queue) {
@@ -576,7 +576,7 @@ namespace Nodes {
                if(itemView != null) {
                   // The material comes from the item's flow decoration when it has its own view,
                   // else from the owner view's bundle; with neither the layer has no material.
-                  SymbolInstance symbol = itemView.GetInstanceDisplay(item, item.CurrentParentObjectRunSpace, ab as NetworkModelView).Symbol;
+                  SymbolInstance symbol = itemView.GetSymbolSnapshot(item, item.CurrentParentObjectRunSpace, -1).Element;
                   if(symbol != null && symbol.FlowDecoration != null) {
                      material = symbol.FlowDecoration.GetMaterial(aa.ParentGroup);
                   }

@@ -188,7 +188,7 @@ namespace Nodes
 				if (state is ModelContext modelContext)
 					return modelContext.Definition();
 				if (state is IRunSpaceOwner runSpaceOwner)
-					return runSpaceOwner.ObjectRunSpace?.ElementDefinition.definition;
+					return runSpaceOwner.ObjectRunSpace?.ElementDefinition.definition as Storage.ObjectDefinition;
 
 				return null;
 			}
@@ -245,7 +245,7 @@ namespace Nodes
 						if (item.Argument is string)
 						{
 							if (runSpace != null)
-								RuntimeWarningReporter.ReportRuntimeWarning(new ReportFailedException(Messages.Cz()), Messages.Cf(), item.ArgumentString, runSpace);
+								RuntimeWarningReporter.ReportRuntimeWarning(new ReportFailedException(ResourceStrings.StringArgumentNotSupported()), Messages.Cf(), item.ArgumentString, runSpace);
 						}
 						else
 						{
@@ -433,10 +433,10 @@ namespace Nodes
 				attachedItem.SetHidden(true);
 				itemList.Add(attachedItem);
 			}
-			var definition2 = new TreeItem(Messages.CS(), cc, SummarizationFunction, Summarization.None.ToString(), PropertyGridFeel.list, Messages.aF(), new DelegatedProperty<Summarization>(() => SummarizationFunction, v => SummarizationFunction = v, null, null, null, () => DataSourceLink.UsesTable(), null, null, null));
+			var definition2 = new TreeItem(ResourceStrings.SummarizationDisplayName(), cc, SummarizationFunction, Summarization.None.ToString(), PropertyGridFeel.list, ResourceStrings.SummarizationDescription(), new DelegatedProperty<Summarization>(() => SummarizationFunction, v => SummarizationFunction = v, null, null, null, () => DataSourceLink.UsesTable(), null, null, null));
 			definition2.SetHidden(false);
 			itemList.Add(definition2);
-			var definition3 = new TreeItem(Messages.CG(), cc, AggregationType, Aggregation.None.ToString(), PropertyGridFeel.list, Messages.ae(), new DelegatedProperty<Aggregation>(() => AggregationType, v => AggregationType = v, null, null, null, () => DataSourceLink.UsesTable(), null, null, null));
+			var definition3 = new TreeItem(ResourceStrings.AggregationDisplayName(), cc, AggregationType, Aggregation.None.ToString(), PropertyGridFeel.list, ResourceStrings.AggregationDescription(), new DelegatedProperty<Aggregation>(() => AggregationType, v => AggregationType = v, null, null, null, () => DataSourceLink.UsesTable(), null, null, null));
 			definition3.SetHidden(false);
 			itemList.Add(definition3);
 

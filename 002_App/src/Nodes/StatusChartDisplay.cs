@@ -538,7 +538,7 @@ namespace Nodes
                         {
                             if (runSpace != null)
                             {
-                                RuntimeWarningReporter.ReportRuntimeWarning(new ReportFailedException(Messages.Cz()), Messages.CK(), dataPoint.ArgumentString, runSpace);
+                                RuntimeWarningReporter.ReportRuntimeWarning(new ReportFailedException(ResourceStrings.StringArgumentNotSupported()), Messages.CK(), dataPoint.ArgumentString, runSpace);
                             }
 
                             continue;
@@ -726,7 +726,7 @@ namespace Nodes
                 items.Add(associatedObjectItem);
             }
 
-            TreeItem summarizationItem = new TreeItem(Messages.CS(), category, GetSummarizationFunction(), EvlaRex.Summarization.None.ToString(), Dorvetec.PropertyGridFeel.list, Messages.aF(), new DelegatedProperty<EvlaRex.Summarization>(
+            TreeItem summarizationItem = new TreeItem(ResourceStrings.SummarizationDisplayName(), category, GetSummarizationFunction(), EvlaRex.Summarization.None.ToString(), Dorvetec.PropertyGridFeel.list, ResourceStrings.SummarizationDescription(), new DelegatedProperty<EvlaRex.Summarization>(
         () =>
         {
             return GetSummarizationFunction();
@@ -742,7 +742,7 @@ namespace Nodes
 
             items.Add(summarizationEntry);
 
-            TreeItem aggregationItem = new TreeItem(Messages.CG(), category, GetAggregationType(), EvlaRex.Aggregation.None.ToString(), Dorvetec.PropertyGridFeel.list, Messages.ae(), new DelegatedProperty<EvlaRex.Aggregation>(
+            TreeItem aggregationItem = new TreeItem(ResourceStrings.AggregationDisplayName(), category, GetAggregationType(), EvlaRex.Aggregation.None.ToString(), Dorvetec.PropertyGridFeel.list, ResourceStrings.AggregationDescription(), new DelegatedProperty<EvlaRex.Aggregation>(
         () =>
         {
             return GetAggregationType();

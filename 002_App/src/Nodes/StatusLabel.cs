@@ -463,9 +463,9 @@ namespace Nodes
             {
                 return staticValue.ToString();
             }
-            if (this.expression.egM != null)
+            if (this.expression.ReferencedName != null)
             {
-                return this.expression.egM;
+                return this.expression.ReferencedName;
             }
             return "0";
         }
@@ -778,7 +778,7 @@ namespace Nodes
             // These scopes force a recompile. The other handled scope only re-reads the expression
             // text and announces it, because a rename can change the text of the compiled
             // expression.
-            if (scope == ChangeScope.BuI || scope == ChangeScope.Scope2)
+            if (scope == ChangeScope.Scope0 || scope == ChangeScope.Scope2)
             {
                 this.RefreshExpression(true);
             }

@@ -23,12 +23,12 @@ namespace Nodes
 
         protected override int RowCount(ResolvedReference context, ExecutionContext tokenRunSpace, ObjectRunSpace model, ElementRunSpace tableElementRunSpace, bool innerWhere)
         {
-            return ((RepeatGroup)context.GetTableOwnerRunSpace().ElementDefinition.PropertyValues[context.GetRepeatGroupProperty().TableKey]).GetRowCount(tokenRunSpace, context.GetTableOwnerRunSpace().ParentRunSpace ?? context.GetTableOwnerRunSpace(), tableElementRunSpace);
+            return ((RepeatGroup)context.GetTableOwnerRunSpace().ElementDefinition.PropertyValues[context.GetRepeatGroupProperty().PropertyIndex]).GetRowCount(tokenRunSpace, context.GetTableOwnerRunSpace().ParentRunSpace ?? context.GetTableOwnerRunSpace(), tableElementRunSpace);
         }
 
         protected override void ForEachRow(Action<double> reduce, ResolvedReference context, ExecutionContext tokenRunSpace, ObjectRunSpace model, ElementRunSpace tableElementRunSpace, bool innerWhere)
         {
-            var table = (RepeatGroup)context.GetTableOwnerRunSpace().ElementDefinition.PropertyValues[context.GetRepeatGroupProperty().TableKey];
+            var table = (RepeatGroup)context.GetTableOwnerRunSpace().ElementDefinition.PropertyValues[context.GetRepeatGroupProperty().PropertyIndex];
             // Rows resolve against the table owner's parent run space, or the owner itself when it
             // has no parent, matching RowCount so counts and values refer to the same rows.
             model = context.GetTableOwnerRunSpace().ParentRunSpace ?? context.GetTableOwnerRunSpace();

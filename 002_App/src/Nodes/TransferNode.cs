@@ -286,7 +286,7 @@ internal class TransferNode : FixedObjectRunSpace
 		// the tail is blocked by the target.
 		if (entity.GetTailLink() != null && entity.GetTailLink().LinkType() == (Dorvetec.DorvetecEnums.LinkType)1 && link.LinkType() == (Dorvetec.DorvetecEnums.LinkType)1 && entity.GetTailLink().IsBlockedBy(link))
 		{
-			token.runtimeWarningHandler(token.ParentRunSpace, new RuntimeWarning("TransferStep_PotentialTransferDeadlockDetectedAtNode"), token, ResourceStrings.ayM(), string.Format(ResourceStrings.ayl(), HierarchicalName), null);
+			token.runtimeWarningHandler(token.ParentRunSpace, new RuntimeWarning("TransferStep_PotentialTransferDeadlockDetectedAtNode"), token, ResourceStrings.Warning_TransferStep_PotentialTransferDeadlockDetectedAtNode_Heading, string.Format(ResourceStrings.Warning_TransferStep_PotentialTransferDeadlockDetectedAtNode_Content, HierarchicalName), null);
 		}
 	}
 

@@ -27,7 +27,7 @@ namespace Nodes
 			_stationEnteredListener = new Constraints.TableRowHandler(StationEntered_StartProcess);
 			// The loaded listener is subscribed only when the OnRiderLoaded process does not
 			// already resolve to this station's entry events.
-			if ((object)(ElementDefinition.definition as Storage.ObjectDefinition).GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderLoaded).GetRunSpaceHost().A((Calendars.ExecutionContext)null, (Storage.ObjectRunSpace)this) != (object)ShouldReportStatistics().EntryEvents())
+			if ((object)(ElementDefinition.definition as Storage.ObjectDefinition).GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderLoaded).GetRunSpaceHost().A((Calendars.ExecutionContext)null, (Storage.ObjectRunSpace)this, -1) != (object)ShouldReportStatistics().EntryEvents())
 			{
 				ShouldReportStatistics().EntryEvents().AddHandler(new EventHandler<PeriodicStatistics.ScheduledEventArgs>(StationEntered_StartProcess));
 			}
@@ -125,7 +125,7 @@ namespace Nodes
 					entity.SetPinned(false);
 					_numTransportersAssigned--;
 				}
-				((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().CompleteTransporterUsage(this, entity);
+				((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().MarkRideStart(this, entity);
 			}
 		}
 
@@ -214,7 +214,7 @@ namespace Nodes
 			{
 				entity.SetReversed(false);
 				_numTransportersWaitingTransfer--;
-				((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().b(this, entity);
+				((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().CompleteTransporterUsage(this, entity);
 			}
 		}
 
@@ -281,7 +281,7 @@ namespace Nodes
 				{
 					entity.SetPinned(false);
 					_numTransportersAssigned--;
-					((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().CompleteTransporterUsage(this, entity);
+					((LogExpressions.ElementRunSpace)ParentRunSpace).GetRunContext().MarkRideStart(this, entity);
 				}
 				if (entity.IsReversed())
 				{

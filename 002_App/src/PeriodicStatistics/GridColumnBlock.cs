@@ -28,6 +28,8 @@ namespace PeriodicStatistics
 
         private static readonly PropertyDescriptorCollection TaskStateRecordProperties = TypeDescriptor.GetProperties(typeof(TaskStateRecord));
 
+        public GridColumnBlock() : this(null) { }
+
         /// <summary>
         /// runtimeLog skips the expression-list subscriptions, so such a log never reacts when
         /// columns are added or removed.

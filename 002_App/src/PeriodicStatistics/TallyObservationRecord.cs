@@ -57,7 +57,7 @@ namespace PeriodicStatistics
             : this(time, objectType, objectName, dataSource, category, dataItem, recordedValue, unitType, context)
         {
             // Potentially swap in the correct containing object
-            if (((LogExpressions.ElementRunSpace)owner)?.GetRunContext().IncludesTokenContext() == false)
+            if (((LogExpressions.ElementRunSpace)owner)?.GetRunContext().IncludeTokenInTallyObservationLogExpressionEvaluations() == false)
             {
                 // If the owner's run context has no token context, the token is dropped so
                 // expressions are not evaluated against it. A null owner makes the ?. chain null

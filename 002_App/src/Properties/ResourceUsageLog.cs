@@ -51,8 +51,8 @@ namespace Properties
             if ((!isStateLog && _session != null) && (_session.GetObjectDefinition() != null))
             {
                 _session.GetObjectDefinition().getAnimationSettings().ListChanged += OnLogExpressionsChanged;
-                _session.GetObjectDefinition().dnq.AddInsertedHandler(OnLogExpressionInserted);
-                _session.GetObjectDefinition().dnq.AddChangedHandler(OnLogExpressionRemoved);
+                _session.GetObjectDefinition().elementPublisherA.AddInsertedHandler(OnLogExpressionInserted);
+                _session.GetObjectDefinition().elementPublisherA.AddChangedHandler(OnLogExpressionRemoved);
             }
         }
 

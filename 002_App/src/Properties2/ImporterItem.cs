@@ -311,7 +311,7 @@ namespace Properties2
 			listData.CloseItem (configuration);
 			// The model is told the old name so that references to the configuration by name can
 			// follow the rename.
-			GetContext ().A (configuration, this, oldName);
+			GetContext ().NotifyImporterStatusChanged (configuration, this, oldName);
 		}
 
 		/// <summary>
@@ -479,7 +479,7 @@ namespace Properties2
 				configProps?.AddGridItems (Schema.GetOverallProperties (), props, items, new MergedPropertyValues(configProps, defProps, GetContext().RootInstance), null, defProps);
 			}
 			else
-				GetUserPropertyValues()?.AddGridItems (Schema.GetOverallProperties (), props, items, GetUserPropertyValues().GetScenarioValues(GetContext().RootInstance));
+				GetUserPropertyValues()?.AddGridItems (Schema.GetOverallProperties (), props, items, GetUserPropertyValues().GetScenarioValues(GetContext().RootInstance), null);
 
 			return items;
 		}

@@ -242,7 +242,7 @@ namespace Properties2
 			// exported.
 			foreach (PropertyRow p in System.Linq.Enumerable.Where(GetRowsView(), p => !string.IsNullOrWhiteSpace(p.GetName())))
 			{
-				propTable.Add(p, null, tableType);
+				propTable.ApplyInitialPropertyValue(p, null, tableType);
 			}
 		}
 		internal void CopyRowsTo(PropertyRowCollection propertiesCollection)

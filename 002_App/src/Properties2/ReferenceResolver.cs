@@ -876,7 +876,7 @@ namespace Properties2
             ReferenceEntry entry = internalReferences.Find((ReferenceEntry r) => r.Definition().GetModelId() == id && !ModelReferences().Any((ReferenceEntry m) => m.Definition().HasSameDefinition(r.Definition())));
             if (entry != null)
             {
-                entry.Definition().D(version);
+                entry.Definition().SetNestingDepth(version);
             }
         }
         /// <summary>

@@ -49,7 +49,7 @@ namespace Properties2
             {
                 result.AddRange( future.GetTokenDefinitions().SelectMany( GetTokenElementNames ).OrderBy( m => m ) );
             }
-            List<string> macros = new List<string>( future.A( IncludeProperty ) );
+            List<string> macros = new List<string>( future.GetPropertyNames( IncludeProperty ) );
             macros.Sort();
 
             result.AddRange( macros );

@@ -49,8 +49,8 @@ namespace Properties2
             this.AllowNew = true;
             this.AllowRemove = true;
 
-            this.model.AddSourceChanged(this.HandleSourceChanged);
-            this.model.AddApplyChangesToSelectionAction(this.HandleApplyToSelection);
+            this.model.AddCountChanged(this.HandleSourceChanged);
+            this.model.AddAllocationChanged(this.HandleApplyToSelection);
         }
 
         #endregion
@@ -315,8 +315,8 @@ namespace Properties2
         {
             // Unhooks the same delegates registered in the constructor; until this runs the model
             // keeps the list alive.
-            this.model.RemoveSourceChanged(this.HandleSourceChanged);
-            this.model.RemoveApplyChangesToSelectionAction(this.HandleApplyToSelection);
+            this.model.RemoveCountChanged(this.HandleSourceChanged);
+            this.model.RemoveAllocationChanged(this.HandleApplyToSelection);
         }
 
         #endregion

@@ -145,7 +145,7 @@ namespace Properties2
             {
                 values.AddRange(currentElement.GetTokenDefinitions().SelectMany(StateNamesOf).OrderBy(a => a));
             }
-            var cr = new List<string>(currentElement.A(IsMatchingProperty));
+            var cr = new List<string>(currentElement.GetPropertyNames(IsMatchingProperty));
             cr.Sort();
             values.AddRange(cr);
             if (this.noneValue != null)

@@ -73,7 +73,7 @@ namespace Recording
                 // The requirement slot keeps the result once the arguments are dropped.
                 stackIndex -= NumberRequiredParameters; // back up by argCount.
 
-                ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().GetDisplayUnitName(args);
+                ((LogExpressions.ElementRunSpace)objectRunSpace).GetRunContext().ReleaseExpressionStack(args);
             }
             else
             {

@@ -175,7 +175,7 @@ namespace Recording
 
                 // The second check compares the new name, ignoring case, against the items
                 // returned by cA on the model host.
-                if (!Xml.NameValidator.IsValidIdentifier(newName, ref errorMessage, candidate => GetModelHost().cA()
+                if (!Xml.NameValidator.IsValidIdentifier(newName, ref errorMessage, candidate => GetModelHost().GetCollectionHelper()
                         .FirstOrDefault(x => x.Name.Equals(newName, StringComparison.OrdinalIgnoreCase))))
                 {
                     return false;

@@ -185,7 +185,7 @@ namespace Recording
         {
             if (TokenRunSpace.TraceFlag)
             {
-                string startOfMessage = ResourceStrings.aqv();
+                string startOfMessage = ResourceStrings.TraceConstraintLogicMaterialAvailabilityConstraintCheckingConstraint();
                 string traceEntry = string.Format(startOfMessage,
                     OwnerObjectRunSpace.HierarchicalName,
                     Quantity,
@@ -220,7 +220,7 @@ namespace Recording
 
             if (StockAvailabilityCheckResult != true && TokenRunSpace.TraceFlag)
             {
-                string startOfMessage = ResourceStrings.aqW();
+                string startOfMessage = ResourceStrings.TraceConstraintLogicMaterialAvailabilityConstraintIsNotSatisfied();
                 string traceEntry = string.Format(startOfMessage,
                     Quantity,
                     ItemDescriptor?.HierarchicalName ?? "<none>",
@@ -499,7 +499,7 @@ namespace Recording
                     {
                         if (TokenRunSpace.TraceFlag)
                         {
-                            string startOfMessage = ResourceStrings.aqX();
+                            string startOfMessage = ResourceStrings.TraceConstraintLogicMaterialAvailabilityConstraintRemovingBackorder();
                             string traceEntry = string.Format(startOfMessage,
                                 OwnerObjectRunSpace.HierarchicalName,
                                 QuantityRemaining,
@@ -520,7 +520,7 @@ namespace Recording
                     {
                         if (TokenRunSpace.TraceFlag)
                         {
-                            string startOfMessage = ResourceStrings.aqV();
+                            string startOfMessage = ResourceStrings.TraceConstraintLogicMaterialAvailabilityConstraintBackordering();
                             string traceEntry = string.Format(startOfMessage,
                                 OwnerObjectRunSpace.HierarchicalName,
                                 QuantityRemaining,

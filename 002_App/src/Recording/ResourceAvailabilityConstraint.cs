@@ -249,7 +249,7 @@ namespace Recording
             }
             // The location check uses the resource list path when the list is not empty, otherwise
             // the resource's own path. When there is no location parent it passes an empty string.
-            if (base.GetOwner().GetContext().UsesLocationConstraints() && !base.GetOwner().GetContext().IsLocationAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), ((!GetOwner().ResourceList.IsEmpty()) ? GetOwner().ResourceList.GetDisplayPath() : ((ElementRunSpace)resource).GetDisplayPath()), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
+            if (base.GetOwner().GetContext().HasSeizeRuleSetCreated() && !base.GetOwner().GetContext().IsSeizeAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), ((!GetOwner().ResourceList.IsEmpty()) ? GetOwner().ResourceList.GetInstanceName() : ((ElementRunSpace)resource).GetDisplayPath()), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
             {
                 if (TokenRunSpace.TraceFlag)
                 {
@@ -259,7 +259,7 @@ namespace Recording
                 return false;
             }
             // The transition check applies only when a resource list is set.
-            if (base.GetOwner().GetContext().HasSeizeRuleSet() && !GetOwner().ResourceList.IsEmpty() && !base.GetOwner().GetContext().IsResourceListAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), GetOwner().ResourceList.GetDisplayPath(), ((ElementRunSpace)resource).GetDisplayPath(), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
+            if (base.GetOwner().GetContext().HasSeizeRuleSet() && !GetOwner().ResourceList.IsEmpty() && !base.GetOwner().GetContext().IsResourceListAllowed(((ElementRunSpace)OwnerObjectRunSpace).GetDisplayPath(), GetOwner().ResourceList.GetInstanceName(), ((ElementRunSpace)resource).GetDisplayPath(), (OwnerObjectRunSpace.CurrentLocationParent)?.HierarchicalName ?? string.Empty))
             {
                 if (TokenRunSpace.TraceFlag)
                 {
@@ -268,14 +268,14 @@ namespace Recording
                 }
                 return false;
             }
-            if (resource.ResourceState().HasEligibilityCondition())
+            if (resource.ResourceState().HasCapacityProcess())
             {
                 if (TokenRunSpace.TraceFlag)
                 {
                     string format7 = string.Format(ResourceStrings.ResourceAvailabilityCheckingEligibilityTrace(), OwnerObjectRunSpace.HierarchicalName, resource.HierarchicalName);
                     TokenRunSpace.traceMethod(TokenRunSpace, ScopeKind.Scope0, format7);
                 }
-                if (!resource.ResourceState().IsEligible(OwnerObjectRunSpace, row))
+                if (!resource.ResourceState().CheckCapacityProcess(OwnerObjectRunSpace, row))
                 {
                     if (TokenRunSpace.TraceFlag)
                     {

@@ -253,7 +253,7 @@ namespace Recording
 			}
 			// Column names match without regard to case. Unlike the runtime log lookup below, an
 			// unknown name throws here instead of returning null.
-			LogExpressions.TaskLogExpression expression = owner.HostContext().GetObjectDefinition().CG().Find((LogExpressions.TaskLogExpression candidate) => string.Compare(candidate.GetExpressionName(), columnName, ignoreCase: true) == 0);
+			LogExpressions.TaskLogExpression expression = owner.HostContext().GetObjectDefinition().getStateCollection().Find((LogExpressions.TaskLogExpression candidate) => string.Compare(candidate.GetExpressionName(), columnName, ignoreCase: true) == 0);
 			if (expression == null)
 			{
 				throw new ArgumentException("Custom column not found", "columnName");
@@ -267,7 +267,7 @@ namespace Recording
 			{
 				throw new ArgumentNullException("columnName");
 			}
-			LogExpressions.TaskLogExpression expression = owner.HostContext().GetObjectDefinition().CG().Find((LogExpressions.TaskLogExpression candidate) => string.Compare(candidate.GetExpressionName(), name, ignoreCase: true) == 0);
+			LogExpressions.TaskLogExpression expression = owner.HostContext().GetObjectDefinition().getStateCollection().Find((LogExpressions.TaskLogExpression candidate) => string.Compare(candidate.GetExpressionName(), name, ignoreCase: true) == 0);
 			if (expression == null)
 			{
 				return null;

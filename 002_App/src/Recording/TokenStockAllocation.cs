@@ -401,7 +401,7 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 			if (isCompleted)
 			{
 				TokenRunSpace.GetPendingTransfer()?.RemoveConstraint();
-				modelRun.GetDisplayUnitName(constraintRecord);
+				modelRun.EndConstraintRecord(constraintRecord);
 				constraintRecord = null;
 				Completed?.Invoke(this, EventArgs.Empty);
 			}
@@ -606,8 +606,8 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 				ObjectRunSpace parentRunSpace = TokenRunSpace.ParentRunSpace;
 				RuntimeWarning warning = new RuntimeWarning("StockConsumptionRequirement_ProjectedStockAllocationNotAvailable");
 				TokenRunSpace2 tokenRunSpace2 = TokenRunSpace;
-				string heading = ResourceStrings.ayH();
-				string format = ResourceStrings.ayg();
+				string heading = ResourceStrings.Warning_StockConsumptionRequirement_ProjectedStockAllocationNotAvailable_Heading;
+				string format = ResourceStrings.Warning_StockConsumptionRequirement_ProjectedStockAllocationNotAvailable_Content;
 				object[] array = new object[9]
 				{
 					OwnerObjectRunSpace.HierarchicalName,

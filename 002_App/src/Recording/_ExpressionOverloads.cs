@@ -134,7 +134,7 @@ namespace Recording
         }
         public IEnumerable<ExpressionValue> GetItems(ElementRunSpace runSpace)
         {
-            StepSequence.TokenEnumerator tokens = ((StepSequence)(object)runSpace).GetNameWithDisplay();
+            StepSequence.TokenEnumerator tokens = ((StepSequence)(object)runSpace).GetTokenEnumerator();
             try
             {
                 // The enumerator is disposed in the finally block even when the caller stops

@@ -1001,7 +1001,7 @@ namespace Routing {
 		private void RaiseStateChanged ()
 		{
 			if (Owner ().IsLogResourceUsage ()) 
-			{((ElementRunSpace)Owner()).GetRunContext().GetDisplayUnitName (Owner ());}
+			{((ElementRunSpace)Owner()).GetRunContext().OnResourceStateChanged (Owner ());}
 
 			stateChanged?.Invoke(this, new ResourceStateChangeArgs(
 				(ResourceAutoState)StateMachine().GetPreviousStateValue(),
@@ -1170,7 +1170,7 @@ namespace Routing {
 									QueueEntry<ResourceAvailabilityChecker> entry = entries.Current;
 									// Each entry is stamped with its 1-based position in this
 									// pass. The first entry gets 1, the next 2, and so on.
-									entry.a (++c);
+									entry.SetPosition (++c);
 
 									bool canProceed = entry.E ().ShouldProceed (entry);
 
@@ -1186,7 +1186,7 @@ namespace Routing {
 										selected = entry;
 										break;
 									}
-									else if (!((ElementRunSpace) Owner ()).GetRunContext ().bJ ())
+									else if (!((ElementRunSpace) Owner ()).GetRunContext ().AlwaysAllocateResourcesToFirstEligibleSeizeRequests ())
 									{
 										if (Owner ().IsRoot ().NumberInQueue > 1 && Owner ().TraceFlag)
 										{
@@ -1215,7 +1215,7 @@ namespace Routing {
 									while (entries.MoveNext ())
 									{
 										QueueEntry<ResourceAvailabilityChecker> entry = entries.Current;
-										entry.a (++c);
+										entry.SetPosition (++c);
 
 										bool canProceed = entry.E ().ShouldProceed (entry);
 
@@ -1242,11 +1242,11 @@ namespace Routing {
 								{
 									AllocationRule ().BeginSelection (Owner (), (ElementRunSpace) Owner (), (EntityKind) Owner ().IsRoot ());
 
-									oP<ResourceAvailabilityChecker> choice = AllocationRule ().Select (candidateContexts) as oP<ResourceAvailabilityChecker>;
+									TypedExecutionContext<ResourceAvailabilityChecker> choice = AllocationRule ().Select (candidateContexts) as TypedExecutionContext<ResourceAvailabilityChecker>;
 
 									if (!Equals (choice, null))
 									{
-										selected = choice.CGB;
+										selected = choice.ItemSource;
 									}
 
 									// Candidates are cleared after every selection, so each pass
@@ -1273,7 +1273,7 @@ namespace Routing {
 						string msg = string.Format (ResourceStrings.ResourceSelectingAllocationQueueItem (),
 							Owner ().HierarchicalName,
 							selected.AssociatedObjectRunSpace.HierarchicalName,
-							selected.f ().ToString (),
+							selected.GetPosition ().ToString (),
 							Owner ().IsRoot ().NumberInQueue.ToString ()
 						);
 
@@ -1312,8 +1312,8 @@ namespace Routing {
 
 		internal void StartAllocation (QueueEntry<ResourceAvailabilityChecker> entry)
 		{
-			if (!Equals (entry.E ().Context ().G (), null)) {
-				entry.E ().Context ().G ().A (constraintStateHandler);
+			if (!Equals (entry.E ().Context ().GetSeizeGate (), null)) {
+				entry.E ().Context ().GetSeizeGate ().AddStateChangedHandler (constraintStateHandler);
 			}
 
 			// The entry is handed over with the current time, and an allocation pass is scheduled
@@ -1328,8 +1328,8 @@ namespace Routing {
 
 		internal void CancelAllocation (QueueEntry<ResourceAvailabilityChecker> entry)
 		{
-			if (!Equals (entry.E ().Context ().G (), null)) {
-				entry.E ().Context ().G ().a (constraintStateHandler);
+			if (!Equals (entry.E ().Context ().GetSeizeGate (), null)) {
+				entry.E ().Context ().GetSeizeGate ().RemoveStateChangedHandler (constraintStateHandler);
 			}
 
 			Owner ().IsRoot ().RemoveItem (entry);
@@ -1355,7 +1355,7 @@ namespace Routing {
 			allocatedItems.Remove(record);
 			pendingItems.Remove(record);
 
-			if (visitRequests.Count > 0 && ((ElementRunSpace)Owner ()).GetRunContext ().bw ())
+			if (visitRequests.Count > 0 && ((ElementRunSpace)Owner ()).GetRunContext ().AutoCancelMoveRequestIfResourceReleased ())
 			{
 				ObjectRunSpace entity = record.GetEntity ();
 
@@ -1368,7 +1368,7 @@ namespace Routing {
 
 					for (int i = 0; i < visitRequests.Count; i++)
 					{
-						if (Equals (visitRequests[i].GetBatch ().a (), entity))
+						if (Equals (visitRequests[i].GetBatch ().GetAssociatedObject (), entity))
 						{
 							newlist.Add (visitRequests[i]);
 						}
@@ -1844,8 +1844,8 @@ namespace Routing {
 				if (!Equals (entity, null)) {
 					// The activity's resource cost is added only when the entity's cost center
 					// resolves to this owner.
-					if (Equals(entity.GetTravelerState()?.b().aa (), Owner ())) {
-						BatchActivityRunSpace activity = entity.GetTravelerState ().GetSegment (entity.GetTravelerState ().GetActiveSegment ())?.B ();
+					if (Equals(entity.GetTravelerState()?.GetRunContext().GetRunSpaceParent (), Owner ())) {
+						BatchActivityRunSpace activity = entity.GetTravelerState ().GetSegment (entity.GetTravelerState ().GetActiveSegment ())?.GetDefinition ();
 
 						rate += activity.ComputeResourceCost (entity, context);
 					}
@@ -2007,7 +2007,7 @@ namespace Routing {
 			// When no schedule is built from exceptions or a non-static calendar, a non-null
 			// calendar still gets a schedule from the run context.
 			if (Equals (CurrentAllocation (), null) && !Equals (calendar, null)) {
-				SetCurrentAllocation (((ElementRunSpace) Owner ()).GetRunContext ().aN ().A (calendar));
+				SetCurrentAllocation (((ElementRunSpace) Owner ()).GetRunContext ().GetTaskScheduleFactory ().a (calendar));
 			}
 
 			if (CurrentAllocation () != null) {
@@ -2029,7 +2029,7 @@ namespace Routing {
 				ElementRunSpace scope = owner;
 
 				// In this mode, rows are resolved without the owner as scope.
-				if (((ElementRunSpace) owner).GetRunContext ().bI ()) {
+				if (((ElementRunSpace) owner).GetRunContext ().IgnoreTableReferencesWhenResolvingScheduleExceptions ()) {
 					scope = null;
 				}
 
@@ -2172,7 +2172,7 @@ namespace Routing {
 			// Only shortage notifications trigger work. Depending on the run context, a release
 			// pass or an allocation pass is scheduled.
 			if (e.IsShortage ()) {
-				if (((ElementRunSpace) Owner ()).GetRunContext ().Ca ()) {
+				if (((ElementRunSpace) Owner ()).GetRunContext ().ScheduleConstraintLogicRelatedQueueChecksAsLatestCurrentEvents ()) {
 					ScheduleRelease ();
 				} else {
 					ScheduleAllocation ();
@@ -2343,7 +2343,7 @@ namespace Routing {
 
 						// The run context decides whether each candidate's own context or the
 						// shared selection context is used as reference.
-						ExecutionContext referenceContext = !((ElementRunSpace) owner.runSpace).GetRunContext ().bg ()
+						ExecutionContext referenceContext = !((ElementRunSpace) owner.runSpace).GetRunContext ().AlwaysAssociateDynamicSelectionRuleEvaluationsWithTheObjectsMakingTheSelections ()
 							? entry.E().Context().A()
 							: owner.executionContext;
 

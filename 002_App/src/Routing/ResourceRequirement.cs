@@ -237,7 +237,7 @@ namespace Routing
 
 			if (RequestVisitType == SM.SeizeRequestVisitType.ToNode)
 			{
-				_destinationNodeObject = ElementResolver.ResolveChangeoverMatrixByProperty(_hostPlusRunSpace, destinationNodePropertyInstance, runIndex);
+				_destinationNodeObject = ElementResolver.ResolveNode(_hostPlusRunSpace, destinationNodePropertyInstance, runIndex);
 			}
 
 			_movePriorityPropertyInstance = movePriorityPropertyInstance;

@@ -506,7 +506,7 @@ namespace Routing {
                 }
                 // The constraint manager goes back to the pool of its own context, and only after
                 // its handler and pending check event have been detached.
-                context.GetSeizeGate().GetContext().ConstraintManagerPool().Release(context.GetSeizeGate());
+                context.GetSeizeGate().GetContext().GetConstraintPool().Release(context.GetSeizeGate());
                 context.SetSeizeGate(((Constraints.ConstraintManager)(null)));
             }
             if ((context.refreshEvent != null)) {

@@ -85,7 +85,7 @@ namespace Steps
 
                     if (token.TraceFlag)
                     {
-                        string message = ResourceStrings.aRs();
+                        string message = ResourceStrings.TraceDisengageStepIgnoringDisengageAttemptButDoingMovementRateAssignment();
                         message = string.Format(message, transporter.HierarchicalName, parent.HierarchicalName, ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(speed, UnitType.TravelRate).ToString(), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.TravelRate));
                         token.traceMethod(token, ScopeKind.Scope0, message);
                     }
@@ -129,7 +129,7 @@ namespace Steps
                     double speed = (double)this.GetEntityMovementRate().F(token, token.ParentRunSpace);
                     if (token.TraceFlag)
                     {
-                        string message = ResourceStrings.aRr();
+                        string message = ResourceStrings.TraceDisengageStepEntityDisengagingWithMovementRateAssignment();
 
                         message = string.Format(message, transporter.HierarchicalName, parent.HierarchicalName, ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(speed, UnitType.TravelRate).ToString(), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.TravelRate));
                         token.traceMethod(token, ScopeKind.Scope0, message);

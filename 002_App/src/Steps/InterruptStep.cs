@@ -203,7 +203,7 @@ namespace Steps
 			{
 				try
 				{
-					StateVariableDefinition userState = saveRemainingTime.bX();
+					StateVariableDefinition userState = saveRemainingTime.GetStateVariable();
 					if (userState != null)
 					{
 						userState.SetUnitType(UnitType.Time);

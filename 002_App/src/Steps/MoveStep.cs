@@ -338,7 +338,7 @@ namespace Steps
 					// 0, the index is 0 or 3.
 					ObjectRunSpace resource = requestableObjects[ plan.ReleaseOrder == default( ObjectReleaseOrder ) ? objectIdx : requestableObjects.Count - 1 - objectIdx ];
 					ColumnValue columnValue;
-					plan.A( resource, out columnValue );
+					plan.TryGetResourceSpecifier( resource, out columnValue );
 					goal.StartVisitRequest( resource, columnValue, plan );
 				}
 			}

@@ -332,7 +332,7 @@ namespace Steps
                     // it from the back. For example, with 3 seized, position 0 picks index 2.
                     Storage.ObjectRunSpace resource = seized[(requirement.ReleaseOrder == (Dorvetec.DorvetecEnums.ObjectReleaseOrder)0) ? position : (seized.Count - 1 - position)];
                     PropertyGrid.ColumnValue column;
-                    requirement.A(resource, out column);
+                    requirement.TryGetResourceSpecifier(resource, out column);
                     bool keepReserved;
                     double reservationTimeout;
                     // Whether to keep the resource reserved, and for how long, is decided for each
@@ -344,7 +344,7 @@ namespace Steps
                     // reported for that resource, and the loop continues with the rest.
                     if ((int)(requirement.QuantityKind) == 0 && released < (units))
                     {
-                        string shortfallFormat = (global::Localization.ResourceStrings.MH());
+                        string shortfallFormat = (global::Localization.ResourceStrings.ErrorReleaseStepInsufficientResourceCapacityReleasedException());
                         Properties.ErrorReporter.ReportErrorInContext((Calendars.ExecutionContext)token, (string.Format(shortfallFormat, owner.HierarchicalName, resource.HierarchicalName, (object)units, released.ToString())));
                     }
                 }
@@ -469,7 +469,7 @@ namespace Steps
         {
             try
             {
-                if (this.GetResourceReleases().GetRowCount((Calendars.ExecutionContext)null, (runSpace), (LogExpressions.ElementRunSpace)null) == 0 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCase((this.GetReleaseOperationResources().e(null, (runSpace))), ("FALSE")))
+                if (this.GetResourceReleases().GetRowCount((Calendars.ExecutionContext)null, (runSpace), (LogExpressions.ElementRunSpace)null) == 0 && global::ComponentExtensions.StringExtensions.IsSameIgnoreCase((this.GetReleaseOperationResources().GetStringValue(null, (runSpace))), ("FALSE")))
                 {
                     return (Tables.ModelStep.StaticExitRouting.Primary2);
                 }
@@ -485,7 +485,7 @@ namespace Steps
         /// </summary>
         public override void DoVersionUpgrade(Xml.XmlReadContext context)
         {
-            if ((context.GetFileVersion() < 190) && (string.Equals((this.GetSeizedResourcesFilterType().ejL), "Token", System.StringComparison.OrdinalIgnoreCase)))
+            if ((context.GetFileVersion() < 190) && (string.Equals((this.GetSeizedResourcesFilterType().RawValue), "Token", System.StringComparison.OrdinalIgnoreCase)))
             {
                 this.GetSeizedResourcesFilterToken().ejP = "Token";
             }

@@ -509,12 +509,12 @@ namespace Steps2
 				{
 					// The comparison ignores case, so stored values differing only in case are
 					// also upgraded. Any other value is kept as it stands.
-					if (StringExtensions.IsSameIgnoreCase(GetSuspendTypeInstance().ejL, "AssociatedObjectMovement"))
+					if (StringExtensions.IsSameIgnoreCase(GetSuspendTypeInstance().RawValue, "AssociatedObjectMovement"))
 					{
 						GetSuspendTypeInstance().ejP = SuspendResumeType.Objects.ToString();
 						GetObjectTypeInstance().ejP = SuspendResumeObjectType.AssociatedObject.ToString();
 					}
-					else if (StringExtensions.IsSameIgnoreCase(GetSuspendTypeInstance().ejL, "ParentObjectMovement"))
+					else if (StringExtensions.IsSameIgnoreCase(GetSuspendTypeInstance().RawValue, "ParentObjectMovement"))
 					{
 						GetSuspendTypeInstance().ejP = SuspendResumeType.Objects.ToString();
 						GetObjectTypeInstance().ejP = SuspendResumeObjectType.ParentObject.ToString();
@@ -641,7 +641,7 @@ namespace Steps2
 					}
 					else
 					{
-						ErrorReporter.ReportPropertyError(token, objectTypePropertyInstance.GetTarget(), string.Format(ResourceStrings.mP(), target.HierarchicalName));
+						ErrorReporter.ReportPropertyError(token, objectTypePropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorSuspendResumeStepObjectDoesNotHaveMovementCharacteristics(), target.HierarchicalName));
 					}
 				}
 				break;

@@ -839,7 +839,7 @@ namespace Steps2
                 }
                 else
                 {
-                    LinkSelector.SelectionReason reason = regulator == null ? LinkSelector.SelectionReason.Entity : LinkSelector.SelectionReason.FlowRegulator;
+                    LinkSelector.SelectionReason reason = regulator == null ? LinkSelector.SelectionReason.DiscreteTransfer : LinkSelector.SelectionReason.FlowTransfer;
                     // With the Any preference, the criteria come from the entity, its node and its
                     // destination. Any other preference builds them from the step's preference,
                     // rule, link name and random stream properties.

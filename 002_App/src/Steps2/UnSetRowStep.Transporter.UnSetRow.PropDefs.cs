@@ -95,7 +95,7 @@ namespace Steps2
    {
 	if (y.TraceFlag)
 	{
-	 string ad = string.Format(z == e.UnSetRowObjectType.Token ? global::Localization.ResourceStrings.TraceUnSetRowStepRemovingAllTableRowReferencesForToken() : global::Localization.ResourceStrings.avy(), aa.HierarchicalName);
+	 string ad = string.Format(z == e.UnSetRowObjectType.Token ? global::Localization.ResourceStrings.TraceUnSetRowStepRemovingAllTableRowReferencesForToken() : global::Localization.ResourceStrings.TraceUnSetRowStepRemovingAllTableRowReferencesForObjectOrElement(), aa.HierarchicalName);
 	 y.traceMethod(y, global::Localization.ScopeKind.Scope0, ad);
 	}
 	// AllTables drops every row reference the target holds, with no per-table check or error path.
@@ -107,7 +107,7 @@ namespace Steps2
    	{
    	 using (ResolutionScope ag = this.TableNamesProperty().CreateRowScope(af, (ExecutionContext)y, y.ParentRunSpace, null, StatisticsOption.Option0))
    	 {
-   	  ItemReference ah = ElementResolver.ResolveTarget(y, ag.CreateHandle<ChoiceArgument>(0).GetTarget(), null);
+   	  ItemReference ah = ElementResolver.ResolveTarget(y, (ChoiceArgument)ag.CreateHandle<ChoiceArgument>(0).GetTarget(), null);
    	  // Entries that do not resolve to a table are skipped without any trace.
    	  if (!ah.IsTable())
    	   continue;

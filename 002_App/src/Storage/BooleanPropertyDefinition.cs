@@ -27,9 +27,9 @@ namespace Storage
             return new global::PropertyGrid.TreeItem(this.Name, this.CategoryName, (object)this.DefaultString, (object)"False", global::Dorvetec.PropertyGridFeel.list, this.GetDisplayName(flags), this.Description, (global::PropertyGrid2.IGridPropertyItem)new global::Properties2.DelegatedProperty<string>(new Func<string>(this.GetDefaultString), new Action<string>(this.SetDefaultString), new Func<string[]>(this.GetDefaultValues)));
         }
 
-        public override string GetGridObjectClassName() => global::Localization.ResourceStrings.cf();
+        public override string GetGridObjectClassName() => global::Localization.ResourceStrings.BooleanProperty_ClassName;
 
-        public override string GetGridObjectDescription() => global::Localization.ResourceStrings.cG();
+        public override string GetGridObjectDescription() => global::Localization.ResourceStrings.BooleanProperty_LongDescription;
 
         [global::System.Reflection.Obfuscation(Exclude = true)]
         public bool DefaultBooleanValue

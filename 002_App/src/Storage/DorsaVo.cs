@@ -193,7 +193,7 @@ namespace Storage {
                 entity.GetContainerRef().ExitElement(entity);
             }
             if (entity.GetStationRef() != null) {
-                entity.GetStationRef().a(entity);
+                entity.GetStationRef().ExitStation(entity);
             }
             entity.ClearPendingNodes();
             this.AddToContainer(entity, (Calendars.ExecutionContext)token);
@@ -716,7 +716,7 @@ namespace Storage {
             {
                 this.currentState = ContainerLevelStatus.Empty;
             }
-            else if (this.EntityQueue().Volume >= this.levelOneCapacity && (this.EntityQueue().VolumeRate >= 0 || this.levelOneDropCrossing.EventTime > base.GetRunContext().o().d()) || this.EntityQueue().Weight >= this.levelTwoCapacity && (this.EntityQueue().WeightRate >= 0 || this.levelTwoDropCrossing.EventTime > base.GetRunContext().o().d()))
+            else if (this.EntityQueue().Volume >= this.levelOneCapacity && (this.EntityQueue().VolumeRate >= 0 || this.levelOneDropCrossing.EventTime > base.GetRunContext().Clock().CurrentHours()) || this.EntityQueue().Weight >= this.levelTwoCapacity && (this.EntityQueue().WeightRate >= 0 || this.levelTwoDropCrossing.EventTime > base.GetRunContext().Clock().CurrentHours()))
             {
                 this.currentState = ContainerLevelStatus.Full;
             }

@@ -96,7 +96,7 @@ namespace Storage
             SetDown(true);
             if (ParentRunSpace.ResourceState() != null)
             {
-                ParentRunSpace.ResourceState().v();
+                ParentRunSpace.ResourceState().IncrementSeizeCount();
             }
             if (onFailedProcess != null)
             {
@@ -155,7 +155,7 @@ namespace Storage
                 totalDowntime += downtime;
                 if (ParentRunSpace.ResourceState() != null)
                 {
-                    ParentRunSpace.ResourceState().W();
+                    ParentRunSpace.ResourceState().DecrementSeizeCount();
                 }
                 // Only one pending failure restarts per repair; the rest wait for later repairs.
                 if (pendingRequests.Count() > 0)

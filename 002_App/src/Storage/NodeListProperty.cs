@@ -20,7 +20,7 @@ namespace Storage
         protected override Properties2.PropertyDefinition CreatePropertyDefinition()
         {
             Definitions.NodePropertyDefinition property = new Definitions.NodePropertyDefinition("Node");
-            property.E(false);
+            property.SetSupportsExpansion(false);
             return property;
         }
 

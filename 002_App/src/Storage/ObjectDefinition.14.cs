@@ -216,7 +216,7 @@ namespace Storage
 								// A token counts as suspended when it has waiters, or when its
 								// owner is the root and the run context does not allow root
 								// processing. One such token is enough for the whole owner.
-								if (token.HasWaiters() || (token.GetOwner().IsRoot() && !runSpace.GetRunContext().AllowsRootProcessing()))
+								if (token.HasWaiters() || (token.GetOwner().IsRoot() && !runSpace.GetRunContext().TokenIsSuspendedFunctionConsidersOnlySuspensionsAppliedExplicitlyToTheToken()))
 								{
 									suspended = true;
 									break;
@@ -695,7 +695,7 @@ namespace Storage
 		public static ExpressionValue CurrentWorkScheduleRef(ElementRunSpace element, ExecutionContext context)
 		{
 			// When there is no resource state, this wraps a null schedule rather than failing.
-			return new ExpressionValue((element as ObjectRunSpace).ResourceState()?.CurrentWorkSchedule());
+			return new ExpressionValue((element as ObjectRunSpace).ResourceState()?.CurrentAllocation());
 		}
 
 		[ElementFunction("HasActiveChangeover", IsResourceFunction = true)]
@@ -705,7 +705,7 @@ namespace Storage
 			int result;
 			// The answer is 1 only when a resource state exists and its active changeover count is
 			// positive.
-			if (runSpace.ResourceState() == null || runSpace.ResourceState().ActiveChangeoverCount() <= 0)
+			if (runSpace.ResourceState() == null || runSpace.ResourceState().ReleaseCount() <= 0)
 			{
 				result = 0;
 			}

@@ -19,7 +19,7 @@ namespace Storage
             // Object list entries are required, unlike the items of the other list kinds, which
             // leave RequiredValue at its default.
             ModelElements.ObjectReferenceProperty property = new ModelElements.ObjectReferenceProperty("Object");
-            property.E(false);
+            property.SetSupportsExpansion(false);
             property.RequiredValue = true;
             return property;
         }

@@ -680,7 +680,7 @@ namespace Storage
                     // This follows the chain of first waiters to the innermost token so that the
                     // error names the token actually blocking.
                     while (y.Waiters.Count > 0)
-                        y = y.Waiters[0].Bak;
+                        y = y.Waiters[0].RunSpace;
                     ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorOnRunEndingProcessDelayedTokenDetected(), this.onRunEndingProcess.HierarchicalName, y.Name, y.traceInfo.TraceName, y.GetOwner().HierarchicalName));
                 }
             }
@@ -829,10 +829,10 @@ namespace Storage
                     RunSpaceCollection jp = this.Behaviors[i];
                     if (jp != null)
                     {
-                        BoundTable table = jp.GetHost().a();
+                        BoundTable table = jp.GetHost().GetTable();
                         if (table.ShouldKeepValues(base.GetRunContext().ReplicationIndex()))
                         {
-                            table.GetChangeTracker().A(jp, row =>
+                            table.GetChangeTracker().ApplyValues(jp, row =>
                             {
                                 if (table.IsModelEditable())
                                     return true;
@@ -929,7 +929,7 @@ namespace Storage
             // The token's table row references are copied into a new cache only when it has any.
             var tokenCost = token.GetTableRowReferences() != null ? new RunSpaceTableCache(base.GetRunContext(), null) : null;
             tokenCost?.MergeFrom(token.GetTableRowReferences());
-            var seizeConsumptionMetaData = base.GetRunContext().aI().A(this, aa, token, ae ?? token.GetPendingTransfer(), ab, ac, ag, ah, ai, aj, tokenCost, ak);
+            var seizeConsumptionMetaData = base.GetRunContext().GetSeizeRecordPool().Rent(this, aa, token, ae ?? token.GetPendingTransfer(), ab, ac, ag, ah, ai, aj, tokenCost, ak);
             this.seizeRecords.Add(seizeConsumptionMetaData);
             aa.ResourceState().AddAllocatedItem(seizeConsumptionMetaData);
             // Tracing follows the token's flag when there is a token, and the object's own flag
@@ -945,7 +945,7 @@ namespace Storage
             // traveling entity defers the charge until FlushPendingTransfers.
             if (ag)
             {
-                double assignedRate = aa.ResourceState().SetAllocationRuleResult(seizeConsumptionMetaData.GetRequestTag());
+                double assignedRate = aa.ResourceState().GetPerUseCost(seizeConsumptionMetaData.GetRequestTag());
                 if (ah == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.OnSeize)
                     aa.ResourceState().ApplyAllocationCost(this, assignedRate * ab);
                 else if (ah == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.OnEntityTransfer && this is TravelingEntity requestor)
@@ -960,7 +960,7 @@ namespace Storage
 
             aa.ResourceState().ReleaseReservedAmount(this, ab, y, false, false, true);
 
-            var allocationResult = base.GetRunContext().A(this, ai, aa, this.CurrentLocationParent);
+            var allocationResult = base.GetRunContext().GetSeizeStatus(this, ai, aa, this.CurrentLocationParent);
 
 
             // This run setting decides whether the resource's capacity-allocated process runs
@@ -998,7 +998,7 @@ namespace Storage
             // allocation; the resource just seized is skipped.
             if (allocationResult == FactoryStage.Stage1 && !ai.IsEmpty())
             {
-                using (var columns = ai.EnumerateColumnInfos(this, ai.GetValue()).A())
+                using (var columns = ai.EnumerateColumnInfos(this, ai.GetValue()).GetEnumerator())
                 {
                     while (columns.MoveNext())
                     {
@@ -1078,7 +1078,7 @@ namespace Storage
                         // SeizeToken.
                         if (processConsumptionMetaData.IsHeld() && processConsumptionMetaData.GetAccrualMethod() == Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.OnRelease)
                         {
-                            double assignedRate = releaseLocation.ResourceState().SetAllocationRuleResult(processConsumptionMetaData.GetRequestTag());
+                            double assignedRate = releaseLocation.ResourceState().GetPerUseCost(processConsumptionMetaData.GetRequestTag());
                             totalCostAccrued += assignedRate * ab;
                         }
 
@@ -1114,7 +1114,7 @@ namespace Storage
                 {
                     this.seizeRecords.Remove(current);
                     releaseLocation.ResourceState().RemoveAllocatedItem(current);
-                    base.GetRunContext().aI().A(current);
+                    base.GetRunContext().GetSeizeRecordPool().Return(current);
                 }
                 else
                     am++;
@@ -1128,15 +1128,15 @@ namespace Storage
             // The run setting decides whether the resource's reservation-cancelled process runs
             // before or after the caller's process. The same choice of order is made in
             // SeizeToken.
-            if (!base.GetRunContext().bN())
+            if (!base.GetRunContext().RunResourceOnCapacityReleasedProcessAfterReleaseStepOnReleasedProcess())
             {
                 releaseLocation.ResourceState().OnReservationCancelledProcess()?.ExecuteEntity(this, releaseLocation, aa?.GetPendingTransfer(), aa?.Allocation, aa?.GetTableRowReferences(), default(ColumnValue), false, false);
 
-                ae?.ExecuteEntity(base.GetRunContext().bW() ? releaseLocation : this, base.GetRunContext().bW() ? this : releaseLocation, aa?.GetPendingTransfer(), aa?.Allocation, aa?.GetTableRowReferences(), default(ColumnValue), false, false);
+                ae?.ExecuteEntity(base.GetRunContext().OnReleasedProcessCompatibilityMode() ? releaseLocation : this, base.GetRunContext().OnReleasedProcessCompatibilityMode() ? this : releaseLocation, aa?.GetPendingTransfer(), aa?.Allocation, aa?.GetTableRowReferences(), default(ColumnValue), false, false);
             }
             else
             {
-                ae?.ExecuteEntity(base.GetRunContext().bW() ? releaseLocation : this, base.GetRunContext().bW() ? this : releaseLocation, aa?.GetPendingTransfer(), aa?.Allocation, aa?.GetTableRowReferences(), default(ColumnValue), false, false);
+                ae?.ExecuteEntity(base.GetRunContext().OnReleasedProcessCompatibilityMode() ? releaseLocation : this, base.GetRunContext().OnReleasedProcessCompatibilityMode() ? this : releaseLocation, aa?.GetPendingTransfer(), aa?.Allocation, aa?.GetTableRowReferences(), default(ColumnValue), false, false);
 
                 releaseLocation.ResourceState().OnReservationCancelledProcess()?.ExecuteEntity(this, releaseLocation, aa?.GetPendingTransfer(), aa?.Allocation, aa?.GetTableRowReferences(), default(ColumnValue), false, false);
             }
@@ -1323,7 +1323,7 @@ namespace Storage
         /// Specific ordering for creation, clone, intialization, etc.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        public int GetObjectLevel() => (this.ElementDefinition.definition as ObjectDefinition).DZ();
+        public int GetObjectLevel() => (this.ElementDefinition.definition as ObjectDefinition).GetNestingLevel();
 
         /// <summary>
         /// Called when an entity enters a Station.
@@ -1584,7 +1584,7 @@ namespace Storage
                 return;
             // Only the networks whose link filter evaluates to 1 for this link receive it, and
             // each of them recomputes all shortest paths.
-            foreach (NetworkRunSpace f2 in dsv.dNa.Where(n => n.LinksType().A(null, (ObjectRunSpace)me, null, n.FindRunSpace(this)).A() == 1).Select(it => it.FindRunSpace(this)).Cast<NetworkRunSpace>())
+            foreach (NetworkRunSpace f2 in dsv.Connectors.Where(n => n.LinksType().Evaluate(null, (ObjectRunSpace)me, null, n.FindRunSpace(this)).GetNumber() == 1).Select(it => it.FindRunSpace(this)).Cast<NetworkRunSpace>())
             {
                 f2.AddLink(me);
                 f2.UpdatePaths(Dorvetec.DorvetecEnums.NetworkShortestPathsUpdateType.All, true);

@@ -20,7 +20,7 @@ namespace Storage
         protected override Properties2.PropertyDefinition CreatePropertyDefinition()
         {
             Properties2.PropertyDefinition property = new Properties2.PropertyDefinition("String");
-            property.E(false);
+            property.SetSupportsExpansion(false);
             return property;
         }
 

@@ -50,7 +50,7 @@ namespace Storage
             tasksRepeatGroup.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             // Not required, so a sequence can have no task rows.
             tasksRepeatGroup.RequiredValue = false;
-            PropertyGroup tasksRepeatGroupHeader = new PropertyGroup { Name = ResourceStrings.da(), Description = ResourceStrings.da(), InitiallyExpanded = true };
+            PropertyGroup tasksRepeatGroupHeader = new PropertyGroup { Name = ResourceStrings.CategoryName_TaskInformation, Description = ResourceStrings.CategoryName_TaskInformation, InitiallyExpanded = true };
             // The header group goes in before any member, and each member uses its Name as
             // CategoryName so the members are listed under it.
             tasksRepeatGroup.Definitions.A(tasksRepeatGroupHeader);
@@ -154,7 +154,7 @@ namespace Storage
             loopbackRepeatGroup.Description = ResourceStrings.TaskSequenceLoopbackBranchesDescription();
             loopbackRepeatGroup.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             loopbackRepeatGroup.RequiredValue = false;
-            PropertyGroup loopbackRepeatGroupHeader = new PropertyGroup { Name = ResourceStrings.DH(), Description = ResourceStrings.DH(), InitiallyExpanded = true };
+            PropertyGroup loopbackRepeatGroupHeader = new PropertyGroup { Name = ResourceStrings.CategoryName_LoopbackBranch, Description = ResourceStrings.CategoryName_LoopbackBranch, InitiallyExpanded = true };
             loopbackRepeatGroup.Definitions.A(loopbackRepeatGroupHeader);
 
             // The loopback from and to columns use the same switches as the task columns. IDs

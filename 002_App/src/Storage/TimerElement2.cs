@@ -572,9 +572,9 @@ internal class TimerElement2 : ElementRunSpace
 
             // With fencing, only the rows the fence lets through are used, and i maps to row
             // through rowIndices.
-            int[] rowIndices = _modelRun.FencingEnabled
+            int[] rowIndices = _modelRun.ExcludeUnrelatedRowsInTimerArrivalTables()
                 ? FenceLookup.FindFenceOut(_arrivalTimes.Node, _arrivalTimes.Context, _timer, _timer, _modelRun, StatisticsLevel.Level0, "Timer Initialization")
-                    .GetRowIndices(_arrivalTimes.Node, _arrivalTimes.Context)
+                    .GetRowIndexes(_arrivalTimes.Node, _arrivalTimes.Context)
                 : null;
             int rowCount = rowIndices != null ? rowIndices.Length : _arrivalTimes.Node.GetTableInfo().Rows.Count;
             if (rowCount == 0)

@@ -129,6 +129,20 @@ namespace Visuals
         }
 
         /// <summary>
+        /// The typed gauge creators: with select the gauge becomes the selection (attached copies
+        /// of a gauge are made without).
+        /// </summary>
+        public Nodes.LinearGauge CreateLinearGauge(ST.Vector3 corner1, ST.Vector3 corner2, bool select)
+        {
+            return AddItem<Nodes.LinearGauge>(new Nodes.LinearGauge(corner1, corner2, this), select);
+        }
+
+        public Nodes.CircleGauge CreateCircleGauge(ST.Vector3 corner1, ST.Vector3 corner2, bool select)
+        {
+            return AddItem<Nodes.CircleGauge>(new Nodes.CircleGauge(corner1, corner2, this), select);
+        }
+
+        /// <summary>
         /// The typed chart creators: the chart is added to the drawing and, with select, becomes
         /// the selection (attached copies of a chart are made without).
         /// </summary>

@@ -3809,7 +3809,7 @@ internal partial class ModelRun : IRuntimeEventHandler, IDisposable
 	}
 
 	[Sys.Runtime.CompilerServices.SpecialName]
-	public bool IsTallyLogEnabled()
+	public bool IncludeTokenInTallyObservationLogExpressionEvaluations()
 	{
 		return includeTokenInTallyObservationLogExpressionEvaluations;
 	}

@@ -214,7 +214,7 @@ internal class NetworkElement : LogExpressions.ModelElement, GalteZa.INetworkEle
     /// The removed links are returned as the undo state so that NotifyRestored can add them back.
     /// </summary>
     public override object NotifyRemoving() {
-        this.Parent?.Elements.Remove(this);
+        this.Parent?.Elements2.Remove(this);
         System.Collections.Generic.List<Nodes.RouteLink> linkDefinitionList = new System.Collections.Generic.List<Nodes.RouteLink>();
         if(this.LinksType().GetStoredDouble() == 0d) {
             this.ForEachLink(item => linkDefinitionList.Add(item));

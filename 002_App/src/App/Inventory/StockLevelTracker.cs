@@ -272,7 +272,7 @@ namespace App.Inventory
         private void material_TransactionOccurred(Object sender, EntityEventArgs e)
         {
             var delta = GetTransactionDelta(e.Source().AssociatedObjectRunSpace,
-                e.Kind().RunSpace().ParentOverride ?? e.Kind().RunSpace().DataSourceParent, e.Source().TokenRunSpace?.tableRowReferences);
+                e.Kind().GetRunSpace().ParentOverride ?? e.Kind().GetRunSpace().DataSourceParent, e.Source().TokenRunSpace?.tableRowReferences);
             UpdateStatistics(delta);
             transactionDeltas.Add(e.Source(), delta);
         }

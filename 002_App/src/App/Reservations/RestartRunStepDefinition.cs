@@ -54,10 +54,10 @@ namespace App.Reservations
 					// The trace shows BL() + 1, so a BL() of 0 appears as 2 is not possible; it
 					// appears as 1.
 					string message = string.Format(ResourceStrings.RestartRunStepRestartingRun(), ((ElementRunSpace)executionContext).GetRunContext().ScaleToDisplayUnits(executionContext.GetModelContext().CurrentHours(), UnitType.Time).ToString(), ((ElementRunSpace)executionContext).GetRunContext().GetDisplayUnitName(UnitType.Time),
-						(((ElementRunSpace)executionContext).GetRunContext().BL() + 1).ToString());
+						(((ElementRunSpace)executionContext).GetRunContext().RunCounter() + 1).ToString());
 					executionContext.traceMethod(executionContext, ScopeKind.Scope0, message);
 
-					if (((ElementRunSpace)executionContext).GetRunContext().Bl() == ModelSession.RunMode.InteractiveMode)
+					if (((ElementRunSpace)executionContext).GetRunContext().RunMode() == ModelSession.RunMode.InteractiveMode)
 					{
 						executionContext.traceMethod(executionContext, ScopeKind.Scope0, ResourceStrings.RestartRunStepRestartingRunInteractiveMode());
 					}

@@ -479,7 +479,7 @@ namespace App.Reservations
                             // The loop stops at the first match for which a non-null run context
                             // reports false from u(). The remaining matches then get no token. A
                             // null run context never stops the loop.
-                            if( ((ElementRunSpace)(token)).GetRunContext() != null && ! ( ((ElementRunSpace)(token)).GetRunContext().u() ) )
+                            if( ((ElementRunSpace)(token)).GetRunContext() != null && ! ( ((ElementRunSpace)(token)).GetRunContext().ShouldContinue() ) )
                             {
                                 break;
                             }
@@ -492,7 +492,7 @@ namespace App.Reservations
                     {
                         for( int i = 0; i < search.MatchCount; ++i )
                         {
-                            if( ((ElementRunSpace)(token)).GetRunContext() != null && ! ( ((ElementRunSpace)(token)).GetRunContext().u() ) )
+                            if( ((ElementRunSpace)(token)).GetRunContext() != null && ! ( ((ElementRunSpace)(token)).GetRunContext().ShouldContinue() ) )
                             {
                                 break;
                             }

@@ -1,0 +1,46 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using App.Inventory;
+using ModelElements;
+
+namespace Storage
+{
+    /// <summary>
+    /// The names the routing dependency grid offers in its drop-downs.
+    /// </summary>
+    internal partial class ObjectDefinition
+    {
+        /// <summary>
+        /// The names of this definition's node lists, sorted.
+        /// </summary>
+        public IList GetNodeListItems()
+        {
+            return GetProcessHelper().Where<ObjectList>(DelegateCache.TmPredicate ??= DelegateCache.Instance.IsNodeListType)
+                .Select(DelegateCache.TmStringSelector ??= DelegateCache.Instance.GetTmInstanceName)
+                .OrderBy(DelegateCache.StringSelectorB ??= DelegateCache.Instance.IdentityString)
+                .ToList();
+        }
+
+        /// <summary>
+        /// The routing groups of this definition by name, then those of each placed object whose
+        /// definition has any, qualified by the object's name ("object.group"); each part sorted.
+        /// </summary>
+        public IList GetRoutingGroupItems()
+        {
+            List<string> names = Elements2.OfType<RoutingGroupElement>()
+                .OrderBy(DelegateCache.VwStringSelectorB ??= DelegateCache.Instance.GetVwInstanceNameB)
+                .Select(DelegateCache.VwStringSelectorC ??= DelegateCache.Instance.GetVwInstanceNameC)
+                .ToList();
+            Func<IExportContext2, ObjectDefinition> toFacility = DelegateCache.WvToFacilitySelector ??= DelegateCache.Instance.CastToModel;
+            Func<ObjectDefinition, bool> hasGroups = DelegateCache.FacilityPredicate ??= DelegateCache.Instance.HasAnyVw;
+            // Objects whose definition is no model (or has no routing group) offer nothing.
+            names.AddRange(ModelObjects
+                .Where(element => toFacility(element) != null && hasGroups(toFacility(element)))
+                .OrderBy(DelegateCache.WvStringSelector ??= DelegateCache.Instance.GetWvInstanceName)
+                .SelectMany(DelegateCache.WvStringsSelector ??= DelegateCache.Instance.GetSortedVwNames));
+            return names;
+        }
+    }
+}
