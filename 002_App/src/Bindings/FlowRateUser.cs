@@ -188,7 +188,7 @@ namespace Bindings {
             this.m_entity = entity;
             if (this.m_entity != null) {
                 this.m_entity.RegisterCallback(this, s_unbindCallback);
-                this.m_entity.GetDisplayPath().A(this.ScheduledObserver);
+                this.m_entity.GetTransferredEvent().AddHandler(this.ScheduledObserver);
                 this.m_entity.AddLinkEnteredHandler(this.LinkEnteredObserver);
                 this.m_entity.AddInlet(this);
                 this.m_currentLink = this.m_entity.GetTailLink();
@@ -308,7 +308,7 @@ namespace Bindings {
 
             if (this.m_entity != null) {
                 this.m_entity.UnregisterCallback(this);
-                this.m_entity.GetDisplayPath().a(this.ScheduledObserver);
+                this.m_entity.GetTransferredEvent().RemoveHandler(this.ScheduledObserver);
                 this.m_entity.RemoveLinkEnteredHandler(this.LinkEnteredObserver);
                 this.m_entity.RemoveInlet(this);
             }
@@ -329,7 +329,7 @@ namespace Bindings {
                     TravelingEntity entity = this.m_entity;
                     entity.ResizeToCurrentLink();
                     if (entity.IsSingleInlet()) {
-                        entity.GetDisplayPath().A((ObjectRunSpace)entity);
+                        entity.GetTransferredEvent().Raise((ObjectRunSpace)entity);
                     }
                 }
             }

@@ -163,7 +163,7 @@ namespace Buffers
                     case ExpressionValueMode.Numeric:
                         return (ExpressionValue)GetCompiledExpression().StaticValue;
                     case ExpressionValueMode.Text:
-                        return (ExpressionValue)(GetCompiledExpression().LiteralText ?? GetExpressionText() ?? string.Empty);
+                        return (ExpressionValue)(GetCompiledExpression().StaticStringValue ?? GetExpressionText() ?? string.Empty);
                     default:
                         return (ExpressionValue)GetCompiledExpression().StaticValue;
                 }

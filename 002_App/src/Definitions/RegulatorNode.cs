@@ -741,7 +741,7 @@ namespace Definitions {
             }
             DetachRequestConstraint(request);
             request.GetEntity().SetTransitionState(Dorvetec.EntityLocationTransitionState.None);
-            request.GetEntity().GetDisplayPath().A((ObjectRunSpace)request.GetEntity());
+            request.GetEntity().GetTransferredEvent().Raise((ObjectRunSpace)request.GetEntity());
             newRequests.Remove(request);
             // The request goes back to the pool after its last use here. It must not be touched
             // afterwards.

@@ -224,11 +224,11 @@ namespace Definitions
                 string message = string.Format(global::Localization.ResourceStrings.TraceTransferStepEntityTransferringIntoStation(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, HierarchicalName);
                 token.traceMethod(token, global::Localization.ScopeKind.Scope0, message);
             }
-            entity.GetRunContext().Raise((Storage.ObjectRunSpace) entity);
+            entity.GetTransferringEvent().Raise((Storage.ObjectRunSpace) entity);
             OnEntityLeft(entity);
             entity.ClearPendingNodes();
             entity.MoveToLocation(ParentRunSpace, EntityLocationType.Station, global::Schedules.LocationData.Origin, 0, entity.IsLogResourceUsage());
-            entity.GetDisplayPath().Raise((Storage.ObjectRunSpace) entity);
+            entity.GetTransferredEvent().Raise((Storage.ObjectRunSpace) entity);
             // A stale entity has been marked to renege; re-entering cancels that by removing it
             // from the pending renege list.
             if (entity.IsStale())
@@ -305,7 +305,7 @@ namespace Definitions
                         string message = string.Format(global::Localization.ResourceStrings.TraceTransferStepEntityTransferringIntoStation(), PendingEntity().HierarchicalName, PendingEntity().CurrentLocationDescriptionString, HierarchicalName);
                         token.traceMethod(token, global::Localization.ScopeKind.Scope0, message);
                     }
-                    PendingEntity().GetRunContext().Raise((Storage.ObjectRunSpace)PendingEntity());
+                    PendingEntity().GetTransferringEvent().Raise((Storage.ObjectRunSpace)PendingEntity());
                     // InputQueue is set to 1 while a transfer in is under way and reset to 0 when
                     // nothing can be admitted.
                     InputQueue().SetIntegerValue(1);
@@ -346,7 +346,7 @@ namespace Definitions
                     return;
                 }
                 ((Textures.PopulationAgent) PendingEntity()).ShouldReportStatistics().SetBoundary(global::Schedules.LocationData.Origin);
-                PendingEntity().GetDisplayPath().Raise((Storage.ObjectRunSpace)PendingEntity());
+                PendingEntity().GetTransferredEvent().Raise((Storage.ObjectRunSpace)PendingEntity());
                 foreach (Station2.RenegeHandler handler in renegeHandlers)
                 {
                     handler.HandleStartTrigger(PendingEntity());
@@ -497,7 +497,7 @@ namespace Definitions
             switch (decisionType)
             {
                 case Dorvetec.DorvetecEnums.BalkEnteringDecisionType.Blocked:
-                    PeriodicStatistics.ScheduledEvent scheduledEvent = entity.GetRunContext().Subscribe((Calendars.ExecutionContext) token, (EventHandler<PeriodicStatistics.ScheduledEventArgs>) null, false);
+                    PeriodicStatistics.ScheduledEvent scheduledEvent = entity.GetTransferringEvent().Subscribe((Calendars.ExecutionContext) token, (EventHandler<PeriodicStatistics.ScheduledEventArgs>) null, false);
                     Constraints.CalendarEvent calendarEvent = ((LogExpressions.ElementRunSpace) this).GetRunContext().GetEventPool().Rent();
                     calendarEvent.SetPayload((object) scheduledEvent);
                     calendarEvent.SetCallback(balkCheckHandler);
@@ -586,7 +586,7 @@ namespace Definitions
                         }
                     }
                 }
-                entity.GetRunContext().Unsubscribe(scheduledEvent);
+                entity.GetTransferringEvent().Unsubscribe(scheduledEvent);
                 if (blocked)
                 {
                     if (token.TraceFlag)
@@ -624,8 +624,8 @@ namespace Definitions
         {
             App.Experiments.StationAvailabilityTracker tracker = entry.GetItem();
             entry.RemoveFromParentQueueState(false);
-            tracker.GetAssociatedObject().GetRunContext().UnsubscribeAllFor((Calendars.ExecutionContext)tracker.GetTokenRunSpace());
-            tracker.GetAssociatedObject().GetDisplayPath().UnsubscribeAllFor((Calendars.ExecutionContext)tracker.GetTokenRunSpace());
+            tracker.GetAssociatedObject().GetTransferringEvent().UnsubscribeAllFor((Calendars.ExecutionContext)tracker.GetTokenRunSpace());
+            tracker.GetAssociatedObject().GetTransferredEvent().UnsubscribeAllFor((Calendars.ExecutionContext)tracker.GetTokenRunSpace());
             tracker.GetTokenRunSpace().GetOwner().ReleaseToken(tracker.GetTokenRunSpace());
             tracker.GetAssociatedObject().SetTransitionState(EntityLocationTransitionState.None);
             if (tracker.GetAssociatedObject().GetStationRef() != null)
@@ -1142,12 +1142,12 @@ namespace Definitions
                     double duration = (double) waitDuration.Resolve((Calendars.ExecutionContext)runSpace, station.ParentRunSpace, index);
                     if (duration < 0)
                     {
-                        Properties.ErrorReporter.ReportPropertyError(station, waitDuration.GetTarget(), string.Format(global::Localization.ResourceStrings.ErrorNegativeValueException(), ((LogExpressions.ElementRunSpace) station).GetRunContext().FormatQuantity(duration, Dorvetec.DorvetecEnums.UnitType.Time).ToString(), ((LogExpressions.ElementRunSpace) station).GetRunContext().GetDisplayUnitName(Dorvetec.DorvetecEnums.UnitType.Time) + " ", waitDuration.GetTarget().GetDisplayName()));
+                        Properties.ErrorReporter.ReportPropertyError(station, waitDuration.GetTarget(), string.Format(global::Localization.ResourceStrings.ErrorNegativeValueException(), ((LogExpressions.ElementRunSpace) station).GetRunContext().ScaleToDisplayUnits(duration, Dorvetec.DorvetecEnums.UnitType.Time).ToString(), ((LogExpressions.ElementRunSpace) station).GetRunContext().GetDisplayUnitName(Dorvetec.DorvetecEnums.UnitType.Time) + " ", waitDuration.GetTarget().GetDisplayName()));
                     }
                     Constraints.CalendarEvent calendarEvent = ((LogExpressions.ElementRunSpace) station).GetRunContext().GetEventPool().Rent();
                     // The payload subscription lets OnRenegeTimerElapsed find the entity and see
                     // whether its wait already ended.
-                    calendarEvent.SetPayload((object) entity.GetRunContext().Subscribe(station, (EventHandler<PeriodicStatistics.ScheduledEventArgs>) null, false));
+                    calendarEvent.SetPayload((object) entity.GetTransferringEvent().Subscribe(station, (EventHandler<PeriodicStatistics.ScheduledEventArgs>) null, false));
                     calendarEvent.SetCallback(timerHandler);
                     if (duration > double.Epsilon)
                     {
@@ -1211,7 +1211,7 @@ namespace Definitions
                         }
                     }
                 }
-                entity.GetRunContext().Unsubscribe(scheduledEvent);
+                entity.GetTransferringEvent().Unsubscribe(scheduledEvent);
             }
             /// <summary>
             /// Out-of-range probabilities are reported but still used, as in ShouldBalk. A positive

@@ -89,7 +89,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         {
             // When the run does not use step run spaces, every executor slot stays null and
             // ExecuteStep falls back to the step's own Execute.
-            if (!this.GetRunContext().UsesStepRunSpaces())
+            if (!this.GetRunContext().UsePerformanceOptimizedSteps())
             {
                 continue;
             }
@@ -103,8 +103,8 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
                     if (executor != null)
                     {
                         App.Experiments.ModelRun run = this.GetRunContext();
-                        int created = run.StepRunSpaceCount();
-                        run.SetStepRunSpaceCount(created + 1);
+                        int created = run.ProcessStackLimit();
+                        run.SetProcessStackLimit(created + 1);
                     }
                 }
                 catch (GalteZa.DorvetecRuntimeException)
@@ -911,7 +911,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
     private void ExecuteStep(TokenRunSpace2 token, Tables.ModelStep step, Descriptors.DefinitionExecutor executor)
     {
         token.StepIndex = -1;
-        this.GetRunContext().SetCurrentStepId(step.InstanceId);
+        this.GetRunContext().SetCurrentProcessStackOffset(step.InstanceId);
         if (this.GetRunContext().ExpressionObserverAccessor() != null && step.IsWorthProfiling)
         {
             string text = this.DisplayName;
@@ -943,11 +943,11 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
 
         if (token.StepIndex >= 0)
         {
-            this.GetRunContext().SetNextStepId(this.process.GetSteps()[token.StepIndex].InstanceId);
+            this.GetRunContext().SetCurrentProcessStackOffset(this.process.GetSteps()[token.StepIndex].InstanceId);
         }
         else
         {
-            this.GetRunContext().SetNextStepId(0);
+            this.GetRunContext().SetCurrentProcessStackOffset(0);
         }
     }
 

@@ -106,6 +106,10 @@ namespace Expressions2
         {
             get;
         }
+        string StaticStringValue
+        {
+            get;
+        }
         string ReferencedName
         {
             get;

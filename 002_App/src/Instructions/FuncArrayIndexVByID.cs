@@ -105,7 +105,7 @@ namespace Instructions
       ElementRunSpace state = (ElementRunSpace) null;
       // The process run space is passed to the fence only when the run context asks for it.
       // Otherwise the row lookup gets null.
-      if (objectRunSpace.GetRunContext().UseProcessElementTableRowReferences())
+      if (objectRunSpace.GetRunContext().AlwaysUsePropertyParentTableReferences())
         state = processRunSpace;
       // The fence selects the requested row for the duration of the read. It is disposed before
       // the next row is selected.

@@ -109,7 +109,7 @@ namespace Localization
                         logFn?.Invoke( script.Name );
                         Messages.ImportMessages.SendImportMessage( script, tableName, expt );
                         var content = script.ExecuteImport(
-                            importActionContext, projFolder, tableName, script.GetPropertyBagValues( experimentProperties?.Instance ) );
+                            importActionContext, projFolder, tableName, script.GetPropertyBagValues( experimentProperties?.Parent ) );
                         // Unlike export, the first failing script stops the pass, and the scripts
                         // after it do not run.
                         if( !string.IsNullOrEmpty( content ) )

@@ -739,7 +739,7 @@ namespace ModelElements
             if (this.GetIntegerValue() != this.GetDefaultValue()
                 || wantLegacySettingMatching == PropertyInstance.InstanceDefaults.DPL)
             {
-                PropertyInstance.A(nameValues, prefix, Name + "." + UnitizedNumericProperty.UnitsAttributeName, UnitConversions.UnitName(GetUnitType(), GetIntegerValue()));
+                PropertyInstance.SetPrefixedValue(nameValues, prefix, Name + "." + UnitizedNumericProperty.UnitsAttributeName, UnitConversions.UnitName(GetUnitType(), GetIntegerValue()));
             }
         }
         #endregion
@@ -751,7 +751,7 @@ namespace ModelElements
 
             if (GetUnitType() != UnitType.None)
             {
-                PropertyInstance.A(defaultValue, prefix, Name + "." + UnitizedNumericProperty.UnitsAttributeName, UnitConversions.UnitName(GetUnitType(), this.GetDefaultValue()));
+                PropertyInstance.SetPrefixedValue(defaultValue, prefix, Name + "." + UnitizedNumericProperty.UnitsAttributeName, UnitConversions.UnitName(GetUnitType(), this.GetDefaultValue()));
             }
         }
         #endregion

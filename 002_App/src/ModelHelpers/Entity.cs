@@ -288,7 +288,7 @@ namespace ModelHelpers
 											   // that token.
 											   var element = (scenario ?? ObjectDefinition?.RootInstance)?.propertyGroup.Find(property => StringExtensions.IsSameIgnoreCaseAlt(property.Name, valueName), FactoryFlag.Flag0);
 											   return element?.StringValue;
-										   }, ObjectDefinition?.Coordinator?.GetRunSettings().GetDateTimeFormat(), null );
+										   }, ObjectDefinition?.Coordinator?.GetRunSettings().GetTruncateTimeZone(), null );
 				else
 					return propValue;
 			return null;

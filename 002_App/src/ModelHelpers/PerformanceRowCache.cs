@@ -220,7 +220,7 @@ namespace ModelHelpers
           {
             if (isConfidence)
               return result.FormatConfidence(_table.Parent.Coordinator.GetRunSettings().GetConfidenceIntervalType());
-            return result.FormatSummary(_table.Parent.Coordinator.GetRunSettings().GetConfidenceIntervalType(), _table.Parent.Coordinator.GetRunSettings().DisplayOptions, target);
+            return result.FormatSummary(_table.Parent.Coordinator.GetRunSettings().GetConfidenceIntervalType(), _table.Parent.Coordinator.GetRunSettings().GetUnitsProvider(), target);
           }
         }
       }

@@ -620,7 +620,7 @@ namespace ModelHelpers
             if ( Target.GetUnitType() != UnitType.NoUnits )
             {
               var lclUnits = Target.GetUnitType();
-              var lclPlaces = Target.valueExpression.a();
+              var lclPlaces = Target.valueExpression.GetUnitCode();
 
               // The error and both ends of the range are converted the same way, so the text stays
               // in one unit.

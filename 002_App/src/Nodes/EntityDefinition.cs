@@ -129,7 +129,7 @@ namespace Nodes
         public override Dorvetec.AutoCompleteChoiceType AutoCompleteChoiceType => Dorvetec.AutoCompleteChoiceType.EntityReference;
 
         /// <inheritdoc/>
-        public override global::Expressions2.ValueKind AutoCompleteChoiceIconIndex => global::Expressions2.ValueKind.EntityIcon;
+        public override global::Expressions2.ValueKind AutoCompleteChoiceIconIndex => global::Expressions2.ValueKind.Value9;
 
         /// <inheritdoc/>
         public override Bindings.StateVariableDefinition StateForBinding(string bindingPropertyName)

@@ -221,7 +221,7 @@ namespace Nodes
         public void RenameInstance(string parentName)
         {
             this.RaisePropertyChanged(LogExpressions.ModelElement.InstanceNameKey);
-            if (this.Parent != null && this.ParentObject != null && this.ReferencedObject != null) this.Parent.A(this, this.BuildInstanceName(parentName));
+            if (this.Parent != null && this.ParentObject != null && this.ReferencedObject != null) this.Parent.AddElementObject(this, this.BuildInstanceName(parentName));
         }
 
         protected override bool ShowSizeProperty => false;
@@ -433,21 +433,21 @@ namespace Nodes
                     {
                         connectorConnectorRunSpaceExchangePolicy = NodeObject.CreateFromContext(this.Parent.Context);
                     }
-                    changeBetweenBlocking = oldConnectorRunSpaceExchangePolicy.h(connectorConnectorRunSpaceExchangePolicy);
+                    changeBetweenBlocking = oldConnectorRunSpaceExchangePolicy.HasSameDefinition(connectorConnectorRunSpaceExchangePolicy);
                 }
                 if (!changeBetweenBlocking)
                 {
                     this.B(connectorConnectorRunSpaceExchangePolicy);
-                    if (this.Parent != null && this.Parent.cL() != null)
+                    if (this.Parent != null && this.Parent.GetQueryHelper() != null)
                     {
-                        this.Parent.cL().A(oldConnectorRunSpaceExchangePolicy, connectorConnectorRunSpaceExchangePolicy);
+                        this.Parent.GetQueryHelper().UpdateReference(oldConnectorRunSpaceExchangePolicy, connectorConnectorRunSpaceExchangePolicy);
                     }
                 }
                 // Property values are copied from the old definition before ReferencedObject is
                 // switched, so both old and new are available during the copy.
                 connectorDefinition.CopyPropertyValues(this, old);
                 this.ReferencedObject = connectorDefinition;
-                if (this.Parent != null) this.Parent.C(this);
+                if (this.Parent != null) this.Parent.NotifyElementChanged(this);
             }
         }
 

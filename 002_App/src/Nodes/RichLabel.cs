@@ -707,7 +707,7 @@ namespace Nodes
             {
                 // The attached object's name is added as a hidden item under its category.
                 var parentCategory = gridItems.FindOrAdd(ResourceStrings.cr());
-                var item = new TreeItem(Messages.C(), parentCategory, attachedTarget.InstanceName, null, Dorvetec.PropertyGridFeel.edit, Messages.c(),
+                var item = new TreeItem(ResourceStrings.AssociatedObjectDisplayName(), parentCategory, attachedTarget.InstanceName, null, Dorvetec.PropertyGridFeel.edit, ResourceStrings.AssociatedObjectDescription(),
                     new DelegatedProperty<string>(GetAttachedObjectName, null, null, null, null, null, null, null, null));
                 item.SetHidden(true);
                 gridItems.Add(item);

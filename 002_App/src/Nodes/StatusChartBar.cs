@@ -429,7 +429,7 @@ namespace Nodes
 
 			if (AssociatedObjectInstance != null)
 			{
-				var attachedItem = new TreeItem(Messages.C(), cc, AssociatedObjectInstance.InstanceName, null, PropertyGridFeel.edit, Messages.c(), new DelegatedProperty<string>(() => AssociatedObjectInstance.InstanceName, null, null, null, null, null, null, null, null));
+				var attachedItem = new TreeItem(ResourceStrings.AssociatedObjectDisplayName(), cc, AssociatedObjectInstance.InstanceName, null, PropertyGridFeel.edit, ResourceStrings.AssociatedObjectDescription(), new DelegatedProperty<string>(() => AssociatedObjectInstance.InstanceName, null, null, null, null, null, null, null, null));
 				attachedItem.SetHidden(true);
 				itemList.Add(attachedItem);
 			}

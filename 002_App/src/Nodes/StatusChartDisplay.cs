@@ -715,7 +715,7 @@ namespace Nodes
             {
                 // The associated object row is added hidden; it exposes the name read-only, having
                 // no setter.
-                TreeItem associatedObjectItem = new TreeItem(Messages.C(), category, AssociatedObjectInstance.InstanceName, null, Dorvetec.PropertyGridFeel.edit, Messages.c(), new DelegatedProperty<string>(
+                TreeItem associatedObjectItem = new TreeItem(ResourceStrings.AssociatedObjectDisplayName(), category, AssociatedObjectInstance.InstanceName, null, Dorvetec.PropertyGridFeel.edit, ResourceStrings.AssociatedObjectDescription(), new DelegatedProperty<string>(
                     () =>
                     {
                         return AssociatedObjectInstance.InstanceName;

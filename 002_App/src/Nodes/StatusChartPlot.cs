@@ -1098,12 +1098,12 @@ namespace Nodes
 						}
 
 						IVisualLabel ke = this.timeSeriesDisplay.GetSeries(x);
-						ke.SetLabel(text);
+						ke.SetText(text);
 						// Points are added only during a run. The x value is hours since the run
 						// start.
 						if (y != null)
 						{
-							ke.AddPoint((dataPoint.ArgumentDateTime - y.GetModelContext().StartTime()).TotalHours, dataPoint.Value);
+							ke.SetOffset((dataPoint.ArgumentDateTime - y.GetModelContext().StartTime()).TotalHours, dataPoint.Value);
 							this.timeSeriesPointCount++;
 						}
 					}

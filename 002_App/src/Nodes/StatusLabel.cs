@@ -235,7 +235,7 @@ namespace Nodes
             TreeItem dataGroup = items.FindOrAdd(ResourceStrings.cr());
             if (this.AttachedTarget != null)
             {
-                TreeItem attachedItem = new TreeItem(Messages.C(), dataGroup, this.AttachedTarget.InstanceName, null, Dorvetec.PropertyGridFeel.none, Messages.c(), new DelegatedProperty<string>(() => this.AttachedTarget.InstanceName, null, null, null, null, null, null, null, null));
+                TreeItem attachedItem = new TreeItem(ResourceStrings.AssociatedObjectDisplayName(), dataGroup, this.AttachedTarget.InstanceName, null, Dorvetec.PropertyGridFeel.none, ResourceStrings.AssociatedObjectDescription(), new DelegatedProperty<string>(() => this.AttachedTarget.InstanceName, null, null, null, null, null, null, null, null));
                 // The attached-object row is added hidden. It carries the target's name for the
                 // grid without showing it.
                 attachedItem.SetHidden(true);

@@ -537,7 +537,7 @@ namespace Properties2
         /// <summary>
         /// Records a value under the prefixed name (such as "Speed.Units") in the collection.
         /// </summary>
-        public static void A(PropertyRowCollection values, string prefix, string name, string value)
+        public static void SetPrefixedValue(PropertyRowCollection values, string prefix, string name, string value)
         {
             values?.SetValueByName((prefix ?? string.Empty) + name, value);
         }

@@ -174,7 +174,7 @@ namespace Properties2
 
             // Each cleanup call is null-conditional because CurrentLocation can already have been
             // cleared by OnEntityEvent.
-            this.CurrentLocation?.GetRunContext().A(this.CurrentLocation);
+            this.CurrentLocation?.GetTransferringEvent().Raise(this.CurrentLocation);
 
             this.CurrentLocation?.ClearPendingNodes();
 
@@ -191,7 +191,7 @@ namespace Properties2
             {
                 batchMatcher.CurrentLocation.GetElementData().A(this.modelRun.entityPopulation.Acquire(this.CurrentLocation), this.ParentEntity().GetModelContext().CurrentHours());
                 this.CurrentLocation?.SetNewLocation(batchMatcher.CurrentLocation, Dorvetec.EntityLocationType.BatchMembersQueue, LocationData.Origin);
-                this.CurrentLocation?.GetDisplayPath().A(this.CurrentLocation);
+                this.CurrentLocation?.GetTransferredEvent().Raise(this.CurrentLocation);
             }
             else
             {

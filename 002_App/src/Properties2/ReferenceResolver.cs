@@ -413,7 +413,7 @@ namespace Properties2
             internalReferences.Add(new ReferenceEntry(item, item.Name));
             internalIndexValid = false;
             item.NameChanged += new EventHandler<ObjectDefinition.NameChangedArgs>(OnDefinitionNameChanged);
-            item.A(new EventHandler(OnDefinitionChanged));
+            item.ModelDestroyed += new EventHandler(OnDefinitionChanged);
             if (cancel != null)
             {
                 cancel();
@@ -428,7 +428,7 @@ namespace Properties2
         private void DetachDefinition(ObjectDefinition other)
         {
             other.NameChanged -= new EventHandler<ObjectDefinition.NameChangedArgs>(OnDefinitionNameChanged);
-            other.a(new EventHandler(OnDefinitionChanged));
+            other.ModelDestroyed -= new EventHandler(OnDefinitionChanged);
             foreach (ReferenceEntry item in internalReferences.Where((ReferenceEntry r) => r.Definition() == other).ToArray())
             {
                 internalReferences.Remove(item);

@@ -2344,7 +2344,7 @@ namespace Routing {
 						// The run context decides whether each candidate's own context or the
 						// shared selection context is used as reference.
 						ExecutionContext referenceContext = !((ElementRunSpace) owner.runSpace).GetRunContext ().AlwaysAssociateDynamicSelectionRuleEvaluationsWithTheObjectsMakingTheSelections ()
-							? entry.E().Context().A()
+							? entry.E().Context().GetEntity()
 							: owner.executionContext;
 
 						SetCurrent(

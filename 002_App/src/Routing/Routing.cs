@@ -97,7 +97,7 @@ namespace Routing {
             // constraints exist and the run has both constraints and tracing enabled. Otherwise
             // constraints are evaluated only through CheckConstraint.
             if ((this.GetSeizeGate()?.GetLocalConstraints().Count > 0) 
-                        && (this.modelRun.ConstraintsEnabled() && this.modelRun.IsTraceEnabled())) {
+                        && (this.modelRun.IsConstraintLogEnabled() && this.modelRun.IsTraceEnabled())) {
                 this.GetSeizeGate().AddStateChangedHandler(this.constraintStateChangedHandler);
                 this.ScheduleConstraintCheck();
             }

@@ -27,7 +27,7 @@ namespace Steps
 				DefaultString = string.Empty,
 				RequiredValue = false
 			};
-			t1.SetPickable(true);
+			t1.SetIsEventReference(true);
 			StringProperty t2 = t1;
 			this.GetRootPropertyGroup().Add(t2);
 		}

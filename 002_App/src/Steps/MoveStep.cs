@@ -158,8 +158,8 @@ namespace Steps
 				RequiredValue = false
 			};
 			// The selection condition is evaluated against each candidate resource. It can refer
-			// to that resource's states, so it is not evaluated only in the token's context.
-			selectionCondition.e(false);
+			// to that resource's states; an infinite value is not allowed.
+			selectionCondition.SetInfinityAllowed(false);
 			((PropertyDefinition)selectionCondition).SwitchProperty = (NumericProperty)resourceType;
 			((PropertyDefinition)selectionCondition).SetSwitchValue(2d);
 			selectionCondition.SwitchNumericCondition = (SwitchNumericConditions)1;

@@ -506,7 +506,7 @@ namespace Steps2
             // When the FacilityName property evaluates to 1, the named object is resolved, and an
             // object without a facility view is reported as an error. Otherwise the parent run
             // space is used if it has a facility view, and failing that its current facility.
-            if (GetFacilityNameProperty().GetNumericValue(token, token.ParentRunSpace) == 1d)
+            if (GetFacilityNameProperty().GetDefinitionMode(token, token.ParentRunSpace) == 1d)
             {
                 facility = ElementResolver.ResolveSpecificElement<ObjectRunSpace>(token, GetFacilityNameProperty(), false, false);
                 if (!facility.HasFacilityView())
@@ -605,7 +605,7 @@ namespace Steps2
                         // When the parent is the root and the external node property evaluates to
                         // 1, there is no parent external node. The transfer fails through the
                         // alternate exit instead of resolving a node.
-                        if (((ElementRunSpace)token.ParentRunSpace).IsRoot() && GetExternalNodeNameProperty().GetNumericValue(token, token.ParentRunSpace) == 1d)
+                        if (((ElementRunSpace)token.ParentRunSpace).IsRoot() && GetExternalNodeNameProperty().GetDefinitionMode(token, token.ParentRunSpace) == 1d)
                         {
                             if (token.TraceFlag)
                             {

@@ -173,10 +173,10 @@ namespace Storage {
                 string message = string.Format(Localization.ResourceStrings.TraceTransferStepEntityTransferringIntoContainer(), (object)entity.HierarchicalName, (object)entity.CurrentLocationDescriptionString, (object)this.HierarchicalName);
                 token.traceMethod(token, Localization.ScopeKind.Scope0, message);
             }
-            entity.GetRunContext().A((ObjectRunSpace)entity);
+            entity.GetTransferringEvent().Raise((ObjectRunSpace)entity);
             entity.ClearPendingNodes();
             entity.MoveToLocation(this.ParentRunSpace, Dorvetec.EntityLocationType.Container, entity.Location, 0d, 0d);
-            entity.GetDisplayPath().A((ObjectRunSpace)entity);
+            entity.GetTransferredEvent().Raise((ObjectRunSpace)entity);
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace Storage {
                 string message = string.Format(Localization.ResourceStrings.TraceTransferStepEntityTransferringIntoContainer(), (object)entity.HierarchicalName, (object)entity.CurrentLocationDescriptionString, (object)this.HierarchicalName);
                 token.traceMethod(token, Localization.ScopeKind.Scope0, message);
             }
-            entity.GetRunContext().A((ObjectRunSpace)entity);
+            entity.GetTransferringEvent().Raise((ObjectRunSpace)entity);
             if (entity.GetContainerRef() != null) {
                 entity.GetContainerRef().ExitElement(entity);
             }

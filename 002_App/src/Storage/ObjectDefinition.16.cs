@@ -597,7 +597,7 @@ namespace Storage {
             }
             writeTagsXml(ec.Writer);
             writeStatesXml(ec.Writer);
-            dR().A(ec.Writer);
+            GetAddInManager().WriteXml(ec.Writer);
             SaveHistories(ec.Writer, eb);
             eb.WriteAdditionalInformationFor(ec.Writer, this);
         }

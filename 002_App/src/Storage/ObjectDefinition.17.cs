@@ -232,7 +232,7 @@ namespace Storage
 	        if (readStatesXml(loadState.Reader)) {
 		        return true;
 	        }
-	        if (GetExtensionReader().TryReadXml(loadState.Reader)) {
+	        if (GetAddInManager().ReadXml(loadState.Reader)) {
 		        return true;
 	        }
 	        if (LoadHistories(loadState.Reader)) {

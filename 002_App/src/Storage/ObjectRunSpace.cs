@@ -56,7 +56,7 @@ namespace Storage
         {
             // The ordinal also seeds the hash code, so it must be set before this object is placed
             // in any hash-based collection.
-            this.Ordinal(base.GetRunContext().az().A());
+            this.Ordinal(base.GetRunContext().FirstIdSequence().Next());
             this.Tokens = ReadOnlyListExtensions.AsReadOnly(this.tokenList);
             this.QueueItems = ReadOnlyListExtensions.AsReadOnly(this.QueueItemList);
             this.ActiveSeizures = ReadOnlyListExtensions.AsReadOnly(this.seizeRecords);
@@ -671,7 +671,7 @@ namespace Storage
             // Run-ending processes are skipped in a context where the model state check fails. Any
             // token still present after the process ran means a delay occurred, which is reported
             // as an error.
-            if ((this.onRunEndingProcess != null) && this.onRunEndingProcess.ResolvesToAlternate() && !this.GetModelContext().s())
+            if ((this.onRunEndingProcess != null) && this.onRunEndingProcess.ResolvesToAlternate() && this.GetModelContext().GetDispatchMode() != Constraints.Calendar.DispatchMode.Deferred)
             {
                 this.onRunEndingProcess.ExecuteEntity(this, null, null, null, null, default(ColumnValue), true, false);
                 if (this.onRunEndingProcess.TokenCount() > 0)
@@ -809,7 +809,7 @@ namespace Storage
                             t.ProcessRows(this);
                 }
                 if (this.resourceCapacity != null && this.IsLogResourceUsage())
-                    base.GetRunContext().CollectResourceInfo(this);
+                    base.GetRunContext().OnResourceStateChanged(this);
             }
             // Child initialization is dispatched by flag combination so that the two common cases
             // use the cached static delegates.
@@ -822,7 +822,7 @@ namespace Storage
             // Table rows are restored only for tables set to keep values for this replication.
             // Editable models always keep them; OnRunRestart keeps them only from the second
             // replication onward.
-            if (base.GetRunContext().v() && this.Behaviors != null)
+            if (base.GetRunContext().IsDebuggingAllowed() && this.Behaviors != null)
             {
                 for (int i = 0; i < this.Behaviors.Length; i++)
                 {
@@ -855,7 +855,7 @@ namespace Storage
         public override void AfterInitialize()
         {
             if (this.resourceCapacity != null && this.IsLogResourceUsage())
-                base.GetRunContext().CollectResourceInfo(this);
+                base.GetRunContext().OnResourceStateChanged(this);
             this.ForEachChild(it => it.AfterInitialize());
         }
 
@@ -990,7 +990,7 @@ namespace Storage
                     contextElement = this.RecentDestinationDetails.GetElement();
                     this.RecentDestinationDetails = null;
                 }
-                ((ElementRunSpace)aa).GetRunContext().A(aa, this, y.GetPendingTransfer()?.InstanceId ?? 0, ab, ai, policy, contextElement);
+                ((ElementRunSpace)aa).GetRunContext().OnResourceSeized(aa, this, y.GetPendingTransfer()?.InstanceId ?? 0, ab, ai, policy, contextElement);
             }
             this.seized?.Invoke(this, new SeizeRecordEventArgs(seizeConsumptionMetaData));
 

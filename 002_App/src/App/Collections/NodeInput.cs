@@ -66,7 +66,7 @@ namespace App.Collections
                 case Dorvetec.DorvetecEnums.NodeInputLogicType.FacilityNode:
                     // A cached element is kept only on this path; otherwise every lookup resolves
                     // the property again at call time.
-                    if (externalNode.GetNodeProperty().A(node, GetContext()) == 1d)
+                    if (externalNode.GetNodeProperty().GetDefinitionMode(node, GetContext()) == 1d)
                     {
                         SetSatisfied(true);
                         if (externalNode.GetNodeProperty().GetReferencedNode() != null)
@@ -76,7 +76,7 @@ namespace App.Collections
                     }
                     break;
                 case Dorvetec.DorvetecEnums.NodeInputLogicType.ProcessStation:
-                    if (externalNode.GetStationProperty().A(node, GetContext()) == 1d)
+                    if (externalNode.GetStationProperty().GetDefinitionMode(node, GetContext()) == 1d)
                     {
                         SetSatisfied(true);
                         if (externalNode.GetStationProperty().GetReferencedElement() != null)
@@ -86,7 +86,7 @@ namespace App.Collections
                     }
                     break;
                 case Dorvetec.DorvetecEnums.NodeInputLogicType.Container:
-                    if (externalNode.GetContainerProperty().A(node, GetContext()) == 1d)
+                    if (externalNode.GetContainerProperty().GetDefinitionMode(node, GetContext()) == 1d)
                     {
                         SetSatisfied(true);
                         if (externalNode.GetContainerProperty().GetReferencedElement() != null)

@@ -604,7 +604,7 @@ namespace App.Inventory
 			int count = GetActiveSetupCount();
 			this.SetActiveSetupCount(count + 1);
 			setups.DecrementCounted();
-			resource.ResourceState().BeginSetup();
+			resource.ResourceState().IncrementReleaseCount();
 		}
 
 		public void FinishSetup(ObjectRunSpace resource)
@@ -612,7 +612,7 @@ namespace App.Inventory
 			int count = GetActiveSetupCount();
 			this.SetActiveSetupCount(count - 1);
 			setups.Increment();
-			resource.ResourceState().EndSetup();
+			resource.ResourceState().DecrementReleaseCount();
 		}
 
 		/// <summary>
@@ -624,7 +624,7 @@ namespace App.Inventory
 			int count = GetActiveSetupCount();
 			this.SetActiveSetupCount(count + 1);
 			setups.Decrement();
-			resource.ResourceState().BeginEntitySetup();
+			resource.ResourceState().IncrementReleaseCountAlt();
 		}
 
 		public void FinishSetupOnEntity(ObjectRunSpace resource)
@@ -632,7 +632,7 @@ namespace App.Inventory
 			int count = GetActiveSetupCount();
 			this.SetActiveSetupCount(count - 1);
 			setups.IncrementFromRelease();
-			resource.ResourceState().EndEntitySetup();
+			resource.ResourceState().DecrementReleaseCountAlt();
 		}
 
 		#endregion

@@ -237,14 +237,14 @@ namespace App.Reservations
 				// The probe token is reused for every row test in TryMatchTableRow and is released
 				// in Reset.
 				this.probeToken = this.Context.GetOwner().SpawnToken(this.Context, this.Context.traceInfo, this.Context.ParentOverride, this.Context.DataSourceParent, this.Context.GetPendingTransfer(), this.Context.Allocation, null);
-				if (((ElementRunSpace)this.Context).GetRunContext().bX())
+				if (((ElementRunSpace)this.Context).GetRunContext().SearchStepUsesExplicitCopyOverTableRowReferences())
 				{
 					this.probeToken.SetDetached(true);
 				}
 				else
 				{
 					StatisticsLevel level = StatisticsLevel.Level1;
-					if (!((ElementRunSpace)this.Context).GetRunContext().bV())
+					if (!((ElementRunSpace)this.Context).GetRunContext().SearchCopiesTableReferencesWhenSearchedTableIsImplicitlyReferenced())
 					{
 						level = StatisticsLevel.Level0;
 					}

@@ -629,13 +629,13 @@ namespace Dorvetec.Containers
 					// Any other value is matched as invariant text against the first primary key,
 					// compared ordinally. The first matching row wins, and each lookup scans the
 					// whole table.
-					var descriptor = refRow.GetModel()?.GetPrimaryKeys()?.FirstOrDefault();
+					var descriptor = refRow.GetModel()?.GetKeyColumns()?.FirstOrDefault();
 					if (descriptor == null) return null;
 					string sPropName = descriptor.Name;
 					string sPropValue = Convert.ToString(fkFromPropValue, CultureInfo.InvariantCulture) ?? string.Empty;
 					for (int i = 0; i < refRow.GetTableInfo().Rows.Count; ++i)
 					{
-						var udaValue = refRow.GetTableInfo().Rows[i].GetValueText(sPropName);
+						var udaValue = refRow.GetTableInfo().Rows[i].GetReferenceStringValueFor(sPropName);
 						if (string.Equals(Convert.ToString(udaValue, CultureInfo.InvariantCulture) ?? string.Empty, sPropValue, StringComparison.Ordinal))
 							return refRow.GetTableInfo().Rows[i];
 					}
