@@ -520,7 +520,7 @@ namespace AllocationModel
             {
                 using ( DataTable2.PooledRunSpace context = activity.GetRunContext().GetTokenRunSpacePool().Acquire( (Storage.ObjectRunSpace)tracker.GetEvaluator(), (LogExpressions.ElementRunSpace)activity.ParentRunSpace, activity.ParentRunSpace, (Descriptors.RunSpaceTableCache)null ) )
                 {
-                    tempVal = activity.GetDuration( context, this, activity.GetRunContext().y() );
+                    tempVal = activity.GetDuration( context, this, activity.GetRunContext().RandomnessDisabled() );
                 }
             }
             else

@@ -72,17 +72,17 @@ namespace AllocationModel
         {
             // When no contextFlag is given, it comes from the run context of objectRunSpace, and
             // is false when objectRunSpace is null.
-            return Resolve(tokenRunSpace, objectRunSpace, null, objectRunSpace != null && objectRunSpace.GetRunContext().y(), index);
+            return Resolve(tokenRunSpace, objectRunSpace, null, objectRunSpace != null && objectRunSpace.GetRunContext().RandomnessDisabled(), index);
         }
 
         public Expressions2.ExpressionValue Resolve(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, int index)
         {
-            return Resolve(tokenRunSpace, objectRunSpace, elementRunSpace, objectRunSpace != null && objectRunSpace.GetRunContext().y(), index);
+            return Resolve(tokenRunSpace, objectRunSpace, elementRunSpace, objectRunSpace != null && objectRunSpace.GetRunContext().RandomnessDisabled(), index);
         }
 
         public Expressions2.ExpressionValue Resolve(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, ColumnValue columnValue, int index)
         {
-            return ResolveCore(tokenRunSpace, objectRunSpace, elementRunSpace, columnValue, objectRunSpace != null && objectRunSpace.GetRunContext().y(), index);
+            return ResolveCore(tokenRunSpace, objectRunSpace, elementRunSpace, columnValue, objectRunSpace != null && objectRunSpace.GetRunContext().RandomnessDisabled(), index);
         }
 
         public Expressions2.ExpressionValue Resolve(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, bool contextFlag, int index)

@@ -193,7 +193,7 @@ namespace Definitions {
                 ((ObjectRunSpace)created).GetQualifiedName().SetSize(0d, entityHeight, 1d);
             }
             if (limitVolume) {
-                ((ObjectRunSpace)created).GetQualifiedName().UpdateFrom((created.ElementDefinition as VolumeElement).Cq());
+                ((ObjectRunSpace)created).GetQualifiedName().UpdateFrom((created.ElementDefinition as VolumeElement).Size);
             }
             created.MovementState().a(0d, 0d);
             ((PopulationAgent)created).ShouldReportStatistics().D(0d);

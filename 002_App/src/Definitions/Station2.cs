@@ -1338,7 +1338,7 @@ namespace Definitions
                     {
                         App.Experiments.QueueEntry<App.Experiments.StationAvailabilityTracker> entry = inner.Current;
                         App.Experiments.StationAvailabilityTracker tracker = entry.GetItem();
-                        Calendars.ExecutionContext context = ((LogExpressions.ElementRunSpace) sequence.Station()).GetRunContext().SelectsByStation() ? (Calendars.ExecutionContext) sequence.Station() : tracker.GetTokenRunSpace();
+                        Calendars.ExecutionContext context = ((LogExpressions.ElementRunSpace) sequence.Station()).GetRunContext().AlwaysAssociateDynamicSelectionRuleEvaluationsWithTheObjectsMakingTheSelections() ? (Calendars.ExecutionContext) sequence.Station() : tracker.GetTokenRunSpace();
                         this.SetCurrent((GalteZa.IExecutionContext) new App.Experiments.TypedExecutionContext<App.Experiments.StationAvailabilityTracker>(context, sequence.Station(), tracker.GetAssociatedObject(), sequence.Entity(), entry));
                         return true;
                     }

@@ -681,7 +681,7 @@ namespace Experimentation
 				return double.NaN;
 			}
 			var value = expressionDefinition.ExpressionObject.GetExpressionValue(tokenRunSpace, elementRunSpace, null,
-				UnitType.Unspecified, 0, ((ElementRunSpace)elementRunSpace).GetRunContext().UnitConversions(), ((ElementRunSpace)elementRunSpace).GetRunContext().CumulativeTime(), expressionDefinition);
+				UnitType.Unspecified, 0, ((ElementRunSpace)elementRunSpace).GetRunContext().UnitConversions(), ((ElementRunSpace)elementRunSpace).GetRunContext().RandomnessDisabled(), expressionDefinition);
 			// A non-numeric result is reported, but the value is still cast and returned, so
 			// evaluation keeps going.
 			if (value.ResultType != ExpressionResultType.Number)
@@ -699,7 +699,7 @@ namespace Experimentation
 				return TimeSpan.Zero;
 			}
 			var value = expressionDefinition.ExpressionObject.GetExpressionValue(tokenRunSpace, elementRunSpace, null,
-				UnitType.Time, 0, ((ElementRunSpace)elementRunSpace).GetRunContext().UnitConversions(), ((ElementRunSpace)elementRunSpace).GetRunContext().CumulativeTime(), expressionDefinition);
+				UnitType.Time, 0, ((ElementRunSpace)elementRunSpace).GetRunContext().UnitConversions(), ((ElementRunSpace)elementRunSpace).GetRunContext().RandomnessDisabled(), expressionDefinition);
 			if (value.ResultType != ExpressionResultType.Number)
 				expressionDefinition.ReportError(string.Format(ResourceStrings.ErrorExpressionNotNumberForWorkSchedule(), expressionDefinition.GetLabel(), expressionDefinition.ExpressionText, name), tokenRunSpace, elementRunSpace, null);
 			// Timespans are represented in Hours

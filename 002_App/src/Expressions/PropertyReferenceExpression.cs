@@ -212,12 +212,12 @@ namespace Expressions
 
         /// <summary>
         /// One index is allowed only when the property's type reaches the context's definition from
-        /// a().
+        /// GetDefinition().
         /// </summary>
         private int AllowedIndexCount()
         {
             ObjectDefinition definition = this.property.ElementReferenceValueType as ObjectDefinition;
-            if (definition != null && definition.Context != null && definition.GetInheritanceRelation(ObjectDefinition.a(definition.Context)) == ObjectDefinition.DefinitionRelation.Gamma)
+            if (definition != null && definition.Context != null && definition.GetInheritanceRelation(ObjectDefinition.GetDefinition(definition.Context)) == ObjectDefinition.DefinitionRelation.Gamma)
             {
                 return 1;
             }

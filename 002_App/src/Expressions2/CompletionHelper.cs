@@ -93,7 +93,7 @@ namespace Expressions2
                 {
                     // Definitions are searched from the current object's parent, with no filter.
                     // Unlike AddChoices, this does not leave out the nested-collection definition.
-                    var objectDefinition = scope.GetDefinitionsRelatedTo(ObjectDefinition.GetParent(scope.Context), null).FirstOrDefault(d => StringExtensions.IsSameIgnoreCaseAlt(d.ExpressionIdentifier, objectName));
+                    var objectDefinition = scope.GetDefinitionsRelatedTo(ObjectDefinition.GetDefinition(scope.Context), null).FirstOrDefault(d => StringExtensions.IsSameIgnoreCaseAlt(d.ExpressionIdentifier, objectName));
                     if (objectDefinition != null)
                     {
                         return objectDefinition;

@@ -111,7 +111,7 @@ namespace Expressions2
 
                 var name = token.Text;
 
-                var element = objectDefinition.A(name, null);
+                var element = objectDefinition.FindElement(name, null);
 
                 if (element != null)
                 {

@@ -122,7 +122,7 @@ namespace ModelElements
                 _location = value;
                 if (Parent != null)
                 {
-                    Parent.RefreshPlacement(this, oldValue);
+                    Parent.MoveNode(this, oldValue);
                 }
             }
         }

@@ -417,7 +417,7 @@ namespace Nodes {
                   }
                   // A selected source kind with no bound object, or no active view, clears the bar
                   // instead of drawing stale layers.
-                  if(this.owner.Type() == EvlaRex.StackedBarType.Queue && !this.owner.queueBinding.HasBoundObject() || (this.owner.Type() == EvlaRex.StackedBarType.Container && !this.owner.containerBinding.HasBoundObject() || (this.owner.Type() == EvlaRex.StackedBarType.StorageBin && !this.owner.storageBinBinding.HasBoundObject() || (this.owner.Type() == EvlaRex.StackedBarType.StorageArea && !this.owner.storageAreaBinding.HasBoundObject() || (ab == null || ab.ActiveView == null))))) {
+                  if(this.owner.Type() == EvlaRex.StackedBarType.Queue && !this.owner.queueBinding.HasBoundObject() || (this.owner.Type() == EvlaRex.StackedBarType.Container && !this.owner.containerBinding.HasBoundObject() || (this.owner.Type() == EvlaRex.StackedBarType.StorageBin && !this.owner.storageBinBinding.HasBoundObject() || (this.owner.Type() == EvlaRex.StackedBarType.StorageArea && !this.owner.storageAreaBinding.HasBoundObject() || (ab == null || ab.Display == null))))) {
                      this.display.SetStackedBarValues(null, 0d);
                      return;
                   }

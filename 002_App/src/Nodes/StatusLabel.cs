@@ -241,7 +241,7 @@ namespace Nodes
                 attachedItem.SetHidden(true);
                 items.Add(attachedItem);
             }
-            items.Add(new TreeItem(Messages.au(), dataGroup, this.GetExpressionText(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, Messages.aV(), new DelegatedProperty<string>(() => this.GetExpressionText(), delegate(string value)
+            items.Add(new TreeItem(ResourceStrings.ExpressionDisplayName(), dataGroup, this.GetExpressionText(), string.Empty, Dorvetec.PropertyGridFeel.editWithAutoCompleteJustForStatusObjects, ResourceStrings.ExpressionDescription(), new DelegatedProperty<string>(() => this.GetExpressionText(), delegate(string value)
             {
                 this.SetExpressionText(value);
             }, null, null, () => null, null, null, null, null)));

@@ -108,8 +108,8 @@ namespace Properties
                     token.ParentRunSpace,
                     new RuntimeWarning("RuntimeStateAssignment_StateVariableParentIsEntityTypeInstance_" + agent.HierarchicalName),
                     token,
-                    ResourceStrings.ayF(),
-                    string.Format(ResourceStrings.aye(), agent.HierarchicalName, variable.QualifiedName((ExecutionContext)token)),
+                    ResourceStrings.Warning_RuntimeStateAssignment_StateVariableParentIsEntityTypeInstance_Heading,
+                    string.Format(ResourceStrings.Warning_RuntimeStateAssignment_StateVariableParentIsEntityTypeInstance_Content, agent.HierarchicalName, variable.QualifiedName((ExecutionContext)token)),
                     null);
             // Assigning last means every earlier failure returns without changing the variable.
             variable.SetTypedValue(value);

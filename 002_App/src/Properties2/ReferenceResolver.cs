@@ -455,8 +455,8 @@ namespace Properties2
         private void OnDefinitionChanged(object sender, EventArgs e)
         {
             // The definition is detached only when no node element of the owner still refers to it
-            // and owner.e does not claim it.
-            if (!(sender is ObjectDefinition definition) || owner.Nodes.Any((ExternalNodeElement r) => r.NodeReference == definition) || owner.e(definition))
+            // and the owner does not hold it as a sub-model.
+            if (!(sender is ObjectDefinition definition) || owner.Nodes.Any((ExternalNodeElement r) => r.NodeReference == definition) || owner.ContainsSubModel(definition))
             {
                 return;
             }

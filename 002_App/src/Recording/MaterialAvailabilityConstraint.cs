@@ -252,7 +252,7 @@ namespace Recording
             double num2 = Math.Max(ProjectedStockAllocation.GetAllocated() + num - GetOwner().GetQuantityByItem(_stockKey), 0.0);
             if (num2 > 0.0)
             {
-                base.GetOwner().GetContext().aX().A(GetOwner(),
+                base.GetOwner().GetContext().GetStockReservationPool().Rent(GetOwner(),
                                                     TokenRunSpace,
                                                     OwnerObjectRunSpace,
                                                     ComponentItem,

@@ -1862,7 +1862,7 @@ namespace Routing {
 		{
 			// With no work schedule, the scale is 1, so cost rates apply unscaled.
 			return
-				CurrentAllocation ()?.GetFinishValue() ?? 1
+				CurrentAllocation ()?.GetStartValue() ?? 1
 				;
 		}
 
@@ -2050,7 +2050,7 @@ namespace Routing {
 										owner,
 										patternHandle.GetTarget (),
 										string.Format(
-											ResourceStrings.lU (),
+											ResourceStrings.ErrorObjectCannotGetReferenceToDayPatternForScheduleException (),
 											owner.HierarchicalName,
 											patternHandle.ResolveText (owner, owner.ParentRunSpace)
 										)

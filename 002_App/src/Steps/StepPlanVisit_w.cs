@@ -135,9 +135,9 @@ namespace Steps
             TravelingEntity entityObject = ElementResolver.ResolveElementFromPropertyValue<TravelingEntity>(token, GetEntityTypeProperty(), GetEntityObjectProperty(), false, false);
             if (entityObject != null)
             {
-                // The queue belongs to the current object of the run context, not to the entity,
-                // so every entity planning from that object sees the same requests.
-                QueueState<IVisitRequest> visitRequests = ((ObjectRunSpace)token.GetRunContext().CurrentObject()).GetDisplayPath().GetVisitRequestQueue();
+                // The queue belongs to the run's site objects (the model-level network), not to
+                // the entity, so every entity planning sees the same requests.
+                QueueState<IVisitRequest> visitRequests = ((ObjectRunSpace)((LogExpressions.ElementRunSpace)token).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue;
 
                 TripSelectionGoal selectionGoal = (TripSelectionGoal)GetSelectionGoalProperty().GetEnumValue(token, token.ParentRunSpace);
                 if (token.TraceFlag) token.traceMethod(token, ScopeKind.Scope0, string.Format(PlanVisitStepSearchingGlobalVisitRequestQueue(), entityObject.HierarchicalName, entityObject.CurrentFacilityRunSpace.HierarchicalName, visitRequests.NumberInQueue));

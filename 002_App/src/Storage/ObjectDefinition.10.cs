@@ -726,7 +726,7 @@ namespace Storage
             foreach (BoundTable table in GetScheduleHelper())
             {
                 // Rows are read inside the scope returned by the table info's C().
-                using (table.GetTableInfo().C())
+                using (table.GetTableInfo().BeginUpdate())
                 {
                     // The filter is evaluated once per table, against the table's model rather
                     // than each row. A null filter yields null, which counts as not matched.

@@ -672,7 +672,7 @@ namespace Storage
 
             state.property.Group?.Owner?.OnPropertyRenamed(state.property, state.newName, GetRootPropertyGroup());
             if (ActiveElement != null) {
-                TableRow row = ActiveElement.GetPropertyGroupInstance(state.property.Group.Definition);
+                TableRow row = ActiveElement.GetPropertyGroupInstance(state.property.Group.GroupKey);
                 // The property's row is refreshed only when the group instance has a row at the
                 // property's index.
                 if (row != null && row.Count > 0 && state.property.CxV < row.Count) {

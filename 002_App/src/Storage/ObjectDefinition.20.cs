@@ -825,7 +825,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             }
         }
         internal IDisposable BeginTransactionTn(BoundTable table) {
-            return table.GetTableInfo().c();
+            return table.GetTableInfo().BeginFullUpdate();
         }
         internal bool IsPlainSv(ModelElement element) {
             // A plain element is anything that is not a process, a token instance or an export

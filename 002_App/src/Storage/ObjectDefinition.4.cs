@@ -474,7 +474,7 @@ namespace Storage
                 PropertyInstance instance = this.ActiveElement.propertyGroup[registrar.Property.CxV];
                 if (instance.HasEquivalentStringValueToDefaultString(registrar.Name6))
                 {
-                    instance.ejP = instance.K(registrar.Description);
+                    instance.ejP = instance.NormalizeValue(registrar.Description);
                 }
             }
             if (registrar.ObjectType.H())

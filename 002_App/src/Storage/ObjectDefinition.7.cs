@@ -297,7 +297,7 @@ namespace Storage
                             var firstControllerDefaultValue = new PropertyRowCollection(null, false, null, null);
                             collection.GetDefaultInitialPropertyValue(firstControllerDefaultValue, null);
 
-                            var name = collection.ejt;
+                            var name = collection.DefaultString;
 
                             var defaultValue = propertyMetadata.LoadDefaultValueFrom(collection, metadata);
                             if (defaultValue != null)

@@ -1119,7 +1119,7 @@ namespace Textures
                 // The resource is logged at pool level only when the facility view is off.
                 if (null != ResourceState() && IsLogResourceUsage() && !GetDisplayPath().FacilityViewEnabled())
                 {
-                    ((ElementRunSpace)this).GetRunContext().RegisterResourceLogging(this);
+                    ((ElementRunSpace)this).GetRunContext().OnResourceStateChanged(this);
                 }
 
                 using (ReadOnlyListView<PopulationAgent>.ListViewEnumerator enumerator = GetDisplayPath().Agents.GetListEnumerator())

@@ -82,10 +82,10 @@ namespace App.Experiments
                 string debugMessage = string.Format(ResourceStrings.ResourceMoveRequestWaitingForResourceToAcceptRequest(), this.GetBatch().GetAssociatedObject().HierarchicalName, this.GetAssociatedObject().HierarchicalName, this.DestinationNodeRunSpace.HierarchicalName);
                 this.GetBatch().GetToken().traceMethod(this.GetBatch().GetToken(), ScopeKind.Scope0, debugMessage);
             }
-            // A waiting request is queued with the model's queue ranking. The accepted callback
+            // A waiting request is queued ranked by the current time. The accepted callback
             // later removes this same entry.
             this.m_queueEntry = ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().visitRequestPopulation.Acquire((IVisitRequest)this);
-            ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitRequestQueue().Insert(this.m_queueEntry, this.GetAssociatedObject().GetModelContext().GetQueueRanking());
+            ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.InsertItemWithRank(this.m_queueEntry, this.GetAssociatedObject().GetModelContext().CurrentHours());
         }
 
         public TravelingEntity GetAssociatedObject()
@@ -230,16 +230,16 @@ namespace App.Experiments
             // This is the case for the immediate-accept path.
             if (this.m_queueEntry == null)
             {
-                ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitRequestQueue().RemoveCurrent();
+                ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.RemoveCurrent();
             }
             else
             {
-                ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitRequestQueue().Remove(this.m_queueEntry);
+                ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.RemoveItem(this.m_queueEntry);
             }
             // Once the request is accepted, a new pooled entry stands for it in the resource's own
             // queue. The completed and cancelled callbacks remove this entry.
             this.m_queueEntry = ((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().visitRequestPopulation.Acquire((IVisitRequest)this);
-            this.GetAssociatedObject().IsRoot().Insert(this.m_queueEntry, this.GetAssociatedObject().GetModelContext().GetQueueRanking());
+            this.GetAssociatedObject().GetVisitRequestQueue().InsertItemWithRank(this.m_queueEntry, this.GetAssociatedObject().GetModelContext().CurrentHours());
             this.GetAssociatedObject().GetDistanceToObject(this.GetBatch().GetAssociatedObject());
         }
 

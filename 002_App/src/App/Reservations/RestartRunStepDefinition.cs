@@ -62,9 +62,9 @@ namespace App.Reservations
 						executionContext.traceMethod(executionContext, ScopeKind.Scope0, ResourceStrings.RestartRunStepRestartingRunInteractiveMode());
 					}
 				}
-				executionContext.GetModelContext().Pool(executionContext.GetModelContext().CurrentHours());
-				executionContext.GetModelContext().A(false);
-				((ElementRunSpace)executionContext).GetRunContext().B(true);
+				executionContext.GetModelContext().SetDurationHours(executionContext.GetModelContext().CurrentHours());
+				executionContext.GetModelContext().SetHeld(false);
+				((ElementRunSpace)executionContext).GetRunContext().SetSuspendedFlag(true);
 			}
 			else
 			{
