@@ -1,6 +1,0 @@
-namespace Allocation
-{
-	internal class StockRequest
-	{
-	}
-}
