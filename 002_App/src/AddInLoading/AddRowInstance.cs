@@ -60,7 +60,7 @@ namespace AddInLoading
     {
       TreeItemList properties1 = base.GetGridPropertyItemList(properties, owningControl);
       // Without the licence check passing, the key column value field is hidden from the grid.
-      if (!LicenseManager.Create(this.definition.Context).Bn())
+      if (!LicenseManager.Create(this.definition.Context).AllowsKeyedOutputRows())
       {
         TreeItem id = properties1.Find((Predicate<TreeItem>) (y => y.Name == this.keyColumnValue.Name));
         if (id != null)

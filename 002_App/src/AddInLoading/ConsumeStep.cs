@@ -277,7 +277,7 @@ namespace AddInLoading
             "ConsumeOperationMaterials",
             typeof(Dorvetec.DorvetecEnums.BooleanType))
             {
-                DisplayName=global::Localization.ResourceStrings.ConsumeConsumeOperationMaterialsDisplayName, Description=global::Localization.ResourceStrings.ConsumeConsumeOperationMaterialsDescription, CategoryName=global::Localization.ResourceStrings.OtherCategoryName(), DefaultString=Dorvetec.DorvetecEnums.BooleanType.False.ToString()
+                DisplayName=global::Localization.ResourceStrings.ConsumeConsumeOperationMaterialsDisplayName, Description=global::Localization.ResourceStrings.ConsumeConsumeOperationMaterialsDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_AdvancedOptionsDeprecatedProperties, DefaultString=Dorvetec.DorvetecEnums.BooleanType.False.ToString()
             }
             ;
             ((Properties2.PropertyDefinition)bc).SetIconVisible(true);

@@ -35,7 +35,7 @@ namespace AddInLoading
                 }
                 // Any pending transfer on the token is dealt with before the start event is
                 // scheduled.
-                token.GetPendingTransfer()?.k();
+                token.GetPendingTransfer()?.TryResume();
                 startEvent = ((ElementRunSpace)token).GetRunContext().GetEventPool().Rent();
                 startEvent.SetCallback(processResumedHandler);
                 // The token rides on the event as its payload, so OnProcessResumed can find it

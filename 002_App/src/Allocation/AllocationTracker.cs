@@ -615,7 +615,7 @@ namespace Allocation
             {
                 if (this.FullyAllocatedCount() > 0 && this.GetEngine().traceInfo != null)
                 {
-                    this.GetEngine().traceInfo.Listener.NotifyAllocated(this.GetEngine(), flag);
+                    this.GetEngine().traceInfo.PrimaryExit.Execute(this.GetEngine(), flag);
                 }
                 else
                 {

@@ -803,7 +803,7 @@ namespace Allocation
 				ObjectRunSpace parent = element.ParentRunSpace;
 				LotAllocation allocation = modelRun.GetLotAllocationPool().Rent(MaterialSpace, MaterialSpace?.FindRunSpace(ObjectSpace), token.Allocation?.GetMaterials(), requirement.QuantityRemaining, requirement.RequirementDescription);
 				TokenRunSpace2 newToken = remainingOrderProcess.SpawnToken(null, null, requirement.RequirementRunSpace, element.ParentOverride ?? parent, token.GetPendingTransfer(), allocation, token.tableRowReferences);
-				NamedTarget[] targets = remainingOrderProcessProperty.A(newToken, parent);
+				NamedTarget[] targets = remainingOrderProcessProperty.GetNamedTargets(newToken, parent);
 				if (targets != null)
 					remainingOrderProcess.AssignAttributes(newToken, targets);
 				remainingOrderProcess.ProcessToken(newToken);
@@ -943,7 +943,7 @@ namespace Allocation
 				ObjectRunSpace parent = element.ParentRunSpace;
 				LotAllocation allocation = modelRun.GetLotAllocationPool().Rent(MaterialSpace, MaterialSpace?.FindRunSpace(ObjectSpace), token.Allocation?.GetMaterials(), requirement.QuantityRemaining, requirement.RequirementDescription);
 				TokenRunSpace2 newToken = shortOrderProcess.SpawnToken(null, null, requirement.RequirementRunSpace, element.ParentOverride ?? parent, token.GetPendingTransfer(), allocation, token.tableRowReferences);
-				NamedTarget[] targets = shortOrderProcessProperty.A(newToken, parent);
+				NamedTarget[] targets = shortOrderProcessProperty.GetNamedTargets(newToken, parent);
 				if (targets != null)
 					shortOrderProcess.AssignAttributes(newToken, targets);
 				shortOrderProcess.ProcessToken(newToken);
@@ -1795,7 +1795,7 @@ namespace Allocation
 					ObjectRunSpace parent = element.ParentRunSpace;
 					LotAllocation allocation = modelRun.GetLotAllocationPool().Rent(MaterialSpace, null, MaterialSpace?.FindRunSpace(ObjectSpace), orderQuantity, string.Empty);
 					TokenRunSpace2 token = replenishmentProcess.SpawnToken(null, null, element.ParentOverride ?? parent, parent, null, allocation, element.tableRowReferences);
-					NamedTarget[] targets = replenishmentProcessProperty.A(token, parent);
+					NamedTarget[] targets = replenishmentProcessProperty.GetNamedTargets(token, parent);
 					if (targets != null)
 						replenishmentProcess.AssignAttributes(token, targets);
 					replenishmentProcess.ProcessToken(token);

@@ -235,7 +235,7 @@ namespace Allocation
 				// resolved and the last `storageArea` selected, not those of the starting area.
 				if ((((GetScope().GetReservationType() == StockReservationType.Putaway) && storageAreaRuleCount == 0) && stockQuantRuleCount == 0) || (((GetScope().GetReservationType() == StockReservationType.Removal) && (storageAreaRuleCount == 0 || storageArea is not null)) && stockQuantRuleCount == 0))
 				{
-					string format = ( ( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.auo() : ResourceStrings.auP());
+					string format = ( ( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleStockPutawayRequirementEvaluationFailedNoResolvedRules() : ResourceStrings.StockSelectionRuleStockRemovalRequirementEvaluationFailedNoResolvedRules());
 					string traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 					((ElementRunSpace)GetScope().GetOwner()).GetRunContext().traceMethod(GetScope().GetOwner(), ScopeKind.Scope0, traceString);
 				}
@@ -313,7 +313,7 @@ namespace Allocation
 
 			if (GetScope().GetOwner().TraceFlag)
 			{
-				string format = ( ( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUZ() : ResourceStrings.auK());
+				string format = ( ( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementResolvedRules() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementResolvedRules());
 				string traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)(parentAreaRuleCount + storageAreaRuleCount + stockQuantRuleCount), (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)parentAreaRuleCount, (object)storageAreaRuleCount, (object)stockQuantRuleCount);
 				((ElementRunSpace)GetScope().GetOwner()).GetRunContext().traceMethod(GetScope().GetOwner(), ScopeKind.Scope0, traceString);
 			}
@@ -353,7 +353,7 @@ namespace Allocation
 					case StockSelectionRuleType.SelectParentStorageArea:
 						if (hasSelectParentWithCondition)
 						{
-							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUS() : ResourceStrings.auD());
+							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementCheckingChildStorageAreas() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementCheckingChildStorageAreas());
 							traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 						}
 						else
@@ -364,12 +364,12 @@ namespace Allocation
 					case StockSelectionRuleType.SelectStorageArea:
 						if (hasSelectParentWithCondition && hasSelectParentWithoutCondition)
 						{
-							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUT() : ResourceStrings.auE());
+							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementCheckingChildStorageBins() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementCheckingChildStorageBins());
 							traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 						}
 						else if (hasSelectParentWithoutCondition)
 						{
-							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUu() : ResourceStrings.auf());
+							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementCheckingDescendantStorageBins() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementCheckingDescendantStorageBins());
 							traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 						}
 						else
@@ -380,17 +380,17 @@ namespace Allocation
 					case StockSelectionRuleType.SelectStockQuantRunSpace:
 						if (hasSelectChild && hasSelectParentWithoutCondition)
 						{
-							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.aUs() : ResourceStrings.aUU()) : (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.aud() : ResourceStrings.auF()));
+							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementCheckingChildStorageBinQuants() : ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementCheckingDescendantStorageBinQuants()) : (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementCheckingChildStorageBinQuants() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementCheckingDescendantStorageBinQuants()));
 							traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)((StockCandidates)candidates).Candidate.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 						}
 						else if (hasSelectChild && hasSelectParentWithCondition)
 						{
-							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUt() : ResourceStrings.aue());
+							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementCheckingChildStorageBinsQuants() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementCheckingChildStorageBinsQuants());
 							traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 						}
 						else if (hasSelectChild)
 						{
-							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUV() : ResourceStrings.auG());
+							format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementCheckingDescendantStorageBinsQuants() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementCheckingDescendantStorageBinsQuants());
 							traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 						}
 						else
@@ -484,13 +484,13 @@ namespace Allocation
 				{
 					// An empty candidate list gets a different message from "candidates present
 					// but none chosen". `Any()` enumerates the candidates again here.
-					string message = ( ( !candidates.Any()) ? ResourceStrings.StockSelectionRuleSelectionFailedReasonEmptyCandidatesList() : ResourceStrings.auO());
+					string message = ( ( !candidates.Any()) ? ResourceStrings.StockSelectionRuleSelectionFailedReasonEmptyCandidatesList() : ResourceStrings.StockSelectionRuleSelectionFailedReasonNoEligibleCandidatesFound());
 					switch (ruleType)
 					{
 						case StockSelectionRuleType.SelectParentStorageArea:
 							if (parentAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUv() : ResourceStrings.aug());
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementChildStorageAreaSelectionFailed() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementChildStorageAreaSelectionFailed());
 								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)message);
 							}
 							else
@@ -501,12 +501,12 @@ namespace Allocation
 						case StockSelectionRuleType.SelectStorageArea:
 							if (parentAreaRuleCount > 0 && storageAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUw() : ResourceStrings.auh());
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementChildStorageBinSelectionFailed() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementChildStorageBinSelectionFailed());
 								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)message);
 							}
 							else if (storageAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUY() : ResourceStrings.auJ());
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementDescendantStorageBinSelectionFailed() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementDescendantStorageBinSelectionFailed());
 								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)message);
 							}
 							else
@@ -517,17 +517,17 @@ namespace Allocation
 						case StockSelectionRuleType.SelectStockQuantRunSpace:
 							if (stockQuantRuleCount > 0 && storageAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.aUW() : ResourceStrings.aUx()) : (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.auH() : ResourceStrings.aui()));
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementChildStorageBinQuantSelectionFailed() : ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementDescendantStorageBinQuantSelectionFailed()) : (currentArea.IsLinkedUnit((StorageRunSpaceBase)((StockCandidates)candidates).Candidate) ? ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementChildStorageBinQuantSelectionFailed() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementDescendantStorageBinQuantSelectionFailed()));
 								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)((StockCandidates)candidates).Candidate.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)message);
 							}
 							else if (stockQuantRuleCount > 0 && parentAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUX() : ResourceStrings.auI());
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementChildStorageBinsQuantSelectionFailed() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementChildStorageBinsQuantSelectionFailed());
 								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)message);
 							}
 							else if (stockQuantRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUy() : ResourceStrings.auj());
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementDescendantStorageBinsQuantSelectionFailed() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementDescendantStorageBinsQuantSelectionFailed());
 								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName, (object)message);
 							}
 							else
@@ -547,7 +547,7 @@ namespace Allocation
 						case StockSelectionRuleType.SelectParentStorageArea:
 							if (parentAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.aUz() : ResourceStrings.auk());
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementSelectingChildStorageArea() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementSelectingChildStorageArea());
 								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)selection.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 							}
 							else
@@ -558,12 +558,12 @@ namespace Allocation
 						case StockSelectionRuleType.SelectStorageArea:
 							if (parentAreaRuleCount > 0 && storageAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.auA() : ResourceStrings.auL());
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementSelectingChildStorageBin() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementSelectingChildStorageBin());
 								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)selection.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 							}
 							else if (storageAreaRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? (currentArea.IsLinkedUnit((StorageRunSpaceBase)selection) ? ResourceStrings.auA() : ResourceStrings.auB()) : (currentArea.IsLinkedUnit((StorageRunSpaceBase)selection) ? ResourceStrings.auL() : ResourceStrings.auM()));
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? (currentArea.IsLinkedUnit((StorageRunSpaceBase)selection) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementSelectingChildStorageBin() : ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementSelectingDescendantStorageBin()) : (currentArea.IsLinkedUnit((StorageRunSpaceBase)selection) ? ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementSelectingChildStorageBin() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementSelectingDescendantStorageBin()));
 								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)selection.HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 							}
 							else
@@ -574,7 +574,7 @@ namespace Allocation
 						case StockSelectionRuleType.SelectStockQuantRunSpace:
 							if (stockQuantRuleCount > 0)
 							{
-								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? (currentArea.IsLinkedUnit(((ExecutionArgs)selection).StorageBin()) ? ResourceStrings.aua() : ResourceStrings.aub()) : (currentArea.IsLinkedUnit(((ExecutionArgs)selection).StorageBin()) ? ResourceStrings.aul() : ResourceStrings.aum())) ;
+								format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? (currentArea.IsLinkedUnit(((ExecutionArgs)selection).StorageBin()) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementSelectingChildStorageBinQuant() : ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementSelectingDescendantStorageBinQuant()) : (currentArea.IsLinkedUnit(((ExecutionArgs)selection).StorageBin()) ? ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementSelectingChildStorageBinQuant() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementSelectingDescendantStorageBinQuant())) ;
 								traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)((ExecutionArgs)selection).Identifier(), (object)((ExecutionArgs)selection).StorageBin().HierarchicalName, (object)currentArea.HierarchicalName, (object)request.GetIdNumber(), (object)request.GetUnreservedQuantity(), (object)request.GetMaterial().HierarchicalName);
 							}
 							else
@@ -701,7 +701,7 @@ namespace Allocation
 			}
 			if (GetScope().GetOwner().TraceFlag)
 			{
-				string format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.auC() : ResourceStrings.auN());
+				string format = (( GetScope().GetReservationType() == StockReservationType.Putaway) ? ResourceStrings.StockSelectionRuleEvaluatingStockPutawayRequirementTryCreateStockReservationFailed() : ResourceStrings.StockSelectionRuleEvaluatingStockRemovalRequirementTryCreateStockReservationFailed());
 				string traceString = string.Format(format, (object)request.GetEntity().HierarchicalName, (object)request.GetIdNumber(), (object)adjustedAmount, (object)request.GetMaterial().HierarchicalName, (object)(stockQuantRunSpace?.Identifier().ToString() ?? "<unspecified>"), (object)storageArea.HierarchicalName);
 				((ElementRunSpace)GetScope().GetOwner()).GetRunContext().traceMethod(GetScope().GetOwner(), ScopeKind.Scope0, traceString);
 			}

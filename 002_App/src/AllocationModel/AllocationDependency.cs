@@ -194,12 +194,12 @@ namespace AllocationModel {
 
 			// Two cases: the bound resource has stopped passing its validity check, or an unbound
 			// name now matches a newly valid resource.
-			if (_resource != null && object.ReferenceEquals(_resource, r) && !r.CG().bv()) {
+			if (_resource != null && object.ReferenceEquals(_resource, r) && r.GetIncludeInPlanResourceConstraintsProperty()?.HasTrueValue() != true) {
 				// The resolved resource is no longer valid.
 				if (!ResolveResource()) {
 					OnPropertyChanged(nameof(ResourceOrListName));
 				}
-			} else if (_resource == null && _resourceOrListName == r.InstanceName && r.CG().bv() && ResolveResource()) {
+			} else if (_resource == null && _resourceOrListName == r.InstanceName && r.GetIncludeInPlanResourceConstraintsProperty()?.HasTrueValue() == true && ResolveResource()) {
 				// The named resource is valid now.  If a match was made, update.
 				OnPropertyChanged(nameof(ResourceOrListName));
 			}
@@ -361,7 +361,7 @@ namespace AllocationModel {
 			_resolver.Clear();
 
 			var res = _model.FindFirstModelObject(_resourceOrListName);
-			if (res != null && res.CG().bv()) {
+			if (res != null && res.GetIncludeInPlanResourceConstraintsProperty()?.HasTrueValue() == true) {
 				_resource = res;
 				return true;
 			}
@@ -373,7 +373,7 @@ namespace AllocationModel {
 					string rn = m.Groups[1].Value;
 					var r = _model.FindFirstModelObject(rn);
 					// Only an element-based object may be indexed this way.
-					if (r != null && r is ElementBase && r.CG().bv())
+					if (r != null && r is ElementBase && r.GetIncludeInPlanResourceConstraintsProperty()?.HasTrueValue() == true)
 					{
 						_resource = r;
 						_listPropExpress = m.Groups[2].Value;

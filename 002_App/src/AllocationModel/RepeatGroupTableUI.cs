@@ -123,7 +123,7 @@ namespace AllocationModel
             // The scope stays open only during the evaluation and is disposed before the value is
             // used by the caller.
             using (EnterScope(tokenRunSpace, elementRunSpace))
-                return this.obj.A(tokenRunSpace, objectRunSpace, elementRunSpace, columnValue, contextFlag, index);
+                return this.obj.Evaluate(tokenRunSpace, objectRunSpace, elementRunSpace, columnValue, contextFlag, index);
         }
 
         public System.DateTime? ResolveDate(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, int index)
@@ -135,7 +135,7 @@ namespace AllocationModel
         public ElementRunSpace ResolveSpace(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as ElementPropertyInstance).A(tokenRunSpace, objectRunSpace, index, null);
+                return (this.obj as ElementPropertyInstance).Evaluate(tokenRunSpace, objectRunSpace, null, null, true, index).GetElement();
         }
 
         public EventSource ResolveEntity(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
@@ -160,7 +160,7 @@ namespace AllocationModel
         public bool EvaluateFlag(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, ColumnValue columnValue, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return this.obj.A(tokenRunSpace, objectRunSpace, columnValue, index) == 1;
+                return this.obj.GetDefinitionMode(tokenRunSpace, objectRunSpace, columnValue, index) == 1;
         }
 
         public string ResolveText(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace)
@@ -172,7 +172,7 @@ namespace AllocationModel
         public string ResolveText(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index, bool firstFlag = true, bool secondFlag = false)
         {
             using (EnterScope(tokenRunSpace, null))
-                return this.obj.a(tokenRunSpace, objectRunSpace, index, firstFlag, secondFlag);
+                return firstFlag ? this.obj.GetStringValue(tokenRunSpace, objectRunSpace) : this.obj.StringValue;
         }
 
         public PropertyInstance ResolveTarget(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace)
@@ -182,8 +182,9 @@ namespace AllocationModel
 
         public PropertyInstance ResolveTargetAt(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
+            ObjectRunSpace scope = objectRunSpace;
             using (EnterScope(tokenRunSpace, null))
-                return this.obj.A(tokenRunSpace, objectRunSpace, index, true, false);
+                return this.obj.ResolveInstance(tokenRunSpace, objectRunSpace, ref scope);
         }
 
         public Enum ResolveEnum(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
@@ -225,7 +226,7 @@ namespace AllocationModel
         public VariableBinding ResolveJz(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as ConnectionArgument).A(tokenRunSpace, objectRunSpace, index);
+                return new VariableBinding(this.obj as ConnectionArgument, tokenRunSpace, objectRunSpace, index, null);
         }
 
         public System.Nullable<SequenceNumber> ResolveOptionalValue(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
@@ -360,14 +361,14 @@ namespace AllocationModel
             this.rowIndex = rowIndex;
             this.repeatRow = null;
             this.fullPropertyNameTokenRepresentation = null;
-            // Reference groups have no row of their own; GetRows and CreateHandle then fall back
-            // to row 0 of ejT.
-            if (!this.definingContext.IsAReference())
-                this.repeatRow = this.definingContext.DRl[rowIndex];
             this.tableRunSpace = null;
             // Also fills tableRunSpace, tableElementRunSpace and the label through ref and out
             // parameters; a null table means the subgroup path below.
             this.table = this.definingContext.A(tokenRunSpace, parentRunSpace, ref this.tableRunSpace, ref this.tableElementRunSpace, out this.fullPropertyNameTokenRepresentation);
+            // Reference groups and groups whose rows come from a table have no row of their own
+            // for the index; GetRows and CreateHandle then fall back to row 0 of ejT.
+            if (!this.definingContext.IsAReference() && this.table == null)
+                this.repeatRow = this.definingContext.DRl[rowIndex];
             if (this.table != null)
             {
                 // The row index is used as the fence token.

@@ -177,7 +177,7 @@ namespace Bindings
             {
                 try
                 {
-                    Expressions2.ExpressionValue dfResult = (resource.ElementDefinition as Storage.IExportContext2).GetDisplayCategoryProperty().Evaluate(resource, resource.ParentRunSpace).Value;
+                    Expressions2.ExpressionValue dfResult = (resource.ElementDefinition as Storage.IExportContext2).GetDisplayCategoryProperty().Evaluate(resource, resource.ParentRunSpace);
                     if (dfResult.ResultType == Dorvetec.ExpressionResultType.String)
                     {
                         displayCategory = dfResult.GetString();

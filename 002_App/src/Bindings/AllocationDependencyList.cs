@@ -31,7 +31,7 @@ namespace Bindings {
 			// in step.
 			_model.AddArrived(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnBehaviorClassChanged));
 			_model.AddArrived(new EventHandler<Storage.ObjectDefinition.ElementAddedEventArgs>(OnResourceRenamed));
-			_model.A(new EventHandler<Storage.ObjectDefinition.fxa>(OnResourceCreated));
+			_model.AddArrived(new EventHandler<Storage.ObjectDefinition.ExperimentRemovedArgs>(OnResourceCreated));
 			_model.AddDeparted(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnResourceRemoved));
 			_model.AddCountChanged(new EventHandler<Storage.ObjectDefinition.SourceChangedArgs>(OnBehaviorClassMightImport));
 			_model.AddAllocationChanged(new Action<Action<IParentChangeListener>>(OnPropertyProviderChanged));
@@ -209,11 +209,11 @@ namespace Bindings {
 		/// <summary>
 		/// Called when a resource is renamed somewhere in the model
 		/// </summary>
-		private void OnResourceCreated(object sender, Storage.ObjectDefinition.fxa e)
+		private void OnResourceCreated(object sender, Storage.ObjectDefinition.ExperimentRemovedArgs e)
 		{
 			// Just forward the notification to each dependency.
 			foreach (var r in this) {
-				r.OnResourceRenamed(e.A());
+				r.OnResourceRenamed(e.Element());
 			}
 		}
 
@@ -265,7 +265,7 @@ namespace Bindings {
 			if (PropertyResourceOrListName == memberName) {
 				// Get names of all valid resources and object lists.
 				return Enumerable.Concat(
-					_model.cn().Where(r => r.CG().bv()).Select(r => r.InstanceName), 
+					_model.EnumerateElements2().Where(r => r.GetIncludeInPlanResourceConstraintsProperty()?.HasTrueValue() == true).Select(r => r.InstanceName), 
 					_model.GetProcessHelper().Where<ModelElements.ObjectList>(t => ListTypeExtensions.IsCompatibleWith(t.ListType, ListType.Object)).Select(t => t.InstanceName))
 					.OrderBy(t => t)
 					.ToList();
@@ -280,7 +280,7 @@ namespace Bindings {
 		{
 			_model.RemoveArrived(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnBehaviorClassChanged));
 			_model.RemoveArrived(new EventHandler<Storage.ObjectDefinition.ElementAddedEventArgs>(OnResourceRenamed));
-			_model.a(new EventHandler<Storage.ObjectDefinition.fxa>(OnResourceCreated));
+			_model.RemoveArrived(new EventHandler<Storage.ObjectDefinition.ExperimentRemovedArgs>(OnResourceCreated));
 			_model.RemoveDeparted(new EventHandler<Storage.ObjectDefinition.ElementInfoBase>(OnResourceRemoved));
 			_model.RemoveCountChanged(new EventHandler<Storage.ObjectDefinition.SourceChangedArgs>(OnBehaviorClassMightImport));
 			_model.RemoveAllocationChanged(new Action<Action<IParentChangeListener>>(OnPropertyProviderChanged));

@@ -233,7 +233,7 @@ namespace Bindings
             if( _parent != null )
             {
                 // A non-null result from the parent is used directly as the error text.
-                var other = _parent.X(InstanceName);
+                var other = _parent.Translate(InstanceName);
                 if (other != null)
                 {
                     return other;
@@ -371,7 +371,7 @@ namespace Bindings
                 {
                     // Some properties are registered under their own searchable owner rather than
                     // under this instance.
-                    var obj = prop.BU().Bv() ? prop.Bu() as ISearchableItem : this;
+                    var obj = prop.BU().IsRepeatGroupField() ? prop.Bu() as ISearchableItem : this;
                     _parent.Coordinator.Project.GetSearchResults().SetSearchItem( obj, prop, _parent.Coordinator );
                 }
             }
@@ -554,7 +554,7 @@ namespace Bindings
 
                 // An invalid name is dropped silently; the message is not passed back to the
                 // caller.
-                if( !ValidateName( value, spec.Bf(), ref message ) )
+                if( !ValidateName( value, spec.AllowsNonStandardNames(), ref message ) )
                     return;
 
                 InstanceName = value;
@@ -650,9 +650,9 @@ namespace Bindings
             public void Visit( PropertyInstance pro )
             {
                 var tiaRules = Row.CyU;
-                // For properties that answer bF(), visibility is judged against the owner row's
-                // rules instead of this row's.
-                if( pro.bF() ) tiaRules = pro.Bu().CyU; 
+                // For fields of a repeating property, visibility is judged against their own
+                // row's rules instead of this row's.
+                if( pro.BU().IsRepeatGroupField() ) tiaRules = pro.Bu().CyU; 
                 if( pro.BU().IsVisibleIn( tiaRules ) )
                 {
                     Receiver.SetSearchItem( Instance, pro, Session );

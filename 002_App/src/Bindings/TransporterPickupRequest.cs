@@ -139,7 +139,7 @@ namespace Bindings
                         }
                     }
                 }
-                if (this.entity.DestinationNode != null && !transporter.CanReachNode(this.entity.DestinationNode))
+                if (this.entity.DestinationNode != null && !transporter.CanReach(this.entity.DestinationNode))
                 {
                     if (callingToken.TraceFlag)
                     {
@@ -288,7 +288,7 @@ namespace Bindings
                     }
                 }
             }
-            if (!transporter.CanReachNode(entity.CurrentNode))
+            if (!transporter.CanReach(entity.CurrentNode))
             {
                 if (callingToken.TraceFlag)
                 {
@@ -306,7 +306,7 @@ namespace Bindings
 
                 return false;
             }
-            if (entity.DestinationNode != null && !transporter.CanReachNode(entity.DestinationNode))
+            if (entity.DestinationNode != null && !transporter.CanReach(entity.DestinationNode))
             {
                 if (callingToken.TraceFlag)
                 {
@@ -355,7 +355,7 @@ namespace Bindings
             {
                 return false;
             }
-            if (!transporter.CanReachNode(this.entity.CurrentNode))
+            if (!transporter.CanReach(this.entity.CurrentNode))
             {
                 if (callingToken.TraceFlag)
                 {
@@ -370,7 +370,7 @@ namespace Bindings
                 }
                 return false;
             }
-            if (this.entity.DestinationNode != null && !transporter.CanReachNode(this.entity.DestinationNode))
+            if (this.entity.DestinationNode != null && !transporter.CanReach(this.entity.DestinationNode))
             {
                 if (callingToken.TraceFlag)
                 {
@@ -394,12 +394,13 @@ namespace Bindings
             // Only the queue entry is kept, so an accepted request can be taken out of this
             // model-level queue again.
             queueEntry = entity.GetRunContext().visitRequestPopulation.Acquire(this);
-            ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Enqueue(queueEntry, entity.GetModelContext().CurrentHours());
+            ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.InsertItemWithRank(queueEntry, entity.GetModelContext().CurrentHours());
         }
 
         /// <summary>
-        /// Acceptance binds the entity to the transporter, reserves it with no time limit, and
-        /// moves the request from the model-level queue to the transporter's own pickup queue.
+        /// Acceptance binds the entity to the transporter, releases whatever the entity had reserved
+        /// of it (the whole amount), and moves the request from the model-level queue to the
+        /// transporter's own pickup queue.
         /// </summary>
         public void NotifyVisitRequestAccepted(Definitions.TokenRunSpace2 callingToken, Nodes.TravelingEntity candidate)
         {
@@ -409,7 +410,7 @@ namespace Bindings
                 return;
             }
             entity.SetOccupiedSegment(transporter);
-            transporter.ResourceState()?.Reserve(this.entity, double.PositiveInfinity, callingToken, false, false, true);
+            transporter.ResourceState()?.ReleaseReservedAmount(this.entity, double.PositiveInfinity, callingToken, false, false, true);
             if (callingToken.TraceFlag)
             {
                 var message = string.Format(Localization.ResourceStrings.RidePickupRequestRideReservationAccepted(), (object)this.entity.HierarchicalName, (object)transporter.HierarchicalName);
@@ -419,15 +420,15 @@ namespace Bindings
             // With no entry there is nothing to remove, so the queue is invalidated instead.
             if (queueEntry == null)
             {
-                ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Invalidate();
+                ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.ClearStatistics();
             }
             else
             {
-                ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().GetRidePickupRequestQueue().Remove(queueEntry);
+                ((Storage.ObjectRunSpace)this.entity.GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.RemoveItem(queueEntry);
             }
             // A fresh entry is taken because the old one was removed from the model-level queue.
             queueEntry = this.entity.GetRunContext().visitRequestPopulation.Acquire(this);
-            transporter.GetRidePickupQueue().Enqueue(queueEntry, this.entity.GetModelContext().CurrentHours());
+            transporter.GetVisitRequestQueue().InsertItemWithRank(queueEntry, this.entity.GetModelContext().CurrentHours());
             transporter.FireReservationAccepted(this.entity);
         }
 
@@ -459,8 +460,8 @@ namespace Bindings
             queueEntry = null;
             if (this.token != null)
             {
-                this.entity.GetRunContext().RemoveWaitingToken(this.token);
-                this.entity.GetDisplayPath().RemoveWaitingToken(this.token);
+                this.entity.GetTransferringEvent().UnsubscribeFor(this.token);
+                this.entity.GetTransferredEvent().UnsubscribeFor(this.token);
                 this.token.GetOwner().ReleaseToken(this.token);
             }
             this.entity.GetRunContext().GetPickupRequestPool().Release(this);

@@ -243,7 +243,7 @@ namespace Calendars
                 propertyType = typeof(PropertyDefinition);
                 predicate = property => property is NumericProperty || property.GetType() == typeof(PropertyDefinition);
             }
-            return PropertyInstance.A(this.objectDefinition, propertyType, predicate, (RepeatingPropertyDefinition)null, true);
+            return PropertyInstance.GetCandidatePropertyReferences(this.objectDefinition, propertyType, predicate, (RepeatingPropertyDefinition)null, true);
         }
 
         public void WriteXml(XmlWriter writer, string elementName, UnitType unitType)

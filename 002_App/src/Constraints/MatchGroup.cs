@@ -328,7 +328,7 @@ namespace Constraints
 
             if (this.batchMatcher.RunSpace().TraceFlag)
             {
-                string message = string.Format(ResourceStrings.aqK(), this.batchMatcher.CurrentLocation.HierarchicalName, this.candidates.Count.ToString(), this.batchMatcher.ParentEntity().HierarchicalName, this.Describe());
+                string message = string.Format(ResourceStrings.TraceBatchParentRequestRequirementBatchMemberRequestsAvailability(), this.batchMatcher.CurrentLocation.HierarchicalName, this.candidates.Count.ToString(), this.batchMatcher.ParentEntity().HierarchicalName, this.Describe());
                 this.batchMatcher.RunSpace().traceMethod(this.batchMatcher.RunSpace(), ScopeKind.Scope0, message);
             }
 

@@ -129,7 +129,7 @@ namespace Constraints
     internal bool IsActive() => this.isActive;
 
     /// <summary>
-    /// Acts only when the state changes, so repeated activation calls TriggerEarlyRelease once and
+    /// Acts only when the state changes, so repeated activation asks for one queue check and
     /// traces once.
     /// </summary>
     private void SetActive(bool value)
@@ -144,7 +144,7 @@ namespace Constraints
           string text = string.Format(ResourceStrings.ReleaseBatchEarlyTriggerActivated(), (object) this.Describe(), (object) this.batchMatcher.CurrentLocation.HierarchicalName, (object) this.batchMatcher.ParentEntity().HierarchicalName);
           this.batchMatcher.RunSpace().traceMethod(this.batchMatcher.RunSpace(), ScopeKind.Scope0, text);
         }
-        this.batchMatcher.ParentEntity().TriggerEarlyRelease();
+        this.batchMatcher.ParentEntity().RemoveQueueWatcher();
       }
       else
       {

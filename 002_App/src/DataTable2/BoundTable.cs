@@ -645,7 +645,7 @@ namespace Tables
 		{
 		}
 
-		private readonly static string boundImportWarning = ResourceStrings.bR();
+		private readonly static string boundImportWarning = ResourceStrings.AutomaticBoundTableImportingDisabledNotification;
 
 		private readonly static string defaultDescriptionLabel = ResourceStrings.AutomaticBoundTableImportAgeNoImport();
 

@@ -175,7 +175,7 @@ namespace Definitions
 		/// </summary>
 		protected void NotifyExtentChanged(ResizeInfo originalDims)
 		{
-			(Context?.Source as Storage.IExportContext2)?.A(this, originalDims);
+			(Context?.Source as Storage.IExportContext2)?.OnSizeDimensionsChanged(this, originalDims);
 		}
 		#endregion
     }

@@ -1344,8 +1344,8 @@ namespace Definitions
             ProcessElement process = null;
             ProcessElement replacedProcess = null;
 
-            // The space's dG() scope stays open for the whole paste, including rollback.
-            using (processSpace.dG())
+            // The space's BeginSuspension() scope stays open for the whole paste, including rollback.
+            using (processSpace.BeginSuspension())
             {
                 try
                 {
@@ -1576,7 +1576,7 @@ namespace Definitions
         /// <returns>True if the process is being executed. False otherwise.</returns>
         public Boolean IsInUse()
         {
-            return this.Parent.Du();
+            return this.Parent.IsRoot();
         }
 
         private Boolean IsBaseProcessInUse()

@@ -195,7 +195,7 @@ namespace Definitions {
             if (limitVolume) {
                 ((ObjectRunSpace)created).GetQualifiedName().UpdateFrom((created.ElementDefinition as VolumeElement).Size);
             }
-            created.MovementState().a(0d, 0d);
+            created.GetVolumeState().InitializeSegment(0d, 0d);
             ((PopulationAgent)created).ShouldReportStatistics().D(0d);
             return created;
         }
@@ -669,7 +669,7 @@ namespace Definitions {
                     if (inputFlowStrategy == Dorvetec.DorvetecEnums.RegulatorInputFlowStrategy.MergeInputFlows && mergeMatchingRule == Dorvetec.DorvetecEnums.RegulatorMergeMatchingRule.AnyEntityType && NeedsOutputEntitySwitch()) {
                         if (currentRequest.GetTransferObject() is LinkElement2 && currentRequest.GetOutputRoute().Rule == LinkSelector.SelectionRule.LargestLinkWeight) {
                             if (GetRunContext().TraceFlag) {
-                                string message = string.Format(ResourceStrings.asH(), HierarchicalName, head.E().GetEntity().HierarchicalName);
+                                string message = string.Format(ResourceStrings.RegulatorSelectingNextTransferShuttingDownFlowAndSelectingNextTransfer(), HierarchicalName, head.E().GetEntity().HierarchicalName);
                                 GetRunContext().traceMethod(head.E().GetTokenRunSpace(), ScopeKind.Scope0, message);
                             }
                             ResetFlows();
@@ -730,7 +730,7 @@ namespace Definitions {
             // Removing a request while inflows are being distributed is reported as an error. The
             // removal still goes ahead.
             if (isDistributingInflows) {
-                ErrorReporter.ReportErrorInContext(context, string.Format(ResourceStrings.MI(), HierarchicalName));
+                ErrorReporter.ReportErrorInContext(context, string.Format(ResourceStrings.ErrorRemoveFromRegulatorFlowRequestQueueWhenItsDoingSomething(), HierarchicalName));
             }
             entry.RemoveFromParentQueueState(false);
             bool wasActive = false;
@@ -1863,7 +1863,7 @@ namespace Definitions {
 
         private void OnExpressionValueChanged(StateInstance state) {
             TravelingEntity selected = ExpressionValueInput().ExpressionValue.GetElement() as TravelingEntity;
-            TravelingEntity outputEntity = selected != null ? ((PopulationAgent)selected).GetDisplayPath().A() as TravelingEntity : null;
+            TravelingEntity outputEntity = selected != null ? ((PopulationAgent)selected).GetDisplayPath().Owner() as TravelingEntity : null;
             if ((object)outputEntity == (object)expressionOutputEntity) {
                 return;
             }
@@ -1874,7 +1874,7 @@ namespace Definitions {
 
         private void OnMaximumFlowRateChanged(StateInstance state) {
             if (double.IsNaN(MaxFlowRateInput().GetValue()) || MaxFlowRateInput().GetValue() < 0d) {
-                ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.LX(), GetRunContext().ScaleToDisplayUnits(MaxFlowRateInput().GetValue(), (Dorvetec.DorvetecEnums.UnitType)flowRateUnitType).ToString(), GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)flowRateUnitType), string.Concat(HierarchicalName, ".CurrentMaximumFlowRate")));
+                ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorInvalidStateAssignmentNonNegativeNumberRequiredIncludeUnitType(), GetRunContext().ScaleToDisplayUnits(MaxFlowRateInput().GetValue(), (Dorvetec.DorvetecEnums.UnitType)flowRateUnitType).ToString(), GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)flowRateUnitType), string.Concat(HierarchicalName, ".CurrentMaximumFlowRate")));
             }
             if (MaxFlowRateInput().GetValue() == maximumFlowRate) {
                 return;

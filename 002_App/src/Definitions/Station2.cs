@@ -472,7 +472,7 @@ namespace Definitions
             this.SetEntityCount(count + 1);
             if (entity.ActiveSeizures.Count > 0)
             {
-                ParentRunSpace.ResourceState()?.Refresh();
+                ParentRunSpace.ResourceState()?.RecalculateUtilization(false);
             }
         }
         public void OnEntityLeft(Nodes.TravelingEntity entity)
@@ -482,7 +482,7 @@ namespace Definitions
             this.SetEntityCount(count - 1);
             if (entity.ActiveSeizures.Count > 0)
             {
-                ParentRunSpace.ResourceState()?.Refresh();
+                ParentRunSpace.ResourceState()?.RecalculateUtilization(false);
             }
         }
         /// <summary>

@@ -439,7 +439,7 @@ using LicenseManager = Schedules.LicenseManager;
             public bool ReadBodyAction( XmlReader reader )
             {
                 // We might generate a lot of errors.  We should stop doing that after the simulation is stopped
-                using( this.Table.Parent.EL() ? this.Table.GetChangeTracker().BeginSuppression() : null )
+                using( this.Table.Parent.IsPublished() ? this.Table.GetChangeTracker().BeginSuppression() : null )
                 {
                     TableRow row;
                     if( reader.Name == "Properties" )

@@ -324,10 +324,10 @@ namespace Descriptors
             switch (runMode)
             {
                 case ModelSession.RunMode.InteractiveMode:
-                    interactiveVersion = GetTable().Parent.GetInteractiveRunVersion();
+                    interactiveVersion = GetTable().Parent.GetCreatedCount();
                     break;
                 case ModelSession.RunMode.OperationalPlanningMode:
-                    planVersion = GetTable().Parent.GetPlanRunVersion();
+                    planVersion = GetTable().Parent.GetStartedCount();
                     break;
             }
             if (changed)
@@ -407,7 +407,7 @@ namespace Descriptors
             // no longer matches the parent's current run version. The property must also name a
             // state: the interactive check uses the full property name, and the plan check uses
             // the name with the plan suffix removed.
-            if ((interactiveVersion != -1 && interactiveVersion != GetTable().Parent.GetInteractiveRunVersion() && GetTable().GetModel().FindState(propertyName) != null) || (planVersion != -1 && planVersion != GetTable().Parent.GetPlanRunVersion() && GetTable().GetModel().FindState(planName) != null))
+            if ((interactiveVersion != -1 && interactiveVersion != GetTable().Parent.GetCreatedCount() && GetTable().GetModel().FindState(propertyName) != null) || (planVersion != -1 && planVersion != GetTable().Parent.GetStartedCount() && GetTable().GetModel().FindState(planName) != null))
             {
                 return ResourceStrings.TableResultsOutOfDate();
             }

@@ -442,7 +442,7 @@ namespace Experimentation
         // property is the one now found at the same index in the model's root group.
         private void OnEntityInserted(PropertyDefinition sourceProperty, int index, Dictionary<TableRow, IStringValueSource> values)
         {
-            if (sourceProperty.IsOverride())
+            if (sourceProperty.IsRepeatGroupField())
             {
                 return;
             }
@@ -460,7 +460,7 @@ namespace Experimentation
         // longer has a position to look up.
         private void OnEntityUpdated(PropertyDefinition sourceProperty, int index, Dictionary<TableRow, IStringValueSource> values)
         {
-            if (sourceProperty.IsOverride())
+            if (sourceProperty.IsRepeatGroupField())
             {
                 return;
             }

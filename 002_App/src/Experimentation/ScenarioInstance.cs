@@ -857,7 +857,7 @@ namespace Experimentation
       items.Add(new TreeItem(ResourceStrings.ExperimentScenarioNamePropertyName(), scenarioCategory, (object) this.Name, (object) null, PropertyGridFeel.none, ResourceStrings.ExperimentScenarioNamePropertyDescription(), (IGridPropertyItem) new DelegatedProperty<string>(new Func<string>(this.GetName), (Action<string>) (value => this.SetName(value)), new NameValidatorHandler<string>(this.IsNameAvailable), (Func<string[]>) null, new Func<string>(this.GetNameErrorText), (Func<bool>) null, (Func<bool>) null, (Func<IGridObjectCollection>) null, (Func<System.Drawing.Color>) null)));
       TreeItem controlsCategory = items.FindOrAdd(ResourceStrings.CategoryName_Controls);
       controlsCategory.SetVisible(false);
-      items.FindOrAdd(ResourceStrings.cw()).SetVisible(false);
+      items.FindOrAdd(ResourceStrings.CategoryName_ControlsGeneral).SetVisible(false);
       foreach (PropertyGroup group in this.definition.GetRootPropertyGroup().A())
       {
         TreeItem parent = (TreeItem) null;
@@ -890,7 +890,7 @@ namespace Experimentation
                   gridItemProperties.SetParent(items.FindOrAdd(controlsCategory.DisplayName + "/" + gridItemProperties.SourceKey()));
                   gridItemProperties.SetNew(gridItemProperties.Parent() != null);
                 }
-                if (!property.BU().BO())
+                if (property.BU().IsLocked())
                   gridItemProperties.SetReadOnly(true);
                 items.Add(gridItemProperties);
               }

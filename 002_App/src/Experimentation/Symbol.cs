@@ -166,7 +166,7 @@ namespace Experimentation
                // The scope marks this host update as internal, so OnModelChanged skips its reset.
                using (NestingCounter.CounterScope refresh = _refreshNesting.CreateScope())
                {
-                  ((ChangeTracker)_symbolHost).a((IDisplayContainer)null, true);
+                  ((ChangeTracker)_symbolHost).NotifyChanged((IDisplayContainer)null, ChangeTracker.ChangeKind.Modified, true);
                }
             }
 
@@ -190,7 +190,7 @@ namespace Experimentation
 
             if ( _symbolHost != null )
             {
-               ((ChangeTracker)_symbolHost).a((IDisplayContainer)null, true);
+               ((ChangeTracker)_symbolHost).NotifyChanged((IDisplayContainer)null, ChangeTracker.ChangeKind.Modified, true);
             }
 
             EmitPropertyChanged("Description");
@@ -674,8 +674,8 @@ namespace Experimentation
 
       public event Action<IDescribedItem> Changed;
 
-      public String GetGridObjectClassName() => Messages.CT();
-      public String GetGridObjectDescription() => Messages.Cs();
+      public String GetGridObjectClassName() => ResourceStrings.SymbolClassName();
+      public String GetGridObjectDescription() => ResourceStrings.SymbolDescription();
       public String GetGridObjectInstanceName() => Name;
 
       public TreeItemList GetGridPropertyItemList(TreeItemList list, ObjectDefinition owner)
@@ -683,48 +683,48 @@ namespace Experimentation
          TreeItem symbolCatetory = list.FindOrAdd(ResourceStrings.CategoryName_General);
 
          list.Add(new TreeItem(
-            Messages.BK(),
+            ResourceStrings.InstanceNamePropertyName(),
             symbolCatetory,
             Name,
             Name,
             Dorvetec.PropertyGridFeel.none,
-            Messages.BL(),
+            ResourceStrings.SymbolNameDescription(),
             new DelegatedProperty<string>(GetNameValue, SetNameValue, null, null, null, null, null, null, null)));
 
          list.Add(new TreeItem(
-            Messages.ap(),
+            ResourceStrings.SymbolDescriptionDisplayName(),
             symbolCatetory,
             Description,
             Description,
             Dorvetec.PropertyGridFeel.multilineedit,
-            Messages.aQ(),
+            ResourceStrings.SymbolDescriptionDescription(),
             new DelegatedProperty<string>(GetDescriptionValue, SetDescriptionValue, null, null, null, null, null, null, null)));
 
          list.Add(new TreeItem(
-            Messages.bh(),
+            ResourceStrings.SymbolTypesDisplayName(),
             symbolCatetory,
             _nodeTypes.Join(),
             String.Empty,
             Dorvetec.PropertyGridFeel.none,
-            Messages.bI(),
+            ResourceStrings.SymbolTypesDescription(),
             new DelegatedProperty<string>(GetTypesValue, SetTypesValue, null, null, null, null, null, null, null)));
 
          list.Add(new TreeItem(
-            Messages.aq(),
+            ResourceStrings.SymbolDomainsDisplayName(),
             symbolCatetory,
             _domains.Join(),
             String.Empty,
             Dorvetec.PropertyGridFeel.none,
-            Messages.aR(),
+            ResourceStrings.SymbolDomainsDescription(),
             new DelegatedProperty<string>(GetDomainsValue, SetDomainsValue, null, null, null, null, null, null, null)));
 
          list.Add(new TreeItem(
-            Messages.aB(),
+            ResourceStrings.SymbolActionsDisplayName(),
             symbolCatetory,
             _actions.Join(),
             String.Empty,
             Dorvetec.PropertyGridFeel.none,
-            Messages.ab(),
+            ResourceStrings.SymbolActionsDescription(),
             new DelegatedProperty<string>(GetActionsValue, SetActionsValue, null, null, null, null, null, null, null)));
 
          return list;

@@ -183,7 +183,7 @@ namespace Expressions
 
         public override string ToInfixString(Func<string> popFunc, Operation operation)
         {
-            return JoinNames(popFunc, () => stateDefinition.GetDimensionCount() > 0 && parameterCount > 0 ? string.Format("{0}[{1}]", stateDefinition.Name, string.Join(",", ComponentExtensions.CollectionHelper.Generate<string>(popFunc, parameterCount).Reverse())) : this.parameterIndex != -1 ? string.Format("{0}.{1}", stateDefinition.Name, stateDefinition.Parameters[this.parameterIndex].BYM) : stateDefinition.Name);
+            return JoinNames(popFunc, () => stateDefinition.GetDimensionCount() > 0 && parameterCount > 0 ? string.Format("{0}[{1}]", stateDefinition.Name, string.Join(",", ComponentExtensions.CollectionHelper.Generate<string>(popFunc, parameterCount).Reverse())) : this.parameterIndex != -1 ? string.Format("{0}.{1}", stateDefinition.Name, stateDefinition.Parameters[this.parameterIndex].name) : stateDefinition.Name);
         }
 
         public override Operand Scope

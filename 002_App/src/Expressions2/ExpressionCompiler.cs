@@ -139,7 +139,7 @@ namespace Expressions2 {
                                 // After a parent reference, a name that the parent's scope cannot
                                 // resolve is retried against the root definition when the
                                 // definition uses parent scope.
-                                if (resolved.ErrorText != null && previousKind == global::Xml.ArchiveEntryKind.Entry5 && definition.UsesParentScope()) {
+                                if (resolved.ErrorText != null && previousKind == global::Xml.ArchiveEntryKind.Entry5 && definition.IsArchived()) {
                                     resolved = ResolveIdentifier(rootScope, definition, lookup, tokens, i, parenDepth + bracketDepth, !hasOperand, allowForeignReferences, allowTokenReferences, allowLocalReferences);
                                 }
                                 if (resolved.ErrorText != null) {
@@ -504,7 +504,7 @@ namespace Expressions2 {
                 }
                 // Some root definitions defer element functions until after states and local
                 // names. The call near the end of this method handles that deferred case.
-                if (rootDefinition == null || !rootDefinition.DefersElementFunctions()) {
+                if (rootDefinition == null || !rootDefinition.IsImported()) {
                     if (TryResolveElementFunction(source, start, segment, tokens, isFirst, rootDefinition, depth, scope, out result)) {
                         return result;
                     }
@@ -538,7 +538,7 @@ namespace Expressions2 {
                         }
                     }
                 }
-                if (scopeDefinition == null || scopeDefinition.AllowsDeferredElementFunctions()) {
+                if (scopeDefinition == null || scopeDefinition.IsImported()) {
                     if (TryResolveElementFunction(source, start, segment, tokens, isFirst, rootDefinition, depth, scope, out result)) {
                         return result;
                     }

@@ -103,8 +103,8 @@ namespace Expressions2
             documentReader.signatureText = string.Empty;
             bool found = XmlFormatter.ReadSimpleElement(documentReader.reader, "DocumentInfo", documentReader.ReadDocument, null);
             // The signature is checked only when the element exists, checkResult is not the
-            // default, and Bv() is false. A missing Sig attribute compares as an empty string.
-            if (found && checkResult != default(CommentEmbedder.EmbedCheckResult) && !licenseManager.Bv() && !IsSignatureValid(documentReader.signatureText))
+            // default, and SkipsDocumentSignatureCheck() is false. A missing Sig attribute compares as an empty string.
+            if (found && checkResult != default(CommentEmbedder.EmbedCheckResult) && !licenseManager.SkipsDocumentSignatureCheck() && !IsSignatureValid(documentReader.signatureText))
             {
                 throw new WarningException("Signature check of document information failed.");
             }

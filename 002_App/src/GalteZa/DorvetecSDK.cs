@@ -135,7 +135,7 @@ namespace Licensing
         {
             ThrowIfShutdown();
 
-            return (Schedules.LicenseManager.Create(services).GetEdition() != Expressions2.SourceKind.None);
+            return (Schedules.LicenseManager.Create(services).GetEdition() != Expressions2.SourceKind.Unknown);
         }
 
         public GalteZa.IDravoTra LoadProject2(string fileName, out string[] warnings)
@@ -320,7 +320,7 @@ namespace Licensing
                 throw new System.ArgumentException("File name not provided", "fileName");
             }
 
-            if (Schedules.LicenseManager.Create(services).GetEdition() == Expressions2.SourceKind.None)
+            if (Schedules.LicenseManager.Create(services).GetEdition() == Expressions2.SourceKind.Unknown)
             {
                 throw new System.InvalidOperationException("A valid license for Dorvetec was not found.");
             }

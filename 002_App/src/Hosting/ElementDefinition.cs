@@ -66,14 +66,14 @@ namespace Hosting
             };
             PropertyGroup displayValuePropertyCategory = new PropertyGroup
             {
-                Name = ResourceStrings.cx(),
-                Description = ResourceStrings.cx(),
+                Name = ResourceStrings.CategoryName_CrossingLogic,
+                Description = ResourceStrings.CategoryName_CrossingLogic,
                 InitiallyExpanded = true
             };
             PropertyGroup materialHandlingPropertyCategory = new PropertyGroup
             {
-                Name = ResourceStrings.dd(),
-                Description = ResourceStrings.dd(),
+                Name = ResourceStrings.CategoryName_TransportLogic,
+                Description = ResourceStrings.CategoryName_TransportLogic,
                 InitiallyExpanded = true
             };
             PropertyGroup entityBehaviorPropertyCategory = new PropertyGroup
@@ -84,20 +84,20 @@ namespace Hosting
             };
             PropertyGroup entityPicturesPropertyCategory = new PropertyGroup
             {
-                Name = ResourceStrings.DT(),
-                Description = ResourceStrings.DT(),
+                Name = ResourceStrings.CategoryName_RoutingLogic,
+                Description = ResourceStrings.CategoryName_RoutingLogic,
                 InitiallyExpanded = true
             };
             PropertyGroup entityVisibilityMetricsPropertyCategory = new PropertyGroup
             {
-                Name = ResourceStrings.Dt(),
-                Description = ResourceStrings.Dt(),
+                Name = ResourceStrings.CategoryName_RoutingLogicDestination,
+                Description = ResourceStrings.CategoryName_RoutingLogicDestination,
                 InitiallyExpanded = true
             };
             PropertyGroup fonts = new PropertyGroup
             {
-                Name = ResourceStrings.DU(),
-                Description = ResourceStrings.DU(),
+                Name = ResourceStrings.CategoryName_RoutingLogicNetworkPath,
+                Description = ResourceStrings.CategoryName_RoutingLogicNetworkPath,
                 InitiallyExpanded = true
             };
             PropertyGroup advancedCategory = new PropertyGroup
@@ -108,38 +108,38 @@ namespace Hosting
             };
             PropertyGroup labelShapeCategory = new PropertyGroup
             {
-                Name = ResourceStrings.DX(),
-                Description = ResourceStrings.DX(),
+                Name = ResourceStrings.CategoryName_StatisticElement,
+                Description = ResourceStrings.CategoryName_StatisticElement,
                 InitiallyExpanded = true
             };
             PropertyGroup logicCategory = new PropertyGroup
             {
-                Name = ResourceStrings.db(),
-                Description = ResourceStrings.db(),
+                Name = ResourceStrings.CategoryName_TimePeriodPattern,
+                Description = ResourceStrings.CategoryName_TimePeriodPattern,
                 InitiallyExpanded = true
             };
             PropertyGroup statesCategory = new PropertyGroup
             {
-                Name = ResourceStrings.CategoryName_ValueClassification,
-                Description = ResourceStrings.CategoryName_ValueClassification,
+                Name = ResourceStrings.CategoryName_ReportingAndLogging,
+                Description = ResourceStrings.CategoryName_ReportingAndLogging,
                 InitiallyExpanded = false
             };
             PropertyGroup eventsCategory = new PropertyGroup
             {
-                Name = ResourceStrings.DZ(),
-                Description = ResourceStrings.DZ(),
+                Name = ResourceStrings.CategoryName_StoppingConditions,
+                Description = ResourceStrings.CategoryName_StoppingConditions,
                 InitiallyExpanded = false
             };
             PropertyGroup mapDesignations = new PropertyGroup
             {
-                Name = ResourceStrings.Df(),
-                Description = ResourceStrings.Df(),
+                Name = ResourceStrings.CategoryName_InputFlowControl,
+                Description = ResourceStrings.CategoryName_InputFlowControl,
                 InitiallyExpanded = true
             };
             PropertyGroup controls = new PropertyGroup
             {
-                Name = ResourceStrings.De(),
-                Description = ResourceStrings.De(),
+                Name = ResourceStrings.CategoryName_HandlingAndStorageCharacteristics,
+                Description = ResourceStrings.CategoryName_HandlingAndStorageCharacteristics,
                 InitiallyExpanded = false
             };
             PropertyGroup fileLinkingCategory = new PropertyGroup
@@ -164,14 +164,14 @@ namespace Hosting
             excelLinkingCategory.SetParentGroup(fileLinkingCategory);
             PropertyGroup schemaPropertiesCategory = new PropertyGroup
             {
-                Name = ResourceStrings.Dw(),
-                Description = ResourceStrings.Dw(),
+                Name = ResourceStrings.CategoryName_ShortestPathsLogic,
+                Description = ResourceStrings.CategoryName_ShortestPathsLogic,
                 InitiallyExpanded = true
             };
             PropertyGroup expressionsCategory = new PropertyGroup
             {
-                Name = ResourceStrings.co(),
-                Description = ResourceStrings.co(),
+                Name = ResourceStrings.CategoryName_AddOnProcessTriggers,
+                Description = ResourceStrings.CategoryName_AddOnProcessTriggers,
                 InitiallyExpanded = false
             };
             PropertyGroup libraryCategory = new PropertyGroup

@@ -39,7 +39,7 @@ namespace Instructions
 					valueStack[pos-1] = new Expressions2.ExpressionValue( ( (Bindings.TableRow) ds.ListData[index])[0].ejP);
 				else errorReporter.ReportError( string.Format(Localization.ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "String.FromList"), section, objectRunSpace, sectionRunSpace);
 			}
-			else errorReporter.ReportError( string.Format( Localization.ResourceStrings.Mx(), list.GetInstanceName(),"String.FromList",Dorvetec.ListType.String.ToString()), section, objectRunSpace, sectionRunSpace);
+			else errorReporter.ReportError( string.Format( Localization.ResourceStrings.ErrorRuntimeReferenceListReferenceArgumentTypeMismatchException(), list.GetInstanceName(),"String.FromList",Dorvetec.ListType.String.ToString()), section, objectRunSpace, sectionRunSpace);
 
 
 			return ModelHelpers.Token2.Zero;

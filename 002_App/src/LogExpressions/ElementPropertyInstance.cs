@@ -11,6 +11,8 @@ namespace LogExpressions
     internal class ElementPropertyInstance : PropertyInstance
     {
         private ModelElement referencedElement;
+        private Experimentation.ProcessInputGridObject inputArguments;
+        private Experimentation.ValueGridObject returnValueTargets;
 
         public ElementPropertyInstance(ElementReferenceProperty definition, TableRow row) : base(definition, row)
         {
@@ -38,10 +40,92 @@ namespace LogExpressions
         public bool HasConstantValue(Storage.ObjectRunSpace runSpace) => !IsAReference() && referencedElement != null;
 
         /// <summary>
+        /// The input arguments given with a process reference: one value per input argument of
+        /// the process, built by its state variable handler; null unless the value names a
+        /// process and the definition allows input arguments.
+        /// </summary>
+        public Experimentation.ProcessInputGridObject InputArguments() => inputArguments;
+
+        /// <summary>
+        /// Where the return values of a referenced process go: one state reference
+        /// (ConnectionArgument) per return value of the process, in the order of its return
+        /// value rows; null unless the value names a process and the definition allows return
+        /// values.
+        /// </summary>
+        public Experimentation.ValueGridObject Arguments() => returnValueTargets;
+
+        /// <summary>
+        /// The input argument values to assign to a token of the referenced process, evaluated
+        /// for <paramref name="token"/> in the object whose values hold the instance in effect
+        /// (a value naming a parent property is followed); null when there are none.
+        /// </summary>
+        public Localization.NamedTarget[] GetNamedTargets(Definitions.TokenRunSpace2 token, Storage.ObjectRunSpace runSpace)
+        {
+            Storage.ObjectRunSpace scope = runSpace;
+            ElementPropertyInstance source = ResolveInstance(token, runSpace, ref scope) as ElementPropertyInstance;
+            return source?.inputArguments?.ResolveArguments(token, scope);
+        }
+
+        /// <summary>
+        /// The run space of the referenced element for the object whose values hold the instance
+        /// in effect (a value naming a parent property is followed); a null element when the name
+        /// does not resolve there.
+        /// </summary>
+        protected override Expressions2.ExpressionValue GetValueCore(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, ElementRunSpace elementRunSpace, ElementRunSpace callerRunSpace, bool evaluateExpression)
+        {
+            Storage.ObjectRunSpace scope = runSpace;
+            ElementPropertyInstance source = ResolveInstance(context, runSpace, ref scope) as ElementPropertyInstance;
+            return new Expressions2.ExpressionValue(source?.referencedElement?.FindRunSpace(scope));
+        }
+
+        /// <summary>
+        /// Keeps the argument and return value objects in step with the referenced element: they
+        /// are built for a process (as its definition allows) and dropped otherwise; those of the
+        /// same process are kept with their values.
+        /// </summary>
+        private void UpdateProcessArguments()
+        {
+            var process = referencedElement as Definitions.ProcessElement;
+            var definition = GetReferenceDefinition();
+            var inputHandler = process != null && definition.allowProcessInputArguments ? process.GetStateVariableHandler() : null;
+            if (inputArguments != null && !ReferenceEquals(inputArguments.Definition, inputHandler))
+            {
+                inputArguments.DestroyInstance();
+                inputArguments = null;
+            }
+            if (inputArguments == null && inputHandler != null)
+                inputArguments = inputHandler.CreateInstance(Name) as Experimentation.ProcessInputGridObject;
+            var returnHandler = process != null && definition.allowProcessReturnValues ? process.GetRepeatGroupHandler() : null;
+            if (returnValueTargets != null && !ReferenceEquals(returnValueTargets.Definition, returnHandler))
+            {
+                returnValueTargets.DestroyInstance();
+                returnValueTargets = null;
+            }
+            if (returnValueTargets == null && returnHandler != null)
+                returnValueTargets = returnHandler.CreateInstance(Name) as Experimentation.ValueGridObject;
+        }
+
+        public override void DestroyInstance()
+        {
+            base.DestroyInstance();
+            inputArguments?.DestroyInstance();
+            inputArguments = null;
+            returnValueTargets?.DestroyInstance();
+            returnValueTargets = null;
+        }
+
+        /// <summary>
         /// Resolves the name among the elements of the owning model, limited to the element type
         /// of the definition when it has one.
         /// </summary>
         public override string CompileValue()
+        {
+            string error = ResolveReferencedElement();
+            UpdateProcessArguments();
+            return error;
+        }
+
+        private string ResolveReferencedElement()
         {
             referencedElement = null;
             var name = GetReferencedName();

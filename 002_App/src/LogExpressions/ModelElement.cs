@@ -353,7 +353,7 @@ namespace LogExpressions
 		{
 			// Whether non-standard identifiers are allowed is decided by the license of the
 			// definition's context.
-			return ValidateName(y, global::Schedules.LicenseManager.Create(definition.Context).Bf(), ref z);
+			return ValidateName(y, global::Schedules.LicenseManager.Create(definition.Context).AllowsNonStandardNames(), ref z);
 		}
 
 		public bool CanInteractivelyRenameTo(string y, ref string z)
@@ -362,9 +362,9 @@ namespace LogExpressions
 			{
 				return false;
 			}
-			// When the parent reports Eg, any interactive rename is accepted without validating
-			// the name.
-			if (Parent.Eg())
+			// When the parent allows non-standard element names (IsLocked), any interactive rename
+			// is accepted without validating the name.
+			if (Parent.IsLocked())
 			{
 				return true;
 			}
@@ -712,21 +712,21 @@ namespace LogExpressions
 
 			public object SetRestorableProperty(object value, object restorehandle)
 			{
-				using Storage.ObjectDefinition.fxw fxw = element.Parent?.A(element, restorehandle);
-				// Without a parent no rename transaction can be opened, so nothing is changed and
-				// null is returned.
+				using Storage.ObjectDefinition.ContextScope fxw = element.Parent?.CreateBinding(element, restorehandle);
+				// Without a parent, or while another binding scope of the parent is open, no rename
+				// scope can be opened, so nothing is changed and null is returned.
 				if (fxw == null)
 				{
 					return null;
 				}
-				using (fxw.A())
+				using (fxw.GetDisposable())
 				{
 					if (value != null)
 					{
 						element.InstanceName = value.ToString();
 					}
 				}
-				return fxw.a();
+				return fxw.GetState();
 			}
 		}
 	}

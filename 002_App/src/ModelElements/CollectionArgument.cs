@@ -32,6 +32,35 @@ namespace ModelElements
         public Storage.IExportContext2 GetReferencedInstance() => referencedObject;
 
         /// <summary>
+        /// The object this value named was replaced by <paramref name="replacement"/>, a copy
+        /// that takes over its name: the copy becomes the parent's default object in its place
+        /// and the value binds to it.
+        /// </summary>
+        public void ReplaceReferencedObject(Storage.IExportContext2 replacement)
+        {
+            Storage.IExportContext2 parent = OwnerInstance as Storage.IExportContext2;
+            if (parent != null && replacement != null)
+            {
+                if (referencedObject != null && !ReferenceEquals(referencedObject, replacement))
+                    parent.DefaultObjects.Remove(referencedObject);
+                if (!parent.DefaultObjects.Contains(replacement))
+                    parent.DefaultObjects.Add(replacement);
+                replacement.SetParentObject(parent);
+            }
+            RebindReferencedObject(replacement);
+        }
+
+        /// <summary>
+        /// The object <paramref name="obj"/> bearing the name of this value is back in the model
+        /// (an undone removal or a replacement): the name is resolved again, so the value binds
+        /// to it, and the row is told.
+        /// </summary>
+        public void RebindReferencedObject(Storage.IExportContext2 obj)
+        {
+            A(null, null);
+        }
+
+        /// <summary>
         /// The run space, in the run of <paramref name="runSpace"/>, of the object the value
         /// names: a value that names a parent property is followed first, and the object is then
         /// looked up from the run space whose values held the name. Null when nothing is
@@ -49,6 +78,18 @@ namespace ModelElements
             return target.FindRunSpace(values ?? runSpace);
         }
 
+
+        /// <summary>
+        /// The object named by the value in effect for <paramref name="runSpace"/> (a value that
+        /// names a parent property is followed first); null when nothing is referenced. The
+        /// object does not depend on the row <paramref name="index"/> of the caller.
+        /// </summary>
+        public Storage.IExportContext2 FindObjectInstanceExpressionChecked(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, int index)
+        {
+            Storage.ObjectRunSpace values = runSpace;
+            CollectionArgument source = ResolveInstance(context, runSpace, ref values) as CollectionArgument;
+            return source?.referencedObject;
+        }
 
         public override string CompileValue()
         {

@@ -17,7 +17,7 @@ namespace ModelElements
             // Starts with an empty value and a list data format.
             DefaultString = string.Empty;
             DataFormat = Dorvetec.DataFormat.List;
-            this.e( false );
+            this.SetCanReferenceInputParameter( false );
         }
 
         public override Properties2.PropertyInstance CreateInstance( Bindings.TableRow defn )

@@ -228,13 +228,13 @@ namespace ModelElements {
         #endregion
 
         private object[] CollectColumns() {
-            if (Parent.Logs == null)
+            if (Parent.Coordinator == null)
                 return Array.Empty<object>();
 
             // We enumerate the columns in the DataTable that are interesting to us a keep track
             // of them as native objects. The name and type are interesting.   
 
-            var core = NativeTableInCore.Invoke(Parent.Logs.GetLogManager());
+            var core = NativeTableInCore.Invoke(Parent.Coordinator.GetInteractiveStatisticsCollector());
             if (core != null) {
                 var columns = core as ITypedList;
                 var columnTypes = new List<object>();
@@ -341,9 +341,9 @@ namespace ModelElements {
             }
             else {
                 // The export reason decides which log manager supplies the rows.
-                // GridDataExporter.ShouldExportData selects the run log manager; otherwise the
-                // regular log manager is used.
-                var coreTable = GridDataExporter.ShouldExportData(tableExportReason) ? Parent.Logs.GetRunLogManager() : Parent.Logs.GetLogManager();
+                // GridDataExporter.ShouldExportData selects the plan runs' log manager; otherwise
+                // the interactive runs' log manager is used.
+                var coreTable = GridDataExporter.ShouldExportData(tableExportReason) ? Parent.Coordinator.GetStatisticsCollector() : Parent.Coordinator.GetInteractiveStatisticsCollector();
                 rows = NativeTableInCore(coreTable) as IEnumerable<object>;
             }
 
@@ -363,9 +363,9 @@ namespace ModelElements {
             // in a valid state for exporting.
 
             var exportCriteria = true;
-            // isCheckedOut is true whenever the parent is not checked in. Each listed reason
-            // requires its flag and a check-in.
-            var isCheckedOut = !Parent.IsCheckedIn();
+            // isCheckedOut is true whenever the parent's automatic log export is off (or not
+            // allowed). Each listed reason requires its flag and automatic export.
+            var isCheckedOut = !Parent.ShouldExportBoundTableLog();
             switch (tableExportReason) {
                 case TableExportReason.PlanRunComplete:
                     exportCriteria = GetExportOnPlanRunComplete() && !isCheckedOut;
@@ -647,7 +647,7 @@ namespace ModelElements {
 
             // Normal export should fall through, others must be the project checked in
             if (tableExportReason is not (TableExportReason.UserExport or TableExportReason.UserExportAll or TableExportReason.EndOfReplication or TableExportReason.RecordLogValues)) {
-                if (!Parent.IsCheckedIn())
+                if (!Parent.ShouldExportBoundTableLog())
                     return null;
             }
 

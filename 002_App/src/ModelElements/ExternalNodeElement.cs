@@ -205,13 +205,14 @@ namespace ModelElements
         {
             object handlerResult = null;
             // A change of node class moves internal locations onto the connectors first, then
-            // validates. The validation result takes priority over the base result.
+            // replaces the instances' facility nodes with nodes of the new class. The states saved
+            // by that replacement (for undo) take priority over the base result.
             if ((object)updatedProperty == GetNodeClassProperty())
             {
                 if (Parent != null)
                 {
                     Parent.PropagateInternalLocationsToConnectors(this);
-                    handlerResult = Parent.Validate(this, GetNodeClassProperty().GetValue(), userData);
+                    handlerResult = Parent.BindLinkInstances(this, GetNodeClassProperty().GetValue(), userData);
                 }
             }
 

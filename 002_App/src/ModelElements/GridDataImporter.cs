@@ -129,7 +129,7 @@ namespace ModelElements
             }
             GridDataOverallSettings slvt = new GridDataOverallSettings( table, this, settings, allowProjectRootAsFolderRoot : projectFileSpecified, cat : fileCategory ); 
 
-            table.Parent.Coordinator.Bk().d();
+            table.Parent.Coordinator.GetRunSettings().ApplyStartTime();
 
             var overallProps = new GetLocalTableRecords2( slvt,
                                     table.Name,
@@ -143,7 +143,7 @@ namespace ModelElements
                                         // asks for another table, and it refuses both without the
                                         // licence check passing and when the importer type lacks
                                         // the RequiresGetLocalTableRecords attribute.
-                                        if ( !LicenseManager.Create( table.Parent.Context ).BN() ) {
+                                        if ( !LicenseManager.Create( table.Parent.Context ).HasExtendedFeatures() ) {
                                             throw new DorvetecRuntimeException( "Cannot use GetLocalTableRecords() in importers in non-RPS licensed software" );
                                         }
                                         // A missing definition skips the attribute check; only the

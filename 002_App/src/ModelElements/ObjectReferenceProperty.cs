@@ -330,7 +330,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         // The lookup order depends on the owner. A property-first owner tries an object type
         // property of that name before a library definition, and otherwise the definition is tried
         // first. If a name matches both, the kind tried first is the one kept.
-        if (OwningModel.PrefersPropertyLookup())
+        if (OwningModel.IsMigrated())
         {
             objectTypeProperty = Group.FindProperty(objectTypeName, FactoryFlag.Flag0) as ObjectTypePropertyDefinition;
             // Definitions are looked up only while the owner has a session. Without one, only a

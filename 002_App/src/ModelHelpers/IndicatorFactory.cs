@@ -11,8 +11,8 @@ namespace ModelHelpers
 		/// </summary>
 		internal static Bitmap SelectIcon(Properties2.BreakpointItem controlToCheck)
 		{
-			if (enabledIcon == null) { enabledIcon = Localization.Messages.D(); }
-			if (disabledIcon == null) { disabledIcon = Localization.Messages.d(); }
+			if (enabledIcon == null) { enabledIcon = global::Localization.ResourceStrings.BreakpointEnabledImage(); }
+			if (disabledIcon == null) { disabledIcon = global::Localization.ResourceStrings.BreakpointDisabledImage(); }
 			if (!(controlToCheck.Enabled)) { return disabledIcon; }
 			return enabledIcon;
 		}

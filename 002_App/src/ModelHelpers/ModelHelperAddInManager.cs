@@ -59,14 +59,14 @@ namespace ModelHelpers
 			}
 		}
 
-		internal bool IsFeatureEnabled() => global::Schedules.LicenseManager.Create(modelDefinition.Context).Bh();
+		internal bool IsFeatureEnabled() => global::Schedules.LicenseManager.Create(modelDefinition.Context).AllowsModelAddIns();
 
         public void LoadAddIn(Guid id) => TryLoadAddIn(id, ModelAddInEnvironment.Simulator);
 
         private AddInLoadResult TryLoadAddIn(Guid id, ModelAddInEnvironment environment)
 		{
 			// Without the licensed feature, nothing is loaded, and pending entries stay pending.
-			if (!global::Schedules.LicenseManager.Create(modelDefinition.Context).Bh())
+			if (!global::Schedules.LicenseManager.Create(modelDefinition.Context).AllowsModelAddIns())
 			{
 				return AddInLoadResult.NotCreated;
 			}
@@ -213,9 +213,9 @@ namespace ModelHelpers
 				// shown. With none loaded, the grid stays unchanged.
 				if (root == null)
 				{
-					root = items.FindOrAdd(ResourceStrings.cO());
+					root = items.FindOrAdd(ResourceStrings.CategoryName_AddIns);
 				}
-				PropertyGrid.TreeItem item = items.FindOrAdd(ResourceStrings.cO() + "/" + pair.Source.Value.GetName());
+				PropertyGrid.TreeItem item = items.FindOrAdd(ResourceStrings.CategoryName_AddIns + "/" + pair.Source.Value.GetName());
 				pair.Source.Value.GetContext().GetAddInContext().AddGridItems(pair.Schema.GetAddInProperties(), item, items, pair.Source.Value.GetContext().GetPropertyValues(), null, null, null);
 			}
 		}
@@ -291,7 +291,8 @@ namespace ModelHelpers
 			// is closed and the model check is not run.
 			if (!scope.IsClosed())
 			{
-				string error = ((Storage.ObjectDefinition)model).A(((Storage.ObjectDefinition)model).Coordinator, reason, null, pyRunSpace);
+				// The model's import scripts run for all its tables at once (no table name).
+				string error = ((Storage.ObjectDefinition)model).GetPropertyBag().ImportAll(null, (Storage.ObjectDefinition)model, reason, null, null, null, pyRunSpace);
 				if (!string.IsNullOrEmpty(error))
 				{
 					// An error closes the scope, so disposing it later raises no imported
@@ -317,7 +318,7 @@ namespace ModelHelpers
 			{
 				// The cast assumes every table passed here is a Tables.BoundTable, since the check
 				// runs on its Parent. Any other ITable makes the cast throw.
-				string error = ((Tables.BoundTable)table).Parent.A(table.Name, ((Tables.BoundTable)table).Parent, reason, null, pyRunSpace);
+				string error = ((Tables.BoundTable)table).Parent.GetPropertyBag().ImportAll(table.Name, ((Tables.BoundTable)table).Parent, reason, null, null, null, pyRunSpace);
 				if (!string.IsNullOrEmpty(error))
 				{
 					scope.SetError(error);

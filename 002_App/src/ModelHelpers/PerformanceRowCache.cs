@@ -189,9 +189,9 @@ namespace ModelHelpers
       if (_table?.Parent == null)
         return null;
 
-      if (AboveIndex != NoIndex && _table.Parent.AboveRunIndex != AboveIndex && ColumnSuffixes.IsValueOrStatus(propertyName)
-          || WithinIndex != NoIndex && _table.Parent.WithinRunIndex != WithinIndex && ColumnSuffixes.IsPlanValueOrStatus(propertyName)
-          || BelowIndex != NoIndex && _table.Parent.BelowRunIndex != BelowIndex && ColumnSuffixes.IsRiskColumn(propertyName))
+      if (AboveIndex != NoIndex && _table.Parent.GetCreatedCount() != AboveIndex && ColumnSuffixes.IsValueOrStatus(propertyName)
+          || WithinIndex != NoIndex && _table.Parent.GetStartedCount() != WithinIndex && ColumnSuffixes.IsPlanValueOrStatus(propertyName)
+          || BelowIndex != NoIndex && _table.Parent.GetStoppedCount() != BelowIndex && ColumnSuffixes.IsRiskColumn(propertyName))
         return ResourceStrings.TableResultsOutOfDate();
 
       return null;

@@ -158,10 +158,11 @@ namespace ModelHelpers
 
       var descCol = new List<PropertyDescriptor>();
 
-      // Handle categories first
-      foreach (var category in _table.GetModel().GetPropertyCategories().GetSortedDisplayedClassValuesForClient())
+      // Handle categories first: the table's columns marked visible in the target report, in
+      // column order
+      foreach (var category in _table.GetModel().bD())
       {
-        if (_table.GetModel().IsCategoryVisible(category) || _table.GetModel().IsCategoryEnabled(category))
+        if (_table.GetModel().n(category))
         {
           var ccpd = new RowPropertyDescriptor(category);
           ccpd.SetReadOnly(true);

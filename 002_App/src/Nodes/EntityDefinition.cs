@@ -33,7 +33,7 @@ namespace Nodes
             dueDateProperty.DisplayName = global::Localization.ResourceStrings.EntityDueDateExpressionDisplayName(); dueDateProperty.Description = global::Localization.ResourceStrings.EntityDueDateExpressionDescription(); dueDateProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions; dueDateProperty.DefaultString = "Infinity"; dueDateProperty.SetUnitType(global::ModelElements.NumericProperty.NumericPropertyUnitType.Time); dueDateProperty.SetDefaultUnitSubType(0);
             Storage.ExpressionProperty ganttVisibilityProperty = new("GanttVisibilityExpression");
             // This expression is treated as a boolean, not a number.
-            ganttVisibilityProperty.DisplayName = global::Localization.ResourceStrings.EntityGanttVisibilityExpressionDisplayName(); ganttVisibilityProperty.Description = global::Localization.ResourceStrings.EntityGanttVisibilityExpressionDescription(); ganttVisibilityProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions; ganttVisibilityProperty.DefaultString = "True"; ganttVisibilityProperty.SetIsNumeric(false);
+            ganttVisibilityProperty.DisplayName = global::Localization.ResourceStrings.EntityGanttVisibilityExpressionDisplayName(); ganttVisibilityProperty.Description = global::Localization.ResourceStrings.EntityGanttVisibilityExpressionDescription(); ganttVisibilityProperty.CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions; ganttVisibilityProperty.DefaultString = "True"; ganttVisibilityProperty.SetInfinityAllowed(false);
             this.GetRootPropertyGroup().Add(travelModeProperty); this.GetRootPropertyGroup().Add(networkProperty); this.GetRootPropertyGroup().Add(turnaroundProperty); this.GetRootPropertyGroup().Add(priorityProperty); this.GetRootPropertyGroup().Add(sequenceProperty); this.GetRootPropertyGroup().Add(CanEnterObjects); this.GetRootPropertyGroup().Add(dueDateProperty); this.GetRootPropertyGroup().Add(ganttVisibilityProperty);
             Bindings.StateVariableDefinition priorityState = new(@"Priority", false, false);
             priorityState.Description = global::Localization.ResourceStrings.EntityPriorityDescription(); priorityState.CurrentValue = 0.0;
@@ -351,7 +351,7 @@ namespace Nodes
             return entity.tableRowReferences.CountRows(entity.tableRowReferences.PrimaryTable(), entity.tableRowReferences.ActiveRunSpace()) - (entity.GetSequenceIndex() <= 0 ? 0 : entity.GetSequenceIndex());
         }
         [Dorvetec.Containers.ElementFunction("Sequence.ExpectedOperationTimeRemaining")]
-        public static double GetExpectedOperationTimeRemaining(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).RunOnCreatedProcess().ExpectedTimeRemaining();
+        public static double GetExpectedOperationTimeRemaining(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).GetExpectedOperationTimeRemaining();
         [Dorvetec.Containers.FunctionNamespace("Sequence.DestinationNodes", 8)]
         [Dorvetec.Containers.ElementFunction("Sequence.DestinationNodes")]
         public static double GetDestinationNodeCount(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => GetJobStepCount(runSpace, context);
@@ -433,7 +433,7 @@ namespace Nodes
             return 0;
         }
         [Dorvetec.Containers.ElementFunction("Sequence.DueDate")]
-        public static double GetDueDate(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).RunOnRunWarmUpEndingProcess();
+        public static double GetDueDate(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context) => ((TravelingEntity)(object)runSpace).GetDueDate();
         [Dorvetec.Containers.ElementFunction("Sequence.ModifiedDueDate")]
         public static double GetModifiedDueDate(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
@@ -441,7 +441,7 @@ namespace Nodes
             // The modified due date never moves earlier than the stated due date. It is pushed out
             // to now plus the expected remaining work when that is later. For example, a due date
             // of 100, a time of 98 and 5 remaining gives max(100, 103) = 103.
-            return System.Math.Max(entity.RunOnRunWarmUpEndingProcess(), entity.GetModelContext().CurrentTime() + entity.RunOnCreatedProcess().ExpectedTimeRemaining());
+            return System.Math.Max(entity.GetDueDate(), entity.GetModelContext().CurrentHours() + entity.GetExpectedOperationTimeRemaining());
         }
         [Dorvetec.Containers.ElementFunction("Sequence.CriticalRatio")]
         public static double GetCriticalRatio(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
@@ -451,13 +451,13 @@ namespace Nodes
             // time remaining. For example, a due date of 100, a current time of 80 and 5 expected
             // remaining gives (100 - 80) / 5 = 4. The divisor is floored at double.Epsilon so that
             // zero remaining work gives a huge signed value instead of a division by zero.
-            return (entity.RunOnRunWarmUpEndingProcess() - entity.GetModelContext().CurrentTime()) / System.Math.Max(entity.RunOnCreatedProcess().ExpectedTimeRemaining(), double.Epsilon);
+            return (entity.GetDueDate() - entity.GetModelContext().CurrentHours()) / System.Math.Max(entity.GetExpectedOperationTimeRemaining(), double.Epsilon);
         }
         [Dorvetec.Containers.ElementFunction("Sequence.SlackTime")]
         public static double GetSlackTime(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            return entity.RunOnRunWarmUpEndingProcess() - entity.GetModelContext().CurrentTime() - entity.RunOnCreatedProcess().ExpectedTimeRemaining();
+            return entity.GetDueDate() - entity.GetModelContext().CurrentHours() - entity.GetExpectedOperationTimeRemaining();
         }
         [Dorvetec.Containers.ElementFunction("Sequence.SlackTimePerOperation")]
         public static double GetSlackTimePerOperation(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
@@ -466,7 +466,7 @@ namespace Nodes
             // Slack is the time until the due date minus the expected remaining work, and it goes
             // negative once the entity can no longer finish on time. For example, 100 - 80 - 5 =
             // 15.
-            double slack = entity.RunOnRunWarmUpEndingProcess() - entity.GetModelContext().CurrentTime() - entity.RunOnCreatedProcess().ExpectedTimeRemaining();
+            double slack = entity.GetDueDate() - entity.GetModelContext().CurrentHours() - entity.GetExpectedOperationTimeRemaining();
             // Steps remaining is the row count minus the current step index, with a non-positive
             // index counted as 0, so that before the first step is reached every row counts. For
             // example, 6 rows at index 2 leaves 4.

@@ -98,14 +98,14 @@ internal class VolumeElement : ElementBase
 	[System.Runtime.CompilerServices.SpecialName]
 	public VolumeRunSpaceFactory GetVolumeValue()
 	{
-		// Slot 11 of DKa holds the volume state. Slot 12 is read by GetDensityValue.
-		return (VolumeRunSpaceFactory)base.DKa[11];
+		// Slot 11 of States holds the volume state. Slot 12 is read by GetDensityValue.
+		return (VolumeRunSpaceFactory)base.States[11];
 	}
 
 	[System.Runtime.CompilerServices.SpecialName]
 	public WeightRunSpaceFactory GetDensityValue()
 	{
-		return (WeightRunSpaceFactory)base.DKa[12];
+		return (WeightRunSpaceFactory)base.States[12];
 	}
 
 	public VolumeElement(EntityDefinition definition, string name, ElementScope scope)
@@ -160,7 +160,7 @@ internal class VolumeElement : ElementBase
 	public override TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition definition)
 	{
 		base.GetGridPropertyItemList(items, definition);
-		TreeItem category = items.FindOrAdd(ResourceStrings.Dn());
+		TreeItem category = items.FindOrAdd(ResourceStrings.CategoryName_PhysicalCharacteristics);
 		// The volume is nullable in the grid, and an empty cell means size-derived. The density
 		// row offers 1.0 as its default.
 		TreeItem volumeItem = new(ResourceStrings.VolumePropertyDisplayName(), category, GetVolume(), null, PropertyGridFeel.edit, ResourceStrings.VolumePropertyDescription(), (IGridPropertyItem)new DelegatedProperty<double?>(GetVolumeForGrid, SetVolumeFromGrid));
@@ -180,18 +180,26 @@ internal class VolumeElement : ElementBase
 
 	/// <summary>
 	/// Keeps the two state values in step: when no volume is set by hand, volume is taken from
-	/// Cl(). The other state then gets volume times density. For example, volume 2.5 with density
-	/// 4.0 gives 10.0.
+	/// the size. The other state then gets volume times density. For example, volume 2.5 with
+	/// density 4.0 gives 10.0.
 	/// </summary>
 	private void UpdateVolumeAndWeight()
 	{
 		if (!hasVolume)
 		{
-			GetVolumeValue().SetNumericValue(Cl().ResolveValue());
+			GetVolumeValue().SetNumericValue(GetSizeDerivedVolume());
 		}
 		// This runs whether or not volume was set by hand, so a density change alone still
 		// refreshes the product.
 		GetDensityValue().SetNumericValue((GetVolumeValue() as StateVariable2)!.GetNumericValue() * GetDensity());
+	}
+
+	/// <summary>
+	/// The volume the element's size gives (width times height times depth).
+	/// </summary>
+	private double GetSizeDerivedVolume()
+	{
+		return Size.Width * Size.Height * Size.Depth;
 	}
 
 	[System.Runtime.CompilerServices.SpecialName]
@@ -208,7 +216,7 @@ internal class VolumeElement : ElementBase
 	public void SetVolume(double? volume)
 	{
 		// A null volume switches back to size-derived volume. The state value is not cleared here;
-		// the update below overwrites it from Cl().
+		// the update below overwrites it from the size.
 		if (!volume.HasValue)
 		{
 			hasVolume = false;
@@ -232,7 +240,7 @@ internal class VolumeElement : ElementBase
 		// Gives the hand-set volume as a fraction of the size-derived value. For example, 3.0
 		// against a derived 1.5 gives 2.0. A derived value of zero yields infinity or NaN under
 		// double division.
-		return GetVolume().Value / Cl().ResolveValue();
+		return GetVolume().Value / GetSizeDerivedVolume();
 	}
 
 	[System.Runtime.CompilerServices.SpecialName]
@@ -261,7 +269,7 @@ internal class VolumeElement : ElementBase
 		base.WriteAttributesToXml(writer, documentWriter);
 		// Marks this element as the definition's own instance, so ReadDefaultEntity can restore
 		// that link on load.
-		if (ejV is FixedObjectDefinition fixedObject && fixedObject.IsOwnInstance(this))
+		if (Parent is FixedObjectDefinition fixedObject && fixedObject.IsOwnInstance(this))
 		{
 			XmlFormatter.WriteAttribute(writer, "DefaultEntity", "True");
 		}
@@ -313,9 +321,9 @@ internal class VolumeElement : ElementBase
 
 	private void ReadDefaultEntity(bool isDefault)
 	{
-		if (isDefault && ejV is FixedObjectDefinition)
+		if (isDefault && Parent is FixedObjectDefinition)
 		{
-			(ejV as FixedObjectDefinition).SetOwnInstance(this);
+			(Parent as FixedObjectDefinition).SetOwnInstance(this);
 		}
 	}
 

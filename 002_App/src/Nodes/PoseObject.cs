@@ -127,7 +127,7 @@ namespace Nodes {
 			base.GetGridPropertyItemList(y_, z_);
 			// All six pose rows go under one category found or created by this key, so repeated
 			// calls share the same group.
-			TreeItem aa_ = y_.FindOrAdd(ResourceStrings.CategoryName_PositionAndDirection);
+			TreeItem aa_ = y_.FindOrAdd(ResourceStrings.CategoryName_Value);
 			// The row is seeded with the current value and a default of 0.0. Edits go through the
 			// delegated getter and setter, so they reach the Dom slot and raise change
 			// notifications.

@@ -100,7 +100,7 @@ namespace Nodes
         /// <summary>
         /// The default text label string of a <see cref="RichLabel"/>.
         /// </summary>
-        public static readonly string DefaultText = Messages.Cl();
+        public static readonly string DefaultText = ResourceStrings.RichLabelDefaultText();
 
         public string GetText()
         {
@@ -245,12 +245,12 @@ namespace Nodes
                         }
                         catch (ReportFailedException ex)
                         {
-                            RuntimeWarningReporter.ReportRuntimeWarning(ex, Messages.Cm(), ParameterInfoList[i].text, runSpace);
+                            RuntimeWarningReporter.ReportRuntimeWarning(ex, ResourceStrings.RichLabelClassName(), ParameterInfoList[i].text, runSpace);
                             values[i] = "[ERROR]";
                         }
                         catch (GalteZa.DorvetecRuntimeException ex)
                         {
-                            RuntimeWarningReporter.ReportRuntimeWarning(ex, Messages.Cm(), ParameterInfoList[i].text, runSpace);
+                            RuntimeWarningReporter.ReportRuntimeWarning(ex, ResourceStrings.RichLabelClassName(), ParameterInfoList[i].text, runSpace);
                             values[i] = "[ERROR]";
                         }
                     }
@@ -676,7 +676,7 @@ namespace Nodes
         /// <returns>System.String.</returns>
         public string GetGridObjectClassName()
         {
-            return Messages.Cm();
+            return ResourceStrings.RichLabelClassName();
         }
 
         /// <summary>
@@ -685,7 +685,7 @@ namespace Nodes
         /// <returns>System.String.</returns>
         public string GetGridObjectDescription()
         {
-            return Messages.CM();
+            return ResourceStrings.RichLabelDescription();
         }
 
         /// <summary>
@@ -694,7 +694,7 @@ namespace Nodes
         /// <returns>System.String.</returns>
         public string GetGridObjectInstanceName()
         {
-            return Messages.Cm();
+            return ResourceStrings.RichLabelClassName();
         }
 
         #endregion
@@ -706,7 +706,7 @@ namespace Nodes
             if (IsAttached)
             {
                 // The attached object's name is added as a hidden item under its category.
-                var parentCategory = gridItems.FindOrAdd(ResourceStrings.cr());
+                var parentCategory = gridItems.FindOrAdd(ResourceStrings.CategoryName_Animation);
                 var item = new TreeItem(ResourceStrings.AssociatedObjectDisplayName(), parentCategory, attachedTarget.InstanceName, null, Dorvetec.PropertyGridFeel.edit, ResourceStrings.AssociatedObjectDescription(),
                     new DelegatedProperty<string>(GetAttachedObjectName, null, null, null, null, null, null, null, null));
                 item.SetHidden(true);

@@ -888,7 +888,7 @@ namespace Nodes
                             // Converts the front-edge position to the traveler's center by
                             // stepping back half its length along the heading.
                             LocationData center = front - heading.Normalized() * (float) (entity.SizeLength() / 2.0);
-                            visitor(entity, center, heading, entity.A(offset));
+                            visitor(entity, center, heading, entity.GetSegmentVertices(offset));
                         }
                     }
                 }
@@ -1109,7 +1109,7 @@ namespace Nodes
             // Number of Vertices is not modifiable, but we list it
             if (vertices != null && vertices.Length > 0)
             {
-                TreeItem category = items.FindOrAdd(ResourceStrings.Dn());
+                TreeItem category = items.FindOrAdd(ResourceStrings.CategoryName_PhysicalCharacteristics);
 
                 TreeItem verticesItem = new TreeItem(ResourceStrings.VertexPositionsProp(), category, GetVertexCountText(), GetVertexCountText(), PropertyGridFeel.none, ResourceStrings.VertexPositionsPropDesc(), new DelegatedProperty<string>(() => GetVertexCountText(), null, null, null, null, null, null, null, null));
                 verticesItem.SetHidden(true);

@@ -158,7 +158,7 @@ namespace Nodes
 		/// </summary>
 		public StatusChartBar(Vector3 minCorner, Vector3 maxCorner, ChartContext context, string legacyXml) : base(minCorner, maxCorner, context)
 		{
-			dataSourceLink = new DataSourceLink(this, Messages.Cf());
+			dataSourceLink = new DataSourceLink(this, ResourceStrings.StatusChartBarClassName());
 
 			if (!string.IsNullOrEmpty(legacyXml))
 				this.DataSourceLink.ReadLegacyXml(legacyXml);
@@ -245,7 +245,7 @@ namespace Nodes
 						if (item.Argument is string)
 						{
 							if (runSpace != null)
-								RuntimeWarningReporter.ReportRuntimeWarning(new ReportFailedException(ResourceStrings.StringArgumentNotSupported()), Messages.Cf(), item.ArgumentString, runSpace);
+								RuntimeWarningReporter.ReportRuntimeWarning(new ReportFailedException(ResourceStrings.StringArgumentNotSupported()), ResourceStrings.StatusChartBarClassName(), item.ArgumentString, runSpace);
 						}
 						else
 						{
@@ -408,24 +408,24 @@ namespace Nodes
 
 		public string GetGridObjectClassName()
 		{
-			return Messages.Cf();
+			return ResourceStrings.StatusChartBarClassName();
 		}
 
 		public string GetGridObjectDescription()
 		{
-			return Messages.CF();
+			return ResourceStrings.StatusChartBarDescription();
 		}
 
 		public string GetGridObjectInstanceName()
 		{
-			return Messages.Cf();
+			return ResourceStrings.StatusChartBarClassName();
 		}
 
 		public TreeItemList GetGridPropertyItemList(TreeItemList itemList, Bindings.ObjectDefinition ctx)
 		{
 			DataSourceLink.AddGridProperties(itemList, ctx);
 
-			TreeItem cc = itemList.FindOrAdd(ResourceStrings.cY());
+			TreeItem cc = itemList.FindOrAdd(ResourceStrings.CategoryName_Data);
 
 			if (AssociatedObjectInstance != null)
 			{

@@ -84,7 +84,7 @@ namespace Nodes
 
         public StatusChartDisplay(DorvetecTypes.Vector3 minCorner, DorvetecTypes.Vector3 maxCorner, ChartContext context, string listState) : base(minCorner, maxCorner, context)
         {
-            dataSourceLink = new DataSourceLink(this, Messages.CK());
+            dataSourceLink = new DataSourceLink(this, ResourceStrings.StatusPieChartClassName());
 
             // An empty or null list state leaves the data source link as created.
             if (!string.IsNullOrEmpty(listState))
@@ -538,7 +538,7 @@ namespace Nodes
                         {
                             if (runSpace != null)
                             {
-                                RuntimeWarningReporter.ReportRuntimeWarning(new ReportFailedException(ResourceStrings.StringArgumentNotSupported()), Messages.CK(), dataPoint.ArgumentString, runSpace);
+                                RuntimeWarningReporter.ReportRuntimeWarning(new ReportFailedException(ResourceStrings.StringArgumentNotSupported()), ResourceStrings.StatusPieChartClassName(), dataPoint.ArgumentString, runSpace);
                             }
 
                             continue;
@@ -692,24 +692,24 @@ namespace Nodes
 
         public string GetGridObjectClassName()
         {
-            return Messages.CK();
+            return ResourceStrings.StatusPieChartClassName();
         }
 
         public string GetGridObjectDescription()
         {
-            return Messages.Cj();
+            return ResourceStrings.StatusPieChartDescription();
         }
 
         public string GetGridObjectInstanceName()
         {
-            return Messages.CK();
+            return ResourceStrings.StatusPieChartClassName();
         }
 
         public TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition definition)
         {
             GetDataSourceLink().AddGridProperties(items, definition);
 
-            TreeItem category = items.FindOrAdd(ResourceStrings.cY());
+            TreeItem category = items.FindOrAdd(ResourceStrings.CategoryName_Data);
 
             if (AssociatedObjectInstance != null)
             {

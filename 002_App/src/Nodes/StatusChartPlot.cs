@@ -968,7 +968,7 @@ namespace Nodes
 				// unless stored points were restored for this run space, and always when an
 				// argument expression exists. That last case rebuilds the whole list from each
 				// update's data points.
-				if ((y == UpdateReason.Reset || (flag2 && !flag) || this.plot.GetPropertyManager().ArgumentExpression != null) && this.dataPoints.Count > 0)
+				if ((y == UpdateReason.Immediate || (flag2 && !flag) || this.plot.GetPropertyManager().ArgumentExpression != null) && this.dataPoints.Count > 0)
 				{
 					this.dataPoints.Clear();
 				}

@@ -113,13 +113,13 @@ namespace Nodes
                     }
                     catch (ReportFailedException reportFailed)
                     {
-                        RuntimeWarningReporter.ReportRuntimeWarning(reportFailed, Messages.CI(), this.owner.GetExpressionText(), runSpace);
-                        text = Messages.S();
+                        RuntimeWarningReporter.ReportRuntimeWarning(reportFailed, ResourceStrings.StatusLabelClassName(), this.owner.GetExpressionText(), runSpace);
+                        text = ResourceStrings.StatusLabelExpressionErrorText();
                     }
                     catch (GalteZa.DorvetecRuntimeException runtimeException)
                     {
-                        RuntimeWarningReporter.ReportRuntimeWarning(runtimeException, Messages.CI(), this.owner.GetExpressionText(), runSpace);
-                        text = Messages.S();
+                        RuntimeWarningReporter.ReportRuntimeWarning(runtimeException, ResourceStrings.StatusLabelClassName(), this.owner.GetExpressionText(), runSpace);
+                        text = ResourceStrings.StatusLabelExpressionErrorText();
                     }
                 }
                 this.boxDisplay.SetBoxTexture(text);
@@ -216,12 +216,12 @@ namespace Nodes
 
         public string GetGridObjectClassName()
         {
-            return Messages.CI();
+            return ResourceStrings.StatusLabelClassName();
         }
 
         public string GetGridObjectDescription()
         {
-            return Messages.Ch();
+            return ResourceStrings.StatusLabelDescription();
         }
 
         public string GetGridObjectInstanceName()
@@ -231,8 +231,8 @@ namespace Nodes
 
         public TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition definition)
         {
-            TreeItem appearanceGroup = items.FindOrAdd(ResourceStrings.cS());
-            TreeItem dataGroup = items.FindOrAdd(ResourceStrings.cr());
+            TreeItem appearanceGroup = items.FindOrAdd(ResourceStrings.CategoryName_Appearance);
+            TreeItem dataGroup = items.FindOrAdd(ResourceStrings.CategoryName_Animation);
             if (this.AttachedTarget != null)
             {
                 TreeItem attachedItem = new TreeItem(ResourceStrings.AssociatedObjectDisplayName(), dataGroup, this.AttachedTarget.InstanceName, null, Dorvetec.PropertyGridFeel.none, ResourceStrings.AssociatedObjectDescription(), new DelegatedProperty<string>(() => this.AttachedTarget.InstanceName, null, null, null, null, null, null, null, null));
@@ -247,11 +247,11 @@ namespace Nodes
             }, null, null, () => null, null, null, null, null)));
             // Grid colors are System.Drawing colors over the same 32-bit ARGB value. The
             // uint-to-int casts keep the bits unchanged in both directions.
-            items.Add(new TreeItem(Messages.aC(), appearanceGroup, System.Drawing.Color.FromArgb((int)this.GetBackColorArgb()), 4289374890u, Dorvetec.PropertyGridFeel.none, Messages.ac(), new DelegatedProperty<System.Drawing.Color>(() => System.Drawing.Color.FromArgb((int)this.GetBackColorArgb()), delegate(System.Drawing.Color value)
+            items.Add(new TreeItem(ResourceStrings.StatusLabelBackColorDisplayName(), appearanceGroup, System.Drawing.Color.FromArgb((int)this.GetBackColorArgb()), 4289374890u, Dorvetec.PropertyGridFeel.none, ResourceStrings.StatusLabelBackColorDescription(), new DelegatedProperty<System.Drawing.Color>(() => System.Drawing.Color.FromArgb((int)this.GetBackColorArgb()), delegate(System.Drawing.Color value)
             {
                 this.SetBackColorArgb((uint)value.ToArgb());
             }, null, null, null, null, null, null, null)));
-            items.Add(new TreeItem(Messages.bD(), appearanceGroup, System.Drawing.Color.FromArgb((int)this.GetTextColorArgb()), 4278190080u, Dorvetec.PropertyGridFeel.none, Messages.bd(), new DelegatedProperty<System.Drawing.Color>(() => System.Drawing.Color.FromArgb((int)this.GetTextColorArgb()), delegate(System.Drawing.Color value)
+            items.Add(new TreeItem(ResourceStrings.StatusLabelTextColorDisplayName(), appearanceGroup, System.Drawing.Color.FromArgb((int)this.GetTextColorArgb()), 4278190080u, Dorvetec.PropertyGridFeel.none, ResourceStrings.StatusLabelTextColorDescription(), new DelegatedProperty<System.Drawing.Color>(() => System.Drawing.Color.FromArgb((int)this.GetTextColorArgb()), delegate(System.Drawing.Color value)
             {
                 this.SetTextColorArgb((uint)value.ToArgb());
             }, null, null, null, null, null, null, null)));

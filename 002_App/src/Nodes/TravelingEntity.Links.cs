@@ -360,5 +360,64 @@ namespace Nodes
 			DetectCollisions();
 			NotifyNeighbors();
 		}
+
+		/// <summary>
+		/// The entity's outline along the links it takes up: its back edge, the link vertices it
+		/// covers and its front edge, from back to front, each shifted by offset; empty while it
+		/// is on no link.
+		/// </summary>
+		public Schedules.LocationData[] GetSegmentVertices(Expressions2.Direction3D offset)
+		{
+			System.Collections.Generic.List<Schedules.LocationData> vertices = new System.Collections.Generic.List<Schedules.LocationData>();
+			AddSegmentVertices(vertices, offset);
+			return vertices.ToArray();
+		}
+
+		/// <summary>
+		/// Adds the entity's outline along its links (back to front) to the list; nothing while it
+		/// is on no link.
+		/// </summary>
+		public void AddSegmentVertices(System.Collections.Generic.List<Schedules.LocationData> vertices)
+		{
+			AddSegmentVertices(vertices, Expressions2.Direction3D.Zero);
+		}
+
+		/// <summary>
+		/// The front is at the travel position measured from the start of the link the back is
+		/// on; the back is the entity's length behind it. Each further link starts where the one
+		/// before it ends.
+		/// </summary>
+		private void AddSegmentVertices(System.Collections.Generic.List<Schedules.LocationData> vertices, Expressions2.Direction3D offset)
+		{
+			if (linksOnSegment.Count == 0)
+			{
+				return;
+			}
+			double front = ((PopulationAgent)this).ShouldReportStatistics().Position();
+			double before = 0d;
+			for (int index = 0; index < linksOnSegment.Count; index++)
+			{
+				LinkElement2 link = linksOnSegment[index];
+				double length = ((Storage.ObjectRunSpace)link).SizeLength();
+				double start = index == 0 ? Math.Min(Math.Max(0d, front - SizeLength()), length) : 0d;
+				double end = index == linksOnSegment.Count - 1 ? Math.Max(start, Math.Min(front - before, length)) : length;
+				if (index == 0)
+				{
+					vertices.Add(link.SetSizeWidth(AlongLink(link, start)) + offset);
+				}
+				vertices.AddRange(link.LocationsInRange(AlongLink(link, start), AlongLink(link, end), offset));
+				vertices.Add(link.SetSizeWidth(AlongLink(link, end)) + offset);
+				before += length;
+			}
+		}
+
+		/// <summary>
+		/// A travelled distance as a distance from the link's start: a reversed entity travels
+		/// from the link's end.
+		/// </summary>
+		private double AlongLink(LinkElement2 link, double distance)
+		{
+			return IsReversed() ? ((Storage.ObjectRunSpace)link).SizeLength() - distance : distance;
+		}
 	}
 }

@@ -135,6 +135,12 @@ namespace Nodes
 		public Dorvetec.EntityLocationTransitionState GetTransitionState() => transitionState;
 		public void SetTransitionState(Dorvetec.EntityLocationTransitionState value) => transitionState = value;
 
+		/// <summary>
+		/// Whether the entity has begun a transfer out of where it is and waits for its next
+		/// location to take it (its transition state is not None).
+		/// </summary>
+		public bool IsDispatched() => transitionState != Dorvetec.EntityLocationTransitionState.None;
+
 		/// <summary>The node the entity left last, or null before it has left one.</summary>
 		public TransferNode GetPreviousNode() => previousNode;
 

@@ -112,8 +112,8 @@ namespace Properties
             model.AddResourceAdded(new Action<TableTarget>(this.OnModelChanged));
             model.AddResourceRemoved(new Action<TableTarget>(this.OnModelItemRemoved));
 
-            model.A(new Action<StateVariableDefinition>(this.OnModelChanged));
-            model.B(new Action<StateVariableDefinition>(this.OnModelItemRemoved));
+            model.AddTableStateAdded(new Action<StateVariableDefinition>(this.OnModelChanged));
+            model.AddTableStateRemoved(new Action<StateVariableDefinition>(this.OnModelItemRemoved));
 
             model.AddArrived(new EventHandler<ObjectDefinition.ProcessSwapEventArgs>(this.OnModelChanged));
 
@@ -278,7 +278,7 @@ namespace Properties
                 case SourceKind.Kind5:
                     return PartnerMaxLoggedResources;
                 default:
-                    if ((!y.IsActive() && !y.@as() && project?.BJ() != false))
+                    if ((!y.IsActive() && !y.AllowsExport() && project?.BJ() != false))
                         return 0;
                     return int.MaxValue;
             }
@@ -443,15 +443,15 @@ namespace Properties
             // This violation does not depend on any count; it comes only from model and license
             // state.
             bool notUsingStandardLibrary =
-                !model.Dt() &&
-                !license.Bx() &&
+                !model.AllChildrenUnreferenced() &&
+                !license.AllowsCustomObjects() &&
                 string.IsNullOrEmpty(license.ExpirationMessage);
 
             hasViolation = hasObjectViolation || tooManyInstances || tooManyDefinitions || tooManyDashboards || tooManyLoggedResources || tooManyTargets || tooManyTableStates || tooManyOutputTables || notUsingStandardLibrary;
 
-            // For a model where Ds() holds, only the definition limit counts, and every other
+            // For a model where IsDetachable() holds, only the definition limit counts, and every other
             // violation above is discarded.
-            if (model.Ds())
+            if (model.IsDetachable())
                 hasViolation = tooManyDefinitions;
 
             // The three feature flags are set by any use above zero, whatever the edition. They
@@ -488,7 +488,7 @@ namespace Properties
                     if (tooManyOutputTables)
                         items.Add(string.Format(ResourceStrings.RuntimeLimitsTooManyOutputTables(), outputTableCount, GetProjectSecondaryLimit(license, CurrentProject)));
                     if (notUsingStandardLibrary)
-                        items.Add(string.Format(ResourceStrings.RuntimeLimitsNotUsingStandardLibraryOrExpressOrNoProcesses(), model.DU()));
+                        items.Add(string.Format(ResourceStrings.RuntimeLimitsNotUsingStandardLibraryOrExpressOrNoProcesses(), model.ListReferencedChildNames()));
 
                     string finalLabel = ResourceStrings.RuntimeLimitsExceeded();
                     if (model.Coordinator.Project.Bm())
@@ -517,7 +517,7 @@ namespace Properties
                     featureMessage = ResourceStrings.RuntimeLimitsUsingTeamFeatures();
 
                 model.Coordinator?.Project?.PassivelyNotify(featureNotificationKey, featureMessage, showNotification, null);
-                model.Coordinator?.Project?.A(model, context);
+                model.Coordinator?.Project?.RefreshModelLimits(model, context);
             }
         }
 
@@ -602,7 +602,7 @@ namespace Properties
                 // A process whose Parent is null fails these `== false` tests and is not counted.
                 // Each counted process contributes two fewer steps than it holds; for example, 7
                 // steps add 5.
-                if (process.Parent?.DR() == false && process.Parent?.Dr() == false && process.Parent?.DS() == false)
+                if (process.Parent?.IsOwnIdInFirstSet() == false && process.Parent?.IsOwnIdInSecondSet() == false && process.Parent?.IsOwnIdInThirdSet() == false)
                     count += process.GetSteps().Count - 2;
             }
 
@@ -644,9 +644,9 @@ namespace Properties
             int count = 0;
             if (model != null && model.Coordinator != null && model.Coordinator.Project != null)
             {
-                // Definitions for which Ds() holds are excluded from this count.
+                // Definitions for which IsDetachable() holds are excluded from this count.
                 count = Enumerable.Count<ModelSession>(model.Coordinator.Project.Sessions,
-                    session => !session.GetObjectDefinition().Ds());
+                    session => !session.GetObjectDefinition().IsDetachable());
             }
             return count;
         }
@@ -656,8 +656,8 @@ namespace Properties
             if (model != null && model.Coordinator != null)
             {
                 return
-                    model.Coordinator.GetResultSink(ModelSession.ResultsCategory.DBs).C() +
-                    model.Coordinator.GetResultSink(ModelSession.ResultsCategory.DBT).C();
+                    model.Coordinator.GetResultSink(ModelSession.ResultsCategory.ModelDashboards).GetDataCount() +
+                    model.Coordinator.GetResultSink(ModelSession.ResultsCategory.ExperimentDashboards).GetDataCount();
             }
             return 0;
         }
@@ -730,10 +730,10 @@ namespace Properties
             // A Kind5 project opened under an edition other than Kind5 or Kind6 is checked against
             // the plain constants. Targets are not checked here. A result of true means the
             // project exceeds a limit.
-            if (y.BF() == SourceKind.Kind5 && y.aZ().GetEdition() != SourceKind.Kind5
-                && y.aZ().GetEdition() != SourceKind.Kind6)
+            if (y.BF() == SourceKind.Kind5 && y.GetLicenseManager().GetEdition() != SourceKind.Kind5
+                && y.GetLicenseManager().GetEdition() != SourceKind.Kind6)
             {
-                // This uses every session's count, including those Ds() would exclude in
+                // This uses every session's count, including those IsDetachable() would exclude in
                 // CountObjectDefinitions.
                 if (y.Sessions.Count > MaxObjectDefinitions ||
                     y.Sessions.Exists(session => session.GetObjectDefinition().GetConfiguration().CountObjectInstances(null) > MaxObjectInstances) ||

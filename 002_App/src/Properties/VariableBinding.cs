@@ -314,7 +314,7 @@ namespace Properties {
 			}
 		}
 
-		public bool IsResourceVariable => this._StateSpace is Allocation.ResourceVariable;
+		public bool IsResourceVariable => this._StateSpace is Experimentation.StockReservationState;
 
 		public Allocation.StockReservation StockReservationValue {
 			get {

@@ -285,11 +285,11 @@ namespace Properties2
 
             // A token whose run context belongs to a different model than the owner's project item
             // does not break here, unless its context flag allows it.
-            if (token != null && !((LogExpressions.ElementRunSpace)token).GetRunContext().Model().bXQ && (object)((LogExpressions.ElementRunSpace)token).GetRunContext().Model().Project != (object)Owner.GetModelSession().Project)
+            if (token != null && !((LogExpressions.ElementRunSpace)token).GetRunContext().Model().enableExternalBreakpoints && (object)((LogExpressions.ElementRunSpace)token).GetRunContext().Model().Project != (object)Owner.GetModelSession().Project)
             {
                 if (token.TraceFlag && token != null)
                 {
-                    token.traceMethod(token.GetModelContext().CurrentHours(), token, Localization.ScopeKind.Scope0, Localization.ResourceStrings.ci());
+                    token.traceMethod(token.GetModelContext().CurrentHours(), token, Localization.ScopeKind.Scope0, Localization.ResourceStrings.BreakpointExternalToProjectIgnored);
                 }
 
                 return false;
@@ -300,7 +300,7 @@ namespace Properties2
             {
                 if (token.TraceFlag)
                 {
-                    var message = Localization.ResourceStrings.cK();
+                    var message = Localization.ResourceStrings.BreakpointIgnored;
                     token.traceMethod(token.GetModelContext().CurrentHours(), token, Localization.ScopeKind.Scope0, message);
                 }
 
@@ -477,10 +477,10 @@ namespace Properties2
             var generalCategory = propertyItems.FindOrAdd(generalCategoryName);
             generalCategory.SetVisible(true);
 
-            string expressionCategoryName = Localization.ResourceStrings.Da();
+            string expressionCategoryName = Localization.ResourceStrings.CategoryName_Expression;
             var expressionCategory = propertyItems.FindOrAdd(expressionCategoryName);
 
-            string hitCountCategoryName = Localization.ResourceStrings.cX();
+            string hitCountCategoryName = Localization.ResourceStrings.CategoryName_Count;
             var hitCountCategory = propertyItems.FindOrAdd(hitCountCategoryName);
 
             // String: Location

@@ -125,8 +125,8 @@ internal abstract partial class LogExpressionBase
     /// <param name="owner"></param>
     public TreeItemList GetGridPropertyItemList(TreeItemList list, Bindings.ObjectDefinition owner)
     {
-        var objNameItem = list.FindOrAdd(ResourceStrings.Dg());
-        var displayItem = list.FindOrAdd(ResourceStrings.cS());
+        var objNameItem = list.FindOrAdd(ResourceStrings.CategoryName_LogEntryLogic);
+        var displayItem = list.FindOrAdd(ResourceStrings.CategoryName_Appearance);
         var descrItem = list.FindOrAdd(ResourceStrings.CategoryName_General);
         list.Add(new TreeItem(ResourceStrings.DisplayNameProp, displayItem, GetExpressionName(), GetExpressionName(), Dorvetec.PropertyGridFeel.edit, ResourceStrings.LogExpressionPropertyDescriptionDisplayName(),
             new DelegatedProperty<string>(() => GetExpressionName(),

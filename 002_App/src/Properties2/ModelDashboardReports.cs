@@ -72,7 +72,7 @@ namespace Properties2
             }
             // The periodic statistic logs appear when either the serializer flag or the project
             // flag is set; a null project counts as false.
-            if (GetDataSerializer().aV() || (base.Host.Project?.BR() ?? false))
+            if (GetDataSerializer().AllowsPeriodicStatisticLogs() || (base.Host.Project?.BR() ?? false))
             {
                 tableNameToDataSource["Periodic Output Statistic Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<PeriodicStatistics.PeriodicOutputStatisticLog>(this.GetInteractivePeriodicOutputStatisticLog, this.GetPeriodicOutputStatisticLog);
                 global::Recording.TimeBucketConstraintSet<PeriodicStatistics.PeriodicOutputStatisticLog, PeriodicStatistics.PeriodicOutputStatisticRecord>.AddBuckets(tableNameToDataSource, "Periodic Output Statistic Log");
@@ -83,7 +83,7 @@ namespace Properties2
             }
             // The resource, constraint, transporter and task logs share one gate, so they are
             // present or absent together.
-            if (GetDataSerializer().aT() || (base.Host.Project?.Bp() ?? false))
+            if (GetDataSerializer().AllowsUsageLogs() || (base.Host.Project?.Bp() ?? false))
             {
                 tableNameToDataSource["Resource Usage Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<Properties.ResourceUsageLog>(this.GetInteractiveResourceUsageLog, this.GetResourceUsageLog);
                 global::Recording.TimeBucketConstraintSet<Properties.ResourceUsageLog, Tables.ResourceUsageRecord>.AddBuckets(tableNameToDataSource, "Resource Usage Log");
@@ -252,11 +252,11 @@ namespace Properties2
         /// </summary>
         private BindingList<Dorvetec.Containers.StatisticsReturnValue> GetInteractiveResults(object element)
         {
-            return base.Host.bt().a();
+            return base.Host.GetInteractiveResults().Records();
         }
         private BindingList<Dorvetec.Containers.StatisticsReturnValue> GetRunResults(object element)
         {
-            return base.Host.bu().a();
+            return base.Host.GetResults().Records();
         }
     }
 }

@@ -110,7 +110,7 @@ namespace Properties2
             foreach (ModelHelpers.AddInPropertyBase schemaProperty in GetPropertySchema().GetProperties())
             {
 #line 69 "PropertyBindingList.cs"
-                descriptors.Add(new PropertyGrid2.SchemaPropertyDescriptor(schemaProperty, !this.GetProjectInfo().aZ().o()));
+                descriptors.Add(new PropertyGrid2.SchemaPropertyDescriptor(schemaProperty, !this.GetProjectInfo().GetLicenseManager().CanEditModel()));
             }
 #line 71 "PropertyBindingList.cs"
             return new PropertyDescriptorCollection(descriptors.ToArray());

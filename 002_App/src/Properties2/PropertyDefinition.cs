@@ -501,6 +501,13 @@ namespace Properties2
 
         public ContextFlags OwnerDefinitions => group;
 
+        /// <summary>
+        /// A field of a repeating property: its group belongs to the repeating property, so its
+        /// values live in the rows of the repeat group, it is not registered by name with the
+        /// owning definition and it is no column of the owner's own property lists.
+        /// </summary>
+        public bool IsRepeatGroupField() => group?.ParentProperty != null;
+
         protected ContextFlags DefaultContext => group;
 
         /// <summary>
@@ -602,7 +609,20 @@ namespace Properties2
 
         public virtual Operand? ExpressionScope => null;
 
-        public virtual bool CanReferenceInputParameter => true;
+        private bool canReferenceInputParameter = true;
+
+        /// <summary>
+        /// Whether the value may name a property of the parent object (an input parameter)
+        /// instead of giving a value; on unless turned off with
+        /// <see cref="SetCanReferenceInputParameter"/>.
+        /// </summary>
+        public virtual bool CanReferenceInputParameter => canReferenceInputParameter;
+
+        public void SetCanReferenceInputParameter(bool value)
+        {
+            canReferenceInputParameter = value;
+            Changed("CanReferenceInputParameter", null);
+        }
 
         public virtual bool DataFormatListSearchIsCaseSensitive => false;
 

@@ -373,6 +373,17 @@ namespace Properties2
         }
 
         /// <summary>
+        /// The rows of <paramref name="table"/>, a detail table related to this value's table,
+        /// changed; called only where the definition asks for it
+        /// (PropertyDefinition.InstanceTakesNotifyCousinDetailTableRowsChanged). The text is
+        /// compiled again against the new rows and the row is told.
+        /// </summary>
+        public virtual void NotifyCousinDetailTableRowsChanged(Tables.BoundTable table)
+        {
+            A(null, null);
+        }
+
+        /// <summary>
         /// A sibling in the row was set by the user; returns what is needed to undo this
         /// instance's reaction, or null.
         /// </summary>
@@ -426,9 +437,18 @@ namespace Properties2
         }
 
         /// <summary>
-        /// 1 when the property must resolve to something (its definition requires a value), else 0.
+        /// 1 when a value is given for <paramref name="runSpace"/>: the text of the instance in
+        /// effect (following a reference to a parent property) is not blank, so what it names must
+        /// resolve; 0 when it is left blank.
         /// </summary>
-        public double GetDefinitionMode(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace) => definition.RequiredValue ? 1.0 : 0.0;
+        public double GetDefinitionMode(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace) => IsBlank(runSpace) ? 0.0 : 1.0;
+
+        /// <summary>
+        /// As <see cref="GetDefinitionMode(Calendars.ExecutionContext, Storage.ObjectRunSpace)"/>
+        /// for a candidate row of a list or table column; the row and <paramref name="rowIndex"/>
+        /// are the caller's scope and do not change whether a value is given.
+        /// </summary>
+        public double GetDefinitionMode(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, ColumnValue row, int rowIndex) => GetDefinitionMode(context, runSpace);
 
         /// <summary>
         /// The text as typed, for messages about it.
@@ -535,6 +555,20 @@ namespace Properties2
         }
 
         /// <summary>
+        /// Gives the instance the value <paramref name="values"/> records for it (as
+        /// LoadInitialPropertyValue records it; the default when none is recorded), as an
+        /// automatic change, and returns the text it held before, which a later call can put back.
+        /// <paramref name="state"/> (what such an earlier call returned, or null) goes to the row
+        /// with the change.
+        /// </summary>
+        public virtual object ApplyInitialPropertyValues(PropertyRowCollection values, object state)
+        {
+            string previous = stringValue;
+            SetStringValue(values?.GetValueByName(Name) ?? DefaultString, state, PropertyKindHelper.Automatic());
+            return previous;
+        }
+
+        /// <summary>
         /// Records a value under the prefixed name (such as "Speed.Units") in the collection.
         /// </summary>
         public static void SetPrefixedValue(PropertyRowCollection values, string prefix, string name, string value)
@@ -612,6 +646,35 @@ namespace Properties2
         }
 
         /// <summary>
+        /// Evaluates for a candidate element and its row of a list or table column (see
+        /// <see cref="Evaluate(Calendars.ExecutionContext, Storage.ObjectRunSpace, LogExpressions.ElementRunSpace, ColumnValue, bool, int)"/>).
+        /// </summary>
+        public ExpressionValue Evaluate(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace elementRunSpace, ColumnValue row)
+        {
+            return Evaluate(context, runSpace, elementRunSpace, row, true, -1);
+        }
+
+        /// <summary>
+        /// Evaluates with <paramref name="elementRunSpace"/> as the candidate element; when the
+        /// candidate came from a table column (<paramref name="row"/> has column info) its table
+        /// row is made the current row of that table while the value is evaluated, as a process
+        /// run for the candidate sees it. rowIndex is carried by the caller's row scope.
+        /// </summary>
+        public ExpressionValue Evaluate(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace elementRunSpace, ColumnValue row, bool evaluateExpression, int rowIndex)
+        {
+            TableColumnInfo column = row.GetColumnInfo();
+            LogExpressions.ElementRunSpace owner = runSpace as LogExpressions.ElementRunSpace;
+            if (column == null || column.GetTable() == null || context == null || owner == null)
+                return GetValueCore(context, runSpace, elementRunSpace, elementRunSpace, evaluateExpression);
+            using (Descriptors.RowSetFence fence = owner.GetRunContext().GetFencePool().RentRowSet(context, column.GetTable(), column.GetValue(), null, Descriptors.FenceToken.CreateWithMarker(row.GetIndex())))
+            {
+                if (fence.FenceLabel != null)
+                    ReportError(fence.FenceLabel, context, runSpace, elementRunSpace);
+                return GetValueCore(context, runSpace, elementRunSpace, elementRunSpace, evaluateExpression);
+            }
+        }
+
+        /// <summary>
         /// Reports an error met while evaluating the value in a run.
         /// </summary>
         public void ReportError(string message, Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace elementRunSpace)
@@ -686,19 +749,38 @@ namespace Properties2
         /// </summary>
         protected ReferenceValue[] GetCandidatePropertyReferences(Type propertyType, Predicate<PropertyDefinition> match)
         {
-            var group = GetOwningModel()?.GetRootPropertyGroup();
-            if (group == null)
-                return new ReferenceValue[0];
+            return GetCandidatePropertyReferences(GetOwningModel(), propertyType, property => property != definition && (match == null || match(property)), null, true);
+        }
+
+        /// <summary>
+        /// The properties of <paramref name="model"/> a value may refer to: the fields of
+        /// <paramref name="repeatGroup"/> (when given) and, with
+        /// <paramref name="includeModelProperties"/>, those of the model's root group, whose
+        /// definition is of <paramref name="propertyType"/> (or derives from it) and that
+        /// <paramref name="match"/> accepts.
+        /// </summary>
+        public static ReferenceValue[] GetCandidatePropertyReferences(Storage.ObjectDefinition model, Type propertyType, Predicate<PropertyDefinition> match, ModelElements.RepeatingPropertyDefinition repeatGroup, bool includeModelProperties)
+        {
             var candidates = new List<ReferenceValue>();
+            if (repeatGroup != null)
+                AddCandidatePropertyReferences(candidates, repeatGroup.Definitions, propertyType, match);
+            if (includeModelProperties)
+                AddCandidatePropertyReferences(candidates, model?.GetRootPropertyGroup(), propertyType, match);
+            return candidates.ToArray();
+        }
+
+        private static void AddCandidatePropertyReferences(List<ReferenceValue> candidates, ContextFlags group, Type propertyType, Predicate<PropertyDefinition> match)
+        {
+            if (group == null)
+                return;
             foreach (var property in group.GetProperties())
             {
-                if (property == null || property == definition || !propertyType.IsInstanceOfType(property))
+                if (property == null || !propertyType.IsInstanceOfType(property))
                     continue;
                 if (match != null && !match(property))
                     continue;
                 candidates.Add(new ReferenceValue { ReferenceName = property.Name });
             }
-            return candidates.ToArray();
         }
 
         /// <summary>

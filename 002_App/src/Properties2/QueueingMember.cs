@@ -189,7 +189,7 @@ namespace Properties2
             // Transfer me to the batch
             if (this.CurrentLocation != null && batchMatcher.CurrentLocation != null)
             {
-                batchMatcher.CurrentLocation.GetElementData().A(this.modelRun.entityPopulation.Acquire(this.CurrentLocation), this.ParentEntity().GetModelContext().CurrentHours());
+                batchMatcher.CurrentLocation.GetBatchMembersQueue().InsertItemWithRank(this.modelRun.entityPopulation.Acquire(this.CurrentLocation), this.ParentEntity().GetModelContext().CurrentHours());
                 this.CurrentLocation?.SetNewLocation(batchMatcher.CurrentLocation, Dorvetec.EntityLocationType.BatchMembersQueue, LocationData.Origin);
                 this.CurrentLocation?.GetTransferredEvent().Raise(this.CurrentLocation);
             }

@@ -117,7 +117,7 @@ namespace Properties2
         {
             get
             {
-                return this.property.BU().BV();
+                return this.property.BU().CanReferenceInputParameter;
             }
         }
 

@@ -454,9 +454,18 @@ namespace Properties2
         }
         private void OnDefinitionChanged(object sender, EventArgs e)
         {
-            // The definition is detached only when no node element of the owner still refers to it
-            // and the owner does not hold it as a sub-model.
-            if (!(sender is ObjectDefinition definition) || owner.Nodes.Any((ExternalNodeElement r) => r.NodeReference == definition) || owner.ContainsSubModel(definition))
+            if (sender is ObjectDefinition definition)
+            {
+                ReleaseDefinition(definition);
+            }
+        }
+        /// <summary>
+        /// The definition is detached only when no node element of the owner still refers to it
+        /// and the owner does not hold it as a sub-model.
+        /// </summary>
+        public void ReleaseDefinition(ObjectDefinition definition)
+        {
+            if (owner.Nodes.Any((ExternalNodeElement r) => r.NodeReference == definition) || owner.ContainsSubModel(definition))
             {
                 return;
             }
@@ -498,7 +507,7 @@ namespace Properties2
         /// <returns>Name of reference associated with this definition, or the definition's own name if none found.</returns>
         public string GetReferenceNameForDefinition(ObjectDefinition item)
         {
-            if (item.Du())
+            if (item.IsRoot())
             {
                 return item.ExpressionIdentifier;
             }
@@ -570,7 +579,7 @@ namespace Properties2
             {
                 return ResolveDefinition(sessionDefinition);
             }
-            if (owner.ParentFacility?.Du() == false)
+            if (owner.ParentFacility?.IsRoot() == false)
             {
                 ObjectDefinition definitionByName = owner.ParentFacility?.GetQueryHelper()?.GetDefinitionByName(name);
                 if (definitionByName != null)
@@ -749,10 +758,10 @@ namespace Properties2
                 ReferenceEntry entry = externalReferences.FirstOrDefault((ReferenceEntry r) => r.Definition().HasSameDefinition(references_from));
                 if (entry != null)
                 {
-                    // When the old node definition belongs to the owner the new node is added as a
-                    // fresh entry under the old alias; otherwise the entry is repointed and any
-                    // other entry already pointing at the new node is removed so it appears once.
-                    if (entry.Definition().f(owner))
+                    // When the old node definition holds instances of the owner, the new node is
+                    // added as a fresh entry under the old alias; otherwise the entry is repointed and
+                    // any other entry already pointing at the new node is removed so it appears once.
+                    if (entry.Definition().ContainsModel(owner))
                     {
                         AddExternalReference(references_to as NodeObject, null, entry.GetName());
                     }
@@ -848,7 +857,7 @@ namespace Properties2
                 {
                     if (owner != null)
                     {
-                        owner.j(other.Definition());
+                        owner.ScheduleModelAdd(other.Definition());
                     }
                 }
             }

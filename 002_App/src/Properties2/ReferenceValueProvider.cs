@@ -100,9 +100,9 @@ namespace Properties2
         }
         private IEnumerable<string> GetDefinitionElementNames( ReferenceResolver.ReferenceEntry def )
         {
-            // Definitions with an empty cN() collection contribute no names at all, even if they
+            // Definitions with an empty CollectAssociatedInstances() list contribute no names at all, even if they
             // hold matching elements.
-            if ( def.Definition().cN().Count > 0 )
+            if ( def.Definition().CollectAssociatedInstances().Count > 0 )
             {
                 return def.Definition().GetStates().OfType<LogExpressions.ElementTypeGridItem>().Where( HasValidDefinitionElementType ).Select( o =>
                 {

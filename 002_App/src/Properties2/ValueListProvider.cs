@@ -154,12 +154,12 @@ namespace Properties2
         }
 
         /// <summary>
-        /// Definitions with an empty cN() contribute no names, so no recursive collection is made
+        /// Definitions with an empty CollectAssociatedInstances() contribute no names, so no recursive collection is made
         /// for them.
         /// </summary>
         private IEnumerable<string> NamesFromReference(ReferenceResolver.ReferenceEntry pa)
         {
-            return pa.Definition().cN().Count > 0
+            return pa.Definition().CollectAssociatedInstances().Count > 0
                     ? CollectNames(pa.Definition(), pa.GetName() + ".", false)
                     : Enumerable.Empty<string>();
         }

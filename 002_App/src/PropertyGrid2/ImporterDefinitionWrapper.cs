@@ -82,7 +82,7 @@ namespace PropertyGrid2
 			// depend on the license check.
 			if (!RequiresLocalTableRecords(importDef))
 				return true; // No Local license requirement, so don't fail the load
-			else return LicenseManager.Create(project).BN();
+			else return LicenseManager.Create(project).HasExtendedFeatures();
 		}
 
 		/// <summary>

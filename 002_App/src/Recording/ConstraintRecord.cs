@@ -293,7 +293,7 @@ namespace Recording
                 }
             }
             var exportContext = entity.ElementDefinition as IExportContext2;
-            foreach (PropertyDefinition property in (exportContext.Definition as ObjectDefinition).GetProperties().GetList())
+            foreach (PropertyDefinition property in (exportContext.Definition as ObjectDefinition).GetRootPropertyGroup().GetPropertyList())
             {
                 if (property is ColorProperty colorProperty && exportContext.PropertyValues[colorProperty.PropertyIndex] is IPartColorSource colorSource)
                 {

@@ -280,7 +280,7 @@ namespace Recording
                 GetExecutionContext().RequestQueue().RemoveItem(releaseSignal);
                 if (Entity != null)
                 {
-                    _run.GetTransferStatistics().Record(this);
+                    _run.GetPathTraverserPool().Rent(this);
                     if (GetModel().TraceFlag)
                     {
                         var message = ResourceStrings.PlanPathRequestCompleted();

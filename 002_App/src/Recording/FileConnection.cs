@@ -211,7 +211,7 @@ namespace Recording
             var generalCategory = PropertyGrid.TreeItem.Create(Localization.ResourceStrings.CategoryName_General, null, null, null, true);
             propertyItemListToBuild.Add(generalCategory);
 
-            var addinCategory = PropertyGrid.TreeItem.Create(Localization.ResourceStrings.Dl(), null, null, null, true);
+            var addinCategory = PropertyGrid.TreeItem.Create(Localization.ResourceStrings.CategoryName_Options, null, null, null, true);
             propertyItemListToBuild.Add(addinCategory);
 
             propertyItemListToBuild.Add(new PropertyGrid.TreeItem(

@@ -185,7 +185,57 @@ namespace Recording
                   (library as SerializableLibrary).WriteXml(writer, documentWriter);
                 }
               });
-              if (hasWrittenRoot) writer.WriteEndElement();
+            }
+            // Files the project listed that are not loaded (missing, unreadable, or not loaded
+            // by this read) are written back as they were read, so the list survives a save.
+            foreach (LibraryReference reference in libraryRefs)
+            {
+              if (IsReferenceLoaded(reference)) continue;
+              if (!hasWrittenRoot)
+              {
+                writer.WriteStartElement(LibrariesElementName);
+                hasWrittenRoot = true;
+              }
+              SerializableLibrary.WriteReferenceXml(writer, reference.Id == Guid.Empty ? (Guid?)null : reference.Id, reference.Name, reference.PathHint);
+            }
+            if (hasWrittenRoot) writer.WriteEndElement();
+          }
+
+          /// <summary>
+          /// True when a library of the collection holds the project the reference names, or was
+          /// loaded from the file it names.
+          /// </summary>
+          private bool IsReferenceLoaded(LibraryReference reference)
+          {
+            return libraries.Exists(library =>
+              (reference.Id != Guid.Empty && (library as ProjectLibraryBase)?.ProjectID == reference.Id)
+              || (library is SerializableLibrary file && reference.PathHint != null
+                  && (string.Equals(file.GetSource().FullyQualifiedPathName, reference.PathHint, StringComparison.OrdinalIgnoreCase)
+                      || string.Equals(file.GetSource().RelativePathFromLoadLocation, reference.PathHint, StringComparison.OrdinalIgnoreCase))));
+          }
+
+          /// <summary>
+          /// Loads the library files the project file listed (see ReadLibrariesXml) that the
+          /// collection does not hold yet, without marking the project modified. Relative paths
+          /// resolve against folderPath. A file that is missing or cannot be read is reported
+          /// through LibraryProblem and stays a reference only, so a later save still lists it.
+          /// </summary>
+          internal void LoadReferencedLibraries(string folderPath)
+          {
+            foreach (LibraryReference reference in libraryRefs.ToArray())
+            {
+              if (IsReferenceLoaded(reference) || string.IsNullOrEmpty(reference.PathHint)) continue;
+              string path = reference.PathHint;
+              if (!System.IO.Path.IsPathRooted(path) && !string.IsNullOrEmpty(folderPath))
+              {
+                path = System.IO.Path.Combine(folderPath, path);
+              }
+              if (!System.IO.File.Exists(path))
+              {
+                RaiseLibraryProblem(null, string.Format("The library file '{0}' listed by the project was not found.", path));
+                continue;
+              }
+              LoadLibraryAsync(new LoadFromFileRequest(System.IO.Path.GetFullPath(path), SynchronizationContext.Current), ContainerFormatRegistry.GetDefaultRegistry(), false, true);
             }
           }
 

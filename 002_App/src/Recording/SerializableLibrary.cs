@@ -155,11 +155,18 @@ namespace Recording
     /// </summary>
     public void WriteXml(XmlWriter writer, ItemsDocumentWriter documentWriter)
     {
+      WriteReferenceXml(writer, ProjectID, Name, source.RelativePathFromLoadLocation ?? source.FullyQualifiedPathName);
+    }
+
+    /// <summary>
+    /// Writes one Library element as ReadXml reads it back: identity (when known), name, path.
+    /// </summary>
+    public static void WriteReferenceXml(XmlWriter writer, Guid? id, string name, string path)
+    {
       writer.WriteStartElement(LibraryElementName);
-      Guid? id = ProjectID;
       if (id != null) XmlFormatter.WriteGuidAttribute(writer, "Id", id.Value);
-      XmlFormatter.WriteAttribute(writer, "Name", Name);
-      XmlFormatter.WriteAttribute(writer, "Path", source.RelativePathFromLoadLocation ?? source.FullyQualifiedPathName);
+      XmlFormatter.WriteAttribute(writer, "Name", name);
+      XmlFormatter.WriteAttribute(writer, "Path", path);
       writer.WriteEndElement();
     }
 

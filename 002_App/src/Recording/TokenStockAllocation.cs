@@ -628,7 +628,7 @@ internal sealed class TokenStockAllocation : IMaterialRequirement, ITokenRunCont
 			if (num3 > 0.0)
 			{
 				QuantityAllocated = QuantityAllocated + num3;
-				GetStockPool().ReceiveOrder(this, num3, enforceBackorderPolicy, backorderPolicyAlias, backorderPolicy?.A(TokenRunSpace, TokenRunSpace.ParentRunSpace));
+				GetStockPool().ReceiveOrder(this, num3, enforceBackorderPolicy, backorderPolicyAlias, backorderPolicy?.GetNamedTargets(TokenRunSpace, TokenRunSpace.ParentRunSpace));
 				if (IsCompleted && !CanComplete)
 				{
 					return true;

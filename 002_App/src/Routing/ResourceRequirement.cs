@@ -415,9 +415,9 @@ namespace Routing
 			}
 
 			PopulationAgent agent = resource as PopulationAgent;
-			if (agent != null && agent.GetDisplayPath().C())
+			if (agent != null && agent.GetDisplayPath().FacilityViewEnabled())
 			{
-				ErrorReporter.ReportPropertyError(_hostPlusRunSpace, resourceListNamePropertyInstance.GetTarget(), string.Format(ResourceStrings.Mp(), resource.HierarchicalName, ResourceList.GetInstanceName()));
+				ErrorReporter.ReportPropertyError(_hostPlusRunSpace, resourceListNamePropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorResourceRequirementInvalidResourceReferenceExceptionDestroyableEntityType(), resource.HierarchicalName, ResourceList.GetInstanceName()));
 				return false;
 			}
 

@@ -47,8 +47,8 @@ namespace Schedules
     private static readonly string UniversityDesignEditionText = ResourceStrings.UniversityDesignEdition();
     private static readonly string PartnerEditionText = ResourceStrings.PartnerEdition();
     private static readonly string EnterpriseEditionText = ResourceStrings.EnterpriseEdition();
-    private static readonly string Kind15EditionText = ResourceStrings.agR();
-    private static readonly string Kind19EditionText = ResourceStrings.agS();
+    private static readonly string Kind15EditionText = ResourceStrings.RPSEdition;
+    private static readonly string Kind19EditionText = ResourceStrings.RPSRuntimeEdition;
     private static readonly string SchedulingEditionText = ResourceStrings.SchedulingEdition();
     private static readonly string UniversityEnterpriseEditionText = ResourceStrings.UniversityEnterpriseEdition();
     private static readonly string UnknownEditionText = ResourceStrings.UnknownEdition();
@@ -63,8 +63,8 @@ namespace Schedules
     private static readonly string UniversityDesignEditionShortText = ResourceStrings.UniversityDesignEditionShort();
     private static readonly string PartnerEditionShortText = ResourceStrings.PartnerEditionShort();
     private static readonly string EnterpriseEditionShortText = ResourceStrings.EnterpriseEditionShort();
-    private static readonly string Kind15EditionShortText = ResourceStrings.agr();
-    private static readonly string Kind19EditionShortText = ResourceStrings.ags();
+    private static readonly string Kind15EditionShortText = ResourceStrings.RPSEditionShort;
+    private static readonly string Kind19EditionShortText = ResourceStrings.RPSRuntimeEditionShort;
     private static readonly string SchedulingEditionShortText = ResourceStrings.SchedulingEditionShort();
     private static readonly string UniversityEnterpriseEditionShortText = ResourceStrings.UniversityEnterpriseEditionShort();
     private static readonly string UnknownEditionShortText = ResourceStrings.UnknownEditionShort();
@@ -691,6 +691,80 @@ namespace Schedules
     /// </summary>
     public bool AllowsRuntimeLogExpressions() => this.AllowsExport();
 
+    /// <summary>
+    /// The resource, constraint, transporter and task logs follow the material usage log's gate:
+    /// export or an active licence.
+    /// </summary>
+    public bool AllowsUsageLogs() => this.AllowsExport() || this.IsActiveOrTrial();
+
+    /// <summary>
+    /// The periodic output, state and tally statistic logs need an active licence.
+    /// </summary>
+    public bool AllowsPeriodicStatisticLogs() => this.IsActiveOrTrial();
+
+    /// <summary>
+    /// Keeping table values between runs (and saving the kept table states with the model) needs an
+    /// active licence.
+    /// </summary>
+    public bool IsKeepValuesAllowed() => this.IsActive();
+
+    /// <summary>
+    /// A key column value for rows added to output tables follows the output-table gate of the model
+    /// limits.
+    /// </summary>
+    public bool AllowsKeyedOutputRows() => this.CanUseFeatures();
+
+    /// <summary>
+    /// Non-standard identifiers in renames are an editing feature; without a licence names must be
+    /// standard.
+    /// </summary>
+    public bool AllowsNonStandardNames() => this.CanEditModel();
+
+    /// <summary>
+    /// Model helper add-ins load only under a licensed edition other than the evaluation, as add-in
+    /// assemblies do.
+    /// </summary>
+    public bool AllowsModelAddIns() => this.HasEditionOrNotNone();
+
+    /// <summary>
+    /// Objects outside the standard library need a known edition other than Express.
+    /// </summary>
+    public bool AllowsCustomObjects() => this.GetEdition() != SourceKind.Kind8 && this.HasKnownEdition();
+
+    /// <summary>
+    /// Only the internal edition reads saved document information without checking its signature.
+    /// </summary>
+    public bool SkipsDocumentSignatureCheck() => this.IsInternalEdition();
+
+    /// <summary>
+    /// Profiling and debugging a run are model-building tools: any known edition except the runtime
+    /// editions.
+    /// </summary>
+    public bool AllowsProfiling() => this.CanUseCore();
+
+    public bool AllowsDebugging() => this.CanUseCore();
+
+    /// <summary>
+    /// A licence check applies to a run while no edition is known; such a run does not start
+    /// active.
+    /// </summary>
+    public bool HasLicenseCheck() => !this.HasKnownEdition();
+
+    /// <summary>
+    /// Distributing experiment runs to local network nodes is a feature of paid editions.
+    /// </summary>
+    public bool CanDistributeRuns() => this.IsPaidLicense();
+
+    /// <summary>
+    /// Running on the real-time clock is a feature of paid editions.
+    /// </summary>
+    public bool CanUseRealTimeClock() => this.IsPaidLicense();
+
+    /// <summary>
+    /// An uninstalled or unlicensed copy has no known edition, so it is not installed.
+    /// </summary>
+    public bool IsInstalled() => this.HasKnownEdition();
+
     public bool IsPreview()
     {
       return this.GetEdition() == SourceKind.Kind10 || this.IsAcademicRestricted() || (this.GetEdition() == SourceKind.None && this.IsAcademic());
@@ -1272,7 +1346,7 @@ namespace Schedules
         case SourceKind.Kind19:
           allowed = code == 15 || code == 18 || code == 19 || code == 14 || code == 6;
           if (!allowed)
-            message = ResourceStrings.agT();
+            message = ResourceStrings.RPSRuntimeVersionFailOpen;
           break;
         case SourceKind.Kind10:
           allowed = code == 9 || code == 15 || code == 10 || code == 6 && edition != 2;

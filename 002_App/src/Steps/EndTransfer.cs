@@ -180,11 +180,11 @@ namespace Steps
                 token.traceMethod(token, ScopeKind.Scope0, msg);
             }
 
-            transferObject.GetRunContext().NotifyTransferComplete(transferObject);
+            transferObject.GetTransferringEvent().Raise(transferObject);
             // With replications required, the location message is logged through a scheduled event
             // rather than immediately.
             if (((ElementRunSpace)transferObject).GetRunContext().Model() != null &&
-                ((ElementRunSpace)transferObject).GetRunContext().Model().ReplicationsRequired())
+                ((ElementRunSpace)transferObject).GetRunContext().Model().IsCoarseStepping())
             {
                 ScheduleModelMessage(((ElementRunSpace)transferObject).GetRunContext(),
                     string.Format(ResourceStrings.TraceCoarseSteppingEntityTransferredTo(), transferObject.CurrentLocationDescriptionString));
@@ -207,7 +207,7 @@ namespace Steps
                 }
                 transferObject.GetStationRef().GetRunContext();
                 if (((ElementRunSpace)transferObject).GetRunContext().Model() != null &&
-                    ((ElementRunSpace)transferObject).GetRunContext().Model().ReplicationsRequired())
+                    ((ElementRunSpace)transferObject).GetRunContext().Model().IsCoarseStepping())
                 {
                     ((ElementRunSpace)transferObject).GetRunContext().Model().LogMessage(
                         string.Format(ResourceStrings.TraceCoarseSteppingEntityTransferredIntoStation(),
@@ -255,7 +255,7 @@ namespace Steps
                 }
                 linkFlowingOnto.ReleaseBlockingEntity();
                 if (((ElementRunSpace)transferObject).GetRunContext().Model() != null &&
-                    ((ElementRunSpace)transferObject).GetRunContext().Model().ReplicationsRequired())
+                    ((ElementRunSpace)transferObject).GetRunContext().Model().IsCoarseStepping())
                 {
                     ((ElementRunSpace)transferObject).GetRunContext().Model().LogMessage(
                         string.Format(ResourceStrings.TraceCoarseSteppingEntityTransferredOntoLink(), linkFlowingOnto.HierarchicalName));

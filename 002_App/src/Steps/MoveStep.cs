@@ -63,8 +63,8 @@ namespace Steps
 			};
 			PropertyGroup basicGroup = new PropertyGroup
 			{
-				Name = ResourceStrings.Dr(),
-				Description = ResourceStrings.Dr(),
+				Name = ResourceStrings.CategoryName_ResourceInformation,
+				Description = ResourceStrings.CategoryName_ResourceInformation,
 				InitiallyExpanded = true
 			};
 			PropertyGroup advancedGroup = new PropertyGroup

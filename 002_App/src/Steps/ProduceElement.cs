@@ -142,16 +142,16 @@ namespace Steps
             {
                 TravelingEntity ownerEntity = ownerObjectRunSpace as TravelingEntity;
 
-                if (ownerEntity == null || ownerEntity.UsesDefaultCostCenter() == null || ownerEntity.UsesDefaultCostCenter().e() <= 0)
+                if (ownerEntity == null || ownerEntity.GetTravelerState() == null || ownerEntity.GetTravelerState().GetActiveSegment() <= 0)
                 {
                     ErrorReporter.ReportPropertyError(token, ProduceOperationMaterials, string.Format(ResourceStrings.ErrorEntityNotPerformingOperationActivity(), ownerObjectRunSpace.HierarchicalName));
                 }
                 else
                 {
-                    // The activity at index e() is taken as the one in progress, and its
+                    // The activity at the active segment is taken as the one in progress, and its
                     // definition is assumed to be a BatchActivityElement. A different type throws
                     // an InvalidCastException.
-                    BatchActivityElement activity = (BatchActivityElement)ownerEntity.UsesDefaultCostCenter().A(ownerEntity.UsesDefaultCostCenter().e()).B().ElementDefinition;
+                    BatchActivityElement activity = (BatchActivityElement)ownerEntity.GetTravelerState().GetSegment(ownerEntity.GetTravelerState().GetActiveSegment()).GetDefinition().ElementDefinition;
 
                     // Operation output takes only the production type, material name and quantity
                     // from the activity, plus this step's delay time. Site, lot, BOM and the
@@ -276,13 +276,13 @@ namespace Steps
             // missing property counts as false.
             bool recordAllocation = recordAsOrderReceivedConditionPropertyInstance.HasTarget() && (double)recordAsOrderReceivedConditionPropertyInstance.Resolve(tokenRunSpace, tokenRunSpace.ParentRunSpace, index) > 0d;
 
-            ElementPropertyInstance onProducedProcess = onProducedProcessPropertyInstance.HasTarget() ? (ElementPropertyInstance)onProducedProcessPropertyInstance.ResolveTable(tokenRunSpace, tokenRunSpace.ParentRunSpace, index) : null;
+            ElementPropertyInstance onProducedProcess = onProducedProcessPropertyInstance.HasTarget() ? (ElementPropertyInstance)onProducedProcessPropertyInstance.ResolveTargetAt(tokenRunSpace, tokenRunSpace.ParentRunSpace, index) : null;
 
             // The process's argument variables are resolved only when the process property table
             // resolves to a value. If it does not, the process runs without variables.
             StepSequence onProducedProcessLogicInstance = onProducedProcessPropertyInstance.HasTarget() ? ElementResolver.ResolveSpecificElementByProperty<StepSequence, ElementPropertyInstance>(tokenRunSpace, onProducedProcessPropertyInstance, index, false, false) : null;
 
-            NamedTarget[] onProducedProcessLogicInstanceVariables = onProducedProcess != null ? onProducedProcess.A(tokenRunSpace, tokenRunSpace.ParentRunSpace) : null;
+            NamedTarget[] onProducedProcessLogicInstanceVariables = onProducedProcess != null ? onProducedProcess.GetNamedTargets(tokenRunSpace, tokenRunSpace.ParentRunSpace) : null;
 
             switch (productionType)
             {

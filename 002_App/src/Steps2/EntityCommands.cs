@@ -161,12 +161,12 @@ namespace Steps2
 				// When this returns true the step returns at once. No token is attached, the
 				// entity stays at its station, and no completion is registered, so the caller must
 				// not assume the unpark happened.
-				if (entity.CurrentNode.a(token))
+				if (entity.CurrentNode.AddToken(token))
 				{
 					return;
 				}
 				// The token is attached to the entity before the entity leaves its station. The
-				// completion registered below and the move started by CurrentNode.A can then find
+				// completion registered below and the move started by CurrentNode.AcceptEntity can then find
 				// the token on the entity.
 				entity.AddToken(token);
 				// The entity is taken off its station before the wait completion is chosen and the
@@ -175,7 +175,7 @@ namespace Steps2
 				// This is read per token, so each execution can use a different wait action.
 				global::Dorvetec.DorvetecEnums.TransferTokenWaitAction tokenWaitAction = (global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)this.GetTokenWaitActionProperty().GetEnumValue(token, token.ParentRunSpace);
 				// Only wait values 1 and 2 register a completion here. Any other value registers
-				// none, and the token's continuation is left to whatever CurrentNode.A does.
+				// none, and the token's continuation is left to whatever CurrentNode.AcceptEntity does.
 				switch (tokenWaitAction)
 				{
 					case (global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)1:
@@ -188,7 +188,7 @@ namespace Steps2
 				// The move starts last, after the wait completion is registered. If the order were
 				// swapped, a move that finished at once could fire before anything was waiting on
 				// it.
-				entity.CurrentNode.A(entity, token);
+				entity.CurrentNode.AcceptEntity(entity, token);
 				return;
 			}
 			PrimaryExit.Execute(token, false);

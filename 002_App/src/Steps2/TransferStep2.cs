@@ -802,7 +802,7 @@ namespace Steps2
             // and no link is chosen here.
             if (regulator == null && pathPlanner?.CanPlanPath(token, entity) == true)
             {
-                ((ElementRunSpace)entity).GetRunContext().GetPathPlanner().RequestPath(pathPlanner, token, entity);
+                ((ElementRunSpace)entity).GetRunContext().GetTransferPool().Acquire(pathPlanner, token, entity);
                 return;
             }
             // A destination is given to link selection only when DestinationNode is set and
@@ -1239,11 +1239,11 @@ namespace Steps2
 
         private bool IsLinkWithoutCapacity(RegulatorNode regulator, LinkElement2 link, TokenRunSpace2 token, TravelingEntity entity)
         {
-            // Ending links never count as lacking capacity. Other links lack it when the current
-            // or the maximum capacity value is zero or less.
+            // Ending links never count as lacking capacity. Other links lack it when their width
+            // or height is zero or less, so there is no cross-section to flow through.
             if (!link.IsEnding())
             {
-                if (((ObjectRunSpace)link).GetQualifiedName().GetValue() <= 0d || ((ObjectRunSpace)link).GetQualifiedName().GetMaximumValue() <= 0d)
+                if (((ObjectRunSpace)link).SizeWidth() <= 0d || ((ObjectRunSpace)link).SizeHeight() <= 0d)
                 {
                     if (token.TraceFlag)
                     {

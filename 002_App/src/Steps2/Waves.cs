@@ -102,7 +102,7 @@ namespace Steps2
         /// </summary>
         private void OnInputChanged(object sender, InputChangedEventArgs e)
         {
-            if (!((ElementRunSpace)GetNode()).GetRunContext().DefersRoutingUpdates)
+            if (!((ElementRunSpace)GetNode()).GetRunContext().MinimalAutomaticRouteRequestQueueChecking())
             {
                 GetEntity().RefreshUpdateRegistration();
                 return;
@@ -125,7 +125,7 @@ namespace Steps2
 
         private void OnResourceStateChanged(object sender, ResourceStateChangeArgs e)
         {
-            if (!((ElementRunSpace)GetNode()).GetRunContext().DefersRoutingUpdates)
+            if (!((ElementRunSpace)GetNode()).GetRunContext().MinimalAutomaticRouteRequestQueueChecking())
             {
                 GetEntity().RefreshUpdateRegistration();
                 return;
@@ -453,14 +453,14 @@ namespace Steps2
         {
             if (conditionHolds == null)
             {
-                conditionHolds = new bool?(selectionCondition.Evaluate(GetMover(), GetMover().ParentRunSpace, ColumnValue.Empty, -1) > 0d);
+                conditionHolds = new bool?(selectionCondition.GetDefinitionMode(GetMover(), GetMover().ParentRunSpace, ColumnValue.Empty, -1) > 0d);
             }
             if (conditionHolds == false)
             {
                 return true;
             }
             bool accepted;
-            if (modelRun.UsesDirectEvaluation)
+            if (modelRun.UseExecutingTokenToEvaluateRouteStepSelectionConditionExpression())
             {
                 accepted = (double)selectionCondition.Evaluate(GetMover(), GetMover().ParentRunSpace, candidate.GetExpression(), candidate) > 0d;
             }
@@ -473,7 +473,7 @@ namespace Steps2
             }
             // A rejected candidate is still accepted if the condition evaluated against the
             // candidate alone gives exactly zero.
-            if (!accepted && !candidate.Equals(ColumnValue.Empty) && selectionCondition.Evaluate(GetMover(), GetMover().ParentRunSpace, candidate, -1) == 0d)
+            if (!accepted && !candidate.Equals(ColumnValue.Empty) && selectionCondition.GetDefinitionMode(GetMover(), GetMover().ParentRunSpace, candidate, -1) == 0d)
             {
                 return true;
             }

@@ -844,8 +844,8 @@ namespace Storage {
                 mainGroup.Description = Localization.ResourceStrings.CategoryName_Financials;
                 mainGroup.InitiallyExpanded = true;
                 Properties2.PropertyGroup advancedGroup = new Properties2.PropertyGroup();
-                advancedGroup.Name = Localization.ResourceStrings.CategoryName_ValueClassification;
-                advancedGroup.Description = Localization.ResourceStrings.CategoryName_ValueClassification;
+                advancedGroup.Name = Localization.ResourceStrings.CategoryName_ReportingAndLogging;
+                advancedGroup.Description = Localization.ResourceStrings.CategoryName_ReportingAndLogging;
                 advancedGroup.InitiallyExpanded = false;
                 this.GetRootPropertyGroup().A().Add(mainGroup);
                 this.GetRootPropertyGroup().A().Add(advancedGroup);
@@ -870,19 +870,19 @@ namespace Storage {
                 Properties2.PropertyDefinition dataSource = new Properties2.PropertyDefinition("DataSource");
                 dataSource.DisplayName = Localization.ResourceStrings.CostCenterDataSourceDisplayName();
                 dataSource.Description = Localization.ResourceStrings.CostCenterDataSourceDescription();
-                dataSource.CategoryName = Localization.ResourceStrings.CategoryName_ValueClassification;
+                dataSource.CategoryName = Localization.ResourceStrings.CategoryName_ReportingAndLogging;
                 dataSource.RequiredValue = false;
                 dataSource.DefaultString = string.Empty;
                 Properties2.PropertyDefinition category = new Properties2.PropertyDefinition("Category");
                 category.DisplayName = Localization.ResourceStrings.CostCenterCategoryDisplayName();
                 category.Description = Localization.ResourceStrings.CostCenterCategoryDescription();
-                category.CategoryName = Localization.ResourceStrings.CategoryName_ValueClassification;
+                category.CategoryName = Localization.ResourceStrings.CategoryName_ReportingAndLogging;
                 category.RequiredValue = false;
                 category.DefaultString = string.Empty;
                 Properties2.PropertyDefinition dataItem = new Properties2.PropertyDefinition("DataItem");
                 dataItem.DisplayName = Localization.ResourceStrings.CostCenterDataItemDisplayName();
                 dataItem.Description = Localization.ResourceStrings.CostCenterDataItemDescription();
-                dataItem.CategoryName = Localization.ResourceStrings.CategoryName_ValueClassification;
+                dataItem.CategoryName = Localization.ResourceStrings.CategoryName_ReportingAndLogging;
                 dataItem.RequiredValue = false;
                 dataItem.DefaultString = string.Empty;
                 // The order these are added must match the index order read back in

@@ -184,6 +184,26 @@ namespace Storage
         }
 
         /// <summary>
+        /// The object's value of its definition's DisplayCategory property (an expression whose
+        /// string result groups the resource in the resource logs); null when the definition has
+        /// none.
+        /// </summary>
+        public Properties2.PropertyInstance GetDisplayCategoryProperty()
+        {
+            return this.propertyGroup?.A("DisplayCategory", true);
+        }
+
+        /// <summary>
+        /// The object's value of its definition's IncludeInPlanResourceConstraints property
+        /// (whether the plan treats the object as a constraining resource); null when the
+        /// definition has none.
+        /// </summary>
+        public BoolExpression GetIncludeInPlanResourceConstraintsProperty()
+        {
+            return this.propertyGroup?.A("IncludeInPlanResourceConstraints", true) as BoolExpression;
+        }
+
+        /// <summary>
         /// Whether the other placed object is of the same object type (the same definition id,
         /// whatever its revision), as aligning objects across versions of a base needs.
         /// </summary>

@@ -34,6 +34,21 @@ namespace Storage
         }
 
         /// <summary>
+        /// The initial dimensions of the object's size state changed: the placed object takes
+        /// them as its size, so what is drawn matches the size the object starts a run with.
+        /// originalDims are the dimensions before the change (Zero when not known); an object
+        /// whose size had been set apart from them keeps its own size.
+        /// </summary>
+        public void OnSizeDimensionsChanged(Definitions.BoxDimensions dimensions, ResizeInfo originalDims)
+        {
+            if (dimensions == null)
+                return;
+            if (originalDims != ResizeInfo.Zero && this.Size != originalDims)
+                return;
+            SetSize(dimensions.GetExtent(), true);
+        }
+
+        /// <summary>
         /// Writes the size list as "width height depth value" entries separated by ';'; nothing
         /// when it is empty.
         /// </summary>

@@ -167,7 +167,7 @@ namespace Storage
                 // Re-registers with the parent only after the scopes are disposed, mirroring the
                 // DefaultObjects.Remove done at removal.
                 record.GetObject().GetParentObject()?.DefaultObjects.Add(record.GetObject());
-                record.GetObject().GetOwnerProperty()?.B(record.GetObject());
+                record.GetObject().GetOwnerProperty()?.RebindReferencedObject(record.GetObject());
                 return record.GetObject();
             }
             // Any other record type yields null.

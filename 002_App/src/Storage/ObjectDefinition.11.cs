@@ -163,9 +163,13 @@ namespace Storage
 			ApplyChangesInternal(ChangeFlags.None, false);
 		}
 
+		/// <summary>
+		/// The error text of a name in this definition's scope (a reserved word, or a name that
+		/// several items share); null when the name is fine.
+		/// </summary>
 		public string Translate(string name)
 		{
-			return GetNameScope().Translate(name);
+			return GetNameScope().GetConflictMessage(name);
 		}
 
 		/// <summary>

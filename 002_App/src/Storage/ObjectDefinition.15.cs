@@ -606,8 +606,8 @@ using BoundTable = Tables.BoundTable;
                     }
                     foreach (ModelElement element in Elements2)
                     {
-                        // A null ekC counts as false, so the element is kept.
-                        if ((element.ekC?.BU().Bv() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
+                        // A null ElementProperty counts as false, so the element is kept.
+                        if ((element.ElementProperty?.BU().Bv() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
                         {
                             continue;
                         }
@@ -747,7 +747,7 @@ using BoundTable = Tables.BoundTable;
                     }
                     foreach (ModelElement element in Elements2)
                     {
-                        if ((element.ekC?.BU().Bv() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
+                        if ((element.ElementProperty?.BU().Bv() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
                         {
                             continue;
                         }

@@ -564,7 +564,7 @@ namespace Storage {
                 eb.WriteAdditionalInformationForExternal(ec.Writer, this);
                 ec.Writer.WriteEndElement();
             }
-            if (pathManager != null && ResolveDefaultAuthor().n() && eb.IsNotHidden) {
+            if (pathManager != null && ResolveDefaultAuthor().IsKeepValuesAllowed() && eb.IsNotHidden) {
                 ec.Writer.WriteStartElement(TableStatesDbStoreTag);
                 XmlFormatter.WriteFragmentEntry(ec.Writer, eb, $@"Results\{Name}\TableStates{StoreExtensions.GetStore(Context).PreferredFileExtension}", ec.WriteModelStream);
                 ec.Writer.WriteEndElement();

@@ -666,11 +666,13 @@ namespace Storage
             state.property = property;
             state.newName = newName;
             // Hidden properties keep their registry entry under the old name.
-            if (!state.property.IsHidden()) {
+            if (!state.property.IsRepeatGroupField()) {
                 RegisterNameAlias(state.newName, state.property.Name, state.property);
             }
 
-            state.property.Group?.Owner?.OnPropertyRenamed(state.property, state.newName, GetRootPropertyGroup());
+            // A field of a repeat group: the group's default rows re-key their values from the old
+            // name (state.newName, see RegisterNameAlias) to the field's name.
+            state.property.Group?.ParentProperty?.SetTupleValue(state.property, state.newName, GetRootPropertyGroup());
             if (ActiveElement != null) {
                 TableRow row = ActiveElement.GetPropertyGroupInstance(state.property.Group.GroupKey);
                 // The property's row is refreshed only when the group instance has a row at the

@@ -502,7 +502,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         {
             foreach (BoundTable table in this.GetScheduleHelper())
             {
-                table.A(this.GetCreatedCount(), this.GetStartedCount(), this.GetStoppedCount());
+                table.OnResultVersionsChanging(this.GetCreatedCount(), this.GetStartedCount(), this.GetStoppedCount());
             }
         }
 
@@ -821,7 +821,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         includeInPlan.CategoryName = ResourceStrings.CategoryName_AdvancedOptions;
         includeInPlan.DefaultString = "True";
         includeInPlan.RequiredValue = false;
-        ((PropertyDefinition)includeInPlan).e(false);
+        ((PropertyDefinition)includeInPlan).SetCanReferenceInputParameter(false);
         ((PropertyDefinition)includeInPlan).SwitchProperty = (NumericProperty)logResourceUsage;
         ((PropertyDefinition)includeInPlan).SetSwitchValue(1d);
         includeInPlan.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.AnyNonZero;

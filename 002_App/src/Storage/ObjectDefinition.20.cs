@@ -806,7 +806,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             });
         }
         internal void ResetOwnerModel(ObjectInstance instance) {
-            instance.Br();
+            instance.UpdateNameErrorState();
         }
         internal bool IsNotDailyRunFrequency(ImportScript script) {
             return script.GetRunFrequency() != (RunFrequency)1;

@@ -1031,8 +1031,8 @@ namespace Storage
 
 			internal void Apply(ObjectDefinition ea)
 			{
-				// RefreshAndUpdate runs after the table has been passed to d.
-				ea.d(table);
+				// RefreshAndUpdate runs after the dependent has passed the change on.
+				ea.NotifyEditableChanged(table);
 				ea.RefreshAndUpdate();
 			}
 		}

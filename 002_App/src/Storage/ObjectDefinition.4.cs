@@ -273,7 +273,7 @@ namespace Storage
             base.NotifyPropertyInserted(context, adder.Element, adder.Index, adder.Mapping);
             // Properties for which Bv() is true are not registered by name. The matching removal
             // skips them the same way.
-            if (!adder.Element.Bv())
+            if (!adder.Element.IsRepeatGroupField())
             {
                 this.RegisterName(adder.Element.Name, adder.Element);
             }
@@ -348,7 +348,7 @@ namespace Storage
             // children are dealt with before base.NotifyPropertyRemoved, while insertion calls
             // base first. Properties for which Bv() is true were never registered by name, so they
             // are not unregistered here.
-            if (!updater.Property.Bv())
+            if (!updater.Property.IsRepeatGroupField())
             {
                 this.RemoveName(updater.Property.Name, updater.Property);
             }
@@ -438,7 +438,7 @@ namespace Storage
             replacer.Link = changeKind;
             // The names are swapped only when the old property is not Bv(); the new property's
             // Bv() is not checked.
-            if (!replacer.OldProperty.Bv())
+            if (!replacer.OldProperty.IsRepeatGroupField())
             {
                 this.RemoveName(replacer.OldProperty.Name, replacer.OldProperty);
                 this.RegisterName(replacer.NewProperty.Name, replacer.NewProperty);

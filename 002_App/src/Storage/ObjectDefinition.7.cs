@@ -419,7 +419,7 @@ namespace Storage
                                     // false; no difference forces true.
                                     if (cListA.GetRowsView().FirstOrDefault(matcher.Matches) == null)
                                     {
-                                        isOverridden = collection.b(connectorModelInstance.propertyGroup.CyU) == collection.ejP;
+                                        isOverridden = collection.BU().GetDefaultString(connectorModelInstance.propertyGroup.CyU) == collection.ejP;
                                         var defInstanceChanged = defInstance.HasDifferences(defInstanceStateA);
                                         if (defInstanceChanged && isOverridden != false)
                                         {
@@ -452,7 +452,7 @@ namespace Storage
                                     // one.
                                     if (isOverridden && defInstanceState.TryGetValue(collection.BU(), out defDesign))
                                     {
-                                        var overrideValue = collection.A(defDesign, null);
+                                        var overrideValue = collection.ApplyInitialPropertyValues(defDesign, null);
 
                                         snapshot.InstanceOverrides[Tuple.Create(collection.BU(), (ObjectInstance)connectorModelInstance)] = Tuple.Create(defInstance, defDesign, overrideValue);
                                     }
@@ -491,7 +491,7 @@ namespace Storage
             // The key is property plus instance, so a repeat overwrites the entry.
             if (!defaultSetDesign.HasDifferences(defaultSet))
             {
-                var defaultValue = collection.A(defaultDesign, null);
+                var defaultValue = collection.ApplyInitialPropertyValues(defaultDesign, null);
 
                 snapshot.InstanceOverrides[Tuple.Create(propMetadata, node)] = Tuple.Create(defaultSetDesign, defaultDesign, defaultValue);
             }
@@ -536,7 +536,7 @@ namespace Storage
                         var instanceDefaultValue = overridenItem.Value.Item3;
 
                         //restore default & store it
-                        instanceDefaultValue = item.A(overrideInitialDefault, instanceDefaultValue);
+                        instanceDefaultValue = item.ApplyInitialPropertyValues(overrideInitialDefault, instanceDefaultValue);
 
                         // Item1 and Item2 are stored swapped here, and NodeRouteDefaults below stores new and
                         // old swapped. Passing the returned snapshot back into RestoreDefaults
@@ -599,7 +599,7 @@ namespace Storage
         public void RemoveSubModel(ObjectDefinition model)
         {
             explicitlySelectedObjects.Remove(model);
-            GetQueryHelper().D(model);
+            GetQueryHelper().ReleaseDefinition(model);
         }
 
         public bool ContainsSubModel(ObjectDefinition model)

@@ -101,7 +101,7 @@ namespace Storage
 			}
 			if (source.GetOwnerProperty() != null)
 			{
-				source.GetOwnerProperty().b(copy);
+				source.GetOwnerProperty().ReplaceReferencedObject(copy);
 			}
 			// The removal record and the copy let Paste restore the source; the pair list lets it
 			// undo the rebinding.
@@ -137,7 +137,7 @@ namespace Storage
 			}
 			if (source.GetOwnerProperty() != null)
 			{
-				source.GetOwnerProperty().b(copy);
+				source.GetOwnerProperty().ReplaceReferencedObject(copy);
 			}
 			return new CopyResult
 			{
@@ -181,7 +181,7 @@ namespace Storage
 			}
 			if (source.GetOwnerProperty() != null)
 			{
-				source.GetOwnerProperty().b(copy);
+				source.GetOwnerProperty().ReplaceReferencedObject(copy);
 			}
 			return new CopyResult
 			{

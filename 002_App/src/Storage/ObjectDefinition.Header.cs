@@ -87,6 +87,15 @@ namespace Storage
             return availableForExpressRevision;
         }
 
+        /// <summary>
+        /// Whether the definition was made available for Express at the revision it has now; a
+        /// later revision is not covered until it is made available again.
+        /// </summary>
+        public bool IsCurrentRevision()
+        {
+            return IsExported() && ResolveRevision() == GetNestingDepth();
+        }
+
         // Compatibility flags, in the order of the Compatibility element.
 
         /// <summary>ParseElementFunctionsInExpressionsLast.</summary>

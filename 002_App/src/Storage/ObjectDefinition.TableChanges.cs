@@ -75,6 +75,22 @@ namespace Storage
             UpdateAll(listener => listener.UpdateForParentObjectTableChange(newTable, ChangeScope.Scope1), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
             RefreshAndUpdate();
         }
+
+        /// <summary>
+        /// Whether the table's rows can be edited changed (its automatic import was switched on or
+        /// off): the listeners are told with Scope2 and the dependent definitions do the same.
+        /// </summary>
+        public void NotifyEditableChanged(BoundTable table)
+        {
+            TableRefresher refresher = new TableRefresher();
+            refresher.table = table;
+            if (IsNotSuspended())
+            {
+                UpdateAll(refresher.NotifyParentChange, ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
+            }
+            RefreshAndUpdate();
+            ForEachDependentModel(refresher.Apply);
+        }
         #endregion
 
         #region Columns
@@ -104,18 +120,50 @@ namespace Storage
         #endregion
 
         #region States
+        /// <summary>
+        /// A state came into one of the definition's tables; raises the table state added event
+        /// of this definition only (the dependents raise their own).
+        /// </summary>
         public void NotifyTableStateInserted(StateVariableDefinition state, BoundTable table, int index)
         {
             NotifyTableChange(listener => listener.UpdateForParentObjectStateChange(state, ChangeScope.Scope0),
-                null,
+                () => elementRemoved2?.Invoke(state),
                 dependent => dependent.NotifyTableStateInserted(state, table, index));
         }
 
         public void NotifyTableStateRemoved(StateVariableDefinition state, BoundTable table)
         {
             NotifyTableChange(listener => listener.UpdateForParentObjectStateChange(state, ChangeScope.Scope0),
-                null,
+                () => unlinkHandler?.Invoke(state),
                 dependent => dependent.NotifyTableStateRemoved(state, table));
+        }
+
+        /// <summary>
+        /// Subscribers are told of each state added to one of the definition's tables (the
+        /// elementRemoved2 list, despite its name).
+        /// </summary>
+        public void AddTableStateAdded(Action<StateVariableDefinition> action)
+        {
+            elementRemoved2 = (Action<StateVariableDefinition>)Delegate.Combine(elementRemoved2, action);
+        }
+
+        public void RemoveTableStateAdded(Action<StateVariableDefinition> action)
+        {
+            elementRemoved2 = (Action<StateVariableDefinition>)Delegate.Remove(elementRemoved2, action);
+        }
+
+        /// <summary>
+        /// Subscribers are told of each state removed from one of the definition's tables (the
+        /// unlinkHandler list).
+        /// </summary>
+        public void AddTableStateRemoved(Action<StateVariableDefinition> action)
+        {
+            unlinkHandler = (Action<StateVariableDefinition>)Delegate.Combine(unlinkHandler, action);
+        }
+
+        public void RemoveTableStateRemoved(Action<StateVariableDefinition> action)
+        {
+            unlinkHandler = (Action<StateVariableDefinition>)Delegate.Remove(unlinkHandler, action);
         }
 
         public void NotifyTableStateChanged(StateVariableDefinition state, BoundTable table)

@@ -641,7 +641,7 @@ namespace Tables
             // Each export reason is gated by its own flag, and any reason not listed keeps the
             // result true. The table must also have an export connector in every case.
             bool flag = true;
-            bool notExportable = !Parent.dl();
+            bool notExportable = !Parent.ShouldExportBoundTableLog();
             switch (reason)
             {
                 case TableExportReason.Replication:

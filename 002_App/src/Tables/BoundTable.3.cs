@@ -504,7 +504,7 @@ namespace Tables
                                                     foreach( IGridDataRecord importRecord in gridDataRecords ) // Read the records and add to our collection
                                                     {
                                                         recordCount++;
-                                                        using (GetTableInfo().Rows.PauseMatcherRebuild())
+                                                        using (GetTableInfo().Rows.BeginBulkUpdate())
                                                         {
                                                             TableRow addedOrMatchedRow = null;
 
@@ -728,7 +728,7 @@ namespace Tables
 		{
 			// Without a licence to bind tables, or without an export binding or connector, the
 			// export result is incomplete and nothing is written.
-			if(!global::Schedules.LicenseManager.Create(GetModelInfo()).CanBindTables())
+			if(!global::Schedules.LicenseManager.Create(GetModelInfo()).AllowsExport())
 			{
 				return DataExportResult.Incomplete;
 			}

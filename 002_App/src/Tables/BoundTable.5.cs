@@ -281,8 +281,8 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 			{
 				// With a paid license, the category named by Dj() is hidden and the planning,
 				// Gantt and target-report categories are added.
-				result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning_TableView).SetVisible(false);
-				TreeItem planningCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning);
+				result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning).SetVisible(false);
+				TreeItem planningCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning_TableView);
 				TreeItem ganttCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning_GanttView);
 				TreeItem targetReportCategory = result.FindOrAdd(ResourceStrings.Categoryname_OperationalPlanning_TargetReportView);
 				// The planning Visible option reads and writes the inverse of m(item); the same
@@ -461,18 +461,18 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 			TreeItemList result = item.GetGridPropertyItemList(properties, context);
 			if (itemState.IsPaidLicense())
 			{
-				TreeItem displayCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning_TableView);
+				TreeItem displayCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning);
 				displayCategory.SetVisible(false);
-				TreeItem planningCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning);
+				TreeItem planningCategory = result.FindOrAdd(ResourceStrings.CategoryName_OperationalPlanning_TableView);
 				properties.Add(new TreeItem(ResourceStrings.TableStateOperationalPlanningDisplayNameName(), displayCategory, item.DisplayName, string.Empty, PropertyGridFeel.none, ResourceStrings.TableStateOperationalPlanningDisplayNameDescription(), new DelegatedProperty<string>(GetDisplayName, SetDisplayName, (NameValidatorHandler<string>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				// The state Visible option is the inverse of e(item), and the category name
 				// becomes read-only through the same check.
 				properties.Add(new TreeItem(ResourceStrings.TableStateOperationalPlanningVisibleName(), planningCategory, !owner.GetModel().IsHiddenState(item), true, PropertyGridFeel.none, ResourceStrings.TableStateOperationalPlanningVisibleDescription(), new DelegatedProperty<bool>(GetNotUserEditable, SetUserEditable, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				properties.Add(new TreeItem(ResourceStrings.TableStateOperationalPlanningCategoryNameName(), planningCategory, item.CategoryName, string.Empty, PropertyGridFeel.none, ResourceStrings.TableStateOperationalPlanningCategoryNameDescription(), new DelegatedProperty<string>(GetDescription, SetDescription, (NameValidatorHandler<string>)null, (Func<string[]>)null, (Func<string>)null, GetNotEditableForDescription, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				// Keep-values-between-runs is shown only when the model is not editable, the state
-				// allows keeping values, and the license check Be() on the state's own model
+				// allows keeping values, and the license check IsKeepValuesAllowed() on the state's own model
 				// passes. Its default is Never.
-				if (!owner.IsModelEditable() && item.AllowKeepTableValuesBetweenRuns && Schedules.LicenseManager.Create(item.GetModelContext()).Be())
+				if (!owner.IsModelEditable() && item.AllowKeepTableValuesBetweenRuns && Schedules.LicenseManager.Create(item.GetModelContext()).IsKeepValuesAllowed())
 				{
 					TreeItem runsCategory = result.FindOrAdd(ResourceStrings.CategoryName_AdvancedOptions);
 					properties.Add(new TreeItem(ResourceStrings.TableStateKeepValuesBetweenRunsName(), runsCategory, owner.GetModel().d(item), Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption.Never, PropertyGridFeel.none, ResourceStrings.TableStateKeepValuesBetweenRunsDescription(), new DelegatedProperty<Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption>(GetKeepValuesOption, SetKeepValuesOption, (NameValidatorHandler<Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));

@@ -295,6 +295,20 @@ namespace Tables
 
 
 		/// <summary>
+		/// The parent's result versions are about to move on (a change is being applied). Results
+		/// stamped with one of the current versions go out of date, so the rows are bound again
+		/// and show it.
+		/// </summary>
+		internal void OnResultVersionsChanging(int interactiveVersion, int planVersion, int riskVersion)
+		{
+			if (GetChangeTracker().MatchesStamps(interactiveVersion, planVersion, riskVersion) || bindingHub.IsIndexSet(interactiveVersion, planVersion, riskVersion))
+			{
+				GetTableInfo().Rows.ResetBindings();
+			}
+		}
+
+
+		/// <summary>
 		/// The model counts as editable when ar() is false.
 		/// </summary>
 		public bool IsModelEditable()

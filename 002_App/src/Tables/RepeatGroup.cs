@@ -240,14 +240,37 @@ namespace Tables
         }
 
         /// <summary>
-        /// The table whose rows stand for this group's rows, or null when the rows are the
-        /// group's own (or a referenced group's). Repeat groups here take their rows from
-        /// themselves or from a referenced group, never from a table, so this is always null;
-        /// the ref arguments are left as given and <paramref name="selection"/> is null.
+        /// The table whose rows stand for this group's rows: the group in effect for
+        /// <paramref name="parentObjectRunSpace"/> (see ResolveGroup) names a table, looked up,
+        /// as a table reference property does, among the tables of the object run space holding
+        /// the group's values and then of its parents. <paramref name="tableRunSpace"/> is set to
+        /// the run space whose definition holds the table and <paramref name="selection"/> to the
+        /// name. Null (the ref arguments left as given, no selection) when the rows are the
+        /// group's own: its text is blank or names no table.
         /// </summary>
         public BoundTable ResolveTable(Calendars.ExecutionContext context, Storage.ObjectRunSpace parentObjectRunSpace, ref Storage.ObjectRunSpace tableRunSpace, ref LogExpressions.ElementRunSpace tableElementRunSpace, out string selection)
         {
             selection = null;
+            Storage.ObjectRunSpace groupRunSpace = null;
+            RepeatGroup group = ResolveGroup(parentObjectRunSpace, ref groupRunSpace);
+            if (group == null || group.IsBlank())
+                return null;
+            string name = group.o(group.ejL);
+            for (Storage.ObjectRunSpace space = groupRunSpace ?? parentObjectRunSpace; space != null; space = space.ParentRunSpace)
+            {
+                if (space.ElementDefinition?.definition is Storage.ObjectDefinition definition)
+                {
+                    foreach (BoundTable table in definition.GetScheduleHelper())
+                    {
+                        if (string.Equals(table.Name, name, StringComparison.OrdinalIgnoreCase))
+                        {
+                            tableRunSpace = space;
+                            selection = name;
+                            return table;
+                        }
+                    }
+                }
+            }
             return null;
         }
 

@@ -115,9 +115,9 @@ namespace Textures
 
 			Items.Add(new PropertyGrid.TreeItem(Localization.ResourceStrings.SecondOrderStatePropertyNameInitialAccelerationDurationValue(), RateCategory, DurationValue, 0.0, Dorvetec.PropertyGridFeel.none, Localization.ResourceStrings.SecondOrderStatePropertyDescriptionInitialAccelerationDurationValue(),
 				new Properties2.DelegatedProperty<double>(()=>DurationValue, value => DurationValue = value)));
-			// The enabled-state rows are added after the acceleration rows, so they come last in
-			// the grid.
-			AddEnabledStateProperties(Items, DBReq);
+			// The auto reset and display format rows are moved after the acceleration rows, so they
+			// come last in the grid (as RateObject does after its rate row).
+			SortGridItems(Items, DBReq);
 			return Items;
 		}
 

@@ -485,11 +485,11 @@ namespace Textures
       {
         if (token.TraceFlag)
         {
-          var msg_ = string.Format(ResourceStrings.BreakpointHit, InstanceName);
+          var msg_ = string.Format(ResourceStrings.BreakpointOnInstanceHit, InstanceName);
           // A breakpoint owned by another project gets a different trace message when external
           // breakpoints are on.
           if (((ElementRunSpace)token).GetRunContext().Model().enableExternalBreakpoints && !ReferenceEquals(((ElementRunSpace)token).GetRunContext().Model().Project, breakpoint.Owner.GetModelSession().Project))
-            msg_ = string.Format(ResourceStrings.BreakpointExternalToProjectHit, InstanceName);
+            msg_ = string.Format(ResourceStrings.BreakpointExternalToProjectOnInstanceHit, InstanceName);
           token.traceMethod(token.GetModelContext().CurrentHours(), token, ScopeKind.Scope1, msg_);
         }
         // When the model context accepts the scheduled break event the token is held there, so

@@ -462,7 +462,7 @@ namespace Textures
 		#region View creation
 		private bool IsExcluded(IExportContext2 element)
 		{
-			return base.Definition().IsHidden((ModelElement) element);
+			return base.Definition().IsForeignElement((ModelElement) element);
 		}
 
 		private IDisplayContainer CreateView(IExportContext2 element)
@@ -1876,7 +1876,7 @@ namespace Textures
 		{
 			if ( item is DataSourceInfo )
 			{
-				return base.Definition().CanCopyInstance(( item as DataSourceInfo ).GetElement());
+				return base.Definition().IsWritableObject(( item as DataSourceInfo ).GetElement());
 			}
 
 			return base.CanCopy(item);
@@ -1887,7 +1887,7 @@ namespace Textures
 		{
 			if ( item is DataSourceInfo )
 			{
-				return base.Definition().CanCutInstance(( item as DataSourceInfo ).GetElement());
+				return base.Definition().IsWritableElement(( item as DataSourceInfo ).GetElement());
 			}
 
 			return base.CanCut(item);
@@ -1954,7 +1954,7 @@ namespace Textures
 			{
 				// In a restricted read, when the settings do not allow export, instances that are
 				// not built in are removed instead of being read in.
-				if ( context.HasFlaggedContent() && !GetModelSettings().AllowsExport() && !( element.definition as ObjectDefinition ).IsBuiltIn() )
+				if ( context.HasFlaggedContent() && !GetModelSettings().AllowsExport() && !( element.definition as ObjectDefinition ).IsRoot() )
 				{
 					base.Definition().RemoveObjectInstance(element).DoneWithObjects();
 				}

@@ -174,7 +174,7 @@ namespace Textures
                     return base.LayoutVertices;
                 }
                 List<LocationData> list = new List<LocationData>(10);
-                ((this.runSpace as TravelingEntity))?.A(list);
+                ((this.runSpace as TravelingEntity))?.AddSegmentVertices(list);
                 PopulationAgent vw = this.runSpace as PopulationAgent;
                 // An agent that is not on a route falls back to its back and front edges.
                 if (list.Count == 0 && (vw != null))

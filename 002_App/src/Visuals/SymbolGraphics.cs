@@ -498,7 +498,7 @@ namespace Visuals
 				this.agentTracker = null;
 			}
 		}
-        private static System.Drawing.Bitmap labelImage = Messages.GetLabelImage();
+        private static System.Drawing.Bitmap labelImage = global::Localization.ResourceStrings.GetLabelImage();
         /// <summary>
         /// Binds the flow ellipse to the owner's flow material so material edits on the ellipse
         /// reach the flow symbol.

@@ -121,8 +121,8 @@ namespace Xml
 
             // Interactive is passed on only when the mode is interactive or unknown, the
             // definition is the same object as this cache's scripting model (a reference
-            // comparison), and ER() holds for it.
-            return GetScriptRunner(target, interactive && (object)definition == (object)GetScriptingModel() && definition.ER(), hasNetworkAccess);
+            // comparison), and its debugging is enabled (the runner then waits for a debugger).
+            return GetScriptRunner(target, interactive && (object)definition == (object)GetScriptingModel() && definition.IsDebuggingEnabled(), hasNetworkAccess);
         }
 
         public IScriptRunner GetScriptRunner(ObjectDefinition definition, bool interactive, bool hasNetworkAccess)

@@ -30,7 +30,7 @@ namespace App.Collections
     protected override void CopyFromCore(StateInstance source)
     {
       base.CopyFromCore(source);
-      StoredValue.Initialize();
+      StoredValue.Release();
     }
 
     public void SetPoint(Direction3D direction)
@@ -198,7 +198,7 @@ namespace App.Collections
     public void SetState(double speed, double deceleration, double acceleration)
     {
       StoredValue.SetTrackRate(speed, Owner.GetModelContext().CurrentHours());
-      StoredValue.SetDeceleration(deceleration, Owner.GetModelContext().CurrentHours());
+      StoredValue.SetTrackDuration(deceleration, Owner.GetModelContext().CurrentHours());
       StoredValue.SetTrackAcceleration(acceleration, Owner.GetModelContext().CurrentHours());
       this.NotifyChange(StateInstance.ChangeKind.None, -1);
     }
@@ -214,7 +214,7 @@ namespace App.Collections
       if (!double.IsNaN(normalized.X))
         StoredValue.SetDirection(normalized, flag, Owner.GetModelContext().CurrentHours());
       StoredValue.SetTrackRate(speed, Owner.GetModelContext().CurrentHours());
-      StoredValue.SetDeceleration(deceleration, Owner.GetModelContext().CurrentHours());
+      StoredValue.SetTrackDuration(deceleration, Owner.GetModelContext().CurrentHours());
       StoredValue.SetTrackAcceleration(acceleration, Owner.GetModelContext().CurrentHours());
       StoredValue.SetTurn(reference, Owner.GetModelContext().CurrentHours(), !flag);
       this.NotifyChange(StateInstance.ChangeKind.None, -1);
@@ -361,10 +361,10 @@ namespace App.Collections
 
     internal void Reset()
     {
-      StoredValue.ResetAt(Owner.GetModelContext().CurrentHours());
+      StoredValue.Hold(Owner.GetModelContext().CurrentHours());
     }
 
-    internal void Initialize() => StoredValue.Initialize();
+    internal void Initialize() => StoredValue.Release();
 
     /// <summary>
     /// The final argument is true only while the current time is before the track duration.

@@ -449,7 +449,7 @@ namespace App.Experiments
 
         public TreeItemList GetGridPropertyItemList(TreeItemList list, Bindings.ObjectDefinition documentView)
         {
-            TreeItem basicCategory = TreeItem.Create(ResourceStrings.cR(), null, null, null, true);
+            TreeItem basicCategory = TreeItem.Create(ResourceStrings.CategoryName_Analysis, null, null, null, true);
             PropertyGridFeel categoryFeel = PropertyGridFeel.list;
 
             list.Add(basicCategory);
@@ -486,7 +486,7 @@ namespace App.Experiments
             list.Add(new TreeItem(ResourceStrings.ExperimentResponseExcludeNaNDisplayName(), basicCategory, ExcludeNaN, false, PropertyGridFeel.none, ResourceStrings.ExperimentResponseExcludeNaNDescription(),
                 new DelegatedProperty<bool>(() => ExcludeNaN, val => ExcludeNaN = val)));
 
-            TreeItem displayCategory = TreeItem.Create(ResourceStrings.cS(), null, null, null, true);
+            TreeItem displayCategory = TreeItem.Create(ResourceStrings.CategoryName_Appearance, null, null, null, true);
             list.Add(displayCategory);
             list.Add(new TreeItem(ResourceStrings.ExperimentResponseDisplayNameDisplayName(), displayCategory, DisplayName, Name, PropertyGridFeel.none, ResourceStrings.ExperimentResponseDisplayNameDescription(), new DelegatedProperty<string>(() => DisplayName, val => DisplayName = val)));
             list.Add(new TreeItem(ResourceStrings.ExperimentResponseDisplayUnitsDisplayName(), displayCategory, UnitName(UnitType, DisplayUnitSubType), UnitName(UnitType, 0), categoryFeel, ResourceStrings.ExperimentResponseDisplayUnitsDescription(),
@@ -507,7 +507,7 @@ namespace App.Experiments
             // through that add-in.
             if (experiment.GetAddIn() != null)
             {
-                TreeItem References = TreeItem.Create(string.Format(ResourceStrings.DA(), experiment.GetAddInName()), null, null, null, true);
+                TreeItem References = TreeItem.Create(string.Format(ResourceStrings.CategoryName_ExperimentationAddInParameters, experiment.GetAddInName()), null, null, null, true);
                 list.Add(References);
                 foreach (IExperimentParameter param in GetParameterList())
                 {

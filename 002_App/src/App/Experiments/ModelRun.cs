@@ -2890,7 +2890,7 @@ internal partial class ModelRun : IRuntimeEventHandler, IDisposable
 	[Sys.Runtime.CompilerServices.SpecialName]
 	public bool IsOperationalPlanning()
 	{
-		return TimeUnitsRegistry().HasPlanningLicense();
+		return TimeUnitsRegistry().HasExtendedFeatures();
 	}
 
 	[Sys.Runtime.CompilerServices.SpecialName]

@@ -51,6 +51,16 @@ namespace App.Experiments
         }
 
         /// <summary>
+        /// The dashboard stores of the session: those of the model's own results and those of its
+        /// experiments.
+        /// </summary>
+        public enum ResultsCategory
+        {
+            ModelDashboards = 0,
+            ExperimentDashboards = 1,
+        }
+
+        /// <summary>
         /// Thrown when the model is asked for work it cannot do at the moment, such as a run while
         /// another is active.
         /// </summary>
@@ -121,6 +131,17 @@ namespace App.Experiments
         private bool disposed;
         public bool isInteractiveRun = true;
         public ModelRun currentRun;
+        /// <summary>
+        /// Breakpoints of objects that come from another project (a library) also stop runs of
+        /// this model.
+        /// </summary>
+        public bool enableExternalBreakpoints;
+        private bool realTimeClockRunning;
+        private bool coarseStepping;
+        private Properties2.ModelDashboardReports modelDashboards;
+        private Properties2.ExperimentDashboardReports experimentDashboards;
+        private Descriptors.StatisticsReturnValueStore interactiveResults;
+        private Descriptors.StatisticsReturnValueStore results;
         private EventHandler experimentAdded;
         private CancelEventHandler runStarting;
         private EventHandler runEnded;
@@ -776,6 +797,9 @@ namespace App.Experiments
             project?.RaiseRunStarted(this);
             ModelRun run = new ModelRun(this, runSettings, 1, null, null, replication, runMode, deferDispatch, allowDebugging);
             currentRun = run;
+            // A new run steps at full speed until the run settings switch the real-time clock on
+            // (RunSetup3.RealTimeClock, which checks the licence).
+            realTimeClockRunning = false;
             try
             {
                 run.InitializeRun();
@@ -811,13 +835,35 @@ namespace App.Experiments
                     frameEnded?.Invoke(this, EventArgs.Empty);
                     pumpCallback?.Invoke();
                     frameStarted?.Invoke(this, EventArgs.Empty);
-                }, maxSteps);
+                }, maxSteps, default(System.Threading.CancellationToken), null, realTimeClockRunning ? TableOption.Option1 : TableOption.Option0);
             }
             finally
             {
                 frameEnded?.Invoke(this, EventArgs.Empty);
             }
             runUpdated?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Paces the current run to the wall clock: from now on RunWithFrames steps the run's
+        /// calendar in real-time state, so simulated time follows elapsed time.
+        /// </summary>
+        public void StartRealTimeClock()
+        {
+            realTimeClockRunning = true;
+        }
+
+        /// <summary>
+        /// Lets the current run step as fast as it can again.
+        /// </summary>
+        public void StopRealTimeClock()
+        {
+            realTimeClockRunning = false;
+        }
+
+        public bool IsRealTimeClockRunning()
+        {
+            return realTimeClockRunning;
         }
 
         /// <summary>
@@ -838,17 +884,53 @@ namespace App.Experiments
                 if (completed)
                 {
                     run.EndRun();
+                    StoreRunResults(run);
                 }
                 runEnded?.Invoke(this, EventArgs.Empty);
             }
             finally
             {
                 currentRun = null;
+                realTimeClockRunning = false;
                 run.Dispose();
             }
             if (completed)
             {
                 runFinished?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// Keeps the summary statistics a completed interactive or planning run reports, as the
+        /// replications of experiments do: those of an interactive run replace the interactive
+        /// results, those of a plan the run results.
+        /// </summary>
+        private void StoreRunResults(ModelRun run)
+        {
+            Descriptors.StatisticsReturnValueStore store;
+            switch (run.RunMode())
+            {
+                case RunMode.InteractiveMode:
+                    store = GetInteractiveResults();
+                    break;
+                case RunMode.OperationalPlanningMode:
+                case RunMode.OperationalPlanningModeWithAnimation:
+                    store = GetResults();
+                    break;
+                default:
+                    return;
+            }
+            if (run.SiteObjectsRunSpace() == null)
+            {
+                return;
+            }
+            Bindings.StatisticsReporter reporter = new Bindings.StatisticsReporter(Name, 1);
+            run.SiteObjectsRunSpace().GetReportedStatistics(reporter);
+            store.ClearAll();
+            BindingList<Dorvetec.Containers.StatisticsReturnValue> records = store.Records();
+            foreach (Dorvetec.Containers.StatisticsReturnValue statistic in reporter.Statistics)
+            {
+                records.Add(statistic);
             }
         }
 
@@ -891,6 +973,8 @@ namespace App.Experiments
             {
                 experiment.WriteXml(writer, documentWriter, writeExperiment);
             }
+            modelDashboards?.WriteXml(writer, documentWriter);
+            experimentDashboards?.WriteXml(writer, documentWriter);
             if (includeResults)
             {
                 writer.WriteStartElement("Results");
@@ -916,6 +1000,14 @@ namespace App.Experiments
                 return true;
             }
             if (Experiment2.ReadExperiment(reader, readingContext, this, readExperiment) != null)
+            {
+                return true;
+            }
+            if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "DashboardReports" && GetResultSink(ResultsCategory.ModelDashboards).ReadXml(reader, readingContext))
+            {
+                return true;
+            }
+            if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "ExperimentDashboardReports" && GetResultSink(ResultsCategory.ExperimentDashboards).ReadXml(reader, readingContext))
             {
                 return true;
             }
@@ -1133,6 +1225,37 @@ namespace App.Experiments
         }
 
         /// <summary>
+        /// The dashboards of the given kind, made when first asked for; they are saved with the
+        /// model.
+        /// </summary>
+        public App.Collections.DashboardStoreBase GetResultSink(ResultsCategory category)
+        {
+            if (category == ResultsCategory.ExperimentDashboards)
+            {
+                return experimentDashboards ??= new Properties2.ExperimentDashboardReports(this);
+            }
+            return modelDashboards ??= new Properties2.ModelDashboardReports(this);
+        }
+
+        /// <summary>
+        /// The summary statistics reported by the model's interactive run, made when first asked
+        /// for.
+        /// </summary>
+        public Descriptors.StatisticsReturnValueStore GetInteractiveResults()
+        {
+            return interactiveResults ??= new Descriptors.StatisticsReturnValueStore(this);
+        }
+
+        /// <summary>
+        /// The summary statistics reported by the model's planning runs, made when first asked
+        /// for.
+        /// </summary>
+        public Descriptors.StatisticsReturnValueStore GetResults()
+        {
+            return results ??= new Descriptors.StatisticsReturnValueStore(this);
+        }
+
+        /// <summary>
         /// The breakpoints set on the steps and objects of the model; interactive runs stop at
         /// them.
         /// </summary>
@@ -1244,6 +1367,20 @@ namespace App.Experiments
         public void SetProcessLevelTrace(bool value)
         {
             processLevelTrace = value;
+        }
+
+        /// <summary>
+        /// True while the user steps the model coarsely: each entity transfer is reported as a
+        /// message, and the run stops at the next step after it (see <see cref="LogMessage"/>).
+        /// </summary>
+        public bool IsCoarseStepping()
+        {
+            return coarseStepping;
+        }
+
+        public void SetCoarseStepping(bool value)
+        {
+            coarseStepping = value;
         }
 
         /// <summary>

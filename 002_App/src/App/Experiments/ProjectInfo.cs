@@ -274,6 +274,7 @@ namespace App.Experiments
         private global::Schedules.SearchResultSet searchResults;
         private global::Recording.LibraryCollection objectLibrary;
         private readonly List<global::PeriodicStatistics.ILibraryInfo> registeredLibraries = new List<global::PeriodicStatistics.ILibraryInfo>();
+        private bool refreshingModelLimits;
 
         #endregion
 
@@ -464,6 +465,43 @@ namespace App.Experiments
         {
             string error;
             return !global::Properties.ModelLimitMonitor.ValidateModelLimits(this, out error);
+        }
+
+        /// <summary>
+        /// The licence the project's models are checked against (that of the project's services).
+        /// </summary>
+        public global::Schedules.LicenseManager GetLicenseManager()
+        {
+            return global::Schedules.LicenseManager.Create(services);
+        }
+
+        /// <summary>
+        /// A model's limit counts changed: the limit monitors of the project's other models are
+        /// refreshed with the same computation context, since some limits (the number of
+        /// definitions) hold for the whole project. Refreshes made meanwhile do not spread again.
+        /// </summary>
+        public void RefreshModelLimits(ObjectDefinition changed, global::Properties.ModelLimitMonitor.ComputationContext context)
+        {
+            if (refreshingModelLimits)
+            {
+                return;
+            }
+            refreshingModelLimits = true;
+            try
+            {
+                foreach (ModelSession session in sessions.ToArray())
+                {
+                    ObjectDefinition definition = session.GetObjectDefinition();
+                    if (definition != null && definition != changed)
+                    {
+                        definition.ApplyPropertyChange(context);
+                    }
+                }
+            }
+            finally
+            {
+                refreshingModelLimits = false;
+            }
         }
 
         #endregion
@@ -901,6 +939,10 @@ namespace App.Experiments
                 elementsLoaded = loadElements;
                 if (loadElements)
                 {
+                    // A project read to run needs the definitions of the library files it lists.
+                    // (Libraries themselves are read without their elements, so their own lists
+                    // stay references and no library loads another.)
+                    objectLibrary?.LoadReferencedLibraries(!string.IsNullOrEmpty(folderPath) ? folderPath : (string.IsNullOrEmpty(fileName) ? null : Path.GetDirectoryName(fileName)));
                     for (int i = modelsBefore; i < sessions.Count; i++)
                     {
                         sessions[i].EnsureRunnableInstance();
@@ -993,12 +1035,16 @@ namespace App.Experiments
         }
 
         /// <summary>
-        /// Elements of the project body after the models: the project settings here, and the
-        /// libraries of derived projects.
+        /// Elements of the project body after the models: the project settings and the list of
+        /// library files here, and the libraries of derived projects.
         /// </summary>
         protected virtual bool ReadBodyFromXml(XmlReader xmlReader, XmlReadContext readingContext)
         {
-            return XmlFormatter.ReadSimpleElement(xmlReader, SettingsElementName, ReadProjectSettings, null);
+            if (XmlFormatter.ReadSimpleElement(xmlReader, SettingsElementName, ReadProjectSettings, null))
+            {
+                return true;
+            }
+            return GetObjectLibrary().ReadLibrariesXml(xmlReader, readingContext);
         }
 
         /// <summary>
@@ -1169,12 +1215,13 @@ namespace App.Experiments
         }
 
         /// <summary>
-        /// Elements written after the models: the project settings here, and the libraries of
-        /// derived projects.
+        /// Elements written after the models: the project settings and the list of library files
+        /// here, and the libraries of derived projects.
         /// </summary>
         protected virtual void WriteBodyToXml(XmlWriter xmlWriter, ItemsDocumentWriter writingContext)
         {
             WriteProjectSettings(xmlWriter);
+            objectLibrary?.WriteLibrariesXml(xmlWriter, writingContext);
         }
 
         #endregion

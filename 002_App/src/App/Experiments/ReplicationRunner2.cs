@@ -138,7 +138,7 @@ namespace App.Experiments
                     list.Add(new ExternalNodeFactory(services, maxReplications, showNodeWindows, verbose));
                     break;
             }
-            if (allowLocalNodes && global::Schedules.LicenseManager.Create(services).CanUseLocalNodes())
+            if (allowLocalNodes && global::Schedules.LicenseManager.Create(services).CanDistributeRuns())
             {
                 list.Add(new LocalNodeFactory());
             }

@@ -177,7 +177,7 @@ namespace App.Experiments
 
             // Unlike the select check, the plan check also needs the resource to accept the
             // group's associated object as owner.
-            if (!this.GetAssociatedObject().OnOwnerChanged(this.GetBatch().GetAssociatedObject()))
+            if (!this.GetAssociatedObject().EvaluateMoveRequest(this.GetBatch().GetAssociatedObject()))
             {
                 if (this.GetBatch().GetToken().TraceFlag)
                 {
@@ -230,7 +230,7 @@ namespace App.Experiments
             // This is the case for the immediate-accept path.
             if (this.m_queueEntry == null)
             {
-                ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.RemoveCurrent();
+                ((ObjectRunSpace)((ElementRunSpace)this.GetAssociatedObject()).GetRunContext().SiteObjectsRunSpace()).GetDisplayPath().VisitQueue.ClearStatistics();
             }
             else
             {

@@ -164,7 +164,7 @@ namespace App.Geometry
             Nodes.TravelingEntity entity = (object)agent as Nodes.TravelingEntity;
             if (entity != null)
             {
-                entity.MovementState().AddSubscription(this.movementStateVisitor, default(System.Nullable<Bindings.StateInstance.NotificationScope>));
+                entity.GetVolumeState().AddSubscription(this.movementStateVisitor, default(System.Nullable<Bindings.StateInstance.NotificationScope>));
             }
         }
 
@@ -180,7 +180,7 @@ namespace App.Geometry
             Nodes.TravelingEntity entity = (object)agent as Nodes.TravelingEntity;
             if (entity != null)
             {
-                entity.MovementState().RemoveSubscription(this.movementStateVisitor, default(System.Nullable<Bindings.StateInstance.NotificationScope>));
+                entity.GetVolumeState().RemoveSubscription(this.movementStateVisitor, default(System.Nullable<Bindings.StateInstance.NotificationScope>));
             }
 
             if (removeFromSets)

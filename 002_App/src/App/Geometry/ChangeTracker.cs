@@ -109,6 +109,7 @@ namespace App.Geometry
         private double animationStepSeconds;
         private bool disposed;
         private int revision;
+        private bool showFlowDiagnostics;
 
         #endregion
 
@@ -143,6 +144,33 @@ namespace App.Geometry
         public int GetRevision()
         {
             return revision;
+        }
+
+        /// <summary>
+        /// Whether flow nodes show their flow diagnostics (the rates of their regulators) in
+        /// their labels while a run is shown; a nested drawing follows its parent.
+        /// </summary>
+        public bool ShowFlowDiagnostics()
+        {
+            return showFlowDiagnostics || (parent?.ShowFlowDiagnostics() ?? false);
+        }
+
+        /// <summary>
+        /// Switches the flow diagnostics on or off; the items are drawn again so their labels
+        /// follow.
+        /// </summary>
+        public void SetShowFlowDiagnostics(bool value)
+        {
+            if (showFlowDiagnostics == value)
+            {
+                return;
+            }
+            showFlowDiagnostics = value;
+            List<IDisplayContainer> current = items.ToList();
+            for (int i = 0; i < current.Count; i++)
+            {
+                NotifyChanged(current[i], ChangeKind.Redraw, i == current.Count - 1);
+            }
         }
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace App.Inventory
                         null,
                         tableRowReferences);
                     NamedTarget[] completionActionsWithTransaction
-                        = element_.TriggeredProcessProperty().GetReturnValueAssignments(baseTransaction, ParentRunSpace);
+                        = element_.TriggeredProcessProperty().GetNamedTargets(baseTransaction, ParentRunSpace);
                     // A null result means there are no return-value assignments to apply to the
                     // new token.
                     if (completionActionsWithTransaction != null)

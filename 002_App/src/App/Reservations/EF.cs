@@ -158,8 +158,8 @@ namespace App.Reservations
 			saveStockReservationReference.SetIsAssignable(true);
 			var savePhaseNumber = new StateReferenceProperty("SavePhaseNumber")
 			{
-				DisplayName = ResourceStrings.ReserveBins_SavePhaseNumber_DisplayName,
-				Description = ResourceStrings.ReserveBins_SavePhaseNumber_Description,
+				DisplayName = ResourceStrings.ReserveStock_SavePhaseNumber_DisplayName,
+				Description = ResourceStrings.ReserveStock_SavePhaseNumber_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false

@@ -56,7 +56,7 @@ namespace App.Reservations
             tableProperty.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             tableProperty.RequiredValue = false;
 
-            string categoryGeneral = ResourceStrings.CategoryName_General;
+            string categoryGeneral = ResourceStrings.CategoryName_StockRemoval;
             tableProperty.Definitions.A(new PropertyGroup()
             {
                 Name = categoryGeneral,

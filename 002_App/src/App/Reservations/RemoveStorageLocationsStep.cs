@@ -38,7 +38,7 @@ namespace App.Reservations
             tableProperty.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             // Zero rows are allowed, in which case the step removes no storage locations.
             tableProperty.RequiredValue = false;
-            string rowBasedCommonCategoryNameGeneral = ResourceStrings.CategoryName_General;
+            string rowBasedCommonCategoryNameGeneral = ResourceStrings.CategoryName_StorageLocationRemoval;
             tableProperty.Definitions.A(new PropertyGroup()
             {
                 Name = rowBasedCommonCategoryNameGeneral,

@@ -129,8 +129,8 @@ namespace App.Reservations
 			// starts collapsed. Blank defaults leave these conditions unset.
 			ExpressionProperty skipSelectionRuleCondition = new ExpressionProperty("SkipSelectionRuleCondition")
 			{
-				DisplayName = ResourceStrings.ReserveStock_SkipSelectionRuleCondition_DisplayName,
-				Description = ResourceStrings.ReserveStock_SkipSelectionRuleCondition_Description,
+				DisplayName = ResourceStrings.ReserveBins_SkipSelectionRuleCondition_DisplayName,
+				Description = ResourceStrings.ReserveBins_SkipSelectionRuleCondition_Description,
 				CategoryName = advancedGroup.Name,
 				DefaultString = string.Empty,
 				RequiredValue = false
@@ -191,8 +191,8 @@ namespace App.Reservations
 			StateReferenceProperty savePhaseNumber = savePhaseNumberSetup;
 			StateReferenceProperty saveStartingStorageAreaReferenceSetup = new StateReferenceProperty("SaveStartingStorageAreaReference")
 			{
-				DisplayName = ResourceStrings.ReserveStock_SaveStartingStorageAreaReference_DisplayName,
-				Description = ResourceStrings.ReserveStock_SaveStartingStorageAreaReference_Description,
+				DisplayName = ResourceStrings.ReserveBins_SaveStartingStorageAreaReference_DisplayName,
+				Description = ResourceStrings.ReserveBins_SaveStartingStorageAreaReference_Description,
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
 				DefaultString = string.Empty,
 				RequiredValue = false

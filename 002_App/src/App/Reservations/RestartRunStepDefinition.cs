@@ -40,14 +40,14 @@ namespace App.Reservations
 		}
 
 		/// <summary>
-		/// Restarts the current run when BT() allows it and otherwise raises a warning. Either way
+		/// Restarts the current run when IsOperationalPlanning() allows it and otherwise raises a warning. Either way
 		/// the token leaves the primary exit with passed false.
 		/// </summary>
 		public override void Execute(TokenRunSpace2 executionContext)
 		{
-			// A false BT() is reported as not licensed to use this step. No restart calls are made
+			// A false IsOperationalPlanning() is reported as not licensed to use this step. No restart calls are made
 			// in that case.
-			if (((ElementRunSpace)executionContext).GetRunContext().BT())
+			if (((ElementRunSpace)executionContext).GetRunContext().IsOperationalPlanning())
 			{
 				if (executionContext.TraceFlag)
 				{

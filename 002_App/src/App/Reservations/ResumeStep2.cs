@@ -202,7 +202,7 @@ namespace App.Reservations {
 							// An object without movement characteristics cannot be resumed. This
 							// reports an error against the object-type property instead of calling
 							// ResumeMovement.
-							ErrorReporter.ReportPropertyError(token, objectTypePropertyInstance.GetTarget(), string.Format(ResourceStrings.mP(), movingObject.HierarchicalName));
+							ErrorReporter.ReportPropertyError(token, objectTypePropertyInstance.GetTarget(), string.Format(ResourceStrings.ErrorSuspendResumeStepObjectDoesNotHaveMovementCharacteristics(), movingObject.HierarchicalName));
 						}
 						return;
 					}
@@ -494,9 +494,9 @@ namespace App.Reservations {
 			}
 			TransferTokenWaitAction waitAction = (TransferTokenWaitAction)TokenWaitActionProperty().GetEnumValue(token, token.ParentRunSpace);
 			if (waitAction == TransferTokenWaitAction.WaitOutputQueue) {
-				PrimaryExit.Execute(token, entity.GetRunContext());
+				PrimaryExit.Complete(token, entity.GetTransferringEvent());
 			} else if (waitAction == TransferTokenWaitAction.WaitInputQueue) {
-				PrimaryExit.Execute(token, entity.GetDisplayPath());
+				PrimaryExit.Complete(token, entity.GetTransferredEvent());
 			}
 			// This state is set before the request exists. A later Ride on the same entity then
 			// fails the check above.
@@ -598,7 +598,7 @@ namespace App.Reservations {
 				// example, the third eligible transporter scores 2, so the sort keeps list order.
 				return validTransporters.Count;
 			}
-			double value = SelectionValueExpressionProperty().A(token, token.ParentRunSpace, transporter, evaluateParams);
+			double value = (double)SelectionValueExpressionProperty().Evaluate(token, token.ParentRunSpace, transporter, evaluateParams);
 			if (selectionGoal == ExtendedSelectionGoal.LargestValue) {
 				// Negating the value lets the same ascending sort serve LargestValue. For example,
 				// 5 and 8 become -5 and -8, and 8 comes first.

@@ -56,8 +56,8 @@ namespace App.Reservations
 			// group. Their Name values are reused below as CategoryName, so a property lands in a
 			// group by matching that name.
 			Properties2.PropertyGroup basicGroupDefinition = new Properties2.PropertyGroup();
-			basicGroupDefinition.Name = global::Localization.ResourceStrings.CategoryName_BasicLogic;
-			basicGroupDefinition.Description = global::Localization.ResourceStrings.CategoryName_BasicLogic;
+			basicGroupDefinition.Name = global::Localization.ResourceStrings.CategoryName_ResourceInformation;
+			basicGroupDefinition.Description = global::Localization.ResourceStrings.CategoryName_ResourceInformation;
 			basicGroupDefinition.InitiallyExpanded = true;
 			Properties2.PropertyGroup basicGroup = basicGroupDefinition;
 			Properties2.PropertyGroup advancedGroupDefinition = new Properties2.PropertyGroup();
@@ -384,11 +384,10 @@ namespace App.Reservations
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeSeizeOperationResourcesDisplayName(),
 				Description = global::Localization.ResourceStrings.SeizeSeizeOperationResourcesDescription(),
-				CategoryName = global::Localization.ResourceStrings.cp(),
+				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptionsDeprecatedProperties,
 				DefaultString = Dorvetec.DorvetecEnums.BooleanType.False.ToString()
 			};
-			// Unlike the other settings, this one has d(true) called with a bool.
-			seizeOperationResourcesDefinition.d(true);
+			seizeOperationResourcesDefinition.SetSwitchValue(true);
 			Storage.EnumProperty seizeOperationResources = seizeOperationResourcesDefinition;
 			// Root order: owner, the seize rows, then the global options.
 			GetRootPropertyGroup().Add(ownerType);

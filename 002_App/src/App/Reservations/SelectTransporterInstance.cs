@@ -138,7 +138,7 @@ namespace App.Reservations
                             if (goal == TripSelectionGoal.ClosestLocationToOrigin || goal == TripSelectionGoal.FarthestLocationFromOrigin)
                                 testDistance = (rider.DestinationNode != null) ? transporter.GetShortestPathDistanceToNode(rider.DestinationNode) : 0;
                             else
-                                testDistance = rider.GetNameWithDisplay().N();
+                                testDistance = rider.GetPriority();
 
                             // Negating turns the farthest goals into a minimum search: distances 5
                             // and 12 become -5 and -12, so 12 is chosen.
@@ -202,12 +202,12 @@ namespace App.Reservations
                 return false;
             }
 
-            if (rider.DestinationNode != null && !transporter.D(rider.DestinationNode))
+            if (rider.DestinationNode != null && !transporter.CanReach(rider.DestinationNode))
             {
                 //trace that the transporter cannot travel to the rider's destination node
                 if (token.TraceFlag)
                 {
-                    string msg = string.Format(ResourceStrings.atS(), rider.HierarchicalName, transporter.HierarchicalName, transporter.CurrentLocationDescriptionString, rider.DestinationNode.HierarchicalName);
+                    string msg = string.Format(ResourceStrings.SelectDropoffStepIneligibleSelectDropoffSelectionNoTravelPathToDropoffLocation(), rider.HierarchicalName, transporter.HierarchicalName, transporter.CurrentLocationDescriptionString, rider.DestinationNode.HierarchicalName);
                     token.traceMethod(token, ScopeKind.Scope0, msg);
                 }
                 return false;

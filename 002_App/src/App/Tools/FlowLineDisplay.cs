@@ -60,7 +60,7 @@ namespace App.Tools
     /// used in the process.
     /// </summary>
     private static readonly Dictionary<Color, TextureMaterial> flowColors = new Dictionary<Color, TextureMaterial>();
-    private static Bitmap flowCategoryBitmap = Messages.K();
+    private static Bitmap flowCategoryBitmap = global::Localization.ResourceStrings.FlowCategoryImage();
     private static TextureMaterial GetFlowColorMaterial(Color color)
     {
       TextureMaterial im = null;

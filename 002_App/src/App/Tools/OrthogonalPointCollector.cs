@@ -51,7 +51,7 @@ namespace App.Tools
             App.Tools.IDisplayContainer created = default(App.Tools.IDisplayContainer);
             try
             {
-                App.Geometry.MeshGeometrySource geometry = this.displayHandler.GetHandlerFor(this.valueSetter).bEM;
+                App.Geometry.MeshGeometrySource geometry = this.displayHandler.GetHandlerFor(this.valueSetter).Data;
                 if (geometry != null)
                 {
                     DorvetecTypes.Vector3 offset = this.GetSquareOffset(point);

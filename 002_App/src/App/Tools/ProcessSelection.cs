@@ -287,7 +287,7 @@ internal class ProcessSelection : ITransactionContext
 
     public Definitions.ProcessElement GetFirstModelProcess()
     {
-        return this.Model.DD();
+        return this.Model.AddDefaultProcess();
     }
 
     public StepDefinition GetPendingStep()

@@ -18,7 +18,7 @@ namespace App.Tools
             {
                 foreach (GeometryPieceSource piece in pieces)
                 {
-                    ((DynamicPieceSource)piece).A(this);
+                    ((DynamicPieceSource)piece).SetOwner(this);
                 }
             }
             data = skeletonData;
