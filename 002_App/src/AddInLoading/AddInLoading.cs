@@ -661,6 +661,9 @@ namespace AddInLoading
         /// </summary>
         internal void StartTasks(StartTasksTokenWaitAction waitAction)
         {
+            // Recorded before anything can release the sequence, so ReleaseSequence knows whether
+            // the token still waits in the step.
+            tokenWaitAction = waitAction;
             if (Token().TraceFlag)
             {
                 string message = string.Format(ResourceStrings.TraceTaskSequenceStartingTaskSequence(), Sequence().HierarchicalName, OwnerName());
@@ -699,9 +702,20 @@ namespace AddInLoading
                 string message = string.Format(ResourceStrings.TraceTaskSequenceFinishedTaskSequence(), Sequence().HierarchicalName, OwnerName());
                 Sequence().traceMethod(Token(), ScopeKind.Scope0, message);
             }
-            Token()?.traceInfo.TaskQueue.Remove(Token());
+            // Only a Continue token still waits in the Start Tasks step: a Block token has left
+            // it already and a None token was dropped at the start.
+            if (Token() != null && Token().traceInfo != null && tokenWaitAction == StartTasksTokenWaitAction.Continue)
+            {
+                Token().traceInfo.PrimaryExit.Execute(Token());
+            }
             Dispose();
         }
+
+        /// <summary>
+        /// The token wait action StartTasks was called with: whether the token waits in the step
+        /// until the sequence is released.
+        /// </summary>
+        private StartTasksTokenWaitAction tokenWaitAction;
 
         private int executingCount;
 
@@ -966,6 +980,7 @@ namespace AddInLoading
             SetLoopbackCount(0);
             SetTaskGroupCount(0);
             SetSequence(null);
+            tokenWaitAction = StartTasksTokenWaitAction.None;
             modelRun = null;
             SetAnchor(ItemReference.Empty);
             SetToken(null);

@@ -280,7 +280,7 @@ namespace AddInLoading
                 DisplayName=global::Localization.ResourceStrings.ConsumeConsumeOperationMaterialsDisplayName, Description=global::Localization.ResourceStrings.ConsumeConsumeOperationMaterialsDescription, CategoryName=global::Localization.ResourceStrings.CategoryName_AdvancedOptionsDeprecatedProperties, DefaultString=Dorvetec.DorvetecEnums.BooleanType.False.ToString()
             }
             ;
-            ((Properties2.PropertyDefinition)bc).SetIconVisible(true);
+            ((Properties2.PropertyDefinition)bc).SetSwitchValue(true);
             GetRootPropertyGroup().Add((Properties2.PropertyDefinition)aa);
             GetRootPropertyGroup().Add((Properties2.PropertyDefinition)ab);
             GetRootPropertyGroup().Add((Properties2.PropertyDefinition)ac);

@@ -73,7 +73,7 @@ namespace AddInLoading
             // A name without a dot stays unsplit; "a.b.c" gives three parts. A lone "." splits
             // into two empty strings, not zero parts.
             string[] array = ((compileString.IndexOf('.') != -1) ? compileString.Split('.') : null);
-            if (array != null && array.Length == 0 || !y.GetDefinition().SupportsReferences())
+            if (array != null && array.Length == 0 || !y.GetDefinition().CanReferenceInputParameter)
             {
                 return null;
             }
@@ -223,11 +223,13 @@ namespace AddInLoading
                         if (y.SupportsDynamicObjectPropertyReferences)
                         {
                             // Associated objects are considered only when the property allows
-                            // dynamic references, and normally only entity definitions qualify; an
-                            // owner that allows any definition accepts every object type.
+                            // dynamic references, and normally only entity definitions qualify; a
+                            // model with the compatibility flag
+                            // ParseNonEntityAssociatedObjectForPropertyReference (IsValidated)
+                            // accepts every object type.
                             ObjectDefinition associatedDefinition = dataTableContainer.GetQueryHelper().GetDefinitionByName(array[0]);
                             SimEntity = associatedDefinition as EntityDefinition;
-                            if (y.Owner?.AllowsAnyDefinition() ?? false) { SimEntity = associatedDefinition; }
+                            if (y.Owner?.Parent?.IsValidated() ?? false) { SimEntity = associatedDefinition; }
                         }
 
                         if (SimEntity != null)

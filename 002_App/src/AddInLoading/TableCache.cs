@@ -190,9 +190,9 @@ namespace AddInLoading
 
     public void InsertRow(TableRow y)
     {
-      // Skips work when the table was never created and Cq() holds, so no store table is made just
+      // Skips work when the table was never created and HasNoStoredStates() holds, so no store table is made just
       // for this call.
-      if (!this.isCreated && this.Table().Cq())
+      if (!this.isCreated && this.Table().HasNoStoredStates())
         return;
       this.EnsureCreated();
       this.Store().InsertRowAt(this.TableName(), y.Cyu);
@@ -213,7 +213,7 @@ namespace AddInLoading
 
     public void AddColumn(StateVariableDefinition qt)
     {
-      if (!this.isCreated && this.Table().Cq())
+      if (!this.isCreated && this.Table().HasNoStoredStates())
         return;
       this.EnsureCreated();
       this.Store().TryAddTableColumn(this.TableName(), qt.Name, qt.TableType);
@@ -261,7 +261,7 @@ namespace AddInLoading
     {
       if (qt.Name == oldName)
         return;
-      if (!this.isCreated && this.Table().Cq())
+      if (!this.isCreated && this.Table().HasNoStoredStates())
         return;
       this.EnsureCreated();
       this.Store().TryRenameTableColumn(this.TableName(), oldName, qt.Name);

@@ -253,7 +253,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                                       this.Time,
                                       this.State,
                                       this.Owner.Token().GetModelContext().StartTime().ToString(),
-                                      this.Owner.Token().GetModelContext().g(),
+                                      this.Owner.Token().GetModelContext().EndTime(),
                                       this.Owner.Owner().Name,
                                       this.Token.HierarchicalName,
                                       Enumerable.Count<SeizeRecord>(resourceIDs),

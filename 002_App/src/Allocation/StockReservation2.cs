@@ -60,7 +60,7 @@ internal sealed class StockReservation2
     {
         this.tracker = owner;
         // A fresh id is drawn on every use, so a reused instance never shows its earlier id.
-        this.SetReservationId(this.modelRun.IdGenerator().Next());
+        this.SetReservationId(this.modelRun.FourthIdSequence().Next());
         this.SetSource(entity);
         this.BillOfMaterialsGroup = billOfMaterialsGroupRunSpace;
         this.BillOfMaterials = billOfMaterialsRunSpace;

@@ -83,6 +83,16 @@ namespace Bindings
             Changed?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// An instance built from this group went away (an object of the owner was removed from
+        /// its model, or a row of a repeat group is being removed): the views of the group are
+        /// told, as for a change of the group (held back while an update scope is open).
+        /// </summary>
+        public void NotifyInstanceRemoved()
+        {
+            K();
+        }
+
         private int updateDepth;
         private bool changedWhileUpdating;
 

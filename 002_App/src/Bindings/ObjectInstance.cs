@@ -282,7 +282,7 @@ namespace Bindings
         public void AddInstanceToGroupAt( ObjectInstance obj, int rowIndex, bool deletedRow = false, Func<PropertyInstance,PropertyInstance,bool> cloner = null )
         {
             if( obj == null ) throw new System.ArgumentNullException();
-            propertyGroup.A( obj.propertyGroup, rowIndex, deletedRow, cloner );
+            propertyGroup.CopyValuesTo( obj.propertyGroup, rowIndex, deletedRow, cloner );
         }
 
         public void RemoveInstanceFromGroup( ObjectInstance instance )
@@ -725,7 +725,7 @@ namespace Bindings
 
 	    internal virtual void NotifyRemovingFromRepeatGroup( RepeatGroup repeatGroup, TableRow rgRules, object restoreHandle )
 	    {
-            rgRules.CyU.g();
+            rgRules.CyU.NotifyInstanceRemoved();
 	    }
 
 	    internal virtual object NotifyRemovedFromRepeatGroup( RepeatGroup repeatGroup )

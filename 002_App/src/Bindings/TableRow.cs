@@ -335,6 +335,40 @@ namespace Bindings
             for (int i = 0; i < count; i++)
                 instances[i].CopyFrom(source.instances[i]);
         }
+
+        /// <summary>
+        /// Copies the values of this row into <paramref name="target"/>, a row of another
+        /// definition taking this row's place (a copy of the object changed to another type). The
+        /// first <paramref name="sharedCount"/> instances are those of the definitions' common
+        /// ancestor and stand at the same positions in both rows (-1: the whole row, as for rows
+        /// of one definition); with <paramref name="matchRestByName"/> the instances after them
+        /// go to the target's instance of the same name. <paramref name="filter"/> (this row's
+        /// instance, the target's instance), when given, decides for each pair whether the value
+        /// is copied.
+        /// </summary>
+        public void CopyValuesTo(TableRow target, int sharedCount, bool matchRestByName, Func<PropertyInstance, PropertyInstance, bool> filter)
+        {
+            if (target == null || ReferenceEquals(target, this))
+                return;
+            int shared = sharedCount < 0 ? instances.Count : Math.Min(sharedCount, instances.Count);
+            for (int i = 0; i < instances.Count; i++)
+            {
+                PropertyInstance source = instances[i];
+                PropertyInstance destination = null;
+                if (i < shared)
+                {
+                    if (i < target.instances.Count && string.Equals(target.instances[i].Name, source.Name, StringComparison.OrdinalIgnoreCase))
+                        destination = target.instances[i];
+                }
+                else if (matchRestByName)
+                {
+                    destination = target.A(source.Name, true);
+                }
+                if (destination == null || (filter != null && !filter(source, destination)))
+                    continue;
+                destination.CopyFrom(source);
+            }
+        }
         #endregion
 
         #region Values and errors

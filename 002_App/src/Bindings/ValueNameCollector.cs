@@ -73,9 +73,9 @@ namespace Bindings {
 					break;
 				case Dorvetec.DorvetecEnums.StateReferenceType.FileWriterAndFilePath:
 					LogExpressions.ElementTypeGridItem fileItem = ruleBase as LogExpressions.ElementTypeGridItem;
-					// Accepts a file writer only when its element type is the element definition
-					// resolved from the state's own model context.
-					if (fileItem != null && fileItem.ElementType == Visuals.ReferenceResolver.GetElementDefinition(ruleBase.GetModelContext())) {
+					// Accepts an element reference state only when its element type is the storage
+					// area definition of the state's own model context.
+					if (fileItem != null && fileItem.ElementType() == Hosting.ElementDefinition.GetDefinition<App.Inventory.StorageAreaElement>(ruleBase.GetModelContext())) {
 						return true;
 					}
 					break;

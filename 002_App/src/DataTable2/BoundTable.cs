@@ -900,7 +900,7 @@ namespace Tables
 		{
 			if (GetModel().k(propertyDefinition))
 			{
-				return propertyDefinition.bf();
+				return propertyDefinition.IsKeyColumn();
 			}
 			return false;
 		}

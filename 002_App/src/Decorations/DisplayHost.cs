@@ -164,12 +164,12 @@ namespace Decorations
       {
         // Bounds win over any drawing; otherwise the drawing decides between a connector and a
         // segmented display, and no drawing falls back to a plain symbol.
-        if (drawing.CL())
+        if (drawing.IsNodeView())
           _displayObject = new ConnectorDisplay(drawing, display2d, display, originalKey);
         else
         {
           _displayObject = new SegmentedLinkDisplay(drawing, display2d, display, originalKey, isPStat);
-          _isStatic = drawing.Cg();
+          _isStatic = drawing.UsesAnimationBinding();
         }
       }
       else

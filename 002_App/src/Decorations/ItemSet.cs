@@ -188,7 +188,7 @@ namespace Decorations
          }
          if (item is IDisplayContainer element)
          {
-            return changeTracker.F(element);
+            return changeTracker.IsLocked(element);
          }
          return false;
       }

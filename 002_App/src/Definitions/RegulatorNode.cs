@@ -196,7 +196,7 @@ namespace Definitions {
                 ((ObjectRunSpace)created).GetQualifiedName().UpdateFrom((created.ElementDefinition as VolumeElement).Size);
             }
             created.GetVolumeState().InitializeSegment(0d, 0d);
-            ((PopulationAgent)created).ShouldReportStatistics().D(0d);
+            ((PopulationAgent)created).ShouldReportStatistics().SetEnd(0d);
             return created;
         }
 
@@ -1177,7 +1177,7 @@ namespace Definitions {
         private bool HasMultipleIdleAllocations() {
             if (allocations.Count > 1) {
                 foreach (FlowLinkConstraint allocation in allocations) {
-                    if (allocation.GetConstrainingVolumeLimit()?.RuntimeData() ?? false) {
+                    if (allocation.GetConstrainingVolumeLimit()?.HasPendingInput() ?? false) {
                         return false;
                     }
                 }

@@ -227,7 +227,7 @@ namespace Definitions
             entity.GetTransferringEvent().Raise((Storage.ObjectRunSpace) entity);
             OnEntityLeft(entity);
             entity.ClearPendingNodes();
-            entity.MoveToLocation(ParentRunSpace, EntityLocationType.Station, global::Schedules.LocationData.Origin, 0, entity.IsLogResourceUsage());
+            entity.MoveToLocation(ParentRunSpace, EntityLocationType.Station, global::Schedules.LocationData.Origin, 0, entity.GetHoldingCostRate());
             entity.GetTransferredEvent().Raise((Storage.ObjectRunSpace) entity);
             // A stale entity has been marked to renege; re-entering cancels that by removing it
             // from the pending renege list.

@@ -79,7 +79,7 @@ namespace Definitions
 
         public TokenRunSpace2(ObjectRunSpace modelInstance, ModelRun run, TokenInstance instance) : base(modelInstance, run, instance)
         {
-            tokenNumber = base.GetRunContext().TokenNumbers().Next();
+            tokenNumber = base.GetRunContext().SecondIdSequence().Next();
             parentCompletedHandler = OnParentCompleted;
             waiterCompletedHandler = OnWaiterCompleted;
             seizedByThisFilter = IsSeizedByThis;

@@ -32,7 +32,9 @@ namespace Descriptors {
 			this.calendar = item.GetRunSpace().GetModelContext();
 			this.eventItem = this.activeQHE.GetRunSpace().GetRunContext().GetEventPool().Rent();
 			this.eventItem.SetActive(false);
-			this.eventItem.SetMode(scheduleImmediately ? Constraints.TableChangeKind.Immediate : Constraints.TableChangeKind.Deferred);
+			// A deferred crossing (Change2) does not keep the run going on its own: the calendar halts
+			// when only such events are left.
+			this.eventItem.SetMode(scheduleImmediately ? Constraints.TableChangeKind.Change0 : Constraints.TableChangeKind.Change2);
 		}
 	
 		public void Schedule(double compareValue, Dorvetec.DorvetecEnums.CrossDirection direction, Constraints.TableRowHandler eventHandler, object state, bool cancelIfNoMove = false) {

@@ -948,7 +948,7 @@ using LicenseManager = Schedules.LicenseManager;
 
             internal bool ReadBody( XmlReader xmlReader )
             {
-                using( this.table.Parent.ds() )
+                using( this.table.Parent.BeginBulkChange() )
                 {
                     // A fragment entry is tried first, and an inline Row element is the fallback.
                     // The ReadRow delegate is created on first use and reused for every later row.

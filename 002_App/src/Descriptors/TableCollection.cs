@@ -438,7 +438,7 @@ namespace Descriptors {
                     }).CreateScope();
                     return new DisposableGroup(new IDisposable[]
                     {
-                        Definition.ds(),
+                        Definition.BeginBulkChange(),
                         resetBindingsDisposable,
                         Definition.SuspendUpdates()
                     });

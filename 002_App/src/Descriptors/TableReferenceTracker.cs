@@ -69,7 +69,7 @@ namespace Descriptors
       BoundTable savedTable = this.currentTable;
       BoundTable savedRelatedTable = this.currentRelatedTable;
       ObjectRunSpace savedContext = this.currentContext;
-      using (ProfilerHost.ProfilerScope? scope = this.run?.ExpressionObserverAccessor()?.BeginScope(ProfilerHost.A() + " Rebuilding table references for updated output table '" + table.Name + "'", null)) {
+      using (ProfilerHost.ProfilerScope? scope = this.run?.ExpressionObserverAccessor()?.BeginScope(ProfilerHost.InternalScopePrefix + " Rebuilding table references for updated output table '" + table.Name + "'", null)) {
         // Entries and output references are captured before Reset clears them, then entries are
         // replayed in their original order.
         List<Tuple<BoundTable, FenceToken, ObjectRunSpace>> list = this.referenceEntries.ConvertAll<Tuple<BoundTable, FenceToken, ObjectRunSpace>>(DelegateCache.TupleSelector ?? (DelegateCache.TupleSelector = new Converter<ReferenceEntry, Tuple<BoundTable, FenceToken, ObjectRunSpace>>(DelegateCache.Instance.ToTuple)));

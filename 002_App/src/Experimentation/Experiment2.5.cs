@@ -37,7 +37,7 @@ namespace Experimentation
 
         private void ForwardInstance(ObjectInstance instance)
         {
-            HandleInstance(instance);
+            base.DestroyInstance(instance);
         }
 
         bool ReadResponseStatisticsEntry(System.Xml.XmlReader reader)

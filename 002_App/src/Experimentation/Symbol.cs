@@ -414,7 +414,7 @@ namespace Experimentation
 
                foreach (IDisplayContainer child in _symbolHost.Items())
                {
-                  var staticDisplay = child as Lk;
+                  var staticDisplay = child as IStaticDisplayContainer;
                   // Only static parts, plus containers flagged to include static content, go into
                   // the shared display; animated items and nested symbol instances are left to
                   // EnumerateNonSymbolObjects.
@@ -781,7 +781,8 @@ namespace Experimentation
          {
             if (_symbolHost != null)
             {
-               return _symbolHost.O();
+               // The type of what the host shows by default: the symbol it holds.
+               return _symbolHost.Symbol()?.GetGridObjectClassName();
             }
             return null;
          }

@@ -1672,7 +1672,10 @@ namespace Expressions2 {
                         if (emitRunSpace) {
                             Emit(new ValueProviders.RunSpaceInstruction(rootDefinition, depth, null));
                         }
-                        Emit(new Expressions.ElementReferenceInstruction(element, depth, tokens[index].GetPosition(), tokens[index].Text));
+                        // An element named like a keyword (Nothing, Parent) resolves here only when it was
+                        // written between backticks (the parser drops them), so its text form keeps them.
+                        bool reservedWord = !tokens[index].IsDotted() && (string.Equals(tokens[index].Text, global::Xml.ExpressionParser.NothingText, StringComparison.OrdinalIgnoreCase) || string.Equals(tokens[index].Text, global::Xml.ExpressionParser.ParentText, StringComparison.OrdinalIgnoreCase));
+                        Emit(new Expressions.ElementReferenceInstruction(element, depth, reservedWord, tokens[index].Text));
                         Operand nextScope = Operand.FromSourceInRunSpace(element.definition as Hosting.ElementDefinition, element);
                         if (element is Textures.ElementBase || element is Nodes.VolumeElement || element is Nodes.TransporterElement) {
                             if (index + 1 < tokens.Length && tokens[index + 1].GetKind() != global::Xml.ArchiveEntryKind.Entry22) {

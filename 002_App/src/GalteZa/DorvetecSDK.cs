@@ -146,7 +146,7 @@ namespace Licensing
 
             // A file name starting with the testing prefix has the prefix stripped before loading
             // and switches on rethrowing of the original exception.
-            if (fileName.StartsWith(TestingPrefix))
+            if (fileName != null && fileName.StartsWith(TestingPrefix))
             {
                 rethrowOriginal = true;
                 fileName = fileName.Substring(TestingPrefix.Length);

@@ -196,7 +196,7 @@ namespace Localization
             // turns by rotating in place.
             if (ReferenceEquals(entity.GetTailLink(), link) && entity.GetDisplayPath().TurnaroundMethod() != NetworkTurnaroundMethod.RotateInPlace)
             {
-                return entity.SizeWidth();
+                return entity.CanReverseOnTailLink();
             }
             return link.CanAcceptTraveler(entity);
         }

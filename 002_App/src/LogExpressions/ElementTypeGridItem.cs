@@ -73,7 +73,7 @@ namespace LogExpressions
             {
                 if (em != null)
                 {
-                    var register = em.B(elementTypeName, false);
+                    var register = em.FindLibraryDefinition(elementTypeName, false);
                     if (register != null)
                     {
                         elementType = em.GetQueryHelper().ResolveDefinition(register);

@@ -61,6 +61,125 @@ namespace ModelElements
         }
 
         /// <summary>
+        /// The object reference property this value belongs to; it keeps the initial placement
+        /// (offset, yaw, size, link vertices, associated node locations) of the object it
+        /// creates.
+        /// </summary>
+        private ObjectReferenceProperty GetReferenceDefinition() => BU() as ObjectReferenceProperty;
+
+        /// <summary>
+        /// Whether <paramref name="obj"/> is the object this value names (the same test as
+        /// IExportContext2.GetOwnerProperty).
+        /// </summary>
+        private bool RefersTo(Storage.IExportContext2 obj)
+        {
+            return obj != null && (ReferenceEquals(referencedObject, obj) || ComponentExtensions.StringExtensions.IsSameIgnoreCase(Value, obj.InstanceName));
+        }
+
+        /// <summary>
+        /// The object this value names was moved: its new location goes back into the values
+        /// that place it (the offset, or latitude/longitude/elevation, of this row).
+        /// </summary>
+        public void OnReferencedObjectMoved(Storage.IExportContext2 obj)
+        {
+            if (RefersTo(obj))
+                GetReferenceDefinition()?.ApplyLocation(obj, this);
+        }
+
+        /// <summary>
+        /// The object this value names was turned: its yaw goes back into the yaw value of this
+        /// row.
+        /// </summary>
+        public void OnReferencedObjectRotated(Storage.IExportContext2 obj)
+        {
+            if (RefersTo(obj))
+                GetReferenceDefinition()?.ApplyYaw(obj, this);
+        }
+
+        /// <summary>
+        /// The object this value names was resized (for a link: its length was set): its size
+        /// goes back into the length, width and height values of this row.
+        /// </summary>
+        public void OnReferencedObjectResized(Storage.IExportContext2 obj)
+        {
+            if (RefersTo(obj))
+                GetReferenceDefinition()?.ApplySize(obj, this);
+        }
+
+        /// <summary>
+        /// A node of the object this value names was moved on its own: its location goes back
+        /// into the associated node locations of this row.
+        /// </summary>
+        public void OnAssociatedNodeMoved(Nodes.FacilityNode node)
+        {
+            if (node != null && RefersTo(node.ParentObject))
+                GetReferenceDefinition()?.ApplyAssociatedNodes(node, this);
+        }
+
+        /// <summary>
+        /// The location a node of the object this value names takes when moved to
+        /// <paramref name="location"/> from <paramref name="previous"/>: coordinates the
+        /// associated node values fix keep their previous value.
+        /// </summary>
+        public Schedules.LocationData ConstrainNodeLocation(Nodes.FacilityNode node, Schedules.LocationData location, Schedules.LocationData previous, PropertyGrid.ToggleKind transform)
+        {
+            ObjectReferenceProperty definition = GetReferenceDefinition();
+            if (definition == null || node?.ReferencedObject == null)
+                return location;
+            return definition.InterpolateNodeLocation(this, node.ReferencedObject, location, previous, transform);
+        }
+
+        /// <summary>
+        /// The vertices of the link this value names changed: they go back into the vertex
+        /// values of this row.
+        /// </summary>
+        public void OnLinkVerticesChanged(Nodes.RouteLink link)
+        {
+            if (RefersTo(link))
+                GetReferenceDefinition()?.ApplyVertices(link, this);
+        }
+
+        /// <summary>
+        /// The location vertex <paramref name="index"/> of the link this value names takes when
+        /// moved to <paramref name="location"/> from <paramref name="previous"/>: coordinates the
+        /// vertex values fix keep their previous value.
+        /// </summary>
+        public Schedules.LocationData ConstrainLinkVertex(int index, Schedules.LocationData location, Schedules.LocationData previous)
+        {
+            ObjectReferenceProperty definition = GetReferenceDefinition();
+            if (definition == null)
+                return location;
+            return definition.InterpolateVertex(index, location, previous);
+        }
+
+        /// <summary>
+        /// Whether the link this value names may take <paramref name="locations"/> as its
+        /// vertices: a link created from the rows of a table keeps as many vertices as the vertex
+        /// values give, since the vertices are written back row by row.
+        /// </summary>
+        public bool AcceptsLinkVertices(Schedules.LocationData[] locations)
+        {
+            ObjectReferenceProperty definition = GetReferenceDefinition();
+            if (definition == null || definition.GetReferenceMode() != Constraints.TableEventKind.Event1)
+                return true;
+            return definition.MatchesPointCount(this, locations);
+        }
+
+        /// <summary>
+        /// The link this value names was removed from <paramref name="model"/>: it no longer
+        /// belongs to the parent's created objects (RestoreObject adds it back on undo, then binds
+        /// this value again), and the value no longer binds to it.
+        /// </summary>
+        public void OnReferencedLinkRemoved(Nodes.RouteLink link, Storage.ObjectDefinition.Phase phase, Storage.ObjectDefinition model)
+        {
+            if (!RefersTo(link) || link.Parent != null && link.Parent != model)
+                return;
+            if (phase == Storage.ObjectDefinition.Phase.Start)
+                link.GetParentObject()?.DefaultObjects.Remove(link);
+            A(null, null);
+        }
+
+        /// <summary>
         /// The run space, in the run of <paramref name="runSpace"/>, of the object the value
         /// names: a value that names a parent property is followed first, and the object is then
         /// looked up from the run space whose values held the name. Null when nothing is

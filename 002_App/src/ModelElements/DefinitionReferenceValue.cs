@@ -70,7 +70,7 @@ namespace ModelElements
 			if (typedNameString.Split('.', StringSplitOptions.None).Length == 1 && GetOwningModel().Coordinator != null)
 			{
 				// A matching column name takes precedence over a definition with the same name.
-				var selfReferenceColumn = GetOwningModel().GetColumnByName(typedNameString, false);
+				var selfReferenceColumn = GetOwningModel().FindLibraryDefinition(typedNameString, false);
 
 				if (selfReferenceColumn != null)
 				{

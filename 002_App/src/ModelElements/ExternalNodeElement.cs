@@ -503,7 +503,7 @@ namespace ModelElements
         {
             // Parent is not null-checked here, so this should be called only while the node is
             // attached.
-            Parent.OnExternalNodeRemoved(this);
+            Parent.RefreshNodeBindings(this);
         }
 
         /// <summary>

@@ -307,7 +307,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
     private static Storage.ObjectDefinition FindDefinitionByName(string name, Storage.ObjectDefinition owner, Storage.ObjectDefinition previous)
     {
         Storage.ObjectDefinition result = null;
-        Storage.ObjectDefinition found = owner.FindDefinition(name, false);
+        Storage.ObjectDefinition found = owner.FindLibraryDefinition(name, false);
         if (found != null)
             result = owner.GetQueryHelper().ResolveDefinition(found);
         if (result == null)

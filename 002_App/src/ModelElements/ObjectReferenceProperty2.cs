@@ -73,7 +73,7 @@ namespace ModelElements
                 // With no coordinator nothing is searched, so compiling always reports not found.
                 if (ownerDefinition.Coordinator != null) 
                 {
-                    _cachedElementReference = ownerDefinition.FindObject(value, false) as NodeObject;
+                    _cachedElementReference = ownerDefinition.FindLibraryDefinition(value, false) as NodeObject;
                     if (_cachedElementReference != null) 
                     {
                         // The match is swapped for the locally found object, and if that lookup

@@ -489,9 +489,9 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             double distance = entity.GetTrailingGap();
             // A NaN gap means there is no entity to measure against. It is turned into positive
-            // infinity only when the run context asks for that, and otherwise the NaN is passed
-            // through.
-            if (((LogExpressions.ElementRunSpace)entity).GetRunContext().UsesInfinityForMissingDistance() && double.IsNaN(distance))
+            // infinity only when the run changes NaN to zero in expressions (a zero would read as
+            // an entity right ahead), and otherwise the NaN is passed through.
+            if (((LogExpressions.ElementRunSpace)entity).GetRunContext().ChangeNaNToZeroInExpressions() && double.IsNaN(distance))
             {
                 distance = double.PositiveInfinity;
             }
@@ -502,7 +502,7 @@ namespace Nodes
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             double distance = entity.GetLeadingGap();
-            if (((LogExpressions.ElementRunSpace)entity).GetRunContext().UsesInfinityForMissingDistance() && double.IsNaN(distance))
+            if (((LogExpressions.ElementRunSpace)entity).GetRunContext().ChangeNaNToZeroInExpressions() && double.IsNaN(distance))
             {
                 distance = double.PositiveInfinity;
             }
@@ -681,7 +681,7 @@ namespace Nodes
                 {
                     // With no entity ahead on the link, the front speed is reported as the run's
                     // infinity value.
-                    return ((Textures.PopulationAgent)entity).GetRunContext().GetInfinity();
+                    return double.PositiveInfinity;
                 }
             }
             else

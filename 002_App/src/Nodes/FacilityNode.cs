@@ -140,7 +140,7 @@ namespace Nodes
                 var transformer = this.ParentObject.GetOwnerProperty();
                 // Location changes are passed to the owner's transformer only when both the owner
                 // and the referenced definition are set; otherwise the base placement applies.
-                if (transformer != null && this.ReferencedObject != null) return transformer.A(this, cw, this.Location, transform);
+                if (transformer != null && this.ReferencedObject != null) return transformer.ConstrainNodeLocation(this, cw, this.Location, transform);
             }
             return base.TransformSetFacilityLocation(cw, transform);
         }
@@ -437,7 +437,7 @@ namespace Nodes
                 }
                 if (!changeBetweenBlocking)
                 {
-                    this.B(connectorConnectorRunSpaceExchangePolicy);
+                    this.ChangeDefinition(connectorConnectorRunSpaceExchangePolicy);
                     if (this.Parent != null && this.Parent.GetQueryHelper() != null)
                     {
                         this.Parent.GetQueryHelper().UpdateReference(oldConnectorRunSpaceExchangePolicy, connectorConnectorRunSpaceExchangePolicy);

@@ -892,10 +892,10 @@ namespace Nodes
         /// <param name="runSpace"> The run space of the transfer. </param>
         public void BeginTransfer(TravelingEntity entity, TokenRunSpace2 runSpace)
         {
-            // A ridden entity that does not turn around by method 1 stays blocked while SizeWidth
-            // reports false. Every other entity is blocked when the link rejects it.
+            // A ridden entity that does not turn around by method 1 stays blocked while it cannot
+            // reverse on its tail link. Every other entity is blocked when the link rejects it.
             bool stillBlocked = entity.IsRidden() && entity.GetDisplayPath().TurnaroundMethod() != (Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)1
-                                ? !entity.SizeWidth()
+                                ? !entity.CanReverseOnTailLink()
                                 : !this.CanAcceptTraveler(entity);
 
             if (entity.IsRidden()) {
@@ -924,8 +924,7 @@ namespace Nodes
                 }
 
                 // Turn around at the current location
-                entity.EnumerateDescendants();
-                entity.CurrentFacilityRunSpace.B((PopulationAgent)entity);
+                entity.RotateInPlace();
                 // When the model context requires deferral, the rest of the transfer runs as a
                 // calendar event at the current time, with the blocked flag computed now.
                 if (this.GetModelContext().GetDispatchMode() == Constraints.Calendar.DispatchMode.Deferred) {
@@ -1178,10 +1177,10 @@ namespace Nodes
 
             if ((object)entity.GetTailLink() == (object)this) {
                 if (entity.linksOnSegment.Count == 1) {
-                    ((PopulationAgent)entity).ShouldReportStatistics().SetPosition(((ObjectRunSpace)entity).SizeLength());
+                    ((PopulationAgent)entity).ShouldReportStatistics().Assign(((ObjectRunSpace)entity).SizeLength());
                 }
                 else {
-                    ((PopulationAgent)entity).ShouldReportStatistics().SetPosition(((ObjectRunSpace)entity).SizeLength() - entity.GetLinkLengthSum());
+                    ((PopulationAgent)entity).ShouldReportStatistics().Assign(((ObjectRunSpace)entity).SizeLength() - entity.GetLinkLengthSum());
                 }
 
                 int lastSegmentIndex = routeLink.segmentCount - 1;
@@ -1246,7 +1245,7 @@ namespace Nodes
                     Dorvetec.EntityLocationType.Link,
                     coordinate,
                     0d,
-                    entity.IsLogResourceUsage(),
+                    entity.GetHoldingCostRate(),
                     false);
 
                 this.ScheduleMovement(base.SizeLength() - ((PopulationAgent)entity).ShouldReportStatistics().Position(), -((PopulationAgent)entity).ShouldReportStatistics().Speed(), entity.GetLeadingEdgeEntry());
@@ -1376,7 +1375,7 @@ namespace Nodes
             if (trailingEntity != null
                 && (object)trailingEntity.GetTailLink() == (object)edge.Entity.GetHeadLink()) {
                 if (trailingEntity.IsScheduled()) {
-                    ((PopulationAgent)trailingEntity).ShouldReportStatistics().d(base.SizeLength());
+                    ((PopulationAgent)trailingEntity).ShouldReportStatistics().Advance(base.SizeLength());
                     if (trailingEntity.IsStandingOnLink()) {
                         trailingEntity.ReleaseFromLink(this);
                     }
@@ -1433,7 +1432,7 @@ namespace Nodes
                 Dorvetec.EntityLocationType.EndOfLink,
                 entity.CurrentNode.Location,
                 0d,
-                entity.IsLogResourceUsage(),
+                entity.GetHoldingCostRate(),
                 false);
 
             if (IsReportingStatistics() != null) {
@@ -1820,15 +1819,15 @@ namespace Nodes
                             {
                                 // A paused entity's distance counter is moved by the negated rate
                                 // and clamped at zero, so it never goes negative.
-                                edge.Entity.GetQualifiedName().a(-distance);
-                                if (edge.Entity.GetQualifiedName().j() < 0d)
+                                edge.Entity.SetAlignmentRate(-distance);
+                                if (edge.Entity.GetAlignmentDistance() < 0d)
                                 {
-                                    edge.Entity.GetQualifiedName().A(0d);
+                                    edge.Entity.SetAlignmentDistance(0d);
                                 }
                             }
                             if (edge.Entity.IsSuspended() && (object)edge.Entity.GetTailLink() == (object)this)
                             {
-                                ((PopulationAgent)edge.Entity).ShouldReportStatistics().Advance(((PopulationAgent)edge.Entity).ShouldReportStatistics().Position() + distance);
+                                ((PopulationAgent)edge.Entity).ShouldReportStatistics().SetSpeed(distance);
                                 if (distance != 0d)
                                 {
                                     edge.Entity.DetectCollisions();
@@ -1837,7 +1836,7 @@ namespace Nodes
                                 {
                                     // With zero rate, the entity's own state is updated instead of
                                     // running collision checks.
-                                    edge.Entity.SizeLength().e();
+                                    ((PopulationAgent)edge.Entity).ShouldReportStatistics().Touch();
                                 }
                                 previousMoved = true;
                             }
@@ -2021,7 +2020,7 @@ namespace Nodes
                     if ((int)edge.EdgeType == 0 && edge.Entity.IsSuspended() && (object)edge.Entity.GetTailLink() == (object)this) {
                         edge.Entity.UpdateMaxRate();
                         if (edge.Entity.HasPrimaryInlet()) {
-                            edge.Entity.Ci().c().B(edge.Entity.Ci());
+                            edge.Entity.GetPrimaryInlet().SetConstrainingVolumeUnlimited().OnAllocationChanged(edge.Entity.GetPrimaryInlet());
                         }
                     }
                 }

@@ -302,7 +302,7 @@ namespace Nodes
                     }
                     else if (property == GetRefK() && !GetRefK().IsAReference())
                     {
-                        GetOwnerProperty()?.f(this);
+                        GetOwnerProperty()?.OnReferencedObjectResized(this);
                     }
                 }
             }
@@ -426,7 +426,7 @@ namespace Nodes
         {
             if (GetOwnerProperty() != null && vertices != null && index < vertices.Length)
             {
-                location = GetOwnerProperty().A(index, location, vertices[index]);
+                location = GetOwnerProperty().ConstrainLinkVertex(index, location, vertices[index]);
             }
 
             if (vertices == null || vertices.Length - 1 < index)
@@ -437,7 +437,7 @@ namespace Nodes
             }
             vertices[index] = location.Sanitized();
 
-            GetOwnerProperty()?.A(this);
+            GetOwnerProperty()?.OnLinkVerticesChanged(this);
             RefreshLinks();
         }
 
@@ -449,7 +449,7 @@ namespace Nodes
         public void SetVertices(LocationData[] locations)
         {
             bool countChanged = false;
-            if (GetOwnerProperty()?.A(locations) == false)
+            if (GetOwnerProperty()?.AcceptsLinkVertices(locations) == false)
             {
                 return;
             }
@@ -473,7 +473,7 @@ namespace Nodes
                     {
                         LocationData location = locations[index];
                         LocationData previous = vertices[index];
-                        location = GetOwnerProperty().A(index, location, previous);
+                        location = GetOwnerProperty().ConstrainLinkVertex(index, location, previous);
                         locations[index] = location;
                     }
                 }
@@ -494,7 +494,7 @@ namespace Nodes
             // cleared.
             if (vertices != null | countChanged)
             {
-                GetOwnerProperty()?.A(this);
+                GetOwnerProperty()?.OnLinkVerticesChanged(this);
                 RefreshLinks();
             }
 

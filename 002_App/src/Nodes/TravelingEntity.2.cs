@@ -14,6 +14,10 @@ namespace Nodes
 		/// </summary>
 		public void ClearPendingNodes()
 		{
+			foreach (TransferNode node in pendingNodes.ToArray())
+			{
+				ExitNode(node);
+			}
 			pendingNodes.Clear();
 		}
 
@@ -160,6 +164,7 @@ namespace Nodes
 		internal override void NotifyCreated(Dorvetec.ObjectCreationReason reason, Storage.ObjectRunSpace creator, Descriptors.RunSpaceTableCache tableReferences)
 		{
 			sourceEntity = null;
+			ResetLocation();
 			base.NotifyCreated(reason, creator, tableReferences);
 		}
 

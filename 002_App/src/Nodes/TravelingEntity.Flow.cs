@@ -166,6 +166,12 @@ namespace Nodes
 			return inlets.Count > 0 && inlets[0].HasConstraint();
 		}
 
+		/// <summary>The first inlet (through which a regulator fills the entity), or null.</summary>
+		public FlowLinkConstraint GetPrimaryInlet()
+		{
+			return inlets.Count > 0 ? inlets[0] : null;
+		}
+
 		/// <summary>Some inlet still brings content in.</summary>
 		public bool HasPendingInput()
 		{

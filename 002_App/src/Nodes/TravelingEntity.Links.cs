@@ -189,10 +189,13 @@ namespace Nodes
 			return collisionEvent != null && collisionEvent.IsScheduled();
 		}
 
-		/// <summary>The entity has caught up with the entity ahead and travels at its speed.</summary>
+		/// <summary>
+		/// The entity is held back on its link: it has caught up with the entity ahead and travels
+		/// at its speed, or it waits for a cell boundary of the moving link to reach it.
+		/// </summary>
 		public bool IsPaused()
 		{
-			return blockingLeader != null;
+			return blockingLeader != null || IsAligning();
 		}
 
 		/// <summary>Neither a collision nor a suspension holds the entity's front back.</summary>

@@ -25,6 +25,7 @@ namespace Nodes
 			StandingOnLink = 1 << 8,
 			Hidden = 1 << 9,
 			Tracked = 1 << 10,
+			Marked = 1 << 11,
 		}
 
 		private TravelFlags travelFlags;
@@ -129,6 +130,10 @@ namespace Nodes
 		public bool IsTracked() => HasTravelFlag(TravelFlags.Tracked);
 		public void SetTracked(bool value) => SetTravelFlag(TravelFlags.Tracked, value);
 
+		/// <summary>Whether a regulator made the entity as an output of its flow and placed it.</summary>
+		public bool IsMarked() => HasTravelFlag(TravelFlags.Marked);
+		public void SetMarked(bool value) => SetTravelFlag(TravelFlags.Marked, value);
+
 		/// <summary>Suspended while any movement suspension is in force.</summary>
 		public bool IsSuspended() => CurrentNumberMovementSuspensions > 0;
 
@@ -207,28 +212,55 @@ namespace Nodes
 		public void EnterNode(TransferNode node)
 		{
 			CurrentNode = node;
+			if (node != null)
+			{
+				// A node charges no cost of its own; the holding cost rate carries over.
+				MoveToLocation(node.ParentRunSpace, Dorvetec.EntityLocationType.Node, node.Location, 0d, GetHoldingCostRate());
+			}
 			if (clearDestinationAtOtherNode && node != null && DestinationNode != null && (object)node != (object)DestinationNode)
 			{
 				DestinationNode = null;
 				clearDestinationAtOtherNode = false;
 			}
+			bool entered = false;
 			if (node != null && !pendingNodes.Contains(node))
 			{
 				pendingNodes.Add(node);
+				// The node counts the entity in (its idle flag was set as it was admitted).
+				node.GetOperationTime(this);
+				entered = true;
 			}
 			if (node != null && (object)node == (object)DestinationNode)
 			{
 				arrived?.Invoke(this);
+			}
+			if (entered)
+			{
+				node.FireEnteredProcess(this);
 			}
 		}
 
 		public void LeaveNode(TransferNode node)
 		{
 			previousNode = node;
-			pendingNodes.Remove(node);
+			ExitNode(node);
 			if ((object)CurrentNode == (object)node)
 			{
 				CurrentNode = null;
+			}
+		}
+
+		/// <summary>
+		/// The entity no longer occupies the node: the node counts it out and runs its exited
+		/// process. Nothing happens for a node the entity does not occupy, so an exit is never
+		/// counted twice.
+		/// </summary>
+		private void ExitNode(TransferNode node)
+		{
+			if (node != null && pendingNodes.Remove(node))
+			{
+				node.NotifyExited(this, IsIdle());
+				node.FireExitedProcess(this);
 			}
 		}
 
@@ -237,6 +269,9 @@ namespace Nodes
 		/// </summary>
 		public void EnterLink(LinkElement2 link)
 		{
+			// The entity is now on the link, in the space of the link's parent; a link charges no
+			// cost of its own and the holding cost rate carries over.
+			MoveToLocation(link.ParentRunSpace, Dorvetec.EntityLocationType.Link, Location, 0d, GetHoldingCostRate());
 			linksOnSegment.Add(link);
 			headLink = link;
 			if (tailLink == null)

@@ -196,7 +196,7 @@ namespace PeriodicStatistics
 
 		static readonly PropertyDescriptorCollection itemProperties = TypeDescriptor.GetProperties(typeof(MaterialUsageRecord));
 
-		public static bool IsExportEnabled(LicenseManager license, ProjectInfo projDef) => (license.AllowsExport() || license.IsActiveOrTrial()) ? true : projDef?.Bp() ?? false;
+		public static bool IsExportEnabled(LicenseManager license, ProjectInfo projDef) => (license.AllowsExport() || license.IsActiveOrTrial()) ? true : projDef?.IsSavedUnderPaidLicense() ?? false;
 
 		// For DevExpress data binding
 		[Obsolete("Just for DevExpress databinding, SHOULD NOT BE CALLED DIRECTLY")]

@@ -117,7 +117,7 @@ namespace Properties
 
             model.AddArrived(new EventHandler<ObjectDefinition.ProcessSwapEventArgs>(this.OnModelChanged));
 
-            model.A(new EventHandler<ObjectDefinition.fxb>(this.OnModelChanged));
+            model.AddArrived(new EventHandler<ObjectDefinition.ExperimentChangedArgs>(this.OnModelChanged));
 
             // An initial recalculation makes the flags and notices valid as soon as the monitor is
             // constructed.
@@ -254,10 +254,10 @@ namespace Properties
                 case SourceKind.Kind5:
                     return PartnerMaxDashboards;
                 default:
-                    // `project?.Bi() != false` is true when project is null, so a null project
-                    // with this license state gives a limit of 0. Any single dashboard then counts
-                    // as a violation.
-                    if ((!y.CanEditOrExtend() && project?.Bi() != false))
+                    // `project?.IsSavedUnderPaidLicense() != true` is true when project is null, so a
+                    // null project with this license state gives a limit of 0. Any single dashboard
+                    // then counts as a violation.
+                    if ((!y.CanEditOrExtend() && project?.IsSavedUnderPaidLicense() != true))
                         return 0;
                     return int.MaxValue;
             }
@@ -278,7 +278,7 @@ namespace Properties
                 case SourceKind.Kind5:
                     return PartnerMaxLoggedResources;
                 default:
-                    if ((!y.IsActive() && !y.AllowsExport() && project?.BJ() != false))
+                    if ((!y.IsActive() && !y.AllowsExport() && project?.IsSavedUnderPaidLicense() != true))
                         return 0;
                     return int.MaxValue;
             }
@@ -299,7 +299,7 @@ namespace Properties
                 default:
                     // Kind5 has no case here, so it takes the default branch and is unlimited
                     // unless the limit is 0.
-                    if ((!y.IsActive() && project?.BJ() != false))
+                    if ((!y.IsActive() && project?.IsSavedUnderPaidLicense() != true))
                         return 0;
                     return int.MaxValue;
             }
@@ -320,7 +320,7 @@ namespace Properties
                 case SourceKind.Kind5:
                     return PartnerMaxTableStates;
                 default:
-                    if ((!y.CanUseFeatures() && project?.BJ() != false))
+                    if ((!y.CanUseFeatures() && project?.IsSavedUnderPaidLicense() != true))
                         return 0;
                     return int.MaxValue;
             }
@@ -341,7 +341,7 @@ namespace Properties
                 case SourceKind.Kind5:
                     return PartnerMaxOutputTables;
                 default:
-                    if ((!y.CanUseFeatures() && project?.BJ() != false))
+                    if ((!y.CanUseFeatures() && project?.IsSavedUnderPaidLicense() != true))
                         return 0;
                     return int.MaxValue;
             }
@@ -491,7 +491,7 @@ namespace Properties
                         items.Add(string.Format(ResourceStrings.RuntimeLimitsNotUsingStandardLibraryOrExpressOrNoProcesses(), model.ListReferencedChildNames()));
 
                     string finalLabel = ResourceStrings.RuntimeLimitsExceeded();
-                    if (model.Coordinator.Project.Bm())
+                    if (model.Coordinator.Project.IsInternalDocument())
                         finalLabel = ResourceStrings.RuntimeLimitsExceededWithInternalDocument();
                     // Kind5 is checked last, so its label replaces the internal-document label
                     // when both apply.
@@ -730,7 +730,7 @@ namespace Properties
             // A Kind5 project opened under an edition other than Kind5 or Kind6 is checked against
             // the plain constants. Targets are not checked here. A result of true means the
             // project exceeds a limit.
-            if (y.BF() == SourceKind.Kind5 && y.GetLicenseManager().GetEdition() != SourceKind.Kind5
+            if (y.GetDocumentEdition() == SourceKind.Kind5 && y.GetLicenseManager().GetEdition() != SourceKind.Kind5
                 && y.GetLicenseManager().GetEdition() != SourceKind.Kind6)
             {
                 // This uses every session's count, including those IsDetachable() would exclude in
@@ -829,7 +829,7 @@ namespace Properties
             TryRecalculate(null);
         }
 
-        private void OnModelChanged(object sender, ObjectDefinition.fxb y)
+        private void OnModelChanged(object sender, ObjectDefinition.ExperimentChangedArgs y)
         {
             TryRecalculate(null);
         }

@@ -62,7 +62,7 @@ namespace Properties
 			Textures.ElementBase elementBase = element as Textures.ElementBase;
 			// Elements whose value source is a reference or indirect are skipped along with
 			// everything under them.
-			if (elementBase != null && (elementBase.GetValueSource().IsAReference() || elementBase.GetValueSource().IsIndirect()))
+			if (elementBase != null && (elementBase.GetValueSource().IsAReference() || elementBase.GetValueSource().HasTrueValue()))
 			{
 				return;
 			}

@@ -72,7 +72,7 @@ namespace Properties2
             }
             // The periodic statistic logs appear when either the serializer flag or the project
             // flag is set; a null project counts as false.
-            if (GetDataSerializer().AllowsPeriodicStatisticLogs() || (base.Host.Project?.BR() ?? false))
+            if (GetDataSerializer().AllowsPeriodicStatisticLogs() || (base.Host.Project?.IsSavedUnderPaidLicense() ?? false))
             {
                 tableNameToDataSource["Periodic Output Statistic Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<PeriodicStatistics.PeriodicOutputStatisticLog>(this.GetInteractivePeriodicOutputStatisticLog, this.GetPeriodicOutputStatisticLog);
                 global::Recording.TimeBucketConstraintSet<PeriodicStatistics.PeriodicOutputStatisticLog, PeriodicStatistics.PeriodicOutputStatisticRecord>.AddBuckets(tableNameToDataSource, "Periodic Output Statistic Log");
@@ -83,7 +83,7 @@ namespace Properties2
             }
             // The resource, constraint, transporter and task logs share one gate, so they are
             // present or absent together.
-            if (GetDataSerializer().AllowsUsageLogs() || (base.Host.Project?.Bp() ?? false))
+            if (GetDataSerializer().AllowsUsageLogs() || (base.Host.Project?.IsSavedUnderPaidLicense() ?? false))
             {
                 tableNameToDataSource["Resource Usage Log"] = (ICacheProvider)new DashboardStoreBase.GetterCacheEntry<Properties.ResourceUsageLog>(this.GetInteractiveResourceUsageLog, this.GetResourceUsageLog);
                 global::Recording.TimeBucketConstraintSet<Properties.ResourceUsageLog, Tables.ResourceUsageRecord>.AddBuckets(tableNameToDataSource, "Resource Usage Log");

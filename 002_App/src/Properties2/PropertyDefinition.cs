@@ -580,6 +580,12 @@ namespace Properties2
         /// </summary>
         public Tables.BoundTable OwnerTable => Table?.DataSource?.GetOutputTable();
 
+        /// <summary>
+        /// A key column of its table: rows are looked up by its value (BoundTable.GetRowByKey),
+        /// so its values are written in a culture-independent form.
+        /// </summary>
+        public bool IsKeyColumn() => OwnerTable?.GetModel().IsKeyProperty(this) == true;
+
         public int ColumnIndex => index;
 
         public bool IsGlobal() => group == null || group.Owner == null;

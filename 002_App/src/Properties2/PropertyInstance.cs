@@ -708,6 +708,31 @@ namespace Properties2
         /// <summary>The name of the property this value refers to, or null when it is not a reference.</summary>
         public string ReferenceName => IsAReference() ? o(stringValue) : null;
 
+        /// <summary>
+        /// True when the value can't be edited: its definition is locked (the grid shows the
+        /// value locked, see ObjectInstance.GetGridPropertyItemList).
+        /// </summary>
+        public bool IsReadOnly() => definition != null && definition.IsLocked();
+
+        /// <summary>
+        /// Whether the value may name a property of an associated object's type
+        /// ("Type.Property"): values of process steps are read for a token, whose associated
+        /// object supplies the property during the run.
+        /// </summary>
+        public bool SupportsDynamicObjectPropertyReferences => Owner is Tables.ModelStep;
+
+        /// <summary>
+        /// <paramref name="property"/>, the definition of this value, was renamed: the value is
+        /// compiled again (a name it refers to may be the one that changed) and the row is told,
+        /// so views show the value under its new name.
+        /// </summary>
+        public void RefreshProperty(PropertyDefinition property)
+        {
+            if (property != null && property != definition)
+                return;
+            A(null, null);
+        }
+
         protected bool TryResolveReference<T>(string name, LookupScope scope) where T : PropertyDefinition => A<T>(name, scope);
 
         /// <summary>

@@ -721,7 +721,7 @@ namespace Properties2
             {
                 if (item != existing.RootInstance)
                 {
-                    item.B(Item);
+                    item.ChangeDefinition(Item);
                 }
             }
             owner.ReplaceModelReference(existing, Item, true);

@@ -1109,7 +1109,7 @@ namespace Bindings
                     if (((property as ObjectReferenceProperty)?.GetReferenceMode() != TableEventKind.Event1))
                     {
                         attribArray.Add(new Dorvetec.Containers.SpecialEditorAttribute(
-                            property.DataFormatListSearchIsCaseSensitive ? FactoryCode.BWW : FactoryCode.Code3));
+                            property.DataFormatListSearchIsCaseSensitive ? FactoryCode.Code5 : FactoryCode.Code3));
                     }
                     break;
 

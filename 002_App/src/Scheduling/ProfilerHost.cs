@@ -11,6 +11,12 @@ namespace Scheduling {
     /// scope and left out of every timing.
     /// </summary>
     internal class ProfilerHost {
+        /// <summary>
+        /// Starts the names of scopes timing the engine's own bookkeeping rather than a model
+        /// element or user code (bracketed like "[Calendar Event]" and "[User Code (IStep.Execute)]").
+        /// </summary>
+        public const string InternalScopePrefix = "[Internal]";
+
         private readonly ProfileData data;
         private readonly Func<double> simulationHours;
         private readonly Stopwatch stopwatch = Stopwatch.StartNew();

@@ -122,7 +122,7 @@ namespace Steps
 
                     transporter.SetRefreshesCostCenter(false);
                     transporter.SetRateLink(null);
-                    transporter.ReleaseCooldownLink();
+                    transporter.SetReservedLink(null);
                 }
                 else
                 {

@@ -1210,9 +1210,9 @@ namespace Steps2
             if ((DorvetecEnums.BooleanType)GetFailIfBlockedProperty().GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BooleanType.True)
             {
                 // A ridden entity whose turnaround method is not RotateInPlace is tested with
-                // SizeWidth(). Every other entity is tested by whether the link accepts it as a
+                // CanReverseOnTailLink(). Every other entity is tested by whether the link accepts it as a
                 // traveler.
-                if (entity.IsRidden() && entity.GetDisplayPath().TurnaroundMethod() != DorvetecEnums.NetworkTurnaroundMethod.RotateInPlace ? !entity.SizeWidth() : !link.CanAcceptTraveler(entity))
+                if (entity.IsRidden() && entity.GetDisplayPath().TurnaroundMethod() != DorvetecEnums.NetworkTurnaroundMethod.RotateInPlace ? !entity.CanReverseOnTailLink() : !link.CanAcceptTraveler(entity))
                 {
                     if (token.TraceFlag)
                     {

@@ -20,6 +20,7 @@ namespace Storage
 		private string[] displayNames;
 		private bool[] allowedValues;
 		private bool[] visibleValues;
+		private bool[] hiddenForFixedLogic;
 
 		public EnumProperty(string name, Type enumType)
 			: base(name, Dorvetec.DorvetecEnums.NumericDataType.Integer)
@@ -123,6 +124,22 @@ namespace Storage
 		}
 
 		/// <summary>
+		/// Hides the property in the three fixed-logic contexts in the order given (true hides
+		/// it there; TransferStep hides its token wait action in the second and third).
+		/// </summary>
+		public void HideForFixedLogic(bool first, bool second, bool third)
+		{
+			hiddenForFixedLogic = new bool[] { first, second, third };
+			Changed("HiddenForFixedLogic", null);
+		}
+
+		/// <summary>
+		/// Whether <see cref="HideForFixedLogic"/> hid the property in fixed-logic context
+		/// <paramref name="index"/> (0 to 2).
+		/// </summary>
+		public bool IsHiddenForFixedLogic(int index) => hiddenForFixedLogic != null && index >= 0 && index < hiddenForFixedLogic.Length && hiddenForFixedLogic[index];
+
+		/// <summary>
 		/// Text written in another culture: a member number is rewritten in the invariant
 		/// culture; names pass unchanged.
 		/// </summary>
@@ -157,6 +174,7 @@ namespace Storage
 				displayNames = source.displayNames;
 				allowedValues = source.allowedValues;
 				visibleValues = source.visibleValues;
+				hiddenForFixedLogic = source.hiddenForFixedLogic;
 			}
 		}
 

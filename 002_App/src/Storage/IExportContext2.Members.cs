@@ -14,6 +14,8 @@ namespace Storage
         private readonly List<IExportContext2> defaultObjects = new List<IExportContext2>();
         private readonly Support.NestingCounter nestingCounter = new Support.NestingCounter();
         private IExportContext2 parentObject;
+        private ObjectDefinition reallyDisplayedNode;
+        private bool nodeDisplayResolved;
 
         /// <summary>
         /// The object's nodes, in the order of its definition's transfer points.
@@ -140,6 +142,13 @@ namespace Storage
         public Support.NestingCounter GetNestingCounter() => this.nestingCounter;
 
         /// <summary>
+        /// True while the object is being inserted into or restored to its model (its nesting
+        /// counter is held): its nodes are placed or restored with their own positions then, so
+        /// turning the object does not turn them again.
+        /// </summary>
+        public bool IsBeingPlaced() => this.nestingCounter.IsActive;
+
+        /// <summary>
         /// The object's value of its definition's ParentCostCenter property (the cost center
         /// its costs roll up to), or null when the object has none.
         /// </summary>
@@ -220,6 +229,115 @@ namespace Storage
                 return ReferenceEquals(this.definition, other.definition);
             }
             return mine.HasSameTypeId(theirs);
+        }
+
+        /// <summary>
+        /// The definition shown for the object's type: the one its type name resolves to, by
+        /// name, in the model it is placed in (built-in types first, then the project's models
+        /// and the model's references and aliases); null while the name resolves to nothing. The
+        /// answer is kept until UpdateIsNodeReallyDisplayed, which a rename of a definition of
+        /// that name calls, so the model can tell when the shown definition appears or goes.
+        /// </summary>
+        public ObjectDefinition NodeReallyDisplayed()
+        {
+            if (!this.nodeDisplayResolved)
+            {
+                UpdateIsNodeReallyDisplayed();
+            }
+            return this.reallyDisplayedNode;
+        }
+
+        public void UpdateIsNodeReallyDisplayed()
+        {
+            ObjectDefinition typeDefinition = this.definition as ObjectDefinition;
+            ObjectDefinition model = Parent;
+            this.reallyDisplayedNode = typeDefinition == null || model == null ? null : model.GetQueryHelper().GetDefinitionByName(typeDefinition.Name);
+            this.nodeDisplayResolved = true;
+        }
+
+        /// <summary>
+        /// Run once the model's objects are read: the facility nodes saved for this object's
+        /// external nodes (named "node@object", as PlaceNode names them) are joined to it again,
+        /// in the order of its definition's external nodes. Nodes already joined are kept; an
+        /// external node without a saved facility node is left without one.
+        /// </summary>
+        public void LinkNodeInstances()
+        {
+            ObjectDefinition typeDefinition = this.definition as ObjectDefinition;
+            ObjectDefinition model = Parent;
+            if (typeDefinition == null || model == null || this is Nodes.FacilityNode)
+            {
+                return;
+            }
+            int position = 0;
+            foreach (ModelElements.ExternalNodeElement node in typeDefinition.Nodes)
+            {
+                Nodes.FacilityNode linked = this.nodeInstances.Find(existing => ReferenceEquals(existing.ReferencedObject, node));
+                if (linked == null)
+                {
+                    string key = node.InstanceName + "@" + InstanceName;
+                    linked = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Concat(model.Nodes3, System.Linq.Enumerable.OfType<Nodes.FacilityNode>(model.ModelObjects)),
+                        candidate => candidate.ParentObject == null && ComponentExtensions.StringExtensions.IsSameIgnoreCase(candidate.InstanceName, key));
+                    if (linked == null)
+                    {
+                        continue;
+                    }
+                    linked.ReferencedObject = node;
+                    linked.ParentObject = this;
+                    this.nodeInstances.Insert(System.Math.Min(position, this.nodeInstances.Count), linked);
+                }
+                position++;
+            }
+        }
+
+        /// <summary>
+        /// The object becomes an instance of <paramref name="newDefinition"/> (its model's
+        /// reference to the definition was replaced by another version of it): it leaves the old
+        /// definition's instance list for the new one's, and its property values move by name to
+        /// a row of the new definition; values the new definition has no property for are dropped.
+        /// </summary>
+        public void ChangeDefinition(ObjectDefinition newDefinition)
+        {
+            Bindings.ObjectDefinition oldDefinition = this.definition;
+            if (newDefinition == null || ReferenceEquals(oldDefinition, newDefinition))
+            {
+                return;
+            }
+            Bindings.TableRow newValues = new Bindings.TableRow(newDefinition.GetRootPropertyGroup(), this, null, 0);
+            this.propertyGroup?.CopyValuesTo(newValues, 0, true, null);
+            oldDefinition?.GetInstances().Remove(this);
+            this.definition = newDefinition;
+            this.propertyGroup = newValues;
+            if (!newDefinition.IsJustAFactory)
+            {
+                newDefinition.GetInstances().Add(this);
+            }
+            // Derived objects keep the property instances they use; they are taken again from
+            // the new row.
+            BindPropertyInstanceReferences(0);
+            RaisePropertyChanged(null);
+        }
+
+        /// <summary>
+        /// The status shown over the object's symbol: the text of the first error the model's
+        /// error list holds for the object (one line, with the property it concerns), or null
+        /// when the object has none.
+        /// </summary>
+        public string GetStatusText()
+        {
+            Expressions2.GridErrorList errors = Parent?.Coordinator?.ObjectErrors();
+            if (errors == null || !errors.HasErrors(this))
+            {
+                return null;
+            }
+            foreach (Expressions2.GridError error in errors.GetItems())
+            {
+                if (ReferenceEquals(error.GetObject(), this) || ReferenceEquals(error.ResolvedObject, this))
+                {
+                    return string.IsNullOrEmpty(error.PropertyName) ? error.ErrorText : error.PropertyName + ": " + error.ErrorText;
+                }
+            }
+            return null;
         }
     }
 }

@@ -375,7 +375,7 @@ namespace Storage
             RenumberFrom<IExportContext2>(ModelObjects, position);
             NotifyElementChanged(link);
             // The phase reaches only this call.
-            link.GetOwnerProperty()?.A(link, phase, this);
+            link.GetOwnerProperty()?.OnReferencedLinkRemoved(link, phase, this);
             NotifyObjectUpdated(link);
             defaults = QueryObjectDataWithFilter(link, ToggleState.Enabled);
             OnObjectRemoved(link);

@@ -26,67 +26,67 @@ namespace Storage
 			// stops every collection after it.
 			foreach (BoundTable table in GetScheduleHelper())
 			{
-				table.Process();
+				table.RefreshColumns();
 			}
 			foreach (ResourceLogExpression resourceExpression in getAnimationSettings())
 			{
-				resourceExpression.Process();
+				resourceExpression.NotifyNameChanged();
 			}
 			foreach (ResourceStateLogExpression resourceStateExpression in getTagCollection())
 			{
-				resourceStateExpression.Process();
+				resourceStateExpression.NotifyNameChanged();
 			}
 			foreach (ResourceCapacityLogExpression capacityExpression in getDataCollection())
 			{
-				capacityExpression.Process();
+				capacityExpression.NotifyNameChanged();
 			}
 			foreach (TaskLogExpression taskExpression in getStateCollection())
 			{
-				taskExpression.Process();
+				taskExpression.NotifyNameChanged();
 			}
 			foreach (IExpressionColumn column in getStatisticsSettings())
 			{
-				column.Process();
+				column.NotifyNameChanged();
 			}
 			foreach (ResourceInfoLogExpression infoExpression in getSourceCollection())
 			{
-				infoExpression.Process();
+				infoExpression.NotifyNameChanged();
 			}
 			foreach (ConstraintExpression constraintExpression in getExpressionStore())
 			{
-				constraintExpression.Process();
+				constraintExpression.NotifyNameChanged();
 			}
 			foreach (TransporterLogExpression transporterExpression in getResourceSettings())
 			{
-				transporterExpression.Process();
+				transporterExpression.NotifyNameChanged();
 			}
 			foreach (MaterialUsageLogExpression materialExpression in getViewSettings())
 			{
-				materialExpression.Process();
+				materialExpression.NotifyNameChanged();
 			}
 			foreach (InventoryReviewLogExpression inventoryExpression in getTaskSettings())
 			{
-				inventoryExpression.Process();
+				inventoryExpression.NotifyNameChanged();
 			}
 			foreach (StateObservationExpression observationExpression in GetResourceCollection())
 			{
-				observationExpression.Process();
+				observationExpression.NotifyNameChanged();
 			}
 			foreach (TallyLogExpression tallyExpression in GetNodeCollection())
 			{
-				tallyExpression.Process();
+				tallyExpression.NotifyNameChanged();
 			}
 			foreach (PeriodicOutputStatisticLogExpression periodicOutputExpression in GetLinkCollection())
 			{
-				periodicOutputExpression.Process();
+				periodicOutputExpression.NotifyNameChanged();
 			}
 			foreach (PeriodicStateStatisticLogExpression periodicStateExpression in GetRouteCollection())
 			{
-				periodicStateExpression.Process();
+				periodicStateExpression.NotifyNameChanged();
 			}
 			foreach (PeriodicTallyLogExpression periodicTallyExpression in GetPathCollection())
 			{
-				periodicTallyExpression.Process();
+				periodicTallyExpression.NotifyNameChanged();
 			}
 		}
 

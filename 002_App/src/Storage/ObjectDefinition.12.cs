@@ -216,7 +216,7 @@ namespace Storage
             if (obj.GetOwnerProperty() != null)
                 foreach (PropertyInstance property in obj.GetOwnerProperty().Bu().Bq())
                 {
-                    (property as CollectionArgument)?.f(obj);
+                    (property as CollectionArgument)?.OnReferencedObjectResized(obj);
                 }
         }
 

@@ -607,7 +607,7 @@ using BoundTable = Tables.BoundTable;
                     foreach (ModelElement element in Elements2)
                     {
                         // A null ElementProperty counts as false, so the element is kept.
-                        if ((element.ElementProperty?.BU().Bv() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
+                        if ((element.ElementProperty?.BU().IsRepeatGroupField() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
                         {
                             continue;
                         }
@@ -628,7 +628,7 @@ using BoundTable = Tables.BoundTable;
                     {
                         if (options.HasFlag(AutoCompleteOptions.PrefixMatch))
                         {
-                            foreach (ObjectDefinition definition in CreateDisposableScope(new Func<ObjectDefinition, bool>(K)))
+                            foreach (ObjectDefinition definition in CreateDisposableScope(new Func<ObjectDefinition, bool>(IsOfferedDefinition)))
                             {
                                 string reference = GetQueryHelper().GetReferenceNameForDefinition(definition);
                                 var description = definition.Description;
@@ -642,9 +642,9 @@ using BoundTable = Tables.BoundTable;
                                 choices.Add(choice);
                             }
                         }
-                        if (options.HasFlag(AutoCompleteOptions.@and))
+                        if (options.HasFlag(AutoCompleteOptions.ContainsMatch))
                         {
-                            foreach (ObjectDefinition definition in CreateDisposableScope(new Func<ObjectDefinition, bool>(k)))
+                            foreach (ObjectDefinition definition in CreateDisposableScope(new Func<ObjectDefinition, bool>(IsOfferedDefinition)))
                             {
                                 string reference = GetQueryHelper().GetReferenceNameForDefinition(definition);
                                 AutoCompleteChoice choice = new AutoCompleteChoice(reference, definition.AutoCompleteChoiceType, (int)definition.AutoCompleteChoiceIconIndex,
@@ -718,7 +718,7 @@ using BoundTable = Tables.BoundTable;
                     }
                     if (options.HasFlag(AutoCompleteOptions.PrefixMatch))
                     {
-                        foreach (ObjectDefinition definition in CreateDisposableScope(new Func<ObjectDefinition, bool>(L)))
+                        foreach (ObjectDefinition definition in CreateDisposableScope(new Func<ObjectDefinition, bool>(IsOfferedDefinition)))
                         {
                             string reference = GetQueryHelper().GetReferenceNameForDefinition(definition);
                             var description = definition.Description;
@@ -733,9 +733,9 @@ using BoundTable = Tables.BoundTable;
                             choices.Add(choice);
                         }
                     }
-                    if (options.HasFlag(AutoCompleteOptions.@and))
+                    if (options.HasFlag(AutoCompleteOptions.ContainsMatch))
                     {
-                        foreach (ObjectDefinition definition in CreateDisposableScope(new Func<ObjectDefinition, bool>(l)))
+                        foreach (ObjectDefinition definition in CreateDisposableScope(new Func<ObjectDefinition, bool>(IsOfferedDefinition)))
                         {
                             string reference = GetQueryHelper().GetReferenceNameForDefinition(definition);
                             AutoCompleteChoice choice = new AutoCompleteChoice(reference, definition.AutoCompleteChoiceType, (int)definition.AutoCompleteChoiceIconIndex,
@@ -747,7 +747,7 @@ using BoundTable = Tables.BoundTable;
                     }
                     foreach (ModelElement element in Elements2)
                     {
-                        if ((element.ElementProperty?.BU().Bv() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
+                        if ((element.ElementProperty?.BU().IsRepeatGroupField() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
                         {
                             continue;
                         }

@@ -968,7 +968,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         currentSizeIndex.CategoryName = ResourceStrings.CategoryName_PhysicalCharacteristics;
         currentSizeIndex.RequiredValue = false;
         currentSizeIndex.DefaultString = string.Empty;
-        ((PropertyDefinition)currentSizeIndex).H(true);
+        ((PropertyDefinition)currentSizeIndex).SetIconVisible(true);
         this.GetRootPropertyGroup().Add((PropertyDefinition)currentSizeIndex);
         this.SetResourceColumnsHidden();
         StateVariableDefinition traceFlag = new StateVariableDefinition("TraceFlag", false, true, Dorvetec.DorvetecEnums.NumericDataType.Boolean);

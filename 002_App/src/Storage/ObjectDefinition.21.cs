@@ -96,7 +96,7 @@ namespace Storage
 			{
 				foreach (IExportContext2 modelObject in Model.ModelObjects)
 				{
-					modelObject.CT();
+					modelObject.LinkNodeInstances();
 				}
 			}
 
@@ -180,7 +180,7 @@ namespace Storage
 				// replaced, so only the newest one stays open. The stream name is not used.
 				Model.pathManager?.Dispose();
 				Model.pathManager = StoreExtensions.GetStore(Model.Context).CreateTempDbStoreFromStream(eb);
-				Model.SetTracing(true);
+				Model.SetTableStoreFromFile(true);
 			}
 		}
 

@@ -126,7 +126,7 @@ namespace Storage
         {
             BusyGuard = new NestingCounter(new Action(OnBusyGuardExit));
             classRegistry = new CallbackSource(this);
-            constraintSettings = new NestingCounter(new Action(OnConstraintSettingsExit));
+            constraintSettings = new NestingCounter(new Action(OnBulkChangeExit));
             listChangeGuard = new NestingCounter(new Action(OnListChangeGuardExit));
             cacheGuard = new NestingCounter(new Action(OnCacheGuardExit));
             animationLayout = new ModelHelperAddInManager(this);
@@ -210,7 +210,7 @@ namespace Storage
                 // and cacheGuard. constraintSettings uses the same handler as the root.
                 BusyGuard = new NestingCounter(new Action(OnDerivedBusyGuardExit));
                 classRegistry = new CallbackSource(this);
-                constraintSettings = new NestingCounter(new Action(OnConstraintSettingsExit));
+                constraintSettings = new NestingCounter(new Action(OnBulkChangeExit));
                 listChangeGuard = new NestingCounter(new Action(OnDerivedListChangeGuardExit));
                 cacheGuard = new NestingCounter(new Action(OnDerivedCacheGuardExit));
                 animationLayout = new ModelHelperAddInManager(this);

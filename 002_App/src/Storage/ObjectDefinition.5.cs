@@ -109,10 +109,10 @@ namespace Storage {
                     matcher.Property = enumerator.Current;
                     if (!matcher.Property.IsVisibleIn(propertyGroup))
                         continue;
-                    // LogResourceUsage is hidden while a project is loaded and Project.az() is
-                    // false. It is shown when no project is loaded.
+                    // LogResourceUsage is hidden while a project is loaded whose usage logs are
+                    // off (the resource usage log's gate). It is shown when no project is loaded.
                     if (StringExtensions.IsSameIgnoreCaseAlt(matcher.Property.Name, "LogResourceUsage") && Coordinator.Project != null &&
-                    !Coordinator.Project.az())
+                    !(Coordinator.Project.GetLicenseManager().AllowsUsageLogs() || Coordinator.Project.IsSavedUnderPaidLicense()))
                         continue;
                     var item = matcher.Property.GetGridItemProperties(propertyGroup);
                     item.SetVisible(matcher.Property.Visible);
@@ -220,14 +220,14 @@ namespace Storage {
                 NodeChanged(this, new IntelligentObjectArgs(linker.Element, linker.Link, linker.Anchor));
             if (linker.Element.GetOwnerProperty() != null) {
                 foreach (var property in linker.Element.GetOwnerProperty().Bu().Bq())
-                    (property as CollectionArgument)?.e(linker.Element);
+                    (property as CollectionArgument)?.OnReferencedObjectMoved(linker.Element);
             }
             else if (linker.Element is FacilityNode node) {
                 // A node's parent object updates its collection arguments only when the move is
                 // not ToggleKind.On.
                 if (node.ParentObject?.GetOwnerProperty() != null && linker.Kind != ToggleKind.On) {
                     foreach (var property in node.ParentObject.GetOwnerProperty().Bu().Bq())
-                        (property as CollectionArgument)?.A(node);
+                        (property as CollectionArgument)?.OnAssociatedNodeMoved(node);
                 }
             }
 
@@ -253,9 +253,10 @@ namespace Storage {
             var rotation = new Quaternion(angle * Math.PI / 180.0, Vector3.NEGATIVE_UNIT_Y);
             foreach (var child in obj.AttachedObjects)
                 RotateChildObject(obj, child, angle, rotation, ToggleKind.Off);
-            // Children always turn, with ToggleKind.Off. Nodes turn only when obj.bQ() is false
-            // and the node has transfer-in constraints, and they use ToggleKind.On.
-            if (!obj.bQ()) {
+            // Children always turn, with ToggleKind.Off. Nodes turn only when the object is not
+            // being placed (obj.IsBeingPlaced()) and the node has transfer-in constraints, and
+            // they use ToggleKind.On.
+            if (!obj.IsBeingPlaced()) {
                 foreach (var node in obj.NodeInstances) {
                     if (ShouldRotateNode(obj, node))
                         RotateChildObject(obj, node, angle, rotation, ToggleKind.On);
@@ -287,7 +288,7 @@ namespace Storage {
             ValueChanged?.Invoke(this, new ExperimentAddedArgs(setter.Element, setter.Value));
             if (setter.Element.GetOwnerProperty() != null) {
                 foreach (var property in setter.Element.GetOwnerProperty().Bu().Bq())
-                    (property as CollectionArgument)?.F(setter.Element);
+                    (property as CollectionArgument)?.OnReferencedObjectRotated(setter.Element);
             }
 
             ForEachDependentModel(new Action<ObjectDefinition>(setter.Apply));

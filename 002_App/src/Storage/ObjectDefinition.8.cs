@@ -349,6 +349,17 @@ namespace Storage {
         }
 
         /// <summary>
+        /// Puts the facility node each placed instance holds for the external node back at the
+        /// node's location inside this definition (as GetNodeTime answers it), so that a
+        /// replacement of those facility nodes (BindLinkInstances) starts from there.
+        /// </summary>
+        public void PropagateInternalLocationsToConnectors(global::ModelElements.ExternalNodeElement node) {
+            global::Schedules.LocationData location = this.GetNodeTime(node);
+            foreach (global::Bindings.ObjectInstance instance in GetInstances())
+                ((IExportContext2)instance).MoveNodeInstance(node, location);
+        }
+
+        /// <summary>
         /// Lookup order: a node owned here answers with its own location. Otherwise the answer is
         /// this definition's stored override at SortOrder, then the parent facility's answer, then
         /// the node's own location.

@@ -465,7 +465,7 @@ namespace Storage
 			ForEachDependentModel(new Action<ObjectDefinition>(action.Apply));
 			RefreshAndUpdate();
 			ApplyChanges(ChangeFlags.All);
-			action.Unit.definition.GetRootPropertyGroup().g();
+			action.Unit.definition.GetRootPropertyGroup().NotifyInstanceRemoved();
 		}
 
 		/// <summary>

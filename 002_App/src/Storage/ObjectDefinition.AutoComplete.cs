@@ -32,6 +32,15 @@ namespace Storage
         }
 
         /// <summary>
+        /// The definitions in scope offered as choices: every one but the built-in Agent
+        /// definition of the nested collections, which the other providers leave out as well.
+        /// </summary>
+        private bool IsOfferedDefinition(ObjectDefinition definition)
+        {
+            return definition != Textures.NestedCollection.GetOrAddDefinition(Context);
+        }
+
+        /// <summary>
         /// Completion beneath a dotted name of the model's functions (for example "Costs." in
         /// "Costs.Total"): the names under prefix, offered like the model's top-level names.
         /// </summary>

@@ -31,6 +31,29 @@ namespace Storage
             DisposeCache();
         }
 
+        /// <summary>
+        /// A bulk change of the definition begins (tables and their rows being read, rows being
+        /// imported): the first scope tells the drawings (BulkChangeStarted) so they batch their
+        /// updates; nested scopes only count.
+        /// </summary>
+        public global::Support.NestingCounter.CounterScope BeginBulkChange()
+        {
+            if (!constraintSettings.IsActive)
+            {
+                RaiseBulkChangeStarted();
+            }
+            return constraintSettings.CreateScope();
+        }
+
+        /// <summary>
+        /// The outermost bulk change scope ended: the drawings catch up (BulkChangeEnded). Root
+        /// and derived definitions share this handler.
+        /// </summary>
+        private void OnBulkChangeExit()
+        {
+            RaiseBulkChangeEnded();
+        }
+
         // A derived definition ends its scopes the same way as the root definition: its own held
         // update, list notifications and cache.
 

@@ -190,5 +190,22 @@ namespace Storage
         {
             savedName = value ?? "";
         }
+
+        /// <summary>
+        /// The folder where this machine remembers protected definitions, one entry per model id
+        /// (read by ReadFromXml after the protection challenge).
+        /// </summary>
+        internal string GetFolderPath()
+        {
+            return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Dorvetec", "ProtectedModels");
+        }
+
+        /// <summary>
+        /// Whether this machine remembers the protected definition as unlocked.
+        /// </summary>
+        internal void SetSaving(bool value)
+        {
+            isDirty2 = value;
+        }
     }
 }

@@ -11,5 +11,15 @@ namespace Storage
         {
             return pathManager;
         }
+
+        /// <summary>
+        /// Records whether the table store holds the table states database read from the model's
+        /// file (StoreTempDatabase sets it once the embedded database is opened). The flag is the
+        /// first-commit field isVisible, declared right after the store field pathManager.
+        /// </summary>
+        public void SetTableStoreFromFile(bool value)
+        {
+            isVisible = value;
+        }
     }
 }

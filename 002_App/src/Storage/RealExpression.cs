@@ -100,7 +100,7 @@ namespace Storage
         {
             get
             {
-                if ((this.BU() != null) && this.BU().bf())
+                if ((this.BU() != null) && this.BU().IsKeyColumn())
                 {
                     if (this.HasTimeValue)
                     {

@@ -448,17 +448,17 @@ namespace Tables
             // The guard and scopes are entered in this order and released in reverse. The rows are
             // changed inside every one of them, so batching, notifications and progress stay in
             // effect for the whole change.
-            using (Parent.GetImportGuard().Enter())
+            using (Parent.GetConfiguration().AcquireRecalculationLock())
             {
                 using (Parent?.Coordinator?.Project?.GetTableSession()?.BeginUpdate())
                 {
-                    using (Parent?.EnterBatchScope())
+                    using (Parent?.BeginBulkChange())
                     {
-                        using (Parent?.EnterSchedulingRegion())
+                        using (Parent?.BeginSuspension())
                         {
-                            using (Parent?.AcquireSelectionRegion())
+                            using (Parent?.SuspendListEvents())
                             {
-                                using (Parent?.EnterNonTransactionalRegion())
+                                using (Parent?.Coordinator?.ObjectErrors()?.SuspendChanges())
                                 {
                                     // ReplaceAll clears the rows before any matching takes place,
                                     // so every record becomes a new row and the key lookup is
@@ -480,7 +480,7 @@ namespace Tables
                                     {
                                         using (GetTableInfo().Rows.SuspendNotifications())
                                         {
-                                            using (Parent.EnterProgressRegion())
+                                            using (Parent.BeginCacheScope())
                                             {
                                                 // Rows are only changed on the first phase and when
                                                 // at least one column is mapped. Otherwise the

@@ -37,6 +37,7 @@ namespace Textures
         private const string LabelAttribute = "Label";
         private const string DescriptionAttribute = "Description";
         private const string CurrentSymbolAttribute = "CurrentSymbol";
+        private const string DrawTypeAttribute = "DrawType";
         private const string SymbolsElementName = "Symbols";
 
         private readonly IExportContext2 element;
@@ -56,6 +57,7 @@ namespace Textures
         private Symbol overrideSymbol;
         private bool explicitOrigin;
         private AnimationBinding animationBinding = AnimationBinding.Unset;
+        private EvlaRex.EntityDrawType drawType = EvlaRex.EntityDrawType.Single;
 
         /// <summary>
         /// What the view shows of the object besides its symbol.
@@ -83,6 +85,15 @@ namespace Textures
         }
 
         public IExportContext2 ObjectInstance => element;
+
+        /// <summary>
+        /// True when the view shows a node: its running object is drawn as the node's shape
+        /// (Nodes.ConnectorDisplay) rather than with the view's symbols.
+        /// </summary>
+        public bool IsNodeView()
+        {
+            return element is Nodes.FacilityNode;
+        }
 
         public ObjectDefinition ElementDefinition => element?.definition as ObjectDefinition;
 
@@ -281,6 +292,25 @@ namespace Textures
                 displayOptions = value;
                 Changed(ChangeTracker.ChangeKind.Appearance);
             }
+        }
+
+        /// <summary>
+        /// How a moving object of this view is drawn: as one symbol, or Segmented, stretched
+        /// over the links it occupies.
+        /// </summary>
+        public EvlaRex.EntityDrawType GetDrawType()
+        {
+            return drawType;
+        }
+
+        public void SetDrawType(EvlaRex.EntityDrawType value)
+        {
+            if (drawType == value)
+            {
+                return;
+            }
+            drawType = value;
+            Changed(ChangeTracker.ChangeKind.Graphics);
         }
 
         public bool ShowsQueue()
@@ -528,6 +558,10 @@ namespace Textures
             XmlFormatter.WriteAttributeIfNotEmpty(writer, LabelAttribute, label);
             XmlFormatter.WriteAttributeIfNotEmpty(writer, DescriptionAttribute, description);
             XmlFormatter.WriteIntAttributeIfChanged(writer, CurrentSymbolAttribute, currentSymbolIndex, 0);
+            if (drawType != EvlaRex.EntityDrawType.Single)
+            {
+                XmlFormatter.WriteAttribute(writer, DrawTypeAttribute, drawType.ToString());
+            }
             if (symbols.Count > 0)
             {
                 writer.WriteStartElement(SymbolsElementName);
@@ -550,6 +584,11 @@ namespace Textures
                 label = attributes.GetAttribute(LabelAttribute);
                 description = attributes.GetAttribute(DescriptionAttribute);
                 XmlFormatter.ReadBoolAttribute(attributes, CurrentSymbolAttribute, (int value) => currentSymbolIndex = value);
+                EvlaRex.EntityDrawType readDrawType;
+                if (Enum.TryParse(attributes.GetAttribute(DrawTypeAttribute), out readDrawType))
+                {
+                    drawType = readDrawType;
+                }
             }, body => XmlFormatter.ReadSimpleElement(body, SymbolsElementName, null, symbolReader =>
             {
                 if (symbolReader.NodeType != XmlNodeType.Element || symbolReader.Name != SymbolInstance.SymbolInstanceElement)

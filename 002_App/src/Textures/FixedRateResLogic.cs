@@ -464,9 +464,9 @@ namespace Textures
       if (Parent != null)
       {
         // turn off first, just in case
-        Parent.H(this);
+        Parent.RaiseEntering(this);
         // Removing before adding avoids a double registration with the parent.
-        Parent.h(this);
+        Parent.RaiseExiting(this);
       }
     }
 

@@ -255,7 +255,7 @@ namespace Textures
 		[ElementFunction("TotalDistanceTraveled", UnitType = UnitType.Distance)]
 		public static double GetPreviousNode(ElementRunSpace _, ExecutionContext context)
 		{
-			return ((PopulationAgent)(object)_).ShouldReportStatistics().Position();
+			return ((PopulationAgent)(object)_).ShouldReportStatistics().Velocity();
 		}
 
 		/// <summary>

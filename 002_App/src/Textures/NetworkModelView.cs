@@ -533,7 +533,9 @@ namespace Textures
 
 		private void model_MetadataChanged(object sender, ObjectDefinition.MetadataChangedEventArgs e)
 		{
-			GetViewFor(e.Element)?.ApplyMetadata(e.Metadata);
+			// The view and what is attached to it (labels, status items) redraw from the
+			// element's changed metadata.
+			GetViewFor(e.Element)?.Refresh(PropertyGrid.RefreshReason.Full);
 		}
 		#endregion
 

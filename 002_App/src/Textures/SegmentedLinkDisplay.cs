@@ -153,7 +153,7 @@ namespace Textures
             {
                 // Segmented layout applies only to PStat items whose draw type is Segmented;
                 // otherwise the base layout is used.
-                return this.owner.Cu() == EvlaRex.EntityDrawType.Segmented && this.isPStat;
+                return this.owner.GetDrawType() == EvlaRex.EntityDrawType.Segmented && this.isPStat;
             }
         }
 

@@ -129,6 +129,15 @@ namespace Visuals
         }
 
         /// <summary>
+        /// A status table standing alone in the drawing (the bound one is made by
+        /// NetworkModelView.CreateRouteView); it becomes the selection.
+        /// </summary>
+        public RectangleBase CreateStatusTable(ST.Vector3 corner1, ST.Vector3 corner2)
+        {
+            return AddItem<Nodes.StatusTableObject>(new Nodes.StatusTableObject(corner1, corner2, this), true);
+        }
+
+        /// <summary>
         /// The typed gauge creators: with select the gauge becomes the selection (attached copies
         /// of a gauge are made without).
         /// </summary>

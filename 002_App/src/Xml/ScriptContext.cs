@@ -123,4 +123,19 @@ internal sealed class ScriptContext
     {
         return packaging;
     }
+
+    /// <summary>
+    /// Whether a model's script runner is started with network access: only when its script asks
+    /// for it ("#option networkAccess"), and never for a Python.NET model (scripts run in this
+    /// process) or a packaging build, which start no sandboxed host of their own (the same
+    /// exceptions as PythonVenv.RequiresNetworkAccess).
+    /// </summary>
+    public bool GrantsNetworkAccess(bool pythonDotNetEnabled, bool requested)
+    {
+        if (!requested || pythonDotNetEnabled)
+        {
+            return false;
+        }
+        return !IsPackaging().GetValueOrDefault();
+    }
 }

@@ -71,7 +71,7 @@ namespace Xml
             if (!scriptRunInfos.TryGetValue(item, out ScriptRunInfo info))
             {
                 var hasNetworkAccess = PythonVenv.ContainsNetworkAccessOption(ScriptFilePaths.GetFullPath(item, null));
-                var runner = GetScriptRunner(item.ParentObjDef, item.ParentObjDef.GetPythonVenv().GetOptions().A(item.ParentObjDef.ES(), hasNetworkAccess, item.GetContext()));
+                var runner = GetScriptRunner(item.ParentObjDef, item.ParentObjDef.GetPythonVenv().GetOptions().GrantsNetworkAccess(item.ParentObjDef.IsPythonDotNetEnabled(), hasNetworkAccess));
                 if (runner is null)
                 {
                     // A null runner is cached with id -1, so later calls for this item return the
@@ -161,7 +161,7 @@ namespace Xml
                 // The whole script file is read and searched for the literal "#option
                 // networkAccess", so a missing file throws here, outside the try block below.
                 var hasNetworkAccess = File.ReadAllText(ScriptFilePaths.GetFullPath(scriptObject, null)).Contains("#option networkAccess");
-                var runner = GetScriptRunner(scriptObject.ParentObjDef, scriptObject.ParentObjDef.GetPythonVenv().GetOptions().A(scriptObject.ParentObjDef.ES(), hasNetworkAccess, scriptObject.ParentObjDef.Context));
+                var runner = GetScriptRunner(scriptObject.ParentObjDef, scriptObject.ParentObjDef.GetPythonVenv().GetOptions().GrantsNetworkAccess(scriptObject.ParentObjDef.IsPythonDotNetEnabled(), hasNetworkAccess));
                 if (runner is null)
                 {
                     info = new ScriptRunInfo(null, -1, "Could not resolve script runner for '" + scriptObject.ParentObjDef.Name + "'");

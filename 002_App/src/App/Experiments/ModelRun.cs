@@ -108,8 +108,8 @@ internal partial class ModelRun : IRuntimeEventHandler, IDisposable
 	public enum ExecutionPhase
 	{
 		First = 0,
-		Second = 1,
-		Third = 2
+		Running = 1,
+		Stepping = 2
 	}
 
 	private readonly ModelSession model;
@@ -3163,6 +3163,15 @@ internal partial class ModelRun : IRuntimeEventHandler, IDisposable
 			deferredTokens.Add(token);
 		}
 		return true;
+	}
+
+	/// <summary>
+	/// The tokens paused before their next step and waiting to take it: those deferred and those
+	/// collected by an open batch scope.
+	/// </summary>
+	public int PendingStepCount()
+	{
+		return deferredTokens.Count + batchedTokens.Count;
 	}
 
 	/// <summary>

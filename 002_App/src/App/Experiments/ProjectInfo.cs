@@ -275,6 +275,7 @@ namespace App.Experiments
         private global::Recording.LibraryCollection objectLibrary;
         private readonly List<global::PeriodicStatistics.ILibraryInfo> registeredLibraries = new List<global::PeriodicStatistics.ILibraryInfo>();
         private bool refreshingModelLimits;
+        private global::Expressions2.LicenseDocument licenseDocument;
 
         #endregion
 
@@ -473,6 +474,41 @@ namespace App.Experiments
         public global::Schedules.LicenseManager GetLicenseManager()
         {
             return global::Schedules.LicenseManager.Create(services);
+        }
+
+        /// <summary>
+        /// The licence information the project was last saved under (its DocumentInfo element);
+        /// for a project not read from a file that carries one, that of the current licence.
+        /// </summary>
+        public global::Expressions2.LicenseDocument GetLicenseDocument()
+        {
+            return licenseDocument ??= new global::Expressions2.LicenseDocument(services);
+        }
+
+        /// <summary>
+        /// The edition the project was saved under.
+        /// </summary>
+        public global::Expressions2.SourceKind GetDocumentEdition()
+        {
+            return (global::Expressions2.SourceKind)GetLicenseDocument().LicenseCodeValue();
+        }
+
+        /// <summary>
+        /// True when the project was saved under the internal edition.
+        /// </summary>
+        public bool IsInternalDocument()
+        {
+            return GetDocumentEdition() == global::Expressions2.SourceKind.Kind6;
+        }
+
+        /// <summary>
+        /// True when the project was saved under a paid edition and a licence is present now; such
+        /// a project keeps its logs and runtime limits under the editions that lack them. Without a
+        /// licence (edition unknown) this is always false.
+        /// </summary>
+        public bool IsSavedUnderPaidLicense()
+        {
+            return GetLicenseManager().HasAnyEdition() && global::Schedules.LicenseManager.IsPaidSource(GetDocumentEdition());
         }
 
         /// <summary>
@@ -1044,7 +1080,37 @@ namespace App.Experiments
             {
                 return true;
             }
-            return GetObjectLibrary().ReadLibrariesXml(xmlReader, readingContext);
+            if (GetObjectLibrary().ReadLibrariesXml(xmlReader, readingContext))
+            {
+                return true;
+            }
+            return ReadLicenseDocument(xmlReader, readingContext);
+        }
+
+        /// <summary>
+        /// Reads the DocumentInfo element; a document whose signature fails is dropped with a
+        /// warning, so the project counts as saved under the current licence.
+        /// </summary>
+        private bool ReadLicenseDocument(XmlReader xmlReader, XmlReadContext readingContext)
+        {
+            if (!xmlReader.IsStartElement("DocumentInfo"))
+            {
+                return false;
+            }
+            global::Expressions2.LicenseDocument document = new global::Expressions2.LicenseDocument(services);
+            try
+            {
+                if (document.ReadXml(xmlReader, CommentEmbedder.EmbedCheckResult.Unmarked))
+                {
+                    licenseDocument = document;
+                }
+            }
+            catch (global::Localization.WarningException ex)
+            {
+                licenseDocument = null;
+                readingContext.AddWarning(ex.Message, null);
+            }
+            return true;
         }
 
         /// <summary>
@@ -1222,6 +1288,9 @@ namespace App.Experiments
         {
             WriteProjectSettings(xmlWriter);
             objectLibrary?.WriteLibrariesXml(xmlWriter, writingContext);
+            // The saved document keeps the licence the project was saved under where the current
+            // edition allows it (LicenseDocument.CloneLicenseInfo), otherwise the current one.
+            GetLicenseManager().CloneRequest(licenseDocument).WriteXml(xmlWriter);
         }
 
         #endregion

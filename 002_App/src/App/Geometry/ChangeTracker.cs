@@ -101,6 +101,7 @@ namespace App.Geometry
         private readonly List<IDisplayContainer> items = new List<IDisplayContainer>();
         private readonly List<IDisplayContainer> selection = new List<IDisplayContainer>();
         private readonly Dictionary<IDisplayContainer, string> layers = new Dictionary<IDisplayContainer, string>();
+        private readonly Dictionary<IDisplayContainer, int> lockedItems = new Dictionary<IDisplayContainer, int>();
         private readonly List<ChangedItem> pendingChanges = new List<ChangedItem>();
         private EventHandler<ModelEntityChangedArgs> modelEntityChanged;
         private EventHandler<IDisplayContainer> deleted;
@@ -383,6 +384,50 @@ namespace App.Geometry
         public IEnumerable<string> LayerNames()
         {
             return layers.Values.Distinct(StringComparer.Ordinal).ToList();
+        }
+
+        #endregion
+
+        #region Locks
+
+        /// <summary>
+        /// Locks the item against edits in this drawing (e.g. while a run keeps it shown); locks
+        /// nest, so the item stays locked until each lock is undone with UnlockItem.
+        /// </summary>
+        public void LockItem(IDisplayContainer item)
+        {
+            if (item == null)
+            {
+                return;
+            }
+            int count;
+            lockedItems.TryGetValue(item, out count);
+            lockedItems[item] = count + 1;
+        }
+
+        public void UnlockItem(IDisplayContainer item)
+        {
+            int count;
+            if (item == null || !lockedItems.TryGetValue(item, out count))
+            {
+                return;
+            }
+            if (count <= 1)
+            {
+                lockedItems.Remove(item);
+            }
+            else
+            {
+                lockedItems[item] = count - 1;
+            }
+        }
+
+        /// <summary>
+        /// True while the item holds a lock of this drawing.
+        /// </summary>
+        public bool IsLocked(IDisplayContainer item)
+        {
+            return item != null && lockedItems.ContainsKey(item);
         }
 
         #endregion

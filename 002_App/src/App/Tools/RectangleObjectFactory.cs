@@ -11,7 +11,7 @@ namespace App.Tools {
         {
 			// Needs at least two picked points; the first two become the rectangle's opposite
 			// corners.
-			return ((Visuals.ModelContext)(object)y).A(points[0], points[1]);
+			return ((Visuals.ModelContext)(object)y).CreateStatusTable(points[0], points[1]);
 		}
         /// <summary>
         /// Only ab reaches the shape; z and aa are ignored, and the fill, thin outline width and
