@@ -27,7 +27,7 @@ namespace Experimentation
             // Keep the run's own error. A statistics timeout below only replaces it when the run
             // reported no error.
             Exception error = ((AsyncCompletedEventArgs)e).Error;
-            if (this.IsStatisticsCollectionActive())
+            if (this.IsAsyncRunActive())
             {
                 // Wait at most 10000 ms for the background statistics collector before ending
                 // collection. False means it did not finish in time.

@@ -283,7 +283,7 @@ namespace Nodes
             }
             return global::Expressions2.ExpressionValue.NothingValue;
         }
-        [Dorvetec.Containers.ElementFunction("PlannedPath.Links.ItemAtIndex", "index", ElementReferenceReturnType = typeof(LinkElement))]
+        [Dorvetec.Containers.ElementFunction("PlannedPath.Links.ItemAtIndex", new string[] { "index" }, ElementReferenceReturnType = typeof(LinkElement))]
         public static global::Expressions2.ExpressionValue GetPlannedLinkAtIndex(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] args)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
@@ -309,7 +309,7 @@ namespace Nodes
                 return entity.FacilityRef.Links[index - 1];
             }
         }
-        [Dorvetec.Containers.ElementFunction("PlannedPath.Links.IndexOfItem", "link")]
+        [Dorvetec.Containers.ElementFunction("PlannedPath.Links.IndexOfItem", new string[] { "link" })]
         public static double GetPlannedLinkIndexOf(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] args)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
@@ -322,7 +322,7 @@ namespace Nodes
             }
             return 0;
         }
-        [Dorvetec.Containers.ElementFunction("PlannedPath.Links.Contains", "link")]
+        [Dorvetec.Containers.ElementFunction("PlannedPath.Links.Contains", new string[] { "link" })]
         public static double PlannedLinkContains(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] args)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
@@ -376,7 +376,7 @@ namespace Nodes
             }
             return global::Expressions2.ExpressionValue.NothingValue;
         }
-        [Dorvetec.Containers.ElementFunction("Sequence.DestinationNodes.ItemAtIndex", "index", ElementReferenceReturnType = typeof(NodeObject))]
+        [Dorvetec.Containers.ElementFunction("Sequence.DestinationNodes.ItemAtIndex", new string[] { "index" }, ElementReferenceReturnType = typeof(NodeObject))]
         public static global::Expressions2.ExpressionValue GetDestinationNodeAtIndex(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] args)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
@@ -398,7 +398,7 @@ namespace Nodes
                 return global::Expressions2.ExpressionValue.NothingValue;
             }
         }
-        [Dorvetec.Containers.ElementFunction("Sequence.DestinationNodes.IndexOfItem", "node")]
+        [Dorvetec.Containers.ElementFunction("Sequence.DestinationNodes.IndexOfItem", new string[] { "node" })]
         public static double GetDestinationNodeIndexOf(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] args)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
@@ -416,7 +416,7 @@ namespace Nodes
             }
             return 0;
         }
-        [Dorvetec.Containers.ElementFunction("Sequence.DestinationNodes.Contains", "node")]
+        [Dorvetec.Containers.ElementFunction("Sequence.DestinationNodes.Contains", new string[] { "node" })]
         public static double DestinationNodeContains(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] args)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
@@ -476,7 +476,7 @@ namespace Nodes
             return slack / System.Math.Max(remaining, double.Epsilon);
         }
         [Dorvetec.Containers.FunctionNamespace("NetworkDistanceTo", 27)]
-        [Dorvetec.Containers.ElementFunction("NetworkDistanceTo.Node", "node", UnitType = Dorvetec.DorvetecEnums.UnitType.Distance)]
+        [Dorvetec.Containers.ElementFunction("NetworkDistanceTo.Node", new string[] { "node" }, UnitType = Dorvetec.DorvetecEnums.UnitType.Distance)]
         public static double GetNetworkDistanceToNode(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] args)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
@@ -598,7 +598,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             return entity.ElementSlot?.Requirements().Count > 0 ? entity.ElementSlot.Requirements()[entity.ElementSlot.Requirements().Count - 1] : null!;
         }
-        [Dorvetec.Containers.ElementFunction("StockRequirements.ItemAtIndex", "index", ExpressionResultTypeHint = Dorvetec.ExpressionResultType.StockRequirementReference)]
+        [Dorvetec.Containers.ElementFunction("StockRequirements.ItemAtIndex", new string[] { "index" }, ExpressionResultTypeHint = Dorvetec.ExpressionResultType.StockRequirementReference)]
         public static global::Expressions2.ExpressionValue GetStockRequirementAtIndex(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] args)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
@@ -615,7 +615,7 @@ namespace Nodes
                 return entity.ElementSlot.Requirements()[index - 1];
             }
         }
-        [Dorvetec.Containers.ElementFunction("StockRequirements.IndexOfItem", "requirement")]
+        [Dorvetec.Containers.ElementFunction("StockRequirements.IndexOfItem", new string[] { "requirement" })]
         public static double GetStockRequirementIndexOf(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context, global::Expressions2.ExpressionValue[] args)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;

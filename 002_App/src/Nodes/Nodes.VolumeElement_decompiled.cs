@@ -290,11 +290,11 @@ internal class VolumeElement : ElementBase
 
 	public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext context)
 	{
-		// Files saved below format 126 get the Oriented travel mode as their default. This is set
+		// Files saved below format 126 get the Network Only travel mode as their default. This is set
 		// before the base loads its own old defaults.
 		if (context.GetFileVersion() < 126)
 		{
-			GetTravelModeLink().ejP = EntityTravelMode.Oriented.ToString();
+			GetTravelModeLink().ejP = EntityTravelMode.NetworkOnly.ToString();
 		}
 		base.LoadOldDefaultValuesForLoadFrom(context);
 	}

@@ -105,7 +105,10 @@ namespace Storage
 
 		public void SetValueDisplayNames(string[] names)
 		{
-			if (enumType != null && names != null && names.Length != Enum.GetNames(enumType).Length)
+			// Aliases name one member, and a property may offer only the leading members (the
+			// node's link rule leaves out the Transfer step's SpecificOnly), so only more names
+			// than members is an error.
+			if (enumType != null && names != null && names.Length > Enum.GetValues(enumType).Cast<object>().Distinct().Count())
 				throw new ArgumentException("One display name is needed for each member.", nameof(names));
 			displayNames = names;
 			Changed("ValueDisplayNames", null);

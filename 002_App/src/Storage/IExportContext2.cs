@@ -37,6 +37,19 @@ namespace Storage
         public override int IconIndex => ObjectIconIndex;
 
         /// <summary>
+        /// The properties ObjectDefinition.DefineSchema adds after the element's own (ParentCostCenter
+        /// to CurrentSizeIndex). This class reads them by name; objects of derived definitions bind
+        /// their own after them.
+        /// </summary>
+        private const int ObjectPropertyCount = 20;
+
+        protected override int BindPropertyInstanceReferences(int index)
+        {
+            index = base.BindPropertyInstanceReferences(index);
+            return index + ObjectPropertyCount;
+        }
+
+        /// <summary>
         /// An object without a run space of its own kind runs as a plain object run space.
         /// </summary>
         public override ElementRunSpace CreateElementRunSpace(ObjectRunSpace parentObjectRunSpace, ModelRun run)

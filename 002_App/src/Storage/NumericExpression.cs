@@ -39,8 +39,13 @@ namespace Storage
             if (string.IsNullOrEmpty(text) || IsNumber(text))
                 return base.CompileValue();
             bB();
+            // Names in the text resolve against the owning model; a property of an element that
+            // belongs to no model (a standalone template instance) has none to resolve them in.
+            Storage.ObjectDefinition model = GetOwningModel();
+            if (model == null)
+                return Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound();
             string error;
-            compiled = ExpressionCompiler.Compile(text, GetOwningModel(), this, true, true, true, out error);
+            compiled = ExpressionCompiler.Compile(text, model, this, true, true, true, out error);
             return compiled == null ? error : null;
         }
 

@@ -23,7 +23,7 @@ namespace Storage
 				DisplayName = ResourceStrings.StorageRankingRuleDisplayName(),
 				Description = ResourceStrings.StorageRankingRuleDescription(),
 				CategoryName = ResourceStrings.CategoryName_BasicLogic,
-				DefaultString = Dorvetec.DorvetecEnums.QueueRanking.FIFO.ToString()
+				DefaultString = Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut.ToString()
 			};
 			// The expression is enabled only while the parent ranking value equals 1.
 			var rankingExpressionProperty = new ExpressionProperty("RankingExpression")

@@ -733,7 +733,7 @@ namespace Storage
 				secondCommitted = 0;
 				thirdCommitted = 0;
 				// Leftover stock entries from a previous run are drained in FIFO order.
-				Quantities().Drain(Dorvetec.DorvetecEnums.QueueRanking.FIFO);
+				Quantities().Drain(Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut);
 			}
 		}
 

@@ -11,7 +11,7 @@ namespace Tables
     /// definition of the repeating property's group. The list itself tells the owner of inserted
     /// and removed rows.
     /// </summary>
-    internal class RepeatGroup : PropertyInstance
+    internal class RepeatGroup : PropertyInstance, GalteZa.IRepeatingProperty
     {
         /// <summary>
         /// How a row is appended: one at a time (Append: the list does its per-row work), or as
@@ -55,6 +55,8 @@ namespace Tables
         public RowBindingList DRl => rows;
 
         public RowBindingList Rows => rows;
+
+        GalteZa.IRows GalteZa.IRepeatingProperty.Rows => rows;
 
         /// <summary>The row that holds this group (in its owner's properties or in an outer group's row).</summary>
         public TableRow GetParentRow() => Bu();

@@ -107,7 +107,7 @@ namespace Visuals
 				DisplayName = global::Localization.ResourceStrings.BatchLogic_ParentRankingRule_DisplayName,
 				Description = global::Localization.ResourceStrings.BatchLogic_ParentRankingRule_Description,
 				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
-				DefaultString = QueueRanking.FIFO.ToString()
+				DefaultString = QueueRanking.FirstInFirstOut.ToString()
 			};
 			var parentRankingExpression = new ExpressionProperty("ParentRankingExpression")
 			{
@@ -124,7 +124,7 @@ namespace Visuals
 				DisplayName = global::Localization.ResourceStrings.BatchLogic_MemberRankingRule_DisplayName,
 				Description = global::Localization.ResourceStrings.BatchLogic_MemberRankingRule_Description,
 				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
-				DefaultString = QueueRanking.FIFO.ToString()
+				DefaultString = QueueRanking.FirstInFirstOut.ToString()
 			};
 			var memberRankingExpression = new ExpressionProperty("MemberRankingExpression")
 			{

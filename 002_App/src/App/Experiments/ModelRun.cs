@@ -4136,7 +4136,7 @@ internal partial class ModelRun : IRuntimeEventHandler, IDisposable
 		if (pendingWatches == null)
 		{
 			pendingWatches = new EntryQueue<PendingWatch>(pendingWatchPopulation);
-			pendingWatches.Drain(Dorvetec.DorvetecEnums.QueueRanking.FIFO);
+			pendingWatches.Drain(Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut);
 		}
 		PendingWatch watch = GetPendingWatchPool().Acquire(token, condition);
 		QueueEntry<PendingWatch> entry = pendingWatchPopulation.Acquire(watch);

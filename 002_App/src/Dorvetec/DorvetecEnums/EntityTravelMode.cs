@@ -2,6 +2,8 @@ namespace Dorvetec.DorvetecEnums
 {
     [System.Reflection.Obfuscation(Exclude = true)] enum EntityTravelMode
     {
-        Oriented = 0,
+        FreeSpaceOnly = 0,
+        NetworkOnly = 1,
+        NetworkIfPossible = 2,
     }
 }

@@ -2,7 +2,9 @@ namespace Dorvetec.DorvetecEnums
 {
     [System.Reflection.Obfuscation(Exclude = true)] enum NetworkTurnaroundMethod
     {
-        Reverse = 0,
-        RotateInPlace = 1,
+        Default = 0,
+        ExitAndReenter = 1,
+        RotateInPlace = 2,
+        Reverse = 3,
     }
 }

@@ -6,7 +6,6 @@ namespace Dorvetec.DorvetecEnums
     [System.Reflection.Obfuscation(Exclude = true)] enum QueueRanking
     {
         FirstInFirstOut = 0,
-        FIFO = FirstInFirstOut,
         LastInFirstOut = 1,
         SmallestValueFirst = 2,
         LargestValueFirst = 3,

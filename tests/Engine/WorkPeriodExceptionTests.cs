@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using GalteZa;
+using Xunit;
+
+namespace Tests.Engine
+{
+    // Job 2 of the service behind the licence check: the downtime rows are imported as work period
+    // exceptions of the objects named in the Resources table, then the plan and the risk analysis
+    // run. The model is built in code the way loading a project builds it.
+    public class WorkPeriodExceptionTests
+    {
+        private static IModel BuildModel(string resourceName)
+        {
+            var services = new Constraints.ServiceContainer();
+            Definitions.SingletonStepDefinition<Steps.DelayStepDefinition>.LoadStepList(services);
+            var document = new Visuals.ModelDocument(services);
+            var definition = new Textures.FixedObjectDefinition("Model", null, null, services);
+            definition.Coordinator = new App.Experiments.ModelSession(definition, services);
+            definition.Coordinator.EnsureRunnableInstance();
+            document.AddModel(definition.Coordinator);
+            definition.AddFacilityElement(Textures.FixedObjectDefinition.GetOrCreate(services), Dorvetec.DorvetecEnums.ElementScope.Public, Schedules.LocationData.Origin, null);
+            IModel model = ((IDravoTra)document).Models[0];
+            model.Facility.IntelligentObjects[0].ObjectName = resourceName;
+            var table = (Tables.BoundTable)model.Tables.Create("Resources");
+            table.GetModel().AddProperty(new ModelElements.ObjectReferenceProperty("ResourceName"));
+            table.Rows.Create().Properties["ResourceName"].Value = resourceName;
+            return model;
+        }
+
+        [Fact]
+        public void DowntimeRowsReplaceTheResourcesWorkPeriodExceptionsAndThePlanRuns()
+        {
+            IModel model = BuildModel("Lathe");
+            var start = new DateTime(2024, 3, 1, 8, 0, 0);
+            var end = new DateTime(2024, 3, 1, 12, 30, 0);
+
+            // As importDowntime: the Resources table names the object, its WorkPeriodExceptions
+            // rows are cleared and one row is added per downtime line.
+            IRow resourceRow = model.Tables["Resources"].Rows.Single();
+            IIntelligentObject resource = model.Facility.IntelligentObjects[resourceRow.Properties["ResourceName"].Value];
+            var exceptions = resource.Properties.Cast<IProperty>().Single(p => p.Name == "WorkPeriodExceptions") as IRepeatingProperty;
+            Assert.NotNull(exceptions);
+            exceptions.Rows.Create();
+            exceptions.Rows.Clear();
+            IRow row = exceptions.Rows.Create();
+            row.Properties[0].Value = start.ToString();
+            row.Properties[1].Value = end.ToString();
+            row.Properties[5].Value = "Maintenance";
+
+            Tables.RepeatGroup group = ((App.Collections.FacilityObjectAdapter)resource).GetTarget().GetWorkPeriodExceptionsProperty();
+            IRow stored = Assert.Single(((IRepeatingProperty)group).Rows);
+            Assert.Equal(start, Convert.ToDateTime(stored.Properties[0].Value));
+            Assert.Equal(end, Convert.ToDateTime(stored.Properties[1].Value));
+            Assert.Equal("Closed", stored.Properties[2].Value);
+            Assert.Equal("Maintenance", stored.Properties[5].Value);
+
+            model.Plan.RunPlan();
+            model.Plan.RunRiskAnalysis();
+            // The object runs no process, so nothing seizes it and no usage is logged.
+            Assert.Empty(model.Plan.ResourceUsageLog);
+        }
+
+        [Fact]
+        public void TheRiskAnalysisNeedsAPlanFirst()
+        {
+            IModel model = BuildModel("Lathe");
+
+            Assert.Throws<InvalidOperationException>(() => model.Plan.RunRiskAnalysis());
+        }
+    }
+}
