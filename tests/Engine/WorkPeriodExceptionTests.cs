@@ -19,7 +19,9 @@ namespace Tests.Engine
             definition.Coordinator = new App.Experiments.ModelSession(definition, services);
             definition.Coordinator.EnsureRunnableInstance();
             document.AddModel(definition.Coordinator);
-            definition.AddFacilityElement(Textures.FixedObjectDefinition.GetOrCreate(services), Dorvetec.DorvetecEnums.ElementScope.Public, Schedules.LocationData.Origin, null);
+            // A class derived from the built-in Fixed one has resource logic (the root class has none).
+            var machine = new Textures.FixedObjectDefinition("Machine", null, null, services);
+            definition.AddFacilityElement(machine, Dorvetec.DorvetecEnums.ElementScope.Public, Schedules.LocationData.Origin, null);
             IModel model = ((IDravoTra)document).Models[0];
             model.Facility.IntelligentObjects[0].ObjectName = resourceName;
             var table = (Tables.BoundTable)model.Tables.Create("Resources");
@@ -55,10 +57,25 @@ namespace Tests.Engine
             Assert.Equal("Closed", stored.Properties[2].Value);
             Assert.Equal("Maintenance", stored.Properties[5].Value);
 
+            // At run start the model seizes the resource, holds it for an hour and releases it;
+            // the resource logs its usage.
+            resource.Properties["LogResourceUsage"].Value = "True";
+            var definition = (Storage.ObjectDefinition)model;
+            Definitions.ProcessElement process = definition.ReplaceProcess(definition.GetInterfaceProcess(Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized));
+            Tables.ModelStep seize = process.AddElementOfType<App.Reservations.SeizeStep>("Seize1");
+            Tables.ModelStep delay = process.AddElementOfType<Steps.DelayStepDefinition>("Delay1");
+            Tables.ModelStep release = process.AddElementOfType<Steps.ReleaseStep>("Release1");
+            ((IRepeatingProperty)((IPropertyObject)seize).Properties["ResourceSeizes"]).Rows.Create().Properties["ResourceName"].Value = "Lathe";
+            ((IPropertyObject)delay).Properties["DelayTime"].Value = "1";
+            ((IRepeatingProperty)((IPropertyObject)release).Properties["ResourceReleases"]).Rows.Create().Properties["ResourceName"].Value = "Lathe";
+            process.ConnectStepExit(seize, process.GetBeginStep(), Dorvetec.Containers.StepExitType.Main);
+            process.ConnectStepExit(delay, seize, Dorvetec.Containers.StepExitType.Main);
+            process.ConnectStepExit(release, delay, Dorvetec.Containers.StepExitType.Main);
+
             model.Plan.RunPlan();
             model.Plan.RunRiskAnalysis();
-            // The object runs no process, so nothing seizes it and no usage is logged.
-            Assert.Empty(model.Plan.ResourceUsageLog);
+            IResourceUsageRecord usage = Assert.Single(model.Plan.ResourceUsageLog.Cast<IResourceUsageRecord>(), record => record.ResourceName == "Lathe");
+            Assert.Equal(usage.StartTime.AddHours(1), usage.EndTime);
         }
 
         [Fact]

@@ -193,8 +193,8 @@ namespace Localization
         public static bool CanUseLink(TravelingEntity entity, LinkElement2 link)
         {
             // The link the entity's tail is on is judged by the entity's own setting unless it
-            // turns by rotating in place.
-            if (ReferenceEquals(entity.GetTailLink(), link) && entity.GetDisplayPath().TurnaroundMethod() != NetworkTurnaroundMethod.RotateInPlace)
+            // turns by exiting and re-entering the link.
+            if (ReferenceEquals(entity.GetTailLink(), link) && entity.GetDisplayPath().TurnaroundMethod() != NetworkTurnaroundMethod.ExitAndReenter)
             {
                 return entity.CanReverseOnTailLink();
             }

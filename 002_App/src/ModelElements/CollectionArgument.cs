@@ -210,6 +210,18 @@ namespace ModelElements
             return source?.referencedObject;
         }
 
+        /// <summary>
+        /// The run space of the referenced object for the object whose values hold the instance
+        /// in effect (a value naming a parent property is followed); a null element when the name
+        /// does not resolve there.
+        /// </summary>
+        protected override Expressions2.ExpressionValue GetValueCore(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace elementRunSpace, LogExpressions.ElementRunSpace callerRunSpace, bool evaluateExpression)
+        {
+            Storage.ObjectRunSpace scope = runSpace;
+            CollectionArgument source = ResolveInstance(context, runSpace, ref scope) as CollectionArgument;
+            return new Expressions2.ExpressionValue(source?.referencedObject?.FindRunSpace(scope));
+        }
+
         public override string CompileValue()
         {
             referencedObject = null;

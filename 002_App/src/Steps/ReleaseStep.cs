@@ -30,7 +30,7 @@ namespace Steps
                 DisplayName = global::Localization.ResourceStrings.ReleaseOwnerTypeDisplayName(),
                 Description = global::Localization.ResourceStrings.ReleaseOwnerTypeDescription(),
                 CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
-                DefaultString = OwnerType.Resource.ToString()
+                DefaultString = OwnerType.Object.ToString()
             };
             ElementReferenceProperty ownerObjectProperty = new ElementReferenceProperty("OwnerObject")
             {

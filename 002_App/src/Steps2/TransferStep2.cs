@@ -1209,10 +1209,10 @@ namespace Steps2
         {
             if ((DorvetecEnums.BooleanType)GetFailIfBlockedProperty().GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BooleanType.True)
             {
-                // A ridden entity whose turnaround method is not RotateInPlace is tested with
+                // A ridden entity whose turnaround method is not ExitAndReenter is tested with
                 // CanReverseOnTailLink(). Every other entity is tested by whether the link accepts it as a
                 // traveler.
-                if (entity.IsRidden() && entity.GetDisplayPath().TurnaroundMethod() != DorvetecEnums.NetworkTurnaroundMethod.RotateInPlace ? !entity.CanReverseOnTailLink() : !link.CanAcceptTraveler(entity))
+                if (entity.IsRidden() && entity.GetDisplayPath().TurnaroundMethod() != DorvetecEnums.NetworkTurnaroundMethod.ExitAndReenter ? !entity.CanReverseOnTailLink() : !link.CanAcceptTraveler(entity))
                 {
                     if (token.TraceFlag)
                     {

@@ -58,6 +58,15 @@ namespace Storage
         }
 
         /// <summary>
+        /// A placed object's run space is the parent run space's child object at its RunSpaceIndex
+        /// (the object's slot in the definition's ModelObjects, the list ChildObjects is built from).
+        /// </summary>
+        protected override ElementRunSpace GetRunSpaceOutOfParent(ObjectRunSpace parentObjectRunSpace)
+        {
+            return parentObjectRunSpace.ChildObjects[this.RunSpaceIndex];
+        }
+
+        /// <summary>
         /// The definition this object is an instance of.
         /// </summary>
         public ObjectDefinition Definition => this.definition as ObjectDefinition;

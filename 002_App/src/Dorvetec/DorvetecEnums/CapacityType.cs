@@ -4,6 +4,6 @@ namespace Dorvetec.DorvetecEnums
     {
         Fixed = 0,
         WorkSchedule,
-        FixedCapacity,
+        FixedCapacity = Fixed,
     }
 }

@@ -3,8 +3,8 @@ namespace Dorvetec.DorvetecEnums
     [System.Reflection.Obfuscation(Exclude = true)] enum SeizeRequestVisitType
     {
         None = 0,
-        NoMove,
-        ToNode,
+        NoMove = None,
+        ToNode = 1,
         Yes,
     }
 }
