@@ -57,10 +57,23 @@ namespace Tests.Engine
             Assert.Equal("Closed", stored.Properties[2].Value);
             Assert.Equal("Maintenance", stored.Properties[5].Value);
 
+            // The plan starts inside the downtime; the resource follows a work schedule that is on
+            // all day, so its capacity comes from the schedule and the exceptions.
+            var definition = (Storage.ObjectDefinition)model;
+            definition.Coordinator.GetRunSettings().StartTime = start;
+            Calendars.DayPattern2 day = definition.getExperimentSetup().GetDays().AddNew();
+            Calendars.WorkPeriod allDay = day.WorkPeriods.AddNew();
+            allDay.EndOffset = TimeSpan.Zero;
+            allDay.Value = "1";
+            Experimentation.WorkSchedule schedule = definition.getExperimentSetup().GetSchedules().AddNew();
+            for (int i = 0; i < schedule.Days; i++)
+                schedule.DayPatterns[i] = new Schedules.DayPatternReference(definition, day);
+            resource.Properties["CapacityType"].Value = "WorkSchedule";
+            resource.Properties["InitialWorkSchedule"].Value = schedule.Name;
+
             // At run start the model seizes the resource, holds it for an hour and releases it;
             // the resource logs its usage.
             resource.Properties["LogResourceUsage"].Value = "True";
-            var definition = (Storage.ObjectDefinition)model;
             Definitions.ProcessElement process = definition.ReplaceProcess(definition.GetInterfaceProcess(Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized));
             Tables.ModelStep seize = process.AddElementOfType<App.Reservations.SeizeStep>("Seize1");
             Tables.ModelStep delay = process.AddElementOfType<Steps.DelayStepDefinition>("Delay1");
@@ -75,7 +88,8 @@ namespace Tests.Engine
             model.Plan.RunPlan();
             model.Plan.RunRiskAnalysis();
             IResourceUsageRecord usage = Assert.Single(model.Plan.ResourceUsageLog.Cast<IResourceUsageRecord>(), record => record.ResourceName == "Lathe");
-            Assert.Equal(usage.StartTime.AddHours(1), usage.EndTime);
+            Assert.Equal(end, usage.StartTime);
+            Assert.Equal(end.AddHours(1), usage.EndTime);
         }
 
         [Fact]

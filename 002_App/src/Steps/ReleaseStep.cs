@@ -30,7 +30,7 @@ namespace Steps
                 DisplayName = global::Localization.ResourceStrings.ReleaseOwnerTypeDisplayName(),
                 Description = global::Localization.ResourceStrings.ReleaseOwnerTypeDescription(),
                 CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions,
-                DefaultString = OwnerType.Object.ToString()
+                DefaultString = OwnerType.Resource.ToString()
             };
             ElementReferenceProperty ownerObjectProperty = new ElementReferenceProperty("OwnerObject")
             {

@@ -81,10 +81,14 @@ namespace Storage
                     var wp = (EnumProperty)BU();
 
                     // The bounds check keeps a stale index from a replaced definition from reading
-                    // past the end of the list.
-                    if (StoredDouble < wp.bw().Length)
+                    // past the end of the list. An enum with aliases lists every name, so the
+                    // value's place in the value list (not the value itself) picks its name.
+                    var names = wp.bw();
+                    var values = wp.bx();
+                    var index = names.Length == values.Length ? Array.IndexOf(values, (int)StoredDouble) : (int)StoredDouble;
+                    if (index >= 0 && index < names.Length)
                     {
-                        var t = wp.bw()[(int)StoredDouble];
+                        var t = names[index];
                         if (string.IsNullOrEmpty(t) == false)
                         {
                             return t;

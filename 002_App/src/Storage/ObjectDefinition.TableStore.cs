@@ -4,12 +4,26 @@ namespace Storage
     {
         /// <summary>
         /// The table states database embedded in the model's file (TableStatesDbStore element),
-        /// opened as a temporary store when the model was read; null when the model has none.
-        /// Table caches without a store of their own read through it.
+        /// opened as a temporary store when the model was read. A model without one (a new model,
+        /// or one saved without table states) gets an empty temporary store the first time a table
+        /// cache asks for it. Table caches without a store of their own read through it.
         /// </summary>
         public global::Constraints.ITableStore GetTableStore()
         {
+            if (pathManager == null)
+            {
+                pathManager = global::Constraints.StoreExtensions.GetStore(Context).CreateTempDbStore();
+            }
             return pathManager;
+        }
+
+        /// <summary>
+        /// True when the table store holds the table states database read from the model's file
+        /// (see SetTableStoreFromFile); false for a store made empty on demand.
+        /// </summary>
+        public bool IsTableStoreFromFile()
+        {
+            return isVisible;
         }
 
         /// <summary>

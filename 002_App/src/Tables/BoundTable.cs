@@ -388,13 +388,13 @@ namespace Tables
 
 
 		/// <summary>
-		/// True when the model holds no table states store (none was read from its file): a state
+		/// True when the model holds no table states store read from its file: a state
 		/// cache of this table that has not made its store table yet has no stored rows or columns
 		/// to keep in step with the table's rows and states.
 		/// </summary>
 		public bool HasNoStoredStates()
 		{
-			return Parent == null || Parent.GetTableStore() == null;
+			return Parent == null || !Parent.IsTableStoreFromFile();
 		}
 
 

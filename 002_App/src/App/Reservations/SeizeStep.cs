@@ -74,7 +74,7 @@ namespace App.Reservations
 				Description = global::Localization.ResourceStrings.SeizeResourceTypeDescription(),
 				CategoryName = basicGroup.Name
 			};
-			Dorvetec.DorvetecEnums.ObjectSeizeType defaultResourceType = Dorvetec.DorvetecEnums.ObjectSeizeType.Specific;
+			Dorvetec.DorvetecEnums.ObjectSeizeType defaultResourceType = Dorvetec.DorvetecEnums.ObjectSeizeType.Resource;
 			resourceTypeDefinition.DefaultString = defaultResourceType.ToString();
 		    Storage.EnumProperty resourceType = resourceTypeDefinition;
 			ModelElements.ObjectReferenceProperty resourceNameDefinition = new ModelElements.ObjectReferenceProperty("ResourceName")

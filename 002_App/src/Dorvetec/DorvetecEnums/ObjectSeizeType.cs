@@ -1,18 +1,21 @@
 namespace Dorvetec.DorvetecEnums
 {
     /// <summary>
-    /// Callers name some choices differently; those names are aliases of one value.
+    /// Callers name some choices differently; those names are aliases of one value. The Seize
+    /// step's default (Resource), the operation resource's default (Object, which shows the
+    /// ObjectName property at 0.0) and the logic's default (SpecificObject) are the specific
+    /// object, as the Release (Specific) and Move (default, 0) steps' defaults are.
     /// </summary>
     [System.Reflection.Obfuscation(Exclude = true)] enum ObjectSeizeType
     {
         Specific = 0,
         SpecificObject = Specific,
+        Object = Specific,
+        Resource = Specific,
         FromList = 1,
         ResourceList = FromList,
         ParentObject = 2,
-        Object = 3,
-        Resource = 4,
-        DynamicResources = 5,
-        FixedResources = 6,
+        DynamicResources = 3,
+        FixedResources = 4,
     }
 }
