@@ -1,5 +1,8 @@
 using System;
+using System.Data;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using GalteZa;
 using Xunit;
 
@@ -8,6 +11,7 @@ namespace Tests.Engine
     // Job 2 of the service behind the licence check: the downtime rows are imported as work period
     // exceptions of the objects named in the Resources table, then the plan and the risk analysis
     // run. The model is built in code the way loading a project builds it.
+    [Collection("Service")]
     public class WorkPeriodExceptionTests
     {
         private static IModel BuildModel(string resourceName)
@@ -30,6 +34,10 @@ namespace Tests.Engine
             return model;
         }
 
+        // Calls a private static method of the service's Program.
+        private static object Service(string method, params object[] arguments) =>
+            typeof(RunPelmeTor.Program).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, arguments);
+
         [Fact]
         public void DowntimeRowsReplaceTheResourcesWorkPeriodExceptionsAndThePlanRuns()
         {
@@ -37,18 +45,15 @@ namespace Tests.Engine
             var start = new DateTime(2024, 3, 1, 8, 0, 0);
             var end = new DateTime(2024, 3, 1, 12, 30, 0);
 
-            // As importDowntime: the Resources table names the object, its WorkPeriodExceptions
-            // rows are cleared and one row is added per downtime line.
-            IRow resourceRow = model.Tables["Resources"].Rows.Single();
-            IIntelligentObject resource = model.Facility.IntelligentObjects[resourceRow.Properties["ResourceName"].Value];
-            var exceptions = resource.Properties.Cast<IProperty>().Single(p => p.Name == "WorkPeriodExceptions") as IRepeatingProperty;
-            Assert.NotNull(exceptions);
-            exceptions.Rows.Create();
-            exceptions.Rows.Clear();
-            IRow row = exceptions.Rows.Create();
-            row.Properties[0].Value = start.ToString();
-            row.Properties[1].Value = end.ToString();
-            row.Properties[5].Value = "Maintenance";
+            // The service's own import, with the table as ReadCsvFileIntoDataTable returns it.
+            var downtime = new DataTable();
+            foreach (string column in new[] { "Object", "Start", "End", "Description" })
+                downtime.Columns.Add(column);
+            downtime.Rows.Add("Lathe", "2024-03-01 08:00", "2024-03-01 12:30", "Maintenance");
+            // A stale exception row, which the import clears.
+            IIntelligentObject resource = model.Facility.IntelligentObjects["Lathe"];
+            ((IRepeatingProperty)resource.Properties["WorkPeriodExceptions"]).Rows.Create();
+            Assert.Equal(1, Service("importDowntime", model, downtime));
 
             Tables.RepeatGroup group = ((App.Collections.FacilityObjectAdapter)resource).GetTarget().GetWorkPeriodExceptionsProperty();
             IRow stored = Assert.Single(((IRepeatingProperty)group).Rows);
@@ -87,9 +92,27 @@ namespace Tests.Engine
 
             model.Plan.RunPlan();
             model.Plan.RunRiskAnalysis();
-            IResourceUsageRecord usage = Assert.Single(model.Plan.ResourceUsageLog.Cast<IResourceUsageRecord>(), record => record.ResourceName == "Lathe");
-            Assert.Equal(end, usage.StartTime);
-            Assert.Equal(end.AddHours(1), usage.EndTime);
+
+            // The service's own export: ResourceUsageLog with each owner's target probability
+            // (empty here: the model defines no target).
+            var settings = RunPelmeTor.Properties.Settings.Default;
+            object exportFile = settings["ExportScheduleFile"];
+            string file = Path.Combine(Path.GetTempPath(), "Schedule-" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                settings["ExportScheduleFile"] = file;
+                Service("exportSchedule", model);
+                var exported = new DataSet();
+                exported.ReadXml(file);
+                DataRow usage = Assert.Single(exported.Tables["ResourceUsageLog"].Rows.Cast<DataRow>(), r => (string)r["ResourceName"] == "Lathe");
+                Assert.Equal(end.ToString("s"), usage["StartTime"]);
+                Assert.Equal(end.AddHours(1).ToString("s"), usage["EndTime"]);
+            }
+            finally
+            {
+                settings["ExportScheduleFile"] = exportFile;
+                File.Delete(file);
+            }
         }
 
         [Fact]
