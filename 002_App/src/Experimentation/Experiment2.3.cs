@@ -662,6 +662,18 @@ namespace Experimentation
 		{
 			this.isEnabled = value;
 		}
+		/// <summary>
+		/// True while the replications are to report the values of the model's table targets
+		/// row by row (ReplicationFlags.Flag4), as the model's risk analysis asks for; not saved.
+		/// </summary>
+		public bool GetGenerateTableTargetData()
+		{
+			return this.generateTableTargetData;
+		}
+		public void SetGenerateTableTargetData(bool value)
+		{
+			this.generateTableTargetData = value;
+		}
 		public bool GetUseCustomSeed()
 		{
 			return this.isLoaded;

@@ -104,6 +104,7 @@ namespace Experimentation
         private bool isInitialized;
         private bool isLoaded;
         private bool isEnabled = true;
+        private bool generateTableTargetData;
         private const string DefaultConfidenceLabel = "95%";
         private string confidenceLabel = "95%";
         private Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType confidenceIntervalType = Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType.Exact;

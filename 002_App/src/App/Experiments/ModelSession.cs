@@ -744,6 +744,7 @@ namespace App.Experiments
             {
                 run.InitializeRun();
                 run.Clock().Run();
+                StorePlanTargetResults(run);
                 runEnded?.Invoke(this, EventArgs.Empty);
             }
             finally
@@ -772,9 +773,69 @@ namespace App.Experiments
             experiment.SetReplicationRunType(runType);
             experiment.SetReplicationCount(Math.Max(1, runSettings.GetRiskReplications()));
             NotifyRunMode(RunMode.ExperimentMode);
-            experiment.RunExperiment(reportWarning, true);
+            // The replications report the table targets row by row, which become the risk
+            // results of the model's tables.
+            experiment.SetGenerateTableTargetData(true);
+            try
+            {
+                experiment.RunExperiment(reportWarning, true);
+            }
+            finally
+            {
+                experiment.SetGenerateTableTargetData(false);
+            }
+            StoreRiskTargetResults(experiment);
             riskResultCurrent = true;
             runUpdated?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Stores the value of each table target for each row, as the finished plan run leaves it,
+        /// as the plan results of the model's tables.
+        /// </summary>
+        private void StorePlanTargetResults(ModelRun run)
+        {
+            foreach (BoundTable table in definition.GetScheduleHelper())
+            {
+                if (table.GetModel().GetTargets().Count > 0)
+                {
+                    table.GetBindingHub().UpdateTarget(run.SiteObjectsRunSpace(), global::ModelHelpers.PerformanceRowCache.ResultKind.Within, definition.GetStartedCount());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Replaces the risk results of the model's tables with the table target values the
+        /// replications of the risk analysis reported: one observation per replication for each
+        /// row and target.
+        /// </summary>
+        private void StoreRiskTargetResults(Experiment2 experiment)
+        {
+            foreach (BoundTable table in definition.GetScheduleHelper())
+            {
+                if (table.GetModel().GetTargets().Count == 0)
+                {
+                    continue;
+                }
+                global::ModelHelpers.PerformanceRowCache rowResults = table.GetBindingHub();
+                rowResults.RefreshBelowRows();
+                foreach (ScenarioInstance scenario in experiment.GetInstances().OfType<ScenarioInstance>())
+                {
+                    for (int replication = 1; replication <= scenario.ReplicationsRequired; replication++)
+                    {
+                        Dictionary<string, List<global::ModelHelpers.BoundsValue>> targetValues = scenario.GetReplicationResult(replication)?.TableTargetResults?.GetGroup(table.Name);
+                        // The replication reports every target for each row it had (at least the
+                        // table's rows); one that did not is skipped rather than given made-up
+                        // observations.
+                        if (targetValues == null || table.GetModel().GetTargets().Any(target => !targetValues.ContainsKey(target.Name) || targetValues[target.Name].Count < table.Rows.Count))
+                        {
+                            continue;
+                        }
+                        int reportedRows = table.GetModel().GetTargets().Min(target => targetValues[target.Name].Count);
+                        rowResults.UpdateRows(global::ModelHelpers.PerformanceRowCache.ResultKind.Below, definition.GetStoppedCount(), (target, row) => targetValues[target.Name][row], reportedTable => reportedRows);
+                    }
+                }
+            }
         }
 
         /// <summary>
