@@ -241,9 +241,9 @@ internal class ItemsDocumentWriter
 				});
 				obj.ForEach(delegate(ObjectDefinition definition)
 				{
-					// Definitions without a session are the built-in ones every build has; they are
-					// counted as written but produce no element.
-					if (definition.Coordinator != null)
+					// Root definitions are the built-in ones every build has; they are counted as
+					// written but produce no element.
+					if (!definition.IsRoot())
 					{
 						definition.WriteModelXml(writer, this);
 					}
