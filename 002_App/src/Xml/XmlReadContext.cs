@@ -8,6 +8,7 @@ using App.Tools;
 using Constraints;
 using Experimentation;
 using Storage;
+using Textures;
 namespace Xml;
 
 /// <summary>
@@ -737,17 +738,40 @@ internal class XmlReadContext
 	#endregion
 
 	/// <summary>
-	/// Counterparts of ItemsDocumentWriter.WriteAdditionalInformationFor(ForExternal): a format
-	/// that writes extra information for a definition reads it back here. The project format
-	/// writes none, so nothing is recognised.
+	/// Counterparts of SymbolExportWriter.WriteAdditionalInformationFor(ForExternal), the writer a
+	/// project is saved with: the facility view written straight into the definition's element,
+	/// its Extension element, and the external drawing in its External element. A drawing the
+	/// definition does not hold yet is made for it, as ModelDocument does for the external one.
 	/// </summary>
 	public virtual bool ReadAdditionalInformationFor(XmlReader reader, ObjectDefinition definition)
 	{
-		return false;
+		if (reader.Name == XmlExtension.ElementName)
+		{
+			XmlExtension extension = definition.GetTertiaryContext() as XmlExtension;
+			if (extension == null)
+			{
+				extension = new XmlExtension(definition, null);
+				definition.SetTertiaryContext(extension);
+			}
+			return extension.ReadXml(reader, this, XmlExtension.ElementName);
+		}
+		NetworkModelView view = definition.GetPrimaryContext() as NetworkModelView;
+		if (view == null)
+		{
+			view = new NetworkModelView(definition, null);
+			definition.SetPrimaryContext(view);
+		}
+		return view.ReadFragment(reader, this);
 	}
 
 	public virtual bool ReadAdditionInformationForExternal(XmlReader reader, ObjectDefinition definition)
 	{
-		return false;
+		ExternalInfoProvider externalInfo = definition.GetSecondaryContext() as ExternalInfoProvider;
+		if (externalInfo == null)
+		{
+			externalInfo = new ExternalInfoProvider(definition, null);
+			definition.SetSecondaryContext(externalInfo);
+		}
+		return externalInfo.ReadFragment(reader, this);
 	}
 }
