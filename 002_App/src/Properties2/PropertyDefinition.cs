@@ -135,7 +135,7 @@ namespace Properties2
 
         public virtual string GetCategory(ContextFlags context) => CategoryName ?? string.Empty;
 
-        public virtual string XmlTypeName => GetType().Name;
+        public virtual string XmlTypeName => ((Dorvetec.Containers.PropertyDefinitionNameAttribute)Attribute.GetCustomAttribute(GetType(), typeof(Dorvetec.Containers.PropertyDefinitionNameAttribute), false))?.Name ?? GetType().Name;
 
         public override string ToString() => Name;
         #endregion
@@ -511,10 +511,10 @@ namespace Properties2
         protected ContextFlags DefaultContext => group;
 
         /// <summary>
-        /// The model definition whose group holds this property; null for step and element
-        /// definitions.
+        /// The model definition whose group holds this property, or whose table has it as a
+        /// column; null for step and element definitions.
         /// </summary>
-        protected Storage.ObjectDefinition OwningModel => group?.Owner as Storage.ObjectDefinition;
+        protected Storage.ObjectDefinition OwningModel => group?.Owner as Storage.ObjectDefinition ?? Table?.Parent;
 
         /// <summary>
         /// Services of the definition that holds this property; null before it joins a group.
