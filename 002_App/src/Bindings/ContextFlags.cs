@@ -602,8 +602,8 @@ namespace Bindings
 
         /// <summary>
         /// Reads a Properties element; each child element names the kind of definition through
-        /// its PropertyDefinitionName attribute or its class name. Returns false when the reader
-        /// does not stand on a Properties element.
+        /// its PropertyDefinitionName attribute, a name its PropertyDefinitionFactory lists or its
+        /// class name. Returns false when the reader does not stand on a Properties element.
         /// </summary>
         public bool ReadXml(XmlReader reader, XmlReadContext readContext, INameValidator nameValidator, bool replaceExisting)
         {
@@ -635,12 +635,14 @@ namespace Bindings
                     existing.ReadXml(reader, readContext, this, nameValidator);
                     continue;
                 }
-                var definition = CreateDefinition(type, name);
+                var definition = CreateDefinition(reader.Name, type, name);
                 if (definition == null)
                 {
                     reader.Skip();
                     continue;
                 }
+                // Its kind's attributes look up the group's owner while they are read.
+                definition.SetGroup(this, -1);
                 definition.ReadXml(reader, readContext, this, nameValidator);
                 if (existing != null && replaceExisting)
                 {
@@ -657,27 +659,43 @@ namespace Bindings
 
         private static Dictionary<string, Type> definitionTypes;
 
+        private static Dictionary<string, Func<string, PropertyDefinition>> definitionCreators;
+
         private static Type FindDefinitionType(string xmlName)
         {
             var types = definitionTypes;
             if (types == null)
             {
                 types = new Dictionary<string, Type>(StringComparer.Ordinal);
+                var creators = new Dictionary<string, Func<string, PropertyDefinition>>(StringComparer.Ordinal);
                 foreach (var type in typeof(PropertyDefinition).Assembly.GetTypes())
                 {
                     if (type.IsAbstract || !typeof(PropertyDefinition).IsAssignableFrom(type))
                         continue;
                     var attribute = (PropertyDefinitionNameAttribute)Attribute.GetCustomAttribute(type, typeof(PropertyDefinitionNameAttribute), false);
                     types[attribute != null ? attribute.Name : type.Name] = type;
+                    // A kind written under several names (RealProperty, IntegerProperty, ...)
+                    // lists them in its factory.
+                    var factory = (PropertyDefinitionFactoryAttribute)Attribute.GetCustomAttribute(type, typeof(PropertyDefinitionFactoryAttribute), false);
+                    if (factory == null)
+                        continue;
+                    foreach (var entry in ((IFactoryList)Activator.CreateInstance(factory.FactoryType)).Factories)
+                    {
+                        types[entry.EntryName] = type;
+                        creators[entry.EntryName] = entry.EntryCreator;
+                    }
                 }
+                definitionCreators = creators;
                 definitionTypes = types;
             }
             types.TryGetValue(xmlName, out var found);
             return found;
         }
 
-        private static PropertyDefinition CreateDefinition(Type type, string name)
+        private static PropertyDefinition CreateDefinition(string xmlName, Type type, string name)
         {
+            if (definitionCreators.TryGetValue(xmlName, out var creator))
+                return creator(name);
             var constructor = type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(string) }, null);
             return constructor?.Invoke(new object[] { name }) as PropertyDefinition;
         }
