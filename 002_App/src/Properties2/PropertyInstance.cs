@@ -876,9 +876,9 @@ namespace Properties2
             else
                 reader.Read();
             value = definition.GetPropertyValueFixup(readContext, value);
-            stringValue = value;
-            bB();
-            H(CompileValue());
+            // Through the setter, so a kind that keeps its compiled text (RealExpression) compiles
+            // the text read.
+            SetStringValue(value, null, PropertyKindHelper.Automatic());
         }
         #endregion
     }
