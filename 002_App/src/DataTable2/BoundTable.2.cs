@@ -990,9 +990,9 @@ namespace Tables
                     else
                     {
                         // On a normal load the name is replaced only when it clashes with an
-                        // existing child, and a warning records the change. Otherwise the stored
-                        // name is kept as written.
-                        if (attribute != uniqueName)
+                        // object placed in the model, and a warning records the change. Otherwise
+                        // the stored name is kept as written.
+                        if (attribute != uniqueName && Owner.Parent?.FindFirstModelObject(attribute) != null)
                         {
                             Context.AddWarning(string.Format(ResourceStrings.LoadWarningTableNameNotUnique(), attribute, uniqueName), null);
                             Owner.Name = uniqueName;
