@@ -197,6 +197,39 @@ namespace Visuals
             return AddItem<ActiveVisual>(new ActiveVisual(points, this), select);
         }
 
+        /// <summary>
+        /// The item made above whose WriteToXml writes the element, read back only into a model's
+        /// drawing, whose definition the expressions and bindings of charts, gauges and status
+        /// items start from; the shapes are made by the chart context.
+        /// </summary>
+        protected override Behaviors.IDeletable CreateReaderFromName(string nodeName, System.Xml.XmlReader reader, Xml.XmlReadContext context)
+        {
+            switch (nodeName)
+            {
+                case Nodes.StatusChartDisplay.XmlElementNameValue:
+                    return new Nodes.StatusChartDisplay(ST.Vector3.ZERO, ST.Vector3.ZERO, this);
+                case Nodes.LinearGauge.ElementName:
+                    return new Nodes.LinearGauge(ST.Vector3.ZERO, ST.Vector3.ZERO, this);
+                case Nodes.CircleGauge.CircleGaugeElementName:
+                    return new Nodes.CircleGauge(ST.Vector3.ZERO, ST.Vector3.ZERO, this);
+                case Nodes.StatusTableObject.StatusTableElementName:
+                    return new Nodes.StatusTableObject(ST.Vector3.ZERO, ST.Vector3.ZERO, this);
+                case Nodes.StatusChartPlot.DefaultElementName:
+                    return new Nodes.StatusChartPlot(ST.Vector3.ZERO, ST.Vector3.ZERO, this);
+                case Nodes.StatusChartBar.BarElementName:
+                    return new Nodes.StatusChartBar(ST.Vector3.ZERO, ST.Vector3.ZERO, this);
+                case Nodes.StackedBarObject.ElementName:
+                    return new Nodes.StackedBarObject(ST.Vector3.ZERO, ST.Vector3.ZERO, this);
+                case Nodes.StatusLabel.StatusLabelElementName:
+                    return new Nodes.StatusLabel(ST.Vector3.ZERO, ST.Vector3.ZERO, this);
+                case Textures.StatusIndicator.ButtonElementName:
+                    return new Textures.StatusIndicator(ST.Vector3.ZERO, ST.Vector3.ZERO, this);
+                case ActiveVisual.QueueElementName:
+                    return new ActiveVisual(new List<ST.Vector3> { ST.Vector3.ZERO }, this);
+            }
+            return base.CreateReaderFromName(nodeName, reader, context);
+        }
+
         #endregion
 
         #region Editing

@@ -1,11 +1,14 @@
 using System.Collections.Generic;
+using System.Xml;
 using App.Geometry;
+using Behaviors;
 using Constraints;
 using DorvetecTypes;
 using Experimentation;
 using Nodes;
 using Textures;
 using Visuals;
+using Xml;
 
 namespace App.Tools
 {
@@ -89,6 +92,32 @@ namespace App.Tools
         public FloatingLabel CreateFloatingLabel(Vector3 position)
         {
             return this.AddItem<FloatingLabel>(new FloatingLabel(position, this), false);
+        }
+
+        /// <summary>
+        /// The shape whose WriteToXml writes the element, made with this context as its owner for
+        /// ReadFragment to read and add; its position, size and points come from the element.
+        /// </summary>
+        protected override IDeletable CreateReaderFromName(string nodeName, XmlReader reader, XmlReadContext context)
+        {
+            switch (nodeName)
+            {
+                case RectangleShape.RectangleElementName:
+                    return new RectangleShape(Vector3.ZERO, Vector3.ZERO, this);
+                case RichLabel.LabelElementName:
+                    return new RichLabel(Vector3.ZERO, Vector3.ZERO, this);
+                case PolygonElement.PolygonElementName:
+                    return new PolygonElement(new List<Vector3> { Vector3.ZERO }, this);
+                case LinkLineDisplay.LineElementName:
+                    return new LinkLineDisplay(new List<Vector3> { Vector3.ZERO }, this);
+                case SymbolInstance.SymbolInstanceElement:
+                    return new SymbolInstance(Vector3.ZERO, null, this, this.GetServices());
+                case GeometryDisplay.XmlElementName:
+                    return new GeometryDisplay(Vector3.ZERO, 0.0, null, this);
+                case FloatingLabel.FloatingLabelElement:
+                    return new FloatingLabel(Vector3.ZERO, this);
+            }
+            return base.CreateReaderFromName(nodeName, reader, context);
         }
     }
 }
