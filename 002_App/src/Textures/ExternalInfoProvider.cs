@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using App.Geometry;
 using Experimentation;
 using ModelElements;
@@ -57,6 +58,22 @@ namespace Textures
         public NodeClassVisual CreateVisual(ExternalNodeElement node)
         {
             return this.AddItem<NodeClassVisual>(new NodeClassVisual(node, this), true);
+        }
+
+        /// <summary>
+        /// The external node a NodeClassVisual writes: the definition read that node with its
+        /// transfer points before this drawing, so the visual read back shows it; a node the
+        /// definition does not hold is made for it. Shapes are made by the base.
+        /// </summary>
+        protected override Behaviors.IDeletable CreateReaderFromName(string nodeName, System.Xml.XmlReader reader, Xml.XmlReadContext context)
+        {
+            if (nodeName == ExternalNodeElement.XmlElementName)
+            {
+                string name = reader.GetAttribute("Name");
+                ExternalNodeElement node = this.Definition().transferPointsList().FirstOrDefault(existing => ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(existing.InstanceName, name)) ?? ExternalNodeElement.CreateFromXml(reader, this.Definition());
+                return new NodeClassVisual(node, this);
+            }
+            return base.CreateReaderFromName(nodeName, reader, context);
         }
 
         /// <summary>
