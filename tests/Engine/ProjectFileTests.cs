@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using App.Experiments;
+using Dorvetec.DorvetecEnums;
 using Xunit;
 
 namespace Tests.Engine
@@ -34,6 +35,19 @@ namespace Tests.Engine
             }
         }
 
+        private static Visuals.ModelDocument Read(Constraints.ServiceContainer services, string file)
+        {
+            var read = new Visuals.ModelDocument(services);
+            ProjectInfo.DocumentReadResult result;
+            using (var stream = Steps2.FileStreamOpener.OpenForRead(file))
+            {
+                result = read.Read(stream, ContainerFormatRegistry.GetDefaultRegistry().GetFactoryForFileName(file), null, null, false, false, true, (GalteZa.Extensions.ModelAddInEnvironment)2);
+            }
+            Assert.True(result.IsSuccess());
+            Assert.Empty(result.Warnings.Concat(result.Errors));
+            return read;
+        }
+
         [Fact]
         public void SavedProjectReadsBack()
         {
@@ -50,26 +64,29 @@ namespace Tests.Engine
                 var project = NewProject(services, "Model");
                 project.GetObjectLibrary().LoadFromFile(libraryFile, null);
                 var table = (Tables.BoundTable)((GalteZa.IDravoTra)project).Models[0].Tables.Create("Resources");
+                // Columns of kinds stored under a serialized name other than their class name
+                // (DateTimeProperty) or a factory's (RealProperty), with their row values.
                 table.GetModel().AddProperty(new LogExpressions.StringProperty("ResourceName"));
+                table.GetModel().AddProperty(new Storage.DateTimePropertyDefinition("Due"));
+                table.GetModel().AddProperty(new ModelElements.NumericProperty("Rate", NumericDataType.Real));
                 foreach (var name in new[] { "Lathe", "Mill" })
                 {
-                    ((GalteZa.ITable)table).Rows.Create().Properties["ResourceName"].Value = name;
+                    GalteZa.IRow row = ((GalteZa.ITable)table).Rows.Create();
+                    row.Properties["ResourceName"].Value = name;
+                    row.Properties["Due"].Value = "2024-03-01 08:00:00";
+                    row.Properties["Rate"].Value = "2.5";
                 }
 
                 Save(project, file);
-                var read = new Visuals.ModelDocument(services);
-                ProjectInfo.DocumentReadResult result;
-                using (var stream = Steps2.FileStreamOpener.OpenForRead(file))
-                {
-                    result = read.Read(stream, ContainerFormatRegistry.GetDefaultRegistry().GetFactoryForFileName(file), null, null, false, false, true, (GalteZa.Extensions.ModelAddInEnvironment)2);
-                }
+                var read = Read(services, file);
 
-                Assert.True(result.IsSuccess());
-                Assert.Empty(result.Warnings.Concat(result.Errors));
                 Assert.Equal(project.GetProjectId(), read.GetProjectId());
                 Assert.Equal(new[] { "Model" }, read.Sessions.Select(s => s.GetObjectDefinition().Name));
                 var readTable = ((GalteZa.IDravoTra)read).Models["Model"].Tables["Resources"];
+                Assert.Equal(new[] { "ResourceName", "Due", "Rate" }, readTable.Columns.Select(c => c.Name));
                 Assert.Equal(new[] { "Lathe", "Mill" }, readTable.Rows.Select(r => r.Properties["ResourceName"].Value));
+                Assert.All(readTable.Rows, r => Assert.Equal(new System.DateTime(2024, 3, 1, 8, 0, 0), System.Convert.ToDateTime(r.Properties["Due"].Value)));
+                Assert.All(readTable.Rows, r => Assert.Equal("2.5", r.Properties["Rate"].Value));
                 Assert.Equal(1, read.GetObjectLibrary().Count);
                 Assert.Equal("Parts", read.GetObjectLibrary()[1].Name);
                 Assert.NotNull(read.GetObjectLibrary().FindObjectDefinitionByName("Widget"));
@@ -78,6 +95,66 @@ namespace Tests.Engine
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        // The facility view, the Extension element and the external drawing, with their items.
+        [Fact]
+        public void DrawingsOfAModelReadBack()
+        {
+            var services = new Constraints.ServiceContainer();
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ContainerFormatRegistry.SpfxExtension);
+            Definitions.SingletonStepDefinition<Steps.DelayStepDefinition>.LoadStepList(services);
+            var project = NewProject(services, "Model");
+            var model = (Storage.ObjectDefinition)project.Sessions[0].GetObjectDefinition();
+            var view = new Textures.NetworkModelView(model, null);
+            model.SetPrimaryContext(view);
+            view.Views().Add(new App.Tools.NamedView(view, "Top", new App.Tools.CameraState { Zoom = 2.5 }, "F1"));
+            view.AddRectangle(new DorvetecTypes.Vector3(10, 0, 10), new DorvetecTypes.Vector3(14, 0, 12));
+            var extension = new App.Tools.XmlExtension(model, null);
+            model.SetTertiaryContext(extension);
+            extension.CreateStatusLabel(new DorvetecTypes.Vector3(0, 0, 0), new DorvetecTypes.Vector3(1, 0, 1), false).SetExpressionText("Run.TimeNow");
+            var external = new Textures.ExternalInfoProvider(model, null);
+            model.SetSecondaryContext(external);
+            external.AddPolygon(new System.Collections.Generic.List<DorvetecTypes.Vector3> { new DorvetecTypes.Vector3(0, 0, 0), new DorvetecTypes.Vector3(3, 0, 0), new DorvetecTypes.Vector3(3, 0, 3) });
+            try
+            {
+                Save(project, file);
+                var read = (Storage.ObjectDefinition)Read(services, file).Sessions[0].GetObjectDefinition();
+
+                var readView = Assert.IsType<Textures.NetworkModelView>(read.GetPrimaryContext());
+                Assert.Equal(2.5, Assert.Single(readView.Views()).Settings.Zoom);
+                var rectangle = Assert.IsType<Nodes.RectangleShape>(Assert.Single(readView.Items()));
+                Assert.Equal(new DorvetecTypes.Vector3(12, 0, 11), ((Visuals.RectangleBase)rectangle).GetCenter());
+                var label = Assert.IsType<Nodes.StatusLabel>(Assert.Single(Assert.IsType<App.Tools.XmlExtension>(read.GetTertiaryContext()).Items()));
+                Assert.Equal("Run.TimeNow", label.GetExpressionText());
+                var polygon = Assert.IsType<Textures.PolygonElement>(Assert.Single(Assert.IsType<Textures.ExternalInfoProvider>(read.GetSecondaryContext()).Items()));
+                Assert.Equal(3, polygon.GetPoints().Count());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // A table read into a model keeps its stored name unless an object of the model holds it
+        // (a name taken by something else, such as a property, is kept).
+        [Theory]
+        [InlineData("Lathe", "Lathe1")]
+        [InlineData("ReportStatistics", "ReportStatistics")]
+        public void ReadTableIsRenamedOnlyWhenAnObjectHasItsName(string stored, string expected)
+        {
+            var services = new Constraints.ServiceContainer();
+            Definitions.SingletonStepDefinition<Steps.DelayStepDefinition>.LoadStepList(services);
+            var model = (Storage.ObjectDefinition)NewProject(services, "Model").Sessions[0].GetObjectDefinition();
+            model.AddFacilityElement(new Textures.FixedObjectDefinition("Machine", null, null, services), ElementScope.Public, Schedules.LocationData.Origin, null);
+            ((GalteZa.IModel)model).Facility.IntelligentObjects[0].ObjectName = "Lathe";
+            var context = new Xml.XmlReadContext(services, Xml.XmlReadContext.ImportMode.Normal);
+            using (var reader = System.Xml.XmlReader.Create(new StringReader("<Table Name=\"" + stored + "\"><Properties /></Table>")))
+            {
+                reader.MoveToContent();
+                Assert.Equal(expected, Tables.BoundTable.ReadTable(reader, context, model).Name);
+            }
+            Assert.Equal(stored != expected, context.Warnings.Count > 0);
         }
 
         [Fact]
