@@ -3,6 +3,6 @@ namespace Dorvetec.DorvetecEnums
     [System.Reflection.Obfuscation(Exclude = true)] enum SeizeQuantityType
     {
         Deficient = 0,
-        Specific = 1,
+        CapacityUnits = 1,
     }
 }
