@@ -6,7 +6,7 @@ namespace PropertyGrid
     /// <summary>
     /// Property whose value names a list of the given list type.
     /// </summary>
-    [Dorvetec.Containers.PropertyDefinitionName("ListProperty")]
+    [Dorvetec.Containers.PropertyDefinitionName("TypedListProperty")]
     internal class ListProperty : ModelElements.ListTypedPropertyBase
     {
         private Dorvetec.ListType listType;
