@@ -130,7 +130,7 @@ namespace LogExpressions
             referencedElement = null;
             var name = GetReferencedName();
             if (string.IsNullOrEmpty(name) || name == BU().NullString)
-                return BU().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
+                return GetReferenceDefinition().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
             if (IsAReference())
                 return null;
             var model = GetOwningModel();
