@@ -65,9 +65,9 @@ namespace ReplicationRunner
 						break;
 					}
 					ExperimentationStatus status = replicationResults.Status;
-					// Only statuses in the range Successful through Cancelled count toward
-					// completion.
-					if (status >= ExperimentationStatus.CompletedSuccessfully && status <= ExperimentationStatus.Cancelled)
+					// Only statuses in the range Successful through Error (a failed replication)
+					// count toward completion.
+					if (status >= ExperimentationStatus.CompletedSuccessfully && status <= ExperimentationStatus.Error)
 					{
 						num3++;
 					}

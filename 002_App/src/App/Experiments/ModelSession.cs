@@ -760,7 +760,8 @@ namespace App.Experiments
 
         /// <summary>
         /// Runs the replications of the risk analysis against the current plan, with the
-        /// replication count of the run settings; the plan must have been run first.
+        /// replication count and concurrent replication limit of the run settings, and returns
+        /// when all of them are done, failed ones included; the plan must have been run first.
         /// </summary>
         public void RunRiskAnalysis(Action<string> reportWarning, Experiment2.ReplicationRunType runType)
         {
@@ -771,7 +772,15 @@ namespace App.Experiments
             }
             Experiment2 experiment = GetRiskAnalysisExperiment();
             experiment.SetReplicationRunType(runType);
-            experiment.SetReplicationCount(Math.Max(1, runSettings.GetRiskReplications()));
+            experiment.SetReplicationCount(runSettings.GetConcurrentReplicationLimit());
+            // The analysis runs the risk replications of the run settings as one scenario, anew
+            // each time: its earlier results are cleared.
+            if (experiment.GetInstances().Count == 0)
+            {
+                ((IBindingList)experiment).AddNew();
+            }
+            experiment.Reset();
+            ((ScenarioInstance)experiment.GetInstances()[0]).ReplicationsRequired = runSettings.GetRiskReplications();
             NotifyRunMode(RunMode.ExperimentMode);
             // The replications report the table targets row by row, which become the risk
             // results of the model's tables.

@@ -779,7 +779,7 @@ namespace App.Experiments
             if (requestState.outcome.Get() == null)
             {
                 ReplicationResult result = new ReplicationResult(request.ExperimentName, request.ScenarioName, request.ReplicationNumber);
-                result.SetStatus(Completed);
+                result.SetStatus(CompletedSuccessfully);
                 result.SetUserState(requestState.userState);
                 result.SetStartTime(requestState.startTime.Get());
                 result.SetEndSimulationTime(arg.EndSimulationTime);
