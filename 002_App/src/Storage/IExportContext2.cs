@@ -300,6 +300,7 @@ namespace Storage
             instance.Parent = parent;
             if (parent != null && !parent.ModelObjects.Contains(instance))
             {
+                instance.RunSpaceIndex = parent.ModelObjects.Count;
                 parent.ModelObjects.Add(instance);
             }
             instance.ReadXml2(reader, context);
