@@ -879,6 +879,11 @@ namespace Properties2
             stringValue = value;
             bB();
             H(CompileValue());
+            // A value that names something read later (a model's objects come after its
+            // processes, its schedules after its objects) is compiled again once the whole
+            // document is read.
+            if (!string.IsNullOrEmpty(ejo))
+                readContext.AddPostReadAction(CompileInitialValue);
         }
         #endregion
     }
