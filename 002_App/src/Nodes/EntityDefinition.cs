@@ -51,7 +51,7 @@ namespace Nodes
             travelModeState.Description = global::Localization.ResourceStrings.EntityCurrentTravelModeDescription();
             LogExpressions.ElementTypeGridItem networkState = new("CurrentNetwork", false, false, global::App.Inventory.NetworkDefinition.GetDefinition(Context));
             networkState.Description = global::Localization.ResourceStrings.EntityCurrentNetworkDescription();
-            this.GetStates().AddItem(priorityState); this.GetStates().AddItem(cellRangeState); this.GetStates().AddItem(visitRequestQueue); this.GetStates().AddItem(batchMembersQueue); this.GetStates().AddItem(volumeState); this.GetStates().AddItem(weightState); this.GetStates().AddItem(travelModeState); this.GetStates().AddItem(networkState);
+            this.GetStates().AppendState(priorityState); this.GetStates().AppendState(cellRangeState); this.GetStates().AppendState(visitRequestQueue); this.GetStates().AppendState(batchMembersQueue); this.GetStates().AppendState(volumeState); this.GetStates().AppendState(weightState); this.GetStates().AppendState(travelModeState); this.GetStates().AppendState(networkState);
             Recording.EventDefinition engagedEvent = new("Engaged", false);
             engagedEvent.Description = global::Localization.ResourceStrings.EntityEngagedEventDescription();
             Recording.EventDefinition transferringEvent = new(@"Transferring", false);
