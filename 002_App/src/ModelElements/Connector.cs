@@ -68,11 +68,12 @@ namespace ModelElements
         }
 
         /// <summary>
-        /// Sends a token that is running in its step sequence out of this exit.
+        /// Sends a token that is not running at the moment out of this exit and runs it on from
+        /// there: a token just created (Create, UnBatch, Remove) or one resumed by an event.
         /// </summary>
         public void Execute(TokenRunSpace2 token)
         {
-            this.Execute(token, false);
+            this.Execute(token, true);
         }
 
         /// <summary>
