@@ -794,6 +794,8 @@ namespace App.Experiments
                 experiment.SetGenerateTableTargetData(false);
             }
             StoreRiskTargetResults(experiment);
+            // Target results read before the analysis hold the results it has replaced.
+            statisticsCollector.GetResourceUsageLog().InvalidateTargetResults();
             riskResultCurrent = true;
             runUpdated?.Invoke(this, EventArgs.Empty);
         }
