@@ -10,7 +10,8 @@ namespace Tests.Engine
 {
     // Job 2 of the service behind the licence check, on a project read from its file: a dropped
     // event file's rows are imported as work period exceptions of the objects named in the
-    // Resources table, then the plan and the risk analysis run and the schedule is exported.
+    // Resources table, then the plan and the risk analysis run and the schedule is exported with
+    // each owner's target probability.
     [Collection("Service")]
     public class WorkPeriodExceptionTests : IDisposable
     {
@@ -26,9 +27,11 @@ namespace Tests.Engine
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        // Machines Lathe, Mill and Saw on a work schedule that is on all day, logging their usage;
-        // the Resources table lists Lathe and Mill. At run start the model seizes all three, holds
-        // them for an hour and releases them.
+        // Machines Lathe, Mill, Saw and Drill on a work schedule that is on all day, logging their
+        // usage; the Resources table lists Lathe and Mill. At run start the model creates the
+        // order Order1, seizes Mill, Lathe and Saw, holds them for an hour and releases them; the
+        // order takes row 1 of Orders, whose target OnTime bounds Hours times the replication
+        // number by 1.2, and seizes Drill for half an hour.
         private Visuals.ModelDocument BuildProject()
         {
             var document = new Visuals.ModelDocument(services);
@@ -47,7 +50,7 @@ namespace Tests.Engine
             // A class derived from the built-in Fixed one has resource logic (the root class has none).
             var machine = new Textures.FixedObjectDefinition("Machine", null, null, services);
             IModel model = ((IDravoTra)document).Models[0];
-            string[] machines = { "Lathe", "Mill", "Saw" };
+            string[] machines = { "Lathe", "Mill", "Saw", "Drill" };
             for (int i = 0; i < machines.Length; i++)
             {
                 definition.AddFacilityElement(machine, Dorvetec.DorvetecEnums.ElementScope.Public, Schedules.LocationData.Origin, null);
@@ -61,22 +64,55 @@ namespace Tests.Engine
             table.GetModel().AddProperty(new ModelElements.ObjectReferenceProperty("ResourceName"));
             foreach (string name in new[] { "Lathe", "Mill" })
                 table.Rows.Create().Properties["ResourceName"].Value = name;
+            var part = new Nodes.EntityDefinition("Part", null, null, services);
+            part.Coordinator = new App.Experiments.ModelSession(part, services);
+            document.AddModel(part.Coordinator);
+            definition.AddFacilityElement(part, Dorvetec.DorvetecEnums.ElementScope.Public, Schedules.LocationData.Origin, null);
+            model.Facility.IntelligentObjects[machines.Length].ObjectName = "Order1";
+            var orders = (Tables.BoundTable)model.Tables.Create("Orders");
+            orders.GetModel().AddProperty(new Storage.ExpressionProperty("Hours"));
+            orders.Rows.Create().Properties["Hours"].Value = "0.5";
+            ITarget target = orders.GetModel().CreateTarget("OnTime");
+            target.ValueExpression = "Orders.Hours * Run.ReplicationNumber";
+            target.UpperBoundExpression = "1.2";
+            definition.Coordinator.GetRunSettings().SetRiskReplications(3);
 
             Definitions.ProcessElement process = definition.ReplaceProcess(definition.GetInterfaceProcess(Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized));
-            Tables.ModelStep seize = process.AddElementOfType<App.Reservations.SeizeStep>("Seize1");
-            Tables.ModelStep delay = process.AddElementOfType<Steps.DelayStepDefinition>("Delay1");
-            Tables.ModelStep release = process.AddElementOfType<Steps.ReleaseStep>("Release1");
+            Tables.ModelStep create = Step<Steps.CreateStepDefinition>(process, "Create1", process.GetBeginStep());
+            Set(create, "EntityType", "Order1");
+            Tables.ModelStep seize = Step<App.Reservations.SeizeStep>(process, "Seize1", create);
+            Tables.ModelStep delay = Step<Steps.DelayStepDefinition>(process, "Delay1", seize);
+            Tables.ModelStep release = Step<Steps.ReleaseStep>(process, "Release1", delay);
             foreach (string name in new[] { "Mill", "Lathe", "Saw" })
             {
-                ((IRepeatingProperty)((IPropertyObject)seize).Properties["ResourceSeizes"]).Rows.Create().Properties["ResourceName"].Value = name;
-                ((IRepeatingProperty)((IPropertyObject)release).Properties["ResourceReleases"]).Rows.Create().Properties["ResourceName"].Value = name;
+                Resource(seize, "ResourceSeizes", name);
+                Resource(release, "ResourceReleases", name);
             }
-            ((IPropertyObject)delay).Properties["DelayTime"].Value = "1";
-            process.ConnectStepExit(seize, process.GetBeginStep(), Dorvetec.Containers.StepExitType.Main);
-            process.ConnectStepExit(delay, seize, Dorvetec.Containers.StepExitType.Main);
-            process.ConnectStepExit(release, delay, Dorvetec.Containers.StepExitType.Main);
+            Set(delay, "DelayTime", "1");
+            Tables.ModelStep setRow = Step<App.Reservations.SetRowStep>(process, "SetRow1", create, Dorvetec.Containers.StepExitType.Alternate);
+            Set(setRow, "TableName", "Orders");
+            Set(setRow, "RowNumber", "1");
+            Set(setRow, "ObjectType", "ThisObject");
+            Tables.ModelStep seizeDrill = Step<App.Reservations.SeizeStep>(process, "Seize2", setRow);
+            Resource(seizeDrill, "ResourceSeizes", "Drill");
+            Tables.ModelStep delayDrill = Step<Steps.DelayStepDefinition>(process, "Delay2", seizeDrill);
+            Set(delayDrill, "DelayTime", "0.5");
+            Resource(Step<Steps.ReleaseStep>(process, "Release2", delayDrill), "ResourceReleases", "Drill");
             return document;
         }
+
+        // Adds a step to the process after the given one (on its main or alternate exit).
+        private static Tables.ModelStep Step<T>(Definitions.ProcessElement process, string name, Tables.ModelStep after, Dorvetec.Containers.StepExitType exit = Dorvetec.Containers.StepExitType.Main) where T : Definitions.SingletonStepDefinition<T>
+        {
+            Tables.ModelStep step = process.AddElementOfType<T>(name);
+            process.ConnectStepExit(step, after, exit);
+            return step;
+        }
+
+        private static void Set(Tables.ModelStep step, string property, string value) => ((IPropertyObject)step).Properties[property].Value = value;
+
+        private static void Resource(Tables.ModelStep step, string group, string name) =>
+            ((IRepeatingProperty)((IPropertyObject)step).Properties[group]).Rows.Create().Properties["ResourceName"].Value = name;
 
         // Saves the project as SaveProject does and reads it back as LoadProject does, behind
         // their licence checks.
@@ -136,10 +172,19 @@ namespace Tests.Engine
 
                 var exported = new DataSet();
                 exported.ReadXml(export);
-                var usage = exported.Tables["ResourceUsageLog"].Rows.Cast<DataRow>().ToDictionary(r => (string)r["ResourceName"], r => (string)r["StartTime"] + " " + (string)r["EndTime"]);
-                Assert.Equal("2024-03-01T09:00:00 2024-03-01T11:00:00", usage["Mill"]);
-                Assert.Equal("2024-03-01T10:00:00 2024-03-01T11:00:00", usage["Lathe"]);
-                Assert.Equal("2024-03-01T08:00:00 2024-03-01T11:00:00", usage["Saw"]);
+                var usage = exported.Tables["ResourceUsageLog"].Rows.Cast<DataRow>().ToDictionary(r => (string)r["ResourceName"]);
+                Assert.Equal(4, usage.Count);
+                Func<string, string> times = name => (string)usage[name]["StartTime"] + " " + (string)usage[name]["EndTime"];
+                Assert.Equal("2024-03-01T09:00:00 2024-03-01T11:00:00", times("Mill"));
+                Assert.Equal("2024-03-01T10:00:00 2024-03-01T11:00:00", times("Lathe"));
+                Assert.Equal("2024-03-01T08:00:00 2024-03-01T11:00:00", times("Saw"));
+                Assert.Equal("2024-03-01T08:00:00 2024-03-01T08:30:00", times("Drill"));
+                // The model's own seizes reference no row: no probability. The order's row target
+                // gives 0.5, 1.0 and 1.5 in the three replications, 2 of 3 within the bound, so
+                // the probability is the Wilson center of 2/3 out of 3 at 95%.
+                Assert.Equal("", usage["Mill"]["Probability"]);
+                Assert.StartsWith("Order1", (string)usage["Drill"]["OwnerName"]);
+                Assert.Equal((2.0 / 3 + 1.96 * 1.96 / 6) / (1 + 1.96 * 1.96 / 3), double.Parse((string)usage["Drill"]["Probability"]), 10);
             }
             finally
             {
