@@ -183,7 +183,8 @@ namespace Tests.Engine
                 // gives 0.5, 1.0 and 1.5 in the three replications, 2 of 3 within the bound, so
                 // the probability is the Wilson center of 2/3 out of 3 at 95%.
                 Assert.Equal("", usage["Mill"]["Probability"]);
-                Assert.Matches(@"^Order1\.\d+$", (string)usage["Drill"]["OwnerName"]);
+                string owner = (string)usage["Drill"]["OwnerName"];
+                Assert.True(owner.StartsWith("Order1.") && int.TryParse(owner.Substring(7), out _), owner);
                 Assert.Equal((2.0 / 3 + 1.96 * 1.96 / 6) / (1 + 1.96 * 1.96 / 3), double.Parse((string)usage["Drill"]["Probability"]), 10);
             }
             finally
