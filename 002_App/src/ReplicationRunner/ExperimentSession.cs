@@ -474,7 +474,7 @@ namespace ReplicationRunner
 			}
 			// A result counts as final only when its status equals the done value (4). A result
 			// with any other status is reported with isFinal false.
-			this.RaiseReplicationResult(replicationResults, replicationResults.ScenarioName, replicationResults.Status == DoneStatus);
+			this.RaiseReplicationResult(replicationResults, replicationResults.ErrorMessage, replicationResults.Status == DoneStatus);
 		}
 
 		internal void RaiseReplicationStartedFrom(ReplicationStartedMessage message)
