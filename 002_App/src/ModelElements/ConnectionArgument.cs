@@ -14,6 +14,10 @@ namespace ModelElements
 
         private int parameterIndex = -1;
 
+        // For a state of a table ("Table.State"), the expression naming the table, which gives
+        // the row of the table that the object or token references.
+        private Expressions2.IExpressionNode tableRow;
+
         public ConnectionArgument(StateReferenceProperty definition, TableRow row) : base(definition, row)
         {
         }
@@ -66,8 +70,9 @@ namespace ModelElements
         /// <summary>
         /// The run-time state the value names, for the object whose values are read
         /// (<paramref name="runSpace"/>): a value naming a parent property is followed first, and
-        /// the state is looked up in <paramref name="searchModel"/> when given, then in the object
-        /// whose values held the name and its parents. <paramref name="boundElement"/> is the
+        /// the state is looked up in <paramref name="searchModel"/> when given (for a table's state,
+        /// the row of the table the context references), then in the object whose values held the
+        /// name and its parents. <paramref name="boundElement"/> is the
         /// object run space the state was found in (null when not found). The state is the same
         /// for every row, so <paramref name="rowIndex"/> does not change the result.
         /// </summary>
@@ -79,6 +84,9 @@ namespace ModelElements
             StateVariableDefinition target = source?.state;
             if (target == null)
                 return null;
+            Storage.ObjectRunSpace owner = values ?? runSpace;
+            if (searchModel == null && source.tableRow != null)
+                searchModel = source.tableRow.GetExpressionValue(context, owner, null, Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, owner?.GetRunContext().UnitConversions(), false, source).ResolveElement(context, owner, null, source);
             StateInstance found = FindStateIn(searchModel, target);
             if (found != null)
             {
@@ -177,9 +185,20 @@ namespace ModelElements
             state = model.GetStates().FindState(name);
             parameterIndex = -1;
             DefaultIndexValues = null;
+            tableRow = null;
+            var text = StringValue;
+            // "Table.State" names a state of the table, held by each of its rows.
+            Tables.BoundTable table = state == null ? model.GetScheduleHelper().FindTable(name) : null;
+            if (table != null)
+            {
+                text = text.Substring(text.IndexOf('.') + 1);
+                var end = text.IndexOfAny(new[] { '[', '.' });
+                state = table.GetModel().FindState((end >= 0 ? text.Substring(0, end) : text).Trim());
+                tableRow = new Properties.ExpressionBinding(name, model, this).Expression;
+            }
             if (state == null)
                 return Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound();
-            if (!TrySplitIndexAndParameter(StringValue, out var indices, out var parameter))
+            if (!TrySplitIndexAndParameter(text, out var indices, out var parameter))
                 return Localization.ResourceStrings.ErrorInvalidIndexValue();
             if (!string.IsNullOrEmpty(parameter))
             {
