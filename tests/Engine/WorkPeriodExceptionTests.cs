@@ -30,8 +30,9 @@ namespace Tests.Engine
         // Machines Lathe, Mill, Saw and Drill on a work schedule that is on all day, logging their
         // usage; the Resources table lists Lathe and Mill. At run start the model creates the
         // order Order1, seizes Mill, Lathe and Saw, holds them for an hour and releases them; the
-        // order takes row 1 of Orders, whose target OnTime bounds Hours times the replication
-        // number by 1.2, and seizes Drill for half an hour.
+        // order takes row 1 of Orders, seizes Drill for half an hour and sets the row's state
+        // Finished to Hours times the replication number, which the row's target OnTime bounds
+        // by 1.2.
         private Visuals.ModelDocument BuildProject()
         {
             var document = new Visuals.ModelDocument(services);
@@ -72,8 +73,9 @@ namespace Tests.Engine
             var orders = (Tables.BoundTable)model.Tables.Create("Orders");
             orders.GetModel().AddProperty(new Storage.ExpressionProperty("Hours"));
             orders.Rows.Create().Properties["Hours"].Value = "0.5";
+            ((ITable)orders).StateColumns.AddRealColumn("Finished");
             ITarget target = orders.GetModel().CreateTarget("OnTime");
-            target.ValueExpression = "Orders.Hours * Run.ReplicationNumber";
+            target.ValueExpression = "Orders.Finished";
             target.UpperBoundExpression = "1.2";
             definition.Coordinator.GetRunSettings().SetRiskReplications(3);
 
@@ -95,7 +97,10 @@ namespace Tests.Engine
             Set(setRow, "ObjectType", "ThisObject");
             Tables.ModelStep seizeDrill = Step<App.Reservations.SeizeStep>(process, "Seize2", setRow);
             Resource(seizeDrill, "ResourceSeizes", "Drill");
-            Tables.ModelStep delayDrill = Step<Steps.DelayStepDefinition>(process, "Delay2", seizeDrill);
+            Tables.ModelStep assign = Step<AddInLoading.AssignStep>(process, "Assign1", seizeDrill);
+            Set(assign, "StateVariableName", "Orders.Finished");
+            Set(assign, "NewValue", "Orders.Hours * Run.ReplicationNumber");
+            Tables.ModelStep delayDrill = Step<Steps.DelayStepDefinition>(process, "Delay2", assign);
             Set(delayDrill, "DelayTime", "0.5");
             Resource(Step<Steps.ReleaseStep>(process, "Release2", delayDrill), "ResourceReleases", "Drill");
             return document;
