@@ -206,7 +206,10 @@ namespace Storage
         /// <returns>Enumeration</returns>
         public Enum GetEnumValueAt(Calendars.ExecutionContext context, ObjectRunSpace runSpace, int index)
         {
-            return (Enum)ResolveObjectValue(context, runSpace, index);
+            // A text that compiled to one of the choices is that choice (CompileValue matches the
+            // choices before it looks for a property reference), even where it also names a
+            // property, as SetRow's choice ObjectOrElement names the step's own reference.
+            return StoredDouble >= 0 ? enumValue : (Enum)ResolveObjectValue(context, runSpace, index);
         }
 
         /// <inheritdoc />
