@@ -94,7 +94,6 @@ namespace Tests.Engine
             Tables.ModelStep setRow = Step<App.Reservations.SetRowStep>(process, "SetRow1", create, Dorvetec.Containers.StepExitType.Alternate);
             Set(setRow, "TableName", "Orders");
             Set(setRow, "RowNumber", "1");
-            Set(setRow, "ObjectType", "ThisObject");
             Tables.ModelStep seizeDrill = Step<App.Reservations.SeizeStep>(process, "Seize2", setRow);
             Resource(seizeDrill, "ResourceSeizes", "Drill");
             Tables.ModelStep assign = Step<AddInLoading.AssignStep>(process, "Assign1", seizeDrill);
