@@ -200,6 +200,20 @@ namespace Tests.Engine
             }
         }
 
+        // A replication that fails is counted as done: the analysis returns, with no probability.
+        [Fact]
+        public void TheRiskAnalysisReturnsWhenItsReplicationsFail()
+        {
+            var model = (Storage.ObjectDefinition)((IDravoTra)BuildProject()).Models[0];
+            ((IModel)model).Plan.RunPlan();
+            // The model's own token references no row of Orders: each replication fails on it.
+            Tables.ModelStep delay = model.Processes.SelectMany(p => p.GetSteps()).Single(s => s.InstanceName == "Delay1");
+            Set(delay, "DelayTime", "Orders.Hours");
+
+            Assert.True(System.Threading.Tasks.Task.Run(() => ((IModel)model).Plan.RunRiskAnalysis()).Wait(TimeSpan.FromMinutes(1)));
+            Assert.True(double.IsNaN(Assert.Single(((IModel)model).Plan.TargetResults).RiskWithinBoundsProbability));
+        }
+
         [Fact]
         public void TheRiskAnalysisNeedsAPlanFirst()
         {
