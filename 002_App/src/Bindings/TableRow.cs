@@ -379,10 +379,18 @@ namespace Bindings
         public event Action<PropertyInstance, bool, bool> ValueChanged;
 
         /// <summary>
-        /// A value of the row changed; when notify is set, listeners are told.
+        /// A value of the row changed; when notify is set, listeners are told. When the value has
+        /// an error, or the row's group shows that its rows have one, the group's error is taken
+        /// again from its rows and the group's own row is told (a table's group is left out, as
+        /// its row list leaves it out).
         /// </summary>
         public void A(PropertyInstance instance, bool hasError, object state, PropertyInstance.PropertyKindHelper kind, bool notify)
         {
+            if (parentGroup != null && parentGroup.Owner is not TableViewModel && (hasError || parentGroup.ejo == Localization.ResourceStrings.ErrorRepeatGroupContainsErrors()))
+            {
+                parentGroup.H(parentGroup.bW());
+                parentGroup.Bu()?.A(parentGroup, !string.IsNullOrEmpty(parentGroup.ejo), state, kind, notify);
+            }
             if (notify)
                 ValueChanged?.Invoke(instance, hasError, kind.IsAutomatic);
         }

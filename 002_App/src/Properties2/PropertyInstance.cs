@@ -300,7 +300,7 @@ namespace Properties2
         /// </summary>
         public void H(string error)
         {
-            ejo = error;
+            ejo = string.IsNullOrEmpty(error) ? null : error;
         }
 
         /// <summary>
@@ -881,9 +881,9 @@ namespace Properties2
             SetStringValue(value, null, PropertyKindHelper.Automatic());
             // A value that names something read later (a model's objects come after its
             // processes, its schedules after its objects) is compiled again once the whole
-            // document is read.
+            // document is read, and its row is told.
             if (!string.IsNullOrEmpty(ejo))
-                readContext.AddPostReadAction(CompileInitialValue);
+                readContext.AddPostReadAction(() => A(null, null));
         }
         #endregion
     }
