@@ -200,6 +200,22 @@ namespace Tests.Engine
             }
         }
 
+        // A step's resource rows read before the objects they name resolve once the project is
+        // read, and their group carries an error exactly while one of its rows does.
+        [Fact]
+        public void AReadStepsResourceRowsResolveAndTheirGroupFollowsTheirErrors()
+        {
+            var model = (Storage.ObjectDefinition)SaveAndRead(BuildProject()).Models[0];
+            var group = (Tables.RepeatGroup)((IPropertyObject)model.Processes.SelectMany(p => p.GetSteps()).Single(s => s.InstanceName == "Seize1")).Properties["ResourceSeizes"];
+            Properties2.PropertyInstance name = group[1].A("ResourceName", true);
+            Assert.Null(group.ejo);
+
+            name.StringValue = "NoSuchResource";
+            Assert.Equal(Localization.ResourceStrings.ErrorRepeatGroupContainsErrors(), group.ejo);
+            name.StringValue = "Lathe";
+            Assert.Null(group.ejo);
+        }
+
         // A replication that fails is counted as done: the analysis returns, with no probability.
         [Fact]
         public void TheRiskAnalysisReturnsWhenItsReplicationsFail()
