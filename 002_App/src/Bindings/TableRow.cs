@@ -246,7 +246,8 @@ namespace Bindings
         }
 
         /// <summary>
-        /// One grid row for each visible value of the row.
+        /// One grid row for each visible value of the row, under its category; a sub-property
+        /// (which has no category) goes under its parent property's row.
         /// </summary>
         public PropertyGrid.TreeItemList GetGridPropertyItemList(PropertyGrid.TreeItemList items, ObjectDefinition definition)
         {
@@ -255,7 +256,8 @@ namespace Bindings
                 var item = instance.GetGridItemProperties(definitions);
                 if (item == null)
                     continue;
-                item.SetParent(items.FindOrAdd(item.SourceKey()));
+                var parentProperty = instance.GetDefinition().ParentProperty;
+                item.SetParent(parentProperty != null ? items.Find(parent => parent.Name == parentProperty.Name) : items.FindOrAdd(item.SourceKey()));
                 items.Add(item);
             }
             return items;
