@@ -201,19 +201,27 @@ namespace Tests.Engine
         }
 
         // A step's resource rows read before the objects they name resolve once the project is
-        // read, and their group carries an error exactly while one of its rows does.
+        // read, and their group carries an error exactly while one of its rows does; validating
+        // the step records both.
         [Fact]
         public void AReadStepsResourceRowsResolveAndTheirGroupFollowsTheirErrors()
         {
             var model = (Storage.ObjectDefinition)SaveAndRead(BuildProject()).Models[0];
-            var group = (Tables.RepeatGroup)((IPropertyObject)model.Processes.SelectMany(p => p.GetSteps()).Single(s => s.InstanceName == "Seize1")).Properties["ResourceSeizes"];
+            Tables.ModelStep seize = model.Processes.SelectMany(p => p.GetSteps()).Single(s => s.InstanceName == "Seize1");
+            var group = (Tables.RepeatGroup)((IPropertyObject)seize).Properties["ResourceSeizes"];
             Properties2.PropertyInstance name = group[1].A("ResourceName", true);
             Assert.Null(group.ejo);
 
+            // The model's design errors: the row's and its group's.
             name.StringValue = "NoSuchResource";
             Assert.Equal(Localization.ResourceStrings.ErrorRepeatGroupContainsErrors(), group.ejo);
+            var errors = model.Coordinator.ObjectErrors();
+            errors.ValidateObject(seize);
+            Assert.Equal(2, errors.Count);
             name.StringValue = "Lathe";
             Assert.Null(group.ejo);
+            errors.ValidateObject(seize);
+            Assert.Empty(errors.GetItems());
         }
 
         // A replication that fails is counted as done: the analysis returns, with no probability.
