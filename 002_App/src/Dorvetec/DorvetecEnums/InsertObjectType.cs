@@ -1,7 +1,13 @@
 namespace Dorvetec.DorvetecEnums
 {
+    /// <summary>
+    /// The values are cast to ElementResolver.ObjectType (AssociatedObject 1, SpecificObject 2; the
+    /// Object property shows at 2), so they follow it; the default (Entity) is the token's entity,
+    /// its associated object, as Entity is in the other steps' object types.
+    /// </summary>
     [System.Reflection.Obfuscation(Exclude = true)] enum InsertObjectType
     {
-        Entity = 0,
+        Entity = 1,
+        SpecificObject = 2,
     }
 }
