@@ -11,6 +11,7 @@ namespace LogExpressions
     internal class ElementPropertyInstance : PropertyInstance
     {
         private ModelElement referencedElement;
+        private Storage.IExportContext2 referencedObject;
         private Experimentation.ProcessInputGridObject inputArguments;
         private Experimentation.ValueGridObject returnValueTargets;
 
@@ -37,7 +38,7 @@ namespace LogExpressions
         /// The element is fixed at design time: the value names an element itself rather than
         /// referring to a parent property (the run space is not needed).
         /// </summary>
-        public bool HasConstantValue(Storage.ObjectRunSpace runSpace) => !IsAReference() && referencedElement != null;
+        public bool HasConstantValue(Storage.ObjectRunSpace runSpace) => !IsAReference() && (referencedElement != null || referencedObject != null);
 
         /// <summary>
         /// The input arguments given with a process reference: one value per input argument of
@@ -75,6 +76,8 @@ namespace LogExpressions
         {
             Storage.ObjectRunSpace scope = runSpace;
             ElementPropertyInstance source = ResolveInstance(context, runSpace, ref scope) as ElementPropertyInstance;
+            if (source?.referencedObject != null)
+                return new Expressions2.ExpressionValue(source.referencedObject.FindRunSpace(scope));
             return new Expressions2.ExpressionValue(source?.referencedElement?.FindRunSpace(scope));
         }
 
@@ -116,7 +119,7 @@ namespace LogExpressions
 
         /// <summary>
         /// Resolves the name among the elements of the owning model, limited to the element type
-        /// of the definition when it has one.
+        /// of the definition when it has one, else also among its objects.
         /// </summary>
         public override string CompileValue()
         {
@@ -128,6 +131,7 @@ namespace LogExpressions
         private string ResolveReferencedElement()
         {
             referencedElement = null;
+            referencedObject = null;
             var name = GetReferencedName();
             if (string.IsNullOrEmpty(name) || name == BU().NullString)
                 return GetReferenceDefinition().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
@@ -138,7 +142,11 @@ namespace LogExpressions
                 return null;
             var elementType = GetReferenceDefinition().ElementReferenceValueType?.ElementType;
             referencedElement = model.FindElement(name, elementType);
-            return referencedElement == null ? Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound() : null;
+            // A reference of no element type names an object or an element (the steps' specific
+            // object): a name that is no element may name an object of the model.
+            if (referencedElement == null && elementType == null)
+                referencedObject = model.FindFirstModelObject(name);
+            return referencedElement == null && referencedObject == null ? Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound() : null;
         }
     }
 }
