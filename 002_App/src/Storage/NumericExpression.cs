@@ -67,7 +67,8 @@ namespace Storage
             return compiled.GetExpressionValue(context, runSpace, elementRunSpace, GetUnitType(), GetIntegerValue(), conversions, evaluateExpression, this);
         }
 
-        public ExpressionValue A(Calendars.ExecutionContext context, ObjectRunSpace runSpace) => Evaluate(context, runSpace);
+        /// <summary>1 when a value is given for the run space, 0 when it is blank (F evaluates it).</summary>
+        public double A(Calendars.ExecutionContext context, ObjectRunSpace runSpace) => IsEmpty(context, runSpace) ? 0.0 : 1.0;
 
         /// <summary>
         /// Evaluates; with evaluateExpression false the expression is not checked while evaluated.
