@@ -105,6 +105,13 @@ internal static class ExpressionParser
 
 	public const string ParentText = "Parent";
 
+	/// <summary>
+	/// The keyword constants, and those written after Math., that are read as numbers.
+	/// </summary>
+	private static readonly Dictionary<string, double> Constants = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase) { { "True", 1.0 }, { "False", 0.0 }, { "Infinity", double.PositiveInfinity } };
+
+	private static readonly Dictionary<string, double> MathConstants = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase) { { "E", Math.E }, { "PI", Math.PI }, { "Epsilon", double.Epsilon }, { "NaN", double.NaN } };
+
 	#region Parsing
 
 	/// <summary>
@@ -151,7 +158,21 @@ internal static class ExpressionParser
 				}
 				string name = text.Substring(start, index - start);
 				ArchiveEntryKind kind = Identifier;
-				if (!dotPending && string.Equals(name, NothingText, StringComparison.OrdinalIgnoreCase))
+				double constant = 0.0;
+				if (!dotPending && Constants.TryGetValue(name, out constant))
+				{
+					kind = Number;
+				}
+				else if (dotPending && tokens[tokens.Count - 1].GetKind() == Identifier && !tokens[tokens.Count - 1].IsDotted() && string.Equals(tokens[tokens.Count - 1].Text, "Math", StringComparison.OrdinalIgnoreCase) && MathConstants.TryGetValue(name, out constant))
+				{
+					// Math.PI and the like become one number token that keeps the text as written.
+					start = tokens[tokens.Count - 1].GetPosition();
+					name = tokens[tokens.Count - 1].Text + "." + name;
+					tokens.RemoveAt(tokens.Count - 1);
+					dotPending = false;
+					kind = Number;
+				}
+				else if (!dotPending && string.Equals(name, NothingText, StringComparison.OrdinalIgnoreCase))
 				{
 					kind = NothingKeyword;
 				}
@@ -159,7 +180,7 @@ internal static class ExpressionParser
 				{
 					kind = ParentKeyword;
 				}
-				tokens.Add(new Token2(kind, name, 0.0, start, dotPending));
+				tokens.Add(new Token2(kind, name, constant, start, dotPending));
 				dotPending = false;
 				continue;
 			}
