@@ -96,7 +96,10 @@ namespace App.Collections
             return Named(name).ToList();
         }
 
-        /// <summary>Lazily lists the tokens whose name matches without regard to case.</summary>
+        /// <summary>
+        /// Lazily lists the tokens whose name matches without regard to case, then the default
+        /// token when the name is its name (it is found by name, though the list does not hold it).
+        /// </summary>
         public IEnumerable<TokenDefinition> Named(string name)
         {
             if (name == null)
@@ -106,6 +109,8 @@ namespace App.Collections
                 if (StringExtensions.IsSameIgnoreCaseAlt(token.Name, name))
                     yield return token;
             }
+            if (StringExtensions.IsSameIgnoreCaseAlt(TokenDefinition.DefaultTokenTypeName, name))
+                yield return TokenDefinition.GetDefinition(owner.Context);
         }
 
         /// <summary>
