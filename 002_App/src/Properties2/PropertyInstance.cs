@@ -322,15 +322,15 @@ namespace Properties2
         }
 
         /// <summary>
-        /// The text without blanks and without a leading qualifier naming the value's type
-        /// (so "DelayType.ByDuration" gives "ByDuration").
+        /// The text without blanks and without a leading qualifier naming the value's enum type
+        /// (so "DelayType.ByDuration" gives "ByDuration", and "String.Empty" stays as it is).
         /// </summary>
         protected string o(string text)
         {
             if (text == null)
                 return string.Empty;
             text = text.Trim();
-            var typeName = definition.NativeObjectType?.Name;
+            var typeName = definition.NativeObjectType?.IsEnum == true ? definition.NativeObjectType.Name : null;
             if (!string.IsNullOrEmpty(typeName) && text.StartsWith(typeName + ".", StringComparison.OrdinalIgnoreCase))
                 return text.Substring(typeName.Length + 1);
             return text;
