@@ -224,6 +224,23 @@ namespace Tests.Engine
             Assert.Empty(errors.GetItems());
         }
 
+        // Names the expressions of the first commit's own defaults use: keywords, Math constants,
+        // the built-in token, String functions.
+        [Theory]
+        [InlineData("True")]
+        [InlineData("Math.Min(Infinity, Math.Pi)")]
+        [InlineData("Token.ReturnValue")]
+        [InlineData("String.Length(String.Empty)")]
+        public void BuiltInNamesCompile(string text)
+        {
+            var model = (Storage.ObjectDefinition)((IDravoTra)BuildProject()).Models[0];
+            Tables.ModelStep assign = model.Processes.SelectMany(p => p.GetSteps()).Single(s => s.InstanceName == "Assign1");
+
+            Set(assign, "NewValue", text);
+
+            Assert.Null(((Properties2.PropertyInstance)((IPropertyObject)assign).Properties["NewValue"]).ejo);
+        }
+
         // A replication that fails is counted as done: the analysis returns, with no probability.
         [Fact]
         public void TheRiskAnalysisReturnsWhenItsReplicationsFail()
