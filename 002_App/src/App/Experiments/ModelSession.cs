@@ -801,13 +801,14 @@ namespace App.Experiments
         }
 
         /// <summary>
-        /// Stores the value of each table target for each row, as the finished plan run leaves it,
-        /// as the plan results of the model's tables.
+        /// Stores the value of each table state and target for each row, as the finished plan run
+        /// leaves it, as the plan results of the model's tables.
         /// </summary>
         private void StorePlanTargetResults(ModelRun run)
         {
             foreach (BoundTable table in definition.GetScheduleHelper())
             {
+                table.GetChangeTracker().ResizeRows(run.SiteObjectsRunSpace().Behaviors[table.GetBuildState()], RunMode.OperationalPlanningMode);
                 if (table.GetModel().GetTargets().Count > 0)
                 {
                     table.GetBindingHub().UpdateTarget(run.SiteObjectsRunSpace(), global::ModelHelpers.PerformanceRowCache.ResultKind.Within, definition.GetStartedCount());
