@@ -174,6 +174,9 @@ namespace Tests.Engine
                 // Saw is not in the Resources table: its downtime is not imported.
                 Assert.Empty(((IRepeatingProperty)project.Models["Model"].Facility.IntelligentObjects["Saw"].Properties["WorkPeriodExceptions"]).Rows);
 
+                // The plan keeps the state the order set on its row (replication number 1).
+                Assert.Equal(0.5, project.Models["Model"].Tables["Orders"].StateRows[0].StateValues["Finished"].PlanValue);
+
                 var exported = new DataSet();
                 exported.ReadXml(export);
                 var usage = exported.Tables["ResourceUsageLog"].Rows.Cast<DataRow>().ToDictionary(r => (string)r["ResourceName"]);
