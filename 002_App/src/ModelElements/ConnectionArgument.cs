@@ -18,6 +18,9 @@ namespace ModelElements
         // the row of the table that the object or token references.
         private Expressions2.IExpressionNode tableRow;
 
+        // For a state of a token class ("Token.State"): the state is looked up in the token.
+        private bool tokenState;
+
         public ConnectionArgument(StateReferenceProperty definition, TableRow row) : base(definition, row)
         {
         }
@@ -85,6 +88,8 @@ namespace ModelElements
             if (target == null)
                 return null;
             Storage.ObjectRunSpace owner = values ?? runSpace;
+            if (searchModel == null && source.tokenState)
+                searchModel = context as TokenRunSpace2;
             if (searchModel == null && source.tableRow != null)
                 searchModel = source.tableRow.GetExpressionValue(context, owner, null, Dorvetec.DorvetecEnums.UnitType.Unspecified, 0, owner?.GetRunContext().UnitConversions(), false, source).ResolveElement(context, owner, null, source);
             StateInstance found = FindStateIn(searchModel, target);
@@ -196,6 +201,10 @@ namespace ModelElements
                 state = table.GetModel().FindState((end >= 0 ? text.Substring(0, end) : text).Trim());
                 tableRow = new Properties.ExpressionBinding(name, model, this).Expression;
             }
+            // "Token.State" names a state of a token class, held by the token the value is read for.
+            TokenDefinition token = state == null && table == null ? model.GetTokenDefinitions().Find(name) : null;
+            if (tokenState = token != null)
+                state = token.GetStates().FindState((text = text.Substring(text.IndexOf('.') + 1)).Split('[', '.')[0].Trim());
             if (state == null)
                 return Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound();
             if (!TrySplitIndexAndParameter(text, out var indices, out var parameter))
