@@ -227,21 +227,22 @@ namespace Tests.Engine
             Assert.Empty(errors.GetItems());
         }
 
-        // Names the expressions of the first commit's own defaults use: keywords, Math constants,
-        // the built-in token, String functions.
+        // Names the expressions and state references of the first commit's own defaults use:
+        // keywords, Math constants, the built-in token and its state, String functions.
         [Theory]
-        [InlineData("True")]
-        [InlineData("Math.Min(Infinity, Math.Pi)")]
-        [InlineData("Token.ReturnValue")]
-        [InlineData("String.Length(String.Empty)")]
-        public void BuiltInNamesCompile(string text)
+        [InlineData("NewValue", "True")]
+        [InlineData("NewValue", "Math.Min(Infinity, Math.Pi)")]
+        [InlineData("NewValue", "Token.ReturnValue")]
+        [InlineData("NewValue", "String.Length(String.Empty)")]
+        [InlineData("StateVariableName", "Token.ReturnValue")]
+        public void BuiltInNamesCompile(string property, string text)
         {
             var model = (Storage.ObjectDefinition)((IDravoTra)BuildProject()).Models[0];
             Tables.ModelStep assign = model.Processes.SelectMany(p => p.GetSteps()).Single(s => s.InstanceName == "Assign1");
 
-            Set(assign, "NewValue", text);
+            Set(assign, property, text);
 
-            Assert.Null(((Properties2.PropertyInstance)((IPropertyObject)assign).Properties["NewValue"]).ejo);
+            Assert.Null(((Properties2.PropertyInstance)((IPropertyObject)assign).Properties[property]).ejo);
         }
 
         // A replication that fails is counted as done: the analysis returns, with no probability.
