@@ -744,7 +744,10 @@ namespace App.Experiments
             {
                 run.InitializeRun();
                 run.Clock().Run();
+                run.SiteObjectsRunSpace().InitiateAllOnRunEndingProcesses();
                 StorePlanTargetResults(run);
+                StoreRunResults(run);
+                run.EndRun();
                 runEnded?.Invoke(this, EventArgs.Empty);
             }
             finally
