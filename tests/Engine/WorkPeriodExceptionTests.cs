@@ -245,6 +245,31 @@ namespace Tests.Engine
             Assert.Null(((Properties2.PropertyInstance)((IPropertyObject)assign).Properties[property]).ejo);
         }
 
+        // The plan ends its run: the run-ending process runs, and a resource still seized at the
+        // end has its usage closed at the run's end time.
+        [Fact]
+        public void ThePlanEndsItsRun()
+        {
+            var document = BuildProject();
+            var definition = (Textures.FixedObjectDefinition)((IDravoTra)document).Models[0];
+            definition.Coordinator.GetRunSettings().EndTime = Start.AddHours(4);
+            Definitions.ProcessElement process = definition.GetInterfaceProcess(Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized);
+            Resource(Step<App.Reservations.SeizeStep>(process, "Seize3", process.GetSteps().Single(s => s.InstanceName == "Release2")), "ResourceSeizes", "Drill");
+            Definitions.ProcessElement ending = definition.ReplaceProcess(definition.GetInterfaceProcess(Dorvetec.Containers.ObjectInterfaceProcess.OnRunEnding));
+            Tables.ModelStep setRow = Step<App.Reservations.SetRowStep>(ending, "SetRow2", ending.GetBeginStep());
+            Set(setRow, "TableName", "Orders");
+            Set(setRow, "RowNumber", "1");
+            Tables.ModelStep assign = Step<AddInLoading.AssignStep>(ending, "Assign2", setRow);
+            Set(assign, "StateVariableName", "Orders.Finished");
+            Set(assign, "NewValue", "7");
+            IModel model = SaveAndRead(document).Models["Model"];
+
+            model.Plan.RunPlan();
+
+            Assert.Contains(model.Plan.ResourceUsageLog.Cast<IResourceUsageRecord>(), r => r.ResourceName == "Drill" && r.StartTime == Start.AddHours(0.5) && r.EndTime == Start.AddHours(4));
+            Assert.Equal(7.0, model.Tables["Orders"].StateRows[0].StateValues["Finished"].PlanValue);
+        }
+
         // A replication that fails is counted as done: the analysis returns, with no probability.
         [Fact]
         public void TheRiskAnalysisReturnsWhenItsReplicationsFail()
