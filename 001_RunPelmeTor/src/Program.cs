@@ -137,8 +137,10 @@ namespace RunPelmeTor
                 {
                     table = ReadCsvFileIntoDataTable(_eventPathAndFile);
                 }
-                catch
+                catch(Exception e)
                 {
+                    logStatus("Exception Reading Event File "+e.Message);
+                    return;
                 }
 
                 //Delete Event File
@@ -277,10 +279,9 @@ namespace RunPelmeTor
                          string[] rows = line.Split('\n');//split full file text into rows  
 
                          // Splitting on '\n' leaves a trailing empty piece when the file ends with
-                         // a newline, so stopping one short skips it; a file without a final
-                         // newline loses its last data row. Lines ending in "\r\n" keep the '\r'
-                         // in the last field.
-                         for (int i = 0; i < rows.Count() - 1; i++)
+                         // a newline, so stopping one short skips it only in that case. Lines
+                         // ending in "\r\n" keep the '\r' in the last field.
+                         for (int i = 0; i < rows.Count() - (rows.Last().Length == 0 ? 1 : 0); i++)
                          {
                              // Plain comma split: quoted fields containing commas are not
                              // supported, and a row with more values than header columns throws on

@@ -78,11 +78,27 @@ namespace Tests.Service
             Assert.True(Status().Length > 1);
         }
 
+        // A row with more values than the header has columns can't be read: the file stays for
+        // the next try, and no run starts on an empty table.
         [Fact]
-        public void CsvRowsBecomeATableUnderTheHeader()
+        public void UnreadableEventFileIsKeptAndLogged()
+        {
+            service.Start();
+            File.WriteAllText(Path.Combine(folder, "Events.csv"), "Object,Start,End,Description\nServer1,2024-03-01 08:00,2024-03-01 10:00,Repair, urgent\n");
+
+            WaitFor(() => Status().Any(l => l.Contains("-Exception Reading Event File ")));
+
+            Assert.Contains(Status(), l => l.Contains("-Exception Reading Event File "));
+            Assert.True(File.Exists(Path.Combine(folder, "Events.csv")));
+        }
+
+        [Theory]
+        [InlineData("\n")]
+        [InlineData("")]
+        public void CsvRowsBecomeATableUnderTheHeader(string end)
         {
             string csv = Path.Combine(folder, "rows.csv");
-            File.WriteAllText(csv, "Object,Start,End,Description\nServer1,2024-03-01 08:00,2024-03-01 10:00,Repair\nServer2,2024-03-02 08:00,2024-03-02 09:00,Clean\n");
+            File.WriteAllText(csv, "Object,Start,End,Description\nServer1,2024-03-01 08:00,2024-03-01 10:00,Repair\nServer2,2024-03-02 08:00,2024-03-02 09:00,Clean" + end);
 
             var table = Program.ReadCsvFileIntoDataTable(csv);
 
