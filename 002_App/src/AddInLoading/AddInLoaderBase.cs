@@ -28,7 +28,7 @@ namespace AddInLoading
                 {
                     LoadFromDirectory(directoryPath, null, reporter, globalSettings);
                     foreach (string directory in Directory.GetDirectories(directoryPath))
-                        LoadFromDirectory(directory, Path.GetFileNameWithoutExtension(directory), reporter, globalSettings);
+                        LoadFromDirectory(directory, Path.GetFileName(directory), reporter, globalSettings);
                 }
             }
         }
@@ -70,7 +70,7 @@ namespace AddInLoading
                     System.Reflection.Assembly assembly = types.Item1;
                     foreach (Type type in types.Item2)
                     {
-                        if (typeof(T).IsAssignableFrom(type))
+                        if (typeof(T).IsAssignableFrom(type) && !type.IsAbstract)
                         {
                             // The true argument allows non-public parameterless constructors. Any
                             // exception here stops the remaining types of this assembly, but items
