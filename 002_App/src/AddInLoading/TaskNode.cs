@@ -255,7 +255,7 @@ using PooledRunSpace = DataTable2.PooledRunSpace;
                                       this.Owner.Token().GetModelContext().StartTime().ToString(),
                                       this.Owner.Token().GetModelContext().EndTime(),
                                       this.Owner.Owner().Name,
-                                      this.Token.HierarchicalName,
+                                      this.Token?.HierarchicalName,
                                       Enumerable.Count<SeizeRecord>(resourceIDs),
                                       resourceIDs?.FirstOrDefault()?.GetOrigin().DisplayName,
                                       resourceIDs?.LastOrDefault()?.GetOrigin().DisplayName
