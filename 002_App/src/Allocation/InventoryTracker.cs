@@ -153,9 +153,9 @@ namespace Allocation
 			}
 			else
 				quantityByLot.Add(lotID, quantity);
-			if (MaximumOnHandQuantity() > OnHandQuantity())
+			if (MaximumOnHandQuantity() < OnHandQuantity())
 				SetMaximumOnHandQuantity(OnHandQuantity());
-			if (MinimumOnHandQuantity() < OnHandQuantity())
+			if (MinimumOnHandQuantity() > OnHandQuantity())
 				SetMinimumOnHandQuantity(OnHandQuantity());
 			// Suppressed positive changes are left out of TotalReceived. Negative changes always
 			// count as withdrawn, stored as a positive amount.
@@ -890,9 +890,9 @@ namespace Allocation
 			double ownerRequested;
 			requestedByOwner.TryGetValue(ownerObject, out ownerRequested);
 			UpdateReservedBackorderOverlap(ownerObject, ownerRequested, previousOwnerBackordered);
-			if (MaximumBackorderedQuantity() > TotalBackorderedQuantity())
+			if (MaximumBackorderedQuantity() < TotalBackorderedQuantity())
 				SetMaximumBackorderedQuantity(TotalBackorderedQuantity());
-			if (MinimumBackorderedQuantity() < TotalBackorderedQuantity())
+			if (MinimumBackorderedQuantity() > TotalBackorderedQuantity())
 				SetMinimumBackorderedQuantity(TotalBackorderedQuantity());
 			backorderedIntegralTime = calendar.CurrentHours();
 			cachedInventoryPosition = null;
