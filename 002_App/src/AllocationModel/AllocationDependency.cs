@@ -368,7 +368,7 @@ namespace AllocationModel {
 			else
 			{
 				// Check if the name has an expression [xx] at end (e.g., SalesPeople[2])
-				var m = Regex.Match(_resourceOrListName, @"(\w+)(\[\d+\])", RegexOptions.None, TimeSpan.FromSeconds(5));
+				var m = Regex.Match(_resourceOrListName ?? string.Empty, @"(\w+)(\[\d+\])", RegexOptions.None, TimeSpan.FromSeconds(5));
 				if (m.Success && m.Groups.Count >= 3) {
 					string rn = m.Groups[1].Value;
 					var r = _model.FindFirstModelObject(rn);
@@ -385,8 +385,8 @@ namespace AllocationModel {
 			// Check the external list reference.
 			bool resolved;
 			var method = _resolver.Resolve(_resourceOrListName, _model, Dorvetec.ListType.Object, out resolved);
-			// This branch returns true when no method was found and the reference is not resolved,
-			// so the return value does not alone mean a match was made.
+			// Resolve returns an error text, or null; null without the hint to try an expression
+			// means the list reference matched.
 			if (method == null && !resolved) { return true; }
 			return false;
 		}
