@@ -201,7 +201,6 @@ namespace AllocationModel
                     if (followed.Count == 0)
                     {
                         // Target has no dependencies.
-                        candidates.Remove(followswhat);
                         return true;
                     }
                     else
