@@ -203,9 +203,9 @@ namespace App.Collections
 			IEnumerable<string> interactiveNames;
 			lock (syncRoot)
 			{
-				interactiveNames = from x in NameToDatasourceMap
+				interactiveNames = (from x in NameToDatasourceMap
 					where !IsPlanning(x)
-					select x.Key;
+					select x.Key).ToList();
 			}
 			IEnumerable<string> sourceNames = Enumerable.Empty<string>();
 			if (GetAdditionalDataSources().Count > 0)
@@ -222,9 +222,9 @@ namespace App.Collections
 			IEnumerable<string> planningNames;
 			lock (syncRoot)
 			{
-				planningNames = from x in NameToDatasourceMap
+				planningNames = (from x in NameToDatasourceMap
 					where IsPlanning(x)
-					select x.Key;
+					select x.Key).ToList();
 			}
 			return Enumerable.OrderBy(planningNames, (string x) => x);
 		}
