@@ -97,7 +97,10 @@ namespace App.Collections
 
         void IMutableDorvetecCollection<IExternalNode>.RemoveRange(int index, int count)
         {
-            RemoveRange(index, count);
+            foreach (ModelElements.ExternalNodeElement externalNode in GetRange(index, count))
+            {
+                owner.DetachNode(externalNode, true);
+            }
         }
     }
 }
