@@ -210,11 +210,11 @@ namespace App.Collections
                     {
                         Nodes.TransferNode logicElement = GetLogicElement();
                         // A node whose logic element is itself is reported as a property error,
-                        // but resolution goes on, so the report comes before any recursion on the
-                        // same node.
+                        // and resolution stops there with no station.
                         if (logicElement != null && logicElement == node)
                         {
                             Properties.ErrorReporter.ReportPropertyError(node, externalNode.GetNodeProperty(), string.Format(Localization.ResourceStrings.ErrorExternalNodeResolvesToItself(), logicElement.HierarchicalName, externalNode.Name));
+                            return default(Definitions.Station2);
                         }
                         if (logicElement != null && logicElement.UsesDefaultCostCenter())
                         {
