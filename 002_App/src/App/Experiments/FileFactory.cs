@@ -166,7 +166,7 @@ namespace App.Experiments
             {
                 // Lists only the top directory, so entries written into subfolders are not
                 // reported.
-                get { return System.IO.Directory.EnumerateFiles(directory).Select(x => Path.GetFileName(x)); }
+                get { return System.IO.Directory.Exists(directory) ? System.IO.Directory.EnumerateFiles(directory).Select(x => Path.GetFileName(x)) : Enumerable.Empty<string>(); }
             }
 
             public bool PrepareFromXml(XmlReader xmlReader)
