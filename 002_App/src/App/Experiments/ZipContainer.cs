@@ -300,6 +300,12 @@ namespace App.Experiments
                 }
             }
 
+            if (containerAccess == ContainerMode.Read)
+            {
+                zipReader?.Dispose();
+                tempFileStream?.Dispose();
+            }
+
             // Try to delete the directory, ignoring failure for the rare case where it is still open by something
             try
             {
