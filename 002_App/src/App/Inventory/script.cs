@@ -660,9 +660,8 @@ namespace App.Inventory
 		public override void Initialize(bool isStartOfRun, bool isStartOfReplication)
 		{
 			base.Initialize(isStartOfRun, isStartOfReplication);
-			// The active setup count resets only at the start of a run, but the setup statistics
-			// reset every replication.
-			if (isStartOfRun)
+			// The active setup count and the setup statistics reset every replication.
+			if (isStartOfRun || isStartOfReplication)
 			{
 				this.acquires = 0;
 			}
