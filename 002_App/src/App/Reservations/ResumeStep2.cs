@@ -446,12 +446,16 @@ namespace App.Reservations {
 		}
 		public override void Execute(TokenRunSpace2 token) {
 			TravelingEntity entity = ElementResolver.ResolveElement<TravelingEntity>(token, ElementResolver.ObjectType.AssociatedObject, null, false, false);
-			// These errors are reported but do not stop execution. The code below still uses
+			// These errors are reported and the token leaves the step. The code below uses
 			// entity.CurrentNode.
 			if (entity.GetTransitionState() != EntityLocationTransitionState.None) {
 				ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorRideStepInvalidEntityCurrentLocationTransitionState(), entity.HierarchicalName, entity.GetTransitionState().ToString()));
+				PrimaryExit.Execute(token, false);
+				return;
 			} else if (entity.CurrentNode == null) {
 				ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorRideStepInvalidEntityCurrentLocationType(), entity.HierarchicalName, entity.CurrentLocationDescriptionString));
+				PrimaryExit.Execute(token, false);
+				return;
 			}
 			TransporterType transporterType = (TransporterType)TransporterTypeProperty().GetEnumValue(token, token.ParentRunSpace);
 			ReservationMethod reservationMethod = (ReservationMethod)ReservationMethodProperty().GetEnumValue(token, token.ParentRunSpace);
