@@ -268,6 +268,8 @@ namespace App.Reservations
                     ErrorReporter.ReportPropertyError(token, Prop_ObjectType,
                         string.Format(errorFormat, objectOrElement.HierarchicalName,
                             (maxRowNumber == 0) ? "<BeforeFirst>" : maxRowNumber.ToString(), tableExp.FullName));
+                    PrimaryExit.Execute(token, false);
+                    return;
                 }
 
                 if (token.TraceFlag)
