@@ -55,9 +55,9 @@ namespace App.Tools
                 if (geometry != null)
                 {
                     DorvetecTypes.Vector3 offset = this.GetSquareOffset(point);
-                    // offset.x and offset.z share the same magnitude, so either gives the square's
-                    // side.
-                    System.Double size = System.Math.Abs(offset.x);
+                    // offset.x and offset.z share the same magnitude unless one axis delta is zero,
+                    // so the larger gives the square's side.
+                    System.Double size = System.Math.Max(System.Math.Abs(offset.x), System.Math.Abs(offset.z));
                     DorvetecTypes.Vector3 bounds = geometry.GetBoundsSize();
                     // Scales the geometry so its larger horizontal extent matches the side; bounds
                     // 2 by 4 with side 8 gives scale 2.
