@@ -40,9 +40,11 @@ namespace App.Tools
     }
     public void UpdateGraphics(UpdateReason reason, IDisplayNode display2d, ChangeTracker display, Vector3 scale, DisplayGroup ry, ObjectRunSpace k, ContextStack f)
     {
-      // flowMaterialCategory is set only when the view returned a symbol, so this dereferences
-      // null in any other case. The result is divided by the parent scale so the symbol's world
+      // flowMaterialCategory is set only when the view returned a symbol; without one there is
+      // nothing to scale. The result is divided by the parent scale so the symbol's world
       // size follows the object's own size.
+      if (flowMaterialCategory == null)
+        return;
       Vector3 newScale = flowMaterialCategory.ComputeScale(key.SizeLength(), key.SizeHeight(), key.SizeWidth()) / scale;
       // The transform is reapplied only on change, so repeated updates with the same size do
       // nothing.
