@@ -171,7 +171,7 @@ namespace Behaviors
             }
             
             // Update total distance travelled.
-            _totalDistance += step;
+            _totalDistance += stepFromStart;
             
             return new PathSample(middle, normalDir);
         }
