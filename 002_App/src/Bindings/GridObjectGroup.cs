@@ -182,10 +182,10 @@ namespace Bindings
                                     SequenceHelper.SingleValueOrDefault<string, IndexedItem>(items, item => item.Item.Description),
                                     property);
                             // Each flag keeps its value only when all objects agree; otherwise it
-                            // falls back to SingleValueOrDefault's default.
+                            // falls back to SingleValueOrDefault's default, which is true for read-only.
                             result.SetVisible(SequenceHelper.SingleValueOrDefault<bool, IndexedItem>(items, item => item.Item.IsVisible()));
                             result.SetHidden(SequenceHelper.SingleValueOrDefault<bool, IndexedItem>(items, item => item.Item.IsHidden()));
-                            result.SetReadOnly(SequenceHelper.SingleValueOrDefault<bool, IndexedItem>(items, item => item.Item.IsReadOnly()));
+                            result.SetReadOnly(SequenceHelper.SingleValueOrDefault<bool, IndexedItem>(items, item => item.Item.IsReadOnly(), true));
                             result.SetInherited(SequenceHelper.SingleValueOrDefault<bool, IndexedItem>(items, item => item.Item.IsInherited()));
                             result.SetNew(SequenceHelper.SingleValueOrDefault<bool, IndexedItem>(items, item => item.Item.IsNew()));
                             return new IndexedItem { Item = result, Index = index };
