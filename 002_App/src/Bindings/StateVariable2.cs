@@ -49,7 +49,7 @@ namespace Bindings {
         [System.Runtime.CompilerServices.SpecialName]
         public double GetNumericValue() {
             // An override wins over the definition's value until ResolveValue clears it with empty
-            // text.
+            // text or a property reference.
             if (this.overrideValue.HasValue) {
                 return this.overrideValue.Value;
             }
@@ -155,6 +155,7 @@ namespace Bindings {
                                 return ResourceStrings.StateErrorInvalidPropertyReference();
                             }
                             else {
+                                this.overrideValue = null;
                                 return null;
                             }
                         }
