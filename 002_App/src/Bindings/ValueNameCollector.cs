@@ -325,7 +325,7 @@ namespace Bindings {
 		}
 		private void addTokenStates(Definitions.TokenDefinition token, HashSet<string> exposedReferences) {
 			foreach (StateVariableDefinition state in token.GetStates()) {
-				this.addItem(exposedReferences, this.quoteName(token.Name), state);
+				this.addItem(exposedReferences, token.Name, state);
 			}
 		}
 
