@@ -20,6 +20,7 @@ namespace Bindings
         private PropertyDescriptorCollection propDescriptorCollection;
 
         private readonly List<PropertyDescriptor[]> allDescriptors = new List<PropertyDescriptor[]>();
+        private int propertySlotOffset = 1;
         private readonly Storage.ObjectDefinition modelIDE;
 
         public CategorizedBindingList(Storage.ObjectDefinition ide)
@@ -78,10 +79,14 @@ namespace Bindings
                 allDescriptors.AddRange(moreDesc);
 
                 // Slot 0 is always the instance name. The ListChanged handlers read the slot for
-                // source property i at index i + 1 of this list.
+                // source property i at index i + propertySlotOffset of this list.
                 allDescriptors.Insert(0, new PropertyDescriptor[] { new InstanceNameDescriptor() });
+                propertySlotOffset = 1;
                 if (m_bindingControl.GetType() == typeof(StepDefinition))
+                {
                     allDescriptors.Insert(1, new PropertyDescriptor[] { new StepTypeDescriptor() });
+                    propertySlotOffset++;
+                }
 
                 var additionalDescriptors = m_bindingControl.GetAdditionalPropertyDescriptors();
 
@@ -99,7 +104,10 @@ namespace Bindings
                     // order, right after the instance name. For A, B: insert B at 1, then A at 1,
                     // giving [name, A, B, ...].
                     foreach (var ad in unimportant.Reverse())
+                    {
                         allDescriptors.Insert(1, new[] { ad });
+                        propertySlotOffset++;
+                    }
                 }
 
                 RejigGetProps();
@@ -154,9 +162,9 @@ namespace Bindings
                     UpdateDescriptors();
                     // Rebuild first, so the new property's descriptors exist before the grid is
                     // told about them.
-                    if (allDescriptors.Count > 0 && e.NewIndex + 1 < allDescriptors.Count)
+                    if (allDescriptors.Count > 0 && e.NewIndex + propertySlotOffset < allDescriptors.Count)
                     {
-                        foreach (PropertyDescriptor pd in allDescriptors[e.NewIndex + 1])
+                        foreach (PropertyDescriptor pd in allDescriptors[e.NewIndex + propertySlotOffset])
                             this.OnListChanged(new ListChangedEventArgs(
                                 ListChangedType.PropertyDescriptorAdded,
                                 pd));
@@ -164,14 +172,14 @@ namespace Bindings
                     break;
                 case ListChangedType.ItemChanged:
 
-                    if (allDescriptors.Count > 0 && e.NewIndex + 1 < allDescriptors.Count)
+                    if (allDescriptors.Count > 0 && e.NewIndex + propertySlotOffset < allDescriptors.Count)
                     {
                         // Only this one slot is rebuilt here. The full UpdateDescriptors ordering
                         // is not re-run on a change.
-                        PropertyDescriptor[] oldPropDescs = allDescriptors[e.NewIndex + 1];
+                        PropertyDescriptor[] oldPropDescs = allDescriptors[e.NewIndex + propertySlotOffset];
                         PropertyDescriptor[] newPropDescs =
                             ObjectPropertyToPropertyDescriptor(m_bindingControl.GetRootPropertyGroup()[e.NewIndex]);
-                        allDescriptors[e.NewIndex + 1] = newPropDescs;
+                        allDescriptors[e.NewIndex + propertySlotOffset] = newPropDescs;
                         // Refresh the flat collection before the events, so IndexOf below finds
                         // the new descriptors.
                         RejigGetProps();
@@ -207,8 +215,8 @@ namespace Bindings
                     // rebuild drops the deleted property's descriptors.
                     PropertyDescriptor[] oldPropDescs1 = null;
 
-                    if (allDescriptors.Count > 0 && e.NewIndex + 1 < allDescriptors.Count)
-                        oldPropDescs1 = allDescriptors[e.NewIndex + 1];
+                    if (allDescriptors.Count > 0 && e.NewIndex + propertySlotOffset < allDescriptors.Count)
+                        oldPropDescs1 = allDescriptors[e.NewIndex + propertySlotOffset];
 
                     UpdateDescriptors();
                     if (oldPropDescs1 != null)
@@ -254,7 +262,8 @@ namespace Bindings
                         var indicatorDictMatch = indicatorLocParentRow.propertyGroup[p.ColumnIndex] as UnitizedNumericProperty;
                         // Units are listed for the unit type of this row's cell, filtered through
                         // the model's currency settings.
-                        return new List<string>(UnitConversions.UnitNames(indicatorDictMatch.GetUnitType(),
+                        if (indicatorDictMatch != null)
+                            return new List<string>(UnitConversions.UnitNames(indicatorDictMatch.GetUnitType(),
                             (ICurrencyFilterProvider)modelIDE.GetCurrencySettings(), UnitConversions.UnitNameStyle.Default));
                     }
                 }
