@@ -72,6 +72,7 @@ namespace Buffers
                 // Without expression text there is nothing to compile
                 if (expressionText == null)
                 {
+                    compiledExpression = null;
                     source.NotifyTableChanged(this);
                     return;
                 }
