@@ -65,10 +65,10 @@ namespace Buffers
                 bool textChanged = expressionText != value;
                 expressionText = value;
                 errorMessage = null;
-                // Clearing skips compilation and leaves any earlier compiled expression in place,
-                // so GetExpressionText may still return the old text.
+                // Clearing skips compilation and drops any earlier compiled expression.
                 if (expressionText == null)
                 {
+                    compiledExpression = null;
                     owner.NotifyExpressionChanged(this, textChanged);
                     return;
                 }
