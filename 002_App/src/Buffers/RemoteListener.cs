@@ -299,6 +299,16 @@ namespace Buffers
                     catch (Exception e)
                     {
                         DebugTrace($"Exception handling MethodCall for call {id}, object {methodId}, method {methodNameId}. Exception {e}");
+                        using var errorRentedMemory = MemoryPool<byte>.Shared.Rent(DefaultIOBufferSize);
+                        var errorSpan = errorRentedMemory.Memory.Span;
+                        var errorLength = PutValueIntoBuffer(
+                            errorSpan,
+                            id,
+                            $"Message: {e.Message}. Stack trace: {e.StackTrace}",
+                            Task.CompletedTask,
+                            typeof(string),
+                            ResponseKind.MethodCallException);
+                        _messageQueue.PutMessage(errorSpan.Slice(0, errorLength));
                         throw;
                     }
                 });
