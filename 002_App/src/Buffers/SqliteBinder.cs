@@ -76,6 +76,8 @@ internal static class SqliteBinder
 				raw.sqlite3_bind_text(statement, index, "Infinity");
 				return;
 			}
+			raw.sqlite3_bind_double(statement, index, val);
+			return;
 		}
 		if (!(value is string text))
 		{
