@@ -39,6 +39,7 @@ namespace Calendars
             if (hasReported)
             {
                 inner.ReportError(message, context, objectRunSpace, elementRunSpace);
+                return;
             }
 
             hasReported = true;
