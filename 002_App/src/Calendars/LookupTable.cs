@@ -132,9 +132,10 @@ namespace Calendars
                     sortedPoints = new List<LookupPoint>(this);
                     sortedPoints.Sort(comparison);
                     break;
-                // Editing X on an existing point only re-sorts. This relies on the point raising
-                // PropertyChanged so that BindingList reports ItemChanged.
+                // Editing X on an existing point or replacing a point rebuilds and re-sorts. This
+                // relies on the point raising PropertyChanged so that BindingList reports ItemChanged.
                 case ListChangedType.ItemChanged:
+                    sortedPoints = new List<LookupPoint>(this);
                     sortedPoints.Sort(comparison);
                     break;
                 case ListChangedType.Reset:
@@ -160,8 +161,8 @@ namespace Calendars
         /// <returns>Value of Y interpolated between table entries.</returns>
         public double Interpolate(double argument)
         {
-            // nextY starts at 0 so a single-point table can reach the final return, but it returns
-            // earlier through the first clamp for any argument at or below its one X.
+            // nextY starts at 0. A single-point table returns its one Y through the first clamp
+            // for any argument at or below its one X, and through the final return otherwise.
             double nextX, nextY=0;
 
             if (Count==0)
@@ -198,7 +199,7 @@ namespace Calendars
             }
 
             // Use the last entry
-            return nextY;
+            return previousY;
         }
 
         #endregion
