@@ -178,7 +178,7 @@ namespace Calendars
 
             // An empty or whitespace error text marks the property as valid, any other text as an
             // error, in the definition's error tracking.
-            if (validate)
+            if (validate && dayPatternReference.GetDefinition() != null)
             {
                 if (string.IsNullOrWhiteSpace(((IDataErrorInfo)this)[propertyName]))
                 {
