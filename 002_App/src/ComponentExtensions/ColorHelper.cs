@@ -43,6 +43,11 @@ namespace ComponentExtensions
                 return Color.FromName(value);
             }
 
+            if (value.StartsWith("RGB(", StringComparison.OrdinalIgnoreCase) && value.EndsWith(")"))
+            {
+                value = value.Substring(4, value.Length - 5);
+            }
+
             var comps = value.Split(','); // "r,g,b"
 
             // Each component must be an integer from 0 to 255. "255,0,0" gives that RGB, or the
