@@ -30,8 +30,9 @@ namespace ComponentExtensions
                 this.timeout = timeout;
                 this.action  = action;
                 // The period is infinite, so each countdown fires at most once.
-                this.timer   = new Timer(this.OnElapsed, null, this.timeout,
+                this.timer   = new Timer(this.OnElapsed, null, Timeout.InfiniteTimeSpan,
                                          Timeout.InfiniteTimeSpan);
+                this.timer.Change(this.timeout, Timeout.InfiniteTimeSpan);
             }
 
             /// <summary>
