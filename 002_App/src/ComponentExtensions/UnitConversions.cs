@@ -331,11 +331,11 @@ namespace ComponentExtensions
                     break;
             }
 
+            int blockStart = offset;
             offset += unitId;
-            // An out-of-range id (for example 9 for Length, giving 14) is still inside the array
-            // and reads a unit from the next block. Only negative or past-the-end indexes return
-            // false.
-            if (offset >= 0 && offset < Units.Length)
+            // An id outside its kind's block (for example 9 for Length, giving 14, or -1) returns
+            // false instead of reading a unit from another block.
+            if (unitId >= 0 && offset < Units.Length && Units[offset].UnitKind == Units[blockStart].UnitKind)
             {
                 factor = Units[offset].UnitFactor;
                 return true;
@@ -348,7 +348,7 @@ namespace ComponentExtensions
         {
             // Currency is always converted, even for id 0, because its factor depends on the
             // currency context. A value of zero converts to zero in every unit, so it is skipped.
-            if (unitType == Pix.Undefined || unitId == BaseUnitId && unitType != Pix.Currency || value==0) return false;
+            if (unitType == Pix.Undefined || unitId == BaseUnitId && unitType != Pix.Currency && unitType != Pix.CurrencyPerTimeUnit || value==0) return false;
             return true;
         }
 
