@@ -120,10 +120,9 @@ internal class ExecutionQueue : IDisposable
             }
             finally
             {
-                // Join is always posted, even when the worker throws, so the owner leaves
-                // ProcessCommands and the worker's fault resurfaces. The cts token lets a
-                // cancelled run skip a full queue.
-                requests.Add(new QueueCommand(CommandKind.Join), cts.Token);
+                // Join is always posted, even when the worker throws or the run is cancelled, so
+                // the owner leaves ProcessCommands and the worker's fault resurfaces.
+                requests.Add(new QueueCommand(CommandKind.Join));
             }
         }, cts.Token);
         Interlocked.Exchange(ref workerTask, task);
