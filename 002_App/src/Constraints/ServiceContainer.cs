@@ -9,13 +9,13 @@ namespace Constraints
   {
     public SyncFlag Guard = new SyncFlag(false);
     /// <summary>
-    /// There are 58 slots, indexes 0 to 57, so the enum value Slot58 would throw an index error.
+    /// There are 59 slots, indexes 0 to 58, one for each enum value.
     /// </summary>
-    private readonly object[] slots = new object[58];
+    private readonly object[] slots = new object[59];
     /// <summary>
-    /// There are 5 flags, so Flag5 falls outside the array.
+    /// There are 6 flags, one for each enum value.
     /// </summary>
-    private readonly int[] flags = new int[5];
+    private readonly int[] flags = new int[6];
 
     public void SetSlot(ServiceContainer.ServiceSlot kind, object value)
     {
