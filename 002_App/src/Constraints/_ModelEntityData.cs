@@ -716,13 +716,16 @@ namespace Recording
 
         internal void Unregister(SqliteDbStore internalDbStore)
         {
-            for (int i = 0; i < stores.Count; i++)
+            lock (syncRoot)
             {
-                // Entries whose target is gone are skipped, not pruned.
-                if (stores[i].TryGetTarget(out SqliteDbStore target) && target == internalDbStore)
+                for (int i = 0; i < stores.Count; i++)
                 {
-                    stores.RemoveAt(i);
-                    break;
+                    // Entries whose target is gone are skipped, not pruned.
+                    if (stores[i].TryGetTarget(out SqliteDbStore target) && target == internalDbStore)
+                    {
+                        stores.RemoveAt(i);
+                        break;
+                    }
                 }
             }
             // The file is released even when the store is no longer in the list.
