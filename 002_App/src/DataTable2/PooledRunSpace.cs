@@ -92,9 +92,9 @@ namespace DataTable2
 
         public Boolean TraceFlag
         {
-            // No null check here, unlike the trace and error methods, so reading it with no target
-            // throws.
-            get { return TraceTarget().TraceFlag; }
+            // Like the trace and error methods, a missing target is skipped, so reading it with no
+            // target gives false.
+            get { return TraceTarget()?.TraceFlag ?? false; }
         }
 
         public void traceMethod(TokenRunSpace2 token, ScopeKind scope, String message)
