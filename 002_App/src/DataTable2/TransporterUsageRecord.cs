@@ -662,15 +662,15 @@ namespace DataTable2
 				return XmlFormatter.ReadSimpleElement(bodyReader, "TableRows", null, delegate(XmlReader rowsReader) {
 					return XmlFormatter.ReadSimpleElement(rowsReader, "TableRow", delegate(XmlReader rowReader) {
 						string table = null;
-						int? row = default(int?);
+						int? row = 0;
 						XmlFormatter.ReadBoolAttribute(rowsReader, "Table", delegate(string x) {
 							table = x;
 						});
 						XmlFormatter.ReadBoolAttribute(rowsReader, "Row", delegate(int x) {
 							row = x;
 						});
-						// A row entry needs both a table and a row number. Entries missing either
-						// are skipped.
+						// A row entry needs a table. A missing row number means row 0. Entries
+						// without a table are skipped.
 						if (table != null && row.HasValue) {
 							rows.Add(new Tuple<string, int>(table, row.Value));
 						}
