@@ -322,6 +322,11 @@ namespace Decorations
             // Always reinitialize end-of-queue objects to null.
             // When they are deleted and later replaced with new objects, the end-of-queue
             // objects need to stop being rendered.
+            if (labelOffsets == null)
+            {
+                // With no offsets, every item sits at the origin.
+                labelOffsets = Enumerable.Repeat(Vector3.ZERO, insertedEntities.Count()).ToList();
+            }
             queueSlots = new ObjectRunSpace[labelOffsets.Count];
             // This copy is needed because entities that keep their slot are removed from it.
             // Whatever remains then needs a free slot.
@@ -463,6 +468,7 @@ namespace Decorations
             {
                 v = new DisplayHost (insertedEntity.ElementDefinition as IExportContext2, context.Display, context, insertedEntity, renderRotation, null, context.ResolveView, false);
                 inserterObjectList.Add (v);
+                objectIndexMap[insertedEntity] = objectIndex + 1;
             }
             else
             {
