@@ -277,6 +277,7 @@ namespace Decorations
 
             var selected = SelectIncoming(found);
             selected.Destination = newEvent;
+            newEvent.incoming.Add(selected);
             found.incoming.Remove(selected);
             newEvent.mainLink = new FlowLink(newEvent, found, StepExitType.Main, null);
             found.incoming.Add(newEvent.MainLink);
