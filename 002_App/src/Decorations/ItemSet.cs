@@ -143,13 +143,13 @@ namespace Decorations
             }
             // Once any segment hit exists, ends are no longer considered; closed paths have no
             // ends.
-            if (result.Path != null || item.Closed)
+            if ((result.Path != null && result.Kind == HitKind.OnSegment) || item.Closed)
             {
                continue;
             }
-            result.Path = item;
             if (startDistance < endDistance && startDistance < nearestEndDistance)
             {
+               result.Path = item;
                // -1 marks a hit before the first segment; the index after the last segment marks
                // the end.
                result.SegmentIndex = -1;
@@ -166,6 +166,7 @@ namespace Decorations
             }
             else if (endDistance < nearestEndDistance)
             {
+               result.Path = item;
                result.SegmentIndex = segmentIndex;
                result.Point = value;
                if (segments != null && segments.Any())
