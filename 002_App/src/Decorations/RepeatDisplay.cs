@@ -642,6 +642,7 @@ namespace Decorations
 					get
 					{
 						return (from link in this.usage.links
+							where link.nestedDecoration != null
 							select link.nestedDecoration.GetMaterial(null)).Where<IMaterial>((IMaterial material) => material != null)
 						.Concat(from display in this.usage.Displays
 							from material in display.AppliedMaterials ?? Enumerable.Empty<IMaterial>()
