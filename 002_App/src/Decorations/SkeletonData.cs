@@ -123,7 +123,7 @@ namespace Decorations
                     DorvetecTypes.Matrix4 current = new DorvetecTypes.Matrix4();
                     current.MakeTransform(currentGlobals[bone].Position, currentGlobals[bone].Scale, currentGlobals[bone].Orientation);
                     DorvetecTypes.Matrix4 bind = new DorvetecTypes.Matrix4();
-                    bind.MakeTransform(bindGlobals[bone].Position, currentGlobals[bone].Scale, bindGlobals[bone].Orientation);
+                    bind.MakeTransform(bindGlobals[bone].Position, bindGlobals[bone].Scale, bindGlobals[bone].Orientation);
                     matrices[bone] = current * bind.Inverse();
                 }
             }
