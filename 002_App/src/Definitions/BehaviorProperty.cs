@@ -302,6 +302,7 @@ namespace Definitions
          {
             // Deliberately forcing full update (a) to not have to check what the tuple was before, (b) in case captions and captionVisible
             // are not the correct size compared with the new tuple-list.
+            refreshCaptions(true);
             this.ListName = ListName;
             return;
          }
