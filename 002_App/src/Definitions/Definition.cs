@@ -477,9 +477,18 @@ namespace Bindings
 				{
 					if (!Matches(changedRow))
 					{
+						bool allowRemove = AllowRemove;
+						AllowRemove = true;
 						removingInternally = true;
-						Remove(changedRow);
-						removingInternally = false;
+						try
+						{
+							Remove(changedRow);
+						}
+						finally
+						{
+							removingInternally = false;
+							AllowRemove = allowRemove;
+						}
 					}
 				}
 				else if (Matches(changedRow))
