@@ -120,7 +120,7 @@ namespace Descriptors
             if (reader.ReadInt32() >= 2)
             {
                 bool isTimeIndexed = (bool)reader.ReadBoolean();
-                DateTime startingTime = new DateTime((long)reader.ReadInt64());
+                DateTime startingTime = DateTime.FromBinary(reader.ReadInt64());
                 int intervalSize = reader.ReadInt32();
                 TimeUnit units = (TimeUnit)reader.ReadInt32();
                 info = new TimeIndexedGridDataInfo(isTimeIndexed, startingTime, intervalSize, units);
@@ -276,7 +276,9 @@ namespace Descriptors
                 if( _exportColumns[columnIndex].Type == typeof(System.DateTime) || _exportColumns[columnIndex].Type == typeof(System.DateTime?) )
                 {
                     // Return custom format
-                    return GetNativeObject(columnIndex).ToString();
+                    object nativeDate = GetNativeObject(columnIndex);
+                    if( nativeDate != null )
+                        return nativeDate.ToString();
                 }
                 if( _exportColumnsToBinaryColumns[columnIndex] >= 0 )
                     return _values[_exportColumnsToBinaryColumns[columnIndex]];
