@@ -128,8 +128,7 @@ namespace Descriptors
 		
 		public static readonly string Empty = string.Empty;
 		/// <summary>
-		/// Hash uses case-sensitive string hashes while Equals compares without case, so two equal
-		/// identifiers that differ in case can hash differently.
+		/// Hash uses case-insensitive string hashes, matching Equals, which compares without case.
 		/// </summary>
 		public override int GetHashCode () { return cachedHashCode; }
 
@@ -141,47 +140,47 @@ namespace Descriptors
 			int hashCode = 17;
 			if ( scenarioName != null )
 			{
-				hashCode = (hashCode * 23) + scenarioName.GetHashCode ();
+				hashCode = (hashCode * 23) + StringComparer.OrdinalIgnoreCase.GetHashCode ( scenarioName );
 			}
 
 			if ( objectType != null )
 			{
-				hashCode = (hashCode * 23) + objectType.GetHashCode ();
+				hashCode = (hashCode * 23) + StringComparer.OrdinalIgnoreCase.GetHashCode ( objectType );
 			}
 
 			if ( objectName != null )
 			{
-				hashCode = (hashCode * 23) + objectName.GetHashCode ();
+				hashCode = (hashCode * 23) + StringComparer.OrdinalIgnoreCase.GetHashCode ( objectName );
 			}
 
 			if ( dataSource != null )
 			{
-				hashCode = (hashCode * 23) + dataSource.GetHashCode ();
+				hashCode = (hashCode * 23) + StringComparer.OrdinalIgnoreCase.GetHashCode ( dataSource );
 			}
 
 			if ( timePeriod != null )
 			{
-				hashCode = (hashCode * 23) + timePeriod.GetHashCode ();
+				hashCode = (hashCode * 23) + StringComparer.OrdinalIgnoreCase.GetHashCode ( timePeriod );
 			}
 
 			if ( statisticCategory != null )
 			{
-				hashCode = (hashCode * 23) + statisticCategory.GetHashCode ();
+				hashCode = (hashCode * 23) + StringComparer.OrdinalIgnoreCase.GetHashCode ( statisticCategory );
 			}
 
 			if ( statisticType != null )
 			{
-				hashCode = (hashCode * 23) + statisticType.GetHashCode ();
+				hashCode = (hashCode * 23) + StringComparer.OrdinalIgnoreCase.GetHashCode ( statisticType );
 			}
 
 			if ( dataItem != null )
 			{
-				hashCode = (hashCode * 23) + dataItem.GetHashCode ();
+				hashCode = (hashCode * 23) + StringComparer.OrdinalIgnoreCase.GetHashCode ( dataItem );
 			}
 
 			if ( dataSourceObjectName != null )
 			{
-				hashCode = (hashCode * 23) + dataSourceObjectName.GetHashCode ();
+				hashCode = (hashCode * 23) + StringComparer.OrdinalIgnoreCase.GetHashCode ( dataSourceObjectName );
 			}
 
 			return hashCode;
