@@ -213,6 +213,8 @@ namespace Descriptors {
                 // When list-change events are raised, this assignment fires ItemChanged, so
                 // OnListChanged passes the new table to RemoveElement2 before ReplaceElementAt
                 // runs below. Renumbering runs even when the same table is passed in.
+                previous?.UnsubscribeNameChanged(new EventHandler<Descriptors.NameEventArgs>(OnTableNameChanged));
+                table?.SubscribeNameChanged(new EventHandler<Descriptors.NameEventArgs>(OnTableNameChanged));
                 base[index] = table;
                 definition.ReplaceElementAt(index, previous, table);
             }
