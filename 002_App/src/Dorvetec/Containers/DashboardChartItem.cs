@@ -277,6 +277,7 @@ namespace Dorvetec.Containers
             return XmlFormatter.ReadSimpleElement(reader, axisName,
                 delegate (XmlReader attr)
                 {
+                    IsDefault = false;
                     XmlFormatter.ReadBoolAttribute(reader, "PaneName",
                         delegate (string value) { PaneName = value; });
 
