@@ -380,7 +380,7 @@ namespace Dorvetec.Containers
 		/// Depth first. Each relation gets its own copy of the incoming path, so sibling paths
 		/// never share a list. A table reached by two routes is recorded once per route.
 		/// </summary>
-		private static void HarvestRelatedTablesCore<TTableRef, TRelation>(TTableRef t, List<Tuple<TTableRef, List<TRelation>>> relatedTableList, Func<TTableRef, IEnumerable<TRelation>> getRelationsFromTableFunc, Func<TRelation, TTableRef> getToTableRef, List<TRelation> incomingPath = null)
+		private static void HarvestRelatedTablesCore<TTableRef, TRelation>(TTableRef t, List<Tuple<TTableRef, List<TRelation>>> relatedTableList, Func<TTableRef, IEnumerable<TRelation>> getRelationsFromTableFunc, Func<TRelation, TTableRef> getToTableRef, List<TRelation> incomingPath = null, TTableRef root = default(TTableRef))
 		{
 			foreach (TRelation fk in getRelationsFromTableFunc(t))
 			{
@@ -395,7 +395,9 @@ namespace Dorvetec.Containers
 				if (refTable != null)
 				{
 					relatedTableList.Add(Tuple.Create(refTable, lastPath));
-					HarvestRelatedTablesCore(refTable, relatedTableList, getRelationsFromTableFunc, getToTableRef, lastPath);
+					bool onPath = EqualityComparer<TTableRef>.Default.Equals(refTable, incomingPath == null ? t : root) || (incomingPath != null && incomingPath.Any(r => EqualityComparer<TTableRef>.Default.Equals(getToTableRef(r), refTable)));
+					if (!onPath)
+						HarvestRelatedTablesCore(refTable, relatedTableList, getRelationsFromTableFunc, getToTableRef, lastPath, incomingPath == null ? t : root);
 				}
 			}
 		}
@@ -745,7 +747,7 @@ namespace Dorvetec.Containers
 
 		public string GetListName(PropertyDescriptor[] listAccessors)
 		{
-			return (_innerList as ITypedList).GetListName(listAccessors);
+			return (_innerList as ITypedList)?.GetListName(listAccessors) ?? string.Empty;
 		}
 	}
 }
