@@ -115,13 +115,11 @@ namespace EvlaRex.StatusObjects.DataSource
 		public override int GetHashCode()
 		{
 			int num = 17;
+			// The argument is hashed through the same typed views that Equals compares.
+			num = num * 31 + ArgumentDouble.GetHashCode();
+			num = num * 31 + ArgumentString.GetHashCode();
+			num = num * 31 + ArgumentDateTime.GetHashCode();
 			// Null members are skipped rather than hashed as zero.
-			if (Argument != null)
-			{
-				// Hashes the raw Argument object while Equals compares the typed views, so an int
-				// 2 and a double 2.0 compare equal but can hash differently.
-				num = num * 31 + Argument.GetHashCode();
-			}
 			if (Series != null)
 			{
 				num = num * 31 + Series.GetHashCode();
