@@ -35,10 +35,16 @@ namespace Experimentation
       // through to the dependency lookup.
       if (IntListPattern.IsMatch(text))
       {
-        values = text.Split(',').Select(item =>
+        var parsed = text.Split(',').Select(item =>
         {
-          return Int32.Parse(item);
+          int number;
+          return Int32.TryParse(item, out number) ? (int?)number : null;
         }).ToArray();
+        if (parsed.Any(number => number == null))
+        {
+          return global::Localization.ResourceStrings.ErrorTaskDependencyPropertyInvalidTaskDependencyValue();
+        }
+        values = parsed.Select(number => number.Value).ToArray();
         return null;
       }
       // A dependency reference compiles without error but leaves values null.
