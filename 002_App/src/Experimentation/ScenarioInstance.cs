@@ -746,9 +746,9 @@ namespace Experimentation
       bool flag;
       if (this.addInConfigurationMissing.TryGetValue(importer, out flag) & flag)
         return "A configuration of this name does not exist on this data connector.";
-      // Checks the missing map rather than the value map. The two hold the same keys, because
-      // every write and every removal updates both.
-      if (!this.addInConfigurationMissing.ContainsKey(importer))
+      // Checks the value map, because a rename can add a missing-map entry for a connector that
+      // has no value.
+      if (!this.addInConfigurationValues.ContainsKey(importer))
         return "A configuration value must be set.";
       return (string) null;
     }
