@@ -1061,7 +1061,7 @@ namespace Experimentation
 																	() => GetOffsetCalculationType(),
 																	v => SetOffsetCalculationType(v),
 																	null, null, null,
-																	() => IsRepeating() && GetRepeatStartType() == RepeatStartType.SpecificDateTime,
+																	() => IsRepeating() && (GetRepeatStartType() == RepeatStartType.SpecificDateTime || GetRepeatStartType() == RepeatStartType.DateTimeExpression),
 																	null, null, null)));
 
 			var exceptionsGroup = new TreeItem(ResourceStrings.TableWorkScheduleExceptionTableName(), categoryGroup, ExceptionTableName, string.Empty,
