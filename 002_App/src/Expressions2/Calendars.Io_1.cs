@@ -393,9 +393,9 @@ namespace Calendars
             {
                 SetDefaultCurrency(currency.ToUpperInvariant());
 
-                // Here source is used without a null check, even though GetCurrencySource allows a
-                // null source.
-                source.NotifyChanged();
+                // The notification is skipped when there is no callback source, as GetCurrencySource
+                // also allows a null source.
+                source?.NotifyChanged();
             }
         }
 
