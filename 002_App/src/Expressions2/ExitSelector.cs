@@ -67,9 +67,9 @@ namespace Expressions2
                                 // Each branch gets its own copy of the visited list, so a node
                                 // seen on one branch can still be scored on a sibling.
                                 PathScore exitScore = ScoreSegment(exit, result, new List<object>(visited));
-                                if (exitScore.IsTerminal)
+                                if (exitScore.IsTerminal && !first && !result.IsTerminal)
                                 {
-                                    return exitScore;
+                                    continue;
                                 }
                                 // The first branch scored replaces the incoming score even when it
                                 // is not better, so the result always reflects a traced branch.
