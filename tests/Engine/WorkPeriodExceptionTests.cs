@@ -245,6 +245,18 @@ namespace Tests.Engine
             Assert.Null(((Properties2.PropertyInstance)((IPropertyObject)assign).Properties[property]).ejo);
         }
 
+        // A name that Token.SeizedResources does not have is an error, not a restart of the
+        // translation at the first token.
+        [Fact]
+        public void AnUnknownSeizedResourcesMemberIsAnError()
+        {
+            var model = (Storage.ObjectDefinition)((IDravoTra)BuildProject()).Models[0];
+            Tables.ModelStep assign = model.Processes.SelectMany(p => p.GetSteps()).Single(s => s.InstanceName == "Assign1");
+
+            Assert.True(System.Threading.Tasks.Task.Run(() => Set(assign, "NewValue", "Token.SeizedResources.NoSuchMember")).Wait(TimeSpan.FromSeconds(30)));
+            Assert.NotNull(((Properties2.PropertyInstance)((IPropertyObject)assign).Properties["NewValue"]).ejo);
+        }
+
         // The plan ends its run: the run-ending process runs, and a resource still seized at the
         // end has its usage closed at the run's end time.
         [Fact]

@@ -361,7 +361,9 @@ namespace Expressions2 {
             private ResolveResult ResolveIdentifier(Operand scope, Storage.ObjectDefinition rootDefinition, global::Constraints.IDefinitionLookup lookup, global::Schedules.Token2[] tokens, int index, int depth, bool isFirst, bool allowForeign, bool allowTokens, bool allowLocal) {
                 Hosting.ElementDefinition source = scope.AsSource();
                 ResolveResult result;
-                result = default(ResolveResult);
+                // A scope with no definition (e.g. after a function's value) has nothing to
+                // resolve the name in.
+                result = new ResolveResult(string.Format(global::Localization.ResourceStrings.ErrorNoElementReferenceToResolveIdentifier(), tokens[index].Text));
                 string bestError = null;
                 int bestPriority = 0;
 
@@ -1817,6 +1819,7 @@ namespace Expressions2 {
                                 result = new ResolveResult(segment.NameEnd + 1);
                                 return true;
                             }
+                            result = new ResolveResult(global::Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound());
                         } else {
                             Emit(new EntityTokens.SeizedResourcesFunction(depth));
                             result = new ResolveResult(segment.NameEnd + 1);
