@@ -539,10 +539,10 @@ namespace Expressions2 {
                 return (object)AsSchedule()?.GetTask() == (object)other.AsSchedule()?.GetTask();
             }
             if (ResultType == ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference && other.ResultType == ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference) {
-                return AsTableRow().Equals(other.AsTableRow());
+                return object.Equals(AsTableRow(), other.AsTableRow());
             }
             if (ResultType == ExpressionResultType.ExplicitRowReference && other.ResultType == ExpressionResultType.ExplicitRowReference) {
-                return AsExplicitRow().Equals(other.AsExplicitRow());
+                return object.Equals(AsExplicitRow(), other.AsExplicitRow());
             }
             // Fallback for the remaining kinds. References are compared by object identity, and
             // NaN counts as equal to NaN here, unlike the plain double ==. Values of different
@@ -658,7 +658,11 @@ namespace Expressions2 {
             var hash = 17;
             hash = hash * 23 ^ ResultType.GetHashCode();
             hash = hash * 23 ^ number.GetHashCode();
-            if (value != null) {
+            if (value is ListBox box) {
+                hash = hash * 23 ^ box.Reference().GetHashCode();
+            } else if (ResultType == ExpressionResultType.ScheduleReference) {
+                hash = hash * 23 ^ RuntimeHelpers.GetHashCode((object)AsSchedule()?.GetTask());
+            } else if (value != null) {
                 hash = hash * 23 ^ value.GetHashCode();
             }
             // The location is mixed in only when it differs from LocationData.Undefined.
