@@ -344,7 +344,7 @@ namespace Licensing
             {
                 // Every exception from writing is rewrapped as InvalidOperationException, so
                 // callers of SaveProject only ever need to catch that type for write failures.
-                var stream = Steps2.FileStreamOpener.CreateForWrite(fileName, null);
+                using var stream = Steps2.FileStreamOpener.CreateForWrite(fileName, null);
 
                 // The project takes the new file name before writing, so it keeps that name even
                 // if the write then fails.
