@@ -46,7 +46,7 @@ namespace Instructions
 		}
 
         // Reports a non-number or an out-of-range component, then still returns the truncated
-        // value.
+        // value, clamped to 0 to 255.
         private int checkValue(Expressions2.ExpressionValue value, string name, Properties.IErrorReporter errorReporter, Storage.ObjectRunSpace objectRunSpace, Calendars.ExecutionContext tokenRunSpace)
         {
             if (value.ResultType != Dorvetec.ExpressionResultType.Number)
@@ -56,6 +56,7 @@ namespace Instructions
             // Only 0 to 255 is valid, which matches Color.FromArgb's own per-channel check.
             if (ret < 0 || ret > 255)
                 errorReporter.ReportError(String.Format(Localization.ResourceStrings.RuntimeErrorInvalidColorComponent(), name, ret), tokenRunSpace, objectRunSpace, null);
+            ret = Math.Max(0, Math.Min(255, ret));
             return ret;
         }
 
