@@ -69,10 +69,11 @@ namespace Instructions
 
          //get row count
          int rowListCount = tableInfo.GetTable().LocateRow(tokenRunSpace, tableElementRunSpace, tableInfo.GetTableOwnerRunSpace());
-         // An empty table is only reported; sampling and entering the row still take place.
+         // An empty table is reported and evaluation stops without sampling or entering a row.
          if (rowListCount == 0)
          {
             errorReporter.ReportError(String.Format(Localization.ResourceStrings.ErrorTableOrRepeatGroupFunctionUnableToFindARowIndex(), m_property.Name, Expressions2.ReferenceNames.RandomValueKeyword, tableInfo.GetTable().Name), tokenRunSpace, objectRunSpace, tableElementRunSpaceAtDifferentScope);
+            return ModelHelpers.Token2.Zero;
          }
 
          // A ceiling over (0, n] gives a one-based row; the token passed to EnterRow is
