@@ -50,10 +50,11 @@ namespace Instructions
          // The current row is looked up with the table's owner run space rather than the caller's
          // object run space.
          int rowIndex = tableInfo.GetTable().GetIntervalIndex(tableInfo.GetTableOwnerRunSpace(), tokenRunSpace, tableElementRunSpace, udm);
-         // A negative row is reported and still used as an index below.
+         // A negative row is reported and ends the evaluation.
          if (rowIndex < 0)
          {
             errorReporter.ReportError(String.Format(Localization.ResourceStrings.ErrorTableOrRepeatGroupFunctionUnableToFindARowIndex(), tableInfo.GetTable().Name + "." + m_property.Name, Expressions2.ReferenceNames.TimeIndexedValueKeyword, tableInfo.GetTable().Name), tokenRunSpace, objectRunSpace, tableElementRunSpaceAtDifferentScope);
+            return ModelHelpers.Token2.Zero;
          }
 
          // With a row subset, the visible position is mapped to the underlying data row through
