@@ -64,7 +64,7 @@ namespace Localization
                 // -1 marks an observation without a replication number, and the RepNum attribute
                 // is then left out. On read, a missing RepNum yields -1 again.
                 if (observation.GetReplication() != -1)
-                    Xml.XmlFormatter.WriteIntAttributeIfChanged(xw, "RepNum", observation.GetReplication(), 0);
+                    Xml.XmlFormatter.WriteIntAttributeIfChanged(xw, "RepNum", observation.GetReplication(), -1);
                 xw.WriteEndElement();
             }
             xw.WriteEndElement();
