@@ -296,8 +296,8 @@ namespace Localization
                             request.ResetEvent.Set();
                             // The worker returns the event to the cache for the waiter. If the
                             // waiter timed out, the event goes back to the cache already
-                            // signalled, and a later caller that reuses it can return from WaitOne
-                            // at once.
+                            // signalled, and it is reset when a later caller takes it from the
+                            // cache.
                             this.ReleaseProgressItem(request.ResetEvent);
                         }
                     }
@@ -492,6 +492,7 @@ namespace Localization
                 {
                     retVal = this.recycledResetEvents[count];
                     this.recycledResetEvents.RemoveAt(count);
+                    retVal.Reset();
                 }
                 else
                 {
