@@ -383,7 +383,7 @@ namespace LogExpressions
 
 		public virtual Storage.ObjectRunSpace DataSourceParent => ParentRunSpace;
 
-		public ElementRunSpace DataSourceParentOrSelf => DataSourceParent;
+		public ElementRunSpace DataSourceParentOrSelf => (ElementRunSpace)DataSourceParent ?? this;
 
 		public virtual Storage.ObjectRunSpace ParentOverride
 		{
