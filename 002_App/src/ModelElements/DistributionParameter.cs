@@ -1193,7 +1193,7 @@ namespace ModelElements
 					// L is the mean of the whole Erlang variable, not of one stage. For example,
 					// mean 6 and K = 3 give variance 12.
 					double u2 = L * L / K;
-					double u3 = u2 * L * 2 / (K * K);
+					double u3 = u2 * L * 2 / K;
 					double u4 = u2 * u2 * (3 + 6 / K);
 					return new SampleMoments(u2, u3, u4);
 				}
@@ -1306,8 +1306,8 @@ namespace ModelElements
 
 				case DistributionType.LogNormal:
 				{
-					// These are the log-scale parameters. No unit conversion is applied here,
-					// unlike in SampleDistribution.
+					// These are the log-scale parameters. The moments are converted to base units
+					// with DistributionUnits at the end, as the samples are in SampleDistribution.
 					double M = GetNormalMean();
 					double S = GetNormalStandardDeviation();
 
@@ -1316,7 +1316,8 @@ namespace ModelElements
 					double u2 = (Math.Exp(S * S) - 1) * Math.Exp(2 * M + S * S);
 					double u3 = Math.Pow(Math.Exp(S * S) - 1, 2) * Math.Exp(3 * M + 3 * S * S / 2) * (Math.Exp(S * S) + 2);
 					double u4 = u2 * u2 * (Math.Exp(4 * S * S) + 2 * Math.Exp(3 * S * S) + 3 * Math.Exp(2 * S * S) - 3);
-					return new SampleMoments(u2, u3, u4);
+					double c = UnitConversions.ToBaseUnits(UnitType, GetDistributionUnits(), GetUnitConversions(), 1.0) - UnitConversions.ToBaseUnits(UnitType, GetDistributionUnits(), GetUnitConversions(), 0.0);
+					return new SampleMoments(u2 * c * c, u3 * c * c * c, u4 * c * c * c * c);
 				}
 
 				case DistributionType.NegativeBinomial:
@@ -1324,7 +1325,7 @@ namespace ModelElements
 					double P = GetProbabilityOfSuccess();
 					double N = GetNumberOfSuccesses();
 					double u2 = N * (1 - P) / (P * P);
-					double u3 = u2 * (P - 2) / P;
+					double u3 = u2 * (2 - P) / P;
 					double u4 = u2 / (P * P) * (6 - 6 * P + P * P + 3 * N - 3 * N * P);
 					return new SampleMoments(u2, u3, u4);
 				}
@@ -2254,7 +2255,7 @@ namespace ModelElements
 
 				// The error code from this call is not checked, so the moments are computed from
 				// whatever values the array holds when it returns.
-				ComputeRawMoments(alpha1, alpha2, moments, 0);
+				ComputeRawMoments(Math.Abs(alpha1), alpha2, moments, 0);
 
 				meanSquared = moments[0] * moments[0];
 				variance = moments[1] - meanSquared;
