@@ -374,7 +374,7 @@ namespace ModelElements {
                     exportCriteria = GetExportOnRiskAnalysisRunComplete() && !isCheckedOut;
                     break;
                 case TableExportReason.ProjectSave:
-                    exportCriteria = GetExportOnEndOfReplication() && !isCheckedOut;
+                    exportCriteria = GetExportOnProjectSave() && !isCheckedOut;
                     break;
                 case TableExportReason.PublishPlan:
                     exportCriteria = GetExportOnPublishPlan() && !isCheckedOut;
@@ -700,7 +700,7 @@ namespace ModelElements {
                 var savedBindingInfo = savedData.Item1;
                 var savedBindings = savedData.Item2;
 
-                foreach (var info in savedBindings) {
+                foreach (var info in Enumerable.Reverse(savedBindings)) {
                     bindings.Insert(info.GetIndex(), info.GetBinding());
                 }
 
