@@ -918,7 +918,7 @@ namespace ModelElements {
                 SetUnitType(ComponentExtensions.UnitConversions.ToPropertyUnitType(value));
                 // Setting Unspecified puts the saved reference back, which switches the kind back
                 // to property-referenced when a name was stored.
-                if (value == DorvetecUnitType.Unspecified) {
+                if (value == DorvetecUnitType.Unspecified && oldUnitTypeProperty != null) {
                     // Restore the references
                     me.UnitTypeProperty = oldUnitTypeProperty;
                 }
