@@ -177,17 +177,17 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             case ValidObjectType.Any:
                 return true;
             case ValidObjectType.Fixed:
-                return type == ValidObjectType.Fixed;
+                return objectType == ValidObjectType.Fixed;
             case ValidObjectType.Link:
-                return type == ValidObjectType.Link;
+                return objectType == ValidObjectType.Link;
             case ValidObjectType.Node:
-                return type == ValidObjectType.Node;
+                return objectType == ValidObjectType.Node;
             case ValidObjectType.Agent:
-                return type == ValidObjectType.Agent || type == ValidObjectType.Entity || type == ValidObjectType.Transporter;
+                return objectType == ValidObjectType.Agent || objectType == ValidObjectType.Entity || objectType == ValidObjectType.Transporter;
             case ValidObjectType.Entity:
-                return type == ValidObjectType.Entity || type == ValidObjectType.Transporter;
+                return objectType == ValidObjectType.Entity || objectType == ValidObjectType.Transporter;
             case ValidObjectType.Transporter:
-                return type == ValidObjectType.Transporter;
+                return objectType == ValidObjectType.Transporter;
             default:
                 return false;
         }
@@ -838,6 +838,8 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         double latitudeValue = latitude.GetValue(row, 0.0, 0.0);
         double longitudeValue = longitude.GetValue(row, 0.0, 0.0);
         double elevationValue = elevation.GetValue(row, 0.0, 0.0);
+        if (runSetup == null)
+            return new Direction3D(latitudeValue, elevationValue, longitudeValue);
         // In geographic mode the elevation becomes world Y, and latitude and longitude map through
         // the run's projection to world X and Z.
         DorvetecTypes.Vector3 position = runSetup.GetGeographicPoint().ToWorldPosition(new DorvetecTypes.GeographicPoint(latitudeValue, longitudeValue));
@@ -1430,7 +1432,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
     {
         // Literal-only fields do not count here; only property bindings, node names and associated
         // nodes with bindings do.
-        return symbolIndex.HasProperty() || offsetX.HasProperty() || offsetY.HasProperty() || offsetZ.HasProperty() || latitude.HasProperty() || longitude.HasProperty() || elevation.HasProperty() || yaw.HasProperty() || length.HasProperty() || width.HasProperty() || height.HasProperty() || startingNode.GetNameText() != null || endingNode.GetNameText() != null || vertexX.HasProperty() || vertexY.HasProperty() || vertexZ.HasProperty() || GetAssociatedNodes().HasChanges();
+        return symbolIndex.HasProperty() || offsetX.HasProperty() || offsetY.HasProperty() || offsetZ.HasProperty() || latitude.HasProperty() || longitude.HasProperty() || elevation.HasProperty() || yaw.HasProperty() || length.HasProperty() || width.HasProperty() || height.HasProperty() || !string.IsNullOrEmpty(startingNode.GetNameText()) || !string.IsNullOrEmpty(endingNode.GetNameText()) || vertexX.HasProperty() || vertexY.HasProperty() || vertexZ.HasProperty() || GetAssociatedNodes().HasChanges();
     }
 
     public override void Refresh(RefreshReason reason)
