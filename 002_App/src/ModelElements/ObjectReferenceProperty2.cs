@@ -71,7 +71,7 @@ namespace ModelElements
             {
                 ObjectDefinition ownerDefinition = GetOwningModel();
                 // With no coordinator nothing is searched, so compiling always reports not found.
-                if (ownerDefinition.Coordinator != null) 
+                if (ownerDefinition != null && ownerDefinition.Coordinator != null) 
                 {
                     _cachedElementReference = ownerDefinition.FindLibraryDefinition(value, false) as NodeObject;
                     if (_cachedElementReference != null) 
