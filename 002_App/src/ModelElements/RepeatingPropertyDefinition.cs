@@ -124,9 +124,9 @@ namespace ModelElements
 			(string text) => { }, () => new RepeatGroupGridItems(this, GetTupleList(propertyGroup))));
 
 			defaultTuplesItem.SetReadOnly(true);
-		 	TreeItem useZeroTuplesItem = new TreeItem(ResourceStrings.PropertyUseZeroTuplesWhenInstantiatingName(), defaultTuplesItem, GetTupleList(propertyGroup).GetUseZeroTuples(), false, PropertyGridFeel.list, ResourceStrings.PropertyUseZeroTuplesWhenInstantiatingDescription(), new DelegatedProperty<bool>(() => GetTupleList(propertyGroup).GetUseZeroTuples(), delegate(bool useZeroTuples)
+		 	TreeItem useZeroTuplesItem = new TreeItem(ResourceStrings.PropertyUseZeroTuplesWhenInstantiatingName(), defaultTuplesItem, GetTupleList(propertyGroup)?.GetUseZeroTuples() ?? false, false, PropertyGridFeel.list, ResourceStrings.PropertyUseZeroTuplesWhenInstantiatingDescription(), new DelegatedProperty<bool>(() => GetTupleList(propertyGroup)?.GetUseZeroTuples() ?? false, delegate(bool useZeroTuples)
 			{
-				GetTupleList(propertyGroup).SetUseZeroTuples(useZeroTuples);
+				GetTupleList(propertyGroup)?.SetUseZeroTuples(useZeroTuples);
 			}, null, null, null, () => GetTupleList(propertyGroup) != null && GetTupleList(propertyGroup).Count == 0, null, null, null));
 			useZeroTuplesItem.SetReadOnly(true);
 
