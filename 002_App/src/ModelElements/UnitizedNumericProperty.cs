@@ -776,7 +776,7 @@ namespace ModelElements
             {
                 base.ApplyInitialPropertyValue(advancedSetting, prefix, wantLegacySettingMatching);
             }
-            else if (suffix.Length > Name.Length && suffix.Substring(Name.Length + 1) == UnitizedNumericProperty.UnitsAttributeName)
+            else if (suffix.Length > Name.Length && StringExtensions.IsSameIgnoreCaseAlt(suffix.Substring(0, Name.Length), Name) && suffix[Name.Length] == '.' && suffix.Substring(Name.Length + 1) == UnitizedNumericProperty.UnitsAttributeName)
             {
                 // The Dqb reason resets the unit to the default, whatever the cell holds.
                 if (wantLegacySettingMatching == TableRow.ContextReason.Dqb)
