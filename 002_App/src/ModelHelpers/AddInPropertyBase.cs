@@ -80,8 +80,8 @@ namespace ModelHelpers
             set
             {
                 object value2 = value;
-                // The int-to-double conversion happens only on the local copy used by the type
-                // check below.
+                // The int-to-double conversion is applied to the local copy, which is checked
+                // below and then stored.
                 if (value2 != null && this.GetValueType() == typeof(double) && value2.GetType() == typeof(int))
                 {
                     value2 = (double)((int)value2);
@@ -90,7 +90,7 @@ namespace ModelHelpers
                 {
                     throw new ArgumentException(string.Format("Value is not of type '{0}'", this.GetValueType()), "Value");
                 }
-                _defaultValue = value;
+                _defaultValue = value2;
             }
         }
     }
