@@ -114,6 +114,7 @@ namespace ModelHelpers
         break;
       case ListChangedType.ItemDeleted:
         Items.RemoveAt(e.NewIndex);
+        OnListChanged(new ListChangedEventArgs(ListChangedType.ItemDeleted, e.NewIndex));
         break;
       case ListChangedType.Reset:
         ReloadRows();
