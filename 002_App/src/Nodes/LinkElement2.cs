@@ -2535,7 +2535,13 @@ namespace Nodes
         private void OnContinueEvent(CalendarEvent calendarEvent)
         {
             System.Tuple<TravelingEntity, double> args = calendarEvent.Payload() as System.Tuple<TravelingEntity, double>;
-            this.ContinueOnLink(args.Item1, args.Item2);
+            bool redirected = false;
+            if (args.Item1.IsSuspended() && args.Item1.IsStandingOnLink()) {
+                redirected = this.TryRedirect(args.Item1, args.Item2);
+            }
+            if (!redirected) {
+                this.ContinueOnLink(args.Item1, args.Item2);
+            }
         }
 
         private void OnRedirectEvent(CalendarEvent calendarEvent)
