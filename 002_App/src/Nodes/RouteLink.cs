@@ -1693,7 +1693,7 @@ namespace Nodes
 
             public int Count
             {
-                get { return link.GetNetworks(false).Count -1; }
+                get { return link.GetNetworks(false).Count; }
             }
 
             public bool IsReadOnly
