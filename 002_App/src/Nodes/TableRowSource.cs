@@ -32,7 +32,7 @@ namespace Nodes
             // Rows resolve against the table owner's parent run space, or the owner itself when it
             // has no parent, matching RowCount so counts and values refer to the same rows.
             model = context.GetTableOwnerRunSpace().ParentRunSpace ?? context.GetTableOwnerRunSpace();
-            var count = table.GetRowCount(tokenRunSpace, model, null);
+            var count = table.GetRowCount(tokenRunSpace, model, tableElementRunSpace);
             for (int row = 0; row < count; row++)
             {
                 // Each row reference is disposed before the next row is opened.
