@@ -234,7 +234,7 @@ namespace PeriodicStatistics
 
                 // The continuation token is carried into the next request; the loop stops only
                 // when a response has IsTruncated equal to false.
-                request.ContinuationToken = response.ContinuationToken;
+                request.ContinuationToken = response.NextContinuationToken;
             }
             while (response == null || response.IsTruncated != false);
 
