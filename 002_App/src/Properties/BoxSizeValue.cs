@@ -124,7 +124,7 @@ namespace Properties
 		{
 			if (kind == Bindings.StateInstance.ChangeKind.None)
 			{
-				(this.GetRunSpace() as Storage.ObjectRunSpace).NotifySizeChanged(this);
+				(this.GetRunSpace() as Storage.ObjectRunSpace)?.NotifySizeChanged(this);
 			}
 			base.NotifyRunSpaceSubscribersOfChangeCore(kind, index, scope);
 		}
