@@ -36,9 +36,13 @@ namespace Properties {
             return UnitTypeHelper.FormatValue(value.IsInfinite ? double.PositiveInfinity : value.Integer, settings, state.GetStateVariable().GetUnitType());
         }
         public IntegerWithInfinity GetInitialValue(StateInstance state, ObjectRunSpace runSpace) {
-            // The initial value is truncated without an error, and infinity here does not become
+            // The initial value is truncated without an error, and infinity here becomes
             // Infinity.
-            return new IntegerWithInfinity((int)(state.GetStateVariable().EvaluateValue(runSpace)));
+            double doubleValue = (double)(state.GetStateVariable().EvaluateValue(runSpace));
+            if (double.IsInfinity(doubleValue)) {
+                return IntegerWithInfinity.Infinity;
+            }
+            return new IntegerWithInfinity((int)doubleValue);
         }
         public bool Equals(IntegerWithInfinity x, IntegerWithInfinity y) {
             return x.Equals(y);
