@@ -379,7 +379,7 @@ namespace Properties
                 // A NaN or negative time from the linear case fails the test against the window
                 // end (unless it is -Infinity) and falls through to the next window.
                 if (CrossingTime <= WindowEnd)
-                    return 0.5 * Acceleration * CrossingTime.Value * CrossingTime.Value + OwnRate * CrossingTime.Value;
+                    return 0.5 * AccelerationAt(CurrentTime) * CrossingTime.Value * CrossingTime.Value + OwnRate * CrossingTime.Value;
 
                 double Distance = 0.0;
                 double RateAfter = OwnRate;
@@ -532,16 +532,16 @@ namespace Properties
 
                 if (Direction == CrossDirection.Positive)
                 {
-                    if (RateAfter > 0.0)
+                    if (RateAfter > 0.0 && RemainingAfter >= 0.0)
                         return TimeLeft + RemainingAfter / RateAfter;
                     return -1.0;
                 }
-                if (RateAfter < 0.0)
+                if (RateAfter < 0.0 && RemainingAfter <= 0.0)
                     return TimeLeft + RemainingAfter / RateAfter;
                 return -1.0;
             }
             // not accelerating
-            return App.Collections.RampValue.ComputeTimeToCross(Target, Direction, Position, StartRate);
+            return App.Collections.RampValue.ComputeTimeToCross(Target, Direction, Position, Rate);
         }
 
         /// <summary>
