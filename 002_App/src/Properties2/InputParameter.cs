@@ -580,10 +580,10 @@ namespace Properties2
             return null;
          }
          SampleAccumulator[] accumulators = run.SiteObjectsRunSpace().Bindings;
-         if (accumulators != null && GetSampleIndex() < accumulators.Length)
+         if (accumulators != null && GetSampleIndex() >= 0 && GetSampleIndex() < accumulators.Length)
          {
             SampleAccumulator val = accumulators[GetSampleIndex()];
-            if (val.GetParameter() == this)
+            if (val != null && val.GetParameter() == this)
             {
                return val;
             }
