@@ -86,8 +86,9 @@ namespace Properties2
         public string Resolve(string name, Storage.ObjectDefinition tableElement, ListType listType, out bool tryConvertToExpression)
         {
             tryConvertToExpression = false;
-            // The earlier table selection is dropped up front so a failed lookup never leaves a
-            // stale column or state; the list field is kept until a new match replaces it.
+            // The earlier selection is dropped up front so a failed lookup never leaves a
+            // stale list, column or state.
+            _list = null;
             _expr = null;
             _table = null;
             _column = null;
