@@ -204,6 +204,13 @@ namespace Properties2
 
         internal void LeaveQueue()
         {
+            // A finished record was already transferred, cancelled or dropped, so it must not be
+            // removed a second time.
+            if (this.IsFinished())
+            {
+                return;
+            }
+
             if (this.RunSpace().TraceFlag)
             {
                 string message = string.Format(ResourceStrings.TraceBatchMemberRequestCancelling(), this.CurrentLocation.HierarchicalName, this.ParentEntity().HierarchicalName);
