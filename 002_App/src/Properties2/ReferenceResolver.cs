@@ -318,7 +318,10 @@ namespace Properties2
                     {
                         created = new ObjectDefinition(null, standard.Context);
                     }
-                    AddInternalReference(created, null, record: false);
+                    if (created != null)
+                    {
+                        AddInternalReference(created, null, record: false);
+                    }
                     resolved = created;
                 }
                 else
