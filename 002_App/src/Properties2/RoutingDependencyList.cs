@@ -67,11 +67,12 @@ namespace Properties2
         protected override void OnListChanged(ListChangedEventArgs e)
         {
             if (e.ListChangedType == ListChangedType.ItemAdded ||
+                e.ListChangedType == ListChangedType.Reset ||
                 e.ListChangedType == ListChangedType.ItemChanged ||
                 e.ListChangedType == ListChangedType.ItemDeleted ||
                 e.ListChangedType == ListChangedType.ItemMoved)
             {
-                // Only structural or item edits refresh the model; resets and property-descriptor
+                // Only structural or item edits and resets refresh the model; property-descriptor
                 // changes do not.
                 this.model.ApplyChanges(ObjectDefinition.ChangeFlags.Entities | ObjectDefinition.ChangeFlags.NodeLists);
             }
