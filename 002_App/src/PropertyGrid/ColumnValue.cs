@@ -117,9 +117,8 @@ namespace PropertyGrid
 
         public bool Equals(TableColumnInfo other)
         {
-            // Equality ignores the root parameter although GetHashCode includes it, so two equal
-            // instances with different roots may hash apart.
-            if (GetTable() == other.GetTable() && GetColumn() == other.GetColumn() && GetState() == other.GetState())
+            // Equality compares the root parameter, as GetHashCode includes it.
+            if (GetTable() == other.GetTable() && GetValue() == other.GetValue() && GetColumn() == other.GetColumn() && GetState() == other.GetState())
             {
                 // Null indexes equal only null indexes; an empty array is not the same as null.
                 if (GetIndices() == null && other.GetIndices() == null)
