@@ -117,7 +117,7 @@ namespace PropertyGrid
                     return indices.Length;
                 }
 
-                return ColumnInfo.GetTable().LocateRow(context, null, GetValue());
+                return ColumnInfo.GetTable().CountTableRows(ColumnInfo.GetValue());
             }
             else
             {
@@ -163,9 +163,8 @@ namespace PropertyGrid
 
         public string GetQualifiedName()
         {
-            // Every column reference yields the nothing keyword here, so the later ColumnInfo
-            // branch is reached only for named lists.
-            if (GetList() == null)
+            // An empty reference yields the nothing keyword here.
+            if (IsEmpty())
             {
                 return ReferenceNames.NothingKeyword;
             }
