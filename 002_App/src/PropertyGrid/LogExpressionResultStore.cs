@@ -103,7 +103,10 @@ namespace PropertyGrid
 
 		public void StoreResult(TExpression expression, LogExpressionBase.IExpressionValue returnedData)
 		{
-			results[expression] = returnedData;
+			if (returnedData == null)
+				results.Remove(expression);
+			else
+				results[expression] = returnedData;
 		}
 
 		public bool TryGetResult(TExpression expression, out LogExpressionBase.IExpressionValue returnedData)
