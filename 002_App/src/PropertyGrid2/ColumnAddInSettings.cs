@@ -105,7 +105,15 @@ namespace PropertyGrid2
 				{
 					throw new InvalidOperationException("Configuration settings already setup");
 				}
-				// Stores added here have no change handler attached.
+				// Stores added here get the same change handler as those created on demand.
+				settings.PropertyChanged += (object? sender, PropertyChangedEventArgs args) =>
+				{
+					importer.UpdateConfigurationBindingValue(config, bindingManager, column, args.PropertyName);
+					if (importer.GetActiveConfiguration() == (object)config)
+					{
+						bindingManager.NotifyAddInTableColumnPropertyChanged(importer, column, args.PropertyName);
+					}
+				};
 				InternalSettings[config] = settings;
 			}
 		}
@@ -123,11 +131,11 @@ namespace PropertyGrid2
 		{
 			lock (settingsLock)
 			{
-				// Deferred: filtering runs when enumerated, outside the lock. Stores with no
+				// Filtering runs here, inside the lock. Stores with no
 				// values are skipped.
 				return (from kv in InternalSettings
 						where kv.Value.GetValues().Count > 0
-						select Tuple.Create(kv.Key, kv.Value));
+						select Tuple.Create(kv.Key, kv.Value)).ToList();
 			}
 		}
 	}
