@@ -113,7 +113,7 @@ namespace PropertyGrid2 {
 			// are dropped, so Count and enumeration agree.
 			IEnumerable<NamedDataBinding>? objectBindings = Table?.Parent?.GetScheduleHelper().OfType<BoundTable>().Select(GetBindingInfoFields).Where(l => l != null);
 			IEnumerable<NamedDataBinding>? globalBindings = Table?.Parent?.EnumerateElements().Select(GetBindingInfoFields).Where(l => l != null);
-			IEnumerable<NamedDataBinding> allBindings = objectBindings.Concat(globalBindings);
+			IEnumerable<NamedDataBinding> allBindings = (objectBindings ?? Enumerable.Empty<NamedDataBinding>()).Concat(globalBindings ?? Enumerable.Empty<NamedDataBinding>());
 			return allBindings;
 		}
 	}
