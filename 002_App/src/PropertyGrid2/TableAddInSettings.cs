@@ -109,7 +109,15 @@ namespace PropertyGrid2
 				{
 					throw new InvalidOperationException("Configuration settings already setup");
 				}
-				// Stores set this way get no change handler, unlike those made by GetSettings.
+				// Stores set this way get the same change handler as those made by GetSettings.
+				settings.PropertyChanged += (object? sender, PropertyChangedEventArgs args) =>
+				{
+					importer.UpdateConfigurationBinding(config, bindingManager, args.PropertyName);
+					if (importer.GetActiveConfiguration() == (object)config)
+					{
+						bindingManager.NotifyAddInTablePropertyChanged(importer, args.PropertyName);
+					}
+				};
 				InternalSettings[config] = settings;
 			}
 		}
@@ -127,11 +135,11 @@ namespace PropertyGrid2
 		{
 			lock (settingsLock)
 			{
-				// The query is deferred, so it runs after the lock is released, when enumerated.
+				// The query is run to a list while the lock is held.
 				// Stores with no values are left out.
 				return (from kv in InternalSettings
 						where kv.Value.GetValues().Count > 0
-						select Tuple.Create(kv.Key, kv.Value));
+						select Tuple.Create(kv.Key, kv.Value)).ToList();
 			}
 		}
 	}
