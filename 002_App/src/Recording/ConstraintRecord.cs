@@ -415,7 +415,7 @@ namespace Recording
             w.Write(m_constraintType); //string
             w.Write(m_constraintItemId); //string
             w.Write(m_constraintItem); //string
-            w.Write(m_constraintDescription); //string
+            w.Write(m_constraintDescription ?? String.Empty); //string
             w.Write(m_color.ToArgb()); //Color, stored as int
             w.Write(m_showEntityInGantt); //bool
             m_derivedStartColumns.WriteResults(w, logExpressions);
