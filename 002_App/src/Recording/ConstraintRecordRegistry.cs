@@ -89,9 +89,9 @@ namespace Recording
 
                 EndRecord(pair.Key, currentSimTime);
                 m_constraintRecords.Add(newRecord);
-                // The original is put back with empty locations and stays open. Returns true only
+                // The copy is registered with the original's locations and stays open. Returns true only
                 // if any record was open.
-                m_tempAssets.Add(pair.Key, default(RecordLocations));
+                m_tempAssets.Add(newRecord, pair.Value);
             }
             return SortedLogRecords.Length > 0;
         }
