@@ -423,10 +423,14 @@ namespace Recording
 
         /// <summary>
         /// The entity is cleared before release so that Fail and the tracing code are not run
-        /// against a reset entity; this handler does not check IsFinished.
+        /// against a reset entity; this handler runs whether or not the request has finished.
         /// </summary>
         private void OnEntityReset(object sender, EventArgs e)
         {
+            if (!IsFinished())
+            {
+                GetExecutionContext().RequestQueue().RemoveItem(releaseSignal);
+            }
             SetFinished(true);
             Entity = null;
             GetModel().traceInfo.AlternateExit.Execute(GetModel());
