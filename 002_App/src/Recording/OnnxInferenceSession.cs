@@ -145,7 +145,15 @@ namespace Recording
 
 		public override void Dispose()
 		{
-			// The fixed buffer values are not disposed here.
+			// The fixed buffer values are disposed along with the session.
+			foreach (FixedBufferOnnxValue value in this.inputValues)
+			{
+				value.Dispose();
+			}
+			foreach (FixedBufferOnnxValue value in this.outputValues)
+			{
+				value.Dispose();
+			}
 			this.session.Dispose();
 		}
 	}
