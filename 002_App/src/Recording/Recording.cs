@@ -54,6 +54,7 @@ namespace Recording
             // Blocks the caller until the file is read so ProjectID is known before the duplicate
             // check; without this the identity check would run against a library still loading.
             if (!awaitLoad) library.LoadTask.Wait();
+            else await library.LoadTask;
             
             Guid? projectId = library.ProjectID;
             if (projectId != null)
