@@ -412,8 +412,8 @@ namespace Recording
 			writer.Write(facilityLocationId ?? string.Empty);
 			writer.Write(facilityLocationName ?? string.Empty);
 			writer.Write(stationName ?? string.Empty);
-			writer.Write(taskSequenceName);
-			writer.Write(taskName);
+			writer.Write(taskSequenceName ?? string.Empty);
+			writer.Write(taskName ?? string.Empty);
 			writer.Write(showEntityInGantt);
 			stateChanges.WriteBinary(writer);
 			// Column results are written last, after the state list, and depend on the expression
