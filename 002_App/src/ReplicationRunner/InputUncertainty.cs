@@ -302,11 +302,11 @@ namespace ReplicationRunner
 
                 // Tracks the parameter with the largest c_NormSquared/NumberOfSamples. Index 0
                 // starts as the candidate, so the first parameter is compared with itself.
-                if( resultInitial[maxCNormSquaredIndex].BenefitOfAdditionalSamples < -benefit )
+                if( resultInitial[maxCNormSquaredIndex].BenefitOfAdditionalSamples > benefit )
                     maxCNormSquaredIndex = ip;
 			}
 
-            var maxCNormSquared = resultInitial[maxCNormSquaredIndex].BenefitOfAdditionalSamples;
+            var maxCNormSquared = -resultInitial[maxCNormSquaredIndex].BenefitOfAdditionalSamples;
 
 			// calculate relative benefit
 			for (int ip = 0; ip < m; ++ip)
