@@ -692,6 +692,11 @@ namespace ReplicationRunner
 					receivedResultsQueue.Dispose();
                     importPathResolver.Dispose();
                     exportSession.Dispose();
+                    foreach (var result in tableImportStreams.Values)
+                    {
+                        result?.DataStream?.Dispose();
+                    }
+                    tableImportStreams.Clear();
 				}
 
                 isDisposed = true;
