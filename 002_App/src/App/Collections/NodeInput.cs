@@ -158,8 +158,9 @@ namespace App.Collections
                         return false;
                     }
                     // With UsesDefaultCostCenter, entry also requires the logic element's own
-                    // input to accept the entity, so the check chains along linked nodes.
-                    if (logicElement.UsesDefaultCostCenter())
+                    // input to accept the entity, so the check chains along linked nodes; a node
+                    // that is its own logic element ends the chain.
+                    if (logicElement.UsesDefaultCostCenter() && logicElement != node)
                     {
                         return logicElement.GetSetupTime(entity) && logicElement.IsLogResourceUsage().IsReadyFor(entity);
                     }
