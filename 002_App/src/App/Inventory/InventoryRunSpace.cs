@@ -270,8 +270,8 @@ namespace App.Inventory
             if (ShouldReportStatistics())
             {
                 statistics.ReportStatistic(ElementStatisticNames.QuantityInStock, SummaryStatisticNames.Average, FlowStatisticNames.Content, this, InventoryLogic.AverageOnHandQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
-                statistics.ReportStatistic(ElementStatisticNames.QuantityInStock, SummaryStatisticNames.Minimum, FlowStatisticNames.Content, this, InventoryLogic.MaximumOnHandQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
-                statistics.ReportStatistic(ElementStatisticNames.QuantityInStock, SummaryStatisticNames.Maximum, FlowStatisticNames.Content, this, InventoryLogic.MinimumOnHandQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
+                statistics.ReportStatistic(ElementStatisticNames.QuantityInStock, SummaryStatisticNames.Minimum, FlowStatisticNames.Content, this, InventoryLogic.MinimumOnHandQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
+                statistics.ReportStatistic(ElementStatisticNames.QuantityInStock, SummaryStatisticNames.Maximum, FlowStatisticNames.Content, this, InventoryLogic.MaximumOnHandQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.QuantityProduced, SummaryStatisticNames.Total, FlowStatisticNames.Content, this, InventoryLogic.TotalReceived(), null, StatisticsMode.Mode1, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.QuantityConsumed, SummaryStatisticNames.Total, FlowStatisticNames.Content, this, InventoryLogic.TotalWithdrawn(), null, StatisticsMode.Mode1, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.TimeStockout, SummaryStatisticNames.Occurrences, FlowStatisticNames.Content, this, (double)InventoryLogic.GetStockOutCount(), null, StatisticsMode.Mode1, UnitType.Unspecified);
@@ -280,8 +280,8 @@ namespace App.Inventory
                 statistics.ReportStatistic(ElementStatisticNames.TimeStockout, SummaryStatisticNames.Average, FlowStatisticNames.Content, this, InventoryLogic.GetAverageStockOutDuration(), null, StatisticsMode.Mode1, UnitType.Time);
 
                 statistics.ReportStatistic(ElementStatisticNames.QuantityBackordered, SummaryStatisticNames.Average, FlowStatisticNames.Demand, this, InventoryLogic.AverageBackorderedQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
-                statistics.ReportStatistic(ElementStatisticNames.QuantityBackordered, SummaryStatisticNames.Minimum, FlowStatisticNames.Demand, this, InventoryLogic.MaximumBackorderedQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
-                statistics.ReportStatistic(ElementStatisticNames.QuantityBackordered, SummaryStatisticNames.Maximum, FlowStatisticNames.Demand, this, InventoryLogic.MinimumBackorderedQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
+                statistics.ReportStatistic(ElementStatisticNames.QuantityBackordered, SummaryStatisticNames.Minimum, FlowStatisticNames.Demand, this, InventoryLogic.MinimumBackorderedQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
+                statistics.ReportStatistic(ElementStatisticNames.QuantityBackordered, SummaryStatisticNames.Maximum, FlowStatisticNames.Demand, this, InventoryLogic.MaximumBackorderedQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.NumberOrders, SummaryStatisticNames.Total, FlowStatisticNames.Demand, this, (double)InventoryLogic.GetOrderCount(), null, StatisticsMode.Mode1, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.QuantityDemanded, SummaryStatisticNames.Total, FlowStatisticNames.Demand, this, InventoryLogic.GetOrderQuantity(), null, StatisticsMode.Mode1, UnitType.Unspecified);
                 statistics.ReportStatistic(ElementStatisticNames.OrderFillRate, SummaryStatisticNames.Percent, FlowStatisticNames.Demand, this, InventoryLogic.GetFillRate(), null, StatisticsMode.Mode1, UnitType.Unspecified);
