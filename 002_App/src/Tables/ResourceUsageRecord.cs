@@ -1090,7 +1090,7 @@ namespace Tables
                         XmlFormatter.ReadSimpleElement(rows, "TableRow", rowAttributes =>
                         {
                             string tableName = null;
-                            int? rowIndex = null;
+                            int? rowIndex = 0;
                             XmlFormatter.ReadBoolAttribute(rows, "Table", (string value) => tableName = value);
                             XmlFormatter.ReadBoolAttribute(rows, "Row", (int value) => rowIndex = value);
                             if (tableName != null && rowIndex != null)
