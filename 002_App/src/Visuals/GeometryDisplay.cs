@@ -321,7 +321,7 @@ namespace Visuals
 
             public App.Tools.IDisplayContainer Source => owner;
 
-            public IEnumerable<IMaterial> AppliedMaterials => owner.decorations.Select((Decorations.SurfacePathDecoration x) => x.nestedDecoration.GetMaterial(null)).Where((IMaterial x) => x != null);
+            public IEnumerable<IMaterial> AppliedMaterials => owner.decorations.Select((Decorations.SurfacePathDecoration x) => x.nestedDecoration?.GetMaterial(null)).Where((IMaterial x) => x != null);
 
             private App.Tools.ILinkDisplay display;
 
