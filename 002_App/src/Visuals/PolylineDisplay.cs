@@ -966,10 +966,9 @@ namespace Visuals
             {
                 get
                 {
-                    // Every decoration is expected to hold a material here.
-                    // ApplyDecorationMaterials removes the ones without a material, but only after
-                    // a draw has run.
-                    return this.owner.decorations.Select(bh => bh.nestedDecoration.GetMaterial(null))
+                    // Decorations without a material are skipped; ApplyDecorationMaterials removes
+                    // them only after a draw has run.
+                    return this.owner.decorations.Select(bh => bh.nestedDecoration?.GetMaterial(null))
                         .Where(m => m != null)
                         .Concat(this.decoratorDisplay != null ? this.decoratorDisplay.AppliedMaterials : Enumerable.Empty<DorvetecTypes.IMaterial>());
                 }
