@@ -615,8 +615,8 @@ namespace Expressions2 {
                 case ExpressionResultType.ScheduleReference: return (object)a.AsSchedule()?.GetTask() == (object)b.AsSchedule()?.GetTask();
                 case ExpressionResultType.TaskReference: return (object)a.AsTask() == (object)b.AsTask();
                 case ExpressionResultType.StockReplenishmentOrderReference: return (object)a.AsStockOrder() == (object)b.AsStockOrder();
-                case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference: return a.AsTableRow().Equals(b.AsTableRow());
-                case ExpressionResultType.ExplicitRowReference: return a.AsExplicitRow().Equals(b.AsExplicitRow());
+                case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference: return object.Equals(a.AsTableRow(), b.AsTableRow());
+                case ExpressionResultType.ExplicitRowReference: return object.Equals(a.AsExplicitRow(), b.AsExplicitRow());
                 case ExpressionResultType.StockRequirementReference: return (object)a.AsStockRequirement() == (object)b.AsStockRequirement();
                 case ExpressionResultType.InventoryStockReservationReference: return (object)a.AsInventoryReservation() == (object)b.AsInventoryReservation();
                 case ExpressionResultType.StorageStockReservationReference: return (object)a.AsStorageReservation() == (object)b.AsStorageReservation();
@@ -634,8 +634,8 @@ namespace Expressions2 {
                 case ExpressionResultType.ScheduleReference: return (object)a.AsSchedule()?.GetTask() == (object)b.AsSchedule()?.GetTask();
                 case ExpressionResultType.TaskReference: return (object)a.AsTask() == (object)b.AsTask();
                 case ExpressionResultType.StockReplenishmentOrderReference: return (object)a.AsStockOrder() == (object)b.AsStockOrder();
-                case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference: return a.AsTableRow().Equals(b.AsTableRow());
-                case ExpressionResultType.ExplicitRowReference: return a.AsExplicitRow().Equals(b.AsExplicitRow());
+                case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference: return object.Equals(a.AsTableRow(), b.AsTableRow());
+                case ExpressionResultType.ExplicitRowReference: return object.Equals(a.AsExplicitRow(), b.AsExplicitRow());
                 case ExpressionResultType.StockRequirementReference: return (object)a.AsStockRequirement() == (object)b.AsStockRequirement();
                 case ExpressionResultType.InventoryStockReservationReference: return (object)a.AsInventoryReservation() == (object)b.AsInventoryReservation();
                 case ExpressionResultType.StorageStockReservationReference: return (object)a.AsStorageReservation() == (object)b.AsStorageReservation();
