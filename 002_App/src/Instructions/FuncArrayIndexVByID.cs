@@ -90,9 +90,12 @@ namespace Instructions
         return Token2.Zero;
       }
       int rowCount = reference.GetTable().LocateRow(context, processRunSpace, reference.GetTableOwnerRunSpace());
-      // A table with no rows is reported, but the draw below still runs with a range of 0 to 0.
+      // A table with no rows is reported and evaluation stops without drawing or entering a row.
       if (rowCount == 0)
+      {
         errorReporter.ReportError(string.Format(ResourceStrings.ErrorTableOrRepeatGroupFunctionUnableToFindARowIndex(), (object) (reference.GetTable().Name + "." + this.stateVariable.Name), (object) ReferenceNames.RandomValueKeyword, (object) reference.GetTable().Name), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
+        return Token2.Zero;
+      }
       // Draws a value in [0, rowCount] and rounds it up to a 1-based row number. For example, with
       // 4 rows a draw of 2.3 becomes row 3.
       int rowNumber = (int) Math.Ceiling(objectRunSpace.GetRunContext().EventRegistry().GetStream(streamNumber).Uniform(0.0, (double) rowCount, useExpectedValue));
@@ -126,8 +129,7 @@ namespace Instructions
             total += stateInstance.ExpressionValue.GetNumber();
           }
         }
-        // A plain arithmetic mean: rows 2, 4 and 9 give 15 / 3 = 5. With zero rows this divides by
-        // zero.
+        // A plain arithmetic mean: rows 2, 4 and 9 give 15 / 3 = 5.
         value = (ExpressionValue) (total / (double) rowCount);
       }
       // Stored numbers are in base units and are converted to the requested unit before being
