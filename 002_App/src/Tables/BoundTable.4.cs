@@ -298,9 +298,9 @@ namespace Tables
         {
             List<BindingIndexEntry> toRemove = new List<BindingIndexEntry>();
             // The walk goes from the end, so entries are stored in descending index order.
-            // RestoreBindingList replays them in that order. Example: bindings at 1 and 3 are
-            // stored as [3, 1]. Inserting at 1 first would push the later item to 4, so the entry
-            // at 3 must go in before the one at 1.
+            // RestoreBindingList replays them in reverse, lowest index first. Example: bindings at
+            // 1 and 3 are stored as [3, 1]. Once both are removed, the entry at 1 must go in first
+            // so that index 3 exists again for the other.
             for (int i = map.Count - 1; i >= 0; i--)
             {
                 NamedDataBinding binding = map[i];
@@ -332,7 +332,7 @@ namespace Tables
             if (data is Tuple<NamedDataBinding, List<BindingIndexEntry>> tuple)
             {
                 NamedDataBinding active = tuple.Item1;
-                foreach (BindingIndexEntry entry in tuple.Item2)
+                foreach (BindingIndexEntry entry in Enumerable.Reverse(tuple.Item2))
                 {
                     map.Insert(entry.GetIndex(), entry.GetBinding());
                 }
