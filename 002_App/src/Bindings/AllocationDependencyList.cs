@@ -42,8 +42,9 @@ namespace Bindings {
 		/// </summary>
 		protected override void OnListChanged(ListChangedEventArgs e)
 		{
-			// Only item-level changes flag the model; resets and descriptor changes do not.
+			// Item-level changes and resets flag the model; descriptor changes do not.
 			if (e.ListChangedType == ListChangedType.ItemAdded ||
+				e.ListChangedType == ListChangedType.Reset ||
 				e.ListChangedType == ListChangedType.ItemChanged ||
 				e.ListChangedType == ListChangedType.ItemDeleted ||
 				e.ListChangedType == ListChangedType.ItemMoved)
