@@ -352,6 +352,13 @@ namespace Properties2
 
         internal void Cancel()
         {
+            // A finished matcher was already released or dropped, so it must not be removed a
+            // second time.
+            if (this.IsFinished())
+            {
+                return;
+            }
+
             if (this.RunSpace().TraceFlag)
             {
                 string message = string.Format(ResourceStrings.TraceBatchParentRequestCancelling(), this.CurrentLocation.HierarchicalName, this.ParentEntity().HierarchicalName);
