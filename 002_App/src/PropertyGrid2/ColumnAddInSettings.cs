@@ -33,8 +33,6 @@ namespace PropertyGrid2
 			// Column stores use the schema from B(), where table stores use a().
 			this.SetColumnSettings(new PropertyValueStore(forClass.Schema?.GetPerColumnProperties(), forClass.GetDataCache(), forClass.GetContext(), (forClass.GetContext()).Coordinator?.Project, true));
 
-			this.ColumnSettings.PropertyChanged += this.OnColumnSettingsChanged;
-
 		}
 		void OnColumnSettingsChanged(object? sender, PropertyChangedEventArgs args)
 		{
@@ -52,7 +50,10 @@ namespace PropertyGrid2
 
 		public void SetColumnSettings(PropertyValueStore? newSettings)
 		{
+			// The change handler moves with the store, so a store read from file reports edits too.
+			if (columnSettings != null) columnSettings.PropertyChanged -= this.OnColumnSettingsChanged;
 			columnSettings = newSettings;
+			if (columnSettings != null) columnSettings.PropertyChanged += this.OnColumnSettingsChanged;
 		}
 
 		public PropertyValueStore? GetSettings(ImporterConfiguration? config)
