@@ -30,8 +30,6 @@ namespace PropertyGrid2
 			// The default store is built with true as its last argument, while per-config stores
 			// pass false.
 			this.SetTableSettings(new PropertyValueStore(forClass.Schema?.GetPerTableProperties(), forClass.GetDataCache(), forClass.GetContext(), ((forClass.GetContext()).Coordinator)?.Project, true));
-
-			this.TableSettings.PropertyChanged += OnTableSettingsChanged;
 			
 		}
 		void OnTableSettingsChanged(object? sender, PropertyChangedEventArgs args)
@@ -50,7 +48,10 @@ namespace PropertyGrid2
 
 		public void SetTableSettings(PropertyValueStore? value)
 		{
+			// The change handler moves with the store, so a store read from file reports edits too.
+			if (tableSettings != null) tableSettings.PropertyChanged -= OnTableSettingsChanged;
 			tableSettings = value;
+			if (tableSettings != null) tableSettings.PropertyChanged += OnTableSettingsChanged;
 		}
 
 		public PropertyValueStore? GetSettings(ImporterConfiguration? config)
