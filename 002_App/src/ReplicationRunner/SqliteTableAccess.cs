@@ -67,16 +67,22 @@ namespace ReplicationRunner {
                             // Deleting the row first turns the insert into an overwrite; without
                             // it an existing index would hit the primary key.
                             raw.sqlite3_bind_int(deleteStatement, deleteRowIndexParameter, rowIndex);
-                            raw.sqlite3_step(deleteStatement);
+                            int deleteResult = raw.sqlite3_step(deleteStatement);
                             raw.sqlite3_reset(deleteStatement);
+                            if (deleteResult != raw.SQLITE_DONE) {
+                                throw new InvalidOperationException($"Sqlite error code: {deleteResult}");
+                            }
                             raw.sqlite3_bind_int(insertStatement, insertRowIndexParameter, rowIndex);
                             for (int i = 0; i < columns.Length; i++) {
                                 int parameterIndex = parameterIndexes[i];
                                 object value = values[i];
                                 binders[i](insertStatement, parameterIndex, value);
                             }
-                            raw.sqlite3_step(insertStatement);
+                            int insertResult = raw.sqlite3_step(insertStatement);
                             raw.sqlite3_reset(insertStatement);
+                            if (insertResult != raw.SQLITE_DONE) {
+                                throw new InvalidOperationException($"Sqlite error code: {insertResult}");
+                            }
                             rowIndex++;
                         }
                         // Everything runs in one transaction, so rows are only visible once the
