@@ -269,9 +269,8 @@ namespace ReplicationRunner
                 {
                     string columnName = y.ReadString();
                     Type columnType = typeof(string);
-                    // The column kind Record has no case here, so TableRowKey columns come back
-                    // typed as string, even though their values still decode as TableRowKey.
-                    // Unknown bytes also default to string.
+                    // Record columns come back typed as TableRowKey, matching their decoded values.
+                    // Unknown bytes default to string.
                     switch ((TableStore.ValueKind)y.ReadByte())
                     {
                         case TableStore.ValueKind.Double:
@@ -285,6 +284,9 @@ namespace ReplicationRunner
                             break;
                         case TableStore.ValueKind.DateTime:
                             columnType = typeof(DateTime);
+                            break;
+                        case TableStore.ValueKind.Record:
+                            columnType = typeof(TableRowKey);
                             break;
                         case TableStore.ValueKind.Text:
                             columnType = typeof(string);
