@@ -159,8 +159,8 @@ namespace Textures
 		{
 			get
 			{
-				// Assumes a backing add-in step; with none this throws.
-				return (this.definition as Resources2.StepDefinition).GetStepDefinition().UniqueID.ToString();
+				// Falls back to the definition's own id when no add-in step backs it.
+				return (this.definition as Resources2.StepDefinition).GetStepDefinition()?.UniqueID.ToString() ?? (this.definition as Resources2.StepDefinition).UniqueId.ToString();
 			}
 		}
 
@@ -168,7 +168,7 @@ namespace Textures
 		{
 			get
 			{
-				return (this.definition as Resources2.StepDefinition).GetStepDefinition().Name;
+				return (this.definition as Resources2.StepDefinition).GetStepDefinition()?.Name ?? (this.definition as Resources2.StepDefinition).Name;
 			}
 		}
 	}
