@@ -83,6 +83,11 @@ namespace Schedules
                 return;
             }
 
+            if (so.DayPatterns[dayPatternIndex] == null)
+            {
+                return;
+            }
+
             // A null value stays null instead of becoming an empty string.
             var stuff = value?.ToString();
 
