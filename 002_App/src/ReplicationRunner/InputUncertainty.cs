@@ -276,7 +276,11 @@ namespace ReplicationRunner
 			}
 
 			Schedules.LeastSquaresFitter.FitResult Alpha;
-			Schedules.LeastSquaresFitter.Fit(R_j_arrActual, A_arr, out Alpha);
+			if (!Schedules.LeastSquaresFitter.Fit(R_j_arrActual, A_arr, out Alpha))
+			{
+				var errString = string.Format(Localization.ResourceStrings.ErrorInputUncertaintyNoResultsForScenario(), Scenario.InstanceName);
+				return new UncertaintyAnalysisResult(double.NaN, primaryResponseName, errString, null);
+			}
 
 			double totalUncertainty = 0;
 			int maxCNormSquaredIndex = 0;

@@ -101,8 +101,10 @@ namespace Schedules
             double[] unit;
             for (int column = 0; column < size; column++)
             {
-                // Takes the square root of the remaining diagonal; a non-positive value gives zero
-                // or NaN, which carries through the rest of the result.
+                // Takes the square root of the remaining diagonal; a non-positive or NaN value
+                // means the matrix is not positive-definite, so the inversion fails.
+                if (!(matrix[column, column] > 0))
+                    return false;
                 lower[column, column] = Math.Sqrt(matrix[column, column]);
                 for (int row = column + 1; row < size; row++)
                 {
