@@ -18,18 +18,20 @@ namespace Schedules
         /// <typeparam name="D">Native Type</typeparam>
         public static void Reconcile<T, D>(IList<T> instanceList, IList<D> dataList, MatchPredicate<T, D> matches, ItemFactory<T, D> create, ItemUpdater<T, D> update)
         {
-            // For each data item, the index of the first instance that matches it, or -1. Two data
-            // items can match the same instance, and both positions then hold that same object.
+            // For each data item, the index of the first not yet taken instance that matches it, or -1.
+            // Each instance is matched to at most one data item.
             int[] matchIndexes = new int[dataList.Count];
+            bool[] taken = new bool[instanceList.Count];
             for (int dataIndex = 0; dataIndex < dataList.Count; dataIndex++)
             {
                 matchIndexes[dataIndex] = -1;
                 for (int instanceIndex = 0; instanceIndex < instanceList.Count; instanceIndex++)
                 {
                     T candidate = instanceList[instanceIndex];
-                    if (candidate is T item && matches(item, dataList[dataIndex]))
+                    if (!taken[instanceIndex] && candidate is T item && matches(item, dataList[dataIndex]))
                     {
                         matchIndexes[dataIndex] = instanceIndex;
+                        taken[instanceIndex] = true;
                         break;
                     }
                 }
