@@ -64,7 +64,7 @@ namespace Schedules {
 		}
 		/// <summary>
 		/// The result starts as Origin, so text that does not split into exactly three parts leaves
-		/// Origin in place.
+		/// Origin in place and returns false.
 		/// </summary>
 		public static bool TryParse(string text, out LocationData result) {
 			result = Origin;
@@ -80,7 +80,7 @@ namespace Schedules {
 					return false;
 				}
 			}
-			return true;
+			return parts.Length == 3;
 		}
 		public override bool Equals(object obj) {
 			if (obj is LocationData) {
