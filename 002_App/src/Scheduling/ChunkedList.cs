@@ -79,15 +79,18 @@ namespace Scheduling
         }
         public bool Remove(T item)
         {
+            int offset = 0;
             foreach (var list in chunks)
             {
-                // After a removal the chunk is short, so later index arithmetic assumes full
-                // chunks no longer holds.
-                if (list.Remove(item))
+                // The removal goes through RemoveAt so the following chunks are shifted back and
+                // every chunk but the last stays full.
+                int itemIndex = list.IndexOf(item);
+                if (itemIndex != -1)
                 {
-                    Count--;
+                    RemoveAt(offset + itemIndex);
                     return true;
                 }
+                offset += chunkSize;
             }
             return false;
         }
@@ -134,6 +137,8 @@ namespace Scheduling
         {
             int listIndex = index / chunkSize;
             int itemIndex = index % chunkSize;
+            if (index == Count && listIndex == chunks.Count)
+                chunks.Add(new List<T>(chunkSize));
             var list = chunks[listIndex];
 
             var carry = Insert(list, itemIndex, item, out var remainder);
@@ -158,7 +163,15 @@ namespace Scheduling
             // Only the upper bound is checked; a negative index fails inside List.
             if (index >= Count)
                 throw new IndexOutOfRangeException();
-            chunks[index / chunkSize].RemoveAt(index % chunkSize);
+            int listIndex = index / chunkSize;
+            chunks[listIndex].RemoveAt(index % chunkSize);
+            for (int i = listIndex + 1; i < chunks.Count; i++)
+            {
+                chunks[i - 1].Add(chunks[i][0]);
+                chunks[i].RemoveAt(0);
+            }
+            if (chunks.Count > 1 && chunks[^1].Count == 0)
+                chunks.RemoveAt(chunks.Count - 1);
             Count--;
         }
 
