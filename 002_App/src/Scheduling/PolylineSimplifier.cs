@@ -60,6 +60,8 @@ namespace Scheduling
 		{
 			var area = Math.Abs(0.5 * (getX(a) * getY(b) + getX(b) * getY(point) + getX(point) * getY(a) - getX(b) * getY(a) - getX(point) * getY(b) - getX(a) * getY(point)));
 			var baseLength = Math.Sqrt(Math.Pow(getX(a) - getX(b), 2) + Math.Pow(getY(a) - getY(b), 2));
+			if (baseLength == 0)
+				return Math.Sqrt(Math.Pow(getX(point) - getX(a), 2) + Math.Pow(getY(point) - getY(a), 2));
 			return area / baseLength * 2;
 		}
 	}
