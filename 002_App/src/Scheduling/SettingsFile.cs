@@ -26,6 +26,7 @@ namespace Scheduling {
         /// </summary>
         public bool SetValue(string keyName, string value) {
             var settings = LoadAllSetting();
+            if (_loadFailed) return false;
             settings[keyName] = value;
             return StoreAllSetting(settings);
         }
@@ -40,6 +41,7 @@ namespace Scheduling {
 
         public void RemoveValue(string keyName) {
             var settings = LoadAllSetting();
+            if (_loadFailed) return;
             settings.Remove(keyName);
             // A failed write is ignored here.
             StoreAllSetting(settings);
@@ -49,6 +51,7 @@ namespace Scheduling {
 
         private Dictionary<string, string?> LoadAllSetting() {
             var settings = new Dictionary<string, string?>();
+            _loadFailed = false;
 
             // If filePath not valid (can happen in DevEdit if working directory is unknown)
             // then just exit and return the Empty file dictionary.
@@ -74,6 +77,7 @@ namespace Scheduling {
                 // A read error gives whatever was loaded up to that point, and it is logged
                 // instead of thrown.
                 Trace.TraceError("Exception loading settings file. Message " + e.Message);
+                _loadFailed = true;
             }
 
             return settings;
@@ -106,6 +110,7 @@ namespace Scheduling {
         #endregion
         #region Data
         private readonly string _modelSettingsFilePath;
+        private bool _loadFailed;
         private static string _localModelSettingsFile = "Dorvetec.Settings";
         #endregion
     }
