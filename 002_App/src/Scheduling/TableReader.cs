@@ -1968,12 +1968,13 @@ namespace Scheduling
 		}
 
 		/// <summary>
-		/// Skips the header of a unit section and returns its record count. It does not read the
+		/// Skips the header of a unit section and returns its record count. It also reads the
 		/// timestamp that ReadUnitRecords reads after the version.
 		/// </summary>
 		public static int ReadHeaderNoStringsB(this BinaryReader reader)
 		{
 			reader.ReadInt32();
+			reader.ReadInt64();
 			short nameCount = reader.ReadInt16();
 			for (short index = 0; index < nameCount; index += 1)
 			{
