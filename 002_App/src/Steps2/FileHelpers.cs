@@ -154,7 +154,7 @@ namespace Steps2
                 get
                 {
                     // Reports three times the base length as an estimated size.
-                    return base.Length * 3;
+                    return BaseStream.Length * 3;
                 }
             }
         }
