@@ -30,15 +30,15 @@ namespace Steps2
                 }
                 if (metUNCStyleFileSplit)
                 {
-                    // The prefix is used only right after empty segments; it is reset to the
-                    // segment afterward.
+                    // The prefix is used only right after empty segments; it is cleared
+                    // afterward.
                     normalizedFilePath.Add(drivePrefix + split);
                 }
                 else
                 {
                     normalizedFilePath.Add(split);
                 }
-                drivePrefix = split;
+                drivePrefix = string.Empty;
                 metUNCStyleFileSplit = false;
             }
             // Each segment goes through DirectoryCopier.MakeValidFileName before joining.
