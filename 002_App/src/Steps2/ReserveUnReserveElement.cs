@@ -273,12 +273,12 @@ namespace Steps2
                 else if (StringExtensions.IsSameIgnoreCaseAlt(name, "ReservationsQuantity"))
                 {
                     int lastRow = this.GetReservations().DRl.Count - 1;
-                    return this.GetReservations().DRl[lastRow][7];
+                    return this.GetReservations().DRl[lastRow][9];
                 }
                 else if (StringExtensions.IsSameIgnoreCaseAlt(name, "ReservationsLotID"))
                 {
                     int lastRow = this.GetReservations().DRl.Count - 1;
-                    return this.GetReservations().DRl[lastRow][8];
+                    return this.GetReservations().DRl[lastRow][10];
                 }
             }
 
