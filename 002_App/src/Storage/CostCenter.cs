@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using App.Collections;
 using App.Experiments;
 using Bindings;
@@ -83,7 +84,8 @@ namespace Storage
 		/// </summary>
 		private void CheckForParentCycle()
 		{
-			for (ICostCenter parent = this.ParentCostCenter; parent != null; parent = parent.ParentCostCenter)
+			HashSet<ICostCenter> visited = new HashSet<ICostCenter>();
+			for (ICostCenter parent = this.ParentCostCenter; parent != null && visited.Add(parent); parent = parent.ParentCostCenter)
 			{
 				if (parent == this)
 				{
