@@ -1052,7 +1052,8 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         int sourceCount;
         int[] matches;
         bool[] used;
-        // Both counts are taken once here. Later inserts and moves do not update targetCount.
+        // Both counts are taken here. Later inserts and moves do not update targetCount until it
+        // is read again before trimming.
         targetCount = countTarget(target);
         sourceCount = countSource(source);
         matches = new int[sourceCount];
@@ -1139,8 +1140,9 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
             }
         }
 
-        // Trailing items are removed from the end, one at a time, while the count taken at the
-        // start exceeds the source count.
+        // Trailing items are removed from the end, one at a time, while the current target count
+        // exceeds the source count.
+        targetCount = countTarget(target);
         while (targetCount > sourceCount)
         {
             removeAt(target, targetCount - 1);
