@@ -948,7 +948,7 @@ namespace Storage
 
 			internal void NotifyParentChange(IParentChangeListener ea)
 			{
-				ea.UpdateForParentObjectStateChange(state, ChangeScope.Scope2);
+				ea.UpdateForParentObjectStateChange(state, ChangeScope.Scope0);
 			}
 
 			internal void Apply(ObjectDefinition ea)
