@@ -543,6 +543,11 @@ namespace Storage
             changeContext.Type = property;
             changeContext.ObjectType = context;
             base.NotifyObjectInstanceObjectTypeChanged(changeContext.Type, changeContext.ObjectType);
+            System.Action<ObjectReferenceProperty> typeChangedAction = this.ObjectTypeChangedHandler;
+            if (typeChangedAction != null)
+            {
+                typeChangedAction(changeContext.Type);
+            }
             this.UpdateAll(new System.Action<IParentChangeListener>(changeContext.NotifyParentChange), ObjectDefinition.ChangeHandlers.Leaf, true, null, null, ObjectDefinition.ChangeHandlerDefaults.Initial);
             // Unlike the property handlers, this passes the change to the children whether or not
             // context.H() holds.
