@@ -497,9 +497,10 @@ namespace Storage {
                     this.GetQueryHelper().ResolveDefinition(parent);
             }
             IExportContext2 created = this.AddElementByType(definition, this.GetUniqueName(definition.Name), scope, owner);
-            if (created != null)
+            if (created != null) {
                 created.MoveTo(location, global::PropertyGrid.ToggleKind.Off);
-            this.BuildFacilityElement(definition, scope, location, created);
+                this.BuildFacilityElement(definition, scope, location, created);
+            }
             this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             return created;
         }
