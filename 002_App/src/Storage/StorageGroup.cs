@@ -343,13 +343,12 @@ namespace Storage
 		}
 
 		/// <summary>
-		/// Adds child before checking exclusivity, so a rejected child stays in childGroups. The
+		/// Adds child to childGroups only after the exclusivity checks pass. The
 		/// child inherits this group and every group and bin already exclusive to this group; a
 		/// second path to the same group or bin fails here.
 		/// </summary>
 		internal bool AddChildGroup(StorageGroup child)
 		{
-			childGroups.Add(child);
 			if (!child.AddExclusiveGroup(this))
 				return false;
 			foreach (StorageGroup group in exclusiveGroups)
@@ -362,6 +361,7 @@ namespace Storage
 				if (!child.AddExclusiveUnit(unit))
 					return false;
 			}
+			childGroups.Add(child);
 			return true;
 		}
 
@@ -388,8 +388,8 @@ namespace Storage
 		internal void LinkGroup(StorageGroup group)
 		{
 			// AddChildGroup rejects a group already seen in this group's exclusive set, which
-			// covers both duplicate links and cycles. On failure nothing is added to linkedGroups
-			// or to any total, but the parent has already put this group in its childGroups list.
+			// covers both duplicate links and cycles. On failure nothing is added to linkedGroups,
+			// to any total or to the parent's childGroups list.
 			if (!group.AddChildGroup(this))
 				return;
 			linkedGroups.Add(group);
@@ -733,6 +733,7 @@ namespace Storage
 			tertiaryAmounts.Clear();
 			quaternaryAmounts.Clear();
 			placedItems.Clear();
+			attachedFlows.Clear();
 			colorLevels.Clear();
 			areColorLevelsDirty = false;
 
