@@ -30,7 +30,12 @@ namespace Support
       int index = 0;
       // Loops until all bytes arrive, because Read may return fewer bytes than asked for.
       while (index < 4)
-        index += this.stream.Read(this.buffer, index, 4 - index);
+      {
+        int read = this.stream.Read(this.buffer, index, 4 - index);
+        if (read == 0)
+          throw new EndOfStreamException();
+        index += read;
+      }
       return BitConverter.ToInt32(this.buffer, 0);
     }
 
