@@ -267,12 +267,12 @@ namespace Support
                                         value = lower;
                                         // The increment is added repeatedly as a floating-point
                                         // value, so rounding can change the count near the upper
-                                        // bound. A negative increment would never finish this
-                                        // loop.
+                                        // bound. The step size is used regardless of the
+                                        // increment's sign.
                                         while (value <= upper)
                                         {
                                             num2++;
-                                            value += increment;
+                                            value += Math.Abs(increment);
                                         }
                                         if (num2 > 0)
                                         {
@@ -843,14 +843,14 @@ namespace Support
             if (!double.IsNegativeInfinity(constraint.LowerBound))
             {
                 flag = true;
-                // The bounds are formatted with the current culture, unlike the invariant parsing
-                // used elsewhere.
-                expression = constraint.LowerBound.ToString() + " <= " + expression;
+                // The bounds are formatted with the invariant culture, matching the invariant
+                // parsing used elsewhere.
+                expression = constraint.LowerBound.ToString(CultureInfo.InvariantCulture) + " <= " + expression;
             }
             if (!double.IsPositiveInfinity(constraint.UpperBound))
             {
                 flag = true;
-                expression = expression + " <= " + constraint.UpperBound.ToString();
+                expression = expression + " <= " + constraint.UpperBound.ToString(CultureInfo.InvariantCulture);
             }
             if (!flag)
             {
