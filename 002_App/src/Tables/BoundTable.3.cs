@@ -644,9 +644,8 @@ namespace Tables
 		/// </summary>
 		public NameIndexPair ImportRecords( IGridDataRecords gridDataRecords, TableImportType? importType = null, bool enforceReadOnlyColumns = false, TimeIndexedGridDataInfo timeIndexedGridDataInfo = null )
 		{
-			// A null import type becomes the enum default and not the table's ImportType, because
-			// GetValueOrDefault is applied before the call.
-			return ImportGridRecords(gridDataRecords, ImportPhase.First, timeIndexedGridDataInfo, importType.GetValueOrDefault(), enforceReadOnlyColumns);
+			// A null import type is passed on as null, so the table's ImportType is used.
+			return ImportGridRecords(gridDataRecords, ImportPhase.First, timeIndexedGridDataInfo, importType, enforceReadOnlyColumns);
 		}
 
 		/// <summary>
