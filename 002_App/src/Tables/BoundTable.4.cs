@@ -449,7 +449,7 @@ namespace Tables
         /// <summary>
         /// Puts the binding back at its saved index, which assumes the list is laid out as it was
         /// when the snapshot was taken. The active binding changes only when the removed one was
-        /// active; either way the active binding is then registered again with its connector.
+        /// active; either way the restored binding is then registered again with its connector.
         /// </summary>
         private static void RestoreBindingFromSnapshot(object data, BoundTable table, ref NamedDataBinding activeBinding, List<NamedDataBinding> bindingCollection)
         {
@@ -461,7 +461,7 @@ namespace Tables
                 {
                     activeBinding = restoreEntry.GetBinding();
                 }
-                activeBinding.Connector?.AddTableBinding(activeBinding);
+                restoreEntry.GetBinding().Connector?.AddTableBinding(restoreEntry.GetBinding());
 
                 // Notify editor that rows were restored.
                 table.Parent.ApplyAllocation(table, originalCount, bindingCollection.Count());
@@ -590,7 +590,7 @@ namespace Tables
                     hasError = true;
                 }
             }
-            else if (featureSlot2?.ProviderId() != Guid.Empty)
+            else if ((featureSlot2?.ProviderId() ?? Guid.Empty) != Guid.Empty)
             {
                 hasError = true;
                 _gridDataProviderConnectMsg = "_gridDataProviderID is null";
