@@ -82,6 +82,10 @@ internal class DifferenceColumn : DoubleColumnBase
                     {
                         // Boolean values compare as numbers, so zero means unchanged and positive
                         // means false became true.
+                        if (double.IsNaN(num2))
+                        {
+                            return null;
+                        }
                         if (num2 == 0.0)
                         {
                             return "Same";
