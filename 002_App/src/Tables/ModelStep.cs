@@ -80,7 +80,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
     public Color Color
     {
         get { return this.color; }
-        set { this.color = value; RaisePropertyChanged(nameof(Color)); this.Container.OnStepRemoved(this); }
+        set { this.color = value; RaisePropertyChanged(nameof(Color)); this.Container.OnStepChanged(this); }
     }
 
 
