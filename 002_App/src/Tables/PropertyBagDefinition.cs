@@ -54,8 +54,8 @@ namespace Tables
         {
             var ReturnedTuple = base.LoadDefaultValueFrom(RuleBagDefinition, RunContext);
             var rule = RuleBagDefinition as global::Properties.IRulePropertySource;
-            // The null arrays mark that nothing was swapped. RestoreDefaultValue then puts back an
-            // empty list, so an empty array would serve just as well.
+            // The null arrays mark that nothing was swapped. RestoreDefaultValue then leaves the
+            // lists as they are.
             if (rule.InnerRulePropertyBag == null)
                 return Tuple.Create<Bindings.DefaultSubPropertyValue[], Bindings.DefaultSubPropertyValue[], Bindings.ContextFlags, object>(null, null, null, ReturnedTuple);
 
@@ -85,11 +85,15 @@ namespace Tables
                 Bindings.DefaultSubPropertyValue[] replacementList = unpackedTuple.Item2;
                 Bindings.ContextFlags CA = unpackedTuple.Item3;
                 var ReturnedTuple = unpackedTuple.Item4;
-                var Inputs = GetOwnValues(CA);
-                Inputs.Clear();
-                // Puts back the saved entries. A null backup array throws here.
-                foreach (var iv2 in backupList)
-                    Inputs.Add(iv2);
+                // Puts back the saved entries. A null backup array marks that nothing was swapped,
+                // so no list is touched.
+                if (backupList != null)
+                {
+                    var Inputs = GetOwnValues(CA);
+                    Inputs.Clear();
+                    foreach (var iv2 in backupList)
+                        Inputs.Add(iv2);
+                }
                 ReturnedTuple = base.RestoreDefaultValue(ReturnedTuple);
                 // Returns the two lists swapped, so passing the result back into
                 // RestoreDefaultValue applies the replacement again.
