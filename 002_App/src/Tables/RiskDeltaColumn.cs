@@ -79,6 +79,10 @@ internal class RiskDeltaColumn : DoubleColumnBase
                 case Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Boolean:
                     {
                         // Zero means unchanged; positive means the value went from false to true.
+                        if (double.IsNaN(num2))
+                        {
+                            return null;
+                        }
                         if (num2 == 0.0)
                         {
                             return "Same";
