@@ -55,6 +55,8 @@ namespace Tables
                     PropertyInstance value = row[key.CxV];
                     // If the value has the same name as an existing value, both are marked as duplicates.
                     string propertyvalue = value.ejP;
+                    if (propertyvalue == null)
+                        continue;
                     if (uniqueValues.TryGetValue(propertyvalue, out PropertyInstance existing))
                     {
                         // The first row holding a value is marked only once, when the first repeat
