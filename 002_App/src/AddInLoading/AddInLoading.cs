@@ -702,9 +702,9 @@ namespace AddInLoading
                 string message = string.Format(ResourceStrings.TraceTaskSequenceFinishedTaskSequence(), Sequence().HierarchicalName, OwnerName());
                 Sequence().traceMethod(Token(), ScopeKind.Scope0, message);
             }
-            // Only a Continue token still waits in the Start Tasks step: a Block token has left
+            // Only a Block token still waits in the Start Tasks step: a Continue token has left
             // it already and a None token was dropped at the start.
-            if (Token() != null && Token().traceInfo != null && tokenWaitAction == StartTasksTokenWaitAction.Continue)
+            if (Token() != null && Token().traceInfo != null && tokenWaitAction == StartTasksTokenWaitAction.Block)
             {
                 Token().traceInfo.PrimaryExit.Execute(Token());
             }

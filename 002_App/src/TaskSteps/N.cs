@@ -164,10 +164,10 @@ namespace TaskSteps
                 sequenceInstance.BuildTaskSequence();
                 Dorvetec.DorvetecEnums.StartTasksTokenWaitAction waitAction = (Dorvetec.DorvetecEnums.StartTasksTokenWaitAction)this.TokenWaitActionProperty().GetEnumValue(token, token.ParentRunSpace);
                 sequenceInstance.StartTasks(waitAction);
-                // Only Block completes the token here. With any other wait action the token stays
+                // Any wait action other than Block completes the token here. With Block the token stays
                 // in the step, and something outside this method must release it.
                 bool blocks = waitAction == Dorvetec.DorvetecEnums.StartTasksTokenWaitAction.Block;
-                if (blocks)
+                if (!blocks)
                 {
                     PrimaryExit.Execute(token, false);
                 }
