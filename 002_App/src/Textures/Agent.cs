@@ -295,8 +295,9 @@ namespace Textures
                         pendingCallbacks.Add(i);
                     }
 
-                    foreach (CallbackEntry i in pendingCallbacks)
+                    for (int j = 0; j < pendingCallbacks.Count; j++)
                     {
+                        CallbackEntry i = pendingCallbacks[j];
                         i.GetCallback().Invoke(i.GetTarget(), this);
                     }
                 }
