@@ -174,7 +174,14 @@ namespace Textures
 				{
 					// With six faces, faces 1, 4, 0 and 5 are drawn as a horizontal strip of four;
 					// faces 2 and 3 are left out. For a 200x50 thumbnail each face is 50x50.
-					if (images.Length == 6)
+					if (images == null)
+					{
+						using (System.Drawing.Image source = System.Drawing.Image.FromFile(textures[0].FileName))
+						{
+							graphics.DrawImage(source, new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height), new System.Drawing.Rectangle(0, 0, source.Width, source.Height), System.Drawing.GraphicsUnit.Pixel);
+						}
+					}
+					else if (images.Length == 6)
 					{
 						int faceWidth = bitmap.Width / 4;
 						int faceHeight = bitmap.Height;
