@@ -203,9 +203,9 @@ internal class PbrTextureMaterial : ImageAsset
 			else
 			{
 				// Roughness and metallic come from the same file, so that file's red channel stays
-				// red and its green and blue channels are kept as they are; only the red channel
+				// red and its green channel is kept as it is; only the red channel
 				// of the separate occlusion map is read, into blue.
-				string text = CombineImages(z, aa, ab, (Color? R1, Color? R2, Color? R3) => Color.FromArgb(R1?.R ?? 0, R2?.G ?? 0, R2?.B ?? 0));
+				string text = CombineImages(z, aa, ab, (Color? R1, Color? R2, Color? R3) => Color.FromArgb(R1?.R ?? 0, R2?.G ?? 0, R3?.R ?? 0));
 				material.GetRoughnessMetallicSlot().LoadFile(text);
 			}
 		}
@@ -221,11 +221,11 @@ internal class PbrTextureMaterial : ImageAsset
 
 	private static string CombineImages(string y, string z, string aa, Func<Color?, Color?, Color?, Color> generatePixel)
 	{
-		// The argument order is swapped here: aa is read first and reaches generatePixel as its
-		// first color, and y as its second.
-		Bitmap bitmap = (string.IsNullOrWhiteSpace(aa) ? null : new Bitmap(aa));
-		Bitmap bitmap2 = (string.IsNullOrWhiteSpace(y) ? null : new Bitmap(y));
-		Bitmap bitmap3 = (string.IsNullOrWhiteSpace(z) ? null : new Bitmap(z));
+		// The arguments keep their order: y reaches generatePixel as its first color, z as its
+		// second and aa as its third.
+		Bitmap bitmap = (string.IsNullOrWhiteSpace(y) ? null : new Bitmap(y));
+		Bitmap bitmap2 = (string.IsNullOrWhiteSpace(z) ? null : new Bitmap(z));
+		Bitmap bitmap3 = (string.IsNullOrWhiteSpace(aa) ? null : new Bitmap(aa));
 		Bitmap bitmap4 = bitmap;
 		Bitmap bitmap5 = bitmap2;
 		Bitmap bitmap6 = bitmap3;
