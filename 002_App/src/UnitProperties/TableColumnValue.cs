@@ -265,9 +265,8 @@ namespace UnitProperties
             var indices = new List<int>(this.table.GetTableInfo().Rows.Count);
             for (var k = first - 1; k <= last - 1; k++)
             {
-                // Zero rows are skipped whenever this filter runs, which includes a row range
-                // without ignore-zero set.
-                if ((double)this.GetRowValue(k, instance) != 0.0)
+                // Zero rows are skipped only when ignore-zero values is set.
+                if (!this.GetIgnoreZeroValues() || (double)this.GetRowValue(k, instance) != 0.0)
                 {
                     indices.Add(k);
                 }
@@ -484,10 +483,10 @@ namespace UnitProperties
                 double sum = 0;
                 for (var k = 0; k < count; k++)
                 {
-                    sum += (double)GetSampleAt(k, instance);
+                    sum += (double)GetSampleAt(MapSampleIndex(k, instance), instance);
                 }
 
-                // The mean averages filtered positions 0 to count-1 without mapping them to row
+                // The mean averages filtered positions 0 to count-1 after mapping them to row
                 // indices.
                 return sum/count;
             }
@@ -495,7 +494,7 @@ namespace UnitProperties
             // A draw of 0.5 over 4 samples picks position 2, which is then mapped to its row when
             // a filter applies.
             var index = (int) (stream.NextSample()*count);
-            index = Math.Min(index, count);
+            index = Math.Min(index, count - 1);
             index = MapSampleIndex(index, instance);
             return GetSampleAt(index, instance);
         }
