@@ -18,7 +18,7 @@ internal class PercentColumn : ColumnDescriptorBase
         get {
             var attributes = new System.Collections.Generic.List<System.Attribute>(base.AttributeArray);
             var attr = new System.ComponentModel.DataAnnotations.DisplayFormatAttribute {
-                DataFormatString = "{p}"
+                DataFormatString = "{0:p}"
             };
             attributes.Add(attr);
             return attributes.ToArray();
