@@ -47,9 +47,9 @@ namespace ValueProviders
                if (!tableReference.Group.TimeIndexed)
                {
                   errorReporter.ReportError(String.Format(Localization.ResourceStrings.ErrorInvalidTimeIndexedTableFunction(), tableReference.Group.Name, Expressions2.ReferenceNames.TimeIndexedRowKeyword), tokenRunSpace, objectRunSpace, tableElementRunSpaceAtDifferentScope);
-                  // A table that is not time-indexed pushes 0 and advances the pointer, leaving
-                  // the element in its slot.
-                  valueStack[instructionPointer++] = new Expressions2.ExpressionValue(0d);
+                  // A table that is not time-indexed stores 0 in the element's slot without
+                  // advancing the pointer.
+                  valueStack[posStand] = new Expressions2.ExpressionValue(0d);
                   return ModelHelpers.Token2.Zero;
                }
                
