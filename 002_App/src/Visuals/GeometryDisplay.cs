@@ -442,6 +442,7 @@ namespace Visuals
         {
             this.model = model;
             RebuildDecorations();
+            boundsValid = false;
             Context.NotifyChanged(this, App.Geometry.ChangeTracker.ChangeKind.Modified, true);
         }
 
