@@ -97,6 +97,43 @@ namespace Tests.Engine
             }
         }
 
+        // A model whose base definition has a drawing of its own stays a model of the project
+        // read back.
+        [Fact]
+        public void DerivedModelReadsBack()
+        {
+            var services = new Constraints.ServiceContainer();
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string file = Path.Combine(folder, "Plant" + ContainerFormatRegistry.SpfxExtension);
+            string libraryFile = Path.Combine(folder, "Parts" + ContainerFormatRegistry.SpfxExtension);
+            Directory.CreateDirectory(folder);
+            try
+            {
+                Definitions.SingletonStepDefinition<Steps.DelayStepDefinition>.LoadStepList(services);
+                AddInLoading.AddInRegistrar.RegisterAll(new[] { Path.Combine(folder, "UserExtensions") }, new TraceLog(), services, new Support.ExperimentationAddInDefinition(services));
+                var parts = NewProject(services, "Widget");
+                var widget = (Storage.ObjectDefinition)parts.Sessions[0].GetObjectDefinition();
+                var drawing = new Textures.ExternalInfoProvider(widget, null);
+                widget.SetSecondaryContext(drawing);
+                drawing.AddPolygon(new System.Collections.Generic.List<DorvetecTypes.Vector3> { new DorvetecTypes.Vector3(0, 0, 0), new DorvetecTypes.Vector3(3, 0, 0), new DorvetecTypes.Vector3(3, 0, 3) });
+                Save(parts, libraryFile);
+                var project = new Visuals.ModelDocument(services);
+                project.GetObjectLibrary().LoadFromFile(libraryFile, null);
+                var model = new Textures.FixedObjectDefinition("Model", null, project.GetObjectLibrary().FindObjectDefinitionByName("Widget"), services);
+                model.Coordinator = new ModelSession(model, services);
+                project.AddModel(model.Coordinator);
+
+                Save(project, file);
+                var read = Read(services, file);
+
+                Assert.Equal(new[] { "Model" }, read.Sessions.Select(s => s.GetObjectDefinition().Name));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
         // The facility view, the Extension element and the external drawing, with their items.
         [Fact]
         public void DrawingsOfAModelReadBack()

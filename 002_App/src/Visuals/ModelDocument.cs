@@ -126,6 +126,7 @@ namespace Visuals
                     }
                     if (flags.HasFlag(ProjectInfo.BootstrapFlags.SkipInheritedContent))
                     {
+                        base.BootstrapModel(session, flags);
                         return;
                     }
 
