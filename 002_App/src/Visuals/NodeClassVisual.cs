@@ -340,6 +340,7 @@ namespace Visuals
                 if (this.symbolDisplay != null)
                 {
                     this.symbolDisplay.DestroyGraphics(group);
+                    this.symbolDisplay = null;
                 }
                 if (this.shape != null)
                 {
