@@ -186,7 +186,7 @@ namespace Visuals
                     ElementReferenceProperty referenceProperty = definition as ElementReferenceProperty;
                     if (referenceProperty == null)
                     {
-                        return true;
+                        return !(definition is ExpressionProperty) || ElementDefinition.GetAllDefinitions(Context).Any(n => n.GetType() == elementType.GetType());
                     }
                     // The element reference must be replaced when the row now names a different
                     // runtime element type.
@@ -194,9 +194,10 @@ namespace Visuals
                     {
                         return true;
                     }
+                    return false;
                 }
-                // An element-typed row whose reference checks pass also reaches this test, so it
-                // reports a change unless the definition is an ExpressionProperty.
+                // Any other row with an expression reports a change unless the definition is an
+                // ExpressionProperty.
                 if (!(definition is ExpressionProperty))
                 {
                     return true;
