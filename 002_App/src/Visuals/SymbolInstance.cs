@@ -103,8 +103,9 @@ namespace Visuals
             /// clear cached bitmap image
             cachedImage = null;
 
-            // Specialized decorations are appended, not replaced. Assigning another symbol adds
-            // its entries to those already collected.
+            // Specialized decorations are replaced. Assigning another symbol drops the entries
+            // collected for the previous one.
+            specializedDecorations.Clear();
             if (symbol?.GetModel() != null)
             {
                 CollectSpecializedDecorations(symbol, specializedDecorations);
@@ -200,10 +201,9 @@ namespace Visuals
         void RestoreSnapshot(CachedFragment snapshot)
         {
             if (snapshot.Xml == null) return;
-            // An equal count is treated as "unchanged", and the restore is skipped. A change that
-            // keeps the number of surface decorations the same is therefore not rolled back by the
-            // snapshot.
-            if (rliSurfaceMaterials != null && snapshot.Count == rliSurfaceMaterials.Count) return;
+            // An equal count with identical serialized content is treated as "unchanged", and the
+            // restore is skipped. Any other change is rolled back by the snapshot.
+            if (rliSurfaceMaterials != null && snapshot.Count == rliSurfaceMaterials.Count && snapshot.Xml == CreateSnapshot().Xml) return;
 
             using (StringReader text = new StringReader(snapshot.Xml))
             using (XmlReader reader = XmlReader.Create(text, XmlSettings.ReaderSettings))
@@ -315,13 +315,14 @@ namespace Visuals
         }
 
         /// <summary>
-        /// The bounding box cache is not invalidated here, unlike the other size setters.
+        /// The bounding box cache is invalidated here, like the other size setters.
         /// </summary>
         public void SetScale(Vector3 scale)
         {
             scaleX = scale.x;
             scaleY = scale.y;
             scaleZ = scale.z;
+            isBoundingBoxCached = false;
         }
 
         public Vector3 ComputeSymbolSize(double width, double length, double height)
@@ -788,6 +789,7 @@ namespace Visuals
 
             foreach (SurfacePathDecoration decoration in decorations)
             {
+                applier = groupRef as ISubpartMaterialApplier;
                 List<IVisualTransform> displays = GetDisplaysAlongPath(decoration.subparts ?? Enumerable.Empty<IDisplayContainer>(), displayInstance, displayInstances).ToList();
                 bool applies = true;
 
