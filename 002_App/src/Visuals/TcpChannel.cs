@@ -29,7 +29,7 @@ internal class TcpChannel : Experimentation.StreamMessageTransport, IDisposable
         // read back through LocalPort.
         if (!tcpPort.HasValue)
         {
-            var InAny = new IPEndPoint(IPAddress.Any, localPort.GetValueOrDefault());
+            var InAny = new IPEndPoint(IPAddress.Loopback, localPort.GetValueOrDefault());
             Console.WriteLine($"Server binding to endpoint: {InAny}");
             s.Bind(InAny);
             _socket = s;
