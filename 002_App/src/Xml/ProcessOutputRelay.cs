@@ -156,6 +156,10 @@ internal class ProcessOutputRelay : IDisposable
             {
                 break;
             }
+            if (num == 0)
+            {
+                break;
+            }
             if (num > 0)
             {
                 // Each chunk of up to 4096 bytes is decoded and logged on its own. One log entry
