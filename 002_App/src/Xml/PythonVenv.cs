@@ -134,9 +134,12 @@ internal class PythonVenv : IDisposable
             try
             {
                 string newPipCertFilePath = Path.Combine(baseDirectory, ".pip", Path.GetFileName(pipCertFilePath));
-                // File.Copy does not overwrite here, so an existing copy raises IOException. Only
-                // UnauthorizedAccessException is caught and logged.
-                File.Copy(pipCertFilePath, newPipCertFilePath);
+                // File.Copy overwrites an existing copy, and is skipped when the variable already
+                // names the copy. Only UnauthorizedAccessException is caught and logged.
+                if (!string.Equals(Path.GetFullPath(pipCertFilePath), Path.GetFullPath(newPipCertFilePath), StringComparison.Ordinal))
+                {
+                    File.Copy(pipCertFilePath, newPipCertFilePath, true);
+                }
                 // This changes the variable for the whole process, so later child processes such
                 // as pip read the copy.
                 Environment.SetEnvironmentVariable(PipCertVariable, newPipCertFilePath);
@@ -153,7 +156,10 @@ internal class PythonVenv : IDisposable
             try
             {
                 string newPipConfigFilePath = Path.Combine(baseDirectory, ".pip", Path.GetFileName(pipConfigFilePath));
-                File.Copy(pipConfigFilePath, newPipConfigFilePath);
+                if (!string.Equals(Path.GetFullPath(pipConfigFilePath), Path.GetFullPath(newPipConfigFilePath), StringComparison.Ordinal))
+                {
+                    File.Copy(pipConfigFilePath, newPipConfigFilePath, true);
+                }
                 Environment.SetEnvironmentVariable(PipConfigFileVariable, newPipConfigFilePath);
             }
             catch (System.UnauthorizedAccessException ex)
@@ -306,6 +312,7 @@ internal class PythonVenv : IDisposable
             Directory.CreateDirectory(path);
             if (!scriptHostRunner.CreateVenv(path, scriptHostLogger))
             {
+                Directory.Delete(path, true);
                 throw new InvalidOperationException("Failed to setup venv at '" + path + "'");
             }
 
@@ -533,8 +540,8 @@ internal class PythonVenv : IDisposable
             throw new InvalidOperationException("Must have a directory for running process '" + processPath + "'");
         }
 
-        // The runtime directory is joined with a backslash separator.
-        string hostExePath = Path.Combine(processDir, "ScriptHost\\" + EmbeddedPythonInfo.GetRuntimeDirectory());
+        // The runtime directory is joined with the platform's directory separator.
+        string hostExePath = Path.Combine(processDir, "ScriptHost", EmbeddedPythonInfo.GetRuntimeDirectory());
         Action runnerOptions = () => PythonBootstrap.AddSitePackages();
         // The debug port is passed only when the project has debugging enabled; otherwise -1 is
         // passed.
