@@ -178,12 +178,12 @@ namespace App.Reservations
                 else if (StringExtensions.IsSameIgnoreCaseAlt(propName, "ReservationsQuantity"))
                 {
                     int index = Reservations.Rows.Count - 1;
-                    return Reservations.Rows[index][7];
+                    return Reservations.Rows[index][9];
                 }
                 else if (StringExtensions.IsSameIgnoreCaseAlt(propName, "ReservationsLotID"))
                 {
                     int index = Reservations.Rows.Count - 1;
-                    return Reservations.Rows[index][8];
+                    return Reservations.Rows[index][10];
                 }
             }
 
