@@ -84,6 +84,13 @@ namespace ModelElements
         /// </summary>
         public void Execute(TokenRunSpace2 token, bool resume)
         {
+            // A token that still waits for tokens it started is marked finished and stays; the
+            // last of them to complete sends it out of this exit (TokenRunSpace2.OnWaiterCompleted).
+            if (token.Waiters.Count > 0)
+            {
+                token.SetFinished(true);
+                return;
+            }
             ModelStep next = this.Target?.entryPoint;
             if (next == null)
             {
