@@ -592,6 +592,8 @@ namespace Storage {
             }
             else {
                 created = this.AddFacilityElement(definition, scope, location + property.GetOffset(owner.propertyGroup, global::Expressions2.Direction3D.Zero), owner);
+                if (created == null)
+                    return;
                 double yaw = property.GetYaw(owner.propertyGroup, created.Yaw);
                 created.Yaw = yaw;
                 global::Schedules.ResizeInfo size = property.GetSize(owner.propertyGroup, created.Size);
