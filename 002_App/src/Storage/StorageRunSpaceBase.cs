@@ -687,6 +687,7 @@ namespace Storage
 			this.outflows.Clear();
 			this.reserved.Clear();
 			this.pending.Clear();
+			this.requests.Clear();
 
 			// Queue entries are not released here; only the lookup map is cleared.
 			this.tokenEntries.Clear();
