@@ -43,7 +43,12 @@ namespace Support
     {
       int index = 0;
       while (index < 8)
-        index += this.stream.Read(this.buffer, index, 8 - index);
+      {
+        int read = this.stream.Read(this.buffer, index, 8 - index);
+        if (read == 0)
+          throw new EndOfStreamException();
+        index += read;
+      }
       return BitConverter.ToDouble(this.buffer, 0);
     }
 
@@ -51,7 +56,12 @@ namespace Support
     {
       int index = 0;
       while (index < 1)
-        index += this.stream.Read(this.buffer, index, 1 - index);
+      {
+        int read = this.stream.Read(this.buffer, index, 1 - index);
+        if (read == 0)
+          throw new EndOfStreamException();
+        index += read;
+      }
       return BitConverter.ToBoolean(this.buffer, 0);
     }
 
