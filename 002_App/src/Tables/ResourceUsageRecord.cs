@@ -795,7 +795,7 @@ namespace Tables
                 {
                     string readState = null;
                     string readAutoState = null;
-                    int? readStateValue = int.MinValue;
+                    int? readStateValue = 0;
                     DateTime? readStartTime = null;
                     DateTime? readEndTime = null;
                     if (XmlFormatter.ReadSimpleElement(reader, XmlElementName, attributes =>
