@@ -40,8 +40,8 @@ namespace ValueProviders
          if (runSpace != null)
          {
             // The table property is read at the column index of the table definition, and the
-            // choice argument is resolved against the current token and object.
-            Descriptors.ItemReference tableReference = ((Tables.ChoiceArgument)runSpace.ElementDefinition.PropertyValues[m_tableProperty.ColumnIndex]).Resolve(tokenRunSpace, objectRunSpace);
+            // choice argument is resolved against the current token and the element's parent.
+            Descriptors.ItemReference tableReference = ((Tables.ChoiceArgument)runSpace.ElementDefinition.PropertyValues[m_tableProperty.ColumnIndex]).Resolve(tokenRunSpace, runSpace.ParentRunSpace ?? runSpace as Storage.ObjectRunSpace);
             if (tableReference.Group != null)
             {
                if (!tableReference.Group.TimeIndexed)
