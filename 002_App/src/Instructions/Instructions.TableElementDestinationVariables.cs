@@ -31,12 +31,12 @@ namespace Instructions
             return ModelHelpers.Token2.Zero;
          }
 
-         // A table that is not time-indexed pushes 0 at the instruction pointer and advances it,
-         // instead of overwriting the table slot as the success path does.
+         // A table that is not time-indexed stores 0 in the table slot, as the success path
+         // stores its row.
          if (!tableInfo.GetTable().TimeIndexed)
          {
             errorReporter.ReportError(String.Format(Localization.ResourceStrings.ErrorInvalidTimeIndexedTableFunction(), tableInfo.GetTable().Name, Expressions2.ReferenceNames.TimeIndexedRowKeyword), tokenRunSpace, objectRunSpace, tableElementRunSpaceAtDifferentScope);
-            valueStack[instructionPointer++] = new Expressions2.ExpressionValue(0d);
+            valueStack[posVariableTable] = new Expressions2.ExpressionValue(0d);
             return ModelHelpers.Token2.Zero;
          }
 
