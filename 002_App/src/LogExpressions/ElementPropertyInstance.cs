@@ -142,6 +142,10 @@ namespace LogExpressions
                 return null;
             var elementType = GetReferenceDefinition().ElementReferenceValueType?.ElementType;
             referencedElement = model.FindElement(name, elementType);
+            // Processes are elements of the model too, but they are kept in its process list, not
+            // among its other elements.
+            if (referencedElement == null && (elementType == null || elementType.IsAssignableFrom(typeof(Definitions.ProcessElement))))
+                referencedElement = model.Processes.Find(p => p != null && string.Equals(p.InstanceName, name, StringComparison.OrdinalIgnoreCase));
             // A reference of no element type names an object or an element (the steps' specific
             // object): a name that is no element may name an object of the model.
             if (referencedElement == null && elementType == null)
