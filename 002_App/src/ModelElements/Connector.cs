@@ -77,10 +77,11 @@ namespace ModelElements
         }
 
         /// <summary>
-        /// Sends the token out of this exit: its next step becomes the target's step, or it stops
-        /// when the exit is not connected. resume is true for a token that is not running at the
-        /// moment (it waited or was just created); its sequence is then started again from the
-        /// target step. A running token is carried on by the sequence's loop.
+        /// Sends the token out of this exit: its next step becomes the target's step, or it ends
+        /// (as at the End step) when the exit is not connected. resume is true for a token that
+        /// is not running at the moment (it waited or was just created); its sequence is then
+        /// started again from the target step. A running token is carried on by the sequence's
+        /// loop.
         /// </summary>
         public void Execute(TokenRunSpace2 token, bool resume)
         {
@@ -94,7 +95,11 @@ namespace ModelElements
             ModelStep next = this.Target?.entryPoint;
             if (next == null)
             {
+                // An exit that is not connected leads to the process's End step (exits to End are
+                // not saved): the token ends there, as at the End step, and its waiters learn it
+                // completed.
                 token.StepIndex = -1;
+                token.GetOwner().ReleaseToken(token);
                 return;
             }
             token.traceInfo = next;
