@@ -282,6 +282,29 @@ namespace Tests.Engine
             Assert.Equal(7.0, model.Tables["Orders"].StateRows[0].StateValues["Finished"].PlanValue);
         }
 
+        // A token that executes a process and waits until its token completes goes on only after
+        // that token's delay: the order seizes Drill two hours after the run starts.
+        [Fact]
+        public void AnExecuteStepThatWaitsHoldsTheTokenUntilTheExecutedProcessCompletes()
+        {
+            var document = BuildProject();
+            var definition = (Textures.FixedObjectDefinition)((IDravoTra)document).Models[0];
+            Definitions.ProcessElement wait = definition.AddProcess("Wait", Dorvetec.DorvetecEnums.ElementScope.Public);
+            Set(Step<Steps.DelayStepDefinition>(wait, "Delay3", wait.GetBeginStep()), "DelayTime", "2");
+            Definitions.ProcessElement process = definition.GetInterfaceProcess(Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized);
+            Tables.ModelStep execute = process.AddElementOfType<Steps.ExecuteStep>("Execute1");
+            process.ConnectStepSequence(execute, process.GetSteps().Single(s => s.InstanceName == "Seize2"));
+            Set(execute, "ProcessName", "Wait");
+            Set(execute, "TokenWaitAction", "WaitUntilCompleted");
+            IModel model = SaveAndRead(document).Models["Model"];
+
+            model.Plan.RunPlan();
+
+            IResourceUsageRecord drill = Assert.Single(model.Plan.ResourceUsageLog.Cast<IResourceUsageRecord>(), r => r.ResourceName == "Drill");
+            Assert.Equal(Start.AddHours(2), drill.StartTime);
+            Assert.Equal(Start.AddHours(2.5), drill.EndTime);
+        }
+
         // A replication that fails is counted as done: the analysis returns, with no probability.
         [Fact]
         public void TheRiskAnalysisReturnsWhenItsReplicationsFail()
