@@ -8,14 +8,14 @@ using Xunit;
 
 namespace Tests.Engine
 {
-    // Job 2 of the service behind the licence check, on a project read from its file: a dropped
+    // The service's event file run behind the licence check, on a project read from its file: a dropped
     // event file's rows are imported as work period exceptions of the objects named in the
     // Resources table, then the plan and the risk analysis run and the schedule is exported with
     // each owner's target probability.
     [Collection("Service")]
     public class WorkPeriodExceptionTests : IDisposable
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "Job2-" + Guid.NewGuid().ToString("N"));
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "EventFileRun-" + Guid.NewGuid().ToString("N"));
         private readonly Constraints.ServiceContainer services = new Constraints.ServiceContainer();
         private static readonly DateTime Start = new DateTime(2024, 3, 1, 8, 0, 0);
 
