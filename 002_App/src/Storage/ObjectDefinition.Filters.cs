@@ -6,7 +6,7 @@ namespace Storage
 {
     /// <summary>
     /// The small filters and replays of the change-log, deferred-assignment and containment
-    /// queries of ObjectDefinition.11.
+    /// queries of ObjectDefinition.ChangeLog.
     /// </summary>
     internal partial class ObjectDefinition
     {
