@@ -22,7 +22,7 @@ namespace LogExpressions
 	{
 		public static readonly string InstanceNameKey = "InstanceName";
 
-		public App.Collections.Hm Events;
+		public App.Collections.ElementEventBindings Events;
 
 		public global::Properties.StateTableList States;
 
@@ -259,7 +259,7 @@ namespace LogExpressions
 		{
 			scope = aa;
 			States = new global::Properties.StateTableList(this);
-			Events = new App.Collections.Hm(this);
+			Events = new App.Collections.ElementEventBindings(this);
 			// Property slots are taken from propertyGroup in order from index 0; an override must
 			// call the base first and continue from the index it returns.
 			BindPropertyInstanceReferences(0);

@@ -5,11 +5,11 @@ namespace App.Collections
     /// <summary>
     /// The event bindings of one model element instance, in the order of its definition's events.
     /// </summary>
-    internal class Hm : List<PeriodicStatistics.EventDefinitionBinding>
+    internal class ElementEventBindings : List<PeriodicStatistics.EventDefinitionBinding>
     {
         public LogExpressions.ModelElement Source;
 
-        public Hm(LogExpressions.ModelElement element)
+        public ElementEventBindings(LogExpressions.ModelElement element)
         {
             Source = element;
             foreach (Recording.EventDefinition evt in ((Hosting.ElementDefinition) element.definition).GetEvents())
