@@ -178,9 +178,9 @@ namespace Storage
         /// <summary>
         /// An element of the model was renamed; OldName is the name it had.
         /// </summary>
-        public class fxa : ElementInfoBase
+        public class ElementRenamedEventArgs : ElementInfoBase
         {
-            public fxa(IExportContext2 element, string oldName)
+            public ElementRenamedEventArgs(IExportContext2 element, string oldName)
                 : base(element)
             {
                 OldName = oldName;
