@@ -197,9 +197,9 @@ namespace Storage
         /// <summary>
         /// Something the model's limits count changed; Item is what changed.
         /// </summary>
-        public class fxb : EventArgs
+        public class LimitCountChangedEventArgs : EventArgs
         {
-            public fxb(object item)
+            public LimitCountChangedEventArgs(object item)
             {
                 Item = item;
             }
