@@ -640,7 +640,7 @@ namespace Bindings
 
             propertyGroup.A<SearchItemVisitor>( new SearchItemVisitor( this, propertyGroup, search, dep ) );
         }
-        private readonly struct SearchItemVisitor : TableRow.gmj
+        private readonly struct SearchItemVisitor : TableRow.IPropertyVisitor
         {
             public SearchItemVisitor( ObjectInstance instance, TableRow row, ISearchItemReceiver receiver, ModelSession session ){ Instance = instance; Row = row; Receiver = receiver; Session = session; }
             private ObjectInstance Instance { get; }

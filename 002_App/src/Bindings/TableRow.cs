@@ -17,7 +17,7 @@ namespace Bindings
         /// <summary>
         /// Visitor over the instances of a row; a struct visitor avoids a delegate per call.
         /// </summary>
-        public interface gmj
+        public interface IPropertyVisitor
         {
             void Visit(PropertyInstance property);
         }
@@ -320,7 +320,7 @@ namespace Bindings
                 instance.StringValue = value;
         }
 
-        public void A<TVisitor>(TVisitor visitor) where TVisitor : gmj
+        public void A<TVisitor>(TVisitor visitor) where TVisitor : IPropertyVisitor
         {
             foreach (var instance in instances)
                 visitor.Visit(instance);
