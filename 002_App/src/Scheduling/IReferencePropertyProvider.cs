@@ -6,7 +6,7 @@ namespace Scheduling
     /// An object whose properties may hold a reference to another property instead of a value,
     /// for editors that offer the properties that can be referenced.
     /// </summary>
-    interface NC
+    interface IReferencePropertyProvider
     {
         bool IsAReferenceProperty(string propName);
         bool CanBeReferenceProperty(string propName);
