@@ -26,7 +26,7 @@ namespace Bindings
     /// reports name errors, changes and search items to its parent.
     /// </summary>
     [DefaultMember("Item")]
-    internal abstract class ObjectInstance : IGridObject, IAutoCompleteProvider, INotifyPropertyChanged, IOwnedByBag, GalteZa.IPropertyObject, ISearchableItem, Scheduling.IReferencePropertyProvider, IDefaultValueProvider, IFieldEditability, Scheduling.ND, Scheduling.IPropertyCaptionProvider
+    internal abstract class ObjectInstance : IGridObject, IAutoCompleteProvider, INotifyPropertyChanged, IOwnedByBag, GalteZa.IPropertyObject, ISearchableItem, Scheduling.IReferencePropertyProvider, IDefaultValueProvider, IFieldEditability, Scheduling.IMultilinePropertyProvider, Scheduling.IPropertyCaptionProvider
     {
     #region Member data
         protected string instanceName;
