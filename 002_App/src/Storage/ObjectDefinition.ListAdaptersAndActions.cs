@@ -68,7 +68,7 @@ namespace Storage
         /// Forwards list edits to Owner's state list. Owner must be set before any call. Moves are
         /// left to the state list itself.
         /// </summary>
-        private sealed class QtListAdapter
+        private sealed class StateListAdapter
         {
             public ObjectDefinition Owner;
 

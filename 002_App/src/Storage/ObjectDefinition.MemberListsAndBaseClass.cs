@@ -768,7 +768,7 @@ namespace Storage
 
         private static void SyncStateVariables(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
-            QtListAdapter adapter = new QtListAdapter();
+            StateListAdapter adapter = new StateListAdapter();
             adapter.Owner = definition;
             // Only state variables and events are aligned inside a disposable scope. The other
             // Sync helpers run without one.
