@@ -97,7 +97,7 @@ namespace Storage
         /// Forwards list edits to Owner's event list. Owner must be set before any call. Moves are
         /// left to the event list itself.
         /// </summary>
-        private sealed class PuListAdapter
+        private sealed class EventListAdapter
         {
             public ObjectDefinition Owner;
 

@@ -780,7 +780,7 @@ namespace Storage
 
         private static void SyncEvents(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
-            PuListAdapter adapter = new PuListAdapter();
+            EventListAdapter adapter = new EventListAdapter();
             adapter.Owner = definition;
             using (adapter.Owner.CreateDisposableScope(DelegateCache.Instance.BeginTransactionq))
             {
