@@ -122,7 +122,7 @@ namespace Storage
             }
         }
 
-        private sealed class PiListAdapter
+        private sealed class FunctionListAdapter
         {
             public ObjectDefinition Owner;
 

@@ -790,7 +790,7 @@ namespace Storage
 
         private static void SyncExpressionFunctions(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
-            PiListAdapter adapter = new PiListAdapter();
+            FunctionListAdapter adapter = new FunctionListAdapter();
             adapter.Owner = definition;
             SequenceAligner.Align<ExpressionFunction, ExpressionFunctionList>(oldBase.GetHierarchyHelper(), newBase.GetHierarchyHelper(), DelegateCache.Instance.CountHNList, DelegateCache.Instance.ItemHNList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePiByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearHNList);
         }
