@@ -155,7 +155,7 @@ namespace Storage
             }
         }
 
-        private sealed class PpListAdapter
+        private sealed class InputParameterListAdapter
         {
             public ObjectDefinition Owner;
 

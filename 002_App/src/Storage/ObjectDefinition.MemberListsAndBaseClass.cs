@@ -797,7 +797,7 @@ namespace Storage
 
         private static void SyncInputParameters(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
-            PpListAdapter adapter = new PpListAdapter();
+            InputParameterListAdapter adapter = new InputParameterListAdapter();
             adapter.Owner = definition;
             SequenceAligner.Align<InputParameter, InputParameterList>(oldBase.GetIndexHelper(), newBase.GetIndexHelper(), DelegateCache.Instance.CountIjList, DelegateCache.Instance.ItemIjList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePpByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearIjList);
         }
