@@ -185,7 +185,7 @@ namespace Storage
             }
         }
 
-        private sealed class OpListAdapter
+        private sealed class RateTableListAdapter
         {
             public ObjectDefinition Owner;
 

@@ -804,7 +804,7 @@ namespace Storage
 
         private static void SyncRateTables(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
-            OpListAdapter adapter = new OpListAdapter();
+            RateTableListAdapter adapter = new RateTableListAdapter();
             adapter.Owner = definition;
             SequenceAligner.Align<RateTable, RateTableCollection>(oldBase.GetBehaviorHelper(), newBase.GetBehaviorHelper(), DelegateCache.Instance.CountBjList, DelegateCache.Instance.ItemBjList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareOpByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBjList);
         }
