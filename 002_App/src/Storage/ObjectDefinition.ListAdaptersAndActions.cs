@@ -215,7 +215,7 @@ namespace Storage
             }
         }
 
-        private sealed class PbListAdapter
+        private sealed class NeuralNetworkListAdapter
         {
             public ObjectDefinition Owner;
 

@@ -811,7 +811,7 @@ namespace Storage
 
         private static void SyncNeuralNetworks(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
-            PbListAdapter adapter = new PbListAdapter();
+            NeuralNetworkListAdapter adapter = new NeuralNetworkListAdapter();
             adapter.Owner = definition;
             SequenceAligner.Align<NeuralNetworkModel, NeuralNetworkModelCollection>(oldBase.GetFacilityHelper(), newBase.GetFacilityHelper(), DelegateCache.Instance.CountFaList, DelegateCache.Instance.ItemFaList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePbByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearFaList);
         }
