@@ -245,7 +245,7 @@ namespace Storage
             }
         }
 
-        private sealed class WtListAdapter
+        private sealed class TokenDefinitionListAdapter
         {
             public ObjectDefinition Owner;
 

@@ -818,7 +818,7 @@ namespace Storage
 
         private static void SyncTokenDefinitions(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
-            WtListAdapter adapter = new WtListAdapter();
+            TokenDefinitionListAdapter adapter = new TokenDefinitionListAdapter();
             adapter.Owner = definition;
             SequenceAligner.Align<Definitions.TokenDefinition, global::App.Collections.TokenDefinitionCollection>(oldBase.GetTokenDefinitions(), newBase.GetTokenDefinitions(), DelegateCache.Instance.CountBbList, DelegateCache.Instance.ItemBbList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareWtByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBbList);
         }
