@@ -94,7 +94,7 @@ namespace Storage
 
         private static void SyncOutputLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
         {
-            var adapter = new OmListAdapter();
+            var adapter = new LookupTableListAdapter();
             adapter.Owner = owner;
             // From here on, the last Align argument is a clear delegate from DelegateCache rather
             // than an adapter callback, and the adapter is given no Items.

@@ -604,7 +604,7 @@ namespace Storage
             }
         }
 
-        private sealed class OmListAdapter
+        private sealed class LookupTableListAdapter
         {
             public ObjectDefinition Owner;
 
