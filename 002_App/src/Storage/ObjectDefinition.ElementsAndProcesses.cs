@@ -105,7 +105,7 @@ namespace Storage
 
         private static void SyncInputLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
         {
-            var adapter = new TnListAdapter();
+            var adapter = new BoundTableListAdapter();
             adapter.Owner = owner;
             SequenceAligner.Align<BoundTable, TableCollection>(target.GetScheduleHelper(), source.GetScheduleHelper(),
                 DelegateCache.Instance.CountJzList, DelegateCache.Instance.ItemJzList,

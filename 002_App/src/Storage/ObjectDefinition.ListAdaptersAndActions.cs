@@ -634,7 +634,7 @@ namespace Storage
             }
         }
 
-        private sealed class TnListAdapter
+        private sealed class BoundTableListAdapter
         {
             public ObjectDefinition Owner;
 
