@@ -114,7 +114,7 @@ namespace Storage
 
         private static void SyncPropertyLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
         {
-            var adapter = new PzListAdapter();
+            var adapter = new ChangeoverMatrixListAdapter();
             adapter.Owner = owner;
             SequenceAligner.Align<ChangeoverMatrix, ChangeoverMatrixCollection>(target.getRunSetup(), source.getRunSetup(),
                 DelegateCache.Instance.CountGhList, DelegateCache.Instance.ItemGhList,

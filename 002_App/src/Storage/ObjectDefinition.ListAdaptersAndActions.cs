@@ -664,7 +664,7 @@ namespace Storage
             }
         }
 
-        private sealed class PzListAdapter
+        private sealed class ChangeoverMatrixListAdapter
         {
             public ObjectDefinition Owner;
 
