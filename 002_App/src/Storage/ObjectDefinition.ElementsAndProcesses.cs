@@ -123,7 +123,7 @@ namespace Storage
 
         private static void SyncTaskLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
         {
-            var adapter = new OtListAdapter();
+            var adapter = new DayPatternListAdapter();
             adapter.Owner = owner;
             SequenceAligner.Align<DayPattern2, DayPatternList>(target.getExperimentSetup().GetDays(), source.getExperimentSetup().GetDays(),
                 DelegateCache.Instance.CountBrList, DelegateCache.Instance.ItemBrList,

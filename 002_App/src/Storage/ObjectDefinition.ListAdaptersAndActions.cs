@@ -694,7 +694,7 @@ namespace Storage
             }
         }
 
-        private sealed class OtListAdapter
+        private sealed class DayPatternListAdapter
         {
             public ObjectDefinition Owner;
 
