@@ -132,7 +132,7 @@ namespace Storage
 
         private static void SyncResourceLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
         {
-            var adapter = new SoListAdapterA();
+            var adapter = new WorkScheduleListAdapter();
             adapter.Owner = owner;
             SequenceAligner.Align<WorkSchedule, ScheduleCollection>(target.getExperimentSetup().GetSchedules(), source.getExperimentSetup().GetSchedules(),
                 DelegateCache.Instance.CountOrList, DelegateCache.Instance.ItemOrList,

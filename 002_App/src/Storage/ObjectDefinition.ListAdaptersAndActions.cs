@@ -724,7 +724,7 @@ namespace Storage
             }
         }
 
-        private sealed class SoListAdapterA
+        private sealed class WorkScheduleListAdapter
         {
             public ObjectDefinition Owner;
 
