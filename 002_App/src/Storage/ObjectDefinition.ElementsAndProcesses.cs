@@ -141,7 +141,7 @@ namespace Storage
 
         private static void SyncStateLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
         {
-            var adapter = new SoListAdapterB();
+            var adapter = new ScheduleExceptionListAdapter();
             adapter.Owner = owner;
             SequenceAligner.Align<TableSchedule, TableScheduleList>(target.getExperimentSetup().GetExceptions(), source.getExperimentSetup().GetExceptions(),
                 DelegateCache.Instance.CountBpList, DelegateCache.Instance.ItemBpList,

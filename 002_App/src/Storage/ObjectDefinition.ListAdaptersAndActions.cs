@@ -754,7 +754,7 @@ namespace Storage
             }
         }
 
-        private sealed class SoListAdapterB
+        private sealed class ScheduleExceptionListAdapter
         {
             public ObjectDefinition Owner;
 
