@@ -1160,7 +1160,7 @@ namespace Storage
             }
         }
 
-        private sealed class VnAddAction
+        private sealed class NetworkAddAction
         {
             public NetworkElement Value;
 

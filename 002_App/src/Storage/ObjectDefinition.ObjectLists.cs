@@ -289,7 +289,7 @@ namespace Storage
 
 		private void NotifyConnectorAdded(NetworkElement network)
 		{
-			VnAddAction action = new VnAddAction();
+			NetworkAddAction action = new NetworkAddAction();
 			action.Value = network;
 			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
