@@ -1191,7 +1191,7 @@ namespace Storage
             }
         }
 
-        private sealed class XrAddAction
+        private sealed class LocationAssignAction
         {
             public FixedObjectInstance Value;
 

@@ -310,7 +310,7 @@ namespace Storage
 
 		private void NotifyModelItemAdded(FixedObjectInstance item)
 		{
-			XrAddAction action = new XrAddAction();
+			LocationAssignAction action = new LocationAssignAction();
 			action.Value = item;
 			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
