@@ -1139,7 +1139,7 @@ namespace Storage
             }
         }
 
-        private sealed class ElementAddFirstAction
+        private sealed class ElementInstanceRemoveAction
         {
             public ModelElement Element;
 

@@ -275,7 +275,7 @@ namespace Storage
 
 		private void NotifyElementRemoved(LogExpressions.ModelElement element)
 		{
-			ElementAddFirstAction action = new ElementAddFirstAction();
+			ElementInstanceRemoveAction action = new ElementInstanceRemoveAction();
 			action.Element = element;
 			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
