@@ -1150,7 +1150,7 @@ namespace Storage
             }
         }
 
-        private sealed class ElementSetAction
+        private sealed class NodeAddAction
         {
             public RouteLink Value;
 

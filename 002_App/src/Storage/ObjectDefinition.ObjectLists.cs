@@ -282,7 +282,7 @@ namespace Storage
 
 		private void NotifyNodeAdded(RouteLink link)
 		{
-			ElementSetAction action = new ElementSetAction();
+			NodeAddAction action = new NodeAddAction();
 			action.Value = link;
 			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
