@@ -1170,7 +1170,7 @@ namespace Storage
             }
         }
 
-        private sealed class ElementSetFirstAction
+        private sealed class NetworkPathUpdateAction
         {
             public RouteLink Value;
 

@@ -296,7 +296,7 @@ namespace Storage
 
 		private void NotifyNodeRemoved(RouteLink link)
 		{
-			ElementSetFirstAction action = new ElementSetFirstAction();
+			NetworkPathUpdateAction action = new NetworkPathUpdateAction();
 			action.Value = link;
 			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
