@@ -1181,7 +1181,7 @@ namespace Storage
             }
         }
 
-        private sealed class UnitAddAction
+        private sealed class LocationUpdateAction
         {
             public IExportContext2 Unit;
 

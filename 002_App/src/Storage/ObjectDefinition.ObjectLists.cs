@@ -303,7 +303,7 @@ namespace Storage
 
 		private void NotifyModelObjectRemoved(IExportContext2 modelObject)
 		{
-			UnitAddAction action = new UnitAddAction();
+			LocationUpdateAction action = new LocationUpdateAction();
 			action.Unit = modelObject;
 			ForEachRunSpace(new Action<ObjectRunSpace>(action.Apply));
 		}
