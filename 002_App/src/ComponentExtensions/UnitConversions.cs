@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Buffers;
 using GalteZa;
-using Pix = Dorvetec.DorvetecEnums.UnitType;
+using UnitType = Dorvetec.DorvetecEnums.UnitType;
 
 namespace ComponentExtensions
 {
@@ -130,46 +130,46 @@ namespace ComponentExtensions
         /// set of time units, and TravelAcceleration lists a fixed subset of length units over a
         /// squared time unit.
         /// </summary>
-        public static string[] UnitNames(Pix unitType, ICurrencyFilterProvider filter, UnitNameStyle style = UnitNameStyle.Default)
+        public static string[] UnitNames(UnitType unitType, ICurrencyFilterProvider filter, UnitNameStyle style = UnitNameStyle.Default)
         {
             var names = new List<string>();
-            if (unitType == Pix.Currency || unitType == Pix.CurrencyPerTimeUnit)
+            if (unitType == UnitType.Currency || unitType == UnitType.CurrencyPerTimeUnit)
             {
                 // Currency names come from the catalog and may be null, which gives an empty
                 // result rather than an exception.
                 var currencies = CurrencyCatalog.GetAvailableCurrencyCodes(unitType, filter?.CurrencyFilter, style);
                 if (currencies != null) names.AddRange(currencies);
             }
-            else if (unitType == Pix.WeightFlowRate)
+            else if (unitType == UnitType.WeightFlowRate)
             {
-                names.AddRange(SixLevels.Levels.SelectMany(id => PerUnitLabels(UnitName(Pix.Weight, id))));
+                names.AddRange(SixLevels.Levels.SelectMany(id => PerUnitLabels(UnitName(UnitType.Weight, id))));
             }
-            else if (unitType == Pix.VolumeFlowRate)
+            else if (unitType == UnitType.VolumeFlowRate)
             {
-                names.AddRange(SixCodes.Phases.SelectMany(id => PerUnitLabels(UnitName(Pix.Volume, id))));
+                names.AddRange(SixCodes.Phases.SelectMany(id => PerUnitLabels(UnitName(UnitType.Volume, id))));
             }
-            else if (unitType == Pix.AreaRate)
+            else if (unitType == UnitType.AreaRate)
             {
-                names.AddRange(ExtendedStates.Steps.SelectMany(id => PerUnitLabels(UnitName(Pix.Area, id))));
+                names.AddRange(ExtendedStates.Steps.SelectMany(id => PerUnitLabels(UnitName(UnitType.Area, id))));
             }
-            else if (unitType == Pix.TravelAcceleration)
+            else if (unitType == UnitType.TravelAcceleration)
             {
                 // Ids 0, 1, 4, 6 and 7 are Meters, Kilometers, Feet, Miles and Nautical Miles.
                 // Time ids 0, 1 and 2 are Hours, Minutes and Seconds, so "Meters per Hour Squared"
                 // is the first entry.
-                string lengthName = UnitName(Pix.Length, 0);
+                string lengthName = UnitName(UnitType.Length, 0);
                 names.Add(FormatSquaredPerLabel(lengthName, 0));
                 names.Add(FormatSquaredPerLabel(lengthName, 1));
                 names.Add(FormatSquaredPerLabel(lengthName, 2));
-                lengthName = UnitName(Pix.Length, 1);
+                lengthName = UnitName(UnitType.Length, 1);
                 names.Add(FormatSquaredPerLabel(lengthName, 0));
-                lengthName = UnitName(Pix.Length, 4);
+                lengthName = UnitName(UnitType.Length, 4);
                 names.Add(FormatSquaredPerLabel(lengthName, 0));
                 names.Add(FormatSquaredPerLabel(lengthName, 1));
                 names.Add(FormatSquaredPerLabel(lengthName, 2));
-                lengthName = UnitName(Pix.Length, 6);
+                lengthName = UnitName(UnitType.Length, 6);
                 names.Add(FormatSquaredPerLabel(lengthName, 0));
-                lengthName = UnitName(Pix.Length, 7);
+                lengthName = UnitName(UnitType.Length, 7);
                 names.Add(FormatSquaredPerLabel(lengthName, 0));
             }
             else
@@ -187,9 +187,9 @@ namespace ComponentExtensions
         /// Returns the unit id for a display name, or -1 if nothing matches. Rate kinds return a
         /// packed id (unit &lt;&lt; 16 | time). The name comparison is exact and case-sensitive.
         /// </summary>
-        public static int FindUnitId(Pix unitType, string name, bool strict = false)
+        public static int FindUnitId(UnitType unitType, string name, bool strict = false)
         {
-            if (unitType == Pix.Currency)
+            if (unitType == UnitType.Currency)
             {
                 if (strict)
                 {
@@ -199,25 +199,25 @@ namespace ComponentExtensions
                 }
                 return CurrencyCatalog.ResolveCurrencyId(name);
             }
-            if (unitType == Pix.CurrencyPerTimeUnit)
+            if (unitType == UnitType.CurrencyPerTimeUnit)
             {
-                return ParseCompoundUnitId(name, Pix.Currency, false, strict);
+                return ParseCompoundUnitId(name, UnitType.Currency, false, strict);
             }
-            if (unitType == Pix.AreaRate)
+            if (unitType == UnitType.AreaRate)
             {
-                return ParseCompoundUnitId(name, Pix.Area, false, strict);
+                return ParseCompoundUnitId(name, UnitType.Area, false, strict);
             }
-            if (unitType == Pix.VolumeFlowRate)
+            if (unitType == UnitType.VolumeFlowRate)
             {
-                return ParseCompoundUnitId(name, Pix.Volume, false, strict);
+                return ParseCompoundUnitId(name, UnitType.Volume, false, strict);
             }
-            if (unitType == Pix.WeightFlowRate)
+            if (unitType == UnitType.WeightFlowRate)
             {
-                return ParseCompoundUnitId(name, Pix.Weight, false, strict);
+                return ParseCompoundUnitId(name, UnitType.Weight, false, strict);
             }
-            if (unitType == Pix.TravelAcceleration)
+            if (unitType == UnitType.TravelAcceleration)
             {
-                return ParseCompoundUnitId(name, Pix.Length, true, strict);
+                return ParseCompoundUnitId(name, UnitType.Length, true, strict);
             }
             for (int i = 0; i < Units.Length; i++)
             {
@@ -230,31 +230,31 @@ namespace ComponentExtensions
         /// <summary>
         /// This is the inverse of FindUnitId. An unknown id gives an empty string, not null.
         /// </summary>
-        public static string UnitName(Pix unitType, int unitId)
+        public static string UnitName(UnitType unitType, int unitId)
         {
-            if (unitType == Pix.Currency)
+            if (unitType == UnitType.Currency)
             {
                 return CurrencyCatalog.GetCurrencyCode(unitId);
             }
-            if (unitType == Pix.CurrencyPerTimeUnit)
+            if (unitType == UnitType.CurrencyPerTimeUnit)
             {
-                return CompoundUnitName(unitId, Pix.Currency);
+                return CompoundUnitName(unitId, UnitType.Currency);
             }
-            if (unitType == Pix.AreaRate)
+            if (unitType == UnitType.AreaRate)
             {
-                return CompoundUnitName(unitId, Pix.Area);
+                return CompoundUnitName(unitId, UnitType.Area);
             }
-            if (unitType == Pix.VolumeFlowRate)
+            if (unitType == UnitType.VolumeFlowRate)
             {
-                return CompoundUnitName(unitId, Pix.Volume);
+                return CompoundUnitName(unitId, UnitType.Volume);
             }
-            if (unitType == Pix.WeightFlowRate)
+            if (unitType == UnitType.WeightFlowRate)
             {
-                return CompoundUnitName(unitId, Pix.Weight);
+                return CompoundUnitName(unitId, UnitType.Weight);
             }
-            if (unitType == Pix.TravelAcceleration)
+            if (unitType == UnitType.TravelAcceleration)
             {
-                return CompoundUnitName(unitId, Pix.Length, true);
+                return CompoundUnitName(unitId, UnitType.Length, true);
             }
             for (int i = 0; i < Units.Length; i++)
             {
@@ -268,38 +268,38 @@ namespace ComponentExtensions
         /// Produces the multiplier from the given unit to its kind's base unit. It returns false,
         /// and leaves factor at 1, when the kind or the id is not known.
         /// </summary>
-        public static bool TryGetFactor(Pix unitType, int unitId, ICurrencyAware currencyContext, out double factor)
+        public static bool TryGetFactor(UnitType unitType, int unitId, ICurrencyAware currencyContext, out double factor)
         {
             factor = 1;
             
-            if (unitType == Pix.Currency)
+            if (unitType == UnitType.Currency)
             {
                 return CurrencyCatalog.TryGetConversionFactor(unitId, currencyContext, out factor);
             }
             
-            if (unitType == Pix.CurrencyPerTimeUnit)
+            if (unitType == UnitType.CurrencyPerTimeUnit)
             {
-                return TryGetCompoundFactor(Pix.Currency, unitId, currencyContext, out factor);
+                return TryGetCompoundFactor(UnitType.Currency, unitId, currencyContext, out factor);
             }
             
-            if (unitType == Pix.AreaRate)
+            if (unitType == UnitType.AreaRate)
             {
-                return TryGetCompoundFactor(Pix.Area, unitId, currencyContext, out factor);
+                return TryGetCompoundFactor(UnitType.Area, unitId, currencyContext, out factor);
             }
             
-            if (unitType == Pix.VolumeFlowRate)
+            if (unitType == UnitType.VolumeFlowRate)
             {
-                return TryGetCompoundFactor(Pix.Volume, unitId, currencyContext, out factor);
+                return TryGetCompoundFactor(UnitType.Volume, unitId, currencyContext, out factor);
             }
             
-            if (unitType == Pix.WeightFlowRate)
+            if (unitType == UnitType.WeightFlowRate)
             {
-                return TryGetCompoundFactor(Pix.Weight, unitId, currencyContext, out factor);
+                return TryGetCompoundFactor(UnitType.Weight, unitId, currencyContext, out factor);
             }
             
-            if (unitType == Pix.TravelAcceleration)
+            if (unitType == UnitType.TravelAcceleration)
             {
-                return TryGetCompoundFactor(Pix.Length, unitId, currencyContext, out factor, true);
+                return TryGetCompoundFactor(UnitType.Length, unitId, currencyContext, out factor, true);
             }
 
 
@@ -309,24 +309,24 @@ namespace ComponentExtensions
             int offset = 0;
             switch (unitType)
             {
-                case Pix.Undefined:
+                case UnitType.Undefined:
                     return false;
-                case Pix.Time:
+                case UnitType.Time:
                     offset = 0;
                     break;
-                case Pix.Length:
+                case UnitType.Length:
                     offset = LengthOffset;
                     break;
-                case Pix.TravelRate:
+                case UnitType.TravelRate:
                     offset = TravelRateOffset;
                     break;
-                case Pix.Volume:
+                case UnitType.Volume:
                     offset = VolumeOffset;
                     break;
-                case Pix.Weight:
+                case UnitType.Weight:
                     offset = WeightOffset;
                     break;
-                case Pix.Area:
+                case UnitType.Area:
                     offset = AreaOffset;
                     break;
             }
@@ -344,15 +344,15 @@ namespace ComponentExtensions
             return false;
         }
 
-        private static bool NeedsConversion(Pix unitType, int unitId, double value)
+        private static bool NeedsConversion(UnitType unitType, int unitId, double value)
         {
             // Currency is always converted, even for id 0, because its factor depends on the
             // currency context. A value of zero converts to zero in every unit, so it is skipped.
-            if (unitType == Pix.Undefined || unitId == BaseUnitId && unitType != Pix.Currency && unitType != Pix.CurrencyPerTimeUnit || value==0) return false;
+            if (unitType == UnitType.Undefined || unitId == BaseUnitId && unitType != UnitType.Currency && unitType != UnitType.CurrencyPerTimeUnit || value==0) return false;
             return true;
         }
 
-        public static double ToBaseUnits(Pix unitType, int unitId, ICurrencyAware currencyContext, double value)
+        public static double ToBaseUnits(UnitType unitType, int unitId, ICurrencyAware currencyContext, double value)
         {
             if (!NeedsConversion(unitType, unitId, value)) return value;
             // Values within double.Epsilon of zero are returned as they are.
@@ -364,7 +364,7 @@ namespace ComponentExtensions
             return value;
         }
 
-        public static double FromBaseUnits(Pix unitType, int unitId, ICurrencyAware currencyContext, double value)
+        public static double FromBaseUnits(UnitType unitType, int unitId, ICurrencyAware currencyContext, double value)
         {
             if (!NeedsConversion(unitType, unitId, value)) return value;
             if (value > double.Epsilon || value < -double.Epsilon)
@@ -378,7 +378,7 @@ namespace ComponentExtensions
         /// <summary>
         /// Gives the multiplier from the base unit back to the given unit. An unknown unit gives 1.
         /// </summary>
-        public static double InverseFactor(Pix unitType, int unitId, ICurrencyAware currencyContext)
+        public static double InverseFactor(UnitType unitType, int unitId, ICurrencyAware currencyContext)
         {
             double factor = 1;
             if (TryGetFactor(unitType, unitId, currencyContext, out factor)) return 1 / factor;
@@ -389,7 +389,7 @@ namespace ComponentExtensions
         /// Parses text such as "Kilograms per Hour" into a packed id. "Squared" after "per" is
         /// accepted only when squared is true, and is required then. Text with no "per" gives -1.
         /// </summary>
-        public static int ParseCompoundUnitId(string text, Pix baseType, bool squared=false, bool strict=false)
+        public static int ParseCompoundUnitId(string text, UnitType baseType, bool squared=false, bool strict=false)
         {
             var words = text.Split((char[]) null, StringSplitOptions.RemoveEmptyEntries);
             int perIndex = CollectionHelper.FindIndex(words, word => StringExtensions.IsSameIgnoreCase(word, "PER"));
@@ -412,7 +412,7 @@ namespace ComponentExtensions
                 int unitId = FindUnitId(baseType, unitPart, strict);
                 // Labels use the singular time name, so "s" is added back to match the table
                 // entry, for example "Hour" becomes "Hours".
-                int timeId = FindUnitId(Pix.Time, timePart + "s", strict);
+                int timeId = FindUnitId(UnitType.Time, timePart + "s", strict);
                 return PackUnitIds(unitId, timeId);
             }
             return -1;
@@ -454,7 +454,7 @@ namespace ComponentExtensions
         }
 
 
-        private static string CompoundUnitName(int packedId, Pix baseType, bool squared=false)
+        private static string CompoundUnitName(int packedId, UnitType baseType, bool squared=false)
         {
             // The masked time id can never be -1. A packedId of -1 gives timeId 65535 and unitId
             // -1, and the unitId check below rejects it.
@@ -463,7 +463,7 @@ namespace ComponentExtensions
             if (timeId != -1 && unitId != -1)
             {
                 string unitName = UnitName(baseType, unitId);
-                string timeName = UnitName(Pix.Time, timeId);
+                string timeName = UnitName(UnitType.Time, timeId);
                 // TrimEnd removes every trailing 's', not just one.
                 if (timeName != null && timeName.EndsWith("s")) timeName = timeName.TrimEnd('s');
                 if (unitName != null && timeName != null)
@@ -482,7 +482,7 @@ namespace ComponentExtensions
 
         private static string FormatPerLabel(string unitName, int timeId)
         {
-            string timeName = UnitName(Pix.Time, timeId);
+            string timeName = UnitName(UnitType.Time, timeId);
             if (timeName.EndsWith("s")) timeName = timeName.TrimEnd('s');
             return string.Format(PerFormat, unitName, timeName);
         }
@@ -490,7 +490,7 @@ namespace ComponentExtensions
 
         private static string FormatSquaredPerLabel(string unitName, int timeId)
         {
-            string timeName = UnitName(Pix.Time, timeId);
+            string timeName = UnitName(UnitType.Time, timeId);
             if (timeName.EndsWith("s")) timeName = timeName.TrimEnd('s');
             return string.Format(SquaredPerFormat, unitName, timeName);
         }
@@ -500,7 +500,7 @@ namespace ComponentExtensions
         /// 60000 meters per hour. It succeeds if either part resolves, and any part that fails
         /// counts as 1.
         /// </summary>
-        public static bool TryGetCompoundFactor(Pix baseType, int packedId, ICurrencyAware currencyContext, out double factor, bool squared = false)
+        public static bool TryGetCompoundFactor(UnitType baseType, int packedId, ICurrencyAware currencyContext, out double factor, bool squared = false)
         {
             factor = 1;
             var timeId = packedId & ((1 << 16) - 1);
@@ -508,7 +508,7 @@ namespace ComponentExtensions
             var unitFactor = 1d;
             bool hasUnitFactor = TryGetFactor(baseType, unitId, currencyContext, out unitFactor);
             var timeFactor = 1d;
-            var hasTimeFactor = TryGetFactor(Pix.Time, timeId, null, out timeFactor);
+            var hasTimeFactor = TryGetFactor(UnitType.Time, timeId, null, out timeFactor);
             if (hasUnitFactor || hasTimeFactor)
             {
                 factor = unitFactor / timeFactor;
@@ -521,29 +521,29 @@ namespace ComponentExtensions
         /// <summary>
         /// Maps a unit kind to the rate kind built from it. Kinds without a rate give Undefined.
         /// </summary>
-        public static Pix GetCompanionType(Pix unitType)
+        public static UnitType GetCompanionType(UnitType unitType)
         {
             switch (unitType)
             {
-                case Pix.Currency:
-                    return Pix.CurrencyPerTimeUnit;
-                case Pix.Length:
-                    return Pix.TravelRate;
-                case Pix.Area:
-                    return Pix.AreaRate;
-                case Pix.Volume:
-                    return Pix.VolumeFlowRate;
-                case Pix.Weight:
-                    return Pix.WeightFlowRate;
-                case Pix.TravelRate:
-                    return Pix.TravelAcceleration;
+                case UnitType.Currency:
+                    return UnitType.CurrencyPerTimeUnit;
+                case UnitType.Length:
+                    return UnitType.TravelRate;
+                case UnitType.Area:
+                    return UnitType.AreaRate;
+                case UnitType.Volume:
+                    return UnitType.VolumeFlowRate;
+                case UnitType.Weight:
+                    return UnitType.WeightFlowRate;
+                case UnitType.TravelRate:
+                    return UnitType.TravelAcceleration;
             }
-            return Pix.Undefined;
+            return UnitType.Undefined;
         }
-        public static Pix GetLengthRateType(Pix unitType)
+        public static UnitType GetLengthRateType(UnitType unitType)
         {
-            if (unitType == Pix.Length) return Pix.TravelAcceleration;
-            return Pix.Undefined;
+            if (unitType == UnitType.Length) return UnitType.TravelAcceleration;
+            return UnitType.Undefined;
         }
         /// <summary>
         /// Only the length and time pairs that have a TravelRateUnit succeed. Other pairs return
@@ -671,59 +671,59 @@ namespace ComponentExtensions
         /// </summary>
         private static readonly UnitDefinition[] Units = new[]
         {
-            new UnitDefinition(Pix.Time, 0, "Hours", HoursFactor),
-            new UnitDefinition(Pix.Time, 1, "Minutes", MinutesFactor),
-            new UnitDefinition(Pix.Time, 2, "Seconds", SecondsFactor),
-            new UnitDefinition(Pix.Time, 3, "Days", DaysFactor),
-            new UnitDefinition(Pix.Time, 4, "Weeks", WeeksFactor),
-            new UnitDefinition(Pix.Length, 0, "Meters", MetersFactor),
-            new UnitDefinition(Pix.Length, 1, "Kilometers", KilometersFactor),
-            new UnitDefinition(Pix.Length, 2, "Centimeters", CentimetersFactor),
-            new UnitDefinition(Pix.Length, 3, "Inches", InchesFactor),
-            new UnitDefinition(Pix.Length, 4, "Feet", FeetFactor),
-            new UnitDefinition(Pix.Length, 5, "Yards", YardsFactor),
-            new UnitDefinition(Pix.Length, 6, "Miles", MilesFactor),
-            new UnitDefinition(Pix.Length, 7, "Nautical Miles", NauticalMilesFactor),
-            new UnitDefinition(Pix.TravelRate, 0, "Meters per Hour", 1d),
-            new UnitDefinition(Pix.TravelRate, 1, "Meters per Second", 3600d),
-            new UnitDefinition(Pix.TravelRate, 2, "Kilometers per Hour", 1000d),
-            new UnitDefinition(Pix.TravelRate, 3, "Feet per Second", 1097.28),
-            new UnitDefinition(Pix.TravelRate, 4, "Feet per Minute", 18.288),
-            new UnitDefinition(Pix.TravelRate, 5, "Miles per Hour", 1609.344),
-            new UnitDefinition(Pix.TravelRate, 6, "Meters per Minute", 60d),
-            new UnitDefinition(Pix.TravelRate, 7, "Feet per Hour", 0.3048),
-            new UnitDefinition(Pix.TravelRate, 8, "Nautical Miles per Hour", 1852d),
-            new UnitDefinition(Pix.Volume, 0, "Cubic Meters", CubicMetersFactor),
-            new UnitDefinition(Pix.Volume, 1, "Cubic Centimeters", CubicCentimetersFactor),
-            new UnitDefinition(Pix.Volume, 2, "Liters", LitersFactor),
-            new UnitDefinition(Pix.Volume, 3, "Gallons", GallonsFactor),
-            new UnitDefinition(Pix.Volume, 4, "Cubic Feet", CubicFeetFactor),
-            new UnitDefinition(Pix.Volume, 5, "Oil Barrels", OilBarrelsFactor),
-            new UnitDefinition(Pix.Weight, 0, "Kilograms", KilogramsFactor),
-            new UnitDefinition(Pix.Weight, 1, "Grams", GramsFactor),
-            new UnitDefinition(Pix.Weight, 2, "Pounds", PoundsFactor),
-            new UnitDefinition(Pix.Weight, 3, "Tons", TonsFactor),
-            new UnitDefinition(Pix.Weight, 4, "Metric Tons", MetricTonsFactor),
-            new UnitDefinition(Pix.Weight, 5, "Long Tons", LongTonsFactor),
-            new UnitDefinition(Pix.Area, 0, "Square Meters", SquareMetersFactor),
-            new UnitDefinition(Pix.Area, 1, "Square Kilometers", SquareKilometersFactor),
-            new UnitDefinition(Pix.Area, 2, "Square Centimeters", SquareCentimetersFactor),
-            new UnitDefinition(Pix.Area, 3, "Square Inches", SquareInchesFactor),
-            new UnitDefinition(Pix.Area, 4, "Square Feet", SquareFeetFactor),
-            new UnitDefinition(Pix.Area, 5, "Square Yards", SquareYardsFactor),
-            new UnitDefinition(Pix.Area, 6, "Square Miles", SquareMilesFactor),
-            new UnitDefinition(Pix.Area, 7, "Hectares", HectaresFactor),
-            new UnitDefinition(Pix.Area, 8, "Acres", AcresFactor),
+            new UnitDefinition(UnitType.Time, 0, "Hours", HoursFactor),
+            new UnitDefinition(UnitType.Time, 1, "Minutes", MinutesFactor),
+            new UnitDefinition(UnitType.Time, 2, "Seconds", SecondsFactor),
+            new UnitDefinition(UnitType.Time, 3, "Days", DaysFactor),
+            new UnitDefinition(UnitType.Time, 4, "Weeks", WeeksFactor),
+            new UnitDefinition(UnitType.Length, 0, "Meters", MetersFactor),
+            new UnitDefinition(UnitType.Length, 1, "Kilometers", KilometersFactor),
+            new UnitDefinition(UnitType.Length, 2, "Centimeters", CentimetersFactor),
+            new UnitDefinition(UnitType.Length, 3, "Inches", InchesFactor),
+            new UnitDefinition(UnitType.Length, 4, "Feet", FeetFactor),
+            new UnitDefinition(UnitType.Length, 5, "Yards", YardsFactor),
+            new UnitDefinition(UnitType.Length, 6, "Miles", MilesFactor),
+            new UnitDefinition(UnitType.Length, 7, "Nautical Miles", NauticalMilesFactor),
+            new UnitDefinition(UnitType.TravelRate, 0, "Meters per Hour", 1d),
+            new UnitDefinition(UnitType.TravelRate, 1, "Meters per Second", 3600d),
+            new UnitDefinition(UnitType.TravelRate, 2, "Kilometers per Hour", 1000d),
+            new UnitDefinition(UnitType.TravelRate, 3, "Feet per Second", 1097.28),
+            new UnitDefinition(UnitType.TravelRate, 4, "Feet per Minute", 18.288),
+            new UnitDefinition(UnitType.TravelRate, 5, "Miles per Hour", 1609.344),
+            new UnitDefinition(UnitType.TravelRate, 6, "Meters per Minute", 60d),
+            new UnitDefinition(UnitType.TravelRate, 7, "Feet per Hour", 0.3048),
+            new UnitDefinition(UnitType.TravelRate, 8, "Nautical Miles per Hour", 1852d),
+            new UnitDefinition(UnitType.Volume, 0, "Cubic Meters", CubicMetersFactor),
+            new UnitDefinition(UnitType.Volume, 1, "Cubic Centimeters", CubicCentimetersFactor),
+            new UnitDefinition(UnitType.Volume, 2, "Liters", LitersFactor),
+            new UnitDefinition(UnitType.Volume, 3, "Gallons", GallonsFactor),
+            new UnitDefinition(UnitType.Volume, 4, "Cubic Feet", CubicFeetFactor),
+            new UnitDefinition(UnitType.Volume, 5, "Oil Barrels", OilBarrelsFactor),
+            new UnitDefinition(UnitType.Weight, 0, "Kilograms", KilogramsFactor),
+            new UnitDefinition(UnitType.Weight, 1, "Grams", GramsFactor),
+            new UnitDefinition(UnitType.Weight, 2, "Pounds", PoundsFactor),
+            new UnitDefinition(UnitType.Weight, 3, "Tons", TonsFactor),
+            new UnitDefinition(UnitType.Weight, 4, "Metric Tons", MetricTonsFactor),
+            new UnitDefinition(UnitType.Weight, 5, "Long Tons", LongTonsFactor),
+            new UnitDefinition(UnitType.Area, 0, "Square Meters", SquareMetersFactor),
+            new UnitDefinition(UnitType.Area, 1, "Square Kilometers", SquareKilometersFactor),
+            new UnitDefinition(UnitType.Area, 2, "Square Centimeters", SquareCentimetersFactor),
+            new UnitDefinition(UnitType.Area, 3, "Square Inches", SquareInchesFactor),
+            new UnitDefinition(UnitType.Area, 4, "Square Feet", SquareFeetFactor),
+            new UnitDefinition(UnitType.Area, 5, "Square Yards", SquareYardsFactor),
+            new UnitDefinition(UnitType.Area, 6, "Square Miles", SquareMilesFactor),
+            new UnitDefinition(UnitType.Area, 7, "Hectares", HectaresFactor),
+            new UnitDefinition(UnitType.Area, 8, "Acres", AcresFactor),
         };
 
         private readonly struct UnitDefinition
         {
-            internal readonly Pix UnitKind;
+            internal readonly UnitType UnitKind;
             internal readonly int UnitId;
             internal readonly string UnitLabel;
             internal readonly double UnitFactor;
 
-            internal UnitDefinition(Pix kind, int id, string label, double factor)
+            internal UnitDefinition(UnitType kind, int id, string label, double factor)
             {
                 UnitKind = kind;
                 UnitId = id;
