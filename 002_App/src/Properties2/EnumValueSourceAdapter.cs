@@ -28,7 +28,7 @@ namespace Properties2
         public string[] GetValuesUnder(Storage.ObjectDefinition objectDefinition)
         {
             // Returns the same list for every object definition; the argument is ignored.
-            return _definition.bY();
+            return _definition.GetChoices();
         }
     }
 }

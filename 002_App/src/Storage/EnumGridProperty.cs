@@ -28,7 +28,7 @@ namespace Storage
             : base(definition, node)
         {
             EnumProperty currentDefinition = (EnumProperty)BU();
-            enumValue = currentDefinition.bW();
+            enumValue = currentDefinition.GetDefaultEnumValue();
         }
 
         /// <inheritdoc />
@@ -83,8 +83,8 @@ namespace Storage
                     // The bounds check keeps a stale index from a replaced definition from reading
                     // past the end of the list. An enum with aliases lists every name, so the
                     // value's place in the value list (not the value itself) picks its name.
-                    var names = wp.bw();
-                    var values = wp.bx();
+                    var names = wp.ListValues();
+                    var values = wp.GetEnumValues();
                     var index = names.Length == values.Length ? Array.IndexOf(values, (int)StoredDouble) : (int)StoredDouble;
                     if (index >= 0 && index < names.Length)
                     {
@@ -120,11 +120,11 @@ namespace Storage
             //Note: this is done in its own loop because we need to guarantee that numbers have
             //precedence over names so that the user doesn't type 0, find that value is "DEFAULT", and get mad
             //if there is a name and a number that are conflicting  
-            var ints = wp.bx();
+            var ints = wp.GetEnumValues();
             // Counts through the names in step with the values array, so the list at a name's
             // index is expected to line up with the values array at that same index.
             var count = 0;
-            foreach (var val in wp.bw())
+            foreach (var val in wp.ListValues())
             {
                 // Matching the list entries comes first, so a typed entry found there wins over a
                 // declared name that means something else.
@@ -133,7 +133,7 @@ namespace Storage
                     StoredDouble = ints[count];
                     // The stored value is converted back to the definition's enum type so that
                     // GetObjectValue returns a typed choice and not a bare number.
-                    enumValue = (Enum)Enum.ToObject(wp.bv(), (int)StoredDouble);
+                    enumValue = (Enum)Enum.ToObject(wp.GetEnumType(), (int)StoredDouble);
                     return null;
                 }
                 count++;
@@ -161,9 +161,9 @@ namespace Storage
             }
 
             // IsDefined compares with case; the earlier list match is the case-insensitive route.
-            if (Enum.IsDefined(wp.bv(), enumWithoutEnumTypeName))
+            if (Enum.IsDefined(wp.GetEnumType(), enumWithoutEnumTypeName))
             {
-                enumValue = (Enum)Enum.Parse(wp.bv(), enumWithoutEnumTypeName);
+                enumValue = (Enum)Enum.Parse(wp.GetEnumType(), enumWithoutEnumTypeName);
             }
             else
             {
@@ -171,7 +171,7 @@ namespace Storage
             }
 
             //store of the index of the check above so things like StringValue work as expected
-            var names = Enum.GetNames(wp.bv());
+            var names = Enum.GetNames(wp.GetEnumType());
             count = 0;
             foreach (var name in names)
             {
@@ -256,7 +256,7 @@ namespace Storage
             // other kind is stored unchanged.
             if (r.DPD == PropertyInstance.ValueChangeKind.DPC)
             {
-                t = definition.A(t, r.DPd);
+                t = definition.ToInvariantText(t, r.DPd);
             }
 
             base.SetCultureInvariantStringValue(t, r);
@@ -266,7 +266,7 @@ namespace Storage
         {
             // Two properties with the same text still don't count as equivalent if their enum
             // types differ, because the same name can stand for different choices.
-            return base.IsEquivalentForCopyTo(t) && ((EnumProperty)BU()).bv() == ((EnumProperty)t.BU()).bv();
+            return base.IsEquivalentForCopyTo(t) && ((EnumProperty)BU()).GetEnumType() == ((EnumProperty)t.BU()).GetEnumType();
         }
 
         // Helper methods
@@ -277,6 +277,6 @@ namespace Storage
         /// Offers only properties whose definition has the same enum type, so a reference always
         /// resolves to a compatible choice.
         /// </summary>
-        private bool HasSameEnumType(PropertyDefinition definition) { return (definition as EnumProperty).bv() == ((EnumProperty)BU()).bv(); }
+        private bool HasSameEnumType(PropertyDefinition definition) { return (definition as EnumProperty).GetEnumType() == ((EnumProperty)BU()).GetEnumType(); }
     }
 }

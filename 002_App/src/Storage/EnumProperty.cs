@@ -49,31 +49,23 @@ namespace Storage
 			this.DefaultString = Enum.GetNames(type).FirstOrDefault() ?? string.Empty;
 		}
 
-		/// <summary>
-		/// The enum type of the values.
-		/// </summary>
-		public Type bv() => enumType;
-
 		/// <summary>The enum type whose members are the values (null for a string list).</summary>
 		public Type GetEnumType() => enumType;
-
-		/// <summary>The value names offered (display names when set, else the enum member names).</summary>
-		public string[] ListValues() => bw();
 
 		/// <summary>
 		/// Display names of the members, in member order; the member names unless set.
 		/// </summary>
-		public string[] bw() => displayNames ?? (enumType != null ? Enum.GetNames(enumType) : new string[0]);
+		public string[] ListValues() => displayNames ?? (enumType != null ? Enum.GetNames(enumType) : new string[0]);
 
 		/// <summary>
 		/// Numbers of the members, in member order.
 		/// </summary>
-		public int[] bx() => enumType != null ? Enum.GetValues(enumType).Cast<object>().Select(value => Convert.ToInt32(value, CultureInfo.InvariantCulture)).ToArray() : new int[0];
+		public int[] GetEnumValues() => enumType != null ? Enum.GetValues(enumType).Cast<object>().Select(value => Convert.ToInt32(value, CultureInfo.InvariantCulture)).ToArray() : new int[0];
 
 		/// <summary>
 		/// The default member: the default text parsed, else the first member.
 		/// </summary>
-		public Enum bW()
+		public Enum GetDefaultEnumValue()
 		{
 			if (enumType == null)
 				return null;
@@ -93,9 +85,9 @@ namespace Storage
 		/// The choices offered in the list: display names of the members that are allowed and
 		/// visible.
 		/// </summary>
-		public string[] bY()
+		public string[] GetChoices()
 		{
-			var names = bw();
+			var names = ListValues();
 			return names.Where((name, index) => IsAllowed(index) && IsVisible(index)).ToArray();
 		}
 
@@ -146,7 +138,7 @@ namespace Storage
 		/// Text written in another culture: a member number is rewritten in the invariant
 		/// culture; names pass unchanged.
 		/// </summary>
-		public string A(string text, CultureInfo culture)
+		public string ToInvariantText(string text, CultureInfo culture)
 		{
 			if (text != null && culture != null && int.TryParse(text, NumberStyles.Integer, culture, out var number))
 				return number.ToString(CultureInfo.InvariantCulture);
