@@ -74,7 +74,7 @@ namespace AddInLoading
       ItemReference jwTable = ElementResolver.ResolveTarget((ExecutionContext) ec, this.TableNameProperty(), (ObjectRunSpace) null);
       // The step ends without adding a row when the target is not a table, or when a condition is
       // set and evaluates to zero.
-      if (!jwTable.IsTable() || this.AddRowConditionProperty().A((ExecutionContext) ec, ec.ParentRunSpace) > 0.0 && (double) this.AddRowConditionProperty().F(ec, ec.ParentRunSpace) == 0.0)
+      if (!jwTable.IsTable() || this.AddRowConditionProperty().HasValueFor((ExecutionContext) ec, ec.ParentRunSpace) > 0.0 && (double) this.AddRowConditionProperty().F(ec, ec.ParentRunSpace) == 0.0)
       {
         PrimaryExit.Execute(ec, false);
       }

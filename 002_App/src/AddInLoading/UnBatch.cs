@@ -162,7 +162,7 @@ namespace AddInLoading
                         batchQueue.AddInsertedObjectsToList(members);
                         // Same test as Search: a condition that evaluates to zero selects nothing
                         // extra, otherwise each member must give a strictly positive value.
-                        bool hasMatchCondition = (double)GetMatchConditionProperty().A(token, token.ParentRunSpace) != 0.0;
+                        bool hasMatchCondition = (double)GetMatchConditionProperty().HasValueFor(token, token.ParentRunSpace) != 0.0;
 
                         int removed = 0;
                         foreach (ObjectRunSpace member in members)

@@ -1422,11 +1422,11 @@ namespace Allocation
 			replenishmentProcess = reviewPeriod != InventoryReviewPeriod.Never && replenishmentProcessProperty != null ? ElementResolver.ResolveSpecificElement<StepSequence>(element, replenishmentProcessProperty, false, false) : null;
 			orderQueue.SetRankingWithCallback(ranking, rankingExpression, ToggleBackorderCheck);
 			this.allocationCondition = allocationCondition;
-			allocationConditionEnabled = this.allocationCondition != null && this.allocationCondition.A(element, element.ParentRunSpace) == 1.0;
+			allocationConditionEnabled = this.allocationCondition != null && this.allocationCondition.HasValueFor(element, element.ParentRunSpace) == 1.0;
 			this.releaseCondition = releaseCondition;
-			releaseConditionEnabled = this.releaseCondition != null && this.releaseCondition.A(element, element.ParentRunSpace) == 1.0;
+			releaseConditionEnabled = this.releaseCondition != null && this.releaseCondition.HasValueFor(element, element.ParentRunSpace) == 1.0;
 			this.unitCostExpression = unitCostExpression;
-			unitCostEnabled = this.unitCostExpression != null && this.unitCostExpression.A(element, element.ParentRunSpace) == 1.0;
+			unitCostEnabled = this.unitCostExpression != null && this.unitCostExpression.HasValueFor(element, element.ParentRunSpace) == 1.0;
 			this.backorderPolicy = backorderPolicy;
 			this.balkExpression = balkExpression;
 			this.remainingOrderProcessProperty = remainingOrderProcessProperty;

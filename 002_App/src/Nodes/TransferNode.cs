@@ -511,7 +511,7 @@ internal class TransferNode : FixedObjectRunSpace
 	internal double ComputeFlowLimit(TravelingEntity entity)
 	{
 		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
-		double num = (double)nodeDefinition.GetOutputReference().A(runSpace, runSpace.ParentRunSpace, true);
+		double num = (double)nodeDefinition.GetOutputReference().EvaluateValue(runSpace, runSpace.ParentRunSpace, true);
 		// A negative limit is reported but still returned.
 		if (num < 0.0)
 		{

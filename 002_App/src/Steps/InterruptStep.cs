@@ -241,7 +241,7 @@ namespace Steps
 			int limit;
 			// A result of 1 is taken to mean a limit expression is present. With no limit, every
 			// matching delay may be interrupted.
-			if( this.GetLimit().A( ( ExecutionContext )context, context.ParentRunSpace ) == 1 )
+			if( this.GetLimit().HasValueFor( ( ExecutionContext )context, context.ParentRunSpace ) == 1 )
 			{
 				// The limit is floored and then clamped into the int range, because the expression
 				// is a double. For example, 2.7 becomes 2 and 1e12 becomes int.MaxValue.

@@ -143,17 +143,17 @@ namespace Steps
             // We support optional condition of notification because of composite steps that call this step and need
             // to only notifiy under specific circumstances.
             if (notifyCondition.EvaluateAsDouble(executionContext, executionContext.ParentRunSpace) == 0.0
-                || (double)notifyCondition.A(executionContext, executionContext.ParentRunSpace, true) > 0)
+                || (double)notifyCondition.EvaluateValue(executionContext, executionContext.ParentRunSpace, true) > 0)
             {
                 var probSeverity = (NotificationType)failure.GetEnumValue(executionContext, executionContext.ParentRunSpace);
 
                 // Get the expressions.
-                ExpressionValue result = (ExpressionValue)messageHeading.A(executionContext, executionContext.ParentRunSpace, true);
+                ExpressionValue result = (ExpressionValue)messageHeading.EvaluateValue(executionContext, executionContext.ParentRunSpace, true);
                 // A non-string result becomes null, and null parts are then skipped or
                 // concatenated as empty.
                 string heading = (result.ResultType == Dorvetec.ExpressionResultType.String) ? result.GetString() : null;
 
-                result = (ExpressionValue)messageContent.A(executionContext, executionContext.ParentRunSpace, true);
+                result = (ExpressionValue)messageContent.EvaluateValue(executionContext, executionContext.ParentRunSpace, true);
                 string content = (result.ResultType == Dorvetec.ExpressionResultType.String) ? result.GetString() : null;
 
                 switch (probSeverity)

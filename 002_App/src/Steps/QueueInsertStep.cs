@@ -100,7 +100,7 @@ namespace Steps
 							// A result of 1 is taken to mean a rank placement expression is
 							// present, so the expression is passed on to rank the new item. Any
 							// other result falls back to the plain insert.
-							if( this.GetRankPlacement().A( ( ExecutionContext )context, context.ParentRunSpace ) == 1 )
+							if( this.GetRankPlacement().HasValueFor( ( ExecutionContext )context, context.ParentRunSpace ) == 1 )
 								q.InsertQueueItem( ( QueueItemLink )( ( ElementRunSpace )context ).GetRunContext().objectPopulation.Acquire( queuedEntity ), context.GetModelContext().CurrentHours(), ( ExecutionContext )context, this.GetRankPlacement() );
 							else
 								q.InsertQueueItem( ( QueueItemLink )( ( ElementRunSpace )context ).GetRunContext().objectPopulation.Acquire( queuedEntity ), context.GetModelContext().CurrentHours() );

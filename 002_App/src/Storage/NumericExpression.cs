@@ -68,12 +68,12 @@ namespace Storage
         }
 
         /// <summary>1 when a value is given for the run space, 0 when it is blank (F evaluates it).</summary>
-        public double A(Calendars.ExecutionContext context, ObjectRunSpace runSpace) => IsEmpty(context, runSpace) ? 0.0 : 1.0;
+        public double HasValueFor(Calendars.ExecutionContext context, ObjectRunSpace runSpace) => IsEmpty(context, runSpace) ? 0.0 : 1.0;
 
         /// <summary>
         /// Evaluates; with evaluateExpression false the expression is not checked while evaluated.
         /// </summary>
-        public ExpressionValue A(Calendars.ExecutionContext context, ObjectRunSpace runSpace, bool evaluateExpression)
+        public ExpressionValue EvaluateValue(Calendars.ExecutionContext context, ObjectRunSpace runSpace, bool evaluateExpression)
         {
             return GetValueCore(context, runSpace, null, null, evaluateExpression);
         }

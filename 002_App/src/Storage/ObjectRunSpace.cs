@@ -249,7 +249,7 @@ namespace Storage
                             try
                             {
                                 NumericExpression expression = (this.ElementDefinition as IExportContext2).GetDisplayNameProperty();
-                                if (expression.A(this, this.ParentRunSpace) == 1)
+                                if (expression.HasValueFor(this, this.ParentRunSpace) == 1)
                                 {
                                     ExpressionValue value = (ExpressionValue)expression.F(this, this.ParentRunSpace);
                                     if (value.ResultType == Dorvetec.ExpressionResultType.String)

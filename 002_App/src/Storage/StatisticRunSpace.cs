@@ -269,7 +269,7 @@ namespace Storage
 				ResultsFullDataSource = dsInfo.SourceName;
 
 				IsRecording = m_elementDefinition.ScopeProperty.ResolveBooleanValue(this, ParentRunSpace);
-				m_stopOnCondition = m_elementDefinition.ReportOnEndProperty.A(this, ParentRunSpace) == 1d;
+				m_stopOnCondition = m_elementDefinition.ReportOnEndProperty.HasValueFor(this, ParentRunSpace) == 1d;
 
 				// A fresh tally each initial iteration discards observations from earlier
 				// iterations.

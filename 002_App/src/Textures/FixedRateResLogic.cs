@@ -559,7 +559,7 @@ namespace Textures
     {
       using (var q = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, (ElementRunSpace)this, this.ParentRunSpace, null))
       {
-        var t = (double)this.instance.GetSetupTimeExpression().A(q, q.ParentRunSpace, true);
+        var t = (double)this.instance.GetSetupTimeExpression().EvaluateValue(q, q.ParentRunSpace, true);
         // Negative times are reported as an error but still returned.
         if (t < 0)
         {
@@ -573,7 +573,7 @@ namespace Textures
     {
       using (var q = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, (ElementRunSpace)this, this.ParentRunSpace, null))
       {
-        var t = (double)this.instance.GetOperationTimeExpression().A(q, q.ParentRunSpace, true);
+        var t = (double)this.instance.GetOperationTimeExpression().EvaluateValue(q, q.ParentRunSpace, true);
         if (t < 0)
         {
           ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(t, UnitType.Time).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName(UnitType.Time) + " ", this.instance.GetOperationTimeExpression().GetHierarchicalName()));

@@ -69,8 +69,8 @@ namespace Visuals
 		{
 			// A nonzero BatchSize expression wins and is rounded down, so 3.7 becomes 3. Otherwise
 			// the tracker supplies the size.
-			if (element.GetBatchSize().A(execution, ParentRunSpace) != 0)
-				return (int)Math.Floor((double)element.GetBatchSize().A(execution, ParentRunSpace, useNotExceed));
+			if (element.GetBatchSize().HasValueFor(execution, ParentRunSpace) != 0)
+				return (int)Math.Floor((double)element.GetBatchSize().EvaluateValue(execution, ParentRunSpace, useNotExceed));
 
 			if (itemToProcess.GetTracker().IsStarted())
 				return itemToProcess.GetTracker().GetInitialIndex();
@@ -90,7 +90,7 @@ namespace Visuals
 
 		public double EvaluateComparison(global::Calendars.ExecutionContext execution, RunSegment itemToProcess, bool useNotExceed)
 		{
-			return (double)element.GetComparisonExpression().A(execution, ParentRunSpace, useNotExceed);
+			return (double)element.GetComparisonExpression().EvaluateValue(execution, ParentRunSpace, useNotExceed);
 		}
 
 		public double GetDuration(global::Calendars.ExecutionContext execution, RunSegment itemToProcess, bool useNotExceed)
@@ -113,7 +113,7 @@ namespace Visuals
 
 		double GetFixedDuration(global::Calendars.ExecutionContext execution, RunSegment itemToProcess, bool useNotExceed)
 		{
-			return (double)element.GetDuration().A(execution, ParentRunSpace, useNotExceed);
+			return (double)element.GetDuration().EvaluateValue(execution, ParentRunSpace, useNotExceed);
 		}
 
 		double GetSameDifferentDuration(global::Calendars.ExecutionContext execution, RunSegment itemToProcess, bool useNotExceed)
@@ -122,10 +122,10 @@ namespace Visuals
 			// its last one.
 			if (itemToProcess.GetCost() != itemToProcess.GetLastCost())
 			{
-				return (double)element.GetDurationIfDifferent().A(execution, ParentRunSpace, useNotExceed);
+				return (double)element.GetDurationIfDifferent().EvaluateValue(execution, ParentRunSpace, useNotExceed);
 			}
 
-			return (double)element.GetDurationIfSame().A(execution, ParentRunSpace, useNotExceed);
+			return (double)element.GetDurationIfSame().EvaluateValue(execution, ParentRunSpace, useNotExceed);
 		}
 
 		double GetChangeoverDuration(global::Calendars.ExecutionContext execution, RunSegment itemToProcess, bool useNotExceed)

@@ -303,7 +303,7 @@ namespace App.Inventory
             }
             // Key mode is decided here, after the subscriptions are made. Nothing calls the
             // handlers before Initialize finishes.
-            this.useHierarchicalNameAsKey = this.element.PathUpdateExpression.A( this, this.ParentRunSpace ) == 0.0;
+            this.useHierarchicalNameAsKey = this.element.PathUpdateExpression.HasValueFor( this, this.ParentRunSpace ) == 0.0;
         }
 
         void UnsubscribeAll()

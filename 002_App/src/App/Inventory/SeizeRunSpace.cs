@@ -48,7 +48,7 @@ namespace App.Inventory
         public int EstimateMakespan( ExecutionContext context, bool considerSchedule )
         {
             // Evaluates the quantity expression and floors it, so 2.9 gives 2 and -0.5 gives -1.
-            return (int) (Math.Floor((double)this.element.GetCountProperty().A( context, this.ParentRunSpace, considerSchedule )));
+            return (int) (Math.Floor((double)this.element.GetCountProperty().EvaluateValue( context, this.ParentRunSpace, considerSchedule )));
         }
 
         public override void Initialize(bool y, bool ac)

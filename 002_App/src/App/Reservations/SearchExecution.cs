@@ -73,7 +73,7 @@ namespace App.Reservations
 			this.matchCondition = matchConditionProperty;
 			// A zero result from A means no match condition was given, so every candidate in range
 			// passes EvaluateCondition.
-			this.hasMatchCondition = (matchConditionProperty.A(token, token.ParentRunSpace) != 0.0);
+			this.hasMatchCondition = (matchConditionProperty.HasValueFor(token, token.ParentRunSpace) != 0.0);
 			this.searchExpression = searchExpressionProperty;
 			this.searchExpressionSumState = searchExpressionSumStateProperty;
 			this.startingIndexExpression = startingIndexProperty;
@@ -434,7 +434,7 @@ namespace App.Reservations
 			{
 				// A result of 1.0 from A means a max-items value was given. Otherwise the number
 				// of matches is unlimited.
-				if (this.maxItemsExpression.A(this.Context, this.Context.ParentRunSpace) == 1.0)
+				if (this.maxItemsExpression.HasValueFor(this.Context, this.Context.ParentRunSpace) == 1.0)
 				{
 					// The value is floored and clamped to the int range before the cast, so 2.7
 					// gives 2 and 1e12 gives int.MaxValue. A value below 1 skips the search, so
@@ -647,7 +647,7 @@ namespace App.Reservations
 		/// </summary>
 		private bool ResolveStartingIndex()
 		{
-			if (this.startingIndexExpression.A(this.Context, this.Context.ParentRunSpace) == 1.0)
+			if (this.startingIndexExpression.HasValueFor(this.Context, this.Context.ParentRunSpace) == 1.0)
 			{
 				double d = Math.Floor((double)this.startingIndexExpression.F(this.Context, this.Context.ParentRunSpace));
 				if (d > 2147483647.0)
@@ -685,7 +685,7 @@ namespace App.Reservations
 		/// </summary>
 		private bool ResolveEndingIndex()
 		{
-			if (this.endingIndexExpression.A(this.Context, this.Context.ParentRunSpace) == 1.0)
+			if (this.endingIndexExpression.HasValueFor(this.Context, this.Context.ParentRunSpace) == 1.0)
 			{
 				double d = Math.Floor((double)this.endingIndexExpression.F(this.Context, this.Context.ParentRunSpace));
 				if (d > 2147483647.0)
