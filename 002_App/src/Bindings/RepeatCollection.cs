@@ -252,7 +252,7 @@ namespace Bindings
         }
         private void OnElementRemoved(object sender, Storage.ObjectDefinition.ElementRemovedEventArgs e)
         {
-            NotifyIfOwner(e.A());
+            NotifyIfOwner(e.Item());
         }
         private void OnElementAdded(object sender, Storage.ObjectDefinition.ElementAddedEventArgs e)
         {
@@ -260,10 +260,10 @@ namespace Bindings
         }
         private void OnProcessAdded(object sender, Storage.ObjectDefinition.ProcessAddedEventArgs e)
         {
-            NotifyIfOwner(e.A());
+            NotifyIfOwner(e.ModelElement());
             // A step-owned group also ends when its containing process is the subject of the
             // event.
-            if (repeatGroup.Owner is Tables.ModelStep step && step.Container == e.A())
+            if (repeatGroup.Owner is Tables.ModelStep step && step.Container == e.ModelElement())
             {
                 deleted?.Invoke(this, EventArgs.Empty);
             }

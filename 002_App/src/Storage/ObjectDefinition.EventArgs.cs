@@ -29,7 +29,7 @@ namespace Storage
             /// <summary>
             /// The data handlers stored, by key; null when none stored anything.
             /// </summary>
-            public Dictionary<Guid, List<object>> A()
+            public Dictionary<Guid, List<object>> StoredData()
             {
                 return data;
             }
@@ -81,7 +81,7 @@ namespace Storage
                 this.item = item;
             }
 
-            public Bindings.ObjectInstance A()
+            public Bindings.ObjectInstance Item()
             {
                 return item;
             }
@@ -99,7 +99,7 @@ namespace Storage
                 this.element = element;
             }
 
-            public LogExpressions.ModelElement A()
+            public LogExpressions.ModelElement ModelElement()
             {
                 return element;
             }
@@ -127,7 +127,7 @@ namespace Storage
             /// <summary>
             /// The process that was replaced.
             /// </summary>
-            public Definitions.ProcessElement A()
+            public Definitions.ProcessElement OldProcess()
             {
                 return oldProcess;
             }
@@ -135,7 +135,7 @@ namespace Storage
             /// <summary>
             /// The process that took its place.
             /// </summary>
-            public Definitions.ProcessElement a()
+            public Definitions.ProcessElement NewProcess()
             {
                 return newProcess;
             }
@@ -187,11 +187,6 @@ namespace Storage
             }
 
             public string OldName { get; }
-
-            public IExportContext2 A()
-            {
-                return Element();
-            }
         }
 
         /// <summary>

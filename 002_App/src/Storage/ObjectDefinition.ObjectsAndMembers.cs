@@ -449,8 +449,8 @@ namespace Storage {
             if (ObjectsQueried != null) {
                 var args = new ElementAddedEventArgs(setter.Element, setter.Binding);
                 ObjectsQueried(this, args);
-                if (args.A() != null && args.A().Count > 0)
-                    result = args.A();
+                if (args.StoredData() != null && args.StoredData().Count > 0)
+                    result = args.StoredData();
             }
             ForEachDependentModel(new Action<ObjectDefinition>(setter.Apply));
             return result;

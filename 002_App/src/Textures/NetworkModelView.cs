@@ -988,9 +988,9 @@ namespace Textures
 		//=====================================================================
 		private void model_ProcessRemoved(object sender, ObjectDefinition.ProcessAddedEventArgs e)
 		{
-			if ( e.A() is NetworkElement )
+			if ( e.ModelElement() is NetworkElement )
 			{
-				RemoveNetwork((NetworkElement) e.A());
+				RemoveNetwork((NetworkElement) e.ModelElement());
 			}
 
 			base.InvalidateLayout();

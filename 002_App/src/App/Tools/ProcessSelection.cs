@@ -100,7 +100,7 @@ internal class ProcessSelection : ITransactionContext
 
     private void OnProcessAdded(object sender, ObjectDefinition.ProcessAddedEventArgs e)
     {
-        if (e.A() is ProcessElement process)
+        if (e.ModelElement() is ProcessElement process)
         {
             RouteGraph entry = CreateEntry(process);
             // A newly added process becomes the current selection, replacing anything selected
@@ -126,7 +126,7 @@ internal class ProcessSelection : ITransactionContext
 
     private void OnProcessRemoved(object sender, ObjectDefinition.ProcessAddedEventArgs e)
     {
-        ModelElement element = e.A();
+        ModelElement element = e.ModelElement();
         if (element is ProcessElement process)
         {
             RouteGraph entry = entries.Find((RouteGraph candidate) => candidate.IsElement(process));
@@ -152,31 +152,31 @@ internal class ProcessSelection : ITransactionContext
     /// </summary>
     private void OnProcessSwapped(object sender, ObjectDefinition.ProcessSwapEventArgs e)
     {
-        if (e.A() == e.a())
+        if (e.OldProcess() == e.NewProcess())
         {
             return;
         }
         RouteGraph oldEntry = null;
-        int index = entries.FindIndex((RouteGraph candidate) => candidate.IsElement(e.A()));
+        int index = entries.FindIndex((RouteGraph candidate) => candidate.IsElement(e.OldProcess()));
         if (index != -1)
         {
             oldEntry = entries[index];
             entries.RemoveAt(index);
         }
         RouteGraph newEntry = null;
-        if (!e.a().IsInUse())
+        if (!e.NewProcess().IsInUse())
         {
-            newEntry = new RouteGraph(e.a(), this);
+            newEntry = new RouteGraph(e.NewProcess(), this);
         }
         OnEntryReplaced(oldEntry, newEntry);
         // The selection follows the swap only when the replaced process was the single selection.
         // Its steps belonged to the old process, so they are cleared.
-        if (GetSingleSelectedProcess() != e.A())
+        if (GetSingleSelectedProcess() != e.OldProcess())
         {
             return;
         }
-        selectedProcesses.Remove(e.A());
-        selectedProcesses.Add(e.a());
+        selectedProcesses.Remove(e.OldProcess());
+        selectedProcesses.Add(e.NewProcess());
         selectedSteps.Clear();
     }
 
