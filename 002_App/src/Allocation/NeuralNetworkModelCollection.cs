@@ -123,7 +123,7 @@ namespace Allocation
 			// Each child element is read into a model attached to the owner; reading fails if a
 			// model cannot be created.
 			return XmlFormatter.ReadSimpleElement(reader, Bkm, null,
-				modelReader => (NeuralNetworkModel.A(reader, readerWriter, Owner) != null));
+				modelReader => (NeuralNetworkModel.ReadXml(reader, readerWriter, Owner) != null));
 		}
 		internal void WriteXml(XmlWriter writer, ItemsDocumentWriter readerWriter)
 		{
@@ -136,7 +136,7 @@ namespace Allocation
 					// Only save the model if its owner is the collection owner.
 					if (v.IsOwnedBy(Owner))
 					{
-						v.b(writer, readerWriter);
+						v.WriteXml(writer, readerWriter);
 					}
 				}
 				writer.WriteEndElement();            

@@ -59,10 +59,10 @@ namespace Allocation
 			int num2 = 0;
 			foreach (NeuralNetworkModel model in run.GetObjectDefinition().GetFacilityHelper())
 			{
-				if (model.Ba())
+				if (model.HasTrainingDataRecordsLimit())
 				{
-					num += model.ay();
-					num2 += model.ax();
+					num += model.TrainingDataRecordsCount();
+					num2 += model.MaximumTrainingDataRecords();
 				}
 			}
 			if (num2 == 0)

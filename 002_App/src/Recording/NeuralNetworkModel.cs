@@ -46,9 +46,6 @@ namespace Recording {
 
         public int NumberInputNodes => numberInputNodes;
 
-        /// <summary>The number of inputs a run space must fill before it runs the model.</summary>
-        public int aW() => numberInputNodes;
-
         /// <summary>When set, predictions below zero are returned as zero.</summary>
         public bool UseSimpleRounding {
             get { return useSimpleRounding; }
@@ -73,23 +70,23 @@ namespace Recording {
 
         #region Training data
         /// <summary>Whether runs other than training data runs record training data.</summary>
-        public bool aX() => automaticTrainingDataRecording;
+        public bool AutomaticTrainingDataRecording() => automaticTrainingDataRecording;
 
         /// <summary>Whether a limit on training data records is set.</summary>
-        public bool Ba() => maximumTrainingDataRecords > 0;
+        public bool HasTrainingDataRecordsLimit() => maximumTrainingDataRecords > 0;
 
         /// <summary>The number of training data records gathered.</summary>
-        public int ay() => trainingData.Count;
+        public int TrainingDataRecordsCount() => trainingData.Count;
 
         /// <summary>The most training data records the model keeps.</summary>
-        public int ax() => maximumTrainingDataRecords;
+        public int MaximumTrainingDataRecords() => maximumTrainingDataRecords;
 
         /// <summary>
         /// Adds one record of inputs and the actual value; with a limit set, records past it are
         /// not kept.
         /// </summary>
-        public void A(double[] inputs, double actual) {
-            if (Ba() && trainingData.Count >= maximumTrainingDataRecords)
+        public void AddTrainingDataRecord(double[] inputs, double actual) {
+            if (HasTrainingDataRecordsLimit() && trainingData.Count >= maximumTrainingDataRecords)
                 return;
             trainingData.Add(new KeyValuePair<double[], double>(inputs, actual));
         }
@@ -126,8 +123,8 @@ namespace Recording {
                 new DelegatedProperty<bool>(() => automaticTrainingDataRecording, value => automaticTrainingDataRecording = value)));
             list.Add(new TreeItem(ResourceStrings.NeuralNetworkModelMaximumTrainingDataRecordsLimitDisplayName(), namingGroup, maximumTrainingDataRecords, 0, Dorvetec.PropertyGridFeel.none, ResourceStrings.NeuralNetworkModelMaximumTrainingDataRecordsLimitDescription(),
                 new DelegatedProperty<int>(() => maximumTrainingDataRecords, value => maximumTrainingDataRecords = Math.Max(0, value))));
-            list.Add(new TreeItem(ResourceStrings.NeuralNetworkModelTrainingDataRecordsCountDisplayName(), namingGroup, ay(), null, Dorvetec.PropertyGridFeel.none, ResourceStrings.NeuralNetworkModelTrainingDataRecordsCountDescription(),
-                new DelegatedProperty<int>(ay, null)));
+            list.Add(new TreeItem(ResourceStrings.NeuralNetworkModelTrainingDataRecordsCountDisplayName(), namingGroup, TrainingDataRecordsCount(), null, Dorvetec.PropertyGridFeel.none, ResourceStrings.NeuralNetworkModelTrainingDataRecordsCountDescription(),
+                new DelegatedProperty<int>(TrainingDataRecordsCount, null)));
             list.Add(new TreeItem(ResourceStrings.NeuralNetworkModelLastUpdateTimeDisplayName(), namingGroup, lastUpdateTime, null, Dorvetec.PropertyGridFeel.none, ResourceStrings.NeuralNetworkModelLastUpdateTimeDescription(),
                 new DelegatedProperty<DateTime>(() => lastUpdateTime, null)));
             return list;
@@ -169,7 +166,7 @@ namespace Recording {
         }
 
         /// <summary>Writes the model as one element named after its kind.</summary>
-        public void b(XmlWriter writer, ItemsDocumentWriter documentWriter) {
+        public void WriteXml(XmlWriter writer, ItemsDocumentWriter documentWriter) {
             writer.WriteStartElement(XmlElementName);
             WriteXmlAttributes(writer);
             WriteXmlBody(writer, documentWriter);
@@ -180,7 +177,7 @@ namespace Recording {
         /// Reads one model element, adds the model to the owner's models and returns it; null when
         /// the reader is not on a model element.
         /// </summary>
-        public static NeuralNetworkModel A(XmlReader reader, XmlReadContext context, Storage.ObjectDefinition owner) {
+        public static NeuralNetworkModel ReadXml(XmlReader reader, XmlReadContext context, Storage.ObjectDefinition owner) {
             NeuralNetworkModel model;
             if (reader.Name == Experimentation.FeedforwardNetworkModel.ModelTypeName)
                 model = new Experimentation.FeedforwardNetworkModel(owner, 0);

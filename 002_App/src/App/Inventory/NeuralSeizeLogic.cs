@@ -112,7 +112,7 @@ namespace App.Inventory
                 {
                     string format = ResourceStrings.NeuralNetworkRunning();
                     string name = this.HierarchicalName;
-                    string inputCount = ( null != this.GetNetwork() ? this.GetNetwork().aW() : 0 ).ToString();
+                    string inputCount = ( null != this.GetNetwork() ? this.GetNetwork().NumberInputNodes : 0 ).ToString();
                     string targetName = target?.HierarchicalName ?? "<nothing>";
                     string message = string.Format( format, name, inputCount, targetName );
                     ((IRuntimeEventHandler)context).traceMethod( context as TokenRunSpace2, ScopeKind.Scope0, message );
@@ -175,7 +175,7 @@ namespace App.Inventory
         {
             // A fresh array is allocated here because the stored array must not be overwritten by
             // later calls, unlike the shared inputs buffer.
-            double[] inputValues = new double[this.GetNetwork().aW()];
+            double[] inputValues = new double[this.GetNetwork().NumberInputNodes];
             this.FillInputs( this, args.GetAssociatedRunSpace(), inputValues );
 
             string key = this.GetRecordKey( args.GetAssociatedRunSpace() );
@@ -233,11 +233,11 @@ namespace App.Inventory
             // used for only one training record.
             this.pendingInputs.Remove( key );
 
-            this.GetNetwork().A( featureValues, actual );
+            this.GetNetwork().AddTrainingDataRecord( featureValues, actual );
 
             // In training-data generation mode, recording stops once the two network counters are
             // equal.
-            if (this.GetRunContext().RunMode() == ModelSession.RunMode.GenerateNeuralNetworkTrainingData && this.GetNetwork().ay() == this.GetNetwork().ax())
+            if (this.GetRunContext().RunMode() == ModelSession.RunMode.GenerateNeuralNetworkTrainingData && this.GetNetwork().TrainingDataRecordsCount() == this.GetNetwork().MaximumTrainingDataRecords())
             {
                 this.UnsubscribeAll();
             }
@@ -326,9 +326,9 @@ namespace App.Inventory
             if (y)
             {
                 this.SetNetwork( this.element.LinksTypeSource.ResolveItem( this, this.ParentRunSpace ) );
-                this.inputs = ( null != this.GetNetwork() )? new double[this.GetNetwork().aW()] : new double[0];
+                this.inputs = ( null != this.GetNetwork() )? new double[this.GetNetwork().NumberInputNodes] : new double[0];
 
-                if( ( this.GetRunContext().RunMode() == ModelSession.RunMode.GenerateNeuralNetworkTrainingData && ( (this.GetNetwork()?.Ba() ?? false) && ( this.GetNetwork().ay() < this.GetNetwork().ax() ) ) ) || ( this.GetRunContext().RunMode() != ModelSession.RunMode.GenerateNeuralNetworkTrainingData && ( this.GetNetwork()?.aX() ?? false ) ) )
+                if( ( this.GetRunContext().RunMode() == ModelSession.RunMode.GenerateNeuralNetworkTrainingData && ( (this.GetNetwork()?.HasTrainingDataRecordsLimit() ?? false) && ( this.GetNetwork().TrainingDataRecordsCount() < this.GetNetwork().MaximumTrainingDataRecords() ) ) ) || ( this.GetRunContext().RunMode() != ModelSession.RunMode.GenerateNeuralNetworkTrainingData && ( this.GetNetwork()?.AutomaticTrainingDataRecording() ?? false ) ) )
                 {
                     this.SubscribeRecordEvents();
                 }
