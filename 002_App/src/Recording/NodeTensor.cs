@@ -14,7 +14,7 @@ namespace Recording
 		/// <summary>
 		/// No buffer: stands for a node whose element type has no buffer.
 		/// </summary>
-		internal static readonly NodeTensor Bku = new NodeTensor(new double[0]);
+		internal static readonly NodeTensor Empty = new NodeTensor(new double[0]);
 
 		private readonly IList elements;
 		private readonly Type elementType;
@@ -31,7 +31,7 @@ namespace Recording
 		/// <summary>
 		/// The tensor itself, for the session's fixed buffers; T must be its element type.
 		/// </summary>
-		internal Tensor<T> A<T>()
+		internal Tensor<T> AsTensor<T>()
 		{
 			return (Tensor<T>)this.elements;
 		}
@@ -39,7 +39,7 @@ namespace Recording
 		/// <summary>
 		/// Number of elements.
 		/// </summary>
-		internal int a()
+		internal int Count()
 		{
 			return this.elements.Count;
 		}
@@ -47,7 +47,7 @@ namespace Recording
 		/// <summary>
 		/// Writes element index (flat, row-major), converted to the element type.
 		/// </summary>
-		internal void A(int index, double value)
+		internal void SetElement(int index, double value)
 		{
 			this.elements[index] = Convert.ChangeType(value, this.elementType, CultureInfo.InvariantCulture);
 		}
@@ -55,7 +55,7 @@ namespace Recording
 		/// <summary>
 		/// Reads element index (flat, row-major) as a double.
 		/// </summary>
-		internal double A(int index)
+		internal double GetElement(int index)
 		{
 			return Convert.ToDouble(this.elements[index], CultureInfo.InvariantCulture);
 		}

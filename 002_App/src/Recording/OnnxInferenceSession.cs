@@ -66,7 +66,7 @@ namespace Recording
 
 		private static bool TryCreateBuffer(NodeMetadata metadata, out NodeTensor tensor, out FixedBufferOnnxValue value)
 		{
-			tensor = NodeTensor.Bku;
+			tensor = NodeTensor.Empty;
 			value = null;
 			// Covers only primitive element types; types such as strings fall through to false.
 			switch (Type.GetTypeCode(metadata.ElementType))
@@ -99,7 +99,7 @@ namespace Recording
 
 		private static bool TryCreateTensorBuffer<T>(NodeMetadata metadata, out NodeTensor tensor, out FixedBufferOnnxValue value)
 		{
-			tensor = NodeTensor.Bku;
+			tensor = NodeTensor.Empty;
 			value = null;
 			if (metadata.IsTensor)
 			{
@@ -109,7 +109,7 @@ namespace Recording
 				tensor = new NodeTensor(new DenseTensor<T>(array, false));
 				// The fixed value wraps the tensor's memory, so writing to the tensor changes what
 				// Run reads.
-				value = FixedBufferOnnxValue.CreateFromTensor<T>(tensor.A<T>());
+				value = FixedBufferOnnxValue.CreateFromTensor<T>(tensor.AsTensor<T>());
 				return true;
 			}
 			return false;
@@ -122,10 +122,10 @@ namespace Recording
 			// sum of their element counts, or an IndexOutOfRangeException is thrown.
 			for (int i = 0; i < this.inputTensors.Length; i++)
 			{
-				int num2 = this.inputTensors[i].a();
+				int num2 = this.inputTensors[i].Count();
 				for (int j = 0; j < num2; j++)
 				{
-					this.inputTensors[i].A(j, (double)input[num + j]);
+					this.inputTensors[i].SetElement(j, (double)input[num + j]);
 				}
 				num += num2;
 			}
@@ -140,7 +140,7 @@ namespace Recording
 			}
 			// Only the first element of the first output is returned; Load requires exactly one
 			// output element.
-			return (float)this.outputTensors[0].A(0);
+			return (float)this.outputTensors[0].GetElement(0);
 		}
 
 		public override void Dispose()
