@@ -22,7 +22,7 @@ namespace Allocation
 	internal class NeuralNetworkModelCollection: BindingList<NeuralNetworkModel>, INeuralNetworkModels
 	{
 		#region variables and constants
-		private const string Bkm = "NeuralNetworkModels";
+		private const string XmlElementName = "NeuralNetworkModels";
 		private readonly ObjectDefinition owner;
 		#endregion
 
@@ -122,7 +122,7 @@ namespace Allocation
 		{
 			// Each child element is read into a model attached to the owner; reading fails if a
 			// model cannot be created.
-			return XmlFormatter.ReadSimpleElement(reader, Bkm, null,
+			return XmlFormatter.ReadSimpleElement(reader, XmlElementName, null,
 				modelReader => (NeuralNetworkModel.ReadXml(reader, readerWriter, Owner) != null));
 		}
 		internal void WriteXml(XmlWriter writer, ItemsDocumentWriter readerWriter)
@@ -130,7 +130,7 @@ namespace Allocation
 			// An empty collection writes no element at all, so reading must cope with its absence.
 			if (this.Count > 0)
 			{
-				writer.WriteStartElement(Bkm);
+				writer.WriteStartElement(XmlElementName);
 				foreach (NeuralNetworkModel v in this.Items)
 				{
 					// Only save the model if its owner is the collection owner.
