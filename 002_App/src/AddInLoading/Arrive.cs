@@ -139,7 +139,7 @@ namespace AddInLoading
                         QueueEntry<IVisitRequest> visitRequest = visitRequests.Current;
                         // Only requests of reason Reason1 whose target is the same object as the
                         // current node are completed; requests for other nodes stay pending.
-                        if (visitRequest.E().VisitRequestReason == VisitReason.Reason1 && (object)visitRequest.E().VisitExpression == (object)entity.CurrentNode)
+                        if (visitRequest.GetItem().VisitRequestReason == VisitReason.Reason1 && (object)visitRequest.GetItem().VisitExpression == (object)entity.CurrentNode)
                         {
                             completedRequests.Add(visitRequest);
                         }
@@ -149,7 +149,7 @@ namespace AddInLoading
                 // while it is being walked.
                 foreach (var completedRequest in completedRequests)
                 {
-                    completedRequest.E().NotifyVisitRequestCompleted();
+                    completedRequest.GetItem().NotifyVisitRequestCompleted();
                 }
             }
 

@@ -1622,7 +1622,7 @@ namespace Allocation
 
         private static void ToggleBackorderCheck(Calendars.ExecutionContext tokenRunSpace, QueueEntry<TokenStockAllocation> entry)
 		{
-			entry.E().Complete(!entry.E().CheckedAllowBackorderPolicy);
+			entry.GetItem().Complete(!entry.GetItem().CheckedAllowBackorderPolicy);
 		}
 
 		/// <summary>
@@ -1697,8 +1697,8 @@ namespace Allocation
 						QueueEntry<TokenStockAllocation> entry = entries.Current;
 						// Ranks are renumbered from 1 on every scan and stop at the selected
 						// entry.
-						entry.a(rank = rank + 1);
-						if (entry.E().TryAllocateStock())
+						entry.SetEntryTime(rank = rank + 1);
+						if (entry.GetItem().TryAllocateStock())
 						{
 							selected = entry;
 							break;
@@ -1714,7 +1714,7 @@ namespace Allocation
 						materialName,
 						siteName
                         ));
-				selected.E().ClearInventoryHold();
+				selected.GetItem().ClearInventoryHold();
 			}
 		}
 

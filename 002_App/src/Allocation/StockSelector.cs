@@ -781,9 +781,9 @@ namespace Allocation
 				{
 					while (entries.MoveNext())
 					{
-						if (filter is null || filter(entries.Current.E(), candidate))
+						if (filter is null || filter(entries.Current.GetItem(), candidate))
 						{
-							current = entries.Current.E();
+							current = entries.Current.GetItem();
 							return true;
 						}
 					}

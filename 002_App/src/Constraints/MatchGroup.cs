@@ -241,7 +241,7 @@ namespace Constraints
                 {
                     while (enumerator.MoveNext())
                     {
-                        QueueingMember entityIndicator = enumerator.Current.E();
+                        QueueingMember entityIndicator = enumerator.Current.GetItem();
                         // Members already claimed by earlier requirements in this pass are
                         // skipped.
                         if (!set.Contains(entityIndicator))
@@ -265,7 +265,7 @@ namespace Constraints
                     {
                         while (enumerator.MoveNext())
                         {
-                            QueueingMember entityIndicator = enumerator.Current.E();
+                            QueueingMember entityIndicator = enumerator.Current.GetItem();
                             if (!set.Contains(entityIndicator))
                             {
                                 // Get the association key
@@ -311,7 +311,7 @@ namespace Constraints
                     {
                         while (enumerator.MoveNext())
                         {
-                            QueueingMember entityIndicator = enumerator.Current.E();
+                            QueueingMember entityIndicator = enumerator.Current.GetItem();
                             if (!set.Contains(entityIndicator) && this.GetMemberAssociation(entityIndicator) == this.association)
                             {
                                 this.candidates.Add(entityIndicator);

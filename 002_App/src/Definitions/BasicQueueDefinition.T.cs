@@ -220,7 +220,7 @@ internal class QueueStateDefinition<T> : QueueStateBase
         {
             var node = instance.GetItemQueue().FindByRunSpace(item);
             if (node != null)
-                return instance.GetRunSpace().GetModelContext().CurrentHours() - node.e();
+                return instance.GetRunSpace().GetModelContext().CurrentHours() - node.GetEntryTime();
         }
 
         return Double.NaN;

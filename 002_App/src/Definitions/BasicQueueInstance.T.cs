@@ -565,7 +565,7 @@ internal class QueueState<X> : EntityKind
         var object1 = (executionContext as ExecutionContextBase).GetForeignComponent() as ObjectRunSpace;
         var node = GetItemQueue().FindByRunSpace(object1);
         if (node != null)
-            return GetRunSpace().GetModelContext().CurrentHours() - node.e();
+            return GetRunSpace().GetModelContext().CurrentHours() - node.GetEntryTime();
         return Double.NaN;
     }
 

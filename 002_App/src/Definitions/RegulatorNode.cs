@@ -150,8 +150,8 @@ namespace Definitions {
             using (EntryQueue<TransferRequest>.EntryEnumerator entries = RegulatorQueue().GetItemQueue().CreateEnumerator()) {
                 while (entries.MoveNext()) {
                     QueueEntry<TransferRequest> entry = entries.Current;
-                    entry.E().GetEntity().SetTransitionState(Dorvetec.EntityLocationTransitionState.WaitingToFlowThroughRegulator);
-                    entry.E().SetTransferConstraint(null);
+                    entry.GetItem().GetEntity().SetTransitionState(Dorvetec.EntityLocationTransitionState.WaitingToFlowThroughRegulator);
+                    entry.GetItem().SetTransferConstraint(null);
                 }
             }
             isResettingFlows = false;
@@ -373,7 +373,7 @@ namespace Definitions {
         private IEnumerable<TransferRequest> WaitingRequests() {
             // The head of the queue is the current request, so every entry after it is a waiting
             // request.
-            return ((IEnumerable<QueueEntry<TransferRequest>>)RegulatorQueue().GetItemQueue()).Skip(1).Select(entry => entry.E());
+            return ((IEnumerable<QueueEntry<TransferRequest>>)RegulatorQueue().GetItemQueue()).Skip(1).Select(entry => entry.GetItem());
         }
 
         /// <summary>
@@ -394,24 +394,24 @@ namespace Definitions {
             using (EntryQueue<TransferRequest>.EntryEnumerator entries = RegulatorQueue().GetItemQueue().CreateEnumerator()) {
                 while (entries.MoveNext()) {
                     QueueEntry<TransferRequest> entry = entries.Current;
-                    if (CanMergeWithCurrent(entry.E())) {
+                    if (CanMergeWithCurrent(entry.GetItem())) {
                         double rate = 0d;
                         // A request without a transfer constraint still adds its type as a
                         // candidate, with zero weight.
-                        if (entry.E().GetTransferConstraint() != null) {
+                        if (entry.GetItem().GetTransferConstraint() != null) {
                             if (useStarvingRates) {
-                                rate = GetRequestedFlow(entry.E());
+                                rate = GetRequestedFlow(entry.GetItem());
                             } else {
-                                rate = GetCurrentRate(entry.E().GetTransferConstraint());
+                                rate = GetCurrentRate(entry.GetItem().GetTransferConstraint());
                             }
                         }
                         if (scores == null) {
                             scores = new Dictionary<VolumeElement, CandidateScore>();
                         }
-                        VolumeElement entityType = entry.E().GetEntity().ElementDefinition as VolumeElement;
+                        VolumeElement entityType = entry.GetItem().GetEntity().ElementDefinition as VolumeElement;
                         CandidateScore score;
                         if (!scores.TryGetValue(entityType, out score)) {
-                            score = new CandidateScore(0d, entry.E().GetEntity(), index);
+                            score = new CandidateScore(0d, entry.GetItem().GetEntity(), index);
                         }
                         scores[entityType] = new CandidateScore(score.Weight + rate, score.Target, score.Order);
                     }
@@ -437,15 +437,15 @@ namespace Definitions {
         }
 
         private void OnQueueItemInserted(object sender, EntityEventArgs args) {
-            (args.Source() as QueueEntry<TransferRequest>).E().GetEntity().AddArrivedHandler(entityArrivedHandler);
+            (args.Source() as QueueEntry<TransferRequest>).GetItem().GetEntity().AddArrivedHandler(entityArrivedHandler);
         }
 
         private void OnQueueItemRemoved(object sender, ResourceEventArgs args) {
             QueueEntry<TransferRequest> entry = args.Source() as QueueEntry<TransferRequest>;
-            entry.E().GetEntity().RemoveArrivedHandler(entityArrivedHandler);
+            entry.GetItem().GetEntity().RemoveArrivedHandler(entityArrivedHandler);
             // When the last new request leaves the queue before its batch finishes, the batch
             // state is dropped and the pending finish event is cancelled.
-            if (newRequests.Remove(entry.E()) && newRequests.Count == 0) {
+            if (newRequests.Remove(entry.GetItem()) && newRequests.Count == 0) {
                 hasBatchHead = false;
                 headAtBatchStart = null;
                 if (FinishTransferEvent().IsScheduled()) {
@@ -463,7 +463,7 @@ namespace Definitions {
                     SelectNextTransfer(null);
                     return;
                 }
-                TransferRequest request = ((IEnumerable<QueueEntry<TransferRequest>>)RegulatorQueue().GetItemQueue()).Select(entry => entry.E()).FirstOrDefault(candidate => (object)candidate.GetEntity() == (object)entity);
+                TransferRequest request = ((IEnumerable<QueueEntry<TransferRequest>>)RegulatorQueue().GetItemQueue()).Select(entry => entry.GetItem()).FirstOrDefault(candidate => (object)candidate.GetEntity() == (object)entity);
                 if (request != null) {
                     if (CanMergeWithCurrent(request)) {
                         if (TryMergeWithCurrent(request)) {
@@ -568,14 +568,14 @@ namespace Definitions {
             QueueEntry<TransferRequest> head = RegulatorQueue().GetItemQueue().Head();
             bool merged;
             if (GetRunContext().TraceFlag) {
-                string message = string.Format(ResourceStrings.RegulatorFinishingTransfer(), HierarchicalName, head.E().GetEntity().HierarchicalName);
-                GetRunContext().traceMethod(head.E().GetTokenRunSpace(), ScopeKind.Scope0, message);
+                string message = string.Format(ResourceStrings.RegulatorFinishingTransfer(), HierarchicalName, head.GetItem().GetEntity().HierarchicalName);
+                GetRunContext().traceMethod(head.GetItem().GetTokenRunSpace(), ScopeKind.Scope0, message);
             }
             merged = false;
             foreach (TransferRequest request in added) {
                 // Each new request is tried for merging, except a new request that has itself
                 // become head. That one is handled below as the next transfer.
-                if ((object)head == (object)previousHead || (object)head.E() != (object)request) {
+                if ((object)head == (object)previousHead || (object)head.GetItem() != (object)request) {
                     if (TryMergeWithCurrent(request)) {
                         merged = true;
                     }
@@ -588,7 +588,7 @@ namespace Definitions {
             // A changed head means the current flow must be reselected. If the new head cannot
             // merge with the current flow, the existing flows are reset first.
             if ((object)head != (object)previousHead) {
-                if (!TryMergeWithCurrent(head.E())) {
+                if (!TryMergeWithCurrent(head.GetItem())) {
                     ResetFlows();
                 }
                 SelectNextTransfer(outputEntity);
@@ -652,14 +652,14 @@ namespace Definitions {
             if (RegulatorQueue().GetItemQueue().Count() > 0) {
                 QueueEntry<TransferRequest> head = RegulatorQueue().GetItemQueue().Head();
                 if (GetRunContext().TraceFlag) {
-                    string message = string.Format(ResourceStrings.RegulatorSelectingNextTransfer(), HierarchicalName, head.E().GetEntity().HierarchicalName);
-                    GetRunContext().traceMethod(head.E().GetTokenRunSpace(), ScopeKind.Scope0, message);
+                    string message = string.Format(ResourceStrings.RegulatorSelectingNextTransfer(), HierarchicalName, head.GetItem().GetEntity().HierarchicalName);
+                    GetRunContext().traceMethod(head.GetItem().GetTokenRunSpace(), ScopeKind.Scope0, message);
                 }
-                SetCurrentRequest(head.E());
+                SetCurrentRequest(head.GetItem());
                 if (currentRequest.GetTransferConstraint() != null) {
                     if (GetRunContext().TraceFlag) {
-                        string message = string.Format(ResourceStrings.RegulatorSelectingNextTransferAlreadyHasInboundFlow(), HierarchicalName, head.E().GetEntity().HierarchicalName);
-                        GetRunContext().traceMethod(head.E().GetTokenRunSpace(), ScopeKind.Scope0, message);
+                        string message = string.Format(ResourceStrings.RegulatorSelectingNextTransferAlreadyHasInboundFlow(), HierarchicalName, head.GetItem().GetEntity().HierarchicalName);
+                        GetRunContext().traceMethod(head.GetItem().GetTokenRunSpace(), ScopeKind.Scope0, message);
                     }
                     DistributeInflows();
                     // Under merge with any entity type, a changed output type forces new outflows.
@@ -669,16 +669,16 @@ namespace Definitions {
                     if (inputFlowStrategy == Dorvetec.DorvetecEnums.RegulatorInputFlowStrategy.MergeInputFlows && mergeMatchingRule == Dorvetec.DorvetecEnums.RegulatorMergeMatchingRule.AnyEntityType && NeedsOutputEntitySwitch()) {
                         if (currentRequest.GetTransferObject() is LinkElement2 && currentRequest.GetOutputRoute().Rule == LinkSelector.SelectionRule.LargestLinkWeight) {
                             if (GetRunContext().TraceFlag) {
-                                string message = string.Format(ResourceStrings.RegulatorSelectingNextTransferShuttingDownFlowAndSelectingNextTransfer(), HierarchicalName, head.E().GetEntity().HierarchicalName);
-                                GetRunContext().traceMethod(head.E().GetTokenRunSpace(), ScopeKind.Scope0, message);
+                                string message = string.Format(ResourceStrings.RegulatorSelectingNextTransferShuttingDownFlowAndSelectingNextTransfer(), HierarchicalName, head.GetItem().GetEntity().HierarchicalName);
+                                GetRunContext().traceMethod(head.GetItem().GetTokenRunSpace(), ScopeKind.Scope0, message);
                             }
                             ResetFlows();
                             SelectNextTransfer(null);
                             return;
                         }
                         if (GetRunContext().TraceFlag) {
-                            string message = string.Format(ResourceStrings.RegulatorSelectingNextTransferFinishAllOutboundFlows(), HierarchicalName, head.E().GetEntity().HierarchicalName);
-                            GetRunContext().traceMethod(head.E().GetTokenRunSpace(), ScopeKind.Scope0, message);
+                            string message = string.Format(ResourceStrings.RegulatorSelectingNextTransferFinishAllOutboundFlows(), HierarchicalName, head.GetItem().GetEntity().HierarchicalName);
+                            GetRunContext().traceMethod(head.GetItem().GetTokenRunSpace(), ScopeKind.Scope0, message);
                         }
                         ReleaseAllocations();
                         return;
@@ -686,8 +686,8 @@ namespace Definitions {
                 } else if (!currentRequest.GetEntity().IsIdleEmpty()) {
                     WeightedLink[] weightedLinks;
                     if (GetRunContext().TraceFlag) {
-                        string message = string.Format(ResourceStrings.RegulatorSelectingNextTransferNeedsInboundFlow(), HierarchicalName, head.E().GetEntity().HierarchicalName);
-                        GetRunContext().traceMethod(head.E().GetTokenRunSpace(), ScopeKind.Scope0, message);
+                        string message = string.Format(ResourceStrings.RegulatorSelectingNextTransferNeedsInboundFlow(), HierarchicalName, head.GetItem().GetEntity().HierarchicalName);
+                        GetRunContext().traceMethod(head.GetItem().GetTokenRunSpace(), ScopeKind.Scope0, message);
                     }
                     // A fresh transfer clears every flow and cached rate before the outflows are
                     // rebuilt from the request's target.
@@ -718,7 +718,7 @@ namespace Definitions {
                     }
                     currentRequest.SetTransferConstraint(null);
                     StartInflows();
-                    StartOutflows(outflows, outputEntity, true, head?.E()?.GetTokenRunSpace());
+                    StartOutflows(outflows, outputEntity, true, head?.GetItem()?.GetTokenRunSpace());
                     UpdateFlowRates(DispatchFlags.All);
                     DistributeInflows();
                 }
@@ -726,7 +726,7 @@ namespace Definitions {
         }
 
         private void RemoveRequest(ExecutionContext context, QueueEntry<TransferRequest> entry) {
-            TransferRequest request = entry.E();
+            TransferRequest request = entry.GetItem();
             // Removing a request while inflows are being distributed is reported as an error. The
             // removal still goes ahead.
             if (isDistributingInflows) {
@@ -904,9 +904,9 @@ namespace Definitions {
                                 QueueEntry<TransferRequest> entry = entries.Current;
                                 // Tracked entities still queued without a flow of their own have
                                 // their unit length zeroed and their source refreshed.
-                                if (entry.E().GetTransferConstraint() == null && entry.E().GetEntity() != null && entry.E().GetEntity().IsTracked()) {
-                                    entry.E().GetEntity().SetUnitLength(0d);
-                                    entry.E().GetEntity().OnSourceUpdated(null);
+                                if (entry.GetItem().GetTransferConstraint() == null && entry.GetItem().GetEntity() != null && entry.GetItem().GetEntity().IsTracked()) {
+                                    entry.GetItem().GetEntity().SetUnitLength(0d);
+                                    entry.GetItem().GetEntity().OnSourceUpdated(null);
                                 }
                             }
                         }
@@ -927,9 +927,9 @@ namespace Definitions {
             using (EntryQueue<TransferRequest>.EntryEnumerator entries = RegulatorQueue().GetItemQueue().CreateEnumerator()) {
                 while (entries.MoveNext()) {
                     QueueEntry<TransferRequest> entry = entries.Current;
-                    TransferConstraint constraint = entry.E().GetTransferConstraint();
+                    TransferConstraint constraint = entry.GetItem().GetTransferConstraint();
                     if (constraint != null) {
-                        double requested = GetRequestedFlow(entry.E());
+                        double requested = GetRequestedFlow(entry.GetItem());
                         double granted = Math.Min(requested, remaining);
                         if (granted < requested) {
                             SetConstrainingFlow(constraint, granted);
@@ -1053,7 +1053,7 @@ namespace Definitions {
             bool changed = false;
             using (EntryQueue<TransferRequest>.EntryEnumerator entries = RegulatorQueue().GetItemQueue().CreateEnumerator()) {
                 while (entries.MoveNext()) {
-                    TransferRequest request = entries.Current.E();
+                    TransferRequest request = entries.Current.GetItem();
                     double proportion = EvaluateMergeProportion(request);
                     if (proportion != request.GetFlowAmount()) {
                         request.SetFlowAmount(proportion);
@@ -1081,7 +1081,7 @@ namespace Definitions {
                             using (EntryQueue<TransferRequest>.EntryEnumerator entries = RegulatorQueue().GetItemQueue().CreateEnumerator()) {
                                 while (entries.MoveNext()) {
                                     QueueEntry<TransferRequest> entry = entries.Current;
-                                    if ((object)entry.E().GetEntity().GetTailLink() == (object)link || (object)entry.E().GetEntity().GetPendingLink() == (object)link) {
+                                    if ((object)entry.GetItem().GetEntity().GetTailLink() == (object)link || (object)entry.GetItem().GetEntity().GetPendingLink() == (object)link) {
                                         inUse = true;
                                         break;
                                     }
@@ -1151,7 +1151,7 @@ namespace Definitions {
             }
             // Requests that can no longer be transferred are removed. Removing one may select a
             // new current request.
-            foreach (QueueEntry<TransferRequest> entry in ((IEnumerable<QueueEntry<TransferRequest>>)RegulatorQueue().GetItemQueue()).Where(candidate => !candidate.E().CanBeTransferred()).ToArray()) {
+            foreach (QueueEntry<TransferRequest> entry in ((IEnumerable<QueueEntry<TransferRequest>>)RegulatorQueue().GetItemQueue()).Where(candidate => !candidate.GetItem().CanBeTransferred()).ToArray()) {
                 RemoveRequest(null, entry);
             }
             // With no allocations left, and either no inflows or no current request, the outflows
@@ -1901,7 +1901,7 @@ namespace Definitions {
                 }
                 using (EntryQueue<TransferRequest>.EntryEnumerator entries = RegulatorQueue().GetItemQueue().CreateEnumerator()) {
                     while (entries.MoveNext()) {
-                        TransferRequest request = entries.Current.E();
+                        TransferRequest request = entries.Current.GetItem();
                         if (request.GetTransferToType() == Dorvetec.DorvetecEnums.TransferToType.OutboundLink) {
                             WeightedLink[] links = request.GetTransferObject() as WeightedLink[];
                             if (links != null) {
@@ -1928,7 +1928,7 @@ namespace Definitions {
                 }
                 using (EntryQueue<TransferRequest>.EntryEnumerator entries = RegulatorQueue().GetItemQueue().CreateEnumerator()) {
                     while (entries.MoveNext()) {
-                        TransferRequest request = entries.Current.E();
+                        TransferRequest request = entries.Current.GetItem();
                         if (request.GetTransferNode() != null && request.GetTransferNode().IsSatisfied()) {
                             object previousTarget = request.GetTransferObject();
                             request.SetTransferObject(request.GetTransferNode().GetCurrentSource());

@@ -641,7 +641,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().G();
+                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().GetPrevious();
                 if (frontEntry != null)
                 {
                     TravelingEntity frontEntity = frontEntry.GetItem().Entity;
@@ -660,7 +660,7 @@ namespace Nodes
         public static double FrontTrafficPresent(LogExpressions.ElementRunSpace runSpace, Calendars.ExecutionContext context)
         {
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
-            if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link && entity.GetLeadingEdgeEntry().G() != null)
+            if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link && entity.GetLeadingEdgeEntry().GetPrevious() != null)
             {
                 return 1;
             }
@@ -672,7 +672,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().G();
+                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().GetPrevious();
                 if (frontEntry != null)
                 {
                     return ((Textures.PopulationAgent)frontEntry.GetItem().Entity).ShouldReportStatistics().Speed();
@@ -695,7 +695,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().G();
+                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().GetPrevious();
                 if (frontEntry != null)
                 {
                     // A front entry with the default edge type reports a gap of 0.
@@ -726,7 +726,7 @@ namespace Nodes
             TravelingEntity entity = (TravelingEntity)(object)runSpace;
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().G();
+                App.Experiments.QueueEntry<App.Collections.TravelerEdgeNode> frontEntry = entity.GetLeadingEdgeEntry().GetPrevious();
                 if (frontEntry != null)
                 {
                     return ((Storage.ObjectRunSpace)frontEntry.GetItem().Entity).ShouldReportStatistics();

@@ -702,8 +702,8 @@ namespace Nodes
                     using (EntryQueue<LinkAvailability>.EntryEnumerator enumerator = GetNameWithDisplay().GetItemQueue().CreateEnumerator()) {
                         while (enumerator.MoveNext()) {
                             QueueEntry<LinkAvailability> queueNode = enumerator.Current;
-                            if (queueNode.E().GetAssociatedObject().IsRidden()) {
-                                if (this.CanAcceptPacket(queueNode.E())) {
+                            if (queueNode.GetItem().GetAssociatedObject().IsRidden()) {
+                                if (this.CanAcceptPacket(queueNode.GetItem())) {
                                     node = queueNode;
                                 }
                                 break;
@@ -716,7 +716,7 @@ namespace Nodes
                     using (EntryQueue<LinkAvailability>.EntryEnumerator enumerator = GetNameWithDisplay().GetItemQueue().CreateEnumerator()) {
                         while (enumerator.MoveNext()) {
                             QueueEntry<LinkAvailability> candidate = enumerator.Current;
-                            if (this.CanAcceptPacket(candidate.E())) {
+                            if (this.CanAcceptPacket(candidate.GetItem())) {
                                 node = candidate;
                                 break;
                             }
@@ -733,7 +733,7 @@ namespace Nodes
                 }
 
                 if (node != null) {
-                    LinkAvailability traveler = node.E();
+                    LinkAvailability traveler = node.GetItem();
                     // The traveler is removed from the queue before the transfer, so the
                     // recomputed capacity and the queue count leave it out.
                     GetNameWithDisplay().RemoveItem(node);
@@ -827,7 +827,7 @@ namespace Nodes
                     // head of the queue. Other entities are ranked against the head by the queue
                     // ranking.
                     if (entity.GetTransitionState() != Dorvetec.EntityLocationTransitionState.WaitingToTransferToLink) {
-                        if (isBlocker && !GetNameWithDisplay().GetItemQueue().Head().E().GetAssociatedObject().IsRidden()) {
+                        if (isBlocker && !GetNameWithDisplay().GetItemQueue().Head().GetItem().GetAssociatedObject().IsRidden()) {
                             return true;
                         }
                         Dorvetec.DorvetecEnums.QueueRanking enteringRanking = GetNameWithDisplay().GetItemQueue().Ranking();
@@ -842,7 +842,7 @@ namespace Nodes
                         case (Dorvetec.DorvetecEnums.QueueRanking)3:
                             using (PooledRunSpace transientObject = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (ElementRunSpace)this, ParentRunSpace, (RunSpaceTableCache)null)) {
                                 double fValue = (double)routeLink.GetOperationTimeExpression().F(transientObject, ParentRunSpace);
-                                double pValue = GetNameWithDisplay().GetItemQueue().Head().F();
+                                double pValue = GetNameWithDisplay().GetItemQueue().Head().GetRank();
                                 // Ranking 2 admits a newcomer whose ranking value is smaller than
                                 // the head's value, and ranking 3 admits one whose value is
                                 // larger.
@@ -854,7 +854,7 @@ namespace Nodes
                         }
                     }
 
-                    return (object)entity == (object)GetNameWithDisplay().GetItemQueue().Head().E().GetAssociatedObject();
+                    return (object)entity == (object)GetNameWithDisplay().GetItemQueue().Head().GetItem().GetAssociatedObject();
 
                 case (Dorvetec.DorvetecEnums.TrafficDirectionRule)2:
                     if (GetNameWithDisplay().NumberInQueue == 0) {
@@ -870,7 +870,7 @@ namespace Nodes
                     using (EntryQueue<LinkAvailability>.EntryEnumerator node = GetNameWithDisplay().GetItemQueue().CreateEnumerator()) {
                         while (node.MoveNext()) {
                             QueueEntry<LinkAvailability> loopNode = node.Current;
-                            if (direction != loopNode.E().GetDirection()) {
+                            if (direction != loopNode.GetItem().GetDirection()) {
                                 return false;
                             }
                         }
@@ -978,11 +978,11 @@ namespace Nodes
 
         private void RemoveFromFlowQueue(TravelingEntity entity)
         {
-            TravelingEntity entityBeforeEntityRemoved = entity.GetLeadingEdgeEntry().g()?.E().Entity;
+            TravelingEntity entityBeforeEntityRemoved = entity.GetLeadingEdgeEntry().GetNext()?.GetItem().Entity;
             QueueObjects().Remove(entity.GetLeadingEdgeEntry());
 
             if ((object)headEntry == (object)entity.GetLeadingEdgeEntry()) {
-                headEntry = entity.GetLeadingEdgeEntry().G();
+                headEntry = entity.GetLeadingEdgeEntry().GetPrevious();
             }
 
             if (entityBeforeEntityRemoved != null && (object)entityBeforeEntityRemoved != (object)entity) {
@@ -1117,7 +1117,7 @@ namespace Nodes
 
         private static void CancelEnteringTraveler(ExecutionContext context, QueueEntry<LinkAvailability> entry)
         {
-            LinkAvailability traveler = entry.E();
+            LinkAvailability traveler = entry.GetItem();
 
             entry.RemoveFromParentQueueState(false);
             traveler.GetAssociatedObject().GetTransferringEvent().UnsubscribeFor((ExecutionContext)traveler.GetToken());
@@ -1143,7 +1143,7 @@ namespace Nodes
             this.SetUsesDefaultCostCenter(true);
             using (EntryQueue<LinkAvailability>.EntryEnumerator node = GetNameWithDisplay().GetItemQueue().CreateEnumerator()) {
                 while (node.MoveNext()) {
-                    TravelingEntity entity = node.Current.E().GetAssociatedObject();
+                    TravelingEntity entity = node.Current.GetItem().GetAssociatedObject();
                     if ((object)entity.GetTailLink() == (object)link) {
                         this.SetUsesDefaultCostCenter(false);
                         return true;
@@ -1330,7 +1330,7 @@ namespace Nodes
 
         private int CompareReleaseNode(object payload)
         {
-            TravelerEdgeNode edge = (payload as QueueEntry<TravelerEdgeNode>).E();
+            TravelerEdgeNode edge = (payload as QueueEntry<TravelerEdgeNode>).GetItem();
             // A leading edge moving at infinite speed gets comparison value 2 rather than 3. This
             // orders it ahead of finite edges that cross at the same time.
             if ((int)edge.EdgeType == 0 && double.IsInfinity(((PopulationAgent)edge.Entity).ShouldReportStatistics().Speed())) {
@@ -1342,7 +1342,7 @@ namespace Nodes
         public void HandleMovementEvent(CalendarEvent calendarEvent)
         {
             QueueEntry<TravelerEdgeNode> entry = calendarEvent.Payload() as QueueEntry<TravelerEdgeNode>;
-            TravelerEdgeNode edge = entry.E();
+            TravelerEdgeNode edge = entry.GetItem();
             if (edge.Entity.GetTailLink() == null) {
                 return;
             }
@@ -1366,8 +1366,8 @@ namespace Nodes
             TravelingEntity trailingEntity = null;
             // The next entity behind is read before this entity's trailing edge is removed,
             // because the removal unlinks it.
-            if (edge.Entity.GetTrailingEdgeEntry().g() != null) {
-                trailingEntity = edge.Entity.GetTrailingEdgeEntry().g().E().Entity;
+            if (edge.Entity.GetTrailingEdgeEntry().GetNext() != null) {
+                trailingEntity = edge.Entity.GetTrailingEdgeEntry().GetNext().GetItem().Entity;
             }
 
             QueueObjects().Remove(edge.Entity.GetTrailingEdgeEntry());
@@ -1496,7 +1496,7 @@ namespace Nodes
         /// <returns> False if the entity does not have to wait. </returns>
         private bool TryRedirect(TravelingEntity entity, double travelSpeed)
         {
-            TravelingEntity leadingEntity = QueueObjects().Head()?.E().Entity;
+            TravelingEntity leadingEntity = QueueObjects().Head()?.GetItem().Entity;
             if (leadingEntity != null
                 && leadingEntity.HasVolumeSource()
                 && (object)leadingEntity != (object)entity
@@ -1561,18 +1561,18 @@ namespace Nodes
             // entities still entering are skipped, because their movement is scheduled on entry.
             QueueEntry<TravelerEdgeNode> entry = headEntry ?? QueueObjects().Head();
             while (entry != null) {
-                TravelerEdgeNode edge = entry.E();
+                TravelerEdgeNode edge = entry.GetItem();
                 if (edge?.Entity == null) {
                     ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorFailedToUpdateLinkLeadingEdge(), ((ElementRunSpace)this).GetDisplayPath()));
                 }
                 if (edge.Entity.IsEntering() && (int)edge.EdgeType == 0) {
-                    entry = entry.g();
+                    entry = entry.GetNext();
                 }
                 else {
                     this.ScheduleMovement(edge.Entity.GetEdgeDistance(edge.EdgeType), -((PopulationAgent)edge.Entity).ShouldReportStatistics().Speed(), entry);
                     // Only one crossing is pending at a time. The next scan starts after the
                     // scheduled entry.
-                    headEntry = entry.G();
+                    headEntry = entry.GetPrevious();
                     break;
                 }
             }
@@ -1591,9 +1591,9 @@ namespace Nodes
             TravelerEdgeNode trailingEdge = null;
             if ((object)entity.GetTailLink() == (object)this
                 && entity.linksOnSegment.Count == 1) {
-                QueueEntry<TravelerEdgeNode> next = entity.GetLeadingEdgeEntry().g();
+                QueueEntry<TravelerEdgeNode> next = entity.GetLeadingEdgeEntry().GetNext();
                 if (next != null) {
-                    leadingEdge = next.E();
+                    leadingEdge = next.GetItem();
                 }
 
                 if ((object)headEntry == (object)entity.GetLeadingEdgeEntry()) {
@@ -1606,9 +1606,9 @@ namespace Nodes
 
             if ((object)entity.GetHeadLink() == (object)this
                 && entity.GetTrailingEdgeEntry() != null) {
-                QueueEntry<TravelerEdgeNode> next = entity.GetTrailingEdgeEntry().g();
+                QueueEntry<TravelerEdgeNode> next = entity.GetTrailingEdgeEntry().GetNext();
                 if (next != null) {
-                    trailingEdge = next.E();
+                    trailingEdge = next.GetItem();
                 }
 
                 QueueObjects().Remove(entity.GetTrailingEdgeEntry());
@@ -1812,7 +1812,7 @@ namespace Nodes
                 {
                     while (enumerator.MoveNext())
                     {
-                        TravelerEdgeNode edge = enumerator.Current.E();
+                        TravelerEdgeNode edge = enumerator.Current.GetItem();
                         if ((int)edge.EdgeType == 0)
                         {
                             if (edge.Entity.IsPaused())
@@ -2016,7 +2016,7 @@ namespace Nodes
         {
             using (EntryQueue<TravelerEdgeNode>.EntryEnumerator enumerator = QueueObjects().CreateEnumerator()) {
                 while (enumerator.MoveNext()) {
-                    TravelerEdgeNode edge = enumerator.Current.E();
+                    TravelerEdgeNode edge = enumerator.Current.GetItem();
                     if ((int)edge.EdgeType == 0 && edge.Entity.IsSuspended() && (object)edge.Entity.GetTailLink() == (object)this) {
                         edge.Entity.UpdateMaxRate();
                         if (edge.Entity.HasPrimaryInlet()) {
@@ -2399,8 +2399,8 @@ namespace Nodes
                 {
                     while (node.MoveNext()) {
                         QueueEntry<TravelerEdgeNode> listNode = node.Current;
-                        if ((int)listNode.E().EdgeType == 0) {
-                            TravelingEntity traveler = listNode.E().Entity;
+                        if ((int)listNode.GetItem().EdgeType == 0) {
+                            TravelingEntity traveler = listNode.GetItem().Entity;
                             double ownerVolume = traveler.GetVolume();
                             double ownerUnits = traveler.GetUnitLength();
                             volumeTotal += ownerVolume;

@@ -275,7 +275,7 @@ namespace Nodes
             // the queue.
             while (entry != null)
             {
-                TravelingEntity entity = entry.E().Entity;
+                TravelingEntity entity = entry.GetItem().Entity;
                 entity.GetDisplayPath().DestroyObject(entity, (TokenRunSpace2) null, true);
                 entry = link.QueueObjects().Head();
             }
@@ -863,11 +863,11 @@ namespace Nodes
 
             if (link.SizeLength() > 0)
             {
-                for (QueueEntry<TravelerEdgeNode> entry = link.QueueObjects().Tail(); entry != null; entry = entry.G())
+                for (QueueEntry<TravelerEdgeNode> entry = link.QueueObjects().Tail(); entry != null; entry = entry.GetPrevious())
                 {
-                    if (entry.E().EdgeType == default(TravelerEdgeType))
+                    if (entry.GetItem().EdgeType == default(TravelerEdgeType))
                     {
-                        TravelingEntity entity = entry.E().Entity;
+                        TravelingEntity entity = entry.GetItem().Entity;
                         LocationData front = entity.FrontEdgeLocation;
                         Direction3D heading = front - entity.BackEdgeLocation;
 
@@ -928,9 +928,9 @@ namespace Nodes
 
                 while (entry != null)
                 {
-                    if (entry.E().EdgeType == default(TravelerEdgeType))
+                    if (entry.GetItem().EdgeType == default(TravelerEdgeType))
                     {
-                        TravelingEntity entity = entry.E().Entity;
+                        TravelingEntity entity = entry.GetItem().Entity;
 
                         // Travelers still entering are parked at the exit point at full link
                         // length.
@@ -1070,7 +1070,7 @@ namespace Nodes
                         entity.DetectCollisions();
                         entity.NotifyNeighbors();
                     }
-                    entry = entry.G();
+                    entry = entry.GetPrevious();
                 }
             }
         }

@@ -165,7 +165,7 @@ internal class TransferNode : FixedObjectRunSpace
 
 	private bool TryEnterFromQueue(QueueEntry<NodeTransferEntry> queueEntry)
 	{
-		return TryEnterNode(queueEntry.E().Entity, queueEntry.E().TokenRunSpace, queueEntry);
+		return TryEnterNode(queueEntry.GetItem().Entity, queueEntry.GetItem().TokenRunSpace, queueEntry);
 	}
 
 	private bool TryEnterNode(TravelingEntity entity, TokenRunSpace2 token, QueueEntry<NodeTransferEntry> queueEntry)
@@ -182,7 +182,7 @@ internal class TransferNode : FixedObjectRunSpace
 			// before it enters, so the entry is not reused while still queued.
 			if (queueEntry != null)
 			{
-				NodeTransferEntry entry = queueEntry.E();
+				NodeTransferEntry entry = queueEntry.GetItem();
 				GetDisplayPath().RemoveItem(queueEntry);
 				entry.Release();
 			}
@@ -256,7 +256,7 @@ internal class TransferNode : FixedObjectRunSpace
 		// A queued entity may enter only from the head, which keeps queue order.
 		if (entity.GetTransitionState() == Dorvetec.EntityLocationTransitionState.WaitingToTransferToNode)
 		{
-			return entity == GetDisplayPath().GetItemQueue().Head().E().Entity;
+			return entity == GetDisplayPath().GetItemQueue().Head().GetItem().Entity;
 		}
 		switch (GetDisplayPath().GetItemQueue().Ranking())
 		{
@@ -272,7 +272,7 @@ internal class TransferNode : FixedObjectRunSpace
 			{
 				using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
 				double num = nodeDefinition.GetTransferOutCondition().F(runSpace, ParentRunSpace);
-				double num2 = GetDisplayPath().GetItemQueue().Head().F();
+				double num2 = GetDisplayPath().GetItemQueue().Head().GetRank();
 				// Rankings 2 and 3 compare the newcomer's ranking value with the head's: 2 admits
 				// only a smaller value, 3 only a larger one.
 				return (GetDisplayPath().GetItemQueue().Ranking() == (Dorvetec.DorvetecEnums.QueueRanking)2) ? (num < num2) : (num > num2);
@@ -327,7 +327,7 @@ internal class TransferNode : FixedObjectRunSpace
 	/// </summary>
 	private static void CancelQueuedEntry(ExecutionContext context, QueueEntry<NodeTransferEntry> queueEntry)
 	{
-		NodeTransferEntry entry = queueEntry.E();
+		NodeTransferEntry entry = queueEntry.GetItem();
 		queueEntry.RemoveFromParentQueueState(false);
 		entry.Entity.GetTransferringEvent().UnsubscribeFor((ExecutionContext)entry.TokenRunSpace);
 		entry.Entity.GetTransferredEvent().UnsubscribeFor((ExecutionContext)entry.TokenRunSpace);

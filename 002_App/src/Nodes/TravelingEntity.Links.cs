@@ -72,7 +72,7 @@ namespace Nodes
 			TravelerEdgeNode node = new TravelerEdgeNode();
 			node.Set(this, edgeType);
 			QueueEntry<TravelerEdgeNode> entry = new QueueEntry<TravelerEdgeNode>();
-			entry.A(node);
+			entry.SetItem(node);
 			return entry;
 		}
 
@@ -81,15 +81,15 @@ namespace Nodes
 		/// </summary>
 		public TravelingEntity GetEntityAheadOnLink()
 		{
-			QueueEntry<TravelerEdgeNode> entry = leadingEdgeEntry?.G();
+			QueueEntry<TravelerEdgeNode> entry = leadingEdgeEntry?.GetPrevious();
 			while (entry != null)
 			{
-				TravelingEntity other = entry.E()?.Entity;
+				TravelingEntity other = entry.GetItem()?.Entity;
 				if (other != null && !ReferenceEquals(other, this))
 				{
 					return other;
 				}
-				entry = entry.G();
+				entry = entry.GetPrevious();
 			}
 			return null;
 		}
@@ -99,15 +99,15 @@ namespace Nodes
 		/// </summary>
 		public TravelingEntity GetEntityBehindOnLink()
 		{
-			QueueEntry<TravelerEdgeNode> entry = (trailingEdgeEntry ?? leadingEdgeEntry)?.g();
+			QueueEntry<TravelerEdgeNode> entry = (trailingEdgeEntry ?? leadingEdgeEntry)?.GetNext();
 			while (entry != null)
 			{
-				TravelingEntity other = entry.E()?.Entity;
+				TravelingEntity other = entry.GetItem()?.Entity;
 				if (other != null && !ReferenceEquals(other, this))
 				{
 					return other;
 				}
-				entry = entry.g();
+				entry = entry.GetNext();
 			}
 			return null;
 		}

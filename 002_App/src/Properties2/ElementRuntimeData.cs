@@ -108,8 +108,8 @@ namespace Properties2
               QueueEntry<TravelerEdgeNode> animationPosition = animationPositions.Current;
               // Only entries with edge type 0 are reported; other edge types on the link are
               // skipped.
-              if( animationPosition.E().EdgeType == 0 )
-                yield return animationPosition.E().Entity.RuntimeData() as IEntityRuntimeData;
+              if( animationPosition.GetItem().EdgeType == 0 )
+                yield return animationPosition.GetItem().Entity.RuntimeData() as IEntityRuntimeData;
             }
           }
           finally

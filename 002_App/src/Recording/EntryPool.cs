@@ -22,21 +22,21 @@ namespace Recording
 			else
 			{
 				entry = freeList;
-				freeList = entry.g();
+				freeList = entry.GetNext();
 				// A reused entry still holds the links of its last queue; both are cleared so it
 				// starts detached.
-				entry.A((QueueEntry<T>)null);
-				entry.a((QueueEntry<T>)null);
+				entry.SetPrevious((QueueEntry<T>)null);
+				entry.SetNext((QueueEntry<T>)null);
 			}
-			entry.A(item);
+			entry.SetItem(item);
 			return entry;
 		}
 
 		public void Release(QueueEntry<T> entry)
 		{
 			// Entry is reset first, then its next link is pointed at the old free list head.
-			entry.H();
-			entry.a(freeList);
+			entry.Reset();
+			entry.SetNext(freeList);
 			freeList = entry;
 		}
 	}

@@ -62,7 +62,7 @@ namespace Recording
             // change how far the loop goes.
             for (int index = 0; index < queue.Count(); index++)
             {
-                yield return (ExpressionValue)(ElementRunSpace)queue.GetAt(index).E();
+                yield return (ExpressionValue)(ElementRunSpace)queue.GetAt(index).GetItem();
             }
         }
         public ExpressionValue GetFirstItem(ElementRunSpace runSpace)
@@ -70,7 +70,7 @@ namespace Recording
             EntryQueue<T> queue = getQueue?.Invoke(runSpace);
             // Any missing link (delegate, queue or head entry) ends as null and falls through to
             // NothingValue.
-            T item = (T)queue?.Head()?.E();
+            T item = (T)queue?.Head()?.GetItem();
             if ((object)item == null)
             {
                 return ExpressionValue.NothingValue;
@@ -80,7 +80,7 @@ namespace Recording
         public ExpressionValue GetLastItem(ElementRunSpace runSpace)
         {
             EntryQueue<T> queue = getQueue?.Invoke(runSpace);
-            T item = (T)queue?.Tail()?.E();
+            T item = (T)queue?.Tail()?.GetItem();
             if ((object)item == null)
             {
                 return ExpressionValue.NothingValue;

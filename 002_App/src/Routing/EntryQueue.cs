@@ -121,7 +121,7 @@ namespace Routing
 				entry = tail;
 				for (int i = Count() - 1; i > index; i--)
 				{
-					entry = entry.G();
+					entry = entry.GetPrevious();
 				}
 			}
 			else
@@ -129,7 +129,7 @@ namespace Routing
 				entry = head;
 				for (int j = 0; j < index; j++)
 				{
-					entry = entry.g();
+					entry = entry.GetNext();
 				}
 			}
 			return entry;
@@ -158,10 +158,10 @@ namespace Routing
 			}
 			// Scanning back from the tail, the first entry whose rank is not past the new one
 			// wins, so equal ranks keep arrival order.
-			for (QueueEntry<T> entry = tail; entry != null; entry = entry.G())
+			for (QueueEntry<T> entry = tail; entry != null; entry = entry.GetPrevious())
 			{
 				// Direction -1 flips the comparison so larger values stay nearer the head.
-				if ((rank - entry.F()) * direction >= 0d)
+				if ((rank - entry.GetRank()) * direction >= 0d)
 				{
 					return entry;
 				}
@@ -175,23 +175,23 @@ namespace Routing
 			SetCount(current + 1);
 			// Count, owner and rank are set before linking, so FindPosition below reads the new
 			// rank from the entry.
-			entry.A(this);
-			entry.a(rank);
+			entry.SetQueue(this);
+			entry.SetEntryTime(rank);
 			if (head == null)
 			{
 				head = entry;
 				tail = entry;
 				return;
 			}
-			QueueEntry<T> position = FindPosition(entry.F());
+			QueueEntry<T> position = FindPosition(entry.GetRank());
 			if (position != null)
 			{
-				entry.A(position);
-				entry.a(position.g());
-				position.a(entry);
-				if (entry.g() != null)
+				entry.SetPrevious(position);
+				entry.SetNext(position.GetNext());
+				position.SetNext(entry);
+				if (entry.GetNext() != null)
 				{
-					entry.g().A(entry);
+					entry.GetNext().SetPrevious(entry);
 				}
 				if (position == tail)
 				{
@@ -200,10 +200,10 @@ namespace Routing
 			}
 			else
 			{
-				entry.a(head);
+				entry.SetNext(head);
 				if (head != null)
 				{
-					head.A(entry);
+					head.SetPrevious(entry);
 				}
 				head = entry;
 			}
@@ -220,14 +220,14 @@ namespace Routing
 				}
 				else
 				{
-					entry.a(head);
-					head.A(entry);
+					entry.SetNext(head);
+					head.SetPrevious(entry);
 					head = entry;
 				}
 				int current = Count();
 				SetCount(current + 1);
-				entry.A(this);
-				entry.a(rank);
+				entry.SetQueue(this);
+				entry.SetEntryTime(rank);
 			}
 			else
 			{
@@ -244,21 +244,21 @@ namespace Routing
 			{
 				throw new SystemException(ResourceStrings.ErrorSystemExceptionInvalidQueueInsertion());
 			}
-			entry.a(anchor.g());
-			if (entry.g() != null)
+			entry.SetNext(anchor.GetNext());
+			if (entry.GetNext() != null)
 			{
-				entry.g().A(entry);
+				entry.GetNext().SetPrevious(entry);
 			}
-			entry.A(anchor);
-			anchor.a(entry);
+			entry.SetPrevious(anchor);
+			anchor.SetNext(entry);
 			if (tail == anchor)
 			{
 				tail = entry;
 			}
 			int current = Count();
 			SetCount(current + 1);
-			entry.A(this);
-			entry.a(rank);
+			entry.SetQueue(this);
+			entry.SetEntryTime(rank);
 		}
 
 		public void InsertAfter(QueueEntry<T> entry, QueueEntry<T> anchor, double rank)
@@ -269,21 +269,21 @@ namespace Routing
 			}
 			// Mirror of InsertBefore: the new entry is linked ahead of the anchor and may become
 			// the head.
-			entry.A(anchor.G());
-			if (entry.G() != null)
+			entry.SetPrevious(anchor.GetPrevious());
+			if (entry.GetPrevious() != null)
 			{
-				entry.G().a(entry);
+				entry.GetPrevious().SetNext(entry);
 			}
-			entry.a(anchor);
-			anchor.A(entry);
+			entry.SetNext(anchor);
+			anchor.SetPrevious(entry);
 			if (head == anchor)
 			{
 				head = entry;
 			}
 			int current = Count();
 			SetCount(current + 1);
-			entry.A(this);
-			entry.a(rank);
+			entry.SetQueue(this);
+			entry.SetEntryTime(rank);
 		}
 
 		public QueueEntry<T> RemoveHead()
@@ -293,10 +293,10 @@ namespace Routing
 				return null;
 			}
 			QueueEntry<T> removed = head;
-			head = head.g();
+			head = head.GetNext();
 			if (head != null)
 			{
-				head.A((QueueEntry<T>)null);
+				head.SetPrevious((QueueEntry<T>)null);
 			}
 			else
 			{
@@ -304,9 +304,9 @@ namespace Routing
 			}
 			int current = Count();
 			SetCount(current - 1);
-			removed.A((QueueEntry<T>)null);
-			removed.a((QueueEntry<T>)null);
-			removed.A((EntryQueue<T>)null);
+			removed.SetPrevious((QueueEntry<T>)null);
+			removed.SetNext((QueueEntry<T>)null);
+			removed.SetQueue((EntryQueue<T>)null);
 			return removed;
 		}
 
@@ -317,10 +317,10 @@ namespace Routing
 				return null;
 			}
 			QueueEntry<T> removed = tail;
-			tail = tail.G();
+			tail = tail.GetPrevious();
 			if (tail != null)
 			{
-				tail.a((QueueEntry<T>)null);
+				tail.SetNext((QueueEntry<T>)null);
 			}
 			else
 			{
@@ -328,9 +328,9 @@ namespace Routing
 			}
 			int current = Count();
 			SetCount(current - 1);
-			removed.A((QueueEntry<T>)null);
-			removed.a((QueueEntry<T>)null);
-			removed.A((EntryQueue<T>)null);
+			removed.SetPrevious((QueueEntry<T>)null);
+			removed.SetNext((QueueEntry<T>)null);
+			removed.SetQueue((EntryQueue<T>)null);
 			return removed;
 		}
 
@@ -348,13 +348,13 @@ namespace Routing
 				return;
 			}
 			// A middle entry always has both neighbours, since it is neither head nor tail.
-			entry.G().a(entry.g());
-			entry.g().A(entry.G());
+			entry.GetPrevious().SetNext(entry.GetNext());
+			entry.GetNext().SetPrevious(entry.GetPrevious());
 			int current = Count();
 			SetCount(current - 1);
-			entry.A((QueueEntry<T>)null);
-			entry.a((QueueEntry<T>)null);
-			entry.A((EntryQueue<T>)null);
+			entry.SetPrevious((QueueEntry<T>)null);
+			entry.SetNext((QueueEntry<T>)null);
+			entry.SetQueue((EntryQueue<T>)null);
 		}
 
 		/// <summary>
@@ -373,7 +373,7 @@ namespace Routing
 				for (int j = 0; j < array.Length; j++)
 				{
 					QueueEntry<T> entry = array[j];
-					Insert(entry, entry.e());
+					Insert(entry, entry.GetEntryTime());
 				}
 				return !Enumerable.SequenceEqual(this, array);
 			}
@@ -432,7 +432,7 @@ namespace Routing
 				}
 				else
 				{
-					SetCurrent(Current.g());
+					SetCurrent(Current.GetNext());
 				}
 				return true;
 			}

@@ -186,7 +186,7 @@ namespace Routing
 			{
 				SetMinLength(queueState.GetItemQueue().Count());
 			}
-			double wait = Now() - entry.e();
+			double wait = Now() - entry.GetEntryTime();
 			totalWait += wait;
 			double cost = entry.CostValue;
 			totalCost += cost;

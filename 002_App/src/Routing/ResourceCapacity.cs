@@ -166,7 +166,7 @@ namespace Routing {
 					Model ().GetRankingExpressionProperty (),
 					delegate (ExecutionContext context, QueueEntry<ResourceAvailabilityChecker> entry)
 				{
-					entry.E ().ForceRelease ();
+					entry.GetItem ().ForceRelease ();
 				}
 				);
 
@@ -1172,7 +1172,7 @@ namespace Routing {
 									// pass. The first entry gets 1, the next 2, and so on.
 									entry.SetPosition (++c);
 
-									bool canProceed = entry.E ().ShouldProceed (entry);
+									bool canProceed = entry.GetItem ().ShouldProceed (entry);
 
 									// The flag is tested before canProceed. A queue that changed
 									// during the check wins over a positive answer from that same
@@ -1217,7 +1217,7 @@ namespace Routing {
 										QueueEntry<ResourceAvailabilityChecker> entry = entries.Current;
 										entry.SetPosition (++c);
 
-										bool canProceed = entry.E ().ShouldProceed (entry);
+										bool canProceed = entry.GetItem ().ShouldProceed (entry);
 
 										if (queueChanged)
 										{
@@ -1280,7 +1280,7 @@ namespace Routing {
 						Owner ().traceMethod (token, ScopeKind.Scope0, msg);
 					}
 
-					selected.E ().Advance (selected);
+					selected.GetItem ().Advance (selected);
 
 					// Only the change in allocated capacity counts. For example, allocated 2
 					// before Advance and 5 after adds 3 to delta.
@@ -1312,8 +1312,8 @@ namespace Routing {
 
 		internal void StartAllocation (QueueEntry<ResourceAvailabilityChecker> entry)
 		{
-			if (!Equals (entry.E ().Context ().GetSeizeGate (), null)) {
-				entry.E ().Context ().GetSeizeGate ().AddStateChangedHandler (constraintStateHandler);
+			if (!Equals (entry.GetItem ().Context ().GetSeizeGate (), null)) {
+				entry.GetItem ().Context ().GetSeizeGate ().AddStateChangedHandler (constraintStateHandler);
 			}
 
 			// The entry is handed over with the current time, and an allocation pass is scheduled
@@ -1328,8 +1328,8 @@ namespace Routing {
 
 		internal void CancelAllocation (QueueEntry<ResourceAvailabilityChecker> entry)
 		{
-			if (!Equals (entry.E ().Context ().GetSeizeGate (), null)) {
-				entry.E ().Context ().GetSeizeGate ().RemoveStateChangedHandler (constraintStateHandler);
+			if (!Equals (entry.GetItem ().Context ().GetSeizeGate (), null)) {
+				entry.GetItem ().Context ().GetSeizeGate ().RemoveStateChangedHandler (constraintStateHandler);
 			}
 
 			Owner ().IsRoot ().RemoveItem (entry);
@@ -2344,12 +2344,12 @@ namespace Routing {
 						// The run context decides whether each candidate's own context or the
 						// shared selection context is used as reference.
 						ExecutionContext referenceContext = !((ElementRunSpace) owner.runSpace).GetRunContext ().AlwaysAssociateDynamicSelectionRuleEvaluationsWithTheObjectsMakingTheSelections ()
-							? entry.E().Context().GetEntity()
+							? entry.GetItem().Context().GetEntity()
 							: owner.executionContext;
 
 						SetCurrent(
 							(global::GalteZa.IExecutionContext)
-							entry.E().GetOrCreateGrant(owner.runSpace, owner.selectionRuleContext, referenceContext));
+							entry.GetItem().GetOrCreateGrant(owner.runSpace, owner.selectionRuleContext, referenceContext));
 
 						return true;
 					}

@@ -132,7 +132,7 @@ namespace Storage {
         public override void Clear(Localization.DisplayMode mode) {
             if (mode == Localization.DisplayMode.Mode1 || mode == Localization.DisplayMode.Mode2) {
                 while (this.EntityQueue().NumberInQueue > 0) {
-                    Nodes.TravelingEntity entity = this.EntityQueue().GetItemQueue().Head().E();
+                    Nodes.TravelingEntity entity = this.EntityQueue().GetItemQueue().Head().GetItem();
                     ((Textures.PopulationAgent)entity).GetDisplayPath().DestroyObject((Textures.PopulationAgent)entity, (Definitions.TokenRunSpace2)null, true);
                 }
             }
@@ -384,14 +384,14 @@ namespace Storage {
                     // the limit, that entity's amount is set to the limit so Volume matches the
                     // limit exactly.
                     if (this.EntityQueue().Volume != this.LevelOneLimit().GetValue() && this.EntityQueue().NumberInQueue == 1) {
-                        this.EntityQueue().GetItemQueue().Head().E().GetVolumeState().SetValueAtNow(this.LevelOneLimit().GetValue());
+                        this.EntityQueue().GetItemQueue().Head().GetItem().GetVolumeState().SetValueAtNow(this.LevelOneLimit().GetValue());
                     } else if (trigger == StatusTrigger.LevelOneFull && this.EntityQueue().Volume < this.LevelOneLimit().GetValue() && this.EntityQueue().NumberInQueue > 1) {
                         Nodes.TravelingEntity largest = null;
                         foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
                         {
-                            if (null == largest || entry.E().GetVolume() > largest.GetVolume())
+                            if (null == largest || entry.GetItem().GetVolume() > largest.GetVolume())
                             {
-                                largest = entry.E();
+                                largest = entry.GetItem();
                             }
                         }
                         if (null != largest)
@@ -463,7 +463,7 @@ namespace Storage {
                         // The weight side stores the limit in the single entity's CreationTime
                         // state, the same state that CanAccept compares against the remaining
                         // weight room.
-                        this.EntityQueue().GetItemQueue().Head().E().GetWeightState().SetValueAtNow(this.LevelTwoLimit().GetValue());
+                        this.EntityQueue().GetItemQueue().Head().GetItem().GetWeightState().SetValueAtNow(this.LevelTwoLimit().GetValue());
                     }
                 }
                 if (this.EntityQueue().WeightRate < 0)
@@ -582,7 +582,7 @@ namespace Storage {
             this.isAdjustingFlows = true;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue().ToList())
             {
-                Nodes.TravelingEntity entity = entry.E();
+                Nodes.TravelingEntity entity = entry.GetItem();
                 double allowed = System.Math.Min(entity.GetVolumeOfInlets(), available);
                 entity.SetVolumeLimit(allowed);
                 available = System.Math.Max(0, available - allowed);
@@ -593,7 +593,7 @@ namespace Storage {
         private void ClearVolumeLimits() {
             this.isAdjustingFlows = true;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue().ToList())
-                entry.E().ClearVolumeLimit();
+                entry.GetItem().ClearVolumeLimit();
             this.isAdjustingFlows = false;
         }
 
@@ -601,7 +601,7 @@ namespace Storage {
             this.isAdjustingFlows = true;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue().ToList())
             {
-                Nodes.TravelingEntity entity = entry.E();
+                Nodes.TravelingEntity entity = entry.GetItem();
                 double allowed = System.Math.Min(entity.GetWeightOfInlets(), available);
                 entity.SetWeightLimit(allowed);
                 available = System.Math.Max(0, available - allowed);
@@ -612,7 +612,7 @@ namespace Storage {
         private void ClearWeightLimits() {
             this.isAdjustingFlows = true;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue().ToList())
-                entry.E().ClearWeightLimit();
+                entry.GetItem().ClearWeightLimit();
             this.isAdjustingFlows = false;
         }
 
@@ -620,7 +620,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetVolume();
+                sum += entry.GetItem().GetVolume();
             }
             return sum;
         }
@@ -629,7 +629,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetVolumeRate();
+                sum += entry.GetItem().GetVolumeRate();
             }
             return sum;
         }
@@ -638,7 +638,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetWeight();
+                sum += entry.GetItem().GetWeight();
             }
             return sum;
         }
@@ -647,7 +647,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetWeightRate();
+                sum += entry.GetItem().GetWeightRate();
             }
             return sum;
         }
@@ -656,7 +656,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetVolumeOfInlets();
+                sum += entry.GetItem().GetVolumeOfInlets();
             }
             return sum;
         }
@@ -665,7 +665,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetVolumeOfSources();
+                sum += entry.GetItem().GetVolumeOfSources();
             }
             return sum;
         }
@@ -674,7 +674,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetWeightOfInlets();
+                sum += entry.GetItem().GetWeightOfInlets();
             }
             return sum;
         }
@@ -683,7 +683,7 @@ namespace Storage {
             double sum = 0;
             foreach (App.Experiments.QueueEntry<Nodes.TravelingEntity> entry in this.EntityQueue().GetItemQueue())
             {
-                sum += entry.E().GetWeightOfSources();
+                sum += entry.GetItem().GetWeightOfSources();
             }
             return sum;
         }

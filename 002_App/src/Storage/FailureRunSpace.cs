@@ -119,8 +119,8 @@ namespace Storage
         private void OnResumeEvent(Constraints.CalendarEvent calendarEvent)
         {
             App.Experiments.QueueEntry<App.Collections.FailTokenRequest> entry = pendingRequests.RemoveHead();
-            Definitions.TokenRunSpace2 token = entry.E().Token;
-            Dorvetec.DorvetecEnums.FailTokenWaitAction action = entry.E().WaitAction;
+            Definitions.TokenRunSpace2 token = entry.GetItem().Token;
+            Dorvetec.DorvetecEnums.FailTokenWaitAction action = entry.GetItem().WaitAction;
             // Returns the queue entry to the pool before StartFailure runs.
             GetRunContext().failTokenRequestPopulation.Release(entry);
             StartFailure(token, action, true);

@@ -154,7 +154,7 @@ class StorageBinDefinition : ElementDefinition
   {
     // An empty quant list returns ExpressionValue.ElementValue instead of throwing, and LastItem
     // behaves the same way.
-    ExecutionArgs quant = ((StorageRunSpaceBase) runSpace).Quantities().Head()?.E();
+    ExecutionArgs quant = ((StorageRunSpaceBase) runSpace).Quantities().Head()?.GetItem();
     if (quant == null)
       return ExpressionValue.ElementValue;
     return (ExpressionValue) (ElementRunSpace) quant;
@@ -163,7 +163,7 @@ class StorageBinDefinition : ElementDefinition
   [ElementFunction("CurrentStock.Quants.LastItem", ElementReferenceReturnType = typeof (StockQuantDefinition))]
   public static ExpressionValue CurrentStockQuantsLastItem(ElementRunSpace runSpace, ExecutionContext context)
   {
-    ExecutionArgs quant = ((StorageRunSpaceBase) runSpace).Quantities().Tail()?.E();
+    ExecutionArgs quant = ((StorageRunSpaceBase) runSpace).Quantities().Tail()?.GetItem();
     if (quant == null)
       return ExpressionValue.ElementValue;
     return (ExpressionValue) (ElementRunSpace) quant;
@@ -179,7 +179,7 @@ class StorageBinDefinition : ElementDefinition
     int index = (int) args[0].GetNumber();
     if (storage.Quantities().Count() < index || index < 1)
       throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), (object) $"{storage.HierarchicalName}.CurrentStock.Quants.ItemAtIndex"));
-    return (ExpressionValue) (ElementRunSpace) storage.Quantities().GetAt(index - 1).E();
+    return (ExpressionValue) (ElementRunSpace) storage.Quantities().GetAt(index - 1).GetItem();
   }
 
   [ElementFunction("CurrentStock.Quants.IndexOfItem", new string[] {"quant"})]
@@ -192,7 +192,7 @@ class StorageBinDefinition : ElementDefinition
     // gives 0. The match is by reference identity. The final result also depends on what
     // CollectionHelper.A returns when nothing matches, so check that before relying on 0 meaning
     // "absent".
-    return quant != null ? (double) CollectionHelper.FindIndex<QueueEntry<ExecutionArgs>>((IEnumerable<QueueEntry<ExecutionArgs>>) storage.Quantities(), new Func<QueueEntry<ExecutionArgs>, bool>(entry => (object) entry.E() == (object) quant)) + 1.0 : 0.0;
+    return quant != null ? (double) CollectionHelper.FindIndex<QueueEntry<ExecutionArgs>>((IEnumerable<QueueEntry<ExecutionArgs>>) storage.Quantities(), new Func<QueueEntry<ExecutionArgs>, bool>(entry => (object) entry.GetItem() == (object) quant)) + 1.0 : 0.0;
   }
 
   [ElementFunction("CurrentStock.Quants.Contains", new string[] {"quant"})]

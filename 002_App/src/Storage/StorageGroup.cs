@@ -412,7 +412,7 @@ namespace Storage
 			{
 				while (entries.MoveNext())
 				{
-					ExecutionArgs item = entries.Current.E();
+					ExecutionArgs item = entries.Current.GetItem();
 					PlaceItem(item);
 					AddPrimaryAmount(item.MaterialType(), item.Quantity());
 					AddSecondaryAmount(item.MaterialType(), item.ReservedQuantity());
@@ -452,7 +452,7 @@ namespace Storage
 			{
 				while (entries.MoveNext())
 				{
-					ExecutionArgs item = entries.Current.E();
+					ExecutionArgs item = entries.Current.GetItem();
 					RemoveItem(item);
 					AddPrimaryAmount(item.MaterialType(), -item.Quantity());
 					AddSecondaryAmount(item.MaterialType(), -item.ReservedQuantity());
@@ -504,7 +504,7 @@ namespace Storage
 			{
 				while (entries.MoveNext())
 				{
-					ExecutionArgs item = entries.Current.E();
+					ExecutionArgs item = entries.Current.GetItem();
 					PlaceItem(item);
 					AddPrimaryAmount(item.MaterialType(), item.Quantity());
 					AddSecondaryAmount(item.MaterialType(), item.ReservedQuantity());
@@ -543,7 +543,7 @@ namespace Storage
 			{
 				while (entries.MoveNext())
 				{
-					ExecutionArgs item = entries.Current.E();
+					ExecutionArgs item = entries.Current.GetItem();
 					RemoveItem(item);
 					AddPrimaryAmount(item.MaterialType(), -item.Quantity());
 					AddSecondaryAmount(item.MaterialType(), -item.ReservedQuantity());
@@ -696,7 +696,7 @@ namespace Storage
 				{
 					while (entries.MoveNext())
 					{
-						ExecutionArgs item = entries.Current.E();
+						ExecutionArgs item = entries.Current.GetItem();
 						// Each item's fill is its primary amount times the inventory's minimum
 						// level, drawn in the inventory's display colour.
 						colorLevels.Add((item.Quantity() * item.MaterialType().GetMinimumLevel(), item.MaterialType().DisplayColor));

@@ -41,10 +41,10 @@ namespace App.Collections
                 while (enumerator.MoveNext())
                 {
                     App.Experiments.QueueEntry<Nodes.TravelingEntity> item = enumerator.Current;
-                    dVol += item.E().GetVolumeState().Value;
-                    dVolWeighted += item.E().GetVolumeState().StartValue;
-                    dWgt += item.E().GetWeightState().Value;
-                    dWgtWeighted += item.E().GetWeightState().StartValue;
+                    dVol += item.GetItem().GetVolumeState().Value;
+                    dVolWeighted += item.GetItem().GetVolumeState().StartValue;
+                    dWgt += item.GetItem().GetWeightState().Value;
+                    dWgtWeighted += item.GetItem().GetWeightState().StartValue;
                 }
             }
 
@@ -86,7 +86,7 @@ namespace App.Collections
                     {
                         App.Experiments.QueueEntry<Nodes.TravelingEntity> content = enumerator.Current;
                         //Use the larger of the volume and weight levels
-                        volume += Math.Max(content.E().GetVolumeState().Value, content.E().GetWeightState().Value);
+                        volume += Math.Max(content.GetItem().GetVolumeState().Value, content.GetItem().GetWeightState().Value);
                     }
                 }
                 return volume;
@@ -308,7 +308,7 @@ namespace App.Collections
         protected override void NotifyQueueItemInsertedCore(App.Experiments.QueueEntry<Nodes.TravelingEntity> element)
         {
             // Listen for changes to the item's state.
-            element.E().GetVolumeState().AddSubscription(this.ChangeHandler, default(Nullable<StateInstance.NotificationScope>));
+            element.GetItem().GetVolumeState().AddSubscription(this.ChangeHandler, default(Nullable<StateInstance.NotificationScope>));
 
             this.Invalidate();
             base.NotifyQueueItemInsertedCore(element);
@@ -321,7 +321,7 @@ namespace App.Collections
         protected override void NotifyQueueItemRemovedCore(App.Experiments.QueueEntry<Nodes.TravelingEntity> element)
         {
             // Stop listening for changes to the item's state.
-            element.E().GetVolumeState().RemoveSubscription(this.ChangeHandler, default(Nullable<StateInstance.NotificationScope>));
+            element.GetItem().GetVolumeState().RemoveSubscription(this.ChangeHandler, default(Nullable<StateInstance.NotificationScope>));
 
             this.Invalidate();
             base.NotifyQueueItemRemovedCore(element);

@@ -31,70 +31,53 @@ namespace App.Experiments
 		}
 
 		/// <summary>Gets the queued item.</summary>
-		public T E()
-		{
-			return item;
-		}
-
-		/// <summary>Gets the queued item; the same as E().</summary>
 		public T GetItem()
 		{
 			return item;
 		}
 
-		public void A(T value)
+		public void SetItem(T value)
 		{
 			item = value;
 		}
 
 		/// <summary>Sets the queue the entry is linked into; null once it is removed.</summary>
-		public void A(EntryQueue<T> value)
+		public void SetQueue(EntryQueue<T> value)
 		{
 			owner = value;
 		}
 
 		/// <summary>Gets the previous entry, toward the head.</summary>
-		public QueueEntry<T> G()
+		public QueueEntry<T> GetPrevious()
 		{
 			return previous;
 		}
 
-		public void A(QueueEntry<T> value)
+		public void SetPrevious(QueueEntry<T> value)
 		{
 			previous = value;
 		}
 
 		/// <summary>Gets the next entry, toward the tail.</summary>
-		public QueueEntry<T> g()
-		{
-			return next;
-		}
-
 		public QueueEntry<T> GetNext()
 		{
 			return next;
 		}
 
-		public void a(QueueEntry<T> value)
+		public void SetNext(QueueEntry<T> value)
 		{
 			next = value;
 		}
 
 		/// <summary>Gets the time the entry was inserted.</summary>
-		public double e()
+		public double GetEntryTime()
 		{
 			return entryTime;
 		}
 
-		public void a(double time)
+		public void SetEntryTime(double time)
 		{
 			entryTime = time;
-		}
-
-		/// <summary>Gets the rank that value-ranked queues order by.</summary>
-		public double F()
-		{
-			return rank;
 		}
 
 		/// <summary>
@@ -123,7 +106,7 @@ namespace App.Experiments
 		/// <summary>
 		/// Clears everything the entry held so a pooled entry keeps no item or queue alive.
 		/// </summary>
-		public void H()
+		public void Reset()
 		{
 			item = null;
 			owner = null;

@@ -241,7 +241,7 @@ namespace App.Inventory
             using (EntryQueue<BatchMatcher>.EntryEnumerator entries = this.GetFirstQueue().GetItemQueue().CreateEnumerator())
             {
                 while (entries.MoveNext())
-                    entries.Current.E().FireReleaseRules();
+                    entries.Current.GetItem().FireReleaseRules();
             }
         }
 
@@ -259,7 +259,7 @@ namespace App.Inventory
             using (EntryQueue<BatchMatcher>.EntryEnumerator entries = this.GetFirstQueue().GetItemQueue().CreateEnumerator())
             {
                 while (entries.MoveNext())
-                    entries.Current.E().ProcessReleaseRules();
+                    entries.Current.GetItem().ProcessReleaseRules();
             }
             // After the hold lifts, a check is arranged so parents held back during the hold get
             // scanned.
@@ -298,11 +298,11 @@ namespace App.Inventory
             {
                 // The position is the entry's rank among parents still waiting. It grows only when
                 // a parent stays. If the head is released, the next parent also gets position 1.
-                entry.a(position);
-                BatchMatcher parent = entry.E();
+                entry.SetEntryTime(position);
+                BatchMatcher parent = entry.GetItem();
                 // The successor is taken before TryRelease, since a successful release can take
                 // the current entry out of the queue.
-                entry = entry.g();
+                entry = entry.GetNext();
                 if (this.TraceFlag)
                 {
                     string message = string.Format(
@@ -340,7 +340,7 @@ namespace App.Inventory
         /// </summary>
         private static void CancelBatchMember(ExecutionContext context, QueueEntry<BatchMatcher> entry)
         {
-            entry.E().Cancel();
+            entry.GetItem().Cancel();
         }
 
         /// <summary>
@@ -348,7 +348,7 @@ namespace App.Inventory
         /// </summary>
         private static void LeaveQueueMember(ExecutionContext context, QueueEntry<QueueingMember> entry)
         {
-            entry.E().LeaveQueue();
+            entry.GetItem().LeaveQueue();
         }
 
         private bool IsCheckScheduled() => this.checkEvent.IsScheduled();

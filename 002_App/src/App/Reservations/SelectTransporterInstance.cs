@@ -106,7 +106,7 @@ namespace App.Reservations
                 {
                     while (riders.MoveNext())
                     {
-                        TravelingEntity rider = riders.Current.E();
+                        TravelingEntity rider = riders.Current.GetItem();
                         if (IsEligibleRider(transporter, rider, token))
                         {
                             bestRider = rider;
@@ -128,7 +128,7 @@ namespace App.Reservations
                 {
                     while (riders.MoveNext())
                     {
-                        TravelingEntity rider = riders.Current.E();
+                        TravelingEntity rider = riders.Current.GetItem();
                         if (IsEligibleRider(transporter, rider, token))
                         {
                             double testDistance;

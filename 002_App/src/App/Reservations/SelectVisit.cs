@@ -166,7 +166,7 @@ namespace App.Reservations
                 {
                     while (visits.MoveNext())
                     {
-                        IVisitRequest visit = visits.Current.E();
+                        IVisitRequest visit = visits.Current.GetItem();
                         if (visit.IsEligibleForSelectVisitSelection(token, entity))
                         {
                             bestRequest = visit;
@@ -186,7 +186,7 @@ namespace App.Reservations
                 {
                     while (visits.MoveNext())
                     {
-                        IVisitRequest visit = visits.Current.E();
+                        IVisitRequest visit = visits.Current.GetItem();
                         if (visit.IsEligibleForSelectVisitSelection(token, entity))
                         {
                             double testDistance;
