@@ -361,7 +361,7 @@ namespace Hosting
         {
             List<ElementDefinition> elements = new List<ElementDefinition>();
 
-            if (AssemblyTracker.A())
+            if (AssemblyTracker.GetTraceDiscovery())
             {
                 Console.WriteLine("Attempted to harvest all elements....");
             }
@@ -384,7 +384,7 @@ namespace Hosting
                 {
                     try
                     {
-                        if (AssemblyTracker.A())
+                        if (AssemblyTracker.GetTraceDiscovery())
                         {
                             Console.WriteLine($"Found element type '{et.Name}'");
                         }
@@ -395,7 +395,7 @@ namespace Hosting
                         ElementDefinition e = CreateDefinition(et, appContext);
                         if (e.DefaultDefinition != null)
                         {
-                            if (AssemblyTracker.A())
+                            if (AssemblyTracker.GetTraceDiscovery())
                             {
                                 Console.WriteLine($"Created element def '{e.DefaultDefinition.Name}'");
                             }
@@ -403,7 +403,7 @@ namespace Hosting
                         }
                         else
                         {
-                            if (AssemblyTracker.A())
+                            if (AssemblyTracker.GetTraceDiscovery())
                             {
                                 Console.WriteLine("Element does not have default definition!");
                             }
@@ -413,7 +413,7 @@ namespace Hosting
                     {
                         // Failures are written out only when AssemblyTracker.A() is true;
                         // otherwise a type that fails to load disappears without a trace.
-                        if (AssemblyTracker.A())
+                        if (AssemblyTracker.GetTraceDiscovery())
                         {
                             Console.WriteLine($"Problem loading {et.Name}. Message: {ex.Message}. Stack trace: {ex.StackTrace}");
                         }
@@ -421,7 +421,7 @@ namespace Hosting
                 }
             });
 
-            if (AssemblyTracker.A())
+            if (AssemblyTracker.GetTraceDiscovery())
             {
                 Console.WriteLine("... Harvested all elements");
             }
@@ -465,7 +465,7 @@ namespace Hosting
                 return foundElement.DefaultDefinition;
             }
 
-            if( AssemblyTracker.A() )
+            if( AssemblyTracker.GetTraceDiscovery() )
             {
                 Console.WriteLine($"Could not find element definition for '{definitionName}'");
             }

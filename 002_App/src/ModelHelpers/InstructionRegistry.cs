@@ -60,7 +60,7 @@ internal static class InstructionRegistry {
                 AssemblyTracker.ForEachDerivedType<Operation>(RegisterType);
                 void RegisterType(Type type)
                 {
-                    if (AssemblyTracker.A())
+                    if (AssemblyTracker.GetTraceDiscovery())
                         System.Console.WriteLine("Found instruction type '" + type.Name + "'");
                     var attributes = type.GetCustomAttributes(false);
                     if (attributes != null)
@@ -68,12 +68,12 @@ internal static class InstructionRegistry {
                         var attribute = attributes.OfType<InstructionAttribute>().FirstOrDefault();
                         if (attribute != null)
                         {
-                            if (AssemblyTracker.A())
+                            if (AssemblyTracker.GetTraceDiscovery())
                                 System.Console.WriteLine("It has a named instruction attribute");
                             // This name labels the generated factory and the log output; it is
                             // built from the namespace and the first alias only.
                             var instructionName = attribute.InstructionNamespace.ToString() + attribute.Aliases.First();
-                            if (AssemblyTracker.A())
+                            if (AssemblyTracker.GetTraceDiscovery())
                                 System.Console.WriteLine("Named instruction is: '" + instructionName + "'");
                             Func<int, Operation> f;
                             // A constructor that takes the precedence is preferred. Otherwise the
@@ -101,7 +101,7 @@ internal static class InstructionRegistry {
                                 // Assigning by indexer means a later type that registers the same
                                 // namespace and alias replaces the earlier one, with no error.
                                 infos[key] = f;
-                                if (AssemblyTracker.A()) System.Console.WriteLine("Added to infos for name '" + name + "'");
+                                if (AssemblyTracker.GetTraceDiscovery()) System.Console.WriteLine("Added to infos for name '" + name + "'");
                             }
                         }
                     }

@@ -20,7 +20,7 @@ namespace Xml
         /// <summary>
         /// True when type discovery writes what it finds and what fails to the console.
         /// </summary>
-        public static bool A()
+        public static bool GetTraceDiscovery()
         {
             return traceDiscovery;
         }
