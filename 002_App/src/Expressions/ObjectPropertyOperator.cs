@@ -52,7 +52,7 @@ namespace Expressions
 				{
 					// The schedule lookup goes through the run context, so objectRunSpace must be
 					// an ElementRunSpace.
-					var equationId = ((ElementRunSpace)objectRunSpace).GetRunContext().GetTaskScheduleFactory().a(propertyValue);
+					var equationId = ((ElementRunSpace)objectRunSpace).GetRunContext().GetTaskScheduleFactory().GetSchedule(propertyValue);
 					valueStack[i] = new ExpressionValue(equationId);
 				}
 				else

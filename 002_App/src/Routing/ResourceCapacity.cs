@@ -2007,7 +2007,7 @@ namespace Routing {
 			// When no schedule is built from exceptions or a non-static calendar, a non-null
 			// calendar still gets a schedule from the run context.
 			if (Equals (CurrentAllocation (), null) && !Equals (calendar, null)) {
-				SetCurrentAllocation (((ElementRunSpace) Owner ()).GetRunContext ().GetTaskScheduleFactory ().a (calendar));
+				SetCurrentAllocation (((ElementRunSpace) Owner ()).GetRunContext ().GetTaskScheduleFactory ().GetSchedule (calendar));
 			}
 
 			if (CurrentAllocation () != null) {

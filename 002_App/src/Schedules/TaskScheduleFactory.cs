@@ -18,7 +18,7 @@ internal class TaskScheduleFactory
     }
 
     /// <summary>Gets the schedule of the calendar, creating it the first time it is asked for.</summary>
-    public TaskSchedule a(CalendarDefinition calendar)
+    public TaskSchedule GetSchedule(CalendarDefinition calendar)
     {
         if (!schedules.TryGetValue(calendar, out TaskSchedule schedule))
         {

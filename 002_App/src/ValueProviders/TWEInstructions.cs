@@ -656,7 +656,7 @@ namespace ValueProviders
       if (run == null)
         errorReporter.ReportError(ResourceStrings.ErrorInvalidScheduleReference(), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
       // Executes even when run is null, right after that case was reported.
-      TaskSchedule schedule = run.GetTaskScheduleFactory().a(this.calendar);
+      TaskSchedule schedule = run.GetTaskScheduleFactory().GetSchedule(this.calendar);
       valueStack[resultIndex] = new ExpressionValue(schedule);
       return Token2.Zero;
     }
