@@ -297,7 +297,7 @@ namespace Calendars
 
         #region Xml
 
-        internal void A( XmlWriter writer )
+        internal void WriteXml( XmlWriter writer )
         {
             writer.WriteStartElement( ElementName );
             XmlFormatter.WriteDateTimeAttribute( writer, "Start", start );
@@ -311,7 +311,7 @@ namespace Calendars
         /// <summary>
         ///     Returns null, reading nothing, unless the reader is on an exception element.
         /// </summary>
-        internal static WorkPeriodException A( XmlReader reader, XmlReadContext context, ObjectDefinition owner, IGridObject parent )
+        internal static WorkPeriodException ReadXml( XmlReader reader, XmlReadContext context, ObjectDefinition owner, IGridObject parent )
         {
             if ( reader.Name != ElementName )
             {

@@ -104,7 +104,7 @@ namespace Schedules
             writer.WriteStartElement("Exceptions");
             foreach (var exception in this)
             {
-                exception.A(writer);
+                exception.WriteXml(writer);
             }
             writer.WriteEndElement();
         }
@@ -122,7 +122,7 @@ namespace Schedules
         {
             return Xml.XmlFormatter.ReadSimpleElement(reader, "Exceptions", null, elementReader =>
             {
-                var exception = Calendars.WorkPeriodException.A(reader, context, definition, gridObject);
+                var exception = Calendars.WorkPeriodException.ReadXml(reader, context, definition, gridObject);
                 // An entry that could not be read is skipped and reported as false.
                 if (exception != null)
                 {
