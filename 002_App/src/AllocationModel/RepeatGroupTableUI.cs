@@ -141,7 +141,7 @@ namespace AllocationModel
         public EventSource ResolveEntity(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as LogExpressions.EventDefinition).A(tokenRunSpace, objectRunSpace, index);
+                return (this.obj as LogExpressions.EventDefinition).ResolveEvent(tokenRunSpace, objectRunSpace, index);
         }
 
         public StockReservation ResolveTable(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)

@@ -1244,7 +1244,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
             this.SetIsActiveFlag(this.process.GetPathProperty().ResolveBooleanValue(this, this.ParentRunSpace));
             // The trigger condition is evaluated only when this input equals exactly 1.0.
             this.hasTriggerCondition = this.process.GetInputCollection().Evaluate(this, this.ParentRunSpace) == 1.0;
-            this.AddEvent(this.process.GetRunSpaceHost().A(this, this.ParentRunSpace, -1));
+            this.AddEvent(this.process.GetRunSpaceHost().ResolveEvent(this, this.ParentRunSpace, -1));
             this.SetCurrentAction((Dorvetec.DorvetecEnums.TokenProcessingAction)this.process.GetPrimaryProperty().GetEnumValue(this, this.ParentRunSpace));
             this.SetNextAction((Dorvetec.DorvetecEnums.TokenProcessingAction)this.process.GetSecondaryProperty().GetEnumValue(this, this.ParentRunSpace));
             this.CycleCounter().SetValue(this.process.GetTertiaryProperty().Evaluate(this, this.ParentRunSpace).GetNumber() > 0.0);

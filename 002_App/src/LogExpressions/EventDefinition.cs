@@ -26,7 +26,7 @@ namespace LogExpressions
         /// qualified name ("Child.Event") by the hierarchical name of its run space. Null when
         /// the name is blank or no run space has that event.
         /// </summary>
-        public EventSource A(Calendars.ExecutionContext context, ObjectRunSpace runSpace, int index)
+        public EventSource ResolveEvent(Calendars.ExecutionContext context, ObjectRunSpace runSpace, int index)
         {
             var name = GetEventName();
             if (name.Length == 0)

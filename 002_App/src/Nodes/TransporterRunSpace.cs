@@ -27,7 +27,7 @@ namespace Nodes
 			_stationEnteredListener = new Constraints.TableRowHandler(StationEntered_StartProcess);
 			// The loaded listener is subscribed only when the OnRiderLoaded process does not
 			// already resolve to this station's entry events.
-			if ((object)(ElementDefinition.definition as Storage.ObjectDefinition).GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderLoaded).GetRunSpaceHost().A((Calendars.ExecutionContext)null, (Storage.ObjectRunSpace)this, -1) != (object)ShouldReportStatistics().EntryEvents())
+			if ((object)(ElementDefinition.definition as Storage.ObjectDefinition).GetInterfaceProcess(Dorvetec.Containers.TransporterInterfaceProcess.OnRiderLoaded).GetRunSpaceHost().ResolveEvent((Calendars.ExecutionContext)null, (Storage.ObjectRunSpace)this, -1) != (object)ShouldReportStatistics().EntryEvents())
 			{
 				ShouldReportStatistics().EntryEvents().AddHandler(new EventHandler<PeriodicStatistics.ScheduledEventArgs>(StationEntered_StartProcess));
 			}
