@@ -208,7 +208,7 @@ namespace AllocationModel
         public ObjectList ResolveIp(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as CollectionReference).A(tokenRunSpace, objectRunSpace, index);
+                return (this.obj as CollectionReference).ResolveList(tokenRunSpace, objectRunSpace, index);
         }
 
         public ChangeoverMatrix ResolveSs(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)

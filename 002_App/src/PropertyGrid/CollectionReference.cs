@@ -29,7 +29,7 @@ namespace PropertyGrid
         /// Resolves the named list for the run space; null when the name is blank or names no
         /// list of the expected type.
         /// </summary>
-        public ObjectList A(ExecutionContext context, ObjectRunSpace runSpace, int index)
+        public ObjectList ResolveList(ExecutionContext context, ObjectRunSpace runSpace, int index)
         {
             if (IsBlank())
                 return null;
