@@ -43,7 +43,7 @@ namespace Allocation
         /// The reservation the expression gives for the run space; null when the value is blank or
         /// refers to nothing. A value of another kind is reported as a property error.
         /// </summary>
-        public StockReservation A(Calendars.ExecutionContext context, ObjectRunSpace runSpace, int index)
+        public StockReservation ResolveReservation(Calendars.ExecutionContext context, ObjectRunSpace runSpace, int index)
         {
             if (IsBlank())
                 return null;

@@ -149,7 +149,7 @@ namespace AllocationModel
             // Only this resolver uses a null-conditional cast; the other typed resolvers throw
             // NullReferenceException when the target is of another type.
             using (EnterScope(tokenRunSpace, null))
-                return (this.obj as StockReference)?.A(tokenRunSpace, objectRunSpace, index);
+                return (this.obj as StockReference)?.ResolveReservation(tokenRunSpace, objectRunSpace, index);
         }
 
         public bool ResolveFlag(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
