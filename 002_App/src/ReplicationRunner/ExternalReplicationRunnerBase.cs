@@ -182,7 +182,7 @@ namespace ReplicationRunner
                 // present. The two-hour span is passed to the cache along with the key. The start
                 // time, ending hours and confidence level are taken from whichever request created
                 // the entry; they are not part of the key.
-                var it = await RunnerCache.A(modelID + configurationString, () => ReplicationRun.RunReplicationFromStream(() => GetModelStream(modelID), request.ModelName, GetArchiveFactory(), modelID, request.ActiveTableExportBindings, request.ActiveExportDataConnectorConfigurations, (l) => { TraceInfo(l); }, session => ImportTableDataAsync(request, callback, tableData, session), ApplicationContext, request.StartingTime, request.EndingTimeHours, request.ConfidenceInterval), TimeSpan.FromHours(2));
+                var it = await RunnerCache.GetOrAdd(modelID + configurationString, () => ReplicationRun.RunReplicationFromStream(() => GetModelStream(modelID), request.ModelName, GetArchiveFactory(), modelID, request.ActiveTableExportBindings, request.ActiveExportDataConnectorConfigurations, (l) => { TraceInfo(l); }, session => ImportTableDataAsync(request, callback, tableData, session), ApplicationContext, request.StartingTime, request.EndingTimeHours, request.ConfidenceInterval), TimeSpan.FromHours(2));
                 TraceInfo($"Got/loaded model, load time: {(DateTime.UtcNow - loadModelTimeStart).TotalSeconds} seconds for scenario '{request.ScenarioName}' replication {request.ReplicationNumber}");
                 // A non-null B() on the cached run is reported as a failure to update tables, and
                 // the replication stops before anything is run.

@@ -38,7 +38,7 @@ namespace ReplicationRunner
         /// <paramref name="factory"/> only when there is none. The entry is kept until it goes
         /// unused for <paramref name="lifetime"/>.
         /// </summary>
-        public T A(string key, Func<T> factory, TimeSpan lifetime)
+        public T GetOrAdd(string key, Func<T> factory, TimeSpan lifetime)
         {
             DateTime now = DateTime.UtcNow;
             foreach (var expired in entries.Where(pair => pair.Value.IsExpired(now)).ToList())
