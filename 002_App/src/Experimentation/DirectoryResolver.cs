@@ -19,7 +19,7 @@ namespace Experimentation
             this.root = root;
         }
 
-        public static DirectoryResolver A(string name, string baseDirectory)
+        public static DirectoryResolver Create(string name, string baseDirectory)
         {
             return new DirectoryResolver(name, baseDirectory != null ? TempFolder.Create(baseDirectory) : TempFolder.Default);
         }

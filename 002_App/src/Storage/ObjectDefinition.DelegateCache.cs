@@ -931,7 +931,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             Console.WriteLine(line);
         }
         internal DirectoryResolver GetPythonScriptsSet(ServiceContainer services) {
-            return DirectoryResolver.A("PythonScripts", null);
+            return DirectoryResolver.Create("PythonScripts", null);
         }
     }
     /// <summary>
