@@ -14,7 +14,7 @@ namespace Schedules
     /// </summary>
     class MergeLabelResolver
     {
-        private ProcessElement _wt;
+        private ProcessElement _process;
         /// <summary>
         /// Stack of step endpoints for the nesting of branches; the top is where the next step
         /// attaches.
@@ -23,12 +23,12 @@ namespace Schedules
         private Dictionary<string, EntryPointPropertyInstance> _mergeLabels = new Dictionary<string, EntryPointPropertyInstance>();
         private Dictionary<string, List<Connector>> _mergePoints = new Dictionary<string, List<Connector>>();
 
-        public MergeLabelResolver(ProcessElement wt)
+        public MergeLabelResolver(ProcessElement process)
         {
-            _wt = wt;
+            _process = process;
         }
 
-        public ProcessElement Model { get { return this._wt; } }
+        public ProcessElement Model { get { return this._process; } }
 
         public void PushFrame(StepEndpoints blder)
         {
