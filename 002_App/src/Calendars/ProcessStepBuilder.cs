@@ -34,7 +34,7 @@ namespace Calendars
         protected string secondaryLabel;
 
         private Dorvetec.ObjectClass _myObjectClass;
-        private ProcessElement _w;
+        private ProcessElement _existingElement;
         /// <summary>
         /// -1 means no output port was given; End uses it to choose between creating a named
         /// element and creating one on an object class port.
@@ -67,10 +67,10 @@ namespace Calendars
         /// <summary>
         /// Reuses an existing process element; End then skips creation and label initialization.
         /// </summary>
-        private ProcessStepBuilder(ProcessElement w)
+        private ProcessStepBuilder(ProcessElement element)
         {
-            _w = w;
-            elementName = _w.Name;
+            _existingElement = element;
+            elementName = _existingElement.Name;
         }
 
         public static IBeginStepProvider ForElement(ObjectDefinition u, string elementType, ElementScope scope, string iconInitializationExpr, string processInitializationExpr)
@@ -296,7 +296,7 @@ namespace Calendars
             notTS.Label(EndLabel);
             steps.Add(new ProcessEndStep());
 
-            var el = _w;
+            var el = _existingElement;
             if (el == null)
             {
                 if (host != null)
