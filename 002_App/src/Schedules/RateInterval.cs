@@ -13,14 +13,14 @@ namespace Schedules
     /// </summary>
     class RateInterval : GalteZa.IRateTableInterval, INotifyPropertyChanged
     {
-        private Calendars.RateTable _op;
+        private Calendars.RateTable _rateTable;
         private int _intervalNumber;
 		private double _rate;
         private PropertyChangedEventHandler _propertyChanged;
 
-        internal RateInterval(Calendars.RateTable op, int intervalNumber)
+        internal RateInterval(Calendars.RateTable rateTable, int intervalNumber)
         {
-            _op = op;
+            _rateTable = rateTable;
             _intervalNumber = intervalNumber;
         }
         private RateInterval() { }
@@ -33,7 +33,7 @@ namespace Schedules
         {
             get
             {
-                return TimeConversion.HoursToTimeSpan(UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, _op.IntervalUnitType, null, _op.IntervalSize * _intervalNumber));
+                return TimeConversion.HoursToTimeSpan(UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, _rateTable.IntervalUnitType, null, _rateTable.IntervalSize * _intervalNumber));
             }
         }
         
@@ -54,7 +54,7 @@ namespace Schedules
         [Description("The ending time for the period.")]
         public string EndingOffset { get {
                 // The end is the start plus one interval, so consecutive periods share a boundary.
-                var e = UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, _op.IntervalUnitType, null, _op.IntervalSize);
+                var e = UnitConversions.ToBaseUnits(Dorvetec.DorvetecEnums.UnitType.Time, _rateTable.IntervalUnitType, null, _rateTable.IntervalSize);
                 return FormatTime(IntervalOffset + TimeConversion.HoursToTimeSpan(e)); } }
 
         [DefaultValue(0.0)]
