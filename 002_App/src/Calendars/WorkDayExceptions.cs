@@ -16,12 +16,12 @@ namespace Calendars;
 internal partial class WorkDayExceptions : BindingList<WorkDayException>, IWorkDayExceptions, ITypedList, IBindingSource {
     private ObjectDefinition objectDefinition;
     // The work schedule that owns the list; null for lists of a definition itself.
-    private WorkSchedule brm;
+    private WorkSchedule owningSchedule;
 
-    internal WorkDayExceptions(ObjectDefinition u, WorkSchedule sO)
+    internal WorkDayExceptions(ObjectDefinition u, WorkSchedule schedule)
     {
         objectDefinition = u;
-        brm = sO;
+        owningSchedule = schedule;
 
         // restore default settings.
         AllowEdit = true;
@@ -34,7 +34,7 @@ internal partial class WorkDayExceptions : BindingList<WorkDayException>, IWorkD
 
     protected override object AddNewCore()
     {
-        var a = new WorkDayException(objectDefinition, brm);
+        var a = new WorkDayException(objectDefinition, owningSchedule);
         Add(a);
         return a;
     }
@@ -71,9 +71,9 @@ internal partial class WorkDayExceptions : BindingList<WorkDayException>, IWorkD
     {
         base.OnListChanged(e);
         // notify the owning schedule
-        if (brm != null) // the owning schedule may be null
+        if (owningSchedule != null) // the owning schedule may be null
         {
-            brm.OnWorkDayExceptionsChanged(this);
+            owningSchedule.OnWorkDayExceptionsChanged(this);
         }
     }
 
