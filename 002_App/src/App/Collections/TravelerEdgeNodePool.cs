@@ -11,13 +11,13 @@ namespace App.Collections
         /// <summary>
         /// Head of the free list; null means the pool is empty and Take allocates a new node.
         /// </summary>
-        private TravelerEdgeNode pHH;
+        private TravelerEdgeNode freeListHead;
 
         public TravelerEdgeNode Take(Nodes.TravelingEntity runtimeTraveler, Dorvetec.TravelerEdgeType edgeType)
         {
             TravelerEdgeNode link;
 
-            if (pHH == null)
+            if (freeListHead == null)
             {
                 link = new TravelerEdgeNode();
             }
@@ -25,8 +25,8 @@ namespace App.Collections
             {
                 // Pops the head and detaches it so the caller never sees a stale link into the
                 // free list.
-                link = pHH;
-                pHH = link.Next;
+                link = freeListHead;
+                freeListHead = link.Next;
                 link.Next = null;
             }
 
@@ -39,8 +39,8 @@ namespace App.Collections
             // Release pushes onto the free list; releasing the same node twice would put it in the
             // list twice and hand it out to two callers.
             link.Clear();
-            link.Next = pHH;
-            pHH = link;
+            link.Next = freeListHead;
+            freeListHead = link;
         }
     }
     #endregion
