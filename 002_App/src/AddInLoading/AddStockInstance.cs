@@ -75,7 +75,7 @@ namespace AddInLoading
           else
           {
             ElementHandle<StockReference> index4 = ir.CreateHandle<StockReference>(5);
-            StockReservation reservation = index4.ResolveTable(ec, ec.ParentRunSpace, num2);
+            StockReservation reservation = index4.ResolveStockReservation(ec, ec.ParentRunSpace, num2);
             if (reservation != null)
             {
               // Only reservations whose B() is zero are processed; any other kind is reported as

@@ -138,13 +138,13 @@ namespace AllocationModel
                 return (this.obj as ElementPropertyInstance).Evaluate(tokenRunSpace, objectRunSpace, null, null, true, index).GetElement();
         }
 
-        public EventSource ResolveEntity(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
+        public EventSource ResolveEvent(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
                 return (this.obj as LogExpressions.EventDefinition).ResolveEvent(tokenRunSpace, objectRunSpace, index);
         }
 
-        public StockReservation ResolveTable(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
+        public StockReservation ResolveStockReservation(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             // Only this resolver uses a null-conditional cast; the other typed resolvers throw
             // NullReferenceException when the target is of another type.
@@ -199,31 +199,31 @@ namespace AllocationModel
                 return (this.obj as CollectionArgument).ResolveValue(tokenRunSpace, objectRunSpace, index, null) as Storage.ObjectRunSpace;
         }
 
-        public TransferNode ResolveHandle(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
+        public TransferNode ResolveNode(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
                 return (this.obj as ItemSelectionValue).Render(tokenRunSpace, objectRunSpace, index);
         }
 
-        public ObjectList ResolveIp(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
+        public ObjectList ResolveList(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
                 return (this.obj as CollectionReference).ResolveList(tokenRunSpace, objectRunSpace, index);
         }
 
-        public ChangeoverMatrix ResolveSs(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
+        public ChangeoverMatrix ResolveChangeoverMatrix(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
                 return (this.obj as ChangeoverMatrixDefinition).FindElement(tokenRunSpace, objectRunSpace, index);
         }
 
-        public DayPattern2 ResolveOt(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
+        public DayPattern2 ResolveDayPattern(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
                 return (this.obj as ListItemProperty).GetListItem(tokenRunSpace, objectRunSpace, index);
         }
 
-        public VariableBinding ResolveJz(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
+        public VariableBinding ResolveVariableBinding(ExecutionContext tokenRunSpace, ObjectRunSpace objectRunSpace, int index)
         {
             using (EnterScope(tokenRunSpace, null))
                 return new VariableBinding(this.obj as ConnectionArgument, tokenRunSpace, objectRunSpace, index, null);

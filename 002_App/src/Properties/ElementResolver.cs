@@ -345,7 +345,7 @@ namespace Properties
       /// caller.
       /// </summary>
       public static EventSource ResolveEventByProperty(ExecutionContext runSpaceElement, ElementHandle<LogExpressions.EventDefinition> eventPropertyInstance, int sessionIndex) {
-         EventSource result = eventPropertyInstance.ResolveEntity(runSpaceElement, runSpaceElement.ParentObjectRunSpace, sessionIndex);
+         EventSource result = eventPropertyInstance.ResolveEvent(runSpaceElement, runSpaceElement.ParentObjectRunSpace, sessionIndex);
          if ( result == null && eventPropertyInstance.ResolveFlag(runSpaceElement, runSpaceElement.ParentObjectRunSpace, sessionIndex) ) {
             ErrorReporter.ReportPropertyError(runSpaceElement, eventPropertyInstance.GetTarget(), String.Format(ResourceStrings.ErrorRuntimeReferenceNullOrUndefinedReferenceException(), eventPropertyInstance.ResolveText(runSpaceElement, runSpaceElement.ParentObjectRunSpace, sessionIndex, true, false), eventPropertyInstance.GetTarget().GetName()));
          }
@@ -366,7 +366,7 @@ namespace Properties
       /// only when ResolveFlag holds.
       /// </summary>
       private static TransferNode ResolveNodeCore(ExecutionContext runSpaceElement, ElementHandle<ItemSelectionValue> nodePropertyInstance, ObjectRunSpace parentObjectRunSpaceElement, int sessionIndex) {
-         TransferNode result = nodePropertyInstance.ResolveHandle(runSpaceElement, parentObjectRunSpaceElement, sessionIndex);
+         TransferNode result = nodePropertyInstance.ResolveNode(runSpaceElement, parentObjectRunSpaceElement, sessionIndex);
          if ( result == null && nodePropertyInstance.ResolveFlag(runSpaceElement, parentObjectRunSpaceElement, sessionIndex) ) {
             ErrorReporter.ReportPropertyError(runSpaceElement, nodePropertyInstance.GetTarget(), String.Format(ResourceStrings.ErrorRuntimeReferenceNullOrUndefinedReferenceException(), nodePropertyInstance.ResolveText(runSpaceElement, parentObjectRunSpaceElement, sessionIndex, true, false), nodePropertyInstance.GetTarget().GetName()));
          }
@@ -477,7 +477,7 @@ namespace Properties
       /// data type or unit mismatch has been reported.
       /// </summary>
       private static VariableBinding ResolveStateCore(ExecutionContext runSpaceElement, ElementHandle<ConnectionArgument> statePropertyInstance, int sessionIndex, ObjectRunSpace parentObjectRunSpaceElement, ElementResolver.StateValueDataType expectedStateValueDataType, Dorvetec.DorvetecEnums.UnitType? expectedResultingConvertedUnitType) {
-         VariableBinding result = statePropertyInstance.ResolveJz(runSpaceElement, parentObjectRunSpaceElement, sessionIndex);
+         VariableBinding result = statePropertyInstance.ResolveVariableBinding(runSpaceElement, parentObjectRunSpaceElement, sessionIndex);
          // Status None is a missing reference and is reported only when ResolveFlag holds.
          // Unresolved is always reported, with the index-out-of-range message.
          if ( result.GetStatus() == VariableBinding.ValueStatus.None ) {
@@ -576,7 +576,7 @@ namespace Properties
          return ElementResolver.ResolveChangeoverMatrixByProperty(runSpaceElement, new ElementHandle<ChangeoverMatrixDefinition>(changeoverMatrixProperty), -1);
       }
       public static ChangeoverMatrix ResolveChangeoverMatrixByProperty(ExecutionContext runSpaceElement, ElementHandle<ChangeoverMatrixDefinition> changeoverMatrixPropertyInstance, int sessionIndex) {
-         ChangeoverMatrix result = changeoverMatrixPropertyInstance.ResolveSs(runSpaceElement, runSpaceElement.ParentObjectRunSpace, sessionIndex);
+         ChangeoverMatrix result = changeoverMatrixPropertyInstance.ResolveChangeoverMatrix(runSpaceElement, runSpaceElement.ParentObjectRunSpace, sessionIndex);
          if ( result == null && changeoverMatrixPropertyInstance.ResolveFlag(runSpaceElement, runSpaceElement.ParentObjectRunSpace, sessionIndex) ) {
             ErrorReporter.ReportPropertyError(runSpaceElement, changeoverMatrixPropertyInstance.GetTarget(), String.Format(ResourceStrings.ErrorRuntimeReferenceNullOrUndefinedReferenceException(), changeoverMatrixPropertyInstance.ResolveText(runSpaceElement, runSpaceElement.ParentObjectRunSpace, sessionIndex, true, false), changeoverMatrixPropertyInstance.GetTarget().GetName()));
          }

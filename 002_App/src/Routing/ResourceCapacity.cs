@@ -2043,7 +2043,7 @@ namespace Routing {
 							ElementHandle<LogExpressions.ListItemProperty> patternHandle = row.CreateHandle<LogExpressions.ListItemProperty> (1);
 
 							if (dateHandle.ResolveFlag (context, owner.ParentRunSpace, i) && patternHandle.ResolveFlag (context, owner.ParentRunSpace, i)) {
-								DayPattern2 pattern = patternHandle.ResolveOt (context, owner.ParentRunSpace, i);
+								DayPattern2 pattern = patternHandle.ResolveDayPattern (context, owner.ParentRunSpace, i);
 
 								if (pattern == null) {
 									ErrorReporter.ReportPropertyError (

@@ -242,7 +242,7 @@ namespace App.Reservations
                     else
                     {
                         ElementHandle<StockReference> reservationHandle = inputTableRow1.CreateHandle<StockReference>(5);
-                        StockReservation reservation = reservationHandle.ResolveTable(c, c.ParentRunSpace, nIdx);
+                        StockReservation reservation = reservationHandle.ResolveStockReservation(c, c.ParentRunSpace, nIdx);
                         if (reservation != null)
                         {
                             // Only reservations of type Removal are carried out. Any other type
