@@ -821,7 +821,7 @@ namespace Definitions
         {
             if (parentCostCenter == null)
             {
-                parentCostCenter = Properties.ElementResolver.ResolveSwElement(this, stationElement.OnRenegedProcess());
+                parentCostCenter = Properties.ElementResolver.ResolveCostCenter(this, stationElement.OnRenegedProcess());
                 if (parentCostCenter == null)
                 {
                     parentCostCenter = ParentRunSpace;

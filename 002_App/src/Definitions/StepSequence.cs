@@ -1239,7 +1239,7 @@ internal class StepSequence : LogExpressions.ElementRunSpace, System.Collections
         base.Initialize(forSimulationRun, resetInitialPropertyValues);
         if (forSimulationRun)
         {
-            TokenDefinition tokenDefinition = Properties.ElementResolver.ResolveTw(this, this.process.GetSourceTable());
+            TokenDefinition tokenDefinition = Properties.ElementResolver.ResolveTokenDefinition(this, this.process.GetSourceTable());
             this.tokenPool = this.GetRunContext().GetRunSpacePoolRegistry().GetPool(tokenDefinition);
             this.SetIsActiveFlag(this.process.GetPathProperty().ResolveBooleanValue(this, this.ParentRunSpace));
             // The trigger condition is evaluated only when this input equals exactly 1.0.

@@ -543,8 +543,8 @@ namespace Properties
       }
       #endregion
 
-      #region ResolveOp
-      public static RateTable ResolveOp(ExecutionContext runSpaceElement, RateTableProperty rateTableProperty) {
+      #region ResolveRateTable
+      public static RateTable ResolveRateTable(ExecutionContext runSpaceElement, RateTableProperty rateTableProperty) {
          RateTable result = rateTableProperty.ResolveRateTable(runSpaceElement, runSpaceElement.ParentObjectRunSpace);
          if ( result == null && rateTableProperty.GetDefinitionMode(runSpaceElement, runSpaceElement.ParentObjectRunSpace) == 1d ) {
             ErrorReporter.ReportPropertyError(runSpaceElement, rateTableProperty, String.Format(ResourceStrings.ErrorRuntimeReferenceNullOrUndefinedReferenceException(), rateTableProperty.GetExpressionText(runSpaceElement, runSpaceElement.ParentObjectRunSpace), rateTableProperty.GetName()));
@@ -553,12 +553,12 @@ namespace Properties
       }
       #endregion
 
-      #region ResolveSwElement
+      #region ResolveCostCenter
       /// <summary>
       /// Resolves any element first, then requires it to be an ICostCenter. A mismatch is reported
       /// but null is still returned, because the as cast already failed.
       /// </summary>
-      public static ICostCenter ResolveSwElement(ExecutionContext runSpaceElement, ElementPropertyInstance elementProperty) {
+      public static ICostCenter ResolveCostCenter(ExecutionContext runSpaceElement, ElementPropertyInstance elementProperty) {
          ElementRunSpace runSpaceObject = ElementResolver.ResolveSpecificElement<ElementRunSpace>(runSpaceElement, elementProperty, false, false);
          if ( runSpaceObject == null ) {
             return null;
@@ -584,12 +584,12 @@ namespace Properties
       }
       #endregion
 
-      #region ResolveTw
+      #region ResolveTokenDefinition
       /// <summary>
       /// Reads the referenced definition directly, so the run context is used only to read the
       /// definition mode and the text for the error message.
       /// </summary>
-      public static TokenDefinition ResolveTw(ExecutionContext runSpaceElement, DataTable2.TokenDefinitionProperty tokenProperty) {
+      public static TokenDefinition ResolveTokenDefinition(ExecutionContext runSpaceElement, DataTable2.TokenDefinitionProperty tokenProperty) {
          TokenDefinition result = tokenProperty.GetReferencedDefinition() as TokenDefinition;
          if ( result == null && tokenProperty.GetDefinitionMode(runSpaceElement, runSpaceElement.ParentObjectRunSpace) == 1d ) {
             ErrorReporter.ReportPropertyError(runSpaceElement, tokenProperty, String.Format(ResourceStrings.ErrorRuntimeReferenceNullOrUndefinedReferenceException(), tokenProperty.GetExpressionText(runSpaceElement, runSpaceElement.ParentObjectRunSpace), tokenProperty.GetName()));

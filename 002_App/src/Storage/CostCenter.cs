@@ -103,7 +103,7 @@ namespace Storage
 				// again.
 				if (this.parentCostCenter == null)
 				{
-					this.parentCostCenter = ElementResolver.ResolveSwElement(this, this.definition.LevelOneCapacity());
+					this.parentCostCenter = ElementResolver.ResolveCostCenter(this, this.definition.LevelOneCapacity());
 					if (this.parentCostCenter == null)
 					{
 						// Falls back to the owning run space when no parent cost center is

@@ -309,7 +309,7 @@ namespace Storage
                     {
                         // When the definition names no cost center, the object falls back to the
                         // default parent and remembers that it did so.
-                        this.CachedParentCostCenter = ElementResolver.ResolveSwElement(this, (this.ElementDefinition as IExportContext2).GetParentCostCenterProperty());
+                        this.CachedParentCostCenter = ElementResolver.ResolveCostCenter(this, (this.ElementDefinition as IExportContext2).GetParentCostCenterProperty());
                         this.SetUsesDefaultCostCenter(this.CachedParentCostCenter == null);
                         if (this.UsesDefaultCostCenter())
                             this.CachedParentCostCenter = this.DefaultParentCostCenter;

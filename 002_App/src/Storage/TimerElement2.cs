@@ -475,7 +475,7 @@ internal class TimerElement2 : ElementRunSpace
                         ErrorReporter.ReportPropertyError(this, _definition.GetRandomNumberStream(),
                             string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException(), _randomStream.ToString()));
                     }
-                    _rateTable = ElementResolver.ResolveOp(this, _definition.GetRateTable());
+                    _rateTable = ElementResolver.ResolveRateTable(this, _definition.GetRateTable());
                     _rateTableEvent = GetRunContext().GetEventPool().Rent();
                     // The event starts inactive. ScheduleNext sets its time and puts it on the
                     // calendar.
