@@ -276,7 +276,7 @@ namespace Localization
                             // link is still added with that weight.
                             if (!((ElementRunSpace)node).GetRunContext().AlwaysAllowInfinityAsLinkSelectionWeightValue() && double.IsInfinity(weight))
                             {
-                                ErrorReporter.ReportErrorInContext((ExecutionContext)link, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), weight, (link.ElementDefinition as RouteLink).GetRefI().GetDisplayName()));
+                                ErrorReporter.ReportErrorInContext((ExecutionContext)link, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), weight, (link.ElementDefinition as RouteLink).GetSelectionWeightProperty().GetDisplayName()));
                             }
                         }
                     }

@@ -892,7 +892,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
         double lengthValue = context.Size.Depth;
         // For a route link whose RefJ is "False", a numeric RefK string overrides the drawn
         // length. If RefK does not parse, the drawn length is kept.
-        if (context is RouteLink link && StringExtensions.IsSameIgnoreCase(link.GetRefJ().StringValue, "False") && double.TryParse(link.GetRefK().StringValue, out double parsedLength))
+        if (context is RouteLink link && StringExtensions.IsSameIgnoreCase(link.GetDrawnToScaleProperty().StringValue, "False") && double.TryParse(link.GetLogicalLengthProperty().StringValue, out double parsedLength))
             lengthValue = parsedLength;
         length.SetRowValue(lengthValue, argument.GetRow(), null);
         width.SetRowValue(context.Size.Width, argument.GetRow(), null);

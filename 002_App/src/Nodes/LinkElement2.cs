@@ -654,12 +654,12 @@ namespace Nodes
             // The capacity expression is evaluated in a pooled context for this entity and is
             // disposed on exit. Negative results are treated as zero.
             using (PooledRunSpace transientObject = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (ElementRunSpace)this, ParentRunSpace, (RunSpaceTableCache)null)) {
-                double linkCapacity = (double)routeLink.GetRefI().F(transientObject, ParentRunSpace);
+                double linkCapacity = (double)routeLink.GetSelectionWeightProperty().F(transientObject, ParentRunSpace);
                 if (double.IsNaN(linkCapacity)) {
-                    ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), linkCapacity, routeLink.GetRefI().GetHierarchicalName()));
+                    ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), linkCapacity, routeLink.GetSelectionWeightProperty().GetHierarchicalName()));
                 }
                 if (double.IsInfinity(linkCapacity) && !allowInfinite && !((ElementRunSpace)this).GetRunContext().AlwaysAllowInfinityAsLinkSelectionWeightValue()) {
-                    ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), linkCapacity, routeLink.GetRefI().GetHierarchicalName()));
+                    ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), linkCapacity, routeLink.GetSelectionWeightProperty().GetHierarchicalName()));
                 }
                 if (linkCapacity < 0d) {
                     linkCapacity = 0d;
@@ -671,7 +671,7 @@ namespace Nodes
 
         private static double? GetConstantCapacity(RouteLink link)
         {
-            double linkCapacity = link.GetRefI().GetStoredDouble();
+            double linkCapacity = link.GetSelectionWeightProperty().GetStoredDouble();
             if (double.IsNaN(linkCapacity)) {
                 return default(double?);
             }
@@ -1879,20 +1879,20 @@ namespace Nodes
 
         private void InitializeCellSpacing()
         {
-            if ((Dorvetec.DorvetecEnums.EntityAlignment)routeLink.GetRefD().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.EntityAlignment)1) {
-                if ((Dorvetec.DorvetecEnums.LinkCellSpacingType)routeLink.GetRefE().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.LinkCellSpacingType)0) {
-                    this.SetCellCount((int)(double)routeLink.GetRefF().F(this, ParentRunSpace));
+            if ((Dorvetec.DorvetecEnums.EntityAlignment)routeLink.GetEntityAlignmentProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.EntityAlignment)1) {
+                if ((Dorvetec.DorvetecEnums.LinkCellSpacingType)routeLink.GetCellSpacingTypeProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.LinkCellSpacingType)0) {
+                    this.SetCellCount((int)(double)routeLink.GetNumberOfCellsProperty().F(this, ParentRunSpace));
                     if (CellCount() < 1) {
-                        ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetRefF(), string.Format(ResourceStrings.ErrorLinkInvalidNumberOfCellsValue(), CellCount().ToString(), HierarchicalName));
+                        ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetNumberOfCellsProperty(), string.Format(ResourceStrings.ErrorLinkInvalidNumberOfCellsValue(), CellCount().ToString(), HierarchicalName));
                     }
                     // The cells divide the link evenly. For example, a length of 12 and 4 cells
                     // give a cell size of 3.
                     this.SetCellSize(base.SizeLength() / CellCount());
                 }
                 else {
-                    this.SetCellSize((double)routeLink.GetRefG().F(this, ParentRunSpace));
+                    this.SetCellSize((double)routeLink.GetCellSizeProperty().F(this, ParentRunSpace));
                     if (CellSize() <= 0d) {
-                        ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetRefG(), string.Format(ResourceStrings.ErrorLinkInvalidCellSizeValue(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(CellSize(), (Dorvetec.DorvetecEnums.UnitType)3).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)3), HierarchicalName));
+                        ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetCellSizeProperty(), string.Format(ResourceStrings.ErrorLinkInvalidCellSizeValue(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(CellSize(), (Dorvetec.DorvetecEnums.UnitType)3).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)3), HierarchicalName));
                     }
                     // Only whole cells count. For example, a length of 10 and a cell size of 3
                     // give 3 cells.
@@ -1913,7 +1913,7 @@ namespace Nodes
             // Alignment happens once per link, taken from the first entity that asks.
             if (!cellsAligned) {
                 cellsAligned = true;
-                if ((Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)routeLink.GetRefH().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)1) {
+                if ((Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)routeLink.GetAutoAlignCellsProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)1) {
                     GetDisplayPath().Value = ((PopulationAgent)entity).ShouldReportStatistics().Position();
                 }
             }
@@ -2222,7 +2222,7 @@ namespace Nodes
                 IsRoot().SetIntegerValue((int)(double)this.routeLink.GetTransferOutCondition().F(this, ParentRunSpace));
                 // The link ends flows when the condition fails and the K value is zero. Queue
                 // counts and flow totals then use this flag.
-                if (!this.routeLink.GetRefJ().ResolveBooleanValue(this, ParentRunSpace) && (double)this.routeLink.GetRefK().F(this, ParentRunSpace) == 0d) {
+                if (!this.routeLink.GetDrawnToScaleProperty().ResolveBooleanValue(this, ParentRunSpace) && (double)this.routeLink.GetLogicalLengthProperty().F(this, ParentRunSpace) == 0d) {
                     this.SetIsEnding(true);
                 }
                 else {
@@ -2473,10 +2473,10 @@ namespace Nodes
         {
             if (crossSection == null)
             {
-                Dorvetec.DorvetecEnums.LinkCrossSectionShape crossSectionShape = (Dorvetec.DorvetecEnums.LinkCrossSectionShape)routeLink.GetRefL().GetEnumValue((ExecutionContext)this, ParentRunSpace);
-                double maximumHeight = (double)routeLink.GetRefM().F(this, ParentRunSpace);
+                Dorvetec.DorvetecEnums.LinkCrossSectionShape crossSectionShape = (Dorvetec.DorvetecEnums.LinkCrossSectionShape)routeLink.GetCrossSectionShapeProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace);
+                double maximumHeight = (double)routeLink.GetCrossSectionTrapezoidRatioProperty().F(this, ParentRunSpace);
                 if (maximumHeight < 0d || double.IsInfinity(maximumHeight) || double.IsNaN(maximumHeight))
-                    ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetRefM(), string.Format(ResourceStrings.ErrorLinkInvalidCrossSectionTrapezoidRatio(), maximumHeight, HierarchicalName));
+                    ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetCrossSectionTrapezoidRatioProperty(), string.Format(ResourceStrings.ErrorLinkInvalidCrossSectionTrapezoidRatio(), maximumHeight, HierarchicalName));
                 // The shape is built once and cached, so later changes to length or width do not
                 // rebuild it.
                 crossSection = LinkElement.CrossSectionFactory.CreateShape(crossSectionShape, ((ObjectRunSpace)this).GetQualifiedName().Width(), ((ObjectRunSpace)this).GetQualifiedName().Height(), maximumHeight);

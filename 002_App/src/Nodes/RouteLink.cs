@@ -36,16 +36,16 @@ namespace Nodes
         private EnumGridProperty setupTimeExpression;
         private NumericExpression operationTimeExpression;
         private NumericExpression fixedObject;
-        private EnumGridProperty refD;
-        private EnumGridProperty refE;
-        private UnitizedNumericProperty refF;
-        private UnitizedNumericProperty refG;
-        private EnumGridProperty refH;
-        private NumericExpression refI;
-        private BoolExpression refJ;
-        private UnitizedNumericProperty refK;
-        private EnumGridProperty refL;
-        private NumericExpression refM;
+        private EnumGridProperty entityAlignmentProperty;
+        private EnumGridProperty cellSpacingTypeProperty;
+        private UnitizedNumericProperty numberOfCellsProperty;
+        private UnitizedNumericProperty cellSizeProperty;
+        private EnumGridProperty autoAlignCellsProperty;
+        private NumericExpression selectionWeightProperty;
+        private BoolExpression drawnToScaleProperty;
+        private UnitizedNumericProperty logicalLengthProperty;
+        private EnumGridProperty crossSectionShapeProperty;
+        private NumericExpression crossSectionTrapezoidRatioProperty;
         private LinkType linkType;
         public FacilityNode startNode;
         public FacilityNode endNode;
@@ -115,85 +115,85 @@ namespace Nodes
         {
             fixedObject = value;
         }
-        public EnumGridProperty GetRefD()
+        public EnumGridProperty GetEntityAlignmentProperty()
         {
-            return refD;
+            return entityAlignmentProperty;
         }
-        void SetRefD(EnumGridProperty value)
+        void SetEntityAlignmentProperty(EnumGridProperty value)
         {
-            refD = value;
+            entityAlignmentProperty = value;
         }
-        public EnumGridProperty GetRefE()
+        public EnumGridProperty GetCellSpacingTypeProperty()
         {
-            return refE;
+            return cellSpacingTypeProperty;
         }
-        void SetRefE(EnumGridProperty value)
+        void SetCellSpacingTypeProperty(EnumGridProperty value)
         {
-            refE = value;
+            cellSpacingTypeProperty = value;
         }
-        public UnitizedNumericProperty GetRefF()
+        public UnitizedNumericProperty GetNumberOfCellsProperty()
         {
-            return refF;
+            return numberOfCellsProperty;
         }
-        void SetRefF(UnitizedNumericProperty value)
+        void SetNumberOfCellsProperty(UnitizedNumericProperty value)
         {
-            refF = value;
+            numberOfCellsProperty = value;
         }
-        public UnitizedNumericProperty GetRefG()
+        public UnitizedNumericProperty GetCellSizeProperty()
         {
-            return refG;
+            return cellSizeProperty;
         }
-        void SetRefG(UnitizedNumericProperty value)
+        void SetCellSizeProperty(UnitizedNumericProperty value)
         {
-            refG = value;
+            cellSizeProperty = value;
         }
-        public EnumGridProperty GetRefH()
+        public EnumGridProperty GetAutoAlignCellsProperty()
         {
-            return refH;
+            return autoAlignCellsProperty;
         }
-        void SetRefH(EnumGridProperty value)
+        void SetAutoAlignCellsProperty(EnumGridProperty value)
         {
-            refH = value;
+            autoAlignCellsProperty = value;
         }
-        public NumericExpression GetRefI()
+        public NumericExpression GetSelectionWeightProperty()
         {
-            return refI;
+            return selectionWeightProperty;
         }
-        void SetRefI(NumericExpression value)
+        void SetSelectionWeightProperty(NumericExpression value)
         {
-            refI = value;
+            selectionWeightProperty = value;
         }
-        public BoolExpression GetRefJ()
+        public BoolExpression GetDrawnToScaleProperty()
         {
-            return refJ;
+            return drawnToScaleProperty;
         }
-        void SetRefJ(BoolExpression value)
+        void SetDrawnToScaleProperty(BoolExpression value)
         {
-            refJ = value;
+            drawnToScaleProperty = value;
         }
-        public UnitizedNumericProperty GetRefK()
+        public UnitizedNumericProperty GetLogicalLengthProperty()
         {
-            return refK;
+            return logicalLengthProperty;
         }
-        void SetRefK(UnitizedNumericProperty value)
+        void SetLogicalLengthProperty(UnitizedNumericProperty value)
         {
-            refK = value;
+            logicalLengthProperty = value;
         }
-        public EnumGridProperty GetRefL()
+        public EnumGridProperty GetCrossSectionShapeProperty()
         {
-            return refL;
+            return crossSectionShapeProperty;
         }
-        void SetRefL(EnumGridProperty value)
+        void SetCrossSectionShapeProperty(EnumGridProperty value)
         {
-            refL = value;
+            crossSectionShapeProperty = value;
         }
-        public NumericExpression GetRefM()
+        public NumericExpression GetCrossSectionTrapezoidRatioProperty()
         {
-            return refM;
+            return crossSectionTrapezoidRatioProperty;
         }
-        void SetRefM(NumericExpression value)
+        void SetCrossSectionTrapezoidRatioProperty(NumericExpression value)
         {
-            refM = value;
+            crossSectionTrapezoidRatioProperty = value;
         }
         #endregion
 
@@ -225,16 +225,16 @@ namespace Nodes
             SetSetupTimeExpression((EnumGridProperty) propertyGroup[index++]);
             SetOperationTimeExpression((NumericExpression) propertyGroup[index++]);
             SetFixedObject((NumericExpression) propertyGroup[index++]);
-            SetRefD((EnumGridProperty) propertyGroup[index++]);
-            SetRefE((EnumGridProperty) propertyGroup[index++]);
-            SetRefF((UnitizedNumericProperty) propertyGroup[index++]);
-            SetRefG((UnitizedNumericProperty) propertyGroup[index++]);
-            SetRefH((EnumGridProperty) propertyGroup[index++]);
-            SetRefI((NumericExpression) propertyGroup[index++]);
-            SetRefJ((BoolExpression) propertyGroup[index++]);
-            SetRefK((UnitizedNumericProperty) propertyGroup[index++]);
-            SetRefL((EnumGridProperty) propertyGroup[index++]);
-            SetRefM((NumericExpression) propertyGroup[index++]);
+            SetEntityAlignmentProperty((EnumGridProperty) propertyGroup[index++]);
+            SetCellSpacingTypeProperty((EnumGridProperty) propertyGroup[index++]);
+            SetNumberOfCellsProperty((UnitizedNumericProperty) propertyGroup[index++]);
+            SetCellSizeProperty((UnitizedNumericProperty) propertyGroup[index++]);
+            SetAutoAlignCellsProperty((EnumGridProperty) propertyGroup[index++]);
+            SetSelectionWeightProperty((NumericExpression) propertyGroup[index++]);
+            SetDrawnToScaleProperty((BoolExpression) propertyGroup[index++]);
+            SetLogicalLengthProperty((UnitizedNumericProperty) propertyGroup[index++]);
+            SetCrossSectionShapeProperty((EnumGridProperty) propertyGroup[index++]);
+            SetCrossSectionTrapezoidRatioProperty((NumericExpression) propertyGroup[index++]);
 
             return index;
         }
@@ -300,7 +300,7 @@ namespace Nodes
                         SetLinkType((LinkType) GetTransferInConstraints().GetEnumValue(null, null));
                         Parent.RaiseLinkChanged(this);
                     }
-                    else if (property == GetRefK() && !GetRefK().IsAReference())
+                    else if (property == GetLogicalLengthProperty() && !GetLogicalLengthProperty().IsAReference())
                     {
                         GetOwnerProperty()?.OnReferencedObjectResized(this);
                     }
@@ -412,8 +412,8 @@ namespace Nodes
 
             if (!Double.IsNaN(size.Width))
             {
-                GetRefK().ejP = size.Width.ToString();
-                GetRefJ().ejP = "False";
+                GetLogicalLengthProperty().ejP = size.Width.ToString();
+                GetDrawnToScaleProperty().ejP = "False";
             }
         }
 
@@ -700,9 +700,9 @@ namespace Nodes
             // length 22 gives a scale of 2, so the segment lengths are [10, 22].
             if (link != null)
             {
-                if (!GetRefJ().ResolveBooleanValue(link, link.ParentRunSpace))
+                if (!GetDrawnToScaleProperty().ResolveBooleanValue(link, link.ParentRunSpace))
                 {
-                    double length = (double) GetRefK().F(link, link.ParentRunSpace);
+                    double length = (double) GetLogicalLengthProperty().F(link, link.ParentRunSpace);
                     double[] scaledLengths = new double[segmentCount];
                     double scale = length / GetTotalLength();
                     for (int index = 0; index < segmentCount; index++)
@@ -859,7 +859,7 @@ namespace Nodes
             }
 
             LinkElement2 link = (LinkElement2) FindRunSpace(runSpace);
-            _ = (double) GetRefJ().F(null, runSpace);
+            _ = (double) GetDrawnToScaleProperty().F(null, runSpace);
 
             if (link.SizeLength() > 0)
             {
@@ -1145,7 +1145,7 @@ namespace Nodes
             // is hidden.
             if (!string.IsNullOrWhiteSpace((GetOwnerProperty()?.BU() as ObjectReferenceProperty)?.GetLengthText()))
             {
-                TreeItem lengthItem = items.Find(_ => _.Name == GetRefJ().Name);
+                TreeItem lengthItem = items.Find(_ => _.Name == GetDrawnToScaleProperty().Name);
                 if (lengthItem != null)
                 {
                     lengthItem.SetHidden(true);
@@ -1205,8 +1205,8 @@ namespace Nodes
         {
             if (context.GetFileVersion() <= 15)
             {
-                GetRefE().ejP = LinkCellSpacingType.DirectUse.ToString();
-                GetRefH().ejP = LinkAutoAlignCellsOption.DoNotAutoAlign.ToString();
+                GetCellSpacingTypeProperty().ejP = LinkCellSpacingType.DirectUse.ToString();
+                GetAutoAlignCellsProperty().ejP = LinkAutoAlignCellsOption.DoNotAutoAlign.ToString();
             }
             base.LoadOldDefaultValuesForLoadFrom(context);
         }
@@ -1376,9 +1376,9 @@ namespace Nodes
         // This is for animation
         public LinkCrossSectionShape? GetCrossSectionShape()
         {
-            if (!GetRefL().IsAReference())
+            if (!GetCrossSectionShapeProperty().IsAReference())
             {
-                return (LinkCrossSectionShape) GetRefL().enumValue;
+                return (LinkCrossSectionShape) GetCrossSectionShapeProperty().enumValue;
             }
 
             return null;
@@ -1387,9 +1387,9 @@ namespace Nodes
         // This is for animation
         public PointF[] GetCrossSectionPoints()
         {
-            if (!GetRefL().IsAReference())
+            if (!GetCrossSectionShapeProperty().IsAReference())
             {
-                return LinkElement.CrossSectionFactory.CreateShape((LinkCrossSectionShape) GetRefL().enumValue, base.Size.Width, base.Size.Height, GetCrossSectionSize()).ShapeApproximationForHeight(base.Size.Height);
+                return LinkElement.CrossSectionFactory.CreateShape((LinkCrossSectionShape) GetCrossSectionShapeProperty().enumValue, base.Size.Width, base.Size.Height, GetCrossSectionSize()).ShapeApproximationForHeight(base.Size.Height);
             }
 
             return null;
@@ -1401,9 +1401,9 @@ namespace Nodes
         /// </summary>
         public double GetCrossSectionSize()
         {
-            if (!GetRefM().IsAReference())
+            if (!GetCrossSectionTrapezoidRatioProperty().IsAReference())
             {
-                double size = GetRefM().GetStoredDouble();
+                double size = GetCrossSectionTrapezoidRatioProperty().GetStoredDouble();
                 if (!Double.IsNaN(size) && size >= 0 && !Double.IsInfinity(size))
                 {
                     return size;
