@@ -394,7 +394,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         if (this.isEnabledFlag)
         {
             this.isEnabledFlag = false;
-            this.counterE--;
+            this.nestingDepth--;
         }
     }
 
@@ -510,7 +510,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         // matching counter in one call.
         if ((applier.Value & ChangeFlags.First) == ChangeFlags.First)
         {
-            this.counterA++;
+            this.createdCount++;
         }
 
         if ((applier.Value & ChangeFlags.Second) == ChangeFlags.Second)
@@ -520,12 +520,12 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
 
         if ((applier.Value & ChangeFlags.Third) == ChangeFlags.Third)
         {
-            this.counterC++;
+            this.startedCount++;
         }
 
         if ((applier.Value & ChangeFlags.Fourth) == ChangeFlags.Fourth)
         {
-            this.counterD++;
+            this.stoppedCount++;
         }
 
         // The first change after EndInitialization or ClearInitialization sets the flag and raises
@@ -535,7 +535,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         if (!this.isEnabledFlag)
         {
             this.isEnabledFlag = true;
-            this.counterE++;
+            this.nestingDepth++;
         }
 
         // Every call through ApplyChanges is forced and so always notifies. An unforced call
@@ -570,7 +570,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
 
     public int GetCreatedCount()
     {
-        return this.counterA;
+        return this.createdCount;
     }
 
     public int GetCompletedCount()
@@ -580,12 +580,12 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
 
     public int GetStartedCount()
     {
-        return this.counterC;
+        return this.startedCount;
     }
 
     public int GetStoppedCount()
     {
-        return this.counterD;
+        return this.stoppedCount;
     }
 
     /// <summary>
@@ -599,15 +599,15 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
 
     private void ClearCounters()
     {
-        this.counterA = 0;
+        this.createdCount = 0;
         this.completedCount = 0;
-        this.counterC = 0;
-        this.counterD = 0;
+        this.startedCount = 0;
+        this.stoppedCount = 0;
     }
 
     public int GetNestingDepth()
     {
-        return this.counterE;
+        return this.nestingDepth;
     }
 
     /// <summary>
@@ -615,7 +615,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
     /// </summary>
     public void SetNestingDepth(int depth)
     {
-        this.counterE = depth;
+        this.nestingDepth = depth;
     }
 
     public void SetModelId(System.Guid id)

@@ -88,11 +88,11 @@ namespace Storage
         private bool isEnabledFlag;
         private int sequenceNumber;
         private global::Support.NestingCounter randomSeedSettings;
-        private int counterA;
+        private int createdCount;
         private int completedCount;
-        private int counterC;
-        private int counterD;
-        private int counterE;
+        private int startedCount;
+        private int stoppedCount;
+        private int nestingDepth;
         private global::PropertyGrid.ITransactionContext primaryContext;
         private global::PropertyGrid.ITransactionContext secondaryContext;
         private global::PropertyGrid.ITransactionContext stateC;
