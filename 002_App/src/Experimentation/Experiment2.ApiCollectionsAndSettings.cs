@@ -467,7 +467,7 @@ namespace Experimentation
 		{
 			return this.parameters;
 		}
-		internal App.Experiments.ExperimentControl GetOrCreateItemByPy(Properties2.PropertyDefinition property)
+		internal App.Experiments.ExperimentControl GetOrCreatePropertyControl(Properties2.PropertyDefinition property)
 		{
 			// The map is created on first use. Each property then maps to exactly one control, so
 			// repeated calls return the same object.
@@ -483,7 +483,7 @@ namespace Experimentation
 			}
 			return control;
 		}
-		internal App.Experiments.ExperimentControl GetOrCreateItemByTi(ModelElements.GridDataImporter importer)
+		internal App.Experiments.ExperimentControl GetOrCreateImporterControl(ModelElements.GridDataImporter importer)
 		{
 			// Lazily created, like EntityResultMap, with one control cached per importer.
 			if (this.OutputResultMap == null)

@@ -16,12 +16,12 @@ namespace Experimentation
             {
                 if (IsVisibleProperty(property))
                 {
-                    yield return GetOrCreateItemByPy(property);
+                    yield return GetOrCreatePropertyControl(property);
                 }
             }
             foreach (ModelElements.GridDataImporter importer in GetOutputItems())
             {
-                yield return GetOrCreateItemByTi(importer);
+                yield return GetOrCreateImporterControl(importer);
             }
         }
 

@@ -119,14 +119,14 @@ namespace Experimentation
             PropertyDefinition property = GetRootPropertyGroup().FindProperty(name, AllocationModel.FactoryFlag.Flag0);
             if (property != null)
             {
-                return this.GetOrCreateItemByPy(property);
+                return this.GetOrCreatePropertyControl(property);
             }
 
             foreach (var importer in GetOutputItems())
             {
                 if (importer.Name == name)
                 {
-                    return this.GetOrCreateItemByTi(importer);
+                    return this.GetOrCreateImporterControl(importer);
                 }
             }
 

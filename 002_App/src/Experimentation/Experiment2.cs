@@ -326,7 +326,7 @@ namespace Experimentation
             {
                 if (addIn != null)
                 {
-                    new ControlParametersContext(addIn).SyncControlParameters(this.GetOrCreateItemByTi(importer));
+                    new ControlParametersContext(addIn).SyncControlParameters(this.GetOrCreateImporterControl(importer));
                 }
                 RaiseListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, new ImporterConfigurationDescriptor(importer, null)));
             }
@@ -496,7 +496,7 @@ namespace Experimentation
                 RaiseListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, ColumnDescriptors.Count + columnIndex, ExperimentControlDescriptor.Create(property)));
                 if (addIn != null)
                 {
-                    new ControlParametersContext(addIn).SyncControlParameters(this.GetOrCreateItemByPy(property));
+                    new ControlParametersContext(addIn).SyncControlParameters(this.GetOrCreatePropertyControl(property));
                 }
             }
         }
@@ -508,7 +508,7 @@ namespace Experimentation
                 RaiseListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorDeleted, ColumnDescriptors.Count + columnIndex, ExperimentControlDescriptor.Create(property)));
                 if (addIn != null)
                 {
-                    addIn.ControlRemoved(this.GetOrCreateItemByPy(property));
+                    addIn.ControlRemoved(this.GetOrCreatePropertyControl(property));
                 }
             }
         }
