@@ -28,7 +28,7 @@ namespace AllocationModel
             _xlObject = mxo;
         }
 
-        private ModelSession IRun() => XLObject().Coordinator;
+        private ModelSession Session() => XLObject().Coordinator;
 
         public void RunPlan()
         {
@@ -42,7 +42,7 @@ namespace AllocationModel
         {
             // A missing model session is a caller error, so this throws before any project access
             // that would otherwise fail with a null reference.
-            if (IRun() == null)
+            if (Session() == null)
             {
                 throw new System.InvalidOperationException();
             }
@@ -52,7 +52,7 @@ namespace AllocationModel
             {
                 throw new DorvetecRuntimeException(ResourceStrings.ErrorRunPlanWrongLicenseOrBlownLimits());
             }
-            IRun().RunPlan(null, runOptions);
+            Session().RunPlan(null, runOptions);
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace AllocationModel
         /// </summary>
         public void RunRiskAnalysis()
         {
-            if (IRun() == null)
+            if (Session() == null)
             {
                 throw new System.InvalidOperationException();
             }
@@ -71,47 +71,47 @@ namespace AllocationModel
             }
             // Replications run in process; the first argument is passed as null just as in
             // RunPlan.
-            IRun().RunRiskAnalysis(null, Experiment2.ReplicationRunType.InProcess);
+            Session().RunRiskAnalysis(null, Experiment2.ReplicationRunType.InProcess);
         }
 
         /// <summary>
         /// Each log property returns null when there is no model session, and asks the collector
         /// again on every read.
         /// </summary>
-        public IResourceStateLog ResourceStateLog => IRun()?.GetStatisticsCollector().GetResourceStateLog();
+        public IResourceStateLog ResourceStateLog => Session()?.GetStatisticsCollector().GetResourceStateLog();
 
-        public IResourceCapacityLog ResourceCapacityLog => IRun()?.GetStatisticsCollector().GetResourceCapacityLog();
+        public IResourceCapacityLog ResourceCapacityLog => Session()?.GetStatisticsCollector().GetResourceCapacityLog();
 
-        public IResourceUsageLog ResourceUsageLog => IRun()?.GetStatisticsCollector().GetResourceUsageLog();
+        public IResourceUsageLog ResourceUsageLog => Session()?.GetStatisticsCollector().GetResourceUsageLog();
 
-        public IConstraintLog ConstraintLog => IRun()?.GetStatisticsCollector().GetConstraintLog();
+        public IConstraintLog ConstraintLog => Session()?.GetStatisticsCollector().GetConstraintLog();
 
-        public ITransporterUsageLog TransporterUsageLog => IRun()?.GetStatisticsCollector().GetTransporterUsageLog();
+        public ITransporterUsageLog TransporterUsageLog => Session()?.GetStatisticsCollector().GetTransporterUsageLog();
 
-        public IMaterialUsageLog MaterialUsageLog => IRun()?.GetStatisticsCollector().GetMaterialUsageLog();
+        public IMaterialUsageLog MaterialUsageLog => Session()?.GetStatisticsCollector().GetMaterialUsageLog();
 
-        public IInventoryReviewLog InventoryReviewLog => IRun()?.GetStatisticsCollector().GetInventoryReviewLog();
+        public IInventoryReviewLog InventoryReviewLog => Session()?.GetStatisticsCollector().GetInventoryReviewLog();
 
-        public IStateObservationLog StateObservationLog => IRun()?.GetStatisticsCollector().GetStateObservationLog();
+        public IStateObservationLog StateObservationLog => Session()?.GetStatisticsCollector().GetStateObservationLog();
 
-        public ITallyObservationLog TallyObservationLog => IRun()?.GetStatisticsCollector().GetTallyObservationLog();
+        public ITallyObservationLog TallyObservationLog => Session()?.GetStatisticsCollector().GetTallyObservationLog();
 
-        public ITaskLog TaskLog => IRun()?.GetStatisticsCollector().GetTaskLog();
+        public ITaskLog TaskLog => Session()?.GetStatisticsCollector().GetTaskLog();
 
-        public ITaskStateLog TaskStateLog => IRun()?.GetStatisticsCollector().GetTaskStateLog();
+        public ITaskStateLog TaskStateLog => Session()?.GetStatisticsCollector().GetTaskStateLog();
 
-        public IResourceInfoLog ResourceInfoLog => IRun()?.GetStatisticsCollector().GetResourceInfoLog();
+        public IResourceInfoLog ResourceInfoLog => Session()?.GetStatisticsCollector().GetResourceInfoLog();
 
-        public IPeriodicOutputStatisticLog PeriodicOutputStatisticLog => IRun()?.GetStatisticsCollector().GetPeriodicOutputStatisticLog();
+        public IPeriodicOutputStatisticLog PeriodicOutputStatisticLog => Session()?.GetStatisticsCollector().GetPeriodicOutputStatisticLog();
 
-        public IPeriodicStateStatisticLog PeriodicStateStatisticLog => IRun()?.GetStatisticsCollector().GetPeriodicStateStatisticLog();
+        public IPeriodicStateStatisticLog PeriodicStateStatisticLog => Session()?.GetStatisticsCollector().GetPeriodicStateStatisticLog();
 
-        public IPeriodicTallyStatisticLog PeriodicTallyStatisticLog => IRun()?.GetStatisticsCollector().GetPeriodicTallyStatisticLog();
+        public IPeriodicTallyStatisticLog PeriodicTallyStatisticLog => Session()?.GetStatisticsCollector().GetPeriodicTallyStatisticLog();
 
         /// <summary>
         /// TargetResults reads the resource usage log from the collector.
         /// </summary>
-        public ITargetResults TargetResults => IRun()?.GetStatisticsCollector().GetResourceUsageLog();
+        public ITargetResults TargetResults => Session()?.GetStatisticsCollector().GetResourceUsageLog();
 
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace AllocationModel
             {
                 // Pulled once so every log in one enumeration comes from the same collector; a
                 // null run yields an empty sequence rather than throwing.
-                var myLog = IRun()?.GetStatisticsCollector();
+                var myLog = Session()?.GetStatisticsCollector();
                 if (myLog == null)
                 {
                     yield break;
