@@ -85,9 +85,9 @@ namespace AddInLoading
           str = jwTable.Group.Name;
         else if (jwTable.Table != null)
           str = jwTable.Table.Name;
-        // The step reports an error when the reference has no group or its model fails the ar()
+        // The step reports an error when the reference has no group or its model fails the IsInputTable()
         // check; the name found above is used in the message.
-        if (jwTable.Group == null || jwTable.Group.GetModel().ar())
+        if (jwTable.Group == null || jwTable.Group.GetModel().IsInputTable())
           ErrorReporter.ReportPropertyError((ExecutionContext) ec, (PropertyInstance) this.TableNameProperty(), string.Format(ResourceStrings.ErrorAddRowStepInvalidOutputTableReference(), (object) str));
         StateVariableDefinition keyColumn = jwTable.Group.GetModel().GetKeyState();
         Expressions2.ExpressionValue gkxVar = this.KeyColumnValueProperty().F(ec, ec.ParentRunSpace);

@@ -99,7 +99,7 @@ namespace AddInLoading
     {
       string tableNameWithoutPrefix = this.TableName();
       // Columns are created in the model's listed order, not by SortOrder.
-      ColumnDefinition[] array = this.Table().GetModel().be().Select(qt => new ColumnDefinition(qt.Name, qt.TableType)).ToArray();
+      ColumnDefinition[] array = this.Table().GetModel().GetStates().Select(qt => new ColumnDefinition(qt.Name, qt.TableType)).ToArray();
       this.Store().TryCreateTable(tableNameWithoutPrefix, array);
       // The table may already exist, so the row count is read back rather than assumed zero.
       this.rowCount = new int?(this.Store().GetTableCount(this.TableName()));
@@ -122,7 +122,7 @@ namespace AddInLoading
 
     public void ResetColumnValues(Tables.TableModel model, bool checkKeepOption = true)
     {
-      BoundTable boundTable = model.au();
+      BoundTable boundTable = model.GetOutputTable();
       // For an editable model, a nonzero keep-values option leaves stored values untouched.
       if (checkKeepOption && boundTable.IsModelEditable() && (uint) boundTable.GetKeepValuesOption() > 0U)
         return;
@@ -130,7 +130,7 @@ namespace AddInLoading
       // zero; any other case clears the whole table.
       if (checkKeepOption && !boundTable.IsModelEditable() && model.bf())
       {
-        foreach (StateVariableDefinition column in model.be())
+        foreach (StateVariableDefinition column in model.GetStates())
         {
           if ((int) model.d(column) == 0)
           {
@@ -155,16 +155,16 @@ namespace AddInLoading
     /// </summary>
     public IEnumerable<KeyValuePair<StateVariableDefinition, object>> GetRowValues(int row)
     {
-      string[] array = this.Table().GetModel().be().Select(qt => qt.Name).ToArray();
+      string[] array = this.Table().GetModel().GetStates().Select(qt => qt.Name).ToArray();
       object[] values = new object[array.Length];
       this.EnsureCreated();
       if (!this.Store().TryGetValuesAt(this.TableName(), row, array, values))
         return (IEnumerable<KeyValuePair<StateVariableDefinition, object>>) null;
       int index1 = 0;
       List<KeyValuePair<StateVariableDefinition, object>> keyValuePairList = new List<KeyValuePair<StateVariableDefinition, object>>();
-      // Relies on be() yielding the same columns in the same order as when the name array was
+      // Relies on GetStates() yielding the same columns in the same order as when the name array was
       // built, so values line up by index.
-      foreach (StateVariableDefinition qt in this.Table().GetModel().be())
+      foreach (StateVariableDefinition qt in this.Table().GetModel().GetStates())
       {
         object obj = TableCache.ConvertValue(this.Store(), values[index1], qt);
         keyValuePairList.Add(new KeyValuePair<StateVariableDefinition, object>(qt, obj));
@@ -271,7 +271,7 @@ namespace AddInLoading
 
     private ColumnDefinition[] GetSortedColumns()
     {
-      return this.Table().GetModel().be().OrderBy<StateVariableDefinition, int>(qt => qt.SortOrder).Select<StateVariableDefinition, ColumnDefinition>(qt => new ColumnDefinition(qt.Name, qt.TableType)).ToArray<ColumnDefinition>();
+      return this.Table().GetModel().GetStates().OrderBy<StateVariableDefinition, int>(qt => qt.SortOrder).Select<StateVariableDefinition, ColumnDefinition>(qt => new ColumnDefinition(qt.Name, qt.TableType)).ToArray<ColumnDefinition>();
     }
 
     public object GetValue(int row, StateVariableDefinition qt)
@@ -288,7 +288,7 @@ namespace AddInLoading
       // Only the outermost batch creates a buffer; nested BeginBatch calls share it and just
       // deepen the scope.
       if (!this.batchCounter.IsActive)
-        this.writeBuffer = new RowWriteBuffer(this.Store(), this.TableName(), this.Table().GetModel().be().OrderBy<StateVariableDefinition, int>(qt => qt.SortOrder).Select<StateVariableDefinition, ColumnDefinition>(qt => new ColumnDefinition(qt.Name, qt.TableType)).ToArray<ColumnDefinition>());
+        this.writeBuffer = new RowWriteBuffer(this.Store(), this.TableName(), this.Table().GetModel().GetStates().OrderBy<StateVariableDefinition, int>(qt => qt.SortOrder).Select<StateVariableDefinition, ColumnDefinition>(qt => new ColumnDefinition(qt.Name, qt.TableType)).ToArray<ColumnDefinition>());
       return (IDisposable) this.batchCounter.CreateScope();
     }
 
@@ -316,7 +316,7 @@ namespace AddInLoading
     public bool AddOrUpdateRows2(RunSpaceCollection runSpaces, Tables.TableModel model, ModelSession session)
     {
       bool anyValueWritten = false;
-      List<StateVariableDefinition> list = this.Table().GetModel().be().OrderBy<StateVariableDefinition, int>(qt => qt.SortOrder).ToList<StateVariableDefinition>();
+      List<StateVariableDefinition> list = this.Table().GetModel().GetStates().OrderBy<StateVariableDefinition, int>(qt => qt.SortOrder).ToList<StateVariableDefinition>();
       if (list.Count == 0)
         return false;
       // Rows are written positionally, so SortOrder must run 0..n-1 without gaps, e.g. 3 columns

@@ -750,7 +750,7 @@ namespace Bindings
 
 		protected internal override object GetValueFrom(TableDefinition definition, int row, StateVariableDefinition variable)
 		{
-			return definition.DataSource.au().GetChangeTracker().GetInteractiveValue(row, variable);
+			return definition.DataSource.GetOutputTable().GetChangeTracker().GetInteractiveValue(row, variable);
 		}
 	}
 	internal class PlanValueDescriptor : TableValuePropertyDescriptor
@@ -764,7 +764,7 @@ namespace Bindings
 
 		protected internal override object GetValueFrom(TableDefinition definition, int row, StateVariableDefinition variable)
 		{
-			return definition.DataSource.au().GetChangeTracker().GetPlanValue(row, variable);
+			return definition.DataSource.GetOutputTable().GetChangeTracker().GetPlanValue(row, variable);
 		}
 	}
 	internal class FunctionValueDescriptor : TableValuePropertyDescriptor
@@ -811,7 +811,7 @@ namespace Bindings
 			{
 				return StateValueFunc(row, variable);
 			}
-			return definition.DataSource.au().GetChangeTracker().GetPlanValue(row, variable);
+			return definition.DataSource.GetOutputTable().GetChangeTracker().GetPlanValue(row, variable);
 		}
 	}
 }
@@ -1047,7 +1047,7 @@ namespace Descriptors
 			counter = new NestingCounter(UpdateRelatedRows);
 			// Run spaces are created one per table row only when the table's flag allows it;
 			// otherwise the collection starts empty.
-			if (GetHost().GetTable().GetModel().ar())
+			if (GetHost().GetTable().GetModel().IsInputTable())
 			{
 				foreach (TableRow item in GetHost().GetTable().GetTableInfo().Rows)
 				{
@@ -1081,7 +1081,7 @@ namespace Descriptors
 			// Runs as the NestingCounter callback after AddRunSpace has appended a run space, so
 			// the last entry is always the newest row; its index is runSpaces.Count - 1.
 			Definitions.ElementRunSpace runSpace = runSpaces[runSpaces.Count - 1];
-			foreach (TableIndexProperty item in GetHost().GetTable().GetModel().be().OfType<TableIndexProperty>())
+			foreach (TableIndexProperty item in GetHost().GetTable().GetModel().GetStates().OfType<TableIndexProperty>())
 			{
 				int num = GetForeignKeyValue(runSpace, item);
 				StateRunKey key = new StateRunKey(item, num);
@@ -1145,7 +1145,7 @@ namespace Descriptors
 				return;
 			}
 			Clear();
-			if (!GetHost().GetTable().GetModel().ar())
+			if (!GetHost().GetTable().GetModel().IsInputTable())
 			{
 				return;
 			}

@@ -27,7 +27,7 @@ namespace Definitions
         }
 
         public TableStateDefinition(Tables.TableModel y)
-            : base("TableStatesDefinition" + NextInstanceNumber().ToString(), y.au().Parent.Context)
+            : base("TableStatesDefinition" + NextInstanceNumber().ToString(), y.GetOutputTable().Parent.Context)
         {
             this.table = y;
         }
@@ -69,7 +69,7 @@ namespace Definitions
         {
             // Expressions refer to these states by the owning table's name, so renaming the table
             // changes the identifier.
-            get { return this.table.au().Name; }
+            get { return this.table.GetOutputTable().Name; }
         }
 
         public override bool IsJustAFactory

@@ -208,7 +208,7 @@ namespace Descriptors
                 return false;
             }
 
-            foreach (PropertyDefinition col in this.Table().GetModel().bD())
+            foreach (PropertyDefinition col in this.Table().GetModel().GetColumnList())
             {
                 if ((GetColumnBinding(col)?.ColumnSettings.HasStringReference() ?? false))
                 {

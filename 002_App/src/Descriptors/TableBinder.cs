@@ -140,16 +140,16 @@ using LicenseManager = Schedules.LicenseManager;
             builder.items = gridItems;
             builder.valueKind = updateValues;
             builder.context = ( this.tableInstance.definition as TableDefinition ).DataSource;
-            builder.units = builder.context.au().Parent.Coordinator;
+            builder.units = builder.context.GetOutputTable().Parent.Coordinator;
 
             // Get information from the table properties.
-            builder.context.A( new Action<PropertyDefinition>( builder.AddPropertyItem ) );
+            builder.context.ForEachProperty( new Action<PropertyDefinition>( builder.AddPropertyItem ) );
 
             // Get information from the state properties.
-            builder.context.A( new Action<StateVariableDefinition>( builder.AddStateItem ) );
+            builder.context.ForEachState( new Action<StateVariableDefinition>( builder.AddStateItem ) );
 
             // Get information from the target properties
-            builder.context.A( new Action<TableTarget>( builder.AddTargetItem ) );
+            builder.context.ForEachTarget( new Action<TableTarget>( builder.AddTargetItem ) );
         }        
         #endregion
 
@@ -163,13 +163,13 @@ using LicenseManager = Schedules.LicenseManager;
             collector.context = ( this.tableInstance.definition as TableDefinition ).DataSource;
 
             // Get the property categories
-            collector.context.A( new Action<PropertyDefinition>( collector.AddCategory ) );
+            collector.context.ForEachProperty( new Action<PropertyDefinition>( collector.AddCategory ) );
 
             // Get the state categories
-            collector.context.A( new Action<StateVariableDefinition>( collector.AddCategory ) );
+            collector.context.ForEachState( new Action<StateVariableDefinition>( collector.AddCategory ) );
 
             // Get the target categories
-            collector.context.A( new Action<TableTarget>( collector.AddCategory ) );
+            collector.context.ForEachTarget( new Action<TableTarget>( collector.AddCategory ) );
         }        
         #endregion
 
@@ -595,10 +595,10 @@ using LicenseManager = Schedules.LicenseManager;
                 switch( this.valueKind )
                 {
                     case ValueKind.Plan:
-                            value = this.context.au().GetChangeTracker().GetPlanValue(this.rowIndex, state);
+                            value = this.context.GetOutputTable().GetChangeTracker().GetPlanValue(this.rowIndex, state);
                         break;
                     case ValueKind.Interactive:
-                            value = this.context.au().GetChangeTracker().GetInteractiveValue(this.rowIndex, state);
+                            value = this.context.GetOutputTable().GetChangeTracker().GetInteractiveValue(this.rowIndex, state);
                         break;
                 }
 
@@ -670,7 +670,7 @@ using LicenseManager = Schedules.LicenseManager;
             {
                 TargetValueHolder targetValue = new TargetValueHolder();
                 targetValue.parent = this;
-                targetValue.valueSource = this.context.au().GetBindingHub().GetResult(this.rowIndex, target);
+                targetValue.valueSource = this.context.GetOutputTable().GetBindingHub().GetResult(this.rowIndex, target);
                 targetValue.expectedText = null;
                 // NaN is the default, so a ValueKind other than Plan or Interactive shows the
                 // target's NoValueLabel.

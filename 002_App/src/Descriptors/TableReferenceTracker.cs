@@ -507,9 +507,9 @@ namespace Descriptors
     }
 
     private void TrackTableSize(BoundTable table, ObjectRunSpace context) {
-      // Tables whose model reports ar() are not size-tracked, so their size changes never trigger
+      // Tables whose model reports IsInputTable() are not size-tracked, so their size changes never trigger
       // a rebuild.
-      if (table.GetModel().ar())
+      if (table.GetModel().IsInputTable())
         return;
       TableKey key = new TableKey(table, context);
       RowCounts counts = new RowCounts(table.CountTableRows(context), table.GetRowCapacity(context));

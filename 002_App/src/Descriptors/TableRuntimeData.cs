@@ -33,7 +33,7 @@ namespace Descriptors
         private ITableRuntimeDataRow AddRowCore(IExecutionContext context, ExpressionValue key)
         {
             // Each mutator first refuses tables whose row set is fixed at runtime.
-            if (this.itemReference.Group.GetModel().ar())
+            if (this.itemReference.Group.GetModel().IsInputTable())
             {
                 throw new InvalidOperationException("Cannot modify row collection at runtime for a data table.");
             }
@@ -153,7 +153,7 @@ namespace Descriptors
 
         public void RemoveAllRows(IExecutionContext context)
         {
-            if (this.itemReference.Group.GetModel().ar())
+            if (this.itemReference.Group.GetModel().IsInputTable())
             {
                 throw new InvalidOperationException("Cannot modify row collection at runtime for a data table.");
             }
@@ -178,7 +178,7 @@ namespace Descriptors
 
         public void RemoveRow(int index, IExecutionContext context)
         {
-            if (this.itemReference.Group.GetModel().ar())
+            if (this.itemReference.Group.GetModel().IsInputTable())
             {
                 throw new InvalidOperationException("Cannot modify row collection at runtime for a data table.");
             }

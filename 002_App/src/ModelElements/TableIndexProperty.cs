@@ -179,7 +179,7 @@ if(this.OwnerReference != null)
 global::Definitions.TableStateDefinition tableState = this.OwnerReference.Model as global::Definitions.TableStateDefinition;
 if (tableState != null && tableState.GetParentElement() != null)
 {
-return tableState.GetParentElement().au();
+return tableState.GetParentElement().GetOutputTable();
 }
 }
 return null;
@@ -203,7 +203,7 @@ foreach (global::Tables.BoundTable table in parent.GetScheduleHelper())
 {
 if (!table.DependsOn(this.GetOwner()))
 {
-table.GetModel().A((global::Properties2.PropertyDefinition column) => {
+table.GetModel().ForEachProperty((global::Properties2.PropertyDefinition column) => {
 if (table.GetModel().IsKeyProperty(column))
 {
 choices.Add(String.Format("{0}.{1}", table.Name, column.Name));

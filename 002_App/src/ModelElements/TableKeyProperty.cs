@@ -111,7 +111,7 @@ foreach (global::Tables.BoundTable table in parent.GetScheduleHelper())
 {
 if (!table.DependsOn(this.OwnerTable))
 {
-table.GetModel().A((global::Properties2.PropertyDefinition column) => {
+table.GetModel().ForEachProperty((global::Properties2.PropertyDefinition column) => {
 if (table.GetModel().IsKeyProperty(column))
 {
 choices.Add(String.Format("{0}.{1}", table.Name, column.Name));

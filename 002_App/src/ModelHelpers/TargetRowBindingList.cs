@@ -161,7 +161,7 @@ namespace ModelHelpers
 
       // Handle categories first: the table's columns marked visible in the target report, in
       // column order
-      foreach (var category in _table.GetModel().bD())
+      foreach (var category in _table.GetModel().GetColumnList())
       {
         if (_table.GetModel().n(category))
         {

@@ -695,7 +695,7 @@ namespace Properties
         {
             int count = 0;
             foreach (BoundTable table in y.GetScheduleHelper())
-                count += table.GetModel().bF();
+                count += table.GetModel().GetStateCount();
             return count;
         }
 
@@ -709,7 +709,7 @@ namespace Properties
         {
             int count = 0;
             foreach (BoundTable table in y.GetScheduleHelper())
-                count += table.GetModel().ar() == false ? 1 : 0;
+                count += table.GetModel().IsInputTable() == false ? 1 : 0;
             return count;
         }
 

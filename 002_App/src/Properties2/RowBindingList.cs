@@ -388,7 +388,7 @@ namespace Properties2
         {
             if (repeatGroup.Owner?.definition is TableDefinition tableDefinition && tableDefinition.DataSource.HasForeignKeys())
             {
-                BoundTable target = tableDefinition.DataSource.au();
+                BoundTable target = tableDefinition.DataSource.GetOutputTable();
                 tableDefinition.DataSource.A(delegate (TableKeyProperty row) { if (row.KeyTable != null) row.KeyTable.NotifyCousinTablesChanged(target); });
             }
         }

@@ -743,7 +743,7 @@ namespace Storage
 					PropertyNameCollector collector = new PropertyNameCollector();
 					collector.Context = context;
 					collector.Owner = enumerator.Current;
-					collector.Owner.GetModel().A(new Action<PropertyDefinition>(collector.Collect));
+					collector.Owner.GetModel().ForEachProperty(new Action<PropertyDefinition>(collector.Collect));
 				}
 			}
 			foreach (PropertyDefinition item in GetRootPropertyGroup().a())
@@ -779,7 +779,7 @@ namespace Storage
 				BoundTable table = GetScheduleHelper().FindTable(finder.Name2);
 				if (table != null)
 				{
-					table.GetModel().A(new Action<PropertyDefinition>(finder.VisitProperty));
+					table.GetModel().ForEachProperty(new Action<PropertyDefinition>(finder.VisitProperty));
 				}
 				// Repeating properties are searched only when the schedule table gave no match.
 				if (finder.Found == null)

@@ -967,7 +967,7 @@ namespace Storage
             {
                 if (dispatcher.ScopeMode == ChangeHandlers.Leaf || table.IsOwnedBy(this))
                 {
-                    table.GetModel().A(dispatcher.TableHandler ?? (dispatcher.TableHandler = new Action<StateVariableDefinition>(dispatcher.DispatchTable)));
+                    table.GetModel().ForEachState(dispatcher.TableHandler ?? (dispatcher.TableHandler = new Action<StateVariableDefinition>(dispatcher.DispatchTable)));
                 }
             }
             foreach (WorkSchedule schedule in getExperimentSetup().GetSchedules())

@@ -157,7 +157,7 @@ namespace Tables
 		/// </summary>
 		internal void MarkRowsForProcess(string portalProcessName, RunSpaceTableCache dataImportResult)
 		{
-			foreach (var propertyDefinition in GetModel().bD().OfType<ObjectReferenceProperty>())
+			foreach (var propertyDefinition in GetModel().GetColumnList().OfType<ObjectReferenceProperty>())
 			{
 				for (int rowID = 0; rowID < GetTableInfo().Rows.Count; rowID++)
 				{
@@ -175,7 +175,7 @@ namespace Tables
 		/// </summary>
 		internal void MarkFirstRowForProcess(string portalProcessName, RunSpaceTableCache dataImportResult, ObjectRunSpace tableOwnerRunSpace)
 		{
-			foreach (var propertyDefinition in GetModel().bD().OfType<ObjectReferenceProperty>().Where(IsIncludedObjectReference))
+			foreach (var propertyDefinition in GetModel().GetColumnList().OfType<ObjectReferenceProperty>().Where(IsIncludedObjectReference))
 			{
 				var row = GetRowByKey(propertyDefinition, portalProcessName);
 				if (row != null)
@@ -210,7 +210,7 @@ namespace Tables
 		{
 			// The array size must match what is filled below: one slot per property, one per
 			// state, and four per output statistic.
-			object[] result = new object[GetModel().aG().Count + GetModel().bF() + GetModel().GetTargets().Count * 4];
+			object[] result = new object[GetModel().aG().Count + GetModel().GetStateCount() + GetModel().GetTargets().Count * 4];
 			int currentIndex = 0;
 			using (List<PropertyDefinition>.Enumerator properties = GetModel().aG().a())
 			{
@@ -221,7 +221,7 @@ namespace Tables
 					currentIndex++;
 				}
 			}
-			foreach (StateVariableDefinition state in GetModel().be())
+			foreach (StateVariableDefinition state in GetModel().GetStates())
 			{
 				result[currentIndex] = state;
 				currentIndex++;
@@ -308,7 +308,7 @@ namespace Tables
 					}
 				}
 			}
-			foreach (StateVariableDefinition state in GetModel().be())
+			foreach (StateVariableDefinition state in GetModel().GetStates())
 			{
 				if (state.Name == name)
 				{
@@ -354,7 +354,7 @@ namespace Tables
 			{
 				return propertyDefinition.CxV;
 			}
-			foreach (StateVariableDefinition state in GetModel().be())
+			foreach (StateVariableDefinition state in GetModel().GetStates())
 			{
 				if (StringExtensions.IsSameIgnoreCaseAlt(state.Name, name))
 				{
@@ -391,7 +391,7 @@ namespace Tables
 		/// </summary>
 		public IEnumerable<object> GetRowsForExport(TableExportReason reason, List<List<object>> rows)
 		{
-			if (GetModel().ar() || rows == null)
+			if (GetModel().IsInputTable() || rows == null)
 			{
 				return GetTableInfo().Rows.OfType<object>();
 			}
@@ -480,13 +480,13 @@ namespace Tables
 		/// </summary>
 		private object GetComputedCellValue(int columnIndex, TableExportReason reason, int rowIndex, Func<int, StateVariableDefinition, object> stateValueProvider, Func<int, TableTarget, bool, TargetResult> targetResultProvider)
 		{
-			if (columnIndex < GetModel().aG().Count + GetModel().bF())
+			if (columnIndex < GetModel().aG().Count + GetModel().GetStateCount())
 			{
 				int stateIndex = columnIndex - GetModel().aG().Count;
 				return GetStateCellValue(rowIndex, GridDataExporter.ShouldExportData(reason), GetModel().GetState(stateIndex), stateValueProvider);
 			}
 			int columnsPerTarget = ((!GridDataExporter.ShouldExportData(reason)) ? 2 : 4);
-			int targetColumn = columnIndex - (GetModel().aG().Count + GetModel().bF());
+			int targetColumn = columnIndex - (GetModel().aG().Count + GetModel().GetStateCount());
 			// Example: with 3 properties, 2 states and export, column 9 gives offset 4, which is
 			// the second statistic, sub-column 0.
 			int targetIndex = targetColumn / columnsPerTarget;

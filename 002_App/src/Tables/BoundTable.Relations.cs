@@ -117,7 +117,7 @@ namespace Tables
 				if (context?.Behaviors != null)
 				{
 					RunSpaceCollection runSpaces = null;
-					foreach (TableIndexProperty state in child.GetModel().be().OfType<TableIndexProperty>().Where(s => s.KeyTable == this))
+					foreach (TableIndexProperty state in child.GetModel().GetStates().OfType<TableIndexProperty>().Where(s => s.KeyTable == this))
 					{
 						related = true;
 						if (runSpaces == null)

@@ -267,7 +267,7 @@ namespace Tables
             OwnerLookup lookup = new OwnerLookup();
             lookup.Scope = owner;
             lookup.Resolver = tableRowReferencesElementParent != null ? tableRowReferencesElementParent.tableRowReferences : null;
-            int?[] keyIndexes = runSpaces.GetHost().GetTable().GetModel().be().Select<StateVariableDefinition, int?>(lookup.FindOwnerIndex).ToArray();
+            int?[] keyIndexes = runSpaces.GetHost().GetTable().GetModel().GetStates().Select<StateVariableDefinition, int?>(lookup.FindOwnerIndex).ToArray();
             bool changed = false;
             for (int i = 0; i < row.StateRunSpaces.Length; i++)
             {
@@ -521,7 +521,7 @@ namespace Tables
         {
             // In the model mode checked here, rows come from the table's defined row list rather
             // than from run spaces, and the owner is ignored.
-            if (this.GetModel().ar()) { return this.GetTableInfo().Rows.Count; }
+            if (this.GetModel().IsInputTable()) { return this.GetTableInfo().Rows.Count; }
             if (owner == null || owner.Behaviors is null) { return 0; }
             int behaviorIndex = GetBuildState();
             return owner.Behaviors[behaviorIndex].GetCount();
@@ -531,7 +531,7 @@ namespace Tables
         /// </summary>
         public int GetRowCapacity(ObjectRunSpace owner)
         {
-            if (this.GetModel().ar()) return 0;
+            if (this.GetModel().IsInputTable()) return 0;
             if (owner == null) return 0;
             int behaviorIndex = GetBuildState();
             return owner.Behaviors[behaviorIndex].GetVersion();
@@ -739,7 +739,7 @@ namespace Tables
 
         private IEnumerable<GridDataExporter.ExportColumnInfo> GetBoundColumns(TableExportReason reason) 
         { 
-            return GetModel().bD().Select<PropertyDefinition, GridDataExporter.ExportColumnInfo>(this.BuildDescriptor); 
+            return GetModel().GetColumnList().Select<PropertyDefinition, GridDataExporter.ExportColumnInfo>(this.BuildDescriptor); 
         }
         
         private IEnumerable<GridDataExporter.ExportColumnInfo> GetTableColumns(TableExportReason reason)
@@ -747,7 +747,7 @@ namespace Tables
             ColumnBuilder builder = new ColumnBuilder();
             builder.ExportReason = reason;
             builder.Table = this;
-            return this.GetModel().be().Select<StateVariableDefinition, GridDataExporter.ExportColumnInfo>(builder.BuildColumn);
+            return this.GetModel().GetStates().Select<StateVariableDefinition, GridDataExporter.ExportColumnInfo>(builder.BuildColumn);
         }
 
         public IEnumerable<GridDataExporter.ExportColumnInfo> GetDataExportColumns(TableExportReason reason) 

@@ -708,7 +708,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 			{
 				return new DescriptorFilter(((TableRowBindingList)bindingList).GetTable(), importTable, bindingList);
 			}
-			return new DescriptorFilter(((TableDefinition)((TableViewModel)((RowBindingList)bindingList).RepeatGroup.Owner).definition).DataSource.au(), importTable);
+			return new DescriptorFilter(((TableDefinition)((TableViewModel)((RowBindingList)bindingList).RepeatGroup.Owner).definition).DataSource.GetOutputTable(), importTable);
 		}
 	}
 }

@@ -309,11 +309,11 @@ namespace Tables
 
 
 		/// <summary>
-		/// The model counts as editable when ar() is false.
+		/// The model counts as editable when IsInputTable() is false.
 		/// </summary>
 		public bool IsModelEditable()
 		{
-			return !GetModel().ar();
+			return !GetModel().IsInputTable();
 		}
 
 
@@ -373,7 +373,7 @@ namespace Tables
 			}
 			else
 			{
-				foreach (StateVariableDefinition state in this.GetModel().be())
+				foreach (StateVariableDefinition state in this.GetModel().GetStates())
 				{
 					if (this.GetModel().d(state) == KeepValuesBetweenRunsOption.Always)
 					{
@@ -654,8 +654,8 @@ namespace Tables
 		internal void Initialize()
 		{
 			tableInfo.ClearDataSource();
-			GetModel().A(BindingDelegateCache.NotifyPropertyRemoved ?? (BindingDelegateCache.NotifyPropertyRemoved = new Action<PropertyDefinition>(BindingDelegateCache.Instance.OnPropertyRemoved)));
-			GetModel().A(BindingDelegateCache.NotifyStateRemoved ?? (BindingDelegateCache.NotifyStateRemoved = new Action<StateVariableDefinition>(BindingDelegateCache.Instance.OnStateRemoved)));
+			GetModel().ForEachProperty(BindingDelegateCache.NotifyPropertyRemoved ?? (BindingDelegateCache.NotifyPropertyRemoved = new Action<PropertyDefinition>(BindingDelegateCache.Instance.OnPropertyRemoved)));
+			GetModel().ForEachState(BindingDelegateCache.NotifyStateRemoved ?? (BindingDelegateCache.NotifyStateRemoved = new Action<StateVariableDefinition>(BindingDelegateCache.Instance.OnStateRemoved)));
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.Connector?.RemoveImportBinding(this);
@@ -675,8 +675,8 @@ namespace Tables
 		public void Attach(int index, global::Storage.ObjectDefinition  parent)
 		{
 			tableInfo.SetDataSource(parent);
-			GetModel().A(BindingDelegateCache.NotifyPropertyInserted ?? (BindingDelegateCache.NotifyPropertyInserted = new Action<PropertyDefinition>(BindingDelegateCache.Instance.OnPropertyInserted)));
-			GetModel().A(BindingDelegateCache.NotifyStateInserted ?? (BindingDelegateCache.NotifyStateInserted = new Action<StateVariableDefinition>(BindingDelegateCache.Instance.OnStateInserted)));
+			GetModel().ForEachProperty(BindingDelegateCache.NotifyPropertyInserted ?? (BindingDelegateCache.NotifyPropertyInserted = new Action<PropertyDefinition>(BindingDelegateCache.Instance.OnPropertyInserted)));
+			GetModel().ForEachState(BindingDelegateCache.NotifyStateInserted ?? (BindingDelegateCache.NotifyStateInserted = new Action<StateVariableDefinition>(BindingDelegateCache.Instance.OnStateInserted)));
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.Connector?.InsertImportBinding(index, this);
@@ -914,11 +914,11 @@ namespace Tables
 			if (changeTracker2 != null) { changeTracker2.NotifyTableTargetInserted(target, this, index); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
-				// A target's columns come after the fields and the columns counted by bF(), and
+				// A target's columns come after the fields and the columns counted by GetStateCount(), and
 				// the offset allows four columns per target index. For example, with 3 fields,
-				// bF() of 2 and index 1, the first column goes to 3 + 2 + 4 = 9 and the next ones
+				// GetStateCount() of 2 and index 1, the first column goes to 3 + 2 + 4 = 9 and the next ones
 				// follow in order.
-				int position = GetModel().aG().Count + GetModel().bF() + index * 4;
+				int position = GetModel().aG().Count + GetModel().GetStateCount() + index * 4;
 				foreach (object column in this.EnumerateColumnValues(target))
 				{
 					binding.InsertColumn(this, column, position);
@@ -929,7 +929,7 @@ namespace Tables
 			{
 				// The export bindings use the same positions as the import bindings, so both stay
 				// in step column for column.
-				int position2 = GetModel().aG().Count + GetModel().bF() + index * 4;
+				int position2 = GetModel().aG().Count + GetModel().GetStateCount() + index * 4;
 				foreach (object column2 in this.EnumerateColumnValues(target))
 				{
 					binding2.InsertColumn(this, column2, position2);

@@ -83,7 +83,7 @@ namespace ValueProviders
 
 			foreach (BoundTable dataTableList in element.GetScheduleHelper())
 			{
-				dataTableList.GetModel().A(delegate (PropertyDefinition propDef)
+				dataTableList.GetModel().ForEachProperty(delegate (PropertyDefinition propDef)
 				{
 					// Only numeric columns are offered; other property kinds in the table are
 					// skipped.

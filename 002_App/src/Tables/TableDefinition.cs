@@ -158,7 +158,7 @@ class TableDefinition : ObjectDefinition
         base.NotifyNumericPropertyDefaultUnitSubTypeChanged(repeatingPropertyGroup, propertyGroupDefinition, index, newUnitSubtype);
 
         // Update the numeric properties in the Table User Interface to the new unit subtype
-        foreach( TableRow row in this.DataSource.au().GetTableInfo().Rows )
+        foreach( TableRow row in this.DataSource.GetOutputTable().GetTableInfo().Rows )
         {
             ( row[repeatingPropertyGroup.CxV] as UnitizedNumericProperty ).SetIntegerValue( newUnitSubtype );
         }

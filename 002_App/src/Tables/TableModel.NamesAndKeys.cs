@@ -74,7 +74,7 @@ namespace Tables
         /// <summary>
         /// The table refers to rows of other tables, through a key column or a foreign key state.
         /// </summary>
-        public bool HasForeignKeys() => GetKeyColumns().Any() || be().OfType<TableIndexProperty>().Any();
+        public bool HasForeignKeys() => GetKeyColumns().Any() || GetStates().OfType<TableIndexProperty>().Any();
 
         /// <summary>
         /// The key table the rows of this table belong to: that of the first key column naming
@@ -83,7 +83,7 @@ namespace Tables
         public BoundTable GetRelatedTable()
         {
             return GetKeyColumns().Select(column => column.KeyTable).FirstOrDefault(table => table != null)
-                ?? be().OfType<TableIndexProperty>().Select(state => state.KeyTable).FirstOrDefault(table => table != null);
+                ?? GetStates().OfType<TableIndexProperty>().Select(state => state.KeyTable).FirstOrDefault(table => table != null);
         }
 
         public void AddPropertyDescriptorChangedHandler(Action<PropertyDescriptor, bool, bool> handler)
@@ -100,11 +100,11 @@ namespace Tables
         #endregion
 
         #region States
-        public StateVariableDefinition GetState(int index) => be().ElementAt(index);
+        public StateVariableDefinition GetState(int index) => GetStates().ElementAt(index);
 
-        public bool HasMultipleKeys() => be().OfType<TableIndexProperty>().Skip(1).Any();
+        public bool HasMultipleKeys() => GetStates().OfType<TableIndexProperty>().Skip(1).Any();
 
-        public bool IsKeyState(StateVariableDefinition state) => state is TableIndexProperty && be().Contains(state);
+        public bool IsKeyState(StateVariableDefinition state) => state is TableIndexProperty && GetStates().Contains(state);
         #endregion
 
         #region Targets

@@ -48,7 +48,7 @@ namespace Tables
 
         ITableStateColumn INamedDorvetecCollection<ITableStateColumn>.this[string name] => Wrap(FindState(name));
 
-        IEnumerator<ITableStateColumn> IEnumerable<ITableStateColumn>.GetEnumerator() => be().Select(state => (ITableStateColumn)Wrap(state)).ToList().GetEnumerator();
+        IEnumerator<ITableStateColumn> IEnumerable<ITableStateColumn>.GetEnumerator() => GetStates().Select(state => (ITableStateColumn)Wrap(state)).ToList().GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => ((IEnumerable<ITableStateColumn>)this).GetEnumerator();
 
@@ -84,7 +84,7 @@ namespace Tables
         bool IMutableDorvetecCollection<ITableStateColumn>.Remove(ITableStateColumn item)
         {
             StateVariableDefinition state = (item as StateColumn)?.State ?? (item != null ? FindState(item.Name) : null);
-            if (state == null || !be().Contains(state))
+            if (state == null || !GetStates().Contains(state))
                 return false;
             StateList.RemoveState(state);
             return true;
@@ -97,13 +97,13 @@ namespace Tables
 
         void IMutableDorvetecCollection<ITableStateColumn>.RemoveRange(int index, int count)
         {
-            foreach (StateVariableDefinition state in be().Skip(index).Take(count).ToList())
+            foreach (StateVariableDefinition state in GetStates().Skip(index).Take(count).ToList())
                 StateList.RemoveState(state);
         }
 
         void IMutableDorvetecCollection<ITableStateColumn>.Clear()
         {
-            foreach (StateVariableDefinition state in be().ToList())
+            foreach (StateVariableDefinition state in GetStates().ToList())
                 StateList.RemoveState(state);
         }
     }

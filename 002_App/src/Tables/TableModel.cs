@@ -65,8 +65,6 @@ namespace Tables
             }
         }
 
-        public BoundTable au() => table;
-
         public BoundTable GetOutputTable() => table;
 
         public TableDefinition af() => definition;
@@ -81,12 +79,10 @@ namespace Tables
             return stateDefinition;
         }
 
-        public bool IsInputTable() => isInputTable;
-
         /// <summary>
         /// Rows of an input table come from the model's row list and are not resized by runs.
         /// </summary>
-        public bool ar() => isInputTable;
+        public bool IsInputTable() => isInputTable;
 
         public bool IsReadOnly() => isInputTable;
 
@@ -106,8 +102,6 @@ namespace Tables
 
         public List<PropertyDefinition> GetColumnList() => aG().GetPropertyList();
 
-        public IEnumerable<PropertyDefinition> bD() => aG().GetPropertyList();
-
         public int GetColumnCount() => aG().Count;
 
         public PropertyDefinition GetColumn(int index) => aG()[index];
@@ -121,8 +115,6 @@ namespace Tables
             foreach (var column in aG().GetPropertyList().ToArray())
                 action(column);
         }
-
-        public void A(Action<PropertyDefinition> action) => ForEachProperty(action);
 
         public void A(Action<TableKeyProperty> action)
         {
@@ -225,27 +217,21 @@ namespace Tables
         #endregion
 
         #region States
-        public IEnumerable<StateVariableDefinition> be() => GetInstanceFactory().GetStates();
-
-        public IEnumerable<StateVariableDefinition> GetStates() => be();
+        public IEnumerable<StateVariableDefinition> GetStates() => GetInstanceFactory().GetStates();
 
         public int GetStateCount() => GetInstanceFactory().GetStates().Count;
-
-        public int bF() => GetStateCount();
 
         public StateVariableDefinition FindState(string name) => GetInstanceFactory().GetStates().FindState(name);
 
         public void ForEachState(Action<StateVariableDefinition> action)
         {
-            foreach (var state in be().ToArray())
+            foreach (var state in GetStates().ToArray())
                 action(state);
         }
 
-        public void A(Action<StateVariableDefinition> action) => ForEachState(action);
-
         public void A(Action<TableIndexProperty> action)
         {
-            foreach (var state in be().OfType<TableIndexProperty>().ToArray())
+            foreach (var state in GetStates().OfType<TableIndexProperty>().ToArray())
                 action(state);
         }
 
@@ -255,7 +241,7 @@ namespace Tables
         public int GetIndexPosition()
         {
             int position = 0;
-            foreach (var state in be())
+            foreach (var state in GetStates())
             {
                 if (state is TableIndexProperty)
                     return position;
@@ -270,7 +256,7 @@ namespace Tables
         /// <summary>
         /// The foreign key state that identifies a row of the table; null when there is none.
         /// </summary>
-        public StateVariableDefinition GetKeyState() => be().OfType<TableIndexProperty>().FirstOrDefault();
+        public StateVariableDefinition GetKeyState() => GetStates().OfType<TableIndexProperty>().FirstOrDefault();
 
         public bool IsHiddenState(StateVariableDefinition state) => statesHiddenInPlanning.Contains(state);
 
@@ -289,12 +275,12 @@ namespace Tables
         /// <summary>
         /// True when some state keeps its values with the given option.
         /// </summary>
-        public bool A(KeepValuesBetweenRunsOption option) => be().Any(state => d(state) == option);
+        public bool A(KeepValuesBetweenRunsOption option) => GetStates().Any(state => d(state) == option);
 
         /// <summary>
         /// True when some state keeps its values between runs.
         /// </summary>
-        public bool bf() => be().Any(state => d(state) != KeepValuesBetweenRunsOption.Never);
+        public bool bf() => GetStates().Any(state => d(state) != KeepValuesBetweenRunsOption.Never);
 
         /// <summary>
         /// A state of the table was renamed; its options follow it and the table refreshes.
@@ -322,8 +308,6 @@ namespace Tables
             foreach (var target in targets.ToArray())
                 action(target);
         }
-
-        public void A(Action<TableTarget> action) => ForEachTarget(action);
 
         public TableTarget CreateTarget(string name)
         {

@@ -49,7 +49,7 @@ namespace Tables
             {
                 // The comparer ignores case, so "A" and "a" count as the same key value.
                 Dictionary<string, PropertyInstance> uniqueValues = new Dictionary<string, PropertyInstance>(StringExtensions.IgnoreCaseComparer());
-                BoundTable modelElement = table.DataSource.au();
+                BoundTable modelElement = table.DataSource.GetOutputTable();
                 foreach (TableRow row in modelElement.GetTableInfo().Rows)
                 {
                     PropertyInstance value = row[key.CxV];
@@ -148,7 +148,7 @@ namespace Tables
                     return;
                 }
 
-                BoundTable modelElement = table.DataSource.au();
+                BoundTable modelElement = table.DataSource.GetOutputTable();
                 foreach (TableRow otherRow in modelElement.GetTableInfo().Rows)
                 {
                     PropertyInstance otherValue = otherRow[prop.BU().CxV];
@@ -174,16 +174,16 @@ namespace Tables
             TableDefinition table = this.definition as TableDefinition;
             if (table.DataSource.IsKeyProperty(value.BU()))
             {
-                BoundTable modelElement = table.DataSource.au();
+                BoundTable modelElement = table.DataSource.GetOutputTable();
                 // References held by the other rows are cleared before the edited row is replaced,
                 // so the value ends up referenced from this row alone.
                 this.ClearOtherReferences(modelElement, value);
 
-                table.DataSource.au().ReplaceRow(value.Bu(), value);
+                table.DataSource.GetOutputTable().ReplaceRow(value.Bu(), value);
             }
             else
             {
-                table.DataSource.au().RaiseChanged(value.Bu(), value);
+                table.DataSource.GetOutputTable().RaiseChanged(value.Bu(), value);
             }
             return base.PropertyUpdated(value, initializingPropertyGrid, oldValue);
         }
@@ -242,9 +242,9 @@ namespace Tables
             for (int i = 0; i < row.Count; i++)
             {
                 if (model.IsKeyProperty(row[i].BU()))
-                    model.au().InsertRowAt(row, row[i], index);
+                    model.GetOutputTable().InsertRowAt(row, row[i], index);
             }
-            model.au().AddRow(row);
+            model.GetOutputTable().AddRow(row);
             base.NotifyRepeatGroupRowInserted(group, row, index, tag);
         }
 
@@ -257,30 +257,30 @@ namespace Tables
                 {
                     // The row's key cells are re-inserted and other rows' references cleared
                     // before the row itself is removed.
-                    model.au().InsertRow(row, row[i]);
-                    BoundTable modelElement = model.au();
+                    model.GetOutputTable().InsertRow(row, row[i]);
+                    BoundTable modelElement = model.GetOutputTable();
                     this.ClearOtherReferences(modelElement, row[i]);
                 }
             }
-            model.au().RemoveRow(row);
+            model.GetOutputTable().RemoveRow(row);
             base.NotifyRepeatGroupRowRemoved(group, row);
         }
 
         public override void NotifyRepeatGroupClearing(RepeatGroup group)
         {
-            (this.definition as TableDefinition).DataSource.au().ResetIndex(group);
+            (this.definition as TableDefinition).DataSource.GetOutputTable().ResetIndex(group);
             base.NotifyRepeatGroupClearing(group);
         }
 
         public override void NotifyRepeatGroupCleared(RepeatGroup group)
         {
-            (this.definition as TableDefinition).DataSource.au().ClearRows(group);
+            (this.definition as TableDefinition).DataSource.GetOutputTable().ClearRows(group);
             base.NotifyRepeatGroupCleared(group);
         }
 
         internal override void GetAdditionalItemProperties(PropertyDescriptorCollection properties, RowBindingList item)
         {
-            BoundTable grid = (this.definition as TableDefinition).DataSource.au();
+            BoundTable grid = (this.definition as TableDefinition).DataSource.GetOutputTable();
 
             if (grid.GetColumns2() != null)
             {
@@ -294,7 +294,7 @@ namespace Tables
                         return columnsByTable.Select(keyColumn =>
                         {
                             string tableName = keyColumn.OwnerTable?.Name ?? string.Empty;
-                            bool hasMatchingProperty = grid?.GetModel()?.bD()?.Any(property => string.Equals(property.Name, tableName, StringComparison.OrdinalIgnoreCase)) ?? false;
+                            bool hasMatchingProperty = grid?.GetModel()?.GetColumnList()?.Any(property => string.Equals(property.Name, tableName, StringComparison.OrdinalIgnoreCase)) ?? false;
                             return new TableListDescriptor(keyColumn, hasMatchingProperty, isMultiple);
                         });
                     }))
@@ -317,15 +317,15 @@ namespace Tables
                 properties.Add(column);
             }
 
-            grid.GetModel().A(new Action<StateVariableDefinition>(state => TableModel.A(state, grid.Parent != null ? grid.Parent.Coordinator : null, descriptor => properties.Add(descriptor))));
-            grid.GetModel().A(new Action<TableTarget>(target => target.AddPropertyDescriptors(grid.GetBindingHub(), descriptor => properties.Add(descriptor))));
+            grid.GetModel().ForEachState(new Action<StateVariableDefinition>(state => TableModel.A(state, grid.Parent != null ? grid.Parent.Coordinator : null, descriptor => properties.Add(descriptor))));
+            grid.GetModel().ForEachTarget(new Action<TableTarget>(target => target.AddPropertyDescriptors(grid.GetBindingHub(), descriptor => properties.Add(descriptor))));
 
             base.GetAdditionalItemProperties(properties, item);
         }
 
         internal override string GetErrorFor(TableRow item, string column)
         {
-            BoundTable grid = (this.definition as TableDefinition).DataSource.au();
+            BoundTable grid = (this.definition as TableDefinition).DataSource.GetOutputTable();
             // Errors from the binding hub come first, then those from the change tracker, then the
             // base errors.
             string error = grid.GetBindingHub().ValidateTarget(item, column);
@@ -340,7 +340,7 @@ namespace Tables
 
         internal override object GetAdditionalDetailsFor(TableRow item, string column)
         {
-            BoundTable grid = (this.definition as TableDefinition).DataSource.au();
+            BoundTable grid = (this.definition as TableDefinition).DataSource.GetOutputTable();
             if (string.IsNullOrWhiteSpace(column))
             {
                 // Show the time range of the row if the table is time indexed

@@ -630,7 +630,7 @@ namespace UnitProperties
         private IEnumerable<string> GetColumnReferences(BoundTable boundTable)
         {
             return (
-                from i in boundTable.GetModel().bD()
+                from i in boundTable.GetModel().GetColumnList()
                 where this.IsNumericColumn(i)
                 orderby i.Name
                 select string.Format("{0}.{1}", boundTable.Name, i.Name));

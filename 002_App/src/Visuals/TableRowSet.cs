@@ -130,7 +130,7 @@ namespace Visuals
         {
             // Columns are the property columns followed by the state columns, so a column index
             // runs across both ranges.
-            return table.GetModel().GetColumnCount() + table.GetModel().bF();
+            return table.GetModel().GetColumnCount() + table.GetModel().GetStateCount();
         }
 
         protected override Expressions2.ExpressionValue DoRowSetReferenceOrImplicitRowReference(Storage.ObjectRunSpace runSpace, LogExpressions.ElementRunSpace callerRunSpace)
@@ -173,7 +173,7 @@ namespace Visuals
                     errorReporter.ReportError($"Could not resolve row {rowNumber} to a valid row in table '{table.Name}'", context, objectRunSpace, callerRunSpace);
                 }
             }
-            else if (zeroColumn < table.GetModel().GetColumnCount() + table.GetModel().bF() && runSpace != null)
+            else if (zeroColumn < table.GetModel().GetColumnCount() + table.GetModel().GetStateCount() && runSpace != null)
             {
                 var realRow = rowRef.LoadTableRow(context, objectRunSpace, tokenRunSpace, errorReporter);
                 // Rebase into the state list: with 4 property columns, zero-based column 5 is

@@ -77,7 +77,7 @@ namespace App.Reservations
 
             // This reports a property error when the reference has no usable group. Reporting does
             // not return here; the removal switch below still runs.
-            if (dataTable.Group == null || dataTable.Group.GetModel().ar())
+            if (dataTable.Group == null || dataTable.Group.GetModel().IsInputTable())
             {
                 ErrorReporter.ReportPropertyError((ExecutionContext)c, (PropertyInstance)this.TableNameProperty, string.Format(ResourceStrings.ErrorRemoveRowsStepInvalidOutputTableReference(), (object)dataTableName));    
             }
