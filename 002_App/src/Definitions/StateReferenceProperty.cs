@@ -872,7 +872,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                                 Tables.BoundTable table = owner.OwnerTable?.Parent.GetScheduleHelper().FindTable(parsed.GetTokens()[0].Text);
                                 if (table != null)
                                 {
-                                    referencedProperty = table.GetModel().aG().FindProperty(parsed.GetTokens()[1].Text, AllocationModel.FactoryFlag.Flag0) as TDefinition;
+                                    referencedProperty = table.GetModel().GetColumnDefinitions().FindProperty(parsed.GetTokens()[1].Text, AllocationModel.FactoryFlag.Flag0) as TDefinition;
                                 }
                             }
                         }
@@ -947,7 +947,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                 Tables.BoundTable referencedTable = referencedProperty.OwnerTable;
                 if (ownerTable != null && referencedTable != null)
                 {
-                    foreach (Properties2.PropertyDefinition item in referencedTable.GetModel().aG().GetProperties())
+                    foreach (Properties2.PropertyDefinition item in referencedTable.GetModel().GetColumnDefinitions().GetProperties())
                     {
                         if (item is ModelElements.TableKeyProperty keyProperty && keyProperty.KeyTable == ownerTable && keyProperty.KeyColumn != null)
                         {
@@ -983,7 +983,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                     // same-table reference falls through and writes the current row instead.
                     if (ownerTable != null && referencedTable != null && ownerTable != referencedTable)
                     {
-                        foreach (Properties2.PropertyDefinition item in referencedTable.GetModel().aG().GetProperties())
+                        foreach (Properties2.PropertyDefinition item in referencedTable.GetModel().GetColumnDefinitions().GetProperties())
                         {
                             if (item is ModelElements.TableKeyProperty keyProperty && keyProperty.KeyTable == ownerTable && keyProperty.KeyColumn != null)
                             {
@@ -1024,7 +1024,7 @@ internal class StateReferenceProperty : ModelElements.NumericProperty, GalteZa.I
                 Tables.BoundTable referencedTable = referencedProperty?.OwnerTable;
                 if (ownerTable != null && referencedTable != null && referencedProperty != null)
                 {
-                    foreach (Properties2.PropertyDefinition item in referencedTable.GetModel().aG().GetProperties())
+                    foreach (Properties2.PropertyDefinition item in referencedTable.GetModel().GetColumnDefinitions().GetProperties())
                     {
                         if (item is ModelElements.TableKeyProperty keyProperty && keyProperty.KeyTable == ownerTable && keyProperty.KeyColumn != null)
                         {

@@ -36,7 +36,7 @@ using LicenseManager = Schedules.LicenseManager;
         {
             // The definition is expected to produce a TableViewModel; the cast yields null for any
             // other instance type.
-            this.tableInstance = model.af().CreateInstance(fullName) as TableViewModel;
+            this.tableInstance = model.GetTableDefinition().CreateInstance(fullName) as TableViewModel;
             this.tableInstance.Parent = compileSink;
 
             // Index 0 is the repeating group added by TableDefinition, so these are the table's

@@ -73,7 +73,7 @@ namespace Expressions2 {
 			} else {
 				BoundTable modelElement = Source as BoundTable;
 				if (modelElement != null) {
-					return modelElement.GetModel().aG();
+					return modelElement.GetModel().GetColumnDefinitions();
 				} else {
 					RepeatingPropertyDefinition owner = Source as RepeatingPropertyDefinition;
 					if (owner != null) {

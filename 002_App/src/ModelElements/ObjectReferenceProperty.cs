@@ -464,7 +464,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
             if (table != OwnerTable)
             {
                 bool matched = false;
-                table.GetModel().A((TableKeyProperty key) =>
+                table.GetModel().ForEachKeyProperty((TableKeyProperty key) =>
                 {
                     // Only tables holding a key column that points at this table are considered,
                     // that is, child tables with rows related to the current row.
@@ -2801,7 +2801,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
                             {
                                 BoundTable table = owner.Table?.Parent.GetScheduleHelper().FindTable(result.GetTokens()[0].Text);
                                 if (table != null)
-                                    property = table.GetModel().aG().FindProperty(result.GetTokens()[1].Text, FactoryFlag.Flag0) as TDefinition;
+                                    property = table.GetModel().GetColumnDefinitions().FindProperty(result.GetTokens()[1].Text, FactoryFlag.Flag0) as TDefinition;
                             }
                         }
                     }

@@ -160,7 +160,7 @@ namespace Nodes
             ExpressionValue[] header = new ExpressionValue[propertyCount + stateCount];
             for (int column = 0; column < propertyCount; column++)
             {
-                header[column] = model.aG()[column].Name;
+                header[column] = model.GetColumnDefinitions()[column].Name;
             }
             for (int state = 0; state < stateCount; state++)
             {

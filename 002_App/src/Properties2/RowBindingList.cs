@@ -389,7 +389,7 @@ namespace Properties2
             if (repeatGroup.Owner?.definition is TableDefinition tableDefinition && tableDefinition.DataSource.HasForeignKeys())
             {
                 BoundTable target = tableDefinition.DataSource.GetOutputTable();
-                tableDefinition.DataSource.A(delegate (TableKeyProperty row) { if (row.KeyTable != null) row.KeyTable.NotifyCousinTablesChanged(target); });
+                tableDefinition.DataSource.ForEachKeyProperty(delegate (TableKeyProperty row) { if (row.KeyTable != null) row.KeyTable.NotifyCousinTablesChanged(target); });
             }
         }
 

@@ -730,7 +730,7 @@ namespace Storage
                 {
                     // The filter is evaluated once per table, against the table's model rather
                     // than each row. A null filter yields null, which counts as not matched.
-                    bool? matched = visitor.Filter?.Invoke(table.GetModel().aG());
+                    bool? matched = visitor.Filter?.Invoke(table.GetModel().GetColumnDefinitions());
                     foreach (TableRow row in table.GetTableInfo().Rows)
                     {
                         visitor.Visit.Invoke(row);

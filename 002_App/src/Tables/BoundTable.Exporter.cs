@@ -43,7 +43,7 @@ namespace Tables
 		/// </summary>
 		internal void ProcessRows(ObjectRunSpace runSpace)
 		{
-			using (List<PropertyDefinition>.Enumerator properties = GetModel().aG().a())
+			using (List<PropertyDefinition>.Enumerator properties = GetModel().GetColumnDefinitions().a())
 			{
 				while (properties.MoveNext())
 				{
@@ -210,9 +210,9 @@ namespace Tables
 		{
 			// The array size must match what is filled below: one slot per property, one per
 			// state, and four per output statistic.
-			object[] result = new object[GetModel().aG().Count + GetModel().GetStateCount() + GetModel().GetTargets().Count * 4];
+			object[] result = new object[GetModel().GetColumnDefinitions().Count + GetModel().GetStateCount() + GetModel().GetTargets().Count * 4];
 			int currentIndex = 0;
-			using (List<PropertyDefinition>.Enumerator properties = GetModel().aG().a())
+			using (List<PropertyDefinition>.Enumerator properties = GetModel().GetColumnDefinitions().a())
 			{
 				while (properties.MoveNext())
 				{
@@ -297,7 +297,7 @@ namespace Tables
 		/// <returns></returns>
 		public object GetColumnByName(string name)
 		{
-			using (List<PropertyDefinition>.Enumerator properties = GetModel().aG().a())
+			using (List<PropertyDefinition>.Enumerator properties = GetModel().GetColumnDefinitions().a())
 			{
 				while (properties.MoveNext())
 				{
@@ -359,7 +359,7 @@ namespace Tables
 				if (StringExtensions.IsSameIgnoreCaseAlt(state.Name, name))
 				{
 					// Example: with 5 properties, the state with sort order 2 has index 7.
-					return state.SortOrder + GetModel().aG().Count;
+					return state.SortOrder + GetModel().GetColumnDefinitions().Count;
 				}
 			}
 			return -1;
@@ -421,7 +421,7 @@ namespace Tables
 					return null;
 				}
 			}
-			if (columnIndex < GetModel().aG().Count)
+			if (columnIndex < GetModel().GetColumnDefinitions().Count)
 			{
 				if (dataRow == null)
 				{
@@ -451,7 +451,7 @@ namespace Tables
 					return null;
 				}
 			}
-			if (columnIndex < GetModel().aG().Count)
+			if (columnIndex < GetModel().GetColumnDefinitions().Count)
 			{
 				if (dataRow == null)
 				{
@@ -480,13 +480,13 @@ namespace Tables
 		/// </summary>
 		private object GetComputedCellValue(int columnIndex, TableExportReason reason, int rowIndex, Func<int, StateVariableDefinition, object> stateValueProvider, Func<int, TableTarget, bool, TargetResult> targetResultProvider)
 		{
-			if (columnIndex < GetModel().aG().Count + GetModel().GetStateCount())
+			if (columnIndex < GetModel().GetColumnDefinitions().Count + GetModel().GetStateCount())
 			{
-				int stateIndex = columnIndex - GetModel().aG().Count;
+				int stateIndex = columnIndex - GetModel().GetColumnDefinitions().Count;
 				return GetStateCellValue(rowIndex, GridDataExporter.ShouldExportData(reason), GetModel().GetState(stateIndex), stateValueProvider);
 			}
 			int columnsPerTarget = ((!GridDataExporter.ShouldExportData(reason)) ? 2 : 4);
-			int targetColumn = columnIndex - (GetModel().aG().Count + GetModel().GetStateCount());
+			int targetColumn = columnIndex - (GetModel().GetColumnDefinitions().Count + GetModel().GetStateCount());
 			// Example: with 3 properties, 2 states and export, column 9 gives offset 4, which is
 			// the second statistic, sub-column 0.
 			int targetIndex = targetColumn / columnsPerTarget;

@@ -475,7 +475,7 @@ namespace Tables
         /// </summary>
         public int LocateRow(ExecutionContext context, LogExpressions.ElementRunSpace propertyParent, ObjectRunSpace owner)
         {
-            if (this.GetModel().aU() && context != null)
+            if (this.GetModel().IsOutputTable() && context != null)
             {
                 ModelRun run = ((ElementRunSpace)owner)?.GetRunContext() ?? ((ElementRunSpace)context.ParentObjectRunSpace)?.GetRunContext();
                 if (run?.UseConsistentTableReferenceSearches() == true)

@@ -54,7 +54,7 @@ namespace Tables
 				XmlFormatter.WriteRoundTripDateTimeAttribute(writer, "LastImportTimeUTC", lastImportTime.Value);
 			}
 
-			GetModel().aG().WriteXml(writer, context, null, false);
+			GetModel().GetColumnDefinitions().WriteXml(writer, context, null, false);
 			GetModel().GetInstanceFactory().GetStates().WriteXml(writer, context);
 			foreach (TableTarget target in GetModel().GetTargets())
 			{
@@ -138,7 +138,7 @@ namespace Tables
 		{
 			return delegate (XmlReader reader)
 			{
-				if (GetModel().aG().ReadXml(reader, context, GetModel(), false))
+				if (GetModel().GetColumnDefinitions().ReadXml(reader, context, GetModel(), false))
 				{
 					return true;
 				}

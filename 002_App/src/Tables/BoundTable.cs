@@ -32,7 +32,7 @@ namespace Tables
 		{
 			changeTracker2 = parent;
 			model = new TableModel(modelFlag, this);
-			model.A(this);
+			model.SetTable(this);
 			tableInfo = new TableBinder(model, name, changeTracker2);
 			changeTracker = new TableStateSet(this);
 			bindingHub = new PerformanceRowCache(this);
@@ -66,7 +66,7 @@ namespace Tables
 				// the changed event both need it.
 				string oldName = tableInfo.InstanceName;
 				tableInfo.InstanceName = value;
-				GetModel().A(BindingDelegateCache.RemoveGroupEntry ?? (BindingDelegateCache.RemoveGroupEntry = new Action<TableKeyProperty>(BindingDelegateCache.Instance.RemoveFromGroup)));
+				GetModel().ForEachKeyProperty(BindingDelegateCache.RemoveGroupEntry ?? (BindingDelegateCache.RemoveGroupEntry = new Action<TableKeyProperty>(BindingDelegateCache.Instance.RemoveFromGroup)));
 				GetModel().A(BindingDelegateCache.RemoveOwnerEntry ?? (BindingDelegateCache.RemoveOwnerEntry = new Action<TableIndexProperty>(BindingDelegateCache.Instance.RemoveFromOwner)));
 				// When a parent was given, the owning object is told about the rename together
 				// with the old name.
@@ -244,7 +244,7 @@ namespace Tables
 		// columns and state columns and its state value set.
 		public GalteZa.IRows Rows => tableInfo.Rows;
 
-		public GalteZa.ITableColumns Columns => model.aG();
+		public GalteZa.ITableColumns Columns => model.GetColumnDefinitions();
 
 		GalteZa.ITableStateColumns GalteZa.ITable.StateColumns => new TableStateColumnsWrapper(model);
 
@@ -576,7 +576,7 @@ namespace Tables
 		/// </summary>
 		internal void NotifyCousinTablesChanged(BoundTable table)
 		{
-			using (List<PropertyDefinition>.Enumerator enumerator = GetModel().aG().a())
+			using (List<PropertyDefinition>.Enumerator enumerator = GetModel().GetColumnDefinitions().a())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -821,11 +821,11 @@ namespace Tables
 			{
 				// State columns come after all field columns in the bindings. For example, with 5
 				// fields a state inserted at index 2 goes to binding position 7.
-				binding.InsertColumn(this, state, GetModel().aG().Count + index);
+				binding.InsertColumn(this, state, GetModel().GetColumnDefinitions().Count + index);
 			}
 			foreach (NamedDataBinding binding2 in exportBindingList)
 			{
-				binding2.InsertColumn(this, state, GetModel().aG().Count + index);
+				binding2.InsertColumn(this, state, GetModel().GetColumnDefinitions().Count + index);
 			}
 		}
 
@@ -918,7 +918,7 @@ namespace Tables
 				// the offset allows four columns per target index. For example, with 3 fields,
 				// GetStateCount() of 2 and index 1, the first column goes to 3 + 2 + 4 = 9 and the next ones
 				// follow in order.
-				int position = GetModel().aG().Count + GetModel().GetStateCount() + index * 4;
+				int position = GetModel().GetColumnDefinitions().Count + GetModel().GetStateCount() + index * 4;
 				foreach (object column in this.EnumerateColumnValues(target))
 				{
 					binding.InsertColumn(this, column, position);
@@ -929,7 +929,7 @@ namespace Tables
 			{
 				// The export bindings use the same positions as the import bindings, so both stay
 				// in step column for column.
-				int position2 = GetModel().aG().Count + GetModel().GetStateCount() + index * 4;
+				int position2 = GetModel().GetColumnDefinitions().Count + GetModel().GetStateCount() + index * 4;
 				foreach (object column2 in this.EnumerateColumnValues(target))
 				{
 					binding2.InsertColumn(this, column2, position2);

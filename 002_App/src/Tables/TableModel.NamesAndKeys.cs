@@ -64,12 +64,12 @@ namespace Tables
         #endregion
 
         #region Columns
-        public bool Exists(Predicate<PropertyDefinition> match) => aG().GetPropertyList().Exists(match);
+        public bool Exists(Predicate<PropertyDefinition> match) => GetColumnDefinitions().GetPropertyList().Exists(match);
 
         /// <summary>
         /// The columns of the table that refer to a row of another table.
         /// </summary>
-        public IEnumerable<TableKeyProperty> GetKeyColumns() => aG().GetPropertyList().OfType<TableKeyProperty>();
+        public IEnumerable<TableKeyProperty> GetKeyColumns() => GetColumnDefinitions().GetPropertyList().OfType<TableKeyProperty>();
 
         /// <summary>
         /// The table refers to rows of other tables, through a key column or a foreign key state.

@@ -55,7 +55,7 @@ namespace Tables
         /// Binds the model to its table and builds the table definition whose rows hold the
         /// column values.
         /// </summary>
-        public void A(BoundTable owner)
+        public void SetTable(BoundTable owner)
         {
             table = owner;
             if (definition == null)
@@ -67,7 +67,7 @@ namespace Tables
 
         public BoundTable GetOutputTable() => table;
 
-        public TableDefinition af() => definition;
+        public TableDefinition GetTableDefinition() => definition;
 
         /// <summary>
         /// The definition that creates the run spaces holding the table's state values.
@@ -89,43 +89,43 @@ namespace Tables
         /// <summary>
         /// Rows of an output table come from the run context.
         /// </summary>
-        public bool aU() => !isInputTable;
+        public bool IsOutputTable() => !isInputTable;
         #endregion
 
         #region Columns
         /// <summary>
         /// The column definitions.
         /// </summary>
-        public ContextFlags aG() => definition.RowGroup;
+        public ContextFlags GetColumnDefinitions() => definition.RowGroup;
 
-        public List<PropertyDefinition> GetProperties() => aG().GetPropertyList();
+        public List<PropertyDefinition> GetProperties() => GetColumnDefinitions().GetPropertyList();
 
-        public List<PropertyDefinition> GetColumnList() => aG().GetPropertyList();
+        public List<PropertyDefinition> GetColumnList() => GetColumnDefinitions().GetPropertyList();
 
-        public int GetColumnCount() => aG().Count;
+        public int GetColumnCount() => GetColumnDefinitions().Count;
 
-        public PropertyDefinition GetColumn(int index) => aG()[index];
+        public PropertyDefinition GetColumn(int index) => GetColumnDefinitions()[index];
 
-        public PropertyDefinition FindProperty(string name) => aG().FindProperty(name, AllocationModel.FactoryFlag.Flag0);
+        public PropertyDefinition FindProperty(string name) => GetColumnDefinitions().FindProperty(name, AllocationModel.FactoryFlag.Flag0);
 
-        public void AddProperty(PropertyDefinition column) => aG().Add(column);
+        public void AddProperty(PropertyDefinition column) => GetColumnDefinitions().Add(column);
 
         public void ForEachProperty(Action<PropertyDefinition> action)
         {
-            foreach (var column in aG().GetPropertyList().ToArray())
+            foreach (var column in GetColumnDefinitions().GetPropertyList().ToArray())
                 action(column);
         }
 
-        public void A(Action<TableKeyProperty> action)
+        public void ForEachKeyProperty(Action<TableKeyProperty> action)
         {
-            foreach (var column in aG().GetPropertyList().OfType<TableKeyProperty>().ToArray())
+            foreach (var column in GetColumnDefinitions().GetPropertyList().OfType<TableKeyProperty>().ToArray())
                 action(column);
         }
 
         /// <summary>
         /// True for a key column of this table; rows are placed by their key value.
         /// </summary>
-        public bool IsKeyProperty(PropertyDefinition column) => column is TableKeyProperty && aG().IndexOf(column) >= 0;
+        public bool IsKeyProperty(PropertyDefinition column) => column is TableKeyProperty && GetColumnDefinitions().IndexOf(column) >= 0;
 
         internal void OnFieldRemoved(PropertyDefinition column)
         {
