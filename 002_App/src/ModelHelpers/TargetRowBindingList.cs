@@ -163,7 +163,7 @@ namespace ModelHelpers
       // column order
       foreach (var category in _table.GetModel().GetColumnList())
       {
-        if (_table.GetModel().n(category))
+        if (_table.GetModel().IsVisibleInTargetReport(category))
         {
           var ccpd = new RowPropertyDescriptor(category);
           ccpd.SetReadOnly(true);

@@ -50,7 +50,7 @@ namespace Tables
 					PropertyDefinition propertyDefinition = properties.Current;
 					// Only properties accepted by the model's filter are scanned; others are
 					// skipped.
-					if (!GetModel().k(propertyDefinition))
+					if (!GetModel().AutoSetsRowReference(propertyDefinition))
 					{
 						continue;
 					}
@@ -898,7 +898,7 @@ namespace Tables
 
 		private bool IsIncludedObjectReference(ObjectReferenceProperty propertyDefinition)
 		{
-			if (GetModel().k(propertyDefinition))
+			if (GetModel().AutoSetsRowReference(propertyDefinition))
 			{
 				return propertyDefinition.IsKeyColumn();
 			}

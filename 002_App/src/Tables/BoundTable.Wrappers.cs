@@ -290,25 +290,25 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 				// target-report options.
 				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningVisibleName(), planningCategory, !owner.GetModel().IsHiddenProperty(item), true, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningVisibleDescription(), new DelegatedProperty<bool>(GetNotMapped, SetNotMapped, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				bool editable = owner.GetModel().IsEditableProperty(item);
-				// The default for the Editable option is the current value of N(item), so the grid
+				// The default for the Editable option is the current value of IsEditableProperty(item), so the grid
 				// never shows it as changed from its default.
 				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningEditableName(), planningCategory, owner.GetModel().IsEditableProperty(item), editable, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningEditableDescription(), new DelegatedProperty<bool>(GetInherited, SetInherited, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, GetNotMappedForName, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningCategoryNameName(), planningCategory, item.CategoryName, string.Empty, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningCategoryNameDescription(), new DelegatedProperty<string>(GetCategoryName, SetCategoryName, (NameValidatorHandler<string>)null, (Func<string[]>)null, (Func<string>)null, GetNotMappedForKey, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				// The Gantt editable and Gantt category options take their read-only state from
-				// O(item), the same flag the Gantt visible option sets.
-				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningGanttVisibleName(), ganttCategory, owner.GetModel().O(item), false, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningGanttVisibleDescription(), new DelegatedProperty<bool>(GetOwnedState, SetOwnedState, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
-				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningGanttEditableName(), ganttCategory, owner.GetModel().o(item), false, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningGanttEditableDescription(), new DelegatedProperty<bool>(GetLocked, SetLocked, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, GetOwnedForValue, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
-				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningGanttCategoryNameName(), ganttCategory, owner.GetModel().P(item), string.Empty, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningGanttCategoryNameDescription(), new DelegatedProperty<string>(GetLabel, SetLabel, (NameValidatorHandler<string>)null, (Func<string[]>)null, (Func<string>)null, GetOwnedForLabel, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
-				// SetHidden and SetLabel both call B(item, value), with a bool and a string
-				// overload.
-				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningTargetReportVisibleName(), targetReportCategory, owner.GetModel().n(item), false, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningTargetReportVisibleDescription(), new DelegatedProperty<bool>(GetHidden, SetHidden, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, GetNotMappedForHidden, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
+				// IsVisibleInGantt(item), the same flag the Gantt visible option sets.
+				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningGanttVisibleName(), ganttCategory, owner.GetModel().IsVisibleInGantt(item), false, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningGanttVisibleDescription(), new DelegatedProperty<bool>(GetOwnedState, SetOwnedState, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
+				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningGanttEditableName(), ganttCategory, owner.GetModel().IsEditableInGantt(item), false, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningGanttEditableDescription(), new DelegatedProperty<bool>(GetLocked, SetLocked, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, GetOwnedForValue, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
+				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningGanttCategoryNameName(), ganttCategory, owner.GetModel().GetGanttCategory(item), string.Empty, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningGanttCategoryNameDescription(), new DelegatedProperty<string>(GetLabel, SetLabel, (NameValidatorHandler<string>)null, (Func<string[]>)null, (Func<string>)null, GetOwnedForLabel, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
+				// SetHidden calls SetVisibleInTargetReport(item, value) and SetLabel calls
+				// SetGanttCategory(item, value).
+				properties.Add(new TreeItem(ResourceStrings.TablePropertyOperationalPlanningTargetReportVisibleName(), targetReportCategory, owner.GetModel().IsVisibleInTargetReport(item), false, PropertyGridFeel.none, ResourceStrings.TablePropertyOperationalPlanningTargetReportVisibleDescription(), new DelegatedProperty<bool>(GetHidden, SetHidden, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, GetNotMappedForHidden, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 			}
 			// The auto-set row reference option appears only for element and object reference
 			// columns.
 			if (item is ElementReferenceProperty || item is ObjectReferenceProperty)
 			{
 				TreeItem rowReferenceCategory = result.FindOrAdd(ResourceStrings.CategoryName_AdvancedOptions);
-				properties.Add(new TreeItem(ResourceStrings.TableAutoSetTableRowReferenceName(), rowReferenceCategory, owner.GetModel().k(item), false, PropertyGridFeel.none, ResourceStrings.TableAutoSetTableRowReferenceDescription(), new DelegatedProperty<bool>(GetSelected, SetSelected, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
+				properties.Add(new TreeItem(ResourceStrings.TableAutoSetTableRowReferenceName(), rowReferenceCategory, owner.GetModel().AutoSetsRowReference(item), false, PropertyGridFeel.none, ResourceStrings.TableAutoSetTableRowReferenceDescription(), new DelegatedProperty<bool>(GetSelected, SetSelected, (NameValidatorHandler<bool>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 			}
 			// Import binding options come before export binding options, and each column resolves
 			// its own column binding.
@@ -330,7 +330,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 
 		private void SetNotMapped(bool value)
 		{
-			owner.GetModel().A(item, !value);
+			owner.GetModel().SetHiddenProperty(item, !value);
 		}
 
 		private bool GetInherited()
@@ -340,7 +340,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 
 		private void SetInherited(bool value)
 		{
-			owner.GetModel().a(item, value);
+			owner.GetModel().SetEditableProperty(item, value);
 		}
 
 		private bool GetNotMappedForName()
@@ -365,52 +365,52 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 
 		private bool GetOwnedState()
 		{
-			return owner.GetModel().O(item);
+			return owner.GetModel().IsVisibleInGantt(item);
 		}
 
 		private void SetOwnedState(bool value)
 		{
-			owner.GetModel().b(item, value);
+			owner.GetModel().SetVisibleInGantt(item, value);
 		}
 
 		private bool GetLocked()
 		{
-			return owner.GetModel().o(item);
+			return owner.GetModel().IsEditableInGantt(item);
 		}
 
 		private void SetLocked(bool value)
 		{
-			owner.GetModel().C(item, value);
+			owner.GetModel().SetEditableInGantt(item, value);
 		}
 
 		private bool GetOwnedForValue()
 		{
-			return owner.GetModel().O(item);
+			return owner.GetModel().IsVisibleInGantt(item);
 		}
 
 		private string GetLabel()
 		{
-			return owner.GetModel().P(item);
+			return owner.GetModel().GetGanttCategory(item);
 		}
 
 		private void SetLabel(string value)
 		{
-			owner.GetModel().B(item, value);
+			owner.GetModel().SetGanttCategory(item, value);
 		}
 
 		private bool GetOwnedForLabel()
 		{
-			return owner.GetModel().O(item);
+			return owner.GetModel().IsVisibleInGantt(item);
 		}
 
 		private bool GetHidden()
 		{
-			return owner.GetModel().n(item);
+			return owner.GetModel().IsVisibleInTargetReport(item);
 		}
 
 		private void SetHidden(bool value)
 		{
-			owner.GetModel().B(item, value);
+			owner.GetModel().SetVisibleInTargetReport(item, value);
 		}
 
 		private bool GetNotMappedForHidden()
@@ -420,21 +420,21 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 
 		private bool GetSelected()
 		{
-			return owner.GetModel().k(item);
+			return owner.GetModel().AutoSetsRowReference(item);
 		}
 
 		/// <summary>
-		/// true calls j(item) and false calls K(item); there is no single setter for this flag.
+		/// true calls EnableAutoSetRowReference(item) and false calls DisableAutoSetRowReference(item); there is no single setter for this flag.
 		/// </summary>
 		private void SetSelected(bool value)
 		{
 			if (value)
 			{
-				owner.GetModel().j(item);
+				owner.GetModel().EnableAutoSetRowReference(item);
 			}
 			else
 			{
-				owner.GetModel().K(item);
+				owner.GetModel().DisableAutoSetRowReference(item);
 			}
 		}
 
@@ -599,8 +599,8 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 			// The four handlers added here must be removed with the same methods in Dispose.
 			// Otherwise the model and the table keep this list alive and keep sending it events
 			// after it is disposed.
-			owner.GetModel().B(new Action<PropertyDescriptor, bool, bool>(OnEditableChanged));
-			owner.GetModel().A(new Action<PropertyDescriptor, bool, bool>(OnVisibilityChanged));
+			owner.GetModel().AddEditableChangedHandler(new Action<PropertyDescriptor, bool, bool>(OnEditableChanged));
+			owner.GetModel().AddVisibilityChangedHandler(new Action<PropertyDescriptor, bool, bool>(OnVisibilityChanged));
 			owner.AddImportModeChangedHandler(new Action<PropertyDescriptor, TableImportMode, TableImportMode>(OnImportModeChanged));
 			owner.AddImportModeChangedHandler(new Action<PropertyDescriptor, TableImportType, TableImportType>(OnImportTypeChanged));
 		}
@@ -609,8 +609,8 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 		{
 			if (disposing)
 			{
-				owner.GetModel().b(new Action<PropertyDescriptor, bool, bool>(OnEditableChanged));
-				owner.GetModel().a(new Action<PropertyDescriptor, bool, bool>(OnVisibilityChanged));
+				owner.GetModel().RemoveEditableChangedHandler(new Action<PropertyDescriptor, bool, bool>(OnEditableChanged));
+				owner.GetModel().RemoveVisibilityChangedHandler(new Action<PropertyDescriptor, bool, bool>(OnVisibilityChanged));
 				owner.RemoveImportModeChangedHandler(new Action<PropertyDescriptor, TableImportMode, TableImportMode>(OnImportModeChanged));
 				owner.RemoveImportModeChangedHandler(new Action<PropertyDescriptor, TableImportType, TableImportType>(OnImportTypeChanged));
 			}

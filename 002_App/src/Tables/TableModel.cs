@@ -160,7 +160,7 @@ namespace Tables
         #region Column options
         public bool IsHiddenProperty(PropertyDefinition column) => hiddenInPlanning.Contains(column);
 
-        public void A(PropertyDefinition column, bool hidden)
+        public void SetHiddenProperty(PropertyDefinition column, bool hidden)
         {
             if (Set(hiddenInPlanning, column, hidden))
                 visibilityChanged?.Invoke(new RowPropertyDescriptor(column), !hidden, IsEditableProperty(column));
@@ -168,23 +168,23 @@ namespace Tables
 
         public bool IsEditableProperty(PropertyDefinition column) => editableInPlanning.Contains(column);
 
-        public void a(PropertyDefinition column, bool editable)
+        public void SetEditableProperty(PropertyDefinition column, bool editable)
         {
             if (Set(editableInPlanning, column, editable))
                 editableChanged?.Invoke(new RowPropertyDescriptor(column), !IsHiddenProperty(column), editable);
         }
 
-        public bool O(PropertyDefinition column) => visibleInGantt.Contains(column);
+        public bool IsVisibleInGantt(PropertyDefinition column) => visibleInGantt.Contains(column);
 
-        public void b(PropertyDefinition column, bool visible) => Set(visibleInGantt, column, visible);
+        public void SetVisibleInGantt(PropertyDefinition column, bool visible) => Set(visibleInGantt, column, visible);
 
-        public bool o(PropertyDefinition column) => editableInGantt.Contains(column);
+        public bool IsEditableInGantt(PropertyDefinition column) => editableInGantt.Contains(column);
 
-        public void C(PropertyDefinition column, bool editable) => Set(editableInGantt, column, editable);
+        public void SetEditableInGantt(PropertyDefinition column, bool editable) => Set(editableInGantt, column, editable);
 
-        public string P(PropertyDefinition column) => ganttCategories.TryGetValue(column, out var category) ? category : string.Empty;
+        public string GetGanttCategory(PropertyDefinition column) => ganttCategories.TryGetValue(column, out var category) ? category : string.Empty;
 
-        public void B(PropertyDefinition column, string category)
+        public void SetGanttCategory(PropertyDefinition column, string category)
         {
             if (string.IsNullOrEmpty(category))
                 ganttCategories.Remove(column);
@@ -192,28 +192,28 @@ namespace Tables
                 ganttCategories[column] = category;
         }
 
-        public bool n(PropertyDefinition column) => visibleInTargetReport.Contains(column);
+        public bool IsVisibleInTargetReport(PropertyDefinition column) => visibleInTargetReport.Contains(column);
 
-        public void B(PropertyDefinition column, bool visible) => Set(visibleInTargetReport, column, visible);
+        public void SetVisibleInTargetReport(PropertyDefinition column, bool visible) => Set(visibleInTargetReport, column, visible);
 
         /// <summary>
         /// Whether the column's row reference is set automatically from the row being processed.
         /// </summary>
-        public bool k(PropertyDefinition column) => autoSetRowReference.Contains(column);
+        public bool AutoSetsRowReference(PropertyDefinition column) => autoSetRowReference.Contains(column);
 
-        public void j(PropertyDefinition column) => autoSetRowReference.Add(column);
+        public void EnableAutoSetRowReference(PropertyDefinition column) => autoSetRowReference.Add(column);
 
-        public void K(PropertyDefinition column) => autoSetRowReference.Remove(column);
+        public void DisableAutoSetRowReference(PropertyDefinition column) => autoSetRowReference.Remove(column);
 
         private static bool Set<T>(HashSet<T> set, T item, bool value) => value ? set.Add(item) : set.Remove(item);
 
-        public void A(Action<PropertyDescriptor, bool, bool> handler) => visibilityChanged += handler;
+        public void AddVisibilityChangedHandler(Action<PropertyDescriptor, bool, bool> handler) => visibilityChanged += handler;
 
-        public void a(Action<PropertyDescriptor, bool, bool> handler) => visibilityChanged -= handler;
+        public void RemoveVisibilityChangedHandler(Action<PropertyDescriptor, bool, bool> handler) => visibilityChanged -= handler;
 
-        public void B(Action<PropertyDescriptor, bool, bool> handler) => editableChanged += handler;
+        public void AddEditableChangedHandler(Action<PropertyDescriptor, bool, bool> handler) => editableChanged += handler;
 
-        public void b(Action<PropertyDescriptor, bool, bool> handler) => editableChanged -= handler;
+        public void RemoveEditableChangedHandler(Action<PropertyDescriptor, bool, bool> handler) => editableChanged -= handler;
         #endregion
 
         #region States
