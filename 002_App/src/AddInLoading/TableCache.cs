@@ -128,11 +128,11 @@ namespace AddInLoading
         return;
       // A non-editable model with this flag clears only the columns whose per-column option is
       // zero; any other case clears the whole table.
-      if (checkKeepOption && !boundTable.IsModelEditable() && model.bf())
+      if (checkKeepOption && !boundTable.IsModelEditable() && model.HasStatesKeepingValues())
       {
         foreach (StateVariableDefinition column in model.GetStates())
         {
-          if ((int) model.d(column) == 0)
+          if ((int) model.GetKeepValuesOption(column) == 0)
           {
             this.EnsureCreated();
             this.Store().ClearAllColumnValues(this.TableName(), column.Name);

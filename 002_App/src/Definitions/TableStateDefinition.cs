@@ -80,7 +80,7 @@ namespace Definitions
         public override void NotifyStateDefinitionRenamed(StateVariableDefinition y, string z)
         {
             // The owning table is told of the rename before the base handling runs.
-            this.table.A(y, z);
+            this.table.OnStateRenamed(y, z);
 
             base.NotifyStateDefinitionRenamed(y, z);
         }

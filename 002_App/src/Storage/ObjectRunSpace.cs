@@ -836,7 +836,7 @@ namespace Storage
                             {
                                 if (table.IsModelEditable())
                                     return true;
-                                var option = table.GetModel().d(row);
+                                var option = table.GetModel().GetKeepValuesOption(row);
                                 return option == Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption.Always
                                     || option == Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption.OnRunRestart && base.GetRunContext().ReplicationIndex() > 1;
                             });

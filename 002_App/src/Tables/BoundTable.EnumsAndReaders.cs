@@ -86,7 +86,7 @@ namespace Tables
 
 			internal bool TryReadTimeIndexed(XmlReader reader)
 			{
-				if (Owner.GetModel().a(reader, Context))
+				if (Owner.GetModel().ReadTargetFromXml(reader, Context))
 				{
 					return true;
 				}

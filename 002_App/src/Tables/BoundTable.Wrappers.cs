@@ -475,7 +475,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 				if (!owner.IsModelEditable() && item.AllowKeepTableValuesBetweenRuns && Schedules.LicenseManager.Create(item.GetModelContext()).IsKeepValuesAllowed())
 				{
 					TreeItem runsCategory = result.FindOrAdd(ResourceStrings.CategoryName_AdvancedOptions);
-					properties.Add(new TreeItem(ResourceStrings.TableStateKeepValuesBetweenRunsName(), runsCategory, owner.GetModel().d(item), Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption.Never, PropertyGridFeel.none, ResourceStrings.TableStateKeepValuesBetweenRunsDescription(), new DelegatedProperty<Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption>(GetKeepValuesOption, SetKeepValuesOption, (NameValidatorHandler<Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
+					properties.Add(new TreeItem(ResourceStrings.TableStateKeepValuesBetweenRunsName(), runsCategory, owner.GetModel().GetKeepValuesOption(item), Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption.Never, PropertyGridFeel.none, ResourceStrings.TableStateKeepValuesBetweenRunsDescription(), new DelegatedProperty<Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption>(GetKeepValuesOption, SetKeepValuesOption, (NameValidatorHandler<Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 				}
 			}
 			BoundTable.AddColumnBindingProperties(owner.ImportBinding, properties, new Func<NamedDataBinding, ColumnAddInSettings>(ResolveImportItem), owner.Parent, (string)null);
@@ -503,7 +503,7 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 		/// </summary>
 		private void SetUserEditable(bool value)
 		{
-			owner.GetModel().A(item, !value);
+			owner.GetModel().SetHiddenState(item, !value);
 		}
 
 		private string GetDescription()
@@ -523,12 +523,12 @@ internal partial class BoundTable : IAutoCompleteProvider, IItemDescriptor, IGri
 
 		private Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption GetKeepValuesOption()
 		{
-			return owner.GetModel().d(item);
+			return owner.GetModel().GetKeepValuesOption(item);
 		}
 
 		private void SetKeepValuesOption(Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption value)
 		{
-			owner.GetModel().A(item, value);
+			owner.GetModel().SetKeepValuesOption(item, value);
 		}
 
 		private ColumnAddInSettings ResolveImportItem(NamedDataBinding binding)

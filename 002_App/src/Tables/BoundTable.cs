@@ -67,7 +67,7 @@ namespace Tables
 				string oldName = tableInfo.InstanceName;
 				tableInfo.InstanceName = value;
 				GetModel().ForEachKeyProperty(BindingDelegateCache.RemoveGroupEntry ?? (BindingDelegateCache.RemoveGroupEntry = new Action<TableKeyProperty>(BindingDelegateCache.Instance.RemoveFromGroup)));
-				GetModel().A(BindingDelegateCache.RemoveOwnerEntry ?? (BindingDelegateCache.RemoveOwnerEntry = new Action<TableIndexProperty>(BindingDelegateCache.Instance.RemoveFromOwner)));
+				GetModel().ForEachIndexProperty(BindingDelegateCache.RemoveOwnerEntry ?? (BindingDelegateCache.RemoveOwnerEntry = new Action<TableIndexProperty>(BindingDelegateCache.Instance.RemoveFromOwner)));
 				// When a parent was given, the owning object is told about the rename together
 				// with the old name.
 				if (changeTracker2 != null) changeTracker2.AddRecordDefinition(this, oldName);
@@ -345,7 +345,7 @@ namespace Tables
 					return result;
 				}
 			}
-			else if (GetModel().A(KeepValuesBetweenRunsOption.Always) || (GetModel().A(KeepValuesBetweenRunsOption.OnRunRestart) && runCount > 1))
+			else if (GetModel().HasStatesKeepingValues(KeepValuesBetweenRunsOption.Always) || (GetModel().HasStatesKeepingValues(KeepValuesBetweenRunsOption.OnRunRestart) && runCount > 1))
 			{
 				result = true;
 				return result;
@@ -375,7 +375,7 @@ namespace Tables
 			{
 				foreach (StateVariableDefinition state in this.GetModel().GetStates())
 				{
-					if (this.GetModel().d(state) == KeepValuesBetweenRunsOption.Always)
+					if (this.GetModel().GetKeepValuesOption(state) == KeepValuesBetweenRunsOption.Always)
 					{
 						result = true;
 						return result;
@@ -815,7 +815,7 @@ namespace Tables
 			GetChangeTracker().RegisterValue(state, index);
 			// The row descriptors for a state are produced per statistics setting of the parent,
 			// so one state can add several descriptors.
-			TableModel.A(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorAdded));
+			TableModel.AddStateDescriptors(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorAdded));
 			if (changeTracker2 != null) { changeTracker2.NotifyTableStateInserted(state, this, index); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
@@ -833,8 +833,8 @@ namespace Tables
 		internal void OnRowAdded(StateVariableDefinition state)
 		{
 			GetChangeTracker().RemoveKey(state);
-			TableModel.A(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.ResetBindingsForDescriptor));
-			TableModel.A(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorChanged));
+			TableModel.AddStateDescriptors(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.ResetBindingsForDescriptor));
+			TableModel.AddStateDescriptors(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorChanged));
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.UpdateColumn(this, state);
@@ -852,7 +852,7 @@ namespace Tables
 			// are removed.
 			rowStates?.Remove(state);
 			GetChangeTracker().ExpireKey(state);
-			TableModel.A(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorDeleted));
+			TableModel.AddStateDescriptors(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorDeleted));
 			if (changeTracker2 != null) { changeTracker2.NotifyTableStateRemoved(state, this); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
@@ -867,14 +867,14 @@ namespace Tables
 
 		internal void OnRowDetached(StateVariableDefinition state)
 		{
-			TableModel.A(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorChanged));
+			TableModel.AddStateDescriptors(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorChanged));
 			if (changeTracker2 != null) { changeTracker2.NotifyTableStateChanged(state, this); }
 		}
 
 
 		internal void OnRowRenamed(StateVariableDefinition state, string oldName)
 		{
-			TableModel.A(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorChanged));
+			TableModel.AddStateDescriptors(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorChanged));
 			if (changeTracker2 != null) { changeTracker2.AddStateBinding(state, this, oldName); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{

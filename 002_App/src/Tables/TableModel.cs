@@ -229,7 +229,7 @@ namespace Tables
                 action(state);
         }
 
-        public void A(Action<TableIndexProperty> action)
+        public void ForEachIndexProperty(Action<TableIndexProperty> action)
         {
             foreach (var state in GetStates().OfType<TableIndexProperty>().ToArray())
                 action(state);
@@ -260,11 +260,11 @@ namespace Tables
 
         public bool IsHiddenState(StateVariableDefinition state) => statesHiddenInPlanning.Contains(state);
 
-        public void A(StateVariableDefinition state, bool hidden) => Set(statesHiddenInPlanning, state, hidden);
+        public void SetHiddenState(StateVariableDefinition state, bool hidden) => Set(statesHiddenInPlanning, state, hidden);
 
-        public KeepValuesBetweenRunsOption d(StateVariableDefinition state) => keepValues.TryGetValue(state, out var option) ? option : KeepValuesBetweenRunsOption.Never;
+        public KeepValuesBetweenRunsOption GetKeepValuesOption(StateVariableDefinition state) => keepValues.TryGetValue(state, out var option) ? option : KeepValuesBetweenRunsOption.Never;
 
-        public void A(StateVariableDefinition state, KeepValuesBetweenRunsOption option)
+        public void SetKeepValuesOption(StateVariableDefinition state, KeepValuesBetweenRunsOption option)
         {
             if (option == KeepValuesBetweenRunsOption.Never)
                 keepValues.Remove(state);
@@ -275,17 +275,17 @@ namespace Tables
         /// <summary>
         /// True when some state keeps its values with the given option.
         /// </summary>
-        public bool A(KeepValuesBetweenRunsOption option) => GetStates().Any(state => d(state) == option);
+        public bool HasStatesKeepingValues(KeepValuesBetweenRunsOption option) => GetStates().Any(state => GetKeepValuesOption(state) == option);
 
         /// <summary>
         /// True when some state keeps its values between runs.
         /// </summary>
-        public bool bf() => GetStates().Any(state => d(state) != KeepValuesBetweenRunsOption.Never);
+        public bool HasStatesKeepingValues() => GetStates().Any(state => GetKeepValuesOption(state) != KeepValuesBetweenRunsOption.Never);
 
         /// <summary>
         /// A state of the table was renamed; its options follow it and the table refreshes.
         /// </summary>
-        public void A(StateVariableDefinition state, string oldName)
+        public void OnStateRenamed(StateVariableDefinition state, string oldName)
         {
             table?.OnFieldReset(null);
         }
@@ -293,7 +293,7 @@ namespace Tables
         /// <summary>
         /// Adds the columns that show a state: its interactive value and its plan value.
         /// </summary>
-        public static void A(StateVariableDefinition state, IStatisticsSettings settings, Action<PropertyDescriptor> add)
+        public static void AddStateDescriptors(StateVariableDefinition state, IStatisticsSettings settings, Action<PropertyDescriptor> add)
         {
             add(new DefaultValueDescriptor(state, settings));
             add(new PlanValueDescriptor(state, settings));
@@ -335,7 +335,7 @@ namespace Tables
         /// <summary>
         /// Reads a target written inside the table; false when the reader stands on anything else.
         /// </summary>
-        public bool a(XmlReader reader, XmlReadContext context)
+        public bool ReadTargetFromXml(XmlReader reader, XmlReadContext context)
         {
             var target = TableTarget.ReadTargetFromXml(reader, context, table);
             if (target == null)

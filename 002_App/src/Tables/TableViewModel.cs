@@ -317,7 +317,7 @@ namespace Tables
                 properties.Add(column);
             }
 
-            grid.GetModel().ForEachState(new Action<StateVariableDefinition>(state => TableModel.A(state, grid.Parent != null ? grid.Parent.Coordinator : null, descriptor => properties.Add(descriptor))));
+            grid.GetModel().ForEachState(new Action<StateVariableDefinition>(state => TableModel.AddStateDescriptors(state, grid.Parent != null ? grid.Parent.Coordinator : null, descriptor => properties.Add(descriptor))));
             grid.GetModel().ForEachTarget(new Action<TableTarget>(target => target.AddPropertyDescriptors(grid.GetBindingHub(), descriptor => properties.Add(descriptor))));
 
             base.GetAdditionalItemProperties(properties, item);
