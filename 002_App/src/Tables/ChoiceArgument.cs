@@ -42,9 +42,5 @@ namespace Tables
             var group = Bu()?.A(instance => instance is RepeatGroup && string.Equals(instance.Name, name, StringComparison.OrdinalIgnoreCase), AllocationModel.FactoryFlag.Flag0) as RepeatGroup;
             return new ItemReference(null, group, runSpace, null, name);
         }
-
-        public ItemReference A(ExecutionContext context, ObjectRunSpace runSpace) => ResolveItem(context, runSpace);
-
-        public ItemReference Resolve(ExecutionContext context, ObjectRunSpace runSpace) => ResolveItem(context, runSpace);
     }
 }

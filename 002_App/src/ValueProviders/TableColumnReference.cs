@@ -60,7 +60,7 @@ internal class TableColumnReference : Operation {
             // The column is read from the element's own definition, so it uses that element's
             // property group and not the executing object's.
             ChoiceArgument table = (ChoiceArgument)r.ElementDefinition.propertyGroup[tableDefinition.CxV];
-            ItemReference lkRef = table.A(tokenRunSpace, r.ParentRunSpace ?? r as ObjectRunSpace);
+            ItemReference lkRef = table.ResolveItem(tokenRunSpace, r.ParentRunSpace ?? r as ObjectRunSpace);
             if (lkRef.IsTable())
             {
                 // A repeat group takes priority over a plain table when the reference carries

@@ -41,7 +41,7 @@ namespace ValueProviders
          {
             // The table property is read at the column index of the table definition, and the
             // choice argument is resolved against the current token and the element's parent.
-            Descriptors.ItemReference tableReference = ((Tables.ChoiceArgument)runSpace.ElementDefinition.PropertyValues[m_tableProperty.ColumnIndex]).Resolve(tokenRunSpace, runSpace.ParentRunSpace ?? runSpace as Storage.ObjectRunSpace);
+            Descriptors.ItemReference tableReference = ((Tables.ChoiceArgument)runSpace.ElementDefinition.PropertyValues[m_tableProperty.ColumnIndex]).ResolveItem(tokenRunSpace, runSpace.ParentRunSpace ?? runSpace as Storage.ObjectRunSpace);
             if (tableReference.Group != null)
             {
                if (!tableReference.Group.TimeIndexed)

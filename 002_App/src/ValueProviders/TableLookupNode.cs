@@ -71,7 +71,7 @@ internal class TableLookupNode : Operation, IParameterCountable {
             {
                 // If the scope gives no run space, the executing object is used as the fallback
                 // for resolving the argument.
-                ItemReference value = ((ChoiceArgument)scope.PropertyGroup[tableDefinition.CxV]).A(tokenRunSpace, scope.PropertyParentRunSpace ?? objectRunSpace);
+                ItemReference value = ((ChoiceArgument)scope.PropertyGroup[tableDefinition.CxV]).ResolveItem(tokenRunSpace, scope.PropertyParentRunSpace ?? objectRunSpace);
 
                 if (value.IsTable())
                 {
