@@ -258,9 +258,9 @@ namespace Bindings
             foreach (var cprop in this.rgDef.Definitions.A())
             {
                 TreeItem clistviewitem = null;
-                if (cprop.a() != null)
-                    clistviewitem = list.FindOrAdd(cprop.a().Name);
-                list.Add(TreeItem.Create(cprop.Name, cprop.A(), clistviewitem, cprop.Description, cprop.InitiallyExpanded));
+                if (cprop.ParentGroup() != null)
+                    clistviewitem = list.FindOrAdd(cprop.ParentGroup().Name);
+                list.Add(TreeItem.Create(cprop.Name, cprop.DisplayName(), clistviewitem, cprop.Description, cprop.InitiallyExpanded));
             }
             #endregion
 

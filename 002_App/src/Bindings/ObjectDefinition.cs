@@ -175,11 +175,11 @@ namespace Bindings
                 TreeItem item = null;
                 // A group with a parent group hangs under that parent's row, which is created if
                 // not already present.
-                if( propGroupDefinition.a() != null )
+                if( propGroupDefinition.ParentGroup() != null )
                 {
-                    item = collection.FindOrAdd( propGroupDefinition.a().Name );
+                    item = collection.FindOrAdd( propGroupDefinition.ParentGroup().Name );
                 }
-                collection.Add( TreeItem.Create( propGroupDefinition.Name, propGroupDefinition.A( ), item, propGroupDefinition.Description, propGroupDefinition.InitiallyExpanded ) );
+                collection.Add( TreeItem.Create( propGroupDefinition.Name, propGroupDefinition.DisplayName( ), item, propGroupDefinition.Description, propGroupDefinition.InitiallyExpanded ) );
             }
 
             foreach( PropertyDefinition propDefinition in propertyGroup.a( ) )

@@ -861,9 +861,9 @@ namespace Experimentation
       foreach (PropertyGroup group in this.definition.GetRootPropertyGroup().A())
       {
         TreeItem parent = (TreeItem) null;
-        if (group.a() != null)
-          parent = items.FindOrAdd(group.a().Name);
-        items.Add(TreeItem.Create(group.Name, group.A(), parent, group.Description, group.InitiallyExpanded));
+        if (group.ParentGroup() != null)
+          parent = items.FindOrAdd(group.ParentGroup().Name);
+        items.Add(TreeItem.Create(group.Name, group.DisplayName(), parent, group.Description, group.InitiallyExpanded));
       }
       Experiment2 experiment = this.definition as Experiment2;
       if (this.propertyGroup != null)

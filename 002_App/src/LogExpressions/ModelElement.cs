@@ -296,11 +296,11 @@ namespace LogExpressions
 			foreach (PropertyGroup item in obj.GetRootPropertyGroup().A())
 			{
 				PropertyGrid.TreeItem iD = null;
-				if (item.a() != null)
+				if (item.ParentGroup() != null)
 				{
-					iD = y.FindOrAdd(item.a().Name);
+					iD = y.FindOrAdd(item.ParentGroup().Name);
 				}
-				y.Add(PropertyGrid.TreeItem.Create(item.Name, item.A(), iD, item.Description, item.InitiallyExpanded));
+				y.Add(PropertyGrid.TreeItem.Create(item.Name, item.DisplayName(), iD, item.Description, item.InitiallyExpanded));
 			}
 			y.Add(new PropertyGrid.TreeItem(ResourceStrings.InstanceNamePropertyName(), id, InstanceName, InstanceName, Dorvetec.PropertyGridFeel.none, ResourceStrings.InstanceNamePropertyDescription(), (IGridPropertyItem)new InstanceNameProperty(this)));
 			y.Add(new PropertyGrid.TreeItem(ResourceStrings.InstanceDescriptionPropertyName(), id, Description, Description, Dorvetec.PropertyGridFeel.multilineedit, ResourceStrings.InstanceDescriptionPropertyDescription(), (IGridPropertyItem)new DelegatedProperty<string>(new Func<string>(GetDescriptionText), new Action<string>(SetDescriptionText), (NameValidatorHandler<string>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IGridObjectCollection>)null, (Func<Color>)null)));

@@ -30,14 +30,10 @@ namespace Properties2
             displayName = value;
         }
 
-        public string A() => DisplayName();
-
         public PropertyGroup ParentGroup()
         {
             return parentGroup;
         }
-
-        public PropertyGroup a() => ParentGroup();
 
         public void SetParentGroup(PropertyGroup value)
         {

@@ -98,9 +98,9 @@ namespace Storage {
             // parent rows.
             foreach (var group in propertyGroup.A()) {
                 TreeItem parent = null;
-                if (group.a() != null)
-                    parent = items.FindOrAdd(group.a().Name);
-                items.Add(TreeItem.Create(group.Name, group.A(), parent,
+                if (group.ParentGroup() != null)
+                    parent = items.FindOrAdd(group.ParentGroup().Name);
+                items.Add(TreeItem.Create(group.Name, group.DisplayName(), parent,
                     group.Description, group.InitiallyExpanded));
             }
             using (var enumerator = propertyGroup.a()) {
