@@ -32,13 +32,13 @@ namespace AddInLoading
       pe1.Description = ResourceStrings.CategoryName_StockAddition;
       PropertyGroup pe2 = pe1;
       pe2.InitiallyExpanded = true;
-      tz.Definitions.A(pe2);
+      tz.Definitions.AddGroup(pe2);
       PropertyGroup pe3 = new PropertyGroup();
       pe3.Name = ResourceStrings.CategoryName_AdvancedOptions;
       pe3.Description = ResourceStrings.CategoryName_AdvancedOptions;
       pe3.InitiallyExpanded = false;
       PropertyGroup pe4 = pe3;
-      tz.Definitions.A(pe4);
+      tz.Definitions.AddGroup(pe4);
       EnumProperty wp = new EnumProperty("StockAdditionType", typeof (StockAdditionType))
       {
         DisplayName = ResourceStrings.AddStockStockAdditionTypeDisplayName(),

@@ -40,10 +40,10 @@ namespace AddInLoading
 			// The first group holds the attachment fields and opens expanded; the second holds the
 			// skip condition and starts collapsed.
 			var groupPropertyDefinition = new PropertyGroup() { Name = ResourceStrings.CategoryName_StorageLocationAddition, Description = ResourceStrings.CategoryName_StorageLocationAddition, InitiallyExpanded = true };
-			grpAssignments.Definitions.A(groupPropertyDefinition);
+			grpAssignments.Definitions.AddGroup(groupPropertyDefinition);
 
 			var groupPropertyDefinition1 = new PropertyGroup() { Name = ResourceStrings.CategoryName_AdvancedOptions, Description = ResourceStrings.CategoryName_AdvancedOptions, InitiallyExpanded = false };
-			grpAssignments.Definitions.A(groupPropertyDefinition1);
+			grpAssignments.Definitions.AddGroup(groupPropertyDefinition1);
             
             // The parent is optional at design time; a row whose parent does not resolve to a
             // storage group is skipped at run time.

@@ -66,8 +66,8 @@ namespace AddInLoading
 			var groupPropDefinition1 = new PropertyGroup() { Name = ResourceStrings.CategoryName_BasicLogic, Description = ResourceStrings.CategoryName_BasicLogic, InitiallyExpanded = true };
 			var groupPropDefinition2 = new PropertyGroup() { Name = ResourceStrings.CategoryName_AdvancedOptions, Description = ResourceStrings.CategoryName_AdvancedOptions, InitiallyExpanded = false };
 
-			assignmentsGroupProp.Definitions.A(groupPropDefinition1);
-			assignmentsGroupProp.Definitions.A(groupPropDefinition2);
+			assignmentsGroupProp.Definitions.AddGroup(groupPropDefinition1);
+			assignmentsGroupProp.Definitions.AddGroup(groupPropDefinition2);
 
 			// Row fields are read by index: 0 state, 1 value, 2 skip condition. The add order
 			// below must keep that.

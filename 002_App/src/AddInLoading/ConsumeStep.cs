@@ -145,8 +145,8 @@ namespace AddInLoading
             // The two row groups are added before the row properties. Each row property names its
             // group through CategoryName, as cs() or cP(), so these groups must exist for those
             // names to be valid.
-            am.Definitions.A(an);
-            am.Definitions.A(ao);
+            am.Definitions.AddGroup(an);
+            am.Definitions.AddGroup(ao);
             Storage.EnumProperty ap;
             ap = new(
             "MaterialsConsumptionType",

@@ -32,12 +32,10 @@ namespace Bindings
         }
 
         #region Owner
-        public ObjectDefinition Owner => owner;
-
         /// <summary>
         /// The definition that declared this group; changes are applied there.
         /// </summary>
-        public ObjectDefinition Cyl => owner;
+        public ObjectDefinition Owner => owner;
 
         public void SetOwner(ObjectDefinition value) => owner = value;
 
@@ -246,8 +244,6 @@ namespace Bindings
                 definitions[i].SetGroup(this, i);
         }
 
-        public PropertyDefinition A(string name, FactoryFlag flag) => FindProperty(name, flag);
-
         /// <summary>
         /// Finds a definition by name, ignoring case; Flag1 also looks in the groups of repeating
         /// properties.
@@ -289,8 +285,6 @@ namespace Bindings
                 }
             }
         }
-
-        public IEnumerable<PropertyDefinition> D(string name) => FindPropertiesNamed(name);
 
         public IAutoCompleteProvider FindAutoCompleteObject(string name, FactoryFlag flag) => FindProperty(name, flag);
 
@@ -560,8 +554,6 @@ namespace Bindings
         #endregion
 
         #region Categories
-        public List<PropertyGroup> A() => categories;
-
         /// <summary>
         /// The display categories of the group, in the order they were added.
         /// </summary>
@@ -571,8 +563,6 @@ namespace Bindings
         /// The live list of display categories, in the order the grid shows them.
         /// </summary>
         public List<PropertyGroup> GetCategories() => categories;
-
-        public void A(PropertyGroup category) => AddGroup(category);
 
         public void AddGroup(PropertyGroup category)
         {

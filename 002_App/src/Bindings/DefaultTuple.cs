@@ -255,7 +255,7 @@ namespace Bindings
             #region Add list view item for each repeat column property
             // Category rows are added first so that the value rows added in the next loop can find
             // their parents in the list.
-            foreach (var cprop in this.rgDef.Definitions.A())
+            foreach (var cprop in this.rgDef.Definitions.GetCategories())
             {
                 TreeItem clistviewitem = null;
                 if (cprop.ParentGroup() != null)

@@ -170,7 +170,7 @@ namespace Bindings
         public virtual TreeItemList GetGridPropertyItemList(TreeItemList collection, ObjectDefinition factory)
         {
             //************* Property Group Definitions ****************
-            foreach( PropertyGroup propGroupDefinition in propertyGroup.A( ) )
+            foreach( PropertyGroup propGroupDefinition in propertyGroup.GetCategories( ) )
             {
                 TreeItem item = null;
                 // A group with a parent group hangs under that parent's row, which is created if
@@ -291,7 +291,7 @@ namespace Bindings
 
         public virtual IAutoCompleteProvider GetAutoCompleteObject( string keyword, AutoCompleteOptions context, global::Storage.ObjectDefinition factory)
         {
-            return GetRootPropertyGroup().A( keyword, FactoryFlag.Flag0 );
+            return GetRootPropertyGroup().FindProperty( keyword, FactoryFlag.Flag0 );
         }
 
     #region Additional Properties

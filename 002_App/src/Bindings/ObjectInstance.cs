@@ -667,7 +667,7 @@ namespace Bindings
 
 	    public virtual bool CanBeReferenceProperty( string propName )
 	    {
-		    return definition.GetRootPropertyGroup().A( propName, FactoryFlag.Flag0 ) != null;
+		    return definition.GetRootPropertyGroup().FindProperty( propName, FactoryFlag.Flag0 ) != null;
 	    }
 
 	    public IEnumerable<string> ReferencePropertyChoicesFor( string propName )
@@ -782,7 +782,7 @@ namespace Bindings
         }
         public string GetCaptionFor(string propName)
         {
-            if (definition.GetRootPropertyGroup().A( propName, FactoryFlag.Flag0) is RepeatingPropertyDefinition refProp)
+            if (definition.GetRootPropertyGroup().FindProperty( propName, FactoryFlag.Flag0) is RepeatingPropertyDefinition refProp)
             {
                 // Only a caption property that holds a reference yields a caption; otherwise null.
                 var caption = propertyGroup[refProp.CxV];

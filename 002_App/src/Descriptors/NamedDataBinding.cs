@@ -765,7 +765,7 @@ namespace Descriptors
 
                     // The first two groups look up columns through the table model, so they
                     // require a non-null table. The general group uses the manager first.
-                    ApplyColumnSettings<PropertyDefinition, BoundTable>(table, (host, columnName) => host.GetModel().GetColumnDefinitions().A(columnName, FactoryFlag.Flag0), (owner, column) => owner.GetColumnBinding(column), readConnector, binding, columnSettings, columnSettingGroups);
+                    ApplyColumnSettings<PropertyDefinition, BoundTable>(table, (host, columnName) => host.GetModel().GetColumnDefinitions().FindProperty(columnName, FactoryFlag.Flag0), (owner, column) => owner.GetColumnBinding(column), readConnector, binding, columnSettings, columnSettingGroups);
                     ApplyColumnSettings<StateVariableDefinition, BoundTable>(table, (host, columnName) => host.GetModel().GetInstanceFactory().GetStates().FindState(columnName), (owner, column) => owner.GetColumnBinding(column), readConnector, binding, stateSettings, stateSettingGroups);
                     ApplyColumnSettings<object, ITableBindingManager>(manager ?? table, (host, columnName) => host.GetColumnByName(columnName), (owner, column) => owner.GetColumnBinding(column), readConnector, binding, generalSettings, generalSettingGroups);
 

@@ -858,7 +858,7 @@ namespace Experimentation
       TreeItem controlsCategory = items.FindOrAdd(ResourceStrings.CategoryName_Controls);
       controlsCategory.SetVisible(false);
       items.FindOrAdd(ResourceStrings.CategoryName_ControlsGeneral).SetVisible(false);
-      foreach (PropertyGroup group in this.definition.GetRootPropertyGroup().A())
+      foreach (PropertyGroup group in this.definition.GetRootPropertyGroup().GetCategories())
       {
         TreeItem parent = (TreeItem) null;
         if (group.ParentGroup() != null)
@@ -941,7 +941,7 @@ namespace Experimentation
         if (num >= 0)
         {
           columnName = columnName.Remove(num);
-          PropertyDefinition controlProperty = (this.definition as Experiment2).GetRootPropertyGroup().A(columnName, FactoryFlag.Flag0);
+          PropertyDefinition controlProperty = (this.definition as Experiment2).GetRootPropertyGroup().FindProperty(columnName, FactoryFlag.Flag0);
           if (controlProperty != null)
             return this.propertyGroup[controlProperty.CxV].ejo;
         }

@@ -407,7 +407,7 @@ namespace Expressions2
                 // and repeat groups are filtered to those owned by it. Otherwise the first table
                 // in the bucket is used.
                 call.Table = foreignOnly ? bucket.GetOwnedTable(parentObjectDefinition) : bucket.GetFirst();
-                call.RepeatGroup = parentObjectDefinition.GetRootPropertyGroup().D(name).OfType<RepeatingPropertyDefinition>().Where(t => !foreignOnly || t.Group.Cyl == parentObjectDefinition)
+                call.RepeatGroup = parentObjectDefinition.GetRootPropertyGroup().FindPropertiesNamed(name).OfType<RepeatingPropertyDefinition>().Where(t => !foreignOnly || t.Group.Owner == parentObjectDefinition)
                     .FirstOrDefault();
             }
 
@@ -512,7 +512,7 @@ namespace Expressions2
                     }
                     else if (call.RepeatGroup != null)
                     {
-                        property = call.RepeatGroup.Definitions.A(next.Text, FactoryFlag.Flag0);
+                        property = call.RepeatGroup.Definitions.FindProperty(next.Text, FactoryFlag.Flag0);
                     }
 
                     index++;

@@ -180,27 +180,27 @@ namespace Hosting
                 Description = ResourceStrings.CategoryName_AdvancedOptions,
                 InitiallyExpanded = false
             };
-            this.propertyGroup.A(generalPropertyCategory);
-            this.propertyGroup.A(guiPropertyCategory);
-            this.propertyGroup.A(displayValuePropertyCategory);
-            this.propertyGroup.A(materialHandlingPropertyCategory);
-            this.propertyGroup.A(entityBehaviorPropertyCategory);
-            this.propertyGroup.A(entityPicturesPropertyCategory);
-            this.propertyGroup.A(entityVisibilityMetricsPropertyCategory);
-            this.propertyGroup.A(fonts);
-            this.propertyGroup.A(advancedCategory);
-            this.propertyGroup.A(labelShapeCategory);
-            this.propertyGroup.A(logicCategory);
-            this.propertyGroup.A(statesCategory);
-            this.propertyGroup.A(eventsCategory);
-            this.propertyGroup.A(mapDesignations);
-            this.propertyGroup.A(controls);
-            this.propertyGroup.A(fileLinkingCategory);
-            this.propertyGroup.A(dlllLinkingCategory);
-            this.propertyGroup.A(excelLinkingCategory);
-            this.propertyGroup.A(schemaPropertiesCategory);
-            this.propertyGroup.A(expressionsCategory);
-            this.propertyGroup.A(libraryCategory);
+            this.propertyGroup.AddGroup(generalPropertyCategory);
+            this.propertyGroup.AddGroup(guiPropertyCategory);
+            this.propertyGroup.AddGroup(displayValuePropertyCategory);
+            this.propertyGroup.AddGroup(materialHandlingPropertyCategory);
+            this.propertyGroup.AddGroup(entityBehaviorPropertyCategory);
+            this.propertyGroup.AddGroup(entityPicturesPropertyCategory);
+            this.propertyGroup.AddGroup(entityVisibilityMetricsPropertyCategory);
+            this.propertyGroup.AddGroup(fonts);
+            this.propertyGroup.AddGroup(advancedCategory);
+            this.propertyGroup.AddGroup(labelShapeCategory);
+            this.propertyGroup.AddGroup(logicCategory);
+            this.propertyGroup.AddGroup(statesCategory);
+            this.propertyGroup.AddGroup(eventsCategory);
+            this.propertyGroup.AddGroup(mapDesignations);
+            this.propertyGroup.AddGroup(controls);
+            this.propertyGroup.AddGroup(fileLinkingCategory);
+            this.propertyGroup.AddGroup(dlllLinkingCategory);
+            this.propertyGroup.AddGroup(excelLinkingCategory);
+            this.propertyGroup.AddGroup(schemaPropertiesCategory);
+            this.propertyGroup.AddGroup(expressionsCategory);
+            this.propertyGroup.AddGroup(libraryCategory);
             this.propertyGroup.Add((PropertyDefinition)this.CreateReportStatistics());
         }
 

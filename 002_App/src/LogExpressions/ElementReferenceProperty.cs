@@ -98,7 +98,7 @@ namespace LogExpressions
           throw new ArgumentException("elementClassType is not a subclass of ElementDefinition");
         this.elementClassType = value;
         this.elementName = (string) null;
-        this.elementDefinition = ElementDefinition.GetAllDefinitions(this.Group.Cyl.Context).Find(new Predicate<ElementDefinition>(this.IsElementClassMatch));
+        this.elementDefinition = ElementDefinition.GetAllDefinitions(this.Group.Owner.Context).Find(new Predicate<ElementDefinition>(this.IsElementClassMatch));
       }
     }
 
@@ -144,7 +144,7 @@ namespace LogExpressions
       // The definition is cached after the first successful lookup. A null result is not cached,
       // so it is searched again on the next call.
       if (this.elementDefinition == null)
-        this.elementDefinition = ElementDefinition.GetAllDefinitions(this.Group.Cyl.Context).Find(new Predicate<ElementDefinition>(this.IsElementClassMatchForLookup));
+        this.elementDefinition = ElementDefinition.GetAllDefinitions(this.Group.Owner.Context).Find(new Predicate<ElementDefinition>(this.IsElementClassMatchForLookup));
       return this.elementDefinition;
     }
 
@@ -228,7 +228,7 @@ namespace LogExpressions
         // definition name is used when available, and "Element" otherwise. The chosen name is
         // split on camel case before formatting, so a name like "ProcessElement" is shown as
         // "Process Element".
-        GalteZa.Extensions.IElementDefinition definition = Definitions.ElementDefinition.GetDefinitionLoader(this.Group.Cyl.Context)?.GetDefinitionFor(this.ReferenceGuid).definition;
+        GalteZa.Extensions.IElementDefinition definition = Definitions.ElementDefinition.GetDefinitionLoader(this.Group.Owner.Context)?.GetDefinitionFor(this.ReferenceGuid).definition;
         if ((object) definition != null)
           format = definition.Name;
       }
@@ -455,7 +455,7 @@ namespace LogExpressions
       // flags are then not read.
       if (!string.IsNullOrEmpty(state.typeName))
       {
-        ElementDefinition definition = ElementDefinition.GetAllDefinitions(this.Group.Cyl.Context).Find(new Predicate<ElementDefinition>(state.MatchesTypeName));
+        ElementDefinition definition = ElementDefinition.GetAllDefinitions(this.Group.Owner.Context).Find(new Predicate<ElementDefinition>(state.MatchesTypeName));
         // A Type that matches no definition name is tried as a GUID. If it parses, it becomes the
         // reference GUID, and if not, a load warning is raised and the GUID cleared. Either way
         // the class type becomes ElementInstance3, the type the writer records by GUID.

@@ -293,7 +293,7 @@ namespace LogExpressions
 		{
 			ElementDefinition obj = (ElementDefinition)(object)definition;
 			PropertyGrid.TreeItem id = y.FindOrAdd(ResourceStrings.CategoryName_General);
-			foreach (PropertyGroup item in obj.GetRootPropertyGroup().A())
+			foreach (PropertyGroup item in obj.GetRootPropertyGroup().GetCategories())
 			{
 				PropertyGrid.TreeItem iD = null;
 				if (item.ParentGroup() != null)

@@ -45,7 +45,7 @@ namespace Properties2
             result.AddRange( future.GetQueryHelper().AllReferences().Where( f => f.Definition() is Textures.NestedCollection ).SelectMany( GetDefinitionElementNames ) );
 
             // Token element names are offered only when the property belongs to a step definition.
-            if ( property.Group != null && property.Group.Cyl is Tables.StepDefinition )
+            if ( property.Group != null && property.Group.Owner is Tables.StepDefinition )
             {
                 result.AddRange( future.GetTokenDefinitions().SelectMany( GetTokenElementNames ).OrderBy( m => m ) );
             }

@@ -1124,7 +1124,7 @@ namespace Bindings
             }
             // Columns of a table definition that its data source reports for this property are
             // classified as Option0. TableKeyProperty columns are classified as Option1.
-            if (property.Group?.Cyl is TableDefinition tableDefinition && tableDefinition.DataSource.IsKeyProperty(property))
+            if (property.Group?.Owner is TableDefinition tableDefinition && tableDefinition.DataSource.IsKeyProperty(property))
             {
                 attribArray.Add(new Dorvetec.Containers.ClassificationAttribute(FactoryOption.Option0));
             }

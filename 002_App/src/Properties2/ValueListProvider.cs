@@ -141,7 +141,7 @@ namespace Properties2
             values.AddRange(currentElement.GetQueryHelper().AllReferences().Where(p => p.Definition() is NestedCollection).SelectMany(NamesFromReference));
 
             // Token state names are offered only when the property sits on a step definition.
-            if (this.property.Group != null && this.property.Group.Cyl is StepDefinition)
+            if (this.property.Group != null && this.property.Group.Owner is StepDefinition)
             {
                 values.AddRange(currentElement.GetTokenDefinitions().SelectMany(StateNamesOf).OrderBy(a => a));
             }

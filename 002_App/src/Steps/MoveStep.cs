@@ -73,8 +73,8 @@ namespace Steps
 				Description = ResourceStrings.CategoryName_AdvancedOptions,
 				InitiallyExpanded = false
 			};
-			resourceMoveRequests.Definitions.A(basicGroup);
-			resourceMoveRequests.Definitions.A(advancedGroup);
+			resourceMoveRequests.Definitions.AddGroup(basicGroup);
+			resourceMoveRequests.Definitions.AddGroup(advancedGroup);
 
 			EnumProperty resourceType = new EnumProperty("ResourceType", typeof(ObjectSeizeType))
 			{

@@ -389,8 +389,8 @@ namespace Steps2
 			global::Properties2.PropertyGroup secondaryGroup = secondaryGroupDefinition;
 			// Both groups are added before the row properties, so rows have a primary group,
 			// initially expanded, and a secondary group, initially collapsed, ready to hold them.
-			reservations.Definitions.A(primaryGroup);
-			reservations.Definitions.A(secondaryGroup);
+			reservations.Definitions.AddGroup(primaryGroup);
+			reservations.Definitions.AddGroup(secondaryGroup);
 			// Row fields repeat the top-level dependency links but point at the row's own
 			// controllers. A row's visibility therefore follows its own values, not the top-level
 			// ones.

@@ -308,8 +308,8 @@ namespace Steps2
 			};
 			// Two groups are set up for the repeat rows. Only the skip condition uses the cP
 			// category, so it is kept apart from the main settings.
-			suspendActions.Definitions.A(primaryGroup);
-			suspendActions.Definitions.A(secondaryGroup);
+			suspendActions.Definitions.AddGroup(primaryGroup);
+			suspendActions.Definitions.AddGroup(secondaryGroup);
 			EnumProperty suspendActionsSuspendType = new("SuspendActionsSuspendType", typeof(global::Dorvetec.DorvetecEnums.SuspendResumeType))
 			{
 				DisplayName = ResourceStrings.SuspendSuspendTypeDisplayName(), Description = ResourceStrings.SuspendSuspendTypeDescription(), CategoryName = ResourceStrings.CategoryName_BasicLogic,

@@ -838,7 +838,7 @@ namespace Storage {
                 this.SetDescription(Localization.ResourceStrings.ElementDescriptionCostCenter);
                 // The root group's existing entries are cleared before the two groups are added,
                 // so those are the only groups shown.
-                this.GetRootPropertyGroup().A().Clear();
+                this.GetRootPropertyGroup().GetCategories().Clear();
                 Properties2.PropertyGroup mainGroup = new Properties2.PropertyGroup();
                 mainGroup.Name = Localization.ResourceStrings.CategoryName_Financials;
                 mainGroup.Description = Localization.ResourceStrings.CategoryName_Financials;
@@ -847,8 +847,8 @@ namespace Storage {
                 advancedGroup.Name = Localization.ResourceStrings.CategoryName_ReportingAndLogging;
                 advancedGroup.Description = Localization.ResourceStrings.CategoryName_ReportingAndLogging;
                 advancedGroup.InitiallyExpanded = false;
-                this.GetRootPropertyGroup().A().Add(mainGroup);
-                this.GetRootPropertyGroup().A().Add(advancedGroup);
+                this.GetRootPropertyGroup().GetCategories().Add(mainGroup);
+                this.GetRootPropertyGroup().GetCategories().Add(advancedGroup);
                 LogExpressions.ElementReferenceProperty parentCostCenter = new LogExpressions.ElementReferenceProperty("ParentCostCenter", typeof(CostCenterElement));
                 parentCostCenter.DisplayName = Localization.ResourceStrings.CostCenterParentCostCenterDisplayName();
                 parentCostCenter.Description = Localization.ResourceStrings.CostCenterParentCostCenterDescription();

@@ -715,7 +715,7 @@ namespace Storage
         {
             PartListEditor editor = new PartListEditor();
             editor.Owner = definition;
-            SequenceAligner.Align<PropertyGroup, List<PropertyGroup>>(oldBase.GetRootPropertyGroup().A(), newBase.GetRootPropertyGroup().A(), DelegateCache.Instance.CountPEList, DelegateCache.Instance.ItemPEList, editor.MovePartTo, editor.SwapParts, DelegateCache.Instance.ComparePEByName, editor.RemovePartAt, editor.MovePartFrom, DelegateCache.Instance.ClearPEList);
+            SequenceAligner.Align<PropertyGroup, List<PropertyGroup>>(oldBase.GetRootPropertyGroup().GetCategories(), newBase.GetRootPropertyGroup().GetCategories(), DelegateCache.Instance.CountPEList, DelegateCache.Instance.ItemPEList, editor.MovePartTo, editor.SwapParts, DelegateCache.Instance.ComparePEByName, editor.RemovePartAt, editor.MovePartFrom, DelegateCache.Instance.ClearPEList);
         }
 
         private void TrackDisposable(List<IDisposable> disposables, Func<ObjectDefinition, IDisposable> factory)

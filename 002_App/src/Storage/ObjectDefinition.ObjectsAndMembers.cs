@@ -96,7 +96,7 @@ namespace Storage {
         public override TreeItemList GetGridPropertyItemList(TreeItemList items, Bindings.ObjectDefinition definition) {
             // Group items are added first so the property items in the second pass can find their
             // parent rows.
-            foreach (var group in propertyGroup.A()) {
+            foreach (var group in propertyGroup.GetCategories()) {
                 TreeItem parent = null;
                 if (group.ParentGroup() != null)
                     parent = items.FindOrAdd(group.ParentGroup().Name);
@@ -555,8 +555,8 @@ namespace Storage {
                     properties.Add(property);
                 }
             }
-            foreach (var group in source.GetRootPropertyGroup().A())
-                properties.A(group);
+            foreach (var group in source.GetRootPropertyGroup().GetCategories())
+                properties.AddGroup(group);
             foreach (var state in source.GetStates())
                 states.AddItem(state);
             foreach (var definition in source.GetEvents())

@@ -432,7 +432,7 @@ namespace Storage
 
             internal void RemovePartAt(int index)
             {
-                Owner.RemovePropertyGroup(Owner.GetRootPropertyGroup().A()[index]);
+                Owner.RemovePropertyGroup(Owner.GetRootPropertyGroup().GetCategories()[index]);
             }
 
             /// <summary>
@@ -440,7 +440,7 @@ namespace Storage
             /// </summary>
             internal void MovePartFrom(PropertyGroup group, int index)
             {
-                if (!ReferenceEquals(Owner.GetRootPropertyGroup().A()[index], group))
+                if (!ReferenceEquals(Owner.GetRootPropertyGroup().GetCategories()[index], group))
                 {
                     Owner.ReplacePropertyGroup(index, group);
                 }

@@ -35,21 +35,21 @@ namespace Storage
             // SetResourceColumnsVisible name for name; a name left out of one of the two would not
             // change when visibility is toggled.
             ContextFlags context = this.GetRootPropertyGroup();
-            context.A("ResourceIdleCostRate", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("ResourceCostPerUse", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("ResourceUsageCostRate", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("LogResourceUsage", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("DisplayCategory", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("DisplayColor", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("IncludeInPlanResourceConstraints", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("CapacityType", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A(InitialCapacityName, FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("InitialWorkSchedule", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("WorkDayExceptions", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("WorkPeriodExceptions", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("RankingRule", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("RankingExpression", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
-            context.A("DynamicSelectionRule", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("ResourceIdleCostRate", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("ResourceCostPerUse", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("ResourceUsageCostRate", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("LogResourceUsage", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("DisplayCategory", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("DisplayColor", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("IncludeInPlanResourceConstraints", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("CapacityType", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty(InitialCapacityName, FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("InitialWorkSchedule", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("WorkDayExceptions", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("WorkPeriodExceptions", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("RankingRule", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("RankingExpression", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
+            context.FindProperty("DynamicSelectionRule", FactoryFlag.Flag0).SetLocalVisible(new bool?(false), context);
         }
 
         private void SetResourceColumnsVisible()
@@ -57,21 +57,21 @@ namespace Storage
             // Shows the same fifteen fields that SetResourceColumnsHidden hides. Keep both lists
             // identical.
             ContextFlags context = this.GetRootPropertyGroup();
-            context.A("ResourceIdleCostRate", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("ResourceCostPerUse", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("ResourceUsageCostRate", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("LogResourceUsage", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("DisplayCategory", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("DisplayColor", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("IncludeInPlanResourceConstraints", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("CapacityType", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A(InitialCapacityName, FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("InitialWorkSchedule", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("WorkDayExceptions", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("WorkPeriodExceptions", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("RankingRule", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("RankingExpression", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
-            context.A("DynamicSelectionRule", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("ResourceIdleCostRate", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("ResourceCostPerUse", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("ResourceUsageCostRate", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("LogResourceUsage", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("DisplayCategory", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("DisplayColor", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("IncludeInPlanResourceConstraints", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("CapacityType", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty(InitialCapacityName, FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("InitialWorkSchedule", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("WorkDayExceptions", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("WorkPeriodExceptions", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("RankingRule", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("RankingExpression", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
+            context.FindProperty("DynamicSelectionRule", FactoryFlag.Flag0).SetLocalVisible(new bool?(true), context);
         }
 
         public override bool IsJustAFactory
@@ -301,9 +301,9 @@ namespace Storage
             // This is the second refresh, made after the children have been updated. The first one
             // runs before the handlers and children see the property.
             this.RefreshAndUpdate();
-            // Changes are applied only on the definition that context.Cyl names. K() is always the
+            // Changes are applied only on the definition that context.Owner names. K() is always the
             // last call on the context in these paths.
-            if (context.Cyl == this)
+            if (context.Owner == this)
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
@@ -372,7 +372,7 @@ namespace Storage
                 // instead of allocating a new one.
                 this.Coordinator.Project.Sessions.ForEach(ObjectDefinition.DelegateCache.OcCollectionAction ?? (ObjectDefinition.DelegateCache.OcCollectionAction = new System.Action<ModelSession>(ObjectDefinition.DelegateCache.Instance.ApplyStyleIfPresent)));
             }
-            if (context.Cyl == this)
+            if (context.Owner == this)
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
@@ -422,7 +422,7 @@ namespace Storage
             {
                 this.ForEachDependentModel(new System.Action<ObjectDefinition>(moveContext.Apply));
             }
-            if (context.Cyl == this)
+            if (context.Owner == this)
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
@@ -450,7 +450,7 @@ namespace Storage
             {
                 this.ForEachDependentModel(new System.Action<ObjectDefinition>(replacer.ApplyReplace));
             }
-            if (context.Cyl == this)
+            if (context.Owner == this)
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
@@ -481,7 +481,7 @@ namespace Storage
             {
                 this.ForEachDependentModel(new System.Action<ObjectDefinition>(registrar.Apply));
             }
-            if (registrar.ObjectType.Cyl == this)
+            if (registrar.ObjectType.Owner == this)
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
@@ -530,7 +530,7 @@ namespace Storage
             {
                 this.ForEachDependentModel(new System.Action<ObjectDefinition>(resolver.Apply));
             }
-            if (resolver.Source.Cyl == this)
+            if (resolver.Source.Owner == this)
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
@@ -553,7 +553,7 @@ namespace Storage
             // context.H() holds.
             this.ForEachDependentModel(new System.Action<ObjectDefinition>(changeContext.NotifyObjectTypeChanged));
             this.RefreshAndUpdate();
-            if (changeContext.ObjectType.Cyl == this)
+            if (changeContext.ObjectType.Owner == this)
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
@@ -760,19 +760,19 @@ namespace Storage
         {
             // The list is updated before the notification, so the children see the group already
             // in place.
-            this.GetRootPropertyGroup().A().Insert(index, group);
+            this.GetRootPropertyGroup().GetCategories().Insert(index, group);
             this.NotifyPropertyGroupInserted(group, index);
         }
 
         private void RemovePropertyGroup(PropertyGroup group)
         {
-            this.GetRootPropertyGroup().A().Remove(group);
+            this.GetRootPropertyGroup().GetCategories().Remove(group);
             this.NotifyPropertyGroupRemoved(group);
         }
 
         private void ReplacePropertyGroup(int index, PropertyGroup group)
         {
-            this.GetRootPropertyGroup().A()[index] = group;
+            this.GetRootPropertyGroup().GetCategories()[index] = group;
             this.NotifyPropertyGroupReplaced(index, group);
         }
 
@@ -817,7 +817,7 @@ namespace Storage
             moveContext.From = fromIndex;
             moveContext.To = toIndex;
             // Moving a property group applies no changes, unlike insert, remove and replace.
-            this.MoveListItem(this.GetRootPropertyGroup().A(), moveContext.From, moveContext.To);
+            this.MoveListItem(this.GetRootPropertyGroup().GetCategories(), moveContext.From, moveContext.To);
             this.ForEachDependentModel(new System.Action<ObjectDefinition>(moveContext.Apply));
         }
 

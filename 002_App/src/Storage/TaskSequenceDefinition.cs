@@ -53,7 +53,7 @@ namespace Storage
             PropertyGroup tasksRepeatGroupHeader = new PropertyGroup { Name = ResourceStrings.CategoryName_TaskInformation, Description = ResourceStrings.CategoryName_TaskInformation, InitiallyExpanded = true };
             // The header group goes in before any member, and each member uses its Name as
             // CategoryName so the members are listed under it.
-            tasksRepeatGroup.Definitions.A(tasksRepeatGroupHeader);
+            tasksRepeatGroup.Definitions.AddGroup(tasksRepeatGroupHeader);
 
             // Add the members to the repeat group.
             NumericProperty taskID = new NumericProperty("TaskIDNumber", NumericDataType.Integer);
@@ -155,7 +155,7 @@ namespace Storage
             loopbackRepeatGroup.CategoryName = ResourceStrings.CategoryName_BasicLogic;
             loopbackRepeatGroup.RequiredValue = false;
             PropertyGroup loopbackRepeatGroupHeader = new PropertyGroup { Name = ResourceStrings.CategoryName_LoopbackBranch, Description = ResourceStrings.CategoryName_LoopbackBranch, InitiallyExpanded = true };
-            loopbackRepeatGroup.Definitions.A(loopbackRepeatGroupHeader);
+            loopbackRepeatGroup.Definitions.AddGroup(loopbackRepeatGroupHeader);
 
             // The loopback from and to columns use the same switches as the task columns. IDs
             // apply when the precedence method is not zero, and sequence numbers apply when it is

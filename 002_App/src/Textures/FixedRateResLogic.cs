@@ -116,12 +116,12 @@ namespace Textures
       // reports true.
       if (!SupportsFacilityView)
       {
-        GetRootPropertyGroup().A("TransferInConstraintsType", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
-        GetRootPropertyGroup().A("TransferInCondition", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
-        GetRootPropertyGroup().A("TransferOutConstraintsType", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
-        GetRootPropertyGroup().A("TransferOutCondition", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
-        GetRootPropertyGroup().A("ExpectedSetupTimeExpression", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
-        GetRootPropertyGroup().A("ExpectedOperationTimeExpression", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
+        GetRootPropertyGroup().FindProperty("TransferInConstraintsType", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
+        GetRootPropertyGroup().FindProperty("TransferInCondition", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
+        GetRootPropertyGroup().FindProperty("TransferOutConstraintsType", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
+        GetRootPropertyGroup().FindProperty("TransferOutCondition", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
+        GetRootPropertyGroup().FindProperty("ExpectedSetupTimeExpression", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
+        GetRootPropertyGroup().FindProperty("ExpectedOperationTimeExpression", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
       }
 
       base.DefineObjectClassElements(ObjectClass.Fixed);

@@ -89,9 +89,9 @@ namespace Textures
 			GetRootPropertyGroup().Add(wI);
 			// Inherited cost properties are fetched from the base schema and hidden or
 			// re-described locally rather than redefined.
-			GetRootPropertyGroup().A("ParentCostCenter", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
-			GetRootPropertyGroup().A("InitialCost", FactoryFlag.Flag0).Description = ResourceStrings.AgentInitialCostDescription();
-			GetRootPropertyGroup().A("InitialCostRate", FactoryFlag.Flag0).Description = ResourceStrings.AgentInitialCostRateDescription();
+			GetRootPropertyGroup().FindProperty("ParentCostCenter", FactoryFlag.Flag0).SetLocalVisible(false, GetRootPropertyGroup());
+			GetRootPropertyGroup().FindProperty("InitialCost", FactoryFlag.Flag0).Description = ResourceStrings.AgentInitialCostDescription();
+			GetRootPropertyGroup().FindProperty("InitialCostRate", FactoryFlag.Flag0).Description = ResourceStrings.AgentInitialCostRateDescription();
 			PoseObject movementClassDefinition = new PoseObject("Movement", false, false);
 			movementClassDefinition.CurrentValue = 0.0;
 			movementClassDefinition.Description = ResourceStrings.AgentMovementDescription();
@@ -758,7 +758,7 @@ namespace Textures
 			// "MaximumNumberInSystem" is redirected to "MaximumNumberInSystemLimit".
 			if (context.GetFileVersion() < 134 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "MaximumNumberInSystem"))
 			{
-				return GetRootPropertyGroup().A("MaximumNumberInSystemLimit", FactoryFlag.Flag0);
+				return GetRootPropertyGroup().FindProperty("MaximumNumberInSystemLimit", FactoryFlag.Flag0);
 			}
 
 			return base.GetPropertyForLoad(propertyName, context);

@@ -213,11 +213,11 @@ namespace Visuals
 			{
 				if (global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ConsumedQuantity"))
 				{
-					return GetRootPropertyGroup().A("ConsumedMaterialQuantity", global::AllocationModel.FactoryFlag.Flag0);
+					return GetRootPropertyGroup().FindProperty("ConsumedMaterialQuantity", global::AllocationModel.FactoryFlag.Flag0);
 				}
 				else if (global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ProducedQuantity"))
 				{
-					return GetRootPropertyGroup().A("ProducedMaterialQuantity", global::AllocationModel.FactoryFlag.Flag0);
+					return GetRootPropertyGroup().FindProperty("ProducedMaterialQuantity", global::AllocationModel.FactoryFlag.Flag0);
 				}
 			}
 			return base.GetPropertyForLoad(propertyName, count);

@@ -158,7 +158,7 @@ namespace Visuals
 				Description = global::Localization.ResourceStrings.CategoryName_ReleaseBatchEarlyTrigger
 			};
 			ReleaseBatchEarlyTriggersRGEleType.InitiallyExpanded = true;
-			ReleaseBatchEarlyTriggersPP.Definitions.A(ReleaseBatchEarlyTriggersRGEleType);
+			ReleaseBatchEarlyTriggersPP.Definitions.AddGroup(ReleaseBatchEarlyTriggersRGEleType);
 
 			// The default is taken from RenegeTriggerType.NA's name, not from this property's own
 			// enum.

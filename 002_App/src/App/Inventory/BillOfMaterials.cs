@@ -374,13 +374,13 @@ namespace App.Inventory
             basicGroup.Description = ResourceStrings.CategoryName_ComponentInformation;
             basicGroup.InitiallyExpanded = true;
             PropertyGroup basic = basicGroup;
-            components.Definitions.A(basic);
+            components.Definitions.AddGroup(basic);
             PropertyGroup validityGroup = new PropertyGroup();
             validityGroup.Name = ResourceStrings.CategoryName_ValidityConstraints;
             validityGroup.Description = ResourceStrings.CategoryName_ValidityConstraints;
             validityGroup.InitiallyExpanded = false;
             PropertyGroup validity = validityGroup;
-            components.Definitions.A(validity);
+            components.Definitions.AddGroup(validity);
             PropertyDefinition componentId = new PropertyDefinition("ComponentID")
             {
                 DisplayName = ResourceStrings.BillOfMaterials_ComponentID_DisplayName,
@@ -737,13 +737,13 @@ namespace App.Inventory
             basicGroup.Description = ResourceStrings.CategoryName_AlternativeBOMInformation;
             basicGroup.InitiallyExpanded = true;
             PropertyGroup basic = basicGroup;
-            alternatives.Definitions.A(basic);
+            alternatives.Definitions.AddGroup(basic);
             PropertyGroup validityGroup = new PropertyGroup();
             validityGroup.Name = ResourceStrings.CategoryName_ValidityConstraints;
             validityGroup.Description = ResourceStrings.CategoryName_ValidityConstraints;
             validityGroup.InitiallyExpanded = false;
             PropertyGroup validity = validityGroup;
-            alternatives.Definitions.A(validity);
+            alternatives.Definitions.AddGroup(validity);
             ElementReferenceProperty bomName = new ElementReferenceProperty("BOMName", typeof(BillOfMaterialsElement))
             {
                 DisplayName = ResourceStrings.BillOfMaterialsGroup_BOMName_DisplayName,

@@ -78,8 +78,8 @@ namespace App.Inventory
             advancedCategory.InitiallyExpanded = false;
             // Adds the two categories to the resource group, with the basic one expanded and the
             // advanced one collapsed.
-            activityResources.Definitions.A(basicCategory);
-            activityResources.Definitions.A(advancedCategory);
+            activityResources.Definitions.AddGroup(basicCategory);
+            activityResources.Definitions.AddGroup(advancedCategory);
             EnumProperty objectType = new EnumProperty("ObjectType", typeof(ObjectSeizeType));
             objectType.DefaultString = ObjectSeizeType.Object.ToString();
             objectType.Description = ResourceStrings.OperationObjectTypeDescription();
@@ -269,20 +269,20 @@ namespace App.Inventory
             {
                 if (StringExtensions.IsSameIgnoreCaseAlt(name, "RequestVisit"))
                 {
-                    return (this.GetRootPropertyGroup().A("ActivityResources", FactoryFlag.Flag0) as RepeatingPropertyDefinition).Definitions.A("RequestMove", FactoryFlag.Flag0);
+                    return (this.GetRootPropertyGroup().FindProperty("ActivityResources", FactoryFlag.Flag0) as RepeatingPropertyDefinition).Definitions.FindProperty("RequestMove", FactoryFlag.Flag0);
                 }
                 else if (StringExtensions.IsSameIgnoreCaseAlt(name, "VisitPriority"))
                 {
-                    return (this.GetRootPropertyGroup().A("ActivityResources", FactoryFlag.Flag0) as RepeatingPropertyDefinition).Definitions.A("MovePriority", FactoryFlag.Flag0);
+                    return (this.GetRootPropertyGroup().FindProperty("ActivityResources", FactoryFlag.Flag0) as RepeatingPropertyDefinition).Definitions.FindProperty("MovePriority", FactoryFlag.Flag0);
                 }
             }
             if (context.GetFileVersion() < 20 && StringExtensions.IsSameIgnoreCaseAlt(name, "NodeName"))
             {
-                return (this.GetRootPropertyGroup().A("ActivityResources", FactoryFlag.Flag0) as RepeatingPropertyDefinition).Definitions.A("DestinationNode", FactoryFlag.Flag0);
+                return (this.GetRootPropertyGroup().FindProperty("ActivityResources", FactoryFlag.Flag0) as RepeatingPropertyDefinition).Definitions.FindProperty("DestinationNode", FactoryFlag.Flag0);
             }
             if (context.GetFileVersion() < 138 && StringExtensions.IsSameIgnoreCaseAlt(name, "AccrueUsageCosts"))
             {
-                return (this.GetRootPropertyGroup().A("ActivityResources", FactoryFlag.Flag0) as RepeatingPropertyDefinition).Definitions.A("RecordResourceCost", FactoryFlag.Flag0);
+                return (this.GetRootPropertyGroup().FindProperty("ActivityResources", FactoryFlag.Flag0) as RepeatingPropertyDefinition).Definitions.FindProperty("RecordResourceCost", FactoryFlag.Flag0);
             }
             return base.GetPropertyForLoad( name, context );
 

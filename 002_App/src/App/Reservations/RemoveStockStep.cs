@@ -57,14 +57,14 @@ namespace App.Reservations
             tableProperty.RequiredValue = false;
 
             string categoryGeneral = ResourceStrings.CategoryName_StockRemoval;
-            tableProperty.Definitions.A(new PropertyGroup()
+            tableProperty.Definitions.AddGroup(new PropertyGroup()
             {
                 Name = categoryGeneral,
                 Description = categoryGeneral,
                 InitiallyExpanded = true
             });
             string categoryOperations = ResourceStrings.CategoryName_AdvancedOptions;
-            tableProperty.Definitions.A(new PropertyGroup()
+            tableProperty.Definitions.AddGroup(new PropertyGroup()
             {
                 Name = categoryOperations,
                 Description = categoryOperations,

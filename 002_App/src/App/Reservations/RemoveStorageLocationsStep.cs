@@ -39,14 +39,14 @@ namespace App.Reservations
             // Zero rows are allowed, in which case the step removes no storage locations.
             tableProperty.RequiredValue = false;
             string rowBasedCommonCategoryNameGeneral = ResourceStrings.CategoryName_StorageLocationRemoval;
-            tableProperty.Definitions.A(new PropertyGroup()
+            tableProperty.Definitions.AddGroup(new PropertyGroup()
             {
                 Name = rowBasedCommonCategoryNameGeneral,
                 Description = rowBasedCommonCategoryNameGeneral,
                 InitiallyExpanded = true
             });
             string rowBasedCommonCategoryNameOperations = ResourceStrings.CategoryName_AdvancedOptions;
-            tableProperty.Definitions.A(new PropertyGroup()
+            tableProperty.Definitions.AddGroup(new PropertyGroup()
             {
                 Name = rowBasedCommonCategoryNameOperations,
                 Description = rowBasedCommonCategoryNameOperations,

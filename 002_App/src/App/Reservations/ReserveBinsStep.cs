@@ -39,9 +39,9 @@ namespace App.Reservations
 				RequiredValue = false
 			};
 			var generalGroup = new PropertyGroup() { Name = ResourceStrings.CategoryName_SelectionRule, Description = ResourceStrings.CategoryName_SelectionRule, InitiallyExpanded = true };
-			selectionRules.Definitions.A(generalGroup);
+			selectionRules.Definitions.AddGroup(generalGroup);
 			var advancedGroup = new PropertyGroup() { Name = ResourceStrings.CategoryName_AdvancedOptions, Description = ResourceStrings.CategoryName_AdvancedOptions, InitiallyExpanded = false };
-			selectionRules.Definitions.A(advancedGroup);
+			selectionRules.Definitions.AddGroup(advancedGroup);
 			var phaseNumber = new ExpressionProperty("PhaseNumber")
 			{
 				DisplayName = ResourceStrings.ReserveBinsPhaseNumberDisplayName(),

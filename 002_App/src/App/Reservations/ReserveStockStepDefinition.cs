@@ -45,13 +45,13 @@ namespace App.Reservations
 			primaryGroupSetup.Description = ResourceStrings.CategoryName_SelectionRule;
 			primaryGroupSetup.InitiallyExpanded = true;
 			PropertyGroup primaryGroup = primaryGroupSetup;
-			selectionRules.Definitions.A(primaryGroup);
+			selectionRules.Definitions.AddGroup(primaryGroup);
 			PropertyGroup advancedGroupSetup = new PropertyGroup();
 			advancedGroupSetup.Name = ResourceStrings.CategoryName_AdvancedOptions;
 			advancedGroupSetup.Description = ResourceStrings.CategoryName_AdvancedOptions;
 			advancedGroupSetup.InitiallyExpanded = false;
 			PropertyGroup advancedGroup = advancedGroupSetup;
-			selectionRules.Definitions.A(advancedGroup);
+			selectionRules.Definitions.AddGroup(advancedGroup);
 			// The phase number defaults to 1, so a rule row that is left untouched gets phase 1.
 			ExpressionProperty phaseNumber = new ExpressionProperty("PhaseNumber")
 			{

@@ -132,8 +132,8 @@ namespace App.Reservations
 			advancedGroupSetup.Description = ResourceStrings.CategoryName_AdvancedOptions;
 			advancedGroupSetup.InitiallyExpanded = false;
 			PropertyGroup advancedGroup = advancedGroupSetup;
-			resumeActions.Definitions.A(basicGroup);
-			resumeActions.Definitions.A(advancedGroup);
+			resumeActions.Definitions.AddGroup(basicGroup);
+			resumeActions.Definitions.AddGroup(advancedGroup);
 			EnumProperty actionResumeType = new EnumProperty("ResumeActionsResumeType", typeof(SuspendResumeType))
 			{
 				DisplayName = ResourceStrings.Resume_ResumeType_DisplayName,

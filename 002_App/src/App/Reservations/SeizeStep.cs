@@ -66,8 +66,8 @@ namespace App.Reservations
 			advancedGroupDefinition.InitiallyExpanded = false;
 			Properties2.PropertyGroup advancedGroup = advancedGroupDefinition;
 			// The groups are added to the row definitions before any property is added.
-			resourceSeizes.Definitions.A(basicGroup);
-			resourceSeizes.Definitions.A(advancedGroup);
+			resourceSeizes.Definitions.AddGroup(basicGroup);
+			resourceSeizes.Definitions.AddGroup(advancedGroup);
 			Storage.EnumProperty resourceTypeDefinition = new Storage.EnumProperty("ResourceType", typeof(Dorvetec.DorvetecEnums.ObjectSeizeType))
 			{
 				DisplayName = global::Localization.ResourceStrings.SeizeResourceTypeDisplayName(),
