@@ -65,13 +65,13 @@ namespace Bindings
         /// <summary>
         /// Whether a change of this group reaches the definitions derived from its owner.
         /// </summary>
-        public bool H() => owner is Hosting.ElementDefinition;
+        public bool ReachesDependentModels() => owner is Hosting.ElementDefinition;
 
         /// <summary>
         /// Closes a change of the group: the views of the group are told once the owner and its
         /// children have been updated.
         /// </summary>
-        public void K()
+        public void NotifyChanged()
         {
             if (updateDepth > 0)
             {
@@ -88,7 +88,7 @@ namespace Bindings
         /// </summary>
         public void NotifyInstanceRemoved()
         {
-            K();
+            NotifyChanged();
         }
 
         private int updateDepth;
@@ -112,7 +112,7 @@ namespace Bindings
             if (updateDepth == 0 && changedWhileUpdating)
             {
                 changedWhileUpdating = false;
-                K();
+                NotifyChanged();
             }
         }
 
@@ -145,7 +145,7 @@ namespace Bindings
         /// Walks the definitions in order; callers use it in foreach, as a List enumerator, or as
         /// a disposable cursor.
         /// </summary>
-        public DefinitionCursor a() => new DefinitionCursor(definitions);
+        public DefinitionCursor GetDefinitionCursor() => new DefinitionCursor(definitions);
 
         public List<PropertyDefinition> GetPropertyList() => definitions;
 
@@ -174,7 +174,7 @@ namespace Bindings
                 owner.NotifyPropertyInserted(this, definition, index, null);
             // Model definitions end the change themselves; for any other owner it ends here.
             if (!(owner is Storage.ObjectDefinition))
-                K();
+                NotifyChanged();
             ListChanged?.Invoke(this, new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemAdded, index));
         }
 
@@ -188,7 +188,7 @@ namespace Bindings
                 owner.NotifyPropertyRemoved(this, definition, index, null);
             // Model definitions end the change themselves; for any other owner it ends here.
             if (!(owner is Storage.ObjectDefinition))
-                K();
+                NotifyChanged();
             ListChanged?.Invoke(this, new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemDeleted, index));
         }
 
@@ -225,7 +225,7 @@ namespace Bindings
                 owner.NotifyPropertyReplaced(this, index, old, definition, new PropertyDefinition.PropertyChangeKind(values));
             // Model definitions end the change themselves; for any other owner it ends here.
             if (!(owner is Storage.ObjectDefinition))
-                K();
+                NotifyChanged();
         }
 
         public void Move(int fromIndex, int toIndex)
@@ -250,10 +250,10 @@ namespace Bindings
         /// </summary>
         public PropertyDefinition FindProperty(string name, FactoryFlag flag)
         {
-            return A(definition => string.Equals(definition.Name, name, StringComparison.OrdinalIgnoreCase), flag);
+            return FindMatchingProperty(definition => string.Equals(definition.Name, name, StringComparison.OrdinalIgnoreCase), flag);
         }
 
-        public PropertyDefinition A(Predicate<PropertyDefinition> match, FactoryFlag flag)
+        public PropertyDefinition FindMatchingProperty(Predicate<PropertyDefinition> match, FactoryFlag flag)
         {
             foreach (var definition in definitions)
             {
@@ -264,7 +264,7 @@ namespace Bindings
             {
                 foreach (var repeating in definitions.OfType<RepeatingPropertyDefinition>())
                 {
-                    var found = repeating.Definitions.A(match, flag);
+                    var found = repeating.Definitions.FindMatchingProperty(match, flag);
                     if (found != null)
                         return found;
                 }
@@ -316,7 +316,7 @@ namespace Bindings
             if (owner != null)
                 owner.NotifyPropertyInserted(this, definition, index, values);
             if (!(owner is Storage.ObjectDefinition))
-                K();
+                NotifyChanged();
             ListChanged?.Invoke(this, new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemAdded, index));
         }
 
@@ -332,7 +332,7 @@ namespace Bindings
             if (owner != null)
                 owner.NotifyPropertyRemoved(this, definition, index, values);
             if (!(owner is Storage.ObjectDefinition))
-                K();
+                NotifyChanged();
             if (notifyDefinition)
                 definition.NotifyPropertyRemoved();
             ListChanged?.Invoke(this, new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemDeleted, index));
@@ -399,7 +399,7 @@ namespace Bindings
         /// </summary>
         public void RaiseLayoutChanged(PropertyDefinition property)
         {
-            K();
+            NotifyChanged();
         }
 
         private void RaiseItemChanged(PropertyDefinition property)
@@ -407,7 +407,7 @@ namespace Bindings
             int index = definitions.IndexOf(property);
             if (index >= 0)
                 ListChanged?.Invoke(this, new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.ItemChanged, index));
-            K();
+            NotifyChanged();
         }
 
         /// <summary>

@@ -265,7 +265,7 @@ namespace Bindings
             #endregion
 
             #region Find table value properties and add corresponding list view items
-            foreach (var cprop in this.rgDef.Definitions.a())
+            foreach (var cprop in this.rgDef.Definitions.GetDefinitionCursor())
             {
                 foreach (var prop in this.GetPropertyItems(cprop, this.rgDef.Definitions))
                 {

@@ -182,7 +182,7 @@ namespace Bindings
                 collection.Add( TreeItem.Create( propGroupDefinition.Name, propGroupDefinition.DisplayName( ), item, propGroupDefinition.Description, propGroupDefinition.InitiallyExpanded ) );
             }
 
-            foreach( PropertyDefinition propDefinition in propertyGroup.a( ) )
+            foreach( PropertyDefinition propDefinition in propertyGroup.GetDefinitionCursor( ) )
             {
                 TreeItem i = propDefinition.GetGridItemProperties( propertyGroup );
                 // A child property attaches to its parent property's row; that row must already be
@@ -274,7 +274,7 @@ namespace Bindings
             // When tables are requested, no property choices are offered at this level.
             if( !context.HasFlag( AutoCompleteOptions.IncludeTables ) )
             {
-                foreach( PropertyDefinition p in GetRootPropertyGroup().a() )
+                foreach( PropertyDefinition p in GetRootPropertyGroup().GetDefinitionCursor() )
                 {
                     if( p.IsVisibleIn( GetRootPropertyGroup() ) && !p.IsLocked())
                     {

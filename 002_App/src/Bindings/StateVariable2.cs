@@ -148,7 +148,7 @@ namespace Bindings {
                 else {
                     // The first property with the exact stripped name wins; a match that is not
                     // numeric is an error and sets Choice to null.
-                    foreach (PropertyDefinition prop in Context.Source.Parent.GetRootPropertyGroup().a()) {
+                    foreach (PropertyDefinition prop in Context.Source.Parent.GetRootPropertyGroup().GetDefinitionCursor()) {
                         if (prop.Name == stripped) {
                             this.Choice = prop as NumericProperty;
                             if (this.Choice == null) {

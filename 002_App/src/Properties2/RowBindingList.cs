@@ -458,7 +458,7 @@ namespace Properties2
             PropertyDescriptorCollection properties = new PropertyDescriptorCollection(null);
             if (repeatGroup.BU() != null)
             {
-                using var enumerator = ((RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.a().GetEnumerator();
+                using var enumerator = ((RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.GetDefinitionCursor().GetEnumerator();
                 while (enumerator.MoveNext())
                 {
                     PropertyDefinition current = enumerator.Current;

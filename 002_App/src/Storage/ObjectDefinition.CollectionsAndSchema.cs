@@ -1028,7 +1028,7 @@ internal partial class ObjectDefinition : ElementDefinition, GalteZa.IModel, Gal
         if (repeating != null)
         {
             repeating.SetOwner(this);
-            using (List<PropertyDefinition>.Enumerator enumerator = repeating.Definitions.a())
+            using (List<PropertyDefinition>.Enumerator enumerator = repeating.Definitions.GetDefinitionCursor())
             {
                 while (enumerator.MoveNext())
                 {

@@ -746,7 +746,7 @@ namespace Storage
 					collector.Owner.GetModel().ForEachProperty(new Action<PropertyDefinition>(collector.Collect));
 				}
 			}
-			foreach (PropertyDefinition item in GetRootPropertyGroup().a())
+			foreach (PropertyDefinition item in GetRootPropertyGroup().GetDefinitionCursor())
 			{
 				VisiblePropertyCollector collector = new VisiblePropertyCollector();
 				collector.Context = context;

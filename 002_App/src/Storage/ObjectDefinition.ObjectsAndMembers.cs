@@ -103,7 +103,7 @@ namespace Storage {
                 items.Add(TreeItem.Create(group.Name, group.DisplayName(), parent,
                     group.Description, group.InitiallyExpanded));
             }
-            using (var enumerator = propertyGroup.a()) {
+            using (var enumerator = propertyGroup.GetDefinitionCursor()) {
                 while (enumerator.MoveNext()) {
                     var matcher = new PropertyNameMatcher();
                     matcher.Property = enumerator.Current;
@@ -549,7 +549,7 @@ namespace Storage {
             var properties = GetRootPropertyGroup();
             var states = GetStates();
             var events = GetEvents();
-            using (var enumerator = source.GetRootPropertyGroup().a()) {
+            using (var enumerator = source.GetRootPropertyGroup().GetDefinitionCursor()) {
                 while (enumerator.MoveNext()) {
                     var property = enumerator.Current;
                     properties.Add(property);

@@ -800,7 +800,7 @@ namespace Storage
 
         private static bool HasActiveTimer(ContextFlags flags)
         {
-            using (List<PropertyDefinition>.Enumerator enumerator = flags.a())
+            using (List<PropertyDefinition>.Enumerator enumerator = flags.GetDefinitionCursor())
             {
                 while (enumerator.MoveNext())
                 {

@@ -284,10 +284,10 @@ namespace Storage
             {
                 action2(adder.Element, adder.Index, adder.Mapping);
             }
-            // The change reaches child definitions only when context.H() holds. A non-null mapping
+            // The change reaches child definitions only when context.ReachesDependentModels() holds. A non-null mapping
             // selects the mapped path, so children receive the row values instead of a plain
             // insert.
-            if (context.H())
+            if (context.ReachesDependentModels())
             {
                 if (adder.Mapping != null)
                 {
@@ -301,13 +301,13 @@ namespace Storage
             // This is the second refresh, made after the children have been updated. The first one
             // runs before the handlers and children see the property.
             this.RefreshAndUpdate();
-            // Changes are applied only on the definition that context.Owner names. K() is always the
+            // Changes are applied only on the definition that context.Owner names. NotifyChanged() is always the
             // last call on the context in these paths.
             if (context.Owner == this)
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
-            context.K();
+            context.NotifyChanged();
         }
 
         [SpecialName]
@@ -353,7 +353,7 @@ namespace Storage
                 this.RemoveName(updater.Property.Name, updater.Property);
             }
             this.UpdateAll(new System.Action<IParentChangeListener>(updater.NotifyParentChange), ObjectDefinition.ChangeHandlers.Leaf, true, null, null, ObjectDefinition.ChangeHandlerDefaults.Initial);
-            if (context.H())
+            if (context.ReachesDependentModels())
             {
                 this.ForEachDependentModel(new System.Action<ObjectDefinition>(updater.ApplyPropertyChange));
             }
@@ -376,7 +376,7 @@ namespace Storage
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
-            context.K();
+            context.NotifyChanged();
         }
 
         [SpecialName]
@@ -418,7 +418,7 @@ namespace Storage
             {
                 action2(context, moveContext.Start, moveContext.Count);
             }
-            if (context.H())
+            if (context.ReachesDependentModels())
             {
                 this.ForEachDependentModel(new System.Action<ObjectDefinition>(moveContext.Apply));
             }
@@ -426,7 +426,7 @@ namespace Storage
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
-            context.K();
+            context.NotifyChanged();
         }
 
         public override void NotifyPropertyReplaced(ContextFlags context, int index, PropertyDefinition oldProperty, PropertyDefinition newProperty, PropertyDefinition.PropertyChangeKind changeKind)
@@ -446,7 +446,7 @@ namespace Storage
             this.UpdateAll(new System.Action<IParentChangeListener>(replacer.NotifyParentChange), ObjectDefinition.ChangeHandlers.Leaf, true, null, null, ObjectDefinition.ChangeHandlerDefaults.Initial);
             this.NotifyGridObjectChanged(replacer.NewProperty);
             this.RefreshAndUpdate();
-            if (context.H())
+            if (context.ReachesDependentModels())
             {
                 this.ForEachDependentModel(new System.Action<ObjectDefinition>(replacer.ApplyReplace));
             }
@@ -454,8 +454,8 @@ namespace Storage
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
-            context.K();
-            // Base is notified last, after K(). In the insert and move handlers base runs first.
+            context.NotifyChanged();
+            // Base is notified last, after NotifyChanged(). In the insert and move handlers base runs first.
             base.NotifyPropertyReplaced(context, replacer.Index, replacer.OldProperty, replacer.NewProperty, replacer.Link);
         }
 
@@ -477,7 +477,7 @@ namespace Storage
                     instance.ejP = instance.NormalizeValue(registrar.Description);
                 }
             }
-            if (registrar.ObjectType.H())
+            if (registrar.ObjectType.ReachesDependentModels())
             {
                 this.ForEachDependentModel(new System.Action<ObjectDefinition>(registrar.Apply));
             }
@@ -485,7 +485,7 @@ namespace Storage
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
-            registrar.ObjectType.K();
+            registrar.ObjectType.NotifyChanged();
         }
 
         public override void NotifyNumericPropertyDefaultUnitSubTypeChanged(NumericProperty property, ContextFlags context, int oldSubType, int newSubType)
@@ -526,7 +526,7 @@ namespace Storage
                     }
                 }
             }
-            if (resolver.Source.H())
+            if (resolver.Source.ReachesDependentModels())
             {
                 this.ForEachDependentModel(new System.Action<ObjectDefinition>(resolver.Apply));
             }
@@ -534,7 +534,7 @@ namespace Storage
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
-            resolver.Source.K();
+            resolver.Source.NotifyChanged();
         }
 
         public override void NotifyObjectInstanceObjectTypeChanged(ObjectReferenceProperty property, ContextFlags context)
@@ -550,14 +550,14 @@ namespace Storage
             }
             this.UpdateAll(new System.Action<IParentChangeListener>(changeContext.NotifyParentChange), ObjectDefinition.ChangeHandlers.Leaf, true, null, null, ObjectDefinition.ChangeHandlerDefaults.Initial);
             // Unlike the property handlers, this passes the change to the children whether or not
-            // context.H() holds.
+            // context.ReachesDependentModels() holds.
             this.ForEachDependentModel(new System.Action<ObjectDefinition>(changeContext.NotifyObjectTypeChanged));
             this.RefreshAndUpdate();
             if (changeContext.ObjectType.Owner == this)
             {
                 this.ApplyChanges(ObjectDefinition.ChangeFlags.All);
             }
-            changeContext.ObjectType.K();
+            changeContext.ObjectType.NotifyChanged();
         }
 
         [SpecialName]
@@ -592,7 +592,7 @@ namespace Storage
         {
             base.NotifyObjectInstanceAutoCreateParametersChanged(property, context);
             // This raises the same handler as an object type change, without passing anything to
-            // the children and without calling K() on the context.
+            // the children and without calling NotifyChanged() on the context.
             System.Action<ObjectReferenceProperty> action = this.ObjectTypeChangedHandler;
             if (action != null)
             {

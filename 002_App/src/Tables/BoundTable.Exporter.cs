@@ -43,7 +43,7 @@ namespace Tables
 		/// </summary>
 		internal void ProcessRows(ObjectRunSpace runSpace)
 		{
-			using (List<PropertyDefinition>.Enumerator properties = GetModel().GetColumnDefinitions().a())
+			using (List<PropertyDefinition>.Enumerator properties = GetModel().GetColumnDefinitions().GetDefinitionCursor())
 			{
 				while (properties.MoveNext())
 				{
@@ -212,7 +212,7 @@ namespace Tables
 			// state, and four per output statistic.
 			object[] result = new object[GetModel().GetColumnDefinitions().Count + GetModel().GetStateCount() + GetModel().GetTargets().Count * 4];
 			int currentIndex = 0;
-			using (List<PropertyDefinition>.Enumerator properties = GetModel().GetColumnDefinitions().a())
+			using (List<PropertyDefinition>.Enumerator properties = GetModel().GetColumnDefinitions().GetDefinitionCursor())
 			{
 				while (properties.MoveNext())
 				{
@@ -297,7 +297,7 @@ namespace Tables
 		/// <returns></returns>
 		public object GetColumnByName(string name)
 		{
-			using (List<PropertyDefinition>.Enumerator properties = GetModel().GetColumnDefinitions().a())
+			using (List<PropertyDefinition>.Enumerator properties = GetModel().GetColumnDefinitions().GetDefinitionCursor())
 			{
 				while (properties.MoveNext())
 				{

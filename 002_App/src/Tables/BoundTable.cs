@@ -576,7 +576,7 @@ namespace Tables
 		/// </summary>
 		internal void NotifyCousinTablesChanged(BoundTable table)
 		{
-			using (List<PropertyDefinition>.Enumerator enumerator = GetModel().GetColumnDefinitions().a())
+			using (List<PropertyDefinition>.Enumerator enumerator = GetModel().GetColumnDefinitions().GetDefinitionCursor())
 			{
 				while (enumerator.MoveNext())
 				{

@@ -51,7 +51,7 @@ namespace Tables
                 ScheduleTypeValueHolder = value;
                 // Every set, including one from reading XML through SetScheduleType, updates
                 // property groups and raises a change named "TypeOfSchedule".
-                Group?.K();
+                Group?.NotifyChanged();
                 this.Changed("TypeOfSchedule", null);
             }
         }

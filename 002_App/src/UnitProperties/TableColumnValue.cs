@@ -788,7 +788,7 @@ namespace UnitProperties
                     number = parsed;
                     return;
                 }
-                foreach (var i in definition.GetRootPropertyGroup().a())
+                foreach (var i in definition.GetRootPropertyGroup().GetDefinitionCursor())
                 {
                     if (StringExtensions.IsSameIgnoreCaseAlt(i.Name, referenceText) && i is NumericProperty)
                     {

@@ -33,7 +33,7 @@ namespace ValueProviders
             allValues.Sort();
 
             List<string> toolTables = new List<string>();
-            foreach (PropertyDefinition extendedBy in definition.GetRootPropertyGroup().a())
+            foreach (PropertyDefinition extendedBy in definition.GetRootPropertyGroup().GetDefinitionCursor())
             {
                 if (extendedBy is RepeatingPropertyDefinition)
                 {
