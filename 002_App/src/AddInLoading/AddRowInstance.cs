@@ -38,11 +38,11 @@ namespace AddInLoading
     {
       // Properties are found by name, so these strings must match the names used in
       // AddRowDefinition.
-      this.objectType = (object) this.propertyGroup.A(p => p.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty;
-      this.objectOrElement = (object) this.propertyGroup.A(p => p.Name == "ObjectOrElement", FactoryFlag.Flag0) as ElementPropertyInstance;
-      this.tableName = (object) this.propertyGroup.A(p => p.Name == "TableName", FactoryFlag.Flag0) as Tables.ChoiceArgument;
-      this.keyColumnValue = (object) this.propertyGroup.A(p => p.Name == "KeyColumnValue", FactoryFlag.Flag0) as NumericExpression;
-      this.addRowCondition = (object) this.propertyGroup.A(p => p.Name == "AddRowCondition", FactoryFlag.Flag0) as NumericExpression;
+      this.objectType = (object) this.propertyGroup.Find(p => p.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty;
+      this.objectOrElement = (object) this.propertyGroup.Find(p => p.Name == "ObjectOrElement", FactoryFlag.Flag0) as ElementPropertyInstance;
+      this.tableName = (object) this.propertyGroup.Find(p => p.Name == "TableName", FactoryFlag.Flag0) as Tables.ChoiceArgument;
+      this.keyColumnValue = (object) this.propertyGroup.Find(p => p.Name == "KeyColumnValue", FactoryFlag.Flag0) as NumericExpression;
+      this.addRowCondition = (object) this.propertyGroup.Find(p => p.Name == "AddRowCondition", FactoryFlag.Flag0) as NumericExpression;
       base.BindToPropertyInstances();
     }
 

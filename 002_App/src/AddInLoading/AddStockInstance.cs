@@ -35,8 +35,8 @@ namespace AddInLoading
 
     protected override void BindToPropertyInstances()
     {
-      this.SetStockAdditions((RepeatGroup) (object) this.propertyGroup.A(p => p.Name == "StockAdditions", FactoryFlag.Flag0));
-      this.SetSaveStockQuantReference((ConnectionArgument) (object) this.propertyGroup.A(p => p.Name == "SaveStockQuantReference", FactoryFlag.Flag0));
+      this.SetStockAdditions((RepeatGroup) (object) this.propertyGroup.Find(p => p.Name == "StockAdditions", FactoryFlag.Flag0));
+      this.SetSaveStockQuantReference((ConnectionArgument) (object) this.propertyGroup.Find(p => p.Name == "SaveStockQuantReference", FactoryFlag.Flag0));
       base.BindToPropertyInstances();
     }
 

@@ -137,7 +137,7 @@ namespace AddInLoading
         {
             // Binds by the repeating group's name, so it must match the name given in the
             // definition.
-            assignmentsGroupProperty = (RepeatGroup)(object)propertyGroup.A(pd => pd.Name == "StorageLocationAdditions", FactoryFlag.Flag0);
+            assignmentsGroupProperty = (RepeatGroup)(object)propertyGroup.Find(pd => pd.Name == "StorageLocationAdditions", FactoryFlag.Flag0);
             base.BindToPropertyInstances();
         }
 

@@ -85,9 +85,9 @@ namespace AddInLoading
 
         protected override void BindToPropertyInstances()
         {
-            resourceTypeProperty = (object)propertyGroup.A(pd => pd.Name == "ResourceType", FactoryFlag.Flag0) as EnumGridProperty;
-            resourceObjectProperty = (object)propertyGroup.A(pd => pd.Name == "ResourceObject", FactoryFlag.Flag0) as ElementPropertyInstance;
-            cancelAllReservationsFirstProperty = (object)propertyGroup.A(pd => pd.Name == "CancelAllReservationsFirst", FactoryFlag.Flag0) as EnumGridProperty;
+            resourceTypeProperty = (object)propertyGroup.Find(pd => pd.Name == "ResourceType", FactoryFlag.Flag0) as EnumGridProperty;
+            resourceObjectProperty = (object)propertyGroup.Find(pd => pd.Name == "ResourceObject", FactoryFlag.Flag0) as ElementPropertyInstance;
+            cancelAllReservationsFirstProperty = (object)propertyGroup.Find(pd => pd.Name == "CancelAllReservationsFirst", FactoryFlag.Flag0) as EnumGridProperty;
             base.BindToPropertyInstances();
         }
 

@@ -79,8 +79,8 @@ namespace AddInLoading
 
         protected override void BindToPropertyInstances()
         {
-            entityTypeProp = (object)propertyGroup.A(pd => pd.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
-            entityObjectProp = (object)propertyGroup.A(pd => pd.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
+            entityTypeProp = (object)propertyGroup.Find(pd => pd.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
+            entityObjectProp = (object)propertyGroup.Find(pd => pd.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
             
             base.BindToPropertyInstances();
         }

@@ -131,9 +131,9 @@ namespace AddInLoading
 
         protected override void BindToPropertyInstances()
         {
-            stateVariableNamePropertyInstance = (object)propertyGroup.A(pd => pd.Name == "StateVariableName", FactoryFlag.Flag0) as ConnectionArgument;
-            newValuePropertyInstance = (object)propertyGroup.A(pd => pd.Name == "NewValue", FactoryFlag.Flag0) as NumericExpression;
-			assignmentsPropertyInstance = (object)propertyGroup.A(pd => pd.Name == "Assignments", FactoryFlag.Flag0) as RepeatGroup;
+            stateVariableNamePropertyInstance = (object)propertyGroup.Find(pd => pd.Name == "StateVariableName", FactoryFlag.Flag0) as ConnectionArgument;
+            newValuePropertyInstance = (object)propertyGroup.Find(pd => pd.Name == "NewValue", FactoryFlag.Flag0) as NumericExpression;
+			assignmentsPropertyInstance = (object)propertyGroup.Find(pd => pd.Name == "Assignments", FactoryFlag.Flag0) as RepeatGroup;
 
 			base.BindToPropertyInstances();
         }

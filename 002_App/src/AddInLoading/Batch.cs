@@ -97,10 +97,10 @@ namespace AddInLoading
 
         protected override void BindToPropertyInstances()
         {
-            entityTypePropertyInstance = (object)propertyGroup.A(pd => pd.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
-            entityObjectPropertyInstance = (object)propertyGroup.A(pd => pd.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
-			batchLogicNamePropertyInstance = (object)propertyGroup.A(pd => pd.Name == "BatchLogicName", FactoryFlag.Flag0) as ElementPropertyInstance;
-			batchQueueTypePropertyInstance = (object)propertyGroup.A(pd => pd.Name == "BatchQueueType", FactoryFlag.Flag0) as EnumGridProperty;
+            entityTypePropertyInstance = (object)propertyGroup.Find(pd => pd.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
+            entityObjectPropertyInstance = (object)propertyGroup.Find(pd => pd.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
+			batchLogicNamePropertyInstance = (object)propertyGroup.Find(pd => pd.Name == "BatchLogicName", FactoryFlag.Flag0) as ElementPropertyInstance;
+			batchQueueTypePropertyInstance = (object)propertyGroup.Find(pd => pd.Name == "BatchQueueType", FactoryFlag.Flag0) as EnumGridProperty;
 
 			base.BindToPropertyInstances();
         }

@@ -49,12 +49,12 @@ namespace AddInLoading
 
         protected override void BindToPropertyInstances()
         {
-            this.SetResourceProperty((object)propertyGroup.A(property => property.Name == "ResourceName", FactoryFlag.Flag0) as CollectionArgument);
-            this.SetChangeoverLogicProperty((object)propertyGroup.A(property => property.Name == "ChangeoverLogicName", FactoryFlag.Flag0) as ElementPropertyInstance);
-            this.SetEntityTypeProperty((object)propertyGroup.A(property => property.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty);
-            this.SetEntityObjectProperty((object)propertyGroup.A(property => property.Name == "EntityObject", FactoryFlag.Flag0) as CollectionArgument);
-            this.SetDelayMultiplierProperty((object)propertyGroup.A(property => property.Name == "DelayMultiplier", FactoryFlag.Flag0) as NumericExpression);
-            this.SetSaveSetupTimeProperty((object)propertyGroup.A(property => property.Name == "SaveSetupTime", FactoryFlag.Flag0) as ConnectionArgument);
+            this.SetResourceProperty((object)propertyGroup.Find(property => property.Name == "ResourceName", FactoryFlag.Flag0) as CollectionArgument);
+            this.SetChangeoverLogicProperty((object)propertyGroup.Find(property => property.Name == "ChangeoverLogicName", FactoryFlag.Flag0) as ElementPropertyInstance);
+            this.SetEntityTypeProperty((object)propertyGroup.Find(property => property.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty);
+            this.SetEntityObjectProperty((object)propertyGroup.Find(property => property.Name == "EntityObject", FactoryFlag.Flag0) as CollectionArgument);
+            this.SetDelayMultiplierProperty((object)propertyGroup.Find(property => property.Name == "DelayMultiplier", FactoryFlag.Flag0) as NumericExpression);
+            this.SetSaveSetupTimeProperty((object)propertyGroup.Find(property => property.Name == "SaveSetupTime", FactoryFlag.Flag0) as ConnectionArgument);
             base.BindToPropertyInstances();
         }
 

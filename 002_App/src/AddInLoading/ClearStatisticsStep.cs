@@ -88,8 +88,8 @@ namespace AddInLoading
 
         protected override void BindToPropertyInstances()
         {
-            this.clearStatisticsTypeProperty = (object)propertyGroup.A(property => property.Name == "ClearStatisticsType", FactoryFlag.Flag0) as EnumGridProperty;
-            this.objectsOrElementsProperty = (object)propertyGroup.A(property => property.Name == "ObjectsOrElements", FactoryFlag.Flag0) as RepeatGroup;
+            this.clearStatisticsTypeProperty = (object)propertyGroup.Find(property => property.Name == "ClearStatisticsType", FactoryFlag.Flag0) as EnumGridProperty;
+            this.objectsOrElementsProperty = (object)propertyGroup.Find(property => property.Name == "ObjectsOrElements", FactoryFlag.Flag0) as RepeatGroup;
             base.BindToPropertyInstances();
         }
 

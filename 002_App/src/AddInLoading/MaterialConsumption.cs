@@ -18,22 +18,22 @@ namespace AddInLoading
         /// </summary>
         protected override void BindToPropertyInstances()
         {
-            this.SetOwnerType((Storage.EnumGridProperty)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "OwnerType", AllocationModel.FactoryFlag.Flag0));
-            this.SetOwnerObject((LogExpressions.ElementPropertyInstance)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "OwnerObject", AllocationModel.FactoryFlag.Flag0));
-            this.SetConsumptionType((Storage.EnumGridProperty)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "ConsumptionType", AllocationModel.FactoryFlag.Flag0));
-            this.SetMaterialName((LogExpressions.ElementPropertyInstance)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "MaterialName", AllocationModel.FactoryFlag.Flag0));
-            this.SetInventorySiteType((Storage.EnumGridProperty)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "InventorySiteType", AllocationModel.FactoryFlag.Flag0));
-            this.SetSiteObjectName((ModelElements.CollectionArgument)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "SiteObjectName", AllocationModel.FactoryFlag.Flag0));
-            this.SetBomName((LogExpressions.ElementPropertyInstance)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "BOMName", AllocationModel.FactoryFlag.Flag0));
-            this.SetBomGroupName((LogExpressions.ElementPropertyInstance)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "BOMGroupName", AllocationModel.FactoryFlag.Flag0));
-            this.SetQuantity((Storage.NumericExpression)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "Quantity", AllocationModel.FactoryFlag.Flag0));
-            this.SetLotId((Storage.NumericExpression)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "LotID", AllocationModel.FactoryFlag.Flag0));
-            this.SetRecordMaterialCost((Storage.EnumGridProperty)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "RecordMaterialCost", AllocationModel.FactoryFlag.Flag0));
-            this.SetOnConsumedProcess((LogExpressions.ElementPropertyInstance)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "OnConsumedProcess", AllocationModel.FactoryFlag.Flag0));
-            this.SetMaterials((Tables.RepeatGroup)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "Materials", AllocationModel.FactoryFlag.Flag0));
-            this.SetMustSimultaneouslyConsume((Storage.BoolExpression)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "MustSimultaneouslyConsume", AllocationModel.FactoryFlag.Flag0));
-            this.SetImmediatelyTryConsume((Storage.BoolExpression)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "ImmediatelyTryConsume", AllocationModel.FactoryFlag.Flag0));
-            this.SetConsumeOperationMaterials((Storage.EnumGridProperty)(object)propertyGroup.FindProperty((Properties2.PropertyInstance property) => property.Name == "ConsumeOperationMaterials", AllocationModel.FactoryFlag.Flag0));
+            this.SetOwnerType((Storage.EnumGridProperty)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "OwnerType", AllocationModel.FactoryFlag.Flag0));
+            this.SetOwnerObject((LogExpressions.ElementPropertyInstance)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "OwnerObject", AllocationModel.FactoryFlag.Flag0));
+            this.SetConsumptionType((Storage.EnumGridProperty)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "ConsumptionType", AllocationModel.FactoryFlag.Flag0));
+            this.SetMaterialName((LogExpressions.ElementPropertyInstance)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "MaterialName", AllocationModel.FactoryFlag.Flag0));
+            this.SetInventorySiteType((Storage.EnumGridProperty)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "InventorySiteType", AllocationModel.FactoryFlag.Flag0));
+            this.SetSiteObjectName((ModelElements.CollectionArgument)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "SiteObjectName", AllocationModel.FactoryFlag.Flag0));
+            this.SetBomName((LogExpressions.ElementPropertyInstance)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "BOMName", AllocationModel.FactoryFlag.Flag0));
+            this.SetBomGroupName((LogExpressions.ElementPropertyInstance)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "BOMGroupName", AllocationModel.FactoryFlag.Flag0));
+            this.SetQuantity((Storage.NumericExpression)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "Quantity", AllocationModel.FactoryFlag.Flag0));
+            this.SetLotId((Storage.NumericExpression)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "LotID", AllocationModel.FactoryFlag.Flag0));
+            this.SetRecordMaterialCost((Storage.EnumGridProperty)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "RecordMaterialCost", AllocationModel.FactoryFlag.Flag0));
+            this.SetOnConsumedProcess((LogExpressions.ElementPropertyInstance)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "OnConsumedProcess", AllocationModel.FactoryFlag.Flag0));
+            this.SetMaterials((Tables.RepeatGroup)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "Materials", AllocationModel.FactoryFlag.Flag0));
+            this.SetMustSimultaneouslyConsume((Storage.BoolExpression)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "MustSimultaneouslyConsume", AllocationModel.FactoryFlag.Flag0));
+            this.SetImmediatelyTryConsume((Storage.BoolExpression)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "ImmediatelyTryConsume", AllocationModel.FactoryFlag.Flag0));
+            this.SetConsumeOperationMaterials((Storage.EnumGridProperty)(object)propertyGroup.Find((Properties2.PropertyInstance property) => property.Name == "ConsumeOperationMaterials", AllocationModel.FactoryFlag.Flag0));
             base.BindToPropertyInstances();
         }
 

@@ -195,7 +195,7 @@ namespace AddInLoading
       if (!this.isCreated && this.Table().HasNoStoredStates())
         return;
       this.EnsureCreated();
-      this.Store().InsertRowAt(this.TableName(), y.Cyu);
+      this.Store().InsertRowAt(this.TableName(), y.RowIndex);
       // RowCount is called after EnsureCreated, so the count already holds the store's value
       // before the increment.
       this.rowCount = new int?(this.RowCount() + 1);
@@ -207,7 +207,7 @@ namespace AddInLoading
       if (this.RowCount() <= 0)
         return;
       this.EnsureCreated();
-      this.Store().RemoveRowAt(this.TableName(), y.Cyu);
+      this.Store().RemoveRowAt(this.TableName(), y.RowIndex);
       this.rowCount = new int?(this.RowCount() - 1);
     }
 

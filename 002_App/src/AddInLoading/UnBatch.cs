@@ -107,10 +107,10 @@ namespace AddInLoading
 
         protected override void BindToPropertyInstances()
         {
-            parentEntityTypePropertyInstance = (object)propertyGroup.A(pd => pd.Name == "ParentEntityType", FactoryFlag.Flag0) as EnumGridProperty;
-            parentEntityObjectPropertyInstance = (object)propertyGroup.A(pd => pd.Name == "ParentEntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
-            desiredQuantityPropertyInstance = (object)propertyGroup.A(pd => pd.Name == "DesiredQuantity", FactoryFlag.Flag0) as NumericExpression;
-            matchConditionPropertyInstance = (object)propertyGroup.A(pd => pd.Name == "MatchCondition", FactoryFlag.Flag0) as NumericExpression;
+            parentEntityTypePropertyInstance = (object)propertyGroup.Find(pd => pd.Name == "ParentEntityType", FactoryFlag.Flag0) as EnumGridProperty;
+            parentEntityObjectPropertyInstance = (object)propertyGroup.Find(pd => pd.Name == "ParentEntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
+            desiredQuantityPropertyInstance = (object)propertyGroup.Find(pd => pd.Name == "DesiredQuantity", FactoryFlag.Flag0) as NumericExpression;
+            matchConditionPropertyInstance = (object)propertyGroup.Find(pd => pd.Name == "MatchCondition", FactoryFlag.Flag0) as NumericExpression;
 
             base.BindToPropertyInstances();
         }

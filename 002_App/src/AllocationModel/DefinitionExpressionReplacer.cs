@@ -168,7 +168,7 @@ namespace AllocationModel
         }
         private static void ReplaceInRow( Bindings.TableRow row, List<StringReplacementChange> replacements )
         {
-            foreach ( Properties2.PropertyInstance propInstance in row.Bq() )
+            foreach ( Properties2.PropertyInstance propInstance in row.GetInstances() )
             {
                 // Repeat groups have no string value of their own; their child rows are rewritten
                 // recursively instead.

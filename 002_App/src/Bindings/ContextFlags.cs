@@ -352,7 +352,7 @@ namespace Bindings
                 return;
             foreach (var instance in owner.GetInstances())
             {
-                var value = instance.propertyGroup?.A(candidate => candidate.GetDefinition() == property, FactoryFlag.Flag1);
+                var value = instance.propertyGroup?.Find(candidate => candidate.GetDefinition() == property, FactoryFlag.Flag1);
                 if (value != null)
                     value.StringValue = property.DefaultString;
             }

@@ -61,7 +61,7 @@ namespace Bindings
                 OnParentChangedWhatever();
                 _parent = value;
 
-                foreach( var prop in propertyGroup.Bq() )
+                foreach( var prop in propertyGroup.GetInstances() )
                 {
                     prop.NotifyObjectParentChanged( _parent );
                 }
@@ -259,7 +259,7 @@ namespace Bindings
         /// </summary>
         public virtual void DestroyInstance()
         {
-            foreach( var prop in propertyGroup.Bq() )
+            foreach( var prop in propertyGroup.GetInstances() )
             {
                 prop.DestroyInstance();
             }
@@ -287,7 +287,7 @@ namespace Bindings
 
         public void RemoveInstanceFromGroup( ObjectInstance instance )
         {
-            propertyGroup.B( instance.propertyGroup );
+            propertyGroup.CopyValuesFrom( instance.propertyGroup );
         }
     #endregion // Property Overloads
 
@@ -313,9 +313,9 @@ namespace Bindings
         /// </summary>
         public virtual TreeItemList GetGridPropertyItemList( TreeItemList collection, ObjectDefinition factory )
         {
-            foreach( var prop in propertyGroup.Bq() )
+            foreach( var prop in propertyGroup.GetInstances() )
             {
-                var i = prop.GetGridItemProperties( propertyGroup.CyU );
+                var i = prop.GetGridItemProperties( propertyGroup.Accessor );
                 if ( i != null )
                 {
                     if( prop.BU().ParentProperty != null )
@@ -335,7 +335,7 @@ namespace Bindings
                 else
                 {
                     var items = new TreeItemList();
-                    prop.AlternateGetGridItemProperties( propertyGroup.CyU, items );
+                    prop.AlternateGetGridItemProperties( propertyGroup.Accessor, items );
                     foreach ( TreeItem item in items )
                     {
                         if( item.Parent() == null )
@@ -387,19 +387,19 @@ namespace Bindings
         [SuppressMessage( "Microsoft.Naming", "CA1716:IdentifiersShouldNotMatchKeywords", MessageId = "Property" )]
         private PropertyInstance FindProperty( string name )
         {
-            return propertyGroup.A( name, true );
+            return propertyGroup.FindProperty( name, true );
         }
 
     #region IPropertyEvaluator
         [SuppressMessage( "Microsoft.Naming", "CA1716:IdentifiersShouldNotMatchKeywords", MessageId = "Property" )]
         public TextValue GetStoredValue( string name )
         {
-            return propertyGroup.O( name );
+            return propertyGroup.GetStringValue( name );
         }
 
         public void SetStoredValue( string name, TextValue instrProp )
         {
-            propertyGroup.A( name, instrProp );
+            propertyGroup.Set( name, instrProp );
         }
 
         public virtual string GetDefaultValueOverrideFor( PropertyInstance prop )
@@ -425,7 +425,7 @@ namespace Bindings
         {
             if ( item.GetPriority( ) == 0 )
             {
-                var prop = propertyGroup.A( item.GetLabel( ), true );
+                var prop = propertyGroup.FindProperty( item.GetLabel( ), true );
                 if ( prop != null && ! prop.IsVisible() )
                 {
                     return true;
@@ -525,12 +525,12 @@ namespace Bindings
     #region IXMLData Members
         public void WriteXml( XmlWriter writer, ItemsDocumentWriter args )
         {
-            propertyGroup.C( writer, args );
+            propertyGroup.WriteXml( writer, args );
         }
 
         public bool ReadXml( XmlReader reader, XmlReadContext args)
         {
-            return propertyGroup.c( reader, args );
+            return propertyGroup.ReadXml( reader, args );
         }
     #endregion // IXMLData Members
 
@@ -638,7 +638,7 @@ namespace Bindings
                 search.SetSearchItem( this, SearchResultSet.DescriptionKey, dep );
             }
 
-            propertyGroup.A<SearchItemVisitor>( new SearchItemVisitor( this, propertyGroup, search, dep ) );
+            propertyGroup.VisitProperties<SearchItemVisitor>( new SearchItemVisitor( this, propertyGroup, search, dep ) );
         }
         private readonly struct SearchItemVisitor : TableRow.IPropertyVisitor
         {
@@ -649,10 +649,10 @@ namespace Bindings
             private ModelSession Session { get; }
             public void Visit( PropertyInstance pro )
             {
-                var tiaRules = Row.CyU;
+                var tiaRules = Row.Accessor;
                 // For fields of a repeating property, visibility is judged against their own
                 // row's rules instead of this row's.
-                if( pro.BU().IsRepeatGroupField() ) tiaRules = pro.Bu().CyU; 
+                if( pro.BU().IsRepeatGroupField() ) tiaRules = pro.Bu().Accessor; 
                 if( pro.BU().IsVisibleIn( tiaRules ) )
                 {
                     Receiver.SetSearchItem( Instance, pro, Session );
@@ -725,7 +725,7 @@ namespace Bindings
 
 	    internal virtual void NotifyRemovingFromRepeatGroup( RepeatGroup repeatGroup, TableRow rgRules, object restoreHandle )
 	    {
-            rgRules.CyU.NotifyInstanceRemoved();
+            rgRules.Accessor.NotifyInstanceRemoved();
 	    }
 
 	    internal virtual object NotifyRemovedFromRepeatGroup( RepeatGroup repeatGroup )
@@ -760,14 +760,14 @@ namespace Bindings
             var impliedPropName = UnitHelper.StripUnitsSuffix(propName);
             if (impliedPropName != null)
             {
-                if (propertyGroup.A( i => i.Name == impliedPropName, FactoryFlag.Flag0) is UnitizedNumericProperty impliedProp)
+                if (propertyGroup.Find( i => i.Name == impliedPropName, FactoryFlag.Flag0) is UnitizedNumericProperty impliedProp)
                 {
                     return impliedProp.IsVisible() && impliedProp.GetUnitType() != default && !impliedProp.IsAReference();
                 }
             }
             else
             {
-                var prop = propertyGroup.A(i => i.Name == propName, FactoryFlag.Flag0);
+                var prop = propertyGroup.Find(i => i.Name == propName, FactoryFlag.Flag0);
                 if( prop != null )
                 {
                     return prop.IsVisible();

@@ -51,35 +51,26 @@ namespace Bindings
         /// <summary>
         /// The definitions the instances of this row were built from.
         /// </summary>
-        public ContextFlags CyU => definitions;
-
         public ContextFlags Accessor => definitions;
 
         /// <summary>
-        /// The object or step that owns the row.
+        /// The object or step that owns the row: the object instance whose values this row holds.
         /// </summary>
-        public ObjectInstance CyT => owner;
-
-        /// <summary>The object instance whose values this row holds (CyT).</summary>
         public ObjectInstance Parent => owner;
 
         /// <summary>
         /// The repeat group the row belongs to; null for an object's own row.
         /// </summary>
-        public RepeatGroup Cyt => parentGroup;
-
         public RepeatGroup ParentGroup => parentGroup;
 
         /// <summary>
         /// Position of the row in its group; the group's list keeps it current.
         /// </summary>
-        public int Cyu
+        public int RowIndex
         {
             get { return rowIndex; }
             set { rowIndex = value; }
         }
-
-        public int RowIndex => rowIndex;
 
         public object ViewModel => parentGroup?.ViewModel;
 
@@ -101,7 +92,7 @@ namespace Bindings
         public bool TryGetUnitType(ModelElements.NumericProperty property, Properties2.PropertyDefinition unitTypeProperty, out Dorvetec.DorvetecEnums.UnitType result)
         {
             result = default(Dorvetec.DorvetecEnums.UnitType);
-            PropertyInstance value = unitTypeProperty == null ? null : A(unitTypeProperty.Name, true);
+            PropertyInstance value = unitTypeProperty == null ? null : FindProperty(unitTypeProperty.Name, true);
             string text = value?.StringValue?.Trim();
             if (string.IsNullOrEmpty(text))
                 return false;
@@ -114,7 +105,7 @@ namespace Bindings
         /// <summary>A copy of the row's values in column order (safe to enumerate while the row changes).</summary>
         public List<PropertyInstance> GetPropertyInstances() => new List<PropertyInstance>(instances);
 
-        public IEnumerable<PropertyInstance> Bq() => instances;
+        public IEnumerable<PropertyInstance> GetInstances() => instances;
 
         public IEnumerable<PropertyInstance> VisibleProperties() => instances.Where(instance => instance.GetDefinition().IsVisibleIn(definitions));
 
@@ -151,7 +142,7 @@ namespace Bindings
         /// <summary>
         /// The row was put into its group's list: its values are made complete.
         /// </summary>
-        public void Bt()
+        public void Attach()
         {
             EnsurePropertiesInitialized();
             attached = true;
@@ -160,7 +151,7 @@ namespace Bindings
         /// <summary>
         /// The row was taken out of its group's list.
         /// </summary>
-        public void Bw()
+        public void Detach()
         {
             attached = false;
         }
@@ -208,11 +199,11 @@ namespace Bindings
         GalteZa.IProperties GalteZa.IRow.Properties => this;
 
         /// <summary>Add-in readers of this row's values: the property of that name (case-insensitive), or null.</summary>
-        GalteZa.IPropertyReader GalteZa.IPropertyReaders.GetProperty(string name) => A(name, true);
+        GalteZa.IPropertyReader GalteZa.IPropertyReaders.GetProperty(string name) => FindProperty(name, true);
 
         GalteZa.IProperty GalteZa.IDorvetecCollection<GalteZa.IProperty>.this[int index] => instances[index];
 
-        GalteZa.IProperty GalteZa.INamedDorvetecCollection<GalteZa.IProperty>.this[string name] => A(name, true);
+        GalteZa.IProperty GalteZa.INamedDorvetecCollection<GalteZa.IProperty>.this[string name] => FindProperty(name, true);
 
         IEnumerator<GalteZa.IProperty> IEnumerable<GalteZa.IProperty>.GetEnumerator() => instances.Cast<GalteZa.IProperty>().GetEnumerator();
 
@@ -265,7 +256,7 @@ namespace Bindings
         #endregion
 
         #region Finding
-        public PropertyInstance A(Predicate<PropertyInstance> match, FactoryFlag flag)
+        public PropertyInstance Find(Predicate<PropertyInstance> match, FactoryFlag flag)
         {
             foreach (var instance in instances)
             {
@@ -278,7 +269,7 @@ namespace Bindings
                 {
                     foreach (var row in group.Rows)
                     {
-                        var found = row.A(match, flag);
+                        var found = row.Find(match, flag);
                         if (found != null)
                             return found;
                     }
@@ -287,40 +278,34 @@ namespace Bindings
             return null;
         }
 
-        public PropertyInstance Find(Predicate<PropertyInstance> match, FactoryFlag flag) => A(match, flag);
-
-        public PropertyInstance FindProperty(Predicate<PropertyInstance> match, FactoryFlag flag) => A(match, flag);
-
-        public PropertyInstance A(string name, bool ignoreCase)
+        public PropertyInstance FindProperty(string name, bool ignoreCase)
         {
             var comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
-            return A(instance => string.Equals(instance.Name, name, comparison), FactoryFlag.Flag0);
+            return Find(instance => string.Equals(instance.Name, name, comparison), FactoryFlag.Flag0);
         }
 
         public PropertyInstance FindItem(string name, FactoryFlag flag, Func<PropertyInstance, bool> filter)
         {
-            return A(instance => string.Equals(instance.Name, name, StringComparison.OrdinalIgnoreCase) && (filter == null || filter(instance)), flag);
+            return Find(instance => string.Equals(instance.Name, name, StringComparison.OrdinalIgnoreCase) && (filter == null || filter(instance)), flag);
         }
 
         /// <summary>
         /// The text of the named property, or null when the row has no such property.
         /// </summary>
-        public string O(string name) => A(name, true)?.StringValue;
+        public string GetStringValue(string name) => FindProperty(name, true)?.StringValue;
 
         /// <summary>
         /// Sets the text of the named property (case-insensitive); a name the row doesn't hold is
         /// ignored.
         /// </summary>
-        public void Set(string name, string value) => A(name, value);
-
-        public void A(string name, string value)
+        public void Set(string name, string value)
         {
-            var instance = A(name, true);
+            var instance = FindProperty(name, true);
             if (instance != null)
                 instance.StringValue = value;
         }
 
-        public void A<TVisitor>(TVisitor visitor) where TVisitor : IPropertyVisitor
+        public void VisitProperties<TVisitor>(TVisitor visitor) where TVisitor : IPropertyVisitor
         {
             foreach (var instance in instances)
                 visitor.Visit(instance);
@@ -331,7 +316,7 @@ namespace Bindings
         /// <summary>
         /// Copies the values of another row built from the same definitions.
         /// </summary>
-        public void B(TableRow source)
+        public void CopyValuesFrom(TableRow source)
         {
             int count = Math.Min(instances.Count, source.instances.Count);
             for (int i = 0; i < count; i++)
@@ -364,7 +349,7 @@ namespace Bindings
                 }
                 else if (matchRestByName)
                 {
-                    destination = target.A(source.Name, true);
+                    destination = target.FindProperty(source.Name, true);
                 }
                 if (destination == null || (filter != null && !filter(source, destination)))
                     continue;
@@ -386,12 +371,12 @@ namespace Bindings
         /// again from its rows and the group's own row is told (a table's group is left out, as
         /// its row list leaves it out).
         /// </summary>
-        public void A(PropertyInstance instance, bool hasError, object state, PropertyInstance.PropertyKindHelper kind, bool notify)
+        public void NotifyValueChanged(PropertyInstance instance, bool hasError, object state, PropertyInstance.PropertyKindHelper kind, bool notify)
         {
             if (parentGroup != null && parentGroup.Owner is not TableViewModel && (hasError || parentGroup.ejo == Localization.ResourceStrings.ErrorRepeatGroupContainsErrors()))
             {
                 parentGroup.H(parentGroup.bW());
-                parentGroup.Bu()?.A(parentGroup, !string.IsNullOrEmpty(parentGroup.ejo), state, kind, notify);
+                parentGroup.Bu()?.NotifyValueChanged(parentGroup, !string.IsNullOrEmpty(parentGroup.ejo), state, kind, notify);
             }
             if (notify)
                 ValueChanged?.Invoke(instance, hasError, kind.IsAutomatic);
@@ -404,15 +389,15 @@ namespace Bindings
         /// </summary>
         public bool HasErrors() => instances.Exists(instance => !string.IsNullOrEmpty(instance.ejo));
 
-        public bool IsAReferenceProperty(string name) => A(name, true)?.GetCandidatePropertyReferences() != null;
+        public bool IsAReferenceProperty(string name) => FindProperty(name, true)?.GetCandidatePropertyReferences() != null;
 
-        public string[] ReferencePropertyChoicesFor(string name) => A(name, true)?.GetListValues();
+        public string[] ReferencePropertyChoicesFor(string name) => FindProperty(name, true)?.GetListValues();
 
-        public string GetReferenceStringValueFor(string name) => O(name);
+        public string GetReferenceStringValueFor(string name) => GetStringValue(name);
 
-        public bool IsAMultilineProperty(string name) => (A(name, true)?.StringValue ?? string.Empty).Contains("\n");
+        public bool IsAMultilineProperty(string name) => (FindProperty(name, true)?.StringValue ?? string.Empty).Contains("\n");
 
-        public string GetDefaultValueFor(string name) => A(name, true)?.DefaultString;
+        public string GetDefaultValueFor(string name) => FindProperty(name, true)?.DefaultString;
         #endregion
 
         #region Xml
@@ -426,8 +411,6 @@ namespace Bindings
             }
             writer.WriteEndElement();
         }
-
-        public void C(XmlWriter writer, Xml.ItemsDocumentWriter documentWriter) => WriteXml(writer, documentWriter);
 
         /// <summary>
         /// Reads the values written by WriteXml; returns false when the reader does not stand on a
@@ -447,7 +430,7 @@ namespace Bindings
             {
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    var instance = A(reader.GetAttribute("Name") ?? string.Empty, true);
+                    var instance = FindProperty(reader.GetAttribute("Name") ?? string.Empty, true);
                     if (instance != null)
                         instance.ReadFromXml(reader, readContext);
                     else
@@ -461,8 +444,6 @@ namespace Bindings
             reader.ReadEndElement();
             return true;
         }
-
-        public bool c(XmlReader reader, Xml.XmlReadContext readContext) => ReadXml(reader, readContext);
         #endregion
     }
 }

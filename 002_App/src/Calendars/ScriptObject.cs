@@ -129,7 +129,7 @@ namespace Calendars
         {
             propertyBagInstance ??= ParentObjDef.RootInstance;
             return GetParameterValues(propertyBagInstance?.propertyGroup != null
-                ? propertyName => propertyBagInstance.propertyGroup.A(property => StringExtensions.IsSameIgnoreCaseAlt(property.Name, propertyName), FactoryFlag.Flag0)?.StringValue
+                ? propertyName => propertyBagInstance.propertyGroup.Find(property => StringExtensions.IsSameIgnoreCaseAlt(property.Name, propertyName), FactoryFlag.Flag0)?.StringValue
                 : null,
                 ParentObjDef?.Coordinator?.GetRunSettings().GetTruncateTimeZone());
         }

@@ -377,7 +377,7 @@ namespace Bindings
 			TableRow row = rows.AddNew();
 			// A new row is stamped with the owner's key value in the key or index column so it
 			// matches this filtered list.
-			row.A((keyProperty != null) ? keyProperty.Name : indexProperty.Name, ownerProperty.ejP);
+			row.Set((keyProperty != null) ? keyProperty.Name : indexProperty.Name, ownerProperty.ejP);
 			return row;
 		}
 
@@ -388,7 +388,7 @@ namespace Bindings
 			if (!removingFromSource && !removingInternally)
 			{
 				TableRow row = base[index];
-				rows.RemoveAt(row.Cyu);
+				rows.RemoveAt(row.RowIndex);
 			}
 			else
 			{
@@ -405,7 +405,7 @@ namespace Bindings
 				int num = rows.Count;
 				if (index < Count)
 				{
-					num = base[index].Cyu;
+					num = base[index].RowIndex;
 				}
 				rows.Insert(num, item);
 			}
@@ -434,13 +434,13 @@ namespace Bindings
 				switch (activeState)
 				{
 				case BoundTable.ActiveState.Inactive:
-					obj = table.GetChangeTracker().GetInteractiveValue(row.Cyu, indexProperty);
+					obj = table.GetChangeTracker().GetInteractiveValue(row.RowIndex, indexProperty);
 					break;
 				case BoundTable.ActiveState.Active:
-					obj = table.GetChangeTracker().GetPlanValue(row.Cyu, indexProperty);
+					obj = table.GetChangeTracker().GetPlanValue(row.RowIndex, indexProperty);
 					break;
 				}
-				if (obj is int && (int)obj == ownerProperty.Bu().Cyu)
+				if (obj is int && (int)obj == ownerProperty.Bu().RowIndex)
 				{
 					return true;
 				}
@@ -454,7 +454,7 @@ namespace Bindings
 			int i;
 			// Finds the first bound item whose source index is not below sourceIndex, keeping this
 			// list in source order.
-			for (i = 0; i < Count && sourceIndex > base[i].Cyu; i++)
+			for (i = 0; i < Count && sourceIndex > base[i].RowIndex; i++)
 			{
 			}
 			InsertItem(i, row);
@@ -606,7 +606,7 @@ namespace Descriptors
 		public override object GetValue(object component)
 		{
 			TableRow row = component as TableRow;
-			TableViewModel view = row.CyT as TableViewModel;
+			TableViewModel view = row.Parent as TableViewModel;
 			return GetListFor(view, row);
 		}
 
@@ -937,8 +937,8 @@ namespace Descriptors
 		public override object GetValue(object component)
 		{
 			TableRow row = component as TableRow;
-			TableDefinition definition = ((row.CyT as TableViewModel).definition as TableDefinition);
-			return ApplyUnitConversion(GetValueFrom(definition, row.Cyu, variable));
+			TableDefinition definition = ((row.Parent as TableViewModel).definition as TableDefinition);
+			return ApplyUnitConversion(GetValueFrom(definition, row.RowIndex, variable));
 		}
 
 		protected internal abstract object GetValueFrom(TableDefinition definition, int row, StateVariableDefinition variable);

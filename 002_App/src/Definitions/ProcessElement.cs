@@ -964,7 +964,7 @@ namespace Definitions
             }
             if (property is ModelElements.DuplicateValueCheck && property.Bu() != null)
             {
-                var repeatGroup = property.Bu().Cyt;
+                var repeatGroup = property.Bu().ParentGroup;
                 // When a name is set, the duplicate-name error of the same column is cleared in
                 // every other row, so a clash reported against the old name does not linger.
                 ClearOtherRowReferences(property, repeatGroup);
@@ -975,7 +975,7 @@ namespace Definitions
             // the handler at the row's index.
             if (baseResult == null && property.BU().Name == "InputArgumentStateVariableName")
             {
-                int outputIndex = property.Bu().Cyu;
+                int outputIndex = property.Bu().RowIndex;
                 baseResult = this.GetStateVariableHandler().ReplaceValue(outputIndex, value);
             }
             return baseResult;
@@ -987,7 +987,7 @@ namespace Definitions
             // already forwarded the value.
             if (this.updatingProperty == null && property.BU().Name == "InputArgumentStateVariableName")
             {
-                int outputIndex = property.Bu().Cyu;
+                int outputIndex = property.Bu().RowIndex;
                 ((ListDefinitionSynchronizer)this.GetStateVariableHandler()).ReplaceValue(outputIndex, null);
             }
             base.PostCompileCheck(property, expression, ref error);
@@ -1628,11 +1628,11 @@ namespace Definitions
         {
             if (repeatGroup == this.GetFirstRepeatGroup())
             {
-                this.GetStateVariableHandler().StageSnapshot(restoreHandle, row.Cyu);
+                this.GetStateVariableHandler().StageSnapshot(restoreHandle, row.RowIndex);
             }
             else if (repeatGroup == this.GetSecondRepeatGroup())
             {
-                this.GetRepeatGroupHandler().StageSnapshot(restoreHandle, row.Cyu);
+                this.GetRepeatGroupHandler().StageSnapshot(restoreHandle, row.RowIndex);
             }
             base.NotifyRemovingFromRepeatGroup(repeatGroup, row, restoreHandle);
         }

@@ -202,7 +202,7 @@ using LicenseManager = Schedules.LicenseManager;
                 // Target results are written after the row's own XML and only when the license
                 // check passes, so a Row element may lack TargetResults on load.
                 if( LicenseManager.Create( currentSection.GetModelInfo() ).IsActive() )
-                    currentSection.GetBindingHub().WriteRowXml( writer, currentSection, row.Cyu );
+                    currentSection.GetBindingHub().WriteRowXml( writer, currentSection, row.RowIndex );
                 writer.WriteEndElement();
             }
         }
@@ -472,7 +472,7 @@ using LicenseManager = Schedules.LicenseManager;
                         {
                             row = this.Rows[this.Rows.Count - 1];
                         }
-                        return this.Table.GetBindingHub().ReadRowXml( reader, this.Context, this.Table, row.Cyu );
+                        return this.Table.GetBindingHub().ReadRowXml( reader, this.Context, this.Table, row.RowIndex );
                     }
                     if( reader.Name == TableStateSet.StateResultsElement )
                     {
@@ -485,7 +485,7 @@ using LicenseManager = Schedules.LicenseManager;
                         {
                             row = this.Rows[this.Rows.Count - 1];
                         }
-                        return this.Table.GetChangeTracker().ReadXml( reader, this.Context, this.Table, row.Cyu );
+                        return this.Table.GetChangeTracker().ReadXml( reader, this.Context, this.Table, row.RowIndex );
                     }
                     // Unrecognised child elements are reported as not handled.
                     return false;
@@ -560,7 +560,7 @@ using LicenseManager = Schedules.LicenseManager;
                     // Used when the property builds no grid item of its own; the alternate list is
                     // searched by case-insensitive name.
                     TreeItemList alternateItems = new TreeItemList();
-                    matcher.property.AlternateGetGridItemProperties(matcher.property.Bu().CyU, alternateItems);
+                    matcher.property.AlternateGetGridItemProperties(matcher.property.Bu().Accessor, alternateItems);
                     // Should be very close to the top of the list
                     item = alternateItems.Find( matcher.MatchesName );
                 }

@@ -834,7 +834,7 @@ namespace Descriptors
       if (item.Table != null) {
         foreach (OutputReference output in this.outputReferences) {
           if ((object) output.Table == (object) item.Table)
-            return new FenceToken(output.GetRow().Cyu, StatisticsOption.Option0);
+            return new FenceToken(output.GetRow().RowIndex, StatisticsOption.Option0);
         }
       }
       return new FenceToken(-1, StatisticsOption.Option0);

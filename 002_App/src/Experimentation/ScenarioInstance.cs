@@ -594,7 +594,7 @@ namespace Experimentation
           // Copies this scenario's stored control values into the shared run-space element before
           // evaluation, so the expression sees this scenario's inputs. Properties the element
           // rejects with ArgumentException are skipped.
-          using (IEnumerator<PropertyInstance> enumerator = this.propertyGroup.Bq().GetEnumerator())
+          using (IEnumerator<PropertyInstance> enumerator = this.propertyGroup.GetInstances().GetEnumerator())
           {
             while (enumerator.MoveNext())
             {
@@ -868,14 +868,14 @@ namespace Experimentation
       Experiment2 experiment = this.definition as Experiment2;
       if (this.propertyGroup != null)
       {
-        using (IEnumerator<PropertyInstance> enumerator = this.propertyGroup.Bq().GetEnumerator())
+        using (IEnumerator<PropertyInstance> enumerator = this.propertyGroup.GetInstances().GetEnumerator())
         {
           while (enumerator.MoveNext())
           {
             PropertyInstance property = enumerator.Current;
             if (experiment.IsVisibleProperty(property.BU()))
             {
-              TreeItem gridItemProperties = property.GetGridItemProperties(this.propertyGroup.CyU);
+              TreeItem gridItemProperties = property.GetGridItemProperties(this.propertyGroup.Accessor);
               if (gridItemProperties != null)
               {
                 if (property.BU().ParentProperty != null)
@@ -897,7 +897,7 @@ namespace Experimentation
               else
               {
                 TreeItemList alternateItems = new TreeItemList();
-                property.AlternateGetGridItemProperties(this.propertyGroup.CyU, alternateItems);
+                property.AlternateGetGridItemProperties(this.propertyGroup.Accessor, alternateItems);
                 foreach (TreeItem treeItem in alternateItems)
                 {
                   if (treeItem.Parent() == null)
@@ -1064,7 +1064,7 @@ namespace Experimentation
         XmlFormatter.WriteAttribute(writer, "Active", "False");
       if (this.lastRunCompleted.HasValue)
         XmlFormatter.WriteRoundTripDateTimeAttribute(writer, "LastRunCompleted", this.lastRunCompleted.Value);
-      this.propertyGroup.C(writer, documentWriter);
+      this.propertyGroup.WriteXml(writer, documentWriter);
       if (this.tableBindingValues.Count > 0)
       {
         writer.WriteStartElement(TableBindingsElementName);
@@ -1108,7 +1108,7 @@ namespace Experimentation
         XmlFormatter.ReadRoundTripDateTimeAttribute(attributeReader, "LastRunCompleted", (Action<DateTime>) (value => this.lastRunCompleted = new DateTime?(value)));
       }), (XmlFormatter.ReadBodyHandler) (childReader =>
       {
-        if (this.propertyGroup.c(childReader, context))
+        if (this.propertyGroup.ReadXml(childReader, context))
         {
           // After the property group is read, unitized numeric properties whose unit type is
           // neither PropertyReferenced nor Absolute are reset to their default unit subtype.

@@ -18,7 +18,7 @@ namespace LogExpressions
             // Capacity 1 since a single connector is expected at first; the list can still grow.
             this.entries = new System.Collections.Generic.List<ModelElements.Connector>(1);
             // The cast throws if the row's value is not a ModelStep.
-            this.entryPoint = (Tables.ModelStep)info.CyT;
+            this.entryPoint = (Tables.ModelStep)info.Parent;
         }
 
         public List<ModelElements.Connector> entries = null;

@@ -468,7 +468,7 @@ namespace LogExpressions
 
 		protected virtual void WriteWholeBodyToXml(XmlWriter y, ItemsDocumentWriter z)
 		{
-			propertyGroup.C(y, z);
+			propertyGroup.WriteXml(y, z);
 			WriteAdditionalXml(y);
 		}
 
@@ -513,7 +513,7 @@ namespace LogExpressions
 
 		protected virtual bool ReadWholeBodyFromXml(XmlReader y, XmlReadContext z, string aa)
 		{
-			if (propertyGroup.c(y, z))
+			if (propertyGroup.ReadXml(y, z))
 			{
 				return true;
 			}

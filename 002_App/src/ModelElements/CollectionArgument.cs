@@ -21,7 +21,7 @@ namespace ModelElements
         /// <summary>
         /// The object instance that owns the row of this value.
         /// </summary>
-        public ObjectInstance OwnerInstance => Bu()?.CyT;
+        public ObjectInstance OwnerInstance => Bu()?.Parent;
 
         /// <summary>
         /// The object the name resolved to; null when the name is blank, refers to another
@@ -265,7 +265,7 @@ namespace ModelElements
         /// </summary>
         protected bool ImplicitBindingPreferresDefaultEntity(string parameterName)
         {
-            var text = GetRow()?.O(parameterName)?.Trim();
+            var text = GetRow()?.GetStringValue(parameterName)?.Trim();
             return string.IsNullOrEmpty(text) || text == BU().NullString;
         }
 

@@ -18,7 +18,7 @@ namespace ModelElements
             : base(definition, info)
         {
             // The cast throws if the row's value is not a ModelStep.
-            this.owner = (ModelStep)info.CyT;
+            this.owner = (ModelStep)info.Parent;
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace ModelElements
                 return value;
             }
 
-            RepeatGroup group = Bu().Cyt;
+            RepeatGroup group = Bu().ParentGroup;
 
             // Without a repeat group there are no other rows to compare, so the value passes.
             if (group != null && group.DRl.Cast<TableRow>().Where(IsOtherRow).Any(HasSameValue))

@@ -544,22 +544,22 @@ namespace ModelElements
                 string[] nameParts = row.GetName().Split('.');
                 if (nameParts.Length == 1)
                 {
-                    property = node.propertyGroup.FindProperty(p => StringExtensions.IsSameIgnoreCaseAlt(p.Name, nameParts[0]), FactoryFlag.Flag0);
+                    property = node.propertyGroup.Find(p => StringExtensions.IsSameIgnoreCaseAlt(p.Name, nameParts[0]), FactoryFlag.Flag0);
                     if (property != null)
                     {
-                        flags = node.propertyGroup.CyU;
+                        flags = node.propertyGroup.Accessor;
                     }
                 }
                 else if (nameParts.Length == 2)
                 {
-                    RepeatGroup group = (object)node.propertyGroup.FindProperty(p => StringExtensions.IsSameIgnoreCaseAlt(p.Name, nameParts[0]), FactoryFlag.Flag0) as RepeatGroup;
+                    RepeatGroup group = (object)node.propertyGroup.Find(p => StringExtensions.IsSameIgnoreCaseAlt(p.Name, nameParts[0]), FactoryFlag.Flag0) as RepeatGroup;
                     if (group != null && group.Rows.Count > 0)
                     {
                         TableRow firstRow = group.Rows[0];
-                        property = firstRow.FindProperty(p => StringExtensions.IsSameIgnoreCaseAlt(p.Name, nameParts[1]), FactoryFlag.Flag0);
+                        property = firstRow.Find(p => StringExtensions.IsSameIgnoreCaseAlt(p.Name, nameParts[1]), FactoryFlag.Flag0);
                         if (property != null)
                         {
-                            flags = firstRow.CyU;
+                            flags = firstRow.Accessor;
                         }
                     }
                 }

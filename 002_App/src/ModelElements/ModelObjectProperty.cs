@@ -129,7 +129,7 @@ namespace ModelElements
             private ModelObjectProperty owner;
 
             private Storage.ObjectDefinition GetDefinition() { return owner.GetOwningModel(); }
-            private FacilityNode GetFacilityNode() { return owner.Bu().CyT as FacilityNode; }
+            private FacilityNode GetFacilityNode() { return owner.Bu().Parent as FacilityNode; }
             public string CreationType { get => ResourceStrings.ExternalNodeName(); }
 
             public string CreateObjectForProperty(string initialName)

@@ -71,7 +71,7 @@ return (index+1).ToString();
 if (this.KeyTable != null && this.KeyColumn != null && index >= 0 && index < this.KeyTable.GetTableInfo().Rows.Count)
 {
 try {
-return ((string)this.KeyTable.GetTableInfo().Rows[index].O(this.KeyColumn.Name));
+return ((string)this.KeyTable.GetTableInfo().Rows[index].GetStringValue(this.KeyColumn.Name));
 }
 catch (ArgumentException)
 {
@@ -97,7 +97,7 @@ if (this.KeyTable != null && index >= 0 && index < this.KeyTable.GetTableInfo().
 {
 try
 {
-return this.KeyTable.GetTableInfo().Rows[index].A((global::Properties2.PropertyInstance instance) => { return instance.Name == this.KeyColumn.Name; }, global::AllocationModel.FactoryFlag.Flag0);
+return this.KeyTable.GetTableInfo().Rows[index].Find((global::Properties2.PropertyInstance instance) => { return instance.Name == this.KeyColumn.Name; }, global::AllocationModel.FactoryFlag.Flag0);
 }
 catch (ArgumentException)
 {

@@ -65,7 +65,7 @@ namespace ModelElements
         {
             this.integerValue = value;
             this.BU().Bx();
-            this.Bu().A(this, this.ejo != null, null, PropertyInstance.PropertyKindHelper.a(), true);
+            this.Bu().NotifyValueChanged(this, this.ejo != null, null, PropertyInstance.PropertyKindHelper.a(), true);
         }
         #endregion
 
@@ -166,7 +166,7 @@ namespace ModelElements
                 this.H(null);
                 this.StoredDouble = double.PositiveInfinity;
                 this.ejL = "Infinity"; // define it
-                this.Bu().A(this, false, null, PropertyInstance.PropertyKindHelper.A(), true);
+                this.Bu().NotifyValueChanged(this, false, null, PropertyInstance.PropertyKindHelper.A(), true);
                 return true;
             }
 
@@ -202,9 +202,9 @@ namespace ModelElements
         {
             TableRow instanceData = this.Bu();
 
-            if (instanceData.Cyt != null)
+            if (instanceData.ParentGroup != null)
             {
-                string value = instanceData.Cyt.A(this, instanceData, UnitizedNumericProperty.UnitsAttributeName);
+                string value = instanceData.ParentGroup.A(this, instanceData, UnitizedNumericProperty.UnitsAttributeName);
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     if (this.GetUnitType() == UnitType.None)
@@ -234,7 +234,7 @@ namespace ModelElements
         [SpecialName]
         public int GetDefaultValue()
         {
-            int defaultUnit = ((NumericProperty)this.BU()).GetDefaultUnitSubTypeFor(this.Bu()?.CyU);
+            int defaultUnit = ((NumericProperty)this.BU()).GetDefaultUnitSubTypeFor(this.Bu()?.Accessor);
 
             Storage.ObjectDefinition parent = this.GetOwningModel();
 
@@ -349,7 +349,7 @@ namespace ModelElements
                                            null,
                                            delegate { return UnitConversions.UnitNames(unitType, this.GetOwningModel().GetCurrencySettings(), UnitConversions.UnitNameStyle.Default); },
                                            null,
-                                           delegate { return !this.IsAReference() && this.IsVisible() && this.BU().IsVisibleIn(this.Bu().CyU); },
+                                           delegate { return !this.IsAReference() && this.IsVisible() && this.BU().IsVisibleIn(this.Bu().Accessor); },
                                            delegate { return !this.IsAReference(); }, // only for non references
                                            null,
                                            null)));

@@ -119,7 +119,7 @@ namespace Properties2
         /// <summary>
         /// The object instance that owns the row of this value; null for rows without one.
         /// </summary>
-        public ObjectInstance Owner => row?.CyT as ObjectInstance;
+        public ObjectInstance Owner => row?.Parent as ObjectInstance;
 
         public string Description => definition.Description;
 
@@ -169,7 +169,7 @@ namespace Properties2
                 name = group.Name + "[" + (current.RowIndex + 1).ToString(CultureInfo.InvariantCulture) + "]." + name;
                 current = group.Bu();
             }
-            string ownerName = current?.CyT?.InstanceName;
+            string ownerName = current?.Parent?.InstanceName;
             return string.IsNullOrEmpty(ownerName) ? name : ownerName + "." + name;
         }
 
@@ -183,7 +183,7 @@ namespace Properties2
         /// </summary>
         public Storage.ObjectDefinition GetOwningModel()
         {
-            var owner = row?.CyT as ObjectInstance;
+            var owner = row?.Parent as ObjectInstance;
             if (owner == null)
                 return null;
             if (owner.Parent != null)
@@ -272,7 +272,7 @@ namespace Properties2
             bB();
             var error = CompileValue();
             H(error);
-            row?.A(this, !string.IsNullOrEmpty(ejo), state, kind, true);
+            row?.NotifyValueChanged(this, !string.IsNullOrEmpty(ejo), state, kind, true);
             return error;
         }
 
@@ -292,7 +292,7 @@ namespace Properties2
             bB();
             var error = CompileValue();
             H(error);
-            row?.A(this, !string.IsNullOrEmpty(ejo), state, kind ?? PropertyKindHelper.Automatic(), true);
+            row?.NotifyValueChanged(this, !string.IsNullOrEmpty(ejo), state, kind ?? PropertyKindHelper.Automatic(), true);
         }
 
         /// <summary>
@@ -414,13 +414,13 @@ namespace Properties2
 
         private bool IsVisible(int depth)
         {
-            if (!definition.IsVisibleIn(row?.CyU))
+            if (!definition.IsVisibleIn(row?.Accessor))
                 return false;
             var switchProperty = definition.SwitchProperty;
             if (switchProperty == null || row == null || depth > 16)
                 return true;
-            var switchInstance = row.A(instance => instance.GetDefinition() == switchProperty, AllocationModel.FactoryFlag.Flag0)
-                ?? row.ParentGroup?.Bu()?.A(instance => instance.GetDefinition() == switchProperty, AllocationModel.FactoryFlag.Flag0);
+            var switchInstance = row.Find(instance => instance.GetDefinition() == switchProperty, AllocationModel.FactoryFlag.Flag0)
+                ?? row.ParentGroup?.Bu()?.Find(instance => instance.GetDefinition() == switchProperty, AllocationModel.FactoryFlag.Flag0);
             if (switchInstance == null)
                 return true;
             if (!switchInstance.IsVisible(depth + 1))
@@ -492,7 +492,7 @@ namespace Properties2
             {
                 if (values == null || depth > 64)
                     return null;
-                PropertyInstance target = values.ElementDefinition?.propertyGroup?.A(current.o(current.stringValue), true);
+                PropertyInstance target = values.ElementDefinition?.propertyGroup?.FindProperty(current.o(current.stringValue), true);
                 if (target == null || ReferenceEquals(target, current))
                     return null;
                 current = target;
@@ -693,8 +693,8 @@ namespace Properties2
             PropertyDefinition found = null;
             if (scope != LookupScope.Owner)
                 found = GetOwningModel()?.GetRootPropertyGroup().FindProperty(name, AllocationModel.FactoryFlag.Flag0);
-            if (found == null && row?.CyU != null)
-                found = row.CyU.FindProperty(name, scope == LookupScope.DisallowSubScripts || scope == LookupScope.Owner ? AllocationModel.FactoryFlag.Flag0 : AllocationModel.FactoryFlag.Flag1);
+            if (found == null && row?.Accessor != null)
+                found = row.Accessor.FindProperty(name, scope == LookupScope.DisallowSubScripts || scope == LookupScope.Owner ? AllocationModel.FactoryFlag.Flag0 : AllocationModel.FactoryFlag.Flag1);
             return found is T && found != definition;
         }
 

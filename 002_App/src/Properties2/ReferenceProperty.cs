@@ -35,7 +35,7 @@ namespace Properties2
             {
                 return false;
             }
-            ContextFlags condition = this.property.Bu()?.CyU;
+            ContextFlags condition = this.property.Bu()?.Accessor;
             // No condition means visible; otherwise the condition is tested against BU().
             return condition == null || this.property.BU().IsVisibleIn(condition);
         }

@@ -150,7 +150,7 @@ namespace Properties2
         /// </summary>
         private void InsertItemCore(int index, TableRow row, object restoreHandle)
         {
-            row.Cyu = index;
+            row.RowIndex = index;
             base.InsertItem(index, row);
             // Renumbering on every insert of a bulk load would cost quadratic time.
             // OnBulkUpdateEnded renumbers once for the whole batch instead.
@@ -159,7 +159,7 @@ namespace Properties2
                 RenumberRows();
             }
 
-            row.Bt();
+            row.Attach();
 
             SyncRowTracking();
 
@@ -215,7 +215,7 @@ namespace Properties2
             {
                 if (repeatGroup.Owner != null)
                 {
-                    repeatGroup.Owner.NotifyRepeatGroupRowInserted(repeatGroup, row, row.Cyu, restoreHandle);
+                    repeatGroup.Owner.NotifyRepeatGroupRowInserted(repeatGroup, row, row.RowIndex, restoreHandle);
                     repeatGroup.Owner.PropertyUpdated(repeatGroup, false, restoreHandle);
                 }
             }
@@ -250,7 +250,7 @@ namespace Properties2
             RaiseRowRemoved(row);
             base.RemoveItem(index);
             SyncRowTracking();
-            row.Bw();
+            row.Detach();
             RenumberRows();
 
             if (repeatGroup != null)
@@ -296,7 +296,7 @@ namespace Properties2
                 TableRow[] rows = CollectionHelper.Wrap<TableRow>(this).ToArray();
                 foreach (TableRow row in rows)
                 {
-                    row.Bw();
+                    row.Detach();
                 }
                 if (repeatGroup != null)
                 {
@@ -355,8 +355,8 @@ namespace Properties2
             TableRow row = this[curIndex2];
             this[curIndex2] = this[curIndex1];
             this[curIndex1] = row;
-            this[curIndex2].Cyu = curIndex2;
-            this[curIndex1].Cyu = curIndex1;
+            this[curIndex2].RowIndex = curIndex2;
+            this[curIndex1].RowIndex = curIndex1;
             return true;
         }
 
@@ -375,7 +375,7 @@ namespace Properties2
                 int num = 0;
                 foreach (TableRow item in this)
                 {
-                    item.Cyu = num++;
+                    item.RowIndex = num++;
                 }
             }
         }
@@ -517,7 +517,7 @@ namespace Properties2
         public IList GetValuesFor(string propertyName, object context)
         {
             Storage.ObjectDefinition objectDefinition = null;
-            ObjectInstance owner = repeatGroup.Bu().CyT;
+            ObjectInstance owner = repeatGroup.Bu().Parent;
             if (owner?.definition is Storage.ObjectDefinition definition && definition.RootInstance == owner)
             {
                 objectDefinition = (Storage.ObjectDefinition)owner.definition;

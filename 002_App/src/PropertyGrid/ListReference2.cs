@@ -144,12 +144,12 @@ namespace PropertyGrid
                         var row = (table.GetTableInfo().Rows[ColumnInfo.GetIndices()[0]][index.CxV] as IReferenceSupport)?.GetResolvedRow();
                         if (row != null)
                         {
-                            ReadOnlySetView<int> indexes = ColumnInfo.GetTable().GetRelatedRows(row.Cyu, index);
+                            ReadOnlySetView<int> indexes = ColumnInfo.GetTable().GetRelatedRows(row.RowIndex, index);
                             if (indexes.IsNullSet == false && indexes.Count == ColumnInfo.GetIndices().Length)
                             {
                                 if (indexes.EqualsItems(ColumnInfo.GetIndices()))
                                 {
-                                    indexProps = new TableReference(index.KeyTable, row.Cyu);
+                                    indexProps = new TableReference(index.KeyTable, row.RowIndex);
                                     return true;
                                 }
                             }

@@ -61,7 +61,7 @@ namespace PropertyGrid2
             var modl = cat ?? this.GetOwner().GetContext()?.RootInstance;
             var ch = modl?.propertyGroup;
             if ( null != ch ) {
-                foreach ( var m in ch.Bq() ) {
+                foreach ( var m in ch.GetInstances() ) {
                     // Only model properties whose type matches the owner's context are copied.
                     if ( m.BU().Group == this.GetOwner().GetContext().GetRootPropertyGroup() ) {
                         this.GetModelValues().Add( new PropertyValue( m.Name, m.ejP ) );

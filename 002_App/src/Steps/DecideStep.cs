@@ -34,9 +34,9 @@ namespace Steps
         /// </summary>
         protected override void BindToPropertyInstances()
         {
-            SetDecideType(propertyGroup.A((PropertyInstance y) => y.Name == "DecideType", FactoryFlag.Flag0) as EnumGridProperty);
-            SetConditionOrProbability(propertyGroup.A((PropertyInstance y) => y.Name == "ConditionOrProbability", FactoryFlag.Flag0) as NumericExpression);
-            SetRandomNumberStream(propertyGroup.A((PropertyInstance y) => y.Name == "RandomNumberStream", FactoryFlag.Flag0) as NumericExpression);
+            SetDecideType(propertyGroup.Find((PropertyInstance y) => y.Name == "DecideType", FactoryFlag.Flag0) as EnumGridProperty);
+            SetConditionOrProbability(propertyGroup.Find((PropertyInstance y) => y.Name == "ConditionOrProbability", FactoryFlag.Flag0) as NumericExpression);
+            SetRandomNumberStream(propertyGroup.Find((PropertyInstance y) => y.Name == "RandomNumberStream", FactoryFlag.Flag0) as NumericExpression);
             base.BindToPropertyInstances();
         }
 

@@ -109,11 +109,11 @@ namespace Steps
 
         protected override void BindToPropertyInstances()
         {
-            this.SetDelayType(propertyGroup.A((PropertyInstance y) => y.Name == "DelayType", FactoryFlag.Flag0) as EnumGridProperty);
-            this.SetDelayTime(propertyGroup.A((PropertyInstance y) => y.Name == "DelayTime", FactoryFlag.Flag0) as NumericExpression);
-            this.SetDelayEndTime(propertyGroup.A((PropertyInstance y) => y.Name == "DelayEndTime", FactoryFlag.Flag0) as NumericExpression);
-            this.SetDelayMultiplier(propertyGroup.A((PropertyInstance y) => y.Name == "DelayMultiplier", FactoryFlag.Flag0) as NumericExpression);
-            this.SetInterruptible(propertyGroup.A((PropertyInstance y) => y.Name == "Interruptible", FactoryFlag.Flag0) as BoolExpression);
+            this.SetDelayType(propertyGroup.Find((PropertyInstance y) => y.Name == "DelayType", FactoryFlag.Flag0) as EnumGridProperty);
+            this.SetDelayTime(propertyGroup.Find((PropertyInstance y) => y.Name == "DelayTime", FactoryFlag.Flag0) as NumericExpression);
+            this.SetDelayEndTime(propertyGroup.Find((PropertyInstance y) => y.Name == "DelayEndTime", FactoryFlag.Flag0) as NumericExpression);
+            this.SetDelayMultiplier(propertyGroup.Find((PropertyInstance y) => y.Name == "DelayMultiplier", FactoryFlag.Flag0) as NumericExpression);
+            this.SetInterruptible(propertyGroup.Find((PropertyInstance y) => y.Name == "Interruptible", FactoryFlag.Flag0) as BoolExpression);
             base.BindToPropertyInstances();
         }
 

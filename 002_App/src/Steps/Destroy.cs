@@ -81,9 +81,9 @@ namespace Steps
 
         protected override void BindToPropertyInstances()
         {
-            this.SetDestroyType(propertyGroup.A((PropertyInstance y) => y.Name == "DestroyType", FactoryFlag.Flag0) as EnumGridProperty);
-            this.SetEntityObject(propertyGroup.A((PropertyInstance y) => y.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance);
-            this.SetRecordEntityStatistics(propertyGroup.A((PropertyInstance y) => y.Name == "RecordEntityStatistics", FactoryFlag.Flag0) as EnumGridProperty);
+            this.SetDestroyType(propertyGroup.Find((PropertyInstance y) => y.Name == "DestroyType", FactoryFlag.Flag0) as EnumGridProperty);
+            this.SetEntityObject(propertyGroup.Find((PropertyInstance y) => y.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance);
+            this.SetRecordEntityStatistics(propertyGroup.Find((PropertyInstance y) => y.Name == "RecordEntityStatistics", FactoryFlag.Flag0) as EnumGridProperty);
             base.BindToPropertyInstances();
         }
 

@@ -59,7 +59,7 @@ namespace Steps
 
         protected override void BindToPropertyInstances()
         {
-            this.pEntityMovementRate = propertyGroup.A((PropertyInstance y) => y.Name == "EntityMovementRate", FactoryFlag.Flag0) as NumericExpression;
+            this.pEntityMovementRate = propertyGroup.Find((PropertyInstance y) => y.Name == "EntityMovementRate", FactoryFlag.Flag0) as NumericExpression;
             base.BindToPropertyInstances();
         }
 

@@ -47,11 +47,11 @@ namespace Steps
         /// </summary>
         protected override void BindToPropertyInstances()
         {
-            _transporterType = propertyGroup.FindProperty(p => p.Name == "TransporterType", FactoryFlag.Flag0) as EnumGridProperty;
-            _transporterObject = propertyGroup.FindProperty(p => p.Name == "TransporterObject", FactoryFlag.Flag0) as ElementPropertyInstance;
-            _nodeName = propertyGroup.FindProperty(p => p.Name == "NodeName", FactoryFlag.Flag0) as ItemSelectionValue;
-            _unloadTime = propertyGroup.FindProperty(p => p.Name == "UnloadTime", FactoryFlag.Flag0) as NumericExpression;
-            _failIfBlocked = propertyGroup.FindProperty(p => p.Name == "FailIfBlocked", FactoryFlag.Flag0) as EnumGridProperty;
+            _transporterType = propertyGroup.Find(p => p.Name == "TransporterType", FactoryFlag.Flag0) as EnumGridProperty;
+            _transporterObject = propertyGroup.Find(p => p.Name == "TransporterObject", FactoryFlag.Flag0) as ElementPropertyInstance;
+            _nodeName = propertyGroup.Find(p => p.Name == "NodeName", FactoryFlag.Flag0) as ItemSelectionValue;
+            _unloadTime = propertyGroup.Find(p => p.Name == "UnloadTime", FactoryFlag.Flag0) as NumericExpression;
+            _failIfBlocked = propertyGroup.Find(p => p.Name == "FailIfBlocked", FactoryFlag.Flag0) as EnumGridProperty;
             base.BindToPropertyInstances();
         }
 

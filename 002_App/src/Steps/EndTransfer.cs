@@ -80,8 +80,8 @@ namespace Steps
         /// </summary>
         protected override void BindToPropertyInstances()
         {
-            SetEntityType(propertyGroup.FindProperty(p => p.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty);
-            SetEntityObject(propertyGroup.FindProperty(p => p.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance);
+            SetEntityType(propertyGroup.Find(p => p.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty);
+            SetEntityObject(propertyGroup.Find(p => p.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance);
             base.BindToPropertyInstances();
         }
 

@@ -61,7 +61,7 @@ namespace Steps
 
         protected override void BindToPropertyInstances()
         {
-            _minimumCellsBeforeEngaging = propertyGroup.FindProperty(p => p.Name == "MinimumCellsBeforeEngaging", FactoryFlag.Flag0) as NumericExpression;
+            _minimumCellsBeforeEngaging = propertyGroup.Find(p => p.Name == "MinimumCellsBeforeEngaging", FactoryFlag.Flag0) as NumericExpression;
             base.BindToPropertyInstances();
         }
 

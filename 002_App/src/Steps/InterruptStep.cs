@@ -148,13 +148,13 @@ namespace Steps
 
 		protected override void BindToPropertyInstances()
 		{
-			this.processName = (object)propertyGroup.A(p => p.Name == "ProcessName", FactoryFlag.Flag0) as ElementPropertyInstance;
-			this.selectionRule = (object)propertyGroup.A(p => p.Name == "SelectionRule", FactoryFlag.Flag0) as SequenceRule;
-			this.interruptedProcessAction = (object)propertyGroup.A(p => p.Name == "InterruptedProcessAction", FactoryFlag.Flag0) as EnumGridProperty;
-			this.processNames = (object)propertyGroup.A(p => p.Name == "ProcessNames", FactoryFlag.Flag0) as RepeatGroup;
-			this.limitExpression = (object)propertyGroup.A(p => p.Name == "Limit", FactoryFlag.Flag0) as NumericExpression;
-			this.saveNumberInterrupted = (object)propertyGroup.A(p => p.Name == "SaveNumberInterrupted", FactoryFlag.Flag0) as ConnectionArgument;
-			this.saveRemainingTime = (object)propertyGroup.A(p => p.Name == "SaveRemainingTime", FactoryFlag.Flag0) as ConnectionArgument;
+			this.processName = (object)propertyGroup.Find(p => p.Name == "ProcessName", FactoryFlag.Flag0) as ElementPropertyInstance;
+			this.selectionRule = (object)propertyGroup.Find(p => p.Name == "SelectionRule", FactoryFlag.Flag0) as SequenceRule;
+			this.interruptedProcessAction = (object)propertyGroup.Find(p => p.Name == "InterruptedProcessAction", FactoryFlag.Flag0) as EnumGridProperty;
+			this.processNames = (object)propertyGroup.Find(p => p.Name == "ProcessNames", FactoryFlag.Flag0) as RepeatGroup;
+			this.limitExpression = (object)propertyGroup.Find(p => p.Name == "Limit", FactoryFlag.Flag0) as NumericExpression;
+			this.saveNumberInterrupted = (object)propertyGroup.Find(p => p.Name == "SaveNumberInterrupted", FactoryFlag.Flag0) as ConnectionArgument;
+			this.saveRemainingTime = (object)propertyGroup.Find(p => p.Name == "SaveRemainingTime", FactoryFlag.Flag0) as ConnectionArgument;
 
 			// Always call this base method after the property bindings.
 			base.BindToPropertyInstances();

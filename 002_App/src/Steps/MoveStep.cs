@@ -211,9 +211,9 @@ namespace Steps
 
 		protected override void BindToPropertyInstances()
 		{
-			this.SetOwnerType((object)propertyGroup.A(p => p.Name == "OwnerType", FactoryFlag.Flag0) as EnumGridProperty);
-			this.SetOwnerObject((object)propertyGroup.A(p => p.Name == "OwnerObject", FactoryFlag.Flag0) as ElementPropertyInstance);
-			this.SetResourceMoveRequests((object)propertyGroup.A(p => p.Name == "ResourceMoveRequests", FactoryFlag.Flag0) as RepeatGroup);
+			this.SetOwnerType((object)propertyGroup.Find(p => p.Name == "OwnerType", FactoryFlag.Flag0) as EnumGridProperty);
+			this.SetOwnerObject((object)propertyGroup.Find(p => p.Name == "OwnerObject", FactoryFlag.Flag0) as ElementPropertyInstance);
+			this.SetResourceMoveRequests((object)propertyGroup.Find(p => p.Name == "ResourceMoveRequests", FactoryFlag.Flag0) as RepeatGroup);
 
 			// Always call this base method after the property bindings.
 			base.BindToPropertyInstances();

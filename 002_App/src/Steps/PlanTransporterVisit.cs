@@ -52,11 +52,11 @@ namespace Steps
         {
             // Each lookup matches by exact property name; a name that is not found, or a property
             // of another type, leaves the field null through the "as" cast.
-            _TransporterType = propertyGroup.FindProperty(p => p.Name == "TransporterType", FactoryFlag.Flag0) as EnumGridProperty;
-            _TransporterObject = propertyGroup.FindProperty(p => p.Name == "TransporterObject", FactoryFlag.Flag0) as ElementPropertyInstance;
-            _NodeName = propertyGroup.FindProperty(p => p.Name == "NodeName", FactoryFlag.Flag0) as ItemSelectionValue;
-            _SelectionGoal = propertyGroup.FindProperty(p => p.Name == "SelectionGoal", FactoryFlag.Flag0) as EnumGridProperty;
-            _LoadTime = propertyGroup.FindProperty(p => p.Name == "LoadTime", FactoryFlag.Flag0) as NumericExpression;
+            _TransporterType = propertyGroup.Find(p => p.Name == "TransporterType", FactoryFlag.Flag0) as EnumGridProperty;
+            _TransporterObject = propertyGroup.Find(p => p.Name == "TransporterObject", FactoryFlag.Flag0) as ElementPropertyInstance;
+            _NodeName = propertyGroup.Find(p => p.Name == "NodeName", FactoryFlag.Flag0) as ItemSelectionValue;
+            _SelectionGoal = propertyGroup.Find(p => p.Name == "SelectionGoal", FactoryFlag.Flag0) as EnumGridProperty;
+            _LoadTime = propertyGroup.Find(p => p.Name == "LoadTime", FactoryFlag.Flag0) as NumericExpression;
             
             // Bind the base class property instances. Do this last so derived class properties have been bound prior.
             base.BindToPropertyInstances();

@@ -95,9 +95,9 @@ namespace Steps
 
         protected override void BindToPropertyInstances()
         {
-            _EntityType = propertyGroup.FindProperty(p => p.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
-            _EntityObject = propertyGroup.FindProperty(p => p.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
-            _SelectionGoal = propertyGroup.FindProperty(p => p.Name == "SelectionGoal", FactoryFlag.Flag0) as EnumGridProperty;
+            _EntityType = propertyGroup.Find(p => p.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
+            _EntityObject = propertyGroup.Find(p => p.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
+            _SelectionGoal = propertyGroup.Find(p => p.Name == "SelectionGoal", FactoryFlag.Flag0) as EnumGridProperty;
 
             // Bind the base class property instances. Do this last so derived class properties have been bound prior.
             base.BindToPropertyInstances();

@@ -71,22 +71,22 @@ namespace Steps
 
         protected override void BindToPropertyInstances()
         {
-            OwnerType = (EnumGridProperty)propertyGroup.A(property => property.Name == "OwnerType", FactoryFlag.Flag0);
-            OwnerObject = (ElementPropertyInstance)propertyGroup.A(property => property.Name == "OwnerObject", FactoryFlag.Flag0);
-            ProductionType = (EnumGridProperty)propertyGroup.A(property => property.Name == "ProductionType", FactoryFlag.Flag0);
-            MaterialName = (ElementPropertyInstance)propertyGroup.A(property => property.Name == "MaterialName", FactoryFlag.Flag0);
-            InventorySiteType = (EnumGridProperty)propertyGroup.A(property => property.Name == "InventorySiteType", FactoryFlag.Flag0);
-            SiteObjectName = (CollectionArgument)propertyGroup.A(property => property.Name == "SiteObjectName", FactoryFlag.Flag0);
-            BOMName = (ElementPropertyInstance)propertyGroup.A(property => property.Name == "BOMName", FactoryFlag.Flag0);
-            BOMGroupName = (ElementPropertyInstance)propertyGroup.A(property => property.Name == "BOMGroupName", FactoryFlag.Flag0);
-            Quantity = (NumericExpression)propertyGroup.A(property => property.Name == "Quantity", FactoryFlag.Flag0);
-            LotID = (NumericExpression)propertyGroup.A(property => property.Name == "LotID", FactoryFlag.Flag0);
-            ProductionDelayTime = (NumericExpression)propertyGroup.A(property => property.Name == "ProductionDelayTime", FactoryFlag.Flag0);
-            RecordAsOrderReceivedCondition = (NumericExpression)propertyGroup.A(property => property.Name == "RecordAsOrderReceivedCondition", FactoryFlag.Flag0);
-            OnProducedProcess = (ElementPropertyInstance)propertyGroup.A(property => property.Name == "OnProducedProcess", FactoryFlag.Flag0);
-            Materials = (RepeatGroup)propertyGroup.A(property => property.Name == "Materials", FactoryFlag.Flag0);
-            ProduceOperationMaterials = (EnumGridProperty)propertyGroup.A(property => property.Name == "ProduceOperationMaterials", FactoryFlag.Flag0);
-            ImmediatelyTryAllocate = (BoolExpression)propertyGroup.A(property => property.Name == "ImmediatelyTryAllocate", FactoryFlag.Flag0);
+            OwnerType = (EnumGridProperty)propertyGroup.Find(property => property.Name == "OwnerType", FactoryFlag.Flag0);
+            OwnerObject = (ElementPropertyInstance)propertyGroup.Find(property => property.Name == "OwnerObject", FactoryFlag.Flag0);
+            ProductionType = (EnumGridProperty)propertyGroup.Find(property => property.Name == "ProductionType", FactoryFlag.Flag0);
+            MaterialName = (ElementPropertyInstance)propertyGroup.Find(property => property.Name == "MaterialName", FactoryFlag.Flag0);
+            InventorySiteType = (EnumGridProperty)propertyGroup.Find(property => property.Name == "InventorySiteType", FactoryFlag.Flag0);
+            SiteObjectName = (CollectionArgument)propertyGroup.Find(property => property.Name == "SiteObjectName", FactoryFlag.Flag0);
+            BOMName = (ElementPropertyInstance)propertyGroup.Find(property => property.Name == "BOMName", FactoryFlag.Flag0);
+            BOMGroupName = (ElementPropertyInstance)propertyGroup.Find(property => property.Name == "BOMGroupName", FactoryFlag.Flag0);
+            Quantity = (NumericExpression)propertyGroup.Find(property => property.Name == "Quantity", FactoryFlag.Flag0);
+            LotID = (NumericExpression)propertyGroup.Find(property => property.Name == "LotID", FactoryFlag.Flag0);
+            ProductionDelayTime = (NumericExpression)propertyGroup.Find(property => property.Name == "ProductionDelayTime", FactoryFlag.Flag0);
+            RecordAsOrderReceivedCondition = (NumericExpression)propertyGroup.Find(property => property.Name == "RecordAsOrderReceivedCondition", FactoryFlag.Flag0);
+            OnProducedProcess = (ElementPropertyInstance)propertyGroup.Find(property => property.Name == "OnProducedProcess", FactoryFlag.Flag0);
+            Materials = (RepeatGroup)propertyGroup.Find(property => property.Name == "Materials", FactoryFlag.Flag0);
+            ProduceOperationMaterials = (EnumGridProperty)propertyGroup.Find(property => property.Name == "ProduceOperationMaterials", FactoryFlag.Flag0);
+            ImmediatelyTryAllocate = (BoolExpression)propertyGroup.Find(property => property.Name == "ImmediatelyTryAllocate", FactoryFlag.Flag0);
 
             base.BindToPropertyInstances();
         }

@@ -31,10 +31,10 @@ namespace Steps
 
 		protected override void BindToPropertyInstances()
 		{
-			this.SetQueueStateName((object)propertyGroup.A(p => p.Name == "QueueStateName", FactoryFlag.Flag0) as ConnectionArgument);
-			this.SetObjectType((object)propertyGroup.A(p => p.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty);
-			this.SetObject((object)propertyGroup.A(p => p.Name == "Object", FactoryFlag.Flag0) as ElementPropertyInstance);
-			this.SetRankPlacement((object)propertyGroup.A(p => p.Name == "RankPlacement", FactoryFlag.Flag0) as NumericExpression);
+			this.SetQueueStateName((object)propertyGroup.Find(p => p.Name == "QueueStateName", FactoryFlag.Flag0) as ConnectionArgument);
+			this.SetObjectType((object)propertyGroup.Find(p => p.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty);
+			this.SetObject((object)propertyGroup.Find(p => p.Name == "Object", FactoryFlag.Flag0) as ElementPropertyInstance);
+			this.SetRankPlacement((object)propertyGroup.Find(p => p.Name == "RankPlacement", FactoryFlag.Flag0) as NumericExpression);
 
 			// Always call this base method after the property bindings.
 			base.BindToPropertyInstances();

@@ -22,15 +22,15 @@ namespace Steps
         }
         protected override void BindToPropertyInstances()
         {
-            this.SetOwnerType((object)propertyGroup.A(property => property.Name == "OwnerType", AllocationModel.FactoryFlag.Flag0) as Storage.EnumGridProperty);
-            this.SetOwnerObject((object)propertyGroup.A(property => property.Name == "OwnerObject", AllocationModel.FactoryFlag.Flag0) as LogExpressions.ElementPropertyInstance);
-            this.SetResourceReleases((object)propertyGroup.A(property => property.Name == "ResourceReleases", AllocationModel.FactoryFlag.Flag0) as Tables.RepeatGroup);
-            this.SetSeizedResourcesFilterType((object)propertyGroup.A(property => property.Name == "SeizedResourcesFilterType", AllocationModel.FactoryFlag.Flag0) as Storage.EnumGridProperty);
-            this.SetSeizedResourcesFilterToken((object)propertyGroup.A(property => property.Name == "SeizedResourcesFilterToken", AllocationModel.FactoryFlag.Flag0) as Storage.NumericExpression);
-            this.SetSeizedResourcesFilterTask((object)propertyGroup.A(property => property.Name == "SeizedResourcesFilterTask", AllocationModel.FactoryFlag.Flag0) as Storage.NumericExpression);
-            this.SetUseStrictListReferencing((object)propertyGroup.A(property => property.Name == "UseStrictListReferencing", AllocationModel.FactoryFlag.Flag0) as Storage.BoolExpression);
-            this.SetReleaseOperationResources((object)propertyGroup.A(property => property.Name == "ReleaseOperationResources", AllocationModel.FactoryFlag.Flag0) as Storage.EnumGridProperty);
-            this.SetImmediatelyTryAllocate((object)propertyGroup.A(property => property.Name == "ImmediatelyTryAllocate", AllocationModel.FactoryFlag.Flag0) as Storage.BoolExpression);
+            this.SetOwnerType((object)propertyGroup.Find(property => property.Name == "OwnerType", AllocationModel.FactoryFlag.Flag0) as Storage.EnumGridProperty);
+            this.SetOwnerObject((object)propertyGroup.Find(property => property.Name == "OwnerObject", AllocationModel.FactoryFlag.Flag0) as LogExpressions.ElementPropertyInstance);
+            this.SetResourceReleases((object)propertyGroup.Find(property => property.Name == "ResourceReleases", AllocationModel.FactoryFlag.Flag0) as Tables.RepeatGroup);
+            this.SetSeizedResourcesFilterType((object)propertyGroup.Find(property => property.Name == "SeizedResourcesFilterType", AllocationModel.FactoryFlag.Flag0) as Storage.EnumGridProperty);
+            this.SetSeizedResourcesFilterToken((object)propertyGroup.Find(property => property.Name == "SeizedResourcesFilterToken", AllocationModel.FactoryFlag.Flag0) as Storage.NumericExpression);
+            this.SetSeizedResourcesFilterTask((object)propertyGroup.Find(property => property.Name == "SeizedResourcesFilterTask", AllocationModel.FactoryFlag.Flag0) as Storage.NumericExpression);
+            this.SetUseStrictListReferencing((object)propertyGroup.Find(property => property.Name == "UseStrictListReferencing", AllocationModel.FactoryFlag.Flag0) as Storage.BoolExpression);
+            this.SetReleaseOperationResources((object)propertyGroup.Find(property => property.Name == "ReleaseOperationResources", AllocationModel.FactoryFlag.Flag0) as Storage.EnumGridProperty);
+            this.SetImmediatelyTryAllocate((object)propertyGroup.Find(property => property.Name == "ImmediatelyTryAllocate", AllocationModel.FactoryFlag.Flag0) as Storage.BoolExpression);
             base.BindToPropertyInstances();
         }
         [System.Runtime.CompilerServices.SpecialName]

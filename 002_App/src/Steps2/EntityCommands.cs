@@ -77,15 +77,15 @@ namespace Steps2
 		/// </summary>
 		protected override void BindToPropertyInstances()
 		{
-			this.entityTypeProperty = (this.propertyGroup.A(delegate (global::Properties2.PropertyInstance property)
+			this.entityTypeProperty = (this.propertyGroup.Find(delegate (global::Properties2.PropertyInstance property)
 			{
 				return property.Name == "EntityType";
 			}, global::AllocationModel.FactoryFlag.Flag0) as global::Storage.EnumGridProperty);
-			this.entityObjectProperty = (this.propertyGroup.A(delegate (global::Properties2.PropertyInstance property)
+			this.entityObjectProperty = (this.propertyGroup.Find(delegate (global::Properties2.PropertyInstance property)
 			{
 				return property.Name == "EntityObject";
 			}, global::AllocationModel.FactoryFlag.Flag0) as global::LogExpressions.ElementPropertyInstance);
-			this.tokenWaitActionProperty = (this.propertyGroup.A(delegate (global::Properties2.PropertyInstance property)
+			this.tokenWaitActionProperty = (this.propertyGroup.Find(delegate (global::Properties2.PropertyInstance property)
 			{
 				return property.Name == "TokenWaitAction";
 			}, global::AllocationModel.FactoryFlag.Flag0) as global::Storage.EnumGridProperty);

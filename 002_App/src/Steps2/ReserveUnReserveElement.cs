@@ -51,20 +51,20 @@ namespace Steps2
         /// </summary>
         protected override void BindToPropertyInstances()
         {
-            this.SetOwnerType((EnumGridProperty)propertyGroup.FindProperty(property => property.Name == "OwnerType", FactoryFlag.Flag0));
-            this.SetOwnerObject((ElementPropertyInstance)propertyGroup.FindProperty(property => property.Name == "OwnerObject", FactoryFlag.Flag0));
-            this.SetReservationType((EnumGridProperty)propertyGroup.FindProperty(property => property.Name == "ReservationType", FactoryFlag.Flag0));
-            this.SetResourceName((CollectionArgument)propertyGroup.FindProperty(property => property.Name == "ResourceName", FactoryFlag.Flag0));
-            this.SetNumberCapacityUnits((NumericExpression)propertyGroup.FindProperty(property => property.Name == "NumberCapacityUnits", FactoryFlag.Flag0));
-            this.SetMaterialConsumptionType((EnumGridProperty)propertyGroup.FindProperty(property => property.Name == "MaterialConsumptionType", FactoryFlag.Flag0));
-            this.SetMaterialName((ElementPropertyInstance)propertyGroup.FindProperty(property => property.Name == "MaterialName", FactoryFlag.Flag0));
-            this.SetInventorySiteType((EnumGridProperty)propertyGroup.FindProperty(property => property.Name == "InventorySiteType", FactoryFlag.Flag0));
-            this.SetInventorySiteObjectName((CollectionArgument)propertyGroup.FindProperty(property => property.Name == "InventorySiteObjectName", FactoryFlag.Flag0));
-            this.SetBomName((ElementPropertyInstance)propertyGroup.FindProperty(property => property.Name == "BOMName", FactoryFlag.Flag0));
-            this.SetBomGroupName((ElementPropertyInstance)propertyGroup.FindProperty(property => property.Name == "BOMGroupName", FactoryFlag.Flag0));
-            this.SetMaterialQuantity((NumericExpression)propertyGroup.FindProperty(property => property.Name == "MaterialQuantity", FactoryFlag.Flag0));
-            this.SetMaterialLotId((NumericExpression)propertyGroup.FindProperty(property => property.Name == "MaterialLotID", FactoryFlag.Flag0));
-            this.SetReservations((RepeatGroup)propertyGroup.FindProperty(property => property.Name == "Reservations", FactoryFlag.Flag0));
+            this.SetOwnerType((EnumGridProperty)propertyGroup.Find(property => property.Name == "OwnerType", FactoryFlag.Flag0));
+            this.SetOwnerObject((ElementPropertyInstance)propertyGroup.Find(property => property.Name == "OwnerObject", FactoryFlag.Flag0));
+            this.SetReservationType((EnumGridProperty)propertyGroup.Find(property => property.Name == "ReservationType", FactoryFlag.Flag0));
+            this.SetResourceName((CollectionArgument)propertyGroup.Find(property => property.Name == "ResourceName", FactoryFlag.Flag0));
+            this.SetNumberCapacityUnits((NumericExpression)propertyGroup.Find(property => property.Name == "NumberCapacityUnits", FactoryFlag.Flag0));
+            this.SetMaterialConsumptionType((EnumGridProperty)propertyGroup.Find(property => property.Name == "MaterialConsumptionType", FactoryFlag.Flag0));
+            this.SetMaterialName((ElementPropertyInstance)propertyGroup.Find(property => property.Name == "MaterialName", FactoryFlag.Flag0));
+            this.SetInventorySiteType((EnumGridProperty)propertyGroup.Find(property => property.Name == "InventorySiteType", FactoryFlag.Flag0));
+            this.SetInventorySiteObjectName((CollectionArgument)propertyGroup.Find(property => property.Name == "InventorySiteObjectName", FactoryFlag.Flag0));
+            this.SetBomName((ElementPropertyInstance)propertyGroup.Find(property => property.Name == "BOMName", FactoryFlag.Flag0));
+            this.SetBomGroupName((ElementPropertyInstance)propertyGroup.Find(property => property.Name == "BOMGroupName", FactoryFlag.Flag0));
+            this.SetMaterialQuantity((NumericExpression)propertyGroup.Find(property => property.Name == "MaterialQuantity", FactoryFlag.Flag0));
+            this.SetMaterialLotId((NumericExpression)propertyGroup.Find(property => property.Name == "MaterialLotID", FactoryFlag.Flag0));
+            this.SetReservations((RepeatGroup)propertyGroup.Find(property => property.Name == "Reservations", FactoryFlag.Flag0));
             base.BindToPropertyInstances();
         }
 

@@ -118,10 +118,10 @@ namespace Steps2
 		{
 			// Properties are found by the same names given in the SubscribeStep constructor. If a
 			// name or type does not match, the "as" cast leaves the field null.
-			SetEventNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "EventName", FactoryFlag.Flag0) as LogExpressions.EventDefinition);
-			SetEventConditionInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "EventCondition", FactoryFlag.Flag0) as NumericExpression);
-			SetProcessNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "ProcessName", FactoryFlag.Flag0) as ElementPropertyInstance);
-			SetEventsInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "Events", FactoryFlag.Flag0) as RepeatGroup);
+			SetEventNameInstance((object)propertyGroup.Find((PropertyInstance x) => x.Name == "EventName", FactoryFlag.Flag0) as LogExpressions.EventDefinition);
+			SetEventConditionInstance((object)propertyGroup.Find((PropertyInstance x) => x.Name == "EventCondition", FactoryFlag.Flag0) as NumericExpression);
+			SetProcessNameInstance((object)propertyGroup.Find((PropertyInstance x) => x.Name == "ProcessName", FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetEventsInstance((object)propertyGroup.Find((PropertyInstance x) => x.Name == "Events", FactoryFlag.Flag0) as RepeatGroup);
 			base.BindToPropertyInstances();
 		}
 		public LogExpressions.EventDefinition GetEventNameInstance()
@@ -425,14 +425,14 @@ namespace Steps2
 		{
 			// These names must match the strings used in the SuspendStep constructor. A mismatch
 			// leaves the field null without any error here.
-			SetSuspendTypeInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "SuspendType", FactoryFlag.Flag0) as EnumGridProperty);
-			SetProcessNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "ProcessName", FactoryFlag.Flag0) as ElementPropertyInstance);
-			SetTokenMatchConditionInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "TokenMatchCondition", FactoryFlag.Flag0) as NumericExpression);
-			SetObjectTypeInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty);
-			SetObjectInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "Object", FactoryFlag.Flag0) as ElementPropertyInstance);
-			SetFlowRegulatorNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "FlowRegulatorName", FactoryFlag.Flag0) as ElementPropertyInstance);
-			SetBatchLogicNameInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "BatchLogicName", FactoryFlag.Flag0) as ElementPropertyInstance);
-			SetSuspendActionsInstance((object)propertyGroup.A((PropertyInstance x) => x.Name == "SuspendActions", FactoryFlag.Flag0) as RepeatGroup);
+			SetSuspendTypeInstance((object)propertyGroup.Find((PropertyInstance x) => x.Name == "SuspendType", FactoryFlag.Flag0) as EnumGridProperty);
+			SetProcessNameInstance((object)propertyGroup.Find((PropertyInstance x) => x.Name == "ProcessName", FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetTokenMatchConditionInstance((object)propertyGroup.Find((PropertyInstance x) => x.Name == "TokenMatchCondition", FactoryFlag.Flag0) as NumericExpression);
+			SetObjectTypeInstance((object)propertyGroup.Find((PropertyInstance x) => x.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty);
+			SetObjectInstance((object)propertyGroup.Find((PropertyInstance x) => x.Name == "Object", FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetFlowRegulatorNameInstance((object)propertyGroup.Find((PropertyInstance x) => x.Name == "FlowRegulatorName", FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetBatchLogicNameInstance((object)propertyGroup.Find((PropertyInstance x) => x.Name == "BatchLogicName", FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetSuspendActionsInstance((object)propertyGroup.Find((PropertyInstance x) => x.Name == "SuspendActions", FactoryFlag.Flag0) as RepeatGroup);
 			base.BindToPropertyInstances();
 		}
 		public EnumGridProperty GetSuspendTypeInstance()

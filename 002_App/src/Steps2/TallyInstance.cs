@@ -39,11 +39,11 @@ namespace Steps2
         {
             // Properties are located by name, so these strings must match the names given in
             // TallyStep; a mismatch leaves the field null through the as-cast.
-            tallyStatisticNamePropertyInstance = propertyGroup.FindProperty(property => property.Name == "TallyStatisticName", AllocationModel.FactoryFlag.Flag0) as LogExpressions.ElementPropertyInstance;
-            valueTypePropertyInstance = propertyGroup.FindProperty(property => property.Name == "ValueType", AllocationModel.FactoryFlag.Flag0) as Storage.EnumGridProperty;
-            valueExpressionPropertyInstance = propertyGroup.FindProperty(property => property.Name == "ValueExpression", AllocationModel.FactoryFlag.Flag0) as Storage.NumericExpression;
-            numberOfObservationsPropertyInstance = propertyGroup.FindProperty(property => property.Name == "NumberOfObservations", AllocationModel.FactoryFlag.Flag0) as Storage.NumericExpression;
-            talliesPropertyInstance = propertyGroup.FindProperty(property => property.Name == "Tallies", AllocationModel.FactoryFlag.Flag0) as Tables.RepeatGroup;
+            tallyStatisticNamePropertyInstance = propertyGroup.Find(property => property.Name == "TallyStatisticName", AllocationModel.FactoryFlag.Flag0) as LogExpressions.ElementPropertyInstance;
+            valueTypePropertyInstance = propertyGroup.Find(property => property.Name == "ValueType", AllocationModel.FactoryFlag.Flag0) as Storage.EnumGridProperty;
+            valueExpressionPropertyInstance = propertyGroup.Find(property => property.Name == "ValueExpression", AllocationModel.FactoryFlag.Flag0) as Storage.NumericExpression;
+            numberOfObservationsPropertyInstance = propertyGroup.Find(property => property.Name == "NumberOfObservations", AllocationModel.FactoryFlag.Flag0) as Storage.NumericExpression;
+            talliesPropertyInstance = propertyGroup.Find(property => property.Name == "Tallies", AllocationModel.FactoryFlag.Flag0) as Tables.RepeatGroup;
 
             // The base binding runs after the fields are set.
             base.BindToPropertyInstances();

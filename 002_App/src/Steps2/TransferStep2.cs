@@ -54,23 +54,23 @@ namespace Steps2
         {
             // Properties are looked up by their stored names. A missing or mistyped property
             // leaves the field null, and every getter returns it unchanged.
-            entityTypeProperty = propertyGroup.FindProperty(p => p.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
-            entityObjectProperty = propertyGroup.FindProperty(p => p.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
-            fromTypeProperty = propertyGroup.FindProperty(p => p.Name == "FromType", FactoryFlag.Flag0) as EnumGridProperty;
-            toTypeProperty = propertyGroup.FindProperty(p => p.Name == "ToType", FactoryFlag.Flag0) as EnumGridProperty;
-            nodeNameProperty = propertyGroup.FindProperty(p => p.Name == "NodeName", FactoryFlag.Flag0) as ItemSelectionValue;
-            externalNodeNameProperty = propertyGroup.FindProperty(p => p.Name == "ExternalNodeName", FactoryFlag.Flag0) as ModelObjectProperty;
-            stationNameProperty = propertyGroup.FindProperty(p => p.Name == "StationName", FactoryFlag.Flag0) as ElementPropertyInstance;
-            containerNameProperty = propertyGroup.FindProperty(p => p.Name == "ContainerName", FactoryFlag.Flag0) as ElementPropertyInstance;
-            facilityNameProperty = propertyGroup.FindProperty(p => p.Name == "FacilityName", FactoryFlag.Flag0) as CollectionArgument;
-            outboundLinkPreferenceProperty = propertyGroup.FindProperty(p => p.Name == "OutboundLinkPreference", FactoryFlag.Flag0) as EnumGridProperty;
-            outboundLinkRuleProperty = propertyGroup.FindProperty(p => p.Name == "OutboundLinkRule", FactoryFlag.Flag0) as EnumGridProperty;
-            outboundLinkNameProperty = propertyGroup.FindProperty(p => p.Name == "OutboundLinkName", FactoryFlag.Flag0) as OutboundLinkProperty;
-            flowRegulatorNameProperty = propertyGroup.FindProperty(p => p.Name == "FlowRegulatorName", FactoryFlag.Flag0) as ElementPropertyInstance;
-            pathPlannerNameProperty = propertyGroup.FindProperty(p => p.Name == "PathPlannerName", FactoryFlag.Flag0) as ElementPropertyInstance;
-            randomNumberStreamProperty = propertyGroup.FindProperty(p => p.Name == "RandomNumberStream", FactoryFlag.Flag0) as NumericExpression;
-            failIfBlockedProperty = propertyGroup.FindProperty(p => p.Name == "FailIfBlocked", FactoryFlag.Flag0) as EnumGridProperty;
-            tokenWaitActionProperty = propertyGroup.FindProperty(p => p.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty;
+            entityTypeProperty = propertyGroup.Find(p => p.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
+            entityObjectProperty = propertyGroup.Find(p => p.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
+            fromTypeProperty = propertyGroup.Find(p => p.Name == "FromType", FactoryFlag.Flag0) as EnumGridProperty;
+            toTypeProperty = propertyGroup.Find(p => p.Name == "ToType", FactoryFlag.Flag0) as EnumGridProperty;
+            nodeNameProperty = propertyGroup.Find(p => p.Name == "NodeName", FactoryFlag.Flag0) as ItemSelectionValue;
+            externalNodeNameProperty = propertyGroup.Find(p => p.Name == "ExternalNodeName", FactoryFlag.Flag0) as ModelObjectProperty;
+            stationNameProperty = propertyGroup.Find(p => p.Name == "StationName", FactoryFlag.Flag0) as ElementPropertyInstance;
+            containerNameProperty = propertyGroup.Find(p => p.Name == "ContainerName", FactoryFlag.Flag0) as ElementPropertyInstance;
+            facilityNameProperty = propertyGroup.Find(p => p.Name == "FacilityName", FactoryFlag.Flag0) as CollectionArgument;
+            outboundLinkPreferenceProperty = propertyGroup.Find(p => p.Name == "OutboundLinkPreference", FactoryFlag.Flag0) as EnumGridProperty;
+            outboundLinkRuleProperty = propertyGroup.Find(p => p.Name == "OutboundLinkRule", FactoryFlag.Flag0) as EnumGridProperty;
+            outboundLinkNameProperty = propertyGroup.Find(p => p.Name == "OutboundLinkName", FactoryFlag.Flag0) as OutboundLinkProperty;
+            flowRegulatorNameProperty = propertyGroup.Find(p => p.Name == "FlowRegulatorName", FactoryFlag.Flag0) as ElementPropertyInstance;
+            pathPlannerNameProperty = propertyGroup.Find(p => p.Name == "PathPlannerName", FactoryFlag.Flag0) as ElementPropertyInstance;
+            randomNumberStreamProperty = propertyGroup.Find(p => p.Name == "RandomNumberStream", FactoryFlag.Flag0) as NumericExpression;
+            failIfBlockedProperty = propertyGroup.Find(p => p.Name == "FailIfBlocked", FactoryFlag.Flag0) as EnumGridProperty;
+            tokenWaitActionProperty = propertyGroup.Find(p => p.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty;
             base.BindToPropertyInstances();
         }
 

@@ -35,11 +35,11 @@ namespace Steps2
   /// </summary>
   protected override void BindToPropertyInstances()
   {
-   tableType = propertyGroup.A((PropertyInstance y) => y.Name == "TableType", FactoryFlag.Flag0) as EnumGridProperty;
-   tableNames = propertyGroup.A((PropertyInstance y) => y.Name == "TableNames", FactoryFlag.Flag0) as RepeatGroup;
-   objectType = propertyGroup.A((PropertyInstance y) => y.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty;
-   objectOrElement = propertyGroup.A((PropertyInstance y) => y.Name == "ObjectOrElement", FactoryFlag.Flag0) as ElementPropertyInstance;
-   unSetRowCondition = propertyGroup.A((PropertyInstance y) => y.Name == "UnSetRowCondition", FactoryFlag.Flag0) as NumericExpression;
+   tableType = propertyGroup.Find((PropertyInstance y) => y.Name == "TableType", FactoryFlag.Flag0) as EnumGridProperty;
+   tableNames = propertyGroup.Find((PropertyInstance y) => y.Name == "TableNames", FactoryFlag.Flag0) as RepeatGroup;
+   objectType = propertyGroup.Find((PropertyInstance y) => y.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty;
+   objectOrElement = propertyGroup.Find((PropertyInstance y) => y.Name == "ObjectOrElement", FactoryFlag.Flag0) as ElementPropertyInstance;
+   unSetRowCondition = propertyGroup.Find((PropertyInstance y) => y.Name == "UnSetRowCondition", FactoryFlag.Flag0) as NumericExpression;
    base.BindToPropertyInstances();
   }
 

@@ -109,10 +109,10 @@ namespace Steps2
 
   protected override void BindToPropertyInstances()
   {
-   this.SetEventTypeProperty(propertyGroup.A((PropertyInstance y) => y.Name == "EventType", FactoryFlag.Flag0) as EnumGridProperty);
-   this.SetEventNameProperty(propertyGroup.A((PropertyInstance y) => y.Name == "EventName", FactoryFlag.Flag0) as LogExpressions.EventDefinition);
-   this.SetProcessNameProperty(propertyGroup.A((PropertyInstance y) => y.Name == "ProcessName", FactoryFlag.Flag0) as ElementPropertyInstance);
-   this.SetEventsProperty(propertyGroup.A((PropertyInstance y) => y.Name == "Events", FactoryFlag.Flag0) as RepeatGroup);
+   this.SetEventTypeProperty(propertyGroup.Find((PropertyInstance y) => y.Name == "EventType", FactoryFlag.Flag0) as EnumGridProperty);
+   this.SetEventNameProperty(propertyGroup.Find((PropertyInstance y) => y.Name == "EventName", FactoryFlag.Flag0) as LogExpressions.EventDefinition);
+   this.SetProcessNameProperty(propertyGroup.Find((PropertyInstance y) => y.Name == "ProcessName", FactoryFlag.Flag0) as ElementPropertyInstance);
+   this.SetEventsProperty(propertyGroup.Find((PropertyInstance y) => y.Name == "Events", FactoryFlag.Flag0) as RepeatGroup);
    base.BindToPropertyInstances();
   }
 

@@ -101,10 +101,10 @@ namespace Steps2
 
   protected override void BindToPropertyInstances()
   {
-   this.SetEventNameProperty(propertyGroup.A((PropertyInstance y) => y.Name == "EventName", FactoryFlag.Flag0) as LogExpressions.EventDefinition);
-   this.SetEventConditionProperty(propertyGroup.A((PropertyInstance y) => y.Name == "EventCondition", FactoryFlag.Flag0) as NumericExpression);
-   this.SetEventsProperty(propertyGroup.A((PropertyInstance y) => y.Name == "Events", FactoryFlag.Flag0) as RepeatGroup);
-   this.SetTokenWaitActionProperty(propertyGroup.A((PropertyInstance y) => y.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty);
+   this.SetEventNameProperty(propertyGroup.Find((PropertyInstance y) => y.Name == "EventName", FactoryFlag.Flag0) as LogExpressions.EventDefinition);
+   this.SetEventConditionProperty(propertyGroup.Find((PropertyInstance y) => y.Name == "EventCondition", FactoryFlag.Flag0) as NumericExpression);
+   this.SetEventsProperty(propertyGroup.Find((PropertyInstance y) => y.Name == "Events", FactoryFlag.Flag0) as RepeatGroup);
+   this.SetTokenWaitActionProperty(propertyGroup.Find((PropertyInstance y) => y.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty);
    base.BindToPropertyInstances();
   }
 

@@ -76,7 +76,7 @@ namespace Storage
             // Only exactly 1.0 counts as true, so 0.5 reads as false.
             if (IsAReference())
             {
-                UnitizedNumericProperty tt = Bu()?.A(ReferenceName, true) as UnitizedNumericProperty;
+                UnitizedNumericProperty tt = Bu()?.FindProperty(ReferenceName, true) as UnitizedNumericProperty;
                 if (tt != null)
                 {
                     return tt.GetStoredDouble() == 1.0;

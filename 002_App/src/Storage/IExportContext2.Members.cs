@@ -54,7 +54,7 @@ namespace Storage
             {
                 return null;
             }
-            foreach (Properties2.PropertyInstance instance in this.parentObject.propertyGroup.Bq())
+            foreach (Properties2.PropertyInstance instance in this.parentObject.propertyGroup.GetInstances())
             {
                 ModelElements.CollectionArgument argument = instance as ModelElements.CollectionArgument;
                 if (argument != null && (ReferenceEquals(argument.GetReferencedInstance(), this) || ComponentExtensions.StringExtensions.IsSameIgnoreCase(argument.Value, InstanceName)))
@@ -154,7 +154,7 @@ namespace Storage
         /// </summary>
         public LogExpressions.ElementPropertyInstance GetParentCostCenterProperty()
         {
-            return this.propertyGroup?.A("ParentCostCenter", true) as LogExpressions.ElementPropertyInstance;
+            return this.propertyGroup?.FindProperty("ParentCostCenter", true) as LogExpressions.ElementPropertyInstance;
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace Storage
         /// </summary>
         public Properties2.PropertyInstance GetInitialCostProperty()
         {
-            return this.propertyGroup?.A("InitialCost", true);
+            return this.propertyGroup?.FindProperty("InitialCost", true);
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace Storage
         /// </summary>
         public Properties2.PropertyInstance GetInitialCostRateProperty()
         {
-            return this.propertyGroup?.A("InitialCostRate", true);
+            return this.propertyGroup?.FindProperty("InitialCostRate", true);
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace Storage
         /// </summary>
         public NumericExpression GetDisplayNameProperty()
         {
-            return this.propertyGroup?.A("DisplayName", true) as NumericExpression;
+            return this.propertyGroup?.FindProperty("DisplayName", true) as NumericExpression;
         }
 
         /// <summary>
@@ -189,7 +189,7 @@ namespace Storage
         /// </summary>
         public BoolExpression GetLogResourceUsageProperty()
         {
-            return this.propertyGroup?.A("LogResourceUsage", true) as BoolExpression;
+            return this.propertyGroup?.FindProperty("LogResourceUsage", true) as BoolExpression;
         }
 
         /// <summary>
@@ -199,7 +199,7 @@ namespace Storage
         /// </summary>
         public Properties2.PropertyInstance GetDisplayCategoryProperty()
         {
-            return this.propertyGroup?.A("DisplayCategory", true);
+            return this.propertyGroup?.FindProperty("DisplayCategory", true);
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace Storage
         /// </summary>
         public BoolExpression GetIncludeInPlanResourceConstraintsProperty()
         {
-            return this.propertyGroup?.A("IncludeInPlanResourceConstraints", true) as BoolExpression;
+            return this.propertyGroup?.FindProperty("IncludeInPlanResourceConstraints", true) as BoolExpression;
         }
 
         /// <summary>

@@ -9,59 +9,59 @@ namespace Storage
     {
         public EnumGridProperty GetCapacityTypeProperty()
         {
-            return this.propertyGroup?.A("CapacityType", true) as EnumGridProperty;
+            return this.propertyGroup?.FindProperty("CapacityType", true) as EnumGridProperty;
         }
 
         public NumericExpression GetInitialCapacityProperty()
         {
-            return this.propertyGroup?.A(ObjectDefinition.InitialCapacityName, true) as NumericExpression;
+            return this.propertyGroup?.FindProperty(ObjectDefinition.InitialCapacityName, true) as NumericExpression;
         }
 
         public Tables.TableElement GetInitialWorkScheduleProperty()
         {
-            return this.propertyGroup?.A("InitialWorkSchedule", true) as Tables.TableElement;
+            return this.propertyGroup?.FindProperty("InitialWorkSchedule", true) as Tables.TableElement;
         }
 
         /// <summary>The object's WorkDayExceptions rows (date and day pattern).</summary>
         public Tables.RepeatGroup GetWorkDayExceptionsProperty()
         {
-            return this.propertyGroup?.A("WorkDayExceptions", true) as Tables.RepeatGroup;
+            return this.propertyGroup?.FindProperty("WorkDayExceptions", true) as Tables.RepeatGroup;
         }
 
         /// <summary>The object's WorkPeriodExceptions rows (start, end, exception type, value...).</summary>
         public Tables.RepeatGroup GetWorkPeriodExceptionsProperty()
         {
-            return this.propertyGroup?.A("WorkPeriodExceptions", true) as Tables.RepeatGroup;
+            return this.propertyGroup?.FindProperty("WorkPeriodExceptions", true) as Tables.RepeatGroup;
         }
 
         public EnumGridProperty GetRankingRuleProperty()
         {
-            return this.propertyGroup?.A("RankingRule", true) as EnumGridProperty;
+            return this.propertyGroup?.FindProperty("RankingRule", true) as EnumGridProperty;
         }
 
         public NumericExpression GetRankingExpressionProperty()
         {
-            return this.propertyGroup?.A("RankingExpression", true) as NumericExpression;
+            return this.propertyGroup?.FindProperty("RankingExpression", true) as NumericExpression;
         }
 
         public Properties.SequenceRule GetDynamicSelectionRuleProperty()
         {
-            return this.propertyGroup?.A("DynamicSelectionRule", true) as Properties.SequenceRule;
+            return this.propertyGroup?.FindProperty("DynamicSelectionRule", true) as Properties.SequenceRule;
         }
 
         public NumericExpression GetResourceIdleCostRateProperty()
         {
-            return this.propertyGroup?.A("ResourceIdleCostRate", true) as NumericExpression;
+            return this.propertyGroup?.FindProperty("ResourceIdleCostRate", true) as NumericExpression;
         }
 
         public NumericExpression GetResourceCostPerUseProperty()
         {
-            return this.propertyGroup?.A("ResourceCostPerUse", true) as NumericExpression;
+            return this.propertyGroup?.FindProperty("ResourceCostPerUse", true) as NumericExpression;
         }
 
         public NumericExpression GetResourceUsageCostRateProperty()
         {
-            return this.propertyGroup?.A("ResourceUsageCostRate", true) as NumericExpression;
+            return this.propertyGroup?.FindProperty("ResourceUsageCostRate", true) as NumericExpression;
         }
     }
 }

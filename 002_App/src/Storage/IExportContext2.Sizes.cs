@@ -30,7 +30,7 @@ namespace Storage
         /// </summary>
         public ModelElements.ConnectionArgument GetCurrentSizeIndexProperty()
         {
-            return this.propertyGroup?.A("CurrentSizeIndex", true) as ModelElements.ConnectionArgument;
+            return this.propertyGroup?.FindProperty("CurrentSizeIndex", true) as ModelElements.ConnectionArgument;
         }
 
         /// <summary>

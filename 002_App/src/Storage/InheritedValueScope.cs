@@ -40,7 +40,7 @@ namespace Storage
                 Dictionary<string, string> values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 foreach (string name in names)
                 {
-                    string text = instance.PropertyValues.O(name);
+                    string text = instance.PropertyValues.GetStringValue(name);
                     if (text != null)
                     {
                         values[name] = text;
@@ -76,7 +76,7 @@ namespace Storage
                 {
                     if (kept.Contains(value.Key))
                     {
-                        entry.Key.PropertyValues.A(value.Key, value.Value);
+                        entry.Key.PropertyValues.Set(value.Key, value.Value);
                     }
                 }
             }

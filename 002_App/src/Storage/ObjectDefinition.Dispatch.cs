@@ -48,7 +48,7 @@ namespace Storage
                 {
                     return;
                 }
-                foreach (PropertyInstance property in row.Bq())
+                foreach (PropertyInstance property in row.GetInstances())
                 {
                     ObjectHandler(property);
                 }

@@ -419,7 +419,7 @@ namespace Storage
                                     // false; no difference forces true.
                                     if (cListA.GetRowsView().FirstOrDefault(matcher.Matches) == null)
                                     {
-                                        isOverridden = collection.BU().GetDefaultString(connectorModelInstance.propertyGroup.CyU) == collection.ejP;
+                                        isOverridden = collection.BU().GetDefaultString(connectorModelInstance.propertyGroup.Accessor) == collection.ejP;
                                         var defInstanceChanged = defInstance.HasDifferences(defInstanceStateA);
                                         if (defInstanceChanged && isOverridden != false)
                                         {
@@ -772,7 +772,7 @@ namespace Storage
             process.AutoCreated = isAutoCreated;
             AddTransporter(process);
 
-            process.propertyGroup.Bt();
+            process.propertyGroup.Attach();
 
             // Begin and End steps are added before postAdd and the elementAdded event, so both see
             // a process that already has its two boundary steps.
@@ -873,7 +873,7 @@ namespace Storage
                 inherited.RunSpaceIndex = newProcess.RunSpaceIndex;
                 inherited.Parent = this;
                 inherited.isOverride = true;
-                inherited.propertyGroup.Bt();
+                inherited.propertyGroup.Attach();
 
                 inherited.interfaceProcessIndex = ownProcess.interfaceProcessIndex;
 

@@ -329,7 +329,7 @@ namespace Storage
 				Connectors.Add(item);
 			}
 			GetNameScope().Add(element.InstanceName, (object)element);
-			element.propertyGroup.Bt();
+			element.propertyGroup.Attach();
 			NotifyElementAdded(element);
 		}
 
@@ -343,7 +343,7 @@ namespace Storage
 				process.objectClass = MyObjectClass;
 				((ObjectInstance)process).Parent = this;
 				GetNameScope().Add(process.InstanceName, (object)process);
-				process.propertyGroup.Bt();
+				process.propertyGroup.Attach();
 				NotifyElementAdded((ModelElement)process);
 			}
 		}
@@ -374,7 +374,7 @@ namespace Storage
 			GetNameScope().Add(modelObject.InstanceName, (object)modelObject);
 			if (refresh)
 			{
-				modelObject.propertyGroup.Bt();
+				modelObject.propertyGroup.Attach();
 			}
 			NotifyElementAdded((ModelElement)modelObject);
 		}
@@ -542,7 +542,7 @@ namespace Storage
 			GetNameScope().Add(node.InstanceName, (object)node);
 			if (refresh)
 			{
-				node.propertyGroup.Bt();
+				node.propertyGroup.Attach();
 			}
 			NotifyElementAdded((ModelElement)node);
 		}

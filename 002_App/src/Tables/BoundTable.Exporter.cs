@@ -63,7 +63,7 @@ namespace Tables
 						if (taskSequenceProperty != null)
 						{
 							ElementRunSpace elementRunSpace = global::Properties.ElementResolver.ResolveSpecificElementInRunSpace<ElementRunSpace>(runSpace, taskSequenceProperty, runSpace, false, true);
-							elementRunSpace?.tableRowReferences.FormatTable(this, runSpace, (FenceToken)dataRow.Cyu, null);
+							elementRunSpace?.tableRowReferences.FormatTable(this, runSpace, (FenceToken)dataRow.RowIndex, null);
 							continue;
 						}
 						CollectionArgument ent = propertyData as CollectionArgument;
@@ -72,7 +72,7 @@ namespace Tables
 							continue;
 						}
 						ObjectRunSpace objectRunSpace = global::Properties.ElementResolver.ResolveSpecificElementInRunSpace<ObjectRunSpace>(runSpace, ent, runSpace, false, true);
-						objectRunSpace?.tableRowReferences.FormatTable(this, runSpace, (FenceToken)dataRow.Cyu, null);
+						objectRunSpace?.tableRowReferences.FormatTable(this, runSpace, (FenceToken)dataRow.RowIndex, null);
 						PopulationAgent agent = objectRunSpace as PopulationAgent;
 						// Only a static population parent also registers every member agent with
 						// this row.
@@ -83,7 +83,7 @@ namespace Tables
 						using var agents = agent.GetDisplayPath().Agents.GetListEnumerator();
 						while (agents.MoveNext())
 						{
-							agents.CurrentItem.tableRowReferences.FormatTable(this, runSpace, (FenceToken)dataRow.Cyu, null);
+							agents.CurrentItem.tableRowReferences.FormatTable(this, runSpace, (FenceToken)dataRow.RowIndex, null);
 						}
 					}
 				}
@@ -180,7 +180,7 @@ namespace Tables
 				var row = GetRowByKey(propertyDefinition, portalProcessName);
 				if (row != null)
 				{
-					dataImportResult.FormatTable(this, tableOwnerRunSpace, (FenceToken)row.Cyu, null);
+					dataImportResult.FormatTable(this, tableOwnerRunSpace, (FenceToken)row.RowIndex, null);
 					break;
 				}
 			}

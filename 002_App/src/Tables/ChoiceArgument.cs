@@ -39,7 +39,7 @@ namespace Tables
                     }
                 }
             }
-            var group = Bu()?.A(instance => instance is RepeatGroup && string.Equals(instance.Name, name, StringComparison.OrdinalIgnoreCase), AllocationModel.FactoryFlag.Flag0) as RepeatGroup;
+            var group = Bu()?.Find(instance => instance is RepeatGroup && string.Equals(instance.Name, name, StringComparison.OrdinalIgnoreCase), AllocationModel.FactoryFlag.Flag0) as RepeatGroup;
             return new ItemReference(null, group, runSpace, null, name);
         }
     }

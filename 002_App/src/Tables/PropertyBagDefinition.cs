@@ -60,7 +60,7 @@ namespace Tables
                 return Tuple.Create<Bindings.DefaultSubPropertyValue[], Bindings.DefaultSubPropertyValue[], Bindings.ContextFlags, object>(null, null, null, ReturnedTuple);
 
             Properties2.PropertyRowCollection BagSpawnCheck = new Properties2.PropertyRowCollection(null, false, null, null);
-            foreach (Properties2.PropertyInstance Property in rule.InnerRulePropertyBag.PropertyValues.Bq())
+            foreach (Properties2.PropertyInstance Property in rule.InnerRulePropertyBag.PropertyValues.GetInstances())
                 Property.LoadInitialPropertyValue(BagSpawnCheck, null, Properties2.PropertyInstance.InstanceDefaults.Default);
             // The context's own list is changed in place, so other objects holding the same list
             // see the swap.

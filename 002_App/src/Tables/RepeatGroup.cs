@@ -32,7 +32,7 @@ namespace Tables
         public RepeatGroup(RepeatingPropertyDefinition definition, TableRow row) : base(definition, row)
         {
             rows = new RowBindingList(this);
-            var tuples = definition.GetTuples(row?.CyU);
+            var tuples = definition.GetTuples(row?.Accessor);
             if (tuples == null)
                 return;
             using (rows.BeginBulkUpdate())
@@ -41,7 +41,7 @@ namespace Tables
                 {
                     var newRow = D(rows.Count);
                     foreach (var pair in tuple.GetOrderedTuples())
-                        newRow.A(pair.Item1, pair.Item2);
+                        newRow.Set(pair.Item1, pair.Item2);
                     rows.Add(newRow);
                 }
             }
@@ -77,8 +77,8 @@ namespace Tables
         {
             for (var row = Bu(); row != null; row = row.ParentGroup?.Bu())
             {
-                if (row.CyT != null)
-                    return row.CyT;
+                if (row.Parent != null)
+                    return row.Parent;
             }
             return null;
         }
@@ -189,7 +189,7 @@ namespace Tables
         /// </summary>
         public string A(PropertyInstance instance, TableRow row, string attributeName)
         {
-            var tuples = GetRepeatingDefinition().GetTuples(Bu()?.CyU);
+            var tuples = GetRepeatingDefinition().GetTuples(Bu()?.Accessor);
             if (tuples == null || row == null || row.RowIndex < 0 || row.RowIndex >= tuples.Count)
                 return null;
             return tuples[row.RowIndex].GetValueFor(instance.Name + "." + attributeName);
@@ -216,7 +216,7 @@ namespace Tables
                 if (runSpace == null || depth > 64)
                     return null;
                 TableRow values = runSpace.ElementDefinition?.propertyGroup;
-                RepeatGroup target = values?.A(group.ReferenceName, true) as RepeatGroup;
+                RepeatGroup target = values?.FindProperty(group.ReferenceName, true) as RepeatGroup;
                 if (target == null || ReferenceEquals(target, group))
                     return null;
                 groupRunSpace = runSpace;

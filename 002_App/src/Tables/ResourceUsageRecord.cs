@@ -1344,7 +1344,7 @@ namespace Tables
         /// </summary>
         private static string GetResourcePropertyText(ObjectRunSpace resource, string propertyName)
         {
-            PropertyInstance property = (resource.ElementDefinition as IExportContext2)?.PropertyValues?.A(propertyName, true);
+            PropertyInstance property = (resource.ElementDefinition as IExportContext2)?.PropertyValues?.FindProperty(propertyName, true);
             return property?.GetExpressionText(null, resource.ParentRunSpace);
         }
 

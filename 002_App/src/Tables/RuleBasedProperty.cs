@@ -80,7 +80,7 @@ namespace Tables
         {
             if (property == null)
                 return null;
-            var values = GetRuleDefinition().FindValuesFor(Bu()?.CyU);
+            var values = GetRuleDefinition().FindValuesFor(Bu()?.Accessor);
             if (values == null)
                 return null;
             foreach (var value in values)

@@ -17,13 +17,13 @@ namespace Tables
         public void ShowsProperty(Properties2.PropertyInstance property) { currentProperty = property; }
         private PropertyGrid2.IGridObject GetGridObject()
         {
-            // Returns Bu() when its Cyt is set, otherwise falls back to Bu().CyT; null when there
+            // Returns Bu() when its ParentGroup is set, otherwise falls back to Bu().Parent; null when there
             // is no current property or Bu() is null.
             if (GetCurrentProperty()?.Bu() != null)
-                if (GetCurrentProperty().Bu().Cyt != null)
+                if (GetCurrentProperty().Bu().ParentGroup != null)
                     return GetCurrentProperty().Bu();
                 else
-                    return GetCurrentProperty().Bu().CyT;
+                    return GetCurrentProperty().Bu().Parent;
             else
                 return null;
         }

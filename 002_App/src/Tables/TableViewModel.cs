@@ -348,7 +348,7 @@ namespace Tables
                 {
                     // The row index is zero based, so it is shown plus one; row index 0 is shown
                     // as "row 1".
-                    return $"Time range for row {item.Cyu + 1}: <b>{grid.GetIntervalStart(item.Cyu)}</b> to <b>{grid.GetIntervalEnd(item.Cyu)}</b>";
+                    return $"Time range for row {item.RowIndex + 1}: <b>{grid.GetIntervalStart(item.RowIndex)}</b> to <b>{grid.GetIntervalEnd(item.RowIndex)}</b>";
                 }
             }
             else
@@ -373,7 +373,7 @@ namespace Tables
 
             if (!pendingReferences.TryGetValue(key, out jte))
             {
-                jte = new TableRowBindingList(column, item.A(column.KeyColumn.Name, true));
+                jte = new TableRowBindingList(column, item.FindProperty(column.KeyColumn.Name, true));
                 pendingReferences[key] = jte;
             }
 
@@ -387,7 +387,7 @@ namespace Tables
 
             if (!pendingReferences.TryGetValue(key, out jte))
             {
-                jte = new TableRowBindingList(column, item.A(column.KeyColumn.Name, true), dictionaryMode);
+                jte = new TableRowBindingList(column, item.FindProperty(column.KeyColumn.Name, true), dictionaryMode);
                 pendingReferences[key] = jte;
             }
             return jte;

@@ -522,7 +522,7 @@ namespace UnitProperties
             if (value.IsAReference())
             {
                 var owner = instance ?? GetOwner().RootInstance;
-                value = owner?.propertyGroup?.A(value.RawValue?.Trim(), true) as UnitizedNumericProperty;
+                value = owner?.propertyGroup?.FindProperty(value.RawValue?.Trim(), true) as UnitizedNumericProperty;
             }
 
             if (value != null)
@@ -831,7 +831,7 @@ namespace UnitProperties
                 }
                 if (property != null)
                 {
-                    var value = instance?.propertyGroup?.A(property.Name, true) as UnitizedNumericProperty;
+                    var value = instance?.propertyGroup?.FindProperty(property.Name, true) as UnitizedNumericProperty;
                     if (value != null)
                     {
                         return (int?)UnitConversions.ToBaseUnits(value.GetUnitType(), value.GetIntegerValue(), definition.Coordinator?.UnitConversions, value.GetStoredDouble());

@@ -68,7 +68,7 @@ internal class ObjectPropertyReference : Operation {
     {
         // The row's stored number is pushed directly, with no unit conversion and no use of the
         // run spaces.
-        valueStack[valueStackIndex++] = (ExpressionValue)(Double)DefinitionReference.Cyu;
+        valueStack[valueStackIndex++] = (ExpressionValue)(Double)DefinitionReference.RowIndex;
 		return Token2.Zero;
     }
 
@@ -81,7 +81,7 @@ internal class ObjectPropertyReference : Operation {
     {
         // Each link in the chain is checked for null first, so a reference that has not been
         // filled in simply reports that it does not reference the list.
-        if (DefinitionReference != null && DefinitionReference.Cyt != null && DefinitionReference.Cyt.Bu() != null && DefinitionReference.Cyt.Bu().CyT == l)
+        if (DefinitionReference != null && DefinitionReference.ParentGroup != null && DefinitionReference.ParentGroup.Bu() != null && DefinitionReference.ParentGroup.Bu().Parent == l)
         {
             return true;
         }
@@ -111,7 +111,7 @@ internal class ObjectPropertyReference : Operation {
     {
         // Unlike MakesListReference, this line does no null checks, so it needs
         // DefinitionReference and its list chain to be set.
-        var table = DefinitionReference.Cyt.Bu().CyT as ObjectList;
+        var table = DefinitionReference.ParentGroup.Bu().Parent as ObjectList;
         var refName = DefinitionReference[0].ejP;
         var needsEscape = String.Empty;
         // A name that does not pass the name check is wrapped in backticks so that it still parses

@@ -33,10 +33,10 @@ namespace App.Reservations
         //3) Bind properties - assigns properties to the pointers 
         protected override void BindToPropertyInstances()
         {
-            tableNameProperty = (object)propertyGroup.A(p => p.Name == "TableName", FactoryFlag.Flag0) as ChoiceArgument;
-            removalTypeProperty = (object)propertyGroup.A(p => p.Name == "RemovalType", FactoryFlag.Flag0) as EnumGridProperty;
-            objectTypeProperty = (object)propertyGroup.A(p => p.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty;
-            objectOrElementProperty = (object)propertyGroup.A(p => p.Name == "ObjectOrElement", FactoryFlag.Flag0) as ElementPropertyInstance;
+            tableNameProperty = (object)propertyGroup.Find(p => p.Name == "TableName", FactoryFlag.Flag0) as ChoiceArgument;
+            removalTypeProperty = (object)propertyGroup.Find(p => p.Name == "RemovalType", FactoryFlag.Flag0) as EnumGridProperty;
+            objectTypeProperty = (object)propertyGroup.Find(p => p.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty;
+            objectOrElementProperty = (object)propertyGroup.Find(p => p.Name == "ObjectOrElement", FactoryFlag.Flag0) as ElementPropertyInstance;
 
             base.BindToPropertyInstances();
         }

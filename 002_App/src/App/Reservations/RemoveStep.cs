@@ -144,12 +144,12 @@ namespace App.Reservations
         //3) Bind properties - assigns properties to the pointers 
         protected override void BindToPropertyInstances()
         {
-            this.QueueStateProperty = (object)propertyGroup.A(p => p.Name == "QueueStateName", FactoryFlag.Flag0) as ConnectionArgument;            
-            this.ObjectTypeProperty = (object)propertyGroup.A(p => p.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty;
-            this.ObjectProperty = (object)propertyGroup.A(p => p.Name == "Object", FactoryFlag.Flag0) as ElementPropertyInstance;
-            this.RankIndexProperty = (object)propertyGroup.A(p => p.Name == "RankIndex", FactoryFlag.Flag0) as NumericExpression;
-            this.TokenWaitActionProperty = (object)propertyGroup.A(p => p.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty;
-            this.SaveNumberRemovedProperty = (object)propertyGroup.A(p => p.Name == "SaveNumberRemoved", FactoryFlag.Flag0) as ConnectionArgument;
+            this.QueueStateProperty = (object)propertyGroup.Find(p => p.Name == "QueueStateName", FactoryFlag.Flag0) as ConnectionArgument;            
+            this.ObjectTypeProperty = (object)propertyGroup.Find(p => p.Name == "ObjectType", FactoryFlag.Flag0) as EnumGridProperty;
+            this.ObjectProperty = (object)propertyGroup.Find(p => p.Name == "Object", FactoryFlag.Flag0) as ElementPropertyInstance;
+            this.RankIndexProperty = (object)propertyGroup.Find(p => p.Name == "RankIndex", FactoryFlag.Flag0) as NumericExpression;
+            this.TokenWaitActionProperty = (object)propertyGroup.Find(p => p.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty;
+            this.SaveNumberRemovedProperty = (object)propertyGroup.Find(p => p.Name == "SaveNumberRemoved", FactoryFlag.Flag0) as ConnectionArgument;
 
             base.BindToPropertyInstances();
         }

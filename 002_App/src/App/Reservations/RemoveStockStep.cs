@@ -192,8 +192,8 @@ namespace App.Reservations
         //3) Bind properties - assigns properties to the pointers 
         protected override void BindToPropertyInstances()
         {
-            this.StockRemovalsProperty = (RepeatGroup)(object)propertyGroup.A(p => p.Name == "StockRemovals", FactoryFlag.Flag0);
-            this.SaveStockQuantReferenceProperty = (ConnectionArgument)(object)propertyGroup.A(p => p.Name == "SaveStockQuantReference", FactoryFlag.Flag0);
+            this.StockRemovalsProperty = (RepeatGroup)(object)propertyGroup.Find(p => p.Name == "StockRemovals", FactoryFlag.Flag0);
+            this.SaveStockQuantReferenceProperty = (ConnectionArgument)(object)propertyGroup.Find(p => p.Name == "SaveStockQuantReference", FactoryFlag.Flag0);
             base.BindToPropertyInstances();
         }
 

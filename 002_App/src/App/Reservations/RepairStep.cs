@@ -54,8 +54,8 @@ namespace App.Reservations
         public RepairInstance(string name, ServiceContainer services) : base(name, services) { }
         protected override void BindToPropertyInstances()
         {
-            this.FailureName = propertyGroup.A(property => property.Name == "FailureName", FactoryFlag.Flag0) as ElementPropertyInstance;
-            this.TokenWaitAction = propertyGroup.A(property => property.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty;
+            this.FailureName = propertyGroup.Find(property => property.Name == "FailureName", FactoryFlag.Flag0) as ElementPropertyInstance;
+            this.TokenWaitAction = propertyGroup.Find(property => property.Name == "TokenWaitAction", FactoryFlag.Flag0) as EnumGridProperty;
             base.BindToPropertyInstances();
         }
         public ElementPropertyInstance FailureName

@@ -237,14 +237,14 @@ namespace App.Reservations
         public ReserveBinsInstance(string name, ServiceContainer services) : base(name, services) { }
         protected override void BindToPropertyInstances()
         {
-            this.SelectionRules = (RepeatGroup)propertyGroup.A(property => property.Name == "SelectionRules", FactoryFlag.Flag0);
-            this.SaveStockReservationReference = (ConnectionArgument)propertyGroup.A(property => property.Name == "SaveStockReservationReference", FactoryFlag.Flag0);
-            this.SavePhaseNumber = (ConnectionArgument)propertyGroup.A(property => property.Name == "SavePhaseNumber", FactoryFlag.Flag0);
-            this.SaveStartingStorageAreaReference = (ConnectionArgument)propertyGroup.A(property => property.Name == "SaveStartingStorageAreaReference", FactoryFlag.Flag0);
-            this.MinimumStockReservationQuantity = (NumericExpression)propertyGroup.A(property => property.Name == "MinimumStockReservationQuantity", FactoryFlag.Flag0);
-            this.MaximumStockReservationQuantity = (NumericExpression)propertyGroup.A(property => property.Name == "MaximumStockReservationQuantity", FactoryFlag.Flag0);
-            this.EntityType = (EnumGridProperty)propertyGroup.A(property => property.Name == "EntityType", FactoryFlag.Flag0);
-            this.EntityObject = (ElementPropertyInstance)propertyGroup.A(property => property.Name == "EntityObject", FactoryFlag.Flag0);
+            this.SelectionRules = (RepeatGroup)propertyGroup.Find(property => property.Name == "SelectionRules", FactoryFlag.Flag0);
+            this.SaveStockReservationReference = (ConnectionArgument)propertyGroup.Find(property => property.Name == "SaveStockReservationReference", FactoryFlag.Flag0);
+            this.SavePhaseNumber = (ConnectionArgument)propertyGroup.Find(property => property.Name == "SavePhaseNumber", FactoryFlag.Flag0);
+            this.SaveStartingStorageAreaReference = (ConnectionArgument)propertyGroup.Find(property => property.Name == "SaveStartingStorageAreaReference", FactoryFlag.Flag0);
+            this.MinimumStockReservationQuantity = (NumericExpression)propertyGroup.Find(property => property.Name == "MinimumStockReservationQuantity", FactoryFlag.Flag0);
+            this.MaximumStockReservationQuantity = (NumericExpression)propertyGroup.Find(property => property.Name == "MaximumStockReservationQuantity", FactoryFlag.Flag0);
+            this.EntityType = (EnumGridProperty)propertyGroup.Find(property => property.Name == "EntityType", FactoryFlag.Flag0);
+            this.EntityObject = (ElementPropertyInstance)propertyGroup.Find(property => property.Name == "EntityObject", FactoryFlag.Flag0);
             base.BindToPropertyInstances();
         }
         public RepeatGroup SelectionRules

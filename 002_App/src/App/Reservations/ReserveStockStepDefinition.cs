@@ -363,14 +363,14 @@ namespace App.Reservations
 		/// </summary>
 		protected override void BindToPropertyInstances()
 		{
-			SetSelectionRules((RepeatGroup)propertyGroup.A(property => property.Name == "SelectionRules", FactoryFlag.Flag0));
-			SetSaveStockReservationReference((ConnectionArgument)propertyGroup.A(property => property.Name == "SaveStockReservationReference", FactoryFlag.Flag0));
-			SetSavePhaseNumber((ConnectionArgument)propertyGroup.A(property => property.Name == "SavePhaseNumber", FactoryFlag.Flag0));
-			SetSaveStartingStorageAreaReference((ConnectionArgument)propertyGroup.A(property => property.Name == "SaveStartingStorageAreaReference", FactoryFlag.Flag0));
-			SetMinimumStockReservationQuantity((NumericExpression)propertyGroup.A(property => property.Name == "MinimumStockReservationQuantity", FactoryFlag.Flag0));
-			SetMaximumStockReservationQuantity((NumericExpression)propertyGroup.A(property => property.Name == "MaximumStockReservationQuantity", FactoryFlag.Flag0));
-			SetEntityType((EnumGridProperty)propertyGroup.A(property => property.Name == "EntityType", FactoryFlag.Flag0));
-			SetEntityObject((ElementPropertyInstance)propertyGroup.A(property => property.Name == "EntityObject", FactoryFlag.Flag0));
+			SetSelectionRules((RepeatGroup)propertyGroup.Find(property => property.Name == "SelectionRules", FactoryFlag.Flag0));
+			SetSaveStockReservationReference((ConnectionArgument)propertyGroup.Find(property => property.Name == "SaveStockReservationReference", FactoryFlag.Flag0));
+			SetSavePhaseNumber((ConnectionArgument)propertyGroup.Find(property => property.Name == "SavePhaseNumber", FactoryFlag.Flag0));
+			SetSaveStartingStorageAreaReference((ConnectionArgument)propertyGroup.Find(property => property.Name == "SaveStartingStorageAreaReference", FactoryFlag.Flag0));
+			SetMinimumStockReservationQuantity((NumericExpression)propertyGroup.Find(property => property.Name == "MinimumStockReservationQuantity", FactoryFlag.Flag0));
+			SetMaximumStockReservationQuantity((NumericExpression)propertyGroup.Find(property => property.Name == "MaximumStockReservationQuantity", FactoryFlag.Flag0));
+			SetEntityType((EnumGridProperty)propertyGroup.Find(property => property.Name == "EntityType", FactoryFlag.Flag0));
+			SetEntityObject((ElementPropertyInstance)propertyGroup.Find(property => property.Name == "EntityObject", FactoryFlag.Flag0));
 			base.BindToPropertyInstances();
 		}
 

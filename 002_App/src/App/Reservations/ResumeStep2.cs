@@ -43,14 +43,14 @@ namespace App.Reservations {
 		public ResumeStep2(string name, ServiceContainer services) : base(name, services) {
 		}
 		protected override void BindToPropertyInstances() {
-			SetResumeTypeProperty(propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "ResumeType"), FactoryFlag.Flag0) as EnumGridProperty);
-			SetProcessNameProperty(propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "ProcessName"), FactoryFlag.Flag0) as ElementPropertyInstance);
-			SetTokenMatchConditionProperty(propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "TokenMatchCondition"), FactoryFlag.Flag0) as NumericExpression);
-			SetObjectTypeProperty(propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "ObjectType"), FactoryFlag.Flag0) as EnumGridProperty);
-			SetObjectProperty(propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "Object"), FactoryFlag.Flag0) as ElementPropertyInstance);
-			SetFlowRegulatorNameProperty(propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "FlowRegulatorName"), FactoryFlag.Flag0) as ElementPropertyInstance);
-			SetBatchLogicNameProperty(propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "BatchLogicName"), FactoryFlag.Flag0) as ElementPropertyInstance);
-			SetResumeActionsProperty(propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "ResumeActions"), FactoryFlag.Flag0) as RepeatGroup);
+			SetResumeTypeProperty(propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "ResumeType"), FactoryFlag.Flag0) as EnumGridProperty);
+			SetProcessNameProperty(propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "ProcessName"), FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetTokenMatchConditionProperty(propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "TokenMatchCondition"), FactoryFlag.Flag0) as NumericExpression);
+			SetObjectTypeProperty(propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "ObjectType"), FactoryFlag.Flag0) as EnumGridProperty);
+			SetObjectProperty(propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "Object"), FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetFlowRegulatorNameProperty(propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "FlowRegulatorName"), FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetBatchLogicNameProperty(propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "BatchLogicName"), FactoryFlag.Flag0) as ElementPropertyInstance);
+			SetResumeActionsProperty(propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "ResumeActions"), FactoryFlag.Flag0) as RepeatGroup);
 			base.BindToPropertyInstances();
 		}
 		public EnumGridProperty ResumeTypeProperty() {
@@ -410,14 +410,14 @@ namespace App.Reservations {
 		public RideStep(string name, ServiceContainer services) : base(name, services) {
 		}
 		protected override void BindToPropertyInstances() {
-			transporterTypeProperty = propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "TransporterType"), FactoryFlag.Flag0) as EnumGridProperty;
-			transporterNameProperty = propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "TransporterName"), FactoryFlag.Flag0) as CollectionArgument;
-			transporterListNameProperty = propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "TransporterListName"), FactoryFlag.Flag0) as TransporterListInstance;
-			reservationMethodProperty = propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "ReservationMethod"), FactoryFlag.Flag0) as EnumGridProperty;
-			selectionGoalProperty = propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "SelectionGoal"), FactoryFlag.Flag0) as EnumGridProperty;
-			selectionValueExpressionProperty = propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "SelectionValueExpression"), FactoryFlag.Flag0) as NumericExpression;
-			selectionConditionProperty = propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "SelectionCondition"), FactoryFlag.Flag0) as NumericExpression;
-			tokenWaitActionProperty = propertyGroup.A((System.Predicate<PropertyInstance>)(property => property.Name == "TokenWaitAction"), FactoryFlag.Flag0) as EnumGridProperty;
+			transporterTypeProperty = propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "TransporterType"), FactoryFlag.Flag0) as EnumGridProperty;
+			transporterNameProperty = propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "TransporterName"), FactoryFlag.Flag0) as CollectionArgument;
+			transporterListNameProperty = propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "TransporterListName"), FactoryFlag.Flag0) as TransporterListInstance;
+			reservationMethodProperty = propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "ReservationMethod"), FactoryFlag.Flag0) as EnumGridProperty;
+			selectionGoalProperty = propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "SelectionGoal"), FactoryFlag.Flag0) as EnumGridProperty;
+			selectionValueExpressionProperty = propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "SelectionValueExpression"), FactoryFlag.Flag0) as NumericExpression;
+			selectionConditionProperty = propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "SelectionCondition"), FactoryFlag.Flag0) as NumericExpression;
+			tokenWaitActionProperty = propertyGroup.Find((System.Predicate<PropertyInstance>)(property => property.Name == "TokenWaitAction"), FactoryFlag.Flag0) as EnumGridProperty;
 			base.BindToPropertyInstances();
 		}
 		public EnumGridProperty TransporterTypeProperty() {

@@ -67,33 +67,33 @@ namespace App.Reservations
             // The names looked up here must match the stored property names exactly. The "as" cast
             // yields null if the found property has another type, so a renamed or retyped property
             // leaves its field null instead of throwing.
-            CollectionType( propertyGroup.A( p => p.Name == "CollectionType", FactoryFlag.Flag0 ) as EnumGridProperty );
-            EntityType( propertyGroup.A( p => p.Name == "EntityType", FactoryFlag.Flag0 ) as EntityProperty );
-            ObjectInstanceName( propertyGroup.A( p => p.Name == "ObjectInstanceName", FactoryFlag.Flag0 ) as CollectionArgument );
-            ObjectListName( propertyGroup.A( p => p.Name == "ObjectListName", FactoryFlag.Flag0 ) as CollectionReference );
-            QueueStateName( propertyGroup.A( p => p.Name == "QueueStateName", FactoryFlag.Flag0 ) as ConnectionArgument );
-            TableName( propertyGroup.A( p => p.Name == "TableName", FactoryFlag.Flag0 ) as ChoiceArgument );
-            SearchRelatedRowsOnly( propertyGroup.A( p => p.Name == "SearchRelatedRowsOnly", FactoryFlag.Flag0 ) as EnumGridProperty );
-            OwnerType( propertyGroup.A( p => p.Name == "OwnerType", FactoryFlag.Flag0 ) as EnumGridProperty );
-            OwnerObject( propertyGroup.A( p => p.Name == "OwnerObject", FactoryFlag.Flag0 ) as ElementPropertyInstance );
-            NodeListName( propertyGroup.A( p => p.Name == "NodeListName", FactoryFlag.Flag0 ) as NodeListPropertyInstance );
-            TransporterListName( propertyGroup.A( p => p.Name == "TransporterListName", FactoryFlag.Flag0 ) as TransporterListInstance );
-            NodeName( propertyGroup.A( p => p.Name == "NodeName", FactoryFlag.Flag0 ) as ItemSelectionValue );
-            NetworkName( propertyGroup.A( p => p.Name == "NetworkName", FactoryFlag.Flag0 ) as ElementPropertyInstance );
-            ResourceType( propertyGroup.A( p => p.Name == "ResourceType", FactoryFlag.Flag0 ) as EnumGridProperty );
-            ResourceObject( propertyGroup.A( p => p.Name == "ResourceObject", FactoryFlag.Flag0 ) as ElementPropertyInstance );
-            SearchType( propertyGroup.A( p => p.Name == "SearchType", FactoryFlag.Flag0 ) as EnumGridProperty );
-            MatchCondition( propertyGroup.A( p => p.Name == "MatchCondition", FactoryFlag.Flag0 ) as NumericExpression );
-            SearchExpression( propertyGroup.A( p => p.Name == "SearchExpression", FactoryFlag.Flag0 ) as NumericExpression );
-            SaveSearchExpressionSum( propertyGroup.A( p => p.Name == "SaveSearchExpressionSum", FactoryFlag.Flag0 ) as ConnectionArgument );
-            Limit( propertyGroup.A( p => p.Name == "Limit", FactoryFlag.Flag0 ) as NumericExpression );
-            StartingIndex( propertyGroup.A( p => p.Name == "StartingIndex", FactoryFlag.Flag0 ) as NumericExpression );
-            EndingIndex( propertyGroup.A( p => p.Name == "EndingIndex", FactoryFlag.Flag0 ) as NumericExpression );
-            SaveIndexFound( propertyGroup.A( p => p.Name == "SaveIndexFound", FactoryFlag.Flag0 ) as ConnectionArgument );
-            SaveNumberFound( propertyGroup.A( p => p.Name == "SaveNumberFound", FactoryFlag.Flag0 ) as ConnectionArgument );
-            CopyOverTableRowReferences( propertyGroup.A( p => p.Name == "CopyOverTableRowReferences", FactoryFlag.Flag0 ) as BoolExpression );
-            SetTableRowConflictResolution( propertyGroup.A( p => p.Name == "SetTableRowConflictResolution", FactoryFlag.Flag0 ) as EnumGridProperty );
-            TokenWaitAction( propertyGroup.A( p => p.Name == "TokenWaitAction", FactoryFlag.Flag0 ) as EnumGridProperty );
+            CollectionType( propertyGroup.Find( p => p.Name == "CollectionType", FactoryFlag.Flag0 ) as EnumGridProperty );
+            EntityType( propertyGroup.Find( p => p.Name == "EntityType", FactoryFlag.Flag0 ) as EntityProperty );
+            ObjectInstanceName( propertyGroup.Find( p => p.Name == "ObjectInstanceName", FactoryFlag.Flag0 ) as CollectionArgument );
+            ObjectListName( propertyGroup.Find( p => p.Name == "ObjectListName", FactoryFlag.Flag0 ) as CollectionReference );
+            QueueStateName( propertyGroup.Find( p => p.Name == "QueueStateName", FactoryFlag.Flag0 ) as ConnectionArgument );
+            TableName( propertyGroup.Find( p => p.Name == "TableName", FactoryFlag.Flag0 ) as ChoiceArgument );
+            SearchRelatedRowsOnly( propertyGroup.Find( p => p.Name == "SearchRelatedRowsOnly", FactoryFlag.Flag0 ) as EnumGridProperty );
+            OwnerType( propertyGroup.Find( p => p.Name == "OwnerType", FactoryFlag.Flag0 ) as EnumGridProperty );
+            OwnerObject( propertyGroup.Find( p => p.Name == "OwnerObject", FactoryFlag.Flag0 ) as ElementPropertyInstance );
+            NodeListName( propertyGroup.Find( p => p.Name == "NodeListName", FactoryFlag.Flag0 ) as NodeListPropertyInstance );
+            TransporterListName( propertyGroup.Find( p => p.Name == "TransporterListName", FactoryFlag.Flag0 ) as TransporterListInstance );
+            NodeName( propertyGroup.Find( p => p.Name == "NodeName", FactoryFlag.Flag0 ) as ItemSelectionValue );
+            NetworkName( propertyGroup.Find( p => p.Name == "NetworkName", FactoryFlag.Flag0 ) as ElementPropertyInstance );
+            ResourceType( propertyGroup.Find( p => p.Name == "ResourceType", FactoryFlag.Flag0 ) as EnumGridProperty );
+            ResourceObject( propertyGroup.Find( p => p.Name == "ResourceObject", FactoryFlag.Flag0 ) as ElementPropertyInstance );
+            SearchType( propertyGroup.Find( p => p.Name == "SearchType", FactoryFlag.Flag0 ) as EnumGridProperty );
+            MatchCondition( propertyGroup.Find( p => p.Name == "MatchCondition", FactoryFlag.Flag0 ) as NumericExpression );
+            SearchExpression( propertyGroup.Find( p => p.Name == "SearchExpression", FactoryFlag.Flag0 ) as NumericExpression );
+            SaveSearchExpressionSum( propertyGroup.Find( p => p.Name == "SaveSearchExpressionSum", FactoryFlag.Flag0 ) as ConnectionArgument );
+            Limit( propertyGroup.Find( p => p.Name == "Limit", FactoryFlag.Flag0 ) as NumericExpression );
+            StartingIndex( propertyGroup.Find( p => p.Name == "StartingIndex", FactoryFlag.Flag0 ) as NumericExpression );
+            EndingIndex( propertyGroup.Find( p => p.Name == "EndingIndex", FactoryFlag.Flag0 ) as NumericExpression );
+            SaveIndexFound( propertyGroup.Find( p => p.Name == "SaveIndexFound", FactoryFlag.Flag0 ) as ConnectionArgument );
+            SaveNumberFound( propertyGroup.Find( p => p.Name == "SaveNumberFound", FactoryFlag.Flag0 ) as ConnectionArgument );
+            CopyOverTableRowReferences( propertyGroup.Find( p => p.Name == "CopyOverTableRowReferences", FactoryFlag.Flag0 ) as BoolExpression );
+            SetTableRowConflictResolution( propertyGroup.Find( p => p.Name == "SetTableRowConflictResolution", FactoryFlag.Flag0 ) as EnumGridProperty );
+            TokenWaitAction( propertyGroup.Find( p => p.Name == "TokenWaitAction", FactoryFlag.Flag0 ) as EnumGridProperty );
             // The base binding runs after these fields are set, so any base-class work that reads
             // them already sees the bound instances.
             base.BindToPropertyInstances();

@@ -59,17 +59,17 @@ namespace App.Reservations
 		/// </summary>
 		protected override void BindToPropertyInstances()
 		{
-			SetOwnerType( propertyGroup.A( p => p.Name == "OwnerType", FactoryFlag.Flag0 ) as EnumGridProperty );
-			SetOwnerObject( propertyGroup.A( p => p.Name == "OwnerObject", FactoryFlag.Flag0 ) as ElementPropertyInstance );
-			SetResourceSeizes( propertyGroup.A( p => p.Name == "ResourceSeizes", FactoryFlag.Flag0 ) as RepeatGroup );
-			SetMustSimultaneouslySeize( propertyGroup.A( p => p.Name == "MustSimultaneouslySeize", FactoryFlag.Flag0 ) as BoolExpression );
-			SetSeizedResourcesFilterType( propertyGroup.A( p => p.Name == "SeizedResourcesFilterType", FactoryFlag.Flag0 ) as EnumGridProperty );
-			SetSeizedResourcesFilterToken( propertyGroup.A( p => p.Name == "SeizedResourcesFilterToken", FactoryFlag.Flag0 ) as NumericExpression );
-			SetSeizedResourcesFilterTask( propertyGroup.A( p => p.Name == "SeizedResourcesFilterTask", FactoryFlag.Flag0 ) as NumericExpression );
-			SetUseStrictListReferencing( propertyGroup.A( p => p.Name == "UseStrictListReferencing", FactoryFlag.Flag0 ) as BoolExpression );
-			SetSeizeConstraintLogic( propertyGroup.A( p => p.Name == "SeizeConstraintLogic", FactoryFlag.Flag0 ) as RepeatGroup );
-			SetImmediatelyTrySeize( propertyGroup.A( p => p.Name == "ImmediatelyTrySeize", FactoryFlag.Flag0 ) as BoolExpression );
-			SetSeizeOperationResources( propertyGroup.A( p => p.Name == "SeizeOperationResources", FactoryFlag.Flag0 ) as EnumGridProperty );
+			SetOwnerType( propertyGroup.Find( p => p.Name == "OwnerType", FactoryFlag.Flag0 ) as EnumGridProperty );
+			SetOwnerObject( propertyGroup.Find( p => p.Name == "OwnerObject", FactoryFlag.Flag0 ) as ElementPropertyInstance );
+			SetResourceSeizes( propertyGroup.Find( p => p.Name == "ResourceSeizes", FactoryFlag.Flag0 ) as RepeatGroup );
+			SetMustSimultaneouslySeize( propertyGroup.Find( p => p.Name == "MustSimultaneouslySeize", FactoryFlag.Flag0 ) as BoolExpression );
+			SetSeizedResourcesFilterType( propertyGroup.Find( p => p.Name == "SeizedResourcesFilterType", FactoryFlag.Flag0 ) as EnumGridProperty );
+			SetSeizedResourcesFilterToken( propertyGroup.Find( p => p.Name == "SeizedResourcesFilterToken", FactoryFlag.Flag0 ) as NumericExpression );
+			SetSeizedResourcesFilterTask( propertyGroup.Find( p => p.Name == "SeizedResourcesFilterTask", FactoryFlag.Flag0 ) as NumericExpression );
+			SetUseStrictListReferencing( propertyGroup.Find( p => p.Name == "UseStrictListReferencing", FactoryFlag.Flag0 ) as BoolExpression );
+			SetSeizeConstraintLogic( propertyGroup.Find( p => p.Name == "SeizeConstraintLogic", FactoryFlag.Flag0 ) as RepeatGroup );
+			SetImmediatelyTrySeize( propertyGroup.Find( p => p.Name == "ImmediatelyTrySeize", FactoryFlag.Flag0 ) as BoolExpression );
+			SetSeizeOperationResources( propertyGroup.Find( p => p.Name == "SeizeOperationResources", FactoryFlag.Flag0 ) as EnumGridProperty );
 			base.BindToPropertyInstances();
 		}
 

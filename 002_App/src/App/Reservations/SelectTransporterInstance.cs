@@ -31,9 +31,9 @@ namespace App.Reservations
 
         protected override void BindToPropertyInstances()
         {
-            transporterType = propertyGroup.A(property => property.Name == "TransporterType", FactoryFlag.Flag0) as EnumGridProperty;
-            transporterObject = propertyGroup.A(property => property.Name == "TransporterObject", FactoryFlag.Flag0) as ElementPropertyInstance;
-            selectionGoal = propertyGroup.A(property => property.Name == "SelectionGoal", FactoryFlag.Flag0) as EnumGridProperty;
+            transporterType = propertyGroup.Find(property => property.Name == "TransporterType", FactoryFlag.Flag0) as EnumGridProperty;
+            transporterObject = propertyGroup.Find(property => property.Name == "TransporterObject", FactoryFlag.Flag0) as ElementPropertyInstance;
+            selectionGoal = propertyGroup.Find(property => property.Name == "SelectionGoal", FactoryFlag.Flag0) as EnumGridProperty;
             base.BindToPropertyInstances();
         }
 

@@ -91,9 +91,9 @@ namespace App.Reservations
 
         protected override void BindToPropertyInstances()
         {
-            entityType = propertyGroup.A(property => property.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
-            entityObject = propertyGroup.A(property => property.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
-            selectionGoal = propertyGroup.A(property => property.Name == "SelectionGoal", FactoryFlag.Flag0) as EnumGridProperty;
+            entityType = propertyGroup.Find(property => property.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
+            entityObject = propertyGroup.Find(property => property.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
+            selectionGoal = propertyGroup.Find(property => property.Name == "SelectionGoal", FactoryFlag.Flag0) as EnumGridProperty;
             base.BindToPropertyInstances();
         }
 

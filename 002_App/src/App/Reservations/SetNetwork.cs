@@ -89,9 +89,9 @@ namespace App.Reservations
 
         protected override void BindToPropertyInstances()
         {
-            entityType = propertyGroup.A(property => property.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
-            entityObject = propertyGroup.A(property => property.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
-            newNetworkName = propertyGroup.A(property => property.Name == "NewNetworkName", FactoryFlag.Flag0) as ElementPropertyInstance;
+            entityType = propertyGroup.Find(property => property.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
+            entityObject = propertyGroup.Find(property => property.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
+            newNetworkName = propertyGroup.Find(property => property.Name == "NewNetworkName", FactoryFlag.Flag0) as ElementPropertyInstance;
             base.BindToPropertyInstances();
         }
 

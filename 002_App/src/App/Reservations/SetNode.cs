@@ -171,14 +171,14 @@ namespace App.Reservations
 
         protected override void BindToPropertyInstances()
         {
-            entityType = propertyGroup.A(property => property.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
-            entityObject = propertyGroup.A(property => property.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
-            destinationType = propertyGroup.A(property => property.Name == "DestinationType", FactoryFlag.Flag0) as EnumGridProperty;
-            nodeName = propertyGroup.A(property => property.Name == "NodeName", FactoryFlag.Flag0) as ItemSelectionValue;
-            nodeIdNumber = propertyGroup.A(property => property.Name == "NodeIDNumber", FactoryFlag.Flag0) as NumericExpression;
-            matchCondition = propertyGroup.A(property => property.Name == "MatchCondition", FactoryFlag.Flag0) as NumericExpression;
-            routeConstraintLogic = propertyGroup.A(property => property.Name == "RouteConstraintLogic", FactoryFlag.Flag0) as RepeatGroup;
-            autoClearVisit = propertyGroup.A(property => property.Name == "AutoClearIfVisitDifferentNode", FactoryFlag.Flag0) as EnumGridProperty;
+            entityType = propertyGroup.Find(property => property.Name == "EntityType", FactoryFlag.Flag0) as EnumGridProperty;
+            entityObject = propertyGroup.Find(property => property.Name == "EntityObject", FactoryFlag.Flag0) as ElementPropertyInstance;
+            destinationType = propertyGroup.Find(property => property.Name == "DestinationType", FactoryFlag.Flag0) as EnumGridProperty;
+            nodeName = propertyGroup.Find(property => property.Name == "NodeName", FactoryFlag.Flag0) as ItemSelectionValue;
+            nodeIdNumber = propertyGroup.Find(property => property.Name == "NodeIDNumber", FactoryFlag.Flag0) as NumericExpression;
+            matchCondition = propertyGroup.Find(property => property.Name == "MatchCondition", FactoryFlag.Flag0) as NumericExpression;
+            routeConstraintLogic = propertyGroup.Find(property => property.Name == "RouteConstraintLogic", FactoryFlag.Flag0) as RepeatGroup;
+            autoClearVisit = propertyGroup.Find(property => property.Name == "AutoClearIfVisitDifferentNode", FactoryFlag.Flag0) as EnumGridProperty;
             base.BindToPropertyInstances();
         }
 

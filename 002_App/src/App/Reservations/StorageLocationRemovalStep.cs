@@ -24,7 +24,7 @@ namespace App.Reservations
 			: base(name, services) { }
 		protected override void BindToPropertyInstances()
 		{
-			this.Removals = (RepeatGroup)propertyGroup.A(property => property.Name == "StorageLocationRemovals", FactoryFlag.Flag0);
+			this.Removals = (RepeatGroup)propertyGroup.Find(property => property.Name == "StorageLocationRemovals", FactoryFlag.Flag0);
 			base.BindToPropertyInstances();
 		}
 		public RepeatGroup Removals
