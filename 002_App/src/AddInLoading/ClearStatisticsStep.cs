@@ -102,7 +102,7 @@ namespace AddInLoading
         /// "RepeatingObjectOrElement". It loads into the first column of the last row of the repeat
         /// group.
         /// </summary>
-        public override PropertyInstance GetPropertyForLoad(string variableName, XmlReadContext reader) => reader.GetFileVersion() < 123 && StringExtensions.IsSameIgnoreCaseAlt(variableName, "RepeatingObjectOrElement") ? (PropertyInstance)this.GetObjectsOrElementsProperty().DRl[this.GetObjectsOrElementsProperty().DRl.Count - 1][0] : base.GetPropertyForLoad(variableName, reader);
+        public override PropertyInstance GetPropertyForLoad(string variableName, XmlReadContext reader) => reader.GetFileVersion() < 123 && StringExtensions.IsSameIgnoreCaseAlt(variableName, "RepeatingObjectOrElement") ? (PropertyInstance)this.GetObjectsOrElementsProperty().Rows[this.GetObjectsOrElementsProperty().Rows.Count - 1][0] : base.GetPropertyForLoad(variableName, reader);
 
         public override void Execute(Definitions.TokenRunSpace2 parent)
         {

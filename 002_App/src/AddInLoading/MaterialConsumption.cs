@@ -256,8 +256,8 @@ namespace AddInLoading
                 {
                     // The per-row cost value goes into column 4 of the last Materials row, so at
                     // least one row must exist when this name is read.
-                    int lastRow = this.GetMaterials().DRl.Count - 1;
-                    return this.GetMaterials().DRl[lastRow][4];
+                    int lastRow = this.GetMaterials().Rows.Count - 1;
+                    return this.GetMaterials().Rows[lastRow][4];
                 }
             }
             return base.GetPropertyForLoad(name, context);

@@ -175,7 +175,7 @@ namespace AllocationModel
                 Tables.RepeatGroup group = propInstance as Tables.RepeatGroup;
                 if ( group != null )
                 {
-                    foreach ( Bindings.TableRow childRow in group.DRl )
+                    foreach ( Bindings.TableRow childRow in group.Rows )
                     {
                         ReplaceInRow( childRow, replacements );
                     }

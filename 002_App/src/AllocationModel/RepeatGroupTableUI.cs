@@ -364,11 +364,11 @@ namespace AllocationModel
             this.tableRunSpace = null;
             // Also fills tableRunSpace, tableElementRunSpace and the label through ref and out
             // parameters; a null table means the subgroup path below.
-            this.table = this.definingContext.A(tokenRunSpace, parentRunSpace, ref this.tableRunSpace, ref this.tableElementRunSpace, out this.fullPropertyNameTokenRepresentation);
+            this.table = this.definingContext.ResolveTable(tokenRunSpace, parentRunSpace, ref this.tableRunSpace, ref this.tableElementRunSpace, out this.fullPropertyNameTokenRepresentation);
             // Reference groups and groups whose rows come from a table have no row of their own
             // for the index; GetRows and CreateHandle then fall back to row 0 of ejT.
             if (!this.definingContext.IsAReference() && this.table == null)
-                this.repeatRow = this.definingContext.DRl[rowIndex];
+                this.repeatRow = this.definingContext.Rows[rowIndex];
             if (this.table != null)
             {
                 // The row index is used as the fence token.
@@ -407,7 +407,7 @@ namespace AllocationModel
         {
             if (repeatRow != null)
                 return repeatRow;
-            return definingContext?.DRl[0];
+            return definingContext?.Rows[0];
         }
 
         public ElementHandle<TProperty> CreateHandle<TProperty>(int rowIndex) where TProperty : PropertyInstance
@@ -419,7 +419,7 @@ namespace AllocationModel
             if (this.repeatRow != null)
                 return new ElementHandle<TProperty>(this.repeatRow[rowIndex] as TProperty, this.table, this.subgroup, this.tableRunSpace, this.tableElementRunSpace, effectiveIndex, this.cache, this.fullPropertyNameTokenRepresentation);
             else
-                return new ElementHandle<TProperty>(this.definingContext.DRl[0][rowIndex] as TProperty, this.table, this.subgroup, this.tableRunSpace, this.tableElementRunSpace, effectiveIndex, this.cache, this.fullPropertyNameTokenRepresentation);
+                return new ElementHandle<TProperty>(this.definingContext.Rows[0][rowIndex] as TProperty, this.table, this.subgroup, this.tableRunSpace, this.tableElementRunSpace, effectiveIndex, this.cache, this.fullPropertyNameTokenRepresentation);
         }
 
         public void Dispose()

@@ -498,14 +498,14 @@ namespace Bindings
 	    {
             MarkSpareParentValidationsAsDirty();
             if (_parent == null) return;
-				_parent.OnExperimentStarted( repeatGroup.DRl );
+				_parent.OnExperimentStarted( repeatGroup.Rows );
 	    }
 
 	    public virtual void NotifyRepeatGroupCleared( RepeatGroup repeatGroup )
 	    {
             MarkSpareParentValidationsAsDirty();
             if (_parent == null) return;
-				_parent.OnExperimentStopped( repeatGroup.DRl );
+				_parent.OnExperimentStopped( repeatGroup.Rows );
 	    }
 
         private void MarkSpareParentValidationsAsDirty()

@@ -36,7 +36,7 @@ namespace Bindings
         }
         public PropertyGrid2.IGridObject AddNew()
         {
-            return repeatGroup.DRl.AddNew();
+            return repeatGroup.Rows.AddNew();
         }
         public object Remove(PropertyGrid2.IGridObject item, object state)
         {
@@ -46,7 +46,7 @@ namespace Bindings
                 // result is what the grid gets back, and it is null when there is no owner.
                 var owner = repeatGroup.Owner;
                 owner?.NotifyRemovingFromRepeatGroup(repeatGroup, row, state);
-                repeatGroup.DRl.Remove(row);
+                repeatGroup.Rows.Remove(row);
                 // Raised directly as well as from the list's ItemDeleted handler, so a subscriber
                 // can see two removals for one call; only this one carries the removed item.
                 rowRemoved?.Invoke(this, new PropertyGrid2.RowRemovedEventArgs(item));
@@ -63,7 +63,7 @@ namespace Bindings
                 // that comes from the row list's ItemAdded change.
                 var owner = repeatGroup.Owner;
                 owner?.NotifyInsertingIntoRepeatGroup(repeatGroup, state);
-                repeatGroup.DRl.Insert(index, row);
+                repeatGroup.Rows.Insert(index, row);
                 return owner?.NotifyInsertedIntoRepeatGroup(repeatGroup);
             }
             return null;
@@ -82,7 +82,7 @@ namespace Bindings
         {
             get
             {
-                return repeatGroup.DRl.Count;
+                return repeatGroup.Rows.Count;
             }
         }
         /// <summary>
@@ -160,7 +160,7 @@ namespace Bindings
         {
             get
             {
-                return repeatGroup.DRl[index];
+                return repeatGroup.Rows[index];
             }
         }
         public void FinishEdits()
@@ -283,12 +283,12 @@ namespace Bindings
         {
             add
             {
-                repeatGroup.DRl.ListChanged += OnRowsListChangedForInsert;
+                repeatGroup.Rows.ListChanged += OnRowsListChangedForInsert;
                 rowInserted += value;
             }
             remove
             {
-                repeatGroup.DRl.ListChanged -= OnRowsListChangedForInsert;
+                repeatGroup.Rows.ListChanged -= OnRowsListChangedForInsert;
                 rowInserted -= value;
             }
         }
@@ -300,19 +300,19 @@ namespace Bindings
         {
             if (e.ListChangedType == ListChangedType.ItemAdded)
             {
-                rowInserted?.Invoke(this, new PropertyGrid2.RowInsertedEventArgs(repeatGroup.DRl[e.NewIndex], e.NewIndex));
+                rowInserted?.Invoke(this, new PropertyGrid2.RowInsertedEventArgs(repeatGroup.Rows[e.NewIndex], e.NewIndex));
             }
         }
         public event EventHandler<PropertyGrid2.RowRemovedEventArgs> RowRemoved
         {
             add
             {
-                repeatGroup.DRl.ListChanged += OnRowsListChangedForRemove;
+                repeatGroup.Rows.ListChanged += OnRowsListChangedForRemove;
                 rowRemoved += value;
             }
             remove
             {
-                repeatGroup.DRl.ListChanged -= OnRowsListChangedForRemove;
+                repeatGroup.Rows.ListChanged -= OnRowsListChangedForRemove;
                 rowRemoved -= value;
             }
         }
@@ -355,12 +355,12 @@ namespace Bindings
         {
             add
             {
-                repeatGroup.DRl.ListChanged += OnRowsListChangedForClear;
+                repeatGroup.Rows.ListChanged += OnRowsListChangedForClear;
                 rowsCleared += value;
             }
             remove
             {
-                repeatGroup.DRl.ListChanged -= OnRowsListChangedForClear;
+                repeatGroup.Rows.ListChanged -= OnRowsListChangedForClear;
                 rowsCleared -= value;
             }
         }
@@ -368,7 +368,7 @@ namespace Bindings
         {
             // A Reset is taken as a clear only when the list ends up empty, so a reset that leaves
             // rows in place raises nothing.
-            if (e.ListChangedType == ListChangedType.Reset && repeatGroup.DRl.Count == 0)
+            if (e.ListChangedType == ListChangedType.Reset && repeatGroup.Rows.Count == 0)
             {
                 rowsCleared?.Invoke(this, EventArgs.Empty);
             }
@@ -378,11 +378,11 @@ namespace Bindings
         /// </summary>
         public IEnumerator<PropertyGrid2.IGridObject> GetEnumerator()
         {
-            return new Expressions2.CastingEnumerator<TableRow, PropertyGrid2.IGridObject>(repeatGroup.DRl);
+            return new Expressions2.CastingEnumerator<TableRow, PropertyGrid2.IGridObject>(repeatGroup.Rows);
         }
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return new Expressions2.CastingEnumerator<TableRow, PropertyGrid2.IGridObject>(repeatGroup.DRl);
+            return new Expressions2.CastingEnumerator<TableRow, PropertyGrid2.IGridObject>(repeatGroup.Rows);
         }
     }
 }

@@ -998,7 +998,7 @@ namespace Definitions
             if (repeatGroup != null)
             {
                 var columnIndex = property.BU().CxV;
-                foreach (TableRow row in repeatGroup.DRl)
+                foreach (TableRow row in repeatGroup.Rows)
                 {
                     var reference = row[columnIndex] as ModelElements.DuplicateValueCheck;
                     if (reference != null && reference != property)

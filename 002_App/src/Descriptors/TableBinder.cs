@@ -41,7 +41,7 @@ using LicenseManager = Schedules.LicenseManager;
 
             // Index 0 is the repeating group added by TableDefinition, so these are the table's
             // rows.
-            this.tableRows = ((RepeatGroup)this.tableInstance.propertyGroup[0]).DRl;
+            this.tableRows = ((RepeatGroup)this.tableInstance.propertyGroup[0]).Rows;
         }
         
 // Public properties that use the Table objects.

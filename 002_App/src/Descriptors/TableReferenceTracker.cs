@@ -622,7 +622,7 @@ namespace Descriptors
       this.ApplyPendingRebuild();
       int index = this.outputReferences.FindIndex(new Predicate<OutputReference>(search.MatchesOutputTable));
       if (index != -1)
-        return this.outputReferences[index].Table.DRl.Count;
+        return this.outputReferences[index].Table.Rows.Count;
       return 0;
     }
 
@@ -1384,7 +1384,7 @@ namespace Descriptors
       public TableRow GetRow()
       {
         // Row is not range-checked here; a -1 row or a row past the group's end will throw.
-        return this.Table.DRl[this.Row];
+        return this.Table.Rows[this.Row];
       }
 
       public static readonly OutputReference Empty = new OutputReference((RepeatGroup)null, -1);

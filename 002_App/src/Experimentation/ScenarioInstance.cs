@@ -840,13 +840,13 @@ namespace Experimentation
     public override void NotifyRepeatGroupClearing(RepeatGroup group)
     {
       base.NotifyRepeatGroupClearing(group);
-      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().OnExperimentStarted(group.DRl);
+      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().OnExperimentStarted(group.Rows);
     }
 
     public override void NotifyRepeatGroupCleared(RepeatGroup group)
     {
       base.NotifyRepeatGroupCleared(group);
-      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().OnExperimentStopped(group.DRl);
+      (this.definition as Experiment2).GetModelSession().GetObjectDefinition().OnExperimentStopped(group.Rows);
     }
 
     public override TreeItemList GetGridPropertyItemList(

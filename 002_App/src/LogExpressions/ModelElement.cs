@@ -435,8 +435,8 @@ namespace LogExpressions
 						Tables.RepeatGroup repeatGroup = (object)propertyGroup[groupIndex] as Tables.RepeatGroup;
 						if (repeatGroup != null)
 						{
-							int lastRow = repeatGroup.DRl.Count - 1;
-							return repeatGroup.DRl[lastRow][propertyDefinition.CxV];
+							int lastRow = repeatGroup.Rows.Count - 1;
+							return repeatGroup.Rows[lastRow][propertyDefinition.CxV];
 						}
 					}
 					return propertyGroup[propertyDefinition.CxV];

@@ -31,7 +31,7 @@ namespace ModelElements
             RepeatGroup group = Bu().ParentGroup;
 
             // Without a repeat group there are no other rows to compare, so the value passes.
-            if (group != null && group.DRl.Cast<TableRow>().Where(IsOtherRow).Any(HasSameValue))
+            if (group != null && group.Rows.Cast<TableRow>().Where(IsOtherRow).Any(HasSameValue))
             {
                 return string.Format(R.ErrorDuplicateIdentifier2(), ejP);
             }

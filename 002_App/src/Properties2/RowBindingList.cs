@@ -568,19 +568,19 @@ namespace Properties2
             if (item is not TableRow row)
                 throw new InvalidOperationException();
 
-            return repeatGroup.DRl.Remove(row);
+            return repeatGroup.Rows.Remove(row);
         }
 
         void GalteZa.IMutableDorvetecCollection<GalteZa.IRow>.RemoveAt(int index)
         {
-            repeatGroup.DRl.RemoveAt(index);
+            repeatGroup.Rows.RemoveAt(index);
         }
 
         void GalteZa.IMutableDorvetecCollection<GalteZa.IRow>.RemoveRange(int index, int count)
         {
             if(index < 0) { throw new ArgumentOutOfRangeException(nameof(index)); }
             if (count < 0) { throw new ArgumentOutOfRangeException(nameof(count)); }
-            if (index + count > repeatGroup.DRl.Count) { throw new ArgumentException("index and count do not denote a valid range within the collection"); }
+            if (index + count > repeatGroup.Rows.Count) { throw new ArgumentException("index and count do not denote a valid range within the collection"); }
 
             for (int i = 0; i < count; ++i)
             {
@@ -588,7 +588,7 @@ namespace Properties2
                 // rows down by one. With index 2 and count 3, the rows originally at 2, 3 and 4 go
                 // in turn. The range check above has to run first so that no partial removal
                 // happens before an out-of-range failure.
-                repeatGroup.DRl.RemoveAt(index);  // we always remove the first item, because once we do that, then the indices shift downward by one.
+                repeatGroup.Rows.RemoveAt(index);  // we always remove the first item, because once we do that, then the indices shift downward by one.
             }
 
         }

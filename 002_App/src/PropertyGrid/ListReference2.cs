@@ -102,10 +102,10 @@ namespace PropertyGrid
             }
 
             // Each row's first cell is taken as the member value.
-            return new RowValueEnumerable<T>(GetList()?.GetRowTable().DRl);
+            return new RowValueEnumerable<T>(GetList()?.GetRowTable().Rows);
         }
 
-        public ColumnValueEnumerable EnumerateColumnInfos(ExecutionContext context, ObjectRunSpace runSpace) => new ColumnValueEnumerable(GetList()?.GetRowTable().DRl, ColumnInfo, context, GetValue());
+        public ColumnValueEnumerable EnumerateColumnInfos(ExecutionContext context, ObjectRunSpace runSpace) => new ColumnValueEnumerable(GetList()?.GetRowTable().Rows, ColumnInfo, context, GetValue());
 
         public int Count(ExecutionContext context, ObjectRunSpace runSpace)
         {
@@ -121,7 +121,7 @@ namespace PropertyGrid
             }
             else
             {
-                return GetList().GetRowTable().DRl.Count;
+                return GetList().GetRowTable().Rows.Count;
             }
         }
 

@@ -2020,7 +2020,7 @@ namespace Routing {
 		{
 			// Exception tables are read only when either table has rows. Otherwise a schedule is
 			// built only for a non-static calendar, and null is returned in every other case.
-			if (model.GetWorkDayExceptionsProperty ().DRl.Count > 0 || model.GetWorkPeriodExceptionsProperty ().DRl.Count > 0) {
+			if (model.GetWorkDayExceptionsProperty ().Rows.Count > 0 || model.GetWorkPeriodExceptionsProperty ().Rows.Count > 0) {
 				ObjectDefinition parent = model.Parent;
 
 				List<WorkDayException> dayExceptions = new List<WorkDayException>();

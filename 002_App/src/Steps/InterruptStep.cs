@@ -228,8 +228,8 @@ namespace Steps
 			{
 				// An old per-row value is loaded into the last row that has been added so far.
 				// Rows are read in order, so this is the row currently being loaded.
-				int lastRepeatItemIdx = this.GetProcessNames().DRl.Count - 1;
-				return this.GetProcessNames().DRl[lastRepeatItemIdx][0];
+				int lastRepeatItemIdx = this.GetProcessNames().Rows.Count - 1;
+				return this.GetProcessNames().Rows[lastRepeatItemIdx][0];
 			}
 			return base.GetPropertyForLoad(propertyName, context);
 		}

@@ -376,30 +376,30 @@ namespace Steps
 				return this.GetResourceMoveRequests();
 			if (context.GetFileVersion() < 163 && StringExtensions.IsSameIgnoreCaseAlt(propertyName, "MoveRequestCondition"))
 			{
-				int lastRepeatItemIdx = this.GetResourceMoveRequests().DRl.Count - 1;
-				return this.GetResourceMoveRequests().DRl[lastRepeatItemIdx][7];
+				int lastRepeatItemIdx = this.GetResourceMoveRequests().Rows.Count - 1;
+				return this.GetResourceMoveRequests().Rows[lastRepeatItemIdx][7];
 			}
 			if (context.GetFileVersion() < 215)
 			{
 				if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ObjectType"))
 				{
-					int lastRepeatItemIdx = this.GetResourceMoveRequests().DRl.Count - 1;
-					return this.GetResourceMoveRequests().DRl[lastRepeatItemIdx][0];
+					int lastRepeatItemIdx = this.GetResourceMoveRequests().Rows.Count - 1;
+					return this.GetResourceMoveRequests().Rows[lastRepeatItemIdx][0];
 				}
 				else if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ObjectName"))
 				{
-					int lastRepeatItemIdx = this.GetResourceMoveRequests().DRl.Count - 1;
-					return this.GetResourceMoveRequests().DRl[lastRepeatItemIdx][1];
+					int lastRepeatItemIdx = this.GetResourceMoveRequests().Rows.Count - 1;
+					return this.GetResourceMoveRequests().Rows[lastRepeatItemIdx][1];
 				}
 				else if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "ObjectListName"))
 				{
-					int lastRepeatItemIdx = this.GetResourceMoveRequests().DRl.Count - 1;
-					return this.GetResourceMoveRequests().DRl[lastRepeatItemIdx][2];
+					int lastRepeatItemIdx = this.GetResourceMoveRequests().Rows.Count - 1;
+					return this.GetResourceMoveRequests().Rows[lastRepeatItemIdx][2];
 				}
 				else if (StringExtensions.IsSameIgnoreCaseAlt(propertyName, "NumberOfObjects"))
 				{
-					int lastRepeatItemIdx = this.GetResourceMoveRequests().DRl.Count - 1;
-					return this.GetResourceMoveRequests().DRl[lastRepeatItemIdx][4];
+					int lastRepeatItemIdx = this.GetResourceMoveRequests().Rows.Count - 1;
+					return this.GetResourceMoveRequests().Rows[lastRepeatItemIdx][4];
 				}
 			}
 			return base.GetPropertyForLoad(propertyName, context);

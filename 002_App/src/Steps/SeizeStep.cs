@@ -220,7 +220,7 @@ namespace Steps
                                     bool release = false;
                                     // activityCount is the number of activities in the operation,
                                     // and the range checks compare segments against it.
-                                    int activityCount = operation.GetCountExpression().DRl.Count;
+                                    int activityCount = operation.GetCountExpression().Rows.Count;
                                     switch (range)
                                     {
                                         case (Dorvetec.DorvetecEnums.ActivityRange)0:
@@ -514,41 +514,41 @@ namespace Steps
                 }
                 else if ((global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "ReleaseQuantityType")))
                 {
-                    int lastRow = (this.GetResourceReleases().DRl.Count - 1);
-                    return (this.GetResourceReleases().DRl[lastRow][3]);
+                    int lastRow = (this.GetResourceReleases().Rows.Count - 1);
+                    return (this.GetResourceReleases().Rows[lastRow][3]);
                 }
             }
             if ((context.GetFileVersion() < 201) && global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "ReleaseCondition"))
             {
-                int lastRow = (this.GetResourceReleases().DRl.Count - 1);
-                return (this.GetResourceReleases().DRl[lastRow][7]);
+                int lastRow = (this.GetResourceReleases().Rows.Count - 1);
+                return (this.GetResourceReleases().Rows[lastRow][7]);
             }
             if (context.GetFileVersion() < 215)
             {
                 if ((global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "ObjectType")))
                 {
-                    int lastRow = (this.GetResourceReleases().DRl.Count - 1);
-                    return (this.GetResourceReleases().DRl[lastRow][0]);
+                    int lastRow = (this.GetResourceReleases().Rows.Count - 1);
+                    return (this.GetResourceReleases().Rows[lastRow][0]);
                 }
                 else if ((global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "ObjectName")))
                 {
-                    int lastRow = (this.GetResourceReleases().DRl.Count - 1);
-                    return (this.GetResourceReleases().DRl[lastRow][1]);
+                    int lastRow = (this.GetResourceReleases().Rows.Count - 1);
+                    return (this.GetResourceReleases().Rows[lastRow][1]);
                 }
                 else if ((global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "ObjectListName")))
                 {
-                    int lastRow = (this.GetResourceReleases().DRl.Count - 1);
-                    return (this.GetResourceReleases().DRl[lastRow][2]);
+                    int lastRow = (this.GetResourceReleases().Rows.Count - 1);
+                    return (this.GetResourceReleases().Rows[lastRow][2]);
                 }
                 else if ((global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "NumberOfObjects")))
                 {
-                    int lastRow = (this.GetResourceReleases().DRl.Count - 1);
-                    return (this.GetResourceReleases().DRl[lastRow][4]);
+                    int lastRow = (this.GetResourceReleases().Rows.Count - 1);
+                    return (this.GetResourceReleases().Rows[lastRow][4]);
                 }
                 else if ((global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(name, "UnitsPerObject")))
                 {
-                    int lastRow = (this.GetResourceReleases().DRl.Count - 1);
-                    return (this.GetResourceReleases().DRl[lastRow][5]);
+                    int lastRow = (this.GetResourceReleases().Rows.Count - 1);
+                    return (this.GetResourceReleases().Rows[lastRow][5]);
                 }
             }
             return (base.GetPropertyForLoad((name), (context)));

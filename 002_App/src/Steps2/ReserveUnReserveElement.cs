@@ -267,18 +267,18 @@ namespace Steps2
                 {
                     // The repeat-group names map to the most recently added row. An empty group
                     // would make the index -1.
-                    int lastRow = this.GetReservations().DRl.Count - 1;
-                    return this.GetReservations().DRl[lastRow][6];
+                    int lastRow = this.GetReservations().Rows.Count - 1;
+                    return this.GetReservations().Rows[lastRow][6];
                 }
                 else if (StringExtensions.IsSameIgnoreCaseAlt(name, "ReservationsQuantity"))
                 {
-                    int lastRow = this.GetReservations().DRl.Count - 1;
-                    return this.GetReservations().DRl[lastRow][9];
+                    int lastRow = this.GetReservations().Rows.Count - 1;
+                    return this.GetReservations().Rows[lastRow][9];
                 }
                 else if (StringExtensions.IsSameIgnoreCaseAlt(name, "ReservationsLotID"))
                 {
-                    int lastRow = this.GetReservations().DRl.Count - 1;
-                    return this.GetReservations().DRl[lastRow][10];
+                    int lastRow = this.GetReservations().Rows.Count - 1;
+                    return this.GetReservations().Rows[lastRow][10];
                 }
             }
 

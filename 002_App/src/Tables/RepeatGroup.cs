@@ -52,8 +52,6 @@ namespace Tables
         /// <summary>
         /// The live list of rows.
         /// </summary>
-        public RowBindingList DRl => rows;
-
         public RowBindingList Rows => rows;
 
         GalteZa.IRows GalteZa.IRepeatingProperty.Rows => rows;
@@ -274,12 +272,6 @@ namespace Tables
                 }
             }
             return null;
-        }
-
-        /// <summary>Resolution-scope name of <see cref="ResolveTable"/>.</summary>
-        public BoundTable A(Calendars.ExecutionContext context, Storage.ObjectRunSpace parentObjectRunSpace, ref Storage.ObjectRunSpace tableRunSpace, ref LogExpressions.ElementRunSpace tableElementRunSpace, out string selection)
-        {
-            return ResolveTable(context, parentObjectRunSpace, ref tableRunSpace, ref tableElementRunSpace, out selection);
         }
 
         /// <summary>

@@ -255,7 +255,7 @@ namespace App.Reservations
 								// The activity count is the number of rows in the operation's
 								// count expression. It sets the valid range 1..activityCount used
 								// by ExceptSpecificActivity.
-								int activityCount = seizes.GetCountExpression().DRl.Count;
+								int activityCount = seizes.GetCountExpression().Rows.Count;
 
 								switch( activityRange )
 								{
@@ -722,19 +722,19 @@ namespace App.Reservations
 				{
 					// Assumes at least one row already exists, because a count of 0 gives index
 					// -1.
-					int row = GetResourceSeizes().DRl.Count - 1;
-					return GetResourceSeizes().DRl[row][10];
+					int row = GetResourceSeizes().Rows.Count - 1;
+					return GetResourceSeizes().Rows[row][10];
 				}
 				else if( ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "VisitPriority" ) )
 				{
-					int row = GetResourceSeizes().DRl.Count - 1;
-					return GetResourceSeizes().DRl[row][12];
+					int row = GetResourceSeizes().Rows.Count - 1;
+					return GetResourceSeizes().Rows[row][12];
 				}
 			}
 			if( propertyValue.GetFileVersion() < 20 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "NodeName" ) )
 			{
-				int row = GetResourceSeizes().DRl.Count - 1;
-				return GetResourceSeizes().DRl[row][11];
+				int row = GetResourceSeizes().Rows.Count - 1;
+				return GetResourceSeizes().Rows[row][11];
 			}
 			// Older files store the owner type under the name "Owner", and older files store
 			// ResourceSeizes under "Seizes".
@@ -744,40 +744,40 @@ namespace App.Reservations
 				return GetResourceSeizes();
 			if( propertyValue.GetFileVersion() < 138 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "AccrueUsageCosts" ) )
 			{
-				int row = GetResourceSeizes().DRl.Count - 1;
-				return GetResourceSeizes().DRl[row][13];
+				int row = GetResourceSeizes().Rows.Count - 1;
+				return GetResourceSeizes().Rows[row][13];
 			}
 			if( propertyValue.GetFileVersion() < 210 && ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "SelectionExpression" ) )
 			{
-				int row = GetResourceSeizes().DRl.Count - 1;
-				return GetResourceSeizes().DRl[row][7];
+				int row = GetResourceSeizes().Rows.Count - 1;
+				return GetResourceSeizes().Rows[row][7];
 			}
 			if( propertyValue.GetFileVersion() < 215 )
 			{
 				if( ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "ObjectType" ) )
 				{
-					int row = GetResourceSeizes().DRl.Count - 1;
-					return GetResourceSeizes().DRl[row][0];
+					int row = GetResourceSeizes().Rows.Count - 1;
+					return GetResourceSeizes().Rows[row][0];
 				}
 				else if( ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "ObjectName" ) )
 				{
-					int row = GetResourceSeizes().DRl.Count - 1;
-					return GetResourceSeizes().DRl[row][1];
+					int row = GetResourceSeizes().Rows.Count - 1;
+					return GetResourceSeizes().Rows[row][1];
 				}
 				else if( ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "ObjectListName" ) )
 				{
-					int row = GetResourceSeizes().DRl.Count - 1;
-					return GetResourceSeizes().DRl[row][2];
+					int row = GetResourceSeizes().Rows.Count - 1;
+					return GetResourceSeizes().Rows[row][2];
 				}
 				else if( ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "NumberOfObjects" ) )
 				{
-					int row = GetResourceSeizes().DRl.Count - 1;
-					return GetResourceSeizes().DRl[row][4];
+					int row = GetResourceSeizes().Rows.Count - 1;
+					return GetResourceSeizes().Rows[row][4];
 				}
 				else if( ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( propertyName, "UnitsPerObject" ) )
 				{
-					int row = GetResourceSeizes().DRl.Count - 1;
-					return GetResourceSeizes().DRl[row][5];
+					int row = GetResourceSeizes().Rows.Count - 1;
+					return GetResourceSeizes().Rows[row][5];
 				}
 			}
 
