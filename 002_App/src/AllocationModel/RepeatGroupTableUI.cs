@@ -390,7 +390,7 @@ namespace AllocationModel
                 // The subgroup field is not reset on the table path, so a reused scope may still
                 // hold the subgroup from an earlier use. ElementHandle ignores it whenever a table
                 // is present.
-                this.subgroup = this.definingContext.A(tokenRunSpace, parentRunSpace, -1, true, false) as RepeatGroup;
+                this.subgroup = this.definingContext.ResolveGroup(tokenRunSpace, parentRunSpace, -1, true, false) as RepeatGroup;
                 // Falls back to parentRunSpace itself when it has no parent, and stays null when
                 // parentRunSpace is null.
                 this.tableRunSpace = parentRunSpace?.ParentRunSpace ?? parentRunSpace;

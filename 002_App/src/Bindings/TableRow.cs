@@ -375,7 +375,7 @@ namespace Bindings
         {
             if (parentGroup != null && parentGroup.Owner is not TableViewModel && (hasError || parentGroup.ejo == Localization.ResourceStrings.ErrorRepeatGroupContainsErrors()))
             {
-                parentGroup.H(parentGroup.bW());
+                parentGroup.H(parentGroup.GetRowsError());
                 parentGroup.Bu()?.NotifyValueChanged(parentGroup, !string.IsNullOrEmpty(parentGroup.ejo), state, kind, notify);
             }
             if (notify)

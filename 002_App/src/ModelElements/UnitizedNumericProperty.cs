@@ -204,7 +204,7 @@ namespace ModelElements
 
             if (instanceData.ParentGroup != null)
             {
-                string value = instanceData.ParentGroup.A(this, instanceData, UnitizedNumericProperty.UnitsAttributeName);
+                string value = instanceData.ParentGroup.GetDefaultRowSetting(this, instanceData, UnitizedNumericProperty.UnitsAttributeName);
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     if (this.GetUnitType() == UnitType.None)

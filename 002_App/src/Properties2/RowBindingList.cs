@@ -113,7 +113,7 @@ namespace Properties2
 
         internal TableRow CreateRow()
         {
-            TableRow row = repeatGroup.D(Count);
+            TableRow row = repeatGroup.CreateRow(Count);
             Add(row);
             return row;
         }
@@ -269,11 +269,11 @@ namespace Properties2
                 bool hasStatus = !string.IsNullOrWhiteSpace(repeatGroup?.ejo);
                 if (hadErrors && hasStatus)
                 {
-                    repeatGroup?.H(repeatGroup.bW());
+                    repeatGroup?.H(repeatGroup.GetRowsError());
                 }
                 else if (Count == 0)
                 {
-                    repeatGroup?.H(repeatGroup.bW());
+                    repeatGroup?.H(repeatGroup.GetRowsError());
                 }
             }
         }
@@ -321,7 +321,7 @@ namespace Properties2
                         repeatGroup.Owner.NotifyRepeatGroupCleared(repeatGroup);
                     }
                 }
-                repeatGroup?.H(repeatGroup.bW());
+                repeatGroup?.H(repeatGroup.GetRowsError());
             }
             finally
             {
@@ -331,7 +331,7 @@ namespace Properties2
 
         public TableRow InsertRow(int index, TableRow row)
         {
-            row ??= repeatGroup.D(index);
+            row ??= repeatGroup.CreateRow(index);
             Insert(index, row);
             return row;
         }

@@ -39,7 +39,7 @@ namespace Tables
             {
                 foreach (var tuple in tuples)
                 {
-                    var newRow = D(rows.Count);
+                    var newRow = CreateRow(rows.Count);
                     foreach (var pair in tuple.GetOrderedTuples())
                         newRow.Set(pair.Item1, pair.Item2);
                     rows.Add(newRow);
@@ -85,7 +85,7 @@ namespace Tables
         /// <summary>
         /// A new row of this group for position index; it is not yet in the list.
         /// </summary>
-        public TableRow D(int index)
+        public TableRow CreateRow(int index)
         {
             return new TableRow(GetRepeatingDefinition().Definitions, GetOwnerInstance(), this, index);
         }
@@ -97,7 +97,7 @@ namespace Tables
         {
             if (mode == RowInsertMode.BulkAppend)
             {
-                var row = D(rows.Count);
+                var row = CreateRow(rows.Count);
                 rows.Add(row);
                 return row;
             }
@@ -171,7 +171,7 @@ namespace Tables
         /// <summary>
         /// Error text of the group: set when a row holds an error, empty otherwise.
         /// </summary>
-        public string bW()
+        public string GetRowsError()
         {
             foreach (var row in rows)
             {
@@ -185,7 +185,7 @@ namespace Tables
         /// A setting given for a value of one row by the definition's default rows, such as the
         /// "Units" of a number ("Speed.Units"); null when there is none.
         /// </summary>
-        public string A(PropertyInstance instance, TableRow row, string attributeName)
+        public string GetDefaultRowSetting(PropertyInstance instance, TableRow row, string attributeName)
         {
             var tuples = GetRepeatingDefinition().GetTuples(Bu()?.Accessor);
             if (tuples == null || row == null || row.RowIndex < 0 || row.RowIndex >= tuples.Count)
@@ -228,7 +228,7 @@ namespace Tables
         /// Resolution-scope form of <see cref="ResolveGroup(Storage.ObjectRunSpace, ref Storage.ObjectRunSpace)"/>
         /// (the first arguments mirror the other property resolvers; only the object matters).
         /// </summary>
-        public PropertyInstance A(Calendars.ExecutionContext context, Storage.ObjectRunSpace parentObjectRunSpace, int index, bool followReferences, bool reportErrors)
+        public PropertyInstance ResolveGroup(Calendars.ExecutionContext context, Storage.ObjectRunSpace parentObjectRunSpace, int index, bool followReferences, bool reportErrors)
         {
             if (!followReferences)
                 return this;
@@ -360,7 +360,7 @@ namespace Tables
                 {
                     if (reader.NodeType == System.Xml.XmlNodeType.Element)
                     {
-                        var row = D(rows.Count);
+                        var row = CreateRow(rows.Count);
                         if (row.ReadXml(reader, readContext))
                             rows.Add(row);
                         else
