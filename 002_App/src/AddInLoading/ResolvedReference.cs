@@ -252,9 +252,9 @@ namespace AddInLoading
                 RepeatingPropertyDefinition groupDefinition = null;
                 // The index is checked against the count because the target object may have fewer
                 // properties than the context object.
-                if (tableGroup.PropertyDefinition.CxV < SimEntity.GetRootPropertyGroup().Count)
+                if (tableGroup.PropertyDefinition.PropertyIndex < SimEntity.GetRootPropertyGroup().Count)
                 {
-                    groupDefinition = SimEntity.GetRootPropertyGroup()[tableGroup.PropertyDefinition.CxV] as RepeatingPropertyDefinition;
+                    groupDefinition = SimEntity.GetRootPropertyGroup()[tableGroup.PropertyDefinition.PropertyIndex] as RepeatingPropertyDefinition;
                 }
                 PropertyDefinition groupMember = groupDefinition?.Definitions?.FindProperty(memberName, FactoryFlag.Flag0);
                 if (groupMember is not null)

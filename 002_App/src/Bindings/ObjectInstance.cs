@@ -785,7 +785,7 @@ namespace Bindings
             if (definition.GetRootPropertyGroup().FindProperty( propName, FactoryFlag.Flag0) is RepeatingPropertyDefinition refProp)
             {
                 // Only a caption property that holds a reference yields a caption; otherwise null.
-                var caption = propertyGroup[refProp.CxV];
+                var caption = propertyGroup[refProp.PropertyIndex];
                 if (caption != null && caption.IsAReference())
                     return caption.ejP;
             }

@@ -65,5 +65,5 @@ internal abstract class ColumnTableFunction : TableFunction {
     /// The dynamic field index used to look up the data on the object once a context is found.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName]
-    protected int ArgumentCount() => Column.CxV;
+    protected int ArgumentCount() => Column.PropertyIndex;
 }

@@ -997,7 +997,7 @@ namespace Definitions
         {
             if (repeatGroup != null)
             {
-                var columnIndex = property.BU().CxV;
+                var columnIndex = property.BU().PropertyIndex;
                 foreach (TableRow row in repeatGroup.Rows)
                 {
                     var reference = row[columnIndex] as ModelElements.DuplicateValueCheck;

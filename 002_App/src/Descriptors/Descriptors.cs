@@ -225,7 +225,7 @@ namespace Descriptors
 
         public int ResolveTableIndex(RepeatingPropertyDefinition definition, ExecutionContext context, ObjectRunSpace runSpace)
         {
-            RepeatGroup repeatingProperty = runSpace.ElementDefinition.propertyGroup[definition.CxV] as RepeatGroup;
+            RepeatGroup repeatingProperty = runSpace.ElementDefinition.propertyGroup[definition.PropertyIndex] as RepeatGroup;
             // The repeat group is looked up on this run space's definition, but the index is
             // resolved against the parent run space.
             runSpace = runSpace.ParentRunSpace;

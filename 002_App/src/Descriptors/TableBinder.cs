@@ -530,11 +530,11 @@ using LicenseManager = Schedules.LicenseManager;
                     return;
                 TableRow row = this.owner.Rows[this.rowIndex];
 
-                if( propDef.CxV >= row.Count )
+                if( propDef.PropertyIndex >= row.Count )
                     return;
 
                 // Get the PropertyDefinition from the list
-                matcher.property = row[propDef.CxV];
+                matcher.property = row[propDef.PropertyIndex];
                 if( matcher.property == null )
                     return;
 

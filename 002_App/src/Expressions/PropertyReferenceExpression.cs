@@ -58,7 +58,7 @@ namespace Expressions
                 valueElement = baseValue.GetElement();
             }
 
-            using (ArgumentScope scope = baseValue.ResolveRowRun(context, objectRunSpace, entityRunSpace, this.property.CxV, errorReporter))
+            using (ArgumentScope scope = baseValue.ResolveRowRun(context, objectRunSpace, entityRunSpace, this.property.PropertyIndex, errorReporter))
             {
                 row = scope.PropertyGroup;
                 rowRunSpace = scope.PropertyParentRunSpace;
@@ -66,7 +66,7 @@ namespace Expressions
 
                 if (row != null)
                 {
-                    PropertyInstance instance = row[this.property.CxV];
+                    PropertyInstance instance = row[this.property.PropertyIndex];
 
                     // A nested entity is replaced by its parent, and with no entity the base
                     // element is used instead; for a row reference the entity is then cleared

@@ -431,15 +431,15 @@ namespace LogExpressions
 					// rows must be added before their properties are read.
 					if (propertyDefinition.Group != null && propertyDefinition.Group.ParentProperty != null)
 					{
-						int groupIndex = propertyDefinition.Group.ParentProperty.CxV;
+						int groupIndex = propertyDefinition.Group.ParentProperty.PropertyIndex;
 						Tables.RepeatGroup repeatGroup = (object)propertyGroup[groupIndex] as Tables.RepeatGroup;
 						if (repeatGroup != null)
 						{
 							int lastRow = repeatGroup.Rows.Count - 1;
-							return repeatGroup.Rows[lastRow][propertyDefinition.CxV];
+							return repeatGroup.Rows[lastRow][propertyDefinition.PropertyIndex];
 						}
 					}
-					return propertyGroup[propertyDefinition.CxV];
+					return propertyGroup[propertyDefinition.PropertyIndex];
 				}
 			}
 			return base.GetPropertyForLoad(y, z);

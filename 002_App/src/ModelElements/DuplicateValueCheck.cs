@@ -48,7 +48,7 @@ namespace ModelElements
 
         bool HasSameValue(TableRow y)
         {
-            return y[BU().CxV].ejP == ejP;
+            return y[BU().PropertyIndex].ejP == ejP;
         }
     }
 }

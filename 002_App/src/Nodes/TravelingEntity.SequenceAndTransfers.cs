@@ -351,7 +351,7 @@ namespace Nodes
 			{
 				return null;
 			}
-			return Properties.ElementResolver.ResolveSpecificElementInRunSpace<TransferNode>(context, row.Target[binding.Property.CxV], owner, false, true);
+			return Properties.ElementResolver.ResolveSpecificElementInRunSpace<TransferNode>(context, row.Target[binding.Property.PropertyIndex], owner, false, true);
 		}
 
 		/// <summary>

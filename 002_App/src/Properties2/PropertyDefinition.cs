@@ -51,12 +51,6 @@ namespace Properties2
         private int index = -1;
 
         /// <summary>
-        /// Position of this definition in its group; it is also the index of its instance in each
-        /// row built from the group.
-        /// </summary>
-        public int CxV => index;
-
-        /// <summary>
         /// A plain text property; derived definitions give other kinds of values.
         /// </summary>
         public PropertyDefinition(string name)
@@ -492,6 +486,10 @@ namespace Properties2
 
         internal void SetIndex(int position) => index = position;
 
+        /// <summary>
+        /// Position of this definition in its group; it is also the index of its instance in each
+        /// row built from the group.
+        /// </summary>
         public int PropertyIndex => index;
 
         /// <summary>

@@ -175,7 +175,7 @@ namespace Properties2
 
         public bool RequiredValue => definition.RequiredValue;
 
-        public int CxV => definition.CxV;
+        public int CxV => definition.PropertyIndex;
 
         /// <summary>
         /// The model definition the owner of this value belongs to; null when the row has no

@@ -1160,9 +1160,9 @@ namespace Bindings
         {
             TableRow group = GetPropertyGroup(component);
             // Rows with fewer instances than the property's position give null, not an error.
-            if (group != null && source.CxV < group.Count)
+            if (group != null && source.PropertyIndex < group.Count)
             {
-                PropertyInstance instance = group[source.CxV];
+                PropertyInstance instance = group[source.PropertyIndex];
                 return instance.GetNativeObject();
             }
 
@@ -1188,9 +1188,9 @@ namespace Bindings
 
             TableRow group = GetPropertyGroup(component);
 
-            if (group != null && source.CxV < group.Count)
+            if (group != null && source.PropertyIndex < group.Count)
             {
-                PropertyInstance instance = group[source.CxV];
+                PropertyInstance instance = group[source.PropertyIndex];
 
                 if (value != null && instance.SetNativeObject(value))
                 {

@@ -141,7 +141,7 @@ namespace PropertyGrid
                     var table = ColumnInfo.GetTable();
                     foreach (var index in table.GetModel().GetKeyColumns())
                     {
-                        var row = (table.GetTableInfo().Rows[ColumnInfo.GetIndices()[0]][index.CxV] as IReferenceSupport)?.GetResolvedRow();
+                        var row = (table.GetTableInfo().Rows[ColumnInfo.GetIndices()[0]][index.PropertyIndex] as IReferenceSupport)?.GetResolvedRow();
                         if (row != null)
                         {
                             ReadOnlySetView<int> indexes = ColumnInfo.GetTable().GetRelatedRows(row.RowIndex, index);
@@ -336,7 +336,7 @@ namespace PropertyGrid
                     }
                     else
                     {
-                        cv = _tableColumnInfo.GetTable().GetTableInfo().Rows[colIndex][_tableColumnInfo.GetColumn().CxV];
+                        cv = _tableColumnInfo.GetTable().GetTableInfo().Rows[colIndex][_tableColumnInfo.GetColumn().PropertyIndex];
                     }
                 }
 

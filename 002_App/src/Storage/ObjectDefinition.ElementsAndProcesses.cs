@@ -291,7 +291,7 @@ namespace Storage
                         // Only properties that hold a value on this element are captured.
                         if (existingPropertyValue.Count > 0)
                         {
-                            PropertyDefinition propertyMetadata = metadata[collection.BU().CxV];
+                            PropertyDefinition propertyMetadata = metadata[collection.BU().PropertyIndex];
 
                             //save the default of the first controller
                             var firstControllerDefaultValue = new PropertyRowCollection(null, false, null, null);
@@ -483,7 +483,7 @@ namespace Storage
 
         void SaveOverride(ObjectInstance node, PropertyDefinition propMetadata, PropertyRowCollection defaultSet, PropertyRowCollection defaultDesign, DefaultsSnapshot snapshot)
         {
-            var collection = node.propertyGroup[propMetadata.CxV];
+            var collection = node.propertyGroup[propMetadata.PropertyIndex];
             var defaultSetDesign = new PropertyRowCollection(null, false, null, null);
             collection.LoadInitialPropertyValue(defaultSetDesign, string.Empty, PropertyInstance.InstanceDefaults.DPL);
 
@@ -530,7 +530,7 @@ namespace Storage
                     foreach (KeyValuePair<Tuple<PropertyDefinition, ObjectInstance>, Tuple<PropertyRowCollection, PropertyRowCollection, object>> overridenItem in helper.InstanceOverrides)
                     {
                         var propertyMetadata = overridenItem.Key.Item1;
-                        var item = overridenItem.Key.Item2.propertyGroup[propertyMetadata.CxV];
+                        var item = overridenItem.Key.Item2.propertyGroup[propertyMetadata.PropertyIndex];
                         var overrideInitialDefault = overridenItem.Value.Item1;
                         var instanceDefaultSet = overridenItem.Value.Item2;
                         var instanceDefaultValue = overridenItem.Value.Item3;

@@ -471,7 +471,7 @@ namespace Storage
             base.NotifyPropertyDefaultChanged(registrar.ObjectType, registrar.Property, registrar.Name6, registrar.Description);
             if (this.ActiveElement != null && registrar.ObjectType == this.GetRootPropertyGroup() && !this.PendingEvents.IsActive)
             {
-                PropertyInstance instance = this.ActiveElement.propertyGroup[registrar.Property.CxV];
+                PropertyInstance instance = this.ActiveElement.propertyGroup[registrar.Property.PropertyIndex];
                 if (instance.HasEquivalentStringValueToDefaultString(registrar.Name6))
                 {
                     instance.ejP = instance.NormalizeValue(registrar.Description);
@@ -503,7 +503,7 @@ namespace Storage
             // one.
             if (this.ActiveElement != null && resolver.Source == this.GetRootPropertyGroup())
             {
-                UnitizedNumericProperty numericProperty = this.ActiveElement.propertyGroup[resolver.TransferPoint.CxV] as UnitizedNumericProperty;
+                UnitizedNumericProperty numericProperty = this.ActiveElement.propertyGroup[resolver.TransferPoint.PropertyIndex] as UnitizedNumericProperty;
                 if (numericProperty != null && numericProperty.GetIntegerValue() == resolver.Index)
                 {
                     numericProperty.SetIntegerValue(resolver.Count);
@@ -517,7 +517,7 @@ namespace Storage
                     {
                         foreach (ObjectInstance current2 in current.GetInstances())
                         {
-                            UnitizedNumericProperty instanceProperty = current2.propertyGroup[resolver.TransferPoint.CxV] as UnitizedNumericProperty;
+                            UnitizedNumericProperty instanceProperty = current2.propertyGroup[resolver.TransferPoint.PropertyIndex] as UnitizedNumericProperty;
                             if (instanceProperty != null && instanceProperty.GetIntegerValue() == resolver.Index)
                             {
                                 instanceProperty.SetIntegerValue(resolver.Count);

@@ -564,7 +564,7 @@ namespace Storage {
             // a reference.
             IExportContext2 existing = System.Linq.Enumerable.FirstOrDefault<IExportContext2>((System.Collections.Generic.IEnumerable<IExportContext2>)this.ModelObjects, new System.Func<IExportContext2, bool>(matcher.Matches));
             if (existing != null) {
-                matcher.Owner.propertyGroup[matcher.Type.CxV].Value = existing.InstanceName;
+                matcher.Owner.propertyGroup[matcher.Type.PropertyIndex].Value = existing.InstanceName;
                 return true;
             }
             return false;
@@ -603,7 +603,7 @@ namespace Storage {
                     created.SetSize(size, true);
             }
             if (created != null) {
-                owner.propertyGroup[property.CxV].Value = created.InstanceName;
+                owner.propertyGroup[property.PropertyIndex].Value = created.InstanceName;
                 owner.DefaultObjects.Add(created);
             }
         }

@@ -677,8 +677,8 @@ namespace Storage
                 TableRow row = ActiveElement.GetPropertyGroupInstance(state.property.Group.GroupKey);
                 // The property's row is refreshed only when the group instance has a row at the
                 // property's index.
-                if (row != null && row.Count > 0 && state.property.CxV < row.Count) {
-                    row[state.property.CxV].RefreshProperty(state.property);
+                if (row != null && row.Count > 0 && state.property.PropertyIndex < row.Count) {
+                    row[state.property.PropertyIndex].RefreshProperty(state.property);
                 }
             }
 

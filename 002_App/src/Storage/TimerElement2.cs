@@ -589,7 +589,7 @@ internal class TimerElement2 : ElementRunSpace
                 int row = rowIndices != null ? rowIndices[i] : i;
                 using (RunContext context = _modelRun.GetRunSpacePool().Rent(_parentRunSpace, _timer, _parentRunSpace, _arrivalTimes.Node, _arrivalTimes.Context, row))
                 {
-                    double arrivalTime = (double)_arrivalTimes.Node.GetTableInfo().Rows[row][_arrivalTimes.Property.CxV].Evaluate(context, _arrivalTimes.Context);
+                    double arrivalTime = (double)_arrivalTimes.Node.GetTableInfo().Rows[row][_arrivalTimes.Property.PropertyIndex].Evaluate(context, _arrivalTimes.Context);
                     // Rows with a negative time produce no arrival. They still take part in the
                     // repeat period below.
                     if (arrivalTime >= 0d)
@@ -643,7 +643,7 @@ internal class TimerElement2 : ElementRunSpace
                     }
 
                     double baseArrivalTime = _repeating
-                        ? (double)_arrivalTimes.Node.GetTableInfo().Rows[row][_arrivalTimes.Property.CxV].Evaluate(context, _arrivalTimes.Context).GetNumber()
+                        ? (double)_arrivalTimes.Node.GetTableInfo().Rows[row][_arrivalTimes.Property.PropertyIndex].Evaluate(context, _arrivalTimes.Context).GetNumber()
                         : double.NaN;
                     // The repeat period is the largest base-unit arrival time across rows. For
                     // example, rows at 2, 5 and 9 repeat every 9, giving 11, 14 and 18 in the
@@ -727,7 +727,7 @@ internal class TimerElement2 : ElementRunSpace
                         // The next time is the row time plus the period times the cycle number.
                         // The row time is evaluated again, so it can vary between cycles.
                         double nextTime = _repeatPeriod * repeatCount
-                            + (double)_arrivalTimes.Node.GetTableInfo().Rows[rowIndex][_arrivalTimes.Property.CxV].Evaluate(context, _arrivalTimes.Context);
+                            + (double)_arrivalTimes.Node.GetTableInfo().Rows[rowIndex][_arrivalTimes.Property.PropertyIndex].Evaluate(context, _arrivalTimes.Context);
                         // Repeats that would already lie in the past are dropped, and that row
                         // stops repeating.
                         if (nextTime >= _modelRun.Clock().CurrentHours())

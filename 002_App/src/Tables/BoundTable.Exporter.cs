@@ -56,7 +56,7 @@ namespace Tables
 					}
 					foreach (TableRow dataRow in GetTableInfo().Rows)
 					{
-						PropertyInstance propertyData = dataRow[propertyDefinition.CxV];
+						PropertyInstance propertyData = dataRow[propertyDefinition.PropertyIndex];
 						ElementPropertyInstance taskSequenceProperty = propertyData as ElementPropertyInstance;
 						// Element references are handled here and skip the object and population
 						// handling below.
@@ -161,7 +161,7 @@ namespace Tables
 			{
 				for (int rowID = 0; rowID < GetTableInfo().Rows.Count; rowID++)
 				{
-					if (GetTableInfo().Rows[rowID][propertyDefinition.CxV] is CollectionArgument ent && ent.GetReferencedInstance() != null && StringExtensions.IsSameIgnoreCaseAlt(ent.GetReferencedInstance().Name, portalProcessName))
+					if (GetTableInfo().Rows[rowID][propertyDefinition.PropertyIndex] is CollectionArgument ent && ent.GetReferencedInstance() != null && StringExtensions.IsSameIgnoreCaseAlt(ent.GetReferencedInstance().Name, portalProcessName))
 					{
 						dataImportResult.FormatTable(this, null, (FenceToken)rowID, null);
 					}
@@ -194,7 +194,7 @@ namespace Tables
 		{
 			if (propertyDefinition != null)
 			{
-				cachedColumnsByRun.TryRemove(propertyDefinition.CxV, out var removed);
+				cachedColumnsByRun.TryRemove(propertyDefinition.PropertyIndex, out var removed);
 			}
 			else
 			{
@@ -352,7 +352,7 @@ namespace Tables
 			PropertyDefinition propertyDefinition = GetModel().FindProperty(name);
 			if (propertyDefinition != null)
 			{
-				return propertyDefinition.CxV;
+				return propertyDefinition.PropertyIndex;
 			}
 			foreach (StateVariableDefinition state in GetModel().GetStates())
 			{
@@ -463,7 +463,7 @@ namespace Tables
 				// column, not the reference itself.
 				if (referenceSupport != null && referenceSupport.GetResolvedRow() != null)
 				{
-					return referenceSupport.GetResolvedRow()[(rowItem.BU() as TableKeyProperty).KeyColumn.CxV].GetNativeObject();
+					return referenceSupport.GetResolvedRow()[(rowItem.BU() as TableKeyProperty).KeyColumn.PropertyIndex].GetNativeObject();
 				}
 				if (rowItem is ModelObjectProperty)
 				{
@@ -976,7 +976,7 @@ namespace Tables
 		{
 			// The key index for a column is built once per column and then reused until
 			// ClearCachedColumn removes it.
-			return cachedColumnsByRun.GetOrAdd<TableBinder>(propertyDefinition.CxV, BindingDelegateCache.Instance.BuildIndex, GetTableInfo());
+			return cachedColumnsByRun.GetOrAdd<TableBinder>(propertyDefinition.PropertyIndex, BindingDelegateCache.Instance.BuildIndex, GetTableInfo());
 		}
 
 		public TableRow GetRowByKey(PropertyDefinition propertyDefinition, string key)

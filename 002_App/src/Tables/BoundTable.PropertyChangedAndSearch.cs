@@ -173,7 +173,7 @@ namespace Tables
 			{
 				return System.Drawing.Color.Empty;
 			}
-			ModelElements.IPartColorSource colorSource = rows[rowIndex][capture.captured.CxV] as ModelElements.IPartColorSource;
+			ModelElements.IPartColorSource colorSource = rows[rowIndex][capture.captured.PropertyIndex] as ModelElements.IPartColorSource;
 			return colorSource != null ? colorSource.GetColor(null, runSpace) : System.Drawing.Color.Empty;
 		}
 

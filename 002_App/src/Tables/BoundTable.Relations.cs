@@ -31,7 +31,7 @@ namespace Tables
 			RowBindingList values = GetTableInfo().Rows;
 			for (int i = 0; i < values.Count; i++)
 			{
-				TableRow resolved = (values[i][keyColumn.CxV] as IReferenceSupport)?.GetResolvedRow();
+				TableRow resolved = (values[i][keyColumn.PropertyIndex] as IReferenceSupport)?.GetResolvedRow();
 				if (resolved != null && resolved.RowIndex == keyRow)
 				{
 					if (rows == null)
@@ -63,7 +63,7 @@ namespace Tables
 			}
 			foreach (TableKeyProperty column in GetModel().GetKeyColumns())
 			{
-				TableSortKey key = (values[row][column.CxV] as IReferenceSupport)?.GetTableReference() ?? TableSortKey.Empty;
+				TableSortKey key = (values[row][column.PropertyIndex] as IReferenceSupport)?.GetTableReference() ?? TableSortKey.Empty;
 				if (key.Table == null)
 				{
 					continue;

@@ -53,7 +53,7 @@ namespace Tables
         {
             foreach (TableRow row in this.GetTableInfo().Rows)
             {
-                if (property.CxV >= 0 && property.CxV < row.Count) { row[property.CxV].I(null);  }
+                if (property.PropertyIndex >= 0 && property.PropertyIndex < row.Count) { row[property.PropertyIndex].I(null);  }
             }
         }
         #endregion

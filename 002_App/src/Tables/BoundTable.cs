@@ -586,7 +586,7 @@ namespace Tables
 						foreach (object obj in GetTableInfo().Rows)
 						{
 							TableRow row = (TableRow)obj;
-							row[field.CxV].NotifyCousinDetailTableRowsChanged(table);
+							row[field.PropertyIndex].NotifyCousinDetailTableRowsChanged(table);
 						}
 					}
 				}

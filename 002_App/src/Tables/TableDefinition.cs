@@ -160,7 +160,7 @@ class TableDefinition : ObjectDefinition
         // Update the numeric properties in the Table User Interface to the new unit subtype
         foreach( TableRow row in this.DataSource.GetOutputTable().GetTableInfo().Rows )
         {
-            ( row[repeatingPropertyGroup.CxV] as UnitizedNumericProperty ).SetIntegerValue( newUnitSubtype );
+            ( row[repeatingPropertyGroup.PropertyIndex] as UnitizedNumericProperty ).SetIntegerValue( newUnitSubtype );
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Tables
                 BoundTable modelElement = table.DataSource.GetOutputTable();
                 foreach (TableRow row in modelElement.GetTableInfo().Rows)
                 {
-                    PropertyInstance value = row[key.CxV];
+                    PropertyInstance value = row[key.PropertyIndex];
                     // If the value has the same name as an existing value, both are marked as duplicates.
                     string propertyvalue = value.ejP;
                     if (propertyvalue == null)
@@ -131,7 +131,7 @@ namespace Tables
                         {
                             if (pair.Key.Column?.KeyColumn == prop.BU())
                             {
-                                PropertyInstance groupColumnValue = pair.Key.Row[pair.Key.Column.KeyColumn.CxV];
+                                PropertyInstance groupColumnValue = pair.Key.Row[pair.Key.Column.KeyColumn.PropertyIndex];
                                 if (groupColumnValue?.ejP != null && StringExtensions.IsSameIgnoreCaseAlt(groupColumnValue.ejP, value))
                                 {
                                     pair.Value.Refresh(true);
@@ -151,7 +151,7 @@ namespace Tables
                 BoundTable modelElement = table.DataSource.GetOutputTable();
                 foreach (TableRow otherRow in modelElement.GetTableInfo().Rows)
                 {
-                    PropertyInstance otherValue = otherRow[prop.BU().CxV];
+                    PropertyInstance otherValue = otherRow[prop.BU().PropertyIndex];
                     // The edited cell itself is skipped, so only a different row holding the same
                     // value counts as a repeat.
                     if (!ReferenceEquals(otherValue, prop) && StringExtensions.IsSameIgnoreCaseAlt(otherValue.ejP, prop.ejP))
@@ -227,7 +227,7 @@ namespace Tables
 
             foreach (TableRow otherRow in modelElement.GetTableInfo().Rows)
             {
-                PropertyInstance otherValue = otherRow[value.BU().CxV];
+                PropertyInstance otherValue = otherRow[value.BU().PropertyIndex];
                 if (!ReferenceEquals(otherValue, value) && otherValue.ejo != null)
                 {
                     otherValue.I(null);

@@ -108,7 +108,7 @@ namespace Tables
                     int column = position % columns.Count;
                     if (row < rows.Count)
                     {
-                        Properties2.PropertyInstance cell = rows[row][columns[column].CxV];
+                        Properties2.PropertyInstance cell = rows[row][columns[column].PropertyIndex];
                         Expressions2.ExpressionValue cellValue = fromRepeatGroup
                             ? GetRepeatGroupValueForArrayInitialization(new AllocationModel.ElementHandle<Properties2.PropertyInstance>(cell), row, container)
                             : GetTableValueForArrayInitialization(cell, container);

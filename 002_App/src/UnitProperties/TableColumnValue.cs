@@ -518,7 +518,7 @@ namespace UnitProperties
         {
             // Cells may hold a reference; it is resolved against the given instance, or against
             // the owner's instance when none is given.
-            var value = table.GetTableInfo().Rows[index][column.CxV] as UnitizedNumericProperty;
+            var value = table.GetTableInfo().Rows[index][column.PropertyIndex] as UnitizedNumericProperty;
             if (value.IsAReference())
             {
                 var owner = instance ?? GetOwner().RootInstance;

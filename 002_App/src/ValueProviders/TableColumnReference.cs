@@ -59,7 +59,7 @@ internal class TableColumnReference : Operation {
         {
             // The column is read from the element's own definition, so it uses that element's
             // property group and not the executing object's.
-            ChoiceArgument table = (ChoiceArgument)r.ElementDefinition.propertyGroup[tableDefinition.CxV];
+            ChoiceArgument table = (ChoiceArgument)r.ElementDefinition.propertyGroup[tableDefinition.PropertyIndex];
             ItemReference lkRef = table.ResolveItem(tokenRunSpace, r.ParentRunSpace ?? r as ObjectRunSpace);
             if (lkRef.IsTable())
             {

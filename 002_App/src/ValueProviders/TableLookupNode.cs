@@ -61,7 +61,7 @@ internal class TableLookupNode : Operation, IParameterCountable {
         // The stack holds, from the bottom up, the table reference, the row and the column. The
         // reference sits at pointer - 2 and sets up a scope that is disposed once the value is
         // read.
-        using (ArgumentScope scope = valueStack[pointer - 2].ResolveRowRun(tokenRunSpace, objectRunSpace, tableElementRunSpace, this.tableDefinition.CxV, errorReporter))
+        using (ArgumentScope scope = valueStack[pointer - 2].ResolveRowRun(tokenRunSpace, objectRunSpace, tableElementRunSpace, this.tableDefinition.PropertyIndex, errorReporter))
         {
             // The row and column are cut to whole numbers; 2.7 becomes row 2.
             int rowIndex = (int)valueStack[pointer - 1].GetNumber();
@@ -71,7 +71,7 @@ internal class TableLookupNode : Operation, IParameterCountable {
             {
                 // If the scope gives no run space, the executing object is used as the fallback
                 // for resolving the argument.
-                ItemReference value = ((ChoiceArgument)scope.PropertyGroup[tableDefinition.CxV]).ResolveItem(tokenRunSpace, scope.PropertyParentRunSpace ?? objectRunSpace);
+                ItemReference value = ((ChoiceArgument)scope.PropertyGroup[tableDefinition.PropertyIndex]).ResolveItem(tokenRunSpace, scope.PropertyParentRunSpace ?? objectRunSpace);
 
                 if (value.IsTable())
                 {

@@ -25,7 +25,7 @@ namespace Visuals
         {
             // The repeat group is looked up on the element definition of the run space passed in,
             // before that run space is swapped for its parent.
-            Tables.RepeatGroup repeatGroup = (Tables.RepeatGroup)runSpace.ElementDefinition.propertyGroup[repeatingProperty.CxV];
+            Tables.RepeatGroup repeatGroup = (Tables.RepeatGroup)runSpace.ElementDefinition.propertyGroup[repeatingProperty.PropertyIndex];
             // Row counts are read against the parent run space when one exists, falling back to
             // the given run space for a top-level object.
             runSpace = runSpace.ParentRunSpace ?? runSpace;
@@ -61,7 +61,7 @@ namespace Visuals
         {
             // Same lookup and parent fallback as RowCount, so a cell read and a row count see the
             // same rows.
-            Tables.RepeatGroup repeatGroup = (Tables.RepeatGroup)runSpace.ElementDefinition.propertyGroup[repeatingProperty.CxV];
+            Tables.RepeatGroup repeatGroup = (Tables.RepeatGroup)runSpace.ElementDefinition.propertyGroup[repeatingProperty.PropertyIndex];
             runSpace = runSpace.ParentRunSpace ?? runSpace;
             // Row numbers arrive 1-based from the expression and the repeat group expects 0-based,
             // so row 1 becomes index 0.
