@@ -131,7 +131,7 @@ namespace AllocationModel
             base.InsertItem(index, newDefaultTuple);
             // Add, Insert and Create all come through here, so every insertion notifies the
             // definition; reading from XML notifies too.
-            this.RepeatDefinition.Bx();
+            this.RepeatDefinition.NotifyDefaultsChanged();
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace AllocationModel
         protected override void RemoveItem(int index)
         {
             base.RemoveItem(index);
-            this.RepeatDefinition.Bx();
+            this.RepeatDefinition.NotifyDefaultsChanged();
         }
         /// <summary>
         /// Removes a range of default tuples.

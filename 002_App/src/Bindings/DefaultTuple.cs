@@ -55,7 +55,7 @@ namespace Bindings
                 this.values[propName] = value;
             // Every change, including removing a key that was not present, notifies the owning
             // repeat definition through Bx.
-            this.rgDef.Bx();
+            this.rgDef.NotifyDefaultsChanged();
         }
 
         public string GetValueFor(string propName)
@@ -238,7 +238,7 @@ namespace Bindings
                             this.SetValueFor(property.Name + ".Units", value);
                             // Besides the Bx call that SetValueFor makes on the repeat definition,
                             // a unit change also calls Bx on the property itself.
-                            property.Bx();
+                            property.NotifyDefaultsChanged();
                         },
                         null,
                         () => UnitConversions.UnitNames(units, null, UnitConversions.UnitNameStyle.Default))

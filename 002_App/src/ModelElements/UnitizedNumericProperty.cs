@@ -64,7 +64,7 @@ namespace ModelElements
         public void SetIntegerValue(int value)
         {
             this.integerValue = value;
-            this.BU().Bx();
+            this.BU().NotifyDefaultsChanged();
             this.Bu().NotifyValueChanged(this, this.ejo != null, null, PropertyInstance.PropertyKindHelper.a(), true);
         }
         #endregion

@@ -213,7 +213,7 @@ namespace Properties2
         /// <summary>
         /// The defaults of this property changed (for example its default rows); the owner is told.
         /// </summary>
-        public void Bx()
+        public void NotifyDefaultsChanged()
         {
             Changed("DefaultValues", null);
             if (group != null)
