@@ -65,7 +65,7 @@ namespace ModelElements
         {
             this.integerValue = value;
             this.BU().NotifyDefaultsChanged();
-            this.Bu().NotifyValueChanged(this, this.ejo != null, null, PropertyInstance.PropertyKindHelper.a(), true);
+            this.Bu().NotifyValueChanged(this, this.ejo != null, null, PropertyInstance.PropertyKindHelper.Automatic(), true);
         }
         #endregion
 
@@ -166,7 +166,7 @@ namespace ModelElements
                 this.H(null);
                 this.StoredDouble = double.PositiveInfinity;
                 this.ejL = "Infinity"; // define it
-                this.Bu().NotifyValueChanged(this, false, null, PropertyInstance.PropertyKindHelper.A(), true);
+                this.Bu().NotifyValueChanged(this, false, null, PropertyInstance.PropertyKindHelper.User(), true);
                 return true;
             }
 

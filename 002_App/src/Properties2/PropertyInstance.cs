@@ -57,22 +57,20 @@ namespace Properties2
         /// </summary>
         public readonly struct PropertyKindHelper
         {
-            public readonly ValueChangeKind DPD;
-            public readonly CultureInfo DPd;
+            public readonly ValueChangeKind Kind;
+            public readonly CultureInfo Culture;
 
             private PropertyKindHelper(ValueChangeKind kind, CultureInfo culture)
             {
-                DPD = kind;
-                DPd = culture;
+                Kind = kind;
+                Culture = culture;
             }
 
-            public bool IsAutomatic => DPD != ValueChangeKind.User;
+            public bool IsAutomatic => Kind != ValueChangeKind.User;
 
             public static PropertyKindHelper Automatic() => new PropertyKindHelper(ValueChangeKind.Automatic, null);
 
-            public static PropertyKindHelper a() => Automatic();
-
-            public static PropertyKindHelper A() => new PropertyKindHelper(ValueChangeKind.User, null);
+            public static PropertyKindHelper User() => new PropertyKindHelper(ValueChangeKind.User, null);
 
             public static PropertyKindHelper FromCulture(CultureInfo culture) => new PropertyKindHelper(ValueChangeKind.DPC, culture);
         }
@@ -210,13 +208,13 @@ namespace Properties2
         public string ejP
         {
             get { return stringValue; }
-            set { SetStringValue(value, null, PropertyKindHelper.A()); }
+            set { SetStringValue(value, null, PropertyKindHelper.User()); }
         }
 
         public virtual string StringValue
         {
             get { return stringValue; }
-            set { SetStringValue(value, null, PropertyKindHelper.A()); }
+            set { SetStringValue(value, null, PropertyKindHelper.User()); }
         }
 
         public virtual string ValueText => stringValue;
@@ -228,7 +226,7 @@ namespace Properties2
         public string RawValue
         {
             get { return stringValue; }
-            set { SetStringValue(value, null, PropertyKindHelper.A()); }
+            set { SetStringValue(value, null, PropertyKindHelper.User()); }
         }
 
         /// <summary>
@@ -237,7 +235,7 @@ namespace Properties2
         public string Expression
         {
             get { return stringValue; }
-            set { SetStringValue(value, null, PropertyKindHelper.A()); }
+            set { SetStringValue(value, null, PropertyKindHelper.User()); }
         }
 
         /// <summary>

@@ -1201,10 +1201,10 @@ namespace Bindings
 
                 if (text != null)
                 {
-                    return instance.SetStringValue(text, context, PropertyInstance.PropertyKindHelper.A());
+                    return instance.SetStringValue(text, context, PropertyInstance.PropertyKindHelper.User());
                 }
 
-                instance.SetCultureInvariantStringValue((value == null) ? string.Empty : string.Format(CultureInfo.InvariantCulture, "{0}", value), PropertyInstance.PropertyKindHelper.A());
+                instance.SetCultureInvariantStringValue((value == null) ? string.Empty : string.Format(CultureInfo.InvariantCulture, "{0}", value), PropertyInstance.PropertyKindHelper.User());
             }
 
             return null;

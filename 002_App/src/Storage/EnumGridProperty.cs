@@ -254,9 +254,9 @@ namespace Storage
 
             // Only this kind of change passes the text through the definition's conversion; any
             // other kind is stored unchanged.
-            if (r.DPD == PropertyInstance.ValueChangeKind.DPC)
+            if (r.Kind == PropertyInstance.ValueChangeKind.DPC)
             {
-                t = definition.ToInvariantText(t, r.DPd);
+                t = definition.ToInvariantText(t, r.Culture);
             }
 
             base.SetCultureInvariantStringValue(t, r);
