@@ -74,7 +74,7 @@ namespace AddInLoading
       ItemReference jwTable = ElementResolver.ResolveTarget((ExecutionContext) ec, this.TableNameProperty(), (ObjectRunSpace) null);
       // The step ends without adding a row when the target is not a table, or when a condition is
       // set and evaluates to zero.
-      if (!jwTable.IsTable() || this.AddRowConditionProperty().HasValueFor((ExecutionContext) ec, ec.ParentRunSpace) > 0.0 && (double) this.AddRowConditionProperty().F(ec, ec.ParentRunSpace) == 0.0)
+      if (!jwTable.IsTable() || this.AddRowConditionProperty().HasValueFor((ExecutionContext) ec, ec.ParentRunSpace) > 0.0 && (double) this.AddRowConditionProperty().Evaluate(ec, ec.ParentRunSpace) == 0.0)
       {
         PrimaryExit.Execute(ec, false);
       }
@@ -90,7 +90,7 @@ namespace AddInLoading
         if (jwTable.Group == null || jwTable.Group.GetModel().IsInputTable())
           ErrorReporter.ReportPropertyError((ExecutionContext) ec, (PropertyInstance) this.TableNameProperty(), string.Format(ResourceStrings.ErrorAddRowStepInvalidOutputTableReference(), (object) str));
         StateVariableDefinition keyColumn = jwTable.Group.GetModel().GetKeyState();
-        Expressions2.ExpressionValue gkxVar = this.KeyColumnValueProperty().F(ec, ec.ParentRunSpace);
+        Expressions2.ExpressionValue gkxVar = this.KeyColumnValueProperty().Evaluate(ec, ec.ParentRunSpace);
         // A table with a key column needs a key value; an empty or Any value is an error.
         if (keyColumn != null && (gkxVar.IsEmpty() || gkxVar == ExpressionValue.Any))
           ErrorReporter.ReportPropertyError((ExecutionContext) ec, (PropertyInstance) this.KeyColumnValueProperty(), string.Format(ResourceStrings.ErrorAddRowStepKeyColumnValueNotProvided(), (object) str));

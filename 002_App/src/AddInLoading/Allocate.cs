@@ -114,7 +114,7 @@ namespace AddInLoading
 		{
 			if (readContext.GetFileVersion() < 38)
 			{
-				GetResourceTypeProperty().ejP = ResourceType.Worker.ToString();
+				GetResourceTypeProperty().RawValue = ResourceType.Worker.ToString();
 			}
 
 			base.LoadOldDefaultValuesForLoadFrom(readContext);
@@ -141,7 +141,7 @@ namespace AddInLoading
 			}
 
 			// cancel all reservations first
-			if (resource.ResourceState().Reservations().Count > 0 && (double)GetCancelAllFirstProperty().F(token, token.ParentRunSpace) > 0d)
+			if (resource.ResourceState().Reservations().Count > 0 && (double)GetCancelAllFirstProperty().Evaluate(token, token.ParentRunSpace) > 0d)
 			{
                 // The first reservation is cancelled on each pass until none are left; this
                 // assumes each cancel call removes that entry, otherwise the loop never ends.

@@ -102,7 +102,7 @@ namespace AddInLoading
 		{
 			if (readContext.GetFileVersion() < 39)
 			{
-				GetEntityTypeProperty().ejP = ArriveObjectType.ToEntity.ToString();
+				GetEntityTypeProperty().RawValue = ArriveObjectType.ToEntity.ToString();
 			}
 
 			base.LoadOldDefaultValuesForLoadFrom(readContext);

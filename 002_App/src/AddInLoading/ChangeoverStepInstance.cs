@@ -96,7 +96,7 @@ namespace AddInLoading
             else
             {
                 double changeoverTime = changeover.ComputeChangeoverTime(token, resource, entity);
-                double delayMultiplier = (double)this.GetDelayMultiplierProperty().F(token, token.ParentRunSpace);
+                double delayMultiplier = (double)this.GetDelayMultiplierProperty().Evaluate(token, token.ParentRunSpace);
                 // A negative multiplier is reported as an error but not clamped. The delay below
                 // then comes out negative and goes to the no-delay branch.
                 if (delayMultiplier < 0.0)
@@ -167,7 +167,7 @@ namespace AddInLoading
         {
             ChangeoverSnapshot snapshot = (ChangeoverSnapshot)calendarEvent.Payload();
             TokenRunSpace2 token = snapshot.Operation();
-            double delayMultiplier = (double)this.GetDelayMultiplierProperty().F(token, token.ParentRunSpace);
+            double delayMultiplier = (double)this.GetDelayMultiplierProperty().Evaluate(token, token.ParentRunSpace);
             if (delayMultiplier < 0.0)
                 ErrorReporter.ReportErrorInContext((ExecutionContext)token, string.Format(ResourceStrings.ErrorNegativeValueException(), (object)delayMultiplier.ToString(), (object)string.Empty, (object)this.GetDelayMultiplierProperty().GetHierarchicalName()));
             return delayMultiplier;

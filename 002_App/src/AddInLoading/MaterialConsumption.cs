@@ -139,7 +139,7 @@ namespace AddInLoading
         /// </summary>
         public override string GetSummary()
         {
-            return this.GetMaterialName().ejP;
+            return this.GetMaterialName().RawValue;
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace AddInLoading
                 // Operation materials are added when either ConsumptionType selects them or the
                 // ConsumeOperationMaterials flag is above zero. Setting both still adds them only
                 // once.
-                if ((Dorvetec.DorvetecEnums.BOMActionRules)this.GetConsumptionType().GetEnumValue((Calendars.ExecutionContext)token, token.ParentRunSpace) == Dorvetec.DorvetecEnums.BOMActionRules.ConsumeOperationMaterials || (double)this.GetConsumeOperationMaterials().F(token, token.ParentRunSpace) > 0d)
+                if ((Dorvetec.DorvetecEnums.BOMActionRules)this.GetConsumptionType().GetEnumValue((Calendars.ExecutionContext)token, token.ParentRunSpace) == Dorvetec.DorvetecEnums.BOMActionRules.ConsumeOperationMaterials || (double)this.GetConsumeOperationMaterials().Evaluate(token, token.ParentRunSpace) > 0d)
                 {
                     Nodes.TravelingEntity entity = owner as Nodes.TravelingEntity;
                     // An owner that is not a traveling entity, or that has no current operation
@@ -272,12 +272,12 @@ namespace AddInLoading
             if (context.GetFileVersion() < 93)
             {
                 // Files before 93 default to consuming a BOM.
-                this.GetConsumptionType().ejP = Dorvetec.DorvetecEnums.BOMActionRules.ConsumeBOM.ToString();
+                this.GetConsumptionType().RawValue = Dorvetec.DorvetecEnums.BOMActionRules.ConsumeBOM.ToString();
             }
             if (context.GetFileVersion() < 235)
             {
                 // Files before 235 default to not trying to consume immediately.
-                this.GetImmediatelyTryConsume().ejP = "False";
+                this.GetImmediatelyTryConsume().RawValue = "False";
             }
             base.LoadOldDefaultValuesForLoadFrom(context);
         }

@@ -100,7 +100,7 @@ namespace Allocation
 
         protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance property, ObjectRunSpace runSpace)
         {
-            ExpressionValue value = (ExpressionValue)property.F(null, runSpace);
+            ExpressionValue value = (ExpressionValue)property.Evaluate(null, runSpace);
             // Property values of any other result type initialize the slot as a null reservation.
             if (value.ResultType == ExpressionResultType.StorageStockReservationReference)
             {

@@ -181,7 +181,7 @@ namespace AllocationModel
                     }
                     continue;
                 }
-                propInstance.SetStringValue( ReplaceAll( propInstance.ejP, replacements ), null, Properties2.PropertyInstance.PropertyKindHelper.Automatic() );
+                propInstance.SetStringValue( ReplaceAll( propInstance.RawValue, replacements ), null, Properties2.PropertyInstance.PropertyKindHelper.Automatic() );
             }
         }
         private static void ReplaceInStep( Tables.ModelStep step, List<StringReplacementChange> operations )

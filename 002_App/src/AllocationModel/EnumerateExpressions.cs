@@ -92,7 +92,7 @@ namespace AllocationModel
             {
                 initialIndex = 0;
             }
-            lastTime = (double)seizeElement.GetValueProperty().F( token, runSpace.ParentRunSpace );
+            lastTime = (double)seizeElement.GetValueProperty().Evaluate( token, runSpace.ParentRunSpace );
             iteration = 0;
             counter = 0;
         }

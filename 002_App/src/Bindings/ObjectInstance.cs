@@ -318,9 +318,9 @@ namespace Bindings
                 var i = prop.GetGridItemProperties( propertyGroup.Accessor );
                 if ( i != null )
                 {
-                    if( prop.BU().ParentProperty != null )
+                    if( prop.GetDefinition().ParentProperty != null )
                     {
-                        i.SetParent( collection.Find( item => item.Name == prop.BU().ParentProperty.Name ) );
+                        i.SetParent( collection.Find( item => item.Name == prop.GetDefinition().ParentProperty.Name ) );
                     }
                     else
                     {
@@ -328,7 +328,7 @@ namespace Bindings
                         i.SetNew( i.Parent() != null );
                     }
                     // Rows are locked according to the property definition.
-                    i.SetLocked( prop.BU().IsLocked() );
+                    i.SetLocked( prop.GetDefinition().IsLocked() );
 
                     collection.Add( i );
                 }
@@ -340,9 +340,9 @@ namespace Bindings
                     {
                         if( item.Parent() == null )
                         {
-                            if( prop.BU().ParentProperty != null )
+                            if( prop.GetDefinition().ParentProperty != null )
                             {
-                                item.SetParent( collection.Find( item2 => item2.Name == prop.BU().ParentProperty.Name ) );
+                                item.SetParent( collection.Find( item2 => item2.Name == prop.GetDefinition().ParentProperty.Name ) );
                             }
                             else
                             {
@@ -350,7 +350,7 @@ namespace Bindings
                                 item.SetNew( item.Parent() != null );
                             }
                         }
-                        item.SetLocked( prop.BU().IsLocked() );
+                        item.SetLocked( prop.GetDefinition().IsLocked() );
                         collection.Add( item );
                     }
                 }
@@ -371,7 +371,7 @@ namespace Bindings
                 {
                     // Some properties are registered under their own searchable owner rather than
                     // under this instance.
-                    var obj = prop.BU().IsRepeatGroupField() ? prop.Bu() as ISearchableItem : this;
+                    var obj = prop.GetDefinition().IsRepeatGroupField() ? prop.OwningRow as ISearchableItem : this;
                     _parent.Coordinator.Project.GetSearchResults().SetSearchItem( obj, prop, _parent.Coordinator );
                 }
             }
@@ -603,7 +603,7 @@ namespace Bindings
                 return "Description";
 
             var pi = key as PropertyInstance;
-            return pi != null ? pi.BU().Name : null;
+            return pi != null ? pi.GetDefinition().Name : null;
         }
 
         public virtual string GetDisplayNameForKey( object key )
@@ -614,7 +614,7 @@ namespace Bindings
                 return "Description";
 
             var pi = key as PropertyInstance;
-            return pi != null ? pi.BU().GetDisplayName( definition.GetRootPropertyGroup() ) : null;
+            return pi != null ? pi.GetDefinition().GetDisplayName( definition.GetRootPropertyGroup() ) : null;
         }
 
         public virtual string SearchableValueFor( object key )
@@ -625,7 +625,7 @@ namespace Bindings
                 return Description;
 
             var pi = key as PropertyInstance;
-            return pi != null ? pi.ejP : null;
+            return pi != null ? pi.RawValue : null;
         }
 
         public virtual void SubmitToSearch( ISearchItemReceiver search, ModelSession dep )
@@ -652,8 +652,8 @@ namespace Bindings
                 var tiaRules = Row.Accessor;
                 // For fields of a repeating property, visibility is judged against their own
                 // row's rules instead of this row's.
-                if( pro.BU().IsRepeatGroupField() ) tiaRules = pro.Bu().Accessor; 
-                if( pro.BU().IsVisibleIn( tiaRules ) )
+                if( pro.GetDefinition().IsRepeatGroupField() ) tiaRules = pro.OwningRow.Accessor; 
+                if( pro.GetDefinition().IsVisibleIn( tiaRules ) )
                 {
                     Receiver.SetSearchItem( Instance, pro, Session );
                 }
@@ -787,7 +787,7 @@ namespace Bindings
                 // Only a caption property that holds a reference yields a caption; otherwise null.
                 var caption = propertyGroup[refProp.PropertyIndex];
                 if (caption != null && caption.IsAReference())
-                    return caption.ejP;
+                    return caption.RawValue;
             }
             return null;
 	    }

@@ -95,10 +95,10 @@ namespace Bindings
             get
             {
                 // Falls back to the definition's Name when the display name is null or empty.
-                string text = repeatGroup.BU().GetDisplayName(repeatGroup.BU().Group);
+                string text = repeatGroup.GetDefinition().GetDisplayName(repeatGroup.GetDefinition().Group);
                 if (string.IsNullOrEmpty(text))
                 {
-                    text = repeatGroup.BU().Name;
+                    text = repeatGroup.GetDefinition().Name;
                 }
                 var to = repeatGroup.Owner as Tables.ModelStep;
                 if (to != null)
@@ -122,7 +122,7 @@ namespace Bindings
         {
             add
             {
-                repeatGroup.BU().PropertyChanged += OnDefinitionPropertyChanged;
+                repeatGroup.GetDefinition().PropertyChanged += OnDefinitionPropertyChanged;
                 if (repeatGroup.Owner != null)
                 {
                     repeatGroup.Owner.PropertyChanged += OnOwnerPropertyChanged;
@@ -131,7 +131,7 @@ namespace Bindings
             }
             remove
             {
-                repeatGroup.BU().PropertyChanged -= OnDefinitionPropertyChanged;
+                repeatGroup.GetDefinition().PropertyChanged -= OnDefinitionPropertyChanged;
                 if (repeatGroup.Owner != null)
                 {
                     repeatGroup.Owner.PropertyChanged -= OnOwnerPropertyChanged;
@@ -214,7 +214,7 @@ namespace Bindings
                     objectDefinition.AddDeparted(OnElementRemoved);
                     objectDefinition.AddDeparted(OnProcessAdded);
                 }
-                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).PropertyRemoved += OnPropertyRemoved;
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.GetDefinition()).PropertyRemoved += OnPropertyRemoved;
                 deleted += value;
             }
             remove
@@ -230,7 +230,7 @@ namespace Bindings
                     objectDefinition.RemoveDeparted(OnElementRemoved);
                     objectDefinition.RemoveDeparted(OnProcessAdded);
                 }
-                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).PropertyRemoved -= OnPropertyRemoved;
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.GetDefinition()).PropertyRemoved -= OnPropertyRemoved;
                 deleted -= value;
             }
         }
@@ -329,14 +329,14 @@ namespace Bindings
         {
             add
             {
-                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.ListChanged += OnDefinitionsListChanged;
-                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.Changed += OnDefinitionsSchemaChanged;
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.GetDefinition()).Definitions.ListChanged += OnDefinitionsListChanged;
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.GetDefinition()).Definitions.Changed += OnDefinitionsSchemaChanged;
                 schemaChanged += value;
             }
             remove
             {
-                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.ListChanged -= OnDefinitionsListChanged;
-                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.Changed -= OnDefinitionsSchemaChanged;
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.GetDefinition()).Definitions.ListChanged -= OnDefinitionsListChanged;
+                ((ModelElements.RepeatingPropertyDefinition)repeatGroup.GetDefinition()).Definitions.Changed -= OnDefinitionsSchemaChanged;
                 schemaChanged -= value;
             }
         }

@@ -194,7 +194,7 @@ namespace Bindings {
             // A property reference is evaluated per run space, so each object instance can start
             // from its own property value.
             if (Choice != null) {
-                return (double)(((UnitizedNumericProperty)runSpace.ElementDefinition.propertyGroup[Choice.PropertyIndex]).F(null, runSpace.ParentRunSpace));
+                return (double)(((UnitizedNumericProperty)runSpace.ElementDefinition.propertyGroup[Choice.PropertyIndex]).Evaluate(null, runSpace.ParentRunSpace));
             }
             return this.GetNumericValue();
         }

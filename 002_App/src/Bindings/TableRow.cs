@@ -376,7 +376,7 @@ namespace Bindings
             if (parentGroup != null && parentGroup.Owner is not TableViewModel && (hasError || parentGroup.ejo == Localization.ResourceStrings.ErrorRepeatGroupContainsErrors()))
             {
                 parentGroup.H(parentGroup.GetRowsError());
-                parentGroup.Bu()?.NotifyValueChanged(parentGroup, !string.IsNullOrEmpty(parentGroup.ejo), state, kind, notify);
+                parentGroup.OwningRow?.NotifyValueChanged(parentGroup, !string.IsNullOrEmpty(parentGroup.ejo), state, kind, notify);
             }
             if (notify)
                 ValueChanged?.Invoke(instance, hasError, kind.IsAutomatic);

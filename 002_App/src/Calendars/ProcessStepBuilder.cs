@@ -315,11 +315,11 @@ namespace Calendars
                     // Null means leave the value unset; an empty string is still written.
                     if (primaryLabel != null)
                     {
-                        el.GetRunSpaceHost().ejP = primaryLabel;
+                        el.GetRunSpaceHost().RawValue = primaryLabel;
                     }
                     if (secondaryLabel != null)
                     {
-                        el.GetSourceTable().ejP = secondaryLabel;
+                        el.GetSourceTable().RawValue = secondaryLabel;
                     }
                 }
             }

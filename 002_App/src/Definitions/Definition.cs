@@ -236,7 +236,7 @@ namespace Descriptors
 
 		protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance property, ObjectRunSpace owner)
 		{
-			ExpressionValue value = (ExpressionValue)property.F(null, owner);
+			ExpressionValue value = (ExpressionValue)property.Evaluate(null, owner);
 			// A string-typed result is used directly; otherwise the referenced property's text is
 			// used, and null if there is none.
 			if (value.ResultType == ExpressionResultType.String)
@@ -347,7 +347,7 @@ namespace Bindings
 
 		private void Populate()
 		{
-			filterValue = ownerProperty.ejP;
+			filterValue = ownerProperty.RawValue;
 			foreach (TableRow item in rows)
 			{
 				if (Matches(item))
@@ -365,7 +365,7 @@ namespace Bindings
 		{
 			// Rebuilds only when forced or when the owner's key value has changed since the last
 			// Populate.
-			if (force || filterValue != ownerProperty.ejP)
+			if (force || filterValue != ownerProperty.RawValue)
 			{
 				Clear();
 				Populate();
@@ -377,7 +377,7 @@ namespace Bindings
 			TableRow row = rows.AddNew();
 			// A new row is stamped with the owner's key value in the key or index column so it
 			// matches this filtered list.
-			row.Set((keyProperty != null) ? keyProperty.Name : indexProperty.Name, ownerProperty.ejP);
+			row.Set((keyProperty != null) ? keyProperty.Name : indexProperty.Name, ownerProperty.RawValue);
 			return row;
 		}
 
@@ -423,7 +423,7 @@ namespace Bindings
 				if (property != null)
 				{
 					// Key columns match case-insensitively against the owner's value.
-					return ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(property.ejP, ownerProperty.ejP);
+					return ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(property.RawValue, ownerProperty.RawValue);
 				}
 			}
 			if (indexProperty != null)
@@ -440,7 +440,7 @@ namespace Bindings
 					obj = table.GetChangeTracker().GetPlanValue(row.RowIndex, indexProperty);
 					break;
 				}
-				if (obj is int && (int)obj == ownerProperty.Bu().RowIndex)
+				if (obj is int && (int)obj == ownerProperty.OwningRow.RowIndex)
 				{
 					return true;
 				}

@@ -947,7 +947,7 @@ namespace Definitions
             // clearing the value destroys the cached instance.
             if (!ignoreDefault && property == this.GetSourceTable())
             {
-                if (property.ejP != null && property.ejP != "")
+                if (property.RawValue != null && property.RawValue != "")
                 {
                     this.cachedTokenDefinition = (TokenDefinition)this.GetSourceTable().GetReferencedDefinition();
                     this.cachedTokenInstance = this.cachedTokenDefinition.CreateInstance(TokenInstanceName) as TokenInstance;
@@ -962,9 +962,9 @@ namespace Definitions
                     this.cachedTokenInstance = null;
                 }
             }
-            if (property is ModelElements.DuplicateValueCheck && property.Bu() != null)
+            if (property is ModelElements.DuplicateValueCheck && property.OwningRow != null)
             {
-                var repeatGroup = property.Bu().ParentGroup;
+                var repeatGroup = property.OwningRow.ParentGroup;
                 // When a name is set, the duplicate-name error of the same column is cleared in
                 // every other row, so a clash reported against the old name does not linger.
                 ClearOtherRowReferences(property, repeatGroup);
@@ -973,9 +973,9 @@ namespace Definitions
             var baseResult = base.PropertyUpdated(property, ignoreDefault, value);
             // Only when the base class does not handle it is the state-variable name forwarded to
             // the handler at the row's index.
-            if (baseResult == null && property.BU().Name == "InputArgumentStateVariableName")
+            if (baseResult == null && property.GetDefinition().Name == "InputArgumentStateVariableName")
             {
-                int outputIndex = property.Bu().RowIndex;
+                int outputIndex = property.OwningRow.RowIndex;
                 baseResult = this.GetStateVariableHandler().ReplaceValue(outputIndex, value);
             }
             return baseResult;
@@ -985,9 +985,9 @@ namespace Definitions
         {
             // Applies only while no property update is in progress, because PropertyUpdated
             // already forwarded the value.
-            if (this.updatingProperty == null && property.BU().Name == "InputArgumentStateVariableName")
+            if (this.updatingProperty == null && property.GetDefinition().Name == "InputArgumentStateVariableName")
             {
-                int outputIndex = property.Bu().RowIndex;
+                int outputIndex = property.OwningRow.RowIndex;
                 ((ListDefinitionSynchronizer)this.GetStateVariableHandler()).ReplaceValue(outputIndex, null);
             }
             base.PostCompileCheck(property, expression, ref error);
@@ -997,7 +997,7 @@ namespace Definitions
         {
             if (repeatGroup != null)
             {
-                var columnIndex = property.BU().PropertyIndex;
+                var columnIndex = property.GetDefinition().PropertyIndex;
                 foreach (TableRow row in repeatGroup.Rows)
                 {
                     var reference = row[columnIndex] as ModelElements.DuplicateValueCheck;
@@ -1086,12 +1086,12 @@ namespace Definitions
             // Repeat; later versions keep the current default.
             if (context.GetFileVersion() <= 8)
             {
-                this.GetPrimaryProperty().ejP = Dorvetec.DorvetecEnums.TokenProcessingAction.Defer.ToString();
+                this.GetPrimaryProperty().RawValue = Dorvetec.DorvetecEnums.TokenProcessingAction.Defer.ToString();
             }
 
             if (context.GetFileVersion() > 8 && context.GetFileVersion() < 77)
             {
-                this.GetPrimaryProperty().ejP = Dorvetec.DorvetecEnums.TokenProcessingAction.Repeat.ToString();
+                this.GetPrimaryProperty().RawValue = Dorvetec.DorvetecEnums.TokenProcessingAction.Repeat.ToString();
             }
 
             base.LoadOldDefaultValuesForLoadFrom(context);

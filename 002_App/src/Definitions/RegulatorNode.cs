@@ -1036,7 +1036,7 @@ namespace Definitions {
 
         private double EvaluateMergeProportion(TransferRequest request) {
             using (DataTable2.PooledRunSpace context = GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)request.GetEntity(), (LogExpressions.ElementRunSpace)ParentRunSpace, ParentRunSpace, (RunSpaceTableCache)null)) {
-                double proportion = (double)regulatorDefinition.GetFlowMergeProportionExpression().F(context, ParentRunSpace);
+                double proportion = (double)regulatorDefinition.GetFlowMergeProportionExpression().Evaluate(context, ParentRunSpace);
                 if (double.IsNaN(proportion) || double.IsInfinity(proportion)) {
                     ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorRegulatorInvalidMergeProportionValue(), proportion, regulatorDefinition.GetFlowMergeProportionExpression().GetHierarchicalName()));
                     return 0d;
@@ -2183,10 +2183,10 @@ namespace Definitions {
                 inputFlowStrategy = (Dorvetec.DorvetecEnums.RegulatorInputFlowStrategy)regulatorDefinition.GetInputFlowControlMode().GetEnumValue((ExecutionContext)this, ParentRunSpace);
                 mergeMatchingRule = (Dorvetec.DorvetecEnums.RegulatorMergeMatchingRule)regulatorDefinition.GetFlowMergeMatchingRule().GetEnumValue((ExecutionContext)this, ParentRunSpace);
                 mergeAllocationRule = (Dorvetec.DorvetecEnums.RegulatorMergeAllocationRule)regulatorDefinition.GetFlowMergeAllocationRule().GetEnumValue((ExecutionContext)this, ParentRunSpace);
-                MaxFlowRateInput().SetValue((double)regulatorDefinition.GetInitialMaximumFlowRate().F(this, ParentRunSpace));
-                OutputYieldInput().SetValue((double)regulatorDefinition.GetInitialOutputYieldFactor().F(this, ParentRunSpace));
+                MaxFlowRateInput().SetValue((double)regulatorDefinition.GetInitialMaximumFlowRate().Evaluate(this, ParentRunSpace));
+                OutputYieldInput().SetValue((double)regulatorDefinition.GetInitialOutputYieldFactor().Evaluate(this, ParentRunSpace));
                 ExpressionValueInput().ExpressionValue = (ExpressionValue)(LogExpressions.ElementRunSpace)ElementResolver.ResolveSpecificElement<TravelingEntity>((ExecutionContext)this, (PropertyInstance)regulatorDefinition.GetInitialDesiredOutputEntityType(), true, false);
-                EnabledInput().SetValue(regulatorDefinition.GetInitiallyEnabled().F(this, ParentRunSpace).GetNumber() > 0d);
+                EnabledInput().SetValue(regulatorDefinition.GetInitiallyEnabled().Evaluate(this, ParentRunSpace).GetNumber() > 0d);
             }
             if (resetStatistics) {
                 // Reset stores baselines, so reports show only the change since that point.

@@ -560,7 +560,7 @@ using LicenseManager = Schedules.LicenseManager;
                     // Used when the property builds no grid item of its own; the alternate list is
                     // searched by case-insensitive name.
                     TreeItemList alternateItems = new TreeItemList();
-                    matcher.property.AlternateGetGridItemProperties(matcher.property.Bu().Accessor, alternateItems);
+                    matcher.property.AlternateGetGridItemProperties(matcher.property.OwningRow.Accessor, alternateItems);
                     // Should be very close to the top of the list
                     item = alternateItems.Find( matcher.MatchesName );
                 }

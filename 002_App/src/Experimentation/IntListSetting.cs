@@ -25,7 +25,7 @@ namespace Experimentation
       var text = o(ejL) as string;
       if (string.IsNullOrEmpty(text))
       {
-        if (BU().RequiredValue)
+        if (GetDefinition().RequiredValue)
         {
           return global::Localization.ResourceStrings.ErrorPropertyValueIsRequired();
         }

@@ -30,7 +30,7 @@ namespace Experimentation
             if (this.IsBlank())
             {
                 //an empty string
-                if (this.BU().RequiredValue)
+                if (this.GetDefinition().RequiredValue)
                 {
                     return global::Localization.ResourceStrings.ErrorPropertyValueIsRequired();
                 }
@@ -68,12 +68,12 @@ namespace Experimentation
                 {
                     return this.resolvedModel.Name;
                 }
-                return this.ejP;
+                return this.RawValue;
             }
 
             set
             {
-                this.ejP = value;
+                this.RawValue = value;
             }
         }
 
@@ -101,13 +101,13 @@ namespace Experimentation
         public override PropertyGrid.TreeItem GetGridItemProperties(Bindings.ContextFlags y)
         {
             return new PropertyGrid.TreeItem(
-                this.BU().Name,
-                this.BU().GetCategory(y),
-                this.ejP,
+                this.GetDefinition().Name,
+                this.GetDefinition().GetCategory(y),
+                this.RawValue,
                 this.GetDisplayValue(y), //Use context sensitive Dorvetec value editor - this determines how the value should be displayed/edited.
                 Dorvetec.PropertyGridFeel.editlist,//The way editing this property should "feel" in the grid
-                this.BU().GetDisplayName(y),
-                this.BU().GetDescription(y, false),
+                this.GetDefinition().GetDisplayName(y),
+                this.GetDefinition().GetDescription(y, false),
                 new Properties2.ReferenceProperty<string>(this,
                     new Func<string>(this.GetEditValue),
                     new Action<string>(this.SetEditValue),
@@ -122,12 +122,12 @@ namespace Experimentation
             {
                 return this.resolvedModel.Name;
             }
-            return this.ejP;
+            return this.RawValue;
         }
 
         private void SetEditValue(string y)
         {
-            this.ejP = y;
+            this.RawValue = y;
         }
     }
 }

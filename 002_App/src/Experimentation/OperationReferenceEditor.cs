@@ -13,7 +13,7 @@ namespace Experimentation
 
 		public override PropertyGrid.TreeItem GetGridItemProperties(Bindings.ContextFlags y)
 		{
-			return new PropertyGrid.TreeItem(BU().Name, BU().GetCategory(y), ejP, GetDisplayValue(y), Dorvetec.PropertyGridFeel.editlist, BU().GetDisplayName(y), BU().GetDescription(y, false), new Properties2.ReferenceProperty<string>(this, GetEditValue, SetEditValue, null, GetCandidatePropertyReferences));
+			return new PropertyGrid.TreeItem(GetDefinition().Name, GetDefinition().GetCategory(y), RawValue, GetDisplayValue(y), Dorvetec.PropertyGridFeel.editlist, GetDefinition().GetDisplayName(y), GetDefinition().GetDescription(y, false), new Properties2.ReferenceProperty<string>(this, GetEditValue, SetEditValue, null, GetCandidatePropertyReferences));
 		}
 
 		public override string StringValue
@@ -25,11 +25,11 @@ namespace Experimentation
 				{
 					return rateTable.Name;
 				}
-				return ejP;
+				return RawValue;
 			}
 			set
 			{
-				ejP = value;
+				RawValue = value;
 			}
 		}
 
@@ -42,7 +42,7 @@ namespace Experimentation
 			string text = o(ejL);
 			if (IsBlank())
 			{
-				if (BU().RequiredValue)
+				if (GetDefinition().RequiredValue)
 				{
 					return Localization.ResourceStrings.ErrorPropertyValueIsRequired();
 				}
@@ -99,12 +99,12 @@ namespace Experimentation
 
 		private string GetEditValue()
 		{
-			return ejP;
+			return RawValue;
 		}
 
 		private void SetEditValue(string y)
 		{
-			ejP = y;
+			RawValue = y;
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace Experimentation
         public RateTable ResolveRateTable(ExecutionContext context, Storage.ObjectRunSpace runSpace)
         {
             var name = StringValue?.Trim();
-            if (string.IsNullOrEmpty(name) || name == BU().NullString)
+            if (string.IsNullOrEmpty(name) || name == GetDefinition().NullString)
                 return null;
             for (var space = runSpace ?? context?.ParentObjectRunSpace; space != null; space = space.ParentRunSpace)
             {

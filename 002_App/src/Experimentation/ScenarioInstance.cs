@@ -204,7 +204,7 @@ namespace Experimentation
 
     public bool ShowsProperty(PropertyInstance property)
     {
-      return (this.definition as Experiment2).IsVisibleProperty(property.BU());
+      return (this.definition as Experiment2).IsVisibleProperty(property.GetDefinition());
     }
 
     [Browsable(false)]
@@ -601,7 +601,7 @@ namespace Experimentation
               PropertyInstance current = enumerator.Current;
               try
               {
-                ((ObjectInstance) context).SetStoredValue(current.BU().Name, (TextValue) current.ejP);
+                ((ObjectInstance) context).SetStoredValue(current.GetDefinition().Name, (TextValue) current.RawValue);
               }
               catch (ArgumentException)
               {
@@ -873,14 +873,14 @@ namespace Experimentation
           while (enumerator.MoveNext())
           {
             PropertyInstance property = enumerator.Current;
-            if (experiment.IsVisibleProperty(property.BU()))
+            if (experiment.IsVisibleProperty(property.GetDefinition()))
             {
               TreeItem gridItemProperties = property.GetGridItemProperties(this.propertyGroup.Accessor);
               if (gridItemProperties != null)
               {
-                if (property.BU().ParentProperty != null)
+                if (property.GetDefinition().ParentProperty != null)
                 {
-                  gridItemProperties.SetParent(items.Find((Predicate<TreeItem>) (item => item.Name == property.BU().ParentProperty.Name)));
+                  gridItemProperties.SetParent(items.Find((Predicate<TreeItem>) (item => item.Name == property.GetDefinition().ParentProperty.Name)));
                 }
                 else
                 {
@@ -890,7 +890,7 @@ namespace Experimentation
                   gridItemProperties.SetParent(items.FindOrAdd(controlsCategory.DisplayName + "/" + gridItemProperties.SourceKey()));
                   gridItemProperties.SetNew(gridItemProperties.Parent() != null);
                 }
-                if (property.BU().IsLocked())
+                if (property.GetDefinition().IsLocked())
                   gridItemProperties.SetReadOnly(true);
                 items.Add(gridItemProperties);
               }
@@ -902,9 +902,9 @@ namespace Experimentation
                 {
                   if (treeItem.Parent() == null)
                   {
-                    if (property.BU().ParentProperty != null)
+                    if (property.GetDefinition().ParentProperty != null)
                     {
-                      treeItem.SetParent(items.Find((Predicate<TreeItem>) (item => item.Name == property.BU().ParentProperty.Name)));
+                      treeItem.SetParent(items.Find((Predicate<TreeItem>) (item => item.Name == property.GetDefinition().ParentProperty.Name)));
                     }
                     else
                     {
@@ -1114,7 +1114,7 @@ namespace Experimentation
           // neither PropertyReferenced nor Absolute are reset to their default unit subtype.
           foreach (UnitizedNumericProperty property in this.propertyGroup.OfType<UnitizedNumericProperty>())
           {
-            NumericProperty numericProperty = property.BU() as NumericProperty;
+            NumericProperty numericProperty = property.GetDefinition() as NumericProperty;
             if (numericProperty.GetUnitType() != NumericProperty.NumericPropertyUnitType.PropertyReferenced && numericProperty.GetUnitType() != NumericProperty.NumericPropertyUnitType.Unspecified)
               property.SetIntegerValue(numericProperty.GetDefaultUnitSubType());
           }

@@ -59,7 +59,7 @@ namespace Experimentation
             value = null;
             string text = o(ejL);
             if (string.IsNullOrEmpty(text))
-                return BU().RequiredValue ? ResourceStrings.ErrorPropertyValueIsRequired() : null;
+                return GetDefinition().RequiredValue ? ResourceStrings.ErrorPropertyValueIsRequired() : null;
             if (A<SequenceNumberPropertyDefinition>(text, LookupScope.DPG))
                 return null;
             SequenceNumber parsed;

@@ -106,7 +106,7 @@ namespace Expressions
                         }
                     }
 
-                    if (value.ResultType == Dorvetec.ExpressionResultType.Number && this.numericProperty != null && this.numericProperty.ResolveUnitType(instance.Bu()) != Dorvetec.DorvetecEnums.UnitType.None)
+                    if (value.ResultType == Dorvetec.ExpressionResultType.Number && this.numericProperty != null && this.numericProperty.ResolveUnitType(instance.OwningRow) != Dorvetec.DorvetecEnums.UnitType.None)
                     {
                         value = new ExpressionValue(ComponentExtensions.UnitConversions.FromBaseUnits(targetUnitType, targetUnit, unitConversions, value.GetNumber()));
                     }

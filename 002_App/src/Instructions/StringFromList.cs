@@ -36,7 +36,7 @@ namespace Instructions
 
 				// Out-of-range indexes are reported and the list value is left in its slot.
 				if ( index >= 0 && index < ds.ListData.Count)
-					valueStack[pos-1] = new Expressions2.ExpressionValue( ( (Bindings.TableRow) ds.ListData[index])[0].ejP);
+					valueStack[pos-1] = new Expressions2.ExpressionValue( ( (Bindings.TableRow) ds.ListData[index])[0].RawValue);
 				else errorReporter.ReportError( string.Format(Localization.ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "String.FromList"), section, objectRunSpace, sectionRunSpace);
 			}
 			else errorReporter.ReportError( string.Format( Localization.ResourceStrings.ErrorRuntimeReferenceListReferenceArgumentTypeMismatchException(), list.GetInstanceName(),"String.FromList",Dorvetec.ListType.String.ToString()), section, objectRunSpace, sectionRunSpace);

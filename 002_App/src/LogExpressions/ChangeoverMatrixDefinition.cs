@@ -44,7 +44,7 @@ namespace LogExpressions
             // compiles with no matrix.
             if (this.IsBlank())
             {
-                if (this.BU().RequiredValue)
+                if (this.GetDefinition().RequiredValue)
                 {
                     return Localization.ResourceStrings.ErrorPropertyValueIsRequired();
                 }
@@ -78,13 +78,13 @@ namespace LogExpressions
                 {
                     return this.changeoverMatrix.Name;
                 }
-                return base.ejP;
+                return base.RawValue;
             }
             set
             {
                 // This leaves the resolved matrix in place, so the getter keeps returning its name
                 // until CompileValue runs again.
-                base.ejP = value;
+                base.RawValue = value;
             }
         }
 
@@ -94,7 +94,7 @@ namespace LogExpressions
             {
                 return this.changeoverMatrix.Name;
             }
-            return base.ejP;
+            return base.RawValue;
         }
 
         public override object GetObjectValue
@@ -109,7 +109,7 @@ namespace LogExpressions
         {
             // Resets the text to the new definition's NullString. The true returned below makes
             // the value compile again.
-            base.ejP = this.BU().NullString;
+            base.RawValue = this.GetDefinition().NullString;
         }
 
         public override bool ShouldRecompileWhenGivenNewDefinition
@@ -135,17 +135,17 @@ namespace LogExpressions
         public override PropertyGrid.TreeItem GetGridItemProperties(Bindings.ContextFlags context)
         {
             // The editor reads and writes the raw text, not the resolved matrix name.
-            return new PropertyGrid.TreeItem(this.BU().Name, this.BU().GetCategory(context), base.ejP, this.GetDisplayValue(context), Dorvetec.PropertyGridFeel.editlist, this.BU().GetDisplayName(context), this.BU().GetDescription(context, false), new Properties2.ReferenceProperty<string>(this, new Func<string>(this.GetEditValue), new Action<string>(this.SetEditValue), null, new Func<PropertyGrid2.ReferenceValue[]>(this.GetCandidatePropertyReferences)));
+            return new PropertyGrid.TreeItem(this.GetDefinition().Name, this.GetDefinition().GetCategory(context), base.RawValue, this.GetDisplayValue(context), Dorvetec.PropertyGridFeel.editlist, this.GetDefinition().GetDisplayName(context), this.GetDefinition().GetDescription(context, false), new Properties2.ReferenceProperty<string>(this, new Func<string>(this.GetEditValue), new Action<string>(this.SetEditValue), null, new Func<PropertyGrid2.ReferenceValue[]>(this.GetCandidatePropertyReferences)));
         }
 
         private string GetEditValue()
         {
-            return base.ejP;
+            return base.RawValue;
         }
 
         private void SetEditValue(string value)
         {
-            base.ejP = value;
+            base.RawValue = value;
         }
     }
 }

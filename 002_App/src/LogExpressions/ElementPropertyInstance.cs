@@ -19,7 +19,7 @@ namespace LogExpressions
         {
         }
 
-        public ElementReferenceProperty GetReferenceDefinition() => (ElementReferenceProperty)BU();
+        public ElementReferenceProperty GetReferenceDefinition() => (ElementReferenceProperty)GetDefinition();
 
         /// <summary>
         /// Name of the referenced element as typed.
@@ -133,7 +133,7 @@ namespace LogExpressions
             referencedElement = null;
             referencedObject = null;
             var name = GetReferencedName();
-            if (string.IsNullOrEmpty(name) || name == BU().NullString)
+            if (string.IsNullOrEmpty(name) || name == GetDefinition().NullString)
                 return GetReferenceDefinition().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
             if (IsAReference())
                 return null;

@@ -27,13 +27,13 @@ namespace LogExpressions
                 if (_dayPattern != null)
                     return _dayPattern.Name;
 
-                return base.ejP;
+                return base.RawValue;
             }
         }
 
         public override TreeItem GetGridItemProperties(ContextFlags flags)
         {
-            return new TreeItem(this.BU().Name, this.BU().GetCategory(flags), this.ejP, this.GetDisplayValue(flags), PropertyGridFeel.editlist, this.BU().GetDisplayName(flags), this.BU().GetDescription(flags, false), new ReferenceProperty<string>(this, GetEditText, SetEditText, null, this.GetCandidatePropertyReferences));
+            return new TreeItem(this.GetDefinition().Name, this.GetDefinition().GetCategory(flags), this.RawValue, this.GetDisplayValue(flags), PropertyGridFeel.editlist, this.GetDefinition().GetDisplayName(flags), this.GetDefinition().GetDescription(flags, false), new ReferenceProperty<string>(this, GetEditText, SetEditText, null, this.GetCandidatePropertyReferences));
         }
 
         public override string CompileValue()
@@ -45,7 +45,7 @@ namespace LogExpressions
             string text = o(this.ejL);
             if (this.IsBlank())
             {
-                if (BU().RequiredValue)
+                if (GetDefinition().RequiredValue)
                     return ResourceStrings.ErrorPropertyValueIsRequired();
 
                 return null;
@@ -114,12 +114,12 @@ namespace LogExpressions
 
         private string GetEditText()
         {
-            return this.ejP;
+            return this.RawValue;
         }
 
         private void SetEditText(string stringValue)
         {
-            this.ejP = stringValue;
+            this.RawValue = stringValue;
         }
     }
 }

@@ -382,24 +382,24 @@ namespace LogExpressions
 		{
 			// Statistics are reported only when the expression evaluates above zero in the given
 			// run space.
-			return reportStatisticsProperty.F(null, y) > 0.0;
+			return reportStatisticsProperty.Evaluate(null, y) > 0.0;
 		}
 
 		public void SetBooleanValue(bool y)
 		{
 			if (y)
 			{
-				reportStatisticsProperty.ejP = "True";
+				reportStatisticsProperty.RawValue = "True";
 			}
 			else
 			{
-				reportStatisticsProperty.ejP = "False";
+				reportStatisticsProperty.RawValue = "False";
 			}
 		}
 
 		internal bool HasFalseValue()
 		{
-			string text = reportStatisticsProperty.ejP;
+			string text = reportStatisticsProperty.RawValue;
 			// Only an explicit "False" text, ignoring case, counts; an unset or null expression
 			// does not.
 			return text != null && ComponentExtensions.StringExtensions.IsSameIgnoreCase(text, "False");

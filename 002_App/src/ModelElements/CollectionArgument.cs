@@ -16,12 +16,12 @@ namespace ModelElements
         {
         }
 
-        public TableRow GetRow() => Bu();
+        public TableRow GetRow() => OwningRow;
 
         /// <summary>
         /// The object instance that owns the row of this value.
         /// </summary>
-        public ObjectInstance OwnerInstance => Bu()?.Parent;
+        public ObjectInstance OwnerInstance => OwningRow?.Parent;
 
         /// <summary>
         /// The object the name resolved to; null when the name is blank, refers to another
@@ -65,7 +65,7 @@ namespace ModelElements
         /// (offset, yaw, size, link vertices, associated node locations) of the object it
         /// creates.
         /// </summary>
-        private ObjectReferenceProperty GetReferenceDefinition() => BU() as ObjectReferenceProperty;
+        private ObjectReferenceProperty GetReferenceDefinition() => GetDefinition() as ObjectReferenceProperty;
 
         /// <summary>
         /// Whether <paramref name="obj"/> is the object this value names (the same test as
@@ -227,12 +227,12 @@ namespace ModelElements
             referencedObject = null;
             implicitBindingSource = GetOwningModel();
             var name = StringValue?.Trim();
-            if (string.IsNullOrEmpty(name) || name == BU().NullString)
+            if (string.IsNullOrEmpty(name) || name == GetDefinition().NullString)
             {
                 // A blank value binds implicitly to the default a subclass names, if any.
                 var implicitName = GetImplicitDefault(Name);
                 if (string.IsNullOrEmpty(implicitName))
-                    return BU().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
+                    return GetDefinition().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
                 name = implicitName;
             }
             if (IsAReference())
@@ -266,7 +266,7 @@ namespace ModelElements
         protected bool ImplicitBindingPreferresDefaultEntity(string parameterName)
         {
             var text = GetRow()?.GetStringValue(parameterName)?.Trim();
-            return string.IsNullOrEmpty(text) || text == BU().NullString;
+            return string.IsNullOrEmpty(text) || text == GetDefinition().NullString;
         }
 
         /// <summary>

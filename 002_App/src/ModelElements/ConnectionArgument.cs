@@ -182,8 +182,8 @@ namespace ModelElements
         {
             state = null;
             var name = GetExpressionText();
-            if (string.IsNullOrEmpty(name) || name == BU().NullString)
-                return BU().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
+            if (string.IsNullOrEmpty(name) || name == GetDefinition().NullString)
+                return GetDefinition().RequiredValue && string.IsNullOrEmpty(name) ? Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
             var model = GetOwningModel();
             if (model == null)
                 return null;

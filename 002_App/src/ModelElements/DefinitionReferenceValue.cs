@@ -60,7 +60,7 @@ namespace ModelElements
 			// A default value is an error only when the property is required.
 			if (this.expectRequiredValueThatIsEmpty(null))
 			{
-				if (BU().RequiredValue)
+				if (PropertyDefinition.RequiredValue)
 					return ResourceStrings.ErrorPropertyValueIsRequired();
 				return null;
 			}

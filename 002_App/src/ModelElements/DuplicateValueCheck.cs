@@ -28,12 +28,12 @@ namespace ModelElements
                 return value;
             }
 
-            RepeatGroup group = Bu().ParentGroup;
+            RepeatGroup group = OwningRow.ParentGroup;
 
             // Without a repeat group there are no other rows to compare, so the value passes.
             if (group != null && group.Rows.Cast<TableRow>().Where(IsOtherRow).Any(HasSameValue))
             {
-                return string.Format(R.ErrorDuplicateIdentifier2(), ejP);
+                return string.Format(R.ErrorDuplicateIdentifier2(), RawValue);
             }
 
             // Null means no error.
@@ -43,12 +43,12 @@ namespace ModelElements
         bool IsOtherRow(TableRow y)
         {
             // Compares by reference so this row's own value never counts as a duplicate.
-            return !ReferenceEquals(y, Bu());
+            return !ReferenceEquals(y, OwningRow);
         }
 
         bool HasSameValue(TableRow y)
         {
-            return y[BU().PropertyIndex].ejP == ejP;
+            return y[GetDefinition().PropertyIndex].RawValue == RawValue;
         }
     }
 }

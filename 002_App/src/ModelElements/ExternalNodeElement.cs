@@ -579,7 +579,7 @@ namespace ModelElements
                     }
                     else
                     {
-                        oldValue = property.BU().GetDefaultString(flags);
+                        oldValue = property.GetDefinition().GetDefaultString(flags);
                     }
                     if (StringExtensions.IsSameIgnoreCaseAlt(property.Expression, oldValue))
                     {

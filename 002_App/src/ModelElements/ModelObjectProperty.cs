@@ -28,13 +28,13 @@ namespace ModelElements
         public override string StringValue
         {
             // Once resolved, the node's own name is shown, so its casing wins over the typed text.
-            get { return referencedNode != null ? referencedNode.InstanceName : ejP; }
-            set { ejP = value; }
+            get { return referencedNode != null ? referencedNode.InstanceName : RawValue; }
+            set { RawValue = value; }
         }
 
         public override object GetNativeObject()
         {
-            return referencedNode != null ? (object)referencedNode.InstanceName : (object)BU().NullString;
+            return referencedNode != null ? (object)referencedNode.InstanceName : (object)GetDefinition().NullString;
         }
 
         public override string CompileValue()
@@ -46,7 +46,7 @@ namespace ModelElements
             string y = o(ejL);
             if (IsBlank())
             {
-                return BU().RequiredValue ? ResourceStrings.ErrorPropertyValueIsRequired() : null;
+                return GetDefinition().RequiredValue ? ResourceStrings.ErrorPropertyValueIsRequired() : null;
             }
             if (A<ExternalNodeProperty>(y, LookupScope.DPG))
             {
@@ -88,13 +88,13 @@ namespace ModelElements
         public override TreeItem GetGridItemProperties(ContextFlags y)
         {
             return new TreeItem(
-                BU().Name,
-                BU().GetCategory(y),
-                ejP,
-                BU().GetDefaultString(y),
+                GetDefinition().Name,
+                GetDefinition().GetCategory(y),
+                RawValue,
+                GetDefinition().GetDefaultString(y),
                 Dorvetec.PropertyGridFeel.editlist,
-                BU().GetDisplayName(y),
-                BU().GetDescription(y, false),
+                GetDefinition().GetDisplayName(y),
+                GetDefinition().GetDescription(y, false),
                 new NodeItemEditor(this, GetRawValue, SetRawValue));
         }
 
@@ -111,12 +111,12 @@ namespace ModelElements
 
         private string GetRawValue()
         {
-            return ejP;
+            return RawValue;
         }
 
         private void SetRawValue(string y)
         {
-            ejP = y;
+            RawValue = y;
         }
 
         private class NodeItemEditor : ReferenceProperty<string>, INamedObjectFactory
@@ -129,7 +129,7 @@ namespace ModelElements
             private ModelObjectProperty owner;
 
             private Storage.ObjectDefinition GetDefinition() { return owner.GetOwningModel(); }
-            private FacilityNode GetFacilityNode() { return owner.Bu().Parent as FacilityNode; }
+            private FacilityNode GetFacilityNode() { return owner.OwningRow.Parent as FacilityNode; }
             public string CreationType { get => ResourceStrings.ExternalNodeName(); }
 
             public string CreateObjectForProperty(string initialName)
@@ -151,7 +151,7 @@ namespace ModelElements
                 {
                     // A node created under a facility node takes its location and class name.
                     z.SetLocation(GetFacilityNode().Location);
-                    z.GetNodeClassProperty().ejP = GetFacilityNode().Definition.Name;
+                    z.GetNodeClassProperty().RawValue = GetFacilityNode().Definition.Name;
                 }
                 return initialName;
             }

@@ -105,9 +105,9 @@ namespace ModelElements
                 // type id but sit at different nesting depths.
                 if (oldEntityReference != null && newEntityReference != null && oldEntityReference.HasSameTypeId(newEntityReference) && oldEntityReference.GetNestingDepth() != newEntityReference.GetNestingDepth())
                 {
-                    if (Bu() != null && Bu().Parent != null)
+                    if (OwningRow != null && OwningRow.Parent != null)
                     {
-                        ExternalNodeElement node = Bu().Parent as ExternalNodeElement;
+                        ExternalNodeElement node = OwningRow.Parent as ExternalNodeElement;
                         if (node != null)
                         {
                             node.NotifyRemoved();

@@ -28,7 +28,7 @@ namespace ModelElements
 
         public override string[] GetListValues()
         {
-            return BU().GetValues(GetOwningModel());
+            return GetDefinition().GetValues(GetOwningModel());
         }
 
         public override object GetNativeObject()
@@ -44,7 +44,7 @@ namespace ModelElements
             string name = o(ejL);
             if (expectRequiredValueThatIsEmpty(null))
             {
-                if (BU().RequiredValue)
+                if (GetDefinition().RequiredValue)
                     return global::Localization.ResourceStrings.ErrorPropertyValueIsRequired();
                 return null;
             }

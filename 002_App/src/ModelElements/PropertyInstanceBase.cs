@@ -12,6 +12,6 @@ namespace ModelElements
         {
         }
 
-        public TDefinition Definition => (TDefinition)BU();
+        public TDefinition Definition => (TDefinition)GetDefinition();
     }
 }

@@ -64,8 +64,8 @@ namespace ModelElements
         public void SetIntegerValue(int value)
         {
             this.integerValue = value;
-            this.BU().NotifyDefaultsChanged();
-            this.Bu().NotifyValueChanged(this, this.ejo != null, null, PropertyInstance.PropertyKindHelper.Automatic(), true);
+            this.GetDefinition().NotifyDefaultsChanged();
+            this.OwningRow.NotifyValueChanged(this, this.ejo != null, null, PropertyInstance.PropertyKindHelper.Automatic(), true);
         }
         #endregion
 
@@ -82,7 +82,7 @@ namespace ModelElements
         /// Returns the compiled number rather than the typed text, so an expression shows as its
         /// last compiled value.
         /// </summary>
-        public override string ValueText => ejP != null ? this.GetStoredDouble().ToString() : null;
+        public override string ValueText => RawValue != null ? this.GetStoredDouble().ToString() : null;
         #endregion
 
         #region UnitsAttributeName
@@ -116,7 +116,7 @@ namespace ModelElements
         [SpecialName]
         private Dorvetec.DorvetecEnums.NumericDataType GetNumericDataType()
         {
-            return ((NumericProperty)this.BU()).GetDataType();
+            return ((NumericProperty)this.GetDefinition()).GetDataType();
         }
         #endregion
 
@@ -166,7 +166,7 @@ namespace ModelElements
                 this.H(null);
                 this.StoredDouble = double.PositiveInfinity;
                 this.ejL = "Infinity"; // define it
-                this.Bu().NotifyValueChanged(this, false, null, PropertyInstance.PropertyKindHelper.User(), true);
+                this.OwningRow.NotifyValueChanged(this, false, null, PropertyInstance.PropertyKindHelper.User(), true);
                 return true;
             }
 
@@ -178,7 +178,7 @@ namespace ModelElements
         [SpecialName]
         public UnitType GetUnitType()
         {
-            return ((NumericProperty)this.BU()).ResolveUnitType(this.Bu());
+            return ((NumericProperty)this.GetDefinition()).ResolveUnitType(this.OwningRow);
         }
         #endregion
 
@@ -200,7 +200,7 @@ namespace ModelElements
         /// </summary>
         private int? GetConfiguredUnit()
         {
-            TableRow instanceData = this.Bu();
+            TableRow instanceData = this.OwningRow;
 
             if (instanceData.ParentGroup != null)
             {
@@ -234,7 +234,7 @@ namespace ModelElements
         [SpecialName]
         public int GetDefaultValue()
         {
-            int defaultUnit = ((NumericProperty)this.BU()).GetDefaultUnitSubTypeFor(this.Bu()?.Accessor);
+            int defaultUnit = ((NumericProperty)this.GetDefinition()).GetDefaultUnitSubTypeFor(this.OwningRow?.Accessor);
 
             Storage.ObjectDefinition parent = this.GetOwningModel();
 
@@ -291,12 +291,12 @@ namespace ModelElements
 
         private string GetValueText()
         {
-            return this.ejP;
+            return this.RawValue;
         }
 
         private void SetValueText(string value)
         {
-            this.ejP = value;
+            this.RawValue = value;
         }
 
         private TreeItemList GetPropertyItems(TreeItemList items, Bindings.ObjectDefinition definition)
@@ -313,8 +313,8 @@ namespace ModelElements
         #region CreateGridItem
         private TreeItem CreateGridItem(ContextFlags instanceData)
         {
-            return new TreeItem(this.BU().Name, this.BU().GetCategory(instanceData), this.ejP, this.GetDisplayValue(instanceData), this.Feel,
-                       this.BU().GetDisplayName(instanceData), this.BU().GetDescription(instanceData, false), this.CreateValueAccessor());
+            return new TreeItem(this.GetDefinition().Name, this.GetDefinition().GetCategory(instanceData), this.RawValue, this.GetDisplayValue(instanceData), this.Feel,
+                       this.GetDefinition().GetDisplayName(instanceData), this.GetDefinition().GetDescription(instanceData, false), this.CreateValueAccessor());
         }
         #endregion
 
@@ -334,7 +334,7 @@ namespace ModelElements
         /// </summary>
         protected void AddPropertyItems(TreeItemList items)
         {
-            UnitType unitType = ((NumericProperty)this.BU()).ResolveUnitType(this.Bu());
+            UnitType unitType = ((NumericProperty)this.GetDefinition()).ResolveUnitType(this.OwningRow);
             if (unitType != UnitType.None)
             {
                 items.Add(new TreeItem(ResourceStrings.Units(),
@@ -349,7 +349,7 @@ namespace ModelElements
                                            null,
                                            delegate { return UnitConversions.UnitNames(unitType, this.GetOwningModel().GetCurrencySettings(), UnitConversions.UnitNameStyle.Default); },
                                            null,
-                                           delegate { return !this.IsAReference() && this.IsVisible() && this.BU().IsVisibleIn(this.Bu().Accessor); },
+                                           delegate { return !this.IsAReference() && this.IsVisible() && this.GetDefinition().IsVisibleIn(this.OwningRow.Accessor); },
                                            delegate { return !this.IsAReference(); }, // only for non references
                                            null,
                                            null)));
@@ -364,9 +364,9 @@ namespace ModelElements
         /// </summary>
         internal override object NotifySiblingPropertySetToNewValueByUser(PropertyInstance propertyX, object value)
         {
-            NumericProperty specification = (NumericProperty)this.BU();
+            NumericProperty specification = (NumericProperty)this.GetDefinition();
 
-            if (specification.GetUnitType() == NumericProperty.NumericPropertyUnitType.PropertyReferenced && propertyX.BU() == specification.GetUnitTypeProperty())
+            if (specification.GetUnitType() == NumericProperty.NumericPropertyUnitType.PropertyReferenced && propertyX.GetDefinition() == specification.GetUnitTypeProperty())
             {
                 int newIndex = GetConfiguredUnit() ?? this.GetDefaultValue();
 
@@ -424,13 +424,13 @@ namespace ModelElements
             this.bB();
 
             this.StoredDouble = 0;
-            var specification = (NumericProperty)this.BU();
+            var specification = (NumericProperty)this.GetDefinition();
 
             string val = this.o(this.ejL);
 
             if (this.expectRequiredValueThatIsEmpty(null))
             {
-                if (this.BU().RequiredValue)
+                if (this.GetDefinition().RequiredValue)
                 {
                     return ResourceStrings.ErrorPropertyValueIsRequired();
                 }
@@ -494,12 +494,12 @@ namespace ModelElements
         {
             get
             {
-                UnitType units = ((NumericProperty)this.BU()).ResolveUnitType(this.Bu());
+                UnitType units = ((NumericProperty)this.GetDefinition()).ResolveUnitType(this.OwningRow);
                 if (units == UnitType.None || this.IsAReference())
                 {
                     return base.TooltipText;
                 }
-                return string.Format("{0}: <b>{1} {2}</b>", DisplayName, this.ejP, UnitConversions.UnitName(units, this.GetIntegerValue()));
+                return string.Format("{0}: <b>{1} {2}</b>", DisplayName, this.RawValue, UnitConversions.UnitName(units, this.GetIntegerValue()));
             }
         }
         #endregion
@@ -515,7 +515,7 @@ namespace ModelElements
             {
                 if (unit == null)
                 {
-                    UnitType units = ((NumericProperty)BU()).ResolveUnitType(Bu());
+                    UnitType units = ((NumericProperty)GetDefinition()).ResolveUnitType(OwningRow);
 
                     // Create a new unit
                     unit = UnitAdapterFactory<UnitizedNumericProperty>.CreateAdapter(units,
@@ -538,11 +538,11 @@ namespace ModelElements
         /// </summary>
         private double ToBaseValue(ObjectRunSpace runSpace)
         {
-            NumericProperty instanceData = (NumericProperty)this.BU();
+            NumericProperty instanceData = (NumericProperty)this.GetDefinition();
 
             if (instanceData.GetDataType() == NumericDataType.Real)
             {
-                var units = instanceData.ResolveUnitType(this.Bu());
+                var units = instanceData.ResolveUnitType(this.OwningRow);
 
                 if (units != UnitType.None)
                 {
@@ -652,7 +652,7 @@ namespace ModelElements
         {
             base.WriteAttributesToXML(writer);
 
-            UnitType units = ((NumericProperty)this.BU()).ResolveUnitType(this.Bu());
+            UnitType units = ((NumericProperty)this.GetDefinition()).ResolveUnitType(this.OwningRow);
 
             if (this.HasNonDefaultUnits())
             {
@@ -686,7 +686,7 @@ namespace ModelElements
         {
             base.ReadAttributesFromXML(reader);
 
-            UnitType units = ((NumericProperty)this.BU()).ResolveUnitType(Bu());
+            UnitType units = ((NumericProperty)this.GetDefinition()).ResolveUnitType(OwningRow);
 
             string attributeValue = reader.GetAttribute(UnitizedNumericProperty.UnitsAttributeName);
             if (attributeValue != null)

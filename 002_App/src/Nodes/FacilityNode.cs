@@ -473,7 +473,7 @@ namespace Nodes
             // FirstAvailable as their old default before the base loader runs.
             if ( ss.GetFileVersion() < 83 )
             {
-                GetFixedObject().ejP = NodeSplitAllocationRule.FirstAvailable.ToString();
+                GetFixedObject().RawValue = NodeSplitAllocationRule.FirstAvailable.ToString();
             }
             base.LoadOldDefaultValuesForLoadFrom(ss);
         }

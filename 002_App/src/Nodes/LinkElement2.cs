@@ -654,7 +654,7 @@ namespace Nodes
             // The capacity expression is evaluated in a pooled context for this entity and is
             // disposed on exit. Negative results are treated as zero.
             using (PooledRunSpace transientObject = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (ElementRunSpace)this, ParentRunSpace, (RunSpaceTableCache)null)) {
-                double linkCapacity = (double)routeLink.GetSelectionWeightProperty().F(transientObject, ParentRunSpace);
+                double linkCapacity = (double)routeLink.GetSelectionWeightProperty().Evaluate(transientObject, ParentRunSpace);
                 if (double.IsNaN(linkCapacity)) {
                     ErrorReporter.ReportErrorInContext((ExecutionContext)this, string.Format(ResourceStrings.ErrorLinkInvalidSelectionWeightValue(), linkCapacity, routeLink.GetSelectionWeightProperty().GetHierarchicalName()));
                 }
@@ -841,7 +841,7 @@ namespace Nodes
                         case (Dorvetec.DorvetecEnums.QueueRanking)2:
                         case (Dorvetec.DorvetecEnums.QueueRanking)3:
                             using (PooledRunSpace transientObject = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (ElementRunSpace)this, ParentRunSpace, (RunSpaceTableCache)null)) {
-                                double fValue = (double)routeLink.GetOperationTimeExpression().F(transientObject, ParentRunSpace);
+                                double fValue = (double)routeLink.GetOperationTimeExpression().Evaluate(transientObject, ParentRunSpace);
                                 double pValue = GetNameWithDisplay().GetItemQueue().Head().GetRank();
                                 // Ranking 2 admits a newcomer whose ranking value is smaller than
                                 // the head's value, and ranking 3 admits one whose value is
@@ -1881,7 +1881,7 @@ namespace Nodes
         {
             if ((Dorvetec.DorvetecEnums.EntityAlignment)routeLink.GetEntityAlignmentProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.EntityAlignment)1) {
                 if ((Dorvetec.DorvetecEnums.LinkCellSpacingType)routeLink.GetCellSpacingTypeProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.LinkCellSpacingType)0) {
-                    this.SetCellCount((int)(double)routeLink.GetNumberOfCellsProperty().F(this, ParentRunSpace));
+                    this.SetCellCount((int)(double)routeLink.GetNumberOfCellsProperty().Evaluate(this, ParentRunSpace));
                     if (CellCount() < 1) {
                         ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetNumberOfCellsProperty(), string.Format(ResourceStrings.ErrorLinkInvalidNumberOfCellsValue(), CellCount().ToString(), HierarchicalName));
                     }
@@ -1890,7 +1890,7 @@ namespace Nodes
                     this.SetCellSize(base.SizeLength() / CellCount());
                 }
                 else {
-                    this.SetCellSize((double)routeLink.GetCellSizeProperty().F(this, ParentRunSpace));
+                    this.SetCellSize((double)routeLink.GetCellSizeProperty().Evaluate(this, ParentRunSpace));
                     if (CellSize() <= 0d) {
                         ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetCellSizeProperty(), string.Format(ResourceStrings.ErrorLinkInvalidCellSizeValue(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(CellSize(), (Dorvetec.DorvetecEnums.UnitType)3).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)3), HierarchicalName));
                     }
@@ -2212,17 +2212,17 @@ namespace Nodes
                     this.routeLink.GetOperationTimeExpression(),
                     HandlerCache.CancelHandler ?? (HandlerCache.CancelHandler = new System.Action<ExecutionContext, QueueEntry<LinkAvailability>>(CancelEnteringTraveler)));
                 QueueObjects().Drain((Dorvetec.DorvetecEnums.QueueRanking)0);
-                double travelerCapacity = System.Math.Floor((double)this.routeLink.GetTransferInCondition().F(this, ParentRunSpace));
+                double travelerCapacity = System.Math.Floor((double)this.routeLink.GetTransferInCondition().Evaluate(this, ParentRunSpace));
                 this.previousCapacity = travelerCapacity;
                 GetElementData().SetDoubleValue(travelerCapacity);
                 this.SetRemainingCapacity(ComputeRemainingCapacity());
                 this.SetTrafficRule((Dorvetec.DorvetecEnums.TrafficDirectionRule)this.routeLink.GetTransferOutConstraints().GetEnumValue((ExecutionContext)this, ParentRunSpace));
                 InitializeCellSpacing();
-                GetRunContext().SetValue((double)this.routeLink.GetFixedObject().F(this, ParentRunSpace));
-                IsRoot().SetIntegerValue((int)(double)this.routeLink.GetTransferOutCondition().F(this, ParentRunSpace));
+                GetRunContext().SetValue((double)this.routeLink.GetFixedObject().Evaluate(this, ParentRunSpace));
+                IsRoot().SetIntegerValue((int)(double)this.routeLink.GetTransferOutCondition().Evaluate(this, ParentRunSpace));
                 // The link ends flows when the condition fails and the K value is zero. Queue
                 // counts and flow totals then use this flag.
-                if (!this.routeLink.GetDrawnToScaleProperty().ResolveBooleanValue(this, ParentRunSpace) && (double)this.routeLink.GetLogicalLengthProperty().F(this, ParentRunSpace) == 0d) {
+                if (!this.routeLink.GetDrawnToScaleProperty().ResolveBooleanValue(this, ParentRunSpace) && (double)this.routeLink.GetLogicalLengthProperty().Evaluate(this, ParentRunSpace) == 0d) {
                     this.SetIsEnding(true);
                 }
                 else {
@@ -2474,7 +2474,7 @@ namespace Nodes
             if (crossSection == null)
             {
                 Dorvetec.DorvetecEnums.LinkCrossSectionShape crossSectionShape = (Dorvetec.DorvetecEnums.LinkCrossSectionShape)routeLink.GetCrossSectionShapeProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace);
-                double maximumHeight = (double)routeLink.GetCrossSectionTrapezoidRatioProperty().F(this, ParentRunSpace);
+                double maximumHeight = (double)routeLink.GetCrossSectionTrapezoidRatioProperty().Evaluate(this, ParentRunSpace);
                 if (maximumHeight < 0d || double.IsInfinity(maximumHeight) || double.IsNaN(maximumHeight))
                     ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetCrossSectionTrapezoidRatioProperty(), string.Format(ResourceStrings.ErrorLinkInvalidCrossSectionTrapezoidRatio(), maximumHeight, HierarchicalName));
                 // The shape is built once and cached, so later changes to length or width do not

@@ -412,8 +412,8 @@ namespace Nodes
 
             if (!Double.IsNaN(size.Width))
             {
-                GetLogicalLengthProperty().ejP = size.Width.ToString();
-                GetDrawnToScaleProperty().ejP = "False";
+                GetLogicalLengthProperty().RawValue = size.Width.ToString();
+                GetDrawnToScaleProperty().RawValue = "False";
             }
         }
 
@@ -702,7 +702,7 @@ namespace Nodes
             {
                 if (!GetDrawnToScaleProperty().ResolveBooleanValue(link, link.ParentRunSpace))
                 {
-                    double length = (double) GetLogicalLengthProperty().F(link, link.ParentRunSpace);
+                    double length = (double) GetLogicalLengthProperty().Evaluate(link, link.ParentRunSpace);
                     double[] scaledLengths = new double[segmentCount];
                     double scale = length / GetTotalLength();
                     for (int index = 0; index < segmentCount; index++)
@@ -859,7 +859,7 @@ namespace Nodes
             }
 
             LinkElement2 link = (LinkElement2) FindRunSpace(runSpace);
-            _ = (double) GetDrawnToScaleProperty().F(null, runSpace);
+            _ = (double) GetDrawnToScaleProperty().Evaluate(null, runSpace);
 
             if (link.SizeLength() > 0)
             {
@@ -1143,7 +1143,7 @@ namespace Nodes
 
             // When the referenced object supplies its own length text, the row for the length flag
             // is hidden.
-            if (!string.IsNullOrWhiteSpace((GetOwnerProperty()?.BU() as ObjectReferenceProperty)?.GetLengthText()))
+            if (!string.IsNullOrWhiteSpace((GetOwnerProperty()?.GetDefinition() as ObjectReferenceProperty)?.GetLengthText()))
             {
                 TreeItem lengthItem = items.Find(_ => _.Name == GetDrawnToScaleProperty().Name);
                 if (lengthItem != null)
@@ -1205,8 +1205,8 @@ namespace Nodes
         {
             if (context.GetFileVersion() <= 15)
             {
-                GetCellSpacingTypeProperty().ejP = LinkCellSpacingType.DirectUse.ToString();
-                GetAutoAlignCellsProperty().ejP = LinkAutoAlignCellsOption.DoNotAutoAlign.ToString();
+                GetCellSpacingTypeProperty().RawValue = LinkCellSpacingType.DirectUse.ToString();
+                GetAutoAlignCellsProperty().RawValue = LinkAutoAlignCellsOption.DoNotAutoAlign.ToString();
             }
             base.LoadOldDefaultValuesForLoadFrom(context);
         }

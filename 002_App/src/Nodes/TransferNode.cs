@@ -174,7 +174,7 @@ internal class TransferNode : FixedObjectRunSpace
 		{
 			// An entity counts as idle when the setup time expression gives a positive value; idle
 			// entities bypass the capacity check below.
-			entity.SetIdle(nodeDefinition.GetSetupTimeExpression().F(runSpace, ParentRunSpace) > 0.0);
+			entity.SetIdle(nodeDefinition.GetSetupTimeExpression().Evaluate(runSpace, ParentRunSpace) > 0.0);
 		}
 		if (entity.IsIdle() || GetSetupTime(entity))
 		{
@@ -271,7 +271,7 @@ internal class TransferNode : FixedObjectRunSpace
 		case (Dorvetec.DorvetecEnums.QueueRanking)3:
 			{
 				using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
-				double num = nodeDefinition.GetTransferOutCondition().F(runSpace, ParentRunSpace);
+				double num = nodeDefinition.GetTransferOutCondition().Evaluate(runSpace, ParentRunSpace);
 				double num2 = GetDisplayPath().GetItemQueue().Head().GetRank();
 				// Rankings 2 and 3 compare the newcomer's ranking value with the head's: 2 admits
 				// only a smaller value, 3 only a larger one.
@@ -758,7 +758,7 @@ internal class TransferNode : FixedObjectRunSpace
 			this.SetRoutingInCount(0);
 			this.SetSealedRoutingInCount(0);
 			// Capacity is rounded down to a whole number; 2.7 becomes 2.
-			double num = Math.Floor(nodeDefinition.GetTransferInCondition().F(this, ParentRunSpace));
+			double num = Math.Floor(nodeDefinition.GetTransferInCondition().Evaluate(this, ParentRunSpace));
 			lastTravelerCapacity = num;
 			GetNameWithDisplay().SetDoubleValue(num);
 		}

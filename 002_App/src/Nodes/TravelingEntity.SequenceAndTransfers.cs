@@ -254,7 +254,7 @@ namespace Nodes
 					}
 					using (DataTable2.PooledRunSpace context = ((LogExpressions.ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(this, fixedObject, fixedObject.ParentRunSpace, null))
 					{
-						return (double)condition.F(context, context.ParentRunSpace) > 0d;
+						return (double)condition.Evaluate(context, context.ParentRunSpace) > 0d;
 					}
 				default:
 					return true;

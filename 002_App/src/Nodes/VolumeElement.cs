@@ -294,7 +294,7 @@ internal class VolumeElement : ElementBase
 		// before the base loads its own old defaults.
 		if (context.GetFileVersion() < 126)
 		{
-			GetTravelModeLink().ejP = EntityTravelMode.NetworkOnly.ToString();
+			GetTravelModeLink().RawValue = EntityTravelMode.NetworkOnly.ToString();
 		}
 		base.LoadOldDefaultValuesForLoadFrom(context);
 	}

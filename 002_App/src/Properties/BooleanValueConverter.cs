@@ -102,7 +102,7 @@ internal class BooleanArrayInitializer : ArrayStateBase<bool, BooleanValueConver
     /// </summary>
     protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance property, ObjectRunSpace runSpace)
     {
-        var value = (ExpressionValue) property.F(null, runSpace);
+        var value = (ExpressionValue) property.Evaluate(null, runSpace);
         if (value.ResultType == Dorvetec.ExpressionResultType.Number)
             return value;
         return 0.0;

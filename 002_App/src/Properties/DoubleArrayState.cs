@@ -16,7 +16,7 @@ namespace Properties {
 
         #region ArrayStateBase Overrides
         protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance property, ObjectRunSpace runSpace) {
-            ExpressionValue expressionResult = (ExpressionValue)(property.F(null, runSpace));
+            ExpressionValue expressionResult = (ExpressionValue)(property.Evaluate(null, runSpace));
             // Non-numeric results fall back to 0 instead of failing the array initialization.
             if (expressionResult.ResultType == Dorvetec.ExpressionResultType.Number) {
                 return expressionResult;

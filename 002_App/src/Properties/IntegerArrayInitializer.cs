@@ -10,7 +10,7 @@ namespace Properties
         /// </summary>
         protected override Expressions2.ExpressionValue GetTableValueForArrayInitialization(Properties2.PropertyInstance property, Storage.ObjectRunSpace context)
         {
-            Expressions2.ExpressionValue result = (Expressions2.ExpressionValue)property.F(null, context);
+            Expressions2.ExpressionValue result = (Expressions2.ExpressionValue)property.Evaluate(null, context);
             return (result.ResultType == Dorvetec.ExpressionResultType.Number) ? result : (Expressions2.ExpressionValue)0.0;
         }
         /// <summary>

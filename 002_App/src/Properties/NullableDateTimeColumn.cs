@@ -136,7 +136,7 @@ internal class NullableDateTimeArrayInitializer : ArrayStateBase<DateTime?, Null
     /// </summary>
     protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance property, ObjectRunSpace runSpace)
     {
-        var value = (ExpressionValue) property.F(null, runSpace);
+        var value = (ExpressionValue) property.Evaluate(null, runSpace);
         if (value.ResultType == Dorvetec.ExpressionResultType.Number)
             return value;
         return 0.0;

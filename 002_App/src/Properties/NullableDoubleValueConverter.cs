@@ -150,7 +150,7 @@ internal class NullableDoubleArrayInitializer : ArrayStateBase<double?, Nullable
 
     protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance property, ObjectRunSpace runSpace)
     {
-        var value = (ExpressionValue) property.F(null, runSpace);
+        var value = (ExpressionValue) property.Evaluate(null, runSpace);
         if (value.ResultType == Dorvetec.ExpressionResultType.Number)
             return value;
         return 0.0;

@@ -178,7 +178,7 @@ namespace Properties2
                 // cost grows with the row count.
                 foreach (TableRow row in table.GetTableInfo().Rows)
                 {
-                    if (row[_column.PropertyIndex] is PropertyInstance cell && cell.ejP == value)
+                    if (row[_column.PropertyIndex] is PropertyInstance cell && cell.RawValue == value)
                     {
                         return true;
                     }

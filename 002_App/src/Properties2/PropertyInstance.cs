@@ -19,7 +19,7 @@ namespace Properties2
     internal class PropertyInstance : GalteZa.IProperty, GalteZa.IPropertyReader
     {
         /// <summary>
-        /// Where a name given to TryResolveReference is looked up.
+        /// Where a name given to IsPropertyReference is looked up.
         /// </summary>
         public enum LookupScope
         {
@@ -91,13 +91,9 @@ namespace Properties2
         }
 
         #region Definition and row
-        public PropertyDefinition BU() => definition;
-
         public PropertyDefinition GetDefinition() => definition;
 
         public PropertyDefinition PropertyDefinition => definition;
-
-        public TableRow Bu() => row;
 
         public TableRow OwningRow => row;
 
@@ -165,7 +161,7 @@ namespace Properties2
             {
                 var group = current.ParentGroup;
                 name = group.Name + "[" + (current.RowIndex + 1).ToString(CultureInfo.InvariantCulture) + "]." + name;
-                current = group.Bu();
+                current = group.OwningRow;
             }
             string ownerName = current?.Parent?.InstanceName;
             return string.IsNullOrEmpty(ownerName) ? name : ownerName + "." + name;
@@ -203,12 +199,6 @@ namespace Properties2
         {
             get { return stringValue; }
             set { stringValue = value; }
-        }
-
-        public string ejP
-        {
-            get { return stringValue; }
-            set { SetStringValue(value, null, PropertyKindHelper.User()); }
         }
 
         public virtual string StringValue
@@ -418,7 +408,7 @@ namespace Properties2
             if (switchProperty == null || row == null || depth > 16)
                 return true;
             var switchInstance = row.Find(instance => instance.GetDefinition() == switchProperty, AllocationModel.FactoryFlag.Flag0)
-                ?? row.ParentGroup?.Bu()?.Find(instance => instance.GetDefinition() == switchProperty, AllocationModel.FactoryFlag.Flag0);
+                ?? row.ParentGroup?.OwningRow?.Find(instance => instance.GetDefinition() == switchProperty, AllocationModel.FactoryFlag.Flag0);
             if (switchInstance == null)
                 return true;
             if (!switchInstance.IsVisible(depth + 1))
@@ -604,14 +594,6 @@ namespace Properties2
             return GetValueCore(context, runSpace, elementRunSpace, elementRunSpace, true);
         }
 
-        /// <summary>
-        /// Evaluates the value for the run space (the context may be null outside a run).
-        /// </summary>
-        public ExpressionValue F(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace)
-        {
-            return GetValueCore(context, runSpace, null, null, true);
-        }
-
         /// <summary>Evaluates the value for the run space (the context may be null outside a run).</summary>
         public ExpressionValue Evaluate(Calendars.ExecutionContext context, Storage.ObjectRunSpace runSpace)
         {
@@ -696,8 +678,6 @@ namespace Properties2
             return found is T && found != definition;
         }
 
-        protected bool IsPropertyReference<T>(string name, LookupScope scope) where T : PropertyDefinition => A<T>(name, scope);
-
         /// <summary>
         /// True when the text names another property instead of giving a value.
         /// </summary>
@@ -730,8 +710,6 @@ namespace Properties2
                 return;
             A(null, null);
         }
-
-        protected bool TryResolveReference<T>(string name, LookupScope scope) where T : PropertyDefinition => A<T>(name, scope);
 
         /// <summary>
         /// The value text; the API reads and writes it through IProperty.Value.

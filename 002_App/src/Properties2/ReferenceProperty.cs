@@ -35,9 +35,9 @@ namespace Properties2
             {
                 return false;
             }
-            ContextFlags condition = this.property.Bu()?.Accessor;
-            // No condition means visible; otherwise the condition is tested against BU().
-            return condition == null || this.property.BU().IsVisibleIn(condition);
+            ContextFlags condition = this.property.OwningRow?.Accessor;
+            // No condition means visible; otherwise the condition is tested against GetDefinition().
+            return condition == null || this.property.GetDefinition().IsVisibleIn(condition);
         }
 
         public override bool IsEnabled()
@@ -117,7 +117,7 @@ namespace Properties2
         {
             get
             {
-                return this.property.BU().CanReferenceInputParameter;
+                return this.property.GetDefinition().CanReferenceInputParameter;
             }
         }
 

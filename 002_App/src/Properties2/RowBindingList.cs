@@ -74,7 +74,7 @@ namespace Properties2
 
         private void OnDefinitionsListChanged(object sender, ListChangedEventArgs e)
         {
-            ContextFlags definitions = (repeatGroup.BU() as RepeatingPropertyDefinition)?.Definitions;
+            ContextFlags definitions = (repeatGroup.GetDefinition() as RepeatingPropertyDefinition)?.Definitions;
             if (definitions == null)
             {
                 return;
@@ -456,9 +456,9 @@ namespace Properties2
         public PropertyDescriptorCollection GetItemProperties(PropertyDescriptor[] listAccessors)
         {
             PropertyDescriptorCollection properties = new PropertyDescriptorCollection(null);
-            if (repeatGroup.BU() != null)
+            if (repeatGroup.GetDefinition() != null)
             {
-                using var enumerator = ((RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.GetDefinitionCursor().GetEnumerator();
+                using var enumerator = ((RepeatingPropertyDefinition)repeatGroup.GetDefinition()).Definitions.GetDefinitionCursor().GetEnumerator();
                 while (enumerator.MoveNext())
                 {
                     PropertyDefinition current = enumerator.Current;
@@ -517,7 +517,7 @@ namespace Properties2
         public IList GetValuesFor(string propertyName, object context)
         {
             Storage.ObjectDefinition objectDefinition = null;
-            ObjectInstance owner = repeatGroup.Bu().Parent;
+            ObjectInstance owner = repeatGroup.OwningRow.Parent;
             if (owner?.definition is Storage.ObjectDefinition definition && definition.RootInstance == owner)
             {
                 objectDefinition = (Storage.ObjectDefinition)owner.definition;
@@ -527,7 +527,7 @@ namespace Properties2
                 objectDefinition = owner?.Parent;
             }
 
-            return ((RepeatingPropertyDefinition)repeatGroup.BU()).Definitions.GetValuesFor(propertyName, objectDefinition);
+            return ((RepeatingPropertyDefinition)repeatGroup.GetDefinition()).Definitions.GetValuesFor(propertyName, objectDefinition);
         }
 
         int GalteZa.IDorvetecCollection<GalteZa.IRow>.Count => Items.Count;

@@ -20,7 +20,7 @@ if (this.table != null && this.keyColumn != null)
 {
 foreach (global::Bindings.TableRow row in this.table.GetTableInfo().Rows)
 {
-values.Add(row[this.keyColumn.PropertyIndex].ejP);
+values.Add(row[this.keyColumn.PropertyIndex].RawValue);
 }
 }
 return values.ToArray();

@@ -18,7 +18,7 @@ namespace PropertyGrid
         {
         }
 
-        public Dorvetec.ListType GetListType() => ((ListProperty)BU()).ListType;
+        public Dorvetec.ListType GetListType() => ((ListProperty)GetDefinition()).ListType;
 
         /// <summary>
         /// The table whose column the last resolution named; null when it named a list.

@@ -63,8 +63,8 @@ namespace PropertyGrid2
             if ( null != ch ) {
                 foreach ( var m in ch.GetInstances() ) {
                     // Only model properties whose type matches the owner's context are copied.
-                    if ( m.BU().Group == this.GetOwner().GetContext().GetRootPropertyGroup() ) {
-                        this.GetModelValues().Add( new PropertyValue( m.Name, m.ejP ) );
+                    if ( m.GetDefinition().Group == this.GetOwner().GetContext().GetRootPropertyGroup() ) {
+                        this.GetModelValues().Add( new PropertyValue( m.Name, m.RawValue ) );
                     }
                 }
             }

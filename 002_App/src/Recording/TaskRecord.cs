@@ -31,7 +31,7 @@ namespace Recording
 			this.startTime = startTime;
 			// Only volume elements are measured; for any other constraint, or none, volume stays
 			// null and the entity is hidden in the Gantt.
-			double? volume = (((constraint != null) ? ((LogExpressions.ElementRunSpace)constraint).ElementDefinition : null) is Nodes.VolumeElement volumeElement) ? (double?)(double)volumeElement.GetTertiarySource().F(new ModelElements.ExecutionTraceContext(facilityLocation, constraint), facilityLocation) : null;
+			double? volume = (((constraint != null) ? ((LogExpressions.ElementRunSpace)constraint).ElementDefinition : null) is Nodes.VolumeElement volumeElement) ? (double?)(double)volumeElement.GetTertiarySource().Evaluate(new ModelElements.ExecutionTraceContext(facilityLocation, constraint), facilityLocation) : null;
 			// Needs a value strictly above zero; a volume of 0 or a missing volume both give
 			// false.
 			showEntityInGantt = volume.GetValueOrDefault() > 0.0 & volume.HasValue;

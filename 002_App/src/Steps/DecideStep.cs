@@ -77,7 +77,7 @@ namespace Steps
                 // older models keep the behaviour they were saved with.
                 if (context.GetFileVersion() < 70)
                 {
-                    this.GetDecideType().ejP = DecideType.ProbabilityBased.ToString();
+                    this.GetDecideType().RawValue = DecideType.ProbabilityBased.ToString();
                 }
             }
             base.LoadOldDefaultValuesForLoadFrom(context);
@@ -114,7 +114,7 @@ namespace Steps
             if ((DecideType)this.GetDecideType().GetEnumValue(token, token.ParentRunSpace) == DecideType.ProbabilityBased)
             {
                 // Probability
-                double requiredProbability = (double)this.GetConditionOrProbability().F(token, token.ParentRunSpace);
+                double requiredProbability = (double)this.GetConditionOrProbability().Evaluate(token, token.ParentRunSpace);
                 // Out-of-range probabilities are reported, but execution goes on and still draws
                 // and routes with the value.
                 if (requiredProbability < 0.0 || requiredProbability > 1)
@@ -130,7 +130,7 @@ namespace Steps
 
                 // The stream expression is floored, so 2.7 selects stream 2; a negative result is
                 // reported.
-                int streamIndex = (int)System.Math.Floor((double)this.GetRandomNumberStream().F(token, token.ParentRunSpace));
+                int streamIndex = (int)System.Math.Floor((double)this.GetRandomNumberStream().Evaluate(token, token.ParentRunSpace));
                 if (streamIndex < 0)
                 {
                     ErrorReporter.ReportPropertyError(token, this.GetRandomNumberStream(), string.Format(ResourceStrings.ErrorNegativeRandomNumberStreamException(), streamIndex.ToString()));
@@ -173,7 +173,7 @@ namespace Steps
 
                 // A condition counts as true only when it evaluates above zero; 0 and negative
                 // results take the alternate exit.
-                if ((double)this.GetConditionOrProbability().F(token, token.ParentRunSpace) > 0)
+                if ((double)this.GetConditionOrProbability().Evaluate(token, token.ParentRunSpace) > 0)
                 {
                     if (token.TraceFlag)
                     {

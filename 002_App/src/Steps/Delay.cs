@@ -183,7 +183,7 @@ namespace Steps
             switch (delayType)
             {
                 case DelayType.ByDuration:
-                    delay = (double)this.GetDelayTime().F(token, token.ParentRunSpace);
+                    delay = (double)this.GetDelayTime().Evaluate(token, token.ParentRunSpace);
                     if (delay < 0)
                     {
                         ErrorReporter.ReportErrorInContext(token, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)token).GetRunContext().ScaleToDisplayUnits(delay, UnitType.Time), ((ElementRunSpace)token).GetRunContext().GetDisplayUnitName(UnitType.Time) + " ", this.GetDelayTime().GetHierarchicalName()));
@@ -195,7 +195,7 @@ namespace Steps
                     break;
 
                 case DelayType.ByEndTime:
-                    completionTime = (double)this.GetDelayEndTime().F(token, token.ParentRunSpace);
+                    completionTime = (double)this.GetDelayEndTime().Evaluate(token, token.ParentRunSpace);
                     // End times already in the past give a zero delay rather than a negative one.
                     delay = System.Math.Max(completionTime - token.GetModelContext().CurrentHours(), 0);
                     break;
@@ -312,7 +312,7 @@ namespace Steps
 
         private double EvaluateDelayMultiplier(Definitions.TokenRunSpace2 token)
         {
-            double multiplier = (double)this.GetDelayMultiplier().F(token, token.ParentRunSpace);
+            double multiplier = (double)this.GetDelayMultiplier().Evaluate(token, token.ParentRunSpace);
             // A negative multiplier is reported but still returned and used.
             if (multiplier < 0)
             {

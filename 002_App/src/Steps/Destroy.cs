@@ -140,7 +140,7 @@ namespace Steps
                 else
                 {
                     // The enum counts as true when it evaluates above zero.
-                    bool recordEntityStatistics = (double)this.GetRecordEntityStatistics().F(token, token.ParentRunSpace) > 0;
+                    bool recordEntityStatistics = (double)this.GetRecordEntityStatistics().Evaluate(token, token.ParentRunSpace) > 0;
                     if (token.TraceFlag)
                     {
                         string message = string.Format(ResourceStrings.TraceDestroyStepDestroyingObject(), entity.HierarchicalName);

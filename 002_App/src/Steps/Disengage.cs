@@ -81,7 +81,7 @@ namespace Steps
                 // new speed. Every other case is traced as ignored.
                 if (transporter.GetTailLink() == parent && !transporter.IsEntering())
                 {
-                    double speed = (double)this.GetEntityMovementRate().F(token, token.ParentRunSpace);
+                    double speed = (double)this.GetEntityMovementRate().Evaluate(token, token.ParentRunSpace);
 
                     if (token.TraceFlag)
                     {
@@ -126,7 +126,7 @@ namespace Steps
                 }
                 else
                 {
-                    double speed = (double)this.GetEntityMovementRate().F(token, token.ParentRunSpace);
+                    double speed = (double)this.GetEntityMovementRate().Evaluate(token, token.ParentRunSpace);
                     if (token.TraceFlag)
                     {
                         string message = ResourceStrings.TraceDisengageStepEntityDisengagingWithMovementRateAssignment();

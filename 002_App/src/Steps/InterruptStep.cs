@@ -245,7 +245,7 @@ namespace Steps
 			{
 				// The limit is floored and then clamped into the int range, because the expression
 				// is a double. For example, 2.7 becomes 2 and 1e12 becomes int.MaxValue.
-				double requestedLimit = Math.Floor( ( double )this.limitExpression.F( context, context.ParentRunSpace ) );
+				double requestedLimit = Math.Floor( ( double )this.limitExpression.Evaluate( context, context.ParentRunSpace ) );
 				if( requestedLimit > int.MaxValue )
 					limit = int.MaxValue;
 				else if( requestedLimit < int.MinValue )

@@ -93,7 +93,7 @@ namespace Steps
 
         public override string GetSummary()
         {
-            return MaterialName.ejP;
+            return MaterialName.RawValue;
         }
 
         public override void Execute(Definitions.TokenRunSpace2 token)
@@ -138,7 +138,7 @@ namespace Steps
             // rows. It runs when the production type is FromOperationActivity or when
             // ProduceOperationMaterials resolves above zero. The owner has to be a TravelingEntity
             // with a positive activity count, otherwise a property error is reported.
-            if ((DorvetecEnums.BOMActionRules)ProductionType.GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BOMActionRules.FromOperationActivity || (double)ProduceOperationMaterials.F(token, token.ParentRunSpace) > 0d)
+            if ((DorvetecEnums.BOMActionRules)ProductionType.GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BOMActionRules.FromOperationActivity || (double)ProduceOperationMaterials.Evaluate(token, token.ParentRunSpace) > 0d)
             {
                 TravelingEntity ownerEntity = ownerObjectRunSpace as TravelingEntity;
 
@@ -187,13 +187,13 @@ namespace Steps
             // Files older than format 93 default the production type to FromAssociatedBOM.
             if (context.GetFileVersion() < 93)
             {
-                ProductionType.ejP = DorvetecEnums.BOMActionRules.FromAssociatedBOM.ToString();
+                ProductionType.RawValue = DorvetecEnums.BOMActionRules.FromAssociatedBOM.ToString();
             }
 
             // Files older than format 235 default ImmediatelyTryAllocate to False.
             if (context.GetFileVersion() < 235)
             {
-                ImmediatelyTryAllocate.ejP = "False";
+                ImmediatelyTryAllocate.RawValue = "False";
             }
 
             base.LoadOldDefaultValuesForLoadFrom(context);

@@ -164,7 +164,7 @@ namespace Steps
                 }
             }
             // The operation-resource pass runs only when the property's enum value is above zero.
-            if ((double)(this.GetReleaseOperationResources().F(token, (token.ParentRunSpace))) > 0d)
+            if ((double)(this.GetReleaseOperationResources().Evaluate(token, (token.ParentRunSpace))) > 0d)
             {
                 Nodes.TravelingEntity entity = ((object)owner as Nodes.TravelingEntity);
                 if (entity == null || entity.GetTravelerState() == null || (entity.GetTravelerState().GetActiveSegment() <= 0))
@@ -419,7 +419,7 @@ namespace Steps
                         ModelElements.CollectionArgument objectNameValue = (objectName.HasTarget() ? (object)objectName.ResolveTargetAt((null), (sequence.ParentRunSpace), (0)) as ModelElements.CollectionArgument : null);
                         // When an object name is typed in but does not resolve to an object, the
                         // step falls back to the general path rather than fixing a wrong object.
-                        if (!string.IsNullOrWhiteSpace((objectNameValue != null ? objectNameValue.ejP : null)))
+                        if (!string.IsNullOrWhiteSpace((objectNameValue != null ? objectNameValue.RawValue : null)))
                         {
                             if (objectNameValue?.ReferencedObject == null)
                             {
@@ -448,7 +448,7 @@ namespace Steps
                     LogExpressions.ElementPropertyInstance processValue = (onReleasedHandle.HasTarget() ? (object)onReleasedHandle.ResolveTargetAt((null), (sequence.ParentRunSpace), (0)) as LogExpressions.ElementPropertyInstance : null);
                     // A released process name that does not resolve also sends the step to the
                     // general path.
-                    if (!string.IsNullOrWhiteSpace((processValue != null ? processValue.ejP : null)))
+                    if (!string.IsNullOrWhiteSpace((processValue != null ? processValue.RawValue : null)))
                     {
                         if (processValue?.GetReferencedElement() == null)
                         {
@@ -487,7 +487,7 @@ namespace Steps
         {
             if ((context.GetFileVersion() < 190) && (string.Equals((this.GetSeizedResourcesFilterType().RawValue), "Token", System.StringComparison.OrdinalIgnoreCase)))
             {
-                this.GetSeizedResourcesFilterToken().ejP = "Token";
+                this.GetSeizedResourcesFilterToken().RawValue = "Token";
             }
             base.DoVersionUpgrade(context);
         }

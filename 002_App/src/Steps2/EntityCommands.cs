@@ -134,7 +134,7 @@ namespace Steps2
 		{
 			if (context.GetFileVersion() < 28)
 			{
-				this.GetTokenWaitActionProperty().ejP = ((global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)1).ToString();
+				this.GetTokenWaitActionProperty().RawValue = ((global::Dorvetec.DorvetecEnums.TransferTokenWaitAction)1).ToString();
 			}
 			// The base call runs after the old default is set. Any base handling of old defaults
 			// then sees the adjusted value.

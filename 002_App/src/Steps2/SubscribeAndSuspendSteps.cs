@@ -511,13 +511,13 @@ namespace Steps2
 					// also upgraded. Any other value is kept as it stands.
 					if (StringExtensions.IsSameIgnoreCase(GetSuspendTypeInstance().RawValue, "AssociatedObjectMovement"))
 					{
-						GetSuspendTypeInstance().ejP = SuspendResumeType.Objects.ToString();
-						GetObjectTypeInstance().ejP = SuspendResumeObjectType.AssociatedObject.ToString();
+						GetSuspendTypeInstance().RawValue = SuspendResumeType.Objects.ToString();
+						GetObjectTypeInstance().RawValue = SuspendResumeObjectType.AssociatedObject.ToString();
 					}
 					else if (StringExtensions.IsSameIgnoreCase(GetSuspendTypeInstance().RawValue, "ParentObjectMovement"))
 					{
-						GetSuspendTypeInstance().ejP = SuspendResumeType.Objects.ToString();
-						GetObjectTypeInstance().ejP = SuspendResumeObjectType.ParentObject.ToString();
+						GetSuspendTypeInstance().RawValue = SuspendResumeType.Objects.ToString();
+						GetObjectTypeInstance().RawValue = SuspendResumeObjectType.ParentObject.ToString();
 					}
 				}
 				catch (Exception ex)

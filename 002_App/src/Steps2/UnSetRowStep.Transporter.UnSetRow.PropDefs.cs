@@ -72,7 +72,7 @@ namespace Steps2
   {
    // The condition is evaluated only when it is set; a zero or negative result skips the step and
    // the token leaves by the primary exit with nothing changed.
-   if (this.UnSetRowConditionProperty().HasValueFor((ExecutionContext)y, y.ParentRunSpace) != 0 && (double) this.UnSetRowConditionProperty().F(y, y.ParentRunSpace) <= 0d)
+   if (this.UnSetRowConditionProperty().HasValueFor((ExecutionContext)y, y.ParentRunSpace) != 0 && (double) this.UnSetRowConditionProperty().Evaluate(y, y.ParentRunSpace) <= 0d)
    {
 	PrimaryExit.Execute(y, false);
 	return;

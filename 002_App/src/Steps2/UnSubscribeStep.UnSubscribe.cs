@@ -233,7 +233,7 @@ namespace Steps2
    // older models keep their meaning.
    if (y.GetFileVersion() < 98)
    {
-	this.EventTypeProperty().ejP = e.UnSubscribeEventType.Specific.ToString();
+	this.EventTypeProperty().RawValue = e.UnSubscribeEventType.Specific.ToString();
    }
    base.LoadOldDefaultValuesForLoadFrom(y);
   }

@@ -150,7 +150,7 @@ namespace Steps2
 
   public override string GetSummary()
   {
-   return this.EventNameProperty().ejP;
+   return this.EventNameProperty().RawValue;
   }
 
   /// <summary>

@@ -36,7 +36,7 @@ namespace Storage
             string text = NormalizeValue(StringValue);
             // A reference to a numeric setting is valid but sets no stored number here; its value
             // is resolved while the model runs.
-            if (IsPropertyReference<NumericProperty>(text, PropertyInstance.LookupScope.Default))
+            if (A<NumericProperty>(text, PropertyInstance.LookupScope.Default))
             {
                 return null;
             }
@@ -76,7 +76,7 @@ namespace Storage
             // Only exactly 1.0 counts as true, so 0.5 reads as false.
             if (IsAReference())
             {
-                UnitizedNumericProperty tt = Bu()?.FindProperty(ReferenceName, true) as UnitizedNumericProperty;
+                UnitizedNumericProperty tt = OwningRow?.FindProperty(ReferenceName, true) as UnitizedNumericProperty;
                 if (tt != null)
                 {
                     return tt.GetStoredDouble() == 1.0;

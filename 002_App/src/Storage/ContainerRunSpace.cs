@@ -110,9 +110,9 @@ namespace Storage {
                 ((Definitions.QueueState<Nodes.TravelingEntity>)this.EntityQueue()).SetRanking((QueueRanking)this.containerDefinition.QueueRankingExpression().GetEnumValue((Calendars.ExecutionContext)this, this.ParentRunSpace), this.containerDefinition.QueueRankingMode());
                 this.fullWorkflow = Properties.ElementResolver.ResolveSpecificElement<Definitions.StepSequence>((Calendars.ExecutionContext)this, (Properties2.PropertyInstance)this.containerDefinition.LevelOneFullWorkflow(), false, false);
                 this.emptyWorkflow = Properties.ElementResolver.ResolveSpecificElement<Definitions.StepSequence>((Calendars.ExecutionContext)this, (Properties2.PropertyInstance)this.containerDefinition.LevelOneEmptyWorkflow(), false, false);
-                this.levelOneCapacity = (double)this.containerDefinition.LevelOneCapacity().F(this, this.ParentRunSpace);
+                this.levelOneCapacity = (double)this.containerDefinition.LevelOneCapacity().Evaluate(this, this.ParentRunSpace);
                 this.LevelOneLimit().SetValue(this.levelOneCapacity);
-                this.levelTwoCapacity = (double)this.containerDefinition.LevelTwoCapacity().F(this, this.ParentRunSpace);
+                this.levelTwoCapacity = (double)this.containerDefinition.LevelTwoCapacity().Evaluate(this, this.ParentRunSpace);
                 this.LevelTwoLimit().SetValue(this.levelTwoCapacity);
             }
             // Baselines are snapshotted when statistics are cleared; the *Change methods report

@@ -27,7 +27,7 @@ namespace Storage
         public EnumGridProperty(EnumProperty definition, TableRow node)
             : base(definition, node)
         {
-            EnumProperty currentDefinition = (EnumProperty)BU();
+            EnumProperty currentDefinition = (EnumProperty)GetDefinition();
             enumValue = currentDefinition.GetDefaultEnumValue();
         }
 
@@ -36,8 +36,8 @@ namespace Storage
         {
             // The grid edits the raw text directly and offers the choice list together with the
             // same-type property references.
-            var gridItem = new TreeItem(BU().Name, BU().GetCategory(controller), ejP,
-                this.GetDisplayValue(controller), Dorvetec.PropertyGridFeel.list, BU().GetDisplayName(controller), BU().GetDescription(controller, false), new ReferenceProperty<string>(this, GetRawValue, SetRawValue,
+            var gridItem = new TreeItem(GetDefinition().Name, GetDefinition().GetCategory(controller), RawValue,
+                this.GetDisplayValue(controller), Dorvetec.PropertyGridFeel.list, GetDefinition().GetDisplayName(controller), GetDefinition().GetDescription(controller, false), new ReferenceProperty<string>(this, GetRawValue, SetRawValue,
                                                                                         GetListValueOptions, GetCandidatePropertyReferences));
             return gridItem;
         }
@@ -45,7 +45,7 @@ namespace Storage
         /// <inheritdoc />
         public override Object GetNativeObject()
         {
-            return ejP;
+            return RawValue;
         }
 
         /// <inheritdoc />
@@ -54,7 +54,7 @@ namespace Storage
         /// <inheritdoc />
         public override void UpdateForNewPropertyDefinition()
         {
-            ejP = BU().DefaultString;
+            RawValue = GetDefinition().DefaultString;
         }
 
         /// <inheritdoc />
@@ -78,7 +78,7 @@ namespace Storage
                 // text as typed.
                 if (IsAReference() == false && StoredDouble >= 0)
                 {
-                    var wp = (EnumProperty)BU();
+                    var wp = (EnumProperty)GetDefinition();
 
                     // The bounds check keeps a stale index from a replaced definition from reading
                     // past the end of the list. An enum with aliases lists every name, so the
@@ -95,11 +95,11 @@ namespace Storage
                         }
                     }
                 }
-                return base.ejP;
+                return base.RawValue;
             }
             set
             {
-                base.ejP = value;
+                base.RawValue = value;
             }
         }
 
@@ -114,7 +114,7 @@ namespace Storage
             // Minus one marks "no choice index", which makes StringValue fall back to the raw text
             // until a match below sets a real index.
             StoredDouble = -1;
-            var wp = (EnumProperty)BU();
+            var wp = (EnumProperty)GetDefinition();
 
             //check to see if the user already entered the ints they wanted to use
             //Note: this is done in its own loop because we need to guarantee that numbers have
@@ -250,7 +250,7 @@ namespace Storage
         {
             //the value needs to support different cultures coming from other sources
 
-            var definition = (EnumProperty)BU();
+            var definition = (EnumProperty)GetDefinition();
 
             // Only this kind of change passes the text through the definition's conversion; any
             // other kind is stored unchanged.
@@ -266,17 +266,17 @@ namespace Storage
         {
             // Two properties with the same text still don't count as equivalent if their enum
             // types differ, because the same name can stand for different choices.
-            return base.IsEquivalentForCopyTo(t) && ((EnumProperty)BU()).GetEnumType() == ((EnumProperty)t.BU()).GetEnumType();
+            return base.IsEquivalentForCopyTo(t) && ((EnumProperty)GetDefinition()).GetEnumType() == ((EnumProperty)t.GetDefinition()).GetEnumType();
         }
 
         // Helper methods
-        private string GetRawValue() { return ejP; }
-        private void SetRawValue(string y) { ejP = y; }
+        private string GetRawValue() { return RawValue; }
+        private void SetRawValue(string y) { RawValue = y; }
         private string[] GetListValueOptions() { return GetListValues(); }
         /// <summary>
         /// Offers only properties whose definition has the same enum type, so a reference always
         /// resolves to a compatible choice.
         /// </summary>
-        private bool HasSameEnumType(PropertyDefinition definition) { return (definition as EnumProperty).GetEnumType() == ((EnumProperty)BU()).GetEnumType(); }
+        private bool HasSameEnumType(PropertyDefinition definition) { return (definition as EnumProperty).GetEnumType() == ((EnumProperty)GetDefinition()).GetEnumType(); }
     }
 }

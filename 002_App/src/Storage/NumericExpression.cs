@@ -19,7 +19,7 @@ namespace Storage
         {
         }
 
-        public ExpressionProperty GetExpressionDefinition() => (ExpressionProperty)BU();
+        public ExpressionProperty GetExpressionDefinition() => (ExpressionProperty)GetDefinition();
 
         public string GetExpressionText() => StringValue;
 

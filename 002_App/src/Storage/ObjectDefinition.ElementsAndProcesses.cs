@@ -291,7 +291,7 @@ namespace Storage
                         // Only properties that hold a value on this element are captured.
                         if (existingPropertyValue.Count > 0)
                         {
-                            PropertyDefinition propertyMetadata = metadata[collection.BU().PropertyIndex];
+                            PropertyDefinition propertyMetadata = metadata[collection.GetDefinition().PropertyIndex];
 
                             //save the default of the first controller
                             var firstControllerDefaultValue = new PropertyRowCollection(null, false, null, null);
@@ -382,7 +382,7 @@ namespace Storage
                             PropertyInstance collection = properties.Current;
                             var defDesign = new PropertyRowCollection(null, false, null, null);
                             collection.LoadInitialPropertyValue(defDesign, string.Empty, PropertyInstance.InstanceDefaults.DPL);
-                            defInstanceState[collection.BU()] = defDesign;
+                            defInstanceState[collection.GetDefinition()] = defDesign;
 
                             // Refills cListA, which was cleared above, with each property's value.
                             collection.LoadInitialPropertyValue(cListA, string.Empty, PropertyInstance.InstanceDefaults.DPk);
@@ -419,7 +419,7 @@ namespace Storage
                                     // false; no difference forces true.
                                     if (cListA.GetRowsView().FirstOrDefault(matcher.Matches) == null)
                                     {
-                                        isOverridden = collection.BU().GetDefaultString(connectorModelInstance.propertyGroup.Accessor) == collection.ejP;
+                                        isOverridden = collection.GetDefinition().GetDefaultString(connectorModelInstance.propertyGroup.Accessor) == collection.RawValue;
                                         var defInstanceChanged = defInstance.HasDifferences(defInstanceStateA);
                                         if (defInstanceChanged && isOverridden != false)
                                         {
@@ -450,11 +450,11 @@ namespace Storage
                                     // defInstanceState are recorded. The key is property plus
                                     // connector instance, so a later match replaces an earlier
                                     // one.
-                                    if (isOverridden && defInstanceState.TryGetValue(collection.BU(), out defDesign))
+                                    if (isOverridden && defInstanceState.TryGetValue(collection.GetDefinition(), out defDesign))
                                     {
                                         var overrideValue = collection.ApplyInitialPropertyValues(defDesign, null);
 
-                                        snapshot.InstanceOverrides[Tuple.Create(collection.BU(), (ObjectInstance)connectorModelInstance)] = Tuple.Create(defInstance, defDesign, overrideValue);
+                                        snapshot.InstanceOverrides[Tuple.Create(collection.GetDefinition(), (ObjectInstance)connectorModelInstance)] = Tuple.Create(defInstance, defDesign, overrideValue);
                                     }
                                 }
                             }

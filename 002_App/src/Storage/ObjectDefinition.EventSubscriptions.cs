@@ -214,7 +214,7 @@ namespace Storage
             // Collection arguments are told about obj only after all handlers have run. The step
             // is skipped when obj.GetOwnerProperty() returns null.
             if (obj.GetOwnerProperty() != null)
-                foreach (PropertyInstance property in obj.GetOwnerProperty().Bu().GetInstances())
+                foreach (PropertyInstance property in obj.GetOwnerProperty().OwningRow.GetInstances())
                 {
                     (property as CollectionArgument)?.OnReferencedObjectResized(obj);
                 }

@@ -554,7 +554,7 @@ using BoundTable = Tables.BoundTable;
                     {
                         // Objects whose reference property is in Event1 mode are left out unless
                         // schedules are requested.
-                        if ((modelObject.GetOwnerProperty()?.BU() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1 && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
+                        if ((modelObject.GetOwnerProperty()?.GetDefinition() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1 && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
                         {
                             continue;
                         }
@@ -578,7 +578,7 @@ using BoundTable = Tables.BoundTable;
                     }
                     foreach (FacilityNode node in objectsList())
                     {
-                        if (((node.GetOwnerProperty()?.BU() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1 || (node.ParentObject?.GetOwnerProperty()?.BU() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
+                        if (((node.GetOwnerProperty()?.GetDefinition() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1 || (node.ParentObject?.GetOwnerProperty()?.GetDefinition() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
                         {
                             continue;
                         }
@@ -607,7 +607,7 @@ using BoundTable = Tables.BoundTable;
                     foreach (ModelElement element in Elements2)
                     {
                         // A null ElementProperty counts as false, so the element is kept.
-                        if ((element.ElementProperty?.BU().IsRepeatGroupField() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
+                        if ((element.ElementProperty?.GetDefinition().IsRepeatGroupField() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
                         {
                             continue;
                         }
@@ -680,7 +680,7 @@ using BoundTable = Tables.BoundTable;
                 {
                     foreach (IExportContext2 modelObject in ModelObjects)
                     {
-                        if ((modelObject.GetOwnerProperty()?.BU() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1 && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
+                        if ((modelObject.GetOwnerProperty()?.GetDefinition() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1 && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
                         {
                             continue;
                         }
@@ -704,7 +704,7 @@ using BoundTable = Tables.BoundTable;
                     // This branch walks Nodes3, while the tables branch walks objectsList().
                     foreach (FacilityNode node in Nodes3)
                     {
-                        if (((node.GetOwnerProperty()?.BU() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1 || (node.ParentObject?.GetOwnerProperty()?.BU() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
+                        if (((node.GetOwnerProperty()?.GetDefinition() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1 || (node.ParentObject?.GetOwnerProperty()?.GetDefinition() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
                         {
                             continue;
                         }
@@ -747,7 +747,7 @@ using BoundTable = Tables.BoundTable;
                     }
                     foreach (ModelElement element in Elements2)
                     {
-                        if ((element.ElementProperty?.BU().IsRepeatGroupField() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
+                        if ((element.ElementProperty?.GetDefinition().IsRepeatGroupField() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
                         {
                             continue;
                         }

@@ -219,14 +219,14 @@ namespace Storage {
             if (NodeChanged != null)
                 NodeChanged(this, new IntelligentObjectArgs(linker.Element, linker.Link, linker.Anchor));
             if (linker.Element.GetOwnerProperty() != null) {
-                foreach (var property in linker.Element.GetOwnerProperty().Bu().GetInstances())
+                foreach (var property in linker.Element.GetOwnerProperty().OwningRow.GetInstances())
                     (property as CollectionArgument)?.OnReferencedObjectMoved(linker.Element);
             }
             else if (linker.Element is FacilityNode node) {
                 // A node's parent object updates its collection arguments only when the move is
                 // not ToggleKind.On.
                 if (node.ParentObject?.GetOwnerProperty() != null && linker.Kind != ToggleKind.On) {
-                    foreach (var property in node.ParentObject.GetOwnerProperty().Bu().GetInstances())
+                    foreach (var property in node.ParentObject.GetOwnerProperty().OwningRow.GetInstances())
                         (property as CollectionArgument)?.OnAssociatedNodeMoved(node);
                 }
             }
@@ -287,7 +287,7 @@ namespace Storage {
                 ApplyChanges(ChangeFlags.All);
             ValueChanged?.Invoke(this, new ExperimentAddedArgs(setter.Element, setter.Value));
             if (setter.Element.GetOwnerProperty() != null) {
-                foreach (var property in setter.Element.GetOwnerProperty().Bu().GetInstances())
+                foreach (var property in setter.Element.GetOwnerProperty().OwningRow.GetInstances())
                     (property as CollectionArgument)?.OnReferencedObjectRotated(setter.Element);
             }
 

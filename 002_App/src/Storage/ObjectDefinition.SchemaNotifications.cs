@@ -474,7 +474,7 @@ namespace Storage
                 PropertyInstance instance = this.ActiveElement.propertyGroup[registrar.Property.PropertyIndex];
                 if (instance.HasEquivalentStringValueToDefaultString(registrar.Name6))
                 {
-                    instance.ejP = instance.NormalizeValue(registrar.Description);
+                    instance.RawValue = instance.NormalizeValue(registrar.Description);
                 }
             }
             if (registrar.ObjectType.ReachesDependentModels())

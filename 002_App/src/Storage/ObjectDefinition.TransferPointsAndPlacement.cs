@@ -807,7 +807,7 @@ namespace Storage {
         /// copying, and unsupported pairs return Failed.
         /// </summary>
         public ObjectDefinition.CopyResult TryMoveElement(IExportContext2 element, ObjectDefinition definition, bool keepValues = false) {
-            if (element.GetOwnerProperty() != null && !((object)element.GetOwnerProperty().BU() as global::ModelElements.ObjectReferenceProperty).IsUnresolvedObjectType())
+            if (element.GetOwnerProperty() != null && !((object)element.GetOwnerProperty().GetDefinition() as global::ModelElements.ObjectReferenceProperty).IsUnresolvedObjectType())
                 return ObjectDefinition.CopyResult.Failed;
             definition = this.GetQueryHelper().ResolveDefinition(definition);
             if ((object)element.definition == (object)definition) {

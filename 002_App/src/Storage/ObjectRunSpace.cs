@@ -251,7 +251,7 @@ namespace Storage
                                 NumericExpression expression = (this.ElementDefinition as IExportContext2).GetDisplayNameProperty();
                                 if (expression.HasValueFor(this, this.ParentRunSpace) == 1)
                                 {
-                                    ExpressionValue value = (ExpressionValue)expression.F(this, this.ParentRunSpace);
+                                    ExpressionValue value = (ExpressionValue)expression.Evaluate(this, this.ParentRunSpace);
                                     if (value.ResultType == Dorvetec.ExpressionResultType.String)
                                         return value.GetString();
                                 }
@@ -792,8 +792,8 @@ namespace Storage
                 // and rate, and resolves the size index.
                 this.creationTime = this.GetModelContext().CurrentHours();
                 var element = this.ElementDefinition as IExportContext2;
-                var rate = (double)element.GetInitialCostRateProperty().F(this, this.ParentRunSpace);
-                var value = (double)element.GetInitialCostProperty().F(this, this.ParentRunSpace);
+                var rate = (double)element.GetInitialCostRateProperty().Evaluate(this, this.ParentRunSpace);
+                var value = (double)element.GetInitialCostProperty().Evaluate(this, this.ParentRunSpace);
                 // Cost is touched only when the rate or value is nonzero. The rollup is called
                 // directly so ancestors receive the initial amounts.
                 if (rate != 0 || value != 0)

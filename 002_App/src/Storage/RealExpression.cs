@@ -33,7 +33,7 @@ namespace Storage
         {
             get
             {
-                if (this.BU().RequiredValue)
+                if (this.GetDefinition().RequiredValue)
                 {
                     if ((this._timeValue == null) || (this._timeValue == DateTime.MinValue))
                     {
@@ -89,22 +89,22 @@ namespace Storage
         /// TimeValue.
         /// </summary>
         [MemberNotNullWhen(true, nameof(_timeValue))]
-        private bool HasTimeValue => this.BU().RequiredValue ? this._timeValue != null && this._timeValue != DateTime.MinValue : this._timeValue != null;
+        private bool HasTimeValue => this.GetDefinition().RequiredValue ? this._timeValue != null && this._timeValue != DateTime.MinValue : this._timeValue != null;
 
         /// <summary>
         /// Null when the definition is not a DateTimePropertyDefinition or has no format set.
         /// </summary>
-        private string ImportFormat => (this.BU() as DateTimePropertyDefinition)?.DateTimeFormat?.Trim();
+        private string ImportFormat => (this.GetDefinition() as DateTimePropertyDefinition)?.DateTimeFormat?.Trim();
 
         public override string StringValue
         {
             get
             {
-                if ((this.BU() != null) && this.BU().IsKeyColumn())
+                if ((this.GetDefinition() != null) && this.GetDefinition().IsKeyColumn())
                 {
                     if (this.HasTimeValue)
                     {
-                        return (this.BU() as DateTimePropertyDefinition).FormatDateTime(this._timeValue.Value);
+                        return (this.GetDefinition() as DateTimePropertyDefinition).FormatDateTime(this._timeValue.Value);
                     }
                 }
                 else
@@ -116,12 +116,12 @@ namespace Storage
                 }
 
                 // With no usable time, the text is returned as entered.
-                return base.ejP;
+                return base.RawValue;
             }
-            set { base.ejP = value; }
+            set { base.RawValue = value; }
         }
 
-        private string FormatSimple(DateTime value) { return (this.BU() as DateTimePropertyDefinition).FormatDateTimeSimple(value); }
+        private string FormatSimple(DateTime value) { return (this.GetDefinition() as DateTimePropertyDefinition).FormatDateTimeSimple(value); }
 
         public override object SetStringValue(string value, object source, PropertyInstance.PropertyKindHelper mode)
         {
@@ -148,12 +148,12 @@ namespace Storage
             //	If it has the time zone, it wants a parsed time OR  possible column time separators will get mixed up as a time zone; but try to preserve the seconds
             if (DateTime.TryParseExact(value, this.ImportFormat, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out var dt))
             {
-                this.ejP = dt.ToString("O");       //	always preserve seconds, at least
+                this.RawValue = dt.ToString("O");       //	always preserve seconds, at least
             }
             else
             {
                 // A failed parse is stored with the raw input wrapped in the text, not dropped.
-                this.ejP = "CantImport(" + value + ")";
+                this.RawValue = "CantImport(" + value + ")";
             }
         }
 
@@ -163,7 +163,7 @@ namespace Storage
             {
                 // Compares against the simple format, so another spelling of the same moment still
                 // counts as the default.
-                return this.ejP == this.FormatSimple(parsed);
+                return this.RawValue == this.FormatSimple(parsed);
             }
             else
             {
@@ -182,7 +182,7 @@ namespace Storage
             if (this._compiledString != null)
             {
                 //	Already compiled; but it could have gone from nullable to non-nullable, so check that
-                if (this.BU().RequiredValue && string.IsNullOrEmpty(this._compiledString))
+                if (this.GetDefinition().RequiredValue && string.IsNullOrEmpty(this._compiledString))
                 {
                     return ResourceStrings.ErrorPropertyValueIsRequired();
                 }
@@ -194,7 +194,7 @@ namespace Storage
             this._timeValue = null;
 
             string text = this.o(this.ejL);
-            if ((text == "") & this.BU().RequiredValue)
+            if ((text == "") & this.GetDefinition().RequiredValue)
             {
                 return ResourceStrings.ErrorPropertyValueIsRequired();
             }
@@ -203,7 +203,7 @@ namespace Storage
                 return null;
             }
             // For optional values, empty text or "NaN" in any case means no time.
-            if ((string.IsNullOrEmpty(this.ejL) || StringExtensions.IsSameIgnoreCase(this.ejL, "NaN")) && !this.BU().RequiredValue)
+            if ((string.IsNullOrEmpty(this.ejL) || StringExtensions.IsSameIgnoreCase(this.ejL, "NaN")) && !this.GetDefinition().RequiredValue)
             {
                 this._timeValue = null;
             }
@@ -224,7 +224,7 @@ namespace Storage
                 this._timeValue = DateTime.SpecifyKind(this._timeValue.Value, DateTimeKind.Unspecified);
             }
 
-            var definition = (DateTimePropertyDefinition)this.BU();
+            var definition = (DateTimePropertyDefinition)this.GetDefinition();
             if (this._timeValue != null)
             {
                 // The value from definition.IsInfinityAllowed() is the lower bound. It is checked
@@ -249,8 +249,8 @@ namespace Storage
 
         public override TreeItem GetGridItemProperties(ContextFlags flags)
         {
-            PropertyGridFeel feel = (this.BU() as DateTimePropertyDefinition).GetShowTime() ? PropertyGridFeel.dateTime : PropertyGridFeel.date;
-            return new TreeItem(this.BU().Name, this.BU().GetCategory(flags), this.ejP, this.GetDisplayValue(flags), feel, this.BU().GetDisplayName(flags), this.BU().GetDescription(flags, false), new ReferenceProperty<string>(this, this.GetEditText, this.SetEditText, null, this.GetCandidatePropertyReferences));
+            PropertyGridFeel feel = (this.GetDefinition() as DateTimePropertyDefinition).GetShowTime() ? PropertyGridFeel.dateTime : PropertyGridFeel.date;
+            return new TreeItem(this.GetDefinition().Name, this.GetDefinition().GetCategory(flags), this.RawValue, this.GetDisplayValue(flags), feel, this.GetDefinition().GetDisplayName(flags), this.GetDefinition().GetDescription(flags, false), new ReferenceProperty<string>(this, this.GetEditText, this.SetEditText, null, this.GetCandidatePropertyReferences));
         }
 
         public override string GetCultureInvariantStringValue()
@@ -283,12 +283,12 @@ namespace Storage
 
         private string GetEditText()
         {
-            return this.ejP;
+            return this.RawValue;
         }
 
         private void SetEditText(string stringValue)
         {
-            this.ejP = stringValue;
+            this.RawValue = stringValue;
         }
     }
 

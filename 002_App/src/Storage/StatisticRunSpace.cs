@@ -105,7 +105,7 @@ namespace Storage
 
 			// m_stopOnCondition is also fixed at initialization. After that, the expression is
 			// evaluated again on every observation.
-			if (m_stopOnCondition && m_elementDefinition.ReportOnEndProperty.F(this, ParentRunSpace) > 0d)
+			if (m_stopOnCondition && m_elementDefinition.ReportOnEndProperty.Evaluate(this, ParentRunSpace) > 0d)
 			{
 				// Should we trace?
 				if (TraceFlag)

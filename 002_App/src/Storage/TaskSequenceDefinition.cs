@@ -371,11 +371,11 @@ namespace Storage
 
 	    public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext context)
 	    {
-		    // For models read from versions below 154, ejP on the LogTasks property is set to True
+		    // For models read from versions below 154, RawValue on the LogTasks property is set to True
 		    // before the base class loads its own old defaults.
 		    if (context.GetFileVersion() < 154)
 		    {
-			    StartScopeProperty.ejP = BooleanType.True.ToString();
+			    StartScopeProperty.RawValue = BooleanType.True.ToString();
 		    }
 		    base.LoadOldDefaultValuesForLoadFrom(context);
 	    }

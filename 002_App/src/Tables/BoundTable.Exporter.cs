@@ -427,7 +427,7 @@ namespace Tables
 				{
 					return null;
 				}
-				return dataRow[columnIndex].ejP;
+				return dataRow[columnIndex].RawValue;
 			}
 			return GetComputedCellValue(columnIndex, reason, orderedRowIndex, stateValueProvider, targetResultProvider)?.ToString();
 		}
@@ -463,11 +463,11 @@ namespace Tables
 				// column, not the reference itself.
 				if (referenceSupport != null && referenceSupport.GetResolvedRow() != null)
 				{
-					return referenceSupport.GetResolvedRow()[(rowItem.BU() as TableKeyProperty).KeyColumn.PropertyIndex].GetNativeObject();
+					return referenceSupport.GetResolvedRow()[(rowItem.GetDefinition() as TableKeyProperty).KeyColumn.PropertyIndex].GetNativeObject();
 				}
 				if (rowItem is ModelObjectProperty)
 				{
-					return rowItem.ejP;
+					return rowItem.RawValue;
 				}
 				return rowItem.GetNativeObject();
 			}

@@ -60,18 +60,18 @@ namespace Tables
         #region Table event fuctions
         internal void InsertRow(TableRow row, PropertyInstance property) 
         {
-            this.ClearCachedColumn(property.BU());
+            this.ClearCachedColumn(property.GetDefinition());
             if (this.changeTracker2 != null) { this.changeTracker2.AddPropertyGroupBinding(row, property, this); }
         }
         internal void InsertRowAt(TableRow row, PropertyInstance property,  int index) 
         {
-            this.ClearCachedColumn(property.BU());
+            this.ClearCachedColumn(property.GetDefinition());
             if (this.changeTracker2 != null) { this.changeTracker2.NotifyTableKeyInserted(row, property, this, index); }
         }
         internal  void ReplaceRow(TableRow row, PropertyInstance property) 
         {
             InvalidateForeignKeyGroups();
-            this.ClearCachedColumn(property.BU());
+            this.ClearCachedColumn(property.GetDefinition());
             if (this.changeTracker2 != null) { this.changeTracker2.NotifyTableKeyReplaced(row, property, this); }
         }
         internal void RaiseChanged(TableRow row, PropertyInstance property) 

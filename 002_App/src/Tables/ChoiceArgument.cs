@@ -26,7 +26,7 @@ namespace Tables
         public ItemReference ResolveItem(ExecutionContext context, ObjectRunSpace runSpace)
         {
             var name = StringValue?.Trim();
-            if (string.IsNullOrEmpty(name) || name == BU().NullString)
+            if (string.IsNullOrEmpty(name) || name == GetDefinition().NullString)
                 return new ItemReference(null, null, runSpace, null, name);
             for (var space = runSpace; space != null; space = space.ParentRunSpace)
             {
@@ -39,7 +39,7 @@ namespace Tables
                     }
                 }
             }
-            var group = Bu()?.Find(instance => instance is RepeatGroup && string.Equals(instance.Name, name, StringComparison.OrdinalIgnoreCase), AllocationModel.FactoryFlag.Flag0) as RepeatGroup;
+            var group = OwningRow?.Find(instance => instance is RepeatGroup && string.Equals(instance.Name, name, StringComparison.OrdinalIgnoreCase), AllocationModel.FactoryFlag.Flag0) as RepeatGroup;
             return new ItemReference(null, group, runSpace, null, name);
         }
     }

@@ -47,7 +47,7 @@ namespace Tables
             }
         }
 
-        public RepeatingPropertyDefinition GetRepeatingDefinition() => (RepeatingPropertyDefinition)BU();
+        public RepeatingPropertyDefinition GetRepeatingDefinition() => (RepeatingPropertyDefinition)GetDefinition();
 
         /// <summary>
         /// The live list of rows.
@@ -57,7 +57,7 @@ namespace Tables
         GalteZa.IRows GalteZa.IRepeatingProperty.Rows => rows;
 
         /// <summary>The row that holds this group (in its owner's properties or in an outer group's row).</summary>
-        public TableRow GetParentRow() => Bu();
+        public TableRow GetParentRow() => OwningRow;
 
         public int Count => rows.Count;
 
@@ -73,7 +73,7 @@ namespace Tables
         /// </summary>
         public ObjectInstance GetOwnerInstance()
         {
-            for (var row = Bu(); row != null; row = row.ParentGroup?.Bu())
+            for (var row = OwningRow; row != null; row = row.ParentGroup?.OwningRow)
             {
                 if (row.Parent != null)
                     return row.Parent;
@@ -187,7 +187,7 @@ namespace Tables
         /// </summary>
         public string GetDefaultRowSetting(PropertyInstance instance, TableRow row, string attributeName)
         {
-            var tuples = GetRepeatingDefinition().GetTuples(Bu()?.Accessor);
+            var tuples = GetRepeatingDefinition().GetTuples(OwningRow?.Accessor);
             if (tuples == null || row == null || row.RowIndex < 0 || row.RowIndex >= tuples.Count)
                 return null;
             return tuples[row.RowIndex].GetValueFor(instance.Name + "." + attributeName);
@@ -312,7 +312,7 @@ namespace Tables
         {
             Storage.ObjectRunSpace groupRunSpace = null;
             RepeatGroup group = ResolveGroup(runSpace, ref groupRunSpace);
-            return group == null ? new AllocationModel.ResolutionKey(null, null) : new AllocationModel.ResolutionKey(group.Bu(), groupRunSpace);
+            return group == null ? new AllocationModel.ResolutionKey(null, null) : new AllocationModel.ResolutionKey(group.OwningRow, groupRunSpace);
         }
 
         /// <summary>The value of the group in an expression: its row count in effect.</summary>

@@ -23,7 +23,7 @@ namespace Tables
         {
         }
 
-        public TDefinition GetRuleDefinition() => (TDefinition)BU();
+        public TDefinition GetRuleDefinition() => (TDefinition)GetDefinition();
 
         /// <summary>
         /// The id a saved model stores for the chosen rule.
@@ -50,7 +50,7 @@ namespace Tables
         public override string CompileValue()
         {
             var name = StringValue?.Trim();
-            if (string.IsNullOrEmpty(name) || name == BU().NullString)
+            if (string.IsNullOrEmpty(name) || name == GetDefinition().NullString)
             {
                 SetElement(null);
                 return null;
@@ -80,7 +80,7 @@ namespace Tables
         {
             if (property == null)
                 return null;
-            var values = GetRuleDefinition().FindValuesFor(Bu()?.Accessor);
+            var values = GetRuleDefinition().FindValuesFor(OwningRow?.Accessor);
             if (values == null)
                 return null;
             foreach (var value in values)
@@ -142,7 +142,7 @@ namespace Tables
                 }
                 else if (reader.NodeType == XmlNodeType.Element && element == null && text != null)
                 {
-                    stringValue = BU().GetPropertyValueFixup(readContext, text);
+                    stringValue = GetDefinition().GetPropertyValueFixup(readContext, text);
                     bB();
                     H(CompileValue());
                     if (element == null || !element.ReadXml(reader, readContext))
@@ -161,7 +161,7 @@ namespace Tables
             reader.ReadEndElement();
             if (element == null)
             {
-                stringValue = BU().GetPropertyValueFixup(readContext, text ?? string.Empty);
+                stringValue = GetDefinition().GetPropertyValueFixup(readContext, text ?? string.Empty);
                 bB();
                 H(CompileValue());
             }

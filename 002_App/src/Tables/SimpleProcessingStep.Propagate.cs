@@ -17,13 +17,13 @@ namespace Tables
         public void ShowsProperty(Properties2.PropertyInstance property) { currentProperty = property; }
         private PropertyGrid2.IGridObject GetGridObject()
         {
-            // Returns Bu() when its ParentGroup is set, otherwise falls back to Bu().Parent; null when there
-            // is no current property or Bu() is null.
-            if (GetCurrentProperty()?.Bu() != null)
-                if (GetCurrentProperty().Bu().ParentGroup != null)
-                    return GetCurrentProperty().Bu();
+            // Returns OwningRow when its ParentGroup is set, otherwise falls back to OwningRow.Parent; null when there
+            // is no current property or OwningRow is null.
+            if (GetCurrentProperty()?.OwningRow != null)
+                if (GetCurrentProperty().OwningRow.ParentGroup != null)
+                    return GetCurrentProperty().OwningRow;
                 else
-                    return GetCurrentProperty().Bu().Parent;
+                    return GetCurrentProperty().OwningRow.Parent;
             else
                 return null;
         }

@@ -64,7 +64,7 @@ namespace Tables
             }
             // Text that resolves as a reference to another property of this kind in the owner
             // keeps table and column null; ResolveValue then follows that reference.
-            if (this.TryResolveReference<TableAndColumnPropertyDefinition>(y, PropertyInstance.LookupScope.Owner))
+            if (this.A<TableAndColumnPropertyDefinition>(y, PropertyInstance.LookupScope.Owner))
             {
                 return null;
             }

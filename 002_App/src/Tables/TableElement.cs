@@ -56,7 +56,7 @@ namespace Tables
         {
             // Stored text is reset whenever the property gets a new definition, so text entered
             // under the old definition is not kept.
-            ejP = BU().NullString;
+            RawValue = GetDefinition().NullString;
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace Tables
             {
                 // An empty value is an error only when the definition requires a value; otherwise
                 // it compiles as valid with no schedule.
-                return BU().RequiredValue ? global::Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
+                return GetDefinition().RequiredValue ? global::Localization.ResourceStrings.ErrorPropertyValueIsRequired() : null;
             }
 
             // When this check passes, the value counts as valid but schedule stays null.
@@ -91,7 +91,7 @@ namespace Tables
                 return null;
             }
 
-            ScheduleType scheduleType = ((SchedulePropertyDefinition)(object)BU()).TypeOfSchedule;
+            ScheduleType scheduleType = ((SchedulePropertyDefinition)(object)GetDefinition()).TypeOfSchedule;
 
             var collections = GetOwningModel();
             if (collections != null)
@@ -133,13 +133,13 @@ namespace Tables
         {
             // The grid shows and edits the raw stored text, not the resolved schedule name.
             return new TreeItem(
-                this.BU().Name,
-                this.BU().GetCategory(r),
-                this.ejP,
+                this.GetDefinition().Name,
+                this.GetDefinition().GetCategory(r),
+                this.RawValue,
                 this.GetDisplayValue(r),
                 PropertyGridFeel.editlist,
-                this.BU().GetDisplayName(r), 
-                this.BU().GetDescription(r, false), 
+                this.GetDefinition().GetDisplayName(r), 
+                this.GetDefinition().GetDescription(r, false), 
                 new ReferenceProperty<string>(
                 this,
                 () =>this.Value(),
@@ -161,14 +161,14 @@ namespace Tables
                 {
                     return schedule.GetName();
                 }
-                return this.ejP;
+                return this.RawValue;
             }//get
 
             set 
             {
                 // Setting does not clear schedule, so the getter keeps returning the resolved name
                 // until CompileValue runs again.
-                this.ejP = value;
+                this.RawValue = value;
             }//set
         }//property
 
@@ -186,11 +186,11 @@ namespace Tables
 
         private string Value()
         {
-            return this.ejP;
+            return this.RawValue;
         }
         private void Value(string value)
         {
-            this.ejP = value;
+            this.RawValue = value;
         }
 
         /// <summary>

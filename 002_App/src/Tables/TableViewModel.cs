@@ -54,7 +54,7 @@ namespace Tables
                 {
                     PropertyInstance value = row[key.PropertyIndex];
                     // If the value has the same name as an existing value, both are marked as duplicates.
-                    string propertyvalue = value.ejP;
+                    string propertyvalue = value.RawValue;
                     if (propertyvalue == null)
                         continue;
                     if (uniqueValues.TryGetValue(propertyvalue, out PropertyInstance existing))
@@ -115,13 +115,13 @@ namespace Tables
                 return;
 
             // Only key columns of the bound table are checked; other properties are left alone.
-            if (this.definition is TableDefinition table && table.DataSource?.IsKeyProperty(prop.BU()) == true)
+            if (this.definition is TableDefinition table && table.DataSource?.IsKeyProperty(prop.GetDefinition()) == true)
             {
                 foreach (KeyValuePair<CellKey, TableRowBindingList> pair in pendingReferences)
                 {
                     // Views built for the edited row are refreshed without their flag, and views
                     // in other rows whose key column matches the new value are refreshed with it.
-                    if (pair.Key.Row == prop.Bu())
+                    if (pair.Key.Row == prop.OwningRow)
                     {
                         pair.Value.Refresh(false);
                     }
@@ -129,10 +129,10 @@ namespace Tables
                     {
                         if (pair.Key.Column?.KeyColumn != null)
                         {
-                            if (pair.Key.Column?.KeyColumn == prop.BU())
+                            if (pair.Key.Column?.KeyColumn == prop.GetDefinition())
                             {
                                 PropertyInstance groupColumnValue = pair.Key.Row[pair.Key.Column.KeyColumn.PropertyIndex];
-                                if (groupColumnValue?.ejP != null && StringExtensions.IsSameIgnoreCaseAlt(groupColumnValue.ejP, value))
+                                if (groupColumnValue?.RawValue != null && StringExtensions.IsSameIgnoreCaseAlt(groupColumnValue.RawValue, value))
                                 {
                                     pair.Value.Refresh(true);
                                 }
@@ -144,17 +144,17 @@ namespace Tables
                 // Checked later, when the scope is exited
                 if (this.LoadScope.IsActive)
                 {
-                    this.pendingTables.Add(prop.BU());
+                    this.pendingTables.Add(prop.GetDefinition());
                     return;
                 }
 
                 BoundTable modelElement = table.DataSource.GetOutputTable();
                 foreach (TableRow otherRow in modelElement.GetTableInfo().Rows)
                 {
-                    PropertyInstance otherValue = otherRow[prop.BU().PropertyIndex];
+                    PropertyInstance otherValue = otherRow[prop.GetDefinition().PropertyIndex];
                     // The edited cell itself is skipped, so only a different row holding the same
                     // value counts as a repeat.
-                    if (!ReferenceEquals(otherValue, prop) && StringExtensions.IsSameIgnoreCaseAlt(otherValue.ejP, prop.ejP))
+                    if (!ReferenceEquals(otherValue, prop) && StringExtensions.IsSameIgnoreCaseAlt(otherValue.RawValue, prop.RawValue))
                     {
                         otherValue.H(ResourceStrings.ErrorDuplicateKeyValue());
                         modelElement.Parent?.SetPropertyError(otherValue, otherValue.Name);
@@ -172,18 +172,18 @@ namespace Tables
         public override object PropertyUpdated(PropertyInstance value, bool initializingPropertyGrid, object oldValue)
         {
             TableDefinition table = this.definition as TableDefinition;
-            if (table.DataSource.IsKeyProperty(value.BU()))
+            if (table.DataSource.IsKeyProperty(value.GetDefinition()))
             {
                 BoundTable modelElement = table.DataSource.GetOutputTable();
                 // References held by the other rows are cleared before the edited row is replaced,
                 // so the value ends up referenced from this row alone.
                 this.ClearOtherReferences(modelElement, value);
 
-                table.DataSource.GetOutputTable().ReplaceRow(value.Bu(), value);
+                table.DataSource.GetOutputTable().ReplaceRow(value.OwningRow, value);
             }
             else
             {
-                table.DataSource.GetOutputTable().RaiseChanged(value.Bu(), value);
+                table.DataSource.GetOutputTable().RaiseChanged(value.OwningRow, value);
             }
             return base.PropertyUpdated(value, initializingPropertyGrid, oldValue);
         }
@@ -227,7 +227,7 @@ namespace Tables
 
             foreach (TableRow otherRow in modelElement.GetTableInfo().Rows)
             {
-                PropertyInstance otherValue = otherRow[value.BU().PropertyIndex];
+                PropertyInstance otherValue = otherRow[value.GetDefinition().PropertyIndex];
                 if (!ReferenceEquals(otherValue, value) && otherValue.ejo != null)
                 {
                     otherValue.I(null);
@@ -241,7 +241,7 @@ namespace Tables
             // Each key cell of the new row is inserted at its index before the whole row is added.
             for (int i = 0; i < row.Count; i++)
             {
-                if (model.IsKeyProperty(row[i].BU()))
+                if (model.IsKeyProperty(row[i].GetDefinition()))
                     model.GetOutputTable().InsertRowAt(row, row[i], index);
             }
             model.GetOutputTable().AddRow(row);
@@ -253,7 +253,7 @@ namespace Tables
             TableModel model = (this.definition as TableDefinition).DataSource;
             for (int i = 0; i < row.Count; i++)
             {
-                if (model.IsKeyProperty(row[i].BU()))
+                if (model.IsKeyProperty(row[i].GetDefinition()))
                 {
                     // The row's key cells are re-inserted and other rows' references cleared
                     // before the row itself is removed.

@@ -22,7 +22,7 @@ namespace Tables
         }
         public override TreeItem GetGridItemProperties(ContextFlags flags)
         {
-            TreeItem item = new(BU().Name, BU().GetCategory(flags), ejP, this.GetDisplayValue(flags), PropertyGridFeel.list, BU().GetDisplayName(flags), BU().GetDescription(flags, false), new ReferenceProperty<string>(this, GetText, SetText));
+            TreeItem item = new(PropertyDefinition.Name, PropertyDefinition.GetCategory(flags), RawValue, this.GetDisplayValue(flags), PropertyGridFeel.list, PropertyDefinition.GetDisplayName(flags), PropertyDefinition.GetDescription(flags, false), new ReferenceProperty<string>(this, GetText, SetText));
             return item;
         }
 
@@ -36,9 +36,9 @@ namespace Tables
                 {
                     return definition.Name;
                 }
-                return base.ejP;
+                return base.RawValue;
             }
-            set => base.ejP = value;
+            set => base.RawValue = value;
         }
 
         public override string CompileValue()
@@ -50,7 +50,7 @@ namespace Tables
 
             if (this.IsBlank())
             {
-                if (BU().RequiredValue)
+                if (PropertyDefinition.RequiredValue)
                 {
                     // An empty value is an error only when required; otherwise null means no
                     // error.
@@ -109,12 +109,12 @@ namespace Tables
 
         private string GetText()
         {
-            return ejP;
+            return RawValue;
         }
 
         private void SetText(string value)
         {
-            ejP = value;
+            RawValue = value;
         }
     }
 }

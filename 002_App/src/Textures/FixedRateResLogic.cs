@@ -393,7 +393,7 @@ namespace Textures
       // properties to match existing behavior.
       // This method executes BEFORE reading the property values from the XML.
       if (info.GetFileVersion() < 32)
-        GetTransferOutConstraints().ejP = TransferConstraintsType.Disable.ToString();
+        GetTransferOutConstraints().RawValue = TransferConstraintsType.Disable.ToString();
 
       base.LoadOldDefaultValuesForLoadFrom(info);
     }

@@ -81,7 +81,7 @@ internal class ObjectPropertyReference : Operation {
     {
         // Each link in the chain is checked for null first, so a reference that has not been
         // filled in simply reports that it does not reference the list.
-        if (DefinitionReference != null && DefinitionReference.ParentGroup != null && DefinitionReference.ParentGroup.Bu() != null && DefinitionReference.ParentGroup.Bu().Parent == l)
+        if (DefinitionReference != null && DefinitionReference.ParentGroup != null && DefinitionReference.ParentGroup.OwningRow != null && DefinitionReference.ParentGroup.OwningRow.Parent == l)
         {
             return true;
         }
@@ -111,8 +111,8 @@ internal class ObjectPropertyReference : Operation {
     {
         // Unlike MakesListReference, this line does no null checks, so it needs
         // DefinitionReference and its list chain to be set.
-        var table = DefinitionReference.ParentGroup.Bu().Parent as ObjectList;
-        var refName = DefinitionReference[0].ejP;
+        var table = DefinitionReference.ParentGroup.OwningRow.Parent as ObjectList;
+        var refName = DefinitionReference[0].RawValue;
         var needsEscape = String.Empty;
         // A name that does not pass the name check is wrapped in backticks so that it still parses
         // when read back.

@@ -73,7 +73,7 @@ internal class TableColumnReference : Operation {
                 {
                     // A plain table is turned into its repeating property definition and evaluated
                     // against the executing object.
-                    valueStack[pointer] = (ExpressionValue)((RepeatingPropertyDefinition)lkRef.Table.BU()).EvaluateToken(tokenRunSpace, objectRunSpace);
+                    valueStack[pointer] = (ExpressionValue)((RepeatingPropertyDefinition)lkRef.Table.GetDefinition()).EvaluateToken(tokenRunSpace, objectRunSpace);
                 }
                 else
                 {

@@ -79,7 +79,7 @@ internal class TableLookupNode : Operation, IParameterCountable {
                     {
                         Table = value.Group,
                         Owner = value.Parent,
-                        RepeatGroup = value.Table != null ? value.Table.BU() as RepeatingPropertyDefinition : null,
+                        RepeatGroup = value.Table != null ? value.Table.GetDefinition() as RepeatingPropertyDefinition : null,
                         RepeatGroupInstance = value.Table
                     }.Evaluate(tokenRunSpace, objectRunSpace, tableElementRunSpace, parentRunSpace, requiresRunSpaceArgument, errorReporter, rowIndex, columnIndex);
 

@@ -35,7 +35,7 @@ namespace Visuals
 			{
 				using (global::DataTable2.PooledRunSpace contextExecution = GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (global::LogExpressions.ElementRunSpace)ParentRunSpace, ParentRunSpace, (global::Descriptors.RunSpaceTableCache)null))
 				{
-					var ab = (double)element.GetResourceUsageCostRate().F(contextExecution, ParentRunSpace);
+					var ab = (double)element.GetResourceUsageCostRate().Evaluate(contextExecution, ParentRunSpace);
 					// A negative rate is reported but still returned.
 					if (ab < 0)
 					{
@@ -53,7 +53,7 @@ namespace Visuals
 		{
 			if (chargesResourceUsageCost)
 			{
-				var ab = (double)element.GetResourceUsageCostRate().F(ExecutionContext, ParentRunSpace);
+				var ab = (double)element.GetResourceUsageCostRate().Evaluate(ExecutionContext, ParentRunSpace);
 				if (ab < 0)
 				{
 					global::Properties.ErrorReporter.ReportErrorInContext(this, string.Format(global::Localization.ResourceStrings.ErrorNegativeCostParameterException(), (object)ab, (object)element.GetResourceUsageCostRate().GetHierarchicalName()));

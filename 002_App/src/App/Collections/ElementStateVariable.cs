@@ -93,7 +93,7 @@ namespace App.Collections
 
         protected override ExpressionValue GetTableValueForArrayInitialization(PropertyInstance prop, ObjectRunSpace inp)
         {
-            var value = (ExpressionValue) prop.F(null, inp);
+            var value = (ExpressionValue) prop.Evaluate(null, inp);
             return value.ResultType == ExpressionResultType.ElementReference ? value : new ExpressionValue((ElementRunSpace) null);
         }
 

@@ -133,7 +133,7 @@ namespace App.Inventory
             // base load runs.
             if (context.GetFileVersion() < 189)
             {
-                this.GetShowCount().ejP = BooleanType.True.ToString();
+                this.GetShowCount().RawValue = BooleanType.True.ToString();
             }
             base.LoadOldDefaultValuesForLoadFrom(context);
         }

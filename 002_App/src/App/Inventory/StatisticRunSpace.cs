@@ -485,7 +485,7 @@ namespace App.Inventory {
                 this.SetElementType((Dorvetec.DorvetecEnums.StatisticElementType)(object)this.element.GetStatisticTypeExpr().GetEnumValue((Calendars.ExecutionContext)this, this.ParentRunSpace));
                 switch (this.GetElementType()) {
                     case Dorvetec.DorvetecEnums.StatisticElementType.Tally:
-                        this.resultsSource = (OutputStatisticRunSpace)(object)(LogExpressions.ElementRunSpace)this.element.GetTallyResultsSource().F(this, this.ParentRunSpace);
+                        this.resultsSource = (OutputStatisticRunSpace)(object)(LogExpressions.ElementRunSpace)this.element.GetTallyResultsSource().Evaluate(this, this.ParentRunSpace);
                         if ((this.resultsSource != null)) {
                             OutputStatisticRunSpace outputStatistic = (object)this.resultsSource as OutputStatisticRunSpace;
                             this.tallyObserver = new Steps2.TimeSinceLastRecord(outputStatistic);
@@ -493,7 +493,7 @@ namespace App.Inventory {
                         }
                         break;
                     case Dorvetec.DorvetecEnums.StatisticElementType.TimeWeighted:
-                        this.resultsSource = (StateStatisticRunSpace)(object)(LogExpressions.ElementRunSpace)this.element.GetTimePersistentResultsSource().F(this, this.ParentRunSpace);
+                        this.resultsSource = (StateStatisticRunSpace)(object)(LogExpressions.ElementRunSpace)this.element.GetTimePersistentResultsSource().Evaluate(this, this.ParentRunSpace);
                         if ((this.resultsSource != null)) {
                             StateStatisticRunSpace stateStatistic = (object)this.resultsSource as StateStatisticRunSpace;
                             this.timeWeightedStatistic = new Steps2.TimeWeightedStatistic(stateStatistic);
@@ -501,7 +501,7 @@ namespace App.Inventory {
                         }
                         break;
                     case Dorvetec.DorvetecEnums.StatisticElementType.Counter:
-                        this.resultsSource = (Storage.StatisticRunSpace)(object)(LogExpressions.ElementRunSpace)this.element.GetCountResultsSource().F(this, this.ParentRunSpace);
+                        this.resultsSource = (Storage.StatisticRunSpace)(object)(LogExpressions.ElementRunSpace)this.element.GetCountResultsSource().Evaluate(this, this.ParentRunSpace);
                         if ((this.resultsSource != null)) {
                             Storage.StatisticRunSpace counterStatistic = (object)this.resultsSource as Storage.StatisticRunSpace;
                             this.counterTally = new Steps2.ObservationTally(counterStatistic);
@@ -514,7 +514,7 @@ namespace App.Inventory {
                     // Otherwise the anchor comes from the anchor-time expression.
                     double anchorTime = (((Dorvetec.DorvetecEnums.AnchorDateType)(object)this.element.GetAnchorDateTypeExpr().GetEnumValue((Calendars.ExecutionContext)this, this.ParentRunSpace) 
                                 == Dorvetec.DorvetecEnums.AnchorDateType.InitialSimulationStart) 
-                                ? 0 : ((double)(this.element.GetAnchorTimeExpr().F(this, this.ParentRunSpace))));
+                                ? 0 : ((double)(this.element.GetAnchorTimeExpr().Evaluate(this, this.ParentRunSpace))));
                     int rowCount = this.element.GetObservationCountSource().GetRowCount((Calendars.ExecutionContext)this, this.ParentRunSpace, (LogExpressions.ElementRunSpace)this);
                     System.Collections.Generic.List<Steps2.HistogramBin> bins = new System.Collections.Generic.List<Steps2.HistogramBin>(rowCount);
                     for (int row = 0; (row < rowCount); row = (row + 1)) {

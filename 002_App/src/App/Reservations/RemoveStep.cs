@@ -219,7 +219,7 @@ namespace App.Reservations
                     else
                     {
                         // Remove the object based on the rank index 
-                        var rankIndex = (int)(double)this.RankIndexProperty.F(c, c.ParentRunSpace);
+                        var rankIndex = (int)(double)this.RankIndexProperty.Evaluate(c, c.ParentRunSpace);
                         if (c.TraceFlag)
                             c.traceMethod(c, ScopeKind.Scope0, string.Format(ResourceStrings.RemoveStepRemovingObjectAtRankIndexFromQueue(), (object)rankIndex.ToString(), (object)queue.GetHierarchicalName()));
 

@@ -71,7 +71,7 @@ namespace App.Reservations
         /// <summary>
         /// The summary is taken from the failure name property.
         /// </summary>
-        public override string GetSummary() { return this.FailureName.ejP; }
+        public override string GetSummary() { return this.FailureName.RawValue; }
         public override void Execute(Definitions.TokenRunSpace2 context)
         {
             FailureRunSpace failure = ElementResolver.ResolveSpecificElement<FailureRunSpace>(context, this.FailureName, false, false);

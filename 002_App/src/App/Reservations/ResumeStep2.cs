@@ -107,11 +107,11 @@ namespace App.Reservations {
 			if (context.GetFileVersion() < 56) {
 				try {
 					if (StringExtensions.IsSameIgnoreCase(ResumeTypeProperty().StringValue, "AssociatedObjectMovement")) {
-						ResumeTypeProperty().ejP = SuspendResumeType.Movement.ToString();
-						ObjectTypeProperty().ejP = SuspendResumeObjectType.AssociatedObject.ToString();
+						ResumeTypeProperty().RawValue = SuspendResumeType.Movement.ToString();
+						ObjectTypeProperty().RawValue = SuspendResumeObjectType.AssociatedObject.ToString();
 					} else if (StringExtensions.IsSameIgnoreCase(ResumeTypeProperty().StringValue, "ParentObjectMovement")) {
-						ResumeTypeProperty().ejP = SuspendResumeType.Movement.ToString();
-						ObjectTypeProperty().ejP = SuspendResumeObjectType.ParentObject.ToString();
+						ResumeTypeProperty().RawValue = SuspendResumeType.Movement.ToString();
+						ObjectTypeProperty().RawValue = SuspendResumeObjectType.ParentObject.ToString();
 					}
 				} catch (System.Exception ex) {
 					Trace.TraceError("Exception doing version upgrade for resume step. Message " + ex.Message + ", Stack trace: " + ex.StackTrace);
@@ -613,7 +613,7 @@ namespace App.Reservations {
 		public override void LoadOldDefaultValuesForLoadFrom(XmlReadContext context) {
 			if (context.GetFileVersion() < 114) {
 				// Models from before format 114 keep their old default token wait action.
-				TokenWaitActionProperty().ejP = TransferTokenWaitAction.SelectThenWaitOutputQueue.ToString();
+				TokenWaitActionProperty().RawValue = TransferTokenWaitAction.SelectThenWaitOutputQueue.ToString();
 			}
 			base.LoadOldDefaultValuesForLoadFrom(context);
 		}

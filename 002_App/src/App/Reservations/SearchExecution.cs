@@ -81,7 +81,7 @@ namespace App.Reservations
 			this.maxItemsExpression = maxItemsProperty;
 			this.savedIndexState = savedIndexStateProperty;
 			this.savedCountState = savedCountStateProperty;
-			this.copyRowReferences = ((double)copyRowReferencesProperty.F(token, token.ParentRunSpace) > 0.0);
+			this.copyRowReferences = ((double)copyRowReferencesProperty.Evaluate(token, token.ParentRunSpace) > 0.0);
 			// When preparation fails the instance holds no candidates and IsPrepared stays false;
 			// callers should not run Execute in that case.
 			this.IsPrepared = this.PrepareCollection(objectInstance, objectReference, objectList, seizingObjectType, seizingObject, queueState, tableName, restrictRows, rowConflictResolution, nodeList, transporterList, node, network, resourceType, resource);
@@ -229,7 +229,7 @@ namespace App.Reservations
 				// With row restriction on, only the row indexes returned by the fence are
 				// searched. A null fence leaves rowIndexes null, which means every row of the
 				// table.
-				if ((double)restrictRows.F(this.Context, this.Context.ParentRunSpace) > 0.0)
+				if ((double)restrictRows.Evaluate(this.Context, this.Context.ParentRunSpace) > 0.0)
 				{
 					RunSpaceTableCache fence = FenceLookup.FindFenceOut(this.table.Group, this.table.Parent, this.Context, null, ((ElementRunSpace)this.Context.ParentRunSpace)?.GetRunContext(), ((ElementRunSpace)this.Context).GetRunContext().SearchRelatedRowsOnlyOptionAlwaysLooksForBestForeignKeyRelationship() ? StatisticsLevel.Level1 : StatisticsLevel.Level0, "Search Execution Check Collection");
 					this.rowIndexes = fence?.GetRowIndexes(this.table.Group, this.table.Parent);
@@ -439,7 +439,7 @@ namespace App.Reservations
 					// The value is floored and clamped to the int range before the cast, so 2.7
 					// gives 2 and 1e12 gives int.MaxValue. A value below 1 skips the search, so
 					// zero matches are saved.
-					double d = Math.Floor((double)this.maxItemsExpression.F(this.Context, this.Context.ParentRunSpace));
+					double d = Math.Floor((double)this.maxItemsExpression.Evaluate(this.Context, this.Context.ParentRunSpace));
 					if (d > 2147483647.0)
 					{
 						this.maxItems = int.MaxValue;
@@ -472,16 +472,16 @@ namespace App.Reservations
 						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeBackward(), this.maxItems.ToString()));
 						break;
 					case SearchType.MinimizeReturnValue:
-						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeMinimizeExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.ejP : this.searchExpression.GetExpressionText(this.Context, this.Context.ParentRunSpace)));
+						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeMinimizeExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.RawValue : this.searchExpression.GetExpressionText(this.Context, this.Context.ParentRunSpace)));
 						break;
 					case SearchType.MaximizeReturnValue:
-						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeMaximizeExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.ejP : this.searchExpression.GetExpressionText(this.Context, this.Context.ParentRunSpace)));
+						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeMaximizeExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.RawValue : this.searchExpression.GetExpressionText(this.Context, this.Context.ParentRunSpace)));
 						break;
 					case SearchType.ForwardSumReturnValue:
-						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeForwardSumExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.ejP : this.searchExpression.GetExpressionText(this.Context, this.Context.ParentRunSpace)));
+						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeForwardSumExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.RawValue : this.searchExpression.GetExpressionText(this.Context, this.Context.ParentRunSpace)));
 						break;
 					case SearchType.BackwardSumReturnValue:
-						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeBackwardSumExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.ejP : this.searchExpression.GetExpressionText(this.Context, this.Context.ParentRunSpace)));
+						this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepSearchTypeBackwardSumExpression(), this.maxItems.ToString(), (this.collectionType == SearchCollectionType.TableRows) ? this.searchExpression.RawValue : this.searchExpression.GetExpressionText(this.Context, this.Context.ParentRunSpace)));
 						break;
 					}
 					this.Context.traceMethod(this.Context, ScopeKind.Scope0, string.Format(ResourceStrings.SearchStepIndexRangeOfSearch(), this.startIndex.ToString(), this.endIndex.ToString()));
@@ -649,7 +649,7 @@ namespace App.Reservations
 		{
 			if (this.startingIndexExpression.HasValueFor(this.Context, this.Context.ParentRunSpace) == 1.0)
 			{
-				double d = Math.Floor((double)this.startingIndexExpression.F(this.Context, this.Context.ParentRunSpace));
+				double d = Math.Floor((double)this.startingIndexExpression.Evaluate(this.Context, this.Context.ParentRunSpace));
 				if (d > 2147483647.0)
 				{
 					this.startIndex = int.MaxValue;
@@ -687,7 +687,7 @@ namespace App.Reservations
 		{
 			if (this.endingIndexExpression.HasValueFor(this.Context, this.Context.ParentRunSpace) == 1.0)
 			{
-				double d = Math.Floor((double)this.endingIndexExpression.F(this.Context, this.Context.ParentRunSpace));
+				double d = Math.Floor((double)this.endingIndexExpression.Evaluate(this.Context, this.Context.ParentRunSpace));
 				if (d > 2147483647.0)
 				{
 					this.endIndex = int.MaxValue;

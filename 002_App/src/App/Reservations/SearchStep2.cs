@@ -527,17 +527,17 @@ namespace App.Reservations
             // owner DiscreteEventController.
             if( context.GetFileVersion() < 18 )
             {
-                // The stored value is read from ejL and the new value is written to ejP. The
+                // The stored value is read from ejL and the new value is written to RawValue. The
                 // comparison ignores case, so "objectsseizedbyassociatedobject" also matches.
                 if( String.Equals( this.CollectionType().StringValue, "ObjectsSeizedByAssociatedObject", StringComparison.OrdinalIgnoreCase ) )
                 {
-                    this.CollectionType().ejP = Dorvetec.DorvetecEnums.SearchCollectionType.ObjectsSeizedByResource.ToString();
-                    this.OwnerType().ejP = Dorvetec.DorvetecEnums.OwnerType.Object.ToString();
+                    this.CollectionType().RawValue = Dorvetec.DorvetecEnums.SearchCollectionType.ObjectsSeizedByResource.ToString();
+                    this.OwnerType().RawValue = Dorvetec.DorvetecEnums.OwnerType.Object.ToString();
                 }
                 else if( String.Equals( this.CollectionType().StringValue, "ObjectsSeizedByParentObject", StringComparison.OrdinalIgnoreCase ) )
                 {
-                    this.CollectionType().ejP = Dorvetec.DorvetecEnums.SearchCollectionType.ObjectsSeizedByResource.ToString();
-                    this.OwnerType().ejP = Dorvetec.DorvetecEnums.OwnerType.DiscreteEventController.ToString();
+                    this.CollectionType().RawValue = Dorvetec.DorvetecEnums.SearchCollectionType.ObjectsSeizedByResource.ToString();
+                    this.OwnerType().RawValue = Dorvetec.DorvetecEnums.OwnerType.DiscreteEventController.ToString();
                 }
             }
             // For files saved before version 68, a maximize or minimize search has its starting
@@ -548,7 +548,7 @@ namespace App.Reservations
                     String.Equals( this.SearchType().StringValue, "MaximizeExpression", StringComparison.OrdinalIgnoreCase ) ||
                     String.Equals( this.SearchType().StringValue, "MinimizeExpression", StringComparison.OrdinalIgnoreCase ) )
                 {
-                    this.StartingIndex().ejP = String.Empty;
+                    this.StartingIndex().RawValue = String.Empty;
                 }
             }
             // For files saved before version 169, table-row searches get copying of table row
@@ -560,7 +560,7 @@ namespace App.Reservations
                 {
                     // Boolean.FalseString is the text "False", which is the form these property
                     // values are stored in.
-                    this.CopyOverTableRowReferences().ejP = Boolean.FalseString;
+                    this.CopyOverTableRowReferences().RawValue = Boolean.FalseString;
                 }
             }
             // The upgrades above run before the base upgrade, so base logic sees the rewritten
@@ -611,18 +611,18 @@ namespace App.Reservations
             // file that stored no value still loads as a table-row search.
             if( context.GetFileVersion() < 69 )
             {
-                this.CollectionType().ejP = Dorvetec.DorvetecEnums.SearchCollectionType.TableRows.ToString();
+                this.CollectionType().RawValue = Dorvetec.DorvetecEnums.SearchCollectionType.TableRows.ToString();
             }
             // Before version 170 the default search type was SearchForFirstMatchingIndex.
             if( context.GetFileVersion() < 170 )
             {
-                this.SearchType().ejP = Dorvetec.DorvetecEnums.SearchType.SearchForFirstMatchingIndex.ToString();
+                this.SearchType().RawValue = Dorvetec.DorvetecEnums.SearchType.SearchForFirstMatchingIndex.ToString();
             }
             // Before version 205 the default conflict resolution was UseFirstMatch. This is the
             // same version that renamed the table-row reference property.
             if( context.GetFileVersion() < 205 )
             {
-                this.SetTableRowConflictResolution().ejP = Dorvetec.DorvetecEnums.SetTableRowConflictResolution.UseFirstMatch.ToString();
+                this.SetTableRowConflictResolution().RawValue = Dorvetec.DorvetecEnums.SetTableRowConflictResolution.UseFirstMatch.ToString();
             }
             // The old defaults are set before the base class loads, so values actually stored in
             // the file can still replace them.

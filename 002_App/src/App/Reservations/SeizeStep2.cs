@@ -190,7 +190,7 @@ namespace App.Reservations
 			}
 
 			// The enum value is read numerically, and anything above zero counts as true.
-			if( (double)GetSeizeOperationResources().F( context, context.ParentRunSpace ) > 0.0 )
+			if( (double)GetSeizeOperationResources().Evaluate( context, context.ParentRunSpace ) > 0.0 )
 			{
 				TravelingEntity entity = requestParentObject as TravelingEntity;
 				// An error is reported when the owner is not a TravelingEntity, or has no tracker,
@@ -482,7 +482,7 @@ namespace App.Reservations
 						CollectionArgument objectName = (ObjectNameValue.HasTarget() ? ObjectNameValue.ResolveTargetAt( null, context.ParentRunSpace, 0 ) as CollectionArgument : null);
 						// If a name is typed but does not resolve to an element, the fast path
 						// cannot bind it statically and the general path is used instead.
-						if( !string.IsNullOrWhiteSpace( objectName?.ejP ) && objectName?.ReferencedObject == null )
+						if( !string.IsNullOrWhiteSpace( objectName?.RawValue ) && objectName?.ReferencedObject == null )
 							return null;
 
 						staticResourceObject = ElementResolver.ResolveObjectByPropertyInRunSpace<ObjectRunSpace, CollectionArgument>( (ExecutionContext)null, ObjectNameValue, context.ParentRunSpace, 0, true );
@@ -525,13 +525,13 @@ namespace App.Reservations
 					ElementPropertyInstance seizedProcess = SeizedProcessValue.HasTarget() ? SeizedProcessValue.ResolveTargetAt( null, context.ParentRunSpace, 0 ) as ElementPropertyInstance : null;
 					// A named process that does not resolve disables the fast path, as with
 					// ObjectName above.
-					if( !string.IsNullOrWhiteSpace( seizedProcess?.ejP ) && seizedProcess?.GetReferencedElement() == null )
+					if( !string.IsNullOrWhiteSpace( seizedProcess?.RawValue ) && seizedProcess?.GetReferencedElement() == null )
 						return null;
 
 					staticSeizedProcess = ElementResolver.ResolveSpecificElementInContext<StepSequence, ElementPropertyInstance>( (ExecutionContext)null, SeizedProcessValue, context.ParentRunSpace, 0, false, false );
 
 					ElementPropertyInstance secondaryProcess = SecondaryProcessValue.HasTarget() ? SecondaryProcessValue.ResolveTargetAt( null, context.ParentRunSpace, 0 ) as ElementPropertyInstance : null;
-					if( !string.IsNullOrWhiteSpace( secondaryProcess?.ejP ) && secondaryProcess?.GetReferencedElement() == null )
+					if( !string.IsNullOrWhiteSpace( secondaryProcess?.RawValue ) && secondaryProcess?.GetReferencedElement() == null )
 						return null;
 
 					staticSecondaryProcess = ElementResolver.ResolveSpecificElementInContext<StepSequence, ElementPropertyInstance>( (ExecutionContext)null, SecondaryProcessValue, context.ParentRunSpace, 0, false, false );

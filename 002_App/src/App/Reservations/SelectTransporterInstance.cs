@@ -60,7 +60,7 @@ namespace App.Reservations
         {
             if (context.GetFileVersion() < 72)
             {
-                GetTransporterType().ejP = ResourceType.Location.ToString();
+                GetTransporterType().RawValue = ResourceType.Location.ToString();
             }
             base.LoadOldDefaultValuesForLoadFrom(context);
         }

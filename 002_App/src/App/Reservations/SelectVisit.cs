@@ -122,7 +122,7 @@ namespace App.Reservations
             // loader reads stored values, so stored values still take precedence.
             if (context.GetFileVersion() < 73)
             {
-                GetEntityType().ejP = ResourceType.Location.ToString();
+                GetEntityType().RawValue = ResourceType.Location.ToString();
             }
             base.LoadOldDefaultValuesForLoadFrom(context);
         }

@@ -120,7 +120,7 @@ namespace App.Reservations
             {
                 // Files older than schema 53 default the new network to the entity's current
                 // network, so an old step that never set the value leaves the network unchanged.
-                GetNewNetworkName().ejP = "Entity.CurrentNetwork";
+                GetNewNetworkName().RawValue = "Entity.CurrentNetwork";
             }
             base.LoadOldDefaultValuesForLoadFrom(context);
         }

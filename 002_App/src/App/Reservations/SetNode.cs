@@ -230,13 +230,13 @@ namespace App.Reservations
         {
             // The summary shows the node name in Name mode and the ID expression in IDNumber mode;
             // any other mode falls back to the base summary.
-            if (StringExtensions.IsSameIgnoreCase(GetDestinationType().ejP, DestinationModes.Name.ToString()))
+            if (StringExtensions.IsSameIgnoreCase(GetDestinationType().RawValue, DestinationModes.Name.ToString()))
             {
-                return GetNodeName().ejP;
+                return GetNodeName().RawValue;
             }
-            if (StringExtensions.IsSameIgnoreCase(GetDestinationType().ejP, DestinationModes.IDNumber.ToString()))
+            if (StringExtensions.IsSameIgnoreCase(GetDestinationType().RawValue, DestinationModes.IDNumber.ToString()))
             {
-                return GetNodeIdNumber().ejP;
+                return GetNodeIdNumber().RawValue;
             }
 
             return base.GetSummary();
