@@ -213,16 +213,16 @@ namespace Tests.Engine
             Tables.ModelStep seize = model.Processes.SelectMany(p => p.GetSteps()).Single(s => s.InstanceName == "Seize1");
             var group = (Tables.RepeatGroup)((IPropertyObject)seize).Properties["ResourceSeizes"];
             Properties2.PropertyInstance name = group[1].A("ResourceName", true);
-            Assert.Null(group.ejo);
+            Assert.Null(group.ErrorText);
 
             // The model's design errors: the row's and its group's.
             name.StringValue = "NoSuchResource";
-            Assert.Equal(Localization.ResourceStrings.ErrorRepeatGroupContainsErrors(), group.ejo);
+            Assert.Equal(Localization.ResourceStrings.ErrorRepeatGroupContainsErrors(), group.ErrorText);
             var errors = model.Coordinator.ObjectErrors();
             errors.ValidateObject(seize);
             Assert.Equal(2, errors.Count);
             name.StringValue = "Lathe";
-            Assert.Null(group.ejo);
+            Assert.Null(group.ErrorText);
             errors.ValidateObject(seize);
             Assert.Empty(errors.GetItems());
         }
@@ -242,7 +242,7 @@ namespace Tests.Engine
 
             Set(assign, property, text);
 
-            Assert.Null(((Properties2.PropertyInstance)((IPropertyObject)assign).Properties[property]).ejo);
+            Assert.Null(((Properties2.PropertyInstance)((IPropertyObject)assign).Properties[property]).ErrorText);
         }
 
         // A name that Token.SeizedResources does not have is an error, not a restart of the
@@ -254,7 +254,7 @@ namespace Tests.Engine
             Tables.ModelStep assign = model.Processes.SelectMany(p => p.GetSteps()).Single(s => s.InstanceName == "Assign1");
 
             Assert.True(System.Threading.Tasks.Task.Run(() => Set(assign, "NewValue", "Token.SeizedResources.NoSuchMember")).Wait(TimeSpan.FromSeconds(30)));
-            Assert.NotNull(((Properties2.PropertyInstance)((IPropertyObject)assign).Properties["NewValue"]).ejo);
+            Assert.NotNull(((Properties2.PropertyInstance)((IPropertyObject)assign).Properties["NewValue"]).ErrorText);
         }
 
         // The plan ends its run: the run-ending process runs, and a resource still seized at the

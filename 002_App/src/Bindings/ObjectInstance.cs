@@ -41,7 +41,7 @@ namespace Bindings
 
         /// <summary>
         /// The row holding this instance's property values, indexed like the definition's
-        /// properties (the index of a property definition is its CxV).
+        /// properties (the index of a property definition is its PropertyIndex).
         /// </summary>
         [Browsable(false)]
         public TableRow PropertyValues => propertyGroup;

@@ -166,7 +166,7 @@ namespace Bindings
         public void FinishEdits()
         {
             // Commits any pending edits in the group.
-            repeatGroup.H(repeatGroup.GetRowsError());
+            repeatGroup.SetError(repeatGroup.GetRowsError());
         }
         /// <summary>
         /// A referenced group is read-only, so rows can be neither added nor removed.

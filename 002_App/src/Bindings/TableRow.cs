@@ -373,21 +373,21 @@ namespace Bindings
         /// </summary>
         public void NotifyValueChanged(PropertyInstance instance, bool hasError, object state, PropertyInstance.PropertyKindHelper kind, bool notify)
         {
-            if (parentGroup != null && parentGroup.Owner is not TableViewModel && (hasError || parentGroup.ejo == Localization.ResourceStrings.ErrorRepeatGroupContainsErrors()))
+            if (parentGroup != null && parentGroup.Owner is not TableViewModel && (hasError || parentGroup.ErrorText == Localization.ResourceStrings.ErrorRepeatGroupContainsErrors()))
             {
-                parentGroup.H(parentGroup.GetRowsError());
-                parentGroup.OwningRow?.NotifyValueChanged(parentGroup, !string.IsNullOrEmpty(parentGroup.ejo), state, kind, notify);
+                parentGroup.SetError(parentGroup.GetRowsError());
+                parentGroup.OwningRow?.NotifyValueChanged(parentGroup, !string.IsNullOrEmpty(parentGroup.ErrorText), state, kind, notify);
             }
             if (notify)
                 ValueChanged?.Invoke(instance, hasError, kind.IsAutomatic);
         }
 
-        public string GetError(PropertyInstance instance) => string.IsNullOrEmpty(instance?.ejo) ? null : instance.ejo;
+        public string GetError(PropertyInstance instance) => string.IsNullOrEmpty(instance?.ErrorText) ? null : instance.ErrorText;
 
         /// <summary>
         /// True when a value of the row has an error.
         /// </summary>
-        public bool HasErrors() => instances.Exists(instance => !string.IsNullOrEmpty(instance.ejo));
+        public bool HasErrors() => instances.Exists(instance => !string.IsNullOrEmpty(instance.ErrorText));
 
         public bool IsAReferenceProperty(string name) => FindProperty(name, true)?.GetCandidatePropertyReferences() != null;
 

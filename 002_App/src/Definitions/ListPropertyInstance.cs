@@ -58,8 +58,8 @@ namespace Definitions
       {
          if (previousDefault != null && string.Equals(StringValue, previousDefault, System.StringComparison.Ordinal))
             SetStringValue(DefaultString, null, Properties2.PropertyInstance.PropertyKindHelper.Automatic());
-         bB();
-         H(CompileValue());
+         ClearError();
+         SetError(CompileValue());
       }
 
       private string getGridItemPropertyValueWesternPage()
@@ -139,7 +139,7 @@ namespace Definitions
       //
       public override string CompileValue()
       {
-         bB();
+         ClearError();
          // Reset first, so any failing path below leaves the index at -1.
          mTupleIndex = -1;
 
@@ -155,7 +155,7 @@ namespace Definitions
             // gives index 1.
             foreach (string item in pd.captions)
             {
-               if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(item, ejL))
+               if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(item, StoredText))
                {
                   // The row index itself becomes the numeric value.
                   StoredDouble = i;
@@ -169,7 +169,7 @@ namespace Definitions
          // We didn't see a caption representation, so just access the string value itself.
 
          // Verify the format of the string specified by the value
-         string compileString = o(ejL);
+         string compileString = TrimEnumQualifier(StoredText);
 
          // An empty value is an error only when the definition requires one.
          if (this.expectRequiredValueThatIsEmpty(null))
@@ -181,7 +181,7 @@ namespace Definitions
             }
             return null;
          }
-         else if (this.A<BehaviorProperty>(compileString, Properties2.PropertyInstance.LookupScope.DisallowSubScripts))
+         else if (this.IsPropertyReference<BehaviorProperty>(compileString, Properties2.PropertyInstance.LookupScope.DisallowSubScripts))
          {
             return null;
          }
@@ -194,7 +194,7 @@ namespace Definitions
             // gives the index.
             foreach (Bindings.TableRow value in pd.ListType().GetRowTable().Rows)
             {
-               if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(value[0].StringValue, ejL))
+               if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(value[0].StringValue, StoredText))
                {
                   mTupleIndex = index;
                   StoredDouble = index;

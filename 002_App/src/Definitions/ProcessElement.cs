@@ -1003,7 +1003,7 @@ namespace Definitions
                     var reference = row[columnIndex] as ModelElements.DuplicateValueCheck;
                     if (reference != null && reference != property)
                     {
-                        reference.I(null);
+                        reference.SetErrorText(null);
                     }
                 }
             }

@@ -18,11 +18,11 @@ namespace Experimentation
 
     public override string CompileValue()
     {
-      bB();
+      ClearError();
       // Cleared first so an empty, invalid or dependency value never leaves an earlier list
       // visible through GetObjectValue.
       values = null;
-      var text = o(ejL) as string;
+      var text = TrimEnumQualifier(StoredText) as string;
       if (string.IsNullOrEmpty(text))
       {
         if (GetDefinition().RequiredValue)
@@ -48,7 +48,7 @@ namespace Experimentation
         return null;
       }
       // A dependency reference compiles without error but leaves values null.
-      if (this.A<TaskDependencyPropertyDefinition>(text, PropertyInstance.LookupScope.DPG))
+      if (this.IsPropertyReference<TaskDependencyPropertyDefinition>(text, PropertyInstance.LookupScope.DPG))
       {
         return null;
       }

@@ -21,11 +21,11 @@ namespace Experimentation
 
         public override string CompileValue()
         {
-            this.bB();
+            this.ClearError();
             // The reference is cleared before any check, so an empty, unmatched or otherwise
             // accepted entry leaves no stale model behind and GetObjectValue returns null.
             this.resolvedModel = null;
-            string t = this.o(ejL);
+            string t = this.TrimEnumQualifier(StoredText);
 
             if (this.IsBlank())
             {
@@ -38,7 +38,7 @@ namespace Experimentation
             }
 
             // When this check passes, no error is returned and resolvedModel stays null.
-            if (this.A<ModelReferenceProperty>(t, Properties2.PropertyInstance.LookupScope.DPG))
+            if (this.IsPropertyReference<ModelReferenceProperty>(t, Properties2.PropertyInstance.LookupScope.DPG))
             {
                 return null;
             }
@@ -48,7 +48,7 @@ namespace Experimentation
             {
                 // The name match ignores case, and the first matching model wins if several share
                 // a name.
-                if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(this.o(o.Name), t))
+                if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(this.TrimEnumQualifier(o.Name), t))
                 {
                     this.resolvedModel = o;
                     return null;
@@ -89,7 +89,7 @@ namespace Experimentation
             if (this.resolvedModel == y && z == PropertyGrid.ChangeScope.Scope0)
             {
                 //the referenced model is being removed, so set property to invalid
-                this.I(null);
+                this.SetErrorText(null);
             }
             else
             {

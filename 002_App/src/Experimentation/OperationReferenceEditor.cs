@@ -35,11 +35,11 @@ namespace Experimentation
 
 		public override string CompileValue()
 		{
-			bB();
+			ClearError();
 			// Cleared first, so a failed lookup or a property reference leaves GetObjectValue null
 			// instead of a stale table.
 			rateTable = null;
-			string text = o(ejL);
+			string text = TrimEnumQualifier(StoredText);
 			if (IsBlank())
 			{
 				if (GetDefinition().RequiredValue)
@@ -49,7 +49,7 @@ namespace Experimentation
 				return null;
 			}
 			// A property reference succeeds without setting rateTable.
-			if (A<RateTableReferenceProperty>(text, LookupScope.DPG))
+			if (IsPropertyReference<RateTableReferenceProperty>(text, LookupScope.DPG))
 			{
 				return null;
 			}
@@ -62,7 +62,7 @@ namespace Experimentation
 					Calendars.RateTable item = cursor.Current;
 					// The first case-insensitive match wins; later tables with the same name are
 					// ignored.
-					if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(o(item.Name), text))
+					if (ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt(TrimEnumQualifier(item.Name), text))
 					{
 						rateTable = item;
 						return null;
@@ -89,7 +89,7 @@ namespace Experimentation
 			// the base.
 			if (rateTable == y && z == PropertyGrid.ChangeScope.Scope0)
 			{
-				I(null);
+				SetErrorText(null);
 			}
 			else
 			{

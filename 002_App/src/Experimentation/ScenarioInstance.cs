@@ -943,7 +943,7 @@ namespace Experimentation
           columnName = columnName.Remove(num);
           PropertyDefinition controlProperty = (this.definition as Experiment2).GetRootPropertyGroup().FindProperty(columnName, FactoryFlag.Flag0);
           if (controlProperty != null)
-            return this.propertyGroup[controlProperty.PropertyIndex].ejo;
+            return this.propertyGroup[controlProperty.PropertyIndex].ErrorText;
         }
         num = columnName.LastIndexOf("_ExperimentTableBinding");
         if (num >= 0)

@@ -55,12 +55,12 @@ namespace Experimentation
         /// </summary>
         public override string CompileValue()
         {
-            bB();
+            ClearError();
             value = null;
-            string text = o(ejL);
+            string text = TrimEnumQualifier(StoredText);
             if (string.IsNullOrEmpty(text))
                 return GetDefinition().RequiredValue ? ResourceStrings.ErrorPropertyValueIsRequired() : null;
-            if (A<SequenceNumberPropertyDefinition>(text, LookupScope.DPG))
+            if (IsPropertyReference<SequenceNumberPropertyDefinition>(text, LookupScope.DPG))
                 return null;
             SequenceNumber parsed;
             string message;

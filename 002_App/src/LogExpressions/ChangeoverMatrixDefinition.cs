@@ -36,10 +36,10 @@ namespace LogExpressions
         /// </summary>
         public override string CompileValue()
         {
-            this.bB();
+            this.ClearError();
             // Cleared first so that no early return below keeps a matrix from an earlier compile.
             this.changeoverMatrix = null;
-            string name = this.o(this.ejL);
+            string name = this.TrimEnumQualifier(this.StoredText);
             // When this.IsBlank() holds, only a required property yields an error. An optional one
             // compiles with no matrix.
             if (this.IsBlank())
@@ -52,7 +52,7 @@ namespace LogExpressions
             }
             // This path reports success without setting a matrix, so GetObjectValue stays null for
             // it.
-            if (this.A<ChangeoverMatrixPropertyDefinition>(name, Properties2.PropertyInstance.LookupScope.DPG))
+            if (this.IsPropertyReference<ChangeoverMatrixPropertyDefinition>(name, Properties2.PropertyInstance.LookupScope.DPG))
             {
                 return null;
             }
@@ -126,7 +126,7 @@ namespace LogExpressions
             // change goes to the base.
             if (this.changeoverMatrix == matrix && scope == PropertyGrid.ChangeScope.Scope0)
             {
-                this.I(null);
+                this.SetErrorText(null);
                 return;
             }
             base.UpdateForParentObjectChangeoverMatrixChange(matrix, scope);

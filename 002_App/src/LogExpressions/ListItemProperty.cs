@@ -38,11 +38,11 @@ namespace LogExpressions
 
         public override string CompileValue()
         {
-            this.bB();
+            this.ClearError();
 
             // Cleared first, so any failed or non-name result leaves no pattern.
             _dayPattern = null;
-            string text = o(this.ejL);
+            string text = TrimEnumQualifier(this.StoredText);
             if (this.IsBlank())
             {
                 if (GetDefinition().RequiredValue)
@@ -51,7 +51,7 @@ namespace LogExpressions
                 return null;
             }
 
-            if (A<DayPatternPropertyDefinition>(text, PropertyInstance.LookupScope.DPG))
+            if (IsPropertyReference<DayPatternPropertyDefinition>(text, PropertyInstance.LookupScope.DPG))
                 return null;
 
             // Dotted text is rejected before any name search.
@@ -102,11 +102,11 @@ namespace LogExpressions
             {
                 if (type == ChangeScope.Scope0)
                 {
-                    this.I(null);
+                    this.SetErrorText(null);
                     return;
                 }
                 if (type == ChangeScope.Scope1)
-                    base.A((PropertyInstance.PropertyKindHelper?)null, null);
+                    base.Recompile((PropertyInstance.PropertyKindHelper?)null, null);
             }
             else
                 base.UpdateForParentObjectDayPatternChange(parentDayPattern, type);

@@ -57,7 +57,7 @@ namespace ModelElements
         /// </summary>
         public void RebindReferencedObject(Storage.IExportContext2 obj)
         {
-            A(null, null);
+            Recompile(null, null);
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace ModelElements
                 return;
             if (phase == Storage.ObjectDefinition.Phase.Start)
                 link.GetParentObject()?.DefaultObjects.Remove(link);
-            A(null, null);
+            Recompile(null, null);
         }
 
         /// <summary>

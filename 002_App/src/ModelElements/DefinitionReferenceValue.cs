@@ -50,12 +50,12 @@ namespace ModelElements
 			ObjectDefinition oldVarDef = m_variableDefinition;
 
 			// Clear out the cache.
-			bB();
+			ClearError();
 			// Cleared first, so any failed compile leaves no definition and StringValue falls back
 			// to the typed text.
 			m_variableDefinition = null;
 
-			string typedNameString = this.o(this.ejL);
+			string typedNameString = this.TrimEnumQualifier(this.StoredText);
 
 			// A default value is an error only when the property is required.
 			if (this.expectRequiredValueThatIsEmpty(null))

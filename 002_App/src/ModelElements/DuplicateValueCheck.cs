@@ -16,14 +16,14 @@ namespace ModelElements
 
         public override string CompileValue()
         {
-            bB();
-            this.o(ejL);
+            ClearError();
+            this.TrimEnumQualifier(StoredText);
 
             string value = null;
 
             // Name validation runs before the duplicate scan, and its message is returned
             // unchanged.
-            if (!NameValidator.IsValidName(ejL, ref value))
+            if (!NameValidator.IsValidName(StoredText, ref value))
             {
                 return value;
             }

@@ -76,11 +76,11 @@ namespace ModelElements
 
         public override string CompileValue()
         {
-            bB();
+            ClearError();
             // Cleared before parsing so a failed or empty compile never leaves the row from an
             // earlier compile behind.
             resolvedRow = null;
-            o(ValueText);
+            TrimEnumQualifier(ValueText);
             // An empty value is an error only when the property is required; otherwise it compiles
             // with no row.
             if (expectRequiredValueThatIsEmpty(null))

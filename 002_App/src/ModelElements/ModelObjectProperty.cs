@@ -39,16 +39,16 @@ namespace ModelElements
 
         public override string CompileValue()
         {
-            bB();
+            ClearError();
             // Cleared first so that every error or early return leaves no stale node, and
             // StringValue then shows the raw text.
             referencedNode = null;
-            string y = o(ejL);
+            string y = TrimEnumQualifier(StoredText);
             if (IsBlank())
             {
                 return GetDefinition().RequiredValue ? ResourceStrings.ErrorPropertyValueIsRequired() : null;
             }
-            if (A<ExternalNodeProperty>(y, LookupScope.DPG))
+            if (IsPropertyReference<ExternalNodeProperty>(y, LookupScope.DPG))
             {
                 return null;
             }
@@ -104,7 +104,7 @@ namespace ModelElements
             // just go to the base.
             if (y == referencedNode && z == ChangeScope.Scope0)
             {
-                I(null);
+                SetErrorText(null);
             }
             base.UpdateForParentObjectTransferPointChange(y, z);
         }

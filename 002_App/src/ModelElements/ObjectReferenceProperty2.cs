@@ -50,11 +50,11 @@ namespace ModelElements
         }
         public override string CompileValue()
         {
-            bB();
+            ClearError();
             // The cache is cleared first so that an empty, failed or dotted value never leaves the
             // previous compile's reference behind.
             _cachedElementReference = null;
-            string value = o(ejL);
+            string value = TrimEnumQualifier(StoredText);
             // An empty value is an error only when the definition requires a value.
             if (expectRequiredValueThatIsEmpty(null)) 
             {
@@ -99,7 +99,7 @@ namespace ModelElements
                 // Keep the old reference so it can be compared with whatever SetElementReference
                 // leaves in the cache.
                 NodeObject oldEntityReference = _cachedElementReference;
-                A(null, null);
+                Recompile(null, null);
                 NodeObject newEntityReference = _cachedElementReference;
                 // The owning node element is told only when the old and new references share a
                 // type id but sit at different nesting depths.

@@ -38,10 +38,10 @@ namespace ModelElements
 
         public override string CompileValue()
         {
-            bB();
+            ClearError();
             // Cleared first, so a failed or empty compile never keeps an earlier definition.
             resolvedDefinition = null;
-            string name = o(ejL);
+            string name = TrimEnumQualifier(StoredText);
             if (expectRequiredValueThatIsEmpty(null))
             {
                 if (GetDefinition().RequiredValue)

@@ -65,7 +65,7 @@ namespace ModelElements
         {
             this.integerValue = value;
             this.GetDefinition().NotifyDefaultsChanged();
-            this.OwningRow.NotifyValueChanged(this, this.ejo != null, null, PropertyInstance.PropertyKindHelper.Automatic(), true);
+            this.OwningRow.NotifyValueChanged(this, this.ErrorText != null, null, PropertyInstance.PropertyKindHelper.Automatic(), true);
         }
         #endregion
 
@@ -127,7 +127,7 @@ namespace ModelElements
         /// </summary>
         public override object GetNativeObject()
         {
-            if (string.IsNullOrWhiteSpace(this.ejL))
+            if (string.IsNullOrWhiteSpace(this.StoredText))
             {
                 return ToNativeValue(0, this.GetNumericDataType());
             }
@@ -162,10 +162,10 @@ namespace ModelElements
             // round trip.
             if (GetNumericDataType() == NumericDataType.Integer && value is int i && i == int.MaxValue)
             {
-                bB();
-                this.H(null);
+                ClearError();
+                this.SetError(null);
                 this.StoredDouble = double.PositiveInfinity;
-                this.ejL = "Infinity"; // define it
+                this.StoredText = "Infinity"; // define it
                 this.OwningRow.NotifyValueChanged(this, false, null, PropertyInstance.PropertyKindHelper.User(), true);
                 return true;
             }
@@ -421,12 +421,12 @@ namespace ModelElements
         /// </summary>
         public override string CompileValue()
         {
-            this.bB();
+            this.ClearError();
 
             this.StoredDouble = 0;
             var specification = (NumericProperty)this.GetDefinition();
 
-            string val = this.o(this.ejL);
+            string val = this.TrimEnumQualifier(this.StoredText);
 
             if (this.expectRequiredValueThatIsEmpty(null))
             {
@@ -477,7 +477,7 @@ namespace ModelElements
 
                 return null;
             }
-            else if (this.A<NumericProperty>(val, PropertyInstance.LookupScope.DPG))
+            else if (this.IsPropertyReference<NumericProperty>(val, PropertyInstance.LookupScope.DPG))
             {
                 return null;
             }

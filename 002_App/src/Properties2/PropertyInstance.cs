@@ -81,7 +81,7 @@ namespace Properties2
         /// <summary>
         /// Error text of the value; null or empty when it has none.
         /// </summary>
-        public string ejo;
+        public string ErrorText;
 
         public PropertyInstance(PropertyDefinition definition, TableRow row)
         {
@@ -169,7 +169,7 @@ namespace Properties2
 
         public bool RequiredValue => definition.RequiredValue;
 
-        public int CxV => definition.PropertyIndex;
+        public int PropertyIndex => definition.PropertyIndex;
 
         /// <summary>
         /// The model definition the owner of this value belongs to; null when the row has no
@@ -195,7 +195,7 @@ namespace Properties2
         /// <summary>
         /// The raw text, set without compiling or notifying.
         /// </summary>
-        protected string ejL
+        protected string StoredText
         {
             get { return stringValue; }
             set { stringValue = value; }
@@ -257,38 +257,38 @@ namespace Properties2
             if (stringValue == value)
                 return null;
             stringValue = value;
-            bB();
+            ClearError();
             var error = CompileValue();
-            H(error);
-            row?.NotifyValueChanged(this, !string.IsNullOrEmpty(ejo), state, kind, true);
+            SetError(error);
+            row?.NotifyValueChanged(this, !string.IsNullOrEmpty(ErrorText), state, kind, true);
             return error;
         }
 
         /// <summary>
         /// Replaces the error text without compiling; null clears it.
         /// </summary>
-        public void I(string error)
+        public void SetErrorText(string error)
         {
-            ejo = error;
+            ErrorText = error;
         }
 
         /// <summary>
         /// Compiles the current text again (after something it refers to changed) and tells the row.
         /// </summary>
-        protected void A(PropertyKindHelper? kind, object state)
+        protected void Recompile(PropertyKindHelper? kind, object state)
         {
-            bB();
+            ClearError();
             var error = CompileValue();
-            H(error);
-            row?.NotifyValueChanged(this, !string.IsNullOrEmpty(ejo), state, kind ?? PropertyKindHelper.Automatic(), true);
+            SetError(error);
+            row?.NotifyValueChanged(this, !string.IsNullOrEmpty(ErrorText), state, kind ?? PropertyKindHelper.Automatic(), true);
         }
 
         /// <summary>
         /// Sets the error shown for this value; null or empty clears it.
         /// </summary>
-        public void H(string error)
+        public void SetError(string error)
         {
-            ejo = string.IsNullOrEmpty(error) ? null : error;
+            ErrorText = string.IsNullOrEmpty(error) ? null : error;
         }
 
         /// <summary>
@@ -297,23 +297,23 @@ namespace Properties2
         /// </summary>
         internal void CompileInitialValue()
         {
-            bB();
-            H(CompileValue());
+            ClearError();
+            SetError(CompileValue());
         }
 
         /// <summary>
         /// Drops the error before the text is compiled again.
         /// </summary>
-        protected void bB()
+        protected void ClearError()
         {
-            ejo = null;
+            ErrorText = null;
         }
 
         /// <summary>
         /// The text without blanks and without a leading qualifier naming the value's enum type
         /// (so "DelayType.ByDuration" gives "ByDuration", and "String.Empty" stays as it is).
         /// </summary>
-        protected string o(string text)
+        protected string TrimEnumQualifier(string text)
         {
             if (text == null)
                 return string.Empty;
@@ -356,8 +356,8 @@ namespace Properties2
         /// </summary>
         public virtual void NotifyObjectParentChanged(Storage.ObjectDefinition parent)
         {
-            bB();
-            H(CompileValue());
+            ClearError();
+            SetError(CompileValue());
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace Properties2
         /// </summary>
         public virtual void NotifyCousinDetailTableRowsChanged(Tables.BoundTable table)
         {
-            A(null, null);
+            Recompile(null, null);
         }
 
         /// <summary>
@@ -414,7 +414,7 @@ namespace Properties2
             if (!switchInstance.IsVisible(depth + 1))
                 return false;
             if (!string.IsNullOrEmpty(definition.SwitchValues))
-                return definition.IsSwitchSatisfied(switchInstance.o(switchInstance.StringValue));
+                return definition.IsSwitchSatisfied(switchInstance.TrimEnumQualifier(switchInstance.StringValue));
             double number;
             var native = switchInstance.GetNativeObject();
             if (native is IConvertible convertible && !(native is string))
@@ -480,7 +480,7 @@ namespace Properties2
             {
                 if (values == null || depth > 64)
                     return null;
-                PropertyInstance target = values.ElementDefinition?.propertyGroup?.FindProperty(current.o(current.stringValue), true);
+                PropertyInstance target = values.ElementDefinition?.propertyGroup?.FindProperty(current.TrimEnumQualifier(current.stringValue), true);
                 if (target == null || ReferenceEquals(target, current))
                     return null;
                 current = target;
@@ -520,8 +520,8 @@ namespace Properties2
         internal virtual void CopyFrom(PropertyInstance instance)
         {
             stringValue = instance.stringValue;
-            bB();
-            H(CompileValue());
+            ClearError();
+            SetError(CompileValue());
         }
 
         /// <summary>
@@ -537,8 +537,8 @@ namespace Properties2
             if (value == null || (defaults == InstanceDefaults.DPL && value.Length == 0))
                 value = definition.DefaultString;
             stringValue = value;
-            bB();
-            H(CompileValue());
+            ClearError();
+            SetError(CompileValue());
             values?.SetValueByName(Name, value);
         }
 
@@ -666,7 +666,7 @@ namespace Properties2
         /// True when the name stands for a property of type T: with Owner scope a property of
         /// this value's own group, otherwise first a property of the model that owns the value.
         /// </summary>
-        protected bool A<T>(string name, LookupScope scope) where T : PropertyDefinition
+        protected bool IsPropertyReference<T>(string name, LookupScope scope) where T : PropertyDefinition
         {
             if (string.IsNullOrEmpty(name))
                 return false;
@@ -681,10 +681,10 @@ namespace Properties2
         /// <summary>
         /// True when the text names another property instead of giving a value.
         /// </summary>
-        public bool IsAReference() => !IsBlank() && A<PropertyDefinition>(o(stringValue), LookupScope.Default);
+        public bool IsAReference() => !IsBlank() && IsPropertyReference<PropertyDefinition>(TrimEnumQualifier(stringValue), LookupScope.Default);
 
         /// <summary>The name of the property this value refers to, or null when it is not a reference.</summary>
-        public string ReferenceName => IsAReference() ? o(stringValue) : null;
+        public string ReferenceName => IsAReference() ? TrimEnumQualifier(stringValue) : null;
 
         /// <summary>
         /// True when the value can't be edited: its definition is locked (the grid shows the
@@ -708,7 +708,7 @@ namespace Properties2
         {
             if (property != null && property != definition)
                 return;
-            A(null, null);
+            Recompile(null, null);
         }
 
         /// <summary>
@@ -790,7 +790,7 @@ namespace Properties2
         /// </summary>
         protected bool expectRequiredValueThatIsEmpty(string text)
         {
-            return o(text ?? ejL).Length == 0;
+            return TrimEnumQualifier(text ?? StoredText).Length == 0;
         }
 
         public virtual string[] GetListValues() => null;
@@ -858,8 +858,8 @@ namespace Properties2
             // A value that names something read later (a model's objects come after its
             // processes, its schedules after its objects) is compiled again once the whole
             // document is read, and its row is told.
-            if (!string.IsNullOrEmpty(ejo))
-                readContext.AddPostReadAction(() => A(null, null));
+            if (!string.IsNullOrEmpty(ErrorText))
+                readContext.AddPostReadAction(() => Recompile(null, null));
         }
         #endregion
     }

@@ -75,7 +75,7 @@ namespace Properties2
                 // The error text is shown only when GetOwningModel() is set and the value is visible.
                 if (this.property.GetOwningModel() != null && this.property.IsVisible())
                 {
-                    return this.property.ejo;
+                    return this.property.ErrorText;
                 }
                 return null;
             }

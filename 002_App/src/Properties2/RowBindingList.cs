@@ -180,11 +180,11 @@ namespace Properties2
                 {
                     if (row.HasErrors())
                     {
-                        repeatGroup?.H(ResourceStrings.ErrorRepeatGroupContainsErrors());
+                        repeatGroup?.SetError(ResourceStrings.ErrorRepeatGroupContainsErrors());
                     }
-                    else if (repeatGroup?.ejo == ResourceStrings.ErrorRepeatGroupRequiredButEmpty())
+                    else if (repeatGroup?.ErrorText == ResourceStrings.ErrorRepeatGroupRequiredButEmpty())
                     {
-                        repeatGroup?.H(string.Empty);
+                        repeatGroup?.SetError(string.Empty);
                     }
                 }
             }
@@ -266,14 +266,14 @@ namespace Properties2
             {
                 // The status is recomputed when a row that had errors leaves while a status
                 // message is shown, or when the group becomes empty.
-                bool hasStatus = !string.IsNullOrWhiteSpace(repeatGroup?.ejo);
+                bool hasStatus = !string.IsNullOrWhiteSpace(repeatGroup?.ErrorText);
                 if (hadErrors && hasStatus)
                 {
-                    repeatGroup?.H(repeatGroup.GetRowsError());
+                    repeatGroup?.SetError(repeatGroup.GetRowsError());
                 }
                 else if (Count == 0)
                 {
-                    repeatGroup?.H(repeatGroup.GetRowsError());
+                    repeatGroup?.SetError(repeatGroup.GetRowsError());
                 }
             }
         }
@@ -321,7 +321,7 @@ namespace Properties2
                         repeatGroup.Owner.NotifyRepeatGroupCleared(repeatGroup);
                     }
                 }
-                repeatGroup?.H(repeatGroup.GetRowsError());
+                repeatGroup?.SetError(repeatGroup.GetRowsError());
             }
             finally
             {
@@ -440,11 +440,11 @@ namespace Properties2
             {
                 if (hadErrors)
                 {
-                    repeatGroup?.H(ResourceStrings.ErrorRepeatGroupContainsErrors());
+                    repeatGroup?.SetError(ResourceStrings.ErrorRepeatGroupContainsErrors());
                 }
-                else if (repeatGroup?.ejo == ResourceStrings.ErrorRepeatGroupRequiredButEmpty())
+                else if (repeatGroup?.ErrorText == ResourceStrings.ErrorRepeatGroupRequiredButEmpty())
                 {
-                    repeatGroup?.H(string.Empty);
+                    repeatGroup?.SetError(string.Empty);
                 }
             }
         }

@@ -29,14 +29,14 @@ namespace Storage
 
         public override string CompileValue()
         {
-            bB();
+            ClearError();
             // Cleared first so that a reference or a syntax error leaves the flag false. A null
             // return means the text is valid; otherwise it is the error message.
             boolValue = false;
             string text = NormalizeValue(StringValue);
             // A reference to a numeric setting is valid but sets no stored number here; its value
             // is resolved while the model runs.
-            if (A<NumericProperty>(text, PropertyInstance.LookupScope.Default))
+            if (IsPropertyReference<NumericProperty>(text, PropertyInstance.LookupScope.Default))
             {
                 return null;
             }

@@ -109,7 +109,7 @@ namespace Storage
             //can't just clear StringValue because that really only gets restored in CompileValue,
             //also can't just clear in CompileValue because if we're being copied from the currently
             //compiled value will potentially be different from any stored, so need to clear that here first.
-            bB();
+            ClearError();
 
             // Minus one marks "no choice index", which makes StringValue fall back to the raw text
             // until a match below sets a real index.
@@ -128,7 +128,7 @@ namespace Storage
             {
                 // Matching the list entries comes first, so a typed entry found there wins over a
                 // declared name that means something else.
-                if (StringExtensions.IsSameIgnoreCaseAlt(ejL, val))
+                if (StringExtensions.IsSameIgnoreCaseAlt(StoredText, val))
                 {
                     StoredDouble = ints[count];
                     // The stored value is converted back to the definition's enum type so that
@@ -140,7 +140,7 @@ namespace Storage
             }
 
             //Remove the enum type name from the value if it is included.
-            var enumWithoutEnumTypeName = o(ejL);
+            var enumWithoutEnumTypeName = TrimEnumQualifier(StoredText);
 
             // An empty value is not allowed
             if (enumWithoutEnumTypeName == "")
@@ -149,7 +149,7 @@ namespace Storage
             }
 
             //allow for an expression
-            if (A<EnumProperty>(enumWithoutEnumTypeName, PropertyInstance.LookupScope.DPG))
+            if (IsPropertyReference<EnumProperty>(enumWithoutEnumTypeName, PropertyInstance.LookupScope.DPG))
             {
                 return null;
             }

@@ -35,10 +35,10 @@ namespace Storage
         public override string CompileValue()
         {
             compiled = null;
-            var text = o(ejL);
+            var text = TrimEnumQualifier(StoredText);
             if (string.IsNullOrEmpty(text) || IsNumber(text))
                 return base.CompileValue();
-            bB();
+            ClearError();
             // Names in the text resolve against the owning model; a property of an element that
             // belongs to no model (a standalone template instance) has none to resolve them in.
             Storage.ObjectDefinition model = GetOwningModel();

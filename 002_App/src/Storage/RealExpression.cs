@@ -39,9 +39,9 @@ namespace Storage
                     {
                         DateTime dt2 = DateTime.MinValue;
                         // try Roundtrip kind (i.e., "O") first to restore exact UTC value, with fallbacks
-                        if (DateTime.TryParseExact(this.ejL, "O", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.RoundtripKind, out dt2) ||
-                            DateTime.TryParse(this.ejL, out dt2) ||
-                            DateTime.TryParse(this.ejL, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out dt2))
+                        if (DateTime.TryParseExact(this.StoredText, "O", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.RoundtripKind, out dt2) ||
+                            DateTime.TryParse(this.StoredText, out dt2) ||
+                            DateTime.TryParse(this.StoredText, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out dt2))
                         {
                             return dt2;
                         }
@@ -176,7 +176,7 @@ namespace Storage
 
         public override string CompileValue()
         {
-            this.bB();
+            this.ClearError();
 
             // Only a clearing in SetStringValue forces a reparse.
             if (this._compiledString != null)
@@ -193,23 +193,23 @@ namespace Storage
             // Reset first, so a syntax error or a matched lookup leaves no stale time.
             this._timeValue = null;
 
-            string text = this.o(this.ejL);
+            string text = this.TrimEnumQualifier(this.StoredText);
             if ((text == "") & this.GetDefinition().RequiredValue)
             {
                 return ResourceStrings.ErrorPropertyValueIsRequired();
             }
-            if (this.A<DateTimePropertyDefinition>(text, PropertyInstance.LookupScope.DPG))
+            if (this.IsPropertyReference<DateTimePropertyDefinition>(text, PropertyInstance.LookupScope.DPG))
             {
                 return null;
             }
             // For optional values, empty text or "NaN" in any case means no time.
-            if ((string.IsNullOrEmpty(this.ejL) || StringExtensions.IsSameIgnoreCase(this.ejL, "NaN")) && !this.GetDefinition().RequiredValue)
+            if ((string.IsNullOrEmpty(this.StoredText) || StringExtensions.IsSameIgnoreCase(this.StoredText, "NaN")) && !this.GetDefinition().RequiredValue)
             {
                 this._timeValue = null;
             }
-            else if (this.ejL != null)
+            else if (this.StoredText != null)
             {
-                if (!RealExpression.TryParseDateTime(this.ejL, out DateTime dt2))
+                if (!RealExpression.TryParseDateTime(this.StoredText, out DateTime dt2))
                 {
                     return ResourceStrings.ErrorInvalidSyntax();
                 }
@@ -243,7 +243,7 @@ namespace Storage
             }
 
             // Records the compiled text so unchanged text skips parsing.
-            this._compiledString = this.ejL;
+            this._compiledString = this.StoredText;
             return null;
         }
 

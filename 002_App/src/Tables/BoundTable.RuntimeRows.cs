@@ -53,7 +53,7 @@ namespace Tables
         {
             foreach (TableRow row in this.GetTableInfo().Rows)
             {
-                if (property.PropertyIndex >= 0 && property.PropertyIndex < row.Count) { row[property.PropertyIndex].I(null);  }
+                if (property.PropertyIndex >= 0 && property.PropertyIndex < row.Count) { row[property.PropertyIndex].SetErrorText(null);  }
             }
         }
         #endregion

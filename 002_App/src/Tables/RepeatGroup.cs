@@ -255,7 +255,7 @@ namespace Tables
             RepeatGroup group = ResolveGroup(parentObjectRunSpace, ref groupRunSpace);
             if (group == null || group.IsBlank())
                 return null;
-            string name = group.o(group.ejL);
+            string name = group.TrimEnumQualifier(group.StoredText);
             for (Storage.ObjectRunSpace space = groupRunSpace ?? parentObjectRunSpace; space != null; space = space.ParentRunSpace)
             {
                 if (space.ElementDefinition?.definition is Storage.ObjectDefinition definition)

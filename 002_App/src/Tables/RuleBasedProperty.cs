@@ -123,8 +123,8 @@ namespace Tables
             {
                 reader.Read();
                 stringValue = string.Empty;
-                bB();
-                H(CompileValue());
+                ClearError();
+                SetError(CompileValue());
                 return;
             }
             reader.Read();
@@ -143,8 +143,8 @@ namespace Tables
                 else if (reader.NodeType == XmlNodeType.Element && element == null && text != null)
                 {
                     stringValue = GetDefinition().GetPropertyValueFixup(readContext, text);
-                    bB();
-                    H(CompileValue());
+                    ClearError();
+                    SetError(CompileValue());
                     if (element == null || !element.ReadXml(reader, readContext))
                         reader.Skip();
                 }
@@ -162,11 +162,11 @@ namespace Tables
             if (element == null)
             {
                 stringValue = GetDefinition().GetPropertyValueFixup(readContext, text ?? string.Empty);
-                bB();
-                H(CompileValue());
+                ClearError();
+                SetError(CompileValue());
             }
             if (hasId && element != null && GuidOf(element) != ruleId)
-                H(Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound());
+                SetError(Localization.ResourceStrings.ErrorTheSpecifiedNameWasNotFound());
         }
         #endregion
     }

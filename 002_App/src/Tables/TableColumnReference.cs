@@ -50,7 +50,7 @@ namespace Tables
         {
             // Clear the old resolution first, so a failed compile leaves table and column null and
             // StringValue falls back to the raw text.
-            this.I(null);
+            this.SetErrorText(null);
             this.table = null;
             this.column = null;
             String y = this.NormalizeValue(base.stringValue);
@@ -64,7 +64,7 @@ namespace Tables
             }
             // Text that resolves as a reference to another property of this kind in the owner
             // keeps table and column null; ResolveValue then follows that reference.
-            if (this.A<TableAndColumnPropertyDefinition>(y, PropertyInstance.LookupScope.Owner))
+            if (this.IsPropertyReference<TableAndColumnPropertyDefinition>(y, PropertyInstance.LookupScope.Owner))
             {
                 return null;
             }

@@ -71,13 +71,13 @@ namespace Tables
         public override string CompileValue()
         {
             NameMatchState nameMatch = new NameMatchState();
-            bB();
+            ClearError();
 
             // Cleared before any early return, so an empty, failed or redirected value never keeps
             // a schedule from an earlier compile.
             schedule = null;
 
-            nameMatch.targetName = this.o(ejL);
+            nameMatch.targetName = this.TrimEnumQualifier(StoredText);
             if (this.IsBlank())
             {
                 // An empty value is an error only when the definition requires a value; otherwise
@@ -86,7 +86,7 @@ namespace Tables
             }
 
             // When this check passes, the value counts as valid but schedule stays null.
-            if (this.A<SchedulePropertyDefinition>(nameMatch.targetName, LookupScope.DPG))
+            if (this.IsPropertyReference<SchedulePropertyDefinition>(nameMatch.targetName, LookupScope.DPG))
             {
                 return null;
             }
@@ -178,7 +178,7 @@ namespace Tables
             // handled here; the base handler is then skipped.
             if (scheduledParentObject == this.schedule && s == default(ChangeScope))
             {
-                this.I(null);
+                this.SetErrorText(null);
                 return;
             }
             base.UpdateForParentObjectWorkScheduleChange(scheduledParentObject, s);

@@ -62,13 +62,13 @@ namespace Tables
                         // The first row holding a value is marked only once, when the first repeat
                         // turns up and only if it carries no error yet; later repeats are marked
                         // each time.
-                        if (existing.ejo == null)
+                        if (existing.ErrorText == null)
                         {
-                            existing.H(ResourceStrings.ErrorDuplicateKeyValue());
+                            existing.SetError(ResourceStrings.ErrorDuplicateKeyValue());
                             modelElement.Parent.SetPropertyError(existing, existing.Name);
                         }
 
-                        value.H(ResourceStrings.ErrorDuplicateKeyValue());
+                        value.SetError(ResourceStrings.ErrorDuplicateKeyValue());
                         modelElement.Parent.SetPropertyError(value, value.Name);
                     }
                     else
@@ -156,7 +156,7 @@ namespace Tables
                     // value counts as a repeat.
                     if (!ReferenceEquals(otherValue, prop) && StringExtensions.IsSameIgnoreCaseAlt(otherValue.RawValue, prop.RawValue))
                     {
-                        otherValue.H(ResourceStrings.ErrorDuplicateKeyValue());
+                        otherValue.SetError(ResourceStrings.ErrorDuplicateKeyValue());
                         modelElement.Parent?.SetPropertyError(otherValue, otherValue.Name);
                         msg = ResourceStrings.ErrorDuplicateKeyValue();
                         // Stops at the first repeat found, so at most one other row is marked in
@@ -228,9 +228,9 @@ namespace Tables
             foreach (TableRow otherRow in modelElement.GetTableInfo().Rows)
             {
                 PropertyInstance otherValue = otherRow[value.GetDefinition().PropertyIndex];
-                if (!ReferenceEquals(otherValue, value) && otherValue.ejo != null)
+                if (!ReferenceEquals(otherValue, value) && otherValue.ErrorText != null)
                 {
-                    otherValue.I(null);
+                    otherValue.SetErrorText(null);
                 }
             }
         }

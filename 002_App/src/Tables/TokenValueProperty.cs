@@ -46,7 +46,7 @@ namespace Tables
             // Cleared first so an empty or failed lookup leaves no stale definition, and
             // StringValue falls back to the stored text.
             definition = null;
-            string name = this.o(ejL);
+            string name = this.TrimEnumQualifier(StoredText);
 
             if (this.IsBlank())
             {
@@ -88,12 +88,12 @@ namespace Tables
                 // Scopes other than None and Buf leave the property unchanged.
                 if (scope == ChangeScope.Scope0)
                 {
-                    this.I(null);
+                    this.SetErrorText(null);
                     return;
                 }
                 else if (scope == ChangeScope.Scope1)
                 {
-                    base.A(default(PropertyInstance.PropertyKindHelper?), null);
+                    base.Recompile(default(PropertyInstance.PropertyKindHelper?), null);
                 }
             }
             else

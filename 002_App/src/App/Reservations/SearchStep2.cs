@@ -527,7 +527,7 @@ namespace App.Reservations
             // owner DiscreteEventController.
             if( context.GetFileVersion() < 18 )
             {
-                // The stored value is read from ejL and the new value is written to RawValue. The
+                // The stored value is read from StoredText and the new value is written to RawValue. The
                 // comparison ignores case, so "objectsseizedbyassociatedobject" also matches.
                 if( String.Equals( this.CollectionType().StringValue, "ObjectsSeizedByAssociatedObject", StringComparison.OrdinalIgnoreCase ) )
                 {
