@@ -594,9 +594,9 @@ namespace App.Collections
         /// </summary>
         public ExpressionFunctionList(Storage.ObjectDefinition notifyContainer)
         {
-            myWu = notifyContainer;
+            myModel = notifyContainer;
         }
-        private readonly Storage.ObjectDefinition myWu;
+        private readonly Storage.ObjectDefinition myModel;
         #endregion
         #region ADD/REMOVE/INSERT
         /// <summary>
@@ -604,7 +604,7 @@ namespace App.Collections
         /// </summary>
         protected override object AddNewCore()
         {
-            ExpressionFunction result = new ExpressionFunction(myWu);
+            ExpressionFunction result = new ExpressionFunction(myModel);
             this.Add(result);
             return result;
         }
@@ -613,7 +613,7 @@ namespace App.Collections
         {
             base.InsertItem(index, item);
             // The model is notified after the base insert, so the item is already at its index.
-            myWu.InsertExpressionFunction(item, index);
+            myModel.InsertExpressionFunction(item, index);
         }
 
         protected override void RemoveItem(int index)
@@ -624,7 +624,7 @@ namespace App.Collections
             this.OnListChanged(new RowChangedArgs(val, index));
             base.RemoveItem(index);
             // The model is notified only after removal completes.
-            myWu.RemoveExpressionFunction(val);
+            myModel.RemoveExpressionFunction(val);
         }
         #endregion
         #region UPDATE
@@ -640,7 +640,7 @@ namespace App.Collections
             if (object.ReferenceEquals(parValue, childVal) == false)
             {
                 this[index] = childVal;
-                myWu.ReplaceExpressionFunction(index, parValue, childVal);
+                myModel.ReplaceExpressionFunction(index, parValue, childVal);
             }
         }
         #endregion
@@ -669,7 +669,7 @@ namespace App.Collections
                 // Only functions owned by this model are written; others in the list belong to
                 // other models.
                 foreach (ExpressionFunction cu in this.Items)
-                    if (cu.IsOwnedBy(myWu))
+                    if (cu.IsOwnedBy(myModel))
                         cu.WriteXml(writer);
 
                 writer.WriteEndElement();
@@ -683,7 +683,7 @@ namespace App.Collections
         {
             // Each child element is read as a function; anything that is not a function element
             // ends the read.
-            return XmlFormatter.ReadSimpleElement(reader, ExpressionFunctions, null, r => ExpressionFunction.TryReadFunction(reader, nodeState, myWu) != null);
+            return XmlFormatter.ReadSimpleElement(reader, ExpressionFunctions, null, r => ExpressionFunction.TryReadFunction(reader, nodeState, myModel) != null);
         }
         #endregion
     }
