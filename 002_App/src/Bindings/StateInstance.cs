@@ -62,7 +62,7 @@ namespace Bindings {
                 this.scope = scope;
             }
 
-            public void Invoke2(StateInstance state, int index) {
+            public void Invoke(StateInstance state, int index) {
                 GetObserver()?.Invoke(state);
                 GetAction()?.Invoke(new OwnerIndex(state, index));
             }
@@ -187,7 +187,7 @@ namespace Bindings {
                     // only subscribers with that exact scope, and subscribers with scope Any do
                     // not get it.
                     if (scope.Equals(NotificationScope.Any) || scope.Equals(notification.GetScope())) {
-                        notification.Invoke2(this, index);
+                        notification.Invoke(this, index);
                     }
                 }
             }

@@ -631,7 +631,7 @@ namespace Definitions
 
         private void RemoveIdentifier(string name, object item)
         {
-            GetIdentifierRegistry().Remove3(name, item);
+            GetIdentifierRegistry().Remove(name, item);
         }
 
         internal void RenameState(string oldName, string newName, object item)

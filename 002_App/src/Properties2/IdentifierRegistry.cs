@@ -79,13 +79,13 @@ namespace Properties2
         /// The bucket is dropped once its last object is removed, so an existing key always has at
         /// least one object.
         /// </summary>
-        public void Remove3(string identifier, object theItem)
+        public void Remove(string identifier, object theItem)
         {
             identifier = identifier?.Trim() ?? string.Empty;
             NameBucket id;
             if (this.AllIdentifiers.TryGetValue(identifier, out id))
             {
-                id.Remove4(theItem);
+                id.Remove(theItem);
                 if (id.IsEmpty())
                 {
                     this.AllIdentifiers.Remove(identifier);
@@ -103,7 +103,7 @@ namespace Properties2
 	    /// </summary>
 	    internal void Move(string oldName, string newName, object o)
 	    {
-            this.Remove3(oldName?.Trim(), o);
+            this.Remove(oldName?.Trim(), o);
             this.Add(newName?.Trim(), o);
         }
 
@@ -119,7 +119,7 @@ namespace Properties2
             return Enumerable.Empty<object>();
         }
 
-	    public void Clear3()
+	    public void Clear()
 	    {
             this.AllIdentifiers.Clear();
         }
@@ -309,7 +309,7 @@ namespace Properties2
             /// Removing the first object promotes the last extra one. When none remains, others
             /// goes back to null, so HasMore stays false for single owners.
             /// </summary>
-            public void Remove4(object i)
+            public void Remove(object i)
             {
                 if (first == i)
                 {

@@ -1044,7 +1044,7 @@ namespace Storage
 				int index = RemoveIndexed<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements2, element);
 				element.definition.DestroyInstance(element);
 				((ObjectInstance)element).Parent = null;
-				GetNameScope().Remove3(element.InstanceName, (object)element);
+				GetNameScope().Remove(element.InstanceName, (object)element);
 				RenumberFrom<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements2, index);
 				// With notify false, NotifyElementChanged is skipped, but elementRemoved is still
 				// raised.

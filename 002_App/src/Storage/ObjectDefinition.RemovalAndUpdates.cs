@@ -58,7 +58,7 @@ namespace Storage
                 Connectors.Remove(connector);
             }
             ((ObjectInstance)element).Parent = null;
-            GetNameScope().Remove3(element.InstanceName, element);
+            GetNameScope().Remove(element.InstanceName, element);
             RenumberFrom<ModelElement>((Collection<ModelElement>)Elements2, position);
             NotifyElementChanged(element);
             RemoveElementInternal(element);
@@ -290,7 +290,7 @@ namespace Storage
             index = instance.RunSpaceIndex;
             position = RemoveIndexed<IExportContext2>(ModelObjects, instance);
             ((ObjectInstance)instance).Parent = null;
-            GetNameScope().Remove3(instance.InstanceName, instance);
+            GetNameScope().Remove(instance.InstanceName, instance);
             RenumberFrom<IExportContext2>(ModelObjects, position);
             NotifyElementChanged(instance);
             NotifyObjectUpdated(instance);
@@ -335,7 +335,7 @@ namespace Storage
             int position = RemoveIndexed<IExportContext2>(ModelObjects, instance);
             instance.definition.DestroyInstance(instance);
             ((ObjectInstance)instance).Parent = null;
-            GetNameScope().Remove3(instance.InstanceName, instance);
+            GetNameScope().Remove(instance.InstanceName, instance);
             RenumberFrom<IExportContext2>(ModelObjects, position);
             if (notify)
             {
@@ -365,7 +365,7 @@ namespace Storage
             position = RemoveIndexed<IExportContext2>(ModelObjects, link);
             Nodes2.Remove(link);
             ((ObjectInstance)link).Parent = null;
-            GetNameScope().Remove3(link.InstanceName, link);
+            GetNameScope().Remove(link.InstanceName, link);
             // A link with a start node is treated as also having an end node.
             if (link.startNode != null)
             {
@@ -400,7 +400,7 @@ namespace Storage
             Nodes2.Remove(link);
             link.definition.DestroyInstance(link);
             ((ObjectInstance)link).Parent = null;
-            GetNameScope().Remove3(link.InstanceName, link);
+            GetNameScope().Remove(link.InstanceName, link);
             if (link.startNode != null)
             {
                 link.startNode.OutboundLinkList.Remove(link);
@@ -608,7 +608,7 @@ namespace Storage
             int position = RemoveIndexed<FacilityNode>(Nodes3, node);
             node.definition.DestroyInstance(node);
             ((ObjectInstance)node).Parent = null;
-            GetNameScope().Remove3(node.InstanceName, node);
+            GetNameScope().Remove(node.InstanceName, node);
             RenumberFrom<FacilityNode>(Nodes3, position);
             NotifyElementChanged(node);
             NotifyObjectUpdated(node);
@@ -635,7 +635,7 @@ namespace Storage
             int index = node.RunSpaceIndex;
             int position = RemoveIndexed<FacilityNode>(Nodes3, node);
             ((ObjectInstance)node).Parent = null;
-            GetNameScope().Remove3(node.InstanceName, node);
+            GetNameScope().Remove(node.InstanceName, node);
             RenumberFrom<FacilityNode>(Nodes3, position);
             NotifyElementChanged(node);
             NotifyObjectUpdated(node);

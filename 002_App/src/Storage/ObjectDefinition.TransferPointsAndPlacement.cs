@@ -186,7 +186,7 @@ namespace Storage {
             }
 
             Nodes.Remove(node);
-            GetNameScope().Remove3(node.InstanceName, (object) node);
+            GetNameScope().Remove(node.InstanceName, (object) node);
             if (node.SortOrder != -1) {
                 nodeTimes.RemoveAt(node.SortOrder);
                 initialValuesOverrides.RemoveAt(node.SortOrder);

@@ -533,7 +533,7 @@ namespace Storage
         /// through that context.
         /// </summary>
         internal void RegisterAllNames() {
-	        GetNameScope().Clear3();
+	        GetNameScope().Clear();
 	        foreach (string value in FunctionLookup.ListFunctionNames(this, null, true, true, true, true, true, true)) {
 		        RegisterName(value, GetSearchContext());
 	        }
@@ -630,7 +630,7 @@ namespace Storage
         }
 
         private void RemoveName(string name, object item) {
-            GetNameScope().Remove3(name, item);
+            GetNameScope().Remove(name, item);
             if (item is ISearchableItem searchable && Coordinator != null && Coordinator.IsObjectDefinition(this) && Coordinator.Project != null) {
                 Coordinator.Project.GetSearchResults().RemoveObjectItems(searchable);
             }

@@ -455,23 +455,23 @@ namespace Tables
 
 		private sealed class ImportNameMatcher
 		{
-			public string Name3;
+			public string Name;
 
 			internal bool MatchesName(NamedDataBinding binding)
 			{
 				// Names are matched without regard to case, unlike the exact name match used
 				// during reading.
-				return StringExtensions.IsSameIgnoreCaseAlt(binding.Name, Name3);
+				return StringExtensions.IsSameIgnoreCaseAlt(binding.Name, Name);
 			}
 		}
 
 		private sealed class ExportNameMatcher
 		{
-			public string Name4;
+			public string Name;
 
 			internal bool MatchesName(NamedDataBinding binding)
 			{
-				return StringExtensions.IsSameIgnoreCaseAlt(binding.Name, Name4);
+				return StringExtensions.IsSameIgnoreCaseAlt(binding.Name, Name);
 			}
 		}
 
