@@ -212,7 +212,7 @@ namespace Tests.Engine
             var model = (Storage.ObjectDefinition)SaveAndRead(BuildProject()).Models[0];
             Tables.ModelStep seize = model.Processes.SelectMany(p => p.GetSteps()).Single(s => s.InstanceName == "Seize1");
             var group = (Tables.RepeatGroup)((IPropertyObject)seize).Properties["ResourceSeizes"];
-            Properties2.PropertyInstance name = group[1].A("ResourceName", true);
+            Properties2.PropertyInstance name = group[1].FindProperty("ResourceName", true);
             Assert.Null(group.ErrorText);
 
             // The model's design errors: the row's and its group's.
