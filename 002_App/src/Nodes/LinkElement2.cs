@@ -841,7 +841,7 @@ namespace Nodes
                         case (Dorvetec.DorvetecEnums.QueueRanking)2:
                         case (Dorvetec.DorvetecEnums.QueueRanking)3:
                             using (PooledRunSpace transientObject = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (ElementRunSpace)this, ParentRunSpace, (RunSpaceTableCache)null)) {
-                                double fValue = (double)routeLink.GetOperationTimeExpression().Evaluate(transientObject, ParentRunSpace);
+                                double fValue = (double)routeLink.GetEntryRankingExpressionProperty().Evaluate(transientObject, ParentRunSpace);
                                 double pValue = GetNameWithDisplay().GetItemQueue().Head().GetRank();
                                 // Ranking 2 admits a newcomer whose ranking value is smaller than
                                 // the head's value, and ranking 3 admits one whose value is
@@ -2208,18 +2208,18 @@ namespace Nodes
                 this.routeLink.UpdateGeometry(this, false);
                 ((QueueState<TravelingEntity>)IsLogResourceUsage()).SetRanking((Dorvetec.DorvetecEnums.QueueRanking)0, (NumericExpression)null);
                 GetNameWithDisplay().SetRankingWithCallback(
-                    (Dorvetec.DorvetecEnums.QueueRanking)this.routeLink.GetSetupTimeExpression().GetEnumValue((ExecutionContext)this, ParentRunSpace),
-                    this.routeLink.GetOperationTimeExpression(),
+                    (Dorvetec.DorvetecEnums.QueueRanking)this.routeLink.GetEntryRankingRuleProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace),
+                    this.routeLink.GetEntryRankingExpressionProperty(),
                     HandlerCache.CancelHandler ?? (HandlerCache.CancelHandler = new System.Action<ExecutionContext, QueueEntry<LinkAvailability>>(CancelEnteringTraveler)));
                 QueueObjects().Drain((Dorvetec.DorvetecEnums.QueueRanking)0);
-                double travelerCapacity = System.Math.Floor((double)this.routeLink.GetTransferInCondition().Evaluate(this, ParentRunSpace));
+                double travelerCapacity = System.Math.Floor((double)this.routeLink.GetInitialTravelerCapacityProperty().Evaluate(this, ParentRunSpace));
                 this.previousCapacity = travelerCapacity;
                 GetElementData().SetDoubleValue(travelerCapacity);
                 this.SetRemainingCapacity(ComputeRemainingCapacity());
-                this.SetTrafficRule((Dorvetec.DorvetecEnums.TrafficDirectionRule)this.routeLink.GetTransferOutConstraints().GetEnumValue((ExecutionContext)this, ParentRunSpace));
+                this.SetTrafficRule((Dorvetec.DorvetecEnums.TrafficDirectionRule)this.routeLink.GetTrafficDirectionRuleProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace));
                 InitializeCellSpacing();
-                GetRunContext().SetValue((double)this.routeLink.GetFixedObject().Evaluate(this, ParentRunSpace));
-                IsRoot().SetIntegerValue((int)(double)this.routeLink.GetTransferOutCondition().Evaluate(this, ParentRunSpace));
+                GetRunContext().SetValue((double)this.routeLink.GetInitialDesiredSpeedProperty().Evaluate(this, ParentRunSpace));
+                IsRoot().SetIntegerValue((int)(double)this.routeLink.GetInitialDesiredDirectionProperty().Evaluate(this, ParentRunSpace));
                 // The link ends flows when the condition fails and the K value is zero. Queue
                 // counts and flow totals then use this flag.
                 if (!this.routeLink.GetDrawnToScaleProperty().ResolveBooleanValue(this, ParentRunSpace) && (double)this.routeLink.GetLogicalLengthProperty().Evaluate(this, ParentRunSpace) == 0d) {

@@ -29,13 +29,13 @@ namespace Nodes
 {
     internal class RouteLink : FixedObjectInstance, ILinkObject, IReselectNotifier
     {
-        private EnumGridProperty transferInConstraints;
-        private NumericExpression transferInCondition;
-        private EnumGridProperty transferOutConstraints;
-        private EnumGridProperty transferOutCondition;
-        private EnumGridProperty setupTimeExpression;
-        private NumericExpression operationTimeExpression;
-        private NumericExpression fixedObject;
+        private EnumGridProperty linkTypeProperty;
+        private NumericExpression initialTravelerCapacityProperty;
+        private EnumGridProperty trafficDirectionRuleProperty;
+        private EnumGridProperty initialDesiredDirectionProperty;
+        private EnumGridProperty entryRankingRuleProperty;
+        private NumericExpression entryRankingExpressionProperty;
+        private NumericExpression initialDesiredSpeedProperty;
         private EnumGridProperty entityAlignmentProperty;
         private EnumGridProperty cellSpacingTypeProperty;
         private UnitizedNumericProperty numberOfCellsProperty;
@@ -59,61 +59,61 @@ namespace Nodes
         private NetworkCollection networkCollection;
 
         #region Properties
-        public EnumGridProperty GetTransferInConstraints()
+        public EnumGridProperty GetLinkTypeProperty()
         {
-            return transferInConstraints;
+            return linkTypeProperty;
         }
-        void SetTransferInConstraints(EnumGridProperty value)
+        void SetLinkTypeProperty(EnumGridProperty value)
         {
-            transferInConstraints = value;
+            linkTypeProperty = value;
         }
-        public NumericExpression GetTransferInCondition()
+        public NumericExpression GetInitialTravelerCapacityProperty()
         {
-            return transferInCondition;
+            return initialTravelerCapacityProperty;
         }
-        void SetTransferInCondition(NumericExpression value)
+        void SetInitialTravelerCapacityProperty(NumericExpression value)
         {
-            transferInCondition = value;
+            initialTravelerCapacityProperty = value;
         }
-        public EnumGridProperty GetTransferOutConstraints()
+        public EnumGridProperty GetTrafficDirectionRuleProperty()
         {
-            return transferOutConstraints;
+            return trafficDirectionRuleProperty;
         }
-        void SetTransferOutConstraints(EnumGridProperty value)
+        void SetTrafficDirectionRuleProperty(EnumGridProperty value)
         {
-            transferOutConstraints = value;
+            trafficDirectionRuleProperty = value;
         }
-        public EnumGridProperty GetTransferOutCondition()
+        public EnumGridProperty GetInitialDesiredDirectionProperty()
         {
-            return transferOutCondition;
+            return initialDesiredDirectionProperty;
         }
-        void SetTransferOutCondition(EnumGridProperty value)
+        void SetInitialDesiredDirectionProperty(EnumGridProperty value)
         {
-            transferOutCondition = value;
+            initialDesiredDirectionProperty = value;
         }
-        public EnumGridProperty GetSetupTimeExpression()
+        public EnumGridProperty GetEntryRankingRuleProperty()
         {
-            return setupTimeExpression;
+            return entryRankingRuleProperty;
         }
-        void SetSetupTimeExpression(EnumGridProperty value)
+        void SetEntryRankingRuleProperty(EnumGridProperty value)
         {
-            setupTimeExpression = value;
+            entryRankingRuleProperty = value;
         }
-        public NumericExpression GetOperationTimeExpression()
+        public NumericExpression GetEntryRankingExpressionProperty()
         {
-            return operationTimeExpression;
+            return entryRankingExpressionProperty;
         }
-        void SetOperationTimeExpression(NumericExpression value)
+        void SetEntryRankingExpressionProperty(NumericExpression value)
         {
-            operationTimeExpression = value;
+            entryRankingExpressionProperty = value;
         }
-        public NumericExpression GetFixedObject()
+        public NumericExpression GetInitialDesiredSpeedProperty()
         {
-            return fixedObject;
+            return initialDesiredSpeedProperty;
         }
-        void SetFixedObject(NumericExpression value)
+        void SetInitialDesiredSpeedProperty(NumericExpression value)
         {
-            fixedObject = value;
+            initialDesiredSpeedProperty = value;
         }
         public EnumGridProperty GetEntityAlignmentProperty()
         {
@@ -218,13 +218,13 @@ namespace Nodes
         protected override int BindPropertyInstanceReferences(int index)
         {
             index = base.BindPropertyInstanceReferences(index);
-            SetTransferInConstraints((EnumGridProperty) propertyGroup[index++]);
-            SetTransferInCondition((NumericExpression) propertyGroup[index++]);
-            SetTransferOutConstraints((EnumGridProperty) propertyGroup[index++]);
-            SetTransferOutCondition((EnumGridProperty) propertyGroup[index++]);
-            SetSetupTimeExpression((EnumGridProperty) propertyGroup[index++]);
-            SetOperationTimeExpression((NumericExpression) propertyGroup[index++]);
-            SetFixedObject((NumericExpression) propertyGroup[index++]);
+            SetLinkTypeProperty((EnumGridProperty) propertyGroup[index++]);
+            SetInitialTravelerCapacityProperty((NumericExpression) propertyGroup[index++]);
+            SetTrafficDirectionRuleProperty((EnumGridProperty) propertyGroup[index++]);
+            SetInitialDesiredDirectionProperty((EnumGridProperty) propertyGroup[index++]);
+            SetEntryRankingRuleProperty((EnumGridProperty) propertyGroup[index++]);
+            SetEntryRankingExpressionProperty((NumericExpression) propertyGroup[index++]);
+            SetInitialDesiredSpeedProperty((NumericExpression) propertyGroup[index++]);
             SetEntityAlignmentProperty((EnumGridProperty) propertyGroup[index++]);
             SetCellSpacingTypeProperty((EnumGridProperty) propertyGroup[index++]);
             SetNumberOfCellsProperty((UnitizedNumericProperty) propertyGroup[index++]);
@@ -295,9 +295,9 @@ namespace Nodes
             {
                 if (!loading)
                 {
-                    if (property == GetTransferInConstraints() && !GetTransferInConstraints().IsAReference())
+                    if (property == GetLinkTypeProperty() && !GetLinkTypeProperty().IsAReference())
                     {
-                        SetLinkType((LinkType) GetTransferInConstraints().GetEnumValue(null, null));
+                        SetLinkType((LinkType) GetLinkTypeProperty().GetEnumValue(null, null));
                         Parent.RaiseLinkChanged(this);
                     }
                     else if (property == GetLogicalLengthProperty() && !GetLogicalLengthProperty().IsAReference())

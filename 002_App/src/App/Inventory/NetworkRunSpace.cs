@@ -190,7 +190,7 @@ namespace App.Inventory
         RouteLink routeLink = (RouteLink)((FixedObjectRunSpace)link).ShouldReportStatistics();
         // The link type is taken from the route link before AddLink so traffic-direction handling
         // sees the final type.
-        link.SetLinkType((LinkType)routeLink.GetTransferInConstraints().GetEnumValue(link, link.ParentRunSpace));
+        link.SetLinkType((LinkType)routeLink.GetLinkTypeProperty().GetEnumValue(link, link.ParentRunSpace));
         AddLink(link);
       }
     }
