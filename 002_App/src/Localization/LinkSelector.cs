@@ -204,7 +204,7 @@ namespace Localization
         public static SelectionCriteria CreateCriteria(SelectionReason reason, TravelingEntity entity, TransferNode node, TransferNode linkRule)
         {
             FacilityNode facility = node.ElementDefinition as FacilityNode;
-            return BuildCriteria(reason, (ExecutionContext)entity, node.ParentRunSpace, facility.GetProbabilityValue(), facility.GetCostValue(), facility.GetPropertyTable(), facility.GetInputReference(), linkRule);
+            return BuildCriteria(reason, (ExecutionContext)entity, node.ParentRunSpace, facility.GetOutboundLinkPreferenceProperty(), facility.GetOutboundLinkRuleProperty(), facility.GetOutboundLinkNameProperty(), facility.GetOutboundLinkRandomNumberStreamProperty(), linkRule);
         }
 
         public static SelectionCriteria BuildCriteria(SelectionReason reason, ExecutionContext context, Storage.ObjectRunSpace runSpace, EnumGridProperty preferenceProperty, EnumGridProperty ruleProperty, OutboundLinkProperty linkProperty, Storage.NumericExpression streamExpression, TransferNode linkRule)

@@ -14,18 +14,18 @@ namespace Nodes
     {
         public ModelElements.ExternalNodeElement ReferencedObject;
         public Storage.IExportContext2 ParentObject;
-        Storage.NumericExpression transferInCondition;
-        Storage.EnumGridProperty transferOutConstraints;
-        Storage.NumericExpression transferOutCondition;
-        Storage.NumericExpression setupTimeExpression;
-        Storage.EnumGridProperty operationTimeExpression;
-        Storage.EnumGridProperty fixedObject;
-        Storage.EnumGridProperty statisticValue;
-        Storage.EnumGridProperty probabilityValue;
-        Storage.EnumGridProperty costValue;
-        Storage.OutboundLinkProperty propertyTable;
-        Storage.NumericExpression inputReference;
-        Storage.NumericExpression outputReference;
+        Storage.NumericExpression initialTravelerCapacityProperty;
+        Storage.EnumGridProperty entryRankingRuleProperty;
+        Storage.NumericExpression entryRankingExpressionProperty;
+        Storage.NumericExpression entryExemptionConditionProperty;
+        Storage.EnumGridProperty outputFlowControlModeProperty;
+        Storage.EnumGridProperty flowSplitAllocationRuleProperty;
+        Storage.EnumGridProperty outboundTravelModeProperty;
+        Storage.EnumGridProperty outboundLinkPreferenceProperty;
+        Storage.EnumGridProperty outboundLinkRuleProperty;
+        Storage.OutboundLinkProperty outboundLinkNameProperty;
+        Storage.NumericExpression outboundLinkRandomNumberStreamProperty;
+        Storage.NumericExpression sequenceExpectedOperationTimeProperty;
         public readonly List<RouteLink> OutboundLinkList = new List<RouteLink>();
         public readonly List<RouteLink> InboundLinkList = new List<RouteLink>();
         LinkCollection outboundLinkCollection = null;
@@ -33,10 +33,10 @@ namespace Nodes
 
         bool rotationChangesLocation = true;
         /// <summary>
-        /// Despite its name, this returns the rotation flag that SetRotationChangesLocation stores
+        /// Returns the rotation flag that SetRotationChangesLocation stores
         /// and that is saved as RotationChangesLocation.
         /// </summary>
-        public new bool GetTransferInConstraints()
+        public bool GetRotationChangesLocation()
         {
             return rotationChangesLocation;
         }
@@ -58,79 +58,79 @@ namespace Nodes
         protected override int BindPropertyInstanceReferences(int i)
         {
             i = base.BindPropertyInstanceReferences(i);
-            this.transferInCondition = (Storage.NumericExpression)this.propertyGroup[i++];
-            this.transferOutConstraints = (Storage.EnumGridProperty)this.propertyGroup[i++];
-            this.transferOutCondition = (Storage.NumericExpression)this.propertyGroup[i++];
-            this.setupTimeExpression = (Storage.NumericExpression)this.propertyGroup[i++];
-            this.operationTimeExpression = (Storage.EnumGridProperty)this.propertyGroup[i++];
-            this.fixedObject = (Storage.EnumGridProperty)this.propertyGroup[i++];
-            this.statisticValue = (Storage.EnumGridProperty)this.propertyGroup[i++];
-            this.probabilityValue = (Storage.EnumGridProperty)this.propertyGroup[i++];
-            this.costValue = (Storage.EnumGridProperty)this.propertyGroup[i++];
-            this.propertyTable = (Storage.OutboundLinkProperty)this.propertyGroup[i++];
-            this.inputReference = (Storage.NumericExpression)this.propertyGroup[i++];
-            this.outputReference = (Storage.NumericExpression)this.propertyGroup[i++];
+            this.initialTravelerCapacityProperty = (Storage.NumericExpression)this.propertyGroup[i++];
+            this.entryRankingRuleProperty = (Storage.EnumGridProperty)this.propertyGroup[i++];
+            this.entryRankingExpressionProperty = (Storage.NumericExpression)this.propertyGroup[i++];
+            this.entryExemptionConditionProperty = (Storage.NumericExpression)this.propertyGroup[i++];
+            this.outputFlowControlModeProperty = (Storage.EnumGridProperty)this.propertyGroup[i++];
+            this.flowSplitAllocationRuleProperty = (Storage.EnumGridProperty)this.propertyGroup[i++];
+            this.outboundTravelModeProperty = (Storage.EnumGridProperty)this.propertyGroup[i++];
+            this.outboundLinkPreferenceProperty = (Storage.EnumGridProperty)this.propertyGroup[i++];
+            this.outboundLinkRuleProperty = (Storage.EnumGridProperty)this.propertyGroup[i++];
+            this.outboundLinkNameProperty = (Storage.OutboundLinkProperty)this.propertyGroup[i++];
+            this.outboundLinkRandomNumberStreamProperty = (Storage.NumericExpression)this.propertyGroup[i++];
+            this.sequenceExpectedOperationTimeProperty = (Storage.NumericExpression)this.propertyGroup[i++];
             return i;
         }
 
-        public new Storage.NumericExpression GetTransferInCondition()
+        public Storage.NumericExpression GetInitialTravelerCapacityProperty()
         {
-            return this.transferInCondition;
+            return this.initialTravelerCapacityProperty;
         }
 
-        public new Storage.EnumGridProperty GetTransferOutConstraints()
+        public Storage.EnumGridProperty GetEntryRankingRuleProperty()
         {
-            return this.transferOutConstraints;
+            return this.entryRankingRuleProperty;
         }
 
-        public new Storage.NumericExpression GetTransferOutCondition()
+        public Storage.NumericExpression GetEntryRankingExpressionProperty()
         {
-            return this.transferOutCondition;
+            return this.entryRankingExpressionProperty;
         }
 
-        public new Storage.NumericExpression GetSetupTimeExpression()
+        public Storage.NumericExpression GetEntryExemptionConditionProperty()
         {
-            return this.setupTimeExpression;
+            return this.entryExemptionConditionProperty;
         }
 
-        public new Storage.EnumGridProperty GetOperationTimeExpression()
+        public Storage.EnumGridProperty GetOutputFlowControlModeProperty()
         {
-            return this.operationTimeExpression;
+            return this.outputFlowControlModeProperty;
         }
 
-        public new Storage.EnumGridProperty GetFixedObject()
+        public Storage.EnumGridProperty GetFlowSplitAllocationRuleProperty()
         {
-            return this.fixedObject;
+            return this.flowSplitAllocationRuleProperty;
         }
 
-        public Storage.EnumGridProperty GetStatisticValue()
+        public Storage.EnumGridProperty GetOutboundTravelModeProperty()
         {
-            return this.statisticValue;
+            return this.outboundTravelModeProperty;
         }
 
-        public Storage.EnumGridProperty GetProbabilityValue()
+        public Storage.EnumGridProperty GetOutboundLinkPreferenceProperty()
         {
-            return this.probabilityValue;
+            return this.outboundLinkPreferenceProperty;
         }
 
-        public Storage.EnumGridProperty GetCostValue()
+        public Storage.EnumGridProperty GetOutboundLinkRuleProperty()
         {
-            return this.costValue;
+            return this.outboundLinkRuleProperty;
         }
 
-        public Storage.OutboundLinkProperty GetPropertyTable()
+        public Storage.OutboundLinkProperty GetOutboundLinkNameProperty()
         {
-            return this.propertyTable;
+            return this.outboundLinkNameProperty;
         }
 
-        public Storage.NumericExpression GetInputReference()
+        public Storage.NumericExpression GetOutboundLinkRandomNumberStreamProperty()
         {
-            return this.inputReference;
+            return this.outboundLinkRandomNumberStreamProperty;
         }
 
-        public Storage.NumericExpression GetOutputReference()
+        public Storage.NumericExpression GetSequenceExpectedOperationTimeProperty()
         {
-            return this.outputReference;
+            return this.sequenceExpectedOperationTimeProperty;
         }
 
         protected override Schedules.LocationData TransformSetFacilityLocation(Schedules.LocationData cw, PropertyGrid.ToggleKind transform)
@@ -473,7 +473,7 @@ namespace Nodes
             // FirstAvailable as their old default before the base loader runs.
             if ( ss.GetFileVersion() < 83 )
             {
-                GetFixedObject().RawValue = NodeSplitAllocationRule.FirstAvailable.ToString();
+                GetFlowSplitAllocationRuleProperty().RawValue = NodeSplitAllocationRule.FirstAvailable.ToString();
             }
             base.LoadOldDefaultValuesForLoadFrom(ss);
         }
@@ -483,8 +483,8 @@ namespace Nodes
             base.WriteAttributesToXml(writer, document);
             // The attribute is written only when the flag is false; true is the default in the
             // field initializer, so files written without the attribute read back as true.
-            if ( !GetTransferInConstraints() )
-                Xml.XmlFormatter.WriteBoolAttribute(writer, "RotationChangesLocation", GetTransferInConstraints());
+            if ( !GetRotationChangesLocation() )
+                Xml.XmlFormatter.WriteBoolAttribute(writer, "RotationChangesLocation", GetRotationChangesLocation());
         }
 
         protected override void ReadAttributesFromXml(System.Xml.XmlReader reader, Xml.XmlReadContext document, Dictionary<string, string> possiblyChangedIdentifiers)

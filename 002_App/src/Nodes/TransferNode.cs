@@ -172,9 +172,9 @@ internal class TransferNode : FixedObjectRunSpace
 	{
 		using (PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null))
 		{
-			// An entity counts as idle when the setup time expression gives a positive value; idle
+			// An entity counts as idle when the entry exemption condition gives a positive value; idle
 			// entities bypass the capacity check below.
-			entity.SetIdle(nodeDefinition.GetSetupTimeExpression().Evaluate(runSpace, ParentRunSpace) > 0.0);
+			entity.SetIdle(nodeDefinition.GetEntryExemptionConditionProperty().Evaluate(runSpace, ParentRunSpace) > 0.0);
 		}
 		if (entity.IsIdle() || GetSetupTime(entity))
 		{
@@ -271,7 +271,7 @@ internal class TransferNode : FixedObjectRunSpace
 		case (Dorvetec.DorvetecEnums.QueueRanking)3:
 			{
 				using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
-				double num = nodeDefinition.GetTransferOutCondition().Evaluate(runSpace, ParentRunSpace);
+				double num = nodeDefinition.GetEntryRankingExpressionProperty().Evaluate(runSpace, ParentRunSpace);
 				double num2 = GetDisplayPath().GetItemQueue().Head().GetRank();
 				// Rankings 2 and 3 compare the newcomer's ranking value with the head's: 2 admits
 				// only a smaller value, 3 only a larger one.
@@ -441,19 +441,19 @@ internal class TransferNode : FixedObjectRunSpace
 	public Dorvetec.DorvetecEnums.NodeOutboundTravelMode GetOutboundTravelMode(TravelingEntity entity)
 	{
 		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
-		return (Dorvetec.DorvetecEnums.NodeOutboundTravelMode)(object)nodeDefinition.GetStatisticValue().GetEnumValue(runSpace, ParentRunSpace);
+		return (Dorvetec.DorvetecEnums.NodeOutboundTravelMode)(object)nodeDefinition.GetOutboundTravelModeProperty().GetEnumValue(runSpace, ParentRunSpace);
 	}
 
 	public Dorvetec.DorvetecEnums.NodeOutputFlowStrategy GetOutputFlowStrategy(TravelingEntity entity)
 	{
 		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
-		return (Dorvetec.DorvetecEnums.NodeOutputFlowStrategy)(object)nodeDefinition.GetOperationTimeExpression().GetEnumValue(runSpace, ParentRunSpace);
+		return (Dorvetec.DorvetecEnums.NodeOutputFlowStrategy)(object)nodeDefinition.GetOutputFlowControlModeProperty().GetEnumValue(runSpace, ParentRunSpace);
 	}
 
 	public Dorvetec.DorvetecEnums.NodeSplitAllocationRule GetSplitAllocationRule(TravelingEntity entity)
 	{
 		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
-		return (Dorvetec.DorvetecEnums.NodeSplitAllocationRule)(object)nodeDefinition.GetFixedObject().GetEnumValue(runSpace, ParentRunSpace);
+		return (Dorvetec.DorvetecEnums.NodeSplitAllocationRule)(object)nodeDefinition.GetFlowSplitAllocationRuleProperty().GetEnumValue(runSpace, ParentRunSpace);
 	}
 
 	public int ResetRecursively()
@@ -511,11 +511,11 @@ internal class TransferNode : FixedObjectRunSpace
 	internal double ComputeFlowLimit(TravelingEntity entity)
 	{
 		using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
-		double num = (double)nodeDefinition.GetOutputReference().EvaluateValue(runSpace, runSpace.ParentRunSpace, true);
+		double num = (double)nodeDefinition.GetSequenceExpectedOperationTimeProperty().EvaluateValue(runSpace, runSpace.ParentRunSpace, true);
 		// A negative limit is reported but still returned.
 		if (num < 0.0)
 		{
-			ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(num, (Dorvetec.DorvetecEnums.UnitType)1).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)1) + " ", nodeDefinition.GetOutputReference().GetHierarchicalName()));
+			ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(num, (Dorvetec.DorvetecEnums.UnitType)1).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)1) + " ", nodeDefinition.GetSequenceExpectedOperationTimeProperty().GetHierarchicalName()));
 		}
 		return num;
 	}
@@ -752,13 +752,13 @@ internal class TransferNode : FixedObjectRunSpace
 			}
 			GetRunContext().SetRanking((Dorvetec.DorvetecEnums.QueueRanking)0, null);
 			// One shared static callback avoids making a new delegate on each initialize.
-			GetDisplayPath().SetRankingWithCallback((Dorvetec.DorvetecEnums.QueueRanking)nodeDefinition.GetTransferOutConstraints().GetEnumValue(this, ParentRunSpace), nodeDefinition.GetTransferOutCondition(), TransferCallbackCache.transferCallback ?? (TransferCallbackCache.transferCallback = CancelQueuedEntry));
+			GetDisplayPath().SetRankingWithCallback((Dorvetec.DorvetecEnums.QueueRanking)nodeDefinition.GetEntryRankingRuleProperty().GetEnumValue(this, ParentRunSpace), nodeDefinition.GetEntryRankingExpressionProperty(), TransferCallbackCache.transferCallback ?? (TransferCallbackCache.transferCallback = CancelQueuedEntry));
 			numberInNode = 0;
 			numberIdle = 0;
 			this.SetRoutingInCount(0);
 			this.SetSealedRoutingInCount(0);
 			// Capacity is rounded down to a whole number; 2.7 becomes 2.
-			double num = Math.Floor(nodeDefinition.GetTransferInCondition().Evaluate(this, ParentRunSpace));
+			double num = Math.Floor(nodeDefinition.GetInitialTravelerCapacityProperty().Evaluate(this, ParentRunSpace));
 			lastTravelerCapacity = num;
 			GetNameWithDisplay().SetDoubleValue(num);
 		}

@@ -237,11 +237,11 @@ namespace Storage {
         }
 
         /// <summary>
-        /// obj is not consulted. Only the node's transfer-in constraint decides whether it follows
+        /// obj is not consulted. Only the node's RotationChangesLocation flag decides whether it follows
         /// the rotation.
         /// </summary>
         public static bool ShouldRotateNode(IExportContext2 obj, FacilityNode node) {
-            return node.GetTransferInConstraints();
+            return node.GetRotationChangesLocation();
         }
 
         public void RotateObjectGroup(IExportContext2 obj, double angle) {
