@@ -214,7 +214,7 @@ namespace Nodes
 			{
 				return true;
 			}
-			return MeetsTransferConstraints(target, target.GetRunContext(), target.ShouldReportStatistics()?.GetTransferInCondition());
+			return MeetsTransferConstraints(target, target.GetTransferInConstraintsType(), target.GetFixedObjectInstance()?.GetTransferInCondition());
 		}
 
 		/// <summary>
@@ -227,7 +227,7 @@ namespace Nodes
 			{
 				return true;
 			}
-			return MeetsTransferConstraints(source, source.GetDisplayPath(), source.ShouldReportStatistics()?.GetTransferOutCondition());
+			return MeetsTransferConstraints(source, source.GetTransferOutConstraintsType(), source.GetFixedObjectInstance()?.GetTransferOutCondition());
 		}
 
 		/// <summary>

@@ -641,13 +641,13 @@ namespace Steps2
                 {
                     string message = string.Format(ResourceStrings.TraceTransferStepParentExternalNodeTransferOutConstraintViolated(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, node.HierarchicalName);
                     token.traceMethod(token, ScopeKind.Scope0, message);
-                    if (node.IsLogResourceUsage().GetContext().GetDisplayPath() == DorvetecEnums.TransferConstraintsType.Default)
+                    if (node.IsLogResourceUsage().GetContext().GetTransferOutConstraintsType() == DorvetecEnums.TransferConstraintsType.Default)
                     {
                         message = string.Format(ResourceStrings.TraceTransferStepDefaultTransferOutConstraintViolated(), entity.ElementDefinition.Name);
                     }
                     else
                     {
-                        message = string.Format(ResourceStrings.TraceTransferStepCustomTransferOutConstraintViolated(), node.IsLogResourceUsage().GetContext().ShouldReportStatistics().GetTransferOutCondition().GetStringValue(token, token.ParentRunSpace));
+                        message = string.Format(ResourceStrings.TraceTransferStepCustomTransferOutConstraintViolated(), node.IsLogResourceUsage().GetContext().GetFixedObjectInstance().GetTransferOutCondition().GetStringValue(token, token.ParentRunSpace));
                     }
                     token.traceMethod(token, ScopeKind.Scope0, message);
                     message = string.Format(ResourceStrings.TraceTransferStepTransferFailedToParentExternalNode(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, node.HierarchicalName);
@@ -945,13 +945,13 @@ namespace Steps2
                 {
                     string message = string.Format(ResourceStrings.TraceTransferStepAssociatedObjectTransferInConstraintViolated(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, associatedObject.HierarchicalName);
                     token.traceMethod(token, ScopeKind.Scope0, message);
-                    if (associatedObject.GetRunContext() == DorvetecEnums.TransferConstraintsType.Default)
+                    if (associatedObject.GetTransferInConstraintsType() == DorvetecEnums.TransferConstraintsType.Default)
                     {
                         message = string.Format(ResourceStrings.TraceTransferStepDefaultTransferInConstraintViolated(), entity.ElementDefinition.Name);
                     }
                     else
                     {
-                        message = string.Format(ResourceStrings.TraceTransferStepCustomTransferInConstraintViolated(), associatedObject.ShouldReportStatistics().GetTransferInCondition().GetStringValue(token, token.ParentRunSpace));
+                        message = string.Format(ResourceStrings.TraceTransferStepCustomTransferInConstraintViolated(), associatedObject.GetFixedObjectInstance().GetTransferInCondition().GetStringValue(token, token.ParentRunSpace));
                     }
                     token.traceMethod(token, ScopeKind.Scope0, message);
                     message = string.Format(ResourceStrings.TraceTransferStepTransferFailedIntoNodeAssociatedObject(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, associatedObject.HierarchicalName);

@@ -539,7 +539,7 @@ namespace Textures
 
     #region "Element Functions and Other Methods"
     [System.Runtime.CompilerServices.SpecialName]
-    public FixedObjectInstance ShouldReportStatistics() { return instance; }
+    public FixedObjectInstance GetFixedObjectInstance() { return instance; }
 
     // We do an early check to avoid work when the thread is in the wrong mode.
     public bool AddToken(TokenRunSpace2 token)
@@ -550,10 +550,10 @@ namespace Textures
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public TransferConstraintsType GetRunContext() { return transferInConstraintsType; }
+    public TransferConstraintsType GetTransferInConstraintsType() { return transferInConstraintsType; }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public TransferConstraintsType GetDisplayPath() { return transferOutConstraintsType; }
+    public TransferConstraintsType GetTransferOutConstraintsType() { return transferOutConstraintsType; }
 
     public double GetSetupTime(TravelingEntity entity)
     {
@@ -616,7 +616,7 @@ namespace Textures
     public bool GetNameWithDisplay()
     {
       // True as soon as one node refreshes its cost center; no nodes gives false.
-      foreach (var G in GetQualifiedName())
+      foreach (var G in GetAssociatedNodeRunSpaces())
         if (G.RefreshesCostCenter())
           return true;
       return false;
@@ -626,7 +626,7 @@ namespace Textures
     /// Gets the runtime data of this element's associated nodes.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName]
-    internal IEnumerable<TransferNode> GetQualifiedName()
+    internal IEnumerable<TransferNode> GetAssociatedNodeRunSpaces()
     {
       return instance.NodeInstances.Select(GetNodeRunSpace);
     }
@@ -666,7 +666,7 @@ namespace ModelElements
     public IEnumerable<global::GalteZa.INodeRuntimeData> AssociatedNodes
     {
       // The node sequence is read lazily each time this property is enumerated.
-      get { return runSpace.GetQualifiedName().Select(node => node.ResolveSizeIndex()); }
+      get { return runSpace.GetAssociatedNodeRunSpaces().Select(node => node.ResolveSizeIndex()); }
     }
 
     #endregion

@@ -187,7 +187,7 @@ namespace App.Inventory
       }
       foreach (LinkElement2 link in links)
       {
-        RouteLink routeLink = (RouteLink)((FixedObjectRunSpace)link).ShouldReportStatistics();
+        RouteLink routeLink = (RouteLink)((FixedObjectRunSpace)link).GetFixedObjectInstance();
         // The link type is taken from the route link before AddLink so traffic-direction handling
         // sees the final type.
         link.SetLinkType((LinkType)routeLink.GetLinkTypeProperty().GetEnumValue(link, link.ParentRunSpace));
