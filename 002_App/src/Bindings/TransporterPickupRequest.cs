@@ -440,7 +440,7 @@ namespace Bindings
         {
             token?.GetPendingTransfer()?.RemoveConstraint();
             this.entity.GetRunContext().EndConstraintRecord(constraintRecord);
-            this.entity.CurrentNode?.GetRunContext().RemoveQueueItem(this.entity);
+            this.entity.CurrentNode?.GetRidePickupQueue().RemoveQueueItem(this.entity);
             queueEntry?.RemoveFromParentQueueState(false);
             queueEntry = null;
             this.entity.GetRunContext().GetPickupRequestPool().Release(this);
@@ -455,7 +455,7 @@ namespace Bindings
             token?.GetPendingTransfer()?.RemoveConstraint();
             this.entity.GetRunContext().EndConstraintRecord(constraintRecord);
             entity.SetTransitionState(Dorvetec.EntityLocationTransitionState.None);
-            this.entity.CurrentNode?.GetRunContext().RemoveQueueItem(this.entity);
+            this.entity.CurrentNode?.GetRidePickupQueue().RemoveQueueItem(this.entity);
             queueEntry?.RemoveFromParentQueueState(false);
             queueEntry = null;
             if (this.token != null)

@@ -1071,9 +1071,9 @@ namespace Definitions {
         public bool HasAllSelectionWeights() {
             if (!allSelectionWeightsCache.HasValue) {
                 TransferNode node = ParentRunSpace as TransferNode;
-                if (node != null && node.GetQualifiedName() != null && node.GetQualifiedName().GetIncomingLinks().Count > 0 && inputFlowStrategy == Dorvetec.DorvetecEnums.RegulatorInputFlowStrategy.MergeInputFlows && mergeAllocationRule == Dorvetec.DorvetecEnums.RegulatorMergeAllocationRule.LimitPerUpstreamLink) {
+                if (node != null && node.GetGlobalNetworkPathNode() != null && node.GetGlobalNetworkPathNode().GetIncomingLinks().Count > 0 && inputFlowStrategy == Dorvetec.DorvetecEnums.RegulatorInputFlowStrategy.MergeInputFlows && mergeAllocationRule == Dorvetec.DorvetecEnums.RegulatorMergeAllocationRule.LimitPerUpstreamLink) {
                     allSelectionWeightsCache = true;
-                    using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = node.GetQualifiedName().GetIncomingLinks().GetListEnumerator()) {
+                    using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = node.GetGlobalNetworkPathNode().GetIncomingLinks().GetListEnumerator()) {
                         while (links.MoveNext()) {
                             LinkElement2 link = links.CurrentItem;
                             bool inUse = false;

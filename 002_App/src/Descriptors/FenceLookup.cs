@@ -185,7 +185,7 @@ namespace Descriptors
 					// even though it lacks the table.
 					if (this.table != null && (run == null || run.SearchAssociatedObjectsOfCandidateObjectsForTableReferences()) && !tableRunSpace.tableRowReferences.ContainsTable(this.table, this.ownerRunSpace, StatisticsLevel.Level0))
 					{
-						RunSpaceTableCache cache = (tableRunSpace as TransferNode)?.IsLogResourceUsage()?.GetContext()?.tableRowReferences;
+						RunSpaceTableCache cache = (tableRunSpace as TransferNode)?.GetNodeInput()?.GetContext()?.tableRowReferences;
 						if (cache?.ContainsTable(this.table, this.ownerRunSpace, StatisticsLevel.Level0) == true)
 						{
 							handle = OpenHandle(cache);

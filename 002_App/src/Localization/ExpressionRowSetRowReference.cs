@@ -223,7 +223,7 @@ namespace Localization {
                     {
                         if (tableRowReferences?.ContainsTable(GetTableReference().GetTable(), GetTableReference().GetTableOwnerRunSpace(), Descriptors.StatisticsLevel.Level0) != true)
                         {
-                            Textures.FixedObjectRunSpace fixedObject = (GetTableReference().GetPreferredTableRowReferences() as Nodes.TransferNode)?.IsLogResourceUsage()?.GetContext();
+                            Textures.FixedObjectRunSpace fixedObject = (GetTableReference().GetPreferredTableRowReferences() as Nodes.TransferNode)?.GetNodeInput()?.GetContext();
                             if (fixedObject != null && fixedObject.tableRowReferences.ContainsTable(GetTableReference().GetTable(), GetTableReference().GetTableOwnerRunSpace(), Descriptors.StatisticsLevel.Level0))
                             {
                                 tableRowReferences = fixedObject.tableRowReferences;

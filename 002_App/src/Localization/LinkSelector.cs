@@ -23,7 +23,7 @@ namespace Localization
         /// </summary>
         public static LinkElement2 SelectLink(TravelingEntity entity, TransferNode node, SelectionCriteria criteria)
         {
-            ShortestPathNode pathNode = node.FindTokenRunSpace(entity.GetCurrentNetwork());
+            ShortestPathNode pathNode = node.FindPathNode(entity.GetCurrentNetwork());
             if (pathNode == null || pathNode.GetOutgoingLinks().Count == 0)
             {
                 return null;
@@ -53,7 +53,7 @@ namespace Localization
                 case SelectionRule.ShortestPath:
                     {
                         bool availableOnly = criteria.Preference == SelectionPreference.Available;
-                        return pathNode.FindNextLink(criteria.LinkRule.FindTokenRunSpace(entity.GetCurrentNetwork()), entity.GetTailLink(), availableOnly, entity);
+                        return pathNode.FindNextLink(criteria.LinkRule.FindPathNode(entity.GetCurrentNetwork()), entity.GetTailLink(), availableOnly, entity);
                     }
                 case SelectionRule.RandomByLinkWeight:
                     {
@@ -253,7 +253,7 @@ namespace Localization
 
         public static WeightedLink[] GetSplitAllocations(TravelingEntity entity, TransferNode node, TransferNode destination, NodeSplitAllocationRule rule)
         {
-            ShortestPathNode pathNode = node.FindTokenRunSpace(entity.GetCurrentNetwork());
+            ShortestPathNode pathNode = node.FindPathNode(entity.GetCurrentNetwork());
             if (pathNode == null || pathNode.GetOutgoingLinks().Count == 0)
             {
                 return null;

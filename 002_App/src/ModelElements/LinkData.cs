@@ -36,13 +36,13 @@ namespace ModelElements
         /// </summary>
         public INodeRuntimeData Begin
         {
-            get { return _link.StartNode().ResolveSizeIndex(); }
+            get { return _link.StartNode().GetNodeRuntimeData(); }
         }
 
 
         public INodeRuntimeData End
         {
-            get { return _link.EndNode().ResolveSizeIndex(); }
+            get { return _link.EndNode().GetNodeRuntimeData(); }
         }
 
         /// <summary>

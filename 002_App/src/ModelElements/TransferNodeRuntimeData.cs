@@ -26,7 +26,7 @@ internal class TransferNodeRuntimeData : ElementRuntimeData, INodeRuntimeData, I
 		public ShortestPathInformation(LinkElement2 linkElement, TransferNode node)
 		{
 			link = linkElement.RuntimeData2();
-			endingNode = node.ResolveSizeIndex();
+			endingNode = node.GetNodeRuntimeData();
 		}
 	}
 
@@ -50,9 +50,9 @@ internal class TransferNodeRuntimeData : ElementRuntimeData, INodeRuntimeData, I
 	{
 		if (networkData != null)
 		{
-			return transferNode.FindTokenRunSpace(networkData.GetRunSpace());
+			return transferNode.FindPathNode(networkData.GetRunSpace());
 		}
-		return transferNode.GetQualifiedName();
+		return transferNode.GetGlobalNetworkPathNode();
 	}
 
 	public IEnumerable<IShortestPathInformation> GetShortestPathTo(INodeRuntimeData otherNode, INetworkRuntimeData network)

@@ -245,7 +245,7 @@ namespace Nodes
             // Clear throws.
             runSpace = this.FindRunSpace(parentRunSpace) as TransferNode;
             runSpace.Clear(Localization.DisplayMode.Mode1);
-            runSpace.ResetRecursively();
+            runSpace.GetRoutingInCount();
             int length;
             length = parentRunSpace.NodeRunSpaces.Length - 1;
             // When this node held the only run space, the array becomes null rather than empty;

@@ -505,7 +505,7 @@ namespace Nodes
 		{
 			// Model expressions take 1 for true and 0 for false, so these test functions return
 			// doubles.
-			return ((TransferNode)context).IsLogResourceUsage() != null ? 1 : 0;
+			return ((TransferNode)context).GetNodeInput() != null ? 1 : 0;
 		}
 
 		/// <summary>
@@ -545,7 +545,7 @@ namespace Nodes
 		public static ExpressionValue AssociatedObject(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode node = (TransferNode)context;
-			return (ExpressionValue)(ElementRunSpace)node.IsLogResourceUsage()?.GetLogicElement();
+			return (ExpressionValue)(ElementRunSpace)node.GetNodeInput()?.GetLogicElement();
 		}
 
 		/// <summary>
@@ -559,7 +559,7 @@ namespace Nodes
 		public static ExpressionValue AssociatedStation(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode node = (TransferNode)context;
-			return (ExpressionValue)(ElementRunSpace)node.IsLogResourceUsage()?.GetQueueSource();
+			return (ExpressionValue)(ElementRunSpace)node.GetNodeInput()?.GetQueueSource();
 		}
 
 		/// <summary>
@@ -575,7 +575,7 @@ namespace Nodes
 			TransferNode node = (TransferNode)context;
 			double overflow;
 			// A null associated result gives a load of 0. The overflow out value is not used here.
-			return node.IsLogResourceUsage()?.ComputeQueueValue(out overflow) ?? 0;
+			return node.GetNodeInput()?.ComputeQueueValue(out overflow) ?? 0;
 		}
 
 		/// <summary>
@@ -589,10 +589,10 @@ namespace Nodes
 		public static double AssociatedStationOverload(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode node = (TransferNode)context;
-			// When IsLogResourceUsage() returns null, the call is skipped and overflow keeps this
+			// When GetNodeInput() returns null, the call is skipped and overflow keeps this
 			// starting value. Such nodes therefore report negative infinity, not 0.
 			double overflow = double.NegativeInfinity;
-			node.IsLogResourceUsage()?.ComputeQueueValue(out overflow);
+			node.GetNodeInput()?.ComputeQueueValue(out overflow);
 			return overflow;
 		}
 
@@ -612,7 +612,7 @@ namespace Nodes
 			if (entity != null)
 			{
 				TransferNode node = (TransferNode)context;
-				Station2 associatedStation = node.IsLogResourceUsage()?.GetQueueSource();
+				Station2 associatedStation = node.GetNodeInput()?.GetQueueSource();
 				if (associatedStation != null)
 				{
 					// overRoom counts the free places at the associated station; a value of 1 or
@@ -623,11 +623,11 @@ namespace Nodes
 					if (((ElementRunSpace)node).GetRunContext().NodeAssociatedStationHasSpaceForFunctionConsidersAllPossibleRedirectStations())
 					{
 						double overload;
-						node.IsLogResourceUsage().ComputeQueueValue(out overload);
+						node.GetNodeInput().ComputeQueueValue(out overload);
 						overRoom = -overload;
 					}
 					else
-						overRoom = associatedStation.CapacityResource().Operations() - (node.GetExpressionHolder()
+						overRoom = associatedStation.CapacityResource().Operations() - (node.GetSealedRoutingInCount()
 						+ associatedStation.WaitingQueue().NumberInQueue
 						+ associatedStation.EntryQueue().NumberInQueue);
 
@@ -654,7 +654,7 @@ namespace Nodes
 		[Dorvetec.Containers.ElementFunction("NumberTravelers")]
 		public static double NumberTravelers(ElementRunSpace context, ExecutionContext thisElement)
 		{
-			return ((TransferNode)context).MovementState();
+			return ((TransferNode)context).GetNumberInNode();
 		}
 
 		/// <summary>
@@ -667,7 +667,7 @@ namespace Nodes
 		[Dorvetec.Containers.ElementFunction("NumberTravelers.RoutingIn")]
 		public static double NumberTravelersRoutingIn(ElementRunSpace context, ExecutionContext thisElement)
 		{
-			return ((TransferNode)context).ResetRecursively();
+			return ((TransferNode)context).GetRoutingInCount();
 		}
 
 		/// <summary>
@@ -680,7 +680,7 @@ namespace Nodes
 		[Dorvetec.Containers.ElementFunction("NumberTravelers.RoutingInToEnterAssociatedObject")]
 		public static double NumberTravelersRoutingInToEnterAssociatedObject(ElementRunSpace context, ExecutionContext thisElement)
 		{
-			return ((TransferNode)context).GetExpressionHolder();
+			return ((TransferNode)context).GetSealedRoutingInCount();
 		}
 
 		/// <summary>
@@ -695,7 +695,7 @@ namespace Nodes
 		public static ExpressionValue NearestNode(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode rt = (TransferNode)context;
-			return (ExpressionValue)(ElementRunSpace)rt.RunOnCreatedProcess();
+			return (ExpressionValue)(ElementRunSpace)rt.GetNearestNode();
 		}
 
 		/// <summary>
@@ -709,7 +709,7 @@ namespace Nodes
 		public static ExpressionValue NearestInputNode(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode rt = (TransferNode)context;
-			return (ExpressionValue)(ElementRunSpace)rt.RunOnDestroyingProcess();
+			return (ExpressionValue)(ElementRunSpace)rt.GetNearestInputNode();
 		}
 
 		/// <summary>
@@ -723,7 +723,7 @@ namespace Nodes
 		public static ExpressionValue NearestOutputNode(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode rt = (TransferNode)context;
-			return (ExpressionValue)(ElementRunSpace)rt.RunOnRunWarmUpEndingProcess();
+			return (ExpressionValue)(ElementRunSpace)rt.GetNearestOutputNode();
 		}
 
 		/// <summary>
@@ -739,7 +739,7 @@ namespace Nodes
 		{
 			TransferNode rt = (TransferNode)context;
 			// A node whose GetQualifiedName() is null reports 0 links rather than failing.
-			return (ExpressionValue)(double)(rt.GetQualifiedName() != null ? rt.GetQualifiedName().GetIncomingLinks().Count : 0);
+			return (ExpressionValue)(double)(rt.GetGlobalNetworkPathNode() != null ? rt.GetGlobalNetworkPathNode().GetIncomingLinks().Count : 0);
 		}
 
 		/// <summary>
@@ -754,8 +754,8 @@ namespace Nodes
 		{
 			TransferNode rt = (TransferNode)context;
 			// An empty list or a null owner returns the null value instead of indexing.
-			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().GetIncomingLinks().Count > 0)
-				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().GetIncomingLinks()[0];
+			if (rt.GetGlobalNetworkPathNode() != null && rt.GetGlobalNetworkPathNode().GetIncomingLinks().Count > 0)
+				return (ExpressionValue)(ElementRunSpace)rt.GetGlobalNetworkPathNode().GetIncomingLinks()[0];
 			return ExpressionValue.NothingValue;
 		}
 
@@ -770,8 +770,8 @@ namespace Nodes
 		public static ExpressionValue InboundLinksLastItem(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode rt = (TransferNode)context;
-			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().GetIncomingLinks().Count > 0)
-				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().GetIncomingLinks()[rt.GetQualifiedName().GetIncomingLinks().Count - 1];
+			if (rt.GetGlobalNetworkPathNode() != null && rt.GetGlobalNetworkPathNode().GetIncomingLinks().Count > 0)
+				return (ExpressionValue)(ElementRunSpace)rt.GetGlobalNetworkPathNode().GetIncomingLinks()[rt.GetGlobalNetworkPathNode().GetIncomingLinks().Count - 1];
 			return ExpressionValue.NothingValue;
 		}
 
@@ -792,7 +792,7 @@ namespace Nodes
 			int index = (int)parameters[0].GetNumber();
 			// The null check must come first, because the || stops before InboundLinks() is
 			// touched on a null owner. Both 0 and values past Count are out of range.
-			if (rt.GetQualifiedName() == null || rt.GetQualifiedName().GetIncomingLinks().Count < index || index < 1)
+			if (rt.GetGlobalNetworkPathNode() == null || rt.GetGlobalNetworkPathNode().GetIncomingLinks().Count < index || index < 1)
 			{
 				// An out-of-range index throws only when executive function tracing is on.
 				// Otherwise the caller gets a null value.
@@ -801,7 +801,7 @@ namespace Nodes
 				return ExpressionValue.NothingValue;
 			}
 			// The one-based index becomes a zero-based list position, so index 1 returns item 0.
-			return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().GetIncomingLinks()[index - 1];
+			return (ExpressionValue)(ElementRunSpace)rt.GetGlobalNetworkPathNode().GetIncomingLinks()[index - 1];
 		}
 
 		/// <summary>
@@ -817,12 +817,12 @@ namespace Nodes
 		{
 			TransferNode rt = (TransferNode)context;
 			LinkElement2 qu = parameters[0].GetElement() as LinkElement2;
-			if (qu != null && rt.GetQualifiedName() != null)
+			if (qu != null && rt.GetGlobalNetworkPathNode() != null)
 			{
 				// The counter is raised before the comparison, so a match on the first link
 				// returns 1. A return of 0 means no match, a non-link argument, or no owner.
 				int i = 0;
-				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetQualifiedName().GetIncomingLinks().GetListEnumerator())
+				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetGlobalNetworkPathNode().GetIncomingLinks().GetListEnumerator())
 				{
 					while (links.MoveNext())
 					{
@@ -849,9 +849,9 @@ namespace Nodes
 		{
 			TransferNode rt = (TransferNode)context;
 			LinkElement2 qu = parameters[0].GetElement() as LinkElement2;
-			if (qu != null && rt.GetQualifiedName() != null)
+			if (qu != null && rt.GetGlobalNetworkPathNode() != null)
 			{
-				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetQualifiedName().GetIncomingLinks().GetListEnumerator())
+				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetGlobalNetworkPathNode().GetIncomingLinks().GetListEnumerator())
 				{
 					while (links.MoveNext())
 					{
@@ -876,7 +876,7 @@ namespace Nodes
 		{
 			TransferNode rt = (TransferNode)context;
 			// A null owner reports 0 outbound links.
-			return (ExpressionValue)(double)(rt.GetQualifiedName() != null ? rt.GetQualifiedName().GetOutgoingLinks().Count : 0);
+			return (ExpressionValue)(double)(rt.GetGlobalNetworkPathNode() != null ? rt.GetGlobalNetworkPathNode().GetOutgoingLinks().Count : 0);
 		}
 
 		/// <summary>
@@ -891,8 +891,8 @@ namespace Nodes
 		{
 			TransferNode rt = (TransferNode)context;
 			// An empty list or a null owner returns the null value.
-			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().GetOutgoingLinks().Count > 0)
-				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().GetOutgoingLinks()[0];
+			if (rt.GetGlobalNetworkPathNode() != null && rt.GetGlobalNetworkPathNode().GetOutgoingLinks().Count > 0)
+				return (ExpressionValue)(ElementRunSpace)rt.GetGlobalNetworkPathNode().GetOutgoingLinks()[0];
 			return ExpressionValue.NothingValue;
 		}
 
@@ -907,8 +907,8 @@ namespace Nodes
 		public static ExpressionValue OutboundLinksLastItem(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode rt = (TransferNode)context;
-			if (rt.GetQualifiedName() != null && rt.GetQualifiedName().GetOutgoingLinks().Count > 0)
-				return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().GetOutgoingLinks()[rt.GetQualifiedName().GetOutgoingLinks().Count - 1];
+			if (rt.GetGlobalNetworkPathNode() != null && rt.GetGlobalNetworkPathNode().GetOutgoingLinks().Count > 0)
+				return (ExpressionValue)(ElementRunSpace)rt.GetGlobalNetworkPathNode().GetOutgoingLinks()[rt.GetGlobalNetworkPathNode().GetOutgoingLinks().Count - 1];
 			return ExpressionValue.NothingValue;
 		}
 
@@ -927,14 +927,14 @@ namespace Nodes
 			int index = (int)parameters[0].GetNumber();
 			// This uses the same one-based range rule as the inbound version. Index 0, negative
 			// values and values above Count are rejected.
-			if (rt.GetQualifiedName() == null || rt.GetQualifiedName().GetOutgoingLinks().Count < index || index < 1)
+			if (rt.GetGlobalNetworkPathNode() == null || rt.GetGlobalNetworkPathNode().GetOutgoingLinks().Count < index || index < 1)
 			{
 				if (((ElementRunSpace)rt).GetRunContext().ThrowErrorIfIndexOutOfRangeWhenEvaluatingAnItemAtIndexFunction())
 					throw new ReportFailedException(string.Format(ResourceStrings.ErrorRuntimeReferenceIndexOutOfRangeException(), "OutboundLinks.ItemAtIndex"));
 				return ExpressionValue.NothingValue;
 			}
 			// Index 1 maps to list position 0.
-			return (ExpressionValue)(ElementRunSpace)rt.GetQualifiedName().GetOutgoingLinks()[index - 1];
+			return (ExpressionValue)(ElementRunSpace)rt.GetGlobalNetworkPathNode().GetOutgoingLinks()[index - 1];
 		}
 
 		/// <summary>
@@ -950,12 +950,12 @@ namespace Nodes
 		{
 			TransferNode rt = (TransferNode)context;
 			LinkElement2 qu = parameters[0].GetElement() as LinkElement2;
-			if (qu != null && rt.GetQualifiedName() != null)
+			if (qu != null && rt.GetGlobalNetworkPathNode() != null)
 			{
 				// The counter is raised before each comparison, so positions come out one-based. A
 				// return of 0 means the link was not found.
 				int i = 0;
-				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetQualifiedName().GetOutgoingLinks().GetListEnumerator())
+				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetGlobalNetworkPathNode().GetOutgoingLinks().GetListEnumerator())
 				{
 					while (links.MoveNext())
 					{
@@ -982,9 +982,9 @@ namespace Nodes
 		{
 			TransferNode rt = (TransferNode)context;
 			LinkElement2 qu = parameters[0].GetElement() as LinkElement2;
-			if (qu != null && rt.GetQualifiedName() != null)
+			if (qu != null && rt.GetGlobalNetworkPathNode() != null)
 			{
-				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetQualifiedName().GetOutgoingLinks().GetListEnumerator())
+				using (ReadOnlyListView<LinkElement2>.ListViewEnumerator links = rt.GetGlobalNetworkPathNode().GetOutgoingLinks().GetListEnumerator())
 				{
 					while (links.MoveNext())
 					{
@@ -1056,7 +1056,7 @@ namespace Nodes
 			// When UsesDefaultCostCenter() is false, this returns 0 rather than Infinity.
 			if (!node.UsesDefaultCostCenter())
 				return 0;
-			Station2 associatedStation = node.IsLogResourceUsage().ResolveQueueSource(true, true);
+			Station2 associatedStation = node.GetNodeInput().ResolveQueueSource(true, true);
 			if (associatedStation != null)
 				return associatedStation.CapacityResource().Operations();
 			// A node set for entry but with no nodal station reports unlimited capacity.
@@ -1077,7 +1077,7 @@ namespace Nodes
 			// The result is 0 when UsesDefaultCostCenter() is false.
 			if (!node.UsesDefaultCostCenter())
 				return 0;
-			Station2 associatedStation = node.IsLogResourceUsage().ResolveQueueSource(true, true);
+			Station2 associatedStation = node.GetNodeInput().ResolveQueueSource(true, true);
 			if (associatedStation != null)
 				return associatedStation.AvailableCapacity();
 			// With no nodal station, the remaining capacity is unlimited.
@@ -1098,7 +1098,7 @@ namespace Nodes
 			// The result is 0 when UsesDefaultCostCenter() is false.
 			if (!node.UsesDefaultCostCenter())
 				return 0;
-			Station2 associatedStation = node.IsLogResourceUsage().ResolveQueueSource(true, true);
+			Station2 associatedStation = node.GetNodeInput().ResolveQueueSource(true, true);
 			if (associatedStation != null)
 				return associatedStation.EntryQueue().NumberInQueue;
 			// With no station there is nothing at the location, so the count is 0.
@@ -1119,7 +1119,7 @@ namespace Nodes
 			// The result is 0 when UsesDefaultCostCenter() is false.
 			if (!node.UsesDefaultCostCenter())
 				return 0;
-			Station2 associatedStation = node.IsLogResourceUsage().ResolveQueueSource(true, true);
+			Station2 associatedStation = node.GetNodeInput().ResolveQueueSource(true, true);
 			if (associatedStation != null)
 				return associatedStation.WaitingQueue().NumberInQueue;
 			// With no station nobody can be waiting, so the count is 0.
@@ -1139,7 +1139,7 @@ namespace Nodes
 			TransferNode node = (TransferNode)context;
 			// Load is the travelers routing in plus those waiting plus those in the location. For
 			// example, 2 + 1 + 3 gives 6.
-			return node.GetExpressionHolder()
+			return node.GetSealedRoutingInCount()
 				+ InputLocationNumberWaitingEntry(context, thisElement)
 				+ InputLocationNumberInLocation(context, thisElement);
 		}
@@ -1278,9 +1278,9 @@ namespace Nodes
 		public static double NumberParked(ElementRunSpace context, ExecutionContext thisElement)
 		{
 			TransferNode rt = (TransferNode)context;
-			// Parked travelers are counted by the entry queue of the ShouldReportStatistics()
+			// Parked travelers are counted by the entry queue of the GetParkingStation()
 			// result.
-			return rt.ShouldReportStatistics().EntryQueue().NumberInQueue;
+			return rt.GetParkingStation().EntryQueue().NumberInQueue;
 		}
 
 		#endregion

@@ -84,7 +84,7 @@ internal class TransferNode : FixedObjectRunSpace
 	{
 		nodeDefinition = ElementDefinition as FacilityNode;
 		// Capacity changes are watched so that a raise can admit waiting entities at once.
-		GetNameWithDisplay().AddSubscription(new RuleVisitor(OnTravelerCapacityChanged), default(StateInstance.NotificationScope?));
+		GetCurrentTravelerCapacityState().AddSubscription(new RuleVisitor(OnTravelerCapacityChanged), default(StateInstance.NotificationScope?));
 		// A single recheck event is reused; it starts inactive and is scheduled only when an exit
 		// may have freed room.
 		queueRecheckEvent = run.GetEventPool().Rent();
@@ -92,37 +92,37 @@ internal class TransferNode : FixedObjectRunSpace
 		queueRecheckEvent.SetCallback(new TableRowHandler(OnQueueRecheck));
 	}
 
-	public Station2 ShouldReportStatistics()
+	public Station2 GetParkingStation()
 	{
 		return (Station2)ElementRunSpaces[1];
 	}
 
-	public QueueState<TransporterPickupRequest> GetRunContext()
+	public QueueState<TransporterPickupRequest> GetRidePickupQueue()
 	{
 		return (QueueState<TransporterPickupRequest>)StateRunSpaces[5];
 	}
 
-	public QueueState<NodeTransferEntry> GetDisplayPath()
+	public QueueState<NodeTransferEntry> GetEntryQueue()
 	{
 		return (QueueState<NodeTransferEntry>)StateRunSpaces[6];
 	}
 
-	public IntegerCell GetNameWithDisplay()
+	public IntegerCell GetCurrentTravelerCapacityState()
 	{
 		return (IntegerCell)StateRunSpaces[7];
 	}
 
-	internal void RegisterTokenRunSpace(ShortestPathNode pathNode)
+	internal void RegisterPathNode(ShortestPathNode pathNode)
 	{
 		networkNodes.Add(pathNode.GetNetwork(), pathNode);
 	}
 
-	internal void UnregisterTokenRunSpace(ShortestPathNode pathNode)
+	internal void UnregisterPathNode(ShortestPathNode pathNode)
 	{
 		networkNodes.Remove(pathNode.GetNetwork());
 	}
 
-	internal ShortestPathNode FindTokenRunSpace(NetworkRunSpace network)
+	internal ShortestPathNode FindPathNode(NetworkRunSpace network)
 	{
 		if (network != null && networkNodes.TryGetValue(network, out var value))
 		{
@@ -131,9 +131,9 @@ internal class TransferNode : FixedObjectRunSpace
 		return null;
 	}
 
-	internal ShortestPathNode GetQualifiedName()
+	internal ShortestPathNode GetGlobalNetworkPathNode()
 	{
-		return FindTokenRunSpace(CurrentFacilityRunSpace.GetDisplayPath());
+		return FindPathNode(CurrentFacilityRunSpace.GetDisplayPath());
 	}
 
 	public void AcceptEntity(TravelingEntity entity, TokenRunSpace2 token)
@@ -141,7 +141,7 @@ internal class TransferNode : FixedObjectRunSpace
 		if (TryEnterNode(entity, token))
 		{
 			// Reached only when entry succeeded without queueing.
-			GetDisplayPath().ClearStatistics();
+			GetEntryQueue().ClearStatistics();
 			return;
 		}
 		if (token.TraceFlag)
@@ -155,7 +155,7 @@ internal class TransferNode : FixedObjectRunSpace
 		// Entries come from a pool and must be handed back through Release once the entity leaves
 		// the queue.
 		NodeTransferEntry entry = ((ElementRunSpace)this).GetRunContext().GetNodeTransferEntryPool().Acquire(token, entity, this);
-		GetDisplayPath().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().nodeTransferEntryPopulation.Acquire(entry), GetModelContext().CurrentHours());
+		GetEntryQueue().InsertItemWithRank(((ElementRunSpace)this).GetRunContext().nodeTransferEntryPopulation.Acquire(entry), GetModelContext().CurrentHours());
 	}
 
 	private bool TryEnterNode(TravelingEntity entity, TokenRunSpace2 token)
@@ -183,7 +183,7 @@ internal class TransferNode : FixedObjectRunSpace
 			if (queueEntry != null)
 			{
 				NodeTransferEntry entry = queueEntry.GetItem();
-				GetDisplayPath().RemoveItem(queueEntry);
+				GetEntryQueue().RemoveItem(queueEntry);
 				entry.Release();
 			}
 			if (token.TraceFlag)
@@ -200,13 +200,13 @@ internal class TransferNode : FixedObjectRunSpace
 	public void RouteEntity(TokenRunSpace2 token, TravelingEntity entity, RegulatorNode regulator)
 	{
 		// Nothing happens when the node has no associated input.
-		if (IsLogResourceUsage() == null)
+		if (GetNodeInput() == null)
 		{
 			return;
 		}
 		if (token.TraceFlag)
 		{
-			string message = string.Format(ResourceStrings.TraceTransferStepEntityTransferringIntoNodeAssociatedObject(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, IsLogResourceUsage().GetContext().HierarchicalName);
+			string message = string.Format(ResourceStrings.TraceTransferStepEntityTransferringIntoNodeAssociatedObject(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, GetNodeInput().GetContext().HierarchicalName);
 			token.traceMethod(token, ScopeKind.Scope0, message);
 		}
 		// The destination is cleared so the entity does not keep routing to this node once handed
@@ -215,24 +215,24 @@ internal class TransferNode : FixedObjectRunSpace
 		{
 			entity.DestinationNode = null;
 		}
-		switch (IsLogResourceUsage().GetLogicType())
+		switch (GetNodeInput().GetLogicType())
 		{
 		case (Dorvetec.DorvetecEnums.NodeInputLogicType)1:
-			IsLogResourceUsage().GetLogicElement().AcceptEntity(entity, token);
+			GetNodeInput().GetLogicElement().AcceptEntity(entity, token);
 			break;
 		case (Dorvetec.DorvetecEnums.NodeInputLogicType)2:
-			IsLogResourceUsage().GetQueueSource().RequestEntry(entity, token);
+			GetNodeInput().GetQueueSource().RequestEntry(entity, token);
 			break;
 		case (Dorvetec.DorvetecEnums.NodeInputLogicType)3:
 			// With a regulator the transfer is enqueued through it instead of going straight to
 			// the source input.
 			if (regulator == null)
 			{
-				IsLogResourceUsage().GetSourceInput().EnterElement(entity, token);
+				GetNodeInput().GetSourceInput().EnterElement(entity, token);
 			}
 			else
 			{
-				regulator.EnqueueTransferWithNode(token, entity, (Dorvetec.DorvetecEnums.TransferToType)6, IsLogResourceUsage());
+				regulator.EnqueueTransferWithNode(token, entity, (Dorvetec.DorvetecEnums.TransferToType)6, GetNodeInput());
 			}
 			break;
 		}
@@ -244,21 +244,21 @@ internal class TransferNode : FixedObjectRunSpace
 	/// </summary>
 	public bool GetSetupTime(TravelingEntity entity)
 	{
-		if (MovementState() - numberIdle >= GetNameWithDisplay().ReadIntegerValue())
+		if (GetNumberInNode() - numberIdle >= GetCurrentTravelerCapacityState().ReadIntegerValue())
 		{
 			return false;
 		}
 		// An empty queue means no one has priority over this entity.
-		if (GetDisplayPath().NumberInQueue == 0)
+		if (GetEntryQueue().NumberInQueue == 0)
 		{
 			return true;
 		}
 		// A queued entity may enter only from the head, which keeps queue order.
 		if (entity.GetTransitionState() == Dorvetec.EntityLocationTransitionState.WaitingToTransferToNode)
 		{
-			return entity == GetDisplayPath().GetItemQueue().Head().GetItem().Entity;
+			return entity == GetEntryQueue().GetItemQueue().Head().GetItem().Entity;
 		}
-		switch (GetDisplayPath().GetItemQueue().Ranking())
+		switch (GetEntryQueue().GetItemQueue().Ranking())
 		{
 		default:
 			return true;
@@ -272,10 +272,10 @@ internal class TransferNode : FixedObjectRunSpace
 			{
 				using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
 				double num = nodeDefinition.GetEntryRankingExpressionProperty().Evaluate(runSpace, ParentRunSpace);
-				double num2 = GetDisplayPath().GetItemQueue().Head().GetRank();
+				double num2 = GetEntryQueue().GetItemQueue().Head().GetRank();
 				// Rankings 2 and 3 compare the newcomer's ranking value with the head's: 2 admits
 				// only a smaller value, 3 only a larger one.
-				return (GetDisplayPath().GetItemQueue().Ranking() == (Dorvetec.DorvetecEnums.QueueRanking)2) ? (num < num2) : (num > num2);
+				return (GetEntryQueue().GetItemQueue().Ranking() == (Dorvetec.DorvetecEnums.QueueRanking)2) ? (num < num2) : (num > num2);
 			}
 		}
 	}
@@ -296,9 +296,9 @@ internal class TransferNode : FixedObjectRunSpace
 	/// </summary>
 	public void IsRoot()
 	{
-		while (GetDisplayPath().NumberInQueue > 0)
+		while (GetEntryQueue().NumberInQueue > 0)
 		{
-			QueueEntry<NodeTransferEntry> queueEntry = GetDisplayPath().GetItemQueue().Head();
+			QueueEntry<NodeTransferEntry> queueEntry = GetEntryQueue().GetItemQueue().Head();
 			if (!TryEnterFromQueue(queueEntry))
 			{
 				break;
@@ -360,7 +360,7 @@ internal class TransferNode : FixedObjectRunSpace
 			numberIdle--;
 		}
 		// An infinite capacity never blocks anyone, so no recheck is needed.
-		if (GetNameWithDisplay().Operations() < double.PositiveInfinity)
+		if (GetCurrentTravelerCapacityState().Operations() < double.PositiveInfinity)
 		{
 			ScheduleQueueRecheck();
 		}
@@ -395,19 +395,19 @@ internal class TransferNode : FixedObjectRunSpace
 		while ((object)eventHandler != eventHandler2);
 	}
 
-	public int MovementState()
+	public int GetNumberInNode()
 	{
 		return numberInNode;
 	}
 
-	public int CreationTime()
+	public int GetNumberIdle()
 	{
 		return numberIdle;
 	}
 
 	internal override void NotifyEntityEnteredStation(TravelingEntity entity, Station2 station)
 	{
-		if (station == ShouldReportStatistics())
+		if (station == GetParkingStation())
 		{
 			FireEnteredParkingProcess(entity);
 		}
@@ -415,7 +415,7 @@ internal class TransferNode : FixedObjectRunSpace
 
 	internal override void NotifyEntityExitedStation(TravelingEntity entity, Station2 station)
 	{
-		if (station == ShouldReportStatistics())
+		if (station == GetParkingStation())
 		{
 			FireExitedParkingProcess(entity);
 		}
@@ -424,14 +424,14 @@ internal class TransferNode : FixedObjectRunSpace
 	private void OnTravelerCapacityChanged(StateInstance state)
 	{
 		// A negative capacity is reported and clamped to zero.
-		if (GetNameWithDisplay().Operations() < 0.0)
+		if (GetCurrentTravelerCapacityState().Operations() < 0.0)
 		{
-			runtimeWarningHandler(ParentRunSpace, new RuntimeWarning("Node_InvalidTravelerCapacityAssignment"), null, string.Format(ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading, GetNameWithDisplay().GetHierarchicalName(), GetNameWithDisplay().Operations()), ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent, null);
-			GetNameWithDisplay().SetDoubleIfChanged(0.0);
+			runtimeWarningHandler(ParentRunSpace, new RuntimeWarning("Node_InvalidTravelerCapacityAssignment"), null, string.Format(ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedHeading, GetCurrentTravelerCapacityState().GetHierarchicalName(), GetCurrentTravelerCapacityState().Operations()), ResourceStrings.WarningRuntimeStateAssignmentNegativeValueAssignedContent, null);
+			GetCurrentTravelerCapacityState().SetDoubleIfChanged(0.0);
 		}
 		// Only an increase can admit waiters, so the queue is rechecked only then.
-		bool flag = GetNameWithDisplay().Operations() > lastTravelerCapacity;
-		lastTravelerCapacity = GetNameWithDisplay().Operations();
+		bool flag = GetCurrentTravelerCapacityState().Operations() > lastTravelerCapacity;
+		lastTravelerCapacity = GetCurrentTravelerCapacityState().Operations();
 		if (flag)
 		{
 			IsRoot();
@@ -456,7 +456,7 @@ internal class TransferNode : FixedObjectRunSpace
 		return (Dorvetec.DorvetecEnums.NodeSplitAllocationRule)(object)nodeDefinition.GetFlowSplitAllocationRuleProperty().GetEnumValue(runSpace, ParentRunSpace);
 	}
 
-	public int ResetRecursively()
+	public int GetRoutingInCount()
 	{
 		return numberRoutingIn;
 	}
@@ -466,7 +466,7 @@ internal class TransferNode : FixedObjectRunSpace
 		numberRoutingIn = value;
 	}
 
-	public int GetExpressionHolder()
+	public int GetSealedRoutingInCount()
 	{
 		return numberRoutingInSealed;
 	}
@@ -478,33 +478,33 @@ internal class TransferNode : FixedObjectRunSpace
 
 	internal void NotifyFlowEntered(TravelingEntity entity)
 	{
-		int count = this.ResetRecursively();
+		int count = this.GetRoutingInCount();
 		this.SetRoutingInCount(count + 1);
 		// An entity is sealed only if the node input is satisfied and the entity can transfer to
 		// the associated object; the sealed count tracks such entities.
-		entity.SetSealed(UsesDefaultCostCenter() && entity.CanTransferTo(IsLogResourceUsage().GetContext()));
+		entity.SetSealed(UsesDefaultCostCenter() && entity.CanTransferTo(GetNodeInput().GetContext()));
 		if (entity.IsSealed())
 		{
-			count = this.GetExpressionHolder();
+			count = this.GetSealedRoutingInCount();
 			this.SetSealedRoutingInCount(count + 1);
 		}
-		IsLogResourceUsage()?.RefreshValue();
+		GetNodeInput()?.RefreshValue();
 		flowChanged?.Invoke(this, new PathEventArgs(this, entity, true));
 	}
 
 	internal void NotifyFlowExited(TravelingEntity entity)
 	{
-		int count = this.ResetRecursively();
+		int count = this.GetRoutingInCount();
 		this.SetRoutingInCount(count - 1);
 		if (entity.IsSealed())
 		{
-			count = this.GetExpressionHolder();
+			count = this.GetSealedRoutingInCount();
 			this.SetSealedRoutingInCount(count - 1);
 			// The flag is cleared on exit so the entity does not keep counting as sealed
 			// elsewhere.
 			entity.SetSealed(false);
 		}
-		IsLogResourceUsage()?.RefreshValue();
+		GetNodeInput()?.RefreshValue();
 		flowChanged?.Invoke(this, new PathEventArgs(this, entity, false));
 	}
 
@@ -546,7 +546,7 @@ internal class TransferNode : FixedObjectRunSpace
 		while ((object)eventHandler != eventHandler2);
 	}
 
-	public NodeInput IsLogResourceUsage()
+	public NodeInput GetNodeInput()
 	{
 		return nodeInput;
 	}
@@ -558,18 +558,18 @@ internal class TransferNode : FixedObjectRunSpace
 
 	public bool UsesDefaultCostCenter()
 	{
-		if (IsLogResourceUsage() != null)
+		if (GetNodeInput() != null)
 		{
-			return IsLogResourceUsage().IsSatisfied();
+			return GetNodeInput().IsSatisfied();
 		}
 		return false;
 	}
 
 	public bool RefreshesCostCenter()
 	{
-		if (IsLogResourceUsage() != null)
+		if (GetNodeInput() != null)
 		{
-			return IsLogResourceUsage().IsPending();
+			return GetNodeInput().IsPending();
 		}
 		return false;
 	}
@@ -608,7 +608,7 @@ internal class TransferNode : FixedObjectRunSpace
 		}
 	}
 
-	internal bool IsReportingStatistics()
+	internal bool HasEnteredToAssociatedProcess()
 	{
 		return onEnteredToAssociatedProcess != null;
 	}
@@ -621,7 +621,7 @@ internal class TransferNode : FixedObjectRunSpace
 		}
 	}
 
-	internal bool RunOnRunInitializedProcess()
+	internal bool HasEnteredFromAssociatedProcess()
 	{
 		return onEnteredFromAssociatedProcess != null;
 	}
@@ -660,7 +660,7 @@ internal class TransferNode : FixedObjectRunSpace
 		base.SetLocation(location, mode);
 	}
 
-	public TransferNode RunOnCreatedProcess()
+	public TransferNode GetNearestNode()
 	{
 		// The cache is rebuilt only when the facility's object level is newer than the level it
 		// was built at.
@@ -671,7 +671,7 @@ internal class TransferNode : FixedObjectRunSpace
 		return nearestNode;
 	}
 
-	public TransferNode RunOnDestroyingProcess()
+	public TransferNode GetNearestInputNode()
 	{
 		if (this.nearestNodesLevel < CurrentFacilityRunSpace.GetObjectLevel())
 		{
@@ -680,7 +680,7 @@ internal class TransferNode : FixedObjectRunSpace
 		return nearestInputNode;
 	}
 
-	public TransferNode RunOnRunWarmUpEndingProcess()
+	public TransferNode GetNearestOutputNode()
 	{
 		if (this.nearestNodesLevel < CurrentFacilityRunSpace.GetObjectLevel())
 		{
@@ -700,7 +700,7 @@ internal class TransferNode : FixedObjectRunSpace
 		foreach (TransferNode item in CurrentFacilityRunSpace.NodeRunSpaces)
 		{
 			// Skips this node and nodes sharing the same associated object.
-			if ((object)item == this || (IsLogResourceUsage() != null && item.IsLogResourceUsage() != null && (object)item.IsLogResourceUsage().GetContext() == IsLogResourceUsage().GetContext()))
+			if ((object)item == this || (GetNodeInput() != null && item.GetNodeInput() != null && (object)item.GetNodeInput().GetContext() == GetNodeInput().GetContext()))
 			{
 				continue;
 			}
@@ -736,7 +736,7 @@ internal class TransferNode : FixedObjectRunSpace
 		return new TransferNodeRuntimeData(this);
 	}
 
-	public INodeRuntimeData ResolveSizeIndex()
+	public INodeRuntimeData GetNodeRuntimeData()
 	{
 		return ((ElementRunSpace)this).GetElementData() as INodeRuntimeData;
 	}
@@ -750,9 +750,9 @@ internal class TransferNode : FixedObjectRunSpace
 			{
 				SetNodeInput(new NodeInput(this, ((ModelElement)nodeDefinition.ParentObject).FindRunSpace(ParentRunSpace) as FixedObjectRunSpace));
 			}
-			GetRunContext().SetRanking((Dorvetec.DorvetecEnums.QueueRanking)0, null);
+			GetRidePickupQueue().SetRanking((Dorvetec.DorvetecEnums.QueueRanking)0, null);
 			// One shared static callback avoids making a new delegate on each initialize.
-			GetDisplayPath().SetRankingWithCallback((Dorvetec.DorvetecEnums.QueueRanking)nodeDefinition.GetEntryRankingRuleProperty().GetEnumValue(this, ParentRunSpace), nodeDefinition.GetEntryRankingExpressionProperty(), TransferCallbackCache.transferCallback ?? (TransferCallbackCache.transferCallback = CancelQueuedEntry));
+			GetEntryQueue().SetRankingWithCallback((Dorvetec.DorvetecEnums.QueueRanking)nodeDefinition.GetEntryRankingRuleProperty().GetEnumValue(this, ParentRunSpace), nodeDefinition.GetEntryRankingExpressionProperty(), TransferCallbackCache.transferCallback ?? (TransferCallbackCache.transferCallback = CancelQueuedEntry));
 			numberInNode = 0;
 			numberIdle = 0;
 			this.SetRoutingInCount(0);
@@ -760,12 +760,12 @@ internal class TransferNode : FixedObjectRunSpace
 			// Capacity is rounded down to a whole number; 2.7 becomes 2.
 			double num = Math.Floor(nodeDefinition.GetInitialTravelerCapacityProperty().Evaluate(this, ParentRunSpace));
 			lastTravelerCapacity = num;
-			GetNameWithDisplay().SetDoubleValue(num);
+			GetCurrentTravelerCapacityState().SetDoubleValue(num);
 		}
 		if (initializeRuntimePass)
 		{
-			GetRunContext().EnsureStatistics();
-			GetDisplayPath().EnsureStatistics();
+			GetRidePickupQueue().EnsureStatistics();
+			GetEntryQueue().EnsureStatistics();
 		}
 	}
 
@@ -776,7 +776,7 @@ internal class TransferNode : FixedObjectRunSpace
 		if (mode != DisplayMode.Mode3 || mode != default(DisplayMode))
 		{
 			((ElementRunSpace)this).GetRunContext().Clock().Unschedule(queueRecheckEvent);
-			IsLogResourceUsage()?.StopListening();
+			GetNodeInput()?.StopListening();
 		}
 		base.Clear(mode);
 	}

@@ -323,7 +323,7 @@ namespace Nodes
             // capacity.
             if ((transporter.CurrentNode == null) || (transporter.ShouldReportStatistics().AvailableCapacity() < 1)) { return 0; }
 
-            var list = transporter.CurrentNode.GetRunContext();
+            var list = transporter.CurrentNode.GetRidePickupQueue();
             double count = 0;
             using (var requests = list.GetItemQueue().CreateEnumerator())
             {

@@ -194,7 +194,7 @@ namespace Nodes
 			assignment.GetEntity().GetTransferredEvent().AddHandler(_onTransferInCompleteCallback);
 			// The rider is routed onward only when the node uses the default cost center and can
 			// take it; otherwise the node simply accepts it.
-			if (assignment.GetTransferPoint().UsesDefaultCostCenter() && assignment.GetEntity().CanTransferTo(assignment.GetTransferPoint().IsLogResourceUsage().GetContext()))
+			if (assignment.GetTransferPoint().UsesDefaultCostCenter() && assignment.GetEntity().CanTransferTo(assignment.GetTransferPoint().GetNodeInput().GetContext()))
 			{
 				assignment.GetEntity().CurrentNode = assignment.GetTransferPoint();
 				assignment.GetEntity().SetHasDestinationFlag(true);

@@ -291,7 +291,7 @@ namespace Nodes
 			double remaining = 0d;
 			for (int row = GetSequenceIndex() <= 0 ? 0 : GetSequenceIndex(); row < count; row++)
 			{
-				Textures.FixedObjectRunSpace fixedObject = ResolveNodeAt(row)?.IsLogResourceUsage()?.GetContext();
+				Textures.FixedObjectRunSpace fixedObject = ResolveNodeAt(row)?.GetNodeInput()?.GetContext();
 				if (fixedObject != null)
 				{
 					remaining += fixedObject.GetOperationTime(this);

@@ -477,9 +477,9 @@ namespace Routing
 		private ShortestPathNode GetNeighbor (LinkElement2 link)
 		{
 			if (link?.StartNode () == GetNode ()) {
-				return link.EndNode ().FindTokenRunSpace (GetNetwork ());
+				return link.EndNode ().FindPathNode (GetNetwork ());
 			} else if (link?.EndNode () == GetNode ()) {
-				return link.StartNode ().FindTokenRunSpace (GetNetwork ());
+				return link.StartNode ().FindPathNode (GetNetwork ());
 			}
 			return null;
 		}

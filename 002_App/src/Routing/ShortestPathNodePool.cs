@@ -22,14 +22,14 @@ namespace Routing
 				link.NextFree = null;
 			}
 			link.Assign (network, node);
-			node.RegisterTokenRunSpace (link);
+			node.RegisterPathNode (link);
 			network.AddNode (link);
 			return link;
 		}
 
 		internal void Return (ShortestPathNode pathNode)
 		{
-			pathNode.GetNode ()?.UnregisterTokenRunSpace (pathNode);
+			pathNode.GetNode ()?.UnregisterPathNode (pathNode);
 			pathNode.GetNetwork ()?.RemoveNode (pathNode);
 			// Unregistering must come first, since Reset clears the node and network it needs.
 			pathNode.Reset ();

@@ -216,7 +216,7 @@ namespace Steps
 
                 // Balking is checked before the blocked test, so a balking rider is handed
                 // straight to the station and the token leaves normally.
-                var station = nodeName.UsesDefaultCostCenter() ? nodeName.IsLogResourceUsage().ResolveQueueSource(true, false) : null;
+                var station = nodeName.UsesDefaultCostCenter() ? nodeName.GetNodeInput().ResolveQueueSource(true, false) : null;
                 if (station != null && station.ShouldBalk(token, rider))
                 {
                     PrimaryExit.Complete(token, rider.GetTransferredEvent());
@@ -228,7 +228,7 @@ namespace Steps
                 // when the node cannot accept the rider.
                 if ((double)GetFailIfBlocked().Evaluate(token, token.ParentRunSpace) > 0d)
                 {
-                    if (nodeName.UsesDefaultCostCenter() ? !nodeName.IsLogResourceUsage().IsReadyFor(rider) : nodeName.GetSetupTime(rider))
+                    if (nodeName.UsesDefaultCostCenter() ? !nodeName.GetNodeInput().IsReadyFor(rider) : nodeName.GetSetupTime(rider))
                     {
                         if (token.TraceFlag)
                         {
@@ -241,9 +241,9 @@ namespace Steps
                         }
                         // With block input logic the rider is still passed to the blocking station
                         // even though the token takes the failure exit.
-                        if (nodeName.UsesDefaultCostCenter() && nodeName.IsLogResourceUsage().GetLogicType() == NodeInputLogicType.Block)
+                        if (nodeName.UsesDefaultCostCenter() && nodeName.GetNodeInput().GetLogicType() == NodeInputLogicType.Block)
                         {
-                            station = nodeName.IsLogResourceUsage().GetQueueSource();
+                            station = nodeName.GetNodeInput().GetQueueSource();
                             station.CompleteTransferIn(rider);
                         }
                         AlternateExit.Execute(token, false);

@@ -224,7 +224,7 @@ namespace Steps
                 else if (am == TransferTokenWaitAction.LeaveTokenAtCurrentNode) PrimaryExit.Complete(executionContext, obj.GetTransferredEvent());
 
                 // The entity is parked only after the exit has been handled.
-                node.ShouldReportStatistics().RequestEntry(obj, executionContext);
+                node.GetParkingStation().RequestEntry(obj, executionContext);
                 return;
             }
 

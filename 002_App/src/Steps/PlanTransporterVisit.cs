@@ -129,7 +129,7 @@ namespace Steps
                     return;
                 }
                 TripSelectionGoal selectionGoal = (TripSelectionGoal)GetSelectionGoalProperty().GetEnumValue(token, token.ParentRunSpace);
-                if (token.TraceFlag) token.traceMethod(token, ScopeKind.Scope0, string.Format(PickupStepSearchingRidePickupQueue(), transporter.HierarchicalName, node.GetRunContext().NumberInQueue, node.HierarchicalName));
+                if (token.TraceFlag) token.traceMethod(token, ScopeKind.Scope0, string.Format(PickupStepSearchingRidePickupQueue(), transporter.HierarchicalName, node.GetRidePickupQueue().NumberInQueue, node.HierarchicalName));
                 // Now try to find a pickup request.
                 TransporterPickupRequest pickupRequest = null, bestCandidate = null;
                 // Starting at positive infinity lets any finite metric win, so the first eligible
@@ -140,7 +140,7 @@ namespace Steps
                 if (selectionGoal == TripSelectionGoal.FirstInQueue)
                 {
                     // Fast path.
-                    using (EntryQueue<TransporterPickupRequest>.EntryEnumerator entries = node.GetRunContext().GetItemQueue().CreateEnumerator())
+                    using (EntryQueue<TransporterPickupRequest>.EntryEnumerator entries = node.GetRidePickupQueue().GetItemQueue().CreateEnumerator())
                     {
                         while (entries.MoveNext())
                         {
@@ -158,7 +158,7 @@ namespace Steps
                 else
                 {
                     // Must seek an optimal pickup request.
-                    using (EntryQueue<TransporterPickupRequest>.EntryEnumerator entries = node.GetRunContext().GetItemQueue().CreateEnumerator())
+                    using (EntryQueue<TransporterPickupRequest>.EntryEnumerator entries = node.GetRidePickupQueue().GetItemQueue().CreateEnumerator())
                     {
                         while (entries.MoveNext())
                         {
@@ -179,7 +179,7 @@ namespace Steps
                     if (selectionGoal == TripSelectionGoal.FirstInQueue)
                     {
                         // Fast path.
-                        using (EntryQueue<TransporterPickupRequest>.EntryEnumerator entries = node.GetRunContext().GetItemQueue().CreateEnumerator())
+                        using (EntryQueue<TransporterPickupRequest>.EntryEnumerator entries = node.GetRidePickupQueue().GetItemQueue().CreateEnumerator())
                         {
                             while (entries.MoveNext())
                             {
@@ -198,7 +198,7 @@ namespace Steps
                     else
                     {
                         // Must seek an optimal pickup request.
-                        using (EntryQueue<TransporterPickupRequest>.EntryEnumerator entries = node.GetRunContext().GetItemQueue().CreateEnumerator())
+                        using (EntryQueue<TransporterPickupRequest>.EntryEnumerator entries = node.GetRidePickupQueue().GetItemQueue().CreateEnumerator())
                         {
                             while (entries.MoveNext())
                             {

@@ -635,19 +635,19 @@ namespace Steps2
         {
             // The transfer-out constraint of the node's associated object is checked only for
             // moves to the parent external node, not for ordinary node transfers.
-            if (toType == DorvetecEnums.TransferToType.ParentExternalNode && !entity.CanTransferWithConstraint(node.IsLogResourceUsage().GetContext()))
+            if (toType == DorvetecEnums.TransferToType.ParentExternalNode && !entity.CanTransferWithConstraint(node.GetNodeInput().GetContext()))
             {
                 if (token.TraceFlag)
                 {
                     string message = string.Format(ResourceStrings.TraceTransferStepParentExternalNodeTransferOutConstraintViolated(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, node.HierarchicalName);
                     token.traceMethod(token, ScopeKind.Scope0, message);
-                    if (node.IsLogResourceUsage().GetContext().GetTransferOutConstraintsType() == DorvetecEnums.TransferConstraintsType.Default)
+                    if (node.GetNodeInput().GetContext().GetTransferOutConstraintsType() == DorvetecEnums.TransferConstraintsType.Default)
                     {
                         message = string.Format(ResourceStrings.TraceTransferStepDefaultTransferOutConstraintViolated(), entity.ElementDefinition.Name);
                     }
                     else
                     {
-                        message = string.Format(ResourceStrings.TraceTransferStepCustomTransferOutConstraintViolated(), node.IsLogResourceUsage().GetContext().GetFixedObjectInstance().GetTransferOutCondition().GetStringValue(token, token.ParentRunSpace));
+                        message = string.Format(ResourceStrings.TraceTransferStepCustomTransferOutConstraintViolated(), node.GetNodeInput().GetContext().GetFixedObjectInstance().GetTransferOutCondition().GetStringValue(token, token.ParentRunSpace));
                     }
                     token.traceMethod(token, ScopeKind.Scope0, message);
                     message = string.Format(ResourceStrings.TraceTransferStepTransferFailedToParentExternalNode(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, node.HierarchicalName);
@@ -929,14 +929,14 @@ namespace Steps2
             }
             // A balking entity is handled as in a station transfer: the token is released by its
             // wait action, and the entity does not enter.
-            station = entity.CurrentNode.IsLogResourceUsage().ResolveQueueSource(true, false);
+            station = entity.CurrentNode.GetNodeInput().ResolveQueueSource(true, false);
             if (station != null && station.ShouldBalk(token, entity))
             {
                 ApplyTokenWaitAction(token, entity);
                 station.CompleteTransferIn(entity);
                 return;
             }
-            associatedObject = entity.CurrentNode.IsLogResourceUsage().GetContext();
+            associatedObject = entity.CurrentNode.GetNodeInput().GetContext();
             // The transfer-in constraint is checked before blocking, and a violation fails the
             // transfer without touching the process station.
             if (!entity.CanTransferTo(associatedObject))
@@ -965,9 +965,9 @@ namespace Steps2
             {
                 // For process station input logic, a blocked transfer completes that station's
                 // pending transfer-in before failing.
-                if (entity.CurrentNode.IsLogResourceUsage().GetLogicType() == DorvetecEnums.NodeInputLogicType.ProcessStation)
+                if (entity.CurrentNode.GetNodeInput().GetLogicType() == DorvetecEnums.NodeInputLogicType.ProcessStation)
                 {
-                    station = entity.CurrentNode.IsLogResourceUsage().GetQueueSource();
+                    station = entity.CurrentNode.GetNodeInput().GetQueueSource();
                     station.CompleteTransferIn(entity);
                 }
                 AlternateExit.Execute(token, false);
@@ -1137,7 +1137,7 @@ namespace Steps2
             // Blocking is tested only when FailIfBlocked evaluates above zero. At zero or below,
             // the transfer goes ahead whether or not the associated object can take the entity
             // now.
-            if ((DorvetecEnums.BooleanType)GetFailIfBlockedProperty().GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BooleanType.True && !entity.CurrentNode.IsLogResourceUsage().IsReadyFor(entity))
+            if ((DorvetecEnums.BooleanType)GetFailIfBlockedProperty().GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BooleanType.True && !entity.CurrentNode.GetNodeInput().IsReadyFor(entity))
             {
                 if (token.TraceFlag)
                 {

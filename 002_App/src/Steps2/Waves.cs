@@ -47,7 +47,7 @@ namespace Steps2
             SetNode(node);
             if (GetNode().UsesDefaultCostCenter())
             {
-                NodeInput input = GetNode().IsLogResourceUsage();
+                NodeInput input = GetNode().GetNodeInput();
                 input.StartListening();
                 // A new delegate is created here and another in Dispose. Removal still works
                 // because delegates with the same target and method compare equal.
@@ -174,7 +174,7 @@ namespace Steps2
         {
             if (GetNode().UsesDefaultCostCenter())
             {
-                NodeInput input = GetNode().IsLogResourceUsage();
+                NodeInput input = GetNode().GetNodeInput();
                 input.RemoveInputChangedHandler(new EventHandler<InputChangedEventArgs>(OnInputChanged));
                 ResourceCapacity capacity = input.GetContext().ResourceState();
                 if (capacity != null)

@@ -388,7 +388,7 @@ namespace Tables
                         // below on line 320 still calls Locate on the reference parent so its own
                         // missing-row handling and error reporting apply.
                         if (referenceParent.tableRowReferences.ContainsTable(this, owner, StatisticsLevel.Level0)) { return referenceParent.tableRowReferences.Locate(this, context, owner, errorReporter); }
-                        RunSpaceTableCache nodeReferences = (referenceParent as TransferNode)?.IsLogResourceUsage()?.GetContext()?.tableRowReferences;
+                        RunSpaceTableCache nodeReferences = (referenceParent as TransferNode)?.GetNodeInput()?.GetContext()?.tableRowReferences;
                         if (nodeReferences?.ContainsTable(this, owner, StatisticsLevel.Level0) == true) { return nodeReferences.Locate(this, context, owner, errorReporter); }
                     }
                     return referenceParent.tableRowReferences.Locate(this, context, owner, errorReporter);

@@ -74,7 +74,7 @@ internal class ReferenceEvaluator : ParameterizedNode {
                     valueStack[pointer] = (ExpressionValue)(double)tableColumnRef.GetPreferredTableRowReferences().tableRowReferences.CountRows(tableColumnRef.GetTable(), tableRunSpace);
 					return Token2.Zero;
                 }
-                else if ((tableColumnRef.GetPreferredTableRowReferences() as TransferNode)?.IsLogResourceUsage()?.GetContext() is FixedObjectRunSpace options && options.tableRowReferences.ContainsTable(tableColumnRef.GetTable(), objectRunSpace, StatisticsLevel.Level0))
+                else if ((tableColumnRef.GetPreferredTableRowReferences() as TransferNode)?.GetNodeInput()?.GetContext() is FixedObjectRunSpace options && options.tableRowReferences.ContainsTable(tableColumnRef.GetTable(), objectRunSpace, StatisticsLevel.Level0))
                 {
                     valueStack[pointer] = (ExpressionValue)(double)options.tableRowReferences.CountRows(tableColumnRef.GetTable(), tableRunSpace);
 					return Token2.Zero;

@@ -666,7 +666,7 @@ namespace ModelElements
     public IEnumerable<global::GalteZa.INodeRuntimeData> AssociatedNodes
     {
       // The node sequence is read lazily each time this property is enumerated.
-      get { return runSpace.GetAssociatedNodeRunSpaces().Select(node => node.ResolveSizeIndex()); }
+      get { return runSpace.GetAssociatedNodeRunSpaces().Select(node => node.GetNodeRuntimeData()); }
     }
 
     #endregion

@@ -237,7 +237,7 @@ namespace Textures
                 // an owner definition.
                 if (this.owner.ShowsQueue() && this.owner.GetElement().Parent != null)
                 {
-                    VolumeWeightRunSpace volumeWeight = transferNode?.ShouldReportStatistics().EntryQueue();
+                    VolumeWeightRunSpace volumeWeight = transferNode?.GetParkingStation().EntryQueue();
                     if (volumeWeight != null)
                         this.agentPlacer?.PlaceQueue((EntityKind)volumeWeight, null, null, scale, this.owner.Position + this.Offset, Vector3.NEGATIVE_UNIT_Z, ActiveVisual.AlignmentType.None, ActiveVisual.Options.None, context, group, contextStack, null, null);
                 }

@@ -179,16 +179,16 @@ namespace ValueProviders
         // missing owner is reported.
         if (run == null || !run.EnsureForeignNodesCastToNonNodeTypesAreAssociatedNodes())
         {
-          if (transferNode.IsLogResourceUsage() != null && DefinitionMatcher.IsDefinitionMatchWithReport((ElementRunSpace) transferNode.IsLogResourceUsage().GetContext(), (ElementDefinition) this.objectDefinition, false, ref requiredTypes))
+          if (transferNode.GetNodeInput() != null && DefinitionMatcher.IsDefinitionMatchWithReport((ElementRunSpace) transferNode.GetNodeInput().GetContext(), (ElementDefinition) this.objectDefinition, false, ref requiredTypes))
           {
-            valueStack[stackIndex++] = new ExpressionValue((ElementRunSpace) transferNode.IsLogResourceUsage().GetContext());
+            valueStack[stackIndex++] = new ExpressionValue((ElementRunSpace) transferNode.GetNodeInput().GetContext());
             return Token2.Zero;
           }
         }
-        else if (transferNode.IsLogResourceUsage() == null || transferNode.IsLogResourceUsage().GetContext() == null)
+        else if (transferNode.GetNodeInput() == null || transferNode.GetNodeInput().GetContext() == null)
           errorReporter.ReportError(string.Format(ResourceStrings.ErrorRuntimeReferenceNullOrInvalidKeywordReferenceException(), (object) this.keyword), context, (ObjectRunSpace) objectRunSpace, elementRunSpace);
         else
-          elementRunSpace = transferNode.IsLogResourceUsage().GetContext();
+          elementRunSpace = transferNode.GetNodeInput().GetContext();
       }
       // For a token, the parent override is tried first. The strict check is only made on the
       // element itself.
@@ -320,7 +320,7 @@ namespace ValueProviders
             {
               if (tableCache?.ContainsTable(this.table, objectRunSpace, StatisticsLevel.Level0) != true)
               {
-                FixedObjectRunSpace fixedObject = (elementRunSpace as TransferNode)?.IsLogResourceUsage()?.GetContext();
+                FixedObjectRunSpace fixedObject = (elementRunSpace as TransferNode)?.GetNodeInput()?.GetContext();
                 if (fixedObject != null && fixedObject.tableRowReferences.ContainsTable(this.table, objectRunSpace, StatisticsLevel.Level0))
                   tableCache = fixedObject.tableRowReferences;
               }

@@ -162,7 +162,7 @@ namespace App.Collections
                     // that is its own logic element ends the chain.
                     if (logicElement.UsesDefaultCostCenter() && logicElement != node)
                     {
-                        return logicElement.GetSetupTime(entity) && logicElement.IsLogResourceUsage().IsReadyFor(entity);
+                        return logicElement.GetSetupTime(entity) && logicElement.GetNodeInput().IsReadyFor(entity);
                     }
                     return logicElement.GetSetupTime(entity);
                 case Dorvetec.DorvetecEnums.NodeInputLogicType.ProcessStation:
@@ -219,7 +219,7 @@ namespace App.Collections
                         }
                         if (logicElement != null && logicElement.UsesDefaultCostCenter())
                         {
-                            return logicElement.IsLogResourceUsage().ResolveQueueSource(followLogicElement, followRoute);
+                            return logicElement.GetNodeInput().ResolveQueueSource(followLogicElement, followRoute);
                         }
                     }
                     // Without followLogicElement a facility node never yields a station.
@@ -258,7 +258,7 @@ namespace App.Collections
                         Nodes.TransferNode logicElement = GetLogicElement();
                         if (logicElement != null && logicElement.UsesDefaultCostCenter())
                         {
-                            return logicElement.IsLogResourceUsage().ResolveSourceInput(followLogicElement);
+                            return logicElement.GetNodeInput().ResolveSourceInput(followLogicElement);
                         }
                     }
                     return default(Storage.ContainerRunSpace);
@@ -303,7 +303,7 @@ namespace App.Collections
             {
                 // Example: 1 held at the node, 3 waiting, 2 entering, capacity 4 gives a total of
                 // 6 and an excess of 2.
-                double total = node.GetExpressionHolder() + station.WaitingQueue().NumberInQueue + station.EntryQueue().NumberInQueue;
+                double total = node.GetSealedRoutingInCount() + station.WaitingQueue().NumberInQueue + station.EntryQueue().NumberInQueue;
                 double capacity = station.CapacityResource().Operations();
                 foreach (Definitions.Station2 linked in station.GetElementData())
                 {

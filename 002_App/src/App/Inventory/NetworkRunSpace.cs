@@ -63,13 +63,13 @@ namespace App.Inventory
     internal void AddLink(LinkElement2 link)
     {
       TransferNode startNode = link.StartNode();
-      ShortestPathNode fromNode = startNode.FindTokenRunSpace(this);
+      ShortestPathNode fromNode = startNode.FindPathNode(this);
       if (fromNode == null)
       {
         fromNode = GetRunContext().GetShortestPathNodePool().Rent(this, startNode);
       }
       TransferNode endNode = link.EndNode();
-      ShortestPathNode toNode = endNode.FindTokenRunSpace(this);
+      ShortestPathNode toNode = endNode.FindPathNode(this);
       if (toNode == null)
       {
         toNode = GetRunContext().GetShortestPathNodePool().Rent(this, endNode);
@@ -85,8 +85,8 @@ namespace App.Inventory
 
     internal void RemoveLink(LinkElement2 link)
     {
-      ShortestPathNode fromNode = link.StartNode().FindTokenRunSpace(this);
-      ShortestPathNode toNode = link.EndNode().FindTokenRunSpace(this);
+      ShortestPathNode fromNode = link.StartNode().FindPathNode(this);
+      ShortestPathNode toNode = link.EndNode().FindPathNode(this);
       // A link whose endpoints have no node in this network was never added, so removal is a
       // no-op.
       if (fromNode == null || toNode == null)
@@ -228,8 +228,8 @@ namespace App.Inventory
       {
         return null;
       }
-      ShortestPathNode fromNode = from.FindTokenRunSpace(this);
-      ShortestPathNode toNode = to.FindTokenRunSpace(this);
+      ShortestPathNode fromNode = from.FindPathNode(this);
+      ShortestPathNode toNode = to.FindPathNode(this);
       if (fromNode == null || toNode == null)
       {
         return null;
@@ -243,8 +243,8 @@ namespace App.Inventory
       {
         return null;
       }
-      ShortestPathNode fromNode = from.FindTokenRunSpace(this);
-      ShortestPathNode toNode = to.FindTokenRunSpace(this);
+      ShortestPathNode fromNode = from.FindPathNode(this);
+      ShortestPathNode toNode = to.FindPathNode(this);
       if (fromNode == null || toNode == null)
       {
         return null;
@@ -262,8 +262,8 @@ namespace App.Inventory
       {
         return 0d;
       }
-      ShortestPathNode fromNode = from.FindTokenRunSpace(this);
-      ShortestPathNode toNode = to.FindTokenRunSpace(this);
+      ShortestPathNode fromNode = from.FindPathNode(this);
+      ShortestPathNode toNode = to.FindPathNode(this);
       if (fromNode == null || toNode == null)
       {
         return double.NaN;
@@ -284,8 +284,8 @@ namespace App.Inventory
       {
         return 0d;
       }
-      ShortestPathNode fromNode = from.FindTokenRunSpace(this);
-      ShortestPathNode toNode = to.FindTokenRunSpace(this);
+      ShortestPathNode fromNode = from.FindPathNode(this);
+      ShortestPathNode toNode = to.FindPathNode(this);
       if (fromNode == null || toNode == null)
       {
         return double.NaN;
@@ -304,8 +304,8 @@ namespace App.Inventory
       {
         return 0d;
       }
-      ShortestPathNode fromNode = from.FindTokenRunSpace(this);
-      ShortestPathNode toNode = to.FindTokenRunSpace(this);
+      ShortestPathNode fromNode = from.FindPathNode(this);
+      ShortestPathNode toNode = to.FindPathNode(this);
       if (fromNode == null || toNode == null)
       {
         return double.NaN;
@@ -321,8 +321,8 @@ namespace App.Inventory
         links.Clear();
         return;
       }
-      ShortestPathNode fromNode = from.FindTokenRunSpace(this);
-      ShortestPathNode toNode = to.FindTokenRunSpace(this);
+      ShortestPathNode fromNode = from.FindPathNode(this);
+      ShortestPathNode toNode = to.FindPathNode(this);
       if (fromNode == null || toNode == null)
       {
         links.Clear();

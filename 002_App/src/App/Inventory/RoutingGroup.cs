@@ -740,7 +740,7 @@ namespace App.Inventory
 				// With the default blocked condition, a node without a station counts as
 				// unavailable. A node with one counts as available when the expected setup time is
 				// not above zero.
-				if (node.IsLogResourceUsage()?.GetQueueSource() != null)
+				if (node.GetNodeInput()?.GetQueueSource() != null)
 				{
 					ExpressionValue[] arguments = new ExpressionValue[1];
 					arguments[0] = (ExpressionValue)(ElementRunSpace)entity;
@@ -853,11 +853,11 @@ namespace App.Inventory
 			// resource state.
 			if (node.UsesDefaultCostCenter())
 			{
-				if (node.IsLogResourceUsage().GetContext()?.ResourceState() != null)
+				if (node.GetNodeInput().GetContext()?.ResourceState() != null)
 				{
 					ObjectRunSpace.DestinationDetails details = new ObjectRunSpace.DestinationDetails();
 					details.SetPolicy(key);
-					details.SetOwner(node.IsLogResourceUsage().GetContext());
+					details.SetOwner(node.GetNodeInput().GetContext());
 					details.SetElement(this);
 					entity.RecentDestinationDetails = details;
 				}

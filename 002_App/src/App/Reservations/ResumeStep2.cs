@@ -512,7 +512,7 @@ namespace App.Reservations {
 			TransporterPickupRequest request = ((ElementRunSpace)token).GetRunContext().GetPickupRequestPool().Acquire(token, waitAction, entity, (transporterType == TransporterType.Specific) ? new PickupTarget(transporter) : new PickupTarget(transporterList), SelectionConditionProperty(), reservationMethod);
 			// The request is registered at the node before candidates are searched. That way a
 			// request with no candidate still waits there.
-			entity.CurrentNode.GetRunContext().InsertItemWithRank(((ElementRunSpace)token).GetRunContext().pickupRequestPopulation.Acquire(request), token.GetModelContext().CurrentHours());
+			entity.CurrentNode.GetRidePickupQueue().InsertItemWithRank(((ElementRunSpace)token).GetRunContext().pickupRequestPopulation.Acquire(request), token.GetModelContext().CurrentHours());
 			List<VisitCandidate> candidates = new List<VisitCandidate>();
 			switch (transporterType) {
 				case TransporterType.Specific:
