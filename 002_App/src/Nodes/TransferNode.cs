@@ -149,7 +149,7 @@ internal class TransferNode : FixedObjectRunSpace
 			string message = string.Format(ResourceStrings.TraceTransferStepEntityWaitingToTransferIntoNode(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, HierarchicalName);
 			token.traceMethod(token, ScopeKind.Scope0, message);
 		}
-		// The state is set before queueing because GetSetupTime treats a waiting entity as
+		// The state is set before queueing because CanEnter treats a waiting entity as
 		// eligible only when it is at the queue head.
 		entity.SetTransitionState(Dorvetec.EntityLocationTransitionState.WaitingToTransferToNode);
 		// Entries come from a pool and must be handed back through Release once the entity leaves
@@ -176,7 +176,7 @@ internal class TransferNode : FixedObjectRunSpace
 			// entities bypass the capacity check below.
 			entity.SetIdle(nodeDefinition.GetEntryExemptionConditionProperty().Evaluate(runSpace, ParentRunSpace) > 0.0);
 		}
-		if (entity.IsIdle() || GetSetupTime(entity))
+		if (entity.IsIdle() || CanEnter(entity))
 		{
 			// An entity admitted from the queue is removed and its entry returned to the pool
 			// before it enters, so the entry is not reused while still queued.
@@ -242,7 +242,7 @@ internal class TransferNode : FixedObjectRunSpace
 	/// Decides whether an entity may enter now. Idle occupants do not count against capacity: with
 	/// 3 inside, 1 idle and capacity 2, 3 - 1 = 2 is not below 2, so entry is refused.
 	/// </summary>
-	public bool GetSetupTime(TravelingEntity entity)
+	public bool CanEnter(TravelingEntity entity)
 	{
 		if (GetNumberInNode() - numberIdle >= GetCurrentTravelerCapacityState().ReadIntegerValue())
 		{
@@ -294,7 +294,7 @@ internal class TransferNode : FixedObjectRunSpace
 	/// Admits waiting entities from the head in order and stops at the first that cannot enter, so
 	/// later entries never pass the head.
 	/// </summary>
-	public void IsRoot()
+	public void AdmitQueuedEntities()
 	{
 		while (GetEntryQueue().NumberInQueue > 0)
 		{
@@ -317,7 +317,7 @@ internal class TransferNode : FixedObjectRunSpace
 
 	private void OnQueueRecheck(CalendarEvent calendarEvent)
 	{
-		IsRoot();
+		AdmitQueuedEntities();
 	}
 
 	/// <summary>
@@ -340,7 +340,7 @@ internal class TransferNode : FixedObjectRunSpace
 		entry.Release();
 	}
 
-	internal void GetOperationTime(TravelingEntity entity)
+	internal void NotifyEntered(TravelingEntity entity)
 	{
 		// The idle count is taken at entry; NotifyExited must receive the same idle flag or the
 		// counts drift.
@@ -367,7 +367,7 @@ internal class TransferNode : FixedObjectRunSpace
 		this.occupancyChanged?.Invoke(this, new NodeOccupancyChangedEventArgs(entity, Dorvetec.Nodes.NodeOccupancyChangeType.ExitedNode));
 	}
 
-	public void AddSeizedHandler(EventHandler<NodeOccupancyChangedEventArgs> handler)
+	public void AddOccupancyChangedHandler(EventHandler<NodeOccupancyChangedEventArgs> handler)
 	{
 		// Lock-free add: it retries until no other thread has changed the handler list between the
 		// read and the swap.
@@ -382,7 +382,7 @@ internal class TransferNode : FixedObjectRunSpace
 		while ((object)eventHandler != eventHandler2);
 	}
 
-	public void RemoveSeizedHandler(EventHandler<NodeOccupancyChangedEventArgs> handler)
+	public void RemoveOccupancyChangedHandler(EventHandler<NodeOccupancyChangedEventArgs> handler)
 	{
 		EventHandler<NodeOccupancyChangedEventArgs> eventHandler = occupancyChanged;
 		EventHandler<NodeOccupancyChangedEventArgs> eventHandler2;
@@ -434,7 +434,7 @@ internal class TransferNode : FixedObjectRunSpace
 		lastTravelerCapacity = GetCurrentTravelerCapacityState().Operations();
 		if (flag)
 		{
-			IsRoot();
+			AdmitQueuedEntities();
 		}
 	}
 
@@ -520,7 +520,7 @@ internal class TransferNode : FixedObjectRunSpace
 		return num;
 	}
 
-	public void AddSeizedHandler(EventHandler<PathEventArgs> handler)
+	public void AddFlowChangedHandler(EventHandler<PathEventArgs> handler)
 	{
 		EventHandler<PathEventArgs> eventHandler = flowChanged;
 		EventHandler<PathEventArgs> eventHandler2;
@@ -533,7 +533,7 @@ internal class TransferNode : FixedObjectRunSpace
 		while ((object)eventHandler != eventHandler2);
 	}
 
-	public void RemoveSeizedHandler(EventHandler<PathEventArgs> handler)
+	public void RemoveFlowChangedHandler(EventHandler<PathEventArgs> handler)
 	{
 		EventHandler<PathEventArgs> eventHandler = flowChanged;
 		EventHandler<PathEventArgs> eventHandler2;

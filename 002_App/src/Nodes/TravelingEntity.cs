@@ -227,7 +227,7 @@ namespace Nodes
 			{
 				pendingNodes.Add(node);
 				// The node counts the entity in (its idle flag was set as it was admitted).
-				node.GetOperationTime(this);
+				node.NotifyEntered(this);
 				entered = true;
 			}
 			if (node != null && (object)node == (object)DestinationNode)

@@ -228,7 +228,7 @@ namespace Steps
                 // when the node cannot accept the rider.
                 if ((double)GetFailIfBlocked().Evaluate(token, token.ParentRunSpace) > 0d)
                 {
-                    if (nodeName.UsesDefaultCostCenter() ? !nodeName.GetNodeInput().IsReadyFor(rider) : nodeName.GetSetupTime(rider))
+                    if (nodeName.UsesDefaultCostCenter() ? !nodeName.GetNodeInput().IsReadyFor(rider) : nodeName.CanEnter(rider))
                     {
                         if (token.TraceFlag)
                         {

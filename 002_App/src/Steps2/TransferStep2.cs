@@ -1173,7 +1173,7 @@ namespace Steps2
         {
             // Blocking is tested only when FailIfBlocked evaluates above zero. The node's
             // acceptance is asked through GetSetupTime for this entity.
-            if ((DorvetecEnums.BooleanType)GetFailIfBlockedProperty().GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BooleanType.True && !node.GetSetupTime(entity))
+            if ((DorvetecEnums.BooleanType)GetFailIfBlockedProperty().GetEnumValue(token, token.ParentRunSpace) == DorvetecEnums.BooleanType.True && !node.CanEnter(entity))
             {
                 if (token.TraceFlag)
                 {

@@ -64,7 +64,7 @@ namespace Steps2
                 updateEvent.SetCallback(new TableRowHandler(OnUpdateEvent));
                 return;
             }
-            node.AddSeizedHandler(new EventHandler<NodeOccupancyChangedEventArgs>(OnNodeOccupancyChanged));
+            node.AddOccupancyChangedHandler(new EventHandler<NodeOccupancyChangedEventArgs>(OnNodeOccupancyChanged));
         }
 
         public RoutingGroupRunSpace GetEntity()
@@ -187,7 +187,7 @@ namespace Steps2
             }
             else
             {
-                GetNode().RemoveSeizedHandler(new EventHandler<NodeOccupancyChangedEventArgs>(OnNodeOccupancyChanged));
+                GetNode().RemoveOccupancyChangedHandler(new EventHandler<NodeOccupancyChangedEventArgs>(OnNodeOccupancyChanged));
             }
             SetEntity(null);
             SetNode(null);

@@ -162,9 +162,9 @@ namespace App.Collections
                     // that is its own logic element ends the chain.
                     if (logicElement.UsesDefaultCostCenter() && logicElement != node)
                     {
-                        return logicElement.GetSetupTime(entity) && logicElement.GetNodeInput().IsReadyFor(entity);
+                        return logicElement.CanEnter(entity) && logicElement.GetNodeInput().IsReadyFor(entity);
                     }
-                    return logicElement.GetSetupTime(entity);
+                    return logicElement.CanEnter(entity);
                 case Dorvetec.DorvetecEnums.NodeInputLogicType.ProcessStation:
                     Definitions.Station2 station = GetQueueSource();
                     if (station == null)

@@ -123,12 +123,12 @@ namespace App.Inventory
                 {
                     if (counterNode != null)
                     {
-                        counterNode.RemoveSeizedHandler(material_TransactionProcessed);
+                        counterNode.RemoveFlowChangedHandler(material_TransactionProcessed);
                     }
                     counterNode = value;
                     if (counterNode != null)
                     {
-                        counterNode.AddSeizedHandler(material_TransactionProcessed);
+                        counterNode.AddFlowChangedHandler(material_TransactionProcessed);
                     }
                 }
             }
