@@ -489,7 +489,7 @@ namespace Nodes
 
             this.SetRemainingCapacity(ComputeRemainingCapacity());
 
-            this.SetTrafficDirection((object)entity.CurrentNode == (object)StartNode() ? (Dorvetec.DorvetecEnums.TrafficDirection)1 : (Dorvetec.DorvetecEnums.TrafficDirection)2);
+            this.SetTrafficDirection((object)entity.CurrentNode == (object)StartNode() ? Dorvetec.DorvetecEnums.TrafficDirection.Forward : Dorvetec.DorvetecEnums.TrafficDirection.Reverse);
 
             if (entity.IsStandingOnLink()) {
                 this.SetMovementActive(true);
@@ -507,7 +507,7 @@ namespace Nodes
             // The direction is reset to 3 only when no traveler is on the link and none is
             // reserved.
             if (QueuedCount() + IsLogResourceUsage().NumberInQueue == 0) {
-                this.SetTrafficDirection((Dorvetec.DorvetecEnums.TrafficDirection)3);
+                this.SetTrafficDirection(Dorvetec.DorvetecEnums.TrafficDirection.Both);
             }
         }
 
@@ -522,7 +522,7 @@ namespace Nodes
                 return;
             }
 
-            this.SetTrafficDirection(TrafficDirection() == (Dorvetec.DorvetecEnums.TrafficDirection)1 ? (Dorvetec.DorvetecEnums.TrafficDirection)2 : (Dorvetec.DorvetecEnums.TrafficDirection)1);
+            this.SetTrafficDirection(TrafficDirection() == Dorvetec.DorvetecEnums.TrafficDirection.Forward ? Dorvetec.DorvetecEnums.TrafficDirection.Reverse : Dorvetec.DorvetecEnums.TrafficDirection.Forward);
         }
 
         public void RuntimeData()
@@ -569,7 +569,7 @@ namespace Nodes
             this.SetRemainingCapacity(ComputeRemainingCapacity());
 
             if (QueuedCount() + IsLogResourceUsage().NumberInQueue == 0) {
-                this.SetTrafficDirection((Dorvetec.DorvetecEnums.TrafficDirection)3);
+                this.SetTrafficDirection(Dorvetec.DorvetecEnums.TrafficDirection.Both);
             }
         }
 
@@ -698,7 +698,7 @@ namespace Nodes
                 QueueEntry<LinkAvailability> node = null;
                 // On link type 1, a ridden traveler in the queue gets first pick. Only the first
                 // ridden traveler is tried, even if it cannot enter.
-                if (LinkType() == (Dorvetec.DorvetecEnums.LinkType)1) {
+                if (LinkType() == Dorvetec.DorvetecEnums.LinkType.Bidirectional) {
                     using (EntryQueue<LinkAvailability>.EntryEnumerator enumerator = GetNameWithDisplay().GetItemQueue().CreateEnumerator()) {
                         while (enumerator.MoveNext()) {
                             QueueEntry<LinkAvailability> queueNode = enumerator.Current;
@@ -722,10 +722,10 @@ namespace Nodes
                             }
                             // Link type 0 and traffic rule 0 are strict first-in first-out: if the
                             // head cannot enter, nobody behind it is tried.
-                            if (LinkType() == (Dorvetec.DorvetecEnums.LinkType)0) {
+                            if (LinkType() == Dorvetec.DorvetecEnums.LinkType.Unidirectional) {
                                 break;
                             }
-                            if (TrafficRule() == (Dorvetec.DorvetecEnums.TrafficDirectionRule)0) {
+                            if (TrafficRule() == Dorvetec.DorvetecEnums.TrafficDirectionRule.FirstInFirstOut) {
                                 break;
                             }
                         }
@@ -754,16 +754,16 @@ namespace Nodes
         /// </summary>
         public bool CanAcceptTraveler(TravelingEntity entity)
         {
-            Dorvetec.DorvetecEnums.TrafficDirection requestedDirection = (Dorvetec.DorvetecEnums.TrafficDirection)3;
+            Dorvetec.DorvetecEnums.TrafficDirection requestedDirection = Dorvetec.DorvetecEnums.TrafficDirection.Both;
             if ((object)entity.CurrentNode == (object)StartNode()) {
-                requestedDirection = (Dorvetec.DorvetecEnums.TrafficDirection)1;
+                requestedDirection = Dorvetec.DorvetecEnums.TrafficDirection.Forward;
             } else if ((object)entity.CurrentNode == (object)EndNode()) {
-                requestedDirection = (Dorvetec.DorvetecEnums.TrafficDirection)2;
+                requestedDirection = Dorvetec.DorvetecEnums.TrafficDirection.Reverse;
             }
 
-            bool isBlocker = LinkType() == (Dorvetec.DorvetecEnums.LinkType)1
+            bool isBlocker = LinkType() == Dorvetec.DorvetecEnums.LinkType.Bidirectional
                              && (object)entity.GetTailLink() == (object)this
-                             && requestedDirection != (Dorvetec.DorvetecEnums.TrafficDirection)3
+                             && requestedDirection != Dorvetec.DorvetecEnums.TrafficDirection.Both
                              && !(requestedDirection == TrafficDirection());
 
             return this.CanEnter(entity, requestedDirection, isBlocker);
@@ -797,7 +797,7 @@ namespace Nodes
             // A desired direction of 3 closes the link to new entities, but entities with a
             // facility reference may still enter. A requested direction of 3 means the entity is
             // at neither end node, so it can never enter.
-            if (entity.FacilityRef == null && IsRoot().ReadIntegerValue() == 3 || direction == (Dorvetec.DorvetecEnums.TrafficDirection)3) {
+            if (entity.FacilityRef == null && IsRoot().ReadIntegerValue() == 3 || direction == Dorvetec.DorvetecEnums.TrafficDirection.Both) {
                 return false;
             }
             if (((PopulationAgent)entity).ShouldReportStatistics().Speed() == 0d && entity.HasPrimaryInlet() && !entity.HasPendingInput()) {
@@ -806,8 +806,8 @@ namespace Nodes
 
             // Link type 0 allows traffic in direction 1 only, so the checks for shared direction
             // do not apply.
-            if (LinkType() == (Dorvetec.DorvetecEnums.LinkType)0) {
-                return direction == (Dorvetec.DorvetecEnums.TrafficDirection)1;
+            if (LinkType() == Dorvetec.DorvetecEnums.LinkType.Unidirectional) {
+                return direction == Dorvetec.DorvetecEnums.TrafficDirection.Forward;
             }
             // Traffic already on or entering the link must move in the same direction.
             if (RunOnRunInitializedProcess() + QueuedCount() - (isBlocker ? 1 : 0) > 0
@@ -818,7 +818,7 @@ namespace Nodes
             if (entity.FacilityRef == null) {
                 switch (TrafficRule())
                 {
-                case (Dorvetec.DorvetecEnums.TrafficDirectionRule)0:
+                case Dorvetec.DorvetecEnums.TrafficDirectionRule.FirstInFirstOut:
                     if (GetNameWithDisplay().NumberInQueue == 0) {
                         return true;
                     }
@@ -832,21 +832,21 @@ namespace Nodes
                         }
                         Dorvetec.DorvetecEnums.QueueRanking enteringRanking = GetNameWithDisplay().GetItemQueue().Ranking();
                         switch (enteringRanking) {
-                        case (Dorvetec.DorvetecEnums.QueueRanking)0:
+                        case Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut:
                             return false;
 
-                        case (Dorvetec.DorvetecEnums.QueueRanking)1:
+                        case Dorvetec.DorvetecEnums.QueueRanking.LastInFirstOut:
                             return true;
 
-                        case (Dorvetec.DorvetecEnums.QueueRanking)2:
-                        case (Dorvetec.DorvetecEnums.QueueRanking)3:
+                        case Dorvetec.DorvetecEnums.QueueRanking.SmallestValueFirst:
+                        case Dorvetec.DorvetecEnums.QueueRanking.LargestValueFirst:
                             using (PooledRunSpace transientObject = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire((ObjectRunSpace)entity, (ElementRunSpace)this, ParentRunSpace, (RunSpaceTableCache)null)) {
                                 double fValue = (double)routeLink.GetEntryRankingExpressionProperty().Evaluate(transientObject, ParentRunSpace);
                                 double pValue = GetNameWithDisplay().GetItemQueue().Head().GetRank();
                                 // Ranking 2 admits a newcomer whose ranking value is smaller than
                                 // the head's value, and ranking 3 admits one whose value is
                                 // larger.
-                                return GetNameWithDisplay().GetItemQueue().Ranking() == (Dorvetec.DorvetecEnums.QueueRanking)2 ? fValue < pValue : fValue > pValue;
+                                return GetNameWithDisplay().GetItemQueue().Ranking() == Dorvetec.DorvetecEnums.QueueRanking.SmallestValueFirst ? fValue < pValue : fValue > pValue;
                             }
 
                         default:
@@ -856,7 +856,7 @@ namespace Nodes
 
                     return (object)entity == (object)GetNameWithDisplay().GetItemQueue().Head().GetItem().GetAssociatedObject();
 
-                case (Dorvetec.DorvetecEnums.TrafficDirectionRule)2:
+                case Dorvetec.DorvetecEnums.TrafficDirectionRule.SameDirectionBypass:
                     if (GetNameWithDisplay().NumberInQueue == 0) {
                         return true;
                     }
@@ -877,7 +877,7 @@ namespace Nodes
                     }
                     break;
 
-                case (Dorvetec.DorvetecEnums.TrafficDirectionRule)1:
+                case Dorvetec.DorvetecEnums.TrafficDirectionRule.SameDirection:
                     return this.CanUseDirection(direction);
                 }
             }
@@ -894,7 +894,7 @@ namespace Nodes
         {
             // A ridden entity that does not turn around by method 1 stays blocked while it cannot
             // reverse on its tail link. Every other entity is blocked when the link rejects it.
-            bool stillBlocked = entity.IsRidden() && entity.GetDisplayPath().TurnaroundMethod() != (Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)1
+            bool stillBlocked = entity.IsRidden() && entity.GetDisplayPath().TurnaroundMethod() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.ExitAndReenter
                                 ? !entity.CanReverseOnTailLink()
                                 : !this.CanAcceptTraveler(entity);
 
@@ -906,7 +906,7 @@ namespace Nodes
                     runSpace.traceMethod(runSpace, ScopeKind.Scope0, text);
                 }
 
-                if (entity.GetDisplayPath().TurnaroundMethod() != (Dorvetec.DorvetecEnums.NetworkTurnaroundMethod)1) {
+                if (entity.GetDisplayPath().TurnaroundMethod() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.ExitAndReenter) {
                     if (stillBlocked) {
                         runSpace.runtimeWarningHandler(
                             runSpace.ParentRunSpace,
@@ -949,7 +949,7 @@ namespace Nodes
         private void ContinueTransfer(TravelingEntity entity, TokenRunSpace2 runSpace, bool stillBlocked)
         {
             if (stillBlocked) {
-                entity.SetTransitionState((Dorvetec.EntityLocationTransitionState)5);
+                entity.SetTransitionState(Dorvetec.EntityLocationTransitionState.WaitingToTransferToLink);
 
                 if (runSpace.TraceFlag) {
                     string text = string.Format(
@@ -1150,7 +1150,7 @@ namespace Nodes
                     }
 
                     if (entity.GetTailLink() != null
-                        && entity.GetTailLink().LinkType() == (Dorvetec.DorvetecEnums.LinkType)1
+                        && entity.GetTailLink().LinkType() == Dorvetec.DorvetecEnums.LinkType.Bidirectional
                         && !entity.GetTailLink().IsBlockingEnabled()
                         && entity.GetTailLink().IsBlockedBy(link)) {
                         this.SetUsesDefaultCostCenter(false);
@@ -1185,7 +1185,7 @@ namespace Nodes
 
                 int lastSegmentIndex = routeLink.segmentCount - 1;
                 LocationData coordinate;
-                if (TrafficDirection() == (Dorvetec.DorvetecEnums.TrafficDirection)1) {
+                if (TrafficDirection() == Dorvetec.DorvetecEnums.TrafficDirection.Forward) {
                     entity.linkIndex = 0;
 
                     double sectionLength = SegmentLengths()[0];
@@ -1318,7 +1318,7 @@ namespace Nodes
         {
             GetQualifiedName().SetPositionAndVelocity(releaseDistance, rate);
 
-            MovementEvent().Schedule(0d, (Dorvetec.DorvetecEnums.CrossDirection)1, releaseHandler, payload, compareReleaseNode, (System.Func<object, int>)null, false);
+            MovementEvent().Schedule(0d, Dorvetec.DorvetecEnums.CrossDirection.Negative, releaseHandler, payload, compareReleaseNode, (System.Func<object, int>)null, false);
         }
 
         public void ClearMovementSchedule()
@@ -1416,7 +1416,7 @@ namespace Nodes
                 return;
             }
 
-            if (TrafficDirection() == (Dorvetec.DorvetecEnums.TrafficDirection)1) {
+            if (TrafficDirection() == Dorvetec.DorvetecEnums.TrafficDirection.Forward) {
                 entity.CurrentNode = EndNode();
             }
             else {
@@ -1617,7 +1617,7 @@ namespace Nodes
 
             // The entity leaves by the node it came from. Traffic in direction 1 started at the
             // start node.
-            TransferNode exitNode = TrafficDirection() == (Dorvetec.DorvetecEnums.TrafficDirection)1 ? StartNode() : EndNode();
+            TransferNode exitNode = TrafficDirection() == Dorvetec.DorvetecEnums.TrafficDirection.Forward ? StartNode() : EndNode();
             entity.LeaveNode(exitNode);
             entity.ExitLink(this);
 
@@ -1672,19 +1672,19 @@ namespace Nodes
         {
             switch (direction)
             {
-                case (Dorvetec.DorvetecEnums.TrafficDirection)3:
+                case Dorvetec.DorvetecEnums.TrafficDirection.Both:
                     if (IsRoot().ReadIntegerValue() != 3)
                         return false;
                     break;
-                case (Dorvetec.DorvetecEnums.TrafficDirection)0:
+                case Dorvetec.DorvetecEnums.TrafficDirection.Either:
                     if (IsRoot().ReadIntegerValue() == 3)
                         return false;
                     break;
-                case (Dorvetec.DorvetecEnums.TrafficDirection)1:
+                case Dorvetec.DorvetecEnums.TrafficDirection.Forward:
                     if (IsRoot().ReadIntegerValue() == 2 || IsRoot().ReadIntegerValue() == 3)
                         return false;
                     break;
-                case (Dorvetec.DorvetecEnums.TrafficDirection)2:
+                case Dorvetec.DorvetecEnums.TrafficDirection.Reverse:
                     if (IsRoot().ReadIntegerValue() == 1 || IsRoot().ReadIntegerValue() == 3)
                         return false;
                     break;
@@ -1754,8 +1754,8 @@ namespace Nodes
                     (ExecutionContext)this,
                     string.Format(
                         ResourceStrings.ErrorLinkInvalidMovementRateAssignment(),
-                        ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(GetDisplayPath().StartValue, (Dorvetec.DorvetecEnums.UnitType)2).ToString(),
-                        ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)2),
+                        ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(GetDisplayPath().StartValue, Dorvetec.DorvetecEnums.UnitType.TravelRate).ToString(),
+                        ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName(Dorvetec.DorvetecEnums.UnitType.TravelRate),
                         HierarchicalName));
             }
 
@@ -1879,8 +1879,8 @@ namespace Nodes
 
         private void InitializeCellSpacing()
         {
-            if ((Dorvetec.DorvetecEnums.EntityAlignment)routeLink.GetEntityAlignmentProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.EntityAlignment)1) {
-                if ((Dorvetec.DorvetecEnums.LinkCellSpacingType)routeLink.GetCellSpacingTypeProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.LinkCellSpacingType)0) {
+            if ((Dorvetec.DorvetecEnums.EntityAlignment)routeLink.GetEntityAlignmentProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace) == Dorvetec.DorvetecEnums.EntityAlignment.CellLocation) {
+                if ((Dorvetec.DorvetecEnums.LinkCellSpacingType)routeLink.GetCellSpacingTypeProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace) == Dorvetec.DorvetecEnums.LinkCellSpacingType.NumberOfCells) {
                     this.SetCellCount((int)(double)routeLink.GetNumberOfCellsProperty().Evaluate(this, ParentRunSpace));
                     if (CellCount() < 1) {
                         ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetNumberOfCellsProperty(), string.Format(ResourceStrings.ErrorLinkInvalidNumberOfCellsValue(), CellCount().ToString(), HierarchicalName));
@@ -1892,7 +1892,7 @@ namespace Nodes
                 else {
                     this.SetCellSize((double)routeLink.GetCellSizeProperty().Evaluate(this, ParentRunSpace));
                     if (CellSize() <= 0d) {
-                        ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetCellSizeProperty(), string.Format(ResourceStrings.ErrorLinkInvalidCellSizeValue(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(CellSize(), (Dorvetec.DorvetecEnums.UnitType)3).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)3), HierarchicalName));
+                        ErrorReporter.ReportPropertyError((ExecutionContext)this, (PropertyInstance)routeLink.GetCellSizeProperty(), string.Format(ResourceStrings.ErrorLinkInvalidCellSizeValue(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(CellSize(), Dorvetec.DorvetecEnums.UnitType.Length).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName(Dorvetec.DorvetecEnums.UnitType.Length), HierarchicalName));
                     }
                     // Only whole cells count. For example, a length of 10 and a cell size of 3
                     // give 3 cells.
@@ -1901,7 +1901,7 @@ namespace Nodes
                 cellAlignmentScheduler = new CrossingScheduler((StateInstance)GetDisplayPath(), false);
                 // The reset fires at the link length rounded up to whole cells. For example, a
                 // length of 10 and a cell size of 3 give ceil(10 / 3) * 3 = 12.
-                cellAlignmentScheduler.Schedule(System.Math.Ceiling(base.SizeLength() / CellSize()) * CellSize(), (Dorvetec.DorvetecEnums.CrossDirection)0, new TableRowHandler(this.OnCellAlignmentEvent), this, false);
+                cellAlignmentScheduler.Schedule(System.Math.Ceiling(base.SizeLength() / CellSize()) * CellSize(), Dorvetec.DorvetecEnums.CrossDirection.Positive, new TableRowHandler(this.OnCellAlignmentEvent), this, false);
                 return;
             }
             this.SetCellSize(0d);
@@ -1913,7 +1913,7 @@ namespace Nodes
             // Alignment happens once per link, taken from the first entity that asks.
             if (!cellsAligned) {
                 cellsAligned = true;
-                if ((Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)routeLink.GetAutoAlignCellsProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace) == (Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)1) {
+                if ((Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)routeLink.GetAutoAlignCellsProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace) == Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption.AutoAlign) {
                     GetDisplayPath().Value = ((PopulationAgent)entity).ShouldReportStatistics().Position();
                 }
             }
@@ -2036,36 +2036,36 @@ namespace Nodes
             if (((ElementRunSpace)this).ShouldReportStatistics())
             {
                 // Mode 1 is used only when something entered and the link is not a movement link.
-                StatisticsMode mode = Activate() <= 0 || IsMovementActive() ? (StatisticsMode)0 : (StatisticsMode)1;
+                StatisticsMode mode = Activate() <= 0 || IsMovementActive() ? StatisticsMode.Mode0 : StatisticsMode.Mode1;
                 string label = ObjectLabels.TravelersLabel;
                 string category = FlowStatisticNames.Content;
-                archive.ReportStatistic(ElementStatisticNames.NumberOnLink, SummaryStatisticNames.Average, category, (IStatisticsSourceProvider)this, ResetSizeIndex(), label, mode, (Dorvetec.DorvetecEnums.UnitType)0);
-                archive.ReportStatistic(ElementStatisticNames.NumberOnLink, SummaryStatisticNames.Minimum, category, (IStatisticsSourceProvider)this, RunOnRunEndingProcess(), label, mode, (Dorvetec.DorvetecEnums.UnitType)0);
-                archive.ReportStatistic(ElementStatisticNames.NumberOnLink, SummaryStatisticNames.Maximum, category, (IStatisticsSourceProvider)this, ResolveSizeIndex(), label, mode, (Dorvetec.DorvetecEnums.UnitType)0);
+                archive.ReportStatistic(ElementStatisticNames.NumberOnLink, SummaryStatisticNames.Average, category, (IStatisticsSourceProvider)this, ResetSizeIndex(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberOnLink, SummaryStatisticNames.Minimum, category, (IStatisticsSourceProvider)this, RunOnRunEndingProcess(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberOnLink, SummaryStatisticNames.Maximum, category, (IStatisticsSourceProvider)this, ResolveSizeIndex(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
 
                 category = FlowStatisticNames.Throughput;
-                archive.ReportStatistic(ElementStatisticNames.NumberEntered, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, (double)Activate(), label, mode, (Dorvetec.DorvetecEnums.UnitType)0);
-                archive.ReportStatistic(ElementStatisticNames.NumberExited, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, (double)RaiseInitialized(), label, mode, (Dorvetec.DorvetecEnums.UnitType)0);
+                archive.ReportStatistic(ElementStatisticNames.NumberEntered, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, (double)Activate(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberExited, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, (double)RaiseInitialized(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
 
-                mode = !(UpdateLogResourceUsage() > 0d) || IsMovementActive() ? (StatisticsMode)0 : (StatisticsMode)1;
+                mode = !(UpdateLogResourceUsage() > 0d) || IsMovementActive() ? StatisticsMode.Mode0 : StatisticsMode.Mode1;
                 category = FlowStatisticNames.Content;
-                archive.ReportStatistic(ElementStatisticNames.NumberAccumulated, SummaryStatisticNames.Average, category, (IStatisticsSourceProvider)this, UpdateLogResourceUsage(), label, mode, (Dorvetec.DorvetecEnums.UnitType)0);
-                archive.ReportStatistic(ElementStatisticNames.NumberAccumulated, SummaryStatisticNames.Minimum, category, (IStatisticsSourceProvider)this, (double)IsInitialized(), label, mode, (Dorvetec.DorvetecEnums.UnitType)0);
-                archive.ReportStatistic(ElementStatisticNames.NumberAccumulated, SummaryStatisticNames.Maximum, category, (IStatisticsSourceProvider)this, (double)ResourceState(), label, mode, (Dorvetec.DorvetecEnums.UnitType)0);
+                archive.ReportStatistic(ElementStatisticNames.NumberAccumulated, SummaryStatisticNames.Average, category, (IStatisticsSourceProvider)this, UpdateLogResourceUsage(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberAccumulated, SummaryStatisticNames.Minimum, category, (IStatisticsSourceProvider)this, (double)IsInitialized(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
+                archive.ReportStatistic(ElementStatisticNames.NumberAccumulated, SummaryStatisticNames.Maximum, category, (IStatisticsSourceProvider)this, (double)ResourceState(), label, mode, Dorvetec.DorvetecEnums.UnitType.Unspecified);
 
-                mode = RaiseInitialized() <= 0 || IsMovementActive() ? (StatisticsMode)0 : (StatisticsMode)1;
+                mode = RaiseInitialized() <= 0 || IsMovementActive() ? StatisticsMode.Mode0 : StatisticsMode.Mode1;
                 category = FlowStatisticNames.FlowTime;
-                archive.ReportStatistic(ElementStatisticNames.TimeOnLink, SummaryStatisticNames.Average, category, (IStatisticsSourceProvider)this, FlowRateRaw(), label, mode, (Dorvetec.DorvetecEnums.UnitType)1);
-                archive.ReportStatistic(ElementStatisticNames.TimeOnLink, SummaryStatisticNames.Minimum, category, (IStatisticsSourceProvider)this, HasFacilityView(), label, mode, (Dorvetec.DorvetecEnums.UnitType)1);
-                archive.ReportStatistic(ElementStatisticNames.TimeOnLink, SummaryStatisticNames.Maximum, category, (IStatisticsSourceProvider)this, GetObjectLevel(), label, mode, (Dorvetec.DorvetecEnums.UnitType)1);
+                archive.ReportStatistic(ElementStatisticNames.TimeOnLink, SummaryStatisticNames.Average, category, (IStatisticsSourceProvider)this, FlowRateRaw(), label, mode, Dorvetec.DorvetecEnums.UnitType.Time);
+                archive.ReportStatistic(ElementStatisticNames.TimeOnLink, SummaryStatisticNames.Minimum, category, (IStatisticsSourceProvider)this, HasFacilityView(), label, mode, Dorvetec.DorvetecEnums.UnitType.Time);
+                archive.ReportStatistic(ElementStatisticNames.TimeOnLink, SummaryStatisticNames.Maximum, category, (IStatisticsSourceProvider)this, GetObjectLevel(), label, mode, Dorvetec.DorvetecEnums.UnitType.Time);
 
                 mode = (StatisticsMode)(IsMovementActive() ? 1 : 0);
                 label = ObjectLabels.FlowLabel;
                 category = FlowStatisticNames.Throughput;
-                archive.ReportStatistic(ElementStatisticNames.VolumeFlowIn, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, IsSizeIndexAssigned(), label, mode, (Dorvetec.DorvetecEnums.UnitType)6);
-                archive.ReportStatistic(ElementStatisticNames.WeightFlowIn, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, SizeHeight(), label, mode, (Dorvetec.DorvetecEnums.UnitType)7);
-                archive.ReportStatistic(ElementStatisticNames.VolumeFlowOut, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, SizeLength(), label, mode, (Dorvetec.DorvetecEnums.UnitType)6);
-                archive.ReportStatistic(ElementStatisticNames.WeightFlowOut, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, SizeWidth(), label, mode, (Dorvetec.DorvetecEnums.UnitType)7);
+                archive.ReportStatistic(ElementStatisticNames.VolumeFlowIn, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, IsSizeIndexAssigned(), label, mode, Dorvetec.DorvetecEnums.UnitType.Volume);
+                archive.ReportStatistic(ElementStatisticNames.WeightFlowIn, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, SizeHeight(), label, mode, Dorvetec.DorvetecEnums.UnitType.Weight);
+                archive.ReportStatistic(ElementStatisticNames.VolumeFlowOut, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, SizeLength(), label, mode, Dorvetec.DorvetecEnums.UnitType.Volume);
+                archive.ReportStatistic(ElementStatisticNames.WeightFlowOut, SummaryStatisticNames.Total, category, (IStatisticsSourceProvider)this, SizeWidth(), label, mode, Dorvetec.DorvetecEnums.UnitType.Weight);
 
                 base.GetReportedStatistics(archive);
             }
@@ -2206,12 +2206,12 @@ namespace Nodes
             if (masterResetFlag)
             {
                 this.routeLink.UpdateGeometry(this, false);
-                ((QueueState<TravelingEntity>)IsLogResourceUsage()).SetRanking((Dorvetec.DorvetecEnums.QueueRanking)0, (NumericExpression)null);
+                ((QueueState<TravelingEntity>)IsLogResourceUsage()).SetRanking(Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut, (NumericExpression)null);
                 GetNameWithDisplay().SetRankingWithCallback(
                     (Dorvetec.DorvetecEnums.QueueRanking)this.routeLink.GetEntryRankingRuleProperty().GetEnumValue((ExecutionContext)this, ParentRunSpace),
                     this.routeLink.GetEntryRankingExpressionProperty(),
                     HandlerCache.CancelHandler ?? (HandlerCache.CancelHandler = new System.Action<ExecutionContext, QueueEntry<LinkAvailability>>(CancelEnteringTraveler)));
-                QueueObjects().Drain((Dorvetec.DorvetecEnums.QueueRanking)0);
+                QueueObjects().Drain(Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut);
                 double travelerCapacity = System.Math.Floor((double)this.routeLink.GetInitialTravelerCapacityProperty().Evaluate(this, ParentRunSpace));
                 this.previousCapacity = travelerCapacity;
                 GetElementData().SetDoubleValue(travelerCapacity);
@@ -2230,7 +2230,7 @@ namespace Nodes
                 }
 
                 this.SetTravelerCount(0);
-                this.SetTrafficDirection((Dorvetec.DorvetecEnums.TrafficDirection)3);
+                this.SetTrafficDirection(Dorvetec.DorvetecEnums.TrafficDirection.Both);
                 this.SetMovementActive(false);
             }
             if (runResetFlag)
@@ -2433,10 +2433,10 @@ namespace Nodes
                 double rate = speedLimit * this.AreaForHeight2(((ObjectRunSpace)this).GetQualifiedName().Height()) * entity.GetLinkCapacityFactor();
 
                 switch (unitType) {
-                case (Dorvetec.DorvetecEnums.FlowRateUnitType)8:
+                case Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate:
                     return rate;
 
-                case (Dorvetec.DorvetecEnums.FlowRateUnitType)9:
+                case Dorvetec.DorvetecEnums.FlowRateUnitType.WeightFlowRate:
                     return rate * entity.GetDensity();
                 }
             }
@@ -2452,11 +2452,11 @@ namespace Nodes
         public void SetFlowRate(TravelingEntity entity, Dorvetec.DorvetecEnums.FlowRateUnitType unitType, double value)
         {
             switch (unitType) {
-            case (Dorvetec.DorvetecEnums.FlowRateUnitType)8:
+            case Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate:
                 this.UsesDefaultCostCenter().SetValue(value);
                 RefreshesCostCenter().SetValue(value * entity.GetDensity());
                 return;
-            case (Dorvetec.DorvetecEnums.FlowRateUnitType)9:
+            case Dorvetec.DorvetecEnums.FlowRateUnitType.WeightFlowRate:
                 // The two rate states are kept in step. Unit 8 is stored directly, and unit 9 is
                 // converted through br in either direction.
                 this.UsesDefaultCostCenter().SetValue(value / entity.GetDensity());

@@ -11,7 +11,7 @@ namespace Nodes
 		/// </summary>
 		public PrimaryUnitDefinition(string name, bool flag1, bool flag2) : base(name, flag1, flag2)
 		{
-			this.SetUnitType((Dorvetec.DorvetecEnums.UnitType)6);
+			this.SetUnitType(Dorvetec.DorvetecEnums.UnitType.Volume);
 		}
 
 		public override StateVariable2 CreateInstance(StateTableList states)
@@ -27,7 +27,7 @@ namespace Nodes
 		/// </summary>
 		public SecondaryUnitDefinition(string name, bool flag1, bool flag2) : base(name, flag1, flag2)
 		{
-			this.SetUnitType((Dorvetec.DorvetecEnums.UnitType)7);
+			this.SetUnitType(Dorvetec.DorvetecEnums.UnitType.Weight);
 		}
 
 		public override StateVariable2 CreateInstance(StateTableList states)

@@ -217,13 +217,13 @@ internal class TransferNode : FixedObjectRunSpace
 		}
 		switch (GetNodeInput().GetLogicType())
 		{
-		case (Dorvetec.DorvetecEnums.NodeInputLogicType)1:
+		case Dorvetec.DorvetecEnums.NodeInputLogicType.FacilityNode:
 			GetNodeInput().GetLogicElement().AcceptEntity(entity, token);
 			break;
-		case (Dorvetec.DorvetecEnums.NodeInputLogicType)2:
+		case Dorvetec.DorvetecEnums.NodeInputLogicType.ProcessStation:
 			GetNodeInput().GetQueueSource().RequestEntry(entity, token);
 			break;
-		case (Dorvetec.DorvetecEnums.NodeInputLogicType)3:
+		case Dorvetec.DorvetecEnums.NodeInputLogicType.Container:
 			// With a regulator the transfer is enqueued through it instead of going straight to
 			// the source input.
 			if (regulator == null)
@@ -232,7 +232,7 @@ internal class TransferNode : FixedObjectRunSpace
 			}
 			else
 			{
-				regulator.EnqueueTransferWithNode(token, entity, (Dorvetec.DorvetecEnums.TransferToType)6, GetNodeInput());
+				regulator.EnqueueTransferWithNode(token, entity, Dorvetec.DorvetecEnums.TransferToType.FlowRegulator, GetNodeInput());
 			}
 			break;
 		}
@@ -263,19 +263,19 @@ internal class TransferNode : FixedObjectRunSpace
 		default:
 			return true;
 		// Ranking 0 never lets a newcomer pass waiting entities; ranking 1 always does.
-		case (Dorvetec.DorvetecEnums.QueueRanking)0:
+		case Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut:
 			return false;
-		case (Dorvetec.DorvetecEnums.QueueRanking)1:
+		case Dorvetec.DorvetecEnums.QueueRanking.LastInFirstOut:
 			return true;
-		case (Dorvetec.DorvetecEnums.QueueRanking)2:
-		case (Dorvetec.DorvetecEnums.QueueRanking)3:
+		case Dorvetec.DorvetecEnums.QueueRanking.SmallestValueFirst:
+		case Dorvetec.DorvetecEnums.QueueRanking.LargestValueFirst:
 			{
 				using PooledRunSpace runSpace = ((ElementRunSpace)this).GetRunContext().GetTokenRunSpacePool().Acquire(entity, this, ParentRunSpace, null);
 				double num = nodeDefinition.GetEntryRankingExpressionProperty().Evaluate(runSpace, ParentRunSpace);
 				double num2 = GetEntryQueue().GetItemQueue().Head().GetRank();
 				// Rankings 2 and 3 compare the newcomer's ranking value with the head's: 2 admits
 				// only a smaller value, 3 only a larger one.
-				return (GetEntryQueue().GetItemQueue().Ranking() == (Dorvetec.DorvetecEnums.QueueRanking)2) ? (num < num2) : (num > num2);
+				return (GetEntryQueue().GetItemQueue().Ranking() == Dorvetec.DorvetecEnums.QueueRanking.SmallestValueFirst) ? (num < num2) : (num > num2);
 			}
 		}
 	}
@@ -284,7 +284,7 @@ internal class TransferNode : FixedObjectRunSpace
 	{
 		// A warning is raised only when both the tail link and the target link are of type 1 and
 		// the tail is blocked by the target.
-		if (entity.GetTailLink() != null && entity.GetTailLink().LinkType() == (Dorvetec.DorvetecEnums.LinkType)1 && link.LinkType() == (Dorvetec.DorvetecEnums.LinkType)1 && entity.GetTailLink().IsBlockedBy(link))
+		if (entity.GetTailLink() != null && entity.GetTailLink().LinkType() == Dorvetec.DorvetecEnums.LinkType.Bidirectional && link.LinkType() == Dorvetec.DorvetecEnums.LinkType.Bidirectional && entity.GetTailLink().IsBlockedBy(link))
 		{
 			token.runtimeWarningHandler(token.ParentRunSpace, new RuntimeWarning("TransferStep_PotentialTransferDeadlockDetectedAtNode"), token, ResourceStrings.Warning_TransferStep_PotentialTransferDeadlockDetectedAtNode_Heading, string.Format(ResourceStrings.Warning_TransferStep_PotentialTransferDeadlockDetectedAtNode_Content, HierarchicalName), null);
 		}
@@ -515,7 +515,7 @@ internal class TransferNode : FixedObjectRunSpace
 		// A negative limit is reported but still returned.
 		if (num < 0.0)
 		{
-			ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(num, (Dorvetec.DorvetecEnums.UnitType)1).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName((Dorvetec.DorvetecEnums.UnitType)1) + " ", nodeDefinition.GetSequenceExpectedOperationTimeProperty().GetHierarchicalName()));
+			ErrorReporter.ReportErrorInContext(this, string.Format(ResourceStrings.ErrorNegativeValueException(), ((ElementRunSpace)this).GetRunContext().ScaleToDisplayUnits(num, Dorvetec.DorvetecEnums.UnitType.Time).ToString(), ((ElementRunSpace)this).GetRunContext().GetDisplayUnitName(Dorvetec.DorvetecEnums.UnitType.Time) + " ", nodeDefinition.GetSequenceExpectedOperationTimeProperty().GetHierarchicalName()));
 		}
 		return num;
 	}
@@ -750,7 +750,7 @@ internal class TransferNode : FixedObjectRunSpace
 			{
 				SetNodeInput(new NodeInput(this, ((ModelElement)nodeDefinition.ParentObject).FindRunSpace(ParentRunSpace) as FixedObjectRunSpace));
 			}
-			GetRidePickupQueue().SetRanking((Dorvetec.DorvetecEnums.QueueRanking)0, null);
+			GetRidePickupQueue().SetRanking(Dorvetec.DorvetecEnums.QueueRanking.FirstInFirstOut, null);
 			// One shared static callback avoids making a new delegate on each initialize.
 			GetEntryQueue().SetRankingWithCallback((Dorvetec.DorvetecEnums.QueueRanking)nodeDefinition.GetEntryRankingRuleProperty().GetEnumValue(this, ParentRunSpace), nodeDefinition.GetEntryRankingExpressionProperty(), TransferCallbackCache.transferCallback ?? (TransferCallbackCache.transferCallback = CancelQueuedEntry));
 			numberInNode = 0;
