@@ -96,7 +96,7 @@ namespace Steps
 			StateReferenceProperty saveNumberInterrupted = new StateReferenceProperty("SaveNumberInterrupted");
 			// Both save targets are assignable state references that the step writes after it
 			// selects interruptions.
-			saveNumberInterrupted.SetReferenceType((StateReferenceType)1);
+			saveNumberInterrupted.SetReferenceType(StateReferenceType.Numeric);
 			saveNumberInterrupted.Description = ResourceStrings.InterruptSaveNumberInterruptedDescription();
 			saveNumberInterrupted.DisplayName = ResourceStrings.InterruptSaveNumberInterruptedDisplayName();
 			saveNumberInterrupted.DefaultString = string.Empty;
@@ -105,7 +105,7 @@ namespace Steps
 			saveNumberInterrupted.SetIsAssignable(true);
 
 			StateReferenceProperty saveRemainingTime = new StateReferenceProperty("SaveRemainingTime");
-			saveRemainingTime.SetReferenceType((StateReferenceType)1);
+			saveRemainingTime.SetReferenceType(StateReferenceType.Numeric);
 			saveRemainingTime.Description = ResourceStrings.InterruptSaveRemainingTimeDescription();
 			saveRemainingTime.DisplayName = ResourceStrings.InterruptSaveRemainingTimeDisplayName();
 			saveRemainingTime.DefaultString = string.Empty;

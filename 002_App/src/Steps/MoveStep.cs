@@ -40,7 +40,7 @@ namespace Steps
 				DisplayName = ResourceStrings.MoveOwnerTypeDisplayName(),
 				Description = ResourceStrings.MoveOwnerTypeDescription(),
 				CategoryName = ResourceStrings.CategoryName_AdvancedOptions,
-				DefaultString = ((OwnerType)1).ToString()
+				DefaultString = OwnerType.AssociatedObject.ToString()
 			};
 			ElementReferenceProperty ownerObject = new ElementReferenceProperty("OwnerObject")
 			{
@@ -126,7 +126,7 @@ namespace Steps
 			};
 			((PropertyDefinition)numberOfResources).SwitchProperty = (NumericProperty)resourceType;
 			((PropertyDefinition)numberOfResources).SetSwitchValue(2d);
-			numberOfResources.SwitchNumericCondition = (SwitchNumericConditions)1;
+			numberOfResources.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
 
 			ExpressionProperty movePriority = new ExpressionProperty("MovePriority")
 			{
@@ -142,11 +142,11 @@ namespace Steps
 				DisplayName = ResourceStrings.MoveMoveRequestOrderDisplayName(),
 				Description = ResourceStrings.MoveMoveRequestOrderDescription(),
 				CategoryName = advancedGroup.Name,
-				DefaultString = ((ObjectReleaseOrder)1).ToString()
+				DefaultString = ObjectReleaseOrder.MostRecentlyUsed.ToString()
 			};
 			((PropertyDefinition)moveRequestOrder).SwitchProperty = (NumericProperty)resourceType;
 			((PropertyDefinition)moveRequestOrder).SetSwitchValue(2d);
-			moveRequestOrder.SwitchNumericCondition = (SwitchNumericConditions)1;
+			moveRequestOrder.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
 
 			ExpressionProperty selectionCondition = new ExpressionProperty("SelectionCondition")
 			{
@@ -162,7 +162,7 @@ namespace Steps
 			selectionCondition.SetInfinityAllowed(false);
 			((PropertyDefinition)selectionCondition).SwitchProperty = (NumericProperty)resourceType;
 			((PropertyDefinition)selectionCondition).SetSwitchValue(2d);
-			selectionCondition.SwitchNumericCondition = (SwitchNumericConditions)1;
+			selectionCondition.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
 
 			ExpressionProperty skipMoveCondition = new ExpressionProperty("SkipMoveCondition")
 			{

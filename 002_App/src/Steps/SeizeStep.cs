@@ -223,7 +223,7 @@ namespace Steps
                                     int activityCount = operation.GetCountExpression().Rows.Count;
                                     switch (range)
                                     {
-                                        case (Dorvetec.DorvetecEnums.ActivityRange)0:
+                                        case Dorvetec.DorvetecEnums.ActivityRange.AllActivities:
                                         {
                                             // Range 0 releases only when the last activity of the
                                             // operation is the active segment.
@@ -233,7 +233,7 @@ namespace Steps
                                             }
                                         }
                                         break;
-                                        case (Dorvetec.DorvetecEnums.ActivityRange)1:
+                                        case Dorvetec.DorvetecEnums.ActivityRange.SpecificActivity:
                                         {
                                             // Range 1 releases once the active segment has reached
                                             // activityNumber and the counter has not yet passed
@@ -245,7 +245,7 @@ namespace Steps
                                             }
                                         }
                                         break;
-                                        case (Dorvetec.DorvetecEnums.ActivityRange)2:
+                                        case Dorvetec.DorvetecEnums.ActivityRange.ExceptSpecificActivity:
                                         {
                                             // Range 2 releases when the segment just before
                                             // activityNumber becomes active. For example,
@@ -310,7 +310,7 @@ namespace Steps
             {
                 global::Routing.ResourceRequirement requirement = (request.RequestView[index]);
                 // The argument to GetAvailableEntities is false only for seize type 2.
-                System.Collections.Generic.List<Storage.ObjectRunSpace> seized = (requirement.GetAvailableEntities((!(requirement.ObjectSeizeType == (Dorvetec.DorvetecEnums.ObjectSeizeType)2))));
+                System.Collections.Generic.List<Storage.ObjectRunSpace> seized = (requirement.GetAvailableEntities((!(requirement.ObjectSeizeType == Dorvetec.DorvetecEnums.ObjectSeizeType.ParentObject))));
                 // When the quantity kind is 0, having fewer seized resources than required is
                 // reported as an error. The loop below still releases the ones that are there.
                 if (((int)(requirement.QuantityKind) == 0) && seized.Count < (requirement.ComputeNumberOfResources()))
@@ -330,7 +330,7 @@ namespace Steps
                 {
                     // Release order 0 walks the seized list from the front; any other order walks
                     // it from the back. For example, with 3 seized, position 0 picks index 2.
-                    Storage.ObjectRunSpace resource = seized[(requirement.ReleaseOrder == (Dorvetec.DorvetecEnums.ObjectReleaseOrder)0) ? position : (seized.Count - 1 - position)];
+                    Storage.ObjectRunSpace resource = seized[(requirement.ReleaseOrder == Dorvetec.DorvetecEnums.ObjectReleaseOrder.FirstSeized) ? position : (seized.Count - 1 - position)];
                     PropertyGrid.ColumnValue column;
                     requirement.TryGetResourceSpecifier(resource, out column);
                     bool keepReserved;
@@ -369,7 +369,7 @@ namespace Steps
             {
                 return null;
             }
-            if ((Dorvetec.DorvetecEnums.BooleanType)(object)this.GetReleaseOperationResources().GetEnumValue((Calendars.ExecutionContext)null, (sequence.ParentRunSpace)) == (Dorvetec.DorvetecEnums.BooleanType)1)
+            if ((Dorvetec.DorvetecEnums.BooleanType)(object)this.GetReleaseOperationResources().GetEnumValue((Calendars.ExecutionContext)null, (sequence.ParentRunSpace)) == Dorvetec.DorvetecEnums.BooleanType.True)
             {
                 return null;
             }
@@ -377,13 +377,13 @@ namespace Steps
             // the precomputed executor.
             bool useStrict = (this.GetUseStrictListReferencing().ResolveBooleanValue(null, (sequence.ParentRunSpace)));
             bool tryAllocate = (this.GetImmediatelyTryAllocate().ResolveBooleanValue(null, (sequence.ParentRunSpace)));
-            Dorvetec.DorvetecEnums.ObjectSeizeType seizeType = ((Dorvetec.DorvetecEnums.ObjectSeizeType)0);
+            Dorvetec.DorvetecEnums.ObjectSeizeType seizeType = Dorvetec.DorvetecEnums.ObjectSeizeType.Specific;
             Storage.ObjectRunSpace specificObject = null;
             AllocationModel.ElementHandle<PropertyGrid.CollectionReference> objectListName = AllocationModel.ElementHandle<PropertyGrid.CollectionReference>.Empty;
             Dorvetec.Engine.Resources.QuantityType quantityType = (Dorvetec.Engine.Resources.QuantityType.Specific);
             AllocationModel.ElementHandle<Storage.NumericExpression> numberOfObjects = AllocationModel.ElementHandle<Storage.NumericExpression>.Empty;
             AllocationModel.ElementHandle<Storage.NumericExpression> unitsPerObject = AllocationModel.ElementHandle<Storage.NumericExpression>.Empty;
-            Dorvetec.DorvetecEnums.ObjectReleaseOrder releaseOrder = ((Dorvetec.DorvetecEnums.ObjectReleaseOrder)0);
+            Dorvetec.DorvetecEnums.ObjectReleaseOrder releaseOrder = Dorvetec.DorvetecEnums.ObjectReleaseOrder.FirstSeized;
             AllocationModel.ElementHandle<Storage.NumericExpression> releaseCondition = AllocationModel.ElementHandle<Storage.NumericExpression>.Empty;
             AllocationModel.ElementHandle<Storage.NumericExpression> keepReservedCondition = AllocationModel.ElementHandle<Storage.NumericExpression>.Empty;
             AllocationModel.ElementHandle<Storage.NumericExpression> reservationTimeout = AllocationModel.ElementHandle<Storage.NumericExpression>.Empty;
@@ -409,12 +409,12 @@ namespace Steps
                     seizeType = ((Dorvetec.DorvetecEnums.ObjectSeizeType)(object)(objectType.ResolveEnum(null, (sequence.ParentRunSpace), (0))));
                     // Seize type 2 releases the parent object itself, so a number of objects does
                     // not apply and is cleared.
-                    if (seizeType == (Dorvetec.DorvetecEnums.ObjectSeizeType)2)
+                    if (seizeType == Dorvetec.DorvetecEnums.ObjectSeizeType.ParentObject)
                     {
                         specificObject = Properties.ElementResolver.ResolveObject<Storage.ObjectRunSpace>((Calendars.ExecutionContext)sequence, (Properties.ElementResolver.ObjectType.ParentObject), ((object)objectType.GetTarget() as Storage.EnumGridProperty), false);
                         numberOfObjects = AllocationModel.ElementHandle<Storage.NumericExpression>.Empty;
                     }
-                    else if (seizeType == (Dorvetec.DorvetecEnums.ObjectSeizeType)0)
+                    else if (seizeType == Dorvetec.DorvetecEnums.ObjectSeizeType.Specific)
                     {
                         ModelElements.CollectionArgument objectNameValue = (objectName.HasTarget() ? (object)objectName.ResolveTargetAt((null), (sequence.ParentRunSpace), (0)) as ModelElements.CollectionArgument : null);
                         // When an object name is typed in but does not resolve to an object, the
@@ -432,16 +432,16 @@ namespace Steps
                     // The quantity column may hold either the seize enum or the release enum.
                     // Value 0 of each maps to Deficient and All respectively; anything else keeps
                     // Specific.
-                    if ((quantityValue.GetType() == typeof(Dorvetec.DorvetecEnums.SeizeQuantityType)) && ((Dorvetec.DorvetecEnums.SeizeQuantityType)(object)quantityValue == (Dorvetec.DorvetecEnums.SeizeQuantityType)0))
+                    if ((quantityValue.GetType() == typeof(Dorvetec.DorvetecEnums.SeizeQuantityType)) && ((Dorvetec.DorvetecEnums.SeizeQuantityType)(object)quantityValue == Dorvetec.DorvetecEnums.SeizeQuantityType.Deficient))
                     {
                         quantityType = Dorvetec.Engine.Resources.QuantityType.Deficient;
                     }
-                    else if ((quantityValue.GetType() == typeof(Dorvetec.DorvetecEnums.ReleaseQuantityType)) && ((Dorvetec.DorvetecEnums.ReleaseQuantityType)(object)quantityValue == (Dorvetec.DorvetecEnums.ReleaseQuantityType)0))
+                    else if ((quantityValue.GetType() == typeof(Dorvetec.DorvetecEnums.ReleaseQuantityType)) && ((Dorvetec.DorvetecEnums.ReleaseQuantityType)(object)quantityValue == Dorvetec.DorvetecEnums.ReleaseQuantityType.All))
                     {
                         quantityType = Dorvetec.Engine.Resources.QuantityType.All;
                     }
                     // Release order is read only for types other than 2; type 2 keeps order 0.
-                    if (seizeType != (Dorvetec.DorvetecEnums.ObjectSeizeType)2)
+                    if (seizeType != Dorvetec.DorvetecEnums.ObjectSeizeType.ParentObject)
                     {
                         releaseOrder = ((Dorvetec.DorvetecEnums.ObjectReleaseOrder)(object)(releaseOrderHandle.ResolveEnum(null, (sequence.ParentRunSpace), (0))));
                     }
@@ -604,7 +604,7 @@ namespace Steps
                 global::Routing.SeizeRequest request = ((LogExpressions.ElementRunSpace)token).GetRunContext().GetSeizeRequestPool().Rent(token, owner, (step.GetSeizedResourcesFilterType()), (step.GetSeizedResourcesFilterToken()), (step.GetSeizedResourcesFilterTask()), useStrictListReferencing);
                 // The row index passed is 0, matching the single row resolved in
                 // CreateStepRunSpace.
-                request.TrySeizeByType((App.Inventory.ConstraintLogicRunSpace)null, objectSeizeType, specificObject, resourceListName, quantityType, numberOfResources, unitsPerResource, (Dorvetec.DorvetecEnums.SeizeSelectionGoal)2, AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, selectionCondition, AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, releaseOrder, keepReservedCondition, reservationTimeout, (Definitions.StepSequence)null, onReleasedProcess, (Dorvetec.DorvetecEnums.SeizeRequestVisitType)0, (Nodes.TransferNode)null, AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, false, (Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod)0, 0, (Definitions.StepSequence)null, skipReleaseCondition, true);
+                request.TrySeizeByType((App.Inventory.ConstraintLogicRunSpace)null, objectSeizeType, specificObject, resourceListName, quantityType, numberOfResources, unitsPerResource, Dorvetec.DorvetecEnums.SeizeSelectionGoal.SmallestValue, AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, selectionCondition, AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, releaseOrder, keepReservedCondition, reservationTimeout, (Definitions.StepSequence)null, onReleasedProcess, Dorvetec.DorvetecEnums.SeizeRequestVisitType.None, (Nodes.TransferNode)null, AllocationModel.ElementHandle<Storage.NumericExpression>.Empty, false, Dorvetec.DorvetecEnums.SeizePerUseCostAccrualMethod.OnSeize, 0, (Definitions.StepSequence)null, skipReleaseCondition, true);
                 step.ReleaseRequests(token, owner, request, immediatelyTryAllocate);
                 step.PrimaryExit.Execute(token, false);
             }
