@@ -12,7 +12,7 @@ namespace Steps2
 			global::Storage.EnumProperty entityType = new global::Storage.EnumProperty("EntityType", typeof(ParkUnParkType));
 			entityType.DisplayName = global::Localization.ResourceStrings.UnParkEntityTypeDisplayName();
 			entityType.Description = global::Localization.ResourceStrings.UnParkEntityTypeDescription();
-			entityType.DefaultString = ((ParkUnParkType)1).ToString();
+			entityType.DefaultString = ParkUnParkType.Entity.ToString();
 			entityType.CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
 			entityType.RequiredValue = true;
 			global::LogExpressions.ElementReferenceProperty entityObject = new global::LogExpressions.ElementReferenceProperty("EntityObject");
@@ -209,7 +209,7 @@ namespace Steps2
 				Description = global::Localization.ResourceStrings.UnReserveOwnerTypeDescription(),
 				CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions
 			};
-			OwnerType ownerType = (OwnerType)1;
+			OwnerType ownerType = OwnerType.AssociatedObject;
 			ownerTypeDefinition.DefaultString = ownerType.ToString();
 			global::Storage.EnumProperty ownerTypeProperty = ownerTypeDefinition;
 			global::LogExpressions.ElementReferenceProperty ownerObjectDefinition = new global::LogExpressions.ElementReferenceProperty("OwnerObject")
@@ -277,7 +277,7 @@ namespace Steps2
 			// Material consumption type is itself controlled by ReservationType, and the material,
 			// site and BOM fields below are controlled by it. The result is a two-level dependency
 			// chain.
-			materialConsumptionTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			materialConsumptionTypeDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			((global::Properties2.PropertyDefinition)materialConsumptionTypeDefinition).SetSwitchValue(1.0);
 			global::Storage.EnumProperty materialConsumptionTypeProperty = materialConsumptionTypeDefinition;
 			global::LogExpressions.ElementReferenceProperty materialNameDefinition = new global::LogExpressions.ElementReferenceProperty("MaterialName", typeof(global::App.Inventory.InventoryElement2))
@@ -289,7 +289,7 @@ namespace Steps2
 				RequiredValue = false
 			};
 			((global::Properties2.PropertyDefinition)materialNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
-			materialNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			materialNameDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			// The ejH value is the string of BOMActionRules value 0. It is the same as the
 			// consumption type's default, so material name and site type line up with the initial
 			// consumption choice.
@@ -303,7 +303,7 @@ namespace Steps2
 				DefaultString = ((global::Dorvetec.DorvetecEnums.InventorySiteType)0).ToString()
 			};
 			((global::Properties2.PropertyDefinition)inventorySiteTypeDefinition).SwitchProperty = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
-			inventorySiteTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			inventorySiteTypeDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			inventorySiteTypeDefinition.SwitchValue = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
 			global::Storage.EnumProperty inventorySiteTypeProperty = inventorySiteTypeDefinition;
 			global::ModelElements.ObjectReferenceProperty inventorySiteObjectNameDefinition = new global::ModelElements.ObjectReferenceProperty("InventorySiteObjectName")
@@ -315,7 +315,7 @@ namespace Steps2
 				RequiredValue = false
 			};
 			((global::Properties2.PropertyDefinition)inventorySiteObjectNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)inventorySiteTypeProperty;
-			inventorySiteObjectNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			inventorySiteObjectNameDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			inventorySiteObjectNameDefinition.SetSwitchValue(3.0);
 			global::ModelElements.ObjectReferenceProperty inventorySiteObjectNameProperty = inventorySiteObjectNameDefinition;
 			global::LogExpressions.ElementReferenceProperty bomNameDefinition = new global::LogExpressions.ElementReferenceProperty("BOMName", typeof(global::App.Inventory.BillOfMaterialsElement))
@@ -327,7 +327,7 @@ namespace Steps2
 				RequiredValue = false
 			};
 			((global::Properties2.PropertyDefinition)bomNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
-			bomNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			bomNameDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			bomNameDefinition.SetSwitchValue(1.0);
 			global::LogExpressions.ElementReferenceProperty bomNameProperty = bomNameDefinition;
 			global::LogExpressions.ElementReferenceProperty bomGroupNameDefinition = new global::LogExpressions.ElementReferenceProperty("BOMGroupName", typeof(global::App.Inventory.BillOfMaterialsGroupElement))
@@ -339,7 +339,7 @@ namespace Steps2
 				RequiredValue = false
 			};
 			((global::Properties2.PropertyDefinition)bomGroupNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)materialConsumptionTypeProperty;
-			bomGroupNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			bomGroupNameDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			bomGroupNameDefinition.SetSwitchValue(3.0);
 			global::LogExpressions.ElementReferenceProperty bomGroupNameProperty = bomGroupNameDefinition;
 			global::Storage.ExpressionProperty materialQuantityDefinition = new global::Storage.ExpressionProperty("MaterialQuantity")
@@ -352,7 +352,7 @@ namespace Steps2
 			((global::Properties2.PropertyDefinition)materialQuantityDefinition).SwitchProperty = (global::ModelElements.NumericProperty)reservationTypeProperty;
 			// MaterialQuantity and MaterialLotID use switch condition 1, while the other
 			// dependents use 0, even though they share ReservationType as their controller.
-			materialQuantityDefinition.SwitchNumericCondition = (SwitchNumericConditions)1;
+			materialQuantityDefinition.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
 			((global::Properties2.PropertyDefinition)materialQuantityDefinition).SetSwitchValue(0.0);
 			global::Storage.ExpressionProperty materialQuantityProperty = materialQuantityDefinition;
 			global::Storage.ExpressionProperty materialLotIdDefinition = new global::Storage.ExpressionProperty("MaterialLotID")
@@ -364,7 +364,7 @@ namespace Steps2
 				RequiredValue = false
 			};
 			((global::Properties2.PropertyDefinition)materialLotIdDefinition).SwitchProperty = (global::ModelElements.NumericProperty)reservationTypeProperty;
-			materialLotIdDefinition.SwitchNumericCondition = (SwitchNumericConditions)1;
+			materialLotIdDefinition.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
 			((global::Properties2.PropertyDefinition)materialLotIdDefinition).SetSwitchValue(0.0);
 			global::Storage.ExpressionProperty materialLotIdProperty = materialLotIdDefinition;
 			// The repeating Reservations property lets one step release several reservations. Its
@@ -445,7 +445,7 @@ namespace Steps2
 				true
 			});
 			((global::Properties2.PropertyDefinition)rowMaterialConsumptionTypeDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
-			rowMaterialConsumptionTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			rowMaterialConsumptionTypeDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			((global::Properties2.PropertyDefinition)rowMaterialConsumptionTypeDefinition).SetSwitchValue(1.0);
 			global::Storage.EnumProperty rowMaterialConsumptionTypeProperty = rowMaterialConsumptionTypeDefinition;
 			global::LogExpressions.ElementReferenceProperty rowMaterialNameDefinition = new global::LogExpressions.ElementReferenceProperty("ReservationsMaterialName", typeof(global::App.Inventory.InventoryElement2))
@@ -457,7 +457,7 @@ namespace Steps2
 				RequiredValue = false
 			};
 			((global::Properties2.PropertyDefinition)rowMaterialNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
-			rowMaterialNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			rowMaterialNameDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			rowMaterialNameDefinition.SwitchValue = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
 			global::LogExpressions.ElementReferenceProperty rowMaterialNameProperty = rowMaterialNameDefinition;
 			global::Storage.EnumProperty rowInventorySiteTypeDefinition = new global::Storage.EnumProperty("ReservationsInventorySiteType", typeof(global::Dorvetec.DorvetecEnums.InventorySiteType))
@@ -468,7 +468,7 @@ namespace Steps2
 				DefaultString = ((global::Dorvetec.DorvetecEnums.InventorySiteType)0).ToString()
 			};
 			((global::Properties2.PropertyDefinition)rowInventorySiteTypeDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
-			rowInventorySiteTypeDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			rowInventorySiteTypeDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			rowInventorySiteTypeDefinition.SwitchValue = ((global::Dorvetec.DorvetecEnums.BOMActionRules)0).ToString();
 			global::Storage.EnumProperty rowInventorySiteTypeProperty = rowInventorySiteTypeDefinition;
 			global::ModelElements.ObjectReferenceProperty rowInventorySiteObjectNameDefinition = new global::ModelElements.ObjectReferenceProperty("ReservationsInventorySiteObjectName")
@@ -480,7 +480,7 @@ namespace Steps2
 				RequiredValue = false
 			};
 			((global::Properties2.PropertyDefinition)rowInventorySiteObjectNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowInventorySiteTypeProperty;
-			rowInventorySiteObjectNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			rowInventorySiteObjectNameDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			rowInventorySiteObjectNameDefinition.SetSwitchValue(3.0);
 			global::ModelElements.ObjectReferenceProperty rowInventorySiteObjectNameProperty = rowInventorySiteObjectNameDefinition;
 			global::LogExpressions.ElementReferenceProperty rowBomNameDefinition = new global::LogExpressions.ElementReferenceProperty("ReservationsBOMName", typeof(global::App.Inventory.BillOfMaterialsElement))
@@ -492,7 +492,7 @@ namespace Steps2
 				RequiredValue = false
 			};
 			((global::Properties2.PropertyDefinition)rowBomNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
-			rowBomNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			rowBomNameDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			rowBomNameDefinition.SetSwitchValue(1.0);
 			global::LogExpressions.ElementReferenceProperty rowBomNameProperty = rowBomNameDefinition;
 			global::LogExpressions.ElementReferenceProperty rowBomGroupNameDefinition = new global::LogExpressions.ElementReferenceProperty("ReservationsBOMGroupName", typeof(global::App.Inventory.BillOfMaterialsGroupElement))
@@ -504,7 +504,7 @@ namespace Steps2
 				RequiredValue = false
 			};
 			((global::Properties2.PropertyDefinition)rowBomGroupNameDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowMaterialConsumptionTypeProperty;
-			rowBomGroupNameDefinition.SwitchNumericCondition = (SwitchNumericConditions)0;
+			rowBomGroupNameDefinition.SwitchNumericCondition = SwitchNumericConditions.Equal;
 			rowBomGroupNameDefinition.SetSwitchValue(3.0);
 			global::LogExpressions.ElementReferenceProperty rowBomGroupNameProperty = rowBomGroupNameDefinition;
 			global::Storage.ExpressionProperty rowMaterialQuantityDefinition = new global::Storage.ExpressionProperty("ReservationsMaterialQuantity")
@@ -515,7 +515,7 @@ namespace Steps2
 				DefaultString = "1.0"
 			};
 			((global::Properties2.PropertyDefinition)rowMaterialQuantityDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
-			rowMaterialQuantityDefinition.SwitchNumericCondition = (SwitchNumericConditions)1;
+			rowMaterialQuantityDefinition.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
 			((global::Properties2.PropertyDefinition)rowMaterialQuantityDefinition).SetSwitchValue(0.0);
 			global::Storage.ExpressionProperty rowMaterialQuantityProperty = rowMaterialQuantityDefinition;
 			global::Storage.ExpressionProperty rowMaterialLotIdDefinition = new global::Storage.ExpressionProperty("ReservationsMaterialLotID")
@@ -527,7 +527,7 @@ namespace Steps2
 				RequiredValue = false
 			};
 			((global::Properties2.PropertyDefinition)rowMaterialLotIdDefinition).SwitchProperty = (global::ModelElements.NumericProperty)rowReservationTypeProperty;
-			rowMaterialLotIdDefinition.SwitchNumericCondition = (SwitchNumericConditions)1;
+			rowMaterialLotIdDefinition.SwitchNumericCondition = SwitchNumericConditions.NotEqual;
 			((global::Properties2.PropertyDefinition)rowMaterialLotIdDefinition).SetSwitchValue(0.0);
 			global::Storage.ExpressionProperty rowMaterialLotIdProperty = rowMaterialLotIdDefinition;
 			// Row properties are added in the same order as the top-level ones, and that order is
