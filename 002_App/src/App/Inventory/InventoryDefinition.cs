@@ -31,17 +31,17 @@ namespace App.Inventory
         /// Casts stand for enum members by ordinal. The property visibility rules below depend on
         /// these ordinals matching the enum definitions.
         /// </summary>
-        private const ValidObjectType SiteObjectType = (ValidObjectType)1;
-        private const InventoryReviewPeriod DefaultReviewPeriod = (InventoryReviewPeriod)0;
-        private const QueueRanking DefaultQueueRanking = (QueueRanking)0;
-        private const AllowBackorderPolicy BackorderAllowed = (AllowBackorderPolicy)0;
-        private const AllowBackorderPolicy BackorderNotAllowed = (AllowBackorderPolicy)1;
-        private const AllowBackorderPolicy BackorderWithBalkCondition = (AllowBackorderPolicy)2;
-        private const AllowBackorderPolicy BackorderWithBalkConditionOnPartial = (AllowBackorderPolicy)3;
-        private const SwitchNumericConditions ReviewTimerCondition = (SwitchNumericConditions)0;
-        private const SwitchNumericConditions ReviewEnabledCondition = (SwitchNumericConditions)1;
-        private const SwitchNumericConditions RankingExpressionCondition = (SwitchNumericConditions)3;
-        private const UnitType CostUnitType = (UnitType)4;
+        private const ValidObjectType SiteObjectType = ValidObjectType.Fixed;
+        private const InventoryReviewPeriod DefaultReviewPeriod = InventoryReviewPeriod.Continuous;
+        private const QueueRanking DefaultQueueRanking = QueueRanking.FirstInFirstOut;
+        private const AllowBackorderPolicy BackorderAllowed = AllowBackorderPolicy.AllowBackordersFIFO;
+        private const AllowBackorderPolicy BackorderNotAllowed = AllowBackorderPolicy.DisallowBackorders;
+        private const AllowBackorderPolicy BackorderWithBalkCondition = AllowBackorderPolicy.BufferStockPolicy;
+        private const AllowBackorderPolicy BackorderWithBalkConditionOnPartial = AllowBackorderPolicy.BufferStockPolicyWithProbability;
+        private const SwitchNumericConditions ReviewTimerCondition = SwitchNumericConditions.Equal;
+        private const SwitchNumericConditions ReviewEnabledCondition = SwitchNumericConditions.NotEqual;
+        private const SwitchNumericConditions RankingExpressionCondition = SwitchNumericConditions.GreaterThan;
+        private const UnitType CostUnitType = UnitType.Currency;
 
         #region Element Definition
 

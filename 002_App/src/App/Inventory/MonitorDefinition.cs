@@ -144,7 +144,7 @@ namespace App.Inventory
             };
             // The threshold state must be assignable, because the run space writes the initial
             // threshold into it when it has not yet been changed.
-            msteThresholdStateVariableNamePropertyDefinition.SetReferenceType((Dorvetec.DorvetecEnums.StateReferenceType)1);
+            msteThresholdStateVariableNamePropertyDefinition.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.Numeric);
             msteThresholdStateVariableNamePropertyDefinition.SetIsAssignable(true);
             msteThresholdStateVariableNamePropertyDefinition.RequiredValue = false;
             msteThresholdStateVariableNamePropertyDefinition.SwitchProperty = msteMonitorTypePropertyDefinition;

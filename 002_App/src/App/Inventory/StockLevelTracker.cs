@@ -27,8 +27,8 @@ namespace App.Inventory
     /// </summary>
     internal class StockLevelTracker : ElementRunSpace
     {
-        private const CounterType QueueCounterType = (CounterType)0;
-        private const CounterType NodeCounterType = (CounterType)1;
+        private const CounterType QueueCounterType = CounterType.CurrentCount;
+        private const CounterType NodeCounterType = CounterType.NodeCount;
 
         private UnitType units;
         private CounterType counterType;
