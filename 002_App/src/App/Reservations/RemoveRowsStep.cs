@@ -22,12 +22,12 @@ namespace App.Reservations
             removalType.Description = global::Localization.ResourceStrings.RemoveRowsRemovalTypeDescription();
             removalType.CategoryName = global::Localization.ResourceStrings.CategoryName_BasicLogic;
             // Removal type defaults to enum value 0, and object type defaults to value 1.
-            removalType.DefaultString = (((Dorvetec.DorvetecEnums.RemoveRowsType)0).ToString());
+            removalType.DefaultString = (Dorvetec.DorvetecEnums.RemoveRowsType.AllRows.ToString());
             Storage.EnumProperty objectType = new Storage.EnumProperty("ObjectType", typeof(Dorvetec.DorvetecEnums.RemoveRowsObjectType));
             objectType.DisplayName = global::Localization.ResourceStrings.RemoveRowsObjectTypeDisplayName();
             objectType.Description = global::Localization.ResourceStrings.RemoveRowsObjectTypeDescription();
             objectType.CategoryName = global::Localization.ResourceStrings.CategoryName_AdvancedOptions;
-            objectType.DefaultString = (((Dorvetec.DorvetecEnums.RemoveRowsObjectType)1).ToString());
+            objectType.DefaultString = (Dorvetec.DorvetecEnums.RemoveRowsObjectType.AssociatedObject.ToString());
             ((Properties2.PropertyDefinition)objectType).SwitchProperty = (ModelElements.NumericProperty)removalType;
             ((Properties2.PropertyDefinition)objectType).SetSwitchValue(1d);
             LogExpressions.ElementReferenceProperty objectOrElement = new LogExpressions.ElementReferenceProperty("ObjectOrElement");

@@ -59,7 +59,7 @@ namespace App.Reservations
             // The queue is optional. When it is empty or unresolved, Execute removes nothing,
             // leaves SaveNumberRemoved unassigned and passes straight through the primary exit.
             queueStateProperty.DefaultString = string.Empty;
-            queueStateProperty.SetReferenceType((Dorvetec.DorvetecEnums.StateReferenceType)7);
+            queueStateProperty.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.Array);
             queueStateProperty.RequiredValue = false;
             StateReferenceProperty queueState = queueStateProperty;
 
@@ -111,7 +111,7 @@ namespace App.Reservations
             saveNumberRemovedProperty.DefaultString = string.Empty;
             // The state receives a unitless count of 0 or 1, since at most one object is removed
             // per execution.
-            saveNumberRemovedProperty.SetReferenceType((Dorvetec.DorvetecEnums.StateReferenceType)1);
+            saveNumberRemovedProperty.SetReferenceType(Dorvetec.DorvetecEnums.StateReferenceType.Numeric);
             saveNumberRemovedProperty.RequiredValue = false;
             saveNumberRemovedProperty.SetIsAssignable(true);
 
