@@ -783,7 +783,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             return process.Name;
         }
         internal bool HasExpressionFormat6(ResourceLogExpression expression) {
-            return expression.DataFormat == (ExpressionDataFormat)6;
+            return expression.DataFormat == ExpressionDataFormat.Color;
         }
         internal bool IsNotNullIh(ITransactionContext context) {
             return context != null;
@@ -809,7 +809,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             instance.UpdateNameErrorState();
         }
         internal bool IsNotDailyRunFrequency(ImportScript script) {
-            return script.GetRunFrequency() != (RunFrequency)1;
+            return script.GetRunFrequency() != RunFrequency.PriorToAllTables;
         }
         internal bool CanCallCB(BoundTable table) {
             return table.ShouldAutoImport();

@@ -732,7 +732,7 @@ namespace Storage
                     ModelHelperAddInManager addInManager = GetAddInManager();
                     ProjectInfo project = Coordinator?.Project;
                     ITable[] importTables = tables.Where(DelegateCache.Instance.CanCallCB).ToArray();
-                    importScope = addInManager.BeginTablesImport(project, this, importTables, (TableImportReason)2, scriptRunner);
+                    importScope = addInManager.BeginTablesImport(project, this, importTables, TableImportReason.ImportAll, scriptRunner);
                 }
                 using (importScope)
                 {

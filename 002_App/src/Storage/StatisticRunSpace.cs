@@ -25,7 +25,7 @@ namespace Storage
 	    /// Confidence type meaning "defer to the run's confidence level". Initialize only honours
 	    /// it when at most one replication is required.
 	    /// </summary>
-	    private const StatisticConfidenceIntervalType UseRunConfidenceLevel = (StatisticConfidenceIntervalType)5;
+	    private const StatisticConfidenceIntervalType UseRunConfidenceLevel = StatisticConfidenceIntervalType.Default;
 
 	    private readonly StatisticElement m_elementDefinition;
 	    private ObservationTally m_tally;
