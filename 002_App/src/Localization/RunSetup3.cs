@@ -37,18 +37,18 @@ namespace Localization
 		internal const double DefaultUpdateInterval = 1.0;
 		private const int DefaultNeuralNetworkReplicationNumber = 0;
 
-		private const UnitType TimeUnitType = (UnitType)1;
-		private const UnitType RateUnitType = (UnitType)2;
-		private const UnitType LengthUnitType = (UnitType)3;
-		private const UnitType FourthUnitType = (UnitType)4;
-		private const UnitType FifthUnitType = (UnitType)5;
-		private const UnitType VolumeUnitType = (UnitType)6;
-		private const UnitType MassUnitType = (UnitType)7;
-		private const UnitType VolumeFlowUnitType = (UnitType)8;
-		private const UnitType MassFlowUnitType = (UnitType)9;
-		private const UnitType TenthUnitType = (UnitType)10;
-		private const UnitType AreaUnitType = (UnitType)11;
-		private const UnitType AreaFlowUnitType = (UnitType)12;
+		private const UnitType TimeUnitType = UnitType.Time;
+		private const UnitType RateUnitType = UnitType.TravelRate;
+		private const UnitType LengthUnitType = UnitType.Length;
+		private const UnitType FourthUnitType = UnitType.Currency;
+		private const UnitType FifthUnitType = UnitType.CurrencyPerTimeUnit;
+		private const UnitType VolumeUnitType = UnitType.Volume;
+		private const UnitType MassUnitType = UnitType.Mass;
+		private const UnitType VolumeFlowUnitType = UnitType.VolumeFlowRate;
+		private const UnitType MassFlowUnitType = UnitType.MassFlowRate;
+		private const UnitType TenthUnitType = UnitType.TravelAcceleration;
+		private const UnitType AreaUnitType = UnitType.Area;
+		private const UnitType AreaFlowUnitType = UnitType.AreaFlowRate;
 
 		private readonly ModelSession session;
 		private double endTimeHours;
