@@ -40,10 +40,10 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
     /// <summary>
     /// Numeric instantiation values; their order must match the shared enum's.
     /// </summary>
-    private const GalteZa.DefaultValueInstantiation InstantiationNone = (GalteZa.DefaultValueInstantiation)0;
-    private const GalteZa.DefaultValueInstantiation InstantiationSpecific = (GalteZa.DefaultValueInstantiation)1;
-    private const GalteZa.DefaultValueInstantiation InstantiationAutoCreate = (GalteZa.DefaultValueInstantiation)2;
-    private const GalteZa.DefaultValueInstantiation InstantiationAutoCreateAlternate = (GalteZa.DefaultValueInstantiation)3;
+    private const GalteZa.DefaultValueInstantiation InstantiationNone = GalteZa.DefaultValueInstantiation.None;
+    private const GalteZa.DefaultValueInstantiation InstantiationSpecific = GalteZa.DefaultValueInstantiation.IndependentLocal;
+    private const GalteZa.DefaultValueInstantiation InstantiationAutoCreate = GalteZa.DefaultValueInstantiation.WithLinkedStructuralComponent;
+    private const GalteZa.DefaultValueInstantiation InstantiationAutoCreateAlternate = GalteZa.DefaultValueInstantiation.LinkToCritical;
 
     private ValidObjectType objectType;
     private bool filterToResources;
@@ -1667,7 +1667,7 @@ internal class ObjectReferenceProperty : PropertyDefinition, GalteZa.IObjectInst
     /// </summary>
     public class AssociatedNodeDefinition : IGridObject
     {
-        private const Dorvetec.PropertyGridFeel EditableGridFeel = (Dorvetec.PropertyGridFeel)17;
+        private const Dorvetec.PropertyGridFeel EditableGridFeel = Dorvetec.PropertyGridFeel.none;
         private readonly ObjectReferenceProperty owner;
         private readonly TextValueProperty nodeName;
         private readonly NumericValueProperty x;
