@@ -168,11 +168,11 @@ namespace Allocation
             double requestedQuantity = requirement.QuantityRemaining;
             // Usage recorded under scope 0 is always subtracted from stock; scope 1 usage is added
             // only when this requirement itself is in scope 1.
-            double quantityProjectedToBeAllocated = inventoryData.GetConstraintUsage((Dorvetec.DorvetecEnums.ConstraintScope)0, stockKey);
+            double quantityProjectedToBeAllocated = inventoryData.GetConstraintUsage(Dorvetec.DorvetecEnums.ConstraintScope.AtEvent, stockKey);
 
-            if (requirement.ConstraintScope == (Dorvetec.DorvetecEnums.ConstraintScope)1)
+            if (requirement.ConstraintScope == Dorvetec.DorvetecEnums.ConstraintScope.AtRequest)
             {
-                quantityProjectedToBeAllocated += inventoryData.GetConstraintUsage((Dorvetec.DorvetecEnums.ConstraintScope)1, stockKey);
+                quantityProjectedToBeAllocated += inventoryData.GetConstraintUsage(Dorvetec.DorvetecEnums.ConstraintScope.AtRequest, stockKey);
             }
 
             // Each branch is clamped at zero, so stock already projected to others never yields a
@@ -532,7 +532,7 @@ namespace Allocation
             
             foreach (InventoryTracker inventoryData in trackers)
             {
-                inventoryData.ClearConstraintUsage((Dorvetec.DorvetecEnums.ConstraintScope)0);
+                inventoryData.ClearConstraintUsage(Dorvetec.DorvetecEnums.ConstraintScope.AtEvent);
             }
         }
 
