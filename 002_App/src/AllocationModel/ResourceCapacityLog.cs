@@ -30,8 +30,8 @@ namespace AllocationModel
 		/// Export reasons are fixed codes passed to the export engine; interactive and plan exports
 		/// differ only in this value.
 		/// </summary>
-		private const TableExportReason InteractiveExportReason = (TableExportReason)9;
-		private const TableExportReason PlanExportReason = (TableExportReason)10;
+		private const TableExportReason InteractiveExportReason = TableExportReason.Interactive;
+		private const TableExportReason PlanExportReason = TableExportReason.Plan;
 
 		private readonly ModelSession _DravoTraManager;
 		private DateTime _TimeZeroTime;
