@@ -621,13 +621,13 @@ namespace Tables
                 Type dataType = typeof(double);
                 switch (target.GetDataFormat())
                 {
-                    case (TargetExpressionDataFormat)2:
+                    case TargetExpressionDataFormat.Boolean:
                         dataType = typeof(bool);
                         break;
-                    case (TargetExpressionDataFormat)3:
+                    case TargetExpressionDataFormat.DateTime:
                         dataType = typeof(DateTime);
                         break;
-                    case (TargetExpressionDataFormat)1:
+                    case TargetExpressionDataFormat.Integer:
                         dataType = typeof(int);
                         break;
                 }
