@@ -198,7 +198,7 @@ namespace Licensing
 
                 try
                 {
-                    var result = document.Read(stream, factory, null, null, false, false, true, (GalteZa.Extensions.ModelAddInEnvironment)2);
+                    var result = document.Read(stream, factory, null, null, false, false, true, GalteZa.Extensions.ModelAddInEnvironment.Simulator);
 
                     if (!result.IsSuccess())
                     {

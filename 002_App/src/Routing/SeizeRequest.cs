@@ -388,7 +388,7 @@ namespace Routing
             SetActiveCount(0);
             SetSeizer(null);
             SetSeizeNode(null);
-            SetFilterType((ResourcesFilterType)0);
+            SetFilterType(ResourcesFilterType.None);
 
             // Stop observing the entity, if any:
             if (GetObservedEntity() != null)
