@@ -139,21 +139,21 @@ namespace Storage
             // construction creates the selector delegate, and every later definition reuses that
             // same instance. Only the resource usage and task publishers (A and D) get capture and
             // restore callbacks; the others pass null for both.
-            elementPublisherA = new LogExpressionEventSource<ResourceLogExpression>(this, getAnimationSettings(), DelegateCache.TcItemsSelector ??= DelegateCache.Instance.SelectTcItems, detachElement, restoreElement);
-            elementPublisherB = new LogExpressionEventSource<ResourceStateLogExpression>(this, getTagCollection(), DelegateCache.TbItemsSelector ??= DelegateCache.Instance.SelectTbItems, null, null);
-            elementPublisherC = new LogExpressionEventSource<ResourceCapacityLogExpression>(this, getDataCollection(), DelegateCache.TaItemsSelector ??= DelegateCache.Instance.SelectTaItems, null, null);
-            elementPublisherD = new LogExpressionEventSource<TaskLogExpression>(this, getStateCollection(), DelegateCache.ScItemsSelector ??= DelegateCache.Instance.SelectScItems, detachState, restoreState);
-            elementPublisherE = new LogExpressionEventSource<IExpressionColumn>(this, getStatisticsSettings(), DelegateCache.SdItemsSelector ??= DelegateCache.Instance.SelectSdItems, null, null);
-            elementPublisherF = new LogExpressionEventSource<ResourceInfoLogExpression>(this, getSourceCollection(), DelegateCache.TBItemsSelector ??= DelegateCache.Instance.SelectTBItems, null, null);
-            elementPublisherG = new LogExpressionEventSource<ConstraintExpression>(this, getExpressionStore(), DelegateCache.SyItemsSelector ??= DelegateCache.Instance.SelectSyItems, null, null);
-            elementPublisherH = new LogExpressionEventSource<TransporterLogExpression>(this, getResourceSettings(), DelegateCache.TYItemsSelector ??= DelegateCache.Instance.SelectTYItems, null, null);
-            elementPublisherI = new LogExpressionEventSource<MaterialUsageLogExpression>(this, getViewSettings(), DelegateCache.SzItemsSelector ??= DelegateCache.Instance.SelectSzItems, null, null);
-            elementPublisherJ = new LogExpressionEventSource<InventoryReviewLogExpression>(this, getTaskSettings(), DelegateCache.SZItemsSelector ??= DelegateCache.Instance.SelectSZItems, null, null);
-            elementPublisherK = new LogExpressionEventSource<StateObservationExpression>(this, GetResourceCollection(), DelegateCache.SbItemsSelector ??= DelegateCache.Instance.SelectSbItems, null, null);
-            elementPublisherL = new LogExpressionEventSource<TallyLogExpression>(this, GetNodeCollection(), DelegateCache.SCItemsSelector ??= DelegateCache.Instance.SelectSCItems, null, null);
-            elementPublisherM = new LogExpressionEventSource<PeriodicOutputStatisticLogExpression>(this, GetLinkCollection(), DelegateCache.SAItemsSelector ??= DelegateCache.Instance.SelectSAItems, null, null);
-            elementPublisherN = new LogExpressionEventSource<PeriodicStateStatisticLogExpression>(this, GetRouteCollection(), DelegateCache.SaItemsSelector ??= DelegateCache.Instance.GetElementSetS, null, null);
-            elementPublisherO = new LogExpressionEventSource<PeriodicTallyLogExpression>(this, GetPathCollection(), DelegateCache.SBItemsSelector ??= DelegateCache.Instance.GetObjectSetS, null, null);
+            elementPublisherA = new LogExpressionEventSource<ResourceLogExpression>(this, getAnimationSettings(), DelegateCache.ResourceUsageLogExpressionsSelector ??= DelegateCache.Instance.SelectResourceUsageLogExpressions, detachElement, restoreElement);
+            elementPublisherB = new LogExpressionEventSource<ResourceStateLogExpression>(this, getTagCollection(), DelegateCache.ResourceStateLogExpressionsSelector ??= DelegateCache.Instance.SelectResourceStateLogExpressions, null, null);
+            elementPublisherC = new LogExpressionEventSource<ResourceCapacityLogExpression>(this, getDataCollection(), DelegateCache.ResourceCapacityLogExpressionsSelector ??= DelegateCache.Instance.SelectResourceCapacityLogExpressions, null, null);
+            elementPublisherD = new LogExpressionEventSource<TaskLogExpression>(this, getStateCollection(), DelegateCache.TaskLogExpressionsSelector ??= DelegateCache.Instance.SelectTaskLogExpressions, detachState, restoreState);
+            elementPublisherE = new LogExpressionEventSource<IExpressionColumn>(this, getStatisticsSettings(), DelegateCache.TaskStateLogExpressionsSelector ??= DelegateCache.Instance.SelectTaskStateLogExpressions, null, null);
+            elementPublisherF = new LogExpressionEventSource<ResourceInfoLogExpression>(this, getSourceCollection(), DelegateCache.ResourceInfoLogExpressionsSelector ??= DelegateCache.Instance.SelectResourceInfoLogExpressions, null, null);
+            elementPublisherG = new LogExpressionEventSource<ConstraintExpression>(this, getExpressionStore(), DelegateCache.ConstraintLogExpressionsSelector ??= DelegateCache.Instance.SelectConstraintLogExpressions, null, null);
+            elementPublisherH = new LogExpressionEventSource<TransporterLogExpression>(this, getResourceSettings(), DelegateCache.TransporterUsageLogExpressionsSelector ??= DelegateCache.Instance.SelectTransporterUsageLogExpressions, null, null);
+            elementPublisherI = new LogExpressionEventSource<MaterialUsageLogExpression>(this, getViewSettings(), DelegateCache.MaterialUsageLogExpressionsSelector ??= DelegateCache.Instance.SelectMaterialUsageLogExpressions, null, null);
+            elementPublisherJ = new LogExpressionEventSource<InventoryReviewLogExpression>(this, getTaskSettings(), DelegateCache.InventoryReviewLogExpressionsSelector ??= DelegateCache.Instance.SelectInventoryReviewLogExpressions, null, null);
+            elementPublisherK = new LogExpressionEventSource<StateObservationExpression>(this, GetResourceCollection(), DelegateCache.StateObservationLogExpressionsSelector ??= DelegateCache.Instance.SelectStateObservationLogExpressions, null, null);
+            elementPublisherL = new LogExpressionEventSource<TallyLogExpression>(this, GetNodeCollection(), DelegateCache.TallyObservationLogExpressionsSelector ??= DelegateCache.Instance.SelectTallyObservationLogExpressions, null, null);
+            elementPublisherM = new LogExpressionEventSource<PeriodicOutputStatisticLogExpression>(this, GetLinkCollection(), DelegateCache.PeriodicOutputStatisticLogExpressionsSelector ??= DelegateCache.Instance.SelectPeriodicOutputStatisticLogExpressions, null, null);
+            elementPublisherN = new LogExpressionEventSource<PeriodicStateStatisticLogExpression>(this, GetRouteCollection(), DelegateCache.PeriodicStateStatisticLogExpressionsSelector ??= DelegateCache.Instance.SelectPeriodicStateStatisticLogExpressions, null, null);
+            elementPublisherO = new LogExpressionEventSource<PeriodicTallyLogExpression>(this, GetPathCollection(), DelegateCache.PeriodicTallyStatisticLogExpressionsSelector ??= DelegateCache.Instance.SelectPeriodicTallyStatisticLogExpressions, null, null);
             Nodes = new ExternalNodeCollection(this);
             // The root passes true for initialized and has no parent. The derived constructor
             // passes false and a parent.
@@ -222,21 +222,21 @@ namespace Storage
                 // Same shape as the root constructor, but every publisher takes a separate set of
                 // cached selectors (the ...B slots). The resource usage and task publishers use
                 // the Derived capture and restore callbacks.
-                elementPublisherA = new LogExpressionEventSource<ResourceLogExpression>(this, getAnimationSettings(), DelegateCache.TcItemsSelectorB ??= DelegateCache.Instance.GetTypeSetH, detachElement, restoreElement);
-                elementPublisherB = new LogExpressionEventSource<ResourceStateLogExpression>(this, getTagCollection(), DelegateCache.TbItemsSelectorB ??= DelegateCache.Instance.GetTypeSetI, null, null);
-                elementPublisherC = new LogExpressionEventSource<ResourceCapacityLogExpression>(this, getDataCollection(), DelegateCache.TaItemsSelectorB ??= DelegateCache.Instance.GetTypeSetJ, null, null);
-                elementPublisherD = new LogExpressionEventSource<TaskLogExpression>(this, getStateCollection(), DelegateCache.ScItemsSelectorB ??= DelegateCache.Instance.GetSortSetJ, detachState, restoreState);
-                elementPublisherE = new LogExpressionEventSource<IExpressionColumn>(this, getStatisticsSettings(), DelegateCache.SdItemsSelectorB ??= DelegateCache.Instance.GetSortSetK, null, null);
-                elementPublisherF = new LogExpressionEventSource<ResourceInfoLogExpression>(this, getSourceCollection(), DelegateCache.TBItemsSelectorB ??= DelegateCache.Instance.GetTypeSetK, null, null);
-                elementPublisherG = new LogExpressionEventSource<ConstraintExpression>(this, getExpressionStore(), DelegateCache.SyItemsSelectorB ??= DelegateCache.Instance.GetDorvetecSetK, null, null);
-                elementPublisherH = new LogExpressionEventSource<TransporterLogExpression>(this, getResourceSettings(), DelegateCache.TYItemsSelectorB ??= DelegateCache.Instance.GetTypeSetL, null, null);
-                elementPublisherI = new LogExpressionEventSource<MaterialUsageLogExpression>(this, getViewSettings(), DelegateCache.SzItemsSelectorB ??= DelegateCache.Instance.GetDorvetecSetL, null, null);
-                elementPublisherJ = new LogExpressionEventSource<InventoryReviewLogExpression>(this, getTaskSettings(), DelegateCache.SZItemsSelectorB ??= DelegateCache.Instance.GetDorvetecSetM, null, null);
-                elementPublisherK = new LogExpressionEventSource<StateObservationExpression>(this, GetResourceCollection(), DelegateCache.SbItemsSelectorB ??= DelegateCache.Instance.GetSortSetM, null, null);
-                elementPublisherL = new LogExpressionEventSource<TallyLogExpression>(this, GetNodeCollection(), DelegateCache.SCItemsSelectorB ??= DelegateCache.Instance.GetSortSetN, null, null);
-                elementPublisherM = new LogExpressionEventSource<PeriodicOutputStatisticLogExpression>(this, GetLinkCollection(), DelegateCache.SAItemsSelectorB ??= DelegateCache.Instance.GetSortSetO, null, null);
-                elementPublisherN = new LogExpressionEventSource<PeriodicStateStatisticLogExpression>(this, GetRouteCollection(), DelegateCache.SaItemsSelectorB ??= DelegateCache.Instance.GetElementSetO, null, null);
-                elementPublisherO = new LogExpressionEventSource<PeriodicTallyLogExpression>(this, GetPathCollection(), DelegateCache.SBItemsSelectorB ??= DelegateCache.Instance.GetObjectSetO, null, null);
+                elementPublisherA = new LogExpressionEventSource<ResourceLogExpression>(this, getAnimationSettings(), DelegateCache.ResourceUsageLogExpressionsSelectorB ??= DelegateCache.Instance.SelectResourceUsageLogExpressionsB, detachElement, restoreElement);
+                elementPublisherB = new LogExpressionEventSource<ResourceStateLogExpression>(this, getTagCollection(), DelegateCache.ResourceStateLogExpressionsSelectorB ??= DelegateCache.Instance.SelectResourceStateLogExpressionsB, null, null);
+                elementPublisherC = new LogExpressionEventSource<ResourceCapacityLogExpression>(this, getDataCollection(), DelegateCache.ResourceCapacityLogExpressionsSelectorB ??= DelegateCache.Instance.SelectResourceCapacityLogExpressionsB, null, null);
+                elementPublisherD = new LogExpressionEventSource<TaskLogExpression>(this, getStateCollection(), DelegateCache.TaskLogExpressionsSelectorB ??= DelegateCache.Instance.SelectTaskLogExpressionsB, detachState, restoreState);
+                elementPublisherE = new LogExpressionEventSource<IExpressionColumn>(this, getStatisticsSettings(), DelegateCache.TaskStateLogExpressionsSelectorB ??= DelegateCache.Instance.SelectTaskStateLogExpressionsB, null, null);
+                elementPublisherF = new LogExpressionEventSource<ResourceInfoLogExpression>(this, getSourceCollection(), DelegateCache.ResourceInfoLogExpressionsSelectorB ??= DelegateCache.Instance.SelectResourceInfoLogExpressionsB, null, null);
+                elementPublisherG = new LogExpressionEventSource<ConstraintExpression>(this, getExpressionStore(), DelegateCache.ConstraintLogExpressionsSelectorB ??= DelegateCache.Instance.SelectConstraintLogExpressionsB, null, null);
+                elementPublisherH = new LogExpressionEventSource<TransporterLogExpression>(this, getResourceSettings(), DelegateCache.TransporterUsageLogExpressionsSelectorB ??= DelegateCache.Instance.SelectTransporterUsageLogExpressionsB, null, null);
+                elementPublisherI = new LogExpressionEventSource<MaterialUsageLogExpression>(this, getViewSettings(), DelegateCache.MaterialUsageLogExpressionsSelectorB ??= DelegateCache.Instance.SelectMaterialUsageLogExpressionsB, null, null);
+                elementPublisherJ = new LogExpressionEventSource<InventoryReviewLogExpression>(this, getTaskSettings(), DelegateCache.InventoryReviewLogExpressionsSelectorB ??= DelegateCache.Instance.SelectInventoryReviewLogExpressionsB, null, null);
+                elementPublisherK = new LogExpressionEventSource<StateObservationExpression>(this, GetResourceCollection(), DelegateCache.StateObservationLogExpressionsSelectorB ??= DelegateCache.Instance.SelectStateObservationLogExpressionsB, null, null);
+                elementPublisherL = new LogExpressionEventSource<TallyLogExpression>(this, GetNodeCollection(), DelegateCache.TallyObservationLogExpressionsSelectorB ??= DelegateCache.Instance.SelectTallyObservationLogExpressionsB, null, null);
+                elementPublisherM = new LogExpressionEventSource<PeriodicOutputStatisticLogExpression>(this, GetLinkCollection(), DelegateCache.PeriodicOutputStatisticLogExpressionsSelectorB ??= DelegateCache.Instance.SelectPeriodicOutputStatisticLogExpressionsB, null, null);
+                elementPublisherN = new LogExpressionEventSource<PeriodicStateStatisticLogExpression>(this, GetRouteCollection(), DelegateCache.PeriodicStateStatisticLogExpressionsSelectorB ??= DelegateCache.Instance.SelectPeriodicStateStatisticLogExpressionsB, null, null);
+                elementPublisherO = new LogExpressionEventSource<PeriodicTallyLogExpression>(this, GetPathCollection(), DelegateCache.PeriodicTallyStatisticLogExpressionsSelectorB ??= DelegateCache.Instance.SelectPeriodicTallyStatisticLogExpressionsB, null, null);
                 // When no parent is given, CreateNewBaseClassDefinition is asked for one. Its base
                 // version returns null, so only an override can supply a parent here.
                 if (parentClass == null)

@@ -54,10 +54,10 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// Count, Item, Compare and Clear members come in groups, one group per list kind, and each
         /// group reads its list by index.
         /// </summary>
-        internal LogExpressionCollectionBase<PeriodicStateStatisticLogExpression> GetElementSetS(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<PeriodicStateStatisticLogExpression> SelectPeriodicStateStatisticLogExpressions(ObjectDefinition definition) {
             return definition.GetRouteCollection();
         }
-        internal LogExpressionCollectionBase<PeriodicTallyLogExpression> GetObjectSetS(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<PeriodicTallyLogExpression> SelectPeriodicTallyStatisticLogExpressions(ObjectDefinition definition) {
             return definition.GetPathCollection();
         }
         /// <summary>
@@ -154,49 +154,49 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal object ProjectCiFifteenth(ReportModel report) {
             return report.GroupHeaderBlock;
         }
-        internal LogExpressionCollectionBase<ResourceLogExpression> GetTypeSetH(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<ResourceLogExpression> SelectResourceUsageLogExpressionsB(ObjectDefinition definition) {
             return definition.getAnimationSettings();
         }
-        internal LogExpressionCollectionBase<ResourceStateLogExpression> GetTypeSetI(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<ResourceStateLogExpression> SelectResourceStateLogExpressionsB(ObjectDefinition definition) {
             return definition.getTagCollection();
         }
-        internal LogExpressionCollectionBase<ResourceCapacityLogExpression> GetTypeSetJ(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<ResourceCapacityLogExpression> SelectResourceCapacityLogExpressionsB(ObjectDefinition definition) {
             return definition.getDataCollection();
         }
-        internal LogExpressionCollectionBase<TaskLogExpression> GetSortSetJ(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<TaskLogExpression> SelectTaskLogExpressionsB(ObjectDefinition definition) {
             return definition.getStateCollection();
         }
-        internal LogExpressionCollectionBase<IExpressionColumn> GetSortSetK(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<IExpressionColumn> SelectTaskStateLogExpressionsB(ObjectDefinition definition) {
             return definition.getStatisticsSettings();
         }
-        internal LogExpressionCollectionBase<ResourceInfoLogExpression> GetTypeSetK(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<ResourceInfoLogExpression> SelectResourceInfoLogExpressionsB(ObjectDefinition definition) {
             return definition.getSourceCollection();
         }
-        internal LogExpressionCollectionBase<ConstraintExpression> GetDorvetecSetK(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<ConstraintExpression> SelectConstraintLogExpressionsB(ObjectDefinition definition) {
             return definition.getExpressionStore();
         }
-        internal LogExpressionCollectionBase<TransporterLogExpression> GetTypeSetL(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<TransporterLogExpression> SelectTransporterUsageLogExpressionsB(ObjectDefinition definition) {
             return definition.getResourceSettings();
         }
-        internal LogExpressionCollectionBase<MaterialUsageLogExpression> GetDorvetecSetL(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<MaterialUsageLogExpression> SelectMaterialUsageLogExpressionsB(ObjectDefinition definition) {
             return definition.getViewSettings();
         }
-        internal LogExpressionCollectionBase<InventoryReviewLogExpression> GetDorvetecSetM(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<InventoryReviewLogExpression> SelectInventoryReviewLogExpressionsB(ObjectDefinition definition) {
             return definition.getTaskSettings();
         }
-        internal LogExpressionCollectionBase<StateObservationExpression> GetSortSetM(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<StateObservationExpression> SelectStateObservationLogExpressionsB(ObjectDefinition definition) {
             return definition.GetResourceCollection();
         }
-        internal LogExpressionCollectionBase<TallyLogExpression> GetSortSetN(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<TallyLogExpression> SelectTallyObservationLogExpressionsB(ObjectDefinition definition) {
             return definition.GetNodeCollection();
         }
-        internal LogExpressionCollectionBase<PeriodicOutputStatisticLogExpression> GetSortSetO(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<PeriodicOutputStatisticLogExpression> SelectPeriodicOutputStatisticLogExpressionsB(ObjectDefinition definition) {
             return definition.GetLinkCollection();
         }
-        internal LogExpressionCollectionBase<PeriodicStateStatisticLogExpression> GetElementSetO(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<PeriodicStateStatisticLogExpression> SelectPeriodicStateStatisticLogExpressionsB(ObjectDefinition definition) {
             return definition.GetRouteCollection();
         }
-        internal LogExpressionCollectionBase<PeriodicTallyLogExpression> GetObjectSetO(ObjectDefinition definition) {
+        internal LogExpressionCollectionBase<PeriodicTallyLogExpression> SelectPeriodicTallyStatisticLogExpressionsB(ObjectDefinition definition) {
             return definition.GetPathCollection();
         }
         /// <summary>

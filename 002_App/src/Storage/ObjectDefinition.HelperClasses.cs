@@ -766,67 +766,67 @@ namespace Storage
             /// Each Select method maps a definition to one of its collections, in a shape a
             /// selector delegate can wrap.
             /// </summary>
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceLogExpression> SelectTcItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceLogExpression> SelectResourceUsageLogExpressions(ObjectDefinition p)
             {
                 return p.getAnimationSettings();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceStateLogExpression> SelectTbItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceStateLogExpression> SelectResourceStateLogExpressions(ObjectDefinition p)
             {
                 return p.getTagCollection();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceCapacityLogExpression> SelectTaItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceCapacityLogExpression> SelectResourceCapacityLogExpressions(ObjectDefinition p)
             {
                 return p.getDataCollection();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TaskLogExpression> SelectScItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TaskLogExpression> SelectTaskLogExpressions(ObjectDefinition p)
             {
                 return p.getStateCollection();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.IExpressionColumn> SelectSdItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.IExpressionColumn> SelectTaskStateLogExpressions(ObjectDefinition p)
             {
                 return p.getStatisticsSettings();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::DataTable2.ResourceInfoLogExpression> SelectTBItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::DataTable2.ResourceInfoLogExpression> SelectResourceInfoLogExpressions(ObjectDefinition p)
             {
                 return p.getSourceCollection();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.ConstraintExpression> SelectSyItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.ConstraintExpression> SelectConstraintLogExpressions(ObjectDefinition p)
             {
                 return p.getExpressionStore();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.TransporterLogExpression> SelectTYItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Tables.TransporterLogExpression> SelectTransporterUsageLogExpressions(ObjectDefinition p)
             {
                 return p.getResourceSettings();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.MaterialUsageLogExpression> SelectSzItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.MaterialUsageLogExpression> SelectMaterialUsageLogExpressions(ObjectDefinition p)
             {
                 return p.getViewSettings();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.InventoryReviewLogExpression> SelectSZItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.InventoryReviewLogExpression> SelectInventoryReviewLogExpressions(ObjectDefinition p)
             {
                 return p.getTaskSettings();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.StateObservationExpression> SelectSbItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.StateObservationExpression> SelectStateObservationLogExpressions(ObjectDefinition p)
             {
                 return p.GetResourceCollection();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TallyLogExpression> SelectSCItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TallyLogExpression> SelectTallyObservationLogExpressions(ObjectDefinition p)
             {
                 return p.GetNodeCollection();
             }
 
-            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicOutputStatisticLogExpression> SelectSAItems(ObjectDefinition p)
+            internal global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicOutputStatisticLogExpression> SelectPeriodicOutputStatisticLogExpressions(ObjectDefinition p)
             {
                 return p.GetLinkCollection();
             }
@@ -846,35 +846,35 @@ namespace Storage
 
             public static Func<KeyValuePair<string, global::LogExpressions.TaskLogExpression>, string> ScEntryKeySelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceLogExpression>> TcItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceLogExpression>> ResourceUsageLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceStateLogExpression>> TbItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceStateLogExpression>> ResourceStateLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceCapacityLogExpression>> TaItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceCapacityLogExpression>> ResourceCapacityLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TaskLogExpression>> ScItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TaskLogExpression>> TaskLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.IExpressionColumn>> SdItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.IExpressionColumn>> TaskStateLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::DataTable2.ResourceInfoLogExpression>> TBItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::DataTable2.ResourceInfoLogExpression>> ResourceInfoLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.ConstraintExpression>> SyItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.ConstraintExpression>> ConstraintLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.TransporterLogExpression>> TYItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.TransporterLogExpression>> TransporterUsageLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.MaterialUsageLogExpression>> SzItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.MaterialUsageLogExpression>> MaterialUsageLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.InventoryReviewLogExpression>> SZItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.InventoryReviewLogExpression>> InventoryReviewLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.StateObservationExpression>> SbItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.StateObservationExpression>> StateObservationLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TallyLogExpression>> SCItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TallyLogExpression>> TallyObservationLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicOutputStatisticLogExpression>> SAItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicOutputStatisticLogExpression>> PeriodicOutputStatisticLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicStateStatisticLogExpression>> SaItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicStateStatisticLogExpression>> PeriodicStateStatisticLogExpressionsSelector;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicTallyLogExpression>> SBItemsSelector;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicTallyLogExpression>> PeriodicTallyStatisticLogExpressionsSelector;
 
             public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector1;
 
@@ -936,35 +936,35 @@ namespace Storage
 
             public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector15;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceLogExpression>> TcItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceLogExpression>> ResourceUsageLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceStateLogExpression>> TbItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceStateLogExpression>> ResourceStateLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceCapacityLogExpression>> TaItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceCapacityLogExpression>> ResourceCapacityLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TaskLogExpression>> ScItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TaskLogExpression>> TaskLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.IExpressionColumn>> SdItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.IExpressionColumn>> TaskStateLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::DataTable2.ResourceInfoLogExpression>> TBItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::DataTable2.ResourceInfoLogExpression>> ResourceInfoLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.ConstraintExpression>> SyItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.ConstraintExpression>> ConstraintLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.TransporterLogExpression>> TYItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.TransporterLogExpression>> TransporterUsageLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.MaterialUsageLogExpression>> SzItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.MaterialUsageLogExpression>> MaterialUsageLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.InventoryReviewLogExpression>> SZItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Experimentation.InventoryReviewLogExpression>> InventoryReviewLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.StateObservationExpression>> SbItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.StateObservationExpression>> StateObservationLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TallyLogExpression>> SCItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.TallyLogExpression>> TallyObservationLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicOutputStatisticLogExpression>> SAItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicOutputStatisticLogExpression>> PeriodicOutputStatisticLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicStateStatisticLogExpression>> SaItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicStateStatisticLogExpression>> PeriodicStateStatisticLogExpressionsSelectorB;
 
-            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicTallyLogExpression>> SBItemsSelectorB;
+            public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicTallyLogExpression>> PeriodicTallyStatisticLogExpressionsSelectorB;
 
             public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector16;
 
