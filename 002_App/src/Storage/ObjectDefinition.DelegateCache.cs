@@ -61,97 +61,97 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             return definition.GetPathCollection();
         }
         /// <summary>
-        /// Each Cu method reads a log from the manager, and the Ci method with the same ordinal
-        /// reads a report block.
+        /// Each Select...Log method reads a log from the manager, and the SelectReport...Log method
+        /// of the same log reads the report's copy of it.
         /// </summary>
-        internal object ProjectCuFirst(ResourceLogManager manager) {
+        internal object SelectResourceUsageLog(ResourceLogManager manager) {
             return manager.GetResourceUsageLog();
         }
-        internal object ProjectCiFirst(ReportModel report) {
+        internal object SelectReportResourceUsageLog(ReportModel report) {
             return report.SummaryBlock;
         }
-        internal object ProjectCuSecond(ResourceLogManager manager) {
+        internal object SelectResourceStateLog(ResourceLogManager manager) {
             return manager.GetResourceStateLog();
         }
-        internal object ProjectCiSecond(ReportModel report) {
+        internal object SelectReportResourceStateLog(ReportModel report) {
             return report.ChartBlock;
         }
-        internal object ProjectCuThird(ResourceLogManager manager) {
+        internal object SelectResourceCapacityLog(ResourceLogManager manager) {
             return manager.GetResourceCapacityLog();
         }
-        internal object ProjectCiThird(ReportModel report) {
+        internal object SelectReportResourceCapacityLog(ReportModel report) {
             return report.LegendBlock;
         }
-        internal object ProjectCuFourth(ResourceLogManager manager) {
+        internal object SelectTaskLog(ResourceLogManager manager) {
             return manager.GetTaskLog();
         }
-        internal object ProjectCiFourth(ReportModel report) {
+        internal object SelectReportTaskLog(ReportModel report) {
             return report.GridRowBlock;
         }
-        internal object ProjectCuFifth(ResourceLogManager manager) {
+        internal object SelectTaskStateLog(ResourceLogManager manager) {
             return manager.GetTaskStateLog();
         }
-        internal object ProjectCiFifth(ReportModel report) {
+        internal object SelectReportTaskStateLog(ReportModel report) {
             return report.GridColumnBlock;
         }
-        internal object ProjectCuSixth(ResourceLogManager manager) {
+        internal object SelectResourceInfoLog(ResourceLogManager manager) {
             return manager.GetResourceInfoLog();
         }
-        internal object ProjectCiSixth(ReportModel report) {
+        internal object SelectReportResourceInfoLog(ReportModel report) {
             return report.IndexBlock;
         }
-        internal object ProjectCuSeventh(ResourceLogManager manager) {
+        internal object SelectConstraintLog(ResourceLogManager manager) {
             return manager.GetConstraintLog();
         }
-        internal object ProjectCiSeventh(ReportModel report) {
+        internal object SelectReportConstraintLog(ReportModel report) {
             return report.DetailBlock;
         }
-        internal object ProjectCuEighth(ResourceLogManager manager) {
+        internal object SelectTransporterUsageLog(ResourceLogManager manager) {
             return manager.GetTransporterUsageLog();
         }
-        internal object ProjectCiEighth(ReportModel report) {
+        internal object SelectReportTransporterUsageLog(ReportModel report) {
             return report.ValueBlock;
         }
-        internal object ProjectCuNinth(ResourceLogManager manager) {
+        internal object SelectMaterialUsageLog(ResourceLogManager manager) {
             return manager.GetMaterialUsageLog();
         }
-        internal object ProjectCiNinth(ReportModel report) {
+        internal object SelectReportMaterialUsageLog(ReportModel report) {
             return report.GridCellBlock;
         }
-        internal object ProjectCuTenth(ResourceLogManager manager) {
+        internal object SelectInventoryReviewLog(ResourceLogManager manager) {
             return manager.GetInventoryReviewLog();
         }
-        internal object ProjectCiTenth(ReportModel report) {
+        internal object SelectReportInventoryReviewLog(ReportModel report) {
             return report.FooterBlock;
         }
-        internal object ProjectCuEleventh(ResourceLogManager manager) {
+        internal object SelectStateObservationLog(ResourceLogManager manager) {
             return manager.GetStateObservationLog();
         }
-        internal object ProjectCiEleventh(ReportModel report) {
+        internal object SelectReportStateObservationLog(ReportModel report) {
             return report.GridLayoutBlock;
         }
-        internal object ProjectCuTwelfth(ResourceLogManager manager) {
+        internal object SelectTallyObservationLog(ResourceLogManager manager) {
             return manager.GetTallyObservationLog();
         }
-        internal object ProjectCiTwelfth(ReportModel report) {
+        internal object SelectReportTallyObservationLog(ReportModel report) {
             return report.GridPanelBlock;
         }
-        internal object ProjectCuThirteenth(ResourceLogManager manager) {
+        internal object SelectPeriodicOutputStatisticLog(ResourceLogManager manager) {
             return manager.GetPeriodicOutputStatisticLog();
         }
-        internal object ProjectCiThirteenth(ReportModel report) {
+        internal object SelectReportPeriodicOutputStatisticLog(ReportModel report) {
             return report.GroupBoxBlock;
         }
-        internal object ProjectCuFourteenth(ResourceLogManager manager) {
+        internal object SelectPeriodicStateStatisticLog(ResourceLogManager manager) {
             return manager.GetPeriodicStateStatisticLog();
         }
-        internal object ProjectCiFourteenth(ReportModel report) {
+        internal object SelectReportPeriodicStateStatisticLog(ReportModel report) {
             return report.GroupLayoutBlock;
         }
-        internal object ProjectCuFifteenth(ResourceLogManager manager) {
+        internal object SelectPeriodicTallyStatisticLog(ResourceLogManager manager) {
             return manager.GetPeriodicTallyStatisticLog();
         }
-        internal object ProjectCiFifteenth(ReportModel report) {
+        internal object SelectReportPeriodicTallyStatisticLog(ReportModel report) {
             return report.GroupHeaderBlock;
         }
         internal LogExpressionCollectionBase<ResourceLogExpression> SelectResourceUsageLogExpressionsB(ObjectDefinition definition) {
@@ -200,97 +200,97 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             return definition.GetPathCollection();
         }
         /// <summary>
-        /// Sixteenth through Thirtieth return the same calls, in the same order, as First through
-        /// Fifteenth.
+        /// The ...B methods return the same calls, in the same order, as the methods without the
+        /// suffix.
         /// </summary>
-        internal object ProjectCuSixteenth(ResourceLogManager manager) {
+        internal object SelectResourceUsageLogB(ResourceLogManager manager) {
             return manager.GetResourceUsageLog();
         }
-        internal object ProjectCiSixteenth(ReportModel report) {
+        internal object SelectReportResourceUsageLogB(ReportModel report) {
             return report.SummaryBlock;
         }
-        internal object ProjectCuSeventeenth(ResourceLogManager manager) {
+        internal object SelectResourceStateLogB(ResourceLogManager manager) {
             return manager.GetResourceStateLog();
         }
-        internal object ProjectCiSeventeenth(ReportModel report) {
+        internal object SelectReportResourceStateLogB(ReportModel report) {
             return report.ChartBlock;
         }
-        internal object ProjectCuEighteenth(ResourceLogManager manager) {
+        internal object SelectResourceCapacityLogB(ResourceLogManager manager) {
             return manager.GetResourceCapacityLog();
         }
-        internal object ProjectCiEighteenth(ReportModel report) {
+        internal object SelectReportResourceCapacityLogB(ReportModel report) {
             return report.LegendBlock;
         }
-        internal object ProjectCuNineteenth(ResourceLogManager manager) {
+        internal object SelectTaskLogB(ResourceLogManager manager) {
             return manager.GetTaskLog();
         }
-        internal object ProjectCiNineteenth(ReportModel report) {
+        internal object SelectReportTaskLogB(ReportModel report) {
             return report.GridRowBlock;
         }
-        internal object ProjectCuTwentieth(ResourceLogManager manager) {
+        internal object SelectTaskStateLogB(ResourceLogManager manager) {
             return manager.GetTaskStateLog();
         }
-        internal object ProjectCiTwentieth(ReportModel report) {
+        internal object SelectReportTaskStateLogB(ReportModel report) {
             return report.GridColumnBlock;
         }
-        internal object ProjectCuTwentyFirst(ResourceLogManager manager) {
+        internal object SelectResourceInfoLogB(ResourceLogManager manager) {
             return manager.GetResourceInfoLog();
         }
-        internal object ProjectCiTwentyFirst(ReportModel report) {
+        internal object SelectReportResourceInfoLogB(ReportModel report) {
             return report.IndexBlock;
         }
-        internal object ProjectCuTwentySecond(ResourceLogManager manager) {
+        internal object SelectConstraintLogB(ResourceLogManager manager) {
             return manager.GetConstraintLog();
         }
-        internal object ProjectCiTwentySecond(ReportModel report) {
+        internal object SelectReportConstraintLogB(ReportModel report) {
             return report.DetailBlock;
         }
-        internal object ProjectCuTwentyThird(ResourceLogManager manager) {
+        internal object SelectTransporterUsageLogB(ResourceLogManager manager) {
             return manager.GetTransporterUsageLog();
         }
-        internal object ProjectCiTwentyThird(ReportModel report) {
+        internal object SelectReportTransporterUsageLogB(ReportModel report) {
             return report.ValueBlock;
         }
-        internal object ProjectCuTwentyFourth(ResourceLogManager manager) {
+        internal object SelectMaterialUsageLogB(ResourceLogManager manager) {
             return manager.GetMaterialUsageLog();
         }
-        internal object ProjectCiTwentyFourth(ReportModel report) {
+        internal object SelectReportMaterialUsageLogB(ReportModel report) {
             return report.GridCellBlock;
         }
-        internal object ProjectCuTwentyFifth(ResourceLogManager manager) {
+        internal object SelectInventoryReviewLogB(ResourceLogManager manager) {
             return manager.GetInventoryReviewLog();
         }
-        internal object ProjectCiTwentyFifth(ReportModel report) {
+        internal object SelectReportInventoryReviewLogB(ReportModel report) {
             return report.FooterBlock;
         }
-        internal object ProjectCuTwentySixth(ResourceLogManager manager) {
+        internal object SelectStateObservationLogB(ResourceLogManager manager) {
             return manager.GetStateObservationLog();
         }
-        internal object ProjectCiTwentySixth(ReportModel report) {
+        internal object SelectReportStateObservationLogB(ReportModel report) {
             return report.GridLayoutBlock;
         }
-        internal object ProjectCuTwentySeventh(ResourceLogManager manager) {
+        internal object SelectTallyObservationLogB(ResourceLogManager manager) {
             return manager.GetTallyObservationLog();
         }
-        internal object ProjectCiTwentySeventh(ReportModel report) {
+        internal object SelectReportTallyObservationLogB(ReportModel report) {
             return report.GridPanelBlock;
         }
-        internal object ProjectCuTwentyEighth(ResourceLogManager manager) {
+        internal object SelectPeriodicOutputStatisticLogB(ResourceLogManager manager) {
             return manager.GetPeriodicOutputStatisticLog();
         }
-        internal object ProjectCiTwentyEighth(ReportModel report) {
+        internal object SelectReportPeriodicOutputStatisticLogB(ReportModel report) {
             return report.GroupBoxBlock;
         }
-        internal object ProjectCuTwentyNinth(ResourceLogManager manager) {
+        internal object SelectPeriodicStateStatisticLogB(ResourceLogManager manager) {
             return manager.GetPeriodicStateStatisticLog();
         }
-        internal object ProjectCiTwentyNinth(ReportModel report) {
+        internal object SelectReportPeriodicStateStatisticLogB(ReportModel report) {
             return report.GroupLayoutBlock;
         }
-        internal object ProjectCuThirtieth(ResourceLogManager manager) {
+        internal object SelectPeriodicTallyStatisticLogB(ResourceLogManager manager) {
             return manager.GetPeriodicTallyStatisticLog();
         }
-        internal object ProjectCiThirtieth(ReportModel report) {
+        internal object SelectReportPeriodicTallyStatisticLogB(ReportModel report) {
             return report.GroupHeaderBlock;
         }
         internal ObjectDefinition CreateObjectDefinition(ServiceContainer services) {

@@ -876,65 +876,65 @@ namespace Storage
 
             public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicTallyLogExpression>> PeriodicTallyStatisticLogExpressionsSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector1;
+            public static Func<global::Localization.ResourceLogManager, object> ResourceUsageLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector1;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportResourceUsageLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector2;
+            public static Func<global::Localization.ResourceLogManager, object> ResourceStateLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector2;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportResourceStateLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector3;
+            public static Func<global::Localization.ResourceLogManager, object> ResourceCapacityLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector3;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportResourceCapacityLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector4;
+            public static Func<global::Localization.ResourceLogManager, object> TaskLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector4;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportTaskLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector5;
+            public static Func<global::Localization.ResourceLogManager, object> TaskStateLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector5;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportTaskStateLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector6;
+            public static Func<global::Localization.ResourceLogManager, object> ResourceInfoLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector6;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportResourceInfoLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector7;
+            public static Func<global::Localization.ResourceLogManager, object> ConstraintLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector7;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportConstraintLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector8;
+            public static Func<global::Localization.ResourceLogManager, object> TransporterUsageLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector8;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportTransporterUsageLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector9;
+            public static Func<global::Localization.ResourceLogManager, object> MaterialUsageLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector9;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportMaterialUsageLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector10;
+            public static Func<global::Localization.ResourceLogManager, object> InventoryReviewLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector10;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportInventoryReviewLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector11;
+            public static Func<global::Localization.ResourceLogManager, object> StateObservationLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector11;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportStateObservationLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector12;
+            public static Func<global::Localization.ResourceLogManager, object> TallyObservationLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector12;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportTallyObservationLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector13;
+            public static Func<global::Localization.ResourceLogManager, object> PeriodicOutputStatisticLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector13;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportPeriodicOutputStatisticLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector14;
+            public static Func<global::Localization.ResourceLogManager, object> PeriodicStateStatisticLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector14;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportPeriodicStateStatisticLogSelector;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector15;
+            public static Func<global::Localization.ResourceLogManager, object> PeriodicTallyStatisticLogSelector;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector15;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportPeriodicTallyStatisticLogSelector;
 
             public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceLogExpression>> ResourceUsageLogExpressionsSelectorB;
 
@@ -966,65 +966,65 @@ namespace Storage
 
             public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::LogExpressions.PeriodicTallyLogExpression>> PeriodicTallyStatisticLogExpressionsSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector16;
+            public static Func<global::Localization.ResourceLogManager, object> ResourceUsageLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector16;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportResourceUsageLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector17;
+            public static Func<global::Localization.ResourceLogManager, object> ResourceStateLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector17;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportResourceStateLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector18;
+            public static Func<global::Localization.ResourceLogManager, object> ResourceCapacityLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector18;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportResourceCapacityLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector19;
+            public static Func<global::Localization.ResourceLogManager, object> TaskLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector19;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportTaskLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector20;
+            public static Func<global::Localization.ResourceLogManager, object> TaskStateLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector20;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportTaskStateLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector21;
+            public static Func<global::Localization.ResourceLogManager, object> ResourceInfoLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector21;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportResourceInfoLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector22;
+            public static Func<global::Localization.ResourceLogManager, object> ConstraintLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector22;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportConstraintLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector23;
+            public static Func<global::Localization.ResourceLogManager, object> TransporterUsageLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector23;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportTransporterUsageLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector24;
+            public static Func<global::Localization.ResourceLogManager, object> MaterialUsageLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector24;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportMaterialUsageLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector25;
+            public static Func<global::Localization.ResourceLogManager, object> InventoryReviewLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector25;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportInventoryReviewLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector26;
+            public static Func<global::Localization.ResourceLogManager, object> StateObservationLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector26;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportStateObservationLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector27;
+            public static Func<global::Localization.ResourceLogManager, object> TallyObservationLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector27;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportTallyObservationLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector28;
+            public static Func<global::Localization.ResourceLogManager, object> PeriodicOutputStatisticLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector28;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportPeriodicOutputStatisticLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector29;
+            public static Func<global::Localization.ResourceLogManager, object> PeriodicStateStatisticLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector29;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportPeriodicStateStatisticLogSelectorB;
 
-            public static Func<global::Localization.ResourceLogManager, object> CuObjectSelector30;
+            public static Func<global::Localization.ResourceLogManager, object> PeriodicTallyStatisticLogSelectorB;
 
-            public static Func<global::ReplicationRunner.ReportModel, object> CiObjectSelector30;
+            public static Func<global::ReplicationRunner.ReportModel, object> ReportPeriodicTallyStatisticLogSelectorB;
 
             public static Action<global::App.Experiments.ModelSession> OcCollectionAction;
 
