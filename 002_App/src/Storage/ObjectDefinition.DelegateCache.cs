@@ -51,8 +51,8 @@ namespace Storage;
 internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObjects, INamedDorvetecCollection<IElementObject>, IDorvetecCollection<IElementObject>, IEnumerable<IElementObject>, System.Collections.IEnumerable, IMutableDorvetecCollection<IElementObject>, IFacility, IIntelligentObjects, INamedDorvetecCollection<IIntelligentObject>, IDorvetecCollection<IIntelligentObject>, IEnumerable<IIntelligentObject>, IExperiments, INamedDorvetecCollection<IExperiment>, IDorvetecCollection<IExperiment>, IEnumerable<IExperiment>, INamedMutableDorvetecCollection<IExperiment>, IMutableDorvetecCollection<IExperiment>, IRunSetup, IGenericQuery {
     private sealed partial class DelegateCache {
         /// <summary>
-        /// Count, Item, Compare and Clear members come in groups, one group per list kind, and each
-        /// group reads its list by index.
+        /// Count, Get...At, Compare and completion members come in groups, one group per list
+        /// kind, and each group reads its list by index.
         /// </summary>
         internal LogExpressionCollectionBase<PeriodicStateStatisticLogExpression> SelectPeriodicStateStatisticLogExpressions(ObjectDefinition definition) {
             return definition.GetRouteCollection();
@@ -310,31 +310,31 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal void ClearFacilityState(ObjectDefinition definition) {
             definition.ApplyChangesInternal(ChangeFlags.None, false);
         }
-        internal int CountPEList(List<PropertyGroup> list) {
+        internal int CountCategories(List<PropertyGroup> list) {
             return list.Count;
         }
-        internal PropertyGroup ItemPEList(List<PropertyGroup> list, int index) {
+        internal PropertyGroup GetCategoryAt(List<PropertyGroup> list, int index) {
             return list[index];
         }
         /// <summary>
         /// String.CompareTo is culture-sensitive, and a null Name on the left side throws
         /// NullReferenceException.
         /// </summary>
-        internal int ComparePEByName(PropertyGroup left, PropertyGroup right) {
+        internal int CompareCategoriesByName(PropertyGroup left, PropertyGroup right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearPEList(List<PropertyGroup> list) {
+        internal void OnCategoriesAligned(List<PropertyGroup> list) {
         }
-        internal IDisposable BeginTransactionP(ObjectDefinition definition) {
+        internal IDisposable BeginPropertyGroupUpdate(ObjectDefinition definition) {
             return definition.GetRootPropertyGroup().BeginUpdate();
         }
-        internal int CountQDList(ContextFlags list) {
+        internal int CountProperties(ContextFlags list) {
             return list.Count;
         }
-        internal PropertyDefinition ItemQDList(ContextFlags list, int index) {
+        internal PropertyDefinition GetPropertyAt(ContextFlags list, int index) {
             return list[index];
         }
-        internal int CompareNamedPy(PropertyDefinition left, PropertyDefinition right) {
+        internal int ComparePropertiesByName(PropertyDefinition left, PropertyDefinition right) {
             // Items of different runtime types always give -1, whichever side is passed first, so
             // a subclass never matches its base under this compare.
             if (left.GetType() == right.GetType()) {
@@ -342,13 +342,13 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             }
             return -1;
         }
-        internal void ClearQDList(ContextFlags list) {
+        internal void ClearProperties(ContextFlags list) {
             list.Clear();
         }
-        internal int CountPRList(NamedListCollection list) {
+        internal int CountObjectLists(NamedListCollection list) {
             return list.Count;
         }
-        internal ObjectList ItemPRList(NamedListCollection list, int index) {
+        internal ObjectList GetObjectListAt(NamedListCollection list, int index) {
             return list[index];
         }
         internal int CompareInstanceNames(ObjectList left, ObjectList right) {
@@ -357,121 +357,121 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             }
             return -1;
         }
-        internal void ClearPRList(NamedListCollection list) {
+        internal void OnObjectListsAligned(NamedListCollection list) {
         }
-        internal IDisposable BeginTransactionQ(ObjectDefinition definition) {
+        internal IDisposable BeginStateUpdate(ObjectDefinition definition) {
             return definition.GetStates().BeginBulkUpdate();
         }
-        internal int CountQuList(StateCollection list) {
+        internal int CountStates(StateCollection list) {
             return list.Count;
         }
-        internal StateVariableDefinition ItemQuList(StateCollection list, int index) {
+        internal StateVariableDefinition GetStateAt(StateCollection list, int index) {
             return list.GetStateAt(index);
         }
-        internal int CompareQTByName(StateVariableDefinition left, StateVariableDefinition right) {
+        internal int CompareStatesByName(StateVariableDefinition left, StateVariableDefinition right) {
             if (left.GetType() == right.GetType()) {
                 return left.Name.CompareTo(right.Name);
             }
             return -1;
         }
-        internal void ClearQuList(StateCollection list) {
+        internal void RenumberStates(StateCollection list) {
             // Clearing here renumbers the states rather than emptying the list.
             list.RenumberStates();
         }
-        internal IDisposable BeginTransactionq(ObjectDefinition definition) {
+        internal IDisposable BeginEventUpdate(ObjectDefinition definition) {
             return definition.GetEvents().BeginBulkUpdate();
         }
-        internal int CountHMList(EventCollection list) {
+        internal int CountEvents(EventCollection list) {
             return list.Count;
         }
-        internal EventDefinition ItemHMList(EventCollection list, int index) {
+        internal EventDefinition GetEventAt(EventCollection list, int index) {
             return list.GetEventAt(index);
         }
-        internal int ComparePUByName(EventDefinition left, EventDefinition right) {
+        internal int CompareEventsByName(EventDefinition left, EventDefinition right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearHMList(EventCollection list) {
+        internal void ClearEvents(EventCollection list) {
             list.Clear();
         }
-        internal int CountHNList(ExpressionFunctionList list) {
+        internal int CountFunctions(ExpressionFunctionList list) {
             return list.Count;
         }
-        internal ExpressionFunction ItemHNList(ExpressionFunctionList list, int index) {
+        internal ExpressionFunction GetFunctionAt(ExpressionFunctionList list, int index) {
             return list[index];
         }
-        internal int ComparePiByName(ExpressionFunction left, ExpressionFunction right) {
+        internal int CompareFunctionsByName(ExpressionFunction left, ExpressionFunction right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearHNList(ExpressionFunctionList list) {
+        internal void OnFunctionsAligned(ExpressionFunctionList list) {
         }
-        internal int CountIjList(InputParameterList list) {
+        internal int CountParameters(InputParameterList list) {
             return list.Count;
         }
-        internal InputParameter ItemIjList(InputParameterList list, int index) {
+        internal InputParameter GetParameterAt(InputParameterList list, int index) {
             return list[index];
         }
-        internal int ComparePpByName(InputParameter left, InputParameter right) {
+        internal int CompareParametersByName(InputParameter left, InputParameter right) {
             if (left.GetType() == right.GetType()) {
                 return left.Name.CompareTo(right.Name);
             }
             return -1;
         }
-        internal void ClearIjList(InputParameterList list) {
+        internal void UpdateParameterIndices(InputParameterList list) {
             // Clearing here rebuilds parameter indices rather than emptying the list.
             list.UpdateIndices();
         }
-        internal int CountBjList(RateTableCollection list) {
+        internal int CountRateTables(RateTableCollection list) {
             return list.Count;
         }
-        internal RateTable ItemBjList(RateTableCollection list, int index) {
+        internal RateTable GetRateTableAt(RateTableCollection list, int index) {
             return list[index];
         }
-        internal int CompareOpByName(RateTable left, RateTable right) {
+        internal int CompareRateTablesByName(RateTable left, RateTable right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearBjList(RateTableCollection list) {
+        internal void OnRateTablesAligned(RateTableCollection list) {
         }
-        internal int CountFaList(NeuralNetworkModelCollection list) {
+        internal int CountNeuralNetworks(NeuralNetworkModelCollection list) {
             return list.Count;
         }
-        internal NeuralNetworkModel ItemFaList(NeuralNetworkModelCollection list, int index) {
+        internal NeuralNetworkModel GetNeuralNetworkAt(NeuralNetworkModelCollection list, int index) {
             return list[index];
         }
-        internal int ComparePbByName(NeuralNetworkModel left, NeuralNetworkModel right) {
+        internal int CompareNeuralNetworksByName(NeuralNetworkModel left, NeuralNetworkModel right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearFaList(NeuralNetworkModelCollection list) {
+        internal void OnNeuralNetworksAligned(NeuralNetworkModelCollection list) {
         }
-        internal int CountBbList(global::App.Collections.TokenDefinitionCollection list) {
+        internal int CountTokenDefinitions(global::App.Collections.TokenDefinitionCollection list) {
             return list.Count;
         }
-        internal Definitions.TokenDefinition ItemBbList(global::App.Collections.TokenDefinitionCollection list, int index) {
+        internal Definitions.TokenDefinition GetTokenDefinitionAt(global::App.Collections.TokenDefinitionCollection list, int index) {
             return list[index];
         }
-        internal int CompareWtByName(Definitions.TokenDefinition left, Definitions.TokenDefinition right) {
+        internal int CompareTokenDefinitionsByName(Definitions.TokenDefinition left, Definitions.TokenDefinition right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearBbList(global::App.Collections.TokenDefinitionCollection list) {
+        internal void OnTokenDefinitionsAligned(global::App.Collections.TokenDefinitionCollection list) {
         }
-        internal int CountSvBindingList(BindingList<ModelElement> list) {
+        internal int CountElements(BindingList<ModelElement> list) {
             return list.Count;
         }
-        internal ModelElement ItemSvBindingList(BindingList<ModelElement> list, int index) {
+        internal ModelElement GetElementAt(BindingList<ModelElement> list, int index) {
             return list[index];
         }
-        internal int CompareSvByName(ModelElement left, ModelElement right) {
+        internal int CompareElementsByName(ModelElement left, ModelElement right) {
             if (left.GetType() == right.GetType()) {
                 return left.Name.CompareTo(right.Name);
             }
             return -1;
         }
-        internal int CountTcList(IList<FacilityNode> list) {
+        internal int CountNodes(IList<FacilityNode> list) {
             return list.Count;
         }
-        internal FacilityNode ItemTcList(IList<FacilityNode> list, int index) {
+        internal FacilityNode GetNodeAt(IList<FacilityNode> list, int index) {
             return list[index];
         }
-        internal int CompareXoByName(FacilityNode left, FacilityNode right) {
+        internal int CompareNodesByName(FacilityNode left, FacilityNode right) {
             // IsSameTypeAs is tested before the names, so two nodes with equal names still give -1
             // when it is false.
             if (!left.IsSameTypeAs(right)) {
@@ -479,10 +479,10 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             }
             return left.Name.CompareTo(right.Name);
         }
-        internal int CountTcList(IList<IExportContext2> list) {
+        internal int CountModelObjects(IList<IExportContext2> list) {
             return list.Count;
         }
-        internal IExportContext2 ItemTcList(IList<IExportContext2> list, int index) {
+        internal IExportContext2 GetModelObjectAt(IList<IExportContext2> list, int index) {
             return list[index];
         }
         /// <summary>
@@ -490,7 +490,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// equality is decided first, but for links a mismatch of either endpoint's name or of IsSameTypeAs
         /// returns -1 even when the link names agree.
         /// </summary>
-        internal int CompareWvHierarchy(IExportContext2 left, IExportContext2 right) {
+        internal int CompareModelObjectsByNameAndEnds(IExportContext2 left, IExportContext2 right) {
             if (!left.IsSameTypeAs(right)) {
                 return -1;
             }
@@ -512,23 +512,23 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             }
             return -1;
         }
-        internal int CountTcList(IList<ExternalNodeElement> list) {
+        internal int CountTransferPoints(IList<ExternalNodeElement> list) {
             return list.Count;
         }
-        internal ExternalNodeElement ItemTcList(IList<ExternalNodeElement> list, int index) {
+        internal ExternalNodeElement GetTransferPointAt(IList<ExternalNodeElement> list, int index) {
             return list[index];
         }
         /// <summary>
         /// Elements are matched by id, not by name, so a renamed element still pairs with its
         /// counterpart.
         /// </summary>
-        internal int CompareTcByUnit(ExternalNodeElement left, ExternalNodeElement right) {
+        internal int CompareTransferPointsById(ExternalNodeElement left, ExternalNodeElement right) {
             return left.GetId().CompareTo(right.GetId());
         }
-        internal int CountPEList(List<Definitions.ProcessElement> list) {
+        internal int CountProcesses(List<Definitions.ProcessElement> list) {
             return list.Count;
         }
-        internal Definitions.ProcessElement ItemPEList(List<Definitions.ProcessElement> list, int index) {
+        internal Definitions.ProcessElement GetProcessAt(List<Definitions.ProcessElement> list, int index) {
             return list[index];
         }
         /// <summary>
@@ -537,79 +537,79 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// names are compared. For example, with index 2 on both sides and names "A" and "B", left
         /// is renamed "B". The return value still compares Name, not InstanceName.
         /// </summary>
-        internal int CompareWgAndSyncName(Definitions.ProcessElement left, Definitions.ProcessElement right) {
+        internal int CompareProcessesAndSyncName(Definitions.ProcessElement left, Definitions.ProcessElement right) {
             if (left.interfaceProcessIndex != -1 && left.interfaceProcessIndex == right.interfaceProcessIndex && left.objectClass == right.objectClass && left.InstanceName != right.InstanceName) {
                 left.InstanceName = right.InstanceName;
             }
             return left.Name.CompareTo(right.Name);
         }
-        internal int CountBcList(FunctionTableCollection list) {
+        internal int CountLookupTables(FunctionTableCollection list) {
             return list.Count;
         }
-        internal LookupTable ItemBcList(FunctionTableCollection list, int index) {
+        internal LookupTable GetLookupTableAt(FunctionTableCollection list, int index) {
             return list[index];
         }
-        internal int CompareOmByName(LookupTable left, LookupTable right) {
+        internal int CompareLookupTablesByName(LookupTable left, LookupTable right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearBcList(FunctionTableCollection list) {
+        internal void OnLookupTablesAligned(FunctionTableCollection list) {
         }
-        internal int CountJzList(TableCollection list) {
+        internal int CountTables(TableCollection list) {
             return list.Count;
         }
-        internal BoundTable ItemJzList(TableCollection list, int index) {
+        internal BoundTable GetTableAt(TableCollection list, int index) {
             return list[index];
         }
-        internal int CompareTnByName(BoundTable left, BoundTable right) {
+        internal int CompareTablesByName(BoundTable left, BoundTable right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearJzList(TableCollection list) {
+        internal void RenumberTables(TableCollection list) {
             // Clearing here renumbers the tables rather than emptying the list.
             list.RenumberTables();
         }
-        internal int CountGhList(ChangeoverMatrixCollection list) {
+        internal int CountChangeoverMatrices(ChangeoverMatrixCollection list) {
             return list.Count;
         }
-        internal ChangeoverMatrix ItemGhList(ChangeoverMatrixCollection list, int index) {
+        internal ChangeoverMatrix GetChangeoverMatrixAt(ChangeoverMatrixCollection list, int index) {
             return list[index];
         }
-        internal int ComparePzByName(ChangeoverMatrix left, ChangeoverMatrix right) {
+        internal int CompareChangeoverMatricesByName(ChangeoverMatrix left, ChangeoverMatrix right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearGhList(ChangeoverMatrixCollection list) {
+        internal void OnChangeoverMatricesAligned(ChangeoverMatrixCollection list) {
         }
-        internal int CountBrList(DayPatternList list) {
+        internal int CountDayPatterns(DayPatternList list) {
             return list.Count;
         }
-        internal DayPattern2 ItemBrList(DayPatternList list, int index) {
+        internal DayPattern2 GetDayPatternAt(DayPatternList list, int index) {
             return list[index];
         }
-        internal int CompareOtByName(DayPattern2 left, DayPattern2 right) {
+        internal int CompareDayPatternsByName(DayPattern2 left, DayPattern2 right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearBrList(DayPatternList list) {
+        internal void OnDayPatternsAligned(DayPatternList list) {
         }
-        internal int CountOrList(ScheduleCollection list) {
+        internal int CountWorkSchedules(ScheduleCollection list) {
             return list.Count;
         }
-        internal WorkSchedule ItemOrList(ScheduleCollection list, int index) {
+        internal WorkSchedule GetWorkScheduleAt(ScheduleCollection list, int index) {
             return list[index];
         }
-        internal int CompareSoByName(WorkSchedule left, WorkSchedule right) {
+        internal int CompareWorkSchedulesByName(WorkSchedule left, WorkSchedule right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearOrList(ScheduleCollection list) {
+        internal void OnWorkSchedulesAligned(ScheduleCollection list) {
         }
-        internal int CountBpList(TableScheduleList list) {
+        internal int CountScheduleExceptions(TableScheduleList list) {
             return list.Count;
         }
-        internal TableSchedule ItemBpList(TableScheduleList list, int index) {
+        internal TableSchedule GetScheduleExceptionAt(TableScheduleList list, int index) {
             return list[index];
         }
-        internal int CompareSoLowerByName(TableSchedule left, TableSchedule right) {
+        internal int CompareScheduleExceptionsByName(TableSchedule left, TableSchedule right) {
             return left.Name.CompareTo(right.Name);
         }
-        internal void ClearBpList(TableScheduleList list) {
+        internal void OnScheduleExceptionsAligned(TableScheduleList list) {
         }
         internal ObjectDefinition GetOwnerModel(ObjectInstance instance) {
             return instance.Parent;

@@ -45,11 +45,11 @@ namespace Storage
             var adapter = new ElementListAdapter();
             adapter.Owner = owner;
             adapter.Items = target;
-            // Aligns target's Elements2 with source's, matching items through CompareSvByName. The
+            // Aligns target's Elements2 with source's, matching items through CompareElementsByName. The
             // adapter carries owner and target for the callbacks.
             SequenceAligner.Align<ModelElement, BindingList<ModelElement>>(adapter.Items.Elements2, source.Elements2,
-                DelegateCache.Instance.CountSvBindingList, DelegateCache.Instance.ItemSvBindingList,
-                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareSvByName, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
+                DelegateCache.Instance.CountElements, DelegateCache.Instance.GetElementAt,
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareElementsByName, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
         }
 
         private static void SyncInstanceLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -58,8 +58,8 @@ namespace Storage
             adapter.Owner = owner;
             adapter.Items = target;
             SequenceAligner.Align<FacilityNode, IList<FacilityNode>>(adapter.Items.objectsList(), source.objectsList(),
-                DelegateCache.Instance.CountTcList, DelegateCache.Instance.ItemTcList,
-                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareXoByName, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
+                DelegateCache.Instance.CountNodes, DelegateCache.Instance.GetNodeAt,
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareNodesByName, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
         }
 
         private static void SyncChildLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -68,8 +68,8 @@ namespace Storage
             adapter.Owner = owner;
             adapter.Items = target;
             SequenceAligner.Align<IExportContext2, IList<IExportContext2>>(adapter.Items.elementsList(), source.elementsList(),
-                DelegateCache.Instance.CountTcList, DelegateCache.Instance.ItemTcList,
-                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareWvHierarchy, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
+                DelegateCache.Instance.CountModelObjects, DelegateCache.Instance.GetModelObjectAt,
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareModelObjectsByNameAndEnds, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
         }
 
         private static void SyncCollectionLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -78,8 +78,8 @@ namespace Storage
             adapter.Owner = owner;
             adapter.Items = target;
             SequenceAligner.Align<ExternalNodeElement, IList<ExternalNodeElement>>(adapter.Items.transferPointsList(), source.transferPointsList(),
-                DelegateCache.Instance.CountTcList, DelegateCache.Instance.ItemTcList,
-                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareTcByUnit, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
+                DelegateCache.Instance.CountTransferPoints, DelegateCache.Instance.GetTransferPointAt,
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareTransferPointsById, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
         }
 
         private static void SyncProcessLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -88,8 +88,8 @@ namespace Storage
             adapter.Owner = owner;
             adapter.Items = target;
             SequenceAligner.Align<ProcessElement, List<ProcessElement>>(adapter.Items.Processes, source.Processes,
-                DelegateCache.Instance.CountPEList, DelegateCache.Instance.ItemPEList,
-                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareWgAndSyncName, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
+                DelegateCache.Instance.CountProcesses, DelegateCache.Instance.GetProcessAt,
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareProcessesAndSyncName, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
         }
 
         private static void SyncOutputLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -99,8 +99,8 @@ namespace Storage
             // From here on, the last Align argument is a clear delegate from DelegateCache rather
             // than an adapter callback, and the adapter is given no Items.
             SequenceAligner.Align<LookupTable, FunctionTableCollection>(target.getObjectCollection(), source.getObjectCollection(),
-                DelegateCache.Instance.CountBcList, DelegateCache.Instance.ItemBcList,
-                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareOmByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBcList);
+                DelegateCache.Instance.CountLookupTables, DelegateCache.Instance.GetLookupTableAt,
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareLookupTablesByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.OnLookupTablesAligned);
         }
 
         private static void SyncInputLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -108,8 +108,8 @@ namespace Storage
             var adapter = new BoundTableListAdapter();
             adapter.Owner = owner;
             SequenceAligner.Align<BoundTable, TableCollection>(target.GetScheduleHelper(), source.GetScheduleHelper(),
-                DelegateCache.Instance.CountJzList, DelegateCache.Instance.ItemJzList,
-                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareTnByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearJzList);
+                DelegateCache.Instance.CountTables, DelegateCache.Instance.GetTableAt,
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareTablesByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.RenumberTables);
         }
 
         private static void SyncPropertyLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -117,8 +117,8 @@ namespace Storage
             var adapter = new ChangeoverMatrixListAdapter();
             adapter.Owner = owner;
             SequenceAligner.Align<ChangeoverMatrix, ChangeoverMatrixCollection>(target.getRunSetup(), source.getRunSetup(),
-                DelegateCache.Instance.CountGhList, DelegateCache.Instance.ItemGhList,
-                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePzByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearGhList);
+                DelegateCache.Instance.CountChangeoverMatrices, DelegateCache.Instance.GetChangeoverMatrixAt,
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareChangeoverMatricesByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.OnChangeoverMatricesAligned);
         }
 
         private static void SyncTaskLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -126,8 +126,8 @@ namespace Storage
             var adapter = new DayPatternListAdapter();
             adapter.Owner = owner;
             SequenceAligner.Align<DayPattern2, DayPatternList>(target.getExperimentSetup().GetDays(), source.getExperimentSetup().GetDays(),
-                DelegateCache.Instance.CountBrList, DelegateCache.Instance.ItemBrList,
-                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareOtByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBrList);
+                DelegateCache.Instance.CountDayPatterns, DelegateCache.Instance.GetDayPatternAt,
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareDayPatternsByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.OnDayPatternsAligned);
         }
 
         private static void SyncResourceLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -135,8 +135,8 @@ namespace Storage
             var adapter = new WorkScheduleListAdapter();
             adapter.Owner = owner;
             SequenceAligner.Align<WorkSchedule, ScheduleCollection>(target.getExperimentSetup().GetSchedules(), source.getExperimentSetup().GetSchedules(),
-                DelegateCache.Instance.CountOrList, DelegateCache.Instance.ItemOrList,
-                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareSoByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearOrList);
+                DelegateCache.Instance.CountWorkSchedules, DelegateCache.Instance.GetWorkScheduleAt,
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareWorkSchedulesByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.OnWorkSchedulesAligned);
         }
 
         private static void SyncStateLists(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)
@@ -144,8 +144,8 @@ namespace Storage
             var adapter = new ScheduleExceptionListAdapter();
             adapter.Owner = owner;
             SequenceAligner.Align<TableSchedule, TableScheduleList>(target.getExperimentSetup().GetExceptions(), source.getExperimentSetup().GetExceptions(),
-                DelegateCache.Instance.CountBpList, DelegateCache.Instance.ItemBpList,
-                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareSoLowerByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBpList);
+                DelegateCache.Instance.CountScheduleExceptions, DelegateCache.Instance.GetScheduleExceptionAt,
+                adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareScheduleExceptionsByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.OnScheduleExceptionsAligned);
         }
 
         private static void SyncReferences(ObjectDefinition owner, ObjectDefinition source, ObjectDefinition target)

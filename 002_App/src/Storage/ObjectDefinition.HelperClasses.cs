@@ -1030,161 +1030,161 @@ namespace Storage
 
             public static Action<ObjectDefinition> FacilityAction;
 
-            public static Func<List<global::Properties2.PropertyGroup>, int> PeListCountSelector;
+            public static Func<List<global::Properties2.PropertyGroup>, int> CategoryCountSelector;
 
-            public static Func<List<global::Properties2.PropertyGroup>, int, global::Properties2.PropertyGroup> PeListItemSelector;
+            public static Func<List<global::Properties2.PropertyGroup>, int, global::Properties2.PropertyGroup> CategorySelector;
 
-            public static Comparison<global::Properties2.PropertyGroup> PeComparison;
+            public static Comparison<global::Properties2.PropertyGroup> CategoryComparison;
 
-            public static Action<List<global::Properties2.PropertyGroup>> PeListAction;
+            public static Action<List<global::Properties2.PropertyGroup>> CategoriesAlignedAction;
 
-            public static Func<ObjectDefinition, IDisposable> FacilityDisposableSelector;
+            public static Func<ObjectDefinition, IDisposable> PropertyGroupUpdateSelector;
 
-            public static Func<global::Bindings.ContextFlags, int> QDCountSelector;
+            public static Func<global::Bindings.ContextFlags, int> PropertyCountSelector;
 
-            public static Func<global::Bindings.ContextFlags, int, global::Properties2.PropertyDefinition> QDSelector;
+            public static Func<global::Bindings.ContextFlags, int, global::Properties2.PropertyDefinition> PropertySelector;
 
-            public static Comparison<global::Properties2.PropertyDefinition> PyComparison;
+            public static Comparison<global::Properties2.PropertyDefinition> PropertyComparison;
 
-            public static Action<global::Bindings.ContextFlags> QDAction;
+            public static Action<global::Bindings.ContextFlags> ClearPropertiesAction;
 
-            public static Func<global::Properties2.NamedListCollection, int> PRCountSelector;
+            public static Func<global::Properties2.NamedListCollection, int> ObjectListCountSelector;
 
-            public static Func<global::Properties2.NamedListCollection, int, global::ModelElements.ObjectList> TmSelector;
+            public static Func<global::Properties2.NamedListCollection, int, global::ModelElements.ObjectList> ObjectListSelector;
 
-            public static Comparison<global::ModelElements.ObjectList> TmComparison;
+            public static Comparison<global::ModelElements.ObjectList> ObjectListComparison;
 
-            public static Action<global::Properties2.NamedListCollection> PRAction;
+            public static Action<global::Properties2.NamedListCollection> ObjectListsAlignedAction;
 
-            public static Func<ObjectDefinition, IDisposable> FacilityDisposableSelectorB;
+            public static Func<ObjectDefinition, IDisposable> StateUpdateSelector;
 
-            public static Func<global::Bindings.StateCollection, int> QuCountSelector;
+            public static Func<global::Bindings.StateCollection, int> StateCountSelector;
 
-            public static Func<global::Bindings.StateCollection, int, global::Bindings.StateVariableDefinition> QTSelector;
+            public static Func<global::Bindings.StateCollection, int, global::Bindings.StateVariableDefinition> StateSelector;
 
-            public static Comparison<global::Bindings.StateVariableDefinition> QTComparison;
+            public static Comparison<global::Bindings.StateVariableDefinition> StateComparison;
 
-            public static Action<global::Bindings.StateCollection> QuAction;
+            public static Action<global::Bindings.StateCollection> RenumberStatesAction;
 
-            public static Func<ObjectDefinition, IDisposable> FacilityDisposableSelectorC;
+            public static Func<ObjectDefinition, IDisposable> EventUpdateSelector;
 
-            public static Func<global::App.Collections.EventCollection, int> HmCountSelector;
+            public static Func<global::App.Collections.EventCollection, int> EventCountSelector;
 
-            public static Func<global::App.Collections.EventCollection, int, global::Recording.EventDefinition> PuSelector;
+            public static Func<global::App.Collections.EventCollection, int, global::Recording.EventDefinition> EventSelector;
 
-            public static Comparison<global::Recording.EventDefinition> PuComparison;
+            public static Comparison<global::Recording.EventDefinition> EventComparison;
 
-            public static Action<global::App.Collections.EventCollection> HmAction;
+            public static Action<global::App.Collections.EventCollection> ClearEventsAction;
 
-            public static Func<global::App.Collections.ExpressionFunctionList, int> HnCountSelector;
+            public static Func<global::App.Collections.ExpressionFunctionList, int> FunctionCountSelector;
 
-            public static Func<global::App.Collections.ExpressionFunctionList, int, global::Properties2.ExpressionFunction> PiSelector;
+            public static Func<global::App.Collections.ExpressionFunctionList, int, global::Properties2.ExpressionFunction> FunctionSelector;
 
-            public static Comparison<global::Properties2.ExpressionFunction> PiComparison;
+            public static Comparison<global::Properties2.ExpressionFunction> FunctionComparison;
 
-            public static Action<global::App.Collections.ExpressionFunctionList> HnAction;
+            public static Action<global::App.Collections.ExpressionFunctionList> FunctionsAlignedAction;
 
-            public static Func<global::PropertyGrid.InputParameterList, int> IjCountSelector;
+            public static Func<global::PropertyGrid.InputParameterList, int> ParameterCountSelector;
 
-            public static Func<global::PropertyGrid.InputParameterList, int, global::Properties2.InputParameter> PpSelector;
+            public static Func<global::PropertyGrid.InputParameterList, int, global::Properties2.InputParameter> ParameterSelector;
 
-            public static Comparison<global::Properties2.InputParameter> PpComparison;
+            public static Comparison<global::Properties2.InputParameter> ParameterComparison;
 
-            public static Action<global::PropertyGrid.InputParameterList> IjAction;
+            public static Action<global::PropertyGrid.InputParameterList> UpdateParameterIndicesAction;
 
-            public static Func<global::Schedules.RateTableCollection, int> BjCountSelector;
+            public static Func<global::Schedules.RateTableCollection, int> RateTableCountSelector;
 
-            public static Func<global::Schedules.RateTableCollection, int, global::Calendars.RateTable> OpSelector;
+            public static Func<global::Schedules.RateTableCollection, int, global::Calendars.RateTable> RateTableSelector;
 
-            public static Comparison<global::Calendars.RateTable> OpComparison;
+            public static Comparison<global::Calendars.RateTable> RateTableComparison;
 
-            public static Action<global::Schedules.RateTableCollection> BjAction;
+            public static Action<global::Schedules.RateTableCollection> RateTablesAlignedAction;
 
-            public static Func<global::Allocation.NeuralNetworkModelCollection, int> FaCountSelector;
+            public static Func<global::Allocation.NeuralNetworkModelCollection, int> NeuralNetworkCountSelector;
 
-            public static Func<global::Allocation.NeuralNetworkModelCollection, int, global::Recording.NeuralNetworkModel> PbSelector;
+            public static Func<global::Allocation.NeuralNetworkModelCollection, int, global::Recording.NeuralNetworkModel> NeuralNetworkSelector;
 
-            public static Comparison<global::Recording.NeuralNetworkModel> PbComparison;
+            public static Comparison<global::Recording.NeuralNetworkModel> NeuralNetworkComparison;
 
-            public static Action<global::Allocation.NeuralNetworkModelCollection> FaAction;
+            public static Action<global::Allocation.NeuralNetworkModelCollection> NeuralNetworksAlignedAction;
 
-            public static Func<global::App.Collections.TokenDefinitionCollection, int> BbCountSelector;
+            public static Func<global::App.Collections.TokenDefinitionCollection, int> TokenDefinitionCountSelector;
 
-            public static Func<global::App.Collections.TokenDefinitionCollection, int, global::Definitions.TokenDefinition> WtSelector;
+            public static Func<global::App.Collections.TokenDefinitionCollection, int, global::Definitions.TokenDefinition> TokenDefinitionSelector;
 
-            public static Comparison<global::Definitions.TokenDefinition> WtComparison;
+            public static Comparison<global::Definitions.TokenDefinition> TokenDefinitionComparison;
 
-            public static Action<global::App.Collections.TokenDefinitionCollection> BbAction;
+            public static Action<global::App.Collections.TokenDefinitionCollection> TokenDefinitionsAlignedAction;
 
-            public static Func<BindingList<global::LogExpressions.ModelElement>, int> BindingCountSelector;
+            public static Func<BindingList<global::LogExpressions.ModelElement>, int> ElementCountSelector;
 
-            public static Func<BindingList<global::LogExpressions.ModelElement>, int, global::LogExpressions.ModelElement> SvSelector;
+            public static Func<BindingList<global::LogExpressions.ModelElement>, int, global::LogExpressions.ModelElement> ElementSelector;
 
-            public static Comparison<global::LogExpressions.ModelElement> SvComparison;
+            public static Comparison<global::LogExpressions.ModelElement> ElementComparison;
 
-            public static Func<IList<global::Nodes.FacilityNode>, int> XoListCountSelector;
+            public static Func<IList<global::Nodes.FacilityNode>, int> NodeCountSelector;
 
-            public static Func<IList<global::Nodes.FacilityNode>, int, global::Nodes.FacilityNode> XoSelector;
+            public static Func<IList<global::Nodes.FacilityNode>, int, global::Nodes.FacilityNode> NodeSelector;
 
-            public static Comparison<global::Nodes.FacilityNode> XoComparison;
+            public static Comparison<global::Nodes.FacilityNode> NodeComparison;
 
-            public static Func<IList<IExportContext2>, int> WvListCountSelector;
+            public static Func<IList<IExportContext2>, int> ModelObjectCountSelector;
 
-            public static Func<IList<IExportContext2>, int, IExportContext2> WvSelector;
+            public static Func<IList<IExportContext2>, int, IExportContext2> ModelObjectSelector;
 
-            public static Comparison<IExportContext2> WvComparison;
+            public static Comparison<IExportContext2> ModelObjectComparison;
 
-            public static Func<IList<global::ModelElements.ExternalNodeElement>, int> TcListCountSelector;
+            public static Func<IList<global::ModelElements.ExternalNodeElement>, int> TransferPointCountSelector;
 
-            public static Func<IList<global::ModelElements.ExternalNodeElement>, int, global::ModelElements.ExternalNodeElement> TcSelector;
+            public static Func<IList<global::ModelElements.ExternalNodeElement>, int, global::ModelElements.ExternalNodeElement> TransferPointSelector;
 
-            public static Comparison<global::ModelElements.ExternalNodeElement> TcComparison;
+            public static Comparison<global::ModelElements.ExternalNodeElement> TransferPointComparison;
 
-            public static Func<List<global::Definitions.ProcessElement>, int> WgListCountSelector;
+            public static Func<List<global::Definitions.ProcessElement>, int> ProcessCountSelector;
 
-            public static Func<List<global::Definitions.ProcessElement>, int, global::Definitions.ProcessElement> WgSelector;
+            public static Func<List<global::Definitions.ProcessElement>, int, global::Definitions.ProcessElement> ProcessSelector;
 
-            public static Comparison<global::Definitions.ProcessElement> WgComparison;
+            public static Comparison<global::Definitions.ProcessElement> ProcessComparison;
 
-            public static Func<global::Schedules.FunctionTableCollection, int> BcCountSelector;
+            public static Func<global::Schedules.FunctionTableCollection, int> LookupTableCountSelector;
 
-            public static Func<global::Schedules.FunctionTableCollection, int, global::Calendars.LookupTable> OmSelector;
+            public static Func<global::Schedules.FunctionTableCollection, int, global::Calendars.LookupTable> LookupTableSelector;
 
-            public static Comparison<global::Calendars.LookupTable> OmComparison;
+            public static Comparison<global::Calendars.LookupTable> LookupTableComparison;
 
-            public static Action<global::Schedules.FunctionTableCollection> BcAction;
+            public static Action<global::Schedules.FunctionTableCollection> LookupTablesAlignedAction;
 
-            public static Func<global::Descriptors.TableCollection, int> JzCountSelector;
+            public static Func<global::Descriptors.TableCollection, int> TableCountSelector;
 
-            public static Func<global::Descriptors.TableCollection, int, global::Tables.BoundTable> TnSelector;
+            public static Func<global::Descriptors.TableCollection, int, global::Tables.BoundTable> TableSelector;
 
-            public static Comparison<global::Tables.BoundTable> TnComparison;
+            public static Comparison<global::Tables.BoundTable> TableComparison;
 
-            public static Action<global::Descriptors.TableCollection> JzAction;
+            public static Action<global::Descriptors.TableCollection> RenumberTablesAction;
 
-            public static Func<global::Constraints.ChangeoverMatrixCollection, int> GhCountSelector;
+            public static Func<global::Constraints.ChangeoverMatrixCollection, int> ChangeoverMatrixCountSelector;
 
-            public static Func<global::Constraints.ChangeoverMatrixCollection, int, global::Recording.ChangeoverMatrix> PzSelector;
+            public static Func<global::Constraints.ChangeoverMatrixCollection, int, global::Recording.ChangeoverMatrix> ChangeoverMatrixSelector;
 
-            public static Comparison<global::Recording.ChangeoverMatrix> PzComparison;
+            public static Comparison<global::Recording.ChangeoverMatrix> ChangeoverMatrixComparison;
 
-            public static Action<global::Constraints.ChangeoverMatrixCollection> GhAction;
+            public static Action<global::Constraints.ChangeoverMatrixCollection> ChangeoverMatricesAlignedAction;
 
-            public static Func<global::Schedules.DayPatternList, int> BrCountSelector;
+            public static Func<global::Schedules.DayPatternList, int> DayPatternCountSelector;
 
-            public static Func<global::Schedules.DayPatternList, int, global::Calendars.DayPattern2> OtSelector;
+            public static Func<global::Schedules.DayPatternList, int, global::Calendars.DayPattern2> DayPatternSelector;
 
-            public static Comparison<global::Calendars.DayPattern2> OtComparison;
+            public static Comparison<global::Calendars.DayPattern2> DayPatternComparison;
 
-            public static Action<global::Schedules.DayPatternList> BrAction;
+            public static Action<global::Schedules.DayPatternList> DayPatternsAlignedAction;
 
-            public static Func<global::Schedules.TableScheduleList, int> BpCountSelector;
+            public static Func<global::Schedules.TableScheduleList, int> ScheduleExceptionCountSelector;
 
-            public static Func<global::Schedules.TableScheduleList, int, global::Experimentation.TableSchedule> SoSelector;
+            public static Func<global::Schedules.TableScheduleList, int, global::Experimentation.TableSchedule> ScheduleExceptionSelector;
 
-            public static Comparison<global::Experimentation.TableSchedule> SoComparison;
+            public static Comparison<global::Experimentation.TableSchedule> ScheduleExceptionComparison;
 
-            public static Action<global::Schedules.TableScheduleList> BpAction;
+            public static Action<global::Schedules.TableScheduleList> ScheduleExceptionsAlignedAction;
 
             public static Func<global::Bindings.ObjectInstance, ObjectDefinition> QbToFacilitySelector;
 

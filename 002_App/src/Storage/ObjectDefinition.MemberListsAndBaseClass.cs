@@ -715,7 +715,7 @@ namespace Storage
         {
             PartListEditor editor = new PartListEditor();
             editor.Owner = definition;
-            SequenceAligner.Align<PropertyGroup, List<PropertyGroup>>(oldBase.GetRootPropertyGroup().GetCategories(), newBase.GetRootPropertyGroup().GetCategories(), DelegateCache.Instance.CountPEList, DelegateCache.Instance.ItemPEList, editor.MovePartTo, editor.SwapParts, DelegateCache.Instance.ComparePEByName, editor.RemovePartAt, editor.MovePartFrom, DelegateCache.Instance.ClearPEList);
+            SequenceAligner.Align<PropertyGroup, List<PropertyGroup>>(oldBase.GetRootPropertyGroup().GetCategories(), newBase.GetRootPropertyGroup().GetCategories(), DelegateCache.Instance.CountCategories, DelegateCache.Instance.GetCategoryAt, editor.MovePartTo, editor.SwapParts, DelegateCache.Instance.CompareCategoriesByName, editor.RemovePartAt, editor.MovePartFrom, DelegateCache.Instance.OnCategoriesAligned);
         }
 
         private void TrackDisposable(List<IDisposable> disposables, Func<ObjectDefinition, IDisposable> factory)
@@ -748,13 +748,13 @@ namespace Storage
             // Target is the old base and Source is the new one, which keeps the same old-then-new
             // order as the other helpers.
             editor.Target = oldBase;
-            // Two nested scopes: the disposable group from BeginTransactionP is outer and InheritedValueScope is
+            // Two nested scopes: the disposable group from BeginPropertyGroupUpdate is outer and InheritedValueScope is
             // inner. They are disposed in reverse, so InheritedValueScope ends before the group does.
-            using (editor.Owner.CreateDisposableScope(DelegateCache.Instance.BeginTransactionP))
+            using (editor.Owner.CreateDisposableScope(DelegateCache.Instance.BeginPropertyGroupUpdate))
             {
                 using (new InheritedValueScope(editor.Target, editor.Source, Enumerable.Cast<IExportContext2>(editor.Owner.AllAssociatedInstancesOfThisPropertyBagList)))
                 {
-                    SequenceAligner.Align<PropertyDefinition, ContextFlags>(editor.Target.GetRootPropertyGroup(), editor.Source.GetRootPropertyGroup(), DelegateCache.Instance.CountQDList, DelegateCache.Instance.ItemQDList, editor.InsertProperty, editor.MoveProperty, DelegateCache.Instance.CompareNamedPy, editor.RemovePropertyAt, editor.ReplaceProperty, DelegateCache.Instance.ClearQDList);
+                    SequenceAligner.Align<PropertyDefinition, ContextFlags>(editor.Target.GetRootPropertyGroup(), editor.Source.GetRootPropertyGroup(), DelegateCache.Instance.CountProperties, DelegateCache.Instance.GetPropertyAt, editor.InsertProperty, editor.MoveProperty, DelegateCache.Instance.ComparePropertiesByName, editor.RemovePropertyAt, editor.ReplaceProperty, DelegateCache.Instance.ClearProperties);
                 }
             }
         }
@@ -763,7 +763,7 @@ namespace Storage
         {
             ObjectRemovalAdapter adapter = new ObjectRemovalAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<ObjectList, NamedListCollection>(oldBase.GetProcessHelper(), newBase.GetProcessHelper(), DelegateCache.Instance.CountPRList, DelegateCache.Instance.ItemPRList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareInstanceNames, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearPRList);
+            SequenceAligner.Align<ObjectList, NamedListCollection>(oldBase.GetProcessHelper(), newBase.GetProcessHelper(), DelegateCache.Instance.CountObjectLists, DelegateCache.Instance.GetObjectListAt, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareInstanceNames, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.OnObjectListsAligned);
         }
 
         private static void SyncStateVariables(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
@@ -772,9 +772,9 @@ namespace Storage
             adapter.Owner = definition;
             // Only state variables and events are aligned inside a disposable scope. The other
             // Sync helpers run without one.
-            using (adapter.Owner.CreateDisposableScope(DelegateCache.Instance.BeginTransactionQ))
+            using (adapter.Owner.CreateDisposableScope(DelegateCache.Instance.BeginStateUpdate))
             {
-                SequenceAligner.Align<StateVariableDefinition, StateCollection>(oldBase.GetStates(), newBase.GetStates(), DelegateCache.Instance.CountQuList, DelegateCache.Instance.ItemQuList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareQTByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearQuList);
+                SequenceAligner.Align<StateVariableDefinition, StateCollection>(oldBase.GetStates(), newBase.GetStates(), DelegateCache.Instance.CountStates, DelegateCache.Instance.GetStateAt, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareStatesByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.RenumberStates);
             }
         }
 
@@ -782,9 +782,9 @@ namespace Storage
         {
             EventListAdapter adapter = new EventListAdapter();
             adapter.Owner = definition;
-            using (adapter.Owner.CreateDisposableScope(DelegateCache.Instance.BeginTransactionq))
+            using (adapter.Owner.CreateDisposableScope(DelegateCache.Instance.BeginEventUpdate))
             {
-                SequenceAligner.Align<EventDefinition, EventCollection>(oldBase.GetEvents(), newBase.GetEvents(), DelegateCache.Instance.CountHMList, DelegateCache.Instance.ItemHMList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePUByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearHMList);
+                SequenceAligner.Align<EventDefinition, EventCollection>(oldBase.GetEvents(), newBase.GetEvents(), DelegateCache.Instance.CountEvents, DelegateCache.Instance.GetEventAt, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareEventsByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearEvents);
             }
         }
 
@@ -792,35 +792,35 @@ namespace Storage
         {
             FunctionListAdapter adapter = new FunctionListAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<ExpressionFunction, ExpressionFunctionList>(oldBase.GetHierarchyHelper(), newBase.GetHierarchyHelper(), DelegateCache.Instance.CountHNList, DelegateCache.Instance.ItemHNList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePiByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearHNList);
+            SequenceAligner.Align<ExpressionFunction, ExpressionFunctionList>(oldBase.GetHierarchyHelper(), newBase.GetHierarchyHelper(), DelegateCache.Instance.CountFunctions, DelegateCache.Instance.GetFunctionAt, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareFunctionsByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.OnFunctionsAligned);
         }
 
         private static void SyncInputParameters(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
             InputParameterListAdapter adapter = new InputParameterListAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<InputParameter, InputParameterList>(oldBase.GetIndexHelper(), newBase.GetIndexHelper(), DelegateCache.Instance.CountIjList, DelegateCache.Instance.ItemIjList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePpByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearIjList);
+            SequenceAligner.Align<InputParameter, InputParameterList>(oldBase.GetIndexHelper(), newBase.GetIndexHelper(), DelegateCache.Instance.CountParameters, DelegateCache.Instance.GetParameterAt, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareParametersByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.UpdateParameterIndices);
         }
 
         private static void SyncRateTables(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
             RateTableListAdapter adapter = new RateTableListAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<RateTable, RateTableCollection>(oldBase.GetBehaviorHelper(), newBase.GetBehaviorHelper(), DelegateCache.Instance.CountBjList, DelegateCache.Instance.ItemBjList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareOpByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBjList);
+            SequenceAligner.Align<RateTable, RateTableCollection>(oldBase.GetBehaviorHelper(), newBase.GetBehaviorHelper(), DelegateCache.Instance.CountRateTables, DelegateCache.Instance.GetRateTableAt, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareRateTablesByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.OnRateTablesAligned);
         }
 
         private static void SyncNeuralNetworks(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
             NeuralNetworkListAdapter adapter = new NeuralNetworkListAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<NeuralNetworkModel, NeuralNetworkModelCollection>(oldBase.GetFacilityHelper(), newBase.GetFacilityHelper(), DelegateCache.Instance.CountFaList, DelegateCache.Instance.ItemFaList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.ComparePbByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearFaList);
+            SequenceAligner.Align<NeuralNetworkModel, NeuralNetworkModelCollection>(oldBase.GetFacilityHelper(), newBase.GetFacilityHelper(), DelegateCache.Instance.CountNeuralNetworks, DelegateCache.Instance.GetNeuralNetworkAt, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareNeuralNetworksByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.OnNeuralNetworksAligned);
         }
 
         private static void SyncTokenDefinitions(ObjectDefinition definition, ObjectDefinition newBase, ObjectDefinition oldBase)
         {
             TokenDefinitionListAdapter adapter = new TokenDefinitionListAdapter();
             adapter.Owner = definition;
-            SequenceAligner.Align<Definitions.TokenDefinition, global::App.Collections.TokenDefinitionCollection>(oldBase.GetTokenDefinitions(), newBase.GetTokenDefinitions(), DelegateCache.Instance.CountBbList, DelegateCache.Instance.ItemBbList, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareWtByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.ClearBbList);
+            SequenceAligner.Align<Definitions.TokenDefinition, global::App.Collections.TokenDefinitionCollection>(oldBase.GetTokenDefinitions(), newBase.GetTokenDefinitions(), DelegateCache.Instance.CountTokenDefinitions, DelegateCache.Instance.GetTokenDefinitionAt, adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareTokenDefinitionsByName, adapter.RemoveItem, adapter.ReplaceItem, DelegateCache.Instance.OnTokenDefinitionsAligned);
         }
     }
 }
