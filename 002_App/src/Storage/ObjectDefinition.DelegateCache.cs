@@ -614,56 +614,56 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal ObjectDefinition GetOwnerModel(ObjectInstance instance) {
             return instance.Parent;
         }
-        internal IDisposable BeginTransactionR(ObjectDefinition definition) {
+        internal IDisposable BeginDeferredUpdates(ObjectDefinition definition) {
             // A null definition yields null. A non-null query result must implement IDisposable or
             // the cast throws.
             return (IDisposable)definition?.GetQueryResult();
         }
-        internal bool HasValueBb(LocationData? location) {
+        internal bool HasTime(LocationData? location) {
             return location.HasValue;
         }
-        internal bool IsNotNullPp(PropertyRowCollection rows) {
+        internal bool IsNotNullRows(PropertyRowCollection rows) {
             return rows != null;
         }
         /// <summary>
         /// The end node is set before the link joins the node's inbound list, and RefreshLinks runs
         /// last so it sees both sides.
         /// </summary>
-        internal void LinkXnToXoA(RouteLink link, FacilityNode node) {
+        internal void ConnectLinkEnd(RouteLink link, FacilityNode node) {
             link.endNode = node;
             node.InboundLinkList.Add(link);
             link.RefreshLinks();
         }
         /// <summary>
-        /// Mirror of LinkXnToXoA for the start node and the outbound list.
+        /// Mirror of ConnectLinkEnd for the start node and the outbound list.
         /// </summary>
-        internal void LinkXnToXoB(RouteLink link, FacilityNode node) {
+        internal void ConnectLinkStart(RouteLink link, FacilityNode node) {
             link.startNode = node;
             node.OutboundLinkList.Add(link);
             link.RefreshLinks();
         }
-        internal bool HasXoChildren(FacilityNode node) {
+        internal bool HasLinks(FacilityNode node) {
             return node.CountAllLinks() > 0;
         }
         /// <summary>
         /// Compares against the enum's default member, whichever value that is.
         /// </summary>
-        internal bool HasNonZeroTc(ExternalNodeElement element) {
+        internal bool HasNonDefaultInputLogic(ExternalNodeElement element) {
             return element.GetInputLogicType() != default(NodeInputLogicType);
         }
-        internal bool IsTcEqualToZero(ExternalNodeElement element) {
+        internal bool HasDefaultInputLogic(ExternalNodeElement element) {
             return element.GetInputLogicType() == default(NodeInputLogicType);
         }
-        internal ExternalNodeElement GetXoTcFirst(FacilityNode node) {
+        internal ExternalNodeElement GetReferencedTransferPoint(FacilityNode node) {
             return node.ReferencedObject;
         }
-        internal ExternalNodeElement GetXoTcSecond(FacilityNode node) {
+        internal ExternalNodeElement GetReferencedTransferPointB(FacilityNode node) {
             return node.ReferencedObject;
         }
-        internal bool IsNotXo(IExportContext2 context) {
+        internal bool IsNotNode(IExportContext2 context) {
             return !(context is FacilityNode);
         }
-        internal int CountXnSign(IExportContext2 context) {
+        internal int GetLinkOrderKey(IExportContext2 context) {
             // Links count 0 and every other context counts 1, so a sum of this value counts only
             // non-link items.
             return context is RouteLink ? 0 : 1;

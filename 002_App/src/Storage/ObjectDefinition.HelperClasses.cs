@@ -1186,31 +1186,31 @@ namespace Storage
 
             public static Action<global::Schedules.TableScheduleList> ScheduleExceptionsAlignedAction;
 
-            public static Func<global::Bindings.ObjectInstance, ObjectDefinition> QbToFacilitySelector;
+            public static Func<global::Bindings.ObjectInstance, ObjectDefinition> OwnerModelSelector;
 
-            public static Func<ObjectDefinition, IDisposable> FacilityDisposableSelectorD;
+            public static Func<ObjectDefinition, IDisposable> DeferredUpdatesSelector;
 
-            public static Func<global::Schedules.LocationData?, bool> NullableBbPredicate;
+            public static Func<global::Schedules.LocationData?, bool> HasTimePredicate;
 
-            public static Func<global::Properties2.PropertyRowCollection, bool> PPredicate;
+            public static Func<global::Properties2.PropertyRowCollection, bool> NotNullRowsPredicate;
 
-            public static ConnectorAction FwiCache;
+            public static ConnectorAction ConnectLinkEndAction;
 
-            public static ConnectorAction FwiCacheB;
+            public static ConnectorAction ConnectLinkStartAction;
 
-            public static Func<global::Nodes.FacilityNode, bool> XoPredicate;
+            public static Func<global::Nodes.FacilityNode, bool> HasLinksPredicate;
 
-            public static Func<global::ModelElements.ExternalNodeElement, bool> TcPredicate;
+            public static Func<global::ModelElements.ExternalNodeElement, bool> NonDefaultInputLogicPredicate;
 
-            public static Func<global::ModelElements.ExternalNodeElement, bool> TcPredicateB;
+            public static Func<global::ModelElements.ExternalNodeElement, bool> DefaultInputLogicPredicate;
 
-            public static Func<global::Nodes.FacilityNode, global::ModelElements.ExternalNodeElement> XoToTcSelector;
+            public static Func<global::Nodes.FacilityNode, global::ModelElements.ExternalNodeElement> ReferencedTransferPointSelector;
 
-            public static Func<global::Nodes.FacilityNode, global::ModelElements.ExternalNodeElement> XoToTcSelectorB;
+            public static Func<global::Nodes.FacilityNode, global::ModelElements.ExternalNodeElement> ReferencedTransferPointSelectorB;
 
-            public static Func<IExportContext2, bool> WvPredicate;
+            public static Func<IExportContext2, bool> NotNodePredicate;
 
-            public static Func<IExportContext2, int> WvKeySelector;
+            public static Func<IExportContext2, int> LinkOrderKeySelector;
 
             public static Action<global::PropertyGrid.IParentChangeListener> IcAction;
 

@@ -48,7 +48,7 @@ namespace Storage
 			{
 				instanceName = source.InstanceName;
 			}
-			copy.NodeInstances.ToDictionary(new Func<FacilityNode, ExternalNodeElement>(DelegateCache.Instance.GetXoTcFirst));
+			copy.NodeInstances.ToDictionary(new Func<FacilityNode, ExternalNodeElement>(DelegateCache.Instance.GetReferencedTransferPoint));
 			List<Tuple<FacilityNode, FacilityNode>> list = new List<Tuple<FacilityNode, FacilityNode>>();
 			// For each matched pair, connectors move from the source node to the copy's node. The
 			// pair is recorded so Paste can move them back.
@@ -68,7 +68,7 @@ namespace Storage
 			// Nodes outside the first match only get their path names updated. Their connectors
 			// are not rebound and they are not recorded for Paste.
 			Dictionary<FacilityNode, ExternalNodeElement> dictionary2 = new Dictionary<FacilityNode, ExternalNodeElement>();
-			MatchLinkNodes(dictionary2, source.NodeInstances.Where(new Func<FacilityNode, bool>(filter.IsUnmappedKey)).ToArray(), copy.NodeInstances.Where(new Func<FacilityNode, bool>(filter.IsUnmappedValue)).Select(new Func<FacilityNode, ExternalNodeElement>(DelegateCache.Instance.GetXoTcSecond)).ToArray());
+			MatchLinkNodes(dictionary2, source.NodeInstances.Where(new Func<FacilityNode, bool>(filter.IsUnmappedKey)).ToArray(), copy.NodeInstances.Where(new Func<FacilityNode, bool>(filter.IsUnmappedValue)).Select(new Func<FacilityNode, ExternalNodeElement>(DelegateCache.Instance.GetReferencedTransferPointB)).ToArray());
 			foreach (KeyValuePair<FacilityNode, ExternalNodeElement> item in dictionary2)
 			{
 				ValueMatchFilterB match = new ValueMatchFilterB();
@@ -489,7 +489,7 @@ namespace Storage
 
 		private IExportContext2 FindModelObjectByName(string name)
 		{
-			return GetNameScope().ValuesFor(name).OfType<IExportContext2>().Where(new Func<IExportContext2, bool>(DelegateCache.Instance.IsNotXo))
+			return GetNameScope().ValuesFor(name).OfType<IExportContext2>().Where(new Func<IExportContext2, bool>(DelegateCache.Instance.IsNotNode))
 				.FirstOrDefault();
 		}
 

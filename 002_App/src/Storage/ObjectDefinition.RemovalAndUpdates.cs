@@ -271,7 +271,7 @@ namespace Storage
             // Children are removed first, and each yields its own record nested in this one so
             // restore can rebuild them. Iterating an array copy keeps the loop valid even if
             // removing a child changes DefaultObjects.
-            foreach (IExportContext2 child in Enumerable.OrderBy<IExportContext2, int>(instance.AttachedObjects.ToArray(), DelegateCache.WvKeySelector ?? (DelegateCache.WvKeySelector = new Func<IExportContext2, int>(DelegateCache.Instance.CountXnSign))))
+            foreach (IExportContext2 child in Enumerable.OrderBy<IExportContext2, int>(instance.AttachedObjects.ToArray(), DelegateCache.LinkOrderKeySelector ?? (DelegateCache.LinkOrderKeySelector = new Func<IExportContext2, int>(DelegateCache.Instance.GetLinkOrderKey))))
             {
                 FacilityNode node = child as FacilityNode;
                 if (node != null)

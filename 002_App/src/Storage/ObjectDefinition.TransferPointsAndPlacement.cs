@@ -217,7 +217,7 @@ namespace Storage {
             // Opens one transaction per distinct model that owns an instance, so a model with
             // several instances is opened only once. All of them close together after every
             // instance has switched to the new node.
-            using (new global::ComponentExtensions.DisposableGroup((System.IDisposable[]) System.Linq.Enumerable.ToArray<System.IDisposable>((System.Collections.Generic.IEnumerable<System.IDisposable>)System.Linq.Enumerable.Select<ObjectDefinition, System.IDisposable>((System.Collections.Generic.IEnumerable<ObjectDefinition>)System.Linq.Enumerable.ToList<ObjectDefinition>((System.Collections.Generic.IEnumerable<ObjectDefinition>)System.Linq.Enumerable.Distinct<ObjectDefinition>((System.Collections.Generic.IEnumerable<ObjectDefinition>)System.Linq.Enumerable.Select<global::Bindings.ObjectInstance, ObjectDefinition>((System.Collections.Generic.IEnumerable<global::Bindings.ObjectInstance>)GetInstances(), ObjectDefinition.DelegateCache.QbToFacilitySelector ?? (ObjectDefinition.DelegateCache.QbToFacilitySelector = new System.Func<global::Bindings.ObjectInstance, ObjectDefinition>(ObjectDefinition.DelegateCache.Instance.GetOwnerModel))))), ObjectDefinition.DelegateCache.FacilityDisposableSelectorD ?? (ObjectDefinition.DelegateCache.FacilityDisposableSelectorD = new System.Func<ObjectDefinition, System.IDisposable>(ObjectDefinition.DelegateCache.Instance.BeginTransactionR)))))) {
+            using (new global::ComponentExtensions.DisposableGroup((System.IDisposable[]) System.Linq.Enumerable.ToArray<System.IDisposable>((System.Collections.Generic.IEnumerable<System.IDisposable>)System.Linq.Enumerable.Select<ObjectDefinition, System.IDisposable>((System.Collections.Generic.IEnumerable<ObjectDefinition>)System.Linq.Enumerable.ToList<ObjectDefinition>((System.Collections.Generic.IEnumerable<ObjectDefinition>)System.Linq.Enumerable.Distinct<ObjectDefinition>((System.Collections.Generic.IEnumerable<ObjectDefinition>)System.Linq.Enumerable.Select<global::Bindings.ObjectInstance, ObjectDefinition>((System.Collections.Generic.IEnumerable<global::Bindings.ObjectInstance>)GetInstances(), ObjectDefinition.DelegateCache.OwnerModelSelector ?? (ObjectDefinition.DelegateCache.OwnerModelSelector = new System.Func<global::Bindings.ObjectInstance, ObjectDefinition>(ObjectDefinition.DelegateCache.Instance.GetOwnerModel))))), ObjectDefinition.DelegateCache.DeferredUpdatesSelector ?? (ObjectDefinition.DelegateCache.DeferredUpdatesSelector = new System.Func<ObjectDefinition, System.IDisposable>(ObjectDefinition.DelegateCache.Instance.BeginDeferredUpdates)))))) {
                 foreach (IExportContext2 instance in GetInstances()) {
                     ((IExportContext2) instance).ReplaceNodeInstance(previous, action.Object);
                 }
@@ -400,7 +400,7 @@ namespace Storage {
         private bool AllTimesKnown() {
             // The count check makes an empty list report false, where All alone would return true.
             if (nodeTimes.Count > 0)
-                return System.Linq.Enumerable.All<System.Nullable<global::Schedules.LocationData>>((System.Collections.Generic.IEnumerable<System.Nullable<global::Schedules.LocationData>>)nodeTimes, ObjectDefinition.DelegateCache.NullableBbPredicate ?? (ObjectDefinition.DelegateCache.NullableBbPredicate = new System.Func<System.Nullable<global::Schedules.LocationData>, bool>(ObjectDefinition.DelegateCache.Instance.HasValueBb)));
+                return System.Linq.Enumerable.All<System.Nullable<global::Schedules.LocationData>>((System.Collections.Generic.IEnumerable<System.Nullable<global::Schedules.LocationData>>)nodeTimes, ObjectDefinition.DelegateCache.HasTimePredicate ?? (ObjectDefinition.DelegateCache.HasTimePredicate = new System.Func<System.Nullable<global::Schedules.LocationData>, bool>(ObjectDefinition.DelegateCache.Instance.HasTime)));
             return false;
         }
 
@@ -438,7 +438,7 @@ namespace Storage {
         [System.Runtime.CompilerServices.SpecialName]
         private bool HasRoutes() {
             if (initialValuesOverrides.Count > 0)
-                return System.Linq.Enumerable.Any<global::Properties2.PropertyRowCollection>((System.Collections.Generic.IEnumerable<global::Properties2.PropertyRowCollection>)initialValuesOverrides, ObjectDefinition.DelegateCache.PPredicate ?? (ObjectDefinition.DelegateCache.PPredicate = new System.Func<global::Properties2.PropertyRowCollection, bool>(ObjectDefinition.DelegateCache.Instance.IsNotNullPp)));
+                return System.Linq.Enumerable.Any<global::Properties2.PropertyRowCollection>((System.Collections.Generic.IEnumerable<global::Properties2.PropertyRowCollection>)initialValuesOverrides, ObjectDefinition.DelegateCache.NotNullRowsPredicate ?? (ObjectDefinition.DelegateCache.NotNullRowsPredicate = new System.Func<global::Properties2.PropertyRowCollection, bool>(ObjectDefinition.DelegateCache.Instance.IsNotNullRows)));
             return false;
         }
 
@@ -760,7 +760,7 @@ namespace Storage {
             using (System.Collections.Generic.List<global::Nodes.RouteLink>.Enumerator inbound = source.InboundLinkList.GetEnumerator()) {
                 while (inbound.MoveNext()) {
                     global::Nodes.RouteLink link = inbound.Current;
-                    this.InvokeConnectorAction(link, target, ObjectDefinition.DelegateCache.FwiCache ?? (ObjectDefinition.DelegateCache.FwiCache = new ObjectDefinition.ConnectorAction(ObjectDefinition.DelegateCache.Instance.LinkXnToXoA)));
+                    this.InvokeConnectorAction(link, target, ObjectDefinition.DelegateCache.ConnectLinkEndAction ?? (ObjectDefinition.DelegateCache.ConnectLinkEndAction = new ObjectDefinition.ConnectorAction(ObjectDefinition.DelegateCache.Instance.ConnectLinkEnd)));
                 }
             }
             // The lists are cleared only after enumeration, because changing a List while
@@ -769,7 +769,7 @@ namespace Storage {
             using (System.Collections.Generic.List<global::Nodes.RouteLink>.Enumerator outbound = source.OutboundLinkList.GetEnumerator()) {
                 while (outbound.MoveNext()) {
                     global::Nodes.RouteLink link = outbound.Current;
-                    this.InvokeConnectorAction(link, target, ObjectDefinition.DelegateCache.FwiCacheB ?? (ObjectDefinition.DelegateCache.FwiCacheB = new ObjectDefinition.ConnectorAction(ObjectDefinition.DelegateCache.Instance.LinkXnToXoB)));
+                    this.InvokeConnectorAction(link, target, ObjectDefinition.DelegateCache.ConnectLinkStartAction ?? (ObjectDefinition.DelegateCache.ConnectLinkStartAction = new ObjectDefinition.ConnectorAction(ObjectDefinition.DelegateCache.Instance.ConnectLinkStart)));
                 }
             }
             source.OutboundLinkList.Clear();
@@ -874,13 +874,13 @@ namespace Storage {
 
         /// <summary>
         /// Only instances and definition nodes accepted by the predicate are compared, and the
-        /// instances must also pass HasXoChildren. Having more such instances than definition nodes
+        /// instances must also pass HasLinks. Having more such instances than definition nodes
         /// fails; for example, three instances against two nodes returns false.
         /// </summary>
         private bool MatchNodesByFilter(System.Collections.Generic.Dictionary<global::Nodes.FacilityNode, global::ModelElements.ExternalNodeElement> matches, System.Func<global::ModelElements.ExternalNodeElement, bool> predicate, IExportContext2 element, ObjectDefinition definition) {
             ObjectDefinition.EntityFilterAdapter adapter = new ObjectDefinition.EntityFilterAdapter();
             adapter.Filter = predicate;
-            global::Nodes.FacilityNode[] nodeInstances = System.Linq.Enumerable.ToArray<global::Nodes.FacilityNode>(System.Linq.Enumerable.Where<global::Nodes.FacilityNode>(System.Linq.Enumerable.Where<global::Nodes.FacilityNode>((System.Collections.Generic.IEnumerable<global::Nodes.FacilityNode>)element.NodeInstances, new System.Func<global::Nodes.FacilityNode, bool>(adapter.Matches)), ObjectDefinition.DelegateCache.XoPredicate ?? (ObjectDefinition.DelegateCache.XoPredicate = new System.Func<global::Nodes.FacilityNode, bool>(ObjectDefinition.DelegateCache.Instance.HasXoChildren))));
+            global::Nodes.FacilityNode[] nodeInstances = System.Linq.Enumerable.ToArray<global::Nodes.FacilityNode>(System.Linq.Enumerable.Where<global::Nodes.FacilityNode>(System.Linq.Enumerable.Where<global::Nodes.FacilityNode>((System.Collections.Generic.IEnumerable<global::Nodes.FacilityNode>)element.NodeInstances, new System.Func<global::Nodes.FacilityNode, bool>(adapter.Matches)), ObjectDefinition.DelegateCache.HasLinksPredicate ?? (ObjectDefinition.DelegateCache.HasLinksPredicate = new System.Func<global::Nodes.FacilityNode, bool>(ObjectDefinition.DelegateCache.Instance.HasLinks))));
             global::ModelElements.ExternalNodeElement[] nodes = System.Linq.Enumerable.ToArray<global::ModelElements.ExternalNodeElement>(System.Linq.Enumerable.Where<global::ModelElements.ExternalNodeElement>((System.Collections.Generic.IEnumerable<global::ModelElements.ExternalNodeElement>)definition.Nodes, adapter.Filter));
             if (nodeInstances.Length > nodes.Length)
                 return false;
@@ -889,14 +889,15 @@ namespace Storage {
         }
 
         /// <summary>
-        /// Both partitions must fit: nodes with non-zero Tc and nodes with Tc equal to zero.
+        /// Both partitions must fit: nodes with a non-default input logic type and nodes with the
+        /// default one.
         /// Matching never crosses between the two.
         /// </summary>
         private bool MatchAllNodes(IExportContext2 element, ObjectDefinition definition, out System.Collections.Generic.Dictionary<global::Nodes.FacilityNode, global::ModelElements.ExternalNodeElement> matches) {
             matches = new System.Collections.Generic.Dictionary<global::Nodes.FacilityNode, global::ModelElements.ExternalNodeElement>();
-            if (!this.MatchNodesByFilter(matches, ObjectDefinition.DelegateCache.TcPredicate ?? (ObjectDefinition.DelegateCache.TcPredicate = new System.Func<global::ModelElements.ExternalNodeElement, bool>(ObjectDefinition.DelegateCache.Instance.HasNonZeroTc)), element, definition))
+            if (!this.MatchNodesByFilter(matches, ObjectDefinition.DelegateCache.NonDefaultInputLogicPredicate ?? (ObjectDefinition.DelegateCache.NonDefaultInputLogicPredicate = new System.Func<global::ModelElements.ExternalNodeElement, bool>(ObjectDefinition.DelegateCache.Instance.HasNonDefaultInputLogic)), element, definition))
                 return false;
-            if (!this.MatchNodesByFilter(matches, ObjectDefinition.DelegateCache.TcPredicateB ?? (ObjectDefinition.DelegateCache.TcPredicateB = new System.Func<global::ModelElements.ExternalNodeElement, bool>(ObjectDefinition.DelegateCache.Instance.IsTcEqualToZero)), element, definition))
+            if (!this.MatchNodesByFilter(matches, ObjectDefinition.DelegateCache.DefaultInputLogicPredicate ?? (ObjectDefinition.DelegateCache.DefaultInputLogicPredicate = new System.Func<global::ModelElements.ExternalNodeElement, bool>(ObjectDefinition.DelegateCache.Instance.HasDefaultInputLogic)), element, definition))
                 return false;
             return true;
         }
