@@ -324,7 +324,7 @@ namespace Storage
 			IdFilterContext context = new IdFilterContext();
 			context.Threshold = version;
 			// The converter delegate is built once and kept in DelegateCache for later calls.
-			List<string> values = changeDescriptions.FindAll(new Predicate<ChangeDescription>(context.ExceedsSecondaryThreshold)).ConvertAll<string>(DelegateCache.IeToStringConverter ?? (DelegateCache.IeToStringConverter = new Converter<ChangeDescription, string>(DelegateCache.Instance.GetIeName)));
+			List<string> values = changeDescriptions.FindAll(new Predicate<ChangeDescription>(context.ExceedsSecondaryThreshold)).ConvertAll<string>(DelegateCache.ChangeTextConverter ?? (DelegateCache.ChangeTextConverter = new Converter<ChangeDescription, string>(DelegateCache.Instance.GetChangeText)));
 			// Returns null rather than an empty sequence when no note passes, so callers must
 			// check for null.
 			if (values.Count > 0)

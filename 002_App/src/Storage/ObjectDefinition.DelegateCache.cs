@@ -668,10 +668,10 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             // non-link items.
             return context is RouteLink ? 0 : 1;
         }
-        internal void RefreshWithBuH(IParentChangeListener listener) {
+        internal void RefreshPartially(IParentChangeListener listener) {
             listener.Refresh(RefreshReason.Partial);
         }
-        internal string GetIeName(ChangeDescription change) {
+        internal string GetChangeText(ChangeDescription change) {
             return change.GetDescription();
         }
         /// <summary>
@@ -679,7 +679,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// is cast to ObjectRunSpace, so a run space of another type throws InvalidCastException
         /// rather than returning false.
         /// </summary>
-        internal bool HasStaticParentBE(ElementRunSpace runSpace) {
+        internal bool HasResourceState(ElementRunSpace runSpace) {
             PopulationAgent agent = runSpace as PopulationAgent;
             if (agent != null && agent.IsAgentPopulationStaticParent) {
                 return false;
@@ -687,18 +687,18 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             return ((ObjectRunSpace)runSpace).ResourceState() != null;
         }
         /// <summary>
-        /// ResourceState() is dereferenced without a null check. HasStaticParentBE is the test that
+        /// ResourceState() is dereferenced without a null check. HasResourceState is the test that
         /// makes this call non-null.
         /// </summary>
-        internal IReadOnlyList<TimedHold> GetBEAAList(ElementRunSpace runSpace) {
+        internal IReadOnlyList<TimedHold> GetReservations(ElementRunSpace runSpace) {
             return ((ObjectRunSpace)runSpace).ResourceState().Reservations();
         }
-        internal ExpressionValue CastFfToAM(TimedHold hold) {
+        internal ExpressionValue GetHoldNodeValue(TimedHold hold) {
             // The hold node is cast to ElementRunSpace first, then to ExpressionValue. Both casts
             // must succeed or the projection throws.
             return (ExpressionValue)(ElementRunSpace)hold.GetHoldNode();
         }
-        internal bool HasStaticParentBEU(ElementRunSpace runSpace) {
+        internal bool HasResourceStateB(ElementRunSpace runSpace) {
             PopulationAgent agent = runSpace as PopulationAgent;
             if (agent != null && agent.IsAgentPopulationStaticParent) {
                 return false;
@@ -706,19 +706,19 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             return ((ObjectRunSpace)runSpace).ResourceState() != null;
         }
         /// <summary>
-        /// Same precondition as GetBEAAList. HasStaticParentBEU checks ResourceState() for null.
+        /// Same precondition as GetReservations. HasResourceStateB checks ResourceState() for null.
         /// </summary>
-        internal IReadOnlyList<SeizeRecord> GetBEUList(ElementRunSpace runSpace) {
+        internal IReadOnlyList<SeizeRecord> GetAllocatedItems(ElementRunSpace runSpace) {
             return ((ObjectRunSpace)runSpace).ResourceState().AllocatedItems();
         }
         /// <summary>
-        /// Projects the seizing entity; CastFiToAMAlt projects the record's origin instead.
+        /// Projects the seizing entity; GetSeizeOriginValue projects the record's origin instead.
         /// </summary>
-        internal ExpressionValue CastFiToAM(SeizeRecord record) {
+        internal ExpressionValue GetSeizingEntityValue(SeizeRecord record) {
             return (ExpressionValue)(ElementRunSpace)record.GetEntity();
         }
         /// <summary>
-        /// Unlike HasStaticParentBE, this does not require ResourceState(), because GetDQqList
+        /// Unlike HasResourceState, this does not require ResourceState(), because GetActiveSeizures
         /// reads ActiveSeizures instead.
         /// </summary>
         internal bool IsNotStaticParent(ElementRunSpace runSpace) {
@@ -731,10 +731,10 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// <summary>
         /// The cast throws InvalidCastException for a run space that is not an ObjectRunSpace.
         /// </summary>
-        internal IReadOnlyList<SeizeRecord> GetDQqList(ElementRunSpace runSpace) {
+        internal IReadOnlyList<SeizeRecord> GetActiveSeizures(ElementRunSpace runSpace) {
             return ((ObjectRunSpace)runSpace).ActiveSeizures;
         }
-        internal ExpressionValue CastFiToAMAlt(SeizeRecord record) {
+        internal ExpressionValue GetSeizeOriginValue(SeizeRecord record) {
             return (ExpressionValue)(ElementRunSpace)record.GetOrigin();
         }
         internal bool IsNotCiNorCM(Definitions.ProcessElement process) {
@@ -794,7 +794,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal void ApplyPendingChanges(ObjectDefinition definition) {
             definition.RefreshAndUpdate();
         }
-        internal void RefreshWithBug(IParentChangeListener listener) {
+        internal void RefreshFully(IParentChangeListener listener) {
             listener.Refresh(RefreshReason.Full);
         }
         internal IDisposable BeginCombinedTransaction(ObjectDefinition definition) {

@@ -1212,27 +1212,27 @@ namespace Storage
 
             public static Func<IExportContext2, int> LinkOrderKeySelector;
 
-            public static Action<global::PropertyGrid.IParentChangeListener> IcAction;
+            public static Action<global::PropertyGrid.IParentChangeListener> PartialRefreshAction;
 
-            public static Converter<global::AllocationModel.ChangeDescription, string> IeToStringConverter;
+            public static Converter<global::AllocationModel.ChangeDescription, string> ChangeTextConverter;
 
-            public static Func<global::LogExpressions.ElementRunSpace, bool> SvPredicateB;
+            public static Func<global::LogExpressions.ElementRunSpace, bool> HasResourceStatePredicate;
 
-            public static Func<global::LogExpressions.ElementRunSpace, IReadOnlyList<global::Routing.TimedHold>> SvFfListSelector;
+            public static Func<global::LogExpressions.ElementRunSpace, IReadOnlyList<global::Routing.TimedHold>> ReservationsSelector;
 
-            public static Func<global::Routing.TimedHold, global::Expressions2.ExpressionValue> FfToAmSelector;
+            public static Func<global::Routing.TimedHold, global::Expressions2.ExpressionValue> HoldNodeValueSelector;
 
-            public static Func<global::LogExpressions.ElementRunSpace, bool> SvPredicateC;
+            public static Func<global::LogExpressions.ElementRunSpace, bool> HasResourceStatePredicateB;
 
-            public static Func<global::LogExpressions.ElementRunSpace, IReadOnlyList<global::Routing.SeizeRecord>> SvFiListSelector;
+            public static Func<global::LogExpressions.ElementRunSpace, IReadOnlyList<global::Routing.SeizeRecord>> AllocatedItemsSelector;
 
-            public static Func<global::Routing.SeizeRecord, global::Expressions2.ExpressionValue> FiToAmSelector;
+            public static Func<global::Routing.SeizeRecord, global::Expressions2.ExpressionValue> SeizingEntityValueSelector;
 
-            public static Func<global::LogExpressions.ElementRunSpace, bool> SvPredicateD;
+            public static Func<global::LogExpressions.ElementRunSpace, bool> NotStaticParentPredicate;
 
-            public static Func<global::LogExpressions.ElementRunSpace, IReadOnlyList<global::Routing.SeizeRecord>> SvFiListSelectorB;
+            public static Func<global::LogExpressions.ElementRunSpace, IReadOnlyList<global::Routing.SeizeRecord>> ActiveSeizuresSelector;
 
-            public static Func<global::Routing.SeizeRecord, global::Expressions2.ExpressionValue> FiToAmSelectorB;
+            public static Func<global::Routing.SeizeRecord, global::Expressions2.ExpressionValue> SeizeOriginValueSelector;
 
             public static Func<global::Definitions.ProcessElement, bool> WgPredicate;
 
@@ -1262,7 +1262,7 @@ namespace Storage
 
             public static Action<ObjectDefinition> FacilityAction2;
 
-            public static Action<global::PropertyGrid.IParentChangeListener> IcAction2;
+            public static Action<global::PropertyGrid.IParentChangeListener> FullRefreshAction;
 
             public static Func<ObjectDefinition, IDisposable> FacilityDisposableSelectorE;
 

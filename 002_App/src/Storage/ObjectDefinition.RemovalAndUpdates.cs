@@ -824,7 +824,7 @@ namespace Storage
                 {
                     // The delegates are cached on first use. Concurrent first calls may each build
                     // one, which does no harm because they wrap the same methods.
-                    UpdateAll(DelegateCache.IcAction ?? (DelegateCache.IcAction = new Action<IParentChangeListener>(DelegateCache.Instance.RefreshWithBuH)), ChangeHandlers.Branch, false, null, Filters.ElementFilter ?? (Filters.ElementFilter = new Func<ContextFlags, bool>(HasActiveTimer)), ChangeHandlerDefaults.Initial);
+                    UpdateAll(DelegateCache.PartialRefreshAction ?? (DelegateCache.PartialRefreshAction = new Action<IParentChangeListener>(DelegateCache.Instance.RefreshPartially)), ChangeHandlers.Branch, false, null, Filters.ElementFilter ?? (Filters.ElementFilter = new Func<ContextFlags, bool>(HasActiveTimer)), ChangeHandlerDefaults.Initial);
                 }
             }
         }

@@ -307,7 +307,7 @@ namespace Storage
                         using (Coordinator?.ObjectErrors()?.SuspendChanges())
                         using (Coordinator?.ObjectErrors()?.SuspendResets())
                         {
-                            UpdateAll(DelegateCache.Instance.RefreshWithBug, ChangeHandlers.Leaf, full, DelegateCache.Instance.BeginCombinedTransaction, HasActiveTimer, ChangeHandlerDefaults.Initial);
+                            UpdateAll(DelegateCache.Instance.RefreshFully, ChangeHandlers.Leaf, full, DelegateCache.Instance.BeginCombinedTransaction, HasActiveTimer, ChangeHandlerDefaults.Initial);
                         }
                         AddAllocationChanged(new Action<ObjectInstance>(DelegateCache.Instance.ResetOwnerModel));
                         // Back to idle in every case. Down means no request came in during the
