@@ -27,7 +27,7 @@ namespace Storage {
         private IEnumerable<String> GetExpressionNames(String ea) {
             var eb = new ExpressionNameFilter();
             eb.Prefix = ea;
-            IEnumerable<String> ec = GetHierarchyHelper().Where(DelegateCache.Instance.IsNotPiDotted).Select(DelegateCache.Instance.GetPiName);
+            IEnumerable<String> ec = GetHierarchyHelper().Where(DelegateCache.Instance.IsNotDeprecated).Select(DelegateCache.Instance.GetFunctionName);
             if (!String.IsNullOrEmpty(eb.Prefix)) {
                 ec = ec.Where(eb.StartsWithPrefix).Select(eb.RemovePrefix);
             }
@@ -479,7 +479,7 @@ namespace Storage {
             if (Processes.Count > 0) {
                 ec.Writer.WriteStartElement(ProcessesTag);
                 XmlFormatter.WriteBoolAttributeIfTrue(ec.Writer, "EnableProcessReordering", IsInitialized());
-                var em = Processes.Where(DelegateCache.Instance.HasNonMaxCh).OrderBy(DelegateCache.Instance.GetChValue).Select(DelegateCache.Instance.GetWgName).AsEnumerable();
+                var em = Processes.Where(DelegateCache.Instance.HasBeginStep).OrderBy(DelegateCache.Instance.GetBeginStepIndex).Select(DelegateCache.Instance.GetProcessName).AsEnumerable();
                 if (em.Any()) {
                     ec.Writer.WriteAttributeString("Order", string.Join(",", em));
                 }

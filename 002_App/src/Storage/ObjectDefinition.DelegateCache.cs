@@ -300,7 +300,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal Dictionary<Type, Type> CreateSymbolMap(ServiceContainer services) {
             return new Dictionary<Type, Type>();
         }
-        internal void ApplyStyleIfPresent(ModelSession session) {
+        internal void ValidateActiveElement(ModelSession session) {
             // The active element is checked for null before the cast, so a definition with no
             // active element is skipped.
             if (session.GetObjectDefinition().ActiveElement != null) {
@@ -737,16 +737,16 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal ExpressionValue GetSeizeOriginValue(SeizeRecord record) {
             return (ExpressionValue)(ElementRunSpace)record.GetOrigin();
         }
-        internal bool IsNotCiNorCM(Definitions.ProcessElement process) {
+        internal bool IsIncludedAndNotInUse(Definitions.ProcessElement process) {
             return !process.IsExcludedFromLimits() && !process.IsInUse();
         }
         internal string GetModelName(ObjectDefinition definition) {
             return definition.Name;
         }
-        internal bool IsNotPiDotted(ExpressionFunction function) {
+        internal bool IsNotDeprecated(ExpressionFunction function) {
             return !function.IsDeprecated();
         }
-        internal string GetPiName(ExpressionFunction function) {
+        internal string GetFunctionName(ExpressionFunction function) {
             return function.Name;
         }
         /// <summary>
@@ -773,22 +773,22 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// <summary>
         /// int.MaxValue marks a process with no begin step.
         /// </summary>
-        internal bool HasNonMaxCh(Definitions.ProcessElement process) {
+        internal bool HasBeginStep(Definitions.ProcessElement process) {
             return process.GetBeginStepIndex() != int.MaxValue;
         }
-        internal int GetChValue(Definitions.ProcessElement process) {
+        internal int GetBeginStepIndex(Definitions.ProcessElement process) {
             return process.GetBeginStepIndex();
         }
-        internal string GetWgName(Definitions.ProcessElement process) {
+        internal string GetProcessName(Definitions.ProcessElement process) {
             return process.Name;
         }
         internal bool HasExpressionFormat6(ResourceLogExpression expression) {
             return expression.DataFormat == ExpressionDataFormat.Color;
         }
-        internal bool IsNotNullIh(ITransactionContext context) {
+        internal bool IsNotNullContext(ITransactionContext context) {
             return context != null;
         }
-        internal IDisposable LoadTransactionIh(ITransactionContext context) {
+        internal IDisposable BeginLoadTransaction(ITransactionContext context) {
             return context.LoadTransaction();
         }
         internal void ApplyPendingChanges(ObjectDefinition definition) {
@@ -805,29 +805,29 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
                 definition.Coordinator?.ObjectErrors()?.SuspendResets()
             });
         }
-        internal void ResetOwnerModel(ObjectInstance instance) {
+        internal void UpdateNameErrorState(ObjectInstance instance) {
             instance.UpdateNameErrorState();
         }
         internal bool IsNotDailyRunFrequency(ImportScript script) {
             return script.GetRunFrequency() != RunFrequency.PriorToAllTables;
         }
-        internal bool CanCallCB(BoundTable table) {
+        internal bool ShouldAutoImport(BoundTable table) {
             return table.ShouldAutoImport();
         }
-        internal bool IsNotTn(ITableBindingManager manager) {
+        internal bool IsNotBoundTable(ITableBindingManager manager) {
             return !(manager is BoundTable);
         }
-        internal void ClearTtCollection(PropertyDefinition property) {
+        internal void ResetEventReferenceValues(PropertyDefinition property) {
             ObjectReferenceProperty reference = property as ObjectReferenceProperty;
             // Only references in Event1 mode are cleared; other properties pass through untouched.
             if (reference != null && reference.GetReferenceMode() == TableEventKind.Event1) {
                 reference.Group.ResetValues(reference);
             }
         }
-        internal IDisposable BeginTransactionTn(BoundTable table) {
+        internal IDisposable BeginTableUpdate(BoundTable table) {
             return table.GetTableInfo().BeginFullUpdate();
         }
-        internal bool IsPlainSv(ModelElement element) {
+        internal bool IsPlainElement(ModelElement element) {
             // A plain element is anything that is not a process, a token instance or an export
             // context.
             return !(element is ProcessElement) && !(element is TokenInstance) && !(element is IExportContext2);
@@ -843,7 +843,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal bool IsNodeListType(ObjectList list) {
             return list.ListType == ListType.Node;
         }
-        internal string GetTmInstanceName(ObjectList list) {
+        internal string GetListInstanceName(ObjectList list) {
             return list.InstanceName;
         }
         internal string IdentityString(string text) {
@@ -852,10 +852,10 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal ObjectDefinition CastToModel(IExportContext2 context) {
             return context.definition as ObjectDefinition;
         }
-        internal bool HasAnyVw(ObjectDefinition definition) {
+        internal bool HasRoutingGroups(ObjectDefinition definition) {
             return definition.Elements2.OfType<RoutingGroupElement>().Any();
         }
-        internal string GetWvInstanceName(IExportContext2 context) {
+        internal string GetObjectInstanceName(IExportContext2 context) {
             return context.InstanceName;
         }
         /// <summary>
@@ -863,23 +863,23 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// comparer. The key selector is created once and reused. The query is lazy, so names are
         /// produced only when the result is enumerated.
         /// </summary>
-        internal IEnumerable<string> GetSortedVwNames(IExportContext2 context) {
+        internal IEnumerable<string> GetSortedRoutingGroupNames(IExportContext2 context) {
             InstanceNameFormatter formatter = new InstanceNameFormatter();
             // The formatter needs its owner before Select runs; FormatName reads it for every
             // group.
             formatter.Owner = context;
             IEnumerable<RoutingGroupElement> groups = (formatter.Owner.definition as ObjectDefinition).Elements2.OfType<RoutingGroupElement>();
             return groups
-                .OrderBy(SortKeySelector ?? (SortKeySelector = new Func<RoutingGroupElement, string>(Instance.GetVwInstanceNameA)))
+                .OrderBy(SortKeySelector ?? (SortKeySelector = new Func<RoutingGroupElement, string>(Instance.GetRoutingGroupNameA)))
                 .Select(new Func<RoutingGroupElement, string>(formatter.FormatName));
         }
-        internal string GetVwInstanceNameA(RoutingGroupElement group) {
+        internal string GetRoutingGroupNameA(RoutingGroupElement group) {
             return group.InstanceName;
         }
-        internal string GetVwInstanceNameB(RoutingGroupElement group) {
+        internal string GetRoutingGroupNameB(RoutingGroupElement group) {
             return group.InstanceName;
         }
-        internal string GetVwInstanceNameC(RoutingGroupElement group) {
+        internal string GetRoutingGroupNameC(RoutingGroupElement group) {
             return group.InstanceName;
         }
         internal IScenarioResult ToScenarioResultA(StatisticsReturnValue value) {
@@ -930,7 +930,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             Trace.WriteLine(line);
             Console.WriteLine(line);
         }
-        internal DirectoryResolver GetPythonScriptsSet(ServiceContainer services) {
+        internal DirectoryResolver GetPythonScriptsResolver(ServiceContainer services) {
             return DirectoryResolver.Create("PythonScripts", null);
         }
     }

@@ -17,9 +17,9 @@ namespace Storage
         /// </summary>
         public IList GetNodeListItems()
         {
-            return GetProcessHelper().Where<ObjectList>(DelegateCache.TmPredicate ??= DelegateCache.Instance.IsNodeListType)
-                .Select(DelegateCache.TmStringSelector ??= DelegateCache.Instance.GetTmInstanceName)
-                .OrderBy(DelegateCache.StringSelectorB ??= DelegateCache.Instance.IdentityString)
+            return GetProcessHelper().Where<ObjectList>(DelegateCache.NodeListPredicate ??= DelegateCache.Instance.IsNodeListType)
+                .Select(DelegateCache.ListInstanceNameSelector ??= DelegateCache.Instance.GetListInstanceName)
+                .OrderBy(DelegateCache.IdentityStringSelector ??= DelegateCache.Instance.IdentityString)
                 .ToList();
         }
 
@@ -30,16 +30,16 @@ namespace Storage
         public IList GetRoutingGroupItems()
         {
             List<string> names = Elements2.OfType<RoutingGroupElement>()
-                .OrderBy(DelegateCache.VwStringSelectorB ??= DelegateCache.Instance.GetVwInstanceNameB)
-                .Select(DelegateCache.VwStringSelectorC ??= DelegateCache.Instance.GetVwInstanceNameC)
+                .OrderBy(DelegateCache.RoutingGroupNameSelectorB ??= DelegateCache.Instance.GetRoutingGroupNameB)
+                .Select(DelegateCache.RoutingGroupNameSelectorC ??= DelegateCache.Instance.GetRoutingGroupNameC)
                 .ToList();
-            Func<IExportContext2, ObjectDefinition> toFacility = DelegateCache.WvToFacilitySelector ??= DelegateCache.Instance.CastToModel;
-            Func<ObjectDefinition, bool> hasGroups = DelegateCache.FacilityPredicate ??= DelegateCache.Instance.HasAnyVw;
+            Func<IExportContext2, ObjectDefinition> toFacility = DelegateCache.ModelSelector ??= DelegateCache.Instance.CastToModel;
+            Func<ObjectDefinition, bool> hasGroups = DelegateCache.HasRoutingGroupsPredicate ??= DelegateCache.Instance.HasRoutingGroups;
             // Objects whose definition is no model (or has no routing group) offer nothing.
             names.AddRange(ModelObjects
                 .Where(element => toFacility(element) != null && hasGroups(toFacility(element)))
-                .OrderBy(DelegateCache.WvStringSelector ??= DelegateCache.Instance.GetWvInstanceName)
-                .SelectMany(DelegateCache.WvStringsSelector ??= DelegateCache.Instance.GetSortedVwNames));
+                .OrderBy(DelegateCache.ObjectInstanceNameSelector ??= DelegateCache.Instance.GetObjectInstanceName)
+                .SelectMany(DelegateCache.SortedRoutingGroupNamesSelector ??= DelegateCache.Instance.GetSortedRoutingGroupNames));
             return names;
         }
     }

@@ -42,7 +42,7 @@ namespace Storage
         /// </summary>
         public string GetScriptDirectory()
         {
-            return DelegateCache.Instance.GetPythonScriptsSet(Context).GetPath();
+            return DelegateCache.Instance.GetPythonScriptsResolver(Context).GetPath();
         }
     }
 }

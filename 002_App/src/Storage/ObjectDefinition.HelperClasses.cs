@@ -1026,9 +1026,9 @@ namespace Storage
 
             public static Func<global::ReplicationRunner.ReportModel, object> ReportPeriodicTallyStatisticLogSelectorB;
 
-            public static Action<global::App.Experiments.ModelSession> OcCollectionAction;
+            public static Action<global::App.Experiments.ModelSession> ValidateActiveElementAction;
 
-            public static Action<ObjectDefinition> FacilityAction;
+            public static Action<ObjectDefinition> ClearFacilityStateAction;
 
             public static Func<List<global::Properties2.PropertyGroup>, int> CategoryCountSelector;
 
@@ -1234,81 +1234,81 @@ namespace Storage
 
             public static Func<global::Routing.SeizeRecord, global::Expressions2.ExpressionValue> SeizeOriginValueSelector;
 
-            public static Func<global::Definitions.ProcessElement, bool> WgPredicate;
+            public static Func<global::Definitions.ProcessElement, bool> IncludedAndNotInUsePredicate;
 
-            public static Func<ObjectDefinition, string> FacilityStringSelector;
+            public static Func<ObjectDefinition, string> ModelNameSelector;
 
-            public static Func<global::Properties2.ExpressionFunction, bool> PiPredicate;
+            public static Func<global::Properties2.ExpressionFunction, bool> NotDeprecatedPredicate;
 
-            public static Func<global::Properties2.ExpressionFunction, string> PiStringSelector;
+            public static Func<global::Properties2.ExpressionFunction, string> FunctionNameSelector;
 
-            public static Func<string, bool> StringPredicate;
+            public static Func<string, bool> NotDottedPredicate;
 
-            public static Func<string, bool> StringPredicateB;
+            public static Func<string, bool> DottedPredicate;
 
-            public static Func<string, string> StringSelector;
+            public static Func<string, string> TrimAfterDotSelector;
 
-            public static Func<global::Definitions.ProcessElement, bool> WgPredicateB;
+            public static Func<global::Definitions.ProcessElement, bool> HasBeginStepPredicate;
 
-            public static Func<global::Definitions.ProcessElement, int> WgKeySelector;
+            public static Func<global::Definitions.ProcessElement, int> BeginStepIndexSelector;
 
-            public static Func<global::Definitions.ProcessElement, string> WgStringSelector;
+            public static Func<global::Definitions.ProcessElement, string> ProcessNameSelector;
 
-            public static Func<global::Tables.ResourceLogExpression, bool> TcPredicateC;
+            public static Func<global::Tables.ResourceLogExpression, bool> ExpressionFormat6Predicate;
 
-            public static Func<global::PropertyGrid.ITransactionContext, bool> IhPredicate;
+            public static Func<global::PropertyGrid.ITransactionContext, bool> NotNullContextPredicate;
 
-            public static Func<global::PropertyGrid.ITransactionContext, IDisposable> IhDisposableSelector;
+            public static Func<global::PropertyGrid.ITransactionContext, IDisposable> LoadTransactionSelector;
 
-            public static Action<ObjectDefinition> FacilityAction2;
+            public static Action<ObjectDefinition> ApplyPendingChangesAction;
 
             public static Action<global::PropertyGrid.IParentChangeListener> FullRefreshAction;
 
-            public static Func<ObjectDefinition, IDisposable> FacilityDisposableSelectorE;
+            public static Func<ObjectDefinition, IDisposable> CombinedTransactionSelector;
 
-            public static Action<global::Bindings.ObjectInstance> QbAction;
+            public static Action<global::Bindings.ObjectInstance> UpdateNameErrorStateAction;
 
-            public static Func<global::Experimentation.ImportScript, bool> SpPredicate;
+            public static Func<global::Experimentation.ImportScript, bool> NotDailyRunFrequencyPredicate;
 
-            public static Func<global::Tables.BoundTable, bool> TnPredicate;
+            public static Func<global::Tables.BoundTable, bool> AutoImportPredicate;
 
-            public static Func<global::Properties2.ITableBindingManager, bool> PoPredicate;
+            public static Func<global::Properties2.ITableBindingManager, bool> NotBoundTablePredicate;
 
-            public static Action<global::Properties2.PropertyDefinition> PyAction;
+            public static Action<global::Properties2.PropertyDefinition> ResetEventReferenceValuesAction;
 
-            public static Func<global::Tables.BoundTable, IDisposable> TnDisposableSelector;
+            public static Func<global::Tables.BoundTable, IDisposable> TableUpdateSelector;
 
-            public static Func<global::LogExpressions.ModelElement, bool> SvPredicateE;
+            public static Func<global::LogExpressions.ModelElement, bool> PlainElementPredicate;
 
-            public static Func<IExportContext2, GalteZa.IIntelligentObject> WvToIoSelector;
+            public static Func<IExportContext2, GalteZa.IIntelligentObject> IntelligentObjectSelector;
 
-            public static Func<global::ModelElements.ObjectList, bool> TmPredicate;
+            public static Func<global::ModelElements.ObjectList, bool> NodeListPredicate;
 
-            public static Func<global::ModelElements.ObjectList, string> TmStringSelector;
+            public static Func<global::ModelElements.ObjectList, string> ListInstanceNameSelector;
 
-            public static Func<string, string> StringSelectorB;
+            public static Func<string, string> IdentityStringSelector;
 
-            public static Func<IExportContext2, ObjectDefinition> WvToFacilitySelector;
+            public static Func<IExportContext2, ObjectDefinition> ModelSelector;
 
-            public static Func<ObjectDefinition, bool> FacilityPredicate;
+            public static Func<ObjectDefinition, bool> HasRoutingGroupsPredicate;
 
-            public static Func<IExportContext2, string> WvStringSelector;
+            public static Func<IExportContext2, string> ObjectInstanceNameSelector;
 
             public static Func<global::App.Inventory.RoutingGroupElement, string> SortKeySelector;
 
-            public static Func<IExportContext2, IEnumerable<string>> WvStringsSelector;
+            public static Func<IExportContext2, IEnumerable<string>> SortedRoutingGroupNamesSelector;
 
-            public static Func<global::App.Inventory.RoutingGroupElement, string> VwStringSelectorB;
+            public static Func<global::App.Inventory.RoutingGroupElement, string> RoutingGroupNameSelectorB;
 
-            public static Func<global::App.Inventory.RoutingGroupElement, string> VwStringSelectorC;
+            public static Func<global::App.Inventory.RoutingGroupElement, string> RoutingGroupNameSelectorC;
 
             public static Func<Dorvetec.Containers.StatisticsReturnValue, GalteZa.IScenarioResult> StatsToScenarioResultSelector;
 
             public static Func<Dorvetec.Containers.StatisticsReturnValue, GalteZa.IScenarioResult> StatsToScenarioResultSelectorB;
 
-            public static global::Localization.TokenValueHandler CpInstance;
+            public static global::Localization.TokenValueHandler TraceLineWriter;
 
-            public static Func<global::Constraints.ServiceContainer, global::Experimentation.DirectoryResolver> GsToSlSelector;
+            public static Func<global::Constraints.ServiceContainer, global::Experimentation.DirectoryResolver> PythonScriptsResolverSelector;
         }
     }
 }

@@ -370,7 +370,7 @@ namespace Storage
             {
                 // The delegate is built once and kept in DelegateCache, so later removals reuse it
                 // instead of allocating a new one.
-                this.Coordinator.Project.Sessions.ForEach(ObjectDefinition.DelegateCache.OcCollectionAction ?? (ObjectDefinition.DelegateCache.OcCollectionAction = new System.Action<ModelSession>(ObjectDefinition.DelegateCache.Instance.ApplyStyleIfPresent)));
+                this.Coordinator.Project.Sessions.ForEach(ObjectDefinition.DelegateCache.ValidateActiveElementAction ?? (ObjectDefinition.DelegateCache.ValidateActiveElementAction = new System.Action<ModelSession>(ObjectDefinition.DelegateCache.Instance.ValidateActiveElement)));
             }
             if (context.Owner == this)
             {
@@ -870,7 +870,7 @@ namespace Storage
             // Changes are applied with no flags, then each direct child has its facility state
             // cleared.
             this.ApplyChangesInternal(ObjectDefinition.ChangeFlags.None, false);
-            this.ForEachDependentModel(ObjectDefinition.DelegateCache.FacilityAction ?? (ObjectDefinition.DelegateCache.FacilityAction = new System.Action<ObjectDefinition>(ObjectDefinition.DelegateCache.Instance.ClearFacilityState)));
+            this.ForEachDependentModel(ObjectDefinition.DelegateCache.ClearFacilityStateAction ?? (ObjectDefinition.DelegateCache.ClearFacilityStateAction = new System.Action<ObjectDefinition>(ObjectDefinition.DelegateCache.Instance.ClearFacilityState)));
         }
     }
 }

@@ -309,7 +309,7 @@ namespace Storage
                         {
                             UpdateAll(DelegateCache.Instance.RefreshFully, ChangeHandlers.Leaf, full, DelegateCache.Instance.BeginCombinedTransaction, HasActiveTimer, ChangeHandlerDefaults.Initial);
                         }
-                        AddAllocationChanged(new Action<ObjectInstance>(DelegateCache.Instance.ResetOwnerModel));
+                        AddAllocationChanged(new Action<ObjectInstance>(DelegateCache.Instance.UpdateNameErrorState));
                         // Back to idle in every case. Down means no request came in during the
                         // pass, so the loop ends. Left or Right repeat the loop with the pending
                         // mode.
@@ -731,7 +731,7 @@ namespace Storage
                 {
                     ModelHelperAddInManager addInManager = GetAddInManager();
                     ProjectInfo project = Coordinator?.Project;
-                    ITable[] importTables = tables.Where(DelegateCache.Instance.CanCallCB).ToArray();
+                    ITable[] importTables = tables.Where(DelegateCache.Instance.ShouldAutoImport).ToArray();
                     importScope = addInManager.BeginTablesImport(project, this, importTables, TableImportReason.ImportAll, scriptRunner);
                 }
                 using (importScope)

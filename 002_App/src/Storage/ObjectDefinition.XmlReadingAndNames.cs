@@ -314,8 +314,8 @@ namespace Storage
 																	        GetPrimaryContext(),
 																	        GetSecondaryContext(),
 																	        GetTertiaryContext()}
-				        .Where(DelegateCache.Instance.IsNotNullIh)
-				        .Select(DelegateCache.Instance.LoadTransactionIh)
+				        .Where(DelegateCache.Instance.IsNotNullContext)
+				        .Select(DelegateCache.Instance.BeginLoadTransaction)
 				        .ToArray<IDisposable>();
 		        // In any mode other than Normal, the body is skipped unread. The header values, id
 		        // and revision below are still applied.
