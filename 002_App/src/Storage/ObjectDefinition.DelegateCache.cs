@@ -940,15 +940,15 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
     /// </summary>
     [Serializable]
     private sealed class ListAccessorCache<T, TOther> {
-        public static ItemRanker<IList<T>> SortableListCache;
-        public static ItemLocator<T, IList<T>> ListItemCache;
+        public static ItemRanker<IList<T>> CountSelector;
+        public static ItemLocator<T, IList<T>> ItemSelector;
         public static readonly ListAccessorCache<T, TOther> Instance = new ListAccessorCache<T, TOther>();
         public ListAccessorCache() {
         }
-        internal int CountListT0(IList<T> list) {
+        internal int CountItems(IList<T> list) {
             return list.Count;
         }
-        internal T ItemListT0(IList<T> list, int index) {
+        internal T GetItemAt(IList<T> list, int index) {
             return list[index];
         }
     }

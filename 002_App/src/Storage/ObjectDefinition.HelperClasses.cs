@@ -739,25 +739,25 @@ namespace Storage
         private sealed partial class DelegateCache
         {
             /// <summary>
-            /// Turns a dictionary entry into a Tuple with the same key and value. GetScKey reads
+            /// Turns a dictionary entry into a Tuple with the same key and value. GetEntryKey reads
             /// only the key.
             /// </summary>
-            internal Tuple<string, global::Tables.ResourceLogExpression> CreateScTuple(KeyValuePair<string, global::Tables.ResourceLogExpression> entry)
+            internal Tuple<string, global::Tables.ResourceLogExpression> CreateEntryTuple(KeyValuePair<string, global::Tables.ResourceLogExpression> entry)
             {
                 return Tuple.Create<string, global::Tables.ResourceLogExpression>(entry.Key, entry.Value);
             }
 
-            internal string GetScKey(KeyValuePair<string, global::Tables.ResourceLogExpression> i)
+            internal string GetEntryKey(KeyValuePair<string, global::Tables.ResourceLogExpression> i)
             {
                 return i.Key;
             }
 
-            internal Tuple<string, global::LogExpressions.TaskLogExpression> CreateScTuple(KeyValuePair<string, global::LogExpressions.TaskLogExpression> entry)
+            internal Tuple<string, global::LogExpressions.TaskLogExpression> CreateEntryTuple(KeyValuePair<string, global::LogExpressions.TaskLogExpression> entry)
             {
                 return Tuple.Create<string, global::LogExpressions.TaskLogExpression>(entry.Key, entry.Value);
             }
 
-            internal string GetScKey(KeyValuePair<string, global::LogExpressions.TaskLogExpression> i)
+            internal string GetEntryKey(KeyValuePair<string, global::LogExpressions.TaskLogExpression> i)
             {
                 return i.Key;
             }
@@ -838,13 +838,13 @@ namespace Storage
             /// </summary>
             public static readonly ObjectDefinition.DelegateCache Instance = new ObjectDefinition.DelegateCache();
 
-            public static Func<KeyValuePair<string, global::Tables.ResourceLogExpression>, Tuple<string, global::Tables.ResourceLogExpression>> TcEntryTupleSelector;
+            public static Func<KeyValuePair<string, global::Tables.ResourceLogExpression>, Tuple<string, global::Tables.ResourceLogExpression>> ResourceLogEntryTupleSelector;
 
-            public static Func<KeyValuePair<string, global::Tables.ResourceLogExpression>, string> TcEntryKeySelector;
+            public static Func<KeyValuePair<string, global::Tables.ResourceLogExpression>, string> ResourceLogEntryKeySelector;
 
-            public static Func<KeyValuePair<string, global::LogExpressions.TaskLogExpression>, Tuple<string, global::LogExpressions.TaskLogExpression>> ScEntryTupleSelector;
+            public static Func<KeyValuePair<string, global::LogExpressions.TaskLogExpression>, Tuple<string, global::LogExpressions.TaskLogExpression>> TaskLogEntryTupleSelector;
 
-            public static Func<KeyValuePair<string, global::LogExpressions.TaskLogExpression>, string> ScEntryKeySelector;
+            public static Func<KeyValuePair<string, global::LogExpressions.TaskLogExpression>, string> TaskLogEntryKeySelector;
 
             public static Func<ObjectDefinition, global::PropertyGrid.LogExpressionCollectionBase<global::Tables.ResourceLogExpression>> ResourceUsageLogExpressionsSelector;
 
