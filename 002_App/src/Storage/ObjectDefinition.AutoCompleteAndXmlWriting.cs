@@ -425,12 +425,12 @@ namespace Storage {
             }
             if (changeDescriptions != null && changeDescriptions.Count > 0) {
                 ec.Writer.WriteStartElement(ChangeDescriptionsTag);
-                changeDescriptions.ForEach(ec.WriteIe);
+                changeDescriptions.ForEach(ec.WriteChangeDescription);
                 ec.Writer.WriteEndElement();
             }
             if (deferredAssignments != null && deferredAssignments.Count > 0) {
                 ec.Writer.WriteStartElement(ChangeStringReplacementsTag);
-                deferredAssignments.ForEach(ec.WriteIF);
+                deferredAssignments.ForEach(ec.WriteStringReplacement);
                 ec.Writer.WriteEndElement();
             }
             GetProcessHelper().WriteXml(ec.Writer);

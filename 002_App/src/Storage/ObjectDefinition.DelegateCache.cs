@@ -1012,10 +1012,10 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         public ObjectDefinition Model;
         public ModelXmlWriter() {
         }
-        internal void WriteIe(ChangeDescription change) {
+        internal void WriteChangeDescription(ChangeDescription change) {
             change.WriteXml(Writer);
         }
-        internal void WriteIF(StringReplacementChange change) {
+        internal void WriteStringReplacement(StringReplacementChange change) {
             change.WriteXml(Writer);
         }
         internal void WriteModelStream(Stream stream) {
@@ -1038,14 +1038,14 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         public XmlReader Reader;
         public ObjectDefinition Model;
         public XmlReadContext Parser;
-        public string Name7;
+        public string ProcessOrder;
         public Action<Image> ImageCallback;
-        public Action<bool> BoolCallbackA;
-        public Action<bool> BoolCallbackB;
-        public Action<bool> BoolCallbackC;
-        public Action<bool> BoolCallbackD;
-        public Action<bool> BoolCallbackE;
-        public XmlFormatter.ReadAttributesHandler ReaderCallbackA;
+        public Action<bool> ParseElementFunctionsLastCallback;
+        public Action<bool> ParseNonEntityAssociatedObjectCallback;
+        public Action<bool> AllowNonStandardNamesCallback;
+        public Action<bool> ParseAutoCreatedPropertiesFirstCallback;
+        public Action<bool> ParseParentWithFallbackCallback;
+        public XmlFormatter.ReadAttributesHandler SelectionElementCallback;
         public Action<bool> BoolCallbackF;
         public Action<string> StringCallback;
         public Func<XmlReader, XmlReadContext, bool> ReaderParseCallback;
@@ -1088,32 +1088,32 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal void ReadFlags(XmlReader reader) {
             // Each delegate is created on first use and cached in a field, so one load state
             // allocates each callback only once.
-            XmlFormatter.ReadBoolAttribute(reader, "ParseElementFunctionsInExpressionsLast", BoolCallbackA ?? (BoolCallbackA = new Action<bool>(this.SetFlagA)));
-            XmlFormatter.ReadBoolAttribute(reader, "ParseNonEntityAssociatedObjectForPropertyReference", BoolCallbackB ?? (BoolCallbackB = new Action<bool>(this.SetFlagB)));
-            XmlFormatter.ReadBoolAttribute(reader, "AllowInteractiveEntryOfNonStandardElementNames", BoolCallbackC ?? (BoolCallbackC = new Action<bool>(this.SetFlagC)));
-            XmlFormatter.ReadBoolAttribute(reader, "ParsePropertiesForObjectTypeForAutoCreatedObjectsFirst", BoolCallbackD ?? (BoolCallbackD = new Action<bool>(this.SetFlagD)));
-            XmlFormatter.ReadBoolAttribute(reader, "ParseParentObjectWithFallbackToExpressionParent", BoolCallbackE ?? (BoolCallbackE = new Action<bool>(this.SetFlagE)));
+            XmlFormatter.ReadBoolAttribute(reader, "ParseElementFunctionsInExpressionsLast", ParseElementFunctionsLastCallback ?? (ParseElementFunctionsLastCallback = new Action<bool>(this.SetParseElementFunctionsLast)));
+            XmlFormatter.ReadBoolAttribute(reader, "ParseNonEntityAssociatedObjectForPropertyReference", ParseNonEntityAssociatedObjectCallback ?? (ParseNonEntityAssociatedObjectCallback = new Action<bool>(this.SetParseNonEntityAssociatedObject)));
+            XmlFormatter.ReadBoolAttribute(reader, "AllowInteractiveEntryOfNonStandardElementNames", AllowNonStandardNamesCallback ?? (AllowNonStandardNamesCallback = new Action<bool>(this.SetAllowNonStandardNames)));
+            XmlFormatter.ReadBoolAttribute(reader, "ParsePropertiesForObjectTypeForAutoCreatedObjectsFirst", ParseAutoCreatedPropertiesFirstCallback ?? (ParseAutoCreatedPropertiesFirstCallback = new Action<bool>(this.SetParseAutoCreatedPropertiesFirst)));
+            XmlFormatter.ReadBoolAttribute(reader, "ParseParentObjectWithFallbackToExpressionParent", ParseParentWithFallbackCallback ?? (ParseParentWithFallbackCallback = new Action<bool>(this.SetParseParentWithFallback)));
         }
-        internal void SetFlagA(bool value) {
+        internal void SetParseElementFunctionsLast(bool value) {
             Model.SetImported(value);
         }
-        internal void SetFlagB(bool value) {
+        internal void SetParseNonEntityAssociatedObject(bool value) {
             Model.SetValidated(value);
         }
-        internal void SetFlagC(bool value) {
+        internal void SetAllowNonStandardNames(bool value) {
             Model.SetLocked(value);
         }
-        internal void SetFlagD(bool value) {
+        internal void SetParseAutoCreatedPropertiesFirst(bool value) {
             Model.SetMigrated(value);
         }
-        internal void SetFlagE(bool value) {
+        internal void SetParseParentWithFallback(bool value) {
             Model.SetArchived(value);
         }
         /// <summary>
         /// Changes are appended in document order. A null from ReadChange returns false and adds
         /// nothing.
         /// </summary>
-        internal bool ReadIeElement(XmlReader reader) {
+        internal bool ReadChangeDescription(XmlReader reader) {
             ChangeDescription change = ChangeDescription.ReadChange(Reader);
             if (change != null) {
                 Model.changeDescriptions.Add(change);
@@ -1124,7 +1124,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         /// <summary>
         /// Deferred replacements are kept in document order, the same way as change history.
         /// </summary>
-        internal bool ReadIFElement(XmlReader reader) {
+        internal bool ReadStringReplacement(XmlReader reader) {
             StringReplacementChange change = StringReplacementChange.ReadChange(Reader);
             if (change != null) {
                 Model.deferredAssignments.Add(change);
@@ -1132,8 +1132,8 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             }
             return false;
         }
-        internal bool ReadDotElement(XmlReader reader) {
-            return XmlFormatter.ReadSimpleElement(reader, UsedObjectTag, ReaderCallbackA ?? (ReaderCallbackA = new XmlFormatter.ReadAttributesHandler(this.ReadSelectionElement)), (XmlFormatter.ReadBodyHandler)null);
+        internal bool ReadUsedObject(XmlReader reader) {
+            return XmlFormatter.ReadSimpleElement(reader, UsedObjectTag, SelectionElementCallback ?? (SelectionElementCallback = new XmlFormatter.ReadAttributesHandler(this.ReadSelectionElement)), (XmlFormatter.ReadBodyHandler)null);
         }
         /// <summary>
         /// The flag holder starts false, so a missing ExplicitSelection attribute reads as not

@@ -56,7 +56,7 @@ namespace Storage
 
 			internal void SetOrder(string ea)
 			{
-				Name7 = ea;
+				ProcessOrder = ea;
 			}
 
 			internal bool ReadProcess(XmlReader ea)

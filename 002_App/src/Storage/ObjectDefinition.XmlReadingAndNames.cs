@@ -48,7 +48,7 @@ namespace Storage
 	        loadState.Parser = context;
 	        // Cleared so that a Processes element without the relevant attribute leaves no stale
 	        // list behind. The list is only acted on after the processes have been read.
-	        loadState.Name7 = null;
+	        loadState.ProcessOrder = null;
 	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, "Protection", loadState.ReadChallenge, null)) {
 		        return true;
 	        }
@@ -67,10 +67,10 @@ namespace Storage
 	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, "Compatibility", loadState.ReadFlags, null)) {
 		        return true;
 	        }
-	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, ChangeDescriptionsTag, null, loadState.ReadIeElement)) {
+	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, ChangeDescriptionsTag, null, loadState.ReadChangeDescription)) {
 		        return true;
 	        }
-	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, ChangeStringReplacementsTag, null, loadState.ReadIFElement)) {
+	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, ChangeStringReplacementsTag, null, loadState.ReadStringReplacement)) {
 		        return true;
 	        }
 	        if (GetRootPropertyGroup().ReadXml(loadState.Reader, loadState.Parser, this, true)) {
@@ -103,19 +103,19 @@ namespace Storage
 	        if (GetExportScripts().ReadXml(loadState.Reader, loadState.Parser)) {
 		        return true;
 	        }
-	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, UsedObjectsTag, null, loadState.ReadDotElement)) {
+	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, UsedObjectsTag, null, loadState.ReadUsedObject)) {
 		        return true;
 	        }
 	        if (XmlFormatter.ReadElementWithoutEmptyBody(loadState.Reader, ElementsTag, null, loadState.LoadDocumentResource, loadState.HasAdditionalInformation, null)) {
 		        return true;
 	        }
 	        if (XmlFormatter.ReadSimpleElement(loadState.Reader, ProcessesTag, loadState.ReadProcessOptions, loadState.ReadProcess)) {
-		        // Name7 is a comma-separated list of process names. Each name's position among the
+		        // ProcessOrder is a comma-separated list of process names. Each name's position among the
 		        // non-empty entries becomes that process's begin step index. For "A,,B", A gets 0
 		        // and B gets 1. A name with no matching process is skipped but still uses up its
 		        // index.
-		        if (!string.IsNullOrEmpty(loadState.Name7)) {
-			        string[] array = loadState.Name7.Split(new char[]
+		        if (!string.IsNullOrEmpty(loadState.ProcessOrder)) {
+			        string[] array = loadState.ProcessOrder.Split(new char[]
 			        {
 				        ','
 			        }, StringSplitOptions.RemoveEmptyEntries);
