@@ -145,11 +145,11 @@ namespace Storage
 
             public int Start;
 
-            public int End2;
+            public int End;
 
             internal void ApplyRange(ObjectDefinition definition)
             {
-                definition.RaiseResized(Source, Start, End2);
+                definition.RaiseResized(Source, Start, End);
             }
         }
 
@@ -163,11 +163,11 @@ namespace Storage
 
             public int Start;
 
-            public int End3;
+            public int End;
 
             internal void ApplyIndexedRange(ObjectDefinition definition)
             {
-                definition.RaiseUnitAllocated(Source, Start, End3);
+                definition.RaiseUnitAllocated(Source, Start, End);
             }
         }
 

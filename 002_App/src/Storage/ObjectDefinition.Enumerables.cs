@@ -185,9 +185,9 @@ namespace Storage
         }
 
         /// <summary>
-        /// Enumerates Owner's elements (Elements2) that match every filter given: End is the
+        /// Enumerates Owner's elements (Elements2) that match every filter given: ElementName is the
         /// element name (null or empty: any name; compared ordinally, ignoring case, as model names
-        /// are), ElementType3 the element class (null: any; subclasses match) and ElementGuid the
+        /// are), ElementType the element class (null: any; subclasses match) and ElementGuid the
         /// id of a user-defined element definition (Guid.Empty: any). Nothing is searched until
         /// the first MoveNext, which filters a copy of the list. Same State protocol as
         /// PropertyEnumerable.
@@ -197,8 +197,8 @@ namespace Storage
             private int State;
             private readonly int ManagedThreadId;
             public ObjectDefinition Owner;
-            public string End;
-            public Type ElementType3;
+            public string ElementName;
+            public Type ElementType;
             public Guid ElementGuid;
             private List<ModelElement> items;
             private int position;
@@ -219,8 +219,8 @@ namespace Storage
                 }
                 FilteredElementEnumerable enumerator = new FilteredElementEnumerable(0);
                 enumerator.Owner = Owner;
-                enumerator.End = End;
-                enumerator.ElementType3 = ElementType3;
+                enumerator.ElementName = ElementName;
+                enumerator.ElementType = ElementType;
                 enumerator.ElementGuid = ElementGuid;
                 return enumerator;
             }
@@ -268,11 +268,11 @@ namespace Storage
                 {
                     return false;
                 }
-                if (!string.IsNullOrEmpty(End) && !string.Equals(element.InstanceName, End, StringComparison.OrdinalIgnoreCase))
+                if (!string.IsNullOrEmpty(ElementName) && !string.Equals(element.InstanceName, ElementName, StringComparison.OrdinalIgnoreCase))
                 {
                     return false;
                 }
-                if (ElementType3 != null && !ElementType3.IsInstanceOfType(element))
+                if (ElementType != null && !ElementType.IsInstanceOfType(element))
                 {
                     return false;
                 }

@@ -497,7 +497,7 @@ namespace Storage
             public ObjectDefinition Owner;
 
             /// <summary>
-            /// Reads one tag element and records it in Owner.tagDictionary under its Name9 value.
+            /// Reads one tag element and records it in Owner.tagDictionary under its Purpose value.
             /// Returns true whenever the element was read, even when the name was blank or no
             /// animation setting matched, so those cases still count as a consumed tag; false means
             /// no tag element was read.
@@ -505,13 +505,13 @@ namespace Storage
             internal bool ReadTag(XmlReader reader)
             {
                 XmlPurposeNameReader attributes = new XmlPurposeNameReader();
-                attributes.Name9 = null;
                 attributes.Purpose = null;
+                attributes.Name = null;
                 if (XmlFormatter.ReadSimpleElement(Reader, ActiveResourceUsageLogExpressionTag, attributes.ReadAttributes, null))
                 {
-                    // A missing or blank Purpose attribute leaves Name9 null or blank, and then
+                    // A missing or blank Purpose attribute leaves Purpose null or blank, and then
                     // nothing is stored for this tag.
-                    if (!String.IsNullOrWhiteSpace(attributes.Name9))
+                    if (!String.IsNullOrWhiteSpace(attributes.Purpose))
                     {
                         // Each setting's name is compared with the value of the Name attribute;
                         // see MatchesName.
@@ -520,7 +520,7 @@ namespace Storage
                         {
                             // Indexer assignment overwrites, so a repeated key keeps the last
                             // matching tag instead of throwing.
-                            Owner.tagDictionary[attributes.Name9] = tag;
+                            Owner.tagDictionary[attributes.Purpose] = tag;
                         }
                     }
                     return true;
@@ -549,12 +549,12 @@ namespace Storage
                 XmlPurposeNameReader attributes = new XmlPurposeNameReader();
                 if (XmlFormatter.ReadSimpleElement(Reader, ActiveTaskLogExpressionTag, attributes.ReadAttributes, null))
                 {
-                    if (!String.IsNullOrWhiteSpace(attributes.Name9))
+                    if (!String.IsNullOrWhiteSpace(attributes.Purpose))
                     {
-                        TaskLogExpression expression = Owner.getStateCollection().Find(candidate => candidate.GetExpressionName() == attributes.Purpose);
+                        TaskLogExpression expression = Owner.getStateCollection().Find(candidate => candidate.GetExpressionName() == attributes.Name);
                         if (expression != null)
                         {
-                            Owner.stateDictionary[attributes.Name9] = expression;
+                            Owner.stateDictionary[attributes.Purpose] = expression;
                         }
                     }
                     return true;
@@ -564,15 +564,15 @@ namespace Storage
         }
 
         /// <summary>
-        /// Holds the two attributes of one tag element. The Purpose attribute is stored in Name9
-        /// and the Name attribute in Purpose; ReadTag keys the dictionary by Name9 and looks the
-        /// tag up by Purpose.
+        /// Holds the two attributes of one tag element. The Purpose attribute is stored in Purpose
+        /// and the Name attribute in Name; ReadTag keys the dictionary by Purpose and looks the
+        /// tag up by Name.
         /// </summary>
         private sealed class XmlPurposeNameReader
         {
-            public string Name9;
-
             public string Purpose;
+
+            public string Name;
 
             public Action<string> PurposeHandler;
 
@@ -588,19 +588,19 @@ namespace Storage
 
             internal void SetPurposeAttribute(string value)
             {
-                Name9 = value;
+                Purpose = value;
             }
 
             internal void SetNameAttribute(string value)
             {
-                Purpose = value;
+                Name = value;
             }
 
             internal bool MatchesName(ResourceLogExpression tag)
             {
-                // String == is ordinal and case-sensitive; a null Purpose matches only a tag whose
+                // String == is ordinal and case-sensitive; a null Name matches only a tag whose
                 // name is null.
-                return tag.GetExpressionName() == Purpose;
+                return tag.GetExpressionName() == Name;
             }
         }
 
@@ -1076,17 +1076,17 @@ namespace Storage
         {
             public ObjectDefinition Owner;
 
-            public string NameA;
+            public string FirstPrefix;
 
-            public string NameA2;
+            public string FirstParentName;
 
-            public string NameB;
+            public string SecondPrefix;
 
-            public string NameB2;
+            public string SecondParentName;
 
             internal bool Matches(PropertyInstance first, PropertyInstance second)
             {
-                return Owner.ShouldKeepPathName(first, second, NameA, NameA2, NameB, NameB2);
+                return Owner.ShouldKeepPathName(first, second, FirstPrefix, FirstParentName, SecondPrefix, SecondParentName);
             }
         }
 
@@ -1207,18 +1207,18 @@ namespace Storage
 
             public int Index;
 
-            public IExportContext2 Unit2;
+            public IExportContext2 Replacement;
 
             internal void NotifyParentChange(IParentChangeListener listener)
             {
-                // Listeners hear about the old Unit with Scope0; Apply separately puts Unit2 at
+                // Listeners hear about the old Unit with Scope0; Apply separately puts Replacement at
                 // Index.
                 listener.UpdateForParentObjectMemberElementChange(Unit, ChangeScope.Scope0);
             }
 
             internal void Apply(ObjectDefinition definition)
             {
-                definition.ReplaceNode(Index, Unit2);
+                definition.ReplaceNode(Index, Replacement);
             }
         }
 
@@ -1262,18 +1262,18 @@ namespace Storage
 
             public int Index;
 
-            public FacilityNode Entity2;
+            public FacilityNode Replacement;
 
             internal void NotifyParentChange(IParentChangeListener listener)
             {
-                // Listeners hear about the old Entity with Scope0; Apply separately puts Entity2
+                // Listeners hear about the old Entity with Scope0; Apply separately puts Replacement
                 // at Index.
                 listener.UpdateForParentObjectMemberElementChange(Entity, ChangeScope.Scope0);
             }
 
             internal void Apply(ObjectDefinition definition)
             {
-                definition.ReplaceProcess(Index, Entity2);
+                definition.ReplaceProcess(Index, Replacement);
             }
         }
 
@@ -1349,18 +1349,18 @@ namespace Storage
 
             public int Index;
 
-            public ModelElement Element2;
+            public ModelElement Replacement;
 
             internal void NotifyParentChange(IParentChangeListener listener)
             {
-                // Listeners hear about the old Element with Scope0; Apply separately puts Element2
+                // Listeners hear about the old Element with Scope0; Apply separately puts Replacement
                 // at Index.
                 listener.UpdateForParentObjectMemberElementChange(Element, ChangeScope.Scope0);
             }
 
             internal void Apply(ObjectDefinition definition)
             {
-                definition.ReplaceElement(Index, Element2);
+                definition.ReplaceElement(Index, Replacement);
             }
         }
 
@@ -1413,15 +1413,15 @@ namespace Storage
         {
             public PropertyDefinition Found;
 
-            public string Name10;
+            public string PropertyName;
 
-            public string Name2;
+            public string OwnerName;
 
             internal void VisitProperty(PropertyDefinition property)
             {
                 // The first matching property wins; later ones with the same name are ignored.
                 // Both visitors share Found, so a match from either stops the other.
-                if (Found == null && property.Name == Name10)
+                if (Found == null && property.Name == PropertyName)
                 {
                     Found = property;
                 }
@@ -1429,12 +1429,12 @@ namespace Storage
 
             internal bool MatchesOwnerName(RepeatingPropertyDefinition owner)
             {
-                return owner.Name == Name2;
+                return owner.Name == OwnerName;
             }
 
             internal void VisitNestedProperty(PropertyDefinition property)
             {
-                if (Found == null && property.Name == Name10)
+                if (Found == null && property.Name == PropertyName)
                 {
                     Found = property;
                 }
@@ -1533,18 +1533,18 @@ namespace Storage
 
             public int Index;
 
-            public ObjectList Object2;
+            public ObjectList Replacement;
 
             internal void NotifyParentChange(IParentChangeListener listener)
             {
-                // Listeners hear about the old list with Scope0; Apply separately puts Object2 at
+                // Listeners hear about the old list with Scope0; Apply separately puts Replacement at
                 // Index.
                 listener.UpdateForParentObjectListChange(Object, ChangeScope.Scope0);
             }
 
             internal void Apply(ObjectDefinition definition)
             {
-                definition.GetProcessHelper().ReplaceItemAt(Index, Object2);
+                definition.GetProcessHelper().ReplaceItemAt(Index, Replacement);
             }
         }
 

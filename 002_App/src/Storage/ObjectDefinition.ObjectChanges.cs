@@ -264,11 +264,11 @@ namespace Storage
             public IExportContext2 Element;
 
             // The name the element had.
-            public string Name8;
+            public string OldName;
 
             internal void Apply(ObjectDefinition definition)
             {
-                definition.NotifyObjectRenamed(Element, Name8);
+                definition.NotifyObjectRenamed(Element, OldName);
             }
         }
 

@@ -421,16 +421,16 @@ namespace Storage
 		{
 			UnitMoveNotifier notifier = new UnitMoveNotifier();
 			notifier.Index = index;
-			notifier.Unit2 = replacement;
+			notifier.Replacement = replacement;
 			notifier.Unit = elementsList()[notifier.Index];
-			if ((object)notifier.Unit != notifier.Unit2)
+			if ((object)notifier.Unit != notifier.Replacement)
 			{
-				elementsList()[notifier.Index] = notifier.Unit2;
+				elementsList()[notifier.Index] = notifier.Replacement;
 				RemoveName(notifier.Unit.InstanceName, (object)notifier.Unit);
-				RegisterName(notifier.Unit2.InstanceName, (object)notifier.Unit2);
+				RegisterName(notifier.Replacement.InstanceName, (object)notifier.Replacement);
 				// Networks that referenced the old link are pointed at the new one only when both
 				// entries are RouteLinks.
-				if (notifier.Unit2 is RouteLink newLink)
+				if (notifier.Replacement is RouteLink newLink)
 				{
 					if (notifier.Unit is RouteLink oldLink)
 					{
@@ -572,13 +572,13 @@ namespace Storage
 		{
 			EntityMoveNotifier notifier = new EntityMoveNotifier();
 			notifier.Index = index;
-			notifier.Entity2 = replacement;
+			notifier.Replacement = replacement;
 			notifier.Entity = objectsList()[notifier.Index];
-			if ((object)notifier.Entity != notifier.Entity2)
+			if ((object)notifier.Entity != notifier.Replacement)
 			{
-				objectsList()[notifier.Index] = notifier.Entity2;
+				objectsList()[notifier.Index] = notifier.Replacement;
 				RemoveName(notifier.Entity.InstanceName, (object)notifier.Entity);
-				RegisterName(notifier.Entity2.InstanceName, (object)notifier.Entity2);
+				RegisterName(notifier.Replacement.InstanceName, (object)notifier.Replacement);
 				UpdateAll(new Action<IParentChangeListener>(notifier.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 				RefreshAndUpdate();
 				ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
@@ -700,13 +700,13 @@ namespace Storage
 		{
 			ElementMoveNotifier notifier = new ElementMoveNotifier();
 			notifier.Index = index;
-			notifier.Element2 = replacement;
+			notifier.Replacement = replacement;
 			notifier.Element = Elements2[notifier.Index];
-			if ((object)notifier.Element != notifier.Element2)
+			if ((object)notifier.Element != notifier.Replacement)
 			{
-				Elements2[notifier.Index] = notifier.Element2;
+				Elements2[notifier.Index] = notifier.Replacement;
 				RemoveName(notifier.Element.InstanceName, (object)notifier.Element);
-				RegisterName(notifier.Element2.InstanceName, (object)notifier.Element2);
+				RegisterName(notifier.Replacement.InstanceName, (object)notifier.Replacement);
 				UpdateAll(new Action<IParentChangeListener>(notifier.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 				RefreshAndUpdate();
 				ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
@@ -774,9 +774,9 @@ namespace Storage
 			finder.Found = null;
 			if (array.Length == 2)
 			{
-				finder.Name2 = array[0];
-				finder.Name10 = array[1];
-				BoundTable table = GetScheduleHelper().FindTable(finder.Name2);
+				finder.OwnerName = array[0];
+				finder.PropertyName = array[1];
+				BoundTable table = GetScheduleHelper().FindTable(finder.OwnerName);
 				if (table != null)
 				{
 					table.GetModel().ForEachProperty(new Action<PropertyDefinition>(finder.VisitProperty));
@@ -928,7 +928,7 @@ namespace Storage
 			ObjectMoveNotifier notifier = new ObjectMoveNotifier();
 			notifier.Object = oldList;
 			notifier.Index = index;
-			notifier.Object2 = newList;
+			notifier.Replacement = newList;
 			// The old name is dropped before the new one is registered, so both lists may share a
 			// name.
 			RemoveName(notifier.Object.InstanceName, (object)notifier.Object);
@@ -936,12 +936,12 @@ namespace Storage
 			{
 				Coordinator.ObjectErrors().RemoveObjectErrors(current);
 			}
-			RegisterName(notifier.Object2.InstanceName, (object)notifier.Object2);
+			RegisterName(notifier.Replacement.InstanceName, (object)notifier.Replacement);
 			UpdateAll(new Action<IParentChangeListener>(notifier.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
 			RefreshAndUpdate();
 			ForEachDependentModel(new Action<ObjectDefinition>(notifier.Apply));
 			RaiseUsageChanged(notifier.Object);
-			RaiseCountChanged(notifier.Object2);
+			RaiseCountChanged(notifier.Replacement);
 		}
 
 		internal void RestoreListItemAt(ObjectList list, TableRow row, int index, Dictionary<IListRestorer, object> restoreHandles)

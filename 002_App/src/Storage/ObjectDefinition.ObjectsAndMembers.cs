@@ -477,11 +477,11 @@ namespace Storage {
         private void NotifyObjectRenamed(IExportContext2 obj, string oldName) {
             var setter = new ElementNameSetter();
             setter.Element = obj;
-            setter.Name8 = oldName;
+            setter.OldName = oldName;
             ApplyChanges(ChangeFlags.All);
             // The old name comes from the caller and the new one is read from InstanceName, so the
             // object must already carry its new name when this is called.
-            objectRenamedHandlers?.Invoke(this, new ExperimentRemovedArgs(setter.Element, setter.Name8, setter.Element.InstanceName));
+            objectRenamedHandlers?.Invoke(this, new ExperimentRemovedArgs(setter.Element, setter.OldName, setter.Element.InstanceName));
             ForEachDependentModel(new Action<ObjectDefinition>(setter.Apply));
         }
 
@@ -506,8 +506,8 @@ namespace Storage {
             // No search runs here. The filter is applied only when the result is enumerated.
             return new FilteredElementEnumerable(-2) {
                 Owner = this,
-                End = elementName,
-                ElementType3 = elementType,
+                ElementName = elementName,
+                ElementType = elementType,
                 ElementGuid = elementGuid
             };
         }

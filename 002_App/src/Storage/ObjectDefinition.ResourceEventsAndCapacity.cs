@@ -22,8 +22,8 @@ namespace Storage
             AllocationClosure closure = new AllocationClosure();
             closure.Source = table;
             closure.Start = oldState;
-            closure.End2 = newState;
-            RaiseResized(closure.Source, closure.Start, closure.End2);
+            closure.End = newState;
+            RaiseResized(closure.Source, closure.Start, closure.End);
             ForEachDependentModel(closure.ApplyRange);
         }
         public void AddAllocationChanged(System.Action<global::Descriptors.NamedDataBinding, global::Tables.BoundTable, string> action)
@@ -66,10 +66,10 @@ namespace Storage
             IndexedRangeApplier applier = new IndexedRangeApplier();
             applier.Source = sender;
             applier.Start = oldCapacity;
-            applier.End3 = newCapacity;
+            applier.End = newCapacity;
             // Fields are read back from the applier so local subscribers and dependent models get
             // identical values.
-            RaiseUnitAllocated(applier.Source, applier.Start, applier.End3);
+            RaiseUnitAllocated(applier.Source, applier.Start, applier.End);
             ForEachDependentModel(applier.ApplyIndexedRange);
         }
         public void AddStateChanged(System.Action<global::Tables.BoundTable> action)

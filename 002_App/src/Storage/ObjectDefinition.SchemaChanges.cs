@@ -103,14 +103,14 @@ namespace Storage
             public ContextFlags ObjectType;
 
             // The old default.
-            public string Name6;
+            public string OldDefault;
 
             // The new default.
-            public string Description;
+            public string NewDefault;
 
             internal void Apply(ObjectDefinition definition)
             {
-                definition.NotifyPropertyDefaultChanged(ObjectType, Property, Name6, Description);
+                definition.NotifyPropertyDefaultChanged(ObjectType, Property, OldDefault, NewDefault);
             }
         }
 

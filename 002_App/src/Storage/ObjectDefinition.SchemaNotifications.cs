@@ -464,17 +464,17 @@ namespace Storage
             ObjectDefinition.ElementRegistrar registrar = new ObjectDefinition.ElementRegistrar();
             registrar.Property = property;
             registrar.ObjectType = context;
-            // Name6 carries the old default and Description carries the new one; the rest of this
+            // OldDefault carries the old default and NewDefault carries the new one; the rest of this
             // method depends on that pairing.
-            registrar.Name6 = oldDefault;
-            registrar.Description = newDefault;
-            base.NotifyPropertyDefaultChanged(registrar.ObjectType, registrar.Property, registrar.Name6, registrar.Description);
+            registrar.OldDefault = oldDefault;
+            registrar.NewDefault = newDefault;
+            base.NotifyPropertyDefaultChanged(registrar.ObjectType, registrar.Property, registrar.OldDefault, registrar.NewDefault);
             if (this.ActiveElement != null && registrar.ObjectType == this.GetRootPropertyGroup() && !this.PendingEvents.IsActive)
             {
                 PropertyInstance instance = this.ActiveElement.propertyGroup[registrar.Property.PropertyIndex];
-                if (instance.HasEquivalentStringValueToDefaultString(registrar.Name6))
+                if (instance.HasEquivalentStringValueToDefaultString(registrar.OldDefault))
                 {
-                    instance.RawValue = instance.NormalizeValue(registrar.Description);
+                    instance.RawValue = instance.NormalizeValue(registrar.NewDefault);
                 }
             }
             if (registrar.ObjectType.ReachesDependentModels())

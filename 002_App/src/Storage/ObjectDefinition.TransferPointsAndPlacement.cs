@@ -912,10 +912,10 @@ namespace Storage {
             ObjectDefinition.PairNameMatcher matcher = new ObjectDefinition.PairNameMatcher();
             matcher.Owner = this;
             ObjectDefinition common = ((ObjectDefinition) first.definition).FindCommonAncestor((ObjectDefinition)second.definition) ?? GetDefinition(Context);
-            matcher.NameB = second.definition.Name + ".";
-            matcher.NameA = first.definition.Name + ".";
-            matcher.NameB2 = (second as global::Nodes.FacilityNode)?.ParentObject?.definition?.Name;
-            matcher.NameA2 = (first as global::Nodes.FacilityNode)?.ParentObject?.definition?.Name;
+            matcher.SecondPrefix = second.definition.Name + ".";
+            matcher.FirstPrefix = first.definition.Name + ".";
+            matcher.SecondParentName = (second as global::Nodes.FacilityNode)?.ParentObject?.definition?.Name;
+            matcher.FirstParentName = (first as global::Nodes.FacilityNode)?.ParentObject?.definition?.Name;
             first.AddInstanceToGroupAt((global::Bindings.ObjectInstance)second, common == null ? -1 : common.GetRootPropertyGroup().Count, true, new System.Func<global::Properties2.PropertyInstance, global::Properties2.PropertyInstance, bool>(matcher.Matches));
         }
 
