@@ -266,7 +266,7 @@ namespace Bindings {
 			if (PropertyResourceOrListName == memberName) {
 				// Get names of all valid resources and object lists.
 				return Enumerable.Concat(
-					_model.EnumerateElements2().Where(r => r.GetIncludeInPlanResourceConstraintsProperty()?.HasTrueValue() == true).Select(r => r.InstanceName), 
+					_model.EnumerateModelObjects().Where(r => r.GetIncludeInPlanResourceConstraintsProperty()?.HasTrueValue() == true).Select(r => r.InstanceName), 
 					_model.GetProcessHelper().Where<ModelElements.ObjectList>(t => ListTypeExtensions.IsCompatibleWith(t.ListType, ListType.Object)).Select(t => t.InstanceName))
 					.OrderBy(t => t)
 					.ToList();

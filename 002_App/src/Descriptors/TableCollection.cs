@@ -211,7 +211,7 @@ namespace Descriptors {
             BoundTable previous = base[index];
             if ((object)previous != (object)table) {
                 // When list-change events are raised, this assignment fires ItemChanged, so
-                // OnListChanged passes the new table to RemoveElement2 before ReplaceElementAt
+                // OnListChanged passes the new table to ReleaseTableName before ReplaceElementAt
                 // runs below. Renumbering runs even when the same table is passed in.
                 previous?.UnsubscribeNameChanged(new EventHandler<Descriptors.NameEventArgs>(OnTableNameChanged));
                 table?.SubscribeNameChanged(new EventHandler<Descriptors.NameEventArgs>(OnTableNameChanged));
@@ -225,7 +225,7 @@ namespace Descriptors {
             if (e.ListChangedType == ListChangedType.ItemChanged) {
                 BoundTable table = base[e.NewIndex];
                 if (table != null) {
-                    definition.RemoveElement2(table);
+                    definition.ReleaseTableName(table);
                 }
             }
             // Every list change, including adds, removes and resets, marks the buckets stale; the

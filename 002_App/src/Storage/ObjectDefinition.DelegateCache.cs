@@ -782,7 +782,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
         internal string GetProcessName(Definitions.ProcessElement process) {
             return process.Name;
         }
-        internal bool HasExpressionFormat6(ResourceLogExpression expression) {
+        internal bool HasColorFormat(ResourceLogExpression expression) {
             return expression.DataFormat == ExpressionDataFormat.Color;
         }
         internal bool IsNotNullContext(ITransactionContext context) {

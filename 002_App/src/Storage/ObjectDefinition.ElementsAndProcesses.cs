@@ -1012,14 +1012,14 @@ namespace Storage
 
         #endregion
 
-        public static void SetGlobalFlag2(ServiceContainer services, bool value)
+        public static void SetSkipRebindNotification(ServiceContainer services, bool value)
         {
             // Stored on the service container, so the flag is shared by everything using that
             // container.
             services.SetFlag(ServiceContainer.ServiceFlag.Flag1, value);
         }
 
-        public static bool GetGlobalFlag2(ServiceContainer services)
+        public static bool GetSkipRebindNotification(ServiceContainer services)
         {
             return services.GetFlag(ServiceContainer.ServiceFlag.Flag1);
         }

@@ -8,7 +8,7 @@ namespace Storage
     {
         /// <summary>
         /// Enumerates Owner's placed objects (ModelObjects), from a copy taken at the first
-        /// MoveNext. Built with State -2 by EnumerateElements2; GetEnumerator hands out this
+        /// MoveNext. Built with State -2 by EnumerateModelObjects; GetEnumerator hands out this
         /// instance once on its own thread and fresh instances otherwise.
         /// </summary>
         private sealed partial class ElementEnumerator

@@ -424,7 +424,7 @@ namespace Storage
             public ModelUpdateScope(ObjectDefinition dataModel)
             {
                 model = dataModel;
-                model.SuspendUpdates2();
+                model.DeferUpdates();
             }
 
             public void Dispose()

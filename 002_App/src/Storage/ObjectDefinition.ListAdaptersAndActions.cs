@@ -408,7 +408,7 @@ namespace Storage
 
             internal void MoveItem(int fromIndex, int toIndex)
             {
-                Owner.MoveNode2(fromIndex, toIndex);
+                Owner.MoveTransferPoint(fromIndex, toIndex);
             }
 
             internal void RemoveItem(int index)
@@ -946,7 +946,7 @@ namespace Storage
 
             internal void Apply(ObjectDefinition definition)
             {
-                definition.MoveNode2(First, Second);
+                definition.MoveTransferPoint(First, Second);
             }
         }
 

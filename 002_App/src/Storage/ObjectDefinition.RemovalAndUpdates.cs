@@ -30,7 +30,7 @@ namespace Storage
         /// Removes the object from the active collections.
         /// </summary>
         /// <remarks>The object is still active after removal to support undo/redo operations.</remarks>
-        public IObjectCompletion RemoveElement2(ModelElement element)
+        public IObjectCompletion RemoveElementWithRecord(ModelElement element)
         {
             // Only elements owned by this definition are removed. Any other element yields null
             // with no side effects.

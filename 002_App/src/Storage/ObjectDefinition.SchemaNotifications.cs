@@ -149,7 +149,7 @@ namespace Storage
 
         [SpecialName]
         [IteratorStateMachine(typeof(ObjectDefinition.ElementEnumerator))]
-        public IEnumerable<IExportContext2> EnumerateElements2()
+        public IEnumerable<IExportContext2> EnumerateModelObjects()
         {
             return new ObjectDefinition.ElementEnumerator(-2)
             {

@@ -62,7 +62,7 @@ namespace Storage
         /// The table's place in the list is being given to another table; its name is released so
         /// the new table can take it.
         /// </summary>
-        public void RemoveElement2(BoundTable table)
+        public void ReleaseTableName(BoundTable table)
         {
             RemoveName(table.Name, table.GetInfoObject());
         }

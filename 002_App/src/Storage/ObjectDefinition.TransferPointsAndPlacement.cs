@@ -10,7 +10,7 @@ namespace Storage {
     internal partial class ObjectDefinition: global::Hosting.ElementDefinition, GalteZa.IModel, GalteZa.IElementObjects, GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>, GalteZa.IDorvetecCollection<GalteZa.IElementObject>, System.Collections.Generic.IEnumerable<GalteZa.IElementObject>, System.Collections.IEnumerable, GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>, GalteZa.IFacility, GalteZa.IIntelligentObjects, GalteZa.INamedDorvetecCollection<GalteZa.IIntelligentObject>, GalteZa.IDorvetecCollection<GalteZa.IIntelligentObject>, System.Collections.Generic.IEnumerable<GalteZa.IIntelligentObject>, GalteZa.IExperiments, GalteZa.INamedDorvetecCollection<GalteZa.IExperiment>, GalteZa.IDorvetecCollection<GalteZa.IExperiment>, System.Collections.Generic.IEnumerable<GalteZa.IExperiment>, GalteZa.INamedMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IMutableDorvetecCollection<GalteZa.IExperiment>, GalteZa.IRunSetup, GalteZa.Extensions.IGenericQuery {
         /// <summary>
         /// Swaps the old process for the new one in name registration and notifications. The old
-        /// process's changed notification is skipped when GetGlobalFlag2 is set.
+        /// process's changed notification is skipped when GetSkipRebindNotification is set.
         /// </summary>
         internal void RebindModels(global::Definitions.ProcessElement oldProcess, global::Definitions.ProcessElement newProcess) {
             ObjectDefinition.BindScope scope = new ObjectDefinition.BindScope();
@@ -19,7 +19,7 @@ namespace Storage {
             this.RemoveName(scope.First.InstanceName, (object) scope.First);
             this.NotifyElementRemoved((global::LogExpressions.ModelElement) scope.First);
             this.RegisterName(scope.Second.InstanceName, (object) scope.Second);
-            if (!GetGlobalFlag2(Context)) {
+            if (!GetSkipRebindNotification(Context)) {
                 this.NotifyElementChanged((global::LogExpressions.ModelElement)scope.First);
             }
 
@@ -72,7 +72,7 @@ namespace Storage {
             return node;
         }
 
-        public void RemoveNode2(global::ModelElements.ExternalNodeElement node) {
+        public void DeleteNode(global::ModelElements.ExternalNodeElement node) {
             // A node owned by another definition is ignored, while a node with no parent is still
             // processed.
             if (node.Parent != null && (object) node.Parent != (object)this) {
@@ -92,7 +92,7 @@ namespace Storage {
                 return (ObjectDefinition.RemovalToken)null;
             }
 
-            // Unlike RemoveNode2, this leaves SortOrder as it was, so the token can put the node
+            // Unlike DeleteNode, this leaves SortOrder as it was, so the token can put the node
             // back at the same position.
             System.Collections.Generic.List<ObjectDefinition.ConnectionSpec> removals = this.CollectNodeRemovals(node, keepLinks);
             ((global::Bindings.ObjectInstance)node).Parent = (ObjectDefinition)null;
@@ -253,7 +253,7 @@ namespace Storage {
         /// becomes [B, C, A] with SortOrders 0, 1, 2. The instance equal to ActiveElement is left
         /// untouched.
         /// </summary>
-        private void MoveNode2(int fromIndex, int toIndex) {
+        private void MoveTransferPoint(int fromIndex, int toIndex) {
             ObjectDefinition.IndexPairAction action = new ObjectDefinition.IndexPairAction();
             action.First = fromIndex;
             action.Second = toIndex;
@@ -447,7 +447,7 @@ namespace Storage {
         /// through the query helper of the node's owner. If it resolves, a reference from the
         /// owner's definition is recorded; otherwise a NodeObject from Context is used.
         /// </summary>
-        public global::Nodes.FacilityNode CreateLink2(string name, global::ModelElements.ExternalNodeElement node, int index, Dorvetec.DorvetecEnums.ElementScope scope, IExportContext2 owner, global::Nodes.NodeObject nodeDefinition) {
+        public global::Nodes.FacilityNode CreateFacilityNode(string name, global::ModelElements.ExternalNodeElement node, int index, Dorvetec.DorvetecEnums.ElementScope scope, IExportContext2 owner, global::Nodes.NodeObject nodeDefinition) {
             global::Nodes.NodeObject definition = node.Parent.GetQueryHelper().ResolveDefinition((ObjectDefinition) (nodeDefinition == null ? node.NodeReference : nodeDefinition)) as global::Nodes.NodeObject;
             if (definition != null)
                 this.GetQueryHelper().AddExternalReference(definition, owner.definition as ObjectDefinition, (string)null);
@@ -671,7 +671,7 @@ namespace Storage {
 
         internal void PlaceNodeWithScope(global::ModelElements.ExternalNodeElement node, int index, IExportContext2 owner, global::Nodes.NodeObject nodeDefinition, Dorvetec.DorvetecEnums.ElementScope scope) {
             string name = this.BuildNodeKey(node, owner);
-            global::Nodes.FacilityNode instance = this.CreateLink2(name, node, index, scope, owner, nodeDefinition);
+            global::Nodes.FacilityNode instance = this.CreateFacilityNode(name, node, index, scope, owner, nodeDefinition);
             // The position is the node's stored time as seen by the owner's definition, plus
             // RaiseCapacityChanged for the new instance, plus the owner's LocationOffset.
             global::Schedules.LocationData location = ((ObjectDefinition) owner.definition).GetNodeTime(node) + this.RaiseCapacityChanged(instance) + owner.Location;

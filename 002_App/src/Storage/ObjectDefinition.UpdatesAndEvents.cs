@@ -200,13 +200,13 @@ namespace Storage
             return suspendDepth > 0 || ParentFacility != null && ParentFacility.IsSuspended();
         }
 
-        public void SuspendUpdates2()
+        public void DeferUpdates()
         {
             suspendDepth++;
         }
 
         /// <summary>
-        /// Calls must pair with SuspendUpdates2, because suspension is a depth counter: after two
+        /// Calls must pair with DeferUpdates, because suspension is a depth counter: after two
         /// suspends, only the second resume can replay. A parent facility that is still suspended
         /// also blocks the replay. In that case deferredPending stays set until a later resume here
         /// finds nothing suspended.

@@ -171,10 +171,10 @@ namespace Storage
 	        }
 	        if (getAnimationSettings().ReadXml(loadState.Reader, loadState.Parser)) {
 		        // Only files older than version 122 get this adjustment. Even then, only the first
-		        // expression that matches HasExpressionFormat6 is changed; any later matches keep
+		        // expression that matches HasColorFormat is changed; any later matches keep
 		        // their loaded colour type.
 		        if (loadState.Parser.GetFileVersion() < 122) {
-			        ResourceLogExpression logExpression = getAnimationSettings().FirstOrDefault<ResourceLogExpression>(DelegateCache.Instance.HasExpressionFormat6);
+			        ResourceLogExpression logExpression = getAnimationSettings().FirstOrDefault<ResourceLogExpression>(DelegateCache.Instance.HasColorFormat);
 			        if (logExpression != null) {
 				        logExpression.GanttColorType = LogExpressionGanttColorType.Numeric;
 			        }

@@ -96,7 +96,7 @@ namespace Visuals
         public void Delete(ChangeTracker context)
         {
             // Deleting removes the node from its owner definition.
-            this.node.Parent.RemoveNode2(this.node);
+            this.node.Parent.DeleteNode(this.node);
         }
 
         public List<IRenderableItem> Handles
