@@ -15,7 +15,7 @@ namespace Bindings
 			Storage.ObjectDefinition objectDefinition = element.definition as Storage.ObjectDefinition;
 			if (objectDefinition != null)
 			{
-				return (from child in objectDefinition.Elements2
+				return (from child in objectDefinition.Elements
 					where child is T
 					select child.InstanceName).ToArray<string>();
 			}

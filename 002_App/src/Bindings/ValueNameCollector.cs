@@ -223,7 +223,7 @@ namespace Bindings {
 					this.addObject(exposedReferences, childObject, prefix);
 				}
 			}
-			foreach (Nodes.FacilityNode node in file.Nodes3) {
+			foreach (Nodes.FacilityNode node in file.FacilityNodes) {
 				if (node.IsPublic()) {
 					this.addObject(exposedReferences, (Storage.IExportContext2)node, prefix);
 				}
@@ -265,7 +265,7 @@ namespace Bindings {
 			foreach (Storage.IExportContext2 childObject in file.ModelObjects) {
 				this.addObject(exposedReferences, childObject, "");
 			}
-			foreach (Storage.IExportContext2 node in file.Nodes3) {
+			foreach (Storage.IExportContext2 node in file.FacilityNodes) {
 				this.addObject(exposedReferences, node, "");
 			}
 			foreach (Tables.BoundTable table in file.GetScheduleHelper()) {

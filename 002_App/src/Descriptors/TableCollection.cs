@@ -425,17 +425,17 @@ namespace Descriptors {
                 bodyReader => {
                     // Holds the element count before the body is read; it is compared against the
                     // count afterwards.
-                    int numItemsAdded = Definition.Elements2.Count;
-                    bool RaiseListChangedEvents = Definition.Elements2.RaiseListChangedEvents;
-                    Definition.Elements2.RaiseListChangedEvents = false;
+                    int numItemsAdded = Definition.Elements.Count;
+                    bool RaiseListChangedEvents = Definition.Elements.RaiseListChangedEvents;
+                    Definition.Elements.RaiseListChangedEvents = false;
                     // When the scope ends, restores the earlier event setting, and resets bindings
                     // only if elements were added or removed and events are enabled again. Changes
                     // made while reading therefore give at most one reset.
                     NestingCounter.CounterScope resetBindingsDisposable = new NestingCounter(delegate () {
-                        Definition.Elements2.RaiseListChangedEvents = RaiseListChangedEvents;
-                        bool flag = Definition.Elements2.Count != numItemsAdded && Definition.Elements2.RaiseListChangedEvents;
+                        Definition.Elements.RaiseListChangedEvents = RaiseListChangedEvents;
+                        bool flag = Definition.Elements.Count != numItemsAdded && Definition.Elements.RaiseListChangedEvents;
                         if (flag) {
-                            Definition.Elements2.ResetBindings();
+                            Definition.Elements.ResetBindings();
                         }
                     }).CreateScope();
                     return new DisposableGroup(new IDisposable[]

@@ -141,7 +141,7 @@ namespace Nodes
         {
             // Relies on the ride station being the second element definition; a change in element
             // order breaks this cast.
-            return (StationElement)Elements2[1];
+            return (StationElement)Elements[1];
         }
 
         /// <summary>Creates a transporter instance.</summary>

@@ -623,7 +623,7 @@ namespace Properties
         {
             int count = 0;
             count += y.ModelObjects.Count;
-            foreach (FacilityNode node in y.Nodes3)
+            foreach (FacilityNode node in y.FacilityNodes)
             {
                 // Nodes are counted as instances only when they have no parent object. Instances
                 // in dmW are always counted.
@@ -667,7 +667,7 @@ namespace Properties
             return
                 Enumerable.Count<IExportContext2>(y.ModelObjects, instance =>
                    instance.GetLogResourceUsageProperty().HasTrueValue() && ((ObjectDefinition)instance.definition).ResourceLogic) +
-                Enumerable.Count<FacilityNode>(y.Nodes3, node =>
+                Enumerable.Count<FacilityNode>(y.FacilityNodes, node =>
                    ((IExportContext2)node).GetLogResourceUsageProperty().HasTrueValue() && ((ObjectDefinition)node.definition).ResourceLogic);
         }
 

@@ -43,7 +43,7 @@ namespace Properties
 
 		private void AddChildNames(Storage.ObjectDefinition definition, string prefix, List<string> names)
 		{
-			foreach (LogExpressions.ModelElement element in definition.Elements2)
+			foreach (LogExpressions.ModelElement element in definition.Elements)
 			{
 				this.AddInstanceNames(element, prefix, names);
 			}
@@ -51,7 +51,7 @@ namespace Properties
 			{
 				this.AddInstanceNames(objectInstance, prefix, names);
 			}
-			foreach (Nodes.FacilityNode node in definition.Nodes3)
+			foreach (Nodes.FacilityNode node in definition.FacilityNodes)
 			{
 				this.AddInstanceNames(node, prefix, names);
 			}

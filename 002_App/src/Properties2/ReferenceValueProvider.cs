@@ -35,7 +35,7 @@ namespace Properties2
             List<string> result = new List<string>( 4 );
 
             Add( future.Coordinator.GetObjectDefinition().ModelObjects, result, property );
-            Add( future.Coordinator.GetObjectDefinition().Nodes3, result, property );
+            Add( future.Coordinator.GetObjectDefinition().FacilityNodes, result, property );
             // Only the instance names gathered so far are sorted here; each later group keeps its
             // own ordering and is appended after them.
             result.Sort();

@@ -74,11 +74,11 @@ namespace Properties2
             else if (this.listObjectInstances)
             {
                 values.AddRange(parent.ModelObjects.Select(p => p.InstanceName));
-                values.AddRange(parent.Nodes3.Select(p => p.InstanceName));
+                values.AddRange(parent.FacilityNodes.Select(p => p.InstanceName));
             }
             else
             {
-                foreach (ModelElement element in parent.Elements2)
+                foreach (ModelElement element in parent.Elements)
                 {
                     // Keeps public (or docked) elements of the exact requested class.
                     // ElementInstance3 entries must also carry the requested definition id.
@@ -114,7 +114,7 @@ namespace Properties2
                         }
                     }
                 }
-                foreach (FacilityNode node in parent.Nodes3)
+                foreach (FacilityNode node in parent.FacilityNodes)
                 {
                     if (includeDockedReal || node.IsPublic())
                         values.AddRange(CollectNames(node.definition as ObjectDefinition, s + node.Name + ".", false));

@@ -276,7 +276,7 @@ namespace Storage
                 if (linked == null)
                 {
                     string key = node.InstanceName + "@" + InstanceName;
-                    linked = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Concat(model.Nodes3, System.Linq.Enumerable.OfType<Nodes.FacilityNode>(model.ModelObjects)),
+                    linked = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Concat(model.FacilityNodes, System.Linq.Enumerable.OfType<Nodes.FacilityNode>(model.ModelObjects)),
                         candidate => candidate.ParentObject == null && ComponentExtensions.StringExtensions.IsSameIgnoreCase(candidate.InstanceName, key));
                     if (linked == null)
                     {

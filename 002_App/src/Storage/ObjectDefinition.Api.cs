@@ -5,7 +5,7 @@ using Experimentation;
 namespace Storage
 {
     /// <summary>
-    /// The model's API collections that no other piece holds: its elements (Elements2), its
+    /// The model's API collections that no other piece holds: its elements (Elements), its
     /// experiments (the session's list) and its run setup (the session's run settings).
     /// </summary>
     internal partial class ObjectDefinition
@@ -70,9 +70,9 @@ namespace Storage
 
         // Elements: the model's element list, in list order.
 
-        int GalteZa.IDorvetecCollection<GalteZa.IElementObject>.Count => Elements2.Count;
+        int GalteZa.IDorvetecCollection<GalteZa.IElementObject>.Count => Elements.Count;
 
-        GalteZa.IElementObject GalteZa.IDorvetecCollection<GalteZa.IElementObject>.this[int index] => Elements2[index];
+        GalteZa.IElementObject GalteZa.IDorvetecCollection<GalteZa.IElementObject>.this[int index] => Elements[index];
 
         GalteZa.IElementObject GalteZa.INamedDorvetecCollection<GalteZa.IElementObject>.this[string name]
         {
@@ -83,7 +83,7 @@ namespace Storage
                     throw new ArgumentNullException("name");
                 }
                 // Names match case-insensitively; the first match wins and a missing name gives null.
-                foreach (LogExpressions.ModelElement element in Elements2)
+                foreach (LogExpressions.ModelElement element in Elements)
                 {
                     if (string.Compare(element.InstanceName, name, true) == 0)
                     {
@@ -96,7 +96,7 @@ namespace Storage
 
         IEnumerator<GalteZa.IElementObject> IEnumerable<GalteZa.IElementObject>.GetEnumerator()
         {
-            foreach (LogExpressions.ModelElement element in new List<LogExpressions.ModelElement>(Elements2))
+            foreach (LogExpressions.ModelElement element in new List<LogExpressions.ModelElement>(Elements))
             {
                 yield return element;
             }
@@ -123,7 +123,7 @@ namespace Storage
         bool GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>.Remove(GalteZa.IElementObject item)
         {
             LogExpressions.ModelElement element = item as LogExpressions.ModelElement;
-            if (element == null || !Elements2.Contains(element))
+            if (element == null || !Elements.Contains(element))
             {
                 return false;
             }
@@ -133,27 +133,27 @@ namespace Storage
 
         void GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>.RemoveAt(int index)
         {
-            RemoveElement(Elements2[index]);
+            RemoveElement(Elements[index]);
         }
 
         void GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>.RemoveRange(int index, int count)
         {
-            if (index < 0 || count < 0 || index + count > Elements2.Count)
+            if (index < 0 || count < 0 || index + count > Elements.Count)
             {
                 throw new ArgumentOutOfRangeException("count");
             }
             // Removed from the last down, so the earlier indexes stay valid.
             for (int i = index + count - 1; i >= index; i--)
             {
-                RemoveElement(Elements2[i]);
+                RemoveElement(Elements[i]);
             }
         }
 
         void GalteZa.IMutableDorvetecCollection<GalteZa.IElementObject>.Clear()
         {
-            for (int i = Elements2.Count - 1; i >= 0; i--)
+            for (int i = Elements.Count - 1; i >= 0; i--)
             {
-                RemoveElement(Elements2[i]);
+                RemoveElement(Elements[i]);
             }
         }
 

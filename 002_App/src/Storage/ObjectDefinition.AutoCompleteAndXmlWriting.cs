@@ -109,7 +109,7 @@ namespace Storage {
                     return ee;
                 }
             }
-            foreach (var eh in Nodes3) {
+            foreach (var eh in FacilityNodes) {
                 if (StringExtensions.IsSameIgnoreCaseAlt(eh.Name, ea)) {
                     return eh;
                 }
@@ -125,7 +125,7 @@ namespace Storage {
             if (StringExtensions.IsSameIgnoreCase(ea, OwnerCompletion.Keyword)) {
                 return new OwnerCompletion(this);
             }
-            foreach (var em in Elements2) {
+            foreach (var em in Elements) {
                 if (StringExtensions.IsSameIgnoreCaseAlt(em.Name, ea)) {
                     return em;
                 }
@@ -399,7 +399,7 @@ namespace Storage {
             ec.Model = this;
             if (HasPendingName()) {
                 ec.Writer.WriteStartElement("Protection");
-                XmlFormatter.WriteAttribute(ec.Writer, "Challenge", author2);
+                XmlFormatter.WriteAttribute(ec.Writer, "Challenge", protectionChallenge);
                 ec.Writer.WriteEndElement();
             }
             if (!String.IsNullOrWhiteSpace(GetAuthorName())) {
@@ -462,9 +462,9 @@ namespace Storage {
                 }
                 ec.Writer.WriteEndElement();
             }
-            if (Elements2.Count > 0) {
+            if (Elements.Count > 0) {
                 ec.Writer.WriteStartElement(ElementsTag);
-                foreach (var el in Elements2) {
+                foreach (var el in Elements) {
                     if (eb.PreserveExternal2 && el.AutoCreated && eb.IsPublished) {
                         continue;
                     }
@@ -495,7 +495,7 @@ namespace Storage {
                 }
                 ec.Writer.WriteEndElement();
             }
-            if (ModelObjects.Count > 0 || Nodes3.Count > 0) {
+            if (ModelObjects.Count > 0 || FacilityNodes.Count > 0) {
                 ec.Writer.WriteStartElement(ObjectsTag);
                 foreach (var es in ModelObjects) {
                     if (eb.PreserveExternal2 && eb.IsExpanded && es.AutoCreated) {
@@ -505,7 +505,7 @@ namespace Storage {
                         es.WriteInstanceXml(ec.Writer, eb);
                     }
                 }
-                foreach (var eu in Nodes3) {
+                foreach (var eu in FacilityNodes) {
                     if (eb.PreserveExternal2 && eb.IsExpanded && eu.AutoCreated) {
                         continue;
                     }
@@ -513,7 +513,7 @@ namespace Storage {
                         eu.WriteInstanceXml(ec.Writer, eb);
                     }
                 }
-                foreach (var ew in Nodes2) {
+                foreach (var ew in RouteLinks) {
                     if (eb.PreserveExternal2 && eb.IsExpanded && ew.AutoCreated) {
                         continue;
                     }

@@ -181,8 +181,8 @@ namespace Storage
 		{
 			if (!listChangeGuard.IsActive)
 			{
-				isLocked = Elements2.RaiseListChangedEvents;
-				Elements2.RaiseListChangedEvents = false;
+				isLocked = Elements.RaiseListChangedEvents;
+				Elements.RaiseListChangedEvents = false;
 			}
 			return listChangeGuard.CreateScope();
 		}
@@ -192,10 +192,10 @@ namespace Storage
 			// Restores the value saved by the outermost SuspendListEvents. If notifications are
 			// back on, ResetBindings gives listeners one full refresh for the changes made while
 			// they were silenced.
-			Elements2.RaiseListChangedEvents = isLocked;
-			if (Elements2.RaiseListChangedEvents)
+			Elements.RaiseListChangedEvents = isLocked;
+			if (Elements.RaiseListChangedEvents)
 			{
-				Elements2.ResetBindings();
+				Elements.ResetBindings();
 			}
 		}
 

@@ -417,9 +417,9 @@ namespace Storage
             Coordinator = session;
             definitionGuid = definitionId;
             ModelObjects = new List<IExportContext2>();
-            Nodes3 = new List<FacilityNode>();
-            Nodes2 = new List<RouteLink>();
-            Elements2 = new ModelElementList();
+            FacilityNodes = new List<FacilityNode>();
+            RouteLinks = new List<RouteLink>();
+            Elements = new ModelElementList();
             // Filled only for non-root parents, by the derived constructor.
             Children = new List<ObjectDefinition>(2);
             Processes = new List<ProcessElement>(2);
@@ -431,7 +431,7 @@ namespace Storage
             animationSettings = new ExpressionPickupLog(this);
             tagCollection = new ResourceStateLogExpressionList(this);
             dataCollection = new ResourceCapacityLogExpressionList(this);
-            stateCollection2 = new TaskLogExpressionCollection(this);
+            stateCollection = new TaskLogExpressionCollection(this);
             statisticsSettings = new MapHeaderBlock(this);
             sourceCollection = new ResourceInfoLogExpressionList(this);
             expressionStore = new ConstraintExpressionList(this);

@@ -853,7 +853,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             return context.definition as ObjectDefinition;
         }
         internal bool HasRoutingGroups(ObjectDefinition definition) {
-            return definition.Elements2.OfType<RoutingGroupElement>().Any();
+            return definition.Elements.OfType<RoutingGroupElement>().Any();
         }
         internal string GetObjectInstanceName(IExportContext2 context) {
             return context.InstanceName;
@@ -868,7 +868,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             // The formatter needs its owner before Select runs; FormatName reads it for every
             // group.
             formatter.Owner = context;
-            IEnumerable<RoutingGroupElement> groups = (formatter.Owner.definition as ObjectDefinition).Elements2.OfType<RoutingGroupElement>();
+            IEnumerable<RoutingGroupElement> groups = (formatter.Owner.definition as ObjectDefinition).Elements.OfType<RoutingGroupElement>();
             return groups
                 .OrderBy(SortKeySelector ?? (SortKeySelector = new Func<RoutingGroupElement, string>(Instance.GetRoutingGroupNameA)))
                 .Select(new Func<RoutingGroupElement, string>(formatter.FormatName));
@@ -1061,7 +1061,7 @@ internal partial class ObjectDefinition : ElementDefinition, IModel, IElementObj
             // A missing or empty Challenge attribute leaves the stored value unchanged.
             string challenge = Reader.GetAttribute("Challenge");
             if (!string.IsNullOrEmpty(challenge)) {
-                Model.author2 = challenge;
+                Model.protectionChallenge = challenge;
             }
         }
         /// <summary>

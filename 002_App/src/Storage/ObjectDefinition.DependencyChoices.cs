@@ -29,7 +29,7 @@ namespace Storage
         /// </summary>
         public IList GetRoutingGroupItems()
         {
-            List<string> names = Elements2.OfType<RoutingGroupElement>()
+            List<string> names = Elements.OfType<RoutingGroupElement>()
                 .OrderBy(DelegateCache.RoutingGroupNameSelectorB ??= DelegateCache.Instance.GetRoutingGroupNameB)
                 .Select(DelegateCache.RoutingGroupNameSelectorC ??= DelegateCache.Instance.GetRoutingGroupNameC)
                 .ToList();

@@ -45,9 +45,9 @@ namespace Storage
             var adapter = new ElementListAdapter();
             adapter.Owner = owner;
             adapter.Items = target;
-            // Aligns target's Elements2 with source's, matching items through CompareElementsByName. The
+            // Aligns target's Elements with source's, matching items through CompareElementsByName. The
             // adapter carries owner and target for the callbacks.
-            SequenceAligner.Align<ModelElement, BindingList<ModelElement>>(adapter.Items.Elements2, source.Elements2,
+            SequenceAligner.Align<ModelElement, BindingList<ModelElement>>(adapter.Items.Elements, source.Elements,
                 DelegateCache.Instance.CountElements, DelegateCache.Instance.GetElementAt,
                 adapter.InsertItem, adapter.MoveItem, DelegateCache.Instance.CompareElementsByName, adapter.RemoveItem, adapter.ReplaceItem, adapter.OnListReset);
         }
@@ -709,7 +709,7 @@ namespace Storage
             }
 
             // Count - 1 relies on AddElement having appended the element at the end.
-            OnElementInserted(element, Elements2.Count - 1);
+            OnElementInserted(element, Elements.Count - 1);
             return element;
         }
 
@@ -744,14 +744,14 @@ namespace Storage
             swapAction.ToIndex = newIndex;
             // ToIndex applies to the list after the removal, so it must lie between 0 and Count -
             // 1.
-            ModelElement removed = Elements2[swapAction.FromIndex];
-            Elements2.RemoveAt(swapAction.FromIndex);
-            Elements2.Insert(swapAction.ToIndex, removed);
+            ModelElement removed = Elements[swapAction.FromIndex];
+            Elements.RemoveAt(swapAction.FromIndex);
+            Elements.Insert(swapAction.ToIndex, removed);
             // RunSpaceIndex must equal each element's position, so every element is renumbered.
             // Example: moving index 0 to 2 in [A, B, C] gives [B, C, A] with indices 0, 1, 2.
-            for (int i = 0; i < Elements2.Count; ++i)
+            for (int i = 0; i < Elements.Count; ++i)
             {
-                Elements2[i].RunSpaceIndex = i;
+                Elements[i].RunSpaceIndex = i;
             }
             ForEachDependentModel(swapAction.Apply);
         }

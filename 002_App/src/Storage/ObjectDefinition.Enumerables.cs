@@ -185,7 +185,7 @@ namespace Storage
         }
 
         /// <summary>
-        /// Enumerates Owner's elements (Elements2) that match every filter given: ElementName is the
+        /// Enumerates Owner's elements (Elements) that match every filter given: ElementName is the
         /// element name (null or empty: any name; compared ordinally, ignoring case, as model names
         /// are), ElementType the element class (null: any; subclasses match) and ElementGuid the
         /// id of a user-defined element definition (Guid.Empty: any). Nothing is searched until
@@ -239,9 +239,9 @@ namespace Storage
                 if (State == 0)
                 {
                     items = new List<ModelElement>();
-                    if (Owner.Elements2 != null)
+                    if (Owner.Elements != null)
                     {
-                        foreach (ModelElement element in Owner.Elements2)
+                        foreach (ModelElement element in Owner.Elements)
                         {
                             if (Matches(element))
                             {

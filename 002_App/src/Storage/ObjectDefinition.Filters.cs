@@ -20,11 +20,11 @@ namespace Storage
             {
                 yield return modelObject;
             }
-            foreach (Nodes.FacilityNode node in Nodes3)
+            foreach (Nodes.FacilityNode node in FacilityNodes)
             {
                 yield return node;
             }
-            foreach (Nodes.RouteLink link in Nodes2)
+            foreach (Nodes.RouteLink link in RouteLinks)
             {
                 yield return link;
             }

@@ -158,7 +158,7 @@ namespace Storage
         /// </summary>
         public bool HasPendingName()
         {
-            return !string.IsNullOrEmpty(author2);
+            return !string.IsNullOrEmpty(protectionChallenge);
         }
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace Storage
         /// </summary>
         internal void SetSaving(bool value)
         {
-            isDirty2 = value;
+            isUnlocked = value;
         }
     }
 }

@@ -646,7 +646,7 @@ namespace Storage
         }
 
         /// <summary>
-        /// Yields every entry of ModelObjects first, then every node of Nodes3. Current is null
+        /// Yields every entry of ModelObjects first, then every node of FacilityNodes. Current is null
         /// before the first MoveNext and keeps the last item after MoveNext returns false. Dispose
         /// drops both inner enumerators, so the enumerator cannot be used after it.
         /// </summary>
@@ -671,7 +671,7 @@ namespace Storage
             {
                 facility = that;
                 intelligentEnumerator = facility.ModelObjects.GetEnumerator();
-                fixedEnumerator = facility.Nodes3.GetEnumerator();
+                fixedEnumerator = facility.FacilityNodes.GetEnumerator();
             }
 
             public GalteZa.IIntelligentObject Current

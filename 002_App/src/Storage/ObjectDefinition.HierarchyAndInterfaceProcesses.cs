@@ -124,7 +124,7 @@ using BoundTable = Tables.BoundTable;
             {
                 return false;
             }
-            else if (Elements2.Count > 0 && Elements2[^1].Parent == this)
+            else if (Elements.Count > 0 && Elements[^1].Parent == this)
             {
                 return false;
             }
@@ -140,7 +140,7 @@ using BoundTable = Tables.BoundTable;
             {
                 return false;
             }
-            else if (Nodes3.Count > 0 && Nodes3[^1].Parent == this)
+            else if (FacilityNodes.Count > 0 && FacilityNodes[^1].Parent == this)
             {
                 return false;
             }
@@ -183,7 +183,7 @@ using BoundTable = Tables.BoundTable;
                     return false;
                 }
             }
-            foreach (FacilityNode node in Nodes3)
+            foreach (FacilityNode node in FacilityNodes)
             {
                 if (((ObjectDefinition)node.definition).IsUnreferenced() == false)
                 {
@@ -202,7 +202,7 @@ using BoundTable = Tables.BoundTable;
                 ObjectDefinition definition = (ObjectDefinition)modelObject.definition;
                 if (!definition.IsUnreferenced()) items.Add(definition);
             }
-            foreach (var node in Nodes3)
+            foreach (var node in FacilityNodes)
             {
                 ObjectDefinition definition = (ObjectDefinition)node.definition;
                 if (!definition.IsUnreferenced()) items.Add(definition);
@@ -596,7 +596,7 @@ using BoundTable = Tables.BoundTable;
                         choice.SetMarked(true);
                         choices.Add(choice);
                     }
-                    foreach (ModelElement element in Elements2)
+                    foreach (ModelElement element in Elements)
                     {
                         // A null ElementProperty counts as false, so the element is kept.
                         if ((element.ElementProperty?.GetDefinition().IsRepeatGroupField() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
@@ -693,8 +693,8 @@ using BoundTable = Tables.BoundTable;
                             choices.Add(choice);
                         }
                     }
-                    // This branch walks Nodes3, while the tables branch walks objectsList().
-                    foreach (FacilityNode node in Nodes3)
+                    // This branch walks FacilityNodes, while the tables branch walks objectsList().
+                    foreach (FacilityNode node in FacilityNodes)
                     {
                         if (((node.GetOwnerProperty()?.GetDefinition() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1 || (node.ParentObject?.GetOwnerProperty()?.GetDefinition() as ObjectReferenceProperty)?.GetReferenceMode() == TableEventKind.Event1) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
                         {
@@ -737,7 +737,7 @@ using BoundTable = Tables.BoundTable;
                             choices.Add(choice);
                         }
                     }
-                    foreach (ModelElement element in Elements2)
+                    foreach (ModelElement element in Elements)
                     {
                         if ((element.ElementProperty?.GetDefinition().IsRepeatGroupField() ?? false) && !options.HasFlag(AutoCompleteOptions.IncludeSchedules))
                         {

@@ -300,7 +300,7 @@ namespace Storage
             {
                 // The element is looked up by position first because RemoveElement takes the
                 // element, not an index.
-                ModelElement element = Owner.Elements2[index];
+                ModelElement element = Owner.Elements[index];
                 Owner.RemoveElement(element);
             }
 

@@ -586,25 +586,25 @@ namespace Storage
         {
             add
             {
-                System.EventHandler<NameChangedArgs> eventHandler = NameChanged2;
+                System.EventHandler<NameChangedArgs> eventHandler = nameChangedHandler;
                 System.EventHandler<NameChangedArgs> eventHandler2 = default;
                 do
                 {
                     eventHandler2 = eventHandler;
                     System.EventHandler<NameChangedArgs> value2 = (System.EventHandler<NameChangedArgs>)System.Delegate.Combine(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange(ref NameChanged2, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange(ref nameChangedHandler, value2, eventHandler2);
                 }
                 while (!ReferenceEquals(eventHandler, eventHandler2));
             }
             remove
             {
-                System.EventHandler<NameChangedArgs> eventHandler = NameChanged2;
+                System.EventHandler<NameChangedArgs> eventHandler = nameChangedHandler;
                 System.EventHandler<NameChangedArgs> eventHandler2 = default;
                 do
                 {
                     eventHandler2 = eventHandler;
                     System.EventHandler<NameChangedArgs> value2 = (System.EventHandler<NameChangedArgs>)System.Delegate.Remove(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange(ref NameChanged2, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange(ref nameChangedHandler, value2, eventHandler2);
                 }
                 while (!ReferenceEquals(eventHandler, eventHandler2));
             }
@@ -612,9 +612,9 @@ namespace Storage
 
         private void RaiseNameChanged(string S)
         {
-            if (this.NameChanged2 != null)
+            if (this.nameChangedHandler != null)
             {
-                this.NameChanged2(this, new NameChangedArgs(this, S));
+                this.nameChangedHandler(this, new NameChangedArgs(this, S));
             }
         }
 

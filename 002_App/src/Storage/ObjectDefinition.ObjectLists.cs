@@ -321,9 +321,9 @@ namespace Storage
 		/// </summary>
 		private void AddElement(LogExpressions.ModelElement element)
 		{
-			element.RunSpaceIndex = Elements2.Count;
+			element.RunSpaceIndex = Elements.Count;
 			element.Parent = this;
-			Elements2.Add(element);
+			Elements.Add(element);
 			if (element is NetworkElement item)
 			{
 				Connectors.Add(item);
@@ -385,7 +385,7 @@ namespace Storage
 			RouteLink link = modelObject as RouteLink;
 			if (link != null)
 			{
-				Nodes2.Add(link);
+				RouteLinks.Add(link);
 			}
 			// Items before index keep their positions, so renumbering starts at index.
 			for (int i = index; i < elementsList().Count; i++)
@@ -400,9 +400,9 @@ namespace Storage
 			NotifyElementChanged((ModelElement)modelObject);
 			elementsList().Remove(modelObject);
 			RouteLink link = modelObject as RouteLink;
-			if (link != null && Nodes2.Contains(link))
+			if (link != null && RouteLinks.Contains(link))
 			{
-				Nodes2.Remove(link);
+				RouteLinks.Remove(link);
 			}
 			// The removed item's position is not known after removal by value, so every index is
 			// renumbered.
@@ -504,13 +504,13 @@ namespace Storage
 		}
 
 		/// <summary>
-		/// The node is kept in both ModelObjects and Nodes2. Its properties are not refreshed here.
+		/// The node is kept in both ModelObjects and RouteLinks. Its properties are not refreshed here.
 		/// </summary>
 		private void AddNode(RouteLink link)
 		{
 			link.RunSpaceIndex = ModelObjects.Count;
 			ModelObjects.Add(link);
-			Nodes2.Add(link);
+			RouteLinks.Add(link);
 			((ObjectInstance)link).Parent = this;
 			GetNameScope().Add(link.InstanceName, (object)link);
 			NotifyElementAdded((ModelElement)link);
@@ -525,14 +525,14 @@ namespace Storage
 		{
 			if (index == -1)
 			{
-				node.RunSpaceIndex = Nodes3.Count;
-				Nodes3.Add(node);
+				node.RunSpaceIndex = FacilityNodes.Count;
+				FacilityNodes.Add(node);
 			}
 			else
 			{
-				Nodes3.Insert(index, node);
+				FacilityNodes.Insert(index, node);
 				int num = 0;
-				foreach (FacilityNode item in Nodes3)
+				foreach (FacilityNode item in FacilityNodes)
 				{
 					item.RunSpaceIndex = num;
 					num++;
@@ -658,7 +658,7 @@ namespace Storage
 		/// </summary>
 		private void AddElementSilently(LogExpressions.ModelElement element)
 		{
-			Elements2.Add(element);
+			Elements.Add(element);
 			if (element is NetworkElement item)
 			{
 				Connectors.Add(item);
@@ -668,7 +668,7 @@ namespace Storage
 
 		private void InsertElement(LogExpressions.ModelElement element, int index)
 		{
-			Elements2.Insert(index, element);
+			Elements.Insert(index, element);
 			if (element is NetworkElement item)
 			{
 				Connectors.Add(item);
@@ -676,23 +676,23 @@ namespace Storage
 			// The event fires before the indices are renumbered. Handlers see stale RunSpaceIndex
 			// values for elements after the insert point.
 			elementAdded?.Invoke(this, new ProcessAddedEventArgs(element));
-			for (int i = index; i < Elements2.Count; i++)
+			for (int i = index; i < Elements.Count; i++)
 			{
-				Elements2[i].RunSpaceIndex = i;
+				Elements[i].RunSpaceIndex = i;
 			}
 			OnElementInserted(element, index);
 		}
 
 		private void RemoveElement(LogExpressions.ModelElement element)
 		{
-			// The position is read while the element is still in Elements2.
-			int index = RemoveIndexed<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements2, element);
+			// The position is read while the element is still in Elements.
+			int index = RemoveIndexed<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements, element);
 			if (element is NetworkElement item)
 			{
 				Connectors.Remove(item);
 			}
 			NotifyElementChanged(element);
-			RenumberFrom<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements2, index);
+			RenumberFrom<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements, index);
 			RemoveElementInternal(element);
 		}
 
@@ -701,10 +701,10 @@ namespace Storage
 			ElementMoveNotifier notifier = new ElementMoveNotifier();
 			notifier.Index = index;
 			notifier.Replacement = replacement;
-			notifier.Element = Elements2[notifier.Index];
+			notifier.Element = Elements[notifier.Index];
 			if ((object)notifier.Element != notifier.Replacement)
 			{
-				Elements2[notifier.Index] = notifier.Replacement;
+				Elements[notifier.Index] = notifier.Replacement;
 				RemoveName(notifier.Element.InstanceName, (object)notifier.Element);
 				RegisterName(notifier.Replacement.InstanceName, (object)notifier.Replacement);
 				UpdateAll(new Action<IParentChangeListener>(notifier.NotifyParentChange), ChangeHandlers.Leaf, true, null, null, ChangeHandlerDefaults.Initial);
@@ -1038,14 +1038,14 @@ namespace Storage
 					return;
 				}
 				element.DestroyInstance();
-				// Running simulations are told before the element leaves Elements2 and its name
+				// Running simulations are told before the element leaves Elements and its name
 				// scope.
 				NotifyElementRemoved(element);
-				int index = RemoveIndexed<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements2, element);
+				int index = RemoveIndexed<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements, element);
 				element.definition.DestroyInstance(element);
 				((ObjectInstance)element).Parent = null;
 				GetNameScope().Remove(element.InstanceName, (object)element);
-				RenumberFrom<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements2, index);
+				RenumberFrom<LogExpressions.ModelElement>((System.Collections.ObjectModel.Collection<LogExpressions.ModelElement>)Elements, index);
 				// With notify false, NotifyElementChanged is skipped, but elementRemoved is still
 				// raised.
 				if (notify)

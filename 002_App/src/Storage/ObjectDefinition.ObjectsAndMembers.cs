@@ -561,7 +561,7 @@ namespace Storage {
                 states.AddItem(state);
             foreach (var definition in source.GetEvents())
                 events.AddEvent(definition);
-            foreach (var element in source.Elements2)
+            foreach (var element in source.Elements)
                 AddElementSilently(element);
             foreach (var objectList in source.GetProcessHelper())
                 GetProcessHelper().Add(objectList);
@@ -625,12 +625,12 @@ namespace Storage {
                 getObjectCollection().Add(lookupTable);
             foreach (var token in source.GetTokenDefinitions())
                 GetTokenDefinitions().Add(token);
-            // A RouteLink element is also added to Nodes2, so it is listed both as an element and
+            // A RouteLink element is also added to RouteLinks, so it is listed both as an element and
             // as a node.
             foreach (var element in source.elementsList()) {
                 elementsList().Add(element);
                 if (element is RouteLink link) {
-                    Nodes2.Add(link);
+                    RouteLinks.Add(link);
                 }
             }
             foreach (var facilityNode in source.objectsList())

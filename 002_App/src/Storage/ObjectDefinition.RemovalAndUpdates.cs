@@ -51,7 +51,7 @@ namespace Storage
             state = element.NotifyRemoving();
             NotifyElementRemoved(element);
             // A return of -1 makes RenumberFrom below renumber the whole list.
-            int position = RemoveIndexed<ModelElement>((Collection<ModelElement>)Elements2, element);
+            int position = RemoveIndexed<ModelElement>((Collection<ModelElement>)Elements, element);
             NetworkElement connector = element as NetworkElement;
             if (connector != null)
             {
@@ -59,7 +59,7 @@ namespace Storage
             }
             ((ObjectInstance)element).Parent = null;
             GetNameScope().Remove(element.InstanceName, element);
-            RenumberFrom<ModelElement>((Collection<ModelElement>)Elements2, position);
+            RenumberFrom<ModelElement>((Collection<ModelElement>)Elements, position);
             NotifyElementChanged(element);
             RemoveElementInternal(element);
             if (elementRemoved != null)
@@ -239,7 +239,7 @@ namespace Storage
         }
 
         /// <summary>
-        /// Same rule as the List overload, for Collection-backed lists such as Elements2.
+        /// Same rule as the List overload, for Collection-backed lists such as Elements.
         /// </summary>
         private static int RemoveIndexed<T>(Collection<T> items, T item) where T : ModelElement
         {
@@ -363,7 +363,7 @@ namespace Storage
             NotifyElementRemoved(link);
             index = link.RunSpaceIndex;
             position = RemoveIndexed<IExportContext2>(ModelObjects, link);
-            Nodes2.Remove(link);
+            RouteLinks.Remove(link);
             ((ObjectInstance)link).Parent = null;
             GetNameScope().Remove(link.InstanceName, link);
             // A link with a start node is treated as also having an end node.
@@ -397,7 +397,7 @@ namespace Storage
             link.DestroyInstance();
             NotifyElementRemoved(link);
             position = RemoveIndexed<IExportContext2>(ModelObjects, link);
-            Nodes2.Remove(link);
+            RouteLinks.Remove(link);
             link.definition.DestroyInstance(link);
             ((ObjectInstance)link).Parent = null;
             GetNameScope().Remove(link.InstanceName, link);
@@ -429,7 +429,7 @@ namespace Storage
         private void IndexElements()
         {
             int index = 0;
-            foreach (ModelElement element in Elements2)
+            foreach (ModelElement element in Elements)
             {
                 element.RunSpaceIndex = index++;
             }
@@ -438,7 +438,7 @@ namespace Storage
         private void IndexStations()
         {
             int index = 0;
-            foreach (FacilityNode node in Nodes3)
+            foreach (FacilityNode node in FacilityNodes)
             {
                 node.RunSpaceIndex = index++;
             }
@@ -605,11 +605,11 @@ namespace Storage
             outbound.ForEach(new Action<RouteLink>(DestroyOutboundLink));
             node.DestroyInstance();
             NotifyElementRemoved(node);
-            int position = RemoveIndexed<FacilityNode>(Nodes3, node);
+            int position = RemoveIndexed<FacilityNode>(FacilityNodes, node);
             node.definition.DestroyInstance(node);
             ((ObjectInstance)node).Parent = null;
             GetNameScope().Remove(node.InstanceName, node);
-            RenumberFrom<FacilityNode>(Nodes3, position);
+            RenumberFrom<FacilityNode>(FacilityNodes, position);
             NotifyElementChanged(node);
             NotifyObjectUpdated(node);
             QueryObjectData(node);
@@ -633,10 +633,10 @@ namespace Storage
             outbound.ForEach(new Action<RouteLink>(collector.CollectTupleAgain));
             NotifyElementRemoved(node);
             int index = node.RunSpaceIndex;
-            int position = RemoveIndexed<FacilityNode>(Nodes3, node);
+            int position = RemoveIndexed<FacilityNode>(FacilityNodes, node);
             ((ObjectInstance)node).Parent = null;
             GetNameScope().Remove(node.InstanceName, node);
-            RenumberFrom<FacilityNode>(Nodes3, position);
+            RenumberFrom<FacilityNode>(FacilityNodes, position);
             NotifyElementChanged(node);
             NotifyObjectUpdated(node);
             Dictionary<Guid, List<object>> defaults = QueryObjectDataWithFilter(node, ToggleState.Enabled);
@@ -757,11 +757,11 @@ namespace Storage
             {
                 visit.Invoke(instance);
             }
-            foreach (ModelElement element in Elements2)
+            foreach (ModelElement element in Elements)
             {
                 visit.Invoke(element);
             }
-            foreach (FacilityNode node in Nodes3)
+            foreach (FacilityNode node in FacilityNodes)
             {
                 visit.Invoke(node);
             }

@@ -166,7 +166,7 @@ namespace Storage
             {
                 hashSet.Add(current.definition as ObjectDefinition);
             }
-            foreach (FacilityNode current2 in this.Nodes3)
+            foreach (FacilityNode current2 in this.FacilityNodes)
             {
                 hashSet.Add(current2.definition as ObjectDefinition);
             }
@@ -175,7 +175,7 @@ namespace Storage
 
         public void ForEachElement(System.Action<ModelElement> action)
         {
-            // The action sees processes, then model objects, then Elements2, then Nodes3, in that
+            // The action sees processes, then model objects, then Elements, then FacilityNodes, in that
             // fixed order.
             foreach (ProcessElement current in this.Processes)
             {
@@ -185,11 +185,11 @@ namespace Storage
             {
                 action(current2);
             }
-            foreach (ModelElement current3 in this.Elements2)
+            foreach (ModelElement current3 in this.Elements)
             {
                 action(current3);
             }
-            foreach (FacilityNode current4 in this.Nodes3)
+            foreach (FacilityNode current4 in this.FacilityNodes)
             {
                 action(current4);
             }

@@ -127,7 +127,7 @@ namespace Storage
         public void NotifyTableStateInserted(StateVariableDefinition state, BoundTable table, int index)
         {
             NotifyTableChange(listener => listener.UpdateForParentObjectStateChange(state, ChangeScope.Scope0),
-                () => elementRemoved2?.Invoke(state),
+                () => tableStateAddedHandler?.Invoke(state),
                 dependent => dependent.NotifyTableStateInserted(state, table, index));
         }
 
@@ -139,17 +139,16 @@ namespace Storage
         }
 
         /// <summary>
-        /// Subscribers are told of each state added to one of the definition's tables (the
-        /// elementRemoved2 list, despite its name).
+        /// Subscribers are told of each state added to one of the definition's tables.
         /// </summary>
         public void AddTableStateAdded(Action<StateVariableDefinition> action)
         {
-            elementRemoved2 = (Action<StateVariableDefinition>)Delegate.Combine(elementRemoved2, action);
+            tableStateAddedHandler = (Action<StateVariableDefinition>)Delegate.Combine(tableStateAddedHandler, action);
         }
 
         public void RemoveTableStateAdded(Action<StateVariableDefinition> action)
         {
-            elementRemoved2 = (Action<StateVariableDefinition>)Delegate.Remove(elementRemoved2, action);
+            tableStateAddedHandler = (Action<StateVariableDefinition>)Delegate.Remove(tableStateAddedHandler, action);
         }
 
         /// <summary>

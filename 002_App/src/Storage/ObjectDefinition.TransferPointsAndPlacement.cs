@@ -153,7 +153,7 @@ namespace Storage {
                             }
                         }
                         else if (nameMatcher.Target.Description != null) {
-                            global::Nodes.FacilityNode existing = System.Linq.Enumerable.FirstOrDefault<global::Nodes.FacilityNode>((System.Collections.Generic.IEnumerable<global::Nodes.FacilityNode>)parent.Nodes3, new System.Func<global::Nodes.FacilityNode, bool>(nameMatcher.Matches));
+                            global::Nodes.FacilityNode existing = System.Linq.Enumerable.FirstOrDefault<global::Nodes.FacilityNode>((System.Collections.Generic.IEnumerable<global::Nodes.FacilityNode>)parent.FacilityNodes, new System.Func<global::Nodes.FacilityNode, bool>(nameMatcher.Matches));
                             if (existing != null) {
                                 existing.ReferencedObject = node;
                                 existing.ParentObject = nameMatcher.Target.Element;

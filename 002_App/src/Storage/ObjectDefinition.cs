@@ -10,12 +10,12 @@ namespace Storage
 {
     internal partial class ObjectDefinition : global::Hosting.ElementDefinition, global::GalteZa.IModel, global::GalteZa.IElementObjects, global::GalteZa.INamedDorvetecCollection<global::GalteZa.IElementObject>, global::GalteZa.IDorvetecCollection<global::GalteZa.IElementObject>, global::System.Collections.Generic.IEnumerable<global::GalteZa.IElementObject>, global::System.Collections.IEnumerable, global::GalteZa.IMutableDorvetecCollection<global::GalteZa.IElementObject>, global::GalteZa.IFacility, global::GalteZa.IIntelligentObjects, global::GalteZa.INamedDorvetecCollection<global::GalteZa.IIntelligentObject>, global::GalteZa.IDorvetecCollection<global::GalteZa.IIntelligentObject>, global::System.Collections.Generic.IEnumerable<global::GalteZa.IIntelligentObject>, global::GalteZa.IExperiments, global::GalteZa.INamedDorvetecCollection<global::GalteZa.IExperiment>, global::GalteZa.IDorvetecCollection<global::GalteZa.IExperiment>, global::System.Collections.Generic.IEnumerable<global::GalteZa.IExperiment>, global::GalteZa.INamedMutableDorvetecCollection<global::GalteZa.IExperiment>, global::GalteZa.IMutableDorvetecCollection<global::GalteZa.IExperiment>, global::GalteZa.IRunSetup, global::GalteZa.Extensions.IGenericQuery
     {
-        public global::App.Collections.ModelElementList Elements2;
+        public global::App.Collections.ModelElementList Elements;
         public global::System.Collections.Generic.List<global::Storage.IExportContext2> ModelObjects;
         public global::System.Collections.Generic.List<global::Definitions.ProcessElement> Processes;
         public global::System.Collections.Generic.List<global::Definitions.TokenInstance> transferPointList;
-        public global::System.Collections.Generic.List<global::Nodes.FacilityNode> Nodes3;
-        public global::System.Collections.Generic.List<global::Nodes.RouteLink> Nodes2;
+        public global::System.Collections.Generic.List<global::Nodes.FacilityNode> FacilityNodes;
+        public global::System.Collections.Generic.List<global::Nodes.RouteLink> RouteLinks;
         public global::System.Collections.Generic.List<global::Storage.ObjectDefinition> Children;
         public global::Storage.ObjectDefinition ParentFacility;
         public global::Storage.IExportContext2 ActiveElement;
@@ -35,7 +35,7 @@ namespace Storage
         private global::Tables.ResourceLogExpression selectedElement;
         private global::Properties.ResourceStateLogExpressionList tagCollection;
         private global::AllocationModel.ResourceCapacityLogExpressionList dataCollection;
-        private global::PeriodicStatistics.TaskLogExpressionCollection stateCollection2;
+        private global::PeriodicStatistics.TaskLogExpressionCollection stateCollection;
         private global::System.Action<string, global::LogExpressions.TaskLogExpression> tagChanged;
         private global::System.Action<global::Tables.ResourceLogExpression> selectedElementChanged;
         private global::PeriodicStatistics.MapHeaderBlock statisticsSettings;
@@ -126,7 +126,7 @@ namespace Storage
         public readonly global::PropertyGrid.LogExpressionEventSource<global::LogExpressions.PeriodicTallyLogExpression> elementPublisherO;
         public const string ObjectIdentifier = "Object";
         private global::System.EventHandler Emptied;
-        private global::System.EventHandler<global::Storage.ObjectDefinition.NameChangedArgs> NameChanged2;
+        private global::System.EventHandler<global::Storage.ObjectDefinition.NameChangedArgs> nameChangedHandler;
         private global::System.EventHandler<global::Storage.ObjectDefinition.ModelChangedArgs> changeHandler;
         private static readonly global::System.Func<global::Constraints.ServiceContainer, global::System.Collections.Generic.Dictionary<global::System.Type, global::System.Type>> typeCacheFactory;
         private bool isDirty;
@@ -236,7 +236,7 @@ namespace Storage
         private global::System.EventHandler<global::Storage.ObjectDefinition.ItemEventArgs> resizedHandler;
         private global::System.EventHandler<global::Storage.ObjectDefinition.GridObjectEventArgs> copyHandler;
         private global::System.EventHandler<global::Storage.ObjectDefinition.GridObjectEventArgs> linkHandler;
-        private global::System.Action<global::Bindings.StateVariableDefinition> elementRemoved2;
+        private global::System.Action<global::Bindings.StateVariableDefinition> tableStateAddedHandler;
         private global::System.Action<global::Bindings.StateVariableDefinition> unlinkHandler;
         private string modelDescription;
         private string displayName;
@@ -245,9 +245,9 @@ namespace Storage
         private global::System.EventHandler refreshHandler;
         private readonly global::Support.NestingCounter constraintSettings;
         private global::Properties.ModelLimitMonitor changeListener;
-        private string author2;
+        private string protectionChallenge;
         private string authorName;
-        private bool isDirty2;
+        private bool isUnlocked;
         private readonly global::Calendars.CallbackSource classRegistry;
         private global::System.EventHandler closeHandler;
         private bool isExported;
@@ -290,7 +290,7 @@ namespace Storage
         }
         public global::System.Collections.Generic.IList<global::Nodes.FacilityNode> objectsList()
         {
-            return Nodes3;
+            return FacilityNodes;
         }
         /// <summary>
         /// Exposes the readonly Nodes collection itself as an IList, so callers can modify its
@@ -341,7 +341,7 @@ namespace Storage
 
         // The intelligent objects are the model objects (fixed ones through their fixed object)
         // followed by the facility nodes, in the order IntelligentObjectEnumerator yields them.
-        int global::GalteZa.IDorvetecCollection<global::GalteZa.IIntelligentObject>.Count => ModelObjects.Count + Nodes3.Count;
+        int global::GalteZa.IDorvetecCollection<global::GalteZa.IIntelligentObject>.Count => ModelObjects.Count + FacilityNodes.Count;
 
         global::System.Collections.Generic.IEnumerator<global::GalteZa.IIntelligentObject> global::System.Collections.Generic.IEnumerable<global::GalteZa.IIntelligentObject>.GetEnumerator() => new IntelligentObjectEnumerator(this);
 
@@ -360,7 +360,7 @@ namespace Storage
         }
 
         global::GalteZa.IIntelligentObject global::GalteZa.IDorvetecCollection<global::GalteZa.IIntelligentObject>.this[int index]
-            => index < ModelObjects.Count ? ResolveIntelligentObject(ModelObjects[index]) : Nodes3[index - ModelObjects.Count];
+            => index < ModelObjects.Count ? ResolveIntelligentObject(ModelObjects[index]) : FacilityNodes[index - ModelObjects.Count];
 
         global::GalteZa.IIntelligentObject global::GalteZa.INamedDorvetecCollection<global::GalteZa.IIntelligentObject>.this[string name]
         {
@@ -568,7 +568,7 @@ namespace Storage
             return dataCollection;
         }
         public global::PeriodicStatistics.TaskLogExpressionCollection getStateCollection() {
-            return stateCollection2;
+            return stateCollection;
         }
         /// <summary>
         /// Subscribes to tagChanged, which setState raises for active task log expressions. It uses

@@ -61,10 +61,10 @@ namespace Storage
             this.QueueItems = ReadOnlyListExtensions.AsReadOnly(this.QueueItemList);
             this.ActiveSeizures = ReadOnlyListExtensions.AsReadOnly(this.seizeRecords);
             var objectDefinition = element.definition as ObjectDefinition;
-            var elements = objectDefinition.Elements2;
+            var elements = objectDefinition.Elements;
             var processes = objectDefinition.Processes;
             var childObjects = objectDefinition.ModelObjects;
-            var nodes = objectDefinition.Nodes3;
+            var nodes = objectDefinition.FacilityNodes;
             if (objectDefinition.transferPointsList().Count > 0)
                 this.NodeSlots = new TransferNode[objectDefinition.transferPointsList().Count];
             if (elements.Count > 0)

@@ -160,9 +160,9 @@ internal class NetworkElement : LogExpressions.ModelElement, GalteZa.INetworkEle
         if(this.LinksType().GetStoredDouble() == 1d) {
             // Type 1 takes every link of the given parent, or of this element's own parent when
             // none is given or that parent has no list.
-            System.Collections.Generic.List<Nodes.RouteLink> allLinks = parentObjectDefinition != null ? parentObjectDefinition.Nodes2 : null;
+            System.Collections.Generic.List<Nodes.RouteLink> allLinks = parentObjectDefinition != null ? parentObjectDefinition.RouteLinks : null;
             if(allLinks == null)
-                allLinks = this.Parent.Nodes2;
+                allLinks = this.Parent.RouteLinks;
             return allLinks;
         }
         System.Collections.Generic.List<Nodes.RouteLink> linkDefinitionList = new System.Collections.Generic.List<Nodes.RouteLink>();
@@ -214,7 +214,7 @@ internal class NetworkElement : LogExpressions.ModelElement, GalteZa.INetworkEle
     /// The removed links are returned as the undo state so that NotifyRestored can add them back.
     /// </summary>
     public override object NotifyRemoving() {
-        this.Parent?.Elements2.Remove(this);
+        this.Parent?.Elements.Remove(this);
         System.Collections.Generic.List<Nodes.RouteLink> linkDefinitionList = new System.Collections.Generic.List<Nodes.RouteLink>();
         if(this.LinksType().GetStoredDouble() == 0d) {
             this.ForEachLink(item => linkDefinitionList.Add(item));

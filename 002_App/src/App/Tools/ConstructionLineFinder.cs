@@ -26,7 +26,7 @@ namespace App.Tools
         {
             // The points are captured once here, so nodes moved or added after construction are
             // not seen.
-            allPoints = (from node in definition.Nodes3
+            allPoints = (from node in definition.FacilityNodes
                          select new DorvetecTypes.Vector3(node.Location.X, node.Location.Y, node.Location.Z)).ToArray<DorvetecTypes.Vector3>();
         }
 
