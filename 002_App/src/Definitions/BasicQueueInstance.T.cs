@@ -328,7 +328,7 @@ internal class QueueState<X> : EntityKind
 
     private void RemoveQueueItemAndNotifyCore(QueueEntry<X> queueNode)
     {
-        queueNode.AssociatedObjectRunSpace?.RemoveQueueItem2(queueNode);
+        queueNode.AssociatedObjectRunSpace?.RemoveQueueItem(queueNode);
         statistics?.RecordDeparture(queueNode);
         queueItemRemoved?.Invoke(this, new ResourceEventArgs(this, queueNode));
         NotifyQueueItemRemovedCore(queueNode);

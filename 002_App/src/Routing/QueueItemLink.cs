@@ -49,7 +49,7 @@ namespace Routing
 
 		/// <summary>
 		/// The associated object is being destroyed and clears its queue item list: the item is
-		/// no longer listed there, so a later RemoveQueueItem2 leaves that list untouched.
+		/// no longer listed there, so a later RemoveQueueItem leaves that list untouched.
 		/// </summary>
 		public virtual void NotifyAssociatedObjectDestroying()
 		{

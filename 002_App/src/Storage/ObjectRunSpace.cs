@@ -413,15 +413,15 @@ namespace Storage
         }
         internal void AddQueueItem(QueueItemLink y)
         {
-            // The stored index lets RemoveQueueItem2 remove the item in constant time by swapping
+            // The stored index lets RemoveQueueItem remove the item in constant time by swapping
             // in the last item.
             y.AssociatedObjectQueueItemListIndex = this.QueueItemList.Count;
             this.QueueItemList.Add(y);
-            // This records the cost reading at entry; RemoveQueueItem2 turns it into the cost
+            // This records the cost reading at entry; RemoveQueueItem turns it into the cost
             // accrued while the item was here.
             y.CostValue = this.Cost.GetCost();
         }
-        internal void RemoveQueueItem2(QueueItemLink y)
+        internal void RemoveQueueItem(QueueItemLink y)
         {
             // When the item is already last, plain removal is enough. A negative index means the
             // item is not listed, and the list is left untouched.
