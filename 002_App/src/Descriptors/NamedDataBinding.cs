@@ -126,7 +126,7 @@ namespace Descriptors
                 name = value;
                 // The table gets the previous name so it can re-key this binding. During
                 // construction, the previous name is null.
-                Table()?.AddBinding2(this, oldName);
+                Table()?.NotifyBindingRenamed(this, oldName);
             }
         }
 

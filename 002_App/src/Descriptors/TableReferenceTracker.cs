@@ -104,7 +104,7 @@ namespace Descriptors
     }
 
     private bool HasKeyColumnReference(BoundTable table) {
-      foreach (TableKeyProperty column in table.GetColumns2()) {
+      foreach (TableKeyProperty column in table.GetReferencingKeyColumns()) {
         if (this.HasReferenceKind(column.KeyTable, StatisticsLevel.Level1)) {
           return true;
         }

@@ -119,11 +119,11 @@ namespace Tables
         }
         public void SetActiveImportBinding(NamedDataBinding value)
         {
-            featureSlot2 = value;
+            activeImportBinding = value;
         }
         public NamedDataBinding ImportBinding
         {
-            get { return featureSlot2; }
+            get { return activeImportBinding; }
         }
         public IEnumerable<NamedDataBinding> GetImportBindings()
         {
@@ -286,7 +286,7 @@ namespace Tables
         {
             if (value is GridDataImporter)
             {
-                return BuildBindingSnapshot(importBindingList, featureSlot2, value);
+                return BuildBindingSnapshot(importBindingList, activeImportBinding, value);
             }
             else if (value is GridDataExporter)
             {
@@ -347,7 +347,7 @@ namespace Tables
             importBindingList.RemoveAll((bind) => (bind.Connector == importer));
             // The active binding is replaced only when it was among the removed bindings;
             // otherwise it stays as it is.
-            if (featureSlot2 != null && !importBindingList.Contains(featureSlot2))
+            if (activeImportBinding != null && !importBindingList.Contains(activeImportBinding))
             {
                 if (importBindingList.Count > 0)
                 {
@@ -387,9 +387,9 @@ namespace Tables
         /// </summary>
         public object CaptureImportState()
         {
-            iconBytes = featureSlot2?.ProviderConfig();
-            dataProviderId = featureSlot2?.ProviderId() ?? Guid.Empty;
-            return SnapshotImportBinding(featureSlot2);
+            iconBytes = activeImportBinding?.ProviderConfig();
+            dataProviderId = activeImportBinding?.ProviderId() ?? Guid.Empty;
+            return SnapshotImportBinding(activeImportBinding);
         }
         public object CaptureExportState()
         {
@@ -440,7 +440,7 @@ namespace Tables
         }
         public object SnapshotImportBinding(NamedDataBinding value)
         {
-            return RemoveBindingFromList(this, value, featureSlot2, importBindingList, SetTableBinding);
+            return RemoveBindingFromList(this, value, activeImportBinding, importBindingList, SetTableBinding);
         }
         public object SnapshotExportBinding(NamedDataBinding value)
         {
@@ -469,7 +469,7 @@ namespace Tables
         }
         public void RestoreImportBinding(object data)
         {
-            RestoreBindingFromSnapshot(data, this, ref featureSlot2, importBindingList);
+            RestoreBindingFromSnapshot(data, this, ref activeImportBinding, importBindingList);
         }
         public void RestoreExportBinding(object data)
         {
@@ -519,12 +519,12 @@ namespace Tables
 
             // The new binding is added and made active before the import scope opens. A canceled
             // import returns without removing it.
-            featureSlot2 = new NamedDataBinding(value, this, pp, newSettings);
+            activeImportBinding = new NamedDataBinding(value, this, pp, newSettings);
 
             int index = importBindingList.Count();
-            importBindingList.Add(featureSlot2);
-            dataProviderId = featureSlot2.ProviderId();
-            iconBytes = featureSlot2.ProviderConfig();
+            importBindingList.Add(activeImportBinding);
+            dataProviderId = activeImportBinding.ProviderId();
+            iconBytes = activeImportBinding.ProviderConfig();
             string message = null;
             // Once the scope reports itself closed, the import is abandoned and Canceled is
             // returned.
@@ -536,7 +536,7 @@ namespace Tables
                 }
                 GridDataSource source = new GridDataSource();
                 source.SetProvider(pp);
-                source.SetSettings(featureSlot2.ProviderConfig());
+                source.SetSettings(activeImportBinding.ProviderConfig());
 
                 ColumnKey result;
                 // The optional wrapper is disposed after the import; a null wrapper is allowed by
@@ -557,7 +557,7 @@ namespace Tables
             Parent.ApplyAllocation(this, index, importBindingList.Count());
             // Success means no message came back. The new binding is returned so the caller can
             // select it.
-            return new ImportResult(message == null, false, message, featureSlot2, false);
+            return new ImportResult(message == null, false, message, activeImportBinding, false);
         }
         /// <summary>
         /// Run when a simulation starts. Only a binding in Scope0 status is imported. Operational
@@ -567,9 +567,9 @@ namespace Tables
         {
             bool hasError = false;
             string _gridDataProviderConnectMsg = null;
-            if (featureSlot2?.GetBindingStatus(GetModelInfo()) == StatisticsScope.Scope0)
+            if (activeImportBinding?.GetBindingStatus(GetModelInfo()) == StatisticsScope.Scope0)
             {
-                GridDataSource gridDataProvider = featureSlot2.BuildSettings(GetModelInfo());
+                GridDataSource gridDataProvider = activeImportBinding.BuildSettings(GetModelInfo());
 
                 ColumnKey result;
 
@@ -590,7 +590,7 @@ namespace Tables
                     hasError = true;
                 }
             }
-            else if ((featureSlot2?.ProviderId() ?? Guid.Empty) != Guid.Empty)
+            else if ((activeImportBinding?.ProviderId() ?? Guid.Empty) != Guid.Empty)
             {
                 hasError = true;
                 _gridDataProviderConnectMsg = "_gridDataProviderID is null";
@@ -611,7 +611,7 @@ namespace Tables
         }
         public bool HasImportData()
         {
-            return (featureSlot2 != null) && featureSlot2.IsBound();
+            return (activeImportBinding != null) && activeImportBinding.IsBound();
         }
         public bool HasExportData()
         {
@@ -646,13 +646,13 @@ namespace Tables
         {
             get
             {
-                return stateFlag10;
+                return timeIndexed;
             }
             set
             {
-                if (stateFlag10 != value)
+                if (timeIndexed != value)
                 {
-                    stateFlag10 = value;
+                    timeIndexed = value;
                     OnPropertyChanged(PropertyNames<BoundTable>.GetPropertyName<bool>(table => table.TimeIndexed));
                 }
             }
@@ -842,11 +842,11 @@ namespace Tables
                 fieldSet.SetPath(value);
                 if (!string.IsNullOrWhiteSpace(fieldSet.ErrorMessage()))
                 {
-                    changeTracker2.SetPropertyError(this, ResourceStrings.TableTimeIndexedIntervalProcessName());
+                    ownerDefinition.SetPropertyError(this, ResourceStrings.TableTimeIndexedIntervalProcessName());
                 }
                 else
                 {
-                    changeTracker2.ClearPropertyError(this, ResourceStrings.TableTimeIndexedIntervalProcessName());
+                    ownerDefinition.ClearPropertyError(this, ResourceStrings.TableTimeIndexedIntervalProcessName());
                 }
                 if (changed)
                 {
@@ -960,7 +960,7 @@ namespace Tables
             {
                 TreeItem timeIndexedItem = new TreeItem(ResourceStrings.TableTimeIndexedName(), advanced, TimeIndexed, false, Dorvetec.PropertyGridFeel.list, ResourceStrings.TableTimeIndexedDescription(), new DelegatedProperty<bool>(() => GetTimeIndexedValue(), (value) => SetTimeIndexedValue(value)));
                 pg.Add(timeIndexedItem);
-                pg.Add(new TreeItem(ResourceStrings.TableTimeIndexedStartingTimeTypeName(), timeIndexedItem, GetStartTimeType(), TableStartTimeType.SameAsRun, Dorvetec.PropertyGridFeel.list, ResourceStrings.TableTimeIndexedStartingTimeTypeDescription(), new DelegatedProperty<TableStartTimeType>(() => GetStartTimeType2(), (value) => SetStartTimeType2(value), null, null, null, () => IsStartTimeTypeVisible(), () => IsStartTimeTypeEditable())));
+                pg.Add(new TreeItem(ResourceStrings.TableTimeIndexedStartingTimeTypeName(), timeIndexedItem, GetStartTimeType(), TableStartTimeType.SameAsRun, Dorvetec.PropertyGridFeel.list, ResourceStrings.TableTimeIndexedStartingTimeTypeDescription(), new DelegatedProperty<TableStartTimeType>(() => GetStartTimeType(), (value) => SetStartTimeType(value), null, null, null, () => IsStartTimeTypeVisible(), () => IsStartTimeTypeEditable())));
                 System.DateTime runStartTime = System.DateTime.MinValue;
                 if (Parent != null && Parent.Coordinator != null)
                 {
@@ -997,11 +997,11 @@ namespace Tables
             if (IsModelEditable() && LicenseManager.Create(GetModelInfo()).IsKeepValuesAllowed())
             {
                 pg.Add(new TreeItem(ResourceStrings.TableKeepValuesBetweenRunsName(), advanced, GetKeepValuesOption(), KeepValuesBetweenRunsOption.Never, Dorvetec.PropertyGridFeel.none, ResourceStrings.TableKeepValuesBetweenRunsDescription()
-                    , new DelegatedProperty<KeepValuesBetweenRunsOption>(() => GetKeepValuesOption2(), (value) => SetKeepValuesOption2(value))));
+                    , new DelegatedProperty<KeepValuesBetweenRunsOption>(() => GetKeepValuesOption(), (value) => SetKeepValuesOption(value))));
             }
             // Both the active import binding and the active export binding add their settings to
             // the grid; a null binding or connector adds nothing.
-            AddBindingProperties(featureSlot2, pg, Parent);
+            AddBindingProperties(activeImportBinding, pg, Parent);
             AddBindingProperties(exportBinding, pg, Parent);
 
             return pg;
@@ -1042,7 +1042,7 @@ namespace Tables
         /// </summary>
         public void NotifyAddInTablePropertyChanged(ImporterItem item, string propName)
         {
-            if (ReferenceEquals(featureSlot2?.Connector, item) || ReferenceEquals(exportBinding?.Connector, item))
+            if (ReferenceEquals(activeImportBinding?.Connector, item) || ReferenceEquals(exportBinding?.Connector, item))
             {
                 OnPropertyChanged(propName);
             }

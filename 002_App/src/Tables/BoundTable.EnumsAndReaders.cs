@@ -220,13 +220,13 @@ namespace Tables
 					// case-sensitive. If several bindings qualify, the last one read wins.
 					if (isDefault || ActiveBindingName == binding.Name)
 					{
-						Table.featureSlot2 = binding;
+						Table.activeImportBinding = binding;
 					}
 					// The same rule applies to the last imported binding: the marker or a name
 					// match, with the later binding overwriting an earlier one.
 					if (isLastImported || LastBindingName == binding.Name)
 					{
-						Table.featureSlot1 = binding;
+						Table.lastImportedBinding = binding;
 					}
 					if (binding.Connector != null)
 					{
@@ -437,8 +437,8 @@ namespace Tables
 				// A new binding is built from whatever providerName and settings blob were read
 				// beforehand, so both can still be null here. It becomes the active binding and is
 				// added to the list.
-				table.featureSlot2 = new NamedDataBinding(providerName, table, ProviderId, providerSettingsData);
-				table.importBindingList.Add(table.featureSlot2);
+				table.activeImportBinding = new NamedDataBinding(providerName, table, ProviderId, providerSettingsData);
+				table.importBindingList.Add(table.activeImportBinding);
 			}
 		}
 

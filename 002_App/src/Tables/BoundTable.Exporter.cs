@@ -717,7 +717,7 @@ namespace Tables
 
 		private void SetTableBinding(NamedDataBinding binding)
 		{
-			featureSlot2 = binding;
+			activeImportBinding = binding;
 		}
 
 		private void SetPendingBinding(NamedDataBinding binding)
@@ -779,16 +779,6 @@ namespace Tables
 		private void SetTimeIndexedValue(bool value)
 		{
 			TimeIndexed = value;
-		}
-
-		private Dorvetec.Engine.Tables.TableStartTimeType GetStartTimeType2()
-		{
-			return GetStartTimeType();
-		}
-
-		private void SetStartTimeType2(Dorvetec.Engine.Tables.TableStartTimeType value)
-		{
-			SetStartTimeType(value);
 		}
 
 		private bool IsStartTimeTypeVisible()
@@ -886,16 +876,6 @@ namespace Tables
 			return TimeIndexed;
 		}
 
-		private Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption GetKeepValuesOption2()
-		{
-			return GetKeepValuesOption();
-		}
-
-		private void SetKeepValuesOption2(Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption value)
-		{
-			SetKeepValuesOption(value);
-		}
-
 		private bool IsIncludedObjectReference(ObjectReferenceProperty propertyDefinition)
 		{
 			if (GetModel().AutoSetsRowReference(propertyDefinition))
@@ -967,7 +947,7 @@ namespace Tables
 			return result;
 		}
 
-		internal void AddBinding2(NamedDataBinding binding, string name)
+		internal void NotifyBindingRenamed(NamedDataBinding binding, string name)
 		{
 			Parent.AddLinkBinding(binding, this, name);
 		}

@@ -201,7 +201,7 @@ namespace Tables
        	}
        	// The uniqueness check is skipped when the new name differs only in case from the current
        	// name, so a case-only rename is always allowed.
-       	if( !global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( Name, proposedName ) && !changeTracker2.IsValidIdentifier( proposedName, ref failureReason ) )
+       	if( !global::ComponentExtensions.StringExtensions.IsSameIgnoreCaseAlt( Name, proposedName ) && !ownerDefinition.IsValidIdentifier( proposedName, ref failureReason ) )
        	{
        		return false;
        	}
@@ -232,7 +232,7 @@ namespace Tables
 		{
 			// An age is only given when the last import used the current import binding. After a
 			// binding change the age reads as never imported.
-			if( ImportBinding == featureSlot1 && lastImportTime.HasValue )
+			if( ImportBinding == lastImportedBinding && lastImportTime.HasValue )
 			{
 				DateTime now = DateTime.UtcNow;
 				DateTime? lastImport = lastImportTime;
@@ -335,7 +335,7 @@ namespace Tables
                                         lastImportTime = DateTime.UtcNow;
                                     }
 
-                                    featureSlot1 = ImportBinding;
+                                    lastImportedBinding = ImportBinding;
                                 }
                                 if (string.IsNullOrEmpty(importResult.GetFailureMessage()))
                                 {
@@ -659,11 +659,11 @@ namespace Tables
 
 		public ImportResult TryImport(TableImportReason reason, ValueSource context, IAddInDataCache sessionCache, ScriptRunnerCache pyRunSpace = null)
 		{
-			if(featureSlot2 == null)
+			if(activeImportBinding == null)
 			{
 				return ImportResult.Unavailable;
 			}
-			StatisticsScope bindingStatus = featureSlot2.GetBindingStatus( GetModelInfo() );
+			StatisticsScope bindingStatus = activeImportBinding.GetBindingStatus( GetModelInfo() );
 			// Scope1 means there is no binding to import, which the caller treats as unavailable.
 			// Scope2 means the binding is there but its provider is missing, which is reported as
 			// a failure.
@@ -676,7 +676,7 @@ namespace Tables
 				return new ImportResult(false, false, string.Format("Data provider is not available for table '{0}'\n", Name), null, false);
 			}
 
-			GridDataSource genericDataProviderChoice = featureSlot2.BuildSettings( GetModelInfo() );
+			GridDataSource genericDataProviderChoice = activeImportBinding.BuildSettings( GetModelInfo() );
 			ColumnKey importResult = ImportFromSource(genericDataProviderChoice, ImportPhase.First, reason, context, sessionCache, pyRunSpace);
 			// A canceled result with a message is reported as a canceled failure that keeps the
 			// text. A canceled result without a message becomes the shared Canceled result.
@@ -808,16 +808,16 @@ namespace Tables
 		{
 			get
 			{
-				string messageText = featureSlot2?.GetSummary(GetModelInfo());
+				string messageText = activeImportBinding?.GetSummary(GetModelInfo());
 				if( messageText != null )
 				{
-					if( featureSlot2.Connector != null && featureSlot2.Connector.GetActiveConfiguration() != null )
+					if( activeImportBinding.Connector != null && activeImportBinding.Connector.GetActiveConfiguration() != null )
 					{
-						messageText = string.Format( ResourceStrings.DataProviderSummaryImportConfiguration(), featureSlot2.Connector.Name, featureSlot2.Connector.GetActiveConfiguration().GetConfigurationName() ) + messageText;
+						messageText = string.Format( ResourceStrings.DataProviderSummaryImportConfiguration(), activeImportBinding.Connector.Name, activeImportBinding.Connector.GetActiveConfiguration().GetConfigurationName() ) + messageText;
 					}
-					else if( featureSlot2.Connector != null)
+					else if( activeImportBinding.Connector != null)
 					{
-						messageText = string.Format( ResourceStrings.DataProviderSummaryImportNoConfigurations(), featureSlot2.Connector.Name ) + messageText;
+						messageText = string.Format( ResourceStrings.DataProviderSummaryImportNoConfigurations(), activeImportBinding.Connector.Name ) + messageText;
 					}
 				}
 
@@ -850,7 +850,7 @@ namespace Tables
 			{
 				// The warning applies when the table asks for automatic import while the project
 				// setting turns it off for all tables.
-				if( ImportMode == TableImportMode.Automatic && !changeTracker2.GetScheduleHelper().EnableAutomaticBoundTableImporting )
+				if( ImportMode == TableImportMode.Automatic && !ownerDefinition.GetScheduleHelper().EnableAutomaticBoundTableImporting )
 				{
 					// When a table is set to automatic and the global flag disables this for the whole project
 					return boundImportWarning;

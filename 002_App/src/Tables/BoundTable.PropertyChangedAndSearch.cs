@@ -31,7 +31,7 @@ namespace Tables
 
 		public NamedDataBinding ActiveImportBinding
 		{
-			get { return featureSlot2; }
+			get { return activeImportBinding; }
 		}
 
 		/// <summary>
@@ -40,7 +40,7 @@ namespace Tables
 		/// </summary>
 		public void NotifyAddInTableColumnPropertyChanged(ImporterItem importer, object column, string memberName)
 		{
-			if (ReferenceEquals(featureSlot2?.Connector, importer) || ReferenceEquals(exportBinding?.Connector, importer))
+			if (ReferenceEquals(activeImportBinding?.Connector, importer) || ReferenceEquals(exportBinding?.Connector, importer))
 			{
 				OnPropertyChanged(memberName);
 			}
@@ -201,13 +201,13 @@ namespace Tables
 
 		public bool IsOwnedBy(Bindings.ObjectDefinition owner)
 		{
-			return ReferenceEquals(changeTracker2, owner);
+			return ReferenceEquals(ownerDefinition, owner);
 		}
 
 		#region Search
 		public string ProjectItemName()
 		{
-			return changeTracker2?.Coordinator?.Name;
+			return ownerDefinition?.Coordinator?.Name;
 		}
 
 		public string ItemName()

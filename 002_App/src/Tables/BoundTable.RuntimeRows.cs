@@ -61,18 +61,18 @@ namespace Tables
         internal void InsertRow(TableRow row, PropertyInstance property) 
         {
             this.ClearCachedColumn(property.GetDefinition());
-            if (this.changeTracker2 != null) { this.changeTracker2.AddPropertyGroupBinding(row, property, this); }
+            if (this.ownerDefinition != null) { this.ownerDefinition.AddPropertyGroupBinding(row, property, this); }
         }
         internal void InsertRowAt(TableRow row, PropertyInstance property,  int index) 
         {
             this.ClearCachedColumn(property.GetDefinition());
-            if (this.changeTracker2 != null) { this.changeTracker2.NotifyTableKeyInserted(row, property, this, index); }
+            if (this.ownerDefinition != null) { this.ownerDefinition.NotifyTableKeyInserted(row, property, this, index); }
         }
         internal  void ReplaceRow(TableRow row, PropertyInstance property) 
         {
             InvalidateForeignKeyGroups();
             this.ClearCachedColumn(property.GetDefinition());
-            if (this.changeTracker2 != null) { this.changeTracker2.NotifyTableKeyReplaced(row, property, this); }
+            if (this.ownerDefinition != null) { this.ownerDefinition.NotifyTableKeyReplaced(row, property, this); }
         }
         internal void RaiseChanged(TableRow row, PropertyInstance property) 
         {
@@ -116,7 +116,7 @@ namespace Tables
             InvalidateRowLinks();
             this.changeTracker.SaveValues(row);
             this.GetBindingHub().InsertRow(row);
-            if (this.changeTracker2 != null) { this.changeTracker2.NotifyTableRowAdded(row, this); }
+            if (this.ownerDefinition != null) { this.ownerDefinition.NotifyTableRowAdded(row, this); }
         }
         internal void RemoveRow(TableRow row) 
         {
@@ -124,7 +124,7 @@ namespace Tables
             InvalidateRowLinks();
             this.changeTracker.RestoreValues(row);
             this.GetBindingHub().RemoveRow(row);
-            if (this.changeTracker2 != null) { this.changeTracker2.NotifyTableRowRemoved(row, this); }
+            if (this.ownerDefinition != null) { this.ownerDefinition.NotifyTableRowRemoved(row, this); }
         }
         internal void ResetIndex(RepeatGroup group) { this.changeTracker.ResetStores(); }
         internal void ClearRows(RepeatGroup group) 
@@ -135,7 +135,7 @@ namespace Tables
             InvalidateRowLinks();
             this.changeTracker.ClearStores();
             this.GetBindingHub().ResetRows();
-            if (this.changeTracker2 != null) { this.changeTracker2.NotifyTableRowsCleared(this); }
+            if (this.ownerDefinition != null) { this.ownerDefinition.NotifyTableRowsCleared(this); }
         }
         #endregion
         #region Table import or export functions
@@ -622,7 +622,7 @@ namespace Tables
         //     that is imported automatically.
         public bool ShouldAutoImport()
         {
-            return HasImportData() && ImportMode == TableImportMode.Automatic && this.changeTracker2.GetScheduleHelper().EnableAutomaticBoundTableImporting;
+            return HasImportData() && ImportMode == TableImportMode.Automatic && this.ownerDefinition.GetScheduleHelper().EnableAutomaticBoundTableImporting;
         }
 
         //

@@ -76,8 +76,8 @@ namespace Tables
 			XmlFormatter.WriteEnumAttribute(writer, "ImportMode", ImportMode);
 			XmlFormatter.WriteBoolAttributeIfTrue(writer, "AllowManualImportForOperationalPlanning", GetImportPending());
 			XmlFormatter.WriteBoolAttributeIfTrue(writer, "ImportDataOnModelLoad", GetExportPending());
-			XmlFormatter.WriteAttributeIfNotEmpty(writer, "ActiveDataBinding", featureSlot2?.Name);
-			XmlFormatter.WriteAttributeIfNotEmpty(writer, "LastImportedBinding", featureSlot1?.Name);
+			XmlFormatter.WriteAttributeIfNotEmpty(writer, "ActiveDataBinding", activeImportBinding?.Name);
+			XmlFormatter.WriteAttributeIfNotEmpty(writer, "LastImportedBinding", lastImportedBinding?.Name);
 			XmlFormatter.WriteEnumAttribute(writer, "ImportType", ImportType);
 			XmlFormatter.WriteBoolAttributeIfTrue(writer, "ImportForExperimentScenarios", GetAutomaticImportEnabled());
 			foreach (NamedDataBinding binding in importBindingList)

@@ -30,13 +30,13 @@ namespace Tables
 		/// </summary>
 		public BoundTable(string name, global::Storage.ObjectDefinition  parent, bool modelFlag = true)
 		{
-			changeTracker2 = parent;
+			ownerDefinition = parent;
 			model = new TableModel(modelFlag, this);
 			model.SetTable(this);
-			tableInfo = new TableBinder(model, name, changeTracker2);
+			tableInfo = new TableBinder(model, name, ownerDefinition);
 			changeTracker = new TableStateSet(this);
 			bindingHub = new PerformanceRowCache(this);
-			fieldSet.SetRoot(changeTracker2);
+			fieldSet.SetRoot(ownerDefinition);
 			// -1 marks the table as not yet built.
 			this.SetBuildState(-1);
 			// Rows are produced on demand through CO, so the import stream factory is set up last,
@@ -70,7 +70,7 @@ namespace Tables
 				GetModel().ForEachIndexProperty(BindingDelegateCache.RemoveOwnerEntry ?? (BindingDelegateCache.RemoveOwnerEntry = new Action<TableIndexProperty>(BindingDelegateCache.Instance.RemoveFromOwner)));
 				// When a parent was given, the owning object is told about the rename together
 				// with the old name.
-				if (changeTracker2 != null) changeTracker2.AddRecordDefinition(this, oldName);
+				if (ownerDefinition != null) ownerDefinition.AddRecordDefinition(this, oldName);
 				// Import bindings with a linked item re-register this table with that item, so
 				// that item picks up the new name.
 				foreach (object item in Enumerable.Select(Enumerable.Where(importBindingList, BindingDelegateCache.HasLinkedItem ?? (BindingDelegateCache.HasLinkedItem = new Func<NamedDataBinding, bool>(BindingDelegateCache.Instance.IsLinked))), BindingDelegateCache.LinkedItemOf ?? (BindingDelegateCache.LinkedItemOf = new Func<NamedDataBinding, ImporterItem>(BindingDelegateCache.Instance.GetLinkedItem))))
@@ -400,7 +400,7 @@ namespace Tables
 
 		public ServiceContainer GetModelInfo()
 		{
-			return changeTracker2.Context;
+			return ownerDefinition.Context;
 		}
 
 
@@ -419,7 +419,7 @@ namespace Tables
 		/// <summary>
 		/// The list is created on first access, so callers never get null.
 		/// </summary>
-		public List<TableKeyProperty> GetColumns2()
+		public List<TableKeyProperty> GetReferencingKeyColumns()
 		{
 			if (columns == null)
 			{
@@ -448,12 +448,12 @@ namespace Tables
 			context.Element = column;
 			// Adding the same column twice does not change the list or the descriptors, but the
 			// refresh below and the cousin notification still run.
-			if (!GetColumns2().Contains(context.Element))
+			if (!GetReferencingKeyColumns().Contains(context.Element))
 			{
 				// The matching columns are collected before the new one is added, so this array
 				// never contains the new column.
-				TableKeyProperty[] array = Enumerable.ToArray<TableKeyProperty>(Enumerable.Where<TableKeyProperty>(GetColumns2(), new Func<TableKeyProperty, bool>(context.Matches)));
-				GetColumns2().Add(context.Element);
+				TableKeyProperty[] array = Enumerable.ToArray<TableKeyProperty>(Enumerable.Where<TableKeyProperty>(GetReferencingKeyColumns(), new Func<TableKeyProperty, bool>(context.Matches)));
+				GetReferencingKeyColumns().Add(context.Element);
 				// The new column is marked shared when at least one existing column matches it.
 				GetTableInfo().Rows.OnPropertyDescriptorAdded(new TableListDescriptor(context.Element, array.Length >= 1));
 				// Exactly one earlier match means that column was not shared until now. Its
@@ -504,8 +504,8 @@ namespace Tables
 			context.Element = column;
 			// This array is taken before the removal, so it still holds the column being removed
 			// when that column is in the list.
-			TableKeyProperty[] array = Enumerable.ToArray<TableKeyProperty>(Enumerable.Where<TableKeyProperty>(GetColumns2(), new Func<TableKeyProperty, bool>(context.Matches)));
-			if (GetColumns2().Remove(context.Element))
+			TableKeyProperty[] array = Enumerable.ToArray<TableKeyProperty>(Enumerable.Where<TableKeyProperty>(GetReferencingKeyColumns(), new Func<TableKeyProperty, bool>(context.Matches)));
+			if (GetReferencingKeyColumns().Remove(context.Element))
 			{
 				// The row view descriptor is removed only when the column was really in the list.
 				// Removing an unknown column still refreshes and notifies.
@@ -560,7 +560,7 @@ namespace Tables
 
 		internal void AddImportModeChangedHandler(Action<TableKeyProperty> action)
 		{
-			GetColumns2().ForEach(action);
+			GetReferencingKeyColumns().ForEach(action);
 		}
 
 
@@ -600,7 +600,7 @@ namespace Tables
 			context.Element = column;
 			// Recomputes the shared flag from the current list. The column itself is counted when
 			// it is in the list.
-			int num = Enumerable.Count<TableKeyProperty>(Enumerable.Where<TableKeyProperty>(GetColumns2(), new Func<TableKeyProperty, bool>(context.Matches)));
+			int num = Enumerable.Count<TableKeyProperty>(Enumerable.Where<TableKeyProperty>(GetReferencingKeyColumns(), new Func<TableKeyProperty, bool>(context.Matches)));
 			GetTableInfo().Rows.OnPropertyDescriptorChanged(new TableListDescriptor(context.Element, num >= 1));
 		}
 
@@ -636,7 +636,7 @@ namespace Tables
 			{
 				// The data source parent set through SetParent wins. Without one, the parent from
 				// the constructor is used.
-				return tableInfo?.Model.Parent ?? changeTracker2;
+				return tableInfo?.Model.Parent ?? ownerDefinition;
 			}
 		}
 
@@ -694,7 +694,7 @@ namespace Tables
 			// The cached state entry for the field is dropped first, so a later field of the same
 			// definition starts fresh.
 			fieldStates?.Remove(field);
-			if (changeTracker2 != null) { changeTracker2.NotifyTableColumnRemoved(field, this); }
+			if (ownerDefinition != null) { ownerDefinition.NotifyTableColumnRemoved(field, this); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.RemoveColumn(this, field);
@@ -708,7 +708,7 @@ namespace Tables
 
 		internal void OnFieldInserted(PropertyDefinition field, int index)
 		{
-			if (changeTracker2 != null) { changeTracker2.NotifyTableColumnInserted(field, this, index); }
+			if (ownerDefinition != null) { ownerDefinition.NotifyTableColumnInserted(field, this, index); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.InsertColumn(this, field, index);
@@ -738,7 +738,7 @@ namespace Tables
 
 		internal void OnFieldRenamed(PropertyDefinition field, string oldName)
 		{
-			if (changeTracker2 != null) { changeTracker2.AddPropertyBinding(field, this, oldName); }
+			if (ownerDefinition != null) { ownerDefinition.AddPropertyBinding(field, this, oldName); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.RefreshColumn(this, field);
@@ -792,7 +792,7 @@ namespace Tables
 
 		internal void OnFieldChanging(PropertyDefinition field)
 		{
-			if (changeTracker2 != null) { changeTracker2.NotifyTableColumnChanged(field, this); }
+			if (ownerDefinition != null) { ownerDefinition.NotifyTableColumnChanged(field, this); }
 		}
 
 
@@ -816,7 +816,7 @@ namespace Tables
 			// The row descriptors for a state are produced per statistics setting of the parent,
 			// so one state can add several descriptors.
 			TableModel.AddStateDescriptors(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorAdded));
-			if (changeTracker2 != null) { changeTracker2.NotifyTableStateInserted(state, this, index); }
+			if (ownerDefinition != null) { ownerDefinition.NotifyTableStateInserted(state, this, index); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				// State columns come after all field columns in the bindings. For example, with 5
@@ -853,7 +853,7 @@ namespace Tables
 			rowStates?.Remove(state);
 			GetChangeTracker().ExpireKey(state);
 			TableModel.AddStateDescriptors(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorDeleted));
-			if (changeTracker2 != null) { changeTracker2.NotifyTableStateRemoved(state, this); }
+			if (ownerDefinition != null) { ownerDefinition.NotifyTableStateRemoved(state, this); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.RemoveColumn(this, state);
@@ -868,14 +868,14 @@ namespace Tables
 		internal void OnRowDetached(StateVariableDefinition state)
 		{
 			TableModel.AddStateDescriptors(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorChanged));
-			if (changeTracker2 != null) { changeTracker2.NotifyTableStateChanged(state, this); }
+			if (ownerDefinition != null) { ownerDefinition.NotifyTableStateChanged(state, this); }
 		}
 
 
 		internal void OnRowRenamed(StateVariableDefinition state, string oldName)
 		{
 			TableModel.AddStateDescriptors(state, (IStatisticsSettings)Parent.Coordinator, new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorChanged));
-			if (changeTracker2 != null) { changeTracker2.AddStateBinding(state, this, oldName); }
+			if (ownerDefinition != null) { ownerDefinition.AddStateBinding(state, this, oldName); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				binding.RefreshColumn(this, state);
@@ -910,8 +910,8 @@ namespace Tables
 			// because those descriptors are built from the hub.
 			GetBindingHub().OnRowsChanged(target, index);
 			target.AddPropertyDescriptors(GetBindingHub(),  new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorAdded));
-			if (changeTracker2 != null) { changeTracker2.NotifyTableTargetAdded(target); }
-			if (changeTracker2 != null) { changeTracker2.NotifyTableTargetInserted(target, this, index); }
+			if (ownerDefinition != null) { ownerDefinition.NotifyTableTargetAdded(target); }
+			if (ownerDefinition != null) { ownerDefinition.NotifyTableTargetInserted(target, this, index); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				// A target's columns come after the fields and the columns counted by GetStateCount(), and
@@ -945,8 +945,8 @@ namespace Tables
 			// served from the cache.
 			groupStates?.Remove(target);
 			target.AddPropertyDescriptors(GetBindingHub(), new Action<PropertyDescriptor>(GetTableInfo().Rows.OnPropertyDescriptorDeleted));
-			if (changeTracker2 != null) { changeTracker2.NotifyTableTargetRemoved(target); }
-			if (changeTracker2 != null) { changeTracker2.NotifyTableTargetDeleted(target, this); }
+			if (ownerDefinition != null) { ownerDefinition.NotifyTableTargetRemoved(target); }
+			if (ownerDefinition != null) { ownerDefinition.NotifyTableTargetDeleted(target, this); }
 			foreach (NamedDataBinding binding in importBindingList)
 			{
 				foreach (object column in this.EnumerateColumnValues(target))
@@ -996,7 +996,7 @@ namespace Tables
 		private readonly PerformanceRowCache bindingHub;
 
 
-		private readonly global::Storage.ObjectDefinition  changeTracker2;
+		private readonly global::Storage.ObjectDefinition  ownerDefinition;
 
 
 		private EventHandler nameChangingHandler;
@@ -1041,10 +1041,10 @@ namespace Tables
 		private DateTime? lastImportTime;
 
 
-		private NamedDataBinding featureSlot1;
+		private NamedDataBinding lastImportedBinding;
 
 
-		private NamedDataBinding featureSlot2;
+		private NamedDataBinding activeImportBinding;
 
 
 		private NamedDataBinding exportBinding;
@@ -1107,7 +1107,7 @@ namespace Tables
 		private bool requiresExportRefresh;
 
 
-		private bool stateFlag10;
+		private bool timeIndexed;
 
 
 		private int intervalSize = 1;

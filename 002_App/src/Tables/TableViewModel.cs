@@ -282,9 +282,9 @@ namespace Tables
         {
             BoundTable grid = (this.definition as TableDefinition).DataSource.GetOutputTable();
 
-            if (grid.GetColumns2() != null)
+            if (grid.GetReferencingKeyColumns() != null)
             {
-                foreach (TableListDescriptor column in grid.GetColumns2()
+                foreach (TableListDescriptor column in grid.GetReferencingKeyColumns()
                     .GroupBy(keyColumn => keyColumn.OwnerTable)
                     .SelectMany(columnsByTable =>
                     {
