@@ -276,7 +276,7 @@ namespace Tables
 				XmlFormatter.ReadBoolAttribute(Reader, "ExportOnPublishPlan", PublishPlanAction ?? (PublishPlanAction = SetExportOnPublishPlan));
 				XmlFormatter.ReadBoolAttribute(Reader, "ExportOnProjectSave", ProjectSaveAction ?? (ProjectSaveAction = SetExportOnProjectSave));
 				XmlFormatter.ReadBoolAttribute(Reader, "ExportPlanOnProjectSave", PlanProjectSaveAction ?? (PlanProjectSaveAction = SetExportPlanOnProjectSave));
-				XmlFormatter.ReadBoolAttribute(Reader, "ActiveExportDataBinding", ActiveExportBindingAction ?? (ActiveExportBindingAction = SetActiveExportBinding2));
+				XmlFormatter.ReadBoolAttribute(Reader, "ActiveExportDataBinding", ActiveExportBindingAction ?? (ActiveExportBindingAction = SetActiveBinding));
 			}
 
 			internal void SetExportOnRunComplete(bool value)
@@ -309,7 +309,7 @@ namespace Tables
 				Table.SetRequiresExportRefresh(value);
 			}
 
-			internal void SetActiveExportBinding2(string value)
+			internal void SetActiveBinding(string value)
 			{
 				ActiveBindingName = value;
 			}

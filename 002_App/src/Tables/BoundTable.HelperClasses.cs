@@ -387,7 +387,7 @@ namespace Tables
             public static Action<StateVariableDefinition> NotifyStateInserted;
             public static Action<ModelRun, Definitions.TokenRunSpace2, ScopeKind, string> TraceRemoved;
             public static Action<ModelRun, Definitions.TokenRunSpace2, ScopeKind, string> TraceInserted;
-            public static Func<int, bool> IsNoIndex2;
+            public static Func<int, bool> NoIndexPredicate;
             public static Func<Experiment2, IEnumerable<ScenarioInstance>> ListRecordItems;
             public static Func<Experiment2, IEnumerable<ScenarioInstance>> ListRecordItemsCopy;
             public static Func<int, TableBinder, Dictionary<string, TableRow>> BuildNameIndex;
@@ -776,39 +776,39 @@ namespace Tables
         private sealed class BindingDetailWriter
         {
             public TableRow Row;
-            public CsvRowWriter Parent2;
+            public CsvRowWriter RowWriter;
 
             internal void WriteBindingDetails(TableTarget target)
             {
                 // Mirrors WriteBinding's header order: value then status, or plan value, plan
                 // status, mean and in-bounds confidence.
-                TargetResult result = Parent2.Table.GetBindingHub().GetResult(Row.RowIndex, target);
-                if (!Parent2.UseExtendedNames)
+                TargetResult result = RowWriter.Table.GetBindingHub().GetResult(Row.RowIndex, target);
+                if (!RowWriter.UseExtendedNames)
                 {
-                    if (Parent2.HasWritten)
+                    if (RowWriter.HasWritten)
                     {
-                        Parent2.Writer.Write(Parent2.Separator);
+                        RowWriter.Writer.Write(RowWriter.Separator);
                     }
-                    Parent2.HasWritten = true;
+                    RowWriter.HasWritten = true;
                     // Writes through the parent writer and sets its HasWritten flag, so separators
                     // stay consistent with the columns around this one.
-                    Parent2.Writer.Write(Support.StringExtensions.ToCsvField(target.GetTargetValue(result.InteractiveValue)?.ToString() ?? string.Empty, Parent2.Separator));
-                    Parent2.Writer.Write(Parent2.Separator);
-                    Parent2.Writer.Write(Support.StringExtensions.ToCsvField(result.InteractiveStatus, Parent2.Separator));
+                    RowWriter.Writer.Write(Support.StringExtensions.ToCsvField(target.GetTargetValue(result.InteractiveValue)?.ToString() ?? string.Empty, RowWriter.Separator));
+                    RowWriter.Writer.Write(RowWriter.Separator);
+                    RowWriter.Writer.Write(Support.StringExtensions.ToCsvField(result.InteractiveStatus, RowWriter.Separator));
                     return;
                 }
-                if (Parent2.HasWritten)
+                if (RowWriter.HasWritten)
                 {
-                    Parent2.Writer.Write(Parent2.Separator);
+                    RowWriter.Writer.Write(RowWriter.Separator);
                 }
-                Parent2.HasWritten = true;
-                Parent2.Writer.Write(Support.StringExtensions.ToCsvField(target.GetTargetValue(result.PlanValue)?.ToString() ?? string.Empty, Parent2.Separator));
-                Parent2.Writer.Write(Parent2.Separator);
-                Parent2.Writer.Write(Support.StringExtensions.ToCsvField(result.PlanStatus, Parent2.Separator));
-                Parent2.Writer.Write(Parent2.Separator);
-                Parent2.Writer.Write(Support.StringExtensions.ToCsvField(target.GetTargetValue(result.Mean)?.ToString() ?? string.Empty, Parent2.Separator));
-                Parent2.Writer.Write(Parent2.Separator);
-                Parent2.Writer.Write(Support.StringExtensions.ToCsvField(result.ComputeInBoundsConfidence(target.GetConfidenceIntervalType()).ToString(), Parent2.Separator));
+                RowWriter.HasWritten = true;
+                RowWriter.Writer.Write(Support.StringExtensions.ToCsvField(target.GetTargetValue(result.PlanValue)?.ToString() ?? string.Empty, RowWriter.Separator));
+                RowWriter.Writer.Write(RowWriter.Separator);
+                RowWriter.Writer.Write(Support.StringExtensions.ToCsvField(result.PlanStatus, RowWriter.Separator));
+                RowWriter.Writer.Write(RowWriter.Separator);
+                RowWriter.Writer.Write(Support.StringExtensions.ToCsvField(target.GetTargetValue(result.Mean)?.ToString() ?? string.Empty, RowWriter.Separator));
+                RowWriter.Writer.Write(RowWriter.Separator);
+                RowWriter.Writer.Write(Support.StringExtensions.ToCsvField(result.ComputeInBoundsConfidence(target.GetConfidenceIntervalType()).ToString(), RowWriter.Separator));
             }
         }
 
@@ -838,85 +838,85 @@ namespace Tables
 
         private sealed class ItemMatcherI
         {
-            public GridDataImporter Item3;
+            public GridDataImporter Importer;
 
             internal bool MatchesItem(NamedDataBinding binding)
             {
                 // The cast to object forces reference comparison, so only this exact importer
                 // instance matches, never an equal-looking one.
-                return (object)binding.Connector == Item3;
+                return (object)binding.Connector == Importer;
             }
         }
 
         private sealed class ExportBindingFilter
         {
-            public GridDataExporter Item4;
+            public GridDataExporter Exporter;
 
             internal bool MatchesItem(NamedDataBinding binding)
             {
-                return (object)binding.Connector == Item4;
+                return (object)binding.Connector == Exporter;
             }
         }
 
         private sealed class ImportBindingFinder
         {
-            public GridDataImporter Item5;
+            public GridDataImporter Importer;
 
             internal bool MatchesItem(NamedDataBinding binding)
             {
-                return (object)binding.Connector == Item5;
+                return (object)binding.Connector == Importer;
             }
         }
 
         private sealed class ExportBindingFinder
         {
-            public GridDataExporter Item6;
+            public GridDataExporter Exporter;
 
             internal bool MatchesItem(NamedDataBinding binding)
             {
-                return (object)binding.Connector == Item6;
+                return (object)binding.Connector == Exporter;
             }
         }
 
         private sealed class ImportBindingRemover
         {
-            public GridDataImporter Item2;
+            public GridDataImporter Importer;
 
             internal bool MatchesName(NamedDataBinding binding)
             {
                 // Matches by name with ordinal case-sensitive equality, unlike the
                 // case-insensitive name checks used when reading XML.
-                return binding.Name == Item2.Name;
+                return binding.Name == Importer.Name;
             }
 
             internal bool MatchesItem(NamedDataBinding binding)
             {
-                return (object)binding.Connector == Item2;
+                return (object)binding.Connector == Importer;
             }
         }
 
         private sealed class ExportBindingRemover
         {
-            public GridDataExporter Item7;
+            public GridDataExporter Exporter;
 
             internal bool MatchesName(NamedDataBinding binding)
             {
-                return binding.Name == Item7.Name;
+                return binding.Name == Exporter.Name;
             }
 
             internal bool MatchesItem(NamedDataBinding binding)
             {
-                return (object)binding.Connector == Item7;
+                return (object)binding.Connector == Exporter;
             }
         }
 
         private sealed class NameMatcherW
         {
-            public string Name2;
+            public string Name;
 
             internal bool MatchesName(NamedDataBinding binding)
             {
-                return binding.Name == Name2;
+                return binding.Name == Name;
             }
         }
 
@@ -964,7 +964,7 @@ namespace Tables
             public Action<KeepValuesBetweenRunsOption> SetKeepValues;
             public Action<bool> SetTimeIndexed;
             public Action<DateTime> SetTimeIndexedStart;
-            public Action<int> SetIntervalSize2;
+            public Action<int> SetTimeIndexedIntervalSize;
             public Action<string> SetIntervalType;
             public Action<string> SetIntervalProcess;
             public Action<DateTime> SetLastImportTime;
@@ -1027,7 +1027,7 @@ namespace Tables
                 {
                     XmlFormatter.ReadBoolAttribute(Reader, "TimeIndexed", SetTimeIndexed ??= ApplyTimeIndexed);
                     XmlFormatter.ReadBoolAttribute(Reader, "TimeIndexedStartTime", SetTimeIndexedStart ??= ApplyTimeIndexedStart);
-                    XmlFormatter.ReadBoolAttribute(Reader, "TimeIndexedIntervalSize", SetIntervalSize2 ??= SetIntervalSize);
+                    XmlFormatter.ReadBoolAttribute(Reader, "TimeIndexedIntervalSize", SetTimeIndexedIntervalSize ??= SetIntervalSize);
                     XmlFormatter.ReadBoolAttribute(Reader, "TimeIndexedIntervalType", SetIntervalType ??= SetIntervalUnitSubType);
                     XmlFormatter.ReadBoolAttribute(Reader, "TimeIndexedIntervalProcessName", SetIntervalProcess ??= SetIntervalProcessName);
                 }

@@ -779,7 +779,7 @@ namespace Tables
 			foreach (TableRow row in GetTableInfo().Rows)
 			{
 				BindingDetailWriter detailWriter = new BindingDetailWriter();
-				detailWriter.Parent2 = rowWriter;
+				detailWriter.RowWriter = rowWriter;
 				detailWriter.Row = row;
 				// HasWritten is reset for each row so the first field of a line gets no separator
 				// before it.
