@@ -19,9 +19,9 @@ namespace Tables
     /// </summary>
     internal class TableViewModel : ObjectInstance
     {
-        private NestingCounter deferral;
+        private NestingCounter loadScope;
 
-        private NestingCounter deferral2;
+        private NestingCounter deferScope;
 
         /// <summary>
         /// Holds key columns whose values need to be checked for duplicates.
@@ -91,9 +91,9 @@ namespace Tables
         {
             get
             {
-                if (this.deferral == null)
-                    this.deferral = new NestingCounter(new Action(OnLoadScopeExited));
-                return this.deferral;
+                if (this.loadScope == null)
+                    this.loadScope = new NestingCounter(new Action(OnLoadScopeExited));
+                return this.loadScope;
             }
         }
 
@@ -192,9 +192,9 @@ namespace Tables
         {
             get
             {
-                if (this.deferral2 == null)
-                    this.deferral2 = new NestingCounter(new Action(OnDeferScopeExited));
-                return this.deferral2;
+                if (this.deferScope == null)
+                    this.deferScope = new NestingCounter(new Action(OnDeferScopeExited));
+                return this.deferScope;
             }
         }
 
