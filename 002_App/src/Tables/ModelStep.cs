@@ -861,7 +861,7 @@ internal abstract class ModelStep : ObjectInstance, IOwnedByBag, IBreakpointHost
                 string readableTypeString = anExitTypeString;
                 XmlFormatter.ReadBoolAttribute(xml, "ReadableType", (string v) => { readableTypeString = v; });
 
-                StepDefinition stepDefinition = StepDefinition.FindStep2(anExitTypeString, data.GetContext(), definingProcess.Parent);
+                StepDefinition stepDefinition = StepDefinition.FindStepDefinition(anExitTypeString, data.GetContext(), definingProcess.Parent);
 
                 if (stepDefinition == null)
                 {

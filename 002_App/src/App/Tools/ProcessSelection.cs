@@ -458,7 +458,7 @@ internal class ProcessSelection : ITransactionContext
             reader.MoveToContent();
             if (reader.Name == "Step")
             {
-                StepDefinition definition = StepDefinition.FindStep2(reader.GetAttribute("Type"), this.Model.Context, this.Model);
+                StepDefinition definition = StepDefinition.FindStepDefinition(reader.GetAttribute("Type"), this.Model.Context, this.Model);
                 if (definition != null)
                 {
                     this.pendingStep = definition;

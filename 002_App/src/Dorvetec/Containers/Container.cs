@@ -838,7 +838,7 @@ namespace Tables
             }
         }
 
-        public static StepDefinition FindStep2(System.String guid, Constraints.ServiceContainer type, global::Storage.ObjectDefinition parentObjDef)
+        public static StepDefinition FindStepDefinition(System.String guid, Constraints.ServiceContainer type, global::Storage.ObjectDefinition parentObjDef)
         {
             // Script items are checked first, then built-in steps by name, then user-defined steps
             // by GUID.
