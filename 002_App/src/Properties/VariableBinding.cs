@@ -144,7 +144,7 @@ namespace Properties {
 			}
 		}
 
-		public bool IsContinuous2 {
+		public bool IsContinuous {
 			get {
 				return this._StateSpace != null && this._StateSpace.IsContinuous(this._Parameter);
 			}

@@ -85,7 +85,7 @@ namespace Steps2 {
             newValue = default(System.Nullable<double>);
             // For a continuous value that changed, the span between the snapshot minimum and
             // maximum is included in the level.
-            if (((source.GetTrackedValue().IsContinuous2 
+            if (((source.GetTrackedValue().IsContinuous 
                         && (reason == Dorvetec.Engine.Statistics.RecordStateSnapshotReason.ValueOrParameterChanged)) 
                         && (snapshot.minimum != snapshot.maximum))) {
                 newValue = new System.Nullable<double>(snapshot.maximum);
@@ -136,7 +136,7 @@ namespace Steps2 {
         [System.Runtime.CompilerServices.SpecialName]
         public double MinimumValue() {
             if (((double.IsNaN(this.lowest) 
-                        || (source.GetTrackedValue().IsContinuous2 
+                        || (source.GetTrackedValue().IsContinuous 
                             && (this.ClockTime() > this.State().value))))) {
                 return this.ComputeMinimum(source.GetTrackedValue().Snapshot().minimum, default(System.Nullable<double>));
             }
@@ -159,7 +159,7 @@ namespace Steps2 {
         [System.Runtime.CompilerServices.SpecialName]
         public double MaximumValue() {
             if (((double.IsNaN(this.highest) 
-                        || (source.GetTrackedValue().IsContinuous2 
+                        || (source.GetTrackedValue().IsContinuous 
                             && (this.ClockTime() > this.State().value))))) {
                 return this.ComputeMaximum(source.GetTrackedValue().Snapshot().minimum, default(System.Nullable<double>));
             }
@@ -190,7 +190,7 @@ namespace Steps2 {
         }
 
         private double AverageLevel(double value, System.Nullable<double> newValue) {
-            if ((source.GetTrackedValue().IsContinuous2 == false)) {
+            if ((source.GetTrackedValue().IsContinuous == false)) {
                 return this.State().minimum;
             }
             if ((this.State().hasValue == false)) {

@@ -370,7 +370,7 @@ namespace App.Inventory
                 double thresholdConstantValue)
             {
                 SetCurrentState(stateVariableValue);
-                isContinuous_ = stateVariableValue.IsContinuous2;
+                isContinuous_ = stateVariableValue.IsContinuous;
                 SetTrackedMonitorType(monitorType);
                 SetTrackedCrossDirection(crossDirection);
                 thresholdState_ = thresholdStateVariableValue;

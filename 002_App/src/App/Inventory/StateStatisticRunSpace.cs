@@ -157,7 +157,7 @@ namespace App.Inventory
             }
 
             // Implicit state changes
-            if (GetTrackedValue().IsContinuous2)
+            if (GetTrackedValue().IsContinuous)
             {
                 // Keeps at most one pending event per run space: it is reused and moved to the new
                 // time, or cancelled when no future implicit change remains.
@@ -204,7 +204,7 @@ namespace App.Inventory
                 // For a continuous state that changed within one instant (minimum differs from
                 // maximum), the maximum is logged before the minimum, so the log shows the jump as
                 // two entries at the same time.
-                if (GetTrackedValue().IsContinuous2 &&
+                if (GetTrackedValue().IsContinuous &&
                     reason == RecordStateSnapshotReason.ValueOrParameterChanged &&
                     tuple.minimum != tuple.maximum)
                 {
