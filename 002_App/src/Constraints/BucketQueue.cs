@@ -37,7 +37,7 @@ namespace Constraints
 
         public void Enqueue(CalendarEvent key, bool append)
         {
-            // The event's kind picks its bucket, so Remove2 must see the same Kind() value that
+            // The event's kind picks its bucket, so Remove must see the same Kind() value that
             // was used here.
             int num = key.Kind();
             List<CalendarEvent> list = buckets[num];
@@ -91,7 +91,7 @@ namespace Constraints
             return null;
         }
 
-        public void Remove2(CalendarEvent key)
+        public void Remove(CalendarEvent key)
         {
             // The count drops even if the event was not found in its bucket, so callers must only
             // pass events that are queued.

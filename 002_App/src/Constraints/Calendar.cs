@@ -828,7 +828,7 @@ namespace Constraints {
             }
             item.SetScheduled(false);
             if (item.HeapPosition() == -1) {
-                readyQueue.Remove2(item);
+                readyQueue.Remove(item);
             } else {
                 switch (item.Mode()) {
                 case TableChangeKind.Change0:
@@ -848,7 +848,7 @@ namespace Constraints {
         public void Reposition(CalendarEvent item) {
             var position = item.HeapPosition();
             if (position == -1) {
-                readyQueue.Remove2(item);
+                readyQueue.Remove(item);
                 Schedule(item);
                 return;
             }
