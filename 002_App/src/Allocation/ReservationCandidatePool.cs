@@ -41,7 +41,7 @@ namespace Allocation
 		{
 			// The selector is reset before it goes onto the stack, so Acquire never hands out
 			// state left over from a previous request.
-			stockSelectorPool.Reset2();
+			stockSelectorPool.Reset();
 
 			inactivePools.Push(stockSelectorPool);
 		}

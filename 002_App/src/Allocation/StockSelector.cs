@@ -101,7 +101,7 @@ namespace Allocation
 			ElementRunSpace storageArea = null;
 			ElementRunSpace selectedStockQuantRunSpace = null;
 			// The walk climbs one area per pass and stops when no parent is chosen (null) or when
-			// the same area comes back. `currentArea` stays set between calls, and `Reset2` clears
+			// the same area comes back. `currentArea` stays set between calls, and `Reset` clears
 			// it.
 			while (parentStorageArea != null && !object.ReferenceEquals(currentArea, parentStorageArea))
 			{
@@ -251,7 +251,7 @@ namespace Allocation
 		/// `currentArea` matters because the walk in `TryReserve` stops when it meets the area it
 		/// last visited.
 		/// </summary>
-		internal void Reset2()
+		internal void Reset()
 		{
 			ClearResolvedRules();
 			currentArea = null;
